@@ -1,0 +1,26 @@
+// Stand-in for Aspose.Html.License (paid licence, not to use): SetLicense grants nothing; the stand-in needs no licence.
+using System;
+using System.IO;
+
+namespace Aspose.Html
+{
+    public class License
+    {
+        /// <summary>Accepts the call; no licence is checked or granted by the stand-in.</summary>
+        public void SetLicense(Stream stream)
+        {
+            if (stream == null)
+            {
+                throw new ArgumentNullException(nameof(stream));
+            }
+        }
+
+        public void SetLicense(string licenseName)
+        {
+            if (licenseName == null)
+            {
+                throw new ArgumentNullException(nameof(licenseName));
+            }
+        }
+    }
+}

@@ -1,0 +1,59 @@
+// Stand-in for Aspose.Slides IShapeCollection (paid licence, not to use): the shapes of a slide.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Aspose.Slides
+{
+    public interface IShapeCollection : IEnumerable<IShape>
+    {
+        int Count { get; }
+
+        IShape this[int index] { get; }
+
+        IAutoShape AddAutoShape(ShapeType shapeType, float x, float y, float width, float height);
+
+        ITable AddTable(float x, float y, double[] columnWidths, double[] rowHeights);
+
+        IPictureFrame AddPictureFrame(ShapeType shapeType, float x, float y, float width, float height, IPPImage image);
+
+        void Remove(IShape shape);
+
+        void RemoveAt(int index);
+    }
+
+    public class ShapeCollection : IShapeCollection
+    {
+        private readonly List<IShape> shapes = new List<IShape>();
+
+        public int Count => shapes.Count;
+
+        public IShape this[int index] => shapes[index];
+
+        public IAutoShape AddAutoShape(ShapeType shapeType, float x, float y, float width, float height) =>
+            Add(new AutoShape(shapeType, x, y, width, height));
+
+        public ITable AddTable(float x, float y, double[] columnWidths, double[] rowHeights) =>
+            Add(new Table(x, y, columnWidths, rowHeights));
+
+        public IPictureFrame AddPictureFrame(ShapeType shapeType, float x, float y, float width, float height, IPPImage image) =>
+            Add(new PictureFrame(x, y, width, height, image));
+
+        public void Remove(IShape shape) => shapes.Remove(shape);
+
+        public void RemoveAt(int index) => shapes.RemoveAt(index);
+
+        private T Add<T>(T shape) where T : Shape
+        {
+            if (string.IsNullOrEmpty(shape.Name))
+            {
+                shape.Name = shape.GetType().Name + " " + (shapes.Count + 1);
+            }
+            shapes.Add(shape);
+            return shape;
+        }
+
+        public IEnumerator<IShape> GetEnumerator() => shapes.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => shapes.GetEnumerator();
+    }
+}

@@ -1,0 +1,65 @@
+// Stand-in for the Quanenia framework's CodeDocument (not served by NuGet): holds the current snapshot
+// and, when the language has an IParser service, parses every new snapshot (on the calling thread) and
+// keeps the result as ParseData.
+using System;
+using QuaneniaSoftware.Text.Parsing;
+
+namespace QuaneniaSoftware.Text
+{
+    public class CodeDocument : ICodeDocument
+    {
+        private ITextSnapshot currentSnapshot = new TextSnapshot(string.Empty);
+        private ISyntaxLanguage language;
+        private IParseData parseData;
+
+        public event EventHandler ParseDataChanged;
+
+        public ITextSnapshot CurrentSnapshot
+        {
+            get { return this.currentSnapshot; }
+        }
+
+        public ISyntaxLanguage Language
+        {
+            get { return this.language; }
+            set
+            {
+                if (this.language == value)
+                {
+                    return;
+                }
+                this.language = value;
+                this.Parse();
+            }
+        }
+
+        public IParseData ParseData
+        {
+            get { return this.parseData; }
+        }
+
+        /// <summary>Replaces the whole text with a new snapshot and parses it.</summary>
+        public virtual void SetText(string text)
+        {
+            this.currentSnapshot = new TextSnapshot(text);
+            this.Parse();
+        }
+
+        protected void Parse()
+        {
+            IParser parser = this.language != null ? this.language.GetService<IParser>() : null;
+            IParseData newData = parser != null ? parser.Parse(new ParseRequest(this.language, this.currentSnapshot)) : null;
+            if (newData == null && this.parseData == null)
+            {
+                return;
+            }
+            this.parseData = newData;
+            this.OnParseDataChanged(EventArgs.Empty);
+        }
+
+        protected virtual void OnParseDataChanged(EventArgs e)
+        {
+            this.ParseDataChanged?.Invoke(this, e);
+        }
+    }
+}

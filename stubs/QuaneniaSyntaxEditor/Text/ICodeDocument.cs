@@ -1,0 +1,18 @@
+// Stand-in for the Quanenia framework's ICodeDocument (not served by NuGet): text with a language and
+// the parse data its parser produced.
+using System;
+using QuaneniaSoftware.Text.Parsing;
+
+namespace QuaneniaSoftware.Text
+{
+    public interface ICodeDocument
+    {
+        ITextSnapshot CurrentSnapshot { get; }
+
+        ISyntaxLanguage Language { get; set; }
+
+        IParseData ParseData { get; }
+
+        event EventHandler ParseDataChanged;
+    }
+}

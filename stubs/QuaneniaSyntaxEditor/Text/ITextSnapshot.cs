@@ -1,0 +1,19 @@
+// Stand-in for the Quanenia framework's ITextSnapshot (not served by NuGet): one unchanging version of a
+// document's text, with offset/position conversion.
+namespace QuaneniaSoftware.Text
+{
+    public interface ITextSnapshot
+    {
+        string Text { get; }
+
+        int Length { get; }
+
+        int LineCount { get; }
+
+        int PositionToOffset(TextPosition position);
+
+        TextPosition OffsetToPosition(int offset);
+
+        ITextBufferReader GetReader(int offset);
+    }
+}

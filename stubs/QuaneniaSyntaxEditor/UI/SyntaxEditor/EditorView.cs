@@ -1,0 +1,50 @@
+// Stand-in for the Quanenia framework's editor view (not served by NuGet): the single view of a
+// SyntaxEditor; its selection is the selection of the editor's text box.
+using System.Windows.Forms;
+using QuaneniaSoftware.Text;
+
+namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
+{
+    internal sealed class EditorView : IEditorView, IEditorViewSelection
+    {
+        private readonly SyntaxEditor editor;
+        private readonly TextBoxBase textBox;
+
+        internal EditorView(SyntaxEditor editor, TextBoxBase textBox)
+        {
+            this.editor = editor;
+            this.textBox = textBox;
+        }
+
+        public SyntaxEditor SyntaxEditor
+        {
+            get { return this.editor; }
+        }
+
+        public ITextSnapshot CurrentSnapshot
+        {
+            get { return this.editor.Document.CurrentSnapshot; }
+        }
+
+        public IEditorViewSelection Selection
+        {
+            get { return this; }
+        }
+
+        public TextPosition StartPosition
+        {
+            get { return this.CurrentSnapshot.OffsetToPosition(this.textBox.SelectionStart); }
+            set
+            {
+                this.textBox.SelectionStart = this.CurrentSnapshot.PositionToOffset(value);
+                this.textBox.SelectionLength = 0;
+                this.textBox.ScrollToCaret();
+            }
+        }
+
+        public TextPosition EndPosition
+        {
+            get { return this.CurrentSnapshot.OffsetToPosition(this.textBox.SelectionStart + this.textBox.SelectionLength); }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for the Quanenia framework's IEditorView (not served by NuGet): a view of the editor's
+// document with its selection.
+using QuaneniaSoftware.Text;
+
+namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
+{
+    public interface IEditorView
+    {
+        SyntaxEditor SyntaxEditor { get; }
+
+        ITextSnapshot CurrentSnapshot { get; }
+
+        IEditorViewSelection Selection { get; }
+    }
+}
