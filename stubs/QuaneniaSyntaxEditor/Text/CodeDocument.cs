@@ -8,11 +8,20 @@ namespace QuaneniaSoftware.Text
 {
     public class CodeDocument : ICodeDocument
     {
-        private ITextSnapshot currentSnapshot = new TextSnapshot(string.Empty);
+        private ITextSnapshot currentSnapshot;
         private ISyntaxLanguage language;
         private IParseData parseData;
 
         public event EventHandler ParseDataChanged;
+
+        public CodeDocument()
+        {
+            this.currentSnapshot = new TextSnapshot(string.Empty, this);
+            this.TabSize = 4;
+        }
+
+        /// <summary>Gets or sets the number of columns a tab stands for.</summary>
+        public int TabSize { get; set; }
 
         public ITextSnapshot CurrentSnapshot
         {
@@ -41,7 +50,7 @@ namespace QuaneniaSoftware.Text
         /// <summary>Replaces the whole text with a new snapshot and parses it.</summary>
         public virtual void SetText(string text)
         {
-            this.currentSnapshot = new TextSnapshot(text);
+            this.currentSnapshot = new TextSnapshot(text, this);
             this.Parse();
         }
 

@@ -13,6 +13,8 @@ namespace QuaneniaSoftware.Text
 
         IParseData ParseData { get; }
 
+        int TabSize { get; }
+
         event EventHandler ParseDataChanged;
     }
 }

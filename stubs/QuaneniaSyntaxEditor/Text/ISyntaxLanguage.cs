@@ -2,7 +2,7 @@
 // store of services (parser, validator, resolvers ...) keyed by their type.
 namespace QuaneniaSoftware.Text
 {
-    public interface ISyntaxLanguage
+    public interface ISyntaxLanguage : QuaneniaSoftware.Text.Utility.IServiceLocator
     {
         string Key { get; }
 

@@ -21,5 +21,7 @@ namespace QuaneniaSoftware.Text
         void Push();
 
         void Pop();
+
+        string GetSubstring(int offset, int length);
     }
 }

@@ -14,6 +14,16 @@ namespace QuaneniaSoftware.Text
 
         TextPosition OffsetToPosition(int offset);
 
-        ITextBufferReader GetReader(int offset);
+        object Document { get; }
+
+        ITextSnapshotLineCollection Lines { get; }
+
+        char this[int offset] { get; }
+
+        string GetSubstring(TextRange textRange);
+
+        ITextBufferReader GetMergedBufferReader();
+
+        ITextSnapshotReader GetReader(int offset);
     }
 }

@@ -70,5 +70,12 @@ namespace QuaneniaSoftware.Text
         {
             this.offset = this.saved.Pop();
         }
+
+        public string GetSubstring(int offset, int length)
+        {
+            string text = this.snapshot.Text;
+            int start = Math.Max(0, Math.Min(offset, text.Length));
+            return text.Substring(start, Math.Max(0, Math.Min(length, text.Length - start)));
+        }
     }
 }

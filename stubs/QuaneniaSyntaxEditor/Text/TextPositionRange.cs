@@ -13,6 +13,26 @@ namespace QuaneniaSoftware.Text
             this.endPosition = endPosition;
         }
 
+        public TextPositionRange(TextPosition position)
+            : this(position, position)
+        {
+        }
+
+        public TextPositionRange(int startLine, int startCharacter, int endLine, int endCharacter)
+            : this(new TextPosition(startLine, startCharacter), new TextPosition(endLine, endCharacter))
+        {
+        }
+
+        public bool IsZeroLength
+        {
+            get { return this.startPosition.Equals(this.endPosition); }
+        }
+
+        public static ITextPositionRangeCollection CreateCollection(TextPositionRange positionRange, bool createReadOnly)
+        {
+            return new TextPositionRangeCollection(new[] { positionRange }, createReadOnly);
+        }
+
         public TextPosition StartPosition
         {
             get { return this.startPosition; }

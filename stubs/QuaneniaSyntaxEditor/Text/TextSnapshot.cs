@@ -9,9 +9,17 @@ namespace QuaneniaSoftware.Text
     {
         private readonly string text;
         private readonly int[] lineStarts;
+        private readonly object document;
+        private TextSnapshotLineCollection lines;
 
         public TextSnapshot(string text)
+            : this(text, null)
         {
+        }
+
+        public TextSnapshot(string text, object document)
+        {
+            this.document = document;
             this.text = text ?? string.Empty;
             var starts = new List<int> { 0 };
             for (int i = 0; i < this.text.Length; i++)
@@ -68,11 +76,45 @@ namespace QuaneniaSoftware.Text
             return new TextPosition(line, offset - this.lineStarts[line]);
         }
 
-        public ITextBufferReader GetReader(int offset)
+        public object Document
         {
-            var reader = new TextBufferReader(this);
-            reader.Offset = offset;
-            return reader;
+            get { return this.document; }
+        }
+
+        public ITextSnapshotLineCollection Lines
+        {
+            get
+            {
+                if (this.lines == null)
+                {
+                    this.lines = new TextSnapshotLineCollection(this, this.lineStarts);
+                }
+                return this.lines;
+            }
+        }
+
+        public char this[int offset]
+        {
+            get { return this.text[offset]; }
+        }
+
+        public string GetSubstring(TextRange textRange)
+        {
+            TextRange range = textRange.NormalizedTextRange;
+            int start = Math.Max(0, Math.Min(range.StartOffset, this.text.Length));
+            int end = Math.Max(start, Math.Min(range.EndOffset, this.text.Length));
+            return this.text.Substring(start, end - start);
+        }
+
+        /// <summary>Returns a character reader over this snapshot (no embedded buffers are kept).</summary>
+        public ITextBufferReader GetMergedBufferReader()
+        {
+            return new TextBufferReader(this);
+        }
+
+        public ITextSnapshotReader GetReader(int offset)
+        {
+            return new TextSnapshotReader(this, offset);
         }
     }
 }

@@ -26,7 +26,7 @@ namespace QuaneniaSoftware.Text.Parsing
         /// <summary>A new reader at offset 0 on each call, so callers never share a position.</summary>
         public ITextBufferReader TextBufferReader
         {
-            get { return this.snapshot != null ? this.snapshot.GetReader(0) : null; }
+            get { return this.snapshot != null ? this.snapshot.GetMergedBufferReader() : null; }
         }
     }
 }

@@ -1,0 +1,8 @@
+// Stand-in for the Quanenia framework's ITextChangeOptions (not served by NuGet): options of a text
+// change; this stand-in applies changes by replacing the document's text and reads none of them.
+namespace QuaneniaSoftware.Text
+{
+    public interface ITextChangeOptions
+    {
+    }
+}

@@ -1,0 +1,77 @@
+// Stand-in for the Quanenia framework's TextSnapshotOffset (not served by NuGet): an offset within one
+// snapshot; an offset without a snapshot is "deleted".
+using System;
+
+namespace QuaneniaSoftware.Text
+{
+    public struct TextSnapshotOffset : IEquatable<TextSnapshotOffset>
+    {
+        private readonly ITextSnapshot snapshot;
+        private readonly int offset;
+
+        public TextSnapshotOffset(ITextSnapshot snapshot, int offset)
+        {
+            if (snapshot == null)
+            {
+                throw new ArgumentNullException("snapshot");
+            }
+            this.snapshot = snapshot;
+            this.offset = offset;
+        }
+
+        public static TextSnapshotOffset Deleted
+        {
+            get { return default(TextSnapshotOffset); }
+        }
+
+        public ITextSnapshot Snapshot
+        {
+            get { return this.snapshot; }
+        }
+
+        public int Offset
+        {
+            get { return this.offset; }
+        }
+
+        public bool IsDeleted
+        {
+            get { return this.snapshot == null; }
+        }
+
+        public TextPosition Position
+        {
+            get { return this.snapshot.OffsetToPosition(this.offset); }
+        }
+
+        public ITextSnapshotLine Line
+        {
+            get { return this.snapshot.Lines[this.Position.Line]; }
+        }
+
+        public char Character
+        {
+            get { return this.offset >= 0 && this.offset < this.snapshot.Length ? this.snapshot[this.offset] : '\0'; }
+        }
+
+        public bool Equals(TextSnapshotOffset other)
+        {
+            return this.snapshot == other.snapshot && this.offset == other.offset;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is TextSnapshotOffset && this.Equals((TextSnapshotOffset)obj);
+        }
+
+        public override int GetHashCode()
+        {
+            return this.offset;
+        }
+
+        public override string ToString()
+        {
+            return this.offset.ToString();
+        }
+    }
+}
