@@ -451,7 +451,7 @@ namespace QuanoLix
 		{
 			// Anything other than exactly two parts throws. A string with no '|' or with two of
 			// them fails.
-			string[] aLst = aStr.Split(@"|");
+			string[] aLst = aStr.Split('|');
 			if (aLst.Length != 2)
 				throw new InvalidOperationException("Incorrect format of serialized string.");
 

@@ -12,12 +12,6 @@ namespace AlfaCore
 {
 
 
-	public enum AlfaDbRestrictedUserType
-	{
-		Undefined=0,
-		Report=1
-	}
-
 	public class AlfaDbRestrictedUser:IAlfaXmlSerializable
 	{
 		public const string XMLTAG="DatabaseUser";

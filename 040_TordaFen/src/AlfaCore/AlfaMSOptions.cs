@@ -418,7 +418,7 @@ namespace AlfaCore
 			string key = XmlSerializableUtils.GetString(reader, "Key");
 			if (!string.IsNullOrWhiteSpace(key))
 			{
-				key = Cryptography.AlfaSymmetricCryptographyManager.DecryptDataFromString(key);
+				key = QuanoLix.Cryptography.AlfaSymmetricCryptographyManager.DecryptDataFromString(key);
 			}
 			while (reader.Read())
 			{
@@ -430,7 +430,7 @@ namespace AlfaCore
 						{
 							if (string.IsNullOrWhiteSpace(key))
 							{
-								_var.Value = Cryptography.AlfaSymmetricCryptographyManager.DecryptDataFromString(content);
+								_var.Value = QuanoLix.Cryptography.AlfaSymmetricCryptographyManager.DecryptDataFromString(content);
 								Add(_var);
 							}
 							else
@@ -438,7 +438,7 @@ namespace AlfaCore
 								// The deserialized object replaces the one built from the
 								// attributes. Its own Name, ReadOnly and ShowInUI are used, not
 								// the Name attribute.
-								_var = JsonUtils.DeserializeObject<AlfaServerVar>(Cryptography.AlfaSymmetricCryptographyManager.DecryptDataFromString(content, key));
+								_var = JsonUtils.DeserializeObject<AlfaServerVar>(QuanoLix.Cryptography.AlfaSymmetricCryptographyManager.DecryptDataFromString(content, key));
 								Add(_var);
 							}
 						}
@@ -474,8 +474,8 @@ namespace AlfaCore
 				{
 					writer.WriteStartElement(XMLVARTAG);
 					string listVarKey = AlfaGuid.New();
-					string listVarKeyEnc = Cryptography.AlfaSymmetricCryptographyManager.EncryptDataToString(listVarKey);
-					string listVarValueEnc = Cryptography.AlfaSymmetricCryptographyManager.EncryptDataToString(JsonUtils.SerializeObject(vield), listVarKey);
+					string listVarKeyEnc = QuanoLix.Cryptography.AlfaSymmetricCryptographyManager.EncryptDataToString(listVarKey);
+					string listVarValueEnc = QuanoLix.Cryptography.AlfaSymmetricCryptographyManager.EncryptDataToString(JsonUtils.SerializeObject(vield), listVarKey);
 					XmlSerializableUtils.WriteString(writer, "Name", vield.Name);
 					XmlSerializableUtils.WriteString(writer, "Key", listVarKeyEnc);
 					writer.WriteCData(listVarValueEnc);

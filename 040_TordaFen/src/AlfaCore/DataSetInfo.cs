@@ -5,22 +5,6 @@ using QuanoLix;
 
 namespace AlfaCore;
 
-public enum DSRenderType
-{
-    RowRenderTypeGrid,
-    RowRenderTypeForm,
-    RowRenderTypeVCard,
-};
-
-public enum AlfaDataSetLayout
-{
-    StandardLayout,
-    MixedLayout,
-    SideBySideLayout,
-    HorFormLayout,
-    VerFormLayout
-};
-
 /// <summary>
 /// Summary description for AlfaDataSetInfo.
 /// </summary>

@@ -1,4 +1,3 @@
-using MibeNor.Common;
 
 namespace MibeNor.Model.Response
 {

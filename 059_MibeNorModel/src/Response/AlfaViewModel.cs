@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using MibeNor.Model.UITheme;
 using MibeNor.Model.Response.AlfaControlModels;
-using MibeNor.Model.Response.AlfaControlModels.DocumentTemplateModels;
 
 namespace MibeNor.Model.Response
 {

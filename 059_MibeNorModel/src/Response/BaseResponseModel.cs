@@ -1,5 +1,3 @@
-using MibeNor.Model.Request.Relationships;
-using MibeNor.Model.Request.Structs;
 using MibeNor.Model.UITheme;
 using System;
 using System.Linq;

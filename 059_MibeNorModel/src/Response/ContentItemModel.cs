@@ -1,5 +1,4 @@
 using MibeNor.Model.Response.AlfaControlModels;
-using MibeNor.Model.Response.AlfaControlModels.ProcessingEngineModels;
 
 namespace MibeNor.Model.Response
 {

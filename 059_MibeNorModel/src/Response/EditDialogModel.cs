@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using MibeNor.Model.Response.AlfaControlModels;
-using MibeNor.Model.Response.AlfaControlModels.WizardModels;
 
 namespace MibeNor.Model.Response
 {

@@ -1,4 +1,3 @@
-using MibeNor.Model.GuiSchema;
 
 namespace MibeNor.Model.Response;
 

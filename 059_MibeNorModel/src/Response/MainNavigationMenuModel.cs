@@ -1,4 +1,3 @@
-using MibeNor.Model.Response.AlfaControlModels.MaterialCore;
 
 namespace MibeNor.Model.Response
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MibeNor.Common;
 using MibeNor.Model.Common;
 
 namespace MibeNor.Model.Response

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
+using QuanoLix.Cryptography;
 using AlfaCore.Licensing.V3;
 
 namespace AlfaCore.Licensing

@@ -1,4 +1,3 @@
-using MibeNor.Model.Response.AlfaControlModels.Attributes;
 
 namespace MibeNor.Model.Response.AlfaControlModels
 {

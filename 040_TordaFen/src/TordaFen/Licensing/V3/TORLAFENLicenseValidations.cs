@@ -1,5 +1,6 @@
 using System;
 using QuanoLix;
+using QuanoLix.Cryptography;
 
 namespace AlfaCore.Licensing.V3
 {

@@ -1,4 +1,5 @@
 using QuanoLix;
+using QuanoLix.Cryptography;
 using AlfaLicence.V4;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using System;
 namespace MibeNor.Model.Response.AlfaControlModels.LegendControl;
 
 public class LegendShapeControlModel : AlfaControlModelBase

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 namespace MibeNor.Model.Response.AlfaControlModels.LifeCycleEditor
 {
   /// <summary>

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 namespace MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels
 {public class DataQualityFindingModel
   {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels;
 
 namespace MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.Widget

@@ -1,0 +1,20 @@
+using System.Collections;
+
+namespace QuanoLix
+{
+	/// <summary>
+	/// A typed ArrayList of rectangles (the rectangles a diagram object occupies). The indexer
+	/// casts, so any other element type would throw on read.
+	/// </summary>
+	public class AlfaDRectArray : ArrayList
+	{
+		public AlfaDRectArray (int capacity) : base (capacity)
+		{
+		}
+		public new AlfaDRect this [int index]
+		{
+			get { return (AlfaDRect)base [index]; }
+			set { base [index] = value;	}
+		}
+	}
+}

@@ -1,0 +1,403 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+
+namespace QuanoLix
+{
+	/// <summary>
+	/// A diagram: its objects and ports, its page (format, unit, orientation), its editing state
+	/// and undo manager, and the hash that finds an object by its unique id. The id counter hands
+	/// out the ids; RecreateIdHash rebuilds the hash from the objects and ports.
+	/// </summary>
+	public class AlfaDiagram : IAlfaDiagram
+	{
+		#region Data members
+		private string name = "";
+		private string displayName;
+		private string className = "";
+		private string diagramDefName = "";
+		private AlfaReference baseReference = new AlfaReference ();
+		private AlfaReference contextReference = new AlfaReference ();
+		private AlfaReference reference = new AlfaReference ();
+		private ErrorState errorState;
+		private AlfaGlobalVars globals;
+		private AlfaDiagramObjectArray objects = new AlfaDiagramObjectArray ();
+		private ArrayList ports = new ArrayList ();
+		private Hashtable idHash = new Hashtable ();
+		private Dictionary<int, AlfaReference> navigationDiagrams = new Dictionary<int, AlfaReference> ();
+		private AlfaDiagramUndoManager undoManager;
+		private int uniqueIdCounter;
+		private int width = AlfaDiagramFormat.DefaultFormatSize.Width;
+		private int height = AlfaDiagramFormat.DefaultFormatSize.Height;
+		private string format = AlfaDiagramFormat.DefaultFormatName;
+		private AlfaDiagramFormatSizeUnit formatSizeUnit = AlfaDiagramFormatSizeUnit.Millimeter;
+		private IxviDexInfo techInfo = new IxviDexInfo (true, true);
+		#endregion
+
+		//--------------------------------------------------------------------
+		public AlfaDiagram ()
+		{
+			undoManager = new AlfaDiagramUndoManager (this);
+		}
+		//--------------------------------------------------------------------
+		#region Names and references
+		public string Name
+		{
+			get { return name; }
+			set { name = value ?? ""; }
+		}
+		/// <summary>
+		/// The name shown to users; the diagram's name while none is set.
+		/// </summary>
+		public string DisplayName
+		{
+			get { return string.IsNullOrEmpty (displayName) ? name : displayName; }
+			set { displayName = value; }
+		}
+		public string ItemName { get; set; } = "";
+		public string Caption { get; set; } = "";
+		public string Hint { get; set; } = "";
+		public string Description { get; set; } = "";
+		public string ClassName
+		{
+			get { return className; }
+			set { className = value ?? ""; }
+		}
+		public string DiagramDefName
+		{
+			get { return diagramDefName; }
+			set { diagramDefName = value ?? ""; }
+		}
+		public AlfaReference BaseReference
+		{
+			get { return baseReference; }
+			set { baseReference = value ?? new AlfaReference (); }
+		}
+		public AlfaReference ContextReference
+		{
+			get { return contextReference; }
+			set { contextReference = value ?? new AlfaReference (); }
+		}
+		public AlfaReference Reference
+		{
+			get { return reference; }
+			set { reference = value ?? new AlfaReference (); }
+		}
+		public string Parameters { get; set; } = "";
+		public string ViewParameters { get; set; } = "";
+		public string ControlParameters { get; set; } = "";
+		public ErrorState ErrorState
+		{
+			get { return errorState; }
+			set { errorState = value; }
+		}
+		public AlfaGlobalVars Globals
+		{
+			get { return globals; }
+			set { globals = value; }
+		}
+		public IxviDexInfo TechInfo
+		{
+			get { return techInfo; }
+			set { techInfo = value; }
+		}
+		public int Version { get; set; } = 400;
+		/// <summary>
+		/// The comment stored with the next save.
+		/// </summary>
+		public string ChangeComment { get; set; } = "";
+		/// <summary>
+		/// When the diagram was last stored (compared with the store's timestamp to detect
+		/// changes by others).
+		/// </summary>
+		public DateTime LastTimestamp { get; set; } = DateTime.MinValue;
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The item name qualified by the group it is stored in ("Group.Item"), or the name
+		/// alone when the diagram has no item name.
+		/// </summary>
+		public string GetQualifiedName ()
+		{
+			if (string.IsNullOrEmpty (ItemName))
+			{
+				return name;
+			}
+
+			return string.IsNullOrEmpty (name) || name == ItemName ? ItemName : name + "." + ItemName;
+		}
+		#endregion
+
+		//--------------------------------------------------------------------
+		#region Definition, engine and manager
+		public AlfaDiagramDescription DiagramDef { get; set; }
+		public AlfaEmptySemanticEngine Engine { get; set; }
+		public IAlfaDiagramManager DiagramManager { get; set; }
+		/// <summary>
+		/// The model source the diagram is read from and saved to.
+		/// </summary>
+		public object ModelSource { get; set; }
+		public AlfaDiagramDrawState State { get; set; }
+		public AlfaDiagramAttributes Attributes { get; set; }
+		public AlfaDiagramTextBox Header { get; set; }
+		public AlfaDiagramTextBox Footer { get; set; }
+		public AlfaDiagramUndoManager UndoManager
+		{
+			get { return undoManager; }
+		}
+		public NodeImage GetIconImage (string imagePath, bool bLarge)
+		{
+			return DiagramManager != null ? DiagramManager.GetIconImage (imagePath, bLarge, this) : null;
+		}
+		#endregion
+
+		//--------------------------------------------------------------------
+		#region Flags
+		public bool Modified { get; set; }
+		/// <summary>
+		/// The drawing has to be recalculated (set after a change that Rescan picks up).
+		/// </summary>
+		public bool Dirty { get; set; }
+		public bool Changed { get; set; }
+		public bool LayoutMode { get; set; }
+		public bool ObjectRescanProperties { get; set; }
+		public bool TrackUserItemProperties { get; set; }
+		public bool IsToolbox { get; set; }
+		public bool UserNode { get; set; }
+		public bool UserLink { get; set; }
+		public bool VisibleBackgroundShape { get; set; } = true;
+		public bool PixelUnits { get; set; }
+		public AlfaDiagramLayoutType LayoutType { get; set; }
+		public AlfaDiagramDesignRenderType DesignRenderType { get; set; }
+		#endregion
+
+		//--------------------------------------------------------------------
+		#region Page
+		public int Width
+		{
+			get { return width; }
+			set { width = value; }
+		}
+		public int Height
+		{
+			get { return height; }
+			set { height = value; }
+		}
+		public string Format
+		{
+			get { return format; }
+			set { format = string.IsNullOrEmpty (value) ? AlfaDiagramFormat.DefaultFormatName : value; }
+		}
+		public bool Landscape { get; set; }
+		public bool Portrait
+		{
+			get { return !Landscape; }
+			set { Landscape = !value; }
+		}
+		public AlfaDiagramFormatSizeUnit FormatSizeUnit
+		{
+			get { return formatSizeUnit; }
+			set { formatSizeUnit = value; }
+		}
+		/// <summary>
+		/// The page size in FormatSizeUnit.
+		/// </summary>
+		public Size FormatSize
+		{
+			get { return new Size (width, height); }
+		}
+		/// <summary>
+		/// Setting a custom size switches the diagram to the custom format of that size.
+		/// </summary>
+		public Size CustomFormatSize
+		{
+			get { return FormatSize; }
+			set
+			{
+				format = AlfaDiagramFormat.CustomFormatName;
+				width = value.Width;
+				height = value.Height;
+			}
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// aValue given in anUnit, in millimetres (pixels at 96 dpi, points at 72 per inch).
+		/// </summary>
+		public static double ConvertToMillimeter (double aValue, AlfaDiagramFormatSizeUnit anUnit)
+		{
+			switch (anUnit)
+			{
+				case AlfaDiagramFormatSizeUnit.Inch:
+					return aValue * 25.4;
+				case AlfaDiagramFormatSizeUnit.Point:
+					return aValue * 25.4 / 72.0;
+				case AlfaDiagramFormatSizeUnit.Pixel:
+					return aValue * 25.4 / 96.0;
+				default:
+					return aValue;
+			}
+		}
+		//--------------------------------------------------------------------
+		public static Size ConvertToMillimeter (Size aSize, AlfaDiagramFormatSizeUnit anUnit)
+		{
+			return new Size ((int)Math.Round (ConvertToMillimeter (aSize.Width, anUnit)), (int)Math.Round (ConvertToMillimeter (aSize.Height, anUnit)));
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The client size in pixels of a page aWidth x aHeight in anUnit, at aPixelsPerMillimeter.
+		/// </summary>
+		public static (int, int) GetClientSize (int aWidth, int aHeight, AlfaDiagramFormatSizeUnit anUnit, int aPixelsPerMillimeter)
+		{
+			return ((int)Math.Round (ConvertToMillimeter (aWidth, anUnit) * aPixelsPerMillimeter),
+				(int)Math.Round (ConvertToMillimeter (aHeight, anUnit) * aPixelsPerMillimeter));
+		}
+		#endregion
+
+		//--------------------------------------------------------------------
+		#region Objects, ports and ids
+		public AlfaDiagramObjectArray Objects
+		{
+			get { return objects; }
+		}
+		public ArrayList Ports
+		{
+			get { return ports; }
+		}
+		/// <summary>
+		/// Unique id (as a string) to diagram object or port.
+		/// </summary>
+		public Hashtable IdHash
+		{
+			get { return idHash; }
+		}
+		/// <summary>
+		/// Object unique id to the diagram it navigates to.
+		/// </summary>
+		public Dictionary<int, AlfaReference> NavigationDiagrams
+		{
+			get { return navigationDiagrams; }
+		}
+		/// <summary>
+		/// The last id handed out; GetUniqueId hands out the next one.
+		/// </summary>
+		public int UniqueIdCounter
+		{
+			get { return uniqueIdCounter; }
+			set { uniqueIdCounter = value; }
+		}
+		//--------------------------------------------------------------------
+		public int GetUniqueId ()
+		{
+			return ++uniqueIdCounter;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Rebuilds IdHash from the objects and ports, and moves the id counter past the highest id.
+		/// </summary>
+		public void RecreateIdHash ()
+		{
+			idHash.Clear ();
+			foreach (object item in objects)
+			{
+				AddToIdHash (item as IAlfaDiagramGraphObject);
+			}
+			foreach (object item in ports)
+			{
+				AddToIdHash (item as IAlfaDiagramGraphObject);
+			}
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Enters the objects of client commands into IdHash (objects created by the commands get
+		/// found by their id afterwards).
+		/// </summary>
+		public void UpdateIdHash (List<DCommand> aCommands)
+		{
+			if (aCommands == null)
+			{
+				return;
+			}
+			foreach (DCommand cmd in aCommands)
+			{
+				if (cmd != null)
+				{
+					AddToIdHash ((object)cmd.pObj as IAlfaDiagramGraphObject);
+				}
+			}
+		}
+		//--------------------------------------------------------------------
+		private void AddToIdHash (IAlfaDiagramGraphObject anObject)
+		{
+			if (anObject == null)
+			{
+				return;
+			}
+			idHash [anObject.UniqueId.ToString ()] = anObject;
+			if (anObject.UniqueId > uniqueIdCounter)
+			{
+				uniqueIdCounter = anObject.UniqueId;
+			}
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The first object of the diagram that stands for aRef, or null.
+		/// </summary>
+		public IAlfaDiagramObject FindNode (AlfaReference aRef)
+		{
+			if (aRef == null || aRef.IsEmpty)
+			{
+				return null;
+			}
+			foreach (object item in objects)
+			{
+				IAlfaDiagramNode node = item as IAlfaDiagramNode;
+				if (node != null && node.ObjRef == aRef)
+				{
+					return node;
+				}
+			}
+
+			return null;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The link that a user-link toolbox diagram defines: its first link, or null.
+		/// </summary>
+		public AlfaDiagramLink FindUserLink ()
+		{
+			foreach (object item in objects)
+			{
+				AlfaDiagramLink link = item as AlfaDiagramLink;
+				if (link != null)
+				{
+					return link;
+				}
+			}
+
+			return null;
+		}
+		#endregion
+
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Frees the objects and the undo history.
+		/// </summary>
+		public void Dispose ()
+		{
+			undoManager.Clear ();
+			foreach (object item in objects)
+			{
+				IAlfaDiagramGraphObject graphObject = item as IAlfaDiagramGraphObject;
+				if (graphObject != null)
+				{
+					graphObject.Dispose ();
+				}
+			}
+			objects.Clear ();
+			ports.Clear ();
+			idHash.Clear ();
+			navigationDiagrams.Clear ();
+		}
+		//--------------------------------------------------------------------
+	}
+}

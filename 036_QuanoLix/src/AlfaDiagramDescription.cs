@@ -1,0 +1,132 @@
+using System;
+using System.Xml;
+
+namespace QuanoLix
+{
+	/// <summary>
+	/// Definition of a diagram type of the model: which node and connection classes it shows, its
+	/// toolbox buttons and custom actions, its queries, the diagrams connected to it, how a diagram
+	/// of this type is named, plus caption and technical info.
+	/// </summary>
+	public class AlfaDiagramDescription : AlfaObjectDef, IIxviDexInfo, IAlfaXmlSerializable
+	{
+		public const string XMLTAG = "AlfaDiagramDescription";
+
+		private IxviDexInfo techInfo = new IxviDexInfo();
+
+		public AlfaDiagramDescription()
+		{
+		}
+
+		public override string XmlElementTag { get { return XMLTAG; } }
+
+		public string Caption { get; set; } = "";
+
+		/// <summary>Set when only a change of an existing definition is stored (not a whole new one).</summary>
+		public bool ChangeOnly { get; set; }
+
+		public DiagramNameDependency NameDependency { get; set; } = DiagramNameDependency.OwnName;
+
+		public IxviDexInfo TechInfo
+		{
+			get { return techInfo; }
+			set { techInfo = value; }
+		}
+
+		public AlfaNodeDescriptionArray Nodes { get; set; } = new AlfaNodeDescriptionArray();
+		public AlfaConnectionDescriptionArray Connections { get; set; } = new AlfaConnectionDescriptionArray();
+		/// <summary>Standard toolbox buttons of the diagram.</summary>
+		public AlfaButtonDescriptionArray Buttons { get; set; } = new AlfaButtonDescriptionArray();
+		/// <summary>Toolbox buttons built from shape templates.</summary>
+		public AlfaButtonDescriptionArray CustomButtons { get; set; } = new AlfaButtonDescriptionArray();
+		/// <summary>Names of the designer's custom actions offered on this diagram.</summary>
+		public AlfaStrArray CustomActions { get; set; } = new AlfaStrArray();
+		public System.Collections.Generic.List<AlfaDiagramQueryDescription> Queries { get; set; } = new System.Collections.Generic.List<AlfaDiagramQueryDescription>();
+		public ConnectedDiagramDescriptionArray ConnectedDiagrams { get; set; } = new ConnectedDiagramDescriptionArray();
+		public AlfaMethodArray Methods { get; set; } = new AlfaMethodArray();
+
+		public bool HasCustomButtons()
+		{
+			return CustomButtons != null && CustomButtons.Count > 0;
+		}
+
+		public override string ToString()
+		{
+			return string.IsNullOrEmpty(Caption) ? Name : Caption;
+		}
+
+		public void ReadXml(XmlReader xmlReader)
+		{
+			Name = xmlReader.GetAttribute("Name") ?? "";
+			Caption = xmlReader.GetAttribute("Caption") ?? "";
+			string str = xmlReader.GetAttribute("Accessibility");
+			AlfaAccessibility acc;
+			if (!string.IsNullOrEmpty(str) && Enum.TryParse(str, true, out acc))
+				Accessibility = acc;
+			str = xmlReader.GetAttribute("NameDependency");
+			DiagramNameDependency dep;
+			if (!string.IsNullOrEmpty(str) && Enum.TryParse(str, true, out dep))
+				NameDependency = dep;
+			ChangeOnly = string.Equals(xmlReader.GetAttribute("ChangeOnly"), "true", StringComparison.OrdinalIgnoreCase);
+			str = xmlReader.GetAttribute("CustomActions");
+			CustomActions = string.IsNullOrEmpty(str) ? new AlfaStrArray() : AlfaStrArray.FromCommaString(str);
+
+			if (xmlReader.IsEmptyElement)
+				return;
+			while (xmlReader.Read())
+			{
+				switch (xmlReader.NodeType)
+				{
+					case XmlNodeType.Element:
+						switch (xmlReader.Name)
+						{
+							case "IxviDexInfo":
+								techInfo = new IxviDexInfo();
+								techInfo.ReadXml(xmlReader);
+								break;
+							case ConnectedDiagramDescriptionArray.XMLTAG:
+								ConnectedDiagrams.ReadXml(xmlReader);
+								break;
+							case "NodeDescription":
+								AlfaNodeDescription nd = new AlfaNodeDescription();
+								nd.ReadXml(xmlReader);
+								Nodes.Add(nd);
+								break;
+							case "ConnectionDescription":
+								AlfaConnectionDescription cd = new AlfaConnectionDescription();
+								cd.ReadXml(xmlReader);
+								Connections.Add(cd);
+								break;
+						}
+						break;
+					case XmlNodeType.EndElement:
+						if (xmlReader.Name == XMLTAG)
+							return;
+						break;
+				}
+			}
+		}
+
+		public void WriteXml(AlfaXmlWriter xmlWriter)
+		{
+			xmlWriter.WriteStartElement(XMLTAG);
+			xmlWriter.WriteAttributeString("Name", Name);
+			if (!string.IsNullOrEmpty(Caption))
+				xmlWriter.WriteAttributeString("Caption", Caption);
+			xmlWriter.WriteAttributeString("Accessibility", Accessibility.ToString());
+			xmlWriter.WriteAttributeString("NameDependency", NameDependency.ToString());
+			if (ChangeOnly)
+				xmlWriter.WriteAttributeString("ChangeOnly", "true");
+			if (CustomActions.Count > 0)
+				xmlWriter.WriteAttributeString("CustomActions", CustomActions.ToCommaString());
+			techInfo.WriteXml(xmlWriter);
+			for (int i = 0; i < Nodes.Count; i++)
+				Nodes[i].WriteXml(xmlWriter);
+			for (int i = 0; i < Connections.Count; i++)
+				Connections[i].WriteXml(xmlWriter);
+			if (ConnectedDiagrams.Count > 0)
+				ConnectedDiagrams.WriteXml(xmlWriter);
+			xmlWriter.WriteEndElement();
+		}
+	}
+}

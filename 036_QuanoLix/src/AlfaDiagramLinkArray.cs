@@ -1,0 +1,48 @@
+using System.Collections;
+
+namespace QuanoLix
+{
+	/// <summary>
+	/// A typed ArrayList of links (a node's inputs and outputs, collected group links). The
+	/// indexer casts, and GetEnumerator hands out a fail-fast IAlfaDiagramLinkEnumerator.
+	/// </summary>
+	public class AlfaDiagramLinkArray : ArrayList
+	{
+		public AlfaDiagramLinkArray ()
+		{
+		}
+		public AlfaDiagramLinkArray (int capacity) : base (capacity)
+		{
+		}
+		public AlfaDiagramLink this [int index]
+		{
+			get { return (AlfaDiagramLink)base [index]; }
+			set { base [index] = value; }
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Adds the link only when this very instance is not in the list yet.
+		/// </summary>
+		public void Adjoin (AlfaDiagramLink aLink)
+		{
+			for (int i = 0; i < Count; i++)
+			{
+				if (ReferenceEquals (base [i], aLink))
+				{
+					return;
+				}
+			}
+			Add (aLink);
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The enumerator is typed for IAlfaDiagramNode.Inputs/Outputs and throws once the list's
+		/// Count changes.
+		/// </summary>
+		public override IEnumerator GetEnumerator ()
+		{
+			return new AlfaDiagramLinkEnumeratorSimple (this);
+		}
+		//--------------------------------------------------------------------
+	}
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Text;
+
+namespace QuanoLix
+{
+    /// <summary>
+    /// Creates new unique identifiers as text.
+    /// </summary>
+    public static class AlfaGuid
+    {
+        /// <summary>
+        /// Returns a new GUID in its standard form: 36 characters, lower-case hex digits in groups
+        /// of 8-4-4-4-12 separated by dashes.
+        /// </summary>
+        public static string New()
+        {
+            return Guid.NewGuid().ToString("D");
+        }
+
+        /// <summary>
+        /// Returns a new unique text of exactly aLength characters made of hex digits only (no
+        /// dashes), so it can be part of a table or file name. Lengths over 32 join several GUIDs.
+        /// </summary>
+        /// <param name="aLength">Number of characters wanted (0 or less gives "")</param>
+        public static string New(int aLength)
+        {
+            if (aLength <= 0) return "";
+            StringBuilder buf = new StringBuilder(aLength + 32);
+            while (buf.Length < aLength)
+            {
+                buf.Append(Guid.NewGuid().ToString("N"));
+            }
+            return buf.ToString(0, aLength);
+        }
+    }
+}

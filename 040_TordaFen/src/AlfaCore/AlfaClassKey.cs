@@ -1,0 +1,127 @@
+using System;
+using QuanoLix;
+
+namespace AlfaCore
+{
+	/// <summary>
+	/// A key of a meta-model class: a named list of properties whose values together identify an
+	/// instance (Unique) or are indexed together. Properties holds the list as one comma separated
+	/// string; Content gives it split into names.
+	/// </summary>
+	public class AlfaClassKey
+	{
+		private string name = "";
+		private string techName = "";
+		private string properties = "";
+		private bool unique;
+		private bool allowNulls;
+		private AlfaAccessibility accessibility = AlfaAccessibility.Public;
+		private Visibility visibility = Visibility.Visible;
+		private bool isCaseIns;
+		private bool isActivated;
+		private string sysComments = "";
+
+		public AlfaClassKey()
+		{
+		}
+
+		public string Name
+		{
+			get { return name; }
+			set { name = value ?? ""; }
+		}
+
+		/// <summary>
+		/// The key's property names as one comma separated string, e.g. "NAME,VERSION".
+		/// </summary>
+		public string Properties
+		{
+			get { return properties; }
+			set { properties = value ?? ""; }
+		}
+
+		/// <summary>
+		/// The key's property names, split from Properties at the commas, in key order. Empty when
+		/// the key has no properties.
+		/// </summary>
+		public AlfaStrArray Content
+		{
+			get
+			{
+				if (properties.Trim() == "")
+				{
+					return new AlfaStrArray();
+				}
+				return new AlfaStrArray(properties, ',');
+			}
+		}
+
+		public bool Unique
+		{
+			get { return unique; }
+			set { unique = value; }
+		}
+
+		/// <summary>
+		/// Whether the key's properties may stay undefined.
+		/// </summary>
+		public bool AllowNulls
+		{
+			get { return allowNulls; }
+			set { allowNulls = value; }
+		}
+
+		public AlfaAccessibility Accessibility
+		{
+			get { return accessibility; }
+			set { accessibility = value; }
+		}
+
+		public Visibility Visibility
+		{
+			get { return visibility; }
+			set { visibility = value; }
+		}
+
+		/// <summary>
+		/// The name of the key's index in the database.
+		/// </summary>
+		public string TechName
+		{
+			get { return techName; }
+			set { techName = value ?? ""; }
+		}
+
+		/// <summary>
+		/// Whether the key's values are compared case-insensitively when duplicates are searched.
+		/// </summary>
+		public bool IsCaseIns
+		{
+			get { return isCaseIns; }
+			set { isCaseIns = value; }
+		}
+
+		/// <summary>
+		/// Whether the key's index was created in the database; false until creation succeeds.
+		/// </summary>
+		public bool IsActivated
+		{
+			get { return isActivated; }
+			set { isActivated = value; }
+		}
+
+		/// <summary>
+		/// Messages of the system about the key, e.g. why its index could not be created.
+		/// </summary>
+		public string SysComments
+		{
+			get { return sysComments; }
+			set { sysComments = value ?? ""; }
+		}
+
+		public override string ToString()
+		{
+			return name;
+		}
+	}
+}

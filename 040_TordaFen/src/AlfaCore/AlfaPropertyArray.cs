@@ -1,0 +1,26 @@
+using System;
+using System.Collections.Generic;
+using QuanoLix;
+
+namespace AlfaCore
+{
+	/// <summary>
+	/// A list of class properties that can be searched by name.
+	/// </summary>
+	public class AlfaPropertyArray : List<AlfaProperty>
+	{
+		public AlfaPropertyArray()
+		{
+		}
+
+		public AlfaPropertyArray(int aSize) : base(aSize)
+		{
+		}
+
+		/// <summary>The first property of that name (case-insensitive); null when there is none.</summary>
+		public AlfaProperty Find(string aName)
+		{
+			return Find(p => string.Equals(p.Name, aName, StringComparison.OrdinalIgnoreCase));
+		}
+	}
+}

@@ -1,0 +1,88 @@
+using System;
+using System.Xml;
+using QuanoLix;
+
+namespace AlfaCore
+{
+	/// <summary>
+	/// A named group of class properties, shown together with its caption.
+	/// </summary>
+	public class AlfaPropertyGroup : IAlfaXmlSerializable, IIxviDexInfo, IAlfaDesignLightInfo
+	{
+		public const string XMLTAG = "AlfaPropertyGroup";
+
+		private string name = "";
+		private string caption = "";
+		private IxviDexInfo techInfo = new IxviDexInfo(false, true);
+
+		public string XmlElementTag
+		{
+			get { return XMLTAG; }
+		}
+
+		public string Name
+		{
+			get { return name; }
+			set { name = value; }
+		}
+
+		/// <summary>The caption; the name when none is set.</summary>
+		public string Caption
+		{
+			get { return string.IsNullOrEmpty(caption) ? name : caption; }
+			set { caption = value; }
+		}
+
+		public AlfaReference Reference { get; set; } = AlfaReference.Empty;
+
+		public AlfaAccessibility Accessibility { get; set; } = AlfaAccessibility.Public;
+
+		public Visibility Visibility { get; set; } = default(Visibility);
+
+		public IxviDexInfo TechInfo
+		{
+			get { return techInfo; }
+			set { techInfo = value; }
+		}
+
+		public void ReadXml(XmlReader reader)
+		{
+			for (int i = 0; i < reader.AttributeCount; i++)
+			{
+				reader.MoveToAttribute(i);
+				if (reader.Name == "Name")
+					name = reader.Value;
+				else if (reader.Name == "Caption")
+					caption = reader.Value;
+				else if (reader.Name == "Accessibility")
+					Accessibility = (AlfaAccessibility)Enum.Parse(typeof(AlfaAccessibility), reader.Value);
+			}
+			reader.MoveToElement();
+			if (reader.IsEmptyElement)
+				return;
+			while (reader.Read())
+			{
+				if (reader.NodeType == XmlNodeType.EndElement)
+					break;
+				if (reader.NodeType == XmlNodeType.Element && reader.Name == techInfo.XmlElementTag)
+					techInfo.ReadXml(reader);
+			}
+		}
+
+		public void WriteXml(AlfaXmlWriter xmlWriter)
+		{
+			xmlWriter.WriteStartElement(XMLTAG);
+			xmlWriter.WriteAttributeString("Name", name);
+			if (caption != "")
+				xmlWriter.WriteAttributeString("Caption", caption);
+			xmlWriter.WriteAttributeString("Accessibility", Accessibility.ToString());
+			techInfo.WriteXml(xmlWriter);
+			xmlWriter.WriteEndElement();
+		}
+
+		public override string ToString()
+		{
+			return Caption;
+		}
+	}
+}
