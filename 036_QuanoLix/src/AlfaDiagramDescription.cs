@@ -39,6 +39,8 @@ namespace QuanoLix
 		public AlfaButtonDescriptionArray Buttons { get; set; } = new AlfaButtonDescriptionArray();
 		/// <summary>Toolbox buttons built from shape templates.</summary>
 		public AlfaButtonDescriptionArray CustomButtons { get; set; } = new AlfaButtonDescriptionArray();
+		/// <summary>Toolbox groups of the diagram (group name and item names).</summary>
+		public AlfaToolboxItemDescriptionArray ToolboxItems { get; set; } = new AlfaToolboxItemDescriptionArray();
 		/// <summary>Names of the designer's custom actions offered on this diagram.</summary>
 		public AlfaStrArray CustomActions { get; set; } = new AlfaStrArray();
 		public System.Collections.Generic.List<AlfaDiagramQueryDescription> Queries { get; set; } = new System.Collections.Generic.List<AlfaDiagramQueryDescription>();
@@ -97,6 +99,11 @@ namespace QuanoLix
 								cd.ReadXml(xmlReader);
 								Connections.Add(cd);
 								break;
+							case "ToolboxItemDescription":
+								AlfaToolboxItemDescription td = new AlfaToolboxItemDescription();
+								td.ReadXml(xmlReader);
+								ToolboxItems.Add(td);
+								break;
 						}
 						break;
 					case XmlNodeType.EndElement:
@@ -124,6 +131,8 @@ namespace QuanoLix
 				Nodes[i].WriteXml(xmlWriter);
 			for (int i = 0; i < Connections.Count; i++)
 				Connections[i].WriteXml(xmlWriter);
+			for (int i = 0; i < ToolboxItems.Count; i++)
+				ToolboxItems[i].WriteXml(xmlWriter);
 			if (ConnectedDiagrams.Count > 0)
 				ConnectedDiagrams.WriteXml(xmlWriter);
 			xmlWriter.WriteEndElement();

@@ -1,0 +1,57 @@
+using System;
+
+namespace QuanoLix
+{
+	/// <summary>
+	/// The attributes of one diagram: the editor options (grid, connections, margins, page format,
+	/// autosave ...) that are stored with it, plus the length over which line corners are smoothed.
+	/// </summary>
+	public class AlfaDiagramAttributes : AlfaDiagramOptions
+	{
+		private double smoothingLength = 0;
+		private bool bBringToFrontSelected = false;
+
+		public AlfaDiagramAttributes()
+		{}
+
+		/// <summary>
+		/// Length of the rounded part at each corner of a line; 0 draws sharp corners.
+		/// </summary>
+		public double SmoothingLength
+		{
+			get
+			{
+				return smoothingLength;
+			}
+			set
+			{
+				smoothingLength = value < 0 ? 0 : value;
+			}
+		}
+
+		/// <summary>
+		/// Selected objects are drawn in front of the others while they are selected.
+		/// </summary>
+		public bool BringToFrontSelected
+		{
+			get
+			{
+				return bBringToFrontSelected;
+			}
+			set
+			{
+				bBringToFrontSelected = value;
+			}
+		}
+
+		/// <summary>
+		/// Copies every option and the smoothing length from anAttributes, which must not be null.
+		/// </summary>
+		public void Set(AlfaDiagramAttributes anAttributes)
+		{
+			base.Set(anAttributes);
+			smoothingLength = anAttributes.smoothingLength;
+			bBringToFrontSelected = anAttributes.bBringToFrontSelected;
+		}
+	}
+}
