@@ -565,7 +565,7 @@ namespace QuanoLix
 			aWriter.WriteProperty("Workspaces", workspaces);
 			// The system tag and configuration go out only in full exports. The "systemTag" key
 			// starts with a lower-case letter, unlike the other keys.
-			if (aWriter.Content == AlfaJsonWriter.ExportContent.Full)
+			if (aWriter.Content == MMContent.All)
 			{
 				aWriter.WriteProperty("systemTag", systemTag);
 				aWriter.WriteProperty("Configuration", Configuration);

@@ -70,7 +70,7 @@ namespace QuanoLix
 				// The backend is chosen anew on each call, so Init may switch between the NLog and
 				// the legacy backend at runtime.
 				ILogHelper? newLogHelper = useNLog ? 
-					(ILogHelper)new NLogBasedLogging.NLogBasedLogHelperImpl() : (ILogHelper)new LegacyLogHelper();
+					(ILogHelper)new Logging.NLogBasedLogging.NLogBasedLogHelperImpl() : (ILogHelper)new LegacyLogHelper();
 				
 				var oldLogHelper = _logHelper;
 				// The old backend is disposed before the new one is initialised and published, so
