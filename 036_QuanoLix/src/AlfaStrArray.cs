@@ -518,6 +518,14 @@ namespace QuanoLix
         }
 
         /// <summary>
+        /// Returns the values separated by the given separator.
+        /// </summary>
+        public string ToString(string separator)
+        {
+            return String.Join(separator, this);
+        }
+
+        /// <summary>
         /// Returns the values one per line (CR LF between them); SetFromText reads it back.
         /// </summary>
         public string ToText()

@@ -77,7 +77,6 @@ using PrideRen.PresentationObjects.DataPanelClass;
 using PrideRen.Utilities.Edits;
 using PrideRen.Utilities.SliderTabsService;
 using PrideRen.PresentationObjects.Dashboard;
-using Razor.Templating.Core;
 using PrideRen.Services;
 using PrideRen.FileViewer;
 using QuanoLix.DataWorkbench.Visualization;

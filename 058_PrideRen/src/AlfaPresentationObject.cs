@@ -27,7 +27,6 @@ using DevExpress.Charts.Native;
 using HtmlSanitizationLibrary;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using Razor.Templating.Core;
 
 namespace PrideRen
 {

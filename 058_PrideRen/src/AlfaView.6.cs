@@ -38,7 +38,6 @@ using System.Web;
 using QuanoLix.Utilities.xmlDeserialization;
 using QuanoLix.Utilities.StringExtensions;
 using AlfaCore.Utilities.AlfaUrlLink;
-using Razor.Templating.Core;
 using PrideRen.AlfaViewRelatedClasses;
 using DevExpress.Dashboard.Extensions;
 

@@ -15,7 +15,6 @@ using DevExpress.DashboardWeb;
 using DevExpress.DashboardCommon;
 using DevExpress.DashboardCommon.Native;
 using Newtonsoft.Json;
-using Razor.Templating.Core;
 using System.Text.Json;
 using PrideRen.AlfaViewRelatedClasses;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
 using MibeNor;
-using Razor.Templating.Core;
 
 namespace PrideRen
 {

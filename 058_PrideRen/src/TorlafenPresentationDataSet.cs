@@ -31,7 +31,6 @@ using DevExpress.XtraRichEdit.API.Native;
 using FlexCel.XlsAdapter;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
-using Razor.Templating.Core;
 using System;
 using System.CodeDom;
 using System.Collections;

@@ -8,7 +8,6 @@ using System.Xml.XPath;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Razor.Templating.Core;
 
 using QuanoLix;
 using QuanoLix.Utilities;

@@ -17,7 +17,6 @@ using MibeNor;
 using ObveVo;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
-using Razor.Templating.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -31,7 +31,6 @@ using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.Primitives;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using Razor.Templating.Core;
 using Syncfusion.DocIO.DLS;
 using yWorks.Algorithms;
 

@@ -241,11 +241,11 @@ namespace QuanoLix.Logging
             // Verbose implies Info on a TraceSwitch, so both branches amount to Level >= Info.
             if (traceSwitch.TraceVerbose)
             {
-                _logWriter.TraceInfo(message, subjectName, item, 1000, callerInfo);
+                _logWriter.TraceInfo(message, subjectName, item);
             }
             else if (traceSwitch.TraceInfo)
             {
-                _logWriter.TraceInfo(message, subjectName, item, 1000, callerInfo);
+                _logWriter.TraceInfo(message, subjectName, item);
             }
         }
 
@@ -267,15 +267,15 @@ namespace QuanoLix.Logging
             // Each branch makes the same call, so the chain amounts to Level >= Warning.
             if (traceSwitch.TraceVerbose)
             {
-                _logWriter.TraceWarning(message, subjectName, item, callerInfo: callerInfo);
+                _logWriter.TraceWarning(message, subjectName, item);
             }
             else if (traceSwitch.TraceInfo)
             {
-                _logWriter.TraceWarning(message, subjectName, item, callerInfo: callerInfo);
+                _logWriter.TraceWarning(message, subjectName, item);
             }
             else if (traceSwitch.TraceWarning)
             {
-                _logWriter.TraceWarning(message, subjectName, item, callerInfo: callerInfo);
+                _logWriter.TraceWarning(message, subjectName, item);
             }
         }
 
@@ -331,19 +331,19 @@ namespace QuanoLix.Logging
 
             if (traceSwitch.TraceVerbose)
             {
-                _logWriter.TraceError(sb.ToString(), subjectName, item, callerInfo: callerInfo);
+                _logWriter.TraceError(sb.ToString(), subjectName, item);
             }
             else if (traceSwitch.TraceInfo)
             {
-                _logWriter.TraceError(sb.ToString(), subjectName, item, callerInfo: callerInfo);
+                _logWriter.TraceError(sb.ToString(), subjectName, item);
             }
             else if (traceSwitch.TraceWarning)
             {
-                _logWriter.TraceError(sb.ToString(), subjectName, item, callerInfo: callerInfo);
+                _logWriter.TraceError(sb.ToString(), subjectName, item);
             }
             else if (traceSwitch.TraceError)
             {
-                _logWriter.TraceError(sb.ToString(), subjectName, item, callerInfo: callerInfo);
+                _logWriter.TraceError(sb.ToString(), subjectName, item);
             }
         }
 

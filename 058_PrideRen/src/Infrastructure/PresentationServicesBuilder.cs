@@ -59,7 +59,6 @@ using PrideRen.NextGen.PresentationModelFactories.CategorizedVisualItems;
 using QuanoLix.Cryptography;
 using PrideRen.NextGen.PresentationModelFactories.DataQualityFindingsFactories.Mappers;
 using PrideRen.NextGen.PresentationModelFactories.PresentationObject;
-using Razor.Templating.Core;
 using Html = QuanoLix.Html;
 
 namespace PrideRen.Infrastructure {
