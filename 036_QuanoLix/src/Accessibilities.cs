@@ -12,6 +12,7 @@ namespace QuanoLix
         /// <summary>
         /// Bu durumda protected tipi dışındakiler Searche dahil edilecek.
         /// </summary>
-        ProtectedNotAllowed
+        ProtectedNotAllowed,
+        PrivateProtected = 2,
     }
 }

@@ -10,6 +10,7 @@ namespace QuanoLix
         /// </summary>
         Windows,
         WebHorizontal,
-        WebVertical
+        WebVertical,
+        Matrix = 3,
     }
 }

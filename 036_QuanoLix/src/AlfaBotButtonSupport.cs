@@ -13,5 +13,6 @@ namespace QuanoLix
         ///     Tüm Otomatik Çalıştırma Listesine dahil edilmesi.
         /// </summary>
         Included = 1,
+        Yes = Included,
     }
 }

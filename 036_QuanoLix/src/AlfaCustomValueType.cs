@@ -22,6 +22,7 @@ namespace QuanoLix
         Url = 12,
         Email = 15,
         ReferenceArray = 109,
-        StringArray = 110
+        StringArray = 110,
+        EnumInt = 111,
     }
 }

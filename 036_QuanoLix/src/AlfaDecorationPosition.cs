@@ -48,6 +48,18 @@ namespace QuanoLix
         /// <summary>
         /// Dekorasyon yazısı kutu sınırları dışından yatay ve düşey pozisyonlarla belirlenir.
         /// </summary>
-        UserDefined = 7
+        UserDefined = 7,
+        UserSymbol = 8,
+        Target = 9,
+        StartPoint = 10,
+        Source = 11,
+        PreviousSegment = 12,
+        PerpFootOnSegment = 13,
+        None = 14,
+        NextSegment = 15,
+        EndPoint = 16,
+        Bend2 = 17,
+        Bend1 = 18,
+        AfterSegment = 19,
     }
 }

@@ -27,6 +27,10 @@ namespace QuanoLix
         /// <summary>
         /// İçerik alanı tutucu (Content placeholder)
         /// </summary>
-        ContentPlaceholder = 8
+        ContentPlaceholder = 8,
+        BFRounded = 16,
+        BFNonRectangular = 32,
+        BFDoubleBorder = 64,
+        BFContentPlaceholder = 128,
     }
 }

@@ -78,6 +78,8 @@ namespace QuanoLix
         /// <summary>
         /// AlfaDiagramObject'lerin property'leri değiştirilmiştir.
         /// </summary>
-        ItemProperty = 15
+        ItemProperty = 15,
+        DiagramAttributes = 16,
+        ObjectModify = Modify,
     }
 }

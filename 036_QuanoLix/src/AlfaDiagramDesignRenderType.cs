@@ -12,6 +12,8 @@ namespace QuanoLix
         /// <summary>
         /// ClearType font render modu
         /// </summary>
-        ClearType
+        ClearType,
+        Sl_100 = 3,
+        ToImage = 4,
     }
 }

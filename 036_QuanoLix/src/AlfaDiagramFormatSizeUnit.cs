@@ -20,6 +20,8 @@ namespace QuanoLix
         /// <summary>
         /// Her ne kadar 1/72 inç tanımlanmışsa da inçe çevirirken 1/75 olarak çevirmektedirler.
         /// </summary>
-        Point
+        Point,
+        Pixels = 5,
+        MilliMeters = 6,
     }
 }

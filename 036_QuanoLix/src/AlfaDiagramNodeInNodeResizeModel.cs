@@ -16,6 +16,9 @@ namespace QuanoLix
         /// <summary>
         /// Minimum node üst üst sınıra kadar git.
         /// </summary>
-        KeepChildNodeSize = 2
+        KeepChildNodeSize = 2,
+        KeepGroupNodeSizeAndMoveInnerContent = 3,
+        AfterMaxZoomOutScaleGroupNode = 4,
+        AfterMaxZoomOutExpandGroupNode = 5,
     }
 }

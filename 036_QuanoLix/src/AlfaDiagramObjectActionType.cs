@@ -10,6 +10,8 @@ namespace QuanoLix
         /// </summary>
         Create = 1,
         Modify,
-        Position
+        Position,
+        Modification = Modify,
+        Creation = Create,
     }
 }

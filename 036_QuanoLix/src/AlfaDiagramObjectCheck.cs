@@ -13,6 +13,9 @@ namespace QuanoLix
         /// ForCopyToClipboard = 0 is the default value.
         /// </summary>
         ForSelect = 1,
-        ForUse = 2
+        ForUse = 2,
+        None = 3,
+        Standard = 4,
+        ForEdit = 5,
     }
 }

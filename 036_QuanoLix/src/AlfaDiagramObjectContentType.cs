@@ -24,6 +24,10 @@ namespace QuanoLix
         /// <summary>
         /// Comes after HandlerValue, so it is 5.
         /// </summary>
-        QueryValue
+        QueryValue,
+        VisualElement = 6,
+        Text = 7,
+        MyText = 8,
+        kOriginalContent = 9,
     }
 }

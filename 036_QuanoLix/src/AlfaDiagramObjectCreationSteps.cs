@@ -9,5 +9,10 @@ public enum AlfaDiagramObjectCreationSteps : byte
     /// Starts at 1, so Multiple is 2.
     /// </summary>
     Single = 1,
-    Multiple
+    Multiple,
+    TwoSteps = 3,
+    TwoPointDefinition = 4,
+    Second = 5,
+    LinkDrawing = 6,
+    Many = Multiple,
 }

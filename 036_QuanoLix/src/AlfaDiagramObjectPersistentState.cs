@@ -72,6 +72,10 @@ namespace QuanoLix
         /// <summary>
         /// Kendisi semantik bir dizin kullanmıyor ise true dur.
         /// </summary>
-        NotSemantic = 8192
+        NotSemantic = 8192,
+        DisableAutoSize = 16384,
+        Unresizable = 32768,
+        SubstituteMode = 65536,
+        ImplicitLink = 131072,
     }
 }

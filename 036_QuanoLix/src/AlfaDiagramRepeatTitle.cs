@@ -20,6 +20,10 @@ namespace QuanoLix
         /// <summary>
         ///  Kimsede yok !
         /// </summary>
-        None
+        None,
+        rtPerLastPage = 4,
+        rtNone = None,
+        rtPerPage = EveryPage,
+        rtPerFirstPage = FirstPage,
     }
 }

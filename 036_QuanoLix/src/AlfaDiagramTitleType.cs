@@ -9,6 +9,8 @@ namespace QuanoLix
         /// There is no 0 member.
         /// </summary>
         Header=1,
-        Footer=2
+        Footer=2,
+        dttHeader = 3,
+        dttFooter = 4,
     }
 }

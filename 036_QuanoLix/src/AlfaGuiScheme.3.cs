@@ -24,7 +24,12 @@ public partial class AlfaGuiScheme : AlfaObjectDef, IIxviDexInfo
         Briritor_Blue,
         Briritor_White,
         Briritor_Black,
-        Briritor_FastLane_White
+        Briritor_FastLane_White,
+        Ultimate = 10,
+        Professional = 11,
+        Premium = 12,
+        Enterprise = 13,
+        InternalLogo = 14,
     }
     
     
@@ -32,13 +37,16 @@ public partial class AlfaGuiScheme : AlfaObjectDef, IIxviDexInfo
     {
         Dashed,
         Dotted,
-        Solid
+        Solid,
+        Dot = 3,
+        Dash = 4,
     }
     
     public enum RenderType
     {
         Circular_Node_with_Separate_Label,
-        Label_as_Node
+        Label_as_Node,
+        Label = 2,
     }
 
     public class VisualSelectionLayout
@@ -109,7 +117,9 @@ public partial class AlfaGuiScheme : AlfaObjectDef, IIxviDexInfo
         EventFeedback,
         CheckFeedbackObject,
         MyLastEventFeedbackBot,
-        TeamsCollaborationPanel
+        TeamsCollaborationPanel,
+        EventFeedbackWindow = 13,
+        CheckFeedbackObjectWindow = 14,
     }
 
     public class GlobalSearchStyleSetting

@@ -6,6 +6,8 @@ namespace QuanoLix
     public enum AlfaUIReportBehaviourTypes: byte
     {
         NotVisible = 0,
-        Visible = 1
+        Visible = 1,
+        Direct = 2,
+        Dialog = 3,
     }
 }

@@ -8,7 +8,10 @@ namespace QuanoLix
         Always = 0,
         Desirable = 1,
         SystemError = 2,
-        Info = 3
+        Info = 3,
+        Warning = 4,
+        WarnIfFalse = 5,
+        Allowed = 6,
     }
 
 	

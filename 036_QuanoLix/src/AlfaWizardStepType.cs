@@ -9,6 +9,7 @@ namespace QuanoLix
         Editor = 2,
         Report = 3,
         DecisionTree = 4,
-        DataWorkbench = 5
+        DataWorkbench = 5,
+        EditorStep = 6,
     }
 }

@@ -6,6 +6,26 @@ namespace QuanoLix
     public enum AppViewMode : int
     {
         Edit = 0,
-        ReadOnly = 1
+        ReadOnly = 1,
+        Show = 2,
+        ShowOnly = 3,
+        Design = 4,
+        AM_DEVELOPMENT = 5,
+        ShowMode = 6,
+        Normal = 7,
+        autoMode = 8,
+        ViewReadOnly = 9,
+        None = 10,
+        Standard = 11,
+        Presentation = 12,
+        Editor = 13,
+        Desktop = 14,
+        Designer = 15,
+        DataEntry = 16,
+        Build = 17,
+        Both = 18,
+        ActualData = 19,
+        SHOW = Show,
+        showMode = ShowMode,
     }
 }

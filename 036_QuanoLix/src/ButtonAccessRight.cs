@@ -11,6 +11,13 @@ namespace QuanoLix
         NoAccess = 0,
 
         [Description("Access")]
-        Access = 1
+        Access = 1,
+        Enabled = 2,
+        ALLOW = 3,
+        HiddenButById = 4,
+        EnabledWithSelection = 5,
+        Disabled = 6,
+        DENY = 7,
+        DENIED = 8,
     }
 }

@@ -7,6 +7,18 @@ namespace QuanoLix
     {
         NoPreference = 0,
         MainToolbar = 1,
-        MoreGroup = 2
+        MoreGroup = 2,
+        OnContentMenu = 3,
+        ActionToolbar = 4,
+        Undefined = NoPreference,
+        Both = 6,
+        Toolbar = MainToolbar,
+        RightUnderTable = 8,
+        None = 9,
+        EndForm = 10,
+        Standard = 11,
+        Right = 12,
+        Left = 13,
+        DEFAULT = NoPreference,
     }
 }

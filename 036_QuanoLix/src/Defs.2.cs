@@ -685,7 +685,8 @@ public class GuideViewLinkDef
         Assignments,
         Collaborations,
         MSTeamsMeetings,
-        Workflows
+        Workflows,
+        AppLink = 10,
     }
 
     public GuideViewLinkDef(AlfaControlDef anOwner)

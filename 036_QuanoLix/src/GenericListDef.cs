@@ -75,7 +75,19 @@ namespace QuanoLix
             {
                 Image,
                 Boolean,
-                Text
+                Text,
+                Checkbox = 3,
+                Value = 4,
+                Picture = 5,
+                Label = 6,
+                Html = 7,
+                Hint = 8,
+                Edit = 9,
+                Check = 10,
+                Bool = 11,
+                TEXT = Text,
+                BOOLEAN = Boolean,
+                CheckBox = Checkbox,
             }
 
             public class ListColumnDef

@@ -32,7 +32,18 @@ namespace QuanoLix
 			StaticImage = 16,
 			EmbeddedResourceImage = 32,
 			SVGIcon = 64,
-			All = 127
+			All = 127,
+			SaveImageExplicitly = 128,
+			SVG = 256,
+			RuntimeStaticImg = 512,
+			ResourceImagePath = 1024,
+			ResourceImage48 = 2048,
+			ResourceImage = 4096,
+			ResourceIcon = 8192,
+			NotValid = 16384,
+			EmbeddedResource = 32768,
+			Dynamic = 65536,
+			DocumentImage = 131072,
 		}
 
 		public NodeImage( string aGetPathName)

@@ -24,7 +24,8 @@ namespace QuanoLix
 		public enum RenderType
 		{
 			Standard = 1,
-			TmpGuid = 2
+			TmpGuid = 2,
+			All = 3,
 		}
 
 		public NodeImageRenderInfo()

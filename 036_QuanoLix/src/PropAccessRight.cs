@@ -16,7 +16,12 @@ namespace QuanoLix
         [Description("Read Access")]
         ReadAccess = 1,
         [Description("Write Access")]
-        WriteAccess = 2
+        WriteAccess = 2,
+        None = NoAccess,
+        Hidden = NoAccess,
+        aprNone = NoAccess,
+        ReadWrite = ReadAccess | WriteAccess,
+        Empty = NoAccess,
     }
 
     #endregion

@@ -10,6 +10,12 @@ namespace QuanoLix
 	{
 		Export = 1,
 		Publishing = 2,
+		Html = 3,
+		Picture = 4,
+		Metafile = 5,
+		Injected = 6,
+		Pdf = 7,
+		Graphic = 8,
 	}
 
 	/// <summary>
@@ -32,6 +38,14 @@ namespace QuanoLix
 		ZIP = 11,
 		Excel = 12,
 		BPMN = 13,
+		GZippedXml = 14,
+		AFT_XLSX = 15,
+		AFT_XLSM = 16,
+		AFT_XLS = 17,
+		AFT_TXT = 18,
+		AFT_CSV = 19,
+		Xsd = XSD,
+		Xml = XML,
 	}
 
 	/// <summary>
@@ -48,6 +62,62 @@ namespace QuanoLix
 		SVG = 6,
 		HelpContentImage = 7,
 		StockFontIcon = 8,
+		OriginalInline = 9,
+		ProfileMenuIcon = 10,
+		None = 11,
+		FromList = 12,
+		AlfaicD8 = 13,
+		Predefined = 14,
+		LIGHT = 15,
+		IconBox = 16,
+		UserIcon = 17,
+		SmallGallery = 18,
+		OV = 19,
+		Native = 20,
+		KnownIcon = 21,
+		Image = 22,
+		IT_CLASS = 23,
+		INHERIT = 24,
+		Auto = 25,
+		ATTRIBUTE_BUTTON = 26,
+		Vector = 27,
+		User = 28,
+		USER_LOOKED_UP = 29,
+		Style2 = 30,
+		Stream = 31,
+		SmallBlack = 32,
+		Psd = 33,
+		Normal = 34,
+		Menu = 35,
+		Medium = 36,
+		Md32 = 37,
+		Large32 = 38,
+		IconBox32 = 39,
+		IconBox18 = 40,
+		IconBox16 = 41,
+		IconBWSmall = 42,
+		Gallery = 43,
+		FontImage = 44,
+		FaviconByReference = 45,
+		Emoji = 46,
+		DevExpResource = 47,
+		ClassCommon = 48,
+		AlfaicU8 = 49,
+		AlfaValueImage = 50,
+		AlfaModel = 51,
+		AlfaListImage = 52,
+		AlfaFaceImage = 53,
+		AlfaDecorationsImage = 54,
+		Original = OriginalImage,
+		Undefined = Unknown,
+		Big = Large,
+		iUnknown = Unknown,
+		Svg = SVG,
+		IconSmall = Small,
+		IconLarge = Large,
+		IconFree = Free,
+		HelpContents = HelpContentImage,
+		NONE = None,
 	}
 
 	/// <summary>
@@ -191,6 +261,18 @@ namespace QuanoLix
 
 		[Description("Paste operation of calculated properties into not calculated property set and vice versa is not supported.")]
 		PASTE_NOT_ALLOWED_DIFFERENT_PROP_SET = 33,
+		SchemeStarted = 34,
+		SchemeFinished = 35,
+		PasswordModified = 36,
+		ДляПоискаНетДоступныхИсточниковДанных = 37,
+		Rows_Selected = 38,
+		Rows = 39,
+		PartnerEdition = 40,
+		Partner = 41,
+		NotSavedChanges = 42,
+		NotImplemented = 43,
+		InstanceIsNotForEditing = 44,
+		COM_MSG_IND_REVALUATED = 45,
 	}
 
 	public enum AlfaLinkArrowSize
@@ -356,6 +438,18 @@ namespace QuanoLix
 
 		[Description("Error: {0}")]
 		Error = 41,
+		FlexRuleComputationErrors = 42,
+		AccessRightsRuleNotExecuted = 43,
+		ExecuteRuleFailed = 44,
+		RuleComputationErrors = 45,
+		RuleCmpMethodNotSupportForColumnName = 46,
+		RuleCmpMethodNotSupport = 47,
+		IndicatorsToUpdate = 48,
+		IndicatorsToDelete = 49,
+		IndicatorsToAdd = 50,
+		IndicatorsEvalRequestCreated = 51,
+		CheckAndRefreshIndicators = 52,
+		AccessRightsRuleNotExecutedBecauseOfException = 53,
 	}
 
 	/// <summary>
@@ -370,6 +464,15 @@ namespace QuanoLix
 		NONE = 25,
 		BEGIN = 30,
 		END = 35,
+		Start = 36,
+		Debug = 37,
+		Finish = 38,
+		Stop = 39,
+		Information = 40,
+		Import = 41,
+		Warning = WARNING,
+		Error = ERROR,
+		Info = INFO,
 	}
 
 	/// <summary>
@@ -404,6 +507,7 @@ namespace QuanoLix
 
 		[Description("Past Due")]
 		PastDue = 8,
+		OPEN_OBJECT = 9,
 	}
 
 	public enum AlfaOrientation : byte
@@ -446,6 +550,7 @@ namespace QuanoLix
 		/// </summary>
 		Inside = 1,
 		Border = 2,
+		Outside = 4,
 	}
 
 	/// <summary>
@@ -478,6 +583,8 @@ namespace QuanoLix
 		None = 0,
 		ColorConverter = 1,
 		FontNameConverter = 2,
+		Font = 3,
+		Color = 4,
 	}
 
 	/// <summary>
@@ -526,6 +633,65 @@ namespace QuanoLix
 		FolderBrowserDialog = 37,
 		PropGroupSelector = 38,
 		CheckObjectsWithSortDlg = 39,
+		SmallIcon = 40,
+		LargeIcon = 41,
+		Icon = 42,
+		ButtonIcon = 43,
+		FileUpload = 44,
+		etDropDownList = 45,
+		ViewSourceEdit = 46,
+		ViewSchemeEdit = 47,
+		ValueTypeInfoEdit = 48,
+		Undefined = 49,
+		UIEditor = 50,
+		TransBlockEndContextDefTool = 51,
+		TransBlockDefTool = 52,
+		TransBlockArrayDefTool = 53,
+		TextEdit = 54,
+		TabStripCollectionDefTool = 55,
+		SummaryValuesCollectionDefTool = 56,
+		SelectFile = 57,
+		ReorderEdit = 58,
+		PropAutoTransInfo = 59,
+		PropAnonymInfo = 60,
+		NoEditor = 61,
+		NativeEditSimple = 62,
+		NativeEdit = 63,
+		MultifieldValusCollectionDefTool = 64,
+		MultiSelection = 65,
+		MULTILINE_STRING = 66,
+		MMUpdateConfigEdit = 67,
+		MMTagEdit = 68,
+		MMDeployConfigEdit = 69,
+		ImgSelectFile = 70,
+		HttpClientFormFieldItemCollection = 71,
+		Fonts = 72,
+		EnumEdit = 73,
+		Editor = 74,
+		EditFile = 75,
+		DatasourceDefTool = 76,
+		DatasourceDefSpec = 77,
+		DTDatasourceDefTool = 78,
+		ControlsCollectionDefTool = 79,
+		ControlSourceEdit = 80,
+		ConditionsUseHnadlerEdit = 81,
+		ConditionUseHnadlerEdit = 82,
+		ColorAttr = 83,
+		CollectionEdit = 84,
+		ClassLocSettingsHnadlerEdit = 85,
+		CheckCocllectionValue = 86,
+		ByteEnum = 87,
+		ButtonBorders = 88,
+		AqlEditSimple = 89,
+		AqlEdit = 90,
+		AlfaValueImageSelectionEdit = 91,
+		AlfaStrArray = 92,
+		AlfaObjRefEdit = 93,
+		AlfaObjIdListEdit = 94,
+		AlfaListImageSelectionEdit = 95,
+		AlfaIconSelectionEdit = 96,
+		AlfaFaceImageSelectionEdit = 97,
+		AlfaDecorationImageSelectionEdit = 98,
 	}
 
 	public enum AlfaRectanglePort : byte
@@ -547,6 +713,9 @@ namespace QuanoLix
 		Html = 2,
 		PDF = 3,
 		WordXml = 4,
+		XMLRss = 5,
+		ExcelXml = 6,
+		Excel = 7,
 	}
 
 	/// <summary>
@@ -556,6 +725,11 @@ namespace QuanoLix
 	{
 		Positive = 0,
 		Negative = 1,
+		NotEmpty = 2,
+		Empty = 3,
+		Visible = 4,
+		OnEquals = 5,
+		Error = 6,
 	}
 
 	public enum AlfaShowType {
@@ -563,6 +737,9 @@ namespace QuanoLix
 		Preview = 1,
 		MandateProfile = 2,
 		MandatePreview = 3,
+		Normal = 4,
+		Restricted = 5,
+		PreviewRestricted = 6,
 	}
 
 	/// <summary>
@@ -574,5 +751,6 @@ namespace QuanoLix
 		NotVisible = 0,
 		VisibleNotExecutable = 1,
 		VisibleExecutable = 2,
+		Default = 3,
 	}
 }

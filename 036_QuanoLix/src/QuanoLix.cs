@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.ComponentModel.Design.Serialization;
 using System.Data;
 using System.Drawing;
-using System.Drawing.Design;
 using System.IO;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -68,7 +67,15 @@ namespace QuanoLix
 	public enum CheckBoxStyle
 	{
 		CheckBox,
-		Switch
+		Switch,
+		ResetSelected = 2,
+		OnfOnMarkedError = 3,
+		OnOff = 4,
+		MarkOnly = 5,
+		CheckBoxYesNo = 6,
+		Check = 7,
+		AsCheckBox = 8,
+		Checkbox = CheckBox,
 	}
 
     /// <summary>
@@ -78,6 +85,12 @@ namespace QuanoLix
     {
         Disabled,
         Enabled,
+        Dynamic = 2,
+        Undefined = 3,
+        Static = 4,
+        None = 5,
+        DISTRIBUTED = 6,
+        NONE = None,
     }
 
     /// <summary>
@@ -89,6 +102,15 @@ namespace QuanoLix
         Single,
         Multiple,
         System,
+        SELECTED = 4,
+        Optional = 5,
+        FORM = 6,
+        SupportMultiselect = 7,
+        MultipleObjects = 8,
+        MARKED = 9,
+        Required = 10,
+        None = 11,
+        Independent = 12,
     }
 
     /// <summary>
@@ -100,7 +122,24 @@ namespace QuanoLix
         SingleSelection,
         BaseInstance,
         System,
-        None
+        None,
+        Both = 5,
+        Design = 6,
+        SourceRequired = 7,
+        SourceOptional = 8,
+        Source = 9,
+        Solution = 10,
+        ROW = 11,
+        Multiple = 12,
+        FORM = 13,
+        ContentAreaInstance = 14,
+        BothWSAndCO = 15,
+        ALL = 16,
+        FromSpace = 17,
+        CreateEmpty = 18,
+        Single = SingleSelection,
+        SELECTED = Selection,
+        Base = BaseInstance,
 
     }
 
@@ -111,6 +150,8 @@ namespace QuanoLix
 	{
 		None,
 		ExpandToUser,
+		Merged = 2,
+		Unpropagated = 3,
 	}
 
 	/// <summary>
@@ -168,6 +209,7 @@ namespace QuanoLix
         Left,
         Center,
         ReplaceDefault,
+        Top = 4,
 
     }
 
@@ -204,13 +246,19 @@ namespace QuanoLix
         [Description("Access")]
         Access,
         [Description("No Access")]
-        NoAccess
+        NoAccess,
+        None = 3,
     }
 
     public enum DatabaseAccessMode
     {
         Restricted,
-        State
+        State,
+        ReadOnly = 2,
+        WriteCompetitive = 3,
+        Write = 4,
+        ReadWrite = 5,
+        CachedOnly = 6,
     }
 
     /// <summary>
@@ -225,6 +273,8 @@ namespace QuanoLix
         CaseSensitive,
         [Description("Case Insensitive")]
         CaseInsensitive,
+        Unknown = 3,
+        Insensitive = 4,
     }
 
     /// <summary>
@@ -235,7 +285,9 @@ namespace QuanoLix
         None,
         Updating,
         Restoring,
-        Anonymization
+        Anonymization,
+        NoOp = 4,
+        AliasUpdate = 5,
     }
 
     /// <summary>
@@ -246,6 +298,7 @@ namespace QuanoLix
         Active,
         Locked,
         Error,
+        Empty = 3,
     }
 
     /// <summary>
@@ -255,6 +308,8 @@ namespace QuanoLix
     {
         StereotypeSelector = 1,
         WizardStep = 2,
+        DecisionTree_IntellectorAuthoring = 3,
+        Stereotype = 4,
     }
 
     /// <summary>
@@ -263,7 +318,9 @@ namespace QuanoLix
     public enum DefCreators
     {
         Standard = 0,
-        Custom
+        Custom,
+        USER = 2,
+        SYSTEM = 3,
     }
 
     /// <summary>
@@ -273,7 +330,14 @@ namespace QuanoLix
     {
         Plan = 0,
         Active,
-        Retired
+        Retired,
+        Operative = 3,
+        Normal = 4,
+        DESIGN = 5,
+        ST_RETIRED = 6,
+        ST_NEW = 7,
+        Activated = 8,
+        ACTIVE = Active,
     }
 
     /// <summary>
@@ -284,7 +348,14 @@ namespace QuanoLix
         Undefined = 0,
         SimpleEditor,
         Wizard,
-        Runtime
+        Runtime,
+        WindowsEditor = 4,
+        Textual = 5,
+        RichText = 6,
+        OwnHandler = 7,
+        Dialog = 8,
+        Default = 9,
+        DefEdExistingWindow = 10,
     }
 
     /// <summary>
@@ -392,6 +463,9 @@ namespace QuanoLix
         OwnName = 1,
         MasterName = 2,
         PrimaryMasterName = 3,
+        None = 0,
+        NameOfPrimaryBaseObject = PrimaryMasterName,
+        NameOfBaseObject = MasterName,
     }
 
     /// <summary>
@@ -404,6 +478,20 @@ namespace QuanoLix
         VerticalGradient = 3,
         AutoVerticalGradient = 4,
         AutoHorizontalGradient = 5,
+        Radial = 6,
+        Linear = 7,
+        Gradiant = 8,
+        DefRadial = 9,
+        DefLinear = 10,
+        gradient = 11,
+        VerticalBrush = 12,
+        SolidBrush = 13,
+        HorizontalBrush = 14,
+        DiagonalGradiant = 15,
+        DblstepVerticalBrush = 16,
+        DblstepHorizontalBrush = 17,
+        solid = Solid,
+        radial = Radial,
     }
 
     /// <summary>
@@ -415,6 +503,9 @@ namespace QuanoLix
         Scale = 2,
         ScaleMin = 3,
         ScaleMinPos = 4,
+        Proportional = 5,
+        ProportionalClip = 6,
+        AutoSize = 7,
     }
 
     /// <summary>
@@ -441,6 +532,7 @@ namespace QuanoLix
     {
         String = 0,
         Integer = 1,
+        IntegerValueCaption = 2,
     }
 
     public enum ExpandEditModes
@@ -448,7 +540,11 @@ namespace QuanoLix
         ReadOnly,
         All,
         ProtectedPublicOnly,
-        PublicOnly
+        PublicOnly,
+        Protected = 4,
+        Public = 5,
+        None = 6,
+        Always = 7,
     }
 
     /// <summary>
@@ -468,7 +564,10 @@ namespace QuanoLix
     public enum ExplorerType
     {
         Explorer = 1,
-        SelectorBasedObjectView
+        SelectorBasedObjectView,
+        Custom = 3,
+        Windows = 4,
+        SelectorBased = 5,
     }
 
     /// <summary>
@@ -483,6 +582,10 @@ namespace QuanoLix
         Functional = 0x04,
         Expert = 0x08,
         All = Viewer | DataEntry | Functional | Expert,
+        NoUsage = 16,
+        View = 32,
+        SingleSource = 64,
+        ShowInExpertMode = 128,
     }
 
     /// <summary>
@@ -495,7 +598,18 @@ namespace QuanoLix
         GraphicView = 2,
         GuideView = 3,
         ObjectView = 4,
-        DataWorkbench = 5
+        DataWorkbench = 5,
+        bizFunc = 6,
+        WorkbenchView = 7,
+        ReadyReport = 8,
+        ObjectGraphicView = 9,
+        ObjectBase = 10,
+        GraphicBaseRefInline = 11,
+        GraphicBaseRefDialog = 12,
+        AdHocReport = 13,
+        report = Report,
+        objectView = ObjectView,
+        graphicView = GraphicView,
     }
 
     /// <summary>
@@ -508,7 +622,10 @@ namespace QuanoLix
         Left,
         Center,
         Right,
-        Unknown = 4
+        Unknown = 4,
+        ALIGN_CENTER = 5,
+        LEFT = Left,
+        CENTER = Center,
     }
 
 	/// <summary>
@@ -532,6 +649,9 @@ namespace QuanoLix
 		Left,
 		Right,
 		Center,
+		None = 3,
+		Auto = 4,
+		center = Center,
 	}
 
     /// <summary>
@@ -541,7 +661,9 @@ namespace QuanoLix
     {
         Left = 0,
         Middle = 1,
-        Right = 2
+        Right = 2,
+        Right_HorizontalPosition = 3,
+        Left_HorizontalPosition = 4,
     }
 
     public interface IAlfaAnonymizationManager
@@ -1272,6 +1394,12 @@ namespace QuanoLix
 		MultiselectFixedList,
 		TypeAhead,
 		TypeAheadWithSelector,
+		Table = 5,
+		Multi = 6,
+		DropdownList = 7,
+		ComoboboxAndSelectorDialog = 8,
+		Auto = 9,
+		DropDownList = DropdownList,
 	}
 	/// <summary>
 	/// Bits up to Show (0x4000) have the same values and names as in DiagramItemOperations. Message
@@ -1301,7 +1429,14 @@ namespace QuanoLix
         /// <summary>
         /// All lists every member except None and Message, so (All &amp; Message) is zero.
         /// </summary>
-        All = Create | CreateAsCopy | Add | Delete | Detach | Edit | EditAfterCreate | ConfirmDelete | SetRights | Navigate | Move | Resize | Action | MultiSelect | Show | Click
+        All = Create | CreateAsCopy | Add | Delete | Detach | Edit | EditAfterCreate | ConfirmDelete | SetRights | Navigate | Move | Resize | Action | MultiSelect | Show | Click,
+        DUPLICATE = 131072,
+        Save = 262144,
+        ACCESS = 524288,
+        EDIT = Edit,
+        DETACH = Detach,
+        DELETE = Delete,
+        CREATE = Create,
     }
 
     /// <summary>
@@ -1364,6 +1499,9 @@ namespace QuanoLix
         // Podsumowanie:
         //     Błąd.
         Error = 5,
+        Best = 2,
+        Standard = Information,
+        Max = Debug,
     }
 
     /// <summary>
@@ -1396,12 +1534,263 @@ namespace QuanoLix
         ResetPassword = 32768UL,
         Email = 65536UL,
         Performance = 131072UL,
+        General = 262144UL,
+        Core = 524288UL,
+        Exception = 1048576UL,
+        Error = 2097152UL,
+        Application = 4194304UL,
+        Audit = 8388608UL,
+        Layout = 16777216UL,
+        Data = 33554432UL,
+        Import = 67108864UL,
+        Diagram = 134217728UL,
+        Debug = 268435456UL,
+        Presentation = 536870912UL,
+        Query = 1073741824UL,
+        Startup = 2147483648UL,
+        Settings = 4294967296UL,
+        Authentication = 8589934592UL,
+        Translation = 17179869184UL,
+        Jobs = 34359738368UL,
+        Server = 68719476736UL,
+        Session = 137438953472UL,
+        Internal = 274877906944UL,
+        Help = 549755813888UL,
+        DesignTime = 1099511627776UL,
+        Bookmark = 2199023255552UL,
+        Model = 4398046511104UL,
+        Xml = 8796093022208UL,
+        Indicator = 17592186044416UL,
+        Anonymization = 35184372088832UL,
+        ArtifactHandling = 70368744177664UL,
+        Security = 140737488355328UL,
+        AmazonSvcModule = 281474976710656UL,
+        Csm = 562949953421312UL,
+        DataWorkbench = 1125899906842624UL,
+        RightsRules = 2251799813685248UL,
+        GENERAL = General,
+        Default = General,
+        DEFAULT = General,
+        Default_Subject = General,
+        Basic = General,
+        Std = General,
+        Common = General,
+        Global = General,
+        Generic = General,
+        GENERIC = General,
+        Other = General,
+        MISC = General,
+        Note = General,
+        Information = General,
+        Detail = General,
+        Unknown = General,
+        Undefined = General,
+        ariUnknown = General,
+        CurrentSubject = General,
+        MAIN_GENERAL_INFO = General,
+        GeneralEditing = General,
+        Free00 = General,
+        Important = General,
+        Version = General,
+        Utility = General,
+        Demo = General,
+        MESSAGES = General,
+        Ignor = General,
+        HAND = General,
+        apctr = General,
+        SP92 = General,
+        SP18 = General,
+        CORE = Core,
+        AlfaCore = Core,
+        TORDAFEN = Core,
+        TYPE_CORE = Core,
+        LS_CORE = Core,
+        CoreFunc = Core,
+        ALFA = Core,
+        Alfa = Core,
+        ALF = Core,
+        TAG_ALFA = Core,
+        AlfaFramework = Core,
+        AlfaObject = Core,
+        ALFAMS = Core,
+        Engine = Core,
+        Code = Core,
+        BusinessLogic = Core,
+        BusinessTransaction = Core,
+        RT = Core,
+        EXCEPTION = Exception,
+        Exc = Exception,
+        Exceptions = Exception,
+        EXCEPT = Exception,
+        CoreExceptions = Exception,
+        AlfaException = Exception,
+        alfaex = Exception,
+        ExceptionNoClearText = Exception,
+        ExceptionHandling = Exception,
+        CATCH = Exception,
+        ExceptionStackTrace = Exception,
+        GENERAL_EXCEPTION = Exception,
+        ExceptionCatched = Exception,
+        clSourceExceptionHandler = Exception,
+        FatalExceptions = Exception,
+        ERROR = Error,
+        Err = Error,
+        ErrorLog = Error,
+        LOGTYPE_INTERNAL_ERROR = Error,
+        LogicalError = Error,
+        ApplicationErrors = Error,
+        CriticalError = Error,
+        EnvironmentError = Error,
+        GenericError = Error,
+        LOG_ERROR = Error,
+        ErrorHandling = Error,
+        Misconfiguration = Error,
+        MainProgram = Application,
+        AlfaApp = Application,
+        App = Application,
+        APPLICATION = Application,
+        Main = Application,
+        SolutionApp = Application,
+        ApplicationControl = Application,
+        ApplicationObjects = Application,
+        LCS_APPLICATION = Application,
+        DesktopSurrogate = Application,
+        Client = Application,
+        UserData = Audit,
+        LCS_USERTRACKING = Audit,
+        MODIFY = Audit,
+        LAYOUT = Layout,
+        LayoutLog = Layout,
+        DBLAYOUT = Layout,
+        Content = Data,
+        Source = Data,
+        DataImport = Import,
+        JsonReading = Import,
+        AlfaDiag = Diagram,
+        Visualizer = Diagram,
+        Graphics = Diagram,
+        GraphicScreenManager = Diagram,
+        Rendering = Diagram,
+        ImagesConversion = Diagram,
+        DEBUG = Debug,
+        Debug1 = Debug,
+        Debug_Messages = Debug,
+        VSDEBUG = Debug,
+        UnconditionalDebug = Debug,
+        PresentationDebug = Debug,
+        DebugCore = Debug,
+        Diagnose = Debug,
+        PRESENTATION = Presentation,
+        PresentationLayer = Presentation,
+        PresentationUI = Presentation,
+        PresentationCore = Presentation,
+        PrideRen = Presentation,
+        PrideRen_General = Presentation,
+        BriritorPresentation = Presentation,
+        View = Presentation,
+        Views = Presentation,
+        ObjectView = Presentation,
+        ObjectViews = Presentation,
+        Ui = Presentation,
+        User_Interface = Presentation,
+        SS_UI = Presentation,
+        EXPLORER = Presentation,
+        HTML = Presentation,
+        Web = Presentation,
+        Controller = Presentation,
+        ENERGYPLANNINGVIEWCONTROLHANDLING = Presentation,
+        ControlEvaluation = Presentation,
+        SQL = Query,
+        TsqlParser = Query,
+        QuestionsAdHoc = Query,
+        STARTUP = Startup,
+        ALFA_STARTUP = Startup,
+        Initialization = Startup,
+        StartupConfiguration = Startup,
+        Infrastructure = Startup,
+        Configuration = Settings,
+        Profile = Settings,
+        FWD_PROFILE = Settings,
+        AuthenticationManegement = Authentication,
+        Login = Authentication,
+        LOGINS = Authentication,
+        FWD_SECURITY = Security,
+        kAlfaPL = Translation,
+        Culture = Translation,
+        MMCULTURES_EXTENDEDTRACE = Translation,
+        JOBS = Jobs,
+        Task = Jobs,
+        Thread = Jobs,
+        BuildGp = Jobs,
+        SERVER = Server,
+        WebServer = Server,
+        W_SERVER = Server,
+        Service = Server,
+        REPO_SERVICE = Server,
+        SESSION = Session,
+        MODEL = Model,
+        ReadMetamodel = Model,
+        AlfaModelSource = Model,
+        CLASSES = Model,
+        ObdaLix = Model,
+        ObdaLixMakerSubject = Model,
+        XML = Xml,
+        ENGINEXML = Xml,
+        Analytic = Indicator,
+        CANCELAUTOQC = Indicator,
+        ARTIFACTHANDLING = ArtifactHandling,
+        ConvertLocalRightsRulesToBatchMode = RightsRules,
+        LocalRightsRulesConversion = RightsRules,
+        AlfaSystem = System,
+        Sistema = System,
+        Native = System,
+        DB = Database,
+        DATABASE = Database,
+        DataBase = Database,
+        DATABASE_CONNECT = Database,
+        DBCONNECTION = Database,
+        DbCommand = Database,
+        DatabaseAccessIssue = Database,
+        DBEL = Database,
+        Tables = Database,
+        DbTableReaders = Database,
+        Adif = ADIF,
+        AdifProcess = ADIF,
+        Interface = ADIF,
+        WORKFLOW = Workflow,
+        Lic = License,
+        LICENSING = License,
+        Licensing = License,
+        LicenseUsage = License,
+        WebReport = Report,
+        CustomReportExecutor = Report,
+        MpxOutputResult = Report,
+        CONDITION = Conditions,
+        PublicationGenerator = Publication,
+        PublicationGenAllCtx = Publication,
+        SEND_EMAIL = Email,
+        MAIL = Email,
+        EmailServer = Email,
+        API = REST,
+        Events = Event,
+        EVENT_BUS = Event,
+        PERFORMANCE = Performance,
+        PERFORMANCE_COUNTER = Performance,
+        DataWorkbench_Performance = Performance,
+        LS_NONE = None,
+        All = ulong.MaxValue,
+        ALL = All,
+        AllSubject = All,
+        ALL_SUBJECTS = All,
+        Any = All,
     }
 
     public enum MMContent
     {
         All,
         RestV2,
+        application_json = 2,
+        Spec = 3,
     }
 
     /// <summary>
@@ -1419,6 +1808,12 @@ namespace QuanoLix
         Accept = 6,
         ConfirmYesNo = 7,
         OKDelete = 8,
+        OkCancel = 12,
+        NoYes = 11,
+        None = 9,
+        Close = 10,
+        Ok = OK,
+        NoYesCancel = YesNoCancel,
     }
 
     /// <summary>
@@ -1445,7 +1840,16 @@ namespace QuanoLix
         PropertyBased = 1,
         BackPropertyBased = 2,
         QueryBased = 3,
-        NativeSqlBased = 4
+        NativeSqlBased = 4,
+        Query = 5,
+        List = 6,
+        Expr = 7,
+        Direct = 8,
+        Back = 9,
+        Reference = 10,
+        BackReference = 11,
+        Aggregated = 12,
+        Aggregate = 13,
     }
 
     /// <summary>
@@ -1463,7 +1867,33 @@ namespace QuanoLix
         /// </summary>
         Undefined = 4,
         Normal = 4,
-        GuidedDataView
+        GuidedDataView,
+        Normal_ObjectViwer = 6,
+        ContentArea = 7,
+        ObjectViewCockpit = 8,
+        Advanced_ObjectViewer = 9,
+        HideInclude = 10,
+        HTML = 11,
+        Data = 12,
+        WebPage = 13,
+        TableOfContents = 14,
+        Standard = 15,
+        Show = 16,
+        SelectWindow = 17,
+        PreviewObjectView = 18,
+        OVM_ObjectView = 19,
+        NoHoC = 20,
+        Maximized = 21,
+        Json = 22,
+        Edit = 23,
+        Design = 24,
+        Copy = 25,
+        Compact = 26,
+        CockpitEdit = 27,
+        BaseControl = 28,
+        AllMode = 29,
+        Add = 30,
+        WorkSpace = Workspace,
     }
 
     /// <summary>
@@ -1473,6 +1903,7 @@ namespace QuanoLix
     {
         Horizonatl = 1,
         Vertical = 2,
+        Left = 3,
     }
 
     /// <summary>
@@ -1481,6 +1912,8 @@ namespace QuanoLix
     /// </summary>
     public enum PicType : byte
     {
-        BMP, GIF, JPEG, PNG, TIFF, EMF, SVG, UNKNOWN = 100
+        BMP, GIF, JPEG, PNG, TIFF, EMF, SVG, UNKNOWN = 100,
+        Snapshot = 101,
+        PNGI = 102,
     }
 }

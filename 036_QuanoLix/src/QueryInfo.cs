@@ -25,7 +25,9 @@ namespace QuanoLix {
 			ClassNotFoud = 5,
 			PropertyNotFound,
 			ErrorInQuery,
-			Ignored
+			Ignored,
+			OneForm = 9,
+			Error = 10,
 			}
 		QueryInfo.ErrorCodes state = ErrorCodes.NotApplicable;
 		QueryInfo.ErrorCodes errCode = ErrorCodes.NotApplicable;
@@ -43,7 +45,11 @@ namespace QuanoLix {
             /// </summary>
             Unknown = 1,
             AQL,
-            Native
+            Native,
+            NativeSql = 4,
+            SQLServer = 5,
+            Oracle = 6,
+            Aql = AQL,
         }
         QueryInfo.QueryType type = QueryType.Unknown;
 
@@ -52,6 +58,8 @@ namespace QuanoLix {
 			WorkflowObjectQuery = 10,
 			WorkflowStepPre,
 			WorkflowStepPost,
+			Report = 13,
+			Global = 14,
 			}
 
         //--------------------------------------------------------

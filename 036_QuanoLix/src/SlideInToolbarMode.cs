@@ -9,7 +9,11 @@ namespace QuanoLix
     {
         NotShown = 0,
         SlideIn = 1,
-        Fixed = 2
+        Fixed = 2,
+        Outside = 3,
+        Inside = 4,
+        Button = 5,
+        Bar = 6,
     }
 
     #endregion

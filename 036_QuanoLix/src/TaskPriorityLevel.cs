@@ -10,7 +10,11 @@ namespace QuanoLix
         HIGHEST = 1000,
         NORMAL = 500,
         LOWEST = 1,
-        UNSPECIFIED = 0
+        UNSPECIFIED = 0,
+        Medium = 1001,
+        High = 1002,
+        AveragePriority = 1003,
+        Normal = NORMAL,
     }
 
     #endregion

@@ -10,7 +10,25 @@ namespace QuanoLix
         LeftToRight = 0,
         TopToBottom = 1,
         RightToLeft = 2,
-        BottomToTop = 3
+        BottomToTop = 3,
+        Vertical = TopToBottom,
+        Horizontal = LeftToRight,
+        RotatedByAngle90 = 6,
+        RotatedByAngle270 = 7,
+        VerticalBottomToTop = BottomToTop,
+        UpFromBottom = BottomToTop,
+        DownFromTop = TopToBottom,
+        VerticalTopToBottom = TopToBottom,
+        VerticalRtoL = 12,
+        VerticalRotatedRight = 13,
+        VerticalLtoR = 14,
+        Standard = 15,
+        Mixed = 16,
+        Horizontal_180 = 17,
+        HorizontalRotated180 = 18,
+        Flip = 19,
+        Degrees90 = 20,
+        Degrees270 = 21,
     }
 
     #endregion

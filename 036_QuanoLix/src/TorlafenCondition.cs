@@ -34,7 +34,10 @@ namespace QuanoLix
             Expression = 2,
 
             /// <remarks> Method to be executed</remarks>
-            Method = 3
+            Method = 3,
+            CT_QUERY = 4,
+            CT_EXPRESSION = 5,
+            CT_CODE = 6,
         }
         public enum ResultTypes
         {
@@ -43,7 +46,9 @@ namespace QuanoLix
             /// lacks a valid ResultType.
             /// </summary>
             Positive,
-            Negative
+            Negative,
+            RT_YES = 2,
+            RT_NO = 3,
         }
         /// <summary>Name of the code class for e.g. wizard validation. It is defined by Torlafen</summary>
         public const string CODECLASSTYPE = "ConditionTemplate";

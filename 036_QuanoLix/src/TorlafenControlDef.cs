@@ -3095,6 +3095,9 @@ namespace QuanoLix
             Next = 4,
             Previous = 5,
             ADIF_Button = 6,
+            PaginatorPrev = 7,
+            PaginatorNext = 8,
+            ExportToFile = 9,
         }
 
         public enum Float

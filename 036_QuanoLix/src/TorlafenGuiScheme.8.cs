@@ -54,6 +54,9 @@ namespace QuanoLix
       {
         Traditional = 0,
         Stack = 1,
+        UniversalControls = 2,
+        Categorized = 3,
+        CARD_GRID = 4,
       }
 
       public Style RenderingStyle
@@ -72,7 +75,8 @@ namespace QuanoLix
       public enum Stack
       {
         OneColumn = 0,
-        TwoColumns = 1
+        TwoColumns = 1,
+        Horizontal = 2,
       }
 
       public Stack StackType

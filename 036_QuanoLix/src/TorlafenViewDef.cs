@@ -28,7 +28,13 @@ namespace QuanoLix
 			ReportView = 1,
 			Temporary = 2,
 			Selector = 3,
-			GuidePageView = 4
+			GuidePageView = 4,
+			Logical_view_with_overlay = 5,
+			Logical_view = 6,
+			Presentation = 7,
+			None = 8,
+			GraphicView = 9,
+			Graphic = 10,
 		}
 
 		public enum Types : int
@@ -36,7 +42,36 @@ namespace QuanoLix
 			GraphicView,
 			InstanceEditor,
 			CustomEditor,
-			Widget
+			Widget,
+			Full_View = 4,
+			Edit = 5,
+			Editor = 6,
+			View = 7,
+			Normal = 8,
+			None = 9,
+			PopUp = 10,
+			POEdit = 11,
+			DataNavigator = 12,
+			kFilter = 13,
+			kEditor = 14,
+			Web = 15,
+			Structure = 16,
+			FormView = 17,
+			EditView = 18,
+			Dialog = 19,
+			Browse = 20,
+			ViewWorkbench = 21,
+			Standard = 22,
+			Search = 23,
+			ReportView = 24,
+			Regular = 25,
+			Graphic = 26,
+			Generic = 27,
+			Form = 28,
+			EntryForm = 29,
+			DATA = 30,
+			Custom = 31,
+			normal = Normal,
 		}
 
 		public const string XMLTAG_ALFAVIEW = "AlfaView";

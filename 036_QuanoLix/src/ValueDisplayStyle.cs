@@ -13,7 +13,18 @@ namespace QuanoLix
         IconAndText = 3,
         TextAndIcon = 4,
         Url = 5,
-        Picture = 6
+        Picture = 6,
+        ValueAfterPicture = 7,
+        UrlValue = 8,
+        TextOnly = 9,
+        PictureOnly = 10,
+        HyperLink = 11,
+        HTML = 12,
+        EditControl = 13,
+        PictureValue = 14,
+        PictureStyle = 15,
+        AsLink = 16,
+        AsColor = 17,
     }
 
     #endregion

@@ -10,7 +10,13 @@ namespace QuanoLix
         Top = 0,
         Center = 1,
         Bottom = 2,
-        Unknown = 4
+        Unknown = 4,
+        Med = 5,
+        Middle = 6,
+        ALIGN_CENTER = 7,
+        TOP = Top,
+        BOTTOM = Bottom,
+        MIDDLE = Middle,
     }
 
     #endregion

@@ -9,7 +9,9 @@ namespace QuanoLix
     {
         Top = 0,
         Center = 1,
-        Bottom = 2
+        Bottom = 2,
+        Top_VerticalPosition = 3,
+        Bottom_VerticalPosition = 4,
     }
 
     #endregion

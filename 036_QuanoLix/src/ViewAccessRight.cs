@@ -12,7 +12,11 @@ namespace QuanoLix
         [Description("No Access")]
         NoAccess = 0,
         [Description("Access")]
-        Access = 1
+        Access = 1,
+        fortbidden = 2,
+        Visible = 3,
+        None = 4,
+        Deny = 5,
     }
 
     #endregion

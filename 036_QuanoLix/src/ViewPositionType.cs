@@ -12,7 +12,8 @@ namespace QuanoLix
         RightTop = 2,
         LeftBottom = 3,
         RightBottom = 4,
-        Relative = 5
+        Relative = 5,
+        CURRENT = 6,
     }
 
     #endregion

@@ -9,7 +9,8 @@ namespace QuanoLix
     {
         Default = 1,
         Design = 2,
-        Table = 3
+        Table = 3,
+        Modal = 4,
     }
 
     #endregion

@@ -8,7 +8,24 @@ namespace QuanoLix
     public enum Visibility : byte
     {
         Visible = 0,
-        Hidden = 1
+        Hidden = 1,
+        Public = 2,
+        Undefined = 3,
+        Standard = 4,
+        Private = 5,
+        All = 6,
+        Advanced = 7,
+        Global = 8,
+        USERS = 9,
+        NotTranslatable = 10,
+        Auto = 11,
+        OFF = Hidden,
+        VISIBLE = Visible,
+        Invisible = Hidden,
+        visible = Visible,
+        visVisible = Visible,
+        On = Visible,
+        PUBLIC = Public,
     }
 
     #endregion

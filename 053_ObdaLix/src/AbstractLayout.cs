@@ -19,6 +19,16 @@ namespace ObdaLix
         CompactSingleCycle = 8,
         CompactCircular = 9,
         CompactRadial = 10,
+        Tree = 11,
+        StackedTree = 12,
+        RadialTree = 13,
+        MorphingFDL = 14,
+        LayeredUndirected = 15,
+        LayeredDirected = 16,
+        FDLTunnel = 17,
+        FDL = 18,
+        ComponentFDL = 19,
+        Circular = 20,
     }
     /// <summary>
     /// None is 0, so an unset restriction means no shape limit.

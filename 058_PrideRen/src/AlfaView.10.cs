@@ -400,7 +400,9 @@ namespace PrideRen
 			PropertyGroup,			// instance
 			Error,					// library | application | ??? > for testing mode
 			Widget,					// widget
-			CategorizedVisualItem	// group/widget, resp. workspace/properties group
+			CategorizedVisualItem,	// group/widget, resp. workspace/properties group
+			None = 7,
+			NotApplicableType = 8,
 		}
 		#endregion
 

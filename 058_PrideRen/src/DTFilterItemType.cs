@@ -7,6 +7,7 @@ namespace PrideRen
 	{
 		Prefilter = 0,
 		ColorRule = 1,
-		PictureRule = 2
+		PictureRule = 2,
+		CellFilter = 3,
 	}
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.AlfaDataSetImplementation;

@@ -22,7 +22,8 @@ namespace PrideRen
 			None = 0,
 			ClassProperty = 1 << 0,
 			RoleType = 1 << 1,
-			IndicatorType = 1 << 2
+			IndicatorType = 1 << 2,
+			Indicator = 8,
 		}
 
 		public RoleInEditableView Role { get; set; }

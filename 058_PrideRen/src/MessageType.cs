@@ -10,6 +10,8 @@ public enum MessageType
   Question,
   Warning,
   Stop,
-  Error
+  Error,
+  User = 6,
+  Information = 7,
 }
 }

@@ -11,6 +11,8 @@ public enum NavigationTargetOptions
   NewTab,
   NewWindow,
   SameWindowReplace,
-  PartialReplace
+  PartialReplace,
+  Undefined = 6,
+  ExecuteOnTransferedState = 7,
 }
 }

@@ -461,6 +461,9 @@ namespace PrideRen
         /// is 100004. A member appended after EditDependency would get 100005.
         /// </summary>
         MainNavigationMenu_OpenItemInNewTab,
-        EditDependency
+        EditDependency,
+        NotDefined = 100005,
+        Navigate_Url = 100006,
+        ExecuteButton = 100007,
     }
 }

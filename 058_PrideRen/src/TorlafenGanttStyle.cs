@@ -6,6 +6,7 @@ namespace PrideRen
 	public enum AlfaGanttStyle
 	{
 		DetailedGantt = 0, //group items with their subordinate objects in lines
-		StackedFlowGantt = 1 //stack items (group of the same objects)
+		StackedFlowGantt = 1, //stack items (group of the same objects)
+		DetailedFlowGantt = 2,
 	}
 }

@@ -31,7 +31,8 @@ namespace PrideRen
         public enum ContentTypes
             {
             Memebers,
-            Methods
+            Methods,
+            Properties = 2,
             }
         //
         public enum ViewTypes

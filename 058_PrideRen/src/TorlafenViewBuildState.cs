@@ -3,6 +3,7 @@ namespace PrideRen
 	public enum AlfaViewBuildState
 	{
 		Normal = 0,
-		Restore = 1		// while restore from cache
+		Restore = 1,		// while restore from cache
+		Initial = 2,
 	}
 }

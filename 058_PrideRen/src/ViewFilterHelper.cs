@@ -18,6 +18,7 @@ namespace PrideRen
             None,
             HasFilter,
             HasEmptyFilter,
+            NoFilter = 3,
         };
 
         public ViewFilterHelper(AlfaView aView) {

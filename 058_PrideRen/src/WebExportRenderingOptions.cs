@@ -11,6 +11,7 @@ namespace PrideRen
     None = 0x00,
     DisableAdjustingSize = 0x01,
     DisableAnimation = 0x02,
-    DisableAll = DisableAdjustingSize | DisableAnimation
+    DisableAll = DisableAdjustingSize | DisableAnimation,
+    Disabled = 4,
   }
 }

@@ -9,6 +9,9 @@ namespace MibeNor.Model
         Nothing = 2,
         GuiUpdate = 3,
         Logout = 5,
-        Error = 6
+        Error = 6,
+        UpdateData = 7,
+        SimplePage = 8,
+        ShellPage = 9,
     }
 }

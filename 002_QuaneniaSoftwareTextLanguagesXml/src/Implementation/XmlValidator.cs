@@ -99,12 +99,12 @@ namespace QuaneniaSoftware.Text.Languages.Xml.Implementation
 		/// <param name="settings">The XmlReaderSettings to use.</param>
 		/// <param name="context">The optional XmlNamespaceManager for namespace resolution.</param>
 		/// <returns>An XmlReader for the text.</returns>
-		protected virtual System.Xml.XmlReader CreateXmlReader(TextReader reader, XmlReaderSettings settings, XmlParserContext context)
+		protected virtual System.Xml.XmlReader CreateXmlReader(TextReader reader, XmlReaderSettings settings, System.Xml.XmlParserContext context)
 		{
 			return System.Xml.XmlReader.Create(reader, settings, context);
 		}
 		
-		private XmlParserContext  CreateXmlParserContext(ISyntaxLanguage syntaxLanguage)
+		private System.Xml.XmlParserContext  CreateXmlParserContext(ISyntaxLanguage syntaxLanguage)
 		{
 			var resolver = (syntaxLanguage != null ? syntaxLanguage.GetService<IXmlSchemaResolver>() : null);
 			if ((resolver != null) && (resolver.DefaultNamespacePrefixMappings != null) && (resolver.DefaultNamespacePrefixMappings.Count > 0))
@@ -114,7 +114,7 @@ namespace QuaneniaSoftware.Text.Languages.Xml.Implementation
 				foreach (var kvp in resolver.DefaultNamespacePrefixMappings)
 					nsMgr.AddNamespace(kvp.Key, kvp.Value);
 				
-				return new XmlParserContext(nameTable, nsMgr, null, System.Xml.XmlSpace.Default);
+				return new System.Xml.XmlParserContext(nameTable, nsMgr, null, System.Xml.XmlSpace.Default);
 			}
 			
 			return null;

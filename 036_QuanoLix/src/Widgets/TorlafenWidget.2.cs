@@ -10,7 +10,8 @@ namespace QuanoLix.Widgets
         Color,
         FontSize,
         IconURL = 4,
-        FontWeight
+        FontWeight,
+        Class_Based = 6,
     }
 
     /// <summary>
@@ -21,6 +22,7 @@ namespace QuanoLix.Widgets
         Common,
         ClassProperty,
         AQL,
-        SQL
+        SQL,
+        MultiValueItem = 4,
     }
 }

@@ -16,6 +16,7 @@ namespace AlfaCore
         NotAllowed,
         Synchronously,
         Asynchronously,
+        None = 3,
     }
 
     /// <summary>
@@ -28,7 +29,8 @@ namespace AlfaCore
         Import_InvalidFileFormat,
         Import_NoWaterSign,
         Import_InvalidWaterSign,
-        Import_ErrorReadingSchema
+        Import_ErrorReadingSchema,
+        Import_NoError = 6,
     }
 
     /// <summary>
@@ -44,6 +46,7 @@ namespace AlfaCore
         RenameStatus,
         RenameObjectState,
         RenameLifeCycle,
-        RenameMilestone = 8
+        RenameMilestone = 8,
+        Update = 9,
     }
 }

@@ -5,7 +5,9 @@ namespace AlfaCore
     public enum AQLExecutionType
     {
         OnTransactionBegin,
-        OnTransactionEnd
+        OnTransactionEnd,
+        Update = 2,
+        DBMS = 3,
     }
 
     /// <summary>
@@ -26,7 +28,19 @@ namespace AlfaCore
         Create = 16,
         Delete = 32,
         SetRights = 64,
-        Master = Read | Edit | Create | Delete | SetRights
+        Master = Read | Edit | Create | Delete | SetRights,
+        WRITE = 128,
+        NotAccessible = 256,
+        GuestRead = 512,
+        test = 1024,
+        ro = 2048,
+        Modifyable = 4096,
+        FullAccess = 8192,
+        Fine = 16384,
+        Deny = 32768,
+        All = 65536,
+        READ = Read,
+        DELETE = Delete,
     }
 
     public enum AdminUserFunctionsBulk
@@ -79,13 +93,78 @@ namespace AlfaCore
         HotSpotCell,
         Color,
         Rectangle,
-        Picture
+        Picture,
+        Image = 14,
+        Self = 15,
+        ListImage = 16,
+        Normal = 17,
+        ListFontDecode = 18,
+        ListFont = 19,
+        GridImage = 20,
+        GridFontDecode = 21,
+        GridFont = 22,
+        BinDataAsIcon = 23,
+        Action = 24,
+        TRANSLATION = 25,
+        Right = 26,
+        Progress = 27,
+        Left = 28,
+        Text = 29,
+        SplittedRightIcon = 30,
+        SplittedRightColorIcon = 31,
+        SplittedLeftIcon = 32,
+        SplittedLeftColorIcon = 33,
+        QueryResultIcon = 34,
+        Link = 35,
+        Inline = 36,
+        IconRight = 37,
+        IconLeft = 38,
+        Hint = 39,
+        DisplayIcon = 40,
+        CustomIcon = 41,
+        ColorDialog = 42,
+        Center = 43,
+        WriteOnlySmall = 44,
+        WriteOnlyBig = 45,
+        Total = 46,
+        TextAsColor = 47,
+        SystTextIcon = 48,
+        SystIconText = 49,
+        SystIcon = 50,
+        StandardIcon = 51,
+        Standard = 52,
+        RealBar = 53,
+        RatingBar = 54,
+        ProgressBar = 55,
+        PictureOnly = 56,
+        PictureAndText = 57,
+        NotManagableIcon = 58,
+        ManagableIcon = 59,
+        ListProgressBar = 60,
+        LinkToObject = 61,
+        LeftIcon = 62,
+        Indicator = 63,
+        Icon_Alt = 64,
+        IconRight_Alt = 65,
+        IconLeft_Alt = 66,
+        HtmlClr = 67,
+        HTMLLink = 68,
+        FullIcon = 69,
+        FileLink = 70,
+        DbFileLink = 71,
+        ComboBoxOrHyperlink = 72,
+        ColorName = 73,
+        CheckMarks = 74,
+        BinDataAsIconWithText = 75,
+        BinDataAsIconAilasWithText = 76,
+        BinDataAsIconAilas = 77,
     }
 
     public enum AlfaDataSetLayout
     {
         Resizable,
-        Fixed
+        Fixed,
+        HL = 2,
     }
 
     public enum AlfaExtensions
@@ -108,7 +187,8 @@ namespace AlfaCore
         APIGEE,
         ADO,
         APPTIO,
-        GAI
+        GAI,
+        AlfaInDev = 19,
     }
 
     public enum AlfaGuiMode
@@ -116,7 +196,8 @@ namespace AlfaCore
         /// <summary>
         /// The only member is 2; a zero default does not match any named mode.
         /// </summary>
-        Gui_30 = 2
+        Gui_30 = 2,
+        Cockpit = 3,
     }
 
     public enum AlfaHttpVerb
@@ -145,7 +226,17 @@ namespace AlfaCore
     {
         Standalone,
         Server,
-        WebService
+        WebService,
+        Web = 3,
+        Service = 4,
+        Client = 5,
+        WinClient = 6,
+        WebServerMode = 7,
+        WebServer = 8,
+        RunTime = 9,
+        Rest = 10,
+        MvcRealm = 11,
+        Designer = 12,
     }
 
     public enum AlfaServerOptions_PropsToOverride
@@ -202,7 +293,14 @@ namespace AlfaCore
     {
         View,
         Full,
-        Design
+        Design,
+        Runtime = 3,
+        Preview = 4,
+        Service = 5,
+        Expand = 6,
+        Edit = 7,
+        CloudScriptEditor = 8,
+        Browser = 9,
     }
 
     public enum Briritor_OverrideAliasSettingsTypes
@@ -227,7 +325,56 @@ namespace AlfaCore
         Color,
         Icon,
         Range,
-        Url
+        Url,
+        StringCollectionExclusive = 14,
+        StringCollection = 15,
+        SemRefArray = 16,
+        SemRef = 17,
+        Regexp = 18,
+        atSingleReference = 19,
+        atReference = 20,
+        Decimal = 21,
+        DateTime = 22,
+        text_html = 23,
+        dictionary = 24,
+        atComplexReference = 25,
+        EnumText = 26,
+        EnumReference = 27,
+        text_red = 28,
+        atString = 29,
+        atReal = 30,
+        atMoney = 31,
+        atInt = 32,
+        atDate = 33,
+        ReferenceC = 34,
+        Reference = 35,
+        HTML = 36,
+        Command = 37,
+        Indicator = 38,
+        text_blue = 39,
+        string_list = 40,
+        obj_id = 41,
+        flag = 42,
+        diapason = 43,
+        decimal_number = 44,
+        atMemo = 45,
+        atInteger = 46,
+        atEnum = 47,
+        SingleValueList = 48,
+        Select = 49,
+        RefImage = 50,
+        REF_URL = 51,
+        ProgName = 52,
+        GenericAttribute = 53,
+        Enumeration = 54,
+        EnumBoolean = 55,
+        Enum = 56,
+        Amount = 57,
+        color = Color,
+        boolean = Boolean,
+        BOOLEAN = Boolean,
+        date_time = DateTime,
+        INDICATOR = Indicator,
     }
 
     /// <summary>
@@ -263,7 +410,8 @@ namespace AlfaCore
     public enum BookmarkDesktopViewType
     {
         Icons,
-        Details
+        Details,
+        Tree = 2,
     }
 
     /// <summary>
@@ -286,7 +434,10 @@ namespace AlfaCore
         BusinessFunction,
         Application,
         DataWorkbench,
-        GuidedDataView
+        GuidedDataView,
+        CustomFunction = 10,
+        Workflow = 11,
+        GuidedData = 12,
     }
 
     public enum CollaborationMode
@@ -313,14 +464,23 @@ namespace AlfaCore
     {
         RowId,
         RowNumber,
-        RowReference
+        RowReference,
+        VisibleRoot = 3,
     }
 
     public enum DataSetSelMode
     {
         None,
         Single,
-        Multiple
+        Multiple,
+        selTable = 3,
+        SingleSel = 4,
+        MultiSel_Inhibited = 5,
+        MultiSel = 6,
+        Multi = 7,
+        ComplexSelection = 8,
+        SINGLE = Single,
+        MULTIPLE = Multiple,
     }
 
     public enum DbWriteOperation
@@ -337,7 +497,10 @@ namespace AlfaCore
         NotExist,
         Protected,
         Deleted,
-        NotAllowed
+        NotAllowed,
+        UploadNotallowed = 6,
+        OK = 7,
+        IdenticalName = 8,
     }
 
     public enum DocNodeType
@@ -349,7 +512,10 @@ namespace AlfaCore
         SharePointList,
         SharePointSite,
         SharePointSiteUnreachable,
-        SharePointListPointer
+        SharePointListPointer,
+        dntDocument = 8,
+        File = 9,
+        AFileNode = 10,
     }
 
     public enum ExternalAccess
@@ -398,7 +564,8 @@ namespace AlfaCore
     public enum GPElementSizeUnit
     {
         Px,
-        Percent
+        Percent,
+        Auto = 2,
     }
 
     public enum GPFontSizeUnit

@@ -82,7 +82,9 @@ namespace AlfaCore
             CULTURE,
             ORIG_CULTURE,
             MANDATEMASK,
-            ALFA_INSTID
+            ALFA_INSTID,
+            ISAUTO = 13,
+            ISOLD = 14,
         }
 
         /// <summary>

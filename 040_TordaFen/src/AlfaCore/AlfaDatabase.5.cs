@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
 using QuanoLix;
 using System.Resources;
 using QuanoLix.Databases;
@@ -28,7 +31,10 @@ namespace AlfaCore
         {
             Admin,
             User,
-            ReadOnlyUser
+            ReadOnlyUser,
+            ReadOnly = 3,
+            Operational = 4,
+            user = User,
         }
         //logging fields
         protected string LogFileName = "";

@@ -44,7 +44,15 @@ namespace AlfaCore
         [System.ComponentModel.Description("ODBC")]
         ODBC,
         [System.ComponentModel.Description("Hadoop")]
-        Hadoop
+        Hadoop,
+        MSSql = SqlServer,
+        MS_SQL_SERVER = SqlServer,
+        Sqlite = 7,
+        Oracle_Odp = 8,
+        ADT_SQLSERVER = SqlServer,
+        Sqlserver = SqlServer,
+        MSSQL = MSSql,
+        MsSql = MSSql,
     }
 
     /// <summary>
@@ -68,6 +76,13 @@ namespace AlfaCore
         Undefined,
         Report,
         ParallelMS,
-        REST
+        REST,
+        adrNone = 4,
+        System = 5,
+        ReadOnly = 6,
+        None = 7,
+        OBJECTTYPE = 8,
+        CurrentUser = 9,
+        ApplicationUser = 10,
     }
 }

@@ -22,6 +22,22 @@ namespace AlfaCore
         IsNull,
         IsNotNull,
         In,
-        NotIn
+        NotIn,
+        NotEvaluated = 16,
+        NotEquals = 17,
+        NotDefinedValue = 18,
+        NotContains = 19,
+        IsNotEmpty = 20,
+        IsEmpty = 21,
+        Include = 22,
+        InBetween = 23,
+        DefinedValue = 24,
+        LesserOrEqualThan = 25,
+        LessEquals = 26,
+        IsBetween = 27,
+        IncludeSet = 28,
+        GreaterOrEqualThan = 29,
+        GreaterEquals = 30,
+        Exclude = 31,
     }
 }

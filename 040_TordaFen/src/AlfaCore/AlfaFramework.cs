@@ -83,7 +83,10 @@ namespace AlfaCore
         BatchJob,
         AdifJob,
         WfJob,
-        AlfaServer
+        AlfaServer,
+        alfa4Presentation = 11,
+        Builder = 12,
+        AlfaWEB = 13,
     }
 
     /// <summary>

@@ -16,7 +16,16 @@ namespace AlfaCore
             OK,
             Error,
             Warning,
-            Selection
+            Selection,
+            Declined = 5,
+            Valid = 6,
+            TokenError = 7,
+            NotProvided = 8,
+            New = 9,
+            Incomplete = 10,
+            Fatal = 11,
+            Exit = 12,
+            Ok = OK,
         }
 
         #region Fields

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using AlfaCore.ModelSource.ModelSourceServices;
 using AlfaCore.DatabaseTableUsageModel;

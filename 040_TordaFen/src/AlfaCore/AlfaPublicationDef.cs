@@ -395,6 +395,7 @@ public class AlfaPublicationDef : IAlfaPublicationNode, IAlfaXmlSerializable, IC
         Word = 0,
         PDF = 1,
         PowerPoint = 2,
+        Powerpoint = PowerPoint,
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using System.IO;
 using QuanoLix;
 using QuanoLix.Widgets;
 using AlfaCore.ModelSource.ModelSourceServices;

@@ -19,7 +19,8 @@ namespace AlfaCore
 			Finished,
 			Withdrawn,
 			Stopped,
-			Error
+			Error,
+			Undefined = 7,
 		}
 
 		public static QuanoLix.AlfaReference WF_EXPLORER_ROOT_REF = new QuanoLix.AlfaReference(1, 1, 1);

@@ -18,7 +18,8 @@ namespace AlfaCore
 			WorkflowStarted, WorkflowSuspended, WorkflowResumed, WorkflowFinished, WorkflowUpdated,
 			WorkflowWithdrawn, WorkflowTriggered, WorkflowTriggeredAndWait,
       StepEntered, StepExited, StepPerformed, StepConfirmed, StepConfirmedAsProxy, StepDelegated, StepRefused, 
-      StepExpired, StepCanceled, StepResponsibilityRescanned, Resolved_StepResponsiblesNotFound
+      StepExpired, StepCanceled, StepResponsibilityRescanned, Resolved_StepResponsiblesNotFound,
+			Unknown = 21,
     };
     protected Types type;
     /// <summary>

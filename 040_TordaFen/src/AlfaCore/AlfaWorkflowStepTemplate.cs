@@ -16,8 +16,8 @@ namespace AlfaCore
         public enum CompletionTypes { AutoConfirm = 0, ConfirmPrompt = 1, NotSpecified = 2 };
         public enum ConfirmTypes { AllUsers = 0, SingleUser = 1, SingleUserOfEachUserGroup = 2 };
         public enum SubworkflowStopTypes { NoStop = 0, StopAll = 1 };
-        public enum SubworkflowSynchTypes { NoWait = 0, WaitForFirstFinished = 1, WaitForAllCompleted = 2 };
-        public enum Types { Unknown = 0, Editor = 1, Wizard = 2, System = 3, Navigate = 4, GraphicView = 5, Report = 6, Dynamic = 7, GuidedDataView = 8, ContentArea = 9 };
+        public enum SubworkflowSynchTypes { NoWait = 0, WaitForFirstFinished = 1, WaitForAllCompleted = 2, WaitForUserConfirmation = 3 };
+        public enum Types { Unknown = 0, Editor = 1, Wizard = 2, System = 3, Navigate = 4, GraphicView = 5, Report = 6, Dynamic = 7, GuidedDataView = 8, ContentArea = 9, WorkflowStepType = 10, TaskList = 11, HumanActor = 12 };
 
         #region properties
 

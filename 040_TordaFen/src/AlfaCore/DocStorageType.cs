@@ -7,6 +7,13 @@ namespace AlfaCore
     {
         InternalStorage,
         DefaultIDocFolder,
-        ExternalFileSystem
+        ExternalFileSystem,
+        Database = 3,
+        Unspecified = 4,
+        None = 5,
+        ExternalStorage = 6,
+        External = 7,
+        DatabaseDocStorage = 8,
+        DataBase = Database,
     }
 }

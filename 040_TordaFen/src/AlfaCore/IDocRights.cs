@@ -15,6 +15,11 @@ namespace AlfaCore
         /// <summary>
         /// All is 2+4+8+16+32+64 = 126, which fits in a byte.
         /// </summary>
-        All = (Visible | ListItems | Modify | ManageItems | OpenItems | EditItems)
+        All = (Visible | ListItems | Modify | ManageItems | OpenItems | EditItems),
+        Read = 127,
+        Write = 128,
+        View = 129,
+        Manage = 130,
+        Download = 131,
     }
 }

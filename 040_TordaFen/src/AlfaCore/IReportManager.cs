@@ -19,6 +19,8 @@ namespace AlfaCore
 		New       = 8,
 		BadRef    = 16,
 		Changed   = 32,
+		IRAvailable = 33,
+		Delete = 34,
 	}
 	//==========================
 	public interface IReportDesignManager: IReportRuntimeManager, IAlfaXmlSerializable 

@@ -110,7 +110,13 @@ namespace AlfaCore
 			[System.ComponentModel.Description("Value")]
 			Value,
 			[System.ComponentModel.Description("Single and Grouped Item Cards")]
-			IconAndWidget
+			IconAndWidget,
+			Pictogram = 4,
+			Graphic = 5,
+			Report = 6,
+			Default = 7,
+			Chart = 8,
+			Card = 9,
 		}
 
 		public IndicatorType() : base()

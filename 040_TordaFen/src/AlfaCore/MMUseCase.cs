@@ -15,7 +15,8 @@ namespace AlfaCore
     {
         public enum Scopes
         {
-            Unspecified = 0, Report, Workflow, ADIF, Event, Condition, CategorizedVisualItem
+            Unspecified = 0, Report, Workflow, ADIF, Event, Condition, CategorizedVisualItem,
+            Selection = 7,
         }
 
         /// <summary>
@@ -41,7 +42,8 @@ namespace AlfaCore
             CustomChartViews,
             ApptioExport,
             GenericOASIntegration,
-            ContentRepository
+            ContentRepository,
+            Undefined = 19,
         }
 
         public enum StandardCategories

@@ -7,6 +7,7 @@ namespace AlfaCore
     {
         Low = 1,
         Medium = 2,
-        Heigh = 3
+        Heigh = 3,
+        Top = 4,
     }
 }

@@ -44,7 +44,10 @@ namespace AlfaCore
             /// <summary>
             /// Избранное
             /// </summary>
-            Favorite
+            Favorite,
+            VotePositive = 7,
+            VoteNegative = 8,
+            ClassificationVote = 9,
         }
 
         /// <summary>

@@ -9,6 +9,10 @@ namespace AlfaCore
 		Default,
 		Widescreen_16x9,
 		Standard_4x3,
-		WidescreenX4
+		WidescreenX4,
+		Widescreen16_9 = 4,
+		Widescreen16_10 = 5,
+		Standard4_3 = 6,
+		NativeSize = 7,
 	}
 }

@@ -43,7 +43,9 @@ namespace AlfaCore
             /// <summary>
             /// DevExpress charts are in use
             /// </summary>
-            DevExpress = 2
+            DevExpress = 2,
+            FusionTools = 3,
+            AnyServer = 4,
         }
         #endregion
 

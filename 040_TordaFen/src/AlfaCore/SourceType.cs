@@ -8,6 +8,9 @@ namespace AlfaCore
         Query    = 0,
         NativeSql= 1,
         None     = 3,
+        ViewName = 4,
+        QueryString = 5,
+        Parameter = 6,
     }
 
 }

@@ -17,7 +17,14 @@ namespace AlfaCore
 		Or, 
 		Class, 
 		Property, 
-		CompanyId 
+		CompanyId, 
+		PropNode = 13,
+		NaturalJoin = 14,
+		FromTree = 15,
+		WhereTree = 16,
+		OrNode = 17,
+		WhereNode = 18,
+		AndNode = 19,
 	}
 
 }

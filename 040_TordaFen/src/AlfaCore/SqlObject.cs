@@ -22,6 +22,9 @@ namespace AlfaCore
     {
         Ascending = 0,
         Descending = 1,
+        None = 2,
+        Asc = Ascending,
+        Desc = Descending,
     }
 
     public enum SqlStringCase

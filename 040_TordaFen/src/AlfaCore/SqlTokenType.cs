@@ -84,6 +84,22 @@ namespace AlfaCore
         /// Eof and ListEnd are the last two members, so ListEnd holds the highest value.
         /// </summary>
         Eof,
-        ListEnd
+        ListEnd,
+        NotEquals = 65,
+        LessThan = 66,
+        LessEquals = 67,
+        GreatThan = 68,
+        GreatEquals = 69,
+        NotEqual = 70,
+        LessEqu = 71,
+        Less = 72,
+        GreaterEqu = 73,
+        Greater = 74,
+        Equ = 75,
+        SUM = Sum,
+        MIN = Min,
+        MAX = Max,
+        COUNT = Count,
+        AVG = Avg,
     }
 }

@@ -6,6 +6,8 @@ namespace AlfaCore
     public enum TextFormat {
         None, 
         PlainText, 
-        HTML 
+        HTML, 
+        Plain = 3,
+        Html = HTML,
     }
 }

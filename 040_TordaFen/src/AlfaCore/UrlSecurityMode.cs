@@ -7,6 +7,9 @@ namespace AlfaCore
     {
         None, 
         Low, 
-        High
+        High,
+        Pretty = 3,
+        Visible = 4,
+        Encrypt = 5,
     }
 }

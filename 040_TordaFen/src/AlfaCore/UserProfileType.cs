@@ -11,5 +11,7 @@ namespace AlfaCore
         ReadOnly  = 0,
         [Description("Read/Write")]
         ReadWrite = 1,
+        DESIGNER = 2,
+        Anonymous = 3,
     }
 }

@@ -39,6 +39,14 @@ namespace AlfaCore
         /// renaming a member does not change them.
         /// </summary>
         [Description("No Access")]
-        NoAccess = 4
+        NoAccess = 4,
+        Expert = 5,
+        SuperUser = 6,
+        Person = 7,
+        User = 8,
+        System = 9,
+        Normal = 10,
+        None = 11,
+        Client = 12,
     }
 }

@@ -99,5 +99,6 @@ namespace AlfaCore
         GPTopicPictureAlt = 76,
         GPNavigatorItemHeader = 77,
         GPNavigatorItemText = 78,
+        FilterCaption = 104L,
     }
 }

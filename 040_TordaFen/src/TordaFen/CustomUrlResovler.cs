@@ -1,3 +1,4 @@
+using System;
 using System.Xml;
 
 namespace AlfaCore;

@@ -14,7 +14,12 @@ namespace AlfaCore
         {
             None,
             TriggerValueChanged,
-            SubmitDataSet
+            SubmitDataSet,
+            V_TriggerValueChanged = 3,
+            V_SubmitDataset = 4,
+            Submit = 5,
+            FirePropertyChanged = 6,
+            PostEdit = 7,
         }
 
         /// <summary>

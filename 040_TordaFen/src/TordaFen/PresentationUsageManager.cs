@@ -45,7 +45,7 @@ namespace AlfaCore
         private AlfaCore.Rest.v2.AlfaRestClient restClient;
         private AlfaCore.Rest.v2.AlfaRestConnectionInfo restClientConn;
         public enum StorageTypes { None, LocalDB, AlfaRest };
-        public enum EntryPoints { None, GlobalSearch, GuidePage, GuideView, SplashScreen, MastheadMenu, MainMenu, Bookmark, Bot, ExternalLink, ExtendedAccess, WebMessage, Login };
+        public enum EntryPoints { None, GlobalSearch, GuidePage, GuideView, SplashScreen, MastheadMenu, MainMenu, Bookmark, Bot, ExternalLink, ExtendedAccess, WebMessage, Login, ServerLinkMessage = 13 };
         public EntryPoints CurrentEntryPoint = EntryPoints.None;
         public string CurrentEntryPointID = "";
         public PresentationUsageInfo CurrentUsage = null;

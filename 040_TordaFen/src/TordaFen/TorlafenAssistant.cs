@@ -14,7 +14,9 @@ namespace AlfaCore
         {
             None,
             Editor,
-            Wizard
+            Wizard,
+            Object = 3,
+            Edit = 4,
         }
 
         public enum Categories

@@ -35,7 +35,23 @@ namespace AlfaCore
             SlideDefault,
             Caption,
             Description,
-            FormattedProperty
+            FormattedProperty,
+            Report = 11,
+            Svg = 12,
+            Report1 = 13,
+            PresentationObject = 14,
+            None = 15,
+            SpecifiedInstanceView = 16,
+            SlideShape = 17,
+            PresentationObjectInstance = 18,
+            DefaultInstanceView = 19,
+            ViewName = 20,
+            ViewComment = 21,
+            ViewCaption = 22,
+            QueryString = 23,
+            Parameter = 24,
+            Library = 25,
+            Expression = 26,
         }
         //Sync enums with TorlafenMapping
         public enum MappingStringFormatting : byte
@@ -43,6 +59,12 @@ namespace AlfaCore
             DataSet,
             DelimitedString,
             FormattedString,
+            StringFormattingOnTable = 3,
+            StringFormattingOnRows = 4,
+            Layered = 5,
+            Formatted = 6,
+            Delimited = 7,
+            ColumnFormatting = 8,
         }
         #endregion
 

@@ -1,3 +1,4 @@
+using System;
 using AlfaCore;
 using System.Xml;
 using Newtonsoft.Json;

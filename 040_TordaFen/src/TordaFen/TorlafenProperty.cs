@@ -1706,6 +1706,7 @@ namespace AlfaCore
 			None = 0,
 			Manual = 1,
 			ManualAndAutomated = 2,
+			NotTranslatable = 3,
 		}
 	} // class
 }    // namespace

@@ -79,6 +79,11 @@ namespace AlfaCore
       Active = 1,
       Retired = 2,
       Deleted = 3,
+      Ok = 4,
+      Installed = 5,
+      Initialized = 6,
+      Completed = 7,
+      Actual = 8,
     }
 
     public enum Types
@@ -90,6 +95,9 @@ namespace AlfaCore
       Extern = 4,
       NativeSql = 5,
       QuickSearch = 6,
+      Navigation = 7,
+      NativeQuery = 8,
+      AQLQuery = 9,
     }
 
     protected Types type = Types.Unknown;

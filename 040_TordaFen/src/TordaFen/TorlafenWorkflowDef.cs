@@ -1036,7 +1036,8 @@ public class WorkflowButtonInfo : IAlfaXmlSerializable
 	{
 		Visible,
 		Hidden,
-		Inherited
+		Inherited,
+		Detail = 3,
 	}
 
 	public enum WFVisibilities

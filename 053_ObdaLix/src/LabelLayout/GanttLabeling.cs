@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using QuanoLix;
 using System.Drawing;
 using System.Drawing.Drawing2D;

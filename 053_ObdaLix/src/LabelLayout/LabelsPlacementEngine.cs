@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using QuanoLix;
 using yWorks.Algorithms.Geometry;
 using yWorks.Graph.LabelModels;

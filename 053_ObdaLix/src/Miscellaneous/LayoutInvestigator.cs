@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using ObdaLix.Serializer;
 using Newtonsoft.Json;
 using System.Drawing;

@@ -188,7 +188,8 @@ namespace PrideRen.DataWorkbench
             UpdateContentItem,
             ImportFromITPedia,
             MergeDuplicatesITPedia,
-            Export
+            Export,
+            None = 40,
         }
 
         public static class BGChartNames

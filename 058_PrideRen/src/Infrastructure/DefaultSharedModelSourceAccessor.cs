@@ -1,3 +1,7 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 using QuanoLix;
 using QuanoLix.Logging;
 using AlfaCore;

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
 using QuanoLix.Logging.NLogBasedLogging;
 using MibeNor.Factories;
 using Microsoft.Extensions.Logging;

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using AlfaCore;
 using AlfaCore.Infrastructure;
 

@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
 using QuanoLix;
 using AlfaCore;
 using System.Collections.Concurrent;

@@ -1,3 +1,4 @@
+using System;
 using AlfaCore;
 using AlfaCore.AlfaDataSetImplementation.DataShaping;
 using Newtonsoft.Json;

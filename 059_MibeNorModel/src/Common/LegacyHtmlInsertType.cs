@@ -17,6 +17,10 @@ namespace MibeNor.Model.Common
         OuterHtml,
         OuterHtmlKeepStyle,
         //Used for ContentAreaItems that already exists and new items are added
-        AddItem
+        AddItem,
+        AfterEnd = 4,
+        Update = 5,
+        BeforeEnd = 6,
+        ReplaceContent = InnerHtml,
     }
 }

@@ -16,6 +16,14 @@ namespace MibeNor.Model.Configuration
         SSO_WinUser = 5,
         SSO_CustomMethod = 6,
         SSO_AAD = 7,
-        SSO_OAuth = 8
+        SSO_OAuth = 8,
+        SamlSSO = 9,
+        WinFormsSSO = 10,
+        OAuthSSO = 11,
+        Windows = 12,
+        SingleSignon = 13,
+        NoAuthentication = 14,
+        Legacy = 15,
+        Internal = 16,
     }
 }

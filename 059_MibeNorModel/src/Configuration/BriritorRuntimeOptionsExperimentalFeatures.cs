@@ -48,6 +48,7 @@ namespace MibeNor.Model.Configuration
             /// Simple batch processing + precalculation/usage of Source + Target sets of Localized right
             /// </summary>
             Full,
+            Partial = 3,
         }
         /// <summary>
         /// The property has no initializer, so Immediate, the 0 value, is the default.
@@ -62,7 +63,9 @@ namespace MibeNor.Model.Configuration
             /// <summary>
             /// Provides image URLs data through a separate non-blocking request to the client from a web page handler
             /// </summary>
-            Deferred
+            Deferred,
+            NestedContentisState = 2,
+            Enabled = 3,
         }
         /// <summary>
         /// The property has no initializer, so AQL, the 0 value, is the default.
@@ -81,6 +84,8 @@ namespace MibeNor.Model.Configuration
             /// Native SQL functions for loading DataWorkbench Dataset using native materialized views retrieving joined desired attributes instead of AQL processing.
             /// </summary>
             NativeSQL_Views,
+            ByExpression = 3,
+            ByDatabase = 4,
         }
     }
 }

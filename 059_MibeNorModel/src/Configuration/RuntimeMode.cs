@@ -12,6 +12,12 @@ namespace MibeNor.Model.Configuration
         View = 0,
         Standard = 1,
         Full = 1,
-        Design = 2
+        Design = 2,
+        DevelopMV = 3,
+        WorkStation = 4,
+        UserMode = 5,
+        ManagementApplication = 6,
+        Development = 7,
+        DesignTime = 8,
     }
 }

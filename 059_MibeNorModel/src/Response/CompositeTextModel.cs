@@ -27,7 +27,9 @@ namespace MibeNor.Model.Response
             MainText, //main text, regular style for text
 
             [EnumMember(Value = "SubText")]
-            SubText // sub text, (gray color, smaller size)
+            SubText, // sub text, (gray color, smaller size)
+            Regular = 2,
+            Small = 3,
         }
 
         public CompositeTextModel()

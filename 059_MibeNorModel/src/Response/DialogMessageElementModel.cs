@@ -17,7 +17,8 @@ namespace MibeNor.Model.Response
             Question,
             Warning,
             Stop,
-            Error
+            Error,
+            None = 5,
         }
 
         public MessageTypes? MessageType { get; set; }

@@ -5,6 +5,7 @@ namespace MibeNor.Model.Response
     /// </summary>
     public enum EditDialogModelTypes
     {
-        FileUpload = 1
+        FileUpload = 1,
+        Embedded = 2,
     }
 }

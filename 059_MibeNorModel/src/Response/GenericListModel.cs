@@ -9,7 +9,9 @@ namespace MibeNor.Model.Response
             Boolean,
             Text,
             Image,
-            Shape
+            Shape,
+            Toggle = 4,
+            Icon = 5,
         }
 
         /// <summary>

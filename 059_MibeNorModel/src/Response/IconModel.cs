@@ -16,7 +16,9 @@ namespace MibeNor.Model.Response
         public enum BehaviourType
         {
             Absolute,
-            Flexible
+            Flexible,
+            Pass = 2,
+            Animated = 3,
         }
 
         public enum Dimention
@@ -43,7 +45,21 @@ namespace MibeNor.Model.Response
             /// <summary>
             /// Svg icon content
             /// </summary>
-            Svgtxt
+            Svgtxt,
+            CssClass = 5,
+            Url = 6,
+            UserFile = 7,
+            SystemIcon = 8,
+            StockProvider = 9,
+            SolutionIcon = 10,
+            RelativePathCss = 11,
+            Name = 12,
+            GalleryIcon = 13,
+            FIM = 14,
+            AbsoluteUri = 15,
+            RelativePathImg = IconRelativePath,
+            IconFont = StockFontIcon,
+            FontIcon = StockFontIcon,
         }
 
         /// <summary>

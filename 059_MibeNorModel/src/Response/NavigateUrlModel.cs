@@ -18,7 +18,12 @@ namespace MibeNor.Model.Response
         public enum NavigationUrlNature
         {
             Normal,
-            UserSessionFile
+            UserSessionFile,
+            Href = 2,
+            External = 3,
+            TargetViaNextGenPortal = 4,
+            FileStore = 5,
+            Application = 6,
         }
 
         /// <summary>

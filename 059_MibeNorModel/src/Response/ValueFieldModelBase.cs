@@ -137,7 +137,11 @@ namespace MibeNor.Model.Response
         {
             None = 0,
             SimpleSelector,
-            SelectorWithAdvancedSearch
+            SelectorWithAdvancedSearch,
+            TenantSelectorDefinedForClass = 3,
+            SelectorDefined = 4,
+            SearchComboFullscreen = 5,
+            SearchComboDropdown = 6,
         }
         public ObjectSelectorModes? ObjectSelectorMode { get; set; }
 

@@ -3,6 +3,7 @@
 // keeps the result as ParseData.
 using System;
 using QuaneniaSoftware.Text.Parsing;
+using QuaneniaSoftware.Text.Utility;
 
 namespace QuaneniaSoftware.Text
 {
@@ -11,6 +12,7 @@ namespace QuaneniaSoftware.Text
         private ITextSnapshot currentSnapshot;
         private ISyntaxLanguage language;
         private IParseData parseData;
+        private readonly PropertyDictionary properties = new PropertyDictionary();
 
         public event EventHandler ParseDataChanged;
 
@@ -45,6 +47,12 @@ namespace QuaneniaSoftware.Text
         public IParseData ParseData
         {
             get { return this.parseData; }
+        }
+
+        /// <summary>Gets the properties other objects keep with the document (taggers ...).</summary>
+        public PropertyDictionary Properties
+        {
+            get { return this.properties; }
         }
 
         /// <summary>Replaces the whole text with a new snapshot and parses it.</summary>

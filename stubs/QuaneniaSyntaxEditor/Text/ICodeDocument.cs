@@ -2,6 +2,7 @@
 // the parse data its parser produced.
 using System;
 using QuaneniaSoftware.Text.Parsing;
+using QuaneniaSoftware.Text.Utility;
 
 namespace QuaneniaSoftware.Text
 {
@@ -12,6 +13,8 @@ namespace QuaneniaSoftware.Text
         ISyntaxLanguage Language { get; set; }
 
         IParseData ParseData { get; }
+
+        PropertyDictionary Properties { get; }
 
         int TabSize { get; }
 

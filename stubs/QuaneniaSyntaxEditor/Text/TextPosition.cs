@@ -36,6 +36,12 @@ namespace QuaneniaSoftware.Text
             get { return this.character; }
         }
 
+        /// <summary>Gets whether this is the empty position (-1, -1) that stands for "no position".</summary>
+        public bool IsEmpty
+        {
+            get { return this.line < 0 && this.character < 0; }
+        }
+
         public int DisplayLine
         {
             get { return this.line + 1; }
@@ -59,6 +65,16 @@ namespace QuaneniaSoftware.Text
         public override int GetHashCode()
         {
             return (this.line << 12) ^ this.character;
+        }
+
+        public static bool operator ==(TextPosition left, TextPosition right)
+        {
+            return left.Equals(right);
+        }
+
+        public static bool operator !=(TextPosition left, TextPosition right)
+        {
+            return !left.Equals(right);
         }
 
         public override string ToString()

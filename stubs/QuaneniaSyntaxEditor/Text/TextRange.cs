@@ -75,6 +75,11 @@ namespace QuaneniaSoftware.Text
             return textRange.FirstOffset >= this.FirstOffset && textRange.LastOffset <= this.LastOffset;
         }
 
+        public bool Contains(TextSnapshotRange snapshotRange)
+        {
+            return this.Contains(snapshotRange.TextRange);
+        }
+
         public bool Equals(TextRange other)
         {
             return this.startOffset == other.startOffset && this.endOffset == other.endOffset;

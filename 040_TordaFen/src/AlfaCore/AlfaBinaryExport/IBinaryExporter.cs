@@ -24,6 +24,7 @@ namespace AlfaCore.AlfaBinaryExport
         PageBreak,
         ColumnBreak,
         LineBreak,
+        Page = 3,
     }
     /// <summary>
     /// Disposable, so an exporter should be disposed once Save or SaveDocAsPdf has run.
@@ -100,6 +101,7 @@ namespace AlfaCore.AlfaBinaryExport
         // Summary:
         //     Unknown Format
         Unknown = 11,
+        Word2019 = 12,
     }
 
     /// <summary>

@@ -25,5 +25,16 @@ namespace AlfaCore.ClassModel
         // default: Person or OU are allowed, but not both , several entities are allowed in consequent rows, 
         // the roles do not need to have unique names
         Default                    = 0b00011111,
+        MultipleResponsibles       = 0b01000000,
+        MultiSelector              = 0b10000000,
+        Relation                   = 0b100000000,
+        Person                     = PersonAllowed,
+        OrgaUnit                   = OrganizationUnitAllowed,
+        PersonGroup                = SeveralPersonsAllowed,
+        OrgaUnitGroup              = SeveralOrganizationsAllowed,
+        MultipleValues             = SeveralRolesOfTypeAllowed,
+        MultipleValuesAllowed      = SeveralRolesOfTypeAllowed,
+        NotPurgeable               = DisableDeletingRole,
+        TypeTraitsMask             = 0b111111111,
 	}
 }

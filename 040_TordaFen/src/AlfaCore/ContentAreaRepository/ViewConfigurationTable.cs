@@ -31,7 +31,11 @@ namespace AlfaCore.ContentAreaRepository
 			[Description("Instance")]
 			Instance,
 			[Description("Categorized Visual Item")]
-			CategorizedVisualItem
+			CategorizedVisualItem,
+			Unknown = 7,
+			ContentViewSection = 8,
+			Dwb = 9,
+			CustomView = 10,
 		}
 
 		public static class PropNames

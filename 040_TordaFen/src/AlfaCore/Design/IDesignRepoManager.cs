@@ -13,7 +13,8 @@ namespace AlfaCore.Design
 		/// Developer is 0, so a DeveloperMode that was never set is Developer.
 		/// </summary>
 		Developer,
-		Expand
+		Expand,
+		Passive = 2,
 	}
 
     public interface IDesignRepoManager

@@ -13,5 +13,10 @@ namespace AlfaCore.Events
         ADIF = 70,
         JobSchedule = 80,
         ContenRepo = 90,
+        UserNotification = 91,
+        Task = 92,
+        System = 93,
+        Record = 94,
+        Communication = 95,
     }
 }

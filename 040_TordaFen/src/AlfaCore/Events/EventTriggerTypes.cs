@@ -3,7 +3,9 @@ namespace AlfaCore.Events
 
     public enum EventTriggerTypes
     {
-        BRIRITOR, JOB_SCHEDULER, DATA_CAPTURE, OFFLINE_EXECUTION, DATA_ACTION
+        BRIRITOR, JOB_SCHEDULER, DATA_CAPTURE, OFFLINE_EXECUTION, DATA_ACTION,
+        objectButton = 5,
+        ObjectCreated = 6,
     }
 
     /// <summary>
@@ -22,5 +24,9 @@ namespace AlfaCore.Events
         SOLVING_ERROR,
         SOLVING_EXECUTION_ERROR,
         CANCELED,
+        Failed = 11,
+        Executed = 12,
+        INITIAL = 13,
+        Finished = FINISHED,
     }
 }

@@ -10,6 +10,7 @@ namespace AlfaCore.Events
         Task = 5,
         Publication = 6,
         Offline_Execution = 7,
+        ReportExecution = 8,
     }
 
     public enum EventCompletionStatusType
@@ -19,5 +20,6 @@ namespace AlfaCore.Events
         /// </summary>
         FAILURE,
         SUCCESS,
+        Unknown = 2,
     }
 }

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using MibeNor;
 using MailKit.Security;
 using System.Runtime;

@@ -42,7 +42,8 @@ namespace AlfaCore.DataWorkbench
         public enum DataWorkbenchVisualizationTypes
         {
              None,  PortfolioReport, Card, Gantt, Kanban, DataQuality, DataSet, BarChart, LineChart, PieChart, RadarChart, AreaChart, DoughnutChart,
-             WaterFallChart, SplineAreaChart, SplineChart
+             WaterFallChart, SplineAreaChart, SplineChart,
+             Grid = 16,
         }
 
         public DataWorkbenchConfig()

@@ -1,3 +1,4 @@
+using System;
 using QuanoLix;
 using System.Xml;
 
@@ -39,7 +40,10 @@ public class DataWorkbenchDef : IDefAttributes, IAlfaXmlSerializable, IAlfaDesig
 		/// <summary>
 		/// Native SQL
 		/// </summary>
-		NativeSql
+		NativeSql,
+		PostgreSql = 2,
+		Complete = 3,
+		AQLStateIsType = 4,
 	}
 
 

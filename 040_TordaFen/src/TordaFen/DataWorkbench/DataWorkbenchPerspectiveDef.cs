@@ -15,7 +15,21 @@ namespace AlfaCore.DataWorkbench
             /// Enum names are written as text and are also the keys of the JSON client-side state,
             /// so renaming a member breaks stored configs.
             /// </summary>
-            DataSet, PieChart, BarChart, Chart, Kanban, Gantt, DataQuality, PortfolioReport, Card 
+            DataSet, PieChart, BarChart, Chart, Kanban, Gantt, DataQuality, PortfolioReport, Card, 
+            RegularDataGrid = 9,
+            List = 10,
+            TableVisualization = 11,
+            Masterlist = 12,
+            FixedList = 13,
+            Dataworkbench = 14,
+            Database = 15,
+            DataWorkbenchPerspective_Gantt = 16,
+            DataWorkbenchPerspective_BusinessChart = 17,
+            StandardPerspective = 18,
+            Standard = 19,
+            GraphSimple = 20,
+            DataStatistics = 21,
+            BusinessChart = 22,
         }
 
         public abstract string XmlElementTag { get; }

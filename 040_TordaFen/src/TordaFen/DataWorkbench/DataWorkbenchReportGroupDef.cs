@@ -1,3 +1,4 @@
+using System;
 using QuanoLix;
 using Newtonsoft.Json;
 using System.Xml;

@@ -68,7 +68,8 @@ namespace AlfaCore.DataWorkbench
 		public enum RelationalConnectionTypes
 		{
 			FromUpToDown = 0, // from parent to child
-			FromDownToUp = 1  // from child to parent
+			FromDownToUp = 1,  // from child to parent
+			UpToDown = 2,
 		}
 					
 		public RelationalConnectionTypes RelationalConnectionType { get; set; }

@@ -41,7 +41,9 @@ public class ObjectMaps
         ALFA_UI_STYLEGROUP,
         ALFA_UI_STYLE,
         ALFA_UI_STYLEATTRIBUTE,
-        ALFA_UI_STYLEATTRIBUTEVALUE
+        ALFA_UI_STYLEATTRIBUTEVALUE,
+        DataActionRuleDetail = 33,
+        IndicatorTypeComputationRule = 34,
     };
 
     const string IDBYREF = "_IDBYREF";

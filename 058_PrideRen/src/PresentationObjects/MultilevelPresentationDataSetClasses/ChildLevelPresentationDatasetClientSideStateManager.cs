@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using AlfaCore.AlfaDataSetImplementation;
 using PrideRen.PresentationDataSet;

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics.CodeAnalysis;
 using QuanoLix;
 using Microsoft.Extensions.DependencyInjection;

@@ -9,6 +9,10 @@ namespace MibeNor.Model.Configuration.DataSetConfiguration
         /// No member has the value 1, so a 1 read from configuration has no name.
         /// </summary>
         Immediate = 0,
-        OnDemand = 2
+        OnDemand = 2,
+        Server = 3,
+        JsonHttpClient = 4,
+        Client = 5,
+        WithPaging = 6,
     }
 }

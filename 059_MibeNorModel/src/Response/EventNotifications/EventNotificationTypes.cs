@@ -19,6 +19,8 @@ namespace MibeNor.Model.Response.EventNotifications
 		[Description("Job Schedule")]
 		JobSchedule = 80,
 		[Description("Content Repository")]
-		ContentRepo = 90
+		ContentRepo = 90,
+		WFS_TASK_CHANGED = 91,
+		Debug = 92,
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using QuaneniaSoftware.Text;
-using QuaneniaSoftware.Utility;
 using QuaneniaSoftware.Text.Utility;
 using QuaneniaSoftware.Text.Languages.Xml;
 

@@ -14,5 +14,7 @@ namespace AlfaCore.NativeSql.Parser
         /// </summary>
         Sql,
         Unknown,
+        Alfa = 3,
+        ExecuteInStatement = 4,
     }
 }

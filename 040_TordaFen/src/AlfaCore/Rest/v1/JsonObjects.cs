@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using MibeNor;
 using Microsoft.Bot.Schema;
 using Newtonsoft.Json;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.CodeDom;
 using System.Runtime.Serialization;
 

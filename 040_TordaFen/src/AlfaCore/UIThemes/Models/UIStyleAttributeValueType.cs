@@ -12,6 +12,8 @@ namespace AlfaCore.UIThemes.Models
         Color = 1,
         String = 2,
         Image = 3,
-        File = 4
+        File = 4,
+        Icon = Image,
+        Integer = Int,
     }
 }

@@ -25,6 +25,8 @@ namespace AlfaCore.UIThemes.Models
         /// <summary>
         /// Custom has no Description attribute.
         /// </summary>
-        Custom = 200
+        Custom = 200,
+        Undefined = 201,
+        RelatedToPresentationObjects = 202,
     }
 }

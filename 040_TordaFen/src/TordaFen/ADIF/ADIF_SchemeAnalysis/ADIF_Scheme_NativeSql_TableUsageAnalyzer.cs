@@ -1,3 +1,4 @@
+using System;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore.DatabaseTableUsageModel;

@@ -26,7 +26,8 @@ namespace MibeNor.Model.Response.AlfaControlModels.ControlToolbar
             /// <summary>
             /// Represents undefined value of the checkbox
             /// </summary>
-            Undefined = 2
+            Undefined = 2,
+            Indeterminate = 3,
         }
 
         /// <summary>

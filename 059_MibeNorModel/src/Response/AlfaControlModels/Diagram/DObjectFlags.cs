@@ -27,6 +27,7 @@ namespace MibeNor.Model.Response.AlfaControlModels.Diagram
         CanAddSubordinates = 65536,
         Excluded = 131072,
         NonEmptySource = 262144,
-        HasNavigationElement = 524288
+        HasNavigationElement = 524288,
+        BindingErr = 1048576,
     }
 }

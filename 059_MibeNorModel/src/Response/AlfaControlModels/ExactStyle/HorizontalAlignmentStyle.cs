@@ -8,6 +8,9 @@ namespace MibeNor.Model.Response.AlfaControlModels.ExactStyle
         None = 0,
         Left = 1,
         Center = 2,
-        Right = 3
+        Right = 3,
+        RightAlign = Right,
+        LeftAlign = Left,
+        CenterAlign = Center,
     }
 }

@@ -8,6 +8,7 @@ namespace MibeNor.Model.Response.AlfaControlModels.ExactStyle
 		None,
 		Top,
 		Middle,
-		Bottom
+		Bottom,
+		Default = 4,
 	}
 }

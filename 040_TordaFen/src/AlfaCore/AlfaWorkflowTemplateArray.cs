@@ -1,0 +1,61 @@
+using System;
+using QuanoLix;
+
+namespace AlfaCore
+{
+    /// <summary>
+    /// A list of workflow templates with lookups by name and by reference. Templates equal their
+    /// name, so Contains, IndexOf and Remove also take a template name.
+    /// </summary>
+    [Serializable]
+    public class AlfaWorkflowTemplateArray : AlfaObjectArray
+    {
+        public AlfaWorkflowTemplateArray() : base(4)
+        {
+        }
+
+        public AlfaWorkflowTemplateArray(int aSize) : base(aSize)
+        {
+        }
+
+        public new AlfaWorkflowTemplate this[int index]
+        {
+            get
+            {
+                return (AlfaWorkflowTemplate)base[index];
+            }
+            set
+            {
+                base[index] = value;
+            }
+        }
+
+        /// <summary>
+        /// Returns the first template whose name matches exactly, or null.
+        /// </summary>
+        public AlfaWorkflowTemplate FindByName(string aName)
+        {
+            for (int i = 0; i < Count; i++)
+            {
+                if (this[i].Name == aName)
+                    return this[i];
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Returns the first template with the given reference, or null.
+        /// </summary>
+        public AlfaWorkflowTemplate FindByReference(AlfaReference aRef)
+        {
+            if (AlfaReference.IsNullOrEmpty(aRef))
+                return null;
+            for (int i = 0; i < Count; i++)
+            {
+                if (aRef.Equals(this[i].Reference))
+                    return this[i];
+            }
+            return null;
+        }
+    }
+}

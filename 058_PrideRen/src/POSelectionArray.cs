@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace PrideRen
+{
+    /// <summary>
+    /// The selected items of a presentation object, in selection order.
+    /// </summary>
+    public class POSelectionArray : List<POSelection>
+    {
+    }
+}
