@@ -1,6 +1,3 @@
-using System.Collections;
-using System.Xml;
-
 namespace QuanoLix
 {
 	/// <summary>
@@ -8,7 +5,7 @@ namespace QuanoLix
 	/// indexer casts, Sort orders by class name, and the XML form is a "NodeArray" element holding
 	/// "NodeDescription" elements.
 	/// </summary>
-	public class AlfaNodeDescriptionArray : ArrayList
+	public class AlfaNodeDescriptionArray : AlfaDescriptionArray<AlfaNodeDescription>
 	{
 		public AlfaNodeDescriptionArray()
 		{
@@ -18,12 +15,11 @@ namespace QuanoLix
 		{
 		}
 
-		public virtual string XmlElementTag { get { return XmlConstants.NodeDescriptionArray; } }
+		public override string XmlElementTag { get { return XmlConstants.NodeDescriptionArray; } }
 
-		public new AlfaNodeDescription this[int index]
+		protected override string GetShowName(AlfaNodeDescription anItem)
 		{
-			get { return (AlfaNodeDescription)base[index]; }
-			set { base[index] = value; }
+			return anItem.ShowName;
 		}
 
 		/// <summary>
@@ -36,21 +32,6 @@ namespace QuanoLix
 			for (int i = 0; i < Count; i++)
 			{
 				if (this[i].ClassName == aClassName)
-					return this[i];
-			}
-			return null;
-		}
-
-		/// <summary>
-		/// The item equal to aDescr (same class name), or null.
-		/// </summary>
-		public AlfaNodeDescription Find(AlfaNodeDescription aDescr)
-		{
-			if (aDescr == null)
-				return null;
-			for (int i = 0; i < Count; i++)
-			{
-				if (this[i].Equals(aDescr))
 					return this[i];
 			}
 			return null;
@@ -89,80 +70,6 @@ namespace QuanoLix
 				}
 			}
 			return null;
-		}
-
-		/// <summary>
-		/// Returns true when any item of from already exists here, and appends the ShowName of
-		/// each such item plus CRLF to diffText.
-		/// </summary>
-		public bool CompareContent(AlfaNodeDescriptionArray from, ref string diffText)
-		{
-			bool bRes = false;
-			for (int i = 0; i < from.Count; i++)
-			{
-				AlfaNodeDescription nd = from[i];
-				if (Find(nd) != null)
-				{
-					diffText += nd.ShowName + "\r\n";
-					bRes = true;
-				}
-			}
-			return bRes;
-		}
-
-		/// <summary>
-		/// Each item of from replaces the equal item here in its place, or is appended. Returns
-		/// true when something was taken over.
-		/// </summary>
-		public bool MergeContent(AlfaNodeDescriptionArray from)
-		{
-			bool bRes = false;
-			for (int i = 0; i < from.Count; i++)
-			{
-				AlfaNodeDescription nd = from[i];
-				AlfaNodeDescription found = Find(nd);
-				if (found != null)
-					this[IndexOf(found)] = nd;
-				else
-					Add(nd);
-				bRes = true;
-			}
-			return bRes;
-		}
-
-		/// <summary>
-		/// Clears first, then reads the "NodeDescription" children of the element the reader is
-		/// on, up to that element's end tag.
-		/// </summary>
-		public void ReadXml(XmlReader reader)
-		{
-			Clear();
-			reader.MoveToElement();
-			if (reader.IsEmptyElement)
-				return;
-			int depth = reader.Depth;
-			while (reader.Read())
-			{
-				if (reader.NodeType == XmlNodeType.Element && reader.Depth == depth + 1)
-				{
-					AlfaNodeDescription nd = new AlfaNodeDescription();
-					if (reader.Name == nd.XmlElementTag)
-					{
-						nd.ReadXml(reader);
-						Add(nd);
-					}
-				}
-				else if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == depth)
-					return;
-			}
-		}
-
-		public void WriteXml(AlfaXmlWriter writer)
-		{
-			writer.WriteStartElement(XmlElementTag);
-			for (int i = 0; i < Count; i++)
-				this[i].WriteXml(writer);
-			writer.WriteEndElement();
 		}
 	}
 }
