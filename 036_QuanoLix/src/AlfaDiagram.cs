@@ -162,6 +162,8 @@ namespace QuanoLix
 		public bool LayoutMode { get; set; }
 		public bool ObjectRescanProperties { get; set; }
 		public bool TrackUserItemProperties { get; set; }
+		/// <summary>Whether items drawn from this diagram as a toolbox template may be resized.</summary>
+		public bool ResizableItem { get; set; } = true;
 		public bool IsToolbox { get; set; }
 		public bool UserNode { get; set; }
 		public bool UserLink { get; set; }
@@ -375,6 +377,82 @@ namespace QuanoLix
 			}
 
 			return null;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The object that carries the clipboard number aNumber (see ClipboardEnumerate), or null;
+		/// -1 marks no object.
+		/// </summary>
+		public AlfaDiagramObject FindClipboardObject (int aNumber)
+		{
+			if (aNumber == -1)
+			{
+				return null;
+			}
+			foreach (object item in objects)
+			{
+				AlfaDiagramObject obj = item as AlfaDiagramObject;
+				if (obj != null && obj.ClipNumber == aNumber)
+				{
+					return obj;
+				}
+			}
+
+			return null;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// A new port of this diagram, registered in Ports and IdHash. anId is the port's unique
+		/// id; -1 hands out the next free one.
+		/// </summary>
+		public AlfaDiagramPort CreatePort (int anId)
+		{
+			AlfaDiagramPort port = new AlfaDiagramPort (this);
+			port.UniqueId = anId == -1 ? GetUniqueId () : anId;
+			ports.Add (port);
+			AddToIdHash (port);
+			return port;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The innermost group that holds both ends of aLink (the nearest common group owner of
+		/// its From and To), or null when the link has a free end or the ends share no group.
+		/// </summary>
+		public AlfaDiagramObject FindLinkGroupOwner (AlfaDiagramLink aLink)
+		{
+			if (aLink == null || aLink.From == null || aLink.To == null)
+			{
+				return null;
+			}
+			for (AlfaDiagramObject fromGroup = aLink.From.GroupOwner; fromGroup != null; fromGroup = fromGroup.GroupOwner)
+			{
+				for (AlfaDiagramObject toGroup = aLink.To.GroupOwner; toGroup != null; toGroup = toGroup.GroupOwner)
+				{
+					if (ReferenceEquals (fromGroup, toGroup))
+					{
+						return fromGroup;
+					}
+				}
+			}
+
+			return null;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The toolbox diagram of the item anItemName in the group aGroupName, looked up through the
+		/// diagram manager; null without a manager or when no such item exists.
+		/// </summary>
+		public AlfaDiagram FindToolboxItem (string aGroupName, string anItemName)
+		{
+			return DiagramManager != null ? DiagramManager.GetToolboxItem (aGroupName, anItemName) : null;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The icon anIcon of the object of aNode, through the diagram manager; null without one.
+		/// </summary>
+		public NodeImage GetObjectIconImage (AlfaDiagramUserItem aNode, string anIcon, bool bLarge)
+		{
+			return DiagramManager != null ? DiagramManager.GetObjectIconImage (aNode, anIcon, bLarge) : null;
 		}
 		#endregion
 

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Windows.Forms;
 using System.Xml;
 
 namespace QuanoLix
@@ -41,6 +40,9 @@ namespace QuanoLix
 		protected int maxTextLines = 0;
 		protected string navigationUrl = "";
 		protected bool bSubmit = false;
+		protected int stereotype = -1;
+		protected bool bEnabled = true;
+		protected AlfaDiagramObjectCrossRefInfo crossRefInfo;
 
 		public AlfaDiagramObject()
 		{
@@ -79,6 +81,8 @@ namespace QuanoLix
 		public object SystemTag { get { return systemTag; } set { systemTag = value; } }
 		public object Tag2 { get { return tag2; } set { tag2 = value; } }
 		public object GenInfo { get { return genInfo; } set { genInfo = value; } }
+		/// <summary>Id of the stereotype of the element's class that the diagram manager set on it; -1 when none is set.</summary>
+		public int Stereotype { get { return stereotype; } set { stereotype = value; } }
 
 		/// <summary>Gives this object the next number and advances the counter.</summary>
 		public virtual void ClipboardEnumerate(ref int aNumber)
@@ -154,7 +158,8 @@ namespace QuanoLix
 		public string Parameters { get { return ""; } }
 		public DiagramItemOperations ItemOperations { get { return itemOperations; } set { itemOperations = value; } }
 		public Color[] GetColorList(int count) { return AlfaDiagramObjectShape.GetColorList(count); }
-		public bool Enabled { get { return ((IAlfaDiagramObject)shape).Enabled; } set { ((IAlfaDiagramObject)shape).Enabled = value; } }
+		/// <summary>Kept in bEnabled as well as in the shape, so a shape built anew takes the state over.</summary>
+		public bool Enabled { get { return bEnabled; } set { bEnabled = value; ((IAlfaDiagramObject)shape).Enabled = value; } }
 		public string NavigationUrl { get { return navigationUrl; } set { navigationUrl = value; } }
 		public int MaxTextLines { get { return maxTextLines; } set { maxTextLines = value; } }
 		public bool Submit { get { return bSubmit; } set { bSubmit = value; } }
@@ -214,6 +219,8 @@ namespace QuanoLix
 		//--------------------------------------------------------------------
 		// Groups
 		public AlfaDiagramObject GroupOwner { get { return groupOwner; } set { groupOwner = value; } }
+		/// <summary>True while the object belongs to the group of another object.</summary>
+		public bool IsGroupItem { get { return groupOwner != null; } }
 		IAlfaDiagramObject IAlfaDiagramObject.GroupOwner { get { return groupOwner; } }
 		public AlfaDiagramObjectArray Group { get { return group; } }
 		public AlfaDiagramTextBoxArray AttachedBoxes { get { return attachedBoxes; } }
@@ -445,7 +452,23 @@ namespace QuanoLix
 			if (!string.IsNullOrEmpty(source))
 				writer.WriteAttributeString("Source", source);
 		}
-		protected virtual void ReadXmlElement(XmlReader reader) { reader.Skip(); }
+		/// <summary>
+		/// Reads the "CrossRefInfo" child (the clipboard numbers of the related objects, which
+		/// ResolveCrossReferences turns into objects) and skips any other child.
+		/// </summary>
+		protected virtual void ReadXmlElement(XmlReader reader)
+		{
+			if (reader.Name == "CrossRefInfo")
+			{
+				if (crossRefInfo == null)
+					crossRefInfo = new AlfaDiagramObjectCrossRefInfo();
+				crossRefInfo.ReadXml(reader);
+				// ReadXml stops on the empty element or on its end tag: step past it.
+				reader.Read();
+				return;
+			}
+			reader.Skip();
+		}
 		public virtual void ReadXml(XmlReader reader)
 		{
 			string tag = reader.Name;

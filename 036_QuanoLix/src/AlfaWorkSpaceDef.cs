@@ -7,7 +7,7 @@ namespace QuanoLix
 	/// A workspace: a named, ordered collection of view entries (views, reports, groups...) shown
 	/// together. Persisted in the dictionary as an "AlfaWorkSpace" element.
 	/// </summary>
-	public class AlfaWorkSpaceDef : AlfaObjectDef, IComparable, IIxviDexInfo, IAlfaXmlSerializable
+	public class AlfaWorkSpaceDef : ObjectViewBaseDef, IComparable, IIxviDexInfo, IAlfaXmlSerializable
 	{
 		public const string XMLTAG = "AlfaWorkSpace";
 
@@ -92,6 +92,7 @@ namespace QuanoLix
 		public override void ReadXml(XmlReader reader)
 		{
 			entries.Clear();
+			base.ReadXml(reader);
 
 			for (int i = 0; i < reader.AttributeCount; i++)
 			{
@@ -163,6 +164,7 @@ namespace QuanoLix
 		public override void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XMLTAG);
+			base.WriteXml(xmlWriter);
 			xmlWriter.WriteAttributeString("Name", name);
 			if (caption != "")
 				xmlWriter.WriteAttributeString("Caption", caption);

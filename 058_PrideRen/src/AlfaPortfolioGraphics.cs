@@ -7,6 +7,7 @@ using System.Drawing.Drawing2D;
 using System.Xml;
 using System.Net;
 using QuanoLix.Utilities;
+using StringExtensions = QuanoLix.Utilities.StringExtensions;
 using QuanoLix;
 using AlfaCore;
 using System.Linq;

@@ -1,3 +1,5 @@
+using MibeNor.Model.Response.AlfaControlModels;
+using PrideRen.DesignSupport;
 using QuanoLix;
 using AlfaCore;
 using PrideRen.DataTableEditor;

@@ -22,6 +22,38 @@ namespace PrideRen
         protected const int PseudoClassId = -1;
 
         /// <summary>
+        /// How the object is rendered at the moment (browser or export, format, legend, size);
+        /// publishing changes it and restores a copy afterwards.
+        /// </summary>
+        protected PORenderSettings renderSettings = new PORenderSettings();
+
+        /// <summary>
+        /// The object's own render settings; setting null restores the defaults.
+        /// </summary>
+        public PORenderSettings RenderSettings
+        {
+            get { return renderSettings; }
+            set { renderSettings = value ?? new PORenderSettings(); }
+        }
+
+        /// <summary>
+        /// The filter summary of this object when it is a view embedded in a cockpit; refilled by
+        /// AlfaView.GetFilterSummaryForCockpitEmbeddedView before the filter button is shown.
+        /// </summary>
+        public CockpitEmbeddedFilteSummaryDef CockpitEmbeddedViewFilterSummary { get; } = new CockpitEmbeddedFilteSummaryDef();
+
+        /// <summary>
+        /// The script handler of this object; views and applications create their own, other
+        /// objects use the one of their view.
+        /// </summary>
+        protected AlfaPOCodeHandler codeHandler;
+
+        public AlfaPOCodeHandler CodeHandler
+        {
+            get { return codeHandler; }
+        }
+
+        /// <summary>
         /// Method type of the script handler run after a button's action definitions
         /// (OnExecuteAction).
         /// </summary>

@@ -5,6 +5,7 @@ using System.Linq;
 using QuanoLix;
 using AlfaCore;
 using QuanoLix.Utilities;
+using StringExtensions = QuanoLix.Utilities.StringExtensions;
 
 namespace PrideRen
 {

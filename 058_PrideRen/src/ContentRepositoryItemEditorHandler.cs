@@ -1,3 +1,4 @@
+using AlfaCore.DataWorkbench;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+using PrideRen.SubViews.PresObjButtonOpSubviews;
 using QuanoLix;
 using AlfaCore;
 using PrideRen.ContentArea;

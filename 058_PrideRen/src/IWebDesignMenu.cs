@@ -1,3 +1,4 @@
+using PrideRen.Expand;
 using System.Web.UI;
 
 namespace PrideRen

@@ -1,3 +1,4 @@
+using PrideRen.Model;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

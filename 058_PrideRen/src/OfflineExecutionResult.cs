@@ -1,3 +1,4 @@
+using PrideRen.OfflineExecution;
 using QuanoLix;
 using QuanoLix.Cryptography;
 using AlfaCore;

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using QuanoLix;
 using QuanoLix.Utilities;
+using StringExtensions = QuanoLix.Utilities.StringExtensions;
 using AlfaCore;
 using AlfaCore.AlfaBinaryExport;
 using AlfaCore.DatabaseTableUsageModel;

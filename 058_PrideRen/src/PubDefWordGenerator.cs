@@ -10,6 +10,7 @@ using AlfaCore.AlfaBinaryExport;
 using QuanoLix;
 using System.Drawing;
 using QuanoLix.Utilities;
+using StringExtensions = QuanoLix.Utilities.StringExtensions;
 
 namespace PrideRen
 {

@@ -8,6 +8,7 @@ using System.Threading;
 
 using QuanoLix;
 using QuanoLix.Utilities;
+using StringExtensions = QuanoLix.Utilities.StringExtensions;
 
 using AlfaCore;
 

@@ -2,7 +2,6 @@
 
 using QuanoLix;
 using AlfaCore;
-using ObdaLix.Enums;
 using PrideRen.ChatBot;
 using PrideRen.DataWorkbench;
 using PrideRen.DeviceClient;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using QuanoLix;
 using QuanoLix.Utilities;
+using StringExtensions = QuanoLix.Utilities.StringExtensions;
 using AlfaCore;
 using PrideRen.ChatBot;
 using Newtonsoft.Json.Linq;

@@ -28,15 +28,15 @@ namespace PrideRen
 
       switch (aCtrl.Type)
       {
-        case AlfaObjectType.Edit:
-        case AlfaObjectType.Memo:
-        case AlfaObjectType.EditableComboBox:
-        case AlfaObjectType.CheckBox:
+        case ControlTypeNames.Edit:
+        case ControlTypeNames.Memo:
+        case ControlTypeNames.EditableComboBox:
+        case ControlTypeNames.CheckBox:
           if (aCtrl.Data != "") val.Set(aCtrl.Data);
           break;
 
-        case AlfaObjectType.RadioButtonGroup:
-        case AlfaObjectType.ComboBox:
+        case ControlTypeNames.RadioButtonGroup:
+        case ControlTypeNames.ComboBox:
           if (aCtrl.DataSet == null) break;
           Ints sel = aCtrl.DataSet?.SelectedIndexes;
           if ((sel?.Count??0) == 0) break;
@@ -58,9 +58,9 @@ namespace PrideRen
           }
           break;
 
-        case AlfaObjectType.CheckedListBox:
-        case AlfaObjectType.CheckedComboBox:
-        case AlfaObjectType.CheckedReorderControl:
+        case ControlTypeNames.CheckedListBox:
+        case ControlTypeNames.CheckedComboBox:
+        case ControlTypeNames.CheckedReorderControl:
           if (aCtrl.DataSet == null) break;
           switch(aCtrl.ControlDef.ValueType)
           {
@@ -151,7 +151,7 @@ namespace PrideRen
           }
           break;
 
-        case AlfaObjectType.ReorderControl:
+        case ControlTypeNames.ReorderControl:
           if (aCtrl.DataSet == null) break;
           switch(aCtrl.ControlDef.ValueType)
           {
@@ -227,12 +227,12 @@ namespace PrideRen
           }
           break;
 
-        case AlfaObjectType.EditSearch:
+        case ControlTypeNames.EditSearch:
           if (aCtrl.RefImage.Reference.IsEmpty)
             break;
           val.Set(aCtrl.RefImage.Reference);
           break;
-        case AlfaObjectType.RoleEditSearch:
+        case ControlTypeNames.RoleEditSearch:
           // Each step of the chain is checked, so a missing responsible image leaves the value
           // undefined instead of throwing.
           if (aCtrl.ResponsibleImage != null && aCtrl.ResponsibleImage.Reference != null && !aCtrl.ResponsibleImage.Reference.IsEmpty )
@@ -378,10 +378,10 @@ namespace PrideRen
       AlfaControl ctrl = FindControlByName(aCtrlName);
       if (ctrl == null)
         throw new PrideRenException(Tr.Translate("Cannot find the control ") + aCtrlName);
-      if (ctrl.Type == AlfaObjectType.Edit || ctrl.Type == AlfaObjectType.Memo ||
-          ctrl.Type == AlfaObjectType.EditableComboBox || ctrl.Type == AlfaObjectType.FileSelector)
+      if (ctrl.Type == ControlTypeNames.Edit || ctrl.Type == ControlTypeNames.Memo ||
+          ctrl.Type == ControlTypeNames.EditableComboBox || ctrl.Type == ControlTypeNames.FileSelector)
         return ctrl.Data;
-      if (ctrl.Type == AlfaObjectType.ListBox)
+      if (ctrl.Type == ControlTypeNames.ListBox)
       {
         // A single selection is returned as one reference string, and several are returned
         // comma-separated. An empty data set gives "".
@@ -396,9 +396,9 @@ namespace PrideRen
         }
         return "";
       }
-      if (ctrl.Type == AlfaObjectType.CheckBox)
+      if (ctrl.Type == ControlTypeNames.CheckBox)
         return ctrl.Data;
-      if (ctrl.Type == AlfaObjectType.ComboBox || ctrl.Type == AlfaObjectType.RadioButtonGroup)
+      if (ctrl.Type == ControlTypeNames.ComboBox || ctrl.Type == ControlTypeNames.RadioButtonGroup)
       {
         if (AlfaDataSet.IsNullOrEmpty(ctrl.DataSet))
           return "";
@@ -809,7 +809,7 @@ namespace PrideRen
           AlfaControl ctrl = null;
           // Only definitions with Visible set get a control. A hidden definition never becomes a
           // control, so name lookups on this view cannot find it.
-          if (cDef.Type == AlfaObjectType.SimpleTab)
+          if (cDef.Type == ControlTypeNames.SimpleTab)
             ctrl = new AlfaSimpleTabControl(this, cDef, id + "_" + i);
           else
             ctrl = new AlfaControl(this, cDef, id + "_" + i);
@@ -831,7 +831,7 @@ namespace PrideRen
       if (Controls == null) return;
       // Only top-level group boxes are processed. Group boxes nested inside other controls are not
       // visited here.
-      var groupBoxControls = Controls.ToList().FindAll(c => c.Type == AlfaObjectType.GroupBox);
+      var groupBoxControls = Controls.ToList().FindAll(c => c.Type == ControlTypeNames.GroupBox);
       for (int ctrlIndex = 0; ctrlIndex < groupBoxControls?.Count; ++ctrlIndex)
         groupBoxControls[ctrlIndex].SetCalculatedPropertiesViewsInGroupBoxControls();
     }

@@ -226,7 +226,7 @@ namespace PrideRen
                                                 for (int j = 0; j < pageControls.Count; j++)
                                                 {
                                                     AlfaControlDef parentCtrlDef = viewDef.FindParentControl(pageControls[j].ControlDef);
-                                                    if (parentCtrlDef != null && parentCtrlDef.Type == AlfaControlType.Page.ToString())
+                                                    if (parentCtrlDef != null && parentCtrlDef.Type == ControlTypeNames.Page.ToString())
                                                     {
                                                         string anomatedHelpIndex = pageControls[j].ControlDef.AutomatedHelpIndex;
                                                         if (string.IsNullOrEmpty(anomatedHelpIndex) == false)
@@ -477,7 +477,7 @@ namespace PrideRen
                         break;
                     }
                     AlfaControl ctrl = (AlfaControl)parentList[i];
-                    if (ctrl.Type == AlfaControlType.Page)
+                    if (ctrl.Type == ControlTypeNames.Page)
                     {
                         parentControl = ctrl;
                         break;
@@ -509,7 +509,7 @@ namespace PrideRen
                         }
                         // Controls driven by a master are refreshed by that master, except sliders
                         // and controls in the customize-columns subview.
-                        if (ctrl.Masters.Count > 0 && ctrl.Type != AlfaControlType.Slider && ctrl.View.Name != DataWorkbenchCustomizeColumnsSubView.CustomizeDataWorkbenchColumns)
+                        if (ctrl.Masters.Count > 0 && ctrl.Type != ControlTypeNames.Slider && ctrl.View.Name != DataWorkbenchCustomizeColumnsSubView.CustomizeDataWorkbenchColumns)
                         {
                             continue;
                         }
@@ -556,7 +556,7 @@ namespace PrideRen
                     break;
                 }
                 AlfaControl ctrl = (AlfaControl)parentList[i];
-                if (ctrl.Type == AlfaControlType.Page)
+                if (ctrl.Type == ControlTypeNames.Page)
                 {
                     parentControl = ctrl;
                     break;

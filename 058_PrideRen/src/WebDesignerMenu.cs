@@ -1,3 +1,4 @@
+using PrideRen.Expand;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 

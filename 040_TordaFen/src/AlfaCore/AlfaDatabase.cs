@@ -1,3 +1,4 @@
+using MibeNor.Model.Response;
 using System;
 using System.Data;
 using System.Threading;

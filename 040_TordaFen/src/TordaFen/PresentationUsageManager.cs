@@ -398,7 +398,7 @@ namespace AlfaCore
             // otherwise it stays empty.
             if (!baseObjID.IsEmpty && ms.FindClassById(baseObjID.ClassId) != null)
             {
-                AlfaImageRef img = ms.GetRefImage(baseObjID);
+                AlfaRefImage img = ms.GetRefImage(baseObjID);
                 strBaseObjName = img.Image;
             }
 

@@ -15,6 +15,7 @@ using FlexCel.Report;
 
 #pragma warning disable 162
 using QuanoLix.Utilities;
+using StringExtensions = QuanoLix.Utilities.StringExtensions;
 
 namespace AlfaCore
 {

@@ -1,3 +1,4 @@
+using PrideRen.Infrastructure;
 using QuanoLix;
 using QuanoLix.AlfaFormatters;
 using QuanoLix.Utilities;

@@ -1,6 +1,7 @@
 using System;
 using QuanoLix;
 using QuanoLix.Utilities;
+using StringExtensions = QuanoLix.Utilities.StringExtensions;
 using AlfaCore;
 using AlfaCore.AlfaMappingInfo;
 

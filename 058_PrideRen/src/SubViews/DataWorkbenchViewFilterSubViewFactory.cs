@@ -1,3 +1,4 @@
+using PrideRen.Infrastructure;
 using QuanoLix;
 using AlfaCore;
 using PrideRen.DataWorkbench;

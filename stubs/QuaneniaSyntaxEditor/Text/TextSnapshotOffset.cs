@@ -54,6 +54,23 @@ namespace QuaneniaSoftware.Text
             get { return this.offset >= 0 && this.offset < this.snapshot.Length ? this.snapshot[this.offset] : '\0'; }
         }
 
+        /// <summary>
+        /// Moves the offset to another snapshot of the same document. Snapshots keep no change history
+        /// here, so the offset is kept and clamped to the target snapshot's length, as TextSnapshotRange does.
+        /// </summary>
+        public TextSnapshotOffset TranslateTo(ITextSnapshot targetSnapshot, TextOffsetTrackingMode trackingMode)
+        {
+            if (this.snapshot == null || targetSnapshot == null)
+            {
+                return Deleted;
+            }
+            if (targetSnapshot == this.snapshot)
+            {
+                return this;
+            }
+            return new TextSnapshotOffset(targetSnapshot, Math.Max(0, Math.Min(this.offset, targetSnapshot.Length)));
+        }
+
         public bool Equals(TextSnapshotOffset other)
         {
             return this.snapshot == other.snapshot && this.offset == other.offset;

@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 
 using QuanoLix;
 using QuanoLix.Utilities;
+using StringExtensions = QuanoLix.Utilities.StringExtensions;
 using AlfaCore.DataWorkbench;
 using System.Linq;
 

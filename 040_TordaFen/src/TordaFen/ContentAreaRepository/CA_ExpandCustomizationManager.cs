@@ -1,3 +1,4 @@
+using PrideRen;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using QuanoLix;
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;

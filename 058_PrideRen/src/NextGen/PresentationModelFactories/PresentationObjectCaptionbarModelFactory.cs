@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuanoLix.Utilities;
+using StringExtensions = QuanoLix.Utilities.StringExtensions;
 
 using PrideRen.Infrastructure;
 

@@ -1,7 +1,9 @@
 // Stand-in for the Quanenia framework's editor view (not served by NuGet): the single view of a
 // SyntaxEditor; its selection is the selection of the editor's text box.
 using System.Windows.Forms;
+using System;
 using QuaneniaSoftware.Text;
+using QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor.IntelliPrompt;
 
 namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
 {
@@ -9,6 +11,7 @@ namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
     {
         private readonly SyntaxEditor editor;
         private readonly TextBoxBase textBox;
+        private readonly ViewIntelliPrompt intelliPrompt = new ViewIntelliPrompt();
 
         internal EditorView(SyntaxEditor editor, TextBoxBase textBox)
         {
@@ -31,6 +34,11 @@ namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
             get { return this; }
         }
 
+        public IEditorViewIntelliPrompt IntelliPrompt
+        {
+            get { return this.intelliPrompt; }
+        }
+
         public TextPosition StartPosition
         {
             get { return this.CurrentSnapshot.OffsetToPosition(this.textBox.SelectionStart); }
@@ -45,6 +53,24 @@ namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
         public TextPosition EndPosition
         {
             get { return this.CurrentSnapshot.OffsetToPosition(this.textBox.SelectionStart + this.textBox.SelectionLength); }
+        }
+
+        private sealed class ViewIntelliPrompt : IEditorViewIntelliPrompt
+        {
+            public event EventHandler CompletionRequested;
+
+            // The stand-in draws no popups: a request is handed to the host, and is handled when
+            // someone listens.
+            public bool RequestCompletionSession()
+            {
+                EventHandler handler = this.CompletionRequested;
+                if (handler == null)
+                {
+                    return false;
+                }
+                handler(this, EventArgs.Empty);
+                return true;
+            }
         }
     }
 }

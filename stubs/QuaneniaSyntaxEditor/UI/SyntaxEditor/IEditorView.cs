@@ -1,6 +1,7 @@
 // Stand-in for the Quanenia framework's IEditorView (not served by NuGet): a view of the editor's
 // document with its selection.
 using QuaneniaSoftware.Text;
+using QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor.IntelliPrompt;
 
 namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
 {
@@ -11,5 +12,7 @@ namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
         ITextSnapshot CurrentSnapshot { get; }
 
         IEditorViewSelection Selection { get; }
+
+        IEditorViewIntelliPrompt IntelliPrompt { get; }
     }
 }

@@ -1,3 +1,4 @@
+using AlfaCore.Rest.v2;
 using System;
 using System.Globalization;
 using System.Collections;

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using static AlfaMetaModelInfo;
+using static AlfaCore.AlfaMetaModelInfo;
 
 namespace AlfaCore.Providers.Redis.MetaModels
 {

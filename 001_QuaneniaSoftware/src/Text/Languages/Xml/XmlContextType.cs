@@ -1,0 +1,47 @@
+namespace QuaneniaSoftware.Text.Languages.Xml
+{
+	/// <summary>Specifies where in XML text an <see cref="IXmlContext"/> stands.</summary>
+	/// <remarks>
+	/// The values from <see cref="StartTagName"/> to <see cref="StartTagOther"/> are the parts of a start tag and keep that order,
+	/// since callers test a start-tag context as a range. The short names are the same values under the names that the
+	/// completion and quick info providers use.
+	/// </remarks>
+	public enum XmlContextType
+	{
+		/// <summary>Element content, outside any tag.</summary>
+		Default,
+
+		/// <summary>The name of a start tag.</summary>
+		StartTagName,
+
+		/// <summary>An attribute name in a start tag.</summary>
+		StartTagAttributeName,
+
+		/// <summary>An attribute value in a start tag.</summary>
+		StartTagAttributeValue,
+
+		/// <summary>Elsewhere in a start tag.</summary>
+		StartTagOther,
+
+		/// <summary>The name of an end tag.</summary>
+		EndTagName,
+
+		/// <summary>Element content; the same as <see cref="Default"/>.</summary>
+		Value = Default,
+
+		/// <summary>A tag name being typed; the same as <see cref="StartTagName"/>.</summary>
+		Tag = StartTagName,
+
+		/// <summary>A start tag; the same as <see cref="StartTagName"/>.</summary>
+		StartTag = StartTagName,
+
+		/// <summary>An attribute name; the same as <see cref="StartTagAttributeName"/>.</summary>
+		AttributeName = StartTagAttributeName,
+
+		/// <summary>An attribute value; the same as <see cref="StartTagAttributeValue"/>.</summary>
+		AttributeValue = StartTagAttributeValue,
+
+		/// <summary>An end tag; the same as <see cref="EndTagName"/>.</summary>
+		EndTag = EndTagName,
+	}
+}

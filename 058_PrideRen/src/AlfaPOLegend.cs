@@ -1,0 +1,170 @@
+using System;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Drawing.Text;
+using System.IO;
+
+using QuanoLix;
+
+using AlfaCore;
+
+namespace PrideRen
+{
+    /// <summary>
+    /// Legend of a presentation object: groups of items stacked vertically, drawn as an image or
+    /// rendered as an HTML table.
+    /// </summary>
+    public class AlfaPOLegend : AlfaPOLegendBase
+    {
+        private readonly AlfaPresentationObject presObject;
+        private readonly AlfaPOLegendGroupArray groups = new AlfaPOLegendGroupArray();
+
+        public AlfaPOLegend(AlfaPresentationObject aPresObject)
+        {
+            presObject = aPresObject;
+        }
+
+        public AlfaPresentationObject PresObject { get { return presObject; } }
+
+        /// <summary>
+        /// The model source of the presentation object, or null without one.
+        /// </summary>
+        public AlfaModelSource ModelSource { get { return presObject != null ? presObject.ModelSource : null; } }
+
+        public AlfaPOLegendGroupArray Groups { get { return groups; } }
+
+        /// <summary>
+        /// True when no group holds an item.
+        /// </summary>
+        public bool IsEmpty
+        {
+            get
+            {
+                foreach (AlfaPOLegendGroup group in groups)
+                {
+                    if (group.Items.Count > 0)
+                    {
+                        return false;
+                    }
+                }
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// When set, HTML rendering embeds SVG samples inline instead of bitmaps.
+        /// </summary>
+        public bool SvgRender { get; set; }
+
+        /// <summary>
+        /// Render info used for the SVG of presentation-object items.
+        /// </summary>
+        public NodeImageRenderInfo ImageRenderInfo { get; set; }
+
+        public AlfaPOLegendGroup CreateGroup()
+        {
+            return CreateGroup("");
+        }
+
+        public AlfaPOLegendGroup CreateGroup(string aText)
+        {
+            AlfaPOLegendGroup group = new AlfaPOLegendGroup(this);
+            group.Text = aText;
+            groups.Add(group);
+            return group;
+        }
+
+        /// <summary>
+        /// Measures the groups, stacks them top to bottom and places them. Returns the size of the
+        /// whole legend; an empty legend gives Size.Empty.
+        /// </summary>
+        public Size ComputeLayout(Graphics graph)
+        {
+            if (groups.Count == 0)
+            {
+                width = 0;
+                height = 0;
+                return Size.Empty;
+            }
+            int w = 0;
+            int cy = padding;
+            foreach (AlfaPOLegendGroup group in groups)
+            {
+                Size groupSize = group.ComputeLayout(graph);
+                group.SetLocation(padding, cy);
+                cy += groupSize.Height;
+                w = Math.Max(w, groupSize.Width);
+            }
+            width = w + 2 * padding;
+            height = cy + padding;
+            return new Size(width, height);
+        }
+
+        /// <summary>
+        /// Draws the legend at the positions of the last ComputeLayout.
+        /// </summary>
+        internal void Draw(Graphics graph, AlfaModelSource ms)
+        {
+            using (SolidBrush brush = new SolidBrush(BackgroundColor))
+            {
+                graph.FillRectangle(brush, 0, 0, width, height);
+            }
+            foreach (AlfaPOLegendGroup group in groups)
+            {
+                group.Draw(graph, ms);
+            }
+        }
+
+        /// <summary>
+        /// Returns the legend as a new bitmap (the caller disposes it), measured with the given
+        /// graphics; null when the legend is empty.
+        /// </summary>
+        public Image GetImage(Graphics aGraph, AlfaModelSource ms)
+        {
+            Size size = ComputeLayout(aGraph);
+            if (size.Width <= 0 || size.Height <= 0)
+            {
+                return null;
+            }
+            Bitmap bmp = new Bitmap(size.Width, size.Height);
+            using (Graphics graph = Graphics.FromImage(bmp))
+            {
+                graph.SmoothingMode = SmoothingMode.HighQuality;
+                graph.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
+                Draw(graph, ms);
+            }
+            return bmp;
+        }
+
+        /// <summary>
+        /// A table with the rows of all groups.
+        /// </summary>
+        public OutlineControl CreateHtmlControls()
+        {
+            OutlineControl table = new OutlineControl("table");
+            table.Attributes["cellspacing"] = "0px";
+            table.Attributes["cellpadding"] = "0px";
+            table.BackColor = BackgroundColor;
+            foreach (AlfaPOLegendGroup group in groups)
+            {
+                group.CreateHtmlControls(table);
+            }
+            return table;
+        }
+
+        public void RenderHtml(TextWriter wr)
+        {
+            CreateHtmlControls().RenderHtml(wr);
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            foreach (AlfaPOLegendGroup group in groups)
+            {
+                group.Dispose();
+            }
+            groups.Clear();
+        }
+    }
+}
