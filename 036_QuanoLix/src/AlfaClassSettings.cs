@@ -8,7 +8,7 @@ namespace QuanoLix
 	/// editors that show its objects, the properties used to search, sort, preview and picture
 	/// them, and its colours.
 	/// </summary>
-	public class AlfaClassSettings : AlfaObjectDef, IIxviDexInfo
+	public partial class AlfaClassSettings : AlfaObjectDef, IIxviDexInfo
 	{
 		public const string XMLTAG = "AlfaClassSettings";
 

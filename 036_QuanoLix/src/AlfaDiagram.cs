@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Reflection;
 
 namespace QuanoLix
 {
@@ -10,7 +11,7 @@ namespace QuanoLix
 	/// and undo manager, and the hash that finds an object by its unique id. The id counter hands
 	/// out the ids; RecreateIdHash rebuilds the hash from the objects and ports.
 	/// </summary>
-	public class AlfaDiagram : IAlfaDiagram
+	public class AlfaDiagram : AlfaCodeHandler, IAlfaDiagram
 	{
 		#region Data members
 		private string name = "";
@@ -457,12 +458,449 @@ namespace QuanoLix
 		#endregion
 
 		//--------------------------------------------------------------------
+		#region Editing
 		/// <summary>
-		/// Frees the objects and the undo history.
+		/// True while the diagram is edited as a design (toolbox item, template): objects show their
+		/// raw content and design names instead of calculated values.
+		/// </summary>
+		public bool DesignMode { get; set; }
+		/// <summary>
+		/// The visibility of the background shape that items drawn from this diagram as a toolbox
+		/// template take over.
+		/// </summary>
+		public bool DefaultBackShapeVisibility
+		{
+			get { return VisibleBackgroundShape; }
+		}
+		/// <summary>
+		/// The view settings (the objects hidden in the view).
+		/// </summary>
+		public AlfaDiagramViewSettings ViewSettings
+		{
+			get
+			{
+				if (viewSettings == null)
+				{
+					viewSettings = new AlfaDiagramViewSettings ();
+					viewSettings.DiagramDef = DiagramDef;
+				}
+				return viewSettings;
+			}
+		}
+		private AlfaDiagramViewSettings viewSettings;
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Whether anObject is drawn: nodes and links only while the view settings show them.
+		/// </summary>
+		public bool OnDrawing (AlfaDiagramObject anObject)
+		{
+			if (viewSettings == null)
+			{
+				return true;
+			}
+			AlfaDiagramNode node = anObject as AlfaDiagramNode;
+			if (node != null)
+			{
+				return viewSettings.IsVisible (node);
+			}
+			AlfaDiagramLink link = anObject as AlfaDiagramLink;
+			if (link != null)
+			{
+				return viewSettings.IsVisible (link);
+			}
+
+			return true;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Puts anObject at position anIndex of the object list (kept within the list) and registers
+		/// it in IdHash.
+		/// </summary>
+		public void InsertObject (AlfaDiagramObject anObject, int anIndex)
+		{
+			if (anObject == null)
+			{
+				return;
+			}
+			anObject.Owner = this;
+			objects.Insert (Math.Max (0, Math.Min (anIndex, objects.Count)), anObject);
+			AddToIdHash (anObject as IAlfaDiagramGraphObject);
+			Modified = true;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Takes anObject out of the object list and IdHash; the object keeps its owner so that it
+		/// can be inserted again (undo).
+		/// </summary>
+		public void RemoveObject (AlfaDiagramObject anObject)
+		{
+			if (anObject == null)
+			{
+				return;
+			}
+			int index = objects.IndexOf (anObject);
+			if (index >= 0)
+			{
+				objects.RemoveAt (index);
+			}
+			idHash.Remove (anObject.UniqueId.ToString ());
+			Modified = true;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// A group item changed its position or size: its group owner grows to cover it again.
+		/// </summary>
+		public void OnGroupItemChanged (AlfaDiagramObject anItem)
+		{
+			if (anItem == null || anItem.GroupOwner == null)
+			{
+				return;
+			}
+			anItem.GroupOwner.AdjustPositionToGroup ();
+			Modified = true;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Lays the group items of aNode out as a table within its rectangle when the node keeps a
+		/// table layout: GroupColumns columns and GroupRows rows where set, otherwise as square a
+		/// grid as the number of items allows. bMoveAttachment moves the items' attached boxes with
+		/// them.
+		/// </summary>
+		public void ArrangeGroupItems (AlfaDiagramNode aNode, bool bMoveAttachment)
+		{
+			if (aNode == null || !aNode.GroupTableLayout || aNode.Group.Count == 0)
+			{
+				return;
+			}
+			int count = aNode.Group.Count;
+			int columns = aNode.GroupColumns > 0 ? aNode.GroupColumns : (int)Math.Ceiling (Math.Sqrt (count));
+			int rows = aNode.GroupRows > 0 ? aNode.GroupRows : (count + columns - 1) / columns;
+			rows = Math.Max (rows, (count + columns - 1) / columns);
+			AlfaDRect rc = aNode.OccupiedRectangle ();
+			double cellWidth = rc.Width / columns;
+			double cellHeight = rc.Height / rows;
+			for (int i = 0; i < count; i++)
+			{
+				AlfaDRect cell = new AlfaDRect (rc.X + (i % columns) * cellWidth, rc.Y + (i / columns) * cellHeight, cellWidth, cellHeight);
+				aNode.Group [i].SetPosition (cell, bMoveAttachment);
+			}
+			Modified = true;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Lets every object take its consistent shape (GetConsistentShape).
+		/// </summary>
+		public void SetConsistentShapes ()
+		{
+			foreach (object item in objects)
+			{
+				AlfaDiagramObject obj = item as AlfaDiagramObject;
+				if (obj != null)
+				{
+					obj.Shape = obj.GetConsistentShape ();
+				}
+			}
+		}
+		#endregion
+
+		//--------------------------------------------------------------------
+		#region Finding objects and ports
+		/// <summary>
+		/// The port that carries the clipboard number aNumber, or null; -1 marks no port.
+		/// </summary>
+		public AlfaDiagramPort FindClipboardPort (int aNumber)
+		{
+			if (aNumber == -1)
+			{
+				return null;
+			}
+			foreach (object item in ports)
+			{
+				AlfaDiagramPort port = item as AlfaDiagramPort;
+				if (port != null && port.ClipNumber == aNumber)
+				{
+					return port;
+				}
+			}
+
+			return null;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The first object whose Reference is aRef, or null (also for an empty reference).
+		/// </summary>
+		public AlfaDiagramObject FindReferenceObject (AlfaReference aRef)
+		{
+			if (AlfaReference.IsNullOrEmpty (aRef))
+			{
+				return null;
+			}
+			foreach (object item in objects)
+			{
+				AlfaDiagramObject obj = item as AlfaDiagramObject;
+				if (obj != null && obj.Reference == aRef)
+				{
+					return obj;
+				}
+			}
+
+			return null;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The toolbox diagram that the source aSource names, through the diagram manager; null
+		/// without a manager or when there is none.
+		/// </summary>
+		public AlfaDiagram FindSourceItem (string aSource)
+		{
+			return DiagramManager != null && !string.IsNullOrEmpty (aSource) ? DiagramManager.GetToolboxItem (aSource) : null;
+		}
+		#endregion
+
+		//--------------------------------------------------------------------
+		#region Shapes calculated from this diagram as a template
+		/// <summary>
+		/// True when an object of this template diagram calculates its shape from a semantic object.
+		/// </summary>
+		public bool HasCalculateableShape ()
+		{
+			foreach (object item in objects)
+			{
+				AlfaDiagramObject obj = item as AlfaDiagramObject;
+				if (obj != null && obj.HasCalculateableShape ())
+				{
+					return true;
+				}
+			}
+
+			return false;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Fills aShape with copies of the shapes of this template diagram's objects, in the order
+		/// of the objects.
+		/// </summary>
+		public void CopyShape (AlfaDiagramUserItem anItem, AlfaDiagramContainerShape aShape)
+		{
+			if (aShape == null)
+			{
+				return;
+			}
+			foreach (object item in objects)
+			{
+				AlfaDiagramObject obj = item as AlfaDiagramObject;
+				if (obj != null && obj.Shape != null)
+				{
+					aShape.Shapes.Add ((AlfaDiagramObjectShape)obj.Shape.Clone ());
+				}
+			}
+			if (anItem != null)
+			{
+				aShape.ObjRef = anItem.ObjRef;
+			}
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Calculates the child shapes of aShape from the semantic object semObj: an empty container
+		/// first gets copies of the template's shapes, then every template object calculates its
+		/// copy.
+		/// </summary>
+		public void CalculateShape (AlfaDiagramObject semObj, AlfaDiagramContainerShape aShape)
+		{
+			if (aShape == null)
+			{
+				return;
+			}
+			if (aShape.Shapes.Count == 0)
+			{
+				CopyShape (semObj as AlfaDiagramUserItem, aShape);
+			}
+			int index = 0;
+			foreach (object item in objects)
+			{
+				AlfaDiagramObject obj = item as AlfaDiagramObject;
+				if (obj == null || obj.Shape == null)
+				{
+					continue;
+				}
+				if (index >= aShape.Shapes.Count)
+				{
+					break;
+				}
+				obj.CalculateShape (semObj, aShape.Shapes [index]);
+				index++;
+			}
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The object of a single-shape source diagram: its first object that has a shape, or null.
+		/// </summary>
+		private AlfaDiagramObject GetSingleShapeObject ()
+		{
+			foreach (object item in objects)
+			{
+				AlfaDiagramObject obj = item as AlfaDiagramObject;
+				if (obj != null && obj.Shape != null)
+				{
+					return obj;
+				}
+			}
+
+			return null;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// True when the single shape of this source diagram has content: a calculated one or a
+		/// text.
+		/// </summary>
+		public bool NonEmptySingleShapeContent ()
+		{
+			AlfaDiagramObject obj = GetSingleShapeObject ();
+			if (obj == null)
+			{
+				return false;
+			}
+			IAlfaDiagramNodeBase node = obj as IAlfaDiagramNodeBase;
+
+			return obj.HasCalculateableShape () || (node != null && !string.IsNullOrEmpty (node.Text));
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Lets the single shape object of this source diagram calculate aShape of anObject.
+		/// </summary>
+		public bool CalculateSingleShape (AlfaDiagramObject anObject, AlfaDiagramObjectShape aShape)
+		{
+			AlfaDiagramObject obj = GetSingleShapeObject ();
+
+			return obj != null && obj.CalculateShape (anObject, aShape);
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The handler methods of the diagram's code: those of its definition.
+		/// </summary>
+		public override AlfaMethodArray GetExecutableMethods ()
+		{
+			return DiagramDef != null ? DiagramDef.Methods : new AlfaMethodArray ();
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The bound handler method of aMethodType ("OnRescanNode", ...), or null when the diagram
+		/// has no code or no such method.
+		/// </summary>
+		public MethodInfo FindMethod (string aMethodType)
+		{
+			if (codeExecutor == null || string.IsNullOrEmpty (aMethodType))
+			{
+				return null;
+			}
+			AlfaMethod method = GetExecutableMethods ().FindByType (aMethodType);
+
+			return method != null ? method.MethodInfo : null;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Runs aMethod of the diagram's code with aParameters in the diagram manager's context and
+		/// returns its result; null when the diagram has no code.
+		/// </summary>
+		public object ExecuteObjectMethod (MethodInfo aMethod, object [] aParameters)
+		{
+			if (codeExecutor == null || aMethod == null)
+			{
+				return null;
+			}
+			object context = DiagramManager != null ? DiagramManager.GetContext (this) : null;
+
+			return codeExecutor.Execute (context, aMethod, aParameters, null);
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Runs the handler method of aMethodType for anObject; handler methods take the diagram and
+		/// the object.
+		/// </summary>
+		public object ExecuteObjectMethod (AlfaDiagramObject anObject, string aMethodType)
+		{
+			return ExecuteObjectMethod (FindMethod (aMethodType), new object [] { this, anObject });
+		}
+		#endregion
+
+		//--------------------------------------------------------------------
+		#region Model values, texts and images (through the diagram manager)
+		/// <summary>
+		/// The text anOriginal translated into the current language of the meta-model; unchanged
+		/// without a diagram manager.
+		/// </summary>
+		public string TranslateMM (string anOriginal)
+		{
+			return DiagramManager != null ? DiagramManager.TranslateMM (anOriginal) : anOriginal;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The plain text of a node as it is shown: its stored (design) text translated.
+		/// </summary>
+		public string ConvertNodeText (string aText)
+		{
+			return string.IsNullOrEmpty (aText) ? "" : TranslateMM (aText);
+		}
+		//--------------------------------------------------------------------
+		public string GetValueString (AlfaReference aRef, string aPropertyName)
+		{
+			return DiagramManager != null ? DiagramManager.GetValueString (aRef, aPropertyName, this) : "";
+		}
+		//--------------------------------------------------------------------
+		public AlfaReference GetValueReference (AlfaReference aRef, string aPropertyName)
+		{
+			return DiagramManager != null ? DiagramManager.GetValueReference (aRef, aPropertyName, this) : AlfaReference.Empty;
+		}
+		//--------------------------------------------------------------------
+		public bool IsValueDefined (AlfaReference aRef, string aPropertyName)
+		{
+			return DiagramManager != null && DiagramManager.IsValueDefined (aRef, aPropertyName, this);
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The image stored under aRef; null without a diagram manager.
+		/// </summary>
+		public NodeImage ReadImage (AlfaReference aRef)
+		{
+			return DiagramManager != null ? DiagramManager.ReadImage (aRef, this) : null;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The image of the file anImagePath; null without a diagram manager.
+		/// </summary>
+		public NodeImage ReadImage (string anImagePath)
+		{
+			return DiagramManager != null ? DiagramManager.ReadImage (anImagePath, this) : null;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Releases an image that ReadImage handed out.
+		/// </summary>
+		public void ReleaseImage (AlfaReference aRef)
+		{
+			if (DiagramManager != null)
+			{
+				DiagramManager.ReleaseImage (aRef, this);
+			}
+		}
+		//--------------------------------------------------------------------
+		public void ReleaseImage (string anImagePath)
+		{
+			if (DiagramManager != null)
+			{
+				DiagramManager.ReleaseImage (anImagePath, this);
+			}
+		}
+		#endregion
+
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Frees the objects, the undo history and the code executor.
 		/// </summary>
 		public void Dispose ()
 		{
 			undoManager.Clear ();
+			DisposeCodeExecutor ();
 			foreach (object item in objects)
 			{
 				IAlfaDiagramGraphObject graphObject = item as IAlfaDiagramGraphObject;

@@ -349,6 +349,26 @@ namespace QuanoLix
 		}
 
 		/// <summary>
+		/// A pen of aPenAttr's colour and dash style, its logical width scaled to the device; the
+		/// dash style is dropped with IgnoreDashStyle (Custom is drawn solid).
+		/// </summary>
+		public Pen CreatePen(PenAttributes aPenAttr)
+		{
+			Pen pen = CreatePen(aPenAttr.Color, aPenAttr.Width);
+			DashStyle style = aPenAttr.Style;
+			if (IgnoreDashStyle || style == DashStyle.Custom)
+				style = DashStyle.Solid;
+			pen.DashStyle = style;
+			return pen;
+		}
+
+		/// <summary>
+		/// Rectangles (logical units) of the background that removed or moved objects leave behind
+		/// and that have to be redrawn.
+		/// </summary>
+		public AlfaDRectArray BackRectangles { get; } = new AlfaDRectArray(8);
+
+		/// <summary>
 		/// Gradient colours for aColor: light start, the colour itself in the middle, dark end.
 		/// With SolidColors all three are aColor.
 		/// </summary>

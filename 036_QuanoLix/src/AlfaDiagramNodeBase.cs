@@ -877,7 +877,7 @@ namespace QuanoLix
 						if (obj.Text != originalContent)
 						{
 							obj.Text = originalContent;
-							if (!StringExtensions.IsEmptyOrNull(obj.DesignName))
+							if (!Utilities.StringExtensions.IsEmptyOrNull(obj.DesignName))
 							{
 								// The shown text is also stored as item data under the shape's
 								// design name, if it has one.
@@ -893,7 +893,7 @@ namespace QuanoLix
 					else if (obj.Text != "")
 					{
 						obj.Text = "";
-						if (!StringExtensions.IsEmptyOrNull(obj.DesignName))
+						if (!Utilities.StringExtensions.IsEmptyOrNull(obj.DesignName))
 						{
 							semObj.AddItemData(obj.DesignName, obj.Text);
 						}
@@ -911,7 +911,7 @@ namespace QuanoLix
 						if (obj.Text != valueString)
 						{
 							obj.Text = valueString;
-							if (!StringExtensions.IsEmptyOrNull(obj.DesignName))
+							if (!Utilities.StringExtensions.IsEmptyOrNull(obj.DesignName))
 							{
 								semObj.AddItemData(obj.DesignName, obj.Text);
 							}

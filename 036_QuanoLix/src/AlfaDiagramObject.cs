@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Reflection;
 using System.Xml;
 
 namespace QuanoLix
@@ -9,7 +10,7 @@ namespace QuanoLix
 	/// shape, its owner diagram, its state and persistent flags, its group membership and the
 	/// steps of interactive creation, moving and resizing. Appearance members hand on to the shape.
 	/// </summary>
-	public class AlfaDiagramObject : IDisposable, IAlfaDiagramObject
+	public class AlfaDiagramObject : AlfaDiagramElement, IDisposable, IAlfaDiagramObject
 	{
 		private static int lastUniqueId = 0;
 
@@ -97,6 +98,32 @@ namespace QuanoLix
 		protected string GetDescriptorTypeString(string aTypeName) { return typeof(AlfaDiagramObject).Namespace + "." + aTypeName; }
 		protected string GetDesignDescriptorTypeString(string aTypeName) { return typeof(AlfaDiagramObject).Namespace + "." + aTypeName; }
 		public virtual string GetRescanMethodType() { return ""; }
+		/// <summary>The handler method of the owner diagram's code that has aMethodType, or null.</summary>
+		public MethodInfo FindMethod(string aMethodType)
+		{
+			return owner != null ? owner.FindMethod(aMethodType) : null;
+		}
+		/// <summary>True when the owner diagram's code has a bound handler method of aMethodType.</summary>
+		public bool HasMethodType(string aMethodType)
+		{
+			return FindMethod(aMethodType) != null;
+		}
+		/// <summary>
+		/// An active item hands out the reference of its value (ActiveRef) as a clickable area.
+		/// </summary>
+		protected bool bActiveItem;
+		public bool ActiveItem { get { return bActiveItem; } set { bActiveItem = value; } }
+		/// <summary>The reference of the semantic object (that of the shape).</summary>
+		protected AlfaReference objRef { get { return ObjRef; } }
+		/// <summary>The image (display text) of the semantic object, through the diagram manager; empty without one.</summary>
+		protected string GetObjectImage()
+		{
+			if (owner == null || owner.DiagramManager == null || objRef == null || objRef.ClassId == 0)
+			{
+				return "";
+			}
+			return owner.DiagramManager.GetObjectImage(objRef, owner) ?? "";
+		}
 		protected virtual string GetItemSource() { return source; }
 		protected virtual void SetItemSource(string anItemSource) { source = anItemSource; }
 
@@ -147,6 +174,12 @@ namespace QuanoLix
 		public Color BackColor { get { return shape.BackColor; } set { shape.BackColor = value; } }
 		public virtual AlfaReference ObjRef { get { return shape.ObjRef; } set { shape.ObjRef = value; } }
 		public AlfaReference ActiveRef { get { return activeRef; } set { activeRef = value; } }
+		/// <summary>
+		/// The reference that stands for this object when references between objects are stored
+		/// and resolved again (AlfaDiagramObjectRefCrossRefInfo, AlfaDiagram.FindReferenceObject):
+		/// the reference of its semantic object, empty without a shape.
+		/// </summary>
+		public AlfaReference Reference { get { return shape != null ? ObjRef : AlfaReference.Empty; } }
 		public string ToolTip { get { return shape.ToolTip; } set { shape.ToolTip = value; } }
 		public bool Visible
 		{
@@ -172,9 +205,9 @@ namespace QuanoLix
 		public AlfaDiagramObjectState StateFlags { get { return stateFlags; } set { stateFlags = value; } }
 		public AlfaDiagramObjectPersistentState PersistentFlags { get { return persistentFlags; } set { persistentFlags = value; } }
 		public bool CheckStateFlags(AlfaDiagramObjectState aFlags) { return (stateFlags & aFlags) == aFlags; }
-		public void SetStateFlags(AlfaDiagramObjectState aFlags, bool bSet)
+		public void SetStateFlags(AlfaDiagramObjectState aFlags, bool aValue)
 		{
-			if (bSet) stateFlags |= aFlags; else stateFlags &= ~aFlags;
+			if (aValue) stateFlags |= aFlags; else stateFlags &= ~aFlags;
 		}
 		public bool CheckPersistentFlags(AlfaDiagramObjectPersistentState aFlags) { return (persistentFlags & aFlags) == aFlags; }
 		public void SetPersistentFlags(AlfaDiagramObjectPersistentState aFlags, bool bSet)
@@ -387,6 +420,89 @@ namespace QuanoLix
 		}
 		public virtual void MoveAttachedTextBox(AlfaDiagramTextBox tb, int tiePosRange, bool bAddCommand = true) { }
 		public virtual void SetTextBoxTiePosition(AlfaDiagramTextBox tb, int tiePosRange, bool bAddCommand) { }
+		/// <summary>Moves every attached text box along with this object; tiePosRange -1 stands for all tie positions.</summary>
+		protected void MoveTextBoxes(int tiePosRange)
+		{
+			for (int i = 0; i < attachedBoxes.Count; i++)
+			{
+				MoveAttachedTextBox(attachedBoxes[i], tiePosRange);
+			}
+		}
+		/// <summary>
+		/// Works the tie positions of the attached text boxes out again from where the boxes now
+		/// are (as undoable commands). Boxes that are not tied are left alone, and so are those on
+		/// a predefined anchor (negative position) unless aNegative is set.
+		/// </summary>
+		protected void SetTextBoxTiePositions(int tiePosRange, bool aNegative)
+		{
+			for (int i = 0; i < attachedBoxes.Count; i++)
+			{
+				AlfaDiagramTextBox tb = attachedBoxes[i];
+				int position = tb.TieInfo.Position;
+				if (position == AlfaDiagramTiePosition.NotTied || (position < 0 && !aNegative))
+				{
+					continue;
+				}
+				SetTextBoxTiePosition(tb, tiePosRange, true);
+			}
+		}
+		/// <summary>
+		/// Adds the rectangle anObject occupies to the background rectangles of the draw state, to
+		/// be redrawn; nothing for toolbox item objects or without a draw state.
+		/// </summary>
+		protected void AddBackUpdateRectangles(AlfaDiagramObject anObject)
+		{
+			if (anObject != null && state != null && !ToolboxItemObject)
+			{
+				anObject.UpdateRectangles(state.BackRectangles);
+			}
+		}
+		/// <summary>
+		/// Adds the active areas (device coordinates, within devClipRect) of the shape and then
+		/// those the object adds itself (GetAdditionalAreas).
+		/// </summary>
+		public virtual void GetActiveAreas(ref Rectangle devClipRect, AlfaItemActiveAreaArray areas)
+		{
+			if (shape == null || areas == null)
+			{
+				return;
+			}
+			shape.GetActiveAreas(ref devClipRect, areas);
+			GetAdditionalAreas(ref devClipRect, areas);
+		}
+		/// <summary>Areas an object adds beside those of its shape; the base object adds none.</summary>
+		protected virtual void GetAdditionalAreas(ref Rectangle devClipRect, AlfaItemActiveAreaArray areas) { }
+		/// <summary>
+		/// The side of the occupied rectangle that aPoint lies on (within RectanglePortTolerance
+		/// logical units, the nearest side when it is near two), or None when it lies on no side.
+		/// </summary>
+		public AlfaRectanglePort GetRectanglePort(AlfaDPoint aPoint)
+		{
+			AlfaDRect rc = OccupiedRectangle();
+			if (aPoint.X < rc.Left - RectanglePortTolerance || aPoint.X > rc.Right + RectanglePortTolerance
+				|| aPoint.Y < rc.Top - RectanglePortTolerance || aPoint.Y > rc.Bottom + RectanglePortTolerance)
+			{
+				return AlfaRectanglePort.None;
+			}
+			AlfaRectanglePort port = AlfaRectanglePort.None;
+			double best = RectanglePortTolerance;
+			double d = Math.Abs(aPoint.X - rc.Left);
+			if (d <= best) { best = d; port = AlfaRectanglePort.Left; }
+			d = Math.Abs(aPoint.X - rc.Right);
+			if (d < best || (port == AlfaRectanglePort.None && d <= best)) { best = d; port = AlfaRectanglePort.Right; }
+			d = Math.Abs(aPoint.Y - rc.Top);
+			if (d < best || (port == AlfaRectanglePort.None && d <= best)) { best = d; port = AlfaRectanglePort.Top; }
+			d = Math.Abs(aPoint.Y - rc.Bottom);
+			if (d < best || (port == AlfaRectanglePort.None && d <= best)) { port = AlfaRectanglePort.Bottom; }
+			return port;
+		}
+		/// <summary>How far (logical units) a point may lie from a side and still count as on it.</summary>
+		protected const double RectanglePortTolerance = 1.0;
+		/// <summary>Whether a resize may end with aBox: the object is resizable and the box not empty.</summary>
+		protected virtual bool CanEndResize(AlfaDRect aBox)
+		{
+			return CanResize && aBox.Width > 0 && aBox.Height > 0;
+		}
 		/// <summary>Position of this object in the owner's object list (its z-order); -1 without owner.</summary>
 		public int ObjectIndex
 		{

@@ -9,7 +9,7 @@ namespace QuanoLix
 	/// name, accessibility, visibility, XML definition text, technical comment and the flags that
 	/// say which attributes a serializer writes and reads.
 	/// </summary>
-	public abstract class AlfaObjectDef : IDefAttributes, IDefConfig
+	public abstract partial class AlfaObjectDef : IDefAttributes, IDefConfig
 	{
 		/// <summary>Separates the view type from the view name in a view link ("Report:Sales").</summary>
 		public const char ViewLinkSeparator = ':';

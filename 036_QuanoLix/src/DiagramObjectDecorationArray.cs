@@ -1,6 +1,3 @@
-using AlfaDiagram.Graphics;
-using AlfaDiagram.Drawing;
-using Demo.Aspose.SVG.Utils;
 using System.Collections.Generic;
 
 

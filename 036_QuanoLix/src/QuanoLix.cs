@@ -1314,6 +1314,7 @@ namespace QuanoLix
         //! Zestaw atrybutów.
         #region regionAttributes
         string ActiveID { get; }
+        DefConfigSet ConfigSet { get; set; }
 
         #endregion
 

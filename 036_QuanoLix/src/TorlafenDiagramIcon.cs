@@ -411,7 +411,7 @@ namespace QuanoLix
 			{
 				string iconProperty = GetIconProperty();
 				nodeShapeCopy.Image = semObj.Owner.GetObjectIconImage(semObj.ObjRef, iconProperty);
-				if (!StringExtensions.IsEmptyOrNull(nodeShapeCopy.DesignName)
+				if (!Utilities.StringExtensions.IsEmptyOrNull(nodeShapeCopy.DesignName)
 					&& nodeShapeCopy.Image != null)
 				{
 					semObj.AddItemData(nodeShapeCopy.DesignName, nodeShapeCopy.Image);

@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using AlfaDiagram.Graphics;
 using QuanoLix;
 using QuanoLix.ExtensionMethods;
 using QuanoLix.Utilities;

@@ -5,13 +5,8 @@ using System.Xml.Serialization;
 using System.IO.Compression;
 using Newtonsoft.Json;
 
-using AlfaDiagram.Graphics;
 using QuanoLix;
 
-using AlfaDiagram.Drawing;
-using AlfaDiagram.Geometry;
-using Demo.Aspose.SVG.Utils;
-using QuanoLix.Utilities.XML;
 using QuanoLix.Utilities;
 
 

@@ -11,7 +11,7 @@ namespace QuanoLix
 	/// A named, stored XML definition with grouping, help, visibility and technical info. When
 	/// IsEncrypted is set, the definition text is encrypted when written and decrypted when read.
 	/// </summary>
-	public class AlfaXmlObject : AlfaObjectDef, IComparable, IIxviDexInfo, IAlfaHelpProvider, IAlfaQueryScan, IAssistantOwner, IDefMultipleConfigurable, IAlfaXmlSerializable
+	public partial class AlfaXmlObject : AlfaObjectDef, IComparable, IIxviDexInfo, IAlfaHelpProvider, IAlfaQueryScan, IAssistantOwner, IDefMultipleConfigurable, IAlfaXmlSerializable
     {
 
         public const string XMLTAG = "AlfaXmlObject";

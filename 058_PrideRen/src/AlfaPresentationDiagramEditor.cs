@@ -3,6 +3,7 @@ using General = QuanoLix.Utilities.StringExtensions;
 using System.Reflection;
 
 using QuanoLix;
+using QuanoLix.Utilities;
 using AlfaCore;
 using MibeNor;
 using MibeNor.Model;

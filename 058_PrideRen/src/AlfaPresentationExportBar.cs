@@ -1,4 +1,5 @@
 using QuanoLix;
+using QuanoLix.Utilities;
 
 namespace PrideRen
 {

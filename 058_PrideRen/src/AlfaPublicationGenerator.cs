@@ -2,7 +2,7 @@ using AlfaBinaryExport;
 using QuanoLix;
 using QuanoLix.Browser;
 using QuanoLix.Cryptography;
-using QuanoLix.Utilities.StringExtensions;
+using static QuanoLix.Utilities.StringExtensions;
 using QuanoLix.Xml;
 using AlfaCore;
 using AlfaCore.AlfaBinaryExport;

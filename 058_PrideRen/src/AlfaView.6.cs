@@ -36,7 +36,7 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using QuanoLix.Utilities.xmlDeserialization;
-using QuanoLix.Utilities.StringExtensions;
+using static QuanoLix.Utilities.StringExtensions;
 using AlfaCore.Utilities.AlfaUrlLink;
 using PrideRen.AlfaViewRelatedClasses;
 using DevExpress.Dashboard.Extensions;

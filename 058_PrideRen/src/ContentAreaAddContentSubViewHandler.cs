@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using QuanoLix;
 using QuanoLix.ContentArea;
 using AlfaCore;
+using AlfaCore.ContentAreaRepository;
 using AlfaCore.DataWorkbench;
 using AlfaCore.DataWorkbench.DataWorkbenchCard;
 using Microsoft.Extensions.DependencyInjection;

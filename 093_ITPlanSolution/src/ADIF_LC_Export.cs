@@ -1,4 +1,3 @@
-using AdaptiveCards;
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;

@@ -1,4 +1,3 @@
-using AdaptiveCards;
 using PresentationInterface;
 using ITPlanSolution;
 using Presentation;

@@ -7,7 +7,6 @@ using AlfaCore;
 using QuanoLix;
 using CyriZa;
 using PrideRen;
-using AdaptiveCards;
 using System.Linq;
 using MibeNor;
 

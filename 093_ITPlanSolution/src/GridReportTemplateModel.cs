@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Text;
 using System.Web;
 using System.Xml;
-using AdaptiveCards.Templating;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;

@@ -4,7 +4,6 @@ using System.Text;
 using AlfaCore;
 using PrideRen;
 using QuanoLix;
-using AdaptiveCards.Templating;
 using System.Runtime.Versioning;
 using System.Xml.Serialization;
 

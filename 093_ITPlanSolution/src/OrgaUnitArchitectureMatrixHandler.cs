@@ -50,7 +50,6 @@ using QuanoLix;
 using System.Data.Common;
 
 
-using AdaptiveCards.Templating;
 using System.Web;
 using System.Net.Mail;
 using Lucene.Net.Documents;

@@ -13,7 +13,6 @@ using FlexCel.Report;
 using System.Web;
 using System.Text;
 using System.Drawing;
-using AdaptiveCards;
 
 
 

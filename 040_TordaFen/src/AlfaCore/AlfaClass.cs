@@ -8,7 +8,7 @@ namespace AlfaCore
 	/// A class of the meta-model: its name, captions, database table, stereotypes, its own and
 	/// inherited properties and its place in the class hierarchy.
 	/// </summary>
-	public class AlfaClass : IComparable, IIxviDexInfo
+	public partial class AlfaClass : IComparable, IIxviDexInfo
 	{
 		/// <summary>Stands for "no class"; compared by reference.</summary>
 		public static readonly AlfaClass Null = new AlfaClass();

@@ -10,7 +10,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using QuanoLix;
-using QuanoLix.Utilities.StringExtensions;
+using static QuanoLix.Utilities.StringExtensions;
 using AlfaCore.LocalRightsRulesConverter;
 using AlfaCore.ModelSource;
 using AlfaCore.ModelSource.ModelSourceServices;
@@ -1848,8 +1848,8 @@ namespace AlfaCore
 
                         // это условие добавлено для подстраховки - т.к. у нас правила могут со временем меняться
                         QuanoLix.LogHelper.WriteWarning(QuanoLix.LogSubjects.CORE,
-                              String.Format(QuanoLix.Tr.Translate(AlfaLog.AccessRightsRuleNotExecuted), rule.Name, rule.Query, ruleSql) +
-                                          "\r\n" + String.Format(QuanoLix.Tr.Translate(AlfaLog.AccessRightsRuleNotExecutedBecauseOfException), ex.Message));
+                              String.Format(AlfaCore.Tr.Translate(AlfaLog.AccessRightsRuleNotExecuted), rule.Name, rule.Query, ruleSql) +
+                                          "\r\n" + String.Format(AlfaCore.Tr.Translate(AlfaLog.AccessRightsRuleNotExecutedBecauseOfException), ex.Message));
 
                         rulesDs[hashKey] = null;
                         rulesNotSupportedInBatchesDs[hashKey] = null;

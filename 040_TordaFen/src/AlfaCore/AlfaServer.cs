@@ -619,28 +619,28 @@ namespace AlfaCore
                         {
                             if (bWriteLog)
                             {
-                                LogHelper.WriteError(LogSubjects.MainProgram, QuanoLix.Tr.Translate("Make sure that the database server service is running.\r\nContact your database administrator."));
+                                LogHelper.WriteError(LogSubjects.MainProgram, AlfaCore.Tr.Translate("Make sure that the database server service is running.\r\nContact your database administrator."));
                             }
 
-                            return QuanoLix.Tr.Translate("Make sure that the database server service is running.\r\nContact your database administrator.");
+                            return AlfaCore.Tr.Translate("Make sure that the database server service is running.\r\nContact your database administrator.");
                         }
                     case 4060:
                         {
                             if (bWriteLog)
                             {
-                                LogHelper.WriteError(LogSubjects.MainProgram, QuanoLix.Tr.Translate("Invalid database.\r\nPlease contact your system administrator."));
+                                LogHelper.WriteError(LogSubjects.MainProgram, AlfaCore.Tr.Translate("Invalid database.\r\nPlease contact your system administrator."));
                             }
 
-                            return QuanoLix.Tr.Translate("Invalid database.\r\nPlease contact your system administrator.");
+                            return AlfaCore.Tr.Translate("Invalid database.\r\nPlease contact your system administrator.");
                         }
                     case 10054:
                         {
                             if (bWriteLog)
                             {
-                                LogHelper.WriteError(LogSubjects.MainProgram, QuanoLix.Tr.Translate("Database connection refused\r\nPlease contact your administrator."));
+                                LogHelper.WriteError(LogSubjects.MainProgram, AlfaCore.Tr.Translate("Database connection refused\r\nPlease contact your administrator."));
                             }
 
-                            return QuanoLix.Tr.Translate("Database connection refused\r\nPlease contact your administrator.");
+                            return AlfaCore.Tr.Translate("Database connection refused\r\nPlease contact your administrator.");
                         }
                 }
             }
@@ -1065,7 +1065,7 @@ namespace AlfaCore
                 AlfaMSAlias al = aManager.Aliases.FindByName(aliasName);
                 if (al == null)
                 {
-                    msg.message = string.Format(QuanoLix.Tr.Translate("Alias {0} not found"), aliasName);
+                    msg.message = string.Format(AlfaCore.Tr.Translate("Alias {0} not found"), aliasName);
                     LogHelper.WriteDebug(LogSubjects.MainProgram, msg.message); 
                     return null;
 
@@ -1120,7 +1120,7 @@ namespace AlfaCore
                 DirectoryInfo dir = new DirectoryInfo(storagePath);
                 if (!dir.Exists)
                 {
-                    throw new System.IO.IOException(string.Format(QuanoLix.Tr.Translate("The external document storage {0} does not exist."), storagePath));
+                    throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("The external document storage {0} does not exist."), storagePath));
                 }
                 aFileName = System.IO.Path.Combine(dir.FullName, aFileName);
 
@@ -1173,7 +1173,7 @@ namespace AlfaCore
                 DirectoryInfo dir = new DirectoryInfo(storagePath);
                 if (!dir.Exists)
                 {
-                    throw new System.IO.IOException(string.Format(QuanoLix.Tr.Translate("The external document storage {0} does not exist."), storagePath));
+                    throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("The external document storage {0} does not exist."), storagePath));
                 }
                 aFileName = dir.FullName + "\\" + aFileName;
 
@@ -1183,7 +1183,7 @@ namespace AlfaCore
                     FileInfo inf = new FileInfo(aFileName);
                     if (!inf.Exists)
                     {
-                        throw new System.IO.IOException(string.Format(QuanoLix.Tr.Translate("The external document {0} does not exist."), aFileName));
+                        throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("The external document {0} does not exist."), aFileName));
                     }
 
                     if (anOffset >= inf.Length)
@@ -1226,7 +1226,7 @@ namespace AlfaCore
                 DirectoryInfo dir = new DirectoryInfo(storagePath);
                 if (!dir.Exists)
                 {
-                    throw new System.IO.IOException(string.Format(QuanoLix.Tr.Translate("The external document storage {0} does not exist."), storagePath));
+                    throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("The external document storage {0} does not exist."), storagePath));
                 }
                 aFileName = System.IO.Path.Combine(dir.FullName, aFileName);
 
@@ -1251,7 +1251,7 @@ namespace AlfaCore
                 DirectoryInfo dir = new DirectoryInfo(storagePath);
                 if (!dir.Exists)
                 {
-                    throw new System.IO.IOException(string.Format(QuanoLix.Tr.Translate("The external document storage {0} does not exist."), storagePath));
+                    throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("The external document storage {0} does not exist."), storagePath));
                 }
                 aFileName = System.IO.Path.Combine(dir.FullName, aFileName);
 
@@ -1261,7 +1261,7 @@ namespace AlfaCore
                     FileInfo inf = new FileInfo(aFileName);
                     if (!inf.Exists)
                     {
-                        throw new System.IO.IOException(string.Format(QuanoLix.Tr.Translate("The external document {0} does not exist."), aFileName));
+                        throw new System.IO.IOException(string.Format(AlfaCore.Tr.Translate("The external document {0} does not exist."), aFileName));
                     }
 
                     if (anOffset >= inf.Length)

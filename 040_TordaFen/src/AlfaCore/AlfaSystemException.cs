@@ -16,6 +16,7 @@ public class AlfaSystemException : AlfaException
     public AlfaSystemException() : base() { }
     public AlfaSystemException(string message) : base(message) { }
     public AlfaSystemException(AlfaError anError) : base(anError) { }
+    public AlfaSystemException(AlfaExceptions anError) : base(AlfaLoginException.GetMessage(anError)) { }
     public AlfaSystemException(AlfaError anError, string aMessage) : base(anError, aMessage) { }
     public AlfaSystemException(Exception e, string aMessage) : base(e, aMessage) { }
 

@@ -15,6 +15,7 @@ namespace AlfaCore.Design
 		Developer,
 		Expand,
 		Passive = 2,
+		WebApplication,
 	}
 
     public interface IDesignRepoManager

@@ -1,0 +1,42 @@
+namespace QuanoLix
+{
+	/// <summary>
+	/// The settings one class's presentation gives one of its properties: caption and hint that
+	/// replace the property's own, the access right, the property groups (views) it is shown in,
+	/// its visibility conditions, and the classes and range queries offered when a value is chosen.
+	/// Empty values leave the property's own setting in force.
+	/// </summary>
+	public class AlfaClassPropSettings
+	{
+		public AlfaClassPropSettings()
+		{
+		}
+
+		public AlfaClassPropSettings(string aPropName)
+		{
+			PropName = aPropName ?? "";
+		}
+
+		public string PropName { get; set; } = "";
+		public string Caption { get; set; } = "";
+		public string Hint { get; set; } = "";
+		public PropAccessRight AccessRight { get; set; } = PropAccessRight.None;
+
+		/// <summary>The property groups (views) the property is shown in; empty for the model's grouping.</summary>
+		public AlfaStrArray Group { get; set; } = new AlfaStrArray();
+
+		public ExecutionObjectUseArray VisibilityConditions { get; set; } = new ExecutionObjectUseArray();
+
+		/// <summary>The classes offered for a reference value; empty for those of the property.</summary>
+		public AlfaStrArray SelectableClasses { get; set; } = new AlfaStrArray();
+
+		public string RangeAsNativeQuery { get; set; } = "";
+		public string RangeAsBriritorQuery { get; set; } = "";
+		public bool EnableDependingRangeQuery { get; set; }
+
+		public override string ToString()
+		{
+			return PropName;
+		}
+	}
+}

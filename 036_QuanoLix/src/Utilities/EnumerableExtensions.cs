@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+
+namespace QuanoLix.Utilities
+{
+    /// <summary>
+    /// Turns single values into sequences, so that one item can be passed where a sequence is
+    /// expected or be chained with Concat and Append.
+    /// </summary>
+    public static class EnumerableExtensions
+    {
+        /// <summary>A sequence holding the one item (also when it is null).</summary>
+        public static IEnumerable<T> ToEnumerable<T>(this T item)
+        {
+            yield return item;
+        }
+
+        /// <summary>
+        /// The items of an array as a sequence (an array stands for its items, not for one item);
+        /// null gives an empty sequence.
+        /// </summary>
+        public static IEnumerable<T> ToEnumerable<T>(this T[] items)
+        {
+            if (items == null)
+                yield break;
+            foreach (T item in items)
+                yield return item;
+        }
+    }
+}
