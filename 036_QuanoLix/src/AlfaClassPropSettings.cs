@@ -34,6 +34,15 @@ namespace QuanoLix
 		public string RangeAsBriritorQuery { get; set; } = "";
 		public bool EnableDependingRangeQuery { get; set; }
 
+		/// <summary>The selector used to choose a value; "" for the property's own.</summary>
+		public string Selector { get; set; } = "";
+
+		/// <summary>Hides the selector of the property; null leaves the property's own setting in force.</summary>
+		public bool? HideSelector { get; set; }
+
+		/// <summary>Offers the property in data capture templates; null leaves the property's own setting in force.</summary>
+		public bool? EnableForDataCaptureTemplates { get; set; }
+
 		public override string ToString()
 		{
 			return PropName;

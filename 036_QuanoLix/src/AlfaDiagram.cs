@@ -11,7 +11,7 @@ namespace QuanoLix
 	/// and undo manager, and the hash that finds an object by its unique id. The id counter hands
 	/// out the ids; RecreateIdHash rebuilds the hash from the objects and ports.
 	/// </summary>
-	public class AlfaDiagram : AlfaCodeHandler, IAlfaDiagram
+	public partial class AlfaDiagram : AlfaCodeHandler, IAlfaDiagram
 	{
 		#region Data members
 		private string name = "";

@@ -225,8 +225,17 @@ namespace QuanoLix
 		public bool IsAttached { get { return CheckStateFlags(AlfaDiagramObjectState.Attached); } }
 		public bool Marked { get { return CheckStateFlags(AlfaDiagramObjectState.Marked); } set { SetStateFlags(AlfaDiagramObjectState.Marked, value); } }
 		public bool ToolboxItemObject { get { return CheckStateFlags(AlfaDiagramObjectState.ToolboxItemObject); } set { SetStateFlags(AlfaDiagramObjectState.ToolboxItemObject, value); } }
-		public bool HiddenInternal { get { return CheckPersistentFlags(AlfaDiagramObjectPersistentState.Hidden) || CheckPersistentFlags(AlfaDiagramObjectPersistentState.GroupHidden); } }
-		public bool HiddenByUser { get { return CheckPersistentFlags(AlfaDiagramObjectPersistentState.HiddenByUser); } }
+		/// <summary>Hidden by the program (itself or its group); setting it sets or clears the object's own Hidden flag.</summary>
+		public bool HiddenInternal
+		{
+			get { return CheckPersistentFlags(AlfaDiagramObjectPersistentState.Hidden) || CheckPersistentFlags(AlfaDiagramObjectPersistentState.GroupHidden); }
+			set { SetPersistentFlags(AlfaDiagramObjectPersistentState.Hidden, value); }
+		}
+		public bool HiddenByUser
+		{
+			get { return CheckPersistentFlags(AlfaDiagramObjectPersistentState.HiddenByUser); }
+			set { SetPersistentFlags(AlfaDiagramObjectPersistentState.HiddenByUser, value); }
+		}
 		public bool Generated { get { return CheckPersistentFlags(AlfaDiagramObjectPersistentState.Generated); } set { SetPersistentFlags(AlfaDiagramObjectPersistentState.Generated, value); } }
 		public bool Interactive { get { return CheckPersistentFlags(AlfaDiagramObjectPersistentState.Interactive); } set { SetPersistentFlags(AlfaDiagramObjectPersistentState.Interactive, value); } }
 
@@ -598,6 +607,21 @@ namespace QuanoLix
 			{
 				if (reader.NodeType == XmlNodeType.Element) ReadXmlElement(reader); else reader.Read();
 			}
+		}
+		/// <summary>
+		/// Writes the object as an element named after its type (the tag ReadXml of the owner
+		/// diagram creates the type from): its attributes, then the clipboard numbers of the
+		/// related objects as "CrossRefInfo".
+		/// </summary>
+		public virtual void WriteXml(AlfaXmlWriter writer)
+		{
+			writer.WriteStartElement(GetType().Name);
+			WriteXmlAttributes(writer);
+			if (crossRefInfo == null)
+				crossRefInfo = new AlfaDiagramObjectCrossRefInfo();
+			crossRefInfo.Fill(this);
+			crossRefInfo.WriteXml(writer);
+			writer.WriteEndElement();
 		}
 		public virtual void ResolveCrossReferences() { }
 		public virtual void ResolveReferences(AlfaDiagramObjectRefCrossRefInfo refInfo) { }

@@ -350,7 +350,7 @@ namespace QuanoLix
                 return;
 
             SetStateFlags(AlfaDiagramObjectState.NonEmptySource, true);
-            AlfaDiagramSource src = owner.FindSourceItem(Source);
+            AlfaDiagram src = owner.FindSourceItem(Source);
             // An unknown source is ignored silently.
             src?.CalculateSingleShape(this, Shape);
         }

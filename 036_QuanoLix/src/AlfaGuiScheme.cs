@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using QuanoLix.Extensions;
-using QuanoLix.Helpers;
 using Newtonsoft.Json;
 
 namespace QuanoLix

@@ -7,7 +7,6 @@ namespace QuanoLix
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;
     using System.Runtime.ConstrainedExecution;
-    using Utility;
 
     /// <summary>
     /// The static resource manager class has all of the information we need to flush and free our static resources 
@@ -404,7 +403,7 @@ namespace QuanoLix
     /// Representation of a set of configurations 
     /// which may be saved and loaded separetly
     /// </summary>
-    public class DefConfigSet(IDefMultipleConfigurable anOwner) : IAlfaXmlSerializable, IDefAttributes
+    public partial class DefConfigSet(IDefMultipleConfigurable anOwner) : IAlfaXmlSerializable, IDefAttributes
     {
         public IDefMultipleConfigurable Owner
         {

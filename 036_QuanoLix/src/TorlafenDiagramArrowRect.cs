@@ -3,8 +3,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 
 using Newtonsoft.Json;
-using Html5SvgInterface;
-using AlfaInterface;
 
 namespace QuanoLix
 {

@@ -1,11 +1,8 @@
 using System;
 using System.Text;
 using System.Xml;
-using ENV;
 using QuanoLix;
-using QuanoLix.ComponentModel;
 using QuanoLix.Utilities;
-using Aspose.SVG.Svg;
 
 namespace QuanoLix
 {

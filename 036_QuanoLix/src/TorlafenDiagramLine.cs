@@ -104,14 +104,14 @@ namespace QuanoLix
     public override string GetObjectDescriptor()
     //------------------------------------------------------------------------
     {
-      return GetDescriptorTypeString(typeof(AlfaDiagramLineDescriptor).Name);
+      return GetDescriptorTypeString("AlfaDiagramLineDescriptor");
     }
 
     //------------------------------------------------------------------------
     public override string GetDesignObjectDescriptor()
     //------------------------------------------------------------------------
     {
-      return GetDesignDescriptorTypeString(typeof(AlfaDesignDiagramLineDescriptor).Name);
+      return GetDesignDescriptorTypeString("AlfaDesignDiagramLineDescriptor");
     }
 
 		//-----------------------------------------------------------------------

@@ -97,9 +97,9 @@ namespace QuanoLix
 			double Angl = Angle;
 			double NewAngl = 0.0;
 			if (clockWise)
-				NewAngl = Angl + AlfaDiagramLineSegmentShape.DegreesToRadians(-90);
+				NewAngl = Angl + DegreesToRadians(-90);
 			else
-				NewAngl = Angl + AlfaDiagramLineSegmentShape.DegreesToRadians(90);
+				NewAngl = Angl + DegreesToRadians(90);
 			//  --- Расчет координат
 			start = GetLinePoint(distance, NewAngl, start);
 			end = GetLinePoint(distance, NewAngl, end);
@@ -116,7 +116,7 @@ namespace QuanoLix
 
 		public double Length
 		{
-			get { return AlfaDiagramShape.SegmentLength(start, end); }
+			get { return SegmentLength(start, end); }
 		}
 
 		// --- Угол относительно точки старта
@@ -138,15 +138,15 @@ namespace QuanoLix
 		public AlfaDPoint GetLinePoint(double distance, bool bFromStart)
 		{
 			if (bFromStart)
-				return AlfaDiagramLineSegmentShape.GetLinePoint(distance, LineAngle(ref start, ref end), start);
-			return AlfaDiagramLineSegmentShape.GetLinePoint(distance, LineAngle(ref end, ref start), end);
+				return GetLinePoint(distance, LineAngle(ref start, ref end), start);
+			return GetLinePoint(distance, LineAngle(ref end, ref start), end);
 		}
 
 		// --- Расстояние от указанной точки
 		
 		public double GetPointDistance(ref AlfaDPoint point, ref bool inSegment)
 		{
-			return AlfaDiagramLineSegmentShape.DistanceToLine(ref start, ref end, ref point, ref inSegment);
+			return DistanceToLine(ref start, ref end, ref point, ref inSegment);
 		}
 
 		// --- Проверка принадлежит ли точка сегменту линии
@@ -170,12 +170,12 @@ namespace QuanoLix
             }
             else
             {
-                epsilon = AlfaDiagramShape.Epsilon;
+                epsilon = Epsilon;
             }
             // -----
             // --- Если проверяемый сегмент вертикальный
 
-            if (Math.Abs(start.X - end.X) < AlfaDiagramShape.Epsilon)
+            if (Math.Abs(start.X - end.X) < Epsilon)
             {
                 // --- Если совпадают координаты по оси Х значит возможно
                 // --- То что точка лежит на сегменте
@@ -195,7 +195,7 @@ namespace QuanoLix
             // -----
             // --- Если проверяемый сегмент горизонтальный
 
-            if (Math.Abs(start.Y - end.Y) < AlfaDiagramShape.Epsilon)
+            if (Math.Abs(start.Y - end.Y) < Epsilon)
             {
                 // --- Если совпадают координаты по оси У значит возможно
                 // --- То что точка лежит на сегменте
@@ -215,12 +215,12 @@ namespace QuanoLix
             // ---
             // Пропорция по оси У
 
-            if (Math.Abs(end.Y - point.Y) < AlfaDiagramShape.Epsilon ||
+            if (Math.Abs(end.Y - point.Y) < Epsilon ||
                 (double)(point.Y - start.Y) / (double)(end.Y - point.Y) >= 0.0)
             {
                 // Пропорция по оси Х
 
-                if (Math.Abs(end.X - point.X) < AlfaDiagramShape.Epsilon ||
+                if (Math.Abs(end.X - point.X) < Epsilon ||
                     (double)(point.X - start.X) / (double)(end.X - point.X) >= 0.0)
                 {
                     // --- Check for nearance

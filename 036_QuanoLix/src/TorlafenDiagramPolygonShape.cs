@@ -43,7 +43,7 @@ namespace QuanoLix
                 return base.Contains(point, bUsePen);
 
             // Если принадлежит инутренней часте полигона, то
-            if (AlfaDiagramObjectShape.GetPointPosition(points, point) != PointPosition.Out)
+            if (AlfaDiagramObjectShape.GetPointPosition(points, point) != AlfaPointPosition.Out)
                 return true;
 
             return false;
@@ -56,16 +56,16 @@ namespace QuanoLix
 
             // Only the four corners are tested, so a rectangle whose corners all lie inside still
             // counts as contained when a concave edge cuts through it.
-            if (AlfaDiagramObjectShape.GetPointPosition(points, rect.TopLeft) == PointPosition.Out)
+            if (AlfaDiagramObjectShape.GetPointPosition(points, rect.TopLeft) == AlfaPointPosition.Out)
                 return false;
             
-            if (AlfaDiagramObjectShape.GetPointPosition(points, rect.TopRight) == PointPosition.Out)
+            if (AlfaDiagramObjectShape.GetPointPosition(points, rect.TopRight) == AlfaPointPosition.Out)
                 return false;
             
-            if (AlfaDiagramObjectShape.GetPointPosition(points, rect.BottomLeft) == PointPosition.Out)
+            if (AlfaDiagramObjectShape.GetPointPosition(points, rect.BottomLeft) == AlfaPointPosition.Out)
                 return false;
 
-            if (AlfaDiagramObjectShape.GetPointPosition(points, rect.BottomRight) == PointPosition.Out)
+            if (AlfaDiagramObjectShape.GetPointPosition(points, rect.BottomRight) == AlfaPointPosition.Out)
                 return false;
     
             return true;

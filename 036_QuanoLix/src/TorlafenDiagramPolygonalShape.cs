@@ -9,8 +9,6 @@ using HtmlAgilityPack;
 using Aspose.Html;
 using Aspose.Svg;
 using Aspose.Svg.Dom;
-using Html5SvgInterface;
-using AlfaInterface;
 
 namespace QuanoLix
 {

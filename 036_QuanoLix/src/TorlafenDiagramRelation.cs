@@ -57,13 +57,13 @@ namespace QuanoLix
     //-----------------------------------------------------------------------
     {
       // Uses the generic object descriptors rather than link-specific ones.
-      return GetDescriptorTypeString(typeof(AlfaDiagramObjectDescriptor).Name);
+      return GetDescriptorTypeString("AlfaDiagramObjectDescriptor");
     }
     //-----------------------------------------------------------------------
     public override string GetDesignObjectDescriptor()
     //-----------------------------------------------------------------------
     {
-      return GetDesignDescriptorTypeString(typeof(AlfaDesignDiagramObjectDescriptor).Name);
+      return GetDesignDescriptorTypeString("AlfaDesignDiagramObjectDescriptor");
     }
 
 

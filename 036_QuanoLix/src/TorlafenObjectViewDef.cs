@@ -9,7 +9,7 @@ namespace QuanoLix
   /// Also defines the format string for rendering. 
   /// This object is persisted in the Torlafen dictionary (an xml file in TorlafenClientInterface\Def)
   /// </summary>
-  public class AlfaObjectViewDef : ObjectViewBaseDef, System.IComparable, IIxviDexInfo, IButtonContainer, IAlfaDesignLightInfo
+  public partial class AlfaObjectViewDef : ObjectViewBaseDef, System.IComparable, IIxviDexInfo, IButtonContainer, IAlfaDesignLightInfo
   {
     public enum Versions
     {

@@ -8,7 +8,7 @@ using System.Text.Json.Serialization;
 
 namespace QuanoLix
 {
-	public class AlfaPresentationDef : AlfaObjectDef, IComparable, IIxviDexInfo, IAlfaQueryScan, IButtonContainer, IAlfaDesignLightInfo
+	public partial class AlfaPresentationDef : AlfaObjectDef, IComparable, IIxviDexInfo, IAlfaQueryScan, IButtonContainer, IAlfaDesignLightInfo
 	{
         [JsonIgnore]
         public override string XmlElementTag { get { return XMLTAG; } }

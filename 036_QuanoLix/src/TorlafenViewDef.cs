@@ -13,7 +13,7 @@ using System.Reflection;
 
 namespace QuanoLix
 {
-	public class AlfaViewDef : AlfaPresentationDef, IAlfaQueryScan, IAlfaDynamicCodeOwner
+	public partial class AlfaViewDef : AlfaPresentationDef, IAlfaQueryScan, IAlfaDynamicCodeOwner
 	{
 		public enum LayoutTypes : int
 		{

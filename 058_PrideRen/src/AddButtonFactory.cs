@@ -2,7 +2,6 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
 using AlfaCore.ModelSource.ModelSourceServices;
-using ObdaLix.Utilities;
 using MibeNor;
 using System.Text.Json;
 

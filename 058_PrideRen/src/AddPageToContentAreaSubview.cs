@@ -9,9 +9,6 @@ using PrideRen.SubViews;
 using PrideRen.SubViews.PresObjButtonOpSubviews;
 using MibeNor.Model.Response;
 using MibeNor.Model.Response.AlfaControlModels;
-using MibeNor.Model.Response.DataWorkbench;
-using AlfaPresentationObjects.Controls;
-using AlfaPresentationObjects.Operation;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using QuanoLix;
-using QuanoLix.Base;
 using AlfaCore;
 
 namespace PrideRen

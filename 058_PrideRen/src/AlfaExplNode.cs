@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Text;
 using QuanoLix;
-using QuanoLix.Base;
 using AlfaCore;
 using System.Collections.Generic;
 using System.Linq;

@@ -13,21 +13,9 @@ using PrideRen.Controls;
 using PrideRen.FlowFeatures;
 using PrideRen.Infrastructure;
 using PrideRen.Layout;
-using PrideRen.Panel;
-using PrideRen.Panel.ContentArea;
-using PrideRen.Panel.ContentArea.Designer;
-using PrideRen.Panel.ContentArea.Designer.Container;
-using PrideRen.Panel.ContentArea.Designer.ControlMode;
-using PrideRen.Panel.ContentArea.Designer.Controls;
-using PrideRen.Panel.Workspace;
 using PrideRen.PresentationObjects;
 using PrideRen.Script;
-using PrideRen.Server;
-using PrideRen.Server.API;
-using PrideRen.Server.API.CARefreshMode;
 using PrideRen.UserSessionDashboard;
-using PrideRen.Server.Security;
-using PrideRen.Server.Security.UserAdministration;
 using PrideRen.WebAPI;
 using MibeNor;
 using MibeNor.Server;
@@ -135,7 +123,7 @@ namespace PrideRen
 			AlfaControlDef ctrlDef = new AlfaControlDef();
 			viewDef.Controls.Add(ctrlDef);
 			ctrlDef.Name = "ProfileToolBar";
-			ctrlDef.Type = PresentationObjectType.Presentation.ToString();
+			ctrlDef.Type = ControlTypeNames.Presentation;
 			ctrlDef.SubType = "ObjectProfileToolBar";
 			ctrlDef.Source = aProfileName;
 			// The control receives this object view's base name as its parameters.
@@ -268,7 +256,7 @@ namespace PrideRen
 			AlfaControlDef ctrlTOC = new AlfaControlDef();
 			ctrlTOC.Name = "TableOfContent";
 			ctrlTOC.Caption = "";
-			ctrlTOC.Type = PresentationObjectType.TableOfContent.ToString();
+			ctrlTOC.Type = ControlTypeNames.TableOfContent;
 			ctrlTOC.Dock = "Fill";
 			viewDefTOC.Controls.Add(ctrlTOC);
 			return viewDefTOC;
@@ -616,7 +604,7 @@ namespace PrideRen
 			{
 				AlfaControlDef ctrlNoAccessText = new AlfaControlDef();
 				ctrlNoAccessText.Name = "NoDataAccess";
-				ctrlNoAccessText.Type = PresentationObjectType.StaticText.ToString();
+				ctrlNoAccessText.Type = ControlTypeNames.StaticText;
 				ctrlNoAccessText.AutoSize = true;
 				ctrlNoAccessText.Caption = Tr.Translate("Access to the data is denied");
 				ctrlNoAccessText.TabIndex = aTabIndex++;

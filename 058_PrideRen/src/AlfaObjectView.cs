@@ -3,7 +3,6 @@ using QuanoLix;
 using ObdaLix;
 using MibeNor;
 using MibeNor.Model.Configuration;
-using MibeNor.Model.WebUI;
 using System;
 using System.Collections.Generic;
 using Microsoft.Extensions.FileProviders;

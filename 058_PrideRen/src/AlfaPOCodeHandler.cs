@@ -40,6 +40,8 @@ namespace PrideRen
                     methods.Set(def.Methods);
             }
             base.InitCodeExecutor(anAsmManager);
+            if (codeExecutor != null && presObject != null)
+                presObject.OnCodeExecutorInitialized(codeExecutor);
         }
 
         public override AlfaMethodArray GetExecutableMethods()

@@ -28,7 +28,7 @@ namespace PrideRen
         {
             // The bar is visible when the control has a toolbar owner and either has no
             // presentation object or that object renders for web export.
-            return aControl.ToolBarOwner != null && (aControl.PresentationObject == null || aControl.PresentationObject.RenderForWebExport != RenderForExport.None);
+            return aControl.ToolBarOwner != null && (aControl.PresentationObject == null || aControl.PresentationObject.RenderForWebExport != WebExportRenderingOptions.None);
         }
     }
 }

@@ -12,7 +12,6 @@ using PrideRen.NextGen.PresentationModelFactories;
 using PrideRen.Resources;
 using PrideRen.SubViews;
 using PrideRen.SubViews.PresObjButtonOpSubviews;
-using PrideRen.Utils;
 using MibeNor;
 using MibeNor.Communication.EventArguments;
 using MibeNor.Model.Request;

@@ -14,11 +14,8 @@ using System.Xml.Serialization;
 using QuanoLix;
 using AlfaCore;
 using ObdaLix;
-using PrideRen.ActionHandlers;
-using PrideRen.Core;
 using PrideRen.PresentationEventHandlers;
 using MibeNor;
-using MibeNor.JSON;
 using MibeNor.Model;
 using static PrideRen.ActionHandlers.AlfaPresentationHandlerBase;
 

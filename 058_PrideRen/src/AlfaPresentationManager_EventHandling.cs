@@ -5,18 +5,13 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Web;
 using QuanoLix;
-using QuanoLix.AlfaMethodManager;
 using AlfaCore;
 using PrideRen.PresentationObjects.MultilevelPresentationDataSetClasses;
-using PrideRen.NextGen.HtmlWorkflow.BO;
 using PrideRen.PresentationEventHandlers;
 using MibeNor;
 using MibeNor.Model.Request;
 using MibeNor.Model.Response;
 using MibeNor.ResourceProviders;
-using MibeNor.Themes;
-using PrideRen.NextGen.RequestProcessor;
-using PrideRen.ReportPart;
 using MibeNor.Model.Response.AlfaControlModels;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.FileProviders;
@@ -26,18 +21,13 @@ using QuanoLix.Cryptography;
 using PrideRen.ContentArea;
 using PrideRen.Model;
 using PrideRen.NextGen.PresentationModelFactories;
-using PrideRen.Process;
-using PrideRen.Xeams;
 using PrideRen.Helpers;
-using PrideRen.NextGen.Utils;
 using FlexCel.Report;
-using PrideRen.NextGen.ReportPart;
 using ObveVo;
 
 using yWorks.Export;
 
 using ObdaLix;
-using PrideRen.TemplateHandling.Context;
 
 namespace PrideRen
 {

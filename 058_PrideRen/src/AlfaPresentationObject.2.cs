@@ -1,13 +1,8 @@
 using QuanoLix;
-using QuanoLix.Authorization;
 using QuanoLix.Utilities;
-using QuanoLix.Utilities.Html;
-using QuanoLix.Utilities.Json;
 using AlfaCore;
-using AlfaCore.AlfaGlobals;
 using AlfaCore.DataQualityRules;
 using AlfaCore.DataWorkbench;
-using AlfaCore.MassData;
 using PrideRen.Model;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Primitives;

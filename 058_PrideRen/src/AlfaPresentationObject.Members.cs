@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Security.Cryptography;
 using System.Text;
 using QuanoLix;
@@ -327,9 +328,11 @@ namespace PrideRen
 
         /// <summary>
         /// The application this object runs in: the first presentation application among this
-        /// object and its parents; null outside an application.
+        /// object and its parents (a view opened by the application has it as its parent); without
+        /// one in the chain, the application of the model source's session. Null outside an
+        /// application.
         /// </summary>
-        public AlfaPresentationApplication Application
+        public AlfaPresentationApp Application
         {
             get
             {
@@ -337,11 +340,11 @@ namespace PrideRen
                 GetParentObjects(parents);
                 for (int i = 0; i < parents.Count; i++)
                 {
-                    AlfaPresentationApplication app = parents[i] as AlfaPresentationApplication;
+                    AlfaPresentationApp app = parents[i] as AlfaPresentationApp;
                     if (app != null)
                         return app;
                 }
-                return null;
+                return ms != null ? ms.PresentationApp as AlfaPresentationApp : null;
             }
         }
 
@@ -565,6 +568,315 @@ namespace PrideRen
         }
         #endregion
 
+        #region Test mode, captions and web export
+        /// <summary>
+        /// The customize or run mode the object is tested in (None outside a designer).
+        /// </summary>
+        protected AlfaViewTestMode testMode = AlfaViewTestMode.None;
+
+        /// <summary>
+        /// The caption set at run time (e.g. from the title of a loaded page); empty until set.
+        /// </summary>
+        protected string runTimeCaption = "";
+
+        /// <summary>
+        /// The test mode of the object. An object that has none of its own runs in the test mode
+        /// of its view.
+        /// </summary>
+        public AlfaViewTestMode TestMode
+        {
+            get
+            {
+                if (testMode == AlfaViewTestMode.None && view != null && view != this)
+                    return view.TestMode;
+                return testMode;
+            }
+            set { testMode = value; }
+        }
+
+        /// <summary>
+        /// The object view mode of the view definition the object is shown in; Undefined for an
+        /// object outside a view with a definition.
+        /// </summary>
+        public virtual ObjectViewMode ObjectViewMode
+        {
+            get
+            {
+                AlfaView v = this as AlfaView ?? view;
+                AlfaViewDef def = v != null ? v.ViewDef : null;
+                return def != null ? def.ObjectViewMode : ObjectViewMode.Undefined;
+            }
+        }
+
+        public string RunTimeCaption
+        {
+            get { return runTimeCaption; }
+            set { runTimeCaption = value ?? ""; }
+        }
+
+        /// <summary>
+        /// What is switched off while the object is rendered for a web export (publication or
+        /// image); None while it is shown in the browser.
+        /// </summary>
+        public WebExportRenderingOptions RenderForWebExport { get; set; } = WebExportRenderingOptions.None;
+
+        /// <summary>
+        /// Whether charts of this object animate when shown; a web export switches animation off
+        /// on its own (see RenderForWebExport).
+        /// </summary>
+        public bool IsAnimationEnabled { get; set; } = true;
+
+        /// <summary>
+        /// The settings for exporting the object as an image through the web renderer: the object
+        /// itself when it knows its preferred size, otherwise null (no web export image).
+        /// </summary>
+        public virtual IWebExportAware GetWebExportSettings()
+        {
+            return this as IWebExportAware;
+        }
+        #endregion
+
+        #region Script executor
+        /// <summary>
+        /// The arguments of CodeExecutorInitialized: the executor just built for the object's
+        /// script.
+        /// </summary>
+        public class CodeExecutorInitializedEventArgs : EventArgs
+        {
+            public CodeExecutorInitializedEventArgs(AlfaCodeExecutor aCodeExecutor)
+            {
+                CodeExecutor = aCodeExecutor;
+            }
+
+            public AlfaCodeExecutor CodeExecutor { get; }
+        }
+
+        /// <summary>
+        /// Raised each time the script handler of this object has built its code executor, before
+        /// any script method runs.
+        /// </summary>
+        public event EventHandler<CodeExecutorInitializedEventArgs> CodeExecutorInitialized;
+
+        /// <summary>
+        /// Called by the object's script handler after it built its executor.
+        /// </summary>
+        internal void OnCodeExecutorInitialized(AlfaCodeExecutor aCodeExecutor)
+        {
+            CodeExecutorInitialized?.Invoke(this, new CodeExecutorInitializedEventArgs(aCodeExecutor));
+        }
+        #endregion
+
+        #region Overridable behaviour
+        /// <summary>
+        /// Whether the views above this object are rescanned after an event of it. A plain
+        /// object changes what its parents show, so they are rescanned.
+        /// </summary>
+        public virtual bool MustRescanParentViews(PresentationEvent e)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Whether the object can be exported on the given page size; a plain object fits any.
+        /// </summary>
+        public virtual bool IsExportPageSizeSupported(AlfaExportDocumentPageSizeManager.PageSizeDef aPageSizeDef)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// The buttons of the object's context menu: the top-level buttons of its toolbar.
+        /// </summary>
+        public virtual AlfaButtonArray GetContextMenu()
+        {
+            AlfaButtonArray buttons = new AlfaButtonArray();
+            if (rootButton != null && rootButton.MenuItems != null)
+                buttons.AddRange(rootButton.MenuItems);
+            return buttons;
+        }
+
+        /// <summary>
+        /// The button a click on an item runs when the definition names none; a plain object has
+        /// no items and so no such button.
+        /// </summary>
+        public virtual AlfaButton GetDefaultClickNavigationButton(PresentationEvent ev)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Prepares an event redirected to a button (a click on an item): selects the item and
+        /// returns whether the action goes on and the reference it applies to. A plain object has
+        /// no item to select, so the action does not go on.
+        /// </summary>
+        public virtual (bool success, AlfaReference reference) PreprocessRedirectedToButtonEvent(PresentationEvent ev, AlfaPresentationManager aPm, AlfaButton anAssociatedButton)
+        {
+            return (false, AlfaReference.Empty);
+        }
+
+        /// <summary>
+        /// The object drawn as a bitmap (for legends and exports); a plain object draws nothing
+        /// and returns null.
+        /// </summary>
+        public virtual Image GetBitmap()
+        {
+            return null;
+        }
+        #endregion
+
+        #region Edit and wizard events
+        /// <summary>
+        /// Turns ev into an action that opens the editor anEditorName on the event's reference
+        /// (button aBtnName, in a transaction when bOpenTransaction). The editor type names how
+        /// the caller means the editor to open; the editor's own definition decides that, so
+        /// the event is the same for every type.
+        /// </summary>
+        public static void CreateEditEvent(AlfaModelSource aMS, PresentationEvent ev, string aBtnName, string anEditorName, bool bOpenTransaction, DefaultEditorType anEditorType = DefaultEditorType.Undefined)
+        {
+            AlfaReference reference = ev.ActionInfo != null && ev.ActionInfo.Reference != null ? ev.ActionInfo.Reference : AlfaReference.Empty;
+            SetActionButton(ev, CreateActionButton(aBtnName, ButtonOperation.Edit, anEditorName, bOpenTransaction), reference);
+        }
+
+        /// <summary>
+        /// Turns ev into an action that opens the editor anEditorName on aSelection.
+        /// </summary>
+        public static void CreateEditEvent(AlfaModelSource aMS, PresentationEvent ev, string aBtnName, string anEditorName, AlfaReference aSelection, bool bOpenTransaction)
+        {
+            SetActionButton(ev, CreateActionButton(aBtnName, ButtonOperation.Edit, anEditorName, bOpenTransaction), aSelection ?? AlfaReference.Empty);
+        }
+
+        /// <summary>
+        /// Turns ev into an action that runs the wizard anWizardName on the existing object
+        /// aSelection (wizard views are addressed with the "Wizard:" prefix).
+        /// </summary>
+        public static void CreateWizardEvent(AlfaModelSource aMS, PresentationEvent ev, string aBtnName, string aWizardName, AlfaReference aSelection, bool bOpenTransaction)
+        {
+            const string wizardPrefix = "Wizard:";
+            string view = aWizardName ?? "";
+            if (!view.StartsWith(wizardPrefix, StringComparison.OrdinalIgnoreCase))
+                view = wizardPrefix + view;
+            SetActionButton(ev, CreateActionButton(aBtnName, ButtonOperation.ModifyWizard, view, bOpenTransaction), aSelection ?? AlfaReference.Empty);
+        }
+
+        private static AlfaButton CreateActionButton(string aBtnName, ButtonOperation anOperation, string aView, bool bTransaction)
+        {
+            AlfaButton button = new AlfaButton();
+            button.Name = aBtnName;
+            button.Id = aBtnName;
+            button.Operation = anOperation;
+            button.ApplyTo = "BaseInstance";
+            button.View = aView;
+            button.Transaction = bTransaction;
+            return button;
+        }
+
+        private static void SetActionButton(PresentationEvent ev, AlfaButton aButton, AlfaReference aReference)
+        {
+            ev.Type = PresentationEventType.Action;
+            ev.SetButton(aButton);
+            ev.ActionInfo.Reference = aReference;
+            ev.ActionInfo.View = aButton.View;
+        }
+        #endregion
+
+        #region Toolbar and container
+        private AlfaStrArray dragClasses = new AlfaStrArray();
+
+        /// <summary>
+        /// The caption shown in the object's toolbar; empty for none.
+        /// </summary>
+        public string ToolbarCaption { get; set; } = "";
+
+        /// <summary>
+        /// Buttons shown on the right side of the toolbar, beside the menu buttons; null for none.
+        /// </summary>
+        public AlfaButtonArray ToolbarRightButtos { get; set; }
+
+        /// <summary>
+        /// The classes whose objects can be dragged from this object (set by selectors on their
+        /// data sets and explorers); never null.
+        /// </summary>
+        public AlfaStrArray DragClasses
+        {
+            get { return dragClasses; }
+            set { dragClasses = value ?? new AlfaStrArray(); }
+        }
+
+        /// <summary>
+        /// The buttons of the running object that can be customized: its top-level toolbar
+        /// buttons, including those added at run time.
+        /// </summary>
+        public virtual AlfaButtonArray CustomizedButtons
+        {
+            get { return rootButton != null && rootButton.MenuItems != null ? rootButton.MenuItems : new AlfaButtonArray(); }
+        }
+
+        /// <summary>
+        /// Whether the toolbar is rendered: the object has one and it has buttons.
+        /// </summary>
+        public virtual bool ShowToolbar()
+        {
+            return HasToolBar;
+        }
+
+        /// <summary>
+        /// Whether the caption bar is rendered; an object without definition has none.
+        /// </summary>
+        public virtual bool ShowCaptionBar()
+        {
+            return objDef != null && HasCaptionBar;
+        }
+
+        /// <summary>
+        /// The client id of the element that holds the rendered object.
+        /// </summary>
+        public virtual string GetPresentationObjectContainerId()
+        {
+            return "cont_" + id;
+        }
+
+        /// <summary>
+        /// A copy of the top-level toolbar buttons of aPO (the menu the toolbar factory splits into
+        /// left and three-dots side); empty when it has none.
+        /// </summary>
+        public static AlfaButtonArray GetLeftMenuButtons(AlfaPresentationObject aPO)
+        {
+            AlfaButtonArray buttons = new AlfaButtonArray();
+            if (aPO != null && aPO.rootButton != null && aPO.rootButton.MenuItems != null)
+                buttons.AddRange(aPO.rootButton.MenuItems);
+            return buttons;
+        }
+
+        /// <summary>
+        /// Whether an element (chart item, diagram point ...) gets a navigation link: it must
+        /// stand for an object, and either name its own view or the object must have a visible
+        /// navigate button.
+        /// </summary>
+        public virtual bool CanNavigateToElement(AlfaReference aReference, string aView)
+        {
+            if (AlfaReference.IsNullOrEmpty(aReference))
+                return false;
+            if (!string.IsNullOrEmpty(aView))
+                return true;
+            AlfaButton nav = rootButton != null ? rootButton.FindButtonByName(PresentationEvent.DefaultNavigationButtonId) : null;
+            return nav != null && nav.Visible && nav.Enabled;
+        }
+
+        /// <summary>
+        /// The globals of aView or of one of their parents that hold a value for aKey (the nearest
+        /// first); null when none does.
+        /// </summary>
+        public static AlfaGlobalVars GetGlobalsFromHierarchyByKey(AlfaView aView, string aKey)
+        {
+            for (AlfaGlobalVars g = aView != null ? aView.Globals : null; g != null; g = g.Parent)
+            {
+                if (g[aKey] != null)
+                    return g;
+            }
+            return null;
+        }
+        #endregion
+
         /// <summary>
         /// A key for the stored settings of a presentation object: the prefix, then a hash of the
         /// owning view definition's name, the object definition's name and the object id, so
@@ -584,5 +896,67 @@ namespace PrideRen
                 return sb.ToString();
             }
         }
+
+        #region ADIF, data capture, instance values and web links
+        private IDataCaptureManager dataCaptureManager;
+
+        /// <summary>
+        /// The data capture manager of the model source (created on first use through its code handler).
+        /// </summary>
+        public IDataCaptureManager DataCaptureManager
+        {
+            get
+            {
+                if (dataCaptureManager == null)
+                    dataCaptureManager = DataCaptureManagerHelper.CreateDataCaptureManager(ms);
+                return dataCaptureManager;
+            }
+        }
+
+        /// <summary>
+        /// Passes the object's base and context references to an ADIF run as the @BASE and @CONTEXT
+        /// arguments; an empty reference is not passed, and an argument already given is kept.
+        /// </summary>
+        public virtual void FillADIFParameters(ADIF_Arguments anArguments)
+        {
+            if (anArguments == null)
+                return;
+            if (!AlfaReference.IsNullOrEmpty(BaseReference) && anArguments.UserArgs["@BASE"] == null)
+                anArguments.UserArgs["@BASE"] = BaseReference.ToString();
+            AlfaReference contextRef = ContextReference;
+            if (!AlfaReference.IsNullOrEmpty(contextRef) && anArguments.UserArgs["@CONTEXT"] == null)
+                anArguments.UserArgs["@CONTEXT"] = contextRef.ToString();
+        }
+
+        /// <summary>
+        /// Puts every value of aValues (property name -> value text) into the instance; names the
+        /// instance does not have are left out.
+        /// </summary>
+        public virtual void PutInstanceValues(AlfaInstance anInstance, AlfaNameValueCollection aValues)
+        {
+            if (anInstance == null || aValues == null)
+                return;
+            foreach (string key in aValues.AllKeys)
+            {
+                if (string.IsNullOrEmpty(key))
+                    continue;
+                anInstance.PutValue(key, aValues[key]);
+            }
+        }
+
+        /// <summary>
+        /// Collects the dynamic web links of the rows while the object is rescanned; null outside a rescan.
+        /// </summary>
+        public AlfaPresesntationWebLinksCollection WebLinksCollection { get; set; }
+
+        /// <summary>
+        /// Builds the web link buttons for the dynamic web links of the data set's rows; does nothing
+        /// outside a rescan (see RescanObject).
+        /// </summary>
+        public virtual void ProcessDataSetWebLinks(AlfaDataSet aDataSet)
+        {
+            WebLinksCollection?.ProcessDataSetWebLinks(this, aDataSet);
+        }
+        #endregion
     }
 }

@@ -3,21 +3,15 @@ using System.ComponentModel.Design;
 using System.Collections.Generic;
 using AlfaCore;
 using QuanoLix;
-using AlfaCore.OAssurance;
-using AlfaCore.Dashboard;
-using AlfaCore.Aspects;
 using PrideRen.DataWorkbench;
-using MibeNor.DataWorkbench;
 using AlfaCore.DataWorkbench;
 using ObdaLix;
 using System.Text.Json;
 
-using AlfaCore.FindInModel;
 using static QuanoLix.AlfaObjectView.GCAreasType;
 using QuanoLix.Utilities;
 using AlfaCore.DataQuality;
 using AlfaCore.DataQualityRules;
-using MibeNor.MMSelector;
 using MibeNor;
 
 namespace PrideRen

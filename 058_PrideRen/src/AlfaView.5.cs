@@ -12,9 +12,6 @@ using AlfaCore;
 using MibeNor;
 using QuanoLix;
 using ObdaLix;
-using AlfaWebBrowser;
-using QuanoLix.Cryptography.ProtectedData;
-using AlfaHtmlSanitizer;
 #endregion
 
 namespace PrideRen

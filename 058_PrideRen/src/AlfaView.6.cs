@@ -37,7 +37,6 @@ using System.Text;
 using System.Web;
 using QuanoLix.Utilities.xmlDeserialization;
 using static QuanoLix.Utilities.StringExtensions;
-using AlfaCore.Utilities.AlfaUrlLink;
 using PrideRen.AlfaViewRelatedClasses;
 using DevExpress.Dashboard.Extensions;
 

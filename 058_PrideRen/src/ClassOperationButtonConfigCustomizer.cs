@@ -1,6 +1,4 @@
 using AlfaCore.ModelSource.ModelSourceServices;
-using PrideRen.Logger.Constants;
-using PrideRen.Logger.WorkspaceLogger;
 using MibeNor;
 using Microsoft.Extensions.Logging;
 

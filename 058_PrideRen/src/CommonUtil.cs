@@ -6,12 +6,9 @@ using Newtonsoft.Json.Linq;
 using System.Drawing;
 using QuanoLix;
 using QuanoLix.Utilities;
-using QuanoLix.database;
 using AlfaCore;
-using QuanoLix.log;
 using System.IO;
 using System.Text;
-using HtmlSanitizer;
 using System.Web;
 
 namespace PrideRen

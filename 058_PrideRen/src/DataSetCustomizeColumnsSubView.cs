@@ -3,7 +3,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen.Infrastructure;
 using MibeNor;
-using MibeNor.ModelDef.Layout;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace PrideRen

@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.Core;
 using PrideRen.Helpers;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;

@@ -4,7 +4,6 @@ using AlfaCore;
 using PrideRen.DataWorkbench;
 using PrideRen.ContentArea;
 using PrideRen.Infrastructure;
-using PrideRen.Structure;
 
 namespace PrideRen
 {

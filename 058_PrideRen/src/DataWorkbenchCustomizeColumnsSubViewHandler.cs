@@ -3,8 +3,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.AlfaDataSetImplementation;
 using AlfaCore.DataWorkbench;
-using AlfaCore.InterAppProcessor;
-using AlfaCore.ModelRuntime;
 using PrideRen.DataWorkbench;
 using PrideRen.SubViews.PresObjButtonOpSubviews;
 using System.Collections;

@@ -1,5 +1,4 @@
 using PrideRen.DataWorkbench;
-using PrideRen.Structure;
 
 namespace PrideRen
 {

@@ -2,7 +2,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen.ContentArea;
 using PrideRen.DataWorkbench;
-using PrideRen.DataWorkbench.GanttSettings;
 using PrideRen.Infrastructure;
 using MibeNor;
 

@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.AlfaWebUi;
 using PrideRen.Infrastructure;
 using Microsoft.Extensions.DependencyInjection;
 using static MibeNor.Model.Response.ModelUpdates.AlfaControlAddedModelPart;

@@ -1,17 +1,11 @@
 using QuanoLix;
 using PrideRen.Infrastructure;
-using MibeNor.Model.Event;
 using MibeNor.Model.Request;
-using MibeNor.Model.Request.DataWorkbench;
 using MibeNor.Model.Response;
 using PrideRen.NextGen;
-using MibeNor.Model.Response.DataWorkbench;
-using AlfaPresentationObjects.Definition.Operation;
-using AlfaPresentationObjects.Operation;
 using PrideRen.SubViews.PresObjButtonOpSubviews;
 using QuanoLix.Utilities;
 using Microsoft.Extensions.DependencyInjection;
-using MibeNor.Model.Request.DataWorkbench.Filtration;
 
 using System.Web;
 using DevExpress.Data.Filtering;

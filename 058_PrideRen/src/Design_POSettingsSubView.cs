@@ -1,16 +1,10 @@
 using QuanoLix;
-using QuanoLix.AlfaExpressionLib;
 using AlfaCore;
 using AlfaCore.ModelSource.ModelSourceServices;
-using AlfaCoreCommon;
-using AlfaCoreCommon.StructureTree;
 using PrideRen.ContentArea;
 using PrideRen.SubViews.PresObjButtonOpSubviews;
 using MibeNor.Model.Response;
 using MibeNor.Model.Response.AlfaControlModels;
-using MibeNor.Model.Response.DataWorkbench;
-using AlfaPresentationObjects.Controls;
-using AlfaPresentationObjects.Operation;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace PrideRen

@@ -7,8 +7,6 @@ using PrideRen.Infrastructure;
 using PrideRen.SubViews;
 using PrideRen.SubViews.PresObjButtonOpSubviews;
 using MibeNor.Model;
-using AlfaPresentationObjects.Definition.Operation;
-using AlfaPresentationObjects.Operation;
 using System;
 
 namespace PrideRen

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.InterAppProcessor;
-using AlfaCore.ModelRuntime;
 using PrideRen.ContentArea;
 using PrideRen.SubViews.PresObjButtonOpSubviews;
 using Microsoft.Extensions.DependencyInjection;

@@ -6,9 +6,6 @@ using System.Xml;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaCore.Layout;
-using AlfaCore.Presentation.Interface;
-using AlfaCore.Utilities;
 
 namespace PrideRen
 {

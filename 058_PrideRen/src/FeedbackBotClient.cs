@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using QuanoLix;
-using AlfaPublicationGenerator;
 
 #pragma warning disable IDE1006 // Naming Styles
 

@@ -1,14 +1,7 @@
 using System;
 
-using AlfaStd;
-using AlfaAPP;
-using AlfaView;
 using AlfaCore;
-using AlfaData;
-using AlfaUtil;
 using QuanoLix;
-using AlfaDataSet;
-using AlfaProcedure;
 
 namespace PrideRen
 {

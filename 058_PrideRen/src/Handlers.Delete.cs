@@ -1,7 +1,5 @@
 using System;
 
-using AlfaAPP;
-using AlfaView;
 using AlfaCore;
 using QuanoLix;
 

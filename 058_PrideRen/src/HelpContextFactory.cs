@@ -1,13 +1,10 @@
 using QuanoLix;
-using QuanoLix.AlfaWebUi;
 using PrideRen.Infrastructure;
 using System;
 using System.Linq;
 using System.Collections.Generic;
 using Microsoft.Extensions.DependencyInjection;
 using AlfaCore;
-using MibeNor.Model.View;
-using QuanoLix.AlfaLogger;
 
 namespace PrideRen
 {

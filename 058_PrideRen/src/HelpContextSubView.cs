@@ -10,7 +10,6 @@ using System.Linq;
 using System.Text;
 using PrideRen.SubViews.PresObjButtonOpSubviews;
 using System.Security.Cryptography;
-using MibeNor.Model.Response.DataWorkbench;
 using QuanoLix;
 using QuanoLix.Utilities;
 

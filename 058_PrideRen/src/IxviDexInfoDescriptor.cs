@@ -1,6 +1,5 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.ComponentModel;
 using System;
 using System.Globalization;
 

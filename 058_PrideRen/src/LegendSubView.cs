@@ -1,5 +1,4 @@
 using QuanoLix;
-using AlfaPresentationObjects.Operation;
 using System.Web;
 
 namespace PrideRen

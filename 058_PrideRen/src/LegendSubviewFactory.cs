@@ -1,22 +1,14 @@
 using AlfaCore.ModelSource.ModelSourceServices;
 using AlfaCore;
 using QuanoLix;
-using AlfaCore.ModelSource.AlfaClassLib;
-using MibeNor.Model.Response.DataWorkbench;
 using QuanoLix.Utilities;
 using Microsoft.Extensions.DependencyInjection;
-using QuanoLix.Utilities.Net;
-using AlfaPresentationObjects.Controls;
-using PrideRen.UserInterface.Helpers.Security;
 using System;
 using QuanoLix.Cryptography;
 using AlfaCore.ContentAreaRepository;
-using PrideRen.Explorer;
 using PrideRen.Infrastructure;
 using MibeNor.Model;
 using System.Globalization;
-using AlfaPresentationObjects.Definition.Operation;
-using AlfaPresentationObjects.Operation;
 
 
 namespace PrideRen

@@ -1,16 +1,8 @@
 using QuanoLix;
-using AlfaEntity;
-using AlfaEntityDefinition;
-using AlfaInterface;
 using ObdaLix;
-using AlfaPresentation;
-using AlfaPresentation.Configurator;
-using AlfaPresentationModel;
 using MibeNor.Model;
 using MibeNor.Model.Request;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.Value;
-using AlfaUserSession;
 using System;
 
 namespace PrideRen

@@ -15,7 +15,7 @@ namespace PrideRen;
 /// One user action passing through the presentation layer. Follow-up events are chained through
 /// NextEvent and PreviousEvent.
 /// </summary>
-public class PresentationEvent
+public partial class PresentationEvent
 {
     private IPresentationObject sender;
     private PresentationEventType type;

@@ -7,7 +7,7 @@ namespace PrideRen
     /// A list of presentation objects (views, controls and the objects inside them), as filled by
     /// IPresentationObject.GetParentObjects and GetChildObjects.
     /// </summary>
-    public class PresentationObjectArray : AlfaObjectArray
+    public partial class PresentationObjectArray : AlfaObjectArray
     {
         public PresentationObjectArray()
             : base(4)

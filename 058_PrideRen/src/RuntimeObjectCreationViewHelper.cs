@@ -455,7 +455,7 @@ namespace PrideRen
 
             // A null or empty reference returns an empty selector, and SetControlDef then falls
             // back to the dynamic selector.
-            if (aRef == null || aRef.IsEmpty())
+            if (aRef == null || aRef.IsEmpty)
             {
                 return selector;
             }

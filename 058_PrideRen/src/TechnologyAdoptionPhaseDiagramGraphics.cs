@@ -1,6 +1,5 @@
 using QuanoLix.Utilities;
 using QuanoLix;
-using QuanoLix.Imaging;
 using AlfaCore;
 using System;
 using System.Collections.Generic;

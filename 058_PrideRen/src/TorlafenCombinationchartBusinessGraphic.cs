@@ -1,10 +1,7 @@
-using Alfa.DashboardShared.CumulationSupport;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
 using MibeNor.Model.Response.AlfaControlModels.Chart;
-using MibeNor.Model.Response.AlfaControlModels.GanttChart;
-using MibeNor.Presentation.ControlsHandler;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

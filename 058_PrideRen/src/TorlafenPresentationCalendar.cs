@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using ObdaLix;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Html;
 using System.Drawing;
 using System.Globalization;
 namespace PrideRen

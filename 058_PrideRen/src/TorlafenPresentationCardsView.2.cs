@@ -2,7 +2,6 @@ using System;
 
 using QuanoLix;
 using AlfaCore;
-using AlfaPresentationCardsView;
 
 namespace PrideRen
 {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using ObdaLix;
-using ObdaLix.Flow;
 
 using QuanoLix;
 

@@ -1,6 +1,5 @@
 using System;
 using ObdaLix;
-using ObdaLix.Flow;
 
 using QuanoLix;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Runtime.Serialization.Formatters.Binary;
 
 using ObdaLix;
-using ObdaLix.Flow;
 using QuanoLix;
 
 using AlfaCore;

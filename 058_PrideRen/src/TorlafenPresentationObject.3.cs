@@ -1,36 +1,16 @@
 using QuanoLix;
-using QuanoLix.Configuration;
-using QuanoLix.ContentAccess;
-using QuanoLix.Contracts.Utilities;
-using QuanoLix.Configuration.Presentation.RemarkTable;
-using QuanoLix.Generators.Info;
-using QuanoLix.Presentation;
 using QuanoLix.Utilities;
 using AlfaCore;
 using PrideRen.DataWorkbench;
-using AlfaCore.Server.ClientLib;
 using DevExpress.Printing;
 using yWorks.Drawing;
-using GraphAttack;
 using Microsoft.AspNetCore.Http;
 using static AlfaCore.ObjectAssociationsManager;
 using AlfaCore.Filtering;
-using AlfaCore.Main;
-using AlfaCore.ParsingHelpers;
-using AlfaCore.Server;
-using AlfaCore.Server.AppRunTime;
-using AlfaCore.SQLizer;
-using MibeNor.ActivityLogging;
-using MibeNor.IgrReporting.Adapters;
 using MibeNor.Model;
 using MibeNor.Model.Configuration;
-using AlfaProfiles;
 using DevExpress.Export.Xl;
 using DevExpress.Pdf;
-using GraphAttack.DataAccess.Support;
-using GraphAttack.DataAccess.Support.SrcDataElements.DataFilters;
-using GraphAttack.DataAccess.Support.SrcDataElements.DataFilters.PathFilters;
-using GraphCore;
 using Irony.Parsing;
 using System;
 using System.Collections;
@@ -39,9 +19,6 @@ using System.Linq;
 using System.Security.Policy;
 using System.Security.Principal;
 using System.Web;
-using AlfaCore.StandardData;
-using AlfaCore.Contracts;
-using AlfaCore.Storage;
 
 namespace PrideRen
 {

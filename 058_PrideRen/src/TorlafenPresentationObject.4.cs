@@ -1,10 +1,7 @@
 using QuanoLix;
-using QuanoLix.Settings;
 using AlfaCore;
-using AlfaInterface;
 using MibeNor;
 using ObdaLix;
-using ObdaLix.WebBrowser;
 using ObveVo;
 using System;
 using System.Collections;

@@ -1,7 +1,6 @@
 using System;
 using QuanoLix;
 using QuanoLix.Utilities;
-using QuanoLix.Utilities.StringFormatter;
 using AlfaCore;
 
 namespace PrideRen

@@ -13,7 +13,7 @@ namespace PrideRen
     /// Handles the grid's client commands and holds one property edit at a time, from StartEdit
     /// until StopEdit or ClearEdit.
     /// </summary>
-    public class AlfaPresentationPropertyGrid : AlfaPresentationObject, IAlfaPropertyGrid
+    public partial class AlfaPresentationPropertyGrid : AlfaPresentationObject, IAlfaPropertyGrid
         {
         //
         public const string CMD_STARTEDIT = "PropertyGrid_StartEdit";

@@ -1,7 +1,5 @@
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaCore.LicenseHandling;
-using AlfaCore.WorkflowIntegration;
 using PrideRen.OfflineExecution;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,5 @@
 using QuanoLix;
-using QuanoLix.AlfaAuthorization;
 using AlfaCore;
-using AlfaCore.AlfaSchema;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,8 +2,6 @@ using QuanoLix;
 using QuanoLix.Widgets;
 using AlfaCore;
 using AlfaCore.Exceptions;
-using AlfaCore.ViewActions;
-using AlfaCore.ViewActions.LegacyViewActions;
 using System;
 
 namespace PrideRen

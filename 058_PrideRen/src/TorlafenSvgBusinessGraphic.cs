@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using AlfaCore;
 using QuanoLix;
 using MibeNor;
-using MibeNor.Common;
 using System.Xml;
 using System.Reflection;
 using Microsoft.Extensions.Primitives;

@@ -3,7 +3,7 @@ using QuanoLix.TextTemplates;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
 using AlfaCore.DataQualityRules;
-using AlfaCore.Design.ExpandModule;
+using static AlfaCore.Design.ExpandModule;
 using AlfaCore.GP;
 using AlfaCore.OrgLocalization;
 using AlfaCore.XML;
@@ -271,7 +271,7 @@ namespace PrideRen
             if (viewType == AlfaViewType.OfflineExecutionStateResult)
             {
                 _bUseCapturedContext = true;
-                (viewType, aViewName, shouldForceShowMode) = this.OfflineExecutionStateManager.PrepareOfflineResultView(this, aViewName);
+                (viewType, aViewName, shouldForceShowMode) = OfflineExecutionStateManager.PrepareOfflineResultView(this, aViewName);
 
                 if (shouldForceShowMode)
                 {

@@ -1,9 +1,7 @@
-using AlfaControlDefinitions;
 using AlfaCore;
 using AlfaCore.UserNotifications;
 using AlfaCore.UIThemes.Models;
 using QuanoLix;
-using AlfaHebCal;
 using MibeNor;
 using DevExpress.Utils;
 using System;

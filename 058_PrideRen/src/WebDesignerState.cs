@@ -21,7 +21,6 @@ using DevExpress.Dashboard;
 using DevExpress.Dashboard.Web;
 using DevExpress.Utils;
 using PrideRen;
-using AlfaWin;
 using System.Data.SqlClient;
 using System.Data.Common;
 using System.Reflection.Emit;

@@ -14,6 +14,37 @@ namespace AlfaCore
 		private List<AlfaClassKey> keys = new List<AlfaClassKey>();
 		private AlfaStrArray capabilities = new AlfaStrArray();
 		private AlfaReference reference = AlfaReference.Empty;
+		private AlfaAuditKeyArray auditKeys = new AlfaAuditKeyArray();
+		private AlfaPropertyLocalSettingsArray propertyLocalSettings = new AlfaPropertyLocalSettingsArray();
+
+		/// <summary>
+		/// The columns every class table has besides the class's own properties (the names a
+		/// property may not take), with their value types.
+		/// </summary>
+		private static readonly Dictionary<string, AlfaProperty> intrinsicProperties = CreateIntrinsicProperties();
+
+		private static Dictionary<string, AlfaProperty> CreateIntrinsicProperties()
+		{
+			Dictionary<string, AlfaProperty> res = new Dictionary<string, AlfaProperty>(StringComparer.OrdinalIgnoreCase);
+			res.Add("ALFA_INSTID", new AlfaProperty("ALFA_INSTID", AlfaValueType.Integer, false));
+			res.Add("INSTGUID", new AlfaProperty("INSTGUID", AlfaValueType.String, false));
+			res.Add("REFSTR", new AlfaProperty("REFSTR", AlfaValueType.String, false));
+			res.Add("MANDATEMASK", new AlfaProperty("MANDATEMASK", AlfaValueType.Integer, false));
+			res.Add("COMPANYID", new AlfaProperty("COMPANYID", AlfaValueType.Integer, false));
+			return res;
+		}
+
+		/// <summary>
+		/// The property standing for an intrinsic column of every class table (ALFA_INSTID,
+		/// INSTGUID, REFSTR, MANDATEMASK, COMPANYID; any letter case); null for any other name.
+		/// </summary>
+		public static AlfaProperty GetClassIntrinsicProperty(string aColumnName)
+		{
+			if (string.IsNullOrEmpty(aColumnName))
+				return null;
+			AlfaProperty prop;
+			return intrinsicProperties.TryGetValue(aColumnName, out prop) ? prop : null;
+		}
 
 		/// <summary>The operations (buttons) the class offers.</summary>
 		public ClassOperations Operations
@@ -41,6 +72,32 @@ namespace AlfaCore
 		{
 			get { return reference; }
 			set { reference = value ?? AlfaReference.Empty; }
+		}
+
+		/// <summary>The keys of the class's audit table that the class defines (the system keys come from DBAuditManager).</summary>
+		public AlfaAuditKeyArray AuditKeys
+		{
+			get { return auditKeys; }
+			set { auditKeys = value ?? new AlfaAuditKeyArray(); }
+		}
+
+		/// <summary>The settings the class gives its (inherited) properties in its own scope.</summary>
+		public AlfaPropertyLocalSettingsArray PropertyLocalSettings
+		{
+			get { return propertyLocalSettings; }
+			set { propertyLocalSettings = value ?? new AlfaPropertyLocalSettingsArray(); }
+		}
+
+		/// <summary>The local settings of the property; created empty and added when the class has none yet.</summary>
+		public AlfaPropertyLocalSettings GetCreatePropertyLocalSettings(string aPropName)
+		{
+			AlfaPropertyLocalSettings res = propertyLocalSettings.Find(aPropName);
+			if (res == null)
+			{
+				res = new AlfaPropertyLocalSettings(aPropName);
+				propertyLocalSettings.Add(res);
+			}
+			return res;
 		}
 
 		/// <summary>

@@ -651,11 +651,11 @@ namespace AlfaCore
 		#region Instances
 
 		/// <summary>A new instance of this class with the default values of all global properties.</summary>
-		public AlfaInstance CreateInstance(int anId)
+		public AlfaInstance CreateInstance(long anId)
 		{
 			AlfaInstance inst = new AlfaInstance();
 			inst.Class = this;
-			inst.Id = anId;
+			inst.Id = checked((int)anId);
 			inst.ClassId = id;
 			foreach (AlfaProperty prop in globalProperties)
 				inst.Properties.Add(prop.CopyDefaultValue());

@@ -11,7 +11,7 @@ namespace AlfaCore
     /// One row of an AlfaDataSet: the cell values, the object the row stands for, optional
     /// per-cell display infos and, in a tree, the child rows below it.
     /// </summary>
-    public class AlfaDataSetRow
+    public partial class AlfaDataSetRow
     {
         AlfaValArray values;
         AlfaReference reference = new AlfaReference();

@@ -26,10 +26,6 @@ namespace AlfaCore
 
         protected abstract IDbCommand CreateCommandObject(IDbConnection dbConnection);
 
-        public abstract string GetColumnTypeSqlName(AlfaDbColumnType aType, int aLength, bool bAllowNulls);
-
-        public abstract string ConvertColumnTypeToSqlDataTypeName(AlfaDbColumnType aType, int aLength);
-
         #region DWB ADIF
 
         /// <summary>

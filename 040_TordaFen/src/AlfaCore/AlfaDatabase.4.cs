@@ -398,7 +398,7 @@ namespace AlfaCore
 										if (newProp.IsTranslatable 
 											&& newClass.EnableInstanceTranslation 
 											&& oldClass.EnableInstanceTranslation
-											&& oldProp.DataTranslation != AlfaPropertyDataTranslation.None)
+											&& oldProp.DataTranslation != AlfaProperty.DataTranslatableOption.None)
 											{
 											foreach (int aCultureId in newCultures)
 												{
@@ -437,7 +437,7 @@ namespace AlfaCore
 											foreach (int richTextCultureId 
 												in DBSchemeManager.GetRichTextCultureIds(newCultures
 												, oldClass.EnableInstanceTranslation && newClass.EnableInstanceTranslation 
-												&& newProp.IsTranslatable && oldProp.DataTranslation != AlfaPropertyDataTranslation.None, 
+												&& newProp.IsTranslatable && oldProp.DataTranslation != AlfaProperty.DataTranslatableOption.None, 
 												defaultBaseCulture))
 												{
 												// Convert data of all cultures present on old schema, to new schema

@@ -1,9 +1,9 @@
+using System.Linq;
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using QuanoLix;
 using System.Resources;
-using QuanoLix.Databases;
 using System.Buffers;
 using System.Data.Common;
 using System.DirectoryServices;

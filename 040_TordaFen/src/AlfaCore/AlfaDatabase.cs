@@ -5,29 +5,19 @@ using System.Threading;
 using System.Xml.Serialization;
 
 using QuanoLix;
-using QuanoLix.Encryption;
 
-using AlfaLuceneService.Persistent;
-using AlfaLuceneService.Enums;
 
 using AlfaCore.SystemDiagnostic;
 using AlfaCore.ModelSource.ModelSourceServices;
 
 using FlexCel.Core;
-using FlexCel.Pdf;
 
-using Syncfusion.XlsIO.Parser.Biff;
 using System.Net.Mail;
 
 
-using AlfaCore.ReportInMemoryModel;
-using gudusoft.gsqlparser.dlineage.dataflow.model.json;
-using AlfaViewModel.Presentation;
-using gudusoft.gsqlparser.dlineage.dataflow.model.xml;
 
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Net.Http.Json;
 using System.Data.Common;
 
 namespace AlfaCore
@@ -682,11 +672,11 @@ namespace AlfaCore
             AlfaProperty prop = props[j];
             // Each target class listed on a reference property gets its own row. Targets the model
             // cannot resolve are skipped.
-            if (prop.IsReference() && ((AlfaPropertyReferenceInfo)prop.TypeInfo).Count > 0)
+            if (prop.IsReference() && prop.TypeInfo.Count > 0)
             {
-              for (int k = 0; k < ((AlfaPropertyReferenceInfo)prop.TypeInfo).Count; k++)
+              for (int k = 0; k < prop.TypeInfo.Count; k++)
               {
-                AlfaClass destClass = this.modelSource.FindClassByName((string)((AlfaPropertyReferenceInfo)prop.TypeInfo)[k]);
+                AlfaClass destClass = this.modelSource.FindClassByName((string)prop.TypeInfo[k]);
                 if (destClass == null)
                   continue;
                 writer.AddRecord();
@@ -928,7 +918,7 @@ namespace AlfaCore
       }
       catch (Exception aE)
       {
-        LogHelper.WriteDebug(LogSubjects.DataBase, aE.Message, exception: aE);
+        LogHelper.WriteDebug(LogSubjects.DataBase, aE.Message, error: aE);
       }
       // This also covers the case where type lookup by name returns null.
       return AlfaDbDriverType.SqlServer; // default case

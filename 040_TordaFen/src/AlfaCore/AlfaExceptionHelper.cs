@@ -50,7 +50,7 @@ public static class AlfaExceptionHelper
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.System, e.Message, e);
                 }
             }
         }        

@@ -6,7 +6,6 @@ using MailKit.Security;
 using MimeKit;
 using MimeKit.Text;
 using QuanoLix;
-using Briritor.AlfaRpc.AlfaApplicationServerInterface;
 using MailKit.Search;
 using Microsoft.Extensions.Logging;
 

@@ -2,7 +2,6 @@ namespace AlfaCore
 {
     using System.Diagnostics.CodeAnalysis;
 
-    using AlfaCore.Constants;
     using AlfaCore.ModelSource.ModelSourceServices;
 
     using QuanoLix;

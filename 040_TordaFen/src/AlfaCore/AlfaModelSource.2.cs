@@ -3,12 +3,10 @@ using AlfaCore.Caching;
 using AlfaCore.Db;
 using AlfaCore.Infrastructure;
 using AlfaCore.Infrastructure.Caching;
-using AlfaCore.MetaModel;
 using AlfaCore.ModelSource.Instances;
 using AlfaCore.ModelSource.Modules;
 using AlfaCore.Providers;
 using AlfaCore.Providers.Bridge;
-using AlfaCore.Utilities;
 using AlfaCore.Utils;
 using AlfaCurPackage;
 using MibeNor;
@@ -577,7 +575,7 @@ namespace AlfaCore
 			this.DB.UserName = anInfo.Username;
 			if (bReadMetaModel)
 			{
-				this.SolutionOptionsManager.Reset();
+				SolutionOptionsManager.Reset();
 				try
 				{
 					if (bInitStaticEnv)
@@ -747,8 +745,8 @@ namespace AlfaCore
 			this.bInitStaticEnv = bInitStaticEnv;
 			this.instanceMutex = new Mutex(false);
 			this.lockMutex = new Mutex(false);
-			aDb.IsDatabaseCompatibilityCheckRequired = AlfaModelSource.bCheckDbCompatibility;
-			aDb.IsDatabaseLockCheckRequired = AlfaModelSource.bCheckDbAccess;
+			aDb.IsDatabaseCompatibilityCheckRequired = this.bCheckDbCompatibility;
+			aDb.IsDatabaseLockCheckRequired = this.bCheckDbAccess;
 			if (!aDb.IsOpen())
 			{
 				aDb.GetConnectionFromPool();
@@ -965,8 +963,8 @@ namespace AlfaCore
 		/// </summary>
 		protected virtual void SetDbOptions(AlfaDatabase db)
 		{
-			db.IsDatabaseCompatibilityCheckRequired = AlfaModelSource.bCheckDbCompatibility;
-			db.IsDatabaseLockCheckRequired = AlfaModelSource.bCheckDbAccess;
+			db.IsDatabaseCompatibilityCheckRequired = this.bCheckDbCompatibility;
+			db.IsDatabaseLockCheckRequired = this.bCheckDbAccess;
 			if ((this.AlfaProduct == AlfaProducts.ExpandWeb || this.AlfaProduct == AlfaProducts.ExpandWindows || this.AlfaProduct == AlfaProducts.Developer || this.AlfaProduct == AlfaProducts.Admin) && this.alias.ServerOptions.ExpandAdminExecutionTimeout != null)
 			{
 				db.CommandTimeout = new int?(this.alias.ServerOptions.ExpandAdminExecutionTimeout.Value);

@@ -742,7 +742,7 @@ namespace AlfaCore
 				anInst.id = dataSet[0].Reference.InstanceId;
 				anInst.Guid = dataSet.GetString(0, "INSTGUID");
 				anInst.Mandates = dataSet.GetInt(0, "MANDATEMASK");
-				DB.UpdateInstances(alfaInstArray, bSetLogInfo: true, bInsert: false);
+				DB.UpdateInstances(alfaInstArray, true, false);
 			}
 			return anInst.Reference;
 		}

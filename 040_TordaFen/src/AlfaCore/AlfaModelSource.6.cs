@@ -1,5 +1,4 @@
 using System;
-using AlfaCore.ModelSource.Translate;
 using AlfaCore.NativeSql;
 using AlfaCore.NativeSql.Parser;
 

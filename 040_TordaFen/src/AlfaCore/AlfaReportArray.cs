@@ -116,7 +116,7 @@ public class AlfaReportArray : List<AlfaReport>
 		{
 			// A report is included only when its Category is in cats; names are added as found, so
 			// duplicates in this array repeat in the result.
-			if (cats.Contains((object)this[i].Category))
+			if (cats.Contains(this[i].Category))
 				((List<string>)resultArray).Add(this[i].Name);
 		}
         

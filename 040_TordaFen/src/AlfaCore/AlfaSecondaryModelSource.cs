@@ -1,7 +1,5 @@
 using QuanoLix;
 using System.Collections.Concurrent;
-using AlfaLogger;
-using AlfaLuceneService;
 using System.Data.Common;
 using AlfaCore.Infrastructure;
 

@@ -3,7 +3,6 @@ using QuanoLix;
 using System.Text.RegularExpressions;
 using System.Threading;
 using AlfaCore.Infrastructure;
-using AlfaCore.LocalizationMiddleware;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace AlfaCore

@@ -7,9 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using QuanoLix;
-using AlfaCore.AQL;
 using AlfaCore.DataWorkbench;
-using AlfaCore.Resources;
 
 
 namespace AlfaCore

@@ -615,7 +615,7 @@ AlfaClass c = ms.FindClassById(aReference.ClassId);
 // returned only when the database has no such instance.
 if (c == null) return null;
 
-AlfaCursor pCur = db.CreateClassCursor(c);
+AlfaDbClassCursor pCur = db.CreateClassCursor(c);
 AlfaInstance dbi = pCur.ReadInstance(aReference);
 AlfaInstTimestamp result = new AlfaInstTimestamp(aReference);
 

@@ -1,6 +1,5 @@
 using QuanoLix;
 using QuanoLix.Cryptography;
-using QuanoLix.MessageControlling;
 using System;
 using System.Diagnostics.Eventing.Reader;
 using System.Security;

@@ -15,7 +15,6 @@ using Syncfusion.XlsIO;
 using System.Text;
 using System.Text.RegularExpressions;
 using ObveVo;
-using AlfaApplicationServerInterface;
 
 namespace AlfaCore
 {

@@ -1,6 +1,5 @@
 using QuanoLix;
 using MibeNor.Model.Configuration;
-using AlfaRunTimeEnv;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.Options;

@@ -9,7 +9,6 @@ using System.Text.RegularExpressions;
 using QuanoLix;
 using QuanoLix.Cryptography;
 using AlfaCore.Data;
-using AlfaCore.Gateway.ADIF;
 using AlfaCore.Infrastructure.WidspreadChanges;
 using AlfaCore.Authentication;
 using AlfaCore.Events;

@@ -317,7 +317,7 @@ namespace AlfaCore
 		public string GetMenuXmlString()
 		{
 			StringWriter sw = new StringWriter();
-			using (XmlWriter w = XmlWriter.Create(sw, new XmlWriterSettings { OmitXmlDeclaration = true }))
+			using (AlfaXmlWriter w = new AlfaXmlWriter(sw))
 			{
 				menu.WriteXml(w);
 			}

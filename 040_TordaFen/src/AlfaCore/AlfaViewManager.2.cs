@@ -8,16 +8,13 @@ using System.Linq;
 using Newtonsoft.Json;
 using QuanoLix;
 using QuanoLix.Widgets;
-using QuanoLix.Help;
 using System.Data;
 using MibeNor;
 using gudusoft.gsqlparser;
-using gudusoft.gsqlparser.pp.stmtformatter;
 using gudusoft.gsqlparser.stmt;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Logging;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
-using MibeNor.AlfaXmlCodeEditor;
 using AlfaCore.ModelSource;
 using AlfaCore.ModelSource.ModelSourceServices;
 

@@ -6,8 +6,6 @@ using System.Linq;
 using QuanoLix;
 using AlfaCore.ModelSource.ModelSourceServices;
 using QuanoLix.Widgets;
-using QuanoLix.Db;
-using QuanoLix.ModelSource;
 
 namespace AlfaCore
 {

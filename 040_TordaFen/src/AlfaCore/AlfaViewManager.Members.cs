@@ -35,11 +35,20 @@ namespace AlfaCore
 		/// </summary>
 		private bool bEmptyBySave;
 		private bool bUseViewMap;
+		private QuanoLix.AlfaViewMap viewMap = new QuanoLix.AlfaViewMap("General_ViewMap");
 
 		/// <summary>
 		/// Raised after a save into the database has been committed.
 		/// </summary>
 		public event EventHandler<EventArgs> OnSavedIntoDatabase;
+
+		/// <summary>
+		/// A manager bound to no model source, e.g. to read definitions from XML (ReadXml).
+		/// </summary>
+		public AlfaViewManager()
+			: this(null)
+		{
+		}
 
 		public AlfaViewManager(AlfaModelSource aModelSource)
 			: base()
@@ -337,6 +346,50 @@ namespace AlfaCore
 			return aName;
 		}
 
+		/// <summary>
+		/// The view map of all view schemes together (see CreateGeneralViewMap); empty until it is
+		/// created.
+		/// </summary>
+		public QuanoLix.AlfaViewMap ViewMap
+		{
+			get { return this.viewMap; }
+		}
+
+		/// <summary>
+		/// Builds the general view map from the view maps of all view schemes, in the order of
+		/// the schemes; for a kind and name mapped by several schemes the first one wins.
+		/// </summary>
+		public void CreateGeneralViewMap()
+		{
+			lock (LockObject)
+			{
+				QuanoLix.AlfaViewMap map = new QuanoLix.AlfaViewMap("General_ViewMap");
+				for (int i = 0; i < this.viewSchemes.Count; i++)
+				{
+					map.Merge(this.viewSchemes[i].ViewMap);
+				}
+				this.viewMap = map;
+			}
+		}
+
+		/// <summary>
+		/// Numbers the definitions: every definition without a runtime id gets the next one
+		/// (GetNextRuntimeID), so that its rendered controls can be told apart.
+		/// </summary>
+		public void EnumerateObjects()
+		{
+			lock (LockObject)
+			{
+				foreach (AlfaObjectDef def in this.GetAllObjectsInSingleArray())
+				{
+					if (def != null && string.IsNullOrEmpty(def.RunTimeId))
+					{
+						def.SetRunTimeId(GetNextRuntimeID());
+					}
+				}
+			}
+		}
+
 		public string GetSelectorAliasName(string aSelectorName)
 		{
 			return this.GetObjectAlias("Selector", aSelectorName);
@@ -508,7 +561,9 @@ namespace AlfaCore
 							() => new AlfaSelectorDef(),
 							() => new DecisionTreeDef(),
 							() => new VisualizationItem(),
-							() => new AlfaGuiScheme(),
+							// Copy constructor: the string one is built for net48 only. ReadXml then
+							// overwrites the copied settings.
+							() => new AlfaGuiScheme(AlfaGuiScheme.CurrentScheme),
 							() => new AlfaConditionDef(),
 							() => new AlfaActionDef(),
 							() => new AlfaWidget(),

@@ -1,4 +1,3 @@
-using AlfaFormatter;
 using System;
 using System.Collections;
 using System.Xml;
@@ -9,7 +8,6 @@ using System.Security.Cryptography;
 using System.Collections.Specialized;
 using Microsoft.Extensions.Logging;
 using QuanoLix;
-using AlfaApplicationServerInterface;
 using Cursively;
 
 

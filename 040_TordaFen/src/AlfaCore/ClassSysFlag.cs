@@ -5,10 +5,7 @@ namespace AlfaCore
     using System.Diagnostics.CodeAnalysis;
 
     using QuanoLix;
-    using AlfaCore.Constants;
     using AlfaCore.ModelSource.ModelSourceServices;
-    using AlfaCore.Sources;
-    using exWeb;
 
 	/// <summary>
 	/// The flags can be combined, for example Protected | HasTable is 0x5; the long base type

@@ -4,7 +4,6 @@ namespace AlfaCore
 
     using QuanoLix;
     using AlfaCore.ModelSource.ModelSourceServices;
-    using AlfaCore.Constants;
 
     // aux interfaces
     public interface IAlfaTranslationScanner

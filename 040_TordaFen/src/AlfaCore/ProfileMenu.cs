@@ -95,7 +95,7 @@ namespace AlfaCore
 			newMenuClasses.Clear();
 		}
 
-		public void WriteXml(XmlWriter w)
+		public void WriteXml(AlfaXmlWriter w)
 		{
 			w.WriteStartElement("Menu");
 			foreach (string s in newMenuClasses)

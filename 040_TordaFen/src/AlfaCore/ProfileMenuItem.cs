@@ -23,13 +23,6 @@ namespace AlfaCore
 			Continue = 6,
 		}
 
-		/// <summary>A named condition that decides whether the item is shown.</summary>
-		public class VisibilityCondition
-		{
-			public string Name { get; set; } = "";
-			public bool IsEmpty { get { return string.IsNullOrWhiteSpace(Name); } }
-		}
-
 		private ProfileMenuItemArray items;
 
 		public ProfileMenuItem()
@@ -57,7 +50,8 @@ namespace AlfaCore
 		public bool Selected { get; set; }
 		/// <summary>Identifier assigned by <see cref="ProfileMenu.GenerateRuntimeIds"/>.</summary>
 		public string RuntimeId { get; set; } = "";
-		public List<VisibilityCondition> VisibilityConditions { get; } = new List<VisibilityCondition>();
+		/// <summary>Conditions that must all hold for the item to be shown.</summary>
+		public ExecutionObjectUseArray VisibilityConditions { get; } = new ExecutionObjectUseArray();
 		public ProfileMenuItem Parent { get; internal set; }
 		public ProfileMenuItemArray Items { get { return items; } }
 
@@ -72,13 +66,14 @@ namespace AlfaCore
 		}
 
 		/// <summary>
-		/// An item is visible when none of its visibility conditions evaluates to false.
+		/// An item is visible when it has no visibility conditions or when they all hold.
 		/// </summary>
 		public bool IsVisible(AlfaModelSource ms)
 		{
-			if (Type == Types.Separator || Type == Types.Group || Type == Types.Bookmarks)
+			if (VisibilityConditions.Count == 0 || VisibilityConditions.TrueForAll(c => c.IsEmpty))
 				return true;
-			return !string.IsNullOrWhiteSpace(Caption) || !string.IsNullOrWhiteSpace(Target) || items.Count > 0;
+			return ms.ExecuteConditions(VisibilityConditions, "Profile menu item " + Caption, new AlfaNameValueCollection(),
+				AlfaReference.Empty, AlfaReference.Empty, false).IsOk;
 		}
 
 		/// <summary>
@@ -122,7 +117,7 @@ namespace AlfaCore
 					yield return it;
 		}
 
-		internal void WriteXml(XmlWriter w)
+		internal void WriteXml(AlfaXmlWriter w)
 		{
 			w.WriteStartElement("Item");
 			w.WriteAttributeString("Type", Type.ToString());
@@ -133,12 +128,8 @@ namespace AlfaCore
 			if (TargetReference != null && !TargetReference.IsEmpty)
 				w.WriteAttributeString("TargetReference", TargetReference.ToString());
 			w.WriteAttributeString("Expanded", XmlConvert.ToString(Expanded));
-			foreach (VisibilityCondition c in VisibilityConditions)
-			{
-				w.WriteStartElement("Condition");
-				w.WriteAttributeString("Name", c.Name ?? "");
-				w.WriteEndElement();
-			}
+			foreach (AlfaExecObjectUsage c in VisibilityConditions)
+				c.WriteXml(w);
 			foreach (ProfileMenuItem child in items)
 				child.WriteXml(w);
 			w.WriteEndElement();
@@ -175,11 +166,11 @@ namespace AlfaCore
 					child.ReadXml(r);
 					items.Add(child);
 				}
-				else if (r.Name == "Condition")
+				else if (r.Name == AlfaExecObjectUsage.XMLTAG)
 				{
-					VisibilityConditions.Add(new VisibilityCondition { Name = r.GetAttribute("Name") ?? "" });
-					if (!r.IsEmptyElement)
-						r.Skip();
+					AlfaExecObjectUsage c = new AlfaExecObjectUsage();
+					c.ReadXml(r);
+					VisibilityConditions.Add(c);
 				}
 				else
 				{

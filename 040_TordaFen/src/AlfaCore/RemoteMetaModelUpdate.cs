@@ -5,7 +5,6 @@ using System.Text;
 using QuanoLix;
 using AlfaCore.ClassModelDefs;
 using AlfaCore.DataWorkbench;
-using MibeNor.File.ExcelProxy;
 
 namespace AlfaCore {
     /// <summary>

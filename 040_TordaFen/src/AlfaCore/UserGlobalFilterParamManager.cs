@@ -3,13 +3,11 @@ using System;
 using AlfaCore.GlobalFilterParams;
 using System.Collections.Generic;
 using System.Linq;
-using AlfaCore.Interface;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using static System.Text.Json.JsonNamingPolicy;
 using System.Dynamic;
 using System.Xml.XPath;
-using AlfaCore.I18N;
 namespace AlfaCore
 {
 	/// <summary>

@@ -3,7 +3,6 @@ using System.CodeDom.Compiler;
 
 using QuanoLix;
 using QuanoLix.Constants;
-using AlfaCore.Constants;
 using Newtonsoft.Json.Linq;
 
 namespace AlfaCore

@@ -1,5 +1,7 @@
 using System;
 
+using QuanoLix;
+
 namespace AlfaCore
 {
   /// <summary>

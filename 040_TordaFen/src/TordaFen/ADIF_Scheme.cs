@@ -29,7 +29,7 @@ namespace AlfaCore
     protected AlfaMethodArray methods = new AlfaMethodArray ();
     protected string waterSign = "";
     protected string fileName = "";
-    protected ADIF_FilePostAction filePostAction = null;
+    protected ADIF_FilePostAction filePostAction;
     protected bool bDropLogTable = false;
     internal AlfaExecutable Executable = null;
     internal Type ExecutableClass = null;

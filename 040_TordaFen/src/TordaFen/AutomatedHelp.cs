@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.Data;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -116,7 +115,7 @@ namespace AlfaCore
                         string aStr = $"INSERT INTO {sAutomatedHelpUserTracking} (A_USER,OBJECTNAME,LINK,TRACKING_DATE,REFSTR,MANDATEMASK,ALFA_INSTID,INSTGUID)";
                         // Only the timestamp function differs: GETDATE() for MSSQL and SYSDATE for
                         // every other driver.
-                        if (ms.Alias.DatabaseDriver == AlfaDatabaseDriver.MSSQL)
+                        if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         {
                             aStr += $" VALUES ({aUserRef.ToSqlString()},'" + EscapeSqlValue(objectName) + "','" + EscapeSqlValue(aLink) + "',GETDATE(),'" + refStr + "',1," + aInstanceId.ToString() + ",'" + (AlfaGuid.New()) + "')";
                         }
@@ -174,7 +173,7 @@ namespace AlfaCore
                         string refStr = aClass.Id.ToString() + "-" + aInstanceId.ToString() + "-0";
 
                         string aStr = $"INSERT INTO {sAutomatedHelpUserTracking} (A_USER,OBJECTNAME,LINK,DISABLED_DATE,REFSTR,MANDATEMASK,ALFA_INSTID,INSTGUID)";
-                        if (ms.Alias.DatabaseDriver == AlfaDatabaseDriver.MSSQL)
+                        if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         {
                             aStr += $" VALUES ({aUserRef.ToSqlString()},'" + EscapeSqlValue(objectName) + "','" + EscapeSqlValue(aLink) + "',GETDATE(),'" + refStr + "',1," + aInstanceId.ToString() + ",'" + (AlfaGuid.New()) + "')";
                         }

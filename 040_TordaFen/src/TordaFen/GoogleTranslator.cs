@@ -8,7 +8,6 @@ using System.Xml.Linq;
 using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using AlfaCore.Configuration;
 
 namespace AlfaCore
 {

@@ -1,7 +1,6 @@
 using System;
 
 using QuanoLix;
-using QuanoLix.Logger;
 
 using AlfaCore.ClassModel;
 

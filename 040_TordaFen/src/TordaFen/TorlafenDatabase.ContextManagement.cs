@@ -2,13 +2,7 @@ using System;
 using System.Data;
 using System.Security.Principal;
 using QuanoLix;
-using QuanoLix.BusinessModel;
-using QuanoLix.BusinessModel.Data;
-using QuanoLix.Data.ServerGrid;
-using QuanoLix.Translation;
 using QuanoLix.Utilities;
-using QuanoLix.Utilities.GuidUtils;
-using QuanoLix.Utilities.StringUtils;
 
 namespace AlfaCore
 {

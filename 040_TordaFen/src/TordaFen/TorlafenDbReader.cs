@@ -4,7 +4,6 @@ using System.Text;
 using System.IO;
 using System.Data;
 using Microsoft.Data.SqlClient;
-using QuanoLix.Database;
 using System.Data.Common;
 
 namespace AlfaCore;

@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.Data;
 using QuanoLix.XML;
 using System;
 using System.Collections.Concurrent;

@@ -1,8 +1,6 @@
 using System;
 using System.Security.Claims;
-using AlfaModelResource;
 using QuanoLix;
-using AlfaCore.Contexts;
 using Newtonsoft.Json;
 
 namespace AlfaCore

@@ -447,7 +447,7 @@ namespace AlfaCore
 
                     if (lClass.Operations.Count > 0)
                     {
-                        ClassOperArray a = lClass.Operations;
+                        ClassOperations a = lClass.Operations;
                         for (int j = 0; j < a.Count; j++)
                         {
                             ClassOperation gens = a[j];

@@ -14,7 +14,6 @@ using QuanoLix.Utilities;
 using System.Reflection;
 using System.IO;
 using AlfaCore.Widget;
-using AlfaCore.Reports;
 using System.Collections.Generic;
 using AlfaCore.DatabaseTableUsageModel;
 

@@ -2,7 +2,6 @@ namespace AlfaCore
 {
 	using System.Security.Cryptography;
 	using QuanoLix;
-	using AlfaCore.Remoting;
 	using AlfaCore.Events;
     using Newtonsoft.Json;
 

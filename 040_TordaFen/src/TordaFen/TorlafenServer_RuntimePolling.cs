@@ -3,7 +3,6 @@ namespace AlfaCore
 	using System;
 	using System.Security.Cryptography;
 	using QuanoLix;
-	using AlfaCore.Remoting;
 	using AlfaCore.Events;
 
 	///<summary>

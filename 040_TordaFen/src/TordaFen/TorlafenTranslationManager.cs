@@ -1,8 +1,5 @@
 using QuanoLix;
-using AlfaCore.Expand;
 using AlfaCore.Design;
-using AlfaCore.Metamodel;
-using AlfaCore.Mapping;
 
 using System;
 using System.Collections.Generic;

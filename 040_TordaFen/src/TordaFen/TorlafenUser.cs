@@ -8,7 +8,6 @@ using System.Security.Cryptography;
 using QuanoLix;
 using QuanoLix.Cryptography;
 using AlfaCore.Rest;
-using AlfaCore.EssentialList;
 using AlfaCore.Authentication;
 
 namespace AlfaCore

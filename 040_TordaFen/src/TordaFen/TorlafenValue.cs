@@ -1,5 +1,4 @@
 using System;
-using Alfa.MCSurface.CSharp;
 using QuanoLix;
 using Newtonsoft.Json;
 

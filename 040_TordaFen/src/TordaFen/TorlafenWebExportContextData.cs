@@ -7,7 +7,6 @@ using MibeNor;
 using System.Net.Http;
 using System.Text;
 using ObveVo;
-using AlfaApplicationServerInterface;
 
 namespace AlfaCore;
 

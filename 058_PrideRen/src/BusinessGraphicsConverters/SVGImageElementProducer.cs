@@ -8,7 +8,6 @@ using System.Web;
 using QuanoLix;
 using AlfaCore;
 using PrideRen.Html;
-using PrideRen.SG;
 using PrideRen.PortfolioElements;
 
 namespace PrideRen.BusinessGraphicsConverters

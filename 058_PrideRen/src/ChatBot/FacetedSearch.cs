@@ -4,8 +4,6 @@ using System.Reflection;
 using QuanoLix;
 using AlfaCore;
 using PrideRen.Facets;
-using PrideRen.Reporting;
-using PrideRen.ChatBot.ContextAnalysers;
 
 namespace PrideRen.ChatBot
 {

@@ -12,7 +12,6 @@ using AlfaCore;
 using AlfaCore.AlfaDataSetImplementation;
 using AlfaCore.AlfaDataSetImplementation.DataShaping;
 using AlfaCore.DataWorkbench;
-using AlfaPresentationObjectBase;
 
 namespace PrideRen.DataWorkbench
 {

@@ -439,7 +439,7 @@ namespace PrideRen.DataWorkbench
 				HasExportButton = !isMultiLevel,
 				HasActionButton = true,
 				HasNavigateButton = true,
-				DoubleClickAction = AlfaPresentationDef.ACTION_NAVIGATE,
+				DoubleClickAction = AlfaPresentationDef.NAVIGATE_ACTION_NAME,
 				HasCaptionBar = true
 			};
 			AlfaPresentationItemDef pItem = new AlfaPresentationItemDef(DataWorkbenchConfiguration.CONFIG_PROP_SEMANTICCLASS)

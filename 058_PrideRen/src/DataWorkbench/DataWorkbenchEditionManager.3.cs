@@ -5,13 +5,8 @@ using System.Linq;
 using System.ComponentModel;
 using AlfaCore;
 using System.Drawing;
-using AlfaCore.AdvancedDataGrid;
 using System.Collections.Concurrent;
-using AlfaCore.View;
-using PrideRen.Providers;
-using AlfaCore.ListReport;
 using PrideRen.Model;
-using PrideRen.UIControlGenerator;
 using PrideRen.InplaceEditing;
 
 namespace PrideRen.DataWorkbench

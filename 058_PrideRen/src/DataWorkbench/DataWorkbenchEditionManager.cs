@@ -22,13 +22,6 @@ namespace PrideRen.DataWorkbench
 {
   public partial class DataWorkbenchEditionManager
     {
-        class ClassStereotypeParts
-        {
-            public string FullClassName;
-            public string ClassName;
-            public string StereotypeName;
-            public AlfaClass Class;
-        };
 
         private readonly AlfaClass aClass;
         private readonly ConcurrentDictionary<string, ClassStereotypeParts> dwbClasses = new();

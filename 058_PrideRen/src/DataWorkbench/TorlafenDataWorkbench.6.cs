@@ -1,9 +1,7 @@
 using QuanoLix;
-using QuanoLix.Web.PresentationObjects;
 using AlfaCore;
 using AlfaCore.AlfaDataSetImplementation.DataShaping;
 using AlfaCore.DataWorkbench;
-using PrideRen.Graphics.WebHtmlBrowserControl30;
 using PrideRen.PresentationDataSet;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Routing;

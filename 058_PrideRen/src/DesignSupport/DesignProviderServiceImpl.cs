@@ -1,5 +1,4 @@
 using AlfaCore;
-using AlfaCore.ModelSource.ModelSourceServices.Exceptions;
 using AlfaCore.Extensions;
 
 using PrideRen.Infrastructure;

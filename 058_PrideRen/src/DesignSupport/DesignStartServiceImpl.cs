@@ -2,7 +2,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.ModelSource;
 using AlfaCore.ModelSource.ModelSourceServices;
-using AlfaCore.Resources.Manager;
 using PrideRen.Infrastructure;
 
 namespace PrideRen.DesignSupport;

@@ -91,18 +91,18 @@ namespace PrideRen.Expand
         /// </summary>
         protected AlfaStrArray tmpFiles = new AlfaStrArray();
 
-        protected Design.ExpandModule.Designers _designerType = Design.ExpandModule.Designers.UNDEF;
+        protected ExpandModule.Designers _designerType = ExpandModule.Designers.UNDEF;
 
         /// <summary>
         /// Gets designer modules types (mmDesigner or cmpDesigner) which is set when inheritor is creating
         /// </summary>
-        public Design.ExpandModule.Designers DesignerType { get { return _designerType; } }
+        public ExpandModule.Designers DesignerType { get { return _designerType; } }
 
         /// <summary>
         /// Constructor of class
         /// </summary>
         /// <param name="ms">Model source is required for designer module to work with model and model elements programmably</param>
-        public ExpandDesigner(AlfaModelSource ms, Design.ExpandModule.Designers aDesignerType)
+        public ExpandDesigner(AlfaModelSource ms, ExpandModule.Designers aDesignerType)
         {
             this.ms = ms;
             _designerType = aDesignerType;
@@ -573,7 +573,7 @@ namespace PrideRen.Expand
         /// </summary>
         /// <returns></returns>
         AlfaModelSource MS { get; }
-        Design.ExpandModule.Designers DesignerType { get; }
+        ExpandModule.Designers DesignerType { get; }
 
 
         /// <summary>

@@ -1,6 +1,6 @@
 using AlfaCore;
 using AlfaCore.Design;
-using AlfaCore.Design.ExpandModule;
+using static AlfaCore.Design.ExpandModule;
 
 namespace PrideRen.Expand
 {

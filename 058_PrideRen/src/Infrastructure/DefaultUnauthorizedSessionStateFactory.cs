@@ -1,4 +1,3 @@
-using MibeNor.Infrastructure;
 using MibeNor.Model.Response;
 
 

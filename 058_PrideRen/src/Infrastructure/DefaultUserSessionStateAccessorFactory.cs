@@ -1,5 +1,4 @@
 using AlfaCore.Infrastructure;
-using MibeNor.Logging;
 using MibeNor.Factories;
 using MibeNor.Model.Configuration;
 using Microsoft.Extensions.Options;

@@ -2,10 +2,8 @@ using System;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
-using AlfaCore.PresentationSchema;
 using PrideRen.SubViews;
 using Attribute = QuanoLix.Attribute;
-using PrideRen.Utils;
 using Line = QuanoLix.Line;
 
 namespace PrideRen.Model

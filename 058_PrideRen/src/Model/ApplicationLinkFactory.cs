@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.Types.Operation.Input;
 using QuanoLix.Utilities;
 using AlfaCore;
 using System;

@@ -6,11 +6,9 @@ using MibeNor.Model.Response;
 using MibeNor.Model.Response.AlfaControlModels;
 using MibeNor.Model.Response.AlfaControlModels.Chart;
 using PrideRen.Infrastructure;
-using PrideRen.Model.CaptionBar;
 using PrideRen.NextGen.PresentationModelFactories;
 using System;
 using Microsoft.Extensions.Logging;
-using ChartWebClientGraphics.Chart;
 
 namespace PrideRen.Model
 {

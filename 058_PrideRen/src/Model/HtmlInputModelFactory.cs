@@ -1,7 +1,5 @@
-using ObdaLix.UIModel.Interfaces;
 using QuanoLix.Utilities;
 using AlfaCore.Infrastructure;
-using AlfaCore.Structures;
 using AlfaCore;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;

@@ -1,8 +1,6 @@
-using ObdaLix.UIModel.Interfaces;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore.Infrastructure;
-using AlfaCore.Structures;
 using AlfaCore;
 using PrideRen.Infrastructure;
 using System.Drawing;

@@ -2,14 +2,12 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using QuanoLix;
-using QuanoLix.Abstractions;
 using AlfaCore;
 
 using AlfaCore.Infrastructure;
 using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
-using pm;
 
 namespace PrideRen.Model;
 

@@ -1,9 +1,7 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.ArchitectureModel;
 using AlfaCore.Infrastructure;
 using AlfaCore.UserNotifications;
-using AlfaPresentation.AspNetCore.Notifications;
 using PrideRen.Infrastructure;
 using PrideRen.Model;
 using PrideRen.NextGen.PresentationModelFactories;

@@ -2,7 +2,6 @@ using QuanoLix;
 using AlfaCore.Infrastructure;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.Attachments;
 using Microsoft.Extensions.FileProviders;
 using System.Linq;
 

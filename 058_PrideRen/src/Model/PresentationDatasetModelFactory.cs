@@ -6,22 +6,16 @@ using System.Globalization;
 
 using QuanoLix;
 using QuanoLix.Cryptography;
-using QuanoLix.Layout;
 using QuanoLix.Utilities;
 
 using AlfaCore;
-using AlfaCore.ActiveFTS;
 using AlfaCore.AlfaDataSetImplementation.DataShaping;
 using AlfaCore.Data;
 using AlfaCore.DataQuality;
 using AlfaCore.DataQualityRules;
 using AlfaCore.DataWorkbench;
-using AlfaCore.Filter;
 using AlfaCore.Infrastructure;
 using AlfaCore.ModelSource.ModelSourceServices;
-using AlfaCore.Serialization;
-using AlfaCore.Serialization.Extensions;
-using AlfaCore.Transport;
 using AlfaCore.UIThemes.Models;
 
 using PrideRen.DataWorkbench;

@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Linq;
-using AlfaExpand;
 using PrideRen.Expand;
 using PrideRen.Infrastructure;
 using PrideRen.NextGen.PresentationModelFactories;

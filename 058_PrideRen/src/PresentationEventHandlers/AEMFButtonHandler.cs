@@ -3,7 +3,6 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
 using AlfaCore.Events;
-using AlfaCore.General;
 
 namespace PrideRen.PresentationEventHandlers;
 

@@ -1,12 +1,8 @@
 using System;
 using Newtonsoft.Json.Linq;
 using QuanoLix;
-using QuanoLix.Report;
-using QuanoLix.Report.DataMiner;
 using QuanoLix.Utilities;
-using QuanoLix.VcsInterfaces;
 using AlfaCore;
-using MibeNor.Model.Metadata;
 using MibeNor.Model.Response;
 using PrideRen.PresentationEventHandlers;
 using PrideRen.NextGen;

@@ -3,7 +3,6 @@ using System.Linq;
 using QuanoLix;
 using PrideRen.NextGen.PresentationModelFactories;
 using PrideRen.ContentArea;
-using MibeNor.Layout;
 using MibeNor.Model.Response;
 using MibeNor.Model.Response.AlfaControlModels;
 using MibeNor.ResourceProviders;

@@ -2,7 +2,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen.PresentationObjects;
 using PrideRen.PresentationObjects.MultilevelPresentationDataSetClasses;
-using PrideRen.PresentationObjects.PresentationObjectInterfaces;
 using MibeNor.Model.Response;
 using MibeNor.Model.Response.AlfaControlModels;
 using System;

@@ -6,7 +6,6 @@ using PrideRen.PresentationExport;
 using PrideRen.PresentationObjects;
 using PrideRen.PresentationObjects.DataSetClasses;
 using PrideRen.PresentationObjects.PresentationObjectInterfaces;
-using PrideRen.Utils;
 using MibeNor.Model.Request;
 using MibeNor.Model.Response;
 using MibeNor.Model.Response.AlfaControlModels;

@@ -1,4 +1,3 @@
-using PrideRen.PresentationCoreInterface;
 
 
 namespace PrideRen.PresentationEventHandlers

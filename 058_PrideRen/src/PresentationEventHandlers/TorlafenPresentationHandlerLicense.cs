@@ -2,7 +2,6 @@ namespace PrideRen.PresentationEventHandlers
 {
     using QuanoLix;
     using AlfaCore;
-    using PrideRen.Services;
 
     public class AlfaPresentationHandlerLicense : AlfaPresentationHandlerEdit
     {

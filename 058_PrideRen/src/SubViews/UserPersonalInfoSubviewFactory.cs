@@ -1,12 +1,7 @@
 using QuanoLix;
-using QuanoLix.Json;
-using QuanoLix.Json.Validation;
-using QuanoLix.Validation;
 using AlfaCore;
-using AlfaCore.Helpers;
 using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.Infrastructure;
-using MibeNor.Util;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

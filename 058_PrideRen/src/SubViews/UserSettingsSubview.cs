@@ -1,4 +1,3 @@
-using AlfaCore.Helpers;
 using PrideRen.Infrastructure;
 using PrideRen.NextGen;
 

@@ -1,8 +1,6 @@
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.DataQualityRules;
-using AlfaCore.Grids;
-using AlfaCore.Reports;
 using MibeNor.Model.Response;
 using System.Collections.Generic;
 using System.Linq;

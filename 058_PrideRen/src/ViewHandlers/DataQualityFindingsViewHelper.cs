@@ -1,6 +1,5 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Reports;
 using MibeNor.Model.Response;
 using System;
 

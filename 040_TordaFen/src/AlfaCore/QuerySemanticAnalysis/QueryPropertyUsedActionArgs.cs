@@ -1,5 +1,3 @@
-using QuanoLix.Utilities.Xml;
-using AlfaPersonalization.Interfaces;
 using System.Collections.Generic;
 namespace AlfaCore.QuerySemanticAnalysis
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using QuanoLix;
-using AlfaCore.MetaModel.Cube;
 
 namespace AlfaCore.UserNotifications
 {

@@ -1,5 +1,4 @@
 using QuanoLix;
-using AlfaCore.MetaModel.Cube;
 
 namespace AlfaCore.Voice
 {

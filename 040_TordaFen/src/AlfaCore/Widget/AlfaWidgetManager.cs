@@ -1,7 +1,6 @@
 using QuanoLix;
 using QuanoLix.Utilities;
 using QuanoLix.Widgets;
-using AlfaPersistence;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

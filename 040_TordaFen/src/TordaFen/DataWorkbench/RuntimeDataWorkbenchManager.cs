@@ -1,5 +1,4 @@
 using QuanoLix;
-using ObdaLix.ContentComposite;
 using MibeNor;
 using System;
 using System.Collections;

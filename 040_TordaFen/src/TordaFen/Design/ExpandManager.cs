@@ -62,8 +62,8 @@ namespace AlfaCore.Design
         public IPublicationDesignManager PublicationManager => _publtManagerLazy.Value;
 
         // assistant design
-        private readonly System.Lazy<AlfaCore.ActivationFramework.AlfaAssistantManager> _assistantManagerLazy;
-        public AlfaCore.ActivationFramework.AlfaAssistantManager AssistantManager => _assistantManagerLazy.Value;
+        private readonly System.Lazy<AlfaCore.AlfaAssistantManager> _assistantManagerLazy;
+        public AlfaCore.AlfaAssistantManager AssistantManager => _assistantManagerLazy.Value;
 
         // adif design
         private readonly System.Lazy<IADIFDesignManager> _adifManagerLazy;
@@ -103,7 +103,7 @@ namespace AlfaCore.Design
             _classManagerLazy = new System.Lazy<AlfaClassModelDesignManager>(() => initClassManager(ms));
             _reportManagerLazy = new System.Lazy<IReportDesignManager>(() => initReportManager(ms));
             _publtManagerLazy = new System.Lazy<IPublicationDesignManager>(() => initPublicationManager(ms));
-            _assistantManagerLazy = new System.Lazy<AlfaCore.ActivationFramework.AlfaAssistantManager>(() => initAssistantManager(ms));
+            _assistantManagerLazy = new System.Lazy<AlfaCore.AlfaAssistantManager>(() => initAssistantManager(ms));
             _adifManagerLazy = new System.Lazy<IADIFDesignManager>(() => initAdifManager(ms));
             _workflowManagerLazy = new System.Lazy<AlfaWorkflowManager>(() => initWorkflowManager(ms));
         }
@@ -134,9 +134,9 @@ namespace AlfaCore.Design
             return publicationManager;
         }
 
-        private AlfaCore.ActivationFramework.AlfaAssistantManager initAssistantManager(AlfaModelSource ms)
+        private AlfaCore.AlfaAssistantManager initAssistantManager(AlfaModelSource ms)
         {
-            var assistantManager = new AlfaCore.ActivationFramework.AlfaAssistantManager(ms);
+            var assistantManager = new AlfaCore.AlfaAssistantManager(ms);
             assistantManager.ReadFromDatabase();
             return assistantManager;
         }
@@ -364,9 +364,9 @@ namespace AlfaCore.Design
                     ReportManager.ChangeObject(rep);
                     return;
                 }
-                else if (vd.OwnerTag is AlfaCore.ActivationFramework.GPStartView)
+                else if (vd.OwnerTag is AlfaCore.GPStartView)
                 {
-                    var project = (vd.OwnerTag as AlfaCore.ActivationFramework.GPStartView).Project;
+                    var project = (vd.OwnerTag as AlfaCore.GPStartView).Project;
                     project.Changed = true;
                     return;
                 }

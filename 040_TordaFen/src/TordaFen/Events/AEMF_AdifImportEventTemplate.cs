@@ -1,6 +1,4 @@
-using AlfaAdifService;
 using QuanoLix;
-using QuanoLix.Parsing;
 using System.Xml;
 
 namespace AlfaCore.Events

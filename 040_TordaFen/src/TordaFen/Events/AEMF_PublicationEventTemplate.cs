@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.Parsing;
 using System;
 using System.Collections.Generic;
 using System.Xml;

@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.Parsing;
 using System.Xml;
 
 namespace AlfaCore.Events

@@ -1,7 +1,6 @@
 using System;
 using System.Data.Common;
 using System.Linq;
-using QuanoLix.Internal;
 
 namespace AlfaCore.Exceptions;
 

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using AlfaApplicationServerInterface;
 using QuanoLix;
-using AlfaCore.BusinessQuestion;
 using AlfaCore.ContentAreaRepository;
-using AlfaEvaluateLanguage;
 
 namespace AlfaCore.ReferenceData
 {

@@ -1,12 +1,7 @@
 using QuanoLix;
-using AlfaCore.Properties;
-using Welderen;
-using Welderen.CommonTypes;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Welderen.Types;
-using AlfaCore.Workflow;
 
 namespace AlfaCore.RightsManagement
 {

@@ -1,5 +1,3 @@
-using QuanoLix.Model;
-using PrideRen.NextGen.PresentationEvents;
 using MibeNor.Model.Response;
 using System;
 using System.Collections.Generic;
@@ -12,9 +10,6 @@ using System.Drawing.Imaging;
 using Microsoft.Extensions.Logging;
 using MibeNor.Model.Request;
 using MibeNor.Model.Response.AlfaControlModels;
-using MibeNor.Model.Messages;
-using MibeNor.Process;
-using PrideRen.NextGen.PresentationModelFactories.AlfaControlFactories;
 using static QuanoLix.AlfaDiagramOpenInfo;
 using MibeNor.Model.Response.AlfaControlModels.Diagram;
 

@@ -3,8 +3,6 @@ using PrideRen.Infrastructure;
 using PrideRen.Model;
 using MibeNor.Model.Response;
 using MibeNor.Model.Response.AlfaControlModels;
-using MibeNor.Model.Response.ObdaLixModels;
-using MibeNor.Model.Response.AlfaPOModels;
 using System.Globalization;
 
 namespace PrideRen.NextGen.PresentationModelFactories {

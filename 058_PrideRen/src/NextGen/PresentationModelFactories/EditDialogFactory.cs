@@ -1,3 +1,4 @@
+using System.Linq;
 using QuanoLix;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using AlfaCore;
-using AlfaCore.Expand.Forms;
 using AlfaCore.Infrastructure;
 using PrideRen.Expand;
 using MibeNor.Model.Response;

@@ -2,20 +2,11 @@ namespace PrideRen.NextGen.PresentationModelFactories
 {
 #nullable enable
     using System.Linq.Expressions;
-    using QuanoLix.Context;
     using AlfaCore;
-    using AlfaCore.ApplicationLevelGlobalMessage;
-    using AlfaCore.Context;
-    using AlfaCore.CoreComponents;
     using PrideRen.Infrastructure;
-    using PrideRen.Interface;
     using PrideRen.Model;
-    using PrideRen.Model.LocalInMemoryCachedDataProvider;
-    using PrideRen.Model.PresentationObjectActions;
     using MibeNor.Model;
     using MibeNor.Model.Response;
-    using MibeNor.Util;
-    using PrideRen.Resource;
 
     public class NoDataPresentationObjectFactory : AlfaPresObjectModelFactory
     {

@@ -349,7 +349,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             /// In any test mode except Off, every button is disabled except those whose ApplyTo is
             /// "DesignTime".
             /// </summary>
-            private readonly bool _globallyDisabled = presentationObject.View != null && presentationObject.View.TestMode != AlfaTestMode.Off;
+            private readonly bool _globallyDisabled = presentationObject.View != null && presentationObject.View.TestMode != AlfaViewTestMode.None;
             private readonly AlfaPresentationObject _presentationObject = presentationObject;
 
             /// <summary>

@@ -1,9 +1,7 @@
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.Infrastructure;
-using AlfaCore.Utilities;
 using PrideRen.Infrastructure;
-using PrideRen.Model.Interfaces;
 using MibeNor.Model.Common;
 using MibeNor.Model.Response;
 using MibeNor.Model.Response.AlfaControlModels.PropertyGrid;

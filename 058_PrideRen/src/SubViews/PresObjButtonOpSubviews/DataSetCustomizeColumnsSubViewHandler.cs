@@ -1,9 +1,7 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaKernel;
 using ObdaLix;
 using MibeNor;
-using MibeNor.Utils;
 using ObveVo;
 using Newtonsoft.Json;
 using System;

@@ -1,14 +1,7 @@
-using AlfaClient.JsonControlSource;
 using QuanoLix;
-using QuanoLix.AlfaUserDefinitionKeys;
 using AlfaCore;
-using AlfaCore.AlfaReportEngine;
-using AlfaCore.CommonClassModule;
 using AlfaCore.ModelSource.ModelSourceServices;
-using AlfaCore.SerializableServices;
 using PrideRen.Infrastructure;
-using PrideRen.Subviews;
-using MibeNor.Model.PresentationEvent;
 using MibeNor.Model.Response;
 using yWorks.Layout;
 using static QuanoLix.AlfaUserDefinitionKeys.AlfaPresentationObjectConst_UserDefinitionKeys;

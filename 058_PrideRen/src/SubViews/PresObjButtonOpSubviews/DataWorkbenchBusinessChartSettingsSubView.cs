@@ -1,12 +1,6 @@
-using QuanoLix.AlfaUserDefinitionKeys;
 using AlfaCore;
-using AlfaCore.AlfaReportEngine;
 using AlfaCore.DataWorkbench;
-using AlfaCore.SerializableServices;
-using AlfaCore.ServerSideHtmlServices;
-using AlfaCore.ServerSideHtmlServices.AlfaControlDefs;
 using PrideRen.Infrastructure;
-using MibeNor.Model.PresentationEvent;
 using MibeNor.Model.Response;
 
 namespace PrideRen.SubViews.PresObjButtonOpSubviews;

@@ -1,13 +1,10 @@
 using System.Linq;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.SerializableServices;
 using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.DataWorkbench;
-using AlfaCore.ServerSideHtmlServices.AlfaControlDefs;
 using AlfaCore.DataWorkbench;
 using PrideRen.Infrastructure;
-using PrideRen.Subviews;
 
 namespace PrideRen.SubViews.PresObjButtonOpSubviews;
 

@@ -1,5 +1,4 @@
 using PrideRen.Infrastructure;
-using MibeNor.Model.PresentationEvent;
 using MibeNor.Model.Response;
 using static QuanoLix.AlfaUserDefinitionKeys.AlfaPresentationObjectConst_UserDefinitionKeys;
 

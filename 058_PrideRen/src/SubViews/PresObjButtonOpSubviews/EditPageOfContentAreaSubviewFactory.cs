@@ -3,7 +3,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.ContentArea;
-using PrideRen.Tabs;
 
 namespace PrideRen.SubViews.PresObjButtonOpSubviews
 {

@@ -1,7 +1,6 @@
 using AlfaCore;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
-using ServicesCore;
 
 namespace PrideRen.SubViews.PresObjButtonOpSubviews
 {

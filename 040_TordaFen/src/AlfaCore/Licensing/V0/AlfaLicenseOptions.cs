@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.Reflection;
 using System.Runtime.Serialization;
+using AlfaExpandModule = AlfaCore.Design.ExpandModule;
 
 namespace AlfaCore.Licensing.V0
 {

@@ -1,5 +1,4 @@
 using FenlaNex.Licensing.General;
-using FenlaNex.Licensing.V5;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore.Design;

@@ -1,6 +1,5 @@
 using System;
 using QuanoLix;
-using AlfaLdap;
 using Newtonsoft.Json;
 using Types = AlfaCore.Design.ExpandModule.Types;
 

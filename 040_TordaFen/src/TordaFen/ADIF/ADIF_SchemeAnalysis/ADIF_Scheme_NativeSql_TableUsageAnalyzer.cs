@@ -2,7 +2,6 @@ using System;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore.DatabaseTableUsageModel;
-using AlfaCore.Utilities;
 using gudusoft.gsqlparser;
 using gudusoft.gsqlparser.nodes;
 using gudusoft.gsqlparser.stmt;

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using QuanoLix;
-using AlfaCore.SPI;
+using AlfaExpandModule = AlfaCore.Design.ExpandModule;
 
 
 namespace AlfaCore.Licensing.V0

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using QuanoLix;
 using System.Linq;
 using AlfaCore.SPI;
+using AlfaExpandModule = AlfaCore.Design.ExpandModule;
 
 
 namespace AlfaCore.Licensing.V1

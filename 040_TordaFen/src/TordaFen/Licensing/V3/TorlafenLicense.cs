@@ -3,6 +3,7 @@ using QuanoLix.Cryptography;
 using AlfaLicence.V4;
 using System;
 using System.Collections.Generic;
+using AlfaExpandModule = AlfaCore.Design.ExpandModule;
 
 namespace AlfaCore.Licensing.V3
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using QuanoLix;
+using AlfaExpandModule = AlfaCore.Design.ExpandModule;
 
 namespace AlfaCore.Licensing.V3
 {

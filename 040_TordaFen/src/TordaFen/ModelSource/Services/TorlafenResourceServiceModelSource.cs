@@ -1,7 +1,5 @@
 using QuanoLix;
-using AlfaCore.Clf.Clr;
 using AlfaCore.ModelSource;
-using AlfaCore.Program;
 
 namespace AlfaCore.ModelSource.Services
 {

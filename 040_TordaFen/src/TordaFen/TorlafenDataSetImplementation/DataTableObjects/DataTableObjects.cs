@@ -1,6 +1,5 @@
 using System.Collections;
 using QuanoLix;
-using AlfaCore.AlfaDataSetImplementation.DataCalculation;
 using AlfaCore.AlfaDataSetImplementation.DataShaping;
 using AlfaCore.DataWorkbench;
 using System;

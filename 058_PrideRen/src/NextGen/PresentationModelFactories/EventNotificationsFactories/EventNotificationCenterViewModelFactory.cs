@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using QuanoLix.AlfaLogger;
 using AlfaCore;
 using AlfaCore.Infrastructure;
 using PrideRen.Infrastructure;

@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuanoLix
+{
+	/// <summary>
+	/// List of the decision tree definitions of the view manager.
+	/// </summary>
+	public class DecisionTreeDefArray : List<DecisionTreeDef>
+	{
+		public DecisionTreeDefArray() : base(4)
+		{
+		}
+
+		public DecisionTreeDefArray(int aSize) : base(aSize)
+		{
+		}
+
+		/// <summary>
+		/// The first element whose name matches, ignoring case; null when there is none.
+		/// </summary>
+		public DecisionTreeDef FindByName(string aName)
+		{
+			return Find(d => d != null && string.Equals(d.Name, aName, StringComparison.InvariantCultureIgnoreCase));
+		}
+
+		/// <summary>
+		/// The first element whose Reference equals the given one; null when there is none.
+		/// </summary>
+		public DecisionTreeDef FindByReference(AlfaReference aRef)
+		{
+			return Find(d => d != null && d.Reference.Equals(aRef));
+		}
+	}
+}

@@ -1,0 +1,15 @@
+namespace QuanoLix
+{
+  /// <summary>
+  /// The class whose objects an object view shows.
+  /// </summary>
+  public partial class AlfaObjectViewDef
+  {
+    /// <summary>The name of the class the object view is defined for; "" when it is not bound to one.</summary>
+    public string ClassName
+    {
+      get { return className; }
+      set { className = value ?? ""; }
+    }
+  }
+}

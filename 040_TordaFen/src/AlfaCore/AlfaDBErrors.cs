@@ -1,0 +1,12 @@
+using QuanoLix;
+
+namespace AlfaCore;
+
+/// <summary>
+/// Names for the <see cref="AlfaError"/> codes that a database command throws.
+/// </summary>
+public static class AlfaDBErrors
+{
+    /// <summary>A command failed and the connection to the database is no longer open.</summary>
+    public const AlfaError ExceptionDBConnection = AlfaError.DB_CONNECTION_CLOSED;
+}

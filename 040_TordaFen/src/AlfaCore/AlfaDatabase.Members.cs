@@ -1,0 +1,399 @@
+using System;
+using System.Collections;
+
+using QuanoLix;
+
+namespace AlfaCore
+{
+  public abstract partial class AlfaDatabase
+  {
+    /// <summary>
+    /// Raised by CancelCurrentOperation: the running database command of the context stops.
+    /// </summary>
+    public event EventHandler CancelCurrentOperationEvent;
+
+    /// <summary>Asks the listeners (the running commands) to cancel the current operation.</summary>
+    public void CancelCurrentOperation()
+    {
+      CancelCurrentOperationEvent?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>
+    /// Maximum number of elements in one SQL IN() of the model source's database; the default
+    /// when no database is open.
+    /// </summary>
+    public static int MaxNumberInElements(AlfaModelSource aMS)
+    {
+      AlfaDatabase db = aMS?.DB;
+      return db != null ? db.MaxNumberElementsInInExpression : DEFAULT_MAX_IN_ELEMENTS;
+    }
+
+    /// <summary>Closes and forgets the open reader of the database, if there is one.</summary>
+    public void CloseReaderIfAny()
+    {
+      AlfaDbReader reader = DbReader;
+      if (reader == null)
+        return;
+      DbReader = null;
+      try
+      {
+        reader.Close();
+        reader.Dispose();
+      }
+      catch (Exception e)
+      {
+        LogHelper.WriteError(LogSubjects.DATABASE_CONNECT, "Close DbReader", e);
+      }
+    }
+
+    /// <summary>Table that holds the instances of the class.</summary>
+    public virtual string GetClassTableName(AlfaClass aClass)
+    {
+      return aClass.DBTableName;
+    }
+
+    public AlfaRelationManager CreateRelationManager()
+    {
+      return new AlfaRelationManager(modelSource, this);
+    }
+
+    public AlfaGuidManager CreateGuidManager()
+    {
+      return new AlfaGuidManager(this);
+    }
+
+    /// <summary>True when the class's table holds a row for the reference.</summary>
+    public virtual bool IsInstanceInDatabase(AlfaClass aClass, AlfaReference aRef)
+    {
+      if (aClass == null || !aClass.HasTable || AlfaReference.IsNullOrEmpty(aRef))
+        return false;
+      object res = ExecuteScalar("SELECT COUNT(*) FROM " + GetClassTableName(aClass) + " WHERE REFSTR = " + aRef.ToSqlString());
+      return res != null && !(res is DBNull) && Convert.ToInt64(res) > 0;
+    }
+
+    /// <summary>GUID stored with the instance (INSTGUID); empty when the instance is not found.</summary>
+    public virtual string GetGuidByReference(AlfaReference aRef)
+    {
+      if (AlfaReference.IsNullOrEmpty(aRef) || modelSource == null)
+        return "";
+      AlfaClass aClass = modelSource.FindClassById(aRef.ClassId);
+      if (aClass == null || !aClass.HasTable)
+        return "";
+      object res = ExecuteScalar("SELECT INSTGUID FROM " + GetClassTableName(aClass) + " WHERE REFSTR = " + aRef.ToSqlString());
+      return res == null || res is DBNull ? "" : res.ToString().Trim();
+    }
+
+    /// <summary>Cursor over the instances of the class.</summary>
+    public virtual AlfaDbClassCursor CreateClassCursor(AlfaClass aClass)
+    {
+      return new AlfaDbClassCursor(this, aClass);
+    }
+
+    /// <summary>
+    /// Inserts the instances (all of aClass) into the class's table, creating the table when it
+    /// does not exist yet.
+    /// </summary>
+    public virtual void InsertInstances(AlfaClass aClass, AlfaInstArray instances)
+    {
+      if (instances == null || instances.Count == 0)
+        return;
+      CreateClassCursor(aClass).InsertInstances(instances);
+    }
+
+    /// <summary>
+    /// Inserts a batch of instances of aClass with one writer, all rows applied in one call.
+    /// </summary>
+    public virtual void InsertInstancesBulk(AlfaClass aClass, AlfaInstArray instances)
+    {
+      InsertInstances(aClass, instances);
+    }
+
+    /// <summary>Drops the table of the class's instances if it exists.</summary>
+    public virtual void DeleteInstanceTable(AlfaClass aClass)
+    {
+      DeleteTableIfExists(GetClassTableName(aClass));
+    }
+
+    /// <summary>
+    /// Adds GUID (INSTGUID) -> reference of every instance of the class to aGuidRefMap; returns
+    /// how many were added. Instances without a GUID are skipped.
+    /// </summary>
+    public virtual long CreateGuidReferenceMap(AlfaClass aClass, Hashtable aGuidRefMap)
+    {
+      long count = 0;
+      ReadGuidsAndReferences(aClass, (guid, aRef) =>
+      {
+        aGuidRefMap[guid] = aRef;
+        count++;
+      });
+      return count;
+    }
+
+    /// <summary>
+    /// Adds reference -> GUID (INSTGUID) of every instance of the class to aRefGuidMap; returns
+    /// how many were added. Instances without a GUID are skipped.
+    /// </summary>
+    public virtual long CreateReferenceGuidMap(AlfaClass aClass, Hashtable aRefGuidMap)
+    {
+      long count = 0;
+      ReadGuidsAndReferences(aClass, (guid, aRef) =>
+      {
+        aRefGuidMap[aRef] = guid;
+        count++;
+      });
+      return count;
+    }
+
+    private void ReadGuidsAndReferences(AlfaClass aClass, Action<string, AlfaReference> anAction)
+    {
+      if (aClass == null || !aClass.HasTable)
+        return;
+      using (AlfaDbReader reader = CreateReader())
+      {
+        reader.Execute("SELECT INSTGUID, REFSTR FROM " + GetClassTableName(aClass));
+        reader.Init();
+        while (reader.NextRecord())
+        {
+          bool isNull;
+          string guid = reader.GetStringField(0, out isNull);
+          if (isNull || string.IsNullOrWhiteSpace(guid))
+            continue;
+          string refStr = reader.GetStringField(1, out isNull);
+          AlfaReference aRef;
+          if (isNull || !AlfaReference.TryParse(refStr.Trim(), out aRef))
+            continue;
+          anAction(guid.Trim(), aRef);
+        }
+      }
+    }
+
+    /// <summary>Creates the instance table of the class under its own table name.</summary>
+    public void CreateInstanceTable(AlfaClass aClass)
+    {
+      CreateInstanceTable(aClass, GetClassTableName(aClass), false);
+    }
+
+    /// <summary>
+    /// Creates an instance table of the class; an existing table of that name is dropped first.
+    /// aTableName need not be the class's DBTableName (temporary tables). bCreatePrimaryKey: true
+    /// for secondary or audit tables, false for base and temporary tables. The SQL drivers
+    /// override this with their own column types.
+    /// </summary>
+    public virtual void CreateInstanceTable(AlfaClass aClass, string aTableName, bool bCreatePrimaryKey)
+    {
+      DeleteTableIfExists(aTableName);
+
+      System.Text.StringBuilder sql = new System.Text.StringBuilder();
+      sql.Append("CREATE TABLE ").Append(aTableName).Append(" (");
+      sql.Append("REFSTR ").Append(GetColumnTypeSqlName(AlfaDbColumnType.String, 20, false)).Append(",");
+      sql.Append("INSTGUID ").Append(GetColumnTypeSqlName(AlfaDbColumnType.String, 33, true)).Append(",");
+
+      AlfaIntArray dataLcids = modelSource != null ? modelSource.MultiCultureManager.DataCultures : null;
+      AlfaPropertyArray props = aClass.GlobalProperties;
+      for (int i = 0; i < props.Count; i++)
+      {
+        AlfaProperty prop = props[i];
+        if (!prop.IsPersistent || prop.IsStatic || prop.IsCalculated)
+          continue;
+        // Collections with reference support live in the RELATIONS table.
+        if (prop.HasRefSupport && prop.IsContainer())
+          continue;
+
+        string fieldName = aClass.DBFieldName(prop);
+        string sqlType = GetPropertyColumnSqlType(prop);
+        sql.Append(fieldName).Append(" ").Append(sqlType).Append(",");
+
+        // Translatable properties get one more column per data culture (NAME_1031, NAME_1036).
+        if (prop.IsTranslatable && dataLcids != null)
+        {
+          for (int j = 0; j < dataLcids.Count; j++)
+            sql.Append(fieldName).Append("_").Append(dataLcids[j].ToString()).Append(" ").Append(sqlType).Append(",");
+        }
+      }
+
+      sql.Append("MANDATEMASK ").Append(GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true)).Append(",");
+      sql.Append("ALFA_INSTID ").Append(GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, false));
+      if (bCreatePrimaryKey)
+        sql.Append(", CONSTRAINT ").Append(aClass.DBPrimaryKey).Append(" PRIMARY KEY (ALFA_INSTID)");
+      sql.Append(")");
+      ExecuteSql(sql.ToString());
+    }
+
+    /// <summary>
+    /// Column type of a property in an instance table; the same widths ConvertField casts to.
+    /// </summary>
+    protected virtual string GetPropertyColumnSqlType(AlfaProperty aProp)
+    {
+      switch (aProp.Type)
+      {
+        case AlfaValueType.String:
+          // One character more than the property size: size 40 gives a column of 41.
+          return GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, aProp.Size + 1, true);
+        case AlfaValueType.RichText:
+          return GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, 0x201, true);
+        case AlfaValueType.Integer:
+          return GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true);
+        case AlfaValueType.Double:
+          return GetColumnTypeSqlName(AlfaDbColumnType.Double, 0, true);
+        case AlfaValueType.Bool:
+          return GetColumnTypeSqlName(AlfaDbColumnType.Bool, 0, true);
+        case AlfaValueType.Reference:
+          return GetColumnTypeSqlName(AlfaDbColumnType.String, 33, true);
+      }
+      if (aProp.IsDateTime)
+        return GetColumnTypeSqlName(AlfaDbColumnType.Date, 0, true);
+      return GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
+    }
+
+    /// <summary>
+    /// Deletes all rows of the class's table; with bDeleteRelations the relations from its
+    /// instances, with bDeleteToRelations the relations pointing to them.
+    /// </summary>
+    public virtual void EmptyInstanceTable(AlfaClass aClass, bool bDeleteRelations, bool bDeleteToRelations)
+    {
+      if (aClass == null || !aClass.HasTable)
+        return;
+      ExecuteSql("DELETE FROM " + GetClassTableName(aClass));
+      AlfaRelationManager relMan = CreateRelationManager();
+      if (bDeleteRelations)
+        relMan.DeleteClassRelations(aClass.Id);
+      if (bDeleteToRelations)
+        relMan.DeleteToClassRelations(aClass.Id);
+    }
+
+    /// <summary>Reads the instances of the references (all of aClass) into them; returns how many were read.</summary>
+    public virtual int ReadInstances(AlfaClass aClass, AlfaInstRefArray iRefs)
+    {
+      if (aClass == null || iRefs == null || iRefs.Count == 0)
+        return 0;
+      return CreateClassCursor(aClass).ReadInstances(iRefs);
+    }
+
+    /// <summary>Adds every instance of the class's table to instances; returns how many were read.</summary>
+    public virtual int ReadAllInstances(AlfaClass aClass, AlfaInstArray instances)
+    {
+      if (aClass == null || !aClass.HasTable)
+        return 0;
+      return CreateClassCursor(aClass).ReadAllInstances(instances);
+    }
+
+    /// <summary>
+    /// Writes the instances (of any classes) to their tables, class by class. With
+    /// bUpdateRelations their reference collections replace their rows in RELATIONS.
+    /// </summary>
+    public virtual void UpdateInstances(AlfaInstArray instances, bool bUpdateRelations, bool bUpdateOnlyChangedProperties = false)
+    {
+      if (instances == null || instances.Count == 0)
+        return;
+
+      System.Collections.Generic.Dictionary<AlfaClass, AlfaInstArray> byClass = new System.Collections.Generic.Dictionary<AlfaClass, AlfaInstArray>();
+      System.Collections.Generic.List<AlfaClass> order = new System.Collections.Generic.List<AlfaClass>();
+      for (int i = 0; i < instances.Count; i++)
+      {
+        AlfaInstance inst = instances[i];
+        AlfaClass aClass = inst.Class ?? modelSource?.FindClassById(inst.ClassId);
+        if (aClass == null)
+          throw new AlfaCoreException(Tr.Translate("The class has not been found."));
+        AlfaInstArray list;
+        if (!byClass.TryGetValue(aClass, out list))
+        {
+          list = new AlfaInstArray();
+          byClass.Add(aClass, list);
+          order.Add(aClass);
+        }
+        list.Add(inst);
+      }
+
+      foreach (AlfaClass aClass in order)
+        CreateClassCursor(aClass).UpdateInstances(byClass[aClass], bUpdateOnlyChangedProperties);
+
+      if (!bUpdateRelations)
+        return;
+      AlfaRelationManager relMan = CreateRelationManager();
+      for (int i = 0; i < instances.Count; i++)
+      {
+        AlfaInstance inst = instances[i];
+        AlfaClass aClass = inst.Class ?? modelSource.FindClassById(inst.ClassId);
+        AlfaRelationArray rels = new AlfaRelationArray();
+        AlfaPropertyArray props = aClass.GlobalProperties;
+        for (int p = 0; p < props.Count; p++)
+        {
+          if (props[p].HasRefSupport && props[p].IsContainer())
+            inst.GetPropertyAsRelArray(p, rels);
+        }
+        relMan.UpdateRelationsComplete(inst.Reference, rels);
+      }
+    }
+
+    /// <summary>Deletes the rows of the references (all of aClass) from the class's table.</summary>
+    public virtual void DeleteInstances(AlfaClass aClass, AlfaRefArray refs)
+    {
+      if (aClass == null || refs == null || refs.Count == 0)
+        return;
+      CreateClassCursor(aClass).DeleteInstances(refs);
+    }
+
+    /// <summary>Inserts the relations; returns how many were inserted.</summary>
+    public virtual int InsertRelations(AlfaRelationArray relations)
+    {
+      return CreateRelationManager().InsertRelations(relations);
+    }
+
+    /// <summary>Inserts the relations (all from instances of aClass) that are not stored yet; returns how many were inserted.</summary>
+    public virtual int InsertRelationsWithCheck(AlfaClass aClass, AlfaRelationArray relations)
+    {
+      return CreateRelationManager().InsertRelationsWithCheck(aClass, relations);
+    }
+
+    /// <summary>Deletes the relations; returns how many were deleted.</summary>
+    public virtual int DeleteRelations(AlfaRelationArray relations)
+    {
+      return CreateRelationManager().DeleteRelations(relations);
+    }
+
+    /// <summary>Deletes the relations (all from instances of aClass); returns how many were deleted.</summary>
+    public virtual int DeleteRelations(AlfaClass aClass, AlfaRelationArray relations)
+    {
+      return CreateRelationManager().DeleteRelations(aClass, relations);
+    }
+
+    /// <summary>References of the instances that have a relation to aRef, each once.</summary>
+    public virtual AlfaRefArray GetToInstanceReferences(AlfaReference aRef)
+    {
+      AlfaRefArray result = new AlfaRefArray();
+      System.Collections.Generic.HashSet<string> seen = new System.Collections.Generic.HashSet<string>();
+      AlfaRelationArray rels = CreateRelationManager().ReadToInstanceRelations(aRef);
+      for (int i = 0; i < rels.Count; i++)
+      {
+        AlfaReference fromRef = rels[i].FromRef;
+        if (!AlfaReference.IsNullOrEmpty(fromRef) && seen.Add(fromRef.ToString()))
+          result.Add(fromRef);
+      }
+      return result;
+    }
+
+    /// <summary>Adds the reference of every instance in the class's table to aRefs; returns how many were added.</summary>
+    public virtual long EnumerateReferences(AlfaClass aClass, AlfaRefArray aRefs)
+    {
+      long count = 0;
+      if (aClass == null || !aClass.HasTable)
+        return 0;
+      using (AlfaDbReader reader = CreateReader())
+      {
+        reader.Execute("SELECT REFSTR FROM " + GetClassTableName(aClass));
+        reader.Init();
+        while (reader.NextRecord())
+        {
+          bool isNull;
+          string refStr = reader.GetStringField(0, out isNull);
+          AlfaReference aRef;
+          if (isNull || !AlfaReference.TryParse(refStr.Trim(), out aRef))
+            continue;
+          aRefs.Add(aRef);
+          count++;
+        }
+      }
+      return count;
+    }
+  }
+}

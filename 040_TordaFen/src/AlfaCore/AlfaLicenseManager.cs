@@ -1,0 +1,273 @@
+using System;
+using System.Text;
+using QuanoLix;
+using QuanoLix.Cryptography;
+using AlfaCore.Licensing;
+
+namespace AlfaCore
+{
+    /// <summary>
+    /// Reads and validates the licence of the environment of one model source. The licence
+    /// entries stored in ALFA_LICENSE and the policies in ALFA_LICENSE_DETAILS are read and
+    /// checked through the V3 licence classes. Without a stored licence, or when it does not
+    /// validate, CurrentLicense and CurrentRules stay null: the environment is not licensed.
+    /// </summary>
+    public class AlfaLicenseManager
+    {
+        #region Fields
+        private readonly AlfaModelSource _ms;
+        private readonly ProductScopeManager _productScopeManager;
+
+        /// <summary>
+        /// Mode of the stored licence entry of this environment; None until one is read.
+        /// </summary>
+        public LicenseMode _CurrentLicMode = LicenseMode.None;
+        #endregion
+
+        #region Constructors
+
+        public AlfaLicenseManager(AlfaModelSource aMS)
+        {
+            _ms = aMS;
+            _productScopeManager = new ProductScopeManager(aMS);
+        }
+
+        #endregion
+
+        #region Properties
+
+        public AlfaModelSource ModelSource => _ms;
+
+        public ProductScopeManager ProductScopeManager => _productScopeManager;
+
+        /// <summary>
+        /// The validated licence, or null when the environment is not licensed.
+        /// </summary>
+        public IAlfaLicense CurrentLicense { get; private set; }
+
+        /// <summary>
+        /// The mode-specific V3 rules of the validated licence, or null when not licensed.
+        /// </summary>
+        public AlfaCore.Licensing.V3.AlfaLicense CurrentRules { get; private set; }
+
+        /// <summary>
+        /// Licence information given to the alias by its owner; null when none was given.
+        /// </summary>
+        public IAlfaLicense AliasLicenseInfo { get; set; }
+
+        /// <summary>
+        /// True when the current licence supports workspaces at design time; false without a
+        /// licence.
+        /// </summary>
+        public bool SupportWorkspace_Design => CurrentLicense != null && CurrentLicense.SupportWorkspaces_Design;
+
+        #endregion
+
+        #region Reading
+
+        /// <summary>
+        /// The unique identifier of the database of this environment (the id a licence is issued
+        /// for); empty when it cannot be determined.
+        /// </summary>
+        public string GetDbGlobalId()
+        {
+            try
+            {
+                var sysInfo = _ms?.DB?.GetGlobalIdSystemPart();
+                return sysInfo != null ? sysInfo.ToString() : string.Empty;
+            }
+            catch (Exception ex)
+            {
+                LogHelper.WriteError(LogSubjects.Lic, "Lic reading the database id failed", ex);
+                return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// Reads the stored licence of this environment: its mode from the latest ALFA_LICENSE
+        /// entry for this environment id (or an evaluation entry), then the rules through
+        /// the V3 licence, which validates the stored entries. Leaves the manager unlicensed when
+        /// any step fails.
+        /// </summary>
+        public void ReadRunTimeLicense()
+        {
+            CurrentLicense = null;
+            CurrentRules = null;
+            _CurrentLicMode = LicenseMode.None;
+
+            string envId = GetDbGlobalId();
+            AlfaDataSet ds = ReadLicenseEntries("ENV_TYPE,ENV_ID");
+            if (ds == null) return;
+
+            for (int i = ds.Count - 1; i >= 0; i--)
+            {
+                if (!Enum.TryParse(ds.GetString(i, "ENV_TYPE"), true, out LicenseMode mode) || mode == LicenseMode.None)
+                    continue;
+                if (mode == LicenseMode.Evaluation || (!string.IsNullOrWhiteSpace(envId) && string.Equals(ds.GetString(i, "ENV_ID"), envId)))
+                {
+                    _CurrentLicMode = mode;
+                    break;
+                }
+            }
+            if (_CurrentLicMode == LicenseMode.None)
+            {
+                LogHelper.WriteInfo(LogSubjects.Lic, "Lic no licence entry found for this environment.");
+                return;
+            }
+
+            CurrentRules = new AlfaCore.Licensing.V3.AlfaLicense().Init(this, _CurrentLicMode);
+            CurrentLicense = CurrentRules;
+        }
+
+        /// <summary>
+        /// Validates the licence read by ReadRunTimeLicense: it must exist and hold at least one
+        /// active policy. Otherwise the manager is left unlicensed.
+        /// </summary>
+        public void ValidateRunTimeLicense()
+        {
+            if (CurrentRules == null || !CurrentRules.HasActiveLicense())
+            {
+                LogHelper.WriteWarning(LogSubjects.Lic, "Lic no valid licence: the environment is not licensed.");
+                CurrentRules = null;
+                CurrentLicense = null;
+                return;
+            }
+            _productScopeManager.ReadFromDatabase();
+        }
+
+        /// <summary>
+        /// Reads one policy row of a licence details data set.
+        /// </summary>
+        public AlfaLicenseItemContent ReadLicenseInfo(AlfaDataSet ds, int iRow)
+        {
+            AlfaLicenseItemContent item = new AlfaLicenseItemContent();
+            item.ReadFromDataSet(ds, iRow);
+            return item;
+        }
+
+        /// <summary>
+        /// Reads licence content (XML) into T; null when the content cannot be read.
+        /// </summary>
+        public T ReadLicenseInfo<T>(string sLicContent) where T : class
+        {
+            if (string.IsNullOrWhiteSpace(sLicContent)) return null;
+            try
+            {
+                return XmlSerializableUtils.DeserializeFromXml<T>(sLicContent);
+            }
+            catch (Exception ex)
+            {
+                LogHelper.WriteWarning(LogSubjects.Lic, "Lic content could not be read: " + ex.Message);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The signature of licence content: its XML, without the signature itself, encrypted.
+        /// </summary>
+        public string GetEncryptedLicenseContent(AlfaLicenseItems oLicItems)
+        {
+            if (oLicItems == null) return string.Empty;
+            string sSignature = oLicItems.Signature;
+            try
+            {
+                oLicItems.Signature = string.Empty;
+                string sContent = XmlSerializableUtils.SerializeToXml(oLicItems, Encoding.UTF8);
+                return AlfaSymmetricCryptographyManager.EncryptDataToString(sContent);
+            }
+            finally
+            {
+                oLicItems.Signature = sSignature;
+            }
+        }
+
+        /// <summary>
+        /// The next licence report date of the latest stored licence of the environment;
+        /// DateTime.MinValue when none is stored or it names none.
+        /// </summary>
+        public DateTime GetNextLicenseReportDate(string sEnvID)
+        {
+            AlfaDataSet ds = ReadLicenseEntries("ENV_TYPE,ENV_ID,LICENSE");
+            if (ds == null) return DateTime.MinValue;
+
+            for (int i = ds.Count - 1; i >= 0; i--)
+            {
+                if (!string.Equals(ds.GetString(i, "ENV_TYPE"), _CurrentLicMode.ToString(), StringComparison.OrdinalIgnoreCase))
+                    continue;
+                if (_CurrentLicMode != LicenseMode.Evaluation && !string.Equals(ds.GetString(i, "ENV_ID"), sEnvID))
+                    continue;
+                AlfaLicenseItems items = ReadLicenseInfo<AlfaLicenseItems>(ds.GetString(i, "LICENSE"));
+                if (items == null || string.IsNullOrWhiteSpace(items.sNextLicReportDate)) return DateTime.MinValue;
+                return items.NextLicReportDate;
+            }
+            return DateTime.MinValue;
+        }
+
+        /// <summary>
+        /// The stored licence entries sorted by REFSTR (the latest last); null when the licence
+        /// class does not exist.
+        /// </summary>
+        private AlfaDataSet ReadLicenseEntries(string sProps)
+        {
+            if (_ms == null || _ms.FindClassByName("ALFA_LICENSE") == null) return null;
+            AlfaSql sql = new AlfaSql("ALFA_LICENSE", sProps, "REFSTR") { SortOrder = SqlSortOrder.Ascending };
+            return _ms.GetDataSet(sql);
+        }
+
+        #endregion
+
+        #region Checks
+
+        /// <summary>
+        /// True when the user may log in to the given product under the current licence; false
+        /// without a valid licence or when its login policy declines the user.
+        /// </summary>
+        public bool ValidateQuanoLixLicense(AlfaUser anUser, string sProduct)
+        {
+            if (CurrentRules == null)
+            {
+                LogHelper.WriteWarning(LogSubjects.Lic, "Lic " + sProduct + ": not licensed.");
+                return false;
+            }
+            AlfaLicenseValidationState state = CurrentRules.CheckUserLogin(anUser, CurrentRules);
+            if (state == null) return false;
+            switch (state.Result)
+            {
+                case AlfaLicenseValidationState.Results.OK:
+                case AlfaLicenseValidationState.Results.Valid:
+                case AlfaLicenseValidationState.Results.Warning:
+                    return true;
+                default:
+                    LogHelper.WriteWarning(LogSubjects.Lic, "Lic " + sProduct + ": " + state.Message);
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// True when the current licence includes the expand module; false without a licence.
+        /// </summary>
+        public bool HasExpandModule(AlfaCore.Design.ExpandModule.Types aModule)
+        {
+            return CurrentLicense != null && CurrentLicense.HasExpandModule(aModule);
+        }
+
+        /// <summary>
+        /// True when the object belongs to no workspace or to one the licence includes; false
+        /// without a licence.
+        /// </summary>
+        public bool IsMatchWorkspaces(IIxviDexInfo anObj)
+        {
+            if (CurrentLicense == null) return false;
+            AlfaStrArray workspaces = anObj?.TechInfo?.Workspaces;
+            if (workspaces == null || workspaces.Count == 0) return true;
+            AlfaStrArray licensed = _productScopeManager.LicenseWorkspaces;
+            for (int i = 0; i < workspaces.Count; i++)
+            {
+                if (licensed.Contains(workspaces[i])) return true;
+            }
+            return false;
+        }
+
+        #endregion
+    }
+}

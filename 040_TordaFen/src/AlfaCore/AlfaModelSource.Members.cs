@@ -1,0 +1,37 @@
+using System.Threading;
+
+namespace AlfaCore
+{
+	public partial class AlfaModelSource
+	{
+		/// <summary>
+		/// Source name of the vocabulary that holds the meta-model texts.
+		/// </summary>
+		public const string METAMODEL_VOC_SOURCE = "METAMODEL";
+
+		/// <summary>
+		/// Source name of the vocabulary that holds the guide-page texts.
+		/// </summary>
+		public const string GUIDEPAGES_VOC_SOURCE = "GUIDEPAGES";
+
+		/// <summary>
+		/// Starts a batch-job session on the database the caller has already opened and put into
+		/// DB. A model source made from a main source has no source manager yet, so one is created
+		/// here; then the external sources and the solution are initialised as in Start(AlfaDatabase).
+		/// </summary>
+		public void StartAsBatchServer()
+		{
+			this.instanceMutex = new Mutex(false);
+			this.lockMutex = new Mutex(false);
+			this.SetDbOptions(this.DB);
+			this.DB.ModelSource = this;
+			if (this._sourceManager == null)
+			{
+				this._sourceManager = new AlfaModelSourceManager(this);
+			}
+			this._sourceManager.Init();
+			this.extSourceManager.Init();
+			this.solution.Init();
+		}
+	}
+}

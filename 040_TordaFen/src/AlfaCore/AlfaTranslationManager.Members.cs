@@ -1,0 +1,33 @@
+namespace AlfaCore
+{
+	public partial class AlfaTranslationManager
+	{
+		/// <summary>
+		/// Who started a scan of the originals. The name is written to the rescan log
+		/// (column EXECUTEDBY); Undefined writes no log entry.
+		/// </summary>
+		public enum ScanExecutedBy
+		{
+			Undefined,
+			None,
+			REGULAR,
+			Internal,
+			User,
+			UserAction,
+			Manual,
+			Cmd,
+			Scan,
+			Caches,
+			Vocabularies,
+			VocabularyManager,
+			Designer,
+			sebDesigner,
+			DeveloperStudio,
+			MetaModelMgr,
+			CommandTranslate,
+			ExportWithUniqueIds,
+			ImportOriginals,
+			git
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace AlfaCore.Rest.v2
+{
+    /// <summary>
+    /// Asks for the log of the ADIF run that the session token names.
+    /// </summary>
+    public class RestAdifLogRequest : RestRequestBase
+    {
+        public string SessionToken { get; set; } = "";
+    }
+}
