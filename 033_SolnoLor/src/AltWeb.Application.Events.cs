@@ -5,7 +5,6 @@ using System.Collections.Specialized;
 using System.Web;
 using System.Drawing.Imaging;
 using System.Linq;
-using DevExpress.Web.Data;
 using AlfaCore;
 using QuanoLix;
 using TelbeVo;

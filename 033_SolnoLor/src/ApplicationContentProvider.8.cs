@@ -9,7 +9,6 @@ using CyriZa;
 using System.Web;
 using System.Web.WebPages;
 using System.Web.Configuration;
-using ComponentSpace.SAML2.Protocols;
 using ComponentSpace.SAML2;
 using System.Web.Compilation;
 using System.Web.Http;

@@ -203,11 +203,16 @@ namespace QuanoLix
 			set { formatSizeUnit = value; }
 		}
 		/// <summary>
-		/// The page size in FormatSizeUnit.
+		/// The page size in FormatSizeUnit; setting it keeps the format name.
 		/// </summary>
 		public Size FormatSize
 		{
 			get { return new Size (width, height); }
+			set
+			{
+				width = value.Width;
+				height = value.Height;
+			}
 		}
 		/// <summary>
 		/// Setting a custom size switches the diagram to the custom format of that size.

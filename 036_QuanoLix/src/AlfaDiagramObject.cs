@@ -459,7 +459,7 @@ namespace QuanoLix
 		/// Adds the rectangle anObject occupies to the background rectangles of the draw state, to
 		/// be redrawn; nothing for toolbox item objects or without a draw state.
 		/// </summary>
-		protected void AddBackUpdateRectangles(AlfaDiagramObject anObject)
+		protected internal void AddBackUpdateRectangles(AlfaDiagramObject anObject)
 		{
 			if (anObject != null && state != null && !ToolboxItemObject)
 			{

@@ -130,7 +130,7 @@ namespace QuanoLix
 		}
 
 		/// <summary>True when the definition of a node or connection is switched off for this diagram.</summary>
-		protected virtual bool IsDisabledDef(IAlfaDiagramObjectDescription aDef)
+		protected internal virtual bool IsDisabledDef(IAlfaDiagramObjectDescription aDef)
 		{
 			return aDef == null;
 		}

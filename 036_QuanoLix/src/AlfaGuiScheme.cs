@@ -39,9 +39,6 @@ namespace QuanoLix
         private GSFontStyle flPnlPresCaptionFontStyle;
         private GSFontStyle workspaceCaptionFontStyle;
         private SAGLogoImage sagLogoImage = SAGLogoImage.InternalLogo;
-        private bool bUserMenuCaptionFromClassSetting = false;
-        private bool bAllowMultilineMatrixItemCaption = false;
-        private bool bPOToolFullButtonsOpacity = false;
         #endregion Props
 
         private Image customLogo;

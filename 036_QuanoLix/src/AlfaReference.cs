@@ -12,9 +12,9 @@ namespace QuanoLix
     [Serializable]
     public class AlfaReference : IComparable, IComparable<AlfaReference>, IEquatable<AlfaReference>
     {
-        private int classId;
-        private int instanceId;
-        private int companyId;
+        internal int classId;
+        internal int instanceId;
+        internal int companyId;
 
         #region Constructors
 

@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using HtmlAgilityPack;
 using Aspose.Html;
 using Aspose.Svg;
-using Aspose.Svg.Dom;
 
 namespace QuanoLix
 {

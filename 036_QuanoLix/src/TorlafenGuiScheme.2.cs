@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System.Xml.Serialization;
-using System.Drawing.Design;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -149,10 +148,6 @@ namespace QuanoLix
 		public MarginsDesign MatrixItemInsetMarginsDesign { get { return new MarginsDesign(this, "MatrixItemInsetMargins"); } }
 
 
-		/// <summary>
-		/// Defaults to 8000. The setter accepts any value without a range check.
-		/// </summary>
-		private int maxGanttDatasetWidth = 8000;
 		public int MaxGanttDatasetWidth
 		{
 			get { return maxGanttDatasetWidth; }
@@ -177,13 +172,11 @@ namespace QuanoLix
 			set { appFont.Name = value; }
 		}
 
-		private string appFallbackFontFamily1;
 		public string AppFallbackFontFamily1 {
 			get { return appFallbackFontFamily1; }
 			set { appFallbackFontFamily1 = value; }
 		}
 				
-		private string appFallbackFontFamily2;
 		public string AppFallbackFontFamily2 {
 			get { return appFallbackFontFamily2; }
 			set { appFallbackFontFamily2 = value; }
@@ -206,73 +199,58 @@ namespace QuanoLix
 			get { return new TextAttributes( appFont ); }
 		}
 
-		private Color focusOutlineColor = Color.Black;
 		public Color FocusOutlineColor{
 			get { return focusOutlineColor; }
 			set { focusOutlineColor = value;}
 		}
 
-		/// <summary>
-		/// Defaults to a one-unit outline, drawn dotted and black by the neighbouring defaults. The
-		/// setter accepts any value, including zero and negatives.
-		/// </summary>
-		private int focusOutlineWidth = 1;
 		public int FocusOutlineWidth{
 			get { return focusOutlineWidth; }
 			set { focusOutlineWidth = value;}
 		}
 
-		private LineStyle focusOutlineStyle = LineStyle.Dotted;
 		public LineStyle FocusOutlineStyle{
 			get { return focusOutlineStyle; }
 			set { focusOutlineStyle = value;}
 		}
 
-		private Color focusBackgroundColor;
 		public Color FocusBackgroundColor{
 			get { return focusBackgroundColor; }
 			set { focusBackgroundColor = value;}
 		}
 
-		private Color focusForegroundColor;
 		public Color FocusForegroundColor{
 			get { return focusForegroundColor; }
 			set { focusForegroundColor = value;}
 		}
 
-		private Color appHeaderBackColor;
 		public Color AppHeaderBackColor {
 			get { return appHeaderBackColor; }
 			set { appHeaderBackColor = value; }
 		}
 
-		private Color appHeaderForeColor;
 		public Color AppHeaderForeColor {
 			get { return appHeaderForeColor; }
 			set { appHeaderForeColor = value; }
 		}
 
-		private Color placeholderTextColor;
 		public Color PlaceholderTextColor
 		{
 			get { return placeholderTextColor; }
 			set { placeholderTextColor = value;}
 		}
 
-		private Color textInputControlsForeColor;
 		public Color TextInputControlsForeColor
 		{
 			get { return textInputControlsForeColor; }
 			set { textInputControlsForeColor = value;}
 		}
 
-		private Color appHeaderBtnBackColorDropDownShown;
 		public Color AppHeaderBtnBackColorDropDownShown {
 			get { return appHeaderBtnBackColorDropDownShown; }
 			set { appHeaderBtnBackColorDropDownShown = value; }
 		}
 
-		private Color appHeaderBtnForeColorDropDownShown;
 		public Color AppHeaderBtnForeColorDropDownShown {
 			get { return appHeaderBtnForeColorDropDownShown; }
 			set { appHeaderBtnForeColorDropDownShown = value; }
@@ -288,341 +266,274 @@ namespace QuanoLix
 			set { bUserMenuCaptionFromClassSetting = value; }
 		}
 
-		/// <summary>
-		/// Icon paths are relative strings stored as given. Some contain spaces, so any consumer
-		/// that puts them into a URL or CSS must encode or quote them.
-		/// </summary>
-		private string appHeaderBtnImgHome = "Icon/AlbaSVG/home.svg";
 		public string AppHeaderBtnImgHome {
 			get { return appHeaderBtnImgHome; }
 			set { appHeaderBtnImgHome = value; }
 		}
 
-		private string appHeaderBtnImgBookmarkCurrentView =
-			"Icon/AlbaSVG/bookmark-star-fill_0EB440.svg";
 		public string AppHeaderBtnImgBookmarkCurrentView
 		{
 			get { return appHeaderBtnImgBookmarkCurrentView; }
 			set { appHeaderBtnImgBookmarkCurrentView = value; }
 		}
 
-		private string appHeaderBtnImgBookmark = "Icon/Win/Bookmark.png";
 		public string AppHeaderBtnImgBookmark {
 			get { return appHeaderBtnImgBookmark; }
 			set { appHeaderBtnImgBookmark = value; }
 		}
 
-		private string appHeaderBtnImgDesigners = "Icon/Win/Data parent_64px.png";
 		public string AppHeaderBtnImgDesigners {
 			get { return appHeaderBtnImgDesigners; }
 			set { appHeaderBtnImgDesigners = value; }
 		}
 
-		private string appHeaderBtnImgMetamodel = "Icon/Win/metamodel.png";
 		public string AppHeaderBtnImgMetamodel {
 			get { return appHeaderBtnImgMetamodel; }
 			set { appHeaderBtnImgMetamodel = value; }
 		}
 
-		private string appHeaderBtnImgUser = "Icon/Win/User icon_72px.png";
 		public string AppHeaderBtnImgUser {
 			get { return appHeaderBtnImgUser; }
 			set { appHeaderBtnImgUser = value; }
 		}
 
-		private string appHeaderBtnImgHelp = "Icon/Win/Help_black_64px.png";
 		public string AppHeaderBtnImgHelp {
 			get { return appHeaderBtnImgHelp; }
 			set { appHeaderBtnImgHelp = value; }
 		}
 
-		private string appHeaderDDSignImg = "Icon/Win/Down_arrow_white_32px.png";
 		public string AppHeaderDDSignImg {
 			get { return appHeaderDDSignImg; }
 			set { appHeaderDDSignImg = value; }
 		}
 
-		private string appHeaderSubmenuRightArrowImg = "Icon/Win/Chevron_right_black_32px.png";
 		public string AppHeaderSubmenuRightArrowImg {
 			get { return appHeaderSubmenuRightArrowImg; }
 			set { appHeaderSubmenuRightArrowImg = value; }
 		}
 
-		private string appHeaderMnuImgShowBookmark = "Icon/Win/Bookmarks_64px.png";
 		public string AppHeaderMnuImgShowBookmark {
 			get { return appHeaderMnuImgShowBookmark; }
 			set { appHeaderMnuImgShowBookmark = value; }
 		}
 
-		private string appHeaderMnuImgBmkTreeRoot = "Icon/Win/Bookmarks_tree_root.png";
 		public string AppHeaderMnuImgBmkTreeRoot {
 			get { return appHeaderMnuImgBmkTreeRoot; }
 			set { appHeaderMnuImgBmkTreeRoot = value; }
 		}
 
-		private string appHeaderMnuImgCreateBookmark = "Icon/Win/Bookmark item_add.png";
 		public string AppHeaderMnuImgCreateBookmark {
 			get { return appHeaderMnuImgCreateBookmark; }
 			set { appHeaderMnuImgCreateBookmark = value; }
 		}
 
-		private string appHeaderMnuImgSendExprView = "Icon/Win/Tests_72px.png";
 		public string AppHeaderMnuImgSendExprView {
 			get { return appHeaderMnuImgSendExprView; }
 			set { appHeaderMnuImgSendExprView = value; }
 		}
 
-		private string appHeaderMnuImgEditSplashScreen = "Icon/Win/Film_cover_64px.png";
 		public string AppHeaderMnuImgEditSplashScreen {
 			get { return appHeaderMnuImgEditSplashScreen; }
 			set { appHeaderMnuImgEditSplashScreen = value; }
 		}
-		/// <summary>
-		/// Colour fields without an initializer start as Color.Empty, not a concrete colour.
-		/// Readers can test IsEmpty to tell an unset value from a chosen one.
-		/// </summary>
-		private Color naviMenuBackColor;
 		public Color NavigationMenuBackColor {
 			get { return naviMenuBackColor; }
 			set { naviMenuBackColor = value; }
 		}
 
-		private Color naviMenuTopItemBackColorDropDownShown;
 		public Color NaviMenuTopItemBackColorDropDownShown
 		{
 			get { return naviMenuTopItemBackColorDropDownShown; }
 			set { naviMenuTopItemBackColorDropDownShown = value; }
 		}
 
-		private Color naviMenuForeColor;
 		public Color NavigationMenuForeColor {
 			get { return naviMenuForeColor; }
 			set { naviMenuForeColor = value; }
 		}
 
-		private Color naviMenuForeColorMouseHover;
 		public Color NaviMenuForeColorMouseHover
 		{
 			get { return naviMenuForeColorMouseHover; }
 			set { naviMenuForeColorMouseHover = value; }
 		}
 
-		private Color naviMenuTopItemForeColorDropDownShown;
 		public Color NaviMenuTopItemForeColorDropDownShown {
 			get { return naviMenuTopItemForeColorDropDownShown; }
 			set { naviMenuTopItemForeColorDropDownShown = value; }
 		}
 
-		private Color naviMenuBoundaryLineColor;
 		public Color NaviMenuBoundaryLineColor {
 			get { return naviMenuBoundaryLineColor; }
 			set { naviMenuBoundaryLineColor = value; }
 		}
 		
-		/// <summary>
-		/// Defaults to zero until it is set, so the boundary line has no width by default.
-		/// </summary>
-		private int naviMenuBoundaryLineWidth;
 		public int NaviMenuBoundaryLineWidth {
 			get { return naviMenuBoundaryLineWidth; }
 			set { naviMenuBoundaryLineWidth = value; }
 		}
 
-		private Color submenuItemBackColor;
 		public Color SubmenuItemBackColor {
 			get { return submenuItemBackColor; }
 			set { submenuItemBackColor = value; }
 		}
 
-		private Color submenuItemForeColor;
 		public Color SubmenuItemForeColor {
 			get { return submenuItemForeColor; }
 			set { submenuItemForeColor = value; }
 		}
 
-		private Color submenuItemMouseOverBackColor;
 		public Color SubmenuItemMouseOverBackColor {
 			get { return submenuItemMouseOverBackColor; }
 			set { submenuItemMouseOverBackColor = value; }
 		}
 
-		private Color submenuItemMouseOverForeColor;
 		public Color SubmenuItemMouseOverForeColor {
 			get { return submenuItemMouseOverForeColor; }
 			set { submenuItemMouseOverForeColor = value; }
 		}
 
-		private Color submenuItemKeySelectBackColor;
 		public Color SubmenuItemKeySelectBackColor
 		{
 			get { return submenuItemKeySelectBackColor; }
 			set { submenuItemKeySelectBackColor = value; }
 		}
 
-		private Color submenuItemKeySelectForeColor;
 		public Color SubmenuItemKeySelectForeColor
 		{
 			get { return submenuItemKeySelectForeColor; }
 			set { submenuItemKeySelectForeColor = value; }
 		}
 
-		private Color appHeaderSubmenuItemBackColor;
 		public Color AppHeaderSubmenuItemBackColor {
 			get { return appHeaderSubmenuItemBackColor; }
 			set { appHeaderSubmenuItemBackColor = value; }
 		}
-		private Color appHeaderSubmenuItemForeColor;
 		public Color AppHeaderSubmenuItemForeColor {
 			get { return appHeaderSubmenuItemForeColor; }
 			set { appHeaderSubmenuItemForeColor = value; }
 		}
-		private Color appHeaderSubmenuItemMouseOverBackColor;
 		public Color AppHeaderSubmenuItemMouseOverBackColor {
 			get { return appHeaderSubmenuItemMouseOverBackColor; }
 			set { appHeaderSubmenuItemMouseOverBackColor = value; }
 		}
-		private Color appHeaderSubmenuItemMouseOverForeColor;
 		public Color AppHeaderSubmenuItemMouseOverForeColor {
 			get { return appHeaderSubmenuItemMouseOverForeColor; }
 			set { appHeaderSubmenuItemMouseOverForeColor = value; }
 		}
-		private Color appHeaderSubmenuItemKeySelectBackColor;
 		public Color AppHeaderSubmenuItemKeySelectBackColor
 		{
 			get { return appHeaderSubmenuItemKeySelectBackColor; }
 			set { appHeaderSubmenuItemKeySelectBackColor = value; }
 		}
-		private Color appHeaderSubmenuItemKeySelectForeColor;
 		public Color AppHeaderSubmenuItemKeySelectForeColor
 		{
 			get { return appHeaderSubmenuItemKeySelectForeColor; }
 			set { appHeaderSubmenuItemKeySelectForeColor = value; }
 		}
-		private Color appHeaderSubmenuItemSelectedBackColor;
 		public Color AppHeaderSubmenuItemSelectedBackColor
 		{
 			get { return appHeaderSubmenuItemSelectedBackColor; }
 			set { appHeaderSubmenuItemSelectedBackColor = value; }
 		}
-		private Color appHeaderSubmenuItemSelectedForeColor;
 		public Color AppHeaderSubmenuItemSelectedForeColor
 		{
 			get { return appHeaderSubmenuItemSelectedForeColor; }
 			set { appHeaderSubmenuItemSelectedForeColor = value; }
 		}
 
-		private Color warningForeColor;
 		public Color WarningForeColor {
 			get { return warningForeColor; }
 			set { warningForeColor = value; }
 		}
-		private Color warningBackColor;
 		public Color WarningBackColor {
 			get { return warningBackColor; }
 			set { warningBackColor = value; }
 		}
 
-		private Color errorForeColor;
 		public Color ErrorForeColor {
 			get { return errorForeColor; }
 			set { errorForeColor = value; }
 		}
 		
-		private Color errorBackColor;
 		public Color ErrorBackColor {
 			get { return errorBackColor; }
 			set { errorBackColor = value; }
 		}
 		
-		private Color infoForeColor;
 		public Color InfoForeColor {
 			get { return infoForeColor; }
 			set { infoForeColor = value; }
 		}
 		
-		private Color infoBackColor;
 		public Color InfoBackColor {
 			get { return infoBackColor; }
 			set { infoBackColor = value; }
 		}
 
-		private Color questionForeColor;
 		public Color QuestionForeColor {
 			get { return questionForeColor; }
 			set { questionForeColor = value; }
 		}
-		private Color questionBackColor;
 		public Color QuestionBackColor {
 			get { return questionBackColor; }
 			set { questionBackColor = value; }
 		}
 
-		private Color windowHeaderBackColor;
 		public Color WindowHeaderBackColor {
 			get { return windowHeaderBackColor; }
 			set { windowHeaderBackColor = value; }
 		}
 
-		private Color windowHeaderForeColor;
 		public Color WindowHeaderForeColor {
 			get { return windowHeaderForeColor; }
 			set { windowHeaderForeColor = value; }
 		}
 		
-		private Color loginFormForeColor;
 		public Color LoginFormForeColor {
 			get { return loginFormForeColor; }
 			set { loginFormForeColor = value; }
 		}
-		private Color loginFormForeColor1;
 		public Color LoginFormForeColor1 {
 			get { return loginFormForeColor1; }
 			set { loginFormForeColor1 = value; }
 		}
-		private Color loginFormForeColor2;
 		public Color LoginFormForeColor2 {
 			get { return loginFormForeColor2; }
 			set { loginFormForeColor2 = value; }
 		}
 
-		private Color loginFormBtnTextColor;
 		public Color LoginFormBtnTextColor {
 			get { return loginFormBtnTextColor; }
 			set { loginFormBtnTextColor = value; }
 		}
 
-		private Color loginFormBtnBackColor;
 		public Color LoginFormBtnBackColor {
 			get { return loginFormBtnBackColor; }
 			set { loginFormBtnBackColor = value; }
 		}
 
-		private Color loginFormBtnBackColorHover;
 		public Color LoginFormBtnBackColorHover {
 			get { return loginFormBtnBackColorHover; }
 			set { loginFormBtnBackColorHover = value; }
 		}
 
-		private Color loginFormFieldBorderColor;
 		public Color LoginFormFieldBorderColor {
 			get { return loginFormFieldBorderColor; }
 			set { loginFormFieldBorderColor = value; }
 		}
 
-		private Color loginFormFieldBorderColorFocus;
 		public Color LoginFormFieldBorderColorFocus {
 			get { return loginFormFieldBorderColorFocus; }
 			set { loginFormFieldBorderColorFocus = value; }
 		}
 						
-		private Color linkForeColor;
 		public Color LinkForeColor
 		{
 			get { return linkForeColor; }
 			set { linkForeColor = value;}
 		}
 
-		private Color scrollbarThumbColor;
 		public Color ScrollbarThumbColor
 		{
 			get { return scrollbarThumbColor; }

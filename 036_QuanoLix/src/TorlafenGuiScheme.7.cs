@@ -9,7 +9,6 @@ using System.Drawing;
 using System.Xml;
 using Newtonsoft.Json;
 
-using AlfaTrace.SDK;
 
 
 namespace QuanoLix

@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Aspose.Zip;
-using Aspose.Zip.Rar;
 using Aspose.Zip.SevenZip;
 using Aspose.Zip.Saving;
 using System.Text;

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using FlexCel.Report;
 using ZendeLin.ExpandWeb_Old;
 
 

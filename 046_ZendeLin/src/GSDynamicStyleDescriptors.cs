@@ -1,5 +1,5 @@
 using QuanoLix;
-using QuanoLix.AlfaGuiScheme;
+using static QuanoLix.AlfaGuiScheme;
 using AlfaCore;
 using PrideRen;
 using System;

@@ -2,8 +2,6 @@ using System;
 using System.Data;
 
 using FlexCel.Core;
-using FlexCel.Render;
-using FlexCel.Report;
 
 using AlfaCore;
 using PrideRen;

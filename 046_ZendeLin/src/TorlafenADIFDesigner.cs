@@ -6,7 +6,6 @@ using System.ComponentModel.Design;
 using AlfaCore;
 using QuanoLix;
 using PrideRen;
-using FlexCel.Report;
 using FlexCel.XlsAdapter;
 
 namespace ZendeLin

@@ -1,6 +1,6 @@
 using PrideRen;
 using QuanoLix;
-using QuanoLix.AlfaGuiScheme;
+using static QuanoLix.AlfaGuiScheme;
 using PrideRen.Html;
 
 namespace TelbeVo

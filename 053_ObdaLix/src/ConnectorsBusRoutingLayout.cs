@@ -5,7 +5,6 @@ using yWorks.Graph;
 using yWorks.Graph.Styles;
 using yWorks.Layout;
 using yWorks.Layout.Router;
-using yWorks.Graph.Labels;
 
 #endregion
 

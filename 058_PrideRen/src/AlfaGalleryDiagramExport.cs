@@ -1,7 +1,6 @@
 using System;
 using QuanoLix;
 using PrideRen.PowerPoint;
-using AlfaPublicationGenerator;
 
 namespace PrideRen;
 

@@ -3,14 +3,11 @@ using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
-using AlfaWebReportModule;
 using AlfaCore;
 using ObdaLix;
 using ObveVo;
 using Microsoft.Extensions.DependencyInjection;
 using MibeNor;
-using MibeNor.Plugins;
-using AlfaCore.WorkflowHandling;
 using Newtonsoft.Json;
 using System.Reflection;
 using QuanoLix.Cryptography;
@@ -20,22 +17,11 @@ using System.Web;
 #if AlfaOpenApi
 using AlfaOpenApiClient;
 #endif
-using AlfaCore.DashboardsManagement;
 using DevExpress.DashboardWeb;
-using MibeNor.AlfaPages;
 using Microsoft.AspNetCore.Http;
-using MibeNor.AlfaPages.AlfaPresentationDashboard;
 using ImageMagick;
-using PrideRen.ColumnsManagement;
 using yWorks.Algorithms;
 using DevExpress.DashboardCommon;
-using PrideRen.Operations;
-using DevExpress.DataAccess.Native.Json;
-using DevExpress.DataAccess.Native.JSON;
-using AlfaAttachment;
-using PrideRen.Menus;
-using AlfaCore.AIManagement;
-using PrideRen.LegacyServices;
 
 namespace PrideRen
 {

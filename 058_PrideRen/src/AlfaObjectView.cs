@@ -6,7 +6,6 @@ using MibeNor.Model.Configuration;
 using System;
 using System.Collections.Generic;
 using Microsoft.Extensions.FileProviders;
-using System.Runtime.InteropServices.Marshalling;
 using System.Collections;
 using Microsoft.AspNetCore.Http;
 

@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.DataTypes.SecurityContext;
 using QuanoLix.Utilities;
 using AlfaCore;
 using System;

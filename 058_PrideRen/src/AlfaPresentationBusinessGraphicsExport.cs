@@ -5,7 +5,6 @@ using AlfaCore;
 using System.Collections.Generic;
 using PrideRen.PowerPoint;
 using System.IO;
-using DevExpress.Utils.Serializing;
 using ObveVo;
 
 namespace PrideRen

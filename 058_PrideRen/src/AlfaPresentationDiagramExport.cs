@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Drawing;
 using QuanoLix;
-using QuanoLix.Svg;
 using AlfaCore;
 using System.Collections.Generic;
 using PrideRen.PowerPoint;

@@ -1,9 +1,6 @@
 using QuanoLix;
 using QuanoLix.Cryptography;
-using QuanoLix.Extensions;
 using QuanoLix.Utilities;
-using QuanoLix.WebServices;
-using QuanoLix.WellKnownTypes;
 using AlfaCore;
 using PrideRen.Breadcrumb;
 using PrideRen.DataWorkbench;

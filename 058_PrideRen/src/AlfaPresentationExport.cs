@@ -6,7 +6,6 @@ using System.Text;
 
 using QuanoLix;
 using AlfaCore;
-using PrideRen.PresentationExport;
 
 namespace PrideRen
 {
@@ -66,12 +65,6 @@ namespace PrideRen
             if (exportFileExt == ".html" || exportFileExt == ".svg")
                 return ".zip";
             return exportFileExt;
-        }
-
-        /// <summary>The exporter for the object, or null when the object cannot be exported.</summary>
-        public static AlfaPresentationExport GetPresentationExportObject(IPresentationObject anObj)
-        {
-            return new PresentationExportObjectFactory().GetPresentationExportObject(anObj);
         }
 
         /// <summary>

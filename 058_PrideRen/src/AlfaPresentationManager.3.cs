@@ -13,8 +13,6 @@ using ObdaLix;
 using PrideRen.Infrastructure;
 using PrideRen.Model;
 using PrideRen.NextGen.PresentationModelFactories;
-using MibeNor.Constants;
-using MibeNor.Model.Model;
 using MibeNor.Model.Request;
 using MibeNor.Model.Response;
 using Microsoft.Extensions.DependencyInjection;

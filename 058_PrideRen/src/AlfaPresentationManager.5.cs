@@ -5,7 +5,6 @@ using AlfaCore.UserNotifications;
 using PrideRen.DataWorkbench;
 using PrideRen.Model;
 using PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactories;
-using PrideRen.NextGen.PresentationModelFactories.DataQualityFindingsFactories;
 using PrideRen.SubViews;
 using PrideRen.ViewHandlers;
 using MibeNor.Model.Request;

@@ -17,7 +17,6 @@ using ObdaLix;
 using PrideRen.PresentationEventHandlers;
 using MibeNor;
 using MibeNor.Model;
-using static PrideRen.ActionHandlers.AlfaPresentationHandlerBase;
 
 namespace PrideRen
 {

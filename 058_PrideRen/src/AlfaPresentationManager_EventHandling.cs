@@ -22,10 +22,8 @@ using PrideRen.ContentArea;
 using PrideRen.Model;
 using PrideRen.NextGen.PresentationModelFactories;
 using PrideRen.Helpers;
-using FlexCel.Report;
 using ObveVo;
 
-using yWorks.Export;
 
 using ObdaLix;
 

@@ -10,7 +10,6 @@ using QuanoLix;
 using MibeNor;
 using AlfaCore;
 using ObdaLix;
-using PrideRen.AppManager;
 
 namespace PrideRen
 	{

@@ -150,7 +150,7 @@ namespace PrideRen
         protected AlfaObjectArray webBitmaps = new AlfaObjectArray();
 
         private IPresentationObject activator;
-        private IPresentationObject parent;
+        protected internal IPresentationObject parent;
         #endregion
 
         #region Construction
@@ -956,6 +956,23 @@ namespace PrideRen
         public virtual void ProcessDataSetWebLinks(AlfaDataSet aDataSet)
         {
             WebLinksCollection?.ProcessDataSetWebLinks(this, aDataSet);
+        }
+
+        /// <summary>
+        /// The button that navigates to an instance: named like the default navigate button, opening
+        /// the navigation view the class settings give for the instance's class (guided data view or
+        /// object view). Its View is empty when the class names no such view; null without an instance.
+        /// </summary>
+        public static AlfaButton CreateDefaultNavigationButton(AlfaModelSource aMs, AlfaInstance anInstance)
+        {
+            if (aMs == null || anInstance == null)
+                return null;
+            (AlfaViewType viewType, string viewName) = aMs.Solution.GetClassNavigationView(anInstance.ClassAndStereotypeName);
+            AlfaButton btn = new AlfaButton();
+            btn.Name = PresentationEvent.DefaultNavigationButtonId;
+            btn.Operation = ButtonOperation.Navigate;
+            btn.View = string.IsNullOrEmpty(viewName) ? "" : AlfaObjectDef.CreateViewLink(viewType, viewName);
+            return btn;
         }
         #endregion
     }

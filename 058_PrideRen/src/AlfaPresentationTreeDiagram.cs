@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using QuanoLix;
 using AlfaCore;
-using PrideRen.GuiControls;
 using MibeNor;
 using System;
 using System.Collections.Generic;

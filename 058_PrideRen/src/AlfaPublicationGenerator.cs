@@ -1,13 +1,10 @@
-using AlfaBinaryExport;
 using QuanoLix;
 using QuanoLix.Browser;
 using QuanoLix.Cryptography;
 using static QuanoLix.Utilities.StringExtensions;
-using QuanoLix.Xml;
 using AlfaCore;
 using AlfaCore.AlfaBinaryExport;
 using AlfaCore.DatabaseTableUsageModel;
-using AlfaExceptionHandling;
 using PrideRen.Model;
 using PrideRen.OfflineExecution;
 using PrideRen.RazorEngine;

@@ -8,7 +8,6 @@ using AlfaCore.DataWorkbench;
 using ObdaLix;
 using System.Text.Json;
 
-using static QuanoLix.AlfaObjectView.GCAreasType;
 using QuanoLix.Utilities;
 using AlfaCore.DataQuality;
 using AlfaCore.DataQualityRules;

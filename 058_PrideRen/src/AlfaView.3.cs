@@ -3,13 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using QuanoLix;
 using QuanoLix.Utilities;
-using QuanoLix.WebPageEditor.Attributes;
 using AlfaCore;
-using AlfaCore.AlfaDocument;
-using HtmlSanitizationLibrary;
 
 using Microsoft.Extensions.Configuration;
-using AlfaCore.ScriptManagement;
 using AlfaCore.DataActionRules;
 
 namespace PrideRen

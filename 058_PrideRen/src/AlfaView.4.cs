@@ -1,11 +1,9 @@
 using QuanoLix;
 using QuanoLix.Cryptography;
 using AlfaCore;
-using AlfaCore.AlfaCodeView;
 using AlfaCore.Events;
 using ObdaLix;
 using MibeNor;
-using HtmlSanitizationLibrary;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -13,7 +13,6 @@ using System.Data;
 using MibeNor;
 using DevExpress.DashboardWeb;
 using DevExpress.DashboardCommon;
-using DevExpress.DashboardCommon.Native;
 using Newtonsoft.Json;
 using System.Text.Json;
 using PrideRen.AlfaViewRelatedClasses;

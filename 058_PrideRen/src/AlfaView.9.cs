@@ -10,7 +10,6 @@ using System.IO;
 using MibeNor;
 using QuanoLix.Cryptography;
 using System.Xml.Serialization;
-using QuanoLix.WebApplication;
 using System.Text.Encodings.Web;
 using System.Security.Cryptography;
 using System.Net.Http;

@@ -9,36 +9,18 @@ using System.Linq;
 using System.Threading;
 
 using QuanoLix;
-using QuanoLix.DataSet;
-using QuanoLix.Standard;
-using QuanoLix.Token;
-using QuanoLix.Security;
-using QuanoLix = QuanoLix.Standard;
 
 using AlfaCore;
-using AlfaCore.DataTypes;
-using AlfaCore.ObjectController;
 using AlfaCore.DataQuality;
 using AlfaCore.UIThemes.Models;
 using ObdaLix;
 
 using Microsoft.Extensions.DependencyInjection;
 
-using AlfaWebDocumentInterface;
-using PrideRen.Export;
-using AlfaCore.FormatProvider;
-using PrideRen.Translation;
 using PrideRen.Model;
-using QuanoLix.SystemEvents;
-using AlfaCore.ParameterPool;
-using PrideRen.Pool;
-using AlfaCore.Transport;
-using AlfaCore.Transmitter;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using PrideRen.SubViews;
-using QuanoLix.Chart;
 using Microsoft.AspNetCore.Hosting;
-using PrideRen.ModelSerialization;
 
 namespace PrideRen
 {

@@ -4,7 +4,6 @@ using AlfaCore.ContentAreaRepository;
 using AlfaCore.Infrastructure;
 using AlfaCore.Infrastructure.WidspreadChanges;
 using PrideRen.Infrastructure;
-using DevExpress.Data.Utils;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

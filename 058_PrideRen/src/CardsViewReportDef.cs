@@ -1,5 +1,5 @@
 using QuanoLix;
-using AlfaPresentationCardsView;
+using static PrideRen.AlfaPresentationCardsView;
 using System;
 using System.Collections.Generic;
 using System.Linq;

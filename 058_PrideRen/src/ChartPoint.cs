@@ -1,5 +1,4 @@
 using System.Drawing.Text;
-using FlexCel.Render;
 
 namespace PrideRen
 {

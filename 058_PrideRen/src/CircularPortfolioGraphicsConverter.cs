@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using QuanoLix;
-using QuanoLix.TextMeasuring;
+using static QuanoLix.TextMeasuring;
 using AlfaCore;
 using PrideRen.Html;
 using PrideRen.PortfolioElements;

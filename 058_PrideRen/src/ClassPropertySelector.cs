@@ -10,7 +10,6 @@ namespace PrideRen
     using System.Collections;
     using System.Collections.Generic;
     using System.Security.Cryptography;
-    using static PrideRen.Expand.WebDesigner;
 
     public class ClassPropertySelector : AlfaPresentationObject
     {

@@ -74,7 +74,7 @@ public class CockpitViewExport : AlfaPresentationExport
 					var pageSize = ImageWordOrPDFExport.GetPageAvailableSize(presObect.ModelSource, exportPageSetup);
 					// The preferred pixel size is swapped for landscape, then capped to the page's
 					// usable area when that area is known.
-					Size imgPrefSize = exportPageSetup.Orientation == ExportOrientation.Vertical ? new Size(9933, 14043) : new Size(14043, 9933);
+					Size imgPrefSize = exportPageSetup.Orientation == ExportPageSetup.PageOrientation.Portrait ? new Size(9933, 14043) : new Size(14043, 9933);
 					if (pageSize != SizeF.Empty)
 						imgPrefSize = new((int)Math.Min(imgPrefSize.Width, UnitConversion.LowResPointsToPixels(pageSize.Width)), (int)Math.Min(imgPrefSize.Height, UnitConversion.LowResPointsToPixels(pageSize.Height)));
 					ImageWordOrPDFExport imgExport = new(presObect, caption, subCaption, _summary);

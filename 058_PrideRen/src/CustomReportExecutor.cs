@@ -14,7 +14,6 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
 using AlfaCore.GlobalFilterParams;
-using PrideRen.Layout;
 
 namespace PrideRen
 {

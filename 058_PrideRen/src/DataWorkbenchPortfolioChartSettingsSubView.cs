@@ -1,7 +1,6 @@
 using QuanoLix;
 using PrideRen.Infrastructure;
 using Microsoft.Extensions.DependencyInjection;
-using static MibeNor.Model.Response.ModelUpdates.AlfaControlAddedModelPart;
 
 namespace PrideRen
 {

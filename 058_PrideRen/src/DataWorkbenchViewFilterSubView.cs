@@ -8,7 +8,6 @@ using QuanoLix.Utilities;
 using Microsoft.Extensions.DependencyInjection;
 
 using System.Web;
-using DevExpress.Data.Filtering;
 
 namespace PrideRen
 {

@@ -9,7 +9,6 @@ using System.Globalization;
 using System.Linq;
 using System.Drawing;
 using System.Reflection;
-using MibeNor.Interfaces;
 
 namespace PrideRen
 {

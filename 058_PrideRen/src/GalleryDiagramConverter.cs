@@ -8,8 +8,6 @@ using AlfaCore;
 using Aspose.Svg;
 using Aspose.Svg.Rendering;
 using Aspose.Svg.Rendering.Image;
-using Aspose.Cells.Drawing;
-using Aspose.Cells.Charts;
 
 namespace PrideRen
 {

@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.GraphHelper;
 using QuanoLix.Utilities;
 using AlfaCore;
 using ObdaLix;
@@ -1162,7 +1161,7 @@ namespace PrideRen
 				|| gantt.EndColumns == null)
 				return;
 
-			AlfaDataSetColInfoList cols = gantt.EndColumns;
+			AlfaDataSetColInfoArray cols = gantt.EndColumns;
 
 			Rectangle priorCellRect = aRow.Rectangle;
 

@@ -7,7 +7,6 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 using ObdaLix;
 using yWorks.Algorithms;
-using DevExpress.Dashboard.DataProcessing;
 
 namespace PrideRen
 {

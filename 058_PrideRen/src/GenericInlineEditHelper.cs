@@ -14,7 +14,6 @@ using QuanoLix.Cryptography;
 using QuanoLix.Utilities;
 using PrideRen.Helpers;
 using System.Threading;
-using AlfaCore.AlfaProjectCommand.Worksets.WorksetItems;
 using PrideRen.InplaceEditing;
 using PrideRen.Model;
 

@@ -1,15 +1,8 @@
 using System;
 using System.IO;
 
-using AlfaStd;
-using AlfaAPP;
-using AlfaView;
 using AlfaCore;
-using AlfaData;
-using AlfaUtil;
 using QuanoLix;
-using AlfaDataSet;
-using AlfaProcedure;
 
 namespace PrideRen
 {    

@@ -1,9 +1,7 @@
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaCore.DsInfoBase;
-using AlfaCore.Interface.Services;
-using AlfaCore.Interface.Tools;
+using static AlfaCore.DsInfoBase;
 using PrideRen.PDFExport;
 using Syncfusion.DocIO.DLS;
 using Syncfusion.DocToPDFConverter;

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Drawing;
 using QuanoLix; 
-using QuanoLix.AlfaGuiScheme; 
+using static QuanoLix.AlfaGuiScheme; 
 
-using QuanoLix.TextMeasuring; 
+using static QuanoLix.TextMeasuring; 
 
 namespace PrideRen
 {

@@ -11,7 +11,6 @@ using StringExtensions = QuanoLix.Utilities.StringExtensions;
 using AlfaCore;
 using AlfaCore.AlfaBinaryExport;
 using AlfaCore.DatabaseTableUsageModel;
-using AlfaPresentation;
 using PrideRen;
 using ImageConverterBase = AlfaPresentation.ImageConverterBase;
 

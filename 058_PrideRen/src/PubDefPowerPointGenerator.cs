@@ -424,7 +424,7 @@ namespace PrideRen
             {
                 if (aMapInfo.StringFormattingType == AlfaMappingInfo.MappingStringFormatting.StringFormattingOnTable)
                 {
-                    new DataSetPPPresentation(objToInsert as AlfaDataSet).Insert(anExp);
+                    new DataSetPPPresentation(objToInsert as AlfaDataSet, "", null).Insert(anExp);
                     return;
                 }
             }

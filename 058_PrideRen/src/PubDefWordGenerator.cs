@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
-using DevExpress.Drawing;
 using AlfaCore;
 using AlfaCore.AlfaBinaryExport;
 using QuanoLix;

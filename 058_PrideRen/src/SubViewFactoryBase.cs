@@ -1,4 +1,3 @@
-using static PrideRen.Infrastructure.AlfaPresentationManagerAccessorExtensions;
 
 namespace PrideRen;
 

@@ -1,5 +1,5 @@
 using QuanoLix;
-using QuanoLix.TextMeasuring;
+using static QuanoLix.TextMeasuring;
 using QuanoLix.Utilities;
 using AlfaCore;
 using PrideRen.BusinessGraphicsConverters;

@@ -1,10 +1,4 @@
-using AlfaCore.Domain;
-using AlfaCore.Glyph.File;
-using AlfaCore.Location;
-using AlfaCore.ModelObjects;
-using AlfaCore.Properties;
 using MibeNor;
-using MibeNor.Faults.Query;
 
 using System;
 using System.Collections;
@@ -49,7 +43,7 @@ namespace PrideRen
         public static AlfaCollaborationDesktop CreateCollaborationDesktop(AlfaCore.AlfaModelSource aMS)
         {
             AlfaCollaborationDesktop pcol = null;
-            AlfaCore.MSTeams.MSTeamsConfig msteamsCfg = AlfaCore.AlfaMSTeamsConfigurationManager.GetMSTeamsConfig(aMS);
+            AlfaCore.AlfaMSTeamsSharedConfiguration msteamsCfg = AlfaCore.AlfaMSTeamsConfigurationManager.GetMSTeamsConfig(aMS);
             // Only when Teams collaboration is enabled is a TeamsManager built and handed to the
             // Teams desktop; the built-in desktop takes no manager.
             if (msteamsCfg.TeamsCollaborationEnabled)
@@ -69,7 +63,7 @@ namespace PrideRen
         public static AlfaCollaborationDesktop CreateCollaborationDesktop(AlfaView aView, AlfaControl aControl)
         {
             AlfaCollaborationDesktop pcol = null;
-            AlfaCore.MSTeams.MSTeamsConfig msteamsCfg = AlfaCore.AlfaMSTeamsConfigurationManager.GetMSTeamsConfig(aView.ModelSource);
+            AlfaCore.AlfaMSTeamsSharedConfiguration msteamsCfg = AlfaCore.AlfaMSTeamsConfigurationManager.GetMSTeamsConfig(aView.ModelSource);
             if (msteamsCfg.TeamsCollaborationEnabled)
             {
                 AlfaCore.TeamsManager teamsManager = new AlfaCore.TeamsManager(aView.ModelSource);

@@ -6,7 +6,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen.Model;
 using PrideRen.DummyPO;
-using static PrideRen.AutoSuggestLists.AutoSuggestList;
 using PrideRen.PresentationDataSet;
 using PrideRen.AutoSuggestLists;
 using Microsoft.Extensions.DependencyInjection;

@@ -8,7 +8,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen.Model;
 using PrideRen.NextGen;
-using PrideRen.NextGen.ControlInfo;
 using PrideRen.NextGen.PresentationModelFactories;
 using MibeNor.Model.Request.DevExpressDashboard;
 using MibeNor.Model.Response;

@@ -1,8 +1,6 @@
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
-using MibeNor.Model.Layout.Present.Diagram;
-using AlfaPublicationGenerator;
 using System;
 using System.Collections;
 using System.Collections.Generic;

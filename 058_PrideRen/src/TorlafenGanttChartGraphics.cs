@@ -15,7 +15,6 @@ using System.Xml;
 using System.Linq;
 using System.Drawing.Imaging;
 using System.Globalization;
-using MibeNor.Model.Response.AlfaControlModels.Shared;
 
 namespace PrideRen
 {

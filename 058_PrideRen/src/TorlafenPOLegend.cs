@@ -15,7 +15,6 @@ using AlfaCore;
 using PrideRen.Html;
 
 using static PrideRen.OutlineControl;
-using static PrideRen.ProgressIndicator;
 namespace PrideRen
 {
     public class AlfaPOLegendItem : AlfaPOLegendBase

@@ -6,10 +6,7 @@ using AlfaCore.AlfaDataSetImplementation.DataShaping;
 using AlfaCore.ClassModel;
 using AlfaCore.DataWorkbench;
 using AlfaCore.Infrastructure;
-using AlfaCore.Resources;
-using AlfaCore.ResourceTypes.Runtime;
 using ObdaLix;
-using PrideRen.AutoSuggestLists.AutoSuggestSearchList;
 using PrideRen.DataWorkbench;
 using PrideRen.Exceptions;
 using PrideRen.InplaceEditing;
@@ -25,9 +22,6 @@ using MibeNor.Model.Response;
 using MibeNor.Model.Response.AlfaControlModels;
 using MibeNor.Model.Response.AlfaControlModels.Dataset;
 using MibeNor.ResourceProviders;
-using DevExpress.DashboardAspNetCore.Data;
-using DevExpress.XtraRichEdit;
-using DevExpress.XtraRichEdit.API.Native;
 using FlexCel.XlsAdapter;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -48,7 +42,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Serialization;
-using static AlfaCore.DataSetXmlUIProperties;
 
 namespace PrideRen
 {

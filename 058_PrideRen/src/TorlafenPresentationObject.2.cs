@@ -12,11 +12,7 @@ using Newtonsoft.Json.Linq;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaCore.Administration.Services.UsersService;
-using AlfaCore.AlfaLibrary;
-using AlfaCore.AlfaLibrary.ADIF;
 using AlfaCore.Licensing;
-using PrideRen.Nodes;
 using PrideRen.PresentationEventHandlers;
 using ObdaLix;
 

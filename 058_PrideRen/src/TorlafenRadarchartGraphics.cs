@@ -12,7 +12,6 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
 using AlfaCore.UIThemes;
-using PrideRen.Graphics;
 using MibeNor;
 using MibeNor.Model.Response.AlfaControlModels.Chart;
 using System.Runtime.Versioning;

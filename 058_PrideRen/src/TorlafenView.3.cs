@@ -1,17 +1,11 @@
 using QuanoLix;
-using QuanoLix.TextTemplates;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
 using AlfaCore.DataQualityRules;
 using static AlfaCore.Design.ExpandModule;
-using AlfaCore.GP;
-using AlfaCore.OrgLocalization;
-using AlfaCore.XML;
 using ObdaLix;
 using PrideRen.DataWorkbench;
-using PrideRen.DataExplorer;
 using PrideRen.Expand;
-using PrideRen.GP;
 using PrideRen.Helpers;
 using MibeNor;
 using ObveVo;

@@ -2,15 +2,8 @@ using MibeNor;
 using AlfaCore;
 using QuanoLix;
 using QuanoLix.Cryptography;
-using PrideRen.CustomControls.DataField;
-using PrideRen.CustomControls.TextEdit;
 using PrideRen.DataWorkbench;
-using PrideRen.DataWorkbench.DataModel;
-using PrideRen.Editors;
-using PrideRen.Guidelines;
 using PrideRen.Model;
-using PrideRen.RuntimeOptions;
-using PrideRen.ValueControlCreators;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using System;
@@ -19,7 +12,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Web;
-using static PrideRen.ExtendedObjectSelectorManager;
 
 namespace PrideRen
 {

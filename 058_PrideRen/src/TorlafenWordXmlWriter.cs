@@ -12,7 +12,6 @@ using System.Text.Encodings.Web;
 using System.Net.Mail;
 using System.Xml;
 using System.Xml.XPath;
-using HtmlSanitizationLibrary;
 
 namespace PrideRen {
    /// <summary>

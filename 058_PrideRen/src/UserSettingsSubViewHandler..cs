@@ -1,8 +1,6 @@
-using AlfaControlDefinitions;
 using AlfaCore;
 using AlfaCore.UIThemes.Models;
 using AlfaCore.UserNotifications;
-using AlfaHebCal;
 using MibeNor;
 using DevExpress.Utils;
 using System;

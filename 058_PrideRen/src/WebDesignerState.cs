@@ -17,8 +17,6 @@ using Syncfusion.DocToPDFConverter;
 using System.Runtime.Remoting.Services;
 using System.Diagnostics.Eventing.Reader;
 using Syncfusion.Pdf;
-using DevExpress.Dashboard;
-using DevExpress.Dashboard.Web;
 using DevExpress.Utils;
 using PrideRen;
 using System.Data.SqlClient;

@@ -1,7 +1,6 @@
 using QuanoLix;
 using AlfaCore;
 using NLog;
-using PresentationTreeDiagramConverter;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -11,7 +11,6 @@ using QuanoLix.WebQueryEvaluator;
 using AlfaCore;
 using CyriZa;
 using FlexCel.Core;
-using FlexCel.Render;
 using FlexCel.XlsAdapter;
 using Syncfusion.XlsIO;
 using Lucene.Net.Documents;

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Drawing.Text;
 using System;
 using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.XmlSerialization;
 using AlfaCore;
 using QuanoLix;
 using PrideRen;

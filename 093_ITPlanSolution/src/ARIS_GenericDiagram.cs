@@ -4,7 +4,6 @@ using System.Data;
 using System.Drawing.Text;
 using System;
 using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.XmlSerialization;
 using AlfaCore;
 using QuanoLix;
 using PrideRen;

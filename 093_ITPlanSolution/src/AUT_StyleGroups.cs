@@ -9,7 +9,6 @@ using Lucene.Net;
 using ObdaLix;
 using System.Data;
 using CyriZa;
-using Syncfusion.XlsIO.Base;
 using System.IO.Compression;
 using System.IO;
 using System.Drawing;

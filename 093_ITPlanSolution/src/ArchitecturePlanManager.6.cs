@@ -28,7 +28,6 @@ using AlfaProject.Connections;
 using AlfaProject.Forms;
 using CSEngine;
 using FlexCel.Core;
-using FlexCel.Render;
 using FlexCel.XlsAdapter;
 using ITM;
 using ITM.BG;

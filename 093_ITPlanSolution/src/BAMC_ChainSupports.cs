@@ -7,7 +7,6 @@ using Lucene.Net;
 using ObdaLix;
 using System.Data;
 using CyriZa;
-using Syncfusion.XlsIO.Base;
 
 namespace ITPlanSolution
 {

@@ -6,7 +6,6 @@ using PrideRen;
 using Lucene.Net;
 using ObdaLix;
 using CyriZa;
-using Syncfusion.XlsIO.Base;
 using System.Data;
 
 namespace ITPlanSolution

@@ -14,7 +14,6 @@ using QuanoLix.Utilities;
 using PrideRen;
 
 using FlexCel.Core;
-using FlexCel.Report;
 
 
 namespace ITPlanSolution

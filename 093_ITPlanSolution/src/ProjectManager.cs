@@ -8,9 +8,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using FlexCel.Core;
-using FlexCel.Render;
 using FlexCel.XlsAdapter;
-using FlexCel.Report;
 using Syncfusion.XlsIO;
 
 namespace ITPlanSolution

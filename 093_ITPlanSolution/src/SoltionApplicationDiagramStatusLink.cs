@@ -3,7 +3,6 @@ using Syncfusion.XlsIO;
 using System.Drawing.Text;
 using System;
 using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.XmlSerialization;
 using AlfaCore;
 using QuanoLix;
 using PrideRen;

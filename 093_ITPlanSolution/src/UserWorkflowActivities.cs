@@ -9,7 +9,6 @@ using ZendeLin;
 using AlfaDesignInterface;
 using MasterData;
 using MasterDataSolution;
-using FlexCel.Report;
 using System.Web;
 using System.Text;
 using System.Drawing;

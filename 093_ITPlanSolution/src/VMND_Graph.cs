@@ -2,8 +2,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using FlexCel.Core;
-using FlexCel.Report;
-using FlexCel.Render;
 using System.Drawing;
 using System;
 using System.Drawing.Imaging;

@@ -36,7 +36,6 @@ using PrideRen.Utilities;
 using MibeNor;
 using MibeNor.ViewHandling;
 using FlexCel.Core;
-using FlexCel.Report;
 using FlexCel.XlsAdapter;
 
 namespace ITPlanSolution

@@ -4,7 +4,6 @@ using Briritor.Extensions.Helpers;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using FlexCel.Report;
 using ITPlanSolution;
 using System;
 using System.Collections.Generic;

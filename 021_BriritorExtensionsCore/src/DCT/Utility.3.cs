@@ -17,7 +17,6 @@ using PrideRen;
 using ZendeLin;
 using Briritor.Extensions.Helpers;
 using FlexCel.Core;
-using FlexCel.Report;
 using ITPlan;
 using FenmeTo;
 using Microsoft.ML.Data;

@@ -7,7 +7,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaExcelHelpers;
 using PrideRen;
-using FlexCel.Report;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

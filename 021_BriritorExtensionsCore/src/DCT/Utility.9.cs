@@ -2,7 +2,6 @@ using QuanoLix;
 using AlfaCore;
 using Briritor.Extensions.Helpers;
 using FlexCel.Core;
-using FlexCel.Render;
 using FlexCel.XlsAdapter;
 using ITPlanSolution;
 using System;

@@ -3,7 +3,6 @@ using AlfaCore;
 using PrideRen;
 using Briritor.Extensions.Core.UIDataProvider;
 using Briritor.Extensions.Helpers;
-using FlexCel.Report;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;

@@ -7,7 +7,6 @@ using QuanoLix.Security;
 using QuanoLix.Archimate;
 using System.IO;
 using Briritor.Extensions.Helpers;
-using FlexCel.Report;
 using PrideRen;
 using QuanoLix.MetaModel;
 using AlfaCore.MMUseCaseManager;

@@ -5,7 +5,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.MMUseCaseManager;
 using PrideRen;
-using FlexCel.Report;
 using FenmeTo;
 using ITPlanSolution;
 

@@ -13,7 +13,6 @@ using System.Web.Security;
 using ComponentSpace.SAML2;
 using ComponentSpace.SAML2.Assertions;
 using ComponentSpace.SAML2.Exceptions;
-using ComponentSpace.SAML2.Protocols;
 using ZalveDor;
 using AlfaCore;
 using QuanoLix;

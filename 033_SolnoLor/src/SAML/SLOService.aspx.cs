@@ -6,7 +6,6 @@ using System.Web.UI.WebControls;
 using System.Configuration;
 using ComponentSpace.SAML2;
 using ComponentSpace.SAML2.Assertions;
-using ComponentSpace.SAML2.Protocols;
 using System.Web.Configuration;
 using QuanoLix;
 

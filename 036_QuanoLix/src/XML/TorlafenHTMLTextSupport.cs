@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using HtmlAgilityPack;
 
 using Aspose.Html;
-using Aspose.Html.Converters;
 using Aspose.Html.Dom.Traversal;
 using Aspose.Html.Dom.Traversal.Filters;
 using System.IO;

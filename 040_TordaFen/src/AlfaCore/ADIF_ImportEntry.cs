@@ -11,14 +11,9 @@ using Cursively;
 
 using FlexCel.Core;
 
-using FlexCel.Pdf;
-using FlexCel.Report;
 
-using FlexCel.Render;
-using FlexCel.Shapes;
 using FlexCel.XlsAdapter;
 
-using IExportFilter = FlexCel.Core.IExportFilter;
 
 namespace AlfaCore
 {

@@ -2,7 +2,6 @@
 
 using System;
 using QuanoLix;
-using ObdaLix.Def;
 
 namespace AlfaCore
 {

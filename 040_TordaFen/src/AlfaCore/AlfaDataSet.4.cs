@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.AlfaBaseExpression;
 using System;
 using System.Collections;
 using System.Data;

@@ -8,7 +8,6 @@ using System.Drawing;
 using System.Xml.Serialization;
 
 using QuanoLix;
-using AlfaCore.ObdaLixTypes;
 using AlfaCore.ModelSource.ModelSourceServices;
 
 namespace AlfaCore

@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
 using System.Drawing;
+using System.Globalization;
+using System.Security.Cryptography;
 using QuanoLix;
 using AlfaCore.ModelSource.ModelSourceServices;
 
@@ -409,6 +412,452 @@ namespace AlfaCore
                 for (int i = 0; i < rows.Count; i++)
                     rows[i].ReplaceUndefinedValue(iCol, iRepCol);
             }
+        }
+
+        #endregion
+
+        #region Translations and conversions
+
+        /// <summary>Calls anAction on each child row (deep: each child handles its own children).</summary>
+        void ForEachChild(Action<AlfaDataSetRow> anAction)
+        {
+            if (rows == null)
+                return;
+            for (int i = 0; i < rows.Count; i++)
+                anAction(rows[i]);
+        }
+
+        /// <summary>
+        /// Replaces the text of cell iCol by its translation; aHash caches the translation of each
+        /// distinct text, so every text is translated once.
+        /// </summary>
+        void TranslateCell(int iCol, Hashtable aHash, Func<string, string> aTranslate)
+        {
+            AlfaValue v = ValueAt(iCol);
+            if (v == null || !v.Defined())
+                return;
+            string text = v.ToString();
+            if (string.IsNullOrEmpty(text))
+                return;
+            string translated = aHash[text] as string;
+            if (translated == null)
+            {
+                translated = aTranslate(text) ?? text;
+                aHash[text] = translated;
+            }
+            PutString(iCol, translated);
+        }
+
+        /// <summary>
+        /// Stores the translation of cell iTranslationCol (the column of the data culture) into the
+        /// original value column iValueCol, where the translation is defined and not empty; in this
+        /// row and its children.
+        /// </summary>
+        public void JoinTranslation(int iValueCol, int iTranslationCol)
+        {
+            AlfaValue tr = ValueAt(iTranslationCol);
+            if (ValueAt(iValueCol) != null && tr != null && tr.Defined())
+            {
+                string text = tr.ToString();
+                if (!string.IsNullOrEmpty(text))
+                    PutString(iValueCol, text);
+            }
+            ForEachChild(r => r.JoinTranslation(iValueCol, iTranslationCol));
+        }
+
+        /// <summary>
+        /// Replaces the encrypted text of cell iCol by its plain text (default key), in this row and
+        /// its children; a text that is not in encrypted form stays as it is.
+        /// </summary>
+        public void DecryptColumn(int iCol)
+        {
+            AlfaValue v = ValueAt(iCol);
+            if (v != null && v.Defined())
+            {
+                string text = v.ToString();
+                if (!string.IsNullOrWhiteSpace(text))
+                {
+                    try
+                    {
+                        PutString(iCol, QuanoLix.Cryptography.AlfaSymmetricCryptographyManager.DecryptDataFromString(text));
+                    }
+                    catch (CryptographicException)
+                    {
+                    }
+                    catch (FormatException)
+                    {
+                    }
+                }
+            }
+            ForEachChild(r => r.DecryptColumn(iCol));
+        }
+
+        /// <summary>Translates the lifecycle state names of cell iCol (meta-model texts), in this row and its children.</summary>
+        public void TranslateLifecycle(int iCol, Hashtable aHash)
+        {
+            TranslateCell(iCol, aHash, Tr.TranslateMM);
+            ForEachChild(r => r.TranslateLifecycle(iCol, aHash));
+        }
+
+        /// <summary>Translates the indicator values of cell iCol (meta-model texts), in this row and its children.</summary>
+        public void TranslateIndicator(int iCol, Hashtable aHash)
+        {
+            TranslateCell(iCol, aHash, Tr.TranslateMM);
+            ForEachChild(r => r.TranslateIndicator(iCol, aHash));
+        }
+
+        /// <summary>Translates the enumeration items of cell iCol (meta-model texts), in this row and its children.</summary>
+        public void TranslateEnum(int iCol, Hashtable aHash)
+        {
+            TranslateCell(iCol, aHash, Tr.TranslateMM);
+            ForEachChild(r => r.TranslateEnum(iCol, aHash));
+        }
+
+        /// <summary>
+        /// Translates cell iCol where its text is one of aValues (the texts the instruction names
+        /// for translation), in this row and its children.
+        /// </summary>
+        public void TranslateColumnContent(int iCol, AlfaStrArray aValues, Hashtable aHash)
+        {
+            AlfaValue v = ValueAt(iCol);
+            if (v != null && aValues != null && aValues.IndexOf(v.ToString()) >= 0)
+                TranslateCell(iCol, aHash, Tr.TranslateMM);
+            ForEachChild(r => r.TranslateColumnContent(iCol, aValues, aHash));
+        }
+
+        /// <summary>
+        /// Replaces the property group name of cell iCol by its caption from aHash (group name to
+        /// translated caption); names not in aHash stay. In this row and its children.
+        /// </summary>
+        public void TranslateGenericAttributeGroup(int iCol, Hashtable aHash)
+        {
+            AlfaValue v = ValueAt(iCol);
+            if (v != null && v.Defined() && aHash != null && aHash[v.ToString()] is string caption)
+                PutString(iCol, caption);
+            ForEachChild(r => r.TranslateGenericAttributeGroup(iCol, aHash));
+        }
+
+        /// <summary>
+        /// The translated caption of the stereotype aName of the class of aRef; null when the class
+        /// or the stereotype is not found. aHash (optional) caches it by class and name.
+        /// </summary>
+        static string GetStereotypeCaption(AlfaModelSource aMS, AlfaReference aRef, string aName, Hashtable aHash)
+        {
+            if (aMS == null || AlfaReference.IsNullOrEmpty(aRef) || string.IsNullOrEmpty(aName))
+                return null;
+            string key = aRef.ClassId.ToString(CultureInfo.InvariantCulture) + ":" + aName;
+            if (aHash != null && aHash.ContainsKey(key))
+                return aHash[key] as string;
+
+            string caption = null;
+            AlfaClass cls = aMS.FindClassById(aRef.ClassId);
+            if (cls != null)
+            {
+                int index = cls.GetStereotypeIndex(aName);
+                if (index >= 0)
+                {
+                    AlfaStereotype st = cls.Stereotypes[index];
+                    caption = Tr.TranslateMM(string.IsNullOrEmpty(st.Caption) ? st.Name : st.Caption);
+                }
+            }
+            if (aHash != null)
+                aHash[key] = caption;
+            return caption;
+        }
+
+        /// <summary>
+        /// Replaces the stereotype name of cell iStereotypeCol by its translated caption; the class
+        /// is that of the object in cell iRefCol, or of the row when iRefCol is -1. In this row and
+        /// its children.
+        /// </summary>
+        public void TranslateStereotype(AlfaModelSource aMS, int iRefCol, int iStereotypeCol, Hashtable aHash)
+        {
+            AlfaValue v = ValueAt(iStereotypeCol);
+            if (v != null && v.Defined())
+            {
+                string caption = GetStereotypeCaption(aMS, iRefCol >= 0 ? GetReference(iRefCol) : reference, v.ToString(), aHash);
+                if (caption != null)
+                    PutString(iStereotypeCol, caption);
+            }
+            ForEachChild(r => r.TranslateStereotype(aMS, iRefCol, iStereotypeCol, aHash));
+        }
+
+        /// <summary>
+        /// Writes the translated caption of the stereotype named in cell iStereotypeCol into cell
+        /// iTargetCol; the class is that of the object in cell iRefCol, or of the row when iRefCol
+        /// is -1. In this row and its children.
+        /// </summary>
+        public void SetStereotypeCaption(AlfaModelSource aMS, int iRefCol, int iStereotypeCol, int iTargetCol)
+        {
+            AlfaValue v = ValueAt(iStereotypeCol);
+            if (v != null && v.Defined())
+            {
+                string caption = GetStereotypeCaption(aMS, iRefCol >= 0 ? GetReference(iRefCol) : reference, v.ToString(), null);
+                if (caption != null)
+                    PutString(iTargetCol, caption);
+            }
+            ForEachChild(r => r.SetStereotypeCaption(aMS, iRefCol, iStereotypeCol, iTargetCol));
+        }
+
+        /// <summary>
+        /// SetStereotypeCaption instruction: writes the translated caption of the stereotype named
+        /// in the filter's stereotype column into its target column (the class is that of the
+        /// object in its reference column, or of the row). The filter counts as applied once a
+        /// caption is written. In this row and its children.
+        /// </summary>
+        public void SetStereotypeCaption(AlfaModelSource aMS, AlfaDsFilter aFilter)
+        {
+            AlfaDsFilter.SetStereotypeCaptionData data = aFilter?.StereotypeCaptionData;
+            if (data == null || data.TargetCol < 0)
+                return;
+
+            AlfaValue v = ValueAt(data.StereotypeCol);
+            if (v != null && v.Defined())
+            {
+                string caption = GetStereotypeCaption(aMS, data.ReferenceCol >= 0 ? GetReference(data.ReferenceCol) : reference, v.ToString(), null);
+                if (caption != null)
+                {
+                    PutString(data.TargetCol, caption);
+                    aFilter.IsApplied = true;
+                }
+            }
+            ForEachChild(r => r.SetStereotypeCaption(aMS, aFilter));
+        }
+
+        /// <summary>
+        /// JoinUrlLink instruction: makes cell iUrlCol a link whose address is the cell's URL and
+        /// whose shown text is the text of cell iTextCol (where that is not empty). In this row and
+        /// its children.
+        /// </summary>
+        public void JoinUrlLink(AlfaModelSource aMS, int iUrlCol, int iTextCol)
+        {
+            AlfaValue urlValue = ValueAt(iUrlCol);
+            AlfaValue textValue = ValueAt(iTextCol);
+            if (urlValue != null && urlValue.Defined() && textValue != null && textValue.Defined())
+            {
+                string link = urlValue is AlfaUrlValue uv && uv.Datum != null ? uv.Datum.Link : urlValue.ToString();
+                string text = textValue.ToString();
+                if (!string.IsNullOrEmpty(link) && !string.IsNullOrEmpty(text))
+                    values[iUrlCol] = new AlfaUrlValue(text, link);
+            }
+            ForEachChild(r => r.JoinUrlLink(aMS, iUrlCol, iTextCol));
+        }
+
+        /// <summary>A colour written in a cell ("#RRGGBB", a colour name or an ARGB number); Empty when there is none.</summary>
+        Color GetCellColor(int iCol)
+        {
+            AlfaValue v = ValueAt(iCol);
+            if (v == null || !v.Defined())
+                return Color.Empty;
+            if (v is AlfaIntValue iv)
+                return Color.FromArgb(iv.Datum);
+            string text = v.ToString().Trim();
+            if (text.Length == 0)
+                return Color.Empty;
+            try
+            {
+                return ColorTranslator.FromHtml(text);
+            }
+            catch (Exception)
+            {
+                return Color.Empty;
+            }
+        }
+
+        /// <summary>
+        /// DYNAMICCOLORASSIGNMENT: colours cell iCol with the colours written in the row's own
+        /// colour columns (background, optional foreground) and takes the legend text from the
+        /// optional legend column. In this row and its children.
+        /// </summary>
+        public void ApplyDynamicColorFilter(AlfaDsFilter aFilter, int iCol)
+        {
+            AlfaDsFilter.DynamicCellColorData data = aFilter?.DynamicCellColor;
+            if (data == null || iCol < 0)
+                return;
+
+            Color bgColor = GetCellColor(data.BackColorCol);
+            Color fgColor = GetCellColor(data.ForeColorCol);
+            if (!bgColor.IsEmpty || !fgColor.IsEmpty)
+            {
+                AlfaDataSetCellInfo cell = GetOrCreateCellInfo(iCol);
+                if (!bgColor.IsEmpty)
+                    cell.BgColor = bgColor;
+                if (!fgColor.IsEmpty)
+                    cell.FgColor = fgColor;
+                string legend = GetString(data.LegendCol);
+                if (!string.IsNullOrEmpty(legend))
+                    cell.LegendText = legend;
+                aFilter.IsApplied = true;
+            }
+            ForEachChild(r => r.ApplyDynamicColorFilter(aFilter, iCol));
+        }
+
+        /// <summary>
+        /// DYNAMICPICTUREASSIGNMENT: shows in the cell of the column the icon named in the row's
+        /// icon column, with the optional legend text, render style (Icon, IconText, TextIcon ...),
+        /// alignment and alternative text from their columns. In this row and its children.
+        /// </summary>
+        public void ApplyDynamicPictureFilter(AlfaDsFilter aFilter, AlfaDataSetColInfo aColInfo)
+        {
+            AlfaDsFilter.DynamicCellPictureData data = aFilter?.DynamicCellPicture;
+            if (data == null || aColInfo == null || aColInfo.ColIndex < 0)
+                return;
+
+            string icon = GetString(data.PictureCol).Trim();
+            if (icon.Length > 0)
+            {
+                AlfaDataSetCellInfo cell = GetOrCreateCellInfo(aColInfo.ColIndex);
+                if (cell.IconNames == null)
+                    cell.IconNames = new AlfaStrArray();
+                if (cell.IconNames.IndexOf(icon) < 0)
+                    cell.IconNames.Add(icon);
+
+                string legend = GetString(data.LegendCol);
+                if (!string.IsNullOrEmpty(legend))
+                    cell.LegendText = legend;
+                string altText = GetString(data.AltTextCol);
+                if (!string.IsNullOrEmpty(altText))
+                    cell.IconAltText = altText;
+                if (Enum.TryParse(GetString(data.RenderStyle).Trim(), true, out AlfaDataSetColSubType subType))
+                    cell.SubType = subType;
+                if (Enum.TryParse(GetString(data.AlignemtCol).Trim(), true, out HorizontalAlignment alignment))
+                    cell.Alignment = alignment;
+                aFilter.IsApplied = true;
+            }
+            ForEachChild(r => r.ApplyDynamicPictureFilter(aFilter, aColInfo));
+        }
+
+        /// <summary>
+        /// SetObjectIcon instruction: shows in the filter's target column the icon of the row's
+        /// object (its Icon property, which getIconAndStereotype reads for a reference), with the
+        /// caption of its class (of its stereotype, where it has one) as legend and alternative
+        /// text; with the IconText and TextIcon layouts the caption is also the cell's text. The
+        /// icons shown are collected in the filter for the legend. In this row and its children.
+        /// </summary>
+        public void SetObjectIcon(AlfaModelSource aMS, AlfaDsFilter aFilter, Func<AlfaReference, (string Icon, string Stereotype)> getIconAndStereotype)
+        {
+            AlfaDsFilter.SetObjectIconData data = aFilter?.ObjectIconData;
+            if (data == null || data.TargetCol < 0 || getIconAndStereotype == null)
+                return;
+
+            if (!AlfaReference.IsNullOrEmpty(reference))
+            {
+                (string icon, string stereotype) = getIconAndStereotype(reference);
+                if (!string.IsNullOrEmpty(icon))
+                {
+                    string caption = GetStereotypeCaption(aMS, reference, stereotype, null);
+                    if (caption == null)
+                    {
+                        AlfaClass cls = aMS?.FindClassById(reference.ClassId);
+                        caption = cls != null ? Tr.TranslateMM(string.IsNullOrEmpty(cls.Caption) ? cls.Name : cls.Caption) : "";
+                    }
+
+                    AlfaDataSetCellInfo cell = GetOrCreateCellInfo(data.TargetCol);
+                    cell.IconNames = new AlfaStrArray();
+                    cell.IconNames.Add(icon);
+                    cell.IconAltText = caption;
+                    cell.SubType = aFilter.SubType;
+                    if (aFilter.SubType == AlfaDataSetColSubType.IconText || aFilter.SubType == AlfaDataSetColSubType.TextIcon)
+                        PutString(data.TargetCol, caption);
+                    data.AddIcon(icon, caption);
+                    aFilter.IsApplied = true;
+                }
+            }
+            ForEachChild(r => r.SetObjectIcon(aMS, aFilter, getIconAndStereotype));
+        }
+
+        /// <summary>
+        /// GroupByEx below the top level: groups the descendant rows of level aLevel the way the
+        /// data set groups its top-level rows. Consecutive rows with the same text in the group
+        /// column are gathered under the first of them; each grouped row then stands for the
+        /// object of its child reference column (the first row gets a copy of itself for that
+        /// object) and loses its group columns, while the group row loses its child columns. Rows
+        /// with an empty group column stay as they are.
+        /// </summary>
+        public void GroupSubRows(int groupColIndex, int childRefColIndex, int aLevel, string aGroupClass, int[] groupColumns, int[] childColumns)
+        {
+            if (rows == null || rows.Count == 0 || Level + 1 > aLevel)
+                return;
+
+            if (Level + 1 < aLevel)
+            {
+                for (int i = 0; i < rows.Count; i++)
+                    rows[i].GroupSubRows(groupColIndex, childRefColIndex, aLevel, aGroupClass, groupColumns, childColumns);
+                return;
+            }
+
+            AlfaDataSetRowArray resultRows = new AlfaDataSetRowArray(rows.Count);
+            AlfaDataSetRow curMainRow = null;
+            string strGroupCell = "";
+            for (int i = 0; i < rows.Count; i++)
+            {
+                AlfaDataSetRow row = rows[i];
+                string groupCell = row.ValueAt(groupColIndex)?.ToString().Trim() ?? "";
+                if (groupCell == "")
+                {
+                    resultRows.Add(row);
+                    continue;
+                }
+
+                AlfaReference childRef = row.GetReference(childRefColIndex);
+                if (!strGroupCell.Equals(groupCell))
+                {
+                    strGroupCell = groupCell;
+                    curMainRow = row;
+                    resultRows.Add(row);
+                    if (!AlfaReference.IsNullOrEmpty(childRef))
+                    {
+                        AlfaDataSetRow subRow = row.CreateCopy(false);
+                        row.IsExpanded = false;
+                        subRow.Reference = childRef;
+                        row.AddRow(subRow, false);
+                        foreach (int iCol in groupColumns)
+                            subRow.ValueAt(iCol)?.Clear();
+                    }
+                    foreach (int iCol in childColumns)
+                        row.ValueAt(iCol)?.Clear();
+                }
+                else if (curMainRow != null && !AlfaReference.IsNullOrEmpty(childRef))
+                {
+                    curMainRow.AddRow(row, false);
+                    row.Reference = childRef;
+                    foreach (int iCol in groupColumns)
+                        row.ValueAt(iCol)?.Clear();
+                }
+                // As at the top level, a further row of the same group without a child object
+                // is dropped.
+            }
+            rows = resultRows;
+        }
+
+        /// <summary>
+        /// Makes cell iCol a boolean: true where its text equals aTrueValue (case ignored), false
+        /// for any other text, undefined where the cell is undefined. In this row and its children.
+        /// </summary>
+        public void ConvertValueToBoolean(int iCol, string aTrueValue)
+        {
+            AlfaValue v = ValueAt(iCol);
+            if (v != null && !(v is AlfaBoolValue))
+            {
+                values[iCol] = v.Defined()
+                    ? new AlfaBoolValue(string.Equals(v.ToString().Trim(), aTrueValue, StringComparison.OrdinalIgnoreCase))
+                    : new AlfaBoolValue();
+            }
+            ForEachChild(r => r.ConvertValueToBoolean(iCol, aTrueValue));
+        }
+
+        /// <summary>
+        /// Makes the boolean cell iCol a string: aTrueValue, aFalseValue, or anUndefinedValue for
+        /// an undefined cell. In this row and its children.
+        /// </summary>
+        public void ConvertBooleanValueToString(int iCol, string aTrueValue, string aFalseValue, string anUndefinedValue)
+        {
+            if (ValueAt(iCol) is AlfaBoolValue bv)
+            {
+                string text = !bv.Defined() ? anUndefinedValue : (bv.Datum ? aTrueValue : aFalseValue);
+                values[iCol] = new AlfaStrValue { Datum = text ?? "" };
+            }
+            ForEachChild(r => r.ConvertBooleanValueToString(iCol, aTrueValue, aFalseValue, anUndefinedValue));
         }
 
         #endregion

@@ -22,10 +22,6 @@ namespace AlfaCore
 	/// </summary>
 	public abstract partial class AlfaDatabase : IAlfaDatabaseQueryService, IDisposable
 	{
-        protected abstract IDbCommand CreateCommandObject();
-
-        protected abstract IDbCommand CreateCommandObject(IDbConnection dbConnection);
-
         #region DWB ADIF
 
         /// <summary>

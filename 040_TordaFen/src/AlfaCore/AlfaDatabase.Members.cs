@@ -395,5 +395,41 @@ namespace AlfaCore
       }
       return count;
     }
+
+    /// <summary>
+    /// Drops every view of the database (the names that GetAllViewNamesSql lists) and returns the
+    /// names of the dropped views. A view that cannot be dropped is logged and left out.
+    /// </summary>
+    public AlfaStrArray DeleteAllDbViews()
+    {
+      AlfaStrArray viewNames = new AlfaStrArray();
+      using (AlfaDbReader reader = CreateReader())
+      {
+        reader.Execute(GetAllViewNamesSql());
+        reader.Init();
+        while (reader.NextRecord())
+        {
+          bool isNull;
+          string viewName = reader.GetStringField(0, out isNull);
+          if (!isNull && !string.IsNullOrWhiteSpace(viewName))
+            viewNames.Add(viewName.Trim());
+        }
+      }
+      AlfaStrArray deleted = new AlfaStrArray();
+      foreach (string viewName in viewNames)
+      {
+        try
+        {
+          DeleteView(viewName);
+          deleted.Add(viewName);
+        }
+        catch (Exception ex)
+        {
+          LogHelper.WriteDebug(LogSubjects.DB, ex.Message, ex);
+        }
+      }
+      return deleted;
+    }
   }
+
 }

@@ -1,5 +1,4 @@
 using System;
-using AlfaInterface;
 
 namespace AlfaCore
 {

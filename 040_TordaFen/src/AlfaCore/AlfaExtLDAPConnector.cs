@@ -9,10 +9,8 @@ using QuanoLix;
 using System.DirectoryServices;
 using System.Text;
 using AlfaCore.Authentication;
-using Cursively.Definitions;
 using System.Collections.Generic;
 using System.Linq;
-using AlfaCore.DomainManagement;
 
 namespace AlfaCore
 {

@@ -65,7 +65,8 @@ namespace AlfaCore
         }
 
         /// <summary>
-        /// The request message of a call described by anAhcr (no body).
+        /// The request message of a call described by anAhcr. It has no body, so its ContentType
+        /// is sent as the type of answer the call accepts.
         /// </summary>
         public HttpRequestMessage CreateRequest(AlfaHttpClientRequest anAhcr)
         {

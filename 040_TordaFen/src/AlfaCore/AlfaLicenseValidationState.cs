@@ -8,7 +8,7 @@ namespace AlfaCore
     /// Holds the outcome of one license check. A new state starts with Result None, an empty
     /// message and an empty policy reference.
     /// </summary>
-    public class AlfaLicenseValidationState
+    public partial class AlfaLicenseValidationState
     {
         public enum Results
         {

@@ -1,14 +1,7 @@
 using QuanoLix;
-using AlfaCore.Caching;
-using AlfaCore.Db;
 using AlfaCore.Infrastructure;
-using AlfaCore.Infrastructure.Caching;
-using AlfaCore.ModelSource.Instances;
-using AlfaCore.ModelSource.Modules;
 using AlfaCore.Providers;
 using AlfaCore.Providers.Bridge;
-using AlfaCore.Utils;
-using AlfaCurPackage;
 using MibeNor;
 using MibeNor.ResourceProviders;
 using Microsoft.AspNetCore.Http;

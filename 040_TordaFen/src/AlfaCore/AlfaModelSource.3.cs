@@ -1,8 +1,6 @@
 using QuanoLix;
 using AlfaCore.ModelSource;
-using AlfaCore.ModelSource.Core2;
 using AlfaCore.ModelSource.ModelSourceServices;
-using MibeNor.Util;
 using System;
 using System.Collections;
 using System.Collections.Generic;

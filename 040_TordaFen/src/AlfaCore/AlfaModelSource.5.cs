@@ -6,15 +6,9 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Security.Principal;
 using QuanoLix;
-using AlfaCore.EmailNet;
-using AlfaCore.Layout;
-using AlfaCore.Database;
 using AlfaCore.ModelSource;
-using AlfaCore.Expressions;
-using AlfaCore.Viewer;
+using ModelSourceServices = AlfaCore.ModelSource.ModelSourceServices;
 using AlfaCore.Design;
-using AlfaCore.ViewerMap;
-using AlfaCore.DataProcessing;
 using AlfaCore.NativeSql;
 using AlfaCore.NativeSql.Parser;
 

@@ -5,14 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using QuanoLix;
 using ObdaLix;
-using AlfaCore.SecurityServices;
-using AlfaCore.IndicatorServices;
-using AlfaCore.RulesEvaluators;
-using AlfaCore.Workflows.WorkflowManagement;
-using MibeNor.CI.DataModel;
 using MibeNor;
-using MibeNor.Queries;
-using MibeNor.ConfigurationDesigner;
 using Lucene.Net.Index;
 using AlfaLuceneService;
 using System.Net.Mail;
@@ -21,9 +14,6 @@ using AlfaCore.ModelSource;
 using AlfaCore.ModelSource.ModelSourceServices;
 using AlfaCore.DataQualityRules;
 using MimeKit;
-using AlfaCore.Email.Server;
-using AlfaCore.DataSetQueries;
-using AlfaCore.SqlGenerator;
 using System.Linq;
 namespace AlfaCore
 {

@@ -9,11 +9,8 @@ using System.Threading.Tasks;
 
 
 using QuanoLix;
-using QuanoLix.ActiveDirectory;
-using QuanoLix.IO;
 using QuanoLix.Utilities;
 using ObveVo;
-using AlfaLuceneService;
 using AlfaCore.ModelSource;
 
 using Newtonsoft.Json;

@@ -11,7 +11,6 @@ using AlfaCore.ModelSource.ModelSourceServices;
 using System.Security.Cryptography;
 using System.Data.Common;
 using System.Data;
-using AlfaApplicationServerInterface;
 using Microsoft.Extensions.DependencyInjection;
 using AlfaCore.Infrastructure;
 

@@ -22,5 +22,11 @@ namespace AlfaCore
 		{
 			return Find(p => string.Equals(p.Name, aName, StringComparison.OrdinalIgnoreCase));
 		}
+
+		/// <summary>True when the list holds a property of that name (case-insensitive).</summary>
+		public bool Contains(string aName)
+		{
+			return Find(aName) != null;
+		}
 	}
 }

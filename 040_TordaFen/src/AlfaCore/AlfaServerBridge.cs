@@ -1,13 +1,11 @@
 using System;
 
 using MibeNor;
-using AlfaApplicationServerInterface;
 using ObveVo;
 
 using QuanoLix;
 using ObdaLix;
 using AlfaCore.Authentication;
-using AlfaCore.LocalizationMiddleware;
 using Newtonsoft.Json;
 using Microsoft.Extensions.DependencyInjection;
 using AlfaCore.Infrastructure;

@@ -1,15 +1,9 @@
 using System;
 using QuanoLix;
 using Microsoft.AspNetCore.Http;
-using AlfaCore.ViewManager;
-using AlfaCore.Entity;
-using AlfaCore.SystemManager;
 using MibeNor;
-using AlfaCore.GuidService;
 using AlfaCore.ModelSource.ModelSourceServices;
 using ObdaLix;
-using AlfaRuleEngine.Keywords.Functions;
-using static ObdaLix.SvgConverter;
 
 namespace AlfaCore;
 

@@ -2,21 +2,14 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using QuanoLix;
-using AlfaApplicationServerInterface;
 using MibeNor;
-using AlfaServerCommon;
-using AlfaCore.Net.Handling;
 using AlfaCore.NativeSql.Parser;
 using System.Collections.Specialized;
-using AlfaCore.ModelHandling;
 using System.Linq;
 using Newtonsoft.Json;
 using ObdaLix;
-using MibeNor.Visualization;
 using MimeKit;
 using ObveVo;
-using gudusoft.gsqlparser.pp.para;
-using AlfaCore.Worklfow.CustomHandlers;
 using System.Net.Mail;
 
 namespace AlfaCore {

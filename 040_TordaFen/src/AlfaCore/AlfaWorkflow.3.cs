@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Text;
 using FlexCel.Core;
-using FlexCel.Render;
 
 using QuanoLix;
 using AlfaCore.Events;

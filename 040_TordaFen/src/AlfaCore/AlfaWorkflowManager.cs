@@ -6,15 +6,11 @@ using System.IO;
 using System.Text;
 using QuanoLix;
 using AlfaCore.Events;
-using AlfaCore.ModelSource.TransactionObjects;
 using AlfaCore.ModelSource.ModelSourceServices;
-using AlfaCore.Persons;
 using ObdaLix;
 using System.Xml.Linq;
 using Lucene.Net.Diagnostics;
 using System.Linq;
-using static QuanoLix.AlfaEnums;
-using DataSets;
 
 namespace AlfaCore
 {

@@ -7,7 +7,6 @@ using System.Globalization;
 using System.Reflection;
 using System.Text;
 using QuanoLix;
-using QuanoLix.UIStyles;
 using System.Drawing;
 using System.Linq;
 using System.Collections.Specialized;

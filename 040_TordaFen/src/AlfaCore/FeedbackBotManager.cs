@@ -1,5 +1,4 @@
 using QuanoLix;
-using AlfaCore.UrlMetadataModel;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 using System;
 using System.Collections.Generic;

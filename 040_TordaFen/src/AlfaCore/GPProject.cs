@@ -10,7 +10,7 @@ namespace AlfaCore
     /// A guide pages project: its start pages, start views and topics. It is stored as one xml
     /// document (element "Project") and edited in the guide pages designer.
     /// </summary>
-    public class GPProject : IDefAttributes, IComparable, IDisposable
+    public partial class GPProject : IDefAttributes, IComparable, IDisposable
     {
         private string name = "";
         private AlfaReference reference = AlfaReference.Empty;
@@ -241,6 +241,7 @@ namespace AlfaCore
             xmlWriter.WriteAttributeString("secMode", secMode.ToString());
 
             allTopics.WriteXml(xmlWriter);
+            PersonalInfoTopic.WriteXml(xmlWriter);
             for (int i = 0; i < startPages.Count; i++)
                 startPages[i].WriteXml(xmlWriter);
             for (int i = 0; i < startViews.Count; i++)
@@ -278,6 +279,7 @@ namespace AlfaCore
             startPages.Clear();
             startViews.Clear();
             allTopics = new GPTopicsContainer(this);
+            personalInfoTopic = null;
             currentPage = null;
 
             string projectTag = XmlElementTag;
@@ -310,6 +312,9 @@ namespace AlfaCore
                 {
                     case GPDesignerNodeType.TopicsContainer:
                         allTopics.ReadXml(xmlReader);
+                        break;
+                    case GPDesignerNodeType.PersTopic:
+                        PersonalInfoTopic.ReadXml(xmlReader);
                         break;
                     case GPDesignerNodeType.StartPage:
                         new GPStartPage(this).ReadXml(xmlReader);

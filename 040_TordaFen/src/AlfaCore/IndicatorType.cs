@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using QuanoLix;
 using AlfaCore.UIThemes.Models;
-using QuanoLix.UIStyles;
 using AlfaCore.ModelSource.ModelSourceServices;
 
 namespace AlfaCore

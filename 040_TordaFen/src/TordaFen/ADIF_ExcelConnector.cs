@@ -8,7 +8,6 @@ using QuanoLix;
 using QuanoLix.XML;
 using FlexCel.Core;
 using FlexCel.XlsAdapter;
-using FlexCel.Render;
 
 namespace AlfaCore
 {

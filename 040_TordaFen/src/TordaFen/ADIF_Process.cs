@@ -1,4 +1,3 @@
-using AlfaLuceneService;
 using System;
 using System.Collections.Specialized;
 using System.Collections.Generic;
@@ -11,7 +10,6 @@ using System.Threading;
 using QuanoLix;
 using MibeNor;
 
-using AlfaApplicationServerInterface;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Xml.Linq;
@@ -1510,7 +1508,7 @@ namespace AlfaCore
         protected string AddRTPTColumns(ADIF_Attribute anAttribute)
         {
             string result = String.Empty;
-            if (anAttribute.DataType != ADIF_DataType.Text || anAttribute.OutputTextFormat == ADIF_OutputTextFormat.Undefined)
+            if (anAttribute.DataType != ADIF_DataType.Text || anAttribute.OutputTextFormat == TextFormat.None)
             {
                 return result;
             }

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 
 using QuanoLix;
-using AlfaTranslation;
 
 namespace AlfaCore
 {

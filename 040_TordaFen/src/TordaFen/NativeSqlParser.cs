@@ -10,7 +10,6 @@ using System.Text.RegularExpressions;
 using QuanoLix;
 using AlfaCore.Extensions;
 using AlfaCore.NativeSql.Parser;
-using AlfaCore.NativeSql.Utils;
 using AlfaCore.QuerySemanticAnalysis;
 using gudusoft.gsqlparser;
 using gudusoft.gsqlparser.nodes;

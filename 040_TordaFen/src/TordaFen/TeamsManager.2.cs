@@ -944,10 +944,10 @@ namespace AlfaCore
 
         // The image is decoded from the first stream, and that stream is disposed before the image
         // is saved again. The image is disposed only after the PNG copy has been written.
-        Image image = null;
+        System.Drawing.Image image = null;
         using (var ms = new MemoryStream(bytes))
         {
-          image = Image.FromStream(ms);
+          image = System.Drawing.Image.FromStream(ms);
         }
 
         using (MemoryStream ms = new MemoryStream())

@@ -5,14 +5,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using MimeKit;
-using AlfaCore.Templates;
 using System.Security;
 using System.Web;
 using Microsoft.Bot.Schema;
 using AlfaCore.Rest.v2;
 using QuanoLix;
-using QuanoLix.OtherTypes;
-using QuanoLix.FileSettings;
 using System.Net.Http;
 using System.Security.Principal;
 using System.Net;
@@ -466,7 +463,7 @@ namespace AlfaCore
                         // The meeting is saved together with the updated attendee links, before
                         // the new links are inserted and the dropped ones deleted.
                         instsUpdate.Add(internalMeeting);
-                        ms.UpdateInstancesDirect(instsUpdate, true);
+                        ms.UpdateInstancesDirect(instsUpdate, true, true);
                         ms.InsertInstancesIntoDatabase(instsNew);
 
                         ms.DeleteInstances(toDelete);
@@ -476,7 +473,7 @@ namespace AlfaCore
                     {
                         AlfaInstArray aia = new AlfaInstArray();
                         aia.Add(internalMeeting);
-                        ms.UpdateInstancesDirect(instsUpdate, true);
+                        ms.UpdateInstancesDirect(instsUpdate, true, true);
                     }
 
                 }

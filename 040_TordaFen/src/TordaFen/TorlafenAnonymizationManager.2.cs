@@ -3,12 +3,9 @@ using System;
 using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore.ADIF;
-using AlfaCore.Constants;
 using AlfaCore.DataWorkbench;
 using AlfaCore.Events;
-using AlfaCore.Util;
 using Security = System.Security;
-using static QuanoLix.AlfaUserManager.AlfaUserManagerNames;
 
 namespace AlfaCore
 {

@@ -7,8 +7,6 @@ using System.Diagnostics;
 using QuanoLix;
 using AlfaCore.Events;
 using AlfaCore.Design;
-using AlfaInterface;
-using AlfaLogging;
 using AlfaLogging.Classes;
 
 namespace AlfaCore

@@ -10,7 +10,6 @@ using AlfaSql = QuanoLix.AlfaSql;
 #if SQLDASSEMBLY
 using Microsoft.SqlServer.Server;
 #else
-using FlexCel.Report;
 #endif
 
 #pragma warning disable 162

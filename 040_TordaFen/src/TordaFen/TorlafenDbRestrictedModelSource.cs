@@ -1,8 +1,6 @@
 using System;
 using QuanoLix;
 using Newtonsoft.Json;
-using static QuanoLix.DbDataBaseType;
-using AlfaCore.Common.CompilerAndServices;
 using Microsoft.Extensions.DependencyInjection;
 using AlfaCore.Infrastructure;
 

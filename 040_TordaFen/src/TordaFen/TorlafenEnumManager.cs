@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 
 using QuanoLix;
 using AlfaCore.UIThemes.Models;
-using AlfaApplicationServerInterface;
 
 namespace AlfaCore
 {

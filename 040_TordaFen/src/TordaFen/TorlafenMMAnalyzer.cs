@@ -2027,7 +2027,7 @@ namespace AlfaCore
 				GetGPTopicPages(gpProject, topic, tPages, tProfiles);
 				string aPath = $"GPPages {DEL} {tPages.ToCommaString()} {NEXT} Profiles {DEL} {tProfiles.ToCommaString()}";
 
-				if (topic.InclObjType == GuidePageIncludeObjType.Report && !String.IsNullOrEmpty(topic.Report))
+				if (topic.InclObjType == GPIncludedObjectType.Report && !String.IsNullOrEmpty(topic.Report))
 				{
 					// should be embeded - but for some reason in some reports it is not
 					CheckObjectUsage(AlfaDefType.Report, topic.Report, topic, "Topic" + DEL + topic.Name + " => " + "Embedded Object", "Report");

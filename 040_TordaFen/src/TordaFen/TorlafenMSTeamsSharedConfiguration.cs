@@ -134,7 +134,7 @@ namespace AlfaCore
                     string scope = "";
                     if (externalEndpointConfig != null)
                     {
-                        if (externalEndpointConfig.PermissionType == PermissionTypes.Delegated)
+                        if (externalEndpointConfig.PermissionType == TeamsIntegrationPermissionTypes.Delegated)
                         {
                             if (!string.IsNullOrEmpty(externalEndpointConfig.Scope))
                             {

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Net;
 using QuanoLix;
 using ObdaLix;
-using FlexCel.Report;
 
 namespace AlfaCore
 {

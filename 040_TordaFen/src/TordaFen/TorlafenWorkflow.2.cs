@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using QuanoLix;
-using AlfaCore.ProfileSelectors;
 using AlfaCore.UserNotifications;
 
 namespace AlfaCore

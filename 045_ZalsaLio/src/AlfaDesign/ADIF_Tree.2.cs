@@ -16,7 +16,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml;
-using FlexCel.Pdf;
 using PrideRen;
 using AlfaDesign;
 

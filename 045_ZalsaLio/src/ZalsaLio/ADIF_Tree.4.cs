@@ -8,7 +8,6 @@ using QuanoLix.Cryptography;
 using AlfaCore;
 using BellaTra;
 using System.Xml.Schema;
-using FlexCel.Report;
 using System.Drawing.Imaging;
 using System.DirectoryServices;
 using System.DirectoryServices.Protocols;

@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Windows.Forms;
 
 using DevExpress.Utils;
-using DevExpress.XtraTreeList;
 
 using BellaTra;
 using AlfaCore;

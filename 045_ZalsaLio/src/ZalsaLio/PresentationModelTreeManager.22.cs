@@ -12,7 +12,6 @@ using AlfaWin;
 using AlfaWin.Controls.Edit.ComboEdit;
 using AlfaWin.Controls.Layout.FlowPanel;
 using AlfaWin.SmartUX.Core;
-using DevExpress.Data.Utils.ServiceModel;
 
 
 namespace ZalsaLio

@@ -20,7 +20,6 @@ using QuanoLix;
 using AlfaCore;
 using ZendeLin;
 using BellaTra;
-using DevExpress.Utils.About;
 using FileDialogLib;
 using FlexCel.Mime;
 using Microsoft.Extensions.DependencyInjection;

@@ -5,8 +5,6 @@ using System.ComponentModel;
 using System.Collections;
 using System.Windows.Forms;
 using FlexCel.Core;
-using FlexCel.Report;
-using FlexCel.Pdf;
 
 using BellaTra;
 using QuanoLix;

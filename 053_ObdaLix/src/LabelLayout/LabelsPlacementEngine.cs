@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
 using yWorks.Algorithms.Geometry;
-using yWorks.Graph.LabelModels;
 using yWorks.Layout;
 using yWorks.Layout.Labeling;
 

@@ -5,20 +5,12 @@ using System.Linq;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
-using AlfaCore.DataWorkbench.Alm;
-using AlfaCore.DataWorkbench.Alm.Alpha;
-using AlfaCore.DataWorkbench.DataQuality;
 using static PrideRen.DataWorkbench.DataQualitySqlQueries;
 using static AlfaCore.DataWorkbench.DataWorkbenchQueryHelper;
-using AlfaCore.DataWorkbench.Solution;
 using expr = AlfaCore.DataWorkbench.DataWorkbenchQueryHelper.ExpressionType;
-using BrabeZa.AlfaServices.AlphaGPT.Alfa;
-using BrabeZa.AlfaServices.Caching;
 using Newtonsoft.Json;
 using form = AlfaCore.DataWorkbench.Solution.SymbolTextBlockDef.FLOWCHART_FORMS;
 using System.Web;
-using BrabeZa.AlfaServices.AlphaGPT.Types.ApiResults;
-using BrabeZa.AlfaServices.AlphaGPT.Types.ModelSearchAPI;
 
 
 namespace PrideRen.DataWorkbench

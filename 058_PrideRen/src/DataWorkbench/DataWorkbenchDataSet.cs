@@ -1,4 +1,3 @@
-using MibeNor.DataWorkbench;
 
 namespace PrideRen.DataWorkbench
 {

@@ -2,7 +2,6 @@
 using AlfaCore;
 using QuanoLix;
 using PrideRen.Model;
-using PrideRen.Indicator;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

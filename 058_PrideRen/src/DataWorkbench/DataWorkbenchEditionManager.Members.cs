@@ -169,5 +169,312 @@ namespace PrideRen.DataWorkbench
                 }
             }
         }
+
+        #region Column header ranges
+
+        /// <summary>
+        /// Forgets the range values registered for the column headers, and the values saved into
+        /// the columns of ds, so values of a previous load do not remain.
+        /// </summary>
+        public void ClearRegisteredColumnValues(AlfaDataSet ds)
+        {
+            _columnHeadersRanges.Clear();
+            if (ds?.Info == null)
+            {
+                return;
+            }
+            for (int iCol = 0; iCol < ds.Columns.Count; iCol++)
+            {
+                AlfaDataSetColInfo colInfo = ds.Info.GetColInfo(iCol);
+                if (colInfo != null)
+                {
+                    colInfo.AvailableRangeValues = null;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Registers the values of a cell's range (its "Name" column, else its first column) as
+        /// values of the header of column iCol, for filtering; each value once. Safe to call from
+        /// parallel cell builders.
+        /// </summary>
+        public void RegisterColumnHeadersRange(AlfaDataSet aRange, int iCol)
+        {
+            if (aRange == null || iCol < 0 || aRange.Columns.Count == 0)
+            {
+                return;
+            }
+            int nameCol = aRange.GetColIndex("Name");
+            if (nameCol == -1)
+            {
+                nameCol = 0;
+            }
+            List<string> list = _columnHeadersRanges.GetOrAdd(iCol, _ => new Lazy<List<string>>(() => new List<string>())).Value;
+            lock (list)
+            {
+                for (int i = 0; i < aRange.Count; i++)
+                {
+                    string text = aRange[i].GetString(nameCol);
+                    if (!string.IsNullOrEmpty(text) && !list.Contains(text))
+                    {
+                        list.Add(text);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Saves the registered header values into the column infos of ds (AvailableRangeValues),
+        /// where the presentation offers them as the column's range.
+        /// </summary>
+        public void SaveDataSetRegisteredColumnValues(AlfaDataSet ds)
+        {
+            if (ds?.Info == null)
+            {
+                return;
+            }
+            foreach (KeyValuePair<int, Lazy<List<string>>> entry in _columnHeadersRanges)
+            {
+                AlfaDataSetColInfo colInfo = ds.Info.GetColInfo(entry.Key);
+                if (colInfo == null)
+                {
+                    continue;
+                }
+                List<string> list = entry.Value.Value;
+                lock (list)
+                {
+                    colInfo.AvailableRangeValues = list.ToArray();
+                }
+            }
+        }
+
+        #endregion
+
+        #region Cells for editing
+
+        /// <summary>
+        /// Builds the cell info of the indicator column iCol of aRow (its indicator visualization
+        /// and type are looked up by the query property's name); null when the solution has no such
+        /// indicator or type.
+        /// </summary>
+        public AlfaDataSetCellInfo SetIndicatorCellInfo(AlfaDataSetColInfo aColInfo, AlfaQueryProperty aQueryProperty, AlfaDataSetRow aRow, int iCol)
+        {
+            if (aQueryProperty == null || aRow == null)
+            {
+                return null;
+            }
+            var indViz = Cntx.ModelSource.Solution.GetIndicatorVisualization(aQueryProperty.Name);
+            if (indViz == null)
+            {
+                return null;
+            }
+            var indType = EvManager.GetIndicatorType(indViz.IndTypeRef);
+            if (indType == null)
+            {
+                return null;
+            }
+            return GenerateIndicatorCellInfo(aQueryProperty, indType, aRow, iCol, () => aColInfo, aRow.IsReadOnly);
+        }
+
+        /// <summary>
+        /// Builds again the cell info of an edited cell (its range, colours and icons follow the
+        /// new value), with the class of the row.
+        /// </summary>
+        public void RescanUpdatedCell(AlfaDataSet ds, CellUpdateInfo aCellUpdateInfo)
+        {
+            if (aCellUpdateInfo?.Row == null || aCellUpdateInfo.CellInfo == null)
+            {
+                return;
+            }
+            RescanUpdatedCell(ds, aCellUpdateInfo.NewValue, aCellUpdateInfo.Row, aCellUpdateInfo.CellInfo.Col);
+        }
+
+        /// <summary>
+        /// Builds again the cell info of cell iCol of aRow, which now holds aNewValue, with the class
+        /// of the row; read-only cells are rescanned too.
+        /// </summary>
+        public void RescanUpdatedCell(AlfaDataSet ds, AlfaValue aNewValue, AlfaDataSetRow aRow, int iCol)
+        {
+            if (ds == null || aRow == null || iCol < 0 || iCol >= ds.Columns.Count)
+            {
+                return;
+            }
+            var (rowClass, fullClassName, _, _) = GetCurrentClassFromRowTag(aRow);
+            if (rowClass == null)
+            {
+                return;
+            }
+            RefreshCellInfo(rowClass, fullClassName, ds, aRow, iCol, true);
+        }
+
+        /// <summary>Makes every row of ds editable where the rights allow it (see PrepareRowsChunkForEditing).</summary>
+        public void CreateCellInfoForEditing(AlfaDataSet ds, string fullClassName, AlfaClass alfaClass)
+        {
+            if (AlfaDataSet.IsNullOrEmpty(ds))
+            {
+                return;
+            }
+            PrepareRowsChunkForEditing(ds, ds.Rows, fullClassName, alfaClass);
+        }
+
+        /// <summary>
+        /// Prepares a chunk of rows of ds for editing: loads the rights of their objects that are
+        /// not known yet and their role types, builds the editing cell infos of each row (in
+        /// parallel unless DisableParallel), loads the images the cells refer to, and completes the
+        /// value ranges deferred while building.
+        /// </summary>
+        public void PrepareRowsChunkForEditing(AlfaDataSet ds, IEnumerable<AlfaDataSetRow> rows, string fullClassName, AlfaClass alfaClass = null)
+        {
+            List<AlfaDataSetRow> rowList = rows?.Where(r => r != null).ToList();
+            if (ds == null || rowList == null || rowList.Count == 0)
+            {
+                return;
+            }
+
+            LoadDeltaInstanceRights(rowList.Select(r => r.Reference));
+            CreateRolesTypeMap(ds, rowList.Select(r => r.Reference), fullClassName, alfaClass);
+
+            var builder = new CellInfoForEditingBuilder(ds, this, fullClassName);
+            if (_disableParallel)
+            {
+                foreach (AlfaDataSetRow row in rowList)
+                {
+                    builder.BuildCellInfoForEditing(row);
+                }
+            }
+            else
+            {
+                System.Threading.Tasks.Parallel.ForEach(rowList, row => builder.BuildCellInfoForEditing(row));
+            }
+            builder.LoadImagesHash();
+            FinalizeDeferredPropertyRangesCreation();
+        }
+
+        /// <summary>
+        /// Makes a cell an object selector (edit search): the objects are chosen among the class
+        /// aClassName, through the object selector query anObjectSelector where one is given, or
+        /// through the dynamic selector definition aDynamicSelectorDef.
+        /// </summary>
+        private void SetEditSearchCellInfo(AlfaDataSetRow aRow, AlfaDataSetCellInfo aCellInfo, string aClassName, string aDynamicSelectorDef, string anObjectSelector)
+        {
+            if (aCellInfo == null)
+            {
+                return;
+            }
+            aCellInfo.SelectableClassNames = string.IsNullOrEmpty(aClassName) ? Array.Empty<string>() : new[] { aClassName };
+            aCellInfo.ObjectSelector = anObjectSelector ?? "";
+            aCellInfo.DynamicSelectorDef = aDynamicSelectorDef ?? "";
+            if (aRow != null && !aRow.CanEditInstance)
+            {
+                aCellInfo.ReadOnly = true;
+            }
+        }
+
+        /// <summary>
+        /// A new range of the icons of type anIconType (one row per icon name), which the caller
+        /// may select on; the icon list is read once per type and kept in iconsHash. Null when the
+        /// model has no icon list for the type.
+        /// </summary>
+        private AlfaDataSet MakeIconsDataSet(AlfaIconType anIconType)
+        {
+            AlfaDataSet source = iconsHash.GetOrAdd(anIconType, t => _valueFieldHelper.GetIconsDataset(t));
+            if (source == null)
+            {
+                return null;
+            }
+            AlfaDataSet ds = new AlfaDataSet();
+            ds.CopyFrom(source);
+            return ds;
+        }
+
+        #endregion
+
+        #region Instance rights
+
+        /// <summary>Reads the rights of aRefs from the rights manager into the rights table.</summary>
+        private void StoreInstanceRights(IEnumerable<AlfaReference> aRefs, bool bOnlyMissing)
+        {
+            if (aRefs == null)
+            {
+                return;
+            }
+            if (dtInstanceRightsValue == null)
+            {
+                dtInstanceRightsValue = new Dictionary<AlfaReference, AccessRights>();
+            }
+            AlfaRefArray refs = new AlfaRefArray();
+            foreach (AlfaReference aRef in aRefs)
+            {
+                if (!AlfaReference.IsNullOrEmpty(aRef) && (!bOnlyMissing || !dtInstanceRightsValue.ContainsKey(aRef)))
+                {
+                    refs.Add(aRef);
+                }
+            }
+            if (refs.Count == 0)
+            {
+                return;
+            }
+            foreach (KeyValuePair<AlfaReference, AccessRights> entry in Cntx.ModelSource.RightsManager.GetInstanceRights(refs))
+            {
+                dtInstanceRightsValue[entry.Key] = entry.Value;
+            }
+        }
+
+        /// <summary>
+        /// Loads the rights of objects added to the view since the rights were loaded; objects
+        /// whose rights are known already are not read again.
+        /// </summary>
+        public void LoadDeltaInstanceRights(IEnumerable<AlfaReference> aNewRefs)
+        {
+            StoreInstanceRights(aNewRefs, true);
+        }
+
+        /// <summary>
+        /// Reads the rights of aRefs again, after a change was saved that can change what the
+        /// objects allow (the rights manager's short-term cache is dropped first).
+        /// </summary>
+        public void ReloadInstanceRights(IEnumerable<AlfaReference> aRefs)
+        {
+            Cntx.ModelSource.RightsManager.ClearShortTermHash();
+            StoreInstanceRights(aRefs, false);
+        }
+
+        /// <summary>
+        /// Applies the (reloaded) rights of the object of the edited row to the row: whether it
+        /// can be edited, whether it can be deleted, and read-only cells when it cannot be edited.
+        /// </summary>
+        public void RefreshRowAccessRighs(AlfaDataSet ds, CellUpdateInfo aCellUpdateInfo)
+        {
+            AlfaDataSetRow row = aCellUpdateInfo?.Row;
+            if (row == null)
+            {
+                return;
+            }
+            AccessRights currentRights = GetInstanceRightsFromHash(row.Reference) ?? AccessRights.READ;
+            bool canEditInstance = currentRights.HasFlag(AccessRights.WRITE);
+            row.CanEditInstance = canEditInstance;
+            row.IsReadOnly = !canEditInstance;
+            if (currentRights.HasFlag(AccessRights.DELETE))
+            {
+                row.AddCategory(CanDeleteCategory);
+            }
+            else
+            {
+                row._categories?.Remove(CanDeleteCategory);
+            }
+            if (!canEditInstance && ds != null)
+            {
+                for (int iCol = 0; iCol < ds.Columns.Count; iCol++)
+                {
+                    AlfaDataSetCellInfo cellInfo = row.GetCellInfo(iCol);
+                    if (cellInfo != null)
+                    {
+                        cellInfo.ReadOnly = true;
+                    }
+                }
+            }
+        }
+
+        #endregion
     }
 }

@@ -1,10 +1,8 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using QuanoLix.Utilities.Extensions;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
 using AlfaCore.DataWorkbench.DataWorkbenchCard;
-using AlfaCore.DataWorkbench.DataWorkbenchGantt;
 using System;
 using System.Collections;
 using System.Collections.Generic;

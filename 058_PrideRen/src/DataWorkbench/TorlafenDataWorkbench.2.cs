@@ -1,12 +1,9 @@
 using QuanoLix;
 using QuanoLix.Cryptography;
 using AlfaCore;
-using AlfaCore.Admin;
 using AlfaCore.DataWorkbench;
-using PrideRen.DataWorkbench.Model.Properties;
 using PrideRen.PresentationDataSet;
 using MibeNor;
-using HtmlSanitizationLibrary;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

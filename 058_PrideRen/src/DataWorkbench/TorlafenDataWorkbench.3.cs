@@ -7,18 +7,10 @@ using System.Collections;
 
 using System.Data;
 
-using PrideRen.DataWorkbench.PortfolioChart;
-using PrideRen.DataWorkbench.PortfolioChart.Data;
-using PrideRen.DataWorkbench.Deviations;
 using AlfaCore.DataWorkbench;
-using PrideRen.DataWorkbench.Timeline;
 
-using PrideRen.DataWorkbench.Gantt;
 using MS;
 using System.Web;
-using PrideRen.Documents;
-using static AlfaCore.AlfaEditManager;
-using AlfaCore.BackgroundActions;
 
 
 namespace PrideRen.DataWorkbench

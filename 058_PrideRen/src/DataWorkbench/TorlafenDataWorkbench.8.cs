@@ -5,19 +5,9 @@ using System.Linq;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
-using AlfaCore.DataWorkbench.DataWorkbenchBulkGrid;
-using AlfaCore.DataWorkbench.DataWorkbenchKanban;
-using AlfaCore.DataWorkbench.DataWorkbenchChart;
-using AlfaCore.DataWorkbench.DataWorkbenchDataQuality;
-using AlfaCore.DataWorkbench.DataWorkbenchGantt;
-using AlfaCore.DataWorkbench.DataWorkbenchPhasesMatrix;
 using PrideRen.PresentationDataSet;
-using MibeNor.PresentationDataSet;
 using AlfaCore.DataWorkbench.DataWorkbenchCard;
-using AlfaCore.DataWorkbench.DataWorkbenchCustomTableGrid;
 using MibeNor;
-using AlfaCore.DataWorkbench.DataWorkbenchPivotGrid;
-using AlfaCore.DataWorkbench.DataWorkbenchDashboard;
 
 namespace PrideRen.DataWorkbench
 {

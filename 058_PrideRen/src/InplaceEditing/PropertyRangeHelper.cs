@@ -11,7 +11,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.ModelSource;
 using AlfaCore.ModelSource.ModelSourceServices;
-using AlfaCore.Services;
 using PrideRen.Exceptions;
 
 using System.Collections.Generic;

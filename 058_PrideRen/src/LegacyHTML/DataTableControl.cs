@@ -1,16 +1,12 @@
 namespace PrideRen.LegacyHTML;
 using QuanoLix;
-using MibeNor.Model.Presentation;
 using AlfaCore;
-using AlfaCore.SQLObjects;
-using AlfaCore.Report;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Threading;
 using System.Xml;
-using AlfaCore.AQL;
 using MibeNor.Model.Common;
 using System.Collections;
 using System.Drawing;

@@ -16,7 +16,6 @@ using DataQualityFindingsModel = MibeNor.Model.Response.AlfaControlModels.Presen
 using PrideRen.NextGen;
 
 using PrideRen.NextGen.PresentationModelFactories;
-using PrideRen.Model.CaptionBar;
 
 namespace PrideRen.Model
 {

@@ -6,16 +6,12 @@ using MibeNor.Model.Response;
 using MibeNor.Model.Response.AlfaControlModels;
 using MibeNor.Model.Response.AlfaControlModels.Chart;
 using PrideRen.Infrastructure;
-using PrideRen.Model.CaptionBar;
 using PrideRen.NextGen.PresentationModelFactories;
 using AlfaCore.Infrastructure;
 
 using Microsoft.AspNetCore.Mvc;
 
-using MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.Gantt;
 using MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels;
-using QuanoLix.WebClientGraphics.Gantt;
-using PrideRen.Model.Gantt;
 namespace PrideRen.Model
 {
     /// <summary>

@@ -1,9 +1,6 @@
-using ObdaLix.UIModel.Interfaces;
 using QuanoLix;
 using AlfaCore.Infrastructure;
-using AlfaCore.Structures;
 using AlfaCore;
-using AlfaCore.Utils;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
 using System;

@@ -1,6 +1,5 @@
 using PrideRen.NextGen.PresentationModelFactories;
 using PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactories;
-using PrideRen.NextGen.PresentationModelFactories.DataQualityFindingsFactories;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Collections.Generic;

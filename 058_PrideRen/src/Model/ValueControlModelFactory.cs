@@ -1,15 +1,10 @@
 using System;
-using MibeNor.Utilities;
 using AlfaCore;
 using AlfaCore.Infrastructure;
-using MibeNor.Infrastructure;
 using PrideRen.Infrastructure;
-using MibeNor.Model.Infrastructure;
 using MibeNor.Model.Response;
 using AlfaCore.ClassModel;
 using AlfaCore.DataQuality;
-using AlfaCore.InstanceTranslation;
-using AlfaCore.MultiCulture;
 using AlfaCore.ModelSource.ModelSourceServices;
 using System.Linq;
 using QuanoLix.Cryptography;

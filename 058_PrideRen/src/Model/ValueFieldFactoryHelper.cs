@@ -1,6 +1,5 @@
 using PrideRen.Infrastructure;
 using QuanoLix;
-using QuanoLix.AlfaFormatters;
 using QuanoLix.Utilities;
 using AlfaCore;
 using AlfaCore.AlfaDataSetImplementation;
@@ -9,8 +8,6 @@ using AlfaCore.ClassModel;
 using AlfaCore.Infrastructure;
 using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.AutoSuggestLists;
-using PrideRen.AutoSuggestLists.AutoSuggestSearchList;
-using PrideRen.AlfaQueryViewHelpers;
 using PrideRen.AlfaViewRelatedClasses;
 using PrideRen.InplaceEditing;
 using MibeNor.Model.Response;
@@ -28,7 +25,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Web;
-using static MibeNor.Model.Enums.ResponseEnums;
 using MibeNor.Model.Response.AlfaControlModels.ValueControl;
 
 namespace PrideRen.Model;

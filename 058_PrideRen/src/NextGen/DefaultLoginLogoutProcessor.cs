@@ -9,7 +9,6 @@ using QuanoLix.Cryptography;
 using AlfaCore;
 using AlfaCore.Infrastructure;
 using PrideRen.Infrastructure;
-using PrideRen.NextGen.ModelFactories;
 using MibeNor.Factories;
 using MibeNor.Model;
 using MibeNor.Model.Configuration;

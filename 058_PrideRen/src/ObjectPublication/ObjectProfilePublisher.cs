@@ -10,7 +10,6 @@ using System.Drawing.Imaging;
 using System.Linq;
 using System.Threading.Tasks;
 using PrideRen;
-using AlfaCore.Reporting;
 using ObdaLix;
 
 

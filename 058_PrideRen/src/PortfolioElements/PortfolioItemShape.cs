@@ -3,7 +3,6 @@ using System.Globalization;
 using QuanoLix;
 using PrideRen.Html;
 
-using static MibeNor.DesignConstants;
 
 namespace PrideRen.PortfolioElements
 {

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Aspose.Slides;
 using Aspose.Slides.Export;
 using QuanoLix;
-using AlfaPublicationGenerator;
+using static PrideRen.AlfaPublicationGenerator;
 using Rectangle = System.Drawing.Rectangle;
 
 namespace PrideRen.PowerPoint

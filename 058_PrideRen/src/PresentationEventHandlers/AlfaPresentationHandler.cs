@@ -8,9 +8,7 @@ using System.Xml;
 
 
 using QuanoLix;
-using QuanoLix.Presentation;
 using AlfaCore;
-using AlfaCore.Workflow;
 using MibeNor.Model.Request;
 using MibeNor.Model.Response;
 using MibeNor.Model.Configuration;

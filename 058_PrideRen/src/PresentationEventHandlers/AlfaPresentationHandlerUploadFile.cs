@@ -5,11 +5,9 @@ using Microsoft.Extensions.Options;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using QuanoLix.Resource;
 using PrideRen.NextGen.PresentationModelFactories;
 using MibeNor.Model.Configuration;
 using MibeNor.ResourceProviders;
-using MibeNor.UI.UIExtensions;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace PrideRen.PresentationEventHandlers
@@ -177,7 +175,7 @@ namespace PrideRen.PresentationEventHandlers
 					args.ReadTables = tb.ReadTables;
 					args.WriteTables = tb.WriteTables;
 					args.IndexTables = tb.IndexTables;
-					e.Sender.FillADIFParameters(args);
+					((AlfaPresentationObject)e.Sender).FillADIFParameters(args);
 					ADIF_SchemeManager mngr = new ADIF_SchemeManager(ms);
 					try
 					{

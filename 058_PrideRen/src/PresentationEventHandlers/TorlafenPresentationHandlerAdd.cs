@@ -9,7 +9,6 @@ using MibeNor.Model.Response;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.FileProviders;
 using Microsoft.Extensions.Options;
-using static QuanoLix.StringConstant;
 using MibeNor.Model.Configuration;
 using MibeNor.ResourceProviders;
 

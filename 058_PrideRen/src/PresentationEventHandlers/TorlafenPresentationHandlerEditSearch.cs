@@ -1,12 +1,8 @@
 using QuanoLix;
-using QuanoLix.Database;
 using AlfaCore;
-using AlfaCore.Attachments.DataModel;
 using PrideRen.NextGen.PresentationModelFactories;
 using PrideRen.PresentationObjects;
-using PrideRen.PresentationObjects.DataSetClasses;
 using PrideRen.PresentationObjects.MultilevelPresentationDataSetClasses;
-using PrideRen.PresentationObjects.PresentationObjectInterfaces;
 using MibeNor.Model.Response;
 using MibeNor.Model.Response.AlfaControlModels;
 using System;

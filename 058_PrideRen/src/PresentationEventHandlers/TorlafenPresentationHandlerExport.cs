@@ -1,11 +1,8 @@
 using QuanoLix;
-using QuanoLix.Database;
 using AlfaCore.Infrastructure;
 using PrideRen.NextGen.PresentationModelFactories;
 using PrideRen.PresentationExport;
 using PrideRen.PresentationObjects;
-using PrideRen.PresentationObjects.DataSetClasses;
-using PrideRen.PresentationObjects.PresentationObjectInterfaces;
 using MibeNor.Model.Request;
 using MibeNor.Model.Response;
 using MibeNor.Model.Response.AlfaControlModels;

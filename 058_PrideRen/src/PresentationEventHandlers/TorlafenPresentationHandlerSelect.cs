@@ -9,7 +9,6 @@ namespace PrideRen.PresentationEventHandlers
     using MibeNor.Model.Configuration;
     using MibeNor.Model.Response;
     using MibeNor.ResourceProviders;
-    using MibeNor.Utils;
     using Microsoft.Extensions.DependencyInjection;
     using Microsoft.Extensions.FileProviders;
     using Microsoft.Extensions.Options;

@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.Dto;
 
 namespace PrideRen.PresentationExport;
 

@@ -1,12 +1,9 @@
 using AlfaCore;
-using AlfaCore.Reports;
-using AlfaCore.Structure;
 using QuanoLix;
 using System;
 using System.Collections;
 using MibeNor.Model.Response;
 using MibeNor.Model.Response.AlfaControlModels.Diagram;
-using AlfaCore.Language;
 using MibeNor.Model.Response.AlfaControlModels;
 
 namespace PrideRen.ViewHandlers;

@@ -11,8 +11,6 @@ using QuanoLix.Cryptography;
 using AlfaCore;
 using AlfaCore.Events;
 using AlfaCore.Infrastructure;
-using AlfaCore.ModelItems;
-using AlfaCore.ModelItems.Interfaces;
 using AlfaCore.UserNotifications;
 
 using MibeNor.ResourceProviders;

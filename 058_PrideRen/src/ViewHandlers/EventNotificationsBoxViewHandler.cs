@@ -10,8 +10,6 @@ using QuanoLix.Utilities;
 using AlfaCore;
 using AlfaCore.Events;
 using AlfaCore.Infrastructure;
-using AlfaCore.ModelItems;
-using AlfaCore.Tasks;
 using AlfaCore.UserNotifications;
 
 using MibeNor.ResourceProviders;

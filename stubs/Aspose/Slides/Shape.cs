@@ -12,6 +12,9 @@ namespace Aspose.Slides
         float Width { get; set; }
 
         float Height { get; set; }
+
+        /// <summary>The action on a click on the shape; null for none.</summary>
+        IHyperlink HyperlinkClick { get; set; }
     }
 
     public abstract class Shape : IShape
@@ -25,5 +28,7 @@ namespace Aspose.Slides
         public virtual float Width { get; set; }
 
         public virtual float Height { get; set; }
+
+        public IHyperlink HyperlinkClick { get; set; }
     }
 }

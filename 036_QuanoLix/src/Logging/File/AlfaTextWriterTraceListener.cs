@@ -155,7 +155,7 @@ namespace QuanoLix.Logging.File
                     try
                     {
                         // Replace changes every ".log" in the path, not only the extension.
-                        ZipUtils.CompressFile(oldFileName, oldFileName.Replace(fileExtension, ".zip"));
+                        ZipUtils.CompressFile(oldFileName, oldFileName.Replace(fileExtension, ".zip"), null);
                         System.IO.File.Delete(oldFileName);
                     }
                     catch

@@ -4,7 +4,6 @@ using MibeNor;
 using MailKit.Security;
 using System.Runtime;
 using System.Xml.Schema;
-using static QuanoLix.AlfaExtensions;
 using static QuanoLix.XmlSerializableUtils;
 
 namespace AlfaCore.ResourceBundles

@@ -8,7 +8,6 @@ using Microsoft.Bot.Schema;
 using System.Reflection;
 using System.Text;
 using static QuanoLix.AccessibilityUtils;
-using static QuanoLix.AlfaExtensions;
 using static QuanoLix.VisibilityUtils;
 using static QuanoLix.XmlSerializableUtils;
 

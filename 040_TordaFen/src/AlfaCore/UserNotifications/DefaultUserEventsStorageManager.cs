@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using QuanoLix;
 using QuanoLix.Utilities;
-using AlfaPersistence;
 using AlfaCore;
 using static QuanoLix.LogHelper;
 using QuanoLix.TextFormatting;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using QuanoLix;
-using QuanoLix.Internal;
 using System.Reflection;
 
 namespace AlfaCore.AssemblyExtensions;

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
+using AlfaCore.DatabaseTableUsageModel;
+using AlfaCore.Rest.v2;
 using QuanoLix;
 
 namespace AlfaCore.Events
@@ -246,7 +249,19 @@ namespace AlfaCore.Events
         {
             if (states == null || states.Length == 0)
                 return new EventArray();
-            return ReadEvents(StateCondition(states));
+            // Events the solver has already dealt with are not offered again.
+            EventArray events = new EventArray();
+            AlfaDataSet ds = ReadEventRows(StateCondition(states));
+            bool bHasSolved = ds.Columns.Contains(EVPROP_SOLVED);
+            for (int i = 0; i < ds.Count; i++)
+            {
+                if (bHasSolved && ds.GetBool(i, EVPROP_SOLVED))
+                    continue;
+                Event ev = new Event();
+                ev.ReadFromDataSet(ds, i);
+                events.Add(ev);
+            }
+            return events;
         }
 
         /// <summary>
@@ -317,7 +332,7 @@ namespace AlfaCore.Events
         /// </summary>
         public Event RegisterEvent(AEMF_EventTemplate template, AlfaReference baseObject,
             AlfaReference cntxObject = null, AlfaReference connection = null,
-            System.Collections.Generic.Dictionary<string, string> args = null)
+            Dictionary<string, string> args = null)
         {
             EventRegisterInfo info = new EventRegisterInfo(template)
             {
@@ -332,7 +347,7 @@ namespace AlfaCore.Events
         /// </summary>
         public Event RegisterEvent(string templateName, AlfaReference baseObject,
             AlfaReference cntxObject = null, AlfaReference connection = null,
-            System.Collections.Generic.Dictionary<string, string> args = null)
+            Dictionary<string, string> args = null)
         {
             EventRegisterInfo info = new EventRegisterInfo(templateName)
             {
@@ -342,15 +357,106 @@ namespace AlfaCore.Events
             return RegisterEvent(info, connection, args);
         }
 
+        /// <summary>
+        /// Queues an event of the template with its content (the event's Args), the time it may
+        /// start at (default: at once), its expected execution time in minutes, the trigger and
+        /// the user and profile it runs for. When the template executes immediately, the event is
+        /// run at once: on a worker thread when useJobThread is set, otherwise before the call
+        /// returns. digiSignUserNo names the user the event is signed for (its user id) when the
+        /// user name is blank.
+        /// </summary>
+        public Event RegisterEvent(AEMF_EventTemplate template, AlfaReference baseObject,
+            AlfaReference cntxObject, AlfaReference connection, Dictionary<string, string> args,
+            string content, DateTime startTime = default, int expectedExecutionTime = 0,
+            EventTriggerTypes triggerType = EventTriggerTypes.BRIRITOR, string userName = "",
+            string userProfile = "", bool useJobThread = false, string digiSignUserNo = null)
+        {
+            EventRegisterInfo info = new EventRegisterInfo(template);
+            FillInfo(info, baseObject, cntxObject, content, startTime, expectedExecutionTime, triggerType,
+                string.IsNullOrEmpty(userName) ? digiSignUserNo : userName, userProfile);
+            return RegisterEvent(info, connection, args, useJobThread);
+        }
+
+        /// <summary>
+        /// As the form above, for the template with the given name.
+        /// </summary>
+        public Event RegisterEvent(string templateName, AlfaReference baseObject,
+            AlfaReference cntxObject, AlfaReference connection, Dictionary<string, string> args,
+            string content, DateTime startTime = default, int expectedExecutionTime = 0,
+            EventTriggerTypes triggerType = EventTriggerTypes.BRIRITOR, string userName = "",
+            string userProfile = "", bool useJobThread = false, string digiSignUserNo = null)
+        {
+            EventRegisterInfo info = new EventRegisterInfo(templateName);
+            FillInfo(info, baseObject, cntxObject, content, startTime, expectedExecutionTime, triggerType,
+                string.IsNullOrEmpty(userName) ? digiSignUserNo : userName, userProfile);
+            return RegisterEvent(info, connection, args, useJobThread);
+        }
+
+        /// <summary>
+        /// Queues an event of the template; with registerInstanceIntoDB the event row gets its
+        /// instance id reserved in the database at once. The tables the event reads and writes
+        /// (besides those of the template) are stored with it, so that the event bus does not run
+        /// it while another event writes one of them. A call-back connection is kept for the
+        /// event's result.
+        /// </summary>
+        public Event RegisterEvent(AEMF_EventTemplate template, AlfaReference baseObject,
+            AlfaReference cntxObject, AlfaReference connection, Dictionary<string, string> args,
+            string content, DateTime startTime, int expectedExecutionTime, bool registerInstanceIntoDB,
+            EventTriggerTypes triggerType = EventTriggerTypes.BRIRITOR, string userName = "",
+            string userProfile = "", DatabaseTablesUsage tablesUsage = null,
+            AlfaRestConnectionInfo callBackConnection = null)
+        {
+            EventRegisterInfo info = new EventRegisterInfo(template);
+            FillInfo(info, baseObject, cntxObject, content, startTime, expectedExecutionTime, triggerType, userName, userProfile);
+            info.CreateInDbDirect = registerInstanceIntoDB;
+            info.CallBackConnection = callBackConnection;
+            if (tablesUsage != null)
+                info.TablesUsage.Add(tablesUsage);
+            return RegisterEvent(info, connection, args, false);
+        }
+
+        /// <summary>
+        /// As the form above, for the template with the given name.
+        /// </summary>
+        public Event RegisterEvent(string templateName, AlfaReference baseObject,
+            AlfaReference cntxObject, AlfaReference connection, Dictionary<string, string> args,
+            string content, DateTime startTime, int expectedExecutionTime, bool registerInstanceIntoDB,
+            EventTriggerTypes triggerType = EventTriggerTypes.BRIRITOR, string userName = "",
+            string userProfile = "", DatabaseTablesUsage tablesUsage = null,
+            AlfaRestConnectionInfo callBackConnection = null)
+        {
+            EventRegisterInfo info = new EventRegisterInfo(templateName);
+            FillInfo(info, baseObject, cntxObject, content, startTime, expectedExecutionTime, triggerType, userName, userProfile);
+            info.CreateInDbDirect = registerInstanceIntoDB;
+            info.CallBackConnection = callBackConnection;
+            if (tablesUsage != null)
+                info.TablesUsage.Add(tablesUsage);
+            return RegisterEvent(info, connection, args, false);
+        }
+
+        private static void FillInfo(EventRegisterInfo info, AlfaReference baseObject, AlfaReference cntxObject,
+            string content, DateTime startTime, int expectedExecutionTime, EventTriggerTypes triggerType,
+            string userName, string userProfile)
+        {
+            info.BaseObject = baseObject ?? AlfaReference.Empty;
+            info.CntxObject = cntxObject ?? AlfaReference.Empty;
+            info.Content = content ?? "";
+            info.StartTime = startTime;
+            info.ExpectedExecutionTime = expectedExecutionTime;
+            info.TriggerType = triggerType;
+            info.EventUserName = userName ?? "";
+            info.EventUserProfile = userProfile ?? "";
+        }
+
         private Event RegisterEvent(EventRegisterInfo info, AlfaReference connection,
-            System.Collections.Generic.Dictionary<string, string> args)
+            Dictionary<string, string> args, bool useJobThread = false)
         {
             if (args != null)
             {
                 foreach (var arg in args)
                     info.InternalArgs[arg.Key] = arg.Value;
             }
-            return RegisterEvent(info, connection);
+            return RegisterEvent(info, connection, useJobThread);
         }
 
         /// <summary>
@@ -359,14 +465,18 @@ namespace AlfaCore.Events
         /// </summary>
         public Event RegisterEvent(EventRegisterInfo anInfo)
         {
-            return RegisterEvent(anInfo, (AlfaReference)null);
+            return RegisterEvent(anInfo, (AlfaReference)null, false);
         }
 
-        private Event RegisterEvent(EventRegisterInfo anInfo, AlfaReference connection)
+        private Event RegisterEvent(EventRegisterInfo anInfo, AlfaReference connection, bool useJobThread)
         {
             AEMF_EventTemplate template = anInfo.Template ?? EventTemplates.GetEventTemplate(anInfo.TemplateName);
             if (template == null)
                 throw new AlfaCoreException(string.Format(Tr.Translate("Event template '{0}' not found."), anInfo.TemplateName));
+
+            // An event of a template that executes immediately is not left to the event bus: it is
+            // stored as executing, so that no server picks it up, and run below.
+            anInfo.ExecuteImmediately = template.ExecuteImmediately;
 
             Event ev = new Event
             {
@@ -374,7 +484,7 @@ namespace AlfaCore.Events
                 Comment = template.Comment,
                 EventType = template.EventType,
                 NotificationType = template.NotificationType,
-                State = EventStates.PENDING,
+                State = anInfo.ExecuteImmediately ? EventStates.EXECUTING : EventStates.PENDING,
                 TriggerType = anInfo.TriggerType,
                 Connection = connection ?? AlfaReference.Empty,
                 BaseObject = anInfo.BaseObject ?? AlfaReference.Empty,
@@ -383,11 +493,14 @@ namespace AlfaCore.Events
                 ExpectedExecutionTime = anInfo.ExpectedExecutionTime,
                 ReregisterMin = template.ReregisterMin,
                 ExclusiveDbAccess = template.ExclusiveDbAccess,
+                Priority = template.Priority,
                 Sender = MS.Name ?? "",
                 UserID = anInfo.EventUserName ?? "",
                 UserInfo = anInfo.EventUserProfile ?? "",
                 OriginatedUserRef = string.IsNullOrEmpty(anInfo.OriginatingUserRef) ? AlfaReference.Empty : new AlfaReference(anInfo.OriginatingUserRef)
             };
+            if (anInfo.CallBackConnection != null)
+                ev.ConnectionArgs = JsonUtils.SerializeObject(anInfo.CallBackConnection, false, false);
             if (!string.IsNullOrEmpty(template.AssemblyName) || anInfo.InternalArgs.Count > 0)
             {
                 ev.SystemArgs = new Event.SystemInfo
@@ -399,19 +512,407 @@ namespace AlfaCore.Events
                 ev.SystemArgs.AddArguments(anInfo.InternalArgs);
             }
 
+            DatabaseTablesUsage tablesUsage = new DatabaseTablesUsage();
+            tablesUsage.Add(template.TablesUsage);
+            tablesUsage.Add(anInfo.TablesUsage);
+
+            DateTime startTime = anInfo.StartTime;
+            if (anInfo.StartDelay > 0)
+                startTime = (startTime == default ? DateTime.Now : startTime).AddSeconds(anInfo.StartDelay);
+
             MS.StartInMemoryTransaction(true);
             bool bCommit = false;
             try
             {
-                AlfaInstance inst = MS.Context.CreateInstance(EventCommon.EVCLASS_NAME);
+                AlfaInstance inst = anInfo.CreateInDbDirect
+                    ? MS.Context.CreateInstanceDirect(EventCommon.EVCLASS_NAME)
+                    : MS.Context.CreateInstance(EventCommon.EVCLASS_NAME);
                 ev.PutIntoInstance(MS, inst);
+                inst.PutValue(EventCommon.EVPROP_OCCURTIME, DateTime.Now);
+                if (startTime != default)
+                    inst.PutValue(EventCommon.EVPROP_STARTTIME, startTime);
+                if (anInfo.ExecuteImmediately)
+                {
+                    inst.PutValue(EventCommon.EVPROP_EXECTIME, DateTime.Now);
+                    inst.PutValue(EventCommon.EVPROP_EXECUTING_SERVER, GetServerID());
+                }
+                WriteTablesUsage(ev.Reference, tablesUsage);
                 bCommit = true;
             }
             finally
             {
                 MS.EndInMemoryTransaction(bCommit, false);
             }
+
+            if (anInfo.ExecuteImmediately)
+            {
+                if (useJobThread)
+                    System.Threading.Tasks.Task.Run(() => ExecuteEvent(ev));
+                else
+                    ExecuteEvent(ev);
+            }
             return ev;
+        }
+
+        /// <summary>
+        /// One ALFA_EVENT_TABLE row per named table. The usage mode is stored as 1 for reading and
+        /// 2 for writing: the pending-events query holds back an event while an executing event
+        /// writes (mode 2) one of its tables.
+        /// </summary>
+        private void WriteTablesUsage(AlfaReference evRef, DatabaseTablesUsage tablesUsage)
+        {
+            if (tablesUsage == null || tablesUsage.IsEmpty || !MS.Classes.Contains(EventCommon.TABCLASS_NAME))
+                return;
+            foreach (DatabaseTableUsageEntry entry in tablesUsage.WriteOrReadEntries)
+            {
+                AlfaInstance tabInst = MS.Context.CreateInstance(EventCommon.TABCLASS_NAME);
+                tabInst.PutValue(EventCommon.TABPROP_EVENT, evRef);
+                tabInst.PutValue(EventCommon.TABPROP_NAME, entry.TableName);
+                tabInst.PutValue(EventCommon.TABPROP_USAGE, entry.UsageMode == DatabaseTableUsageEntry.TableUsageMode.Write ? 2 : 1);
+                tabInst.PutValue(EventCommon.TABPROP_INDEXREBUILD, entry.RebuildIndicesAfterUsage);
+            }
+        }
+
+        //****************************************************
+        // Execution and solving
+        //****************************************************
+
+        /// <summary>
+        /// Column set when the solver has dealt with a failed event; such events are not offered
+        /// to it again.
+        /// </summary>
+        public const string EVPROP_SOLVED = "SOLVED";
+
+        /// <summary>
+        /// The id of the server this model source runs in; events it executes are stamped with it.
+        /// </summary>
+        private string GetServerID()
+        {
+            return MS.Alias?.GetAlfaServerUniqueID() ?? "";
+        }
+
+        private bool EventClassHasProperty(string aPropName)
+        {
+            AlfaClass c = MS.FindClassByName(EventCommon.EVCLASS_NAME);
+            return c != null && c.HasProperty(aPropName);
+        }
+
+        /// <summary>
+        /// Changes the stored event in a transaction of its own.
+        /// </summary>
+        private void UpdateEventRow(AlfaReference aRef, Action<AlfaInstance> update)
+        {
+            MS.StartInMemoryTransaction(true);
+            bool bCommit = false;
+            try
+            {
+                AlfaInstance inst = MS.GetInstanceForUpdate(aRef);
+                update(inst);
+                bCommit = true;
+            }
+            finally
+            {
+                MS.EndInMemoryTransaction(bCommit, false);
+            }
+        }
+
+        /// <summary>
+        /// A handler failed when its state says so, or when it has no state but a message (as the
+        /// executor returns for a handler method that cannot be found).
+        /// </summary>
+        private static bool HasFailed(ErrorState es)
+        {
+            if (es == null)
+                return false;
+            if (es.Error == AppError.None)
+                return !string.IsNullOrEmpty(es.Message);
+            return es.Error != AppError.Ok && es.Error != AppError.Warning;
+        }
+
+        /// <summary>
+        /// Runs the event's OnBegin, OnExecute and OnEnd handlers in turn, stopping at the first
+        /// that fails. A failure leaves the event in EXECUTION_ERROR with the handler's message.
+        /// Otherwise an event whose template finishes after the callback (or externally) stays
+        /// EXECUTING until that finishes it; any other one is FINISHED. A finished event whose
+        /// template asks for reregistration is queued again.
+        /// </summary>
+        public void ExecuteEvent(Event ev)
+        {
+            if (ev == null)
+                return;
+            if (string.IsNullOrEmpty(ev.ExecutingServer))
+                ev.ExecutingServer = GetServerID();
+
+            ev.State = EventStates.EXECUTING;
+            UpdateEventRow(ev.Reference, inst =>
+            {
+                inst.PutValue(EventCommon.EVPROP_STATE, EventStates.EXECUTING.ToString());
+                inst.PutValue(EventCommon.EVPROP_EXECTIME, DateTime.Now);
+                inst.PutValue(EventCommon.EVPROP_EXECUTING_SERVER, ev.ExecutingServer ?? "");
+            });
+
+            ErrorState es;
+            try
+            {
+                es = EventCodeExecutor.RunOnBeginMethod(this, ev);
+                if (!HasFailed(es))
+                    es = EventCodeExecutor.RunOnExecuteMethod(this, ev);
+                if (!HasFailed(es))
+                    es = EventCodeExecutor.RunOnEndMethod(this, ev);
+            }
+            catch (Exception ex)
+            {
+                es = new ErrorState(ex, AppError.Error);
+            }
+
+            if (HasFailed(es))
+            {
+                LogHelper.WriteError(LogSubjects.EVENT_BUS, "AEMF.ExecuteEvent " + ev.Reference + ": " + es.Message);
+                ev.State = EventStates.EXECUTION_ERROR;
+                UpdateEventRow(ev.Reference, inst =>
+                {
+                    inst.PutValue(EventCommon.EVPROP_STATE, EventStates.EXECUTION_ERROR.ToString());
+                    inst.PutValue(EventCommon.EVPROP_MESSAGE, es.Message ?? "");
+                    inst.PutValue(EventCommon.EVPROP_COMPLETIONTIME, DateTime.Now);
+                });
+                return;
+            }
+
+            AEMF_EventTemplate template = EventTemplates.GetEventTemplate(ev.Name);
+            if (template != null && template.FinishingMode != AEMF_EventTemplate.FinishingModes.FinishAfterDispatch)
+                return; // the callback (or whoever runs it outside) finishes the event
+
+            ev.State = EventStates.FINISHED;
+            UpdateEventRow(ev.Reference, inst =>
+            {
+                inst.PutValue(EventCommon.EVPROP_STATE, EventStates.FINISHED.ToString());
+                if (!string.IsNullOrEmpty(es?.Message))
+                    inst.PutValue(EventCommon.EVPROP_MESSAGE, es.Message);
+                inst.PutValue(EventCommon.EVPROP_COMPLETIONTIME, DateTime.Now);
+            });
+
+            if (ev.ReregisterMin > 0)
+                ReregisterEvent(ev, null, "");
+        }
+
+        /// <summary>
+        /// Runs the OnSolveTermination handler of a forcefully terminated event. While it runs the
+        /// event is SOLVING_FORCEFULLY_TERMINATED; afterwards it is back in
+        /// EXECUTION_FORCEFULLY_TERMINATED, marked solved, with the handler's message.
+        /// </summary>
+        public void SolveTerminatedEvent(Event ev)
+        {
+            if (ev == null)
+                return;
+            SolveEvent(ev, EventStates.SOLVING_FORCEFULLY_TERMINATED, EventStates.EXECUTION_FORCEFULLY_TERMINATED,
+                () => EventCodeExecutor.RunOnSolveTermination(this, ev));
+        }
+
+        /// <summary>
+        /// Runs the OnSolveError handler of a failed event: an execution error is solved in
+        /// SOLVING_EXECUTION_ERROR and goes back to EXECUTION_ERROR, any other error in
+        /// SOLVING_ERROR and back to ERROR.
+        /// </summary>
+        public void SolveErrorEvent(Event ev)
+        {
+            if (ev == null)
+                return;
+            bool bExecutionError = ev.State == EventStates.EXECUTION_ERROR || ev.State == EventStates.SOLVING_EXECUTION_ERROR;
+            SolveEvent(ev,
+                bExecutionError ? EventStates.SOLVING_EXECUTION_ERROR : EventStates.SOLVING_ERROR,
+                bExecutionError ? EventStates.EXECUTION_ERROR : EventStates.ERROR,
+                () => EventCodeExecutor.RunOnSolveError(this, ev));
+        }
+
+        private void SolveEvent(Event ev, EventStates solvingState, EventStates failedState, Func<ErrorState> solve)
+        {
+            if (string.IsNullOrEmpty(ev.ExecutingServer))
+                ev.ExecutingServer = GetServerID();
+            ev.State = solvingState;
+            UpdateEventRow(ev.Reference, inst =>
+            {
+                inst.PutValue(EventCommon.EVPROP_STATE, solvingState.ToString());
+                inst.PutValue(EventCommon.EVPROP_EXECUTING_SERVER, ev.ExecutingServer ?? "");
+            });
+
+            ErrorState es;
+            try
+            {
+                es = solve();
+            }
+            catch (Exception ex)
+            {
+                es = new ErrorState(ex, AppError.Error);
+            }
+
+            ev.State = failedState;
+            UpdateSolvedState(ev, es?.Message ?? "", !HasFailed(es));
+        }
+
+        /// <summary>
+        /// Writes the event's state after solving and marks it as dealt with, so that it is not
+        /// offered to the solver again. A non-empty message replaces the stored one; a solved event
+        /// gets its completion time.
+        /// </summary>
+        public void UpdateSolvedState(Event ev, string message, bool bSolved)
+        {
+            if (ev == null)
+                return;
+            bool bHasSolved = EventClassHasProperty(EVPROP_SOLVED);
+            UpdateEventRow(ev.Reference, inst =>
+            {
+                inst.PutValue(EventCommon.EVPROP_STATE, ev.State.ToString());
+                if (!string.IsNullOrEmpty(message))
+                    inst.PutValue(EventCommon.EVPROP_MESSAGE, message);
+                if (bHasSolved)
+                    inst.PutValue(EVPROP_SOLVED, true);
+                if (bSolved)
+                    inst.PutValue(EventCommon.EVPROP_COMPLETIONTIME, DateTime.Now);
+            });
+        }
+
+        /// <summary>
+        /// Events this server was executing when it went down (or is going down) can no longer
+        /// finish: they are set to EXECUTION_FORCEFULLY_TERMINATED with the termination message.
+        /// </summary>
+        public void CheckTerminatedEvents()
+        {
+            string serverID = GetServerID();
+            AlfaDataSet ds = ReadEventRows(StateCondition(new[] { EventStates.EXECUTING }));
+            bool bHasServer = ds.Columns.Contains(EventCommon.EVPROP_EXECUTING_SERVER);
+            for (int i = 0; i < ds.Count; i++)
+            {
+                if (bHasServer && !string.Equals(ds.GetString(i, EventCommon.EVPROP_EXECUTING_SERVER).Trim(), serverID, StringComparison.OrdinalIgnoreCase))
+                    continue;
+                AlfaReference aRef = ds[i].Reference;
+                LogHelper.WriteDebug(LogSubjects.EVENT_BUS, "EventBus.TerminatedEvent " + aRef);
+                UpdateEventRow(aRef, inst =>
+                {
+                    inst.PutValue(EventCommon.EVPROP_STATE, EventStates.EXECUTION_FORCEFULLY_TERMINATED.ToString());
+                    inst.PutValue(EventCommon.EVPROP_MESSAGE, EventCommon.EVMSG_EVENT_TERMINATED);
+                    inst.PutValue(EventCommon.EVPROP_COMPLETIONTIME, DateTime.Now);
+                });
+            }
+        }
+
+        /// <summary>
+        /// Executing events that have run longer than their expected execution time (in minutes,
+        /// counted from the start of their execution) are canceled.
+        /// </summary>
+        public void CheckUpdateExpectedExecutionTime()
+        {
+            if (!EventClassHasProperty(EventCommon.EVPROP_EXPECTED_EXECUTIONTIME))
+                return;
+            AlfaDataSet ds = ReadEventRows(StateCondition(new[] { EventStates.EXECUTING }));
+            bool bHasExecTime = ds.Columns.Contains(EventCommon.EVPROP_EXECTIME);
+            DateTime now = DateTime.Now;
+            for (int i = 0; i < ds.Count; i++)
+            {
+                int expectedMinutes = ds.GetInt(i, EventCommon.EVPROP_EXPECTED_EXECUTIONTIME);
+                if (expectedMinutes <= 0)
+                    continue;
+                DateTime started = bHasExecTime ? ds.GetDate(i, EventCommon.EVPROP_EXECTIME) : DateTime.MinValue;
+                if (started == DateTime.MinValue)
+                    started = ds.GetDate(i, EventCommon.EVPROP_OCCURTIME);
+                if (started == DateTime.MinValue || started.AddMinutes(expectedMinutes) > now)
+                    continue;
+                string message = string.Format(Tr.Translate("The event has exceeded its expected execution time of {0} minutes."), expectedMinutes);
+                UpdateEventRow(ds[i].Reference, inst =>
+                {
+                    inst.PutValue(EventCommon.EVPROP_STATE, EventStates.CANCELED.ToString());
+                    inst.PutValue(EventCommon.EVPROP_MESSAGE, message);
+                    inst.PutValue(EventCommon.EVPROP_COMPLETIONTIME, now);
+                });
+            }
+        }
+
+        /// <summary>
+        /// Start-up work of the event listener: the task execution service registers (or
+        /// reregisters) its cleaner of offline execution results.
+        /// </summary>
+        public void OnStartEventListener()
+        {
+            PrideRen.OfflineExecutionStateManager.OnStartTaskExecutionService(this);
+        }
+
+        /// <summary>
+        /// Queues the stored event again: pending, starting after its reregistration interval
+        /// (in minutes; at once when there is none), with new arguments when args is not null and
+        /// the given message.
+        /// </summary>
+        public void ReregisterEvent(Event ev, string args = null, string message = null)
+        {
+            if (ev == null || AlfaReference.IsNullOrEmpty(ev.Reference))
+                return;
+            if (args != null)
+                ev.Args = args;
+            ev.State = EventStates.PENDING;
+            DateTime startTime = ev.ReregisterMin > 0 ? DateTime.Now.AddMinutes(ev.ReregisterMin) : DateTime.Now;
+            bool bHasSolved = EventClassHasProperty(EVPROP_SOLVED);
+            UpdateEventRow(ev.Reference, inst =>
+            {
+                inst.PutValue(EventCommon.EVPROP_STATE, EventStates.PENDING.ToString());
+                inst.PutValue(EventCommon.EVPROP_STARTTIME, startTime);
+                inst.PutValue(EventCommon.EVPROP_MESSAGE, message ?? "");
+                inst.PutValue(EventCommon.EVPROP_EXECUTING_SERVER, "");
+                if (args != null)
+                    inst.PutValue(EventCommon.EVPROP_ARGS, string.IsNullOrEmpty(args) ? ""
+                        : QuanoLix.Cryptography.AlfaSymmetricCryptographyManager.EncryptDataToString(args, "", false));
+                if (bHasSolved)
+                    inst.PutValue(EVPROP_SOLVED, false);
+            });
+        }
+
+        /// <summary>
+        /// Reports the end of an ADIF run started by an event of another server: posts the event id,
+        /// whether the run failed and its log to that server's event callback.
+        /// </summary>
+        public void SendEventCallback(string eventCallbackID, string restService, string restUserName,
+            string restPassword, bool bHasErrors, string sessionLog)
+        {
+            AlfaRestConnectionInfo conn = new AlfaRestConnectionInfo
+            {
+                Service = restService,
+                UserName = restUserName ?? "",
+                UserPassword = restPassword ?? "",
+                Name = "Event Callback",
+                IsActive = true
+            };
+            RestEventCallbackRequest req = new RestEventCallbackRequest
+            {
+                EventID = eventCallbackID ?? "",
+                Error = bHasErrors,
+                Message = sessionLog ?? ""
+            };
+            new AlfaRestClient(MS).CallEventCallback(conn, req, false);
+        }
+
+        /// <summary>
+        /// The IDoc document an ADIF run of the event produced: the file recorded in the ADIF
+        /// session the event started. An empty reference when there is none.
+        /// </summary>
+        public AlfaReference GetEventIDocAttachment(AlfaReference eventRef)
+        {
+            if (AlfaReference.IsNullOrEmpty(eventRef) || !MS.Classes.Contains(ADIF_Process.SESSION_CLASS))
+                return AlfaReference.Empty;
+
+            AlfaSql s = new AlfaSql(ADIF_Process.SESSION_CLASS,
+                ADIF_Process.SESSION_CLASS_PROPNAME_IDOC_FOLDER + "," + ADIF_Process.SESSION_CLASS_PROPNAME_IDOC_FILE, "START_TIME");
+            s.Where = "EVENT = '" + AlfaSql.GetSqlString(eventRef.ToRefString()) + "'";
+            AlfaDataSet ds = MS.GetDataSet(s);
+            for (int i = ds.Count - 1; i >= 0; i--)
+            {
+                string folder = ds.GetString(i, ADIF_Process.SESSION_CLASS_PROPNAME_IDOC_FOLDER);
+                string file = ds.GetString(i, ADIF_Process.SESSION_CLASS_PROPNAME_IDOC_FILE);
+                if (string.IsNullOrWhiteSpace(folder) || string.IsNullOrWhiteSpace(file))
+                    continue;
+                if (!folder.EndsWith("\\"))
+                    folder += "\\";
+                DocNodeInfo doc = MS.DocManager.FindDocumentByPath(folder + file);
+                if (doc != null)
+                    return doc.Reference;
+            }
+            return AlfaReference.Empty;
         }
     }
 }

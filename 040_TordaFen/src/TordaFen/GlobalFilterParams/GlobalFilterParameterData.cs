@@ -14,7 +14,7 @@ public class GlobalFilterParameterUserData : IAlfaXmlSerializable
 
     public List<GlobalFilterParameterData> parametersData { get; set; }
 
-    public string parametersSerialized => XmlSerializableUtils.SerializeToXml(parametersData);
+    public string parametersSerialized => XmlSerializableUtils.SerializeToXml(parametersData, System.Text.Encoding.UTF8);
 
     /// <summary>
     /// This adds only the items whose ParamName (compared case-insensitively) is not already

@@ -74,7 +74,7 @@ namespace AlfaCore.Licensing
                 {
                     oAlfaModelSource.User = anUserRef;
                 }
-                sqlQuery = AlfaSql.GetParametrizedSql(oAlfaModelSource, sqlQuery);
+                sqlQuery = AlfaSql.GetParametrizedSql(oAlfaModelSource, sqlQuery, AlfaReference.Empty, AlfaReference.Empty);
                 LogHelper.WriteInfo(LogSubjects.CoreExceptions, $"Lic GetDataSetReference SQL {sqlQuery}.");
                 AlfaDataSet adsResult = oAlfaModelSource.GetDataSetSql(sqlQuery);
                 if (adsResult?.Rows.Count > 0)

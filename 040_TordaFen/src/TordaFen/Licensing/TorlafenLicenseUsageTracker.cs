@@ -301,6 +301,7 @@ namespace AlfaCore.Licensing
                     iCount = iCount + usageBreakup.ConsumedCount;
                     anLicPolicy.UsageBreakups.Add(usageBreakup);
                 }
+                anLicPolicy.UsedCount = iCount;
             }
             catch (Exception e)
             {

@@ -1,4 +1,3 @@
-using AlfaCore.Program.License;
 using AlfaCore;
 using System.Resources;
 using QuanoLix;

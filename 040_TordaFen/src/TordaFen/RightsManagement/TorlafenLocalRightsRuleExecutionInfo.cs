@@ -1,5 +1,4 @@
 using QuanoLix;
-using Welderen;
 using Newtonsoft.Json;
 using System;
 

@@ -5,7 +5,6 @@ using System.Xml;
 using System.Threading;
 using QuanoLix;
 using QuanoLix.Utilities;
-using AlfaCore.UIThemes.Interfaces;
 using AlfaCore.UIThemes.Models;
 using System.ComponentModel;
 using AlfaCore.Infrastructure.WidspreadChanges;
@@ -1257,7 +1256,7 @@ LEFT OUTER JOIN ALFA_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEME IS
             string strValue = string.Empty;
             if (themes.Count > 0)
             {
-                strValue = XmlSerializableUtils.SerializeToXml(themes);
+                strValue = XmlSerializableUtils.SerializeToXml(themes, System.Text.Encoding.UTF8);
             }
 
             XmlSerializableUtils.WriteString(writer, "UIThemeList", strValue);
@@ -1275,7 +1274,7 @@ LEFT OUTER JOIN ALFA_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEME IS
             string strValue = string.Empty;
             if (styleGroups.Count > 0)
             {
-                strValue = XmlSerializableUtils.SerializeToXml(styleGroups);
+                strValue = XmlSerializableUtils.SerializeToXml(styleGroups, System.Text.Encoding.UTF8);
             }
             XmlSerializableUtils.WriteString(writer, "UIStyleGroupList", strValue);
 

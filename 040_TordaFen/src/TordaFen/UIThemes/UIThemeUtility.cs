@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.UIStyles;
 using AlfaCore.UIThemes.Models;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,5 @@
+using System;
+using System.Threading.Tasks;
 using QuanoLix;
 using QuanoLix.Widgets;
 using static AlfaCore.AlfaMetaModelInfo;

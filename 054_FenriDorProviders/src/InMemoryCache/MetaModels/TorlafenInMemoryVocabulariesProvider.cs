@@ -1,3 +1,5 @@
+using System;
+using System.Threading.Tasks;
 using AlfaCore;
 using static AlfaCore.AlfaMetaModelInfo;
 

@@ -12,7 +12,6 @@ using PrideRen.PortfolioElements;
 using QuanoLix;
 using ObdaLix;
 using ObdaLix.LabelLayout;
-using HtmlSanitizationLibrary;
 
 namespace PrideRen.NextGen.PresentationModelFactories;
 

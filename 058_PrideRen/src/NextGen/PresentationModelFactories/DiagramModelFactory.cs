@@ -15,12 +15,9 @@ using System.Drawing.Text;
 using MibeNor.Model.Configuration;
 using QuanoLix.Cryptography;
 using MibeNor.Model.Response;
-using PrideRen.Extensions;
 using PrideRen.Infrastructure;
 using AlfaCore.Extensions;
-using QuanoLix.Utilities.ExceptionHandling;
 using AlfaCore.Infrastructure;
-using QuanoLix.ApplicationUtilities;
 
 
     namespace PrideRen.NextGen.PresentationModelFactories;

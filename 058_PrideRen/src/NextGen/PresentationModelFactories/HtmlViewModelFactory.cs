@@ -5,8 +5,6 @@ using System.IO;
 using System.Linq;
 using Aspose.Html;
 using Aspose.Html.Dom;
-using Aspose.Html.Dom.Css;
-using Aspose.Html.Dom.Svg;
 using MibeNor.Factories;
 using MibeNor.Model.Response;
 using MibeNor.Model.Response.AlfaControlModels;

@@ -10,7 +10,6 @@ using MibeNor.Model.Response.AlfaControlModels;
 using AlfaCore;
 using PrideRen.DataWorkbench;
 using Microsoft.Extensions.Options;
-using pm.ModelSource;
 
 namespace PrideRen.NextGen.PresentationModelFactories
 {

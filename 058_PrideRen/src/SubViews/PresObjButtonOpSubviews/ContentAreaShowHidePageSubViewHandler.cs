@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using QuanoLix;
 using AlfaCore;
-using PrideRen.SubViews.ContentAreaAddContentSubViews;
 
 namespace PrideRen.SubViews.PresObjButtonOpSubviews
 {

@@ -1,6 +1,5 @@
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
-using static QuanoLix.AlfaUserDefinitionKeys.AlfaPresentationObjectConst_UserDefinitionKeys;
 
 namespace PrideRen.SubViews.PresObjButtonOpSubviews
 {

@@ -3,7 +3,6 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews;
 using System;
 using System.Linq;
 using QuanoLix;
-using QuanoLix.UIStyles;
 using QuanoLix.Widgets;
 using AlfaCore;
 using AlfaCore.DataWorkbench;

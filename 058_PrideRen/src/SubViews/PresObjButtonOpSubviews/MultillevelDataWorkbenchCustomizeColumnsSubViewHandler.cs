@@ -6,7 +6,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.AlfaDataSetImplementation;
 using AlfaCore.DataWorkbench;
-using AlfaCore.DataWorkbench.QueryProperty;
 using PrideRen.DataWorkbench;
 using PrideRen.PresentationObjects.MultilevelPresentationDataSetClasses;
 

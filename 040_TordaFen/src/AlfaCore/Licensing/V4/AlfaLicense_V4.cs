@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using QuanoLix;
-using AlfaLdap;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Environment = System.Environment;

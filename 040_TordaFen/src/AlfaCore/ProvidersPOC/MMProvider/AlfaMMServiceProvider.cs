@@ -1,4 +1,3 @@
-using Briritor.MMProviderService.Interfaces;
 using QuanoLix;
 using Microsoft.Extensions.DependencyInjection;
 using System.Collections.Generic;

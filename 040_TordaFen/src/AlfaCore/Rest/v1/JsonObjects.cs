@@ -11,7 +11,6 @@ using System.Globalization;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Threading;
-using static QuanoLix.AlfaExtensions;
 
 namespace AlfaCore.Rest.v1
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using QuanoLix;
 using System.Linq;
-using AlfaCore.SPI;
 using AlfaExpandModule = AlfaCore.Design.ExpandModule;
 
 

@@ -1,6 +1,5 @@
 using QuanoLix;
 using QuanoLix.Cryptography;
-using AlfaLicence.V4;
 using System;
 using System.Collections.Generic;
 using AlfaExpandModule = AlfaCore.Design.ExpandModule;
@@ -8,7 +7,7 @@ using AlfaExpandModule = AlfaCore.Design.ExpandModule;
 namespace AlfaCore.Licensing.V3
 {
     [System.Xml.Serialization.XmlRoot(ElementName = "License")]
-    public class AlfaLicense : IAlfaLicense
+    public partial class AlfaLicense : IAlfaLicense
     {
         public string EnvID { get; set; } = "";
         public DateTime ActivationDate { get; set; } = DateTime.MinValue;

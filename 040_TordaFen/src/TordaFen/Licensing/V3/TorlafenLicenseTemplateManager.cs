@@ -646,7 +646,7 @@ namespace AlfaCore.Licensing.V3
 			try
 			{
 				writer.WriteStartElement("AlfaLicTemplateManager");
-				string sXml = XmlSerializableUtils.SerializeToXml(AnLicenseTemplates);
+				string sXml = XmlSerializableUtils.SerializeToXml(AnLicenseTemplates, System.Text.Encoding.UTF8);
 				XmlSerializableUtils.WriteString(writer, "anAttribute", sXml);
 				writer.WriteEndElement();
 			}

@@ -16,13 +16,6 @@ namespace AlfaCore.ModelSource.ModelSourceServices
         AlfaRefImageArray GetRefImages(AlfaRefArray aRefs, string imageItemsSeparator = " ");
 
         /// <summary>
-        /// Get list for references of class instances
-        /// </summary>
-        /// <param name="aRefs">Array of references</param>
-        /// <returns>Referencde image list</returns>
-        AlfaRefImageArray GetRefImages(AlfaRefArray aRefs) => GetRefImages(aRefs, " ");
-
-        /// <summary>
         /// Get text reference image
         /// </summary>
         /// <param name="instRef">Instance reference</param>

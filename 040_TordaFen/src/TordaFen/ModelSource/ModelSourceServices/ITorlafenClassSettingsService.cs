@@ -7,20 +7,6 @@ namespace AlfaCore.ModelSource.ModelSourceServices
     /// </summary>
     public interface IAlfaClassSettingsService
     {
-        /// <summary>
-        /// Get class Ui settings
-        /// </summary>
-        /// <param name="aScheme">View scheme</param>
-        /// <param name="aFullClassName">Full class name</param>
-        /// <returns>Class Ui settings</returns>
-        AlfaClassSettings GetClassSettings(AlfaViewScheme aScheme, string aFullClassName) => this.GetClassSettings(aScheme, aFullClassName, false);
-
-        /// <summary>
-        /// Get class Ui settings for global view scheme
-        /// </summary>
-        /// <param name="aFullClassName">Full class name</param>
-        /// <returns>Class Ui settings</returns>
-        AlfaClassSettings GetClassSettings(string aFullClassName) => GetClassSettings(aFullClassName, false);
 
         /// <summary>
         /// Get class Ui settings for global view scheme
@@ -28,7 +14,7 @@ namespace AlfaCore.ModelSource.ModelSourceServices
         /// <param name="aFullClassName">Full class name</param>
         /// <param name="bMatchClassStereotype">Whether the class stereotype must also be matched</param>
         /// <returns>Class Ui settings</returns>
-        AlfaClassSettings GetClassSettings(string aFullClassName, bool bMatchClassStereotype);
+        AlfaClassSettings GetClassSettings(string aFullClassName, bool bMatchClassStereotype = false);
 
         /// <summary>
         /// Get class Ui settings
@@ -37,7 +23,7 @@ namespace AlfaCore.ModelSource.ModelSourceServices
         /// <param name="aFullClassName">Full class name</param>
         /// <param name="bMatchClassStereotype">Whether the class stereotype must also be matched</param>
         /// <returns>Class Ui settings</returns>
-        AlfaClassSettings GetClassSettings(AlfaViewScheme aScheme, string aFullClassName, bool bMatchClassStereotype);
+        AlfaClassSettings GetClassSettings(AlfaViewScheme aScheme, string aFullClassName, bool bMatchClassStereotype = false);
 
         /// <summary>
         /// Get class Ui settings by class name and stereotype name

@@ -13,8 +13,7 @@ namespace AlfaCore.ModelSource.ModelSourceServices
         AlfaDataSet CreateDataSet(string showProps, string sortProps);
         AlfaDataSet CreateDataSet();
         AlfaDataSet CreateEnumDataSet(string anEnum, bool bSort, bool bEmptyLine);
-        AlfaDataSet CreateStringDataSet(IEnumerable<string> anArray, bool bSort, bool bEmptyLine) => CreateStringDataSet(anArray, bSort, bEmptyLine, false);
-        AlfaDataSet CreateStringDataSet(IEnumerable<string> anArray, bool bSort, bool bEmptyLine, bool bTranslate);
+        AlfaDataSet CreateStringDataSet(IEnumerable<string> anArray, bool bSort, bool bEmptyLine, bool bTranslate = false);
         AlfaDataSet CreateStringDataSet(AlfaStrArray anArray, AlfaStrArray translations, bool bSort, bool bEmptyLine);
     }
 }

@@ -8,7 +8,6 @@ namespace AlfaCore.ModelSource.ModelSourceServices
     public interface IAlfaTransactionsService
     {
         bool StartInMemoryTransaction(bool isPersistent);
-        AlfaTransactionResult EndInMemoryTransaction(bool bCommit) => EndInMemoryTransaction(bCommit, false);
-        AlfaTransactionResult EndInMemoryTransaction(bool bCommit, bool bOnlyChangedProperties);
+        AlfaTransactionResult EndInMemoryTransaction(bool bCommit, bool bOnlyChangedProperties = false);
     }
 }

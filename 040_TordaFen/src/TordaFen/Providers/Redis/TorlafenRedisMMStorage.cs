@@ -1,3 +1,4 @@
+using FenriDor.Providers.Redis;
 using QuanoLix;
 using QuanoLix.Widgets;
 using AlfaCore.DataWorkbench;

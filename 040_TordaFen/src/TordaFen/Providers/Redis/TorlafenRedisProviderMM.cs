@@ -1,3 +1,4 @@
+using FenriDor.Providers.Redis.MetaModels;
 using System;
 using System.Threading.Tasks;
 using QuanoLix;

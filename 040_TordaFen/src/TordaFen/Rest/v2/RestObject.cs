@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using System.Collections;
 using System.Collections.Generic;
 using QuanoLix;
-using AlfaCore.Data;
 using AlfaCore.Rest.v1;
 
 namespace AlfaCore.Rest.v2
