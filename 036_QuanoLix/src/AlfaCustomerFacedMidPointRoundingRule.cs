@@ -10,6 +10,9 @@ namespace QuanoLix
         /// </summary>
         AwayFromZero = 0,
         ToEven = 1,
-        ToZero = 2
+        ToZero = 2,
+        ROUND_AWAY_FROM_ZERO = AwayFromZero,
+        ROUND_TO_EVEN = ToEven,
+        ROUND_TO_ZERO = ToZero,
     }
 }

@@ -17,7 +17,7 @@ namespace QuanoLix
     using System.Linq;
     using System.Text;
 
-    public class AlfaButton : IComparable, IAlfaXmlSerializable, IDefAttributes
+    public partial class AlfaButton : IComparable, IAlfaXmlSerializable, IDefAttributes
     {
         public static string ButtonApplyToDesignTime = "DesignTime";
 

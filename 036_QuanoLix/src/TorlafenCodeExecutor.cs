@@ -535,7 +535,7 @@ namespace QuanoLix
     /// <summary>
     /// Summary description for TorlafenCodeExecutor.
     /// </summary>
-    public class AlfaCodeExecutor : IDisposable
+    public partial class AlfaCodeExecutor : IDisposable
     {
         private object executable = null;
         private readonly string asmName = null;

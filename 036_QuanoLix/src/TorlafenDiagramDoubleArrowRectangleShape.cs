@@ -255,7 +255,7 @@ namespace QuanoLix
 			{
 				Start = points[5],
 				End = points[0]
-			}.GetIntersectionPoint(textLine, ignoreEnds: false, ref intersection))
+			}.GetIntersectionPoint(textLine, false, ref intersection))
 			{
 				return false;
 			}

@@ -27,7 +27,7 @@ namespace PrideRen
 		}
 	}
 
-	public class AlfaControlArray : AlfaObjectArray, IEnumerable<AlfaControl>
+	public partial class AlfaControlArray : AlfaObjectArray, IEnumerable<AlfaControl>
 	{
 		#region Constructors
 

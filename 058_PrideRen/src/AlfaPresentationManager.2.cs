@@ -341,7 +341,7 @@ namespace PrideRen
 						App.InitExternalAccess(bookmark);
 						// The external page replaces the current history entry, so the browser
 						// back button does not return to the startup URL.
-						var navModel = NavigateUrlModelFactory.Create(App.ExternalBookmark.BookmarkUrl, NavigationTargetOptions.SameWindowReplace);
+						var navModel = NavigateUrlModelFactory.Create(null, NavigationTargetOptions.SameWindowReplace, App.ExternalBookmark.BookmarkUrl);
 						e.ResponseParts.Add(navModel);
 						return e;
 					}
@@ -496,8 +496,8 @@ namespace PrideRen
 					// its parent is passed along so the item model can be built against the right
 					// hosting view.
 					var addOrFindGetItemViews = sender.ObjectViewForContenArea.GetOrAddContentAreaItemView(contentAreaItemButton);
-					var contentAreaItemView = addOrFindGetItemViews.subView;
-					var contentAreaItemViewParent = addOrFindGetItemViews.parentView;
+					var contentAreaItemView = addOrFindGetItemViews.Item1;
+					var contentAreaItemViewParent = addOrFindGetItemViews.Item2;
 
 					if (contentAreaItemView == null)
 						return e;
@@ -1153,7 +1153,7 @@ namespace PrideRen
 									try
 									{
 										baseRef = av1.ObjectView.BaseReference;
-										viewName = av1.ObjectView.FindButtonByID(e.ButtonId).OviewRuntimeOptions().ViewDef.Name;
+										viewName = av1.ObjectView.FindButtonByID(e.ButtonId).OvRuntimeOptions().ViewDef.Name;
 									}
 									catch (Exception exception)
 									{

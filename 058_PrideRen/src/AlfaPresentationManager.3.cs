@@ -190,7 +190,7 @@ public partial class AlfaPresentationManager
 
             if (suggestList.Message != null)
             {
-                var responseModel = BriritorServicesProvider.GetRequiredService<MessageDialogFactory>().Create(suggestList.Message.ToEnumerable(), PresentationEventType.Message_Show, null);
+                var responseModel = BriritorServicesProvider.GetRequiredService<MessageDialogFactory>().Create(suggestList.Message.ToEnumerable(), PresentationEventType.Message_Show, null, false);
                 anEvent.ResponseParts.Add(responseModel);
 
             }

@@ -26,9 +26,7 @@ using System.Runtime.CompilerServices;
 using System.Web;
 
 using static QuanoLix.ButtonOperation;
-using static QuanoLix.AlfaDataTypes;
 
-using PropertyGrid = ObdaLix.Component.PropertyGrid;
 
 namespace PrideRen
 {
@@ -691,7 +689,7 @@ namespace PrideRen
 		/// </summary>
 		private void ShowUserSettingsPane(PresentationEvent e)
 		{
-			ShowAppSubviewPane(e, Show_UserSettings_Pane.ToString());
+			ShowAppSubviewPane(e, UserSettings.ToString());
 		}
 
 		/// <summary>
@@ -699,7 +697,7 @@ namespace PrideRen
 		/// </summary>
 		private void ShowUserPersonalInfoPane(PresentationEvent e)
 		{
-			ShowAppSubviewPane(e, Show_UserInfo_Pane.ToString());
+			ShowAppSubviewPane(e, UserPersonalInfo.ToString());
 		}
 
 		/// <summary>

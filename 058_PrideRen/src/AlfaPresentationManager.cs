@@ -15,6 +15,7 @@ using PrideRen.NextGen;
 using PrideRen.NextGen.PresentationModelFactories;
 using PrideRen.PresentationEventHandlers;
 using MibeNor.Model.Common;
+using MibeNor.Factories;
 using ObveVo;
 using Aspose.Html;
 using Aspose.Slides;
@@ -34,7 +35,6 @@ using Syncfusion.DocIO.DLS;
 using Syncfusion.DocToPDFConverter;
 using Syncfusion.Pdf;
 using yWorks.Layout.Hierarchic;
-using TextureEffect = DevExpress.XtraCharts.TextureEffect;
 
 namespace PrideRen
 {

@@ -70,7 +70,7 @@ namespace PrideRen
 						}
 
 						string templateFile = string.Empty;
-						ErrorState err = DataCaptureManager.GenerateTemplateFile(templateDataSet[0].Reference, out templateFile);
+						ErrorState err = DataCaptureManager.GenerateTemplateFile(templateDataSet[0].Reference, ref templateFile);
 						if (err.IsError)
 						{
 							ev.ActionInfo.NextOperation = ButtonOperation.Nothing;
@@ -373,7 +373,7 @@ namespace PrideRen
 					aBtn.ClassName = ins.ClassAndStereotypeName;
 				}
 			}
-			string clsName = AlfaClass.ParseClassName(aBtn.ClassName, out stereotypename);
+			string clsName = AlfaClass.ParseClassName(aBtn.ClassName, ref stereotypename);
 			if (ms.FindClassByName(clsName) == null)
 			{
 				return "";

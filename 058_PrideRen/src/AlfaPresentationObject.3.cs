@@ -56,7 +56,7 @@ namespace PrideRen
 						return;
 						}
 					var fileName = "";
-					ErrorState res = this.DataCaptureManager.GenerateTemplateFile(ds[0].Reference, out fileName);
+					ErrorState res = this.DataCaptureManager.GenerateTemplateFile(ds[0].Reference, ref fileName);
 					if (res.IsError)
 						{
 						e.ActionInfo.NextOperation = ButtonOperation.ShowMessage;
@@ -293,7 +293,7 @@ namespace PrideRen
 		protected virtual void DuplicateInstances(AlfaRefArray aSelection, AlfaActionInfo anInfo)
 			{
 			string viewName = "";
-			string className = AlfaClass.ParseClassName(anInfo.ClassName, out viewName);
+			string className = AlfaClass.ParseClassName(anInfo.ClassName, ref viewName);
 			AlfaClass cl = ms.FindClassByName(className);
 			if (cl == null)
 				{

@@ -253,6 +253,29 @@ namespace PrideRen
 
         public AlfaActionInfo ActivatorAction { get; internal set; }
 
+        /// <summary>
+        /// Rescans the indicators of this object's own base object (no selection changed).
+        /// </summary>
+        public void RescanIndicatorsFlexBaseObject()
+        {
+            RescanIndicatorsFlexBaseObject(null);
+        }
+
+        /// <summary>
+        /// Rescans the data quality rules of this object's own base object (no selection changed).
+        /// </summary>
+        public void RescanDataQualityRulesBaseObject()
+        {
+            RescanDataQualityRulesBaseObject(null);
+        }
+
+        // The interface's setter is internal, so only an explicit implementation can meet it.
+        AlfaActionInfo IPresentationObject.ActivatorAction
+        {
+            get { return ActivatorAction; }
+            set { ActivatorAction = value; }
+        }
+
         public IPresentationObject Parent
         {
             get { return parent; }

@@ -558,7 +558,7 @@ namespace PrideRen
 				//	This is needed when we optain the Stereotype from the class name.
 				//
 				string stereotype = "";
-				aClassName = AlfaClass.ParseClassName(aClassName, out stereotype);
+				aClassName = AlfaClass.ParseClassName(aClassName, ref stereotype);
 
 				//
 				//	Class name parameter (aClassName) is optional and can be retrieved at this point by the inspector
@@ -787,7 +787,7 @@ namespace PrideRen
 				{
 					if (viewDef.CheckRights)
 					{
-						if (ms.RightsManager.GetInstanceRights(baseReference).HasFlag(AlfaSecurityState.Aria.Write))
+						if (ms.RightsManager.GetInstanceRights(baseReference).HasFlag(AccessRights.Edit))
 							viewMode = AppViewMode.autoMode;
 						else
 							viewMode = AppViewMode.showMode;
@@ -933,7 +933,7 @@ namespace PrideRen
 		private void CreateConsoleReportExportButton()
 		{
 			CreateExportButton();
-			int buttonsCount = rootButton.FindButtonCounts();
+			int buttonsCount = rootButton.FindButtonCounts(0);
 			AlfaButton.CheckButtonCounterSuffix(rootButton, ref buttonsCount);
 			RescanButtonId(rootButton, buttonsCount);
 			RescanExportMenu();

@@ -86,7 +86,7 @@ namespace PrideRen
 
 					AlfaDRect rect = new AlfaDRect(pos, new AlfaDSize(szItem));
 
-					AlfaDiagramItem item = aDiagram.CreateUserItem(aRef, ot, rect, false, -1);
+					AlfaDiagramUserItem item = aDiagram.CreateUserItem(aRef, ot, rect, false, -1);
 
 					// Each tile moves 50 units right (10 gap + 40 width); from 10, tiles sit at
 					// 10, 60, 110, and after the third, X becomes 160 > 150 and wraps to a new

@@ -10,7 +10,7 @@ namespace PrideRen;
 /// <summary>
 /// Message to be displayed by client
 /// </summary>
-public class EventMessage : IComparable
+public partial class EventMessage : IComparable
 {
     /// <summary>
     /// With the message-only constructor this stays at the enum's default value, and msgType keeps

@@ -1,3 +1,4 @@
+using PrideRen.PresentationEventHandlers;
 using System;
 
 using AlfaCore;

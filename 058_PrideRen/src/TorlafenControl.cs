@@ -12,7 +12,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace PrideRen
 {
-    public class AlfaControl : IComparable, IAlfaControl
+    public partial class AlfaControl : IComparable, IAlfaControl
     {
         private AlfaControlDef controlDef = null;
         private AlfaControlStyle style = null;
@@ -781,7 +781,7 @@ namespace PrideRen
         public void PreprocessEvent(PresentationEvent e)
         {
             if (e.Type == PresentationEventType.Action
-                && e.SubType == PresentationEventSubType.Run)
+                && e.SubType == ButtonOperation.Run)
             {
                 if (type.Equals("StaticText") && subType.Equals("Anchor"))
                 {

@@ -1,3 +1,4 @@
+using PrideRen.PresentationEventHandlers;
 using QuanoLix;
 using AlfaCore;
 using System;

@@ -341,7 +341,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
             string retName = "";
             // Splits the qualified name into the class name and the name returned in retName,
             // which is passed to CreateInstance.
-            string className = AlfaClass.ParseClassName(actionInfo.ClassName, out retName);
+            string className = AlfaClass.ParseClassName(actionInfo.ClassName, ref retName);
 
             AlfaClass cl = ms.FindClassByName(className);
             if (cl == null) {
@@ -398,7 +398,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
             }
 
             string retName = "";
-            string className = AlfaClass.ParseClassName(actionInfo.ClassName, out retName);
+            string className = AlfaClass.ParseClassName(actionInfo.ClassName, ref retName);
 
             AlfaClass cl = ms.FindClassByName(className);
             if (cl == null) {
@@ -641,7 +641,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
             }
 
             string retName = "";
-            string className = AlfaClass.ParseClassName(actionInfo.ClassName, out retName);
+            string className = AlfaClass.ParseClassName(actionInfo.ClassName, ref retName);
 
             AlfaClass cl = ms.FindClassByName(className);
             if (cl == null) {
@@ -724,7 +724,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
             }
 
             string name = "";
-            ErrorState err = this.DataCaptureManager.GenerateTemplateFile(template_r, out name);
+            ErrorState err = this.DataCaptureManager.GenerateTemplateFile(template_r, ref name);
 
             // Errors and warnings both return before an export file is attached to the button. A
             // success without a file name is reported as info using err.Message.

@@ -38,7 +38,7 @@ namespace PrideRen
         case ControlTypeNames.RadioButtonGroup:
         case ControlTypeNames.ComboBox:
           if (aCtrl.DataSet == null) break;
-          Ints sel = aCtrl.DataSet?.SelectedIndexes;
+          AlfaIntArray sel = aCtrl.DataSet?.SelectedIndexes;
           if ((sel?.Count??0) == 0) break;
           switch (aCtrl.ControlDef.ValueType)
           {

@@ -229,7 +229,7 @@ namespace AlfaCore
 			}
 			else if (dsInfo.Columns == null)
 			{
-				CreateDefaultColInfos();
+				CreateDefaultColInfos(true);
 			}
 
 			// All arguments are checked first and applied afterwards, so one invalid argument
@@ -271,7 +271,7 @@ namespace AlfaCore
 			}
 			else if (dsInfo.Columns == null)
 			{
-				CreateDefaultColInfos();
+				CreateDefaultColInfos(true);
 			}
 
 			var argsStrings = new List<string>();

@@ -149,7 +149,7 @@ public partial class AlfaDataSet : IDisposable
 			}
 			// The companion column is added before the checks below, so it exists even when the
 			// column or enum is not found.
-			AddColumn(entry.Key + "_EnumValue", AlfaValueType.Enum, onlyIfNotExists: false);
+			AddColumn(entry.Key + "_EnumValue", AlfaValueType.Enum, false);
 			AlfaEnum aEnum = ms.EnumManager.FindEnum(entry.Value);
 			int colIndex = Columns.IndexOf(entry.Key);
 			if (colIndex == -1 || aEnum == null)
@@ -494,7 +494,7 @@ public partial class AlfaDataSet : IDisposable
 		}
 		// The category column list is reversed before lookup, so a row's categories are gathered
 		// from the last listed column to the first. Unknown names are dropped silently.
-		int[] categoryIndexes = (from colIndex in (from colName in DecodeColumnNames(args[5]).Split(',').Reverse()
+		int[] categoryIndexes = (from colIndex in (from colName in DecodeColumnNames(args[5]).Split(',').AsEnumerable().Reverse()
 				select columns.IndexOf(colName))
 			where colIndex >= 0
 			select colIndex).ToArray();
@@ -524,8 +524,8 @@ public partial class AlfaDataSet : IDisposable
 		// link only when the reference, web view name and web link name are all present.
 		foreach (AlfaDataSetRow row in TraverseAllRows())
 		{
-			string webViewName = row.GetString(wepViewIndex, autoCorrectRefValue: false);
-			string webLinkName = row.GetString(linkIndex, autoCorrectRefValue: false);
+			string webViewName = row.GetString(wepViewIndex);
+			string webLinkName = row.GetString(linkIndex);
 			AlfaReference reference = row.GetReference(objRefIndex);
 			if (!AlfaReference.Empty.Equals(reference) && !webViewName.IsEmptyOrNull() && !webLinkName.IsEmptyOrNull())
 			{

@@ -509,7 +509,7 @@ namespace AlfaCore
 			}
 			var recursionQueue = new Queue<IEnumerable<AlfaDataSetRow>>();
 			recursionQueue.Enqueue(rows.Where((rw) => rw.Level == 0));
-			while (recursionQueue.TryDequeue(out var aRows))
+			while (recursionQueue.Count > 0 && recursionQueue.Dequeue() is var aRows)
 			{
 				foreach (var row in aRows)
 				{
@@ -798,7 +798,7 @@ namespace AlfaCore
                     //sortable
                     ds.bSortable = aBuffer.GetBoolean();
 					//tree type
-					ds.treeInfoType = (AlfaDataSet.DSTreeInfoType)aBuffer.GetInt();
+					ds.treeInfoType = (DSTreeInfoType)aBuffer.GetInt();
                     //name of current column
                     ds.curSortColumn = aBuffer.GetString();
 					//sort order

@@ -861,5 +861,65 @@ namespace AlfaCore
         }
 
         #endregion
+
+        #region Class settings and posix time
+
+        /// <summary>
+        /// Looks up the class settings of the class named in cell iClassCol (with the stereotype
+        /// named in cell iStereotypeCol, when that column is given and filled) and writes the
+        /// settings' picture into cell iIconCol and its fore and back colours, in HTML notation,
+        /// into cells iForeCol and iBackCol, in this row and its children. A column index of -1
+        /// is skipped; a row without a class name or without settings is left as it is.
+        /// </summary>
+        public void GetClassSettingInfo(AlfaModelSource ms, int iClassCol, int iStereotypeCol, int iIconCol, int iForeCol, int iBackCol)
+        {
+            string className = GetString(iClassCol);
+            if (!string.IsNullOrEmpty(className))
+            {
+                string stereotype = GetString(iStereotypeCol);
+                QuanoLix.AlfaClassSettings cs = string.IsNullOrEmpty(stereotype)
+                    ? ms.Solution.GetClassSettings(className)
+                    : ms.Solution.GetClassSettings(className, stereotype);
+                if (cs != null)
+                {
+                    PutString(iIconCol, cs.Picture);
+                    PutString(iForeCol, cs.ForeColor.IsEmpty ? "" : ColorTranslator.ToHtml(cs.ForeColor));
+                    PutString(iBackCol, cs.BackColor.IsEmpty ? "" : ColorTranslator.ToHtml(cs.BackColor));
+                }
+            }
+
+            if (rows != null)
+            {
+                for (int i = 0; i < rows.Count; i++)
+                    rows[i].GetClassSettingInfo(ms, iClassCol, iStereotypeCol, iIconCol, iForeCol, iBackCol);
+            }
+        }
+
+        /// <summary>
+        /// Replaces a defined date cell iCol by its POSIX time: the whole seconds since
+        /// 1970-01-01, as text. With aKind "UTC" the date is taken as local time and converted to
+        /// UTC first; otherwise it is counted as it stands. Cells that hold no date are left as
+        /// they are. Child rows are converted too.
+        /// </summary>
+        public void ConvertValueToPosix(int iCol, string aKind)
+        {
+            AlfaValue v = ValueAt(iCol);
+            if (v != null && v.Defined() && v.Datum is DateTime dt)
+            {
+                if (string.Equals((aKind ?? "").Trim(), "UTC", StringComparison.OrdinalIgnoreCase))
+                    dt = dt.ToUniversalTime();
+                long seconds = (long)Math.Floor(dt.Subtract(new DateTime(1970, 1, 1)).TotalSeconds);
+                values[iCol] = new AlfaStrValue { Datum = seconds.ToString(CultureInfo.InvariantCulture) };
+            }
+
+            if (rows != null)
+            {
+                for (int i = 0; i < rows.Count; i++)
+                    rows[i].ConvertValueToPosix(iCol, aKind);
+            }
+        }
+
+        #endregion
+
     }
 }

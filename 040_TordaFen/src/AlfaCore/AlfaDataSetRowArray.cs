@@ -38,6 +38,17 @@ namespace AlfaCore
         }
 
         /// <summary>
+        /// Performs the action on each row, in order.
+        /// </summary>
+        public void ForEach(Action<AlfaDataSetRow> action)
+        {
+            if (action == null)
+                throw new ArgumentNullException(nameof(action));
+            for (int i = 0; i < Count; i++)
+                action(this[i]);
+        }
+
+        /// <summary>
         /// Appends the rows of anArray by reference; the rows are not copied.
         /// </summary>
         public void Add(AlfaDataSetRowArray anArray)
@@ -220,6 +231,17 @@ namespace AlfaCore
                 }
                 return 0;
             }
+        }
+
+        /// <summary>The index of the first row that matches aMatch; -1 when none does.</summary>
+        public int FindIndex(Predicate<AlfaDataSetRow> aMatch)
+        {
+            for (int i = 0; i < Count; i++)
+            {
+                if (aMatch(this[i]))
+                    return i;
+            }
+            return -1;
         }
     }
 }

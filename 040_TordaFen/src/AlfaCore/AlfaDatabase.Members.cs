@@ -351,6 +351,18 @@ namespace AlfaCore
       return CreateRelationManager().DeleteRelations(relations);
     }
 
+    /// <summary>Inserts the slim relations; false when the relation manager wrote none.</summary>
+    public virtual bool InsertRelations(AlfaSlimRelationArray relations)
+    {
+      return CreateRelationManager().InsertRelations(relations);
+    }
+
+    /// <summary>Deletes the slim relations; returns how many were deleted.</summary>
+    public virtual int DeleteRelations(AlfaSlimRelationArray relations)
+    {
+      return CreateRelationManager().DeleteRelations(relations);
+    }
+
     /// <summary>Deletes the relations (all from instances of aClass); returns how many were deleted.</summary>
     public virtual int DeleteRelations(AlfaClass aClass, AlfaRelationArray relations)
     {

@@ -15,7 +15,7 @@ namespace AlfaCore
 		public bool HasClassStatutoryLanguage(string aClassName)
 		{
 			string stereotypeName = "";
-			aClassName = AlfaClass.ParseClassName(aClassName, out stereotypeName);
+			aClassName = AlfaClass.ParseClassName(aClassName, ref stereotypeName);
 			AlfaClass alfaClass = FindClassByName(aClassName);
 			if (alfaClass == null)
 			{
@@ -29,7 +29,7 @@ namespace AlfaCore
 					return alfaStereotype.StatutoryLanguage.Value;
 				}
 			}
-			return alfaClass.StatutoryLanguage;
+			return alfaClass.StatutoryLanguage == true;
 		}
 
 		public void RescanClasses()
@@ -660,7 +660,7 @@ namespace AlfaCore
 		internal void CreateUpdateInfo(AlfaInstance anInst)
 		{
 			var (aReference, aUserName) = GetUserTrackingInfo();
-			anInst.CreateUpdateInfo(aUserName, aReference, DateTime.Now);
+			anInst.CreateUpdateInfo(aUserName, aReference, DateTime.Now, true);
 		}
 
 		/// <summary>
@@ -723,7 +723,7 @@ namespace AlfaCore
 				{
 					throw new AlfaCoreException(string.Format(Tr.Translate("The value of {0} is null or undefined."), alfaClassKey.Content[j]));
 				}
-				alfaSql.Where = alfaSql.Where + " " + alfaSql.CreateSearchItem(alfaClassKey.Content[j], value, bAddQuote: true);
+				alfaSql.Where = alfaSql.Where + " " + alfaSql.CreateSearchItem(alfaClassKey.Content[j], value, bExact: true);
 			}
 			alfaSql.Where += ")";
 			AlfaInstArray alfaInstArray = new AlfaInstArray();

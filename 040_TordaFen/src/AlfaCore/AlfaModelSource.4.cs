@@ -456,7 +456,7 @@ namespace AlfaCore
 						}
 					}
 				}
-				EndInMemoryTransaction(success: true, false);
+				EndInMemoryTransaction(bCommit: true, false);
 			}
 			catch (Exception val)
 			{

@@ -831,7 +831,7 @@ namespace AlfaCore
 
         public AlfaDataSet GetRelationsDataSet(AlfaRefArray refs, string props)
         {
-            AlfaDatabaseRelationManager relMgr = DB.CreateRelationManager();
+            AlfaRelationManager relMgr = DB.CreateRelationManager();
             return relMgr.GetRelationsDataSet(refs, props);
         }
 

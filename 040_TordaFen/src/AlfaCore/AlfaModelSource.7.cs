@@ -532,7 +532,7 @@ namespace AlfaCore
     public bool IsMasterUser()
     {
       if (user == null) return false;
-      if (user.Type >= UserTypes.Master) return true;
+      if (user.Type >= UserType.Master) return true;
       return false;
     }
 

@@ -150,14 +150,14 @@ namespace AlfaCore
 					Parallel.ForEach(ds.Rows, new ParallelOptions() { CancellationToken = CancelToken }, (row) =>
 					{
 						string sChosenName = aClass.Name;
-						string sStereotypeName = row.GetString(1, bTranslateValue: true);
+						string sStereotypeName = row.GetString(1, bGetTranslated: true);
 						sChosenName = AlfaClass.ToFullClassName(sChosenName, sStereotypeName);
 						values.TryAdd(row.Reference, sChosenName);
 					});
 				}
 			}
 			// A pending ref with no matching table row gets no entry in the returned dictionary.
-			return values.ToDictionary();
+			return values.ToDictionary(kv => kv.Key, kv => kv.Value);
 		}
 
 		public (bool, string) GetImagePropertiesValueFromMemory(QuanoLix.AlfaReference aRef, string imageProps)
@@ -343,7 +343,7 @@ namespace AlfaCore
 				syngsql = new AlfaSql("ALFA_IDOCUMENT", "PATH,CHANGE_DATE");
 				syngsql.Where = @"PATH LIKE 'IDOC:\SYSTEM\SOLUTION_GUIDE\%'";
 				AlfaDataSet syngidds = GetDataSet(syngsql);
-				syngds.AddDataSet(syngidds);
+				syngds.AddDataSet(syngidds, false);
 
 				for (int i = 0; i < syngds.Count; i++)
 				{
@@ -638,7 +638,7 @@ namespace AlfaCore
 		public void TryClassTable(int aClassId, String aTableName)
 		{
 			DBSchemeManager manager = new DBSchemeManager(this);
-			manager.TryDBClassTable(aClassId, aTableName);
+			manager.TryDBClassTable(aClassId, aTableName, false);
 		}
 
 		public void TryPropertyField(String aFieldName, QuanoLix.AlfaValueType aPropType, int aPropSize, ref String aSql)
@@ -647,7 +647,7 @@ namespace AlfaCore
 			if (aPropType == QuanoLix.AlfaValueType.Document)
 				return;
 			DBSchemeManager manager = new DBSchemeManager(this);
-			manager.TryDBPropertyField(aFieldName, aPropType, aPropSize, ref aSql);
+			manager.TryDBPropertyField(aFieldName, aPropType, aPropSize, ref aSql, false);
 		}
 
 		public void ChangeUserSettings(AlfaUserSettings aSettings)

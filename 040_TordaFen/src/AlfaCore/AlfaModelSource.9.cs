@@ -268,7 +268,7 @@ namespace AlfaCore
         public IDictionary<AlfaReference, DSIconInfo> GetInstanceIconsInfo(IEnumerable<AlfaReference> refs, AlfaIconType anIconType)
         {
             var result = new Dictionary<AlfaReference, DSIconInfo>();
-            var iconsHash = GetInstanceIcons(new AlfaRefArray(refs), checkBaseView: true).Cast<DictionaryEntry>();
+            var iconsHash = GetInstanceIcons(new AlfaRefArray(refs), bUseClassIconsIfNeeded: true).Cast<DictionaryEntry>();
             foreach (var iconRef in iconsHash.GroupBy(de => (string)de.Value))
             {
                 var iconDS = GetIconInfoByIconName(iconRef.Key,

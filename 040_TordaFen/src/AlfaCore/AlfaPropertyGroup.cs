@@ -7,7 +7,7 @@ namespace AlfaCore
 	/// <summary>
 	/// A named group of class properties, shown together with its caption.
 	/// </summary>
-	public class AlfaPropertyGroup : IAlfaXmlSerializable, IIxviDexInfo, IAlfaDesignLightInfo
+	public class AlfaPropertyGroup : IAlfaXmlSerializable, IIxviDexInfo, IAlfaDesignLightInfo, IDefAttributes
 	{
 		public const string XMLTAG = "AlfaPropertyGroup";
 
@@ -43,6 +43,26 @@ namespace AlfaCore
 		{
 			get { return techInfo; }
 			set { techInfo = value; }
+		}
+
+		/// <summary>Set when the group was changed and must be saved.</summary>
+		public bool Changed { get; set; }
+
+		/// <summary>Set when the group is a cached copy of its stored definition.</summary>
+		public bool CachedDef { get; set; }
+
+		/// <summary>
+		/// Takes over name, caption, accessibility and visibility of another group; the reference
+		/// (the stored instance) and the technical info stay those of this group.
+		/// </summary>
+		public void Set(AlfaPropertyGroup aSource)
+		{
+			if (aSource == null)
+				return;
+			name = aSource.name;
+			caption = aSource.caption;
+			Accessibility = aSource.Accessibility;
+			Visibility = aSource.Visibility;
 		}
 
 		public void ReadXml(XmlReader reader)

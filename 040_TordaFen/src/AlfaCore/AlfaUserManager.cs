@@ -8,7 +8,6 @@ using System.Security.Principal;
 using System.Text.RegularExpressions;
 using QuanoLix;
 using QuanoLix.Cryptography;
-using AlfaCore.Data;
 using AlfaCore.Infrastructure.WidspreadChanges;
 using AlfaCore.Authentication;
 using AlfaCore.Events;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using QuanoLix;
 
 namespace AlfaCore
@@ -16,6 +17,19 @@ namespace AlfaCore
 
         public AlfaWorkflowTemplateArray(int aSize) : base(aSize)
         {
+        }
+
+        /// <summary>
+        /// A copy of the templates as a list, in the same order.
+        /// </summary>
+        public static implicit operator List<AlfaWorkflowTemplate>(AlfaWorkflowTemplateArray anArray)
+        {
+            if (anArray == null)
+                return null;
+            var list = new List<AlfaWorkflowTemplate>(anArray.Count);
+            for (int i = 0; i < anArray.Count; i++)
+                list.Add(anArray[i]);
+            return list;
         }
 
         public new AlfaWorkflowTemplate this[int index]

@@ -84,6 +84,68 @@ namespace AlfaCore
         public AlfaReference BaseAttrRef { get; set; } = AlfaReference.Empty;
 
         /// <summary>
+        /// The object (or class configuration) the GenericAttribute instance belongs to.
+        /// </summary>
+        public AlfaReference Owner { get; set; } = AlfaReference.Empty;
+
+        /// <summary>
+        /// The translations of Range, one text per culture.
+        /// </summary>
+        public AlfaTrValueArray RangeTranslations { get; set; }
+
+        /// <summary>
+        /// The range translated into culture; "" when it has no translation there.
+        /// </summary>
+        public string GetTranslatedRange(int culture)
+        {
+            AlfaTrValue tr = RangeTranslations?.FindByCulture(culture);
+            return (tr != null && tr.Defined()) ? tr.Datum : "";
+        }
+
+        /// <summary>
+        /// The value as a Torlafen value of the type that fits Type (boolean, integer, real, date,
+        /// long text, otherwise string), read from its database form; undefined when unset.
+        /// </summary>
+        public AlfaValue GetAlfaValue()
+        {
+            AlfaValue ret = CreateEmptyValue();
+            if (Value.Length > 0)
+                ret.SetFromDB(Value);
+            return ret;
+        }
+
+        private AlfaValue CreateEmptyValue()
+        {
+            switch (Type)
+            {
+                case AttributeType.Boolean:
+                case AttributeType.EnumBoolean:
+                case AttributeType.flag:
+                    return new AlfaBoolValue();
+                case AttributeType.Integer:
+                case AttributeType.atInteger:
+                case AttributeType.atInt:
+                    return new AlfaIntValue();
+                case AttributeType.Real:
+                case AttributeType.atReal:
+                case AttributeType.atMoney:
+                case AttributeType.Decimal:
+                case AttributeType.decimal_number:
+                    return new AlfaRealValue();
+                case AttributeType.Date:
+                case AttributeType.atDate:
+                    return new AlfaDateTimeValue(AlfaValueType.Date);
+                case AttributeType.DateTime:
+                    return new AlfaDateTimeValue();
+                case AttributeType.Text:
+                case AttributeType.atMemo:
+                    return new AlfaTextValue();
+                default:
+                    return new AlfaStrValue();
+            }
+        }
+
+        /// <summary>
         /// Data the editing control needs: for a pick-list the TorlafenDataSet of its values.
         /// </summary>
         public object ControlInfo { get; set; }

@@ -612,7 +612,7 @@ namespace AlfaCore
 				try
 				{
 					// The date literal written to RUNTIME depends on the database driver.
-					ConnectionDriverType driverType = aMS.DB.DriverType;
+					AlfaDbDriverType driverType = aMS.DB.DriverType;
 					string aSqlCmd;
 					if (aRPC.ExitCode == 1)
 					{

@@ -5,7 +5,7 @@ using QuanoLix;
 
 namespace AlfaCore
 {
-    public class ADIF_StandardImportServer : AlfaServer_ManagerBase
+    public partial class ADIF_StandardImportServer : AlfaServer_ManagerBase
     {
         private string tmpDir = string.Empty;
         public ADIF_StandardImportServer(AlfaServer aServer, AlfaModelSource aMainMS) :
@@ -15,7 +15,7 @@ namespace AlfaCore
         protected override string Name { get { return "ADIF Import Server"; } }
         protected override void BeforeExecute() { }
         protected override int DueTimeInMilliseconds { get { return _alias.ServerOptions.ADIFQueueManagerSleepTime; } }
-        protected override void Execute()
+        protected override void ExecuteSemanticWork()
         {
             try
             {

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using QuanoLix;
-using AlfaSql = QuanoLix.AlfaSql;
+using AlfaSql = AlfaCore.AlfaSql;
 #if SQLDASSEMBLY
 using Microsoft.SqlServer.Server;
 #else

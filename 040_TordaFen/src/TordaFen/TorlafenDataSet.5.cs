@@ -170,7 +170,7 @@ namespace AlfaCore
                 var rowIterators = new Stack<IEnumerator<AlfaDataSetRow>>();
                 rowIterators.Push(rows.GetEnumerator());
 
-                while (rowIterators.TryPeek(out var currentRowIterator))
+                while (rowIterators.Count > 0 && rowIterators.Peek() is var currentRowIterator)
                 {
                     // When a level is exhausted it is popped and the walk resumes with the
                     // parent's next row.

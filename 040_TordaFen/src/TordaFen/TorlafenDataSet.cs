@@ -600,7 +600,7 @@ namespace AlfaCore
                 return;
 
             AlfaInstRefArray refs;
-            if ( source.TryGetNonEnumeratedCount( out int count ) )
+            if ( (source as ICollection<AlfaDataSetRow>)?.Count is int count )
                 refs = new AlfaInstRefArray( count );
             else
                 refs = new AlfaInstRefArray();
@@ -946,9 +946,9 @@ namespace AlfaCore
         #endregion
 
         #region CreatePropertyTree & CreateValueTypes
-        DataSetPropNode CreatePropertyTree( AlfaClass aClass )
+        AlfaPropTreeNode CreatePropertyTree( AlfaClass aClass )
         {
-            DataSetPropNode root = new DataSetPropNode( aClass );
+            AlfaPropTreeNode root = new AlfaPropTreeNode( aClass );
             for ( int i = 0; i < columns.Count; i++ ) {
                 AlfaStrArray props = new AlfaStrArray( columns[i], '.' );
                 root.CreateChildNodes( ms, props, 0, i );

@@ -180,15 +180,15 @@ namespace AlfaCore
 		[JsonIgnore]
 		public AlfaCustomValueType CustomValueType
 		{
-			get { return type; }
-			set { type = value; }
+			get { return (AlfaCustomValueType)type; }
+			set { type = (AlfaValueType)value; }
 		}
 
 		[JsonIgnore]
 		public AlfaCustomValueTypeCalculatedClassProperty CustomValueTypeCalculatedClassProperty
 		{
-			get { return type; }
-			set { type = value; }
+			get { return (AlfaCustomValueTypeCalculatedClassProperty)type; }
+			set { type = (AlfaValueType)value; }
 		}
 
 		public bool IsPersistent

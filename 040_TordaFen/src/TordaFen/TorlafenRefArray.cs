@@ -8,7 +8,7 @@ using System.Linq;
 namespace AlfaCore;
 
 [Serializable]
-public class AlfaRefArray: AlfaObjectArray, IEnumerable<AlfaReference>
+public partial class AlfaRefArray: AlfaObjectArray, IEnumerable<AlfaReference>
 {
     #region Constructors
 

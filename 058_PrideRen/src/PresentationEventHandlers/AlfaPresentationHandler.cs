@@ -531,7 +531,7 @@ namespace PrideRen.PresentationEventHandlers
                                 // Without any message, the event is passed to the sub-views. An
                                 // empty model is added if nothing answered, so the client still
                                 // gets a reply.
-                                var response = manager.App.SubViews.HandleEvent(e, manager);
+                                manager.App.SubViews.HandleEvent(e, manager);
                                 if (!e.ResponseParts.Any())
                                 {
                                     e.ResponseParts.Add(EmptyResponseModel.Default);
@@ -2204,12 +2204,7 @@ namespace PrideRen.PresentationEventHandlers
             // "a_<guid>.txt".
             string fileLocation = AlfaRunTimeEnv.GetTmpPhysFileName(Path.GetFileNameWithoutExtension(file.Name) + "_" + AlfaGuid.New() + Path.GetExtension(file.Name));
 
-            using (FileStream fileStream = new FileStream(fileLocation, new FileStreamOptions()
-            {
-                Mode = FileMode.Create,
-                Access = FileAccess.Write,
-                Options = FileOptions.Asynchronous | FileOptions.SequentialScan
-            }))
+            using (FileStream fileStream = new FileStream(fileLocation, FileMode.Create, FileAccess.Write, FileShare.Read, 4096, FileOptions.Asynchronous | FileOptions.SequentialScan))
             {
                 using (Stream inputStream = file.CreateReadStream())
                 {

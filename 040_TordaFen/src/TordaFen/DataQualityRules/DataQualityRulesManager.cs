@@ -1242,8 +1242,8 @@ namespace AlfaCore.DataQualityRules
 
             //then add all classes that are public and have public visibility
             //not sub object classes because they should be not visible on their own
-            AlfaStrArray publicClasses = ms.GetAllClassNames(bIncludeCrossTreeNodes: false, bIncludeSubObjectClasses: false,
-                bIncludeNonPublicClasses: true, bIncludeNonTableClasses: true);
+            AlfaStrArray publicClasses = ms.GetAllClassNames(bStereotypes: false, bOnlyVisible: false,
+                bOnlyPublic: false, bOnlyHasTable: false);
             aRet.AddRange(publicClasses);
 
             if(bSort)
