@@ -16,7 +16,7 @@ namespace QuanoLix
     /// methods and a tree of child control definitions, and it serialises them to and from the
     /// "TorlafenControl" XML element.
     /// </summary>
-    public class AlfaControlDef : AlfaObjectDef, IComparable, IAlfaXmlSerializable, IAlfaControlItem, IAlfaStyle, ITypedControl
+    public partial class AlfaControlDef : AlfaObjectDef, IComparable, IAlfaXmlSerializable, IAlfaControlItem, IAlfaStyle, ITypedControl
     {
         /// <summary>
         /// Element name for a control. Child controls are nested elements with the same tag.

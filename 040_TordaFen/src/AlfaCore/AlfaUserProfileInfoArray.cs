@@ -71,5 +71,17 @@ namespace AlfaCore
 		{
 			return Find(aName) != null;
 		}
+
+		/// <summary>The profile with the given reference, or null.</summary>
+		public AlfaUserProfileInfo Find(AlfaReference aRef)
+		{
+			return Find(pi => pi.Reference == aRef);
+		}
+
+		/// <summary>Whether the user may run the profile with the given reference.</summary>
+		public bool Contains(AlfaReference aRef)
+		{
+			return Find(aRef) != null;
+		}
 	}
 }

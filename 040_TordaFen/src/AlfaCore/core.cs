@@ -740,7 +740,7 @@ namespace AlfaCore
         public static string BasesTmpTableName = "@TmpBasesParam";
     }
 
-    public class AlfaObjectUpdateSql : AlfaUpdateSql
+    public partial class AlfaObjectUpdateSql : AlfaUpdateSql
     {
         private QuanoLix.AlfaReference objRef = QuanoLix.AlfaReference.Empty;
 

@@ -21,7 +21,7 @@ using AlfaCore.DatabaseTableUsageModel;
 
 namespace AlfaCore
 {
-  public class AlfaReport : AlfaReportBase, IAssistantOwner, IAlfaDbRestrictedObject
+  public partial class AlfaReport : AlfaReportBase, IAssistantOwner, IAlfaDbRestrictedObject
   {
     private const string ExecuteOfflinePropName = "EXECUTEOFFLINE";
     private const string OfflineResultRetentionTimePropName = "OFFL_RESULT_RETENTION_TIME";

@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 
 namespace AlfaCore.UIThemes.Models
 {
-    public class UIStyle : UIModel
+    public partial class UIStyle : UIModel
     {
         #region FIELDS
 

@@ -13,7 +13,7 @@ namespace AlfaCore.UIThemes.Models
     /// followed by its tech info.
     /// </summary>
     [Serializable]
-    public class UIStyleGroup : UIModel, IAlfaDesignLightInfo, IIxviDexInfo 
+    public partial class UIStyleGroup : UIModel, IAlfaDesignLightInfo, IIxviDexInfo 
     {
         public new const string XMLTAG = "UIStyleGroup";
         /// <summary>

@@ -12,7 +12,7 @@ namespace AlfaCore.UIThemes.Models
     /// then its tech info.
     /// </summary>
     [Serializable]
-    public class UITheme : UIModel, IIxviDexInfo ,IAlfaDesignLightInfo
+    public partial class UITheme : UIModel, IIxviDexInfo ,IAlfaDesignLightInfo
     {
         public new const string XMLTAG = "UITheme";
 
