@@ -70,6 +70,28 @@ namespace AlfaCore
 		}
 
 		/// <summary>
+		/// A random text of the same form as aValue (letters stay letters, digits stay digits), kept per
+		/// key (class id and property name) and original text, so one original gets one replacement
+		/// unless bNewRandomValue asks for a new one.
+		/// </summary>
+		protected string GetRandomTextForProperty(string aValue, AlfaValueType aType, bool bNewRandomValue, string aKey)
+		{
+			if (string.IsNullOrEmpty(aValue))
+				return aValue;
+			string key = aKey + "\u0001" + aValue;
+			lock (staticRandomTexts)
+			{
+				string anonValStr;
+				if (bNewRandomValue || !staticRandomTexts.TryGetValue(key, out anonValStr))
+				{
+					anonValStr = CreateRandomText(aValue);
+					staticRandomTexts[key] = anonValStr;
+				}
+				return anonValStr;
+			}
+		}
+
+		/// <summary>
 		/// Cuts text to the size of aProperty when the property has a positive size.
 		/// </summary>
 		private static string CutToPropertySize(string text, AlfaProperty aProperty)
