@@ -67,19 +67,7 @@ namespace QuanoLix
 		/// </summary>
 		public void WriteXml (AlfaXmlWriter xmlWriter)
 		{
-			bool bNumbered = HasClipNumbers ();
-			if (!bNumbered)
-			{
-				int clipNumber = 0;
-				foreach (object item in objects)
-				{
-					((AlfaDiagramObject) item).ClipboardEnumerate (ref clipNumber);
-				}
-				foreach (object item in ports)
-				{
-					((AlfaDiagramPort) item).ClipboardEnumerate (ref clipNumber);
-				}
-			}
+			bool bNumbered = NumberForWriteIfUnnumbered ();
 
 			try
 			{
@@ -385,6 +373,28 @@ namespace QuanoLix
 			return box;
 		}
 		//--------------------------------------------------------------------
+		/// <summary>
+		/// Numbers the objects, then the ports, for a write when none carries a clipboard number
+		/// yet. Returns whether they were numbered already (then the caller keeps the numbers).
+		/// </summary>
+		private bool NumberForWriteIfUnnumbered ()
+		{
+			if (HasClipNumbers ())
+			{
+				return true;
+			}
+			int clipNumber = 0;
+			foreach (object item in objects)
+			{
+				((AlfaDiagramObject) item).ClipboardEnumerate (ref clipNumber);
+			}
+			foreach (object item in ports)
+			{
+				((AlfaDiagramPort) item).ClipboardEnumerate (ref clipNumber);
+			}
+			return false;
+		}
+		//--------------------------------------------------------------------
 		private bool HasClipNumbers ()
 		{
 			foreach (object item in objects)
@@ -513,19 +523,7 @@ namespace QuanoLix
 		/// </summary>
 		public void PutIntoBuffer (AlfaBuffer aBuffer)
 		{
-			bool bNumbered = HasClipNumbers ();
-			if (!bNumbered)
-			{
-				int clipNumber = 0;
-				foreach (object item in objects)
-				{
-					((AlfaDiagramObject) item).ClipboardEnumerate (ref clipNumber);
-				}
-				foreach (object item in ports)
-				{
-					((AlfaDiagramPort) item).ClipboardEnumerate (ref clipNumber);
-				}
-			}
+			bool bNumbered = NumberForWriteIfUnnumbered ();
 			try
 			{
 				List<AlfaDiagramObject> written = new List<AlfaDiagramObject> ();
