@@ -5,7 +5,7 @@ namespace QuanoLix
 	/// <summary>
 	/// The class settings of a model, searched by name, by class and stereotype or by reference.
 	/// </summary>
-	public class AlfaClassSettingsArray : AlfaObjectArray, IAlfaClassSettingsArrayService
+	public partial class AlfaClassSettingsArray : AlfaObjectArray, IAlfaClassSettingsArrayService
 	{
 		public AlfaClassSettingsArray()
 		{

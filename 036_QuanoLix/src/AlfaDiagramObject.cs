@@ -467,6 +467,13 @@ namespace QuanoLix
 			}
 		}
 		/// <summary>
+		/// Adds the rectangle this object occupies to the background rectangles to be redrawn.
+		/// </summary>
+		public void AddBackUpdateRectangles()
+		{
+			AddBackUpdateRectangles(this);
+		}
+		/// <summary>
 		/// Adds the active areas (device coordinates, within devClipRect) of the shape and then
 		/// those the object adds itself (GetAdditionalAreas).
 		/// </summary>

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Xml;
 
 namespace QuanoLix
@@ -79,6 +80,29 @@ namespace QuanoLix
 						AddXmlDefQuery(aParent, elem.LocalName, attr.Value);
 				}
 			}
+		}
+
+		// Serializer switches for the reference of the definition: the base writes and reads it not;
+		// definitions that carry a reference override the switch.
+		public virtual bool ShouldSerializeReference() { return false; }
+		public virtual bool ShouldDeserializeReference() { return false; }
+
+		/// <summary>
+		/// Writes the HTML documentation section of the definition: a caption with its name and a
+		/// table of its common attributes. Definitions with more to show override it.
+		/// </summary>
+		public virtual void WriteHtmlDoc(StreamWriter wr)
+		{
+			wr.WriteLine("<table border='0' cellspacing='1' cellpadding='0' class='caption'>");
+			wr.WriteLine("<tr><td height='20' class='header'>" + Name + "</td></tr>");
+			wr.WriteLine("</table>");
+
+			wr.WriteLine("<table width='600' cellspacing='1' cellpadding='0' border='0' class='table'>");
+			WriteHtmlDocRow(wr, "Accessibility", accessibility.ToString(), "");
+			WriteHtmlDocRow(wr, "Visibility", visibility.ToString(), "");
+			if (!string.IsNullOrEmpty(techComment))
+				WriteHtmlDocRow(wr, "Comment", techComment, "");
+			wr.WriteLine("</table><br>");
 		}
 
 		private static bool IsQueryName(string aName)

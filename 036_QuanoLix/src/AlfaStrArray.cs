@@ -540,5 +540,14 @@ namespace QuanoLix
             }
             return buf.ToString();
         }
+
+        /// <summary>
+        /// Returns the values with <paramref name="aSeparator"/> between them (none after the last),
+        /// e.g. SQL statements joined into one batch.
+        /// </summary>
+        public string ToText(string aSeparator)
+        {
+            return String.Join(aSeparator ?? String.Empty, this);
+        }
     }
 }

@@ -9,7 +9,7 @@ namespace QuanoLix
     /// all other entries by name and ConfigName; both lookups also compare the content repository
     /// and system repository flags.
     /// </summary>
-    public class AlfaViewEntryArray : List<AlfaViewEntry>
+    public partial class AlfaViewEntryArray : List<AlfaViewEntry>
     {
         public AlfaViewEntryArray()
         {

@@ -9,7 +9,7 @@ namespace QuanoLix
 	/// Carries an error, warning or info state with message, stack and nested detail states between
 	/// layers.
 	/// </summary>
-	public class ErrorState
+	public partial class ErrorState
 	{		
 		private AppError _error;
 		private string _errorMsg = "";

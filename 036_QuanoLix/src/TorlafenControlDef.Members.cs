@@ -55,5 +55,66 @@ namespace QuanoLix
         /// Prefix of a Source that names an external address, e.g. "Url:http://host/page".
         /// </summary>
         public const string UrlPrefix = "Url:";
+
+        /// <summary>
+        /// A free marker a user of the definition sets for its own purpose, e.g.
+        /// ControlDefTagForViewControlSettingsDialog while the control is offered in the view control
+        /// settings dialog (ToString then shows the caption too). Not serialized.
+        /// </summary>
+        public string Tag { get; set; }
+
+        /// <summary>
+        /// The name the control had before GenerateControlName prefixed it; null or empty while the
+        /// control was never renamed (GetControlOriginalName then returns Name).
+        /// </summary>
+        public string OriginalName { get; set; }
+
+        #region Type names for callers that write them by name
+
+        /// <summary>The values of Type, named like the control types (ControlTypeNames).</summary>
+        public static class Types
+        {
+            public const string Panel = ControlTypeNames.Panel;
+            public const string Button = BUTTON;
+            public const string Edit = EDIT;
+            public const string ComboBox = COMBOBOX;
+            public const string GroupBox = GROUPBOX;
+            public const string StaticText = STATIC_TEXT;
+            public const string Picture = ControlTypeNames.Picture;
+            public const string RadioButtonGroup = ControlTypeNames.RadioButtonGroup;
+            public const string Presentation = PRESENTATION;
+        }
+
+        /// <summary>The same values of Type; callers also take them by nameof.</summary>
+        public static class ControlTypes
+        {
+            public const string Panel = PANEL;
+            public const string Button = BUTTON;
+        }
+
+        /// <summary>The same values of Type.</summary>
+        public static class AlfaControlTypes
+        {
+            public const string Panel = PANEL;
+            public const string Button = BUTTON;
+            public const string Presentation = PRESENTATION;
+            public const string Legend = ControlTypeNames.Legend;
+        }
+
+        /// <summary>The values of SubType of a presentation control.</summary>
+        public static class AlfaControlSubTypes
+        {
+            public const string DataSet = AlfaControlDef.DataSet;
+        }
+
+        /// <summary>The values of Dock; callers take them by nameof.</summary>
+        public static class DockStyle
+        {
+            public const string Top = TOP;
+            public const string Bottom = BOTTOM;
+            public const string Fill = FILL;
+        }
+
+        #endregion
     }
 }

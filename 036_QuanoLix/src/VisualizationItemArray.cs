@@ -6,7 +6,7 @@ namespace QuanoLix
 	/// <summary>
 	/// List of the visualization items of the view manager.
 	/// </summary>
-	public class VisualizationItemArray : List<VisualizationItem>
+	public partial class VisualizationItemArray : List<VisualizationItem>
 	{
 		public VisualizationItemArray() : base(4)
 		{

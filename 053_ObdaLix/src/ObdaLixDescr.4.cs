@@ -2,6 +2,7 @@ using System;
 using QuanoLix;
 using yWorks;
 using yWorks.Layout;
+using Layout = yWorks.Layout;
 
 namespace ObdaLix
 {
@@ -117,7 +118,7 @@ namespace ObdaLix
                     }
                     catch(Exception e)
                     {
-                        var _=LogHelper.WriteDebug(LogHelper.LogSubQuanoLix,e.Message,e);
+                        LogHelper.WriteDebug(LogSubjects.LayoutLog,e.Message,e);
                     }
                     break;
 
@@ -130,7 +131,7 @@ namespace ObdaLix
                     }
                     catch(Exception e)
                     {
-                        var _=LogHelper.WriteDebug(LogHelper.LogSubQuanoLix,e.Message,e);
+                        LogHelper.WriteDebug(LogSubjects.LayoutLog,e.Message,e);
                     }
                     break;
                     
@@ -337,7 +338,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        var _=LogHelper.WriteDebug(LogHelper.LogSubQuanoLix, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.LayoutLog, e.Message, e);
                     }
                     break;
 
@@ -351,7 +352,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        var _=LogHelper.WriteDebug(LogHelper.LogSubQuanoLix, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.LayoutLog, e.Message, e);
                     }
                     break;
 
@@ -362,7 +363,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        var _=LogHelper.WriteDebug(LogHelper.LogSubQuanoLix, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.LayoutLog, e.Message, e);
                     }
                     break;
 
@@ -373,7 +374,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        var _=LogHelper.WriteDebug(LogHelper.LogSubQuanoLix, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.LayoutLog, e.Message, e);
                     }
                     break;
 

@@ -137,6 +137,40 @@ namespace PrideRen
         }
 
         /// <summary>
+        /// Returns the legend as a new bitmap (the caller disposes it) enlarged by aScale, e.g. the
+        /// ratio of a print resolution to the 96 dpi screen: it is measured at screen resolution
+        /// and drawn scaled. Null when the legend is empty or aScale is not positive.
+        /// </summary>
+        public Image GetImage(AlfaModelSource ms, float aScale)
+        {
+            if (aScale <= 0)
+            {
+                return null;
+            }
+            Size size;
+            using (Bitmap measureBmp = new Bitmap(1, 1))
+            using (Graphics measureGraph = Graphics.FromImage(measureBmp))
+            {
+                size = ComputeLayout(measureGraph);
+            }
+            if (size.Width <= 0 || size.Height <= 0)
+            {
+                return null;
+            }
+            int w = Math.Max(1, (int)Math.Ceiling(size.Width * aScale));
+            int h = Math.Max(1, (int)Math.Ceiling(size.Height * aScale));
+            Bitmap bmp = new Bitmap(w, h);
+            using (Graphics graph = Graphics.FromImage(bmp))
+            {
+                graph.SmoothingMode = SmoothingMode.HighQuality;
+                graph.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
+                graph.ScaleTransform(aScale, aScale);
+                Draw(graph, ms);
+            }
+            return bmp;
+        }
+
+        /// <summary>
         /// A table with the rows of all groups.
         /// </summary>
         public OutlineControl CreateHtmlControls()

@@ -552,7 +552,7 @@ namespace PrideRen
 
 			// The action's class name is passed only as the last-chance class list; no overriding
 			// classes are given.
-			IEnumerable<string> classNames = string.IsNullOrEmpty(anInfo.ClassName) ? Array.Empty<string>() : [anInfo.ClassName];
+			ICollection<string> classNames = string.IsNullOrEmpty(anInfo.ClassName) ? Array.Empty<string>() : [anInfo.ClassName];
 
 			FillSelectorInfo(anInfo.SelectorInfo, selectorClassName, Array.Empty<string>(), classNames);
 		}

@@ -998,5 +998,187 @@ namespace PrideRen
             return btn;
         }
         #endregion
+            #region Selection, zoom, legend and print
+        /// <summary>
+        /// True when this object supplies the toolbar of the content-area item that hosts its
+        /// view (set by the view handler that embeds it); false by default.
+        /// </summary>
+        public bool ToolbarProviderForCAItem { get; set; }
+
+        /// <summary>
+        /// Zoom state of graphical objects (factor, limits and step); a plain object keeps the
+        /// default factor 1.
+        /// </summary>
+        protected Zoom zoom = new Zoom();
+
+        /// <summary>
+        /// Runs the OnSelectionCommited script of the object once its selection has been set; the
+        /// script gets the object as its only parameter. A blocked call or a missing script does
+        /// nothing; a script failure is kept in the error state.
+        /// </summary>
+        public virtual void OnSelectionCommited()
+        {
+            if (BlockEventCalls)
+                return;
+            AlfaPOCodeHandler methodHandler = null;
+            AlfaMethod method = null;
+            GetCodeHandler(ref methodHandler, ref method, "OnSelectionCommited", "");
+
+            if (methodHandler == null || methodHandler.CodeExecutor == null || method == null || method.MethodInfo == null)
+                return;
+
+            object[] parameters = new object[] { this };
+            try
+            {
+                methodHandler.CodeExecutor.Execute(ms.Context, method.MethodInfo, parameters);
+            }
+            catch (Exception e)
+            {
+                e = GetException(e);
+                if (e is ActionEnableException)
+                    throw e;
+                errorState.SetError(e.Message);
+            }
+        }
+
+        /// <summary>
+        /// The script handler and method of aMethodType, looked up as by the four-argument form
+        /// with the presentation definition's method of the same type.
+        /// </summary>
+        protected void GetCodeHandler(ref AlfaPOCodeHandler aCodeHandler, ref AlfaMethod aMethod, string aMethodType)
+        {
+            GetCodeHandler(ref aCodeHandler, ref aMethod, aMethodType, "");
+        }
+
+        /// <summary>
+        /// Leaves the ADIF definition of aBtn in its Tag: a button whose XmlDef holds an
+        /// ADIF_Button element (export or import by an ADIF scheme) gets that definition read into
+        /// a new ADIF_Button. A Tag that already is an ADIF_Button is kept, and any other button
+        /// is left unchanged.
+        /// </summary>
+        protected virtual void PreprocessADIFButton(AlfaButton aBtn)
+        {
+            if (aBtn == null || aBtn.Tag is ADIF_Button)
+                return;
+            string xmlDef = aBtn.XmlDef;
+            if (string.IsNullOrEmpty(xmlDef) || xmlDef.IndexOf("<" + ADIF_Button.XMLTAG, StringComparison.Ordinal) < 0)
+                return;
+            ADIF_Button adifButton = new ADIF_Button();
+            adifButton.ReadXml(xmlDef);
+            aBtn.Tag = adifButton;
+        }
+
+        /// <summary>
+        /// Replaces the object's legend by a new, empty one and returns it; the earlier legend is
+        /// disposed.
+        /// </summary>
+        public virtual AlfaPOLegend CreateLegend()
+        {
+            if (legend != null)
+                legend.Dispose();
+            legend = new AlfaPOLegend(this);
+            return legend;
+        }
+
+        /// <summary>
+        /// Adds to the legend the colour rules of the data set: one rectangle for each distinct
+        /// legend text that a cell of ds carries, in the cell's background colour (and its
+        /// foreground colour as caption colour). Nothing is added when no cell has a legend text;
+        /// the legend is created on the first entry.
+        /// </summary>
+        protected virtual void AddDefaultDataSetLegend(AlfaDataSet ds)
+        {
+            if (AlfaDataSet.IsNullOrEmpty(ds))
+                return;
+
+            AlfaPOLegendGroup group = null;
+            HashSet<string> added = new HashSet<string>();
+            foreach (AlfaDataSetRow row in ds.TraverseAllRows())
+            {
+                if (row.Cells == null)
+                    continue;
+                foreach (AlfaDataSetCellInfo cell in row.Cells)
+                {
+                    if (cell == null || string.IsNullOrEmpty(cell.LegendText) || !added.Add(cell.LegendText))
+                        continue;
+                    if (group == null)
+                    {
+                        if (legend == null)
+                            CreateLegend();
+                        group = legend.CreateGroup();
+                    }
+                    AlfaPOLegendItem item = group.CreateRectangle(cell.LegendText, cell.BgColor, cell.BorderColor);
+                    if (!cell.FgColor.IsEmpty)
+                        item.CaptionForeColor = cell.FgColor;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Takes the export button off the toolbar, for objects that cannot be exported.
+        /// </summary>
+        protected void RemoveExportButton()
+        {
+            if (expBtn == null)
+                return;
+            rootButton.RemoveChildButton(expBtn);
+            expBtn = null;
+        }
+
+        /// <summary>
+        /// The customization of the local view scheme for this object: that of its view when the
+        /// scheme customizes the view, otherwise that of its presentation definition; null without
+        /// a local view scheme or a customization.
+        /// </summary>
+        protected AlfaViewSchemeItem GetLocalViewSchemeCustomization()
+        {
+            if (localViewScheme == null)
+                return null;
+            if (view != null && view.ViewDef != null)
+            {
+                AlfaViewCstm viewCstm = localViewScheme.GetViewCustomization(view.ViewDef.Name, view.ViewDef.Type, true);
+                if (viewCstm != null)
+                    return viewCstm;
+            }
+            if (objDef != null)
+                return localViewScheme.GetPresentationObjectCustomization(objDef.Name, true);
+            return null;
+        }
+
+        /// <summary>
+        /// Size of the drawn object in pixels: the size of its bitmap, or Size.Empty when the
+        /// object draws none.
+        /// </summary>
+        public virtual Size PixelSize
+        {
+            get
+            {
+                using (Image img = GetBitmap())
+                {
+                    return img != null ? img.Size : Size.Empty;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes the object for printing as PNG files into aDirectory and returns their file
+        /// names in page order. A plain object prints its bitmap as one page (aSize, aResolution
+        /// and aScaling are used by the graphical objects that cut their drawing into pages);
+        /// an object without a bitmap gives no file.
+        /// </summary>
+        public virtual AlfaStrArray GetDataForWebPrint(SizeF aSize, int aResolution, float aScaling, string aDirectory)
+        {
+            AlfaStrArray images = new AlfaStrArray();
+            using (Image img = GetBitmap())
+            {
+                if (img == null)
+                    return images;
+                string imageName = AlfaGuid.New() + "_1.PNG";
+                img.Save(aDirectory + imageName, System.Drawing.Imaging.ImageFormat.Png);
+                images.Add(imageName);
+            }
+            return images;
+        }
+        #endregion
     }
 }

@@ -12,7 +12,7 @@ using System.Reflection;
 
 namespace PrideRen
 {
-    public class DiagramBaseEngine : AlfaEmptySemanticEngine
+    public partial class DiagramBaseEngine : AlfaEmptySemanticEngine
     {
         public DiagramBaseEngine(AlfaDiagram aDiagram) : base(aDiagram)
         {
@@ -860,7 +860,7 @@ namespace PrideRen
                 // definitions are not skipped here.
                 if (aClass.Name == descr.ClassName || (descr.UseSubclasses && aClass.HasParent(descr.ClassName)))
                 {
-                    return (descr.ItemOperations & InstOperations.Edit) != 0;
+                    return (descr.ItemOperations & DiagramItemOperations.Edit) != 0;
                 }
             }
             AlfaConnectionDescriptionArray cndescrs = diagramDef.Connections;
@@ -869,7 +869,7 @@ namespace PrideRen
                 AlfaConnectionDescription descr = cndescrs[i];
                 if (aClass.Name == descr.LinkClass || (descr.UseSubclasses && aClass.HasParent(descr.LinkClass)))
                 {
-                    return (descr.ItemOperations & InstOperations.Edit) != 0;
+                    return (descr.ItemOperations & DiagramItemOperations.Edit) != 0;
                 }
             }
             return false;
@@ -882,7 +882,7 @@ namespace PrideRen
                 AlfaNodeDescription descr = ndescrs[i];
                 if (aClass.Name == descr.ClassName || (descr.UseSubclasses && aClass.HasParent(descr.ClassName)))
                 {
-                    return (descr.ItemOperations & InstOperations.Show) != 0;
+                    return (descr.ItemOperations & DiagramItemOperations.Show) != 0;
                 }
             }
             AlfaConnectionDescriptionArray cndescrs = diagramDef.Connections;
@@ -891,7 +891,7 @@ namespace PrideRen
                 AlfaConnectionDescription descr = cndescrs[i];
                 if (aClass.Name == descr.LinkClass || (descr.UseSubclasses && aClass.HasParent(descr.LinkClass)))
                 {
-                    return (descr.ItemOperations & InstOperations.Show) != 0;
+                    return (descr.ItemOperations & DiagramItemOperations.Show) != 0;
                 }
             }
             return false;
@@ -904,7 +904,7 @@ namespace PrideRen
                 AlfaNodeDescription descr = ndescrs[i];
                 if (aClass.Name == descr.ClassName || (descr.UseSubclasses && aClass.HasParent(descr.ClassName)))
                 {
-                    return (descr.ItemOperations & InstOperations.Navigate) != 0;
+                    return (descr.ItemOperations & DiagramItemOperations.Navigate) != 0;
                 }
             }
             AlfaConnectionDescriptionArray cndescrs = diagramDef.Connections;
@@ -913,7 +913,7 @@ namespace PrideRen
                 AlfaConnectionDescription descr = cndescrs[i];
                 if (aClass.Name == descr.LinkClass || (descr.UseSubclasses && aClass.HasParent(descr.LinkClass)))
                 {
-                    return (descr.ItemOperations & InstOperations.Navigate) != 0;
+                    return (descr.ItemOperations & DiagramItemOperations.Navigate) != 0;
                 }
             }
             return false;
@@ -1583,7 +1583,7 @@ namespace PrideRen
             // bSkipDuplicated is not used.
             for (int i = refs.Count - 1; i >= 0; i--)
             {
-                AlfaDiagramObject new_node = diagram.FindNode(refs[i]);
+                IAlfaDiagramObject new_node = diagram.FindNode(refs[i]);
                 if (new_node != null)
                 {
                     refs.RemoveAt(i);
@@ -2550,7 +2550,7 @@ namespace PrideRen
 
             for (int i = 0; i < aDiagram.Ports.Count; i++)
             {
-                AlfaDiagramPort port = aDiagram.Ports[i];
+                AlfaDiagramPort port = (AlfaDiagramPort)aDiagram.Ports[i];
                 port.Owner = diagram;
                 port.UniqueId = diagram.GetUniqueId();
                 port.ClipNumber = -1;
@@ -3319,7 +3319,7 @@ namespace PrideRen
                 return false;
             // A definition that allows detach but not delete refuses deletion with false instead
             // of an error.
-            if ((aNodeDef.ItemOperations & InstOperations.Delete) == 0 && (aNodeDef.ItemOperations & InstOperations.Detach) != 0)
+            if ((aNodeDef.ItemOperations & DiagramItemOperations.Delete) == 0 && (aNodeDef.ItemOperations & DiagramItemOperations.Detach) != 0)
             {
                 return false;
             }
@@ -3366,7 +3366,7 @@ namespace PrideRen
                 return false;
 
             // A link that allows neither delete nor detach throws.
-            if ((linkDef.ItemOperations & InstOperations.Delete) == 0 && (linkDef.ItemOperations & InstOperations.Detach) == 0)
+            if ((linkDef.ItemOperations & DiagramItemOperations.Delete) == 0 && (linkDef.ItemOperations & DiagramItemOperations.Detach) == 0)
             {
                 throw new AlfaSolutionException(string.Format("The link {0} can't be deleted,\r\n according to diagram definition",
                                                GetDesignerDiagramObjectImage(aLink)));

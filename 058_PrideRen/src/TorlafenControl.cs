@@ -2001,7 +2001,7 @@ namespace PrideRen
                             {
                                 if (aStr != "")
                                     aStr += ",";
-                                aStr += dataSet.GetRefImage(i).Image;
+                                aStr += dataSet.GetRefImage(i, " ").Image;
                             }
                         }
                         if (aStr != "")
@@ -2015,7 +2015,7 @@ namespace PrideRen
                         {
                             if (aStr != "")
                                 aStr += ",";
-                            aStr += dataSet.GetRefImage(i).Image;
+                            aStr += dataSet.GetRefImage(i, " ").Image;
                         }
                         if (aStr != "")
                             aStr = caption + " = " + aStr;

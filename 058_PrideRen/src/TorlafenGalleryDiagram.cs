@@ -179,7 +179,7 @@ namespace PrideRen
 							Color foreColor = ColorTranslator.FromHtml(strings[1]);
 							Color borderColor = ColorTranslator.FromHtml(strings[2]);
 
-							AlfaPOLegendRectangle rectangle = group.CreateRectangle(strLegend,
+							AlfaPOLegendItem rectangle = group.CreateRectangle(strLegend,
 								backColor, borderColor);
 							rectangle.CaptionForeColor = foreColor;
 						}

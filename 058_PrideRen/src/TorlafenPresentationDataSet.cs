@@ -158,7 +158,7 @@ namespace PrideRen
         {
             get => this.clientSideSettingsManager.Value;
 
-            set => this.clientSideSettingsManager = new Lazy<IDatasetClientSideSettingsManager>(value);
+            set => this.clientSideSettingsManager = new Lazy<IDatasetClientSideSettingsManager>(() => value);
         }
 
         /// <summary>
@@ -3367,7 +3367,7 @@ namespace PrideRen
                 }
             }
 
-            var stateo = state.FromClientState();
+            var stateo = DatasetClientSideStateHelper.FromClientState(state);
 
             if (!AlfaDataSet.IsNullOrEmpty(dataSet))
             {
@@ -3720,7 +3720,7 @@ namespace PrideRen
 
             bool isOutOfBand = ev.Type is not PresentationEventType.Start;
 
-            var response = modelFactory.CreateDataSavingResultModel(this.control, true, updatedRows, bForceReload);
+            var response = modelFactory.CreateDataSavingResultModel(this.control, true, updatedRows, bForceReload, this.DataSet.IsTree);
 
             response.IsOutOfBand = isOutOfBand;
 

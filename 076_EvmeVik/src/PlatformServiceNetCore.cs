@@ -44,8 +44,13 @@ namespace EvmeVik
                     // MidpointRounding.ToZero is directed rounding, not a midpoint rule: every
                     // value is truncated toward zero, so 2.7 with 0 decimals gives 2 and -2.7
                     // gives -2.
+#if NETFRAMEWORK
+                    // .NET Framework has no MidpointRounding.ToZero: truncate toward zero alike.
+                    return (double aValue, int aDecimals) => { if (aDecimals < 0 || aDecimals > 15) throw new ArgumentOutOfRangeException(nameof(aDecimals)); double lPower = Math.Pow(10, aDecimals); return Math.Truncate(aValue * lPower) / lPower; };
+#else
                     roundingType = MidpointRounding.ToZero;
                     break;
+#endif
                 case AlfaCustomerFacedMidPointRoundingRule.ROUND_AWAY_FROM_ZERO:
                     roundingType = MidpointRounding.AwayFromZero;
                     break;

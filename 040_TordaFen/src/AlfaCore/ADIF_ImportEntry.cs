@@ -644,11 +644,11 @@ namespace AlfaCore
 			finally // we must do this after reading all attributes
 			{
 				// Adds a default name for all the SQL commands
-				for (int i=0;i<sqlCommands.Count;i++)
+				for (int i=0;i<SqlCommands.Count;i++)
 				{
-					if (string.IsNullOrEmpty(sqlCommands[i].Name))
+					if (string.IsNullOrEmpty(SqlCommands[i].Name))
 					{
-						sqlCommands[i].Name = "SQL_CMD_" + i.ToString();	
+						SqlCommands[i].Name = "SQL_CMD_" + i.ToString();	
 					}
 				}				
 				CreateImportColHash();
@@ -731,9 +731,9 @@ namespace AlfaCore
 			{
 				indexes[i].WriteXml(writer);
 			}
-			for (int i = 0; i < sqlCommands.Count; i++)
+			for (int i = 0; i < SqlCommands.Count; i++)
 			{
-				sqlCommands[i].WriteXml(writer);
+				SqlCommands[i].WriteXml(writer);
 			}
 			for (int i = 0; i < methods.Count; i++)
 				{

@@ -191,5 +191,76 @@ namespace AlfaCore
 		{
 			return Methods;
 		}
+
+		/// <summary>
+		/// The SQL that yields the value of a calculated property for the current row of this
+		/// class's table (callers put it in parentheses as a select column). The value comes from
+		/// the database view named after the property's tech name when that view is valid
+		/// (columns REFSTR and VALUE, see AlfaDatabase.GetValidCalculatedPropertyDbViews),
+		/// else from the property's CalculationSQLQuery; empty when there is neither. With enum
+		/// values the value is turned into its 1-based position in them (0 when it is none of
+		/// them), as the data workbench does for stored enums; bNoResults keeps the shape but
+		/// returns no row.
+		/// </summary>
+		/// <param name="aMS">The model source.</param>
+		/// <param name="aProp">The calculated property.</param>
+		/// <param name="aTableName">The name of the outer table, null or empty for the class table.</param>
+		/// <param name="bNoResults">Whether the query must return no row.</param>
+		/// <param name="anEnumValues">The enum values to map to positions, or null.</param>
+		/// <param name="aValidDbViews">The valid calculated property views, or null.</param>
+		public string GetCalculatedPropertyQuery(AlfaModelSource aMS, AlfaProperty aProp, string aTableName, bool bNoResults, AlfaStrArray anEnumValues, AlfaStrArray aValidDbViews)
+		{
+			if (aProp == null || !aProp.IsCalculated)
+			{
+				return "";
+			}
+			string table = string.IsNullOrEmpty(aTableName) ? DBTableName : aTableName;
+
+			bool hasView = false;
+			if (aValidDbViews != null && !string.IsNullOrEmpty(aProp.TechName))
+			{
+				foreach (string view in aValidDbViews)
+				{
+					if (string.Equals(view, aProp.TechName, StringComparison.OrdinalIgnoreCase))
+					{
+						hasView = true;
+						break;
+					}
+				}
+			}
+
+			string query;
+			if (hasView)
+			{
+				query = "SELECT CALC_V.VALUE FROM " + aProp.TechName + " CALC_V WHERE CALC_V.REFSTR = " + table + ".REFSTR";
+				if (bNoResults)
+				{
+					query += " AND 1 = 0";
+				}
+			}
+			else if (!string.IsNullOrEmpty(aProp.CalculationSQLQuery))
+			{
+				query = aProp.CalculationSQLQuery.Trim().TrimEnd(';');
+				if (bNoResults)
+				{
+					query = "SELECT CALC_Q.* FROM (" + query + ") CALC_Q WHERE 1 = 0";
+				}
+			}
+			else
+			{
+				return "";
+			}
+
+			if (anEnumValues != null && anEnumValues.Count > 0)
+			{
+				string caseText = "CASE (" + query + ")";
+				for (int i = 0; i < anEnumValues.Count; i++)
+				{
+					caseText += " WHEN '" + anEnumValues[i].Replace("'", "''") + "' THEN " + (i + 1).ToString();
+				}
+				query = caseText + " ELSE 0 END";
+			}
+			return query;
+		}
 	}
 }

@@ -24,13 +24,22 @@ namespace AlfaCore
 
         /// <summary>
         /// The text of cell iCol, translated when bGetTranslated is set; an empty string when the
-        /// column is out of range.
+        /// column is out of range. With autoCorrectRefValue a cell that holds a reference yields
+        /// the image (the display text) of the referenced object instead of the reference string;
+        /// the image is read through the run-time model source, and without one the reference
+        /// string is kept.
         /// </summary>
-        public string GetString(int iCol, bool bGetTranslated)
+        public string GetString(int iCol, bool bGetTranslated = false, bool autoCorrectRefValue = false)
         {
             AlfaValue v = ValueAt(iCol);
             if (v == null)
                 return "";
+            if (autoCorrectRefValue && v.Defined() && v is AlfaRefValue rv && rv.Datum != null && !rv.Datum.IsEmpty)
+            {
+                AlfaRefImage img = AlfaRunTimeEnv.ModelSource?.GetRefImage(rv.Datum);
+                if (img != null && !string.IsNullOrEmpty(img.Image))
+                    return img.Image;
+            }
             return bGetTranslated ? v.ToTranslatedString() : v.ToString();
         }
 
@@ -916,6 +925,59 @@ namespace AlfaCore
             {
                 for (int i = 0; i < rows.Count; i++)
                     rows[i].ConvertValueToPosix(iCol, aKind);
+            }
+        }
+
+        #endregion
+
+        #region Instructions on texts
+
+        /// <summary>
+        /// Replaces the document reference in cell iCol by the full IDOC path of the document
+        /// ("IDOC:\folder\name", see AlfaDocMan.RefToPath), here and in the child rows. The
+        /// references are resolved through the document manager of aDataSet's model source;
+        /// empty cells stay as they are.
+        /// </summary>
+        public void RetrieveIDOCPath(AlfaDataSet aDataSet, int iCol)
+        {
+            AlfaReference docRef = GetReference(iCol);
+            if (docRef != null && !docRef.IsEmpty)
+            {
+                AlfaModelSource ms = aDataSet.ModelSource;
+                if (ms == null)
+                    throw new AlfaCoreException(Tr.Translate("Retrieve IDOC Path: the data set has no model source."));
+                values[iCol] = new AlfaStrValue { Datum = ms.DocManager.RefToPath(docRef) };
+            }
+
+            if (rows != null)
+            {
+                for (int i = 0; i < rows.Count; i++)
+                    rows[i].RetrieveIDOCPath(aDataSet, iCol);
+            }
+        }
+
+        /// <summary>
+        /// Replaces in the text of cell iCol the placeholder in braces that stands for the virtual
+        /// directory ("{&lt;name of virtual dir&gt;}", see the REPLACESERVERVARIABLE instruction)
+        /// with aServerVariable, here and in the child rows. Every braced token of the text counts
+        /// as that placeholder: the instruction names no other form. Cells that are not texts stay
+        /// as they are.
+        /// </summary>
+        public void ReplaceServerVariable(AlfaModelSource aMS, int iCol, string aServerVariable)
+        {
+            AlfaValue v = ValueAt(iCol);
+            if (v is AlfaStrValue && v.Defined())
+            {
+                string text = v.ToString();
+                string replaced = System.Text.RegularExpressions.Regex.Replace(text, @"\{[^{}]+\}", (aServerVariable ?? "").Replace("$", "$$"));
+                if (replaced != text)
+                    values[iCol] = new AlfaStrValue { Datum = replaced };
+            }
+
+            if (rows != null)
+            {
+                for (int i = 0; i < rows.Count; i++)
+                    rows[i].ReplaceServerVariable(aMS, iCol, aServerVariable);
             }
         }
 

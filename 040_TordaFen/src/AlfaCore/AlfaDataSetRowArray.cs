@@ -243,5 +243,24 @@ namespace AlfaCore
             }
             return -1;
         }
+
+        /// <summary>
+        /// The first row of this array (child rows are not searched) that aMatch accepts; null
+        /// when there is none.
+        /// </summary>
+        public AlfaDataSetRow Find(Predicate<AlfaDataSetRow> aMatch)
+        {
+            int i = FindIndex(aMatch);
+            return i == -1 ? null : this[i];
+        }
+
+        /// <summary>
+        /// The first row of this array (child rows are not searched) whose reference differs from
+        /// aRef; null when every row holds aRef.
+        /// </summary>
+        public AlfaDataSetRow FindFirstNotEqualRow(AlfaReference aRef)
+        {
+            return Find(r => r != null && !Equals(r.Reference, aRef));
+        }
     }
 }

@@ -442,6 +442,72 @@ namespace AlfaCore
       }
       return deleted;
     }
+      /// <summary>
+    /// ConvertField for a column without culture suffix (iCulture -1) or for one culture column
+    /// that is not the rich text column.
+    /// </summary>
+    public string ConvertField(AlfaClass newClass, AlfaProperty newProp, AlfaClass oldClass, AlfaProperty oldProp, int iCulture = -1)
+    {
+      return ConvertField(newClass, newProp, oldClass, oldProp, iCulture, false);
+    }
+
+    /// <summary>
+    /// Creates the system indexes of the audit table of <paramref name="aClass"/>, as
+    /// DBAuditManager.GetSystemIndexes defines them (names AU_&lt;class id&gt;_KEY, _KEY1, _KEY2;
+    /// DBAuditManager.DropAuditSysIndexes drops them by those names). Errors reach the caller.
+    /// </summary>
+    public virtual void CreateAuditSysIndexes(AlfaClass aClass)
+    {
+      AlfaAuditKeyArray keys = DBAuditManager.GetSystemIndexes(aClass);
+      for (int i = 0; i < keys.Count; i++)
+      {
+        AlfaAuditKey key = keys[i];
+        ExecuteSql("CREATE INDEX " + key.TechName + " ON " + aClass.AuditTableName + " (" + key.Properties + ")");
+      }
+    }
+
+    /// <summary>
+    /// Names of the indexes on the audit table <paramref name="anAuditTableName"/> that are not
+    /// system indexes (those named AU_..._KEY, _KEY1, _KEY2) and not the primary key: the custom
+    /// audit indexes, which DBAuditManager.DropAuditCustomIndexes drops.
+    /// </summary>
+    public virtual AlfaStrArray GetClassAuditIndexes(string anAuditTableName)
+    {
+      string sql;
+      if (driverType == AlfaDbDriverType.Oracle)
+        sql = "SELECT INDEX_NAME FROM USER_INDEXES WHERE TABLE_NAME = '" + anAuditTableName.ToUpperInvariant().Replace("'", "''") + "'"
+          + " AND INDEX_NAME NOT IN (SELECT CONSTRAINT_NAME FROM USER_CONSTRAINTS WHERE CONSTRAINT_TYPE = 'P' AND TABLE_NAME = '" + anAuditTableName.ToUpperInvariant().Replace("'", "''") + "')";
+      else
+        sql = "SELECT name FROM sys.indexes WHERE object_id = OBJECT_ID('" + anAuditTableName.Replace("'", "''") + "') AND name IS NOT NULL AND is_primary_key = 0";
+
+      AlfaStrArray ret = new AlfaStrArray();
+      System.Data.IDataReader reader = null;
+      System.Data.IDbCommand command = null;
+      try
+      {
+        command = CreateCommandObject(sql);
+        reader = ExecuteReader(command, System.Data.CommandBehavior.SequentialAccess);
+        while (reader.Read())
+        {
+          string name = reader.GetString(0);
+          if (!IsAuditSysIndexName(name))
+            ret.Add(name);
+        }
+      }
+      finally
+      {
+        reader?.Close();
+        reader?.Dispose();
+        command?.Dispose();
+      }
+      return ret;
+    }
+
+    private static bool IsAuditSysIndexName(string aName)
+    {
+      string n = aName.ToUpperInvariant();
+      return n.StartsWith("AU_") && (n.EndsWith("_KEY") || n.EndsWith("_KEY1") || n.EndsWith("_KEY2"));
+    }
   }
 
 }

@@ -23,8 +23,8 @@ namespace AlfaCore
         /// </summary>
         public AlfaParamDefValueType CustomValueType
         {
-            get => Type;
-            set => Type = value;
+            get => (AlfaParamDefValueType)Type;
+            set => Type = (AlfaValueType)value;
         } // IAlfaDesignLightInfo
         public AlfaAccessibility Accessibility { get; set; }
         public Visibility Visibility { get; set; }

@@ -17,6 +17,11 @@ namespace AlfaCore
 		{
 		}
 
+		/// <summary>A list holding the given properties, in their order.</summary>
+		public AlfaPropertyArray(IEnumerable<AlfaProperty> aProps) : base(aProps)
+		{
+		}
+
 		/// <summary>The first property of that name (case-insensitive); null when there is none.</summary>
 		public AlfaProperty Find(string aName)
 		{

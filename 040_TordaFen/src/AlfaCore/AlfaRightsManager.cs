@@ -1254,7 +1254,7 @@ namespace AlfaCore
                     if (masterRecheck.Count > 0)
                     {
                         var recheckInstances = new AlfaInstArray(masterRecheck.Count);
-                        foreach (var itm in masterRecheck)
+                        foreach (AlfaReference itm in masterRecheck)
                         {
                             recheckInstances.Add(this.GetInstance(itm));
                         }
@@ -2343,7 +2343,7 @@ namespace AlfaCore
                     if (r != null && r.Instance != null)
                     {
                         AlfaValue aVal3 = r.Instance.GetValue(cls.RightsPath);
-                        if (aVal3 == null || !aVal3.Defined() || !aVal3.IsReference)
+                        if (aVal3 == null || !aVal3.Defined() || !aVal3.IsReference())
                             return aSemRef;
                         aSemRef = ((AlfaRefValue)aVal3).Datum;
                         continue;
@@ -2356,7 +2356,7 @@ namespace AlfaCore
                 if (ds.Count == 0)
                     return aSemRef;
                 AlfaValue aVal = ds.GetValue(0, cls.RightsPath);
-                if (aVal == null || !aVal.Defined() || !aVal.IsReference)
+                if (aVal == null || !aVal.Defined() || !aVal.IsReference())
                     return aSemRef;
                 aSemRef = ((AlfaRefValue)aVal).Datum;
             }

@@ -575,7 +575,7 @@ namespace AlfaCore
                     case SqlTokenType.Like:
                         currentItem.Operator = " " + currentToken.Value + " ";
                         break;
-                    case SqlTokenType.Equals:
+                    case SqlTokenType.EqualSign:
                     case SqlTokenType.GreatThan:
                     case SqlTokenType.LessThan:
                     case SqlTokenType.NotEquals:
@@ -838,7 +838,7 @@ namespace AlfaCore
             }
             switch (currentToken.Type)
             {
-                case SqlTokenType.Equals:
+                case SqlTokenType.EqualSign:
                 case SqlTokenType.NotEquals:
                     currentItem.Operator = currentToken.Value;
                     if (!NextToken())

@@ -16,7 +16,7 @@ namespace AlfaCore
 
         private AlfaModelSource ms = null;
         private AlfaSqlQuery_Std query = null;
-        private AlfaSqlToken currentToken = null;
+        private AlfaSqlToken currentToken = default;
 
         private bool bTypeCheck = false;
 

@@ -19,7 +19,7 @@ namespace AlfaCore
     /// Base class with common functionality for
     /// queries based on the ALFA Query Language.
     /// </summary>
-    public abstract class AlfaSqlQuery : IAlfaOrNativeQuery
+    public abstract partial class AlfaSqlQuery : IAlfaOrNativeQuery
     {
         public static string ShowSubQuery = "ShowSubQuery";
         protected AlfaModelSource ms;
@@ -1298,14 +1298,14 @@ namespace AlfaCore
                     // of the alias.
                     var availableAliasLength = 30 - (function.Length + 1);
                     yield return Tuple.Create(function + "(" + baseDbColumnName + ")" , 
-                                              function + " " + aShowProp.GetDefaultShowNameForDbView(this._ms, truncateCaption: true, availableAliasLength));
+                                              function + " " + aShowProp.GetDefaultShowNameForDbView(this._ms, true, availableAliasLength));
                 }
                 else
                 {
                     // Aliases are capped at 30 characters; the extra columns below trim the base
                     // alias further so that each alias plus its suffix stays within the same
                     // budget.
-                    string tmpAlias = aShowProp.GetDefaultShowNameForDbView(this._ms, truncateCaption: true, 30);
+                    string tmpAlias = aShowProp.GetDefaultShowNameForDbView(this._ms, true, 30);
                     yield return Tuple.Create(baseDbColumnName, tmpAlias);
 
                     if (this._ms.IsDataTranslated && aProp.IsTranslatable && aClass.EnableInstanceTranslation)

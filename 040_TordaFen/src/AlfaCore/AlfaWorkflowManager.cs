@@ -2048,7 +2048,7 @@ namespace AlfaCore
             {
                 // The workflow is locked for the whole rescan and unlocked in the outer finally,
                 // even when the work fails.
-                aWorkflow = AlfaWorkflow.LockWorkflow(ms, anUserEx, aWorkflowRef, AlfaWorkflow.States.None);
+                AlfaWorkflow.LockWorkflow(ms, anUserEx, aWorkflowRef, AlfaWorkflow.States.None);
             }
             catch (Exception e)
             {

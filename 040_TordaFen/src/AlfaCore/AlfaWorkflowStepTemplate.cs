@@ -856,7 +856,7 @@ namespace AlfaCore
             // lookup.
             if (type == Types.Editor)
             {
-                AlfaEditViewDef viewdef = ms.ViewManager.GetEditViewDef(this.view);
+                AlfaViewDef viewdef = ms.ViewManager.GetEditViewDef(this.view);
                 if (viewdef == null)
                 {
                     errors.Add(String.Format(Tr.Translate("The editor referenced by the workflow step '{0}' has not been found."), this.name));
@@ -864,7 +864,7 @@ namespace AlfaCore
             }
             if (type == Types.GraphicView)
             {
-                AlfaGraphicViewDef viewdef = ms.ViewManager.GetGraphicViewDef(this.view);
+                AlfaViewDef viewdef = ms.ViewManager.GetGraphicViewDef(this.view);
                 if (viewdef == null)
                     errors.Add(String.Format(Tr.Translate("The graphic view referenced by the workflow step '{0}' has not been found."), this.name));
             }
@@ -882,7 +882,7 @@ namespace AlfaCore
             }
             if (type == Types.Report)
             {
-                AlfaReportDef ardf = ms.ReportManager.GetReport(this.view);
+                AlfaReport ardf = ms.ReportManager.GetReport(this.view);
                 if (ardf == null)
                     errors.Add(String.Format(Tr.Translate("The configured report referenced by the workflow step '{0}' has not been found."), this.name));
             }
@@ -901,7 +901,7 @@ namespace AlfaCore
                 // A Dynamic step may not be the start step for either new or existing objects.
                 if (this.workflowTempl.StartStepForNewObject.Equals(this.name) || this.workflowTempl.StartStepForExistingObject.Equals(this.name))
                 {
-                    errors.Add(sPrefix + " " + String.Format(Tr.Translate("Workflow Step Type 'Dynamic': {0}"), AlfaException.GetMessage(AlfaException.ERR_APP_DYN_WFL_AS_START_STEP)));
+                    errors.Add(sPrefix + " " + String.Format(Tr.Translate("Workflow Step Type 'Dynamic': {0}"), AlfaException.GetMessage(AlfaError.WF_INVALID_START_STEP_TYPE)));
                 }
             }
             for (int i = 0; i < nextStepNames.Count; i++)

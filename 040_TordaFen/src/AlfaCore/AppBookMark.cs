@@ -17,7 +17,7 @@ namespace AlfaCore
 	/// <summary>
 	/// Summary description for AppBookMark.
 	/// </summary>
-	public class AppBookMark : IDefAttributes, IAlfaXmlSerializable
+	public partial class AppBookMark : IDefAttributes, IAlfaXmlSerializable
 	{
 		/// <summary>
 		/// ReadXml(string) only picks up elements with this name, and WriteXml uses it as the

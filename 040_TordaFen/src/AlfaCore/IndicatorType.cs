@@ -449,7 +449,8 @@ namespace AlfaCore
 			}
 			else
 			{
-				var (viewType, viewRef) = AlfaObjectDef.ParseViewLink(drilldownViewRef);
+				string viewRef = drilldownViewRef;
+				var viewType = AlfaObjectDef.ParseViewLink(ref viewRef);
 				// An unrecognised view link clears both drill-down fields, so type and name are
 				// always set together.
 				if (viewType == default)

@@ -2,7 +2,7 @@ using System.Globalization;
 using System.CodeDom.Compiler;
 
 using QuanoLix;
-using QuanoLix.Constants;
+using static QuanoLix.Constants;
 using Newtonsoft.Json.Linq;
 
 namespace AlfaCore

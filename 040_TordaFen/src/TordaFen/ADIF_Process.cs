@@ -23,7 +23,7 @@ namespace AlfaCore
 	/// <summary>
 	/// ADIF base process
 	/// </summary>
-	public abstract class ADIF_Process : AlfaExecutable, IDisposable
+	public abstract partial class ADIF_Process : AlfaExecutable, IDisposable
 	{
         /// <summary>
         /// Values of the session STATUS column. EnterProcess writes STARTED, and ExitProcess

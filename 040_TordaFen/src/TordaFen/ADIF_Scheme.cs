@@ -5,7 +5,7 @@ using System.Collections.Specialized;
 using System.Reflection;
 
 using QuanoLix;
-using QuanoLix.Constants;
+using static QuanoLix.Constants;
 
 namespace AlfaCore
 {

@@ -767,7 +767,7 @@ namespace AlfaCore
                     inColArr.Add(nFieldName);
 
                     //dodato 13.08.2018
-                    if (newClass.EnableInstanceTranslation && oldClass.EnableInstanceTranslation && nProp.IsTranslatable && oProp.DataTranslation != AlfaTranslationType.NotTranslated)
+                    if (newClass.EnableInstanceTranslation && oldClass.EnableInstanceTranslation && nProp.IsTranslatable && oProp.DataTranslation != AlfaProperty.DataTranslatableOption.None)
                     {
                         for (int j = 0; j < newCultures.Count; j++)
                         {
@@ -791,13 +791,13 @@ namespace AlfaCore
                             bCultureId = db.ModelSource.MultiCultureManager.MMCultures[0].BaseCulture;
 
                         foreach (var culId in DBSchemeManager.GetRichTextCultureIds(newCultures, oldClass.EnableInstanceTranslation && newClass.EnableInstanceTranslation
-                                                                            && nProp.IsTranslatable && oProp.DataTranslation != AlfaTranslationType.NotTranslated, bCultureId))
+                                                                            && nProp.IsTranslatable && oProp.DataTranslation != AlfaProperty.DataTranslatableOption.None, bCultureId))
                         {
                             // The default rich-text column is always copied. Other cultures are
                             // copied only when present in both culture lists.
                             if (bCultureId == culId || (oldCultures.IndexOf(culId) != -1 && newCultures.IndexOf(culId) != -1))
                             {
-                                oFieldName = db.ConvertField(newClass, nProp, oldClass, oProp, culId, isRichText: true);
+                                oFieldName = db.ConvertField(newClass, nProp, oldClass, oProp, culId, bRichTextField: true);
                                 selColArr.Add(oFieldName);
                                 inColArr.Add(nFieldName + AlfaTranslationManager.GetDBColNameRTSufix(bCultureId, culId));
                             }

@@ -5,7 +5,7 @@ namespace AlfaCore
     /// <summary>
     /// Icon description with public fields. Width and height default to 22.
     /// </summary>
-    public class DSIconInfo
+    public partial class DSIconInfo
     {
         public AlfaIconType picType;
         public string picName = "";

@@ -11,7 +11,6 @@ using System.Xml;
 using QuanoLix;
 using AlfaCore.Rest.v2;
 using MibeNor;
-using Version = MibeNor.Version;
 
 namespace AlfaCore
 {

@@ -7,7 +7,6 @@ using System.Net.Http;
 using System.Security.Cryptography;
 using MibeNor;
 using Newtonsoft.Json;
-using Version = MibeNor.Version;
 
 
 namespace AlfaCore

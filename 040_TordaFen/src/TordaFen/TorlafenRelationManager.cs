@@ -623,7 +623,7 @@ namespace AlfaCore
 
                         // A row matches a shadow property when its PROPERTY column equals that
                         // shadow's back reference. Other rows are ignored.
-                        var prop = shadowProps.FirstOrDefault(p => p.BackReference.Equals(propName), null);
+                        var prop = shadowProps.FirstOrDefault(p => p.BackReference.Equals(propName));
                         if (prop == null)
                             continue;
 

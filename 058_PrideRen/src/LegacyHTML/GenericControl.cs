@@ -14,7 +14,7 @@ namespace PrideRen.LegacyHTML
     /// Base HTML element with class helpers, mirrored left/right styles for right-to-left layouts
     /// and URL templates for icons.
     /// </summary>
-    public class GenericControl : HtmlGenericControl
+    public partial class GenericControl : HtmlGenericControl
     {
         public const string FocusMarkerClass = "fcs";
         public const string FocusableClass = "focusable";

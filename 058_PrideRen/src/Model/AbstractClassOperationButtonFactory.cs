@@ -3,8 +3,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
 using PrideRen.SubViews;
-using Attribute = QuanoLix.Attribute;
-using Line = QuanoLix.Line;
 
 namespace PrideRen.Model
 {

@@ -11,6 +11,8 @@ internal static class StringJoinChar
 {
     extension(string)
     {
+        public static string Join(char separator, params string[] value) => string.Join(separator.ToString(), value);
+
         public static string Join(char separator, params object[] values) => string.Join(separator.ToString(), values);
 
         public static string Join<T>(char separator, IEnumerable<T> values) => string.Join(separator.ToString(), values);

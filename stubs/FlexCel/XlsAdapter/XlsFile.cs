@@ -131,6 +131,12 @@ namespace FlexCel.XlsAdapter
                 NpoiWorkbookWriter.Write(this, fs, xls);
         }
 
+        /// <summary>Writes the workbook to a stream in the .xlsx format; the stream stays open.</summary>
+        public void Save(Stream aStream)
+        {
+            NpoiWorkbookWriter.Write(this, aStream, false);
+        }
+
         private void Clear()
         {
             Sheets.Clear();

@@ -81,8 +81,11 @@ namespace yWorks.Layout
 
         public void SetTargetPointAbs(Edge edge, YPoint point) => GetLayout(edge).TargetPoint = point - GetCenter(edge.Target);
 
-        /// <summary>The bends of the edge.</summary>
-        public IList<YPoint> GetPoints(Edge edge)
+        /// <summary>The bends (control points) of the edge.</summary>
+        public YPointPath GetPoints(Edge edge) => new YPointPath(GetPointList(edge));
+
+        /// <summary>The bends (control points) of the edge, as a new list.</summary>
+        public IList<YPoint> GetPointList(Edge edge)
         {
             var l = GetLayout(edge);
             var result = new List<YPoint>();
@@ -92,8 +95,6 @@ namespace yWorks.Layout
             }
             return result;
         }
-
-        public IList<YPoint> GetPointList(Edge edge) => GetPoints(edge);
 
         public void SetPoints(Edge edge, IEnumerable<YPoint> points)
         {

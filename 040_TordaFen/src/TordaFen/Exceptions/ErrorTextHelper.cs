@@ -1,6 +1,7 @@
 using System;
 using System.Data.Common;
 using System.Linq;
+using QuanoLix;
 
 namespace AlfaCore.Exceptions;
 
@@ -17,7 +18,7 @@ public static class ErrorTextHelper
     {
         // A forcibly closed connection gets a fixed translated message, which takes priority over
         // the raw text.
-        if (ex is AlfaDBException { Error: AlfaError.ELK_CONNECTION_FORCIBLY_CLOSED })
+        if (ex is AlfaDBException { Error: AlfaError.DB_CONNECTION_CLOSED })
         {
             return string.Join(" ",
                 Tr.Translate("Connection to the database has been forcibly closed."),

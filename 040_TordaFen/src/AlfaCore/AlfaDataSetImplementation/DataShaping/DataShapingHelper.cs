@@ -64,7 +64,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataShaping
 
             // Boolean configuration is built locally, since this path has no demand parameters to
             // supply one.
-            var boolConfig = _boolHelper.ConfigureBooleanShaping(isError: false);
+            var boolConfig = _boolHelper.ConfigureBooleanShaping(bCompareAsBoolean: false);
 
             var parentRowIDs = PreprocessOptionsAndInstances(loadOptions, ds.IsTree, ds, modelSource);
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using QuanoLix;
+using QuanoLix.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Environment = System.Environment;

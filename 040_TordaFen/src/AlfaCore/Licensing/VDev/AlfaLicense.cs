@@ -1,4 +1,5 @@
 using QuanoLix;
+using QuanoLix.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;

@@ -1,0 +1,41 @@
+using QuanoLix;
+using AlfaCore;
+
+namespace PrideRen
+{
+    /// <summary>
+    /// Display texts of the standard diagram objects, as the toolbox buttons show them. The names
+    /// are those of StandardDiagramObjects ("Line", "Ellipse", "Generic Link" ...), optionally
+    /// qualified by a toolbox group ("SystemItems:Line").
+    /// </summary>
+    public static class AlfaDiagramObjectProvider
+    {
+        /// <summary>
+        /// The object name without its toolbox group qualifier: "SystemItems:Line" gives "Line".
+        /// </summary>
+        private static string GetUnqualifiedName(string aName)
+        {
+            if (string.IsNullOrEmpty(aName)) return string.Empty;
+            int pos = aName.LastIndexOf(':');
+            return pos >= 0 ? aName.Substring(pos + 1) : aName;
+        }
+
+        /// <summary>
+        /// The translated caption of a standard object: its translated name ("" for no name).
+        /// </summary>
+        public static string GetTranslatedCaption(string aName)
+        {
+            string name = GetUnqualifiedName(aName);
+            return name.Length == 0 ? string.Empty : Tr.Translate(name);
+        }
+
+        /// <summary>
+        /// The translated hint of a standard object. The standard objects carry no hint text of
+        /// their own, so this is "" and callers show the caption as the hint.
+        /// </summary>
+        public static string GetTranslatedHint(string aName)
+        {
+            return string.Empty;
+        }
+    }
+}
