@@ -155,6 +155,7 @@ namespace QuanoLix
 			ClassName = aSource.ClassName;
 			Stereotype = aSource.Stereotype;
 			IsDefault = aSource.IsDefault;
+			IsExlcuded = aSource.IsExlcuded;
 			ObjectView = aSource.ObjectView;
 			EditView = aSource.EditView;
 			GraphicView = aSource.GraphicView;

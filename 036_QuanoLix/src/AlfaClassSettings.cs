@@ -19,6 +19,12 @@ namespace QuanoLix
 		{
 		}
 
+		/// <summary>A copy of the given settings.</summary>
+		public AlfaClassSettings(AlfaClassSettings aSource)
+		{
+			Set(aSource);
+		}
+
 		public AlfaClassSettings(string aClassName)
 		{
 			ClassName = aClassName;
@@ -89,13 +95,8 @@ namespace QuanoLix
 			return res;
 		}
 
-		public bool IsExlcuded(string aPropName)
-		{
-			foreach (string s in excludedProperties.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-				if (string.Equals(s.Trim(), aPropName, StringComparison.OrdinalIgnoreCase))
-					return true;
-			return false;
-		}
+		/// <summary>The class is excluded: its settings are not used (the designer then disables all of them but this flag).</summary>
+		public bool IsExlcuded { get; set; }
 
 		public override string ToString()
 		{

@@ -5,6 +5,12 @@ namespace QuanoLix
 {
 	public partial class AlfaClassSettingsArray
 	{
+		public new IEnumerator<AlfaClassSettings> GetEnumerator()
+		{
+			for (int i = 0; i < Count; i++)
+				yield return this[i];
+		}
+
 		/// <summary>
 		/// The settings named aName of the class aClassName (given as class name or as
 		/// "Class:Stereotype"); null when there are none.

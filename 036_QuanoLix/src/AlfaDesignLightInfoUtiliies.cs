@@ -9,7 +9,7 @@ namespace QuanoLix
         /// <summary>
         /// True when the object is public. A null object is not public.
         /// </summary>
-        public static bool IsPublic(IAlfaDesignLightInfo anInfo)
+        public static bool IsPublic(this IAlfaDesignLightInfo anInfo)
         {
             return anInfo != null && anInfo.Accessibility == AlfaAccessibility.Public;
         }
@@ -17,7 +17,7 @@ namespace QuanoLix
         /// <summary>
         /// True when the object is protected. A null object is not protected.
         /// </summary>
-        public static bool IsProtected(IAlfaDesignLightInfo anInfo)
+        public static bool IsProtected(this IAlfaDesignLightInfo anInfo)
         {
             return anInfo != null && anInfo.Accessibility == AlfaAccessibility.Protected;
         }
@@ -25,7 +25,7 @@ namespace QuanoLix
         /// <summary>
         /// True when the object is private. A null object is not private.
         /// </summary>
-        public static bool IsPrivate(IAlfaDesignLightInfo anInfo)
+        public static bool IsPrivate(this IAlfaDesignLightInfo anInfo)
         {
             return anInfo != null && anInfo.Accessibility == AlfaAccessibility.Private;
         }

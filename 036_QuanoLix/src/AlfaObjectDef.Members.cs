@@ -125,5 +125,17 @@ namespace QuanoLix
 			info.Path.Add(anElementName);
 			aParent.AddChildInfo(info);
 		}
+
+		/// <summary>
+		/// Splits a view link "ViewType:Name" without changing the caller's string: the view type
+		/// and the name that follows it. A string without a known view-type prefix gives
+		/// AlfaViewType.None and the string as it is.
+		/// </summary>
+		public static (AlfaViewType, string) ParseViewLink(string aLink)
+		{
+			string viewName = aLink;
+			AlfaViewType viewType = ParseViewLink(ref viewName);
+			return (viewType, viewName);
+		}
 	}
 }

@@ -19,7 +19,7 @@ namespace QuanoLix
         /// <summary>
         /// Gets or sets tech info.
         /// </summary>
-        public IxviDexInfo TechInfo { get; set; } = new IxviDexInfo(includeUserName: false);
+        public IxviDexInfo TechInfo { get; set; } = new IxviDexInfo(false);
         
         /// <summary>
         /// Gets or sets visual item's caption.

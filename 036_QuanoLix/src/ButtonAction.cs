@@ -24,6 +24,28 @@ namespace QuanoLix
 			text = anAction.text;
 		}
 
+		/// <summary>The text of the Action element ("" when it has none).</summary>
+		public string Text
+		{
+			get { return text; }
+		}
+
+		/// <summary>
+		/// The value of the attribute aName of the Action element (the first one when it is
+		/// repeated), or "" when the element has no such attribute.
+		/// </summary>
+		public string GetAttribute(string aName)
+		{
+			foreach (KeyValuePair<string, string> attribute in attributes)
+			{
+				if (attribute.Key == aName)
+				{
+					return attribute.Value;
+				}
+			}
+			return "";
+		}
+
 		/// <summary>
 		/// Reads the Action element the reader stands on: its attributes and its text (nested
 		/// elements are passed over). The reader is left on the element's end (or on the element

@@ -12,7 +12,7 @@ namespace QuanoLix
 	/// Diagram node that keeps its incoming links in inputs and outgoing links in outputs, plus
 	/// ports attached to it; nodeDef supplies its item operations and capability flags.
 	/// </summary>
-	public class AlfaDiagramNode : AlfaDiagramNodeBase, IAlfaDiagramNode
+	public partial class AlfaDiagramNode : AlfaDiagramNodeBase, IAlfaDiagramNode
 	{
 		protected AlfaDiagramLinkArray inputs = new AlfaDiagramLinkArray();
 		protected AlfaDiagramLinkArray outputs = new AlfaDiagramLinkArray();

@@ -379,7 +379,7 @@ namespace QuanoLix
 		{
 			return ReadXml(anObj, anObj.XmlElementTag, xmlContent, Encoding.UTF8);
 		}
-		public static bool ReadXml(IAlfaXmlSerializable anObj, string anObjTag, string xmlContent)
+		public static bool ReadXml(this IAlfaXmlSerializable anObj, string anObjTag, string xmlContent)
 		{
 			return ReadXml(anObj, anObjTag, xmlContent, Encoding.UTF8);
 		}

@@ -199,7 +199,7 @@ namespace PrideRen
 					else
 						{
 						invockButtonPessed = true;
-						var appManager = e.Tag as AppManager.AlfaPresentationManager;
+						var appManager = e.Tag as AlfaPresentationManager;
 						if (appManager != null)
 							{
 							bool preliminarMessage = !string.IsNullOrEmpty(e.Message) && e.Type == PresentationEventType.Message_Show;

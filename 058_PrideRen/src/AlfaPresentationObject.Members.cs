@@ -1180,5 +1180,112 @@ namespace PrideRen
             return images;
         }
         #endregion
+
+        #region Standard buttons
+        /// <summary>
+        /// Writes the pictures of this object as temp files (see AddPictureFile); created on
+        /// first use, released in Dispose.
+        /// </summary>
+        private TempBinFileHashHelper _binFileHashHelper;
+
+        /// <summary>
+        /// Adds the standard Collaborate button to the toolbar (once); it opens the collaboration
+        /// of the object's view. Objects that must not offer it override this with an empty body.
+        /// </summary>
+        protected virtual void AddCollaborationButton()
+        {
+            if (rootButton.FindButtonByName("Collaborate") != null)
+                return;
+            var btn = rootButton.CreateChildButton();
+            btn.IsStandard = true;
+            btn.Operation = ButtonOperation.Collaborate;
+            btn.Name = "Collaborate";
+            btn.Caption = AlfaCore.Tr.Translate("Collaborate");
+            btn.Hint = AlfaCore.Tr.Translate("Open the collaboration on the current view");
+            btn.Location = ButtonLocation.Toolbar;
+        }
+
+        /// <summary>
+        /// Rebuilds the object-association buttons of the definition: the groups and items made
+        /// by an earlier call (named AlfaObjectAssociations...) are removed, then the current
+        /// association types are added again, so repeated calls leave one set.
+        /// </summary>
+        protected void AddObjectAssociationsButton()
+        {
+            if (objDef == null)
+                return;
+            objDef.Buttons.RemoveAll(b => b != null && b.Name != null && b.Name.StartsWith("AlfaObjectAssociations", StringComparison.Ordinal));
+            CreateObjectAssociationsSubMenu();
+        }
+        #endregion
+
+        #region Button filter, data quality and client settings
+        /// <summary>
+        /// True when the object shows the data quality of a data workbench (set by its view
+        /// handler); the Excel export then writes the data-quality columns.
+        /// </summary>
+        public bool IsDataQualityView { get; set; }
+
+        /// <summary>
+        /// Hides, below aRoot and at every depth, the buttons this object should not show
+        /// (ShouldShowButton); the other buttons keep their visibility.
+        /// </summary>
+        public void FilterButtons(AlfaButton aRoot)
+        {
+            if (aRoot == null || aRoot.MenuItems == null)
+                return;
+            foreach (AlfaButton btn in aRoot.MenuItems)
+            {
+                if (!ShouldShowButton(btn))
+                    btn.Visible = false;
+                FilterButtons(btn);
+            }
+        }
+
+        /// <summary>
+        /// Stores a client-side setting of aPO for the current user in the presentation-object
+        /// configuration table, under the object's hash key and aKey.
+        /// </summary>
+        public static void WriteClientSettingsToDb(AlfaPresentationObject aPO, string aKey, string aValue)
+        {
+            AlfaModelSource aMS = aPO.ModelSource;
+            aMS.POConfigurationManager.WriteToDB(aMS.User.Name, CreateHashKey(aPO, "ClientSettings"), aKey, aValue ?? "");
+        }
+
+        /// <summary>
+        /// The client-side setting of aPO stored under aKey for the current user; "" when there
+        /// is none.
+        /// </summary>
+        public static string ReadClientSettingsFromDb(AlfaPresentationObject aPO, string aKey)
+        {
+            AlfaModelSource aMS = aPO.ModelSource;
+            return aMS.POConfigurationManager.ReadFromDB(aMS.User.Name, CreateHashKey(aPO, "ClientSettings"), aKey);
+        }
+        #endregion
+
+        #region Button actions
+        /// <summary>
+        /// Runs the action definitions of the button of anInfo (AlfaButton.ActionDefs) in their
+        /// order, on the objects the operation applies to (anInfo.RefBlock, set by the caller).
+        /// Each Action element names the script event it runs by its Method attribute (by its
+        /// text when it has none); the event gets the action as its extra argument. An action
+        /// naming no event is passed over; a failing one stops the operation.
+        /// </summary>
+        protected virtual void ExecuteButtonAction(AlfaActionInfo anInfo)
+        {
+            if (anInfo == null || anInfo.Button == null)
+                return;
+            foreach (ButtonAction action in anInfo.Button.ActionDefs)
+            {
+                string methodType = action.GetAttribute("Method");
+                if (methodType == "")
+                    methodType = action.Text.Trim();
+                if (methodType == "")
+                    continue;
+                if (!ExecuteActionEvent(methodType, anInfo, action))
+                    ThrowNewException();
+            }
+        }
+        #endregion
     }
 }

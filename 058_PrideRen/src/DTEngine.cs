@@ -435,7 +435,7 @@ namespace PrideRen
 		{
 			switch (anOp)
 			{
-				case AlfaDsFilterOperation.Equals:
+				case AlfaDsFilterOperation.EqualTo:
 					return Tr.Translate("equals");
 				case AlfaDsFilterOperation.NotEquals:
 					return Tr.Translate("does not equal");

@@ -5,7 +5,7 @@ using AlfaCore;
 using AlfaCore.DataWorkbench;
 using Microsoft.Extensions.Options;
 using System;
-using static PrideRen.OfflineExecution;
+using PrideRen.OfflineExecution;
 using static PrideRen.OfflineExecutionResult;
 
 namespace PrideRen

@@ -1144,7 +1144,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
 
         AlfaButton btn = new AlfaButton();
         btn.Operation = ButtonOperation.RunWorkflow;
-        AlfaWorkflowInfo aInfo = new AlfaWorkflowInfo(aTemplate);
+        AlfaWorkflowInfo aInfo = new AlfaWorkflowInfo(aTemplate, true);
         aInfo.DeleteArtifact = true;
         aInfo.DeleteWorkflow = true;
         aInfo.Internal = true;

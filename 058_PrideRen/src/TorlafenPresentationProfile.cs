@@ -6,7 +6,7 @@ using AlfaCore;
 
 namespace PrideRen
 {
-	public class AlfaPresentationProfile : AlfaPresentationObject
+	public partial class AlfaPresentationProfile : AlfaPresentationObject
 	{
 
 		protected AlfaObjectView objView;

@@ -371,7 +371,7 @@ namespace PrideRen
 			AlfaReference aRef = GetBookmarkRererencee(aStr);
 			if (!aRef.IsEmpty)
 			{
-				AlfaMetaClass aMC = ms.FindClassById(aRef.ClassId);
+				AlfaClass aMC = ms.FindClassById(aRef.ClassId);
 				if (aMC?.Name == AppBookMark.BookmarkClass)
 				{
 					bRes = true;

@@ -576,7 +576,7 @@ public class AlfaWorkflowDiagramEngine : DiagramBaseEngine {
       if (anObj.ActionComplete && obj != anObj) {
         if (anObj.IsAggregate) {
           if (!obj.IsLink && !obj.IsAttached) {
-            if (anObj.Contains(objRect)) {
+            if (anObj.OccupiedRectangle().Contains(objRect)) {
               return anObj;
             }
           }

@@ -662,6 +662,14 @@ namespace AlfaCore
 			return inst;
 		}
 
+		/// <summary>A new instance of this class with the given id and GUID (as read from the class's table).</summary>
+		public AlfaInstance CreateInstance(long anId, string aGuid)
+		{
+			AlfaInstance inst = CreateInstance(anId);
+			inst.Guid = aGuid;
+			return inst;
+		}
+
 		/// <summary>The steps that turn this class's table into the one of aNewClass.</summary>
 		public AlfaClassRebuildPlan CreateRebuildPlan(AlfaClass aNewClass)
 		{

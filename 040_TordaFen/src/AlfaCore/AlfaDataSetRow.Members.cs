@@ -10,6 +10,22 @@ namespace AlfaCore
 {
     public partial class AlfaDataSetRow
     {
+        /// <summary>
+        /// The row as text: the texts of its cells in column order, separated by ", "
+        /// (translated when bGetTranslated is set); a one-column row gives its cell's text.
+        /// </summary>
+        public string ToString(bool bGetTranslated)
+        {
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            for (int i = 0; i < values.Count; i++)
+            {
+                if (i > 0)
+                    sb.Append(", ");
+                sb.Append(GetString(i, bGetTranslated));
+            }
+            return sb.ToString();
+        }
+
         /// <summary>The number of direct child rows; 0 when the row has none.</summary>
         public int ChildRowsCount
         {

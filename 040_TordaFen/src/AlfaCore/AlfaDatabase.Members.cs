@@ -8,6 +8,16 @@ namespace AlfaCore
   public abstract partial class AlfaDatabase
   {
     /// <summary>
+    /// A writer for the given operation whose row buffer is sized for the expected number of rows.
+    /// </summary>
+    public AlfaDbWriter CreateWriter(DbWriteOperation anOperation, int anExpectedRowCount)
+    {
+      AlfaDbWriter writer = CreateWriter(anOperation);
+      writer.SetRowsCount(anExpectedRowCount);
+      return writer;
+    }
+
+    /// <summary>
     /// Raised by CancelCurrentOperation: the running database command of the context stops.
     /// </summary>
     public event EventHandler CancelCurrentOperationEvent;

@@ -14,6 +14,12 @@ namespace AlfaCore
 		/// </summary>
 		public const string GUIDEPAGES_VOC_SOURCE = "GUIDEPAGES";
 
+		/// <summary>Starts a persistent in-memory transaction (the one that is written to the database).</summary>
+		public bool StartInMemoryTransaction()
+		{
+			return StartInMemoryTransaction(true);
+		}
+
 		/// <summary>
 		/// Starts a batch-job session on the database the caller has already opened and put into
 		/// DB. A model source made from a main source has no source manager yet, so one is created

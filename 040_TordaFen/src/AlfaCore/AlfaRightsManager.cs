@@ -1460,7 +1460,7 @@ namespace AlfaCore
                             ? rl.Rights
                             : retVal | rl.Rights;
                     }
-                    else if (rl.ExecutionType == QuanoLix.AlfaRuleExecutionType.View)
+                    else if (rl.ExecutionType == RightsRuleExecutionType.View)
                     {
                         retVal = retVal == null
                             ? AccessRights.Read
@@ -1741,7 +1741,7 @@ namespace AlfaCore
                         }
 
                         // apply read rights when 'view'
-                        if (executableRule.ExecutionType == QuanoLix.AlfaRuleExecutionType.View)
+                        if (executableRule.ExecutionType == RightsRuleExecutionType.View)
                         {
                             // View rules give Read only to instances that no earlier rule of this
                             // class already covered.
@@ -1885,7 +1885,7 @@ namespace AlfaCore
                     {
                         accumulator.ApplyRights(anInst.Reference, rule.Rights);
                     }
-                    else if (rule.ExecutionType == QuanoLix.AlfaRuleExecutionType.View)
+                    else if (rule.ExecutionType == RightsRuleExecutionType.View)
                     {
                         accumulator.ApplyRights(anInst.Reference, AccessRights.Read);
                     }
@@ -2084,7 +2084,7 @@ namespace AlfaCore
                         {
                             result.ApplyRights(instance.Reference, executableRule.Rights);
                         }
-                        else if (executableRule.ExecutionType == QuanoLix.AlfaRuleExecutionType.View)
+                        else if (executableRule.ExecutionType == RightsRuleExecutionType.View)
                         {
                             result.ApplyRights(instance.Reference, AccessRights.Read);
                         }
@@ -2189,7 +2189,7 @@ namespace AlfaCore
                             {
                                 result.ApplyRights(inst.Reference, rl.Rights);
                             }
-                            else if (rl.ExecutionType == QuanoLix.AlfaRuleExecutionType.View)
+                            else if (rl.ExecutionType == RightsRuleExecutionType.View)
                             {
                                 result.ApplyRights(inst.Reference, AccessRights.Read);
                             }

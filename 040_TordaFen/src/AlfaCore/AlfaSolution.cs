@@ -34,7 +34,7 @@ namespace AlfaCore
 		public const string CLASS_OPERATION_END_METHOD = "OnEndOperation";
         // END
 
-        QuanoLix.AlfaRefArray objClipboard = new AlfaRefArray();
+        AlfaRefArray objClipboard = new AlfaRefArray();
 		/// <summary>
 		/// Defaults to true until a caller sets it.
 		/// </summary>
@@ -219,7 +219,7 @@ namespace AlfaCore
 		public ObjectLifeCycleManager ObjectLifeCycleManager => objectLifeCycleManager;
 		public DiagramLayouterManager DiagramLayouterManager => diagramLayouterManager;
 		public SolutionViewManager SolutionViewManager => solutionViewManager;
-		public QuanoLix.AlfaCustomUnitManager CustomUnitManager => unitManager;
+		public AlfaCustomUnitManager CustomUnitManager => unitManager;
         public AlfaRefArray ObjectClipboard => objClipboard;
 
         public ObjectViewMode ObjectViewMode

@@ -9,7 +9,7 @@ using QuanoLix;
 
 namespace AlfaCore
 {
-	public class AlfaSql : DrabeDexObject
+	public partial class AlfaSql : DrabeDexObject
 	{
 		private static readonly CultureInfo EnGbCultureInfo = CultureInfo.ReadOnly(new CultureInfo("en-GB"));
 		private static readonly CultureInfo EnUsCultureInfo = CultureInfo.ReadOnly(new CultureInfo("en-US"));

@@ -67,10 +67,10 @@ namespace AlfaCore
 
         /// <summary>
         /// Expires a current step whose due date has passed: the actions of the StepExpired event
-        /// run, the step gets the state Expired, its end time and a StepExpired event entry, and
-        /// when its template names an expire step, that step is entered for the same object with
-        /// the expired step as its previous step. The caller holds the step lock. Failing actions
-        /// or a missing expire step throw, and the transaction is rolled back.
+        /// run; when they leave the step in Expiring (it waits for a sub-workflow), the expiry is
+        /// paused and TriggerParentStepOnSubWorkflowComplete later calls ExpireStep_Continue,
+        /// otherwise ExpireStep_Continue runs at once. The caller holds the step lock. Failing
+        /// actions throw.
         /// </summary>
         public void ExpireStep(AlfaWorkflowStep aStep)
         {
@@ -83,6 +83,20 @@ namespace AlfaCore
                 throw new WorkflowException(result.Message);
             }
 
+            if (aStep.State == AlfaWorkflowStep.States.Expiring)
+                return;
+
+            ExpireStep_Continue(aStep);
+        }
+
+        /// <summary>
+        /// The rest of an expiry after the StepExpired actions: the step gets the state Expired,
+        /// its end time and a StepExpired event entry, and when its template names an expire
+        /// step, that step is entered for the same object with the expired step as its previous
+        /// step. A missing expire step throws, and the transaction is rolled back.
+        /// </summary>
+        public void ExpireStep_Continue(AlfaWorkflowStep aStep)
+        {
             bool bMarkTransactionAsCompleted = false;
             Cntx.StartTransaction();
             try
@@ -112,6 +126,119 @@ namespace AlfaCore
             {
                 Cntx.EndTransaction(bMarkTransactionAsCompleted);
             }
+        }
+
+        /// <summary>
+        /// The rest of an exit after the StepExited actions: the step gets the state Confirmed,
+        /// its end time and a StepExited event entry with the message, in one transaction (joined
+        /// when the caller has one). Then, when bEnterNextSteps is set, the next steps of its
+        /// template are entered for the same object with the exited step as previous step; a step
+        /// without next steps finishes the workflow. Returns the first error.
+        /// </summary>
+        public ErrorState ExitStep_Continue(AlfaWorkflowStep aStep, string aMsg, bool bEnterNextSteps)
+        {
+            bool bLocalTransaction = ms.GetActiveTransaction() == null;
+            if (bLocalTransaction)
+                Cntx.StartTransaction();
+            bool bMarkTransactionAsCompleted = false;
+            try
+            {
+                aStep.UpdateState(AlfaWorkflowStep.States.Confirmed);
+                Cntx.PutValue(aStep.Reference, "End", DateTime.Now);
+                AddEventEntry(aStep.Reference, AlfaWorkflowEvent.Types.StepExited, aMsg ?? "");
+                bMarkTransactionAsCompleted = true;
+            }
+            finally
+            {
+                if (bLocalTransaction)
+                    Cntx.EndTransaction(bMarkTransactionAsCompleted);
+            }
+
+            ErrorState result = new ErrorState();
+            if (!bEnterNextSteps || IsCompleted)
+                return result;
+
+            AlfaWorkflowStepTemplateArray nextTempls = Template.StepTemplates.GetNextSteps(aStep.Template);
+            if (nextTempls.Count == 0)
+                return FinishWorkflow();
+
+            for (int i = 0; i < nextTempls.Count; i++)
+            {
+                AlfaWorkflowStep nextStep = new AlfaWorkflowStep(this, nextTempls[i]);
+                nextStep.Artifact = aStep.Artifact;
+                nextStep.PreviousStep = aStep.Reference;
+                nextStep.State = AlfaWorkflowStep.States.Pending;
+                ErrorState enterResult = EnterStep(nextStep);
+                if (enterResult.IsError && !result.IsError)
+                    result = enterResult;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The rest of a refusal after the StepRefused actions: the step gets the state Refused,
+        /// its end time and a StepRefused event entry by the refusing user with the message. When
+        /// its template names a refuse step, that step is entered for the same object (as entered
+        /// from a refusal, so its refuse e-mail template applies). Returns the error of that entry.
+        /// </summary>
+        public ErrorState RefuseStep_Continue(AlfaWorkflowStep aStep, AlfaReference userRef, string aMsg)
+        {
+            bool bLocalTransaction = ms.GetActiveTransaction() == null;
+            if (bLocalTransaction)
+                Cntx.StartTransaction();
+            bool bMarkTransactionAsCompleted = false;
+            try
+            {
+                aStep.UpdateState(AlfaWorkflowStep.States.Refused);
+                Cntx.PutValue(aStep.Reference, "End", DateTime.Now);
+                AddEventEntry(aStep.Reference, userRef, AlfaWorkflowEvent.Types.StepRefused, DateTime.Now, aMsg ?? "");
+                bMarkTransactionAsCompleted = true;
+            }
+            finally
+            {
+                if (bLocalTransaction)
+                    Cntx.EndTransaction(bMarkTransactionAsCompleted);
+            }
+
+            string refuseStepName = aStep.Template.RefuseStepName;
+            if (string.IsNullOrEmpty(refuseStepName))
+                return new ErrorState();
+
+            AlfaWorkflowStepTemplate refuseTempl = Template.StepTemplates.FindByName(refuseStepName);
+            if (refuseTempl == null)
+                throw new WorkflowException(String.Format(Tr.Translate("The workflow step '{0}' has not been found."), refuseStepName));
+
+            AlfaWorkflowStep nextStep = new AlfaWorkflowStep(this, refuseTempl);
+            nextStep.Artifact = aStep.Artifact;
+            nextStep.PreviousStep = aStep.Reference;
+            nextStep.State = AlfaWorkflowStep.States.Pending;
+            nextStep.enterFromRefuse = true;
+            return EnterStep(nextStep);
+        }
+
+        /// <summary>
+        /// Resolves the object a step works on: a step without an object takes the workflow's
+        /// object, then the template's OnGetStepObject handler may set another one (through the
+        /// event argument's step). Returns the handler's error state.
+        /// </summary>
+        public ErrorState GetStepObject(AlfaWorkflowStep aStep)
+        {
+            if (aStep.Artifact.IsEmpty)
+                aStep.Artifact = artifact;
+            return CodeHandler.OnGetStepObject(aStep);
+        }
+
+        /// <summary>
+        /// Whether a step can be entered for its object: the object is resolved (GetStepObject)
+        /// and the step's preconditions are checked. The first error is returned; EnterStep then
+        /// clears the step's object and marks the step with the error.
+        /// </summary>
+        private ErrorState CheckBaseObjectForStep(AlfaWorkflowStep aStep)
+        {
+            ErrorState result = GetStepObject(aStep);
+            if (result.IsError)
+                return result;
+            return CheckPreconditions(aStep);
         }
 
         /// <summary>

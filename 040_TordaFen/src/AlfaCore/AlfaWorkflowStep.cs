@@ -335,7 +335,7 @@ namespace AlfaCore
 			{
 				return "";
 			}
-			string back = ms.GuiScheme.ViewBackColor;
+			string back = System.Drawing.ColorTranslator.ToHtml(ms.GuiScheme.ViewBackColor);
 
 			QuanoLix.TextAttributes captionTextAtr = ms.GuiScheme.AppFont;
 			captionTextAtr.Color = ms.GuiScheme.ViewCaptionFontColor;

@@ -714,8 +714,8 @@ namespace AlfaCore
 
                 foreach (var row in indTypes.Rows)
                 {
-                    string evTypeName = row.GetString(evalTypeNameColIdx, enableInstanceTranslation: false);
-                    string aIndTypeName = row.GetString(indTypeNameColIdx, enableInstanceTranslation: false);
+                    string evTypeName = row.GetString(evalTypeNameColIdx, bGetTranslated: false);
+                    string aIndTypeName = row.GetString(indTypeNameColIdx, bGetTranslated: false);
                     if (string.Equals(evTypeName, evalTypeName, StringComparison.InvariantCultureIgnoreCase)
                         && string.Equals(aIndTypeName, indTypeName, StringComparison.InvariantCultureIgnoreCase))
                     {
@@ -1089,7 +1089,7 @@ namespace AlfaCore
 
                     if (indType.IsComputable && bCompute)
                     {
-                        val = GetIndicatorComputedValue(aSemRef, indType, null);
+                        val = GetIndicatorComputedValue(aSemRef, indType);
                     }
                     else
                     {

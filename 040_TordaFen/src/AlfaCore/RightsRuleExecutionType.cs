@@ -7,5 +7,6 @@ namespace AlfaCore
     {
         Exclusive,
         Standard,
+        View,
     }
 }

@@ -874,7 +874,7 @@ namespace AlfaCore
                 if (!string.IsNullOrWhiteSpace(param.Value))
                 {
                     replacedParamNames.Add(param.Name);
-                    SqlText = SqlText.SafeReplaceMsSql(param.Name, param.Value).SafeReplaceOracle(param.Name, param.Value);
+                    SqlText = SqlText.SafeReplaceMsSql(param.Name, param.Value, true).SafeReplaceOracle(param.Name, param.Value, true);
                 }
                 else
                 {
@@ -1286,7 +1286,7 @@ namespace AlfaCore
                    aQueryText.StartsWith("RENAME", StringComparison.InvariantCultureIgnoreCase);
         }
 
-        public static (bool, StoredProcedureType) IsStoredProcedure(string aQueryText)
+        public static (bool isStoredProcedure, StoredProcedureType storedProcedureType) IsStoredProcedure(string aQueryText)
         {
             aQueryText = aQueryText.Trim(new []{'\r','\n' }).Trim();
             aQueryText = RemoveLeadingComments(aQueryText);

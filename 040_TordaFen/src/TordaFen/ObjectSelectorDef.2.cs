@@ -433,8 +433,8 @@ namespace AlfaCore
 
 		public new AlfaClassEntry this[int index]  
 		{
-			get { return (AlfaClassEntry)(this.InnerList[index]); }
-			set { this.InnerList[index] = value; }
+			get { return (AlfaClassEntry)(base[index]); }
+			set { base[index] = value; }
 		}
 
 		public AlfaClassEntry Find(string aClassName)

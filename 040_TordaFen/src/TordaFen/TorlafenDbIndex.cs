@@ -8,7 +8,7 @@ namespace AlfaCore
 	/// <summary>
 	/// Contains specification for database index.
 	/// </summary>
-	public class AlfaDbIndex : IAlfaXmlSerializable
+	public partial class AlfaDbIndex : IAlfaXmlSerializable
 	{
 		/// <summary>
 		/// Gets or sets the table name to which index is referenced.

@@ -333,7 +333,7 @@ namespace AlfaCore
             bool bStartTransaction = !ms.InTransaction();
             if (bStartTransaction)
             {
-                ms.StartInMemoryTransaction();
+                ms.StartInMemoryTransaction(true);
             }
             bool bCommit = false;
             try
@@ -666,7 +666,7 @@ namespace AlfaCore
             Dictionary<string, AlfaPublicationEntry> dict = CreateEntryDictionary(aPublication);
             AlfaPublicationEntryArray entryArray = new AlfaPublicationEntryArray(null);
             aReferenceEntry.GetAllNodes(entryArray);
-            foreach (var e in entryArray)
+            foreach (AlfaPublicationEntry e in entryArray)
             {
                 e.Name = GetUniquePublicationEntryName(e, e.Name, dict);
                 // Add cannot clash, because the name just returned is not in the dictionary.
@@ -995,7 +995,7 @@ namespace AlfaCore
             bool bStartTransaction = ms.GetActiveTransaction() == null;
             if (bStartTransaction)
             {
-                ms.StartInMemoryTransaction();
+                ms.StartInMemoryTransaction(true);
             }
             bool bCommit = false;
             try

@@ -94,6 +94,14 @@ public partial class AlfaRefArray : IAlfaArray
 
     #endregion
 
+    /// <summary>
+    /// The references in their order, as a typed array (ArrayList.ToArray gives object[]).
+    /// </summary>
+    public new AlfaReference[] ToArray()
+    {
+        return (AlfaReference[])ToArray(typeof(AlfaReference));
+    }
+
     private static AlfaReference ToReference(object obj)
     {
         if (obj is AlfaReference aRef)

@@ -534,9 +534,9 @@ namespace AlfaCore {
 
       public void AddFromNativeSql(string aQueryText, bool bScanForAliaces) {
         // Only the statement part is parsed; instructions attached to the native text are dropped.
-        var aSql = new AlfaNativeSql(AlfaNativeSql.DeconstructStatementAndInstructions(aQueryText).Statement);
+        var aSql = new AlfaNativeSql(AlfaNativeSql.DeconstructStatementAndInstructions(aQueryText).statement);
         var parser = new NativeSqlParser(_ms);
-        parser.Parse(aSql.Statement, bParseAsNativeSqlWithAliases: false);
+        parser.Parse(aSql.Statement);
 
         // A null action means no alias collection. Database views pass true here, and reports pass
         // false.
@@ -736,7 +736,7 @@ namespace AlfaCore {
         //clear ClassPropertiesUsageInfo
         usageInfo.Clear();
         //do the scan
-        if(aView.Type == AlfaDbView.AlfaDbViewType.NativeSql) {
+        if(aView.Type == AlfaDbView.Types.NativeSql) {
           var queryText = aView.Query;
           if(queryText.IsEmptyOrNull()) {
             return;

@@ -252,7 +252,7 @@ namespace AlfaCore
 					// Lock names use the prefix TorlafenWorkflow_ followed by the reference; if
 					// the lock cannot be taken, the workflow is reported as locked by another
 					// user.
-					ms.SetTrLock(lockName: "AlfaWorkflow_" + wfRef);
+					ms.SetTrLock("AlfaWorkflow_" + wfRef);
 				}
 				catch (Exception e)
 				{
@@ -362,7 +362,7 @@ namespace AlfaCore
 				// lock the workflows table until the end of the current transaction
 				try
 				{
-					ms.SetTrLock(lockName: "AlfaWorkflow_" + stepRef);
+					ms.SetTrLock("AlfaWorkflow_" + stepRef);
 				}
 				catch (Exception e)
 				{
@@ -821,7 +821,7 @@ namespace AlfaCore
 			Cntx.StartTransaction();
 			try
 			{
-				AlfaWorkflowStepArray allCurrentSteps = ReadCurrentSteps(byPassDelegationScan:true);
+				AlfaWorkflowStepArray allCurrentSteps = ReadCurrentSteps(false);
 				for (int i = 0; i < allCurrentSteps.Count; i++)
 				{
 					allCurrentSteps[i].UpdateState(AlfaWorkflowStep.States.Stopped);

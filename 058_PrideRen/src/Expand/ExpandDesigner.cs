@@ -576,6 +576,7 @@ namespace PrideRen.Expand
         ExpandModule.Designers DesignerType { get; }
 
 
+#if !NETFRAMEWORK
         /// <summary>
         /// Returns true if separate developer version
         /// </summary>
@@ -599,5 +600,6 @@ namespace PrideRen.Expand
                 return this.MS.ExpandManager.IsExpand;
             }
         }
+#endif
     }
 }

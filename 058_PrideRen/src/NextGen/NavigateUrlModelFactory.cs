@@ -7,7 +7,7 @@ namespace PrideRen.NextGen
 	/// <summary>
 	/// Factory class for creating navigation URL models used by PresentationManager.
 	/// </summary>
-	public class NavigateUrlModelFactory
+	public partial class NavigateUrlModelFactory
 	{
 		/// <summary>
 		/// Maps each navigation target to the string the front end expects. A target missing from

@@ -3,7 +3,7 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using StringExtensions = QuanoLix.Utilities.StringExtensions;
 using AlfaCore;
-using AlfaCore.AlfaMappingInfo;
+using static AlfaCore.AlfaMappingInfo;
 
 namespace PrideRen.OfflineExecution;
 

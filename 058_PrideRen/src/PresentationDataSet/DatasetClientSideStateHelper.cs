@@ -64,7 +64,7 @@ namespace PrideRen.PresentationDataSet
         /// Converts DatasetClientSideStateInternal to DatasetClientSideState.
         /// This is used to return state from BaseTorlafenDataSet to presentation layer.
         /// </summary>
-        internal static DatasetClientSideState ToClientSideState(DatasetClientSideStateInternal state, bool isChildDatasetState)
+        internal static DatasetClientSideState ToClientSideState(this DatasetClientSideStateInternal state, bool isChildDatasetState)
         {
             DatasetColumnClientSideState FromInternalClientStateColumn(DatasetColumnClientSideStateInternal col)
             {

@@ -57,6 +57,7 @@ namespace MibeNor.Model.Response
             GalleryIcon = 13,
             FIM = 14,
             AbsoluteUri = 15,
+            InternalResource = 16,
             RelativePathImg = IconRelativePath,
             IconFont = StockFontIcon,
             FontIcon = StockFontIcon,

@@ -261,7 +261,7 @@ public class DataWorkbenchDef : IDefAttributes, IAlfaXmlSerializable, IAlfaDesig
 	/// <summary>
 	/// Вспомогательные данные о дефе
 	/// </summary>
-	protected IxviDexInfo techInfo = new IxviDexInfo(is_create_login: true, is_create_info: true);
+	protected IxviDexInfo techInfo = new IxviDexInfo(true, true);
 
 
 

@@ -128,7 +128,7 @@ public class DataWorkbenchReportGroupDef : IAlfaXmlSerializable, IAlfaDesignLigh
 	/// <summary>
 	/// Техническая информация об объекте
 	/// </summary>
-	public IxviDexInfo TechInfo { get; set; } = new IxviDexInfo(is_create_login: true, is_create_info: true);
+	public IxviDexInfo TechInfo { get; set; } = new IxviDexInfo(true, true);
 	#endregion
 
 	#region Конструкторы

@@ -33,7 +33,7 @@ public class GlobalFilterParameter : IAlfaDesignLightInfo, IIxviDexInfo, IAlfaXm
 
     public Visibility Visibility { get; set; }
 
-    public IxviDexInfo TechInfo { get; set; } = new IxviDexInfo(virtualObject: false, replicationActive: true);
+    public IxviDexInfo TechInfo { get; set; } = new IxviDexInfo(false, true);
 
     public void ReadXml(XmlReader xmlReader)
     {

@@ -397,10 +397,10 @@ namespace AlfaCore.AlfaBinaryExport
             wCharFormat.Shadow = charFormat.Shadow;
             wCharFormat.SmallCaps = charFormat.SmallCaps;
             wCharFormat.Strikeout = charFormat.Strikeout;
-            wCharFormat.SubSuperScript = charFormat.SubSuperScript;
+            wCharFormat.SubSuperScript = (Syncfusion.DocIO.DLS.SubSuperScript)charFormat.SubSuperScript;
             wCharFormat.TextBackgroundColor = charFormat.TextBackgroundColor;
             wCharFormat.TextColor = charFormat.TextColor;
-            wCharFormat.UnderlineStyle = charFormat.UnderlineStyle;
+            wCharFormat.UnderlineStyle = (Syncfusion.DocIO.DLS.UnderlineStyle)charFormat.UnderlineStyle;
 
             return wCharFormat;
         }

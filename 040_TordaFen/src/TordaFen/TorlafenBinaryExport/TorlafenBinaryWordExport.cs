@@ -2802,8 +2802,8 @@ namespace AlfaCore.AlfaBinaryExport
 							wcf.Shadow = ti.CharacterFormat.Shadow;
 							wcf.SmallCaps = ti.CharacterFormat.SmallCaps;
 							wcf.Strikeout = ti.CharacterFormat.Strikeout;
-							wcf.SubSuperScript = ti.CharacterFormat.SubSuperScript;
-							wcf.UnderlineStyle = ti.CharacterFormat.UnderlineStyle;
+							wcf.SubSuperScript = (Syncfusion.DocIO.DLS.SubSuperScript)ti.CharacterFormat.SubSuperScript;
+							wcf.UnderlineStyle = (Syncfusion.DocIO.DLS.UnderlineStyle)ti.CharacterFormat.UnderlineStyle;
 						}
 						if (ti.CharacterFormat.EnsureTransparentBg)
 							wcf.TextBackgroundColor = Color.FromArgb(00, 00, 00, 00);

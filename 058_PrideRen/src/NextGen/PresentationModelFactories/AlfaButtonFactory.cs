@@ -51,7 +51,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
 				   {
 					   Id = AlfaButtonFactory.CreateBtnId("SearchMore", Counter),
 					   Name = "SearchMore",
-					   Caption = Tr.Translate("View More"),
+					   Caption = AlfaCore.Tr.Translate("View More"),
 					   Operation = ButtonOperation.OpenView,
 					   NavigateView = "SRCH_MastheadSearch",
 				   };

@@ -405,7 +405,7 @@ using AlfaCore.Infrastructure;
                 // flags do not carry this.
                 if (!compShape.IsResizableItem())
                 {
-                    n.PF = n.PF | (int)DObjectPersistentFlags.NotResizable;
+                    n.PF = n.PF | (int)AlfaDiagramObjectPersistentState.NotResizable;
                 }
 
                 n.Source = compShape?.Source;

@@ -30,7 +30,7 @@ namespace PrideRen.NextGen.PresentationModelFactories {
 			model.ResizableHandleLocation = CultureInfo.CurrentCulture.TextInfo.IsRightToLeft ? "left" : "right";
 			model.ReserveSpaceForRightView = true;
 			model.ExplorerWidth = docDesktop.ExplorerWidth;
-			model.Tree = _treeFactory.Create(docDesktop.Explorer, docDesktop.Id + "_tree", string.Empty);
+			model.Tree = _treeFactory.Create(docDesktop.Explorer, docDesktop.Id + "_tree", string.Empty, false, false, null);
 			// The explorer tree on this desktop gets no context menu, whatever the tree factory
 			// produced.
 			model.Tree.ContextMenu = null;

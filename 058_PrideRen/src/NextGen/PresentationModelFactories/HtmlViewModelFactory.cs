@@ -64,7 +64,7 @@ namespace PrideRen.NextGen.PresentationModelFactories {
 
             // Every sandbox flag except None is switched on, so scripts, forms, plugins and the
             // rest stay disabled while the stored markup is parsed.
-            foreach(Sandbox sb in Enum.GetValues<Sandbox>().Where(item => item != Sandbox.None)) {
+            foreach(Sandbox sb in Enum.GetValues(typeof(Sandbox)).Cast<Sandbox>().Where(item => item != Sandbox.None)) {
                 conf.Security |= sb;
             }
 

@@ -112,7 +112,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
 
                 // When the view sits in a hosting content area with a known item type, left-side
                 // items are shown without captions, as icons only.
-                var hostingInContentArea = po.View.HostingContentArea != null && po.View.HostingContentAreaItemType != AlfaPresentationContentItemType.Unknown;
+                var hostingInContentArea = po.View.HostingContentArea != null && po.View.HostingContentAreaItemType != AlfaView.HostingContentAreaItemTypes.NotEmbedded;
                 // Empty groups become null, so the toolbar model carries no menu at all instead of
                 // an empty one.
                 if (leftSideItems.Count == 0)
@@ -261,7 +261,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             string iconUrl = string.Empty;
             if (!string.IsNullOrWhiteSpace(icon))
             {
-                AlfaIconType iconType = IconManager.GetIconType(icon);
+                AlfaIconType iconType = pm.ModelSource.IconManager.GetIconType(icon);
                 // A picture written as "Type:name" sets the icon type explicitly; "AlfaicD8:save"
                 // gives type AlfaicD8 and name "save". When the prefix is not an AlfaIconType
                 // member, the type is taken from the whole string and the full string stays the
@@ -275,7 +275,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
                     }
                     else
                     {
-                        iconType = IconManager.GetIconType(icon);
+                        iconType = pm.ModelSource.IconManager.GetIconType(icon);
                     }
                 }
 

@@ -53,18 +53,32 @@ namespace Syncfusion.DocIO.DLS
         Landscape
     }
 
+    // The values are Syncfusion's own numbers, the ones AlfaCore.AlfaBinaryExport.UnderlineStyle
+    // copies, so a cast between the two enums keeps the member's name.
     public enum UnderlineStyle
     {
-        None,
-        Single,
-        Double,
-        Dotted,
-        Dash,
-        Thick,
-        Words,
-        Wavy
+        None = 0,
+        Single = 1,
+        Words = 2,
+        Double = 3,
+        Dotted = 4,
+        DotDot = 5,
+        Thick = 6,
+        Dash = 7,
+        DotDash = 9,
+        DotDotDash = 10,
+        Wavy = 11,
+        DottedHeavy = 20,
+        DashHeavy = 23,
+        DotDashHeavy = 25,
+        DotDotDashHeavy = 26,
+        WavyHeavy = 27,
+        DashLong = 39,
+        WavyDouble = 43,
+        DashLongHeavy = 55
     }
 
+    // Same members in the same order as AlfaCore.AlfaBinaryExport.SubSuperScript.
     public enum SubSuperScript
     {
         None,

@@ -400,6 +400,16 @@ namespace Syncfusion.DocIO.Writer
                 case UnderlineStyle.Thick: return W.UnderlineValues.Thick;
                 case UnderlineStyle.Words: return W.UnderlineValues.Words;
                 case UnderlineStyle.Wavy: return W.UnderlineValues.Wave;
+                case UnderlineStyle.DotDash: return W.UnderlineValues.DotDash;
+                case UnderlineStyle.DotDotDash: return W.UnderlineValues.DotDotDash;
+                case UnderlineStyle.DottedHeavy: return W.UnderlineValues.DottedHeavy;
+                case UnderlineStyle.DashHeavy: return W.UnderlineValues.DashedHeavy;
+                case UnderlineStyle.DotDashHeavy: return W.UnderlineValues.DashDotHeavy;
+                case UnderlineStyle.DotDotDashHeavy: return W.UnderlineValues.DashDotDotHeavy;
+                case UnderlineStyle.WavyHeavy: return W.UnderlineValues.WavyHeavy;
+                case UnderlineStyle.DashLong: return W.UnderlineValues.DashLong;
+                case UnderlineStyle.WavyDouble: return W.UnderlineValues.WavyDouble;
+                case UnderlineStyle.DashLongHeavy: return W.UnderlineValues.DashLongHeavy;
                 default: return W.UnderlineValues.Single;
             }
         }

@@ -19,16 +19,21 @@ namespace AlfaCore.Rest.v2
         {
         }
 
+        protected RestClient(AlfaModelSource ms)
+        {
+            MS = ms;
+        }
+
         /// <summary>
         /// Reads the connections from the model source's XML object named XmlObject; without
         /// such an object the client has no connections.
         /// </summary>
-        protected RestClient(AlfaModelSource ms)
+        public void Init()
         {
-            MS = ms;
-            if (ms != null && ms.ViewManager != null)
+            Connections.Clear();
+            if (MS != null && MS.ViewManager != null)
             {
-                AlfaXmlObject xmlObj = ms.ViewManager.XmlObjects.FindByName(XmlObject);
+                AlfaXmlObject xmlObj = MS.ViewManager.XmlObjects.FindByName(XmlObject);
                 if (xmlObj != null)
                     XmlSerializableUtils.ReadXml(this, XmlElementTag, xmlObj.XmlDefText);
             }

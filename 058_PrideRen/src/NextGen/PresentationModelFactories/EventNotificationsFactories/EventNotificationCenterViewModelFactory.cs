@@ -9,7 +9,7 @@ using PrideRen.NextGen.PresentationModelFactories.UtilsAndHelpers;
 using MibeNor.Model.Response;
 using MibeNor.Model.Response.AlfaControlModels.ControlToolbar;
 using MibeNor.Model.Response.EventNotifications;
-using MibeNor.Model.Response.IconModel;
+using static MibeNor.Model.Response.IconModel;
 
 namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactories;
 

@@ -139,10 +139,10 @@ internal class ExactControlStyleModelFactory
         AlfaPadding paddingFromControl = ctrlStyle.Style.Padding;
 
         BoxPaddingStyleModel paddingModel = new BoxPaddingStyleModel(
-                left: isRtl ? paddingFromControl.Right : paddingFromControl.Left,
-                right: isRtl ? paddingFromControl.Left : paddingFromControl.Right,
-                top: paddingFromControl.Top,
-                bottom: paddingFromControl.Bottom
+                LeftPixels: isRtl ? paddingFromControl.Right : paddingFromControl.Left,
+                RightPixels: isRtl ? paddingFromControl.Left : paddingFromControl.Right,
+                TopPixels: paddingFromControl.Top,
+                BottomPixels: paddingFromControl.Bottom
         );
 
         resultModel.Padding = paddingModel;
@@ -158,10 +158,10 @@ internal class ExactControlStyleModelFactory
         AlfaPadding marginFromControl = ctrlStyle.Style.Margin;
 
         BoxPaddingStyleModel marginModel = new BoxPaddingStyleModel(
-                left: isRtl ? marginFromControl.Right : marginFromControl.Left,
-                right: isRtl ? marginFromControl.Left : marginFromControl.Right,
-                top: marginFromControl.Top,
-                bottom: marginFromControl.Bottom
+                LeftPixels: isRtl ? marginFromControl.Right : marginFromControl.Left,
+                RightPixels: isRtl ? marginFromControl.Left : marginFromControl.Right,
+                TopPixels: marginFromControl.Top,
+                BottomPixels: marginFromControl.Bottom
         );
 
         resultModel.Padding = marginModel;

@@ -1,0 +1,133 @@
+using System;
+using System.Globalization;
+using QuanoLix;
+using AlfaCore;
+
+namespace PrideRen
+{
+    /// <summary>
+    /// One element of a diagram user item (a node of its toolbox diagram) bound to properties of
+    /// the item's class: the property definition names one property or several, separated by
+    /// commas ("Start" or "Owner,State"). The values are read from a data set row that holds those
+    /// columns, and the element shows them as text, or as an image file name for visual elements.
+    /// </summary>
+    public class UserItemPropDef
+    {
+        private readonly AlfaClass alfaClass;
+        private readonly AlfaDiagramNodeBase item;
+        private readonly string propertyDef;
+        private readonly AlfaStrArray properties = new AlfaStrArray();
+
+        public UserItemPropDef(AlfaClass aClass, AlfaDiagramNodeBase anItem, string aPropertyDef)
+        {
+            alfaClass = aClass;
+            item = anItem;
+            propertyDef = aPropertyDef ?? "";
+            foreach (string part in propertyDef.Split(','))
+            {
+                string prop = part.Trim();
+                if (prop.Length > 0)
+                    properties.Adjoin(prop);
+            }
+        }
+
+        /// <summary>The class whose instances the item shows.</summary>
+        public AlfaClass Class { get { return alfaClass; } }
+
+        /// <summary>The element of the user item that shows the values (null for a decoration).</summary>
+        public AlfaDiagramNodeBase Item { get { return item; } }
+
+        /// <summary>The property definition as given.</summary>
+        public string PropertyDef { get { return propertyDef; } }
+
+        /// <summary>The property names of the definition, in order.</summary>
+        public AlfaStrArray Properties { get { return properties; } }
+
+        /// <summary>Date and time values are shown in the short date and time format of the current culture.</summary>
+        public bool ShortDateTimeFormat { get; set; }
+
+        /// <summary>The node decoration the values are shown in, or null.</summary>
+        public DecorationDescription Decoration { get; set; }
+
+        /// <summary>Adds the properties of this definition to aProps, each once.</summary>
+        public void GetShowProperties(AlfaStrArray aProps)
+        {
+            for (int i = 0; i < properties.Count; i++)
+                aProps.Adjoin(properties[i]);
+        }
+
+        /// <summary>
+        /// The values of the properties in the row aRow of aSet, in the order of the definition;
+        /// null for a property the data set has no column for.
+        /// </summary>
+        public object[] GetImageValues(AlfaDataSet aSet, int aRow)
+        {
+            object[] values = new object[properties.Count];
+            for (int i = 0; i < properties.Count; i++)
+            {
+                if (aSet != null && aSet.HasColumn(properties[i]))
+                {
+                    AlfaValue val = aSet.GetValue(aRow, properties[i]);
+                    values[i] = val != null ? val.Datum : null;
+                }
+            }
+            return values;
+        }
+
+        /// <summary>True when any value is set: not null, not an empty text, not false, not an empty reference.</summary>
+        public bool IsImageDefined(object[] values)
+        {
+            if (values == null)
+                return false;
+            for (int i = 0; i < values.Length; i++)
+            {
+                if (IsValueDefined(values[i]))
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>The defined values as text, separated by a blank (dates in the short format when ShortDateTimeFormat is set).</summary>
+        public string GetImage(object[] values)
+        {
+            if (values == null)
+                return "";
+            string result = "";
+            for (int i = 0; i < values.Length; i++)
+            {
+                if (!IsValueDefined(values[i]))
+                    continue;
+                string text = FormatValue(values[i]);
+                if (text.Length == 0)
+                    continue;
+                result = result.Length == 0 ? text : result + " " + text;
+            }
+            return result;
+        }
+
+        private static bool IsValueDefined(object aValue)
+        {
+            if (aValue == null || aValue is DBNull)
+                return false;
+            if (aValue is string)
+                return ((string)aValue).Length > 0;
+            if (aValue is bool)
+                return (bool)aValue;
+            if (aValue is AlfaReference)
+                return !((AlfaReference)aValue).IsEmpty;
+            if (aValue is DateTime)
+                return (DateTime)aValue != DateTime.MinValue;
+            return true;
+        }
+
+        private string FormatValue(object aValue)
+        {
+            if (aValue is DateTime)
+            {
+                DateTime dt = (DateTime)aValue;
+                return ShortDateTimeFormat ? dt.ToString("g", CultureInfo.CurrentCulture) : dt.ToString(CultureInfo.CurrentCulture);
+            }
+            return Convert.ToString(aValue, CultureInfo.CurrentCulture) ?? "";
+        }
+    }
+}
