@@ -23,6 +23,12 @@ namespace QuanoLix
 
         #endregion Control types
 
+        /// <summary>Name of the control that shows a report's result data set (only written, so the value is its name).</summary>
+        public const string DataSetName = "DataSet";
+
+        /// <summary>Source of a selector-based object view that shows any object (only written, so the value is its name).</summary>
+        public const string GenericObjectViewer = "GenericObjectViewer";
+
         #region Sub types
 
         public const string DataSet = "DataSet";

@@ -168,7 +168,7 @@ namespace QuanoLix
         /// <summary>
         /// Whole seconds of a time span (fractions are cut off); 10:00:00 to 10:00:03 gives 3.
         /// </summary>
-        public static int ToSeconds(TimeSpan aSpan)
+        public static int ToSeconds(this TimeSpan aSpan)
         {
             return (int)aSpan.TotalSeconds;
         }

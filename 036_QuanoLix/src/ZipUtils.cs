@@ -176,7 +176,7 @@ namespace QuanoLix
         /// <param name="fileNameInArchive">The file name of the file being compressed in the archive.</param>
         /// <param name="archiveFileStream">The target stream to write.</param>
         /// <param name="aPassword">The password required to encrypt the compressed file.</param>
-        public static void CompressFileToStream(string sourceFilePath, string fileNameInArchive, Stream archiveFileStream, string aPassword)
+        public static void CompressFileToStream(string sourceFilePath, string fileNameInArchive, Stream archiveFileStream, string aPassword = "")
         {
             using (FileStream inputFileStream = File.OpenRead(sourceFilePath))
             {

@@ -552,10 +552,10 @@ public partial class AlfaPresentationManager
             configInfo = AlfaRunTimeEnv.ModelSource.EnvOptions.ConfigName + " " + AlfaRunTimeEnv.ModelSource.EnvOptions.ConfigVersion;
         }
         string productNameAndVer = "Briritor 11.9.2";
-        string versionInfo = AlfaRunTimeEnv.ModelSource.EnvOptions.ProductInfo.GetProductFullVersionText(ModelSource, AlfaRunTimeEnv.ShowOSInfo());
+        string versionInfo = AlfaRunTimeEnv.ModelSource.EnvOptions.ProductInfo.GetProductFullVersionText(ModelSource, AlfaRunTimeEnv.ShowOSInfo(), true);
         var aboutInfo = new AboutDialogMessage(logo, configInfo, productNameAndVer, versionInfo, LC);
 
-        var responseModel = BriritorServicesProvider.GetRequiredService<AboutBriritorDialogFactory>().Create(aboutInfo, responseEvent.Type);
+        var responseModel = BriritorServicesProvider.GetRequiredService<AboutBriritorDialogFactory>().Create(aboutInfo, responseEvent.Type, null);
         responseEvent.ResponseParts.Add(responseModel);
     }
 }

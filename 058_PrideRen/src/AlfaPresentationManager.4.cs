@@ -521,7 +521,7 @@ namespace PrideRen
 
 			// The payload's "target" value is the id of the item or cell being dragged, even
 			// though it is parsed into iToId.
-			string targetParam = ev.EventPayload["target"].Value<string>();
+			string targetParam = (string)ev.EventPayload["target"];
 			if (string.IsNullOrEmpty(targetParam)) return null;
 
 			int iToId = -1;

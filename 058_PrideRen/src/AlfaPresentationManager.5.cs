@@ -124,7 +124,7 @@ namespace PrideRen
                     // stripping the prefix yields the ID the hosting content area uses for its
                     // buttons. If ButtonId is null, the exception is caught below and only logged.
                     var button = view.HostingContentArea.FindButtonByID(e.ButtonId.Replace("ricibutton_" /*remove ricibutton container id*/, "")); //contentItemButtonId is set as "ricibutton_" + functionViewDefinition.Name
-                    UpdateContentItemModel(e, button, view.HostingContentArea.View, view);
+                    UpdateContentItemModel(e, button, view.HostingContentArea.View, view, null);
 
 
                 }
@@ -310,7 +310,7 @@ namespace PrideRen
 
                         var control = EventNotificationsViewHelper.GetNotificationsCollectionControl((AlfaView)e.Sender);
 
-                        var actionInfo = new AlfaActionInfo("DownloadLogFile") { Reference = eventItemRef };
+                        var actionInfo = new AlfaActionInfo("DownloadLogFile", ButtonOperation.None) { Reference = eventItemRef };
                         control.ExecuteControlEvent("OnExecuteAction", actionInfo);
 
                         // The action sets ResultFileInfo; when it stays null the user gets a
@@ -333,7 +333,7 @@ namespace PrideRen
 
                         var control = EventNotificationsViewHelper.GetNotificationsCollectionControl(view);
 
-                        var actionInfo = new AlfaActionInfo("DownloadResultFile") { Reference = eventItemRef };
+                        var actionInfo = new AlfaActionInfo("DownloadResultFile", ButtonOperation.None) { Reference = eventItemRef };
                         control.ExecuteControlEvent("OnExecuteAction", actionInfo);
 
                         var resultFileInfo = actionInfo.ResultFileInfo ?? throw new AlfaSolutionException(Tr.Translate("File has not been found."));

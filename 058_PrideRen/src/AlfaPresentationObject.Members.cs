@@ -1287,5 +1287,126 @@ namespace PrideRen
             }
         }
         #endregion
+
+        #region ADIF log
+        /// <summary>
+        /// Puts the log of the selected ADIF session into ev.Message, for the presentation manager
+        /// to hand out as a file. A selected event bus entry gives the logs of the sessions it
+        /// started, one after the other. Without a selection or a log the message stays empty, and
+        /// the manager then shows that there is no log.
+        /// </summary>
+        protected virtual void ShowADIFLog(PresentationEvent ev)
+        {
+            ev.Message = "";
+            AlfaRefArray selection = GetSelection();
+            if (selection == null || selection.Count == 0 || AlfaReference.IsNullOrEmpty(selection[0]))
+                return;
+
+            AlfaReference selectedRef = selection[0];
+            AlfaClass sessionClass = ms.FindClassByName(ADIF_Process.SESSION_CLASS);
+            if (sessionClass == null)
+                return;
+
+            string refStr = AlfaSql.GetSqlString(selectedRef.ToString());
+            AlfaClass eventBusClass = ms.FindClassByName("ALFA_EVENT_BUS");
+            // An event bus entry is linked to its sessions through their EVENT column.
+            string where = eventBusClass != null && selectedRef.ClassId == eventBusClass.Id
+                ? " WHERE EVENT = '" + refStr + "'"
+                : " WHERE REFSTR = '" + refStr + "'";
+            AlfaDataSet ds = ms.GetDataSetSql(new AlfaNativeSql("SELECT LOG FROM " + sessionClass.DBTableName + where + " ORDER BY START_TIME"));
+            if (ds == null)
+                return;
+
+            StringBuilder log = new StringBuilder();
+            for (int i = 0; i < ds.Count; i++)
+            {
+                string sessionLog = ds.GetString(i, "LOG");
+                if (string.IsNullOrEmpty(sessionLog))
+                    continue;
+                if (log.Length > 0)
+                    log.AppendLine();
+                log.Append(sessionLog);
+            }
+            ev.Message = log.ToString();
+        }
+        #endregion
+
+        #region SVG
+        /// <summary>
+        /// The object drawn as SVG of aSize (a legend that renders as SVG embeds it): the bitmap of
+        /// GetBitmap, scaled to fit aSize with its proportions kept and centred. The picture is
+        /// registered with anInfo (as a document image), which gives it its URL name; without
+        /// render info it is embedded as data. bFullSvg: the whole svg element, else only its
+        /// content. An object without a bitmap gives an empty drawing.
+        /// </summary>
+        public virtual string GetSvgText(Size aSize, NodeImageRenderInfo anInfo, bool bFullSvg)
+        {
+            Image bitmap = GetBitmap();
+            Size size = aSize;
+            if (size.Width <= 0 || size.Height <= 0)
+                size = bitmap != null ? bitmap.Size : new Size(1, 1);
+
+            using (Html5SvgGraphics g = new Html5SvgGraphics(size.Width, size.Height))
+            {
+                g.ImageRenderInfo = anInfo;
+                g.StartElementContent();
+                if (bitmap != null && bitmap.Width > 0 && bitmap.Height > 0)
+                {
+                    double scale = Math.Min((double)size.Width / bitmap.Width, (double)size.Height / bitmap.Height);
+                    int w = Math.Max(1, (int)Math.Round(bitmap.Width * scale));
+                    int h = Math.Max(1, (int)Math.Round(bitmap.Height * scale));
+                    Rectangle dest = new Rectangle((size.Width - w) / 2, (size.Height - h) / 2, w, h);
+
+                    NodeImage image = new NodeImage(NodeImage.ImageType.DocImage, "po_" + id + "_" + Guid.NewGuid().ToString("N") + ".png");
+                    image.Image = bitmap;
+                    image.CreateReferenceFileName();
+                    g.DrawImage(image, dest, new Rectangle(0, 0, bitmap.Width, bitmap.Height), GraphicsUnit.Pixel);
+                }
+                string content = g.EndElementContent();
+                return bFullSvg ? g.CreateFullSvgContent(content) : content;
+            }
+        }
+        #endregion
+
+        #region Original context
+        /// <summary>
+        /// View and control of the host that SetOriginalContext replaced, one entry per nested
+        /// call; RemoveOriginalContext puts them back.
+        /// </summary>
+        private Stack<KeyValuePair<AlfaView, AlfaControl>> hostContexts;
+
+        /// <summary>
+        /// Before a script runs: an included view's object (see CreatorView) points View and Control
+        /// back to the view and control it was created in, the ones whose script handler
+        /// GetCodeHandler finds first, so the script sees the object in the context it was defined
+        /// for. Objects without a creator view keep their view and control. Every call must be
+        /// matched by RemoveOriginalContext (in a finally block).
+        /// </summary>
+        protected void SetOriginalContext()
+        {
+            if (hostContexts == null)
+                hostContexts = new Stack<KeyValuePair<AlfaView, AlfaControl>>();
+            hostContexts.Push(new KeyValuePair<AlfaView, AlfaControl>(view, control));
+            if (_creatorView != null)
+            {
+                view = _creatorView;
+                if (_creatorControl != null)
+                    control = _creatorControl;
+            }
+        }
+
+        /// <summary>
+        /// After the script: restores the host view and control that the matching
+        /// SetOriginalContext call replaced.
+        /// </summary>
+        protected void RemoveOriginalContext()
+        {
+            if (hostContexts == null || hostContexts.Count == 0)
+                return;
+            KeyValuePair<AlfaView, AlfaControl> host = hostContexts.Pop();
+            view = host.Key;
+            control = host.Value;
+        }
+        #endregion
     }
 }

@@ -416,7 +416,7 @@ namespace PrideRen
                 AlfaFusionChartsBusinessGraphicBase bg,
                 string aTempFolderPath)
             {
-                int aArrIndex = bg.FusionChartsObjectID;
+                var aArrIndex = bg.FusionChartsObjectID;
 
                 AlfaWebExportContextData contextData = PrepareContextData(bg.PresentationObject);
 
@@ -994,7 +994,7 @@ namespace PrideRen
                             PhysicalFileInfo nextPair = tmpFiles[i];
 
                             // Append PDF document
-                            defGen.AppendDocument(actFilePair.PhysicalFilePath, nextPair.PhysicalFilePath);
+                            defGen.AppendDocument(actFilePair.PhysicalFilePath, nextPair.PhysicalFilePath, true, false);
                             tmpFiles.RemoveAt(i);
                         }
 

@@ -7,6 +7,7 @@ using AlfaCore;
 
 using Microsoft.Extensions.Configuration;
 using AlfaCore.DataActionRules;
+using ContentAreaRepository = AlfaCore.ContentAreaRepository;
 
 namespace PrideRen
 {
@@ -207,7 +208,7 @@ namespace PrideRen
 
                 AlfaInstArray tInstances = new AlfaInstArray();
                 tInstances.Add(contextInstance);
-                this.ms.UpdateInstancesDirect(tInstances);
+                this.ms.UpdateInstancesDirect(tInstances, false, true);
             }
             catch (Exception e)
             {
@@ -735,7 +736,7 @@ namespace PrideRen
                             tQuery += " AND BASE_CLASS IS NULL ";
                         }
 
-                        AlfaRecordArray tRecords = ms.GetDataSetSql(tQuery);
+                        AlfaDataSet tRecords = ms.GetDataSetSql(tQuery);
                         // When an identical row already exists, the term is skipped, so each term
                         // is stored only once.
                         if (tRecords.Count > 0)

@@ -64,7 +64,7 @@ namespace PrideRen
 				catch (Exception ex)
 				{
 					// error in personalinfo: log only
-					QuanoLix.ErrorState.Set(ex, AppError.Minimal);
+					ErrorState.Set(ex, AppError.Minimal);
 				}
 			}
 			else if (aControl.SubType.Equals("Query"))
@@ -508,7 +508,7 @@ namespace PrideRen
 					}
 					catch (Exception ex)
 					{
-						QuanoLix.ErrorState.Set(ex, AppError.Minimal);
+						ErrorState.Set(ex, AppError.Minimal);
 					}
 					// The URL display style is set only when a link was produced, so a control
 					// without a link keeps its configured style.
@@ -785,10 +785,10 @@ namespace PrideRen
 					WebViewDef view = (WebViewDef)views[i];
 					for (int j = 0; j < view.Links.Count; j++)
 					{
-						string linkCaption = ((WebLinkDef)view.Links[j]).Caption.EncodeStr();
+						string linkCaption = AlfaHtmlUtility.EncodeStr(((WebLinkDef)view.Links[j]).Caption);
 						// Entries take the form "ViewCaption - LinkCaption". GenerateLink matches
 						// the stored WebLink against exactly this form.
-						result.Add(view.Caption.EncodeStr() + " - " + linkCaption);
+						result.Add(AlfaHtmlUtility.EncodeStr(view.Caption) + " - " + linkCaption);
 					}
 				}
 			}
@@ -829,7 +829,7 @@ namespace PrideRen
 			for (int i = 0; i < views.Count; i++)
 			{
 				WebViewDef view = (WebViewDef)views[i];
-				string viewCaption = view.Caption.EncodeStr();
+				string viewCaption = AlfaHtmlUtility.EncodeStr(view.Caption);
 				// The prefix test skips views whose caption cannot start the stored WebLink. The
 				// exact match on the full link is done below.
 				if (aDef.WebLink.IndexOf(viewCaption) == 0)
@@ -837,7 +837,7 @@ namespace PrideRen
 					for (int j = 0; j < view.Links.Count; j++)
 					{
 						WebLinkDef link = (WebLinkDef)view.Links[j];
-						string caption = link.Caption.EncodeStr();
+						string caption = AlfaHtmlUtility.EncodeStr(link.Caption);
 						// A link with an empty target opens in a new window.
 						string target = "_blank";
 						if (link.Target != "")

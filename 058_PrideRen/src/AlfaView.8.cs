@@ -153,13 +153,13 @@ namespace PrideRen
             }
             for (int i = 0; i < ref2.Count; i++)
             {
-                set.Select(ref2[i]);
+                set.Select(ref2[i], true);
             }
             // A master control with nothing selected selects its first row, so dependent controls
             // have a record to show.
             if (ref2.Count == 0 && set.Count > 0 && aControl.IsMaster)
             {
-                set.Select(0);
+                set.Select(0, true);
             }
             return set;
         }

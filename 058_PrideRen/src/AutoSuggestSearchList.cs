@@ -13,7 +13,7 @@ namespace PrideRen
     /// Supplies type-ahead suggestions either from a content query or from a prefix search over the
     /// listed classes; the content query takes precedence when both are set.
     /// </summary>
-    public class AutoSuggestSearchList : AutoSuggestList
+    public partial class AutoSuggestSearchList : AutoSuggestList
     {
         /// <summary>
         /// Name of the table holding earlier search strings, which the query built from a control's

@@ -11,7 +11,7 @@ namespace PrideRen
 	/// Sorts rows on several fields in turn; a later field is only consulted when all earlier ones
 	/// are equal.
 	/// </summary>
-	public class DTRowsComparer : IComparer<AlfaDataSetRow>
+	public partial class DTRowsComparer : IComparer<AlfaDataSetRow>
 	{
 		List<DTField> sortIndexes = new List<DTField>();
 

@@ -127,7 +127,7 @@ public class DiagramDataTrees {
               continue;
             }
             GeneralQueryExecutor pgq = new GeneralQueryExecutor(ms);
-            AlfaValArray pgqRes = pgq.ExecuteQuery(group.Query, "", aParentInst.Reference, AlfaReference.Empty, null, null);   
+            AlfaDataSet pgqRes = pgq.ExecuteQuery(group.Query, "", aParentInst.Reference, AlfaReference.Empty, null, null);   
             resultRefs = new AlfaInstRefArray(pgqRes.GetRowsReferences());
             break;
         }
@@ -271,7 +271,7 @@ public class DiagramDataTrees {
             return null;
           }
           GeneralQueryExecutor pgq = new GeneralQueryExecutor(ms);
-          AlfaValArray pgqRes = pgq.ExecuteQuery(aGroupDef.Query, "", anInst.Reference, AlfaReference.Empty, null, null);   
+          AlfaDataSet pgqRes = pgq.ExecuteQuery(aGroupDef.Query, "", anInst.Reference, AlfaReference.Empty, null, null);   
           resultRefs = new AlfaInstRefArray(pgqRes.GetRowsReferences());
           break;
       }

@@ -17,7 +17,6 @@ using System.Threading;
 using PrideRen.InplaceEditing;
 using PrideRen.Model;
 
-using PROPERTY = AlfaCore.AlfaClass.PROPERTY;
 
 #endregion
 

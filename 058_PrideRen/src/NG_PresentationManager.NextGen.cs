@@ -679,7 +679,7 @@ public partial class AlfaPresentationManager
 	    anEvent.ResponseParts.Add(pageModel);
 
 	    // Polling start or stop commands are sent only outside test mode.
-	    if (App.TestMode == AlfaApp.AppTestModes.none)
+	    if (App.TestMode == AlfaViewTestMode.None)
             {
                 string result = ModelSource.User.UserSettings.UseWebUIPolling ? "start" : "stop";
                 var monitorModel = new ServerMonitorCommandModel()

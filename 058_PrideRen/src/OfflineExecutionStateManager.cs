@@ -505,7 +505,7 @@ namespace PrideRen
         // The resolver must be in place before the view is created so that the report snapshot
         // taken at submission is used instead of the current definition.
         using (new OfflineLoadedReportResolver(offlineState, anEnvData.ExecutableReference, ams.ReportManager))
-        using (var view = new AlfaView(ams, "objView", isReportView: true))
+        using (var view = new AlfaView(ams, "objView"))
         {
           view.SetBaseReference(offlineState.BaseReference);
           view.ContextArgs = offlineState.ContextArgs ?? string.Empty;

@@ -17,7 +17,7 @@ namespace PrideRen
     /// left, a two-tab list on the right (folder contents or all bookmarks), icon or list views,
     /// and position, move, delete and usage actions.
     /// </summary>
-    public class AlfaBookmarkDesktop: AlfaPresentationDataSet, IExplorer
+    public partial class AlfaBookmarkDesktop: AlfaPresentationDataSet, IExplorer
     {
         /// <summary>
         /// Keys are image names such as "BMReport_32" or "BMReport_New_32", as filled by
@@ -735,7 +735,7 @@ namespace PrideRen
                     }
                     catch (Exception e)
                     {
-                        Core.LogHelper.WriteDebug(e.Message);
+                        LogHelper.WriteDebug(LogSubjects.Source, e.Message);
                     }
                 }
                 else if (aView.ViewType == AlfaViewType.View) {
@@ -921,7 +921,7 @@ namespace PrideRen
             }
             catch (Exception exception)
             {
-                Core.LogHelper.WriteDebug(exception.Message);
+                LogHelper.WriteDebug(LogSubjects.Source, exception.Message);
             }
 
             return queriedBookmarks;
@@ -1079,7 +1079,7 @@ namespace PrideRen
 							ds[i].RowInfo = new AlfaDataSetRowInfo(System.Drawing.ColorTranslator.FromHtml(strColor),
 								System.Drawing.ColorTranslator.FromHtml(strBGColor));
 						} catch (Exception exception) {
-							Core.LogHelper.WriteDebug(exception.Message, exception);
+							LogHelper.WriteDebug(LogSubjects.Source, exception.Message, exception);
 						}
 					}
 				} else
@@ -1273,7 +1273,7 @@ namespace PrideRen
 							ds[i].RowInfo = new AlfaDataSetRowInfo(ColorTranslator.FromHtml(strColor),
 								ColorTranslator.FromHtml(strBGColor));
 						} catch (Exception exception) {
-							Core.LogHelper.WriteDebug(exception.Message, exception);
+							LogHelper.WriteDebug(LogSubjects.Source, exception.Message, exception);
 						}
 					}
 				} else
@@ -1841,7 +1841,7 @@ namespace PrideRen
                 }
                 catch (Exception exception)
                 {
-                    LogHelper.WriteDebug(exception.Message, exception);
+                    LogHelper.WriteDebug(LogSubjects.Source, exception.Message, exception);
                 }
             }
         }
@@ -2310,7 +2310,7 @@ namespace PrideRen
             }
             catch (Exception exception)
             {
-                Core.LogHelper.WriteError(exception.Message, exception);
+                LogHelper.WriteError(LogSubjects.Source, exception.Message, exception);
             }
 
             return errorMsg;

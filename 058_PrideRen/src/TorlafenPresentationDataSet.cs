@@ -4226,11 +4226,11 @@ namespace PrideRen
 
             var shaped = ms.ServiceProvider.GetRequiredService<DataShapingHelper>().ShapeDataSet(dataSet.TraverseAllRows(), dataSet, parameters, ms);
 
-            AlfaDataSet newDataSet = oldDataSet.CreateEmptyCopy(saveSortColumns: true);
+            AlfaDataSet newDataSet = oldDataSet.CreateEmptyCopy(true);
 
             foreach (AlfaDataSetRow row in shaped.Rows)
             {
-                newDataSet.AddRow(row, inheritSortAttributes: false);
+                newDataSet.AddRow(row, false);
             }
 
             return newDataSet;

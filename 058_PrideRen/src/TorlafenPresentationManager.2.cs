@@ -734,7 +734,7 @@ namespace PrideRen
                         AlfaPresentationExplorer cFirstExplorer = aView.GetFirstExplorer();
                         if (cFirstExplorer != null)
                         {
-                           AlfaNode selectedNode = cFirstExplorer.Explorer.SelectedNode;
+                           AlfaExplNode selectedNode = cFirstExplorer.Explorer.SelectedNode;
                            if (selectedNode != null && !QuanoLix.AlfaReference.IsNullOrEmpty(selectedNode.Reference))
                            {
                               // This extra rescan is also important if the current explorer had disappeared due to delete or movement
@@ -826,7 +826,7 @@ namespace PrideRen
          if (button == null)
             throw new PrideRenException(AlfaCore.Tr.Translate("Inplace Selector does not have current button"));
 
-         QuanoLix.AlfaReference baseRef = selector.MasterObject;
+         QuanoLix.AlfaReference baseRef = selector.MasterObject.BaseReference;
 
          if (button.ApplyTo != "BaseInstance")
             throw new PrideRenException(AlfaCore.Tr.Translate("The selector is not allowed for non-base instance operations."));

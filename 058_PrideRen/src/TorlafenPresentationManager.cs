@@ -934,13 +934,13 @@ namespace PrideRen
                         }
                     case "CreateBookmark":
                         {
-                            AppBookMarkArray bookmarks = App.CreateBookmark(null);
+                            AppBookMarkArray bookmarks = App.CreateBookmark();
                             // CreateBookmark may return no bookmarks for the current context; then
                             // a message is shown instead of the New action, and both paths go
                             // through HandleEvent.
                             if (bookmarks.Count > 0)
                             {
-                                AlfaInstance bookmark = bookmarks[0];
+                                var bookmark = bookmarks[0];
 
                                 e.Type = PresentationEventType.Action;
                                 e.SubType = ButtonOperation.New;

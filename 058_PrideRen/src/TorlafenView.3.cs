@@ -353,7 +353,7 @@ namespace PrideRen
                 ConfigName = result.configName;
             }
 
-            return result.viewName;
+            return result.name;
         }
 
         /// <summary>
@@ -481,7 +481,7 @@ namespace PrideRen
             }
             string perspective = string.Empty;
             bool perspectiveDataCollected = false;
-            perspective = viewNameInfo.page;
+            perspective = viewNameInfo.variantName;
             // A page equal to the database-perspective switch event means the perspective data was
             // already collected. The perspective is reset to empty, and the existing workbench is
             // not reused.
@@ -861,7 +861,7 @@ namespace PrideRen
                 }
                 else
                 {
-                    ReadOnlyRow row = ds[0];
+                    var row = ds[0];
                     return row.Reference;
                 }
             }

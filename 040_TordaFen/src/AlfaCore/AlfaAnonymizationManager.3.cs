@@ -90,7 +90,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
             setPropertyColumnText += " C." + aClass.DBFieldName(property);
             string propertyText = " ( ";
             if (
-              ms.Alias.DatabaseDriver != DatabaseDriverType.SQLSERVER
+              ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer
               && property.Type == AlfaValueType.NOTEPAD
             ) {
               propertyText +=
@@ -150,7 +150,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
                     " C." + aClass.DBFieldName(property) + "_" + instTransCodes[j].ToString();
                   propertyText = " ( ";
                   if (
-                    ms.Alias.DatabaseDriver != DatabaseDriverType.SQLSERVER
+                    ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer
                     && property.Type == AlfaValueType.NOTEPAD
                   ) {
                     propertyText +=
@@ -211,7 +211,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
         }
       }
       string sql = "UPDATE " + aClass.AuditTableName + " SET ";
-      if (ms.Alias.DatabaseDriver == DatabaseDriverType.SQLSERVER) {
+      if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer) {
         sql += setPropertyText;
       } else {
         // On drivers other than SQL Server, the update assigns several columns at once from a
@@ -231,7 +231,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
         + filter;
       // An audit row is updated only when at least one copied column differs from the current row.
       sql += " AND ( " + filterPropertyNull + ") ";
-      if (ms.Alias.DatabaseDriver != DatabaseDriverType.SQLSERVER) {
+      if (ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer) {
         // The SET (...) = (SELECT ...) form needs at most one row from its subquery, so ROWNUM < 2
         // keeps only the first matching row of C.
         sql += " AND ROWNUM < 2 )";
@@ -384,7 +384,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
               // runs before the PERSON join below, so for a value present in both, the temp-table
               // mapping wins.
               this.InsertNewUsersInTmp(aClass.DBTableName, aClass.DBFieldName(property), filter);
-              if (ms.Alias.DatabaseDriver != DatabaseDriverType.SQLSERVER) {
+              if (ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer) {
                 this.AnonymizeNoPersonUserOracle(
                   aClass.DBTableName,
                   aClass.DBFieldName(property),
@@ -420,7 +420,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
               }
             }
 
-            if (ms.Alias.DatabaseDriver != DatabaseDriverType.SQLSERVER) {
+            if (ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer) {
               this.AnonymizeInPersonUserOracle(
                 aClass.DBTableName,
                 aClass.DBFieldName(property),
@@ -712,7 +712,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
               aClass.DBFieldName(property),
               filter
             );
-            if (ms.Alias.DatabaseDriver != DatabaseDriverType.SQLSERVER) {
+            if (ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer) {
               this.AnonymizeNoPersonUserOracle(
                 aClass.DBTableName,
                 aClass.DBFieldName(property),
@@ -748,7 +748,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
             }
           }
 
-          if (ms.Alias.DatabaseDriver != DatabaseDriverType.SQLSERVER) {
+          if (ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer) {
             this.AnonymizeInPersonUserOracle(
               aClass.DBTableName,
               aClass.DBFieldName(property),
@@ -916,7 +916,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
       if (pInfo.AnonymType == AnonymizationType.Portion) {
         string pRefStr = "REFSTR";
         if (aProperty.Type == AlfaValueType.STRING) {
-          if (ms.Alias.DatabaseDriver == DatabaseDriverType.SQLSERVER) {
+          if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer) {
             // SQL Server counts start position 0 as one place before the first character, so
             // SUBSTRING(REFSTR, 0, Size+1) returns the first Size characters. For Size 10,
             // SUBSTRING(REFSTR, 0, 11) yields characters 1 to 10.
@@ -1083,7 +1083,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
     maxId = -1;
     minId = 0;
     string sql = "";
-    if (ms.Alias.DatabaseDriver == DatabaseDriverType.SQLSERVER) {
+    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer) {
       sql =
         " SELECT ISNULL(MIN(P.ALFA_INSTID),0) as MINID, ISNULL(MAX(P.ALFA_INSTID),-1) as MAXID ";
       sql += " FROM " + aDBTableName + " P ";
@@ -1147,7 +1147,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
     maxId = -1;
     minId = 0;
     string sql = "";
-    if (ms.Alias.DatabaseDriver == DatabaseDriverType.SQLSERVER) {
+    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer) {
       sql =
         " SELECT ISNULL(MIN(P.ALFA_INSTID),0) as MINID, ISNULL(MAX(P.ALFA_INSTID),-1) as MAXID ";
       sql += " FROM " + aDBTableName + " P ";

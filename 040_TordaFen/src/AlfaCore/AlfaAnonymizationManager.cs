@@ -88,7 +88,7 @@ namespace AlfaCore
 
             // On SQL Server the chunk size is lifted to int.MaxValue, so work is not split into
             // chunks there; other drivers keep the configured size.
-            if (ms.Alias.DatabaseDriver == QuanoLix.DatabaseDriver.SQLServer)
+            if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
             {
                 maxChunkSize = int.MaxValue;
             }
@@ -149,7 +149,7 @@ namespace AlfaCore
                         int iNumberOfAditionalClasses = 0;
                         for (int i = 0; i < ms.Classes.Count; i++)
                         {
-                            QuanoLix.AlfaClass oClass = ms.Classes[i];
+                            AlfaClass oClass = ms.Classes[i];
 
                             // An audit table of a class that is not configured adds one progress
                             // step. This is counted only when user names are anonymized, not only
@@ -228,7 +228,7 @@ namespace AlfaCore
                     // appear in any class's audit and class tables.
                     for (int i = 0; i < ms.Classes.Count; i++)
                     {
-                        QuanoLix.AlfaClass oClass = ms.Classes[i];
+                        AlfaClass oClass = ms.Classes[i];
 
                         if (oClass.HasTable == false)
                             continue;
@@ -349,7 +349,7 @@ namespace AlfaCore
                         // FindClassByName can return a class that is missing; any resulting
                         // exception is caught below, marks the run failed, and skips to the next
                         // class.
-                        QuanoLix.AlfaClass oAlfaClass = ms.FindClassByName(lstClasses[i]);
+                        AlfaClass oAlfaClass = ms.FindClassByName(lstClasses[i]);
                         ReportProgress(Convert.ToInt32(dTotalProgress), oAlfaClass.Name + ": " + Tr.Translate("Reading Class Properties"), false);
 
                         ReportProgress(Convert.ToInt32(dTotalProgress), oAlfaClass.Name + ": " + Tr.Translate("Checking instances of class"), false);

@@ -74,7 +74,7 @@ namespace AlfaCore
 
     // WARNING! We have the responsibility for left and right
     public static AEMF_BoolExpr Create(AEMF_ExprToken.TokenType aType, 
-      AEMF_BoolExpr left, AEMF_BoolExpr right) 
+      AEMF_BoolExpr left, AEMF_BoolExpr right = null) 
     {
       BOP tmp = BOP.NONE;
       switch (aType) 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Xml;
 using QuanoLix;
 
 namespace AlfaCore
@@ -8,7 +9,7 @@ namespace AlfaCore
 	/// The operations, keys and capabilities of a meta-model class, its relation kinds and the
 	/// executor of its code assembly.
 	/// </summary>
-	public partial class AlfaClass : IAlfaMethodContainer
+	public partial class AlfaClass : IAlfaMethodContainer, IDefAttributes
 	{
 		private ClassOperations operations = new ClassOperations();
 		private List<AlfaClassKey> keys = new List<AlfaClassKey>();
@@ -261,6 +262,234 @@ namespace AlfaCore
 				query = caseText + " ELSE 0 END";
 			}
 			return query;
+		}
+
+		/// <summary>
+		/// The value of a calculated property for one instance of this class, read from the
+		/// database: from the calculated property view aViewName (columns REFSTR and VALUE) when
+		/// one is given, else from the property's query (GetCalculatedPropertyQuery) evaluated on
+		/// the instance's row of the class table. Null when there is no query, no reference or
+		/// no value. The reference goes in as a parameter.
+		/// </summary>
+		public AlfaValue GetCalculatedPropertyValue(AlfaModelSource aMS, AlfaProperty aProp, AlfaReference aRef, string aViewName)
+		{
+			if (aMS == null || aMS.DB == null || aProp == null || AlfaReference.IsNullOrEmpty(aRef))
+				return null;
+			AlfaDatabase db = aMS.DB;
+			string paramName = db.ParamPrefix + "REFSTR";
+			string sql;
+			if (!string.IsNullOrEmpty(aViewName))
+			{
+				sql = "SELECT CALC_V.VALUE FROM " + aViewName + " CALC_V WHERE CALC_V.REFSTR = " + paramName;
+			}
+			else
+			{
+				string query = GetCalculatedPropertyQuery(aMS, aProp, null, false, null, null);
+				if (string.IsNullOrEmpty(query))
+					return null;
+				sql = "SELECT (" + query + ") FROM " + DBTableName + " WHERE " + DBTableName + ".REFSTR = " + paramName;
+			}
+
+			System.Data.IDbCommand command = null;
+			try
+			{
+				command = db.CreateCommandObject(sql);
+				System.Data.IDbDataParameter param = db.CreateParameterObject();
+				param.ParameterName = paramName;
+				param.DbType = System.Data.DbType.String;
+				param.Direction = System.Data.ParameterDirection.Input;
+				param.Value = aRef.ToRefString();
+				command.Parameters.Add(param);
+				object result = db.ExecuteScalar(command);
+				if (result == null || result is DBNull)
+					return null;
+				return AlfaValue.MakeValue(aProp.Type).Set(result);
+			}
+			finally
+			{
+				command?.Dispose();
+			}
+		}
+
+		#region XML
+
+		/// <summary>The element of a class definition in the meta-model XML.</summary>
+		public const string XMLTAG = "AlfaClass";
+
+		public string XmlElementTag
+		{
+			get { return XMLTAG; }
+		}
+
+		/// <summary>Whether the definition was taken from a cache rather than read from its store.</summary>
+		public bool CachedDef { get; set; }
+
+		/// <summary>
+		/// Reads a class definition from its AlfaClass element: the attributes, then the child
+		/// elements technical info, stereotypes, own properties (AlfaProp) and methods. The parents
+		/// are read as names only (ParentNames); the model source links them on its rescan. The
+		/// reader stands after the element's end when done.
+		/// </summary>
+		public void ReadXml(XmlReader reader)
+		{
+			name = XmlSerializableUtils.GetStringValue(reader, "Name") ?? "";
+			int anId;
+			if (XmlSerializableUtils.GetIntValue(reader, "Id", out anId))
+				id = anId;
+			caption = reader.GetAttribute("Caption") ?? "";
+			captionPlural = reader.GetAttribute("CaptionPlural") ?? "";
+			techName = reader.GetAttribute("TechName") ?? "";
+			dbTableName = reader.GetAttribute("DBTableName") ?? "";
+			auditTableName = reader.GetAttribute("AuditTableName") ?? "";
+			guid = reader.GetAttribute("Guid") ?? "";
+			comment = reader.GetAttribute("Comment") ?? "";
+			hint = reader.GetAttribute("Hint") ?? "";
+			idPrefix = reader.GetAttribute("IDPrefix") ?? "";
+			rightsPath = reader.GetAttribute("RightsPath") ?? "";
+			assemblyName = reader.GetAttribute("AssemblyName") ?? "";
+			assemblyClass = reader.GetAttribute("AssemblyClass") ?? "";
+			parentNames = reader.GetAttribute("Parents") ?? "";
+			bHasTable = XmlSerializableUtils.GetBoolValue(reader, "HasTable", out bool hasTable) ? hasTable : true;
+			bAudit = XmlSerializableUtils.GetBoolValue(reader, "Audit");
+			bHasMandates = XmlSerializableUtils.GetBoolValue(reader, "HasMandates");
+			EnableInstanceTranslation = XmlSerializableUtils.GetBoolValue(reader, "EnableInstanceTranslation");
+			IsInstanceAutoTranslatable = XmlSerializableUtils.GetBoolValue(reader, "IsInstanceAutoTranslatable");
+			ShouldBeAnonymized = XmlSerializableUtils.GetBoolValue(reader, "ShouldBeAnonymized");
+			StatutoryLanguage = XmlSerializableUtils.GetNullableBoolValue(reader, "StatutoryLanguage");
+			AlfaAccessibility accessibility;
+			if (XmlSerializableUtils.GetAccessibilityValue(reader, out accessibility))
+				Accessibility = accessibility;
+			Visibility visibility;
+			if (XmlSerializableUtils.GetVisibilityValue(reader, out visibility))
+				Visibility = visibility;
+			AnalysisIntentMode mode;
+			if (Enum.TryParse(reader.GetAttribute("AnalysisIntentMode"), out mode))
+				AnalysisIntentMode = mode;
+			AlfaStrArray capabilityNames = new AlfaStrArray();
+			if (XmlSerializableUtils.GetStrArrayValue(reader, "Capabilities", capabilityNames, ','))
+				capabilities = capabilityNames;
+
+			properties.Clear();
+			globalProperties.Clear();
+			stereotypes.Clear();
+			methods.Clear();
+			propertyHash = null;
+
+			reader.MoveToElement();
+			if (reader.IsEmptyElement)
+				return;
+
+			// Only the direct children are handled; the depth keeps the loop at this element
+			// whether or not a child's reader consumes the child's end tag.
+			int depth = reader.Depth;
+			while (reader.Read())
+			{
+				if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == depth)
+					break;
+				if (reader.NodeType != XmlNodeType.Element || reader.Depth != depth + 1)
+					continue;
+				if (reader.Name == techInfo.XmlElementTag)
+				{
+					techInfo.ReadXml(reader);
+				}
+				else if (reader.Name == "Stereotype")
+				{
+					AlfaStereotype stereotype = new AlfaStereotype();
+					stereotype.ReadXml(reader);
+					stereotypes.Add(stereotype);
+				}
+				else if (reader.Name == AlfaProperty.XMLTAG)
+				{
+					AlfaProperty prop = new AlfaProperty();
+					prop.ReadXml(reader);
+					properties.Add(prop);
+				}
+				else if (reader.Name == AlfaMethod.XMLTAG)
+				{
+					AlfaMethod method = new AlfaMethod();
+					method.ReadXml(reader);
+					methods.Add(method);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Writes the class definition as an AlfaClass element: its attributes, the parents as
+		/// comma-separated names, then technical info, stereotypes, the class's own properties
+		/// (not the inherited ones) and methods.
+		/// </summary>
+		public void WriteXml(AlfaXmlWriter xmlWriter)
+		{
+			xmlWriter.WriteStartElement(XMLTAG);
+			xmlWriter.WriteAttributeString("Name", name);
+			xmlWriter.WriteAttributeString("Id", XmlConvert.ToString(id));
+			if (caption != "")
+				xmlWriter.WriteAttributeString("Caption", caption);
+			if (captionPlural != "")
+				xmlWriter.WriteAttributeString("CaptionPlural", captionPlural);
+			if (techName != "")
+				xmlWriter.WriteAttributeString("TechName", techName);
+			if (dbTableName != "")
+				xmlWriter.WriteAttributeString("DBTableName", dbTableName);
+			if (auditTableName != "")
+				xmlWriter.WriteAttributeString("AuditTableName", auditTableName);
+			xmlWriter.WriteAttributeString("Guid", guid);
+			if (ParentNames != "")
+				xmlWriter.WriteAttributeString("Parents", ParentNames);
+			if (comment != "")
+				xmlWriter.WriteAttributeString("Comment", comment);
+			if (hint != "")
+				xmlWriter.WriteAttributeString("Hint", hint);
+			if (idPrefix != "")
+				xmlWriter.WriteAttributeString("IDPrefix", idPrefix);
+			if (rightsPath != "")
+				xmlWriter.WriteAttributeString("RightsPath", rightsPath);
+			if (assemblyName != "")
+				xmlWriter.WriteAttributeString("AssemblyName", assemblyName);
+			if (assemblyClass != "")
+				xmlWriter.WriteAttributeString("AssemblyClass", assemblyClass);
+			XmlSerializableUtils.WriteBoolean(xmlWriter, "HasTable", bHasTable);
+			XmlSerializableUtils.WriteBoolean(xmlWriter, "Audit", bAudit);
+			XmlSerializableUtils.WriteBoolean(xmlWriter, "HasMandates", bHasMandates);
+			XmlSerializableUtils.WriteBoolean(xmlWriter, "EnableInstanceTranslation", EnableInstanceTranslation);
+			XmlSerializableUtils.WriteBoolean(xmlWriter, "IsInstanceAutoTranslatable", IsInstanceAutoTranslatable);
+			XmlSerializableUtils.WriteBoolean(xmlWriter, "ShouldBeAnonymized", ShouldBeAnonymized);
+			if (StatutoryLanguage != null)
+				xmlWriter.WriteAttributeString("StatutoryLanguage", XmlConvert.ToString(StatutoryLanguage.Value));
+			xmlWriter.WriteAttributeString("Accessibility", Accessibility.ToString());
+			xmlWriter.WriteAttributeString("Visibility", Visibility.ToString());
+			xmlWriter.WriteAttributeString("AnalysisIntentMode", AnalysisIntentMode.ToString());
+			if (capabilities.Count > 0)
+				xmlWriter.WriteAttributeString("Capabilities", capabilities.ToCommaString());
+
+			techInfo.WriteXml(xmlWriter);
+			foreach (AlfaStereotype stereotype in stereotypes)
+				stereotype.WriteXml(xmlWriter);
+			foreach (AlfaProperty prop in properties)
+				prop.WriteXml(xmlWriter);
+			foreach (AlfaMethod method in methods)
+				method.WriteXml(xmlWriter);
+			xmlWriter.WriteEndElement();
+		}
+
+		#endregion
+
+		/// <summary>
+		/// The columns in the class table of the named properties, in the same order (see
+		/// DBFieldName). Unlike DBFieldName it does not fall back to the name: a name that is no
+		/// property of the class throws, so callers use it to test that the fields exist.
+		/// </summary>
+		public AlfaStrArray DBFieldsName(AlfaStrArray aPropNames)
+		{
+			AlfaStrArray fields = new AlfaStrArray();
+			for (int i = 0; i < aPropNames.Count; i++)
+			{
+				AlfaProperty prop = GetProperty(aPropNames[i]);
+				if (prop == null)
+					throw new AlfaCoreException(string.Format(Tr.Translate("The class {0} has no property {1}."), Name, aPropNames[i]));
+				fields.Add(DBFieldName(prop));
+			}
+			return fields;
 		}
 	}
 }

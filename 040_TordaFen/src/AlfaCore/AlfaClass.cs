@@ -29,6 +29,7 @@ namespace AlfaCore
 		private string rightsPath = "";
 		private string assemblyName = "";
 		private string assemblyClass = "";
+		private string parentNames = "";
 		private int id;
 		private bool bHasTable = true;
 		private bool bAudit;
@@ -260,16 +261,23 @@ namespace AlfaCore
 			get { return children; }
 		}
 
-		/// <summary>The names of the direct parents, comma-separated.</summary>
+		/// <summary>
+		/// The names of the direct parents, comma-separated. Before the parents are linked (a
+		/// class read from XML or set by name) these are the names given, which the model source
+		/// resolves on its rescan.
+		/// </summary>
 		public string ParentNames
 		{
 			get
 			{
+				if (parents.Count == 0)
+					return parentNames;
 				string res = "";
 				for (int i = 0; i < parents.Count; i++)
 					res += (i > 0 ? "," : "") + parents[i].Name;
 				return res;
 			}
+			set { parentNames = value ?? ""; }
 		}
 
 		public AlfaStrArray GetParentNames()

@@ -8,7 +8,7 @@ namespace AlfaCore
 	/// <summary>
 	/// A list of meta-model classes.
 	/// </summary>
-	public class AlfaClassArray : AlfaObjectArray, IEnumerable<AlfaClass>
+	public class AlfaClassArray : AlfaObjectArray, IEnumerable<AlfaClass>, AlfaCore.ModelSource.ModelSourceServices.IAlfaClassesEnumeratorService
 	{
 		public AlfaClassArray()
 		{
@@ -35,6 +35,11 @@ namespace AlfaCore
 		public void SortByName()
 		{
 			Sort(Comparer<AlfaClass>.Create((a, b) => string.CompareOrdinal(a.Name, b.Name)) as IComparer);
+		}
+
+		public IEnumerable<AlfaClass> EnumerateClasses()
+		{
+			return this;
 		}
 
 		public new IEnumerator<AlfaClass> GetEnumerator()

@@ -8,6 +8,34 @@ namespace AlfaCore
   public abstract partial class AlfaDatabase
   {
     /// <summary>
+    /// Deletes from the relations table the rows of reference-array relations that are about to be
+    /// inserted (a back relation written for the other side may stand there already), so that the
+    /// insert does not store a link twice. Single references live in the class tables and are left.
+    /// </summary>
+    public void RemoveBackRelations(AlfaRelationArray relations)
+    {
+      string sql = "DELETE FROM " + AlfaRelationManager.TABLE_NAME + " WHERE FROMREF = " + ParamPrefix + "FROMREF" +
+        " AND PROPERTY = " + ParamPrefix + "PROPERTY AND TOREF = " + ParamPrefix + "TOREF";
+      for (int i = 0; i < relations.Count; i++)
+      {
+        AlfaRelation aRel = relations[i];
+        if (aRel.ToRef == null)
+          continue;
+        AlfaClass fromClass = modelSource.FindClassById(aRel.FromRef.ClassId);
+        if (fromClass == null)
+          continue;
+        AlfaProperty aProp = fromClass.GlobalProperties[aRel.PropId];
+        if (aProp.Type != AlfaValueType.REF_ARRAY)
+          continue;
+        AlfaNameObjectCollection pars = new AlfaNameObjectCollection();
+        pars.Add("FROMREF", aRel.FromRef.ToString());
+        pars.Add("PROPERTY", aProp.Name);
+        pars.Add("TOREF", aRel.ToRef.ToString());
+        ExecuteSqlWithParams(sql, pars);
+      }
+    }
+
+    /// <summary>
     /// A writer for the given operation whose row buffer is sized for the expected number of rows.
     /// </summary>
     public AlfaDbWriter CreateWriter(DbWriteOperation anOperation, int anExpectedRowCount)

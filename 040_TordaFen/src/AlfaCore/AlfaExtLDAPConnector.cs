@@ -597,7 +597,7 @@ namespace AlfaCore
     /// be checked, reopen the same connection bound as that DN with the user's password. A failed
     /// bind is reported as a login failure rather than a system error.
     /// </summary>
-    public override void AuthenticateUser(AuthConfiguration authConfig, Authentication.AlfaLoginInfo anInfo)
+    public override void AuthenticateUser(AuthConfiguration authConfig, AlfaLoginInfo anInfo)
     {
       DateTime dtStart = DateTime.Now;
       LogHelper.WriteDebug(LogSubjects.AuthenticationManegement, "LDAP.AuthenticateUser: '" + anInfo.Username + "'");
@@ -709,7 +709,7 @@ namespace AlfaCore
           }
           // In actualize mode the login name is replaced by the directory's value, first entry
           // only and with any domain part stripped, so later steps match the stored user name.
-          if (authConfig.ActualizationMode == AuthenticationActualizationMode.Actualize)
+          if (authConfig.ActualizationMode == ActualizationModes.ExternalSource)
           {
             string sUserName = ds.GetString(0, userNameAttr.ExternalName);
             AlfaStrArray strArr = new AlfaStrArray();
@@ -735,7 +735,7 @@ namespace AlfaCore
     /// details and relations or updates the existing one. Creating is only allowed for users marked
     /// as SSO and when the repository allows anonymous users.
     /// </summary>
-    public override void ActualizeUser(AuthConfiguration authConfig, Authentication.AlfaLoginInfo anInfo)
+    public override void ActualizeUser(AuthConfiguration authConfig, AlfaLoginInfo anInfo)
     {
       LogHelper.WriteDebug(LogSubjects.AuthenticationManegement, "LDAP.ActualizeUser: '" + anInfo.Username + "'");
 
@@ -881,7 +881,7 @@ namespace AlfaCore
           AlfaInstance instLdetails = modelSource.Context.GetInstance(refLdetails);
 
           instNew.PutValue("USER_NAME", anInfo.Username);
-          instNew.PutValue("TYPE", (int)AlfaUserType.ExternalUser);
+          instNew.PutValue("TYPE", (int)UserType.Anonymous);
           instNew.PutValue("EXTERNAL_ID", userDN);
           instNew.PutValue("EXTERNAL_SOURCE", source.Name);
           if (lstUserNames.Count > 0 && string.IsNullOrWhiteSpace(compoundIDProperty) == false)
@@ -1020,7 +1020,7 @@ namespace AlfaCore
     /// relation row for every DN and then deletes the rows that already existed for the same
     /// target, so each target ends up with one current row. Returns all related DNs found.
     /// </summary>
-    private AlfaStrArray UpdateExternalRelations(Authentication.AlfaLoginInfo anInfo, AlfaInstance anInst, AlfaDataSet ds)
+    private AlfaStrArray UpdateExternalRelations(AlfaLoginInfo anInfo, AlfaInstance anInst, AlfaDataSet ds)
     {
       string userDN = ds[0].Tag as string;
 

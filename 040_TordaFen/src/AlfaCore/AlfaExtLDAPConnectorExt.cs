@@ -59,7 +59,7 @@ namespace AlfaCore
         {
             try
             {
-                LogHelper.WriteDebug(core.Subject_External, string.Format("OpenConnection_V3: connection={0}", _connDef.ConnectionString));
+                LogHelper.WriteDebug(LogSubjects.General, string.Format("OpenConnection_V3: connection={0}", _connDef.ConnectionString));
 
                 string url = _connector.ModelSource.ApplyServerVarsTo(_connDef.ConnectionString);
                 // Stored login is used only when the caller passed no user name, and then the
@@ -89,7 +89,7 @@ namespace AlfaCore
             {
                 // Cleared so that later calls never work with a half-opened connection.
                 LdapConn = null;
-                LogHelper.WriteError(core.Subject_External, "Open LDAPV3 Connection", exc);
+                LogHelper.WriteError(LogSubjects.General, "Open LDAPV3 Connection", exc);
                 throw exc;
             }
         }
@@ -104,7 +104,7 @@ namespace AlfaCore
                 }
                 catch (System.Exception exc)
                 {
-                    LogHelper.WriteError(core.Subject_External, "Close LDAPV3 Connection", exc);
+                    LogHelper.WriteError(LogSubjects.General, "Close LDAPV3 Connection", exc);
                 }
                 finally
                 {
@@ -119,7 +119,7 @@ namespace AlfaCore
         {
             try
             {
-                LogHelper.WriteDebug(core.Subject_External, string.Format("FindOne_V3: dn={0} filter={1}", _connDef.BaseDN, aClassName));
+                LogHelper.WriteDebug(LogSubjects.General, string.Format("FindOne_V3: dn={0} filter={1}", _connDef.BaseDN, aClassName));
                 // The class comes from the connector's mapping; aClassName only appears in the log
                 // line.
                 AlfaClass aClass = _connector.ModelSource.FindClassByName(_connector.ClassMapping.AlfaClass);
@@ -148,7 +148,7 @@ namespace AlfaCore
             }
             catch (Exception exc)
             {
-                LogHelper.WriteError(core.Subject_External, "FindOne_V3", exc);
+                LogHelper.WriteError(LogSubjects.General, "FindOne_V3", exc);
                 throw exc;
             }
         }
@@ -386,7 +386,7 @@ namespace AlfaCore
         /// </summary>
         public override string GetDistinguishedName(string aSearchFilter, AlfaStrArray anAttrs)
         {
-            LogHelper.WriteDebug(core.Subject_External, string.Format("FindAll_V3: dn={0} filter={1}", _connDef.BaseDN, aSearchFilter));
+            LogHelper.WriteDebug(LogSubjects.General, string.Format("FindAll_V3: dn={0} filter={1}", _connDef.BaseDN, aSearchFilter));
 
             SearchRequest request = new SearchRequest(_connDef.BaseDN, aSearchFilter, SearchScope.Subtree, anAttrs.GetAsArray());
             request.TimeLimit = new TimeSpan(0, 10, 0);

@@ -66,6 +66,16 @@ namespace AlfaCore
         #region Reading
 
         /// <summary>
+        /// Re-scans the licence strings an XML object holds (AlfaViewManager.RescanLicense asks each
+        /// object after the model source's identification changed). This licence manager keeps no
+        /// licence strings in XML objects and rewrites none, so no object changes: false.
+        /// </summary>
+        public bool RescanLicense(AlfaXmlObject anObj)
+        {
+            return false;
+        }
+
+        /// <summary>
         /// The unique identifier of the database of this environment (the id a licence is issued
         /// for); empty when it cannot be determined.
         /// </summary>

@@ -14,6 +14,15 @@ namespace AlfaCore
 		/// </summary>
 		public const string GUIDEPAGES_VOC_SOURCE = "GUIDEPAGES";
 
+		/// <summary>
+		/// Writes the instances straight to the database in a database transaction of its own (none
+		/// when one is open already), without updating their relations unless asked.
+		/// </summary>
+		public void UpdateInstancesDirect(AlfaInstArray instances, bool bUpdateRelations = false)
+		{
+			UpdateInstancesDirect(instances, bUpdateRelations, true);
+		}
+
 		/// <summary>Starts a persistent in-memory transaction (the one that is written to the database).</summary>
 		public bool StartInMemoryTransaction()
 		{

@@ -8,7 +8,7 @@ namespace AlfaCore
     /// Common part of the report definitions (reports and report folders): identity, texts,
     /// position in the report tree, accessibility and technical info.
     /// </summary>
-    public abstract class AlfaReportBase : IAlfaXmlSerializable
+    public abstract class AlfaReportBase : IAlfaXmlSerializable, IDefAttributes, IIxviDexInfo
     {
         /// <summary>Meta-model class that holds the reports.</summary>
         public const string REPORT_CLASS = "ALFA_REPORT";
@@ -27,6 +27,7 @@ namespace AlfaCore
         protected Visibility visibility = Visibility.Visible;
         protected IxviDexInfo techInfo = new IxviDexInfo();
         protected bool bChanged = false;
+        protected bool bCachedDef = true;
 
         #region construction
         protected AlfaReportBase()
@@ -114,6 +115,16 @@ namespace AlfaCore
         {
             get { return bChanged; }
             set { bChanged = value; }
+        }
+
+        /// <summary>
+        /// The flag beside Changed that every definition carries (IDefAttributes); set, as on
+        /// the other definitions, until someone clears it.
+        /// </summary>
+        public bool CachedDef
+        {
+            get { return bCachedDef; }
+            set { bCachedDef = value; }
         }
         #endregion
 

@@ -19,7 +19,7 @@ namespace AlfaCore
 	/// Process-wide runtime settings held in static fields. Most path members go through the path
 	/// manager, so they throw NullReferenceException until InitFromRuntimeConfiguration has run.
 	/// </summary>
-	public class AlfaRunTimeEnv
+	public partial class AlfaRunTimeEnv
 	{
 		/// <summary>
 		/// verification that the database scheme is correct

@@ -3,6 +3,12 @@ namespace AlfaCore
 	public partial class AlfaSql
 	{
 		/// <summary>
+		/// Marks the operator part of a report parameter control's "class|property|operator"
+		/// parameters; nothing reads it back, so the value is its name.
+		/// </summary>
+		public const string OPERATOR = "OPERATOR";
+
+		/// <summary>
 		/// Condition operators as the AQL parser writes them into a condition item
 		/// (AlfaSqlItem compares its op with these texts).
 		/// </summary>

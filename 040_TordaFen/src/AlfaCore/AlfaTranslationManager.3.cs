@@ -149,7 +149,7 @@ namespace AlfaCore
             Dictionary<string, string> origTranslations = new Dictionary<string, string>();
             Dictionary<string, string> origTranslationsIsOld = new Dictionary<string, string>();
             Dictionary<string, bool> isAutomatedTranslation = new Dictionary<string, bool>();
-            string nameVocTable = AlfaDBTranslationManager.DBVOC_TABLENAME;
+            string nameVocTable = AlfaDBTranslationManager.DBTABLE_VOCS;
             // Without the vocabulary table nothing is looked up or sent to the translation
             // service, and 0 is returned.
             if (!ms.DB.IsTableInDatabase(nameVocTable))
@@ -321,7 +321,7 @@ namespace AlfaCore
                                 // reused.
                                 string sqlCheckExtensionTranslation = " SELECT TRANSLATION, AUTOMATED_TRANSLATION FROM ALFA_INSTANCE_VOCABULARY ";
                                 sqlCheckExtensionTranslation += $" WHERE ORIGINAL = '{originalStr}' ";
-                                if (ms.Alias.DatabaseDriver == AlfaDataDictionary.AlfaDBConfig_Driver.AlfaDBConfig_Driver_MySql)
+                                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MS_SQL_SERVER)
                                 {
                                     // The LIKE test requires the text to begin with
                                     // COMPUTED_ORIGINAL. MySQL needs CONCAT because it does not
@@ -340,7 +340,7 @@ namespace AlfaCore
                                 // The reverse half matches the text against TRANSLATION and
                                 // COMPUTED_TRANSLATION with the cultures swapped.
                                 sqlCheckExtensionTranslation += $" WHERE TRANSLATION = '{originalStr}' ";
-                                if (ms.Alias.DatabaseDriver == AlfaDataDictionary.AlfaDBConfig_Driver.AlfaDBConfig_Driver_MySql)
+                                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MS_SQL_SERVER)
                                 {
                                     sqlCheckExtensionTranslation += $" AND '{originalStr}' LIKE CONCAT(COMPUTED_TRANSLATION,'%') ";
                                 }// MySQL
@@ -503,7 +503,7 @@ namespace AlfaCore
                 }//for int i = 0... translations.Count
                 // Without a vocabulary class no instances are built, yet translationsInserted is
                 // still returned.
-                AlfaClass cVocabularies = ms.FindClassByName(AlfaDBTranslationManager.DBVOC_TABLENAME);
+                AlfaClass cVocabularies = ms.FindClassByName(AlfaDBTranslationManager.DBTABLE_VOCS);
                 AlfaInstArray instancesToInsert = new AlfaInstArray();
 
                 for (int j = 0; j < origTranslationsWithAutomTranslationsMMCulture.Count; j++)
@@ -609,7 +609,7 @@ namespace AlfaCore
         {
             int dummyTranslationsCreated = 0;
             string dummyPrefix = NOT_TRANSLATED_PREFIX;
-            AlfaClass cVocabularies = ms.FindClassByName(AlfaDBTranslationManager.DBVOC_TABLENAME);
+            AlfaClass cVocabularies = ms.FindClassByName(AlfaDBTranslationManager.DBTABLE_VOCS);
             // The default culture is skipped. Each other culture gets placeholders in its base
             // culture, and is inserted as its own batch.
             for (int i = 0; i < ms.MultiCultureManager.MMCultures.Count; i++)
@@ -686,7 +686,7 @@ namespace AlfaCore
         public void InsertVocabularyInstancesIntoDB(AlfaInstArray insts, bool bReserveInstances)
         {
             bool bCommitTransaction = false;
-            AlfaClass cVocabularies = ms.FindClassByName(AlfaDBTranslationManager.DBVOC_TABLENAME);
+            AlfaClass cVocabularies = ms.FindClassByName(AlfaDBTranslationManager.DBTABLE_VOCS);
             if (cVocabularies == null)
             {
                 return;

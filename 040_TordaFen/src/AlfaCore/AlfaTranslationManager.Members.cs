@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using QuanoLix;
+
 namespace AlfaCore
 {
 	public partial class AlfaTranslationManager
@@ -10,6 +15,12 @@ namespace AlfaCore
 		{
 			plain,
 			rich,
+			/// <summary>Plain text, as named in the changed-properties list of the instance translation event.</summary>
+			PlainText,
+			/// <summary>Rich (formatted) text, as named in the changed-properties list of the instance translation event.</summary>
+			RichText,
+			/// <summary>Text of a plain (not rich) text control.</summary>
+			Text,
 		}
 
 		/// <summary>
@@ -38,6 +49,208 @@ namespace AlfaCore
 			ExportWithUniqueIds,
 			ImportOriginals,
 			git
+		}
+		/// <summary>
+		/// Translates the text from fromCulture into toCulture with the active translation service.
+		/// A positive maxLength cuts the result to that many characters (the width of the column it
+		/// goes into); -1 keeps it whole. textType is "plain" or a rich (html) type.
+		/// </summary>
+		/// <exception cref="AlfaCoreException">No translation service is active.</exception>
+		public string GetAutomatedTranslation(string original, int toCulture, int fromCulture, int maxLength, string textType = "plain")
+		{
+			if (string.IsNullOrEmpty(original) || toCulture == fromCulture)
+				return original;
+
+			AlfaTranslationServiceInfo service = AlfaTranslationServicesManager.ActiveTranslateService;
+			if (service == null)
+				throw new AlfaCoreException(Tr.Translate("No automated translation service is active"));
+
+			string translated = service.Translate(original, fromCulture, toCulture, textType) ?? "";
+			if (maxLength > 0 && translated.Length > maxLength)
+				translated = translated.Substring(0, maxLength);
+			return translated;
+		}
+
+		private static readonly Regex bracedRegex = new Regex(@"\{[^{}]*\}");
+
+		/// <summary>
+		/// True when the translation keeps the braced parts of the original (placeholders such as
+		/// "{0}" are not to be translated): the same braced parts, in any order, and as many
+		/// opening and closing braces as the original.
+		/// </summary>
+		public static bool ValidateBraces(string original, string translation)
+		{
+			original = original ?? "";
+			translation = translation ?? "";
+			if (CountChar(original, '{') != CountChar(translation, '{') || CountChar(original, '}') != CountChar(translation, '}'))
+				return false;
+
+			List<string> origParts = new List<string>();
+			foreach (Match m in bracedRegex.Matches(original))
+				origParts.Add(m.Value);
+			List<string> transParts = new List<string>();
+			foreach (Match m in bracedRegex.Matches(translation))
+				transParts.Add(m.Value);
+			if (origParts.Count != transParts.Count)
+				return false;
+			origParts.Sort(StringComparer.Ordinal);
+			transParts.Sort(StringComparer.Ordinal);
+			for (int i = 0; i < origParts.Count; i++)
+			{
+				if (!string.Equals(origParts[i], transParts[i], StringComparison.Ordinal))
+					return false;
+			}
+			return true;
+		}
+
+		private static int CountChar(string aText, char c)
+		{
+			int n = 0;
+			foreach (char ch in aText)
+			{
+				if (ch == c)
+					n++;
+			}
+			return n;
+		}
+		/// <summary>
+		/// Gets automated translations into toCulture for the originals written in fromCulture
+		/// (Int32.MinValue: any culture other than toCulture) that have no translation into
+		/// toCulture yet, and inserts them into the vocabulary table flagged as automated.
+		/// vocs names the sources to handle (its vocabularies' Source); null handles all sources.
+		/// </summary>
+		/// <returns>The number of translations inserted</returns>
+		/// <exception cref="AlfaCoreException">Automated translations are not enabled or the translation service failed</exception>
+		public int GetAutoTranslations(AlfaAccessibility accesibility, int toCulture, AlfaVocabularyArray vocs, int fromCulture)
+		{
+			if (!AlfaTranslationServicesManager.AutomatedTranslationsEnabled)
+				throw new AlfaCoreException(Tr.Translate("Automated translations services are not enabled"));
+
+			string vocTable = AlfaDBTranslationManager.DBTABLE_VOCS;
+			AlfaClass cVocabularies = ms.FindClassByName(vocTable);
+			if (cVocabularies == null || !ms.DB.IsTableInDatabase(vocTable))
+				return 0;
+
+			// The same column choice as for the meta model translations: protected texts outside
+			// Expand, and every text of a non-developer inside Expand, go to the customer column.
+			string translationFieldName = AlfaDBTranslationManager.DBVOCTABLE_COLS.TRANSLATION.ToString();
+			if ((ms.ExpandManager == null && accesibility == AlfaAccessibility.AlfaAccessibility_Protected) ||
+				(ms.ExpandManager != null && !ms.ExpandManager.IsDeveloper))
+				translationFieldName = AlfaDBTranslationManager.DBVOCTABLE_COLS.CUSTOMER_TRANSLATION.ToString();
+
+			HashSet<string> sources = null;
+			if (vocs != null)
+			{
+				sources = new HashSet<string>();
+				for (int i = 0; i < vocs.Count; i++)
+					sources.Add(vocs[i].Source);
+			}
+
+			// The originals already translated into toCulture (key: source and original).
+			HashSet<string> translated = new HashSet<string>();
+			string sql = " SELECT B." + AlfaDBTranslationManager.DBVOCTABLE_COLS.ORIGINAL + ", B." + AlfaDBTranslationManager.DBVOCTABLE_COLS.SOURCE +
+				" FROM " + vocTable + " B " +
+				" WHERE ( B." + AlfaDBTranslationManager.DBVOCTABLE_COLS.TRANSLATION + " IS NOT NULL OR B." + AlfaDBTranslationManager.DBVOCTABLE_COLS.CUSTOMER_TRANSLATION + " IS NOT NULL ) " +
+				" AND B." + AlfaDBTranslationManager.DBVOCTABLE_COLS.ACCESSIBILITY + " = '" + accesibility.ToString() + "' " +
+				" AND B." + AlfaDBTranslationManager.DBVOCTABLE_COLS.CULTURE + " = " + toCulture.ToString();
+			AlfaDbReader reader = ms.DB.CreateReader();
+			try
+			{
+				reader.Execute(sql);
+				while (reader.NextRecord())
+				{
+					bool bIsNull;
+					string original = reader.GetStringField(0, out bIsNull);
+					string source = reader.GetStringField(1, out bIsNull);
+					translated.Add(source + "\n" + original);
+				}
+			}
+			finally
+			{
+				reader.Close();
+			}
+
+			AlfaVocCompilation allVocs = ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Undefined);
+			AlfaVocabularyArray allVocsArray = new AlfaVocabularyArray();
+			allVocs.GetAllVocabularies(allVocsArray);
+
+			Dictionary<string, string> cache = new Dictionary<string, string>();
+			AlfaInstArray instancesToInsert = new AlfaInstArray();
+			for (int i = 0; i < allVocsArray.Count; i++)
+			{
+				AlfaVocabulary v = allVocsArray[i];
+				if (sources != null && !sources.Contains(v.Source))
+					continue;
+
+				foreach (KeyValuePair<string, AlfaVocEntry> origEntry in v.Entries)
+				{
+					AlfaVocEntry e = origEntry.Value;
+					int origCulture = e.OrigCulture == Int32.MinValue ? AlfaRunTimeEnv.CULTURE : e.OrigCulture;
+					if (e.Accessibility != accesibility ||
+						string.IsNullOrEmpty(e.Original) ||
+						e.Original.Length > maxOriginalSize ||
+						origCulture == toCulture ||
+						(fromCulture != Int32.MinValue && origCulture != fromCulture) ||
+						!translated.Add(v.Source + "\n" + e.Original))
+						continue;
+
+					string translation;
+					string cacheKey = origCulture.ToString() + "\n" + e.Original;
+					if (!cache.TryGetValue(cacheKey, out translation))
+					{
+						try
+						{
+							translation = GetAutomatedTranslation(e.Original, toCulture, origCulture, AlfaVocabulary.maxInDbStringWidth, AlfaTranslatableTextTypes.plain.ToString());
+						}
+						catch (Exception ex)
+						{
+							LogHelper.WriteDebug(LogSubjects.AlfaCore, ex.Message, ex);
+							throw new AlfaCoreException(ex.Message);
+						}
+						if (!ValidateBraces(e.Original, translation))
+							translation = "";
+						cache[cacheKey] = translation;
+					}
+					if (string.IsNullOrEmpty(translation))
+						continue;
+
+					AlfaInstance newInstance = cVocabularies.CreateInstance(ms.ReserveInstanceId(cVocabularies, 1));
+					newInstance.PutValue(AlfaDBTranslationManager.DBVOCTABLE_COLS.AUTOMATED_TRANSLATION.ToString(), true);
+					newInstance.PutValue(AlfaDBTranslationManager.DBVOCTABLE_COLS.ORIGINAL.ToString(), e.Original);
+					newInstance.PutValue(AlfaDBTranslationManager.DBVOCTABLE_COLS.SOURCE.ToString(), v.Source);
+					newInstance.PutValue(translationFieldName, translation);
+					newInstance.PutValue(AlfaDBTranslationManager.DBVOCTABLE_COLS.ACCESSIBILITY.ToString(), accesibility.ToString());
+					newInstance.PutValue(AlfaDBTranslationManager.DBVOCTABLE_COLS.HASHED_ID.ToString(), AlfaDBTranslationManager.Sha1Hash(v.Source + '_' + e.Original));
+					newInstance.PutValue(AlfaDBTranslationManager.DBVOCTABLE_COLS.CULTURE.ToString(), toCulture);
+					newInstance.PutValue(AlfaDBTranslationManager.DBVOCTABLE_COLS.ORIG_CULTURE.ToString(), origCulture);
+					instancesToInsert.Add(newInstance);
+				}
+			}
+
+			if (instancesToInsert.Count > 0)
+				ms.InsertInstancesIntoDatabase(instancesToInsert);
+			return instancesToInsert.Count;
+		}
+		/// <summary>
+		/// Removes the automated translation records (AUTO_TRANS_TABLE) of the instance for the
+		/// properties its configuration excludes from automated translation (the keys of
+		/// noAutoTranslatableProps, e.g. properties set to "Manual"): their texts are no longer
+		/// automated ones.
+		/// </summary>
+		public void RemoveAutoTextsForInstanceConfig(AlfaReference aRef, Dictionary<string, string> noAutoTranslatableProps)
+		{
+			if (AlfaReference.IsNullOrEmpty(aRef) || noAutoTranslatableProps == null || noAutoTranslatableProps.Count == 0)
+				return;
+			if (!ms.DB.IsTableInDatabase(AUTO_TRANS_TABLE))
+				return;
+
+			foreach (string propName in noAutoTranslatableProps.Keys)
+			{
+				string strSql = "DELETE FROM " + AUTO_TRANS_TABLE +
+					" WHERE A_REF = " + aRef.ToSqlString() +
+					" AND PROP_NAME = '" + EscapeSqlLiteral(propName) + "'";
+				ms.ExecuteNativeSqlDirect(strSql);
+			}
 		}
 	}
 }

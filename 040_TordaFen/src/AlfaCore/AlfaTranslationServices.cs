@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Security.Cryptography.X509Certificates;
 using System.Xml;
 
 using QuanoLix;

@@ -14,8 +14,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Text.RegularExpressions;
 using QuanoLix;
-using et = QuanoLix.EdmsTraceSource;
-using DataException = QuanoLix.DataException;
 
 namespace AlfaCore
 {
@@ -155,7 +153,7 @@ namespace AlfaCore
 				// icon's own image.
 				image = new Bitmap(anIcon.Image);
 
-				anIcon.Image.SaveTransparentImage(fileName, AlfaIcon.GetIconFileFormat(anIcon.IconType, fileName));
+				QuanoLixImageUtils.SaveTransparentImage(anIcon.Image, fileName, AlfaIcon.GetIconFileFormat(anIcon.IconType, fileName));
 			}
 			finally
 			{
@@ -193,7 +191,7 @@ namespace AlfaCore
 				try
 				{
 					MemoryStream memStream = new MemoryStream(1000);
-					icon.Image.SaveTransparentImage(memStream, AlfaIcon.GalleryIconFileFormat);
+					QuanoLixImageUtils.SaveTransparentImage(icon.Image, memStream, AlfaIcon.GalleryIconFileFormat);
 					icon.SetImage(memStream);
 				}
 				catch (Exception)
@@ -225,7 +223,7 @@ namespace AlfaCore
 					for (int i = 0; i < containerList.Count; i++)
 					{
 						var objDef = (AlfaObjectDef)containerList[i];
-						if (aFilter.Check(objDef.TechInfo, objDef.Name))
+						if (aFilter.Check(((IIxviDexInfo)objDef).TechInfo, objDef.Name))
 							returnArray.Add(objDef);
 					}
 				}
@@ -234,7 +232,7 @@ namespace AlfaCore
 					for (int i = 0; i < containerList.Count; i++)
 					{
 						var objDef = (AlfaObjectDef)containerList[i];
-						if (aFilter.Check(objDef.TechInfo, objDef.Name))
+						if (aFilter.Check(((IIxviDexInfo)objDef).TechInfo, objDef.Name))
 							returnArray.Add(objDef);
 					}
 				}
@@ -432,7 +430,7 @@ namespace AlfaCore
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(EdmsTraceSource.AlfaCore, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
 					}
 					if (visRule.ResultType == AlfaRuleResultType.Visible)
 					{
@@ -631,7 +629,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(EdmsTraceSource.AlfaCore, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
 			}
 			finally
 			{

@@ -295,7 +295,7 @@ namespace AlfaCore
             for (int i = 0; i < LayoutDefs.Count; i++)
             {
                 ObdaLixDescr descr = LayoutDefs[i];
-                AlfaRow row = ds.AddRow(descr.Name);
+                AlfaDataSetRow row = ds.AddRow(descr.Name);
                 row[0].TranslatedDatum = Tr.TranslateMM(descr.Caption);
             }
             ds.SortByColumn("Name");

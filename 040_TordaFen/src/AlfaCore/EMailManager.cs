@@ -611,10 +611,10 @@ namespace AlfaCore
 
             vMimeMessage.Subject = subject;
 
-            TextFormat format = TextFormat.Plain;
+            MimeKit.Text.TextFormat format = MimeKit.Text.TextFormat.Plain;
             if (bIsHtml)
             {
-                format = TextFormat.Html;
+                format = MimeKit.Text.TextFormat.Html;
                 // Only HTML bodies are sanitized, and plain text is sent unchanged.
                 body = SanitizeText(body, bIsHtml);
             }

@@ -6,8 +6,6 @@ namespace AlfaCore
     public enum TextFormat {
         None, 
         PlainText, 
-        HTML, 
-        Plain = 3,
-        Html = HTML,
+        HTML 
     }
 }

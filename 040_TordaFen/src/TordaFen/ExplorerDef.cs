@@ -218,8 +218,8 @@ namespace AlfaCore
 
 		public new ExplorerBaseDef this[int index]  
 		{
-			get { return (ExplorerBaseDef)(this.InnerList[index]); }
-			set { this.InnerList[index] = value; }
+			get { return (ExplorerBaseDef)(base[index]); }
+			set { base[index] = value; }
 		}
 
 		public ExplorerBaseDef FindByName(String aName)

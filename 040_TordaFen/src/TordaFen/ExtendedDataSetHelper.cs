@@ -59,7 +59,7 @@ namespace AlfaCore
 		private IDictionary<string, ICollection<int>> OrgRoleShowPropsHash = new Dictionary<string, ICollection<int>>();
 
 		private const string RoleObjectPropName = "Role.Object", RoleTypePropName = "Role.RoleType", RoleResponsiblePropName = "Role.Responsible";
-		private readonly string personClassName = nameof(Person), orgaUnitClassName = nameof(OrgaUnit);
+		private readonly string personClassName = "Person", orgaUnitClassName = "OrgaUnit";
 
 		private readonly bool bForWorkBench;
 		private readonly bool bForKanbanWorkBench;

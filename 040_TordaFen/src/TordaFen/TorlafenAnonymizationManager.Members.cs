@@ -2,6 +2,8 @@ using QuanoLix;
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 
 namespace AlfaCore
 {
@@ -121,6 +123,125 @@ namespace AlfaCore
 					sb.Append(c);
 			}
 			return sb.ToString();
+		}
+
+		/// <summary>
+		/// Whether the persons of a run appear in meta-model (designer) tables: NotChecked lets
+		/// ExecuteAnonymization scan the tables itself; Found and NotFound are the answer a caller
+		/// already has (e.g. a queued person job).
+		/// </summary>
+		public enum UserInMMClasses
+		{
+			NotChecked,
+			NotFound,
+			Found
+		}
+
+		// The random numbers of this run (e.g. the seed that picks rows of the random text tables).
+		private readonly Random rand = new Random();
+
+		/// <summary>
+		/// Ends the run of this manager: if it is still the anonymization manager published in the
+		/// "Anonymization" thread slot by Init, the slot is cleared, so tech info written later on
+		/// this thread keeps its real user names.
+		/// </summary>
+		public void Dispose()
+		{
+			LocalDataStoreSlot slot = Thread.GetNamedDataSlot("Anonymization");
+			if (ReferenceEquals(Thread.GetData(slot), this))
+				Thread.SetData(slot, null);
+		}
+
+		/// <summary>
+		/// The properties of aClass that can be anonymized: the persistent, not calculated global
+		/// properties whose type offers an anonymization rule (see AnonymizationTypeDef.GetAnonRange):
+		/// strings, texts, URLs and e-mails, and the picture of the Person class.
+		/// </summary>
+		public AlfaPropertyArray GetAnonProperties(AlfaClass aClass)
+		{
+			AlfaPropertyArray res = new AlfaPropertyArray();
+			if (aClass == null)
+				return res;
+			foreach (AlfaProperty prop in aClass.GlobalProperties)
+			{
+				if (prop == null || !prop.IsPersistent || prop.IsCalculated)
+					continue;
+				switch (prop.Type)
+				{
+					case AlfaValueType.String:
+					case AlfaValueType.Text:
+					case AlfaValueType.Url:
+					case AlfaValueType.Email:
+						res.Add(prop);
+						break;
+					case AlfaValueType.Picture:
+						if (aClass.Name == "Person" && prop.Name == "Picture")
+							res.Add(prop);
+						break;
+				}
+			}
+			return res;
+		}
+
+		// TechAuthor="..." / TechCreator="..." attributes of a TechInfo element written as XML.
+		private static readonly Regex xmlTechInfoNames = new Regex("\\b(TechAuthor|TechCreator)=\"([^\"]*)\"");
+		// "TechAuthor": "..." / "TechCreator": "..." members of a TechInfo written as JSON.
+		private static readonly Regex jsonTechInfoNames = new Regex("\"(TechAuthor|TechCreator)\"\\s*:\\s*\"((?:[^\"\\\\]|\\\\.)*)\"", RegexOptions.IgnoreCase);
+
+		/// <summary>
+		/// The CONTENT of a design item (XML) with the user names of its TechInfo (TechAuthor and
+		/// TechCreator attributes) replaced by their anonymized names; the rest is kept as it is.
+		/// </summary>
+		public string AnonymizeTechInfo(string content)
+		{
+			if (string.IsNullOrEmpty(content))
+				return content;
+			return xmlTechInfoNames.Replace(content, m =>
+			{
+				string userName = System.Net.WebUtility.HtmlDecode(m.Groups[2].Value);
+				string anonName = AnonymizeTechInfoUserName(userName);
+				return m.Groups[1].Value + "=\"" + System.Security.SecurityElement.Escape(anonName) + "\"";
+			});
+		}
+
+		/// <summary>
+		/// The CONTENT of a content-area usage row (JSON) with the user names of its tech info
+		/// (TechAuthor and TechCreator members) replaced by their anonymized names; the rest is kept
+		/// as it is.
+		/// </summary>
+		public string AnonymizeContentAreaTechInfo(string content)
+		{
+			if (string.IsNullOrEmpty(content))
+				return content;
+			return jsonTechInfoNames.Replace(content, m =>
+			{
+				string userName = Newtonsoft.Json.JsonConvert.DeserializeObject<string>("\"" + m.Groups[2].Value + "\"");
+				string anonName = AnonymizeTechInfoUserName(userName);
+				return "\"" + m.Groups[1].Value + "\": " + Newtonsoft.Json.JsonConvert.ToString(anonName);
+			});
+		}
+
+		/// <summary>
+		/// The anonymized form of a user name found in tech info: the user name or, when users are
+		/// tracked by tech name, the tech name of the person, looked up as written and then in upper
+		/// case (as AnonymizeUserNameValue does); a name of no person to anonymize is kept.
+		/// </summary>
+		private string AnonymizeTechInfoUserName(string userName)
+		{
+			if (string.IsNullOrEmpty(userName) || UsernameHandler == null)
+				return userName;
+			Func<string, string> lookup = AliasUserName
+				? (Func<string, string>)UsernameHandler.GetAnonymizedUserName
+				: UsernameHandler.GetAnonymizedTechName;
+			string anonName = lookup(userName);
+			if (anonName == userName)
+			{
+				string upperName = userName.ToUpper();
+				string anonUpper = lookup(upperName);
+				if (anonUpper != upperName)
+					anonName = anonUpper;
+			}
+			return anonName;
 		}
 	}
 }

@@ -7,7 +7,6 @@ using System.Diagnostics;
 using QuanoLix;
 using AlfaCore.Events;
 using AlfaCore.Design;
-using AlfaLogging.Classes;
 
 namespace AlfaCore
 {
@@ -608,7 +607,7 @@ namespace AlfaCore
         /// </summary>
         private void ExecuteAnonymizeDataJob(QuanoLix.AlfaReference infoRef)
         {
-            AlfaLogging.Classes.AlfaLogWriter logWriter = new AlfaLogging.Classes.AlfaLogWriter();
+            AlfaLogWriter logWriter = new AlfaLogWriter();
             string logFileName = AlfaRunTimeEnv.GetTmpPhysFileName(AlfaGuid.New() + ".log");
             logWriter.Open(logFileName);
 
@@ -732,7 +731,7 @@ namespace AlfaCore
 
         private void ExecuteAnonymizePersonDataJob(QuanoLix.AlfaReference infoRef, AlfaRefArray personRefs, bool bChangesInMM)
         {
-            AlfaLogging.Classes.AlfaLogWriter logWriter = new AlfaLogging.Classes.AlfaLogWriter();
+            AlfaLogWriter logWriter = new AlfaLogWriter();
             string logFileName = AlfaRunTimeEnv.GetTmpPhysFileName(AlfaGuid.New() + ".log");
             logWriter.Open(logFileName);
 

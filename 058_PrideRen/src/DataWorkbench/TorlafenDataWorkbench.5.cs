@@ -2,8 +2,6 @@ using QuanoLix;
 using QuanoLix.Cryptography;
 using AlfaCore;
 using AlfaCore.AlfaDataSetImplementation;
-using AlfaCore.Data.Factory;
-using AlfaCore.Data.MappingDescription;
 using AlfaCore.DataWorkbench;
 using PrideRen.DataWorkbench;
 using PrideRen.PresentationDataSet;

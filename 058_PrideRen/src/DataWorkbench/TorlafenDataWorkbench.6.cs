@@ -16,7 +16,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 using System.Linq;
-using System.Runtime.InteropServices.JavaScript;
 using System.Security.Principal;
 using System.Text;
 using yWorks.Layout.Hierarchic;

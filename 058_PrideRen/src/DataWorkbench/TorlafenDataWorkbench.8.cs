@@ -8,6 +8,7 @@ using AlfaCore.DataWorkbench;
 using PrideRen.PresentationDataSet;
 using AlfaCore.DataWorkbench.DataWorkbenchCard;
 using MibeNor;
+using AlfaDataSetImplementation = AlfaCore.AlfaDataSetImplementation;
 
 namespace PrideRen.DataWorkbench
 {
@@ -405,7 +406,7 @@ namespace PrideRen.DataWorkbench
                     // The copy keeps the caller's object untouched before its child-level states
                     // are replaced with the stored ones. The stored child states therefore take
                     // priority over any the client sent.
-                    clientSideState = clientSideState.CopyViaSerialization();
+                    clientSideState = clientSideState.DeepCopy();
                     // Q: Why fiddle around with other client side settings of the usage object?
                     // A: Because this clientside state is associated with the currently selected
                     // perspective only. So if the DataWorkbench shows a DataSet as well as a Chart, they both

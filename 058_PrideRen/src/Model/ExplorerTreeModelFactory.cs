@@ -74,7 +74,7 @@ namespace PrideRen.Model
             if (anExplorer.RootNode != null)
             {
                 explorerModel.Nodes = new List<ExplorerNodeModel>();
-                explorerModel.Nodes.Add(CreateExplorerNodeModel(anExplorer.RootNode));
+                explorerModel.Nodes.Add(CreateExplorerNodeModel((AlfaExplNode)anExplorer.RootNode));
             }
             return explorerModel;
         }

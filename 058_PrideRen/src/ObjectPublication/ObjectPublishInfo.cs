@@ -2,8 +2,6 @@ using System;
 
 using QuanoLix;
 using MibeNor;
-using ObjectMode = QuanoLix.AlfaConstants.ObjectMode;
-using LinkMode = QuanoLix.AlfaConstants.LinkMode;
 using System.Drawing;
 using System.Xml;
 

@@ -219,15 +219,15 @@ namespace AlfaCore.DataWorkbench
         {
             // The three attributes are read before the reader moves into child elements, while it
             // is still on the config element.
-            if (AlfaReference.TryParse(GetString(reader, "Owner"), out var owner))
+            if (AlfaReference.TryParse(XmlSerializableUtils.GetString(reader, "Owner"), out var owner))
                 this.Owner = owner;
 
             DataWorkbenchPerspectiveType parentPrototypePerspectiveType;
             // A missing or unparsable attribute leaves ParentPrototypePerspectiveType unchanged,
             // and is null for a new instance.
-            if (Enum.TryParse(GetString(reader, "ParentPrototypePerspectiveType"), out parentPrototypePerspectiveType))
+            if (Enum.TryParse(XmlSerializableUtils.GetString(reader, "ParentPrototypePerspectiveType"), out parentPrototypePerspectiveType))
                 this.ParentPrototypePerspectiveType = parentPrototypePerspectiveType;
-            this.BaseClass = GetString(reader, "BaseClass");
+            this.BaseClass = XmlSerializableUtils.GetString(reader, "BaseClass");
 
             // Column collections are replaced on every read, but Perspectives and the client-side
             // states are not cleared. Reading twice into one instance appends the perspectives
@@ -324,7 +324,7 @@ namespace AlfaCore.DataWorkbench
         /// </summary>
         private void ReadXmlVisibleColumnsPerClass(XmlReader reader)
         {
-            string classStereotypeName = GetString(reader, "ClassStereotypeName");
+            string classStereotypeName = XmlSerializableUtils.GetString(reader, "ClassStereotypeName");
             // A self-closing block adds no entry for its class.
             if (reader.IsEmptyElement) return;
             while (reader.Read())
@@ -399,11 +399,11 @@ namespace AlfaCore.DataWorkbench
         {
             xmlWriter.WriteStartElement(DataWorkbenchConfig.XMLTAG);
 
-            WriteString(xmlWriter, "Owner", Owner.ToString(), false);
+            XmlSerializableUtils.WriteString(xmlWriter, "Owner", Owner.ToString(), false);
             // A null ParentPrototypePerspectiveType is written as an empty string, and ReadXml
             // then leaves it null because the parse fails.
-            WriteString(xmlWriter, "ParentPrototypePerspectiveType", ParentPrototypePerspectiveType.ToString(), false);
-            WriteString(xmlWriter, "BaseClass", BaseClass, false);
+            XmlSerializableUtils.WriteString(xmlWriter, "ParentPrototypePerspectiveType", ParentPrototypePerspectiveType.ToString(), false);
+            XmlSerializableUtils.WriteString(xmlWriter, "BaseClass", BaseClass, false);
             // The element name carries the runtime type, so ReadXml can rebuild generic attribute
             // columns as the right class.
             for (int i = 0; i < VisibleColumns?.Count; i++)
@@ -415,7 +415,7 @@ namespace AlfaCore.DataWorkbench
             foreach(var aClassName in this.VisibleColumnsPerClass.Keys)
             {
                 xmlWriter.WriteStartElement("VisibleColumnsPerClass");
-                WriteString(xmlWriter, "ClassStereotypeName", aClassName, false);
+                XmlSerializableUtils.WriteString(xmlWriter, "ClassStereotypeName", aClassName, false);
 
                 foreach (var columnProperty in this.VisibleColumnsPerClass[aClassName])
                 {

@@ -71,7 +71,7 @@ public class GlobalFilterParameter : IAlfaDesignLightInfo, IIxviDexInfo, IAlfaXm
             switch (xmlReader.NodeType)
             {
                 case XmlNodeType.Element:
-                    if (xmlReader.Name.Equals(IxviDexInfo.XmlElementTag)) TechInfo.ReadXml(xmlReader);
+                    if (xmlReader.Name.Equals(IxviDexInfo.XMLTAG)) TechInfo.ReadXml(xmlReader);
                     break;
                 case XmlNodeType.EndElement:
                     return;

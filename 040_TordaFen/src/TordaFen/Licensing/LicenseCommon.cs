@@ -300,7 +300,7 @@ namespace AlfaCore.Licensing
                 $"'{AlfaLicenseConstants.ALFALICFILE_PROP_DOWNLOADFILENAME.Datum}', " +
                 $"licFile.CREATION_DATE as '{AlfaLicenseConstants.ALFALICFILE_PROP_DOWNLOADDATE.Datum}', " +
                 $"licFile.{AlfaLicenseConstants.ALFALIC_SERIALNUMER.Datum} " +
-                $"from {AlfaLicenseConstants.ALFALICFILEDETAILSCLASS} licFile ";
+                $"from {AlfaLicenseConstants.Class_LICENSE_FILEDETAILS} licFile ";
             if (bIsAdminLogin)
             {
                 strLicDownloadInfoSql += "OUTER Apply(select* from " + AlfaUser.AlfaClass.ToUpper() + " where REFSTR = licFile.CREATION_USER_REF) as prs " +
@@ -444,7 +444,7 @@ namespace AlfaCore.Licensing
         {
             string sSafeSerialNumber = sSerialNumber?.Replace("'", "''");
             string strUsgDtlsSql = $"Select fldetails.LICENSE_CONTENT, fldetails.SERIAL_NUMBER, trkDetails.UPLOADEDTO from LICENSECONSUMPTION_TRACKER trkDetails INNER JOIN " +
-                $"{AlfaLicenseConstants.ALFALICFILEDETAILSCLASS} fldetails on fldetails.SERIAL_NUMBER = '{sSafeSerialNumber}' and trkDetails.SERIALNUMBERS like '%{sSafeSerialNumber}%' " +
+                $"{AlfaLicenseConstants.Class_LICENSE_FILEDETAILS} fldetails on fldetails.SERIAL_NUMBER = '{sSafeSerialNumber}' and trkDetails.SERIALNUMBERS like '%{sSafeSerialNumber}%' " +
                 $"order by trkDetails.ALFA_INSTID desc";
             return oCntx.ModelSource.GetDataSetSql(strUsgDtlsSql);
         }

@@ -4,7 +4,7 @@ using QuanoLix;
 
 namespace AlfaCore.AlfaDataSetImplementation
 {
-    public class DatasetClientSideStateInternal
+    public partial class DatasetClientSideStateInternal
     {
         public HashSet<AlfaReference> FilteredRefs { get; set; }
         public string[] SelectedRowKeys { get; set; }

@@ -14,7 +14,7 @@ namespace AlfaCore.Providers.Bridge
     /// storage provider, addressed by content area and key. Reads replace in-memory contents
     /// section by section; writes and removes go through the provider one key at a time.
     /// </summary>
-    public class AlfaMMStorageManagerBridge : IAlfaMMStorageManagerBridge
+    public partial class AlfaMMStorageManagerBridge : IAlfaMMStorageManagerBridge
     {
 
         #region Variables
@@ -609,7 +609,7 @@ namespace AlfaCore.Providers.Bridge
 
             foreach (AlfaExplorerDef expDef in viewManager.Explorers)
             {
-                foreach (AlfaExplorerNodeDef node in expDef.Nodes)
+                foreach (AlfaExplNodeDef node in expDef.Nodes)
                 {
                     viewManager.RescanViewEntries(node.Entries);
                 }
@@ -720,7 +720,7 @@ namespace AlfaCore.Providers.Bridge
             {
                 this._metaModel.WorkflowManager.DesignTimeTemplates.Clear();
 
-                Parallel.ForEach(readWorkflows, workflow =>
+                Parallel.ForEach(System.Linq.Enumerable.Cast<AlfaWorkflowTemplate>(readWorkflows), workflow =>
                 {
                     _metaModel.WorkflowManager.DesignTimeTemplates.Add(workflow);
                 });
