@@ -172,6 +172,8 @@ namespace QuanoLix
 		public PenAttributes PenAttr { get { return shape.PenAttr; } }
 		public TextAttributes TextAttr { get { return shape.TextAttr; } }
 		public Color BackColor { get { return shape.BackColor; } set { shape.BackColor = value; } }
+		/// <summary>The shape's own opacity, 0 (transparent) to 1 (opaque).</summary>
+		public double Opacity { get { return shape.Opacity; } set { shape.Opacity = value; } }
 		public virtual AlfaReference ObjRef { get { return shape.ObjRef; } set { shape.ObjRef = value; } }
 		public AlfaReference ActiveRef { get { return activeRef; } set { activeRef = value; } }
 		/// <summary>

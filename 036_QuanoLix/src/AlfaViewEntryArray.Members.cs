@@ -28,5 +28,20 @@ namespace QuanoLix
             int index = IndexOf(aType, aName);
             return index != -1 ? this[index] : null;
         }
+
+        /// <summary>
+        /// The first entry with the given name (compared exactly), whatever its type, or null when
+        /// there is none.
+        /// </summary>
+        public AlfaViewEntry Find(string aName)
+        {
+            for (int i = 0; i < Count; i++)
+            {
+                AlfaViewEntry entry = this[i];
+                if (entry != null && SameText(entry.Name, aName))
+                    return entry;
+            }
+            return null;
+        }
     }
 }

@@ -3,7 +3,7 @@ using System.Xml;
 
 namespace QuanoLix
 {
-    public class ClassPOSettings : IAlfaXmlSerializable
+    public partial class ClassPOSettings : IAlfaXmlSerializable
     {
         public const string XMLTAG = "ClassPOSetting";
 

@@ -540,7 +540,7 @@ namespace PrideRen
             }
 
             AlfaButton button = new AlfaButton();
-            button.ApplyTo = AlfaButton.AppSelector.BaseInstance;
+            button.ApplyTo = AlfaButton.ApplyMode.BaseInstance;
             button.Transaction = false;
             switch (parts[0])
             {
@@ -550,7 +550,7 @@ namespace PrideRen
                     break;
                 case PresentationEvent.WF_STEP_CONFIRM:
                     button.Operation = ButtonOperation.CallReverse;
-                    button.ApplyTo = AlfaButton.AppSelector.BaseInstance;
+                    button.ApplyTo = AlfaButton.ApplyMode.BaseInstance;
                     button.View = "WF_ConfirmStepEditor";
                     break;
                 case PresentationEvent.WF_STEP_COMPLETE:

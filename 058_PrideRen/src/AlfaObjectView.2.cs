@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
+using QuanoLix.Utilities;
 using AlfaCore;
 using ObdaLix;
 using ObveVo;
@@ -347,13 +348,13 @@ namespace PrideRen
 
                 case ButtonOperation.SaveCAExpandChangesToDefaultView:
                      var cstmzStrings = caCstmzManager.GetCstmzStrings(this, ObjectViewDef.Reference, personalizeMode);
-                    if (AlfaReference.IsNullOrEmpty(cstmzStrings.contextReference))
+                    if (AlfaReference.IsNullOrEmpty(cstmzStrings.Item3))
                     {
                         retVal = false;
                         break;
                     }
 
-                    if (ObjectViewDef.WriteXmlContent() == cstmzStrings.xmlContent)
+                    if (ObjectViewDef.WriteXmlContent() == cstmzStrings.Item1)
                     {
                         retVal = false;
                         break;

@@ -115,7 +115,7 @@ namespace PrideRen
 			ctrlDef.SubType = "ObjectProfileToolBar";
 			ctrlDef.Source = aProfileName;
 			// The control receives this object view's base name as its parameters.
-			ctrlDef.Parameters = base.Name;
+			ctrlDef.Parameters = this.Name;
 
 			AlfaView profView = new AlfaView(ms, viewDef, "OV_Toolbar");
 			profView.SetBaseReference(BaseReference);

@@ -2,7 +2,7 @@ using QuanoLix;
 using QuanoLix.Cryptography;
 using QuanoLix.Utilities;
 using AlfaCore;
-using PrideRen.Breadcrumb;
+using static PrideRen.Breadcrumb;
 using PrideRen.DataWorkbench;
 using PrideRen.Infrastructure;
 using PrideRen.Model;
@@ -1933,7 +1933,7 @@ namespace PrideRen
 
             e.ResponseParts.Add(navUrlModel);
 
-            Breadcrumb.Breadcrumb bc = presManager.App.Breadcrumb;
+            Breadcrumb bc = presManager.App.Breadcrumb;
             bc.UpdateLastStepUrl(navUrl);
 
             string titleAfterHandling = getUpdatedTitle.Invoke();
@@ -2007,7 +2007,7 @@ namespace PrideRen
 
                             e.ResponseParts.Add(navUrlModel);
 
-                            Breadcrumb.Breadcrumb bc = presManager.App.Breadcrumb;
+                            Breadcrumb bc = presManager.App.Breadcrumb;
                             bc.UpdateLastStepUrl(navUrl);
 
                             string titleAfterHandling = getTitle();

@@ -521,7 +521,7 @@ public partial class AlfaPresentationManager
 
         var messageDialogModelFactory = BriritorServicesProvider.GetRequiredService<MessageDialogFactory>();
         bool hasShowInNewTab = responseEvent.Type == PresentationEventType.ExceptionMessage_Show;
-        var responseModel = messageDialogModelFactory.Create(eventMessages, responseEvent.Type, showInNewTab: hasShowInNewTab);
+        var responseModel = messageDialogModelFactory.Create(eventMessages, responseEvent.Type, null, hasShowInNewTab);
         responseEvent.ResponseParts.Add(responseModel);
     }
 

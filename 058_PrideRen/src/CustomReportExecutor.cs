@@ -261,8 +261,8 @@ namespace PrideRen
                                 }
 
                                 var resultTuple = ms.DB.GetTemporaryTableQuery(BasesToQ, false);
-                                string tmpquery = resultTuple.preQueryBuilder.ToString();
-                                ParameterValuestr = " SELECT VALUE FROM  "+ resultTuple.tableName + " ";
+                                string tmpquery = resultTuple.Item2.ToString();
+                                ParameterValuestr = " SELECT VALUE FROM  "+ resultTuple.Item1 + " ";
 
                                 paramMapping.ParameterValue = new AlfaStrValue(ParameterValuestr);
                                 paramVal = paramMapping.ParameterValue;
@@ -387,7 +387,7 @@ namespace PrideRen
             AlfaValueType aValType = aVal.Type;
             switch (sControlType)
             {
-                case ControlTypes.Edit:
+                case ControlTypeNames.Edit:
 
                     if (aValType == AlfaValueType.Date ||
                         aValType == AlfaValueType.DateTime ||
@@ -404,7 +404,7 @@ namespace PrideRen
                         s = "*" + s + "*";
                     break;
 
-                case ControlTypes.CheckBox:
+                case ControlTypeNames.CheckBox:
                     if (aValType != AlfaValueType.Boolean)
                         break;
 
@@ -414,8 +414,8 @@ namespace PrideRen
                         s = "false";
                     break;
 
-                case ControlTypes.ComboBox:
-                case ControlTypes.RadioButtonGroup:
+                case ControlTypeNames.ComboBox:
+                case ControlTypeNames.RadioButtonGroup:
                     if (aValType == AlfaValueType.Reference)
                     {
                         AlfaReference ref_ = ((AlfaRefValue)aVal).Datum;
@@ -431,8 +431,8 @@ namespace PrideRen
 
                     break;
 
-                case ControlTypes.CheckedComboBox:
-                case ControlTypes.CheckedListBox:
+                case ControlTypeNames.CheckedComboBox:
+                case ControlTypeNames.CheckedListBox:
                     if (aValType == AlfaValueType.Reference || aValType == AlfaValueType.ReferenceCollection)
                     {
                         AlfaRefArray refArray = aVal.GetReferences();
@@ -473,7 +473,7 @@ namespace PrideRen
 
                     break;
 
-                case ControlTypes.EditSearch:
+                case ControlTypeNames.EditSearch:
                     AlfaReference ref2 = AlfaReference.Empty;
                     if (aValType == AlfaValueType.Reference)
                     {
@@ -485,7 +485,7 @@ namespace PrideRen
 
                     s = ref2.ToString();
                     break;
-                case ControlTypes.RoleEditSearch:
+                case ControlTypeNames.RoleEditSearch:
                     AlfaReference ref3 = AlfaReference.Empty;
                     if (aValType == AlfaValueType.Reference)
                     {
@@ -711,7 +711,7 @@ namespace PrideRen
 
             switch (sControlType)
             {
-                case ControlTypes.Edit:
+                case ControlTypeNames.Edit:
 
                     if (aValType == AlfaValueType.Date)
                     {
@@ -749,15 +749,15 @@ namespace PrideRen
 
                     break;
 
-                case ControlTypes.CheckBox:
+                case ControlTypeNames.CheckBox:
                     if (aValType != AlfaValueType.Boolean)
                         break;
 
                     s = ((AlfaBoolValue)aVal).Datum ? "1" : "0";
                     break;
 
-                case ControlTypes.ComboBox:
-                case ControlTypes.RadioButtonGroup:
+                case ControlTypeNames.ComboBox:
+                case ControlTypeNames.RadioButtonGroup:
                     if (aValType == AlfaValueType.Boolean)
                     {
                         s = aVal.ToString().Equals("true", StringComparison.InvariantCultureIgnoreCase) ? "1" : "0";
@@ -791,8 +791,8 @@ namespace PrideRen
                     s = strVal;
                     break;
 
-                case ControlTypes.CheckedComboBox:
-                case ControlTypes.CheckedListBox:
+                case ControlTypeNames.CheckedComboBox:
+                case ControlTypeNames.CheckedListBox:
 
                     if (aValType == AlfaValueType.Reference || aValType == AlfaValueType.ReferenceCollection)
                     {
@@ -839,7 +839,7 @@ namespace PrideRen
 
                     break;
 
-                case ControlTypes.EditSearch:
+                case ControlTypeNames.EditSearch:
                     AlfaReference ref0 = AlfaReference.Empty;
                     if (aValType == AlfaValueType.Reference)
                     {
@@ -851,7 +851,7 @@ namespace PrideRen
 
                     s = bStoredProc ? ref0.ToRefString() : ref0.ToSqlString();
                     break;
-                case ControlTypes.RoleEditSearch:
+                case ControlTypeNames.RoleEditSearch:
                     AlfaReference ref1 = AlfaReference.Empty;
                     if (aValType == AlfaValueType.Reference)
                     {

@@ -93,7 +93,7 @@ namespace PrideRen
 
             // The Config column offers a fixed list. The stored values are the ConfigNames
             // constants, and only the captions are translated. OnSubmit switches on these values.
-            cfgInfo.Range = Cntx.CreateStringDataSet(new(){ ConfigNames.Default, ConfigNames.Custom, ConfigNames.NoAccess}, new() { Tr.Translate("Default"), Tr.Translate("Custom"), Tr.Translate("No Access") });
+            cfgInfo.Range = Cntx.CreateStringDataSet(new(){ ConfigNames.Default, ConfigNames.Custom, ConfigNames.NoAccess}, new() { Tr.Translate("Default"), Tr.Translate("Custom"), Tr.Translate("No Access") }, false, false);
             cfgInfo.ReadOnly = false;
 
             AlfaButtonArray allButtons = new AlfaButtonArray();

@@ -9,5 +9,20 @@ namespace PrideRen
     /// </summary>
     public partial class AlfaControl : IPresentationObject, IAlfaStyle
     {
+        /// <summary>
+        /// True when the control holds a value: text, a reference, dataset rows or a picture.
+        /// </summary>
+        public bool IsValueSet()
+        {
+            return !IsEmpty;
+        }
+
+        /// <summary>
+        /// True for a multi-line text control (a memo), whose value may hold HTML.
+        /// </summary>
+        public bool IsMultiLine()
+        {
+            return Type == AlfaControlDef.MEMO;
+        }
     }
 }

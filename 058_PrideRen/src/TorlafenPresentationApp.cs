@@ -2776,7 +2776,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
         // so the object can be seen. With no shared mandate, the current mandate stays.
         if (!this.ms.User.MandateMaster)
         {
-          AlfaCore.AlfaIntArray aMandateArray = this.ms.MandateManager.GetMandatesIntersection(this.ms.User, aInst.Mandates);
+          AlfaIntArray aMandateArray = this.ms.MandateManager.GetMandatesIntersection(this.ms.User, aInst.Mandates);
           if (aMandateArray.Count > 0)
           {
             this.ms.User.CurrentMandate = aMandateArray[0];
@@ -2804,7 +2804,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
 
     string classStereotypeName = this.ms.GetClassAndStereotypeName(aRef);
 
-    AlfaCore.AlfaClassSettings aSettings = null;
+    AlfaClassSettings aSettings = null;
 
     AlfaCore.AlfaViewManager aViewMgr = this.ms.ViewManager;
     // The parameter holds a view scheme name, given by the caller. Class settings in that scheme
@@ -3971,7 +3971,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
       {
         AlfaView aAux = (AlfaView)aObjAux;
 
-        if (aAux.ViewType != AlfaCore.AlfaViewType.SplashScreen)
+        if (aAux.ViewType != AlfaViewType.SplashScreen)
         {
           AlfaNavigationStepArray aStepRes = aAux.GetNavigationSteps();
 

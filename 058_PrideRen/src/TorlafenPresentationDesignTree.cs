@@ -198,7 +198,7 @@ namespace PrideRen
                         {
                             return;
                         }
-                        WebDesignerMenu tree = new WebDesignerMenu();
+                        Expand.WebDesignerMenu tree = new Expand.WebDesignerMenu();
                         if (this.Designer != null)
                         {
                             Designer.FillContextMenu(tree, SelectedNode);

@@ -477,7 +477,7 @@ namespace PrideRen
       // selectable classes that exist in the model.
       var classesToAdd = GetSelectableClasses();
 
-      QuanoLix.AlfaControlArray controls = searchView.GetAllControls();
+      AlfaControlArray controls = searchView.GetAllControls();
       for (int i = 0; i < controls.Count; i++)
       {
         if (controls[i].PresentationObject != null)

@@ -7,7 +7,7 @@ namespace AlfaCore
 	/// <summary>
 	/// Base class for connectors to external DB systems 
 	/// </summary>
-	public class AlfaExtDBConnector : AlfaExternalSourceConnector
+	public partial class AlfaExtDBConnector : AlfaExternalSourceConnector
 	{
 		protected AlfaDatabase db;
 		protected AlfaClass alfaClass = null;

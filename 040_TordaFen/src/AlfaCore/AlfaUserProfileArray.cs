@@ -23,6 +23,17 @@ namespace AlfaCore
 			return null;
 		}
 
+		/// <summary>The profile with the given reference, or null.</summary>
+		public AlfaUserProfile Find(QuanoLix.AlfaReference aRef)
+		{
+			for (int i = 0; i < Count; i++)
+			{
+				if (this[i].Reference == aRef)
+					return this[i];
+			}
+			return null;
+		}
+
 		/// <summary>Removes the given profile object (by identity); returns whether it was there.</summary>
 		public bool RemoveObject(AlfaUserProfile aProfile)
 		{

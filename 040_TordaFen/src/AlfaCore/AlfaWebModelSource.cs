@@ -242,7 +242,7 @@ namespace AlfaCore
       }
 
       // Error10000003 or a closed connection counts as a lost connection.
-      var isConnectionLost = (connectionException is not null && connectionException.Error == AlfaExceptionEnum.Error10000003) || !db.IsConnectionOpen();
+      var isConnectionLost = (connectionException is not null && connectionException.Error == AlfaError.DB_CONNECTION_CLOSED) || !db.IsConnectionOpen();
 
       if (db.MMGuid != currendGuid || isConnectionLost)
       {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -187,6 +188,151 @@ namespace AlfaCore
             if (page != null)
                 return page;
             return aProject.GetViewByName(aProfile.GuidePage);
+        }
+
+        /// <summary>
+        /// Every text of the project's nodes that is shown to the user: start pages and start
+        /// views (top menu, search field, welcome pane, navigator), all topics and the personal
+        /// info topic. Blank texts are left out. Each node's context is its owners' path below
+        /// aContext: "type" + aContextSeparator + "name" parts joined by anEntrySeparator.
+        /// </summary>
+        public List<GPStringForTranslation> GetStringsForTranslationWithContext(string aContext, string anEntrySeparator, string aContextSeparator)
+        {
+            TranslationWalker walker = new TranslationWalker(anEntrySeparator, aContextSeparator);
+            for (int i = 0; i < StartPages.Count; i++)
+            {
+                GPStartPage page = StartPages[i];
+                string pagePath = walker.Child(aContext, "GPStartPage", page.Name);
+                walker.AddStartPageBase(pagePath, page);
+                if (page.WelcomePane != null)
+                {
+                    GPWelcomePane pane = page.WelcomePane;
+                    string type = walker.Type(pagePath, "GPWelcomePane");
+                    walker.Add(type, pane.Name, pane.Name, VocEntryTechInfo.GPWelcomePaneName);
+                    walker.Add(type, pane.Name, pane.Description, VocEntryTechInfo.GPWelcomePaneDescription);
+                    walker.Add(type, pane.Name, pane.Tooltip, VocEntryTechInfo.GPWelcomePaneToolTip);
+                    walker.Add(type, pane.Name, pane.LogoAlt, VocEntryTechInfo.GPWelcomePaneLogoAlt);
+                    walker.Add(type, pane.Name, pane.NamePictureAlt, VocEntryTechInfo.GPWelcomePaneNamePictureAlt);
+                }
+                if (page.Navigator != null)
+                    walker.AddNavigatorItems(walker.Child(pagePath, "GPNavigator", page.Navigator.DisplayName), page.Navigator.Items);
+            }
+            for (int i = 0; i < StartViews.Count; i++)
+            {
+                GPStartView view = StartViews[i];
+                walker.AddStartPageBase(walker.Child(aContext, "GPStartView", view.Name), view);
+            }
+            GPTopicArray topics = AllTopics.GetTopics();
+            for (int i = 0; i < topics.Count; i++)
+                walker.AddTopic(aContext, topics[i]);
+            walker.AddTopic(aContext, PersonalInfoTopic);
+            return walker.Result;
+        }
+
+        /// <summary>
+        /// Collects the texts; topics shared by several owners are collected once.
+        /// </summary>
+        private class TranslationWalker
+        {
+            private readonly string entrySeparator;
+            private readonly string contextSeparator;
+            private readonly HashSet<GPTopicBase> visitedTopics = new HashSet<GPTopicBase>();
+
+            public readonly List<GPStringForTranslation> Result = new List<GPStringForTranslation>();
+
+            public TranslationWalker(string anEntrySeparator, string aContextSeparator)
+            {
+                entrySeparator = anEntrySeparator ?? "";
+                contextSeparator = aContextSeparator ?? "";
+            }
+
+            public string Type(string aPath, string aNodeType)
+            {
+                return string.IsNullOrEmpty(aPath) ? aNodeType : aPath + entrySeparator + aNodeType;
+            }
+
+            public string Child(string aPath, string aNodeType, string aName)
+            {
+                return Type(aPath, aNodeType) + contextSeparator + aName;
+            }
+
+            public void Add(string aContextType, string aContextName, string aText, VocEntryTechInfo aTechInfo)
+            {
+                if (string.IsNullOrWhiteSpace(aText))
+                    return;
+                Result.Add(new GPStringForTranslation(aContextType, aContextName ?? "", aText, aTechInfo));
+            }
+
+            public void AddStartPageBase(string aPagePath, GPStartPageBase aPage)
+            {
+                if (aPage.TopMenu != null)
+                    AddTopMenuItems(Type(aPagePath, "GPTopMenu"), aPage.TopMenu.Items);
+                if (aPage.SearchField != null)
+                {
+                    string type = Type(aPagePath, "GPSearch");
+                    Add(type, aPage.SearchField.DisplayName, aPage.SearchField.Text, VocEntryTechInfo.GPSearchText);
+                    Add(type, aPage.SearchField.DisplayName, aPage.SearchField.Tooltip, VocEntryTechInfo.GPSearchTooltip);
+                }
+            }
+
+            private void AddTopMenuItems(string aParentPath, GPTopMenuItemArray anItems)
+            {
+                for (int i = 0; i < anItems.Count; i++)
+                {
+                    GPTopMenuItem item = anItems[i];
+                    Add(Type(aParentPath, "GPTopMenuItem"), item.Text, item.Text, VocEntryTechInfo.GPLinkText);
+                    AddTopMenuItems(Child(aParentPath, "GPTopMenuItem", item.Text), item.Items);
+                }
+            }
+
+            public void AddNavigatorItems(string aParentPath, GPNavigatorItemArray anItems)
+            {
+                for (int i = 0; i < anItems.Count; i++)
+                {
+                    GPNavigatorItem item = anItems[i] as GPNavigatorItem;
+                    if (item != null)
+                    {
+                        Add(Type(aParentPath, "GPNavigatorItem"), item.Text, item.Text, VocEntryTechInfo.GPNavigatorItemText);
+                        string itemPath = Child(aParentPath, "GPNavigatorItem", item.Text);
+                        AddNavigatorItems(itemPath, item.Items);
+                        for (int j = 0; j < item.Topics.Count; j++)
+                            AddTopic(itemPath, item.Topics[j]);
+                    }
+                    else
+                    {
+                        GPLink link = anItems[i] as GPLink;
+                        if (link != null)
+                            Add(Type(aParentPath, link.GetType().Name), link.Text, link.Text, VocEntryTechInfo.GPLinkText);
+                    }
+                }
+            }
+
+            public void AddTopic(string aParentPath, GPTopicBase aTopic)
+            {
+                if (aTopic == null || !visitedTopics.Add(aTopic))
+                    return;
+                bool bPersonal = aTopic is GPPersonalInfoTopic;
+                string type = Type(aParentPath, bPersonal ? "GPPersonalInfoTopic" : "GPTopic");
+                Add(type, aTopic.Name, aTopic.Header, bPersonal ? VocEntryTechInfo.GPPersonalInfoTopicHeader : VocEntryTechInfo.GPTopicHeader);
+                Add(type, aTopic.Name, aTopic.TopicText, bPersonal ? VocEntryTechInfo.GPPersonalInfoTopicText : VocEntryTechInfo.GPTopicText);
+                Add(type, aTopic.Name, aTopic.PictureAlt, VocEntryTechInfo.GPTopicPictureAlt);
+
+                string topicPath = Child(aParentPath, bPersonal ? "GPPersonalInfoTopic" : "GPTopic", aTopic.Name);
+                GPTopic topic = aTopic as GPTopic;
+                if (topic != null)
+                {
+                    for (int i = 0; i < topic.Links.Count; i++)
+                        Add(Type(topicPath, topic.Links[i].GetType().Name), topic.Links[i].Text, topic.Links[i].Text, VocEntryTechInfo.GPLinkText);
+                    for (int i = 0; i < topic.Topics.Count; i++)
+                        AddTopic(topicPath, topic.Topics[i]);
+                }
+                GPPersonalInfoTopic personal = aTopic as GPPersonalInfoTopic;
+                if (personal != null)
+                {
+                    for (int i = 0; i < personal.Links.Count; i++)
+                        Add(Type(topicPath, "GPPersonalInfoLink"), personal.Links[i].Text, personal.Links[i].Text, VocEntryTechInfo.GPLinkText);
+                }
+            }
         }
     }
 }

@@ -74,7 +74,7 @@ namespace AlfaCore
             {
                 if (string.IsNullOrEmpty(stereotype))
                 {
-                    return cls.StatutoryLanguage;
+                    return cls.StatutoryLanguage == true;
                 }
 
                 AlfaStereotype s = cls.Stereotypes.Find(stereotype);
@@ -82,14 +82,14 @@ namespace AlfaCore
                 {
                     if (s.StatutoryLanguage.HasValue == false)
                     {
-                        return cls.StatutoryLanguage;
+                        return cls.StatutoryLanguage == true;
                     }
 
                     return s.StatutoryLanguage.Value;
                 }
                 else
                 {
-                    return cls.StatutoryLanguage;
+                    return cls.StatutoryLanguage == true;
                 }
             }
 
@@ -110,7 +110,7 @@ namespace AlfaCore
             }
 
             string sql = "SELECT";
-            if (aCntx.ModelSource.Alias.DatabaseDriver == DBDriver.DbdrvSqlServer80)
+            if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
             {
                 sql += " TOP 1 ";
             }
@@ -131,7 +131,7 @@ namespace AlfaCore
                 }
             }
 
-            if (aCntx.ModelSource.Alias.DatabaseDriver != DBDriver.DbdrvSqlServer80)
+            if (aCntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
             {
                 sql += " AND ROWNUM < 2";
             }

@@ -863,6 +863,7 @@ namespace AlfaCore
 							break;
 						case AlfaValueType.CLOB:
 						case AlfaValueType.String:
+							{
 							string val=dsVal.ToString();
 
 							if (type==ADIF_DataType.Boolean)
@@ -894,6 +895,7 @@ namespace AlfaCore
 								val=val.Replace("\t", "    ");  // format so that users do not need to configure his/her TAB size!!!
 								xls.SetCellValue(rowCur, col, val);
 								xls.SetCellFormat(rowCur, col, txtFormat);  // format for ODBC source otherwise some numeric may get converted to boolean instead of being text.
+							}
 							}
 							break;
 						case AlfaValueType.Time:

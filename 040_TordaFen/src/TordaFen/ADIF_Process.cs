@@ -1343,9 +1343,9 @@ namespace AlfaCore
                 if (!aCmd.IsActive) { continue; }
 
                 // Only active DDL statements marked to apply at start run here, in list order.
-                if (! aCmd.Type.Equals("DDLStatement")) { continue; }
+                if (aCmd.CommandType != ADIF_SqlCommandType.DDLStatement) { continue; }
 
-                if (aCmd.ApplyTo != ADIF_SqlApplyType.Start) { continue; }
+                if (! aCmd.Type.Equals("OnStart")) { continue; }
 
                 ExecuteDDLCommand(aCmd, aDB);
             }

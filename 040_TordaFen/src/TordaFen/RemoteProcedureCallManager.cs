@@ -220,7 +220,7 @@ namespace AlfaCore
                     string sSQL = "";
                     // SQL Server creates the table with SELECT INTO; other drivers use CREATE
                     // TABLE AS SELECT.
-                    if (_db.Alias.DatabaseDriver == DatabaseDriver.SQLServer)
+                    if (_db.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         sSQL += $"SELECT RPCUID INTO {tmpTable} ";
                     else
                         sSQL += $"CREATE TABLE {tmpTable} AS SELECT RPCUID ";
@@ -247,7 +247,7 @@ namespace AlfaCore
                     // SQL Server appends with CONCAT. Other drivers use || with TO_NCLOB for the
                     // LOB column. Either way the message goes on a new line, or becomes the whole
                     // log when LOG is null.
-                    if (_db.Alias.DatabaseDriver == DatabaseDriver.SQLServer)
+                    if (_db.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         sSQL2 = $" CASE WHEN LOG IS NULL THEN '{AlfaSql.GetSqlString(message)}' ELSE CONCAT(LOG, '\r\n{AlfaSql.GetSqlString(message)}') END ";
                     else
                         sSQL2 = $" CASE WHEN LOG IS NULL THEN TO_NCLOB('{AlfaSql.GetSqlString(message)}') ELSE LOG || TO_NCLOB('\r\n{AlfaSql.GetSqlString(message)}') END ";
@@ -304,7 +304,7 @@ namespace AlfaCore
                     _db.DeleteTableIfExists(tmpTable);
 
                     string sSQL = "";
-                    if (_db.Alias.DatabaseDriver == DatabaseDriver.SQLServer)
+                    if (_db.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         sSQL += $"SELECT SESSION_ID INTO {tmpTable} ";
                     else
                         sSQL += $"CREATE TABLE {tmpTable} AS SELECT SESSION_ID ";
@@ -316,7 +316,7 @@ namespace AlfaCore
                     sSQL += $"  AND S.END_TIME IS NULL ";
 
                     string sSQL2 = "";
-                    if (_db.Alias.DatabaseDriver == DatabaseDriver.SQLServer)
+                    if (_db.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         sSQL2 = $" CASE WHEN LOG IS NULL THEN '{AlfaSql.GetSqlString(message)}' ELSE CONCAT(LOG, '\r\n{AlfaSql.GetSqlString(message)}') END ";
                     else
                         sSQL2 = $" CASE WHEN LOG IS NULL THEN TO_NCLOB('{AlfaSql.GetSqlString(message)}') ELSE LOG || TO_NCLOB('\r\n{AlfaSql.GetSqlString(message)}') END ";

@@ -8,7 +8,7 @@ namespace AlfaCore
     /// Base for all typed values. The type tag fixes which Set overloads and container paths apply,
     /// and datum holds the raw content. Equality, hashing and ordering all depend on Defined.
     /// </summary>
-    public abstract class AlfaValue : IComparable, IFormattable
+    public abstract partial class AlfaValue : IComparable, IFormattable
     {
         protected AlfaValueType type;
         /// <summary>

@@ -387,7 +387,7 @@ namespace PrideRen.DataWorkbench
                 }
                 else
                 {
-                    subSql += $" WHERE {dwbClass.DBTableName}.REFSTR IN ({MS.DB.GetSizeAwareInExpressions(instances).FirstOrDefault("''")}) ";
+                    subSql += $" WHERE {dwbClass.DBTableName}.REFSTR IN ({MS.DB.GetSizeAwareInExpressions(instances).FirstOrDefault() ?? "''"}) ";
                 }
 
                 // Each row contributes 1, so COUNT gives the number of instances per severity.
@@ -852,7 +852,7 @@ namespace PrideRen.DataWorkbench
                     }
                     else
                     {
-                        subSql += $" WHERE {dwClass.DBTableName}.REFSTR IN ({MS.DB.GetSizeAwareInExpressions(MainRefs).FirstOrDefault("''")}) {genericAttributeConditions}";
+                        subSql += $" WHERE {dwClass.DBTableName}.REFSTR IN ({MS.DB.GetSizeAwareInExpressions(MainRefs).FirstOrDefault() ?? "''"}) {genericAttributeConditions}";
                     }
 
                     if (bNoResults)

@@ -9,7 +9,6 @@ using static PrideRen.DataWorkbench.DataQualitySqlQueries;
 using static AlfaCore.DataWorkbench.DataWorkbenchQueryHelper;
 using expr = AlfaCore.DataWorkbench.DataWorkbenchQueryHelper.ExpressionType;
 using Newtonsoft.Json;
-using form = AlfaCore.DataWorkbench.Solution.SymbolTextBlockDef.FLOWCHART_FORMS;
 using System.Web;
 
 
@@ -713,7 +712,7 @@ namespace PrideRen.DataWorkbench
 			{
 				// Only the first chunk of the size-aware split is used; with no refs at all the
 				// list becomes '', which matches no object.
-				query += "AND R.OBJECT IN (" + MS.DB.GetSizeAwareInExpressions(MainRefs).FirstOrDefault("''") + ")  \r\n";
+				query += "AND R.OBJECT IN (" + (MS.DB.GetSizeAwareInExpressions(MainRefs).FirstOrDefault() ?? "''") + ")  \r\n";
 			}
 			if (bNoResults)
 			{

@@ -32,7 +32,7 @@ namespace PrideRen.DataWorkbench
             _dataWorkbench = (((QuanoLix.AlfaPresentationDef)aView.ViewDef).OwnerTag) as AlfaDataWorkbench;
             editManager = _dataWorkbench.EditManager;
 
-            if (((AlfaView)aView).HostingContentAreaItemType == AlfaViewType.View)
+            if (((AlfaView)aView).HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded)
             {
                 string dataWorkbenchName = (string)aView.Globals["DataWorkbench_Name"];
 
@@ -700,7 +700,7 @@ namespace PrideRen.DataWorkbench
             bool isSavedProperly = _dataWorkbench.Cnfg.IsUserContentRepositoryDwbInstance &&
                                    _dataWorkbench.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Database;
 
-            if (!isSavedProperly && anObject.View.HostingContentAreaItemType != AlfaViewType.View)
+            if (!isSavedProperly && anObject.View.HostingContentAreaItemType != AlfaView.HostingContentAreaItemTypes.NotEmbedded)
             {
                 return;
             }
@@ -820,7 +820,7 @@ namespace PrideRen.DataWorkbench
 
             // Outside a view host, non-hierarchical grids are asked to redraw the GUI after every
             // change.
-            if (!_dataWorkbench.Def.IsHierarchical && anObject.View.HostingContentAreaItemType != AlfaViewType.View)
+            if (!_dataWorkbench.Def.IsHierarchical && anObject.View.HostingContentAreaItemType != AlfaView.HostingContentAreaItemTypes.NotEmbedded)
             {
                 anInfo.RescanGUIAfterExecution = true;
             }
@@ -1279,7 +1279,7 @@ namespace PrideRen.DataWorkbench
                             {
                                 // The new workbench replaces the field and the global entry. Later
                                 // handlers in this instance work on it.
-                                var isFromGenGrid = anObject.View.HostingContentAreaItemType != AlfaViewType.View;
+                                var isFromGenGrid = anObject.View.HostingContentAreaItemType != AlfaView.HostingContentAreaItemTypes.NotEmbedded;
 
                                 AlfaDataWorkbench w = new AlfaDataWorkbench(Cntx.ModelSource, _dataWorkbench.Def,
                                     isFromGenGrid, "", false);

@@ -54,7 +54,7 @@ namespace PrideRen.DataWorkbench
                         // The switch is recorded without persisting. Only the reference of the
                         // stored configuration is copied back, so Cnfg keeps its other in-memory
                         // state.
-                        var config = MS.RuntimeDataWorkbenchManager.UpdateUsage(Def.Reference, Def.Name, MS.User?.Reference, Cnfg, persist: false, cfgName: Def.ConfigName, persistChanges: PersistChanges);
+                        var config = MS.RuntimeDataWorkbenchManager.UpdateUsage(Def.Reference, Def.Name, MS.User?.Reference, Cnfg, false, Def.ConfigName, PersistChanges);
                         if (config != null)
                             Cnfg.Reference = config.Reference;
                     }
@@ -69,7 +69,7 @@ namespace PrideRen.DataWorkbench
                         if (ganttPerspective == null)
                             ganttPerspective = new DataWorkbenchGanttReportDef(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataWorkbenchPerspective_Gantt);
                         SetCurrentPerspective(ganttPerspective);
-                        var config = MS.RuntimeDataWorkbenchManager.UpdateUsage(Def.Reference, Def.Name, MS.User?.Reference, Cnfg, persist: false, cfgName: Def.ConfigName, false);
+                        var config = MS.RuntimeDataWorkbenchManager.UpdateUsage(Def.Reference, Def.Name, MS.User?.Reference, Cnfg, false, Def.ConfigName, false);
                         if (config != null)
                             Cnfg.Reference = config.Reference;
                     }
@@ -82,7 +82,7 @@ namespace PrideRen.DataWorkbench
                         if (qualityPerspective == null)
                             qualityPerspective = new DataWorkbenchDataQualityDef();
                         SetCurrentPerspective(qualityPerspective);
-                        var config = MS.RuntimeDataWorkbenchManager.UpdateUsage(Def.Reference, Def.Name, MS.User?.Reference, Cnfg, persist: false, cfgName: Def.ConfigName, false);
+                        var config = MS.RuntimeDataWorkbenchManager.UpdateUsage(Def.Reference, Def.Name, MS.User?.Reference, Cnfg, false, Def.ConfigName, false);
                         if (config != null)
                             Cnfg.Reference = config.Reference;
                     }
@@ -95,7 +95,7 @@ namespace PrideRen.DataWorkbench
                         if (kanbanPerspective == null)
                             kanbanPerspective = new DataWorkbenchKanbanReportDef();
                         SetCurrentPerspective(kanbanPerspective);
-                        var config = MS.RuntimeDataWorkbenchManager.UpdateUsage(Def.Reference, Def.Name, MS.User?.Reference, Cnfg, persist: false, cfgName: Def.ConfigName, false);
+                        var config = MS.RuntimeDataWorkbenchManager.UpdateUsage(Def.Reference, Def.Name, MS.User?.Reference, Cnfg, false, Def.ConfigName, false);
                         if (config != null)
                             Cnfg.Reference = config.Reference;
                     }
@@ -161,11 +161,11 @@ namespace PrideRen.DataWorkbench
                 case AlfaDataWorkbench.EventType.OnSwitchToCard:
                     // The card perspective is updated only when it is not already current. This
                     // matches the early return in the other cases.
-                    var cardPerspective = Cnfg.Perspectives.OfType<DataWorkbenchCard.DataWorkbenchCardDef>().FirstOrDefault() ?? new DataWorkbenchCard.DataWorkbenchCardDef();
+                    var cardPerspective = Cnfg.Perspectives.OfType<AlfaCore.DataWorkbench.DataWorkbenchCard.DataWorkbenchCardDef>().FirstOrDefault() ?? new AlfaCore.DataWorkbench.DataWorkbenchCard.DataWorkbenchCardDef();
                     if (!cardPerspective.IsCurrent)
                     {
                         SetCurrentPerspective(cardPerspective);
-                        var config = MS.RuntimeDataWorkbenchManager.UpdateUsage(Def.Reference, Def.Name, MS.User?.Reference, Cnfg, persist: false, cfgName: Def.ConfigName, false);
+                        var config = MS.RuntimeDataWorkbenchManager.UpdateUsage(Def.Reference, Def.Name, MS.User?.Reference, Cnfg, false, Def.ConfigName, false);
                         if (config != null)
                             Cnfg.Reference = config.Reference;
                     }
@@ -277,7 +277,7 @@ namespace PrideRen.DataWorkbench
                         //This means that user has deleted all perspectives - reinit config
                         MS.DataWorkbenchManager.CreateDefaultConfig(Cnfg);
                     }
-                    var firstOrDefault = MS.RuntimeDataWorkbenchManager.GetConfig(MS.DataWorkbenchManager, Def.Name, AlfaReference.Empty, persist: false, cfgName: Def.ConfigName);
+                    var firstOrDefault = MS.RuntimeDataWorkbenchManager.GetConfig(MS.DataWorkbenchManager, Def.Name, AlfaReference.Empty, false, Def.ConfigName);
                     // With no shared configuration, only the visible columns fall back to the
                     // defaults.
                     if (firstOrDefault == null)

@@ -347,7 +347,7 @@ namespace PrideRen.DataWorkbench
                         // Only the first chunk from GetSizeAwareInExpressions is used; with no
                         // refs it falls back to '', so the IN matches nothing and the report is
                         // empty, not unfiltered.
-                        newQuery += $" WHERE {aClass.DBTableName}.REFSTR IN ({MS.DB.GetSizeAwareInExpressions(MainRefs).FirstOrDefault("''")}) {extraWhere}";
+                        newQuery += $" WHERE {aClass.DBTableName}.REFSTR IN ({MS.DB.GetSizeAwareInExpressions(MainRefs).FirstOrDefault() ?? "''"}) {extraWhere}";
                     }
                     newQuery += " AND " + aClass.DBTableName + ".REFSTR IS NOT NULL ";
 

@@ -309,7 +309,7 @@ namespace PrideRen.DataWorkbench
         if (listPer != null)
           persistedFilteredRefs = DatasetClientSideStateHelper.GetFilteredReferences(Cnfg.GetClientSideStateForPerspective(listPer, this.MS.DataCulture))?.ToHashSet();
         // En el caso de estar en vista árbol o Web
-        if (anObject.View.HostingContentAreaItemType == GenericWorkbenchItemType.View)
+        if (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded)
         {
           AlfaRefArray selectedRefs = this.MS.RuntimeDataWorkbenchManager.GetSelectedRefs(this.Def);
           if (selectedRefs != null && selectedRefs.Count > 0)

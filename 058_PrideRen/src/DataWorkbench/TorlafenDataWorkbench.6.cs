@@ -178,7 +178,7 @@ namespace PrideRen.DataWorkbench
                                 if (otherSide != null && otherSide.Type == AlfaValueType.avtReference) //collection types are inverted if define back reference:
                                                                                                        //the case of Dep.Devices and Device.Departments
                                 {
-                                    List<AlfaClass> classes = MS.ClassModelManager.GetBackPropertyClasses(forward);
+                                    AlfaClassArray classes = MS.ClassModelManager.GetBackPropertyClasses(forward);
                                     foreach (AlfaClass backPropClass in classes)
                                     {
                                         if (!string.IsNullOrEmpty(sqlAux))
@@ -437,7 +437,7 @@ namespace PrideRen.DataWorkbench
             if (MainRefs.Count > MS.DB.MaxNumberElementsInInExpression && !string.IsNullOrEmpty(RefsKey))
                 query += " WHERE W.REFSTR IN (" + DataWorkbenchDef.PARAM_IN_DWB_REFS + ") ";
             else
-                query += " WHERE W.REFSTR IN (" + MS.DB.GetSizeAwareInExpressions(MainRefs).FirstOrDefault("''") + @")";
+                query += " WHERE W.REFSTR IN (" + (MS.DB.GetSizeAwareInExpressions(MainRefs).FirstOrDefault() ?? "''") + @")";
 
             // The filter sits in the WHERE clause after the LEFT JOIN, so rows whose joined value
             // is NULL are dropped whenever values are given.

@@ -855,7 +855,7 @@ namespace PrideRen.DataWorkbench
             {
                 // Tiles always show the row number column. Other hosts hide it until the client
                 // reports its visibility.
-                if (info != null && anObject.View.HostingContentAreaItemType == HostingContentAreaItemType.Tile)
+                if (info != null && anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.Widget)
                 {
                     info.ShowRowNumbers = true;
                     info.IsRowNumberColVisible = true;

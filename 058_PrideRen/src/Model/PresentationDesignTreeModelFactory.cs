@@ -5,7 +5,7 @@ using PrideRen.Infrastructure;
 using PrideRen.NextGen.PresentationModelFactories;
 using MibeNor.Model.Response;
 using MibeNor.Model.Response.AlfaControlModels.ContextMenu;
-using AlfaControl = AlfaCore.Presentation.AlfaControl;
+using AlfaControl = PrideRen.AlfaControl;
 
 namespace PrideRen.Model
 {
@@ -58,7 +58,7 @@ namespace PrideRen.Model
         /// <summary>
         /// The menu items are copied into an array when the model is built.
         /// </summary>
-        public ResponseModelPart CreateDynamicContextMenuContentResponseModel(string presObjId, WebDesignerMenu menu)
+        public ResponseModelPart CreateDynamicContextMenuContentResponseModel(string presObjId, Expand.WebDesignerMenu menu)
         {
             return new DynamicContextMenuContentModel
             {

@@ -538,7 +538,7 @@ public class ObjectMaps
         //*****************************************
         try
         {
-            string sql = ct.GetDataWorkbenchDefaultViewsQuery();
+            string sql = ct.GetDataWorkbenchDefaultViewsQuery(null, false);
             ds = ms.GetDataSetSql(sql);
             // Rows from raw SQL carry no record reference until it is taken from the REFSTR
             // column.

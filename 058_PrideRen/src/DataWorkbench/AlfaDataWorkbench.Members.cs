@@ -1,0 +1,67 @@
+using QuanoLix;
+using AlfaCore;
+
+namespace PrideRen.DataWorkbench
+{
+    public partial class AlfaDataWorkbench
+    {
+        /// <summary>
+        /// Builds the view definition of the workbench: a graphic view named after the definition
+        /// (GetViewName), handled by DataWorkbench_ViewHandler, holding the controls and
+        /// presentation objects of the current perspective. The view definition's OwnerTag is this
+        /// workbench, which the view handler reads back on entering the view.
+        /// </summary>
+        public AlfaViewDef CreateViewDef()
+        {
+            string caption = string.IsNullOrEmpty(Def.Caption) ? Def.Name : Def.Caption;
+            _viewDef = new AlfaViewDef
+            {
+                Name = GetViewName(Def.Name),
+                Caption = caption,
+                Comment = Def.Description,
+                Type = AlfaViewDef.Types.GraphicView,
+                AssemblyName = "PrideRen",
+                AssemblyClass = "PrideRen.DataWorkbench.DataWorkbench_ViewHandler",
+                OwnerTag = this
+            };
+            _viewDef.Methods.Add(new AlfaMethod("OnEnterView", "OnEnterView"));
+
+            CreateControlPanel();
+            CreatePresentationObject();
+
+            return _viewDef;
+        }
+
+        /// <summary>
+        /// The default attributes and roles, with translated column names.
+        /// </summary>
+        public AlfaQueryPropArray GetDefaultProperties()
+        {
+            return GetDefaultProperties(true);
+        }
+
+        /// <summary>
+        /// All indicators of the workbench, with translated instances.
+        /// </summary>
+        public AlfaQueryPropArray GetIndicators()
+        {
+            return GetIndicators(true);
+        }
+
+        /// <summary>
+        /// All roles of the workbench, with translated instances.
+        /// </summary>
+        public AlfaQueryPropArray GetRoles()
+        {
+            return GetRoles(true);
+        }
+
+        /// <summary>
+        /// All columns the workbench offers, with translated instances.
+        /// </summary>
+        public AlfaQueryPropArray AllAvailableColumns()
+        {
+            return AllAvailableColumns(true);
+        }
+    }
+}
