@@ -1569,6 +1569,7 @@ namespace QuanoLix
         Csm = 562949953421312UL,
         DataWorkbench = 1125899906842624UL,
         RightsRules = 2251799813685248UL,
+        Port = 4503599627370496UL,
         GENERAL = General,
         Default = General,
         DEFAULT = General,

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using QuanoLix.Utilities;
 using AlfaCore;
+using ContentAreaRepository = AlfaCore.ContentAreaRepository;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using static PrideRen.AlfaView;
@@ -481,7 +482,7 @@ namespace PrideRen {
                         };
                     }
                     else {
-                        view = CreateContentAreaItemView(button);
+                        view = InitiateViewCreationForContentAreaItem(button);
                         // this fixes the BacklinkPanel reference, don't change without testing backlinks!!! 
                         view.SetParent(View);
                     }
@@ -662,10 +663,10 @@ namespace PrideRen {
 
                     // check layout
                     var layout = ccManager.GetCstmzStrings(this, null, bIsCADesigner);
-                    if (!string.IsNullOrEmpty(layout.jsLayout)) {
+                    if (!string.IsNullOrEmpty(layout.Item2)) {
                         string pageName = AlfaObjectView.GetPageName(btn);
                         if (!string.IsNullOrEmpty(pageName)) {
-                            var csmLayout = ccManager.GetLayoutFromString(layout.jsLayout);
+                            var csmLayout = ccManager.GetLayoutFromString(layout.Item2);
                             if (csmLayout != null && csmLayout.ContainsKey(pageName)) {
                                 buttonState = true;
                             }

@@ -1408,5 +1408,21 @@ namespace PrideRen
             control = host.Value;
         }
         #endregion
+
+        /// <summary>
+        /// Interval the client waits between AsyncOperationPoll events of this object's
+        /// asynchronous operations. TimeSpan.Zero lets the caller use its default interval;
+        /// objects that run such operations override it.
+        /// </summary>
+        public virtual TimeSpan GetAsyncOperationWaitTime()
+        {
+            return TimeSpan.Zero;
+        }
+
+        /// <summary>
+        /// Set by objects that open editor dialogs for their own commands and take up the event
+        /// again after the editor closes (ExecuteAfterEditEvent); false for a plain object.
+        /// </summary>
+        protected bool bHandleAfterEditEvent;
     }
 }

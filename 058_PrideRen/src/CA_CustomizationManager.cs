@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace PrideRen
 {
@@ -15,7 +16,7 @@ namespace PrideRen
     /// The class manages changes made to object definition occuring in the contet area desiger. Object definition is
     /// stored in torlafen content table. This class unifies getting and setting layout and def. The main user of class is ObjectView class
     /// </summary>
-    public class CA_CustomizationManager
+    public partial class CA_CustomizationManager
     {
         private AlfaModelSource ms = null;
 
@@ -249,7 +250,7 @@ namespace PrideRen
                             SaveObjectDefinition(t, anObjectView);
                         }
                         resDef = t;
-                        resDef.UserDefinedLayout = customData.Item2;
+                        t.UserDefinedLayout = customData.Item2;
                         userRef = customData.Item3;
                     }
 

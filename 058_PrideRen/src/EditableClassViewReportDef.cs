@@ -1485,7 +1485,7 @@ namespace PrideRen
 				// copy data to new ds in the desired order
 				var aph = new PropertiesDataSetHelper(OrderedFields.Cast<EditableClassViewFieldIdDef>().ToList(), propDs);
 				foreach (var item in propDs.Rows.Enumerate().OrderBy(r => aph.GetOrderedRowIndex(r)))
-					propDs2.AddRow(item);
+					propDs2.AddRow(item, false);
 				return propDs2;
 			}
 			return propDs;

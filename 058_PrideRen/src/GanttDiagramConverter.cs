@@ -1056,7 +1056,7 @@ namespace PrideRen
         {
 			int result = 0;
 
-            foreach (var child in row.Rows)
+            foreach (AlfaGanttDiagramRow child in row.Rows)
             {
                 if (child.Rows.Count == 0)
                     result += 1;

@@ -8,7 +8,7 @@ namespace PrideRen;
 /// Tree node contract. Root and Parent have no setters here; child nodes come from the CreateNode
 /// and CreateNodes overloads, built from text, a reference or reference images.
 /// </summary>
-public interface IAlfaExplNode
+public partial interface IAlfaExplNode
 {
     String Type { get; set; }
 

@@ -301,6 +301,38 @@ namespace PrideRen
         }
 
         /// <summary>
+        /// The part of the diagram of aSize that starts at aPosition, as a bitmap; the counterpart
+        /// of GetMetafile.
+        /// </summary>
+        public AlfaPOImage GetBitmap(Size aSize, Point aPosition)
+        {
+            EnsureMeasured();
+            Bitmap bitmap;
+            try
+            {
+                bitmap = new Bitmap(aSize.Width, aSize.Height);
+            }
+            catch (Exception oe)
+            {
+                LogHelper.WriteDebug(LogSubjects.GenericError, oe.Message, oe);
+                throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
+            }
+
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
+                Rectangle drect = new Rectangle(0, 0, aSize.Width, aSize.Height);
+                g.SmoothingMode = SmoothingMode.HighQuality;
+                g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
+                using (Brush brush = new SolidBrush(GetBackColor()))
+                    g.FillRectangle(brush, drect);
+                g.SetClip(drect);
+                g.TranslateTransform(-aPosition.X, -aPosition.Y);
+                Draw(g);
+            }
+            return new AlfaPOImage(bitmap);
+        }
+
+        /// <summary>
         /// The part of the diagram of aSize that starts at aPosition, as a metafile; with
         /// LaneObjects set only those nodes are drawn.
         /// </summary>

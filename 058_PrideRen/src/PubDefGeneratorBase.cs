@@ -12,7 +12,7 @@ using AlfaCore;
 using AlfaCore.AlfaBinaryExport;
 using AlfaCore.DatabaseTableUsageModel;
 using PrideRen;
-using ImageConverterBase = AlfaPresentation.ImageConverterBase;
+using ImageConverterBase = PrideRen.ImageConverterBase;
 
 namespace PrideRen
 {
@@ -221,7 +221,7 @@ namespace PrideRen
             // BASE starts out empty for the whole run. A Parameter entry binds the base object
             // under its own parameter name and leaves BASE as it is. Because of that, naming in
             // PublishEntry falls back to the current object when BASE is empty.
-            paramStack.Push(AlfaParamStack.BASE, AlfaReference.Empty);
+            paramStack.Push(AlfaParamStack.BaseKey, AlfaReference.Empty);
 
             for (int i = 0; i < pubDef.Nodes.Count; i++)
             {
@@ -233,7 +233,7 @@ namespace PrideRen
                 }
                 else
                 {
-                    paramStack[AlfaParamStack.BASE] = aBaseReference;
+                    paramStack[AlfaParamStack.BaseKey] = aBaseReference;
                 }
 
                 List<AlfaPublicationGenerator.PhysicalFileInfo> publishEntryResult = PublishEntry(entry, bSingleDocument, bTestDocument);
@@ -351,7 +351,7 @@ namespace PrideRen
                                 // when BASE is empty.
                                 if (!bSingleDocument)
                                 {
-                                    AlfaReference refForName = paramStack[AlfaParamStack.BASE];
+                                    AlfaReference refForName = paramStack[AlfaParamStack.BaseKey];
                                     if (refForName.IsEmpty)
                                         refForName = objRef;
 
@@ -877,7 +877,7 @@ namespace PrideRen
             // Query parameters come from the current parameter stack. Empty ones are dropped, and
             // BASE is passed as the query's base reference.
             NameValueCollection sqlParams = paramStack.GetSqlParamList(aQueryType);
-            AlfaReference refToSendToQuery = paramStack[AlfaParamStack.BASE];
+            AlfaReference refToSendToQuery = paramStack[AlfaParamStack.BaseKey];
             var genQueryExec = new GeneralQueryExecutor(ms);
             // Row references are requested because PublishEntry reads each row's Reference to push
             // it as the object parameter.
@@ -927,8 +927,8 @@ namespace PrideRen
                     paramValue = new AlfaDateTimeValue(DateTime.Today, AlfaValueType.AlfaDateType);
                     break;
 
-                case AlfaParamStack.BASE:
-                    aCurrRef = paramStack[AlfaParamStack.BASE];
+                case AlfaParamStack.BaseKey:
+                    aCurrRef = paramStack[AlfaParamStack.BaseKey];
                     break;
 
                 default:
@@ -1032,7 +1032,7 @@ namespace PrideRen
             var webExportSettings = CanGetPresObjInstanceImageViaWeb ? aPO.GetWebExportSettings() : null;
             if (webExportSettings != null)
             {
-                System.Drawing.Image im = AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(aPO, aPO.BaseReference);       //  uses browser now
+                System.Drawing.Image im = AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(aPO, aPO.BaseReference, null);       //  uses browser now
                 if (im == null || im.Size.Height < 10)
                     return null;
                 return im;
@@ -1143,7 +1143,7 @@ namespace PrideRen
                     // Business graphics are only rendered through the web path. Without web export
                     // settings, nothing is inserted.
                     System.Drawing.Image graphImage = (CanGetPresObjInstanceImageViaWeb ? businessGraphics.GetWebExportSettings() : null) != null ?
-                        AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(businessGraphics, businessGraphics.BaseReference) : null;
+                        AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(businessGraphics, businessGraphics.BaseReference, null) : null;
 
                     if (graphImage != null && graphImage.Size.Height >= 10)
                         returnObject = graphImage;

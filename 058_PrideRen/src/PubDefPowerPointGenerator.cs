@@ -11,6 +11,7 @@ using QuanoLix.Utilities;
 using AlfaCore;
 using ObdaLix;
 using PrideRen.PowerPoint;
+using AlfaBinaryExport = AlfaCore.AlfaBinaryExport;
 
 namespace PrideRen
 {

@@ -524,7 +524,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
                         SetFromObjectViewDef(av);
 
                         // if there is a Method_GetBaseReference, get the BaseReference from there
-                        AlfaReference getByMethodRef = GetBaseReferenceByMethod();
+                        getByMethodRef = GetBaseReferenceByMethod();
                         if (!getByMethodRef.IsEmpty && !BaseReference.Equals(getByMethodRef))
                         {
                             BaseReference = getByMethodRef;

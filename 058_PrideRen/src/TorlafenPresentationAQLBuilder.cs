@@ -1129,7 +1129,7 @@ namespace PrideRen
             {
                 // Plain properties get the property icon. Otherwise role and indicator types get
                 // their own icons, and any other type gets none.
-                return qProp.IsProperty ? "SqlPropProp" : (qProp.Type == PropertyType.RoleType.ToString() ? "SqlPropRole" : (qProp.Type == PropertyType.Indicator.ToString()) ? "SqlPropIndicator" : string.Empty);
+                return qProp.IsProperty ? "SqlPropProp" : (qProp.Type == AlfaQueryProperty.QueryPropertyRoleType ? "SqlPropRole" : (qProp.Type == AlfaQueryProperty.QueryPropertyIndicator) ? "SqlPropIndicator" : string.Empty);
             }
 
             return string.Empty;
@@ -2231,7 +2231,7 @@ namespace PrideRen
             SetPropDatasetRowValue(presShowProps.DataSet, aRow, "Function", qp.Function);
             // ShowAsIcon is set only for indicator properties; for other types the cell stays
             // empty.
-            if (qp.Type == PropertyType.Indicator.ToString())
+            if (qp.Type == AlfaQueryProperty.QueryPropertyIndicator)
                 SetPropDatasetRowValue(presShowProps.DataSet, aRow, "ShowAsIcon", qp.ShowAsIcon);
             aRow.Tag = qp;
         }

@@ -572,7 +572,7 @@ namespace PrideRen
                 using (var result =
                     OfflinePublicationManager.TryGettingOfflineResult(this._publicationEnvironment.AccessToken, this.ModelSource))
                 {
-                    if (result.Completion != OfflineCompletionState.Completed)
+                    if (result.Completion != OfflineExecutionResult.CompletionStatus.Ready)
                     {
                         e.Type = PresentationEventType.AsyncOperation_Poll;
                         return;

@@ -157,7 +157,7 @@ namespace AlfaCore
 						}
 						catch (Exception e)
 						{
-							LogHelper.WriteDebug(LogSubjects.XML, e);
+							LogHelper.WriteDebug(LogSubjects.XML, e.Message, e);
 						}
 					}
 				}
@@ -189,7 +189,7 @@ namespace AlfaCore
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.XML, e);
+				LogHelper.WriteDebug(LogSubjects.XML, e.Message, e);
 			}
 		}
 		/// <summary>
@@ -749,7 +749,7 @@ namespace AlfaCore
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.XML, e);
+				LogHelper.WriteDebug(LogSubjects.XML, e.Message, e);
 				return "";
 			}
 		}

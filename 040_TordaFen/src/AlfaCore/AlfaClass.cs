@@ -385,7 +385,7 @@ namespace AlfaCore
 			return aFullName.Substring(0, pos);
 		}
 
-		public static (string, string) ParseClassName(string aFullName)
+		public static (string ClassName, string StereotypeName) ParseClassName(string aFullName)
 		{
 			string stereotype = "";
 			string className = ParseClassName(aFullName, ref stereotype);

@@ -128,7 +128,7 @@ namespace AlfaCore
 
         public static string XSSEncodeForURLParam(string aStr)
         {
-            return RuntimePlatformService.AntiXSSUrlEncode(aStr);
+            return AlfaRunTimeEnv.RuntimePlatformService.AntiXSSUrlEncode(aStr);
         }
 
         /// <summary>

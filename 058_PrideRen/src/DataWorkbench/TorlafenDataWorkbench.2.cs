@@ -252,13 +252,13 @@ namespace PrideRen.DataWorkbench
                 _rolesAndIndicatorsEntries = new Lazy<Dictionary<string, AlfaQueryPropArray>>(() =>
                 {
                     var dict = new Dictionary<string, AlfaQueryPropArray>();
-                    foreach (var n in GetAllClassStereotypeNames(bOnlyBizObjRelated: true))
+                    foreach (var n in GetAllClassStereotypeNames())
                     {
                         if (String.IsNullOrEmpty(n))
                             continue;
                         (string className, string stereotypeName) = AlfaCore.AlfaClass.ParseClassName(n);
                         var aClass = MS.FindClassByName(className);
-                        var entries = new AlfaQueryShowPropsFilterEx().GetAdditionalEntries(MS, aClass, part: stereotypeName);
+                        var entries = new AlfaQueryShowPropsFilterEx().GetAdditionalEntries(MS, aClass, "", stereotypeName);
                         dict[n] = entries;
                     }
                     return dict;

@@ -473,7 +473,7 @@ namespace PrideRen.DataWorkbench
                 return executor.ExecuteQuery(sqlText, instructions, AlfaReference.Empty, AlfaReference.Empty, tmpTables);
             }
 
-            return executor.ExecuteQuery(sqlText, instructions);
+            return executor.ExecuteQuery(sqlText, instructions, AlfaReference.Empty, AlfaReference.Empty);
         }
 
         /// <summary>

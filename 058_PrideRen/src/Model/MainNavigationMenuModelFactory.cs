@@ -40,7 +40,7 @@ internal class MainNavigationMenuModelFactory : BasePresentationFactory
 		// Bookmark entries are rebuilt before runtime ids are generated so they get ids too.
 		// CreateLinkForOpenInNewTab finds items by these RuntimeId values, so the ids sent to the
 		// client must come from this pass.
-		App.RecreateBookmarkMenu(menu);
+		pm.App.RecreateBookmarkMenu(menu);
 		menu.GenerateRuntimeIds();
 		foreach (var mi in menu.Items)
 		{

@@ -10,7 +10,6 @@ using QuanoLix.Utilities;
 
 using AlfaCore;
 using AlfaCore.AlfaDataSetImplementation.DataShaping;
-using AlfaCore.Data;
 using AlfaCore.DataQuality;
 using AlfaCore.DataQualityRules;
 using AlfaCore.DataWorkbench;

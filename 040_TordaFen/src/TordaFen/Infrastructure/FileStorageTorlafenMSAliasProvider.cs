@@ -24,7 +24,7 @@ public class FileStorageAlfaMSAliasProvider : IAlfaMSAliasProvider
         IBriritorLoggerFactory loggerFactory)
     {
         _presentationSessionServiceOptions = presentationSessionServiceOptions.Value;
-        _logger = loggerFactory.CreateLogger<FileStorageAlfaMSAliasProvider>(LogSubjects.Port);
+        _logger = loggerFactory.CreateLogger<FileStorageAlfaMSAliasProvider>(QuanoLix.LogSubjects.Port);
     }
 
     /// <summary>

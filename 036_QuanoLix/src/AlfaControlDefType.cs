@@ -1,0 +1,14 @@
+namespace QuanoLix
+{
+    /// <summary>
+    /// Names of the control types that AlfaControlDef.Type holds (the Type tag of a control
+    /// definition, compared ordinally).
+    /// </summary>
+    public static class AlfaControlDefType
+    {
+        /// <summary>
+        /// A control that shows a fixed text (its caption); with SubType "Anchor" it is shown as a link.
+        /// </summary>
+        public const string StaticText = "StaticText";
+    }
+}
