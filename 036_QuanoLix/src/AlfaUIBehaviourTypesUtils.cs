@@ -14,8 +14,17 @@ namespace QuanoLix
         /// </summary>
         public static string ToString(AlfaUIBehaviourTypes aValue)
         {
-            if (!Enum.IsDefined(typeof(AlfaUIBehaviourTypes), aValue))
-                return ((byte)aValue).ToString();
+            return DisplayText(aValue);
+        }
+
+        /// <summary>
+        /// The member name of a byte-based enum value with a space before each inner capital; an
+        /// undefined value gives its number.
+        /// </summary>
+        internal static string DisplayText(Enum aValue)
+        {
+            if (!Enum.IsDefined(aValue.GetType(), aValue))
+                return Convert.ToByte(aValue).ToString();
             string name = aValue.ToString();
             var buf = new System.Text.StringBuilder(name.Length + 4);
             for (int i = 0; i < name.Length; i++)

@@ -13,17 +13,7 @@ namespace QuanoLix
         /// </summary>
         public static string ToString(AlfaUIReportBehaviourTypes aValue)
         {
-            if (!Enum.IsDefined(typeof(AlfaUIReportBehaviourTypes), aValue))
-                return ((byte)aValue).ToString();
-            string name = aValue.ToString();
-            var buf = new System.Text.StringBuilder(name.Length + 4);
-            for (int i = 0; i < name.Length; i++)
-            {
-                if (i > 0 && char.IsUpper(name[i]))
-                    buf.Append(' ');
-                buf.Append(name[i]);
-            }
-            return buf.ToString();
+            return AlfaUIBehaviourTypesUtils.DisplayText(aValue);
         }
     }
 }

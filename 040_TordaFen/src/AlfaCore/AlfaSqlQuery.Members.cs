@@ -50,6 +50,21 @@ namespace AlfaCore
             return false;
         }
 
+        /// <summary>Adds the properties of the leaves of the select tree (those that have one).</summary>
+        protected void AddLeafProperties(AlfaPropertyArray props)
+        {
+            AlfaSqlItemArray leaves = new AlfaSqlItemArray();
+            SelectRoot.GetLeafItems(leaves);
+            foreach (AlfaSqlItem leaf in leaves)
+            {
+                AlfaProperty p = leaf.GetProperty();
+                if (p != null)
+                {
+                    props.Add(p);
+                }
+            }
+        }
+
         /// <summary>
         /// The root class of the query: the first type of the search root (the FIND class),
         /// else the class its name or alias stands for.

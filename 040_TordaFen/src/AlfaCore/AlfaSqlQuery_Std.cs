@@ -123,16 +123,7 @@ namespace AlfaCore
             {
                 PrepareQuery(GetRootClass());
             }
-            AlfaSqlItemArray leaves = new AlfaSqlItemArray();
-            SelectRoot.GetLeafItems(leaves);
-            foreach (AlfaSqlItem leaf in leaves)
-            {
-                AlfaProperty p = leaf.GetProperty();
-                if (p != null)
-                {
-                    props.Add(p);
-                }
-            }
+            AddLeafProperties(props);
             return props;
         }
 
