@@ -136,6 +136,12 @@ namespace AlfaCore
             return cells[iCol] ?? CreateCellInfo(iCol);
         }
 
+        /// <summary>The cell info of column iCol; a missing one is created read-only or not as bReadOnly says.</summary>
+        public AlfaDataSetCellInfo GetOrCreateCellInfo(int iCol, bool bReadOnly)
+        {
+            return cells[iCol] ?? CreateCellInfo(iCol, bReadOnly);
+        }
+
         /// <summary>
         /// The CreateCellInfo overloads replace any cell info the column already has.
         /// </summary>

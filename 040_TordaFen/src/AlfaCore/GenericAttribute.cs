@@ -114,6 +114,30 @@ namespace AlfaCore
             return ret;
         }
 
+        /// <summary>
+        /// Shows the attribute values of a data set in the form of their type: in every row whose
+        /// type column names an attribute type, the value column (the value in its database form)
+        /// is replaced by the display text of the typed value. Rows whose type column holds no
+        /// attribute type, and data sets without the two columns, stay as they are.
+        /// </summary>
+        public static void TransformAttributeDataSet(AlfaDataSet aDataSet, string aTypeColumn, string aValueColumn)
+        {
+            int iType = aDataSet.Columns.IndexOf(aTypeColumn);
+            int iValue = aDataSet.Columns.IndexOf(aValueColumn);
+            if (iType < 0 || iValue < 0)
+                return;
+            for (int r = 0; r < aDataSet.Count; r++)
+            {
+                AlfaDataSetRow row = aDataSet[r];
+                AttributeType type;
+                if (!Enum.TryParse(row[iType].ToString(), true, out type) || !Enum.IsDefined(typeof(AttributeType), type))
+                    continue;
+                GenericAttribute attr = new GenericAttribute("", type);
+                attr.Value = row[iValue].ToString();
+                row[iValue] = new AlfaStrValue(attr.GetAlfaValue().ToString());
+            }
+        }
+
         private AlfaValue CreateEmptyValue()
         {
             switch (Type)

@@ -688,9 +688,10 @@ namespace PrideRen.DataWorkbench
                 // With no references parsed, this check lets every row through instead of dropping
                 // them all.
                 Func<AlfaDataSetRow, bool> checkFilteredRefs = filteredRefs != null && filteredRefs.Count > 0 ? row => filteredRefs.Contains(new AlfaReference(row.RefStr)) : (Func<AlfaDataSetRow, bool>)alwaysPass;
+                var dsColumns = ds; // ds is a ref parameter, which the lambda below cannot read
                 Func<AlfaDataSetRow, bool> checkPropFiltersToApply = propFiltersToApply.Count > 0 ? row => propFiltersToApply.All(kvp =>
                 {
-                    var propValue = row[kvp.Key]?.ToString();
+                    var propValue = row[dsColumns.GetColIndex(kvp.Key)]?.ToString();
 
                     // A cell showing the translated "No" text counts as empty, so a filter whose
                     // value is an empty string still matches such rows.

@@ -63,5 +63,19 @@ namespace PrideRen.DataWorkbench
         {
             return AllAvailableColumns(true);
         }
+
+        /// <summary>
+        /// Loads the workbench's instances for the data-quality chart: the main dataset (which
+        /// stores the references the chart query of GetQueryForDataQualityChart counts) filtered
+        /// by the navigate-to filters, with the count shown in the caption bar. Unlike
+        /// OnGetDataForGraphicObject, the rows are not narrowed to one data-quality group, since
+        /// the chart shows every severity.
+        /// </summary>
+        internal void OnGetDataForGraphicObjectDQ(AlfaPresentationBusinessGraphics anObject)
+        {
+            AlfaDataSet dsObjects = this.GetMainDataset(anObject);
+            this.CheckNavToDwbFilters(anObject, ref dsObjects);
+            anObject.CaptionBarString = string.Format(Tr.Translate("Found: {0}"), dsObjects.Count);
+        }
     }
 }

@@ -5,9 +5,6 @@ using System.Linq;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
-using static PrideRen.DataWorkbench.DataQualitySqlQueries;
-using static AlfaCore.DataWorkbench.DataWorkbenchQueryHelper;
-using expr = AlfaCore.DataWorkbench.DataWorkbenchQueryHelper.ExpressionType;
 using Newtonsoft.Json;
 using System.Web;
 

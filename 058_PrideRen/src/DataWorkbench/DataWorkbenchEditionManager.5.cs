@@ -50,7 +50,7 @@ public partial class DataWorkbenchEditionManager
                     continue;
                 // Property columns whose property is missing or not editable are skipped for both
                 // editable and read-only rows.
-                if (queryProperty.Type == "Property" && (alfaProp is null || !alfaProp.IsPropEditable()))
+                if (queryProperty.Type == "Property" && (alfaProp is null || !ValueFieldFactoryHelper.IsPropEditable(alfaProp)))
                     continue;
                 var reference = aRow.Reference;
                 var cellInfo = aRow.GetCellInfo(colIndex);
@@ -94,7 +94,7 @@ public partial class DataWorkbenchEditionManager
                             // after the cell is generated, since they are read from that cell.
                             if (alfaProp!.Type == AlfaValueType.REF_IMAGE)
                             {
-                                foreach (var refImgRef in aRow.GetCellReferences(colIndex))
+                                foreach (AlfaReference refImgRef in aRow.GetCellReferences(colIndex))
                                 {
                                     // The accumulator is used as a set; TryAdd ignores a reference
                                     // already seen, so each image is loaded once.

@@ -1,5 +1,6 @@
 using QuanoLix;
 using AlfaCore;
+using AlfaCore.DataWorkbench;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -472,6 +473,253 @@ namespace PrideRen.DataWorkbench
                         cellInfo.ReadOnly = true;
                     }
                 }
+            }
+        }
+
+        #endregion
+        #region Cell infos of the view
+
+        /// <summary>
+        /// Builds the cell infos of every row of ds for the class fullClassName ("Class" or
+        /// "Class:Stereotype"): the editing cells (ranges, object selectors, images) where the
+        /// rights allow editing, and the values registered for the column headers. With bReadOnly
+        /// the cells are built the same way, so their values display, and are then all read-only.
+        /// </summary>
+        public void CreateCellInfo(AlfaDataSet ds, bool bReadOnly, string fullClassName)
+        {
+            if (AlfaDataSet.IsNullOrEmpty(ds))
+            {
+                return;
+            }
+            AlfaClass cls = GetClassFromFullClassName(fullClassName).Item1 ?? aClass;
+
+            ClearRegisteredColumnValues(ds);
+            CreateCellInfoForEditing(ds, fullClassName, cls);
+            if (bReadOnly)
+            {
+                foreach (AlfaDataSetRow row in ds.Rows)
+                {
+                    row.IsReadOnly = true;
+                    for (int iCol = 0; iCol < ds.Columns.Count; iCol++)
+                    {
+                        AlfaDataSetCellInfo cellInfo = row.GetCellInfo(iCol);
+                        if (cellInfo != null)
+                        {
+                            cellInfo.ReadOnly = true;
+                        }
+                    }
+                }
+            }
+            SaveDataSetRegisteredColumnValues(ds);
+        }
+
+        /// <summary>
+        /// Builds the editing cell of column iCol of aRow for the class property aProp of the row's
+        /// object aRef: references get image cells with an object selector, enumerated
+        /// properties (enum, range query, ObjectState, Icon, Status) get their range. A property
+        /// the row's class does not allow to write gives a read-only cell.
+        /// </summary>
+        public AlfaDataSetCellInfo GenerateClassPropertyCellForEditing(AlfaClass aSelectedRowClass, AlfaProperty aProp, AlfaReference aRef, AlfaDataSetRow aRow, int iCol)
+        {
+            if (aSelectedRowClass == null || aProp == null || aRow == null)
+            {
+                return null;
+            }
+
+            AlfaDataSetCellInfo cellInfo;
+            if (aProp.IsReference())
+            {
+                AlfaRefArray refs = aRow.Values[iCol]?.GetReferences() ?? new AlfaRefArray();
+                if (aProp.Type == AlfaValueType.valRefArray || aProp.Type == AlfaValueType.RefImageArray)
+                {
+                    cellInfo = CreateRefImageArrayCellInfo(aSelectedRowClass, aRow, refs, iCol);
+                }
+                else if (refs.Count > 0)
+                {
+                    cellInfo = CreateRefImageCellInfo(aSelectedRowClass, aRow, refs[0], iCol);
+                }
+                else
+                {
+                    cellInfo = null;
+                }
+                // An empty reference cell still gets its selector, so an object can be chosen.
+                if (cellInfo == null || string.IsNullOrEmpty(cellInfo.ObjectSelector))
+                {
+                    cellInfo = GenerateObjectSelectorCellInfo(aSelectedRowClass, aProp, refs.Count > 0 ? refs[0] : AlfaReference.Empty, aRow, iCol);
+                }
+            }
+            else
+            {
+                cellInfo = SetupCellInfoForEnumerablePropType(aSelectedRowClass, aProp, aRow, aRow.Values[iCol], iCol);
+            }
+
+            if (cellInfo != null)
+            {
+                string fullClassName = AlfaClass.ToFullClassName(aSelectedRowClass.Name, GetClassStereotypeFromHash(aRow.Stereotype, aSelectedRowClass.Name));
+                if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(fullClassName, aProp.Name, aRef) != PropAccessRight.ReadWrite)
+                {
+                    cellInfo.ReadOnly = true;
+                }
+            }
+            return cellInfo;
+        }
+
+        /// <summary>
+        /// Makes cell iCol of aRow the object selector of the reference property aProp: the
+        /// selector named in the class settings, and the classes the objects may be chosen
+        /// among (class settings, property, else the property's type classes). The class of the
+        /// current object aRef is offered first when the settings name no class. A selector the
+        /// settings hide leaves the cell without one.
+        /// </summary>
+        public AlfaDataSetCellInfo GenerateObjectSelectorCellInfo(AlfaClass aSelectedRowClass, AlfaProperty aProp, AlfaReference aRef, AlfaDataSetRow aRow, int iCol)
+        {
+            if (aSelectedRowClass == null || aProp == null || aRow == null)
+            {
+                return null;
+            }
+            AlfaDataSetCellInfo cellInfo = aRow.GetOrCreateCellInfo(iCol);
+            string fullClassName = AlfaClass.ToFullClassName(aSelectedRowClass.Name, GetClassStereotypeFromHash(aRow.Stereotype, aSelectedRowClass.Name));
+            if (_propertyRangeHelper.ShouldHideClassPropertySelector(aProp.Name, fullClassName, () => aProp))
+            {
+                return cellInfo;
+            }
+
+            string[] selectableClassNames = selectableClassNamesHash.GetOrAdd(fullClassName + "." + aProp.Name,
+                _ => new Lazy<string[]>(() => _propertyRangeHelper.TryGetSelectableClassNamesForClassProperty(aProp.Name, () => aProp, GetClassSettingsFromHash(fullClassName), true)
+                    ?? Array.Empty<string>())).Value;
+
+            string className = selectableClassNames.FirstOrDefault();
+            if (string.IsNullOrEmpty(className) && !AlfaReference.IsNullOrEmpty(aRef))
+            {
+                className = _classStereoTypeHash.TryGetValue(aRef, out string refClassName) ? refClassName : Cntx.ModelSource.GetClassAndStereotypeName(aRef);
+            }
+            string selector = _propertyRangeHelper.TryGetSelectorNameForClassProperty(aProp.Name, fullClassName, () => aProp);
+
+            SetEditSearchCellInfo(aRow, cellInfo, className, null, selector);
+            if (selectableClassNames.Length > 1)
+            {
+                cellInfo.SelectableClassNames = selectableClassNames;
+            }
+            return cellInfo;
+        }
+
+        /// <summary>
+        /// Builds the editing cell of the generic attribute column iCol of aRow: an attribute of
+        /// enum type gets its values as range, other attributes a plain editable cell.
+        /// </summary>
+        public AlfaDataSetCellInfo GenerateGenericAttributeEditableCellInfo(AlfaClass aSelectedRowClass, string aFullClassName, AlfaDataSet ds, AlfaQueryProperty aQueryProperty, AlfaDataSetRow aRow, int iCol)
+        {
+            if (aRow == null || !(aQueryProperty is AlfaDataWorkbencConfigProperty gaProperty))
+            {
+                return null;
+            }
+            (GenericAttributeDataWorkbench attribute, List<string> attributeNames) = _dataWorkbench.GetFirstGenericAttributeFromAvailable(gaProperty.GenericAttributeName, null, aFullClassName ?? "");
+            if (attribute == null || attributeNames == null)
+            {
+                return null;
+            }
+            if (attribute.Type == AttributeType.atEnum)
+            {
+                return CreateCellInfoForEnumGenericAttribute(attribute, aRow, iCol);
+            }
+            return aRow.GetOrCreateCellInfo(iCol);
+        }
+
+        /// <summary>
+        /// The range of the property aProp of class aClass (with the stereotype of index
+        /// iStereotype): from the range query of the class settings or the property, filtered by
+        /// anAlternativeSource, else anAlternativeSource itself. An instance-dependent query is
+        /// deferred (run once for all cells, see FinalizeDeferredPropertyRangesCreation); other
+        /// ranges are kept per class and property unless bRefresh. A created range is registered
+        /// for the header of column iCol.
+        /// </summary>
+        private PropertyRangeCreationResult GetOrCreatePropertyRangeDs(AlfaClass aClass, AlfaProperty aProp, int iStereotype, bool bRefresh,
+            AlfaDataSet anAlternativeSource, int iCol, AlfaReference aBaseRef)
+        {
+            string fullClassName = AlfaClass.ToFullClassName(aClass.Name, GetClassStereotypeFromHash(iStereotype, aClass.Name));
+            string hashKey = fullClassName + "." + aProp.Name;
+
+            var rqDef = rangeQueryDefinitionsHash.GetOrAdd(hashKey,
+                _ => new Lazy<AlfaCore.ClassModel.RangeQueryDefinitionForClassProperty>(() =>
+                    _propertyRangeHelper.TryGetRangeQueryDefinitionForClassProperty(aProp.Name, () => aProp, GetClassSettingsFromHash(fullClassName)))).Value;
+
+            if (rqDef != null && rqDef.IsInstanceDepentent)
+            {
+                return new PropertyRangeCreationResult(PropertyRangeCreationReturnType.DeferredRange, hashKey, null, rqDef.QueryDefinition);
+            }
+
+            AlfaDataSet rangeDs;
+            lock (_rangeQueriesByProperty)
+            {
+                if (bRefresh || !_rangeQueriesByProperty.TryGetValue(hashKey, out rangeDs))
+                {
+                    rangeDs = _valueFieldHelper.CreateRangeDataSetFromSqlAndSource(rqDef, anAlternativeSource, aBaseRef);
+                    _rangeQueriesByProperty[hashKey] = rangeDs;
+                }
+            }
+
+            if (rangeDs == null)
+            {
+                return new PropertyRangeCreationResult(PropertyRangeCreationReturnType.NoRange, hashKey, null, rqDef?.QueryDefinition);
+            }
+            RegisterColumnHeadersRange(rangeDs, iCol);
+            return new PropertyRangeCreationResult(PropertyRangeCreationReturnType.RangeCreated, hashKey, rangeDs, rqDef?.QueryDefinition);
+        }
+
+        /// <summary>
+        /// Fills the hash of the image texts of the given objects: the values of the image
+        /// properties of their class settings, joined with single spaces (as the view's tooltip
+        /// column). The values are read from the object's row in ds where ds has a column of the
+        /// property, else from the object. The full class names must be loaded first
+        /// (LoadClassFullnameHash); objects already in the hash are not read again.
+        /// </summary>
+        public void LoadImagePropertiesHash(IEnumerable<AlfaReference> aRefs, AlfaDataSet ds)
+        {
+            if (aRefs == null)
+            {
+                return;
+            }
+            List<AlfaReference> refs = aRefs.Where(r => !AlfaReference.IsNullOrEmpty(r) && !_imagePropertiesHash.ContainsKey(r)).Distinct().ToList();
+            if (refs.Count == 0)
+            {
+                return;
+            }
+
+            foreach (AlfaReference aRef in refs)
+            {
+                if (!_classStereoTypeHash.TryGetValue(aRef, out string fullClassName))
+                {
+                    fullClassName = Cntx.ModelSource.GetClassAndStereotypeName(aRef);
+                }
+                AlfaClassSettings cs = GetClassSettingsFromHash(fullClassName);
+                if (cs == null || string.IsNullOrEmpty(cs.ImageProperties))
+                {
+                    continue;
+                }
+
+                AlfaDataSetRow row = ds != null ? FindRowByReference(ds, aRef) : null;
+                AlfaInstance inst = null;
+                List<string> texts = new List<string>();
+                foreach (string propName in new AlfaStrArray(cs.ImageProperties))
+                {
+                    AlfaValue val;
+                    int iCol = row != null ? ds.GetColIndex(propName) : -1;
+                    if (iCol != -1)
+                    {
+                        val = row.Values[iCol];
+                    }
+                    else
+                    {
+                        inst = inst ?? Cntx.ModelSource.GetInstance(aRef);
+                        val = inst?.GetValue(propName);
+                    }
+                    string text = val?.ToString();
+                    if (!string.IsNullOrEmpty(text))
+                    {
+                        texts.Add(text);
+                    }
+                }
+                _imagePropertiesHash[aRef] = string.Join(" ", texts);
             }
         }
 

@@ -740,7 +740,6 @@ namespace PrideRen.DataWorkbench
                     {
                         if (bCommit && updated.Count > 0)
                         {
-                            var dataActionsExecutionResult =
                                 Cntx.ModelSource.UpdateInstancesDirect(updated, true, true, dataActionRulesExecInfos);
                         }
                     }

@@ -9,7 +9,6 @@ using System.Data;
 
 using AlfaCore.DataWorkbench;
 
-using MS;
 using System.Web;
 
 

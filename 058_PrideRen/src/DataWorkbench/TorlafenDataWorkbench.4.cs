@@ -556,7 +556,7 @@ namespace PrideRen.DataWorkbench
                 }
 
                 // Se pasan los visibleProps para que se filtren las columnas no visibles.
-                var dataSet = tableObjects.GetDataSet(GetClass(), GetDataQuery(), props, shapingParams, roleNames, gaNames, indicatorNames, bLimitedToMainRef: false, bAsRefsOnly: true, bUseFunctions, visibleProps);
+                var dataSet = tableObjects.GetDataSet(GetClass(), GetDataQuery(), props, shapingParams, roleNames, gaNames, indicatorNames, false, true, bUseFunctions, visibleProps);
                 // A null dataset returns -1 as the count. An exception returns 0. Callers can tell
                 // the two apart by this value.
                 if (dataSet == null)
@@ -572,7 +572,7 @@ namespace PrideRen.DataWorkbench
 
                 // Now the str (that was already unloaded) is preloaded into the cache dataset because of the explicit
                 // reference to it, so there will be no additional query
-                var resultSet = tableObjects.GetDataSet(GetClass(), GetDataQuery(), props, shapingParams, roleNames, gaNames, indicatorNames, bLimitedToMainRef: false, bAsRefsOnly: false, bUseFunctions, visibleProps);
+                var resultSet = tableObjects.GetDataSet(GetClass(), GetDataQuery(), props, shapingParams, roleNames, gaNames, indicatorNames, false, false, bUseFunctions, visibleProps);
                 return (maxRefs, refs, resultSet);
             }
             catch (Exception ex)

@@ -539,7 +539,7 @@ namespace PrideRen.DataWorkbench
         {
             try
             {
-                string internalColumnName = GetObjectColumnCaption(busMap: null, forceUppercase: false, forceInclusion: true);
+                string internalColumnName = GetObjectColumnCaption(null, false, true);
 
                 if (string.IsNullOrEmpty(internalColumnName))
                 {

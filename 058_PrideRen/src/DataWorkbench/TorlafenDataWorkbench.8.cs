@@ -62,7 +62,7 @@ namespace PrideRen.DataWorkbench
             newButton.Id = dwbOwner.Id + "_dwb_fb";
             newButton.Picture = "torlafen torlafen-icon-filter";
             newButton.Caption = AlfaCore.Tr.Translate("Filter");
-            newButton.ApplyTo = QuanoLix.ButtonOperationTarget.System.ToString();
+            newButton.ApplyTo = QuanoLix.ButtonOperationTargets.System.ToString();
             newButton.DisableInShowMode = false;
             newButton.IsStandard = true;
         }
@@ -256,7 +256,7 @@ namespace PrideRen.DataWorkbench
                     {
                         // Only the date part is compared, formatted with the current culture, so
                         // the filter value must be built the same way or no row matches.
-                        if (DateOnly.FromDateTime(dateTimeValue.Datum).ToString() != compareWith)
+                        if (dateTimeValue.Datum.ToString("d") != compareWith)
                             return false;
                     }
                     else if (value.ToString() != compareWith)
