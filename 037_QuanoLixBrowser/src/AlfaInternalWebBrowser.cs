@@ -50,16 +50,7 @@ public class AlfaInternalWebBrowser : IObveVo
     public static readonly Size DefaultSnapshotSize = new Size(1024, 768);
 
     private static readonly object _sync = new object();
-    private static string _runtimeDirectory;
     private static int _timeoutSeconds;
-
-    /// <summary>
-    /// True between <see cref="Initialize"/> and <see cref="Shutdown"/>.
-    /// </summary>
-    public static bool IsInitialized
-    {
-        get { lock (_sync) { return _runtimeDirectory != null; } }
-    }
 
     /// <summary>
     /// Validates the installation: the runtime directory the browser works in must exist and the
@@ -80,20 +71,18 @@ public class AlfaInternalWebBrowser : IObveVo
 
         lock (_sync)
         {
-            _runtimeDirectory = Path.GetFullPath(aRuntimeDirectory);
             _timeoutSeconds = aTimeoutSeconds;
         }
     }
 
     /// <summary>
-    /// Releases what <see cref="Initialize"/> set up; a later render needs a new Initialize.
+    /// Forgets the timeout given to <see cref="Initialize"/>; requests then use the default one.
     /// Calling it when not initialized does nothing.
     /// </summary>
     public static void Shutdown()
     {
         lock (_sync)
         {
-            _runtimeDirectory = null;
             _timeoutSeconds = 0;
         }
     }
