@@ -296,6 +296,15 @@ namespace QuanoLix
         }
 
         /// <summary>
+        /// Removes every occurrence of the given string (ordinal comparison) and returns how many were removed.
+        /// Inferred from the content-area callers that remove a layout key from the hidden-entries list.
+        /// </summary>
+        public int RemoveAll(string item)
+        {
+            return RemoveAll(s => string.Equals(s, item, StringComparison.Ordinal));
+        }
+
+        /// <summary>
         /// Removes the items that are null, empty or only white space.
         /// </summary>
         public void RemoveAllEmptyLines()

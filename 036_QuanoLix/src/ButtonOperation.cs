@@ -718,6 +718,12 @@ namespace QuanoLix
         Profile_ContentArea_EditPage = EditPageOfContentArea,
         Profile_ContentArea_AddContent = ContentAreaAddContent,
         Triggerable_Settings = Design_POSettings,
+        /// <summary>Starts the workflow template named in the operation's View (class generic operations, workflow transitions).</summary>
+        Workflow = 1246,
+        /// <summary>Runs the ADIF scheme named in the operation's View.</summary>
+        ADIFScheme = 1247,
+        /// <summary>Launches the wizard named in the operation's View (spelling kept as the callers write it).</summary>
+        LunchWizard = 1248,
 
 
     }

@@ -13,4 +13,13 @@ namespace QuanoLix
             return Execute(aCntx, mInfo, args, null);
         }
     }
+
+    public partial class AlfaMethod
+    {
+        /// <summary>Name of the view-handler method run when a view is entered (the "OnEnterView" methods of the view handlers).</summary>
+        public const string ON_ENTER_VIEW = "OnEnterView";
+
+        /// <summary>Name of the handler method that submits a sub-view (the "OnSubmit" button handlers of the sub-view handlers).</summary>
+        public const string ON_SUBMIT = "OnSubmit";
+    }
 }

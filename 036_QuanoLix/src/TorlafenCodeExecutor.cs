@@ -97,7 +97,7 @@ namespace QuanoLix
     }
     #region Method And ArrayMethod
     [Serializable]
-    public class AlfaMethod: IAlfaDesignLightInfo
+    public partial class AlfaMethod: IAlfaDesignLightInfo
     {
         public const string XMLTAG = "AlfaMethod";
         private string name = "";

@@ -16,7 +16,7 @@ namespace QuanoLix
     /// other items, and the two groups are only joined in Content and in the XML output.
     /// </summary>
     [Serializable]
-    public class AlfaViewScheme : AlfaObjectDef, IAlfaXmlSerializable, System.IComparable, IIxviDexInfo
+    public partial class AlfaViewScheme : AlfaObjectDef, IAlfaXmlSerializable, System.IComparable, IIxviDexInfo
     {
         #region Constants
         public const string XMLTAG = "AlfaViewScheme";

@@ -567,7 +567,7 @@ namespace PrideRen
           break;
         case Modes.View:
         case Modes.Editor:
-          newItem = new AlfaViewCstm(className, ((AlfaViewDef)editObj).Type);
+          newItem = new AlfaViewCstm(className, ((AlfaViewDef)editObj).Type, false);
           item = viewDef.GetViewCustomization(className, ((AlfaViewDef)editObj).Type, true);
           break;
         case Modes.Workspace:
@@ -1300,7 +1300,7 @@ namespace PrideRen
       {
       AlfaDataSet ds = info.DS;
       AlfaViewDef viewDef = (AlfaViewDef)editObj;
-      AlfaViewCstm viewCstm = new AlfaViewCstm(info.CstmName, aViewType);
+      AlfaViewCstm viewCstm = new AlfaViewCstm(info.CstmName, aViewType, false);
       bool bChanged = false;
 
       for (int i = 0; i < ds.Count; i++)

@@ -1424,5 +1424,115 @@ namespace PrideRen
         /// again after the editor closes (ExecuteAfterEditEvent); false for a plain object.
         /// </summary>
         protected bool bHandleAfterEditEvent;
+
+        #region Content-area item buttons
+        /// <summary>
+        /// The presentation object whose toolbar stands for this one when this one has none
+        /// (HasToolBar false); an export bar names its view. Inferred from its callers.
+        /// </summary>
+        public AlfaPresentationObject DelegatingToolbarOwner { get; set; }
+
+        /// <summary>
+        /// Name of the button that stands in the toolbar of a presentation object rendered as a
+        /// content-area item for the item itself (its default menu).
+        /// </summary>
+        public const string CAItemDefaultMenuButtonName = "CAItemDefaultMenu";
+
+        /// <summary>
+        /// True when aBtn is the default menu button of a content-area item, or one of its entries.
+        /// Inferred from the callers: such a button is always enabled (IsButtonEnabled) and is the
+        /// only Link button a business graphic shows (ShouldShowButton).
+        /// </summary>
+        public bool IsCAItemDefaultMenuButton(AlfaButton aBtn)
+        {
+            for (AlfaButton btn = aBtn; btn != null; btn = btn.Parent)
+            {
+                if (btn.Name == CAItemDefaultMenuButtonName && btn.Operation == ButtonOperation.Link)
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Prepares the toolbars of the presentation objects of itemView for rendering as the item
+        /// caItemButton of the content area contentArea: an earlier default menu is dropped, a new
+        /// one (a Link button named after the item, holding copies of the item button's entries) is
+        /// added on the right, and the buttons the object should not show are hidden. Inferred from
+        /// the callers (dummy and toolbar-providing objects of content-area items), ShouldShowButton
+        /// and IsButtonEnabled.
+        /// </summary>
+        public static void AdjustPresentationButtonsObjectForRenderingInCAItem(AlfaObjectView contentArea, AlfaView itemView, AlfaButton caItemButton)
+        {
+            if (itemView == null || caItemButton == null)
+                return;
+            if (itemView.HostingContentArea == null)
+                itemView.HostingContentArea = contentArea;
+            foreach (AlfaPresentationObject po in GetPresentationObjects(itemView))
+            {
+                po.RemoveCAItemDefaultMenuButtons();
+                AlfaButton menuBtn = po.rootButton.CreateChildButton();
+                menuBtn.IsStandard = true;
+                menuBtn.DisableInShowMode = false;
+                menuBtn.Operation = ButtonOperation.Link;
+                menuBtn.Name = CAItemDefaultMenuButtonName;
+                menuBtn.Id = po.Id + "_" + CAItemDefaultMenuButtonName;
+                menuBtn.Caption = caItemButton.Caption;
+                menuBtn.Hint = caItemButton.Hint;
+                menuBtn.View = caItemButton.View;
+                menuBtn.OperationInfo = caItemButton.Id;
+                menuBtn.Location = ButtonLocation.Right;
+                foreach (AlfaButton itemEntry in caItemButton.MenuItems)
+                    menuBtn.CreateChildButton(itemEntry);
+                po.FilterButtons(po.rootButton);
+            }
+        }
+
+        /// <summary>
+        /// Prepares the toolbars of the presentation objects of aView for rendering in an editor,
+        /// where the view is not an item of a content area: the content-area item default menus are
+        /// dropped and the buttons each object should not show are hidden. Inferred from the caller
+        /// (the editor start, before the dialog model is made) and from the content-area variant.
+        /// </summary>
+        public static void AdjustPresentationButtonsForRenderingInEditor(AlfaView aView)
+        {
+            if (aView == null)
+                return;
+            foreach (AlfaPresentationObject po in GetPresentationObjects(aView))
+            {
+                po.RemoveCAItemDefaultMenuButtons();
+                po.FilterButtons(po.rootButton);
+            }
+        }
+
+        /// <summary>
+        /// The presentation objects of the controls of aView, at every depth, each once.
+        /// </summary>
+        private static List<AlfaPresentationObject> GetPresentationObjects(AlfaView aView)
+        {
+            var result = new List<AlfaPresentationObject>();
+            foreach (AlfaControl control in aView.TraverseControls())
+            {
+                AlfaPresentationObject po = control.PresentationObject;
+                if (po != null && !result.Contains(po))
+                    result.Add(po);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Removes the content-area item default menu buttons from this object's toolbar.
+        /// </summary>
+        private void RemoveCAItemDefaultMenuButtons()
+        {
+            if (rootButton == null || rootButton.MenuItems == null)
+                return;
+            for (int i = rootButton.MenuItems.Count - 1; i >= 0; i--)
+            {
+                AlfaButton btn = rootButton.MenuItems[i];
+                if (btn.Name == CAItemDefaultMenuButtonName && btn.Operation == ButtonOperation.Link)
+                    rootButton.MenuItems.RemoveAt(i);
+            }
+        }
+        #endregion
     }
 }

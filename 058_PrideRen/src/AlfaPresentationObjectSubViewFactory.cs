@@ -2,6 +2,7 @@ using MibeNor.Model.Response;
 using QuanoLix;
 using PrideRen.Infrastructure;
 using PrideRen.ContentArea;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace PrideRen
 {
@@ -59,7 +60,7 @@ namespace PrideRen
                 return new EditPageOfContentAreaSubviewFactory(this.pmAccessor, _presentationHelper).Create(po);
             // This factory is the only one that does not receive the presentation helper.
             if (op == ButtonOperation.SETTINGSRM.ToString())
-                return new Design_POSettingsSubViewFactory(this.pmAccessor).Create(po);
+                return po.ModelSource.ServiceProvider.GetRequiredKeyedService<SubViews.IPresentationObjectButtonOperationSubviewFactory>(ButtonOperation.Design_POSettings).Create(po);
             // Unknown operations raise an error instead of returning null.
             throw new PrideRenException("The subview cannot be created: Button Operation not defined.");
         }

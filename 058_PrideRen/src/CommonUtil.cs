@@ -1301,12 +1301,12 @@ namespace PrideRen
             whereRoot.Children.RemoveAt(0);
             AlfaSqlItem andNode1 = whereRoot.AddChild(SqlNodeType.AndNode);
             AlfaSqlItem orNode1 = andNode1.AddChild(SqlNodeType.OrNode);
-            AlfaSqlItem propNode11 = orNode1.AddChild(SqlNodeType.PropNode);
-            propNode11.Type = SqlNodeType.PropNode;
-            propNode11.Name = str;
-            propNode11.PropName = CommonNames.Name_ObjectState;
-            propNode11.Operator = "NOT LIKE";
-            propNode11.Value.Add("'" + strState + "'");
+            AlfaSqlItem propNode111 = orNode1.AddChild(SqlNodeType.PropNode);
+            propNode111.Type = SqlNodeType.PropNode;
+            propNode111.Name = str;
+            propNode111.PropName = CommonNames.Name_ObjectState;
+            propNode111.Operator = "NOT LIKE";
+            propNode111.Value.Add("'" + strState + "'");
             AlfaSqlItem propNode121 = orNode1.AddChild(SqlNodeType.PropNode);
             propNode121.Type = SqlNodeType.PropNode;
             propNode121.Name = str;
@@ -1400,7 +1400,7 @@ namespace PrideRen
                 if (aClass == null)
                     continue;
 
-                AlfaRefArray refsOfClass = relevantRefs.RefArray.GetArrayIfClass(classId, explicitCheck: true);
+                AlfaRefArray refsOfClass = relevantRefs.RefArray.GetArrayIfClass(classId, true);
 
                 // Pre-process a lookup-map for the stereotypes
                 var stereotypesLookup = new Dictionary<string, int>();
@@ -1481,7 +1481,7 @@ namespace PrideRen
                     continue;
 
                 // References are queried in chunks no larger than the database's IN-list limit.
-                foreach (var inExpression in undefinedRefs.RefArray.GetArrayIfClass(classId, explicitCheck: true).ChunksOf(ms.DB.MaxNumberElementsInInExpression).Select(chunk => ms.DB.GetInExpressionForAlfaReferenceList(chunk)))
+                foreach (var inExpression in undefinedRefs.RefArray.GetArrayIfClass(classId, true).ChunksOf(ms.DB.MaxNumberElementsInInExpression).Select(chunk => ms.DB.GetInExpressionForAlfaReferenceList(chunk)))
                 {
                     string whereClause = $"(AND RefStr IN ({ExtendedDataSetHelper.NonConvertableInExpressionVariableName}) )";
                     AlfaSql sql = new AlfaSql(aClass.Name, string.Empty, string.Empty)

@@ -4,6 +4,7 @@ using System.Linq;
 using QuanoLix;
 using AlfaCore;
 using static AlfaCore.ContentAreaRepository.ViewConfigurationTable;
+using ContentAreaRepository = AlfaCore.ContentAreaRepository;
 using MibeNor;
 using Microsoft.Extensions.DependencyInjection;
 

@@ -65,7 +65,7 @@ namespace PrideRen
             pan.StackedLayout = true;
             pan.Type = "Panel";
             pan.Name = "pan";
-            pan.Dock = nameof(DockType.Top);
+            pan.Dock = "Top";
             pan.Height = 60;
 
             AlfaControlDef control = new AlfaControlDef();

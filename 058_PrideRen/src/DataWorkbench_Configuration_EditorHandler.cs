@@ -296,14 +296,14 @@ namespace PrideRen
             SetupListDef(listDef);
 
             mainDataSet = Cntx.CreateDataSet();
-            _ = mainDataSet.AddColumn(ColumnNames.RowDisabled, AlfaValueType.AlfaString);
-            _ = mainDataSet.AddColumn(ColumnNames.Icon, AlfaValueType.AlfaString);
-            _ = mainDataSet.AddColumn(ColumnNames.Column, AlfaValueType.AlfaString);
-            _ = mainDataSet.AddColumn(ColumnNames.SubCaption, AlfaValueType.AlfaString);
-            _ = mainDataSet.AddColumn(ColumnNames.Stereotypes, AlfaValueType.AlfaStringArray);
-            _ = mainDataSet.AddColumn(ColumnNames.Visible, AlfaValueType.AlfaBool);
-            _ = mainDataSet.AddColumn(ColumnNames.ColumnType, AlfaValueType.AlfaString);
-            _ = mainDataSet.AddColumn(ColumnNames.ClassAlias, AlfaValueType.AlfaString);
+            mainDataSet.AddColumn(ColumnNames.RowDisabled, AlfaValueType.AlfaString);
+            mainDataSet.AddColumn(ColumnNames.Icon, AlfaValueType.AlfaString);
+            mainDataSet.AddColumn(ColumnNames.Column, AlfaValueType.AlfaString);
+            mainDataSet.AddColumn(ColumnNames.SubCaption, AlfaValueType.AlfaString);
+            mainDataSet.AddColumn(ColumnNames.Stereotypes, AlfaValueType.AlfaStringArray);
+            mainDataSet.AddColumn(ColumnNames.Visible, AlfaValueType.AlfaBool);
+            mainDataSet.AddColumn(ColumnNames.ColumnType, AlfaValueType.AlfaString);
+            mainDataSet.AddColumn(ColumnNames.ClassAlias, AlfaValueType.AlfaString);
 
             mainDataSet.CreateDefaultInfo();
             mainDataSet.Info.PersistClientSideState = false;
@@ -430,11 +430,11 @@ namespace PrideRen
 
             mainDataSet = Cntx.CreateDataSet();
 
-            _ = mainDataSet.AddColumn(ColumnNames.Column, AlfaValueType.AlfaString);
-            _ = mainDataSet.AddColumn(ColumnNames.Stereotypes, AlfaValueType.AlfaStringArray);
-            _ = mainDataSet.AddColumn(ColumnNames.Visible, AlfaValueType.AlfaBool);
-            _ = mainDataSet.AddColumn(ColumnNames.ColumnType, AlfaValueType.AlfaString);
-            _ = mainDataSet.AddColumn(ColumnNames.ClassAlias, AlfaValueType.AlfaString);
+            mainDataSet.AddColumn(ColumnNames.Column, AlfaValueType.AlfaString);
+            mainDataSet.AddColumn(ColumnNames.Stereotypes, AlfaValueType.AlfaStringArray);
+            mainDataSet.AddColumn(ColumnNames.Visible, AlfaValueType.AlfaBool);
+            mainDataSet.AddColumn(ColumnNames.ColumnType, AlfaValueType.AlfaString);
+            mainDataSet.AddColumn(ColumnNames.ClassAlias, AlfaValueType.AlfaString);
 
             mainDataSet.Info = new AlfaDataSetInfo();
 

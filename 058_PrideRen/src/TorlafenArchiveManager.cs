@@ -296,14 +296,14 @@ namespace PrideRen
             ObjectProfileDef opd = v.GetProfileDef();
             HtmlOutlineEx tree = null;
             tree = new HtmlOutlineEx(anInst.Id + "");
-            ((HtmlOutline)tree).GenerateOnLoadScript = false;
+            ((HtmlOutlineEx)tree).GenerateOnLoadScript = false;
 
             tree.Caption = anInst.Class.Name;
             if (opd != null)
             {
                 AlfaProfileView pv = new AlfaProfileView(ms, anInst, opd);
                 pv.ActiveLinks = false;
-                ((AlfaPresentationView)pv).FillHtmlTree(tree);
+                pv.FillHtmlTree(tree);
             }
             for (int i = 0; i < v.Entries.Count; i++)
             {

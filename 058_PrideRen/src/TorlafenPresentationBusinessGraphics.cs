@@ -1160,7 +1160,7 @@ namespace PrideRen
 
             try
             {
-                img = AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(this) as Bitmap;
+                img = AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(this, null) as Bitmap;
                 // The resolution is forced to 96 dpi so that DrawImage maps pixels one to one. Any
                 // other dpi would make it rescale the source.
                 img.SetResolution(96f, 96f);

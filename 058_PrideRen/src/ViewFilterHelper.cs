@@ -50,7 +50,7 @@ namespace PrideRen
         /// HasEmptyFilter means the filter controls are all buttons. Otherwise the result is None,
         /// while the returned arrays can still be non-null.
         /// </summary>
-        public (ViewSplitResult, AlfaControlArray, AlfaControlArray) TrySplitOffFilter() 
+        public (ViewSplitResult viewSplitResult, AlfaControlArray unFilteredControls, AlfaControlArray filterControls) TrySplitOffFilter() 
         {
             var splitResult = ViewSplitResult.None;
             AlfaControlArray tmpControls = null;

@@ -25,5 +25,27 @@ namespace QuanoLix.Utilities
             foreach (T item in items)
                 yield return item;
         }
+
+        /// <summary>
+        /// Splits the sequence into consecutive chunks of aSize items in their order; the last
+        /// chunk holds the rest (callers pass the result on in IN-list sized pieces or as x,y pairs).
+        /// </summary>
+        public static IEnumerable<List<T>> ChunksOf<T>(this IEnumerable<T> items, int aSize)
+        {
+            if (aSize <= 0)
+                throw new System.ArgumentOutOfRangeException(nameof(aSize));
+            List<T> chunk = new List<T>(aSize);
+            foreach (T item in items)
+            {
+                chunk.Add(item);
+                if (chunk.Count == aSize)
+                {
+                    yield return chunk;
+                    chunk = new List<T>(aSize);
+                }
+            }
+            if (chunk.Count > 0)
+                yield return chunk;
+        }
     }
 }

@@ -8,7 +8,7 @@ namespace AlfaCore
 	/// <summary>
 	/// A list of meta-model classes.
 	/// </summary>
-	public class AlfaClassArray : AlfaObjectArray, IEnumerable<AlfaClass>, AlfaCore.ModelSource.ModelSourceServices.IAlfaClassesEnumeratorService
+	public partial class AlfaClassArray : AlfaObjectArray, IEnumerable<AlfaClass>, AlfaCore.ModelSource.ModelSourceServices.IAlfaClassesEnumeratorService
 	{
 		public AlfaClassArray()
 		{

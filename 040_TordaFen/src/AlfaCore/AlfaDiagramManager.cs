@@ -858,5 +858,115 @@ namespace AlfaCore
             aDiagram.Modified = true;
         }
         #endregion
+    
+
+        #region runtime diagrams
+        /// <summary>Property of a diagram instance that holds the diagram's XML (ToXmlString).</summary>
+        public const string PROP_RUNTIME_CONTENT = "CONTENT";
+        /// <summary>Property naming the definition of a generic diagram (e.g. ReportDiagram).</summary>
+        public const string PROP_DIAGRAMDEF = "DIAGRAMDEF";
+
+        /// <summary>
+        /// Reads the diagram stored in the instance aDiagramRef of aMS. Errors are not thrown: they
+        /// stand in the returned diagram's ErrorState, which every caller checks.
+        /// Inferred from the callers (check ErrorState, then Dispose) and from ReadFromDatabase, which
+        /// keeps diagrams as the XML of ToXmlString in a CONTENT property.
+        /// </summary>
+        public AlfaDiagram LoadRuntimeDiagram(AlfaReference aDiagramRef, AlfaModelSource aMS)
+        {
+            AlfaModelSource src = aMS ?? ms;
+            AlfaDiagram diagram = new AlfaDiagram(this, src);
+            diagram.ErrorState = new ErrorState();
+            try
+            {
+                AlfaInstance inst = AlfaReference.IsNullOrEmpty(aDiagramRef) ? null : src.GetInstance(aDiagramRef);
+                if (inst == null)
+                {
+                    diagram.ErrorState.SetError(Tr.Translate("The diagram has not been found: ") + aDiagramRef);
+                    return diagram;
+                }
+                AlfaClass diagramClass = src.FindClassById(aDiagramRef.ClassId);
+                string className = diagramClass != null ? diagramClass.Name : "";
+                if (src.Context.HasProperty(className, PROP_RUNTIME_CONTENT))
+                    diagram.ReadXml(src.Context.GetStrValue(aDiagramRef, PROP_RUNTIME_CONTENT));
+
+                diagram.DiagramManager = this;
+                diagram.ModelSource = src;
+                diagram.Reference = aDiagramRef;
+                diagram.ClassName = className;
+                if (string.IsNullOrEmpty(diagram.Name) && src.Context.HasProperty(className, PROP_NAME))
+                    diagram.Name = src.Context.GetStrValue(aDiagramRef, PROP_NAME);
+                if (string.IsNullOrEmpty(diagram.DiagramDefName))
+                {
+                    // A generic diagram names its definition; other diagram classes are their definition.
+                    string defName = src.Context.HasProperty(className, PROP_DIAGRAMDEF)
+                        ? src.Context.GetStrValue(aDiagramRef, PROP_DIAGRAMDEF) : "";
+                    diagram.DiagramDefName = string.IsNullOrEmpty(defName) ? className : defName;
+                }
+                diagram.InitDiagramDefinition(src.AssemblyManager);
+                diagram.Modified = false;
+            }
+            catch (Exception exc)
+            {
+                diagram.ErrorState = new ErrorState(exc);
+            }
+            return diagram;
+        }
+
+        /// <summary>
+        /// Reads the static diagram that aSource names: by its reference, or ("Static:Class:Item") the
+        /// instance of that class with that name. Errors stand in the returned diagram's ErrorState.
+        /// Inferred from AlfaDiagramSource (Set/GetStaticSourceString) and the reference overload.
+        /// </summary>
+        public AlfaDiagram LoadRuntimeDiagram(AlfaDiagramSource aSource, AlfaModelSource aMS)
+        {
+            AlfaModelSource src = aMS ?? ms;
+            AlfaReference diagramRef = aSource != null ? aSource.DiagramRef : null;
+            if (aSource != null && AlfaReference.IsNullOrEmpty(diagramRef)
+                && !string.IsNullOrEmpty(aSource.GroupName) && src.FindClassByName(aSource.GroupName) != null)
+            {
+                AlfaDataSet ds = src.GetDataSet(new AlfaSql(aSource.GroupName, PROP_NAME, PROP_NAME));
+                for (int i = 0; i < ds.Count; i++)
+                {
+                    if (ds.GetString(i, PROP_NAME) == aSource.DiagramName)
+                    {
+                        diagramRef = ds[i].Reference;
+                        break;
+                    }
+                }
+            }
+            return LoadRuntimeDiagram(diagramRef ?? AlfaReference.Empty, src);
+        }
+
+        /// <summary>
+        /// Writes aDiagram (ToXmlString) into its instance aDiagram.Reference, in a transaction of its
+        /// own (nested in the caller's when one is open), and marks it unmodified. Throws on failure.
+        /// Inferred from the callers (they set Reference before saving) and SaveIntoDatabase/SaveRow.
+        /// </summary>
+        public void SaveRuntimeDiagram(AlfaDiagram aDiagram, AlfaModelSource aMS)
+        {
+            if (aDiagram == null)
+                throw new ArgumentNullException(nameof(aDiagram));
+            AlfaModelSource src = aMS ?? ms;
+            if (AlfaReference.IsNullOrEmpty(aDiagram.Reference))
+                throw new AlfaCoreException(Tr.Translate("The diagram has no object to be saved into"));
+
+            src.StartInMemoryTransaction(true);
+            bool bCommit = false;
+            try
+            {
+                AlfaInstance inst = src.GetInstanceForUpdate(aDiagram.Reference);
+                if (inst == null)
+                    throw new AlfaCoreException(Tr.Translate("The diagram has not been found: ") + aDiagram.Reference);
+                inst.PutValue(PROP_RUNTIME_CONTENT, aDiagram.ToXmlString());
+                bCommit = true;
+            }
+            finally
+            {
+                src.EndInMemoryTransaction(bCommit, false);
+            }
+            aDiagram.Modified = false;
+        }
+        #endregion
     }
 }

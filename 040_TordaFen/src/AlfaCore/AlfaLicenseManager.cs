@@ -12,7 +12,7 @@ namespace AlfaCore
     /// checked through the V3 licence classes. Without a stored licence, or when it does not
     /// validate, CurrentLicense and CurrentRules stay null: the environment is not licensed.
     /// </summary>
-    public class AlfaLicenseManager
+    public partial class AlfaLicenseManager
     {
         #region Fields
         private readonly AlfaModelSource _ms;

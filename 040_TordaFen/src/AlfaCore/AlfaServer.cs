@@ -13,7 +13,7 @@ namespace AlfaCore
     using Microsoft.Extensions.DependencyInjection;
     using System.Threading;
 
-    public class AlfaServer
+    public partial class AlfaServer
     {
         private static int sessionCount = 1;
         private static AlfaMSAlias msAlias = null;

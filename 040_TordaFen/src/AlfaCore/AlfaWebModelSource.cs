@@ -18,7 +18,7 @@ namespace AlfaCore
   /// Per-user model source layered over the shared model source; it detects a restarted shared
   /// source or a changed metamodel and rebuilds its cached objects from the current shared source.
   /// </summary>
-  public class AlfaWebModelSource : AlfaSecondaryModelSource
+  public partial class AlfaWebModelSource : AlfaSecondaryModelSource
   {
     private ISharedModelSourceAccessor _sharedModelSourceAccessor;
     private bool _databaseConsistencyChecked;

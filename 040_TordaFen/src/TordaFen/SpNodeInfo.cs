@@ -7,7 +7,7 @@ namespace AlfaCore
 	/// Metadata for one document-library entry. Nodes starts as an empty list, and both dates
 	/// default to local construction time.
 	/// </summary>
-	public class SpNodeInfo
+	public partial class SpNodeInfo
 	{
 		private SpNodeType type;
 		private String title = string.Empty;

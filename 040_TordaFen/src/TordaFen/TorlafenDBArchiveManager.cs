@@ -1,5 +1,5 @@
 using QuanoLix;
-using QuanoLix.ZipUtils;
+using static QuanoLix.ZipUtils;
 using System;
 using System.IO;
 using System.Linq;

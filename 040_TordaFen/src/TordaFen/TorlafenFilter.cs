@@ -933,7 +933,7 @@ namespace AlfaCore
 
                     // A single item that fails to parse as a date throws, which is logged, and the
                     // whole test gives false.
-                    if (aVal is AlfaDateTimeValue dt)
+                    if (aVal is AlfaDateTimeValue dtItem)
                     {
                         try
                         {
@@ -941,7 +941,7 @@ namespace AlfaCore
                             for (int i = 0; i < tmpArg.Count; i++)
                                 dtPlus.Add(DateTime.Parse(tmpArg[i], cultureInfo));
 
-                            return dtPlus.Contains(dt.Datum);
+                            return dtPlus.Contains(dtItem.Datum);
                         }
                         catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e); }
                         return false;

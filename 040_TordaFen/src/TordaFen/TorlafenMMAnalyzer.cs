@@ -1433,7 +1433,7 @@ namespace AlfaCore
 				else if (aReport.IsEditableClassViewReport)
 				{
 					foreach (var itmUsed in ms.ReportManager.GetReportsUseByEditableClassViewReport(aReport))
-						CheckObjectUsage(itmUsed.Type, itmUsed.Name, aReport, nameof(AlfaViewDef.CustomEnumProvider));
+						CheckObjectUsage(itmUsed.Type, itmUsed.Name, aReport, "CustomEnumProvider");
 				}
 				// For Capture reports wee need usage from editable full view report.
 				else if (aReport.IsCaptureReport)
@@ -1515,7 +1515,7 @@ namespace AlfaCore
 			{
 				string tmpPath = aPath + NEXT + "Control" + DEL + aControl.Name;
 				// first special case - datagrid buttons
-				if (aControl.Type == AlfaControlDefTypes.Button && !String.IsNullOrWhiteSpace(aControl.XmlDef))
+				if (aControl.Type == AlfaControlDefType.Button && !String.IsNullOrWhiteSpace(aControl.XmlDef))
 				{
 					try
 					{
@@ -1527,7 +1527,7 @@ namespace AlfaCore
 					{
 					}
 				}
-				else if (aControl.Type == AlfaControlDefTypes.Presentation)
+				else if (aControl.Type == AlfaControlDefType.Presentation)
 				{
 					// check if control is a pres object defined on the fly. If so it have the format Pres:DefType:Name
                     AlfaStrArray anArr = new AlfaStrArray(aControl.Source, ':');
@@ -2655,7 +2655,7 @@ namespace AlfaCore
 					{
 						// Workbench names may be stored with a "DataWorkbench:" prefix, so that
 						// form is removed too.
-						strArr.Remove(AlfaEntryType.DataWorkbench.ToString() + ":" + aName);
+						strArr.Remove(ContentAreaRepository.ViewConfigurationTable.EntryType.DataWorkbench.ToString() + ":" + aName);
 					}
 					smi.Invoke(anInfo.UsingObject, new object[] { strArr });
 				}

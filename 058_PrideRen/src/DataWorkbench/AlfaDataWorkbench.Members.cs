@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
 
@@ -76,6 +77,44 @@ namespace PrideRen.DataWorkbench
             AlfaDataSet dsObjects = this.GetMainDataset(anObject);
             this.CheckNavToDwbFilters(anObject, ref dsObjects);
             anObject.CaptionBarString = string.Format(Tr.Translate("Found: {0}"), dsObjects.Count);
+        }
+
+        /// <summary>
+        /// The refs of the given rows that pass the given role-type filters; the navigation filter
+        /// of CheckNavToDwbFilters (AlfaDataWorkbench.3.cs) calls it per chunk of filters. Inferred
+        /// from the call shape: it delegates to RowRefsByRoleFilters with FilterToReplaceTag.
+        /// </summary>
+        private IEnumerable<AlfaReference> filterByRoleTypes(IEnumerable<AlfaDataSetRow> rows, IEnumerable<KeyValuePair<string, string>> roleFilters)
+        {
+            return RowRefsByRoleFilters(FilterToReplaceTag, roleFilters, rows);
+        }
+
+        /// <summary>
+        /// The refs of the given rows that pass the given generic-attribute filters; inferred from
+        /// CheckNavToDwbFilters: it delegates to RowRefsByGAFilters with FilterToReplaceTag.
+        /// </summary>
+        private IEnumerable<AlfaReference> filterByGenericAttrs(IEnumerable<AlfaDataSetRow> rows, IEnumerable<KeyValuePair<string, string>> gaFilters)
+        {
+            return RowRefsByGAFilters(FilterToReplaceTag, gaFilters, rows);
+        }
+
+        /// <summary>
+        /// The refs of the given rows that pass the given indicator filters; inferred from
+        /// CheckNavToDwbFilters: it delegates to RowRefsByIndicatorFilters with FilterToReplaceTag.
+        /// </summary>
+        private IEnumerable<AlfaReference> filterByIndicators(IEnumerable<AlfaDataSetRow> rows, IEnumerable<KeyValuePair<string, string>> indFilters)
+        {
+            return RowRefsByIndicatorFilters(FilterToReplaceTag, indFilters, rows);
+        }
+
+        /// <summary>
+        /// The visible columns of the workbench's own class for the current perspective; the same
+        /// as GetVisibleColumnsByPerspective(null, null), which the sibling customize-columns
+        /// handler calls for the root level (inferred from those calls).
+        /// </summary>
+        public AlfaQueryPropArray GetVisibleColumnsByPerspective()
+        {
+            return GetVisibleColumnsByPerspective(null, null);
         }
     }
 }

@@ -8,7 +8,6 @@ using AlfaCore.DataWorkbench;
 using PrideRen.PresentationDataSet;
 using AlfaCore.DataWorkbench.DataWorkbenchCard;
 using MibeNor;
-using AlfaDataSetImplementation = AlfaCore.AlfaDataSetImplementation;
 
 namespace PrideRen.DataWorkbench
 {
@@ -367,7 +366,7 @@ namespace PrideRen.DataWorkbench
         /// Both branches read the same per-perspective state. The only difference is that the
         /// context-aware manager returns null when the usage does not save runtime state.
         /// </summary>
-        public AlfaDataSetImplementation.DatasetClientSideStateInternal? GetClientSideState(int iCulture)
+        public AlfaCore.AlfaDataSetImplementation.DatasetClientSideStateInternal? GetClientSideState(int iCulture)
         {
             if (_shouldConsiderContextUpdates)
             {
@@ -394,7 +393,7 @@ namespace PrideRen.DataWorkbench
         /// A null state is passed through unchanged, which clears the stored state for the current
         /// perspective.
         /// </summary>
-        public void SaveClientSideState(AlfaDataSetImplementation.DatasetClientSideStateInternal? clientSideState)
+        public void SaveClientSideState(AlfaCore.AlfaDataSetImplementation.DatasetClientSideStateInternal? clientSideState)
         {
             if (clientSideState != null)
             {

@@ -140,7 +140,7 @@ namespace PrideRen.InplaceEditing {
     #region validation related
 
     public void ValidateReferenceValuesAgainstRangeDefinitions(SClg.IEnumerable<AlfaReference> referencesToValidate, string propertyName, SClg.IEnumerable<AlfaReference> baseReferences) {
-      ASys.ArgumentException.ThrowIfNullOrWhiteSpace(propertyName);
+      if (string.IsNullOrWhiteSpace(propertyName)) throw new ASys.ArgumentException("Value cannot be null or white space.", nameof(propertyName));
       // Duplicates are removed so that each base reference gets one settings lookup and one
       // ToDictionary entry; ToDictionary would throw on a repeated key.
       AlfaReference[] baseRefArray = baseReferences.Distinct().ToArray();
@@ -179,12 +179,12 @@ namespace PrideRen.InplaceEditing {
         if(selectableClassNames != null && selectableClassNames.Length > 0) {
           // An entry that carries a stereotype must match the full qualified name exactly. An
           // entry without one accepts that class and any subclass, whatever the stereotype.
-          var brClassInfo = selectableClassNames.Select(cln => (cln, isExactClassName: !string.IsNullOrEmpty(ACr.AlfaClass.ParseClassName(cln).st)))
+          var brClassInfo = selectableClassNames.Select(cln => (cln, isExactClassName: !string.IsNullOrEmpty(ACr.AlfaClass.ParseClassName(cln).StereotypeName)))
                                                 .ToArray();
 
           foreach(AlfaReference instRef in instRefArray) {
             if(allQualifiedClassNames.TryGetValue(instRef, out var fqcn)) {
-              string refClassNameNoStereotype = ACr.AlfaClass.ParseClassName(fqcn).className;
+              string refClassNameNoStereotype = ACr.AlfaClass.ParseClassName(fqcn).ClassName;
               // A reference passes if any allowed entry accepts it; otherwise it falls through to
               // the failure entry below.
               if(brClassInfo.Any(el => el.isExactClassName ? el.cln == fqcn : IsSubclassOf(el.cln, refClassNameNoStereotype))) {
@@ -347,7 +347,7 @@ namespace PrideRen.InplaceEditing {
     }// ValidateAlfaValueAgainstRangeDefinitions(..)
 
     public void ValidateStringValuesAgainstRangeDefinitions(SClg.IEnumerable<string> stringsToValidate, string propertyName, SClg.IEnumerable<AlfaReference> baseReferences) {
-      ASys.ArgumentException.ThrowIfNullOrWhiteSpace(propertyName);
+      if (string.IsNullOrWhiteSpace(propertyName)) throw new ASys.ArgumentException("Value cannot be null or white space.", nameof(propertyName));
 
       // Same early exits as the reference variant: no base references, an unknown class, or an
       // unknown property means nothing is validated.

@@ -32,7 +32,7 @@ namespace PrideRen.PresentationEventHandlers
     // initiation. Each Class Action, Diagram Operation, Gui Event etc. deletegates
     // it's execution to a separate handler. The base class provides general
     // services to its subclasses that implement the actual behavior
-    public class AlfaPresentationHandler
+    public partial class AlfaPresentationHandler
     {
         protected AccessRights savedRights = AccessRights.FullAccess;
         private PresentationEvent continueEvent;

@@ -49,7 +49,7 @@ namespace PrideRen.PresentationEventHandlers
             // operation.
             AlfaHtmlOperation nextOp = new AlfaHtmlOperation();
             nextOp.Parse(e.UrlQuery, ModelSource);
-            if (nextOp.Type != IxleLix.None)
+            if (nextOp.Type != PresentationEventType.None)
             {
                 PresentationEvent nextEvent = new PresentationEvent(e.Sender, nextOp.Type);
                 e.PendingEvent = nextEvent;

@@ -1,6 +1,5 @@
 using QuanoLix;
 using QuanoLix.Cryptography;
-using QuanoLix.Utils;
 using PrideRen.NextGen.PresentationModelFactories;
 using PrideRen.PresentationObjects;
 using PrideRen.PresentationObjects.MultilevelPresentationDataSetClasses;
@@ -66,7 +65,7 @@ internal class AlfaPresentationHandlerFileDownload : AlfaPresentationHandler
         var viewDef = ms.ViewManager.GetEditViewDef(FileDownloadEditorViewDefName);
         if (viewDef == null)
         {
-          throw new AlfaSolutionException(string.Format(Tr.Translate("The Edit view {0} does not exist."), FileDownloadEditorViewDefName));
+          throw new AlfaSolutionException(string.Format(AlfaCore.Tr.Translate("The Edit view {0} does not exist."), FileDownloadEditorViewDefName));
         }
 
         // The handler id and the view definition's runtime id together keep the dialog view id

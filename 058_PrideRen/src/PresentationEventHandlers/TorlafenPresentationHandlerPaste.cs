@@ -37,7 +37,7 @@ namespace PrideRen.PresentationEventHandlers
                         if (e.ActionInfo.ShowConfirmation && manager.NextEvent == null)
                         {
                             e.Type = PresentationEventType.Message_Show;
-                            e.EventMessage = new EventMessage(e.Message, QuanoLix.MessageType.Question, MessageBoxButtons.YesNo);
+                            e.EventMessage = new EventMessage(e.Message, MessageType.Question, MessageBoxButtons.YesNo);
                             this.SetModalEvent(e);
                             return;
                         }
@@ -55,7 +55,7 @@ namespace PrideRen.PresentationEventHandlers
                             {
                                 e.ActionInfo.Message = ex.Message;
                                 e.Type = PresentationEventType.Message_Show;
-                                e.EventMessage = new EventMessage(ex.Message, QuanoLix.MessageType.Question, MessageBoxButtons.YesNo);
+                                e.EventMessage = new EventMessage(ex.Message, MessageType.Question, MessageBoxButtons.YesNo);
                                 this.SetModalEvent(e);
                                 break;
                             }

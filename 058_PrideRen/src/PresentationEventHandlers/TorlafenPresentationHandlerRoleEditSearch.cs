@@ -32,11 +32,11 @@ namespace PrideRen.PresentationEventHandlers
         {
             // Only views and wizards are supported. For a wizard, the current step view is
             // validated, and any other object type throws.
-            QuanoLix.AlfaControlArray ctlArr;
-            AlfaCore.AlfaView aView = null;
-            if (presObject is AlfaCore.AlfaView)
+            AlfaControlArray ctlArr;
+            AlfaView aView = null;
+            if (presObject is AlfaView)
             {
-                aView = (AlfaCore.AlfaView)presObject;
+                aView = (AlfaView)presObject;
             }
             if (presObject is AlfaWizard)
             {

@@ -277,7 +277,7 @@ namespace PrideRen.PresentationEventHandlers
                 IAlfaControl cbx = aView.FindControl("cbxNames");
                 // Row order follows StereotypeNames, so a row index equals an index into that
                 // array.
-                cbx.DataSet = this.Cntx.CreateStringDataSet(selectorData.StereotypeNames, selectorData.StereotypeCaptions, includeEmptyRow: false, includeIDColumn: false);
+                cbx.DataSet = this.Cntx.CreateStringDataSet(selectorData.StereotypeNames, selectorData.StereotypeCaptions, bSort: false, bEmptyLine: false);
                 if (selectorData.Selection > -1)
                 {
                     cbx.DataSet.Select(selectorData.Selection, true);

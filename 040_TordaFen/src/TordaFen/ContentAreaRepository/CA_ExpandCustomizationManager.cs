@@ -13,7 +13,7 @@ namespace AlfaCore.ContentAreaRepository
     /// <summary>
     /// Class used to manage things related to Expand Content areas
     /// </summary>
-    public class CA_ExpandCustomizationManager
+    public partial class CA_ExpandCustomizationManager
     {
         #region Data
 

@@ -1,7 +1,5 @@
 using System;
 using QuanoLix;
-using AlfaStr = QuanoLix.AlfaStr;
-using AlfaObject = QuanoLix.AlfaObject;
 
 namespace AlfaCore.DataStructures
 {

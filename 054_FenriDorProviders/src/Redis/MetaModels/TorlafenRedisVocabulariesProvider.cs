@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using AlfaApplicationServerInterface;
 
 using QuanoLix;
-using static QuanoLix.QuanoLixProject;
 
 using AlfaCore;
 using static AlfaCore.AlfaMetaModelInfo;

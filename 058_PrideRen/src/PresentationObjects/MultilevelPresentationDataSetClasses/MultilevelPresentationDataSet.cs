@@ -538,7 +538,7 @@ public class MultilevelPresentationDataSet : AlfaPresentationDataSet
             .GetSelectionWithCategoryForEnablingToolbarButtons());
         foreach (POSelectionArray posa in tmp)
         {
-            ((ArrayList)res).AddRange(posa);
+            res.AddRange(posa);
         }
         return res;
     }
@@ -582,9 +582,9 @@ public class MultilevelPresentationDataSet : AlfaPresentationDataSet
             // selection found follows the order on screen.
             List<AlfaDataSet> levelDataSetsList = (from el in _levelViewsData[level].ExpandedRowsToDataSetMap
                                                    where el.Value.DataSet is not null
-                                                   select new { dataset = el.Value.DataSet!, orderiInfo = valToOrderBy(el.Key) } into val
-                                                   orderby val.orderiInfo.idx, val.orderiInfo.id
-                                                   select val.dataset).ToList();
+                                                   select new { dataset = el.Value.DataSet!, orderiInfo = valToOrderBy(el.Key) } into v
+                                                   orderby v.orderiInfo.idx, v.orderiInfo.id
+                                                   select v.dataset).ToList();
             if (_levelsWithSelectedRowsMap.TryGetValue(level, out Dictionary<AlfaReference, HashSet<AlfaReference>>? val))
             {
                 if (val.Values.Any(hs => hs.Count > 0))

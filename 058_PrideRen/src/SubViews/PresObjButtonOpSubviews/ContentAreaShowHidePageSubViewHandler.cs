@@ -4,6 +4,7 @@ using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using QuanoLix;
 using AlfaCore;
+using ContentAreaRepository = AlfaCore.ContentAreaRepository;
 
 namespace PrideRen.SubViews.PresObjButtonOpSubviews
 {

@@ -152,7 +152,7 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : AlfaExecutable {
         }
         // persist is false here; whether anything reaches the database depends on the workbench's
         // PersistChanges flag.
-        Cntx.ModelSource.RuntimeDataWorkbenchManager.UpdateUsage(dw.Def.Reference, dw.Def.Name, Cntx.ModelSource.User?.Reference, dw.Cnfg, persist: false, dw.Def.ConfigName, saveToDB: dw.PersistChanges);
+        Cntx.ModelSource.RuntimeDataWorkbenchManager.UpdateUsage(dw.Def.Reference, dw.Def.Name, Cntx.ModelSource.User?.Reference, dw.Cnfg, false, dw.Def.ConfigName, dw.PersistChanges);
 
         // Iterates backwards so removing non-standard menu items does not shift indexes still to
         // be visited.
@@ -296,7 +296,7 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : AlfaExecutable {
                         // Saved filter values belong to the saved column; for a newly chosen
                         // column every value starts selected.
                         if (value == currentPerspective?.PropertyNameForOperation) {
-                            data.Select(currentPerspective.GroupFilter);
+                            data.Select(currentPerspective.GroupFilter, true);
                         } else {
                             data.SelectAll();
                         }

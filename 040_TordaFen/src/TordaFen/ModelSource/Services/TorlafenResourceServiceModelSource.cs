@@ -39,7 +39,7 @@ namespace AlfaCore.ModelSource.Services
             // the class model is read, leaving Alias and DB already assigned.
             if (CheckProductVersion && !AlfaProductVersion.Check(this.EnvOptions.ProductVersion))
                 throw new AlfaSystemException(AlfaError.NOK_AL_MetaModelInvalidVersion,
-                    string.Format(Program.Tr.Translate("The meta-model version {0} is incompatible with the current version of the system {1}. \r\nPlease update meta-model."), AlfaProductVersion.ParseVersionToDisplay(EnvOptions.ProductVersion), AlfaProductVersion.ParseVersionToDisplay(AlfaProductVersion.Number)));
+                    string.Format(Tr.Translate("The meta-model version {0} is incompatible with the current version of the system {1}. \r\nPlease update meta-model."), AlfaProductVersion.ParseVersionToDisplay(EnvOptions.ProductVersion), AlfaProductVersion.ParseVersionToDisplay(AlfaProductVersion.Version)));
             // The class model is read before the icons.
             _sourceManager.ReadClassModel();
             _sourceManager.iconManager.ReadFromDatabase();

@@ -795,14 +795,14 @@ namespace AlfaCore.Rest.v1
                     if (sVal.Length > aProp.Size) sVal = sVal.Substring(0, aProp.Size);
                     if (val.TranslatedDatum == null)
                         val.TranslatedDatum = new AlfaTrValueArray();
-                    val.TranslatedDatum.Add(sVal, iCulture);
+                    ((AlfaTrValueArray)val.TranslatedDatum).Add(sVal, iCulture);
                     break;
                 case AlfaValueType.TEXT:
                 case AlfaValueType.RTF:
                     string txt = aNewVal.ToString();
                     if (val.TranslatedDatum == null)
                         val.TranslatedDatum = new AlfaTrValueArray();
-                    val.TranslatedDatum.Add(txt, iCulture);
+                    ((AlfaTrValueArray)val.TranslatedDatum).Add(txt, iCulture);
                     break;
             }
         }

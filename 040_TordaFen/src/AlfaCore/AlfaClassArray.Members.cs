@@ -1,0 +1,20 @@
+using System.IO;
+using QuanoLix;
+
+namespace AlfaCore
+{
+	public partial class AlfaClassArray
+	{
+		/// <summary>
+		/// Writes the classes into a database archive stream: the count, then each class's XML
+		/// definition (its WriteXml), in list order. Inferred from the archive manager, which writes
+		/// the class list before the instances of each class, like the other PutIntoStream members.
+		/// </summary>
+		public void PutIntoStream(BinaryWriter aWriter)
+		{
+			aWriter.Write(Count);
+			for (int i = 0; i < Count; i++)
+				aWriter.Write(XmlSerializableUtils.WriteXml(this[i]));
+		}
+	}
+}
