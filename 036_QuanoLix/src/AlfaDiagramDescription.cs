@@ -8,7 +8,7 @@ namespace QuanoLix
 	/// toolbox buttons and custom actions, its queries, the diagrams connected to it, how a diagram
 	/// of this type is named, plus caption and technical info.
 	/// </summary>
-	public class AlfaDiagramDescription : AlfaObjectDef, IIxviDexInfo, IAlfaXmlSerializable
+	public class AlfaDiagramDescription : AlfaObjectDef, IIxviDexInfo, IAlfaXmlSerializable, IAlfaMethodContainer
 	{
 		public const string XMLTAG = "AlfaDiagramDescription";
 
@@ -46,6 +46,54 @@ namespace QuanoLix
 		public System.Collections.Generic.List<AlfaDiagramQueryDescription> Queries { get; set; } = new System.Collections.Generic.List<AlfaDiagramQueryDescription>();
 		public ConnectedDiagramDescriptionArray ConnectedDiagrams { get; set; } = new ConnectedDiagramDescriptionArray();
 		public AlfaMethodArray Methods { get; set; } = new AlfaMethodArray();
+
+		/// <summary>The diagram's own methods (actions such as OnBeforeEdit), for the method lookup of the editor.</summary>
+		public AlfaMethodArray GetExecutableMethods()
+		{
+			return Methods;
+		}
+
+		/// <summary>
+		/// Every substitutable shape of the node and connection descriptions, mapped to the description
+		/// that lists it (the first one wins). Inferred from the callers, which resolve a node's Source
+		/// to its node description through this map.
+		/// </summary>
+		public System.Collections.Generic.Dictionary<string, IAlfaDiagramObjectDescription> SubstitutableShapes
+		{
+			get
+			{
+				var map = new System.Collections.Generic.Dictionary<string, IAlfaDiagramObjectDescription>();
+				for (int i = 0; i < Nodes.Count; i++)
+					AddSubstitutableShapes(map, Nodes[i]);
+				for (int i = 0; i < Connections.Count; i++)
+					AddSubstitutableShapes(map, Connections[i]);
+				return map;
+			}
+		}
+
+		private static void AddSubstitutableShapes(System.Collections.Generic.Dictionary<string, IAlfaDiagramObjectDescription> map, IAlfaDiagramObjectDescription aDescr)
+		{
+			if (aDescr == null || aDescr.SubstitutableShapes == null)
+				return;
+			for (int i = 0; i < aDescr.SubstitutableShapes.Count; i++)
+			{
+				string shape = aDescr.SubstitutableShapes[i];
+				if (!string.IsNullOrEmpty(shape) && !map.ContainsKey(shape))
+					map.Add(shape, aDescr);
+			}
+		}
+
+		/// <summary>True when the definition has no node and no connection descriptions (e.g. its file was not found).</summary>
+		public bool IsEmpty
+		{
+			get { return Nodes.Count == 0 && Connections.Count == 0; }
+		}
+
+		/// <summary>True when the definition is named, i.e. it stands for a diagram type of the model.</summary>
+		public bool IsDefined
+		{
+			get { return !string.IsNullOrEmpty(Name); }
+		}
 
 		public bool HasCustomButtons()
 		{

@@ -164,6 +164,20 @@ namespace QuanoLix
 			BeforeRenderShape();
 			shape.State = state;
 		}
+		/// <summary>
+		/// Renders the object as SVG: hands the draw state on to the shape like Draw and lets the shape
+		/// write its SVG (the shape draws only when the state provides SVG output).
+		/// </summary>
+		public virtual void RenderHtml5Svg()
+		{
+			if (state == null || shape == null || !Visible)
+			{
+				return;
+			}
+			BeforeRenderShape();
+			shape.State = state;
+			shape.RenderHtml5Svg();
+		}
 		public virtual void Rescan() { }
 		public virtual AlfaDSize GetDefaultSize() { return new AlfaDSize(100, 50); }
 

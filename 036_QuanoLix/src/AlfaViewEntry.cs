@@ -12,7 +12,7 @@ namespace QuanoLix
     /// <summary>
     /// Definition for a single View Entry, which can be part of a hierarchical structure, e.g. a Graphic View, a Workspace, etc.
     /// </summary>
-    public class AlfaViewEntry : IAlfaXmlSerializable, IAlfaDesignLightInfo, IButtonContainer, IIxviDexInfo
+    public partial class AlfaViewEntry : IAlfaXmlSerializable, IAlfaDesignLightInfo, IButtonContainer, IIxviDexInfo
     {
 
         public enum Types

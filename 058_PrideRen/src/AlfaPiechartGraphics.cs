@@ -251,7 +251,7 @@ namespace PrideRen
 				if (!item.Reference.IsEmpty) RefArr.Adjoin(item.Reference);
 			}
 			
-			List<String> colors = UIGraphicalThemes.GetThemeForGraphic(PresObject?.ModelSource);
+			List<String> colors = UIGraphicalThemes.GetThemeForGraphic(presObject?.ModelSource);
 			
 			int idx = 0;
 			int cnt = piechartData.Count;
@@ -436,7 +436,7 @@ namespace PrideRen
 
 			// Navigation links are created only when navigation is enabled and the presentation
 			// object has a "Navigate" button. PresObject must not be null here.
-			_createNavigationLinks = EnableNavigation && PresObject.FindButtonByName("Navigate") != null;
+			_createNavigationLinks = EnableNavigation && presObject.FindButtonByName("Navigate") != null;
 
 			bool blnAnimation = false;
 			// The callback may fire several times. Animation ends up on if any call passes true,
@@ -584,7 +584,7 @@ namespace PrideRen
 			// The export file name falls back to the view caption when there is no header. It can
 			// be null if either PresObject or View is null.
 			string finalTitle = string.IsNullOrEmpty(header)
-				? (PresObject?.View?.Caption)
+				? (presObject?.View?.Caption)
 				: header;
 
 			PlainChartModel model = new PlainChartModel
@@ -634,7 +634,7 @@ namespace PrideRen
 			bContainsNavigatable = false;
 			// Same navigation rule as the DevExpress model. It also requires a non-null
 			// PresObject.
-			_createNavigationLinks = EnableNavigation && PresObject.FindButtonByName("Navigate") != null;
+			_createNavigationLinks = EnableNavigation && presObject.FindButtonByName("Navigate") != null;
 
 			Newtonsoft.Json.Linq.JObject chart;
 

@@ -224,7 +224,7 @@ namespace PrideRen
 
         private AlfaPOImage GetImageFromObject(string fileExt)
         {
-            return new AlfaPOImage(AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(pbgObject, pbgObject.BaseReference));
+            return new AlfaPOImage(AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(pbgObject, pbgObject.BaseReference, null));
         }
 
         protected override string GetTextXmlExport()

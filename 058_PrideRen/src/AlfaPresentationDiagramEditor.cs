@@ -48,7 +48,7 @@ namespace PrideRen
 			settings.GridMode = aDiagram.Attributes.GridMode;
 			settings.ElbowedConnections = aDiagram.Attributes.StraitConnection;
 			settings.CenterConnections = aDiagram.Attributes.CenterConnection;
-			settings.SmoothingLength = aDiagram.Attributes.SmoothingLength;
+			settings.SmoothingLength = (int)aDiagram.Attributes.SmoothingLength;
 			settings.WarnLayoutChanges = aDiagram.Attributes.WarnOnSemanticLayoutChanges;
 			settings.AutomaticallyRescan = aDiagram.Attributes.RescanOnLoad;
 			settings.SaveWorkInProgress = aDiagram.Attributes.SaveWorkInProgress;

@@ -499,7 +499,7 @@ namespace PrideRen {
 			//Restituisce il valore di una proprietà - da esibire nel profilo. 
 			
 			AlfaRefImageArray arr = new AlfaRefImageArray(); 
-			AlfaStrArray cultures = ms.MultiCultureManager.DataCultures; 
+			AlfaIntArray cultures = ms.MultiCultureManager.DataCultures; 
 			try
 			{
                 // The query's columns replace ShowProps, so FormatDataSet prints every column the

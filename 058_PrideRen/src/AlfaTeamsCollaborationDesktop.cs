@@ -1737,7 +1737,7 @@ WHERE CLBR.REFSTR = '{0}' ";
 				case { } s when s.StartsWith("PostBookmarkSnapshot"):					
 					// The bookmarks must be saved first, because CreateBookmarkLinks reads their
 					// guids.
-					AppBookMarkArray bmArray = base.Application.CreateBookmark(null, false); //this will save the bookmarks, so that appbookmarkguids can be read	
+					AppBookMarkArray bmArray = base.Application.CreateBookmark((Size?)null, false); //this will save the bookmarks, so that appbookmarkguids can be read	
 					List<AppBookmarkLink> bmLinks = base.Application.CreateBookmarkLinks(bmArray, false); //this has equal size to bmArray.
 					if (bmLinks.Count == 0)
 					{
@@ -1949,7 +1949,7 @@ WHERE CLBR.REFSTR = '{0}' ";
 					{
 
 						AlfaReference baseRef = View.BaseReference;
-						img = AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(presentationObject, baseRef);
+						img = AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(presentationObject, baseRef, null);
 					}
 				}
 			}

@@ -255,7 +255,7 @@ namespace PrideRen
 						cockpitDefEntry.ViewDef.Controls.TryRemoveControlDef(alfaControlDef2);
 					}
 				}
-				requiredService.SaveObjectDefinition(objectViewDef);
+				requiredService.SaveObjectDefinition(objectViewDef, mainPo.View.ObjectView);
 				initialDataSet = null;
 			}
 			catch (Exception)
@@ -352,7 +352,7 @@ namespace PrideRen
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Csm, ex.Message, ex, fulltrace: false, "AdaptLayout", "C:\\a\\1\\s\\Core\\PrideRen\\SubViews\\ContentAreaAddContentSubView.cs", 375);
+				LogHelper.WriteDebug(LogSubjects.Csm, ex.Message, ex, bCritical: false, "AdaptLayout", "C:\\a\\1\\s\\Core\\PrideRen\\SubViews\\ContentAreaAddContentSubView.cs", 375);
 			}
 		}
 
@@ -553,7 +553,7 @@ namespace PrideRen
 				// had one.
 				alfaViewEntry.SubEntries = subEntries;
 				objectViewDef.UpdateLastUpdateVersion();
-				requiredService.SaveObjectDefinition(objectViewDef);
+				requiredService.SaveObjectDefinition(objectViewDef, mainPo.View.ObjectView);
 				if (contPageLayout != null)
 				{
 					requiredService.SaveLayout(mainPo.View.ObjectView, cALayout);
@@ -599,7 +599,7 @@ namespace PrideRen
 			if (cboControl != null)
 			{
 				AlfaDataSet alfaDataSet = new AlfaDataSet();
-				alfaDataSet.AddColumn("Name", AlfaValueType.aluString, isKey: true);
+				alfaDataSet.AddColumn("Name", AlfaValueType.aluString, bAsSort: true);
 				alfaDataSet.AddEmptyRow();
 				alfaDataSet.PutValue(alfaDataSet.Count - 1, "Name", new AlfaStrValue(AlfaUIControlTexts.All.ToString(), Tr.Translate(AlfaUIControlTexts.All.GetDescription())));
 				alfaDataSet[alfaDataSet.Count - 1].IsSelected = true;
@@ -632,7 +632,7 @@ namespace PrideRen
 			listDef.ListOptions.SearchedColumns.Add("ItemName");
 			listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Image, "Picture", "", "", "");
 			listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Label, "ItemName", "", "Hint", "");
-			listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Checkbox, "Selected", "", "", "", hidden: true);
+			listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Checkbox, "Selected", "", "", "", bEditable: true);
 			listDef.ListOptions.CanDragRowColName = "Selected";
 		}
 
@@ -982,7 +982,7 @@ namespace PrideRen
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Csm, ex.Message, ex, fulltrace: false, "CheckMetaModelObjectExists", "C:\\a\\1\\s\\Core\\PrideRen\\SubViews\\ContentAreaAddContentSubView.cs", 1006);
+				LogHelper.WriteDebug(LogSubjects.Csm, ex.Message, ex, bCritical: false, "CheckMetaModelObjectExists", "C:\\a\\1\\s\\Core\\PrideRen\\SubViews\\ContentAreaAddContentSubView.cs", 1006);
 			}
 			return true;
 		}
@@ -1061,7 +1061,7 @@ namespace PrideRen
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Csm, ex.Message, ex, fulltrace: false, "EntryDefinedInObjectViewDef", "C:\\a\\1\\s\\Core\\PrideRen\\SubViews\\ContentAreaAddContentSubView.cs", 1075);
+				LogHelper.WriteDebug(LogSubjects.Csm, ex.Message, ex, bCritical: false, "EntryDefinedInObjectViewDef", "C:\\a\\1\\s\\Core\\PrideRen\\SubViews\\ContentAreaAddContentSubView.cs", 1075);
 			}
 			return false;
 		}
@@ -1109,11 +1109,11 @@ namespace PrideRen
 			}
 			AlfaDataSet alfaDataSet = new AlfaDataSet();
 			alfaDataSet = base.Cntx.CreateDataSet();
-			alfaDataSet.AddColumn("Picture", AlfaValueType.aluString, isKey: false);
-			alfaDataSet.AddColumn("Selected", AlfaValueType.aluBoolean, isKey: false);
-			alfaDataSet.AddColumn("ItemName", AlfaValueType.aluString, isKey: true);
-			alfaDataSet.AddColumn("ItemType", AlfaValueType.aluString, isKey: false);
-			alfaDataSet.AddColumn("Hint", AlfaValueType.aluString, isKey: false);
+			alfaDataSet.AddColumn("Picture", AlfaValueType.aluString, bAsSort: false);
+			alfaDataSet.AddColumn("Selected", AlfaValueType.aluBoolean, bAsSort: false);
+			alfaDataSet.AddColumn("ItemName", AlfaValueType.aluString, bAsSort: true);
+			alfaDataSet.AddColumn("ItemType", AlfaValueType.aluString, bAsSort: false);
+			alfaDataSet.AddColumn("Hint", AlfaValueType.aluString, bAsSort: false);
 			int colIndex = alfaDataSet.GetColIndex("ItemName");
 			int colIndex2 = alfaDataSet.GetColIndex("Selected");
 			int colIndex3 = alfaDataSet.GetColIndex("Hint");
@@ -1340,9 +1340,9 @@ namespace PrideRen
 				{
 					text7 = GetHintFromSystemContentRepoItem(base.Cntx.ModelSource, subEntry, allIndicators);
 				}
-				alfaDataSet.PutValue(alfaDataSet.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(text6));
+				alfaDataSet.PutValue(alfaDataSet.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(text6, "", ""));
 				alfaDataSet.PutValue(alfaDataSet.Count - 1, "ItemName", text2);
-				alfaDataSet.PutValue(alfaDataSet.Count - 1, "Selected", value: true);
+				alfaDataSet.PutValue(alfaDataSet.Count - 1, "Selected", aValue: true);
 				alfaDataSet.PutValue(alfaDataSet.Count - 1, "Hint", text7);
 				// Rows already on the page get references (1, n, 0). Indicator, evaluation and
 				// prototype candidates get (-1, n, 0). The one counter num runs across both data
@@ -1454,9 +1454,9 @@ namespace PrideRen
 							list2.Add(item + type.ToString());
 							alfaDataSet.AddEmptyRow();
 							string text11 = Tr.Translate(((AlfaPresentationDef)alfaViewDef).Comment);
-							alfaDataSet.PutValue(alfaDataSet.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(cockpitIcon));
+							alfaDataSet.PutValue(alfaDataSet.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(cockpitIcon, "", ""));
 							alfaDataSet.PutValue(alfaDataSet.Count - 1, "ItemName", text10);
-							alfaDataSet.PutValue(alfaDataSet.Count - 1, "Selected", value: true);
+							alfaDataSet.PutValue(alfaDataSet.Count - 1, "Selected", aValue: true);
 							alfaDataSet.PutValue(alfaDataSet.Count - 1, "Hint", text11);
 							alfaDataSet[alfaDataSet.Count - 1].Reference = new AlfaReference(1, num++, 0);
 							alfaDataSet[alfaDataSet.Count - 1].Tag = alfaControlDef2;
@@ -1573,9 +1573,9 @@ namespace PrideRen
 							alfaDataSet2.AddEmptyRow();
 							string text16 = GetEntryIcon(subEntry2, subEntry2.PresObjConfig);
 							string text17 = GetHintFromSystemContentRepoItem(base.Cntx.ModelSource, subEntry2, allIndicators);
-							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(text16));
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(text16, "", ""));
 							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "ItemName", text12);
-							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Selected", value: false);
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Selected", aValue: false);
 							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Hint", text17);
 							alfaDataSet2[alfaDataSet2.Count - 1].Reference = new AlfaReference(1, num++, 0);
 							alfaDataSet2[alfaDataSet2.Count - 1].Tag = subEntry2;
@@ -1597,10 +1597,10 @@ namespace PrideRen
 							string text18 = namedTObject2.Name;
 							string icon = GetIcon(AlfaViewEntry.Types.Indicator.ToString());
 							string text19 = namedTObject2.Object.Comments;
-							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(icon));
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(icon, "", ""));
 							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "ItemName", text18);
 							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Hint", text19);
-							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Selected", value: false);
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Selected", aValue: false);
 							alfaDataSet2[alfaDataSet2.Count - 1].Reference = new AlfaReference(-1, num++, 0);
 							alfaDataSet2[alfaDataSet2.Count - 1].Tag = namedTObject2;
 						}
@@ -1618,10 +1618,10 @@ namespace PrideRen
 							string text20 = namedTObject3.Name;
 							string icon2 = GetIcon(AlfaViewEntry.Types.Evaluation.ToString());
 							string text21 = namedTObject3.Object.Comments;
-							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(icon2));
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(icon2, "", ""));
 							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "ItemName", text20);
 							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Hint", text21);
-							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Selected", value: false);
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Selected", aValue: false);
 							alfaDataSet2[alfaDataSet2.Count - 1].Reference = new AlfaReference(-1, num++, 0);
 							alfaDataSet2[alfaDataSet2.Count - 1].Tag = namedTObject3;
 						}
@@ -1681,10 +1681,10 @@ namespace PrideRen
 							list2.Add(prototypeKey);
 							alfaDataSet2.AddEmptyRow();
 							string prototypePicture = GetConfigVisualizationPicture(dwPrototype.PresObjConfig);
-							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(prototypePicture));
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(prototypePicture, "", ""));
 							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "ItemName", dwPrototype.Caption);
 							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Hint", dwPrototype.Description);
-							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Selected", value: false);
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Selected", aValue: false);
 							alfaDataSet2[alfaDataSet2.Count - 1].Reference = new AlfaReference(-1, num++, 0);
 							alfaDataSet2[alfaDataSet2.Count - 1].Tag = dwPrototype;
 						}
@@ -1736,10 +1736,10 @@ namespace PrideRen
 							}
 							string text24 = GetEntryIcon(contRepoViewEntry4, contRepoViewEntry4.PresObjConfig);
 							string text25 = GetHintFromSystemContentRepoItem(base.Cntx.ModelSource, contRepoViewEntry4, allIndicators);
-							alfaDataSet2.PutValue(rowIndex, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(text24));
+							alfaDataSet2.PutValue(rowIndex, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(text24, "", ""));
 							alfaDataSet2.PutValue(rowIndex, "ItemName", text23);
 							alfaDataSet2.PutValue(rowIndex, "Hint", text25);
-							alfaDataSet2.PutValue(rowIndex, "Selected", value: false);
+							alfaDataSet2.PutValue(rowIndex, "Selected", aValue: false);
 							alfaDataSet2[rowIndex].Reference = new AlfaReference(1, num++, 0);
 							alfaDataSet2[rowIndex].Tag = contRepoViewEntry4;
 						}
@@ -1806,10 +1806,10 @@ namespace PrideRen
 								string text26 = GetEntryCaption(alfaViewEntry5, null);
 								string text27 = GetEntryIcon(contRepoViewEntry6, contRepoViewEntry6.PresObjConfig);
 								string text28 = GetHintFromSystemContentRepoItem(base.Cntx.ModelSource, alfaViewEntry5, allIndicators);
-								alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(text27));
+								alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(text27, "", ""));
 								alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "ItemName", text26);
 								alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Hint", text28);
-								alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Selected", value: false);
+								alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Selected", aValue: false);
 								alfaDataSet2[alfaDataSet2.Count - 1].Reference = new AlfaReference(1, num++, 0);
 								alfaDataSet2[alfaDataSet2.Count - 1].Tag = contRepoViewEntry6;
 							}
@@ -1876,7 +1876,7 @@ namespace PrideRen
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Csm, ex.Message, ex, fulltrace: false, "isBaseObjectDWB", "C:\\a\\1\\s\\Core\\PrideRen\\SubViews\\ContentAreaAddContentSubView.cs", 1906);
+				LogHelper.WriteDebug(LogSubjects.Csm, ex.Message, ex, bCritical: false, "isBaseObjectDWB", "C:\\a\\1\\s\\Core\\PrideRen\\SubViews\\ContentAreaAddContentSubView.cs", 1906);
 			}
 			return (item, item2);
 		}
@@ -2239,7 +2239,7 @@ namespace PrideRen
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Csm, ex.Message, ex, fulltrace: false, "GetHintFromSystemContentRepoItem", "C:\\a\\1\\s\\Core\\PrideRen\\SubViews\\ContentAreaAddContentSubView.cs", 2160);
+				LogHelper.WriteDebug(LogSubjects.Csm, ex.Message, ex, bCritical: false, "GetHintFromSystemContentRepoItem", "C:\\a\\1\\s\\Core\\PrideRen\\SubViews\\ContentAreaAddContentSubView.cs", 2160);
 			}
 			return result;
 		}

@@ -89,7 +89,7 @@ namespace PrideRen
                     {
                         var entry = new QuanoLix.AlfaViewEntry();
                         XmlSerializableUtils.CopyTo(repoPage, entry);
-                        entry.Name = CA_CustomizationManager.GetNewCustomPageName();
+                        entry.Name = CA_CustomizationManagerDef.GetNewCustomPageName();
                         repo.InstantiateRepositoryPage(entry);
                         newAdminDefinition.Add(entry);
                     }
@@ -104,7 +104,7 @@ namespace PrideRen
                 foreach (var item in deselectedItems)
                 {
                     var entryExistsInDef = currentEntries.Contains(item);
-                    if (entryExistsInDef && cmgr.IsEndUserPage(viewDef, item.Name))
+                    if (entryExistsInDef && cmgr.IsEndUserPage(mainPo.View.ObjectView, viewDef, item.Name))
                     {
                         item.Visibility = QuanoLix.Visibility.Hidden;
                         newAdminDefinition.Add(item);
@@ -135,7 +135,7 @@ namespace PrideRen
 
                 viewDef.Entries.AddRange(newAdminDefinition);
 
-                cmgr.SaveObjectDefinition(viewDef);
+                cmgr.SaveObjectDefinition(viewDef, mainPo.View.ObjectView);
                 // Cleared so the next GetDataSet takes a fresh snapshot of the saved setup.
                 initialDataSet = null;
             } catch (Exception)
@@ -275,8 +275,8 @@ namespace PrideRen
             var viewDef = mainPo.View.ObjectView.ObjectViewDef;
             // The admin definition wins; the expand definition is used only when no admin
             // definition exists.
-            var adminObjDef = customizationMngr.GetObjectDefinition<AlfaObjectViewDef>(viewDef, CA_CustomizationManager.DefinitionSource.Admin);
-            var expandObjDef = customizationMngr.GetObjectDefinition<AlfaObjectViewDef>(viewDef, CA_CustomizationManager.DefinitionSource.Expand);
+            var adminObjDef = customizationMngr.GetObjectDefinition<AlfaObjectViewDef>(mainPo.View.ObjectView, viewDef, CA_CustomizationManagerDef.DefinitionSource.User).Item1;
+            var expandObjDef = customizationMngr.GetObjectDefinition<AlfaObjectViewDef>(mainPo.View.ObjectView, viewDef, CA_CustomizationManagerDef.DefinitionSource.Original).Item1;
 
             AlfaObjectViewDef adminConf = null;
 

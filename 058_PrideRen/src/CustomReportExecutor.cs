@@ -17,7 +17,7 @@ using AlfaCore.GlobalFilterParams;
 
 namespace PrideRen
 {
-    public class CustomReportExecutor : GeneralQueryExecutor
+    public partial class CustomReportExecutor : GeneralQueryExecutor
     {
         private static readonly char[] _parameterPrefixes = new[] { '@', ':' };
         public static readonly IEqualityComparer<string> ParameterNamesComparer = new TextualParamNamesComparer();

@@ -1550,7 +1550,7 @@ namespace PrideRen
 				var controlNameColInfo = dsInfo.CreateColInfo(Tr.Translate("Control Name"), controlNameColumnIndex);
 				controlNameColInfo.ReadOnly = false;
 				// The Control Name column only offers the input controls of the view.
-				var rangeDs = _msDesignTime.Context.CreateStringDataSet(new AlfaStrArray(inputControlNames.ToArray()), includeEmpty: false, onlyOneRow: true, moreAllowed: false);
+				var rangeDs = _msDesignTime.Context.CreateStringDataSet(new AlfaStrArray(inputControlNames.ToArray()), bSort: false, bEmptyLine: false);
 				controlNameColInfo.Range = rangeDs;
 
 				foreach (var paramName in parameters)

@@ -47,7 +47,7 @@ namespace PrideRen
             // Controls are filled only after the view is built from the definition, since
             // FindControl looks in the live control tree.
             helpView = UpdateHlpCtrls(helpView);
-            SubView subView = new HelpContextSubView(helpView);
+            SubView subView = new HelpContextSubView(helpView, pm.ModelSource.ServiceProvider.GetRequiredService<AlfaCore.ModelSource.ModelSourceServices.IUserSessionModelSourceAccessor>(), HelpParentPane, HelpAccordianContent, HelpFooterCtrl);
             RegisterSubView(subView);
             subView.Boundary = Boundaries.MainContent;
             subView.Caption = Tr.Translate("Help");

@@ -242,7 +242,7 @@ namespace PrideRen
                 attr["stroke"] = "none";
                 if (tl.Caption.HasContent())
                 {
-                    TextMeasuring.StringRectangleObject[] laidout = tl.CaptionLayout;
+                    TextMeasuring.StringRectangleObject[] laidout = tl.CaptionLayout.ToArray();
                     foreach (TextMeasuring.StringRectangleObject s in laidout)
                     {
                         HtmlGenericControl c = t.CreateControl("tspan");

@@ -297,7 +297,7 @@ namespace PrideRen
 
                 if (presObjInst != null && presObjInst.GetWebExportSettings() != null)
                 {
-                    using (var img = AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(presObjInst, presObjInst.BaseReference))
+                    using (var img = AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(presObjInst, presObjInst.BaseReference, null))
                     {
                         // Images under 10 pixels high are treated as empty, and the bookmark is
                         // cleared.

@@ -133,7 +133,7 @@ namespace PrideRen
             {
                 AlfaStrArray cNames = valueDS.GetRowRefClassNames();
                 inplaceAlfaControl.View.SelectorInfo.SelectableClasses.Set(cNames);
-                inplaceAlfaControl.Suggestor = new AutoSuggestLists.DataSetSuggestList(valueDS);
+                inplaceAlfaControl.Suggestor = new DataSetSuggestList(valueDS);
             }
 
             string cInfo = attrValue.Def.ControlInfo;

@@ -133,7 +133,7 @@ public class AlfaChordDiagramBusinessGraphics : AlfaFusionChartsBusinessGraphicB
       },
       {
         "showToolTip",
-        AlfaFusionChartsBusinessGraphicBase.BoolToIntStr(bShowTooltip)
+        BoolToIntStr(bShowTooltip)
       },
       {
         "enableToggle",

@@ -24,5 +24,24 @@ namespace PrideRen
         {
             return Type == AlfaControlDef.MEMO;
         }
+
+        /// <summary>
+        /// Control type names as AlfaControl.Type holds them (the string constants of
+        /// ControlTypeNames), for callers that compare Type against AlfaControl.ControlTypes.
+        /// </summary>
+        public static class ControlTypes
+        {
+            public const string CheckedListBox = ControlTypeNames.CheckedListBox;
+        }
+
+        /// <summary>
+        /// Control sub-type names as AlfaControl.SubType holds them (the string constants of
+        /// ControlSubtypeNames), usable as case labels.
+        /// </summary>
+        public static class SubTypes
+        {
+            public const string IconLarge = ControlSubtypeNames.IconLarge;
+            public const string IconFree = ControlSubtypeNames.IconFree;
+        }
     }
 }

@@ -762,7 +762,7 @@ namespace PrideRen
                     if (AlfaValue.IsNullOrEmpty(aVal))
                         return true;
                     return false;
-                case AlfaDsFilterOperation.Equals:
+                case AlfaDsFilterOperation.EqualTo:
                 case AlfaDsFilterOperation.NotEquals:
                     bool equals = true;
                     if (AlfaValue.IsNullOrEmpty(aVal))
@@ -782,7 +782,7 @@ namespace PrideRen
                     }
                     else
                         equals = aVal.ToString().Trim().Equals(anItem.Arg1);
-                    if (anItem.Operation == AlfaDsFilterOperation.Equals)
+                    if (anItem.Operation == AlfaDsFilterOperation.EqualTo)
                         return equals;
                     return !equals;
                 case AlfaDsFilterOperation.InBetween:

@@ -522,7 +522,7 @@ public class AlfaLinechartGraphic : AlfaFusionChartsBusinessGraphicBase
         // background takes the font colour from the GUI scheme instead of the CSS variable.
         if (this.ThemeBasedBackgroundColor != "var(--torlafen-background-color-primary);")
         {
-            textColor = colors.AppFontColor.ToHtmlHex();
+            textColor = AlfaColorTranslator.ToHtmlHex(colors.AppFontColor);
         }
         
         var font = new ChartFontModel()
@@ -624,7 +624,7 @@ public class AlfaLinechartGraphic : AlfaFusionChartsBusinessGraphicBase
                     Name = SanitizeStringForJson(ls.Name),
                     Type = chartName,
                     ValueField = ls.Name != "" ? SanitizeStringForJson(ls.Name) : "value",
-                    Color = ls.Color != Color.Empty ? ls.Color.ToHtmlHex() : null,
+                    Color = ls.Color != Color.Empty ? AlfaColorTranslator.ToHtmlHex(ls.Color) : null,
                     Label = new PlainChartSeriesLabelsModel()
                     {
                         Font = new ChartFontModel()
@@ -859,7 +859,7 @@ public class AlfaLinechartGraphic : AlfaFusionChartsBusinessGraphicBase
             };
             if (serie.Color != Color.Empty)
             {
-                seriesDef["color"] = serie.Color.ToHtmlHex();
+                seriesDef["color"] = AlfaColorTranslator.ToHtmlHex(serie.Color);
             }
 
             series.Add(seriesDef);
@@ -908,7 +908,7 @@ public class AlfaLinechartGraphic : AlfaFusionChartsBusinessGraphicBase
                     
                 if (item.Color != Color.Empty)
                 {
-                    data["color"] = item.Color.ToHtmlHex();
+                    data["color"] = AlfaColorTranslator.ToHtmlHex(item.Color);
                 }
                 
                 if (!_createNavigationLinks)

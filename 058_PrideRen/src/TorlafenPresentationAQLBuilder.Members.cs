@@ -1,5 +1,7 @@
 using QuanoLix;
 using AlfaCore;
+using MibeNor.Model.Response;
+using PrideRen.NextGen;
 
 namespace PrideRen
 {
@@ -15,6 +17,32 @@ namespace PrideRen
             ev.PendingEvent = new PresentationEvent(ev);
             ev.Stop = true;
             CreateEditEvent(ModelSource, ev.PendingEvent, aBtnName, anEditorName, true);
+        }
+
+        /// <summary>
+        /// Class navigation button: turns the event into the designer event that opens the class
+        /// navigator view "ClassNavigatorView" for the button's class (inferred from the web app's
+        /// OpenClassNavigator, which opens Design_CustomizeClassNavigator=ClassNavigatorView for it).
+        /// </summary>
+        private void OpenClassNavigator(PresentationEvent ev)
+        {
+            ev.Type = PresentationEventType.Design_CustomizeClassNavigator;
+            ev.Arg = "ClassNavigatorView";
+        }
+
+        /// <summary>
+        /// Class documentation button: opens the meta-model help page of the button's class,
+        /// MetaModel_Help/MetaModel_&lt;class&gt;.html under the help path, in a new tab (inferred from
+        /// the web app's OpenClassDocumentation and the Navigate_ExternalUrl handling).
+        /// </summary>
+        private void OpenClassDocumentation(PresentationEvent ev)
+        {
+            string className = ev.ActionInfo.Button.ClassName;
+            string strUrl = System.IO.Path.Combine(AlfaHelpManager.GetHelpPath(ModelSource, true), "MetaModel_Help\\MetaModel_" + className + ".html").Replace("\\", "/");
+            ev.Arg = strUrl;
+            ev.SubType = ButtonOperation.OpenUrl;
+            ev.NavigationTarget = NavigationTargetOptions.NewTab;
+            ev.ResponseParts.Add(NavigateUrlModelFactory.Create(null, ev.NavigationTarget, strUrl, NavigateUrlModel.NavigationUrlNature.External));
         }
     }
 }

@@ -15,7 +15,7 @@ namespace PrideRen
 	/// <summary>
 	/// Summary description for TorlafenPresentationBusinessGraphics.
 	/// </summary>
-	public class AlfaPresentationBusinessGraphics : AlfaPresentationObject, IWebExportAware
+	public partial class AlfaPresentationBusinessGraphics : AlfaPresentationObject, IWebExportAware
 	{
         public const string ColorGroupEditorName = "ObjectColorGroupEditor_7213794732FF4F8495C95CB409DBCE91";
         public const string EditColorsButtonName = "EditColor";

@@ -49,7 +49,7 @@ namespace PrideRen
     /// Grid presentation object. It loads a TorlafenDataSet and handles selection, inline and bulk
     /// edits, tree state, cell navigation, client-side state and export.
     /// </summary>
-    public class AlfaPresentationDataSet : PageableDataSetBasedPO
+    public partial class AlfaPresentationDataSet : PageableDataSetBasedPO
     {
         public const string BulkUpdateDialogViewDefName = "BulkUpdateDialog";
         public const string BulkUpdateDialogSenderVar = "dw-bulkupdate-sender";

@@ -14,7 +14,7 @@ namespace PrideRen
 
     using Newtonsoft.Json.Linq;
 
-    public class AlfaPresentationDiagram : AlfaPresentationObject
+    public partial class AlfaPresentationDiagram : AlfaPresentationObject
     {
         public const string LayouterManagerButton = "DiagramLayouterManager";
         /// <summary>

@@ -220,7 +220,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                errorState.Set(e, AppError.ErrSeverity.ERROR);
+                errorState.Set(e, AppError.Error);
             }
 
             if (dataSet != null)
@@ -301,7 +301,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                errorState.Set(e, AppError.ErrSeverity.ERROR);
+                errorState.Set(e, AppError.Error);
             }
             finally
             {
@@ -361,7 +361,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                errorState.Set(e, AppError.ErrSeverity.ERROR);
+                errorState.Set(e, AppError.Error);
             }
         }
 

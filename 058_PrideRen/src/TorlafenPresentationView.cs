@@ -87,7 +87,7 @@ namespace PrideRen
                         if (report == null || report.State != AlfaReport.States.Completed || report.ExecuteOffline)
                         {
                             // report not completed
-                            if (AlfaCore.Application.WebAppMode == AlfaWebAppMode.Browser)
+                            if (Application?.WebAppMode == AlfaWebAppMode.Browser)
                             {
                                 control.Type = "Html";
                                 control.SubType = "EmbeddedHtml";
@@ -100,7 +100,7 @@ namespace PrideRen
                         }
                         break;
                     case AlfaViewType.DataWorkbench:
-                        DataWorkbench.DataWorkbenchDef dw = ms.DataWorkbenchManager.GetDataWorkbench(source);
+                        AlfaCore.DataWorkbench.DataWorkbenchDef dw = ms.DataWorkbenchManager.GetDataWorkbench(source);
                         referencedViewDef = new DataWorkbench.AlfaDataWorkbench(ms, dw).CreateViewDef();
                         break;
                     // Info and edit views yield no view definition and are not embedded.

@@ -12,7 +12,7 @@ using System.Net.Mail;
 
 namespace AlfaCore
 {
-  public class AlfaContext : IAlfaContext, ModelSource.ModelSourceServices.IClassTraitsService, ModelSource.ModelSourceServices.IClassInstanceValuesService, ModelSource.ModelSourceServices.IAlfaDataSetFactory
+  public partial class AlfaContext : IAlfaContext, ModelSource.ModelSourceServices.IClassTraitsService, ModelSource.ModelSourceServices.IClassInstanceValuesService, ModelSource.ModelSourceServices.IAlfaDataSetFactory
   {
     private AlfaModelSource ms;
     private QuanoLix.IAlfaLogWriter logWriter = null;

@@ -91,5 +91,25 @@ namespace AlfaCore
 				}
 			}
 		}
+
+		/// <summary>
+		/// Marks the row at anIndex as selected; other rows keep their state, so repeated calls
+		/// build a multiple selection. Inferred from ValueFieldFactoryHelper.SetRangeSelection, which
+		/// selects a range row by the index FindRowIndexByValue returned.
+		/// </summary>
+		public void Select(int anIndex)
+		{
+			if (anIndex >= 0 && anIndex < rows.Count)
+				rows[anIndex].IsSelected = true;
+		}
+
+		/// <summary>
+		/// Selects the row whose first-column text is aText; nothing when no row matches. Inferred
+		/// from ValueFieldFactoryHelper.SetRangeSelection (a value is matched as text in column 0).
+		/// </summary>
+		public void Select(string aText)
+		{
+			Select(FindRowIndexByValue(0, new AlfaStrValue(aText)));
+		}
 	}
 }

@@ -546,6 +546,17 @@ namespace AlfaCore
       string n = aName.ToUpperInvariant();
       return n.StartsWith("AU_") && (n.EndsWith("_KEY") || n.EndsWith("_KEY1") || n.EndsWith("_KEY2"));
     }
+
+    /// <summary>
+    /// The SQL type name (bare when nulls are allowed) of a column of the given type, as used for function
+    /// parameters and table-variable columns. Inferred from the calls in CTEToUDFConverter: with
+    /// isUnicode a String column becomes its Unicode form; a length of 0 takes the driver default.
+    /// </summary>
+    public string GetColumnTypeSqlName(AlfaDbColumnType aType, int aLength = 0, bool bAllowNulls = true, bool isUnicode = false)
+    {
+      AlfaDbColumnType type = isUnicode && aType == AlfaDbColumnType.String ? AlfaDbColumnType.UnicodeString : aType;
+      return GetColumnTypeSqlName(type, aLength, bAllowNulls);
+    }
   }
 
 }

@@ -97,7 +97,7 @@ namespace AlfaCore
 				// Single quotes are doubled so the value stays one literal, e.g. O'Neil becomes
 				// 'O''Neil'.
 				aSql.Where="(AND NAME = '"+QuoteLiteral(name)+"' BASECLASS = '"+QuoteLiteral(baseClass)+"')";
-				AlfaInstArray anInstances=aMS.GetDataSet(aSql);
+				AlfaDataSet anInstances=aMS.GetDataSet(aSql);
 				if (anInstances.Count!=0) throw new AlfaCoreException(Tr.Translate("An instance with the same name and base class already exists."));
 				aInst=aMS.CreateInstance(aClass);
 			}

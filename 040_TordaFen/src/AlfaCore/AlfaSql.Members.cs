@@ -27,5 +27,14 @@ namespace AlfaCore
 		/// The character that opens a parameter name in a native SQL query.
 		/// </summary>
 		public const string SEARCH_PATTERN_CHAR = ":";
+
+		/// <summary>
+		/// A query for all instances of aClassName with no shown columns and no sort order; the
+		/// callers (AlfaToRel, 093) read only the row references. Inferred from the two-argument form.
+		/// </summary>
+		public AlfaSql(string aClassName) :
+			this(aClassName, "", "", false)
+		{
+		}
 	}
 }

@@ -2151,7 +2151,7 @@ namespace AlfaCore
 				{
 					// Connection errors abort the whole run; other errors are logged and the next
 					// object continues.
-					if (exc.Error == AlfaDBError.SqlConnectionError)
+					if (exc.Error == AlfaDBErrors.SqlConnectionError)
 					{
 						throw;
 					}

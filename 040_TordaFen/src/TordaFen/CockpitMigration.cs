@@ -188,7 +188,7 @@ public class CockpitMigration
         colIndex = 0;
         for (int veI = 0; veI < aCockpitDef.Entries.Count; veI++)
         {
-            AlfaObjectCockpitViewEntry vEntry = aCockpitDef.Entries[veI];
+            AlfaViewEntry vEntry = aCockpitDef.Entries[veI];
             if (!vEntry.IsProfile)
             {
                 if (vEntry.IsGraphicView || vEntry.IsReport)

@@ -503,5 +503,197 @@ namespace AlfaCore
                 }
             }
         }
+        /// <summary>
+        /// Reads the newest page of messages of a channel and turns it into messages, newest first.
+        /// Inferred from the collaboration pane: it is the first page (GetChannelMessagesJSON), and
+        /// messages already in <paramref name="existingMessages"/> keep their loaded replies and read state.
+        /// </summary>
+        public List<BriritorTeamsMessage> GetLastChannelMessages(string teamId, string channelId, List<BriritorTeamsMessage> existingMessages)
+        {
+            string json = GetChannelMessagesJSON(teamId, channelId);
+            if (string.IsNullOrEmpty(json))
+            {
+                return new List<BriritorTeamsMessage>();
+            }
+            return ProccessChannelMessages(json, false, existingMessages);
+        }
+
+        /// <summary>
+        /// Turns a Graph list response ("value" array of chat messages) into messages. Inferred from
+        /// the callers: top-level posts come newest first, replies oldest first (the order the pane
+        /// shows); deleted and system messages are skipped; a post already in
+        /// <paramref name="existingMessages"/> keeps its loaded replies and read state.
+        /// </summary>
+        public List<BriritorTeamsMessage> ProccessChannelMessages(string json, bool bReadingReplies, List<BriritorTeamsMessage> existingMessages)
+        {
+            List<BriritorTeamsMessage> ret = new List<BriritorTeamsMessage>();
+            if (string.IsNullOrEmpty(json))
+            {
+                return ret;
+            }
+
+            JObject root = JObject.Parse(json);
+            JArray values = root["value"] as JArray;
+            if (values == null)
+            {
+                return ret;
+            }
+
+            foreach (JToken token in values)
+            {
+                JObject item = token as JObject;
+                if (item == null)
+                {
+                    continue;
+                }
+                BriritorTeamsMessage msg = ProcessMessageObject(item, bReadingReplies);
+                if (msg == null)
+                {
+                    continue;
+                }
+                if (!bReadingReplies && existingMessages != null)
+                {
+                    BriritorTeamsMessage known = existingMessages.Find((BriritorTeamsMessage m) => { return m.Id == msg.Id; });
+                    if (known != null)
+                    {
+                        msg.Replies = known.Replies;
+                        msg.RepliesRead = known.RepliesRead;
+                        msg.UnreadReplies = known.UnreadReplies;
+                        msg.Unread = known.Unread;
+                    }
+                }
+                ret.Add(msg);
+            }
+
+            if (bReadingReplies)
+            {
+                ret.Sort((BriritorTeamsMessage a, BriritorTeamsMessage b) => { return a.CreationDate.CompareTo(b.CreationDate); });
+            }
+            else
+            {
+                ret.Sort((BriritorTeamsMessage a, BriritorTeamsMessage b) => { return b.CreationDate.CompareTo(a.CreationDate); });
+            }
+            return ret;
+        }
+
+        /// <summary>
+        /// Turns one Graph chat message (JSON text, e.g. the content stored for a local post) into a
+        /// message; returns null when the text is not a chat message object. Inferred from the
+        /// collaboration pane, which falls back to the stored text when this returns null.
+        /// </summary>
+        public BriritorTeamsMessage ProcessCurrentMessage(string json, bool bReadingReplies)
+        {
+            if (string.IsNullOrWhiteSpace(json))
+            {
+                return null;
+            }
+            JObject item = JToken.Parse(json) as JObject;
+            if (item == null)
+            {
+                return null;
+            }
+            return ProcessMessageObject(item, bReadingReplies);
+        }
+
+        /// <summary>Reads the fields of one Graph chat message; null for deleted, system or id-less messages.</summary>
+        private BriritorTeamsMessage ProcessMessageObject(JObject item, bool bReadingReplies)
+        {
+            string id = (string)item["id"];
+            if (string.IsNullOrEmpty(id))
+            {
+                return null;
+            }
+            JToken deleted = item["deletedDateTime"];
+            if (deleted != null && deleted.Type != JTokenType.Null)
+            {
+                return null;
+            }
+            string messageType = (string)item["messageType"];
+            if (!string.IsNullOrEmpty(messageType) && !string.Equals(messageType, "message", StringComparison.OrdinalIgnoreCase))
+            {
+                return null;
+            }
+
+            BriritorTeamsMessage msg = new BriritorTeamsMessage();
+            msg.Id = id;
+            msg.ReplyToId = bReadingReplies ? ((string)item["replyToId"] ?? "") : "";
+            JToken created = item["createdDateTime"];
+            if (created != null && created.Type == JTokenType.Date)
+            {
+                msg.CreationDate = ((DateTime)created).ToLocalTime();
+            }
+            else if (created != null && created.Type == JTokenType.String)
+            {
+                DateTime date;
+                if (DateTime.TryParse((string)created, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind, out date))
+                {
+                    msg.CreationDate = date.ToLocalTime();
+                }
+            }
+            msg.Subject = (string)item["subject"] ?? "";
+
+            JObject user = item.SelectToken("from.user") as JObject;
+            if (user != null)
+            {
+                msg.UserDisplayName = (string)user["displayName"] ?? "";
+            }
+
+            JObject body = item["body"] as JObject;
+            if (body != null)
+            {
+                msg.ContentText = (string)body["content"] ?? "";
+                msg.IsHtml = string.Equals((string)body["contentType"], "html", StringComparison.OrdinalIgnoreCase);
+            }
+
+            JArray reactions = item["reactions"] as JArray;
+            if (reactions != null)
+            {
+                foreach (JToken reaction in reactions)
+                {
+                    string reactionType = (string)reaction["reactionType"];
+                    if (string.IsNullOrEmpty(reactionType))
+                    {
+                        continue;
+                    }
+                    int count = msg.Reactions.ContainsKey(reactionType) ? (int)msg.Reactions[reactionType] : 0;
+                    msg.Reactions[reactionType] = count + 1;
+                }
+            }
+
+            msg.bHtmlParseOK = true;
+            return msg;
+        }
+
+        /// <summary>
+        /// Posts a text with a link to a bookmark of the current view to a channel (or as a reply, see
+        /// PostMessage) and returns the new message id with the HTML content posted. Inferred from the
+        /// pane, which stores that content as the local post's HTML.
+        /// </summary>
+        public KeyValuePair<string, string> PostSnapshot(string teamId, string channelId, AppBookmarkLink bmLink, AlfaReference aPostCollaborationRef, string text)
+        {
+            StringBuilder html = new StringBuilder();
+            if (!string.IsNullOrEmpty(text))
+            {
+                html.Append(System.Net.WebUtility.HtmlEncode(text).Replace("\r\n", "\n").Replace("\n", "<br>"));
+                html.Append("<br>");
+            }
+            if (bmLink != null && !string.IsNullOrEmpty(bmLink.Link))
+            {
+                string caption = "";
+                if (bmLink.Bookmark != null)
+                {
+                    caption = string.IsNullOrEmpty(bmLink.Bookmark.Caption) ? bmLink.Bookmark.Name : bmLink.Bookmark.Caption;
+                }
+                if (string.IsNullOrEmpty(caption))
+                {
+                    caption = bmLink.Link;
+                }
+                html.Append("<a href=\"").Append(System.Net.WebUtility.HtmlEncode(bmLink.Link)).Append("\">");
+                html.Append(System.Net.WebUtility.HtmlEncode(caption)).Append("</a>");
+            }
+            string content = html.ToString();
+            string msgId = PostMessage(teamId, channelId, content, aPostCollaborationRef, false);
+            return new KeyValuePair<string, string>(msgId, content);
+        }
     }
 }

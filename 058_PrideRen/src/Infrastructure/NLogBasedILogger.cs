@@ -6,6 +6,7 @@ using QuanoLix.Logging.NLogBasedLogging;
 using MibeNor.Factories;
 using Microsoft.Extensions.Logging;
 using NLog;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 
 namespace PrideRen.Infrastructure
 {

@@ -6,6 +6,7 @@ using MibeNor.Model.Configuration;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using NLog;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 
 namespace PrideRen.Infrastructure
 {

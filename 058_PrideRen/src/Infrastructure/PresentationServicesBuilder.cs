@@ -39,7 +39,6 @@ using PrideRen.PresentationEventHandlers;
 using PrideRen.PresentationExport;
 using Microsoft.Extensions.Options;
 using QuanoLix.Cryptography;
-using Html = QuanoLix.Html;
 
 namespace PrideRen.Infrastructure {
  

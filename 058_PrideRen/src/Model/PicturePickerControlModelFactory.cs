@@ -1,4 +1,5 @@
 using QuanoLix;
+using AlfaCore;
 using AlfaCore.Infrastructure;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;

@@ -242,7 +242,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
         // alert icon then has no background colour.
         string? errorLevelColor = userModelSource.ThemeManager
             .GetCurrentStyle(userModelSource.User.GetCurrentUIThemeReference(userModelSource), "ErrorLevel", "Warning")?
-            .FirstOrDefault(al => al.StyleType == UIStyleType.Background)?.Value;
+            .FirstOrDefault(al => al.StyleType == UIStyleType.BackgroundColor)?.Value;
 
         // One icon instance serves both the cells that failed to apply changes and the warning
         // dialog below.
@@ -1251,7 +1251,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
                 aCell.Text = text;
 
                 var combo_range = pm.ModelSource.Context.CreateStringDataSet(this._valueFieldFactoryHelper.GetBooleanRange(colInfo.QueryProperty),
-                    alsoEmpty: false, sorted: false, alsoNull: false);
+                    bEmptyLine: false, bSort: false);
 
                 this._valueFieldFactoryHelper.SetRangeSelection(AlfaValueType.Bool, combo_range, aVal);
                 this._valueFieldFactoryHelper.GenerateFieldRangeUsingSelectedRows(aCell, combo_range);

@@ -26,6 +26,7 @@ using System.Text;
 using System.Threading;
 using System.Web;
 using MibeNor.Model.Response.AlfaControlModels.ValueControl;
+using SearcheableClassData = PrideRen.AutoSuggestSearchList.SearcheableClassData;
 
 namespace PrideRen.Model;
 
@@ -381,7 +382,7 @@ public class ValueFieldFactoryHelper
         var bIsLongTextControl = vt == AlfaValueType.alfaMemoValue;
         var bSwitchControl = vt == AlfaValueType.alfaBooleanValue && bShowBoolAsSwitch;
         var bIsPictureControl = vt is AlfaValueType.alfaPicValue;
-        var bIsMUEControl = vt is AlfaValueType.alfaWorkValue;
+        var bIsMUEControl = vt is AlfaValueType.AlfaUrlValue;
         var bIsDefaultInplaceControl = vt == AlfaValueType.alfaUndefined;
         // The picture factory is nullable, but it is used for picture types without a check.
         FileUploadRestrictionsModel? restrictionsModel = bIsPictureControl ? _picturePickerControlModelFactory.CreatePictureUploadRestrictions() : null;
@@ -695,7 +696,7 @@ public class ValueFieldFactoryHelper
         IEnumerable<string> GetRefs()
         {
             // Classes are sorted so that the same set always produces the same XML.
-            foreach (var clName in aClassNames.Order())
+            foreach (var clName in aClassNames.OrderBy(n => n))
             {
                 var classSettings = sol.GetClassSettings(clName, false);
                 if (classSettings is null)
@@ -1268,7 +1269,7 @@ public class ValueFieldFactoryHelper
         // The class entry is used only when the dynamic definition produced no entries.
         if (selectorDef.ClassEntries.Count == 0 && !string.IsNullOrEmpty(aClassName))
         {
-            selectorDef.CreateClassEntry(aClassName);
+            selectorDef.CreateClassEntry(aClassName, true);
         }
         
         if (selectorInfo.SelectableClasses.Count == 0)
@@ -1807,7 +1808,7 @@ public class ValueFieldFactoryHelper
                     // throws.
                     var fltRow = filterDs.Rows.FirstOrDefault(row => ((AlfaStrValue)row[0]).Datum == rowVal);
                     if (fltRow is not null)
-                        dsFilter.AddRow(fltRow);
+                        dsFilter.AddRow(fltRow, false);
                 }
 
                 result = dsFilter;

@@ -44,7 +44,7 @@ namespace PrideRen.SubViews
 
             // Only the part after the last colon is kept, so "a:b:c" gives "c". A name with no
             // colon, or an empty one, is kept whole.
-            _currentUIID = viewName.Split(":").Last();
+            _currentUIID = viewName.Split(':').Last();
 
             var definition = new AlfaViewDef
             {

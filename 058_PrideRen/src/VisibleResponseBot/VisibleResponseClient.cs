@@ -262,13 +262,13 @@ namespace PrideRen.VisibleResponseBot
                             }
                             dsResult.AddEmptyRow();
                             dsResult[dsResult.Count - 1].Reference = evtRef;
-                            dsResult.PutValue(dsResult.Count - 1, 0, evtRef);
+                            dsResult.PutValue(dsResult.Count - 1, "REFSTR", evtRef);
                             // EVT_REFSTR in the input becomes the event bus column; it is left
                             // unset when empty.
                             AlfaReference evtBusRef = dsInput.GetReference(i, "EVT_REFSTR");
                             if (!AlfaReference.IsNullOrEmpty(evtBusRef))
                             {
-                                dsResult.PutValue(dsResult.Count - 1, 1, new AlfaReference(evtBusRef));
+                                dsResult.PutValue(dsResult.Count - 1, "EVENT_BUS_REFSTR", new AlfaReference(evtBusRef));
                             }
                         }
                         catch(Exception e)

@@ -3,7 +3,7 @@ using System;
 namespace MibeNor.Model.Response
 {
 
-public class CheckBoxModel : AlfaControlModelBase
+public partial class CheckBoxModel : AlfaControlModelBase
 {	
 	public CheckBoxModel() : base()
 	{

@@ -231,7 +231,7 @@ namespace AlfaCore.Widget
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.EXCEPTION, ex.Message, e: ex);
+                    LogHelper.WriteDebug(LogSubjects.EXCEPTION, ex.Message, ex);
                 }
             }
             return hasChange;

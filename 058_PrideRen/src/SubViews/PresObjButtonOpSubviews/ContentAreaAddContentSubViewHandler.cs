@@ -221,7 +221,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
         #region Adapt Content Area Layout
 
-        void AdaptLayout(AlfaObjectViewDef caDef, AlfaViewEntry page, AlfaViewEntry entry, bool bIsAdd, QuanoLix.CALayout layout)
+        void AdaptLayout(AlfaObjectViewDef caDef, AlfaViewEntry page, AlfaViewEntry entry, bool bIsAdd, CALayout layout)
         {
             AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.AdaptCaLayout(layout, caDef, page, entry, bIsAdd);
         }
@@ -271,12 +271,12 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                 bool bIsTestMode = mainPo.View.Application.TestMode == AlfaViewTestMode.CustomizeObjectView;
                 CA_CustomizationManager custManager = Cntx.ModelSource.ServiceProvider.GetRequiredService<CA_CustomizationManager>();
-                (string customStr, string layoutStr) = custManager.GetCstmzStrings(caDef.Reference, bIsTestMode);
+                (string customStr, string layoutStr, _) = custManager.GetCstmzStrings(caDef.Reference, bIsTestMode);
 
                 // One layout object is deserialized once and mutated by every AdaptLayout call in
                 // the loop below. It is regenerated and saved only once, after all rows have been
                 // processed.
-                QuanoLix.CALayout layout = JsonConvert.DeserializeObject<QuanoLix.CALayout>(layoutStr);
+                CALayout layout = JsonConvert.DeserializeObject<CALayout>(layoutStr);
       
 
                 AlfaViewEntryArray entries = page.SubEntries;
@@ -602,7 +602,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.ErrorLevels.UnrecoverableRuntime);
+                aView.ErrorState.Set(e, AppError.RuntimeError);
             }
 
             cboControl = aView.FindControl(ContentAreaAddContentSubView.CboControlName) as AlfaControl;
@@ -963,7 +963,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 // its content repository section is among the selected sections.
                 if (subEntry.Type == AlfaViewEntry.Types.CategorizedVisualItem)
                 {
-                    ViewDefManager vm = Cntx.ModelSource.ViewManager;
+                    AlfaViewManager vm = Cntx.ModelSource.ViewManager;
                     QuanoLix.CategorizedVisualItem cvi = vm.GetCateorizedVisualItem(subEntry.Name);
 
                     return repoSections.Contains(cvi.ContentRepoSection);
@@ -1663,7 +1663,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             if (entryName.LastIndexOf("_") > 0)
                             {
                                 ContRepoViewEntry contentItemConfig = userContentRepoItemsInExpand?.Find(u => u.ConfigName == subEntry.ConfigName && u.Type == subEntry.Type);
-                                if (contentItemConfig != null && !string.IsNullOrEmpty(contentItemConfig.ParentRepItem))
+                                if (contentItemConfig != null && contentItemConfig.ParentRepItem?.IsEmpty == false)
                                 {
                                     ContRepoViewEntry parentSystemItemConfig = configEntries.Find(u => u.ViewConfigRef == contentItemConfig.ParentRepItem);
                                     if (parentSystemItemConfig != null)
@@ -2014,7 +2014,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                     if (entryName.LastIndexOf("_") > 0)
                                     {
                                         ContRepoViewEntry contentItemConfig = userContentRepoItemsInExpand?.Find(u => u.ConfigName == subEntry.ConfigName && u.Type == subEntry.Type);
-                                        if (contentItemConfig != null && !string.IsNullOrEmpty(contentItemConfig.ParentRepItem))
+                                        if (contentItemConfig != null && contentItemConfig.ParentRepItem?.IsEmpty == false)
                                         {
                                             ContRepoViewEntry parentSystemItemConfig = configEntries.Find(u => u.ViewConfigRef == contentItemConfig.ParentRepItem);
                                             if (parentSystemItemConfig != null)
@@ -2842,7 +2842,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             else if (subEntry.Type == AlfaViewEntry.Types.CategorizedVisualItem)
             {
-                ViewDefManager vm = Cntx.ModelSource.ViewManager;
+                AlfaViewManager vm = Cntx.ModelSource.ViewManager;
                 QuanoLix.CategorizedVisualItem cvi = vm.CategorizedVisualItems[subEntry.Name];
                 if (cvi != null)
                 {

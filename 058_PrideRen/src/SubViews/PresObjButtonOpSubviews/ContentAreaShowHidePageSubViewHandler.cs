@@ -298,7 +298,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             listDef.ListOptions.SearchedColumns.Add(ColNames.ItemName);
 
             listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Image, ColNames.Picture);
-            listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Text, ColNames.ItemName, hintPropertyName: ColNames.Hint);
+            listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Text, ColNames.ItemName, cellInfoColName: ColNames.Hint);
             listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.CheckBox, ColNames.Selected, "", "", "", true);
 
             // Rows are dragged by the Selected column.
@@ -558,7 +558,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
             var modes = new ContentAreaRepository.ViewConfigurationTable(Cntx.ModelSource).
                 GetContRepoItemsSharingModes(refs, Cntx.ModelSource.User.Reference, 
-                    ContentAreaRepository.ViewConfigurationTable.EntryType.Page);
+                    ContentAreaRepository.ViewConfigurationTable.EntryType.CAPage);
 
             foreach (var entry in entries)
             {
@@ -601,7 +601,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         break;
                     }
             }
-            return GenericListDef.ListOptionsDef.CreateImageDefinitionString(iconName, AlfaIconType.Image.ToString());
+            return GenericListDef.ListOptionsDef.CreateImageDefinitionString(iconName, AlfaIconType.Image.ToString(), "");
         }
 
         [AlfaMethod("ViewHandler", "OnButtonClick")]
