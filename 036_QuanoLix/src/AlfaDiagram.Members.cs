@@ -274,7 +274,7 @@ namespace QuanoLix
 			}
 			if (elementName == XmlConstants.Header || elementName == XmlConstants.Footer)
 			{
-				AlfaDiagramTextBox box = ReadXmlTextBox (xmlReader);
+				AlfaDiagramTitle box = ReadXmlTextBox (xmlReader);
 				if (elementName == XmlConstants.Header)
 					Header = box;
 				else
@@ -319,10 +319,10 @@ namespace QuanoLix
 		}
 		//--------------------------------------------------------------------
 		/// <summary>
-		/// The header or footer, wrapped in an element of its role (the text box writes its own
-		/// element inside).
+		/// The header or footer, wrapped in an element of its role (the title writes its own
+		/// diagram element inside).
 		/// </summary>
-		private static void WriteXmlTextBox (AlfaXmlWriter xmlWriter, string aTag, AlfaDiagramTextBox aBox)
+		private static void WriteXmlTextBox (AlfaXmlWriter xmlWriter, string aTag, AlfaDiagramTitle aBox)
 		{
 			if (aBox == null)
 			{
@@ -334,12 +334,12 @@ namespace QuanoLix
 		}
 		//--------------------------------------------------------------------
 		/// <summary>
-		/// The text box inside a "Header" or "Footer" element (null when it holds none); leaves the
+		/// The title diagram inside a "Header" or "Footer" element (null when it holds none); leaves the
 		/// reader after the element.
 		/// </summary>
-		private AlfaDiagramTextBox ReadXmlTextBox (XmlReader xmlReader)
+		private AlfaDiagramTitle ReadXmlTextBox (XmlReader xmlReader)
 		{
-			AlfaDiagramTextBox box = null;
+			AlfaDiagramTitle box = null;
 			string tag = xmlReader.Name;
 			if (xmlReader.IsEmptyElement)
 			{
@@ -351,11 +351,11 @@ namespace QuanoLix
 			{
 				if (xmlReader.NodeType == XmlNodeType.Element)
 				{
-					AlfaDiagramTextBox read = box == null ? CreateXmlObject (xmlReader.Name) as AlfaDiagramTextBox : null;
+					AlfaDiagramTitle read = box == null && xmlReader.Name == XmlConstants.Diagram
+						? new AlfaDiagramTitle (this, tag == XmlConstants.Header ? AlfaDiagramTitleType.Header : AlfaDiagramTitleType.Footer) : null;
 					if (read != null)
 					{
 						box = read;
-						box.Owner = this;
 						box.ReadXml (xmlReader);
 						xmlReader.Read ();
 					}
@@ -371,6 +371,33 @@ namespace QuanoLix
 			}
 			xmlReader.Read ();
 			return box;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Creates the header or footer (Header/dttHeader or Footer/dttFooter) as an empty title of
+		/// this diagram and sets it; an existing one is replaced. Marks the diagram modified.
+		/// </summary>
+		public AlfaDiagramTitle CreateDiagramTitle (AlfaDiagramTitleType aTitleType)
+		{
+			AlfaDiagramTitle title = new AlfaDiagramTitle (this, aTitleType);
+			if (aTitleType == AlfaDiagramTitleType.Header || aTitleType == AlfaDiagramTitleType.dttHeader)
+				Header = title;
+			else
+				Footer = title;
+			Modified = true;
+			return title;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Removes the header or footer of the diagram and marks the diagram modified.
+		/// </summary>
+		public void DeleteDiagramTitle (AlfaDiagramTitleType aTitleType)
+		{
+			if (aTitleType == AlfaDiagramTitleType.Header || aTitleType == AlfaDiagramTitleType.dttHeader)
+				Header = null;
+			else
+				Footer = null;
+			Modified = true;
 		}
 		//--------------------------------------------------------------------
 		/// <summary>

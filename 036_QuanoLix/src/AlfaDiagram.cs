@@ -140,8 +140,8 @@ namespace QuanoLix
 		public object ModelSource { get; set; }
 		public AlfaDiagramDrawState State { get; set; }
 		public AlfaDiagramAttributes Attributes { get; set; }
-		public AlfaDiagramTextBox Header { get; set; }
-		public AlfaDiagramTextBox Footer { get; set; }
+		public AlfaDiagramTitle Header { get; set; }
+		public AlfaDiagramTitle Footer { get; set; }
 		public AlfaDiagramUndoManager UndoManager
 		{
 			get { return undoManager; }

@@ -10,7 +10,7 @@ namespace QuanoLix
 	/// shape, its owner diagram, its state and persistent flags, its group membership and the
 	/// steps of interactive creation, moving and resizing. Appearance members hand on to the shape.
 	/// </summary>
-	public class AlfaDiagramObject : AlfaDiagramElement, IDisposable, IAlfaDiagramObject
+	public class AlfaDiagramObject : AlfaDiagramElement, IDisposable, IAlfaDiagramObject, IAlfaDiagramGraphObject
 	{
 		private static int lastUniqueId = 0;
 
@@ -177,6 +177,21 @@ namespace QuanoLix
 			BeforeRenderShape();
 			shape.State = state;
 			shape.RenderHtml5Svg();
+		}
+		/// <summary>
+		/// Draws the object through the graphics its draw state holds now (TorlafenSvgDiagramGraphic
+		/// swaps an SVG graphics into the state before calling it): hands the state on to the shape
+		/// like Draw and lets the shape draw. Inferred from that caller and RenderHtml5Svg.
+		/// </summary>
+		public virtual void Render()
+		{
+			if (state == null || shape == null || !Visible)
+			{
+				return;
+			}
+			BeforeRenderShape();
+			shape.State = state;
+			shape.Draw();
 		}
 		public virtual void Rescan() { }
 		public virtual AlfaDSize GetDefaultSize() { return new AlfaDSize(100, 50); }

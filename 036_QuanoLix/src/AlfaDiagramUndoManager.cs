@@ -91,6 +91,23 @@ namespace QuanoLix
 		}
 		//--------------------------------------------------------------------
 		/// <summary>
+		/// Closes the innermost open group, keeping it when aKeep is true; when false (the bracketed
+		/// action failed, as at the callers in AlfaDiagramControl.Events) its commands are dropped.
+		/// </summary>
+		public void CloseGroup (bool aKeep)
+		{
+			if (aKeep || openGroup == null)
+			{
+				CloseGroup ();
+				return;
+			}
+			AlfaDiagramCommandGroup group = openGroup;
+			openGroup = group.Parent;
+			group.Parent = null;
+			group.Dispose ();
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
 		/// Records an executed (or about to be executed) command. An inactive manager records
 		/// nothing.
 		/// </summary>

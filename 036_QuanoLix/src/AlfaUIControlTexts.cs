@@ -764,8 +764,37 @@ namespace QuanoLix
         AddNewPageCaption = 335,
         AUT_NO_STR = 336,
         ACCEPT = 337,
+        [Description("Close")]
+        GDVCelosePopup = 338,
         TITLE = Title,
         PROPERTIES = Properties,
         DESCRIPTION = Description,
+        // Names of the personal info subview (UserPersonalInfoSubviewFactory) for texts above.
+        [Description("Personal Info")]
+        GettingRegistered = UserPersonalInfo,
+        [Description("Click the arrow to upload a picture to Briritor. The picture can be in GIF, PNG, or JPG formats and may not be larger than 16 KB.")]
+        TestDownloadProfilePicture = PictureHint,
+        [Description("Upload Picture")]
+        SaveProfilePicture = UploadPicture,
+        [Description("Email")]
+        DefineEmail = Email,
+        [Description("Enter your email address. The email address is necessary for notification emails sent" +
+                       " in the context of various Briritor functionalities including, for example," +
+                       " assignments and monitors.")]
+        TestDefineEmail = EmailHint,
+        [Description("Change Email Address")]
+        SaveEmail = ChangeEmailAddress,
+        [Description("Current Password")]
+        DefineOldPassword = CurrentPassword,
+        [Description("Enter the user’s current password.")]
+        FieldRequired = CurrentPasswordHint,
+        [Description("New Password")]
+        DefineNewPassword = NewPassword,
+        [Description("Enter a new password for the user.")]
+        DefineNewPasswordText = NewPasswordHint,
+        [Description("Confirm New Password")]
+        RepeatNewPassword = ConfirmNewPassword,
+        [Description("Reenter the user’s new password.")]
+        RepeatNewPasswordFieldRequired = ConfirmNewPasswordHint,
     }
 }

@@ -25,6 +25,17 @@ namespace QuanoLix
 		}
 
 		/// <summary>
+		/// The first view whose name matches, ignoring case, and whose Type, written as text
+		/// (the help bot stores it as Type.ToString()), equals aType; null when there is none.
+		/// </summary>
+		public AlfaViewDef FindByNameAndType(string aName, string aType)
+		{
+			return Find(v => v != null
+				&& string.Equals(v.Name, aName, StringComparison.InvariantCultureIgnoreCase)
+				&& string.Equals(v.Type.ToString(), aType, StringComparison.InvariantCultureIgnoreCase));
+		}
+
+		/// <summary>
 		/// The first view whose Reference equals the given one; null when there is none.
 		/// </summary>
 		public AlfaViewDef FindByReference(AlfaReference aRef)

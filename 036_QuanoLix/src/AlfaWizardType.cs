@@ -6,6 +6,8 @@ namespace QuanoLix
     public enum AlfaWizardType : int
     {
         Straight = 1,
-        Tree = 2
+        Tree = 2,
+        DrillDown = 3,
+        Wizard = 4
     }
 }

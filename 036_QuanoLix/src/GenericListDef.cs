@@ -7,7 +7,7 @@ namespace QuanoLix
     /// <summary>
     /// List control definition with Type "GenericList" and its list options.
     /// </summary>
-    public class GenericListDef : AlfaControlDef
+    public partial class GenericListDef : AlfaControlDef
     {
         private ListOptionsDef optionsDef = new ListOptionsDef();
 
@@ -19,7 +19,7 @@ namespace QuanoLix
             optionsDef.SearchIcon = "torlafen torlafen-icon-search";
         }       
 
-        public class ListOptionsDef
+        public partial class ListOptionsDef
         {
             private List<ListColumnDef> colDefs = new List<ListColumnDef>();
 
@@ -90,7 +90,7 @@ namespace QuanoLix
                 CheckBox = Checkbox,
             }
 
-            public class ListColumnDef
+            public partial class ListColumnDef
             {
                 internal ListColumnDef(ColumnType aColType, string cellValueColName, string cellSubTextColName = "", string cellInfoColName = "",
                 string columnHeaderText = "", bool bEditable = false)

@@ -75,6 +75,7 @@ namespace QuanoLix
 		CheckBoxYesNo = 6,
 		Check = 7,
 		AsCheckBox = 8,
+		RadioButton = 9,
 		Checkbox = CheckBox,
 	}
 

@@ -21,5 +21,17 @@ namespace QuanoLix
 
         /// <summary>Name of the handler method that submits a sub-view (the "OnSubmit" button handlers of the sub-view handlers).</summary>
         public const string ON_SUBMIT = "OnSubmit";
+
+        /// <summary>Method type of a handler method run when a view is entered (written "OnEnterView" by the other handlers).</summary>
+        public const string UiOnEnterView = "OnEnterView";
+
+        /// <summary>Method type of a handler method a button calls (written "OnButtonClick" by the other handlers).</summary>
+        public const string UiOnButtonClick = "OnButtonClick";
+
+        /// <summary>Method type of a handler method that fills a control (written "OnGetControlData" by the other handlers).</summary>
+        public const string UiOnGetControlData = "OnGetControlData";
+
+        /// <summary>Method type of a handler method that fills a presentation object (written "OnGetPresentationData" by the other handlers).</summary>
+        public const string UiOnGetPresentationData = "OnGetPresentationData";
     }
 }

@@ -113,6 +113,16 @@ namespace QuanoLix
             public const string DataSet = AlfaControlDef.DataSet;
         }
 
+        /// <summary>
+        /// Values of Source of a presentation control: the name of the view definition's
+        /// presentation object it shows (inferred from Design_POSettingsSubViewFactory, which adds
+        /// a presentation object named "PO" beside the control whose Source is PO).
+        /// </summary>
+        public static class AlfaControlSource
+        {
+            public const string PO = "PO";
+        }
+
         /// <summary>The values of Dock; callers take them by nameof.</summary>
         public static class DockStyle
         {

@@ -9,7 +9,7 @@ namespace PrideRen;
 /// Builds the add-page panel: a caption box and an OK button, wrapped in an
 /// AddPageToContentAreaSubview.
 /// </summary>
-internal class AddPageToContentAreaSubviewFactory : AlfaPresentationObjectSubViewFactory
+internal partial class AddPageToContentAreaSubviewFactory : AlfaPresentationObjectSubViewFactory
 {
     AlfaViewDef? viewDef;
     public AddPageToContentAreaSubviewFactory(IAlfaPresentationManagerAccessor aPmAccessor, ContentAreaPresentationHelper presentationHelper) : base(aPmAccessor, presentationHelper)
@@ -30,7 +30,7 @@ internal class AddPageToContentAreaSubviewFactory : AlfaPresentationObjectSubVie
         view.InitWithoutGetData();
         view.CompleteInit();
 
-        SubView subView = new AddPageToContentAreaSubview(view, _presentationHelper);
+        SubView subView = new AddPageToContentAreaSubview(view, _presentationHelper, po);
         RegisterSubView(subView);
 
         subView.Caption = Tr.Translate(AlfaUIControlTexts.AddNewPageCaption.GetDescription());
@@ -94,7 +94,7 @@ internal class AddPageToContentAreaSubviewFactory : AlfaPresentationObjectSubVie
 
         // Submitting the button calls the handler's OnButtonClick.
         AlfaMethod method = new(AlfaObjectHandler.ONSUBMIT,
-            nameof(AddPageToContentAreaSubviewHandler.OnButtonClick));
+            AlfaMethod.UiOnButtonClick);
         ctlButton.Methods.Add(method);
     }
 }

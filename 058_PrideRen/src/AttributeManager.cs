@@ -710,7 +710,7 @@ namespace PrideRen
                             }
                             // A multi-value row shows a count summary instead of a value, built
                             // from the number of chosen items and the range size.
-                            aValueRow.Cells[imageColIndex].Set(AlfaDataSet.GetAvailabilityText(valueImages.Count, rangeCount));
+                            aValueRow.Values[imageColIndex].Set(AlfaDataSet.GetAvailabilityText(valueImages.Count, rangeCount));
                         }
                     }
                     break;
@@ -733,11 +733,11 @@ namespace PrideRen
                         {
                             // The cell is cleared before setting the text, and SetStringRangeValue
                             // then replaces it with the matching range value when one exists.
-                            aValueRow.Cells[imageColIndex].Clear();
-                            aValueRow.Cells[imageColIndex].Set(aStrVal);
+                            aValueRow.Values[imageColIndex].Clear();
+                            aValueRow.Values[imageColIndex].Set(aStrVal);
                             if (rangeDS != null)
                             {
-                                SetStringRangeValue(aValueRow.Cells[imageColIndex], aStrVal, rangeDS);
+                                SetStringRangeValue(aValueRow.Values[imageColIndex], aStrVal, rangeDS);
                             }
                         }
                         else
@@ -751,10 +751,10 @@ namespace PrideRen
                                 AlfaReference aRef = new AlfaReference(aDefRef.ClassId, aDefRef.InstanceId, i2 + 1);
                                 AlfaDataSetRow aSubValueRow = aValueRow.CreateSubRow();
                                 aSubValueRow.Reference = aRef;
-                                aSubValueRow.Cells[imageColIndex].Set(aStrValue);
+                                aSubValueRow.Values[imageColIndex].Set(aStrValue);
                                 if (rangeDS != null)
                                 {
-                                    SetStringRangeValue(aSubValueRow.Cells[imageColIndex], aStrValue, rangeDS);
+                                    SetStringRangeValue(aSubValueRow.Values[imageColIndex], aStrValue, rangeDS);
                                 }
                             }
                             SetRowCategory(aValueRow.Rows, "StringItem");
@@ -763,7 +763,7 @@ namespace PrideRen
                             {
                                 rangeCount = rangeDS.Count;
                             }
-                            aValueRow.Cells[imageColIndex].Set(AlfaDataSet.GetAvailabilityText(aStrArray.Count, rangeCount));
+                            aValueRow.Values[imageColIndex].Set(AlfaDataSet.GetAvailabilityText(aStrArray.Count, rangeCount));
                         }
                     }
                     break;
@@ -1297,7 +1297,7 @@ namespace PrideRen
                                                 aRowSubCount = aRow.Rows.Count;
                                             }
                                         }
-                                        aRow.Cells[imageColIndex].Set(AlfaDataSet.GetAvailabilityText(aRowSubCount, rangeCount));
+                                        aRow.Values[imageColIndex].Set(AlfaDataSet.GetAvailabilityText(aRowSubCount, rangeCount));
                                     }
                                 }
                                 break;

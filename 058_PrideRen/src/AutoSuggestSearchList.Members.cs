@@ -28,6 +28,37 @@ namespace PrideRen
         private IRuntimePathManager pathManager;
 
         /// <summary>
+        /// The searched classes as class data. Inferred from AssociatedObjectPropertiesService, which
+        /// adds classes through AddRange: each added entry is listed like AddClass does.
+        /// </summary>
+        public SearcheableClassDataList ClassSearchData => new SearcheableClassDataList(this);
+
+        /// <summary>Adds class data to the owning list's searched classes.</summary>
+        public class SearcheableClassDataList
+        {
+            private readonly AutoSuggestSearchList owner;
+
+            internal SearcheableClassDataList(AutoSuggestSearchList anOwner)
+            {
+                owner = anOwner;
+            }
+
+            public void Add(SearcheableClassData classData)
+            {
+                if (classData != null)
+                    owner.AddClass(classData.ClassName);
+            }
+
+            public void AddRange(IEnumerable<SearcheableClassData> classData)
+            {
+                if (classData == null)
+                    return;
+                foreach (var item in classData)
+                    Add(item);
+            }
+        }
+
+        /// <summary>
         /// Searches the given classes; repeated or empty class names are listed once or not at all,
         /// as with AddClass.
         /// </summary>

@@ -85,7 +85,7 @@ internal class ContentAreaAddContentFactory : AlfaPresentationObjectSubViewFacto
         ctlButton.TabIndex = tabIndex++;
 
         AlfaMethod method = new(AlfaObjectHandler.ONSUBMIT,
-            nameof(ContentAreaAddContentSubViewHandler.OnButtonClick));
+            AlfaMethod.UiOnButtonClick);
         ctlButton.Methods.Add(method);
         // Keeps the button where its Top and Left place it rather than in the default submit
         // position.
@@ -120,7 +120,7 @@ internal class ContentAreaAddContentFactory : AlfaPresentationObjectSubViewFacto
 
         // List rows come from the handler's OnGetControlData.
         AlfaMethod method = new(AlfaObjectHandler.ONGETLISTDATA,
-            nameof(ContentAreaAddContentSubViewHandler.OnGetControlData));
+            AlfaMethod.UiOnGetControlData);
         Lstucc.Methods.Add(method);
     }
 }

@@ -13,10 +13,11 @@ using System.Drawing.Text;
 using System.Linq;
 using static AlfaCore.DsInfoBase;
 using static PrideRen.DataSetPresentationExportLayoutCalculator;
+using BorderStyle = Syncfusion.DocIO.DLS.BorderStyle;
 
 namespace PrideRen
 {
-    public class DataSetPDFExporter : PDFExporBase
+    public partial class DataSetPDFExporter : PDFExporBase
     {
         private readonly FontStyleInfo defFontStyle = new();
         private readonly Color borderColor = Color.LightGray;
@@ -316,8 +317,8 @@ namespace PrideRen
         {
             // The printable area is the page minus its margins. It is swapped for landscape
             // because the page size is given in portrait.
-            SizeF sizeInLoRes = new SizeF(_pageSize.Width - _pageSetup.LeftMarginInLowResPoints - _pageSetup.RightMarginInLowResPoints,
-                _pageSize.Height - _pageSetup.TopMarginInLowResPoints - _pageSetup.BottomMarginInLowResPoints);
+            SizeF sizeInLoRes = new SizeF((float)(_pageSize.Width - _pageSetup.LeftMarginInLowResPoints - _pageSetup.RightMarginInLowResPoints),
+                (float)(_pageSize.Height - _pageSetup.TopMarginInLowResPoints - _pageSetup.BottomMarginInLowResPoints));
             if (_pageSetup.Orientation == ExportPageSetup.PageOrientation.Landscape)
             {
                 sizeInLoRes = new SizeF(sizeInLoRes.Height, sizeInLoRes.Width);

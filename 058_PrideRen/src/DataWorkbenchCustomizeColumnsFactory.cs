@@ -4,6 +4,7 @@ using AlfaCore;
 using PrideRen.DataWorkbench;
 using PrideRen.ContentArea;
 using PrideRen.Infrastructure;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace PrideRen
 {
@@ -57,7 +58,7 @@ namespace PrideRen
 
             SubView subViewContainerControl = useMultilevelWorkbench ? 
                 new PrideRen.SubViews.MultillevelDataWorkbenchCustomizeColumnsSubView(subView, po, UPDATE_BUTTON_NAME) : 
-                new DataWorkbenchCustomizeColumnsSubView(subView, po);
+                new DataWorkbenchCustomizeColumnsSubView(subView, po, pm.BriritorServicesProvider.GetRequiredService<IViewModelFactory>());
 
             SubView subv = subViewContainerControl;
             

@@ -13,7 +13,7 @@ namespace PrideRen
     /// <summary>
     /// Summary description for EditPageOfContentAreaSubviewFactory.
     /// </summary>
-    internal class EditPageOfContentAreaSubviewFactory : AlfaPresentationObjectSubViewFactory
+    internal partial class EditPageOfContentAreaSubviewFactory : AlfaPresentationObjectSubViewFactory
     {
         private AlfaViewDef viewDef;
         private AlfaObjectView caObjectView;
@@ -52,7 +52,7 @@ namespace PrideRen
             view.Globals[EditPageOfContentAreaSubview.POObjectDef] = (po).ObjectDef;
             view.InitWithoutGetData();
             view.CompleteInit();
-            SubView sv = new EditPageOfContentAreaSubview(view, _presentationHelper);
+            SubView sv = new EditPageOfContentAreaSubview(view, _presentationHelper, po);
             RegisterSubView(sv);
             sv.Caption = AlfaCore.Tr.Translate(AlfaUIControlTexts.CaPo_ContentArea_Tab_CAPO.GetDescription());
             sv.Position = ((System.Globalization.CultureInfo.CurrentCulture.TextInfo.IsRightToLeft) ? PositionType.Left : PositionType.Right);

@@ -210,8 +210,8 @@ namespace PrideRen
                                                                         ControlCaption          = e.ControlCaption,
                                                                         IsValueMandatory        = e.IsMandatory,
                                                                         ParameterValue          = e.ControlValue,
-                                                                        ProcessingHint          = e.AreWildCardStrings ? ParameterProcessingHint.SqlWildCard
-                                                                                                                       : (p.IsMandateMask ? ParameterProcessingHint.SqlAllowNull
+                                                                        ProcessingHint          = e.AreWildCardStrings ? ParameterProcessingHint.WildCardIfInputString
+                                                                                                                       : (p.IsMandateMask ? ParameterProcessingHint.MandateMask
                                                                                                                                           : ParameterProcessingHint.None),
                                                                         SourceControlType       = e.ControlType,
                                                                         SourceControlDefinedValueType = e.ControlDefinedValueType};
@@ -234,8 +234,8 @@ namespace PrideRen
                                                                     ControlCaption          = e.ControlCaption,
                                                                     IsValueMandatory        = e.IsMandatory,
                                                                     ParameterValue          = e.ControlValue,
-                                                                    ProcessingHint          = e.AreWildCardStrings ? ParameterProcessingHint.SqlWildCard
-                                                                                                                   : (p.IsMandateMask ? ParameterProcessingHint.SqlAllowNull
+                                                                    ProcessingHint          = e.AreWildCardStrings ? ParameterProcessingHint.WildCardIfInputString
+                                                                                                                   : (p.IsMandateMask ? ParameterProcessingHint.MandateMask
                                                                                                                                       : ParameterProcessingHint.None),
                                                                     SourceControlType       = e.ControlType,
                                                                     SourceControlDefinedValueType = e.ControlDefinedValueType};

@@ -369,7 +369,7 @@ namespace PrideRen
                     if (pres is object)
                     {
                         QuanoLix.AlfaReference evalRef = CurrentView.BaseReference;
-                        img = EssentialObjects.GetPresentationObjectImage(pres, evalRef, null);
+                        img = AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(pres, evalRef, null);
                     }
                 }
                 catch (Exception)

@@ -53,7 +53,7 @@ namespace PrideRen
             AlfaPOImage img = null;
             // The screen device context is the reference device for the metafile, so its
             // resolution sets the metafile's units.
-            Graphics pdrawgraph = Graphics.FromHwnd(0);
+            Graphics pdrawgraph = Graphics.FromHwnd(IntPtr.Zero);
             if (pdrawgraph == null)
                 return null;
 

@@ -72,7 +72,7 @@ namespace PrideRen
                                     // Only the first uploaded file is imported. An empty list
                                     // makes this indexing throw, and the catch below turns that
                                     // into a message.
-                                    err = dm.ImportData(files[0].FileName, files[0].InputStream);
+                                    err = dm.ImportData(files[0].Name, files[0].CreateReadStream());
 
                                     e.Stop = true;
                                     e.ActionInfo.NextOperation = ButtonOperation.ShowMessage;
@@ -186,7 +186,7 @@ namespace PrideRen
                                     {
                                         if (e.Sender != null && e.Sender.Activator != null)
                                         {
-                                            AlfaView.AlfaView v = e.Sender.Activator as AlfaView.AlfaView;
+                                            AlfaView v = e.Sender.Activator as AlfaView;
                                             if (v != null && v.ContextInstance != null && v.ContextInstance.Class != null && 
                                                 v.ContextInstance.Class.Name == "CntxAdifJobs")
                                             {

@@ -281,7 +281,7 @@ namespace PrideRen
             wizard.SimulationMode = true;
             // The selected step is remembered and restored after the search, though simulation
             // mode is left switched on.
-            var oldButton = wizard.SelectedButton.Id;
+            var oldButton = wizard.SelectedButton;
             var clsBase = wizard.ModelSource.FindClassById(wizard.BaseReference.ClassId);
             // The first step in button order that holds the property wins, searched depth first
             // through submenus.

@@ -62,16 +62,16 @@ public class PercentageDistributionGraphicsConverter
                 borderAttrs["x"] = borderAttrs["y"] = halfBorderThickness;
                 borderAttrs["width"] = (width - borderThickness).ToString();
                 borderAttrs["height"] = (height - borderThickness).ToString();
-                borderAttrs["stroke"] = _gr.BorderColor.ToHtml();
+                borderAttrs["stroke"] = AlfaColorTranslator.ToHtml(_gr.BorderColor);
                 borderAttrs["stroke-width"] = borderThickness.ToString();
                 borderAttrs["fill"] = _gr.BackgroundColor != Color.Empty
-                        ? _gr.BackgroundColor.ToHtml()
+                        ? AlfaColorTranslator.ToHtml(_gr.BackgroundColor)
                         : "none";
             }
 
             CreateCaptionElement(svg, _gr.Title);
             CreateCaptionElement(svg, _gr.Subtitle);
-            if (_gr.PresentationMode == PercentageDistribtionPresentationMode.Bar)
+            if (_gr.PresentationMode == PercentageDistributionGraphics.DistributionPresentationMode.Rectangle)
             {
                 CreateBarGraphics(svg);
             }
@@ -113,7 +113,7 @@ public class PercentageDistributionGraphicsConverter
         var label = aParent.CreateControl("text");
         var labelAttrs = label.Attributes;
         labelAttrs["fill"] = aColor != Color.Empty
-            ? aColor.ToHtml()
+            ? AlfaColorTranslator.ToHtml(aColor)
             : "black";
         labelAttrs["stroke"] = "none";
             
@@ -163,7 +163,7 @@ public class PercentageDistributionGraphicsConverter
             barAttrs["height"] = height;
 
             barAttrs["fill"] = unit.Color != Color.Empty
-                ? unit.Color.ToHtml()
+                ? AlfaColorTranslator.ToHtml(unit.Color)
                 : "none";
 
             // The legend entry is added to the SVG root, not to the item's group, so it is a
@@ -200,7 +200,7 @@ public class PercentageDistributionGraphicsConverter
             arcAttrs["d"] = pathVal.ToString();
                 
             arcAttrs["fill"] = unit.Color != Color.Empty
-                ? unit.Color.ToHtml()
+                ? AlfaColorTranslator.ToHtml(unit.Color)
                 : "none";
 
             CreateLegendEntry(aSvg, unit);
@@ -225,7 +225,7 @@ public class PercentageDistributionGraphicsConverter
         iconAttrs["width"] = legend.Width.ToString();
         iconAttrs["height"] = legend.Height.ToString();
         iconAttrs["fill"] = anItem.Color != Color.Empty
-            ? anItem.Color.ToHtml()
+            ? AlfaColorTranslator.ToHtml(anItem.Color)
             : "none";
 
         CreateTextEntry(group, _gr.LabelAttr, anItem.LegendLabelInfo);

@@ -7,7 +7,7 @@ namespace PrideRen
     /// parents, and its presentation objects and child controls are its children. Its members
     /// (ActivatorAction among them) stand in TorlafenControl.cs.
     /// </summary>
-    public partial class AlfaControl : IPresentationObject, IAlfaStyle
+    public partial class AlfaControl : IPresentationObject, IAlfaStyle, IAlfaControlItem
     {
         /// <summary>
         /// True when the control holds a value: text, a reference, dataset rows or a picture.

@@ -280,7 +280,7 @@ namespace PrideRen
                 ganttModel = new PlainChartModel
                 {
                     Type = "gantt",
-                    Tasks = new q<JArray>(new JArray()),
+                    Tasks = new { DataSource = new JArray() },
                     Columns = new List<TaskColumn>(),
                     ScaleType = "quarters",
                     Dependencies = depDa
@@ -353,7 +353,7 @@ namespace PrideRen
                     refArray.Add(rows[r].RefImage.Reference);
                 }
 
-                IDictionary<AlfaReference, DSIconInfo> iconsDetailsforGantt = this._anMs.GetInstanceIconsInfo(refArray);
+                IDictionary<AlfaReference, DSIconInfo> iconsDetailsforGantt = this._anMs.GetInstanceIconsInfo(refArray, AlfaIconType.Small);
 
                 for (int i = 0; i < rows.Count; i++)
                 {
@@ -591,7 +591,7 @@ namespace PrideRen
                     // Only as many rows as both the data set and the diagram hold are filled, with
                     // ganttData[i] paired to rows[i]. Rows with DSRowIndex -1 get no titleExp
                     // fields at all.
-                    int ticks = Math.Min(((List<AlfaDataSetRow>)ds.Rows).Count, rows.Count);
+                    int ticks = Math.Min(ds.Rows.Count, rows.Count);
                     for (int i = 0; i < ticks; i++)
                     {
                         string showText = string.Empty;
@@ -910,13 +910,13 @@ namespace PrideRen
                         }
                     }
                 }
-                q<JArray> q2 = new q<JArray>(ganttData);
+                var q2 = new { DataSource = ganttData };
                 JArray depArr = new JArray();
                 // Dependency type ids are the row positions in the ProjectDependencyType enum data
                 // set, and each type starts black.
                 AlfaDataSet ds1 = this.ms.Context.CreateEnumDataSet("ProjectDependencyType", false, false);
 
-                for (int j = 0; j < ((List<AlfaDataSetRow>)ds1.Rows).Count; j++)
+                for (int j = 0; j < ds1.Rows.Count; j++)
                 {
                     JObject depType = new JObject
                     {
@@ -1180,7 +1180,7 @@ namespace PrideRen
                 customToolbarItems = tbItems.ToArray();
 
                 // With bShowToolbar false no toolbar is sent at all.
-                dynamic toolbarItems = dmGantt.bShowToolbar ? new z<object[]>(customToolbarItems) : null;
+                dynamic toolbarItems = dmGantt.bShowToolbar ? new { Items = customToolbarItems } : null;
 
                 Editing editing = new Editing();
                 // Diagrams with a life cycle are shown read-only.
@@ -1343,7 +1343,7 @@ namespace PrideRen
                     bitmap!.Dispose();
                 }
             }
-            DSIconInfo iconInfo = ms.GetIconInfoByIconName(icon.Name);
+            DSIconInfo iconInfo = ms.GetIconInfoByIconName(icon.Name, AlfaIconType.Small);
             return (iconInfo.picPath, "width: " + iconInfo.height + "px; height: " + iconInfo.width + "px");
         }
         /// <summary>

@@ -91,7 +91,7 @@ namespace PrideRen
         private void ShowHideEnableMembers()
         {
             CardsViewReportDef t = baseObject as CardsViewReportDef;
-            SetMemberVisible("CardWidth", t.ControlLayout == LayoutType.Flow);
+            SetMemberVisible("CardWidth", t.ControlLayout == AlfaPresentationCardsView.LayoutType.Flow);
         }
 
     }

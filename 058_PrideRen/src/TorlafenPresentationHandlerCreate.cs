@@ -221,7 +221,7 @@ namespace PrideRen
                     {
                         EnableSemantcAction(e);
                     }
-                    catch (QuanoLix.ActionEnableException exc)
+                    catch (ActionEnableException exc)
                     {
                         e.ActionInfo.Message = exc.Message;
                         e.Type = PresentationEventType.Message_Show;
@@ -312,7 +312,7 @@ namespace PrideRen
                 {
                     EnableSemantcAction(e);
                 }
-                catch (QuanoLix.ActionEnableException exc)
+                catch (ActionEnableException exc)
                 {
                     e.ActionInfo.Message = exc.Message;
                     e.Type = PresentationEventType.Message_Show;
@@ -568,7 +568,7 @@ namespace PrideRen
               {
                 EnableSemantcAction(e);
               }
-              catch (QuanoLix.ActionEnableException exc)
+              catch (ActionEnableException exc)
               {
                 e.ActionInfo.Message = exc.Message;
                 e.Type = PresentationEventType.Message_Show;
@@ -722,7 +722,7 @@ namespace PrideRen
                     // pending.
                     if (e.Arg != null && e.Arg is AlfaRefArray && realSender as AlfaPresentationDataSet != null && ((AlfaPresentationDataSet)realSender).View.IsDataWorkbench && ((AlfaRefArray)e.Arg).Count == 0)
                     {
-                        ((AlfaPresentationDataSet)realSender).SetSelectorResult(e.ActionInfo, new AlfaRefArray());
+                        ((AlfaPresentationDataSet)realSender).SetSelectorResult(e, new AlfaRefArray());
                         e.NeedRescan = (e.PendingEvent == null);
                     }
                 }
@@ -750,7 +750,7 @@ namespace PrideRen
             AlfaPresentationDataSet ds = realSender as AlfaPresentationDataSet;
             if (ds != null)
             {
-                ds.SetSelectorResult(e.ActionInfo, ids);
+                ds.SetSelectorResult(e, ids);
                 e.NeedRescan = true;
             }
 

@@ -280,7 +280,7 @@ namespace PrideRen
 							AlfaPresentationDataSet dsView = realSender as AlfaPresentationDataSet;
 							if (dsView != null) 
 							{
-								dsView.SetSelectorResult(e.ActionInfo , objances);
+								dsView.SetSelectorResult(e , objances);
 								e.NeedRescan = true; 
 							}
 						}

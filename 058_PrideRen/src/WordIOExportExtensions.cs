@@ -19,7 +19,7 @@ using Syncfusion.DocIO.DLS;
 			vPageSetup.Margins.Bottom = (float) aPageSetup.BottomMarginInLowResPoints;
 			vPageSetup.Margins.Left = (float) aPageSetup.LeftMarginInLowResPoints;
 			vPageSetup.Margins.Right = (float) aPageSetup.RightMarginInLowResPoints;
-			vPageSetup.Orientation = (aPageSetup.Orientation == PageSetupOrientation.Portrait ? PageOrientation.Portrait : PageOrientation.Landscape);
+			vPageSetup.Orientation = (aPageSetup.Orientation == ExportPageSetup.PageOrientation.Portrait ? PageOrientation.Portrait : PageOrientation.Landscape);
 
 			return vSection;
 		}

@@ -959,6 +959,10 @@ namespace AlfaCore
                 if (inst == null)
                     throw new AlfaCoreException(Tr.Translate("The diagram has not been found: ") + aDiagram.Reference);
                 inst.PutValue(PROP_RUNTIME_CONTENT, aDiagram.ToXmlString());
+                // The original is saved: its work-in-progress version (if any) is obsolete.
+                AlfaReference wipRef = GetNewerVersion(aDiagram.Reference, src);
+                if (!wipRef.IsEmpty)
+                    src.DeleteInstance(wipRef);
                 bCommit = true;
             }
             finally
@@ -966,6 +970,190 @@ namespace AlfaCore
                 src.EndInMemoryTransaction(bCommit, false);
             }
             aDiagram.Modified = false;
+        }
+        #endregion
+
+        #region work in progress and new diagrams
+        /// <summary>Row type of a work-in-progress version of a runtime diagram.</summary>
+        public const string TYPE_WORKINPROGRESS = "WorkInProgress";
+
+        /// <summary>
+        /// The ALFA_DIAGRAMDEF row holding the work-in-progress version of the diagram aDiagramRef;
+        /// AlfaReference.Empty when there is none. Lead's decision (plainest form): such a row has
+        /// TYPE "WorkInProgress" and NAME = the original diagram's reference string.
+        /// </summary>
+        public AlfaReference GetNewerVersion(AlfaReference diagramRef, AlfaModelSource aMS)
+        {
+            AlfaModelSource src = aMS ?? ms;
+            if (AlfaReference.IsNullOrEmpty(diagramRef) || src.DB == null || src.FindClassByName(DIAGRAM_CLASS) == null)
+                return AlfaReference.Empty;
+            string name = diagramRef.ToString();
+            AlfaDataSet ds = src.GetDataSet(new AlfaSql(DIAGRAM_CLASS, PROP_NAME + "," + PROP_TYPE, PROP_NAME));
+            for (int i = 0; i < ds.Count; i++)
+            {
+                if (ds.GetString(i, PROP_TYPE) == TYPE_WORKINPROGRESS && ds.GetString(i, PROP_NAME) == name)
+                    return ds[i].Reference;
+            }
+            return AlfaReference.Empty;
+        }
+
+        /// <summary>
+        /// Reads the work-in-progress row aWipRef (its CONTENT is the diagram XML) into a diagram that
+        /// keeps the original's Reference (the row's NAME), so a later SaveRuntimeDiagram writes the
+        /// original. Errors stand in the diagram's ErrorState, as with LoadRuntimeDiagram.
+        /// </summary>
+        public AlfaDiagram LoadWorkInProgressDiagram(AlfaReference aWipRef, AlfaModelSource aMS)
+        {
+            AlfaModelSource src = aMS ?? ms;
+            AlfaDiagram diagram = new AlfaDiagram(this, src);
+            diagram.ErrorState = new ErrorState();
+            try
+            {
+                AlfaInstance inst = AlfaReference.IsNullOrEmpty(aWipRef) ? null : src.GetInstance(aWipRef);
+                if (inst == null)
+                {
+                    diagram.ErrorState.SetError(Tr.Translate("The diagram has not been found: ") + aWipRef);
+                    return diagram;
+                }
+                AlfaReference origRef;
+                if (src.Context.GetStrValue(aWipRef, PROP_TYPE) != TYPE_WORKINPROGRESS
+                    || !AlfaReference.TryParse(src.Context.GetStrValue(aWipRef, PROP_NAME), out origRef)
+                    || AlfaReference.IsNullOrEmpty(origRef))
+                {
+                    diagram.ErrorState.SetError(Tr.Translate("The object is not a work in progress diagram: ") + aWipRef);
+                    return diagram;
+                }
+                // The original supplies name, class and definition; the row supplies the content.
+                AlfaDiagram original = LoadRuntimeDiagram(origRef, src);
+                try
+                {
+                    if (original.ErrorState.IsError)
+                    {
+                        diagram.ErrorState = original.ErrorState;
+                        return diagram;
+                    }
+                    diagram.ReadXml(src.Context.GetStrValue(aWipRef, PROP_CONTENT));
+                    diagram.DiagramManager = this;
+                    diagram.ModelSource = src;
+                    diagram.Reference = origRef;
+                    diagram.ClassName = original.ClassName;
+                    if (string.IsNullOrEmpty(diagram.Name))
+                        diagram.Name = original.Name;
+                    if (string.IsNullOrEmpty(diagram.DiagramDefName))
+                        diagram.DiagramDefName = original.DiagramDefName;
+                    diagram.InitDiagramDefinition(src.AssemblyManager);
+                    diagram.Modified = false;
+                }
+                finally
+                {
+                    original.Dispose();
+                }
+            }
+            catch (Exception exc)
+            {
+                diagram.ErrorState = new ErrorState(exc);
+            }
+            return diagram;
+        }
+
+        /// <summary>
+        /// Stores aDiagram (ToXmlString) as the work-in-progress version of its instance
+        /// aDiagram.Reference: inserts or updates the ALFA_DIAGRAMDEF row of TYPE "WorkInProgress"
+        /// whose NAME is that reference (lead's decision); the original stays unchanged. Throws on failure.
+        /// </summary>
+        public void SaveWorkInProgressDiagram(AlfaDiagram aDiagram, AlfaModelSource aMS)
+        {
+            if (aDiagram == null)
+                throw new ArgumentNullException(nameof(aDiagram));
+            AlfaModelSource src = aMS ?? ms;
+            if (AlfaReference.IsNullOrEmpty(aDiagram.Reference))
+                throw new AlfaCoreException(Tr.Translate("The diagram has no object to be saved into"));
+            if (src.FindClassByName(DIAGRAM_CLASS) == null)
+                throw new AlfaCoreException(Tr.Translate("The class <" + DIAGRAM_CLASS + "> has not been found"));
+
+            src.StartInMemoryTransaction(true);
+            bool bCommit = false;
+            try
+            {
+                AlfaReference wipRef = GetNewerVersion(aDiagram.Reference, src);
+                AlfaInstance inst = wipRef.IsEmpty ? src.CreateInstance(DIAGRAM_CLASS) : src.GetInstanceForUpdate(wipRef);
+                inst.PutValue(PROP_NAME, aDiagram.Reference.ToString());
+                inst.PutValue(PROP_TYPE, TYPE_WORKINPROGRESS);
+                inst.PutValue(PROP_CONTENT, aDiagram.ToXmlString());
+                bCommit = true;
+            }
+            finally
+            {
+                src.EndInMemoryTransaction(bCommit, false);
+            }
+        }
+
+        /// <summary>
+        /// Creates an instance of createInfo.DiagramClass (NAME = DiagramName, DIAGRAMDEF = DiagramDef
+        /// when the class has them; linked to BaseReference through its BackProperty and the base
+        /// object's BaseProperty when given) in a transaction and returns its reference.
+        /// Inferred from the create info's members and the callers (DiagramViewReport, VST_Diagram).
+        /// </summary>
+        public AlfaReference CreateNewDiagramReference(AlfaDiagramCreateInfo createInfo, AlfaModelSource aMS)
+        {
+            return CreateNewDiagramReference(createInfo, null, aMS);
+        }
+
+        /// <summary>
+        /// As CreateNewDiagramReference(createInfo, aMS); a given aDiagram's XML (ToXmlString) is
+        /// written into the new instance's CONTENT as well, and aDiagram gets the new Reference.
+        /// </summary>
+        public AlfaReference CreateNewDiagramReference(AlfaDiagramCreateInfo createInfo, AlfaDiagram aDiagram, AlfaModelSource aMS)
+        {
+            if (createInfo == null)
+                throw new ArgumentNullException(nameof(createInfo));
+            AlfaModelSource src = aMS ?? ms;
+            AlfaClass diagramClass = src.FindClassByName(createInfo.DiagramClass);
+            if (diagramClass == null)
+                throw new AlfaCoreException(Tr.Translate("The class <" + createInfo.DiagramClass + "> has not been found"));
+
+            AlfaReference newRef;
+            src.StartInMemoryTransaction(true);
+            bool bCommit = false;
+            try
+            {
+                AlfaInstance inst = src.CreateInstance(createInfo.DiagramClass);
+                if (!string.IsNullOrEmpty(createInfo.DiagramName) && diagramClass.HasProperty(PROP_NAME))
+                    inst.PutValue(PROP_NAME, createInfo.DiagramName);
+                if (!string.IsNullOrEmpty(createInfo.DiagramDef) && diagramClass.HasProperty(PROP_DIAGRAMDEF))
+                    inst.PutValue(PROP_DIAGRAMDEF, createInfo.DiagramDef);
+                if (aDiagram != null && diagramClass.HasProperty(PROP_RUNTIME_CONTENT))
+                    inst.PutValue(PROP_RUNTIME_CONTENT, aDiagram.ToXmlString());
+                newRef = inst.Reference;
+
+                AlfaReference baseRef = createInfo.BaseReference;
+                if (!AlfaReference.IsNullOrEmpty(baseRef))
+                {
+                    if (!string.IsNullOrEmpty(createInfo.BackProperty) && diagramClass.HasProperty(createInfo.BackProperty))
+                        inst.PutValue(createInfo.BackProperty, baseRef);
+                    if (!string.IsNullOrEmpty(createInfo.BaseProperty))
+                    {
+                        AlfaClass baseClass = src.FindClassById(baseRef.ClassId);
+                        if (baseClass != null && baseClass.HasProperty(createInfo.BaseProperty))
+                        {
+                            AlfaInstance baseInst = src.GetInstanceForUpdate(baseRef);
+                            if (baseInst != null)
+                                baseInst.AdjoinRefValue(createInfo.BaseProperty, newRef);
+                        }
+                    }
+                }
+                bCommit = true;
+            }
+            finally
+            {
+                src.EndInMemoryTransaction(bCommit, false);
+            }
+            if (aDiagram != null)
+            {
+                aDiagram.Reference = newRef;
+                aDiagram.Modified = false;
+            }
+            return newRef;
         }
         #endregion
     }

@@ -14,5 +14,20 @@ namespace AlfaCore
       : this(sharedModelSourceAccessor, loggerFactory, false)
     {
     }
+
+    /// <summary>
+    /// A web model source layered directly over the given main source, without a shared source
+    /// accessor (inferred from AlfaStatelessModelSource, which passes its main source here): the
+    /// database is not deferred, so the shared-source consistency check never runs, and nothing
+    /// is logged.
+    /// </summary>
+    public AlfaWebModelSource(AlfaModelSource aWebMainSource)
+      : base(aWebMainSource)
+    {
+      _logger = Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance;
+      _databaseConsistencyChecked = false;
+      _isDeferredDbInitialisation = false;
+      _traceLogLevel = Microsoft.Extensions.Logging.LogLevel.Debug;
+    }
   }
 }

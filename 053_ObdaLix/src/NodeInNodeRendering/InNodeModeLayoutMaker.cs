@@ -440,7 +440,7 @@ static public class InNodeModeLayoutMaker
 
       if(fromObj.Connections != null && fromObj.Connections.Count != 0)
         {
-        foreach(var connObj in fromObj.Connections)
+        foreach(ObdaLixConnection connObj in fromObj.Connections)
           {
           if(connObj.ToObject != null && nodesHash.TryGetValue(connObj.ToObject, out Node? toNode))
             {

@@ -93,7 +93,7 @@ internal class AssociatedObjectPropertiesService : IAssociatedObjectPropertiesSe
                     // point to the same indicator class no matter what. This approach in turn requires not to define 
                     // requested indicator type in terms of its name, but in terms of its reference. Hence we need to
                     // load the visualization here to get the reference.
-                    AlfaIndTypeVisualization? indVisualization =
+                    var indVisualization =
                         _indicatorVisualizationService.GetIndicatorVisualization(indTypeString);
 
                     indTypeReference = indVisualization?.IndTypeRef;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using PrideRen.Infrastructure;
 using PrideRen.Model;

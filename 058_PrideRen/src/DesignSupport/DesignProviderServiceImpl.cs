@@ -85,7 +85,7 @@ namespace PrideRen.DesignSupport
             var doClean = false;
             // Taken exclusively so that no other request uses the session before the token has
             // been checked.
-            var session = (await sessionAccessor.AcquireUserSessionStateAsync(exclusive: true)).SetUserCultureForThread();
+            var session = (await sessionAccessor.AcquireUserSessionStateAsync(true)).SetUserCultureForThread();
             try
             {
                 if (!IsDesignContextValid(session.UserModelSource, contextStr))

@@ -281,7 +281,7 @@ internal class DesignStartServiceImpl : IDesignStartService
                     if (e.Tag is string sct && sct == DesignContextDefinitions.InitialDesignContentAreaRequest)
                     {
                         e.Tag = null;
-                        ContentAreaRepository.CA_ExpandCustomizationManager.DeleteConfigContentAreaUsageInstance(
+                        AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.DeleteConfigContentAreaUsageInstance(
                             _msAccessor.UserModelSource,
                             _msAccessor.UserModelSource.User.Reference,
                             xod.Reference

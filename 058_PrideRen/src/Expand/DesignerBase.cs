@@ -19,7 +19,7 @@ namespace PrideRen.Expand
     /// Base for designers that pair an explorer tree with a property grid; state records which node
     /// to refresh and whether to focus the selection.
     /// </summary>
-    public abstract class WebDesignerBase : AlfaPresentationObject
+    public abstract partial class WebDesignerBase : AlfaPresentationObject
     {
         protected string settingsKey = "";
 

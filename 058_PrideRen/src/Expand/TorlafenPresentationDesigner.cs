@@ -16,7 +16,7 @@ namespace PrideRen.Expand
     /// <summary>
     /// Base presentation object for advanced graphical design (mmDesigner and cmpDesigner)
     /// </summary>
-    public abstract class AlfaPresentationDesigner : AlfaPresentationObject
+    public abstract partial class AlfaPresentationDesigner : AlfaPresentationObject
     {
         /// <summary>
         /// Explorer object that has gaphical interface to represent objects (class model, user interfаce, assistants).
@@ -765,7 +765,7 @@ namespace PrideRen.Expand
             if (SelectedNode == null)
             {
                 // Throws if the explorer has no root and nothing was selected.
-                SelectNode(explorer.RootNode);
+                SelectNode((AlfaExplNode)explorer.RootNode);
             }
         }
     }

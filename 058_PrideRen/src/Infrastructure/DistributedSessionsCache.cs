@@ -297,7 +297,7 @@ namespace PrideRen.Infrastructure
 			}
 		}
 		
-		public async Task<(bool PasswordChanged, string Message)> ResetUserPasswordAsync(string aSessionId, string sUserName)
+		public async Task<(bool bSuccess, string sMessage)> ResetUserPasswordAsync(string aSessionId, string sUserName)
 		{
 			// Only the user name is passed on; aSessionId is not used.
 			return await _sessionStateFactory.CreateResetPasswordAsync(sUserName);

@@ -225,13 +225,13 @@ namespace PrideRen.Infrastructure
 		public Stream CreateWriteStream(string fileId)
 		{
 			// Create truncates, so writing the same ID again replaces the previous content.
-			return new FileStream(GetFilePathBase(fileId) + contentFileExtension, new FileStreamOptions(){Access=FileAccess.Write, Mode=FileMode.Create, Options=FileOptions.SequentialScan | FileOptions.Asynchronous});
+			return new FileStream(GetFilePathBase(fileId) + contentFileExtension, FileMode.Create, FileAccess.Write, FileShare.Read, 4096, FileOptions.SequentialScan | FileOptions.Asynchronous);
 		}
 
 		public Stream CreateWriteStreamForChunkUpload(string fileId)
 		{
 			// Append allows each chunk to add to the file; chunks must arrive in order.
-			return new FileStream(GetFilePathBase(fileId) + contentFileExtension, new FileStreamOptions(){Access=FileAccess.Write, Mode=FileMode.Append, Options=FileOptions.SequentialScan | FileOptions.Asynchronous});
+			return new FileStream(GetFilePathBase(fileId) + contentFileExtension, FileMode.Append, FileAccess.Write, FileShare.Read, 4096, FileOptions.SequentialScan | FileOptions.Asynchronous);
 		}
 	}
 }

@@ -16,6 +16,6 @@ namespace PrideRen.Infrastructure
         /// <summary>
         /// Reports success and, on success, the ID of the session created for the reset.
         /// </summary>
-        Task<(bool success, string sessionId)> CreateResetPasswordAsync(string sUserName);
+        Task<(bool bSucceed, string errorMessage)> CreateResetPasswordAsync(string sUserName);
     }
 }

@@ -1207,7 +1207,7 @@ public class DataTableControl : GenericControl
 
           while (header != null)
            {
-             string key = header.Id;
+             var key = header.Id;
              // Several end columns share the same parent chain. Stopping at the first parent
              // already drawn ensures each header cell is created only once per page.
              if (headerCells.Contains(key))
@@ -3748,7 +3748,7 @@ public class DataTableControl : GenericControl
                 { continue; }
 
                //Do not show column if it is already in the config
-               AlfaViewColDef cdef = q.ShowProperties.FindByClassAliasAndName(k, pr.Name);
+               var cdef = q.ShowProperties.FindByClassAliasAndName(k, pr.Name);
                if(cdef != null) 
                 { continue; }
 

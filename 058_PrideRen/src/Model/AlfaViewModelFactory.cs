@@ -5,7 +5,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.DataQuality;
 using PrideRen.DataWorkbench;
-using pm = PrideRen.PresentationManager;
 using MibeNor.Model.Response;
 using MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels;
 using PrideRen.Infrastructure;
@@ -45,7 +44,7 @@ namespace PrideRen.Model
             {
                 // Only views hosted as linkable objects, other than explorer views, get a caption;
                 // all others stay marked as embedded.
-                if (aView.HostingContentAreaItemType == ResponseComponentType.LinkableObject && !aView.IsExplorerView())
+                if (aView.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded && !aView.IsExplorerView())
                 {
                     bNamedView = false;
                     sCaption = AlfaCore.Tr.TranslateMM(aView.Caption);

@@ -1,5 +1,4 @@
 using MibeNor.Model.Response;
-using pm = PrideRen.PresentationManager;
 
 namespace PrideRen.Model
 {

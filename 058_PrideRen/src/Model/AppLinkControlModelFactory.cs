@@ -2,7 +2,6 @@ using QuanoLix;
 using PrideRen.NextGen;
 using MibeNor.Model.Response;
 using Microsoft.Extensions.Logging;
-using pm = PrideRen.PresentationManager;
 
 
 namespace PrideRen.Model

@@ -8,7 +8,6 @@ using PrideRen.NextGen.PresentationModelFactories;
 using MibeNor.Factories;
 using MibeNor.Model.Response;
 using Microsoft.AspNetCore.Http;
-using pm = PrideRen.PresentationManager;
 using MibeNor.Model.Response.AlfaControlModels;
 using Microsoft.Extensions.Configuration;
 

@@ -129,15 +129,15 @@ namespace PrideRen.Model
                                     // detected from the source; if parsing fails TryParse sets
                                     // currentIconType to the default enum value rather than
                                     // keeping the detected one.
-                                    var currentIconType = pm.ModelSource.IconManager.GetIconType(imageData.iconSrc);
-                                    if (!string.IsNullOrEmpty(imageData.iconType))
+                                    var currentIconType = pm.ModelSource.IconManager.GetIconType(imageData.imageSource);
+                                    if (!string.IsNullOrEmpty(imageData.imageName))
                                     {
-                                        Enum.TryParse(imageData.iconType, out currentIconType);
+                                        Enum.TryParse(imageData.imageName, out currentIconType);
                                     }
                                     if (currentIconType == AlfaIconType.UserIcon)
-                                        iconModel.IconSource = imageData.iconSrc; // для пользовательских иконок передаём путь не через сервис, а напрямую
+                                        iconModel.IconSource = imageData.imageSource; // для пользовательских иконок передаём путь не через сервис, а напрямую
                                     else
-                                        iconModel.IconSource = _pathManager.GetGalleryIconVirtualPath(imageData.iconSrc, currentIconType);
+                                        iconModel.IconSource = _pathManager.GetGalleryIconVirtualPath(imageData.imageSource, currentIconType);
                                     iconModel.IconSourceType = currentIconType == AlfaIconType.UserIcon ?
                                         IconModel.IconSourceTypes.UserFile : IconModel.IconSourceTypes.GalleryIcon;
                                     break;

@@ -366,7 +366,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
                 // ToList runs the selection immediately and once. BuilderState's row counter
                 // advances in row order, and a lazy sequence would number the rows again each time
                 // it was enumerated.
-                model.Rows = collector.EnumerateAllRows()
+                model.Rows = collector.EnumerateAllRows(null)
                     .Select(row => this.CreateRowModel(ds, row, bs, poDataSet))
                     .ToList();
                 model.HierarchyLevel = collector.HierarchyLevel;
@@ -707,7 +707,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
                 // Splits at the first colon only, so the name part may itself contain colons. An
                 // unknown type prefix leaves INHERIT. With no colon at all, the icon manager
                 // decides the type.
-                var subStrings = iconString!.Split(":", 2);
+                var subStrings = iconString!.Split(new[] { ':' }, 2);
                 if (subStrings.Length == 2)
                 {
                     iconString = subStrings[1];
@@ -1041,7 +1041,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
 
         }
         aCell.TextHorizontalAlignment = aCellInfo?.IsAlignmentExplicitlySet == true
-                    ? this._intenralHorAlignmentToPresModelHorAlignmentMap[aCellInfo.Alignment]
+                    ? _intenralHorAlignmentToPresModelHorAlignmentMap[aCellInfo.Alignment]
                     : null;
 
         var additionalPic = aCellInfo?.AdditionalPicture;
@@ -1110,7 +1110,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
 
                     if (aCellInfo?.IsAlignmentExplicitlySet == true)
                     {
-                        aCell.TextHorizontalAlignment = this._intenralHorAlignmentToPresModelHorAlignmentMap[aCellInfo.Alignment];
+                        aCell.TextHorizontalAlignment = _intenralHorAlignmentToPresModelHorAlignmentMap[aCellInfo.Alignment];
                         if (aCellInfo.IconFilter is not null)
                         {
                             aCell.IconAltText = !string.IsNullOrEmpty(aCellInfo.IconFilter.IconAltText)
@@ -1194,7 +1194,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
 
                     if (aCellInfo?.IsAlignmentExplicitlySet == true)
                     {
-                        aCell.TextHorizontalAlignment = this._intenralHorAlignmentToPresModelHorAlignmentMap[aCellInfo.Alignment];
+                        aCell.TextHorizontalAlignment = _intenralHorAlignmentToPresModelHorAlignmentMap[aCellInfo.Alignment];
                         if (aCellInfo.IconFilter is not null)
                         {
                             aCell.IconAltText = !string.IsNullOrEmpty(aCellInfo.IconFilter.IconAltText)

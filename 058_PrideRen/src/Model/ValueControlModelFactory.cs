@@ -101,7 +101,7 @@ namespace PrideRen.Model
                 }
             } else if (!AlfaDataSet.IsNullOrEmpty(aControl.DataSet)) {
                 for (var i = 0; i < aControl.DataSet.Count; ++i) {
-                    var refImage = aControl.DataSet.GetRefImage(i);
+                    var refImage = aControl.DataSet.GetRefImage(i, " ");
                     AddAnchor(cs, valueControlModel, aControl.PropertyName, i, refImage.Image, refImage.Reference);
                 }
             }
@@ -226,7 +226,7 @@ namespace PrideRen.Model
                     } else if (!string.IsNullOrEmpty(dataProp.EnumInfo)
                            && (dataProp.Type == AlfaValueType.EnumInt || dataProp.Type == AlfaValueType.EnumString || dataProp.Type == AlfaValueType.EnumStringArray))
                     {
-                        ds = _valueFieldFactoryHelper.CreateRangeDataSetFromSqlAndSource(rangeQueryDef, _valueFieldFactoryHelper.GetEnumDataset(dataProp.EnumInfo, false), baseRef);
+                        ds = _valueFieldFactoryHelper.CreateRangeDataSetFromSqlAndSource(rangeQueryDef, _valueFieldFactoryHelper.GetEnumDataset(dataProp.EnumInfo, false, false), baseRef);
 
                         var (bg, fg, border, picture, text) = _valueFieldFactoryHelper.GetEnumColorPictureAndText(dataProp.EnumInfo, aValue);
                         vfm.Text = text;
@@ -247,7 +247,7 @@ namespace PrideRen.Model
                         }
                     } else if (propertyName == "ObjectState") {
                         ds = _valueFieldFactoryHelper.CreateRangeDataSetFromSqlAndSource(rangeQueryDef, _valueFieldFactoryHelper.CreateTranslatedStringsDataset(_valueFieldFactoryHelper.GetObjectStateNames(), true), baseRef);
-                        var (bg, border, text) = _valueFieldFactoryHelper.GetObjectStateEnumColorsAndText(aValue);
+                        var (bg, border, text) = _valueFieldFactoryHelper.GetObjectStateEnumColorsAndText(aValue, null);
                         vfm.Text = text;
                         if (bg != Color.Empty) {
                             vfm.BgColor = ColorTranslator.ToHtml(bg);
@@ -263,7 +263,7 @@ namespace PrideRen.Model
                         var statusManager = new AlfaReleaseStatusManager(ms);
                         statusManager.Init(ctx);
                         ds = _valueFieldFactoryHelper.CreateRangeDataSetFromSqlAndSource(rangeQueryDef, _valueFieldFactoryHelper.GetStatusDataset(className, statusManager), baseRef);
-                        var (fgCol, bgCol, borderCol, text) = _valueFieldFactoryHelper.GetStatusColorsAndText(aValue, className, statusManager);
+                        var (fgCol, bgCol, borderCol, text) = _valueFieldFactoryHelper.GetStatusColorsAndText(aValue, className, statusManager, null);
                         // Status colours are written only when at least one colour or text is set;
                         // otherwise the field keeps its plain look.
                         if (fgCol != Color.Empty || bgCol != Color.Empty || !string.IsNullOrEmpty(text)) {
@@ -405,7 +405,7 @@ namespace PrideRen.Model
                     if (genericAttr.Type == AttributeType.Range)
                         ds = _valueFieldFactoryHelper.GetRangeDataSet(genericAttr.Range, true, true, genericAttr.GetTranslatedRange(ms.DataCulture));
                     else
-                        ds = _valueFieldFactoryHelper.GetEnumDataset(genericAttr.RawType, true);
+                        ds = _valueFieldFactoryHelper.GetEnumDataset(genericAttr.RawType, true, false);
 
                     // RawType may carry a prefix; only the part after the last ":" names the enum
                     // used for colours and picture.

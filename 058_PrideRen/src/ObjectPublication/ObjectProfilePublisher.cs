@@ -54,7 +54,7 @@ namespace PrideRen.ObjectPublication
             {
                 AlfaProfileView alfaPView = new AlfaProfileView(cntx.ModelSource, objInst, profileDef);
 
-                AlfaViewEntryCstm alfaVECstm = alfaPView.ProfileCstm;
+                AlfaViewCstm alfaVECstm = alfaPView.ProfileCstm;
             }
 
             String aHeaderString = "";

@@ -377,5 +377,114 @@ namespace PrideRen.PowerPoint
             presentation.Save(aFileName, SaveFormat.Pptx);
         }
         #endregion
+
+        #region Open, append, clone
+        /// <summary>
+        /// Replaces the deck with the pptx file: its size, layouts and slides. The grid starts
+        /// empty; the first layout is the one new slides use.
+        /// </summary>
+        public void OpenDocument(string aFileName)
+        {
+            using (FileStream fs = File.OpenRead(aFileName))
+            {
+                OpenDocument(fs);
+            }
+        }
+
+        /// <summary>
+        /// Replaces the deck with the pptx read from the stream (a template or a generated entry).
+        /// </summary>
+        public void OpenDocument(Stream aStream)
+        {
+            SetPresentation(new Presentation(aStream));
+        }
+
+        /// <summary>
+        /// Appends copies of the slides of the other deck, each on this deck's layout of the same
+        /// name (the current layout where this deck lacks it). Inferred from the callers, which
+        /// merge generated entry decks into the master deck in order.
+        /// </summary>
+        public void AppendDocument(AsposeSlideExporter aDocument)
+        {
+            foreach (ISlide source in aDocument.Presentation.Slides)
+            {
+                string layoutName = source.LayoutSlide != null ? source.LayoutSlide.Name : null;
+                ILayoutSlide layout = presentation.LayoutSlides.FirstOrDefault(l => l.Name == layoutName) ?? layoutSlide;
+                ISlide slide = presentation.Slides.AddEmptySlide(layout);
+                slide.Name = source.Name;
+                foreach (IShape shape in source.Shapes)
+                    slide.Shapes.AddClone(shape);
+            }
+        }
+
+        /// <summary>
+        /// A separate deck with copies of this one's layouts and slides and the same settings, so
+        /// that filling it leaves this one (a shared template prototype) unchanged.
+        /// </summary>
+        public AsposeSlideExporter Clone()
+        {
+            Presentation copy = new Presentation();
+            copy.SlideSize.SetSize(presentation.SlideSize.Size.Width, presentation.SlideSize.Size.Height);
+            List<ILayoutSlide> defaultLayouts = copy.LayoutSlides.ToList();
+            foreach (ILayoutSlide layout in presentation.LayoutSlides)
+                copy.LayoutSlides.AddClone(layout);
+            // The copy keeps only this deck's layouts, not the default one of a new deck.
+            foreach (ILayoutSlide layout in defaultLayouts)
+                copy.LayoutSlides.Remove(layout);
+
+            AsposeSlideExporter exp = new AsposeSlideExporter();
+            exp.SetPresentation(copy);
+            ILayoutSlide current = copy.LayoutSlides.FirstOrDefault(l => l.Name == layoutSlide.Name);
+            if (current != null)
+                exp.layoutSlide = current;
+            exp.AppendDocument(this);
+            exp.OrgSlideSize = OrgSlideSize;
+            exp.OutputPath = OutputPath;
+            exp.mfOptions = mfOptions;
+            exp.IsCustomLayout = IsCustomLayout;
+            exp.ContentShape = ContentShape;
+            exp.shapeValueDict = new Dictionary<string, object>(shapeValueDict);
+            exp.TemplateGuid = TemplateGuid;
+            exp.SetSlideInfo();
+            return exp;
+        }
+
+        /// <summary>
+        /// The layouts by name with their placeholder shapes by shape name (placeholder index and
+        /// type), for mapping publication values onto template slides. The first layout of a name
+        /// wins.
+        /// </summary>
+        public LayoutDictionary CreateLayoutInfo()
+        {
+            LayoutDictionary layouts = new LayoutDictionary();
+            foreach (ILayoutSlide layout in presentation.LayoutSlides)
+            {
+                if (layouts.ContainsKey(layout.Name))
+                    continue;
+                ShapeDictionary shapes = new ShapeDictionary();
+                foreach (IShape shape in layout.Shapes)
+                {
+                    if (shape.Placeholder != null && !shapes.ContainsKey(shape.Name))
+                        shapes.Add(shape.Name, new Tuple<uint, PlaceholderType>(shape.Placeholder.Index, shape.Placeholder.Type));
+                }
+                layouts.Add(layout.Name, shapes);
+            }
+            return layouts;
+        }
+
+        void SetPresentation(IPresentation aPresentation)
+        {
+            if (presentation != null)
+                presentation.Dispose();
+            presentation = aPresentation;
+            layoutSlide = presentation.LayoutSlides[0];
+            layoutSize = presentation.SlideSize.Size;
+            OrgSlideSize = layoutSize;
+            currSlide = null;
+            slideDict.Clear();
+            slideCount = Size.Empty;
+            SetSlideInfo();
+        }
+        #endregion
     }
 }

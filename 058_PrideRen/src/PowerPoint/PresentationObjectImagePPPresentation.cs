@@ -43,8 +43,8 @@ namespace PrideRen.PowerPoint
 
             //get the size of the image on the screen in mm
             Size imageSize = new Size(
-                AlfaDiagram.ConvertToMillimeter(_image.Width, AlfaDiagramFormatSizeUnit.Pixel),
-                AlfaDiagram.ConvertToMillimeter(_image.Height, AlfaDiagramFormatSizeUnit.Pixel));
+                (int)AlfaDiagram.ConvertToMillimeter(_image.Width, AlfaDiagramFormatSizeUnit.Pixel),
+                (int)AlfaDiagram.ConvertToMillimeter(_image.Height, AlfaDiagramFormatSizeUnit.Pixel));
 
             IPPImage ppImage = null;
 

@@ -122,7 +122,7 @@ namespace PrideRen.PresentationEventHandlers
 						skipContentAreaUpdate = true;
 					}
 					if (!e.NeedRescan)
-						_presDs.GetPresentationUpdateModel(e, skipContentAreaUpdate: skipContentAreaUpdate, manager.BriritorServicesProvider);
+						_presDs.GetPresentationUpdateModel(e, skipContentAreaUpdate, manager.BriritorServicesProvider);
 				}
 			}	
 		}

@@ -2655,9 +2655,9 @@ namespace PrideRen.PresentationEventHandlers
             }
             else
             {
-                AlfaPresentationObject po = (AlfaPresentationObject)ev.Sender;
-                aView = po.View;
-                po.ExecuteActionEvent("OnOpenPresentationDiagram", ev.ActionInfo);
+                AlfaPresentationObject senderPo = (AlfaPresentationObject)ev.Sender;
+                aView = senderPo.View;
+                senderPo.ExecuteActionEvent("OnOpenPresentationDiagram", ev.ActionInfo);
                 strData = ev.ActionInfo.Parameters;
             }
             if (string.IsNullOrEmpty(strData))
@@ -2984,7 +2984,7 @@ namespace PrideRen.PresentationEventHandlers
                         throw new Exception(AlfaCore.Tr.Translate("Error on rescan diagram") + ": " + x.Message, x);
                     }
                     // Undo traced rescan changes
-                    if (aDiagram.UndoManager.CanUndo())
+                    if (aDiagram.UndoManager.CanUndo)
                     {
                         strWarn = AlfaCore.Tr.Translate("The diagram does not represent completely current information. Automated updating has been disabled by the designer of the diagram.");
                     }
@@ -3184,7 +3184,7 @@ namespace PrideRen.PresentationEventHandlers
                 AlfaDiagramObject obj = (AlfaDiagramObject)GetFromIdHash(node.Id, IdHash);
                 if (obj != null)
                 {
-                    DNode jOld = objectConverter.GetNode(obj);
+                    DNode jOld = objectConverter.GetNode((AlfaDiagramNodeBase)obj);
                     cmd = new AlfaDiagramCommandSet(aDiagram, obj, jOld, node, objectConverter);
                     aDiagram.UndoManager.AddCommand(cmd);
                     cmd.Execute();
@@ -3456,7 +3456,7 @@ namespace PrideRen.PresentationEventHandlers
             }
             foreach (AlfaDiagramObject el in aDiagram.Objects)
             {
-                addDiagramObject(el.UniqueId, el);
+                addDiagramObject(el.UniqueId, (IAlfaDiagramGraphObject)el);
             }
             foreach (AlfaDiagramPort port in aDiagram.Ports)
             {
@@ -4897,7 +4897,7 @@ namespace PrideRen.PresentationEventHandlers
                         // Object is not affected by undo
                         if (!invHash.ContainsKey(node.Id))
                         {
-                            DNode jOld = objectConverter.GetNode(obj);
+                            DNode jOld = objectConverter.GetNode((AlfaDiagramNodeBase)obj);
                             AlfaDiagramCommand cmd = new AlfaDiagramCommandSet(designerDiagram, obj, jOld, node, objectConverter);
                             designerDiagram.UndoManager.AddCommand(cmd);
                             cmd.Execute();
@@ -4928,7 +4928,7 @@ namespace PrideRen.PresentationEventHandlers
                     if (obj != null)
                     {
                         // Object is not affected by undo
-                        if (!invHash.ContainsKey(obj.Id))
+                        if (!invHash.ContainsKey(link.Id))
                         {                            
                             DEdge jOld = objectConverter.GetEdge(obj);
                             AlfaDiagramCommand cmd = new AlfaDiagramCommandSet(designerDiagram, obj, jOld, link, objectConverter);

@@ -164,7 +164,7 @@ namespace PrideRen.SubViews
             ctrl.Methods.Add(method);
 
             //Password
-            if (_msAccessor.UserModelSource.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.Password
+            if (_msAccessor.UserModelSource.Alias.AuthConfiguration.AuthenticationMode == MibeNor.Model.Configuration.AuthenticationModes.Standard
                         && _msAccessor.UserModelSource.User.Name != "" && _msAccessor.UserModelSource.User.Type != UserType.Normal)
             {
                 resultGroupBox = new AlfaControlDef

@@ -10,6 +10,10 @@ internal static class EnumTryParseType
 {
     extension(Enum)
     {
+        /// <summary>Case-sensitive form of the overload below, as <c>Enum.TryParse(Type, string, out object)</c> on newer frameworks.</summary>
+        public static bool TryParse(Type enumType, string? value, out object? result)
+            => Enum.TryParse(enumType, value, false, out result);
+
         public static bool TryParse(Type enumType, string? value, bool ignoreCase, out object? result)
         {
             if (enumType == null)

@@ -19,5 +19,16 @@ internal static class EnumerableToDictionaryPairs
             result.Add(pair.Key, pair.Value);
         return result;
     }
+
+    /// <summary>The same over (key, value) tuples, as <c>Enumerable.ToDictionary</c> on .NET 8 and later.</summary>
+    public static Dictionary<TKey, TValue> ToDictionary<TKey, TValue>(this IEnumerable<(TKey Key, TValue Value)> source)
+    {
+        if (source == null)
+            throw new ArgumentNullException(nameof(source));
+        var result = new Dictionary<TKey, TValue>();
+        foreach (var (key, value) in source)
+            result.Add(key, value);
+        return result;
+    }
 }
 #endif

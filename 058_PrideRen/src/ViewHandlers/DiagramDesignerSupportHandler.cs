@@ -48,10 +48,10 @@ public class DiagramDesignerSupportHandler : AlfaExecutable
 				return;
 			}
 			AlfaDiagramGenDefObjectsOptions options = engine.GetGenerateDefObjectsOptions();
-			AlfaDataSet ds = Cntx.CreateDataSet("Name");
+			AlfaDataSet ds = Cntx.CreateDataSet("Name", "");
 			for (int i = 0; i < options.AvailableQueryReports.Count; i++)
 			{
-				Tuple<AlfaQueryReport, string> item = options.AvailableQueryReports[i];
+				Tuple<string, string> item = options.AvailableQueryReports[i];
 				string strCaption = item.Item2;
 				// Row references reuse the view's class id with the list index as the id, so the
 				// stored "Queries" selection is index-based and depends on the order of
@@ -63,7 +63,7 @@ public class DiagramDesignerSupportHandler : AlfaExecutable
 			}
 			// Selects the previously stored query indices in the fresh dataset.
 			AlfaRefArray ainds = Cntx.GetRefArrayValue(aView.BaseReference, "Queries");
-			ds.Select(ainds);
+			ds.Select(ainds, true);
 			aCtrl.DataSet = ds;
 		}
 		catch (Exception ErrRes)
@@ -82,7 +82,7 @@ public class DiagramDesignerSupportHandler : AlfaExecutable
 				return;
 			}
 			AlfaDiagramNetOptions options = engine.GetGenerateNetOptions();
-			AlfaDataSet ds = Cntx.CreateDataSet("Name");
+			AlfaDataSet ds = Cntx.CreateDataSet("Name", "");
 			for (int i = 0; i < options.AvailableConnections.Count; i++)
 			{
 				AlfaConnectionDescription cd = options.AvailableConnections[i];
@@ -95,7 +95,7 @@ public class DiagramDesignerSupportHandler : AlfaExecutable
 				row[0].Set(strCaption);
 			}
 			AlfaRefArray aind = Cntx.GetRefArrayValue(aView.BaseReference, "ConnectionTypes");
-			ds.Select(aind);
+			ds.Select(aind, true);
 			aCtrl.DataSet = ds;
 		}
 		catch (Exception ErrRes)
@@ -122,7 +122,7 @@ public class DiagramDesignerSupportHandler : AlfaExecutable
 			Tr.Translate("Right")
 		};
 		string strHorAlignment = Cntx.GetStrValue(aView.BaseReference, "HorAlignment");
-		AlfaDataSet ds = Cntx.CreateStringDataSet(values, translated);
+		AlfaDataSet ds = Cntx.CreateStringDataSet(values, translated, false, false);
 		ds.Select(strHorAlignment);
 		aCtrl.DataSet = ds;
 	}
@@ -143,7 +143,7 @@ public class DiagramDesignerSupportHandler : AlfaExecutable
 			Tr.Translate("Bottom")
 		};
 		string strVerAlignment = Cntx.GetStrValue(aView.BaseReference, "VerAlignment");
-		AlfaDataSet ds = Cntx.CreateStringDataSet(values, translated);
+		AlfaDataSet ds = Cntx.CreateStringDataSet(values, translated, false, false);
 		ds.Select(strVerAlignment);
 		aCtrl.DataSet = ds;
 	}
@@ -164,7 +164,7 @@ public class DiagramDesignerSupportHandler : AlfaExecutable
 			Tr.Translate("Bottom To Top")
 		};
 		string strOrientation = Cntx.GetStrValue(aView.BaseReference, "Orientation");
-		AlfaDataSet ds = Cntx.CreateStringDataSet(values, translated);
+		AlfaDataSet ds = Cntx.CreateStringDataSet(values, translated, false, false);
 		ds.Select(strOrientation);
 		aCtrl.DataSet = ds;
 	}
@@ -183,10 +183,10 @@ public class DiagramDesignerSupportHandler : AlfaExecutable
 				values.Add(cont.Name);
 				translated.Add(Tr.TranslateMM(cont.Name));
 			}
-			AlfaDataSet ds = Cntx.CreateStringDataSet(values, translated);
+			AlfaDataSet ds = Cntx.CreateStringDataSet(values, translated, false, false);
 			string strFormat = Cntx.GetStrValue(aView.BaseReference, "Format");
 			// A stored format not in the known list is shown as the custom format.
-			_ = formats.FindByName(strFormat) ?? (strFormat = AlfaDiagramFormat.CustomFormatName);
+			_ = (object)formats.FindByName(strFormat) ?? (strFormat = AlfaDiagramFormat.CustomFormatName);
 			ds.Select(strFormat);
 			aCtrl.DataSet = ds;
 		}
@@ -264,7 +264,7 @@ public class DiagramDesignerSupportHandler : AlfaExecutable
 			Tr.Translate("Vertical")
 		};
 		string strDirection = Cntx.GetStrValue(aView.BaseReference, "Direction");
-		AlfaDataSet ds = Cntx.CreateStringDataSet(values, translated);
+		AlfaDataSet ds = Cntx.CreateStringDataSet(values, translated, false, false);
 		ds.Select(strDirection);
 		aCtrl.DataSet = ds;
 	}
@@ -283,7 +283,7 @@ public class DiagramDesignerSupportHandler : AlfaExecutable
 			Tr.Translate("Point"),
 		};
 		string strUnit = Cntx.GetStrValue(aView.BaseReference, "DiagramSizeUnit");
-		AlfaDataSet ds = Cntx.CreateStringDataSet(values, translated);
+		AlfaDataSet ds = Cntx.CreateStringDataSet(values, translated, false, false);
 		ds.Select(strUnit);
 		aCtrl.DataSet = ds;
 		string strFormat = Cntx.GetStrValue(aView.BaseReference, "Format");
@@ -303,7 +303,7 @@ public class DiagramDesignerSupportHandler : AlfaExecutable
 			Tr.Translate("Bottom"),
 		};
 		string strPosition = Cntx.GetStrValue(aView.BaseReference, "HeaderPosition");
-		AlfaDataSet ds = Cntx.CreateStringDataSet(values, translated);
+		AlfaDataSet ds = Cntx.CreateStringDataSet(values, translated, false, false);
 		ds.Select(strPosition);
 		aCtrl.DataSet = ds;
 	}

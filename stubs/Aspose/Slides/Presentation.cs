@@ -24,6 +24,24 @@ namespace Aspose.Slides
 
     public class Presentation : IPresentation
     {
+        public Presentation()
+        {
+        }
+
+        /// <summary>Loads a pptx: slide size, layouts with their placeholders, slides' text shapes and pictures.</summary>
+        public Presentation(Stream stream)
+        {
+            PptxReader.Read(this, stream);
+        }
+
+        public Presentation(string fileName)
+        {
+            using (var fs = File.OpenRead(fileName))
+            {
+                PptxReader.Read(this, fs);
+            }
+        }
+
         public ISlideCollection Slides { get; } = new SlideCollection();
 
         public ILayoutSlideCollection LayoutSlides { get; } = new LayoutSlideCollection();

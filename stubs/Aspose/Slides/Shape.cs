@@ -15,6 +15,9 @@ namespace Aspose.Slides
 
         /// <summary>The action on a click on the shape; null for none.</summary>
         IHyperlink HyperlinkClick { get; set; }
+
+        /// <summary>The placeholder of the layout the shape stands for; null for a free shape.</summary>
+        IPlaceholder Placeholder { get; }
     }
 
     public abstract class Shape : IShape
@@ -30,5 +33,7 @@ namespace Aspose.Slides
         public virtual float Height { get; set; }
 
         public IHyperlink HyperlinkClick { get; set; }
+
+        public IPlaceholder Placeholder { get; set; }
     }
 }

@@ -19,6 +19,9 @@ namespace Aspose.Slides
         void Remove(IShape shape);
 
         void RemoveAt(int index);
+
+        /// <summary>Adds a copy of a text shape or picture (of this or another presentation).</summary>
+        IShape AddClone(IShape sourceShape);
     }
 
     public class ShapeCollection : IShapeCollection
@@ -41,6 +44,33 @@ namespace Aspose.Slides
         public void Remove(IShape shape) => shapes.Remove(shape);
 
         public void RemoveAt(int index) => shapes.RemoveAt(index);
+
+        public IShape AddClone(IShape sourceShape)
+        {
+            Shape copy;
+            switch (sourceShape)
+            {
+                case IAutoShape auto:
+                    var newAuto = new AutoShape(auto.ShapeType, auto.X, auto.Y, auto.Width, auto.Height);
+                    newAuto.FillFormat.FillType = auto.FillFormat.FillType;
+                    newAuto.LineFormat.FillFormat.FillType = auto.LineFormat.FillFormat.FillType;
+                    if (auto.TextFrame != null)
+                    {
+                        newAuto.AddTextFrame(auto.TextFrame.Text);
+                    }
+                    copy = newAuto;
+                    break;
+                case IPictureFrame picture:
+                    copy = new PictureFrame(picture.X, picture.Y, picture.Width, picture.Height, picture.PictureFormat.Picture.Image);
+                    break;
+                default:
+                    throw new System.NotSupportedException("The Aspose.Slides stand-in clones text shapes and pictures only.");
+            }
+            copy.Name = sourceShape.Name;
+            copy.Placeholder = sourceShape.Placeholder;
+            copy.HyperlinkClick = sourceShape.HyperlinkClick;
+            return Add(copy);
+        }
 
         private T Add<T>(T shape) where T : Shape
         {

@@ -100,6 +100,11 @@ namespace Aspose.Slides
         int Count { get; }
 
         ILayoutSlide this[int index] { get; }
+
+        /// <summary>Adds a copy of a layout (of this or another presentation), its shapes included.</summary>
+        ILayoutSlide AddClone(ILayoutSlide sourceLayout);
+
+        void Remove(ILayoutSlide layout);
     }
 
     public class LayoutSlideCollection : ILayoutSlideCollection
@@ -109,6 +114,23 @@ namespace Aspose.Slides
         public int Count => layouts.Count;
 
         public ILayoutSlide this[int index] => layouts[index];
+
+        public ILayoutSlide AddClone(ILayoutSlide sourceLayout)
+        {
+            var layout = new LayoutSlide(sourceLayout.Name);
+            foreach (IShape shape in sourceLayout.Shapes)
+            {
+                layout.Shapes.AddClone(shape);
+            }
+            layouts.Add(layout);
+            return layout;
+        }
+
+        public void Remove(ILayoutSlide layout) => layouts.Remove(layout);
+
+        internal void Add(ILayoutSlide layout) => layouts.Add(layout);
+
+        internal void Clear() => layouts.Clear();
 
         public IEnumerator<ILayoutSlide> GetEnumerator() => layouts.GetEnumerator();
 

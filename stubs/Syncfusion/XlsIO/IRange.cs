@@ -12,5 +12,8 @@ namespace Syncfusion.XlsIO
         int Row { get; }
 
         int Column { get; }
+
+        /// <summary>Merges the range into one cell; with clearCells the contents of all but the top-left cell are cleared first.</summary>
+        void Merge(bool clearCells);
     }
 }

@@ -111,7 +111,7 @@ namespace AlfaCore.ClassModel
                     .Append(" Stereotype = '").Append(stereotypeName.EscapeSqlString()).Append("')");
             }
 
-            var sql = new AlfaSql(TableName: "ClassConfiguration", GetColumns: _indConfPropsList)
+            var sql = new AlfaSql(aClassName: "ClassConfiguration", aShow: _indConfPropsList)
             {
                         Where = wb.ToString()
             };
@@ -156,7 +156,7 @@ namespace AlfaCore.ClassModel
                 wbRoles.Append(" RoleTypeConfig.PropertyGroup IS NOT NULL)");
             }
 
-            var roleTypesSql = new AlfaSql(TableName: "RoleType", GetColumns: _roleTypePropsList, Orderby: "RoleType.Name")
+            var roleTypesSql = new AlfaSql(aClassName: "RoleType", aShow: _roleTypePropsList, aSort: "RoleType.Name")
             {
                 Join = "INNERJOIN RoleTypeConfig ON RoleTypeConfig.RoleType = RoleType.RefStr",
                 Where = wbRoles.ToString()
@@ -187,12 +187,12 @@ namespace AlfaCore.ClassModel
 
                 // The unhashed name identifies the property; the hashed form is used only for
                 // display.
-                yield return new RoleTypeQueryProperty(fullClassName, row.GetString(roleTypeNameColInd, hashedValue: false))
+                yield return new RoleTypeQueryProperty(fullClassName, row.GetString(roleTypeNameColInd, bGetTranslated: false))
                 {
-                    ShowName = row.GetString(roleTypeNameColInd, hashedValue: true),
+                    ShowName = row.GetString(roleTypeNameColInd, bGetTranslated: true),
                     Reference = row.Reference,
                     ClassAlias = classAlias,
-                    PropertyGroup = row.GetString(propGroupColInd, hashedValue: false),
+                    PropertyGroup = row.GetString(propGroupColInd, bGetTranslated: false),
                     RoleTypeTraits = roleTypeFlags
                 };
             }
@@ -215,7 +215,7 @@ namespace AlfaCore.ClassModel
                     indWB.Append(")");
                 }
 
-                var indicatorTypeSql = new AlfaSql(TableName: "IndicatorType", GetColumns: _indicatorPropsList, Orderby: string.Empty)
+                var indicatorTypeSql = new AlfaSql(aClassName: "IndicatorType", aShow: _indicatorPropsList, aSort: string.Empty)
                 {
                     Join = indQueryJoin,
                     Where = indWB.ToString()
@@ -231,18 +231,18 @@ namespace AlfaCore.ClassModel
                 {
                     // The property name is the evaluation type name, the separator and the
                     // indicator name, for example "Cost" + "/" + "Budget" gives "Cost/Budget".
-                    var qualName = row.GetString(indTypeNameColInd, hashedValue: false);
+                    var qualName = row.GetString(indTypeNameColInd, bGetTranslated: false);
                     var indType = this._evaluationManager.GetIndicatorType(row.Reference);
                     yield return new IndicatorTypeQueryProperty(fullClassName,
-                           propertyName: row.GetString(evalTypeNameColInd, hashedValue: false) + sep + qualName,
-                           indicatorName: qualName,
-                           indicatorType: 
+                           indicatorName: row.GetString(evalTypeNameColInd, bGetTranslated: false) + sep + qualName,
+                           indicatorTypeKey: qualName,
+                           indicatorTypeProperties: 
                                 indType)
                     {
-                        ShowName = row.GetString(evalTypeNameColInd, hashedValue: true) + sep + row.GetString(indTypeNameColInd, hashedValue: true),
+                        ShowName = row.GetString(evalTypeNameColInd, bGetTranslated: true) + sep + row.GetString(indTypeNameColInd, bGetTranslated: true),
                         Reference = row.Reference,
                         ClassAlias = classAlias,
-                        PropertyGroup = row.GetString(indTypePropGroupColInd, hashedValue: false)
+                        PropertyGroup = row.GetString(indTypePropGroupColInd, bGetTranslated: false)
                     };
                 }
             }

@@ -11,6 +11,7 @@ namespace AlfaCore.ClassModel
             string baseClassName, string stereotypeName, string classAliasName,
             bool onlyWithPropertyGroup,
             string evaluationNameAndIndicatorNameSeparator);
+#if NET
         /// <summary>
         /// Splits a qualified class name into base name and stereotype before delegating to the
         /// main overload.
@@ -24,5 +25,6 @@ namespace AlfaCore.ClassModel
             return this.CreateRolesAndIndicatorsQueryPropertiesForClass(baseClassName, stereotypeName, classAliasName,
                 onlyWithPropertyGroup, evaluationNameAndIndicatorNameSeparator);
         }
+#endif
     }
 }

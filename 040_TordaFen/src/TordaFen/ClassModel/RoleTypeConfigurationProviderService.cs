@@ -77,7 +77,7 @@ namespace AlfaCore.ClassModel
             }
             wb.Append(")");
 
-            var sql = new AlfaSql(TableName:"RoleType", GetColumns:columnsList) 
+            var sql = new AlfaSql(aClassName:"RoleType", aShow:columnsList) 
                 {
                     Join= joinClause,
                     Where = wb.ToString()
@@ -88,10 +88,10 @@ namespace AlfaCore.ClassModel
             var roleTypeNameColInd = dsite.GetColIndex(ROLETYPE_NAME_COL_NAME);
             // Keys are the unhashed property group names; each array holds a role type's plain
             // name and its hashed form, in the order the dataset returns them.
-            return dsite.Rows.GroupBy((row) => row.GetString(propGroupColInd, hashedValue: false))
+            return dsite.Rows.GroupBy((row) => row.GetString(propGroupColInd, bGetTranslated: false))
                 .ToDictionary(gr => gr.Key,
-                    gr => gr.Select((row) => ( roleTypeName: row.GetString(roleTypeNameColInd, hashedValue: false),
-                                              roleTypeFullName: row.GetString(roleTypeNameColInd, hashedValue: true) 
+                    gr => gr.Select((row) => ( roleTypeName: row.GetString(roleTypeNameColInd, bGetTranslated: false),
+                                              roleTypeFullName: row.GetString(roleTypeNameColInd, bGetTranslated: true) 
                                                )).ToArray());
         }
     }

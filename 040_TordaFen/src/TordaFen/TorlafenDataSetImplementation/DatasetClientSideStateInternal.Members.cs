@@ -24,5 +24,15 @@ namespace AlfaCore.AlfaDataSetImplementation
                 SerializingForPersistentStorage = forStorage;
             }
         }
+
+        /// <summary>
+        /// A copy made by a plain JSON round trip (QuanoLix.JsonUtils.CopyViaSerialization, as
+        /// DataWorkbenchConfigurationHelper copies states); unlike DeepCopy it keeps the
+        /// serialization flags as they are, so storage-only members follow them.
+        /// </summary>
+        public DatasetClientSideStateInternal CopyViaSerialization()
+        {
+            return QuanoLix.JsonUtils.CopyViaSerialization(this);
+        }
     }
 }

@@ -47,6 +47,16 @@ namespace Syncfusion.DocIO.DLS
         LineBreak
     }
 
+    /// <summary>Word's built-in paragraph styles that the product applies.</summary>
+    public enum BuiltinStyle
+    {
+        Normal,
+        Heading1,
+        Heading2,
+        Heading3,
+        Heading4
+    }
+
     public enum PageOrientation
     {
         Portrait,

@@ -46,6 +46,9 @@ namespace Syncfusion.DocIO.DLS
 
         void ApplyStyle(string styleName);
 
+        /// <summary>Applies a built-in style by its Word name ("Heading 4" for Heading4).</summary>
+        void ApplyStyle(BuiltinStyle builtinStyle);
+
         IStyle GetStyle();
     }
 }

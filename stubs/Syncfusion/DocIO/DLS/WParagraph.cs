@@ -177,6 +177,15 @@ namespace Syncfusion.DocIO.DLS
             Document?.Styles.Ensure(styleName);
         }
 
+        public void ApplyStyle(BuiltinStyle builtinStyle)
+        {
+            string name = builtinStyle.ToString();
+            // Word names the headings with a space before the level: "Heading 4".
+            if (name.StartsWith("Heading", StringComparison.Ordinal))
+                name = "Heading " + name.Substring("Heading".Length);
+            ApplyStyle(name);
+        }
+
         public IStyle GetStyle()
         {
             return Document?.Styles.FindByName(StyleName) ?? new Style(StyleName);

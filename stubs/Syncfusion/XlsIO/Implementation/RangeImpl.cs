@@ -9,9 +9,32 @@ namespace Syncfusion.XlsIO.Implementation
     {
         private readonly IXLCell cell;
 
+        private readonly IXLRange range;
+
         internal RangeImpl(IXLCell cell)
         {
             this.cell = cell;
+        }
+
+        /// <summary>A block of cells; the single-cell members act on its top-left cell.</summary>
+        internal RangeImpl(IXLRange range)
+            : this(range.FirstCell())
+        {
+            this.range = range;
+        }
+
+        public void Merge(bool clearCells)
+        {
+            IXLRange target = range ?? cell.AsRange();
+            if (clearCells)
+            {
+                foreach (IXLCell c in target.Cells())
+                {
+                    if (c.Address.RowNumber != Row || c.Address.ColumnNumber != Column)
+                        c.Clear(XLClearOptions.Contents);
+                }
+            }
+            target.Merge();
         }
 
         public int Row => cell.Address.RowNumber;

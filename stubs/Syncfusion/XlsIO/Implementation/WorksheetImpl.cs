@@ -23,6 +23,8 @@ namespace Syncfusion.XlsIO.Implementation
 
         public IRange this[int row, int column] => new RangeImpl(sheet.Cell(row, column));
 
+        public IRange this[int row, int column, int lastRow, int lastColumn] => new RangeImpl(sheet.Range(row, column, lastRow, lastColumn));
+
         public IRange[] Rows
         {
             get

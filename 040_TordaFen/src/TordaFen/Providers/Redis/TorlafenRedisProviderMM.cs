@@ -1,4 +1,3 @@
-using FenriDor.Providers.Redis.MetaModels;
 using System;
 using System.Threading.Tasks;
 using QuanoLix;
@@ -162,7 +161,7 @@ namespace AlfaCore.Providers.Redis
         /// The handler's result is passed back untouched, so a null T from the handler reaches the
         /// caller as null. defType is not read here; it is only forwarded.
         /// </summary>
-        public override Task<T?> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
             switch (content)
             {
