@@ -1,11 +1,9 @@
 using Briritor.Extensions.Helpers;
 using Briritor.Extensions.Core;
 using QuanoLix;
-using QuanoLix.AlfaEnums;
 using AlfaCore;
 using QuanoLix.Utilities;
 using ZendeLin;
-using PrideRen.Graphics;
 using ITPlan;
 using System;
 using System.Collections;

@@ -6,6 +6,7 @@ using System.Web.UI.WebControls;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
+using PrideRen.Expand;
 using PrideRen.Html;
 using TelbeVo;
 using ZendeLin;

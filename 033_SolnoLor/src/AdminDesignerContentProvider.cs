@@ -6,6 +6,7 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.ModelManager;
 using PrideRen;
+using PrideRen.Expand;
 using ZendeLin;
 using ObveVo;
 using SolnoLor.Common;

@@ -1,7 +1,6 @@
 using SolnoLor.Common;
 using System;
 using TelbeVo;
-using TelbeVo.Communication;
 using PrideRen.Html;
 using AlfaCore;
 using TelbeVo.Constraints;

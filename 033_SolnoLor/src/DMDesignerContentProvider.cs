@@ -4,7 +4,6 @@ using AlfaCore;
 using QuanoLix;
 using TelbeVo;
 using PrideRen;
-using PrideRen.Common;
 using PrideRen.Html;
 
 namespace SolnoLor
@@ -224,7 +223,7 @@ namespace SolnoLor
             if (ev.NeedRescan)
             {
                 AlfaPresentationPropertyGrid grid = ev.Sender as AlfaPresentationPropertyGrid;
-                PrideRen.WebDesignerBase dm = (grid.GridOwner as PrideRen.WebDesignerBase);
+                PrideRen.Expand.WebDesignerBase dm = (grid.GridOwner as PrideRen.Expand.WebDesignerBase);
                 // A structural change rebuilds through the full designer response; otherwise only
                 // the edited node is rebuilt, and nothing is rebuilt when no node is set.
                 if (dm.State.TreeChanged)

@@ -3,7 +3,6 @@ using QuanoLix;
 using ZendeLin;
 using TelbeVo;
 using PrideRen;
-using PrideRen.Common;
 using PrideRen.Html;
 using TelbeVo.Dashboards;
 
@@ -158,7 +157,7 @@ namespace SolnoLor
                 HandleException(ex);
                 // When the action fails the page script is told to abort it, so the client does
                 // not wait for a result.
-                PrideRen.WebDesignerBase designer = GetDesigner(ev);
+                PrideRen.Expand.WebDesignerBase designer = GetDesigner(ev);
                 string val = ViewDesignerControl.GetJsVarName(designer.Id) + ".ActionAborted();";
                 AddContentObject("", null, val);
                 SetSaveButtonState();
@@ -177,13 +176,13 @@ namespace SolnoLor
             if (ev.NeedRescan)
             {                
                 AlfaPresentationPropertyGrid grid = ev.Sender as AlfaPresentationPropertyGrid;
-                PrideRen.WebDesignerBase dm = (grid.GridOwner as PrideRen.WebDesignerBase);
+                PrideRen.Expand.WebDesignerBase dm = (grid.GridOwner as PrideRen.Expand.WebDesignerBase);
                 HandleDesignerResponse(dm, ev);
             }
             return null;
         }
 
-        protected void HandleActionEvent(PrideRen.WebDesignerBase aDesigner, PresentationEvent ev)
+        protected void HandleActionEvent(PrideRen.Expand.WebDesignerBase aDesigner, PresentationEvent ev)
         {
             switch (ev.SubType)
             {
@@ -245,7 +244,7 @@ namespace SolnoLor
                 case "PropertyGrid_StopEdit":
                     {
                         AlfaPresentationPropertyGrid grid = ev.Sender as AlfaPresentationPropertyGrid;
-                        PrideRen.WebDesignerBase designer = grid.GridOwner as PrideRen.WebDesignerBase;
+                        PrideRen.Expand.WebDesignerBase designer = grid.GridOwner as PrideRen.Expand.WebDesignerBase;
                         // Marks the grid as changed so the designer response reflects the edit
                         // made in the property grid.
                         designer.State.GridChanged = true;
@@ -260,7 +259,7 @@ namespace SolnoLor
             }
         }
 
-        protected override void HandleDesignerResponse(PrideRen.WebDesignerBase aDesigner, PresentationEvent ev)
+        protected override void HandleDesignerResponse(PrideRen.Expand.WebDesignerBase aDesigner, PresentationEvent ev)
         {
             // The command is removed so it is not handled again by later stages using the same
             // event.
@@ -321,9 +320,9 @@ namespace SolnoLor
             return res;
         }
 
-        private PrideRen.WebDesignerBase GetDesigner(PresentationEvent ev)
+        private PrideRen.Expand.WebDesignerBase GetDesigner(PresentationEvent ev)
         {
-            PrideRen.WebDesignerBase designer = ev.Sender as PrideRen.WebDesignerBase;
+            PrideRen.Expand.WebDesignerBase designer = ev.Sender as PrideRen.Expand.WebDesignerBase;
             if (designer == null)
                 throw new System.Exception(Tr.Translate("System Error: Diagram Shape Designer not found."));
             return designer;

@@ -4,6 +4,7 @@ using AlfaCore;
 using ZendeLin;
 using TelbeVo;
 using PrideRen;
+using PrideRen.Expand;
 
 namespace SolnoLor
 {

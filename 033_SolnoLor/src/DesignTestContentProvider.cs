@@ -5,7 +5,6 @@ using System.Web.UI;
 
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Engines;
 using TelbeVo;
 using PrideRen;
 using PrideRen.Html;

@@ -1,6 +1,7 @@
 using System.Web;
 using QuanoLix;
 using PrideRen;
+using PrideRen.Expand;
 using PrideRen.Html;
 using ZendeLin;
 using AlfaCore;

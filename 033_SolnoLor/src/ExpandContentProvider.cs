@@ -8,9 +8,8 @@ using System.Net;
 
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Engines;
-using AlfaCore.Engines.Metamodel;
 using PrideRen;
+using PrideRen.Expand;
 using PrideRen.Html;
 using TelbeVo;
 using TelbeVo.AjaxReflection;

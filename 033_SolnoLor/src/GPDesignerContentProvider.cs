@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using QuanoLix;
 using PrideRen;
+using PrideRen.Expand;
 using PrideRen.Html;
 using TelbeVo;
 using ZendeLin;

@@ -113,7 +113,7 @@ namespace SolnoLor
             if (ev.NeedRescan)
             {
                 PrideRen.AlfaPresentationPropertyGrid grid = ev.Sender as PrideRen.AlfaPresentationPropertyGrid;
-                PrideRen.WebDesignerBase designer = grid.GridOwner as PrideRen.WebDesignerBase;
+                PrideRen.Expand.WebDesignerBase designer = grid.GridOwner as PrideRen.Expand.WebDesignerBase;
                 // The tree node is rebuilt only when the change needs a rescan and the designer
                 // has a current node.
                 if (designer.State.Node != null)

@@ -9,7 +9,6 @@ using System.Net.Http.Headers;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using PrideRen.HTML;
 using ZendeLin;
 using PrideRen.Html;
 using AlfaWebApps;

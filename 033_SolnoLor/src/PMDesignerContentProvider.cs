@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using QuanoLix;
 using PrideRen; 
+using PrideRen.Expand;
 using ZendeLin;
 using SolnoLor.Common;
 using AlfaCore;

@@ -4,7 +4,7 @@ using AlfaCore;
 using ZendeLin;
 using TelbeVo;
 using PrideRen;
-using PrideRen.HTML;
+using PrideRen.Expand;
 using PrideRen.Html;
 using AlfaWebApps;
 using ZalveDor;
@@ -60,7 +60,7 @@ namespace SolnoLor
         {
           case PresentationEventType.PopupNode:
           case PresentationEventType.RightClickExplorerNode:
-            PrideRen.WebDesignerBase designer = GetDesigner(ev);
+            PrideRen.Expand.WebDesignerBase designer = GetDesigner(ev);
             if (designer != null)
             {
               designer.ExecuteEvent(ev);
@@ -155,7 +155,7 @@ namespace SolnoLor
       if (ev.NeedRescan)
       {
         PrideRen.AlfaPresentationPropertyGrid pg = ev.Sender as PrideRen.AlfaPresentationPropertyGrid;
-        PrideRen.WebDesignerBase designer = pg.GridOwner as PrideRen.WebDesignerBase;
+        PrideRen.Expand.WebDesignerBase designer = pg.GridOwner as PrideRen.Expand.WebDesignerBase;
 
         // A structural change needs the full designer response; otherwise only the edited node is
         // rebuilt, which is cheaper.
@@ -269,7 +269,7 @@ namespace SolnoLor
 
     private WebDesignerBase GetDesigner(PresentationEvent ev)
     {
-      PrideRen.WebDesignerBase designer = ev.Sender as PrideRen.WebDesignerBase;
+      PrideRen.Expand.WebDesignerBase designer = ev.Sender as PrideRen.Expand.WebDesignerBase;
       return designer;
     }
 
@@ -287,7 +287,7 @@ namespace SolnoLor
         switch (cmd)
         {
           case "CmShowTemplate":
-            PrideRen.WebDesignerBase designer = GetDesigner(ev);
+            PrideRen.Expand.WebDesignerBase designer = GetDesigner(ev);
             this.HandleDesignerResponse(designer, ev);
             break;
 

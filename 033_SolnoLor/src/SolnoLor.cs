@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Threading;
 using PrideRen;
+using PrideRen.Expand;
 using PrideRen.Html;
 using TelbeVo;
 using QuanoLix;

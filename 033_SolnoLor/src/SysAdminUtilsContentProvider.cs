@@ -4,6 +4,7 @@ using QuanoLix;
 using AlfaCore;
 using ZendeLin;
 using PrideRen;
+using PrideRen.Expand;
 using TelbeVo;
 using SolnoLor.Common;
 

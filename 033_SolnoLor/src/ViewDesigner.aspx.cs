@@ -9,7 +9,6 @@ using AlfaCore;
 using TelbeVo;
 using SolnoLor.Code;
 using PrideRen;
-using PrideRen.Browser;
 using PrideRen.Html;
 using QuanoLix;
 using ZendeLin;

@@ -5,8 +5,8 @@ using AlfaCore;
 using AlfaCore.Authentication;
 using TelbeVo;
 using PrideRen;
+using PrideRen.Expand;
 using PrideRen.Html;
-using PrideRen.Browser;
 using SolnoLor.Common;
 using ZendeLin;
 

@@ -11,6 +11,7 @@ namespace SolnoLor {
 	using ZendeLin;
 	using TelbeVo;
 	using PrideRen;
+	using PrideRen.Expand;
 	using PrideRen.Html;
 	using ZalveDor;
 
@@ -175,7 +176,7 @@ namespace SolnoLor {
 			}
 		}
 
-		protected void HandleActionEvent(PrideRen.WebDesignerBase aDesigner, PresentationEvent ev) {
+		protected void HandleActionEvent(PrideRen.Expand.WebDesignerBase aDesigner, PresentationEvent ev) {
 			switch(ev.SubType) {
 				case ButtonOperation.Action :
 					if(ev.ActionInfo != null) {

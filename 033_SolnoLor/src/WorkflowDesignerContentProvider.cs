@@ -1,6 +1,7 @@
 using SolnoLor.Common;
 using SolnoLor.Code;
 using PrideRen;
+using PrideRen.Expand;
 using QuanoLix;
 using AlfaCore;
 using System.Web;

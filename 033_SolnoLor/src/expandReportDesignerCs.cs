@@ -4,7 +4,7 @@ using AlfaCore;
 using ZendeLin;
 using TelbeVo;
 using PrideRen;
-using PrideRen.HTML;
+using PrideRen.Expand;
 using PrideRen.Html;
 using AlfaWebApps;
 using ZalveDor;
@@ -64,7 +64,7 @@ namespace SolnoLor
         {
           case PresentationEventType.PopupNode:
           case PresentationEventType.RightClickExplorerNode:
-            PrideRen.WebDesignerBase designer = GetDesigner(ev);
+            PrideRen.Expand.WebDesignerBase designer = GetDesigner(ev);
             if (designer != null)
             {
               designer.ExecuteEvent(ev);
@@ -165,7 +165,7 @@ namespace SolnoLor
       if (ev.NeedRescan)
       {
         PrideRen.AlfaPresentationPropertyGrid pg = ev.Sender as PrideRen.AlfaPresentationPropertyGrid;
-        PrideRen.WebDesignerBase designer = pg.GridOwner as PrideRen.WebDesignerBase;
+        PrideRen.Expand.WebDesignerBase designer = pg.GridOwner as PrideRen.Expand.WebDesignerBase;
 
         if (designer != null && designer.State.Node != null)
           this.RebuildTreeNodePartial(designer, designer.State.Node, true);
@@ -308,7 +308,7 @@ namespace SolnoLor
 
     private WebDesignerBase GetDesigner(PresentationEvent ev)
     {
-      PrideRen.WebDesignerBase designer = ev.Sender as PrideRen.WebDesignerBase;
+      PrideRen.Expand.WebDesignerBase designer = ev.Sender as PrideRen.Expand.WebDesignerBase;
       return designer;
     }
 
@@ -326,7 +326,7 @@ namespace SolnoLor
         switch (cmd)
         {
           case "CmStartReportAssistant":
-            PrideRen.WebDesignerBase designer = GetDesigner(ev);
+            PrideRen.Expand.WebDesignerBase designer = GetDesigner(ev);
             this.HandleDesignerResponse(designer, ev);
             break;
 
@@ -334,7 +334,7 @@ namespace SolnoLor
           case "CmNewPresentationItem":
           case "CmSemAnAddProperties":
           case "CmSemAnAddSingleClassProperties":
-            PrideRen.WebDesignerBase designerPub = GetDesigner(ev);
+            PrideRen.Expand.WebDesignerBase designerPub = GetDesigner(ev);
             designerPub.ExecuteMenuCommand(cmd, ev);
             this.HandleDesignerResponse(designerPub, ev);
             break;

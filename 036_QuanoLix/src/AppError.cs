@@ -48,5 +48,8 @@ namespace QuanoLix
         CONTENTAREA_ERROR = 42,
         Attribute = 43,
         OK = Ok,
+        Fatal = FatalAppError,
+        FatalError = FatalAppError,
+        Failed = Error,
     }
 }

@@ -1,6 +1,5 @@
 using System.CodeDom.Compiler;
 using AlfaCore;
-using AlfaCore.DataProviders;
 using QuanoLix;
 using PrideRen;
 

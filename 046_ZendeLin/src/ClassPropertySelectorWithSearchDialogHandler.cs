@@ -1,7 +1,6 @@
 using AlfaCore;
 using QuanoLix;
 using PrideRen;
-using PrideRen.ClassPropertySelector;
 using System.Collections;
 using System.Linq;
 

@@ -1,7 +1,5 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Scripting;
-using AlfaCore.Xml;
 using PrideRen;
 
 namespace ZendeLin

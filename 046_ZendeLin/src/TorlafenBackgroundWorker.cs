@@ -4,8 +4,6 @@ using PrideRen;
 using AlfaCore;
 using AlfaCore.ADIF;
 using AlfaCore.DataWorkbench;
-using AlfaCore.MD3;
-using AlfaCore.WorkflowObjects;
 using System.ComponentModel;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;

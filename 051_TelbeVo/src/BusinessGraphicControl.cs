@@ -2,13 +2,9 @@ namespace TelbeVo
 {
   using QuanoLix;
   using AlfaCore;
-  using ObdaLix.MainFrame;
   using PrideRen;
-  using PrideRen.Drilldown;
-  using PrideRen.Emailing;
   using PrideRen.Excel;
   using PrideRen.Html;
-  using PrideRen.Interaction;
   using Newtonsoft.Json;
   using Newtonsoft.Json.Linq;
   using System;

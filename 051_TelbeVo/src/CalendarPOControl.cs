@@ -4,8 +4,6 @@ namespace TelbeVo
   using PrideRen;
   using PrideRen.Excel;
   using PrideRen.Html;
-  using PrideRen.Interaction;
-  using PrideRen.Emailing;
   using System;
   using System.Collections;
   using System.Globalization;
@@ -14,17 +12,8 @@ namespace TelbeVo
   using ZendeLin;
   using QuanoLix;
   using System.Drawing;
-  using PrideRen.Drilldown;
-  using ZendeLin.Drilldown;
   using System.Collections.Generic;
-  using ObdaLix.MainFrame;
-  using PrideRen.Drilldown.Parameters;
-  using PrideRen.Parameterization;
-  using ZendeLin.SCC.Parameterization;
-  using PrideRen.Formula;
   using System.Web;
-  using ZendeLin.ToolTips;
-  using AlfaCore.Include;
 
   /// <summary>
   /// Renders a year calendar as a grid of month tables. Each day cell carries its date, and a day

@@ -2,7 +2,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
-using PrideRen.Report;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -62,22 +61,22 @@ namespace TelbeVo
         // icon (see SetupToggleFLtBtn in AddEmbededScripts).
         filterButton.Id = GetToogleFilterBtnId(poCardView);
         poCardView.ToolbarRightButtos.Add(filterButton);
-        if(AlfaDataSet.InplaceColumnFilterSet.CanHaveInplaceFilters(poCardView.DataSet))
+        if(InplaceColumnFilterSet.CanHaveInplaceFilters(poCardView.DataSet))
           {
-          AlfaDataSet.InplaceColumnFilterSet inplaceFilters = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner,poCardView);
+          InplaceColumnFilterSet inplaceFilters = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner,poCardView);
           // On the first render, an empty filter set is stored in the sub-session so later
           // requests and AddEmbededScripts find one. On later renders, the stored set's
           // preselection is refreshed from the view instead.
           if(inplaceFilters == null)
             {
-            inplaceFilters = new AlfaDataSet.InplaceColumnFilterSet();
+            inplaceFilters = new InplaceColumnFilterSet();
             DatasetInplaceFilterControl.SaveFiltersToSubSession(owner,poCardView,inplaceFilters);
             }
           else
             DatasetInplaceFilterControl.UpdateFiltersPreselection(poCardView,inplaceFilters);
           // Merging must come before ApplyInplaceColumnFilters so that the dataset's own filter
           // definitions are part of the set being applied.
-          AlfaDataSet.InplaceColumnFilterSet.MergeInplaceFilters(poCardView.DataSet,inplaceFilters);
+          InplaceColumnFilterSet.MergeInplaceFilters(poCardView.DataSet,inplaceFilters);
           poCardView.ApplyInplaceColumnFilters(inplaceFilters);
           // The "clear all filters" button is added only when at least one filter actually
           // restricts rows.
@@ -173,14 +172,14 @@ namespace TelbeVo
           owner.AddContentObject("",null,s);
 
           // save filter objects in FORM
-          AlfaDataSet.InplaceColumnFilterSet inplaceFilters = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner,poCardView);
+          InplaceColumnFilterSet inplaceFilters = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner,poCardView);
           // A client filter object is created for each filter stored in the sub-session. When no
           // set is stored, none are written.
           if(inplaceFilters != null)
             {
             for(int i = 0;i != inplaceFilters.Count;i++)
               {
-              AlfaDataSet.InplaceColumnFilter filter = inplaceFilters[i];
+              InplaceColumnFilter filter = inplaceFilters[i];
               DatasetInplaceFilterControl.CreateClientFilterObject(owner,poCardView,filter,false);
               }
             }
@@ -307,7 +306,7 @@ namespace TelbeVo
       {
       if(CanHaveFilterSortPanel(poCardView.DataSet))
         {
-        AlfaDataSet.InplaceColumnFilterSet inplaceFilters = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner,poCardView);
+        InplaceColumnFilterSet inplaceFilters = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner,poCardView);
         GenericControl parentDiv = aParentControl.CreateControl("div");
         parentDiv.Attributes["_filter"] = "";
         if(!poCardView.FilterSortPanelShown)
@@ -321,7 +320,7 @@ namespace TelbeVo
             {
             string colName = poCardView.DataSet.Columns[colInfo.ColIndex];
             bool isSortable = (poCardView.DataSet.SortColumns.IndexOf(colName) != -1);
-            AlfaDataSet.InplaceColumnFilter inplaceFilter = (inplaceFilters == null ? null : inplaceFilters.GetByColIndex(colInfo.ColIndex));
+            InplaceColumnFilter inplaceFilter = (inplaceFilters == null ? null : inplaceFilters.GetByColIndex(colInfo.ColIndex));
             if(isSortable || inplaceFilter != null)
               {
               GenericControl colTd = managementTr.CreateControl("td");
@@ -385,7 +384,7 @@ namespace TelbeVo
     /// </summary>
     private bool CanHaveFilterSortPanel(AlfaDataSet ds)
       {
-      bool result = AlfaDataSet.InplaceColumnFilterSet.CanHaveInplaceFilters(poCardView.DataSet);
+      bool result = InplaceColumnFilterSet.CanHaveInplaceFilters(poCardView.DataSet);
       if(!result)
         {
         // check if there are columns that allow sorting

@@ -4,13 +4,9 @@ using System.Drawing;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using PrideRen.DataAccess;
-using PrideRen.DrawML;
 using PrideRen.Html;
-using PrideRen.PropParser;
 using Newtonsoft.Json;
 using System.Globalization;
-using PrideRen.Help;
 using System.Threading;
 
 namespace TelbeVo {

@@ -381,30 +381,30 @@ namespace TelbeVo
                 switch (viewType)
                 {
                     case AlfaViewType.ObjectInGraphView:
-                        link = string.Format(AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.ShowObjGraphViewExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
+                        link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowObjGraphViewExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.ObjectView:
-                        link = string.Format(AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.ShowObjectViewExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
+                        link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowObjectViewExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.Task:
-                        link = string.Format(AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.ShowTaskExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
+                        link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowTaskExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.BusinessFunction:
                         // A business function has no object, so a fixed "0-0-0" reference is used
                         // together with the unparsed anInfo.View.
-                        link = string.Format(AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.ShowTaskExe) + "0-0-0&View={0}", Uri.EscapeDataString(anInfo.View));
+                        link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowTaskExe) + "0-0-0&View={0}", Uri.EscapeDataString(anInfo.View));
                         break;
                     case AlfaViewType.WebReport:
-                        link = string.Format(AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.ShowWebReportExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
+                        link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowWebReportExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.GraphView:
-                        link = string.Format(AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.ShowGraphViewExe) + "{0}", Uri.EscapeDataString(sView));
+                        link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowGraphViewExe) + "{0}", Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.Search:
-                        link = AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.ShowSearchExe) + Uri.EscapeDataString(sView);
+                        link = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowSearchExe) + Uri.EscapeDataString(sView);
                         break;
                     case AlfaViewType.FolderView:
-                        link = AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.ShowFolderViewExe) + Uri.EscapeDataString(sView);
+                        link = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowFolderViewExe) + Uri.EscapeDataString(sView);
                         break;
                     // URL links take server variable substitution and return at once. They skip
                     // the common parameters, profile, encryption and prefix added below.
@@ -478,22 +478,22 @@ namespace TelbeVo
                 switch (viewType)
                 {
                     case AlfaViewType.ObjectInGraphView:
-                        link = string.Format(AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.ShowObjGraphViewExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
+                        link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowObjGraphViewExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.WebReport:
-                        link = string.Format(AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.ShowWebReportExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
+                        link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowWebReportExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.ObjectView:
-                        link = string.Format(AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.ShowObjectViewExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
+                        link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowObjectViewExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.Task:
-                        link = string.Format(AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.ShowTaskExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
+                        link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowTaskExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.GraphView:
-                        link = AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.ShowGraphViewExe) + Uri.EscapeDataString(sView);
+                        link = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowGraphViewExe) + Uri.EscapeDataString(sView);
                         break;
                     case AlfaViewType.Search:
-                        link = AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.ShowSearchExe) + Uri.EscapeDataString(sView);
+                        link = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowSearchExe) + Uri.EscapeDataString(sView);
                         break;
                 }
                 if (!string.IsNullOrEmpty(link))

@@ -12,7 +12,7 @@ using System.Threading;
 using System.Web;
 using System.Xml;
 using static AlfaCore.AlfaDataSet;
-using static AlfaCore.AlfaDataSet.InplaceColumnFilter;
+using static AlfaCore.InplaceColumnFilter;
 using static TelbeVo.DataSetControlBase;
 using StringExtensions = QuanoLix.StringExtensions;
 
@@ -37,7 +37,7 @@ namespace TelbeVo
 
             if (anObj.CanHaveFilter && Ds != null && Ds.Info != null && !Ds.IsTree &&
                 (!anObj.InlineEdit || anObj.View.IsDataWorkbench) && !anObj.IsIncludedView && !anObj.IsSecondaryView &&
-                AlfaCore.AlfaDataSet.InplaceColumnFilterSet.CanHaveInplaceFilters(Ds))
+                AlfaCore.InplaceColumnFilterSet.CanHaveInplaceFilters(Ds))
             {
                 // Filters are created empty on first use and stored, so that later requests and
                 // the AddEmbededScripts step find the same set.
@@ -112,7 +112,7 @@ namespace TelbeVo
                 {
                     for (int i = 0; i < cillie.Count; i++)
                     {
-                        AlfaCore.AlfaDataSet.InplaceColumnFilter f = cillie[i];
+                        AlfaCore.InplaceColumnFilter f = cillie[i];
                         DatasetInplaceFilterControl.CreateClientFilterObject(owner, poDataSet, f, false);
                     }
                 }
@@ -331,7 +331,7 @@ namespace TelbeVo
 
 
             //колонки
-            AlfaDataSet.InplaceColumnFilterSet ifltrs = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner, poDataSet);
+            InplaceColumnFilterSet ifltrs = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner, poDataSet);
             for (int i = 0; i < cols.Count; i++)
             {
                 AlfaDataSetColInfo col = cols[i];
@@ -413,7 +413,7 @@ namespace TelbeVo
 
                             th.Attributes["colname"] = colName;
 
-                            AlfaCore.AlfaDataSet.InplaceColumnFilter iflt = null;
+                            AlfaCore.InplaceColumnFilter iflt = null;
                             // Only leaf columns can have an inline filter.
                             if (col.Columns.Count == 0)
                                 iflt = ifltrs?.GetByColIndex(col.ColIndex);
@@ -492,7 +492,7 @@ namespace TelbeVo
             // створюємо таблицю
             //
 
-            AlfaDataSet.InplaceColumnFilterSet filters = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner, poDataSet);
+            InplaceColumnFilterSet filters = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner, poDataSet);
             // The fixed pane takes its widths from FilteredColWidths.Item1, counting the
             // row-number column first and then the fixed columns in order.
             int independentColIndex = 0; // через те що заіморочка з приватними і суспільними даними, в результаті які мають поприти попадають не в ті колонки тому треба окрема логіка
@@ -1780,7 +1780,7 @@ namespace TelbeVo
         public static void ShowColHeadInplaceFilter(IContentProvider anOwner, PresentationEvent ev)
         {
             PageableDataSetBasedPO pdsb = ev.Sender as PageableDataSetBasedPO;
-            AlfaDataSet.InplaceColumnFilter filter = DatasetInplaceFilterControl.GetColFilterFromColHeadInplaceFilterEvent(anOwner, pdsb, ev);
+            InplaceColumnFilter filter = DatasetInplaceFilterControl.GetColFilterFromColHeadInplaceFilterEvent(anOwner, pdsb, ev);
             DatasetInplaceFilterControl content = new DatasetInplaceFilterControl(anOwner, pdsb, filter);
             content.CreateContent();
             ContentObject o = anOwner.AddContentObject("mainbody", content, "");
@@ -1791,7 +1791,7 @@ namespace TelbeVo
         public static void ColHeadInplaceFilterChanged(IContentProvider anOwner, PresentationEvent ev)
         {
             PageableDataSetBasedPO pdsb = ev.Sender as PageableDataSetBasedPO;
-            AlfaDataSet.InplaceColumnFilter filter = DatasetInplaceFilterControl.GetColFilterFromColHeadInplaceFilterEvent(anOwner, pdsb, ev);
+            InplaceColumnFilter filter = DatasetInplaceFilterControl.GetColFilterFromColHeadInplaceFilterEvent(anOwner, pdsb, ev);
 
             DatasetInplaceFilterControl.UpdateFromEvent(anOwner, filter, ev);
 

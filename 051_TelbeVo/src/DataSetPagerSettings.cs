@@ -1,5 +1,4 @@
 using AlfaCore;
-using AlfaCore.AlfaDataSet;
 using PrideRen;
 using PrideRen.Html;
 

@@ -4,7 +4,6 @@ using System.Drawing.Imaging;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using PrideRen.Grid;
 using PrideRen.Html;
 using TelbeVo.AjaxReflection;
 

@@ -147,16 +147,16 @@ namespace TelbeVo
 				switch (d)
 				{
 					case VSPanelDocking.Left:
-						((AlfaHtmlControlBase)ctrl.Control).Style["left"] = f.ToString(CultureInfo.InvariantCulture) + "px";
-						((AlfaHtmlControlBase)ctrl.Control).Style["width"] = ctrl.Width.ToString(CultureInfo.InvariantCulture)+ "px";
+						((HtmlGenericControl)ctrl.Control).Style["left"] = f.ToString(CultureInfo.InvariantCulture) + "px";
+						((HtmlGenericControl)ctrl.Control).Style["width"] = ctrl.Width.ToString(CultureInfo.InvariantCulture)+ "px";
 						f += ctrl.Width;
 						// The last Left panel placed is the one next to the fill area, so it owns
 						// the left splitter.
 						fc = ctrl;
 						break;
 					case VSPanelDocking.Right:
-						((AlfaHtmlControlBase)ctrl.Control).Style["right"] = r.ToString(CultureInfo.InvariantCulture) + "px";
-						((AlfaHtmlControlBase)ctrl.Control).Style["width"] = ctrl.Width.ToString(CultureInfo.InvariantCulture) + "px";
+						((HtmlGenericControl)ctrl.Control).Style["right"] = r.ToString(CultureInfo.InvariantCulture) + "px";
+						((HtmlGenericControl)ctrl.Control).Style["width"] = ctrl.Width.ToString(CultureInfo.InvariantCulture) + "px";
 						r += ctrl.Width;
 						rc = ctrl;
 						break;
@@ -192,7 +192,7 @@ namespace TelbeVo
 					splL.ResizeCallBack = fc.ResizeCallback;
 					splL.CreateContent(true);
 				}
-				((AlfaHtmlControlBase)fd.Control).Style["left"] = (f + splW).ToString(CultureInfo.InvariantCulture) + "px";
+				((HtmlGenericControl)fd.Control).Style["left"] = (f + splW).ToString(CultureInfo.InvariantCulture) + "px";
 
 				// Reset so the right edge adds the right splitter's width only if one is created.
 				splW = 0;
@@ -213,7 +213,7 @@ namespace TelbeVo
 					splR.ResizeCallBack = rc.ResizeCallback;
 					splR.CreateContent(true);
 				}
-				((AlfaHtmlControlBase)fd.Control).Style["right"] = (r + splW).ToString(CultureInfo.InvariantCulture) + "px";
+				((HtmlGenericControl)fd.Control).Style["right"] = (r + splW).ToString(CultureInfo.InvariantCulture) + "px";
 
 			}
 			return retVal;

@@ -84,7 +84,7 @@ namespace TelbeVo
 				DockingSupport.DockControls(this, docArr);
 			}
             else
-                ((AlfaHtmlControlBase)c1).Style["left"] = "0px";
+                ((GenericControl)c1).Style["left"] = "0px";
 		}
 
 		public GenericControl CreateRightPanel()
@@ -92,8 +92,8 @@ namespace TelbeVo
 			GenericControl pnl = CreateControl("div");
 			((AlfaHtmlControlCommonBase)pnl).ID = poDesktop.Id + "_rvwrapper";
 			pnl.AddClass("rv_wrap");
-			((AlfaHtmlControlBase)pnl).Style["bottom"] = "0px";
-			((AlfaHtmlControlBase)pnl).Style["top"] = "0px";
+			((GenericControl)pnl).Style["bottom"] = "0px";
+			((GenericControl)pnl).Style["top"] = "0px";
 			GenericControl child = CreateRightPanelForEvent();
 			((AlfaHtmlControlCommonBase)pnl).Controls.Add(child);
 			return pnl;
@@ -117,11 +117,11 @@ namespace TelbeVo
 			pnl.ClassName = "viewpanel jsobj";
 			if (owner.IsMobileBrowser)
 			{
-				((AlfaHtmlControlBase)pnl).Style["-webkit-overflow-scrolling"] = "touch";
-				((AlfaHtmlControlBase)pnl).Style["overflow"] = "scroll";
+				((GenericControl)pnl).Style["-webkit-overflow-scrolling"] = "touch";
+				((GenericControl)pnl).Style["overflow"] = "scroll";
 			}
-			((AlfaHtmlControlBase)pnl).Style["left"] = "0px";
-			((AlfaHtmlControlBase)pnl).Style["top"] = "0px";
+			((GenericControl)pnl).Style["left"] = "0px";
+			((GenericControl)pnl).Style["top"] = "0px";
 
             if (ds != null)
             {
@@ -135,16 +135,16 @@ namespace TelbeVo
                 c.CreateContent(true);
                 tabIndex = c.TabIndex;
                 ((AlfaHtmlControlCommonBase)pnl).Controls.Add(c);
-                ((AlfaHtmlControlBase)c).Style["display"] = "inline-block";
-                ((AlfaHtmlControlBase)c).Style["position"] = "absolute";
-                ((AlfaHtmlControlBase)c).Style["top"] = "0px";
-                ((AlfaHtmlControlBase)c).Style["left"] = "0px";
-                ((AlfaHtmlControlBase)c).Style["right"] = "0px";
-                ((AlfaHtmlControlBase)c).Style["bottom"] = "0px";
-                ((AlfaHtmlControlBase)c).Style["margin"] = "0px";
-                ((AlfaHtmlControlBase)c).Style["border"] = "0px";
+                ((GenericControl)c).Style["display"] = "inline-block";
+                ((GenericControl)c).Style["position"] = "absolute";
+                ((GenericControl)c).Style["top"] = "0px";
+                ((GenericControl)c).Style["left"] = "0px";
+                ((GenericControl)c).Style["right"] = "0px";
+                ((GenericControl)c).Style["bottom"] = "0px";
+                ((GenericControl)c).Style["margin"] = "0px";
+                ((GenericControl)c).Style["border"] = "0px";
                 if (sels.Count > 0)
-                    ((AlfaHtmlControlBase)c).Attributes["selectedItem"] = sels[0].ToString();
+                    ((GenericControl)c).Attributes["selectedItem"] = sels[0].ToString();
             }
 			return pnl;
 		}

@@ -199,9 +199,9 @@ namespace TelbeVo
 				if (_title != "")
 					txtArea.Tooltip = _title;
 				if (backColor != System.Drawing.Color.Empty)
-                    ((AlfaHtmlControlBase)txtArea).Style["background-color"] = System.Drawing.ColorTranslator.ToHtml(backColor) + " !important";
+                    ((HtmlGenericControl)txtArea).Style["background-color"] = System.Drawing.ColorTranslator.ToHtml(backColor) + " !important";
 				if (foreColor != System.Drawing.Color.Empty)
-                    ((AlfaHtmlControlBase)txtArea).Style["color"] = System.Drawing.ColorTranslator.ToHtml(foreColor) + " !important";
+                    ((HtmlGenericControl)txtArea).Style["color"] = System.Drawing.ColorTranslator.ToHtml(foreColor) + " !important";
 			}
 			else
 			{
@@ -221,13 +221,13 @@ namespace TelbeVo
 			if (bReadOnly)
 			{
                 if (txtArea != null)
-                    ((AlfaHtmlControlBase)txtArea).Attributes["readonly"] = "readonly";
+                    ((HtmlGenericControl)txtArea).Attributes["readonly"] = "readonly";
                 else
                     base.Attributes["readonly"] = "readonly";
 			}
 			if (bMultiLine)
 			{
-				((AlfaHtmlControlBase)txtArea).InnerText = text;
+				((HtmlGenericControl)txtArea).InnerText = text;
 
 				txtArea.SetTabIndexAttribute(tabIndex);
 			}

@@ -79,13 +79,13 @@ namespace TelbeVo
 			// Two col elements; only the second, the 22px button column, gets a width.
 			GenericControl col = tbl.CreateControl("col");
 			col = tbl.CreateControl("col");
-			((AlfaHtmlControlBase)col).Style["width"] = "22px";
+			((HtmlGenericControl)col).Style["width"] = "22px";
 			GenericControl tr = tbl.CreateControl("tr");
 			txtCell = tr.CreateControl("td");
 			txtCell.AddClass("cmbinpt");
 			GenericControl txt = txtCell.CreateControl("input");
-			((AlfaHtmlControlBase)txt).Attributes["type"] = "text";
-			((AlfaHtmlControlBase)txt).Attributes["value"] = text;
+			((HtmlGenericControl)txt).Attributes["type"] = "text";
+			((HtmlGenericControl)txt).Attributes["value"] = text;
 			GenericControl buttonCell = tr.CreateControl("td");
 			GenericControl button = buttonCell.CreateControl("span");
 			button.AddClass("ico22");
@@ -93,7 +93,7 @@ namespace TelbeVo
 
 			GenericControl divContainer = CreateControl("div");
 			divContainer.AddClass("dtlstdd");
-			((AlfaHtmlControlBase)divContainer).Style["display"] = "none";
+			((HtmlGenericControl)divContainer).Style["display"] = "none";
 			GenericControl divContent = divContainer;
 			// The container is replaced by an inner content div; the outer one stays hidden until
 			// shown.
@@ -101,8 +101,8 @@ namespace TelbeVo
 			divContent.AddClass("dtlstcont");
 			if (owner.IsMobileBrowser)
 			{
-				((AlfaHtmlControlBase)divContent).Style["-webkit-overflow-scrolling"] = "touch";
-				((AlfaHtmlControlBase)divContent).Style["overflow"] = "scroll";
+				((HtmlGenericControl)divContent).Style["-webkit-overflow-scrolling"] = "touch";
+				((HtmlGenericControl)divContent).Style["overflow"] = "scroll";
 			}
 			// The item data is emitted as JSON in a script element only when items exist.
 			if (items.Count > 0)
@@ -110,7 +110,7 @@ namespace TelbeVo
 				GenericControl tblCtrl = divContent.CreateControl("table");
 				tblCtrl.AddClass("itemstable");
 				col = tblCtrl.CreateControl("col");
-				((AlfaHtmlControlBase)col).Style["width"] = "22px";
+				((HtmlGenericControl)col).Style["width"] = "22px";
 				GenericControl jСontrol = CreateControl("script");
 				((AlfaHtmlControlCommonBase)jСontrol).Controls.Add(new LiteralControl(items.GetJSON()));
 			}

@@ -1,10 +1,8 @@
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using PrideRen.AlfaWindow;
 using PrideRen.FeedbackSameObjectBot;
 using PrideRen.Html;
-using PrideRen.ViewControl.ViewControlAttributes;
 using System;
 
 namespace TelbeVo

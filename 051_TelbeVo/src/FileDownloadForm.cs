@@ -1,9 +1,7 @@
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using PrideRen.Animation;
 using PrideRen.Html;
-using PrideRen.ViewControl.ViewControlAttributes;
 using System;
 using System.Drawing;
 

@@ -1,6 +1,5 @@
 using PrideRen;
 using PrideRen.Html;
-using PrideRen.ViewControl.ViewControlAttributes;
 using System;
 
 namespace TelbeVo

@@ -2,7 +2,6 @@ using AlfaCore;
 using TelbeVo.AjaxReflection;
 using PrideRen;
 using PrideRen.Html;
-using PrideRen.ViewControl.ViewControlAttributes;
 using System;
 
 namespace TelbeVo

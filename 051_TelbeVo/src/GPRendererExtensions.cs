@@ -3,11 +3,7 @@ using System.Web;
 using AlfaCore;
 using ObdaLix;
 using PrideRen;
-using PrideRen.Events;
-using PrideRen.Utility;
 using PrideRen.Html;
-using PrideRen.WebFormsAdapters;
-using PrideRen.Drawing;
 using Newtonsoft.Json;
 
 namespace TelbeVo

@@ -13,7 +13,7 @@ using ZendeLin;
 
 namespace TelbeVo
 {
-    public class GenericControl : HtmlGenericControl
+    public partial class GenericControl : HtmlGenericControl
     {
         public const string FocusMarkerClass = "fcs";
 

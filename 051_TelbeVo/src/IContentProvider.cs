@@ -55,7 +55,7 @@ namespace TelbeVo {
 		bool UseNcUrlParam { get; }
 
 		void GetEditControlsForClass(AlfaClass aClass);
-		AlfaDataSet.InplaceColumnFilterSet GetFiltersFromSubSession(string aPresentationObjectFiltersKey);
+		InplaceColumnFilterSet GetFiltersFromSubSession(string aPresentationObjectFiltersKey);
 		/// <summary>
 		/// Reads the page number saved under the given filter key in the subsession.
 		/// </summary>
@@ -67,7 +67,7 @@ namespace TelbeVo {
 		/// <summary>
 		/// Saves the filter set under the same key that GetFiltersFromSubSession reads.
 		/// </summary>
-		void SaveFiltersToSubSession(AlfaDataSet.InplaceColumnFilterSet aFilterSet, string aPresentationObjectFiltersKey);
+		void SaveFiltersToSubSession(InplaceColumnFilterSet aFilterSet, string aPresentationObjectFiltersKey);
 		string AntiXSS_HtmlEncode(string aSource);
 		void InitPersInfoTopic();
 		/// <summary>

@@ -6,7 +6,6 @@ using System.Globalization;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using PrideRen.HtmlRenderingEngine;
 
 namespace TelbeVo
 {

@@ -2,7 +2,6 @@ using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 using QuanoLix;
-using QuanoLix.ObjectModel;
 using ObdaLix;
 using System.Web;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 
-using TelbeVo.Html;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using TelbeVo.Html;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;

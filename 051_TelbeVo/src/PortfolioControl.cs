@@ -12,7 +12,6 @@ using PrideRen.Html;
 using QuanoLix;
 using QuanoLix.Utilities;
 using PrideRen.PortfolioElements;
-using ObdaLix.Common;
 using yWorks.Layout.Labeling;
 using ObdaLix.LabelLayout;
 using Newtonsoft.Json.Linq;

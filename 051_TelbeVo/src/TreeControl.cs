@@ -1,9 +1,7 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Tools;
 using PrideRen;
-using PrideRen.Util;
 using PrideRen.Html;
 
 namespace TelbeVo

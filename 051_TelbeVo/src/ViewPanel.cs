@@ -2460,20 +2460,20 @@ namespace TelbeVo {
 				switch (aDef.AppLinkDestination)
 				{
 					case GPAppLinkType.OPENOBJECT:
-						opLink = PrideRen.AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.SelectObject_NoUrlParsing) + Uri.EscapeDataString(aDef.ObjectName);
+						opLink = PrideRen.AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.SelectObject_NoUrlParsing) + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 					case GPAppLinkType.OPENLIST:
-						opLink = AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.MnemoCode_NoUrlParsing) + "0-0-0&View=" + Uri.EscapeDataString(aDef.ObjectName);
+						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.MnemoCode_NoUrlParsing) + "0-0-0&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 					case GPAppLinkType.SOLUTION:
-						opLink = AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.SolutionQueryParam) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
+						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.SolutionQueryParam) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 					case GPAppLinkType.ROLE:
 					case GPAppLinkType.RERESENTEDROLE:
-						opLink = AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.OpenRole_NoUrlParsing) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
+						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.OpenRole_NoUrlParsing) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 					case GPAppLinkType.OPENNETWORKEDOBJECT:
-						opLink = AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.RepresentObject_NoUrlParsing) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
+						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.RepresentObject_NoUrlParsing) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 				}
 				// Arguments are appended before encryption so they are part of the encrypted

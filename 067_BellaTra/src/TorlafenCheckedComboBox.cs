@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using QuanoLix;
 using AlfaWin;
 using AlfaCore;
-using AlfaCore.AlfaForms;
 
 namespace BellaTra
 {
@@ -59,8 +58,8 @@ namespace BellaTra
         {
             this.components = new System.ComponentModel.Container();
             System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(AlfaCheckedComboBox));
-            this.btnSearch = new AlfaWin.GridEnabledButton();
-            this.txtBox = new AlfaWin.GridEnabledTextBox();
+            this.btnSearch = new GridEnabledButton();
+            this.txtBox = new GridEnabledTextBox();
             this.imageList = new System.Windows.Forms.ImageList(this.components);
             this.SuspendLayout();
             // 

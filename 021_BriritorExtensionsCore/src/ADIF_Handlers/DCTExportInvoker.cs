@@ -2,7 +2,6 @@ using System;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.Events;
-using AlfaCore.Utilities;
 using PrideRen;
 using Briritor.Extensions.Core.DCT;
 using Briritor.Extensions.Helpers;

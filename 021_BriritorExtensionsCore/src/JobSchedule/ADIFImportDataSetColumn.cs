@@ -2,29 +2,12 @@ using System;
 using System.Data;
 
 using ITPlan;
-using ITPlanXML;
-using ITPlanResource;
 using QuanoLix;
 using QuanoLix.Logging;
-using QuanoLix.Data;
-using QuanoLix.Business;
-using QuanoLix.Math;
-using QuanoLix.Properties;
 using QuanoLix.Exceptions;
-using ITPlanResource.Business;
-using ITPlanResource.Properties;
 
 using AlfaCore;
 using AlfaCore.Data;
-using ITPlanCore;
-using ITPlanCore.Business;
-using ITPlanCore.Data;
-using ITPlanCore.Exceptions;
-using ITPlanCore.Business.MOImpl;
-using ITPlanCore.Properties;
-using ITPlanCore.Configuration;
-using ITPlanCore.Localization;
-using AlfaCore.Pipeline;
 using Briritor.Extensions.Helpers;
 
 namespace Briritor.Extensions.Core.JobSchedule

@@ -7,15 +7,8 @@ using Briritor.Extensions.Helpers;
 
 using QuanoLix;
 using AlfaCore;
-using AlfaEEI;
 using PrideRen;
-using PrideRen.Components;
-using PrideRen.Dialogs;
-using PrideRen.Graph;
-using PrideRen.PropDefEditor;
-using PrideRen.TreeTable;
 using QuanoLix.Utilities;
-using ITPlanSolution.Utilities.Server.Scripting;
 using Newtonsoft.Json;
 
 namespace Briritor.Extensions.Core.JobSchedule

@@ -2,13 +2,9 @@ using System;
 using ITPlanSolution;
 using QuanoLix;
 using AlfaCore;
-using QuanoLix.AdminObjects;
-using QuanoLix.Security;
-using QuanoLix.Archimate;
 using System.IO;
 using Briritor.Extensions.Helpers;
 using PrideRen;
-using QuanoLix.MetaModel;
 using AlfaCore.MMUseCaseManager;
 
 namespace Briritor.Extensions.Core.JobSchedule

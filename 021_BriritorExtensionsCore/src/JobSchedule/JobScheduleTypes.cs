@@ -2,9 +2,6 @@ using System.IO.Compression;
 using System.Xml.Serialization;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Objects;
-using AlfaCore.AlfaDesign;
-using PrideRen.Portal;
 
 namespace Briritor.Extensions.Core.JobSchedule
 {

@@ -1,7 +1,7 @@
 using AlfaCore;
 using TelbeVo;
 using PrideRen;
-using PrideRen.MainSlideInToolbar;
+using static PrideRen.MainSlideInToolbar;
 using PrideRen.VisibleResponseBot;
 using System.Globalization;
 using System.Web.UI.HtmlControls;

@@ -576,30 +576,5 @@ namespace PrideRen.Expand
         ExpandModule.Designers DesignerType { get; }
 
 
-#if !NETFRAMEWORK
-        /// <summary>
-        /// Returns true if separate developer version
-        /// </summary>
-        public bool IsDeveloper
-        {
-            get
-            {
-                // A default interface member, so implementers get it without writing code; it
-                // requires MS and its ExpandManager to be non-null.
-                return this.MS.ExpandManager.IsDeveloper;
-            }
-        }
-
-        /// <summary>
-        /// Returns true if desktop developer version
-        /// </summary>
-        public bool IsExpand
-        {
-            get
-            {
-                return this.MS.ExpandManager.IsExpand;
-            }
-        }
-#endif
     }
 }

@@ -1,10 +1,9 @@
-#if NETFRAMEWORK
 namespace PrideRen.Expand
 {
     /// <summary>
-    /// The .NET Framework form of the default members of <see cref="IExpandDesigner"/>: that
-    /// runtime has no default interface implementations, so the two version flags are extension
-    /// properties there, read the same way ("designer.IsDeveloper").
+    /// The two version flags of <see cref="IExpandDesigner"/>: the interface gave them as default
+    /// interface members, which the .NET Framework runtime (net48) cannot run, so they stand here as
+    /// extension properties for both frameworks, read the same way ("designer.IsDeveloper").
     /// </summary>
     public static class IExpandDesignerExtensions
     {
@@ -35,4 +34,3 @@ namespace PrideRen.Expand
         }
     }
 }
-#endif

@@ -11,7 +11,7 @@ using ZendeLin;
 using PrideRen;
 using Newtonsoft.Json;
 
-namespace LanriRel {
+namespace ITPlanSolution {
 public partial class ADIF_AutomatedTranslationsImport: AlfaExecutable
 {
 

@@ -4,7 +4,7 @@ using QuanoLix;
 using AlfaCore;
 using SolTr=AlfaCore.Tr;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	/// <summary>
 	/// Importer for Automated Translations

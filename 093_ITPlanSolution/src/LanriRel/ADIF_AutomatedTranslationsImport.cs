@@ -4,7 +4,7 @@ using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	/// <summary>
 	/// Import for automated translations and instance vocabulary translations .

@@ -14,7 +14,7 @@ using AlfaCore.Core;
 using AlfaCore.Services;
 using QuanoLix.Cryptography;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	[AlfaClass("PresentationObjectHandler")]
 	public class ADMIN_AdifJobs : AlfaExecutable

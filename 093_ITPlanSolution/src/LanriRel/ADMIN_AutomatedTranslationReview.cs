@@ -7,7 +7,7 @@ using System.Data;
 using System.Drawing;
 using System.Collections.Generic;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     [AlfaClass("PresentationObjectHandler")]
     public class ADMIN_AutomatedTranslationReview : AlfaExecutable

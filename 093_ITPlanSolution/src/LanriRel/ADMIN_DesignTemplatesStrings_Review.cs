@@ -4,7 +4,7 @@ using QuanoLix;
 using PrideRen;
 using AlfaCore;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /* Create new PO-HandlerClass */
     [AlfaClass("PresentationObjectHandler")]

@@ -6,7 +6,7 @@ using PrideRen;
 using ZendeLin;
 using System.Runtime.InteropServices;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Presentation handler that searches the e-mail log (ALFA_EMAIL_BUS) by recipient, subject,

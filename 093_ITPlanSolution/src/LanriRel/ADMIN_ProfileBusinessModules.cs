@@ -4,7 +4,7 @@ using ZendeLin;
 using AlfaCore;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Custom object handler for the business modules of a user profile.

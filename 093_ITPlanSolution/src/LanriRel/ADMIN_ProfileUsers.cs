@@ -3,7 +3,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	/// <summary>
 	/// Summary description for ADMIN_ProfileUsers.

@@ -4,7 +4,7 @@ using PrideRen;
 using System;
 using System.Web;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
   [AlfaClassAttribute("PresentationObjectHandler")]
     public class ADMIN_Publications : AlfaExecutable

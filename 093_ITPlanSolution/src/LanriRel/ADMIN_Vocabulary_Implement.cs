@@ -6,7 +6,7 @@ using ObdaLix;
 using PrideRen;
 using System;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     [AlfaClass("PresentationObjectHandler")]
     public class ADMIN_Vocabulary_Implement : AlfaSolutionPresentationObject

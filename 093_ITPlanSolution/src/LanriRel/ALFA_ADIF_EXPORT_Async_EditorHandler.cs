@@ -6,7 +6,7 @@ using AlfaCore;
 using AlfaCore.Events;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     [AlfaClass("EditorHandler")]
     public class ALFA_ADIF_EXPORT_Async_EditorHandler : ArtifactEditorHandler

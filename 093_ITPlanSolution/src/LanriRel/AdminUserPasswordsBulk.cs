@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
    public class AdminUserPasswordsBulk
    {

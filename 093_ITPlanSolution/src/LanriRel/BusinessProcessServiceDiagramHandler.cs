@@ -4,7 +4,7 @@ using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	[AlfaClass("DiagramHandler")]
 	public class BusinessProcessServiceDiagramHandler : DiagramHandler

@@ -6,7 +6,7 @@ using QuanoLix;
 using PrideRen;
 using MibeNor;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	////////////////////////////////////////////////////
 	// COSTC_ObjectsDataSet

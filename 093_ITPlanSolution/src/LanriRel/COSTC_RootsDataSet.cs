@@ -4,7 +4,7 @@ using AlfaCore;
 using PrideRen;
 using MibeNor;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	////////////////////////////////////////////////////
 	// COSTC_RootsDataSet

@@ -5,7 +5,7 @@ using QuanoLix;
 using PrideRen;
 using MibeNor;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	////////////////////////////////////////////////////
 	// CREP_FormUploadJobs

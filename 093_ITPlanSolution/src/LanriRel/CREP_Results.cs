@@ -5,7 +5,7 @@ using AlfaCore;
 using PrideRen;
 using MibeNor;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	////////////////////////////////////////////////////
 	// CREP_Results

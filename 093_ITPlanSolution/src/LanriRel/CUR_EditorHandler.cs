@@ -3,7 +3,7 @@ using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 
 	/// <summary>

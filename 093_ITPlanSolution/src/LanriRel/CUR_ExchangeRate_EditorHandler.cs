@@ -3,7 +3,7 @@ using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Form handler that edits the exchange rates of one currency through CurrencyManager.

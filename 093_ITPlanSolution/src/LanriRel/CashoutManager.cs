@@ -7,7 +7,7 @@ using ZendeLin;
 using PrideRen;
 using MibeNor;
 
-namespace LanriRel 
+namespace ITPlanSolution 
 {
 	/// <summary>
 	/// Class to manage all business case and monetary cashout values of projects.

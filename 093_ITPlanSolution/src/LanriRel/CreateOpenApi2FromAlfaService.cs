@@ -2,8 +2,8 @@ using QuanoLix;
 using QuanoLix.Cryptography;
 using AlfaCore;
 using CyriZa;
-using LanriRel.API;
-using LanriRel.OpenAPI;
+using ITPlanSolution.API;
+using ITPlanSolution.OpenAPI;
 using Newtonsoft.Json;
 using System;
 using System.Collections;
@@ -15,7 +15,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Text.Json;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Builds one OpenAPI 2 document per call. The definitions gathered in _dataSchemas are kept on

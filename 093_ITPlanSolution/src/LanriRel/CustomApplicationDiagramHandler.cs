@@ -3,7 +3,7 @@ using System.Text;
 using AlfaCore;
 using QuanoLix;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
    [AlfaClass("DiagramHandler")]
    public class CustomApplicationDiagramHandler : ApplicationDiagramHandler

@@ -7,9 +7,9 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 
-using SolTr = LanriRel.SolutionTranslations;
+using SolTr = ITPlanSolution.SolutionTranslations;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Builds a customised diagram view: swaps node and link shapes by class templates, fills node

@@ -5,7 +5,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	/// <summary>
 	/// One view of a report: its queries, indicator rules, filter rules and view items, with a fill

@@ -3,7 +3,7 @@ using System.Xml;
 using QuanoLix;
 using AlfaCore;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	/// <summary>
 	/// Filter rule linking a view control and data set column to a class through a comparison

@@ -3,7 +3,7 @@ using System.Xml;
 using QuanoLix;
 using AlfaCore;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     //============================================================================
     // Diagram view item

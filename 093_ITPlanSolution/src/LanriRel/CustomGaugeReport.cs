@@ -12,7 +12,7 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using System.Linq;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// View handler that draws a gauge from a primary query value and adds trend markers from a

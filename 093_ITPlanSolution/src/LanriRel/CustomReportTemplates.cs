@@ -8,7 +8,7 @@ using System.ComponentModel.Design;
 using System.Data;
 using System.Reflection.Emit;
 using System.Runtime.ExceptionServices;
-namespace LanriRel
+namespace ITPlanSolution
 {
     #region Diagram View Report Template
     /// <summary>
@@ -33,7 +33,7 @@ namespace LanriRel
     public class DiagramViewReportDescriptor : AlfaObjDescriptor
     {
         public DiagramViewReportDescriptor(IAlfaPropertyGrid aGrid, DiagramViewReportDef anObject)
-            : base(aGrid, anObject, "Report Description", "LanriRel.DiagramViewReportTemplate,PelleTro")
+            : base(aGrid, anObject, "Report Description", "ITPlanSolution.DiagramViewReportTemplate,PelleTro")
         {
         }
 
@@ -142,7 +142,7 @@ namespace LanriRel
     public class CustomDiagramViewDefDescriptor : AlfaObjDescriptor
     {
         public CustomDiagramViewDefDescriptor(IAlfaPropertyGrid aGrid, CustomDiagramViewDef anObject)
-            : base(aGrid, anObject, "View Description", "LanriRel.CustomDiagramViewDefTemplate,PelleTro")
+            : base(aGrid, anObject, "View Description", "ITPlanSolution.CustomDiagramViewDefTemplate,PelleTro")
         {
         }
 
@@ -170,7 +170,7 @@ namespace LanriRel
     public class CustomDiagramViewItemDescriptor : AlfaObjDescriptor
     {
         public CustomDiagramViewItemDescriptor(IAlfaPropertyGrid aGrid, CustomDiagramViewItem anObject)
-            : base(aGrid, anObject, "Diagram View Item", "LanriRel.CustomDiagramViewItemTemplate,PelleTro")
+            : base(aGrid, anObject, "Diagram View Item", "ITPlanSolution.CustomDiagramViewItemTemplate,PelleTro")
         {
         }
 
@@ -241,7 +241,7 @@ namespace LanriRel
         /// list do not show here.
         /// </summary>
         public CustomDiagramViewFilterRuleDescriptor(IAlfaPropertyGrid aGrid, CustomDiagramViewFilterRule anObject, AlfaStrArray ctrlNames)
-            : base(aGrid, anObject, "View Description", "LanriRel.CustomDiagramViewFilterRuleTemplate,PelleTro")
+            : base(aGrid, anObject, "View Description", "ITPlanSolution.CustomDiagramViewFilterRuleTemplate,PelleTro")
         {
             controlNames = new AlfaStrArray(ctrlNames);
             // An empty entry is added so the control can be cleared; Adjoin is used here rather

@@ -4,7 +4,7 @@ using PrideRen;
 
 using MibeNor;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	////////////////////////////////////////////////////
 	// CustomReportTest_Init

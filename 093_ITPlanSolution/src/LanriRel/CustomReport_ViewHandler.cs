@@ -6,7 +6,7 @@ using CyriZa;
 using PrideRen;
 using QuanoLix.Cryptography;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// SQL report view handler that runs the report against the object the view was opened on.

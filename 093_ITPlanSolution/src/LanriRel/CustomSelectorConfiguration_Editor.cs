@@ -5,7 +5,7 @@ using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	/// <summary>
 	/// Editor that lets the user choose which columns a selector list shows and in what order.

@@ -4,7 +4,7 @@ using QuanoLix;
 using PrideRen;
 using MibeNor;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     ////////////////////////////////////////////////////
     // DataActionGroupsDataSet

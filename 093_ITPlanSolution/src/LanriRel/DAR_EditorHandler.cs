@@ -7,7 +7,7 @@ using AlfaCore.DataActionRules;
 using QuanoLix;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	/// <summary>
 	/// Editor for a data action rule: the target class, its operation and, for edit operations, a

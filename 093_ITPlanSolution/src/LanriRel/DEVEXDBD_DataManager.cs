@@ -8,7 +8,7 @@ using QuanoLix.Collections;
 using QuanoLix.Utilities;
 using AlfaCore;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Builds the filter clauses for the dashboard lists and caches the current user's group

@@ -7,7 +7,7 @@ using PrideRen;
 using System;
 using System.Collections;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Lists user profiles with a boolean "Has Access" column that marks those already in the

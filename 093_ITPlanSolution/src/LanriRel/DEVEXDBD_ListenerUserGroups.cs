@@ -5,7 +5,7 @@ using AlfaCore;
 using PrideRen;
 
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 /// <summary>
 /// Same grant and revoke behaviour as for profiles, but over user groups.

@@ -6,7 +6,7 @@ using PrideRen;
 using System;
 using System.Linq;
 
-namespace LanriRel;
+namespace ITPlanSolution;
 
 /// <summary>
 /// Handles the list of individual people who can see a dashboard. Listeners also holds profiles and

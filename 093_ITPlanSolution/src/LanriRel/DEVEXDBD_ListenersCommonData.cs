@@ -1,7 +1,7 @@
 using QuanoLix;
 
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Names shared by the listener handlers.

@@ -10,7 +10,7 @@ using System.Linq;
 using System.Text;
 using Array = System.Array;
 
-namespace LanriRel{
+namespace ITPlanSolution{
 	/// <summary>
 	/// Builds a project list with one icon or text column for each configured evaluation indicator
 	/// type, showing each project's latest stored value.

@@ -5,7 +5,7 @@ using PrideRen;
 using AlfaCore;
 using Array = System.Array;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 /// <summary>Gerencia objeto de visualizacao de Dispositivos de Captura</summary>
 [AlfaClassAttribute("PresentationObjectHandler")]

@@ -5,7 +5,7 @@ using PrideRen;
 using AlfaCore;
 using Array = System.Array;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 /// <summary>Gerencia os dispositivos do Cluster do objeto base</summary>
 [AlfaClassAttribute("PresentationObjectHandler")]

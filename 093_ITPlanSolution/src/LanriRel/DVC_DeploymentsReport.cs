@@ -4,7 +4,7 @@ using PrideRen;
 using AlfaCore;
 using Array = System.Array;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 
 /// <summary>Cria do Shape Relatorio de Implantacoes na View Explorer</summary>

@@ -5,7 +5,7 @@ using Array = System.Array;
 using System;
 using System.Collections.Generic;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	/// <summary>Gerencia a Composicao de Dispositivos</summary>
 	[AlfaClassAttribute("PresentationObjectHandler")]

@@ -6,7 +6,7 @@ using PrideRen;
 
 using System.Linq;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Lists dashboards for the context given by the base reference's class, such as own, jointly

@@ -2,7 +2,7 @@ using System;
 using AlfaCore;
 using QuanoLix;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	/// <summary>
 	/// Summary description for DeviceDiagramHandler.

@@ -8,7 +8,7 @@ using PrideRen;
 using MibeNor;
 using ZendeLin;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	/// <summary>
 	/// Report definition that holds a list of diagram views and reads and writes itself as one XML

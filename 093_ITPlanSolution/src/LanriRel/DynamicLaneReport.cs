@@ -8,7 +8,7 @@ using PrideRen;
 using System.Collections;
 using System.Linq;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     public class DynamicLaneReport : CustomReportBase, IReportContext
     {

@@ -10,7 +10,7 @@ using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     [AlfaClass("ViewHandler")]
     public class ExternalSourceObjectSelector : StandardObjectSelector

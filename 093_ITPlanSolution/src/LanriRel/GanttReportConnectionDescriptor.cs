@@ -5,7 +5,7 @@ using AlfaCore;
 using AlfaCore.Premium;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Binds the property grid for a Gantt connection to the connection template, named by full

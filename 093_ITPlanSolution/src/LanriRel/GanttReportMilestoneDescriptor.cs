@@ -10,7 +10,7 @@ using PrideRen;
 using ZendeLin;
 using ZendeLin.DataDefiners;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Each bool member marks a property as shown in the designer grid; the attribute supplies
@@ -52,7 +52,7 @@ namespace LanriRel
         /// <summary>
         /// The label catalog opens its own nested template instead of a plain value.
         /// </summary>
-        [AlfaDMember("Label Catalog", "LabelDef", Group ="Data Columns", DesignTemplate = "LanriRel.GanttLabelTemplate,PelleTro")] public int LabelDef;
+        [AlfaDMember("Label Catalog", "LabelDef", Group ="Data Columns", DesignTemplate = "ITPlanSolution.GanttLabelTemplate,PelleTro")] public int LabelDef;
     }
 
     /// <summary>
@@ -64,7 +64,7 @@ namespace LanriRel
         public GanttReportMilestoneDescriptor(
             IAlfaPropertyGrid aGrid,
             GanttReportMilestone anObject)
-            : base(aGrid, anObject, "Report Milestone Description", "LanriRel.GanttReportMilestoneTemplate,PelleTro")
+            : base(aGrid, anObject, "Report Milestone Description", "ITPlanSolution.GanttReportMilestoneTemplate,PelleTro")
         {
             // Visibility must be set at construction, since it otherwise changes only when Shape
             // is edited.

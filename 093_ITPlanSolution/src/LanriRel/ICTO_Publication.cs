@@ -3,7 +3,7 @@ using AlfaCore;
 using PrideRen;
 using System;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Exports the chosen definition to a zip, uploads it to the user's publication folder and

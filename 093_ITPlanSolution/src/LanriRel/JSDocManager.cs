@@ -3,7 +3,7 @@ using AlfaCore;
 using ObdaLix;
 using QuanoLix;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Builds tree data sets of document folders, and optionally their files, for selection in the

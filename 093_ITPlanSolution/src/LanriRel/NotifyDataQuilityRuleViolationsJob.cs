@@ -6,7 +6,7 @@ using System.IO;
 using System.Text;
 using static QuanoLix.AlfaViewEntry;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	public class NotifyDataQualityRuleViolationsJob : AlfaCore.AlfaServerExecutable
 	{

@@ -3,7 +3,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// View handler for approvers: lists the timesheets whose Approver contains the current user,

@@ -2,7 +2,7 @@ using System;
 using AlfaCore;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// View handler for the current user's own top-level timesheets, where Parent is null, filtered

@@ -3,7 +3,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Lets the user pick a project prioritization scheme and edit its weightings, which are kept

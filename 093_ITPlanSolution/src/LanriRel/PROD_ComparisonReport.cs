@@ -2,7 +2,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Builds a two-block comparison of the base object and the object in its context's "CompareTo"

@@ -4,7 +4,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Lists market products under an organization, group or product, optionally with their

@@ -2,7 +2,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Lists market products that neither belong to a product nor sit in a group, and lets the user

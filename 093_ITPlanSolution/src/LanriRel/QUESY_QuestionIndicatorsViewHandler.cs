@@ -10,7 +10,7 @@ using PrideRen;
 using System.IO;
 using System.Xml;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
   	#region Class QUESY_QuestionIndicatorsViewHandler
 

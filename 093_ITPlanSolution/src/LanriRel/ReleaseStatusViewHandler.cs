@@ -4,7 +4,7 @@ using QuanoLix;
 using CyriZa;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {    
     /// <summary>
     /// Fills single-select and multi-select combos with the release statuses of the class named in

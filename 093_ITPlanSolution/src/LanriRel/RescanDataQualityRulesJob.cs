@@ -1,7 +1,7 @@
 using System;
 using AlfaCore;
 using QuanoLix;
-namespace LanriRel
+namespace ITPlanSolution
 {
 	/// <summary>
 	/// Scheduled job that rescans data-quality rules for an optional class, object or rule list,

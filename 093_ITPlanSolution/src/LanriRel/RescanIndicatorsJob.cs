@@ -6,7 +6,7 @@ using AlfaCore;
 using System.Xml;
 using System.IO;
 using QuanoLix;
-namespace LanriRel
+namespace ITPlanSolution
 {
 	/// <summary>
 	/// Scheduled job that recomputes evaluation indicators, either through the standard per-class

@@ -1,4 +1,4 @@
-namespace LanriRel
+namespace ITPlanSolution
 {
     using QuanoLix;
     using QuanoLix.Utilities;
@@ -117,7 +117,7 @@ namespace LanriRel
             // Routes the view's methods to this class. The string must match this class's
             // namespace and name, or the handler attributes below are never found.
             item.AssemblyName = "PelleTro";
-            item.AssemblyClass = "LanriRel.SAPContractsReport";
+            item.AssemblyClass = "ITPlanSolution.SAPContractsReport";
             AlfaMethod method = new AlfaMethod("OnEnterView", "OnEnterView");
             item.Methods.Add(method);
             AlfaControlDef def2 = new AlfaControlDef();

@@ -7,7 +7,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	#region StandardObjectSelector
 	[AlfaClass("ViewHandler")]

@@ -4,9 +4,9 @@ using System.Data;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using LanriRel.AppUsage;
+using ITPlanSolution.AppUsage;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     [AlfaClass("PresentationObjectHandler")]
     public class SPL_UsageReport : AlfaSolutionPresentationObject

@@ -6,7 +6,7 @@ using AlfaCore;
 using ZendeLin;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     [AlfaClass("EditorHandler")]
     public class TCLBR_EditorHandler : AlfaExecutable

@@ -4,7 +4,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     [AlfaClass("EditorHandler")]
     public class TeamsMeeting_Options_EditorHandler : AlfaExecutable

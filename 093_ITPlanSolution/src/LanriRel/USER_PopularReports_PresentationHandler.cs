@@ -5,7 +5,7 @@ using PrideRen;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Handler for a dashboard word cloud of the user's most viewed reports, sized by rank and

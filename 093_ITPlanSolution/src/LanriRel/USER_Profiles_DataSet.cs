@@ -3,7 +3,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     /// <summary>
     /// Handler for the dataset listing a user's profiles. Adding and removing rows attaches or

@@ -3,7 +3,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
     [AlfaClass("EditorHandler")]
     public class UserInfo_EditorHandler : AlfaExecutable

@@ -10,7 +10,7 @@ using System.Data;
 using System.Linq;
 using System.Web;
 
-namespace LanriRel
+namespace ITPlanSolution
 {
 	/// <summary>Class to define the User Management report view.</summary>
 	[AlfaClass("ViewHandler")]
@@ -136,7 +136,7 @@ namespace LanriRel
                 viewDef.DesignType = handlerViewDef.DesignType;
                 viewDef.Accessibility = QuanoLix.AlfaAccessibility.Public;
                 viewDef.AssemblyName = "PelleTro";
-                viewDef.AssemblyClass = "LanriRel.UserManagement_ReportView";
+                viewDef.AssemblyClass = "ITPlanSolution.UserManagement_ReportView";
 
                 for (int i = 0; i < handlerViewDef.Methods.Count; i++)
                     viewDef.Methods.Add(handlerViewDef.Methods[i]);
@@ -421,7 +421,7 @@ namespace LanriRel
             }
 
             String presentationObject = "ADMIN_UsersOverviewDataSet_ReportView";
-            String assemblyClass = "LanriRel.UserManagement_ReportView";
+            String assemblyClass = "ITPlanSolution.UserManagement_ReportView";
 
 
             if (!String.IsNullOrEmpty(presentationObject))

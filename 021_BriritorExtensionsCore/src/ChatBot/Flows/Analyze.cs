@@ -1,4 +1,3 @@
-using ZendeLin.Infrastructure;
 using PrideRen;
 using Briritor.Extensions.Core.ChatBot.Common;
 using Briritor.Extensions.Core.ChatBot.Common.Models;

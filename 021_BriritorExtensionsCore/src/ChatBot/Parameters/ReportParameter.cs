@@ -1,6 +1,4 @@
-using ZenviRex.Web.API._Helpers;
 using Briritor.Extensions.Core.ChatBot.Common.Models;
-using Briritor.Extensions.Core.ChatBot.Constants;
 using Briritor.Extensions.Core.ChatBot.Common;
 using QuanoLix;
 using AlfaCore;

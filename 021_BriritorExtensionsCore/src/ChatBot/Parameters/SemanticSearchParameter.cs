@@ -1,8 +1,5 @@
-using ZenviRex.Web.API._Helpers;
 using Briritor.Extensions.Core.ChatBot.Common;
 using Briritor.Extensions.Core.ChatBot.Common.Models;
-using Briritor.Extensions.Core.ChatBot.Common.Services;
-using Briritor.Extensions.Core.ChatBot.Constants;
 using Briritor.Extensions.Core.ChatBot.EntityFinders;
 using Briritor.Extensions.Core.ChatBot.FacetSearch;
 using Briritor.Extensions.Core.ChatBot.FacetSearch.SemanticSearch;

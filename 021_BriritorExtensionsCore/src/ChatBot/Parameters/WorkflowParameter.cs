@@ -1,7 +1,5 @@
 using Briritor.Extensions.Core.ChatBot.Common.Models;
-using Briritor.Extensions.Core.ChatBot.Constants;
 using Briritor.Extensions.Core.ChatBot.Common;
-using Briritor.Extensions.Core.ChatBot.Common.Cache;
 using QuanoLix;
 using AlfaCore;
 using System;

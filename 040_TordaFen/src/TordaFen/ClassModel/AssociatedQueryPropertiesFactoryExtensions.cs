@@ -1,11 +1,10 @@
-#if !NET
 using System.Collections.Generic;
 namespace AlfaCore.ClassModel
 {
     /// <summary>
-    /// net48 polyfill: the .NET Framework runtime has no default interface members, so there the
-    /// qualified-name overload of <see cref="IAssociatedQueryPropertiesFactory"/> is this extension,
-    /// with the same body as the interface's default member on net10.0.
+    /// The qualified-name overload of <see cref="IAssociatedQueryPropertiesFactory"/>: the interface
+    /// declared it as a default interface member, which the .NET Framework runtime (net48) cannot
+    /// run, so it stands here as an extension method with the same body, for both frameworks.
     /// </summary>
     public static class AssociatedQueryPropertiesFactoryExtensions
     {
@@ -21,4 +20,3 @@ namespace AlfaCore.ClassModel
         }
     }
 }
-#endif

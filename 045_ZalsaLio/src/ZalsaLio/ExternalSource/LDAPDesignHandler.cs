@@ -124,8 +124,8 @@ namespace ZalsaLio.ExternalSource
         public override AlfaDataSet GetAttributeDataSet(TreeNode aNode)
         {
             AlfaDataSet ds = new AlfaDataSet(string.Empty, string.Empty);
-            ds.AddColumn("Name", AlfaValueType.aAlfaVString);
-            ds.AddColumn("Value", AlfaValueType.aAlfaVString);
+            ds.AddColumn("Name", AlfaValueType.String);
+            ds.AddColumn("Value", AlfaValueType.String);
 
             ds.Info = new AlfaDataSetInfo();
             ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("Name"));

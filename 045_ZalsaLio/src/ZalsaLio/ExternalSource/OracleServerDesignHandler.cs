@@ -54,8 +54,8 @@ namespace ZalsaLio.ExternalSource
         public override AlfaDataSet GetAttributeDataSet(TreeNode aNode)
         {
             AlfaDataSet ds = new AlfaDataSet(string.Empty, string.Empty);
-            ds.AddColumn("Name", AlfaValueType.aAlfaVString);
-            ds.AddColumn("Type", AlfaValueType.aAlfaVString);
+            ds.AddColumn("Name", AlfaValueType.String);
+            ds.AddColumn("Type", AlfaValueType.String);
 
             ds.Info = new AlfaDataSetInfo();
             ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("Name"));

@@ -52,8 +52,8 @@ namespace ZalsaLio.ExternalSource
         public override AlfaDataSet GetAttributeDataSet(TreeNode aNode)
         {
             AlfaDataSet ds = new AlfaDataSet(string.Empty, string.Empty);
-            ds.AddColumn("Name", AlfaValueType.aAlfaVString);
-            ds.AddColumn("Type", AlfaValueType.aAlfaVString);
+            ds.AddColumn("Name", AlfaValueType.String);
+            ds.AddColumn("Type", AlfaValueType.String);
 
             ds.Info = new AlfaDataSetInfo();
             ds.Info.CreateColInfo("Name", ds.GetColIndex("Name"));

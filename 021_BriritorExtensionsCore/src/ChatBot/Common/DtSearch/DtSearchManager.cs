@@ -3,8 +3,6 @@ using System.IO;
 using System.Security.Cryptography;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Utilities;
-using AlfaCore.Utilities.Logger;
 using Briritor.Extensions.Helpers;
 using Briritor.Extensions.Core.ChatBot.Common.Interfaces;
 

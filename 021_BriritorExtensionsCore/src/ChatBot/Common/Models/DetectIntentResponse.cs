@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Briritor.Extensions.Core.ChatBot.NLP.Dialogflow.DetectIntent;
-using Briritor.Extensions.Core.ChatBot.NLP.Dialogflow.Entites.EntityTypesBatchUpdate;
-using Briritor.Extensions.Core.ChatBot.NLP.Dialogflow.Intents;
 using Newtonsoft.Json;
 using Formatting = Newtonsoft.Json.Formatting;
 

@@ -1,12 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using Briritor.Extensions.Core.ChatBot.Common.Data;
 using Briritor.Extensions.Core.ChatBot.Common.Extensions;
 using Briritor.Extensions.Core.ChatBot.NLP;
 using QuanoLix;
-using QuanoLix.Db;
-using QuanoLix.Db.Mql;
-using QuanoLix.Db.Sql;
 using AlfaCore;
 using Newtonsoft.Json.Linq;
 

@@ -1,7 +1,5 @@
 using Briritor.Extensions.Core.ChatBot.Common;
 using Briritor.Extensions.Core.ChatBot.Common.Models;
-using Briritor.Extensions.Core.ChatBot.ExceptionTypes;
-using Briritor.Extensions.Core.ChatBot.Handlers;
 using Briritor.Extensions.Helpers;
 using System.Collections.Generic;
 using System.Linq;

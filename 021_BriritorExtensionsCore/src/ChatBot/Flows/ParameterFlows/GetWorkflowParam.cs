@@ -1,9 +1,6 @@
 using AlfaCore;
 using Briritor.Extensions.Core.ChatBot.Common;
 using Briritor.Extensions.Core.ChatBot.Common.Models;
-using Briritor.Extensions.Core.ChatBot.ExceptionTypes;
-using Briritor.Extensions.Core.ChatBot.Handlers;
-using Briritor.Extensions.Core.ChatBot.QueryCreation;
 using Briritor.Extensions.Helpers;
 using System.Collections.Generic;
 using System.Data;

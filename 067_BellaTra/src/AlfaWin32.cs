@@ -1,0 +1,42 @@
+using System;
+
+using System.Runtime.InteropServices;
+
+namespace AlfaWin
+{
+	/// <summary>
+	/// Win32 calls used by the grid, tree and html controls.
+	/// </summary>
+	public class AlfaWin32
+	{
+		#region "API"
+		/// <summary>
+		/// Queues a message for the window and returns at once; the grid handles it after the
+		/// current event has finished.
+		/// </summary>
+		[DllImport("user32.dll")]
+		public static extern bool PostMessageA(IntPtr hWnd, uint msg, uint wParam, uint lParam);
+
+		/// <summary>
+		/// Moves the pixels of the window by dx/dy and invalidates only the uncovered area.
+		/// </summary>
+		[DllImport("user32.dll")]
+		public static extern int ScrollWindow(IntPtr hWnd, int dx, int dy, ref RECT rect, ref RECT clipRect);
+
+		/// <summary>
+		/// nBar 0 (SB_HORZ) gives the position of the horizontal scroll bar, 1 (SB_VERT) the vertical one.
+		/// </summary>
+		[DllImport("user32.dll")]
+		public static extern int GetScrollPos(IntPtr hWnd, int nBar);
+
+		[DllImport("kernel32.dll")]
+		public static extern IntPtr GetCurrentProcess();
+
+		/// <summary>
+		/// -1 for both sizes trims the working set of the process.
+		/// </summary>
+		[DllImport("kernel32.dll")]
+		public static extern bool SetProcessWorkingSetSize(IntPtr process, int minimumWorkingSetSize, int maximumWorkingSetSize);
+		#endregion
+	}
+}
