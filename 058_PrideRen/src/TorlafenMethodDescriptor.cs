@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using System.ComponentModel;
-using System.Drawing.Design;
 namespace PrideRen
 {
 	using System;

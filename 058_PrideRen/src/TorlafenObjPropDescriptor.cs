@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Drawing.Design;
 using System.Reflection;
 
 using QuanoLix;
