@@ -519,22 +519,22 @@ namespace Briritor.Extensions.Helpers
             var strMsg = "Extension.";
             switch (ext)
             {
-                case AlfaExtensions.ALFAExtensionAPIGateway:
+                case AlfaExtensions.APIG:
                     strMsg = strMsg + "APIGateway: " + msg;
                     break;
-                case AlfaExtensions.ALFAExtensionAPIPortal:
+                case AlfaExtensions.APIP:
                     strMsg = strMsg + "APIPortal: " + msg;
                     break;
-                case AlfaExtensions.ALFAExtensionCentraSite:
+                case AlfaExtensions.CentraSite:
                     strMsg = strMsg + "CentraSite: " + msg;
                     break;
-                case AlfaExtensions.ALFAExtensionApigee:
+                case AlfaExtensions.APIGEE:
                     strMsg = strMsg + "Apigee: " + msg;
                     break;
-                case AlfaExtensions.ALFAExtensionCore:
+                case AlfaExtensions.CORE:
                     strMsg = strMsg + "Core: " + msg;
                     break;
-                case AlfaExtensions.ALFAExtensionGAI:
+                case AlfaExtensions.GAI:
                     strMsg = strMsg + "GAI: " + msg;
                     break;
                 default:
@@ -554,19 +554,19 @@ namespace Briritor.Extensions.Helpers
             exMsg = ex.GetCombinedMessageFromAllExceptions();
             switch (ext)
             {
-                case AlfaExtensions.ALFAExtensionAPIGateway:
+                case AlfaExtensions.APIG:
                     exMsg = "APIGateway: " + exMsg;
                     break;
-                case AlfaExtensions.ALFAExtensionAPIPortal:
+                case AlfaExtensions.APIP:
                     exMsg = "APIPortal: " + exMsg;
                     break;
-                case AlfaExtensions.ALFAExtensionCentraSite:
+                case AlfaExtensions.CentraSite:
                     exMsg = "CentraSite: " + exMsg;
                     break;
-                case AlfaExtensions.ALFAExtensionApigee:
+                case AlfaExtensions.APIGEE:
                     exMsg = "Apigee: " + exMsg;
                     break;
-                case AlfaExtensions.ALFAExtensionCore:
+                case AlfaExtensions.CORE:
                     exMsg = "Core: " + exMsg;
                     break;
             }
@@ -596,19 +596,19 @@ namespace Briritor.Extensions.Helpers
 
             switch (ext)
             {
-                case AlfaExtensions.ALFAExtensionAPIGateway:
+                case AlfaExtensions.APIG:
                     msg.Extension = "APIGateway";
                     break;
-                case AlfaExtensions.ALFAExtensionAPIPortal:
+                case AlfaExtensions.APIP:
                     msg.Extension = "APIPortal";
                     break;
-                case AlfaExtensions.ALFAExtensionCentraSite:
+                case AlfaExtensions.CentraSite:
                     msg.Extension = "CentraSite";
                     break;
-                case AlfaExtensions.ALFAExtensionApigee:
+                case AlfaExtensions.APIGEE:
                     msg.Extension = "Apigee";
                     break;
-                case AlfaExtensions.ALFAExtensionCore:
+                case AlfaExtensions.CORE:
                     msg.Extension = "Core";
                     break;
                 default: break;
@@ -643,19 +643,19 @@ namespace Briritor.Extensions.Helpers
 
             switch (ext)
             {
-                case AlfaExtensions.ALFAExtensionAPIGateway:
+                case AlfaExtensions.APIG:
                     msg.Extension = "APIGateway";
                     break;
-                case AlfaExtensions.ALFAExtensionAPIPortal:
+                case AlfaExtensions.APIP:
                     msg.Extension = "APIPortal";
                     break;
-                case AlfaExtensions.ALFAExtensionCentraSite:
+                case AlfaExtensions.CentraSite:
                     msg.Extension = "CentraSite";
                     break;
-                case AlfaExtensions.ALFAExtensionApigee:
+                case AlfaExtensions.APIGEE:
                     msg.Extension = "Apigee";
                     break;
-                case AlfaExtensions.ALFAExtensionCore:
+                case AlfaExtensions.CORE:
                     msg.Extension = "Core";
                     break;
                 default: break;

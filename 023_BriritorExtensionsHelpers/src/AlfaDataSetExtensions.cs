@@ -163,7 +163,7 @@ namespace Briritor.Extensions.Helpers
 		/// </summary>
 		public static AlfaDataSet CreateEnumDataSet(IAlfaContext aCntx, Enum anEnum, bool bSort, bool bEmptyLine)
 		{
-			string[] values = anEnum.GetEnumValues();
+			string[] values = EnumExtensions.GetEnumValues(anEnum);
 			return aCntx.CreateStringDataSet(values, bSort, bEmptyLine, false);
 		}
 
@@ -172,7 +172,7 @@ namespace Briritor.Extensions.Helpers
 		/// </summary>
 		public static AlfaDataSet CreateEnumDataSet(Enum anEnum, bool bSort, bool bEmptyLine)
 		{
-			string[] values = anEnum.GetEnumValues();
+			string[] values = EnumExtensions.GetEnumValues(anEnum);
 			return GetStringDataSet(values, bEmptyLine);
 		}
 

@@ -1,9 +1,6 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.ConnectionModel;
 using AlfaCore.DatabaseTableUsageModel;
-using AlfaCore.QueryModel;
-using AlfaCore.TableIndexModel;
 using System;
 using System.Collections.Generic;
 using static AlfaCore.DatabaseTableUsageModel.DatabaseTableUsageEntry;
@@ -93,7 +90,7 @@ namespace Briritor.Extensions.Helpers
             tableUsage.Info.CreateColInfo(TableUsageColumn.UsageMode.Header.Tr(), tableUsage.GetColIndex("UsageMode"));
             tableUsage.Info.CreateColInfo(TableUsageColumn.IndexRebuild.Header.Tr(), tableUsage.GetColIndex("IndexRebuild"));
             // Exclusive selection lets only one row be selected at a time.
-            tableUsage.SelectionMode = DataSetSelMode.Exclusive;            
+            tableUsage.SelectionMode = DataSetSelMode.Single;            
             return tableUsage;
         }
 

@@ -4,7 +4,7 @@ namespace Briritor.Extensions.Helpers
     /// Carries the details of a failed HTTP call, with the extension that made it and the raw
     /// response body for diagnosis.
     /// </summary>
-    public class ErrorMsg
+    public partial class ErrorMsg
     {
         public string Extension;
         /// <summary>

@@ -179,19 +179,19 @@ namespace Briritor.Extensions.Helpers
 
 			switch (ext)
 			{
-				case AlfaExtensions.APIGateway:
+				case AlfaExtensions.APIG:
 					msg1 = msg1 + "APIGateway: " + msg;
 					break;
-				case AlfaExtensions.APIPortal:
+				case AlfaExtensions.APIP:
 					msg1 = msg1 + "APIPortal: " + msg;
 					break;
 				case AlfaExtensions.CentraSite:
 					msg1 = msg1 + "CentraSite: " + msg;
 					break;
-				case AlfaExtensions.Apigee:
+				case AlfaExtensions.APIGEE:
 					msg1 = msg1 + "Apigee: " + msg;
 					break;
-				case AlfaExtensions.Core:
+				case AlfaExtensions.CORE:
 					msg1 = msg1 + "Core: " + msg;
 					break;
 				// ITPlan_API is labelled "Core".
@@ -217,19 +217,19 @@ namespace Briritor.Extensions.Helpers
 
 			switch (ext)
 			{
-				case AlfaExtensions.APIGateway:
+				case AlfaExtensions.APIG:
 					msg1 = "APIGateway: " + msg1;
 					break;
-				case AlfaExtensions.APIPortal:
+				case AlfaExtensions.APIP:
 					msg1 = "APIPortal: " + msg1;
 					break;
 				case AlfaExtensions.CentraSite:
 					msg1 = "CentraSite: " + msg1;
 					break;
-				case AlfaExtensions.Apigee:
+				case AlfaExtensions.APIGEE:
 					msg1 = "Apigee: " + msg1;
 					break;
-				case AlfaExtensions.Core:
+				case AlfaExtensions.CORE:
 					msg1 = "Core: " + msg1;
 					break;
 				// ITPlan_Import and ITPlan_Export get no prefix, the same as the default case.
@@ -269,19 +269,19 @@ namespace Briritor.Extensions.Helpers
 			}
 			switch (ext)
 			{
-				case AlfaExtensions.APIGateway:
+				case AlfaExtensions.APIG:
 					eMsg.Extension = "APIGateway";
 					break;
-				case AlfaExtensions.APIPortal:
+				case AlfaExtensions.APIP:
 					eMsg.Extension = "APIPortal";
 					break;
 				case AlfaExtensions.CentraSite:
 					eMsg.Extension = "CentraSite";
 					break;
-				case AlfaExtensions.Apigee:
+				case AlfaExtensions.APIGEE:
 					eMsg.Extension = "Apigee";
 					break;
-				case AlfaExtensions.Core:
+				case AlfaExtensions.CORE:
 					eMsg.Extension = "Core";
 					break;
 				case AlfaExtensions.ITPlan_Import:
@@ -321,19 +321,19 @@ namespace Briritor.Extensions.Helpers
 			}
 			switch (ext)
 			{
-				case AlfaExtensions.APIGateway:
+				case AlfaExtensions.APIG:
 					eMsg.Extension = "APIGateway";
 					break;
-				case AlfaExtensions.APIPortal:
+				case AlfaExtensions.APIP:
 					eMsg.Extension = "APIPortal";
 					break;
 				case AlfaExtensions.CentraSite:
 					eMsg.Extension = "CentraSite";
 					break;
-				case AlfaExtensions.Apigee:
+				case AlfaExtensions.APIGEE:
 					eMsg.Extension = "Apigee";
 					break;
-				case AlfaExtensions.Core:
+				case AlfaExtensions.CORE:
 					eMsg.Extension = "Core";
 					break;
 				case AlfaExtensions.ITPlan_Import:

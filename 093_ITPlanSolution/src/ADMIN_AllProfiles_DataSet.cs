@@ -3,7 +3,6 @@ using System.Data;
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;
-using CyriZa;
 using PrideRen;
 
 namespace ITPlanSolution

@@ -5,7 +5,6 @@ using ZendeLin;
 using PrideRen;
 using MibeNor;
 using Syncfusion.XlsIO;
-using CyriZa;
 using DateTools=AlfaCore.DateTools;
 using System.Drawing.Printing;
 

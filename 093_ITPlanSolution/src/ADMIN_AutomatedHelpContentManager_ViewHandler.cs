@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
-using CyriZa;
 using ObdaLix;
 using PrideRen;
 using MibeNor;

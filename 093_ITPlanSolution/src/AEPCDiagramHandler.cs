@@ -2,7 +2,6 @@ using System;
 
 using AlfaCore;
 using QuanoLix;
-using CyriZa;
 
 namespace ITPlanSolution
 {

@@ -5,7 +5,6 @@ using System.Drawing;
 using QuanoLix;
 using PrideRen;
 using AlfaCore;
-using CyriZa;
 
 /// <summary>
 /// Editor for merging a second object into the view's base object. OnEnterView builds one list per

@@ -2,7 +2,6 @@ using System;
 using AlfaCore;
 using QuanoLix;
 using ObdaLix;
-using CyriZa;
 using PrideRen;
 using MibeNor;
 using ZendeLin;

@@ -8,7 +8,6 @@ using PrideRen;
 using Lucene.Net;
 using ObdaLix;
 using System.Data;
-using CyriZa;
 using System.IO.Compression;
 using System.IO;
 using System.Drawing;

@@ -5,7 +5,6 @@ using System.Reflection;
 using AlfaCore;
 using QuanoLix;
 using QuanoLix.AlfaDRepository;
-using CyriZa;
 using ObdaLix;
 using PrideRen;
 

@@ -4,7 +4,6 @@ using System.Collections;
 using QuanoLix;
 using AlfaCore;
 using ObdaLix;
-using CyriZa;
 using ZendeLin;
 using PrideRen;
 using static QuanoLix.AlfaStrConst;

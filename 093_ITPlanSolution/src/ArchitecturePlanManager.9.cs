@@ -1,7 +1,6 @@
 using AlfaCore;
 using System;
 using System.Collections;
-using CyriZa;
 using QuanoLix;
 using System.Linq;
 

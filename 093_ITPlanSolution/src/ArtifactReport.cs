@@ -5,7 +5,6 @@ using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using ObdaLix;
-using CyriZa;
 using ZendeLin;
 
 

@@ -8,7 +8,6 @@ using PrideRen;
 using Lucene.Net;
 using ObdaLix;
 using System.Data;
-using CyriZa;
 
 namespace ITPlanSolution
 {

@@ -5,7 +5,6 @@ using QuanoLix;
 using PrideRen;
 using Lucene.Net;
 using ObdaLix;
-using CyriZa;
 using System.Data;
 
 namespace ITPlanSolution

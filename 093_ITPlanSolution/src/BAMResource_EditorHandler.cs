@@ -3,7 +3,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using ObdaLix;
-using CyriZa;
 using ZendeLin;
 using Lucene.Net.Search;
 using Lucene.Net.Index;

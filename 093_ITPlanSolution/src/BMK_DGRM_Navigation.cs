@@ -6,7 +6,6 @@ using AlfaCore;
 using PrideRen;
 using MibeNor;
 using ZendeLin;
-using CyriZa;
 using System.Xml.Serialization;
 using ObdaLix;
 

@@ -4,7 +4,6 @@ using System.Globalization;
 using QuanoLix;
 using QuanoLix.Cryptography;
 using ZendeLin;
-using CyriZa;
 using AlfaCore;
 using ObdaLix;
 using PrideRen;

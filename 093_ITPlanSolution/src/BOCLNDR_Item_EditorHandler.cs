@@ -3,7 +3,6 @@ using System.Globalization;
 using QuanoLix;
 using QuanoLix.Cryptography;
 using ZendeLin;
-using CyriZa;
 using AlfaCore;
 using ObdaLix;
 using PrideRen;

@@ -4,7 +4,6 @@ using System.Text;
 using System.Drawing;
 using QuanoLix;
 using ZendeLin;
-using CyriZa;
 using AlfaCore;
 using ObdaLix;
 using PrideRen;

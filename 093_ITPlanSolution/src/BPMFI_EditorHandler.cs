@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using QuanoLix;
 using ZendeLin;
-using CyriZa;
 using AlfaCore;
 using ObdaLix;
 using PrideRen;

@@ -6,7 +6,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using ZendeLin;
-using CyriZa;
 
 namespace ITPlanSolution
 {

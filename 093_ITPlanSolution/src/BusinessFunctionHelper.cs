@@ -5,7 +5,6 @@ using System.Text;
 using System.Web;
 using AlfaCore;
 using QuanoLix;
-using CyriZa;
 using PrideRen;
 using System.Linq;
 using MibeNor;

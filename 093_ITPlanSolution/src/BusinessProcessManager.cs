@@ -7,7 +7,6 @@ using System.Xml;
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;
-using CyriZa;
 using PrideRen;
 using MibeNor;
 

@@ -3,7 +3,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.Deployment;
 using AlfaCore.Evaluation;
-using CyriZa;
 using PrideRen;
 using PrideRen.Diagramming;
 using PrideRen.Evaluation.ContinualEvaluation;

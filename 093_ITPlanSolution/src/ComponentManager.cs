@@ -3,7 +3,6 @@ using System.Collections;
 
 using QuanoLix;
 using AlfaCore;
-using CyriZa;
 using static PrideRen.CommonUtil;
 using static PrideRen.ApplicationCatalog;
 using CyriZa.VersionHandler;

@@ -6,7 +6,6 @@ using System.Linq;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
-using CyriZa;
 using ObdaLix;
 using PrideRen;
 using MibeNor;

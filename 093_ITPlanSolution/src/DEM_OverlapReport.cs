@@ -3,7 +3,6 @@ using System.Text;
 using AlfaCore;
 using QuanoLix;
 using PrideRen;
-using CyriZa;
 
 namespace ITPlanSolution
 {

@@ -2,7 +2,6 @@ namespace ITPlanSolution
 {
 	using QuanoLix;
 	using AlfaCore;
-	using CyriZa;
 	using PrideRen;
 
 	/// <summary>

@@ -10,7 +10,6 @@ using QuanoLix.Cryptography;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Net;
-using CyriZa;
 using Lucene.Net.Store;
 using Lucene.Net.Analysis.Standard;
 using Lucene.Net.Index;

@@ -2,7 +2,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.Configuration;
 using AlfaCore.FileStorage;
-using CyriZa;
 using PrideRen;
 using System;
 using System.Collections;

@@ -4,7 +4,6 @@ using QuanoLix;
 using PrideRen;
 using MibeNor;
 using AlfaCore;
-using CyriZa;
 using AlfaCore.Configuration;
 using System.Security.Cryptography;
 using AlfaCore.FileStorage;

@@ -4,7 +4,6 @@ using QuanoLix;
 using AlfaCore;
 using QuanoLix.Cryptography;
 using PrideRen;
-using CyriZa;
 using System.IO;
 using System.Net;
 

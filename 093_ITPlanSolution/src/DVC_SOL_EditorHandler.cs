@@ -3,7 +3,6 @@ using System.Linq;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using CyriZa;
 using QuanoLix.Cryptography;
 namespace ITPlanSolution
 {

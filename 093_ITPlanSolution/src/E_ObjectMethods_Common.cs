@@ -3,7 +3,6 @@ using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using PrideRen.Diagram;
-using CyriZa;
 using System.Collections.Generic;
 
 namespace ITPlanSolution

@@ -14,7 +14,6 @@ using QuanoLix.Json;
 using QuanoLix.Utilities;
 using AlfaCore;
 using AlfaCore.Infrastructure;
-using CyriZa;
 using PrideRen;
 using MibeNor.Factories;
 using Microsoft.Extensions.DependencyInjection;

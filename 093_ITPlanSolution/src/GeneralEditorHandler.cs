@@ -4,7 +4,6 @@ using QuanoLix;
 using QuanoLix.Cryptography;
 using AlfaCore;
 using AlfaCore.Rest;
-using CyriZa;
 using PrideRen;
 
 namespace ITPlanSolution {

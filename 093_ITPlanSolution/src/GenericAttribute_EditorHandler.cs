@@ -4,7 +4,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
 
-using CyriZa;
 using PrideRen;
 using MibeNor;
 using PrideRen.Listeners; 

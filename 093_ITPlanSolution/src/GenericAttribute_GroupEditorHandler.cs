@@ -2,7 +2,6 @@ using System;
 
 using QuanoLix;
 using AlfaCore;
-using CyriZa;
 using PrideRen;
 using MibeNor;
 using PrideRen.Listeners; 

@@ -1,7 +1,6 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using CyriZa;
 using ZendeLin;
 using PrideRen;
 using MibeNor;

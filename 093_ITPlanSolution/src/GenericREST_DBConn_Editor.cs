@@ -4,7 +4,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.Rest;
 using AlfaCore.Rest.v2;
-using CyriZa;
 using PrideRen;
 using MibeNor;
 using PrideRen.Listeners; 

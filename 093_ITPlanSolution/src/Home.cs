@@ -5,7 +5,6 @@ using System.Drawing;
 using QuanoLix;
 using AlfaCore;
 using ObdaLix;
-using CyriZa;
 using PrideRen;
 
 namespace ITPlanSolution

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using CyriZa;
 
 namespace ITPlanSolution
 {

@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using CyriZa;
 using ObdaLix;
 
 namespace ITPlanSolution

@@ -2,7 +2,6 @@ using System;
 
 using QuanoLix;
 using AlfaCore;
-using CyriZa;
 using CyriZa.Utils;
 using PrideRen;
 using MibeNor;

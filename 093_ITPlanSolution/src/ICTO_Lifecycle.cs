@@ -6,7 +6,6 @@ using System.Data;
 using QuanoLix;
 using QuanoLix.Cryptography;
 using AlfaCore;
-using CyriZa;
 using ObdaLix;
 using PrideRen;
 using MibeNor;

@@ -6,7 +6,6 @@ using System.Text;
 using QuanoLix;
 using QuanoLix.Cryptography;
 using AlfaCore;
-using CyriZa;
 using ObdaLix;
 using PrideRen;
 using MibeNor;

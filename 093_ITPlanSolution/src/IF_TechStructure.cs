@@ -3,7 +3,6 @@ using System.Drawing;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using CyriZa;
 
 namespace ITPlanSolution
 {

@@ -11,7 +11,6 @@ using System.Drawing.Design;
 using QuanoLix;
 using QuanoLix.Cryptography;
 using AlfaCore;
-using CyriZa;
 using CyriZa.FrameWorks;
 using PrideRen;
 using MibeNor;

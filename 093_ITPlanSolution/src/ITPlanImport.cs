@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using QuanoLix;
 using PrideRen;
 using AlfaCore;
-using CyriZa;
 
 namespace ITPlanSolution
 {

@@ -5,7 +5,6 @@ using System.Text;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using CyriZa;
 using ObdaLix;
 
 namespace ITPlanSolution

@@ -1,5 +1,4 @@
 using QuanoLix.Cryptography;
-using CyriZa;
 using System;
 using System.Collections.Generic;
 using System.Xml;

@@ -4,7 +4,6 @@ using System.Drawing;
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;
-using CyriZa;
 using ObdaLix;
 using PrideRen;
 

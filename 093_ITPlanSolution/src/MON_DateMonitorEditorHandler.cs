@@ -3,7 +3,6 @@ using System.Text;
 using System.Linq;
 using ObdaLix;
 using AlfaCore;
-using CyriZa;
 using PrideRen;
 using QuanoLix;
 

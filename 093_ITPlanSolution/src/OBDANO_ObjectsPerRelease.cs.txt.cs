@@ -2,7 +2,6 @@ using AlfaCore;
 using QuanoLix;
 using System;
 using PrideRen;
-using CyriZa;
 
 namespace ITPlanSolution
 {

@@ -2,7 +2,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using System;
-using CyriZa;
 
 namespace ITPlanSolution
 {

@@ -5,7 +5,6 @@ using AlfaCore;
 using PrideRen;
 using QuanoLix.UMBE;
 using QuanoLix;
-using CyriZa;
 
 
 namespace ITPlanSolution

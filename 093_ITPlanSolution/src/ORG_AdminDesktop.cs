@@ -1,7 +1,6 @@
 using AlfaCore;
 using QuanoLix;
 using PrideRen;
-using CyriZa;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ using AlfaCore;
 using QuanoLix;
 using ZendeLin;
 using PrideRen;
-using CyriZa;            // AlfaDataSet
 using ObdaLix;
 
 namespace ITPlanSolution

@@ -6,7 +6,6 @@ using Newtonsoft.Json.Linq;
 using QuanoLix;
 using AlfaCore;
 using ObdaLix;
-using CyriZa;
 using ZendeLin;
 using PrideRen;
 

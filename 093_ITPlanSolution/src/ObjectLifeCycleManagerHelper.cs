@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Collections;
 
 using QuanoLix;
-using CyriZa;
 using AlfaCore;
 using PrideRen;
 using MibeNor;

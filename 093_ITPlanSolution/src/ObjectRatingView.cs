@@ -6,7 +6,6 @@ using ZendeLin;
 using MibeNor;
 using PrideRen;
 using QuanoLix;
-using CyriZa;
 
 namespace ITPlanSolution
 {

@@ -2,7 +2,6 @@ using System;
 
 using AlfaCore;
 using PrideRen;
-using CyriZa;
 using ObdaLix;
 using QuanoLix;
 

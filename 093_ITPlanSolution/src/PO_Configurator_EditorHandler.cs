@@ -1,7 +1,6 @@
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;
-using CyriZa;
 using PrideRen;
 using QuanoLix.Cryptography;
 using Syncfusion.XlsIO;

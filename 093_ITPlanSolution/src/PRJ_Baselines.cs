@@ -2,7 +2,6 @@ using System;
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;
-using CyriZa;
 using PrideRen;
 using MibeNor;
 using ObdaLix;

@@ -3,7 +3,6 @@ using System.Data.Common;
 
 using QuanoLix;
 using AlfaCore;
-using CyriZa;
 using ZendeLin;
 using PrideRen;
 

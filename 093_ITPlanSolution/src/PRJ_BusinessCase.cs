@@ -3,7 +3,6 @@ using System;
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;
-using CyriZa;
 using PrideRen;
 using ObdaLix;
 

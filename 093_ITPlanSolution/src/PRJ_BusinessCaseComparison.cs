@@ -5,7 +5,6 @@ using System.Globalization;
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;
-using CyriZa;
 using PrideRen;
 using ObdaLix;
 

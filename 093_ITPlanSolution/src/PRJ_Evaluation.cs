@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 
 using AlfaCore;
 using QuanoLix;
-using CyriZa;
 using PrideRen;
 
 namespace ITPlanSolution

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using AlfaCore;
 using QuanoLix;
-using CyriZa;
 using PrideRen;
 
 namespace ITPlanSolution

@@ -1,5 +1,4 @@
 using System;
-using CyriZa;
 using AlfaCore;
 using QuanoLix;
 using PrideRen;

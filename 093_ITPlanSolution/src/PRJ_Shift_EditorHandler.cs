@@ -3,7 +3,6 @@ using System.Text;
 using QuanoLix;
 using QuanoLix.Cryptography;
 using AlfaCore;
-using CyriZa;
 using PrideRen;
 
 namespace ITPlanSolution

@@ -3,7 +3,6 @@ using QuanoLix;
 using ZendeLin;
 using PrideRen;
 using System;
-using CyriZa;
 
 namespace ITPlanSolution
 {

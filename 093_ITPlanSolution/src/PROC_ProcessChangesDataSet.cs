@@ -4,7 +4,6 @@ using ZendeLin;
 using PrideRen;
 using System;
 using System.Collections;
-using CyriZa;
 
 namespace ITPlanSolution
 {

@@ -8,7 +8,6 @@ namespace ITPlanSolution {
     using QuanoLix;
     using ZendeLin;
 
-using CyriZa;
 
 public class GridReportCell : GridReportItemBase
 {

@@ -5,7 +5,6 @@ using QuanoLix;
 using ZendeLin;
 using PrideRen;
 using System.Drawing;
-using CyriZa;
 
 namespace ITPlanSolution
 {

@@ -1,6 +1,5 @@
 using QuanoLix;
 using AlfaCore;
-using CyriZa;
 using Microsoft.Win32.SafeHandles;
 using System;
 using System.Collections;

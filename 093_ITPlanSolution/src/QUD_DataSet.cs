@@ -7,7 +7,6 @@ using QuanoLix;
 using AlfaCore;
 using QuanoLix.Cryptography;
 using ZendeLin;
-using CyriZa;
 using ObdaLix;
 using PrideRen;
 using MibeNor;

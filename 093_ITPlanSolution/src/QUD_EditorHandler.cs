@@ -2,7 +2,6 @@ using System;
 using AlfaCore;
 using PrideRen;
 using QuanoLix;
-using CyriZa;
 using System.Collections;
 using Newtonsoft.Json.Linq;
 

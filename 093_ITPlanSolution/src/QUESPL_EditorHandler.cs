@@ -4,7 +4,6 @@ using System.Xml;
 using AlfaCore;
 using QuanoLix;
 using ZendeLin;
-using CyriZa;
 using PrideRen;
 
 namespace ITPlanSolution

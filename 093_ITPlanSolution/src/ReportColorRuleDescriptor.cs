@@ -8,7 +8,6 @@ using System.ComponentModel;
 
 using PrideRen;
 using ZendeLin;
-using CyriZa;
  
 
 namespace ITPlanSolution

@@ -5,7 +5,6 @@ using System.Text;
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;
-using CyriZa;
 
 using System.ComponentModel;
 

@@ -3,7 +3,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using MibeNor;
-using CyriZa;
 using System.Text;
 using System.Drawing;
 

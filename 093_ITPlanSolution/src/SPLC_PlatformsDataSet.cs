@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 
 using QuanoLix;
 using AlfaCore;
-using CyriZa;
 using ObdaLix;
 
 using PrideRen;

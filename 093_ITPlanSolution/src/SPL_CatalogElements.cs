@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 
 using QuanoLix;
 using AlfaCore;
-using CyriZa;
 using ObdaLix;
 
 using PrideRen;

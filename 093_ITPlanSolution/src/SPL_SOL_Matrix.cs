@@ -5,7 +5,6 @@ using System.Drawing;
 
 using AlfaCore;
 using QuanoLix;
-using CyriZa;
 using PrideRen;
 using ZendeLin;
 using ObdaLix;

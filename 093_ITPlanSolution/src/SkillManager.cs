@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Data;
 using QuanoLix;
 using AlfaCore;
-using CyriZa;
 using System.Text;
 
 namespace ITPlanSolution

@@ -6,7 +6,6 @@ namespace ITPlanSolution
 	using System.Collections.Generic;
 	using System.Data;
 	using AlfaCore;
-	using CyriZa;
 	using ZendeLin;
 	using ObdaLix;
 	using QuanoLix;

@@ -2,7 +2,6 @@ namespace ITPlanSolution
 {
 	#region Using block
 	using AlfaCore;
-	using CyriZa;
 	using ZendeLin;
 	using ObdaLix;
 	using QuanoLix;

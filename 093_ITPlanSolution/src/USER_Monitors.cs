@@ -4,7 +4,6 @@ namespace ITPlanSolution
 	using System;
 	using System.Data;
 	using AlfaCore;
-	using CyriZa;
 	using ZendeLin;
 	using ObdaLix;
 	using QuanoLix;

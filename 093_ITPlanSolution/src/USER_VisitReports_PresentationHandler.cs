@@ -5,7 +5,6 @@ using System.Text;
 using AlfaCore;
 using ObdaLix;
 using QuanoLix;
-using CyriZa;
 using ZendeLin;
 using PrideRen;
 

@@ -7,7 +7,6 @@ using ZendeLin;
 using ObdaLix;
 using static ZendeLin.AlfaModelSource;
 using static PrideRen.AlfaPresentationObject;
-using CyriZa;
 using QuanoLix.Cryptography;
 using FlexCel.Core;
 using FlexCel.XlsAdapter;

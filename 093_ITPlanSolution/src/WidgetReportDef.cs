@@ -23,7 +23,6 @@ using ZendeLin;
 using ZendeLin.DesignInterfaces;
 using ZendeLin.DesignInterfaces.Images;
 using ZendeLin.DesignTimeGridView;
-using CyriZa;
 using CyriZa.Configurations;
 using ObdaLix.Architect.Widgets;
 using PrideRen;

@@ -7,10 +7,8 @@ using QuanoLix;
 using BellaTra;
 using AlfaCore;
 using AlfaWin;
-using AlfaADO;
 using PrideRen;
 using PrideRen.UIThemes;
-using AlfaDesign.Descriptors;
 
 namespace AlfaDesign
 {

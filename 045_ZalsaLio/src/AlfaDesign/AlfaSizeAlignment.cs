@@ -4,7 +4,6 @@ using QuanoLix;
 using PrideRen;
 using PrideRen.UIThemes;
 using BellaTra;
-using ZendeLin.UIThemes;
 
 namespace AlfaDesign
 {

@@ -1,7 +1,6 @@
 using QuanoLix;
 using QuanoLix.Cryptography;
 using AlfaCore;
-using CyriZa;
 using ITPlanSolution.API;
 using ITPlanSolution.OpenAPI;
 using Newtonsoft.Json;
