@@ -157,12 +157,21 @@ namespace QuanoLix
 		protected virtual void BeforeRenderShape() { }
 		public virtual void Draw()
 		{
+			PrepareShape();
+		}
+		/// <summary>
+		/// Hands the draw state on to the shape of a visible object; false when there is nothing to
+		/// render (no state, no shape or hidden).
+		/// </summary>
+		private bool PrepareShape()
+		{
 			if (state == null || shape == null || !Visible)
 			{
-				return;
+				return false;
 			}
 			BeforeRenderShape();
 			shape.State = state;
+			return true;
 		}
 		/// <summary>
 		/// Renders the object as SVG: hands the draw state on to the shape like Draw and lets the shape
@@ -170,13 +179,10 @@ namespace QuanoLix
 		/// </summary>
 		public virtual void RenderHtml5Svg()
 		{
-			if (state == null || shape == null || !Visible)
+			if (PrepareShape())
 			{
-				return;
+				shape.RenderHtml5Svg();
 			}
-			BeforeRenderShape();
-			shape.State = state;
-			shape.RenderHtml5Svg();
 		}
 		/// <summary>
 		/// Draws the object through the graphics its draw state holds now (TorlafenSvgDiagramGraphic
@@ -185,13 +191,10 @@ namespace QuanoLix
 		/// </summary>
 		public virtual void Render()
 		{
-			if (state == null || shape == null || !Visible)
+			if (PrepareShape())
 			{
-				return;
+				shape.Draw();
 			}
-			BeforeRenderShape();
-			shape.State = state;
-			shape.Draw();
 		}
 		public virtual void Rescan() { }
 		public virtual AlfaDSize GetDefaultSize() { return new AlfaDSize(100, 50); }
