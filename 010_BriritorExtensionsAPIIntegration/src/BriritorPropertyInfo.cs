@@ -9,8 +9,8 @@ namespace Briritor.Extensions.APIIntegration
     /// </summary>
     public class BriritorPropertyInfo
     {
-        public AlfaValueType DataType { get; set; } = AlfaValueType.STRING_AVT;
+        public AlfaValueType DataType { get; set; } = AlfaValueType.STRING;
         public int Size { get; set; } = 32;
-        public ADIF_DataType ADIFDataType { get; set; } = ADIF_DataType.TEXT_ADIF_DT;
+        public ADIF_DataType ADIFDataType { get; set; } = ADIF_DataType.Text;
     }
 }

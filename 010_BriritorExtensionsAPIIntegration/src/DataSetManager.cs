@@ -125,7 +125,7 @@ namespace Briritor.Extensions.APIIntegration
         public static AlfaDataSet CreateADIEntryEditorDataSet(List<string> columnNames = null, bool visible = false)
         {
             // Create dataset
-            AlfaDataSet dataTypeDataSet = ADIF_DataType.ADIF_None.CreateEnumDataSet(false, true);
+            AlfaDataSet dataTypeDataSet = ADIF_DataType.None.CreateEnumDataSet(false, true);
             AlfaDataSet ds = new AlfaDataSet();
             ds.IsTree = true;
             ds.AddColumn(nameof(ADIFEntryEditorDataSetColumn.FieldPath), AlfaValueType.AlfaString, true);
@@ -206,11 +206,11 @@ namespace Briritor.Extensions.APIIntegration
             ds.AddColumn(nameof(GAIExportReportMappingDSColumn.ReportColumn), AlfaValueType.AlfaString, true);
             // SecondaryReport and PrimaryReport hold record references, not text. Only these two
             // columns use AlfaRecordRef.
-            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.SecondaryReport), AlfaValueType.AlfaRecordRef, true);
+            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.SecondaryReport), AlfaValueType.AlfaRef, true);
             ds.AddColumn(nameof(GAIExportReportMappingDSColumn.PrimaryReportColumn), AlfaValueType.AlfaString, true);
             ds.AddColumn(nameof(GAIExportReportMappingDSColumn.SecondaryReportColumn), AlfaValueType.AlfaString, true);
             ds.AddColumn(nameof(GAIExportReportMappingDSColumn.Path), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.PrimaryReport), AlfaValueType.AlfaRecordRef, true);
+            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.PrimaryReport), AlfaValueType.AlfaRef, true);
             ds.AddColumn(nameof(GAIExportReportMappingDSColumn.SchemaType), AlfaValueType.AlfaString, true);
             ds.AddColumn(nameof(GAIExportReportMappingDSColumn.RowType), AlfaValueType.AlfaString, true);
             // Create in-place edit info
@@ -225,7 +225,7 @@ namespace Briritor.Extensions.APIIntegration
             // The info object is kept here because SecondaryReport needs two settings. Its choice
             // style is set even though the column starts hidden.
             AlfaDataSetColInfo colInfo = ds.Info.CreateColInfo(GAIExportReportMappingDSColumn.SecondaryReport.Header.Tr(), ds.GetColIndex(nameof(GAIExportReportMappingDSColumn.SecondaryReport)));
-            colInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.Adaptive;
+            colInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.Auto;
             colInfo.IsVisible = false;
             //Hidden
             ds.Info.CreateColInfo(GAIExportReportMappingDSColumn.PrimaryReportColumn.Header.Tr(), ds.GetColIndex(nameof(GAIExportReportMappingDSColumn.PrimaryReportColumn))).IsVisible = false;

@@ -95,7 +95,7 @@ namespace Briritor.Extensions.APIIntegration
             /// <summary>
             /// Holds a report reference rather than text, unlike the other string columns.
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.REPORT;
+            public const AlfaValueType Type = AlfaValueType.REFERENCE;
 
             public static readonly string Header = ExtensionsTr.Translate("Secondary Report");
 
@@ -143,7 +143,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public const string Name = "PrimaryReport";
 
-            public const AlfaValueType Type = AlfaValueType.REPORT;
+            public const AlfaValueType Type = AlfaValueType.REFERENCE;
 
             public static readonly string Header = ExtensionsTr.Translate("Primary Report");
 

@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using Briritor.Extensions.Helpers;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.AlfaModelDataSourceEntry.ExportFile;
 using ZendeLin;
 
 namespace Briritor.Extensions.APIIntegration

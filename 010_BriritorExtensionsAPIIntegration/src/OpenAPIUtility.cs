@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.MMUseCaseManager;
 using AlfaCore.ResourceBundles;
 using Briritor.Extensions.Helpers;
 using Microsoft.OpenApi.Any;

@@ -26,10 +26,10 @@ namespace Briritor.Extensions.APIIntegration
             AlfaDataSet ds = new AlfaDataSet();
 
             // Add columns the data set
-            ds.AddColumn("Name", AlfaValueType.STRING_AVT);
+            ds.AddColumn("Name", AlfaValueType.STRING);
 
             // Add Rows the data set
-            AlfaDataRow row = ds.AddEmptyRow();
+            AlfaDataSetRow row = ds.AddEmptyRow();
             row[0].Set(Response);
 
             row = ds.AddEmptyRow();

@@ -126,7 +126,7 @@ public partial class RestApiManager
                 var filterDs = new AlfaDataSet();
                 foreach (var param in operation.Value.Parameters)
                 {
-                    filterDs.AddColumn(param.Name, AlfaValueType.StringV);
+                    filterDs.AddColumn(param.Name, AlfaValueType.String);
                 }
                 resourceFilter.OperationId = operation.Value.OperationId;
                 var requestBodyInfo = RestApiUtilityManager.GetRequestBodySchemaInfo(operation.Value);
@@ -140,11 +140,11 @@ public partial class RestApiManager
                     // A binary body format sends the column value as raw content, not as JSON.
                     if (string.Equals(schema.Format, "Binary", StringComparison.OrdinalIgnoreCase))
                     {
-                        filterDs.AddColumn("Binary", AlfaValueType.StringV);
+                        filterDs.AddColumn("Binary", AlfaValueType.String);
                     }
                     else
                     {
-                        filterDs.AddColumn("RequestBody", AlfaValueType.StringV);
+                        filterDs.AddColumn("RequestBody", AlfaValueType.String);
                     }
                 }
 
@@ -178,7 +178,7 @@ public partial class RestApiManager
                     // name still succeed.
                     if (input == null)
                     {
-                        filterDs.AddColumn(param.Name, AlfaValueType.StringV);
+                        filterDs.AddColumn(param.Name, AlfaValueType.String);
                     }
                     else
                     {

@@ -7,7 +7,6 @@ using System.Xml.Linq;
 using Briritor.Extensions.Helpers;
 using QuanoLix;
 using AlfaCore;
-using Briritor.Extensions.Common;
 using PrideRen;
 using Microsoft.OpenApi.Any;
 using Microsoft.OpenApi.Interfaces;
@@ -134,7 +133,7 @@ namespace Briritor.Extensions.APIIntegration
                     case AlfaValueType.Integer:
                     case AlfaValueType.DateTime:
                     case AlfaValueType.Date:
-                    case AlfaValueType.ShortTime:
+                    case AlfaValueType.Shorttime:
                         row.CreateCellInfo(4);
                         break;
                     case AlfaValueType.Text:

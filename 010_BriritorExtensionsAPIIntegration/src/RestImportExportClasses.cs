@@ -1,14 +1,9 @@
 using QuanoLix;
-using QuanoLix.Drawing;
 using AlfaCore;
-using AlfaCore.Net;
 using ZendeLin;
 using PrideRen;
-using AlfaXP;
 using Briritor.Extensions.Helpers;
-using ITPlan.Stdlib.List;
 using ITPlanSolution;
-using ITPlanSolution.Settings;   // contains ITPlanSettings
 using System;
 using System.IO;
 using System.Linq;
@@ -27,7 +22,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Web;
-using ITPlan.Stdlib;
 
 namespace Briritor.Extensions.APIIntegration
 {

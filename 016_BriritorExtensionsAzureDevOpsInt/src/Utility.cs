@@ -13,9 +13,6 @@ using Newtonsoft.Json.Schema;
 
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Security;
-using AlfaCore.QuanoLixSql;
-using AlfaCore.AlfaExpression;
 using PrideRen;
 using Briritor.Extensions.Helpers;
 using Briritor.Extensions.APIIntegration;
@@ -451,8 +448,8 @@ namespace Briritor.Extensions.AzureDevOpsInterface
         public static AlfaDataSet CreateResourceFilterDataSet()
         {
             AlfaDataSet dsFilter = new AlfaDataSet();
-            dsFilter.AddColumn("ResourceName", AlfaValueType.AlfaStr, true);
-            dsFilter.AddColumn("InputType", AlfaValueType.AlfaStr, true);
+            dsFilter.AddColumn("ResourceName", AlfaValueType.AlfaString, true);
+            dsFilter.AddColumn("InputType", AlfaValueType.AlfaString, true);
 
             dsFilter.Info = new AlfaDataSetInfo();
             dsFilter.Info.CreateColInfo(ExtensionsTr.Tr(ResourceFilterDataSetColumn.ResourceName.Header), 0);

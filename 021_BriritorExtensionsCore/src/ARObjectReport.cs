@@ -2,7 +2,6 @@ using QuanoLix;
 using AlfaCore;
 using System;
 using PrideRen;
-using QuanoLix.Utils;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;

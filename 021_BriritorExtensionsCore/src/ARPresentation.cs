@@ -1,7 +1,6 @@
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using QuanoLix.Utils;
 
 namespace Briritor.Extensions.Core
 {

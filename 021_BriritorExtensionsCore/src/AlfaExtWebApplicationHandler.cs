@@ -2,7 +2,6 @@ using AlfaCore;
 using PrideRen;
 
 using QuanoLix;
-using QuanoLix.Utils;
 
 using Briritor.Extensions.Helpers;
 

@@ -155,7 +155,7 @@ namespace Briritor.Extensions.Helpers
       {
          oPropArray.RemoveAll(s => s.Type == AlfaValueType.LIST);
          oPropArray.RemoveAll(s => s.Type == AlfaValueType.DATE);
-         oPropArray.RemoveAll(s => s.Type == AlfaValueType.DOUBLE);
+         oPropArray.RemoveAll(s => s.Type == AlfaValueType.REAL);
          oPropArray.RemoveAll(s => s.Type == AlfaValueType.INTEGER);
          oPropArray.RemoveAll(s => s.Type == AlfaValueType.DATERANGE);
          oPropArray.RemoveAll(s => s.Type == AlfaValueType.DATETIME);

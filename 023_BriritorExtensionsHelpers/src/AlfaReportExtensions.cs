@@ -8,10 +8,7 @@ using QuanoLix;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Newtonsoft.Json;
-using AlfaCore.QueryModel;
-using AlfaCore.ConnectionModel;
 using PrideRen;
-using AlfaCore.Net;
 using AlfaCore.DatabaseTableUsageModel;
 
 namespace Briritor.Extensions.Helpers

@@ -129,7 +129,7 @@ namespace Briritor.Extensions.Helpers
 
             // For SQL Server, TOP is replaced by OFFSET/FETCH, and ARGUMENTS is compared with
             // LIKE, so % and _ in the arguments act as wildcards there.
-            if (aMs.Alias.DatabaseDriver == AlfaDbDriverType.eSQLServer)
+            if (aMs.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
             {
                 if (!string.IsNullOrWhiteSpace(sUserArgs))
                 {
@@ -192,7 +192,7 @@ namespace Briritor.Extensions.Helpers
                 // session that is still in the STARTED state.
                 string sScript = $"SELECT TOP 1 * FROM [ALFA_ADIF_SESSION] where [SCHEME_NAME] like '%{sSchemeNameValue}%' and [STATUS] like 'STARTED' {sScriptWhereCondition} Order by [START_TIME] DESC";
 
-                if (aMs.Alias.DatabaseDriver == AlfaDbDriverType.eSQLServer)
+                if (aMs.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     if (!string.IsNullOrWhiteSpace(sUserArgs))
                     {

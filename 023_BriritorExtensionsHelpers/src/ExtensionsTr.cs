@@ -8,7 +8,7 @@ namespace Briritor.Extensions.Helpers
 		/// Translates against the "ITPlan" solution; when translate is false it returns sSource
 		/// unchanged.
 		/// </summary>
-		public static string Translate(string sSource, bool translate = true)
+		public static string Translate(this string sSource, bool translate = true)
 		{
 			if (translate)
 				return AlfaCore.Tr.TranslateSolution("ITPlan", sSource);

@@ -692,6 +692,179 @@ namespace QuanoLix
 		AlfaIconSelectionEdit = 96,
 		AlfaFaceImageSelectionEdit = 97,
 		AlfaDecorationImageSelectionEdit = 98,
+
+		/// <summary>
+		/// The editor names the designers' member attributes (DesignEditorType) use, each an alias of
+		/// the existing value whose editor does that job. The WinForms grid (BellaTra AlfaPropGrid)
+		/// turns its names into the editor types that values 1 to 39 stand for, and the web grid
+		/// control (TelbeVo PropertyGridControl) tells its to* names apart, so each of those gets a value
+		/// of its own; the other names go to the editor the web property grid opens for that job. No
+		/// editor type of these names exists: each is mapped by its meaning to the nearest existing
+		/// editor, as the comment above each line says.
+		/// </summary>
+		// the WinForms grid's names: the editor it opens for each
+		MultilineString = TextEditor, SqlQuery = AQLEditor, SqlSelect = AQLEditorNoInstruction,
+		SqlNative = SQLEditor, EditorFormulaSql = SQLEditorNoInstructions, TagList = MMTagEditor,
+		UuidWorkspaceSelector = MMWorkspaceSelector, LegacyType = PropTypeInfoEditor,
+		PropAutoTrInfo = PropAutoTrInfoEditor, EditorSmallIconSelector = SelectIconDlg,
+		EditorLargeIconSelector = SelectLargeIconDlg, EditorFreeIconSelector = SelectFreeIconDlg,
+		EditorLogoIconSelector = SelectOriginalImagesDlg,
+		EditorLogoSVGIconSelector = SelectSvgImagesDlg, EditorArbitraryIconSelector = IconSelector,
+		MultiSelectList = CheckObjectsDlg, SortedMultiSelectList = CheckObjectsWithSortDlg,
+		MultiSorterList = OrderObjectsDlg, EditorValuesList = ValueEditor,
+		EditorByteEnum = ByteEnumEditor, EditorFontDialog = FontNameEditor,
+		NameValueList = NameValueEditor, ObjectControlEditor = ControlSourceEditor,
+		ControlViewSource = ViewSourceEditor, EditorSelectFile = OpenFileDialog,
+		EditorSelectFolder = FolderBrowserDialog, EditorList = CollectionEditor,
+		CustomEditor = Custom, EditorConditionUse = ConditionUseEditor,
+		EditorConditionsUse = ConditionsUseEditor, EditorLocalSettings = ClassLocalSettingsEditor,
+		EditorLicenseTemplateParameters = LicenseTemplateParameterEditor,
+		ClassGroupList = PropGroupSelector,
+		// the web grid control's to* names: a value each, the nearest editor (the icon sets go onto
+		// the image-set editors)
+		toAlfaPictureIcon = Icon, toAlfaTreeIcon = AlfaListImageSelectionEdit,
+		toAlfaShapeIcon = AlfaDecorationImageSelectionEdit,
+		toAlfaTaskIcon = AlfaValueImageSelectionEdit, toExternalFilePicker = SelectFile,
+		toScriptFilePicker = EditFile, toImagePicker = ImgSelectFile,
+		toMultilineString = MULTILINE_STRING, toPopupMultiline = TextEdit,
+		toStringCollection = AlfaStrArray, toCollectionEditor = CollectionEdit,
+		toExpressionEditor = AqlEditSimple, toScriptEditor = TextEditor,
+		toAttributesCheckList = CheckCocllectionValue,
+		toGraphicsDataSourcePicker = DatasourceDefTool, toBDTQueryFieldList = MultiSelection,
+		toColumnargovSQL = NativeEdit, toSingleChoice = etDropDownList, toMultipleChoice = EnumEdit,
+		toDefault = None,
+		// multi-line text, memo, HTML, script and expression text: the text editor dialog
+		MultilineText = TextEdit, Multiline = TextEdit, AlfaTextEditor = TextEdit,
+		TextBoxMultiline = TextEdit, MultilineEditor = TextEdit, TextBlob = TextEdit,
+		MemberTextEditor = TextEdit, MultiTextEditor = TextEdit, MultiLine = TextEdit,
+		TextArea = TextEdit, MultilineTextEditor = TextEdit,
+		Aproperty_grid_editor_type_multiline_string = TextEdit, MultilineEdit = TextEdit,
+		AlfaMultiLine = TextEdit, AlfaDesignMultilineString = TextEdit, TextMultyLine = TextEdit,
+		MultiLinesString = TextEdit, MultiLineText = TextEdit, edtMultirowString = TextEdit,
+		StringMemoEditDots = TextEdit, StringMLEditor = TextEdit, RichEditor = TextEdit,
+		Memo = TextEdit, DESCRIPTION = TextEdit, PropertyGridEditorMultiLineString = TextEdit,
+		MemoText = TextEdit, EditMult = TextEdit, TextAreaSF = TextEdit,
+		PropertyGridPopUpEditor = TextEdit, LongString = TextEdit, MultiLineTextEditor = TextEdit,
+		Blob = TextEdit, ObjectPropertyText = TextEdit, HTML = TextEdit, FORMULA = TextEdit,
+		CondExpressionEditor = TextEdit, StringDialogQueryBibo = TextEdit,
+		// single-line text: no design editor, the grid's own text box
+		SingleLineText = None, TextBox = None, Text = None, StringEditor = None,
+		PropGridEditorString = None, Literal = None, Format = None, GroupPreview = None,
+		// a value: the value editor
+		AlfaValue = Editor, PropertyGridEditorMetaModelInfo = Editor,
+		// colours (every PropEditorCustomDialog member carries a ColorConverter)
+		PropEditorCustomDialog = ColorEditor, COLOR = ColorEditor, Color = ColorEditor,
+		ColorPickerEditor = ColorEditor, AlfaColorEditor = ColorEditor,
+		// fonts
+		PropEditorFont = FontNameEditor, PropGridFontPicker = FontNameEditor,
+		// pictures and icons of no given size: the icon box
+		PropEditorPictureDropDown = Icon, BITMAP_PICKER = Icon, PictureEditor = Icon,
+		IconEditor = Icon, SysDefIcon = Icon, StaticPicture = Icon,
+		PropertyGridEditorPictureSelector = Icon, PropGridPictureEditor = Icon,
+		PropGridEditorObjPict = Icon, PictureSource = Icon, PictureName = Icon, PictureList = Icon,
+		PictureDropDown = Icon, Picture = Icon, LocatedIcon = Icon, BuiltInIcon = Icon,
+		BitMap = Icon, Aproperty_grid_editor_type_medium_icon = Icon, AppIcon = Icon,
+		AlfaIcon = Icon, AlfaDesignIcon = Icon, GetPictureNameCollectionChild = Icon,
+		AlfaImageCollection = Icon, cedPicList = Icon,
+		// small pictures
+		SmallPictureEditor = SmallIcon, Aproperty_grid_editor_type_small_icon = SmallIcon,
+		// large pictures
+		Icon32 = LargeIcon, PropGridPictureEditorLarge = LargeIcon, LargePictureEditor = LargeIcon,
+		// free-size pictures
+		PropGridFreePictureEditor = SelectFreeIconDlg,
+		Aproperty_grid_editor_type_free_size_icon = SelectFreeIconDlg,
+		// SVG pictures
+		PropGridSvgImageEditor = SelectSvgImagesDlg,
+		// image files
+		Imagefile = ImgSelectFile, HostImage = ImgSelectFile,
+		// files
+		FileName = SelectFile, PropEditorFILE = SelectFile, FileDropDown = SelectFile,
+		AlfaFileSelect = SelectFile, MemberFileBrowser = SelectFile, MultipleFileOpen = SelectFile,
+		// folders
+		FolderLocator = FolderBrowserDialog,
+		// collections and arrays of objects
+		Collection = CollectionEdit, cedCollExpand = CollectionEdit,
+		AlfaWizStepCollectionEditor = CollectionEdit, ElementCollection = CollectionEdit,
+		kCollection = CollectionEdit, DialogCollectionDD = CollectionEdit,
+		CollectionConverter = CollectionEdit, ArrayTypeEditor = CollectionEdit,
+		ArrayEditor = CollectionEdit, MetaAttributeCollection = CollectionEdit,
+		EnumerableCollection = CollectionEdit, Enumerable = CollectionEdit,
+		ArrayList = CollectionEdit, COLLECTION = CollectionEdit, DEFINE_COLLECTION = CollectionEdit,
+		ConnectedItemsCollection = CollectionEdit, ExplorerRelatedArrayTypeEditor = CollectionEdit,
+		ViewEntriesEditor = CollectionEdit, NavigatorItemList = CollectionEdit,
+		ButtonsList = CollectionEdit, AccordionEditor = CollectionEdit,
+		HotspotPropertyGroup = CollectionEdit,
+		// string lists
+		StringArrayEditor = AlfaStrArray, PropGridStrArrayWithChooser = AlfaStrArray,
+		StringCollectionEditor = AlfaStrArray, StrArrayEditor = AlfaStrArray,
+		NameList = AlfaStrArray, StringCollection = AlfaStrArray, xseStrArrColEditor = AlfaStrArray,
+		Strings = AlfaStrArray, StringListEditor = AlfaStrArray,
+		StringCollectionEditorNoQuoting = AlfaStrArray, StringArrayProperty = AlfaStrArray,
+		StringArray = AlfaStrArray, AlfaMMMain_ClassCapabilities_AStr = AlfaStrArray,
+		MultipleStringDialogExt = AlfaStrArray,
+		// name/value pairs
+		StringPairArray = NameValueEditor,
+		// ordered lists
+		Reorder = ReorderEdit, OrderedNameList = ReorderEdit, PropertiesOrder = ReorderEdit,
+		ListboxItemOrderEditor = ReorderEdit, OrderedCollectionEditor = ReorderEdit,
+		// multiple choice from a list
+		MultiSelectEditor = MultiSelection, ATTRIBUTES = MultiSelection,
+		SubTypesList = MultiSelection, ClassList = MultiSelection,
+		ClassStereotypeList = MultiSelection, PropertySelection = MultiSelection,
+		Properties = MultiSelection, AlfaOwnedPropertiesEditor = MultiSelection,
+		AlfaOverriddenExcludedPropEditor = MultiSelection, ClassOperations = MultiSelection,
+		// single choice from a drop-down
+		DropDownList = etDropDownList, edtDropDown = etDropDownList, DropDown = etDropDownList,
+		DropDownListUpDown = etDropDownList,
+		Aproperty_grid_editor_type_boolean_dropdown = etDropDownList,
+		// enums
+		Enum = EnumEdit, ENUM_COMBO_BOX = EnumEdit, AlfaDesignEnumArray = EnumEdit,
+		ExplorerType = EnumEdit,
+		// AQL (Alfa) queries
+		Query = AqlEdit, AlfaAlfaSQLEditor = AqlEdit, Alfaquery = AqlEdit, AlfaSqlString = AqlEdit,
+		AlfaQueryEditor = AqlEdit, AlfaQuery = AqlEdit, BriritorQueryEditor = AqlEdit,
+		BaseObjectsAlfaSql_Design = AqlEdit, AlfaSQLQuery = AqlEdit, AQSQLEditor = AqlEdit,
+		AQLTextBlob = AqlEdit, AQLTextArea = AqlEdit, AQLQueryEditor = AqlEdit, AQLQuery = AqlEdit,
+		AQLDBViewEditor = AqlEdit, PropertyGridEditorViewQuery = AqlEdit,
+		// native SQL
+		SQLQuery = NativeEdit, NativeSqlQuery = NativeEdit, NativeQuery = NativeEdit,
+		Sql = NativeEdit, NativeSqlString = NativeEdit, NativeSqlEditor = NativeEdit,
+		SqlTextBlob = NativeEdit, PropertyGridEditorNativeQuery = NativeEdit,
+		NativeSql = NativeEdit, BaseObjectsNativeSql_Design = NativeEdit,
+		AlfaNativeSQLEditor = NativeEdit,
+		// one condition
+		Condition = ConditionUseHnadlerEdit, OneConditionArray = ConditionUseHnadlerEdit,
+		// condition lists and shared criteria
+		ConditionArray = ConditionsUseHnadlerEdit, SharedCriteria = ConditionsUseHnadlerEdit,
+		// execution object (action) usages
+		ExecObject = ActionsUseEditor, VisibilityExecObjectUse = ActionsUseEditor,
+		ExecutionObjectUsages = ActionsUseEditor, ExecutionObjectUsage = ActionsUseEditor,
+		// view schemes
+		Views = ViewSchemeEdit, ViewSchemeContent = ViewSchemeEdit,
+		// view pickers and view sources
+		ViewPicker = ViewSourceEdit, GenericViewPicker = ViewSourceEdit,
+		NavigateView = ViewSourceEdit, AlfaDesignNavigate = ViewSourceEdit,
+		// types
+		TypeEditor = ValueTypeInfoEdit,
+		// automated translation
+		AlfaPropertyAutomatedTranslation = PropAutoTransInfo,
+		// anonymization
+		AlfaPropertyAnonymizationProvider = PropAnonymInfo,
+		// meta-model configuration
+		PropertyGridEditorMetaModelConfigInfo = MMDeployConfigEdit,
+		// property groups
+		PropGridEditorPropertyGroup = PropGroupSelector,
+		// custom editors, forms and sub-designers (no editor type of these names exists)
+		CustomEditor1 = Custom, CustomEditor2 = Custom, CustomEditor3 = Custom, CustomForm = Custom,
+		CustomDialog = Custom, MemberSubDesigner = Custom, toYWF215Designable = Custom,
+		// a single object reference
+		ClassSelector = AlfaObjRefEdit, ClassPropStaticContentTargetSelector = AlfaObjRefEdit,
+		SourceObject = AlfaObjRefEdit, PropGridEditorNewObjectButtonView = AlfaObjRefEdit,
+		TaskReportEditor = AlfaObjRefEdit, DataStorage = AlfaObjRefEdit,
+		// a list of object ids
+		PublicationDefs = AlfaObjIdListEdit,
+		// undefined
+		AlfaDesignUndefined = Undefined,
 	}
 
 	public enum AlfaRectanglePort : byte

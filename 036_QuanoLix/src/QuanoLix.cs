@@ -546,6 +546,40 @@ namespace QuanoLix
         Public = 5,
         None = 6,
         Always = 7,
+
+        /// <summary>
+        /// The names the designers' member attributes (EditInExpand) use, each an alias of the
+        /// value the reader (AlfaObjDescriptor) acts on: a name that says not editable, hidden,
+        /// disabled or read-only is None (never editable); one that says editable, write, edit,
+        /// always, yes or both is Always; one with Public is Public, one with Protected is
+        /// Protected; a name whose meaning gives no edit rule is ReadOnly, the zero value, which
+        /// the reader treats as not editable.
+        /// </summary>
+        ModeDisabled = None, EditableReadOnly = None, Read = None, Readonly = None, View = None,
+        ViewOnly = None, DONT_ALLOW_EDIT = None, No = None, NO = None, Never = None, Hidden = None,
+        NonEditable = None, NotEditable = None, NonEditableAuto = None, NOEDIT = None,
+        Disable = None, DoNotUse = None, EditReadOnly = None, ReadOnlyAllow = None,
+        NoForBuiltIn = None, @readonly = None,
+        editable = Always, Editable = Always, Both = Always, EditBoth = Always, Write = Always,
+        ReadWrite = Always, Enable = Always, Full = Always, Yes = Always, EDIT = Always,
+        VERTEDIT = Always, VisibleAndEditable = Always, EditableNoRescan = Always,
+        EditVerify = Always, EditOnlyInCellEditor = Always, EditInvoke = Always, Modify = Always,
+        EditOneLine = Always, EditInTextualEditor = Always, EditInGrid = Always,
+        editable_in_expand_select = Always, UPDATE_AFTER_EDIT = Always,
+        UPDATE_AND_REFRESH = Always, SetOnly = Always, AlwaysShow = Always,
+        AlwaysVisible = Always,
+        OnlyPublicObjects = Public,
+        AUTO = ReadOnly, NoboldOnly = ReadOnly, Visible = ReadOnly, List = ReadOnly,
+        ExpandMember = ReadOnly, WhenEmpty = ReadOnly, InDescProperty = ReadOnly,
+        ExpandOnly = ReadOnly, Design = ReadOnly, DesignOnly = ReadOnly, AllValues = ReadOnly,
+        SaveAndCollapse = ReadOnly, Collapse = ReadOnly, Object = ReadOnly, HasText = ReadOnly,
+        New = ReadOnly, Text = ReadOnly, Widget = ReadOnly, EverywhereOnLeftClick = ReadOnly,
+        aAlfaOn = ReadOnly, MemberExpanded = ReadOnly, QueryEntry = ReadOnly, Newline = ReadOnly,
+        HTML = ReadOnly, Wide = ReadOnly, Simple = ReadOnly, Raw = ReadOnly,
+        PropertyWindow = ReadOnly, AskWhenModified = ReadOnly, Cell = ReadOnly,
+        Special = ReadOnly, Release = ReadOnly, Member = ReadOnly, InWindow = ReadOnly,
+        InProcessProperty = ReadOnly, InMenu = ReadOnly, Group = ReadOnly, Combined = ReadOnly,
+        Bold = ReadOnly, AtDetailLevel = ReadOnly,
     }
 
     /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using QuanoLix;
-using AlfaCore.AlfaQuery;
 using AlfaPresentation;
 using PrideRen;
 using AlfaCore.Events;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using QuanoLix;
-using AlfaCore.AlfaQuery;
 using AlfaPresentation;
 using PrideRen;
 using AlfaCore.Events;

@@ -1,5 +1,4 @@
 using QuanoLix;
-using AlfaCore.AlfaQuery;
 using AlfaPresentation;
 using PrideRen;
 using AlfaCore.Events;

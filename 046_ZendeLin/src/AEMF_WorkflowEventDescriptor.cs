@@ -1,6 +1,5 @@
 using System;
 using QuanoLix;
-using AlfaCore.AlfaQuery;
 using AlfaCore;
 using AlfaPresentation;
 using PrideRen;

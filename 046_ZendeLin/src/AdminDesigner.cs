@@ -5,7 +5,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Design.ExpandModule;
+using static AlfaCore.Design.ExpandModule;
 using PrideRen;
 using PrideRen.Expand;
 

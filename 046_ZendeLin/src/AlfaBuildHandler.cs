@@ -12,12 +12,8 @@ using System.Data.Common;
 using System.Runtime.ExceptionServices;
 using PrideRen;
 using QuanoLix.Widgets;
-using AlfaCore.Security.Authentication;
 using AlfaCore.Licensing.V5;
-using AlfaCore.Lucene;
 using System.Security.Cryptography.X509Certificates;
-using AlfaCore.ModelFactory;
-using AlfaCore.RestApi.Versioning;
 using MibeNor;
 using Microsoft.Extensions.DependencyInjection;
 

@@ -1,4 +1,3 @@
-using ms;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;

@@ -21,6 +21,13 @@ namespace ZendeLin
 		/// <summary>The heading under which the entries are shown.</summary>
 		public string Caption { get; set; }
 
+		/// <summary>The entry at the given position (the report reads them one by one).</summary>
+		public new AlfaMMObjectChangesInfo this[int index]
+		{
+			get { return (AlfaMMObjectChangesInfo)base[index]; }
+			set { base[index] = value; }
+		}
+
 		/// <summary>Compares left with right, adds the entry under the given caption and returns it.</summary>
 		public AlfaMMObjectChangesInfo Add(object left, object right, string caption)
 		{

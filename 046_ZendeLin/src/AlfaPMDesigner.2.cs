@@ -1,10 +1,8 @@
 using System;
 using System.Windows.Forms;
 using PrideRen;
-using PrideRen.Controls.PropertyGridEx;
 using QuanoLix;
 using AlfaCore;
-using ZendeLin.NewModelView;
 using ZendeLin.ExpandWeb_Old;
 
 namespace ZendeLin

@@ -1,10 +1,8 @@
 using QuanoLix;
-using QuanoLix.Attributes;
 using QuanoLix.Widgets;
 using System;
 using System.Collections.Generic;
 using AlfaCore;
-using AlfaCore.AttributeMaps;
 using ZendeLin.ExpandWeb_Old;
 using PrideRen;
 namespace ZendeLin

@@ -9,8 +9,6 @@ using QuanoLix.Utilities;
 using AlfaCore;
 using AlfaCore.Design;
 using AlfaCore.DataWorkbench;
-using AlfaCore.Config;
-using AlfaCore.Config.DataStorage;
 using PrideRen;
 using MibeNor;
 using Designers = AlfaCore.Design.ExpandModule.Designers;

@@ -7,7 +7,6 @@ using AlfaCore;
 using PrideRen;
 using MibeNor;
 
-using StandardValuesCollection = System.ComponentModel.TypeConverter.StandardValuesCollection;
 
 namespace ZendeLin
 {

@@ -2,7 +2,6 @@ using System;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.ClassModelDefs;
-using AlfaCore.ConnectionModelDefs;
 using AlfaCore.Design;
 using PrideRen;
 

@@ -1,7 +1,7 @@
 using AlfaCore;
 using QuanoLix;
 using PrideRen;
-using PrideRen.ClassPropertySelector;
+using static PrideRen.ClassPropertySelector;
 
 namespace ZendeLin
 {

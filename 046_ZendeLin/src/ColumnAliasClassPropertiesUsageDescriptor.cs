@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.AlfaReportClassPropertiesUsageInfo;
+using static AlfaCore.AlfaReportClassPropertiesUsageInfo;
 using PrideRen;
 namespace ZendeLin
 {

@@ -1,7 +1,5 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.TaskScripting;
-using ZendeLin.Class_AETO;
 using PrideRen;
 using System;
 using System.ComponentModel;

@@ -3,10 +3,8 @@ using System.ComponentModel;
 using System.ComponentModel.Design.Serialization;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Entitlements;
 using AlfaCore.Events;
 using PrideRen;
-using PrideRen.Descriptors;
 
 namespace ZendeLin
 {

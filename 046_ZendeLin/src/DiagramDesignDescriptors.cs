@@ -1,6 +1,5 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.CoreRefactoring;
 using PrideRen;
 using System;
 using System.Collections;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AlfaCore;
 using QuanoLix;
-using ajaxct;
 using PrideRen;
 using ZendeLin.MMRepository;
 

@@ -1,8 +1,7 @@
 using System;
 using System.Drawing;
 using AlfaCore;
-using AlfaCore.DataView;
-using AlfaCore.Data;
+using static AlfaCore.Data;
 using QuanoLix;
 using PrideRen;
 

@@ -4,7 +4,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.GlobalFilterParams;
 using PrideRen;
-using PrideRen.Descriptors;
 
 namespace ZendeLin
 {

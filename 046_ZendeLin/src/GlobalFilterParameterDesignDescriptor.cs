@@ -5,7 +5,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.GlobalFilterParams;
 using PrideRen;
-using PrideRen.Descriptors;
 
 namespace ZendeLin
 {

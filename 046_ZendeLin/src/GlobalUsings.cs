@@ -1,5 +1,24 @@
 // Usings that the files of this part take for granted (written for implicit usings):
 // the System namespaces and TypeConverter's nested StandardValuesCollection by its short name.
 global using System;
+global using System.Collections;
 global using System.Collections.Generic;
+// The ADIF templates and descriptors, written with file-scoped namespaces, take the core's
+// namespaces and System.Collections for granted too (QuanoLix, AlfaCore, PrideRen).
+global using QuanoLix;
+global using AlfaCore;
+global using PrideRen;
 global using StandardValuesCollection = System.ComponentModel.TypeConverter.StandardValuesCollection;
+// PrideRen and PrideRen.Expand both declare WebDesignerMenu; the designers here hand theirs on to
+// PrideRen.Expand (DesignerBase.GetTreeNodeMenu, the explorer menu of AlfaPresentationDesignTree).
+global using WebDesignerMenu = PrideRen.Expand.WebDesignerMenu;
+// The designers' base class, WebDesignerBase, stands in PrideRen.Expand, which their files do not
+// import.
+global using WebDesignerBase = PrideRen.Expand.WebDesignerBase;
+// So does the designers' state, WebDesignerState (PrideRen declares another of that name).
+global using WebDesignerState = PrideRen.Expand.WebDesignerState;
+// The menu's items, WebDesignerMenuItem, stand in PrideRen.Expand only.
+global using WebDesignerMenuItem = PrideRen.Expand.WebDesignerMenuItem;
+// So do ExpandDesigner and its view definition, which the designer factory hands on.
+global using ExpandDesigner = PrideRen.Expand.ExpandDesigner;
+global using ExpandDesignerViewDef = PrideRen.Expand.ExpandDesignerViewDef;

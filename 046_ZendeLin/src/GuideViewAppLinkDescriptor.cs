@@ -5,9 +5,7 @@ using System.Data;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
-using AlfaCore.Data;
-using AlfaCore.DataView;
-using AlfaCore.Expressions;
+using static AlfaCore.Data;
 using PrideRen;
 
 namespace ZendeLin

@@ -5,9 +5,6 @@ using System.ComponentModel.Design;
 using System.Reflection;
 
 using QuanoLix;
-using QuanoLix.Data;
-using QuanoLix.ImageSupport;
-using QuanoLix.Workflow;
 using AlfaCore;
 
 using MibeNor;

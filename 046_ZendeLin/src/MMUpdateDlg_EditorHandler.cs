@@ -5,7 +5,6 @@ using QuanoLix;
 using AlfaCore;
 using MibeNor;
 using PrideRen;
-using AlfaCore.GuidePageProject;
 using System.IO;
 using AlfaCore.ReferenceData;
 

@@ -14,12 +14,9 @@ using System.Xml.Linq;
 using AlfaCore.ReferenceData;
 using System.Linq;
 using System.Diagnostics.CodeAnalysis;
-using AlfaCore.UIMultiCulture;
 using AlfaCore.UIThemes.Models;
 using AlfaCore.ResourceBundles;
 using AlfaCore.Events;
-using AlfaCore.PLSQL;
-using QuanoLix.Util.Objects;
 
 namespace ZendeLin
 {

@@ -13,11 +13,8 @@ using System.Text.RegularExpressions;
 using System.IO;
 using System.Linq;
 using static AlfaCore.ADIF_EntryArray;
-using PrideRen.Util;
 using AlfaPresentation.Xml;
 using AlfaPresentation.WebFormDesign;
-using AlfaCore.EaiModel;
-using PrideRen.Windows.Forms;
 
 namespace ZendeLin
 {

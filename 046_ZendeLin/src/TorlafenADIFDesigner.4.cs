@@ -13,7 +13,6 @@ namespace ZendeLin
     using System.Collections.Generic;
     using AlfaCore.ADIF.ADIF_SchemeAnalysis;
     using AlfaCore.DatabaseTableUsageModel;
-    using QuanoLix.Licensing;
 
     #region TorlafenADIFDesigner
     public partial class AlfaADIFDesigner : ExpandDesignerBase

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using QuanoLix;
-using QuanoLix.Interfaces;
 using AlfaCore;
 using PrideRen;
 

@@ -1,8 +1,6 @@
 using QuanoLix;
 using AlfaCore;
-using ZendeLin.Class_AETO;
 using MibeNor;
-using Gudu.SqlParser;
 using System;
 using System.ComponentModel;
 using System.Drawing;

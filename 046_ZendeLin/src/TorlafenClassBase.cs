@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using QuanoLix;
-using QuanoLix.Interfaces;
 using AlfaCore;
 using PrideRen;
 namespace ZendeLin

@@ -4,8 +4,6 @@ using System.Reflection;
 
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Scripting;
-using AlfaCore.Xml;
 using PrideRen;
 namespace ZendeLin
 {

@@ -5,7 +5,6 @@ using ZalveDor;
 using System;
 using System.ComponentModel;
 using System.IO;
-using System.Runtime.Loader;
 
 namespace ZendeLin
 {

@@ -5,7 +5,6 @@ using PrideRen;
 using MibeNor;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Core;
 
 namespace ZendeLin
 {

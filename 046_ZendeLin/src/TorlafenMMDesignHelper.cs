@@ -5,7 +5,6 @@ using System.IO;
 using QuanoLix;
 using AlfaCore.ClassModelDefs;
 using AlfaCore;
-using AlfaCore.Dependencies;
 using AlfaCore.Design;
 
 namespace ZendeLin

@@ -6,7 +6,6 @@ using AlfaCore.ADIF;
 using AlfaCore.DataWorkbench;
 using AlfaCore.Events;
 using AlfaCore.MD3;
-using AlfaCore.WorkflowObjects;
 using System;
 using System.ComponentModel;
 using Microsoft.CodeAnalysis;
@@ -15,7 +14,6 @@ using QuanoLix.Widgets;
 using GlobalFilterParameter = AlfaCore.GlobalFilterParams.GlobalFilterParameter;
 using AlfaCore.GlobalFilterParams;
 using AlfaCore.ResourceBundles;
-using AlfaCore.Utilities.Data;
 using AlfaCore.UIThemes.Models;
 
 namespace ZendeLin

@@ -1,24 +1,13 @@
 using AlfaADBDBEngine;
 using AlfaADIF;
 using QuanoLix;
-using QuanoLix.Licensing;
 using AlfaCore;
 using AlfaCore.ADIF;
-using AlfaCore.Authorization;
 using AlfaCore.ClassModelDefs;
-using AlfaCore.DB.DataPoller;
 using AlfaCore.Design;
 using AlfaCore.Events;
-using AlfaCore.ExternalAssembly;
 using AlfaCore.i18n;
-using AlfaCore.Language;
-using AlfaCore.MultiWS;
-using AlfaCore.PetriNet;
 using AlfaCore.ReferenceData;
-using AlfaCore.ViewModelDefs;
-using AlfaCore.ViewModelDefs.Workflow;
-using AlfaCore.WebDAV;
-using ZendeLin.DevelopmentTemplates;
 using AlfaRuleCus;
 using AlfaRuleCus.Templates;
 using Gudusoft.GSqlParser;
@@ -30,7 +19,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
-using AlfaCore.HTML;
 
 namespace ZendeLin
 {

@@ -1,6 +1,5 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Internal;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -15,7 +15,6 @@ using AlfaFlow;
 using AlfaFormularDN;
 using Magistr.BO.FRService.Client;
 using System.CodeDom;
-using ZendeLin.MSFrames;
 using System.Security.Cryptography;
 
 namespace ZendeLin

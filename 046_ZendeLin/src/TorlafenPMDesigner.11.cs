@@ -9,7 +9,6 @@ using System.IO;
 using QuanoLix.Widgets;
 using System.IO.Compression;
 using System.Text;
-using QuanoLix.Workflow;
 using MibeNor;
 using ZalveDor;
 using static PrideRen.PresentationObject;

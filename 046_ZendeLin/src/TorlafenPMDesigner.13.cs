@@ -1,12 +1,9 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Core;
-using AlfaCore.Query;
 using ZendeLin.ExpandWeb_Old;
 using PrideRen;
 using MibeNor;
 using ZalveDor;
-using ms;
 using System;
 using System.Collections;
 using System.Linq;

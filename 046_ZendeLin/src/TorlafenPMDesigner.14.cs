@@ -8,7 +8,6 @@ using MibeNor;
 using ZalveDor;
 using System.Text.RegularExpressions;
 using ZendeLin.ExpandWeb_Old;
-using Microsoft.CodeAnalysis.Differencing;
 
 namespace ZendeLin
 {

@@ -2,10 +2,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using System.Xml;
-using AlfaCore.Caching;
-using AlfaCore.Views;
-using AlfaCore.AlfaExpressions;
-using QuanoLix.QueryBuilding;
 using ZendeLin.ExpandWeb_Old;
 
 namespace ZendeLin

@@ -3,7 +3,6 @@ using System.Linq;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using MibeNor.AlfaWeb.AlfaPreview;
 using ZendeLin.ExpandWeb_Old;
 using AlfaCore.Design;
 using System.Collections.Generic;

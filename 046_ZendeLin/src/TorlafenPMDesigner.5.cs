@@ -1,20 +1,11 @@
 using QuanoLix;
-using QuanoLix.Internal;
-using QuanoLix.Internal.ErrorDisplay;
-using QuanoLix.Internal.Exceptions;
 using AlfaCore;
-using AlfaCore.ConditionEngine;
 using AlfaCore.DataWorkbench;
-using ZendeLin.ExpandWeb;
 using ZendeLin.ExpandWeb_Old;
 using PrideRen;
 using PrideRen.Expand;
-using PrideRen.Interface;
 using System;
 using FlexCel.Core;
-using AlfaCore.Interface;
-using QuanoLix.Data;
-using AlfaCore.DataWorkbench.FilterDocument;
 using PrideRen.DataWorkbench;
 
 namespace ZendeLin

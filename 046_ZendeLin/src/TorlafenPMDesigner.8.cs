@@ -7,7 +7,7 @@ namespace ZendeLin
 	using System.IO;
 	using Newtonsoft.Json;
 	using AlfaCore;
-	using AlfaCore.Data;
+	using static AlfaCore.Data;
 	using AlfaCore.DataWorkbench;
 	using QuanoLix;
 	using PrideRen;
@@ -65,7 +65,7 @@ namespace ZendeLin
 		/// Each clipboard entry is only added when its CanCreate check passes, and is then enabled
 		/// or disabled by the matching Ce method.
 		/// </summary>
-		public void FillContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
+		public void FillContextMenu(PrideRen.Expand.WebDesignerMenu aMenu, AlfaExplNode aNode)
 		{
 			if (aNode == null)
 				return;

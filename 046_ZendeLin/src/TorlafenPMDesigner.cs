@@ -1,7 +1,6 @@
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
-using AlfaCore.Schemes;
 using PrideRen;
 using PrideRen.Expand;
 using MibeNor;

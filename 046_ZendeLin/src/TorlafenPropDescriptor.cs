@@ -10,7 +10,6 @@ using PrideRen;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.ClassModelDefs;
-using PrideRen.PresControls;
 
 namespace ZendeLin
 {

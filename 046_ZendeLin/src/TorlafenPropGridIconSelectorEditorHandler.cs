@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.Internal;
 using System;
 using System.Collections.Generic;
 using AlfaCore;

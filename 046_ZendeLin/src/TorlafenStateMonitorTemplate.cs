@@ -1,6 +1,5 @@
 using QuanoLix;
 using AlfaCore;
-using ZendeLin.Class_AETO;
 using System;
 using System.ComponentModel;
 

@@ -8,11 +8,11 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
 using AlfaCore.Design;
-using AlfaCore.Design.ExpandModule;
+using static AlfaCore.Design.ExpandModule;
 using ZendeLin.Expand;
 using ZendeLin.ExpandWeb_Old;
 using PrideRen;
-using PrideRen.ClassPropertySelector;
+using static PrideRen.ClassPropertySelector;
 using PrideRen.Expand;
 
 namespace ZendeLin

@@ -7,7 +7,6 @@ using MibeNor;
 using PrideRen;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Core;
 
 namespace ZendeLin
 {

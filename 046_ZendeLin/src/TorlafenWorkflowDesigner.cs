@@ -9,7 +9,6 @@ using AlfaCore;
 using AlfaCore.Design;
 using Gudusoft.GSqlParser;
 using PrideRen.Expand;
-using ZendeLin.Dialogs;
 
 
 namespace ZendeLin

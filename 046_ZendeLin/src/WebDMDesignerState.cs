@@ -1,6 +1,4 @@
-using QuanoLix.CSharpExtension;
 using PrideRen.Expand;
-using MibeNor.Expand;
 
 namespace ZendeLin
 {

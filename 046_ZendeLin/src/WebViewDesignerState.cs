@@ -3,7 +3,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using PrideRen.Expand;
-using AlfaCore.XML;
 
 namespace ZendeLin
 {

@@ -16,7 +16,6 @@ using ZendeLin;
 
 using PrideRen;
 
-using StandardValuesCollection = System.ComponentModel.TypeConverter.StandardValuesCollection;
 
 namespace ZendeLin
 {

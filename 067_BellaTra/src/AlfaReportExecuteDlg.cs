@@ -226,7 +226,7 @@ namespace BellaTra
 			// 
 			// propPanel
 			// 
-			this.propPanel.Anchor = ((System.Windows.Forms.AnchorStyles)((AnchorStyles.Top | AnchorStyles.Left) | AnchorStyles.Right));
+			this.propPanel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right));
 			this.propPanel.Location = new System.Drawing.Point(8, 88);
 			this.propPanel.Name = "propPanel";
 			this.propPanel.Size = new System.Drawing.Size(568, 40);
@@ -234,7 +234,7 @@ namespace BellaTra
 			// 
 			// queryDescr
 			// 
-			this.queryDescr.Anchor = ((System.Windows.Forms.AnchorStyles)((AnchorStyles.Top | AnchorStyles.Left) | AnchorStyles.Right));
+			this.queryDescr.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right));
 			this.queryDescr.BackColor = System.Drawing.Color.Gainsboro;
 			this.queryDescr.BorderStyle = System.Windows.Forms.BorderStyle.None;
 			this.queryDescr.Location = new System.Drawing.Point(8, 32);
@@ -373,7 +373,7 @@ namespace BellaTra
 			// The grid panel starts right under the parameter fields and, once placed, is anchored
 			// on all sides to stretch with the dialog.
 			gridPanel.Top = propPanel.Bottom;
-			gridPanel.Anchor = ((System.Windows.Forms.AnchorStyles)(((AnchorStyles.Top | AnchorStyles.Bottom) | AnchorStyles.Left) | AnchorStyles.Right));
+			gridPanel.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right));
 
 			if (queryParams.Count==0)
 				propPanel.Visible = false;

@@ -906,7 +906,7 @@ namespace BellaTra
 		
 			if (aNode == null)
 			{
-				MessageBox.Show(AlfaCore.Tr.Translate("Paste the selected element to a node."), AlfaCore.Tr.Translate("Drag & Drop Errors"),  MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				MessageBox.Show(AlfaCore.Tr.Translate("Paste the selected element to a node."), AlfaCore.Tr.Translate("Drag & Drop Errors"),  System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return;
 			}
 			else
@@ -1104,7 +1104,7 @@ namespace BellaTra
 				foreach (string err in dragDropErrors.Errors)
 					message += err + System.Environment.NewLine;
 				MessageBox.Show(message,
-					AlfaCore.Tr.Translate("Drag & Drop Errors"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					AlfaCore.Tr.Translate("Drag & Drop Errors"), System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				dragDropErrors.Errors.Clear();
 			}
 		}

@@ -237,8 +237,8 @@ namespace BellaTra
 			// edtText
 			// 
 
-			this.edtText.Anchor = ((AnchorStyles)(((AnchorStyles.Top | AnchorStyles.Left) 
-				| AnchorStyles.Right)));
+			this.edtText.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
+				| System.Windows.Forms.AnchorStyles.Right)));
 			this.edtText.Location = new System.Drawing.Point(0, 0);
 			this.edtText.Name = "edtText";
 			this.edtText.Size = new System.Drawing.Size(274, 20);
@@ -251,7 +251,7 @@ namespace BellaTra
 			// btnSearch
 			// 
 
-			this.btnSearch.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Right)));
+			this.btnSearch.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
 			this.btnSearch.FlatStyle = FlatStyle.Popup;
 			this.btnSearch.Image = (Image)((System.Drawing.Image)resources.GetObject("btnSearch.Image"));
 			this.btnSearch.Location = new System.Drawing.Point(275, 0);

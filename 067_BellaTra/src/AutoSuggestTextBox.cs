@@ -393,7 +393,7 @@ namespace BellaTra
 		/// <summary>
 		/// aRefImage must not be null when query-pattern reset is on, since its Image is read.
 		/// </summary>
-		public void SetActiveItem(AlfaRefImage aRefImage)
+		public void SetActiveItem(AlfaCore.AlfaRefImage aRefImage)
 		{
 			activeItem = aRefImage;
 			if (bResetQueryPattern) 

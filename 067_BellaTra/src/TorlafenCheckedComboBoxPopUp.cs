@@ -52,7 +52,7 @@ namespace BellaTra {
       panelUp = new AlfaDoubleBufferedPanel();
 
       panelUp.Location = new Point(0, 0);
-      panelUp.BorderStyle = BorderStyle.None;
+      panelUp.BorderStyle = System.Windows.Forms.BorderStyle.None;
       panelUp.BackColor = Color.FromArgb(249, 248, 247);
       panelUp.Dock = DockStyle.Fill;
       
@@ -106,7 +106,7 @@ namespace BellaTra {
 
       chdList = new CheckedListBox();
       chdList.Location = new Point(0, 0);
-      chdList.BorderStyle = BorderStyle.None;
+      chdList.BorderStyle = System.Windows.Forms.BorderStyle.None;
       chdList.BackColor = System.Drawing.SystemColors.ControlLight;
       chdList.BackColor = Color.FromArgb(249, 248, 247);
       chdList.CheckOnClick = true;
@@ -117,19 +117,19 @@ namespace BellaTra {
       chdList.Dock = DockStyle.Fill;
       
       panelDown = new AlfaDoubleBufferedPanel();
-      panelDown.BorderStyle = BorderStyle.None;
+      panelDown.BorderStyle = System.Windows.Forms.BorderStyle.None;
       panelDown.Height = btnOk.Height + 10;
       panelDown.BackColor = Color.FromArgb(249, 248, 247);
       panelDown.Dock = DockStyle.Bottom;
       
       panelLine = new AlfaDoubleBufferedPanel();
-      panelLine.BorderStyle = BorderStyle.FixedSingle;
+      panelLine.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
       panelLine.Height = 1;
       panelLine.Dock = DockStyle.Bottom;
 
       panelMain = new AlfaDoubleBufferedPanel();
       panelMain.Dock = DockStyle.Fill;
-      panelMain.BorderStyle = BorderStyle.FixedSingle;
+      panelMain.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
       
 
       panelUp.Controls.Add(chdList);

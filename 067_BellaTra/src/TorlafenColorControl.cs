@@ -119,7 +119,7 @@ namespace BellaTra
         /// Sets Border style to the TextBox
         /// </summary>
         /// <param name="aStyle">border style</param>
-        public void SetBorderStyle(BorderStyle aStyle)
+        public void SetBorderStyle(System.Windows.Forms.BorderStyle aStyle)
         {
             edtText.BorderStyle = aStyle;
         }

@@ -323,7 +323,7 @@ namespace BellaTra
 			AllowColResize = true;
 			AllowRowResize = true;
 			BackColor = SystemColors.Window;
-			BorderStyle = BorderStyle.None;
+			System.Windows.Forms.BorderStyle = System.Windows.Forms.BorderStyle.None;
 			ColCount = 0;
 			ColHeaderType = GridHeaderType.Flat;
 			ColHighlighting = GridHighlighting.None;

@@ -4,11 +4,6 @@ using System.Drawing;
 
 namespace BellaTra 
 {
-    /// <summary>
-    /// Called with the item itself so one handler can decide the enabled state of many buttons and
-    /// menu items.
-    /// </summary>
-    public delegate void DesignToolStripItemEnabler(ToolStripItem anItem);
     
     /// <summary>
     /// Code category makes Visual Studio open the file as code, not as a designer surface.

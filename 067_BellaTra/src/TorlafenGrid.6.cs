@@ -473,7 +473,7 @@ namespace BellaTra {
 
 		protected void ShowCalendar(Panel aPanel, AlfaDataSetCellInfo aCellInfo, AlfaValue aVal) {
 			inplaceCalendar = new GridCalendar(this);
-			this.inplaceCalendar.SetBorderStyle(BorderStyle.FixedSingle);
+			this.inplaceCalendar.SetBorderStyle(System.Windows.Forms.BorderStyle.FixedSingle);
 			inplaceCalendar.OnCalendarButtonClick += new EventHandler(OnCalendarClick);
 			inplaceCalendar.Hit = curHit;
 			inplaceCalendar.Name = "inplaceCalendar";
@@ -671,7 +671,7 @@ namespace BellaTra {
 		protected virtual void ShowEdit(Panel aParent, AlfaDataSetCellInfo aCellInfo, AlfaValue aVal, bool bSelect) {
 			inplaceEdit = new GridEdit(this);
 			inplaceEdit.Name = "inplaceEdit";
-			inplaceEdit.BorderStyle = BorderStyle.FixedSingle;
+			inplaceEdit.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			aParent.Controls.Add(inplaceEdit);
 			inplaceEdit.Hit = curHit;
 			Rectangle r = curHit.HotSpot.Rectangle;

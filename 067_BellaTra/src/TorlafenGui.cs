@@ -25,7 +25,7 @@ namespace BellaTra
 
         public static bool ShowInfo(string aMsg)
         {
-            DialogResult res = MessageBox.Show(aMsg, Tr.Translate("Info"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+            DialogResult res = MessageBox.Show(aMsg, Tr.Translate("Info"), System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Information);
             if (res == DialogResult.OK)
                 return true;
             return false;
@@ -33,13 +33,13 @@ namespace BellaTra
 
         public static void ShowWarning(string aMsg)
         {
-            MessageBox.Show(aMsg, Tr.Translate("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            MessageBox.Show(aMsg, Tr.Translate("Warning"), System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
 
 
         public static void ShowError(string aMsg)
         {
-            MessageBox.Show(aMsg, Tr.Translate("Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+            MessageBox.Show(aMsg, Tr.Translate("Error"), System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         public static void ShowError(Control aCtrl, Exception ex)
@@ -53,7 +53,7 @@ namespace BellaTra
         public static bool ShowInfoYesNo(string aMsg, string aCaption)
         {
             // Button2 (No) is the default, so pressing Enter declines.
-            DialogResult res = MessageBox.Show(aMsg, aCaption, MessageBoxButtons.YesNo, MessageBoxIcon.Information, MessageBoxDefaultButton.Button2);
+            DialogResult res = MessageBox.Show(aMsg, aCaption, System.Windows.Forms.MessageBoxButtons.YesNo, MessageBoxIcon.Information, MessageBoxDefaultButton.Button2);
             if (res == DialogResult.Yes)
                 return true;
             return false;
@@ -61,7 +61,7 @@ namespace BellaTra
 
         public static bool ShowWarningYesNo(string aMsg)
         {
-            DialogResult res = MessageBox.Show(aMsg, Tr.Translate("Warning"), MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2);
+            DialogResult res = MessageBox.Show(aMsg, Tr.Translate("Warning"), System.Windows.Forms.MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2);
             if (res == DialogResult.Yes)
                 return true;
             return false;
@@ -71,14 +71,14 @@ namespace BellaTra
         {
             // Button3 (Cancel) is the default, so pressing Enter neither confirms nor declines.
             return MessageBox.Show(aMsg, Tr.Translate("Warning"), 
-                MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button3);
+                System.Windows.Forms.MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button3);
         }
 
         public static bool ShowErrorYesNo(string aMsg)
         {
             // No default button is given, so Yes (Button1) is the default here, unlike the other
             // Yes/No helpers.
-            DialogResult res = MessageBox.Show(aMsg, Tr.Translate("Error"), MessageBoxButtons.YesNo, MessageBoxIcon.Error);
+            DialogResult res = MessageBox.Show(aMsg, Tr.Translate("Error"), System.Windows.Forms.MessageBoxButtons.YesNo, MessageBoxIcon.Error);
             if (res == DialogResult.Yes)
                 return true;
             return false;
@@ -87,7 +87,7 @@ namespace BellaTra
         public static DialogResult ShowErrorYesNoCancel(string aMsg)
         {
             return MessageBox.Show(aMsg, Tr.Translate("Error"), 
-                MessageBoxButtons.YesNoCancel, MessageBoxIcon.Error, MessageBoxDefaultButton.Button3);
+                System.Windows.Forms.MessageBoxButtons.YesNoCancel, MessageBoxIcon.Error, MessageBoxDefaultButton.Button3);
         }
 
         // check box message  box

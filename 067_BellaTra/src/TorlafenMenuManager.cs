@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 namespace BellaTra
 {
-public class AlfaUniEntry
+public partial class AlfaUniEntry
 {
 	private AlfaMenuItemType itemType = AlfaMenuItemType.MenuItem;
 	private AlfaMenuButtonType buttonType = AlfaMenuButtonType.Image;

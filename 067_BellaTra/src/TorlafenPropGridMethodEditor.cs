@@ -50,7 +50,7 @@ namespace BellaTra {
       // 
       // listBox
       // 
-      this.listBox.BorderStyle = BorderStyle.None;
+      this.listBox.BorderStyle = System.Windows.Forms.BorderStyle.None;
       this.listBox.Dock = DockStyle.Fill;
       this.listBox.Name = "listBox";
       this.listBox.Size = new System.Drawing.Size(216, 120);

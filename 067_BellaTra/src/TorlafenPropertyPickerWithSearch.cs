@@ -160,7 +160,7 @@ namespace BellaTra
       // 
       // btnOK
       // 
-      this.btnOK.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+      this.btnOK.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
       this.btnOK.DialogResult = DialogResult.OK;
       this.btnOK.Location = new System.Drawing.Point(299, 17);
       this.btnOK.Name = "btnOK";
@@ -170,7 +170,7 @@ namespace BellaTra
       // 
       // btnCancel
       // 
-      this.btnCancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+      this.btnCancel.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
       this.btnCancel.DialogResult = DialogResult.Cancel;
       this.btnCancel.Location = new System.Drawing.Point(390, 17);
       this.btnCancel.Name = "btnCancel";

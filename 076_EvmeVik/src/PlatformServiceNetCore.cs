@@ -41,16 +41,16 @@ namespace EvmeVik
                     roundingType = MidpointRounding.ToEven;
                     break;
                 case AlfaCustomerFacedMidPointRoundingRule.ROUND_TO_ZERO:
-                    // MidpointRounding.ToZero is directed rounding, not a midpoint rule: every
-                    // value is truncated toward zero, so 2.7 with 0 decimals gives 2 and -2.7
-                    // gives -2.
-#if NETFRAMEWORK
-                    // .NET Framework has no MidpointRounding.ToZero: truncate toward zero alike.
-                    return (double aValue, int aDecimals) => { if (aDecimals < 0 || aDecimals > 15) throw new ArgumentOutOfRangeException(nameof(aDecimals)); double lPower = Math.Pow(10, aDecimals); return Math.Truncate(aValue * lPower) / lPower; };
-#else
-                    roundingType = MidpointRounding.ToZero;
-                    break;
-#endif
+                    // A midpoint rule like the other two: only an exact midpoint goes toward zero
+                    // (1.5 gives 1, -1.5 gives -1, 1.6 gives 2). MidpointRounding.ToZero would
+                    // truncate every value (1.6 would give 1).
+                    return (double aValue, int aDecimals) =>
+                    {
+                        if (aDecimals < 0 || aDecimals > 15)
+                            throw new ArgumentOutOfRangeException(nameof(aDecimals));
+                        double lPower = Math.Pow(10, aDecimals) * Math.Sign(aValue);
+                        return aValue == 0 ? aValue : Math.Ceiling(aValue * lPower - 0.5) / lPower;
+                    };
                 case AlfaCustomerFacedMidPointRoundingRule.ROUND_AWAY_FROM_ZERO:
                     roundingType = MidpointRounding.AwayFromZero;
                     break;

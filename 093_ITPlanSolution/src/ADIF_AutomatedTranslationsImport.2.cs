@@ -7,12 +7,10 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace ITPlanSolution
 {
-    [AlfaClassAttribute("ADIF_ImportHandler")]
     public partial class ADIF_AutomatedTranslationsImport : AlfaExecutable
     {
         #region protected variables
 
-        protected AlfaDatabase instCountDB;
 
         #endregion
 

@@ -5,7 +5,6 @@ using AlfaCore;
 using PrideRen;
 using MibeNor;
 using System.Linq;
-using AlfaCore.ExportHelper;
 using QuanoLix.Utilities;
 
 

@@ -38,7 +38,7 @@ namespace ITPlanSolution
                 sArr.Add("option 2");
                 sArr.Add("option 3");
 
-                AlfaDataSet ds = Cntx.CreateStringDataSet(sArr);
+                AlfaDataSet ds = Cntx.CreateStringDataSet(sArr, false, false);
                 aCtrl.DataSet = ds;
             }
             catch (Exception e)
@@ -81,7 +81,7 @@ namespace ITPlanSolution
 
                 }
 
-                AlfaDataSet ds = Cntx.CreateStringDataSet(sArr);
+                AlfaDataSet ds = Cntx.CreateStringDataSet(sArr, false, false);
                 aCtrl.DataSet = ds;
             }
             catch (Exception e)

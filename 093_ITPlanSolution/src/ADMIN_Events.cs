@@ -372,23 +372,23 @@ namespace ITPlanSolution
                 ds.AddColumn("ALFA_EVENT_BUS.REFSTR", AlfaValueType.LinkType, true);
                 ds.AddColumn("ALFA_EVENT_BUS.OCCURRENCE_TIME", AlfaValueType.DateTimeType, true);
                 ds.AddColumn("ALFA_EVENT_BUS.START_TIME", AlfaValueType.DateTimeType, true);
-                ds.AddColumn("ALFA_EVENT_BUS.CONNECTION_NAME", AlfaValueType.StringType, true);
-                ds.AddColumn("ALFA_EVENT_BUS.STATE", AlfaValueType.StringType, true);
-                ds.AddColumn("ALFA_EVENT_BUS.MESSAGE", AlfaValueType.StringType, true);
-                ds.AddColumn("ALFA_EVENT_BUS.CALLBACK_STATE", AlfaValueType.StringType, true);                
-                ds.AddColumn("ALFA_EVENT_BUS.CALLBACK_MESSAGE", AlfaValueType.StringType, true);                
-                ds.AddColumn("ALFA_EVENT_BUS.A_COMMENT", AlfaValueType.StringType, true);                
-                ds.AddColumn("ALFA_EVENT_BUS.TRIGGER_TYPE", AlfaValueType.StringType, true);
-                ds.AddColumn("ALFA_EVENT_BUS.SENDER", AlfaValueType.StringType, true);
+                ds.AddColumn("ALFA_EVENT_BUS.CONNECTION_NAME", AlfaValueType.String, true);
+                ds.AddColumn("ALFA_EVENT_BUS.STATE", AlfaValueType.String, true);
+                ds.AddColumn("ALFA_EVENT_BUS.MESSAGE", AlfaValueType.String, true);
+                ds.AddColumn("ALFA_EVENT_BUS.CALLBACK_STATE", AlfaValueType.String, true);                
+                ds.AddColumn("ALFA_EVENT_BUS.CALLBACK_MESSAGE", AlfaValueType.String, true);                
+                ds.AddColumn("ALFA_EVENT_BUS.A_COMMENT", AlfaValueType.String, true);                
+                ds.AddColumn("ALFA_EVENT_BUS.TRIGGER_TYPE", AlfaValueType.String, true);
+                ds.AddColumn("ALFA_EVENT_BUS.SENDER", AlfaValueType.String, true);
                 // The USER_INFO column exists only in admin mode. The row filler checks bAdminMode
                 // before it writes to that column, because GetColIndex would not find the column
                 // otherwise.
                 if (bAdminMode)
                 {
-                    ds.AddColumn("ALFA_EVENT_BUS.USER_INFO", AlfaValueType.StringType, true);
+                    ds.AddColumn("ALFA_EVENT_BUS.USER_INFO", AlfaValueType.String, true);
                 }
-                ds.AddColumn("TreeNode", AlfaValueType.StringType, true);
-                ds.AddColumn("ALFA_EVENT_BUS.EVENT_TYPE", AlfaValueType.StringType, true);
+                ds.AddColumn("TreeNode", AlfaValueType.String, true);
+                ds.AddColumn("ALFA_EVENT_BUS.EVENT_TYPE", AlfaValueType.String, true);
 
               ds.Info = new AlfaDataSetInfo();
               ds.TreeInfoType = DSTreeInfoType.TreeRelationInformation;

@@ -1,6 +1,5 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCoreInterface;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -206,7 +206,7 @@ namespace ITPlanSolution
                 if (restAccessDS == null)
                 {
                     restAccessDS = Cntx.CreateDataSet();
-                    restAccessDS.AddColumn("Name", AlfaValueType.StringType);
+                    restAccessDS.AddColumn("Name", AlfaValueType.String);
                     foreach (var entry in EnumExtensions.GetEnumValueWithDescription<RestEndPointMethods>(true, true))
                     {
                         // Zero-valued enum entries are skipped, so the list never includes a "no
@@ -238,7 +238,7 @@ namespace ITPlanSolution
                 if (expandAccessDS == null)
                 {
                     expandAccessDS = Cntx.CreateDataSet();
-                    expandAccessDS.AddColumn("Name", AlfaValueType.StringType);
+                    expandAccessDS.AddColumn("Name", AlfaValueType.String);
                     foreach (var entry in ExpandManager.GetModulesForUserPermissions(Cntx.ModelSource))
                     {
                         AlfaDataSetRow row = expandAccessDS.AddRow(entry.Object.ToString());
@@ -265,7 +265,7 @@ namespace ITPlanSolution
                 // Builds the locale list from all specific .NET cultures: the value is the culture
                 // name, for example "de-DE", and the display text is its localised name.
                 AlfaDataSet dataSet = Cntx.CreateDataSet("", "");
-                dataSet.AddColumn("Name", AlfaValueType.StringType, true);
+                dataSet.AddColumn("Name", AlfaValueType.String, true);
                 var infos = CultureInfo.GetCultures(CultureTypes.SpecificCultures);
                 for (int idx = 0; idx < infos.Length; idx++)
                 {

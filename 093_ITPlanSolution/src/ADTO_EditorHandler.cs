@@ -1,11 +1,6 @@
 using System;
 using AlfaCore;
-using AlfaCore.Config;
-using AlfaCore.Engines;
-using AlfaCore.Engines.Mql;
 using AlfaCore.Design;
-using AlfaCore.Design.Processes;
-using AlfaCore.Layout;
 using PrideRen;
 
 

@@ -227,7 +227,7 @@ namespace ITPlanSolution
 
             if (pCtrl != null)
             {
-                AlfaDataSet ds = Cntx.CreateStringDataSet(aValueRange);
+                AlfaDataSet ds = Cntx.CreateStringDataSet(aValueRange, false, false);
                 if (aTrValueRange != null)
                     CommonUtil.TranslateStringDataSet(ds, aTrValueRange);
                 // When the value is not found, the first item is selected. For example, an unknown
@@ -324,7 +324,7 @@ namespace ITPlanSolution
                     alTranslatedValues.Add(SolTr.Translate("Landscape"));
                     alTranslatedValues.Add(SolTr.Translate("Portrait Separate Page"));
                     alTranslatedValues.Add(SolTr.Translate("Landscape Separate Page"));
-                    orientationRange = Cntx.CreateStringDataSet(values);
+                    orientationRange = Cntx.CreateStringDataSet(values, false, false);
                     CommonUtil.TranslateStringDataSet(orientationRange, alTranslatedValues);
                     orientationRange.Select(0, true);
                     orientInfo.Range = orientationRange;
@@ -1357,7 +1357,7 @@ namespace ITPlanSolution
             alTranslatedValues.Add(SolTr.Translate("A3"));
             alTranslatedValues.Add(SolTr.Translate("Letter"));
             alTranslatedValues.Add(SolTr.Translate("Legal"));
-            dsDocPageFormats = Cntx.CreateStringDataSet(values);
+            dsDocPageFormats = Cntx.CreateStringDataSet(values, false, false);
             CommonUtil.TranslateStringDataSet(dsDocPageFormats, alTranslatedValues);
         }
     }

@@ -1,6 +1,5 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Query;
 using PrideRen;
 using System;
 

@@ -204,8 +204,8 @@ namespace ITPlanSolution
             for (int i = 0; i < dsComp.Count; i++)
             {
                 if (!dsComp[i].IsSelected) continue;
-                IAlfaInstance comp = Cntx.GetInstance(dsComp[i].Reference);
-                IAlfaInstance newComp = Cntx.CreateInstance("LocalComponent");
+                AlfaInstance comp = Cntx.GetInstance(dsComp[i].Reference);
+                AlfaInstance newComp = Cntx.CreateInstance("LocalComponent");
                 // Hashtable.Add throws on a duplicate key, so a component can appear only once in
                 // the selection.
                 htIDs.Add(comp.Reference, newComp.Reference);
@@ -229,7 +229,7 @@ namespace ITPlanSolution
             for (int i = 0; i < dsComp.Count; i++)
             {
                 if (!dsComp[i].IsSelected) continue;
-                IAlfaInstance comp = Cntx.GetInstance(dsComp[i].Reference);
+                AlfaInstance comp = Cntx.GetInstance(dsComp[i].Reference);
                 if (comp == null) continue;
                 AlfaReference newcompRef = (AlfaReference)htIDs[comp.Reference];
                 if (newcompRef == null) continue;
@@ -249,8 +249,8 @@ namespace ITPlanSolution
             for (int i = 0; i < dsBServ.Count; i++)
             {
                 if (!dsBServ[i].IsSelected) continue;
-                IAlfaInstance serv = Cntx.GetInstance(dsBServ[i].Reference);
-                IAlfaInstance newServ = Cntx.CreateInstance("BusinessService");
+                AlfaInstance serv = Cntx.GetInstance(dsBServ[i].Reference);
+                AlfaInstance newServ = Cntx.CreateInstance("BusinessService");
                 newServ.PutValue("Provider", baseInst.Reference);
                 newServ.PutValue("Object", baseInst.Reference);
                 // The services are recorded in htIDs after copying, so flows and support records
@@ -331,9 +331,9 @@ namespace ITPlanSolution
 
                     // The relations are set before CreateName, so the name can use the remapped
                     // ends.
-                    IAlfaInstance inf = Cntx.GetInstance(dsIF[i].Reference);
+                    AlfaInstance inf = Cntx.GetInstance(dsIF[i].Reference);
                     // Create new flow
-                    IAlfaInstance newInf = Cntx.CreateInstance("InformationFlow");
+                    AlfaInstance newInf = Cntx.CreateInstance("InformationFlow");
                     Cntx.AddRelation(newInf.Reference, "From", fromRef);
                     Cntx.AddRelation(newInf.Reference, "FromOwner", fromOwner);
                     Cntx.AddRelation(newInf.Reference, "To", toRef);
@@ -353,7 +353,7 @@ namespace ITPlanSolution
                     AlfaReference servRef = Cntx.GetRefValue(inf, "TargetService"); // OTHER SIDE
                     if (!servRef.IsEmpty)
                     {
-                        IAlfaInstance servInst = Cntx.GetInstance(servRef);
+                        AlfaInstance servInst = Cntx.GetInstance(servRef);
                         if (servInst != null)
                         {
                             AlfaReference busRef = Cntx.GetRefValue(servInst, "Service");
@@ -362,7 +362,7 @@ namespace ITPlanSolution
                             {
                                 // A new instance of the same class is made, so the service record
                                 // is not shared between the two flows.
-                                IAlfaInstance newServInst = Cntx.CreateInstance(servInst.Class.Name);
+                                AlfaInstance newServInst = Cntx.CreateInstance(servInst.Class.Name);
                                 newInf.PutValue("TargetService", newServInst.Reference);
                                 newServInst.PutValue("InformationFlow", newInf.Reference);
                                 newServInst.PutValue("Service", busRef);
@@ -378,8 +378,8 @@ namespace ITPlanSolution
                 for (int i = 0; i < dsBS.Count; i++)
                 {
                     if (!dsBS[i].IsSelected) continue;
-                    IAlfaInstance supp = Cntx.GetInstance(dsBS[i].Reference);
-                    IAlfaInstance newSupp = Cntx.CreateInstance("BusinessSupport");
+                    AlfaInstance supp = Cntx.GetInstance(dsBS[i].Reference);
+                    AlfaInstance newSupp = Cntx.CreateInstance("BusinessSupport");
                     ArtifactMngr.CopyArtifactProperties(supp, newSupp, false);
                     source.CopyInstance(supp, newSupp, "StartDate,EndDate,XObject,YObject,Aspects,Relevance");
                     source.AddRelation(newSupp, "Object", baseInst);
@@ -434,7 +434,7 @@ namespace ITPlanSolution
                     }
                     if (!bFound)
                     {
-                        IAlfaInstance inst = Cntx.CreateInstance("ALFA_URI");
+                        AlfaInstance inst = Cntx.CreateInstance("ALFA_URI");
                         inst.PutValue("NAME", fromName);
                         inst.PutValue("LINK", fromLink);
                         inst.PutValue("OBJECT", baseInst.Reference);
@@ -474,11 +474,11 @@ namespace ITPlanSolution
                     }
                     if (!bFound) // We have to copy the role instance
                     {
-                        IAlfaInstance roleInst = Cntx.GetInstance(fromDs[i].Reference);
+                        AlfaInstance roleInst = Cntx.GetInstance(fromDs[i].Reference);
                         // A role row whose instance cannot be loaded is skipped.
                         if (roleInst != null)
                         {
-                            IAlfaInstance newRoleInst = Cntx.CreateInstance("Role");
+                            AlfaInstance newRoleInst = Cntx.CreateInstance("Role");
                             newRoleInst.PutValue("Object", baseInst.Reference);
                             RoleManager.CopyObjectRole(Cntx, roleInst, newRoleInst);
                         }

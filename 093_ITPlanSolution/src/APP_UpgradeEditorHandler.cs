@@ -112,7 +112,7 @@ namespace ITPlanSolution
                     {
                         info.ReadOnly = false;
                         ssNames.Remove(activeStateName);
-                        info.Range = Cntx.CreateStringDataSet(ssNames);
+                        info.Range = Cntx.CreateStringDataSet(ssNames, false, false);
                         for (int i = 0; i < dsIF.Count; ++i)
                         {   // if Object States is "Active", these are changed to "Plan" state.  
                             if (dsIF.GetString(i,"ObjectState") == activeStateName)
@@ -127,7 +127,7 @@ namespace ITPlanSolution
                 }
                 // Otherwise.
                 info.ReadOnly = false;
-                info.Range = Cntx.CreateStringDataSet( ssNames);
+                info.Range = Cntx.CreateStringDataSet( ssNames, false, false);
                 anObject.DataSet = dsIF;
             }
             catch (Exception ex)
@@ -178,7 +178,7 @@ namespace ITPlanSolution
                     {
                         ssNames.Remove(activeStateName);
                         info.ReadOnly = false;
-                        info.Range = Cntx.CreateStringDataSet(ssNames);
+                        info.Range = Cntx.CreateStringDataSet(ssNames, false, false);
                         for (int i = 0; i < dsBS.Count; ++i)
                         {  // if Object States is "Active", these are changed to "Plan" state. 
                             if (dsBS.GetString(i, "ObjectState") == activeStateName)
@@ -192,7 +192,7 @@ namespace ITPlanSolution
                     }
                 }
                 info.ReadOnly = false;
-                info.Range = Cntx.CreateStringDataSet( ssNames);
+                info.Range = Cntx.CreateStringDataSet( ssNames, false, false);
                 anObject.DataSet = dsBS;
             }
             catch (Exception ex)

@@ -64,7 +64,7 @@ namespace ITPlanSolution
         {
             try
             {
-                AlfaDataSet conns = Cntx.CreateStringDataSet(connections);
+                AlfaDataSet conns = Cntx.CreateStringDataSet(connections, false, false);
                 string conn = Cntx.GetStrValue(aView.BaseReference, "Connection");
                 // The stored connection is preselected in the list built from the cached names.
                 conns.Select(conn, true);

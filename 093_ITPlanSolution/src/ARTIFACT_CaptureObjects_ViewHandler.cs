@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using AlfaCore;
 using QuanoLix;
-using AlfaApp;
 using PrideRen;
 #pragma warning disable 219	/* variable is assigned but its value is never used*/
 

@@ -4,7 +4,6 @@ using System.IO;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using PrideRen.PO.PBC.PO;
 
 namespace ITPlanSolution 
 {

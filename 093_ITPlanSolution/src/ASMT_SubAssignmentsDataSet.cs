@@ -2,8 +2,6 @@ using System;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using PrideRen.PO;
-using PrideRen.PO.PBC.PO;
 
 namespace ITPlanSolution 
 {

@@ -63,7 +63,7 @@ namespace ITPlanSolution
                 dsStyleGroups.SetRowReferenceFromColumn("SAV_REF");
                 // The value column is forced to string so that colour, image, number and text
                 // values can share one column.
-                dsStyleGroups.ValueTypes[dsStyleGroups.GetColIndex("SAV_VALUE")] = AlfaValueType.StringType;
+                dsStyleGroups.ValueTypes[dsStyleGroups.GetColIndex("SAV_VALUE")] = AlfaValueType.String;
                 dsStyleGroups.Info = new AlfaDataSetInfo();
 
                 dsStyleGroups.Info.CreateColInfo(SolTr.Translate("Style Group"), dsStyleGroups.GetColIndex("SG_CAPTION"));

@@ -6,7 +6,6 @@ using System.Linq.Expressions;
 
 using QuanoLix; 
 using AlfaCore;
-using AlfaCore.SQLRules;
 
 namespace ITPlanSolution
 {

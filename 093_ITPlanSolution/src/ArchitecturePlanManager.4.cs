@@ -1,14 +1,9 @@
 using QuanoLix;
-using QuanoLix.Diagnosis;
-using QuanoLix.Serialization;
 using AlfaCore;
-using AlfaCore.Basic;
-using AlfaCore.Diagnosis;
 using System;
 using System.Collections;
 using System.Data;
 using System.Text;
-using TopologyHelpers;
 
 
 namespace ITPlanSolution

@@ -49,8 +49,8 @@ namespace ITPlanSolution
             // The report has two string columns. The caption text goes in column 0 (Impact), and
             // the detail rows are keyed by the source object's reference.
             AlfaDataSet ds = aCntx.CreateDataSet("", "");
-            ds.AddColumn("Impact", AlfaValueType.cStringType, false);
-            ds.AddColumn("Comments", AlfaValueType.cStringType, false);
+            ds.AddColumn("Impact", AlfaValueType.String, false);
+            ds.AddColumn("Comments", AlfaValueType.String, false);
             ds.Info = new AlfaDataSetInfo();
             ds.Info.CreateColInfo(SolTr.Translate("Impact"), 0, 50);
             ds.Info.CreateColInfo(SolTr.Translate("Comments"), 1, 50);
@@ -161,7 +161,7 @@ namespace ITPlanSolution
             AlfaDataSet dsProj = aCntx.GetDataSet(aSolRefs, "Name,StartDate,EndDate", "Name");
             AlfaDataSet ds = aCntx.CreateDataSet("", "");
             ds.Info = new AlfaDataSetInfo();
-            ds.AddColumn("Category", AlfaValueType.cStringType, false);
+            ds.AddColumn("Category", AlfaValueType.String, false);
             ds.Info.CreateColInfo(SolTr.Translate("Category"), 0, 50);
             // With no plans, only the Category column is returned and there are no rows. The check
             // also keeps the division below from dividing by zero.
@@ -174,7 +174,7 @@ namespace ITPlanSolution
                 string name = dsProj.GetString(i, "Name");
                 // Plan columns are named by position ("0", "1", ...) because plan names may
                 // repeat; the visible caption is the plan name.
-                ds.AddColumn(i.ToString(), AlfaValueType.cStringType, false);
+                ds.AddColumn(i.ToString(), AlfaValueType.String, false);
                 ds.Info.CreateColInfo(name, i + 1, colWidth);
             }
             AlfaStrArray aRows = new AlfaStrArray();
@@ -284,7 +284,7 @@ namespace ITPlanSolution
             aRefs = ds.GetColumnRefArray("YObject");
             AlfaDataSet dsYObject = aCntx.GetDataSet(aRefs, "Name", "Name");
 
-            ds.AddColumn("Name", AlfaValueType.cStringType, false);
+            ds.AddColumn("Name", AlfaValueType.String, false);
             for (int i = 0; i < ds.Count; i++)
             {
                 string strName = "";

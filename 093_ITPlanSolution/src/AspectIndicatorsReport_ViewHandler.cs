@@ -9,8 +9,6 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
 using PrideRen;
-using ZendeLin.Diagram;
-using QuanoLix.PerformanceMonitor;
 
 namespace ITPlanSolution
 {

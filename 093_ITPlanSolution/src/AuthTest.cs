@@ -1,5 +1,4 @@
 using QuanoLix;
-using AlfaAnalyticalEngine;
 using AlfaCore;
 
 namespace ITPlanSolution

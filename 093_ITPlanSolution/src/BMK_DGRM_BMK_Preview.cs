@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using ALNetLib.ExtendLib;
 
 using QuanoLix;
 using AlfaCore;

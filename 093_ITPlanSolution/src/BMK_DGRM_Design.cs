@@ -1,9 +1,7 @@
 using System;
 using System.Xml.Serialization;
-using ALNetLib.ExtendLib;
 
 using QuanoLix;
-using QuanoLix.FileStorage;
 using AlfaCore;
 using PrideRen;
 using MibeNor;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
-using ALNetLib.ExtendLib;
 
 using QuanoLix;
 using AlfaCore;

@@ -1,11 +1,5 @@
 using System;
 
-using Alfa.Cntx;
-using Alfa.Cnds;
-using Alfa.SA;
-using Alfa.RA;
-using Alfa.Util;
-using Alfa.Front;
 using AlfaCore;
 using PrideRen;
 using QuanoLix;

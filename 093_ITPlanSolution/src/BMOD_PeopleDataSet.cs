@@ -1,5 +1,3 @@
-using Alfa.Cntx;
-using Alfa.Util;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;

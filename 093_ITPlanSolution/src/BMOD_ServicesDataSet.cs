@@ -1,4 +1,3 @@
-using Alfa.Cntx;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using AlfaCore;
-using AlfaCore.Tools;
 using QuanoLix;
 using PrideRen;
 using QuanoLix.Utilities;

@@ -97,7 +97,7 @@ namespace ITPlanSolution
         {
             try
             {
-                AlfaDataSet allConn = Cntx.CreateStringDataSet(connections);
+                AlfaDataSet allConn = Cntx.CreateStringDataSet(connections, false, false);
                 AlfaDataSet resConn = new AlfaDataSet();
                 resConn.AddColumn("Name", AlfaValueType.String);
 

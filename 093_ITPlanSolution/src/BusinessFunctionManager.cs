@@ -7,8 +7,6 @@ using PrideRen;
 using MibeNor;
 
 using QuanoLix;
-using AlfaDataAccess;
-using AlfaPresentationControls;
 
 namespace ITPlanSolution
 {

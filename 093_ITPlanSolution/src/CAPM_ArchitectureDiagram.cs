@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 
 using AlfaCore;
-using AlfaExpression;
 using QuanoLix;
 using PrideRen;
 namespace ITPlanSolution

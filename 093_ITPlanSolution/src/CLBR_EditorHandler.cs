@@ -2,11 +2,7 @@ using System;
 using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Deployment;
-using AlfaCore.Evaluation;
 using PrideRen;
-using PrideRen.Diagramming;
-using PrideRen.Evaluation.ContinualEvaluation;
 using ZendeLin;
 
 namespace ITPlanSolution

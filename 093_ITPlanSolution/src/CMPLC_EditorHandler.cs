@@ -1,12 +1,8 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Deployment;
-using AlfaCore.Evaluation;
 using MibeNor;
 using PrideRen;
-using PrideRen.Diagramming;
-using PrideRen.Evaluation.ContinualEvaluation;
 using ZendeLin;
 using ObdaLix;
 

@@ -1,11 +1,7 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Deployment;
-using AlfaCore.Evaluation;
 using PrideRen;
-using PrideRen.Diagramming;
-using PrideRen.Evaluation.ContinualEvaluation;
 using ZendeLin;
 using ObdaLix;
 

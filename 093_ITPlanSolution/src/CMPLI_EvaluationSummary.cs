@@ -153,7 +153,7 @@ namespace ITPlanSolution
                         // resolved with the bare property name while the column keeps the
                         // class-qualified name.
                         indItems[i] = "ComplianceIndicator." + indItems[i];
-                        dataSet.AddColumn(indItems[i], AlfaValueType.StringType, true);
+                        dataSet.AddColumn(indItems[i], AlfaValueType.String, true);
                         string alias = solT.GetClassPropertyAlias("ComplianceIndicator", propName);
                         dataSet.Info.CreateColInfo(Tr.Translate(alias), dataSet.GetColIndex(indItems[i]));
                     }
@@ -172,7 +172,7 @@ namespace ITPlanSolution
                     {
                         string propName = showProps[i];
                         showProps[i] = "ComplianceControl." + showProps[i];
-                        dataSet.AddColumn(showProps[i], AlfaValueType.StringType, true);
+                        dataSet.AddColumn(showProps[i], AlfaValueType.String, true);
                         string alias = solT.GetClassPropertyAlias("ComplianceControl", propName);
                         dataSet.Info.CreateColInfo(Tr.Translate(alias), dataSet.GetColIndex(showProps[i]));
                     }
@@ -259,7 +259,7 @@ namespace ITPlanSolution
                         string alias = solT.GetClassPropertyAlias("ComplianceControl", propName);
                         dataSet.Info.CreateColInfo(Tr.Translate(alias), dataSet.GetColIndex(showProps[i]));
                     }
-                    dataSet.AddColumn("Complete", AlfaValueType.StringType, true);
+                    dataSet.AddColumn("Complete", AlfaValueType.String, true);
                     dataSet.Info.CreateColInfo(Tr.Translate("Complete"), dataSet.GetColIndex("Complete"));
                     AlfaStrArray indItems = new AlfaStrArray(solT.GetClassShowProps("ComplianceIndicator"));
                     indItems.Add("SemanticValue");
@@ -269,7 +269,7 @@ namespace ITPlanSolution
                     for (int i = 0; i < indItems.Count; i++)
                     {
                         string propName = indItems[i];
-                        dataSet.AddColumn(indItems[i], AlfaValueType.StringType, true);
+                        dataSet.AddColumn(indItems[i], AlfaValueType.String, true);
                         string alias = solT.GetClassPropertyAlias("ComplianceIndicator", propName);
                         dataSet.Info.CreateColInfo(Tr.Translate(alias), dataSet.GetColIndex(indItems[i]));
                     }
@@ -282,7 +282,7 @@ namespace ITPlanSolution
                     for (int i = 0; i < showObjProps.Count; i++)
                     {
                         string objPropName = showObjProps[i];
-                        dataSet.AddColumn(selClass + "." + showObjProps[i], AlfaValueType.StringType, true);
+                        dataSet.AddColumn(selClass + "." + showObjProps[i], AlfaValueType.String, true);
                         string alias = solT.GetClassPropertyAlias(selClass, objPropName);
                         dataSet.Info.CreateColInfo(Tr.Translate(alias), dataSet.GetColIndex(selClass + "." + showObjProps[i]));
                     }

@@ -1,8 +1,6 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Deployment;
-using AlfaCore.Evaluation;
 using PrideRen;
 
 namespace ITPlanSolution

@@ -1,10 +1,7 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Deployment;
-using AlfaCore.Evaluation;
 using PrideRen;
-using PrideRen.Evaluation;
 
 namespace ITPlanSolution
 {

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Collections;
 using QuanoLix;
-using QuanoLix.Search;
 using AlfaCore;
 using PrideRen;
 

@@ -40,7 +40,7 @@ namespace ITPlanSolution
 				AlfaRefArray refs = dataSet.GetColumnRefArray("ArchitectureElement");
 				// One batch lookup of names replaces a query per row. Empty references are
 				// skipped, and missing ones leave Artifact blank.
-				AlfaDataSet artifacts = Cntx.GetDataSet(refs, "Name");
+				AlfaDataSet artifacts = Cntx.GetDataSet(refs, "Name", "");
 
 				dataSet.AddColumn("Artifact", AlfaValueType.String, false);
 				int refCol = dataSet.GetColIndex("ArchitectureElement");

@@ -3,9 +3,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using ObdaLix;
-using AlfaCore.Log;
-using AlfaCore.Conditions;
-using AlfaCore.RemoteData;
 
 namespace ITPlanSolution
 {

@@ -1,10 +1,7 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Log;
-using AlfaCore.RemoteData;
 using PrideRen;
 using ObdaLix;
-using AlfaCore.BusinessProcess;
 using ZendeLin;
 
 namespace ITPlanSolution

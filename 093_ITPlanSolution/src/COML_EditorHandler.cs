@@ -2,11 +2,8 @@ using System;
 using System.Linq;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Log;
 using PrideRen;
 using ObdaLix;
-using AlfaCore.Conditions;
-using AlfaCore.BusinessProcess;
 using ZendeLin;
 
 namespace ITPlanSolution

@@ -4,7 +4,6 @@ using PrideRen;
 using ObdaLix;
 using AlfaCore;
 using QuanoLix;
-using AlfaCore.Log;
 using ZendeLin;
 
 namespace ITPlanSolution

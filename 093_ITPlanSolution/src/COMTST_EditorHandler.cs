@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Log;
 using PrideRen;
 using ObdaLix;
 

@@ -1,12 +1,8 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Log;
 using PrideRen;
 using ObdaLix;
-using AlfaCore.RemoteData;
-using AlfaCore.BusinessProcess;
-using PrideRen.Wizard;
 using ZendeLin;
 
 namespace ITPlanSolution

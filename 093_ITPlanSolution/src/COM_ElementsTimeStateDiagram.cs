@@ -40,7 +40,7 @@ namespace ITPlanSolution
 
                 string sClassNameBase = Cntx.GetClassName(anObject.BaseReference);
                 AlfaRefArray refArray = new AlfaRefArray(anObject.BaseReference);
-                AlfaDataSet baseDataSet = Cntx.GetDataSet(anObject.BaseReference, "Name,Version,StartDate,EndDate,ObjectState");
+                AlfaDataSet baseDataSet = Cntx.GetDataSet(anObject.BaseReference, "Name,Version,StartDate,EndDate,ObjectState", "");
                 // Without a base row there is nothing to anchor the diagram to, so the method
                 // returns without creating one, and GanttDiagram stays null after the reset above.
                 if (baseDataSet.Count == 0)

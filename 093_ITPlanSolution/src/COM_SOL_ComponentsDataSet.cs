@@ -200,7 +200,7 @@ namespace ITPlanSolution
                     AlfaDataSet ds = Cntx.GetDataSet(sql);
                     anInfo.SelectorInfo.SelectableClasses.Clear();
                     anInfo.SelectorInfo.DataSet = ds;
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSetSelector;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                     anInfo.SelectorInfo.Caption = SolTr.Translate("Select Solution Component");
                     anInfo.SelectorInfo.SelectableClasses.Add("SolutionComponent");
                     anInfo.SelectorInfo.StartClass = "SolutionComponent";

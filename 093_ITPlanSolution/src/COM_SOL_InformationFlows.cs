@@ -381,7 +381,7 @@ namespace ITPlanSolution
                 }
               ds.Info.CreateColInfo(SolTr.Translate("Comment"), i2++, 20, true);
                 anInfo.SelectorInfo.DataSet = ds;
-                anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSetSelector;
+                anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                 anInfo.SelectorInfo.SelectableClasses.Set("Application,Component,SolutionApplication,SolutionComponent,Peripheral,Device,SolutionPeripheral,SolutionDevice",',');
             }
             catch (Exception e)

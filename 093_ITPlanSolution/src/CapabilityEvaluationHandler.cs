@@ -2,9 +2,7 @@ using System;
 
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Interfaces;
 
-using ITPlanCore;
 
 namespace ITPlanSolution
 {

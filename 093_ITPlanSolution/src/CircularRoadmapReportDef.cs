@@ -847,120 +847,120 @@ namespace ITPlanSolution
     [AlfaClass("AlfaDesignTemplate")]
     public class CircularRoadmapReportTemplate
     {
-        [QuanoLix.AlfaDMember(Label = "Width", Getter = "Width", Group = "Common")]
+        [QuanoLix.AlfaDMember("Width", "Width", Group = "Common")]
         public int Width;
 
-        [QuanoLix.AlfaDMember(Label = "Height", Getter = "Height", Group = "Common")]
+        [QuanoLix.AlfaDMember("Height", "Height", Group = "Common")]
         public int Height;
 
-        [QuanoLix.AlfaDMember(Label = "Add Power To Tooltip", Getter = "AddPowerToTooltip", Group = "Common")]
+        [QuanoLix.AlfaDMember("Add Power To Tooltip", "AddPowerToTooltip", Group = "Common")]
         public int AddPowerToTooltip;
 
-        [QuanoLix.AlfaDMember(Label = "Left Item - Left Label", Getter = "LeftItemLeftLabel", Group = "Common")]
+        [QuanoLix.AlfaDMember("Left Item - Left Label", "LeftItemLeftLabel", Group = "Common")]
         public int LeftItemLeftLabel;
         
-        [QuanoLix.AlfaDMember(Label = "Draw Shell Grid", Getter = "DrawShellGrid", Group = "Common")]
+        [QuanoLix.AlfaDMember("Draw Shell Grid", "DrawShellGrid", Group = "Common")]
         public int DrawShellGrid;
 
-        [QuanoLix.AlfaDMember(Label = "Draw Sector Grid", Getter = "DrawSectorGrid", Group = "Common")]
+        [QuanoLix.AlfaDMember("Draw Sector Grid", "DrawSectorGrid", Group = "Common")]
         public int DrawSectorGrid;
 
         /// <summary>
         /// The field name differs from the property it shows. Only the Getter value ties it to
         /// ShowItemLabel.
         /// </summary>
-        [QuanoLix.AlfaDMember(Label = "Show Item Label", Getter = "ShowItemLabel", Group = "Common")]
+        [QuanoLix.AlfaDMember("Show Item Label", "ShowItemLabel", Group = "Common")]
         public int ShowPointCaption;
 
-        [QuanoLix.AlfaDMember(Label = "Plot Area Background Color", Getter = "PlotAreaBackColor", Group = "Common")]
+        [QuanoLix.AlfaDMember("Plot Area Background Color", "PlotAreaBackColor", Group = "Common")]
         public int PlotAreaBackColor;
 
-        [QuanoLix.AlfaDMember(Label = "Plot Area Border Color", Getter = "PlotAreaBorderColor", Group = "Common")]
+        [QuanoLix.AlfaDMember("Plot Area Border Color", "PlotAreaBorderColor", Group = "Common")]
         public int PlotAreaBorderColor;
 
-        [QuanoLix.AlfaDMember(Label = "Default Shell Color", Getter = "DefaultShellColor", Group = "Common")]
+        [QuanoLix.AlfaDMember("Default Shell Color", "DefaultShellColor", Group = "Common")]
         public int DefaultShellColor;
 
-        [QuanoLix.AlfaDMember(Label = "Sector Label Color", Getter = "SectorLabelColor", Group = "Common")]
+        [QuanoLix.AlfaDMember("Sector Label Color", "SectorLabelColor", Group = "Common")]
         public int SectorLabelColor;
 
-        [QuanoLix.AlfaDMember(Label = "Shell Label Color", Getter = "ShellLabelColor", Group = "Common")]
+        [QuanoLix.AlfaDMember("Shell Label Color", "ShellLabelColor", Group = "Common")]
         public int ShellLabelColor;
 
-        [QuanoLix.AlfaDMember(Label = "Item Label Color", Getter = "ItemLabelColor", Group = "Common")]
+        [QuanoLix.AlfaDMember("Item Label Color", "ItemLabelColor", Group = "Common")]
         public int ItemLabelColor;
 
-        [QuanoLix.AlfaDMember(Label = "Grid Color", Getter = "GridColor", Group = "Common")]
+        [QuanoLix.AlfaDMember("Grid Color", "GridColor", Group = "Common")]
         public int GridColor;
 
-        [QuanoLix.AlfaDMember(Label = "Plot Sector Line Extension", Getter = "PlotSectorLineExtension", Group = "Common")]
+        [QuanoLix.AlfaDMember("Plot Sector Line Extension", "PlotSectorLineExtension", Group = "Common")]
         public int PlotSectorLineExtension;
 
-        [QuanoLix.AlfaDMember(Label = "Min. Item Size", Getter = "MinItemSize", Group = "Common")]
+        [QuanoLix.AlfaDMember("Min. Item Size", "MinItemSize", Group = "Common")]
         public int MinItemSize;
 
-        [QuanoLix.AlfaDMember(Label = "Max. Item Size", Getter = "MaxItemSize", Group = "Common")]
+        [QuanoLix.AlfaDMember("Max. Item Size", "MaxItemSize", Group = "Common")]
         public int MaxItemSize;
 
-		[QuanoLix.AlfaDMember(Label = "Selection Outline Color", Getter = "SelectionOutlineColor", Group = "Common")]
+		[QuanoLix.AlfaDMember("Selection Outline Color", "SelectionOutlineColor", Group = "Common")]
 		public int SelectionOutlineColor;
 
-		[QuanoLix.AlfaDMember(Label = "Selection Outline Width", Getter = "SelectionOutlineWidth", Group = "Common")]
+		[QuanoLix.AlfaDMember("Selection Outline Width", "SelectionOutlineWidth", Group = "Common")]
 		public int SelectionOutlineWidth;
 
 
-		[QuanoLix.AlfaDMember(Label = "Label Column", Getter = "LabelColumn", Group = "Data")]
+		[QuanoLix.AlfaDMember("Label Column", "LabelColumn", Group = "Data")]
         public int LabelColumn;
 
-        [QuanoLix.AlfaDMember(Label = "Tooltip Column", Getter = "TooltipColumn", Group = "Data")]
+        [QuanoLix.AlfaDMember("Tooltip Column", "TooltipColumn", Group = "Data")]
         public int TooltipColumn;
 
-        [QuanoLix.AlfaDMember(Label = "View Column", Getter = "ViewColumn", Group = "Data")]
+        [QuanoLix.AlfaDMember("View Column", "ViewColumn", Group = "Data")]
         public int ViewColumn;
         
-        [QuanoLix.AlfaDMember(Label = "Color Column", Getter = "ColorColumn", Group = "Data")]
+        [QuanoLix.AlfaDMember("Color Column", "ColorColumn", Group = "Data")]
         public int ColorColumn;
 
-        [QuanoLix.AlfaDMember(Label = "Value Column", Getter = "ValueColumn", Group = "Data")]
+        [QuanoLix.AlfaDMember("Value Column", "ValueColumn", Group = "Data")]
         public int ValueColumn;
 
-        [QuanoLix.AlfaDMember(Label = "Legend Group Column", Getter = "LegendGroupColumn", Group = "Data")]
+        [QuanoLix.AlfaDMember("Legend Group Column", "LegendGroupColumn", Group = "Data")]
         public int LegendGroupColumn;
 
-        [QuanoLix.AlfaDMember(Label = "Legend Entry Column", Getter = "LegendEntryColumn", Group = "Data")]
+        [QuanoLix.AlfaDMember("Legend Entry Column", "LegendEntryColumn", Group = "Data")]
         public int LegendEntryColumn;
         
 
-        [QuanoLix.AlfaDMember(Label = "Sector Reference Column", Getter = "SectorRefColumn", Group = "Special Item Data")]
+        [QuanoLix.AlfaDMember("Sector Reference Column", "SectorRefColumn", Group = "Special Item Data")]
         public int SectorRefColumn;
 
-        [QuanoLix.AlfaDMember(Label = "Angular Value Column", Getter = "AngularValueColumn", Group = "Special Item Data")]
+        [QuanoLix.AlfaDMember("Angular Value Column", "AngularValueColumn", Group = "Special Item Data")]
         public int AngularValueColumn;
 
-        [QuanoLix.AlfaDMember(Label = "Axial Value Column", Getter = "AxialValueColumn", Group = "Special Item Data")]
+        [QuanoLix.AlfaDMember("Axial Value Column", "AxialValueColumn", Group = "Special Item Data")]
         public int AxialValueColumn;
 
-        [QuanoLix.AlfaDMember(Label = "Power Value Column", Getter = "PowerValueColumn", Group = "Special Item Data")]
+        [QuanoLix.AlfaDMember("Power Value Column", "PowerValueColumn", Group = "Special Item Data")]
         public int PowerValueColumn;
         
-        [QuanoLix.AlfaDMember(Label = "Power Semantic Value Column", Getter = "PowerSemValueColumn", Group = "Special Item Data")]
+        [QuanoLix.AlfaDMember("Power Semantic Value Column", "PowerSemValueColumn", Group = "Special Item Data")]
         public int PowerSemValueColumn;
 
-        [QuanoLix.AlfaDMember(Label = "Border Color Column", Getter = "BorderColorColumn", Group = "Special Item Data")]
+        [QuanoLix.AlfaDMember("Border Color Column", "BorderColorColumn", Group = "Special Item Data")]
         public int BorderColorColumn;
 
         /// <summary>
         /// A DesignTemplate entry makes this row open a nested descriptor.
         /// CircularRoadmapReportDescriptor.GetNextDescriptor must handle the same Getter value.
         /// </summary>
-        [QuanoLix.AlfaDMember(Label = "Connection Query Columns", Getter = "ConnectorsDef", DesignTemplate = "ITPlanSolution.PortfolioConnectionsTemplate,ITPlan", Group = "Data")]
+        [QuanoLix.AlfaDMember("Connection Query Columns", "ConnectorsDef", DesignTemplate = "ITPlanSolution.PortfolioConnectionsTemplate,ITPlan", Group = "Data")]
         public int ConnectorsDef;
         
 
-        [QuanoLix.AlfaDMember(Label = "Sector ID Column", Getter = "SectorIdColumn", Group = "Special Sector Data")]
+        [QuanoLix.AlfaDMember("Sector ID Column", "SectorIdColumn", Group = "Special Sector Data")]
         public int SectorIdColumn;
 
-        [QuanoLix.AlfaDMember(Label = "Shape Source", Getter = "ShapeSourceDef", DesignTemplate = "ITPlanSolution.PortfolioShapeSourceDesignTemplate,ITPlan", Group = "Common")]
+        [QuanoLix.AlfaDMember("Shape Source", "ShapeSourceDef", DesignTemplate = "ITPlanSolution.PortfolioShapeSourceDesignTemplate,ITPlan", Group = "Common")]
         public int ShapeSourceDef;
 
     }

@@ -6,7 +6,6 @@ using System.Text;
 using AlfaCore;
 using QuanoLix;
 using CyriZa;
-using ITPlanModels;
 
 public class ClearInvalidRoles : AlfaExecutable
 {

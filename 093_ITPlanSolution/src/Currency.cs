@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 
-using AlfaCappGen;
 using QuanoLix;
 using AlfaCore;
-using AlfaModelDef;
 
 namespace ITPlanSolution
 {

@@ -10,7 +10,6 @@ using StandardValuesCollection = System.ComponentModel.TypeConverter.StandardVal
 
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Report;
 using PrideRen;
 using ZendeLin;
 using MibeNor;

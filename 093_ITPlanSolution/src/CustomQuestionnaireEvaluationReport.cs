@@ -1047,7 +1047,7 @@ namespace ITPlanSolution
             {
                 if (!ds.Columns.Contains("INTERNAL_SortColumn"))
                 {
-                    ds.AddColumn("INTERNAL_SortColumn", AlfaValueType.StringType, true);
+                    ds.AddColumn("INTERNAL_SortColumn", AlfaValueType.String, true);
                 }
                 AlfaClass qiClass = this.Cntx.FindClassByName("QuestionaryIndicator");
                 for (int i = 0; i < ds.Count; i++)
@@ -1302,7 +1302,7 @@ namespace ITPlanSolution
             // question-set rows, then indicators.
             if (ds.IsTree)
             {
-                ds.AddColumn("TreeNode", AlfaValueType.StringType, true);
+                ds.AddColumn("TreeNode", AlfaValueType.String, true);
                 ds.TreeInfoType = DSTreeInfoType.Plain;
                 ds.Info.TreeLevel = 2;
                 ds.Info.CreateColInfo(SolTr.Translate(" "), ds.GetColIndex("TreeNode"));
@@ -1326,7 +1326,7 @@ namespace ITPlanSolution
                     if (aClass.Name == "Answer")
                     {
                         ds.AddColumn(showProperties[p],
-                            AlfaValueType.MultiLineStringType, false);
+                            AlfaValueType.Text, false);
                     }
                     else if (aProp.Type == AlfaValueType.ObjectReferenceType)
                     {
@@ -1341,13 +1341,13 @@ namespace ITPlanSolution
                         else
                         {
                             ds.AddColumn(showProperties[p],
-                                AlfaValueType.StringType, false);
+                                AlfaValueType.String, false);
                         }
                     }
                     else if (aProp.Type == AlfaValueType.StringArrayType)
                     {
                         ds.AddColumn(showProperties[p], 
-                            AlfaValueType.MultiLineStringType, false);
+                            AlfaValueType.Text, false);
                     }
                     else
                     {
@@ -1382,12 +1382,12 @@ namespace ITPlanSolution
 
             if (!ds.Columns.Contains("Question.Name"))
             {
-                ds.AddColumn("Question.Name", AlfaValueType.StringType, true);
+                ds.AddColumn("Question.Name", AlfaValueType.String, true);
             }
 
             if (!ds.Columns.Contains("QuestionaryIndicator.Object"))
             {
-                ds.AddColumn("QuestionaryIndicator.Object", AlfaValueType.StringType, true);
+                ds.AddColumn("QuestionaryIndicator.Object", AlfaValueType.String, true);
             }
 
             ds.AddColumn("IsTargetQuestion", AlfaValueType.BooleanType, false);
@@ -2256,7 +2256,7 @@ namespace ITPlanSolution
                                     {
                                         ci1.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.CheckCollection;
                                         answerSetValues.SelectionMode = DataSetSelMode.MultiSelect;
-                                        AlfaValue visualValue = AlfaValue.MakeValue(AlfaValueType.MultiLineStringType);
+                                        AlfaValue visualValue = AlfaValue.MakeValue(AlfaValueType.Text);
                                         // The cell shows the selected choice names as text. The
                                         // CheckCollection flag tells the helper to use the
                                         // multi-select layout.
@@ -2269,7 +2269,7 @@ namespace ITPlanSolution
                                     else
                                     {
                                         ci1.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.Combo;
-                                        AlfaValue v = AlfaValue.MakeValue(AlfaValueType.MultiLineStringType);
+                                        AlfaValue v = AlfaValue.MakeValue(AlfaValueType.Text);
                                         editHelper.SetValueFromRange(v, answerSetValues,
                                             answerSetValues.SelectedIndexes, false);
                                         rowDataToShow.Values[j].Set(v);
@@ -2300,9 +2300,9 @@ namespace ITPlanSolution
 
                                 AlfaValue val = null;
 
-                                if (p.Type == AlfaValueType.StringType
+                                if (p.Type == AlfaValueType.String
                                     || p.Type == AlfaValueType.StringArrayType
-                                    || p.Type == AlfaValueType.MultiLineStringType)
+                                    || p.Type == AlfaValueType.Text)
                                 {
                                     string v = Cntx.GetStrValue(InstanceSourceData, propName);
                                     rowDataToShow.Values[j].Set(v);
@@ -2372,7 +2372,7 @@ namespace ITPlanSolution
                                 }
                                 else if (!string.IsNullOrEmpty(p.EnumInfo)
                                     && (p.Type == AlfaValueType.StringArrayType
-                                        || p.Type == AlfaValueType.StringType))
+                                        || p.Type == AlfaValueType.String))
                                 {
                                     // Properties with enum info become choice lists: array
                                     // properties use a check list, plain strings a combo.
@@ -3356,9 +3356,9 @@ namespace ITPlanSolution
                                 this.Cntx.GetInstanceForUpdate(questionnaireIndicator);
                             if (!empty)
                             {
-                                if (p.Type == AlfaValueType.StringType || 
+                                if (p.Type == AlfaValueType.String || 
                                     p.Type == AlfaValueType.StringArrayType || 
-                                    p.Type == AlfaValueType.MultiLineStringType)
+                                    p.Type == AlfaValueType.Text)
                                 {
                                     string s = (string)value.Datum;
                                     if (!string.IsNullOrEmpty(s.Trim()))

@@ -1,12 +1,5 @@
-using AlfaAdminUtilDB.DescriptionLanguage;
-using AlfaCappGen;
 using QuanoLix;
 using AlfaCore;
-using AlfaDataDescGen.DescriptionLanguage;
-using AlfaMarkup;
-using AlfaModelDef;
-using AlfaReportEngineExtension;
-using AlfaTableUtil;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

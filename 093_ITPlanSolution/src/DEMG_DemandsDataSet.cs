@@ -284,7 +284,7 @@ namespace ITPlanSolution
             if (anInfo.Name == "AssignToNewProject")
             {
                 AlfaRefArray demands = anObject.GetSelection();
-                AlfaDataSet demandPropSet = base.Cntx.GetDataSet(demands, "ID,Name,Status,AssignedToProject");
+                AlfaDataSet demandPropSet = base.Cntx.GetDataSet(demands, "ID,Name,Status,AssignedToProject", "");
                 // The selection is re-read from the data set, so that index i matches the row of
                 // the same demand.
                 demands = demandPropSet.GetRowsReferences();
@@ -318,7 +318,7 @@ namespace ITPlanSolution
                 if (anInfo.Name == "AssignToExistingProject")
                 {
                     AlfaRefArray demands = anObject.GetSelection();
-                    AlfaDataSet demandPropSet = base.Cntx.GetDataSet(demands, "ID,Name,Status,AssignedToProject");
+                    AlfaDataSet demandPropSet = base.Cntx.GetDataSet(demands, "ID,Name,Status,AssignedToProject", "");
                     demands = demandPropSet.GetRowsReferences();
                     for (int i = 0; i < demands.Count; i++)
                     {

@@ -84,7 +84,7 @@ namespace ITPlanSolution
                 types.RemoveDuplications();
                 types.RemoveAllEmptyLines();
 
-                AlfaDataSet res = Cntx.CreateStringDataSet(types);
+                AlfaDataSet res = Cntx.CreateStringDataSet(types, false, false);
 
                 CommonUtil.TranslateMMDataSet(res);
                 res.Sort();

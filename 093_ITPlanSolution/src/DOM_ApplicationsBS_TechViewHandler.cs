@@ -220,7 +220,7 @@ INNER JOIN COMPONENT COMP ON COMP.ICTOBJECT = ICTO.REFSTR ORDER BY COMPNAME, COM
         AlfaReference diagramRef = GetDiagramReference(aView.BaseReference);
         if (!diagramRef.IsEmpty)
         {
-          aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.Edit); 
+          aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram); 
         }
 
       }
@@ -267,7 +267,7 @@ INNER JOIN COMPONENT COMP ON COMP.ICTOBJECT = ICTO.REFSTR ORDER BY COMPNAME, COM
 
         if (!diagramRef.IsEmpty)
         {
-          aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.Edit); 
+          aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram); 
         }
 
       }
@@ -455,7 +455,7 @@ INNER JOIN COMPONENT COMP ON COMP.ICTOBJECT = ICTO.REFSTR ORDER BY COMPNAME, COM
         AlfaReference diagramRef = GetDiagramReference(aView.BaseReference);
         if (!diagramRef.IsEmpty)
         {
-          aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.Edit); 
+          aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram); 
         }
 
       }
@@ -497,7 +497,7 @@ INNER JOIN COMPONENT COMP ON COMP.ICTOBJECT = ICTO.REFSTR ORDER BY COMPNAME, COM
 
         if (!diagramRef.IsEmpty)
         {
-          aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.Edit); 
+          aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram); 
         }
 
       }

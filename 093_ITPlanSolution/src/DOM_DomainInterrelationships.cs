@@ -4,9 +4,7 @@ using QuanoLix;
 using PrideRen;
 using MibeNor;
 using AlfaCore;
-using AlfaCore.Configuration;
 using System.Security.Cryptography;
-using AlfaCore.FileStorage;
 
 /*
 Represents Domain Interrelationships presentation.

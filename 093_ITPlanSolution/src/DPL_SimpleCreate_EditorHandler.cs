@@ -2,7 +2,6 @@ namespace ITPlanSolution
 {
     using System;
     using QuanoLix;
-    using QuanoLix.Diagnostic;
     using PrideRen;
     using AlfaCore;
 

@@ -1,7 +1,6 @@
 using System;
 
 using QuanoLix;
-using QuanoLix.Concurrency;
 using AlfaCore;
 using PrideRen;
 

@@ -4,7 +4,6 @@ namespace ITPlanSolution
 	using System.Web;
 	using AlfaCore;
 	using QuanoLix;
-	using QuanoLix.Data;
 	using PrideRen;
 
 	/// <summary>

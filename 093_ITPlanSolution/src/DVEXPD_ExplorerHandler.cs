@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.Concurrency;
 using AlfaCore;
 using PrideRen;
 

@@ -1,7 +1,6 @@
 using System;
 using QuanoLix;
 using QuanoLix.Utilities;
-using QuanoLix.Utilities.FileProvider;
 using AlfaCore;
 using PrideRen;
 

@@ -1,15 +1,8 @@
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
-using AlfaCore.EntityCacheModel;
-using AlfaCore.EntityCacheModel.Query;
-using AlfaCore.IRCM;
-using AlfaCore.IDChannel.Chart;
 using PrideRen;
 using PrideRen.DataWorkbench;
-using PrideRen.ConcreteViews;
-using PrideRen.IDChannel.Chart;
-using AlfaCore.Algs;
 
 namespace ITPlanSolution
 {

@@ -3,7 +3,6 @@ using System;
 using QuanoLix;
 using AlfaCore;
 using ObdaLix;
-using AlfaAnalyticalEngine;
 
 
 namespace ITPlanSolution

@@ -3,8 +3,6 @@ using System.Data;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using BidUtilities;
-using ITPlanCustomized;
 using System.Linq;
 
 namespace ITPlanSolution

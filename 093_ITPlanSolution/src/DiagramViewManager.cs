@@ -280,7 +280,7 @@ namespace ITPlanSolution
             {
                if (bIsPersistent == false)
                {
-                  ads = cntx.GetDataSet(itemRefs, showProps);
+                  ads = cntx.GetDataSet(itemRefs, showProps, "");
                }
                else
                {

@@ -217,7 +217,7 @@ namespace ITPlanSolution
                 if (diagramRef.IsEmpty)
                     throw new AlfaSolutionException(SolTr.Translate("A new diagram object cannot be created."));
 
-                aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.Edit);
+                aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram);
             }
             catch (Exception exc)
             {
@@ -231,7 +231,7 @@ namespace ITPlanSolution
             try
             {
                 AlfaStrArray stateNames = ObjectStateManager.GetStateNames(Cntx);
-                AlfaDataSet ds = Cntx.CreateStringDataSet(stateNames);
+                AlfaDataSet ds = Cntx.CreateStringDataSet(stateNames, false, false);
                 CommonUtil.TranslateMMDataSet(ds);
 
                 // Row 0 is inserted as an empty choice so no state can be selected. The stored
@@ -588,7 +588,7 @@ namespace ITPlanSolution
 
                 EnableButtons(anObject);
 
-                anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.Edit);
+                anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram);
             }
             catch (Exception exc)
             {

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 
 using QuanoLix;
-using QuanoLix.Concurrency;
 using AlfaCore;
 using PrideRen;
 

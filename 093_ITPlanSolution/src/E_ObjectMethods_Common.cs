@@ -2,7 +2,6 @@ using System;
 using AlfaCore;
 using QuanoLix;
 using PrideRen;
-using PrideRen.Diagram;
 using System.Collections.Generic;
 
 namespace ITPlanSolution

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using QuanoLix;
-using QuanoLix.Security;
 using AlfaCore;
 using PrideRen;
 

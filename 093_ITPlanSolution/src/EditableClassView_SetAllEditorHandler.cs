@@ -246,14 +246,14 @@ namespace ITPlanSolution
                                 }
                                 // Status choices come from the comma separated status set of the
                                 // class's release status definition.
-                                var relStatusDs = this.Cntx.CreateStringDataSet(new AlfaStrArray(relStatus.StatusSet, ','));
+                                var relStatusDs = this.Cntx.CreateStringDataSet(new AlfaStrArray(relStatus.StatusSet, ','), false, false);
                                 col.Range = relStatusDs;
                                 continue;
                             }
 
                             if (qp.Name == "ObjectState") {
                                 var stateNames = ObjectStateManager.GetStateNames(this.Cntx);
-                                var stateDataSet = this.Cntx.CreateStringDataSet(stateNames);
+                                var stateDataSet = this.Cntx.CreateStringDataSet(stateNames, false, false);
                                 CommonUtil.TranslateMMDataSet(stateDataSet);
                                 
                                 col.Range = stateDataSet;

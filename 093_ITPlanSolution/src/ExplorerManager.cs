@@ -13,7 +13,7 @@ namespace ITPlanSolution
     /// Static helpers that fill explorer nodes from configured queries, relations and group rules,
     /// and assign icons, captions and the detail-view flag.
     /// </summary>
-    public class ExplorerManager
+    public partial class ExplorerManager
     {
         /// <summary>
         /// Returns -1 for a null data set as well as for a missing "Icon" column, so callers treat
@@ -89,8 +89,8 @@ namespace ITPlanSolution
 
             for (int j = 0; j < ds.Count; j++)
             {
-                AlfaDataRow row = ds[j];
-                AlfaRefImage img = row.GetRefImage(propCols, anImageSep, true);
+                AlfaDataSetRow row = ds[j];
+                AlfaRefImage img = ds.GetRefImage(j, props, anImageSep, true);
 
                 IAlfaExplNode childNode = aNode.CreateNode(img, row.Stereotype);
                 childNode.CanHaveNodes = bCanHaveNodes;
@@ -273,7 +273,7 @@ namespace ITPlanSolution
                     }
                     for (int j = 0; j < ds.Count; j++)
                     {
-                        AlfaDataRow row = ds[j];
+                        AlfaDataSetRow row = ds[j];
                         AlfaRefImage img = ds.GetRefImage(j, " ");
 
                         IAlfaExplNode childNode = aNode.CreateNode(img, row.Stereotype);
@@ -333,7 +333,7 @@ namespace ITPlanSolution
                         ds = aCntx.GetDataSet(arefs, showProps, clEntry.SortProps);
                         for (int k = 0; k < ds.Count; k++)
                         {
-                            AlfaDataRow row = ds[k];
+                            AlfaDataSetRow row = ds[k];
                             AlfaRefImage img = ds.GetRefImage(k, clEntry.ShowProps, " ");
 
                             IAlfaExplNode childNode = aNode.CreateNode(img, row.Stereotype);
@@ -409,7 +409,7 @@ namespace ITPlanSolution
                     }
                     for (int k = 0; k < ds.Count; k++)
                     {
-                        AlfaDataRow row = ds[k];
+                        AlfaDataSetRow row = ds[k];
                         AlfaRefImage img = ds.GetRefImage(k, " ");
 
                         IAlfaExplNode childNode = aNode.CreateNode(img, row.Stereotype);
@@ -502,7 +502,7 @@ namespace ITPlanSolution
                         ds.ApplyRights();
                     for (int i = 0; i < ds.Count; i++)
                     {
-                        AlfaDataRow row = ds[i];
+                        AlfaDataSetRow row = ds[i];
                         AlfaRefImage img = ds.GetRefImage(i, " ");
 
                         IAlfaExplNode childNode = aNode.CreateNode(img, row.Stereotype);
@@ -523,7 +523,7 @@ namespace ITPlanSolution
                         ds.ApplyRights();
                     for (int i = 0; i < ds.Count; i++)
                     {
-                        AlfaDataRow row = ds[i];
+                        AlfaDataSetRow row = ds[i];
                         AlfaRefImage img = ds.GetRefImage(i, explDef.GroupShowProps, " ");
                         IAlfaExplNode childNode = aNode.CreateNode(img, row.Stereotype);
                         childNode.CanHaveNodes = explDef.GroupSubNodes;
@@ -555,7 +555,7 @@ namespace ITPlanSolution
                                 ds.ApplyRights();
                             for (int i = 0; i < ds.Count; i++)
                             {
-                                AlfaDataRow row = ds[i];
+                                AlfaDataSetRow row = ds[i];
                                 AlfaRefImage img = ds.GetRefImage(i, " ");
 
                                 IAlfaExplNode childNode = aNode.CreateNode(img, row.Stereotype);
@@ -575,7 +575,7 @@ namespace ITPlanSolution
                                     ds.ApplyRights();
                                 for (int i = 0; i < ds.Count; i++)
                                 {
-                                    AlfaDataRow row = ds[i];
+                                    AlfaDataSetRow row = ds[i];
                                     AlfaRefImage img = ds.GetRefImage(i, explDef.GroupShowProps, " ");
 
                                     IAlfaExplNode childNode = aNode.CreateNode(img, row.Stereotype);
@@ -599,7 +599,7 @@ namespace ITPlanSolution
                                 ds.ApplyRights();
                             for (int i = 0; i < ds.Count; i++)
                             {
-                                AlfaDataRow row = ds[i];
+                                AlfaDataSetRow row = ds[i];
                                 AlfaRefImage img = ds.GetRefImage(i, " ");
 
                                 IAlfaExplNode childNode = aNode.CreateNode(img, row.Stereotype);
@@ -618,7 +618,7 @@ namespace ITPlanSolution
                                     ds.ApplyRights();
                                 for (int i = 0; i < ds.Count; i++)
                                 {
-                                    AlfaDataRow row = ds[i];
+                                    AlfaDataSetRow row = ds[i];
                                     AlfaRefImage img = ds.GetRefImage(i, explDef.ObjectShowProps, " ");
 
                                     IAlfaExplNode childNode = aNode.CreateNode(img, row.Stereotype);
@@ -640,7 +640,7 @@ namespace ITPlanSolution
                             ds.ApplyRights();
                         for (int i = 0; i < ds.Count; i++)
                         {
-                            AlfaDataRow row = ds[i];
+                            AlfaDataSetRow row = ds[i];
                             AlfaRefImage img = ds.GetRefImage(i, explDef.ObjectShowProps, " ");
 
                             IAlfaExplNode childNode = aNode.CreateNode(img, row.Stereotype);

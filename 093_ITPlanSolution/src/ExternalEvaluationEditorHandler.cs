@@ -32,7 +32,7 @@ namespace ITPlanSolution
                     // "Evaluation for Application - CRM 2.0".
                     if (objClass.GetProperty("Version") != null)
                         columns += ",Version";
-                    AlfaDataSet objDS = Cntx.GetDataSet(objRef, columns);
+                    AlfaDataSet objDS = Cntx.GetDataSet(objRef, columns, "");
                     if (objDS.Count > 0)
                     {
                         aView.Caption = SolTr.Translate("Evaluation for") + " " +

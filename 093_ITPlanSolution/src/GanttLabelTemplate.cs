@@ -1,12 +1,6 @@
 #nullable enable
 using QuanoLix;
-using QuanoLix.Data;
-using QuanoLix.Security;
-using AlfaCore.Model;
-using AlfaCore.ModelBuilder;
 using AlfaCore;
-using AlfaCore.Queries;
-using QuanoLix.Utilities.Collections;
 using ITPlanSolution;
 
 namespace ITPlanSolution;

@@ -1,13 +1,9 @@
 #nullable enable
 using QuanoLix;
-using QuanoLix.Data;
 using QuanoLix.Utilities;
 using AlfaCore;
 using PrideRen;
-using PrideRen.Globals;
 using System.Xml;
-using AlfaCore.Rules;
-using AlfaCore.Utilities;
 using ITPlanSolution;
 using Lucene.Net.Documents;
 using Lucene.Net.Util;

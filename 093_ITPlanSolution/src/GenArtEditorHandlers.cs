@@ -4,8 +4,6 @@ using System.Data;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using BidUtilities;
-using ITPlanCustomized;
 
 namespace ITPlanSolution
 {

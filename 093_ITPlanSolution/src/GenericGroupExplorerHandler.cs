@@ -74,7 +74,7 @@ namespace ITPlanSolution
 
                         var classList = Cntx.ExecuteQuery(sql);
 
-                        ExplorerManager.CreateNodes(aNode, classList, explDef.GroupShowProps, explDef.GroupSubNodes, picture: explDef.GroupPicture);
+                        ExplorerManager.CreateNodes(aNode, classList, explDef.GroupShowProps, explDef.GroupSubNodes, " ", explDef.GroupPicture);
                     }
                     else
                     {
@@ -94,7 +94,7 @@ namespace ITPlanSolution
                         // every row returned under the mandate mask is shown.
                         if (explDef.GroupUseRoles) classList.ApplyRights();
 
-                        ExplorerManager.CreateNodes(aNode, classList, explDef.GroupShowProps, explDef.GroupSubNodes, picture: explDef.GroupPicture);
+                        ExplorerManager.CreateNodes(aNode, classList, explDef.GroupShowProps, explDef.GroupSubNodes, " ", explDef.GroupPicture);
                     }
 
                     return;
@@ -125,7 +125,7 @@ namespace ITPlanSolution
                             var classList = Cntx.ExecuteQuery(sql);
                             if (explDef.GroupUseRoles) classList.ApplyRights();
 
-                            ExplorerManager.CreateNodes(aNode, classList, explDef.GroupShowProps, explDef.GroupSubNodes, picture: explDef.GroupPicture);
+                            ExplorerManager.CreateNodes(aNode, classList, explDef.GroupShowProps, explDef.GroupSubNodes, " ", explDef.GroupPicture);
                         }
                         else if (explDef.GroupGroupRelation != "")
                         {
@@ -140,7 +140,7 @@ namespace ITPlanSolution
 
                                 if (explDef.GroupUseRoles) classDS.ApplyRights();
 
-                                ExplorerManager.CreateNodes(aNode, classDS, explDef.GroupShowProps, explDef.GroupSubNodes, picture: explDef.GroupPicture);
+                                ExplorerManager.CreateNodes(aNode, classDS, explDef.GroupShowProps, explDef.GroupSubNodes, " ", explDef.GroupPicture);
                             }
                         }
                         else if(explDef.GroupGroupBackRelation != "")
@@ -157,7 +157,7 @@ namespace ITPlanSolution
                             var classList = Cntx.ExecuteQuery(sql);
                             if (explDef.GroupUseRoles) classList.ApplyRights();
 
-                            ExplorerManager.CreateNodes(aNode, classList, explDef.GroupShowProps, explDef.GroupSubNodes, picture: explDef.GroupPicture);
+                            ExplorerManager.CreateNodes(aNode, classList, explDef.GroupShowProps, explDef.GroupSubNodes, " ", explDef.GroupPicture);
                         }
                     }
 
@@ -181,7 +181,7 @@ namespace ITPlanSolution
                             var classList = Cntx.ExecuteQuery(sql);
                             if (explDef.ObjectUseRoles) classList.ApplyRights();
 
-                            ExplorerManager.CreateNodes(aNode, classList, explDef.ObjectShowProps, explDef.ObjectSubNodes, picture: explDef.ObjectPicture);
+                            ExplorerManager.CreateNodes(aNode, classList, explDef.ObjectShowProps, explDef.ObjectSubNodes, " ", explDef.ObjectPicture);
                         }
                         else
                         {
@@ -195,7 +195,7 @@ namespace ITPlanSolution
 
                                 if (explDef.ObjectUseRoles) objectDS.ApplyRights();
 
-                                ExplorerManager.CreateNodes(aNode, objectDS, explDef.ObjectShowProps, explDef.ObjectSubNodes, picture: explDef.ObjectPicture);
+                                ExplorerManager.CreateNodes(aNode, objectDS, explDef.ObjectShowProps, explDef.ObjectSubNodes, " ", explDef.ObjectPicture);
                             }
                         }
                     }
@@ -216,7 +216,7 @@ namespace ITPlanSolution
 
                         // Child objects are always marked expandable here, regardless of
                         // ObjectSubNodes.
-                        ExplorerManager.CreateNodes(aNode, objectDS, explDef.ObjectShowProps, true, picture: explDef.ObjectPicture);
+                        ExplorerManager.CreateNodes(aNode, objectDS, explDef.ObjectShowProps, true, " ", explDef.ObjectPicture);
                     }
                 }
             }

@@ -16,53 +16,53 @@ namespace ITPlanSolution
 	[AlfaClass("AlfaDesignTemplate")]
 	public class GridReportCellTemplate
 	{
-		[AlfaDMember(Name = "Name", Alias = "Name", Group = "Common")]
+		[AlfaDMember("Name", "Name", Group = "Common")]
 		public string Name;
-		[AlfaDMember(Name = "Layout Type", Alias = "LayoutType", Group = "Common")]
+		[AlfaDMember("Layout Type", "LayoutType", Group = "Common")]
 		public Int32 LayoutType;
 		/// <summary>
 		/// The rectangle is edited through the nested RectangleDesignTemplate named in
 		/// DesignTemplate; the alias binds it to RectangleDesign.
 		/// </summary>
-		[AlfaDMember(Name = "Rectangle", Alias = "RectangleDesign", Group = "Common", DesignTemplate = "ITPlanSolution.RectangleDesignTemplate,ITPlan")]
+		[AlfaDMember("Rectangle", "RectangleDesign", Group = "Common", DesignTemplate = "ITPlanSolution.RectangleDesignTemplate,ITPlan")]
 		public Int32 rect;
-		[AlfaDMember(Name = "Caption", Alias = "Caption", Group = "Common")]
+		[AlfaDMember("Caption", "Caption", Group = "Common")]
 		public string Caption;
-		[AlfaDMember(Name = "Caption Height", Alias = "CaptionHeight", Group = "Common")]
+		[AlfaDMember("Caption Height", "CaptionHeight", Group = "Common")]
 		public Int32 CaptionHeight;
-		[AlfaDMember(Name = "Background Color", Alias = "BackColor", Group = "Common")]
+		[AlfaDMember("Background Color", "BackColor", Group = "Common")]
 		public Int32 BackColor;
-		[AlfaDMember(Name = "Foreground Color", Alias = "ForeColor", Group = "Common")]
+		[AlfaDMember("Foreground Color", "ForeColor", Group = "Common")]
 		public Int32 ForeColor;
-		[AlfaDMember(Name = "Border Color", Alias = "BorderColor", Group = "Common")]
+		[AlfaDMember("Border Color", "BorderColor", Group = "Common")]
 		public Int32 BorderColor;
-		[AlfaDMember(Name = "Tree Color", Alias = "TreeColor", Group = "Common")]
+		[AlfaDMember("Tree Color", "TreeColor", Group = "Common")]
 		public Int32 TreeColor;
-		[AlfaDMember(Name = "Tree Font Height", Alias = "TreeFontHeight", Group = "Common")]
+		[AlfaDMember("Tree Font Height", "TreeFontHeight", Group = "Common")]
 		public Int32 TreeFontHeight;
-		[AlfaDMember(Name = "Auto Fit", Alias = "AutoFit", Group = "Common")]
+		[AlfaDMember("Auto Fit", "AutoFit", Group = "Common")]
 		public bool AutoFit;
-		[AlfaDMember(Name = "Line Count", Alias = "LineCount", Group = "Layout")]
+		[AlfaDMember("Line Count", "LineCount", Group = "Layout")]
 		public Int32 LineCount;
 		/// <summary>
 		/// Spacing and padding are edited through nested design templates and bound by the aliases
 		/// ItemSpacingDesign and ItemPaddingDesign.
 		/// </summary>
-		[AlfaDMember(Name = "Item Spacing", Alias = "ItemSpacingDesign", Group = "Layout", DesignTemplate = "ITPlanSolution.Distance2DDesignTemplate,ITPlan")]
+		[AlfaDMember("Item Spacing", "ItemSpacingDesign", Group = "Layout", DesignTemplate = "ITPlanSolution.Distance2DDesignTemplate,ITPlan")]
 		public string ItemSpacing;
-		[AlfaDMember(Name = "Item Padding", Alias = "ItemPaddingDesign", Group = "Layout", DesignTemplate = "ZendeLin.MarginsDesignTemplate,ZendeLin")]
+		[AlfaDMember("Item Padding", "ItemPaddingDesign", Group = "Layout", DesignTemplate = "ZendeLin.MarginsDesignTemplate,ZendeLin")]
 		public string ItemPadding;
-		[AlfaDMember(Name = "Item Layout Type", Alias = "ItemLayoutType", Group = "Layout")]
+		[AlfaDMember("Item Layout Type", "ItemLayoutType", Group = "Layout")]
 		public string ItemLayoutType;
-		[AlfaDMember(Name = "Equal Width", Alias = "EqualWidth", Group = "Layout")]
+		[AlfaDMember("Equal Width", "EqualWidth", Group = "Layout")]
 		public bool EqualWidth;
-		[AlfaDMember(Name = "Equal Height", Alias = "EqualHeight", Group = "Layout")]
+		[AlfaDMember("Equal Height", "EqualHeight", Group = "Layout")]
 		public bool EqualHeight;
-		[AlfaDMember(Name = "Direction", Alias = "Direction", Group = "Layout")]
+		[AlfaDMember("Direction", "Direction", Group = "Layout")]
 		public Int32 Direction;
-		[AlfaDMember(Name = "Horizontal Alignment", Alias = "HorAlign", Group = "Layout")]
+		[AlfaDMember("Horizontal Alignment", "HorAlign", Group = "Layout")]
 		public Int32 HorAlign;
-		[AlfaDMember(Name = "Vertical Alignment", Alias = "VerAlign", Group = "Layout")]
+		[AlfaDMember("Vertical Alignment", "VerAlign", Group = "Layout")]
 		public Int32 VerAlign;
 	}
 

@@ -18,51 +18,51 @@ namespace ITPlanSolution
 		/// Alias is the member name used to read and write the setting, so it must stay in step
 		/// with the object's member, here "StartRefColumn" rather than the field name.
 		/// </summary>
-		[AlfaDMember(Name="Start Reference Column",Alias="StartRefColumn",Group="Connections Data")]
+		[AlfaDMember("Start Reference Column", "StartRefColumn",Group="Connections Data")]
 		public Int32 ConnStartRefColumn;
-		[AlfaDMember(Name="End Reference Column",Alias="EndRefColumn",Group="Connections Data")]
+		[AlfaDMember("End Reference Column", "EndRefColumn",Group="Connections Data")]
 		public Int32 EndRefColumn;
-		[AlfaDMember(Name="Line Style Column",Alias="LineStyleColumn",Group="Connections Data")]
+		[AlfaDMember("Line Style Column", "LineStyleColumn",Group="Connections Data")]
 		public Int32 LineStyleColumn;
-		[AlfaDMember(Name="Weight Column",Alias="WeightColumn",Group="Connections Data")]
+		[AlfaDMember("Weight Column", "WeightColumn",Group="Connections Data")]
 		public Int32 WeightColumn;
-		[AlfaDMember(Name="Line Color Column",Alias="LineColorColumn",Group="Connections Data")]
+		[AlfaDMember("Line Color Column", "LineColorColumn",Group="Connections Data")]
 		public Int32 LineColorColumn;
-		[AlfaDMember(Name="Start Arrow Style Column",Alias="StartArrowStyleColumn",Group="Connections Data")]
+		[AlfaDMember("Start Arrow Style Column", "StartArrowStyleColumn",Group="Connections Data")]
 		public Int32 StartArrowStyleColumn;
-		[AlfaDMember(Name="End Arrow Style Column",Alias="EndArrowStyleColumn",Group="Connections Data")]
+		[AlfaDMember("End Arrow Style Column", "EndArrowStyleColumn",Group="Connections Data")]
 		public Int32 EndArrowStyleColumn;
-		[AlfaDMember(Name="Tooltip Column",Alias="TooltipColumn",Group="Connections Data")]
+		[AlfaDMember("Tooltip Column", "TooltipColumn",Group="Connections Data")]
 		public Int32 TooltipColumn;
-		[AlfaDMember(Name="Link Reference Column",Alias="LinkRefColumn",Group="Connections Data")]
+		[AlfaDMember("Link Reference Column", "LinkRefColumn",Group="Connections Data")]
 		public Int32 LinkRefColumn;
-		[AlfaDMember(Name="View Column",Alias="ViewColumn",Group="Connections Data")]
+		[AlfaDMember("View Column", "ViewColumn",Group="Connections Data")]
 		public Int32 ViewColumn;
-		[AlfaDMember(Name="Legend Group Column",Alias="LegendGroupColumn",Group="Connections Data")]
+		[AlfaDMember("Legend Group Column", "LegendGroupColumn",Group="Connections Data")]
 		public Int32 LegendGroupColumn;
-		[AlfaDMember(Name="Legend Text Column",Alias="LegendTextColumn",Group="Connections Data")]
+		[AlfaDMember("Legend Text Column", "LegendTextColumn",Group="Connections Data")]
 		public Int32 LegendTextColumn;
 		/// <summary>
 		/// The display name reads "Start Cell Column" while the alias is "StartCellNameColumn"; the
 		/// alias is what binds, so change it only together with the bound member.
 		/// </summary>
-		[AlfaDMember(Name="Start Cell Column",Alias="StartCellNameColumn",Group="Connections Data")]
+		[AlfaDMember("Start Cell Column", "StartCellNameColumn",Group="Connections Data")]
 		public Int32 StartCellNameColumn;
-		[AlfaDMember(Name="End Cell Name Column",Alias="EndCellNameColumn",Group="Connections Data")]
+		[AlfaDMember("End Cell Name Column", "EndCellNameColumn",Group="Connections Data")]
 		public Int32 EndCellNameColumn;
-		[AlfaDMember(Name="Text Column",Alias="TextColumn",Group="Connections Data")]
+		[AlfaDMember("Text Column", "TextColumn",Group="Connections Data")]
 		public Int32 TextColumn;
-		[AlfaDMember(Name="Text Color Column",Alias="TextColorColumn",Group="Connections Data")]
+		[AlfaDMember("Text Color Column", "TextColorColumn",Group="Connections Data")]
 		public Int32 TextColorColumn;
-		[AlfaDMember(Name="Text Background Color Column",Alias="TextBackColorColumn",Group="Connections Data")]
+		[AlfaDMember("Text Background Color Column", "TextBackColorColumn",Group="Connections Data")]
 		public Int32 TextBackColorColumn;
-		[AlfaDMember(Name="Text Border Color Column",Alias="TextBorderColorColumn",Group="Connections Data")]
+		[AlfaDMember("Text Border Color Column", "TextBorderColorColumn",Group="Connections Data")]
 		public Int32 TextBorderColorColumn;
-		[AlfaDMember(Name="Legend Text Color Column",Alias="LegendTextColorColumn",Group="Connections Data")]
+		[AlfaDMember("Legend Text Color Column", "LegendTextColorColumn",Group="Connections Data")]
 		public Int32 LegendTextColorColumn;
-		[AlfaDMember(Name="Legend Background Color Column",Alias="LegendBackColorColumn",Group="Connections Data")]
+		[AlfaDMember("Legend Background Color Column", "LegendBackColorColumn",Group="Connections Data")]
 		public Int32 LegendBackColorColumn;
-		[AlfaDMember(Name="Legend Border Color Column",Alias="LegendBorderColorColumn",Group="Connections Data")]
+		[AlfaDMember("Legend Border Color Column", "LegendBorderColorColumn",Group="Connections Data")]
 		public Int32 LegendBorderColorColumn;
 	}
 

@@ -25,61 +25,61 @@ namespace ITPlanSolution
 	[AlfaClass("AlfaDesignTemplate")]
 	public class GridReportItemTemplate
 	{
-		[AlfaDMember(Name = "Name", Alias = "Name", Group = "Common")]
+		[AlfaDMember("Name", "Name", Group = "Common")]
 		public string Name;
 		/// <summary>
 		/// HasConverter lets the grid fill this field from the class list that the descriptor
 		/// returns.
 		/// </summary>
-		[AlfaDMember(Name = "Class Name", Alias = "ClassName", Group = "Common", HasConverter = true)]
+		[AlfaDMember("Class Name", "ClassName", Group = "Common", HasConverter = true)]
 		public string ClassName;
-		[AlfaDMember(Name = "Background Color", Alias = "BackColor", Group = "Common")]
+		[AlfaDMember("Background Color", "BackColor", Group = "Common")]
 		public Int32 BackColor;
-		[AlfaDMember(Name = "Foreground Color", Alias = "ForeColor", Group = "Common")]
+		[AlfaDMember("Foreground Color", "ForeColor", Group = "Common")]
 		public Int32 ForeColor;
-		[AlfaDMember(Name = "Border Color", Alias = "BorderColor", Group = "Common")]
+		[AlfaDMember("Border Color", "BorderColor", Group = "Common")]
 		public Int32 BorderColor;
-		[AlfaDMember(Name = "Icon", Alias = "Picture", Group = "Common", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.DropDownList, Description = "Defines the name of the icon (22x22).")]
+		[AlfaDMember("Icon", "Picture", Group = "Common", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.DropDownList, Description = "Defines the name of the icon (22x22).")]
 		public string Picture;
-		[AlfaDMember(Name = "Rounded", Alias = "Rounded", Group = "Common")]
+		[AlfaDMember("Rounded", "Rounded", Group = "Common")]
 		public bool Rounded;
-		[AlfaDMember(Name = "Show Class Icon", Alias = "ShowClassIcon", Group = "Common")]
+		[AlfaDMember("Show Class Icon", "ShowClassIcon", Group = "Common")]
 		public bool ShowClassIcon;
-		[AlfaDMember(Name = "Show Indicator", Alias = "ShowIndicator", Group = "Common")]
+		[AlfaDMember("Show Indicator", "ShowIndicator", Group = "Common")]
 		public bool ShowIndicatorIcon;
-		[AlfaDMember(Name = "Show Multiple Indicators", Alias = "ShowMultipleIndicators", Group = "Common")]
+		[AlfaDMember("Show Multiple Indicators", "ShowMultipleIndicators", Group = "Common")]
 		public bool ShowMultipleIndicators;
-		[AlfaDMember(Name = "Indicator Fill Policy", Alias = "FillPolicy", Group = "Common")]
+		[AlfaDMember("Indicator Fill Policy", "FillPolicy", Group = "Common")]
 		public IndicatorFillPolicy FillPolicy;
-		[AlfaDMember(Name = "Item Size", Alias = "ItemSizeDesign", Group = "Common", DesignTemplate = "ITPlanSolution.SizeDesignTemplate,ITPlan")]
+		[AlfaDMember("Item Size", "ItemSizeDesign", Group = "Common", DesignTemplate = "ITPlanSolution.SizeDesignTemplate,ITPlan")]
 		public string ItemSize;
-		[AlfaDMember(Name = "Text Attributes", Alias = "TextAttrDesign", Group = "Common", DesignTemplate = "ITPlanSolution.DiagramItemTextAttributesTemplate,ITPlan")]
+		[AlfaDMember("Text Attributes", "TextAttrDesign", Group = "Common", DesignTemplate = "ITPlanSolution.DiagramItemTextAttributesTemplate,ITPlan")]
 		public string textAttr;
-		[AlfaDMember(Name = "Format", Alias = "Format", Group = "Common")]
+		[AlfaDMember("Format", "Format", Group = "Common")]
 		public string Format;
-		[AlfaDMember(Name = "Line Count", Alias = "LineCount", Group = "Layout")]
+		[AlfaDMember("Line Count", "LineCount", Group = "Layout")]
 		public Int32 LineCount;
-		[AlfaDMember(Name = "Item Spacing", Alias = "ItemSpacingDesign", Group = "Layout", DesignTemplate = "ITPlanSolution.Distance2DDesignTemplate,ITPlan")]
+		[AlfaDMember("Item Spacing", "ItemSpacingDesign", Group = "Layout", DesignTemplate = "ITPlanSolution.Distance2DDesignTemplate,ITPlan")]
 		public string ItemSpacing;
-		[AlfaDMember(Name = "Item Padding", Alias = "ItemPaddingDesign", Group = "Layout", DesignTemplate = "ZendeLin.MarginsDesignTemplate,ZendeLin")]
+		[AlfaDMember("Item Padding", "ItemPaddingDesign", Group = "Layout", DesignTemplate = "ZendeLin.MarginsDesignTemplate,ZendeLin")]
 		public string ItemPadding;
-		[AlfaDMember(Name = "Item Layout Type", Alias = "ItemLayoutType", Group = "Layout")]
+		[AlfaDMember("Item Layout Type", "ItemLayoutType", Group = "Layout")]
 		public string ItemLayoutType;
-		[AlfaDMember(Name = "Equal Width", Alias = "EqualWidth", Group = "Layout")]
+		[AlfaDMember("Equal Width", "EqualWidth", Group = "Layout")]
 		public bool EqualWidth;
-		[AlfaDMember(Name = "Equal Height", Alias = "EqualHeight", Group = "Layout")]
+		[AlfaDMember("Equal Height", "EqualHeight", Group = "Layout")]
 		public bool EqualHeight;
-		[AlfaDMember(Name = "Direction", Alias = "Direction", Group = "Layout")]
+		[AlfaDMember("Direction", "Direction", Group = "Layout")]
 		public Int32 Direction;
-		[AlfaDMember(Name = "Horizontal Alignment", Alias = "HorAlign", Group = "Layout")]
+		[AlfaDMember("Horizontal Alignment", "HorAlign", Group = "Layout")]
 		public Int32 HorAlign;
-		[AlfaDMember(Name = "Vertical Alignment", Alias = "VerAlign", Group = "Layout")]
+		[AlfaDMember("Vertical Alignment", "VerAlign", Group = "Layout")]
 		public Int32 VerAlign;
 		/// <summary>
 		/// This member has no Group, so it appears outside Common and Layout; the descriptor
 		/// supplies its drop-down list of shape templates.
 		/// </summary>
-		[AlfaDMember(Name = "Diagram Item Template", Alias = "ShapeTemplate", HasConverter = true)]
+		[AlfaDMember("Diagram Item Template", "ShapeTemplate", HasConverter = true)]
 		public string ShapeTemplate;
 	}
 

@@ -15,19 +15,19 @@ namespace ITPlanSolution
 	[AlfaClass("AlfaDesignTemplate")]
 	public class GridReportDefaultItemTemplate
 	{
-		[AlfaDMember(Name = "Class Name", Alias = "ClassName", Group = "Common", HasConverter = true)]
+		[AlfaDMember("Class Name", "ClassName", Group = "Common", HasConverter = true)]
 		public string ClassName;
-		[AlfaDMember(Name = "Background Color", Alias = "BackColor", Group = "Common")]
+		[AlfaDMember("Background Color", "BackColor", Group = "Common")]
 		public Int32 BackColor;
-		[AlfaDMember(Name = "Foreground Color", Alias = "ForeColor", Group = "Common")]
+		[AlfaDMember("Foreground Color", "ForeColor", Group = "Common")]
 		public Int32 ForeColor;
-		[AlfaDMember(Name = "Border Color", Alias = "BorderColor", Group = "Common")]
+		[AlfaDMember("Border Color", "BorderColor", Group = "Common")]
 		public Int32 BorderColor;
-		[AlfaDMember(Name = "Icon", Alias = "Picture", Group = "Common", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.DropDownList, Description = "Defines the name of the icon (22x22).")]
+		[AlfaDMember("Icon", "Picture", Group = "Common", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.DropDownList, Description = "Defines the name of the icon (22x22).")]
 		public string Picture;
-		[AlfaDMember(Name = "Item Size", Alias = "ItemSizeDesign", Group = "Common", DesignTemplate = "ITPlanSolution.SizeDesignTemplate,ITPlan")]
+		[AlfaDMember("Item Size", "ItemSizeDesign", Group = "Common", DesignTemplate = "ITPlanSolution.SizeDesignTemplate,ITPlan")]
 		public string ItemSize;
-		[AlfaDMember(Name = "Text Attributes", Alias = "TextAttrDesign", Group = "Common", DesignTemplate = "ITPlanSolution.DiagramItemTextAttributesTemplate,ITPlan")]
+		[AlfaDMember("Text Attributes", "TextAttrDesign", Group = "Common", DesignTemplate = "ITPlanSolution.DiagramItemTextAttributesTemplate,ITPlan")]
 		public string textAttr;
 	}
 

@@ -1,5 +1,4 @@
 using AlfaCore;
-using ITPlanSolution.UI;
 
 namespace ITPlanSolution
 {

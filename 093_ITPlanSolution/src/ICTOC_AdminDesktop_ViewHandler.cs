@@ -72,7 +72,7 @@ namespace ITPlanSolution
 			mobInternalNames.Add("ICTObjects");
 			mobTranslatedNames.Add(SolTr.Translate("ICT Objects"));
 
-			var mobDimensions = aCntx.CreateStringDataSet(mobInternalNames);
+			var mobDimensions = aCntx.CreateStringDataSet(mobInternalNames, false, false);
 			CommonUtil.TranslateStringDataSet(mobDimensions, mobTranslatedNames);
 
 			var mobCustomRelations = AdminDesktopManager.CR_GetDimensionsDataSet(Cntx, "ICTObjectCategory");

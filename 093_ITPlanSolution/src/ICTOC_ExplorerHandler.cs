@@ -41,7 +41,7 @@ namespace ITPlanSolution
 					sql.Where = "BelongsTo IS NULL";
 
 					AlfaDataSet classObjectsDS = Cntx.ExecuteQuery(sql);
-					ExplorerManager.CreateNodes(aNode, classObjectsDS, showProperties, subNodes: true);
+					ExplorerManager.CreateNodes(aNode, classObjectsDS, showProperties, bCanHaveNodes: true);
 
 					return;
 				}
@@ -59,7 +59,7 @@ namespace ITPlanSolution
 						sql.Where = "BelongsTo Contains '" + aNode.Reference + "'";
 
 						AlfaDataSet ds = Cntx.GetDataSet(sql);
-						ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: true);
+						ExplorerManager.CreateNodes(aNode, ds, showProperties, bCanHaveNodes: true);
 
 						showProperties = "Name";
 
@@ -72,7 +72,7 @@ namespace ITPlanSolution
 						sql.Mandates = Cntx.UserMandateMask;
 
 						ds = Cntx.GetDataSet(sql);
-						ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: true);
+						ExplorerManager.CreateNodes(aNode, ds, showProperties, bCanHaveNodes: true);
 
 						break;
 
@@ -151,7 +151,7 @@ namespace ITPlanSolution
 
 						ds = Cntx.GetDataSet(sql);
 						// Variants are leaves, so variants of variants are not shown.
-						ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: false, versionSeparator: " v.");
+						ExplorerManager.CreateNodes(aNode, ds, showProperties, false, " v.", "");
 
 						break;
 

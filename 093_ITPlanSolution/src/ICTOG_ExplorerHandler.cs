@@ -40,7 +40,7 @@ namespace ITPlanSolution
 					sql.Mandates = Cntx.UserMandateMask;
 
 					AlfaDataSet classObjectsDS = Cntx.ExecuteQuery(sql);
-					ExplorerManager.CreateNodes(aNode, classObjectsDS, showProperties, subNodes: true);
+					ExplorerManager.CreateNodes(aNode, classObjectsDS, showProperties, bCanHaveNodes: true);
 
 					return;
 				}
@@ -67,7 +67,7 @@ namespace ITPlanSolution
 
 							ds = ExplorerManager.GetDataSetWithIcon(Cntx, ra, showProperties, showProperties);
 
-							ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: true);
+							ExplorerManager.CreateNodes(aNode, ds, showProperties, bCanHaveNodes: true);
 						}
 
 						ra = Cntx.GetRefArrayValue(aNode.Reference, "ICTObjects");
@@ -78,7 +78,7 @@ namespace ITPlanSolution
 
 							ds = ExplorerManager.GetDataSetWithIcon(Cntx, ra, showProperties, showProperties);
 
-							ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: true);
+							ExplorerManager.CreateNodes(aNode, ds, showProperties, bCanHaveNodes: true);
 						}
 
 						break;
@@ -155,7 +155,7 @@ namespace ITPlanSolution
 						ds = Cntx.GetDataSet(sql);
 
 						// Variant nodes are leaves with the version shown after " v.".
-						ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: false, versionSeparator: " v.");
+						ExplorerManager.CreateNodes(aNode, ds, showProperties, false, " v.", "");
 
 						break;
 

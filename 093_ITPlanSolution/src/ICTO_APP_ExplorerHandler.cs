@@ -49,7 +49,7 @@ namespace ITPlanSolution
 					sql.Mandates = Cntx.UserMandateMask;
 
 					AlfaDataSet dsClass = Cntx.ExecuteQuery(sql);
-					ExplorerManager.CreateNodes(aNode, dsClass, showProperties, subNodes: true);
+					ExplorerManager.CreateNodes(aNode, dsClass, showProperties, bCanHaveNodes: true);
 
 					return;
 				}
@@ -68,7 +68,7 @@ namespace ITPlanSolution
 						sql.Where = "ICTObject Contains '" + aNode.Reference + "'";
 
 						AlfaDataSet ds = Cntx.GetDataSet(sql);
-						ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: true);
+						ExplorerManager.CreateNodes(aNode, ds, showProperties, bCanHaveNodes: true);
 
 						break;
 
@@ -85,7 +85,7 @@ namespace ITPlanSolution
 						// expandable.
 						AlfaRefArray arr = ApplicationManager.GetVariants(Cntx, inst.Reference);
 						AlfaDataSet appDS = ExplorerManager.GetDataSetWithIcon(Cntx, arr, showProperties, showProperties);
-						ExplorerManager.CreateNodes(aNode, appDS, showProperties, subNodes: true);
+						ExplorerManager.CreateNodes(aNode, appDS, showProperties, bCanHaveNodes: true);
 
 						showProperties = ExplorerManager.GetImageProperties(Cntx, anExplorer, "LocalComponent");
 						arr = ApplicationManager.GetLocalComponents(Cntx, aNode.Reference);

@@ -3,7 +3,6 @@ using AlfaCore;
 using PrideRen;
 using QuanoLix;
 using AlfaCore;
-using SBIRoot;
 using System;
 using System.Collections.Generic;
 

@@ -2,7 +2,6 @@ using System;
 using AlfaCore;
 using PrideRen;
 using QuanoLix;
-using CyriZa.Excel;
 
 namespace ITPlanSolution
 {

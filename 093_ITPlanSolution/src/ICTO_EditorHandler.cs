@@ -2,10 +2,8 @@ using System;
 
 using QuanoLix;
 using AlfaCore;
-using CyriZa.Utils;
 using PrideRen;
 using MibeNor;
-using PrideRen.Listeners; 
 
 namespace ITPlanSolution {
     //////////////@Handler.Code$1.Begin(cs) - DO NOT EDIT THIS LINE!

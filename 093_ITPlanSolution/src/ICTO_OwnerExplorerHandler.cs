@@ -50,7 +50,7 @@ namespace ITPlanSolution
 					sql.Mandates = Cntx.UserMandateMask;
 
 					AlfaDataSet classObjectsDS = Cntx.ExecuteQuery(sql);
-					ExplorerManager.CreateNodes(aNode, classObjectsDS, showProperties, subNodes: true);
+					ExplorerManager.CreateNodes(aNode, classObjectsDS, showProperties, bCanHaveNodes: true);
 
 					return;
 				}
@@ -74,7 +74,7 @@ namespace ITPlanSolution
 
 						AlfaDataSet ds = ExplorerManager.GetDataSetWithIcon(Cntx, ra, showProperties, showProperties);
 
-						ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: true);
+						ExplorerManager.CreateNodes(aNode, ds, showProperties, bCanHaveNodes: true);
 
 						showProperties = ExplorerManager.GetImageProperties(Cntx, anExplorer, "ICTObject");
 						showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
@@ -87,7 +87,7 @@ namespace ITPlanSolution
 						// Rights are applied to the loaded rows rather than through a mandate mask
 						// on the query.
 						ds.ApplyRights();
-						ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: true);
+						ExplorerManager.CreateNodes(aNode, ds, showProperties, bCanHaveNodes: true);
 
 						break;
 
@@ -163,7 +163,7 @@ namespace ITPlanSolution
 						sql.Where = "VariantOf CONTAINS '" + aNode.Reference + "'";
 
 						ds = Cntx.GetDataSet(sql);
-						ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: false, versionSeparator: " v.");
+						ExplorerManager.CreateNodes(aNode, ds, showProperties, false, " v.", "");
 
 						break;
 

@@ -219,7 +219,7 @@ namespace ITPlanSolution
 						anInfo.SelectorInfo.SelectableClasses.Add(theClass.Name);
 						anInfo.SelectorInfo.DataSet = ds;
 						
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSetSelector;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						
 						break;						
 				}

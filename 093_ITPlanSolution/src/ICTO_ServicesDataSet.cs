@@ -143,7 +143,7 @@ namespace ITPlanSolution
 						anInfo.SelectorInfo.SelectableClasses.Add("BusinessFunction");
 						anInfo.SelectorInfo.DataSet = ds;
 						
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSetSelector;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						
 						break;						
 				}

@@ -95,7 +95,7 @@ namespace ITPlanSolution
           // The owner goes at index 0 so one GetDataSet call also loads its row.
           comps.Insert(0, fromRef);
 
-          AlfaDataSet ds = Cntx.GetDataSet(comps, "Name,Version");
+          AlfaDataSet ds = Cntx.GetDataSet(comps, "Name,Version", "");
           // The owner row is taken out before OrganizeComponentDataset and put back after it. This
           // keeps it unprefixed and pinned at the top, while its components are prefixed with " -
           // " and sorted below it.
@@ -132,7 +132,7 @@ namespace ITPlanSolution
           // below.
           comps.Insert(0, toRef);
 
-          AlfaDataSet ds = Cntx.GetDataSet(comps, "Name,Version");
+          AlfaDataSet ds = Cntx.GetDataSet(comps, "Name,Version", "");
           AlfaDataSetRow ownerRow = ds[0];
           ds.Rows.RemoveAt(0);
           OrganizeComponentDataset(ds, types, " - ");
@@ -381,7 +381,7 @@ namespace ITPlanSolution
 		/// </summary>
 		private Dictionary<AlfaReference, string> GetComponentTypes(AlfaRefArray refs)
 		{
-			AlfaDataSet ds = Cntx.GetDataSet(refs, "Type");
+			AlfaDataSet ds = Cntx.GetDataSet(refs, "Type", "");
 			Dictionary<AlfaReference, string> result = new Dictionary<AlfaReference, string>();
 			for (int i = 0; i < ds.Count; i++)
 			{
@@ -478,7 +478,7 @@ namespace ITPlanSolution
 
         Dictionary<AlfaReference, string> types = GetComponentTypes(comps);
 
-        AlfaDataSet ds = Cntx.GetDataSet(comps, "Name,Version");
+        AlfaDataSet ds = Cntx.GetDataSet(comps, "Name,Version", "");
         OrganizeComponentDataset(ds, types, "");
 
         // Blank first row lets the user choose no interface component.

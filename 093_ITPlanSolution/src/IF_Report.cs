@@ -147,13 +147,13 @@ namespace ITPlanSolution
 				AlfaDataSet reportSet = Cntx.CreateDataSet();
 
 				// The third argument is set on the first three columns only.
-				reportSet.AddColumn("InformationFlow", AlfaValueType.StringType, true);
-				reportSet.AddColumn("ObjectState", AlfaValueType.StringType, true);
-				reportSet.AddColumn("Type", AlfaValueType.StringType, true);
-				reportSet.AddColumn("Data", AlfaValueType.StringType);
-				reportSet.AddColumn("Roles", AlfaValueType.StringType);
-				reportSet.AddColumn("SourceInterface", AlfaValueType.StringType);
-				reportSet.AddColumn("TargetInterface", AlfaValueType.StringType);
+				reportSet.AddColumn("InformationFlow", AlfaValueType.String, true);
+				reportSet.AddColumn("ObjectState", AlfaValueType.String, true);
+				reportSet.AddColumn("Type", AlfaValueType.String, true);
+				reportSet.AddColumn("Data", AlfaValueType.String);
+				reportSet.AddColumn("Roles", AlfaValueType.String);
+				reportSet.AddColumn("SourceInterface", AlfaValueType.String);
+				reportSet.AddColumn("TargetInterface", AlfaValueType.String);
 				reportSet.AddColumn("InterfaceSystems", AlfaValueType.Any);
 				if (proposedObjectHandling)
 					reportSet.AddColumn("Proposed", AlfaValueType.BooleanType);

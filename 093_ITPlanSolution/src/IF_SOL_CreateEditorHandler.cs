@@ -38,7 +38,7 @@ namespace ITPlanSolution
         AlfaRefArray refs = ArchitecturePlanManager.GetAsIsApplications(Cntx, project);
         refs.Adjoin(ArchitecturePlanManager.GetAsIsPeripherals(Cntx, project));
 
-        AlfaDataSet asIsDs = Cntx.GetDataSet(refs, "Name,Version");
+        AlfaDataSet asIsDs = Cntx.GetDataSet(refs, "Name,Version", "");
         if (asIsDs == null)
           asIsDs = Cntx.CreateDataSet("Name,Version");
         // The Deleted flag is added so that as-is rows and solution rows share a column layout for
@@ -48,7 +48,7 @@ namespace ITPlanSolution
         refs = ArchitecturePlanManager.GetSolutionApplications(Cntx, project);
         refs.Adjoin(ArchitecturePlanManager.GetSolutionPeripherals(Cntx, project));
 
-        AlfaDataSet ds = Cntx.GetDataSet(refs, "Name,Version,Deleted");
+        AlfaDataSet ds = Cntx.GetDataSet(refs, "Name,Version,Deleted", "");
 
         asIsDs.AddDataSet(ds, false);
         asIsDs.AddColumn("Comment", AlfaValueType.AlfaText);

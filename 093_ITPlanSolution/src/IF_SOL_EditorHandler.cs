@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using ITPlanInterface;
 using AlfaCore;
 using QuanoLix;
 using PrideRen;

@@ -1,8 +1,6 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using AlfaFramework;
-using AlfaFramework.Building;
 using MibeNor;
 using PrideRen;
 
@@ -32,7 +30,7 @@ namespace ITPlanSolution
             var apsar = ArchitecturePlanManager.GetAsIsApplications(Cntx, prjref);
             var asar = ArchitecturePlanManager.GetToBeConnections(Cntx, prjref);
             asar.Adjoin(ArchitecturePlanManager.GetAsIsConnections(Cntx, prjref, apsar));
-            resultds = Cntx.GetDataSet(asar, "Name,From,FromOwner,To,ToOwner,SourceInterface,TargetInterface");
+            resultds = Cntx.GetDataSet(asar, "Name,From,FromOwner,To,ToOwner,SourceInterface,TargetInterface", "");
             break;
           case "SolutionPeripheral":
           case "SolutionDevice":
@@ -72,7 +70,7 @@ namespace ITPlanSolution
 
         // Names of all referenced endpoints and interfaces are fetched in one call, then looked up
         // by reference for each row.
-        var nameds = Cntx.GetDataSet(refArr, "Name,Version");
+        var nameds = Cntx.GetDataSet(refArr, "Name,Version", "");
         nameds.JoinColumns("Name,Version", "Name", " ");
 
         AlfaDataSet srcds = InformationFlowManager.GetInterfaceSystemsWithNames(Cntx, resultds.GetRowsReferences());

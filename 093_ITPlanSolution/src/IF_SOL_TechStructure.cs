@@ -1,8 +1,6 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using AlfaFramework;
-using AlfaFramework.Building;
 using PrideRen;
 
 namespace ITPlanSolution

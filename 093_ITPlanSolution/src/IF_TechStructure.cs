@@ -47,9 +47,9 @@ namespace ITPlanSolution
 					"Name,Version");
 
 				AlfaDataSet systemSet = Cntx.CreateDataSet();
-				systemSet.AddColumn("Type", AlfaValueType.StringType);
-				systemSet.AddColumn("ID", AlfaValueType.StringType);
-				systemSet.AddColumn("Object", AlfaValueType.StringType);
+				systemSet.AddColumn("Type", AlfaValueType.String);
+				systemSet.AddColumn("ID", AlfaValueType.String);
+				systemSet.AddColumn("Object", AlfaValueType.String);
 
 				Font font = Cntx.ModelSource.GuiScheme.CaptionBarFont.CreateFont();
 

@@ -83,7 +83,7 @@ namespace ITPlanSolution
 					}
 				}
 
-				AlfaCore.AlfaDataSet dsLoc = Cntx.GetDataSet(locationRefs, "Name");
+				AlfaCore.AlfaDataSet dsLoc = Cntx.GetDataSet(locationRefs, "Name", "");
 				// The references are re-read from the name-sorted dataset so that locationRefs
 				// follows the same order as the location columns.
 				locationRefs = dsLoc.GetRowsReferences();

@@ -5,7 +5,6 @@ using AlfaCore;
 using ZendeLin;
 using PrideRen;
 using MibeNor;
-using ITPlanSolution.react;
 
 namespace ITPlanSolution
 {

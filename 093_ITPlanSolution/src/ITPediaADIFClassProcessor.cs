@@ -11,10 +11,8 @@ using System.Drawing.Design;
 using QuanoLix;
 using QuanoLix.Cryptography;
 using AlfaCore;
-using CyriZa.FrameWorks;
 using PrideRen;
 using MibeNor;
-using PrideRen.Computers;
 using ZendeLin;
 
 

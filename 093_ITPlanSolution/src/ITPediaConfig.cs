@@ -1,5 +1,4 @@
 using QuanoLix;
-using AlfaData;
 using CyriZa;
 using AlfaCore;
 using System;

@@ -1,9 +1,6 @@
 using QuanoLix;
-using QuanoLix.Diagnostics;
 using AlfaCore;
 using AlfaCore.DataQualityRules;
-using AlfaCore.Interfaces;
-using AlfaCore.TimeMonitoring;
 using System;
 using System.Collections.Generic;
 using System.Linq;

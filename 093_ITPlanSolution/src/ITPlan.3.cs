@@ -616,7 +616,7 @@ namespace ITPlanSolution
           stNames.Add(man.Stereotypes[i].Name);
           stCaptions.Add(Tr.TranslateMM(man.Stereotypes[i].Caption));
         }
-        AlfaDataSet ds = Cntx.CreateStringDataSet(stNames);
+        AlfaDataSet ds = Cntx.CreateStringDataSet(stNames, false, false);
         CommonUtil.TranslateStringDataSet(ds, stCaptions);
         string st = Cntx.GetStrValue(aView.BaseReference, "Stereotype");
         // The stored stereotype is selected only when it is one of the known names, to avoid
@@ -787,11 +787,11 @@ namespace ITPlanSolution
             // Applications and components show their version as well, joined as "Name v.Version".
             if (clazz.Name == "Application" || clazz.Name == "Component")
             {
-              ds = Cntx.GetDataSet(removeableRef, "Name,Version");
+              ds = Cntx.GetDataSet(removeableRef, "Name,Version", "");
             }
             else
             {
-              ds = Cntx.GetDataSet(removeableRef, "Name");
+              ds = Cntx.GetDataSet(removeableRef, "Name", "");
             }
           }
         }
@@ -909,7 +909,7 @@ namespace ITPlanSolution
     {
       // Returns an empty string when the reference yields no row, which the caller treats as no
       // component.
-      AlfaDataSet ds = Cntx.GetDataSet(aCompRef, "Name,Version");
+      AlfaDataSet ds = Cntx.GetDataSet(aCompRef, "Name,Version", "");
       if (AlfaDataSet.IsNullOrEmpty(ds))
       {
         return "";

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using QuanoLix;
-using QuanoLix.Gui;
 using QuanoLix.Utils;
-using QuanoLix.Gis.Projection.EpsgSimple;
 using ITPlanSolution;
 
 namespace ITPlanSolution

@@ -1,5 +1,4 @@
 using QuanoLix;
-using AlfaConfiguration;
 using AlfaCore;
 using PrideRen;
 using System;

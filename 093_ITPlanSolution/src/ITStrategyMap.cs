@@ -2,7 +2,6 @@ using QuanoLix;
 using AlfaCore;
 
 using System;
-using ITPlanSolution.ITProcess;
 using PrideRen;
 
 namespace ITPlanSolution

@@ -3,7 +3,6 @@ using QuanoLix;
 using AlfaCore;
 using ZendeLin;
 using ObdaLix;
-using ObdaLix.FlexGrid;
 
 namespace ITPlanSolution
 {

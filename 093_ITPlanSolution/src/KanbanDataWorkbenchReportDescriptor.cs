@@ -1,11 +1,8 @@
 using AlfaCore;
 using AlfaCore.DataWorkbench;
-using AlfaDesign.Grid;
-using ObdaLix.Grid;
 using QuanoLix;
 using PrideRen;
 using PrideRen.DataWorkbench;
-using AlfaCore.Report;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,9 +2,7 @@ using QuanoLix;
 using AlfaCore;
 using ZendeLin;
 using PrideRen;
-using AlfaUtils.PresentationUtils;
 using System;
-using AlfaUtils.PresentationUtils.UIHelpers;
 
 
 namespace ITPlanSolution

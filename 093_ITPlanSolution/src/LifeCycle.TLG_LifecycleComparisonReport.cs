@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using AlfaCore;
 using QuanoLix;
-using AlfaTypes;
 using PrideRen;
 
 namespace ITPlanSolution

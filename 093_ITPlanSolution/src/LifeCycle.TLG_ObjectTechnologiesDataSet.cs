@@ -1,7 +1,6 @@
 using System;
 using AlfaCore;
 using QuanoLix;
-using AlfaTypes;
 using PrideRen;
 
 

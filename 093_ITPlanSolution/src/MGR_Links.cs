@@ -2,7 +2,6 @@ using QuanoLix;
 using AlfaCore;
 using ZendeLin;
 using PrideRen;
-using AlfaUtils.PresentationUtils.UIHelpers;
 using System;
 
 namespace ITPlanSolution

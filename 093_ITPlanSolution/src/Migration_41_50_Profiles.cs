@@ -6,7 +6,6 @@ using AlfaCore;
 using QuanoLix;
 using ZendeLin;
 using CyriZa;
-using ITPlanModels;
 
 public class Migration_41_50_Profiles : AlfaExecutable
 {

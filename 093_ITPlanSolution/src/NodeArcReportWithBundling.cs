@@ -6,7 +6,6 @@ using AlfaCore;
 using ObdaLix;
 using PrideRen;
 using ITPlan.CustomReportHandlers;
-using ITPlan.Layout;
 using ITPlan.ReportHandlers;
 
 namespace ITPlanSolution

@@ -3,7 +3,6 @@ using System.Linq;
 using ObdaLix;
 using AlfaCore;
 using PrideRen;
-using QuanoLix.UMBE;
 using QuanoLix;
 
 

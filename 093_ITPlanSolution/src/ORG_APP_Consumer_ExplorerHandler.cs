@@ -3,7 +3,6 @@ using System.Text;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using PrideRen.BuildingBlocks;
 
 namespace ITPlanSolution
 {

@@ -1,12 +1,8 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.DTO;
 using ZendeLin;
 using PrideRen;
 using MibeNor;
-using QuanoLix.Collections;
-using AlfaCore.Persistence;
-using AlfaCore.Persistence.Element;
 
 namespace ITPlanSolution
 {

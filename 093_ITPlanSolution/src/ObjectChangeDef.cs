@@ -4,8 +4,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using AlfaCore;
 using QuanoLix;
-using AlfaPack;
-using AlfaMigration;
 
 namespace ITPlanSolution
 {

@@ -1,9 +1,6 @@
 using System;
 using AlfaCore;
-using AlfaContexts;
 using CyriZa;
-using AlfaPresentation;
-using AlfaPack;
 using QuanoLix;
 
 namespace ITPlanSolution

@@ -36,8 +36,8 @@ namespace ITPlanSolution
                 if (compRef.IsEmpty)
                     return;
 
-                AlfaDataSet compDs = Cntx.GetDataSet(compRef, "Name,Version");
-                AlfaDataSet baseDs = Cntx.GetDataSet(anObject.BaseReference, "Name,Version");
+                AlfaDataSet compDs = Cntx.GetDataSet(compRef, "Name,Version", "");
+                AlfaDataSet baseDs = Cntx.GetDataSet(anObject.BaseReference, "Name,Version", "");
                 // Caption is "Compare Objects <compared> - <base>", with name and version joined
                 // by " v.", for example "App v.2 - App v.3".
                 string ret = SolTr.Translate("Compare Objects") + " " + compDs.GetCombinedString(0, "Name,Version", " v.", true) + " - " + baseDs.GetCombinedString(0, "Name,Version", " v.", true);

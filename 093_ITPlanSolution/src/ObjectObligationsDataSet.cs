@@ -267,7 +267,7 @@ namespace ITPlanSolution
                     AlfaDataSet dsRollRefs = Cntx.GetDataSet(sql);
                     AlfaRefArray Refr = dsRollRefs.GetColumnRefArray("RoleType");
                     Refr.RemoveDuplications();
-                    AlfaDataSet dsRollTypeNames = Cntx.GetDataSet(Refr, "Name");
+                    AlfaDataSet dsRollTypeNames = Cntx.GetDataSet(Refr, "Name", "");
 
                     // The IndexOf check requires the role type to still exist as a readable
                     // instance.

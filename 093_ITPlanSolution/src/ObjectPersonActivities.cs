@@ -6,7 +6,6 @@ using AlfaCore;
 using PrideRen;
 using CyriZa;
 using MibeNor;
-using QuanoLixXmlTools;
 
 #endregion
 

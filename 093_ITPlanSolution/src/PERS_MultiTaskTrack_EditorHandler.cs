@@ -4,7 +4,6 @@ using PrideRen;
 using System;
 using QuanoLix;
 using QuanoLix.Utilities;
-using AlfaPresentation;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Drawing;
@@ -580,7 +579,7 @@ namespace ITPlanSolution
 
             //Build header structure
             string col_suffix_val = "_val", col_suffix_descr = "_descr";
-            ds.AddColumn(@"Name", QuanoLix.AlfaValueType.AlfaStringType, false);
+            ds.AddColumn(@"Name", QuanoLix.AlfaValueType.String, false);
             int iColCaption = ds.GetColIndex(@"Name");
             ds.Info.CreateColInfo(SolTr.Translate(@"Task"), -1)
                 .CreateColInfo(@" ", iColCaption);
@@ -605,7 +604,7 @@ namespace ITPlanSolution
             }
 
             //Add total column
-            ds.AddColumn(@"Total", QuanoLix.AlfaValueType.AlfaStringType, false);
+            ds.AddColumn(@"Total", QuanoLix.AlfaValueType.String, false);
             int iColTota = ds.GetColIndex(@"Total");
             // Key 7 in colIndexDict is the Total column, after the seven day keys 0 to 6.
             if (firstRun) colIndexDict.Add(7, iColTota);

@@ -2,7 +2,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using System;
-using AlfaRAM.Models;
 using Newtonsoft.Json.Linq;
 
 namespace ITPlanSolution

@@ -557,7 +557,7 @@ namespace ITPlanSolution
 						anInfo.SelectorInfo.SelectableClasses.Clear();
 						anInfo.SelectorInfo.SelectableClasses.Add("SolutionLocalComponent");
 						anInfo.SelectorInfo.DataSet = dsLoc;
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Dataset;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						anInfo.SelectorInfo.Caption = "Select local compontent";
 						break;
 					case "&AddSolutionComponent":
@@ -574,7 +574,7 @@ namespace ITPlanSolution
 						anInfo.SelectorInfo.SelectableClasses.Clear();
 						anInfo.SelectorInfo.SelectableClasses.Add("SolutionComponent");
 						anInfo.SelectorInfo.DataSet = dsSol;
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Dataset;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						anInfo.SelectorInfo.Caption = SolTr.Translate("Select Solution Component");
 						break;
 				}

@@ -442,7 +442,7 @@ namespace ITPlanSolution
 			var range = Enumerable.Range(0, ds.Count).Select(i => i.ToString("0")).ToArray();
 			string[] values = new string[range.Count()];
 			range.ToArray().CopyTo(values, 0);
-			var stringRange = Cntx.CreateStringDataSet(new AlfaStrArray(values));
+			var stringRange = Cntx.CreateStringDataSet(new AlfaStrArray(values), false, false);
 			AlfaDataSet ctrlDS = ctrl.DataSet = stringRange;
 			if (fcIndx >= 0 && fcIndx < ctrlDS.Count)
 			{

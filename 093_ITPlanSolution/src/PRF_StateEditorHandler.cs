@@ -106,7 +106,7 @@ namespace ITPlanSolution
 				{
 					colInfo.ReadOnly = false;
 					stateNames.Remove(activeStateName);
-					colInfo.Range = Cntx.CreateStringDataSet(stateNames);
+					colInfo.Range = Cntx.CreateStringDataSet(stateNames, false, false);
 					CommonUtil.TranslateMMDataSet(colInfo.Range);
 					for (int i = 0; i < dsIF.Count; i++)
 					{
@@ -120,7 +120,7 @@ namespace ITPlanSolution
 					return;
 				}
 				colInfo.ReadOnly = false;
-				colInfo.Range = Cntx.CreateStringDataSet(stateNames);
+				colInfo.Range = Cntx.CreateStringDataSet(stateNames, false, false);
 				CommonUtil.TranslateMMDataSet(colInfo.Range);
 				anObject.DataSet = dsIF;
 			}

@@ -94,7 +94,7 @@ namespace ITPlanSolution
         raSolApps.Adjoin(ArchitecturePlanManager.GetPeripherals(Cntx, anObject.BaseReference));
 
         AlfaRefArray raApps = ArchitecturePlanManager.GetToBeApplications(Cntx, anObject.BaseReference);
-        AlfaDataSet dsApps = Cntx.GetDataSet(raApps, "Name,Version,Base");
+        AlfaDataSet dsApps = Cntx.GetDataSet(raApps, "Name,Version,Base", "");
         // The "Base" column of each to-be application is the as-is object it derives from, so this
         // array is matched against as-is flow owners.
         AlfaRefArray raApps1 = dsApps.GetColumnRefArray("Base");

@@ -181,7 +181,7 @@ namespace ITPlanSolution
         anInfo.SelectorInfo.DataSet = dsPlan;
         anInfo.SelectorInfo.MultiSelect = true;
         anInfo.SelectorInfo.Caption = "Select Project to Add";
-        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.stDataSet;
+        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
         anInfo.SelectorInfo.SelectableClasses.Add("SolutionApplication");
         anInfo.SelectorInfo.SelectableClasses.Add("SolutionComponent");
         anInfo.SelectorInfo.SelectableClasses.Add("SolutionInformationFlow");

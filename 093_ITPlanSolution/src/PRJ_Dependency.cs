@@ -198,7 +198,7 @@ namespace ITPlanSolution
 
         anInfo.SelectorInfo.MultiSelect = true;
         anInfo.SelectorInfo.Caption = "Select Dependent Projects";
-        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.stDataSet;
+        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
         // Excludes the current project from the candidates, matching the self-link check in
         // OnAddInstance.
         anInfo.SelectorInfo.AddClassSql("Project", string.Format("REFSTR NOT LIKE '{0}'", anObject.BaseReference));

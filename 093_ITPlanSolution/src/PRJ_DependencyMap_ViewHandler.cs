@@ -72,7 +72,7 @@ namespace ITPlanSolution
                 AlfaDataSet     ds;
                 AlfaStrArray    strSet;
 
-                ds = Cntx.CreateStringDataSet(stats);
+                ds = Cntx.CreateStringDataSet(stats, false, false);
 
                 CommonUtil.TranslateMMDataSet(ds);
 

@@ -54,7 +54,7 @@ namespace ITPlanSolution
                 // The status list is built from the project manager's common set, so OnEnterView
                 // must have run before this handler.
                 stats = prjMngr.GetCommonStatusSet();
-                ds = Cntx.CreateStringDataSet(stats);
+                ds = Cntx.CreateStringDataSet(stats, false, false);
 
                 // Translation runs before selection; selection below matches by the untranslated
                 // status value, so it still matches after translation only if translation leaves
@@ -142,7 +142,7 @@ namespace ITPlanSolution
             {
                 AlfaDataSet     ds;
 
-                ds = Cntx.CreateStringDataSet(modes);
+                ds = Cntx.CreateStringDataSet(modes, false, false);
                 CommonUtil.TranslateStringDataSet(ds, names);
                 
                 // The saved mode is compared against the untranslated keys, so the selection

@@ -1,12 +1,10 @@
 using System;
 
 using AlfaCore;
-using AlfaCore.DomainMapper;
 using QuanoLix;
 using PrideRen;
 using ZendeLin;
 using ObdaLix;
-using Zenrarix.Catalog;
 using MibeNor;
 
 namespace ITPlanSolution

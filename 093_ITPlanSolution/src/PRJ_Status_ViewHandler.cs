@@ -3,7 +3,6 @@ namespace ITPlanSolution
 	using System;
 	using QuanoLix;
 	using AlfaCore;
-	using AlfaESSolIntegration;
 	using PrideRen;
 
 
@@ -50,7 +49,7 @@ namespace ITPlanSolution
 				// The empty first entry lets the user clear the status; it is added after
 				// collecting so it always stays at index 0.
 				myAlfaStrArray.Insert(0, "");
-				AlfaDataSet dTSet = Cntx.CreateStringDataSet(myAlfaStrArray);
+				AlfaDataSet dTSet = Cntx.CreateStringDataSet(myAlfaStrArray, false, false);
 				CommonUtil.TranslateMMDataSet(dTSet);
 				string str = Cntx.GetStrValue(aView.ContextReference, "Status");
 				// Selection happens after translation, so it matches on the stored value rather
@@ -92,7 +91,7 @@ namespace ITPlanSolution
 					}
 				}
 
-				AlfaDataSet dTSet = Cntx.CreateStringDataSet(myAlfaStrArray);
+				AlfaDataSet dTSet = Cntx.CreateStringDataSet(myAlfaStrArray, false, false);
 				CommonUtil.TranslateMMDataSet(dTSet);
 				// select multiples
 
@@ -238,7 +237,7 @@ namespace ITPlanSolution
 					}
 				}
 
-				AlfaDataSet dTSet = Cntx.CreateStringDataSet(conflictStatuses);
+				AlfaDataSet dTSet = Cntx.CreateStringDataSet(conflictStatuses, false, false);
 				string str = aView.GetCntxStrValue("ConflictStatuses");
 				
 				foreach (string status in new AlfaStrArray(str, ','))

@@ -1,5 +1,4 @@
 using System;
-using Alfa;
 using QuanoLix;
 using PrideRen;
 using ObdaLix;

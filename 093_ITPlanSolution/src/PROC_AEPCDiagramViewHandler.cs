@@ -28,7 +28,7 @@ namespace ITPlanSolution
 				// lookup or creation below.
 				if (altClass != null && altClass.HasParent("USERPROJECT"))
 				{
-					aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, aView.BaseReference, AlfaDiagramOpenInfo.OpenMode.Edit);
+					aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, aView.BaseReference, AlfaDiagramOpenInfo.OpenMode.EditDiagram);
 				}
 				else
 				{
@@ -89,7 +89,7 @@ namespace ITPlanSolution
 					// If creation produced no reference, Data is left unset.
 					if (!diagramAlfaRef.IsEmpty)
 					{
-						aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramAlfaRef, AlfaDiagramOpenInfo.OpenMode.Edit);
+						aCtrl.Data = DiagramUtility.GetOpenDiagramData(Cntx, diagramAlfaRef, AlfaDiagramOpenInfo.OpenMode.EditDiagram);
 					}
 				}
 			}

@@ -4,7 +4,6 @@ namespace ITPlanSolution
 	using System.Collections;
 	using QuanoLix;
 	using AlfaCore;
-	using AlfaESSolIntegration;
 	using PrideRen;
 
 	/// <summary>

@@ -1,9 +1,7 @@
 using QuanoLix;
 using System;
 using AlfaCore;
-using QuanoLix.Controls;
 using PrideRen;
-using PrideRen.Binders;
 using MibeNor;
 using System.Text;
 using System.Collections;

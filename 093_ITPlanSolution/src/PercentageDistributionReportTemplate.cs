@@ -11,7 +11,6 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using QuanoLix.Cryptography;
 using AlfaCore;
-using AlfaCore.ServerOOP;
 using ZendeLin;
 using PrideRen;
 using MibeNor;

@@ -10,7 +10,7 @@ namespace ITPlanSolution
     /// Handles the Person class operations for user accounts: password clearing and regeneration,
     /// counter resets, user type changes, context settings and anonymization.
     /// </summary>
-    [AlfaClass(CLH.ClassHandler)]
+    [AlfaClass(AlfaSolution.CLASS_HANDLER)]
     public class Person_ClassHandler : ClassHandler_Standard
     {
         /// <summary>
@@ -45,7 +45,7 @@ namespace ITPlanSolution
             _lazyUserManager = new Lazy<AlfaUserManager>(() => initUserManager());
         }
 
-        [AlfaMethod(CLH.ClassHandler, CLMe.OnAfterCreateInstance)]
+        [AlfaMethod(AlfaSolution.CLASS_HANDLER, AlfaSolution.CLASS_AFTERCREATEINSTANCE_METHOD)]
         public void OnAfterCreateInstance(AlfaInstance anInst)
         {
             // Creates the instances associated with a new Person right after it is created, keyed

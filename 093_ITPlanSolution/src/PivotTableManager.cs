@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 
 using QuanoLix;
-using QuanoLix.RulesManager;
 using AlfaCore;
 using PrideRen;
 using ITPlan.CustomReportHandlers.DevExpress;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using QuanoLix;
 using QuanoLix.Cryptography;
 using AlfaCore;
-using AlfaCore.ServerOOP;
 using PrideRen;
 using MibeNor;
 

@@ -4,7 +4,6 @@ using System.Xml;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaCore.ServerOOP;
 using ZendeLin;
 using PrideRen;
 using MibeNor;

@@ -2,13 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using QuanoLix;
-using QuanoLix.AlfaImages;
 using AlfaCore;
-using AlfaCore.UICore;
-using AlfaCore.UICore.ActionManager;
-using ObdaLix.Documents.Controls;
-using ObdaLix.Documents;
-using ObdaLix.Menus;
 using PrideRen;
 
 #pragma warning disable 168

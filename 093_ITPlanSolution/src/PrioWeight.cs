@@ -4,7 +4,6 @@ using System.Xml;
 using QuanoLix;
 using System.Collections;
 using AlfaCore;
-using ITPlanSolution.Text;
 using static ITPlanSolution.PrioWeight;
 using static ITPlanSolution.StandardPlatformManager;
 

@@ -71,7 +71,7 @@ namespace ITPlanSolution
                 }
 
                 AlfaReference procRef = anObject.BaseReference;
-                AlfaDataSet dsPS = Cntx.GetDataSet(procRef, "LevelID,Name,ConsistsOf,ExecutingOrganizations");
+                AlfaDataSet dsPS = Cntx.GetDataSet(procRef, "LevelID,Name,ConsistsOf,ExecutingOrganizations", "");
                 if (dsPS.Count == 0)
                     return;
 
@@ -181,7 +181,7 @@ namespace ITPlanSolution
 
         AlfaDataSet GetProcessSupportBenchmarks(MonetaryManager mm, AlfaReference procRef)
         {
-            AlfaDataSet dsPS = Cntx.GetDataSet(procRef, "LevelID,Name,ConsistsOf,ExecutingOrganizations");
+            AlfaDataSet dsPS = Cntx.GetDataSet(procRef, "LevelID,Name,ConsistsOf,ExecutingOrganizations", "");
             if (dsPS.Count == 0)
                 return null;
 
@@ -200,7 +200,7 @@ namespace ITPlanSolution
             for (int i = procLevel; i < supportLevel; i++)
             {
                 AlfaRefArray subProcRefs = dsCurPS.GetColumnRefArray("ConsistsOf");
-                dsCurPS = Cntx.GetDataSet(subProcRefs, "ConsistsOf,ExecutingOrganizations");
+                dsCurPS = Cntx.GetDataSet(subProcRefs, "ConsistsOf,ExecutingOrganizations", "");
                 refsCurPS = dsCurPS.GetRowsReferences();
             }
 

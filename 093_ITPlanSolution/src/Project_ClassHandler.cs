@@ -8,7 +8,7 @@ namespace ITPlanSolution
     /// Adds the project bucket operations and grants instance rights to Project instances based on
     /// their Type.
     /// </summary>
-    [AlfaClass(CLH.ClassHandler)]
+    [AlfaClass(AlfaSolution.CLASS_HANDLER)]
     public class Project_ClassHandler : ClassHandler_Standard
     {
         public const string CLSOPER_AddBucketProject = "AddBucketProject";
@@ -18,7 +18,7 @@ namespace ITPlanSolution
         {
         }
 
-        [AlfaMethod(CLH.ClassHandler, CLMe.OnChangeMandates)]
+        [AlfaMethod(AlfaSolution.CLASS_HANDLER, CLMe.OnChangeMandates)]
         public void OnChangeMandates(AlfaReference aRef, int aMask)
         {
             // Any failure while propagating a mandate change is swallowed, so changing the
@@ -35,7 +35,7 @@ namespace ITPlanSolution
             }
         }
 
-        [AlfaMethod(CLH.ClassHandler, CLMe.OnGetInstanceRights)]
+        [AlfaMethod(AlfaSolution.CLASS_HANDLER, CLMe.OnGetInstanceRights)]
         public AccessRights OnGetInstanceRights(AlfaInstance anInst, AlfaReference aUserRef)
         {
             // Baseline projects get update rights for any user, and all other projects are

@@ -133,7 +133,7 @@ namespace ITPlanSolution
                                     Cntx.StartTransaction();
                                     try
                                     {
-                                        IAlfaInstance instance = Cntx.GetInstanceForUpdate(ds[index].Reference);
+                                        AlfaInstance instance = Cntx.GetInstanceForUpdate(ds[index].Reference);
                                         // An undefined ref image means the user cleared the
                                         // selection, so the reference is removed rather than set
                                         // to an empty value.
@@ -214,7 +214,7 @@ namespace ITPlanSolution
                 {
                     for (int iRow = 0; iRow < ds.Count; iRow++)
                     {
-                        IAlfaInstance instance = Cntx.GetInstanceForUpdate(ds[iRow].Reference);
+                        AlfaInstance instance = Cntx.GetInstanceForUpdate(ds[iRow].Reference);
                         if (instance != null)
                         {
                             for (int iCol = 0; iCol < ds.Columns.Count; iCol++)
@@ -812,7 +812,7 @@ namespace ITPlanSolution
                             try
                             {
 
-                                IAlfaInstance instance = Cntx.GetInstanceForUpdate(aRef);
+                                AlfaInstance instance = Cntx.GetInstanceForUpdate(aRef);
                                 AlfaRefArray currentAnswer = Cntx.GetRefArrayValue(aRef, "Answer");
                                 if (currentAnswer != null)
                                 {
@@ -854,7 +854,7 @@ namespace ITPlanSolution
                             try
                             {
 
-                                IAlfaInstance instance = Cntx.GetInstanceForUpdate(aRef);
+                                AlfaInstance instance = Cntx.GetInstanceForUpdate(aRef);
                                 instance.ClearValue(prop);
                                 // Clearing the free answer also resets completion, as answer-based
                                 // completion does.
@@ -1133,7 +1133,7 @@ namespace ITPlanSolution
                 Cntx.StartTransaction();
                 try
                 {
-                    IAlfaInstance instance = Cntx.GetInstanceForUpdate(Ref);
+                    AlfaInstance instance = Cntx.GetInstanceForUpdate(Ref);
                     if (!string.IsNullOrEmpty(strValue.Trim()))
                     {
                         if (bCommentTranslatable && bIsTranslationCulture)
@@ -1186,7 +1186,7 @@ namespace ITPlanSolution
                     Cntx.StartTransaction();
                     try
                     {
-                        IAlfaInstance instance = Cntx.GetInstanceForUpdate(Ref);
+                        AlfaInstance instance = Cntx.GetInstanceForUpdate(Ref);
                         string strValue = "";
                         if (newStrValue != null && newStrValue.Defined())
                         {
@@ -1290,7 +1290,7 @@ namespace ITPlanSolution
                                 try
                                 {
 
-                                    IAlfaInstance instance = Cntx.GetInstanceForUpdate(Ref);
+                                    AlfaInstance instance = Cntx.GetInstanceForUpdate(Ref);
 
                                     if (ana != null && ana.Count > 0)
                                     {
@@ -1376,7 +1376,7 @@ namespace ITPlanSolution
                         Cntx.StartTransaction();
                         try
                         {
-                            IAlfaInstance instance = Cntx.GetInstanceForUpdate(Ref);
+                            AlfaInstance instance = Cntx.GetInstanceForUpdate(Ref);
                             if (!bEmptyVal)
                             {
                                 // Text-like values are trimmed and go to the translation when the
@@ -1478,7 +1478,7 @@ namespace ITPlanSolution
                 return rim.Image;
             }
 
-            IAlfaInstance inst = Cntx.GetInstance(aRef);
+            AlfaInstance inst = Cntx.GetInstance(aRef);
             if (inst == null)
             {
                 return "";
@@ -1519,7 +1519,7 @@ namespace ITPlanSolution
         /// </summary>
         private void EnableRowEditableCells(AlfaDataSetRow aRow, AlfaStrArray dsColumns)
         {
-            IAlfaInstance instance = Cntx.GetInstance(aRow.Reference);
+            AlfaInstance instance = Cntx.GetInstance(aRow.Reference);
             AlfaReference QuesRef = (AlfaReference)Cntx.GetRefValue(instance, "Question");
             bool bIsMultiChoice = Cntx.GetBoolValue(QuesRef, "EnablesMultiSelectAnswers");
             bool enablesFreeFormTextAnswers = Cntx.GetBoolValue(QuesRef, "EnablesFreeFormTextAnswers");

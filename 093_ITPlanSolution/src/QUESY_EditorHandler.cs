@@ -2,7 +2,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.DatabaseTableUsageModel;
 using AlfaCore.Events;
-using AlfaCore.TwoPhaseProcess;
 using PrideRen;
 using ITPlanSolution;
 using System;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Collections;
 using AlfaCore.Events;
 
 namespace ITPlanSolution

@@ -112,7 +112,7 @@ namespace ITPlanSolution
                 options.Add(AlfaReport.Types.CC.ToString());
                 options.Add(AlfaReport.Types.JSON.ToString());
 
-                AlfaDataSet ds = Cntx.CreateStringDataSet(options);
+                AlfaDataSet ds = Cntx.CreateStringDataSet(options, false, false);
 
                 string value = Cntx.GetStrValue(aView.BaseReference, "TYPE");
 
@@ -203,7 +203,7 @@ namespace ITPlanSolution
                 options.Add(AlfaReport.States.VALIDATED.ToString());
                 options.Add(AlfaReport.States.DEPRECATED.ToString());
 
-                AlfaDataSet ds = Cntx.CreateStringDataSet(options);
+                AlfaDataSet ds = Cntx.CreateStringDataSet(options, false, false);
                 // Only the display text is translated. The stored STATE stays the enum name so it
                 // parses back on save.
                 CommonUtil.TranslateMMDataSet(ds);

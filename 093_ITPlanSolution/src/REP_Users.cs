@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Alfa.Cx;
-using Alfa.Cs;
-using Alfa.Cm;
 using AlfaCore;
 using QuanoLix;
 using PrideRen;

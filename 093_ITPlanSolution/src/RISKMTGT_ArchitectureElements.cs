@@ -3,15 +3,9 @@ using System.Xml.Linq;
 using System.Data;
 using System.Collections.Generic;
 
-using Alfa.Cm;
 using QuanoLix;
 using AlfaCore;
-using Alfa.Cx;
-using Alfa.Cp;
 
-using Alfa.Rd;
-using AlfaRuntime;
-using Alfa.Cu;
 using System.Collections;
 using PrideRen;
 using MibeNor;

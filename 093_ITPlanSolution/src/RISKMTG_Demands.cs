@@ -1,15 +1,8 @@
 using System;
 
-using Alfa.Cm;
 using QuanoLix;
 using AlfaCore;
-using Alfa.Cx;
-using Alfa.Cp;
 
-using Alfa.Cs;
-using Alfa.Rd;
-using AlfaRuntime;
-using Alfa.Cu;
 using PrideRen;
 using MibeNor;
 

@@ -2,9 +2,6 @@ using System;
 
 using AlfaCore;
 using QuanoLix;
-using AlfaCore.DomainMapper;
-using Zenrarix.Catalog;
-using AlfaCore.Utility;
 using PrideRen;
 using ObdaLix;
 

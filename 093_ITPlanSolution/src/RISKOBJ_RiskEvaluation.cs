@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 
 using QuanoLix;
-using QuanoLix.GUI;
 
 using AlfaCore;
-using AlfaCore.CAS;
 using PrideRen;
 using MibeNor;
 using ZendeLin;

@@ -1,10 +1,8 @@
 using System;
 
 using QuanoLix;
-using QuanoLix.GUI;
 
 using AlfaCore;
-using AlfaCore.CAS;
 using PrideRen;
 using MibeNor;
 

@@ -6,7 +6,6 @@ using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using System.Xml.Serialization;
-using QuanoLix.ModelFormat;
 
 
 namespace ITPlanSolution

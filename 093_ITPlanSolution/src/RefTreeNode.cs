@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Framework;
 
 namespace ITPlanSolution
 {

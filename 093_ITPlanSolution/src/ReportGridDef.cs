@@ -1,4 +1,3 @@
-using QuanoLix.Formatting;
 using System;
 using System.Drawing;
 using System.Collections;

@@ -4,13 +4,7 @@ using System.Data;
 
 using QuanoLix;
 using AlfaCore;
-using Alfa.Cx;
-using Alfa.Cp;
-using Alfa.Cs;
-using Alfa.Cm;
-using Alfa.Pr;
 using PrideRen;
-using AlfaRuntime;
 using MibeNor;
 
 namespace ITPlanSolution

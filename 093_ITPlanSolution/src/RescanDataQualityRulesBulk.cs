@@ -6,17 +6,13 @@ using System.Text;
 using System.Text.RegularExpressions;
 using AlfaCore;
 using QuanoLix;
-using AlfaCore.Execution;
-using AlfaCore.Execution.Jobs;
 using System.Data.Common;
-using AlfaCore.Integration;
 using AlfaCore.DataQualityRules;
 using System.Collections.Specialized;
 using System.Collections.Generic;
 using AlfaCore.NativeSql.Parser;
 using System.Data;
 using AlfaCore.DataActionRules;
-using AlfaCore.ActionRules;
 
 namespace ITPlanSolution
 {

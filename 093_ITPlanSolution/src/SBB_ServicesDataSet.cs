@@ -5,10 +5,6 @@ using ZendeLin;
 using PrideRen;
 using ITPlanSolution;
 using MibeNor;
-using AlfaCore.Persistence.Element;
-using AlfaCore.Persistence;
-using AlfaCore.DTO;
-using QuanoLix.Collections;
 
 
 namespace ITPlanSolution

@@ -84,7 +84,7 @@ namespace ITPlanSolution
                         refArray.Add(dsBS[i].Reference);
                 }
 
-                AlfaDataSet ds = Cntx.GetDataSet(refArray, "Object,XObject,YObject,Aspects");
+                AlfaDataSet ds = Cntx.GetDataSet(refArray, "Object,XObject,YObject,Aspects", "");
 
                 if (ds.Count == 0)
                     // No instances selected
@@ -96,7 +96,7 @@ namespace ITPlanSolution
                 if (objRef.IsEmpty || ITP_ref.IsEmpty)
                     return;
 
-                AlfaDataSet objDS = Cntx.GetDataSet(objRef, "StartDate,EndDate");
+                AlfaDataSet objDS = Cntx.GetDataSet(objRef, "StartDate,EndDate", "");
                 if (objDS.Count == 0)
                     return;
 

@@ -123,7 +123,7 @@ namespace ITPlanSolution
 
 				AlfaStrArray cTypes = SkillRequest.GetCapacityTypes();
 
-				AlfaDataSet theDataSet = Cntx.CreateStringDataSet(cTypes);
+				AlfaDataSet theDataSet = Cntx.CreateStringDataSet(cTypes, false, false);
 
 				// The selection is made on the raw type strings before they are translated into
 				// captions, so the stored value still matches.

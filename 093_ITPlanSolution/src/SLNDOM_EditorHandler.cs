@@ -62,7 +62,7 @@ namespace ITPlanSolution
 					stNames_Caption.Add(Tr.TranslateMM(domMngr.Stereotypes[i].Caption));
 				}
 
-				AlfaDataSet theDataSet = Cntx.CreateStringDataSet(stNames);
+				AlfaDataSet theDataSet = Cntx.CreateStringDataSet(stNames, false, false);
 
 				CommonUtil.TranslateStringDataSet(theDataSet, stNames_Caption);
 

@@ -1,6 +1,5 @@
 using AlfaCore;
 using QuanoLix;
-using AlfaCore.DomainMapper;
 using PrideRen;
 
 namespace ITPlanSolution

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text;
 
 using QuanoLix;
-using QuanoLix.AlfaComponentModel;
-using QuanoLix.AlfaTypes;
 using AlfaCore;
 using PrideRen;
 using MibeNor;

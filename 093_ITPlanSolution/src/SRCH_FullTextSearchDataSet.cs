@@ -47,8 +47,8 @@ namespace ITPlanSolution
             if (this.result == null)
             {
                 AlfaDataSet dataSet1 = new AlfaDataSet();
-                dataSet1.AddColumn(SolTr.Translate("Class"), AlfaValueType.StringType,true);
-                dataSet1.AddColumn(SolTr.Translate("Object"), AlfaValueType.StringType, true);
+                dataSet1.AddColumn(SolTr.Translate("Class"), AlfaValueType.String,true);
+                dataSet1.AddColumn(SolTr.Translate("Object"), AlfaValueType.String, true);
                 ((AlfaPresentationDataSet)anObject).DataSet= dataSet1;
                 return;
             }
@@ -57,7 +57,7 @@ namespace ITPlanSolution
             // once; a second pass would add the column again.
             if (dataSet.Info==null)
             {
-                dataSet.AddColumn("CLASS_NAME", AlfaValueType.StringType, true);
+                dataSet.AddColumn("CLASS_NAME", AlfaValueType.String, true);
                 int ndxParcel = dataSet.Columns.IndexOf("CLASS_NAME");
                 for (int i = 0; i < dataSet.Count; i++)
                 {

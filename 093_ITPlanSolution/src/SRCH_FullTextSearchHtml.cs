@@ -1,7 +1,6 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Engines;
 using PrideRen;
 using ObdaLix;
 

@@ -98,12 +98,12 @@ namespace ITPlanSolution
 
                 /********** PREPARE OUTPUT DATA *****/
                 AlfaDataSet aResDs = Cntx.CreateDataSet("","");
-                aResDs.AddColumn("Tier/Layer",AlfaValueType.StringType,false);        
-                aResDs.AddColumn("Component",AlfaValueType.StringType,false);
+                aResDs.AddColumn("Tier/Layer",AlfaValueType.String,false);        
+                aResDs.AddColumn("Component",AlfaValueType.String,false);
                 aResDs.AddColumn("Standard",AlfaValueType.BooleanType,false);
-                aResDs.AddColumn("Stack",AlfaValueType.StringType,false);
+                aResDs.AddColumn("Stack",AlfaValueType.String,false);
             
-                aResDs.AddColumn("ObjectState",AlfaValueType.StringType,false);            
+                aResDs.AddColumn("ObjectState",AlfaValueType.String,false);            
 
                 aResDs.IsTree = true;
 

@@ -12,8 +12,6 @@ using System.Text;
 using System.Collections;
 using Syncfusion.OfficeChart;
 using Syncfusion.XlsIO;
-using CyriZa.Engines;
-using CyriZa.Designers;
 using Syncfusion.Drawing;
 
 namespace ITPlanSolution

@@ -4,14 +4,8 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using QuanoLix;
-using QuanoLix.Collections;
 using QuanoLix.Cryptography;
-using QuanoLix.Diagnostics;
-using QuanoLix.Formatting;
-using QuanoLix.Resolver;
-using PrideRen.Handlers;
 using MibeNor;
-using MibeNor.Core;
 using AlfaCore;
 using PrideRen;
 

@@ -3,9 +3,7 @@ using System.Linq;
 
 using AlfaCore;
 using QuanoLix;
-using PrideRen.Handlers;
 using MibeNor;
-using MibeNor.Core;
 
 namespace ITPlanSolution
 {

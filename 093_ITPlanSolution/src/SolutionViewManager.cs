@@ -1,7 +1,5 @@
 using System;
-using PrideRen.Handlers;
 using MibeNor;
-using MibeNor.Core;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;

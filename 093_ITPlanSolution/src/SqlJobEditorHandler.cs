@@ -1,6 +1,4 @@
 using QuanoLix;
-using QuanoLix.AlfaComponentModel;
-using QuanoLix.AlfaTypes;
 using AlfaCore;
 using PrideRen;
 using MibeNor;

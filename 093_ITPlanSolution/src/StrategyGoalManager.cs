@@ -194,7 +194,7 @@ namespace ITPlanSolution {
             }
 
             string aClassName = aCntx.GetClassName(refs[0]);
-            AlfaStrArray baseIDs = aCntx.GetDataSet(refs, "BaseID").GetColumnStrArray("BaseID");
+            AlfaStrArray baseIDs = aCntx.GetDataSet(refs, "BaseID", "").GetColumnStrArray("BaseID");
             AlfaSql sql = new AlfaSql(aClassName, "Name");
             string condition = "";
 
@@ -225,7 +225,7 @@ namespace ITPlanSolution {
             }
 
             string aClassName = aCntx.GetClassName(refs[0]);
-            AlfaDataSet dsRefsSet = aCntx.GetDataSet(refs, "BaseID");
+            AlfaDataSet dsRefsSet = aCntx.GetDataSet(refs, "BaseID", "");
             AlfaStrArray baseIDs = dsRefsSet.GetColumnStrArray("BaseID");
             AlfaSql sql = new AlfaSql(aClassName, "BaseID");
             string condition = "";

@@ -1,7 +1,6 @@
 using QuanoLix;
 using AlfaCore;
 using ObdaLix;
-using AlfaAnalyticalEngine;
 
 namespace ITPlanSolution
 {

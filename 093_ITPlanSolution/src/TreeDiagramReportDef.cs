@@ -5,7 +5,6 @@ using PrideRen;
 using System.Drawing;
 using System.Drawing.Design;
 using System;
-using QuanoLix.Serialization;
 using ZendeLin;
 
 namespace ITPlanSolution

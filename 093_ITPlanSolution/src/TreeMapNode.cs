@@ -6,7 +6,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using ObdaLix;
-using ObdaLix.ZLayout;
 
 namespace ITPlanSolution
 {

@@ -2,8 +2,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.Events;
 using PrideRen;
-using PrideRen.IMachine;
-using AlfaCore.Common;
 
 
 namespace ITPlanSolution

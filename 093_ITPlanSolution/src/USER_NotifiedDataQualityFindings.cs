@@ -7,7 +7,6 @@ using QuanoLix.Cryptography;
 using AlfaCore;
 using AlfaCore.DataQualityRules;
 using ZendeLin;
-using ZendeLin.DetailView;
 using PrideRen;
 using MibeNor;
 using Lucene.Net.Documents;

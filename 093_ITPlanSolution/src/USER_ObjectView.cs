@@ -1,7 +1,6 @@
 using AlfaCore;
 using QuanoLix;
 using PrideRen;
-using Zenrarix.Catalog;
 
 namespace ITPlanSolution
 {

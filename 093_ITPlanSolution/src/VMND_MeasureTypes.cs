@@ -4,10 +4,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using MibeNor;
-using MibeNor.Common;
-using SolutionDesign;
-using SolutionPresentation;
-using SolutionPresentation.Engines;
 
 namespace ITPlanSolution;
 

@@ -2,8 +2,6 @@ using System;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using SolutionDesign;
-using SolutionPresentation;
 
 namespace ITPlanSolution;
 

@@ -2,8 +2,6 @@ using System;
 
 using AlfaCore;
 using QuanoLix;
-using AlfaCore.DomainMapper;
-using AlfaCore.Utils;
 using PrideRen;
 
 namespace ITPlanSolution

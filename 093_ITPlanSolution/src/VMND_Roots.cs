@@ -4,9 +4,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using MibeNor;
-using SolutionDesign;
-using SolutionPresentation;
-using SolutionPresentation.Engines;
 
 namespace ITPlanSolution;
 

@@ -1,14 +1,8 @@
 using System;
 using AlfaCore;
 using QuanoLix;
-using QuanoLix.CommonErrors;
 using PrideRen;
 using MibeNor;
-using ZendeLin.DesignTemplates;
-using ZendeLin.Diagrams;
-using ZendeLin.Scenarios;
-using ZendeLin.ProcessLevel;
-using ZendeLin.Services;
 
 namespace ITPlanSolution
 {

@@ -4,14 +4,8 @@ using System.Text;
 using System.Web;
 using AlfaCore;
 using QuanoLix;
-using QuanoLix.CommonErrors;
 using PrideRen;
 using MibeNor;
-using ZendeLin.DesignTemplates;
-using ZendeLin.Diagrams;
-using ZendeLin.Scenarios;
-using ZendeLin.ProcessLevel;
-using ZendeLin.Services;
 
 namespace ITPlanSolution
 {

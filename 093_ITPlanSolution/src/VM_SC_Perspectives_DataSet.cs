@@ -3,7 +3,6 @@ using System;
 using QuanoLix;
 
 using ZendeLin;
-using ZendeLin.Layout;
 
 using AlfaCore;
 

@@ -6,7 +6,7 @@ namespace ITPlanSolution
     /// <summary>
     /// Relies entirely on the standard handler behaviour.
     /// </summary>
-    [AlfaClass(CLH.ClassHandler)]
+    [AlfaClass(AlfaSolution.CLASS_HANDLER)]
     public class ValueArc_ClassHandler : ClassHandler_Standard
         {
         public ValueArc_ClassHandler()

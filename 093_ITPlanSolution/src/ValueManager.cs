@@ -6,7 +6,6 @@ using System.Xml;
 
 using QuanoLix;
 using AlfaCore;
-using CyriZa.General;
 
 namespace ITPlanSolution
 {

@@ -3,7 +3,7 @@ using AlfaCore;
 
 namespace ITPlanSolution
 {
-    [AlfaClass(CLH.ClassHandler)]
+    [AlfaClass(AlfaSolution.CLASS_HANDLER)]
     public class Vendor_ClassHandler : ClassHandler_Standard
     { 
         /// <summary>

@@ -1,13 +1,6 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.World;
 using ZendeLin;
-using ZendeLin.DesignInterfaces;
-using ZendeLin.DesignInterfaces.Presentation;
-using ZendeLin.DesignInterfaces.Reports;
-using ZendeLin.DesignTimeGridView;
-using ZendeLin.Reports.DesignControls;
-using ZendeLin.Reports.DesignInterfaces;
 using PrideRen;
 using MibeNor;
 

@@ -3,7 +3,6 @@ using System;
 using Briritor.Extensions.AWS.Data;
 using Briritor.Extensions.AWS.Clients.Interfaces;
 using Briritor.Extensions.AWS.Exceptions;
-using Briritor.Extensions.AWS.Data.Constants;
 using Briritor.Extensions.AWS.Data.Requests.ElastiCache;
 
 namespace Briritor.Extensions.AWS.Clients

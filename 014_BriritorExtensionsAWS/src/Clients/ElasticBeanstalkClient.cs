@@ -1,6 +1,5 @@
 using Briritor.Extensions.AWS.Data;
 using Briritor.Extensions.AWS.Clients.Interfaces;
-using Briritor.Extensions.AWS.Data.Constants;
 using Briritor.Extensions.AWS.Data.Requests.ElasticBeanstalk;
 
 namespace Briritor.Extensions.AWS.Clients

@@ -3,6 +3,7 @@ using System.IO;
 using System.Xml.Serialization;
 using Briritor.Extensions.AzureIntegration.Clients;
 using Briritor.Extensions.AzureIntegration.Data;
+using ImportContext = Briritor.Extensions.AzureIntegration.Data.ImportContext;
 using Briritor.Extensions.AzureIntegration.Data.Requests;
 using Briritor.Extensions.Helpers;
 

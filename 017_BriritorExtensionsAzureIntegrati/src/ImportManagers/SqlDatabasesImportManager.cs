@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Briritor.Extensions.AzureIntegration.Clients;
-using Briritor.Extensions.AzureIntegration.Helpers;
 using Briritor.Extensions.AzureIntegration.Data;
 using Briritor.Extensions.AzureIntegration.Data.Requests;
 using Briritor.Extensions.AzureIntegration.Data.Responses;

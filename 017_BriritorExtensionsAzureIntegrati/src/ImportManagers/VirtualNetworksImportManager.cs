@@ -1,5 +1,5 @@
 using Briritor.Extensions.AzureIntegration.Clients;
-using Briritor.Extensions.AzureIntegration.Constants;
+using static Briritor.Extensions.AzureIntegration.Constants;
 using Briritor.Extensions.AzureIntegration.Data;
 using Briritor.Extensions.AzureIntegration.Data.Models;
 using Briritor.Extensions.AzureIntegration.Data.Requests;

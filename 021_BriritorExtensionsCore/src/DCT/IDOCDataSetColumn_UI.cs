@@ -7,7 +7,6 @@ using QuanoLix.Logging;
 using QuanoLix.Exceptions;
 
 using AlfaCore;
-using AlfaCore.Data;
 using ITPlanSolution;
 
 namespace Briritor.Extensions.Core.DCT

@@ -7,7 +7,6 @@ using QuanoLix.Logging;
 using QuanoLix.Exceptions;
 
 using AlfaCore;
-using AlfaCore.Data;
 using Briritor.Extensions.Helpers;
 
 namespace Briritor.Extensions.Core.JobSchedule

@@ -5,10 +5,8 @@ using ITPlan;
 using QuanoLix;
 using QuanoLix.Logging;
 using QuanoLix.Exceptions;
-using MDataSet = AlfaCore.Data.DataSet;
 
 using AlfaCore;
-using AlfaCore.Data;
 using Briritor.Extensions.Helpers;
 
 namespace Briritor.Extensions.Core.JobSchedule

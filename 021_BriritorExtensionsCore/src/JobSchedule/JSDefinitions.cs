@@ -5,7 +5,6 @@ using AlfaCore;
 using System.IO;
 using Briritor.Extensions.Helpers;
 using PrideRen;
-using AlfaCore.MMUseCaseManager;
 
 namespace Briritor.Extensions.Core.JobSchedule
 {

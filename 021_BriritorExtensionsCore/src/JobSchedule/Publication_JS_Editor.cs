@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Briritor.Extensions.Helpers;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.MMUseCaseManager;
+using static AlfaCore.MMUseCaseManager;
 using PrideRen;
 using FenmeTo;
 using ITPlanSolution;

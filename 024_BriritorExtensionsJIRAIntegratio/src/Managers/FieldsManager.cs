@@ -1,6 +1,7 @@
 using Briritor.Extensions.JIRAIntegration.Clients;
 using Briritor.Extensions.JIRAIntegration.Data;
 using Briritor.Extensions.JIRAIntegration.Data.Requests;
+using Models = Briritor.Extensions.JIRAIntegration.Data.Models;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;

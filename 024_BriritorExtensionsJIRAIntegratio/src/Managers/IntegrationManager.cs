@@ -10,7 +10,6 @@ using System.Net.Http.Headers;
 using System.Xml;
 using QuanoLix;
 using Newtonsoft.Json.Linq;
-using Briritor.Extensions.JIRAIntegration.Models;
 
 namespace Briritor.Extensions.JIRAIntegration.Managers
 {

@@ -189,6 +189,9 @@ namespace AlfaCore
         APPTIO,
         GAI,
         AlfaInDev = 19,
+        ITPlan_API,
+        ITPlan_Import,
+        ITPlan_Export,
     }
 
     public enum AlfaGuiMode

@@ -2,12 +2,8 @@ using System;
 
 using QuanoLix;
 using AlfaCore;
-using ZendeLin.Compare.Comparators;
 using PrideRen;
 using PrideRen.Expand;
-using PrideRen.Explore;
-using PrideRen.Notifications;
-using PrideRen.Problems;
 
 namespace ZendeLin.Expand;
 

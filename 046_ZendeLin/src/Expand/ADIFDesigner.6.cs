@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using QuanoLix;
-using QuanoLix.Collections;
 using AlfaCore;
 using PrideRen;
 using PrideRen.Expand;

@@ -4,9 +4,6 @@ using System.Xml;
 using System.Xml.Schema;
 using QuanoLix;
 using AlfaCore;
-using ZendeLin.Integration;
-using ZendeLin.Publish;
-using ZendeLin.ToolWinForms;
 using PrideRen;
 using PrideRen.Expand;
 

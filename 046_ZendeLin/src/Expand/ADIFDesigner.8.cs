@@ -8,9 +8,8 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using QuanoLix;
 using AlfaComp;
-using Alfa.Core;
 using AlfaCore;
-using AlfaCore.Data;
+using static AlfaCore.Data;
 using PrideRen;
 using PrideRen.Expand;
 namespace ZendeLin.Expand

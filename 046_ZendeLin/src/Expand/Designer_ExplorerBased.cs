@@ -1,4 +1,3 @@
-using Alfa.Core;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;

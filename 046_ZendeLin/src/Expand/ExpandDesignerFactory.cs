@@ -2,8 +2,7 @@ namespace ZendeLin.Expand
 {
   using AlfaCore;
   using PrideRen.Expand;
-  using PresentationCore.Expand;
-  using AlfaCore.Design.ExpandModule;
+  using static AlfaCore.Design.ExpandModule;
 
   public class ExpandDesignerFactory: IExpandDesignerFactory
   {

@@ -1,10 +1,7 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Design.ExpandModule;
-using AlfaCore.DOM;
-using AlfaCore.DomObjects;
+using static AlfaCore.Design.ExpandModule;
 using PrideRen;
-using PrideRen.ExplorerUtils;
 using PrideRen.Expand;
 using MibeNor;
 

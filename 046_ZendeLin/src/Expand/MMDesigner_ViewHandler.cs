@@ -1,11 +1,7 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Design.ExpandModule;
-using AlfaCore.DOM;
-using AlfaCore.DomObjects;
-using AlfaCore.Utils;
+using static AlfaCore.Design.ExpandModule;
 using PrideRen;
-using PrideRen.ExplorerUtils;
 using PrideRen.Expand;
 
 namespace ZendeLin.Expand

@@ -7,14 +7,12 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Text;
 using System.IO;
-using ZendeLin.Expand.ContentArea;
 using AlfaWebBase;
 using QuanoLix.Widgets;
 using System.Linq;
 using System.CodeDom.Compiler;
 using System.Text.RegularExpressions;
 using gudusoft.gsqlparser;
-using AlfaCore.WidgetSource;
 
 namespace ZendeLin.Expand
 {

@@ -6,12 +6,8 @@ using System.ComponentModel;
 
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Docs;
-using AlfaCore.Files;
-using AlfaCore.ActionResources;
 
 using PrideRen;
-using PrideRen.AlfaCommandManager;
 using PrideRen.Expand;
 using MibeNor;
 using PrideRen.DesignSupport;

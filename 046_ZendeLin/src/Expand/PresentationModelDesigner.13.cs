@@ -1,13 +1,10 @@
 using QuanoLix;
 using QuanoLix.Widgets;
-using QuanoLix.Workflows;
 using AlfaCore;
 using ZendeLin.Expand;
 using PrideRen.Expand;
 using MibeNor;
 using PrideRen;
-using PrideRen.Expand.ExplorerNodeImplementers;
-using PrideRen.Expand.PropertiesGridImplementers;
 using System;
 using System.Linq;
 

@@ -3,20 +3,10 @@ using System.Text;
 using System.Xml;
 using System.IO;
 using QuanoLix;
-using QuanoLix.Utilz;
 using QuanoLix.Exceptions;
 using PrideRen;
 using PrideRen.Expand;
 using AlfaCore;
-using AlfaCore.Definitions;
-using AlfaCore.Dependency;
-using AlfaCore.Utilz;
-using AlfaCore.Definitions.Enums;
-using AlfaCore.Overrides.NetFx;
-using AlfaCore.Context;
-using AlfaCore.Profiler;
-using AlfaCore.PsqlStorage;
-using AlfaCore.Utilz.SplFrame;
 using System.Diagnostics.CodeAnalysis;
 
 namespace ZendeLin.Expand

@@ -1,4 +1,3 @@
-using ZendeLin.Code;
 using System;
 using System.Windows.Forms;
 
@@ -8,18 +7,9 @@ using AlfaCore.DataWorkbench;
 
 using PrideRen;
 using PrideRen.Expand;
-using PrideRen.Contents;
-using QuanoLix.Contents;
-using PrideRen.Contents.Controls;
 
-using ZendeLin.Common;
 using ZendeLin.P1NG;
-using ZendeLin.Designers;
-using ZendeLin.Designers.Contents;
-using QuanoLix.Database;
 using PrideRen.Helpers;
-using QuanoLix.Misc;
-using AlfaCore.MetaData;
 
 namespace ZendeLin.Expand
 {

@@ -6,7 +6,6 @@ namespace ZendeLin.Expand
 
 	using AlfaCore;
 	using AlfaCore.DataWorkbench;
-	using AlfaCore.Logging;
 	using PrideRen.Expand;
 	using QuanoLix;
 	using PrideRen;

@@ -4,23 +4,14 @@ using Ini;
 using System.Threading;
 
 using QuanoLix;
-using QuanoLix.Data;
 using PrideRen;
 using PrideRen.Expand;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
-using AlfaCore.XmlObject;
 using AlfaDesign;
-using AlfaCore.AlfaReport;
+using static AlfaCore.AlfaReport;
 using AlfaCore.Design;
-using AlfaCore.Design.ExpandModule;
-using AlfaCore.DesignEditors;
-using AlfaCore.Reactor;
-using AlfaCore.Share;
-using AlfaCore.Web;
-using AlfaCore.SourceParser;
-using AlfaCore.OpenSource;
-using ZendeLin.DlgDef;
+using static AlfaCore.Design.ExpandModule;
 
 namespace ZendeLin.Expand
 {

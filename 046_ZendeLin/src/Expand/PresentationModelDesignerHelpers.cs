@@ -1,10 +1,8 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Design.ExpandModule;
-using ZendeLin.View;
+using static AlfaCore.Design.ExpandModule;
 using PrideRen;
 using PrideRen.Expand;
-using MibeNor.Mvc;
 using System;
 using System.Collections.Generic;
 

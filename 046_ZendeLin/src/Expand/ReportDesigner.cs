@@ -8,9 +8,9 @@ using QuanoLix;
 using QuanoLix.Exceptions;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaCore.Design.ExpandModule;
+using static AlfaCore.Design.ExpandModule;
 using PrideRen;
-using PrideRen.ClassPropertySelector;
+using static PrideRen.ClassPropertySelector;
 using PrideRen.Expand;
 using Newtonsoft.Json.Linq;
 

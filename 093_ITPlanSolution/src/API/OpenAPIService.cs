@@ -1,5 +1,4 @@
 using ITPlanSolution.OpenAPI;
-using ITPlanSolution.Report;
 
 using System;
 using System.Collections.Generic;
@@ -10,14 +9,12 @@ using System.Text;
 using Newtonsoft.Json;
 using AlfaCore;
 using QuanoLix;
-using MibeNor.Routing;
 using PrideRen;
 
 using System.Xml.Linq;
 using System.Xml;
 using MibeNor;
 using System.Xml.Serialization;
-using AlfaCore.Communication;
 using Newtonsoft.Json.Linq;
 
 namespace ITPlanSolution.API

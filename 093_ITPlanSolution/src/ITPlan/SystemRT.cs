@@ -1,6 +1,5 @@
 using PrideRen;
 using AlfaCore;
-using AlfaCore.Command;
 using QuanoLix;
 using ITPlanSolution;
 namespace ITPlan

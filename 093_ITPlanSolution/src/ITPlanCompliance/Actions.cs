@@ -74,8 +74,8 @@ namespace ITPlanCompliance
 
 		public UserGroup this[int index]
 		{
-			get{return (UserGroup)alfaObjects[index];}
-			set{alfaObjects[index] = value;}
+			get{return (UserGroup)base[index];}
+			set{base[index] = value;}
 		}
 
 		/// <summary>
@@ -173,8 +173,8 @@ namespace ITPlanCompliance
 
 		public Action this[int index]
 		{
-			get{return (Action)alfaObjects[index];}
-			set{alfaObjects[index] = value;}
+			get{return (Action)base[index];}
+			set{base[index] = value;}
 		}
 	}
 }

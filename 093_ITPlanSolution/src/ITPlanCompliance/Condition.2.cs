@@ -123,8 +123,8 @@ namespace ITPlanCompliance
 
 		public Answer this[int index]
 		{
-			get{return (Answer)alfaObjects[index];}
-			set{alfaObjects[index] = value;}
+			get{return (Answer)base[index];}
+			set{base[index] = value;}
 		}
 
 		public void ReadXml(string aStr)

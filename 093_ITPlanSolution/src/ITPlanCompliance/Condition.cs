@@ -157,8 +157,8 @@ namespace ITPlanCompliance
 
 		public Condition this[int index]
 		{
-			get{return (Condition)alfaObjects[index];}
-			set{alfaObjects[index] = value;}
+			get{return (Condition)base[index];}
+			set{base[index] = value;}
 		}
 	}
 }

@@ -89,8 +89,8 @@ namespace ITPlanCompliance
 
 		public Remark this[int index]
 		{
-			get{return (Remark)alfaObjects[index];}
-			set{alfaObjects[index] = value;}
+			get{return (Remark)base[index];}
+			set{base[index] = value;}
 		}
 
 		/// <summary>

@@ -1,6 +1,4 @@
 using QuanoLix;
-using QuanoLix.Collections;
-using QuanoLix.Diagnostics;
 using AlfaCore;
 using PrideRen;
 

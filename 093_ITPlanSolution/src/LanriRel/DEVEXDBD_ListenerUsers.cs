@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.Collections;
 using AlfaCore;
 using PrideRen;
 

@@ -2,7 +2,6 @@ using System.Windows.Forms;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaCore.Premium;
 using PrideRen;
 
 namespace ITPlanSolution

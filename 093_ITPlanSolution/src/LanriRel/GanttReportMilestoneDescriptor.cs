@@ -8,7 +8,6 @@ using QuanoLix.Utilities;
 using AlfaCore;
 using PrideRen;
 using ZendeLin;
-using ZendeLin.DataDefiners;
 
 namespace ITPlanSolution
 {

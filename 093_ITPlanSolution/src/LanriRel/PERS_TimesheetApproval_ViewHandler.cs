@@ -216,8 +216,8 @@ UPDATE TIMETRACK SET STATUS = '{aStatus}' WHERE REFSTR IN
         private AlfaDataSet CreateResultTreeDataSet(AlfaDataSet dsSheets, AlfaDataSet dsTracks)
         {
             // Finalize main col
-            dsSheets.AddColumn("TaskName", AlfaValueType.StringType);
-            dsSheets.AddColumn("ArtifactName", AlfaValueType.StringType);
+            dsSheets.AddColumn("TaskName", AlfaValueType.String);
+            dsSheets.AddColumn("ArtifactName", AlfaValueType.String);
             dsSheets.AddColumn("DD", AlfaValueType.DateTimeType);
             dsSheets.AddColumn("VAL", AlfaValueType.DoubleType);
             // Finalize tracks tree -----------------------------
@@ -228,8 +228,8 @@ UPDATE TIMETRACK SET STATUS = '{aStatus}' WHERE REFSTR IN
             {
                 // The sheet columns are inserted in front, so track rows line up column by column
                 // with the sheet rows they are added under.
-                dsTracks.InsertColumn(0, "Name", AlfaValueType.StringType);
-                dsTracks.InsertColumn(1, "Status", AlfaValueType.StringType);
+                dsTracks.InsertColumn(0, "Name", AlfaValueType.String);
+                dsTracks.InsertColumn(1, "Status", AlfaValueType.String);
                 dsTracks.InsertColumn(2, "SubmissionDate", AlfaValueType.DateTimeType);
                 dsTracks.InsertColumn(3, "ApprovalDate", AlfaValueType.DateTimeType);
                 dsTracks.InsertColumn(4, "StartDate", AlfaValueType.DateTimeType);
@@ -305,8 +305,8 @@ ORDER BY TS.REFSTR
                 // task.
                 taskRefs.RemoveDuplications();
                 var nameDict = tMan.GetTaskAndObjectNames(taskRefs);
-                dsTracks.InsertColumn(0, "TaskName", AlfaValueType.StringType);
-                dsTracks.InsertColumn(1, "ArtifactName", AlfaValueType.StringType);
+                dsTracks.InsertColumn(0, "TaskName", AlfaValueType.String);
+                dsTracks.InsertColumn(1, "ArtifactName", AlfaValueType.String);
                 for (int tx = 0; tx < dsTracks.Count; tx++)
                 {
                     var skr = dsTracks.GetReference(tx, "SKR");

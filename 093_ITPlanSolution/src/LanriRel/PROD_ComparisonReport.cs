@@ -43,8 +43,8 @@ namespace ITPlanSolution
 
                 // Each side is loaded as a one-row set, so row 0 is the product itself when its
                 // name is read further down.
-                AlfaDataSet sourceDs = Cntx.GetDataSet(sourceRefs, "Name,ProvidingOrganizations,Applications");
-                AlfaDataSet targetDs = Cntx.GetDataSet(targetRefs, "Name,ProvidingOrganizations,Applications");
+                AlfaDataSet sourceDs = Cntx.GetDataSet(sourceRefs, "Name,ProvidingOrganizations,Applications", "");
+                AlfaDataSet targetDs = Cntx.GetDataSet(targetRefs, "Name,ProvidingOrganizations,Applications", "");
 
                 sourceRefs = sourceDs.GetColumnRefArray("ProvidingOrganizations");
                 // Second parameter is the sort order, so organizations are listed by name and

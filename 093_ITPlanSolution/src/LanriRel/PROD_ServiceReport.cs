@@ -76,7 +76,7 @@ namespace ITPlanSolution
                         // Subgroups are collected recursively first, then their "Objects" give the
                         // products, which are expanded like the others.
                         productRefs = Cntx.GetAllObjectsRecursive(anObject.BaseReference, "ConsistsOf");
-                        productRefs = Cntx.GetDataSet(productRefs, "Objects").GetColumnRefArray("Objects");
+                        productRefs = Cntx.GetDataSet(productRefs, "Objects", "").GetColumnRefArray("Objects");
                         AlfaDataTree aPgProductsTree = new AlfaDataTree();
                         aPgProductsTree.AddClassEntry("MarketProduct", "ConsistsOf");
                         Cntx.GetDataTree(productRefs, aPgProductsTree);

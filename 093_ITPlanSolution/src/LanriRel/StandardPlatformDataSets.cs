@@ -4,7 +4,6 @@ using System.Data;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using ITPlanSolution.AppUsage;
 
 namespace ITPlanSolution
 {

@@ -2,7 +2,6 @@ using System;
 using Newtonsoft.Json;
 using PrideRen;
 using AlfaCore;
-using AlfaCore.Repositories.IO;
 using QuanoLix;
 using System.Collections.Generic;
 using System.IO;

@@ -1,7 +1,6 @@
 using QuanoLix;
 
 using AlfaCore;
-using AlfaCore.OperationExecutor;
 using PrideRen;
 
 namespace ITPlanSolution.OpenAPI

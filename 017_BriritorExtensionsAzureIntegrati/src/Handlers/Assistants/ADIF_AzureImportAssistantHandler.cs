@@ -1,6 +1,6 @@
 using Briritor.Extensions.AzureIntegration.Data;
 using Briritor.Extensions.AzureIntegration.Handlers.Assistants;
-using Briritor.Extensions.AzureIntegration.Constants;
+using static Briritor.Extensions.AzureIntegration.Constants;
 using Briritor.Extensions.Helpers;
 using QuanoLix;
 using AlfaCore;
@@ -39,7 +39,7 @@ namespace Briritor.Extensions.AzureIntegration.Handlers.Assistants
 			catch (Exception ex)
 			{
 				Exception exNew = new Exception(string.Format(Messages.Error.AzureAdifAssistantLoadError, ex.GetCombinedMessageFromAllExceptions()));
-				aView.ErrorState.Set(exNew, AppError.ErrorInfo);
+				aView.ErrorState.Set(exNew, AppError.Error);
 			}
 		}
 

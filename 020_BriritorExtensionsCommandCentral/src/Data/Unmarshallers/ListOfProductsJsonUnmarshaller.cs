@@ -1,4 +1,3 @@
-using Briritor.Extensions.CommandCentralDataImport.Data.BriritorModels;
 using Briritor.Extensions.CommandCentralDataImport.Data.CommandCentralModels;
 using Briritor.Extensions.CommandCentralDataImport.Data.Responses;
 using Briritor.Extensions.CommandCentralDataImport.Interfaces;

@@ -6,7 +6,7 @@ using QuanoLix;
 using Briritor.Extensions.Helpers;
 using AlfaCore;
 using Briritor.Extensions.Core.ChatBot.Common;
-using Briritor.Extensions.Core.ChatBot.Common.Constants;
+using static Briritor.Extensions.Core.ChatBot.Common.Constants;
 
 namespace Briritor.Extensions.Core.ChatBot.Configuration
 {

@@ -1,5 +1,5 @@
 using Briritor.Extensions.Core.ChatBot.Common;
-using Briritor.Extensions.Core.ChatBot.Common.Constants;
+using static Briritor.Extensions.Core.ChatBot.Common.Constants;
 using Briritor.Extensions.Core.ChatBot.Common.Models;
 using Briritor.Extensions.Core.ChatBot.NLP.Dialogflow;
 using Briritor.Extensions.Helpers;

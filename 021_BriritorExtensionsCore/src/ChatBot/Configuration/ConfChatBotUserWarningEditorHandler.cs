@@ -1,5 +1,5 @@
 using System;
-using Briritor.Extensions.Core.ChatBot.Common.Constants;
+using static Briritor.Extensions.Core.ChatBot.Common.Constants;
 using Briritor.Extensions.Helpers;
 using QuanoLix;
 using AlfaCore;

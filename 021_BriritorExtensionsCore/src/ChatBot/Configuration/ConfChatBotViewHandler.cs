@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Briritor.Extensions.Core.ChatBot.Common.Constants;
+using static Briritor.Extensions.Core.ChatBot.Common.Constants;
 using Briritor.Extensions.Helpers;
 using QuanoLix;
 using AlfaCore;

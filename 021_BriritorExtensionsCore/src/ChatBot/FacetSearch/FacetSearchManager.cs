@@ -1,7 +1,7 @@
 using PrideRen;
 using PrideRen.ChatBot;
 using Briritor.Extensions.Core.ChatBot.Configuration;
-using Briritor.Extensions.Core.ChatBot.Common.Constants;
+using static Briritor.Extensions.Core.ChatBot.Common.Constants;
 using Briritor.Extensions.Helpers;
 using PrideRen.Facets;
 using Briritor.Extensions.Core.ChatBot.Common.Models;

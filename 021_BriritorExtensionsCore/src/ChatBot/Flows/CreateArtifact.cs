@@ -3,7 +3,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen.ChatBot;
 using Briritor.Extensions.Core.ChatBot.Common;
-using Briritor.Extensions.Core.ChatBot.Common.Constants;
+using static Briritor.Extensions.Core.ChatBot.Common.Constants;
 using Briritor.Extensions.Core.ChatBot.Common.Models;
 using Briritor.Extensions.Core.ChatBot.Flows.ParameterFlows;
 using Briritor.Extensions.Core.ChatBot.Parameters;

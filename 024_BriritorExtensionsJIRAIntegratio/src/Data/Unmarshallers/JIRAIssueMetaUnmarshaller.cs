@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Briritor.Extensions.JIRAIntegration.Data.Constants;
 using Briritor.Extensions.JIRAIntegration.Data.Models;
 using Briritor.Extensions.JIRAIntegration.Data.Responses;
 using Briritor.Extensions.JIRAIntegration.Interfaces;

@@ -3,7 +3,6 @@ using System;
 using System.Globalization;
 using System.Text;
 using System.Xml.Serialization;
-using Briritor.Extensions.AWS.Extensions;
 
 namespace Briritor.Extensions.AWS.Data.Requests.DirectConnect
 {

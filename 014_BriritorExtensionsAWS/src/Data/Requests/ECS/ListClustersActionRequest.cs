@@ -3,7 +3,6 @@ using System;
 using System.Globalization;
 using System.Text;
 using System.Xml.Serialization;
-using Briritor.Extensions.AWS.Extensions;
 using Briritor.Extensions.Helpers;
 
 namespace Briritor.Extensions.AWS.Data.Requests.ECS

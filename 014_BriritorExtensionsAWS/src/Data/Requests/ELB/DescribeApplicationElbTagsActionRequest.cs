@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Xml.Serialization;
-using Briritor.Extensions.AWS.Extensions;
 
 namespace Briritor.Extensions.AWS.Data.Requests.ELB
 {

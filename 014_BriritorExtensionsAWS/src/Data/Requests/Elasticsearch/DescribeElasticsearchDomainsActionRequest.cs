@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using System.Xml.Serialization;
-using Briritor.Extensions.AWS.Extensions;
 
 namespace Briritor.Extensions.AWS.Data.Requests.Elasticsearch
 {

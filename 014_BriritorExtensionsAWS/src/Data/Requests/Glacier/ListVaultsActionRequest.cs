@@ -1,7 +1,6 @@
 using Briritor.Extensions.AWS.Data;
 using System;
 using System.Globalization;
-using Briritor.Extensions.AWS.Extensions;
 
 namespace Briritor.Extensions.AWS.Data.Requests.Glacier
 {

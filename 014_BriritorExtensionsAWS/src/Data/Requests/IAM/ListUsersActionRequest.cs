@@ -2,7 +2,6 @@ using Briritor.Extensions.AWS.Data;
 using System;
 using System.Globalization;
 using System.Xml.Serialization;
-using Briritor.Extensions.AWS.Extensions;
 using Briritor.Extensions.Helpers;
 
 namespace Briritor.Extensions.AWS.Data.Requests.IAM

@@ -1,8 +1,6 @@
 using System;
 using System.Text;
 using System.Globalization;
-using Briritor.Extensions.AWS.Abstractions;
-using Briritor.Extensions.Enums;
 
 namespace Briritor.Extensions.AWS.Data.Requests.Kinesis;
 

@@ -1,9 +1,6 @@
 using System;
 using System.Text;
 using System.Globalization;
-using Briritor.Extensions.AWS.Abstractions;
-using Briritor.Extensions.AWS.Data.Parameters;
-using Briritor.Extensions.Enums;
 using Briritor.Extensions.Helpers;
 
 namespace Briritor.Extensions.AWS.Data.Requests.Kinesis;

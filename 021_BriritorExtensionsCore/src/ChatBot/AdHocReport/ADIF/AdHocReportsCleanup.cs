@@ -1,6 +1,6 @@
 using QuanoLix;
 using AlfaCore;
-using Briritor.Extensions.Core.ChatBot.Common.Constants;
+using static Briritor.Extensions.Core.ChatBot.Common.Constants;
 using Briritor.Extensions.Helpers;
 using System;
 

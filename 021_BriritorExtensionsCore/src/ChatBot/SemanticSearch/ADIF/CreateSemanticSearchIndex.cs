@@ -1,7 +1,7 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using Briritor.Extensions.Core.ChatBot.Common.Constants;
+using static Briritor.Extensions.Core.ChatBot.Common.Constants;
 using Briritor.Extensions.Core.ChatBot.Configuration;
 using Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport;
 using Briritor.Extensions.Core.ChatBot.FacetSearch.SemanticSearch;

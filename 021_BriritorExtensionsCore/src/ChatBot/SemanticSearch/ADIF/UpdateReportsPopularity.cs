@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
-using Briritor.Extensions.Core.ChatBot.Common.Constants;
+using static Briritor.Extensions.Core.ChatBot.Common.Constants;
 using Briritor.Extensions.Helpers;
 
 namespace Briritor.Extensions.Core.ChatBot.SemanticSearch.ADIF

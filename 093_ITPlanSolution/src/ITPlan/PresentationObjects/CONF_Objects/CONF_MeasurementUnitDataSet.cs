@@ -1,10 +1,7 @@
 using QuanoLix;
-using AlfaContainers;
 using AlfaCore;
 using ZendeLin;
-using AlfaMetadata;
 using PrideRen;
-using ITPlanCore;
 using System;
 using System.Security.Cryptography;
 

@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using Briritor.Extensions.AzureIntegration.Data.Models;
+using Briritor.Extensions.AzureIntegration.Interfaces;
+
+namespace Briritor.Extensions.AzureIntegration.Data.Responses
+{
+    /// <summary>
+    /// One page of the Redis caches of a subscription.
+    /// </summary>
+    public class ListOfRedisCachesResponse : IAzureImportResponse
+    {
+        /// <summary>
+        /// The link of the next page; null or empty on the last page.
+        /// </summary>
+        public string NextPageLink { get; set; }
+
+        public List<RedisCache> RedisCaches { get; set; } = new List<RedisCache>();
+    }
+}

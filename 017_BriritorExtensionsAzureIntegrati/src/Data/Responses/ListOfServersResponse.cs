@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using Briritor.Extensions.AzureIntegration.Data.Models;
+using Briritor.Extensions.AzureIntegration.Interfaces;
+
+namespace Briritor.Extensions.AzureIntegration.Data.Responses
+{
+    /// <summary>
+    /// One page of the SQL servers of a subscription.
+    /// </summary>
+    public class ListOfServersResponse : IAzureImportResponse
+    {
+        /// <summary>
+        /// The link of the next page; null or empty on the last page.
+        /// </summary>
+        public string NextPageLink { get; set; }
+
+        public List<Server> Servers { get; set; } = new List<Server>();
+    }
+}

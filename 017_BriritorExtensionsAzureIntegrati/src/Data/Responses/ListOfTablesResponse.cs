@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using Briritor.Extensions.AzureIntegration.Data.Models;
+using Briritor.Extensions.AzureIntegration.Interfaces;
+
+namespace Briritor.Extensions.AzureIntegration.Data.Responses
+{
+    /// <summary>
+    /// The tables of a storage account.
+    /// </summary>
+    public class ListOfTablesResponse : IAzureImportResponse
+    {
+        /// <summary>
+        /// The link of the next page; null or empty on the last page.
+        /// </summary>
+        public string NextPageLink { get; set; }
+
+        public List<Table> Tables { get; set; } = new List<Table>();
+    }
+}
