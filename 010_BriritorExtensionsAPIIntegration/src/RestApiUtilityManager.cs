@@ -1632,7 +1632,7 @@ namespace Briritor.Extensions.APIIntegration
         /// <returns></returns>
         public static KeyValuePair<OperationType, OpenApiOperation> GetOperation(OpenApiDocument OAS, APIResponseProcess RPXml, string x_resource)
         {
-            var selectedPath = OAS.Paths.FirstOrDefault(s => s.Value.Extensions.TryGetValue(APIManagementConstants.XResource, out IOpenApiExtension resource)
+            var selectedPath = OAS.Paths.FirstOrDefault(s => s.Value.Extensions.TryGetValue(ExtensionProperties.Resource, out IOpenApiExtension resource)
                                         && x_resource.Equals((resource as OpenApiString).Value));
             var importResource = RPXml.Resources.Resource.FirstOrDefault(r => r.Name.Equals(x_resource));
             if (importResource == null)
@@ -1654,7 +1654,7 @@ namespace Briritor.Extensions.APIIntegration
         /// <returns></returns>
         public static KeyValuePair<OperationType, OpenApiOperation> GetOperation(OpenApiDocument docOAS, string x_resource, string operationId)
         {
-            var selectedPath = docOAS.Paths.FirstOrDefault(s => s.Value.Extensions.TryGetValue(APIManagementConstants.XResource, out IOpenApiExtension resource)
+            var selectedPath = docOAS.Paths.FirstOrDefault(s => s.Value.Extensions.TryGetValue(ExtensionProperties.Resource, out IOpenApiExtension resource)
                                         && x_resource.Equals((resource as OpenApiString).Value));
             // No path with this x-resource gives the default pair.
             if (selectedPath.Value == null)
@@ -1675,7 +1675,7 @@ namespace Briritor.Extensions.APIIntegration
         /// <returns></returns>
         public static OpenApiOperation GetOnlyOperation(OpenApiDocument docOAS, string x_resource, string operationId)
         {
-            var selectedPath = docOAS.Paths.FirstOrDefault(s => s.Value.Extensions.TryGetValue(APIManagementConstants.XResource, out IOpenApiExtension resource)
+            var selectedPath = docOAS.Paths.FirstOrDefault(s => s.Value.Extensions.TryGetValue(ExtensionProperties.Resource, out IOpenApiExtension resource)
                                        && x_resource.Equals((resource as OpenApiString).Value));
             if (selectedPath.Value == null)
             {
@@ -1767,7 +1767,7 @@ namespace Briritor.Extensions.APIIntegration
         /// <returns></returns>
         public static KeyValuePair<OperationType, OpenApiOperation> GetOperationInfoById(OpenApiDocument docOAS,string x_resource, string operationId)
         {
-            var selectedPath = docOAS.Paths.FirstOrDefault(s => s.Value.Extensions.TryGetValue(APIManagementConstants.XResource, out IOpenApiExtension resource)
+            var selectedPath = docOAS.Paths.FirstOrDefault(s => s.Value.Extensions.TryGetValue(ExtensionProperties.Resource, out IOpenApiExtension resource)
                                             && x_resource.Equals((resource as OpenApiString).Value));
             if (selectedPath.Value == null)
             {
@@ -1787,7 +1787,7 @@ namespace Briritor.Extensions.APIIntegration
         /// <returns></returns>
         public static OpenApiOperation GetOperationByMethod(OpenApiDocument OAS, string x_resource, RestMethod method)
         {
-            var selectedPath = OAS.Paths.FirstOrDefault(s => s.Value.Extensions.TryGetValue(APIManagementConstants.XResource, out IOpenApiExtension resource)
+            var selectedPath = OAS.Paths.FirstOrDefault(s => s.Value.Extensions.TryGetValue(ExtensionProperties.Resource, out IOpenApiExtension resource)
                                             && x_resource.Equals((resource as OpenApiString).Value));
             if (selectedPath.Value == null)
             {
@@ -1829,7 +1829,7 @@ namespace Briritor.Extensions.APIIntegration
                 foreach (var method in path.Operations.Keys)
                 {
                     var operation = path.Operations[method];
-                    if (operation.Extensions.TryGetValue(APIManagementConstants.XOperation, out IOpenApiExtension op))
+                    if (operation.Extensions.TryGetValue(ExtensionProperties.Operation, out IOpenApiExtension op))
                     {
                         if ((op as OpenApiString).Value.Equals((OperationStatus.Active).ToString()))
                         {
@@ -1930,7 +1930,7 @@ namespace Briritor.Extensions.APIIntegration
         /// <returns></returns>
         public static KeyValuePair<string, OpenApiPathItem> GetPathByResource(OpenApiDocument docOAS, string x_resource)
         {
-            var selectedPath = docOAS.Paths.FirstOrDefault(s => s.Value.Extensions.TryGetValue(APIManagementConstants.XResource, out IOpenApiExtension resource)
+            var selectedPath = docOAS.Paths.FirstOrDefault(s => s.Value.Extensions.TryGetValue(ExtensionProperties.Resource, out IOpenApiExtension resource)
                                         && x_resource.Equals((resource as OpenApiString).Value));
             return selectedPath;
         }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Threading.Tasks;
 using AlfaCore.Net;
+using AlfaCore.Rest.v2;
 using System.Net.Http;
 using System.Linq;
 using System.Text;
@@ -138,7 +139,7 @@ namespace Briritor.Extensions.Helpers
         public async Task<HttpResponseMessage> GetAsync()
         {
             this.Initialize();
-            this.Request.Method = new HttpMethod(RestMethod.GET.ToString());
+            this.Request.Method = new HttpMethod(RestMethodTypes.GET.ToString());
 
             return await _httpClient.SendAsync(this.Request).ConfigureAwait(false);
         }
@@ -146,7 +147,7 @@ namespace Briritor.Extensions.Helpers
         public HttpResponseMessage GetSync()
         {
             this.Initialize();
-            this.Request.Method = new HttpMethod(RestMethod.GET.ToString());
+            this.Request.Method = new HttpMethod(RestMethodTypes.GET.ToString());
 
             return _httpClient.SendAsync(this.Request).Result;
         }
@@ -155,7 +156,7 @@ namespace Briritor.Extensions.Helpers
         {
             this.Initialize();
             this.Request.RequestUri = new Uri(url);
-            this.Request.Method = new HttpMethod(RestMethod.GET.ToString());
+            this.Request.Method = new HttpMethod(RestMethodTypes.GET.ToString());
 
             return await _httpClient.SendAsync(this.Request).ConfigureAwait(false);
         }
@@ -173,14 +174,14 @@ namespace Briritor.Extensions.Helpers
         public async Task<HttpResponseMessage> PostAsync()
         {
             this.Initialize();
-            this.Request.Method = new HttpMethod(RestMethod.POST.ToString());
+            this.Request.Method = new HttpMethod(RestMethodTypes.POST.ToString());
             return await _httpClient.SendAsync(this.Request);
         }
 
         public HttpResponseMessage PostSync()
         {
             this.Initialize();
-            this.Request.Method = new HttpMethod(RestMethod.POST.ToString());
+            this.Request.Method = new HttpMethod(RestMethodTypes.POST.ToString());
             return _httpClient.SendAsync(this.Request).Result;
         }
 

@@ -748,7 +748,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             string sOutputString = string.Empty;
             try
             {
-                Dictionary<string, object> keyValuePairs = (Dictionary<string, object>)JsonHelper.DesezeToDictionary(sInputString);
+                Dictionary<string, object> keyValuePairs = (Dictionary<string, object>)JsonHelper.DeserializeToDictionary(sInputString);
 
                 Dictionary<string, object> converts = new Dictionary<string, object>();
                 List<Dictionary<string, string>>? lstRecord = new List<Dictionary<string, string>>();

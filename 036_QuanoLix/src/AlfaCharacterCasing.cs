@@ -17,6 +17,8 @@ namespace QuanoLix
         /// <summary>
         /// TUMU KÜÇÜK / LOW / Tüm text küçük harf olarak gösterilir.
         /// </summary>
-        Low = 2
+        Low = 2,
+        /// Names that the callers use for Low (all lower case).
+        Lower = Low,
     }
 }

@@ -8,7 +8,7 @@ namespace QuanoLix
 	/// ("Type:Name"), whether it can be expanded, the view entries offered on it and the methods
 	/// (e.g. OnGetSubNodes) run for it.
 	/// </summary>
-	public class AlfaExplNodeDef : IDefAttributes
+	public partial class AlfaExplNodeDef : IDefAttributes
 	{
 		public const string XMLTAG = "AlfaExplorerNode";
 		public string XmlElementTag { get { return XMLTAG; } }

@@ -118,6 +118,25 @@ namespace QuanoLix
 		IconFree = Free,
 		HelpContents = HelpContentImage,
 		NONE = None,
+		/// New kinds of their own: the switches over the icon type give each of these its own path or editor.
+		Flag = 55, View = 56, Activator = 57, Format = 58, App = 59,
+		/// Names that the callers use for Small, Large, Medium and Free (the sized gallery icons).
+		Standard = Small, Icon = Small, Icons = Small, Medium16 = Small, Icon16 = Small, Default = Small, DefaultIcon = Small, SmallIcon = Small, alfa16 = Small,
+		AlfaSmallIcon = Small, TreeFolder = Small, G_1616 = Small, S = Small, Small16 = Small, Small16x16 = Small, small = Small, ToolBar16 = Small,
+		StandardEnabled = Small, StandardImage = Small, Simple = Small,
+		AlfaBigIcon = Large, LargeIcon = Large, LargeDetail = Large, alfa48 = Large, Large40pt = Large, Large48pt = Large, large = Large,
+		alfa32 = Large32, Large32pt = Large32, Icon32 = Large32, alfa24 = Medium, medium = Medium, Regular = Normal,
+		AlfaFreeIcon = Free, FreeIcon = Free, free = Free,
+		/// Names that the callers use for the other existing kinds (images, originals, system, user and vector icons).
+		Png = Image, AlfaImage = Image, image = Image, Graphic = Image, PNGIcon = Image, Picture = Image,
+		svg = SVG, SVGIcon = SVG, AlfaVectorImage = Vector, OriginalImages = OriginalImage, imageOriginal = OriginalImage, FullPath = OriginalImage, File = OriginalImage,
+		EmbeddedIcon = OriginalInline, content = HelpContentImage, htmlContent = HelpContentImage,
+		FromSystem = System, BuiltIn = System, Platform = System, Custom = UserIcon, AlfaDesignIcon = Predefined, Design = Predefined,
+		Resource = Predefined, ResourceFile = Predefined, ResourceManager = Predefined,
+		ColorGray = IconBWSmall, Bw = IconBWSmall, AlfaDarkIcons16 = SmallBlack, Smart = Auto, IconIndex = FromList, COMMON = ClassCommon, ITImage = IT_CLASS,
+		mit_Menu = Menu, IC_UNASSIGNED = None, _IT_NONE = None, Unspecified = Unknown,
+		/// Names whose meaning the callers do not show: Unknown.
+		DynamicIcon = Unknown, Instance = Unknown, All = Unknown, Root = Unknown, Ptr = Unknown, Dialog = Unknown, Sort = Unknown,
 	}
 
 	/// <summary>
@@ -273,6 +292,16 @@ namespace QuanoLix
 		NotImplemented = 43,
 		InstanceIsNotForEditing = 44,
 		COM_MSG_IND_REVALUATED = 45,
+		/// Names that the callers use for existing messages (operation finished, results found, content updated, paste refused).
+		OPERATIONFINISHED = OPERATION_FINISHED, OperationCompleted = OPERATION_FINISHED_SUCCESSFULLY, DataIsUpdated = DWB_CONTENT_UPDATED,
+		NumberOfElements = ALFA_DS_RESULTS, LimitedResultMsg = ALFA_DS_FIRST_RESULTS, ListShowsCountOutOf = ALFA_DS_FIRST_RESULTS, MaxRowsCountExceeded = ALFA_DS_FIRST_RESULTS,
+		CantPasteToDifferentClass = PASTE_NOT_ALLOWED, PropSetWrongPropGroup = PASTE_NOT_ALLOWED_DIFFERENT_PROP_SET,
+		/// New messages of their own (no existing message says this), numbered on from 46.
+		ClsSetInvalidClass = 46, ThisWillReplaceTheConditionInformationUsedOrAttached = 47, ACTIONAffected = 48, OperCanNotBeUndone = 49,
+		RestartAfterPropertyHintsLoaded = 50, InstancesDeactivated = 51, InstancesActivitated = 52, AsyncCleanupOperationInfo = 53, TempFileGeneratingAsync = 54,
+		sbHierarchDataWorkbench = 55, sbNumberOfLoadedDefs = 56, MsgExpressionExist = 57, ReplaceItem = 58,
+		AlfaCanNotDisplayTheDefinitionWhenYouPasteItInAClassSettingsDefinitionWithAnotherClassName = 59, ZalsaLioTree_WarningInfoheritanceClass = 60,
+		ZalsaLioTree_WarningInfoheritanceCDF = 61, QUESTION_REMOVE_AUTOSENTENCE = 62, OPERATIONFINISHEDNORESULTS = 63, DataIsSaved = 64,
 	}
 
 	public enum AlfaLinkArrowSize
@@ -281,6 +310,8 @@ namespace QuanoLix
 		Middle = 1,
 		Large = 2,
 		ExtraLarge = 3,
+		/// Names that the callers use for Large.
+		Wide = Large,
 	}
 
 	public enum AlfaLinkArrowStyle
@@ -450,6 +481,22 @@ namespace QuanoLix
 		IndicatorsEvalRequestCreated = 51,
 		CheckAndRefreshIndicators = 52,
 		AccessRightsRuleNotExecutedBecauseOfException = 53,
+		/// Names that the callers use for the existing messages of the data-quality notification and scheduler jobs (in step order).
+		ADIFHandler_NotifyDataQualityRuleViolations = ADIF_NOTIFYDATAQUALITYRULES_STARTED, NOTIFY_DQ_RULE_VIOLATIONS_JOB = ADIF_NOTIFYDATAQUALITYRULES_STARTED,
+		NotifyViolatedDataQualityRulesStartMessage = ADIF_NOTIFYDATAQUALITYRULES_STARTED, NotifyViolatedDataQualityRulesStep1Message = ADIF_TMP_EMAILS_TABLE,
+		NotifyViolatedDataQualityRulesStep2Message = ADIF_TMP_FINDINGS_TABLE, NotifyViolatedDataQualityRulesStep3Message = ADIF_READING_USER_DATA,
+		NotifyViolatedDataQualityRulesStep4Message = ADIF_READING_OBJECTIMAGE, NotifyViolatedDataQualityRulesStep5Message = ADIF_ADD_ROWNUM,
+		NotifyViolatedDataQualityRulesStep6Message = ADIF_GROUPFINDINGS, NotifyViolatedDataQualityRulesStep7Message = ADIF_GENERATE_EMAILS_TMP,
+		NotifyViolatedDataQualityRulesStep8Message = ADIF_REGISTER_EMAILS, NotifyViolatedDataQualityRulesStep9Message = ADIF_FINISHED, COMPLETED = ADIF_FINISHED, Operation_succeeded = ADIF_FINISHED,
+		SchedulerLogStartScheduleStart = ADIF_JOB_RUNNING, SchedulerLogSpecifiedClass = ADIF_SPECIFIED_CLASS, SchedulerLogSpecifiedObject = ADIF_SPECIFIED_OBJECT,
+		SchedulerLogSpecifiedObjectRefArray = ADIF_SPECIFIED_OBJECTS, SchedulerLogSpecifiedRefEvaluationType = ADIF_SPECIFIED_EVALUATION_TYPE,
+		SchedulerLogSpecifiedRefIndicatorType = ADIF_SPECIFIED_INDICATOR_TYPE, SchedulerLogSpecifiedRuleList = ADIF_SPECIFIED_RULELIST,
+		SchedulerLogFinishedScheduleComputedElements = ADIF_TOTAL_COMPUTED_INDICATORS,
+		IndicatorTypeRuleQueryExecutionResultNOK = SCAN_IND_COMPUTATION_RULE_ISSUES_FOUND, IndicatorTypeRuleQueryExecutionResultOK = SCAN_IND_COMPUTATION_RULE_NO_ISSUES_FOUND,
+		IndicatorTypeRuleExecutionTime = SCAN_IND_COMPUTATION_RULE_EXEC_TIME, IndicatorTypeRuleYourQueryMayReturnMigh = RESCAN_INDICATORS_REVIEW_RULE,
+		IndicatorTypeRuleYourSupplyMorSalesValue = RESCAN_INDICATORS_REVIEW_RULE,
+		/// New messages of their own, numbered on from 53.
+		DETECTED_NOTIFYATION_DQ_REGEXP = 53, CalledFromMethod = 54,
 	}
 
 	/// <summary>
@@ -473,6 +520,19 @@ namespace QuanoLix
 		Warning = WARNING,
 		Error = ERROR,
 		Info = INFO,
+		/// Names that the callers use for Info (progress, statistics and other plain messages).
+		Notification = INFO, Informational = INFO, INFORMATION = INFO, Message = INFO, Statistic = INFO, Important = INFO, Major = INFO, Hint = INFO,
+		Success = INFO, Audit = INFO, InProgress = INFO, Loader = INFO, XMLINET = INFO, AdifImportExportStepInformation = INFO, AdifImportExportInformation = INFO,
+		ModelDataAccessInformation = INFO,
+		/// Names that the callers use for Debug (method calls, traces).
+		MethodCall = Debug, MethodCallParameters = Debug, DebugInfo = Debug, DebugMessage = Debug, Trace = Debug, APPLICATION_DEBUG = Debug, FunctionExecution = Debug,
+		/// Names that the callers use for ERROR and WARNING.
+		Critical = ERROR, Fatal = ERROR, ETerror = ERROR, ErrorOccurred = ERROR, Error1 = ERROR, Exception = ERROR, RestApiResponseError = ERROR, Instance = ERROR,
+		ImportExportRestApiAlert = WARNING, Warning4 = WARNING, cpWarning = WARNING,
+		/// Names that the callers use for BEGIN and END (a group of entries).
+		GroupStart = BEGIN, Begin = BEGIN, GroupEnd = END, End = END,
+		/// Names whose meaning the callers do not show (extension-specific entries): Info, as the callers write them as messages.
+		Custom = INFO,
 	}
 
 	/// <summary>
@@ -514,6 +574,8 @@ namespace QuanoLix
 	{
 		Horizontal = 0,
 		Vertical = 1,
+		/// Names that the callers use for Vertical.
+		aVertical = Vertical,
 	}
 
 	/// <summary>
@@ -913,6 +975,8 @@ namespace QuanoLix
 		Normal = 4,
 		Restricted = 5,
 		PreviewRestricted = 6,
+		/// Names that the callers use for MandateProfile.
+		Mandate = MandateProfile,
 	}
 
 	/// <summary>
@@ -925,5 +989,9 @@ namespace QuanoLix
 		VisibleNotExecutable = 1,
 		VisibleExecutable = 2,
 		Default = 3,
+		/// Names that the callers use for the existing behaviours.
+		HideOnView = NotVisible, View = VisibleNotExecutable, Executable = VisibleExecutable,
+		/// Names whose meaning the callers do not show: Default.
+		CustomUI = Default,
 	}
 }

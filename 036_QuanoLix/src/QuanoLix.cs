@@ -234,6 +234,12 @@ namespace QuanoLix
         Full = 1,
         Light,
         None,
+        /// New styles of their own: the grid draws a border only, or column lines only (it tells them apart).
+        Border = 4, Column = 5,
+        /// Names that the callers use for Full (all lines), Light (alternating light rows) and None (no lines).
+        Grid = Full, Excel = Full, Alternate = Light, Small = Light, Invisible = None,
+        /// Names whose meaning the callers do not show: Full, the first style.
+        MergedTextHeaders = Full,
     }
 
     /// <summary>
@@ -289,6 +295,8 @@ namespace QuanoLix
         Anonymization,
         NoOp = 4,
         AliasUpdate = 5,
+        /// Names that the callers use for None (no operation known).
+        DboUnknown = None,
     }
 
     /// <summary>
@@ -435,7 +443,9 @@ namespace QuanoLix
         ArrowAnchor,
         DiamondAnchor,
         RoundAnchor,
-        SquareAnchor
+        SquareAnchor,
+        /// Names that the callers use for None (a line end without anchor).
+        NoAnchor = None,
     }
 
     public enum DiagramLineCapSize
@@ -591,6 +601,8 @@ namespace QuanoLix
         List,
         AlphabetControl,
         Empty,
+        /// Names that the callers use for AlphabetControl (the character list).
+        CharList = AlphabetControl,
     }
 
     /// <summary>
@@ -645,6 +657,20 @@ namespace QuanoLix
         report = Report,
         objectView = ObjectView,
         graphicView = GraphicView,
+        /// New kinds of their own: the start views of a project (the designer lists them apart), and the
+        /// solution and role destinations that the web view panel handles in cases of their own.
+        StartView = 14, Solution = 15, Role = 16,
+        /// Names that the callers use for the existing kinds.
+        BUSINESS_FUNCTION = BusinessFunction, glkBusinessFunction = BusinessFunction, BusinessProcess = BusinessFunction,
+        REPORT = Report, glkReport = Report, WebReport = Report, glkGView = GraphicView, TeamsCollaboration = GraphicView,
+        VIEW = GuideView, DATA_WORKBENCH = DataWorkbench, glkDataWorkbench = DataWorkbench, OPENLIST = DataWorkbench,
+        OBJECT_VIEW = ObjectView, glkObjectView = ObjectView, FullObjView = ObjectView, OPENOBJECT = ObjectView,
+        ObjectInGraphView = ObjectGraphicView, OPENNETWORKEDOBJECT = ObjectGraphicView,
+        Project = StartView, STARTVIEW = StartView, glkStartPage = StartView, SOLUTION = Solution, ROLE = Role, RERESENTEDROLE = Role,
+        /// Names that the link helpers treat like ObjectView (their fallback for any other kind).
+        Form = ObjectView, Element = ObjectView, Task = ObjectView, Object = ObjectView,
+        /// Names whose meaning the callers do not show (an initial value before parsing): the first value.
+        Unknown = BusinessFunction,
     }
 
     /// <summary>
@@ -661,6 +687,8 @@ namespace QuanoLix
         ALIGN_CENTER = 5,
         LEFT = Left,
         CENTER = Center,
+        /// Names that the callers use for Center.
+        taCenter = Center,
     }
 
 	/// <summary>
@@ -1436,6 +1464,12 @@ namespace QuanoLix
 		ComoboboxAndSelectorDialog = 8,
 		Auto = 9,
 		DropDownList = DropdownList,
+		/// Names that the callers use for the existing styles (a fixed list, also as combo box; multi-select
+		/// checks; type-ahead lookups; a table dialog; a selector dialog).
+		List = FixedList, ListBox = FixedList, Combo = FixedList, ComboBox = FixedList, ButtonWithListOverlay = FixedList,
+		CheckCollection = MultiselectFixedList, Checkbox = MultiselectFixedList, DropList = DropdownList,
+		Lookahead = TypeAhead, LOOK_AHEAD = TypeAhead, Lookup = TypeAhead, ObjectAssignment2 = TypeAheadWithSelector,
+		ctrTabularDialog = Table, Popup = ComoboboxAndSelectorDialog, OpenObjectSelector = ComoboboxAndSelectorDialog,
 	}
 	/// <summary>
 	/// Bits up to Show (0x4000) have the same values and names as in DiagramItemOperations. Message
@@ -1503,6 +1537,8 @@ namespace QuanoLix
         Rectangle = 2,
         Polygon = 3,
         SvgShape = 4,
+        /// Names that the callers use for SvgShape.
+        Svg = SvgShape,
     }
 
     /// <summary>
@@ -1820,6 +1856,56 @@ namespace QuanoLix
         AllSubject = All,
         ALL_SUBJECTS = All,
         Any = All,
+        /// Names that the callers use for Database (persistence, connections, database access).
+        ObjectPersistence = Database, SQLConnection = Database, DatabaseAccess = Database, DbAccess = Database, CORE_DB = Database, Connection = Database, Limingu = Database,
+        /// Names that the callers use for REST (web service and HTTP calls, also to external systems).
+        WEBSERVICE = REST, WebService = REST, WEB_SERVICE = REST, WebAPI = REST, RestApi = REST, RestAPI = REST, Rest = REST, ServerApi = REST, WebRequest = REST, HTTP_RESPONSE = REST, POST = REST,
+        SNOWExtensionTransaction = REST, ServiceNow = REST, ServiceNowAdapter = REST, ApptioConnector = REST, APInotics = REST,
+        /// Names that the callers use for Query.
+        DbQuery = Query, Parser = Query,
+        /// Names that the callers use for System, Internal and Server.
+        SYSTEM = System, Technical = Internal, HttpServer = Server, NETWORKING = Server, ServerLog = Server, BackEnd = Server, Backend = Server, SERVICES = Server,
+        /// Names that the callers use for Exception (caught exceptions and their traces).
+        SystemException = Exception, ERROR_CATCH = Exception, ExceptionCatch = Exception, Unexpected = Exception, Ex = Exception, ExceptionsOnly = Exception, StackTrace = Exception,
+        /// Names that the callers use for Error (failures, program errors).
+        SystemError = Error, INTERNAL_ERROR = Error, ProgramError = Error, ProgrammingError = Error, ScriptError = Error, LS_USER_ERROR = Error, OperationError = Error, AlfaError = Error,
+        BL_ERROR = Error, errors1 = Error, FATAL = Error, Critical = Error, Major = Error,
+        /// Names that the callers use for ADIF (interfaces, import/export handler).
+        ADIFHandler = ADIF, adifLogWriter = ADIF, AdifMon = ADIF, ADIF_Kernel = ADIF, Integration = ADIF, Interfaces = ADIF, INTERFACE = ADIF,
+        /// Names that the callers use for Import (import and export of data and models).
+        LOG_IMP_EXP = Import, DBImport = Import, ExportHandling = Import, Export = Import, AssistantExport = Import, ModelImportMessage = Import,
+        /// Names that the callers use for Application (solutions, programs, consoles, executables).
+        Solution = Application, SOLUTION = Application, Solutions = Application, SolutionLayer = Application, ITPLAN = Application, Console = Application, CONSOLE = Application,
+        Exec = Application, EXE = Application, Executable = Application, Execution = Application, Program = Application, Briritor = Application, ddGeneralApplicationLogic = Application,
+        /// Names that the callers use for Debug (traces and test output).
+        Trace = Debug, CommonTrace = Debug, GeneralTrace = Debug, DEBUG_INFO = Debug, CORETEST = Debug, Test = Debug,
+        /// Names that the callers use for SSO, Authentication, UserLogon and Security.
+        WEBSSO = SSO, SAML = SSO, LOGIN = Authentication, UserLogin = UserLogon, User = UserLogon,
+        SecurityException = Security, ExpandSecurity = Security, SecureCommunication = Security, AccessAndSecurity = Security, ComponentAccess = Security, AdminUsers = Security, AdminUserManager = Security,
+        /// Names that the callers use for Settings (configuration and administration).
+        Administrator = Settings, Admin = Settings, Configurator = Settings, ConfigurationChange = Settings, CONFIGURATION = Settings, Customization = Settings, AlfaConfigurationParsing = Settings, Config = Settings, Cfg = Settings,
+        /// Names that the callers use for WebApplication (HTML/JS web client).
+        HtmlInterface = WebApplication, JS = WebApplication, JSScanner = WebApplication, jsPresentation = WebApplication, WEB = WebApplication, Webportals = WebApplication, XMO = WebApplication,
+        /// Names that the callers use for Presentation (UI, controls, views).
+        GUICaught = Presentation, UI = Presentation, GUI = Presentation, GUIInfo = Presentation, Palette = Presentation, DASHBOARD = Presentation, Grid = Presentation, Controls = Presentation,
+        MessageBox = Presentation, Kanban = Presentation, EditorHandler = Presentation, Portlet = Presentation, PresentationUsage = Presentation, VisibleResponse = Presentation, ViewHandlers = Presentation,
+        Defects_AutoComplete = Presentation, VIEW = Presentation, LBDialog = Presentation, RenderingEngineHTML = Presentation, RenderControls = Presentation, AlfaControl = Presentation, PRESENTA = Presentation,
+        /// Names that the callers use for Model (meta-model, class model, metadata).
+        MM = Model, MetaModelUpdate = Model, MODELMANAGER = Model, ClassModelIntegration = Model, ClassModel = Model, ModelAccess = Model, AlfaMeta = Model, MetamodelXmlParserError = Model,
+        METADATA = Model, AlfaModel = Model, MD = Model,
+        /// Names that the callers use for Core (the core, framework and business logic).
+        ALFACORE = Core, QuanoLix = Core, Framework = Core, Business = Core, CoreTreatMessage = Core, CORE_MAIN = Core, Base = Core, BASE = Core, BriritorCore = Core, Logic = Core,
+        /// Names that the callers use for the other subjects.
+        CurrentUserMonitoring = MonitoringEvents, Monitoring = MonitoringEvents, Design = DesignTime, Designer = DesignTime, DESIGN = DesignTime, MODULE_DEVELOPMENT = DesignTime,
+        Activity = Workflow, LifeCycle = Workflow, Reports = Report, Reporting = Report, PerformanceDebug = Performance, NOTIFY_DQ_RULE_VIOLATIONS_JOB = Jobs, JOB = Jobs, Scheduling = Jobs, subjBuild = Jobs,
+        DSComb = Data, DAT = Data, DATASET_OR_SCHEMA = Data, Json = Data, Synchronization = Data, DataKion = Session, XMLINET = Xml, PasswordGeneration = ResetPassword, ExtendedPassword = ResetPassword,
+        Initial = Startup, Preparation = Startup, Loader = Startup, EVENT = Event, AlfaEvents = Event, EventProcessing = Event, Drawing = Diagram, ZalsaLio = Help, Alfapedia = Help,
+        DESL = License, CW = License, CE = License, LegalCompliance = Audit, NONE = None, ANY = All,
+        /// Names whose meaning the callers do not show (custom, misc and unexplained subjects): the general subject.
+        CustomLogs = General, CUSTOM_LOG = General, A8KHubExtensionsConsole = General, UDEFINED = General, GENERAL_FLOW = General, PROCESS_IGNORE = General, AlfaDefault = General, ContinueScan = General,
+        VBSLogSubject_4 = General, EXTENSIONS = General, EXTENSION = General, Misc = General, File = General, Tr = General, IntegratedLogs = General, NOPROCESS = General, Super = General, DCT = General,
+        IN = General, Special = General, Capture = General, ADVANCED = General, EXPAND = General, EMMA = General, Project = General, Normal = General, Validation = General, Function = General,
+        IntIdL0 = General, ATM = General, ChatBot = General, Bot = General, BotController = General,
     }
 
     public enum MMContent
@@ -1931,6 +2017,18 @@ namespace QuanoLix
         AllMode = 29,
         Add = 30,
         WorkSpace = Workspace,
+        /// New mode of its own: output for printing (controls drop their interactive parts).
+        Print = 31,
+        /// Names that the callers use for the existing modes (normal runtime, content, compact, edit, show, design).
+        PrintPreview = Print, PrintMode = Print, Printing = Print, ExportFull = Print,
+        Runtime = Normal, Release = Normal, Presentation = Normal,
+        FormContent = ContentArea, ContentOnly = ContentArea, EmbeddedObject = ContentArea, ContentWithPanelExpanded = ContentArea,
+        Collapsed = Compact, Brief = Compact, Essential = Compact,
+        ReadOnly = Show, ViewOnly = Show, View = Show, ReadWrite = Edit, StandardReadWrite = Edit, EditModel = Edit, CreateNew = Add,
+        DesignOutput = Design, ViewAndDesign = Design, OriginalView = Standard, Wizard = GuidedDataView, InMDIPanel = Workspace, TabPerspective = Workspace,
+        GRID = Data, Table = Data, TABULAR = Data, Analytic = Data, DETAIL = ObjectView, OVER = ObjectView, Tree = TableOfContents,
+        /// Names whose meaning the callers do not show: the default mode ObjectView.
+        Default = ObjectView, Group = ObjectView, Category = ObjectView, MessageOnly = ObjectView, Finished = ObjectView,
     }
 
     /// <summary>

@@ -29,6 +29,12 @@ namespace QuanoLix
         Flip = 19,
         Degrees90 = 20,
         Degrees270 = 21,
+        /// Names that the callers use for the four directions (rotated left reads upwards, rotated right downwards).
+        Backwards = RightToLeft, Reverse_Horizontal = RightToLeft, Down = TopToBottom, RotatedRight = TopToBottom,
+        ROTATED_VERTICAL = TopToBottom, fuVerticalText = TopToBottom, Up = BottomToTop, RotatedLeft = BottomToTop,
+        DownUp = BottomToTop, BottomTop = BottomToTop, fuVerticalUpsideDown = BottomToTop,
+        /// Names that the callers use for the rotations by an angle.
+        Rotated90 = RotatedByAngle90, Reversal90 = RotatedByAngle90, Horizontal_270 = RotatedByAngle270,
     }
 
     #endregion

@@ -12,7 +12,7 @@ namespace PrideRen
     /// stacked AlfaMatrixItems. CreateLayout computes the rectangles of cells and items at the
     /// current zoom and scroll position; the converters draw from them.
     /// </summary>
-    public class AlfaMatrix : AlfaPresentationObject
+    public partial class AlfaMatrix : AlfaPresentationObject
     {
         /// <summary>
         /// How an export cuts the scrollable part of the matrix into pages. Every slice is

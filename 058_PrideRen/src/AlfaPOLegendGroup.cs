@@ -10,7 +10,7 @@ namespace PrideRen
     /// <summary>
     /// A titled group of legend items laid out in ColumnCount columns, row by row.
     /// </summary>
-    public class AlfaPOLegendGroup : AlfaPOLegendBase
+    public partial class AlfaPOLegendGroup : AlfaPOLegendBase
     {
         /// <summary>
         /// Shape size of items created without an explicit size.

@@ -8,6 +8,16 @@ namespace AlfaCore
         OnTransactionEnd,
         Update = 2,
         DBMS = 3,
+        /// Names that the callers use for DBMS (the statement is run directly against the database).
+        Online = DBMS, Immediate = DBMS, Native = DBMS, Execute = DBMS, EXECUTE = DBMS, ExecuteNonQuery = DBMS,
+        Nonquery = DBMS, NonQuery = DBMS, NonQueryResult = DBMS, yExecuteNonQuery = DBMS, ExecuteReader = DBMS,
+        ExecuteCommandSqlType = DBMS,
+        /// Names that the callers use for Update and OnTransactionEnd (deferred into the transaction).
+        Updates = Update, Offline = OnTransactionEnd, AddToTransaction = OnTransactionEnd,
+        /// No meaning readable from the callers: the documented default OnTransactionEnd.
+        All = OnTransactionEnd, aqlIgnoreAccessConstraints = OnTransactionEnd, Laconic = OnTransactionEnd,
+        Internal = OnTransactionEnd, ReadOnly = OnTransactionEnd, ForEachDbServerType = OnTransactionEnd,
+        None = OnTransactionEnd,
     }
 
     /// <summary>
@@ -75,7 +85,11 @@ namespace AlfaCore
     public enum AlfaDataSetCellHintType
     {
         Regular,
-        Error
+        Error,
+        /// Names that the callers use for Regular (no problem flagged).
+        NoHint = Regular, None = Regular,
+        /// Names that the callers use for Error (the nearest to a warning hint).
+        Warning = Error,
     }
 
     public enum AlfaDataSetColSubType
@@ -158,6 +172,27 @@ namespace AlfaCore
         BinDataAsIconWithText = 75,
         BinDataAsIconAilasWithText = 76,
         BinDataAsIconAilas = 77,
+        /// A kind of its own that the callers keep apart from Image and Link (new value).
+        CalendarEvent = 78,
+        /// Names that the callers use for the existing subtypes (icon/text order, picture, color, link, control).
+        ICON = Icon, ClassSpecific = Icon, ClassIcon = Icon, ColSubImage = Icon, ColSubImg = Icon,
+        pictureDiagramIcon = Icon, ColSubRefImg = SysIcon, ColSubImgTxt = IconText, ImageText = IconText,
+        PictureTextLeftSubType = IconText, ColSubRefImgTxt = SysIconText, ColSubTxtImg = TextIcon,
+        TextPictureLeftSubType = TextIcon, CellControlStringOverPicture = TextIcon, ColSubRefTxtImg = TextSysIcon,
+        PictureImage = IconLeft, TextAndPicture = IconRight, TextPictureOnlySubType = IconRight,
+        PictureLeftSubType = LeftIcon, PictureOnlySubType = PictureOnly, DSCST_PICTURE_ONLY = PictureOnly,
+        PictureTextOnlySubType = PictureAndText, CellControlPictureOverString = PictureAndText, GlobalImage = Image,
+        Image100x100 = Image, RefImage = Image, Graphics = Picture, AsyncPictureSet = Picture, Bitmap = Picture,
+        ColorSubType = Color, ColSubColor = Color, IntervalMarkerColor = Color, datasubKColour = Color,
+        ColorLink = Color, ColorEditor = ColorDialog, HtmlColor = HtmlClr, GlobalLink = Link, DateLink = Link,
+        TimeLink = Link, BlobLink = DbFileLink, ColSubHyperlink = Url, Hyperlink = Url, TextHyperLink = Url,
+        DrillDown = LinkToObject, ClassLink = LinkToObject, Reference = LinkToObject, Hotspot = HotSpot,
+        Rows = HotSpotRow, Button = Action, ButtonColumn = Action, BooleanCheck = CheckMarks,
+        IsPresentCheckCrossEditor = CheckMarks, ColSubPassword = WriteOnlySmall, GanttStatus = Indicator,
+        MultiLineText = Text, W_TextBox = Text, Name = Text, ColSubNormal = Normal,
+        /// No meaning readable from the callers: the neutral None.
+        CT_None = None, Base = None, HTML = None, Html = None, ModelElementName = None, ValueSubType = None,
+        Option = None, Hidden = None, Account = None, SubAccount = None, Person = None, cstStereotype = None,
     }
 
     public enum AlfaDataSetLayout
@@ -165,6 +200,11 @@ namespace AlfaCore
         Resizable,
         Fixed,
         HL = 2,
+        /// Names that the callers use for Fixed and HL (side by side).
+        FixedColumns = Fixed, Horizontal = HL, Side_By_Side = HL, Parallel = HL,
+        /// No meaning readable from the callers: the neutral Resizable.
+        Vertical = Resizable, Grid = Resizable, Blocks = Resizable, PrimarySortedRows = Resizable,
+        VERTICAL_GROUPED = Resizable, Tabular = Resizable, Collapsible = Resizable,
     }
 
     public enum AlfaExtensions
@@ -192,6 +232,17 @@ namespace AlfaCore
         ITPlan_API,
         ITPlan_Import,
         ITPlan_Export,
+        /// Service-registry extensions of their own that GenericServiceRegistryManager registers beside Briritor (new values).
+        NLobito = 23, LDE = 24, MioPro = 25,
+        /// Names that the callers use for CORE (the core extension and its job scheduler and data capture templates; Briritor is the product).
+        Core = CORE, Validation = CORE, DCT = CORE, PDI = CORE, DataCaptureTemplates = CORE, DynEn5 = CORE,
+        Web = CORE, Briritor = CORE,
+        /// Names that the callers use for APIP, APIG, APIGEE, CentraSite, JIRA, MSPP and ADO.
+        APIPortalInterface = APIP, APIPortal = APIP, Alfatross = APIG, APIIntegration = APIG,
+        APIIntegrationSync = APIG, ApigeeInterface = APIGEE, csSVC_Registry = CentraSite, ALFA_EXT_JIRA_MNGR = JIRA,
+        Synchronizer = JIRA, ALFA_MPP_INTEGRATION_MNGR = MSPP, Utility = ADO,
+        /// Names for no extension, and names with no meaning readable from the callers: the neutral None.
+        NoExtension = None, Default = None, General = None, AlfaExtensions = None,
     }
 
     public enum AlfaGuiMode
@@ -378,6 +429,20 @@ namespace AlfaCore
         BOOLEAN = Boolean,
         date_time = DateTime,
         INDICATOR = Indicator,
+        /// Names that the callers use for the scalar types.
+        Size = Integer, NaturalNumber = Integer, Int32 = Integer, Int = Integer, Double = Real, Number = Real,
+        Numeric = Decimal, ATT_DATE = Date, cpDate = Date, PartialDateTime = atDate, Time = DateTime,
+        cpDateTime = DateTime, YesNo = Boolean, cpBoolean = Boolean, Str = String, Memo = Text, otText = Text,
+        atText = Text, DrawColor = Color,
+        /// Names that the callers use for the choice and enumeration types.
+        SingleChoice = Enumeration, ENUMERATION = Enumeration, EnumerationType = Enumeration, alEnum = Enum,
+        otEnum = Enum, STRENUM = StringEnum, Dropdown = Select, Option = SingleValueList,
+        ATT_APPLICATION_SELECTOR = Selector,
+        /// Names that the callers use for the reference, range and image types.
+        Object = Reference, ObjectSet = SemRefArray, AttributeDef = Range, ImageAddress = Url, ImageBinary = Icon,
+        ImagePath = RefImage, ImageRelativePath = RefImage,
+        /// No meaning readable from the callers: String, the first member.
+        Controlled = String,
     }
 
     /// <summary>
@@ -469,6 +534,21 @@ namespace AlfaCore
         RowNumber,
         RowReference,
         VisibleRoot = 3,
+        /// Names that the callers use for VisibleRoot.
+        Root = VisibleRoot,
+        /// No meaning readable from the callers (the core reads only RowId/RowNumber/RowReference): the neutral RowId, parents by row id.
+        OvwUsingTotalRowsSetCategories = RowId, Tree = RowId, Horizontal = RowId, LevelAndEnd = RowId,
+        Category = RowId, RDT_ADJANCENCY_LIST = RowId, ALFA_DS_TREE_INFO_IMAGE_ONLY = RowId, ObjectType = RowId,
+        TreeRelationInformation = RowId, it_Class = RowId, Level = RowId, Operation = RowId, ExpandedState = RowId,
+        CaptionAndPathSummary = RowId, StartDateEndDate = RowId, MBQBigSize = RowId, TreeView = RowId,
+        ByCategory = RowId, NewStyle = RowId, FULL = RowId, EditedRows = RowId, ParentChild = RowId,
+        TreeStructure = RowId, SingleMulti = RowId, Markup = RowId, Aggregate = RowId, TwoWays = RowId,
+        Plain = RowId, SubTree = RowId, tiInitial = RowId, LinkDependentNodes = RowId, Full = RowId,
+        Hierarchical = RowId, TreeInfo = RowId, Plus = RowId, TreeInColumns = RowId, Normal_LastLevel = RowId,
+        MultiLevel = RowId, COLUMN_NAMES = RowId, VArray_Rows = RowId, IndentAndPlusMinus = RowId, Extended = RowId,
+        Text = RowId, HORIZONTAL_SINGLE = RowId, NodesOnly = RowId, TOWN = RowId, SingleColumn = RowId,
+        TreeList = RowId, FixedLevel = RowId, AddNodes = RowId, AllLevels = RowId, GroupHeaderRow = RowId,
+        Name = RowId, ArbitraryTree = RowId, StandardTwoStep = RowId,
     }
 
     public enum DataSetSelMode

@@ -10,7 +10,7 @@ using System.Xml;
 
 namespace AlfaCore
 {
-    public class AlfaInstance : IComparable, IAlfaInstance, IAlfaJsonSerializable
+    public partial class AlfaInstance : IComparable, IAlfaInstance, IAlfaJsonSerializable
     {
         public static string CreationDateProperty = "CREATION_DATE";
         public static string CreationUserProperty = "CREATION_USER";

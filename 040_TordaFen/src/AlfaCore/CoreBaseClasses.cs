@@ -13,7 +13,7 @@ namespace AlfaCore
     // IAlfaInstance interface
     //
 
-    public interface IAlfaInstance
+    public partial interface IAlfaInstance
     {
         /// <summary>
         /// A temp instance still carries a reference, so check IsTemp before treating Reference as

@@ -25,6 +25,8 @@ namespace AlfaCore
         None = 2,
         Asc = Ascending,
         Desc = Descending,
+        /// Names that the callers use for Ascending, Descending and None.
+        soAscending = Ascending, ASC = Ascending, SqlSortOrderAsc = Ascending, DESC = Descending, NONE = None,
     }
 
     public enum SqlStringCase

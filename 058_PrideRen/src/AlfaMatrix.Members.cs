@@ -1,0 +1,52 @@
+using System;
+using QuanoLix;
+using AlfaCore;
+
+namespace PrideRen
+{
+    public partial class AlfaMatrix
+    {
+        /// <summary>
+        /// Creates an item showing the reference and image in the cell (aRow, aCol) and returns
+        /// it; null when the cell lies outside the grid.
+        /// </summary>
+        public AlfaMatrixItem CreateItem(int aRow, int aCol, AlfaRefImage aRefImage)
+        {
+            AlfaMatrixCell cell = GetCell(aRow, aCol);
+            if (cell == null)
+            {   return null;
+            }
+            AlfaMatrixItem item = new AlfaMatrixItem(ModelSource.GuiScheme, cell, aRefImage);
+            return AddItem(cell, item);
+        }
+
+        /// <summary>
+        /// Creates an item with the given caption (no reference) in the cell (aRow, aCol).
+        /// </summary>
+        public AlfaMatrixItem CreateItem(int aRow, int aCol, string aName)
+        {
+            AlfaMatrixCell cell = GetCell(aRow, aCol);
+            if (cell == null)
+            {   return null;
+            }
+            AlfaMatrixItem item = new AlfaMatrixItem(ModelSource.GuiScheme, cell, aName ?? "");
+            return AddItem(cell, item);
+        }
+
+        /// <summary>
+        /// Creates an item for the object in the cell (aRow, aCol), captioned with its image.
+        /// </summary>
+        public AlfaMatrixItem CreateItem(int aRow, int aCol, AlfaReference aRef)
+        {
+            string image = aRef == null || aRef.IsEmpty ? "" : ModelSource.Context.GetInstanceImage(aRef);
+            return CreateItem(aRow, aCol, new AlfaRefImage(aRef ?? AlfaReference.Empty, image));
+        }
+
+        private AlfaMatrixItem AddItem(AlfaMatrixCell aCell, AlfaMatrixItem anItem)
+        {
+            aCell.AddItem(anItem);
+            bLayoutCreated = false;
+            return anItem;
+        }
+    }
+}
