@@ -166,7 +166,7 @@ namespace ADIF_Console
                         }
                     catch (Exception e)
                         {
-                        LogHelper.WriteDebug(LogSubjects.CONSOLE, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Application, e.Message, e);
                         }
                     }
                 // After the upload, importFile holds the name of the stored document, so IDocFile
@@ -212,7 +212,7 @@ namespace ADIF_Console
                         }
                     catch (Exception e)
                         {
-                        LogHelper.WriteDebug(LogSubjects.CONSOLE, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Application, e.Message, e);
                         }
                     }
 
@@ -261,7 +261,7 @@ namespace ADIF_Console
                 }
             catch (Exception ex)
                 {
-                LogHelper.WriteDebug(LogSubjects.CONSOLE, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                 return 1;
                 }
             finally

@@ -112,7 +112,7 @@ namespace ADIF_Console
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.CONSOLE, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Application, e.Message, e);
                     }
                 }
                 if (!String.IsNullOrEmpty(senderMail))
@@ -142,7 +142,7 @@ namespace ADIF_Console
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.CONSOLE, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                 return 1;
             }
             finally

@@ -1108,7 +1108,7 @@ namespace ADIF_Debugger
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Exceptions, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
 			}
 		}
 		/// <summary>
@@ -1172,9 +1172,9 @@ namespace ADIF_Debugger
 				ADIF_SqlWindow sqlWindow = new ADIF_SqlWindow();
 				iWindow++;
 				sqlWindow.Name = tbl.Name + " " + iWindow.ToString();
-				if (ms.DatabaseDriver == AlfaDbDriverType.MsSqlDbDriver)
+				if (ms.DatabaseDriver == AlfaDbDriverType.SqlServer)
 					sqlWindow.Query = string.Format("SELECT TOP 100 * FROM {0}", tbl.Name);
-				if (ms.DatabaseDriver == AlfaDbDriverType.OracleDbDriver)
+				if (ms.DatabaseDriver == AlfaDbDriverType.Oracle)
 					sqlWindow.Query = string.Format("SELECT * FROM {0} WHERE  ROWNUM < 100", tbl.Name);
 				sqlWindow.Enter += new EventHandler(OnEnterSqlWindow);
 				sqlWindow.Leave += new EventHandler(OnLeaveSqlWindow);
@@ -1279,7 +1279,7 @@ namespace ADIF_Debugger
 			panel.Controls.Add(grid_1);
 			grid_1.SetDataSet(propDs);
 			AlfaGrid grid_2 = new AlfaGrid();
-			grid_2.GridStyle = DataSetGridStyle.MergedTextHeaders;
+			grid_2.GridStyle = DataSetGridStyle.Full;
 			grid_2.Height = 200;
 			grid_2.Dock = DockStyle.Top;
 			panel.Controls.Add(grid_2);
@@ -1393,16 +1393,16 @@ namespace ADIF_Debugger
 			ds.AddColumn("TechName", AlfaValueType.String, true);
 			ds.AddColumn("Type", AlfaValueType.String, false);
 			ds.AddColumn("Size", AlfaValueType.Long, false);
-			ds.AddColumn("TypeInfo", AlfaValueType.ItemSet, false);
+			ds.AddColumn("TypeInfo", AlfaValueType.Unknown, false);
 			ds.AddColumn("BackRel", AlfaValueType.String, false);
 			ds.AddColumn("Mandatory", AlfaValueType.String, false);
-			ds.AddColumn("Notes", AlfaValueType.ItemSet, false);
+			ds.AddColumn("Notes", AlfaValueType.Unknown, false);
 			for (int i = 0; i < aClass.GlobalProperties.Count; i++)
 			{
 				AlfaProperty prop = aClass.GlobalProperties[i];
 				ds.AddEmptyRow();
 				ds.PutValue(ds.Count - 1, "Property", prop.Name);
-				if (prop.Type != AlfaValueType.Complex)
+				if (prop.Type != AlfaValueType.PropertySet)
 					ds.PutValue(ds.Count - 1, "TechName", aClass.DBFieldName(prop));
 				ds.PutValue(ds.Count - 1, "Type", AlfaValue.GetTypePrintName(prop.Type));
 				if (prop.Type == AlfaValueType.String)

@@ -160,7 +160,7 @@ public partial class AlfaAdminAliasDialog : Form
 
 			tabControl.SelectedTab = tabOverview;
 			txtCursorReadSize.Focus();
-			throw new Exception(Tr.Translate(AlfaError.CursorReadSizeValueErrorMsg.GetDescription()));
+			throw new Exception(Tr.Translate(AlfaError.ADMIN_INVALID_CURSORREADSIZE.GetDescription()));
 		}
 
 		try {
@@ -353,7 +353,7 @@ public partial class AlfaAdminAliasDialog : Form
 		}
 		// Encryption and access mode are written only for SQL Server. For other drivers they keep
 		// their stored values.
-		if (alias.DatabaseDriver == AlfaDbDriverType.SQLServer) {
+		if (alias.DatabaseDriver == AlfaDbDriverType.SqlServer) {
 			alias.EncryptConnection = cbxDbEncryptConnection.Checked;
 			// Enum.TryParse accepts the member name or a numeric string. If the selected text is
 			// neither, the mode falls back to ReadAndWrite.
@@ -425,7 +425,7 @@ public partial class AlfaAdminAliasDialog : Form
 
 		// The read-only report user applies to SQL Server only and is forced off for every other
 		// driver.
-		if (alias.DatabaseDriver != AlfaDbDriverType.SQLServer)
+		if (alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
 			alias.ServerOptions.UseReadOnlyUserForReportExecution = false;
 		else
 			alias.ServerOptions.UseReadOnlyUserForReportExecution = cbxUseReadOnlyUserForReport.Checked;

@@ -134,7 +134,7 @@ public partial class AlfaAdminAliasDialog : Form
         }
         catch (Exception ex)
         {
-            LogHelper.WriteDebug(QuanoLix.LogSubjects.Administrator, ex.Message, ex);
+            LogHelper.WriteDebug(QuanoLix.LogSubjects.Settings, ex.Message, ex);
             AlfaGui.ShowError(ex.Message);
             txtUIExecTimeout.Focus();
         }
@@ -161,7 +161,7 @@ public partial class AlfaAdminAliasDialog : Form
         }
         catch (Exception ex)
         {
-            LogHelper.WriteDebug(QuanoLix.LogSubjects.Administrator, ex.Message, ex);
+            LogHelper.WriteDebug(QuanoLix.LogSubjects.Settings, ex.Message, ex);
             AlfaGui.ShowError(ex.Message);
             txtExpandAdminExecTimeout.Focus();
         }
@@ -188,7 +188,7 @@ public partial class AlfaAdminAliasDialog : Form
         }
         catch (Exception ex)
         {
-            LogHelper.WriteDebug(QuanoLix.LogSubjects.Administrator, ex.Message, ex);
+            LogHelper.WriteDebug(QuanoLix.LogSubjects.Settings, ex.Message, ex);
             AlfaGui.ShowError(ex.Message);
             txtReportExecTimeout.Focus();
         }
@@ -215,7 +215,7 @@ public partial class AlfaAdminAliasDialog : Form
         }
         catch (Exception ex)
         {
-            LogHelper.WriteDebug(QuanoLix.LogSubjects.Administrator, ex.Message, ex);
+            LogHelper.WriteDebug(QuanoLix.LogSubjects.Settings, ex.Message, ex);
             AlfaGui.ShowError(ex.Message);
             txtAdifExecTimeout.Focus();
         }
@@ -242,7 +242,7 @@ public partial class AlfaAdminAliasDialog : Form
         }
         catch (Exception ex)
         {
-            LogHelper.WriteDebug(QuanoLix.LogSubjects.Administrator, ex.Message, ex);
+            LogHelper.WriteDebug(QuanoLix.LogSubjects.Settings, ex.Message, ex);
             AlfaGui.ShowError(ex.Message);
             txtRestExecTimeout.Focus();
         }
@@ -275,7 +275,7 @@ public partial class AlfaAdminAliasDialog : Form
         }
         catch (Exception ex)
         {
-            LogHelper.WriteDebug(QuanoLix.LogSubjects.Administrator, ex.Message, ex);
+            LogHelper.WriteDebug(QuanoLix.LogSubjects.Settings, ex.Message, ex);
             AlfaGui.ShowError(ex.Message);
             txtDefaultExecTimeout.Focus();
         }
@@ -306,7 +306,7 @@ public partial class AlfaAdminAliasDialog : Form
         }
         catch (Exception ex)
         {
-            LogHelper.WriteDebug(QuanoLix.LogSubjects.Administrator, ex.Message, ex);
+            LogHelper.WriteDebug(QuanoLix.LogSubjects.Settings, ex.Message, ex);
             AlfaGui.ShowError(ex.Message);
             txtUIExecTimeout.Focus();
         }
@@ -324,19 +324,19 @@ public partial class AlfaAdminAliasDialog : Form
                 int cursorReadSize;
                 if (!int.TryParse(txtCursorReadSize.Text, out cursorReadSize))
                 {
-                    AlfaGui.ShowError(Tr.Translate(AlfaError.CursorReadSizeContainsIllegalCharacters.GetDescription()));
+                    AlfaGui.ShowError(Tr.Translate(AlfaError.ADMIN_INVALID_CURSORREADSIZE.GetDescription()));
                     e.Cancel = true;
                 }
                 else if (cursorReadSize < 128)
                 {
-                    AlfaGui.ShowError(string.Format(Tr.Translate(AlfaError.CursorReadSizeIsLessThanMinimum.GetDescription()), 128));
+                    AlfaGui.ShowError(string.Format(Tr.Translate(AlfaError.ADMIN_MIN_CURSORREADSIZE.GetDescription()), 128));
                     e.Cancel = true;
                 }
             }
         }
         catch (Exception ex)
         {
-            LogHelper.WriteDebug(QuanoLix.LogSubjects.Administrator, ex.Message, ex);
+            LogHelper.WriteDebug(QuanoLix.LogSubjects.Settings, ex.Message, ex);
             AlfaGui.ShowError(ex.Message);
             txtCursorReadSize.Focus();
         }
@@ -363,7 +363,7 @@ public partial class AlfaAdminAliasDialog : Form
         }
         catch (Exception ex)
         {
-            LogHelper.WriteDebug(QuanoLix.LogSubjects.Administrator, ex.Message, ex);
+            LogHelper.WriteDebug(QuanoLix.LogSubjects.Settings, ex.Message, ex);
             AlfaGui.ShowError(ex.Message);
             txtExpandAdminExecTimeout.Focus();
         }
@@ -390,7 +390,7 @@ public partial class AlfaAdminAliasDialog : Form
         }
         catch (Exception ex)
         {
-            LogHelper.WriteDebug(QuanoLix.LogSubjects.Administrator, ex.Message, ex);
+            LogHelper.WriteDebug(QuanoLix.LogSubjects.Settings, ex.Message, ex);
             AlfaGui.ShowError(ex.Message);
             txtReportExecTimeout.Focus();
         }
@@ -417,7 +417,7 @@ public partial class AlfaAdminAliasDialog : Form
         }
         catch (Exception ex)
         {
-            LogHelper.WriteDebug(QuanoLix.LogSubjects.Administrator, ex.Message, ex);
+            LogHelper.WriteDebug(QuanoLix.LogSubjects.Settings, ex.Message, ex);
             AlfaGui.ShowError(ex.Message);
             txtAdifExecTimeout.Focus();
         }
@@ -444,7 +444,7 @@ public partial class AlfaAdminAliasDialog : Form
         }
         catch (Exception ex)
         {
-            LogHelper.WriteDebug(QuanoLix.LogSubjects.Administrator, ex.Message, ex);
+            LogHelper.WriteDebug(QuanoLix.LogSubjects.Settings, ex.Message, ex);
             AlfaGui.ShowError(ex.Message);
             txtRestExecTimeout.Focus();
         }
@@ -532,7 +532,7 @@ public partial class AlfaAdminAliasDialog : Form
         // Without a hook there is no way to reconnect or rescan, so the failure is only logged.
         if (AdminHook == null)
         {
-            LogHelper.WriteError(LogSubjects.Administrator, "Admin Hook not found.");
+            LogHelper.WriteError(LogSubjects.Settings, "Admin Hook not found.");
             return;
         }
 

@@ -215,7 +215,7 @@ namespace ZalraNo
 
 				// Only the SQL Server driver offers the read-only report user; for other drivers
 				// the box is forced off and disabled, whatever is stored.
-				if (alias.DatabaseDriver != AlfaDbDriverType.SQLServer)
+				if (alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
 				{
 					cbxUseReadOnlyUserForReport.Checked = false;
 					cbxUseReadOnlyUserForReport.Enabled = false;

@@ -29,7 +29,7 @@ namespace ZalraNo {
 					throw new AlfaCoreException(Tr.Translate("The Send Email Timeout parameter is invalid."));
 			}
 			catch (Exception E) {
-				LogHelper.WriteDebug(LogSubjects.GENERAL_FLOW, E.Message, E);
+				LogHelper.WriteDebug(LogSubjects.General, E.Message, E);
 				tabControl.SelectedTab = tabOverview;
 				edtOverviewSendEMailTimeout.Focus();
 				throw new AlfaCoreException(Tr.Translate("The Send Email Timeout parameter is invalid."));
@@ -42,7 +42,7 @@ namespace ZalraNo {
 					throw new AlfaCoreException(Tr.Translate("The Max. Emails per Minute setting is invalid."));
 			}
 			catch (Exception E) {
-				LogHelper.WriteDebug(LogSubjects.GENERAL_FLOW, E.Message, E);
+				LogHelper.WriteDebug(LogSubjects.General, E.Message, E);
 				tabControl.SelectedTab = tabOverview;
 				txtMailsPerMinute.Focus();
 				throw new AlfaCoreException(Tr.Translate("The Max. Emails per Minute setting is invalid."));
@@ -57,7 +57,7 @@ namespace ZalraNo {
 					throw new AlfaCoreException(Tr.Translate("The value of the Email Queue Manager Sleep Time attribute is invalid."));
 			}
 			catch (Exception E) {
-				LogHelper.WriteDebug(LogSubjects.GENERAL_FLOW, E.Message, E);
+				LogHelper.WriteDebug(LogSubjects.General, E.Message, E);
 				tabControl.SelectedTab = tabOverview;
 				txtEmailServerTime.Focus();
 				throw new AlfaCoreException(Tr.Translate("The value of the Email Queue Manager Sleep Time attribute is invalid."));
@@ -71,7 +71,7 @@ namespace ZalraNo {
 					SecurityUtils.ValidateEMail(edtServerSettingsSystemMailAccount.Text.Trim());
 				}
 				catch (Exception E) {
-					LogHelper.WriteDebug(LogSubjects.GENERAL_FLOW, E.Message, E);
+					LogHelper.WriteDebug(LogSubjects.General, E.Message, E);
 					tabControl.SelectedTab = tabServerSettings;
 					edtServerSettingsSystemMailAccount.Focus();
 					throw new AlfaCoreException(Tr.Translate("The System Mail Account parameter' contains an incorrect email address."));
@@ -87,7 +87,7 @@ namespace ZalraNo {
 					SecurityUtils.ValidateEMail(edtServerSettingsTestMailAccount.Text.Trim());
 				}
 				catch (Exception E) {
-					LogHelper.WriteDebug(LogSubjects.GENERAL_FLOW, E.Message, E);
+					LogHelper.WriteDebug(LogSubjects.General, E.Message, E);
 					tabControl.SelectedTab = tabServerSettings;
 					edtServerSettingsTestMailAccount.Focus();
 					throw new AlfaCoreException(Tr.Translate("The Test Mail Account parameter contains an incorrect email address."));
@@ -103,7 +103,7 @@ namespace ZalraNo {
 					SecurityUtils.ValidateEMail(edtServerSettingsFailoverMailAccount.Text.Trim());
 				}
 				catch (Exception E) {
-					LogHelper.WriteDebug(LogSubjects.GENERAL_FLOW, E.Message, E);
+					LogHelper.WriteDebug(LogSubjects.General, E.Message, E);
 					tabControl.SelectedTab = tabServerSettings;
 					edtServerSettingsFailoverMailAccount.Focus();
 					throw new AlfaCoreException(Tr.Translate("The Failover Mail Account parameter contains an incorrect email address."));
@@ -213,9 +213,9 @@ namespace ZalraNo {
 			var dataSet = new AlfaDataSet();
 			dataSet.AddColumn("Subject", AlfaValueType.Text, true);
 			dataSet.AddColumn("Level", AlfaValueType.Text, true);
-			dataSet.AddColumn("File", AlfaValueType.Logical, true);
-			dataSet.AddColumn("External", AlfaValueType.Logical, true);
-			dataSet.AddColumn("Event", AlfaValueType.Logical, true);
+			dataSet.AddColumn("File", AlfaValueType.Boolean, true);
+			dataSet.AddColumn("External", AlfaValueType.Boolean, true);
+			dataSet.AddColumn("Event", AlfaValueType.Boolean, true);
 
 			//	Initialize the Information:
 			dataSet.Info = new AlfaDataSetInfo();
@@ -228,7 +228,7 @@ namespace ZalraNo {
 			dataSet.Info.CreateColInfo(Tr.Translate("Event"), dataSet.GetColIndex("Event"), 30, false);
 
 			//	Load the grid:
-			foreach (var item in EnumCommonExtensions.ToEnumerable<LogSubjects>().Where(item => item != LogSubjects.None && item != LogSubjects.NETWORKING)) {
+			foreach (var item in EnumCommonExtensions.ToEnumerable<LogSubjects>().Where(item => item != LogSubjects.None && item != LogSubjects.Server)) {
 				var curLogItem = alias.LogConfig.GetItemOrDefault(item);
 				var row = dataSet.AddEmptyRow();
 				row.Tag = curLogItem;

@@ -141,7 +141,7 @@ namespace ZalraNo
 				assemblyDs.SelectionMode = DataSetSelMode.MULTIPLE;
 				// Version is not a database column; it is added locally and filled row by row
 				// below.
-				assemblyDs.AddColumn("Version", AlfaValueType.STRING, false);
+				assemblyDs.AddColumn("Version", AlfaValueType.String, false);
 				assemblyDs.Info.CreateColInfo(Tr.Translate("Version"), assemblyDs.GetColIndex("Version"), 50,true).Alignment = QuanoLix.HorizontalAlignment.Center;
 				for(int i = 0; i < assemblyDs.Rows.Count;i++)
 				{

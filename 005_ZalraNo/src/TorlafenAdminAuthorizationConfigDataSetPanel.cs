@@ -37,7 +37,7 @@ namespace ZalraNo
                 aCreateBtn_Click;
             AddButton(ButtonOperation.Edit, null, false, false).Click +=
                 anEditBtn_Click;
-            ToolStripDropDownButton actions = AddDropDownButton(ButtonOperation.Actions, Tr.Translate("Action"), true, true);
+            ToolStripDropDownButton actions = AddDropDownButton(ButtonOperation.Action, Tr.Translate("Action"), true, true);
             ToolStripItem allowAllItem = AddDropDownItem(actions, Tr.Translate("Allow All Domains"), true, false);
             ((ToolStripMenuItem)allowAllItem).Checked = bAllowAll;
             allowAllItem.Click += anActionAllowAllBtn_Click;

@@ -125,7 +125,7 @@ namespace ZalraNo
             string sRenewalDays = Tr.Translate("Renewal Days");
             string sLCount = Tr.Translate("Licensed Count");
             string sECount = Tr.Translate("Exceeded Count");
-            oDs.AddColumn(sRowNo, AlfaValueType.Int, false);
+            oDs.AddColumn(sRowNo, AlfaValueType.Integer, false);
             oDs.AddColumn(sLicType, AlfaValueType.String, true);
             oDs.AddColumn(sGName, AlfaValueType.String, false);
             oDs.AddColumn(sItemName, AlfaValueType.String, false);
@@ -206,7 +206,7 @@ namespace ZalraNo
             // the stored value is returned unchanged.
             if (!string.IsNullOrWhiteSpace(sActive))
                 checkSum = AlfaSymmetricCryptographyManager.DecryptDataFromString(checkSum, "");
-            if (anPolicyType == AlfaLicensePolicyTypes.UserCount)
+            if (anPolicyType == AlfaLicensePolicyTypes.UserLoginPolicy)
             {
                 //get current user count
                 var oLicRef= oAlfaLicContDs.GetReference(iRow, "REFSTR");
@@ -234,7 +234,7 @@ namespace ZalraNo
                 return iResult;
             if (string.IsNullOrWhiteSpace(sConsumptionQuery))
                 return iResult;
-            LogHelper.WriteInfo(LogSubjects.Super, "License calculation query '" + sConsumptionQuery + "'");
+            LogHelper.WriteInfo(LogSubjects.General, "License calculation query '" + sConsumptionQuery + "'");
             AlfaDataSet oAlfaLicContDs = oAlfaModelSource.GetDataSetSql(sConsumptionQuery);
             string sColName = "icount";
             // Falls back to the first column when there is no "icount" column, so any single-value

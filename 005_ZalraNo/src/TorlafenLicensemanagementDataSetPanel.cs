@@ -66,15 +66,15 @@ namespace ZalraNo
         /// </summary>
         protected override void AddActionBarButtons()
         {
-            var viewbtn = AddButton(ButtonOperation.Ok, AlfaLicenseConstants.ALFALIC_TXT_VIEWHEADER, Tr.Translate("View License Content"), false);
+            var viewbtn = AddButton(ButtonOperation.Confirm, AlfaLicenseConstants.ALFALIC_TXT_VIEWHEADER, Tr.Translate("View License Content"), false);
             viewbtn.Click += OnViewBtnClicked;
-            var addLicbtn = AddButton(ButtonOperation.Ok, Tr.Translate("Upload License"), Tr.Translate("Upload New License Content"), true,false);
+            var addLicbtn = AddButton(ButtonOperation.Confirm, Tr.Translate("Upload License"), Tr.Translate("Upload New License Content"), true,false);
             addLicbtn.Click += OnAddBtnClicked;
-            var addLicFilebtn = AddButton(ButtonOperation.Ok, Tr.Translate("Upload License File"), Tr.Translate("Upload New License Content as File"), true, false);
+            var addLicFilebtn = AddButton(ButtonOperation.Confirm, Tr.Translate("Upload License File"), Tr.Translate("Upload New License Content as File"), true, false);
             addLicFilebtn.Click += OnAddFileBtnClicked;
-            var systemUniqueIdentifierLoadbtn = AddButton(ButtonOperation.Ok, Tr.Translate("Briritor System ID"), Tr.Translate("Read Briritor System ID"), true, false);
+            var systemUniqueIdentifierLoadbtn = AddButton(ButtonOperation.Confirm, Tr.Translate("Briritor System ID"), Tr.Translate("Read Briritor System ID"), true, false);
             systemUniqueIdentifierLoadbtn.Click += OnReadSystemUniqueIdBtnClicked;
-            var allLicenseStatisticsbtn = AddButton(ButtonOperation.Ok, Tr.Translate("Generate License Usage"), Tr.Translate("Save current license usage"), true, false);
+            var allLicenseStatisticsbtn = AddButton(ButtonOperation.Confirm, Tr.Translate("Generate License Usage"), Tr.Translate("Save current license usage"), true, false);
             allLicenseStatisticsbtn.Click += OnLicenseUsageReportGenerateBtnClicked;
         }
 
@@ -205,7 +205,7 @@ namespace ZalraNo
                 // A tracker failure is only logged; the success message is still shown.
                 if (!AlfaRunTimeEnv.LicenseManager.CreateUsageTracker(saveFilename, string.Empty, new List<string>()))
                 {
-                    LogHelper.WriteError(LogSubjects.Webportals, "Unable to create usage tracker");
+                    LogHelper.WriteError(LogSubjects.WebApplication, "Unable to create usage tracker");
                 }
                 System.Windows.Forms.MessageBox.Show(string.Format(Tr.Translate("The file {0} has been successfully generated."), tmpSaveFilename), msgCaption, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
@@ -216,7 +216,7 @@ namespace ZalraNo
                 // and the message shows no file name.
                 System.Windows.Forms.MessageBox.Show(string.Format(Tr.Translate("The file {0} cannot not be created."), tmpSaveFilename), msgCaption, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
-                LogHelper.WriteError(LogSubjects.Webportals, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.WebApplication, ex.Message, ex);
             }
         }
         #endregion protected methods

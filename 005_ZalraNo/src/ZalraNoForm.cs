@@ -906,7 +906,7 @@ namespace ZalraNo
 				LogWriterBase.RegisterLogSource(alias.LogConfig.LogSourceName);
 				AlfaRunTimeEnv.InitBriritorLogging(alias);
 				string log = string.Format(Tr.Translate("Event logger '{0}' has been successfully registered."), alias.LogConfig.LogSourceName);
-				LogHelper.WriteInfo(LogSubjects.AlfaMeta, log);
+				LogHelper.WriteInfo(LogSubjects.Model, log);
 				AlfaGui.ShowInfo(log);
 			}
 			catch (Exception ex)
@@ -1876,7 +1876,7 @@ namespace ZalraNo
 
 			// Offered only for an alias that is not connected and uses the driver type tested
 			// here.
-			entry.Enabled = alias.DatabaseDriver == AlfaDbDriverType.Briritor && !IsConnected(alias);
+			entry.Enabled = alias.DatabaseDriver == AlfaDbDriverType.SqlServer && !IsConnected(alias);
 		}
 
 		private void CmRestoreDB(AlfaUniEntry entry)
@@ -2282,7 +2282,7 @@ namespace ZalraNo
 							this.ms.ServiceProvider = _serviceProvider;
 							AlfaRunTimeEnv.ModelSource = ms;
 
-							ms.AlfaProduct = AlfaProducts.ZalraNo;
+							ms.AlfaProduct = AlfaProducts.Admin;
 						}
 						if (ms.DB == null || !ms.DB.IsOpen())
 						{
@@ -2380,7 +2380,7 @@ namespace ZalraNo
 						{
 							this.ms = new AlfaModelSource(true);
 							this.ms.ServiceProvider = _serviceProvider;
-							ms.AlfaProduct = AlfaProducts.ZalraNo;
+							ms.AlfaProduct = AlfaProducts.Admin;
 							AlfaRunTimeEnv.ModelSource = ms;
 						}
 						if (ms.DB == null || !ms.DB.IsOpen())
@@ -2469,7 +2469,7 @@ namespace ZalraNo
 					this.ms.ServiceProvider = _serviceProvider;
 					AlfaRunTimeEnv.ModelSource = ms;
 
-					ms.AlfaProduct = AlfaProducts.ZalraNo;
+					ms.AlfaProduct = AlfaProducts.Admin;
 				}
 				if (ms.DB == null || !ms.DB.IsOpen())
 				{
@@ -2561,7 +2561,7 @@ namespace ZalraNo
 
 			AlfaRunTimeEnv.ModelSource = ms;
 
-			ms.AlfaProduct = AlfaProducts.ZalraNo;
+			ms.AlfaProduct = AlfaProducts.Admin;
 		}
 
 		private void OpenModelSource(AlfaMSAlias anAlias, AlfaLoginInfo anUserLoginInfo)
@@ -2577,12 +2577,12 @@ namespace ZalraNo
 				ms.ServerAlias = aliasManager.Aliases.FindByName(localAlias.ApplicationServer.ServerAlias);
 			}
 
-			AlfaRunTimeEnv.AlfaMode = AlfaMode.SingleUser;
+			AlfaRunTimeEnv.AlfaMode = AlfaMode.Standalone;
 			// The credentials go onto localAlias after the sysadmin login info was built from it,
 			// and before Start.
 			localAlias.DatabaseUserName = anUserLoginInfo.Username;
 			localAlias.DatabaseUserPassword = anUserLoginInfo.Password;
-			ms.AlfaProduct = AlfaProducts.ZalraNo;
+			ms.AlfaProduct = AlfaProducts.Admin;
 			ms.Start(aLoginInfo, true, false, false);
 			AlfaTranslationServicesManager.InitTranslationServicesConfig(ms);
 			AlfaRunTimeEnv.Alias = aLoginInfo.Alias;
@@ -2605,7 +2605,7 @@ namespace ZalraNo
 			AlfaLoginInfo loginInfo = AlfaLoginInfo.CreateSysAdminLoginInfo(anAlias);
 			AlfaRunTimeEnv.ModelSource = ms;
 
-			ms.AlfaProduct = AlfaProducts.ZalraNo;
+			ms.AlfaProduct = AlfaProducts.Admin;
 			return loginInfo;
 		}
 

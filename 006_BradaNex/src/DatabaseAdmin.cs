@@ -710,7 +710,7 @@ namespace BradaNex
 
             try
             {
-                LogHelper.WriteInfo(LogSubjects.Console, "Trigger Monitoring Event");
+                LogHelper.WriteInfo(LogSubjects.Application, "Trigger Monitoring Event");
 
                 AEMF_EventTemplate eventTemplate = ms.EventManager.ReadObject("MonitoringEventSingle") as AEMF_EventTemplate;
                 if (eventTemplate == null)
@@ -742,11 +742,11 @@ namespace BradaNex
                 {
                     if (eventTemplate.ExecuteImmediately)
                     {
-                        LogHelper.WriteInfo(LogSubjects.Console, Tr.Translate("Single monitoring event executed successfully."));
+                        LogHelper.WriteInfo(LogSubjects.Application, Tr.Translate("Single monitoring event executed successfully."));
                     }
                     else
                     {
-                        LogHelper.WriteInfo(LogSubjects.Console, Tr.Translate("Single monitoring event registered successfully."));
+                        LogHelper.WriteInfo(LogSubjects.Application, Tr.Translate("Single monitoring event registered successfully."));
                     }
                 }
                 else
@@ -760,7 +760,7 @@ namespace BradaNex
                     {
                         errorMsg = Tr.Translate("Single monitoring event registration time-out has expired.");
                     }
-                    LogHelper.WriteError(LogSubjects.Console, errorMsg);
+                    LogHelper.WriteError(LogSubjects.Application, errorMsg);
                     // ev is assigned by the background task and may still be null if registration
                     // has not returned yet. In that case the timeout is only logged and nothing is
                     // written to the event.
@@ -772,7 +772,7 @@ namespace BradaNex
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.Console, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.Application, ex.Message, ex);
             }
         }
         
@@ -784,23 +784,23 @@ namespace BradaNex
                 throw new AlfaException(string.Format(Tr.Translate("Event template {0} not found"), "MonitoringEventCyclic"));
             }
 
-            LogHelper.WriteInfo(LogSubjects.Console, Tr.Translate("Trigger cyclic monitoring event."));
+            LogHelper.WriteInfo(LogSubjects.Application, Tr.Translate("Trigger cyclic monitoring event."));
             // Unlike the single event, registration here is waited on synchronously with no
             // timeout. The message depends only on the template's ExecuteImmediately flag.
             ms.EventManager.RegisterEvent("MonitoringEventCyclic");
             if (eventTemplate.ExecuteImmediately)
             {
-                LogHelper.WriteInfo(LogSubjects.Console, Tr.Translate("Cyclic monitoring event was successfully executed."));
+                LogHelper.WriteInfo(LogSubjects.Application, Tr.Translate("Cyclic monitoring event was successfully executed."));
                 return;
             }
-            LogHelper.WriteInfo(LogSubjects.Console, Tr.Translate("Cyclic monitoring event was successfully registered."));
+            LogHelper.WriteInfo(LogSubjects.Application, Tr.Translate("Cyclic monitoring event was successfully registered."));
         }
 
         public void StopMonitoringEventCyclic(AlfaInterfaceArguments arguments)
         {
-            LogHelper.WriteInfo(LogSubjects.Console, Tr.Translate("Stop the cyclic monitoring event."));
+            LogHelper.WriteInfo(LogSubjects.Application, Tr.Translate("Stop the cyclic monitoring event."));
             ms.EventManager.StopEvents("MonitoringEventCyclic");
-            LogHelper.WriteInfo(LogSubjects.Console, Tr.Translate("The execution of the cyclic event was successfully stopped."));
+            LogHelper.WriteInfo(LogSubjects.Application, Tr.Translate("The execution of the cyclic event was successfully stopped."));
         }
 
         public void DeleteClassTableContent(AlfaInterfaceArguments arguments)

@@ -392,7 +392,7 @@ namespace BradaNex
 
 							AlfaRunTimeEnv.InitBriritorLogging(alsArchive);
 							this.ms.AlfaProduct = AlfaProducts.Explorer;
-							AlfaRunTimeEnv.AlfaMode = AlfaMode.DataServer;
+							AlfaRunTimeEnv.AlfaMode = AlfaMode.Server;
 							this.ms.Start(liArchive, true, true, false);
 
 							this.logWriter.WriteInfo("Archives " + this.ms.Alias.Name + " database.");
@@ -476,7 +476,7 @@ namespace BradaNex
 								try
 								{
 									this.ms.AlfaProduct = AlfaProducts.Explorer;
-									AlfaRunTimeEnv.AlfaMode = AlfaMode.DataServer;
+									AlfaRunTimeEnv.AlfaMode = AlfaMode.Server;
 									this.ms.Start(liRestore, true, true, false);
 								}
 								catch (Exception e)
@@ -1270,7 +1270,7 @@ namespace BradaNex
 
 						AlfaRunTimeEnv.InitBriritorLogging(targetMsAlias);
 						this.ms.AlfaProduct = AlfaProducts.Explorer;
-						AlfaRunTimeEnv.AlfaMode = AlfaMode.DataServer;
+						AlfaRunTimeEnv.AlfaMode = AlfaMode.Server;
 						this.ms.Start(liLicenseRescan, true, true, true);
 						this.ms.RescanLicense();
 						licenseData.AppendLine("License rescan completed.");
@@ -1518,7 +1518,7 @@ namespace BradaNex
 				, TeamsWebhookNoAuth = false
 				, JobsQueue = JobsQueueTypes.Inline
 				, SearchIndexDir = "D:\\Program Files (x86)\\ZensaZo\\Briritor\\Programs\\Help\\IndexDir"
-				, GuiMode = AlfaGuiMode.Manipulative
+				, GuiMode = AlfaGuiMode.Gui_30
 				, EnableUserActivityTracking = true
 				, TrackUsageDir = "D:\\_UsageTracking"
 				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.AfterConfirmation
@@ -1610,21 +1610,21 @@ namespace BradaNex
 			// Each LogItem is built with LogSubjects.All and then gets its real Subject from the
 			// initializer. The Subject set in the initializer is the one that counts.
 			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = QuanoLix.LogSubjects.All, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.DbAccess, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Admin, Level = QuanoLix.LogLevelDepth.Debug, File = false, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.AdifMon, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Json, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.PasswordGeneration, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Database, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Settings, Level = QuanoLix.LogLevelDepth.Debug, File = false, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.ADIF, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Data, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.ResetPassword, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
 			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Query, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Portlet, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.PresentationUsage, Level = QuanoLix.LogLevelDepth.Debug, File = false, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Presentation, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Presentation, Level = QuanoLix.LogLevelDepth.Debug, File = false, External = false, Event = false });
 			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Report, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.ServerApi, Level = QuanoLix.LogLevelDepth.Debug, File = false, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.REST, Level = QuanoLix.LogLevelDepth.Debug, File = false, External = false, Event = false });
 			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Application, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
 			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Audit, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.ExpandSecurity, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
 			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Security, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.WebAPI, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Security, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.REST, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
 			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = (LogSubjects)32768L, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
 			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = (LogSubjects)64L, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
 
@@ -1696,7 +1696,7 @@ namespace BradaNex
 				, TeamsWebhookNoAuth = false
 				, JobsQueue = JobsQueueTypes.Queued
 				, SearchIndexDir = "D:\\Program Files (x86)\\ZensaZo\\Briritor\\Programs\\Help\\IndexDir"
-				, GuiMode = AlfaGuiMode.Manipulative
+				, GuiMode = AlfaGuiMode.Gui_30
 				, EnableUserActivityTracking = true
 				, TrackUsageDir = "D:\\_UsageTracking"
 				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.Server
@@ -1761,19 +1761,19 @@ namespace BradaNex
 				, RunningEnvironment = ""
 				, AnalyzeDllDependenciesOnLoad = false}
 			};
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.DbAccess, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Admin, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.AdifMon, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Json, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.PasswordGeneration, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Database, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Settings, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.ADIF, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Data, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.ResetPassword, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
 			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Query, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Portlet, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.PresentationUsage, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Presentation, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Presentation, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
 			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Report, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.ServerApi, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.REST, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
 			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Application, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
 			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Audit, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.ExpandSecurity, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Security, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
 			man.Aliases.Add(newAlias);
 		}
 
@@ -1827,7 +1827,7 @@ namespace BradaNex
 				, Collaboration = true
 				, TeamsWebhookNoAuth = false
 				, JobsQueue = JobsQueueTypes.Queued
-				, GuiMode = AlfaGuiMode.Manipulative
+				, GuiMode = AlfaGuiMode.Gui_30
 				, EnableUserActivityTracking = false
 				, TrackUsageDir = ""
 				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.Server
@@ -1956,7 +1956,7 @@ namespace BradaNex
 				, TeamsWebhookNoAuth = false
 				, JobsQueue = JobsQueueTypes.Queued
 				, SearchIndexDir = "D:\\Program Files (x86)\\ZensaZo\\Briritor\\Programs\\Help\\IndexDir"
-				, GuiMode = AlfaGuiMode.Manipulative
+				, GuiMode = AlfaGuiMode.Gui_30
 				, EnableUserActivityTracking = true
 				, TrackUsageDir = "D:\\_UsageTracking"
 				, TrackPresentationUsage = PresentationUsageManager.StorageTypes.Server
@@ -2027,19 +2027,19 @@ namespace BradaNex
 			// ServerOptions already holding a collection.
 			newAlias.ServerOptions.ServerVars.Add("LOCALSERVER", "https://customer.cloud.example");
 
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.DbAccess, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Admin, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.AdifMon, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Json, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.PasswordGeneration, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Database, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Settings, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.ADIF, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Data, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.ResetPassword, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
 			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Query, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Portlet, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.PresentationUsage, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Presentation, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Presentation, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
 			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Report, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.ServerApi, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.REST, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
 			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Application, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
 			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Audit, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
-			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.ExpandSecurity, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
+			newAlias.LogConfig.Items.Add(new LogItem(QuanoLix.LogSubjects.All) { Subject = LogSubjects.Security, Level = QuanoLix.LogLevelDepth.Debug, File = true, External = false, Event = false });
 			man.Aliases.Add(newAlias);
 		}
 		#endregion

@@ -98,8 +98,8 @@ namespace Briritor.Extensions.APIGatewayInterface
             }
             catch (Exception ex)
             {
-                string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.Alfatross);
-                FileHelper.WriteLogs(logMessage, anImport.LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.APIG);
+                FileHelper.WriteLogs(logMessage, anImport.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 throw new AlfaDataGetterException(logMessage);
             }
         }
@@ -131,8 +131,8 @@ namespace Briritor.Extensions.APIGatewayInterface
                             HttpResponseMessage countResult = MakeSyncPostRequest(cdConnection.ServerUrl + cdConnection.BasePath, "search/_count", _headers, content, cdConnection.Attributes, cdConnection.ActiveProxyInfo, cdConnection.ServiceCertificatePath);
                             if (!countResult.IsSuccessStatusCode)
                             {
-                                string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(countResult, AlfaExtensions.Alfatross, true);
-                                FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                                string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(countResult, AlfaExtensions.APIG, true);
+                                FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                                 throw new AlfaDataGetterException(logMessage);
                             }
                             pageSize = JsonUtils.DeserializeObject<SearchContext.SearchPageSize>(countResult.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars());
@@ -153,8 +153,8 @@ namespace Briritor.Extensions.APIGatewayInterface
                             HttpResponseMessage response = MakeSyncPostRequest(cdConnection.ServerUrl + cdConnection.BasePath, "search", _headers, content, cdConnection.Attributes, cdConnection.ActiveProxyInfo, cdConnection.ServiceCertificatePath);
                             if (!response.IsSuccessStatusCode)
                             {
-                                string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.Alfatross, false);
-                                FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                                string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIG, false);
+                                FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                                 throw new AlfaDataGetterException(logMessage);
                             }
                             var data = JsonUtils.DeserializeObject<Data>(response.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars());
@@ -230,8 +230,8 @@ namespace Briritor.Extensions.APIGatewayInterface
                             HttpResponseMessage countResult = MakeSyncPostRequest(cdConnection.ServerUrl + cdConnection.BasePath, "search/_count", _headers, content, cdConnection.Attributes, cdConnection.ActiveProxyInfo, cdConnection.ServiceCertificatePath);
                             if (!countResult.IsSuccessStatusCode)
                             {
-                                string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(countResult, AlfaExtensions.Alfatross, true);
-                                FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                                string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(countResult, AlfaExtensions.APIG, true);
+                                FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                                 throw new AlfaDataGetterException(logMessage);
                             }
                             pageSize = JsonUtils.DeserializeObject<SearchContext.SearchPageSize>(countResult.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars());
@@ -253,8 +253,8 @@ namespace Briritor.Extensions.APIGatewayInterface
                             HttpResponseMessage response = MakeSyncPostRequest(cdConnection.ServerUrl + cdConnection.BasePath, "search", _headers, content, cdConnection.Attributes, cdConnection.ActiveProxyInfo, cdConnection.ServiceCertificatePath);
                             if (!response.IsSuccessStatusCode)
                             {
-                                string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.Alfatross, true);
-                                FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                                string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIG, true);
+                                FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                                 throw new AlfaDataGetterException(logMessage);
                             }
                             var data = JsonUtils.DeserializeObject<Data>(response.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars());
@@ -290,8 +290,8 @@ namespace Briritor.Extensions.APIGatewayInterface
                     HttpResponseMessage response = MakeSyncGetRequest(cdConnection.ServerUrl + cdConnection.BasePath, "applications", _headers, cdConnection.Attributes, cdConnection.ActiveProxyInfo, cdConnection.ServiceCertificatePath);
                     if (!response.IsSuccessStatusCode)
                     {
-                        string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.Alfatross, true);
-                        FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                        string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIG, true);
+                        FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                         throw new AlfaDataGetterException(logMessage);
                     }
                     var data = JsonUtils.DeserializeObject<Data>(response.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars());
@@ -335,8 +335,8 @@ namespace Briritor.Extensions.APIGatewayInterface
                             HttpResponseMessage countResult = MakeSyncPostRequest(cdConnection.ServerUrl + cdConnection.BasePath, "search/_count", _headers, content, cdConnection.Attributes, cdConnection.ActiveProxyInfo, cdConnection.ServiceCertificatePath);
                             if (!countResult.IsSuccessStatusCode)
                             {
-                                string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(countResult, AlfaExtensions.Alfatross, true);
-                                FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                                string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(countResult, AlfaExtensions.APIG, true);
+                                FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                                 throw new AlfaDataGetterException(logMessage);
                             }
                             pageSize = JsonUtils.DeserializeObject<SearchContext.SearchPageSize>(countResult.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars());
@@ -357,8 +357,8 @@ namespace Briritor.Extensions.APIGatewayInterface
                             HttpResponseMessage response = MakeSyncPostRequest(cdConnection.ServerUrl + cdConnection.BasePath, "search", _headers, content, cdConnection.Attributes, cdConnection.ActiveProxyInfo, cdConnection.ServiceCertificatePath);
                             if (!response.IsSuccessStatusCode)
                             {
-                                string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.Alfatross, true);
-                                FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                                string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIG, true);
+                                FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                                 throw new AlfaDataGetterException(logMessage);
                             }
                             var data = JsonUtils.DeserializeObject<Data>(response.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars());
@@ -397,8 +397,8 @@ namespace Briritor.Extensions.APIGatewayInterface
                 HttpResponseMessage countResult = MakeSyncPostRequest(cdConnection.ServerUrl + cdConnection.BasePath, "search/_count", _headers, content, cdConnection.Attributes, cdConnection.ActiveProxyInfo, cdConnection.ServiceCertificatePath);
                 if (!countResult.IsSuccessStatusCode)
                 {
-                    string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(countResult, AlfaExtensions.Alfatross, true);
-                    FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(countResult, AlfaExtensions.APIG, true);
+                    FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                     throw new AlfaDataGetterException(logMessage);
                 }
                 pageSize = JsonUtils.DeserializeObject<SearchContext.SearchPageSize>(countResult.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars());
@@ -419,8 +419,8 @@ namespace Briritor.Extensions.APIGatewayInterface
                     HttpResponseMessage response = MakeSyncPostRequest(cdConnection.ServerUrl + cdConnection.BasePath, "search", _headers, content, cdConnection.Attributes, cdConnection.ActiveProxyInfo, cdConnection.ServiceCertificatePath);
                     if (!response.IsSuccessStatusCode)
                     {
-                        string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.Alfatross, true);
-                        FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                        string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIG, true);
+                        FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                         throw new AlfaDataGetterException(logMessage);
                     }
                     var data = JsonUtils.DeserializeObject<GlobalPolicyWrapper>(response.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars());
@@ -439,8 +439,8 @@ namespace Briritor.Extensions.APIGatewayInterface
                 HttpResponseMessage response = MakeSyncGetRequest(cdConnection.ServerUrl + cdConnection.BasePath, $"policies/{pol.id}/apis", _headers, cdConnection.Attributes, cdConnection.ActiveProxyInfo, cdConnection.ServiceCertificatePath);
                 if (!response.IsSuccessStatusCode)
                 {
-                    string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.Alfatross, true);
-                    FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIG, true);
+                    FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                     throw new AlfaDataGetterException(logMessage);
                 }
                 GlobalPolicy data = JsonUtils.DeserializeObject<GlobalPolicy>(response.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars());
@@ -476,8 +476,8 @@ namespace Briritor.Extensions.APIGatewayInterface
                         HttpResponseMessage countResult = MakeSyncPostRequest(cdConnection.ServerUrl + cdConnection.BasePath, "search/_count", _headers, content, cdConnection.Attributes, cdConnection.ActiveProxyInfo, cdConnection.ServiceCertificatePath);
                         if (!countResult.IsSuccessStatusCode)
                         {
-                            string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(countResult, AlfaExtensions.Alfatross, true);
-                            FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                            string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(countResult, AlfaExtensions.APIG, true);
+                            FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                             throw new AlfaDataGetterException(logMessage);
                         }
                         pageSize = JsonUtils.DeserializeObject<SearchContext.SearchPageSize>(countResult.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars());
@@ -498,8 +498,8 @@ namespace Briritor.Extensions.APIGatewayInterface
                         HttpResponseMessage response = MakeSyncPostRequest(cdConnection.ServerUrl + cdConnection.BasePath, "search", _headers, content, cdConnection.Attributes, cdConnection.ActiveProxyInfo, cdConnection.ServiceCertificatePath);
                         if (!response.IsSuccessStatusCode)
                         {
-                            string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.Alfatross, true);
-                            FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                            string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIG, true);
+                            FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                             throw new AlfaDataGetterException(logMessage);
                         }
                         var data = JsonUtils.DeserializeObject<Data>(response.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars());
@@ -571,8 +571,8 @@ namespace Briritor.Extensions.APIGatewayInterface
                             HttpResponseMessage response = MakeSyncGetRequest(cdConnection.ServerUrl + cdConnection.BasePath, uri, _headers, cdConnection.Attributes, cdConnection.ActiveProxyInfo, cdConnection.ServiceCertificatePath);
                             if (!response.IsSuccessStatusCode)
                             {
-                                string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.Alfatross, true);
-                                FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                                string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIG, true);
+                                FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                                 throw new AlfaDataGetterException(logMessage);
                             }
                             var data = JsonConvert.DeserializeObject<Data>(response.Content.ReadAsStringAsync().Result, settings);
@@ -641,8 +641,8 @@ namespace Briritor.Extensions.APIGatewayInterface
                             HttpResponseMessage response = MakeSyncGetRequest(cdConnection.ServerUrl + cdConnection.BasePath, uri, _headers, cdConnection.Attributes, cdConnection.ActiveProxyInfo, cdConnection.ServiceCertificatePath);
                             if (!response.IsSuccessStatusCode)
                             {
-                                string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.Alfatross, true);
-                                FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                                string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIG, true);
+                                FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                                 throw new AlfaDataGetterException(logMessage);
                             }
                             var data = JsonUtils.DeserializeObject<Data>(response.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars());
@@ -676,8 +676,8 @@ namespace Briritor.Extensions.APIGatewayInterface
                     HttpResponseMessage response = MakeSyncGetRequest(cdConnection.ServerUrl + cdConnection.BasePath, uri, _headers, attr, cdConnection.ActiveProxyInfo, cdConnection.ServiceCertificatePath);
                     if (!response.IsSuccessStatusCode)
                     {
-                        string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.Alfatross, true);
-                        FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                        string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIG, true);
+                        FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                         throw new AlfaDataGetterException(logMessage);
                     }
                     var data = JsonUtils.DeserializeObject<Data>(response.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars());
@@ -707,8 +707,8 @@ namespace Briritor.Extensions.APIGatewayInterface
                     HttpResponseMessage response = MakeSyncGetRequest(cdConnection.ServerUrl + cdConnection.BasePath, uri, _headers, attr, cdConnection.ActiveProxyInfo, cdConnection.ServiceCertificatePath);
                     if (!response.IsSuccessStatusCode)
                     {
-                        string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.Alfatross, true);
-                        FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                        string logMessage = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIG, true);
+                        FileHelper.WriteLogs(logMessage, extLogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                         throw new AlfaDataGetterException(logMessage);
                     }
                     var data = JsonConvert.DeserializeObject<Data>(response.Content.ReadAsStringAsync().Result, settings);

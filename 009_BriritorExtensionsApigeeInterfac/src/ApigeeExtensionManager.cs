@@ -85,9 +85,9 @@ namespace Briritor.Extensions.ApigeeInterface
             catch (Exception e)
             {
                 error = new ErrorState();
-                error.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.ApigeeInterface);
+                error.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.APIGEE);
                 error.Error = AppError.Critical;
-                FileHelper.WriteLogs(error.Message, Cntx.LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                FileHelper.WriteLogs(error.Message, Cntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
             }
             return error;
         }
@@ -477,7 +477,7 @@ namespace Briritor.Extensions.ApigeeInterface
             }
             row.Values[ds.GetColIndex("DBConnRef")].Set(new AlfaReference(api.databaseConnection));
 
-            row.Tag = AlfaExtensions.ApigeeInterface;
+            row.Tag = AlfaExtensions.APIGEE;
 
             if (!AlfaReference.IsNullOrEmpty(api.AlfaRef))
             {
@@ -554,7 +554,7 @@ namespace Briritor.Extensions.ApigeeInterface
                         continue;
                     }
 
-                    row.Tag = AlfaExtensions.ApigeeInterface;
+                    row.Tag = AlfaExtensions.APIGEE;
 
                     if (string.IsNullOrWhiteSpace(icUsage.ExternalID))
                     {
@@ -791,7 +791,7 @@ namespace Briritor.Extensions.ApigeeInterface
                     {
                         if (AlfaReference.IsNullOrEmpty(iCusage.Connection))
                         {
-                            throw new AlfaDataGetterException(APIExManager.GetExceptionMessage(ExtensionsTr.Translate("Assign a valid database connection to the service.", true), AlfaExtensions.ApigeeInterface));
+                            throw new AlfaDataGetterException(APIExManager.GetExceptionMessage(ExtensionsTr.Translate("Assign a valid database connection to the service.", true), AlfaExtensions.APIGEE));
                         }
 
                         dbConnection = iCusage.Connection;
@@ -835,7 +835,7 @@ namespace Briritor.Extensions.ApigeeInterface
 
                         if (!response.IsSuccessStatusCode)
                         {
-                            throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaExtensions.ApigeeInterface, false));
+                            throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIGEE, false));
                         }
 
                         OpenAPI2 openApi = JsonConvert.DeserializeObject<OpenAPI2>(apiManager.GenerateOpenApi(Cntx, refs[i]));
@@ -862,7 +862,7 @@ namespace Briritor.Extensions.ApigeeInterface
 
                         if (!response2.IsSuccessStatusCode)
                         {
-                            throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response2, AlfaExtensions.ApigeeInterface, false));
+                            throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response2, AlfaExtensions.APIGEE, false));
                         }
 
                         // Revision 1 is always recorded, matching the first revision of a newly
@@ -986,7 +986,7 @@ namespace Briritor.Extensions.ApigeeInterface
             foreach (ApigeeDBConnection con in list)
             {
                 AlfaExtensionConnection connection = new AlfaExtensionConnection();
-                connection.Extension = AlfaExtensions.ApigeeInterface;
+                connection.Extension = AlfaExtensions.APIGEE;
                 connection.Name = con.Name;
                 connection.Reference = new AlfaReference(con.REFSTR);
 
@@ -1099,7 +1099,7 @@ namespace Briritor.Extensions.ApigeeInterface
                                 {
                                     error = new ErrorState();
                                     error.Message = ExtensionsTr.Tr(ExtensionsTr.Translate("Synchronized successfully.", true));
-                                    error.Error = AppError.Success;
+                                    error.Error = AppError.Ok;
                                 }
                             }
                         }
@@ -1109,7 +1109,7 @@ namespace Briritor.Extensions.ApigeeInterface
             catch (Exception e)
             {
                 error = new ErrorState();
-                error.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.ApigeeInterface);
+                error.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.APIGEE);
                 error.Error = AppError.Critical;
                 FileHelper.WriteLogs(error.Message, extLogWriter, AlfaLogEntryTypeEx.Error, null);
             }
@@ -1125,7 +1125,7 @@ namespace Briritor.Extensions.ApigeeInterface
 
             ServiceDataSet.ConstructPreviewDataSet(Cntx, result, props);
             result.AddColumn("Revision", AlfaValueType.String, true);
-            result.AddColumn("Environment", AlfaValueType.ListOfString, true);
+            result.AddColumn("Environment", AlfaValueType.StringArray, true);
 
             string id = ds.GetString(iRow, "SR_ServiceKey");
 
@@ -1249,7 +1249,7 @@ namespace Briritor.Extensions.ApigeeInterface
             catch (Exception e)
             {
                 error = new ErrorState();
-                error.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.ApigeeInterface);
+                error.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.APIGEE);
                 error.Error = AppError.Critical;
                 FileHelper.WriteLogs(error.Message, extLogWriter, AlfaLogEntryTypeEx.Error, null);
                 throw new AlfaSolutionException(error.Message);
@@ -1337,7 +1337,7 @@ namespace Briritor.Extensions.ApigeeInterface
             var response = resty.PostSync();
             if (!response.IsSuccessStatusCode)
             {
-                throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaExtensions.ApigeeInterface, false));
+                throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIGEE, false));
             }
 
             var data = response.Content.ReadAsStringAsync().Result;

@@ -43,7 +43,7 @@ namespace Briritor.Extensions.ApigeeInterface
             {
                 // Errors are stored as recoverable on the presentation object instead of being
                 // thrown, so the page can still render.
-                anObject.ErrorState.Set(ex, AppError.eRecoverable);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -92,7 +92,7 @@ namespace Briritor.Extensions.ApigeeInterface
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.eRecoverable);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

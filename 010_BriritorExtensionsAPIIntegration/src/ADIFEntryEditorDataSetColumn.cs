@@ -13,14 +13,14 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("FieldPath");
             public const string Name = "FieldPath";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 0;
         }
         public static class FieldName
         {
             public static readonly string Header = ExtensionsTr.Translate("Field Name");
             public const string Name = "FieldName";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 1;
         }
         public static class MappingPath
@@ -31,14 +31,14 @@ namespace Briritor.Extensions.APIIntegration
             public static readonly string Header = ExtensionsTr.Translate("Field Mapping Path" +
                 "");
             public const string Name = "MappingPath";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 2;
         }
         public static class PropertyName
         {
             public static readonly string Header = ExtensionsTr.Translate("Property Name");
             public const string Name = "PropertyName";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 3;
         }
         /// <summary>
@@ -48,14 +48,14 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Include");
             public const string Name = "Include";
-            public const AlfaValueType Type = AlfaValueType.AlfaBool;
+            public const AlfaValueType Type = AlfaValueType.Boolean;
             public const int Index = 4;
         }
         public static class DataType
         {
             public static readonly string Header = ExtensionsTr.Translate("Data Type");
             public const string Name = "DataType";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 5;
         }
     }

@@ -9,7 +9,7 @@ namespace Briritor.Extensions.APIIntegration
     /// </summary>
     public class BriritorPropertyInfo
     {
-        public AlfaValueType DataType { get; set; } = AlfaValueType.STRING;
+        public AlfaValueType DataType { get; set; } = AlfaValueType.String;
         public int Size { get; set; } = 32;
         public ADIF_DataType ADIFDataType { get; set; } = ADIF_DataType.Text;
     }

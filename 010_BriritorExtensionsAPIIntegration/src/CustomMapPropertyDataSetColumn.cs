@@ -13,14 +13,14 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Property Name");
             public const string Name = "PropertyName";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 0;
         }
         public static class Path
         {
             public static readonly string Header = ExtensionsTr.Translate("Path");
             public const string Name = "Path";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 1;
         }
         
@@ -31,14 +31,14 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Read From");
             public const string Name = "From";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 2;
         }
         public static class DataType
         {
             public static readonly string Header = ExtensionsTr.Translate("Data Type");
             public const string Name = "DataType";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 3;
         }
     }

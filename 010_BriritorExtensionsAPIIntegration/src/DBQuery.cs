@@ -37,14 +37,14 @@ namespace Briritor.Extensions.APIIntegration
         {
             // Only Name is selected, so the rows suit listing connections but not building full
             // connection objects.
-            AlfaSql sql = new AlfaSql(entryMetamodelName: "GAI_DBConnection", selectedProperties: "Name");
+            AlfaSql sql = new AlfaSql("GAI_DBConnection", "Name");
             var ds = aCntx.ModelSource.GetDataSet(sql);
             return ds;
         }
 
         public static GAIDBConnection GetDBConnection(IAlfaContext aCntx, String dbConnName)
         {
-            AlfaSql sql = new AlfaSql(entryMetamodelName: "GAI_DBConnection", selectedProperties: "Name,Connection,OAuth2RefreshToken,OAuth2Token,Expires_In,LastTokenUpdate");
+            AlfaSql sql = new AlfaSql("GAI_DBConnection", "Name,Connection,OAuth2RefreshToken,OAuth2Token,Expires_In,LastTokenUpdate");
             // Single quotes in the name are doubled so the name stays inside the quoted literal;
             // e.g. O'Neil becomes O''Neil.
             sql.Where = "(AND Name='" + dbConnName?.Replace("'", "''") + "')";

@@ -34,7 +34,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             // Create dataset
             AlfaDataSet ds = new AlfaDataSet();
-            ds.AddColumn(nameof(ResponseMapListDataSetColumn.ClassName), AlfaValueType.AlfaString, true);            
+            ds.AddColumn(nameof(ResponseMapListDataSetColumn.ClassName), AlfaValueType.String, true);            
 
             // Create in-place edit info
             ds.Info = new AlfaDataSetInfo();
@@ -51,11 +51,11 @@ namespace Briritor.Extensions.APIIntegration
             AlfaDataSet ds = new AlfaDataSet();
             // Tree mode lets rows nest, matching the nested elements of a request body.
             ds.IsTree = true;
-            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.Element), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.Mandatory), AlfaValueType.AlfaBool, true);
-            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.Value), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.Key), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.KeyType), AlfaValueType.AlfaString, true);
+            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.Element), AlfaValueType.String, true);
+            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.Mandatory), AlfaValueType.Boolean, true);
+            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.Value), AlfaValueType.String, true);
+            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.Key), AlfaValueType.String, true);
+            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.KeyType), AlfaValueType.String, true);
 
             // Create in-place edit info
             ds.Info = new AlfaDataSetInfo();
@@ -81,14 +81,14 @@ namespace Briritor.Extensions.APIIntegration
             // Create dataset
             AlfaDataSet ds = new AlfaDataSet();
             ds.IsTree = true;
-            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.Element), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.Mandatory), AlfaValueType.AlfaBool, true);
-            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.Value), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.Key), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.KeyType), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.PageStart), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.PageSize), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.PageToken), AlfaValueType.AlfaString, true);
+            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.Element), AlfaValueType.String, true);
+            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.Mandatory), AlfaValueType.Boolean, true);
+            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.Value), AlfaValueType.String, true);
+            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.Key), AlfaValueType.String, true);
+            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.KeyType), AlfaValueType.String, true);
+            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.PageStart), AlfaValueType.String, true);
+            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.PageSize), AlfaValueType.String, true);
+            ds.AddColumn(nameof(OpenAPIEditorDataSetColumn.PageToken), AlfaValueType.String, true);
 
             // Create in-place edit info
             ds.Info = new AlfaDataSetInfo();
@@ -110,9 +110,9 @@ namespace Briritor.Extensions.APIIntegration
             // Create dataset
             AlfaDataSet ds = new AlfaDataSet();
             ds.IsTree = true;
-            ds.AddColumn(nameof(ResMapEntryDataSetColumn.Operation), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(ResMapEntryDataSetColumn.OperationId), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(ResMapEntryDataSetColumn.EntryName), AlfaValueType.AlfaString, true);
+            ds.AddColumn(nameof(ResMapEntryDataSetColumn.Operation), AlfaValueType.String, true);
+            ds.AddColumn(nameof(ResMapEntryDataSetColumn.OperationId), AlfaValueType.String, true);
+            ds.AddColumn(nameof(ResMapEntryDataSetColumn.EntryName), AlfaValueType.String, true);
 
             // Create in-place edit info
             ds.Info = new AlfaDataSetInfo();
@@ -128,12 +128,12 @@ namespace Briritor.Extensions.APIIntegration
             AlfaDataSet dataTypeDataSet = ADIF_DataType.None.CreateEnumDataSet(false, true);
             AlfaDataSet ds = new AlfaDataSet();
             ds.IsTree = true;
-            ds.AddColumn(nameof(ADIFEntryEditorDataSetColumn.FieldPath), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(ADIFEntryEditorDataSetColumn.FieldName), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(ADIFEntryEditorDataSetColumn.PropertyName), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(ADIFEntryEditorDataSetColumn.Include), AlfaValueType.AlfaBool, true);
-            ds.AddColumn(nameof(ADIFEntryEditorDataSetColumn.MappingPath), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(ADIFEntryEditorDataSetColumn.DataType), AlfaValueType.AlfaString, true);
+            ds.AddColumn(nameof(ADIFEntryEditorDataSetColumn.FieldPath), AlfaValueType.String, true);
+            ds.AddColumn(nameof(ADIFEntryEditorDataSetColumn.FieldName), AlfaValueType.String, true);
+            ds.AddColumn(nameof(ADIFEntryEditorDataSetColumn.PropertyName), AlfaValueType.String, true);
+            ds.AddColumn(nameof(ADIFEntryEditorDataSetColumn.Include), AlfaValueType.Boolean, true);
+            ds.AddColumn(nameof(ADIFEntryEditorDataSetColumn.MappingPath), AlfaValueType.String, true);
+            ds.AddColumn(nameof(ADIFEntryEditorDataSetColumn.DataType), AlfaValueType.String, true);
 
             // Create in-place edit info
             ds.Info = new AlfaDataSetInfo();
@@ -165,10 +165,10 @@ namespace Briritor.Extensions.APIIntegration
         {
             // Create dataset
             AlfaDataSet ds = new AlfaDataSet();
-            ds.AddColumn(nameof(CustomMapPropertyDataSetColumn.PropertyName), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(CustomMapPropertyDataSetColumn.Path), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(CustomMapPropertyDataSetColumn.From), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(CustomMapPropertyDataSetColumn.DataType), AlfaValueType.AlfaString, true);
+            ds.AddColumn(nameof(CustomMapPropertyDataSetColumn.PropertyName), AlfaValueType.String, true);
+            ds.AddColumn(nameof(CustomMapPropertyDataSetColumn.Path), AlfaValueType.String, true);
+            ds.AddColumn(nameof(CustomMapPropertyDataSetColumn.From), AlfaValueType.String, true);
+            ds.AddColumn(nameof(CustomMapPropertyDataSetColumn.DataType), AlfaValueType.String, true);
 
             // Create in-place edit info
             ds.Info = new AlfaDataSetInfo();
@@ -182,9 +182,9 @@ namespace Briritor.Extensions.APIIntegration
         {
             // Create dataset
             AlfaDataSet ds = new AlfaDataSet();
-            ds.AddColumn(nameof(ResourceFilterDataSetColumn.Operation), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(ResourceFilterDataSetColumn.OperationId), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(ResourceFilterDataSetColumn.InputType), AlfaValueType.AlfaString, true);
+            ds.AddColumn(nameof(ResourceFilterDataSetColumn.Operation), AlfaValueType.String, true);
+            ds.AddColumn(nameof(ResourceFilterDataSetColumn.OperationId), AlfaValueType.String, true);
+            ds.AddColumn(nameof(ResourceFilterDataSetColumn.InputType), AlfaValueType.String, true);
 
             // Create in-place edit info
             ds.Info = new AlfaDataSetInfo();
@@ -198,21 +198,21 @@ namespace Briritor.Extensions.APIIntegration
             // Create dataset
             AlfaDataSet ds = new AlfaDataSet();
             ds.IsTree = true;
-            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.ParameterName), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.ParameterCaption), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.ParameterType), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.Mandatory), AlfaValueType.AlfaBool, true);
-            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.ParameterDefaultValue), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.ReportColumn), AlfaValueType.AlfaString, true);
+            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.ParameterName), AlfaValueType.String, true);
+            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.ParameterCaption), AlfaValueType.String, true);
+            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.ParameterType), AlfaValueType.String, true);
+            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.Mandatory), AlfaValueType.Boolean, true);
+            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.ParameterDefaultValue), AlfaValueType.String, true);
+            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.ReportColumn), AlfaValueType.String, true);
             // SecondaryReport and PrimaryReport hold record references, not text. Only these two
             // columns use AlfaRecordRef.
-            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.SecondaryReport), AlfaValueType.AlfaRef, true);
-            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.PrimaryReportColumn), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.SecondaryReportColumn), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.Path), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.PrimaryReport), AlfaValueType.AlfaRef, true);
-            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.SchemaType), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.RowType), AlfaValueType.AlfaString, true);
+            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.SecondaryReport), AlfaValueType.Reference, true);
+            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.PrimaryReportColumn), AlfaValueType.String, true);
+            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.SecondaryReportColumn), AlfaValueType.String, true);
+            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.Path), AlfaValueType.String, true);
+            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.PrimaryReport), AlfaValueType.Reference, true);
+            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.SchemaType), AlfaValueType.String, true);
+            ds.AddColumn(nameof(GAIExportReportMappingDSColumn.RowType), AlfaValueType.String, true);
             // Create in-place edit info
             ds.Info = new AlfaDataSetInfo();
             // ParameterName is hidden. ParameterCaption is the text shown for each parameter.
@@ -252,11 +252,11 @@ namespace Briritor.Extensions.APIIntegration
         {
             // Create dataset
             AlfaDataSet ds = new AlfaDataSet();
-            ds.AddColumn(nameof(ResponseMapDataSetColumn.ParameterName), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(ResponseMapDataSetColumn.ParameterType), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(ResponseMapDataSetColumn.ClassProperty), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(ResponseMapDataSetColumn.ClassPropertyType), AlfaValueType.AlfaString, true);
-            ds.AddColumn(nameof(ResponseMapDataSetColumn.MapStatus), AlfaValueType.AlfaString, true);
+            ds.AddColumn(nameof(ResponseMapDataSetColumn.ParameterName), AlfaValueType.String, true);
+            ds.AddColumn(nameof(ResponseMapDataSetColumn.ParameterType), AlfaValueType.String, true);
+            ds.AddColumn(nameof(ResponseMapDataSetColumn.ClassProperty), AlfaValueType.String, true);
+            ds.AddColumn(nameof(ResponseMapDataSetColumn.ClassPropertyType), AlfaValueType.String, true);
+            ds.AddColumn(nameof(ResponseMapDataSetColumn.MapStatus), AlfaValueType.String, true);
 
             // Create in-place edit info
             ds.Info = new AlfaDataSetInfo();
@@ -279,7 +279,7 @@ namespace Briritor.Extensions.APIIntegration
             // Create dataset with input types 
             AlfaDataSet ds = new AlfaDataSet();
             // There is one column, so rows are read through index 0.
-            ds.AddColumn("Name", AlfaValueType.AlfaString, bSort);
+            ds.AddColumn("Name", AlfaValueType.String, bSort);
             AlfaDataSetRow r1 = ds.AddEmptyRow();
             // The stored datum is the fixed Name, which code can compare against. TranslatedDatum
             // is only the text shown to the user, so translation never changes the stored value.
@@ -327,7 +327,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             // Create dataset with input types 
             AlfaDataSet ds = new AlfaDataSet();
-            ds.AddColumn("Name", AlfaValueType.AlfaString, bSort);
+            ds.AddColumn("Name", AlfaValueType.String, bSort);
             AlfaDataSetRow r1 = ds.AddEmptyRow();
             // Stores the fixed Name and shows the translated caption, so the stored value does not
             // depend on the user's language.

@@ -14,7 +14,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Parameter Name");
             public const string Name = "ParameterName";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             /// <summary>
             /// Positions must stay unique and contiguous, because columns are placed by these
             /// values.
@@ -26,7 +26,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Parameter Type");
             public const string Name = "ParameterType";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public static int Index = 1;
         }
 
@@ -38,7 +38,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Class Property");
             public const string Name = "ClassProperty";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public static int Index = 2;
         }
 
@@ -46,7 +46,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Sub Class");
             public const string Name = "SubClass";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public static int Index = 3;
         }
 
@@ -54,7 +54,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Sub Class Property");
             public const string Name = "SubClassProperty";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public static int Index = 4;
         }
         public static class ClassPropertyType
@@ -64,7 +64,7 @@ namespace Briritor.Extensions.APIIntegration
             /// The key "PropertyType" differs from the nested class name ClassPropertyType.
             /// </summary>
             public const string Name = "PropertyType";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public static int Index = 5;
         }
 
@@ -72,7 +72,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Mandatory");
             public const string Name = "Mandatory";
-            public const AlfaValueType Type = AlfaValueType.AlfaBool;
+            public const AlfaValueType Type = AlfaValueType.Boolean;
             /// <summary>
             /// A boolean column; every other column here is a string.
             /// </summary>
@@ -83,7 +83,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Default Value");
             public const string Name = "ParameterDefaultValue";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public static int Index = 7;
         }
 
@@ -91,7 +91,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Description");
             public const string Name = "Description";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public static int Index = 8;
         }
 
@@ -99,7 +99,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Sub-Type");
             public const string Name = "ParameterSubType";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public static int Index = 9;
         }
 
@@ -107,7 +107,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Format");
             public const string Name = "ParameterFormat";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public static int Index = 10;
         }
 
@@ -118,7 +118,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Path");
             public const string Name = "Path";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public static int Index = 11;
         }
     }

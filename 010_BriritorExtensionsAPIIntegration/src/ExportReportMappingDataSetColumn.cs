@@ -14,7 +14,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Parameter Name");
             public const string Name = "ParameterName";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public static int Index = 0;
         }
 
@@ -22,7 +22,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Parameter Type");
             public const string Name = "ParameterType";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public static int Index = 1;
         }
 
@@ -30,7 +30,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Report Column");
             public const string Name = "ReportColumn";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public static int Index = 2;
         }
 
@@ -41,7 +41,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Secondary Report");
             public const string Name = "SecondaryReport";
-            public const AlfaValueType Type = AlfaValueType.AlfaReference;
+            public const AlfaValueType Type = AlfaValueType.Reference;
             public static int Index = 3;
         }
 
@@ -49,7 +49,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Primary Report Column");
             public const string Name = "PrimaryReportColumn";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public static int Index = 4;
         }
 
@@ -57,7 +57,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Secondary Report Column");
             public const string Name = "SecondaryReportColumn";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public static int Index = 5;
         }
 
@@ -65,7 +65,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Path");
             public const string Name = "Path";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public static int Index = 6;
         }
 
@@ -77,7 +77,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Primary Report");
             public const string Name = "PrimaryReport";
-            public const AlfaValueType Type = AlfaValueType.AlfaReference;
+            public const AlfaValueType Type = AlfaValueType.Reference;
             public static int Index = 7;
         }
 
@@ -89,7 +89,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Default Value");
             public const string Name = "ParameterDefaultValue";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 8;
         }
 
@@ -100,7 +100,7 @@ namespace Briritor.Extensions.APIIntegration
             /// </summary>
             public static readonly string Header = ExtensionsTr.Translate("SchemaType");
             public const string Name = "SchemaType";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 9;
         }
     }

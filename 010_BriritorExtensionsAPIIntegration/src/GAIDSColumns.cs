@@ -13,7 +13,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public const string Name = "RequestBody";
 
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             public static readonly string Header = ExtensionsTr.Translate("RequestBody");
         }
@@ -24,7 +24,7 @@ namespace Briritor.Extensions.APIIntegration
         public static class Method
     {
         public const string Name = "Method";
-        public const AlfaValueType Type = AlfaValueType.STRING;
+        public const AlfaValueType Type = AlfaValueType.String;
         public static readonly string Header = ExtensionsTr.Translate("Method");
     }
     }

@@ -14,7 +14,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public const string Name = "ParameterName";
 
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// Header is translated once, when the class is first touched, so it keeps the language
@@ -34,7 +34,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public const string Name = "ParameterCaption";
 
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             public static readonly string Header = ExtensionsTr.Translate("Parameter Caption");
 
@@ -45,7 +45,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public const string Name = "ParameterType";
 
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             public static readonly string Header = ExtensionsTr.Translate("Parameter Type");
 
@@ -56,7 +56,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public const string Name = "Mandatory";
 
-            public const AlfaValueType Type = AlfaValueType.BOOLEAN;
+            public const AlfaValueType Type = AlfaValueType.Boolean;
 
             /// <summary>
             /// Fixed at 3, between ParameterType (2) and ParameterDefaultValue (4).
@@ -70,7 +70,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public const string Name = "ParameterDefaultValue";
 
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             public const int Index = 4;
 
@@ -81,7 +81,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public const string Name = "ReportColumn";
 
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             public static readonly string Header = ExtensionsTr.Translate("Report Column");
 
@@ -95,7 +95,7 @@ namespace Briritor.Extensions.APIIntegration
             /// <summary>
             /// Holds a report reference rather than text, unlike the other string columns.
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.REFERENCE;
+            public const AlfaValueType Type = AlfaValueType.Reference;
 
             public static readonly string Header = ExtensionsTr.Translate("Secondary Report");
 
@@ -106,7 +106,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public const string Name = "PrimaryReportColumn";
 
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             public static readonly string Header = ExtensionsTr.Translate("Primary Report Column");
 
@@ -117,7 +117,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public const string Name = "SecondaryReportColumn";
 
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             public static readonly string Header = ExtensionsTr.Translate("Secondary Report Column");
 
@@ -128,7 +128,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public const string Name = "Path";
 
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             public static readonly string Header = ExtensionsTr.Translate("Path");
 
@@ -143,7 +143,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public const string Name = "PrimaryReport";
 
-            public const AlfaValueType Type = AlfaValueType.REFERENCE;
+            public const AlfaValueType Type = AlfaValueType.Reference;
 
             public static readonly string Header = ExtensionsTr.Translate("Primary Report");
 
@@ -154,7 +154,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public const string Name = "SchemaType";
 
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             public const int Index = 11;
 
@@ -169,7 +169,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public const string Name = "RowType";
 
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             public const int Index = 12;
 

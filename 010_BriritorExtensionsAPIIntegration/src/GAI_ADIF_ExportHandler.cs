@@ -21,7 +21,7 @@ namespace Briritor.Extensions.APIIntegration
         public void Export(ADIF_Export export, ADIF_ExportEntry entry)
         {
             var error = APIIntegrationErrorMsg.ExportStarted.GetExceptionMessage(Cntx);
-            error.WriteToADIFAndLogHelper(export.LogWriter,  AlfaLogEntryType.Trace, LogSubjects.adifLogWriter, LogHelperType.Info);
+            error.WriteToADIFAndLogHelper(export.LogWriter,  AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
 
             // Resource bundles are reloaded from the database on every run, so the execution
             // instructions and contexts below see the current stored bundles.
@@ -35,7 +35,7 @@ namespace Briritor.Extensions.APIIntegration
             {
                 error = String.Format(APIIntegrationErrorMsg.NoActiveDBCon, _exeInfo.DatabaseConnection);
                 error = CommonUtils.GetCurrentMethodName() + error.GetExceptionMessage(Cntx);
-                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Error, LogSubjects.adifLogWriter, LogHelperType.ExitWithError);
+                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.ExitWithError);
                 return;
             }
 
@@ -75,7 +75,7 @@ namespace Briritor.Extensions.APIIntegration
                 {
                     error = String.Format(APIIntegrationErrorMsg.NoActiveDBCon, _exeInfo.DatabaseConnection);
                     error = CommonUtils.GetCurrentMethodName() + error.GetExceptionMessage(Cntx);
-                    error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Error, LogSubjects.adifLogWriter, LogHelperType.ExitWithError);
+                    error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.ExitWithError);
                     return;
                 }
 
@@ -96,33 +96,33 @@ namespace Briritor.Extensions.APIIntegration
                 if (error1 != null && error1.HasError)
                 {
                     string message = string.Format(Extensions.Helpers.ExtensionsTr.Tr(APIIntegrationErrorMsg.HttpErrorDetails), error1.HttpError?.Message);
-                    message.GetExceptionMessage(Cntx).WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Error, LogSubjects.adifLogWriter, LogHelperType.ExitWithError);
+                    message.GetExceptionMessage(Cntx).WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.ExitWithError);
                     return;
                 }
 
                 if (response != null && response.HasError)
                 {
                     string message = string.Format(Extensions.Helpers.ExtensionsTr.Tr(APIIntegrationErrorMsg.HttpErrorDetails), response.ErrorMessage);
-                    message.GetExceptionMessage(Cntx).WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Error, LogSubjects.adifLogWriter, LogHelperType.ExitWithError);
+                    message.GetExceptionMessage(Cntx).WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.ExitWithError);
                     return;
                 }
 
                 error = APIIntegrationErrorMsg.ExportCompleted.GetExceptionMessage(Cntx);
-                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Trace, LogSubjects.adifLogWriter, LogHelperType.Info);
+                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
 
                 // Created, updated and deleted counts are logged for every resource that succeeds,
                 // even when no response mapping follows.
                 error = String.Format(APIIntegrationErrorMsg.CreatedObjects, response.PostCount);
                 error = error.GetExceptionMessage(Cntx);
-                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Trace, LogSubjects.adifLogWriter, LogHelperType.Info);
+                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
 
                 error = String.Format(APIIntegrationErrorMsg.UpdatedObjects, response.PatchCount);
                 error = error.GetExceptionMessage(Cntx);
-                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Trace, LogSubjects.adifLogWriter, LogHelperType.Info);
+                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
 
                 error = String.Format(APIIntegrationErrorMsg.DeletedObjects, response.DeleteCount);
                 error = error.GetExceptionMessage(Cntx);
-                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Trace, LogSubjects.adifLogWriter, LogHelperType.Info);
+                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
 
                 var hasResponseMapping = gaiResource.ResponseMappings != null && gaiResource.ResponseMappings.Count > 0;
 
@@ -131,7 +131,7 @@ namespace Briritor.Extensions.APIIntegration
                 if (!hasResponseMapping)
                 {
                     error = APIIntegrationErrorMsg.NoResponseMap.GetExceptionMessage(Cntx);
-                    error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Trace, LogSubjects.adifLogWriter, LogHelperType.Info);
+                    error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
                     return;
                 }
 
@@ -141,10 +141,10 @@ namespace Briritor.Extensions.APIIntegration
 
                 error = String.Format(APIIntegrationErrorMsg.ProcessedObjects, rows);
                 error = error.GetExceptionMessage(Cntx);
-                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Trace, LogSubjects.adifLogWriter, LogHelperType.Info);
+                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
 
                 error = APIIntegrationErrorMsg.SyncCompleted.GetExceptionMessage(Cntx);
-                error.WriteToADIFAndLogHelper(export.LogWriter,  AlfaLogEntryType.Info, LogSubjects.adifLogWriter, LogHelperType.Info);
+                error.WriteToADIFAndLogHelper(export.LogWriter,  AlfaLogEntryType.INFO, LogSubjects.ADIF, LogHelperType.Info);
             }
         }
     }

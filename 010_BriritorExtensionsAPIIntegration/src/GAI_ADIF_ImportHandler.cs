@@ -25,7 +25,7 @@ namespace Briritor.Extensions.APIIntegration
         public void OnImportData(ADIF_Import anImport, ADIF_XmlImportSet anImportEntry, string aDir)
         {
             var error = APIIntegrationErrorMsg.ImportStarted.GetExceptionMessage(Cntx);
-            error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.Trace, LogSubjects.adifLogWriter, LogHelperType.Info);
+            error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
 
             Cntx.ModelSource.ResourceBundleManager.ReadFromDatabase();
 
@@ -35,7 +35,7 @@ namespace Briritor.Extensions.APIIntegration
             {
                 error = String.Format(APIIntegrationErrorMsg.NoActiveDBCon, _exeInfo.DatabaseConnection);
                 error = CommonUtils.GetCurrentMethodName() + error.GetExceptionMessage(Cntx);
-                error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.Error, LogSubjects.adifLogWriter, LogHelperType.ExitWithError);
+                error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.ExitWithError);
                 return;
             }
 
@@ -55,7 +55,7 @@ namespace Briritor.Extensions.APIIntegration
             {
                 error = String.Format(APIIntegrationErrorMsg.NoResourceBundle, _exeInfo.DatabaseConnection);
                 error = CommonUtils.GetCurrentMethodName() + error.GetExceptionMessage(Cntx);
-                error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.Error, LogSubjects.adifLogWriter, LogHelperType.ExitWithError);
+                error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.ExitWithError);
                 return;
             }
 
@@ -74,7 +74,7 @@ namespace Briritor.Extensions.APIIntegration
                 {
                     error = String.Format(APIIntegrationErrorMsg.NoActiveDBCon, _exeInfo.DatabaseConnection);
                     error = CommonUtils.GetCurrentMethodName() + error.GetExceptionMessage(Cntx);
-                    error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.Error, LogSubjects.adifLogWriter, LogHelperType.ExitWithError);
+                    error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.ExitWithError);
                     return;
                 }
 
@@ -94,19 +94,19 @@ namespace Briritor.Extensions.APIIntegration
                 if (error1 != null && error1.HasError)
                 {
                     string message = string.Format(Extensions.Helpers.ExtensionsTr.Tr(APIIntegrationErrorMsg.HttpErrorDetails), error1.HttpError?.Message);
-                    message.GetExceptionMessage(Cntx).WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.Error, LogSubjects.adifLogWriter, LogHelperType.ExitWithError);
+                    message.GetExceptionMessage(Cntx).WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.ExitWithError);
                     return;
                 }
 
                 if (response != null && response.HasError)
                 {
                     string message = string.Format(Extensions.Helpers.ExtensionsTr.Tr(APIIntegrationErrorMsg.HttpErrorDetails), response.ErrorMessage);
-                    message.GetExceptionMessage(Cntx).WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.Error, LogSubjects.adifLogWriter, LogHelperType.ExitWithError);
+                    message.GetExceptionMessage(Cntx).WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.ExitWithError);
                     return;
                 }
 
                 error = APIIntegrationErrorMsg.ImportCompleted.GetExceptionMessage(Cntx);
-                error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.Trace, LogSubjects.adifLogWriter, LogHelperType.Info);
+                error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
 
                 // aDir is joined by plain concatenation, so it needs its own trailing separator.
                 string fileName = aDir + anImportEntry.ImportFile;

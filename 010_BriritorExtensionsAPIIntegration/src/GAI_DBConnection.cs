@@ -60,7 +60,7 @@ public class GAI_DBConnection : ArtifactEditorHandler
         }
         catch (Exception ex)
         {
-            aView.ErrorState.Set(ex, AppError.Information);
+            aView.ErrorState.Set(ex, AppError.Ok);
         }
     }
 

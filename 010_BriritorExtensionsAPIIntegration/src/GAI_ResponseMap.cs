@@ -428,7 +428,7 @@ namespace Briritor.Extensions.APIIntegration
 			{
 				case "AddMapping":
 				{
-					anInfo.NextOperation = ButtonOperation.AddNewWithSubtype;
+					anInfo.NextOperation = ButtonOperation.New;
 					break;
 				}
 				case "Delete":
@@ -444,7 +444,7 @@ namespace Briritor.Extensions.APIIntegration
 					_gaiCntx.ResponseMapCntx.CustomEntry.Property.RemoveAll(p => p.Name.Equals(propName));
 
 
-					anInfo.NextOperation = ButtonOperation.RefreshData;
+					anInfo.NextOperation = ButtonOperation.Refresh;
 					break;
 				}
 				case "miInclude":

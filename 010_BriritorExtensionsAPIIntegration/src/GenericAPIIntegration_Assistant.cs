@@ -177,7 +177,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             // After an edit the assistant always goes on to an update. The action name is cleared
             // so the edit is not dispatched again as a named action.
-            anInfo.NextOperation = ButtonOperation.Update;
+            anInfo.NextOperation = ButtonOperation.Refresh;
             anInfo.Name = string.Empty;
         }
 
@@ -305,7 +305,7 @@ namespace Briritor.Extensions.APIIntegration
                     {
                         resource.IsSelected = true;
                     }
-                    anInfo.NextOperation = ButtonOperation.Browse;
+                    anInfo.NextOperation = ButtonOperation.Navigate;
                     anInfo.View = "GAI_Filter_Editor";
                     break;
                 case "AddFilter":
@@ -315,7 +315,7 @@ namespace Briritor.Extensions.APIIntegration
                     {
                         throw new Exception(ExtensionsTr.Tr(APIIntegrationErrorMsg.NoDBCon));
                     }
-                    anInfo.NextOperation = ButtonOperation.Browse;
+                    anInfo.NextOperation = ButtonOperation.Navigate;
                     break;
             }
         }

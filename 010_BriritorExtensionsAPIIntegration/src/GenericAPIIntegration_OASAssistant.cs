@@ -249,7 +249,7 @@ namespace Briritor.Extensions.APIIntegration
 						// and EntryName.
 						anObject.DataSet.Rows.RemoveAt(anInfo.Row);
 						_gaiCntx.RPXml.Resources.RemoveImportEntry(operationId, entryName);
-						anInfo.NextOperation = ButtonOperation.Continue;
+						anInfo.NextOperation = ButtonOperation.Nothing;
 						break;
 					}
 				case "Edit":
@@ -263,12 +263,12 @@ namespace Briritor.Extensions.APIIntegration
 						responseMapCntx.OperationId = operationId;
 						responseMapCntx.Resource = operationId;
 						_gaiCntx.ResponseMapCntx = responseMapCntx;
-						anInfo.NextOperation = ButtonOperation.RedirectAndContinue;
+						anInfo.NextOperation = ButtonOperation.Navigate;
 						break;
 					}
 				case "AddMapping":
 					{
-						anInfo.NextOperation = ButtonOperation.RedirectAndContinue;
+						anInfo.NextOperation = ButtonOperation.Navigate;
 						break;
 					}
 			}
@@ -289,7 +289,7 @@ namespace Briritor.Extensions.APIIntegration
 			}
 			catch (Exception ex)
 			{
-				string message = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.APIIntegration);
+				string message = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.APIG);
 				FileHelper.WriteToLogHelper(message, LogSubjects.General, LogHelperType.Error);
 				view.ErrorState.SetError(ex.Message);
 				return;

@@ -9,7 +9,7 @@ namespace Briritor.Extensions.APIIntegration;
 /// Editor for one typed connection detail value; it also sets the owner, parent and "ConsistsOf"
 /// links on save.
 /// </summary>
-[AlfaClass(AlfaClassType.EditorHandler)]
+[AlfaClass("EditorHandler")]
 public class IntegrationConnectionDetails_Editor : AlfaExecutable
 {
     private GenericAttributeManager gam;
@@ -37,7 +37,7 @@ public class IntegrationConnectionDetails_Editor : AlfaExecutable
         }
         catch (Exception exc)
         {
-            aView.ErrorState.Set(exc, AppError.Information);
+            aView.ErrorState.Set(exc, AppError.Ok);
         }
     }
 
@@ -61,7 +61,7 @@ public class IntegrationConnectionDetails_Editor : AlfaExecutable
         }
         catch (Exception exc)
         {
-            aView.ErrorState.Set(exc, AppError.Information);
+            aView.ErrorState.Set(exc, AppError.Ok);
         }
     }
 
@@ -77,7 +77,7 @@ public class IntegrationConnectionDetails_Editor : AlfaExecutable
         }
         catch (Exception exc)
         {
-            aView.ErrorState.Set(exc, AppError.Information);
+            aView.ErrorState.Set(exc, AppError.Ok);
         }
     }
 
@@ -169,7 +169,7 @@ public class IntegrationConnectionDetails_Editor : AlfaExecutable
         }
         catch (Exception exc)
         {
-            aView.ErrorState.Set(exc, AppError.Information);
+            aView.ErrorState.Set(exc, AppError.Ok);
         }
     }
 }

@@ -13,21 +13,21 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Page Start");
             public const string Name = "PageStart";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
         }
 
         public static class PageSize
         {
             public static readonly string Header = ExtensionsTr.Translate("Page Size");
             public const string Name = "PageSize";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
         }
 
         public static class PageToken
         {
             public static readonly string Header = ExtensionsTr.Translate("Page Token");
             public const string Name = "PageToken";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Element");
             public const string Name = "Element";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 0;
         }
 
@@ -24,7 +24,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Operation");
             public const string Name = "Operation";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 1;
         }
 
@@ -32,7 +32,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Field Name");
             public const string Name = "FieldName";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 2;
         }
 
@@ -40,7 +40,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Value");
             public const string Name = "Value";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 3;
         }
 
@@ -51,7 +51,7 @@ namespace Briritor.Extensions.APIIntegration
             /// </summary>
             public static readonly string Header = ExtensionsTr.Translate("KeyType");
             public const string Name = "KeyType";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 4;
         }
 
@@ -59,7 +59,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Key");
             public const string Name = "Key";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 5;
         }
 
@@ -67,7 +67,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Operation Id");
             public const string Name = "OperationId";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 6;
         }
          
@@ -78,7 +78,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Mandatory");
             public const string Name = "Mandatory";
-            public const AlfaValueType Type = AlfaValueType.AlfaBool;
+            public const AlfaValueType Type = AlfaValueType.Boolean;
             public const int Index = 7;
         }
     }

@@ -26,7 +26,7 @@ namespace Briritor.Extensions.APIIntegration
             AlfaDataSet ds = new AlfaDataSet();
 
             // Add columns the data set
-            ds.AddColumn("Name", AlfaValueType.STRING);
+            ds.AddColumn("Name", AlfaValueType.String);
 
             // Add Rows the data set
             AlfaDataSetRow row = ds.AddEmptyRow();

@@ -21,7 +21,7 @@ namespace Briritor.Extensions.APIIntegration
             /// Name is the data set column key, and code reading or writing rows matches on it.
             /// </summary>
             public const string Name = "ParameterName";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 0;
         }
 
@@ -29,7 +29,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Parameter Type");
             public const string Name = "ParameterType";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 1;
         }
 
@@ -40,7 +40,7 @@ namespace Briritor.Extensions.APIIntegration
             /// <summary>
             /// The only boolean column in this grid; the others hold strings.
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.AlfaBool;
+            public const AlfaValueType Type = AlfaValueType.Boolean;
             public const int Index = 2;
         }
 
@@ -48,7 +48,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Default Value");
             public const string Name = "ParameterDefaultValue";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 3;
         }
 
@@ -56,7 +56,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Parameter Value");
             public const string Name = "ParameterValue";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 4;
         }
 
@@ -68,7 +68,7 @@ namespace Briritor.Extensions.APIIntegration
             /// on the class name.
             /// </summary>
             public const string Name = "ReportColumn";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 5;
         }
 
@@ -79,7 +79,7 @@ namespace Briritor.Extensions.APIIntegration
             /// The key is "Description", shared with the description columns of the other grids.
             /// </summary>
             public const string Name = "Description";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 6;
         }
 
@@ -87,7 +87,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Sub-Type");
             public const string Name = "ParameterSubType";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 7;
         }
 
@@ -95,7 +95,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Format");
             public const string Name = "ParameterFormat";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 8;
         }
 
@@ -106,7 +106,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Class Property");
             public const string Name = "ClassProperty";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 9;
         }
     }

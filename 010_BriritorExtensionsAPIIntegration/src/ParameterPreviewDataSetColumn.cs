@@ -14,7 +14,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Parameter Name");
             public const string Name = "ParameterName";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 0;
         }
 
@@ -22,7 +22,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Parameter Type");
             public const string Name = "ParameterType";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 1;
         }
 
@@ -33,7 +33,7 @@ namespace Briritor.Extensions.APIIntegration
             /// </summary>
             public static readonly string Header = ExtensionsTr.Translate("Mandatory");
             public const string Name = "Mandatory";
-            public const AlfaValueType Type = AlfaValueType.AlfaBool;
+            public const AlfaValueType Type = AlfaValueType.Boolean;
             public const int Index = 2;
         }
 
@@ -41,7 +41,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Default Value");
             public const string Name = "ParameterDefaultValue";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 3;
         }
 
@@ -49,7 +49,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Description");
             public const string Name = "Description";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 4;
         }
 
@@ -61,7 +61,7 @@ namespace Briritor.Extensions.APIIntegration
             /// </summary>
             public static readonly string Header = ExtensionsTr.Translate("Sub Type");
             public const string Name = "ParameterSubType";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 5;
         }
 
@@ -72,7 +72,7 @@ namespace Briritor.Extensions.APIIntegration
             /// </summary>
             public static readonly string Header = ExtensionsTr.Translate("Format");
             public const string Name = "ParameterFormat";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 6;
         }
     }

@@ -13,7 +13,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Resource");
             public const string Name = "Resource";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 0;
         }
 
@@ -21,7 +21,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Operation");
             public const string Name = "Operation";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 1;
         }
 
@@ -29,7 +29,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Operation ID");
             public const string Name = "OperationId";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 2;
         }
 
@@ -41,7 +41,7 @@ namespace Briritor.Extensions.APIIntegration
             /// </summary>
             public static readonly string Header = ExtensionsTr.Translate("ADIF Entry Name");
             public const string Name = "EntryName";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 3;
         }
     }

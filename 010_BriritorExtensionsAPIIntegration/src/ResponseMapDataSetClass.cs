@@ -17,7 +17,7 @@ namespace Briritor.Extensions.APIIntegration
             /// </summary>
             public static readonly string Header = ExtensionsTr.Translate("Response Parameter");
             public const string Name = "ParameterName";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 0;
         }
 
@@ -25,7 +25,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Parameter Type");
             public const string Name = "ParameterType";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 1;
         }
 
@@ -33,7 +33,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Description");
             public const string Name = "Description";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 2;
         }
 
@@ -41,7 +41,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Sub-Type");
             public const string Name = "ParameterSubType";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 3;
         }
 
@@ -49,7 +49,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Class Property");
             public const string Name = "ClassProperty";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 4;
         }
 
@@ -61,7 +61,7 @@ namespace Briritor.Extensions.APIIntegration
             /// grid.
             /// </summary>
             public const string Name = "ClassPropertyType";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 5;
         }
 
@@ -72,7 +72,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Mapping Status");
             public const string Name = "MapStatus";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 6;
         }
     }
@@ -85,7 +85,7 @@ namespace Briritor.Extensions.APIIntegration
         {
             public static readonly string Header = ExtensionsTr.Translate("Mapped Class");
             public const string Name = "ClassName";
-            public const AlfaValueType Type = AlfaValueType.AlfaString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public const int Index = 0;
         }
     }

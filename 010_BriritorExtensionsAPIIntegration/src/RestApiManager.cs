@@ -271,7 +271,7 @@ public partial class RestApiManager
                     // is still read.
                     if (error)
                     {
-                        RestApiUtilityManager.WriteToLogHelper(responseInfo, LogSubjects.RestAPI, LogHelperType.File, true);
+                        RestApiUtilityManager.WriteToLogHelper(responseInfo, LogSubjects.REST, LogHelperType.File, true);
                         break;
                     }
 
@@ -2163,8 +2163,8 @@ public partial class RestApiManager
         bool error = false;
         if (!response.IsSuccessStatusCode || (response.StatusCode == HttpStatusCode.NonAuthoritativeInformation))
         {
-            FileHelper.WriteLogs(string.Format(APIIntegrationErrorMsg.ImportError.Tr(), resourceName), Cntx.LogWriter, AlfaLogEntryType.RestApiResponseError);
-            FileHelper.WriteLogs(string.Format(APIIntegrationErrorMsg.HttpError.Tr(), (int)response.StatusCode, response.ReasonPhrase), Cntx.LogWriter, AlfaLogEntryType.RestApiResponseError);
+            FileHelper.WriteLogs(string.Format(APIIntegrationErrorMsg.ImportError.Tr(), resourceName), Cntx.LogWriter, AlfaLogEntryType.ERROR);
+            FileHelper.WriteLogs(string.Format(APIIntegrationErrorMsg.HttpError.Tr(), (int)response.StatusCode, response.ReasonPhrase), Cntx.LogWriter, AlfaLogEntryType.ERROR);
 
             apiResponseInfo.HasError = apiResponseInfo.HasExternalError = true;
 
@@ -2854,23 +2854,23 @@ public partial class RestApiManager
         responseInfo.RequestUrl = resourceUrl;
         if (!response.IsSuccessStatusCode)
         {
-            FileHelper.WriteLogs(string.Format(APIIntegrationErrorMsg.ProcessError.Tr(), resourceName), Cntx.LogWriter, AlfaLogEntryType.ImportExportRestApiAlert);
-            FileHelper.WriteLogs(string.Format(APIIntegrationErrorMsg.HttpError.Tr(), (int)response.StatusCode, response.ReasonPhrase), Cntx.LogWriter, AlfaLogEntryType.ImportExportRestApiAlert);
+            FileHelper.WriteLogs(string.Format(APIIntegrationErrorMsg.ProcessError.Tr(), resourceName), Cntx.LogWriter, AlfaLogEntryType.WARNING);
+            FileHelper.WriteLogs(string.Format(APIIntegrationErrorMsg.HttpError.Tr(), (int)response.StatusCode, response.ReasonPhrase), Cntx.LogWriter, AlfaLogEntryType.WARNING);
             apiResponseInfo.HasError = apiResponseInfo.HasExternalError = true;
             apiResponseInfo.Responses.Add(responseInfo);
             error = true;
-            RestApiUtilityManager.WriteToLogHelper(responseInfo, LogSubjects.RestAPI, LogHelperType.File, true);
+            RestApiUtilityManager.WriteToLogHelper(responseInfo, LogSubjects.REST, LogHelperType.File, true);
             return error;
         }
 
         if (response.StatusCode == HttpStatusCode.NonAuthoritativeInformation)
         {
-            FileHelper.WriteLogs(string.Format(APIIntegrationErrorMsg.ProcessError.Tr(), resourceName), Cntx.LogWriter, AlfaLogEntryType.ImportExportRestApiAlert);
-            FileHelper.WriteLogs(string.Format(APIIntegrationErrorMsg.HttpError.Tr(), (int)response.StatusCode, response.ReasonPhrase), Cntx.LogWriter, AlfaLogEntryType.ImportExportRestApiAlert);
+            FileHelper.WriteLogs(string.Format(APIIntegrationErrorMsg.ProcessError.Tr(), resourceName), Cntx.LogWriter, AlfaLogEntryType.WARNING);
+            FileHelper.WriteLogs(string.Format(APIIntegrationErrorMsg.HttpError.Tr(), (int)response.StatusCode, response.ReasonPhrase), Cntx.LogWriter, AlfaLogEntryType.WARNING);
             apiResponseInfo.HasError = apiResponseInfo.HasExternalError = true;
             apiResponseInfo.Responses.Add(responseInfo);
             error = true;
-            RestApiUtilityManager.WriteToLogHelper(responseInfo, LogSubjects.RestAPI, LogHelperType.File, true);
+            RestApiUtilityManager.WriteToLogHelper(responseInfo, LogSubjects.REST, LogHelperType.File, true);
             return error;
         }
         if(importResource == null)

@@ -67,7 +67,7 @@ namespace Briritor.Extensions.APIIntegration
                     var oasTemplate = aCntx.ModelSource.ViewManager.GetTextTemplate(fileInfo.OASFileName);
                     if (oasTemplate == null)
                     {
-                        FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName()+string.Format(ExtensionsTr.Tr(APIIntegrationErrorMsg.NoOpenAPIDocuments), fileInfo.OASFileName), aCntx.LogWriter, AlfaLogEntryType.Info);
+                        FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName()+string.Format(ExtensionsTr.Tr(APIIntegrationErrorMsg.NoOpenAPIDocuments), fileInfo.OASFileName), aCntx.LogWriter, AlfaLogEntryType.INFO);
                         return null;
                     }
                     var reader = new OpenApiStringReader();
@@ -129,7 +129,7 @@ namespace Briritor.Extensions.APIIntegration
                 switch (param.Type)
                 {
                     case AlfaValueType.Numeric:
-                    case AlfaValueType.Number:
+                    case AlfaValueType.Real:
                     case AlfaValueType.Integer:
                     case AlfaValueType.DateTime:
                     case AlfaValueType.Date:
@@ -145,11 +145,11 @@ namespace Briritor.Extensions.APIIntegration
                         var bOnCell = row.CreateCellInfo(4, dsboolean);
                         bOnCell.ReadOnly = false;
                         break;
-                    case AlfaValueType.Object:
+                    case AlfaValueType.Reference:
                         row.CreateCellInfo(4);
                         break;
                     case AlfaValueType.String:
-                    case AlfaValueType.List:
+                    case AlfaValueType.Array:
                         AlfaDataSetCellInfo cell = null;
                         // For a string enum, the default value holds the allowed values and
                         // becomes a drop-down list.
@@ -238,7 +238,7 @@ namespace Briritor.Extensions.APIIntegration
             dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportMappingDataSetColumn.ParameterName.Header), dataSet.GetColIndex("ParameterName"));
             dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportMappingDataSetColumn.ParameterType.Header), dataSet.GetColIndex("ParameterType"));
             var col = dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportMappingDataSetColumn.ClassProperty.Header), dataSet.GetColIndex("ClassProperty"));
-            col.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.DropList;
+            col.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.DropdownList;
             col.ReadOnly = true;
             // Sets the shared static Path index. Code that reads
             // ExportMappingDataSetColumn.Path.Index depends on this dataset having been created
@@ -280,7 +280,7 @@ namespace Briritor.Extensions.APIIntegration
             dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportReportMappingDataSetColumn.ParameterName.Header), dataSet.GetColIndex("ParameterName"));
             dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportReportMappingDataSetColumn.ParameterType.Header), dataSet.GetColIndex("ParameterType"));
             dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportReportMappingDataSetColumn.ParameterReportColumn.Header), dataSet.GetColIndex("ReportColumn"));
-            dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportReportMappingDataSetColumn.SecondaryReport.Header), dataSet.GetColIndex("SecondaryReport")). ChoicePresentationStyle = InplaceEditChoicePresentationStyle.DropList;
+            dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportReportMappingDataSetColumn.SecondaryReport.Header), dataSet.GetColIndex("SecondaryReport")). ChoicePresentationStyle = InplaceEditChoicePresentationStyle.DropdownList;
             dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportReportMappingDataSetColumn.PrimaryReportColumn.Header), dataSet.GetColIndex("PrimaryReportColumn"));
             dataSet.Info.CreateColInfo(ExtensionsTr.Tr(ExportReportMappingDataSetColumn.SecondaryReportColumn.Header), dataSet.GetColIndex("SecondaryReportColumn"));
             // Sets the shared static Path index for report mappings. FillReportColumns and
@@ -808,7 +808,7 @@ namespace Briritor.Extensions.APIIntegration
             }
             catch (Exception ex)
             {
-                FileHelper.WriteToLogHelper(resContent, LogSubjects.Integration, LogHelperType.Error);
+                FileHelper.WriteToLogHelper(resContent, LogSubjects.ADIF, LogHelperType.Error);
                 gaiError.HasError = true;
                 gaiError.HttpError = gaiError.HttpError ?? new GAIHttpError();
                 gaiError.HttpError.Message = "Error:"+ex.Message+" - "+ resContent ;
@@ -855,13 +855,13 @@ namespace Briritor.Extensions.APIIntegration
                     case AlfaValueType.Numeric:
                         attribute.Type = AttributeType.Double;
                         break;
-                    case AlfaValueType.Number:
+                    case AlfaValueType.Real:
                         attribute.Type = AttributeType.Int32;
                         break;
-                    case AlfaValueType.Object:
+                    case AlfaValueType.Reference:
                         attribute.Type = AttributeType.Object;
                         break;
-                    case AlfaValueType.List:
+                    case AlfaValueType.Array:
                         attribute.Type = AttributeType.Dropdown;
                         // For a list parameter, the default value holds the choices of the
                         // drop-down.
@@ -986,7 +986,7 @@ namespace Briritor.Extensions.APIIntegration
                 case PrimitiveType.Boolean:
                     return AlfaValueType.Boolean;
                 case PrimitiveType.Integer:
-                    return AlfaValueType.Number;//for backward compatibility Integer and Number with be AlfaValueType.Number
+                    return AlfaValueType.Real;//for backward compatibility Integer and Number with be AlfaValueType.Number
                 default:
                     break;
             }
@@ -1209,7 +1209,7 @@ namespace Briritor.Extensions.APIIntegration
         /// <param name="responseInfo"></param>
         /// <param name="ologSub"></param>
         /// <param name="logHelptype"></param>
-        public static void WriteToLogHelper(ResponseInfo responseInfo, LogSubjects ologSub = LogSubjects.Integration, LogHelperType logHelptype = LogHelperType.Info, bool checkLevel = true)
+        public static void WriteToLogHelper(ResponseInfo responseInfo, LogSubjects ologSub = LogSubjects.ADIF, LogHelperType logHelptype = LogHelperType.Info, bool checkLevel = true)
         {
             string msg = string.Empty;
             // Every level serializes the same status. Only the log call differs, and unknown
@@ -2190,14 +2190,14 @@ namespace Briritor.Extensions.APIIntegration
             {
                 string msg = responseInfo.GetFirstErrorMessage();
                 msg = CommonUtils.GetCurrentMethodName()+msg.GetExceptionMessage();
-                FileHelper.WriteLogs(msg, aCntx.LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(msg, aCntx.LogWriter, AlfaLogEntryType.ERROR);
                 return;
             }
             // The token is stored first and then read back into the connection. UpdateToken reads
             // from the stored instance, so the order matters.
             UpdateOAuthToken(aCntx, dbCon.Reference, responseInfo.OAuth2Token, true);
             UpdateToken(aCntx, dbCon);
-            FileHelper.WriteLogs(ExtensionsTr.Tr(APIIntegrationErrorMsg.TokenRefresh), aCntx.LogWriter, AlfaLogEntryType.Info);
+            FileHelper.WriteLogs(ExtensionsTr.Tr(APIIntegrationErrorMsg.TokenRefresh), aCntx.LogWriter, AlfaLogEntryType.INFO);
         }
 
         /// <summary>
@@ -2321,8 +2321,8 @@ namespace Briritor.Extensions.APIIntegration
             // value whether the refresh worked.
             if (IsOAuthTokenExpired(authInfo))
             {
-                FileHelper.WriteLogs(ExtensionsTr.Tr(APIIntegrationErrorMsg.TokenExpired), gaiCntx.Cntx.LogWriter, AlfaLogEntryType.Info);
-                FileHelper.WriteLogs(ExtensionsTr.Tr(APIIntegrationErrorMsg.TokenRefreshRequest), gaiCntx.Cntx.LogWriter, AlfaLogEntryType.Info);
+                FileHelper.WriteLogs(ExtensionsTr.Tr(APIIntegrationErrorMsg.TokenExpired), gaiCntx.Cntx.LogWriter, AlfaLogEntryType.INFO);
+                FileHelper.WriteLogs(ExtensionsTr.Tr(APIIntegrationErrorMsg.TokenRefreshRequest), gaiCntx.Cntx.LogWriter, AlfaLogEntryType.INFO);
                 RefreshOAuth(gaiCntx.Cntx, gaiCntx.ActiveDBConn);
                 return true;
             }
@@ -2360,7 +2360,7 @@ namespace Briritor.Extensions.APIIntegration
             var count = 0;
             if (ds == null)
             {
-                FileHelper.WriteToLogHelper(ExtensionsTr.Tr(APIIntegrationErrorMsg.NoResponse).GetExceptionMessage(), LogSubjects.Synchronization, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper(ExtensionsTr.Tr(APIIntegrationErrorMsg.NoResponse).GetExceptionMessage(), LogSubjects.Data, LogHelperType.Debug);
                 return count;
             }
             GAIResource exResource = gaiCntx.ActiveResource;
@@ -2387,7 +2387,7 @@ namespace Briritor.Extensions.APIIntegration
                         var instUpdate = gaiCntx.Cntx.GetInstanceForUpdate(objRef);
                         if (instUpdate == null)
                         {
-                            FileHelper.WriteToADIFAndLogHelper(string.Format(ExtensionsTr.Tr(APIIntegrationErrorMsg.InvalidReference), objRef).GetExceptionMessage(), gaiCntx.Cntx.LogWriter, AlfaLogEntryType.Error, LogSubjects.Synchronization, LogHelperType.Error);
+                            FileHelper.WriteToADIFAndLogHelper(string.Format(ExtensionsTr.Tr(APIIntegrationErrorMsg.InvalidReference), objRef).GetExceptionMessage(), gaiCntx.Cntx.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.Data, LogHelperType.Error);
                         }
                         else
                         {

@@ -115,7 +115,7 @@ namespace Briritor.Extensions.APIPortalInterface
 
 					if (iConn != null)
 					{
-						row.Tag = AlfaExtensions.APIPortalInterface;
+						row.Tag = AlfaExtensions.APIP;
 						// A usage without an external id has not been published yet, so it is
 						// ready to sync. A published usage is shown in the colours of its
 						// connection.
@@ -208,8 +208,8 @@ namespace Briritor.Extensions.APIPortalInterface
 			catch (Exception e)
 			{
 				errorState = new ErrorState();
-				errorState.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.APIPortalInterface);
-				errorState.Error = AppError.FatalError;
+				errorState.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.APIP);
+				errorState.Error = AppError.FatalAppError;
 				FileHelper.WriteLogs(errorState.Message, Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
 			}
 
@@ -350,7 +350,7 @@ namespace Briritor.Extensions.APIPortalInterface
 			row.Values[ds.GetColIndex("DBConnection")].Set(api.databaseConnectionName);
 			row.Values[ds.GetColIndex("DBConnRef")].Set(new AlfaReference(api.databaseConnection));
 
-			row.Tag = AlfaExtensions.APIPortalInterface;
+			row.Tag = AlfaExtensions.APIP;
 
 			if (!AlfaReference.IsNullOrEmpty(api.AlfaRef))
 			{
@@ -438,8 +438,8 @@ namespace Briritor.Extensions.APIPortalInterface
 
 						if (!response.IsSuccessStatusCode)
 						{
-							FileHelper.WriteLogs(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIPortalInterface, true), Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
-							throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIPortalInterface));
+							FileHelper.WriteLogs(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIP, true), Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
+							throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIP));
 						}
 
 						var content = response.Content.ReadAsStringAsync().Result;
@@ -516,10 +516,10 @@ namespace Briritor.Extensions.APIPortalInterface
 				connection.ServiceCertificatePath);
 			if (!response.IsSuccessStatusCode)
 			{
-				FileHelper.WriteLogs(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIPortalInterface, true),
+				FileHelper.WriteLogs(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIP, true),
 					Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
 				throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response,
-					AlfaExtensions.APIPortalInterface));
+					AlfaExtensions.APIP));
 			}
 		}
 
@@ -573,10 +573,10 @@ namespace Briritor.Extensions.APIPortalInterface
 						formContent, connection.Attributes, connection.ActiveProxyInfo, connection.ServiceCertificatePath);
 					if (!response.IsSuccessStatusCode)
 					{
-						FileHelper.WriteLogs(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIPortalInterface, true),
+						FileHelper.WriteLogs(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIP, true),
 							Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
 						throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response,
-							AlfaExtensions.APIPortalInterface));
+							AlfaExtensions.APIP));
 					}
 				}
 			}
@@ -671,9 +671,9 @@ namespace Briritor.Extensions.APIPortalInterface
 						cdConnection.Attributes, cdConnection.ActiveProxyInfo, cdConnection.ServiceCertificatePath);
 					if (!response.IsSuccessStatusCode)
 					{
-						FileHelper.WriteLogs(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIPortalInterface, true), 
+						FileHelper.WriteLogs(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIP, true), 
 							Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
-						throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIPortalInterface));
+						throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIP));
 					}
 
 					var content = response.Content.ReadAsStringAsync().Result;
@@ -749,10 +749,10 @@ namespace Briritor.Extensions.APIPortalInterface
 						_connection.Attributes, _connection.ActiveProxyInfo, _connection.ServiceCertificatePath);
 					if (!response.IsSuccessStatusCode)
 					{
-						FileHelper.WriteLogs(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIPortalInterface, true),
+						FileHelper.WriteLogs(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIP, true),
 							Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
 						throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response,
-							AlfaExtensions.APIPortalInterface));
+							AlfaExtensions.APIP));
 					}
 					var content = response.Content.ReadAsStringAsync().Result;
 
@@ -785,10 +785,10 @@ namespace Briritor.Extensions.APIPortalInterface
 							_connection.Attributes, _connection.ActiveProxyInfo, _connection.ServiceCertificatePath);
 						if (!response1.IsSuccessStatusCode)
 						{
-							FileHelper.WriteLogs(APIExManager.GetExceptionMessage(response1, AlfaExtensions.APIPortalInterface, true),
+							FileHelper.WriteLogs(APIExManager.GetExceptionMessage(response1, AlfaExtensions.APIP, true),
 								Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
 							throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response1,
-								AlfaExtensions.APIPortalInterface));
+								AlfaExtensions.APIP));
 						}
 						var content1 = response1.Content.ReadAsStringAsync().Result;
 
@@ -1022,7 +1022,7 @@ namespace Briritor.Extensions.APIPortalInterface
 	        {
 		        AlfaExtensionConnection conn = new AlfaExtensionConnection()
 		        {
-			        Extension = AlfaExtensions.APIPortalInterface,
+			        Extension = AlfaExtensions.APIP,
 			        Name = dbConnection.Name,
 			        Reference = new AlfaReference(dbConnection.REFSTR),
 		        };
@@ -1130,7 +1130,7 @@ namespace Briritor.Extensions.APIPortalInterface
 		        if (anObject == null)
 		        {
 			        FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("*** Total number of technical services synchronized: {0}"), udpatedService)
-				        , extLogWriter, AlfaLogEntryType.INFORMATION);
+				        , extLogWriter, AlfaLogEntryType.INFO);
 		        }
 
 		        // Both operands are plain bools, so & gives the same result as &&. A confirmation
@@ -1139,14 +1139,14 @@ namespace Briritor.Extensions.APIPortalInterface
 		        {
 			        state = new ErrorState();
 			        state.Message = ExtensionsTr.Tr(ExtensionsTr.Translate("Synchronized successfully."));
-			        state.Error = AppError.Confirmation;
+			        state.Error = AppError.Warning;
 		        }
 	        }
 	        catch (Exception e)
 	        {
 		        state = new ErrorState();
-		        state.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.APIPortalInterface);
-		        state.Error = AppError.FatalError;
+		        state.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.APIP);
+		        state.Error = AppError.FatalAppError;
 		        FileHelper.WriteLogs(state.Message, extLogWriter, AlfaLogEntryType.ERROR, null);
 		        // The error is logged and then rethrown, so callers never receive the FatalError
 		        // state.
@@ -1469,8 +1469,8 @@ namespace Briritor.Extensions.APIPortalInterface
 	        catch (Exception e)
 	        {
 		        state = new ErrorState();
-		        state.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.APIPortalInterface);
-		        state.Error = AppError.FatalError;
+		        state.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.APIP);
+		        state.Error = AppError.FatalAppError;
 		        FileHelper.WriteLogs(state.Message, extLogWriter, AlfaLogEntryType.ERROR);
 		        throw new AlfaSolutionException(state.Message);
 	        }
@@ -1515,9 +1515,9 @@ namespace Briritor.Extensions.APIPortalInterface
 				connection.Attributes, connection.ActiveProxyInfo, connection.ServiceCertificatePath);
 			if (!response.IsSuccessStatusCode)
 			{
-				FileHelper.WriteLogs(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIPortalInterface, true), 
+				FileHelper.WriteLogs(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIP, true), 
 					Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
-				throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIPortalInterface));
+				throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaExtensions.APIP));
 			}
 			string content = response.Content.ReadAsStringAsync().Result;
 			APIResponse apiResponse = JsonUtils.DeserializeObject<APIResponse>(content.RemoveInvalidXmlChars(), false);

@@ -72,8 +72,8 @@ namespace Briritor.Extensions.APIPortalInterface
             {
                 // Every failure, including the ones already logged by the getters, is logged here
                 // again and raised as AlfaDataGetterException.
-                String err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.APIPortal);
-                FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.Error);
+                String err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.APIP);
+                FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.ERROR);
                 throw new AlfaDataGetterException(err);
             }
         }
@@ -105,8 +105,8 @@ namespace Briritor.Extensions.APIPortalInterface
                     var response = MakeSyncGetRequest(_cdConnection.FullBasePath, requestUri, _headers, _cdConnection.Attributes, _cdConnection.ActiveProxyInfo, _cdConnection.ServiceCertificatePath);
                     if (!response.IsSuccessStatusCode)
                     {
-                        var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIPortal, true);
-                        FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.Error);
+                        var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIP, true);
+                        FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.ERROR);
                         throw new AlfaDataGetterException(err);
                     }
                     // Fetching with result=Complete returns every API with its operations in one
@@ -158,8 +158,8 @@ namespace Briritor.Extensions.APIPortalInterface
                     var response = MakeSyncGetRequest(_cdConnection.FullBasePath, requestUri, _headers, _cdConnection.Attributes, _cdConnection.ActiveProxyInfo, _cdConnection.ServiceCertificatePath);
                     if (!response.IsSuccessStatusCode)
                     {
-                        var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIPortal, true);
-                        FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.Error);
+                        var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIP, true);
+                        FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.ERROR);
                         throw new AlfaDataGetterException(err);
                     }
                     // This list is only used for its ids. Each API is fetched again on its own
@@ -197,8 +197,8 @@ namespace Briritor.Extensions.APIPortalInterface
                             var innerResponse = MakeSyncGetRequest(_cdConnection.FullBasePath, content, _headers, _cdConnection.Attributes, _cdConnection.ActiveProxyInfo, _cdConnection.ServiceCertificatePath);
                             if (!innerResponse.IsSuccessStatusCode)
                             {
-                                var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(innerResponse, AlfaExtensions.APIPortal, true);
-                                FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.Error);
+                                var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(innerResponse, AlfaExtensions.APIP, true);
+                                FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.ERROR);
                                 throw new AlfaDataGetterException(err);
                             }
                             APIResponse aReponse = JsonUtils.DeserializeObject<APIResponse>(innerResponse.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars(), false);
@@ -252,8 +252,8 @@ namespace Briritor.Extensions.APIPortalInterface
                     var response = MakeSyncGetRequest(_cdConnection.FullBasePath, requestUri, _headers, _cdConnection.Attributes, _cdConnection.ActiveProxyInfo, _cdConnection.ServiceCertificatePath);
                     if (!response.IsSuccessStatusCode)
                     {
-                        var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIPortal, true);
-                        FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.Error);
+                        var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIP, true);
+                        FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.ERROR);
                         throw new AlfaDataGetterException(err);
                     }
                     List<PlanResponse> plans = JsonUtils.DeserializeObject<List<PlanResponse>>(response.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars(), false);
@@ -289,8 +289,8 @@ namespace Briritor.Extensions.APIPortalInterface
                     var response = MakeSyncGetRequest(_cdConnection.FullBasePath, requestUri, _headers, _cdConnection.Attributes, _cdConnection.ActiveProxyInfo, _cdConnection.ServiceCertificatePath);
                     if (!response.IsSuccessStatusCode)
                     {
-                        var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIPortal, true);
-                        FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.Error);
+                        var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIP, true);
+                        FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.ERROR);
                         throw new AlfaDataGetterException(err);
                     }
                     List<PackageResponse> packages = JsonUtils.DeserializeObject<List<PackageResponse>>(response.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars(), false);
@@ -333,8 +333,8 @@ namespace Briritor.Extensions.APIPortalInterface
                 var response = MakeSyncGetRequest(_cdConnection.FullBasePath, requestUri, _headers, _cdConnection.Attributes, _cdConnection.ActiveProxyInfo, _cdConnection.ServiceCertificatePath);
                 if (!response.IsSuccessStatusCode)
                 {
-                    var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIPortal, true);
-                    FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.Error);
+                    var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIP, true);
+                    FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.ERROR);
                     throw new AlfaDataGetterException(err);
                 }
                 List<APIResponse> apiResponse = JsonUtils.DeserializeObject<List<APIResponse>>(response.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars(), false);
@@ -371,8 +371,8 @@ namespace Briritor.Extensions.APIPortalInterface
                 var response = MakeSyncGetRequest(_cdConnection.FullBasePath, requestUri, _headers, _cdConnection.Attributes, _cdConnection.ActiveProxyInfo, _cdConnection.ServiceCertificatePath);
                 if (!response.IsSuccessStatusCode)
                 {
-                    var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIPortal, true);
-                    FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.Error);
+                    var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIP, true);
+                    FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.ERROR);
                     throw new AlfaDataGetterException(err);
                 }
                 // This response is deserialized as APIResponse, and only its id is read, which
@@ -414,8 +414,8 @@ namespace Briritor.Extensions.APIPortalInterface
                     var response = MakeSyncGetRequest(_cdConnection.FullBasePath, requestUri, _headers, _cdConnection.Attributes, _cdConnection.ActiveProxyInfo, _cdConnection.ServiceCertificatePath);
                     if (!response.IsSuccessStatusCode)
                     {
-                        var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIPortal, true);
-                        FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.Error);
+                        var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIP, true);
+                        FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.ERROR);
                         throw new AlfaDataGetterException(err);
                     }
                     List<ProviderResponse> providers = JsonUtils.DeserializeObject<List<ProviderResponse>>(response.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars(), false);
@@ -451,8 +451,8 @@ namespace Briritor.Extensions.APIPortalInterface
                 var response = MakeSyncGetRequest(_cdConnection.FullBasePath, requestUri, _headers, _cdConnection.Attributes, _cdConnection.ActiveProxyInfo, _cdConnection.ServiceCertificatePath);
                 if (!response.IsSuccessStatusCode)
                 {
-                    var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIPortal, true);
-                    FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.Error);
+                    var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIP, true);
+                    FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.ERROR);
                     throw new AlfaDataGetterException(err);
                 }
                 List<APIResponse> apiResponse = JsonUtils.DeserializeObject<List<APIResponse>>(response.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars(), false);
@@ -540,8 +540,8 @@ namespace Briritor.Extensions.APIPortalInterface
                         var response = MakeSyncGetRequest(_cdConnection.FullBasePath, requestUri, _headers, _cdConnection.Attributes, _cdConnection.ActiveProxyInfo, _cdConnection.ServiceCertificatePath);
                         if (!response.IsSuccessStatusCode)
                         {
-                            var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIPortal, true);
-                            FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.Error);
+                            var err = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(response, AlfaExtensions.APIP, true);
+                            FileHelper.WriteLogs(err, extLogWriter, AlfaLogEntryType.ERROR);
                             throw new AlfaDataGetterException(err);
                         }
                         List<EventResponse> events = JsonUtils.DeserializeObject<List<EventResponse>>(response.Content.ReadAsStringAsync().Result.RemoveInvalidXmlChars(), false);

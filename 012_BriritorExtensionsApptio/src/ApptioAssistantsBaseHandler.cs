@@ -37,7 +37,7 @@ namespace Briritor.Extensions.Apptio
             if (oCurrentAdifScheme != null && oCurrentAdifScheme.Items?.Count > 0)
                 return oState;
 
-            oState.Error = AppError.Wrn;
+            oState.Error = AppError.Warning;
             oState.Message = ApptioCommon.msgAdifWarning.Tr();
             return oState;
         }

@@ -237,7 +237,7 @@ namespace Briritor.Extensions.Apptio
             //If any message is there, log it.
             if (!string.IsNullOrWhiteSpace(sMessage))
             {
-                FileHelper.WriteToLogHelper(sMessage, LogSubjects.Configuration, LogHelperType.Error);
+                FileHelper.WriteToLogHelper(sMessage, LogSubjects.Settings, LogHelperType.Error);
             }
         }
     }

@@ -101,7 +101,7 @@ namespace Briritor.Extensions.Apptio
             {
                 var sResponse = ex.GetCombinedMessageFromAllExceptions();
                 objApptioEnvDetails.ErrorResponse = sResponse;
-                sResponse.WriteToLogHelper(LogSubjects.A8KHubExtensionsConsole, LogHelperType.Error);
+                sResponse.WriteToLogHelper(LogSubjects.General, LogHelperType.Error);
             }
             return objApptioEnvDetails;
         }
@@ -181,7 +181,7 @@ namespace Briritor.Extensions.Apptio
             {
                 var sResponse = ex.GetCombinedMessageFromAllExceptions();
                 anApptioAppBranches.ErrorResponse = sResponse;
-                sResponse.WriteToLogHelper(LogSubjects.A8KHubExtensionsConsole, LogHelperType.Error);
+                sResponse.WriteToLogHelper(LogSubjects.General, LogHelperType.Error);
             }
             return anApptioAppBranches;
         }
@@ -253,7 +253,7 @@ namespace Briritor.Extensions.Apptio
             {
                 var sResponse = ex.GetExceptionMessage();
                 objProjectSettings.ErrorResponse = sResponse;
-                ex.GetCombinedMessageFromAllExceptions().WriteToLogHelper(LogSubjects.A8KHubExtensionsConsole, LogHelperType.Error);
+                ex.GetCombinedMessageFromAllExceptions().WriteToLogHelper(LogSubjects.General, LogHelperType.Error);
             }
             return objProjectSettings;
         }
@@ -400,7 +400,7 @@ namespace Briritor.Extensions.Apptio
             catch (Exception ex)
             {
                 anExportRes.ErrorResponse = ex.GetExceptionMessage();
-                ex.GetCombinedMessageFromAllExceptions().WriteToLogHelper(LogSubjects.A8KHubExtensionsConsole, LogHelperType.Error);
+                ex.GetCombinedMessageFromAllExceptions().WriteToLogHelper(LogSubjects.General, LogHelperType.Error);
             }
             return anExportRes;
         }
@@ -672,7 +672,7 @@ namespace Briritor.Extensions.Apptio
             if (oProjectSettings == null)
             {
                 sMsg = string.Format(ExtensionsTr.Tr(ApptioCommon.msgTimePeriodNotFound), string.Empty);
-                sReadErrMsg.WriteToLogHelper(LogSubjects.A8KHubExtensionsConsole, LogHelperType.Info);
+                sReadErrMsg.WriteToLogHelper(LogSubjects.General, LogHelperType.Info);
                 return sMsg;
             }
 
@@ -684,7 +684,7 @@ namespace Briritor.Extensions.Apptio
                 if (!oProjectSettings.AvailableTimePeriods.Contains(sSelReadPeriod))
                 {
                     sMsg = string.Format(ExtensionsTr.Tr(ApptioCommon.msgTimePeriodNotFound), sSelReadPeriod);
-                    sReadErrMsg.WriteToLogHelper(LogSubjects.A8KHubExtensionsConsole, LogHelperType.Info);
+                    sReadErrMsg.WriteToLogHelper(LogSubjects.General, LogHelperType.Info);
                     return sMsg;
                 }
                 else
@@ -706,7 +706,7 @@ namespace Briritor.Extensions.Apptio
             if (string.IsNullOrWhiteSpace(sSelReadPeriod))
             {
                 sMsg = string.Format(ExtensionsTr.Tr(ApptioCommon.msgTimePeriodNotFound), sSelReadPeriod);
-                sReadErrMsg.WriteToLogHelper(LogSubjects.A8KHubExtensionsConsole, LogHelperType.Info);
+                sReadErrMsg.WriteToLogHelper(LogSubjects.General, LogHelperType.Info);
             }
             return sSelReadPeriod;
         }
@@ -865,7 +865,7 @@ namespace Briritor.Extensions.Apptio
                 anResponse.Responses.ForEach(item =>
                 {
                     sErrorMsg += item.Response.ReasonPhrase;
-                    item.Response.Content.ReadAsStringAsync().Result.WriteToLogHelper(LogSubjects.A8KHubExtensionsConsole, LogHelperType.Trace, false);
+                    item.Response.Content.ReadAsStringAsync().Result.WriteToLogHelper(LogSubjects.General, LogHelperType.Trace, false);
                 });
                 return sErrorMsg;
             }
@@ -880,7 +880,7 @@ namespace Briritor.Extensions.Apptio
                 // token, so the recursive caller signs in again before it resends the request.
                 if (anResponse.Responses.FirstOrDefault()?.Response.StatusCode == HttpStatusCode.Unauthorized || anResponse.Responses.FirstOrDefault()?.Response.StatusCode == HttpStatusCode.Forbidden)
                 {
-                    "Retry to get apptiotoken".WriteToLogHelper(LogSubjects.A8KHubExtensionsConsole, LogHelperType.Info);
+                    "Retry to get apptiotoken".WriteToLogHelper(LogSubjects.General, LogHelperType.Info);
                     _anApptioToken.ApptioToken = string.Empty;
                     // The retry counter belongs to the instance and is never reset in this class.
                     // After three retries in total across all calls, further 401 or 403 responses
@@ -966,7 +966,7 @@ namespace Briritor.Extensions.Apptio
             {
                 // On failure the error is logged and null is returned. Callers have to handle a
                 // null response.
-                exImpCall.GetAllExceptionAsString().WriteToLogHelper(LogSubjects.A8KHubExtensionsConsole, LogHelperType.Error, false);
+                exImpCall.GetAllExceptionAsString().WriteToLogHelper(LogSubjects.General, LogHelperType.Error, false);
             }
             return objApiResponseDetail;
         }
@@ -1179,7 +1179,7 @@ namespace Briritor.Extensions.Apptio
             catch (Exception exp)
             {
                 objEnvironmentDetails.ErrorResponse = ExtensionsTr.Tr(ApptioCommon.msgErrExport);
-                exp.GetCombinedMessageFromAllExceptions().WriteToLogHelper(LogSubjects.A8KHubExtensionsConsole, LogHelperType.Error);
+                exp.GetCombinedMessageFromAllExceptions().WriteToLogHelper(LogSubjects.General, LogHelperType.Error);
             }
             return objEnvironmentDetails;
         }
@@ -1218,7 +1218,7 @@ namespace Briritor.Extensions.Apptio
             // preset default type.
             if (anApptioTable?.iRowCount <= 0 || string.IsNullOrWhiteSpace(sJsonResponse))
             {
-                "No records available to read column type".WriteToLogHelper(LogSubjects.A8KHubExtensionsConsole, LogHelperType.Info);
+                "No records available to read column type".WriteToLogHelper(LogSubjects.General, LogHelperType.Info);
                 return;
             }
             JToken anJtokens = JToken.Parse(sJsonResponse);
@@ -1236,14 +1236,14 @@ namespace Briritor.Extensions.Apptio
             }
 
             var dExectutionTime = DateTime.UtcNow.Subtract(dExecutionStart);
-            $"Time taken to digest column type {dExectutionTime.TotalSeconds}".WriteToLogHelper(LogSubjects.A8KHubExtensionsConsole, LogHelperType.Trace);
+            $"Time taken to digest column type {dExectutionTime.TotalSeconds}".WriteToLogHelper(LogSubjects.General, LogHelperType.Trace);
 
             if (dataTypeIdentifiers.Count > 0)
             {
                 if (!dataTypeIdentifiers.FirstOrDefault().IsAllIdentified(anApptioTable.TableColumns.Count)
                     || !dataTypeIdentifiers.LastOrDefault().IsAllIdentified(anApptioTable.TableColumns.Count))
                 {
-                    "Automatic column type identification could not be completed.".WriteToLogHelper(LogSubjects.A8KHubExtensionsConsole, LogHelperType.Info);
+                    "Automatic column type identification could not be completed.".WriteToLogHelper(LogSubjects.General, LogHelperType.Info);
                 }
             }
 
@@ -1403,7 +1403,7 @@ namespace Briritor.Extensions.Apptio
             }
             else
             {
-                (anResponse.ReasonPhrase + " : " + anResponse.Content.ReadAsStringAsync().Result).WriteToLogHelper(LogSubjects.A8KHubExtensionsConsole, LogHelperType.Info);
+                (anResponse.ReasonPhrase + " : " + anResponse.Content.ReadAsStringAsync().Result).WriteToLogHelper(LogSubjects.General, LogHelperType.Info);
             }
         }
 
@@ -1623,7 +1623,7 @@ namespace Briritor.Extensions.Apptio
             // The brackets are stripped from the first bracketed group and the rest is split on
             // commas. For example, "[108,28742]" gives "108" and "28742".
             lstTrendValues = anMatch.Value.Substring(1, anMatch.Value.Length - 2).Split(',').ToList();
-            ("Found TREND_APPEND " + string.Join(",", lstTrendValues)).WriteToLogHelper(LogSubjects.A8KHubExtensionsConsole, LogHelperType.Info);
+            ("Found TREND_APPEND " + string.Join(",", lstTrendValues)).WriteToLogHelper(LogSubjects.General, LogHelperType.Info);
         }
 
 

@@ -35,7 +35,7 @@ namespace Briritor.Extensions.Apptio
             }
             catch (Exception ex)
             {
-                FileHelper.WriteToLogHelper(ex.GetCombinedMessageFromAllExceptions(), LogSubjects.POST);
+                FileHelper.WriteToLogHelper(ex.GetCombinedMessageFromAllExceptions(), LogSubjects.REST);
             }
         }
 
@@ -202,7 +202,7 @@ namespace Briritor.Extensions.Apptio
             }
             catch (Exception ex)
             {
-                FileHelper.WriteToLogHelper(ex.GetCombinedMessageFromAllExceptions(), LogSubjects.POST);
+                FileHelper.WriteToLogHelper(ex.GetCombinedMessageFromAllExceptions(), LogSubjects.REST);
             }
         }
 

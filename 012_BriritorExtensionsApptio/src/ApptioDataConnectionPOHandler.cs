@@ -22,11 +22,11 @@ namespace Briritor.Extensions.Apptio
             AlfaDataSet anResultDs = Cntx.GetDataSet(anSql);
 
             AlfaDataSet anCloneDs = new AlfaDataSet();
-            anCloneDs.AddColumn(ApptioConstants.ApptioDBCon_Property_Id.Datum, AlfaValueType.STRING, false);
-            anCloneDs.AddColumn(ApptioConstants.ApptioDBCon_Property_Name.Datum, AlfaValueType.STRING, false);
-            anCloneDs.AddColumn(ApptioConstants.ApptioDBCon_Property_Environment.Datum, AlfaValueType.STRING, false);
-            anCloneDs.AddColumn(ApptioConstants.ApptioDBCon_Property_EnvName.Datum, AlfaValueType.STRING, false);
-            anCloneDs.AddColumn(ApptioConstants.ApptioDBCon_Property_ApplicationName.Datum, AlfaValueType.STRING, false);
+            anCloneDs.AddColumn(ApptioConstants.ApptioDBCon_Property_Id.Datum, AlfaValueType.String, false);
+            anCloneDs.AddColumn(ApptioConstants.ApptioDBCon_Property_Name.Datum, AlfaValueType.String, false);
+            anCloneDs.AddColumn(ApptioConstants.ApptioDBCon_Property_Environment.Datum, AlfaValueType.String, false);
+            anCloneDs.AddColumn(ApptioConstants.ApptioDBCon_Property_EnvName.Datum, AlfaValueType.String, false);
+            anCloneDs.AddColumn(ApptioConstants.ApptioDBCon_Property_ApplicationName.Datum, AlfaValueType.String, false);
 
             anCloneDs.Info = new AlfaDataSetInfo();
             // Column widths: ID 60, the rest 100; indexes must match the AddColumn order above.

@@ -240,7 +240,7 @@ namespace Briritor.Extensions.Apptio
                     if (entryToOperate != null)
                     {
                         bExistingEntry = true;
-                        FileHelper.WriteToLogHelper("Exisitng entry remove.", LogSubjects.AssistantExport, LogHelperType.Info);
+                        FileHelper.WriteToLogHelper("Exisitng entry remove.", LogSubjects.Import, LogHelperType.Info);
                     }
                     else
                     {

@@ -40,9 +40,9 @@ namespace Briritor.Extensions.Apptio
 
             }
 
-            dsImportEntries.AddColumn(ApptioConstants.anColName_EntryName.Datum, AlfaValueType.STRING, false);
-            dsImportEntries.AddColumn(ApptioConstants.anColName_EntryStatus.Datum, AlfaValueType.STRING, false);
-            dsImportEntries.AddColumn(ApptioConstants.anColName_DBConnectionName.Datum, AlfaValueType.STRING, false);
+            dsImportEntries.AddColumn(ApptioConstants.anColName_EntryName.Datum, AlfaValueType.String, false);
+            dsImportEntries.AddColumn(ApptioConstants.anColName_EntryStatus.Datum, AlfaValueType.String, false);
+            dsImportEntries.AddColumn(ApptioConstants.anColName_DBConnectionName.Datum, AlfaValueType.String, false);
 
             dsImportEntries.Info = new AlfaDataSetInfo();
             dsImportEntries.Info.CreateColInfo(ApptioConstants.anColName_EntryName.TranslatedDatum.ToString(), 0, 250);

@@ -82,11 +82,11 @@ namespace Briritor.Extensions.Apptio
             // Create a dataset for Apptio Types 
             this.anAlfaTypeArray = new AlfaStrArray()
             {
-                AlfaValueType.cString.GetEnumName(),
-                AlfaValueType.cBoolArray.GetEnumName(),
-                AlfaValueType.cDecimal.GetEnumName(),
-                AlfaValueType.cDate.GetEnumName(),
-                AlfaValueType.cBool.GetEnumName(),
+                AlfaValueType.String.GetEnumName(),
+                AlfaValueType.Array.GetEnumName(),
+                AlfaValueType.Real.GetEnumName(),
+                AlfaValueType.Date.GetEnumName(),
+                AlfaValueType.Boolean.GetEnumName(),
             };
 
             // Get the Apptio table column name control
@@ -235,8 +235,8 @@ namespace Briritor.Extensions.Apptio
             }
 
             // Create the table info
-            _andsTableStruct.AddColumn(anColName_ColumnNameApptio.Datum, AlfaValueType.cString, false);
-            _andsTableStruct.AddColumn(anColName_ColumnNameBriritor.Datum, AlfaValueType.cString, false);
+            _andsTableStruct.AddColumn(anColName_ColumnNameApptio.Datum, AlfaValueType.String, false);
+            _andsTableStruct.AddColumn(anColName_ColumnNameBriritor.Datum, AlfaValueType.String, false);
 
             //Get the column index for the table
             _iColIdxColNameTable = _andsTableStruct.GetColIndex(anColName_ColumnNameApptio.Datum);
@@ -334,7 +334,7 @@ namespace Briritor.Extensions.Apptio
                 // parameter and setting it has no effect for the caller.
                 bRes = false;
                 aView.ErrorState.SetError(sErrMsg);
-                aView.ErrorState.Error = AppError.ValueError;
+                aView.ErrorState.Error = AppError.Error;
                 return;
             }
             
@@ -477,10 +477,10 @@ namespace Briritor.Extensions.Apptio
                 foreach (AlfaValue av in adsRow.Values)
                 {
                     iColIndex++;
-                    if (av.Type == AlfaValueType.cInt ||
-                        av.Type == AlfaValueType.cText ||
-                        av.Type == AlfaValueType.cBool ||
-                        av.Type == AlfaValueType.cBool)
+                    if (av.Type == AlfaValueType.Integer ||
+                        av.Type == AlfaValueType.Text ||
+                        av.Type == AlfaValueType.Boolean ||
+                        av.Type == AlfaValueType.Boolean)
                     {
                         // The value index is taken as the column index, so each row is assumed to
                         // hold one value per column, in column order.

@@ -265,7 +265,7 @@ namespace Briritor.Extensions.Apptio
                             // The entry is already in the set, so its attributes are updated in
                             // place and it is not added a second time.
                             bNewEntry = true;
-                            FileHelper.WriteToLogHelper("Exisitng entry remove.", LogSubjects.Base, Helpers.LogHelperType.Debug);
+                            FileHelper.WriteToLogHelper("Exisitng entry remove.", LogSubjects.Core, Helpers.LogHelperType.Debug);
                         }
                         else
                         {

@@ -31,10 +31,10 @@ namespace Briritor.Extensions.Apptio
             }
             presentationObject.CaptionBarString = string.Empty;
 
-            dsImportEntries.AddColumn(ApptioConstants.anColName_EntryName.Datum, AlfaValueType.STRING, false);
-            dsImportEntries.AddColumn(ApptioConstants.anColName_EntryStatus.Datum, AlfaValueType.STRING, false);
-            dsImportEntries.AddColumn(ApptioConstants.anColName_EntryType.Datum, AlfaValueType.STRING, false);
-            dsImportEntries.AddColumn(ApptioConstants.anColName_DBConnectionName.Datum, AlfaValueType.STRING, false);
+            dsImportEntries.AddColumn(ApptioConstants.anColName_EntryName.Datum, AlfaValueType.String, false);
+            dsImportEntries.AddColumn(ApptioConstants.anColName_EntryStatus.Datum, AlfaValueType.String, false);
+            dsImportEntries.AddColumn(ApptioConstants.anColName_EntryType.Datum, AlfaValueType.String, false);
+            dsImportEntries.AddColumn(ApptioConstants.anColName_DBConnectionName.Datum, AlfaValueType.String, false);
             // Create the header infos for the created columns
             dsImportEntries.Info = new AlfaDataSetInfo();
             dsImportEntries.Info.CreateColInfo(ApptioConstants.anColName_EntryName.TranslatedDatum.ToString(), 0, 250);

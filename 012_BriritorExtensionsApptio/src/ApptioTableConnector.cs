@@ -107,7 +107,7 @@ namespace Briritor.Extensions.Apptio
 			string sErrorMsg = InitializeForElementCall(oTableProcessParam);
 			if (!string.IsNullOrWhiteSpace(sErrorMsg))
 			{
-				FileHelper.WriteToLogHelper(sErrorMsg, QuanoLix.LogSubjects.VBSLogSubject_4, LogHelperType.Info);
+				FileHelper.WriteToLogHelper(sErrorMsg, QuanoLix.LogSubjects.General, LogHelperType.Info);
 				return null;
 			}
 			// The base path is reset on every call because the same REST manager serves other
@@ -186,7 +186,7 @@ namespace Briritor.Extensions.Apptio
 			DateTime sEndTime = DateTime.UtcNow;
 			TimeSpan sRequiredTime = sEndTime.Subtract(sStartTime);
 
-			FileHelper.WriteToLogHelper($"Time to check versioning details for {oTableProcessParam.ElementName} - {sRequiredTime.TotalSeconds} seconds.", QuanoLix.LogSubjects.VBSLogSubject_4, LogHelperType.Info);
+			FileHelper.WriteToLogHelper($"Time to check versioning details for {oTableProcessParam.ElementName} - {sRequiredTime.TotalSeconds} seconds.", QuanoLix.LogSubjects.General, LogHelperType.Info);
 
 			return tableVersionDetails;
 		}
@@ -321,7 +321,7 @@ namespace Briritor.Extensions.Apptio
                 {
                     // Column indexes start at 1 because the pre-increment skips column 0; with
                     // periods A, B and C the paths are table.data[0][1], [0][2] and [0][3].
-                    Property oProperty = new() { DataType = AlfaValueType.VAL_STRING.ToString(), Name = item, Path = $"table.data[{0}][{++iColIdx}]", Size = "256", From = "Response" };
+                    Property oProperty = new() { DataType = AlfaValueType.String.ToString(), Name = item, Path = $"table.data[{0}][{++iColIdx}]", Size = "256", From = "Response" };
                     anImportEnt.Property.Add(oProperty);
                 }
                 );

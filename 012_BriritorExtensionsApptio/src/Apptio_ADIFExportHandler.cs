@@ -51,7 +51,7 @@ namespace Briritor.Extensions.Apptio
             // missing; nothing is uploaded then.
             if (dtFileNames.Count <= 0)
             {
-                FileHelper.WriteLogs(ExtensionsTr.Tr(ApptioCommon.msgExportFileCreation), anExportSet.LogWriter, AlfaLogEntryType.Error, null);
+                FileHelper.WriteLogs(ExtensionsTr.Tr(ApptioCommon.msgExportFileCreation), anExportSet.LogWriter, AlfaLogEntryType.ERROR, null);
                 return;
             }
             // Upload to apptio models through API
@@ -66,11 +66,11 @@ namespace Briritor.Extensions.Apptio
                 // check.
                 if (!string.IsNullOrWhiteSpace(item.ErrorResponse))
                 {
-                    FileHelper.WriteLogs(item.ErrorResponse, anExportSet.LogWriter, AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(item.ErrorResponse, anExportSet.LogWriter, AlfaLogEntryType.ERROR, null);
                     return;
                 }
                 FileHelper.WriteLogs(string.Format(sConsoleText, item.MultipartUploadProcessId, item.Statuscode, item.MultipartCalcStatusSessionId),
-                                     anExportSet.LogWriter, AlfaLogEntryType.Info, null);
+                                     anExportSet.LogWriter, AlfaLogEntryType.INFO, null);
                 FileHelper.WriteToLogHelper(JsonUtils.SerializeObject(item, false, false));
             });
             // Raise event to receive status of Apptio models while execution + record logs

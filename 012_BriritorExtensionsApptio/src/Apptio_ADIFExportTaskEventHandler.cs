@@ -33,7 +33,7 @@ namespace Briritor.Extensions.Apptio
             // The same "missing arguments" message is used for both early exits.
             if (arg.Parameters == null || arg.Parameters.Count <= 0 || arg.Event == null || AlfaReference.IsNullOrEmpty(arg.Event.Reference))
             {
-                FileHelper.WriteToLogHelper(sMsg, LogSubjects.Events, LogHelperType.Error); anRetVal.Error = AppError.Error; anRetVal.Message = sMsg;
+                FileHelper.WriteToLogHelper(sMsg, LogSubjects.Event, LogHelperType.Error); anRetVal.Error = AppError.Error; anRetVal.Message = sMsg;
                 return anRetVal;
             }
             //Reads Current Event instance
@@ -47,7 +47,7 @@ namespace Briritor.Extensions.Apptio
             var sMultipartUploadGroupRef = arg.Parameters[ApptioConstants.UploadGroupID];
             if (string.IsNullOrWhiteSpace(sMultipartUploadRef) || string.IsNullOrWhiteSpace(sDBConRef))
             {
-                FileHelper.WriteToLogHelper(sMsg, LogSubjects.Events, LogHelperType.Error); anRetVal.Error = AppError.Error; anRetVal.Message = sMsg;
+                FileHelper.WriteToLogHelper(sMsg, LogSubjects.Event, LogHelperType.Error); anRetVal.Error = AppError.Error; anRetVal.Message = sMsg;
                 return anRetVal;
             }
 
@@ -64,12 +64,12 @@ namespace Briritor.Extensions.Apptio
                 // event is scheduled again instead of finishing.
                 this.Cntx.ModelSource.EventManager.ReregisterEvent(dctEvent, null, "");
                 arg.Event.NextState_RT = EventStates.EventState_Registered;
-                FileHelper.WriteToLogHelper("Registering event :" + dctEvent.Reference, LogSubjects.Interfaces, LogHelperType.Info);
+                FileHelper.WriteToLogHelper("Registering event :" + dctEvent.Reference, LogSubjects.ADIF, LogHelperType.Info);
             }
-            FileHelper.WriteToLogHelper(anResDetail.Detail, LogSubjects.Interfaces, LogHelperType.Error);
+            FileHelper.WriteToLogHelper(anResDetail.Detail, LogSubjects.ADIF, LogHelperType.Error);
             // A result that is not an error is returned whatever the status, with the status
             // detail as the message.
-            anRetVal.Error = AppError.MessageInput;
+            anRetVal.Error = AppError.Ok;
             anRetVal.Message = anResDetail.Detail;
             return anRetVal;
         }
@@ -85,7 +85,7 @@ namespace Briritor.Extensions.Apptio
 
             var sMsg = ExtensionsTr.Tr(ApptioCommon.msgUploadStatus);
             sMsg = string.Format(sMsg, anExportRes.MultipartUploadProcessId, anExportRes.Statuscode, anExportRes.MultipartCalcStatusSessionId);
-            FileHelper.WriteToLogHelper(sMsg, LogSubjects.Interfaces, LogHelperType.Info);
+            FileHelper.WriteToLogHelper(sMsg, LogSubjects.ADIF, LogHelperType.Info);
             anExportRes.Detail = sMsg;
 
             //check for reregistering the event
@@ -112,7 +112,7 @@ namespace Briritor.Extensions.Apptio
             // The shown code does not assign this message to Detail, so only the log receives it;
             // Detail keeps the status lines added by CheckPendingStatus.
             sMsg = string.Format(ExtensionsTr.Tr(ApptioCommon.msgUploadStatus), anExportRes.MultipartUploadProcessId, anExportRes.Statuscode, anExportRes.MultipartCalcStatusSessionId);
-            FileHelper.WriteToLogHelper(sMsg, LogSubjects.Interfaces, LogHelperType.Info);
+            FileHelper.WriteToLogHelper(sMsg, LogSubjects.ADIF, LogHelperType.Info);
             return anExportRes;
         }
 

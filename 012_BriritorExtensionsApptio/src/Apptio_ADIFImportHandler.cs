@@ -77,13 +77,13 @@ namespace Briritor.Extensions.Apptio
 
                     if (anCurEntry == null || string.IsNullOrWhiteSpace(anCurEntry.ExecutionInstructions))
                     {
-                        FileHelper.WriteLogs(sExecEntryErrorMsg, anImport.LogWriter, AlfaLogEntryType.Warning, null);
+                        FileHelper.WriteLogs(sExecEntryErrorMsg, anImport.LogWriter, AlfaLogEntryType.WARNING, null);
                         continue;
                     }
 
                     if (!anCurEntry.IsActive)
                     {
-                        FileHelper.WriteLogs(string.Format(ApptioCommon.msgWar_EntryInactive, anCurEntry?.Name), anImport.LogWriter, AlfaLogEntryType.Warning, null);
+                        FileHelper.WriteLogs(string.Format(ApptioCommon.msgWar_EntryInactive, anCurEntry?.Name), anImport.LogWriter, AlfaLogEntryType.WARNING, null);
                         continue;
                     }
 
@@ -93,7 +93,7 @@ namespace Briritor.Extensions.Apptio
 
                     if (anExecInfo?.anApptioTable == null)
                     {
-                        FileHelper.WriteLogs(sExecEntryErrorMsg, anImport.LogWriter, AlfaLogEntryType.Warning, null);
+                        FileHelper.WriteLogs(sExecEntryErrorMsg, anImport.LogWriter, AlfaLogEntryType.WARNING, null);
                         continue;
                     }
 
@@ -122,7 +122,7 @@ namespace Briritor.Extensions.Apptio
                     // continues.
                     if (!ValidateFiscalMonth(anMonMgrDef, anDBConRef, anApptioTableCon))
                     {
-                        FileHelper.WriteLogs(ApptioCommon.msgWarning_FiscalMonthNotMatch.Tr(), anImport.LogWriter, AlfaLogEntryType.Warning, null);
+                        FileHelper.WriteLogs(ApptioCommon.msgWarning_FiscalMonthNotMatch.Tr(), anImport.LogWriter, AlfaLogEntryType.WARNING, null);
                     }
 
                     (List<string> lstPeriodRange, string sDefaultPeriod) = GetTimePeriods(anDBConRef, anApptioTableCon);
@@ -132,7 +132,7 @@ namespace Briritor.Extensions.Apptio
                     if (VersionedTable(lstPeriodRange, sDefaultPeriod, anExecInfo, anApptioTableCon))
                     {
                         // A table with versioned periods is skipped here and only logged.
-                        FileHelper.WriteLogs(string.Format(ApptioCommon.msgTableVersionInfoReadInfo.Tr(), anCurEntry.Name), anImport.LogWriter, AlfaLogEntryType.Warning, null);
+                        FileHelper.WriteLogs(string.Format(ApptioCommon.msgTableVersionInfoReadInfo.Tr(), anCurEntry.Name), anImport.LogWriter, AlfaLogEntryType.WARNING, null);
                         continue;
                     }
 
@@ -140,7 +140,7 @@ namespace Briritor.Extensions.Apptio
 
                     if (lstValidTable == null || lstValidTable.Count <= 0)
                     {
-                        FileHelper.WriteLogs(string.Format(ApptioCommon.msgNoValidTimePeriod.Tr(), anCurEntry.Name), anImport.LogWriter, AlfaLogEntryType.Warning, null);
+                        FileHelper.WriteLogs(string.Format(ApptioCommon.msgNoValidTimePeriod.Tr(), anCurEntry.Name), anImport.LogWriter, AlfaLogEntryType.WARNING, null);
                         continue;
                     }
 
@@ -183,7 +183,7 @@ namespace Briritor.Extensions.Apptio
 
                         if (lstDataTbl == null || lstDataTbl.Count <= 0)
                         {
-                            FileHelper.WriteToLogHelper($"No data retrieved from API calls.", LogSubjects.CustomLogs, LogHelperType.Info);
+                            FileHelper.WriteToLogHelper($"No data retrieved from API calls.", LogSubjects.General, LogHelperType.Info);
                             return;
                         }
 
@@ -222,18 +222,18 @@ namespace Briritor.Extensions.Apptio
                         });
 
                         TimeSpan timeSpan = DateTime.UtcNow.Subtract(dtSt);
-                        FileHelper.WriteToLogHelper($"{anCurEntry.Name}-{sTimeFrame.SReadPeriod} executed in {timeSpan.TotalSeconds} seconds.", LogSubjects.CustomLogs, LogHelperType.Info);
+                        FileHelper.WriteToLogHelper($"{anCurEntry.Name}-{sTimeFrame.SReadPeriod} executed in {timeSpan.TotalSeconds} seconds.", LogSubjects.General, LogHelperType.Info);
                     });
 
                     TimeSpan ts = DateTime.UtcNow.Subtract(dtEntryStart);
-                    FileHelper.WriteToLogHelper($"Time to read the content from Apptio - {anCurEntry.Name} done in {ts.TotalSeconds} seconds.", LogSubjects.CustomLogs, LogHelperType.Info);
+                    FileHelper.WriteToLogHelper($"Time to read the content from Apptio - {anCurEntry.Name} done in {ts.TotalSeconds} seconds.", LogSubjects.General, LogHelperType.Info);
 
                     // Only unique-bucket entries do anything here. The files listed in
                     // andtJsonResponse are read back and merged.
                     ProcessResForUnqiue(anExecInfo, andtJsonResponse, aDir, sFileName, sTableName);
 
                     ts = DateTime.UtcNow.Subtract(dtEntryStart);
-                    FileHelper.WriteToLogHelper($"Complete execution for {anCurEntry.Name} done in {ts.TotalSeconds} seconds.", LogSubjects.CustomLogs, LogHelperType.Info);
+                    FileHelper.WriteToLogHelper($"Complete execution for {anCurEntry.Name} done in {ts.TotalSeconds} seconds.", LogSubjects.General, LogHelperType.Info);
                 }
             }
             catch (Exception ex)
@@ -244,7 +244,7 @@ namespace Briritor.Extensions.Apptio
             // -1 here means no entry wrote any file.
             if (iEntryToExecute == -1)
             {
-                FileHelper.WriteToLogHelper(string.Format(ApptioCommon.msgEnviornmentError, string.Empty), LogSubjects.CustomLogs, LogHelperType.Error);
+                FileHelper.WriteToLogHelper(string.Format(ApptioCommon.msgEnviornmentError, string.Empty), LogSubjects.General, LogHelperType.Error);
             }
 
             return;
@@ -300,7 +300,7 @@ namespace Briritor.Extensions.Apptio
             // the probe at 8000 is empty the result is 8000, so later pages may come back empty.
             iTotalRecords = iCounter;
             TimeSpan ts = DateTime.UtcNow.Subtract(dtSt);
-            FileHelper.WriteToLogHelper($"Time to find number of records in the report {ts.TotalSeconds} seconds, having {iTotalRecords} records.", LogSubjects.CustomLogs, LogHelperType.Info);
+            FileHelper.WriteToLogHelper($"Time to find number of records in the report {ts.TotalSeconds} seconds, having {iTotalRecords} records.", LogSubjects.General, LogHelperType.Info);
             return iTotalRecords;
         }
 
@@ -362,7 +362,7 @@ namespace Briritor.Extensions.Apptio
                     // Only the error text is logged.
                     if (anTableDataResponse == null || !string.IsNullOrWhiteSpace(anTableDataResponse.ErrorMessage) || !anTableDataResponse.Data.Tables.Contains(sReadTableName))
                     {
-                        FileHelper.WriteToLogHelper(anTableDataResponse?.ErrorMessage, LogSubjects.CustomLogs, LogHelperType.Error);
+                        FileHelper.WriteToLogHelper(anTableDataResponse?.ErrorMessage, LogSubjects.General, LogHelperType.Error);
                         return;
                     }
 
@@ -375,8 +375,8 @@ namespace Briritor.Extensions.Apptio
 
                     if (anTableDataResponse.Data.Tables[sReadTableName].Rows.Count <= 0)
                     {
-                        FileHelper.WriteToLogHelper($"No data available for {anChildProcParams.ElementName}_{anChildProcParams.SReadPeriod} of page size range {aRange.Item1}-{iUserDefinedPageSize}", LogSubjects.CustomLogs, LogHelperType.Warning);
-                        FileHelper.WriteLogs(string.Format(ApptioCommon.msgWarning_NoRecordsOnFetch.Tr(), anChildProcParams.ElementName, anChildProcParams.SReadPeriod), anLogWriter, AlfaLogEntryType.Warning, null);
+                        FileHelper.WriteToLogHelper($"No data available for {anChildProcParams.ElementName}_{anChildProcParams.SReadPeriod} of page size range {aRange.Item1}-{iUserDefinedPageSize}", LogSubjects.General, LogHelperType.Warning);
+                        FileHelper.WriteLogs(string.Format(ApptioCommon.msgWarning_NoRecordsOnFetch.Tr(), anChildProcParams.ElementName, anChildProcParams.SReadPeriod), anLogWriter, AlfaLogEntryType.WARNING, null);
                         return;
                     }
 
@@ -397,7 +397,7 @@ namespace Briritor.Extensions.Apptio
                 });
 
             TimeSpan ts = DateTime.UtcNow.Subtract(dtSt);
-            FileHelper.WriteToLogHelper($"Time to fetch all the records {ts.TotalSeconds} seconds.", LogSubjects.CustomLogs, LogHelperType.Info);
+            FileHelper.WriteToLogHelper($"Time to fetch all the records {ts.TotalSeconds} seconds.", LogSubjects.General, LogHelperType.Info);
             return lstDataTbl;
         }
 
@@ -520,13 +520,13 @@ namespace Briritor.Extensions.Apptio
                 JsonHelper.SerializeObjectToJSONAndSave(new DataContainer<DataSet>(anOutputFileDs), strRes);
 
                 TimeSpan ts = DateTime.UtcNow.Subtract(dtSt);
-                FileHelper.WriteToLogHelper($"Time to save JSON file {ts.TotalSeconds} seconds.", LogSubjects.CustomLogs, LogHelperType.Info);
+                FileHelper.WriteToLogHelper($"Time to save JSON file {ts.TotalSeconds} seconds.", LogSubjects.General, LogHelperType.Info);
             }
             catch (Exception ex)
             {
                 // A save error is only logged. The path is returned anyway and the caller records
                 // it as written.
-                FileHelper.WriteToLogHelper(ApptioCommon.msgJsonCreateError.Tr() + ex.GetCombinedMessageFromAllExceptions(), LogSubjects.CustomLogs, LogHelperType.Error);
+                FileHelper.WriteToLogHelper(ApptioCommon.msgJsonCreateError.Tr() + ex.GetCombinedMessageFromAllExceptions(), LogSubjects.General, LogHelperType.Error);
             }
 
             return strRes;
@@ -637,7 +637,7 @@ namespace Briritor.Extensions.Apptio
             }
             catch (Exception ex)
             {
-                FileHelper.WriteToLogHelper(ex.GetCombinedMessageFromAllExceptions(), LogSubjects.CustomLogs, LogHelperType.Error);
+                FileHelper.WriteToLogHelper(ex.GetCombinedMessageFromAllExceptions(), LogSubjects.General, LogHelperType.Error);
             }
 
             // The original rows are cleared and refilled from the processed chunks. Row order
@@ -657,7 +657,7 @@ namespace Briritor.Extensions.Apptio
             });
 
             TimeSpan ts = DateTime.UtcNow.Subtract(dtStart);
-            FileHelper.WriteToLogHelper($"Time to process datetime columns in the table {ts.TotalSeconds} seconds.", LogSubjects.CustomLogs, LogHelperType.Info);
+            FileHelper.WriteToLogHelper($"Time to process datetime columns in the table {ts.TotalSeconds} seconds.", LogSubjects.General, LogHelperType.Info);
         }
 
         /// <summary>
@@ -671,7 +671,7 @@ namespace Briritor.Extensions.Apptio
             ApptioProjectSettings anProjSettings = anApptioCon.GetProjectSettings(anConfRef, out string sErrMsg);
             if (anProjSettings == null)
             {
-                FileHelper.WriteToLogHelper("Cannot read project settings time period. " + sErrMsg, LogSubjects.CustomLogs, LogHelperType.Warning);
+                FileHelper.WriteToLogHelper("Cannot read project settings time period. " + sErrMsg, LogSubjects.General, LogHelperType.Warning);
                 return (lstUpdates, string.Empty);
             }
 
@@ -707,7 +707,7 @@ namespace Briritor.Extensions.Apptio
             if (!DateTime.TryParse(sLastUpdateDate, out DateTime dtSchemeLastUpdate) && !DateTime.TryParseExact(sLastUpdateDate, ApptioConstants.arrDateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out dtSchemeLastUpdate))
             {
                 dtSchemeLastUpdate = DateTime.MinValue;
-                FileHelper.WriteToLogHelper("Reading Scheme last update date - " + sLastUpdateDate + ".", LogSubjects.CustomLogs, LogHelperType.Warning);
+                FileHelper.WriteToLogHelper("Reading Scheme last update date - " + sLastUpdateDate + ".", LogSubjects.General, LogHelperType.Warning);
             }
 
             List<ApptioElementProcessingParams> lstUpdatedTimePeriods = new List<ApptioElementProcessingParams>();
@@ -772,7 +772,7 @@ namespace Briritor.Extensions.Apptio
 
                         if (anTables == null || !string.IsNullOrWhiteSpace(anTables.ErrorResponse))
                         {
-                            FileHelper.WriteToLogHelper(anTables?.ErrorResponse ?? string.Empty, LogSubjects.CustomLogs, LogHelperType.Info);
+                            FileHelper.WriteToLogHelper(anTables?.ErrorResponse ?? string.Empty, LogSubjects.General, LogHelperType.Info);
                             // An error for one period ends that worker's whole block, so the
                             // remaining periods of that block get no metadata.
                             return;
@@ -793,7 +793,7 @@ namespace Briritor.Extensions.Apptio
                 });
 
             TimeSpan ts = DateTime.UtcNow.Subtract(dtSt);
-            FileHelper.WriteToLogHelper($"Time taken to read metainfo for {sSelTableName} : {ts.TotalSeconds} seconds.", LogSubjects.CustomLogs, LogHelperType.Info);
+            FileHelper.WriteToLogHelper($"Time taken to read metainfo for {sSelTableName} : {ts.TotalSeconds} seconds.", LogSubjects.General, LogHelperType.Info);
 
             // use time period filter
             Dictionary<string, ApptioElement> andtUpdatedTimePeriodWithSortOrder = GetSortedContent(andtTableMetaInfo, lstTimePeriods);
@@ -892,7 +892,7 @@ namespace Briritor.Extensions.Apptio
 
             if (string.IsNullOrWhiteSpace(sFilteredTimePeriod))
             {
-                FileHelper.WriteToLogHelper("Failed to get date " + sCurrentTimePeriod + "  from available time periods", LogSubjects.CustomLogs, LogHelperType.Warning);
+                FileHelper.WriteToLogHelper("Failed to get date " + sCurrentTimePeriod + "  from available time periods", LogSubjects.General, LogHelperType.Warning);
 
                 if (lstTimePeriods.Count != 0)
                 {
@@ -941,7 +941,7 @@ namespace Briritor.Extensions.Apptio
 
             if (!DateTime.TryParseExact(sApptioTableLastUpdate, ApptioConstants.arrDateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dtTableLastModified))
             {
-                FileHelper.WriteToLogHelper("Failed to convert date ApptioTableLastUpdate:" + sApptioTableLastUpdate, LogSubjects.CustomLogs, LogHelperType.Warning);
+                FileHelper.WriteToLogHelper("Failed to convert date ApptioTableLastUpdate:" + sApptioTableLastUpdate, LogSubjects.General, LogHelperType.Warning);
                 return bRes;
             }
 
@@ -983,7 +983,7 @@ namespace Briritor.Extensions.Apptio
 
             if (!string.IsNullOrWhiteSpace(anTableVersionedDetails.ErrorResponse))
             {
-                FileHelper.WriteToLogHelper($"{ApptioCommon.msgTableVersionInfoReadError.Tr()} - {anTableParams.ElementName} - {anTableVersionedDetails.ErrorResponse}", LogSubjects.CustomLogs, LogHelperType.Error);
+                FileHelper.WriteToLogHelper($"{ApptioCommon.msgTableVersionInfoReadError.Tr()} - {anTableParams.ElementName} - {anTableVersionedDetails.ErrorResponse}", LogSubjects.General, LogHelperType.Error);
                 return false;
             }
 
@@ -1013,7 +1013,7 @@ namespace Briritor.Extensions.Apptio
                 DateTime dtInner = DateTime.UtcNow;
                 string anJsonStr = FileHelper.GetFileContent(andtJsonResponse.ElementAt(i).Key);
                 TimeSpan ts = DateTime.UtcNow.Subtract(dtInner);
-                FileHelper.WriteToLogHelper($"Read file content in {ts.TotalSeconds} seconds.", LogSubjects.CustomLogs, LogHelperType.Info);
+                FileHelper.WriteToLogHelper($"Read file content in {ts.TotalSeconds} seconds.", LogSubjects.General, LogHelperType.Info);
 
                 int iRowCount = andtJsonResponse.ElementAt(i).Value;
 
@@ -1041,14 +1041,14 @@ namespace Briritor.Extensions.Apptio
                 });
 
                 ts = DateTime.UtcNow.Subtract(dtInner);
-                FileHelper.WriteToLogHelper($"Duplicate check done in {ts.TotalSeconds} seconds - current count {anLstOfRecords.Count} - {i}", LogSubjects.CustomLogs, LogHelperType.Info);
+                FileHelper.WriteToLogHelper($"Duplicate check done in {ts.TotalSeconds} seconds - current count {anLstOfRecords.Count} - {i}", LogSubjects.General, LogHelperType.Info);
             }
 
             TimeSpan tss = DateTime.UtcNow.Subtract(dtSt);
-            FileHelper.WriteToLogHelper($"Total records after complete filter {anLstOfRecords.Count} processed in {tss.TotalSeconds} seconds.", LogSubjects.CustomLogs, LogHelperType.Info);
+            FileHelper.WriteToLogHelper($"Total records after complete filter {anLstOfRecords.Count} processed in {tss.TotalSeconds} seconds.", LogSubjects.General, LogHelperType.Info);
             SaveContentToFile(aDir, sFileName, sTableName, anLstOfRecords, lstCols);
             tss = DateTime.UtcNow.Subtract(dtSt);
-            FileHelper.WriteToLogHelper($"Total records after filter {anLstOfRecords.Count} processed in {tss.TotalSeconds} seconds", LogSubjects.CustomLogs, LogHelperType.Info);
+            FileHelper.WriteToLogHelper($"Total records after filter {anLstOfRecords.Count} processed in {tss.TotalSeconds} seconds", LogSubjects.General, LogHelperType.Info);
         }
 
         /// <summary>
@@ -1063,7 +1063,7 @@ namespace Briritor.Extensions.Apptio
 
             int iRowToRead = iRowCount;
 
-            FileHelper.WriteToLogHelper($"Total records {iRowToRead} to read. - {DateTime.Now.ToString(CultureInfo.InvariantCulture)}", LogSubjects.CustomLogs, LogHelperType.Info);
+            FileHelper.WriteToLogHelper($"Total records {iRowToRead} to read. - {DateTime.Now.ToString(CultureInfo.InvariantCulture)}", LogSubjects.General, LogHelperType.Info);
             OrderablePartitioner<Tuple<int, int>> rangePartitioner = Partitioner.Create(0, iRowToRead, 10000);
 
             List<string> lstColumns = new List<string>();
@@ -1118,7 +1118,7 @@ namespace Briritor.Extensions.Apptio
                 lstCols = lstColumns;
 
             TimeSpan ts = DateTime.UtcNow.Subtract(dtSt);
-            FileHelper.WriteToLogHelper($"Total records {anLstDuplicatedTmp.Count()} read in {ts.TotalSeconds} seconds. - {DateTime.Now.ToString(CultureInfo.InvariantCulture)}", LogSubjects.CustomLogs, LogHelperType.Info);
+            FileHelper.WriteToLogHelper($"Total records {anLstDuplicatedTmp.Count()} read in {ts.TotalSeconds} seconds. - {DateTime.Now.ToString(CultureInfo.InvariantCulture)}", LogSubjects.General, LogHelperType.Info);
             return anLstDuplicatedTmp;
         }
 
@@ -1232,7 +1232,7 @@ namespace Briritor.Extensions.Apptio
             ApptioProjectSettings anProjSettings = anApptioTableCon.GetProjectSettings(anDBConRef, out string sErrMsg);
             if (anProjSettings == null)
             {
-                FileHelper.WriteToLogHelper("Cannot read project settings time period. " + sErrMsg, LogSubjects.CustomLogs, LogHelperType.Warning);
+                FileHelper.WriteToLogHelper("Cannot read project settings time period. " + sErrMsg, LogSubjects.General, LogHelperType.Warning);
                 return false;
             }
             if (!int.TryParse(anProjSettings.DefiningCalendarMonth, out int iMonth))

@@ -59,11 +59,11 @@ namespace Briritor.Extensions.Apptio
             _andsTableStruct = new AlfaDataSet();
             anAlfaTypeArray = new AlfaStrArray
             {
-                AlfaValueType.Str.GetEnumName(),
+                AlfaValueType.String.GetEnumName(),
                 AlfaValueType.Date.GetEnumName(),
-                AlfaValueType.Int.GetEnumName(),
+                AlfaValueType.Integer.GetEnumName(),
                 AlfaValueType.Long.GetEnumName(),
-                AlfaValueType.Double.GetEnumName()
+                AlfaValueType.Real.GetEnumName()
             };
             aView.FindControl(_ctrlName_prtTableEntries).Caption = _anApptioTableCurrentInfo.Name + " " + "details".Tr();
             // A one-entry list of None is used for non-date columns so their date-type cell offers
@@ -106,7 +106,7 @@ namespace Briritor.Extensions.Apptio
             {
                 string msg = string.Format(ApptioCommon.msgTableVersionInfoReadInfo.Tr(), _anApptioTableCurrentInfo.Name);
                 ShowProcessingMessage(ApptioCommon._processingMessageCtrlName, msg, anObject.View, MessageType.Error);
-                FileHelper.WriteToLogHelper(msg, LogSubjects.ApptioConnector, LogHelperType.File);
+                FileHelper.WriteToLogHelper(msg, LogSubjects.REST, LogHelperType.File);
                 return;
             }
             var apptioTableRequestParam = new ApptioElementProcessingParams()
@@ -136,11 +136,11 @@ namespace Briritor.Extensions.Apptio
             }
 
             _iTableRowCount = apptioTablesResponse.ApptioTables[0].iRowCount;
-            _andsTableStruct.AddColumn(anColName_ColumnName.Datum, AlfaValueType.Str, false);
-            _andsTableStruct.AddColumn(anColName_ColumnDBColName.Datum, AlfaValueType.Str, false);
-            _andsTableStruct.AddColumn(anColName_ColumnType.Datum, AlfaValueType.Str, false);
-            _andsTableStruct.AddColumn(anColName_ColumnInclude.Datum, AlfaValueType.Bool, false);
-            _andsTableStruct.AddColumn(anColName_ColumnDateType.Datum, AlfaValueType.Str, false);
+            _andsTableStruct.AddColumn(anColName_ColumnName.Datum, AlfaValueType.String, false);
+            _andsTableStruct.AddColumn(anColName_ColumnDBColName.Datum, AlfaValueType.String, false);
+            _andsTableStruct.AddColumn(anColName_ColumnType.Datum, AlfaValueType.String, false);
+            _andsTableStruct.AddColumn(anColName_ColumnInclude.Datum, AlfaValueType.Boolean, false);
+            _andsTableStruct.AddColumn(anColName_ColumnDateType.Datum, AlfaValueType.String, false);
             iColIdx_ColName = _andsTableStruct.GetColIndex(anColName_ColumnName.Datum);
             iColIdx_ColDBName = _andsTableStruct.GetColIndex(anColName_ColumnDBColName.Datum);
             iColIdx_ColType = _andsTableStruct.GetColIndex(anColName_ColumnType.Datum);
@@ -397,7 +397,7 @@ namespace Briritor.Extensions.Apptio
                 bRes = false;
                 var errorMsg = string.Format(ApptioCommon.msgErr_SelectMandatoryField.Tr(), aView.FindControl(ctrlName_cmbRecordProcessing).Caption);
                 aView.ErrorState.SetError(errorMsg);
-                aView.ErrorState.Error = AppError.Other;
+                aView.ErrorState.Error = AppError.Error;
                 return;
             }
             // All DB column names are checked before anything is written to globals, so one
@@ -406,7 +406,7 @@ namespace Briritor.Extensions.Apptio
             {
                 bRes = false;
                 aView.ErrorState.SetError(validationMsg);
-                aView.ErrorState.Error = AppError.Other;
+                aView.ErrorState.Error = AppError.Error;
                 return;
             }
             int rowCount = -1;
@@ -520,7 +520,7 @@ namespace Briritor.Extensions.Apptio
             var projectSettings = _anApptioTableCon.GetProjectSettings(_anSelDBCon, out string errorMsg);
             if(projectSettings == null || !string.IsNullOrWhiteSpace(errorMsg))
             {
-                FileHelper.WriteToLogHelper(errorMsg, LogSubjects.ApptioConnector, LogHelperType.File);
+                FileHelper.WriteToLogHelper(errorMsg, LogSubjects.REST, LogHelperType.File);
                 return false;
             }
             var apptioTableRequestParam = new ApptioElementProcessingParams()
@@ -534,7 +534,7 @@ namespace Briritor.Extensions.Apptio
             var tableVersionDetail = _anApptioTableCon.GetTableVersionDetail(apptioTableRequestParam);
             if (!string.IsNullOrWhiteSpace(tableVersionDetail.ErrorResponse))
             {
-                FileHelper.WriteToLogHelper($"{ApptioCommon.msgTableVersionInfoReadError.Tr()} - {apptioTableRequestParam.ElementName} - {tableVersionDetail.ErrorResponse}", LogSubjects.ApptioConnector, LogHelperType.File);
+                FileHelper.WriteToLogHelper($"{ApptioCommon.msgTableVersionInfoReadError.Tr()} - {apptioTableRequestParam.ElementName} - {tableVersionDetail.ErrorResponse}", LogSubjects.REST, LogHelperType.File);
                 return false;
             }
             if(tableVersionDetail.LstVersionedPeriod.Count > 0)

@@ -42,7 +42,7 @@ namespace Briritor.Extensions.ARISDataGetter
                 if (ex.GetType() == typeof(AlfaDataGetterException))
                     throw;
 
-                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), ((ADIF_Process)anImport)?.LogWriter, AlfaLogEntryType.Error, ex:null);
+                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), ((ADIF_Process)anImport)?.LogWriter, AlfaLogEntryType.ERROR, ex:null);
                 // The original exception stays as the inner exception so the caller still sees the
                 // cause behind the generic message.
                 throw new Exception("Process execution error.", ex);

@@ -83,8 +83,8 @@ namespace Briritor.Extensions.ARISDataGetter
                 TimeSpan dtTime = DateTime.UtcNow.Subtract(dtCheck);
                 // The timing covers every language request together, for example 3 languages at 2
                 // seconds each gives about 6 seconds.
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Time to read the complete database filters: {0} seconds"), dtTime.TotalSeconds), _LogWriter, AlfaLogEntryType.Notification);
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("API calls made to fetch database details: {0}"), iAPICallCount), _LogWriter, AlfaLogEntryType.Notification);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Time to read the complete database filters: {0} seconds"), dtTime.TotalSeconds), _LogWriter, AlfaLogEntryType.INFO);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("API calls made to fetch database details: {0}"), iAPICallCount), _LogWriter, AlfaLogEntryType.INFO);
 
                 // Save the Method Filters to a file if Verbose mode is enabled.
                 SaveMethodFilterInfoToFile(dtMethodFilterDetails);
@@ -92,7 +92,7 @@ namespace Briritor.Extensions.ARISDataGetter
             catch (Exception ex)
             {
                 // Write error to log file
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Error while fetching database details: {0}"), ex.GetCombinedMessageFromAllExceptions()), _LogWriter, AlfaLogEntryType.ErrorOccurred);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Error while fetching database details: {0}"), ex.GetCombinedMessageFromAllExceptions()), _LogWriter, AlfaLogEntryType.ERROR);
                 bResult = false;
             }
             // The header is reset after the try and catch, so the client goes back to the default

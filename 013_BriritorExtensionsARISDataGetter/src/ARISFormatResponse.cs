@@ -112,7 +112,7 @@ namespace Briritor.Extensions.ARISDataGetter
             {
                 // Any failure while building a model is logged and swallowed, leaving whatever
                 // rows were added before it.
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Error while populating the business process model information: {0}", true), ex.GetCombinedMessageFromAllExceptions()), _LogWriter, AlfaLogEntryType.Error, null);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Error while populating the business process model information: {0}", true), ex.GetCombinedMessageFromAllExceptions()), _LogWriter, AlfaLogEntryType.ERROR, null);
             }
         }
 

@@ -42,17 +42,17 @@ namespace Briritor.Extensions.ARISDataGetter
                 var tStartTime = DateTime.UtcNow;
                 if (lstAnArisProcess.Count <= 0)
                 {
-                    FileHelper.WriteLogs(ExtensionsTr.Translate("No business process model/object responses available", true), _LogWriter, AlfaLogEntryType.Info);
+                    FileHelper.WriteLogs(ExtensionsTr.Translate("No business process model/object responses available", true), _LogWriter, AlfaLogEntryType.INFO);
                 }
 
                 oCount = BuildArisImportFormattedData(iCurCount);
 
                 var tTimeTaken = DateTime.UtcNow.Subtract(tStartTime);
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Time to process the ARIS response: {0} seconds", true), tTimeTaken.TotalSeconds), _LogWriter, AlfaLogEntryType.Info);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Time to process the ARIS response: {0} seconds", true), tTimeTaken.TotalSeconds), _LogWriter, AlfaLogEntryType.INFO);
             }
             catch (Exception e)
             {
-                FileHelper.WriteLogs(e.GetCombinedMessageFromAllExceptions(), _LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(e.GetCombinedMessageFromAllExceptions(), _LogWriter, AlfaLogEntryType.ERROR);
             }
             return oCount;
         }
@@ -127,7 +127,7 @@ namespace Briritor.Extensions.ARISDataGetter
                     }
                     catch (Exception e)
                     {
-                        FileHelper.WriteLogs(e.GetCombinedMessageFromAllExceptions(), _LogWriter, AlfaLogEntryType.Error);
+                        FileHelper.WriteLogs(e.GetCombinedMessageFromAllExceptions(), _LogWriter, AlfaLogEntryType.ERROR);
                     }
                 }
             });
@@ -150,7 +150,7 @@ namespace Briritor.Extensions.ARISDataGetter
 
             DateTime tEndTime = DateTime.UtcNow;
             var tTimeTaken = tEndTime.Subtract(tStartTime);
-            FileHelper.WriteLogs($"Time taken to prepare lists (Models[{oCount.ModCount}], Objects[{oCount.ObjCount}], Relatioships[{oCount.ConnectionCount}], Assignments[{oCount.AssignmentCount}], Attributes[{oCount.AttributesCount}], Groups[{oCount.GrpsCount}]) post ARIS API call - {tTimeTaken.TotalSeconds}", _LogWriter, AlfaLogEntryType.Info);
+            FileHelper.WriteLogs($"Time taken to prepare lists (Models[{oCount.ModCount}], Objects[{oCount.ObjCount}], Relatioships[{oCount.ConnectionCount}], Assignments[{oCount.AssignmentCount}], Attributes[{oCount.AttributesCount}], Groups[{oCount.GrpsCount}]) post ARIS API call - {tTimeTaken.TotalSeconds}", _LogWriter, AlfaLogEntryType.INFO);
             return oCount;
         }
 
@@ -211,7 +211,7 @@ namespace Briritor.Extensions.ARISDataGetter
             {
                 DateTime tEndTime = DateTime.UtcNow;
                 var tTimeTaken = tEndTime.Subtract(tStartTime);
-                FileHelper.WriteLogs($"Time taken to prepare lists (Models[{iModCount}], Objects[{iObjCount}], Relatioships[{iConnectionCount}], Assignments[{iAssignmentCount}], Attributes[{iAttributesCount}], Groups[{iGrpsCount}]) post ARIS API call - {tTimeTaken.TotalSeconds}", _LogWriter, AlfaLogEntryType.Info);
+                FileHelper.WriteLogs($"Time taken to prepare lists (Models[{iModCount}], Objects[{iObjCount}], Relatioships[{iConnectionCount}], Assignments[{iAssignmentCount}], Attributes[{iAttributesCount}], Groups[{iGrpsCount}]) post ARIS API call - {tTimeTaken.TotalSeconds}", _LogWriter, AlfaLogEntryType.INFO);
             }
         }
 
@@ -309,7 +309,7 @@ namespace Briritor.Extensions.ARISDataGetter
             }
             catch (Exception e)
             {
-                FileHelper.WriteLogs(e.GetCombinedMessageFromAllExceptions(), _LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(e.GetCombinedMessageFromAllExceptions(), _LogWriter, AlfaLogEntryType.ERROR);
             }
             return outDir.ToString();
         }

@@ -49,7 +49,7 @@ namespace Briritor.Extensions.AWSDataGetter
             CalvinoData outputData = new CalvinoData();
             foreach (DataConnection dc in Config.DataConnections.Where(dc => dc.IsActive && dc.IsValid))
             {
-                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "VPCs", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "VPCs", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 
                 try
                 {
@@ -69,7 +69,7 @@ namespace Briritor.Extensions.AWSDataGetter
                 {
                     //Log this error and continue
                     //Dump this error information in the log file
-                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
             return outputData;
@@ -95,7 +95,7 @@ namespace Briritor.Extensions.AWSDataGetter
                 {
                     //Log this error and continue
                     //Dump this error information in the log file
-                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
 
@@ -104,7 +104,7 @@ namespace Briritor.Extensions.AWSDataGetter
 
         private void AddEC2InstancesAndImagesData(EC2Data ec2Data, DataConnection activeDataConnection)
         {
-            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "EC2 Instances", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "EC2 Instances", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
             List<Instance> instanceList = new List<Instance>();
 
             foreach (var serviceResponse in ExecuteServiceAction(Enumerations.AmazonServiceActions.DescribeInstances.ToString(), "EC2", activeDataConnection))
@@ -136,7 +136,7 @@ namespace Briritor.Extensions.AWSDataGetter
             // With no instances, no image call is made and the images list stays empty.
             if (instances.Count() > 0)
             {
-                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "EC2 Images", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "EC2 Images", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 imageList = GetEC2Images(instances, activeDataConnection).ToList();
             }
 
@@ -151,7 +151,7 @@ namespace Briritor.Extensions.AWSDataGetter
 
         private void AddEC2VolumesData(EC2Data ec2Data, DataConnection activeDataConnection)
         {
-            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "EC2 Volumes", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "EC2 Volumes", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
             var serviceResponses = ExecuteServiceAction(Enumerations.AmazonServiceActions.DescribeVolumes.ToString(), "EC2", activeDataConnection);
             List<Volume> volumeList = new List<Volume>();
 
@@ -173,7 +173,7 @@ namespace Briritor.Extensions.AWSDataGetter
 
         private void AddEC2SecurityGroupsData(EC2Data ec2Data, DataConnection activeDataConnection)
         {
-            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "EC2 Security Groups", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "EC2 Security Groups", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
             var serviceResponses = ExecuteServiceAction(Enumerations.AmazonServiceActions.DescribeSecurityGroups.ToString(), "EC2", activeDataConnection);
             List<Ec2SecurityGroup> securityGroupList = new List<Ec2SecurityGroup>();
 
@@ -195,7 +195,7 @@ namespace Briritor.Extensions.AWSDataGetter
 
         private void AddEC2SubnetsData(EC2Data ec2Data, DataConnection activeDataConnection)
         {
-            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "EC2 Subnets", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "EC2 Subnets", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
             var serviceResponses = ExecuteServiceAction(Enumerations.AmazonServiceActions.DescribeSubnets.ToString(), "EC2", activeDataConnection);
             List<Ec2Subnet> subnetList = new List<Ec2Subnet>();
 
@@ -225,7 +225,7 @@ namespace Briritor.Extensions.AWSDataGetter
 
         private void AddEC2ClassicLoadBalancersData(EC2Data ec2Data, DataConnection activeDataConnection)
         {
-            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "EC2 Classic Load Balancers", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "EC2 Classic Load Balancers", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
 
             List<ClassicLoadBalancer> classicLoadBalancerList;
             List<Data.Models.Tag> classicLoadBalancerTags;
@@ -254,7 +254,7 @@ namespace Briritor.Extensions.AWSDataGetter
 
         private void AddEC2ApplicationLoadBalancersData(EC2Data ec2Data, DataConnection activeDataConnection)
         {
-            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "EC2 Application Load Balancers", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "EC2 Application Load Balancers", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
 
             List<ApplicationLoadBalancer> applicationLoadBalancerList;
             List<Data.Models.Tag> applicationLoadBalancerTags;
@@ -509,7 +509,7 @@ namespace Briritor.Extensions.AWSDataGetter
             RdsData outputData = new RdsData();
             foreach (DataConnection dc in Config.DataConnections.Where(dc => dc.IsActive && dc.IsValid))
             {
-                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "RDS Instances", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "RDS Instances", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 try
                 {
                     foreach (var serviceResponse in ExecuteServiceAction(Enumerations.AmazonServiceActions.DescribeDBInstances.ToString(), "RDS", dc))
@@ -528,7 +528,7 @@ namespace Briritor.Extensions.AWSDataGetter
                 {
                     //Log this error and continue
                     //Dump this error information in the log file
-                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
             return outputData;
@@ -539,7 +539,7 @@ namespace Briritor.Extensions.AWSDataGetter
             S3Data outputData = new S3Data();
             foreach (DataConnection dc in Config.DataConnections.Where(dc => dc.IsActive && dc.IsValid))
             {
-                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "S3 Buckets", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "S3 Buckets", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 ProxyDetail proxy = GetProxyDetail(dc);
                 try
                 {
@@ -560,7 +560,7 @@ namespace Briritor.Extensions.AWSDataGetter
                 {
                     //Log this error and continue
                     //Dump this error information in the log file
-                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
             return outputData;
@@ -607,14 +607,14 @@ namespace Briritor.Extensions.AWSDataGetter
                 IDictionary<string, object> parameters = new Dictionary<string, object>();
                 parameters.Add("BucketName", bucket.Name);
 
-                FileHelper.WriteLogs("Getting bucket location for " + bucket.Name, LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+                FileHelper.WriteLogs("Getting bucket location for " + bucket.Name, LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 GetBucketLocationData locationData = GetBucketLocation(dataConnection, parameters);
 
                 if (locationData != null)
                 {
                     bucket.Region = locationData.Location;
 
-                    FileHelper.WriteLogs("Getting bucket tags for " + bucket.Name, LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+                    FileHelper.WriteLogs("Getting bucket tags for " + bucket.Name, LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                     GetBucketTaggingData getBucketTagData = GetBucketTags(dataConnection, bucket, parameters);
                     if (getBucketTagData != null && getBucketTagData.Tags.Count > 0)
                     {
@@ -637,7 +637,7 @@ namespace Briritor.Extensions.AWSDataGetter
 
             foreach (var regionCount in regionBucketCount)
             {
-                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), regionCount.Value, "S3 Buckets", regionCount.Key), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), regionCount.Value, "S3 Buckets", regionCount.Key), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
             }
 
             return tags;
@@ -659,21 +659,21 @@ namespace Briritor.Extensions.AWSDataGetter
 
         private GetBucketEncryptionData GetBucketEncryption(DataConnection dataConnection, Bucket bucket, IDictionary<string, object> parameters)
         {
-            FileHelper.WriteLogs("Getting bucket encryption for " + bucket.Name, LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+            FileHelper.WriteLogs("Getting bucket encryption for " + bucket.Name, LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
             ProxyDetail proxy = GetProxyDetail(dataConnection);
             return ExecuteServiceAction(Enumerations.AmazonServiceActions.GetBucketEncryption.ToString(), "S3", parameters, dataConnection, proxy, bucket.Region) as GetBucketEncryptionData;
         }
 
         private GetBucketVersioningData GetBucketVersioning(DataConnection dataConnection, Bucket bucket, IDictionary<string, object> parameters)
         {
-            FileHelper.WriteLogs("Getting bucket versioning for " + bucket.Name, LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+            FileHelper.WriteLogs("Getting bucket versioning for " + bucket.Name, LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
             ProxyDetail proxy = GetProxyDetail(dataConnection);
             return ExecuteServiceAction(Enumerations.AmazonServiceActions.GetBucketVersioning.ToString(), "S3", parameters, dataConnection, proxy, bucket.Region) as GetBucketVersioningData;
         }
 
         private GetPublicAccessBlockData GetPublicAccessBlock(DataConnection dataConnection, Bucket bucket, IDictionary<string, object> parameters)
         {
-            FileHelper.WriteLogs("Getting public access block info for " + bucket.Name, LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+            FileHelper.WriteLogs("Getting public access block info for " + bucket.Name, LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
             ProxyDetail proxy = GetProxyDetail(dataConnection);
             return ExecuteServiceAction(Enumerations.AmazonServiceActions.GetPublicAccessBlock.ToString(), "S3", parameters, dataConnection, proxy, bucket.Region) as GetPublicAccessBlockData;
         }
@@ -683,7 +683,7 @@ namespace Briritor.Extensions.AWSDataGetter
             SNSData outputData = new SNSData();
             foreach (DataConnection dc in Config.DataConnections.Where(dc => dc.IsActive && dc.IsValid))
             {
-                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "SNS Subscriptions", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "SNS Subscriptions", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 try
                 {
                     foreach (var serviceResponse in ExecuteServiceAction(Enumerations.AmazonServiceActions.ListSubscriptions.ToString(), "SNS", dc))
@@ -701,7 +701,7 @@ namespace Briritor.Extensions.AWSDataGetter
                 {
                     //Log this error and continue
                     //Dump this error information in the log file
-                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
             return outputData;
@@ -712,7 +712,7 @@ namespace Briritor.Extensions.AWSDataGetter
             SESData outputData = new SESData();
             foreach (DataConnection dc in Config.DataConnections.Where(dc => dc.IsActive && dc.IsValid))
             {
-                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "SES Identities", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "SES Identities", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 try
                 {
                     foreach (var serviceResponse in ExecuteServiceAction(Enumerations.AmazonServiceActions.ListIdentities.ToString(), "SES", dc))
@@ -730,7 +730,7 @@ namespace Briritor.Extensions.AWSDataGetter
                 {
                     //Log this error and continue
                     //Dump this error information in the log file
-                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
             return outputData;
@@ -741,7 +741,7 @@ namespace Briritor.Extensions.AWSDataGetter
             SQSData outputData = new SQSData();
             foreach (DataConnection dc in Config.DataConnections.Where(dc => dc.IsActive && dc.IsValid))
             {
-                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "SQS Queues", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "SQS Queues", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 try
                 {
                     foreach (var serviceResponse in ExecuteServiceAction(Enumerations.AmazonServiceActions.ListQueues.ToString(), "SQS", dc))
@@ -759,7 +759,7 @@ namespace Briritor.Extensions.AWSDataGetter
                 {
                     //Log this error and continue
                     //Dump this error information in the log file
-                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
             return outputData;
@@ -770,7 +770,7 @@ namespace Briritor.Extensions.AWSDataGetter
             IAMData outputData = new IAMData();
             foreach (DataConnection dc in Config.DataConnections.Where(dc => dc.IsActive && dc.IsValid))
             {
-                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "IAM Users", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "IAM Users", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 ProxyDetail proxy = GetProxyDetail(dc);
                 try
                 {
@@ -788,7 +788,7 @@ namespace Briritor.Extensions.AWSDataGetter
                 {
                     //Log this error and continue
                     //Dump this error information in the log file
-                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
             return outputData;
@@ -810,7 +810,7 @@ namespace Briritor.Extensions.AWSDataGetter
 
         private void AddHostedZonesData(Route53Data route53Data, DataConnection activeDataConnection)
         {
-            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Route53 Hosted Zones", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Route53 Hosted Zones", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
             ProxyDetail proxy = GetProxyDetail(activeDataConnection);
             try
             {
@@ -826,13 +826,13 @@ namespace Briritor.Extensions.AWSDataGetter
             }
             catch (DataConnectionException dex)
             {
-                FileHelper.WriteLogs(dex.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                FileHelper.WriteLogs(dex.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
             }
         }
 
         private void AddResourceRecordSetsData(Route53Data route53Data, DataConnection activeDataConnection)
         {
-            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Route53 Resource Record Sets", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Route53 Resource Record Sets", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
             ProxyDetail proxy = GetProxyDetail(activeDataConnection);
             object lockobj = new object();
             try
@@ -870,7 +870,7 @@ namespace Briritor.Extensions.AWSDataGetter
             }
             catch (DataConnectionException dex)
             {
-                FileHelper.WriteLogs(dex.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                FileHelper.WriteLogs(dex.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
             }
         }
 
@@ -879,7 +879,7 @@ namespace Briritor.Extensions.AWSDataGetter
             CloudFormationData outputData = new CloudFormationData();
             foreach (DataConnection dc in Config.DataConnections.Where(dc => dc.IsActive && dc.IsValid))
             {
-                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Cloud Formation Stacks", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Cloud Formation Stacks", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 try
                 {
                     var stackResponses = GetStacksData(dc);
@@ -906,7 +906,7 @@ namespace Briritor.Extensions.AWSDataGetter
                 {
                     //Log this error and continue
                     //Dump this error information in the log file
-                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
             return outputData;
@@ -932,7 +932,7 @@ namespace Briritor.Extensions.AWSDataGetter
             RedshiftData outputData = new RedshiftData();
             foreach (DataConnection dc in Config.DataConnections.Where(dc => dc.IsActive && dc.IsValid))
             {
-                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Redshift Clusters", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Redshift Clusters", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 try
                 {
                     var clusterResponses = GetClustersData(dc);
@@ -952,7 +952,7 @@ namespace Briritor.Extensions.AWSDataGetter
                 {
                     //Log this error and continue
                     //Dump this error information in the log file
-                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
             return outputData;
@@ -968,7 +968,7 @@ namespace Briritor.Extensions.AWSDataGetter
             ElastiCacheData outputData = new ElastiCacheData();
             foreach (DataConnection dc in Config.DataConnections.Where(dc => dc.IsActive && dc.IsValid))
             {
-                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "ElastiCache Cache Clusters", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "ElastiCache Cache Clusters", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 try
                 {
                     var cacheClusterResponses = GetCacheClustersData(dc);
@@ -988,7 +988,7 @@ namespace Briritor.Extensions.AWSDataGetter
                 {
                     //Log this error and continue
                     //Dump this error information in the log file
-                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
             return outputData;
@@ -1014,7 +1014,7 @@ namespace Briritor.Extensions.AWSDataGetter
                 {
                     //Log this error and continue
                     //Dump this error information in the log file
-                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
 
@@ -1023,7 +1023,7 @@ namespace Briritor.Extensions.AWSDataGetter
 
         private void AddDirectConnectConnectionsData(DirectConnectData directConnectData, DataConnection activeDataConnection)
         {
-            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Direct Connect Connections", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Direct Connect Connections", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
 
             foreach (var serviceResponse in GetConnectionsData(activeDataConnection))
             {
@@ -1039,7 +1039,7 @@ namespace Briritor.Extensions.AWSDataGetter
 
         private void AddDirectConnectVirtualGatewaysData(DirectConnectData directConnectData, DataConnection activeDataConnection)
         {
-            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Direct Connect Virtual Gateways", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Direct Connect Virtual Gateways", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
 
             var serviceResponses = GetVirtualGatewaysData(activeDataConnection);
             foreach (var serviceResponse in serviceResponses)
@@ -1052,7 +1052,7 @@ namespace Briritor.Extensions.AWSDataGetter
 
         private void AddDirectConnectVirtualInterfacesData(DirectConnectData directConnectData, DataConnection activeDataConnection)
         {
-            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Direct Connect Virtual Interfaces", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Direct Connect Virtual Interfaces", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
 
             var serviceResponses = GetVirtualInterfacesData(activeDataConnection);
             foreach (var serviceResponse in serviceResponses)
@@ -1083,7 +1083,7 @@ namespace Briritor.Extensions.AWSDataGetter
             ElasticsearchData outputData = new ElasticsearchData();
             foreach (DataConnection dc in Config.DataConnections.Where(dc => dc.IsActive && dc.IsValid))
             {
-                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Elasticsearch Domains", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Elasticsearch Domains", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 try
                 {
                     var domainResponses = GetElasticsearchDomainsData(dc);
@@ -1103,7 +1103,7 @@ namespace Briritor.Extensions.AWSDataGetter
                 {
                     //Log this error and continue
                     //Dump this error information in the log file
-                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
             return outputData;
@@ -1125,7 +1125,7 @@ namespace Briritor.Extensions.AWSDataGetter
                 }
                 catch (DataConnectionException e)
                 {
-                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
 
@@ -1165,14 +1165,14 @@ namespace Briritor.Extensions.AWSDataGetter
             }
             catch (DataConnectionException e)
             {
-                FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
             }
         }
 
         #region Kinesis-Streams
         private IEnumerable<StreamDescription> GetKinesisStreamsData(DataConnection activeDataConnection)
         {
-            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Kinesis Streams", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Kinesis Streams", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
 
             var exceptions = new ConcurrentQueue<Exception>();
             List<StreamDescription> streamsData = new List<StreamDescription>();
@@ -1188,7 +1188,7 @@ namespace Briritor.Extensions.AWSDataGetter
                 {
                     IEnumerable<string> streamNames = GetKinesisStreamNames(activeDataConnection, proxy, region);
                     IEnumerable<StreamDescription> regionStreamsData = GetKinesisStreamsData(streamNames, activeDataConnection, proxy, region);
-                    FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), regionStreamsData.Count(), "Kinesis Streams", region), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+                    FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), regionStreamsData.Count(), "Kinesis Streams", region), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                     lock (lockobj)
                     {
                         streamsData.AddRange(regionStreamsData);
@@ -1261,7 +1261,7 @@ namespace Briritor.Extensions.AWSDataGetter
         #region Kinesis-DeliveryStreams
         private IEnumerable<DeliveryStreamDescription> GetKinesisDeliveryStreamsData(DataConnection activeDataConnection)
         {
-            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Kinesis Firehose Delivery Streams", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+            FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Kinesis Firehose Delivery Streams", activeDataConnection.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
 
             var exceptions = new ConcurrentQueue<Exception>();
             List<DeliveryStreamDescription> deliveryStreamsData = new List<DeliveryStreamDescription>();
@@ -1275,7 +1275,7 @@ namespace Briritor.Extensions.AWSDataGetter
                 {
                     IEnumerable<string> deliveryStreamNames = GetKinesisDeliveryStreamNames(activeDataConnection, proxy, region);
                     IEnumerable<DeliveryStreamDescription> regionStreamsData = GetKinesisDeliveryStreamsData(deliveryStreamNames, activeDataConnection, proxy, region);
-                    FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), regionStreamsData.Count(), "Kinesis Firehose Delivery Streams", region), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+                    FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), regionStreamsData.Count(), "Kinesis Firehose Delivery Streams", region), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                     lock (lockobj)
                     {
                         deliveryStreamsData.AddRange(regionStreamsData);
@@ -1349,14 +1349,14 @@ namespace Briritor.Extensions.AWSDataGetter
             MachineLearningData data = new MachineLearningData();
             foreach (DataConnection dc in Config.DataConnections.Where(dc => dc.IsActive && dc.IsValid))
             {
-                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Machine Learning Models", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.Info, null);
+                FileHelper.WriteLogs(string.Format(Helpers.ExtensionsTr.Tr(Messages.Info.AWS_IMPORT_START), "Machine Learning Models", dc.Name), LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 try
                 {
                     AddMachineLearningDataForDataConnection(data, dc);
                 }
                 catch (DataConnectionException e)
                 {
-                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(e.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
 
@@ -1536,22 +1536,22 @@ namespace Briritor.Extensions.AWSDataGetter
             }
             catch (AWSServiceException e)
             {
-                FileHelper.WriteLogs(string.Format(CultureInfo.InvariantCulture, Helpers.ExtensionsTr.Tr(Messages.Error.AWS_SERVICE_ERROR), saExecContext.ServiceName, saExecContext.Region, e.GetCombinedMessageFromExceptions()), LogWriter, QuanoLix.AlfaLogEntryType.Warning, null);
+                FileHelper.WriteLogs(string.Format(CultureInfo.InvariantCulture, Helpers.ExtensionsTr.Tr(Messages.Error.AWS_SERVICE_ERROR), saExecContext.ServiceName, saExecContext.Region, e.GetCombinedMessageFromExceptions()), LogWriter, QuanoLix.AlfaLogEntryType.WARNING, null);
                 return null;
             }
             catch (AWSRegionNotSupportedException)
             {
-                FileHelper.WriteLogs(string.Format(CultureInfo.InvariantCulture, Helpers.ExtensionsTr.Tr(Messages.Error.AWS_UNREACHABLE_ENDPOINT), saExecContext.Region), LogWriter, QuanoLix.AlfaLogEntryType.Warning, null);
+                FileHelper.WriteLogs(string.Format(CultureInfo.InvariantCulture, Helpers.ExtensionsTr.Tr(Messages.Error.AWS_UNREACHABLE_ENDPOINT), saExecContext.Region), LogWriter, QuanoLix.AlfaLogEntryType.WARNING, null);
                 return null;
             }
             catch (CertificateException e)
             {
-                FileHelper.WriteLogs(Helpers.ExtensionsTr.Tr(Messages.Error.CertificateError) + " " + e.Message, LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                FileHelper.WriteLogs(Helpers.ExtensionsTr.Tr(Messages.Error.CertificateError) + " " + e.Message, LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 return null;
             }
             catch (Exception e)
             {
-                FileHelper.WriteLogs(string.Format(CultureInfo.InvariantCulture, Helpers.ExtensionsTr.Tr(Messages.Error.AWS_SERVICE_ERROR), saExecContext.ServiceName, saExecContext.Region, e.GetCombinedMessageFromExceptions()), LogWriter, QuanoLix.AlfaLogEntryType.Warning, null);
+                FileHelper.WriteLogs(string.Format(CultureInfo.InvariantCulture, Helpers.ExtensionsTr.Tr(Messages.Error.AWS_SERVICE_ERROR), saExecContext.ServiceName, saExecContext.Region, e.GetCombinedMessageFromExceptions()), LogWriter, QuanoLix.AlfaLogEntryType.WARNING, null);
                 return null;
             }
         }
@@ -1587,7 +1587,7 @@ namespace Briritor.Extensions.AWSDataGetter
                     {
                         attempt++;
                         shouldRetry = true;
-                        FileHelper.WriteLogs(Helpers.ExtensionsTr.Translate("Throttling exception received. Retry attempt ", true) + attempt, LogWriter, QuanoLix.AlfaLogEntryType.Warning, null);
+                        FileHelper.WriteLogs(Helpers.ExtensionsTr.Translate("Throttling exception received. Retry attempt ", true) + attempt, LogWriter, QuanoLix.AlfaLogEntryType.WARNING, null);
                     }
                     else
                     {

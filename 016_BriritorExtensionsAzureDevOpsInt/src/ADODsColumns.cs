@@ -15,13 +15,13 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             /// The request body is kept as a plain string column.
             /// </summary>
             public const string Name = "RequestBody";
-            public const AlfaValueType Type = AlfaValueType.avtString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public static readonly string Header = ExtensionsTr.Translate("RequestBody");
         }
         public static class Method
         {
             public const string Name = "Method";
-            public const AlfaValueType Type = AlfaValueType.avtString;
+            public const AlfaValueType Type = AlfaValueType.String;
             public static readonly string Header = ExtensionsTr.Translate("Method");
         }
     }

@@ -61,7 +61,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 
                 msg = CommonUtils.GetCurrentMethodName() + msg.GetExceptionMessage(AlfaExtensions.ADO);
 
-                FileHelper.WriteToLogHelper(msg, LogSubjects.XMLINET, LogHelperType.Error);
+                FileHelper.WriteToLogHelper(msg, LogSubjects.Xml, LogHelperType.Error);
 
                 // Callers must handle a null result; the failure is only written to the log.
                 return null;
@@ -100,11 +100,11 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                     {
                         msg = ADOErrorMsg.TokenExpired.Tr().GetExceptionMessage(AlfaExtensions.ADO);
 
-                        FileHelper.WriteToLogHelper(msg, LogSubjects.XMLINET, LogHelperType.Warning);
+                        FileHelper.WriteToLogHelper(msg, LogSubjects.Xml, LogHelperType.Warning);
 
                         msg = ADOErrorMsg.TokenRefreshRequest.Tr().GetExceptionMessage(AlfaExtensions.ADO);
 
-                        FileHelper.WriteToLogHelper(msg, LogSubjects.XMLINET, LogHelperType.Warning);
+                        FileHelper.WriteToLogHelper(msg, LogSubjects.Xml, LogHelperType.Warning);
 
                         Utility.RefreshOAuth(adoCntx.aCntx, adoCntx.ActiveDBConn);
                     }
@@ -132,7 +132,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             // no tables.
             if (!adoCntx.ProcessImport || responseInfo == null || responseInfo.Data.Tables.Count == 0)
             {
-                FileHelper.WriteLogs("No response to process", adoCntx.aCntx.LogWriter, AlfaLogEntryType.XMLINET, null);
+                FileHelper.WriteLogs("No response to process", adoCntx.aCntx.LogWriter, AlfaLogEntryType.INFO, null);
                 return;
             }
 
@@ -259,7 +259,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             if(ds == null)
             {
                 FileHelper.WriteToLogHelper(ADOErrorMsg.NoResponse.Tr().GetExceptionMessage(AlfaExtensions.ADO), 
-                    LogSubjects.XMLINET, LogHelperType.Warning);
+                    LogSubjects.Xml, LogHelperType.Warning);
                 return SyncedCount;
             }
 

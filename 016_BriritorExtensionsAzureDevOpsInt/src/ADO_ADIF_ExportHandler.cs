@@ -28,7 +28,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
         public void Export(ADIF_Export export, ADIF_ExportEntry entry)
         {
             var message = ADOErrorMsg.ExportStarted.GetExceptionMessage();
-            FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.AdifImportExportInformation);
+            FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.INFO);
 
             ADOExecutionInfo adoExecInfo = JsonUtils.DeserializeObject<ADOExecutionInfo>(export.BaseScheme.ExecutionInstructions, false);
             ADOCntx adoCntx = Utility.GetADOCntx(Cntx, adoExecInfo);
@@ -60,7 +60,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 {
                     message = String.Format(ADOErrorMsg.NoActiveDBCon, adoExecInfo.DatabaseConnection);
                     message = CommonUtils.GetCurrentMethodName() + message.GetExceptionMessage();
-                    FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.Error);
+                    FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
                     return;
                 }
 
@@ -89,7 +89,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 if (reportError != null && reportError.HasError)
                 {
                     FileHelper.WriteToADIFAndLogHelper(
-                        string.Format(ExtensionsTr.Tr(ADOErrorMsg.HttpErrorDetails), reportError.HttpError?.Message).GetExceptionMessage(), this.Cntx.LogWriter, AlfaLogEntryType.Error);
+                        string.Format(ExtensionsTr.Tr(ADOErrorMsg.HttpErrorDetails), reportError.HttpError?.Message).GetExceptionMessage(), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
                     return;
                 }
 
@@ -117,7 +117,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.Information);
 
                 message = ADOErrorMsg.SyncStarted.GetExceptionMessage();
-                FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.AdifImportExportStepInformation);
+                FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.INFO);
 
                 int processed = 0;
                 // The resource named ProjectList syncs projects from the context; every other
@@ -136,7 +136,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.Information);
 
                 message = ADOErrorMsg.SyncCompleted.GetExceptionMessage();
-                FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.AdifImportExportStepInformation);
+                FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.INFO);
             }
         }
 
@@ -159,7 +159,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             JToken output = JSONUtils.ConstructJsonFromSchema(schemaInfo.Schema ?? manager.OAS.Components.Schemas[schemaInfo.SchemaRef.Id], false);
 
             AlfaDataSet dsFilters = this.Cntx.GetAllTableData(exResource.ClassMappingInputData.Class);
-            dsFilters.AddColumn("RequestBody", AlfaValueType.TEXT, false);
+            dsFilters.AddColumn("RequestBody", AlfaValueType.Text, false);
             dsFilters.Name = exResource.ReportMappingInputData.Report.ToString();
 
             List<AlfaDataSet> dsFiltersList = new List<AlfaDataSet>() { dsFilters };
@@ -246,8 +246,8 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             bool isOAuth = false;
 
             AlfaDataSet dsFilter = Cntx.GetReportValueDataSet(exResource.ReportMappingInputData.Report, exResource.ReportMappingInputData.ReportArgs);
-            dsFilter.AddColumn("RequestBody", AlfaValueType.TEXT, false);
-            dsFilter.AddColumn("Method", AlfaValueType.TEXT, false);
+            dsFilter.AddColumn("RequestBody", AlfaValueType.Text, false);
+            dsFilter.AddColumn("Method", AlfaValueType.Text, false);
 
             dsFilter.Name = exResource.ReportMappingInputData.Report.ToString();
 

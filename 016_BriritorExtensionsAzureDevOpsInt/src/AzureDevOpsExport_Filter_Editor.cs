@@ -221,7 +221,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 
             // Import schemes are looked up under the resource name prefixed with the integration
             // name and a dot.
-            selectedResource = AlfaExtensions.APIIntegration.ToString() + "." + selectedResource;
+            selectedResource = AlfaExtensions.APIG.ToString() + "." + selectedResource;
             aCtrl.DataSet = Utility.GetADOImportSchemes(Cntx, selectedResource);
             APIExportResource export = APICntx.APIExecInfo.ExportResourceList.FirstOrDefault(r => r.IsSelected);
             if (export != null)
@@ -586,7 +586,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
         [AlfaMethod("EditorHandler", "OnExecuteAction")]
         public void OnExecute(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
-            anInfo.NextOperation = ButtonOperation.Execute;
+            anInfo.NextOperation = ButtonOperation.ExecuteAction;
             string selectedResorce = anObject.View.GetControlValue("cbSelectedResources", false);
             // The operation is resolved before the resource is checked for blank, so an empty
             // selection may fail here before reaching the error below.
@@ -701,7 +701,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 }
 
                 AlfaProperty prop = aClass.GetProperty(classProperty);
-                if (prop.Type != AlfaValueType.Class && prop.Type != AlfaValueType.MultiClass)
+                if (prop.Type != AlfaValueType.ReferenceArray && prop.Type != AlfaValueType.ReferenceArray)
                 {
                     continue;
                 }
@@ -775,7 +775,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             }
 
             AlfaProperty prop = subClass.GetProperty(prop1);
-            if (prop.Type != AlfaValueType.Class && prop.Type != AlfaValueType.MultiClass)
+            if (prop.Type != AlfaValueType.ReferenceArray && prop.Type != AlfaValueType.ReferenceArray)
             {
                 return;
             }

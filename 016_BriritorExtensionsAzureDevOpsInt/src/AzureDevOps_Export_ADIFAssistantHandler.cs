@@ -119,7 +119,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
         {
             // After an edit the wizard saves and returns; the emptied name keeps OnExecute from
             // running a stale action.
-            anInfo.NextOperation = ButtonOperation.SaveAndBack;
+            anInfo.NextOperation = ButtonOperation.Save;
             anInfo.Name = string.Empty;
         }
         /// <summary>
@@ -326,7 +326,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             var importSchemeName = exResource.ImportSchemeName;
             // The import scheme's execution instruction is the APIIntegrationSync name plus "."
             // plus the resource name, which ties the scheme to one resource.
-            var schemeExecIns = AlfaExtensions.APIIntegrationSync.ToString() + "." + exResource.Name;
+            var schemeExecIns = AlfaExtensions.APIG.ToString() + "." + exResource.Name;
             if (string.IsNullOrWhiteSpace(importSchemeName))
             {
                 // An existing scheme with no new name is left as is, and an empty reference is

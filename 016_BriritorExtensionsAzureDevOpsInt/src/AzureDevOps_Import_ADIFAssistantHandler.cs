@@ -171,7 +171,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 					// Matching is by exact, case-sensitive name, so every filter with that name is
 					// removed, not just the row's own entry.
 					this.APICntx.APIExecInfo.ResourceList.RemoveAll(r => r.Name.Equals(resourceName));
-					anInfo.NextOperation = ButtonOperation.Forward;
+					anInfo.NextOperation = ButtonOperation.NextExplorerCommand;
 					return;
 				}
 				case "Edit":
@@ -186,7 +186,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 					{
 						resourceObj.IsSelected = true;
 					}
-					anInfo.NextOperation = ButtonOperation.EditNew;
+					anInfo.NextOperation = ButtonOperation.New;
 					anInfo.View = "AzureDevOps_Filter_Editor";
 					return;
 				}
@@ -198,7 +198,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 						throw new Exception(ExtensionsTr.Tr(ADOErrorMsg.NoDBCon));
 					}
 
-					anInfo.NextOperation = ButtonOperation.EditNew;
+					anInfo.NextOperation = ButtonOperation.New;
 					anInfo.View = "AzureDevOps_Filter_Editor";
 					break;
 				}

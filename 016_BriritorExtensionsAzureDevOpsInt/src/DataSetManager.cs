@@ -49,7 +49,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             // The secondary report is picked from a lookup list when edited, though the column
             // starts hidden.
             AlfaDataSetColInfo colSecondaryReport = dsm.Info.CreateColInfo(ADOExportReportMappingDSColumn.SecondaryReport.Header.Tr(), dsm.GetColIndex("SecondaryReport"));
-            colSecondaryReport.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.Lookup;
+            colSecondaryReport.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.TypeAhead;
             colSecondaryReport.IsVisible = false;
             // These bookkeeping columns keep path, schema and row kind for each tree row without
             // showing them to the user.

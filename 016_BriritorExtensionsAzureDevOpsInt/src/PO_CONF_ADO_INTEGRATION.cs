@@ -40,7 +40,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             }
 			catch (System.Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.etInternalError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 		[AlfaMethod("PresentationObjectHandler", "OnDuplicateInstance")]
@@ -71,7 +71,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 			catch (System.Exception e)
 			{
 
-				anObject.ErrorState.Set(e, AppError.etInternalError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 	}

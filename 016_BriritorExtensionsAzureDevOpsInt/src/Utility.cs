@@ -361,14 +361,14 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             {
                 string message = responseInfo.GetFirstErrorMessage();
                 message = CommonUtils.GetCurrentMethodName() + message.GetExceptionMessage();
-                FileHelper.WriteLogs(message, aCntx.LogWriter, AlfaLogEntryType.Warning);
+                FileHelper.WriteLogs(message, aCntx.LogWriter, AlfaLogEntryType.WARNING);
                 return;
             }
             // The new token is saved to the database first and then read back into the in-memory
             // auth info, so both hold the same values.
             UpdateOAuthToken(aCntx, dbCon.Reference, responseInfo.OAuth2Token, true);
             UpdateToken(aCntx, dbCon);
-            FileHelper.WriteLogs(ExtensionsTr.Tr(ADOErrorMsg.TokenRefresh), aCntx.LogWriter, AlfaLogEntryType.Audit);
+            FileHelper.WriteLogs(ExtensionsTr.Tr(ADOErrorMsg.TokenRefresh), aCntx.LogWriter, AlfaLogEntryType.INFO);
         }
 
         #endregion
@@ -448,8 +448,8 @@ namespace Briritor.Extensions.AzureDevOpsInterface
         public static AlfaDataSet CreateResourceFilterDataSet()
         {
             AlfaDataSet dsFilter = new AlfaDataSet();
-            dsFilter.AddColumn("ResourceName", AlfaValueType.AlfaString, true);
-            dsFilter.AddColumn("InputType", AlfaValueType.AlfaString, true);
+            dsFilter.AddColumn("ResourceName", AlfaValueType.String, true);
+            dsFilter.AddColumn("InputType", AlfaValueType.String, true);
 
             dsFilter.Info = new AlfaDataSetInfo();
             dsFilter.Info.CreateColInfo(ExtensionsTr.Tr(ResourceFilterDataSetColumn.ResourceName.Header), 0);

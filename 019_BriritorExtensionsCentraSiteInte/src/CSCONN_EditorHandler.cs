@@ -42,7 +42,7 @@ namespace Briritor.Extensions.CentraSiteInterface
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.NoLog);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
   }

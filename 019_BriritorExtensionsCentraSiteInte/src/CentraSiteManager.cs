@@ -243,7 +243,7 @@ namespace Briritor.Extensions.CentraSiteInterface
                 if (anObject == null)
                 {
                     FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("*** Total number of technical services synchronized: {0}"), count),
-                        Cntx.LogWriter, AlfaLogEntryType.Warning4);
+                        Cntx.LogWriter, AlfaLogEntryType.WARNING);
                 }
             }
             return error;
@@ -324,7 +324,7 @@ namespace Briritor.Extensions.CentraSiteInterface
                 error = new ErrorState();
                 error.Message = APIExManager.GetExceptionMessage(ex, AlfaExtensions.CentraSite);
                 error.Error = AppError.Error;
-                FileHelper.WriteLogs(error.Message, Cntx.LogWriter, AlfaLogEntryType.Error1);
+                FileHelper.WriteLogs(error.Message, Cntx.LogWriter, AlfaLogEntryType.ERROR);
             }
             return error;
         }
@@ -362,7 +362,7 @@ namespace Briritor.Extensions.CentraSiteInterface
             Init();
             // The Asset Provider column is added without checking whether it exists, unlike the
             // columns below, which are added only when DBConnection is missing.
-            ds.AddColumn("AssetProvider", AlfaValueType.STRING_VALUE, false);
+            ds.AddColumn("AssetProvider", AlfaValueType.String, false);
             ds.Info.CreateColInfo(ExtensionsTr.Translate("Asset Provider"), ds.GetColIndex("AssetProvider"));
             if (ds.GetColIndex("DBConnection") < 0)
             {
@@ -726,7 +726,7 @@ namespace Briritor.Extensions.CentraSiteInterface
             {
                 AlfaExtensionConnection newconn = new AlfaExtensionConnection()
                 {
-                    Extension = AlfaExtensions.csSVC_Registry,
+                    Extension = AlfaExtensions.CentraSite,
                     Name = conn.Name,
                     Reference = new AlfaReference(conn.REFSTR)
                 };

@@ -848,7 +848,7 @@ namespace Briritor.Extensions.CentraSiteInterface
             row.Values[ds.GetColIndex("Owner")].Set(service?.owner?.name?.value[0]?.value);//can be null
             row.Values[ds.GetColIndex("DBConnection")].Set(service.databaseConnectionName);
             row.Values[ds.GetColIndex("DBConnRef")].Set(new AlfaReference(service.databaseConnection));
-            row.Tag = AlfaExtensions.General;
+            row.Tag = AlfaExtensions.None;
             if (!AlfaReference.IsNullOrEmpty(service.AlfaRef))
             {
                 row.Reference = service.AlfaRef;
@@ -1446,7 +1446,7 @@ namespace Briritor.Extensions.CentraSiteInterface
                                 AlfaReference aRef = Utility.FindReferenceByGuid(sUserGUID, "Person", csMgr.Cntx);
                                 if (aRef == null)
                                 {
-                                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + "Cannot find INSTGUID for class Person: " + sUserGUID, csMgr.Cntx.LogWriter, AlfaLogEntryType.Error);
+                                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + "Cannot find INSTGUID for class Person: " + sUserGUID, csMgr.Cntx.LogWriter, AlfaLogEntryType.ERROR);
                                     throw new AlfaSolutionException(ExtensionsTr.Translate("Cannot find INSTGUID for class Person: ") + sUserGUID);
                                 }
                                 //create a new instance of the relation class TPanelCmpIntegrationConnectionUsage
@@ -1475,12 +1475,12 @@ namespace Briritor.Extensions.CentraSiteInterface
                     {
                         msg += failedUser.clientId + " - " + failedUser.error.message + ";";
                     }
-                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + msg, csMgr.Cntx.LogWriter, AlfaLogEntryType.Error);
+                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + msg, csMgr.Cntx.LogWriter, AlfaLogEntryType.ERROR);
                 }
             }
             else
             {
-                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + Utility.GetErrorMessage(result), csMgr.Cntx.LogWriter, AlfaLogEntryType.Error); ;
+                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + Utility.GetErrorMessage(result), csMgr.Cntx.LogWriter, AlfaLogEntryType.ERROR); ;
                 throw new AlfaSolutionException(ExtensionsTr.Translate("An error occurred while creating user(s) in CentraSite."));
             }
             return errorUsers;

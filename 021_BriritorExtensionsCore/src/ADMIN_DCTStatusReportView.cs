@@ -40,7 +40,7 @@ namespace Briritor.Extensions.Core
             if (anInfo.Name == "ImportStatus")
             {
                 anInfo.ResultFile = DCTUtility.DownloadStatusReportExcel(Cntx, anInfo.Reference);
-                anInfo.NextOperation = ButtonOperation.SendResultFile;
+                anInfo.NextOperation = ButtonOperation.DownloadResultFile;
             }
            
         }

@@ -132,7 +132,7 @@ namespace Briritor.Extensions.Core {
                     break;
                 case "ShowLog":
                     anInfo.ResultFile = JSUtility.GetJobLog(Cntx, anInfo.Reference);
-                    anInfo.NextOperation = ButtonOperation.SendResultFile;
+                    anInfo.NextOperation = ButtonOperation.DownloadResultFile;
                     break;
                 case "ExecuteNow":
                     // The maintenance check uses database time, not local server time, so both

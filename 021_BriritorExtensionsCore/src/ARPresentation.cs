@@ -12,7 +12,7 @@ namespace Briritor.Extensions.Core
         {
             // Both actions open the same report view; Commit also saves pending changes first.
             anInfo.View = "GraphicView:APPG_Report";
-            anInfo.NextOperation = ButtonOperation.Commit;
+            anInfo.NextOperation = ButtonOperation.Save;
         }
 
         [AlfaMethod("PresentationObjectHandler", "OnBeforeNavigate")]

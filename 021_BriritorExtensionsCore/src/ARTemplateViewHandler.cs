@@ -104,7 +104,7 @@ namespace Briritor.Extensions.Core
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, QuanoLix.AppError.CustomReport_ViewHandler_Failed_Fetch_Handler);
+                aView.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
         }
 
@@ -168,7 +168,7 @@ namespace Briritor.Extensions.Core
             .ToArray();
 
             controls.InsertRange(index, children);
-            FileHelper.WriteLogs("PopulatePresentations - Count " + aNumberOfControls.ToString(), Cntx.LogWriter, AlfaLogEntryType.Custom);
+            FileHelper.WriteLogs("PopulatePresentations - Count " + aNumberOfControls.ToString(), Cntx.LogWriter, AlfaLogEntryType.INFO);
         }
 
         public static void CreateView(AlfaModelSource ms, AlfaReport aReport)
@@ -198,7 +198,7 @@ namespace Briritor.Extensions.Core
                 Name = "AugmentedAIReports_View",
                 Type = AlfaViewDef.Types.Classical,
                 DesignType = AlfaViewDef.DesignTypes.List_,
-                ObjectViewMode = ObjectViewMode.ReadOnly,
+                ObjectViewMode = ObjectViewMode.Show,
                 AssemblyClass = typeof(ARTemplateViewHandler).FullName,
                 AssemblyName = typeof(ARTemplateViewHandler).Assembly.GetName().Name,
                 SaveContext = true,
@@ -612,7 +612,7 @@ namespace Briritor.Extensions.Core
 
         private static PrideRen.CustomReportExecutor GetCustomReportExecutor(AlfaReport aReport, bool bSetRowReference, AlfaModelSource aMs)
         {
-            return new PrideRen.CustomReportExecutor(aMs, AlfaDbRestrictedUserType.StepServer, aReport)
+            return new PrideRen.CustomReportExecutor(aMs, AlfaDbRestrictedUserType.Report, aReport)
             {
                 AutoWildCard = aMs.SearchManager.AutoWildCard,
                 SetRowReference = bSetRowReference
@@ -633,7 +633,7 @@ namespace Briritor.Extensions.Core
             {
                 if (!isTranslation)
                 {
-                    FileHelper.WriteLogs(rootControlDef.XmlDef, Cntx.LogWriter, AlfaLogEntryType.Custom);
+                    FileHelper.WriteLogs(rootControlDef.XmlDef, Cntx.LogWriter, AlfaLogEntryType.INFO);
                 }
                 XmlSerializer xSerializer = new XmlSerializer(typeof(AugmentedReportsXMLDef));
 
@@ -711,7 +711,7 @@ namespace Briritor.Extensions.Core
 
             FillString(ds);
 
-            FileHelper.WriteLogs("DoFactorAnalysis - Count " + dsResult.Columns.Count.ToString() + "," + dsResult.Rows.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.Custom);
+            FileHelper.WriteLogs("DoFactorAnalysis - Count " + dsResult.Columns.Count.ToString() + "," + dsResult.Rows.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.INFO);
 
 
             aView.Activator.Globals["AugmentedAIDataset"] = dsResult;
@@ -827,7 +827,7 @@ namespace Briritor.Extensions.Core
             var colName = ColumnVarianceSortedList[columnindex].colName;
 
             int columnIndex = varianceDataSet.GetColIndex(colName);
-            FileHelper.WriteLogs("CreateCategoricalchart " + colName + " varianceDataSet Count " + varianceDataSet.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.Custom);
+            FileHelper.WriteLogs("CreateCategoricalchart " + colName + " varianceDataSet Count " + varianceDataSet.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.INFO);
             List<string> ColumnList = new List<string>();
             List<ColumnRangeValueString> columnRangeValueStrings = new List<ColumnRangeValueString>();
             for (int i = 0; i < varianceDataSet.Rows.Count; i++)
@@ -1072,7 +1072,7 @@ namespace Briritor.Extensions.Core
             var colName = ColumnVarianceSortedList[columnindex].colName;
 
             int columnIndex = varianceDataSet.GetColIndex(colName);
-            FileHelper.WriteLogs("CreateLinechart " + colName + " varianceDataSet Count " + varianceDataSet.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.Custom);
+            FileHelper.WriteLogs("CreateLinechart " + colName + " varianceDataSet Count " + varianceDataSet.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.INFO);
             List<double> ColumnList = new List<double>();
             for (int i = 0; i < varianceDataSet.Rows.Count; i++)
             {
@@ -1220,7 +1220,7 @@ namespace Briritor.Extensions.Core
                     rows_removal.Add(aReportResultString.Rows[i]);
                 }
             }
-            FileHelper.WriteLogs("EliminateAndSetDefault - Rows Removed " + rows_removal.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.Custom);
+            FileHelper.WriteLogs("EliminateAndSetDefault - Rows Removed " + rows_removal.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.INFO);
             // Rows are collected first and removed afterwards, so removing them does not shift the
             // indexes of the loop.
             rows_removal.ForEach(a => aReportResultString.Rows.Remove(a));
@@ -1244,7 +1244,7 @@ namespace Briritor.Extensions.Core
                     col_removal_list.Add(aReportResultString.Columns[j]);
                 }
             }
-            FileHelper.WriteLogs("EliminateAndSetDefault - Columns Removed " + col_removal_list.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.Custom);
+            FileHelper.WriteLogs("EliminateAndSetDefault - Columns Removed " + col_removal_list.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.INFO);
             col_removal_list.ForEach(a => aReportResultString.RemoveColumn(a));
 
             // Replacing Empty Values with Default Values in aReportResultString
@@ -1322,7 +1322,7 @@ namespace Briritor.Extensions.Core
                 }
             }
 
-            FileHelper.WriteLogs("EliminateAndSetDefault - Count " + aReportResultString.Columns.Count.ToString() + "," + aReportResultString.Rows.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.Custom);
+            FileHelper.WriteLogs("EliminateAndSetDefault - Count " + aReportResultString.Columns.Count.ToString() + "," + aReportResultString.Rows.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.INFO);
 
             return aReportResultString;
         }
@@ -1403,7 +1403,7 @@ namespace Briritor.Extensions.Core
 
             ColumnVarianceSortedList = ColumnVarianceSortedList.OrderByDescending(o => o.isDisplay).ThenByDescending(b => b.colVariance).ToList();
 
-            FileHelper.WriteLogs("DoVarianceAnalysis - Count " + ColumnVarianceSortedList.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.Custom);
+            FileHelper.WriteLogs("DoVarianceAnalysis - Count " + ColumnVarianceSortedList.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.INFO);
 
         }
 
@@ -1565,7 +1565,7 @@ namespace Briritor.Extensions.Core
                     }
                 }
 
-                FileHelper.WriteLogs("FillIndicators - Count " + aDs.Columns.Count.ToString() + "," + aDs.Rows.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.Custom);
+                FileHelper.WriteLogs("FillIndicators - Count " + aDs.Columns.Count.ToString() + "," + aDs.Rows.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.INFO);
             }
 
             return aDs;
@@ -1584,7 +1584,7 @@ namespace Briritor.Extensions.Core
             // that loads the configured properties.
             using (AlfaDataSet dataSet = GetReportDataSet(((SqlReport_ViewHandler)this).report, anObject, reportDefxml.Query, true, ((SqlReport_ViewHandler)this).artifactRef, AlfaReference.Empty, Cntx))
             {
-                FileHelper.WriteLogs("GetDataSet - seedDs Count " + (dataSet != null ? dataSet.Count : 0).ToString(), Cntx.LogWriter, AlfaLogEntryType.Custom);
+                FileHelper.WriteLogs("GetDataSet - seedDs Count " + (dataSet != null ? dataSet.Count : 0).ToString(), Cntx.LogWriter, AlfaLogEntryType.INFO);
                 if (AlfaCore.AlfaDataSet.IsNullOrEmpty(dataSet))
                 {
                     return new AlfaDataSet();
@@ -1618,12 +1618,12 @@ namespace Briritor.Extensions.Core
             // TextOnly returns display text, but reference columns are still turned into their
             // image text below.
             alfaSqlResult.TextOnly = true;
-            AlfaModelSource ms = modelSource.GetMSForSpecificDbAccess(AlfaDbRestrictedUserType.StepServer, null, default(TimeSpan?));
+            AlfaModelSource ms = modelSource.GetMSForSpecificDbAccess(AlfaDbRestrictedUserType.Report, null, default(TimeSpan?));
 
             try
             {
                 dataSet2 = ms.GetDataSet(alfaSqlResult);
-                FileHelper.WriteLogs("GetDataSet - Count " + dataSet2.Columns.Count.ToString() + "," + dataSet2.Rows.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.Custom);
+                FileHelper.WriteLogs("GetDataSet - Count " + dataSet2.Columns.Count.ToString() + "," + dataSet2.Rows.Count.ToString(), Cntx.LogWriter, AlfaLogEntryType.INFO);
                 dataSet3.CopyFrom(dataSet2);
 
                             List<referenceColumnNameValue> colValues = new List<referenceColumnNameValue>();
@@ -1707,7 +1707,7 @@ namespace Briritor.Extensions.Core
             }
             catch (Exception ex)
             {
-                QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.OperationError, ex.Message, ex, false);
+                QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.Error, ex.Message, ex, false);
                 throw;
             }
             finally

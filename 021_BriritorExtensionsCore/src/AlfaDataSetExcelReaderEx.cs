@@ -145,7 +145,7 @@ namespace Briritor.Extensions.Core
             { 
                 string columnName = xls.GetCellValue(row, col)?.ToString(); 
                 if (!string.IsNullOrEmpty(columnName)) 
-                    ds.AddColumn(columnName, AlfaValueType.alfaValString, false); 
+                    ds.AddColumn(columnName, AlfaValueType.String, false); 
             } 
             return ds;
         }

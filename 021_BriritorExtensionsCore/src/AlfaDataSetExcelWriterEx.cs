@@ -807,13 +807,13 @@ namespace Briritor.Extensions.Core
                     case AlfaDataSetColSubType.Image:
                     case AlfaDataSetColSubType.Link:
                     case AlfaDataSetColSubType.CalendarEvent:
-                        icon = aMs.IconManager.GetIcon(anIconName, AlfaIconType.Default);
+                        icon = aMs.IconManager.GetIcon(anIconName, AlfaIconType.Small);
                         break;
                 }
             }
             else
             {
-                icon = aMs.IconManager.GetIcon(anIconName, AlfaIconType.Default);
+                icon = aMs.IconManager.GetIcon(anIconName, AlfaIconType.Small);
             }
 
             if (icon != null)
@@ -884,7 +884,7 @@ namespace Briritor.Extensions.Core
                                                   ((AlfaDateValue) value).Datum,
                                                   FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
                                 break;
-                            case AlfaValueType.DateTimeMin:
+                            case AlfaValueType.VtDateTime:
                                 format = GetCellFormat(xls1, dsCellInfo, rowInfo, colInfo, iRow);
                                 format.Format =
                                     string.IsNullOrEmpty(colInfo?.ValueFormat)
@@ -908,8 +908,8 @@ namespace Briritor.Extensions.Core
                                                   ((AlfaTimeSpanValue) value).Datum,
                                                   FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
                                 break;
-                            case AlfaValueType.Image:
-                            case AlfaValueType.DisplayText:
+                            case AlfaValueType.Picture:
+                            case AlfaValueType.Text:
                             case AlfaValueType.Link:
                             case AlfaValueType.LongString:
                                 format = GetCellFormat(xls1, dsCellInfo, rowInfo, colInfo, iRow);
@@ -930,15 +930,15 @@ namespace Briritor.Extensions.Core
                                 {
                                     similarMapString = dsCellInfo.Data.Replace("\r\n", "\n");
                                     if (dsCellInfo.SubType == AlfaDataSetColSubType.Image ||
-                                                dsCellInfo.SubType == AlfaDataSetColSubType.GlobalImage)
+                                                dsCellInfo.SubType == AlfaDataSetColSubType.Image)
                                     {
                                         InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, dsCellInfo,
                                                             similarMapString);
                                     }
                                     else if (dsCellInfo.SubType == AlfaDataSetColSubType.Link ||
-                                                dsCellInfo.SubType == AlfaDataSetColSubType.GlobalLink ||
+                                                dsCellInfo.SubType == AlfaDataSetColSubType.Link ||
                                                 dsCellInfo.SubType == AlfaDataSetColSubType.CalendarEvent ||
-                                                dsCellInfo.SubType == AlfaDataSetColSubType.BlobLink)
+                                                dsCellInfo.SubType == AlfaDataSetColSubType.DbFileLink)
                                     {
                                         InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, dsCellInfo,
                                                             similarMapString);
@@ -1021,14 +1021,14 @@ namespace Briritor.Extensions.Core
                                 {
                                     string data = dsCellInfo.Data.Replace("\r\n", "\n");
                                     if (dsCellInfo.SubType == AlfaDataSetColSubType.Image ||
-                                                dsCellInfo.SubType == AlfaDataSetColSubType.GlobalImage)
+                                                dsCellInfo.SubType == AlfaDataSetColSubType.Image)
                                     {
                                         InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, dsCellInfo, data);
                                     }
                                     else if (dsCellInfo.SubType == AlfaDataSetColSubType.Link ||
-                                                dsCellInfo.SubType == AlfaDataSetColSubType.GlobalLink ||
+                                                dsCellInfo.SubType == AlfaDataSetColSubType.Link ||
                                                 dsCellInfo.SubType == AlfaDataSetColSubType.CalendarEvent ||
-                                                dsCellInfo.SubType == AlfaDataSetColSubType.BlobLink)
+                                                dsCellInfo.SubType == AlfaDataSetColSubType.DbFileLink)
                                     {
                                         InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, dsCellInfo, data);
                                         format.HAlignment = THFlxAlignment.left;
@@ -1060,7 +1060,7 @@ namespace Briritor.Extensions.Core
                                 xls1.SetCellValue(CurRow, firstColumn + j + 1, value.ToString());
                                 break;
 
-                            case AlfaValueType.Ref:
+                            case AlfaValueType.Reference:
                                 string sheetRefValue = "";
                                 if (colInfo != null)
                                 {
@@ -1135,14 +1135,14 @@ namespace Briritor.Extensions.Core
                                 {
                                     string data = dsCellInfo.Data.Replace("\r\n", "\n");
                                     if (dsCellInfo.SubType == AlfaDataSetColSubType.Image ||
-                                                dsCellInfo.SubType == AlfaDataSetColSubType.GlobalImage)
+                                                dsCellInfo.SubType == AlfaDataSetColSubType.Image)
                                     {
                                         InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, dsCellInfo, data);
                                     }
                                     else if (dsCellInfo.SubType == AlfaDataSetColSubType.Link ||
-                                                dsCellInfo.SubType == AlfaDataSetColSubType.GlobalLink ||
+                                                dsCellInfo.SubType == AlfaDataSetColSubType.Link ||
                                                 dsCellInfo.SubType == AlfaDataSetColSubType.CalendarEvent ||
-                                                dsCellInfo.SubType == AlfaDataSetColSubType.BlobLink)
+                                                dsCellInfo.SubType == AlfaDataSetColSubType.DbFileLink)
                                     {
                                         format.HAlignment = THFlxAlignment.left;
                                         InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, dsCellInfo, data);
@@ -1203,15 +1203,15 @@ namespace Briritor.Extensions.Core
                                 if (dsCellInfo != null && dsCellInfo.Data != string.Empty)
                                 {
                                     if (dsCellInfo.SubType == AlfaDataSetColSubType.Image ||
-                                                dsCellInfo.SubType == AlfaDataSetColSubType.GlobalImage)
+                                                dsCellInfo.SubType == AlfaDataSetColSubType.Image)
                                     {
                                         string data = dsCellInfo.Data.Replace("\r\n", "\n");
                                         InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, dsCellInfo, data);
                                     }
                                     else if (dsCellInfo.SubType == AlfaDataSetColSubType.Link ||
-                                                dsCellInfo.SubType == AlfaDataSetColSubType.GlobalLink ||
+                                                dsCellInfo.SubType == AlfaDataSetColSubType.Link ||
                                                 dsCellInfo.SubType == AlfaDataSetColSubType.CalendarEvent ||
-                                                dsCellInfo.SubType == AlfaDataSetColSubType.BlobLink)
+                                                dsCellInfo.SubType == AlfaDataSetColSubType.DbFileLink)
                                     {
                                         format.HAlignment = THFlxAlignment.left;
                                         if (sheetValue.Contains("\n"))
@@ -1436,7 +1436,7 @@ namespace Briritor.Extensions.Core
             }
 
             // Buttons keep the colours they already have and skip all colour fallbacks below.
-            if (cellInfoEx.SubType == AlfaDataSetColSubType.Button)
+            if (cellInfoEx.SubType == AlfaDataSetColSubType.Action)
             {
                 return cellInfoEx;
             }

@@ -105,8 +105,8 @@ namespace Briritor.Extensions.Core
       ds.AddColumn(PropTypeCol, AlfaValueType.String, false);
       // The column order must stay the same as in LoadFromConfig, so a table built either way has
       // the same layout for SaveLayout.
-      ds.AddColumn(PropFactorAnalysis, AlfaValueType.Bool, false);
-      ds.AddColumn(PropSoftExclude, AlfaValueType.Bool, false);
+      ds.AddColumn(PropFactorAnalysis, AlfaValueType.Boolean, false);
+      ds.AddColumn(PropSoftExclude, AlfaValueType.Boolean, false);
       ds.AddColumn(PropNameColCap, AlfaValueType.String, false);
       ds.AddColumn(PropNameOrigColCap, AlfaValueType.String, false);
       // Without a class, the table still comes back with all six columns but no rows and no column
@@ -167,7 +167,7 @@ namespace Briritor.Extensions.Core
     /// Integer, Time or Enum, or a String that has EnumInfo and is not named "ID". Plain strings
     /// and other value types are left out.
     /// </summary>
-    public static bool IsEligible(AlfaProperty aProp) => !aProp.IsStatic && aProp.IsPersistent && (aProp.Type == AlfaValueType.Bool || aProp.Type == AlfaValueType.Integer || aProp.Type == AlfaValueType.Time || aProp.Type == AlfaValueType.String && !string.IsNullOrEmpty(aProp.EnumInfo) && aProp.Name != "ID" || aProp.Type == AlfaValueType.Enum);
+    public static bool IsEligible(AlfaProperty aProp) => !aProp.IsStatic && aProp.IsPersistent && (aProp.Type == AlfaValueType.Boolean || aProp.Type == AlfaValueType.Integer || aProp.Type == AlfaValueType.Time || aProp.Type == AlfaValueType.String && !string.IsNullOrEmpty(aProp.EnumInfo) && aProp.Name != "ID" || aProp.Type == AlfaValueType.Enum);
 
     public void AddRoleTypesAndIndicatorsToPropDataSet(
       AlfaModelSource ms,
@@ -276,7 +276,7 @@ namespace Briritor.Extensions.Core
       }
       catch (Exception ex)
       {
-        LogHelper.WriteDebug(LogSubjects.Infrastructure, ex.Message, ex);
+        LogHelper.WriteDebug(LogSubjects.Startup, ex.Message, ex);
       }
       return result;
     }
@@ -353,8 +353,8 @@ namespace Briritor.Extensions.Core
       AlfaDataSet ds = new AlfaDataSet(string.Empty, string.Empty);
       ds.AddColumn("Property", AlfaValueType.String, false);
       ds.AddColumn("Type", AlfaValueType.String, false);
-      ds.AddColumn("Exclude", AlfaValueType.Bool, false);
-      ds.AddColumn("SoftExclude", AlfaValueType.Bool, false);
+      ds.AddColumn("Exclude", AlfaValueType.Boolean, false);
+      ds.AddColumn("SoftExclude", AlfaValueType.Boolean, false);
       ds.AddColumn("Caption", AlfaValueType.String, false);
       ds.AddColumn("OriginalCaption", AlfaValueType.String, false);
       bool Analysis = false;

@@ -256,7 +256,7 @@ namespace Briritor.Extensions.Core
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Internal);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
         /// <summary>
@@ -342,7 +342,7 @@ namespace Briritor.Extensions.Core
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Internal);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -370,7 +370,7 @@ namespace Briritor.Extensions.Core
             try
             {
                 anObject.DataSet = layoutDs;
-                anObject.ToolbarIconType = AlfaIconType.Sort;
+                anObject.ToolbarIconType = AlfaIconType.Unknown;
             }
             catch (Exception e)
             {
@@ -382,7 +382,7 @@ namespace Briritor.Extensions.Core
         public void GetFactorChart(AlfaView view, IAlfaControl ctrl)
         {
             AlfaDataSet factorViewDs = new AlfaDataSet();
-            factorViewDs.AddColumn("Name", AlfaValueType.Char, true);
+            factorViewDs.AddColumn("Name", AlfaValueType.String, true);
             for (int i = 1; i <= 12; i++)
             {
                 factorViewDs.AddRow("" + i);
@@ -402,7 +402,7 @@ namespace Briritor.Extensions.Core
         public void GetVarianceChart(AlfaView view, IAlfaControl ctrl)
         {
             AlfaDataSet varianceViewDs = new AlfaDataSet();
-            varianceViewDs.AddColumn("Name", AlfaValueType.Char, true);
+            varianceViewDs.AddColumn("Name", AlfaValueType.String, true);
             for (int i = 1; i <= 12; i++)
             {
                 varianceViewDs.AddRow("" + i);
@@ -417,7 +417,7 @@ namespace Briritor.Extensions.Core
         public void GetBucketSize(AlfaView view, IAlfaControl ctrl)
         {
             AlfaDataSet bucketSizeDs = new AlfaDataSet();
-            bucketSizeDs.AddColumn("Name", AlfaValueType.Char, true);
+            bucketSizeDs.AddColumn("Name", AlfaValueType.String, true);
             for (int i = 1; i <= 12; i++)
             {
                 bucketSizeDs.AddRow("" + i);
@@ -498,7 +498,7 @@ namespace Briritor.Extensions.Core
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Internal);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 

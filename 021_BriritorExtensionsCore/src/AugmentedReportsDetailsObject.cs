@@ -258,7 +258,7 @@ namespace Briritor.Extensions.Core
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), Cntx.LogWriter, AlfaLogEntryType.Error, null);
+                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
                 throw new AlfaException(ExtensionsTr.Translate("Phase 2 and 3 of the Portfolio Diagnostics Report are no longer available. Please start over again.", true));
             }
 

@@ -53,7 +53,7 @@ namespace Briritor.Extensions.Core
                             }
                             catch (Exception ex)
                             {
-                                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), Cntx.LogWriter, AlfaLogEntryType.Error, null);
+                                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
                                 continue;
                             }
                         }
@@ -107,7 +107,7 @@ namespace Briritor.Extensions.Core
                             }
                             catch (Exception ex)
                             {
-                                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), Cntx.LogWriter, AlfaLogEntryType.Error, null);
+                                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
                                 continue;
                             }
                         }

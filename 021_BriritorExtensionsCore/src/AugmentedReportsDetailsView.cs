@@ -125,7 +125,7 @@ namespace Briritor.Extensions.Core
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), Cntx.LogWriter, AlfaLogEntryType.Error, null);
+                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
                 // Any failure while rebuilding the filtered data or the model is logged and
                 // reported as lost session state, which makes the user restart the drill-down.
                 throw new AlfaException(ExtensionsTr.Translate("Phase 2 and 3 of the Portfolio Diagnostics Report are no longer available. Please start over again."));
@@ -179,7 +179,7 @@ namespace Briritor.Extensions.Core
                 .ToArray();
 
             alfaControlArray.InsertRange(detailsPanelIndex, alfaControls);
-            FileHelper.WriteLogs($"PopulatePresentations - Count {aNumberOfControls.ToString()}", Cntx.LogWriter, AlfaLogEntryType.DebugInfo, null);
+            FileHelper.WriteLogs($"PopulatePresentations - Count {aNumberOfControls.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
         }
 
         /// <summary>
@@ -224,7 +224,7 @@ namespace Briritor.Extensions.Core
                 // Numeric columns are bucketed into ranges. Other columns are grouped by distinct
                 // value, and CreateCategoricalchart may still pick a range chart when there are
                 // many numeric-looking values.
-                if (columnValueType == AlfaValueType.NumericAggregate || columnValueType == AlfaValueType.Numeric)
+                if (columnValueType == AlfaValueType.Real || columnValueType == AlfaValueType.Numeric)
                 {
                     // If the column has numeric values, it's a linechart
                     anObject.GraphicObject = (AlfaSvgChartBusinessGraphics)CreateLinechart(controlindex, action, ((AlfaPresentationObject)anObject).View);
@@ -317,7 +317,7 @@ namespace Briritor.Extensions.Core
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), Cntx.LogWriter, AlfaLogEntryType.Error, null);
+                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
             }
         }
 
@@ -350,10 +350,10 @@ namespace Briritor.Extensions.Core
                 // used as the ML label.
                 columns.ColumnName = sentDataset.Columns[columnDSindex];
                 Column.ColumnName = columns.ColumnName;
-                FileHelper.WriteLogs($"Augmented Reports Details Column Name {columns.ColumnName} Value {columns.ColumnValue}", Cntx.LogWriter, AlfaLogEntryType.DebugInfo, null);
-                FileHelper.WriteLogs($"AugmentedAIDatasetCaption Count {sentDataset.Columns.Count.ToString()},{sentDataset.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.DebugInfo, null);
+                FileHelper.WriteLogs($"Augmented Reports Details Column Name {columns.ColumnName} Value {columns.ColumnValue}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                FileHelper.WriteLogs($"AugmentedAIDatasetCaption Count {sentDataset.Columns.Count.ToString()},{sentDataset.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
                 AlfaValueType columnValueType = (AlfaValueType)sentDataset.ValueTypes.GetValue(columnDSindex);
-                if (columnValueType == AlfaValueType.NumericAggregate || columnValueType == AlfaValueType.Numeric)
+                if (columnValueType == AlfaValueType.Real || columnValueType == AlfaValueType.Numeric)
                 {
                     columns.ColumnType = "numeric";
                 }
@@ -430,11 +430,11 @@ namespace Briritor.Extensions.Core
                     lastdataset.CopyFrom(fillterTableDS);
                 }
             }
-            FileHelper.WriteLogs($"filterTableDS Count {fillterTableDS.Columns.Count.ToString()},{fillterTableDS.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.DebugInfo, null);
+            FileHelper.WriteLogs($"filterTableDS Count {fillterTableDS.Columns.Count.ToString()},{fillterTableDS.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
 
             AlfaDataSet numericDS = null;
             numericDS = aView.Activator.Globals["AugmentedAIDataset"] as AlfaDataSet;
-            FileHelper.WriteLogs($"AugmentedAIDataset Count {numericDS.Columns.Count.ToString()},{numericDS.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.DebugInfo, null);
+            FileHelper.WriteLogs($"AugmentedAIDataset Count {numericDS.Columns.Count.ToString()},{numericDS.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
             StringBuilder sb = new StringBuilder();
             filterTableNumericDS = new AlfaDataSet();
             for (int col = 0; col < numericDS.Columns.Count(); col++)
@@ -525,7 +525,7 @@ namespace Briritor.Extensions.Core
                 // Each run writes a new GUID-named file under the runtime temp path; this method
                 // never deletes it.
                 File.WriteAllText(AlfaRunTimeEnv.TmpPhysicalPath + FileName + ".csv", sb.ToString());
-                FileHelper.WriteLogs($"Output.csv write Completed filtertablenumerictemp Count{reportResultNumeric.Columns.Count.ToString()},{reportResultNumeric.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.DebugInfo, null);
+                FileHelper.WriteLogs($"Output.csv write Completed filtertablenumerictemp Count{reportResultNumeric.Columns.Count.ToString()},{reportResultNumeric.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
             }
             else
             {
@@ -551,10 +551,10 @@ namespace Briritor.Extensions.Core
                     sb.AppendLine(string.Join("|", rowFormatted));
                 }
                 File.WriteAllText(AlfaRunTimeEnv.TmpPhysicalPath + FileName + ".csv", sb.ToString());
-                FileHelper.WriteLogs($"Output.csv write Completed aReportResultNumeric Count {numericDS.Columns.Count.ToString()},{numericDS.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.DebugInfo, null);
+                FileHelper.WriteLogs($"Output.csv write Completed aReportResultNumeric Count {numericDS.Columns.Count.ToString()},{numericDS.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
 
             }
-            FileHelper.WriteLogs($"filterTableNumericDS Count {filterTableNumericDS.Columns.Count.ToString()},{filterTableNumericDS.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.DebugInfo, null);
+            FileHelper.WriteLogs($"filterTableNumericDS Count {filterTableNumericDS.Columns.Count.ToString()},{filterTableNumericDS.Rows.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
 
         }
 
@@ -572,7 +572,7 @@ namespace Briritor.Extensions.Core
             string currentcolumn = columns.ColumnName;
             string filepath = AlfaRunTimeEnv.TmpPhysicalPath + FileName + ".csv";
             List<string[]> trainingFile = File.ReadAllLines(filepath).Select(a => a.Split('|')).ToList();
-            FileHelper.WriteLogs("RunAugmentedReports column " + currentcolumn + " File Rows " + trainingFile.Count, Cntx.LogWriter, AlfaLogEntryType.DebugInfo, null);
+            FileHelper.WriteLogs("RunAugmentedReports column " + currentcolumn + " File Rows " + trainingFile.Count, Cntx.LogWriter, AlfaLogEntryType.Debug, null);
 
             string[] headers = trainingFile[0];
             int labelIndex = Array.IndexOf(headers, currentcolumn);
@@ -679,11 +679,11 @@ namespace Briritor.Extensions.Core
                 // The sorted list is ordered by name, so panel order is alphabetical, not by
                 // score.
                 aView.Activator.Globals["AugmentedAISortedList"] = selectedcolumn.OrderBy(o => o.ColumnName).ToList();
-                FileHelper.WriteLogs($"Augmented AI Sorted List Count {selectedcolumn.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.DebugInfo, null);
+                FileHelper.WriteLogs($"Augmented AI Sorted List Count {selectedcolumn.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs("Run ML Engine Error " + ex.GetCombinedMessageFromAllExceptions(), Cntx.LogWriter, AlfaLogEntryType.Error, ex);
+                FileHelper.WriteLogs("Run ML Engine Error " + ex.GetCombinedMessageFromAllExceptions(), Cntx.LogWriter, AlfaLogEntryType.ERROR, ex);
             }
 
 
@@ -717,7 +717,7 @@ namespace Briritor.Extensions.Core
             // The variance type is looked up by property name, the part after the first dot;
             // "Reference" columns are later cut to topRecords bars.
             string variances = variancePropertiesDS.FindRowByValue("Property", ColumnName.Substring(ColumnName.IndexOf(".") + 1))[1].Datum.ToString();
-            FileHelper.WriteLogs($"CreateBarchart {ColumnName} SortedList Count {SortedList.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.DebugInfo, null);
+            FileHelper.WriteLogs($"CreateBarchart {ColumnName} SortedList Count {SortedList.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
             int index = fillterTableDS.GetColIndex(ColumnName);
             List<string> ColumnList = new List<string>();
             List<string> numericColumnList = new List<string>();
@@ -1008,7 +1008,7 @@ namespace Briritor.Extensions.Core
             aGraphicObject.Horizontal = false;
             List<ApplicationColumn> SortedList = alfaView.Activator.Globals["AugmentedAISortedList"] as List<ApplicationColumn>;
             string ColumnName = SortedList[columnindex].ColumnName;
-            FileHelper.WriteLogs($"CreateLinechart {ColumnName} SortedList Count {SortedList.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.DebugInfo, null);
+            FileHelper.WriteLogs($"CreateLinechart {ColumnName} SortedList Count {SortedList.Count.ToString()}", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
             int index = fillterTableDS.GetColIndex(ColumnName);
             List<double> datalist = new List<double>();
             for (int row = 0; row < fillterTableDS.Rows.Count; row++)

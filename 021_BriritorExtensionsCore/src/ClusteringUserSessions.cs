@@ -375,7 +375,7 @@ namespace Briritor.Extensions.Core
 
             lstColumnNames.ForEach(item =>
             {
-                anIpDs.AddColumn(item ?? "", AlfaValueType.Number);
+                anIpDs.AddColumn(item ?? "", AlfaValueType.Real);
             });
 
 
@@ -551,9 +551,9 @@ namespace Briritor.Extensions.Core
         /// <param name="clsPrediction">Prediction to log.</param>
         private void PrintClusteringMetrics(string name, ClusteringPrediction clsPrediction)
         {
-            FileHelper.WriteToLogHelper("Prediction for " + name + " input flow ", LogSubjects.DataKion, LogHelperType.General);
-            FileHelper.WriteToLogHelper($"Selected Cluster: {clsPrediction.SelectedClusterId}", LogSubjects.DataKion, LogHelperType.General);
-            FileHelper.WriteToLogHelper($"Distance:  {clsPrediction.Distance}", LogSubjects.DataKion, LogHelperType.General);
+            FileHelper.WriteToLogHelper("Prediction for " + name + " input flow ", LogSubjects.Session, LogHelperType.General);
+            FileHelper.WriteToLogHelper($"Selected Cluster: {clsPrediction.SelectedClusterId}", LogSubjects.Session, LogHelperType.General);
+            FileHelper.WriteToLogHelper($"Distance:  {clsPrediction.Distance}", LogSubjects.Session, LogHelperType.General);
         }
 
         private void PrintMetrics(ClusteringMetrics metrics, int iCluster)
@@ -571,7 +571,7 @@ namespace Briritor.Extensions.Core
 
             if (anOpDs == null || anOpDs.Rows.Count <= 0)
             {
-                FileHelper.WriteToLogHelper($"No records found for model {sModelReference} with cluster ID {predicition.SelectedClusterId} in {ALFA_RECOMFLOW_NAVMODELREF}. ", LogSubjects.DataKion, LogHelperType.General);
+                FileHelper.WriteToLogHelper($"No records found for model {sModelReference} with cluster ID {predicition.SelectedClusterId} in {ALFA_RECOMFLOW_NAVMODELREF}. ", LogSubjects.Session, LogHelperType.General);
 
                 return null;
             }
@@ -615,7 +615,7 @@ namespace Briritor.Extensions.Core
             });
 
 
-            FileHelper.WriteToLogHelper($"No of records found for model {sModelReference} with cluster ID {predicition.SelectedClusterId} - {lstRecommendations.Count} count. ", LogSubjects.DataKion, LogHelperType.General);
+            FileHelper.WriteToLogHelper($"No of records found for model {sModelReference} with cluster ID {predicition.SelectedClusterId} - {lstRecommendations.Count} count. ", LogSubjects.Session, LogHelperType.General);
 
             lstRecommendations.RemoveAll(oCos => oCos.dConsineVal == 0);
 

@@ -65,7 +65,7 @@ namespace Briritor.Extensions.Core
             {
                 // Failures are only written to the debug log, and partial results are still
                 // returned.
-                LogHelper.WriteDebug(LogSubjects.Reports, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Report, ex.Message, ex);
             }
             return strings;
         }

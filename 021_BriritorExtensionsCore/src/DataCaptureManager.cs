@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using Briritor.Extensions.Core.DCT;
 #endregion Imports
 
-#region AlfaExtensions.Core
+#region AlfaExtensions.CORE
 
 namespace Briritor.Extensions.Core
 {
@@ -173,7 +173,7 @@ namespace Briritor.Extensions.Core
       {
         FileHelper.WriteLogs(
           CommonUtils.GetCurrentMethodName() +
-          APIExManager.GetExceptionMessage(ExtensionsTr.Tr(DCTErrorMsg.EnableDCT)), aCntx.LogWriter, AlfaLogEntryType.Error);
+          APIExManager.GetExceptionMessage(ExtensionsTr.Tr(DCTErrorMsg.EnableDCT)), aCntx.LogWriter, AlfaLogEntryType.ERROR);
         string label = aCntx.GetStrValue(dct, "Class");
         err.HasError = true;
         err.ErrorType = AppError.Error;
@@ -188,7 +188,7 @@ namespace Briritor.Extensions.Core
         {
           FileHelper.WriteLogs(
             CommonUtils.GetCurrentMethodName() +
-            APIExManager.GetExceptionMessage(ExtensionsTr.Tr(DCTErrorMsg.EnableAsync)), aCntx.LogWriter, AlfaLogEntryType.Error);
+            APIExManager.GetExceptionMessage(ExtensionsTr.Tr(DCTErrorMsg.EnableAsync)), aCntx.LogWriter, AlfaLogEntryType.ERROR);
           err.HasError = true;
           err.ErrorType = AppError.Error;
           err.Msg = ExtensionsTr.Tr(DCTErrorMsg.EnableAsync);
@@ -411,7 +411,7 @@ namespace Briritor.Extensions.Core
       {
         string errorMsgCustomerDetailed = e.Message;
         FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() +
-                  APIExManager.GetExceptionMessage(errorMsgCustomerDetailed), Cntx.LogWriter, AlfaLogEntryType.Warning);
+                  APIExManager.GetExceptionMessage(errorMsgCustomerDetailed), Cntx.LogWriter, AlfaLogEntryType.WARNING);
         ErrorMsg err = new ErrorMsg();
         err.HasError = true;
         err.ErrorType = AppError.Error;
@@ -430,7 +430,7 @@ namespace Briritor.Extensions.Core
           catch (Exception ex)
           {
               var msg = ExceptionExtensions.GetExceptionMessage(string.Format(ExtensionsTr.Tr(DCTErrorMsg.SqlError), Cntx.GetCurrentUser().Reference, templateName, ex.Message));
-              FileHelper.WriteToADIFAndLogHelper(msg, Cntx.LogWriter, AlfaLogEntryType.Warning, LogSubjects.Application, LogHelperType.File);
+              FileHelper.WriteToADIFAndLogHelper(msg, Cntx.LogWriter, AlfaLogEntryType.WARNING, LogSubjects.Application, LogHelperType.File);
               ErrorMsg err = new ErrorMsg();
             err.HasError = true;
             err.ErrorType = AppError.Error;
@@ -461,7 +461,7 @@ namespace Briritor.Extensions.Core
         {
           string errMsg = err.Msg;
           FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() +
-                   APIExManager.GetExceptionMessage(errMsg), Cntx.LogWriter, AlfaLogEntryType.Error);
+                   APIExManager.GetExceptionMessage(errMsg), Cntx.LogWriter, AlfaLogEntryType.ERROR);
           err.HasError = true;
           err.ErrorType = AppError.Warning;
           err.Msg = ExtensionsTr.Tr(DCTErrorMsg.NoValidRecords);
@@ -477,7 +477,7 @@ namespace Briritor.Extensions.Core
         {
           string errMsg = err.Msg;
           FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() +
-                   APIExManager.GetExceptionMessage(errMsg), Cntx.LogWriter, AlfaLogEntryType.Error);
+                   APIExManager.GetExceptionMessage(errMsg), Cntx.LogWriter, AlfaLogEntryType.ERROR);
           err.HasError = true;
           err.ErrorType = AppError.Warning;
           err.Msg = ExtensionsTr.Tr(DCTErrorMsg.NoOperationDefined);
@@ -494,7 +494,7 @@ namespace Briritor.Extensions.Core
         {
           string errMsg = err.Msg;
           FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() +
-                   APIExManager.GetExceptionMessage(errMsg), Cntx.LogWriter, AlfaLogEntryType.Warning);
+                   APIExManager.GetExceptionMessage(errMsg), Cntx.LogWriter, AlfaLogEntryType.WARNING);
           status.ErrorMsg = err;
           return status;
         }
@@ -552,7 +552,7 @@ namespace Briritor.Extensions.Core
         // equals the total only if every row got a true or false value. For example, 10 rows with
         // 7 true and 3 false give 7 processed and 3 discarded.
         status.TotalRecords = excelInfo.dsExport.Count;
-        AlfaValue Valueexpo = AlfaValue.MakeValue(AlfaValueType.AlfaBoolean);
+        AlfaValue Valueexpo = AlfaValue.MakeValue(AlfaValueType.Boolean);
         Valueexpo.Set(false);
         status.DiscardedRecords = excelInfo.dsExport.FindRowsByValue("IsValid", Valueexpo).Count;
         Valueexpo.Set(true);
@@ -569,7 +569,7 @@ namespace Briritor.Extensions.Core
       {
         string errMsg = e.Message;
         FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() +
-                 APIExManager.GetExceptionMessage(errMsg), Cntx.LogWriter, AlfaLogEntryType.Warning);
+                 APIExManager.GetExceptionMessage(errMsg), Cntx.LogWriter, AlfaLogEntryType.WARNING);
         ErrorMsg err = new ErrorMsg();
         err.HasError = true;
         err.ErrorType = AppError.Error;
@@ -622,7 +622,7 @@ namespace Briritor.Extensions.Core
           string ErrMessage = ExtensionsTr.Tr(DCTErrorMsg.NF_ImportFailed_Message);
           resultInfo.Message = string.Format(ErrMessage, templateName) + status?.MESSAGE;
           resultInfo.FormattedMessage = FormattedTextHelper.ApplyBoldFormat(ErrMessage, new string[] { templateName });
-          resultInfo.LogCaption = AlfaNotificationText.Logs.GetDescription();
+          resultInfo.LogCaption = AlfaNotificationText.JS_Download_Log.GetDescription();
 
           // The failure text is written back to the event so it persists with the event.
           Cntx.StartTransaction();
@@ -637,7 +637,7 @@ namespace Briritor.Extensions.Core
           resultInfo.DownloadPath = downloadPath.ToString();
           resultInfo.Message = string.Format(ErrMessageSuccess, templateName);
           resultInfo.FormattedMessage = FormattedTextHelper.ApplyBoldFormat(ErrMessageSuccess, new string[] { templateName });
-          resultInfo.DownloadCaption = AlfaNotificationText.Download.GetDescription();
+          resultInfo.DownloadCaption = AlfaNotificationText.DCT_Download_Excel.GetDescription();
         }
 
         resultInfo.EventState = ev.State;
@@ -658,7 +658,7 @@ namespace Briritor.Extensions.Core
         {
           string errMessage = ExtensionsTr.Tr(DCTErrorMsg.NF_ExportFailed_Message);
           resultInfo.Message = string.Format(ExtensionsTr.Tr(DCTErrorMsg.NF_ExportFailed_Message), templateName);
-          resultInfo.LogCaption = AlfaNotificationText.Logs.GetDescription();
+          resultInfo.LogCaption = AlfaNotificationText.JS_Download_Log.GetDescription();
           resultInfo.FormattedMessage = FormattedTextHelper.ApplyBoldFormat(errMessage, new string[] { templateName });
         }
         else
@@ -671,7 +671,7 @@ namespace Briritor.Extensions.Core
 
           resultInfo.DownloadPath = downloadPath.ToString();
           resultInfo.Message = string.Format(ExtensionsTr.Tr(DCTErrorMsg.NF_Export_Message), templateName);
-          resultInfo.DownloadCaption = AlfaNotificationText.Download.GetDescription();
+          resultInfo.DownloadCaption = AlfaNotificationText.DCT_Download_Excel.GetDescription();
           resultInfo.FormattedMessage = FormattedTextHelper.ApplyBoldFormat(message, new string[] { templateName });
         }
         resultInfo.EventState = ev.State;
@@ -794,4 +794,4 @@ namespace Briritor.Extensions.Core
 
   }
 }
-#endregion AlfaExtensions.Core
+#endregion AlfaExtensions.CORE

@@ -21,9 +21,9 @@ namespace Briritor.Extensions.Core
 		public void Execute(ADIF_Export export, ADIF_ExportEntry anEntry)
 		{
 			string reportName = export.Arguments.UserArgs.Get("@ReportName");
-			Tr.Translate("Data Quality Started.").WriteLogs(null, AlfaLogEntryType.Info);
-			("Data Quality Started for Report :" + reportName).WriteLogs(export.LogWriter, AlfaLogEntryType.Info);
-			string.Format(Tr.Translate("Starting new AI- enabled data quality assessment for report {0}. Previous results will be removed."), reportName).WriteLogs(export.LogWriter, AlfaLogEntryType.Info);
+			Tr.Translate("Data Quality Started.").WriteLogs(null, AlfaLogEntryType.INFO);
+			("Data Quality Started for Report :" + reportName).WriteLogs(export.LogWriter, AlfaLogEntryType.INFO);
+			string.Format(Tr.Translate("Starting new AI- enabled data quality assessment for report {0}. Previous results will be removed."), reportName).WriteLogs(export.LogWriter, AlfaLogEntryType.INFO);
 			DataQualityXMLDef reportDefxml = new DataQualityXMLDef();
 			AlfaReport report = Cntx.ModelSource.ReportManager.GetReport(reportName);
 			// Fails the whole export before any analysis starts when the report name is unknown.
@@ -90,16 +90,16 @@ namespace Briritor.Extensions.Core
 			catch (Exception ex)
 			{
 				IsSuccess = false;
-				("Data quality clustering failed with the error :" + ex.GetCombinedMessageFromAllExceptions()).WriteLogs(export.LogWriter, AlfaLogEntryType.Error);
+				("Data quality clustering failed with the error :" + ex.GetCombinedMessageFromAllExceptions()).WriteLogs(export.LogWriter, AlfaLogEntryType.ERROR);
 
 
 			}
 
-			Tr.Translate("Data Quality Completed.").WriteLogs(null, AlfaLogEntryType.Info);
+			Tr.Translate("Data Quality Completed.").WriteLogs(null, AlfaLogEntryType.INFO);
 			if(IsSuccess)
-				"Data Quality Clustering Success".WriteLogs(export.LogWriter,  AlfaLogEntryType.Info);
+				"Data Quality Clustering Success".WriteLogs(export.LogWriter,  AlfaLogEntryType.INFO);
 			else
-				"Data Quality Clustering Failed".WriteLogs(export.LogWriter, AlfaLogEntryType.Warning);
+				"Data Quality Clustering Failed".WriteLogs(export.LogWriter, AlfaLogEntryType.WARNING);
 		} 	
     }
 }

@@ -359,8 +359,8 @@ namespace Briritor.Extensions.Core
         public void CloudChart(AlfaDataSet OutputDataset)
         {
             var Dataset = new AlfaDataSet();
-            Dataset.AddColumn("Column", AlfaValueType.STRING);
-            Dataset.AddColumn("Score", AlfaValueType.DOUBLE);
+            Dataset.AddColumn("Column", AlfaValueType.String);
+            Dataset.AddColumn("Score", AlfaValueType.Real);
             for (int i = 0; i < OutputDataset.Columns.Count; i++)
             {
                 int count = 0;
@@ -749,7 +749,7 @@ namespace Briritor.Extensions.Core
             Dictionary<string, int> dictionary = GetGroupsReportOutput();
 
             FileHelper.WriteLogs("Cluster Columns Step", Cntx.LogWriter);
-            ClusterReportResultString.AddColumn("ClusterID", AlfaValueType.DOUBLE);
+            ClusterReportResultString.AddColumn("ClusterID", AlfaValueType.Real);
             // The new ClusterID column is always last; ClusterColumnRanks relies on this.
             int colID = ClusterReportResultString.Columns.Count - 1;
             for (int i = 0; i < ClusterReportResultString.Rows.Count; i++)
@@ -834,12 +834,12 @@ namespace Briritor.Extensions.Core
         {
             FileHelper.WriteLogs("Data Quality Score Analysis", Cntx.LogWriter);
             //Take the columns with most combinations of empty elements 
-            ClusterReportResultString.AddColumn("QualityScore", AlfaValueType.DOUBLE);
-            ClusterReportResultString.AddColumn("QualityScoreColumns", AlfaValueType.STRING);
+            ClusterReportResultString.AddColumn("QualityScore", AlfaValueType.Real);
+            ClusterReportResultString.AddColumn("QualityScoreColumns", AlfaValueType.String);
             QualityScoreDataset = new AlfaDataSet();
-            QualityScoreDataset.AddColumn("ClassID", AlfaValueType.STRING);
-            QualityScoreDataset.AddColumn("Score", AlfaValueType.STRING);
-            QualityScoreDataset.AddColumn("ClusterID", AlfaValueType.STRING);
+            QualityScoreDataset.AddColumn("ClassID", AlfaValueType.String);
+            QualityScoreDataset.AddColumn("Score", AlfaValueType.String);
+            QualityScoreDataset.AddColumn("ClusterID", AlfaValueType.String);
 
             for (int row = 0; row < ClusterReportResultString.Rows.Count; row++)
             {
@@ -859,7 +859,7 @@ namespace Briritor.Extensions.Core
                         {
                             if (QualityScoreDataset.GetColIndex(column.ColumnName) == -1)
                             {
-                                QualityScoreDataset.AddColumn(column.ColumnName, AlfaValueType.STRING);
+                                QualityScoreDataset.AddColumn(column.ColumnName, AlfaValueType.String);
                             }
                             //to avoid empty rows, added this flag
                             if (!addEmptyRow)

@@ -38,7 +38,7 @@ namespace Briritor.Extensions.Core
         {
             string reportName = export.Arguments.UserArgs.Get("@ReportName");
             Refstring = export.Arguments.UserArgs.Get("@Object");
-            "Data Quality to Update Cluster Recommendation Started.".WriteLogs(null, AlfaLogEntryType.Info);
+            "Data Quality to Update Cluster Recommendation Started.".WriteLogs(null, AlfaLogEntryType.INFO);
             DataQualityXMLDef reportDefxml = new DataQualityXMLDef();
             AlfaReport report = Cntx.ModelSource.ReportManager.GetReport(reportName);
             // Unlike the assessment handler, this does not check the report for null, so an
@@ -143,7 +143,7 @@ namespace Briritor.Extensions.Core
             }
             catch(Exception ex)
             {
-                ex.GetCombinedMessageFromAllExceptions().WriteLogs(Cntx.LogWriter, AlfaLogEntryType.Error);
+                ex.GetCombinedMessageFromAllExceptions().WriteLogs(Cntx.LogWriter, AlfaLogEntryType.ERROR);
                 throw ex;
             }
             finally
@@ -169,7 +169,7 @@ namespace Briritor.Extensions.Core
             /// </summary>
             private List<DataQualityRecommendation> GetGroupsReportOutput()
             {
-            "Get Groups Report Output".WriteLogs(Cntx.LogWriter, AlfaLogEntryType.Info);
+            "Get Groups Report Output".WriteLogs(Cntx.LogWriter, AlfaLogEntryType.INFO);
             AlfaSql alfaSql1 = new AlfaSql(ClassGroupName, "REFSTR");
                 alfaSql1.Where = dataQualityParameters.ReportRefColumn + " IN ('" + EscapeSqlValue(reportReference) + "')";
                 // Expects at least one group row for the report; indexing [0] throws when there is

@@ -124,7 +124,7 @@ public class DataQualityReportDef :IAlfaXmlSerializable
     public AlfaDataSet CreatePropsDataSet(AlfaModelSource ms, AlfaClass aClass)
     {
         // aClass is dereferenced here, before the null check below.
-        FileHelper.WriteLogs("CreatePropsDataSet - Class " + aClass.TechName, LogWriter, AlfaLogEntryType.Loader, null);
+        FileHelper.WriteLogs("CreatePropsDataSet - Class " + aClass.TechName, LogWriter, AlfaLogEntryType.INFO, null);
 
         // The column order must match LoadFromConfig, because both grids are read back by
         // SaveLayout through column names.
@@ -163,7 +163,7 @@ public class DataQualityReportDef :IAlfaXmlSerializable
 
         aDs.SetDefaultSortColumns();
 
-        FileHelper.WriteLogs("CreatePropsDataSet - Count " + aDs.Columns.Count.ToString() + "," + aDs.Rows.Count.ToString(), LogWriter, AlfaLogEntryType.Loader, null);
+        FileHelper.WriteLogs("CreatePropsDataSet - Count " + aDs.Columns.Count.ToString() + "," + aDs.Rows.Count.ToString(), LogWriter, AlfaLogEntryType.INFO, null);
         return aDs;
     }
 
@@ -215,7 +215,7 @@ public class DataQualityReportDef :IAlfaXmlSerializable
             aDs.PutValue(i, PropSoftExclude, false);
         }
 
-        FileHelper.WriteLogs("AddClassPropertiesToPropsDataSet - Count " + aDs.Count.ToString(), LogWriter, AlfaLogEntryType.Loader, null);
+        FileHelper.WriteLogs("AddClassPropertiesToPropsDataSet - Count " + aDs.Count.ToString(), LogWriter, AlfaLogEntryType.INFO, null);
     }
 
     /// <summary>
@@ -228,7 +228,7 @@ public class DataQualityReportDef :IAlfaXmlSerializable
         if (aProp.IsStatic || aProp.IsPersistent == false) return false;
 
         return
-            aProp.Type == AlfaValueType.Float ||
+            aProp.Type == AlfaValueType.Real ||
             aProp.Type == AlfaValueType.Boolean ||
             aProp.Type == AlfaValueType.Long ||
             aProp.Type == AlfaValueType.Integer ||
@@ -261,7 +261,7 @@ public class DataQualityReportDef :IAlfaXmlSerializable
                 aDs[i].Tag = entry;                 
         }
 
-        FileHelper.WriteLogs("AddRoleTypesAndIndicatorsToPropDataSet - Count " + aDs.Count.ToString(), LogWriter, AlfaLogEntryType.Loader, null);
+        FileHelper.WriteLogs("AddRoleTypesAndIndicatorsToPropDataSet - Count " + aDs.Count.ToString(), LogWriter, AlfaLogEntryType.INFO, null);
     }
 
     /// <summary>
@@ -360,7 +360,7 @@ public class DataQualityReportDef :IAlfaXmlSerializable
         }
         catch (Exception ex)
         {
-            QuanoLix.LogHelper.WriteDebug(LogSubjects.Loader, ex.Message, ex);
+            QuanoLix.LogHelper.WriteDebug(LogSubjects.Startup, ex.Message, ex);
         }
         return ret;
     }
@@ -510,7 +510,7 @@ public class DataQualityReportDef :IAlfaXmlSerializable
         }
         // Serialized as UTF-8 text into ARDefXML, which is the stored form of these settings.
         ARDefXML = XmlSerializableUtils.SerializeToXml(aRXMLDef, Encoding.UTF8);
-        FileHelper.WriteLogs("SaveLayout - Completed " + ARDefXML, LogWriter, AlfaLogEntryType.Loader, null);
+        FileHelper.WriteLogs("SaveLayout - Completed " + ARDefXML, LogWriter, AlfaLogEntryType.INFO, null);
     }
 
     /// <summary>
@@ -710,7 +710,7 @@ public class DataQualityReportDef :IAlfaXmlSerializable
 
         aDs.SetDefaultSortColumns();
 
-        FileHelper.WriteLogs("LoadFromConfig - Completed " + analysisType.ToString(), LogWriter, AlfaLogEntryType.Loader, null);
+        FileHelper.WriteLogs("LoadFromConfig - Completed " + analysisType.ToString(), LogWriter, AlfaLogEntryType.INFO, null);
         return aDs;
     }
 }

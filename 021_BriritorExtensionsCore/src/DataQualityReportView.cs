@@ -261,7 +261,7 @@ namespace Briritor.Extensions.Core
                 }
             });
             AlfaDataSet ds = new AlfaDataSet();
-            ds.AddColumn("ClassName", AlfaValueType.TEXT, false);
+            ds.AddColumn("ClassName", AlfaValueType.Text, false);
 
             foreach (ClassReports row in classReports1)
             {
@@ -351,7 +351,7 @@ namespace Briritor.Extensions.Core
             AlfaReference selectedReportRef = Cntx.GetRefValue(aView.ContextReference, "cmbReports");
            AlfaDataSet listofClass = aView.FindControl("DataQualityClasses").DataSet;
             AlfaDataSet selectedclass = new AlfaDataSet();
-            selectedclass.AddColumn("Name", AlfaValueType.TEXT, false);
+            selectedclass.AddColumn("Name", AlfaValueType.Text, false);
             foreach (AlfaDataSetRow row in listofClass.Rows)
             {
                 if(row.IsSelected)
@@ -363,7 +363,7 @@ namespace Briritor.Extensions.Core
                 
             }
             AlfaDataSet ds = new AlfaDataSet();
-            ds.AddColumn("Name", AlfaValueType.TEXT, false);
+            ds.AddColumn("Name", AlfaValueType.Text, false);
             List<string> classReports = new List<string>();
             if (selectedclass.Rows.Count > 0)
             {

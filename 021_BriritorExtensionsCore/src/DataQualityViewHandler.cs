@@ -169,7 +169,7 @@ namespace Briritor.Extensions.Core
                 Caption = Tr.TranslateMM(aReport.Caption),
                 Width = 1500,
                 Height = 2000,
-                ObjectViewMode = ObjectViewMode.ContentOnly,
+                ObjectViewMode = ObjectViewMode.ContentArea,
                 Type = AlfaViewDef.Types.Page,
                 DesignType = AlfaViewDef.DesignTypes.Normal,
                 AssemblyClass = typeof(DataQualityViewHandler).FullName,
@@ -308,7 +308,7 @@ namespace Briritor.Extensions.Core
             {
                 // The full exception chain goes to the log, while the user sees only a generic
                 // translated message.
-                FileHelper.WriteToLogHelper(ex.GetCombinedMessageFromExceptions(), LogSubjects.EXTENSIONS, LogHelperType.Help);
+                FileHelper.WriteToLogHelper(ex.GetCombinedMessageFromExceptions(), LogSubjects.General, LogHelperType.Help);
                 aView.ErrorState.SetError(ExtensionsTr.Translate(
                         "An error has occurred while attempting to execute the data quality clustering job. Please try again later or contact your system administrator."));
             }
@@ -443,7 +443,7 @@ namespace Briritor.Extensions.Core
             if (ctrl != null && ctrl.XmlDef.HasContent())
             {
                 if (!isTranslation)
-                    FileHelper.WriteLogs(ctrl.XmlDef, Cntx.LogWriter, AlfaLogEntryType.APPLICATION_DEBUG, null);
+                    FileHelper.WriteLogs(ctrl.XmlDef, Cntx.LogWriter, AlfaLogEntryType.Debug, null);
                 var serializer = new XmlSerializer(typeof(DataQualityXMLDef));
                 
 
@@ -508,7 +508,7 @@ namespace Briritor.Extensions.Core
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.EXTENSIONS, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
             }
 
             return result;

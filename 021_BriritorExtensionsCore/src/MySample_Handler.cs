@@ -58,7 +58,7 @@ namespace Briritor.Extensions.Core
             if (_presentationDataSet == null)
             {
                 AlfaDataSet ds = Cntx.CreateDataSet(string.Empty, string.Empty);
-                ds.AddColumn("Col3", AlfaValueType.AVT_BOOL, false);
+                ds.AddColumn("Col3", AlfaValueType.Boolean, false);
                 AlfaDataSetRow arow1 = ds.AddEmptyRow();
                 AlfaDataSetRow arow2 = ds.AddEmptyRow();
                 // Info has to exist before CreateColInfo is called on it.

@@ -42,7 +42,7 @@ namespace Briritor.Extensions.Core
 
             if(string.IsNullOrEmpty(sExpTableName))
             {
-                FileHelper.WriteLogs("Table name not configured in the export entry.", _oLogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs("Table name not configured in the export entry.", _oLogWriter, AlfaLogEntryType.ERROR);
                 return;
             }
 
@@ -55,7 +55,7 @@ namespace Briritor.Extensions.Core
             // if export file is not available, return
             if (!System.IO.File.Exists(sFileName))
             {
-                FileHelper.WriteLogs("Input file is not available.", _oLogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs("Input file is not available.", _oLogWriter, AlfaLogEntryType.ERROR);
                 return;
             }
 
@@ -65,7 +65,7 @@ namespace Briritor.Extensions.Core
             // if output folder empty, return
             if (string.IsNullOrWhiteSpace(sResultPath))
             {
-                FileHelper.WriteLogs("Output path not specified.", _oLogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs("Output path not specified.", _oLogWriter, AlfaLogEntryType.ERROR);
                 return;
             }
 
@@ -85,7 +85,7 @@ namespace Briritor.Extensions.Core
             }
             catch (Exception oException)
             {
-                FileHelper.WriteLogs("Python execution errored out with : " + oException.Message + ".", _oLogWriter, AlfaLogEntryType.Exception);
+                FileHelper.WriteLogs("Python execution errored out with : " + oException.Message + ".", _oLogWriter, AlfaLogEntryType.ERROR);
             }
 
         } // OnComplete()
@@ -157,7 +157,7 @@ namespace Briritor.Extensions.Core
             // Returns null instead of throwing so callers decide how to treat a missing file.
             if (string.IsNullOrWhiteSpace(fileName) || !System.IO.File.Exists(fileName))
             {
-                FileHelper.WriteLogs("Required " + fileName + " file is not available.", _oLogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs("Required " + fileName + " file is not available.", _oLogWriter, AlfaLogEntryType.ERROR);
                 return null;
             }
 

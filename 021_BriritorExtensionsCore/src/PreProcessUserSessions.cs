@@ -30,7 +30,7 @@ namespace Briritor.Extensions.Core
             _oPrsUsgProcessor = new PresentationUsageProcessor(Cntx);
             List<string> anSessionRefs = _oPrsUsgProcessor.GetTrackSessionIDs();
 
-            FileHelper.WriteLogs($"Number of Sessions found for processing - {anSessionRefs.Count}.", Cntx.LogWriter, AlfaLogEntryType.Message);
+            FileHelper.WriteLogs($"Number of Sessions found for processing - {anSessionRefs.Count}.", Cntx.LogWriter, AlfaLogEntryType.INFO);
 
             List<PresentationUsageData> lstProcessedNavigationFlow = new List<PresentationUsageData>();
 
@@ -53,7 +53,7 @@ namespace Briritor.Extensions.Core
                             int iBeginRow = aRange.Item1;
                             int iRowsToProcess = aRange.Item2 - iBeginRow;
                             List<string> lstOfSessions = anSessionRefs.GetRange(iBeginRow, iRowsToProcess);
-                            anMsSrc = Cntx.ModelSource.GetMSForSpecificDbAccess(AlfaDbRestrictedUserType.Restricted, null, null);
+                            anMsSrc = Cntx.ModelSource.GetMSForSpecificDbAccess(AlfaDbRestrictedUserType.Undefined, null, null);
                             anDataSet = _oPrsUsgProcessor.GetNavFlow(lstOfSessions, anMsSrc);
                             List<PresentationUsageData> lstResults = GetPresentationUsage(anDataSet, lstOfSessions);
                             // The results list is shared by all workers, so every append is taken
@@ -72,7 +72,7 @@ namespace Briritor.Extensions.Core
 
             TimeSpan iTimeSpan = DateTime.UtcNow.Subtract(dtTimeStart);
 
-            FileHelper.WriteLogs($"Time to preprocess sessions : {iTimeSpan.TotalSeconds} seconds.", Cntx.LogWriter, AlfaLogEntryType.Message);
+            FileHelper.WriteLogs($"Time to preprocess sessions : {iTimeSpan.TotalSeconds} seconds.", Cntx.LogWriter, AlfaLogEntryType.INFO);
 
             dtTimeStart = DateTime.UtcNow;
 
@@ -83,7 +83,7 @@ namespace Briritor.Extensions.Core
                     match.lstVisitedPresentaion.Count < _objDefaultConfig.anRecommenEngineConfig.MinStepsUnderSession);
 
             FileHelper.WriteLogs($"Processed Navigation flow count {lstProcessedNavigationFlow.Count} & {iCount} removed."
-                , Cntx.LogWriter, AlfaLogEntryType.Message);
+                , Cntx.LogWriter, AlfaLogEntryType.INFO);
 
             // Nothing is left to cluster, so no model is built or stored.
             if (lstProcessedNavigationFlow.Count <= 0) { return; }
@@ -96,13 +96,13 @@ namespace Briritor.Extensions.Core
             catch (Exception ex)
             {
                 var sMessage = ex.GetCombinedMessageFromAllExceptions();
-                FileHelper.WriteLogs(sMessage, Cntx.LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(sMessage, Cntx.LogWriter, AlfaLogEntryType.ERROR);
                 throw new AlfaDataGetterException($"{ExtensionsTr.Translate("Execution stopped ", true)}{sMessage}");
             }
 
             iTimeSpan = DateTime.UtcNow.Subtract(dtTimeStart);
 
-            FileHelper.WriteLogs($"Time to complete model creation sessions : {iTimeSpan.TotalSeconds} seconds.", Cntx.LogWriter, AlfaLogEntryType.Message);
+            FileHelper.WriteLogs($"Time to complete model creation sessions : {iTimeSpan.TotalSeconds} seconds.", Cntx.LogWriter, AlfaLogEntryType.INFO);
         }
 
         /// <summary>
@@ -237,7 +237,7 @@ namespace Briritor.Extensions.Core
                     // Int32.MinValue there until the pass below sets them to 0.
                     if (!lstColNames.Contains(iPresName))
                     {
-                        dsRes.AddColumn(iPresName, AlfaValueType.Int);
+                        dsRes.AddColumn(iPresName, AlfaValueType.Integer);
                         lstColNames.Add(iPresName);
                     }
                     else

@@ -9,7 +9,7 @@ namespace Briritor.Extensions.Core
     /// One session's navigation: the NoColumn fields are for bookkeeping only, and only Label and
     /// Features are read by ML.NET.
     /// </summary>
-    [AlfaSourceCode(AlfaSourceCodeTranslationScan.Scan)]
+    [AlfaSourceCode(AlfaSourceCodeTranslationScan.All)]
     public class PresentationUsageData
     {
         [NoColumn]

@@ -7,7 +7,7 @@ using System.Text;
 
 namespace Briritor.Extensions.Core
 {
-    [AlfaSourceCode(AlfaSourceCodeTranslationScan.Scan)]
+    [AlfaSourceCode(AlfaSourceCodeTranslationScan.All)]
     public class PresentationUsageProcessor
     {
         private IAlfaContext _iCntx;

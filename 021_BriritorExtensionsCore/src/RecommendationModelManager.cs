@@ -161,7 +161,7 @@ namespace Briritor.Extensions.Core
             }
             catch
             {
-                FileHelper.WriteToLogHelper("Error UploadModelData", LogSubjects.Executable, LogHelperType.Error);
+                FileHelper.WriteToLogHelper("Error UploadModelData", LogSubjects.Application, LogHelperType.Error);
                 return false;
             }
         }

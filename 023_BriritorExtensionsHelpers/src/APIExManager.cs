@@ -937,14 +937,14 @@ namespace Briritor.Extensions.Helpers
                                     subRow2.Values[ds.GetColIndex("BriritorValue")].Set(opMethodParam);
                                     subRow2.RowInfo = new AlfaDataSetRowInfo();
                                     var cell = subRow2.CreateCellInfo(cObjectIdx);
-                                    cell.SubType = AlfaDataSetColSubType.ICON;
+                                    cell.SubType = AlfaDataSetColSubType.Icon;
                                     cell.Data = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.ExisitingRemoved);
 
 
                                     // ds.Rows.Count - 1 is the operation row added for this loop,
                                     // since sub-rows are not counted in Rows; the change is
                                     // flagged on the top-level row.
-                                    var cellExt = ds.CreateCellInfo(ds.Rows.Count - 1, cObjectIdx, AlfaDataSetColSubType.ICON);
+                                    var cellExt = ds.CreateCellInfo(ds.Rows.Count - 1, cObjectIdx, AlfaDataSetColSubType.Icon);
                                     cellExt.Data = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.ExternalChanged);
 
                                 }
@@ -954,10 +954,10 @@ namespace Briritor.Extensions.Helpers
                                     subRow2.Values[ds.GetColIndex("MasterValue")].Set(opMethodParam);
                                     subRow2.RowInfo = new AlfaDataSetRowInfo();
                                     var cell = subRow2.CreateCellInfo(cObjectIdx);
-                                    cell.SubType = AlfaDataSetColSubType.ICON;
+                                    cell.SubType = AlfaDataSetColSubType.Icon;
                                     cell.Data = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.Added);
 
-                                    var cellExt = ds.CreateCellInfo(ds.Rows.Count - 1, cObjectIdx, AlfaDataSetColSubType.ICON);
+                                    var cellExt = ds.CreateCellInfo(ds.Rows.Count - 1, cObjectIdx, AlfaDataSetColSubType.Icon);
                                     cellExt.Data = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.ExternalChanged);
                                 }
                             }
@@ -968,10 +968,10 @@ namespace Briritor.Extensions.Helpers
                             subRow.Values[ds.GetColIndex("BriritorValue")].Set(opMethod.Substring(0, opMethod.LastIndexOf("|")));
                             subRow.RowInfo = new AlfaDataSetRowInfo();
                             var cell = subRow.CreateCellInfo(cObjectIdx);
-                            cell.SubType = AlfaDataSetColSubType.ICON;
+                            cell.SubType = AlfaDataSetColSubType.Icon;
                             cell.Data = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.ExisitingRemoved);
 
-                            var cellExt = ds.CreateCellInfo(ds.Rows.Count - 1, cObjectIdx, AlfaDataSetColSubType.ICON);
+                            var cellExt = ds.CreateCellInfo(ds.Rows.Count - 1, cObjectIdx, AlfaDataSetColSubType.Icon);
                             cellExt.Data = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.ExternalChanged);
 
                         }
@@ -981,10 +981,10 @@ namespace Briritor.Extensions.Helpers
                             subRow.Values[ds.GetColIndex("MasterValue")].Set(opMethod.Substring(0, opMethod.LastIndexOf("|")));
                             subRow.RowInfo = new AlfaDataSetRowInfo();
                             var cell = subRow.CreateCellInfo(cObjectIdx);
-                            cell.SubType = AlfaDataSetColSubType.ICON;
+                            cell.SubType = AlfaDataSetColSubType.Icon;
                             cell.Data = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.Added);
 
-                            var cellExt = ds.CreateCellInfo(ds.Rows.Count - 1, cObjectIdx, AlfaDataSetColSubType.ICON);
+                            var cellExt = ds.CreateCellInfo(ds.Rows.Count - 1, cObjectIdx, AlfaDataSetColSubType.Icon);
                             cellExt.Data = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.ExternalChanged);
 
                         }
@@ -999,7 +999,7 @@ namespace Briritor.Extensions.Helpers
                     row.RowInfo = new AlfaDataSetRowInfo();
                     // An operation found only in the repository is marked as removed from the
                     // master.
-                    var cell = ds.CreateCellInfo(ds.Rows.Count - 1, cObjectIdx, AlfaDataSetColSubType.ICON);
+                    var cell = ds.CreateCellInfo(ds.Rows.Count - 1, cObjectIdx, AlfaDataSetColSubType.Icon);
 
                     cell.Data = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.ExisitingRemoved);
                 }
@@ -1009,7 +1009,7 @@ namespace Briritor.Extensions.Helpers
                     row.Values[ds.GetColIndex("MasterValue")].Set(opr);
                     row.RowInfo = new AlfaDataSetRowInfo();
                     // An operation found only in the master is marked as added.
-                    var cell = ds.CreateCellInfo(ds.Rows.Count - 1, cObjectIdx, AlfaDataSetColSubType.ICON);
+                    var cell = ds.CreateCellInfo(ds.Rows.Count - 1, cObjectIdx, AlfaDataSetColSubType.Icon);
                     cell.Data = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.Added);
 
                 }
@@ -1017,7 +1017,7 @@ namespace Briritor.Extensions.Helpers
                 // Set Existing icon
                 if (allRowCellChanged)
                 {
-                    var cell = ds.CreateCellInfo(ds.Rows.Count - 1, cObjectIdx, AlfaDataSetColSubType.ICON);
+                    var cell = ds.CreateCellInfo(ds.Rows.Count - 1, cObjectIdx, AlfaDataSetColSubType.Icon);
                     cell.Data = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.Existing);
                 }
 

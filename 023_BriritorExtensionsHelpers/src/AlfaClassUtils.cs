@@ -24,9 +24,9 @@ namespace Briritor.Extensions.Helpers
       public static List<AlfaProperty> GetBriritorPrimitiveProperties(IAlfaContext aCntx, string className)
       {
          var oPropArray = GetBriritorProperties(aCntx, className);
-         oPropArray.RemoveAll(s => s.Type == AlfaValueType.REFERENCE);
-         oPropArray.RemoveAll(s => s.Type == AlfaValueType.BLOB);
-         oPropArray.RemoveAll(s => s.Type == AlfaValueType.REFSTRING);
+         oPropArray.RemoveAll(s => s.Type == AlfaValueType.Reference);
+         oPropArray.RemoveAll(s => s.Type == AlfaValueType.Bindata);
+         oPropArray.RemoveAll(s => s.Type == AlfaValueType.Reference);
          return oPropArray;
       }
 
@@ -36,9 +36,9 @@ namespace Briritor.Extensions.Helpers
       public static AlfaPropertyArray GetAlfaPrimitiveProperties(IAlfaContext aCntx, string className)
       {
          var oPropArray = GetBriritorProperties(aCntx, className);
-         oPropArray.RemoveAll(s => s.Type == AlfaValueType.REFERENCE);
-         oPropArray.RemoveAll(s => s.Type == AlfaValueType.BLOB);
-         oPropArray.RemoveAll(s => s.Type == AlfaValueType.REFSTRING);
+         oPropArray.RemoveAll(s => s.Type == AlfaValueType.Reference);
+         oPropArray.RemoveAll(s => s.Type == AlfaValueType.Bindata);
+         oPropArray.RemoveAll(s => s.Type == AlfaValueType.Reference);
          AlfaPropertyArray array = new AlfaPropertyArray();
          oPropArray.ForEach(p => array.Add(p));
          return array;
@@ -51,7 +51,7 @@ namespace Briritor.Extensions.Helpers
       /// </summary>
       public static List<AlfaProperty> GetBriritorReferenceProperties(IAlfaContext aCntx, string className, bool editable = true)
       {
-         return GetBriritorProperties(aCntx, className).Where(s => s.Type == AlfaValueType.REFERENCE).ToList();
+         return GetBriritorProperties(aCntx, className).Where(s => s.Type == AlfaValueType.Reference).ToList();
       }
 
       /// <summary>
@@ -153,14 +153,14 @@ namespace Briritor.Extensions.Helpers
       /// </summary>
       private static void RemoveInvalidProperties(List<AlfaProperty> oPropArray)
       {
-         oPropArray.RemoveAll(s => s.Type == AlfaValueType.LIST);
+         oPropArray.RemoveAll(s => s.Type == AlfaValueType.Array);
          oPropArray.RemoveAll(s => s.Type == AlfaValueType.DATE);
-         oPropArray.RemoveAll(s => s.Type == AlfaValueType.REAL);
-         oPropArray.RemoveAll(s => s.Type == AlfaValueType.INTEGER);
-         oPropArray.RemoveAll(s => s.Type == AlfaValueType.DATERANGE);
-         oPropArray.RemoveAll(s => s.Type == AlfaValueType.DATETIME);
-         oPropArray.RemoveAll(s => s.Type == AlfaValueType.GLOBALREF);
-         oPropArray.RemoveAll(s => s.Type == AlfaValueType.TIME);
+         oPropArray.RemoveAll(s => s.Type == AlfaValueType.Real);
+         oPropArray.RemoveAll(s => s.Type == AlfaValueType.Integer);
+         oPropArray.RemoveAll(s => s.Type == AlfaValueType.TimeSpan);
+         oPropArray.RemoveAll(s => s.Type == AlfaValueType.DateTime);
+         oPropArray.RemoveAll(s => s.Type == AlfaValueType.Reference);
+         oPropArray.RemoveAll(s => s.Type == AlfaValueType.Time);
          oPropArray.RemoveAll(s => s.Name.Equals("ID"));
       }
 

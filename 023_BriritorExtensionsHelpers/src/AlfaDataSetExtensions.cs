@@ -170,7 +170,7 @@ namespace Briritor.Extensions.Helpers
 		/// <summary>
 		/// bSort is not used here; values stay in enum order.
 		/// </summary>
-		public static AlfaDataSet CreateEnumDataSet(Enum anEnum, bool bSort, bool bEmptyLine)
+		public static AlfaDataSet CreateEnumDataSet(this Enum anEnum, bool bSort, bool bEmptyLine)
 		{
 			string[] values = EnumExtensions.GetEnumValues(anEnum);
 			return GetStringDataSet(values, bEmptyLine);
@@ -702,7 +702,7 @@ namespace Briritor.Extensions.Helpers
 			}
 			catch (Exception exc)
 			{
-				FileHelper.WriteLogs(ExceptionExtensions.GetCombinedMessageFromAllExceptions(exc), aCntx.LogWriter, AlfaLogEntryType.Error);
+				FileHelper.WriteLogs(ExceptionExtensions.GetCombinedMessageFromAllExceptions(exc), aCntx.LogWriter, AlfaLogEntryType.ERROR);
 			}
 
 			return ds;
@@ -785,7 +785,7 @@ namespace Briritor.Extensions.Helpers
 			ds.AddRow(AlfaValueType.String.ToString());
 			ds.AddRow(AlfaValueType.Boolean.ToString());
 			ds.AddRow(AlfaValueType.Date.ToString());
-			ds.AddRow(AlfaValueType.Double.ToString());
+			ds.AddRow(AlfaValueType.Real.ToString());
 			ds.AddRow(AlfaValueType.Long.ToString());
 			return ds;
 		}

@@ -100,7 +100,7 @@ namespace Briritor.Extensions.Helpers
         /// <param name="reportName">Alfa report name</param>
         /// <param name="timeinMilliseconds">time to wait for the report to complete, default time is 60 seconds</param>
         /// <returns>AlfaDataSet</returns>
-        public static AlfaDataSet GetReportValueDataSet(IAlfaContext aCntx, string reportName, int timeinMilliseconds = 60000)
+        public static AlfaDataSet GetReportValueDataSet(this IAlfaContext aCntx, string reportName, int timeinMilliseconds = 60000)
         {
             AlfaReport anAlfaReport = aCntx.ModelSource.ReportManager.GetReport(reportName);
             // No report arguments are passed. A null result means the report failed or hit the
@@ -125,7 +125,7 @@ namespace Briritor.Extensions.Helpers
         /// <param name="report">AlfaReference</param>
         /// <param name="timeinMilliseconds">time to wait for the report to complete, default time is 60 seconds</param>
         /// <returns>AlfaDataSet</returns>
-        public static AlfaDataSet GetReportValueDataSet(IAlfaContext aCntx, AlfaReference report, int timeinMilliseconds = 60000)
+        public static AlfaDataSet GetReportValueDataSet(this IAlfaContext aCntx, AlfaReference report, int timeinMilliseconds = 60000)
         {
             AlfaReport anAlfaReport = aCntx.ModelSource.ReportManager.GetReport(report);
             AlfaDataSet ds = new CustomReportExecutor_WithTimeout().ExecuteWithTimeout(aCntx.ModelSource, anAlfaReport, null, timeinMilliseconds);
@@ -146,7 +146,7 @@ namespace Briritor.Extensions.Helpers
         /// <param name="oUserArgument">report parameters</param>
         /// <param name="timeinMilliseconds">time to wait for the report to complete, default time is 60 seconds</param>
         /// <returns>AlfaDataSet</returns>
-        public static AlfaDataSet GetReportValueDataSet(IAlfaContext aCntx, AlfaReport anAlfaReport, NameValueCollection oUserArgument = null, int timeinMilliseconds = 60000)
+        public static AlfaDataSet GetReportValueDataSet(this IAlfaContext aCntx, AlfaReport anAlfaReport, NameValueCollection oUserArgument = null, int timeinMilliseconds = 60000)
         {
             // The caller supplies the report object, so it must not be null; its Name is read on
             // failure.
@@ -168,7 +168,7 @@ namespace Briritor.Extensions.Helpers
         /// <param name="oUserArgument">report parameters</param>
         /// <param name="timeinMilliseconds">time to wait for the report to complete, default time is 60 seconds</param>
         /// <returns>AlfaDataSet</returns>
-        public static AlfaDataSet GetReportValueDataSet(IAlfaContext aCntx, AlfaReference anAlfaReport, NameValueCollection oUserArgument, int timeinMilliseconds = 60000, DSNameType dsNameType = DSNameType.ReportName)
+        public static AlfaDataSet GetReportValueDataSet(this IAlfaContext aCntx, AlfaReference anAlfaReport, NameValueCollection oUserArgument, int timeinMilliseconds = 60000, DSNameType dsNameType = DSNameType.ReportName)
         {
             // An empty reference returns null without running anything, unlike the other
             // overloads, which look up the report first.
@@ -202,7 +202,7 @@ namespace Briritor.Extensions.Helpers
         /// <param name="oUserArgument">report parameters</param>
         /// <param name="timeinMilliseconds">time to wait for the report to complete, default time is 60 seconds</param>
         /// <returns>AlfaDataSet</returns>
-        public static AlfaDataSet GetReportValueDataSet(IAlfaContext aCntx, AlfaReference anAlfaReport, AlfaReference baseRef, NameValueCollection oUserArgument, int timeinMilliseconds = 60000, DSNameType dsNameType = DSNameType.ReportName)
+        public static AlfaDataSet GetReportValueDataSet(this IAlfaContext aCntx, AlfaReference anAlfaReport, AlfaReference baseRef, NameValueCollection oUserArgument, int timeinMilliseconds = 60000, DSNameType dsNameType = DSNameType.ReportName)
         {
             if (AlfaReference.IsNullOrEmpty(anAlfaReport))
             {
@@ -245,7 +245,7 @@ namespace Briritor.Extensions.Helpers
                     {
                         case AlfaValueType.Date:
                         case AlfaValueType.DateTime:
-                        case AlfaValueType.Ref:
+                        case AlfaValueType.Reference:
                         case AlfaValueType.String:
                         case AlfaValueType.LongString:
                             {
@@ -255,8 +255,8 @@ namespace Briritor.Extensions.Helpers
                                 lstArg.Add(param.Name, "'" + userArgs.GetValues(i)?[0]?.Replace("'", "''") + "'");
                                 break;
                             }
-                        case AlfaValueType.Bool:
-                        case AlfaValueType.Int:
+                        case AlfaValueType.Boolean:
+                        case AlfaValueType.Integer:
                         case AlfaValueType.Real:
                         {
                             // Numeric and boolean values are passed unquoted; a missing value

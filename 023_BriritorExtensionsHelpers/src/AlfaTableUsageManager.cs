@@ -84,7 +84,7 @@ namespace Briritor.Extensions.Helpers
             tableUsage.AddColumn("TableName", AlfaValueType.String, false);
             // UsageMode is declared as a string column but is filled with enum values.
             tableUsage.AddColumn("UsageMode", AlfaValueType.String, false);
-            tableUsage.AddColumn("IndexRebuild", AlfaValueType.Bool, false);
+            tableUsage.AddColumn("IndexRebuild", AlfaValueType.Boolean, false);
             tableUsage.Info = new AlfaDataSetInfo();
             tableUsage.Info.CreateColInfo(TableUsageColumn.TableName.Header.Tr(), tableUsage.GetColIndex("TableName"));
             tableUsage.Info.CreateColInfo(TableUsageColumn.UsageMode.Header.Tr(), tableUsage.GetColIndex("UsageMode"));

@@ -221,12 +221,12 @@ namespace Briritor.Extensions.Helpers
         {
             if (oCntx.ModelSource.ExpandManager == null || oCntx.ModelSource.ExpandManager.IsExpand)
             {
-                return AlfaAccessibility.Expand;
+                return AlfaAccessibility.Public;
             }
 
             //Once dev license some columns are being computed.
             //But it hassle simulation in design time in business admin, hence not returning developer.
-            return AlfaAccessibility.Business;
+            return AlfaAccessibility.Public;
         }
 
         public static AlfaXmlObject GetXmlObject(IAlfaContext oCntx, string sXmlObjectName)
@@ -800,7 +800,7 @@ namespace Briritor.Extensions.Helpers
         //Is being used to retrieve the report result from different location report DB, file, empty.
         private static CustomReportExecutor GetCustomReportExecutor(AlfaReport aReport, bool bSetRowReference, AlfaModelSource aMs)
         {
-            CustomReportExecutor aReportExecutor = new CustomReportExecutor(aMs, AlfaDbRestrictedUserType.DbUser, aReport);
+            CustomReportExecutor aReportExecutor = new CustomReportExecutor(aMs, AlfaDbRestrictedUserType.Report, aReport);
             aReportExecutor.AutoWildCard = aMs.SearchManager.AutoWildCard;
             aReportExecutor.SetRowReference = bSetRowReference;
 
@@ -837,7 +837,7 @@ namespace Briritor.Extensions.Helpers
             for (int i = 0; i < schemesDs.Count; i++)
             {
                 ADIF_Scheme curObj = metaObjects.FindByName(schemesDs.GetString(i, "NAME"));
-                if (curObj == null || curObj.Visibility == Visibility.Invisible || curObj.AlfaUIBehaviour == AlfaUIBehaviourTypes.CustomUI || categories.Contains(curObj.Category) == false || curObj.OBJXMLTAG.Equals(tag) == false)
+                if (curObj == null || curObj.Visibility == Visibility.Invisible || curObj.AlfaUIBehaviour == AlfaUIBehaviourTypes.Default || categories.Contains(curObj.Category) == false || curObj.OBJXMLTAG.Equals(tag) == false)
                 {
                     // i-- makes up for the shifted index after RemoveAt, so the next row is not
                     // skipped. A scheme is kept only if it is visible, does not use a custom UI,

@@ -112,7 +112,7 @@ namespace Briritor.Extensions.Helpers
         /// The exception argument is never written; only the message reaches the log writer and
         /// LogHelper at Info level.
         /// </summary>
-        public static void WriteLogs(string strMessage, IAlfaLogWriter logWriter = null, AlfaLogEntryType eEntryType = AlfaLogEntryType.Error, Exception exp = null)
+        public static void WriteLogs(string strMessage, IAlfaLogWriter logWriter = null, AlfaLogEntryType eEntryType = AlfaLogEntryType.ERROR, Exception exp = null)
         {
             // The context log writer is optional; LogHelper is always written to.
             logWriter?.Write(eEntryType, strMessage);
@@ -123,7 +123,7 @@ namespace Briritor.Extensions.Helpers
         /// Same as WriteLogs but lets the caller choose the LogHelper subject and level, defaulting
         /// to Import and Info.
         /// </summary>
-        public static void WriteToADIFAndLogHelper(string strMessage, IAlfaLogWriter logWriter = null, AlfaLogEntryType eEntryType = AlfaLogEntryType.Error, LogSubjects ologSub = LogSubjects.Import, LogHelperType logHelptype = LogHelperType.Info)
+        public static void WriteToADIFAndLogHelper(string strMessage, IAlfaLogWriter logWriter = null, AlfaLogEntryType eEntryType = AlfaLogEntryType.ERROR, LogSubjects ologSub = LogSubjects.Import, LogHelperType logHelptype = LogHelperType.Info)
         {
             logWriter?.Write(eEntryType, strMessage);
             WriteToLogHelper(strMessage, ologSub, logHelptype);

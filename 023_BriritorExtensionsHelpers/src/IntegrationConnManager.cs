@@ -72,7 +72,7 @@ namespace Briritor.Extensions.Helpers
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), aCntx.LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), aCntx.LogWriter, AlfaLogEntryType.ERROR);
             }
 
             return res;
@@ -100,7 +100,7 @@ namespace Briritor.Extensions.Helpers
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), aCntx.LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), aCntx.LogWriter, AlfaLogEntryType.ERROR);
             }
 
             return res;

@@ -165,7 +165,7 @@ namespace Briritor.Extensions.JIRAIntegration
             string sql = $"SELECT TOP 1 [END_TIME] FROM ADIF_SESSION WHERE [SCHEME_NAME] = '{safeSchemeName}' AND [STATUS] = 'SUCCESS' ORDER BY END_TIME DESC";
             // PostgreSQL has no TOP clause, so OFFSET/FETCH picks the single newest row there
             // instead.
-            if (Cntx?.ModelSource?.Alias?.DatabaseDriver == AlfaDbDriverType.aladrvPostgreSQL)
+            if (Cntx?.ModelSource?.Alias?.DatabaseDriver == AlfaDbDriverType.PostgreSQL)
             {
                 sql = $"SELECT END_TIME FROM ADIF_SESSION WHERE SCHEME_NAME = '{safeSchemeName}' AND STATUS = 'SUCCESS' ORDER BY END_TIME DESC OFFSET 0 ROWS FETCH NEXT 1 ROWS ONLY";
             }

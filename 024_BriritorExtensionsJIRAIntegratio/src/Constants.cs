@@ -4,7 +4,7 @@ using Briritor.Extensions.Helpers;
 
 namespace Briritor.Extensions.JIRAIntegration
 {
-    internal class Constants
+    internal partial class Constants
     {
         /// <summary>
         /// JQL that brings the JIRA issues of a JIRA sprint, ordered by the JIRA RANK field.

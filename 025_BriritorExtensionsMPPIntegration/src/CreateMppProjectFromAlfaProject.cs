@@ -39,7 +39,7 @@ namespace Briritor.Extensions.MPPIntegration
             if (objMatchedData.SelectedMppMapDetails == null)
             {
                 string sMsg = string.Format(ExtensionsTr.Translate("Mapping methodology details {0} not found.", true), sMethodology);
-                FileHelper.WriteLogs(sMsg, _oAlfaCntx.LogWriter, AlfaLogEntryType.Error, null);
+                FileHelper.WriteLogs(sMsg, _oAlfaCntx.LogWriter, AlfaLogEntryType.ERROR, null);
                 throw new AlfaDataGetterException(sMsg);
             }
 

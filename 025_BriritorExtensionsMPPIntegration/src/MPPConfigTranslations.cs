@@ -20,7 +20,7 @@ namespace Briritor.Extensions.MPPIntegration
                 itmMatchPatternClass.Patterns?.MatchPattern?.ForEach(itemMatchPattern =>
                 {
                     oTranslations.Add(itemMatchPattern.Name, "XmlObject", 
-                        MPPIntegrationConstants.MppConfigXml, AlfaAccessibility.External);
+                        MPPIntegrationConstants.MppConfigXml, AlfaAccessibility.Public);
                 });
             });
             

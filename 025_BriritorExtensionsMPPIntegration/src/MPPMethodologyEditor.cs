@@ -41,7 +41,7 @@ namespace Briritor.Extensions.MPPIntegration
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ERROR_WRN);
+                anObject.ErrorState.Set(ex, AppError.Warning);
             }
         }
 
@@ -87,7 +87,7 @@ namespace Briritor.Extensions.MPPIntegration
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ERROR_WRN);
+                anObject.ErrorState.Set(ex, AppError.Warning);
             }
         }
     }

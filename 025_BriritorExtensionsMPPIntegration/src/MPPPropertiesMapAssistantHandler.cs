@@ -594,7 +594,7 @@ namespace Briritor.Extensions.MPPIntegration
                 PropertyMapping oConfigProp = lstDefaultProperties?.Find(item => string.Equals(item.BriritorProperty, oAlfapropName, StringComparison.OrdinalIgnoreCase));
                 // Object-reference properties appear only when the default configuration lists
                 // them and marks them visible.
-                if (alfatype is (AlfaValueType.LObject or AlfaValueType.RObject) &&
+                if (alfatype is (AlfaValueType.Reference or AlfaValueType.Reference) &&
                     (oConfigProp == null || !oConfigProp.IsVisible))
                 {
                     continue;

@@ -37,7 +37,7 @@ namespace Briritor.Extensions.MPPIntegration
                 if (oProj == null)
                 {
                     sMsg = string.Format(MPPIntegrationTransConstants.ProjectServerError, sCurrentMppProjId);
-                    FileHelper.WriteLogs(sMsg, _oAlfaCntx.LogWriter, AlfaLogEntryType.Error);
+                    FileHelper.WriteLogs(sMsg, _oAlfaCntx.LogWriter, AlfaLogEntryType.ERROR);
                     return sMsg;
                 }
 
@@ -90,7 +90,7 @@ namespace Briritor.Extensions.MPPIntegration
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), _oAlfaCntx.LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), _oAlfaCntx.LogWriter, AlfaLogEntryType.ERROR);
                 throw ex;
             }
             return sMsg;

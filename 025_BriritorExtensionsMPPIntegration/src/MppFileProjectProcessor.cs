@@ -44,7 +44,7 @@ namespace Briritor.Extensions.MPPIntegration
                 if (oMppFile == null)
                 {
                     FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Failed to read the MS Project file from {0}"), sFilePath), _oAlfaCntx.LogWriter,
-                        AlfaLogEntryType.Error);
+                        AlfaLogEntryType.ERROR);
                     return false;
                 }
                 var oProjectAlfaInstance = base.ReadMppFileToAlfaInstance(oUserSelection, oMppFile);
@@ -60,7 +60,7 @@ namespace Briritor.Extensions.MPPIntegration
             catch (Exception ex)
             {
                 FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions() , _oAlfaCntx.LogWriter,
-                        AlfaLogEntryType.Error);
+                        AlfaLogEntryType.ERROR);
             }
 
             // The method returns true even when the import failed inside the try. Only a file that
@@ -265,7 +265,7 @@ namespace Briritor.Extensions.MPPIntegration
             catch (Exception ex)
             {
                 FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(),
-                    _oAlfaCntx?.LogWriter, AlfaLogEntryType.Error);
+                    _oAlfaCntx?.LogWriter, AlfaLogEntryType.ERROR);
             }
 
             return null;

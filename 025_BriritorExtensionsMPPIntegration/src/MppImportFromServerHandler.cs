@@ -75,7 +75,7 @@ namespace Briritor.Extensions.MPPIntegration
             {
                 string strErrorMsg = string.Format(ExtensionsTr.Translate("Error on loading Microsoft Project Plan server project processing assistant : {0}"), ex.GetCombinedMessageFromAllExceptions());
                 aView.ErrorState.SetError(strErrorMsg);
-                aView.ErrorState.Error = AppError.ERROR_WRN;
+                aView.ErrorState.Error = AppError.Warning;
                 ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, strErrorMsg, aView, MessageType.ERROR);
             }
         }
@@ -104,7 +104,7 @@ namespace Briritor.Extensions.MPPIntegration
             {
                 string strErrorMsg = string.Format(ExtensionsTr.Translate("Error on loading the MS Project Server connections : {0}"), ex.GetCombinedMessageFromAllExceptions());
                 aView.ErrorState.SetError(strErrorMsg);
-                aView.ErrorState.Error = AppError.ERROR_WRN;
+                aView.ErrorState.Error = AppError.Warning;
                 ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, strErrorMsg, aView, MessageType.ERROR);
             }
         }
@@ -127,14 +127,14 @@ namespace Briritor.Extensions.MPPIntegration
                 // The list is rebuilt on each call and stored in a field, because the exit handler
                 // reads its selection from this instance.
                 _oProjectList = Cntx.CreateDataSet();
-                _oProjectList.AddColumn(ColProjectName, AlfaValueType.STRING);
-                _oProjectList.AddColumn(ColProjectType, AlfaValueType.STRING);
-                _oProjectList.AddColumn(ColApprovedStart, AlfaValueType.STRING);
-                _oProjectList.AddColumn(ColApprovedEnd, AlfaValueType.STRING);
-                _oProjectList.AddColumn(ColProjectId, AlfaValueType.STRING);
-                _oProjectList.AddColumn(ColDescription, AlfaValueType.STRING);
-                _oProjectList.AddColumn(ColCreationDate, AlfaValueType.STRING);
-                _oProjectList.AddColumn(ColProjectSiteUrl, AlfaValueType.STRING);
+                _oProjectList.AddColumn(ColProjectName, AlfaValueType.String);
+                _oProjectList.AddColumn(ColProjectType, AlfaValueType.String);
+                _oProjectList.AddColumn(ColApprovedStart, AlfaValueType.String);
+                _oProjectList.AddColumn(ColApprovedEnd, AlfaValueType.String);
+                _oProjectList.AddColumn(ColProjectId, AlfaValueType.String);
+                _oProjectList.AddColumn(ColDescription, AlfaValueType.String);
+                _oProjectList.AddColumn(ColCreationDate, AlfaValueType.String);
+                _oProjectList.AddColumn(ColProjectSiteUrl, AlfaValueType.String);
                 _oProjectList.Info = new AlfaDataSetInfo();
                 // Only the first four columns are shown; the rest are given column info so they
                 // can be hidden after the rows are filled.
@@ -181,7 +181,7 @@ namespace Briritor.Extensions.MPPIntegration
                 string strErrMsg = ExtensionsTr.Translate("Error on loading project connections.");
                 FileHelper.WriteToLogHelper(strErrMsg + "-" + ex.GetCombinedMessageFromAllExceptions());
                 anObject.View.ErrorState.SetError(strErrMsg);
-                anObject.View.ErrorState.Error = AppError.ERROR_WRN;
+                anObject.View.ErrorState.Error = AppError.Warning;
                 ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, strErrMsg, anObject.View, MessageType.ERROR);
             }
         }
@@ -201,14 +201,14 @@ namespace Briritor.Extensions.MPPIntegration
                     // The preview repeats the list's column layout, and only the first selected
                     // row is copied, with display strings rather than raw values.
                     AlfaDataSet oDataSet = new AlfaDataSet();
-                    oDataSet.AddColumn(ColProjectName, AlfaValueType.STRING);
-                    oDataSet.AddColumn(ColProjectType, AlfaValueType.STRING);
-                    oDataSet.AddColumn(ColApprovedStart, AlfaValueType.STRING);
-                    oDataSet.AddColumn(ColApprovedEnd, AlfaValueType.STRING);
-                    oDataSet.AddColumn(ColProjectId, AlfaValueType.STRING);
-                    oDataSet.AddColumn(ColDescription, AlfaValueType.STRING);
-                    oDataSet.AddColumn(ColCreationDate, AlfaValueType.STRING);
-                    oDataSet.AddColumn(ColProjectSiteUrl, AlfaValueType.STRING);
+                    oDataSet.AddColumn(ColProjectName, AlfaValueType.String);
+                    oDataSet.AddColumn(ColProjectType, AlfaValueType.String);
+                    oDataSet.AddColumn(ColApprovedStart, AlfaValueType.String);
+                    oDataSet.AddColumn(ColApprovedEnd, AlfaValueType.String);
+                    oDataSet.AddColumn(ColProjectId, AlfaValueType.String);
+                    oDataSet.AddColumn(ColDescription, AlfaValueType.String);
+                    oDataSet.AddColumn(ColCreationDate, AlfaValueType.String);
+                    oDataSet.AddColumn(ColProjectSiteUrl, AlfaValueType.String);
                     AlfaDataSetRow oNewRow = oDataSet.AddEmptyRow();
                     int intDsRowIndex = aPo.DataSet.SelectedIndexes[0];
                     // The synthetic reference is copied so the preview row points back to its list
@@ -229,7 +229,7 @@ namespace Briritor.Extensions.MPPIntegration
             {
                 string strErrorMsg = string.Format(ExtensionsTr.Translate("Error on loading preview data set : {0}"), ex.GetCombinedMessageFromAllExceptions());
                 aPo.View.ErrorState.SetError(strErrorMsg);
-                aPo.View.ErrorState.Error = AppError.ERROR_WRN;
+                aPo.View.ErrorState.Error = AppError.Warning;
                 ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, strErrorMsg, aPo.View, MessageType.ERROR);
             }
         }
@@ -275,7 +275,7 @@ namespace Briritor.Extensions.MPPIntegration
                 string strErrMsg = ExtensionsTr.Translate("Error on loading project connections.");
                 FileHelper.WriteToLogHelper(strErrMsg + "-OnSearchButtonClick()-" + ex.GetCombinedMessageFromAllExceptions());
                 aView.ErrorState.SetError(strErrMsg);
-                aView.ErrorState.Error = AppError.ERROR_WRN;
+                aView.ErrorState.Error = AppError.Warning;
                 ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, strErrMsg, aView, MessageType.ERROR);
             }
         }
@@ -311,7 +311,7 @@ namespace Briritor.Extensions.MPPIntegration
                 {
                     string strValidationErrMsg = ExtensionsTr.Translate("You must select a project to proceed.");
                     view.ErrorState.SetError(strValidationErrMsg);
-                    view.ErrorState.Error = AppError.ERROR_WRN;
+                    view.ErrorState.Error = AppError.Warning;
                     return;
                 }
                 // All rows are scanned, so if several were selected the last one would win; the
@@ -330,7 +330,7 @@ namespace Briritor.Extensions.MPPIntegration
                 if (!string.IsNullOrWhiteSpace(strErrMsg))
                 {
                     view.ErrorState.SetError(strErrMsg);
-                    view.ErrorState.Error = AppError.ERROR_WRN;
+                    view.ErrorState.Error = AppError.Warning;
                     return;
                 }
                 AlfaMPPMatches oMPPMatches = GetUserSelectedDetails(view, oMethodologyId);
@@ -338,7 +338,7 @@ namespace Briritor.Extensions.MPPIntegration
                 if (!string.IsNullOrWhiteSpace(strErrorMsg))
                 {
                     view.ErrorState.SetError(strErrorMsg);
-                    view.ErrorState.Error = AppError.ERROR_WRN;
+                    view.ErrorState.Error = AppError.Warning;
                     return;
                 }
                 MPPServerProjectProcessor mPPServerProjectProcessor = new MPPServerProjectProcessor(Cntx);
@@ -357,14 +357,14 @@ namespace Briritor.Extensions.MPPIntegration
                     // A returned error text is treated as a translation key.
                     string strMpException = ExtensionsTr.Translate(error);
                     view.ErrorState.SetError(strMpException);
-                    view.ErrorState.Error = AppError.ERROR_WRN;
+                    view.ErrorState.Error = AppError.Warning;
                 }
             }
             catch (Exception ex)
             {
                 string strErrorMsg = string.Format(ExtensionsTr.Translate("Error on processing projects from the MS Project Server : {0}"), ex.GetCombinedMessageFromAllExceptions());
                 view.ErrorState.SetError(strErrorMsg);
-                view.ErrorState.Error = AppError.ERROR_WRN;
+                view.ErrorState.Error = AppError.Warning;
             }
         }
 

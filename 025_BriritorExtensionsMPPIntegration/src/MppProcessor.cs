@@ -193,7 +193,7 @@ namespace Briritor.Extensions.MPPIntegration
             AlfaClass oAlfaProjectClass = _oAlfaCntx.ModelSource.FindClassByName(MPPIntegrationConstants.ALFAPROJECT_CLASSNAME);
             if (oAlfaProjectClass == null)
             {
-                FileHelper.WriteLogs(ExtensionsTr.Tr(MPPIntegrationTransConstants.ProjectObjectCreationFailed), _oAlfaCntx.LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(ExtensionsTr.Tr(MPPIntegrationTransConstants.ProjectObjectCreationFailed), _oAlfaCntx.LogWriter, AlfaLogEntryType.ERROR);
                 return false;
             }
 
@@ -203,7 +203,7 @@ namespace Briritor.Extensions.MPPIntegration
                 this.AlfaRootProjectInstance = GetAlfaInstance(oUserSelection, oAlfaProjectClass, this._oCurrentMppProj.RootTask);
             if (this.AlfaRootProjectInstance == null)
             {
-                FileHelper.WriteLogs(ExtensionsTr.Tr(MPPIntegrationTransConstants.ProjectInstanceCreationFailed), _oAlfaCntx.LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(ExtensionsTr.Tr(MPPIntegrationTransConstants.ProjectInstanceCreationFailed), _oAlfaCntx.LogWriter, AlfaLogEntryType.ERROR);
                 return false;
             }
 
@@ -478,7 +478,7 @@ namespace Briritor.Extensions.MPPIntegration
             AlfaClass oAlfaProjClass = _oAlfaCntx.ModelSource.FindClassByName(MPPIntegrationConstants.ALFAPROJECT_CLASSNAME);
             if (oAlfaProjClass == null)
             {
-                FileHelper.WriteLogs(ExtensionsTr.Tr(MPPIntegrationTransConstants.ProjectObjectCreationFailed), _oAlfaCntx.LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(ExtensionsTr.Tr(MPPIntegrationTransConstants.ProjectObjectCreationFailed), _oAlfaCntx.LogWriter, AlfaLogEntryType.ERROR);
                 return null;
             }
 
@@ -493,7 +493,7 @@ namespace Briritor.Extensions.MPPIntegration
             AlfaInstance oAlfaProjInstance = this.GetAlfaInstance(oUserSelection, oAlfaProjClass, anTaskProp);
             if (oAlfaProjInstance == null)
             {
-                FileHelper.WriteLogs(ExtensionsTr.Tr(MPPIntegrationTransConstants.ProjectInstanceCreationFailed), _oAlfaCntx.LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(ExtensionsTr.Tr(MPPIntegrationTransConstants.ProjectInstanceCreationFailed), _oAlfaCntx.LogWriter, AlfaLogEntryType.ERROR);
                 return null;
             }
 
@@ -512,7 +512,7 @@ namespace Briritor.Extensions.MPPIntegration
 
             AlfaClass oAlfaProjOrgaPoolClass = _oAlfaCntx.ModelSource.FindClassByName(MPPIntegrationConstants.ALFAPROJECTORGAPOOL_CLASSNAME);
             // The failure is only logged. The pool update below still runs with a null class.
-            if (oAlfaProjOrgaPoolClass == null) FileHelper.WriteLogs(ExtensionsTr.Translate("Failed to get the object of the class ProjectOrgaPool.", true), _oAlfaCntx.LogWriter, AlfaLogEntryType.Error);
+            if (oAlfaProjOrgaPoolClass == null) FileHelper.WriteLogs(ExtensionsTr.Translate("Failed to get the object of the class ProjectOrgaPool.", true), _oAlfaCntx.LogWriter, AlfaLogEntryType.ERROR);
             this.UpdateProjectOrgaPool(dtTaskOwner, oAlfaProjOrgaPoolClass, oAlfaProjInstance);
 
             //to be set at the end
@@ -565,7 +565,7 @@ namespace Briritor.Extensions.MPPIntegration
                 AlfaInstance oAlfaInstanceAssoc = _oAlfaCntx.ModelSource.CreateInstance(oAlfaProjOrgaPoolClass);
                 if (oAlfaInstanceAssoc == null)
                 {
-                    FileHelper.WriteLogs(ExtensionsTr.Tr(MPPIntegrationTransConstants.ProjectInstanceCreationFailed), _oAlfaCntx.LogWriter, AlfaLogEntryType.Error);
+                    FileHelper.WriteLogs(ExtensionsTr.Tr(MPPIntegrationTransConstants.ProjectInstanceCreationFailed), _oAlfaCntx.LogWriter, AlfaLogEntryType.ERROR);
                     return;
                 }
 

@@ -112,7 +112,7 @@ namespace Briritor.Extensions.MPPIntegration
                 // control, and the combo is left without data.
                 String sErrorMessage = String.Format(ExtensionsTr.Translate("Error on loading tasks mapping : {0}"), ex.GetCombinedMessageFromAllExceptions());
                 aView.ErrorState.SetError(sErrorMessage);
-                aView.ErrorState.Error = AppError.TraceAndShowMessage;
+                aView.ErrorState.Error = AppError.Error;
                 ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, sErrorMessage, aView);
             }
         }
@@ -170,7 +170,7 @@ namespace Briritor.Extensions.MPPIntegration
             {
                 String sErrorMessage = String.Format(ExtensionsTr.Translate("Error on loading default resource mapping : {0}"), ex.GetCombinedMessageFromAllExceptions());
                 aView.ErrorState.SetError(sErrorMessage);
-                aView.ErrorState.Error = AppError.TraceAndShowMessage;
+                aView.ErrorState.Error = AppError.Error;
                 ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL, sErrorMessage, aView);
             }
         }

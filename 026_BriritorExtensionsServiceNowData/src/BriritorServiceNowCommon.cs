@@ -244,7 +244,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 item.ServiceAccessDetails.service = sSerName;
             });
 
-            FileHelper.WriteLogs(@"UpdateServiceApiPath : " + sUpdates, null, AlfaLogEntryType.DebugMessage);
+            FileHelper.WriteLogs(@"UpdateServiceApiPath : " + sUpdates, null, AlfaLogEntryType.Debug);
             return oConfigToChange;
         }
 
@@ -402,7 +402,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             }
             
             string sErrorMsg = string.Format(ExtensionsTr.Translate(@"Invalid server variable(s) found in the configuration: {0}.", true), string.Join(@", ", NotFound));
-            FileHelper.WriteLogs(sErrorMsg, ologWriter, AlfaLogEntryType.Warning);
+            FileHelper.WriteLogs(sErrorMsg, ologWriter, AlfaLogEntryType.WARNING);
             return sErrorMsg;
         }
 
@@ -414,7 +414,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             }
             
             string sErrorMsg = string.Format(ExtensionsTr.Translate(@"Invalid server variable(s) found in the configuration: {0}.", true), string.Join(@", ", NotFound));
-            FileHelper.WriteLogs(sErrorMsg, oAlfaCntx?.LogWriter, AlfaLogEntryType.Warning);
+            FileHelper.WriteLogs(sErrorMsg, oAlfaCntx?.LogWriter, AlfaLogEntryType.WARNING);
             return sErrorMsg;
         }
 
@@ -618,19 +618,19 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             var sIconDescription = ExtensionsTr.Tr("Icon Descriptions");
             anObject.ShowFloatingToolInEditMode = true;
             AlfaPOLegendGroup oGroup = oLegend.CreateGroup(ExtensionsTr.Translate(sIconDescription, true));
-            oGroup.Layout = AlfaPOLegendLayoutType.SingleRow;
+            oGroup.Layout = AlfaPOLegendLayoutType.Horizontal;
 
-            oGroup.CreateIcon(@"ItemAddedNewly", AlfaIconType.AlfaImage, ExtensionsTr.Tr("Object added newly."));
-            oGroup.CreateIcon(@"ItemRemoved", AlfaIconType.AlfaImage, ExtensionsTr.Tr("Object removed."));
-            oGroup.CreateIcon(@"ItemUnchanged", AlfaIconType.AlfaImage, ExtensionsTr.Tr("Object unchanged."));
+            oGroup.CreateIcon(@"ItemAddedNewly", AlfaIconType.Image, ExtensionsTr.Tr("Object added newly."));
+            oGroup.CreateIcon(@"ItemRemoved", AlfaIconType.Image, ExtensionsTr.Tr("Object removed."));
+            oGroup.CreateIcon(@"ItemUnchanged", AlfaIconType.Image, ExtensionsTr.Tr("Object unchanged."));
 
             // The change-source, type-conflict and coalesce/display-value markers apply only to
             // export grids.
             if (!bImport)
             {
-                oGroup.CreateIcon(@"Info", AlfaIconType.AlfaImage, ExtensionsTr.Tr("Conflicting data type definition between ServiceNow and Briritor."));
-                oGroup.CreateIcon(@"ItemChangedByBriritor", AlfaIconType.AlfaImage, ExtensionsTr.Tr("Object changed in Briritor."));
-                oGroup.CreateIcon(@"ItemChangedExternal", AlfaIconType.AlfaImage, ExtensionsTr.Tr("Object changed in ServiceNow."));
+                oGroup.CreateIcon(@"Info", AlfaIconType.Image, ExtensionsTr.Tr("Conflicting data type definition between ServiceNow and Briritor."));
+                oGroup.CreateIcon(@"ItemChangedByBriritor", AlfaIconType.Image, ExtensionsTr.Tr("Object changed in Briritor."));
+                oGroup.CreateIcon(@"ItemChangedExternal", AlfaIconType.Image, ExtensionsTr.Tr("Object changed in ServiceNow."));
                 oGroup.CreateRectangleWithCaption(ExtensionsTr.Tr("Coalesce"), @"*C", false);
                 oGroup.CreateRectangleWithCaption(ExtensionsTr.Tr("DisplayValue"), @"*D", false);
             }

@@ -58,8 +58,8 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             if (CheckStructureUpdates(CurrentEntry, ImportScheme))
             {
                 string strStructureUpdateErrorMsg = string.Format(ExtensionsTr.Translate("The structure of the ServiceNow report does not match the design time assumptions. The integration scheme {0} cannot be executed. Please review and adjust the ADIF scheme.", true), CurrentEntry.Name);
-                FileHelper.WriteLogs(strStructureUpdateErrorMsg, anImport.LogWriter, AlfaLogEntryType.Error, null);
-                FileHelper.WriteToLogHelper(strStructureUpdateErrorMsg, LogSubjects.ServiceNowAdapter, LogHelperType.Normal);
+                FileHelper.WriteLogs(strStructureUpdateErrorMsg, anImport.LogWriter, AlfaLogEntryType.ERROR, null);
+                FileHelper.WriteToLogHelper(strStructureUpdateErrorMsg, LogSubjects.REST, LogHelperType.Normal);
                 throw new AlfaDataGetterException(strStructureUpdateErrorMsg);
             }
 
@@ -142,10 +142,10 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 // if newSchems.ColDetails.Count == 0 do not have a chance to achive a proper structure response to validate with existing one.
                 if (!reportCols.Any() && !newSchems.ColDetails.Any())
                 {
-                    FileHelper.WriteToLogHelper("Structure check Logs: ", LogSubjects.ServiceNowAdapter, LogHelperType.Debug);
-                    FileHelper.WriteToLogHelper(newSchems, LogSubjects.ServiceNowAdapter, LogHelperType.Debug, false);
-                    FileHelper.WriteToLogHelper(reportCols, LogSubjects.ServiceNowAdapter, LogHelperType.Debug, false);
-                    FileHelper.WriteToLogHelper("Do not have proper structure reponse to validate the same on run time.", LogSubjects.ServiceNowAdapter, LogHelperType.Debug);
+                    FileHelper.WriteToLogHelper("Structure check Logs: ", LogSubjects.REST, LogHelperType.Debug);
+                    FileHelper.WriteToLogHelper(newSchems, LogSubjects.REST, LogHelperType.Debug, false);
+                    FileHelper.WriteToLogHelper(reportCols, LogSubjects.REST, LogHelperType.Debug, false);
+                    FileHelper.WriteToLogHelper("Do not have proper structure reponse to validate the same on run time.", LogSubjects.REST, LogHelperType.Debug);
                     return false;
                 }
 
@@ -181,7 +181,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.ServiceNowAdapter, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.REST, ex.Message, ex);
             }
 
             return false;

@@ -97,7 +97,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 {
                     var sStructureUpdates = string.Format(ExtensionsTr.Translate("The structure of the ServiceNow report does not match the design time assumptions. The integration scheme {0} cannot be executed. Please review and adjust the ADIF scheme.", true), anEntry.Name);
                     FileHelper.WriteLogs(sStructureUpdates, _oLogWriter, ADIF_LogEntryTypeAlias.ERROR);
-                    FileHelper.WriteToLogHelper(sStructureUpdates, LogSubjects.UDEFINED, LogHelperType.ERROR);
+                    FileHelper.WriteToLogHelper(sStructureUpdates, LogSubjects.General, LogHelperType.ERROR);
                     throw new AlfaDataGetterException(sStructureUpdates);
                 }
 
@@ -129,7 +129,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 });
 
                 //Iterate the list and push the Response to DB
-                FileHelper.WriteToLogHelper($"{_lstSnowResDetail.Count} is available to write into ALFA_ADIF_SESSION_DETAIL", LogSubjects.IN, LogHelperType.INFO);
+                FileHelper.WriteToLogHelper($"{_lstSnowResDetail.Count} is available to write into ALFA_ADIF_SESSION_DETAIL", LogSubjects.General, LogHelperType.INFO);
                 PushReqResToDB();
             }
             catch (Exception ex)
@@ -196,15 +196,15 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 // number format, so group separators and two decimals appear; for example, 1234.5
                 // becomes "1,234.50" with comma grouping. Booleans become the entry's configured
                 // true/false texts.
-                if (retType == AlfaValueType.DTM || retType == AlfaValueType.DAT)
+                if (retType == AlfaValueType.DateTime || retType == AlfaValueType.Date)
                 {
                     propValue = AlfaUtils.FormatDate(anInst.GetDate(iColIdx), sDateTimeFormat);
                 }
-                else if (retType == AlfaValueType.REAL)
+                else if (retType == AlfaValueType.Real)
                 {
                     propValue = anInst.GetReal(iColIdx).ToString("N", oEntryNumberFormatInfo);
                 }
-                else if (retType == AlfaValueType.BOOL)
+                else if (retType == AlfaValueType.Boolean)
                 {
                     propValue = anInst.GetBool(iColIdx) ? anEntry.BooleanTrueValue : anEntry.BooleanFalseValue;
                 }
@@ -264,7 +264,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                     string sTempRes = AlfaCore.Tr.Translate("Response status, shows {0}");
                     sResponse = $"Httpclient response failed in PrepareSOAPPOST(...) with {responseMessage.ReasonPhrase} {sResponse} - PageID {sPageSetID}";
                     FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(sTempRes), responseMessage.ReasonPhrase), _oLogWriter, ADIF_LogEntryTypeAlias.WARNING);
-                    FileHelper.WriteToLogHelper(sResponse, LogSubjects.UDEFINED, LogHelperType.WARN);
+                    FileHelper.WriteToLogHelper(sResponse, LogSubjects.General, LogHelperType.WARN);
                     PubReqResToObj(sSoapTemplate, sResponse, sPageSetID, sNodeName);
                 }
             }
@@ -313,7 +313,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 oRecordDataSet = exec.ExecuteQuery(oAnReport.Query, string.Empty, AlfaReference.Empty, AlfaReference.Empty, queryParams, null);
                 // This column is added after the query runs. It is never filled from the report,
                 // which is why column validation and record building skip it by name.
-                oRecordDataSet.AddColumn("NA.PageSetREFSTR", AlfaValueType.STR, false);
+                oRecordDataSet.AddColumn("NA.PageSetREFSTR", AlfaValueType.String, false);
             }
             catch (Exception ex)
             {
@@ -464,7 +464,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
 
             sMessage += sStatus;
             FileHelper.WriteLogs(sMessage, _oLogWriter, ADIF_LogEntryTypeAlias.RUN_LOG);
-            FileHelper.WriteToLogHelper(sMessage, LogSubjects.UDEFINED, LogHelperType.INFO);
+            FileHelper.WriteToLogHelper(sMessage, LogSubjects.General, LogHelperType.INFO);
         }
 
 
@@ -494,7 +494,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 // details are stored.
                 if (oAlfaDataSet.Count <= 0)
                 {
-                    FileHelper.WriteToLogHelper("Could not read belongsto info for session " + _sADIFSessionID + " from ALFA_ADIF_SESSION", LogSubjects.UDEFINED, LogHelperType.ERROR);
+                    FileHelper.WriteToLogHelper("Could not read belongsto info for session " + _sADIFSessionID + " from ALFA_ADIF_SESSION", LogSubjects.General, LogHelperType.ERROR);
                     return;
                 }
 
@@ -517,7 +517,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             }
             catch (Exception ex)
             {
-                FileHelper.WriteToLogHelper(ex.GetCombinedMessageFromAllExceptions(), LogSubjects.UDEFINED, LogHelperType.ERROR);
+                FileHelper.WriteToLogHelper(ex.GetCombinedMessageFromAllExceptions(), LogSubjects.General, LogHelperType.ERROR);
             }
         }
 
@@ -721,7 +721,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             string oathErr = oSnowClient.GetServiceNowOathToken();
             if (!string.IsNullOrWhiteSpace(oathErr))
             {
-                FileHelper.WriteToLogHelper("CheckStructureUpdates not performed, due to OAuth Error "+oathErr, LogSubjects.UDEFINED, LogHelperType.WARN);
+                FileHelper.WriteToLogHelper("CheckStructureUpdates not performed, due to OAuth Error "+oathErr, LogSubjects.General, LogHelperType.WARN);
                 return bRet;
             }
 

@@ -353,7 +353,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             // either is empty, no entry matched and nothing is fetched or saved.
             if (string.IsNullOrWhiteSpace(sKeyandTable) || string.IsNullOrWhiteSpace(sVirtualTableName))
             {
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAENTRY_READINFO_NOENTRY), DatabaseViewItem.Name, oDataConnection.DataConnectionName), _LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAENTRY_READINFO_NOENTRY), DatabaseViewItem.Name, oDataConnection.DataConnectionName), _LogWriter, AlfaLogEntryType.ERROR);
                 return;
             }
 
@@ -361,12 +361,12 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             // is written for it.
             if (tupleCompoundKeyandTable.Item3 == false)
             {
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAENTRY_READINFO_INACTIVE), DatabaseViewItem.Name, oDataConnection.DataConnectionName), _LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAENTRY_READINFO_INACTIVE), DatabaseViewItem.Name, oDataConnection.DataConnectionName), _LogWriter, AlfaLogEntryType.ERROR);
                 return;
             }
             // lSNOWRecordCount stays -1 unless set elsewhere, so the log may show -1 as the
             // available count.
-            FileHelper.WriteToLogHelper(string.Format(ExtensionsTr.Translate("Number of records {0} {1} - Available : {2} & Received : {3}", true), new object[] { DatabaseViewItem.ID, oDataConnection.DataConnectionName, lSNOWRecordCount, oDataConnection.MaxRecordCount }), LogSubjects.Debug | LogSubjects.WebService, LogHelperType.Information);
+            FileHelper.WriteToLogHelper(string.Format(ExtensionsTr.Translate("Number of records {0} {1} - Available : {2} & Received : {3}", true), new object[] { DatabaseViewItem.ID, oDataConnection.DataConnectionName, lSNOWRecordCount, oDataConnection.MaxRecordCount }), LogSubjects.Debug | LogSubjects.REST, LogHelperType.Information);
             string sFileContent = MakeDatabaseViewCall(DatabaseViewItem.ID, oDataConnection.MaxRecordCount, oDataConnection.Timeout, false);
 
 
@@ -409,7 +409,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 else
                 {
                     string sHttpResponseError = restResponse.Content.ReadAsStringAsync().Result + " Reason : " + restResponse.ReasonPhrase;
-                    FileHelper.WriteToLogHelper(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWCLIENTERROR_HTTPRESPONSEMSG), sHttpResponseError), LogSubjects.Debug | LogSubjects.WebService, LogHelperType.Information);
+                    FileHelper.WriteToLogHelper(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWCLIENTERROR_HTTPRESPONSEMSG), sHttpResponseError), LogSubjects.Debug | LogSubjects.REST, LogHelperType.Information);
                 }
             }
             catch (Exception e)
@@ -420,13 +420,13 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 if (e.HasInnerExceptionOfType(typeof(AuthenticationException)))
                 {
                     _sErrorMessage = BriritorServiceNowConstants.SNOWCLIENTERROR_CERTIFICATERROR;
-                    FileHelper.WriteLogs(_sErrorMessage, _LogWriter, AlfaLogEntryType.Fatal);
+                    FileHelper.WriteLogs(_sErrorMessage, _LogWriter, AlfaLogEntryType.ERROR);
                 }
 
-                FileHelper.WriteToLogHelper("Response from SNOW Server error : " + e.GetCombinedMessageFromAllExceptions(), LogSubjects.Debug | LogSubjects.WebService, LogHelperType.Error);
+                FileHelper.WriteToLogHelper("Response from SNOW Server error : " + e.GetCombinedMessageFromAllExceptions(), LogSubjects.Debug | LogSubjects.REST, LogHelperType.Error);
             }
 
-            FileHelper.WriteToLogHelper("Response from SNOW Server : " + response, LogSubjects.Debug | LogSubjects.WebService, LogHelperType.Error);
+            FileHelper.WriteToLogHelper("Response from SNOW Server : " + response, LogSubjects.Debug | LogSubjects.REST, LogHelperType.Error);
             return response;
         }
 
@@ -453,7 +453,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 else
                 {
                     string sHttpResponseError = restResponse.Content.ReadAsStringAsync().Result + " Reason : " + restResponse.ReasonPhrase;
-                    FileHelper.WriteToLogHelper(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWCLIENTERROR_HTTPRESPONSEMSG), sHttpResponseError), LogSubjects.Debug | LogSubjects.WebService, LogHelperType.Information);
+                    FileHelper.WriteToLogHelper(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWCLIENTERROR_HTTPRESPONSEMSG), sHttpResponseError), LogSubjects.Debug | LogSubjects.REST, LogHelperType.Information);
                 }
             }
             catch (Exception e)
@@ -461,14 +461,14 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 if (e.HasInnerExceptionOfType(typeof(AuthenticationException)))
                 {
                     _sErrorMessage = BriritorServiceNowConstants.SNOWCLIENTERROR_CERTIFICATERROR;
-                    FileHelper.WriteLogs(_sErrorMessage, _LogWriter, AlfaLogEntryType.Fatal);
+                    FileHelper.WriteLogs(_sErrorMessage, _LogWriter, AlfaLogEntryType.ERROR);
 
                 }
 
-                FileHelper.WriteToLogHelper("Response from SNOW Server error : " + e.GetCombinedMessageFromAllExceptions(), LogSubjects.Debug | LogSubjects.WebService, LogHelperType.Error);
+                FileHelper.WriteToLogHelper("Response from SNOW Server error : " + e.GetCombinedMessageFromAllExceptions(), LogSubjects.Debug | LogSubjects.REST, LogHelperType.Error);
             }
 
-            FileHelper.WriteToLogHelper("Response from SNOW Server : " + response, LogSubjects.Debug | LogSubjects.WebService, LogHelperType.Error);
+            FileHelper.WriteToLogHelper("Response from SNOW Server : " + response, LogSubjects.Debug | LogSubjects.REST, LogHelperType.Error);
             return response;
         }
     }

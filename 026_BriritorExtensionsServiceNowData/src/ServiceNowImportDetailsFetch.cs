@@ -111,7 +111,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                             // ahead.
                             if(!string.IsNullOrWhiteSpace(sMsg) && !iDataTransferMappings.ServiceAccessDetails.AutomaticSwitchToBasic)
                             {
-                                FileHelper.WriteLogs(sMsg, _LogWriter, AlfaLogEntryType.Error);
+                                FileHelper.WriteLogs(sMsg, _LogWriter, AlfaLogEntryType.ERROR);
                                 return;
                             }
                             // Resets the start time so the final execution time covers only the
@@ -119,7 +119,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                             startDateTime = DateTime.UtcNow;
                             difference = DateTime.UtcNow.Subtract(startDateTime);
 
-                            FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Time to authenticate: {0} seconds"), difference.TotalSeconds), _LogWriter, AlfaLogEntryType.Info);
+                            FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Time to authenticate: {0} seconds"), difference.TotalSeconds), _LogWriter, AlfaLogEntryType.INFO);
                             // Only the last matched connection name reaches the final timing log
                             // line.
                             dataConName = oDataCon.DataConnectionName;
@@ -157,12 +157,12 @@ namespace Briritor.Extensions.ServiceNowDataGetter
 
                 difference = DateTime.UtcNow.Subtract(startDateTime);
                 string logMesssage = string.Format(ExtensionsTr.Translate("Time to execute connection {0}: {1} seconds."), dataConName, difference.TotalSeconds);
-                FileHelper.WriteLogs(logMesssage, _LogWriter, AlfaLogEntryType.Info);
-                logMesssage.WriteToLogHelper(LogSubjects.ServiceNow, LogHelperType.Communication);
+                FileHelper.WriteLogs(logMesssage, _LogWriter, AlfaLogEntryType.INFO);
+                logMesssage.WriteToLogHelper(LogSubjects.REST, LogHelperType.Communication);
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Error while executing ServiceNow datagetter: {0}"), ex.GetCombinedMessageFromAllExceptions()), _LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Error while executing ServiceNow datagetter: {0}"), ex.GetCombinedMessageFromAllExceptions()), _LogWriter, AlfaLogEntryType.ERROR);
             }
         }
 

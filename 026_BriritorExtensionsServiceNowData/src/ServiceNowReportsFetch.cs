@@ -49,14 +49,14 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             // is logged and skipped.
             if (string.IsNullOrWhiteSpace(tpRootNode.Item1) || string.IsNullOrWhiteSpace(tpRootNode.Item2))
             {
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAENTRY_READINFO_NOENTRY), reportItem.Name, oDataConnection.DataConnectionName), this._LogWriter, AlfaLogEntryType.Info);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAENTRY_READINFO_NOENTRY), reportItem.Name, oDataConnection.DataConnectionName), this._LogWriter, AlfaLogEntryType.INFO);
                 return;
             }
 
             // Inactive entries are logged and skipped.
             if (!tpRootNode.Item3)
             {
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAENTRY_READINFO_INACTIVE), reportItem.Name, oDataConnection.DataConnectionName), this._LogWriter, AlfaLogEntryType.Info);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAENTRY_READINFO_INACTIVE), reportItem.Name, oDataConnection.DataConnectionName), this._LogWriter, AlfaLogEntryType.INFO);
                 return;
             }
             string sFilePath = MakeReportCall(reportItem.ID, oDataConnection.MaxRecordCount, oDataConnection.Timeout, false);
@@ -92,7 +92,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 {
                     var sSnowResp = snowResponse.Content.ReadAsStringAsync().Result + " Reason : " + snowResponse.ReasonPhrase;
                     string sMsg = string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWCLIENTERROR_HTTPRESPONSEMSG), sSnowResp);
-                    sMsg.WriteToLogHelper(LogSubjects.ServiceNow);
+                    sMsg.WriteToLogHelper(LogSubjects.REST);
                 }
             }
             catch (Exception ex)
@@ -102,11 +102,11 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 if (ex.HasInnerExceptionOfType(typeof(System.Security.Authentication.AuthenticationException)))
                 {
                     _sErrorMessage = BriritorServiceNowConstants.SNOWCLIENTERROR_CERTIFICATERROR;
-                    FileHelper.WriteLogs(_sErrorMessage, this._LogWriter, AlfaLogEntryType.Info);
+                    FileHelper.WriteLogs(_sErrorMessage, this._LogWriter, AlfaLogEntryType.INFO);
                 }
-                ("Response from SNOW Server error : " + ex.GetCombinedMessageFromAllExceptions()).WriteToLogHelper(LogSubjects.ServiceNow, LogHelperType.Communication);
+                ("Response from SNOW Server error : " + ex.GetCombinedMessageFromAllExceptions()).WriteToLogHelper(LogSubjects.REST, LogHelperType.Communication);
             }
-            ("Response from SNOW Server : " + sFilePath).WriteToLogHelper(LogSubjects.ServiceNow, LogHelperType.Communication);
+            ("Response from SNOW Server : " + sFilePath).WriteToLogHelper(LogSubjects.REST, LogHelperType.Communication);
             return sFilePath;
         }
         #region Schema Methods
@@ -134,7 +134,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 {
                     var sSnowResp = snowResponse.Content.ReadAsStringAsync().Result + " Reason : " + snowResponse.ReasonPhrase;
                     string sMsg = string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWCLIENTERROR_HTTPRESPONSEMSG), sSnowResp);
-                    sMsg.WriteToLogHelper(LogSubjects.ServiceNow);
+                    sMsg.WriteToLogHelper(LogSubjects.REST);
                 }
             }
             catch (Exception ex)
@@ -142,11 +142,11 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 if (ex.HasInnerExceptionOfType(typeof(System.Security.Authentication.AuthenticationException)))
                 {
                     _sErrorMessage = BriritorServiceNowConstants.SNOWCLIENTERROR_CERTIFICATERROR;
-                    FileHelper.WriteLogs(_sErrorMessage, this._LogWriter, AlfaLogEntryType.Info);
+                    FileHelper.WriteLogs(_sErrorMessage, this._LogWriter, AlfaLogEntryType.INFO);
                 }
-                ("Response from SNOW Server error : " + ex.GetCombinedMessageFromAllExceptions()).WriteToLogHelper(LogSubjects.ServiceNow, LogHelperType.Communication);
+                ("Response from SNOW Server error : " + ex.GetCombinedMessageFromAllExceptions()).WriteToLogHelper(LogSubjects.REST, LogHelperType.Communication);
             }
-            ("Response from SNOW Server : " + sFilePath).WriteToLogHelper(LogSubjects.ServiceNow, LogHelperType.Communication);
+            ("Response from SNOW Server : " + sFilePath).WriteToLogHelper(LogSubjects.REST, LogHelperType.Communication);
             return sFilePath;
         }
         #endregion

@@ -64,12 +64,12 @@ namespace Briritor.Extensions.ServiceNowDataGetter
 
             if (string.IsNullOrWhiteSpace(tpResult.Item1) || string.IsNullOrWhiteSpace(tpResult.Item2))
             {
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAENTRY_READINFO_NOENTRY), tableItem.Name, oDataConnection.DataConnectionName), _LogWriter, AlfaLogEntryType.Informational);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAENTRY_READINFO_NOENTRY), tableItem.Name, oDataConnection.DataConnectionName), _LogWriter, AlfaLogEntryType.INFO);
                 return;
             }
             if (!tpResult.Item3)
             {
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAENTRY_READINFO_INACTIVE), tableItem.Name, oDataConnection.DataConnectionName), _LogWriter, AlfaLogEntryType.Informational);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAENTRY_READINFO_INACTIVE), tableItem.Name, oDataConnection.DataConnectionName), _LogWriter, AlfaLogEntryType.INFO);
                 return;
             }
 
@@ -79,7 +79,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             /* If the total number of call possible return */
             if (lSNOWRecordCount <= 0)
             {
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAENTRY_READINFO_INVALIDNUMRECORDS), tableItem.Name, oDataConnection.DataConnectionName), _LogWriter, AlfaLogEntryType.Informational);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAENTRY_READINFO_INVALIDNUMRECORDS), tableItem.Name, oDataConnection.DataConnectionName), _LogWriter, AlfaLogEntryType.INFO);
                 return;
             }
 
@@ -107,7 +107,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
 
             // Received can be lower than available when pages fail, since a failed page is only
             // logged and skipped.
-            FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Number of records {0} {1} - Available : {2} & Received : {3}"), tableItem.Name, oDataConnection.DataConnectionName, lSNOWRecordCount, iRecordCount), _LogWriter, AlfaLogEntryType.Informational);
+            FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Number of records {0} {1} - Available : {2} & Received : {3}"), tableItem.Name, oDataConnection.DataConnectionName, lSNOWRecordCount, iRecordCount), _LogWriter, AlfaLogEntryType.INFO);
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 HttpResponseMessage oResponse = MakeTableCall(sTableID, pagesize, iOffset, false, false, true, bIncludeDispValue);
                 if (oResponse == null)
                 {
-                    FileHelper.WriteLogs(ExtensionsTr.Translate("Empty response received"), _LogWriter, AlfaLogEntryType.Critical);
+                    FileHelper.WriteLogs(ExtensionsTr.Translate("Empty response received"), _LogWriter, AlfaLogEntryType.ERROR);
                     return;
                 }
 
@@ -144,11 +144,11 @@ namespace Briritor.Extensions.ServiceNowDataGetter
 
                 if (!oResponse.IsSuccessStatusCode)
                 {
-                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Error while reading response from ServiceNow {0}"), sContent), _LogWriter, AlfaLogEntryType.Critical);
+                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Error while reading response from ServiceNow {0}"), sContent), _LogWriter, AlfaLogEntryType.ERROR);
                     return;
                 }
 
-                FileHelper.WriteToLogHelper("Response xml from SNOW Server : " + sContent, LogSubjects.SNOWExtensionTransaction, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper("Response xml from SNOW Server : " + sContent, LogSubjects.REST, LogHelperType.Debug);
 
                 // Control characters that XML does not allow would otherwise make the parse below
                 // throw.
@@ -161,7 +161,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 }
                 catch (Exception ex)
                 {
-                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Error while reading response from ServiceNow {0}"), ex.GetCombinedMessageFromAllExceptions()), _LogWriter, AlfaLogEntryType.Critical, ex);
+                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Error while reading response from ServiceNow {0}"), ex.GetCombinedMessageFromAllExceptions()), _LogWriter, AlfaLogEntryType.ERROR, ex);
                 }
 
                 // A page that did not parse has already been logged and adds no records.
@@ -175,7 +175,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
 
                 if (!string.IsNullOrWhiteSpace(sError))
                 {
-                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Error while reading response from ServiceNow {0}"), sError), _LogWriter, AlfaLogEntryType.Critical);
+                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Error while reading response from ServiceNow {0}"), sError), _LogWriter, AlfaLogEntryType.ERROR);
                     return;
                 }
 
@@ -208,7 +208,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 HttpResponseMessage oResponse = MakeTableCall(sTableID, pagesize, iOffset, false, true, true, bIncludeDispValue);
                 if (oResponse == null)
                 {
-                    FileHelper.WriteLogs(ExtensionsTr.Translate("Empty response received"), _LogWriter, AlfaLogEntryType.Critical);
+                    FileHelper.WriteLogs(ExtensionsTr.Translate("Empty response received"), _LogWriter, AlfaLogEntryType.ERROR);
                     return;
                 }
 
@@ -216,11 +216,11 @@ namespace Briritor.Extensions.ServiceNowDataGetter
 
                 if (!oResponse.IsSuccessStatusCode)
                 {
-                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Error while reading response from ServiceNow {0}"), sContent), _LogWriter, AlfaLogEntryType.Critical);
+                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Error while reading response from ServiceNow {0}"), sContent), _LogWriter, AlfaLogEntryType.ERROR);
                     return;
                 }
 
-                FileHelper.WriteToLogHelper("Response json from SNOW Server : " + sContent, LogSubjects.SNOWExtensionTransaction, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper("Response json from SNOW Server : " + sContent, LogSubjects.REST, LogHelperType.Debug);
 
                 lock (oLockMe)
                 {
@@ -231,7 +231,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                     string sOutput = GetNodeFromJSON(sContent, tpResult.Item2, tpResult.Item4, ref iRecordCount);
                     if (string.IsNullOrWhiteSpace(sOutput))
                     {
-                        FileHelper.WriteToLogHelper($"Empty content received from SNOW, with current oofset {tpResult.Item2}-{iOffset}", LogSubjects.SNOWExtensionTransaction);
+                        FileHelper.WriteToLogHelper($"Empty content received from SNOW, with current oofset {tpResult.Item2}-{iOffset}", LogSubjects.REST);
                         return;
                     }
                     using (Stream oFileStream = FileHelper.GetStreamFromString(sOutput))
@@ -289,7 +289,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 }
                 catch (Exception ex)
                 {
-                    FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), _LogWriter, AlfaLogEntryType.Critical, ex);
+                    FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), _LogWriter, AlfaLogEntryType.ERROR, ex);
                 }
             }
         }
@@ -308,7 +308,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             HttpResponseMessage oResponse = MakeTableCall("sys_report/" + sReportID, 100, 0, false, false, true);
             if (oResponse == null)
             {
-                FileHelper.WriteLogs(ExtensionsTr.Translate("Null response received"), _LogWriter, AlfaLogEntryType.Critical);
+                FileHelper.WriteLogs(ExtensionsTr.Translate("Null response received"), _LogWriter, AlfaLogEntryType.ERROR);
                 return sRetType;
             }
 
@@ -321,7 +321,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             }
 
             strTableData = oResponse.Content.ReadAsStringAsync().Result;
-            FileHelper.WriteToLogHelper("Response xml from SNOW Server : " + strTableData, LogSubjects.SNOWExtensionTransaction, LogHelperType.Debug);
+            FileHelper.WriteToLogHelper("Response xml from SNOW Server : " + strTableData, LogSubjects.REST, LogHelperType.Debug);
 
             strTableData = strTableData.RemoveInvalidXmlChars();
             // A body that is not valid XML throws here, and this method does not catch it.
@@ -372,7 +372,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
 
             try
             {
-                FileHelper.WriteToLogHelper("Request to SNOW Server : " + URL, LogSubjects.SNOWExtensionTransaction, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper("Request to SNOW Server : " + URL, LogSubjects.REST, LogHelperType.Debug);
 
                 HttpResponseMessage oResponse = _snowHttpClient.GetHttpResponse(URL, true, false);
                 // retryauth stops this from looping when the new token is refused as well.
@@ -384,7 +384,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
 
                 string sXML = oResponse.Content.ReadAsStringAsync().Result;
 
-                FileHelper.WriteToLogHelper("Response xml from SNOW Server : " + sXML, LogSubjects.SNOWExtensionTransaction, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper("Response xml from SNOW Server : " + sXML, LogSubjects.REST, LogHelperType.Debug);
                 if (oResponse.IsSuccessStatusCode)
                 {
                     sXML = sXML.RemoveInvalidXmlChars();
@@ -398,7 +398,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                     sErrorMessage = string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWCLIENTERROR_HTTPRESPONSEMSG), sXML);
                     sErrorMessage += " Reason : " + oResponse.ReasonPhrase;
 
-                    FileHelper.WriteToLogHelper(sErrorMessage, LogSubjects.SNOWExtensionTransaction, LogHelperType.Informational);
+                    FileHelper.WriteToLogHelper(sErrorMessage, LogSubjects.REST, LogHelperType.Informational);
                 }
             }
             catch (Exception ex)
@@ -406,13 +406,13 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 if (ex.HasInnerExceptionOfType(typeof(AuthenticationException)))
                 {
                     _sErrorMessage = BriritorServiceNowConstants.SNOWCLIENTERROR_CERTIFICATERROR;
-                    FileHelper.WriteLogs(_sErrorMessage, _LogWriter, AlfaLogEntryType.Informational);
+                    FileHelper.WriteLogs(_sErrorMessage, _LogWriter, AlfaLogEntryType.INFO);
                 }
 
-                FileHelper.WriteToLogHelper("Response from SNOW Server error : " + ex.GetCombinedMessageFromAllExceptions(), LogSubjects.SNOWExtensionTransaction, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper("Response from SNOW Server error : " + ex.GetCombinedMessageFromAllExceptions(), LogSubjects.REST, LogHelperType.Debug);
             }
 
-            FileHelper.WriteToLogHelper("Response from SNOW Server : " + sRetMessage, LogSubjects.SNOWExtensionTransaction, LogHelperType.Debug);
+            FileHelper.WriteToLogHelper("Response from SNOW Server : " + sRetMessage, LogSubjects.REST, LogHelperType.Debug);
             return sRetMessage;
         }
 
@@ -614,7 +614,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
 
             try
             {
-                FileHelper.WriteToLogHelper("Request to SNOW Server : " + URL, LogSubjects.SNOWExtensionTransaction, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper("Request to SNOW Server : " + URL, LogSubjects.REST, LogHelperType.Debug);
 
                 oHttpResponse = _snowHttpClient.GetHttpResponse(URL, bAppJson, bUseAPIPath);
                 if (oHttpResponse.StatusCode == HttpStatusCode.Unauthorized && !retryauth)
@@ -623,7 +623,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                     oHttpResponse = MakeTableCall(tablename, pagesize, offset, true, bAppJson, bUseAPIPath, IncludeDisplayValue);
                     if (oHttpResponse == null)
                     {
-                        FileHelper.WriteLogs(ExtensionsTr.Translate("Empty response received"), _LogWriter, AlfaLogEntryType.Critical);
+                        FileHelper.WriteLogs(ExtensionsTr.Translate("Empty response received"), _LogWriter, AlfaLogEntryType.ERROR);
                         return null;
                     }
                 }
@@ -633,7 +633,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 {
                     sErrorMessage = oHttpResponse.Content.ReadAsStringAsync().Result + " Reason : " + oHttpResponse.ReasonPhrase;
 
-                    FileHelper.WriteToLogHelper(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWCLIENTERROR_HTTPRESPONSEMSG), sErrorMessage), LogSubjects.SNOWExtensionTransaction, LogHelperType.Informational);
+                    FileHelper.WriteToLogHelper(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWCLIENTERROR_HTTPRESPONSEMSG), sErrorMessage), LogSubjects.REST, LogHelperType.Informational);
                 }
             }
             catch (Exception ex)
@@ -641,14 +641,14 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 if (ex.HasInnerExceptionOfType(typeof(AuthenticationException)))
                 {
                     _sErrorMessage = BriritorServiceNowConstants.SNOWCLIENTERROR_CERTIFICATERROR;
-                    FileHelper.WriteLogs(_sErrorMessage, _LogWriter, AlfaLogEntryType.Informational);
+                    FileHelper.WriteLogs(_sErrorMessage, _LogWriter, AlfaLogEntryType.INFO);
                 }
 
-                FileHelper.WriteToLogHelper("Response from SNOW Server error : " + ex.GetCombinedMessageFromAllExceptions(), LogSubjects.SNOWExtensionTransaction, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper("Response from SNOW Server error : " + ex.GetCombinedMessageFromAllExceptions(), LogSubjects.REST, LogHelperType.Debug);
             }
 
             // After an exception the result is null, which callers treat as an empty response.
-            FileHelper.WriteToLogHelper($"Response from SNOW Server : {oHttpResponse}", LogSubjects.SNOWExtensionTransaction, LogHelperType.Debug);
+            FileHelper.WriteToLogHelper($"Response from SNOW Server : {oHttpResponse}", LogSubjects.REST, LogHelperType.Debug);
             return oHttpResponse;
         }
 
@@ -667,14 +667,14 @@ namespace Briritor.Extensions.ServiceNowDataGetter
 
             try
             {
-                FileHelper.WriteToLogHelper("Request to SNOW Server : " + URL, LogSubjects.SNOWExtensionTransaction, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper("Request to SNOW Server : " + URL, LogSubjects.REST, LogHelperType.Debug);
 
                 HttpResponseMessage oHttpResponse = _snowHttpClient.GetHttpResponse(URL, false, false);
-                FileHelper.WriteToLogHelper($"Response from SNOW Server : {oHttpResponse}", LogSubjects.SNOWExtensionTransaction, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper($"Response from SNOW Server : {oHttpResponse}", LogSubjects.REST, LogHelperType.Debug);
 
                 string sXML = oHttpResponse.Content.ReadAsStringAsync().Result;
 
-                FileHelper.WriteToLogHelper("Response xml from SNOW Server : " + sXML, LogSubjects.SNOWExtensionTransaction, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper("Response xml from SNOW Server : " + sXML, LogSubjects.REST, LogHelperType.Debug);
                 if (oHttpResponse.IsSuccessStatusCode)
                 {
                     sXML = sXML.RemoveInvalidXmlChars();
@@ -693,7 +693,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                     sErrorMessage = string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWCLIENTERROR_HTTPRESPONSEMSG), GetNodeFromXML(sXML, "error"));
                     sErrorMessage += " Reasons : " + oHttpResponse.ReasonPhrase;
 
-                    FileHelper.WriteToLogHelper(sErrorMessage, LogSubjects.SNOWExtensionTransaction, LogHelperType.Informational);
+                    FileHelper.WriteToLogHelper(sErrorMessage, LogSubjects.REST, LogHelperType.Informational);
                 }
             }
             catch (Exception ex)
@@ -701,13 +701,13 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 if (ex.HasInnerExceptionOfType(typeof(AuthenticationException)))
                 {
                     _sErrorMessage = BriritorServiceNowConstants.SNOWCLIENTERROR_CERTIFICATERROR;
-                    FileHelper.WriteLogs(_sErrorMessage, _LogWriter, AlfaLogEntryType.Informational);
+                    FileHelper.WriteLogs(_sErrorMessage, _LogWriter, AlfaLogEntryType.INFO);
                 }
 
-                FileHelper.WriteToLogHelper("Response from SNOW Server error : " + ex.GetCombinedMessageFromAllExceptions(), LogSubjects.SNOWExtensionTransaction, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper("Response from SNOW Server error : " + ex.GetCombinedMessageFromAllExceptions(), LogSubjects.REST, LogHelperType.Debug);
             }
 
-            FileHelper.WriteToLogHelper($"GetMultiCalStatus() set total record count as {lSNOWRecordCount}", LogSubjects.SNOWExtensionTransaction, LogHelperType.Debug);
+            FileHelper.WriteToLogHelper($"GetMultiCalStatus() set total record count as {lSNOWRecordCount}", LogSubjects.REST, LogHelperType.Debug);
 
         }
 
@@ -733,7 +733,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(ExtensionsTr.Translate("Error while reading the ServiceNow response"), _LogWriter, AlfaLogEntryType.Critical, ex);
+                FileHelper.WriteLogs(ExtensionsTr.Translate("Error while reading the ServiceNow response"), _LogWriter, AlfaLogEntryType.ERROR, ex);
             }
 
             return sValue;
@@ -771,7 +771,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(ExtensionsTr.Translate("Error while reading the ServiceNow response"), _LogWriter, AlfaLogEntryType.Critical, ex);
+                FileHelper.WriteLogs(ExtensionsTr.Translate("Error while reading the ServiceNow response"), _LogWriter, AlfaLogEntryType.ERROR, ex);
             }
 
             return sOutputString;

@@ -39,7 +39,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 return oErrState;
             }
 
-            oErrState.Error = AppError.Question;
+            oErrState.Error = AppError.Warning;
             oErrState.Message = ExtensionsTr.Translate("Modifying an existing ServiceNow ADIF scheme using the ServiceNow Import Assistant may make the ADIF scheme unusable. Are you sure that you want to modify the ADIF scheme via the ServiceNow Import Assistant?");
 
             return oErrState;
@@ -558,8 +558,8 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             AlfaDataSet oDataSet = Cntx.CreateDataSet();
             bool bAllColUnitlCheck = oExeInst.bIncludeAllColumns;
             oDataSet.AddColumn(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNNAME), AlfaValueType.String, false);
-            oDataSet.AddColumn(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNREQUIRED), AlfaValueType.Bool, false);
-            oDataSet.AddColumn(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNNETCHANGE), AlfaValueType.Bool, false);
+            oDataSet.AddColumn(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNREQUIRED), AlfaValueType.Boolean, false);
+            oDataSet.AddColumn(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNNETCHANGE), AlfaValueType.Boolean, false);
             oDataSet.AddColumn(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNTYPE), AlfaValueType.String, false);
             oDataSet.AddColumn(ExtensionsTr.Tr(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNSIZE), AlfaValueType.Integer, false);
             _iColIndexName = oDataSet.GetColIndex(BriritorServiceNowConstants.SCHEMAEDIT_COLUMNNAME);
@@ -690,7 +690,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             }
             catch (Exception oEX)
             {
-                Briritor.Extensions.Helpers.FileHelper.WriteLogs(oEX.GetCombinedMessageFromAllExceptions(), null, AlfaLogEntryType.Error);
+                Briritor.Extensions.Helpers.FileHelper.WriteLogs(oEX.GetCombinedMessageFromAllExceptions(), null, AlfaLogEntryType.ERROR);
             }
 
             AlfaAccessibility acc = CommonUtils.GetAccessibility(Cntx);
@@ -1257,7 +1257,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             {
                 string sColValue = bs[i].GetString(_iColIndexName);
                 string sReqIcon = GetRequiredIconText(oExistingSnowDetails, sColValue);
-                dsSchemaColumn.CreateCellInfo(i, _iColIndexName, AlfaDataSetColSubType.HTML).Data = sReqIcon;
+                dsSchemaColumn.CreateCellInfo(i, _iColIndexName, AlfaDataSetColSubType.None).Data = sReqIcon;
                 lstExistingCols.Add(sColValue);
             }
 
@@ -1283,7 +1283,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 rDataRow.IsSelectable = false;
                 rDataRow.IsReadOnly = true;
                 string sReqIcon = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.Available);
-                dsSchemaColumn.CreateCellInfo(++iRowIdx, _iColIndexName, AlfaDataSetColSubType.HTML).Data = sReqIcon;
+                dsSchemaColumn.CreateCellInfo(++iRowIdx, _iColIndexName, AlfaDataSetColSubType.None).Data = sReqIcon;
             });
 
             return bs;

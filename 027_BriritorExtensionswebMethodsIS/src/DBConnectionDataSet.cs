@@ -45,7 +45,7 @@ namespace Briritor.Extensions.webMethodsIS
             {
                 // Any failure, including a missing base reference, is shown as an alert on the
                 // page instead of being thrown to the caller.
-                anObject.ErrorState.Set(aEx, AppError.eAlert);
+                anObject.ErrorState.Set(aEx, AppError.Error);
             }
         }
 

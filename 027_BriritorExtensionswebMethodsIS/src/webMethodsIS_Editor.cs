@@ -39,7 +39,7 @@ namespace Briritor.Extensions.webMethodsIS
             }
             catch (Exception aEx)
             {
-                aView.ErrorState.Set(aEx, AppError.eAlert);
+                aView.ErrorState.Set(aEx, AppError.Error);
             }
         }
 

@@ -74,16 +74,16 @@ namespace SolnoLor
 						AlfaADIFDesigner aADIFDesigner = GetDesigner(ev);
 						aADIFDesigner.ExecuteEvent(ev);
 						HandleDesignerResponse(aADIFDesigner, ev);
-						ev.Type = PresentationEventType.Undefined;
+						ev.Type = PresentationEventType.None;
 						break;
 					}
-					case PresentationEventType.AsOnDblClick:
+					case PresentationEventType.DoubleClick:
 					case PresentationEventType.AsOnClientExpand:
 					{
 						AlfaADIFDesigner aADIFDesigner = GetDesigner(ev);
 						aADIFDesigner.ToggleNode(ev);
 						HandleDesignerResponse(aADIFDesigner, ev);
-						ev.Type = PresentationEventType.Undefined;
+						ev.Type = PresentationEventType.None;
 						break;
 					}
                     // The type is reset before the answer is checked, so a "no" answer also ends
@@ -95,7 +95,7 @@ namespace SolnoLor
 						// break untouched.
 						if (string.IsNullOrEmpty(cmd))
 							break;
-						ev.Type = PresentationEventType.Undefined;
+						ev.Type = PresentationEventType.None;
 						if (ev.Result != "yes")
 							return;
 						switch (cmd)
@@ -123,7 +123,7 @@ namespace SolnoLor
 						}
 						break;
 					}
-					case PresentationEventType.ExecuteMenuCommand:
+					case PresentationEventType.Explorer_MenuCmd:
 					{
 						AlfaADIFDesigner aADIFDesigner = GetDesigner(ev);
 						HandleExplorerMenuEvent(aADIFDesigner, ev);
@@ -273,7 +273,7 @@ namespace SolnoLor
 				case "CmShowClassDocumentation":
 					aDesigner.PreprocessEvent(ev);
 
-					var evUrl = new PresentationEvent { Type = PresentationEventType.ShowArbitraryPage, SubType = ButtonOperation.OpenHref, Arg = ev.Arg, NewTab = 1 };
+					var evUrl = new PresentationEvent { Type = PresentationEventType.ShowView_NavigateToUrl, SubType = ButtonOperation.OpenUrl, Arg = ev.Arg, NewTab = 1 };
 					PutEventIntoResponce(evUrl);
 					break;
 
@@ -284,7 +284,7 @@ namespace SolnoLor
 					var msg = aDesigner.GetCommandPrompt(cmd);
 					if (!string.IsNullOrEmpty(msg))
 					{
-						ev.Type = PresentationEventType.ShowMessage;
+						ev.Type = PresentationEventType.Message_Show;
 						ev.EventMessage = new EventMessage(msg, MessageType.Question, MessageBoxButtons.YesNo);
 						var message = CreateMessageFormFromEvent(ev);
 						message.Attributes["cmd"] = cmd;
@@ -303,7 +303,7 @@ namespace SolnoLor
 					break;
 
 				case "CmCreateXMLImportSetFromFile":
-					var btnXml = new AlfaButton(ButtonOperation.DownloadUploadFile);
+					var btnXml = new AlfaButton(ButtonOperation.DownloadFile);
 					btnXml.MultiSelect = false;
 					ev.ActionInfo = new AlfaActionInfo(btnXml);
 					ev.FileExt = ".xml";
@@ -313,7 +313,7 @@ namespace SolnoLor
 					break;
 
 				case "CmCreateJSONImportSetFromFile":
-					var btnJson = new AlfaButton(ButtonOperation.DownloadUploadFile);
+					var btnJson = new AlfaButton(ButtonOperation.DownloadFile);
 					btnJson.MultiSelect = false;
 					ev.ActionInfo = new AlfaActionInfo(btnJson);
 					ev.FileExt = ".json";
@@ -323,7 +323,7 @@ namespace SolnoLor
 					break;
 
 				case "CmCreateImportEntryFromFile":
-					var btnEntry = new AlfaButton(ButtonOperation.DownloadUploadFile);
+					var btnEntry = new AlfaButton(ButtonOperation.DownloadFile);
 					btnEntry.MultiSelect = false;
 					ev.ActionInfo = new AlfaActionInfo(btnEntry);
 					// The accepted extensions here must match the list checked in UploadFiles.
@@ -334,7 +334,7 @@ namespace SolnoLor
 					break;
 
 				case "CmCreateFileImportSetFromDirectory":
-					var btnMulti = new AlfaButton(ButtonOperation.DownloadUploadFile);
+					var btnMulti = new AlfaButton(ButtonOperation.DownloadFile);
 					// The only upload that allows several files at once.
 					btnMulti.MultiSelect = true;
 					ev.ActionInfo = new AlfaActionInfo(btnMulti);
@@ -368,7 +368,7 @@ namespace SolnoLor
 					}
 					else
 					{
-						ev.Type = PresentationEventType.ShowMessage;
+						ev.Type = PresentationEventType.Message_Show;
 						// The command is kept in Arg and in the form's cmd attribute, so the
 						// confirmation can dispatch it.
 						ev.Arg = cmd;
@@ -397,8 +397,8 @@ namespace SolnoLor
 			newURL = "./DesignTest.aspx" + AlfaUrlManager.EncryptUrlDataString(newURL);
 
 			PresentationEvent ev4 = new PresentationEvent();
-			ev4.Type = PresentationEventType.ShowArbitraryPage;
-			ev4.SubType = ButtonOperation.OpenHref;
+			ev4.Type = PresentationEventType.ShowView_NavigateToUrl;
+			ev4.SubType = ButtonOperation.OpenUrl;
 			ev4.Arg = newURL;
 			ev4.NewTab = 1;
 			PutEventIntoResponce(ev4);
@@ -417,8 +417,8 @@ namespace SolnoLor
 			newURL = "./DesignTest.aspx" + AlfaUrlManager.EncryptUrlDataString(newURL);
 
 			PresentationEvent ev4 = new PresentationEvent();
-			ev4.Type = PresentationEventType.ShowArbitraryPage;
-			ev4.SubType = ButtonOperation.OpenHref;
+			ev4.Type = PresentationEventType.ShowView_NavigateToUrl;
+			ev4.SubType = ButtonOperation.OpenUrl;
 			ev4.Arg = newURL;
 			ev4.NewTab = 1;
 			PutEventIntoResponce(ev4);
@@ -426,7 +426,7 @@ namespace SolnoLor
 
 		private void PrepareFileUpload(PresentationEvent ev, bool bMultiSelect)
 		{
-			var btnExport = new AlfaButton(ButtonOperation.DownloadUploadFile);
+			var btnExport = new AlfaButton(ButtonOperation.DownloadFile);
 			btnExport.MultiSelect = bMultiSelect;
 			ev.ActionInfo = new AlfaActionInfo(btnExport);
 			ev.FileExt = ".xml";

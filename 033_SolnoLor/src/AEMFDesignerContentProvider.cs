@@ -57,7 +57,7 @@ namespace SolnoLor
                 // null for other senders.
                 switch (ev.Type)
                 {
-                    case PresentationEventType.ShowEditor:
+                    case PresentationEventType.Editor_Show:
                     case PresentationEventType.ShowProperties:
                         {
                             WebDesignerBase d = GetDesigner(ev);
@@ -99,7 +99,7 @@ namespace SolnoLor
                                 // confirms, because they replace or change the loaded model.
                                 case "CmReadFromFile":
                                 case "CmMergeFromFile":
-                                    uploadBtn = new AlfaButton(ButtonOperation.Import);
+                                    uploadBtn = new AlfaButton(ButtonOperation.ImportFile);
                                     uploadBtn.MultiSelect = false;
                                     ev.ActionInfo = new AlfaActionInfo(uploadBtn);
                                     ev.FileExt = ".xml";
@@ -191,7 +191,7 @@ namespace SolnoLor
                     designerA.ExecuteMenuCommand(cmd, ev);
                     if (designerA.State.Exception != null)
                     {
-                        ev.Type = PresentationEventType.ShowMessage;
+                        ev.Type = PresentationEventType.Message_Show;
                         ev.EventMessage = new EventMessage(designerA.State.Exception);
                         CreateMessageFormFromEvent(ev);
                         return;
@@ -247,7 +247,7 @@ namespace SolnoLor
                     return;
 
                 case "CmMergeFromFiles":
-                    AlfaButton uploadBtn = new AlfaButton(ButtonOperation.Import);
+                    AlfaButton uploadBtn = new AlfaButton(ButtonOperation.ImportFile);
                     uploadBtn.MultiSelect = true;
                     ev.ActionInfo = new AlfaActionInfo(uploadBtn);
                     ev.FileExt = ".xml";
@@ -292,7 +292,7 @@ namespace SolnoLor
                     }
                     else
                     {
-                        ev.Type = PresentationEventType.ShowMessage;
+                        ev.Type = PresentationEventType.Message_Show;
                         // The command is also kept in Arg, so it is still available when the
                         // confirmation returns.
                         ev.Arg = cmd;

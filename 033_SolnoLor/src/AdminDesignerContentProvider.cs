@@ -76,14 +76,14 @@ namespace SolnoLor
                         HandleDesignerResponse(designer, ev);
                         ev.Type = PresentationEventType.None;
                         break;
-                    case PresentationEventType.TreeClick:
-                    case PresentationEventType.TreeDoubleClick:
+                    case PresentationEventType.Explorer_SelectNode:
+                    case PresentationEventType.DoubleClick:
                         designer = GetDesigner(ev);
                         designer.ToggleNode(ev);
                         HandleDesignerResponse(designer, ev);
                         ev.Type = PresentationEventType.None;
                         break;
-                    case PresentationEventType.CallDesignerMenuCommand:
+                    case PresentationEventType.Explorer_MenuCmd:
                         // A menu command only runs once the user has confirmed it; any answer
                         // other than "yes" just consumes the event.
                         string cmd = ev.XmlAttributes["cmd"];
@@ -192,7 +192,7 @@ namespace SolnoLor
                     string prompt = aDesigner.GetCommandPrompt(cmd);
                     if (!String.IsNullOrEmpty(prompt))
                     {
-                        ev.Type = PresentationEventType.AlertMessage;
+                        ev.Type = PresentationEventType.Message_Show;
                         ev.EventMessage = new EventMessage(prompt, MessageType.Question, QuanoLix.MessageBoxButtons.YesNo);
                         var messageBox = CreateMessageFormFromEvent(ev);
                         messageBox.Attributes["cmd"] = cmd;
@@ -239,7 +239,7 @@ namespace SolnoLor
 					aDesigner.ExecuteMenuCommand(cmd, ev);
 					if(!String.IsNullOrEmpty(ev.Message))   // Problem found on execution
 					{
-                        ev.Type = PresentationEventType.AlertMessage;
+                        ev.Type = PresentationEventType.Message_Show;
                         ev.EventMessage = new EventMessage(ev.Message, MessageType.Question, QuanoLix.MessageBoxButtons.YesNo);
                         MessageForm messageBox = CreateMessageFormFromEvent(ev);
                         messageBox.Attributes["cmd"] = cmd;

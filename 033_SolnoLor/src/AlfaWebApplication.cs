@@ -140,7 +140,7 @@ namespace SolnoLor
         private static bool _bReady = false;
         private static bool _bEmbWebServer = false;
 
-        private static AlfaWebAppMode _appMode = AlfaWebAppMode.Unknown;
+        private static AlfaWebAppMode _appMode = AlfaWebAppMode.View;
 
         private static string _binPath = string.Empty;
 
@@ -808,21 +808,21 @@ namespace SolnoLor
                 // failing startup.
                 if (string.IsNullOrWhiteSpace(base64KeyStr))
                 {
-                    LogHelper.WriteError(LogSubjects.RestApi, "ApiJwtBase64Key - wrong definition or empty" + Environment.NewLine + "API access disabled");
+                    LogHelper.WriteError(LogSubjects.REST, "ApiJwtBase64Key - wrong definition or empty" + Environment.NewLine + "API access disabled");
                     Alias.Enable_REST_API_v2=false;
                 }
                 else
                 {
                     try
                     {
-                        LogHelper.WriteDebug(LogSubjects.RestApi, "ApiJwtBase64Key : (defined)");
+                        LogHelper.WriteDebug(LogSubjects.REST, "ApiJwtBase64Key : (defined)");
                         // Convert.FromBase64String throws FormatException on malformed input, and
                         // the catch below then disables the REST API v2.
                         var jwtKeyByteArray = Convert.FromBase64String(base64KeyStr);
 
                         if (jwtKeyByteArray.Length == 0)
                         {
-                            LogHelper.WriteError(LogSubjects.RestApi, "ApiJwtBase64Key - wrong definition or empty" + Environment.NewLine + "API access disabled");
+                            LogHelper.WriteError(LogSubjects.REST, "ApiJwtBase64Key - wrong definition or empty" + Environment.NewLine + "API access disabled");
                             Alias.Enable_REST_API_v2 = false;
                         }
                         else
@@ -833,7 +833,7 @@ namespace SolnoLor
                             // ApiJwtBase64Key.
                             if (jwtKeyByteArray.Length < 16)
                             {
-                                LogHelper.WriteError(LogSubjects.RestApi,
+                                LogHelper.WriteError(LogSubjects.REST,
                                     $"ApiJwtBase64Key - wrong definition. The encryption algorithm 'HS512' " +
                                     $"requires a key size of at least '{rfc7518HmacShaMinKeySizeInBits}' bits. " +
                                     Environment.NewLine + "API access disabled");
@@ -845,7 +845,7 @@ namespace SolnoLor
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteError(LogSubjects.RestApi, $"ApiJwtBase64Key Exception: {ex.Message} " +
+                        LogHelper.WriteError(LogSubjects.REST, $"ApiJwtBase64Key Exception: {ex.Message} " +
                                                                                    "(Wrong encoding)" + Environment.NewLine +"API access disabled", ex);
                         Alias.Enable_REST_API_v2 = false;
                     }
@@ -920,7 +920,7 @@ namespace SolnoLor
                 // Only a local alias is accepted. A remote alias is rejected before any connection
                 // is opened.
                 if (anAlias.IsRemote)
-                    throw new AlfaSystemException(AlfaError.INVALID_FUNCTION_PARAMETER);
+                    throw new AlfaSystemException(AlfaError.INVALID_PARAM_VALUE_ERROR);
 
                 LogHelper.WriteDebug(LogSubjects.WebApplication, "Open Main Model Source");
                 _mainMS = CreateLocalModelSource(anAlias);
@@ -929,7 +929,7 @@ namespace SolnoLor
                 Tr.InitRuntimeTranslation(_mainMS);
                 Tr.InitDesignTemplatesRuntimeTranslation(_mainMS);
                 _mainMS.SetDefaultCulture();
-                AlfaRunTimeEnv.AlfaMode = AlfaMode.FrontEnd;
+                AlfaRunTimeEnv.AlfaMode = AlfaMode.Web;
                 AlfaRunTimeEnv.ModelSource = _mainMS;
                 AlfaRunTimeEnv.Alias = anAlias;
                 _mainMS.ViewManager.UseViewMap = true;
@@ -970,7 +970,7 @@ namespace SolnoLor
                 _productInfo = _mainMS.EnvOptions.ProductInfo.GetProductFullVersionText(_mainMS, bShowProductVersion, true);
 
                 _mainMS.EventManager.CheckTerminatedEvents();
-                if (anAlias.LogConfig.IsEnabled(LogSubjects.ExtendedPassword))
+                if (anAlias.LogConfig.IsEnabled(LogSubjects.ResetPassword))
                 {
                     try
                     {
@@ -979,7 +979,7 @@ namespace SolnoLor
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteError(LogSubjects.Events, Tr.Translate("Register Monitoring Event"), ex);
+                        LogHelper.WriteError(LogSubjects.Event, Tr.Translate("Register Monitoring Event"), ex);
                     }
                 }
 
@@ -991,7 +991,7 @@ namespace SolnoLor
                 // The ready flag is set before the licence, extensions and AzureAD table steps. If
                 // one of them throws, the catch below resets it to false.
                 SetReadyState(true);
-                _mainMS.AlfaProduct = AlfaProducts.FULL;
+                _mainMS.AlfaProduct = AlfaProducts.WebApplication;
                 LogHelper.WriteDebug(LogSubjects.WebApplication, "Initialize FenlaNex");
 
 
@@ -1163,7 +1163,7 @@ namespace SolnoLor
 
         private static void InitPlatformEnvironement()
         {
-            AlfaRunTimeEnv.AlfaMode = AlfaMode.FrontEnd;
+            AlfaRunTimeEnv.AlfaMode = AlfaMode.Web;
             AlfaRunTimeEnv.WebRuntimePhysDir = WebDirectory.RuntimeDirectoryPhysicalPath + "\\";
         }
 
@@ -1225,7 +1225,7 @@ namespace SolnoLor
                     newMS = CreateLocalModelSource(myAlias);
                     Tr.InitRuntimeTranslation(newMS);
                     Tr.InitDesignTemplatesRuntimeTranslation(newMS);
-                    _mainMS.AlfaProduct = AlfaProducts.FULL;
+                    _mainMS.AlfaProduct = AlfaProducts.WebApplication;
                     AlfaRunTimeEnv.InitFenlaNex(newMS);
                     newMS.SetDefaultCulture();
                     AlfaRunTimeEnv.ModelSource = newMS;
@@ -1433,7 +1433,7 @@ namespace SolnoLor
                                 var subSession = (SubSession)enumerator.Value;
                                 // Only non-design-test sub-sessions whose model source is EXPAND
                                 // count toward the limit.
-                                if ( !subSession.DesignTest && subSession.ModelSource?.AlfaProduct == AlfaProducts.EXPAND )
+                                if ( !subSession.DesignTest && subSession.ModelSource?.AlfaProduct == AlfaProducts.ExpandWindows )
                                     count++;
                             }
                         }

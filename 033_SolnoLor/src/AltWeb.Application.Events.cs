@@ -9,7 +9,6 @@ using AlfaCore;
 using QuanoLix;
 using TelbeVo;
 using PrideRen;
-using CyriZa;
 
 namespace SolnoLor
 {
@@ -37,7 +36,7 @@ namespace SolnoLor
 				{
 					but = new AlfaButton();
 					but.Type = AlfaButtonType.PresentationManager;
-					but.Operation = ButtonOperation.ShowFile;
+					but.Operation = ButtonOperation.OpenDocument;
 					but.Tag1 = dataCaptureInfo;
 					ev = new PresentationEvent(ao, PresentationEventType.ShowFileEvent);
 					ev.ActionInfo = new AlfaActionInfo(but);
@@ -56,13 +55,13 @@ namespace SolnoLor
 						PresentationManager.PendingEvent = new PresentationEvent(ao, but);
 						PresentationManager.PendingEvent.FileExt = adifBut.File;
 						PresentationManager.PendingEvent.SenderControl = ev.SenderControl;
-						ev.Type = PresentationEventType.NoAction;
+						ev.Type = PresentationEventType.None;
 					}
 					else
 					{
 						needView = true;
 						bool needShowMsg = (!string.IsNullOrEmpty(ev.Message) && ev.Type == PresentationEventType.CustomActionEvent);
-						ev.Type = PresentationEventType.NoAction;
+						ev.Type = PresentationEventType.None;
 						if(ev.PreviousEvent != null && ev.PreviousEvent.Type == PresentationEventType.RowClicked)
 						{
 							if(ev.PreviousEvent.SenderControl != null && ev.PreviousEvent.SenderControl is AlfaControl) ///Se personifica el AlfaControl (que puede no ser un AlfaForm)
@@ -140,7 +139,7 @@ namespace SolnoLor
 						AlfaButton but = new AlfaButton();
 						but.Name = PresentationEventType.AdifExport.ToString();
 						but.Type = AlfaButtonType.PresentationManager;
-						but.Operation = ButtonOperation.ShowFile;
+						but.Operation = ButtonOperation.OpenDocument;
 						ev = new PresentationEvent(ao, PresentationEventType.ShowFileEvent);
 						ev.ActionInfo = new AlfaActionInfo(but);
 						ev.ActionInfo.ResultFile = fileName;
@@ -158,7 +157,7 @@ namespace SolnoLor
 					b.Operation = ButtonOperation.UploadFile;
 					PresentationManager.PendingEvent = new PresentationEvent(ap, b);
 					PresentationManager.PendingEvent.FileExt = "";//No acepta aún tipo de archivo
-					ev.Type = PresentationEventType.NoAction;
+					ev.Type = PresentationEventType.None;
 					ev.NeedRescan = false;
 					break;
 			}///switch type
@@ -316,7 +315,7 @@ namespace SolnoLor
 			AlfaWizard wizard = (current is AlfaWizard ? current as AlfaWizard : null);
 			string jsVarName = ev.XmlAttributes["js_var_name"];
 			
-			ev.Type = (current is AlfaWizard ? (ok ? PresentationEventType.NextWizard : PresentationEventType.PrevWizard) : PresentationEventType.EndEdit);
+			ev.Type = (current is AlfaWizard ? (ok ? PresentationEventType.Wizard_Forward : PresentationEventType.Wizard_Back) : PresentationEventType.EndEdit);
 			//Grid fix for grid (it is not treated as other generic editors to be placed as immediate child of the view
 			if(ok)
 			{
@@ -329,7 +328,7 @@ namespace SolnoLor
 			//Hemos de salir tb si está pendiente continuación del wizard
 			if(!(ev.Type != PresentationEventType.GoOnWizard &&
 			ev.Type != PresentationEventType.GoOnTaskWizard &&
-			ev.Type != PresentationEventType.FinishWizard) ||
+			ev.Type != PresentationEventType.Wizard_Close) ||
 			ev.Type == PresentationEventType.ProjectViewRequested)
 			{
 				ObjectViewInplaceEditHelper.SetInplaceMessageEvent(ev);

@@ -13,7 +13,7 @@ namespace SolnoLor
         {
             AddRestoreLastFocusedScript();
             var js_var_name = ev.XmlAttributes["js_var_name"];
-            if (ev.ActionInfo?.Operation == ButtonOperation.OPERATION_USER_ID + 7)
+            if (ev.ActionInfo?.Operation == ButtonOperation.None + 7)
                 return null;
 
             if (ev.Sender is AlfaPresentationApp)
@@ -74,7 +74,7 @@ namespace SolnoLor
 
             if (aView == null) {
                 AlfaException e = new AlfaException(Tr.Translate("CurrentObject is neither AlfaWizard nor AlfaView"));
-                LogHelper.WriteDebug(LogSubjects.EXCEPTION, "aView object is null", e, false);
+                LogHelper.WriteDebug(LogSubjects.Exception, "aView object is null", e, false);
                 throw e;
             }
 
@@ -138,7 +138,7 @@ namespace SolnoLor
             if (aView == null)
             {
                 AlfaException e = new AlfaException(Tr.Translate("CurrentObject is neither AlfaWizard nor AlfaView"));
-                LogHelper.WriteDebug(LogSubjects.EXCEPTION, "aView object is null", e, false);
+                LogHelper.WriteDebug(LogSubjects.Exception, "aView object is null", e, false);
                 throw e;
             }
 
@@ -403,11 +403,11 @@ namespace SolnoLor
                         }
                     }
                     else
-                        LogHelper.WriteDebug(LogSubjects.DEBUG_INFO, "ShowADIFLog - The reference to read the ADIF log from has not been found.", null, false);
+                        LogHelper.WriteDebug(LogSubjects.Debug, "ShowADIFLog - The reference to read the ADIF log from has not been found.", null, false);
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DEBUG_INFO, ex.Message, ex, false);
+                    LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex, false);
                 }
 
                 if (!System.IO.File.Exists(filePath))
@@ -452,7 +452,7 @@ namespace SolnoLor
 
             switch (ev.Type)
             {
-                case PresentationEventType.TABPAGE_CHANGE:
+                case PresentationEventType.CTRL_Tab_SelectPage:
                     SwitchViewPage(aView, ev);
                     break;
 
@@ -551,7 +551,7 @@ namespace SolnoLor
 
             AddAutomatedHelpToClent();
 
-            if (aView.ViewType == AlfaViewType.MODAL_DIALOG)
+            if (aView.ViewType == AlfaViewType.EmbeddedDialog)
                 CheckForSecondaryViews();
 
             CheckFeedbackForSameObject(true);

@@ -276,14 +276,14 @@ namespace SolnoLor
                     v.PreparePicture(ctrl, (AlfaPicValue)d);
 
                     PresentationEvent ev = new PresentationEvent();
-                    ev.Type = PresentationEventType.OpenLink;
+                    ev.Type = PresentationEventType.Navigate_ExternalUrl;
                     ev.Arg = AlfaRunTimeEnv.GetTmpRelFilePath(ctrl.Picture);
                     PutEventIntoResponce(ev);
                 }
                 catch (Exception ex)
                 {
                     PresentationEvent evMessage = new PresentationEvent();
-                    evMessage.Type = PresentationEventType.FormattedMessage;
+                    evMessage.Type = PresentationEventType.Message_Show;
                     evMessage.EventMessage = new EventMessage(ex);
                     CreateMessageFormFromEvent(evMessage);
                     return;
@@ -361,14 +361,14 @@ namespace SolnoLor
                     ctrl.UserData = arrFiles;
 
                     PresentationEvent ev = new PresentationEvent();
-                    ev.Type = PresentationEventType.OpenLink;
+                    ev.Type = PresentationEventType.Navigate_ExternalUrl;
                     ev.Arg = FilePicker.GetFileNamesStringForEdit(arrFiles);
                     PutEventIntoResponce(ev);
                 }
                 catch (Exception ex)
                 {
                     PresentationEvent evMessage = new PresentationEvent();
-                    evMessage.Type = PresentationEventType.FormattedMessage;
+                    evMessage.Type = PresentationEventType.Message_Show;
                     evMessage.EventMessage = new EventMessage(ex);
                     CreateMessageFormFromEvent(evMessage);
                     return;
@@ -488,7 +488,7 @@ namespace SolnoLor
             }
             else if (!string.IsNullOrEmpty(dlg.ViewHelpUrl))
             {
-                ev.Type = PresentationEventType.OpenLink;
+                ev.Type = PresentationEventType.Navigate_ExternalUrl;
                 ev.SubType = ButtonOperation.Open;
                 ev.Arg = dlg.ViewHelpUrl;
                 ev.NewTab = 1; // Always open in new tab
@@ -535,7 +535,7 @@ namespace SolnoLor
             if (isNotSimpleTrJump)
             {
                 view.XmlDocumentTrToPrimary = ev.XmlDocument;
-                ev.Type = PresentationEventType.LngDataTrToPrimaryValue;
+                ev.Type = PresentationEventType.ChangeDataCultureCheckTrToPrimary;
                 PresentationManager.HandleEvent(ev);
                 HandlePresentationManagerResponse(ev);
             }
@@ -604,9 +604,9 @@ namespace SolnoLor
                 AlfaReference cellRef = row.Reference;
                 switch (cellInfo.LinkFilter.LinkType)
                 {
-                    case AlfaViewType.NavView:
+                    case AlfaViewType.Navigation:
                     case AlfaViewType.ReportView:
-                    case AlfaViewType.UpdView:
+                    case AlfaViewType.EditView:
                         if (cellInfo.Reference != null && !cellInfo.Reference.IsEmpty)
                             cellRef = cellInfo.Reference;
                         // A report view opens even without a reference; the other view types need
@@ -638,13 +638,13 @@ namespace SolnoLor
                                 #endregion
                             }
 
-                            ev.Type = PresentationEventType.OpenLink;
+                            ev.Type = PresentationEventType.Navigate_ExternalUrl;
                             ev.SubType = ButtonOperation.Open;
                             ev.SetEventTab(ev.XmlAttributes["keys"]);
                             ev.Arg = ControlRenderingHelper.CreateViewNavigationLink(this, "Application.aspx", actInf, ev.NewTab, null);
                         }
                         break;
-                    case AlfaViewType.UpdateView:
+                    case AlfaViewType.Edit:
                         AlfaReference primRef = row.Reference;
                         if(cellInfo.LinkFilter.Name == "NAVIGATETORESOLUTION")
                         {
@@ -665,7 +665,7 @@ namespace SolnoLor
                         // Null tells the caller the response has already been produced.
                         ev = null;
                         break;
-                    case AlfaViewType.DataGathering:
+                    case AlfaViewType.GuidedData:
                         AlfaReference refDg = row.Reference;
                         if (cellInfo.LinkFilter.Name == "NAVIGATETORESOLUTION")
                         {
@@ -709,7 +709,7 @@ namespace SolnoLor
                 // event into a message.
                 PreprocessDataSetEvent(dsPresentationObject, ev);
                 DataSetControl.HandleSubmittedEvent(this, dsPresentationObject, ev);
-                if (ev.Type == PresentationEventType.FormattedMessage)
+                if (ev.Type == PresentationEventType.Message_Show)
                     CreateMessageFormFromEvent(ev);
             }
             else

@@ -9,7 +9,6 @@ using System.Web;
 using QuanoLix;
 using Newtonsoft.Json;
 using AlfaCore;
-using ZalveDor;
 using PrideRen;
 using PrideRen.Bi;
 using PrideRen.OpenLM;
@@ -47,9 +46,9 @@ namespace SolnoLor
 				if (ev == null) return;
 				// These event types are deliberately dropped without a response. A Refresh button
 				// with no sender is also ignored here.
-				if (ev.Type == PresentationEventType.DragAndDrop) { return; }
+				if (ev.Type == PresentationEventType.DropExternalObject) { return; }
 				else if (ev.Type == PresentationEventType.DataDropOnNonJavaEnabledBrowser) { return; }
-				else if (ev.Type == PresentationEventType.Button && ev.SubType == ButtonOperation.Refresh && ev.Sender == null) return;
+				else if (ev.Type == PresentationEventType.Action && ev.SubType == ButtonOperation.Refresh && ev.Sender == null) return;
 
 				// Handle login and password change
 				else if (ev.Type == PresentationEventType.ChangePassword)
@@ -78,7 +77,7 @@ namespace SolnoLor
 					PutEventIntoResponce(ev);
 					return;
 				}
-				else if (ev.Type == PresentationEventType.AcknowledgeUsageTerms)
+				else if (ev.Type == PresentationEventType.UsageTermsAknowledged)
 				{
 					// First, we need to set data source status from AppContext
 					CheckModelSourceStatus();
@@ -96,10 +95,10 @@ namespace SolnoLor
 					// set the password. The logic differs from the above one, but at least it replaces the old logic
 					// used in AlfaWebPart when the scripts of "password expired" or "temporary password" are used in AlfaWeb or
 					// AlfaSCM. This event was added in version 4.2 to simplify the integration.
-					case PresentationEventType.ChangePasswordCompleted: ChangePassword(ev); PutEventIntoResponce(ev); return;
+					case PresentationEventType.ChangePassword: ChangePassword(ev); PutEventIntoResponce(ev); return;
 					
 					//Checkbox confirm message form event handler
-					case PresentationEventType.CheckboxConfirmMsgFormEvent: HandleCheckboxMessageFormEvent(ev); PutEventIntoResponce(ev); return;
+					case PresentationEventType.CheckboxMessageFormEvent: HandleCheckboxMessageFormEvent(ev); PutEventIntoResponce(ev); return;
 				}
 				// Adding a bookmark bypasses LoginRequired. The main toolbar is rebuilt and
 				// replaces the existing one, so the new bookmark shows without a full rescan.
@@ -143,13 +142,13 @@ namespace SolnoLor
 						PresentationManager.HandleEvent(ev);
 						ev = HandlePresentationManagerResponse(ev);
 						break;
-				case PresentationEventType.ShowTooltipHelp:
+				case PresentationEventType.ShowHelp:
 					CreateHelpForView(ev);
 					break;
-				case PresentationEventType.DoNotAutoTranslatePropertyFromView:
+				case PresentationEventType.DoNotAutoTranslate:
 					DoNotAutoTranslatePropertyFromView(ev);
 					break;
-				case PresentationEventType.SubmitAutomatedHelpMonitor:
+				case PresentationEventType.AutomatedPopupWinCommand:
 					// The tuple gives the window id in Item1 and the URL in Item2. hp is
 					// dereferenced without a null check.
 					var hp = PresentationManager.GetLastViewedAutomatedHelpEntry();
@@ -165,7 +164,7 @@ namespace SolnoLor
 							{
 								// The event is reused as a Yes/No question. winId and url travel
 								// with it so the answer can identify the assistant window.
-								ev.Type = PresentationEventType.Message;
+								ev.Type = PresentationEventType.Message_Show;
 								EventMessage msg = new EventMessage(Tr.Translate("Are you sure that you do not want to see the Assistant in the future?"),
 																	MessageType.Question, MessageBoxButtons.QuestionYesNo);
 								ev.EventMessage = msg;
@@ -188,31 +187,31 @@ namespace SolnoLor
 					SaveSubsessionForNewWindowOrTab(ev);
 					break;
 				// guide page rounds
-				case PresentationEventType.GPNavigate:
+				case PresentationEventType.GP_AppLinkNavigate:
 					ev = NavigateGPAppLink(ev);
 					break;
-				case PresentationEventType.GPGetTopicsPageMarkup:
+				case PresentationEventType.GP_GetTopicsMarkup:
 					GPGetTopicsPageMarkup(ev, (GPStartPage)App.StartGuidePage);
 					break;
 
 				// openning documents has been taken out from ObjectView handling
-				case PresentationEventType.OpenDocument:
+				case PresentationEventType.Navigate_OpenDocument:
 					OpenDocument(ev);
 					break;
 				
 				// Set valid dropdown data for get/set roles in edit search controls
-				case PresentationEventType.EditSearchGetDDData:
+				case PresentationEventType.Control_EditSearchGetDDData:
 					EditSearchGetDDData(ev);
 					break;
-				case PresentationEventType.Control_RoleEditSearch_SetDDData:
+				case PresentationEventType.Control_RoleEditSearchSetDDData:
 					Control_RoleEditSearchSetDDData(ev);
 					break;
 				// change class selector event
-				case PresentationEventType.ChangeSelectorClass:
+				case PresentationEventType.Selector_ChangeClass:
 					ChangeSelectorClass(ev);
 					break;
 			    
-				case PresentationEventType.AppToolbarClicked:
+				case PresentationEventType.MainAppToolbarClick:
 			           var source = ev.XmlAttributes["source"];
                        // A click on the logo goes straight home and never reaches
                        // MainAppToolbarClicked.
@@ -223,7 +222,7 @@ namespace SolnoLor
                        }
                        MainAppToolbarClicked(ev);
 					break;
-				case PresentationEventType.MainSlideInToolbarClicked:
+				case PresentationEventType.MainSlideInToolbarCommand:
 					MainSlideInToolbarCommand(ev);
 					break;
 
@@ -241,15 +240,15 @@ namespace SolnoLor
 					CheckFeedbackForSameObject(true);
 					break;
 
-				case PresentationEventType.HelpBotFilterCommand:
+				case PresentationEventType.HelpBotFilter:
 					HelpBotFilter(ev);
 					break;
 
-				case PresentationEventType.OpenChatBotFromFAQBot:
+				case PresentationEventType.OpenChatBot:
 					HandleOpenChatBotFromFAQBot(ev);
 					break;
 
-				case PresentationEventType.OpenFeedbackBotFromFAQBot:
+				case PresentationEventType.OpenFeedbackBot:
 					HandleOpenFeedbackBotFromFAQBot(ev);
 					break;
 
@@ -293,11 +292,11 @@ namespace SolnoLor
 					VisibleResponseBotCmd(ev);
 					break;
 				// Create a floating help search form
-				case PresentationEventType.SearchHelpCommand: CreateHelpSearchForm(); break;
+				case PresentationEventType.ShowSearchHelpDialog: CreateHelpSearchForm(); break;
 				// What is typed in the search field
-				case PresentationEventType.SearchHelpCommandInstant: Common.ApplicationEventHandlingHelper.HandleSearchHelpEvent(this, ev); break;
+				case PresentationEventType.SearchHelp: Common.ApplicationEventHandlingHelper.HandleSearchHelpEvent(this, ev); break;
 				// Reposition Bookmark on Desktop
-				case PresentationEventType.BkmDesktopItemMovedAfter:
+				case PresentationEventType.BkmDesktop_ItemMoved:
 					BkmDesktopItemMoved(ev);
 					break;
 				case PresentationEventType.CollabActionOrAccessDenied:
@@ -319,19 +318,19 @@ namespace SolnoLor
 				case PresentationEventType.CommitSelection:
 					CommitSelection(ev);
 					break;
-				case PresentationEventType.OnDataSetSortColumn: SortDataSet(ev); break;
+				case PresentationEventType.SortDataSet: SortDataSet(ev); break;
 				case PresentationEventType.ReorderDataCols: ev = ReorderDsCols(ev); break;
 				case PresentationEventType.OnDataSetResizeColumn: ResizeDsCols(ev); break;
-				case PresentationEventType.DataSetInplaceFilterCommand:
+				case PresentationEventType.DsColHeaderInplaceFilterCommand:
 					DataSetControl.ColHeaderInplaceFilterCommand(this, ev);
 					break;
-				case PresentationEventType.DataSetCellNavigation: ev = HandleDataSetCellNavigation(ev); break;
+				case PresentationEventType.DS_CellNavigation: ev = HandleDataSetCellNavigation(ev); break;
 
-				case PresentationEventType.DataSetValueChanged:
+				case PresentationEventType.DS_ValueChanged:
 				case PresentationEventType.DataSetPendingValueChanged: ev = HandleDataSetValueChangedEvent(ev); break;
 
-				case PresentationEventType.ExplorerSelectionChange:
-				case PresentationEventType.ExplorerTreeExpand:
+				case PresentationEventType.Explorer_SelectNode:
+				case PresentationEventType.Explorer_ExpandNode:
 				case PresentationEventType.ExplorerMouseover:
 				case PresentationEventType.ExplorerNodePushed:
 				case PresentationEventType.ExplorerExpand:
@@ -357,7 +356,7 @@ namespace SolnoLor
 					else if (ev.Sender is AlfaPresentationGanttDiagram) Gantt_LoadPage(ev);
 					return;
 				// Gantt
-				case PresentationEventType.GanttTreeExpand:
+				case PresentationEventType.Gantt_ToggleNode:
 				case PresentationEventType.GanttTreeCollapse:
 					if (ev.Sender == null) return;
 					if (ev.Sender is AlfaPresentationGanttDiagram) Gantt_TreeEvent(ev);
@@ -375,7 +374,7 @@ namespace SolnoLor
 					// original value.
 					HandlePresentationManagerResponse(ev);
 					break;
-				case PresentationEventType.ObjectViewInplaceEdit:
+				case PresentationEventType.StartGenericInplaceEdit:
 					// Only ObjectView sources are handled. Other sources fall through and the
 					// event is answered unchanged.
 					var src = (GenericControl.InplaceEditing.Source)Enum.Parse(typeof(GenericControl.InplaceEditing.Source), ev.XmlAttributes["src"]);
@@ -385,7 +384,7 @@ namespace SolnoLor
 							StartGenericInplaceEditObjectView(ev); break;
 					}
 					break;
-				case PresentationEventType.ObjectViewInplaceEditEnd:
+				case PresentationEventType.EndGenericInplaceEdit:
 					var srcEnd = (GenericControl.InplaceEditing.Source)Enum.Parse(typeof(GenericControl.InplaceEditing.Source), ev.XmlAttributes["src"]);
 					switch (srcEnd)
 					{
@@ -393,7 +392,7 @@ namespace SolnoLor
 							EndGenericInplaceEditObjectView(ev); break;
 					}
 					break;
-			    case PresentationEventType.PropertyGridEvent:
+			    case PresentationEventType.PropertyGrid_Cmd:
 				case PresentationEventType.PropertyEditorModelEvent:
 				case PresentationEventType.PropertyGridTopItemIndexChanged:
 					ev = HandlePropertyGridEvent(ev);
@@ -401,19 +400,19 @@ namespace SolnoLor
 				case PresentationEventType.CardsViewCommand:
 					ev = HandleCardsViewCommand(ev);
 					break;
-				case PresentationEventType.AQLBuilderCommand:
+				case PresentationEventType.AQLBulder_Cmd:
 					ev = HandleAQLBuiderEvent(ev);
 					break;
-				case PresentationEventType.ClassPropSelectorCommand:
+				case PresentationEventType.ClassPropSelector_Cmd:
 					ev = HandleClassPropSelectorEvent(ev);
 					break;
-				case PresentationEventType.SplashScreenBuilderEvent: 
+				case PresentationEventType.SplashScreenBulder_Cmd: 
 					ev = HandleSplashScreenBuiderEvent(ev);
 					break;
 				// Zoom
-				case PresentationEventType.ZoomIn:
-				case PresentationEventType.ZoomOut:
-				case PresentationEventType.DefaultZoom:
+				case PresentationEventType.SystemAction_ZoomIn:
+				case PresentationEventType.SystemAction_ZoomOut:
+				case PresentationEventType.SystemAction_OriginalSize:
 				case PresentationEventType.ZoomGlobal:
 					// A false result means the zoom produced nothing to send, so the method
 					// returns without responding.
@@ -423,7 +422,7 @@ namespace SolnoLor
 					PresentationManager.HandleEvent(ev);
 					ev = HandlePresentationManagerResponse(ev);
 					break;
-				case PresentationEventType.ExcelExport:
+				case PresentationEventType.Export:
 					SystemAction_Print(ev);
 					break;
 				case PresentationEventType.ExportToPDF:
@@ -433,14 +432,14 @@ namespace SolnoLor
 				case PresentationEventType.ExportToXLSX:
 					SystemAction_Export(ev);
 					break;
-				case PresentationEventType.ShowDiagramLegend:
+				case PresentationEventType.SystemAction_ShowLegend:
 					SystemAction_ShowLegend(ev);
 					return;
 				// Pagination
-				case PresentationEventType.FirstPage:
-				case PresentationEventType.LastPage:
-				case PresentationEventType.NextPage:
-				case PresentationEventType.PreviousPage:
+				case PresentationEventType.SystemAction_PageTop:
+				case PresentationEventType.SystemAction_PageBottom:
+				case PresentationEventType.SystemAction_PageNext:
+				case PresentationEventType.SystemAction_PagePrevious:
 					if (!SystemAction_Page(ev)) return;
 					break;
 				case PresentationEventType.MarkBroadcastMessageAsRead:
@@ -473,10 +472,10 @@ namespace SolnoLor
 				case PresentationEventType.AddCommentSecondaryView:
 					ev = HandleViewControlEvents(ev);
 					break;
-				case PresentationEventType.EditSearchProcessEvent:
+				case PresentationEventType.Control_EditSearch:
 					MultiEditSearch.HandleClientEvent(this, ev);
 					break;
-				case PresentationEventType.FileUploaded:
+				case PresentationEventType.UploadFile_Completed:
 					// The response is suppressed after the upload is processed.
 					RemoveControlPicture(ev);
 					ev = null;
@@ -501,7 +500,7 @@ namespace SolnoLor
 				case PresentationEventType.GetTeamsRefreshToken:
 					HandleGetTeamsRefreshToken(ev);
 					break;
-				case PresentationEventType.UploadFileCheck:
+				case PresentationEventType.UploadFile_Check:
 					this.HandleUploadFileCheckEvent(ev);
 					break;
 
@@ -531,7 +530,7 @@ namespace SolnoLor
 				case PresentationEventType.DataCaptureTableImportStep2:
 					ev = HandleDataTableEvent(ev);
 					break;
-				case PresentationEventType.NavigateSolutionHtmlLink:
+				case PresentationEventType.SolutionHtmlEvent:
 					ev = NavigateSolutionHtmlLink(ev);
 					break;
 				case PresentationEventType.UserSessionExpired:
@@ -574,7 +573,7 @@ namespace SolnoLor
 					break;
 				// Polling for messages
 				case PresentationEventType.PollForMessage: HandlePollingRequest(); break;
-				case PresentationEventType.DevExpressDashboardInteraction: HandleDevExpressDashboardInteraction(ev); break;
+				case PresentationEventType.DevExpressDashboard_Cmd: HandleDevExpressDashboardInteraction(ev); break;
 				case PresentationEventType.CloseDashboardWindowResponse:
 					// A negative answer closes the dashboard window on the client. The name is
 					// checked to be a dotted identifier path before it is placed into script, so
@@ -604,7 +603,7 @@ namespace SolnoLor
 					ev = HandlePresentationManagerResponse(ev);
 					break;
 				// ****************************** Navigation ****************************
-				case PresentationEventType.Button:
+				case PresentationEventType.Action:
 					switch (ev.SubType) {
 						// Dragging a matrix column
                         case ButtonOperation.MoveRight:
@@ -621,8 +620,8 @@ namespace SolnoLor
 							}
 							break;
                         case ButtonOperation.MoveLeft:
-                        case ButtonOperation.ToggleFilters:
-                        case ButtonOperation.Idle:
+                        case ButtonOperation.ShowFilterControls:
+                        case ButtonOperation.NoOperation:
                         case ButtonOperation.BreadCrumb:
                         case ButtonOperation.ClassDefinition:
                         case ButtonOperation.ClassTree:
@@ -642,22 +641,22 @@ namespace SolnoLor
                         case ButtonOperation.DiagramHorizontal:
 							OpenDiagram(ev);
 							break;
-                        case ButtonOperation.CancelEdit:
+                        case ButtonOperation.Cancel:
 							CloseDesign(ev);
 							break;
                         case ButtonOperation.Export:
 							HandleExportEvent(ev);
 							break;
 
-						case ButtonOperation.DevXRefresh:
+						case ButtonOperation.Refresh:
 							HandleDevExpressEvent(ev); 
 							break;
 
-						case ButtonOperation.Upload:
+						case ButtonOperation.UploadFile:
 							PresentationManager.HandleEvent(ev);
 							ev = HandlePresentationManagerResponse(ev);
 							break;
-                        case ButtonOperation.Collaboration:
+                        case ButtonOperation.ShowCollaboration:
 							ev = ShowCollaborationPanel(ev);
 							break;
                         case ButtonOperation.Register:
@@ -751,7 +750,7 @@ namespace SolnoLor
 						catch (Exception e)
 						{
 							// Feedback check failures are only logged so the rescan still runs.
-							LogHelper.WriteDebug(LogSubjects.Default, e.Message);
+							LogHelper.WriteDebug(LogSubjects.General, e.Message);
 						}
 						RescanApplication(ev);
 					}
@@ -797,7 +796,7 @@ namespace SolnoLor
 			}
 			catch(Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.Default, e.Message);
+				LogHelper.WriteDebug(LogSubjects.General, e.Message);
 			}
 			return value;
 		}

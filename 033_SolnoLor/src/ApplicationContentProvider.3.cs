@@ -40,13 +40,13 @@ namespace SolnoLor
           }
         case ChatItemBase.Commands.NavigateToView:
           {
-            AlfaButton button = new AlfaButton(ButtonOperation.ClassAction);
+            AlfaButton button = new AlfaButton(ButtonOperation.CallClassAction);
 
             ev.Type = PresentationEventType.NavigateViewTab;
             ev.ActionInfo = new AlfaActionInfo(button);
             // Guided navigation links point to GuidedNavApp views. The chat bot links to Table
             // views instead.
-            ev.ActionInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.GuidedNavApp, response.ViewName);
+            ev.ActionInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.GuidedList, response.ViewName);
             ev.ActionInfo.Reference = response.Reference;
             ev.Arg = ControlRenderingHelper.CreateViewNavigationLink(this, "", ev.ActionInfo, 0);
             NavigateGPAppLink(ev);
@@ -61,12 +61,12 @@ namespace SolnoLor
           }
         case ChatItemBase.Commands.NavigateToGuidedNavigationView:
           {
-            AlfaButton button = new AlfaButton(ButtonOperation.ClassAction);
+            AlfaButton button = new AlfaButton(ButtonOperation.CallClassAction);
 
             // This case sets no reference. Only the guided-navigation view name is carried.
-            ev.Type = PresentationEventType.NavigateGuidedNavigation;
+            ev.Type = PresentationEventType.GuidedNavCommand;
             ev.ActionInfo = new AlfaActionInfo(button);
-            ev.ActionInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.GuidedNavigation, response.ViewName);
+            ev.ActionInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.GuidedList, response.ViewName);
             ev.Arg = ControlRenderingHelper.CreateViewNavigationLink(this, "", ev.ActionInfo, 0);
             NavigateGPAppLink(ev);
             break;
@@ -135,7 +135,7 @@ namespace SolnoLor
 
       catch (Exception e)
       {
-        LogHelper.WriteDebug(LogSubjects.StackTrace, e.Message);
+        LogHelper.WriteDebug(LogSubjects.Exception, e.Message);
       }
     }
 
@@ -181,7 +181,7 @@ namespace SolnoLor
         }
         catch(Exception ex)
         {
-          LogHelper.WriteDebug(LogSubjects.StackTrace, ex.Message);
+          LogHelper.WriteDebug(LogSubjects.Exception, ex.Message);
           selectedUser = "";
         }
 
@@ -205,7 +205,7 @@ namespace SolnoLor
        
         if (!string.IsNullOrEmpty(userStatus))
         {
-          LogHelper.WriteDebug(LogSubjects.StackTrace, String.Format("Call to UpdateImageStatus. Skype image status will be updated {0} = {1}", contactGUID, userStatus));
+          LogHelper.WriteDebug(LogSubjects.Exception, String.Format("Call to UpdateImageStatus. Skype image status will be updated {0} = {1}", contactGUID, userStatus));
           AddContentObject("", null, "window._skypeClient.UpdateImageStatus(\"" + HttpUtility.JavaScriptStringEncode(userStatus) + "\", \"" + contactGUID + "\");");
         }
         else
@@ -261,7 +261,7 @@ namespace SolnoLor
         }
         catch (Exception ex)
         {
-          LogHelper.WriteDebug(LogSubjects.StackTrace, ex.Message);
+          LogHelper.WriteDebug(LogSubjects.Exception, ex.Message);
           selectedUser = "";
         }
         contactGUID = AlfaUrlManager.XSSEncodeForURLParam(contactGUID);
@@ -283,14 +283,14 @@ namespace SolnoLor
         // request it.
         if (!string.IsNullOrEmpty(userStatus))
         {
-          LogHelper.WriteDebug(LogSubjects.StackTrace, String.Format("Call to UpdateImageStatus. Teams image status will be updated {0} = {1}", contactGUID, userStatus));
+          LogHelper.WriteDebug(LogSubjects.Exception, String.Format("Call to UpdateImageStatus. Teams image status will be updated {0} = {1}", contactGUID, userStatus));
           AddContentObject("", null, "window._teamsClient.UpdateImageStatus(\"" + HttpUtility.JavaScriptStringEncode(userStatus) + "\", \"" + contactGUID + "\");");
         }
         else
         {
           if (!string.IsNullOrEmpty(selectedUser))
           {
-            LogHelper.WriteDebug(LogSubjects.StackTrace, String.Format("Call to Teams GetUserStatus for {0} ", contactGUID));
+            LogHelper.WriteDebug(LogSubjects.Exception, String.Format("Call to Teams GetUserStatus for {0} ", contactGUID));
             AddContentObject("", null, "window._teamsClient.GetUserStatus( \"" + contactGUID + "\");");
           }
         }
@@ -335,7 +335,7 @@ namespace SolnoLor
       }
       catch (Exception ex)
       {
-        LogHelper.WriteDebug(LogSubjects.StackTrace, ex.Message);
+        LogHelper.WriteDebug(LogSubjects.Exception, ex.Message);
         strSelectedUser = "";
       }
 
@@ -343,14 +343,14 @@ namespace SolnoLor
       {
 
 
-        LogHelper.WriteDebug(LogSubjects.StackTrace, String.Format("Get Skype Presence for {0}", strSelectedUser));
+        LogHelper.WriteDebug(LogSubjects.Exception, String.Format("Get Skype Presence for {0}", strSelectedUser));
 
         string userStatus = AlfaCore.AlfaRunTimeEnv.SkypeUserCache.GetUserStatus(strSelectedUser, refreshPresence);
         // The cache answers when the status is recent enough for refreshPresence. Otherwise the
         // REST call in RefreshUserStatus fills it.
         if (!string.IsNullOrEmpty(userStatus))
         {
-          LogHelper.WriteDebug(LogSubjects.StackTrace, String.Format("Call to UpdateImageStatus. Skype image status will be updated {0} = {1}", selectedUserGUID, userStatus));
+          LogHelper.WriteDebug(LogSubjects.Exception, String.Format("Call to UpdateImageStatus. Skype image status will be updated {0} = {1}", selectedUserGUID, userStatus));
           AddContentObject("", null, "window._skypeClient.UpdateImageStatus(\"" + HttpUtility.JavaScriptStringEncode(userStatus) + "\", \"" + selectedUserGUID + "\");");
         }
         else
@@ -389,18 +389,18 @@ namespace SolnoLor
       }
       catch(Exception ex)
       {
-        LogHelper.WriteDebug(LogSubjects.StackTrace, ex.Message);
+        LogHelper.WriteDebug(LogSubjects.Exception, ex.Message);
         strSelectedUser = "";
       }
 
       if (!string.IsNullOrEmpty(strSelectedUser))
       {
-        LogHelper.WriteDebug(LogSubjects.StackTrace, String.Format("Get Teams Presence for {0}", strSelectedUser));
+        LogHelper.WriteDebug(LogSubjects.Exception, String.Format("Get Teams Presence for {0}", strSelectedUser));
 
         string userStatus = AlfaCore.AlfaRunTimeEnv.TeamsUserCache.GetUserStatus(strSelectedUser, aMSTeamsSharedConfiguration.ActiveConfig.PresenceRefreshSeconds);
         if (!string.IsNullOrEmpty(userStatus))
         {
-          LogHelper.WriteDebug(LogSubjects.StackTrace, String.Format("Call to UpdateImageStatus. Teams image status will be updated {0} = {1}", selectedUserGUID, userStatus));
+          LogHelper.WriteDebug(LogSubjects.Exception, String.Format("Call to UpdateImageStatus. Teams image status will be updated {0} = {1}", selectedUserGUID, userStatus));
           AddContentObject("", null, "window._teamsClient.UpdateImageStatus(\"" + HttpUtility.JavaScriptStringEncode(userStatus) + "\", \"" + selectedUserGUID + "\");");
         }
         else
@@ -425,7 +425,7 @@ namespace SolnoLor
         string userId = this.App.ModelSource.User.SkypeId;
         string pwd = "";
         string domain = this.App.ModelSource.User.SkypeDomain;
-        LogHelper.WriteDebug(LogSubjects.StackTrace, String.Format("Call to SkypeClient SDK - InitWithLogin - to Get Status for user {0} domain {1} ", userId, domain));
+        LogHelper.WriteDebug(LogSubjects.Exception, String.Format("Call to SkypeClient SDK - InitWithLogin - to Get Status for user {0} domain {1} ", userId, domain));
 
         AddContentObject("", null, "window._skypeClient.InitWithLogin(\"" + userId + "\",\"" + pwd + "\",\"" + domain + "\");");
       }
@@ -433,7 +433,7 @@ namespace SolnoLor
       {
         if (!string.IsNullOrEmpty(selectedUser))
         {
-          LogHelper.WriteDebug(LogSubjects.StackTrace, String.Format("Call to GetUserStatus for {0} (sdk not used) ", contactGUID));
+          LogHelper.WriteDebug(LogSubjects.Exception, String.Format("Call to GetUserStatus for {0} (sdk not used) ", contactGUID));
 
           AddContentObject("", null, "window._skypeClient.GetUserStatus( \"" + contactGUID + "\");");
         }
@@ -447,7 +447,7 @@ namespace SolnoLor
     /// </summary>
     private void RefreshUserStatus(string selectedUser, string contactGUID, AlfaCore.AlfaSkypeIntegrationInfo info)
     {
-      LogHelper.WriteDebug(LogSubjects.StackTrace, String.Format("Skype Presence - RefreshUserStatus (SDK not used)", selectedUser));
+      LogHelper.WriteDebug(LogSubjects.Exception, String.Format("Skype Presence - RefreshUserStatus (SDK not used)", selectedUser));
 
       AlfaCore.AlfaSkypeRestClient restClient = new AlfaCore.AlfaSkypeRestClient(info.SkypeDomain, info.Proxy, info.AutoDiscoveryEndpointPrefix);
       string strUserStatus = restClient.GetUserStatus(info.SkypeUserId, info.SkypeUserPwd, this.App.ModelSource.User.SkypeId, selectedUser);
@@ -456,7 +456,7 @@ namespace SolnoLor
       // call returned.
       AlfaCore.AlfaRunTimeEnv.SkypeUserCache.Update(selectedUser, strUserStatus);
 
-      LogHelper.WriteDebug(LogSubjects.StackTrace, String.Format("Call to UpdateImageStatus. Skype image status will be updated {0} = {1}", contactGUID, strUserStatus));
+      LogHelper.WriteDebug(LogSubjects.Exception, String.Format("Call to UpdateImageStatus. Skype image status will be updated {0} = {1}", contactGUID, strUserStatus));
 
       AddContentObject("", null, "window._skypeClient.UpdateImageStatus(\"" + HttpUtility.JavaScriptStringEncode(strUserStatus) + "\", \"" + contactGUID + "\");");
     }
@@ -466,7 +466,7 @@ namespace SolnoLor
     /// </summary>
     private void RefreshTeamsUserStatus(string selectedUser, string contactGUID, AlfaCore.TeamsManager tm)
     {
-      LogHelper.WriteDebug(LogSubjects.StackTrace, String.Format("Teams Presence - RefreshUserStatus", selectedUser));
+      LogHelper.WriteDebug(LogSubjects.Exception, String.Format("Teams Presence - RefreshUserStatus", selectedUser));
     
       AlfaReference contactRef = AlfaReference.Empty;
       // A GUID that cannot form a reference is logged, and the lookup still runs with an empty
@@ -477,13 +477,13 @@ namespace SolnoLor
       }
       catch(Exception ex)
       {
-        LogHelper.WriteDebug(LogSubjects.StackTrace, ex.Message);
+        LogHelper.WriteDebug(LogSubjects.Exception, ex.Message);
         contactRef = AlfaReference.Empty;
       }
       string strUserStatus = tm.GetUserPresenceFromSignInName(selectedUser, contactRef);
       AlfaCore.AlfaRunTimeEnv.TeamsUserCache.Update(selectedUser, strUserStatus);
 
-      LogHelper.WriteDebug(LogSubjects.StackTrace, String.Format("Call to UpdateImageStatus. Teams image status will be updated {0} = {1}", contactGUID, strUserStatus));
+      LogHelper.WriteDebug(LogSubjects.Exception, String.Format("Call to UpdateImageStatus. Teams image status will be updated {0} = {1}", contactGUID, strUserStatus));
 
       AddContentObject("", null, "window._teamsClient.UpdateImageStatus(\"" + HttpUtility.JavaScriptStringEncode(strUserStatus) + "\", \"" + contactGUID + "\");");
     }
@@ -499,7 +499,7 @@ namespace SolnoLor
         string userId = this.App.ModelSource.User.SkypeId;
         string pwd = "";
         string domain = this.App.ModelSource.User.SkypeDomain;
-        LogHelper.WriteDebug(LogSubjects.StackTrace, String.Format("Call to SkypeClient SDK - InitWithLogin - to Get Status for user {0} domain {1} ", userId, domain));
+        LogHelper.WriteDebug(LogSubjects.Exception, String.Format("Call to SkypeClient SDK - InitWithLogin - to Get Status for user {0} domain {1} ", userId, domain));
 
         AddContentObject("", null, "window._skypeClient.InitWithLogin(\"" + userId + "\",\"" + pwd + "\",\"" + domain + "\");");
       }
@@ -511,7 +511,7 @@ namespace SolnoLor
         strUserStatus = restClient.GetUserStatus(info.SkypeUserId, info.SkypeUserPwd, this.App.ModelSource.User.SkypeId, selectedUser);
         AlfaCore.AlfaRunTimeEnv.SkypeUserCache.Update(selectedUser, strUserStatus);
 
-        LogHelper.WriteDebug(LogSubjects.StackTrace, String.Format("Call to UpdateImageStatus. Skype image status will be updated {0} = {1}", contactGUID, strUserStatus));
+        LogHelper.WriteDebug(LogSubjects.Exception, String.Format("Call to UpdateImageStatus. Skype image status will be updated {0} = {1}", contactGUID, strUserStatus));
 
         AddContentObject("", null, "window._skypeClient.UpdateImageStatus(\"" + HttpUtility.JavaScriptStringEncode(strUserStatus) + "\", \"" + contactGUID + "\");");
       }
@@ -592,11 +592,11 @@ namespace SolnoLor
           }
         case ChatItemBase.Commands.NavigateToView:
           {
-            AlfaButton button = new AlfaButton(ButtonOperation.ClassAction);
+            AlfaButton button = new AlfaButton(ButtonOperation.CallClassAction);
 
             ev.Type = PresentationEventType.NavigateViewTab;
             ev.ActionInfo = new AlfaActionInfo(button);
-            ev.ActionInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.Table, response.ViewName);
+            ev.ActionInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.TABLE, response.ViewName);
             ev.ActionInfo.Reference = response.Reference;
             ev.Arg = ControlRenderingHelper.CreateViewNavigationLink(this, "", ev.ActionInfo, 0);
             NavigateGPAppLink(ev);

@@ -64,7 +64,7 @@ namespace SolnoLor
 					// Confirmation, single chart and custom action method events are left for
 					// other handling, so no presentation manager response is produced for them
 					// here.
-					if (ev.Type != PresentationEventType.Confirmation && ev.Type != PresentationEventType.OpenChartSingle && ev.Type != PresentationEventType.ExecuteCustomActionMethod)
+					if (ev.Type != PresentationEventType.Message_Show && ev.Type != PresentationEventType.OpenChartSingle && ev.Type != PresentationEventType.ExecuteCustomActionMethod)
 					{
 						HandlePresentationManagerResponse(ev);
 					}
@@ -129,7 +129,7 @@ namespace SolnoLor
 			// A null event continues the current event: a copy of it takes the result, argument,
 			// references and XML from the request. Null is returned when there is no current
 			// event.
-			if (ev.Type == PresentationEventType.NullEvent)
+			if (ev.Type == PresentationEventType.None)
 			{
 				if (PresentationManager.CurrentEvent != null)
 				{
@@ -195,11 +195,11 @@ namespace SolnoLor
 						{
 							// Clipboard doesn't need anything of btn data, server won't open a new tab on doubleclick itself
 							if (btn.Name == "_alfaSelectorToolsClipboard"
-								|| ev.ActionInfo != null && ev.ActionInfo.Operation == ButtonOperation.GotoBookmarkOnClipboard)
+								|| ev.ActionInfo != null && ev.ActionInfo.Operation == ButtonOperation.OpenBookmark)
 							{
 								// A double click on the clipboard button or a
 								// go-to-bookmark-on-clipboard action is dropped by returning null.
-								if (ev.Type == PresentationEventType.DoubleClicked)
+								if (ev.Type == PresentationEventType.DoubleClick)
 								{
 									return null;
 								}
@@ -233,7 +233,7 @@ namespace SolnoLor
 				explorer.HandleTreeEvent(ev);
 				// The tree handler sets the type to Undefined when no further presentation manager
 				// response is needed.
-				if (ev.Type != PresentationEventType.Undefined)
+				if (ev.Type != PresentationEventType.None)
 					HandlePresentationManagerResponse(ev);
 				// Exceptions while updating help, secondary views, feedback and help bot are
 				// swallowed, so a failure there never breaks the explorer update.
@@ -284,7 +284,7 @@ namespace SolnoLor
 				dList.HandleTreeEvent(ev);
 				// The data set control does all the work itself, so the event is marked Undefined
 				// to stop further processing.
-				ev.Type = PresentationEventType.Undefined;
+				ev.Type = PresentationEventType.None;
 			}
 		}
 
@@ -377,7 +377,7 @@ namespace SolnoLor
 				view.ExecuteControlMethod(ctrl, "OnOpenDiagram");
 				if (view.ErrorState.IsError)
 				{
-					ev.Type = PresentationEventType.AlfaMessage;
+					ev.Type = PresentationEventType.Message_Show;
 					ev.EventMessage = new EventMessage(view.ErrorState.Message, PrideRen.MessageType.Error, MessageBoxButtons.Ok);
 					CreateMessageFormFromEvent(ev);
 					return null;
@@ -485,7 +485,7 @@ namespace SolnoLor
 				IPresentationObject po = ev.Sender;
 				if (po == null)
 				{
-					ev.Type = PresentationEventType.Undefined;
+					ev.Type = PresentationEventType.None;
 					return;
 				}
 				po.PreprocessEvent(ev);
@@ -496,27 +496,27 @@ namespace SolnoLor
 			}
 			AlfaActionInfo info = ev.ActionInfo;
 			// Past this point ActionInfo is expected to be non-null.
-			if (ev.Type == PresentationEventType.Undefined || info.Operation == ButtonOperation.NullOperation)
+			if (ev.Type == PresentationEventType.None || info.Operation == ButtonOperation.NoOperation)
 			{
-				ev.Type = PresentationEventType.Undefined;
+				ev.Type = PresentationEventType.None;
 				return;
 			}
 
-			if (info.Operation == ButtonOperation.ExplorerOnBookmarkDesktop)
+			if (info.Operation == ButtonOperation.OpenBookmark)
 			{
 				if (!string.IsNullOrEmpty(info.View))
 				{
 					ev.Arg = info.View;
-					ev.SubType = ButtonOperation.ExplorerOnBookmarkDesktop;
+					ev.SubType = ButtonOperation.OpenBookmark;
 					// A tab value the caller already set is kept; only 0 is forced to a new tab.
 					if (ev.NewTab == 0)
 						ev.NewTab = 1;
 				}
 			}
-			else if (info.Operation == ButtonOperation.ExplorerOnBookmarkDesktopFromBkmTree && info.View.HasContent())
+			else if (info.Operation == ButtonOperation.BookmarkView && info.View.HasContent())
 			{
 				ev.Arg = info.View;
-				ev.SubType = ButtonOperation.ExplorerOnBookmarkDesktop;
+				ev.SubType = ButtonOperation.OpenBookmark;
 				ev.NewTab = 1;
 				ev.Context = info.Parameters;
 			}
@@ -531,12 +531,12 @@ namespace SolnoLor
 			}
 			else
 			{
-				if (ev.ActionInfo.Operation == ButtonOperation.OpenPivotTable)
+				if (ev.ActionInfo.Operation == ButtonOperation.IntegratedPivotTable)
 				{
 					if (MobileApp)
 					{
 						ShowMobileAppMessage(ev, Tr.Translate("Pivot table is not supported on mobile devices."));
-						ev.Type = PresentationEventType.Undefined;
+						ev.Type = PresentationEventType.None;
 					}
 					else
 					{
@@ -563,14 +563,14 @@ namespace SolnoLor
 				// There is sub-case of the generic NavigateObject operation at the beginning of this method where reports and bookmarks are handled
 				if (ev.Type == PresentationEventType.ExecuteReport)
 				{
-					ev.SubType = ButtonOperation.ExplorerOnBookmarkDesktop;
+					ev.SubType = ButtonOperation.OpenBookmark;
 					ev.NewTab = 1;
 				}
 				else if (ev.ActionInfo.Operation == ButtonOperation.IntegratedPivotTable || ev.ActionInfo.NextOperation == ButtonOperation.IntegratedPivotTable)
 				{
 					// The next operation is cleared so the integrated pivot table is not triggered
 					// again.
-					ev.ActionInfo.NextOperation = ButtonOperation.NullOperation;
+					ev.ActionInfo.NextOperation = ButtonOperation.NoOperation;
 					ev.SubType = ButtonOperation.IntegratedPivotTable;
 					ev.NeedRescan = true;
 				}
@@ -583,7 +583,7 @@ namespace SolnoLor
 						try
 						{
 							ev.SubType = ButtonOperation.NavigateView;
-							ev.ActionInfo.View = AlfaViewType.PivotTableDataWorkbench.ToString() + ":" + ev.ActionInfo.Button.DataWorkbenchName;
+							ev.ActionInfo.View = AlfaViewType.DataWorkbench.ToString() + ":" + ev.ActionInfo.Button.DataWorkbenchName;
 						}
 						catch (Exception)
 						{
@@ -628,7 +628,7 @@ namespace SolnoLor
 						if (!AlfaDataSet.IsNullOrEmpty(ev.ActionInfo.DataSet))
 						{
 							CreateNavigationSelectorForm(ev);
-							ev.Type = PresentationEventType.Undefined;
+							ev.Type = PresentationEventType.None;
 						}
 						else
 						{
@@ -648,7 +648,7 @@ namespace SolnoLor
 							if (!string.IsNullOrEmpty(ev.ActionInfo.View))
 							{
 								AlfaReference bRef = ev.ActionInfo.Reference;
-								if (ev.ActionInfo?.Operation == ButtonOperation.NavigateBmkClearEvtPrss
+								if (ev.ActionInfo?.Operation == ButtonOperation.NavigateToFavorite
 									&& ev.Sender is PrideRen.ChatBot.ChatBotClient)
 								{
 									bRef = ChatBotClient.GetReportBaseReference(ev);

@@ -7,7 +7,6 @@ using TelbeVo;
 using AlfaCore;
 using ZendeLin;
 using System.Web.Security;
-using CyriZa;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
@@ -225,7 +224,7 @@ namespace SolnoLor
 
           AlfaReport report = App.ModelSource.ReportManager.GetReport(App.StartGuidePage.SearchField.Report);
           
-          GeneralQueryExecutor exec = new GeneralQueryExecutor(App.ModelSource,  AlfaDbRestrictedUserType.Aura, report);
+          GeneralQueryExecutor exec = new GeneralQueryExecutor(App.ModelSource,  AlfaDbRestrictedUserType.Report, report);
 
           NameValueCollection queryParamCol = new NameValueCollection();
           if (!string.IsNullOrEmpty(param))
@@ -382,14 +381,14 @@ namespace SolnoLor
 
         if(result)
         {
-          ev.Type = PresentationEventType.Warning;
+          ev.Type = PresentationEventType.Message_Show;
           ev.Message = Tr.Translate("The new password has been sent to the user email account.");
           ev.Result = "true";
         }
       }
       catch(Exception E)
       {
-        ev.Type = PresentationEventType.Warning;
+        ev.Type = PresentationEventType.Message_Show;
         ev.Message = E.Message;
         ev.Result = "false";
       }
@@ -535,9 +534,9 @@ namespace SolnoLor
         GuideViewLinkDef linkDef = controlDef.LinkDef;
         string className = AlfaActionInfo.CreateClassNameString(linkDef.ObjectClass, linkDef.ObjectStereotype);
 
-        PresentationEvent addEvent = new PresentationEvent(App.CurrentView, PresentationEventType.Navigate, ButtonOperation.Insert);
+        PresentationEvent addEvent = new PresentationEvent(App.CurrentView, PresentationEventType.Navigate, ButtonOperation.Operation_Insert);
 
-        AlfaButton newButton = new AlfaButton(ButtonOperation.Insert);
+        AlfaButton newButton = new AlfaButton(ButtonOperation.Operation_Insert);
         GPStartView.CreateObjectConstants.PutLinkDefIntoButton(newButton, linkDef);
         newButton.Name = "GV_CREATE_INSTANCE";
         newButton.Transaction = true;

@@ -1,6 +1,5 @@
 using QuanoLix;
 using AlfaCore;
-using CyriZa;
 using TelbeVo;
 using PrideRen;
 using System.IO;
@@ -164,8 +163,8 @@ namespace SolnoLor
                         // again.
                         if (ev.LicenseState != null) ev.LicenseState.Result = AlfaLicenseValidationState.Results.OK;
                         subSession.ChangeProfile(App.ModelSource.User.CurrentProfile);
-                        ev.Type = PresentationEventType.ButtonClick;
-                        ev.SubType = ButtonOperation.ButtonClick;
+                        ev.Type = PresentationEventType.Action;
+                        ev.SubType = ButtonOperation.Click;
                          ev.Arg = "Home.aspx";
                     }
                     else
@@ -191,8 +190,8 @@ namespace SolnoLor
                     int iMand = int.Parse(sMand);
                     App.ChangeUserMandate(iMand);
 
-                    ev.Type = PresentationEventType.ButtonClick;
-                    ev.SubType = ButtonOperation.ButtonClick;
+                    ev.Type = PresentationEventType.Action;
+                    ev.SubType = ButtonOperation.Click;
                     ev.Arg = "Home.aspx";
                 }
                 else if (btn.Name.StartsWith("RequestProfile_"))
@@ -348,19 +347,19 @@ namespace SolnoLor
                             break;
 
                         case "BmkTreeMenu":
-                            ev.Type = PresentationEventType.ButtonClick;
-                            ev.SubType = ButtonOperation.ButtonClick;
+                            ev.Type = PresentationEventType.Action;
+                            ev.SubType = ButtonOperation.Click;
                             if (ev.ActionInfo == null)
-                                ev.ActionInfo = new AlfaActionInfo(btn.Name, ButtonOperation.ButtonClick);
+                                ev.ActionInfo = new AlfaActionInfo(btn.Name, ButtonOperation.Click);
                             ev.ActionInfo.Reference = new AlfaReference(btn.Id);
                             ev.Sender = App;
                             HandleNavigationEvent(ev);
                             break;
 
                         case "ShowCurrentViewBookmarks":
-                            ev.Type = PresentationEventType.ButtonClick;
-                            ev.SubType = ButtonOperation.ButtonClick;
-                            if (ev.ActionInfo == null) ev.ActionInfo = new AlfaActionInfo(btn.Name, ButtonOperation.ButtonClick);
+                            ev.Type = PresentationEventType.Action;
+                            ev.SubType = ButtonOperation.Click;
+                            if (ev.ActionInfo == null) ev.ActionInfo = new AlfaActionInfo(btn.Name, ButtonOperation.Click);
                             // The button id carries a "_cv" suffix; the reference is built from
                             // the id with that suffix removed.
                             ev.ActionInfo.Reference = new AlfaReference(btn.Id.Replace("_cv", ""));
@@ -696,8 +695,8 @@ namespace SolnoLor
                 url = AlfaUrlManager.EncryptUrlDataString(url);
 
             ev.Arg = "Application.aspx" + url;
-            ev.Type = PresentationEventType.ButtonClick;
-            ev.SubType = ButtonOperation.ButtonClick;
+            ev.Type = PresentationEventType.Action;
+            ev.SubType = ButtonOperation.Click;
         }
 
         /// <summary>
@@ -725,12 +724,12 @@ namespace SolnoLor
                         AlfaView vw = objs[i] as AlfaView;
                         if (vw != null)
                         {
-                            if (vw.ViewType == AlfaViewType.Form && !AlfaPresentationSplashScreenBuilder.IsSplashScreenView(vw.Name))
+                            if (vw.ViewType == AlfaViewType.ObjectView && !AlfaPresentationSplashScreenBuilder.IsSplashScreenView(vw.Name))
                             {
                                 alfaview = vw;
                                 break;
                             }
-                            if (vw.ViewType == AlfaViewType.History && vw.ObjectViewMode == ObjectViewMode.Group)
+                            if (vw.ViewType == AlfaViewType.History && vw.ObjectViewMode == ObjectViewMode.ObjectView)
                             {
                                 alfaview = vw;
                                 consoleReportView = true;
@@ -787,7 +786,7 @@ namespace SolnoLor
         protected void HandleUserLicenseEvent(PresentationEvent e)
         {
             e.Sender = App;
-            e.Type = PresentationEventType.ButtonClick;
+            e.Type = PresentationEventType.Action;
             e.SubType = ButtonOperation.ALFA_SD_LICENSEVALIDATION_CHANGEPROFILE;
 
             AlfaButton btn = new AlfaButton("ALFA_LICENSEVALIDATION_CHANGEPROFILE");
@@ -815,7 +814,7 @@ namespace SolnoLor
         {
             AlfaClass cls = App.ModelSource.FindClassByName("ALFA_USER_SETTINGS");
             e.Sender = App;
-            e.Type = PresentationEventType.ButtonClick;
+            e.Type = PresentationEventType.Action;
             e.SubType = ButtonOperation.EditObject;
             AlfaButton btn = new AlfaButton("ALFA_USER_SETTINGS");
             btn.Operation = ButtonOperation.EditObject;
@@ -832,7 +831,7 @@ namespace SolnoLor
         {
             AlfaReference userPersonRef = App.ModelSource.User.Reference;
             e.Sender = App;
-            e.Type = PresentationEventType.ButtonClick;
+            e.Type = PresentationEventType.Action;
             e.SubType = ButtonOperation.EditObject;
             AlfaButton btn = new AlfaButton("Person");
             btn.Operation = ButtonOperation.EditObject;

@@ -32,7 +32,7 @@ namespace SolnoLor
             // The incoming event is turned into an Edit button action before it goes to the
             // presentation manager. Sender, type and subtype must be set before HandleEvent runs.
             e.Sender = App;
-            e.Type = PresentationEventType.ExecuteButtonAction;     
+            e.Type = PresentationEventType.Action;     
             e.SubType = ButtonOperation.Edit;
 
             button = new AlfaButton("SplashScreenEditor");
@@ -261,7 +261,7 @@ namespace SolnoLor
                                                                 }
                                                                 catch (Exception exc)
                                                                 {
-                                                                    LogHelper.WriteDebug(LogSubjects.UI, exc.Message, exc, false);
+                                                                    LogHelper.WriteDebug(LogSubjects.Presentation, exc.Message, exc, false);
                                                                 }
                                                             }
                                                             else
@@ -313,7 +313,7 @@ namespace SolnoLor
                         {
                             // Any failure while collecting bookmark data is only logged, and the
                             // bot still opens with whatever was gathered.
-                            LogHelper.WriteDebug(LogSubjects.UI, "HandleShowFeedbackBotCommand " + exc.Message, null, false);
+                            LogHelper.WriteDebug(LogSubjects.Presentation, "HandleShowFeedbackBotCommand " + exc.Message, null, false);
                         }
                     }
 
@@ -496,7 +496,7 @@ namespace SolnoLor
                 AlfaButton button;
 
                 e.Sender = App;
-                e.Type = PresentationEventType.ExecuteButtonAction;
+                e.Type = PresentationEventType.Action;
                 e.SubType = ButtonOperation.Edit;
 
                 button = new AlfaButton("ALFA_PRES_USAGE_TRACKING");
@@ -574,7 +574,7 @@ namespace SolnoLor
                     // logic below is skipped.
                     pgrid.ExecuteEvent(ev);
                     //in case of explorer property grid in GridView, simulate DoubleClick on the grid and open the popup (RT 122450)
-                    if (ev.Type == PresentationEventType.ExecuteButtonAction && ev.SubType == ButtonOperation.Edit)
+                    if (ev.Type == PresentationEventType.Action && ev.SubType == ButtonOperation.Edit)
                     {
                         this.PresentationManager.HandleEvent(ev);
                         this.HandlePresentationManagerResponse(ev);
@@ -594,12 +594,12 @@ namespace SolnoLor
                 
                 // Members edited with a custom form open that form as an Edit action on a
                 // temporary context instance.
-                if (pgrid.CurrentMember != null && pgrid.CurrentMember.MemberAttribute.DesignEditorType == AlfaPropGridEditorTypes.CustomForm)
+                if (pgrid.CurrentMember != null && pgrid.CurrentMember.MemberAttribute.DesignEditorType == AlfaPropGridEditorTypes.Custom)
                 {
                     String view = pgrid.CurrentMember.MemberAttribute.EditorWeb;
                     if (!String.IsNullOrEmpty(view))
                     {
-                        ev.Type = PresentationEventType.ExecuteButtonAction;
+                        ev.Type = PresentationEventType.Action;
                         ev.SubType = ButtonOperation.Edit;
 
                         AlfaButton button = new AlfaButton();
@@ -652,7 +652,7 @@ namespace SolnoLor
             try
             {
                 //Cockpit action button can start AQL Builder, PM must be utilised
-                if (ev.Type == PrideRen.PresentationEventType.ExecuteButtonAction)
+                if (ev.Type == PrideRen.PresentationEventType.Action)
                 {
                     this.PresentationManager.HandleEvent(ev);
                 }
@@ -662,7 +662,7 @@ namespace SolnoLor
                 }
 
                 //in case of explorer property grid in GridView, simulate DoubleClick on the grid and open the popup (RT 122450)
-                if (ev.Type == PresentationEventType.ExecuteButtonAction && ev.SubType == ButtonOperation.Edit)
+                if (ev.Type == PresentationEventType.Action && ev.SubType == ButtonOperation.Edit)
                 {
                     this.PresentationManager.HandleEvent(ev);
                 }
@@ -691,7 +691,7 @@ namespace SolnoLor
             try
             {
                 //For Variable Browser, Property Browser, same as for AQL Builder handling
-                if (ev.Type == PresentationEventType.ExecuteButtonAction)
+                if (ev.Type == PresentationEventType.Action)
                 {
                     this.PresentationManager.HandleEvent(ev);
                 }
@@ -701,7 +701,7 @@ namespace SolnoLor
                 }
 
                 //in case of explorer property grid in GridView, simulate DoubleClick on the grid and open the popup (RT 122450)
-                if (ev.Type == PresentationEventType.ExecuteButtonAction && ev.SubType == ButtonOperation.Edit)
+                if (ev.Type == PresentationEventType.Action && ev.SubType == ButtonOperation.Edit)
                 {
                     this.PresentationManager.HandleEvent(ev);
                 }
@@ -723,7 +723,7 @@ namespace SolnoLor
             try
             {
                 //For Variable Browser, Property Browser  same as for AQL Builder Handling
-                if (ev.Type == PresentationEventType.ExecuteButtonAction)
+                if (ev.Type == PresentationEventType.Action)
                 {
                     this.PresentationManager.HandleEvent(ev);
                 }
@@ -733,7 +733,7 @@ namespace SolnoLor
                 }
 
                 //in case of explorer property grid in GridView, simulate DoubleClick on the grid and open the popup (RT 122450)
-                if (ev.Type == PresentationEventType.ExecuteButtonAction && ev.SubType == ButtonOperation.Edit)
+                if (ev.Type == PresentationEventType.Action && ev.SubType == ButtonOperation.Edit)
                 {
                     this.PresentationManager.HandleEvent(ev);
                 }
@@ -774,7 +774,7 @@ namespace SolnoLor
             // value is usable as a URL.
             String urlToLoad = System.IO.Path.Combine(AlfaHelpManager.GetHelpPath(App.ModelSource, false), "help/eXpand/index.html").Replace("\\", "/");
             PresentationEvent ev = new PresentationEvent();
-            ev.Type = PresentationEventType.ExecuteButtonAction;
+            ev.Type = PresentationEventType.Action;
             ev.SubType = ButtonOperation.OpenUrl;
             ev.Arg = urlToLoad;
             // A value of 1 opens the URL in a new browser tab.

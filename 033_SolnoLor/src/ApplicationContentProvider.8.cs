@@ -5,7 +5,6 @@ using AlfaCore;
 using PrideRen;
 using TelbeVo;
 using PrideRen.Html;
-using CyriZa;
 using System.Web;
 using System.Web.WebPages;
 using System.Web.Configuration;
@@ -147,7 +146,7 @@ namespace SolnoLor
 
             switch (ev.Type)
             {
-                case PresentationEventType.PrintView:
+                case PresentationEventType.SystemAction_PrintShow:
                     bool bShowDialog = PrintForm.ShouldShowPrintDialog(alfaObj, App.ModelSource);
                     if (bShowDialog)
                     {
@@ -165,7 +164,7 @@ namespace SolnoLor
                     }
                     break;
 
-                case PresentationEventType.PrintOk:
+                case PresentationEventType.SystemAction_PrintClose:
                     var printForm = new PrintForm(this, alfaObj);
                     printForm.HandlePrintOk(ev, true);
                     break;
@@ -183,7 +182,7 @@ namespace SolnoLor
 
             switch (ev.Type)
             {
-                case PresentationEventType.ExportView:
+                case PresentationEventType.SystemAction_ExportShow:
                     if (ExportFormatForm.ShouldShow(alfaObj))
                     {
                         ExportFormatForm pf = new ExportFormatForm(this, alfaObj);
@@ -199,7 +198,7 @@ namespace SolnoLor
                     }                    
                     break;
 
-                case PresentationEventType.ExportOk:
+                case PresentationEventType.SystemAction_ExportClose:
                     ExportFormatForm.HandleFormResult(ev, true, alfaObj);
                     break;
                 default:
@@ -335,7 +334,7 @@ namespace SolnoLor
 
             switch(ev.Type)
             {
-                case PresentationEventType.Confirm:
+                case PresentationEventType.Message_Show:
                     messageForm.CloseEvent = PresentationEventType.ConfirmOk;
                     break;
 
@@ -367,12 +366,12 @@ namespace SolnoLor
                     messageForm.CloseEvent = PresentationEventType.DataCapReminderOk;
                     break;
 
-                case PresentationEventType.OpenLink:
+                case PresentationEventType.Navigate_ExternalUrl:
                     messageForm.CloseEvent = PresentationEventType.SuccessfulPortalModalMsgClose;
                     break;
 
-                case PresentationEventType.RoleEditSearch:
-                    messageForm.CloseEvent = PresentationEventType.RoleEditSearchOk;
+                case PresentationEventType.Control_RoleEditSearch:
+                    messageForm.CloseEvent = PresentationEventType.Control_RoleEditSearchClosed;
                     break;
 
                 case PresentationEventType.GACAlertPageFlowErrorValidation:
@@ -413,14 +412,14 @@ namespace SolnoLor
                         tevp.Type == PresentationEventType.GACAlertRoutingWizardQuestion)
                     {
                         bObjViewCreateMsgForm = true;
-                        ev.Type = PresentationEventType.ObjViewEditClose;
+                        ev.Type = PresentationEventType.Editor_Close;
                         ObjectViewInplaceEditHelper.SetEditEventDummy(ev);
                         ev.NeedRescan = false;
                         ev.Result = "cancel";
                         ev.Arg = false;
                         PresentationManager.HandleEvent(ev);
                         ev.NeedRescan = false;
-                        tevp.Type = PresentationEventType.Confirm;
+                        tevp.Type = PresentationEventType.Message_Show;
                         CreateMessageFormFromEvent(tevp);                        
                     }
                 }

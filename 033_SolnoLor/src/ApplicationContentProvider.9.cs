@@ -83,14 +83,14 @@ namespace SolnoLor
                     }
                 case AlfaControlDef.ButtonSubTypes.DrilldownFilterButton:
                     AlfaButton buttonDef = new AlfaButton();
-                    buttonDef.Operation = ButtonOperation.RemoveDrilldownFilterDefs;
+                    buttonDef.Operation = ButtonOperation.CLEAR_FILTERS;
                     buttonDef.XmlDef = aBtnCtrl.XmlDef;
                     buttonDef.ApplyTo = "BaseInstance";
                     buttonDef.MultiSelect = false;
                     // The original event is kept as PreviousEvent and replaced by an ExecuteAction
                     // that removes drilldown filter definitions on the base instance.
                     PresentationEvent evPrev = ev;
-                    ev = new PresentationEvent(aView, PresentationEventType.ExecuteAction, ButtonOperation.RemoveDrilldownFilterDefs);
+                    ev = new PresentationEvent(aView, PresentationEventType.Action, ButtonOperation.CLEAR_FILTERS);
                     ev.ActionInfo = new PrideRen.AlfaActionInfo(buttonDef);
                     ev.SenderControl = aBtnCtrl;
                     ev.PreviousEvent = evPrev;
@@ -114,7 +114,7 @@ namespace SolnoLor
         {
             // Switching the event to DoNothing first means that whatever the dispatch below does,
             // the caller does not run the event again as a normal client event.
-            ev.Type = PresentationEventType.DoNothing;  // здесь "блокируется" заход в эту функцию с клиента
+            ev.Type = PresentationEventType.None;  // здесь "блокируется" заход в эту функцию с клиента
 
             if (ev.Sender is PrideRen.AlfaPresentationPublication)
             {
@@ -241,7 +241,7 @@ namespace SolnoLor
             }
             // The event is always marked DoNothing, even when the sender is neither a data set nor
             // a cards view and nothing was sorted.
-            ev.Type = PresentationEventType.DoNothing;
+            ev.Type = PresentationEventType.None;
         }
         private PresentationEvent ReorderDsCols(PresentationEvent ev) // 25.3.13
         {
@@ -252,7 +252,7 @@ namespace SolnoLor
             button.Operation = ButtonOperation.DataSetReorderedColumnsChanged;
             button.Name = "DsReorderCols";
 
-            ev.Type = PresentationEventType.ExecuteAction;
+            ev.Type = PresentationEventType.Action;
             ev.SubType = ButtonOperation.DataSetReorderedColumnsChanged;
             ev.ActionInfo = new AlfaActionInfo(button);
             ev.ActionInfo.Values = new AlfaNameValueCollection();
@@ -284,7 +284,7 @@ namespace SolnoLor
         protected void HandleDoubleClickEvent(PresentationEvent ev)
         {
             // Marked DoNothing up front, so every early return below leaves the event ignored.
-            ev.Type = PresentationEventType.DoNothing;
+            ev.Type = PresentationEventType.None;
             if (ev.Sender is PrideRen.AlfaPresentationObject)
             {
                 PrideRen.AlfaPresentationObject po = (PrideRen.AlfaPresentationObject)ev.Sender;
@@ -296,7 +296,7 @@ namespace SolnoLor
 
                 AlfaReference r = new AlfaReference(ev.Result);
 
-                ev.Type = PresentationEventType.ExecuteAction;
+                ev.Type = PresentationEventType.Action;
                 ev.SubType = btn.Operation;
 
                 ev.SetButton(btn);
@@ -423,7 +423,7 @@ namespace SolnoLor
         private void HandleGetTeamsMeInfo(PresentationEvent ev)
         {
             System.Diagnostics.Debug.WriteLine("HandleGetTeamsMeInfo");
-            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Trace, "HandleGetTeamsMeInfo");
+            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Debug, "HandleGetTeamsMeInfo");
             try
             {
                 AlfaMSTeamsSharedConfiguration TeamsConfig = AlfaMSTeamsConfigurationManager.GetMSTeamsConfig(App.ModelSource);
@@ -435,7 +435,7 @@ namespace SolnoLor
             }
             catch (Exception m)
             {
-                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Trace, m.Message);
+                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Debug, m.Message);
             }
             String hint = Tr.Translate("Please, use this button to request a MS Teams authorization code.");
             String teamstext;
@@ -445,7 +445,7 @@ namespace SolnoLor
             if (App.ModelSource.User.teamsInfo.TeamsMeId.ToLower() == App.ModelSource.User.teamsInfo.TeamsUserId.ToLower())
             {
                 System.Diagnostics.Debug.WriteLine("hide warning icon for teams");
-                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Trace, "hide warning icon for teams");
+                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Debug, "hide warning icon for teams");
 
                 teamstext = "_teamsRefreshToken.HideMenuImage()";
                 AddContentObject("", null, teamstext);
@@ -453,7 +453,7 @@ namespace SolnoLor
             else
             {
                 System.Diagnostics.Debug.WriteLine("Show warning icon for teams");
-                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Trace, "Show warning icon for teams");
+                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Debug, "Show warning icon for teams");
                 teamstext = "_teamsRefreshToken.ShowMenuImage()";
                 AddContentObject("", null, teamstext);
 
@@ -462,7 +462,7 @@ namespace SolnoLor
                 else
                     hint = Tr.Translate("You do not have access to MS Teams Collaborations.") + "\r\n" + hint;
             }
-            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Trace, "hint for Teams button: " + hint);
+            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Debug, "hint for Teams button: " + hint);
             // The hint is JavaScript-encoded because it is spliced into a single-quoted script
             // literal, and a translated text or user id could contain quotes or line breaks.
             hint = AlfaRunTimeEnv.RuntimePlatformService.JavaScriptStringEncode(hint);
@@ -472,20 +472,20 @@ namespace SolnoLor
         private void HandleGetTeamsRefreshToken(PresentationEvent ev)
         {
             System.Diagnostics.Debug.WriteLine("HandleGetTeamsRefreshToken");
-            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Trace, "HandleGetTeamsRefreshToken");
+            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Debug, "HandleGetTeamsRefreshToken");
             string code = App.ModelSource.User.teamsInfo.TeamsAuthCode;
             // Without a stored auth code, no token exchange is tried and the hint is not
             // refreshed.
             if (string.IsNullOrEmpty(code))
             {
                 System.Diagnostics.Debug.WriteLine("HandleGetTeamsRefreshToken auth code is empty");
-                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Trace, "HandleGetTeamsRefreshToken auth code is empty");
+                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Debug, "HandleGetTeamsRefreshToken auth code is empty");
                 return;
             }
             try
             {
                 System.Diagnostics.Debug.WriteLine("HandleGetTeamsRefreshToken get token from code");
-                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Trace, "HandleGetTeamsRefreshToken get token from code");
+                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Debug, "HandleGetTeamsRefreshToken get token from code");
                 AlfaMSTeamsSharedConfiguration TeamsConfig = AlfaMSTeamsConfigurationManager.GetMSTeamsConfig(App.ModelSource);
                 if (TeamsConfig.TeamsEnabled)
                 {
@@ -495,7 +495,7 @@ namespace SolnoLor
             }
             catch (Exception m)
             {
-                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Trace, m.Message);
+                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Debug, m.Message);
             }
 
             // The hint is refreshed after the exchange, even when the exchange failed.
@@ -509,14 +509,14 @@ namespace SolnoLor
 
                 AlfaReference r = new AlfaReference(ev.Result);
 
-                ev.Type = PresentationEventType.ExecuteAction;
-                ev.SubType = ButtonOperation.BookmarkNavigate;
+                ev.Type = PresentationEventType.Action;
+                ev.SubType = ButtonOperation.OpenBookmark;
 
                 // An action info already on the event is reused. Only its reference is replaced by
                 // the bookmark target.
                 if (ev.ActionInfo == null)
                 {
-                    AlfaButton btn = new AlfaButton(ButtonOperation.BookmarkNavigate);
+                    AlfaButton btn = new AlfaButton(ButtonOperation.OpenBookmark);
                     ev.ActionInfo = new AlfaActionInfo(btn);
                 }
                 ev.ActionInfo.Reference = r;
@@ -532,11 +532,11 @@ namespace SolnoLor
             int classId = int.Parse(ev.Result);
             SelectorControl.ChangeSelectorClass(this, selector, classId);
             // The event is not passed to the generic executor here.
-            ev.Type = PresentationEventType.DoNothing; // Если делать  ODBExecuteEvent(ev), будет обработан XML для WindowsForms, ф-ция HandleGUIDepSelector.  NH-11, 2008.09.03
+            ev.Type = PresentationEventType.None; // Если делать  ODBExecuteEvent(ev), будет обработан XML для WindowsForms, ф-ция HandleGUIDepSelector.  NH-11, 2008.09.03
         }
         protected void HandleDevExpressEvent(PrideRen.PresentationEvent ev)
         {
-            ev.Type = PresentationEventType.DoNothing;
+            ev.Type = PresentationEventType.None;
             // The two DevExpress commands get a synthetic VoiceCommand button when the client
             // sends them without one. Only the selector command also takes the operation as its
             // subtype.
@@ -620,13 +620,13 @@ namespace SolnoLor
                         // The selector command becomes an OpenURL drilldown on the base instance,
                         // without a transaction or rescan, and the presentation manager runs it at
                         // once.
-                        ev.Type = PresentationEventType.ExecuteAction;
-                        ev.SubType = ButtonOperation.OpenURL;
-                        ev.ActionInfo.SetOperation(ButtonOperation.OpenURL);
+                        ev.Type = PresentationEventType.Action;
+                        ev.SubType = ButtonOperation.OpenUrl;
+                        ev.ActionInfo.SetOperation(ButtonOperation.OpenUrl);
 
                         ev.ActionInfo.Button = new AlfaButton()
                         {
-                            Operation = ButtonOperation.OpenURL,
+                            Operation = ButtonOperation.OpenUrl,
                             ApplyTo = "BaseInstance",
                             ObjectSelector = "SimpleSelector:EMPTY_SelectorDef",
                             Name = "DrillDown", // 15.4.21
@@ -645,7 +645,7 @@ namespace SolnoLor
 
         private void HandleDevExpressDashboardInteraction(PresentationEvent ev)
         {
-            ev.Type = PresentationEventType.DoNothing;
+            ev.Type = PresentationEventType.None;
             PrideRen.AlfaDevExpDashboardPresentationObject po = ev.Sender as PrideRen.AlfaDevExpDashboardPresentationObject;
             if (po is null) return;
             po.HandleDashboardInteraction(ev);
@@ -667,7 +667,7 @@ namespace SolnoLor
         }
         protected void HandleFavouritesEvent(PrideRen.PresentationEvent ev)
         {
-            ev.Type = PresentationEventType.DoNothing;
+            ev.Type = PresentationEventType.None;
             // The event is only cancelled here, and the guard has nothing after it.
             if (!(ev.ActionInfo != null && ev.ActionInfo.Button != null) || ev.Sender == null) return;
         }

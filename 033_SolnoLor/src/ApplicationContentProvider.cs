@@ -104,7 +104,7 @@ namespace SolnoLor
       AlfaControlSubmitMessage popupMessage = App.CurrentView?.CurrentSubmitMessage;
       if (popupMessage != null && !popupMessage.IsEmpty)
       {
-        PresentationEvent e = new PresentationEvent() { Type = PresentationEventType.ShowNotification, EventMessages = popupMessage.ToEventMessages() };
+        PresentationEvent e = new PresentationEvent() { Type = PresentationEventType.Message_Show, EventMessages = popupMessage.ToEventMessages() };
         popupMessage.Clear();
 
         CreateMessageFormFromEvent(e);
@@ -127,7 +127,7 @@ namespace SolnoLor
       {
         if (!subSession.HasProfileAccess(anOp))
         {
-          throw new AlfaLoginException(AlfaError.InvalidOrMissingProfile);
+          throw new AlfaLoginException(AlfaError.USER_NO_PROFILES_ASSIGNED);
         }
       } else
       {
@@ -139,7 +139,7 @@ namespace SolnoLor
 
       App.ExecuteNavigationEvent (argEvent);
 
-      if (argEvent.Type == PresentationEventType.GotoView)
+      if (argEvent.Type == PresentationEventType.Navigate)
       {
         try
         {
@@ -162,7 +162,7 @@ namespace SolnoLor
 
       try
       {
-        if (App.CurrentView != null && App.CurrentView.ViewType == AlfaViewType.PresentationExplorer)
+        if (App.CurrentView != null && App.CurrentView.ViewType == AlfaViewType.PRESENTATIONEXPLORER)
         {
           PresentationObjectArray children = new PresentationObjectArray();
           App.CurrentView.GetChildObjects(children);
@@ -408,7 +408,7 @@ namespace SolnoLor
       int offset = MainToolbar.GetHeight(this) + GetTopMenuHeight();
 
       AlfaView view = App.CurrentView;
-      if (view == null || view.ViewType != AlfaViewType.PresentationExplorer)
+      if (view == null || view.ViewType != AlfaViewType.PRESENTATIONEXPLORER)
         offset += 10;
       return offset;
     }
@@ -533,7 +533,7 @@ namespace SolnoLor
         {
           case AppError.None: break;
           case AppError.Exception: mt = MessageType.Error; break;
-          case AppError.ExceptionWithLog: mt = MessageType.Exception; break;
+          case AppError.Error: mt = MessageType.Exception; break;
         }
         EventMessage em = new EventMessage(App.CurrentView.ErrorState.Message , mt, 0);
         MessageForm f = MessageForm.Create (this, em, null);
@@ -570,7 +570,7 @@ namespace SolnoLor
         }
       }
 
-      bool bLogErr = ((e != null) && (e.Error == AppError.DatabaseNotAvailable)) || !db.IsConnectionOpen();
+      bool bLogErr = ((e != null) && (e.Error == AppError.Error)) || !db.IsConnectionOpen();
 
       if ((db.MMGuid != AlfaWebApplication.MMGuid) || bLogErr)
       {
@@ -640,7 +640,7 @@ namespace SolnoLor
         PresentationEvent pEvent = CreateEventFromRequest();
         if (pEvent == null) return;
 
-        if (pEvent.Type == PresentationEventType.KillSession)
+        if (pEvent.Type == PresentationEventType.SystemAction_KillSession)
         {
           // Session verwerfen
           bSessionKilled = true;

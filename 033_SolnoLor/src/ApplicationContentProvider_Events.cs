@@ -54,7 +54,7 @@ namespace SolnoLor
 
                         AlfaButton b = new AlfaButton(ButtonOperation.Download);
                         ev.ActionInfo = new AlfaActionInfo(b);
-                        ev.Type = PresentationEventType.DownloadFile;
+                        ev.Type = PresentationEventType.Download_File;
                         ev.ActionInfo = new AlfaActionInfo(b);
                         ev.NeedRescan = false;
                         ev.ActionInfo.ResultFile = fileForDownload;
@@ -68,7 +68,7 @@ namespace SolnoLor
 
                         AlfaButton b = new AlfaButton(ButtonOperation.Download);
                         ev.ActionInfo = new AlfaActionInfo(b);
-                        ev.Type = PresentationEventType.DownloadFile;
+                        ev.Type = PresentationEventType.Download_File;
                         ev.ActionInfo = new AlfaActionInfo(b);
                         ev.NeedRescan = false;
 
@@ -168,7 +168,7 @@ namespace SolnoLor
             strUrl = "./DesignTest.aspx" + AlfaCore.AlfaUrlManager.EncryptUrlDataString(strUrl);
 
             ev.ActionInfo = new AlfaActionInfo();
-            ev.Type = PresentationEventType.ButtonClick;
+            ev.Type = PresentationEventType.Action;
             ev.SubType = ButtonOperation.DesignTest;
             ev.Arg = strUrl;
             ev.NewTab = 1;
@@ -180,7 +180,7 @@ namespace SolnoLor
 
             string strUrl = System.IO.Path.Combine(AlfaHelpManager.GetHelpPath(subSession.ModelSource, true), "MetaModel_Help\\MetaModel_" + className + ".html").Replace("\\", "/");
 
-            ev.Type = PresentationEventType.ButtonClick;
+            ev.Type = PresentationEventType.Action;
             ev.SubType = ButtonOperation.DesignTest;
             ev.Arg = strUrl;
             ev.NewTab = 1;
@@ -222,13 +222,13 @@ namespace SolnoLor
         {
             switch (ev.Type)
             {
-                case PresentationEventType.ButtonClick:
+                case PresentationEventType.Action:
                     if (ev.Sender is AlfaPresentationPublication)
                     {
-                        if (ev.SubType == ButtonOperation.PublicationButtonPressed)
+                        if (ev.SubType == ButtonOperation.Generate_For_Publication)
                         {
                             ButtonOperation buttonOp;
-                            if (Enum.TryParse<ButtonOperation>(ev.ButtonId, out buttonOp) && (buttonOp == ButtonOperation.Reset || buttonOp != ButtonOperation.Complete))
+                            if (Enum.TryParse<ButtonOperation>(ev.ButtonId, out buttonOp) && (buttonOp == ButtonOperation.Reset || buttonOp != ButtonOperation.WorkflowStepComplete))
                             {
                                 return;
                             }
@@ -304,7 +304,7 @@ namespace SolnoLor
                     if (vw == null)
                     {
                         AlfaCore.AlfaException excep = new AlfaCore.AlfaException(Tr.Translate("CurrentObject is neither AlfaWizard nor AlfaView"));
-                        LogHelper.WriteDebug(LogSubjects.EVENT, "aView object is null", excep);
+                        LogHelper.WriteDebug(LogSubjects.Event, "aView object is null", excep);
                         throw excep;
                     }
 
@@ -315,7 +315,7 @@ namespace SolnoLor
                     vw.XmlDocumentTrToPrimary = null;
 
                     break;
-                case PresentationEventType.NextWizardStep:
+                case PresentationEventType.Wizard_Forward:
                     ev.Arg = ev.IsResultPositive;
                     AlfaWizard aWizard = (AlfaWizard)(object)ev.CurrentObject;
                     ((AlfaPresentationObject)aWizard.CurrentView).TranslateToPrimary_Current = ev.IsResultPositive;
@@ -427,8 +427,8 @@ namespace SolnoLor
                     }
 
                     break;
-                case PresentationEventType.StereotypeSelected:
-                case PresentationEventType.LeadLanguageSelected:
+                case PresentationEventType.StereotypeSelector_Close:
+                case PresentationEventType.LeadLanguageSelector_Close:
                     if (!ev.IsResultPositive && ev.Arg == null)
                     {
                         ev.Arg = -1;
@@ -457,25 +457,25 @@ namespace SolnoLor
             switch (ev.Type)
             {
 
-                case PresentationEventType.ChangeDataCultureAfterMessage:
+                case PresentationEventType.ChangeDataCulture_TrToPrimaryMessage_Close:
                     HandleChangeDataCultureAfterMessage(ev);
                     break;
-                case PresentationEventType.ButtonClick:
+                case PresentationEventType.Action:
                     switch (ev.SubType)
                     {
-                        case ButtonOperation.Back:
-                        case ButtonOperation.Forward:
+                        case ButtonOperation.BackExplorerCommand:
+                        case ButtonOperation.NextExplorerCommand:
                         case ButtonOperation.Home:
                             HandleNavigationEvent(ev);
                             break;
-                        case ButtonOperation.CancelActions:
+                        case ButtonOperation.Cancel:
                         case ButtonOperation.CancelCall:
-                            ev.Type = PresentationEventType.Undefined;
+                            ev.Type = PresentationEventType.None;
                             break;
                         case ButtonOperation.WelcomeMessage:
                             break;
                         case ButtonOperation.SendEmail:
-                            ev.Type = PresentationEventType.Undefined;
+                            ev.Type = PresentationEventType.None;
                             if (!string.IsNullOrEmpty(ev.Message))
                             {
                                 if (MobileApp)
@@ -492,10 +492,10 @@ namespace SolnoLor
                         case ButtonOperation.SynchronizeTypesAndFeatures:
                         case ButtonOperation.CheckForNewVersion:
                         case ButtonOperation.PackageForLinux:
-                            ev.Type = PresentationEventType.Undefined;
+                            ev.Type = PresentationEventType.None;
                             break;
                         default:
-                            ev.Type = PresentationEventType.Undefined;
+                            ev.Type = PresentationEventType.None;
                             break;
                     }
                     break;
@@ -510,7 +510,7 @@ namespace SolnoLor
                     co.HtmlInsertType = HtmlInsertType.DisplayView;
                     ev = null;
                     break;
-                case PresentationEventType.ValidationError:
+                case PresentationEventType.Editor_Validation_Error:
                     string jsVarName = ev.XmlAttributes["js_var_name"];
 
                     AddContentObject("", null, string.Format("{0}.ShowValidationError('{1}');", jsVarName, ev.Result));
@@ -525,7 +525,7 @@ namespace SolnoLor
                 case PresentationEventType.DataCultureChanged_Applied:
                 case PresentationEventType.InsertRun:
                 case PresentationEventType.FinishEditPublicationForScheduledEvent:
-                case PresentationEventType.CreateSelector:
+                case PresentationEventType.Selector_Show:
                 case PresentationEventType.ConfirmReturnToPresentationManager:
                     CreateMessageFormFromEvent(ev);
                     ev = null;
@@ -538,7 +538,7 @@ namespace SolnoLor
                     CreateMessageFormFromEvent(ev);
                     ev = null;
                     break;
-                case PresentationEventType.Wizard:
+                case PresentationEventType.Wizard_Show:
                     CreateEditForm(ev, true, false);
                     ev = null;
                     break;
@@ -559,14 +559,14 @@ namespace SolnoLor
                 case PresentationEventType.EvaluateEditCommand:
                 case PresentationEventType.EvaluateDesignAnnotation:
                     CreateEditForm(ev, false, false);
-                    ev.Type = PresentationEventType.Wizard;
+                    ev.Type = PresentationEventType.Wizard_Show;
                     ev = null;
                     break;
                 case PresentationEventType.ValidateEditAlfaData:
                 case PresentationEventType.SaveData:
                     CloseEditForm(ev);
                     AfterEditEvent(ev);
-                    if (!(!ev.Stop && ev.Type == PresentationEventType.ButtonClick && ev.SubType == ButtonOperation.Back))
+                    if (!(!ev.Stop && ev.Type == PresentationEventType.Action && ev.SubType == ButtonOperation.BackExplorerCommand))
                         ev = null;
                     break;
                 case PresentationEventType.ValidateCurValues:
@@ -585,16 +585,16 @@ namespace SolnoLor
                         string executeStr = ev.XmlAttributes["var_name"] + ".DoClose()";
                         AddContentObject("", null, executeStr);
                     }
-                    ev.Type = PresentationEventType.Undefined;
+                    ev.Type = PresentationEventType.None;
                     break;
                 case PresentationEventType.ScanView:
                     AfterEditEvent(ev);
                     break;
 
-                case PresentationEventType.CreateStereotype:
+                case PresentationEventType.StereotypeSelector_Show:
                     CreateStereotypeSelector(ev);
                     break;
-                case PresentationEventType.CreateLeadLanguageSelector:
+                case PresentationEventType.LeadLanguageSelector_Show:
                     CreateLeadLanguangeSelector(ev);
                     break;
 
@@ -603,7 +603,7 @@ namespace SolnoLor
                     ev.Type = PresentationEventType.ScanViewEx;
                     ev = null;
                     break;
-                case PresentationEventType.DataCultureChanged:
+                case PresentationEventType.ChangeDataCulture:
                     CreateSelectorForm(ev);
                     ev = null;
                     break;
@@ -630,12 +630,12 @@ namespace SolnoLor
                     ev = null;
                     break;
 
-                case PresentationEventType.UploadFileOnserver:
+                case PresentationEventType.UploadFile:
                     CreateUploadFileForm(ev);
                     ev = null;
                     break;
 
-                case PresentationEventType.DownloadFile:
+                case PresentationEventType.Download_File:
 
                     if (!MobileApp)
                     {
@@ -660,20 +660,20 @@ namespace SolnoLor
                 case PresentationEventType.SelectValue:
                     CreateCustomizeForm(ev);
                     break;
-                case PresentationEventType.CreateAQL:
+                case PresentationEventType.AQLBulder_Cmd:
                     AQLBuilderControl.HandlePresentationResponse(this, ev);
                     break;
-                case PresentationEventType.ClassPropSelector:
+                case PresentationEventType.ClassPropSelector_Cmd:
                     ClassPropSelectorControl.HandlePresentationResponse(this, ev);
                     break;
-                case PresentationEventType.CreateSplashScreen:
+                case PresentationEventType.SplashScreenBulder_Cmd:
                     SplashScreenBuilderControl.HandlePresentationResponse(this, ev);
                     break;
-                case PresentationEventType.CreateDevExpressDashboard:
+                case PresentationEventType.DevExpressDashboard_Cmd:
                     DevExpressDashboardWrapperControl.HandlePresentationResponse(this, ev);
                     break;
-                case PresentationEventType.AsyncOperationStarted:
-                case PresentationEventType.AsyncOperationFinished:
+                case PresentationEventType.AsyncOperation_Start:
+                case PresentationEventType.AsyncOperation_Completed:
                 case PresentationEventType.AsyncOperationEvent:
                     SolnoLor.Common.AsyncOperationsManager.HandleAsyncOperationResponse(ev, this);
                     break;
@@ -695,7 +695,7 @@ namespace SolnoLor
                         dlg.TabIndex = ((PresentationManager.ModalLevel + 1) * 3000 + 3000);
                         dlg.CreateContent(true);
                         ModalDialogForm.ShowDialog(this, dlg);
-                        ev.Type = PresentationEventType.Undefined;
+                        ev.Type = PresentationEventType.None;
                     }
                     else if (ev.ActionInfo != null && ev.ActionInfo.Operation == ButtonOperation.OpenDiagram)
                     {
@@ -703,7 +703,7 @@ namespace SolnoLor
                     }
                     else
                     {
-                        ev.Type = PresentationEventType.Undefined;
+                        ev.Type = PresentationEventType.None;
                     }
                     break;
                 default:
@@ -713,14 +713,14 @@ namespace SolnoLor
                     }
                     else
                     {
-                        ev.Type = PresentationEventType.Undefined;
+                        ev.Type = PresentationEventType.None;
                     }
                     break;
             }
 
             if (ev != null && ev.Stop)
             {
-                ev.Type = PresentationEventType.Undefined;
+                ev.Type = PresentationEventType.None;
             }
 
             return ev;

@@ -73,14 +73,14 @@ public class ClassDesignerProvider : DesignerContentProvider
 
             switch (ev.Type)
             {
-                case PresentationEventType.AlfaSingleDoubleClick:
-                case PresentationEventType.AlfaTreeNodeClick:
+                case PresentationEventType.DoubleClick:
+                case PresentationEventType.Explorer_SelectNode:
                     WebDesignerBase webDesigner = GetDesigner( ev ); 
                     if ( webDesigner != null )
                     {
                         webDesigner.ExecuteEvent( ev );
                         HandleDesignerResponse( webDesigner , ev );
-                        ev.Type = PresentationEventType.Null;
+                        ev.Type = PresentationEventType.None;
                     }
                     else
                     {
@@ -88,14 +88,14 @@ public class ClassDesignerProvider : DesignerContentProvider
                     }
                     break;
 
-                case PresentationEventType.AlfaTreeNodeExpand:
-                case PresentationEventType.AlfaTreeNodeCollapse:
+                case PresentationEventType.Explorer_ExpandNode:
+                case PresentationEventType.Explorer_CollapseNode:
                     WebDesignerBase webDesigner1 = GetDesigner( ev );
                     if ( webDesigner1 != null )
                     {
                         webDesigner1.ToggleNode( ev ); 
                         HandleDesignerResponse( webDesigner1 , ev );
-                        ev.Type = PresentationEventType.Null;
+                        ev.Type = PresentationEventType.None;
                     }
                     else
                     {
@@ -103,7 +103,7 @@ public class ClassDesignerProvider : DesignerContentProvider
                     }
                     break;
 
-                case PresentationEventType.AlfaMessageForm:
+                case PresentationEventType.Message_Show:
                     string s = ev.XmlAttributes["cmd"];
                     // A message form with a cmd answers a confirmation raised with that cmd;
                     // without one nothing happens here, unlike the base handling used elsewhere.
@@ -111,7 +111,7 @@ public class ClassDesignerProvider : DesignerContentProvider
                     {
                         // Requet is handled on the server side, the response is not
                         // used on the client side.
-                        ev.Type = PresentationEventType.Null;
+                        ev.Type = PresentationEventType.None;
                         // Only an explicit "yes" runs the command.
                         if ( ev.Result != "yes" ) return;
 
@@ -127,7 +127,7 @@ public class ClassDesignerProvider : DesignerContentProvider
 
                             case "CmReadFromFile":
                             case "CmMergeFromFile":
-                                AlfaButton button = new AlfaButton( ButtonOperation.UploadFilePath );
+                                AlfaButton button = new AlfaButton( ButtonOperation.UploadFile );
                                 // Reading and merging both take exactly one XML file, delivered
                                 // later to UploadFiles with the same cmd.
                                 button.MultiSelect = false;
@@ -216,7 +216,7 @@ public class ClassDesignerProvider : DesignerContentProvider
                         if ( designer.State.Exception != null )
                         {
                             // Save exection occured
-                            ev.Type = PresentationEventType.AlfaExceptionOccurred;
+                            ev.Type = PresentationEventType.ExceptionMessage_Show;
                             ev.EventMessage = new EventMessage( designer.State.Exception );
                             CreateMessageFormFromEvent( ev );
                             return;
@@ -367,7 +367,7 @@ public class ClassDesignerProvider : DesignerContentProvider
                 }
                 else
                 {
-                    ev.Type = PresentationEventType.AlfaExceptionOccurred;
+                    ev.Type = PresentationEventType.ExceptionMessage_Show;
                     ev.EventMessage = new EventMessage( prompt , MessageType.Question , MessageBoxButtons.YesNo );
                     MessageForm msg = CreateMessageFormFromEvent( ev );
                     msg.Attributes["cmd"] = cmd;

@@ -299,7 +299,7 @@ namespace SolnoLor
 			d.UndoManager.AddEmptyGroup = true;
 			AlfaDiagramDrawState state = new AlfaDiagramDrawState(null, null, App.ModelSource.GuiScheme);
 			state.DefWinOrigin = new System.Drawing.Point(0, 0);
-			state.DesignRenderType = AlfaDiagramDesignRenderType.Full;
+			state.DesignRenderType = AlfaDiagramDesignRenderType.Standard;
 			state.SetInitialState();
 			
 			d.State = state;
@@ -373,8 +373,8 @@ namespace SolnoLor
             // Diagram events from the top level, not inside a dialog, skip the full rescan of the
             // application, because the designer sends its own changes.
             if (PresentationManager.ModalLevel == 0 &&
-				(ev.BaseType == PresentationEventType.DiagramEvent || 
-					(ev.PendingEvent != null && ev.PendingEvent.BaseType == PresentationEventType.DiagramEvent)))
+				(ev.BaseType == PresentationEventType.DiagramAction || 
+					(ev.PendingEvent != null && ev.PendingEvent.BaseType == PresentationEventType.DiagramAction)))
 				return;
 
 			base.RescanApplication(ev);
@@ -385,7 +385,7 @@ namespace SolnoLor
 			try
 			{
 				IPresentationObject sender = PresentationManager.GetCurrentPresentationObject();
-				PresentationEvent ev = new PresentationEvent(sender, PresentationEventType.FinishedUpload);
+				PresentationEvent ev = new PresentationEvent(sender, PresentationEventType.UploadFile_Completed);
 				if (PresentationManager.CurrentEvent != null) 
 				{
 					ev.PendingEvent = PresentationManager.CurrentEvent;
@@ -420,7 +420,7 @@ namespace SolnoLor
 				PresentationEvent ev = CreateEventFromRequest();
 
 				if (ev == null) return;
-				if(ev.Type==PresentationEventType.DiagramSessionKill)
+				if(ev.Type==PresentationEventType.SystemAction_KillSession)
 				{
 					isSessionKilled = true;
 				}
@@ -429,7 +429,7 @@ namespace SolnoLor
 					// Events that are not designer events go to the base handler. When such an
 					// event stops an UpdateBitmapName or FinishedInput step, the current event
 					// goes back to the event two levels up, which was saved before handling.
-					if(ev.Type!=PresentationEventType.PresentationLevelEvent && ev.Type!=PresentationEventType.DiagramEvent)
+					if(ev.Type!=PresentationEventType.PresentationLevelEvent && ev.Type!=PresentationEventType.DiagramAction)
 					{
 						PresentationEventType pevt = ev.Type;
 						PresentationEvent pendingEvent = null;
@@ -451,7 +451,7 @@ namespace SolnoLor
 
 					// A raw DiagramEvent that arrives here is ignored. Only PresentationLevelEvent
 					// requests reach HandleDiagramEvent.
-					if(ev.Type==PresentationEventType.DiagramEvent) 
+					if(ev.Type==PresentationEventType.DiagramAction) 
 						return;
 
 					if(LoginRequired(null)) return;
@@ -864,7 +864,7 @@ namespace SolnoLor
 
 		public override void PutEventIntoResponce(PrideRen.PresentationEvent ev)
 		{
-            if (ev.Type != PresentationEventType.PresentationLevelEvent && ev.Type != PresentationEventType.DiagramEvent)
+            if (ev.Type != PresentationEventType.PresentationLevelEvent && ev.Type != PresentationEventType.DiagramAction)
             {
                 base.PutEventIntoResponce(ev); 
             }
@@ -894,7 +894,7 @@ namespace SolnoLor
                 ExecutePendingEvent(ev);
             }
 
-            if (PresentationManager.CurrentEvent != null && PresentationManager.CurrentEvent.BaseType == PresentationEventType.DiagramEvent)
+            if (PresentationManager.CurrentEvent != null && PresentationManager.CurrentEvent.BaseType == PresentationEventType.DiagramAction)
             {
                 IPresentationDiagramDesigner diagramUI = GetPresentationDiagramDesigner(PresentationManager.CurrentEvent);
                 if (diagramUI != null)
@@ -946,8 +946,8 @@ namespace SolnoLor
 			PresentationEvent newEvent = new PresentationEvent(ev);
 			newEvent.Arg = null;
 			newEvent.Type = PresentationEventType.FinishedNavigate;
-			newEvent.SubType = ButtonOperation.UnconditionalNavigate;
-			newEvent.ActionInfo = new AlfaActionInfo("Navigate", ButtonOperation.UnconditionalNavigate);
+			newEvent.SubType = ButtonOperation.Navigate;
+			newEvent.ActionInfo = new AlfaActionInfo("Navigate", ButtonOperation.Navigate);
 			newEvent.ActionInfo.Reference = node.ObjRef;
 			newEvent.NewTab = 1;
 			return newEvent;
@@ -1194,7 +1194,7 @@ namespace SolnoLor
 			PresentationEvent newEvent = new PresentationEvent(ev);
             newEvent.ActionInfo = new AlfaActionInfo(ev.ActionInfo.Button);
 			newEvent.Type = PresentationEventType.FinishedNavigate;
-			newEvent.SubType = ButtonOperation.FinalConfirm;
+			newEvent.SubType = ButtonOperation.Confirm;
 			newEvent.PendingEvent = ev;
 			ev.NextEvent = newEvent;
 			newEvent.ActionInfo.ShowConfirmation = true;
@@ -1205,7 +1205,7 @@ namespace SolnoLor
 		private void PutDiagramEventIntoResponse(DDiagramEventType aType, string aResult)
 		{
 			PresentationEvent pev = new PresentationEvent();
-			pev.Type = PresentationEventType.DiagramEvent;
+			pev.Type = PresentationEventType.DiagramAction;
 			DDiagramEvent dev = new DDiagramEvent();
 			dev.type = aType.ToString();
 			dev.result = aResult;
@@ -1225,7 +1225,7 @@ namespace SolnoLor
 		{
 			// The parked event is turned back into a DiagramEvent so that PutEventIntoResponce
 			// adds it as a content object rather than passing it to the base handler.
-			ev.Type = PresentationEventType.DiagramEvent;
+			ev.Type = PresentationEventType.DiagramAction;
 			ev.Result = "";
 			DDiagramEvent dev = (DDiagramEvent)ev.ActionInfo.Argument;
 			if (dev == null) return ev;
@@ -1537,7 +1537,7 @@ namespace SolnoLor
 					case DDiagramEventType.Create:
 						switch (dev.State.CreateOperation)
 						{
-							case ButtonOperation.CreateInstance:
+							case ButtonOperation.Create:
 								if (dev.State.Current == "CreateRelation")
 								{
 									// For a connection without a link class, the connection
@@ -1685,7 +1685,7 @@ namespace SolnoLor
 										break;
 								}
 								break;
-							case ButtonOperation.CreateCopy:
+							case ButtonOperation.CreateAsCopy:
 								DiagramObjectJS obj3 = dev.d.objects[0];
 								AlfaButton aBtn2 = ev.ActionInfo.Button;
 								switch (dev.State.Current)
@@ -2075,11 +2075,11 @@ namespace SolnoLor
 			AlfaButton aBtn = new AlfaButton(ev.ActionInfo.Button);
 			newEvent.ActionInfo = new AlfaActionInfo(aBtn);
 			newEvent.Type = PresentationEventType.FinishedNavigate;
-			newEvent.SubType = ButtonOperation.CreateCopy;
+			newEvent.SubType = ButtonOperation.CreateAsCopy;
 			newEvent.PendingEvent = ev;
 			ev.NextEvent = newEvent;
 			aBtn.ApplyTo = "System";
-			aBtn.Operation = ButtonOperation.CreateCopy;
+			aBtn.Operation = ButtonOperation.CreateAsCopy;
 			newEvent.ActionInfo.Reference = aSrcRef;
 			newEvent.ActionInfo.Argument = evObj;
 			HandleEventInternal(newEvent);
@@ -2122,11 +2122,11 @@ namespace SolnoLor
 		{
 			PresentationEvent newEvent = new PresentationEvent(ev);
 			newEvent.Type = PresentationEventType.FinishedNavigate;
-			newEvent.SubType = ButtonOperation.FinalConfirm;
+			newEvent.SubType = ButtonOperation.Confirm;
 			newEvent.PendingEvent = ev;
 			ev.NextEvent = newEvent;
 			AlfaButton aBtn = new AlfaButton();
-			aBtn.Operation = ButtonOperation.FinalConfirm;
+			aBtn.Operation = ButtonOperation.Confirm;
 			// Transaction is false, so this step does not open a model transaction of its own.
 			aBtn.Transaction = false;
 			newEvent.ActionInfo = new AlfaActionInfo(aBtn);
@@ -2157,8 +2157,8 @@ namespace SolnoLor
                         // asked.
                         if (dat == null) return null;
 						// add command Move before ConfirmMove
-						ev.BaseType = PresentationEventType.DiagramEvent;
-                        ev.Type = PresentationEventType.DiagramEvent;
+						ev.BaseType = PresentationEventType.DiagramAction;
+                        ev.Type = PresentationEventType.DiagramAction;
 						ev.ActionInfo.Argument = dev;
 
                         dev.State.Current = "ConfirmMove";
@@ -2173,8 +2173,8 @@ namespace SolnoLor
                     }
 					break;
 				case DDiagramEventType.PageSplitSettings:
-					ev.BaseType = PresentationEventType.DiagramEvent;
-					ev.Type = PresentationEventType.DiagramEvent;
+					ev.BaseType = PresentationEventType.DiagramAction;
+					ev.Type = PresentationEventType.DiagramAction;
 					ev.ActionInfo.Argument = dev;
 
 					dev.State.Current = "ConfirmPageSplitSettings";
@@ -2182,8 +2182,8 @@ namespace SolnoLor
 					pev = CreateNextActionEvent(ev);
 					break;
 				case DDiagramEventType.DiagramSettings:
-					ev.BaseType = PresentationEventType.DiagramEvent;
-					ev.Type = PresentationEventType.DiagramEvent;
+					ev.BaseType = PresentationEventType.DiagramAction;
+					ev.Type = PresentationEventType.DiagramAction;
 					ev.ActionInfo.Argument = dev;
 
 					dev.State.Current = "ConfirmDiagramSettings";
@@ -2203,8 +2203,8 @@ namespace SolnoLor
 					items.Sort(new AlfaCore.DiagramUICaptionComparer());
 					dev.State.ContextObject = items;
 
-					ev.BaseType = PresentationEventType.DiagramEvent;
-					ev.Type = PresentationEventType.DiagramEvent;
+					ev.BaseType = PresentationEventType.DiagramAction;
+					ev.Type = PresentationEventType.DiagramAction;
 					ev.ActionInfo.Argument = dev;
 
 					dev.State.Current = "ConfirmSelectSource";
@@ -2213,8 +2213,8 @@ namespace SolnoLor
 					break;
 
 				case DDiagramEventType.ViewSettings:
-					ev.BaseType = PresentationEventType.DiagramEvent;
-					ev.Type = PresentationEventType.DiagramEvent;
+					ev.BaseType = PresentationEventType.DiagramAction;
+					ev.Type = PresentationEventType.DiagramAction;
 					ev.ActionInfo.Argument = dev;
 
 					dev.State.Current = "ConfirmViewSettings";
@@ -2234,8 +2234,8 @@ namespace SolnoLor
 						{
 							string msg = Tr.Translate("You are attempting to save a diagram that another user has concurrently changed. If you save the diagram, the changes that they have made to the diagram may be overwritten.  Do you want to save the diagram?");
 							dev.State.Current = "ConfirmSave";
-							ev.BaseType = PresentationEventType.DiagramEvent;
-							ev.Type = PresentationEventType.DiagramEvent;
+							ev.BaseType = PresentationEventType.DiagramAction;
+							ev.Type = PresentationEventType.DiagramAction;
 							ev.ActionInfo.Argument = dev;
 
 							return CreateConfirmationEvent(ev, msg);
@@ -2243,8 +2243,8 @@ namespace SolnoLor
 					}
 					return PrepareChangeCommentEvent(ev, dev);
 				case DDiagramEventType.GenerateNet:
-					ev.BaseType = PresentationEventType.DiagramEvent;
-					ev.Type = PresentationEventType.DiagramEvent;
+					ev.BaseType = PresentationEventType.DiagramAction;
+					ev.Type = PresentationEventType.DiagramAction;
 					ev.ActionInfo.Argument = dev;
 
 					dev.State.Current = "ConfirmGenerate";
@@ -2252,8 +2252,8 @@ namespace SolnoLor
 					pev = CreateNextActionEvent(ev);
 					break;
 				case DDiagramEventType.GenerateDefObjects:
-					ev.BaseType = PresentationEventType.DiagramEvent;
-					ev.Type = PresentationEventType.DiagramEvent;
+					ev.BaseType = PresentationEventType.DiagramAction;
+					ev.Type = PresentationEventType.DiagramAction;
 					ev.ActionInfo.Argument = dev;
 
 					dev.State.Current = "ConfirmGenerate";
@@ -2261,8 +2261,8 @@ namespace SolnoLor
 					pev = CreateNextActionEvent(ev);
 					break;
 				case DDiagramEventType.UpdateGroup:
-					ev.BaseType = PresentationEventType.DiagramEvent;
-					ev.Type = PresentationEventType.DiagramEvent;
+					ev.BaseType = PresentationEventType.DiagramAction;
+					ev.Type = PresentationEventType.DiagramAction;
 					ev.ActionInfo.Argument = dev;
 					dev.State.Current = "ConfirmUpdate";
 
@@ -2273,8 +2273,8 @@ namespace SolnoLor
 					{
 						AlfaDiagramNode node = (AlfaDiagramNode)diagram.State.Selected[0];
 						
-						ev.BaseType = PresentationEventType.DiagramEvent;
-						ev.Type = PresentationEventType.DiagramEvent;
+						ev.BaseType = PresentationEventType.DiagramAction;
+						ev.Type = PresentationEventType.DiagramAction;
 						ev.ActionInfo.Argument = dev;
 
 						dev.State.Current = "Select";
@@ -2284,11 +2284,11 @@ namespace SolnoLor
 						// references in pev.Refs.
 						pev = new PresentationEvent(ev);
 						pev.Type = PresentationEventType.FinishedNavigate;
-						pev.SubType = ButtonOperation.MultipleSelectObject;
+						pev.SubType = ButtonOperation.SelectObjects;
 						pev.PendingEvent = ev;
 						ev.NextEvent = pev;
 						AlfaButton aBtn = new AlfaButton();
-						aBtn.Operation = ButtonOperation.MultipleSelectObject;
+						aBtn.Operation = ButtonOperation.SelectObjects;
 						aBtn.Transaction = false;
 						aBtn.ClassName = node.NodeDef.ClassName;
 						aBtn.ObjectSelector = node.NodeDef.AddSelector;
@@ -2303,20 +2303,20 @@ namespace SolnoLor
 					{
 						AlfaDiagramNode node = (AlfaDiagramNode)diagram.State.Selected[0];
 
-						ev.BaseType = PresentationEventType.DiagramEvent;
-						ev.Type = PresentationEventType.DiagramEvent;
+						ev.BaseType = PresentationEventType.DiagramAction;
+						ev.Type = PresentationEventType.DiagramAction;
 						ev.ActionInfo.Argument = dev;
 						
 						dev.State.Current = "Select";
 
 						pev = new PresentationEvent(ev);
 						pev.Type = PresentationEventType.FinishedNavigate;
-						pev.SubType = ButtonOperation.MultipleSelectObject;
+						pev.SubType = ButtonOperation.SelectObjects;
 						pev.PendingEvent = ev;
 						ev.NextEvent = pev;
 						AlfaButton aBtn = new AlfaButton();
 						aBtn.Name = "AddSubordinates";
-						aBtn.Operation = ButtonOperation.MultipleSelectObject;
+						aBtn.Operation = ButtonOperation.SelectObjects;
 						aBtn.Transaction = false;
 						aBtn.ClassName = node.NodeDef.ClassName;
 						aBtn.ObjectSelector = "";
@@ -2328,8 +2328,8 @@ namespace SolnoLor
 					break;
 				case DDiagramEventType.UpdateAllGroups:
 				case DDiagramEventType.UpdateAllGroupsRec:
-					ev.BaseType = PresentationEventType.DiagramEvent;
-					ev.Type = PresentationEventType.DiagramEvent;
+					ev.BaseType = PresentationEventType.DiagramAction;
+					ev.Type = PresentationEventType.DiagramAction;
 					ev.ActionInfo.Argument = dev;
 					dev.State.Current = "ConfirmUpdate";
 					string msg2 = Tr.Translate("You are about to update the groups for all objects in the diagram.") + "\r\n" + Tr.Translate("Would you like to continue?");
@@ -2340,14 +2340,14 @@ namespace SolnoLor
 					// with no action info and ev is not parked.
 					pev = new PresentationEvent(ev);
 					pev.Type = PresentationEventType.FinishedNavigate;
-					pev.SubType = ButtonOperation.CreateInstance;
+					pev.SubType = ButtonOperation.Create;
 					pev.PendingEvent = ev;
 					ev.NextEvent = pev;
 
 					if (ev.ActionInfo != null && ev.ActionInfo.Button != null)
 					{
-						ev.BaseType = PresentationEventType.DiagramEvent;
-						ev.Type = PresentationEventType.DiagramEvent;
+						ev.BaseType = PresentationEventType.DiagramAction;
+						ev.Type = PresentationEventType.DiagramAction;
 						ev.ActionInfo.Argument = dev;
 						dev.State.Current = "AppAction";
 
@@ -2394,18 +2394,18 @@ namespace SolnoLor
 							// null.
 							if (!diagram.State.ShowMode && !diagram.LayoutMode)
 							{
-								ev.BaseType = PresentationEventType.DiagramEvent;
-								ev.Type = PresentationEventType.DiagramEvent;
+								ev.BaseType = PresentationEventType.DiagramAction;
+								ev.Type = PresentationEventType.DiagramAction;
 								ev.ActionInfo.Argument = dev;
 								dev.State.Current = "Edit";
 
 								pev = new PresentationEvent(ev);
 								pev.Type = PresentationEventType.FinishedNavigate;
-								pev.SubType = ButtonOperation.EditInstance;
+								pev.SubType = ButtonOperation.Edit;
 								pev.PendingEvent = ev;
 								ev.NextEvent = pev;
 								AlfaButton aBtn = new AlfaButton(cls.Name);
-								aBtn.Operation = ButtonOperation.EditInstance;
+								aBtn.Operation = ButtonOperation.Edit;
 								pev.ActionInfo = new AlfaActionInfo(aBtn);
 								pev.ActionInfo.Argument = aSelObj;
 								pev.ActionInfo.Reference = aSelObj.ObjRef;
@@ -2421,20 +2421,20 @@ namespace SolnoLor
 						// null argument.
 						AlfaDiagramNodeBase node = diagram.State.Selected[0] as AlfaDiagramNodeBase;
 						
-						ev.BaseType = PresentationEventType.DiagramEvent;
-						ev.Type = PresentationEventType.DiagramEvent;
+						ev.BaseType = PresentationEventType.DiagramAction;
+						ev.Type = PresentationEventType.DiagramAction;
 						ev.ActionInfo.Argument = dev;
 
 						dev.State.Current = "Select";
 
 						pev = new PresentationEvent(ev);
 						pev.Type = PresentationEventType.FinishedNavigate;
-						pev.SubType = ButtonOperation.MultipleSelectObject;
+						pev.SubType = ButtonOperation.SelectObjects;
 						pev.PendingEvent = ev;
 						ev.NextEvent = pev;
 						AlfaButton aBtn = new AlfaButton();
 						aBtn.Name = "AttachNavigationDiagram";
-						aBtn.Operation = ButtonOperation.MultipleSelectObject;
+						aBtn.Operation = ButtonOperation.SelectObjects;
 						aBtn.Transaction = false;
 						aBtn.ClassName = "USERPROJECT";
 						aBtn.ObjectSelector = "";
@@ -2473,8 +2473,8 @@ namespace SolnoLor
             }
 			if (!bFound) return null;
 
-			ev.BaseType = PresentationEventType.DiagramEvent;
-			ev.Type = PresentationEventType.DiagramEvent;
+			ev.BaseType = PresentationEventType.DiagramAction;
+			ev.Type = PresentationEventType.DiagramAction;
             ev.ActionInfo.Argument = dev;
             dev.State.Current = "ChangeComment";
 			
@@ -2505,9 +2505,9 @@ namespace SolnoLor
 				btn.ApplyTo = "BaseInstance";
 				btn.ClassName = "ALFA_IDOCUMENT";
 				btn.MultiSelect = false;
-				btn.Operation = ButtonOperation.MultipleSelectObject;
+				btn.Operation = ButtonOperation.SelectObjects;
 				btn.Transaction = false;
-				pev.SubType = ButtonOperation.MultipleSelectObject;
+				pev.SubType = ButtonOperation.SelectObjects;
 				pev.ActionInfo = new AlfaActionInfo(btn);
 				pev.ActionInfo.Argument = diagram.CreateObjectByName("Bitmap");
 				dev.State.Current = "SelectBitmap";
@@ -2570,17 +2570,17 @@ namespace SolnoLor
 				if (btn.Operation == ButtonOperation.Bitmap)
 				{
 					dev.State.Current = "SelectObject";
-					btn.Operation = ButtonOperation.MultipleSelectObject;
+					btn.Operation = ButtonOperation.SelectObjects;
 					btn.Transaction = false;
-					pev.SubType = ButtonOperation.MultipleSelectObject;
+					pev.SubType = ButtonOperation.SelectObjects;
 					if (btn.ClassName == "" && nd != null) btn.ClassName = nd.ClassName;
 				}
-				else if (btn.Operation == ButtonOperation.CreateCopy)
+				else if (btn.Operation == ButtonOperation.CreateAsCopy)
 				{
 					dev.State.Current = "SelectObject";
-					btn.Operation = ButtonOperation.MultipleSelectObject;
+					btn.Operation = ButtonOperation.SelectObjects;
 					btn.Transaction = false;
-					pev.SubType = ButtonOperation.MultipleSelectObject;
+					pev.SubType = ButtonOperation.SelectObjects;
                     if (!string.IsNullOrEmpty(btn.SelectedClass)) btn.ClassName = btn.SelectedClass;
 				}
 				pev.ActionInfo = new AlfaActionInfo(btn);
@@ -2681,16 +2681,16 @@ namespace SolnoLor
 			if (btn.Operation == ButtonOperation.Bitmap)
 			{
 				dev.State.Current = "SelectObject";
-				btn.Operation = ButtonOperation.MultipleSelectObject;
+				btn.Operation = ButtonOperation.SelectObjects;
 				btn.Transaction = false;
-				pev.SubType = ButtonOperation.MultipleSelectObject;
+				pev.SubType = ButtonOperation.SelectObjects;
 			}
-			else if (btn.Operation == ButtonOperation.CreateCopy)
+			else if (btn.Operation == ButtonOperation.CreateAsCopy)
 			{
 				dev.State.Current = "SelectObject";
-				btn.Operation = ButtonOperation.MultipleSelectObject;
+				btn.Operation = ButtonOperation.SelectObjects;
 				btn.Transaction = false;
-				pev.SubType = ButtonOperation.MultipleSelectObject;
+				pev.SubType = ButtonOperation.SelectObjects;
 			}
 			pev.ActionInfo = new AlfaActionInfo(btn);
 			pev.ActionInfo.Argument = lnk;
@@ -2813,7 +2813,7 @@ namespace SolnoLor
 			for (int num2 = diagram.State.Selected.Count - 1 ; num2 >= 0 ; num2--)
 			{
 				AlfaDiagramObject node = diagram.State.Selected[num2];
-				if (!node.IsValid(AlfaDiagramObjectCheck.Applicability))
+				if (!node.IsValid(AlfaDiagramObjectCheck.ForUse))
 					diagram.State.Selected.RemoveAt(num2);
 			}
 
@@ -2857,7 +2857,7 @@ namespace SolnoLor
 					catch(Exception ex)
 					{
 						PresentationEvent ev1 = new PresentationEvent();
-						ev1.Type = PresentationEventType.Message;
+						ev1.Type = PresentationEventType.Message_Show;
 						ev1.EventMessage = new EventMessage(ex);
 						CreateMessageFormFromEvent(ev1);
 						break;
@@ -2986,7 +2986,7 @@ namespace SolnoLor
 		private PresentationEvent CreateErrorEvent(PresentationEvent ev)
 		{
 			PresentationEvent event1 = new PresentationEvent();
-			event1.Type = PresentationEventType.Message;
+			event1.Type = PresentationEventType.Message_Show;
             event1.EventMessage = new EventMessage(Tr.Translate("The session has expired."), MessageType.Error, MessageBoxButtons.OK);
 
             return event1;
@@ -3001,9 +3001,9 @@ namespace SolnoLor
 		{
 			PresentationEvent pev = new PresentationEvent();
 			pev.Type = PresentationEventType.FinishedNavigate;
-			pev.SubType = ButtonOperation.UnconditionalNavigate;
+			pev.SubType = ButtonOperation.Navigate;
 			AlfaButton aBtn = new AlfaButton();
-			aBtn.Operation = ButtonOperation.UnconditionalNavigate;
+			aBtn.Operation = ButtonOperation.Navigate;
 			aBtn.Transaction = false;
 			pev.ActionInfo = new AlfaActionInfo(aBtn);
 		    // The reload link always uses the original diagram's reference. With bWorkInprogress,

@@ -45,7 +45,7 @@ namespace SolnoLor
                 switch (ev.Type)
                 {
                     case PresentationEventType.TreeMenu:
-                    case PresentationEventType.TreeContextMenu:
+                    case PresentationEventType.Explorer_GetCntxMenu:
                         {
                             ZendeLin.AlfaDMDesigner dm = GetDesigner(ev);
                             dm.ExecuteEvent(ev);
@@ -85,7 +85,7 @@ namespace SolnoLor
                                         // A single-file upload form restricted to .xml; the
                                         // command is written back onto the event so the upload
                                         // request can name it again in its "_cmd" header.
-                                        AlfaButton btn = new AlfaButton(ButtonOperation.ExportIcon);
+                                        AlfaButton btn = new AlfaButton(ButtonOperation.Export);
                                         btn.MultiSelect = false;
                                         ev.ActionInfo = new AlfaActionInfo(btn);
                                         ev.FileExt = ".xml";
@@ -113,7 +113,7 @@ namespace SolnoLor
                             }
                             break;
                         }
-                    case PresentationEventType.ExplorerExtendedMenu:
+                    case PresentationEventType.Explorer_MenuCmd:
                         {
                             ZendeLin.AlfaDMDesigner designer = GetDesigner(ev);
                             HandleExplorerMenuEvent(designer, ev);
@@ -178,7 +178,7 @@ namespace SolnoLor
                         // or rebuilt.
                         if (designer.State.Exception != null)
                         {
-                            ev.Type = PresentationEventType.ShowMessage;
+                            ev.Type = PresentationEventType.Message_Show;
                             ev.EventMessage = new EventMessage(designer.State.Exception);
                             CreateMessageFormFromEvent(ev);
                             return;
@@ -260,7 +260,7 @@ namespace SolnoLor
                     ev = null;
                     break;
                 case "CmMergeFromFiles":
-                    AlfaButton b = new AlfaButton(ButtonOperation.ExportIcon);
+                    AlfaButton b = new AlfaButton(ButtonOperation.Export);
                     // Merging accepts several files at once, unlike CmReadFromFile which allows
                     // one.
                     b.MultiSelect = true;
@@ -298,7 +298,7 @@ namespace SolnoLor
                     aDesigner.ExecuteMenuCommand(cmd, ev);
                     if (!string.IsNullOrEmpty(ev.Message))
                     {
-                        ev.Type = PresentationEventType.ShowMessage;
+                        ev.Type = PresentationEventType.Message_Show;
                         ev.EventMessage = new EventMessage(ev.Message, MessageType.Question, MessageBoxButtons.YesNo);
                         TelbeVo.MessageForm mf = CreateMessageFormFromEvent(ev);
                         // The command is stored on the message form so the answer can be routed
@@ -325,7 +325,7 @@ namespace SolnoLor
                         }
                         else
                         {
-                            ev.Type = PresentationEventType.ShowMessage;
+                            ev.Type = PresentationEventType.Message_Show;
                             ev.EventMessage = new EventMessage(prompt, MessageType.Question, MessageBoxButtons.YesNo);
                             TelbeVo.MessageForm mf = CreateMessageFormFromEvent(ev);
                             mf.Attributes["cmd"] = cmd;

@@ -58,7 +58,7 @@ namespace SolnoLor
                 {
                     string mess = Tr.Translate("The Diagram Shape Designer is currently not active. You must select a diagram item template in the Diagram Model Designer for the Diagram Shape Designer to be activated.");
                     EventMessage em = new EventMessage(mess, MessageType.Info, MessageBoxButtons.Ok);
-                    CreateMessageForm(em, PresentationEventType.ShowNotification);
+                    CreateMessageForm(em, PresentationEventType.Message_Show);
                     return;
                 }
             }
@@ -136,7 +136,7 @@ namespace SolnoLor
                         ev.XmlAttributes["module"] = module;
                         OpenDeveloperModule(ev);
                         break;
-                    case PresentationEventType.DiagramEvent:
+                    case PresentationEventType.DiagramAction:
                         HandleDiagramActionEvent(designer, ev);
                         break;
                     case PresentationEventType.UICommand:
@@ -144,7 +144,7 @@ namespace SolnoLor
                         HandleDesignerResponse(designer, ev);
                         ev.Type = PresentationEventType.None;
                         break;                      
-                    case PresentationEventType.PropertyGridAction:
+                    case PresentationEventType.PropertyGrid_Cmd:
                         HandleActionEvent(designer, ev);
                         break;
                     default:
@@ -286,7 +286,7 @@ namespace SolnoLor
 
             if (!string.IsNullOrWhiteSpace(aDesigner.State.InfoMessage))
             {
-                ev.Type = PresentationEventType.ShowMessage;
+                ev.Type = PresentationEventType.Message_Show;
                 ev.EventMessage = new EventMessage(aDesigner.State.InfoMessage, MessageType.Info, MessageBoxButtons.Ok);
                 CreateMessageFormFromEvent(ev);
             }
@@ -301,7 +301,7 @@ namespace SolnoLor
         protected PresentationEvent CreateDiagramEventResponse(ZendeLin.AlfaDShapeDesigner aDesigner, PresentationEvent ev)
         {
             PresentationEvent res = new PresentationEvent(ev);
-            res.Type = PresentationEventType.DiagramEvent;
+            res.Type = PresentationEventType.DiagramAction;
 
             DDiagramEvent eventObject = new DDiagramEvent();
             eventObject.type = DDiagramEventType.None.ToString();
@@ -508,7 +508,7 @@ namespace SolnoLor
         {
             // Only diagram events skip the base handling; they are sent as plain content objects
             // without hiding the shield.
-            if (ev.Type != PresentationEventType.DiagramEvent && ev.Type != PresentationEventType.ExpDiagramEvent)
+            if (ev.Type != PresentationEventType.DiagramAction && ev.Type != PresentationEventType.ExpDiagramEvent)
             {
                 base.PutEventIntoResponce(ev);
                 return;

@@ -62,7 +62,7 @@ namespace SolnoLor
 							HandleDesignerResponse(designer, ev);
 							// Setting the type to none marks the event as handled, so later
 							// handling does not process it a second time.
-							ev.Type = PresentationEventType.none;
+							ev.Type = PresentationEventType.None;
 						}
 						else
 							HandleNonDesignerEvent(ev);
@@ -74,7 +74,7 @@ namespace SolnoLor
 						{
 							designer2.ToggleNode(ev);
 							HandleDesignerResponse(designer2, ev);
-							ev.Type = PresentationEventType.none;
+							ev.Type = PresentationEventType.None;
 						}
 						else
 							HandleNonDesignerEvent(ev);
@@ -85,13 +85,13 @@ namespace SolnoLor
 						{
 							// The type is cleared before the confirmation check, so a menu command
 							// that was not confirmed with "yes" is dropped as well.
-							ev.Type = PresentationEventType.none;
+							ev.Type = PresentationEventType.None;
 							if (ev.Result != "yes") return;
 							switch (aCommand)
 							{
 								case "CmReadFromFile":
 								case "CmMergeFromFile":
-									var button = new AlfaButton(ButtonOperation.CM_Open);
+									var button = new AlfaButton(ButtonOperation.Open);
 									button.MultiSelect = false;
 									ev.ActionInfo = new AlfaActionInfo(button);
 									ev.FileExt = ".xml";
@@ -119,7 +119,7 @@ namespace SolnoLor
 							}
 						}
 						break;
-					case PresentationEventType.explmenu:
+					case PresentationEventType.Explorer_MenuCmd:
 						var designer3 = GetDesigner(ev);
 						if (designer3 != null)
 							HandleExplorerMenuEvent((AlfaDataWorkbenchDesigner)designer3, ev);
@@ -172,7 +172,7 @@ namespace SolnoLor
 						// nor tree refresh follows.
 						if (designer.State.Exception != null)
 						{
-							ev.Type = PresentationEventType.message;
+							ev.Type = PresentationEventType.Message_Show;
 							ev.EventMessage = new EventMessage(designer.State.Exception);
 							CreateMessageFormFromEvent(ev);
 							break;
@@ -229,7 +229,7 @@ namespace SolnoLor
 					CreateFindExplorerNodeForm(ev);
 					break;
 				case "CmMergeFromFiles":
-					var button = new AlfaButton(ButtonOperation.CM_Open);
+					var button = new AlfaButton(ButtonOperation.Open);
 					// Unlike the single-file menu commands, this merge accepts several files at
 					// once.
 					button.MultiSelect = true;
@@ -264,7 +264,7 @@ namespace SolnoLor
 					{
 						// Commands that have a prompt first ask a Yes/No question; the command
 						// name stored on the form comes back in the menu event on "yes".
-						ev.Type = PresentationEventType.message;
+						ev.Type = PresentationEventType.Message_Show;
 						ev.Arg = aCommand;
 						ev.EventMessage = new EventMessage(aPrompt, MessageType.warning, MessageBoxButtons.YesNo);
 						var messageForm = CreateMessageFormFromEvent(ev);

@@ -3,7 +3,6 @@ using System.Web;
 using System.Web.UI;
 
 using QuanoLix;
-using ZalveDor;
 using PrideRen;
 using ZalveDor.ADSAML;
 using AlfaCore;

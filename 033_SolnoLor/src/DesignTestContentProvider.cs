@@ -178,69 +178,69 @@ namespace SolnoLor
 				// Builders that catch their own errors still reach that assignment.
 				switch (oper.Type)
 				{
-					case PresentationEventType.DesignCustomizeEditor:
-						App.WebAppMode = AlfaWebAppMode.Web; //Always Web mode in Editors
-						CustomizeEditor(oper, null, AlfaViewTestMode.Editor, "");
-						App.TestMode = AlfaViewTestMode.Editor;
+					case PresentationEventType.Design_CustomizeEditor:
+						App.WebAppMode = AlfaWebAppMode.Full; //Always Web mode in Editors
+						CustomizeEditor(oper, null, AlfaViewTestMode.CustomizeEditor, "");
+						App.TestMode = AlfaViewTestMode.CustomizeEditor;
 						break;
-					case PresentationEventType.DesignCustomizeCustomEditor:
-						App.WebAppMode = AlfaWebAppMode.Web; //Always Web mode in Editors
-						CustomizeEditor(oper, null, AlfaViewTestMode.CustomEditor, "");
-						App.TestMode = AlfaViewTestMode.CustomEditor;
+					case PresentationEventType.Design_CustomizeCustomEditor:
+						App.WebAppMode = AlfaWebAppMode.Full; //Always Web mode in Editors
+						CustomizeEditor(oper, null, AlfaViewTestMode.CustomizeCustomEditor, "");
+						App.TestMode = AlfaViewTestMode.CustomizeCustomEditor;
 						break;
-					case PresentationEventType.DesignCustomizeGraphicView:
-						App.WebAppMode = AlfaWebAppMode.Web;  //Always Web mode in Graphic/Class navigators
-						CustomizeGraphicView(oper, null, AlfaViewTestMode.GraphicView);
-						App.TestMode = AlfaViewTestMode.GraphicView;
+					case PresentationEventType.Design_CustomizeGraphicView:
+						App.WebAppMode = AlfaWebAppMode.Full;  //Always Web mode in Graphic/Class navigators
+						CustomizeGraphicView(oper, null, AlfaViewTestMode.CustomizeGraphicView);
+						App.TestMode = AlfaViewTestMode.CustomizeGraphicView;
 						break;
-					case PresentationEventType.DesignCustomizeClassNavigator:
-						App.WebAppMode = AlfaWebAppMode.Web;  //Always Web mode in Graphic/Class navigators
+					case PresentationEventType.Design_CustomizeClassNavigator:
+						App.WebAppMode = AlfaWebAppMode.Full;  //Always Web mode in Graphic/Class navigators
 						// The class navigator deliberately runs with AlfaViewTestMode.None, both
 						// in the view and on App.
 						CustomizeClassNavigator(oper, null, AlfaViewTestMode.None);
 						App.TestMode = AlfaViewTestMode.None;
 						break;
-					case PresentationEventType.DesignCustomizeObjectView:
-						App.WebAppMode = AlfaWebAppMode.Web;
-						CustomizeObjectView(oper, null, AlfaViewTestMode.ObjectView);
-						App.TestMode = AlfaViewTestMode.ObjectView;
+					case PresentationEventType.Design_CustomizeObjectView:
+						App.WebAppMode = AlfaWebAppMode.Full;
+						CustomizeObjectView(oper, null, AlfaViewTestMode.CustomizeObjectView);
+						App.TestMode = AlfaViewTestMode.CustomizeObjectView;
 						break;
-					case PresentationEventType.DesignCustomizeSelector:
+					case PresentationEventType.Design_CustomizeSelector:
 						App.WebAppMode = AlfaWebAppMode.Design; //Always Design mode in Selector test
 						CustomizeSelector(oper);
-						App.TestMode = AlfaViewTestMode.Selector;
+						App.TestMode = AlfaViewTestMode.CustomizeSelector;
 						break;
-					case PresentationEventType.DesignCustomizeReport:
-						App.WebAppMode = AlfaWebAppMode.Web;    //Always Web mode in Reports
-						CustomizeReport(oper, null, AlfaViewTestMode.Report);
-						App.TestMode = AlfaViewTestMode.Report;
+					case PresentationEventType.Design_CustomizeReport:
+						App.WebAppMode = AlfaWebAppMode.Full;    //Always Web mode in Reports
+						CustomizeReport(oper, null, AlfaViewTestMode.CustomizeReport);
+						App.TestMode = AlfaViewTestMode.CustomizeReport;
 						break;
-					case PresentationEventType.DesignCustomizeWizard:
+					case PresentationEventType.Design_CustomizeWizard:
 						App.WebAppMode = AlfaWebAppMode.Design; // Always Design mode in wizards test
-						CustomizeWizard(oper, null, AlfaViewTestMode.Wizard);
-						App.TestMode = AlfaViewTestMode.Wizard;
+						CustomizeWizard(oper, null, AlfaViewTestMode.CustomizeWizard);
+						App.TestMode = AlfaViewTestMode.CustomizeWizard;
 						break;
 					case PresentationEventType.DesignCustomizeApplication:
 						// Only the exact, case-sensitive Target "Runtime" selects Web mode. Any
 						// other value, including none, runs in Design mode.
 						if(oper.Target == "Runtime")
-							App.WebAppMode = AlfaWebAppMode.Web;    // Web mode in Run
+							App.WebAppMode = AlfaWebAppMode.Full;    // Web mode in Run
 						else
 							App.WebAppMode =AlfaWebAppMode.Design;    // Design mode in Design
 						RunApplication(oper);
 						break;
 					case PresentationEventType.DesignCustomizePublication:
-						App.WebAppMode = AlfaWebAppMode.Web;
+						App.WebAppMode = AlfaWebAppMode.Full;
 						TestPublication(oper.Target);
 						break;
-					case PresentationEventType.DesignCustomizeExpand:
+					case PresentationEventType.Design_RunExpand:
 						RunExpand(oper);
 						break;
-					case PresentationEventType.DesignCustomizeAssistant:
+					case PresentationEventType.Design_StartAssistant:
 						StartAssistant(oper);
 						break;
 					// WF views have no action in this switch.
-					case PresentationEventType.DesignCustomizeWFView:
+					case PresentationEventType.Design_CustomizeWFView:
 						break;
 				}
 				//Add global javascript
@@ -384,13 +384,13 @@ namespace SolnoLor
 				AlfaViewDef viewDef = null;
 				// Only the Editor, WFEditor and CustomEditor modes resolve a view definition. Any
 				// other mode leaves viewDef null and ends with "not found".
-				if (aMode == AlfaViewTestMode.Editor || aMode== AlfaViewTestMode.WFEditor)
+				if (aMode == AlfaViewTestMode.CustomizeEditor || aMode== AlfaViewTestMode.CustomizeWFView)
 					viewDef = viewManager.GetEditViewDef(anOper.Target);
-				else if (aMode == AlfaViewTestMode.CustomEditor)
+				else if (aMode == AlfaViewTestMode.CustomizeCustomEditor)
 				{
 					viewDef = viewManager.GetCustomEditorDef(anOper.Target);
 					// Custom editors always run in Web mode, whatever the caller set.
-					App.WebAppMode = AlfaWebAppMode.Web;
+					App.WebAppMode = AlfaWebAppMode.Full;
 				}
 
 				if (viewDef == null)
@@ -421,7 +421,7 @@ namespace SolnoLor
 				// The editor opens on a temporary instance of its class instead of a stored
 				// object.
 				evnt.ActionInfo.Instance = App.ModelSource.CreateTmpInstance(objClass);
-				if (aMode == AlfaViewTestMode.WFEditor)
+				if (aMode == AlfaViewTestMode.CustomizeWFView)
 				{
 					evnt.ActionInfo.WorkflowInfo = new AlfaWorkflowInfo();
 					evnt.ActionInfo.WorkflowInfo.CustomEditor = aCustomEditor;
@@ -488,7 +488,7 @@ namespace SolnoLor
 				btn.Transaction = false;
 
 				PresentationEvent evnt = new PresentationEvent(App, btn);
-				evnt.TestMode = AlfaViewTestMode.Wizard;
+				evnt.TestMode = AlfaViewTestMode.CustomizeWizard;
 				evnt.ViewScheme = null;
 				evnt.ActionInfo.Instance = App.ModelSource.CreateTmpInstance(objClass);
 				evnt.ActionInfo.ViewMode = AppViewMode.Edit;
@@ -681,7 +681,7 @@ namespace SolnoLor
 				viewDef.CheckRights = false;
 
 				AlfaView selectorView = new AlfaView(App.ModelSource, viewDef, "Selector");
-				selectorView.TestMode = AlfaViewTestMode.Selector;
+				selectorView.TestMode = AlfaViewTestMode.CustomizeSelector;
 				selectorView.ShowDeveloperInfo = false;
 				selectorView.SelectorInfo = new AlfaSelectorInfo();
 				selectorView.SelectorInfo.SelectorDef = selDef;
@@ -727,22 +727,22 @@ namespace SolnoLor
 						// A synthetic query is built so the editor path can be reused with the
 						// step's view as its target.
 						oper.Parse("?Design_CustomizeEditor=" + sTemplate.View);
-						CustomizeEditor(oper, sTemplate.ViewScheme, AlfaViewTestMode.WFEditor, sTemplate.CustomEditor);
+						CustomizeEditor(oper, sTemplate.ViewScheme, AlfaViewTestMode.CustomizeWFView, sTemplate.CustomEditor);
 						break;
 					case AlfaWorkflowStepTemplate.Types.GraphicView:
 						AlfaHtmlOperation gOper = new AlfaHtmlOperation();
 						gOper.Parse("?Design_CustomizeGraphicView=" + sTemplate.View);
-						CustomizeGraphicView(gOper, sTemplate.ViewScheme,AlfaViewTestMode.WFEditor);
+						CustomizeGraphicView(gOper, sTemplate.ViewScheme,AlfaViewTestMode.CustomizeWFView);
 						break;
 					case AlfaWorkflowStepTemplate.Types.Report:
 						AlfaHtmlOperation rOper = new AlfaHtmlOperation();
 						rOper.Parse("?Design_CustomizeReport=" + sTemplate.View);
-						CustomizeReport(rOper, sTemplate.ViewScheme, AlfaViewTestMode.WFEditor);
+						CustomizeReport(rOper, sTemplate.ViewScheme, AlfaViewTestMode.CustomizeWFView);
 						break;
 					case AlfaWorkflowStepTemplate.Types.ObjectView:
 						AlfaHtmlOperation oOper = new AlfaHtmlOperation();
 						oOper.Parse("?Design_CustomizeObjectView=" + sTemplate.View);
-						CustomizeObjectView(oOper, sTemplate.ViewScheme, AlfaViewTestMode.WFEditor);
+						CustomizeObjectView(oOper, sTemplate.ViewScheme, AlfaViewTestMode.CustomizeWFView);
 						break;
 				}
 			}
@@ -760,8 +760,8 @@ namespace SolnoLor
 			try
 			{
 				PresentationEvent evnt = new PresentationEvent();
-				evnt.Type = PresentationEventType.ButtonClick;
-				evnt.SubType = ButtonOperation.RunApplication;
+				evnt.Type = PresentationEventType.Action;
+				evnt.SubType = ButtonOperation.Run;
 				evnt.Arg = "Home.aspx";
 				// The application is not built here. A RunApplication click for Home.aspx is
 				// queued into the response and started by the client.
@@ -784,8 +784,8 @@ namespace SolnoLor
 			try
 			{
 				PresentationEvent evnt = new PresentationEvent();
-				evnt.Type = PresentationEventType.ButtonClick;
-				evnt.SubType = ButtonOperation.RunApplication;
+				evnt.Type = PresentationEventType.Action;
+				evnt.SubType = ButtonOperation.Run;
 				// Expand is also started on the client, through Expand.aspx.
 				evnt.Arg = "Expand.aspx";
 				PutEventIntoResponce(evnt);
@@ -966,7 +966,7 @@ namespace SolnoLor
 						btn.Transaction = false;
 
 						PresentationEvent evnt = new PresentationEvent(this.App, btn);
-						evnt.Type = PresentationEventType.ButtonClick;
+						evnt.Type = PresentationEventType.Action;
 						evnt.SubType = ButtonOperation.Edit;
 						AlfaInstance instance = this.App.ModelSource.CreateTmpInstance(objClass);
 						evnt.ActionInfo.Instance = instance;
@@ -994,7 +994,7 @@ namespace SolnoLor
 						wBtn.Transaction = true;
 
 						PresentationEvent wEvnt = new PresentationEvent(this.App, wBtn);
-						wEvnt.Type = PresentationEventType.ButtonClick;
+						wEvnt.Type = PresentationEventType.Action;
 						wEvnt.SubType = ButtonOperation.Wizard;
 						AlfaInstance wInstance = this.App.ModelSource.CreateTmpInstance(wObjClass);
 						wEvnt.ActionInfo.Instance = wInstance;

@@ -209,7 +209,7 @@ namespace SolnoLor {
                 Request.RawUrl, Environment.NewLine, Request.UrlReferrer, Environment.NewLine);
 			lParameters += string.Format("ErrorState {0},{1}Exception {2}{3}",
 				lErrorState, Environment.NewLine, lException.Message, Environment.NewLine);
-			LogHelper.WriteInfo(LogSubjects.Preparation, lParameters);
+			LogHelper.WriteInfo(LogSubjects.Startup, lParameters);
 
 			var lNewLocation = SystemError.CreateErrorUrlForJSRedirect(lException, "");
             // A script is written rather than a redirect because the page may sit in a frame whose
@@ -447,8 +447,8 @@ namespace SolnoLor {
             var eReport = pivotGridContentProvider.PresentationObject?.Globals["AlfaReport"] as AlfaReport;
 
             // Only the error is logged; the exception argument is not marked handled here.
-            if (LogHelper.IsErrorLoggingEnabled(LogSubjects.ComponentAccess)) {
-                LogHelper.WriteError(LogSubjects.ComponentAccess, 
+            if (LogHelper.IsErrorLoggingEnabled(LogSubjects.Security)) {
+                LogHelper.WriteError(LogSubjects.Security, 
                     string.Format("PivotGridQueryException. Report: {0}, user ref: {1}, error: {2} ", 
                         eReport?.Name, aModel.User?.Reference, e.Exception.Message), e.Exception, false);
             }

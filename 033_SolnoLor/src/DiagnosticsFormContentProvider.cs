@@ -3,7 +3,6 @@ using TelbeVo;
 using System.Web;
 using PrideRen.Html;
 using QuanoLix;
-using ZalveDor;
 using AlfaCore;
 using System.Diagnostics;
 using ZendeLin;

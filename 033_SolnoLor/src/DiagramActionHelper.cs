@@ -467,7 +467,7 @@ namespace SolnoLor
             for (int i = diagram.State.Selected.Count - 1; i >= 0; i--)
             {
                 AlfaDiagramObject obj = diagram.State.Selected[i];
-                if (!obj.IsValid(AlfaDiagramObjectCheck.Regular))
+                if (!obj.IsValid(AlfaDiagramObjectCheck.Standard))
                     diagram.State.Selected.RemoveAt(i);
             }
             // restore no clipboard numbers:
@@ -837,7 +837,7 @@ namespace SolnoLor
                                             if(baseItem == AlfaDiagramGenericLink.Name)
                                             {
                                                 result.SetPersistentFlags(QuanoLix.AlfaDiagramObjectPersistentState.FromQuickShapePalette, true);
-                                                result.SetStateFlags(AlfaDiagramObjectState.Selected, false);
+                                                result.SetStateFlags(AlfaDiagramObjectState.Marked, false);
                                                 if(result is AlfaDiagramUserLink && dojso is DiagramLinkJS)
                                                 {
                                                     AlfaDiagramUserLink dul = (AlfaDiagramUserLink)result;
@@ -852,7 +852,7 @@ namespace SolnoLor
                                             else if(baseItem == "SystemItems:CustomShape")
                                             {
                                                 result.SetPersistentFlags(QuanoLix.AlfaDiagramObjectPersistentState.FromQuickShapePalette, true);
-                                                result.SetStateFlags(AlfaDiagramObjectState.Selected, false);
+                                                result.SetStateFlags(AlfaDiagramObjectState.Marked, false);
                                             }
                                         }
                                     }

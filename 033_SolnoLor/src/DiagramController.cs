@@ -18,7 +18,7 @@ namespace SolnoLor
 		public string Current = "";
 		public AlfaRefArray Refs = new AlfaRefArray();
 		public bool RemoveFromGroup = false;
-		public ButtonOperation CreateOperation = ButtonOperation.CreateObject;
+		public ButtonOperation CreateOperation = ButtonOperation.Create;
 		public object ContextObject = null;
 	}
 	

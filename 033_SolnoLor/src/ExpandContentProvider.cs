@@ -460,7 +460,7 @@ namespace SolnoLor
 					return;
 				}
 
-				if (ev.Type == PresentationEventType.LoginRqst)
+				if (ev.Type == PresentationEventType.Login)
 				{
 					CheckModelSourceStatus();
 
@@ -469,7 +469,7 @@ namespace SolnoLor
 					return;
 				}
 
-				if (ev.Type == PresentationEventType.UsageTermsAck)
+				if (ev.Type == PresentationEventType.UsageTermsAknowledged)
 				{
 					CheckModelSourceStatus();
 					UsageTermsAknowledged(ev);
@@ -477,7 +477,7 @@ namespace SolnoLor
 					return;
 				}
 
-				if (ev.Type == PresentationEventType.PasswordChangeRqst)
+				if (ev.Type == PresentationEventType.ChangePassword)
 				{
 					CheckModelSourceStatus();
 
@@ -519,7 +519,7 @@ namespace SolnoLor
 					PresentationManager.PendingEvent = null;
 				}
 
-				if (ev.Type == PresentationEventType.MessageFormClose && PresentationManager.NextEvent != null)
+				if (ev.Type == PresentationEventType.Message_Close && PresentationManager.NextEvent != null)
 				{
 					ev = PresentationManager.NextEvent;
 				}
@@ -549,7 +549,7 @@ namespace SolnoLor
 								// ClearChanges only asks for confirmation at this point. The "cmd"
 								// attribute on the form brings the answer back as
 								// MessageFormClose, and only then is anything discarded.
-								ev.Type = PresentationEventType.MessageForm;
+								ev.Type = PresentationEventType.Message_Show;
 								ev.EventMessage = new EventMessage(Tr.Translate("Are you sure that you want to cancel all changes?"), MessageType.Question, MessageBoxButtons.YesNo);
 								MessageForm lForm1 = CreateMessageFormFromEvent(ev);
 								lForm1.Attributes["cmd"] = lCmd;
@@ -584,7 +584,7 @@ namespace SolnoLor
 						HandleFindNextNode(ev);
 						break;
 
-					case PresentationEventType.MessageFormClose:
+					case PresentationEventType.Message_Close:
 						string lCommand = ev.XmlAttributes["cmd"];
 						if (string.IsNullOrEmpty(lCommand))
 						{
@@ -594,7 +594,7 @@ namespace SolnoLor
 						{
 							// A form that carries a command is answered here, so the event turns
 							// into NoActivity. Any answer other than "yes" stops the command.
-							ev.Type = PresentationEventType.NoActivity;
+							ev.Type = PresentationEventType.None;
 							if (ev.Result != "yes")
 								return;
 							if (lCommand == "ClearChanges")
@@ -707,7 +707,7 @@ namespace SolnoLor
 		{
 			// Any test or preview mode can change the meta-model, so the save button state is
 			// refreshed.
-			if (ev.TestMode != AlfaViewTestMode.Normal)
+			if (ev.TestMode != AlfaViewTestMode.None)
 			{
 				SetSaveButtonState();
 			}
@@ -832,7 +832,7 @@ namespace SolnoLor
 			}
 			else
 			{
-				ev.Type = PresentationEventType.MessageForm;
+				ev.Type = PresentationEventType.Message_Show;
 				ev.EventMessage = new EventMessage(
 					Tr.Translate("Are you sure that you want to reread the meta-model?"),
 					MessageType.Question, MessageBoxButtons.YesNo);
@@ -1031,7 +1031,7 @@ namespace SolnoLor
 			else if(anObj is GPStartView)
 			{
 				GPStartView lStartView = anObj as GPStartView;
-				lViewExp = AlfaViewType.WF_StartView.ToString() + ':' + lStartView.Project.Name + ':' + lStartView.Name;
+				lViewExp = AlfaViewType.Workflow.ToString() + ':' + lStartView.Project.Name + ':' + lStartView.Name;
 			}
 			else
 				return;
@@ -1063,7 +1063,7 @@ namespace SolnoLor
 		{
 			try
 			{
-				ev.Type = PresentationEventType.NoActivity;
+				ev.Type = PresentationEventType.None;
 
 				Boolean lMMChanged = subSession.ModelSource.ExpandManager.MMChanged;
 
@@ -1137,8 +1137,8 @@ namespace SolnoLor
 		/// </summary>
 		protected virtual void HandleDesignerResponse(WebDesignerBase aDesigner, PresentationEvent ev)
 		{
-			if (ev.Type == PresentationEventType.UserCommandBtn &&
-				ev.SubType == ButtonOperation.ShowForm)
+			if (ev.Type == PresentationEventType.Action &&
+				ev.SubType == ButtonOperation.ShowDialog)
 			{
 				PresentationManager.HandleEvent(ev);
 				HandlePresentationManagerResponse(ev);
@@ -1199,7 +1199,7 @@ namespace SolnoLor
 						if (string.IsNullOrWhiteSpace(aDesigner.State.LogText) &&
 							string.IsNullOrWhiteSpace(aDesigner.State.ExportFilePath))
 						{
-							ev.Type = PresentationEventType.MessageForm;
+							ev.Type = PresentationEventType.Message_Show;
 							ev.EventMessage = new EventMessage(
 								aDesigner.State.InfoMessage,
 								MessageType.Confirmation,
@@ -1252,7 +1252,7 @@ namespace SolnoLor
 
 					if (!string.IsNullOrEmpty(aDesigner.State.Error))
 					{
-						ev.Type = PresentationEventType.MessageForm;
+						ev.Type = PresentationEventType.Message_Show;
 						ev.EventMessage = new EventMessage(aDesigner.State.Error, MessageType.Error, MessageBoxButtons.Ok);
 						CreateMessageFormFromEvent(ev);
 						aDesigner.State.Error = "";
@@ -1263,7 +1263,7 @@ namespace SolnoLor
 
 		protected virtual void CreateFindExplorerNodeForm(PresentationEvent ev)
 		{
-			ev.Type = PresentationEventType.NoActivity;
+			ev.Type = PresentationEventType.None;
 			WebDesignerBase lDesigner = ev.Sender as WebDesignerBase;
 			if (lDesigner == null)
 				return;
@@ -1496,8 +1496,8 @@ namespace SolnoLor
 			lPath = "./DesignTest.aspx" + AlfaUrlManager.EncryptUrlDataString(lPath);
 
 			PresentationEvent lEvent = new PresentationEvent();
-			lEvent.Type = PresentationEventType.UserCommandBtn;
-			lEvent.SubType = ButtonOperation.OpenUrlInNewTab;
+			lEvent.Type = PresentationEventType.Action;
+			lEvent.SubType = ButtonOperation.OPEN_IN_NEW_TAB;
 			lEvent.Arg = lPath;
 			PutEventIntoResponce(lEvent);
 		}
@@ -1516,8 +1516,8 @@ namespace SolnoLor
 			lPath = "./DesignTest.aspx" + AlfaUrlManager.EncryptUrlDataString(lPath);
 
 			PresentationEvent lEvent = new PresentationEvent();
-			lEvent.Type = PresentationEventType.UserCommandBtn;
-			lEvent.SubType = ButtonOperation.OpenUrlInNewTab;
+			lEvent.Type = PresentationEventType.Action;
+			lEvent.SubType = ButtonOperation.OPEN_IN_NEW_TAB;
 			lEvent.Arg = lPath;
 			lEvent.NewTab = 1;
 			PutEventIntoResponce(lEvent);
@@ -1540,20 +1540,20 @@ namespace SolnoLor
 				
 			}
 
-			App.WebAppMode = AlfaWebAppMode.Editor;
+			App.WebAppMode = AlfaWebAppMode.Edit;
 
 			AlfaButton lBtn = new AlfaButton(lClass.Name);
-			lBtn.Operation = ButtonOperation.ShowWizard;
+			lBtn.Operation = ButtonOperation.WizardShow;
 			lBtn.ApplyTo = "System";
 			lBtn.View = "Wizard:" + aWizardDef.Name;
 			lBtn.Transaction = false;
 
 
 			PresentationEvent lEvent = new PresentationEvent(App, lBtn);
-			lEvent.TestMode = AlfaViewTestMode.HandleEFCustomized;
+			lEvent.TestMode = AlfaViewTestMode.CustomizeWizard;
 			lEvent.ViewScheme = null;
 			lEvent.ActionInfo.Instance = App.ModelSource.CreateTmpInstance(lClass);
-			lEvent.ActionInfo.ViewMode = AppViewMode.Read;
+			lEvent.ActionInfo.ViewMode = AppViewMode.ReadOnly;
 
 			PresentationManager.HandleEvent(lEvent);
 
@@ -1583,7 +1583,7 @@ namespace SolnoLor
 
 			//Create button to "process" the editor definition.
 			AlfaButton lBtn = new AlfaButton(lClass.Name);
-			lBtn.Operation = ButtonOperation.ShowEditForm;
+			lBtn.Operation = ButtonOperation.EditForm;
 			lBtn.ApplyTo = "System";
 			lBtn.Tag = lView;
 			lBtn.Transaction = false;
@@ -1595,18 +1595,18 @@ namespace SolnoLor
 			lEvent.ActionInfo.Instance = App.ModelSource.CreateTmpInstance(lClass);
 			// Workflow previews carry the custom editor and scheme in workflow info. Edit-view and
 			// custom-editor previews switch to editor mode and show the form read-only.
-			if (aMode == AlfaViewTestMode.PreviewInWFEditor)
+			if (aMode == AlfaViewTestMode.CustomizeWFView)
 			{
 				lEvent.ActionInfo.WorkflowInfo = new AlfaWorkflowInfo();
 				lEvent.ActionInfo.WorkflowInfo.CustomEditor = aCustomEditor;
 				lEvent.ActionInfo.WorkflowInfo.ViewScheme = aViewScheme;
 			}
-			else if (aMode == AlfaViewTestMode.PreviewEditView || aMode == AlfaViewTestMode.HandleCustomEditor)
+			else if (aMode == AlfaViewTestMode.CustomizeEditor || aMode == AlfaViewTestMode.CustomizeCustomEditor)
 			{
-				App.WebAppMode = AlfaWebAppMode.Editor;
-				lEvent.ActionInfo.ViewMode = AppViewMode.Read;
+				App.WebAppMode = AlfaWebAppMode.Edit;
+				lEvent.ActionInfo.ViewMode = AppViewMode.ReadOnly;
 				lBtn.Name = "Customize";
-				lBtn.Operation = ButtonOperation.ShowForm;
+				lBtn.Operation = ButtonOperation.ShowDialog;
 				lEvent.ActionInfo.View = lView.Name;
 			}
 
@@ -1631,16 +1631,16 @@ namespace SolnoLor
 
 			//Create the user command button
 			AlfaButton lBtn = new AlfaButton(lClass.Name);
-			lBtn.Operation = ButtonOperation.ShowForm;
+			lBtn.Operation = ButtonOperation.ShowDialog;
 			lBtn.ApplyTo = "System";
 			lBtn.View = aViewDef.Name;
 			lBtn.Transaction = false;
 
 			PresentationEvent lEvent = new PresentationEvent(App, lBtn);
-			lEvent.TestMode = AlfaViewTestMode.PreviewEditView;
+			lEvent.TestMode = AlfaViewTestMode.CustomizeEditor;
 			lEvent.ActionInfo.Instance = App.ModelSource.CreateTmpInstance(lClass);
-			lEvent.ActionInfo.ViewMode = AppViewMode.Read;
-			lEvent.TestMode = AlfaViewTestMode.PreviewEditView;
+			lEvent.ActionInfo.ViewMode = AppViewMode.ReadOnly;
+			lEvent.TestMode = AlfaViewTestMode.CustomizeEditor;
 			PresentationManager.HandleEvent(lEvent);
 
 			IPresentationObject lObj = PresentationManager.GetCurrentPresentationObject();
@@ -1663,15 +1663,15 @@ namespace SolnoLor
 
 			//Create the user command button
 			AlfaButton lBtn = new AlfaButton(lClass.Name);
-			lBtn.Operation = ButtonOperation.ShowForm;
+			lBtn.Operation = ButtonOperation.ShowDialog;
 			lBtn.ApplyTo = "System";
 			lBtn.View = aViewDef.Name;
 			lBtn.Transaction = false;
 
 			PresentationEvent lEvent = new PresentationEvent(App, lBtn);
 			lEvent.ActionInfo.Instance = App.ModelSource.CreateTmpInstance(lClass);
-			lEvent.ActionInfo.ViewMode = AppViewMode.Read;
-			lEvent.TestMode = AlfaViewTestMode.HandleCustomEditor;
+			lEvent.ActionInfo.ViewMode = AppViewMode.ReadOnly;
+			lEvent.TestMode = AlfaViewTestMode.CustomizeCustomEditor;
 			PresentationManager.HandleEvent(lEvent);
 
 			IPresentationObject lObj = PresentationManager.GetCurrentPresentationObject();
@@ -1693,8 +1693,8 @@ namespace SolnoLor
 
 			//Create button to "process" the editor definition.
 			AlfaButton lBtn = new AlfaButton(aDef.ClassName);
-			lBtn.Operation = ButtonOperation.ShowEditForm;
-			lBtn.Type = AlfaButtonType.Hyperlink;
+			lBtn.Operation = ButtonOperation.EditForm;
+			lBtn.Type = AlfaButtonType.Link;
 			lBtn.ApplyTo = "System";
 			lBtn.Tag = lView;
 			lBtn.Transaction = false;
@@ -1702,7 +1702,7 @@ namespace SolnoLor
 			PresentationEvent lEvent = new PresentationEvent(App, lBtn);
 			lEvent.ViewScheme = aViewScheme;
 			lEvent.TestMode = aMode;
-			if (aMode == AlfaViewTestMode.PreviewInWFEditor)
+			if (aMode == AlfaViewTestMode.CustomizeWFView)
 			{
 				lEvent.ActionInfo.WorkflowInfo = new AlfaWorkflowInfo();
 				lEvent.ActionInfo.WorkflowInfo.ViewScheme = aViewScheme;
@@ -1724,8 +1724,8 @@ namespace SolnoLor
 
 			//Create button to "process" the editor definition.
 			AlfaButton lBtn = new AlfaButton(aDef.ClassName);
-			lBtn.Operation = ButtonOperation.ShowEditForm;
-			lBtn.Type = AlfaButtonType.Hyperlink;
+			lBtn.Operation = ButtonOperation.EditForm;
+			lBtn.Type = AlfaButtonType.Link;
 			lBtn.ApplyTo = "System";
 			lBtn.Transaction = false;
 
@@ -1733,7 +1733,7 @@ namespace SolnoLor
 			lEvent.ViewScheme = aViewScheme;
 			lEvent.TestMode = aMode;
 			lEvent.TestView = lView;
-			if (aMode == AlfaViewTestMode.PreviewInWFEditor)
+			if (aMode == AlfaViewTestMode.CustomizeWFView)
 			{
 				lEvent.ActionInfo.WorkflowInfo = new AlfaWorkflowInfo();
 				lEvent.ActionInfo.WorkflowInfo.ViewScheme = aViewScheme;
@@ -1758,8 +1758,8 @@ namespace SolnoLor
 			lPath = "./DesignTest.aspx" + AlfaUrlManager.EncryptUrlDataString(lPath);
 
 			PresentationEvent lEvent = new PresentationEvent();
-			lEvent.Type = PresentationEventType.UserCommandBtn;
-			lEvent.SubType = ButtonOperation.OpenUrlInNewTab;
+			lEvent.Type = PresentationEventType.Action;
+			lEvent.SubType = ButtonOperation.OPEN_IN_NEW_TAB;
 			lEvent.Arg = lPath;
 			lEvent.NewTab = 1;
 			PutEventIntoResponce(lEvent);
@@ -1796,8 +1796,8 @@ namespace SolnoLor
 
 			//Create button to "process" the editor definition.
 			AlfaButton lBtn = new AlfaButton(aReport.ApplyToClass);
-			lBtn.Operation = ButtonOperation.ShowEditForm;
-			lBtn.Type = AlfaButtonType.Hyperlink;
+			lBtn.Operation = ButtonOperation.EditForm;
+			lBtn.Type = AlfaButtonType.Link;
 			lBtn.ApplyTo = "System";
 			lBtn.Transaction = false;
 
@@ -1808,7 +1808,7 @@ namespace SolnoLor
 			lEvent.ViewScheme = aViewScheme;
 			lEvent.TestMode = aMode;
 			lEvent.TestView = lView;
-			if (aMode == AlfaViewTestMode.PreviewInWFEditor)
+			if (aMode == AlfaViewTestMode.CustomizeWFView)
 			{
 				lEvent.ActionInfo.WorkflowInfo = new AlfaWorkflowInfo();
 				lEvent.ActionInfo.WorkflowInfo.ViewScheme = aViewScheme;
@@ -1833,8 +1833,8 @@ namespace SolnoLor
 			lPath = "./DesignTest.aspx" + AlfaUrlManager.EncryptUrlDataString(lPath);
 
 			PresentationEvent lEvent = new PresentationEvent();
-			lEvent.Type = PresentationEventType.UserCommandBtn;
-			lEvent.SubType = ButtonOperation.OpenUrlInNewTab;
+			lEvent.Type = PresentationEventType.Action;
+			lEvent.SubType = ButtonOperation.OPEN_IN_NEW_TAB;
 			lEvent.Arg = lPath;
 			lEvent.NewTab = 1;
 			PutEventIntoResponce(lEvent);

@@ -137,7 +137,7 @@ namespace SolnoLor
 
         switch (ev.Type)
         {
-          case PresentationEventType.LoginOk:
+          case PresentationEventType.Login:
             break;
 
           case PresentationEventType.Esigned:
@@ -155,7 +155,7 @@ namespace SolnoLor
             }
             break;
 
-          case PresentationEventType.GPGetTopicsPageMarkup:
+          case PresentationEventType.GP_GetTopicsMarkup:
             GPGetTopicsPageMarkupDesign(ev);
             break;
 
@@ -266,7 +266,7 @@ namespace SolnoLor
             case Response.UploadProject:
               // The upload form accepts a single XML file, and the command set here comes back as
               // the "_cmd" header in UploadFiles.
-              AlfaButton aButton = new AlfaButton(ButtonOperation.GPUploadProject);
+              AlfaButton aButton = new AlfaButton(ButtonOperation.UploadFile);
               aButton.MultiSelect = false;
               ev.ActionInfo = new AlfaActionInfo(aButton);
               ev.FileExt = ".xml";
@@ -311,8 +311,8 @@ namespace SolnoLor
             ev.Type != PresentationEventType.GPAddPage &&
             ev.Type != PresentationEventType.GPDeletePage &&
             ev.Type != PresentationEventType.GPAddTopic &&
-            ev.Type != PresentationEventType.ExplorerSelect &&
-            ev.Type != PresentationEventType.ExplorerContextMenu &&
+            ev.Type != PresentationEventType.Explorer_SelectNode &&
+            ev.Type != PresentationEventType.Explorer_GetCntxMenu &&
             Designer.Explorer != null)
         {
           string script = DesignTreeControl.GetJsVarName(Designer.ExplorerId) + ".EnsureSelectionVisible()";
@@ -321,7 +321,7 @@ namespace SolnoLor
 
         // Selecting a node in the explorer always refreshes the preview, even when the response
         // does not ask for it.
-        if (resp.UpdatePreview || ev.Type == PresentationEventType.ExplorerSelect)
+        if (resp.UpdatePreview || ev.Type == PresentationEventType.Explorer_SelectNode)
           UpdatePreview(resp.RewriteCssFile);
 
         if (resp.UpdateGrid)
@@ -548,7 +548,7 @@ namespace SolnoLor
 
     private void ShowPrompt(string aPromptString, string aCommand)
     {
-      var ev = new PresentationEvent(null, PresentationEventType.ShowDialog);
+      var ev = new PresentationEvent(null, PresentationEventType.Message_Show);
       ev.EventMessage = new EventMessage(aPromptString, MessageType.Prompt, MessageBoxButtons.YesNo);
       ev.Arg = aCommand;
 
@@ -557,7 +557,7 @@ namespace SolnoLor
 
     private void ShowMessage(MessageType aMsgType, string aText)
     {
-      PresentationEvent ev = new PresentationEvent(null, PresentationEventType.ShowDialog);
+      PresentationEvent ev = new PresentationEvent(null, PresentationEventType.Message_Show);
       ev.EventMessage = new EventMessage(aText, aMsgType, MessageBoxButtons.OK);
 
       CreateMessageFormFromEvent(ev);

@@ -44,7 +44,7 @@ namespace SolnoLor
             // start-up stops here and Web API, routes and dashboards stay unregistered.
             if (AlfaWebApplication.MainMS == null)
             {
-                LogHelper.WriteError(LogSubjects.SystemException, "System can not be initialized");
+                LogHelper.WriteError(LogSubjects.Exception, "System can not be initialized");
                 return;
             }
 
@@ -58,7 +58,7 @@ namespace SolnoLor
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.SystemException, "GlobalConfiguration.Configure(WebApiConfig.Register) " + ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Exception, "GlobalConfiguration.Configure(WebApiConfig.Register) " + ex.Message, ex);
             }
 
             try
@@ -67,7 +67,7 @@ namespace SolnoLor
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.SystemException, string.Format("DevExpressConfig.ConfigureDevExpressDashboards() has completed with error: '{0}'. DevExpress dashboards may be inoperational.", ex.Message), ex);
+                LogHelper.WriteError(LogSubjects.Exception, string.Format("DevExpressConfig.ConfigureDevExpressDashboards() has completed with error: '{0}'. DevExpress dashboards may be inoperational.", ex.Message), ex);
             }
 
             try
@@ -78,8 +78,8 @@ namespace SolnoLor
             }
             catch (Exception ex)
             {
-                LogHelper.WriteInfo(LogSubjects.SystemException, "ApiBearearHelper.Init failed, no api usage possible");
-                LogHelper.WriteDebug(LogSubjects.SystemException, "ApiBearearHelper.Init " + ex.Message, ex);
+                LogHelper.WriteInfo(LogSubjects.Exception, "ApiBearearHelper.Init failed, no api usage possible");
+                LogHelper.WriteDebug(LogSubjects.Exception, "ApiBearearHelper.Init " + ex.Message, ex);
             }                
         }
 
@@ -154,7 +154,7 @@ namespace SolnoLor
             if (shutdownReason == "" && shutdownMessage == "" && shutdownStack == "") logMessage.Append("No shutdown details available.");
             shutdownReason = logMessage.ToString();
 
-            LogHelper.WriteWarning (LogSubjects.SystemException, shutdownReason);			
+            LogHelper.WriteWarning (LogSubjects.Exception, shutdownReason);			
 			
 			// Disposed after logging so the shutdown reason is written while logging is still
 			// available.
@@ -303,7 +303,7 @@ namespace SolnoLor
                         }
                         catch (Exception sexc)
                         {
-                            LogHelper.WriteDebug(LogSubjects.SystemException,
+                            LogHelper.WriteDebug(LogSubjects.Exception,
                                                  string.Format("Logout redirect error {0}\r\n navigating to {1},\r\n referral {2}\r\n", sexc.Message,
                                                                Request.RawUrl,
                                                                Request.UrlReferrer), sexc);
@@ -335,7 +335,7 @@ namespace SolnoLor
             Global.WebUserSessions.AddSession(aSessionState);
 
             //Logging for session tracking
-            LogHelper.WriteDebug(LogSubjects.SystemException, string.Format("\r\nSession {0} started,\r\n navigating to {1},\r\n referral {2}\r\n",
+            LogHelper.WriteDebug(LogSubjects.Exception, string.Format("\r\nSession {0} started,\r\n navigating to {1},\r\n referral {2}\r\n",
                                                                             Session.SessionID,
                                                                             Request.RawUrl,
                                                                             Request.UrlReferrer));
@@ -411,13 +411,13 @@ namespace SolnoLor
                 sb.Append(t.ToString("x2"));
             }
             var token = sb.ToString();
-            LogHelper.WriteInfo(LogSubjects.SystemException, "Secure Token generated");
+            LogHelper.WriteInfo(LogSubjects.Exception, "Secure Token generated");
             return token;
         }
 
         void Session_End(Object sender, EventArgs e)
 		{
-            LogHelper.WriteInfo(LogSubjects.SystemException, "Session_End, Session ID : " + Session.SessionID);
+            LogHelper.WriteInfo(LogSubjects.Exception, "Session_End, Session ID : " + Session.SessionID);
             try
             {
                 // Clears folders left for deletion before this session's own cleanup.
@@ -439,7 +439,7 @@ namespace SolnoLor
                 var es = new ErrorState(ex);
                 string errMsg = AlfaErrorManager.LogError(es);
                 AlfaLogger.Info(errMsg);
-                LogHelper.WriteDebug(LogSubjects.SystemException, "Session_End: " + errMsg, ex);
+                LogHelper.WriteDebug(LogSubjects.Exception, "Session_End: " + errMsg, ex);
             }
         }
 
@@ -455,7 +455,7 @@ namespace SolnoLor
 			ErrorState aErrorState = new ErrorState(ex);
             string logInfo = string.Format("Navigating to {0},{1}referral {2}{3}", aRequest.RawUrl, Environment.NewLine, aRequest.UrlReferrer, Environment.NewLine);
             logInfo += string.Format("ErrorState {0},{1}Exception {2}{3}", aErrorState, Environment.NewLine, ex.Message, Environment.NewLine);
-            LogHelper.WriteDebug(LogSubjects.SystemException, "Session Error: " + logInfo, ex);
+            LogHelper.WriteDebug(LogSubjects.Exception, "Session Error: " + logInfo, ex);
             // Logs the URL and referrer before redirecting, because the redirect ends the
             // response.
             SystemError.RedirectToErrorPage(aResponse, ex);
@@ -487,16 +487,16 @@ namespace SolnoLor
             }
             catch (MsalUiRequiredException ex)
             {
-                LogHelper.WriteWarning(LogSubjects.SecurityException, "Unable to get graph token");
-                LogHelper.WriteDebug(LogSubjects.SecurityException, "Detailed message: Unable to get graph token", ex);
+                LogHelper.WriteWarning(LogSubjects.Security, "Unable to get graph token");
+                LogHelper.WriteDebug(LogSubjects.Security, "Detailed message: Unable to get graph token", ex);
                 // Any failure returns an empty string rather than null; callers must test for
                 // empty.
                 return "";
             }
             catch (Exception ex)
             {
-                LogHelper.WriteWarning(LogSubjects.SecurityException, "Unable to get graph token");
-                LogHelper.WriteDebug(LogSubjects.SecurityException, "Detailed message: Unable to get graph token", ex);
+                LogHelper.WriteWarning(LogSubjects.Security, "Unable to get graph token");
+                LogHelper.WriteDebug(LogSubjects.Security, "Detailed message: Unable to get graph token", ex);
                 return "";
             }
         }

@@ -21,25 +21,25 @@ namespace SolnoLor {
             bRefreshToken = false;
 
             try {
-                LogHelper.WriteDebug(LogSubjects.HtmlInterface, "CheckTeamsUserToken start");
+                LogHelper.WriteDebug(LogSubjects.WebApplication, "CheckTeamsUserToken start");
 
                 if (this.App == null) {
-                    LogHelper.WriteDebug(LogSubjects.HtmlInterface, "CheckTeamsUserToken this.App is empty");
+                    LogHelper.WriteDebug(LogSubjects.WebApplication, "CheckTeamsUserToken this.App is empty");
                     return;
                 }
 
                 if (this.App.ModelSource.IsRemote()) {
-                    LogHelper.WriteDebug(LogSubjects.HtmlInterface, "CheckTeamsUserToken ModelSource is remote");
+                    LogHelper.WriteDebug(LogSubjects.WebApplication, "CheckTeamsUserToken ModelSource is remote");
                     return;
                 }
 
                 if (this.App.ModelSource.User == null) {
-                    LogHelper.WriteDebug(LogSubjects.HtmlInterface, "CheckTeamsUserToken ModelSource user is null");
+                    LogHelper.WriteDebug(LogSubjects.WebApplication, "CheckTeamsUserToken ModelSource user is null");
                     return;
                 }
 
                 if (context.UrlReferrer == null || context.UrlReferrer.AbsolutePath == null) {
-                    LogHelper.WriteDebug(LogSubjects.HtmlInterface, "CheckTeamsUserToken UrlReferrer is null");
+                    LogHelper.WriteDebug(LogSubjects.WebApplication, "CheckTeamsUserToken UrlReferrer is null");
                     return;
                 }
 
@@ -48,18 +48,18 @@ namespace SolnoLor {
                     webServer = webServer.TrimEnd("/");
                     Uri homeUri = new Uri(webServer + "/Home.aspx");
                     if (context.UrlReferrer.AbsolutePath.ToLower() != homeUri.AbsolutePath.ToLower()) {
-                        LogHelper.WriteDebug(LogSubjects.HtmlInterface, "CheckTeamsUserToken UrlReferrer is not " + homeUri.AbsolutePath.ToLower());
+                        LogHelper.WriteDebug(LogSubjects.WebApplication, "CheckTeamsUserToken UrlReferrer is not " + homeUri.AbsolutePath.ToLower());
                         return;
                     }
                 }
                 else {
-                    LogHelper.WriteDebug(LogSubjects.HtmlInterface, "CheckTeamsUserToken webServer is empty");
+                    LogHelper.WriteDebug(LogSubjects.WebApplication, "CheckTeamsUserToken webServer is empty");
                     return;
                 }
 
                 if (this.App.ModelSource.User.Type == UserType.MasterUser || this.App.ModelSource.User.Type == UserType.NamedUser) {
                     if (string.IsNullOrEmpty(this.App.ModelSource.User.teamsInfo.TeamsUserId)) {
-                        LogHelper.WriteDebug(LogSubjects.HtmlInterface, "CheckTeamsUserToken TeamsUserId is empty");
+                        LogHelper.WriteDebug(LogSubjects.WebApplication, "CheckTeamsUserToken TeamsUserId is empty");
                         return;
                     }
 
@@ -83,15 +83,15 @@ namespace SolnoLor {
                                     this.App.ModelSource.User.teamsInfo.TeamsAuthCode = code;
                                     string getRefreshTokenScript = "_teamsRefreshToken.GetTeamsRefreshToken()";
                                     this.AddContentObject("", null, getRefreshTokenScript);
-                                    LogHelper.WriteDebug(LogSubjects.HtmlInterface, "added call to _teamsRefreshToken.GetTeamsRefreshToken");
+                                    LogHelper.WriteDebug(LogSubjects.WebApplication, "added call to _teamsRefreshToken.GetTeamsRefreshToken");
                                     bRefreshToken = true;
                                 }
                                 else {
-                                    LogHelper.WriteDebug(LogSubjects.HtmlInterface, "CheckTeamsUserToken TeamsConfiguration not enabled");
+                                    LogHelper.WriteDebug(LogSubjects.WebApplication, "CheckTeamsUserToken TeamsConfiguration not enabled");
                                 }
                             }
                             catch (Exception exx) {
-                                LogHelper.WriteDebug(LogSubjects.HtmlInterface, "CheckTeamsUserToken TeamsConfiguration not enabled " + exx.Message);
+                                LogHelper.WriteDebug(LogSubjects.WebApplication, "CheckTeamsUserToken TeamsConfiguration not enabled " + exx.Message);
                             }
                         }
                         else {
@@ -108,11 +108,11 @@ namespace SolnoLor {
                     }
                 }
                 else {
-                    LogHelper.WriteDebug(LogSubjects.HtmlInterface, "CheckTeamsUserToken user type is not master or named user");
+                    LogHelper.WriteDebug(LogSubjects.WebApplication, "CheckTeamsUserToken user type is not master or named user");
                 }
             }
             catch (Exception ex) {
-                LogHelper.WriteDebug(LogSubjects.HtmlInterface, "CheckTeamsUserToken: " + ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.WebApplication, "CheckTeamsUserToken: " + ex.Message, ex);
             }
         }
 

@@ -46,14 +46,14 @@ namespace SolnoLor
                         prp_designer.ExecuteEvent(ev);
                         HandleDesignerResponse(prp_designer, ev);
                         // The event is marked handled so later dispatch does nothing more with it.
-                        ev.Type = PrideRen.PresentationEventType.NONE;
+                        ev.Type = PrideRen.PresentationEventType.None;
                         break;
-                    case PrideRen.PresentationEventType.WebNodeCollapsed:
-                    case PrideRen.PresentationEventType.WebNodeExpanded:
+                    case PrideRen.PresentationEventType.Explorer_CollapseNode:
+                    case PrideRen.PresentationEventType.Explorer_ExpandNode:
                         ZendeLin.AlfaIconDesigner tree_designer = GetDesigner(ev);
                         tree_designer.ToggleNode(ev);
                         HandleDesignerResponse(tree_designer, ev);
-                        ev.Type = PrideRen.PresentationEventType.NONE;
+                        ev.Type = PrideRen.PresentationEventType.None;
                         break;
                     case PrideRen.PresentationEventType.DlgCmdResult:
                         string cm = ev.XmlAttributes["cmd"];
@@ -61,7 +61,7 @@ namespace SolnoLor
                         {
                             // The event is consumed before the answer is checked, so a dialog
                             // answered with anything but "yes" does nothing.
-                            ev.Type = PrideRen.PresentationEventType.NONE;
+                            ev.Type = PrideRen.PresentationEventType.None;
                             if (ev.Result != "yes")
                                 return;
                             switch (cm)
@@ -80,7 +80,7 @@ namespace SolnoLor
                             }
                         }
                         break;
-                    case PrideRen.PresentationEventType.WebExplorerMenu:
+                    case PrideRen.PresentationEventType.Explorer_MenuCmd:
                         ZendeLin.AlfaIconDesigner explorer_designer = GetDesigner(ev);
                         HandleExplorerMenuEvent(explorer_designer, ev);
                         break;
@@ -144,7 +144,7 @@ namespace SolnoLor
                         PrepareFileDownload(outputFile, System.IO.Path.GetFileName(outputFile), "");
                     return;
                 case "CmUploadIcons":
-                    QuanoLix.AlfaButton btn = new QuanoLix.AlfaButton(QuanoLix.ButtonOperation.FILE_SELECTOR);
+                    QuanoLix.AlfaButton btn = new QuanoLix.AlfaButton(QuanoLix.ButtonOperation.FileOperation_ShowFileSelector);
                     btn.MultiSelect = true;
                     ev.ActionInfo = new PrideRen.AlfaActionInfo(btn);
                     ev.FileExt = aDesigner.GetUploadIconsDlgFilter();
@@ -158,7 +158,7 @@ namespace SolnoLor
                     aDesigner.ExecuteMenuCommand(cm, ev);
                     if (!String.IsNullOrEmpty(ev.Message))
                     {
-                        ev.Type = PrideRen.PresentationEventType.WebMessage;
+                        ev.Type = PrideRen.PresentationEventType.Message_Show;
                         ev.EventMessage = new PrideRen.EventMessage( ev.Message, PrideRen.MessageType.Question, QuanoLix.MessageBoxButtons.YesNo);
                         var form = CreateMessageFormFromEvent(ev);
                         // The command is stored on the form so the yes answer comes back as

@@ -5,7 +5,6 @@ using System.Linq;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaCore.OfflineExecution;
 
 using SolnoLor.Common;
 

@@ -80,7 +80,7 @@ namespace SolnoLor {
                                     LogHelper.WriteError(LogSubjects.Authentication, "InitiateSSO Errors: " + error.Message);
                                 }
                             }
-                            AlfaCore.AlfaException aException = new AlfaException(AlfaError.ERR_API_CONFIG, Tr.Translate("Error in initialization of SSO system." + Environment.NewLine + "partner: " + partnerIdpUri));
+                            AlfaCore.AlfaException aException = new AlfaException(AlfaError.USER_SSO_FA_MISSCONFIGURATON_DETECTED, Tr.Translate("Error in initialization of SSO system." + Environment.NewLine + "partner: " + partnerIdpUri));
                             SystemError.RedirectToErrorPage(this.Response, aException, true);
                             return;
                         }
@@ -91,18 +91,18 @@ namespace SolnoLor {
                             subSession = new SubSessionManager(sessionState);
                             SubSessionManager.SaveToSession(sessionState, subSession);
                             this.Session["alfaid"] = AlfaGuid.New();
-                            LogHelper.WriteInfo(LogSubjects.LifeCycle, string.Format("\r\nSession {0} started,\r\n navigating to {1},\r\n referral {2}\r\n", this.Session.SessionID, this.Request.RawUrl, this.Request.UrlReferrer));
+                            LogHelper.WriteInfo(LogSubjects.Workflow, string.Format("\r\nSession {0} started,\r\n navigating to {1},\r\n referral {2}\r\n", this.Session.SessionID, this.Request.RawUrl, this.Request.UrlReferrer));
                         }
                     } catch (Exception ex) {
                         Response.ClearContent();
                         Response.ContentType = "text/html";
                         Response.Write(Tr.Translate(Tr.Translate("Please configure the Federated SSO on the server")));
-                        LogHelper.WriteError(LogSubjects.LifeCycle, "Login: Exception " + ex.Message, ex);
+                        LogHelper.WriteError(LogSubjects.Workflow, "Login: Exception " + ex.Message, ex);
                     }
                 }
                 else {
                     if (AlfaRunTimeEnv.ModelSource == null) {
-                        LogHelper.WriteError(LogSubjects.LifeCycle, "Login: Exception AAD not possible, System is not initialized");
+                        LogHelper.WriteError(LogSubjects.Workflow, "Login: Exception AAD not possible, System is not initialized");
                     } else {
                         AuthenticationProperties authProperties = new AuthenticationProperties();
                         authProperties.RedirectUri = returnUrl;

@@ -11,7 +11,6 @@ using AlfaCore;
 using PrideRen;
 using ZendeLin;
 using PrideRen.Html;
-using AlfaWebApps;
 
 
 

@@ -82,8 +82,8 @@ public class PMDesignerContentProvider : DesignerContentProvider
             switch (ev.Type)
             {
                 
-                case PresentationEventType.AlfaSingleDoubleClick:
-                case PresentationEventType.AlfaTreeNodeClick:
+                case PresentationEventType.DoubleClick:
+                case PresentationEventType.Explorer_SelectNode:
                     WebDesignerBase webDesigner = GetDesigner( ev ); 
                     if ( webDesigner != null )
                     {
@@ -91,7 +91,7 @@ public class PMDesignerContentProvider : DesignerContentProvider
                         HandleDesignerResponse( webDesigner , ev );
                         // Setting the type to Null marks the event as consumed once the designer
                         // response is built.
-                        ev.Type = PresentationEventType.Null;
+                        ev.Type = PresentationEventType.None;
                     }
                     else
                     {
@@ -99,14 +99,14 @@ public class PMDesignerContentProvider : DesignerContentProvider
                     }
                     break;
 
-                case PresentationEventType.AlfaTreeNodeExpand:
-                case PresentationEventType.AlfaTreeNodeCollapse:
+                case PresentationEventType.Explorer_ExpandNode:
+                case PresentationEventType.Explorer_CollapseNode:
                     WebDesignerBase webDesigner1 = GetDesigner( ev );
                     if ( webDesigner1 != null )
                     {
                         webDesigner1.ToggleNode( ev ); 
                         HandleDesignerResponse( webDesigner1 , ev );
-                        ev.Type = PresentationEventType.Null;
+                        ev.Type = PresentationEventType.None;
                     }
                     else
                     {
@@ -114,7 +114,7 @@ public class PMDesignerContentProvider : DesignerContentProvider
                     }
                     break;
 
-                case PresentationEventType.AlfaMessageForm:
+                case PresentationEventType.Message_Show:
                     // A message form carrying a cmd attribute is the answer to a confirmation
                     // raised below with that same cmd; without a cmd the base class handles the
                     // form.
@@ -123,7 +123,7 @@ public class PMDesignerContentProvider : DesignerContentProvider
                     {
                         // Requet is handled on the server side, the response is not
                         // used on the client side.
-                        ev.Type = PresentationEventType.Null;
+                        ev.Type = PresentationEventType.None;
                         // Only an explicit "yes" runs the command; any other answer, including an
                         // empty result, just closes the confirmation.
                         if ( ev.Result != "yes" ) return;
@@ -134,7 +134,7 @@ public class PMDesignerContentProvider : DesignerContentProvider
                                 // Reading from a file allows a single XML file only; the upload
                                 // arrives later in UploadFiles with the same cmd in the _cmd
                                 // header.
-                                AlfaButton button = new AlfaButton( ButtonOperation.UploadFilePath );
+                                AlfaButton button = new AlfaButton( ButtonOperation.UploadFile );
                                 button.MultiSelect = false;
                                 ev.ActionInfo = new AlfaActionInfo( button );
                                 ev.FileExt = ".xml";
@@ -242,7 +242,7 @@ public class PMDesignerContentProvider : DesignerContentProvider
                         if ( designer.State.Exception != null )
                         {
                             // Save exection occured
-                            ev.Type = PresentationEventType.AlfaExceptionOccurred;
+                            ev.Type = PresentationEventType.ExceptionMessage_Show;
                             ev.EventMessage = new EventMessage( designer.State.Exception );
                             CreateMessageFormFromEvent( ev );
                             return;
@@ -354,7 +354,7 @@ public class PMDesignerContentProvider : DesignerContentProvider
             {
                 AlfaViewDef viewDef = aDesigner.SelectedNode.Tag as AlfaViewDef;
 
-                CustomizeEditor( viewDef , null , AlfaViewTestMode.AlfaVtmCustomize , "" );
+                CustomizeEditor( viewDef , null , AlfaViewTestMode.CustomizeEditor , "" );
                 ev = null;
             }
                 break;
@@ -382,14 +382,14 @@ public class PMDesignerContentProvider : DesignerContentProvider
                     AlfaViewDef viewDef = aDesigner.GetGraphicView( aDesigner.SelectedNode );
                     if ( viewDef != null )
                     {
-                        CustomizeGraphicView( viewDef , null , AlfaViewTestMode.AlfaVtmCustomizeGraphicView );
+                        CustomizeGraphicView( viewDef , null , AlfaViewTestMode.CustomizeGraphicView );
                     }
                     ev = null;
                 }
                 break;
 
             case "CmCustomizeObjectView":
-                CustomizeObjectView( aDesigner.SelectedNode.Tag as AlfaObjectViewDef , null , AlfaViewTestMode.AlfaVtmCustomizeObjectView );
+                CustomizeObjectView( aDesigner.SelectedNode.Tag as AlfaObjectViewDef , null , AlfaViewTestMode.CustomizeObjectView );
                 ev = null;
                 break;
 
@@ -403,7 +403,7 @@ public class PMDesignerContentProvider : DesignerContentProvider
                 break;
 
             case "CmMergeFromFiles":
-                AlfaButton button = new AlfaButton( ButtonOperation.UploadFilePath );
+                AlfaButton button = new AlfaButton( ButtonOperation.UploadFile );
                 // Merging accepts several XML files at once, unlike reading, which takes one.
                 button.MultiSelect = true;
                 ev.ActionInfo = new AlfaActionInfo( button );
@@ -472,7 +472,7 @@ public class PMDesignerContentProvider : DesignerContentProvider
                 // a message form with this cmd.
                 if ( !string.IsNullOrEmpty( ev.Message ) )
                 {
-                    ev.Type = PresentationEventType.AlfaExceptionOccurred;
+                    ev.Type = PresentationEventType.ExceptionMessage_Show;
                     ev.EventMessage = new EventMessage( ev.Message , MessageType.Question , MessageBoxButtons.YesNo );
                     MessageForm msg = CreateMessageFormFromEvent( ev );
                     msg.Attributes["cmd"] = cmd;
@@ -498,7 +498,7 @@ public class PMDesignerContentProvider : DesignerContentProvider
                 {
                     // The question is shown as a Yes/No message form tagged with cmd, so a yes
                     // answer runs the command through the message form branch above.
-                    ev.Type = PresentationEventType.AlfaExceptionOccurred;
+                    ev.Type = PresentationEventType.ExceptionMessage_Show;
                     ev.EventMessage = new EventMessage( prompt , MessageType.Question , MessageBoxButtons.YesNo );
                     MessageForm msg = CreateMessageFormFromEvent( ev );
                     msg.Attributes["cmd"] = cmd;

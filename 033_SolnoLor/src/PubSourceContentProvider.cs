@@ -170,7 +170,7 @@ namespace SolnoLor
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.HttpServer, $"Error while copying file from {originalFilePath} to {tmpFilePath}: {ex.Message}", ex, false);
+                    LogHelper.WriteDebug(LogSubjects.Server, $"Error while copying file from {originalFilePath} to {tmpFilePath}: {ex.Message}", ex, false);
 
                 }
             }
@@ -308,7 +308,7 @@ namespace SolnoLor
 			}
 			catch(Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.HttpServer, Tr.Translate("User login exception while creating snapshot content: " + ex.Message), ex, false);
+				LogHelper.WriteError(LogSubjects.Server, Tr.Translate("User login exception while creating snapshot content: " + ex.Message), ex, false);
 				throw;
 			}
 

@@ -6,8 +6,6 @@ using TelbeVo;
 using PrideRen;
 using PrideRen.Expand;
 using PrideRen.Html;
-using AlfaWebApps;
-using ZalveDor;
 using Microsoft.Owin.Security;
 using System;
 using System.Collections;
@@ -127,7 +125,7 @@ namespace SolnoLor
             }
             break;
 
-          case PresentationEventType.InvokeMenu:
+          case PresentationEventType.Explorer_MenuCmd:
             designer = GetDesigner(ev);
             if (designer != null) HandleExplorerMenuEvent(designer, ev);
             else this.HandleNonDesignerEvent(ev);
@@ -210,7 +208,7 @@ namespace SolnoLor
         case "CmShowTemplate":
           // Recast as a button press so the presentation manager treats it like a press on a
           // button named CmShowTemplate; the result comes back through AfterEditEvent.
-          ev.Type = PresentationEventType.ButtonPressed;
+          ev.Type = PresentationEventType.Action;
           ev.SubType = QuanoLix.ButtonOperation.None;
           ev.XmlAttributes["cmd"] = cmd;
           AlfaButton button = new AlfaButton();
@@ -225,7 +223,7 @@ namespace SolnoLor
         case "CmMergePublicationsFromFile":
           // Only opens the upload dialog here; the file itself arrives later in UploadFiles, which
           // reads the command back from the "_cmd" header.
-          AlfaButton buttonUploadFile = new AlfaButton(ButtonOperation.OpenFileDialog);
+          AlfaButton buttonUploadFile = new AlfaButton(ButtonOperation.FileOperation_ShowFileSelector);
           buttonUploadFile.MultiSelect = false;
           ev.ActionInfo = new PrideRen.AlfaActionInfo(buttonUploadFile);
           ev.FileExt = ".xml";
@@ -235,7 +233,7 @@ namespace SolnoLor
 
         case "CmReloadTemplate":
         case "CmAddTemplate":
-          AlfaButton buttonUploadTmpl = new AlfaButton(ButtonOperation.OpenFileDialog);
+          AlfaButton buttonUploadTmpl = new AlfaButton(ButtonOperation.FileOperation_ShowFileSelector);
           buttonUploadTmpl.MultiSelect = false;
           ev.ActionInfo = new PrideRen.AlfaActionInfo(buttonUploadTmpl);
           // Templates are Word documents, while publication definitions are XML only.

@@ -64,7 +64,7 @@ namespace SolnoLor
 			// request is denied.
 			if (string.Compare(currentToken, secureToken, System.StringComparison.Ordinal) != 0)
 			{
-				var ex = new AlfaException(AlfaError.AccessDenied, Tr.Translate("Access to the Web-Application denied"));
+				var ex = new AlfaException(AlfaError.WEB_APP_ACCESS_DENIED, Tr.Translate("Access to the Web-Application denied"));
 				LogHelper.WriteInfo(LogSubjects.System, "ValidateSecureToken: Access to the Web-Application denied, request token does not match stored token");
 				throw ex;
 			}

@@ -87,8 +87,8 @@ namespace SolnoLor
             }
 
             break;
-          case PresentationEventType.NodeExpand:
-          case PresentationEventType.NodeCollapse:
+          case PresentationEventType.Explorer_ExpandNode:
+          case PresentationEventType.Explorer_CollapseNode:
             WebDesignerBase webDesigner31 = this.GetDesigner(ev);
 
             if (webDesigner31 != null)
@@ -103,7 +103,7 @@ namespace SolnoLor
             }
 
             break;
-          case PresentationEventType.MessageBoxReturn:
+          case PresentationEventType.Message_Close:
             // The type is cleared before the answer is checked, so a declined box or one without a
             // command still ends up consumed.
             ev.Type = PresentationEventType.None;
@@ -198,7 +198,7 @@ namespace SolnoLor
             }
 
             break;
-          case PresentationEventType.ExplorerMenuEvent:
+          case PresentationEventType.Explorer_MenuCmd:
             WebDesignerBase webDesigner29 = this.GetDesigner(ev);
 
             if (webDesigner29 != null)
@@ -294,7 +294,7 @@ namespace SolnoLor
       PresentationEvent ev = new PresentationEvent();
       // we are typically still in edit expl mode here
       ev.Type = PresentationEventType.Command;
-      ev.SubType = ButtonOperation.OpenBrowserWindow;
+      ev.SubType = ButtonOperation.OpenUrl;
       ev.Arg = url;
       ev.NewTab = 1;
 
@@ -329,7 +329,7 @@ namespace SolnoLor
           break;
         case "CmCustomizeEditor":
           AlfaViewDef editorViewDef = aDesigner.SelectedNode.Tag as AlfaViewDef;
-          this.CustomizeEditor(editorViewDef, null, AlfaViewTestMode.Normal, "");
+          this.CustomizeEditor(editorViewDef, null, AlfaViewTestMode.None, "");
           ev = null;
           break;
         case "CmTestEditor":
@@ -344,7 +344,7 @@ namespace SolnoLor
           break;
         case "CmCustomizeReport":
           AlfaReport report = aDesigner.SelectedNode.Tag as AlfaReport;
-          this.CustomizeReport(report, null, AlfaViewTestMode.TestCustomReport);
+          this.CustomizeReport(report, null, AlfaViewTestMode.CustomizeReport);
           ev = null;
           break;
         case "CmStartReportAssistant":
@@ -395,19 +395,19 @@ namespace SolnoLor
           {
             case AlfaWorkflowStepTemplate.Types.Editor:
               AlfaViewDef ed = this.App.ModelSource.ViewManager.GetEditViewDef(wfs.View);
-              this.CustomizeEditor(ed, wfs.ViewScheme, AlfaViewTestMode.Export, wfs.CustomEditor);
+              this.CustomizeEditor(ed, wfs.ViewScheme, AlfaViewTestMode.CustomizeWFView, wfs.CustomEditor);
               break;
             case AlfaWorkflowStepTemplate.Types.GraphicView:
               AlfaViewDef gview = this.App.ModelSource.ViewManager.GetGraphicViewDef(wfs.View);
-              this.CustomizeGraphicView(gview, wfs.ViewScheme, AlfaViewTestMode.Export);
+              this.CustomizeGraphicView(gview, wfs.ViewScheme, AlfaViewTestMode.CustomizeWFView);
               break;
             case AlfaWorkflowStepTemplate.Types.Report:
               AlfaReport rep = this.App.ModelSource.ReportManager.GetReport(wfs.View);
-              this.CustomizeReport(rep, wfs.ViewScheme, AlfaViewTestMode.Export);
+              this.CustomizeReport(rep, wfs.ViewScheme, AlfaViewTestMode.CustomizeWFView);
               break;
             case AlfaWorkflowStepTemplate.Types.ObjectView:
               AlfaObjectViewDef oview = this.App.ModelSource.ViewManager.GetObjectViewDef(wfs.View);
-              this.CustomizeObjectView(oview, wfs.ViewScheme, AlfaViewTestMode.Export);
+              this.CustomizeObjectView(oview, wfs.ViewScheme, AlfaViewTestMode.CustomizeWFView);
               break;
           }
           break;
@@ -494,7 +494,7 @@ namespace SolnoLor
           break;
         case "CmCustomizeObjectView":
           AlfaObjectViewDef objectViewDef = aDesigner.SelectedNode.Tag as AlfaObjectViewDef;
-          this.CustomizeObjectView(objectViewDef, null, AlfaViewTestMode.ObjectView);
+          this.CustomizeObjectView(objectViewDef, null, AlfaViewTestMode.CustomizeObjectView);
           ev = null;
           break;
 
@@ -534,7 +534,7 @@ namespace SolnoLor
           // back through MessageBoxReturn, where the command runs again.
           if (!string.IsNullOrEmpty(ev.Message))
           {        	
-            ev.Type = PresentationEventType.MessageBox;
+            ev.Type = PresentationEventType.Message_Show;
             ev.EventMessage = new EventMessage(ev.Message, MessageType.YesNo, MessageBoxButtons.Ok);
             MessageForm messageForm = CreateMessageFormFromEvent(ev);
             messageForm.Attributes["cmd"] = cmdString;
@@ -575,7 +575,7 @@ namespace SolnoLor
 
             if (!string.IsNullOrEmpty(ev.Message))
             {
-              ev.Type = PresentationEventType.MessageBox;
+              ev.Type = PresentationEventType.Message_Show;
               ev.EventMessage = new EventMessage(ev.Message, MessageType.YesNo, MessageBoxButtons.Ok);
               MessageForm messageForm = CreateMessageFormFromEvent(ev);
               messageForm.Attributes["cmd"] = cmdString;
@@ -602,7 +602,7 @@ namespace SolnoLor
           {
             // Commands that have a prompt ask first. The stored command runs only when
             // MessageBoxReturn reports "yes".
-            ev.Type = PresentationEventType.MessageBox;
+            ev.Type = PresentationEventType.Message_Show;
             ev.Arg = cmdString;
             ev.EventMessage = new EventMessage(promptString, MessageType.YesNo, MessageBoxButtons.Ok);
             MessageForm messageForm = CreateMessageFormFromEvent(ev);

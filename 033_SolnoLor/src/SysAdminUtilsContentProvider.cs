@@ -75,8 +75,8 @@ namespace SolnoLor
                         }
 
                         break;
-                    case PresentationEventType.TreeClick:
-                    case PresentationEventType.TreeDoubleClick:
+                    case PresentationEventType.Explorer_SelectNode:
+                    case PresentationEventType.DoubleClick:
                         designer = GetDesigner(ev);
 
                         if (designer != null)
@@ -91,7 +91,7 @@ namespace SolnoLor
                         }
 
                         break;
-                    case PresentationEventType.CallDesignerMenuCommand:
+                    case PresentationEventType.Explorer_MenuCmd:
                         string cmd = ev.XmlAttributes["cmd"];
                         if (!string.IsNullOrEmpty(cmd))
                         {
@@ -214,7 +214,7 @@ namespace SolnoLor
 
                     if (!string.IsNullOrEmpty(ev.Message))   // Problem found on execution
                     {
-                        ev.Type = PresentationEventType.AlertMessage;
+                        ev.Type = PresentationEventType.Message_Show;
                         ev.EventMessage = new EventMessage(ev.Message, MessageType.Question, QuanoLix.MessageBoxButtons.YesNo);
                         MessageForm messageBox = CreateMessageFormFromEvent(ev);
                         messageBox.Attributes["cmd"] = cmd;

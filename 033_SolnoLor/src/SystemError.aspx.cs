@@ -90,8 +90,8 @@ namespace SolnoLor
 
                     switch (lAlfaException.Error)
                     {
-                        case AlfaError.PageNotProcessed:
-                        case AlfaError.SessionTimedOut:
+                        case AlfaError.WEB_SESSION_EXPIRED_NOTFOUND:
+                        case AlfaError.WEB_SESSION_EXPIRED:
                             lImage = AlfaRunTimeEnv.GetSystemIconFullPath("stopwatch_128.png");
                             // A session-expired logo stored in the temp folder replaces the
                             // stopwatch image, if the file exists.
@@ -108,31 +108,31 @@ namespace SolnoLor
                                 lErrText = lErrText + Environment.NewLine + Tr.Translate("Please go back to the login page again to re-login to Briritor.");
                             // Only PageNotProcessed drops the session here. Session can be null,
                             // hence the null-conditional call.
-                            if (lAlfaException.Error == AlfaError.PageNotProcessed)
+                            if (lAlfaException.Error == AlfaError.WEB_SESSION_EXPIRED_NOTFOUND)
                                 Context.Session?.Abandon();
                             break;
-                        case AlfaError.LoginMustBeStarted:
+                        case AlfaError.REST_ERROR_LOGIN_REQUIRED:
                             lErrText = lException.Message;
                             Context.Session?.Abandon();
                             break;
-                        case AlfaError.InsufficientRights:
+                        case AlfaError.WEB_PAGE_ACCESS_DENIED:
                         case AlfaError.ApplicationHasShutdownUnexpectedly:
                             // An empty link text goes with a kept redirect URL, so the link is
                             // shown with no text.
                             lBackToAppText = "";
                             lErrText = lException.Message;
                             break;
-                        case AlfaError.ConnectionsMaximumReached:
+                        case AlfaError.ALFALICENSE_USERLIMITREACHED:
                             lBackToAppText = Tr.Translate("Click here to return to the application");
                             break;
                         case AlfaError.LoginAsDifferentUser:
                             lRedirectUrl = "home.aspx";
                             lBackToAppText = Tr.Translate("Click here to go to Home page");
                             break;
-                        case AlfaError.AccessDenied:
-                        case AlfaError.FormNotFound:
-                        case AlfaError.InvalidBookmark:
-                        case AlfaError.InvalidMSLic:
+                        case AlfaError.WEB_APP_ACCESS_DENIED:
+                        case AlfaError.VIEW_NOT_EXISTS:
+                        case AlfaError.INVALID_BOOKMARK:
+                        case AlfaError.ALFALICENSE_VALIDLICFILENOTFOUND:
                             lErrText = lException.Message;
                             lRedirectUrl = "home.aspx";
                             lBackToAppText = Tr.Translate("Click here to go to Home page");

@@ -74,7 +74,7 @@ namespace SolnoLor
 				if (ev == null) return;
 				switch (ev.Type)
 				{
-					case PresentationEventType.ShowEditor:
+					case PresentationEventType.Editor_Show:
 					case PresentationEventType.ShowProperties:
 						{
 							AlfaUtilitiesDesigner d = GetDesigner(ev);
@@ -190,7 +190,7 @@ namespace SolnoLor
 				case "CmUpdateConfigFromMasterNoCaseSensitivityNoConfigCultureCheck":
 				case "CmUpdateConfigFromMasterNoConfigCultureCheck":
 				case "CmUpdateConfigFromMasterNoCaseSensitivityCheck":
-					ev.Type = PresentationEventType.ShowMessage;
+					ev.Type = PresentationEventType.Message_Show;
 					ev.EventMessage = new EventMessage(Tr.Translate("The meta-model will be updated from the master database on the Application Server."));
 					ev.EventMessage.MessageType = MessageType.YesNo;
 					CreateMessageFormFromEvent(ev);
@@ -199,13 +199,13 @@ namespace SolnoLor
 				case "CmUpdateConfigNoCaseSensitivityNoConfigCultureCheck":
 				case "CmUpdateConfigNoConfigCultureCheck":
 				case "CmUpdateConfigNoCaseSensitivityCheck":
-					ev.Type = PresentationEventType.ShowMessage;
+					ev.Type = PresentationEventType.Message_Show;
 					ev.EventMessage = new EventMessage(Tr.Translate("The meta-model will be updated from the selected file on the Application Server."));
 					ev.EventMessage.MessageType = MessageType.YesNo;
 					CreateMessageFormFromEvent(ev);
 					return;
 				case "CmAnonymizeData":
-					ev.Type = PresentationEventType.ShowMessage;
+					ev.Type = PresentationEventType.Message_Show;
 					string message = Tr.Translate("Data anonymization is a disruptive operation. You will be disconnected from the Briritor server. You will need to restart the Briritor server and reconnect upon completion. In case your user information is included in the anonymization you might have to reconnect with a REFSTR string of a valid user. Reconnection is only possible upon completion of the data anonymization which will depend on the size of your database and the anonymization policies you have configured.");
 					ev.EventMessage = new EventMessage(message);
 					ev.EventMessage.MessageType = MessageType.YesNo;
@@ -218,7 +218,7 @@ namespace SolnoLor
 					// happens.
 					if (designerA.State.Exception != null)
 					{
-						ev.Type = PresentationEventType.ShowMessage;
+						ev.Type = PresentationEventType.Message_Show;
 						ev.EventMessage = new EventMessage(designerA.State.Exception);
 						CreateMessageFormFromEvent(ev);
 						return;
@@ -310,7 +310,7 @@ namespace SolnoLor
 					if (!string.IsNullOrEmpty(file1)) PrepareFileDownload(file1, Path.GetFileName(file1), "");
 					return;
 				case "CmUpdateTranslation":
-					AlfaButton uploadBtn = new AlfaButton(ButtonOperation.Import);
+					AlfaButton uploadBtn = new AlfaButton(ButtonOperation.ImportFile);
 					// Only translation import allows several files to be chosen, although
 					// UploadFiles reads just the first.
 					uploadBtn.MultiSelect = true;
@@ -323,7 +323,7 @@ namespace SolnoLor
 				case "CmUpdateConfigNoConfigCultureCheck":
 				case "CmUpdateConfigNoCaseSensitivityNoConfigCultureCheck":
 				case "CmUpdateConfigNoCaseSensitivityCheck":
-					AlfaButton uploadBtn1 = new AlfaButton(ButtonOperation.Import);
+					AlfaButton uploadBtn1 = new AlfaButton(ButtonOperation.ImportFile);
 					uploadBtn1.MultiSelect = false;
 					ev.ActionInfo = new AlfaActionInfo(uploadBtn1);
 					ev.FileExt = ".amm";
@@ -332,7 +332,7 @@ namespace SolnoLor
 					return;
 				case "CmUpdateTranslationUniqueIds":
 
-					AlfaButton uploadBtn2 = new AlfaButton(ButtonOperation.Import);
+					AlfaButton uploadBtn2 = new AlfaButton(ButtonOperation.ImportFile);
 					uploadBtn2.MultiSelect = false;
 					ev.ActionInfo = new AlfaActionInfo(uploadBtn2);
 					ev.FileExt = ".properties";
@@ -341,7 +341,7 @@ namespace SolnoLor
 					return;
                 case "CmImportAutomatedAssistans":
 
-                    AlfaButton uploadBtn3 = new AlfaButton(ButtonOperation.Import);
+                    AlfaButton uploadBtn3 = new AlfaButton(ButtonOperation.ImportFile);
                     uploadBtn3.MultiSelect = false;
                     ev.ActionInfo = new AlfaActionInfo(uploadBtn3);
                     ev.FileExt = ".xlsx,.xls,.voc";
@@ -356,7 +356,7 @@ namespace SolnoLor
 					aDesigner.ExecuteMenuCommand(cmd, ev);
 					if (!string.IsNullOrEmpty(ev.Message))
 					{
-						ev.Type = PresentationEventType.ShowMessage;
+						ev.Type = PresentationEventType.Message_Show;
 						ev.EventMessage = new EventMessage(ev.Message, MessageType.OkCancel, MessageBoxButtons.OkCancel);
 						MessageForm df = CreateMessageFormFromEvent(ev);
 						// The command travels on the form so the Prompt case can run it once the
@@ -392,7 +392,7 @@ namespace SolnoLor
 					}
 					else
 					{
-						ev.Type = PresentationEventType.ShowMessage;
+						ev.Type = PresentationEventType.Message_Show;
 						ev.EventMessage = new EventMessage(prompt, MessageType.OkCancel, MessageBoxButtons.OkCancel);
 						MessageForm df = CreateMessageFormFromEvent(ev);
 						df.Attributes["cmd"] = cmd;

@@ -12,7 +12,6 @@ using PrideRen;
 using PrideRen.Html;
 using QuanoLix;
 using ZendeLin;
-using AlfaCore.Security;
 
 namespace SolnoLor
 {

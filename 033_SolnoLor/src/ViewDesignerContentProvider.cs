@@ -124,7 +124,7 @@ namespace SolnoLor
 						HandleDesignerResponse(designer, ev);
 						// Set to NoOp so the caller does no more work on the event after the
 						// designer has handled it.
-						ev.Type = PresentationEventType.NoOp;
+						ev.Type = PresentationEventType.None;
 						break;
 					case PresentationEventType.Action :
 						HandleActionEvent(designer, ev);
@@ -164,7 +164,7 @@ namespace SolnoLor
 		{
 			switch (ev.SubType)
 			{
-				case ButtonOperation.Execute :
+				case ButtonOperation.ExecuteAction :
 					if (ev.ActionInfo != null)
 					{
 						switch (ev.ActionInfo.Name)
@@ -181,7 +181,7 @@ namespace SolnoLor
 							default:
 								aDesigner.ExecuteEvent(ev);
 								HandleDesignerResponse(aDesigner, ev);
-								ev.Type = PresentationEventType.NoOp;
+								ev.Type = PresentationEventType.None;
 								break;
 						}
 					}
@@ -189,13 +189,13 @@ namespace SolnoLor
 					{
 						aDesigner.ExecuteEvent(ev);
 						HandleDesignerResponse(aDesigner, ev);
-						ev.Type = PresentationEventType.NoOp;
+						ev.Type = PresentationEventType.None;
 					}
 					break;
 				default :
 					aDesigner.ExecuteEvent(ev);
 					HandleDesignerResponse(aDesigner, ev);
-					ev.Type = PresentationEventType.NoOp;
+					ev.Type = PresentationEventType.None;
 					break;
 			}
 		}
@@ -224,7 +224,7 @@ namespace SolnoLor
 						if (ev.ActionInfo == null)
 							ev.ActionInfo = new AlfaActionInfo();
 						ev.Type = PresentationEventType.Action;
-						ev.SubType = ButtonOperation.Execute;
+						ev.SubType = ButtonOperation.ExecuteAction;
 						ev.ActionInfo.Name = cmd;
 						aDesigner.ExecuteEvent(ev);
 						HandleDesignerResponse(aDesigner, ev);
@@ -279,7 +279,7 @@ namespace SolnoLor
 			AddContentObject ("", null, report);
 			if(!String.IsNullOrWhiteSpace(aDesigner.State.InfoMessage))
 			{
-				ev.Type = PresentationEventType.ShowMessage;
+				ev.Type = PresentationEventType.Message_Show;
 				ev.EventMessage = new EventMessage(aDesigner.State.InfoMessage, MessageType.Information, MessageBoxButtons.OK);
                 CreateMessageFormFromEvent(ev);
             }

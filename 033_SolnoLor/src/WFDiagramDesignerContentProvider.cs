@@ -13,7 +13,6 @@ namespace SolnoLor {
 	using PrideRen;
 	using PrideRen.Expand;
 	using PrideRen.Html;
-	using ZalveDor;
 
 	public class WFDiagramDesignerContentProvider : DesignerContentProvider, IDiagramDesignProvider {
 		private AlfaDiagram diagram = null;
@@ -138,7 +137,7 @@ namespace SolnoLor {
 						}
 
 						break;
-					case PresentationEventType.CmDiagramAction:
+					case PresentationEventType.DiagramAction:
 						HandleDiagramActionEvent(desigWFDiag, ev);
 						break;
 					case PresentationEventType.CmDiagramClientAction:
@@ -151,10 +150,10 @@ namespace SolnoLor {
 					case PresentationEventType.CmActionEvent:
 						((AlfaPresentationObject)desigWFDiag).ExecuteEvent(ev);
 						HandleDesignerResponse(desigWFDiag, ev);
-						ev.Type = PresentationEventType.Undefined;
+						ev.Type = PresentationEventType.None;
 							
 						break;
-					case PresentationEventType.ActionEvent:
+					case PresentationEventType.Action:
 						HandleActionEvent(desigWFDiag, ev);
 						break;
 					default :
@@ -194,7 +193,7 @@ namespace SolnoLor {
 							default:
 								((AlfaPresentationObject)aDesigner).ExecuteEvent(ev);
 								HandleDesignerResponse(aDesigner, ev);
-								ev.Type = PresentationEventType.Undefined;
+								ev.Type = PresentationEventType.None;
 
 								break;
 						}
@@ -202,14 +201,14 @@ namespace SolnoLor {
 					else {
 						((AlfaPresentationObject)aDesigner).ExecuteEvent(ev);
 						HandleDesignerResponse(aDesigner, ev);
-						ev.Type = PresentationEventType.Undefined;
+						ev.Type = PresentationEventType.None;
 					}
 
 					break;
 				default :
 					((AlfaPresentationObject)aDesigner).ExecuteEvent(ev);
 					HandleDesignerResponse(aDesigner, ev);
-					ev.Type = PresentationEventType.Undefined;
+					ev.Type = PresentationEventType.None;
 
 					break;
 			}
@@ -275,7 +274,7 @@ namespace SolnoLor {
 			this.SetSaveButtonState();
 
 			if(!string.IsNullOrWhiteSpace(aDesigner.State.InfoMessage)) {
-				ev.Type = PresentationEventType.ShowInfoMsg;
+				ev.Type = PresentationEventType.Message_Show;
 				ev.EventMessage = new EventMessage(aDesigner.State.InfoMessage, MessageType.Error, MessageBoxButtons.Default);
 				this.CreateMessageFormFromEvent(ev);
 			}
@@ -286,7 +285,7 @@ namespace SolnoLor {
 
 		protected PresentationEvent CreateDiagramEventResponse(AlfaWFDiagramDesigner aDesigner, PresentationEvent ev) {
 			PresentationEvent diagramEvent = new PresentationEvent(ev);
-			diagramEvent.Type = PresentationEventType.CmDiagramAction;
+			diagramEvent.Type = PresentationEventType.DiagramAction;
 			DDiagramEvent ddev = new DDiagramEvent();
 			ddev.type = DDiagramEventType.None.ToString();
 
@@ -572,7 +571,7 @@ namespace SolnoLor {
 						diagEvent.State.Current = "Edit";
 
 						secondEvent = new PresentationEvent(ev);
-						secondEvent.Type = PresentationEventType.ActionEvent;
+						secondEvent.Type = PresentationEventType.Action;
 						secondEvent.SubType = ButtonOperation.Open;
 						secondEvent.PendingEvent = ev;
 						ev.NextEvent = secondEvent;
@@ -693,7 +692,7 @@ namespace SolnoLor {
 		public override void PutEventIntoResponce(PresentationEvent ev) {
 			// Diagram events go to the page as raw content objects with the shield left off; all
 			// other events use the base handling.
-			if(ev.Type != PresentationEventType.CmDiagramAction && ev.Type != PresentationEventType.CmDiagramClientAction) {
+			if(ev.Type != PresentationEventType.DiagramAction && ev.Type != PresentationEventType.CmDiagramClientAction) {
 				base.PutEventIntoResponce(ev);
 				return;
 			}

@@ -67,7 +67,7 @@ namespace SolnoLor
 
                 switch (ev.Type)
                 {
-                    case PresentationEventType.CmDesignerDbClick:
+                    case PresentationEventType.DoubleClick:
                     case PresentationEventType.CmDesignerCheckDrop:
                         // GetDesigner returns null when the sender is not a workflow designer, so
                         // those events go to HandleNonDesignerEvent.
@@ -79,7 +79,7 @@ namespace SolnoLor
 
                             HandleDesignerResponse(designer, ev);
                             // The type is reset to Nothing only when a designer handled the event.
-                            ev.Type = PresentationEventType.Nothing;
+                            ev.Type = PresentationEventType.None;
                         }
                         else
                         {
@@ -95,7 +95,7 @@ namespace SolnoLor
                             designer2.ToggleNode(ev);
 
                             HandleDesignerResponse(designer2, ev);
-                            ev.Type = PresentationEventType.Nothing;
+                            ev.Type = PresentationEventType.None;
                         }
                         else
                         {
@@ -113,7 +113,7 @@ namespace SolnoLor
 
                         // The type is cleared before the result check, so a declined confirmation
                         // returns with the event consumed and no command run.
-                        ev.Type = PresentationEventType.Nothing;
+                        ev.Type = PresentationEventType.None;
                         if (ev.Result != "yes")
                             return;
                         switch (cmdName)
@@ -123,7 +123,7 @@ namespace SolnoLor
                             // cases in UploadFiles.
                             case "CmReadFromFile":
                             case "CmMergeFromFile":
-                                button = new AlfaButton(ButtonOperation.FILE_UPLOAD);
+                                button = new AlfaButton(ButtonOperation.UploadFile);
                                 button.MultiSelect = false;
                                 ev.ActionInfo = new AlfaActionInfo(button);
                                 ev.FileExt = ".xml";
@@ -156,7 +156,7 @@ namespace SolnoLor
                             case "CmReadMigrationDef":
                                 // Same upload form as the read and merge commands, and the name
                                 // must also match UploadFiles.
-                                button = new AlfaButton(ButtonOperation.FILE_UPLOAD);
+                                button = new AlfaButton(ButtonOperation.UploadFile);
                                 button.MultiSelect = false;
                                 ev.ActionInfo = new AlfaActionInfo(button);
                                 ev.FileExt = ".xml";
@@ -177,7 +177,7 @@ namespace SolnoLor
                                 break;
                         }
                         break;
-                    case PresentationEventType.CmDesignerExplorerMenu:
+                    case PresentationEventType.Explorer_MenuCmd:
                         WebDesignerBase explorerDesigner = GetDesigner(ev);
                         if (explorerDesigner != null)
                             HandleExplorerMenuEvent((AlfaWorkflowDesigner)explorerDesigner, ev);
@@ -308,24 +308,24 @@ namespace SolnoLor
                     {
                         case AlfaWorkflowStepTemplate.Types.Form:
                             viewDef = App.ModelSource.ViewManager.GetEditViewDef(step.View);
-                            CustomizeEditor(viewDef, step.ViewScheme, AlfaViewTestMode.DESIGN_MODE, step.CustomEditor);
+                            CustomizeEditor(viewDef, step.ViewScheme, AlfaViewTestMode.CustomizeWFView, step.CustomEditor);
                             break;
                         case AlfaWorkflowStepTemplate.Types.Graph:
                             graphicViewDef = App.ModelSource.ViewManager.GetGraphicViewDef(step.View);
-                            CustomizeGraphicView(graphicViewDef, step.ViewScheme, AlfaViewTestMode.DESIGN_MODE);
+                            CustomizeGraphicView(graphicViewDef, step.ViewScheme, AlfaViewTestMode.CustomizeWFView);
                             break;
                         case AlfaWorkflowStepTemplate.Types.Report:
                             report = App.ModelSource.ReportManager.GetReport(step.View);
-                            CustomizeReport(report, step.ViewScheme, AlfaViewTestMode.DESIGN_MODE);
+                            CustomizeReport(report, step.ViewScheme, AlfaViewTestMode.CustomizeWFView);
                             break;
                         case AlfaWorkflowStepTemplate.Types.Object:
                             objectView = App.ModelSource.ViewManager.GetObjectViewDef(step.View);
-                            CustomizeObjectView(objectView, step.ViewScheme, AlfaViewTestMode.DESIGN_MODE);
+                            CustomizeObjectView(objectView, step.ViewScheme, AlfaViewTestMode.CustomizeWFView);
                             break;
                     }
                     break;
                 case "CmMergeFromFiles":
-                    button = new AlfaButton(ButtonOperation.FILE_UPLOAD);
+                    button = new AlfaButton(ButtonOperation.UploadFile);
                     // Unlike the single-file commands, this upload allows several files.
                     button.MultiSelect = true;
                     ev.ActionInfo = new AlfaActionInfo(button);

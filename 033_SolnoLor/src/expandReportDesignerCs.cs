@@ -6,8 +6,6 @@ using TelbeVo;
 using PrideRen;
 using PrideRen.Expand;
 using PrideRen.Html;
-using AlfaWebApps;
-using ZalveDor;
 using Microsoft.Owin.Security;
 using Microsoft.Owin.Security.OpenIdConnect;
 using System;
@@ -142,7 +140,7 @@ namespace SolnoLor
             }
             break;
 
-          case PresentationEventType.InvokeMenu:
+          case PresentationEventType.Explorer_MenuCmd:
             designer = GetDesigner(ev);
             if (designer != null) HandleExplorerMenuEvent(designer, ev);
             else this.HandleNonDesignerEvent(ev);
@@ -205,7 +203,7 @@ namespace SolnoLor
           break;
 
         case "CmCustomizeReport":
-          this.CustomizeReport(aDesigner.SelectedNode.Tag as AlfaCore.AlfaReport, null, PrideRen.AlfaViewTestMode.Test);
+          this.CustomizeReport(aDesigner.SelectedNode.Tag as AlfaCore.AlfaReport, null, PrideRen.AlfaViewTestMode.CustomizeReport);
           ev = null;
           break;
 
@@ -243,7 +241,7 @@ namespace SolnoLor
         case "CmStartReportAssistant":
           // Recast as a button press so the presentation manager opens the assistant form; its
           // positive close is handled in AfterEditEvent.
-          ev.Type = PresentationEventType.ButtonPressed;
+          ev.Type = PresentationEventType.Action;
           ev.SubType = QuanoLix.ButtonOperation.None;
           ev.XmlAttributes["cmd"] = cmd;
           QuanoLix.AlfaButton button = new AlfaButton();
@@ -263,7 +261,7 @@ namespace SolnoLor
 
         case "CmReplaceReportsFromFile":
         case "CmMergeReportsFromFile":
-          buttonMerge = new AlfaButton(ButtonOperation.OpenFileDialog);
+          buttonMerge = new AlfaButton(ButtonOperation.FileOperation_ShowFileSelector);
           buttonMerge.MultiSelect = false;
           ev.ActionInfo = new PrideRen.AlfaActionInfo(buttonMerge);
           ev.FileExt = ".xml";
@@ -417,7 +415,7 @@ namespace SolnoLor
       // sent in plain text.
       url = "./DesignTest.aspx" + AlfaUrlManager.EncryptUrlDataString(url);
       PresentationEvent ev = new PresentationEvent();
-      ev.Type = PresentationEventType.ButtonPressed;
+      ev.Type = PresentationEventType.Action;
       ev.SubType = ButtonOperation.OpenUrl;
       ev.Arg = url;
       ev.NewTab = 1;

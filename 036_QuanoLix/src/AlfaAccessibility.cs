@@ -40,7 +40,7 @@ namespace QuanoLix
         DefaultAccessibility = 17,
         AlfaDesigner = 18,
         ACCESS_INDIVIDUAL = 19,
-        enPublic = Public,
+
         VisibleInGadgetBuilder = 21,
         Visible = 22,
         Variable = 23,
@@ -58,35 +58,5 @@ namespace QuanoLix
         AlfaAccessibility_Protected = 35,
         ACCESS_LOCAL = 36,
         ACCESS_GLOBAL = 37,
-        PrivateRead = Private,
-        STANDARD = Standard,
-        /// Names that the callers use for Public (open to every solution and user; IsPublic holds, Max ranks it widest of the three).
-        Changeable = Public, Release = Public, All = Public, REMOTE = Public, ShowAll = Public, Editable = Public,
-        PUBLIC = Public, Customer = Public, Open = Public, Modify = Public, Shared = Public, Full = Public,
-        cPublic = Public, ChangingAndQuery = Public, Executable = Public, AddDelete = Public, User = Public,
-        aaPublic = Public, Expand = Public, External = Public, Write = Public, EditAll = Public,
-        Customizable = Public, Normal = Public, GLOBAL = Public, alfaAccessNormal = Public, Business = Public,
-        CustomerVisible = Public, GlobalOperation = Public, UserDefined = Public, IsPublic = Public,
-        available = Public, General = Public, AllUsers = Public, Client = Public, New_Modify_Copy = Public,
-        PublicEditable = Public,
-        /// Names that the callers use for Private (kept to the owner, product or administrator; IsPrivate holds).
-        Admin = Private, Developer = Private, PrivateEditable = Private, Technical = Private, NoUpdate = Private,
-        Unmodifiable = Private, cPrivate = Private, InComponent = Private, Product = Private, Internal = Private,
-        Fix = Private, aaPrivate = Private, CUSTOMERINVISIBLE = Private, DeveloperControlled = Private,
-        alfaAccessAdmin = Private, eVendor = Private, PRIVATE = Private, IsPrivate = Private, ProductOnly = Private,
-        acsPrivate = Private, Platform = Private, Development = Private, PrivilegedUSer = Private,
-        /// Names that the callers use for Protected (the owner and what derives from it; IsProtected holds).
-        Group = Protected, ProAndBasic = Protected, PROTECTED = Protected, cProtected = Protected,
-        OverloadClose = Protected, Extended = Protected, ABSTRACT = Protected,
-        ALFA_ACCESSIBILITY_PROTECTED = Protected, aaProtected = Protected, Consultant = Protected,
-        Inherited = Protected, Company = Protected,
-        /// Names that the callers use for the other members: switches keep Base and CONFIG apart from Private/Public.
-        CONFIG = Standard, Config = Standard, Base = Locked, NoChange = Locked, READ = Read, ReadAny = Read,
-        ReadonlyGlobal = ReadOnly, ReadWriteView = ReadWrite, Invisible = Hidden, NoAccess = NotAccessible,
-        NotAccessibile = NotAccessible, Off = NotAccessible, Disabled = NotAccessible, NotUsed = NotAccessible,
-        Removed = NotAccessible, Default = DefaultAccessibility, SystemInfo = System,
-        /// No meaning readable from the callers: Public, the documented default of the readers and fields.
-        EditorConfig = Public, DesignAdminUser_Changeable = Public, C = Public, Application = Public,
-        HmiGuest = Public, AppendOnly = Public, MODEL = Public, MandatoryAccess = Public, role = Public,
     }
 }

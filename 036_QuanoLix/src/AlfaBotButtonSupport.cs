@@ -13,6 +13,5 @@ namespace QuanoLix
         ///     Tüm Otomatik Çalıştırma Listesine dahil edilmesi.
         /// </summary>
         Included = 1,
-        Yes = Included,
     }
 }

@@ -40,6 +40,8 @@ namespace QuanoLix
         DialogOpen = 22,
         CustomButton = 23,
         Cancel = 24,
-        BUTTON = Button,
+
+        /// New members: kinds of their own that the callers name and no existing member holds.
+        Toggler = 25, PresentationManager = 26, Context = 27,
     }
 }

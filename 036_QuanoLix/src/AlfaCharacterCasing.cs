@@ -18,7 +18,5 @@ namespace QuanoLix
         /// TUMU KÜÇÜK / LOW / Tüm text küçük harf olarak gösterilir.
         /// </summary>
         Low = 2,
-        /// Names that the callers use for Low (all lower case).
-        Lower = Low,
     }
 }

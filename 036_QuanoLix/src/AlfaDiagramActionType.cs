@@ -15,6 +15,8 @@ namespace QuanoLix
         Pasting,
         PopupAction,
         Magnification,
-        Selecting
+        Selecting,
+        /// New members: kinds of their own that the callers name and no existing member holds.
+        NoAction = 0,  TOOL = 9, ScriptExecution = 10, StandardActionSelect = 11, EnabledAction = 12,
     }
 }

@@ -80,6 +80,5 @@ namespace QuanoLix
         /// </summary>
         ItemProperty = 15,
         DiagramAttributes = 16,
-        ObjectModify = Modify,
     }
 }

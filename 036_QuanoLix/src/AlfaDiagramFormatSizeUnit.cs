@@ -23,5 +23,7 @@ namespace QuanoLix
         Point,
         Pixels = 5,
         MilliMeters = 6,
+        /// New members: kinds of their own that the callers name and no existing member holds.
+        SCALE = 7,
     }
 }

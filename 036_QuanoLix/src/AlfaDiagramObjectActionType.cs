@@ -11,7 +11,8 @@ namespace QuanoLix
         Create = 1,
         Modify,
         Position,
-        Modification = Modify,
-        Creation = Create,
+
+        /// New members: kinds of their own that the callers name and no existing member holds.
+        Select = 4,
     }
 }

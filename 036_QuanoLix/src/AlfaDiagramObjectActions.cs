@@ -151,7 +151,7 @@ namespace QuanoLix
         /// <param name="aName">The name.</param>
         public AlfaDiagramObjectModifyAction(string aCursorName,
             AlfaDiagramObjectCreationSteps aSteps, string aName)
-            : base(AlfaDiagramObjectActionType.Modification, aCursorName, aSteps, aName)
+            : base(AlfaDiagramObjectActionType.Modify, aCursorName, aSteps, aName)
         {
         }
 
@@ -161,7 +161,7 @@ namespace QuanoLix
         /// <param name="aCursorName">The name of the cursor.</param>
         /// <param name="aName">The name.</param>
         public AlfaDiagramObjectModifyAction(string aCursorName, string aName)
-            : base(AlfaDiagramObjectActionType.Modification, aCursorName, aName)
+            : base(AlfaDiagramObjectActionType.Modify, aCursorName, aName)
         {
         }
 
@@ -170,7 +170,7 @@ namespace QuanoLix
         /// </summary>
         /// <param name="aCursorName">The name of the cursor.</param>
         public AlfaDiagramObjectModifyAction(string aCursorName)
-            : base(AlfaDiagramObjectActionType.Modification, aCursorName)
+            : base(AlfaDiagramObjectActionType.Modify, aCursorName)
         {
         }
     }
@@ -272,7 +272,7 @@ namespace QuanoLix
         /// <param name="aName">The name.</param>
         public AlfaDiagramObjectCreateAction(string anImageName, string aCursorName,
             AlfaDiagramObjectCreationSteps aSteps, string aName)
-            : base(AlfaDiagramObjectActionType.Creation, anImageName, aCursorName, aSteps, aName)
+            : base(AlfaDiagramObjectActionType.Create, anImageName, aCursorName, aSteps, aName)
         {
         }
 
@@ -283,7 +283,7 @@ namespace QuanoLix
         /// <param name="aCursorName">The name of the cursor.</param>
         /// <param name="aName">The name.</param>
         public AlfaDiagramObjectCreateAction(string anImageName, string aCursorName, string aName)
-            : base(AlfaDiagramObjectActionType.Creation, anImageName, aCursorName, aName)
+            : base(AlfaDiagramObjectActionType.Create, anImageName, aCursorName, aName)
         {
         }
 
@@ -293,7 +293,7 @@ namespace QuanoLix
         /// <param name="anImageName">The name of the image.</param>
         /// <param name="aCursorName">The name of the cursor.</param>
         public AlfaDiagramObjectCreateAction(string anImageName, string aCursorName)
-            : base(AlfaDiagramObjectActionType.Creation, anImageName, aCursorName)
+            : base(AlfaDiagramObjectActionType.Create, anImageName, aCursorName)
         {
         }
     }

@@ -14,5 +14,7 @@ public enum AlfaDiagramObjectCreationSteps : byte
     TwoPointDefinition = 4,
     Second = 5,
     LinkDrawing = 6,
-    Many = Multiple,
+
+    /// New members: kinds of their own that the callers name and no existing member holds.
+    FreehandCreation = 7,
 }

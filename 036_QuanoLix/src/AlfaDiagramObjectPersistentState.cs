@@ -77,5 +77,7 @@ namespace QuanoLix
         Unresizable = 32768,
         SubstituteMode = 65536,
         ImplicitLink = 131072,
+        /// New members: kinds of their own that the callers name and no existing member holds.
+        FromQuickShapePalette = 262144,
     }
 }

@@ -98,5 +98,9 @@ namespace QuanoLix
         ItemOperationsInitialized = 134217728,
         EnableSubstitution = 268435456,
         CheckState = 536870912,
+        /// New members: kinds of their own that the callers name and no existing member holds.
+        FlexIgnored = 1073741824,
+        /// No meaning readable from the callers: these names map to the neutral 0 (no flag).
+        Selector = 0, CachesContent = 0, noReverse = 0,
     }
 }

@@ -12,7 +12,7 @@ namespace QuanoLix
         {
             get
             {
-                return new AlfaDiagramObjectCreateAction("Resources.Polygon.bmp", "Resources.Polygon.cur", AlfaDiagramObjectCreationSteps.Many, "Polygon");
+                return new AlfaDiagramObjectCreateAction("Resources.Polygon.bmp", "Resources.Polygon.cur", AlfaDiagramObjectCreationSteps.Multiple, "Polygon");
             }
         }
 

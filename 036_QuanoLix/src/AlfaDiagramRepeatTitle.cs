@@ -22,8 +22,8 @@ namespace QuanoLix
         /// </summary>
         None,
         rtPerLastPage = 4,
-        rtNone = None,
-        rtPerPage = EveryPage,
-        rtPerFirstPage = FirstPage,
+
+        /// New members: kinds of their own that the callers name and no existing member holds.
+        Odd = 5, Even = 6,
     }
 }

@@ -11,7 +11,9 @@ public partial class AlfaGuiScheme : AlfaObjectDef, IIxviDexInfo
     public enum GanttRowHeaderStyling
     {
         Icon,
-        Color
+        Color,
+        /// Names that the callers use for the existing stylings.
+        RECTANGLE = Color, Legacy = Icon, Compact = Icon,
     }
     public enum SAGLogoImage
     {
@@ -47,6 +49,8 @@ public partial class AlfaGuiScheme : AlfaObjectDef, IIxviDexInfo
         Circular_Node_with_Separate_Label,
         Label_as_Node,
         Label = 2,
+        /// New members: kinds of their own that the callers name and no existing member holds.
+        AlfaDiagram = 3, SimpleBox = 4, Border = 5,
     }
 
     public class VisualSelectionLayout
@@ -120,6 +124,15 @@ public partial class AlfaGuiScheme : AlfaObjectDef, IIxviDexInfo
         TeamsCollaborationPanel,
         EventFeedbackWindow = 13,
         CheckFeedbackObjectWindow = 14,
+        /// Names that the callers use for the existing skins.
+        HelpPanel = AutomatedHelpAssistant, HelpOnPOBase = AutomatedHelpAssistant,
+        Automated = AutomatedHelpAssistant, VisibleResponsesFeedbackWindow = EventFeedbackWindow,
+        VisibleResponseFeedbackForObjectWindow = CheckFeedbackObjectWindow, Broadcasting = BroadcastMessage,
+        BRDCMSG = BroadcastMessage, Chat = ChatBot, CB = ChatBot, ExternalVitualAgent = ChatBot,
+        Hints = HelpBot, HT = HelpBot, FBM = FeedbackBot, EF = EventFeedback, EV = EventFeedback,
+        MLEF = MyLastEventFeedbackBot, CFO = CheckFeedbackObject, GuidedNav = GuidedNavigation,
+        /// No meaning readable from the callers: these names map to the neutral Default.
+        AlfaGlassLightTransparent = Default, Startup = Default, SonR = Default, Generic = Default,
     }
 
     public class GlobalSearchStyleSetting
@@ -243,7 +256,9 @@ public partial class AlfaGuiScheme : AlfaObjectDef, IIxviDexInfo
         public enum ToolbarType
         {
             Presentation,
-            Profile
+            Profile,
+            /// No meaning readable from the callers: these names map to the neutral Presentation.
+            BOARDERED = Presentation,
         }
 
         public void ReadXml(XmlReader reader)

@@ -766,9 +766,7 @@ namespace QuanoLix
         ACCEPT = 337,
         [Description("Close")]
         GDVCelosePopup = 338,
-        TITLE = Title,
-        PROPERTIES = Properties,
-        DESCRIPTION = Description,
+
         // Names of the personal info subview (UserPersonalInfoSubviewFactory) for texts above.
         [Description("Personal Info")]
         GettingRegistered = UserPersonalInfo,
@@ -797,193 +795,17 @@ namespace QuanoLix
         [Description("Reenter the user’s new password.")]
         RepeatNewPasswordFieldRequired = ConfirmNewPasswordHint,
         // Names that the callers of the audit view columns (Object_Audit_ViewHandler) use for the texts above.
-        [Description("Relation To")]
-        RT__rel___1 = RelationToColCaption,
-        [Description("Relation From")]
-        RF__rel___1 = RelationFromColCaption,
-        [Description("Audit Event")]
-        AE__rel___1 = AuditEventColCaption,
-        [Description("Audit Time")]
-        AT__rel___1 = AuditTimeColCaption,
-        [Description("Audit User")]
-        AU__rel___1 = AuditUserColCaption,
-        [Description("Relation")]
-        R__rel___1 = RelationColCaption,
-        [Description("Mandate Mask")]
-        MM__Mask = MandateMaskCaption,
+
         // Names that the callers of the presentation model designer tree (node captions, menus, select dialogs) use for the texts above.
-        [Description("Add Property Group Item")]
-        XML_ADD_PROPERTY_GROUP = AddPropertyGroupItem,
-        [Description("Add Graphic View Item")]
-        XML_ADD_VISUAL_ITEM = AddGraphicViewItem,
-        [Description("Add Business Function Item")]
-        XML_ADD_BUSINESSFUNCTION = AddBusinessFunctionItem,
-        [Description("Add Property Group Item")]
-        AddAttributeSection = AddPropertyGroupItem,
-        [Description("Select View")]
-        SELECT_VIEW_CAPTION = SelectView,
-        [Description("Select View")]
-        SelectGraphicView = SelectView,
-        [Description("Select Categorized Visual Item")]
-        SELECT_VISUAL_ITEM_CAPTION = SelectCategorizedVisualItem,
-        [Description("Select Categorized Visual Item")]
-        HwiSelectCategorizedVisualItemView = SelectCategorizedVisualItem,
-        [Description("Class Operations")]
-        Methods = ClassOperations,
-        [Description("Properties")]
-        AlfaClassPropSettings = Properties,
-        [Description("Calculated Properties")]
-        AlfaClassPropSettingsCalc = CalculatedProperties,
-        [Description("Property Groups")]
-        AlfaClassPropGroupSettings = PropertyGroups,
-        [Description("Class Operations")]
-        AlfaClassOperSettings = ClassOperations,
-        [Description("Presentation Objects")]
-        AlfaClassPOSettings = PresentationObjects,
-        [Description("Content Areas")]
-        AlfaClassContentAreaSettings = ContentAreas,
-        [Description("Graphic Views")]
-        AlfaClassViewSettings = Views,
-        [Description("Reports")]
-        AlfaClassReportSettings = Reports,
-        [Description("Editors")]
-        AlfaClassEditorSettings = Editors,
-        [Description("CustomEditors")]
-        AlfaClassCustomEditorSettings = CustomEditors,
-        [Description("Data Workbench Configured Report Groups")]
-        AlfaClassExtReportSettings = DataWorkbenchExtensionGroups,
-        [Description("System Content Repository")]
-        AlfaContentRepositoryItemSetting = SystemContentRepository,
-        [Description("Property Groups")]
-        propertyGroups = PropertyGroups,
-        [Description("Create New Report Folder...")]
-        NewReportGroup = NewReportFolder,
-        [Description("Export All Icons *.svg")]
-        SvgIcons = ExportAllIconsSVG,
-        [Description("Export Selected Icon *.svg")]
-        SvgIcon = ExportSelectedIconSVG,
+
         // Names that the callers of the UI theme tree and its context menus (UIThemes_TreeManager, ContextMenuBuilder) use for the texts above.
-        [Description("User Interface Groups")]
-        UIStyleGroup_plural = UIGroupRootNode,
-        [Description("User Interface Themes")]
-        UITheme_plural = UIThemeRootNode,
-        [Description("Create New Theme")]
-        UITheme = UI_Create_New_Theme,
-        [Description("Create New Style Group")]
-        UIStyleGroup = UI_Create_New_StyleGroup,
-        [Description("Create Style Attribute")]
-        CreateStyleAttribute = UI_Create_StyleAttribute,
-        [Description("Set as Default Theme")]
-        CmSetAsDefaultTheme = UI_Set_DefaultTheme,
-        [Description("Add Style Group")]
-        CmAddGroup = UI_Add_StyleGroup,
-        [Description("Update Group Attributes")]
-        UpdateThemeGroupAttribute = UI_Update_ThemeStyleGroupAttribute,
+
         // Names that the callers of the data workbench toolbar, its menus and report designer captions use for the texts above.
-        [Description("Rescan Indicators")]
-        Rescan_Indicators = RescanIndicators,
-        [Description("Bar Chart")]
-        ChartTypeBarChart = BarChart,
-        [Description("Line Chart")]
-        ChartTypeLineChart = LineChart,
-        [Description("Pie Chart")]
-        ChartTypePieChart = PieChart,
-        [Description("Radar Chart")]
-        ChartTypeRadarChart = RadarChart,
-        [Description("Doughnut Chart")]
-        ChartTypeDoughnutChart = DoughnutChart,
-        [Description("Create New {0}")]
-        CreateNewInstance = CreateNew,
-        [Description("Visualize")]
-        ShowPersp = Visualize,
-        [Description("Data Table")]
-        ShowDataSet = DataTable,
-        [Description("Business Charts")]
-        ShowBusinessGraphic = BusinessCharts,
-        [Description("Matrix Report")]
-        ShowKanban = MatrixReport,
-        [Description("Display the data as a Matrix report.")]
-        KanbanReportDescription = MatrixReportHint,
-        [Description("Gantt Chart")]
-        ShowGantt = GanttChart,
-        [Description("Portfolio Chart")]
-        ShowPortfolioReport = PortfolioReport,
-        [Description("Card")]
-        Perspective_Card = Card,
-        [Description("Data Quality")]
-        AnalyzeDataQuality = DataQuality,
-        [Description("Structure Columns")]
-        StructureColumnsAndSorting = StructureColumnsSubviewCaption,
-        [Description("Structure")]
-        BtnStructure_Caption = StructureColumnsButton,
-        [Description("Structure")]
-        UIPOConfigureView = StructureColumnsButton,
-        [Description("Business Chart Settings")]
-        ChartProperties = BusinessChartSettings,
-        [Description("Gantt Settings")]
-        GanttChartProperties = GanttSettings,
-        [Description("Restore Content Item")]
-        RestoreContentDwbDefaultContent = RestoreContentItem,
-        [Description("Data Quality Settings")]
-        CustomizeDataQualityAnalysis = DataQualitySettings,
-        [Description("Matrix Settings")]
-        ShowKanbanSettings = KanbanSettings,
-        [Description("Matrix Settings")]
-        ReportDesigner = KanbanSettings,
-        [Description("Matrix Settings")]
-        AppTitle = KanbanSettings,
-        [Description("Portfolio Chart Settings")]
-        Custom_Portfolio_Settings = PortfolioReportSettings,
-        [Description("Portfolio Chart Settings")]
-        USAUICONTROLTEXTPORTFOLIOREPORTCOLUMN = PortfolioReportSettings,
-        [Description("Card Settings")]
-        Card_Settings = CardSettings,
+
         // Names that the callers of the data quality findings (notification mail, findings view) use for the texts above.
-        [Description("Data Quality Rule ID")]
-        SearchPredicateRuleId = RuleID,
-        [Description("Object ID")]
-        SearchPredicateObjId = ObjectID,
-        [Description("Object")]
-        CommandPropertyObject = Object,
-        [Description("Severity")]
-        SearchPredicateSeverity = Severity,
-        [Description("Resolution")]
-        DataQualityFindingResolution = ResolutionCaption,
-        [Description("here")]
-        CommandScriptActionGoThere = HereLink,
-        [Description("here")]
-        PrincipalDisplayPropertyRoles = HereLink,
-        [Description("Description")]
-        DataQualityRuleDescription = Description,
-        [Description("Resolution Hint")]
-        RuleResolutionAid = ResolutionHint,
-        [Description("Responsibility")]
-        ResponsibleRole = Responsibility,
-        [Description("Responsible User")]
-        OwnerOrganizationalUnit = ResponsibleUser,
-        [Description("Responsible User")]
-        TX_RESPONSIBLEUSER = ResponsibleUser,
-        [Description("Navigate to Resolution")]
-        DisplayRule = NavigateToResolution,
+
         // Names that the callers of the favorites messages and the content repository and deliverables columns use for the texts above.
-        [Description("This will delete {0} items.")]
-        AreYouSureYouWantToDeleteNumRowsItem = BookMarkMultipleDeleteMessage,
-        [Description("Are you sure you want to delete?")]
-        AreYouSureYouWantToDeleteSelectedRowsItem = BookMarkDeleteMessage,
-        [Description("View Name")]
-        ObjectName = ViewName,
-        [Description("Description")]
-        ConfigComment = Description,
-        [Description("Configuration Type")]
-        ObjectType = ConfigurationType,
-        [Description("Class")]
-        PM_Class = Class,
-        [Description("Object")]
-        A_Object = Object,
-        [Description("Contract Deliverable")]
-        Entity = ContractDeliverable,
-        [Description("Object")]
-        Artifact = Object,
+
         // Texts of their own that no member had (new values from 339): "None" as the label of an empty
         // value or zone, and two entries of the content area designer menu.
         [Description("None")]

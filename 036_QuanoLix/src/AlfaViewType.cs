@@ -147,35 +147,5 @@ namespace QuanoLix
         /// <summary>Kinds of their own that the callers name and no member had (new values).</summary>
         Workbench = 132, Domain = 133, ActionView = 134, History = 135, FastAnalysis = 136, DQADetail = 137,
         PivotTable = 138, AlfaInbox = 139, AlfaPrintPreview = 140, TextMessage = 141,
-        /// <summary>Names that the callers use for None (no or any view type; also those whose meaning the callers do not show).</summary>
-        AlfaUndefined = None, Null = None, VT_UNDEF = None, Empty = None, AnyView = None, Everything = None, All = None, Generic_E = None,
-        /// <summary>Names that the callers use for the application, explorer, graphic and plain views.</summary>
-        AlfaApplication = Application, VT_APP = Application, AlfaExplorer = Explorer, VT_EXPLORER = Explorer,
-        AlfaGraphicView = GraphicView, GraphView = GraphicView, ClassWorkbench = GraphicView, Chart = GraphicView,
-        VT_VIEW = View, NormalView = View, CustomView = View, csNameView = View,
-        /// <summary>Names that the callers use for the object view of a class (and its card and workspace).</summary>
-        Class = ObjectView, vtObj = ObjectView, StandardObjectView = ObjectView, VN_TYPE_STD = ObjectView, Standard = ObjectView, Form = ObjectView,
-        ObjectViewDetail = ObjectCard, vtCard = ObjectCard, ObjectViewWorkspace = WorkSpaceView, ObjectInGraphView = ObjectGraphView, vtNetGraph = ObjectGraphView,
-        /// <summary>Names that the callers use for the editor, designer and edit views.</summary>
-        EditorView = Editor, Designer = DesignerView, DesignView = DesignerView, UpdView = EditView, UpdateView = Edit, CustomizeView = EditProperties,
-        /// <summary>Names that the callers use for data workbenches, data sets and reports.</summary>
-        VN_TYPE_WORKBENCH = DataWorkbench, PivotTableDataWorkbench = DataWorkbench, LazyBlank = DataWorkbench, vtDataSet = avtDataSet,
-        vtReport = Report, AlfaReport = Report, CustomReport = Report, WebReport = ReportView, InstanceList = DefaultList,
-        /// <summary>Names that the callers use for business functions, workflows, wizards and guides.</summary>
-        BusinessFunctionView = BusinessFunction, r3_Function = BusinessFunction,
-        Task = Workflow, Workitem = Workflow, BusinessProcess = Workflow, WF_StartView = Workflow, WorkflowStepView = Workflow, WorkflowStepsExplorer = Workflow,
-        vtWizard = Wizard, WizardStepView = Wizard, VN_TYPE_WIZARD_RESULT = OfflineResult, BoardingPass = GuidePage, PresentationTemplate = GuidePageView,
-        DataGathering = GuidedData, csGuidedDataViewDef = GuidedDataView, GuidedNavApp = GuidedList, GuidedNavigation = GuidedList,
-        /// <summary>Names that the callers use for the content areas, cockpit, dashboard and navigation.</summary>
-        NewStyle = ContentArea, ViewContentArea = ContentArea, CockpitDef = Cockpit, AlfaDashboard = Dashboard, NavView = Navigation,
-        PresentationExplorer = PRESENTATIONEXPLORER, FolderView = Folder, LinkHierarchy = HierarchyView, csSimpleTreeView = HierarchyView,
-        /// <summary>Names that the callers use for selectors, queries, documents, links and frames.</summary>
-        Search = SelectorView, Query = SqlQuery, ProcedureView = Program, Runtime = ScriptRuntime, RuntimeView = ScriptRuntime,
-        AlfaDocument = Document, OPENDOCUMENT = Document, OPENURL = Url, File = WebFile, DiagramLink = Diagram, Drawing = Diagram,
-        Dialog = EmbeddedDialog, MODAL_DIALOG = EmbeddedDialog, EmbeddedView = EmbeddedDialog, InnerView = Internal,
-        StandAloneView = SimpleFrame, Window = SimpleFrame,
-        URL = Url,
-        NONE = None,
-        Table = TABLE,
     }
 }

@@ -23,5 +23,8 @@ namespace QuanoLix
         All = 15,
         none = None,
         random = Random,
+        /// Names that the callers use for the existing types.
+        PRESERVE_FULL = ToBeLeftUnchanged, GlobalIDReplace = ToBeReplacedByKey, Nothing = None,
+        PRESERVE_PREFIX = Portion,
     }
 }

@@ -25,7 +25,5 @@ namespace QuanoLix
         Build = 17,
         Both = 18,
         ActualData = 19,
-        SHOW = Show,
-        showMode = ShowMode,
     }
 }

@@ -19,5 +19,7 @@ namespace QuanoLix
         Disabled = 6,
         DENY = 7,
         DENIED = 8,
+        /// Names that the callers use for the existing rights.
+        Excluded = NoAccess, None = NoAccess, cReadWrite = Access,
     }
 }

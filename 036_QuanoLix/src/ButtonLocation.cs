@@ -20,5 +20,8 @@ namespace QuanoLix
         Right = 12,
         Left = 13,
         DEFAULT = NoPreference,
+        /// Names that the callers use for the existing locations.
+        ShowInToolbarAsSubMenuItem = MoreGroup, ShowInToolbar = MainToolbar, Menu = OnContentMenu,
+        ToolBarAndContextMenu = Both, NONE = None, RIGHT = Right, RightTop = Right, LeftTop = Left,
     }
 }

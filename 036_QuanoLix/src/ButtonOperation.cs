@@ -129,7 +129,7 @@ namespace QuanoLix
         CreateBookmarkFolder = 132,
         DeleteBookmarkFolder = 133,
         DeleteMultipleBookmark = 134,
-        
+
         License_Show = 200,
 
         ShowLegend = 220,
@@ -679,28 +679,7 @@ namespace QuanoLix
         ADIFGotoTopActivity = 1242,
         ADIFGotoBottomActivity = 1243,
         ADIFActivateWorkflow = 1244,
-        WorkflowCreate = Workflow_Create,
-        CREATE = Create,
-        Group_Edit = GroupEdit,
-        EDIT = Edit,
-        DELETE = Delete,
-        ADD = Add,
-        SHOW = Show,
-        PASTE = Paste,
-        Zoomout = ZoomOut,
-        Zoomin = ZoomIn,
-        DWBSwitchPerspective = DWB_SwitchPerspective,
-        COPY = Copy,
-        unknown = Unknown,
-        Show_Message = ShowMessage,
-        GoTo = Goto,
-        SHOWMESSAGE = ShowMessage,
-        PRINT = Print,
-        OP_EDIT = OpEdit,
-        OP_ADD = OpAdd,
-        LIST = List,
-        CUSTOMIZE = Customize,
-        CLOSE = Close,
+
         Action_Edit_Dependency = EditDependency,
         Action_Nav = Navigate,
         /// <summary>Restores an item that was moved to the clipboard (a move by drag and drop) at its target.</summary>
@@ -724,123 +703,6 @@ namespace QuanoLix
         ADIFScheme = 1247,
         /// <summary>Launches the wizard named in the operation's View (spelling kept as the callers write it).</summary>
         LunchWizard = 1248,
-        /// <summary>Names that the callers use for ExecuteAction.</summary>
-        Execute = ExecuteAction, ExecuteJob = ExecuteAction, PerformAnotherAction = ExecuteAction,
-        /// <summary>Names that the callers use for Refresh.</summary>
-        RefreshObject = Refresh, RefreshAll = Refresh, RefreshDataSet = Refresh, RefreshParent = Refresh,
-        UPDATE = Refresh, RefreshOnlyDataPart = Refresh, Update = Refresh, RefreshView = Refresh,
-        ReloadDataSet = Refresh, UpdateScreen = Refresh, REPAINT = Refresh, ReloadActivePOs = Refresh,
-        RefreshApplication = Refresh, RefreshData = Refresh, ReloadCurrentPage = Refresh, DevXRefresh = Refresh,
-        RefreshBack = Refresh, REFRESH = Refresh, ReloadContextInstance = Refresh, ReloadContentAndStay = Refresh,
-        UpdateDataSet = Refresh, RefreshForm = Refresh, RefreshGUI = Refresh, Reload = Refresh, UpdateView = Refresh,
-        /// <summary>Names that the callers use for Confirm.</summary>
-        Ok = Confirm, FinalConfirm = Confirm, ConfirmAndExecute = Confirm,
-        /// <summary>Names that the callers use for DownloadFile.</summary>
-        DownloadUploadFile = DownloadFile, PO_DesignerModel_XmlDlg_Dwld = DownloadFile,
-        DOWNLOAD_DOCUMENT = DownloadFile,
-        /// <summary>Names that the callers use for Create.</summary>
-        CreateInstance = Create, CreateObject = Create, NEW_OBJECT = Create,
-        /// <summary>Names that the callers use for CreateAsCopy.</summary>
-        CreateCopy = CreateAsCopy, CreateAsNewInstance = CreateAsCopy, NEW_OBJECT_AS_COPY = CreateAsCopy,
-        /// <summary>Names that the callers use for OpenBookmark.</summary>
-        ExplorerOnBookmarkDesktop = OpenBookmark, BookmarkNavigate = OpenBookmark,
-        GotoBookmarkOnClipboard = OpenBookmark,
-        /// <summary>Names that the callers use for Navigate.</summary>
-        UnconditionalNavigate = Navigate, NavigateToResult = Navigate, Browse = Navigate,
-        RedirectAndContinue = Navigate, op_Navigate = Navigate, NAVIGATE = Navigate,
-        /// <summary>Names that the callers use for Edit.</summary>
-        EditInstance = Edit, tranFullEdit = Edit, op_Edit = Edit, Properties = Edit,
-        /// <summary>Names that the callers use for OpenUrl.</summary>
-        OpenHref = OpenUrl, OpenURL = OpenUrl, OpenBrowserWindow = OpenUrl, OpenWindow = OpenUrl,
-        /// <summary>Names that the callers use for UploadFile.</summary>
-        UploadFilePath = UploadFile, FILE_UPLOAD = UploadFile, Upload = UploadFile, GPUploadProject = UploadFile,
-        /// <summary>Names that the callers use for FileOperation_ShowFileSelector.</summary>
-        OpenFileDialog = FileOperation_ShowFileSelector, FILE_SELECTOR = FileOperation_ShowFileSelector,
-        FilePopUp = FileOperation_ShowFileSelector,
-        /// <summary>Names that the callers use for NoAction.</summary>
-        Done = NoAction, NoRefresh = NoAction, op_Done = NoAction,
-        /// <summary>Names that the callers use for RunCommand.</summary>
-        CustomCommand = RunCommand, Command = RunCommand, CommandExecute = RunCommand,
-        /// <summary>Names that the callers use for AddObject.</summary>
-        AddInstance = AddObject, AddArtefactInstance = AddObject, AddInstancePage = AddObject,
-        AppendInstance = AddObject,
-        /// <summary>Names that the callers use for New.</summary>
-        EditNew = New, new_set = New, AddNewWithSubtype = New, NewButton = New, OnCreateNew = New, NewInstance = New,
-        AppendNew = New,
-        /// <summary>Names that the callers use for DownloadResultFile.</summary>
-        SendResultFile = DownloadResultFile, ResultFile = DownloadResultFile, ShowResultFile = DownloadResultFile,
-        OPEN_LAST_RESULT = DownloadResultFile,
-        /// <summary>Names that the callers use for NoOperation.</summary>
-        NullOperation = NoOperation, NoOp = NoOperation, Idle = NoOperation,
-        /// <summary>Names that the callers use for Modeless.</summary>
-        ShowInSeparatedForm = Modeless, ShowInNewForm = Modeless, FullScreenForm = Modeless,
-        /// <summary>Names that the callers use for Export.</summary>
-        ExportIcon = Export, ExportCustom = Export, ViewExport = Export,
-        /// <summary>Names that the callers use for OpenObject.</summary>
-        ObjectGet = OpenObject, ShowInstance = OpenObject, Instance = OpenObject, nextOpOpenObject = OpenObject,
-        /// <summary>Names that the callers use for Customize.</summary>
-        Reconfigure = Customize, Cust = Customize, WbRepFormConfiguration = Customize,
-        ConfigureHideChartWorkspace = Customize,
-        /// <summary>Names that the callers use for NavigateToExternalUrl.</summary>
-        NavigateExternal = NavigateToExternalUrl, ExternalURL = NavigateToExternalUrl,
-        ExternalNavigation = NavigateToExternalUrl, ExtNavigate = NavigateToExternalUrl,
-        NavigateExtern = NavigateToExternalUrl,
-        /// <summary>Names that the callers use for WorkflowStepComplete.</summary>
-        Complete = WorkflowStepComplete, WorkFlowCompleteOperation = WorkflowStepComplete,
-        WorkflowComplete = WorkflowStepComplete,
-        /// <summary>Names that the callers use for OpenView.</summary>
-        EditView = OpenView, OpenPropView = OpenView, LinkedView = OpenView,
-        /// <summary>Names that the callers use for ViewReport.</summary>
-        GenerateReport = ViewReport, ReportBuilder = ViewReport, RunReport = ViewReport,
-        /// <summary>Names that the callers use for OpenDiagram.</summary>
-        OpenGraphicView = OpenDiagram, DrawDiagram = OpenDiagram, OpenDiagramView = OpenDiagram,
-        /// <summary>Names that the callers use for CreateAndAddRelation.</summary>
-        CreateInstanceSelectObject = CreateAndAddRelation, CreateAndLinkModal = CreateAndAddRelation,
-        CreateAndLinkPage = CreateAndAddRelation,
-        /// <summary>Names that the callers use for the member of the same meaning (one or two names per member).</summary>
-        MultipleSelectObject = SelectObjects, ButtonClick = Click, ON_CLICK = Click, Import = ImportFile,
-        MessageBox = ShowMessage, CustomButton = Custom, CUSTOM = Custom,
-        ContentDwbSwitchVisualization = DataWorkbenchSwitchVisualization, ShowForm = ShowDialog,
-        CallForm = ShowDialog, OpenUrlInNewTab = OPEN_IN_NEW_TAB, ShowEditForm = EditForm, Rescan = Operation_Rescan,
-        ShowFile = OpenDocument, toFileOpen = OpenDocument, ClassAction = CallClassAction,
-        ExecuteWorkflow = RunWorkflow, PersonalClipboard = AddToClipboard, MultiEdit = GroupEdit,
-        Forward = NextExplorerCommand, Insert = Operation_Insert, Reinsert = Operation_Insert,
-        RemoveDrilldownFilterDefs = CLEAR_FILTERS, Back = BackExplorerCommand, CM_Open = Open, DIRECT_OPEN = Open,
-        RunApplication = Run, AttachEvents = EventOperation, RenameUnit = Rename, Standard = Default,
-        PO_Paste = Paste, boYesNo = YesNo, Change = Modify, AMEND = Modify, CreateConnection = Connect,
-        CloseDialog = Close, CloseAndSaveContext = Close, OpenPresentationDiagram = Design_OpenPresentationDiagram,
-        ConfigurationItemSearchOverall = Find, SuccessorSearch = Find, Empty = Nothing, Continue = Nothing,
-        PresentView = ShowView, OpenStructure = ShowView, AddVersion = DuplicateVersion, BrowseNext = PageNext,
-        AutomaticConfigureButtonMenu = Menu, MenuRoot = Menu, EditReportStructure = DataSetCustomizeColumns,
-        StructureColumns = DataSetCustomizeColumns, RestoreContentDwbDefaultContent = RestoreDwbContent,
-        DataWorkbenchCardSettings = CustomizeCardSettings, Post = Postback, POST = Postback, Actions = Action,
-        AlfaOperation = Action, SaveAndBack = Save, Commit = Save, BULietoNCommand = BU1toNCommand,
-        ExecuteImportDCT = Import_DataCaptureTemplateFile, ToggleFilters = ShowFilterControls, CancelEdit = Cancel,
-        CancelActions = Cancel, Collaboration = ShowCollaboration,
-        ExplorerOnBookmarkDesktopFromBkmTree = BookmarkView, OpenPivotTable = IntegratedPivotTable,
-        NavigateBmkClearEvtPrss = NavigateToFavorite, PublicationButtonPressed = Generate_For_Publication,
-        ShowWizard = WizardShow, Settings = Setting, ShowSetupForm = Setting, OpenEditor = ShowEditor,
-        CallObjectMethod = ExecuteMethod, CriteriaSearch = ByCriteria, TemplateOpen = CreateObjectFromTemplate,
-        ObjectSelector = Selector, QueryEditor = GenericQueryEdit, cClass = ClassOperation, PrintLayout = Print,
-        DiagramPreview = Print, RelationEdit = Edit_rel, ModalEdit = OpEdit, NewObjectEdit = NewObject,
-        CreateNewObject = NewObject, DownloadXls = ExportToFile, ExportWord = ExportToFile, boSubmit = Submit,
-        boOnPropertyValueChanged = DataGridMasterPropertyValueChanged, PipeAdd = AddObjects,
-        COMMAND_ADD_TO_SET = AddObjects, PO_CopyTo = Copy, PO_MoveTo = Move, OP_ExportToExcel = File_Export,
-        OpenWizard = StartWizard, DownLoad = Download, DUPLICATEOBJECT = ObjectDuplicate, Clear = ObjectClear,
-        WorkFlowPerformOperation = WorkflowStepPerform, WorkflowPerform = WorkflowStepPerform,
-        WorkFlowConfirmOperation = WorkflowStepConfirm, WorkflowConfirm = WorkflowStepConfirm,
-        WorkFlowDelegateOperation = WorkflowStepDelegate, WorkflowDelegate = WorkflowStepDelegate,
-        WorkFlowRefuseOperation = WorkflowStepRefuse, WorkflowRefuse = WorkflowStepRefuse, Nil = SEPARATOR,
-        ChartAnalysis = AnalyticalDrillThrough, WbRepColStructure = CustomizeDWColumns,
-        AlfaButNavigateObjView = NavigateView, GotoView = NavigateView, NONE = None, InputObject = SelectObject,
-        nextOpCreateLink = Link, TransferFileFromLibSystem = TransferArtifact,
-        DevExpressViewNavigation = NavigateToDevExpress, UpdateInstance = ObjectUpdate, ObjectChange = ObjectUpdate,
-        Attach = Add, Read = View, EditConfiguratedPO = Design_POSettings, OpenWizardForNewObject = WizardCreate,
-        DataWorkbenchBusinessChart = CustomizeBusinessChartSettings,
-        DataWorkbenchCustomGantt = CustomizeGanttSettings, DataWorkbenchRescanIndicators = RescanIndicators,
-        DataWorkbenchDataQuality = CustomizeDataQualitySettings,
-        ShowPortfolioReportSettings = CustomizePortfolioReportSettings, btnShow = Show, btnSearchAndAssign = Assign,
-        NavigateToObject = NavigateObject, DETACH = Detach,
         /// <summary>Operations of their own that no member had (callers switch on them or test for them): new codes from 1249.</summary>
         HideControl = 1249, IntegratedPivotTable = 1250, Bitmap = 1251,
         ALFA_SD_LICENSEVALIDATION_CHANGEPROFILE = 1252, DataSetReorderedColumnsChanged = 1253, VoiceCommand = 1254,
@@ -852,12 +714,5 @@ namespace QuanoLix
         BusinessFunction = 1280, RunOffice = 1281, RunBusinessGraphics = 1282, ImportExportConfig = 1283,
         ResizeWidgetCanvas = 1284, DataWorkbenchReportFolder = 1285, NEW_REPORT_INSTANCE = 1286,
         NEW_REPORT_INSTANCE_AS_COPY = 1287, EDIT_REPORT_INSTANCE = 1288,
-        /// <summary>Names with no meaning readable from the callers: None.</summary>
-        Metofice = None, AlsoButton = None, Item = None, Mask = None, OPERATION_USER_ID = None,
-        boContentOperation = None, Interface = None, TextExtraService = None, BUFocus = None, OpDDS = None,
-        eBuildGraphicsData = None, TopWindow = None, Disable = None, Solution = None, StructureExtension = None,
-        SetOnToolBar = None,
-
-
     }
 }

@@ -22,6 +22,12 @@ namespace QuanoLix
         aprNone = NoAccess,
         ReadWrite = ReadAccess | WriteAccess,
         Empty = NoAccess,
+        /// Names that the callers use for the existing rights.
+        ReadOnly = ReadAccess, READONLY = ReadAccess, Read = ReadAccess, visReadAccess = ReadAccess,
+        Write = WriteAccess, WriteOnly = WriteAccess, visWriteAccess = WriteAccess, FULL = ReadWrite,
+        Off = NoAccess, visNoAccess = NoAccess,
+        /// No meaning readable from the callers: these names map to the neutral NoAccess.
+        INHERITED = NoAccess,
     }
 
     #endregion

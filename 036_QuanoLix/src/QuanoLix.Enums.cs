@@ -16,6 +16,8 @@ namespace QuanoLix
 		Injected = 6,
 		Pdf = 7,
 		Graphic = 8,
+		/// New members: kinds of their own that the callers name and no existing member holds.
+		Excel = 9, Excel2007plus = 10, ExcelFilter = 11, Word = 12,
 	}
 
 	/// <summary>
@@ -44,8 +46,6 @@ namespace QuanoLix
 		AFT_XLS = 17,
 		AFT_TXT = 18,
 		AFT_CSV = 19,
-		Xsd = XSD,
-		Xml = XML,
 	}
 
 	/// <summary>
@@ -108,35 +108,9 @@ namespace QuanoLix
 		AlfaListImage = 52,
 		AlfaFaceImage = 53,
 		AlfaDecorationsImage = 54,
-		Original = OriginalImage,
-		Undefined = Unknown,
-		Big = Large,
-		iUnknown = Unknown,
-		Svg = SVG,
-		IconSmall = Small,
-		IconLarge = Large,
-		IconFree = Free,
-		HelpContents = HelpContentImage,
-		NONE = None,
+
 		/// New kinds of their own: the switches over the icon type give each of these its own path or editor.
 		Flag = 55, View = 56, Activator = 57, Format = 58, App = 59,
-		/// Names that the callers use for Small, Large, Medium and Free (the sized gallery icons).
-		Standard = Small, Icon = Small, Icons = Small, Medium16 = Small, Icon16 = Small, Default = Small, DefaultIcon = Small, SmallIcon = Small, alfa16 = Small,
-		AlfaSmallIcon = Small, TreeFolder = Small, G_1616 = Small, S = Small, Small16 = Small, Small16x16 = Small, small = Small, ToolBar16 = Small,
-		StandardEnabled = Small, StandardImage = Small, Simple = Small,
-		AlfaBigIcon = Large, LargeIcon = Large, LargeDetail = Large, alfa48 = Large, Large40pt = Large, Large48pt = Large, large = Large,
-		alfa32 = Large32, Large32pt = Large32, Icon32 = Large32, alfa24 = Medium, medium = Medium, Regular = Normal,
-		AlfaFreeIcon = Free, FreeIcon = Free, free = Free,
-		/// Names that the callers use for the other existing kinds (images, originals, system, user and vector icons).
-		Png = Image, AlfaImage = Image, image = Image, Graphic = Image, PNGIcon = Image, Picture = Image,
-		svg = SVG, SVGIcon = SVG, AlfaVectorImage = Vector, OriginalImages = OriginalImage, imageOriginal = OriginalImage, FullPath = OriginalImage, File = OriginalImage,
-		EmbeddedIcon = OriginalInline, content = HelpContentImage, htmlContent = HelpContentImage,
-		FromSystem = System, BuiltIn = System, Platform = System, Custom = UserIcon, AlfaDesignIcon = Predefined, Design = Predefined,
-		Resource = Predefined, ResourceFile = Predefined, ResourceManager = Predefined,
-		ColorGray = IconBWSmall, Bw = IconBWSmall, AlfaDarkIcons16 = SmallBlack, Smart = Auto, IconIndex = FromList, COMMON = ClassCommon, ITImage = IT_CLASS,
-		mit_Menu = Menu, IC_UNASSIGNED = None, _IT_NONE = None, Unspecified = Unknown,
-		/// Names whose meaning the callers do not show: Unknown.
-		DynamicIcon = Unknown, Instance = Unknown, All = Unknown, Root = Unknown, Ptr = Unknown, Dialog = Unknown, Sort = Unknown,
 	}
 
 	/// <summary>
@@ -292,10 +266,6 @@ namespace QuanoLix
 		NotImplemented = 43,
 		InstanceIsNotForEditing = 44,
 		COM_MSG_IND_REVALUATED = 45,
-		/// Names that the callers use for existing messages (operation finished, results found, content updated, paste refused).
-		OPERATIONFINISHED = OPERATION_FINISHED, OperationCompleted = OPERATION_FINISHED_SUCCESSFULLY, DataIsUpdated = DWB_CONTENT_UPDATED,
-		NumberOfElements = ALFA_DS_RESULTS, LimitedResultMsg = ALFA_DS_FIRST_RESULTS, ListShowsCountOutOf = ALFA_DS_FIRST_RESULTS, MaxRowsCountExceeded = ALFA_DS_FIRST_RESULTS,
-		CantPasteToDifferentClass = PASTE_NOT_ALLOWED, PropSetWrongPropGroup = PASTE_NOT_ALLOWED_DIFFERENT_PROP_SET,
 		/// New messages of their own (no existing message says this), numbered on from 46.
 		ClsSetInvalidClass = 46, ThisWillReplaceTheConditionInformationUsedOrAttached = 47, ACTIONAffected = 48, OperCanNotBeUndone = 49,
 		RestartAfterPropertyHintsLoaded = 50, InstancesDeactivated = 51, InstancesActivitated = 52, AsyncCleanupOperationInfo = 53, TempFileGeneratingAsync = 54,
@@ -310,8 +280,6 @@ namespace QuanoLix
 		Middle = 1,
 		Large = 2,
 		ExtraLarge = 3,
-		/// Names that the callers use for Large.
-		Wide = Large,
 	}
 
 	public enum AlfaLinkArrowStyle
@@ -481,20 +449,6 @@ namespace QuanoLix
 		IndicatorsEvalRequestCreated = 51,
 		CheckAndRefreshIndicators = 52,
 		AccessRightsRuleNotExecutedBecauseOfException = 53,
-		/// Names that the callers use for the existing messages of the data-quality notification and scheduler jobs (in step order).
-		ADIFHandler_NotifyDataQualityRuleViolations = ADIF_NOTIFYDATAQUALITYRULES_STARTED, NOTIFY_DQ_RULE_VIOLATIONS_JOB = ADIF_NOTIFYDATAQUALITYRULES_STARTED,
-		NotifyViolatedDataQualityRulesStartMessage = ADIF_NOTIFYDATAQUALITYRULES_STARTED, NotifyViolatedDataQualityRulesStep1Message = ADIF_TMP_EMAILS_TABLE,
-		NotifyViolatedDataQualityRulesStep2Message = ADIF_TMP_FINDINGS_TABLE, NotifyViolatedDataQualityRulesStep3Message = ADIF_READING_USER_DATA,
-		NotifyViolatedDataQualityRulesStep4Message = ADIF_READING_OBJECTIMAGE, NotifyViolatedDataQualityRulesStep5Message = ADIF_ADD_ROWNUM,
-		NotifyViolatedDataQualityRulesStep6Message = ADIF_GROUPFINDINGS, NotifyViolatedDataQualityRulesStep7Message = ADIF_GENERATE_EMAILS_TMP,
-		NotifyViolatedDataQualityRulesStep8Message = ADIF_REGISTER_EMAILS, NotifyViolatedDataQualityRulesStep9Message = ADIF_FINISHED, COMPLETED = ADIF_FINISHED, Operation_succeeded = ADIF_FINISHED,
-		SchedulerLogStartScheduleStart = ADIF_JOB_RUNNING, SchedulerLogSpecifiedClass = ADIF_SPECIFIED_CLASS, SchedulerLogSpecifiedObject = ADIF_SPECIFIED_OBJECT,
-		SchedulerLogSpecifiedObjectRefArray = ADIF_SPECIFIED_OBJECTS, SchedulerLogSpecifiedRefEvaluationType = ADIF_SPECIFIED_EVALUATION_TYPE,
-		SchedulerLogSpecifiedRefIndicatorType = ADIF_SPECIFIED_INDICATOR_TYPE, SchedulerLogSpecifiedRuleList = ADIF_SPECIFIED_RULELIST,
-		SchedulerLogFinishedScheduleComputedElements = ADIF_TOTAL_COMPUTED_INDICATORS,
-		IndicatorTypeRuleQueryExecutionResultNOK = SCAN_IND_COMPUTATION_RULE_ISSUES_FOUND, IndicatorTypeRuleQueryExecutionResultOK = SCAN_IND_COMPUTATION_RULE_NO_ISSUES_FOUND,
-		IndicatorTypeRuleExecutionTime = SCAN_IND_COMPUTATION_RULE_EXEC_TIME, IndicatorTypeRuleYourQueryMayReturnMigh = RESCAN_INDICATORS_REVIEW_RULE,
-		IndicatorTypeRuleYourSupplyMorSalesValue = RESCAN_INDICATORS_REVIEW_RULE,
 		/// New messages of their own, numbered on from 53.
 		DETECTED_NOTIFYATION_DQ_REGEXP = 53, CalledFromMethod = 54,
 	}
@@ -517,22 +471,6 @@ namespace QuanoLix
 		Stop = 39,
 		Information = 40,
 		Import = 41,
-		Warning = WARNING,
-		Error = ERROR,
-		Info = INFO,
-		/// Names that the callers use for Info (progress, statistics and other plain messages).
-		Notification = INFO, Informational = INFO, INFORMATION = INFO, Message = INFO, Statistic = INFO, Important = INFO, Major = INFO, Hint = INFO,
-		Success = INFO, Audit = INFO, InProgress = INFO, Loader = INFO, XMLINET = INFO, AdifImportExportStepInformation = INFO, AdifImportExportInformation = INFO,
-		ModelDataAccessInformation = INFO,
-		/// Names that the callers use for Debug (method calls, traces).
-		MethodCall = Debug, MethodCallParameters = Debug, DebugInfo = Debug, DebugMessage = Debug, Trace = Debug, APPLICATION_DEBUG = Debug, FunctionExecution = Debug,
-		/// Names that the callers use for ERROR and WARNING.
-		Critical = ERROR, Fatal = ERROR, ETerror = ERROR, ErrorOccurred = ERROR, Error1 = ERROR, Exception = ERROR, RestApiResponseError = ERROR, Instance = ERROR,
-		ImportExportRestApiAlert = WARNING, Warning4 = WARNING, cpWarning = WARNING,
-		/// Names that the callers use for BEGIN and END (a group of entries).
-		GroupStart = BEGIN, Begin = BEGIN, GroupEnd = END, End = END,
-		/// Names whose meaning the callers do not show (extension-specific entries): Info, as the callers write them as messages.
-		Custom = INFO,
 	}
 
 	/// <summary>
@@ -574,8 +512,6 @@ namespace QuanoLix
 	{
 		Horizontal = 0,
 		Vertical = 1,
-		/// Names that the callers use for Vertical.
-		aVertical = Vertical,
 	}
 
 	/// <summary>
@@ -598,6 +534,8 @@ namespace QuanoLix
 		Email = 15,
 		ReferenceArray = 109,
 		StringArray = 110,
+		/// New members: kinds of their own that the callers name and no existing member holds.
+		CommandT = 12, LanguageT = 13, OLEDocT = 14, AlfaCrypt = 16,
 	}
 
 	/// <summary>
@@ -765,168 +703,81 @@ namespace QuanoLix
 		/// editor, as the comment above each line says.
 		/// </summary>
 		// the WinForms grid's names: the editor it opens for each
-		MultilineString = TextEditor, SqlQuery = AQLEditor, SqlSelect = AQLEditorNoInstruction,
-		SqlNative = SQLEditor, EditorFormulaSql = SQLEditorNoInstructions, TagList = MMTagEditor,
-		UuidWorkspaceSelector = MMWorkspaceSelector, LegacyType = PropTypeInfoEditor,
-		PropAutoTrInfo = PropAutoTrInfoEditor, EditorSmallIconSelector = SelectIconDlg,
-		EditorLargeIconSelector = SelectLargeIconDlg, EditorFreeIconSelector = SelectFreeIconDlg,
-		EditorLogoIconSelector = SelectOriginalImagesDlg,
-		EditorLogoSVGIconSelector = SelectSvgImagesDlg, EditorArbitraryIconSelector = IconSelector,
-		MultiSelectList = CheckObjectsDlg, SortedMultiSelectList = CheckObjectsWithSortDlg,
-		MultiSorterList = OrderObjectsDlg, EditorValuesList = ValueEditor,
-		EditorByteEnum = ByteEnumEditor, EditorFontDialog = FontNameEditor,
-		NameValueList = NameValueEditor, ObjectControlEditor = ControlSourceEditor,
-		ControlViewSource = ViewSourceEditor, EditorSelectFile = OpenFileDialog,
-		EditorSelectFolder = FolderBrowserDialog, EditorList = CollectionEditor,
-		CustomEditor = Custom, EditorConditionUse = ConditionUseEditor,
-		EditorConditionsUse = ConditionsUseEditor, EditorLocalSettings = ClassLocalSettingsEditor,
-		EditorLicenseTemplateParameters = LicenseTemplateParameterEditor,
-		ClassGroupList = PropGroupSelector,
+
 		// the web grid control's to* names: a value each, the nearest editor (the icon sets go onto
 		// the image-set editors)
-		toAlfaPictureIcon = Icon, toAlfaTreeIcon = AlfaListImageSelectionEdit,
-		toAlfaShapeIcon = AlfaDecorationImageSelectionEdit,
-		toAlfaTaskIcon = AlfaValueImageSelectionEdit, toExternalFilePicker = SelectFile,
-		toScriptFilePicker = EditFile, toImagePicker = ImgSelectFile,
-		toMultilineString = MULTILINE_STRING, toPopupMultiline = TextEdit,
-		toStringCollection = AlfaStrArray, toCollectionEditor = CollectionEdit,
-		toExpressionEditor = AqlEditSimple, toScriptEditor = TextEditor,
-		toAttributesCheckList = CheckCocllectionValue,
-		toGraphicsDataSourcePicker = DatasourceDefTool, toBDTQueryFieldList = MultiSelection,
-		toColumnargovSQL = NativeEdit, toSingleChoice = etDropDownList, toMultipleChoice = EnumEdit,
-		toDefault = None,
+
 		// multi-line text, memo, HTML, script and expression text: the text editor dialog
-		MultilineText = TextEdit, Multiline = TextEdit, AlfaTextEditor = TextEdit,
-		TextBoxMultiline = TextEdit, MultilineEditor = TextEdit, TextBlob = TextEdit,
-		MemberTextEditor = TextEdit, MultiTextEditor = TextEdit, MultiLine = TextEdit,
-		TextArea = TextEdit, MultilineTextEditor = TextEdit,
-		Aproperty_grid_editor_type_multiline_string = TextEdit, MultilineEdit = TextEdit,
-		AlfaMultiLine = TextEdit, AlfaDesignMultilineString = TextEdit, TextMultyLine = TextEdit,
-		MultiLinesString = TextEdit, MultiLineText = TextEdit, edtMultirowString = TextEdit,
-		StringMemoEditDots = TextEdit, StringMLEditor = TextEdit, RichEditor = TextEdit,
-		Memo = TextEdit, DESCRIPTION = TextEdit, PropertyGridEditorMultiLineString = TextEdit,
-		MemoText = TextEdit, EditMult = TextEdit, TextAreaSF = TextEdit,
-		PropertyGridPopUpEditor = TextEdit, LongString = TextEdit, MultiLineTextEditor = TextEdit,
-		Blob = TextEdit, ObjectPropertyText = TextEdit, HTML = TextEdit, FORMULA = TextEdit,
-		CondExpressionEditor = TextEdit, StringDialogQueryBibo = TextEdit,
+
 		// single-line text: no design editor, the grid's own text box
-		SingleLineText = None, TextBox = None, Text = None, StringEditor = None,
-		PropGridEditorString = None, Literal = None, Format = None, GroupPreview = None,
+
 		// a value: the value editor
-		AlfaValue = Editor, PropertyGridEditorMetaModelInfo = Editor,
+
 		// colours (every PropEditorCustomDialog member carries a ColorConverter)
-		PropEditorCustomDialog = ColorEditor, COLOR = ColorEditor, Color = ColorEditor,
-		ColorPickerEditor = ColorEditor, AlfaColorEditor = ColorEditor,
+
 		// fonts
-		PropEditorFont = FontNameEditor, PropGridFontPicker = FontNameEditor,
+
 		// pictures and icons of no given size: the icon box
-		PropEditorPictureDropDown = Icon, BITMAP_PICKER = Icon, PictureEditor = Icon,
-		IconEditor = Icon, SysDefIcon = Icon, StaticPicture = Icon,
-		PropertyGridEditorPictureSelector = Icon, PropGridPictureEditor = Icon,
-		PropGridEditorObjPict = Icon, PictureSource = Icon, PictureName = Icon, PictureList = Icon,
-		PictureDropDown = Icon, Picture = Icon, LocatedIcon = Icon, BuiltInIcon = Icon,
-		BitMap = Icon, Aproperty_grid_editor_type_medium_icon = Icon, AppIcon = Icon,
-		AlfaIcon = Icon, AlfaDesignIcon = Icon, GetPictureNameCollectionChild = Icon,
-		AlfaImageCollection = Icon, cedPicList = Icon,
+
 		// small pictures
-		SmallPictureEditor = SmallIcon, Aproperty_grid_editor_type_small_icon = SmallIcon,
+
 		// large pictures
-		Icon32 = LargeIcon, PropGridPictureEditorLarge = LargeIcon, LargePictureEditor = LargeIcon,
+
 		// free-size pictures
-		PropGridFreePictureEditor = SelectFreeIconDlg,
-		Aproperty_grid_editor_type_free_size_icon = SelectFreeIconDlg,
+
 		// SVG pictures
-		PropGridSvgImageEditor = SelectSvgImagesDlg,
+
 		// image files
-		Imagefile = ImgSelectFile, HostImage = ImgSelectFile,
+
 		// files
-		FileName = SelectFile, PropEditorFILE = SelectFile, FileDropDown = SelectFile,
-		AlfaFileSelect = SelectFile, MemberFileBrowser = SelectFile, MultipleFileOpen = SelectFile,
+
 		// folders
-		FolderLocator = FolderBrowserDialog,
+
 		// collections and arrays of objects
-		Collection = CollectionEdit, cedCollExpand = CollectionEdit,
-		AlfaWizStepCollectionEditor = CollectionEdit, ElementCollection = CollectionEdit,
-		kCollection = CollectionEdit, DialogCollectionDD = CollectionEdit,
-		CollectionConverter = CollectionEdit, ArrayTypeEditor = CollectionEdit,
-		ArrayEditor = CollectionEdit, MetaAttributeCollection = CollectionEdit,
-		EnumerableCollection = CollectionEdit, Enumerable = CollectionEdit,
-		ArrayList = CollectionEdit, COLLECTION = CollectionEdit, DEFINE_COLLECTION = CollectionEdit,
-		ConnectedItemsCollection = CollectionEdit, ExplorerRelatedArrayTypeEditor = CollectionEdit,
-		ViewEntriesEditor = CollectionEdit, NavigatorItemList = CollectionEdit,
-		ButtonsList = CollectionEdit, AccordionEditor = CollectionEdit,
-		HotspotPropertyGroup = CollectionEdit,
+
 		// string lists
-		StringArrayEditor = AlfaStrArray, PropGridStrArrayWithChooser = AlfaStrArray,
-		StringCollectionEditor = AlfaStrArray, StrArrayEditor = AlfaStrArray,
-		NameList = AlfaStrArray, StringCollection = AlfaStrArray, xseStrArrColEditor = AlfaStrArray,
-		Strings = AlfaStrArray, StringListEditor = AlfaStrArray,
-		StringCollectionEditorNoQuoting = AlfaStrArray, StringArrayProperty = AlfaStrArray,
-		StringArray = AlfaStrArray, AlfaMMMain_ClassCapabilities_AStr = AlfaStrArray,
-		MultipleStringDialogExt = AlfaStrArray,
+
 		// name/value pairs
-		StringPairArray = NameValueEditor,
+
 		// ordered lists
-		Reorder = ReorderEdit, OrderedNameList = ReorderEdit, PropertiesOrder = ReorderEdit,
-		ListboxItemOrderEditor = ReorderEdit, OrderedCollectionEditor = ReorderEdit,
+
 		// multiple choice from a list
-		MultiSelectEditor = MultiSelection, ATTRIBUTES = MultiSelection,
-		SubTypesList = MultiSelection, ClassList = MultiSelection,
-		ClassStereotypeList = MultiSelection, PropertySelection = MultiSelection,
-		Properties = MultiSelection, AlfaOwnedPropertiesEditor = MultiSelection,
-		AlfaOverriddenExcludedPropEditor = MultiSelection, ClassOperations = MultiSelection,
+
 		// single choice from a drop-down
-		DropDownList = etDropDownList, edtDropDown = etDropDownList, DropDown = etDropDownList,
-		DropDownListUpDown = etDropDownList,
-		Aproperty_grid_editor_type_boolean_dropdown = etDropDownList,
+
 		// enums
-		Enum = EnumEdit, ENUM_COMBO_BOX = EnumEdit, AlfaDesignEnumArray = EnumEdit,
-		ExplorerType = EnumEdit,
+
 		// AQL (Alfa) queries
-		Query = AqlEdit, AlfaAlfaSQLEditor = AqlEdit, Alfaquery = AqlEdit, AlfaSqlString = AqlEdit,
-		AlfaQueryEditor = AqlEdit, AlfaQuery = AqlEdit, BriritorQueryEditor = AqlEdit,
-		BaseObjectsAlfaSql_Design = AqlEdit, AlfaSQLQuery = AqlEdit, AQSQLEditor = AqlEdit,
-		AQLTextBlob = AqlEdit, AQLTextArea = AqlEdit, AQLQueryEditor = AqlEdit, AQLQuery = AqlEdit,
-		AQLDBViewEditor = AqlEdit, PropertyGridEditorViewQuery = AqlEdit,
+
 		// native SQL
-		SQLQuery = NativeEdit, NativeSqlQuery = NativeEdit, NativeQuery = NativeEdit,
-		Sql = NativeEdit, NativeSqlString = NativeEdit, NativeSqlEditor = NativeEdit,
-		SqlTextBlob = NativeEdit, PropertyGridEditorNativeQuery = NativeEdit,
-		NativeSql = NativeEdit, BaseObjectsNativeSql_Design = NativeEdit,
-		AlfaNativeSQLEditor = NativeEdit,
+
 		// one condition
-		Condition = ConditionUseHnadlerEdit, OneConditionArray = ConditionUseHnadlerEdit,
+
 		// condition lists and shared criteria
-		ConditionArray = ConditionsUseHnadlerEdit, SharedCriteria = ConditionsUseHnadlerEdit,
+
 		// execution object (action) usages
-		ExecObject = ActionsUseEditor, VisibilityExecObjectUse = ActionsUseEditor,
-		ExecutionObjectUsages = ActionsUseEditor, ExecutionObjectUsage = ActionsUseEditor,
+
 		// view schemes
-		Views = ViewSchemeEdit, ViewSchemeContent = ViewSchemeEdit,
+
 		// view pickers and view sources
-		ViewPicker = ViewSourceEdit, GenericViewPicker = ViewSourceEdit,
-		NavigateView = ViewSourceEdit, AlfaDesignNavigate = ViewSourceEdit,
+
 		// types
-		TypeEditor = ValueTypeInfoEdit,
+
 		// automated translation
-		AlfaPropertyAutomatedTranslation = PropAutoTransInfo,
+
 		// anonymization
-		AlfaPropertyAnonymizationProvider = PropAnonymInfo,
+
 		// meta-model configuration
-		PropertyGridEditorMetaModelConfigInfo = MMDeployConfigEdit,
+
 		// property groups
-		PropGridEditorPropertyGroup = PropGroupSelector,
+
 		// custom editors, forms and sub-designers (no editor type of these names exists)
-		CustomEditor1 = Custom, CustomEditor2 = Custom, CustomEditor3 = Custom, CustomForm = Custom,
-		CustomDialog = Custom, MemberSubDesigner = Custom, toYWF215Designable = Custom,
+
 		// a single object reference
-		ClassSelector = AlfaObjRefEdit, ClassPropStaticContentTargetSelector = AlfaObjRefEdit,
-		SourceObject = AlfaObjRefEdit, PropGridEditorNewObjectButtonView = AlfaObjRefEdit,
-		TaskReportEditor = AlfaObjRefEdit, DataStorage = AlfaObjRefEdit,
+
 		// a list of object ids
-		PublicationDefs = AlfaObjIdListEdit,
+
 		// undefined
-		AlfaDesignUndefined = Undefined,
 	}
 
 	public enum AlfaRectanglePort : byte
@@ -951,6 +802,8 @@ namespace QuanoLix
 		XMLRss = 5,
 		ExcelXml = 6,
 		Excel = 7,
+		/// New members: kinds of their own that the callers name and no existing member holds.
+		Png = 8,
 	}
 
 	/// <summary>
@@ -965,6 +818,8 @@ namespace QuanoLix
 		Visible = 4,
 		OnEquals = 5,
 		Error = 6,
+		/// New members: kinds of their own that the callers name and no existing member holds.
+		MinimumRows = 7, Value = 8, YesNo = 9, Double = 10, List = 11,
 	}
 
 	public enum AlfaShowType {
@@ -975,8 +830,6 @@ namespace QuanoLix
 		Normal = 4,
 		Restricted = 5,
 		PreviewRestricted = 6,
-		/// Names that the callers use for MandateProfile.
-		Mandate = MandateProfile,
 	}
 
 	/// <summary>
@@ -989,9 +842,5 @@ namespace QuanoLix
 		VisibleNotExecutable = 1,
 		VisibleExecutable = 2,
 		Default = 3,
-		/// Names that the callers use for the existing behaviours.
-		HideOnView = NotVisible, View = VisibleNotExecutable, Executable = VisibleExecutable,
-		/// Names whose meaning the callers do not show: Default.
-		CustomUI = Default,
 	}
 }

@@ -37,7 +37,9 @@ namespace QuanoLix
 	{
 		Above,
 		On,
-		Below
+		Below,
+		/// No meaning readable from the callers: these names map to the neutral Above.
+		Right = Above,
 	}
 
 	/// <summary>
@@ -61,7 +63,10 @@ namespace QuanoLix
 		File,
 		SerialNumber,
 		Thumbprint,
-		SubjectName
+		SubjectName,
+		/// Names that the callers use for the existing store types.
+		CertificateFile = File, CertificateStore_SerialNumber = SerialNumber,
+		CertificateStore_Thumbprint = Thumbprint, CertificateStore_SubjectName = SubjectName,
 	}
 
 	public enum CheckBoxStyle
@@ -77,6 +82,10 @@ namespace QuanoLix
 		AsCheckBox = 8,
 		RadioButton = 9,
 		Checkbox = CheckBox,
+		/// Names that the callers use for Switch.
+		TOGGLE_BUTTON = Switch,
+		/// New members: kinds of their own that the callers name and no existing member holds.
+		Drop = 10,
 	}
 
     /// <summary>
@@ -92,6 +101,8 @@ namespace QuanoLix
         None = 5,
         DISTRIBUTED = 6,
         NONE = None,
+        /// New members: kinds of their own that the callers name and no existing member holds.
+        ifExists = 7,
     }
 
     /// <summary>
@@ -211,7 +222,10 @@ namespace QuanoLix
         Center,
         ReplaceDefault,
         Top = 4,
-
+        /// Names that the callers use for ReplaceDefault.
+        OnlyCustomLogo = ReplaceDefault,
+        /// New members: kinds of their own that the callers name and no existing member holds.
+        ClientBrowser = 5, DropdownMenu = 6, LoginScreen = 7, RightsAndLogin = 8,
     }
 
     /// <summary>
@@ -236,10 +250,6 @@ namespace QuanoLix
         None,
         /// New styles of their own: the grid draws a border only, or column lines only (it tells them apart).
         Border = 4, Column = 5,
-        /// Names that the callers use for Full (all lines), Light (alternating light rows) and None (no lines).
-        Grid = Full, Excel = Full, Alternate = Light, Small = Light, Invisible = None,
-        /// Names whose meaning the callers do not show: Full, the first style.
-        MergedTextHeaders = Full,
     }
 
     /// <summary>
@@ -255,6 +265,8 @@ namespace QuanoLix
         [Description("No Access")]
         NoAccess,
         None = 3,
+        /// Names that the callers use for Undefined.
+        Inherited = Undefined, Inherit = Undefined,
     }
 
     public enum DatabaseAccessMode
@@ -266,6 +278,10 @@ namespace QuanoLix
         Write = 4,
         ReadWrite = 5,
         CachedOnly = 6,
+        /// Names that the callers use for ReadWrite.
+        Standard = ReadWrite, ReadAndWrite = ReadWrite,
+        /// No meaning readable from the callers: these names map to the neutral Restricted.
+        Savebase = Restricted, Briritor = Restricted,
     }
 
     /// <summary>
@@ -282,6 +298,8 @@ namespace QuanoLix
         CaseInsensitive,
         Unknown = 3,
         Insensitive = 4,
+        /// Names that the callers use for the existing settings.
+        NotSet = Unspecified, Sensitive = CaseSensitive,
     }
 
     /// <summary>
@@ -308,6 +326,10 @@ namespace QuanoLix
         Locked,
         Error,
         Empty = 3,
+        /// Names that the callers use for the existing states.
+        Restricted = Locked, Accessible = Active, Normal = Active,
+        /// New members: kinds of their own that the callers name and no existing member holds.
+        StandBy = 4,
     }
 
     /// <summary>
@@ -319,6 +341,8 @@ namespace QuanoLix
         WizardStep = 2,
         DecisionTree_IntellectorAuthoring = 3,
         Stereotype = 4,
+        /// No meaning readable from the callers: these names map to the neutral StereotypeSelector.
+        Description = StereotypeSelector, InsertionDecision = StereotypeSelector,
     }
 
     /// <summary>
@@ -347,6 +371,12 @@ namespace QuanoLix
         ST_NEW = 7,
         Activated = 8,
         ACTIVE = Active,
+        /// Names that the callers use for the existing states.
+        Free = Plan, inPlan = Plan, planned = Plan, New = Plan, Open = Plan, PreRelease = Plan,
+        retired = Retired, Inactive = Retired, active = Active, E_DS_ACTIVE = Active, Running = Active,
+        VALID = Active, Forced = Active,
+        /// No meaning readable from the callers: these names map to the neutral Plan.
+        NoTransactionControl = Plan,
     }
 
     /// <summary>
@@ -365,6 +395,13 @@ namespace QuanoLix
         Dialog = 8,
         Default = 9,
         DefEdExistingWindow = 10,
+        /// Names that the callers use for the existing editors.
+        TextBox = Textual, EditString = Textual, Text = Textual, BMDefaultRUDEditor = Default,
+        Assistant = Wizard, Modal = Dialog, UNDEFINED = Undefined,
+        /// New members: kinds of their own that the callers name and no existing member holds.
+        ClassSelection = 11, ClassSelector = ClassSelection, ObjectView = 12,
+        /// No meaning readable from the callers: these names map to the neutral Undefined.
+        UPGRADE = Undefined,
     }
 
     /// <summary>
@@ -503,6 +540,10 @@ namespace QuanoLix
         DblstepHorizontalBrush = 17,
         solid = Solid,
         radial = Radial,
+        /// Names that the callers use for the existing brushes.
+        Plain = Solid, FillColor = Solid,
+        /// New members: kinds of their own that the callers name and no existing member holds.
+        LinearFromState = DefLinear, RadialFromState = DefRadial,
     }
 
     /// <summary>
@@ -517,6 +558,8 @@ namespace QuanoLix
         Proportional = 5,
         ProportionalClip = 6,
         AutoSize = 7,
+        /// Names that the callers use for AutoSize.
+        Size = AutoSize,
     }
 
     /// <summary>
@@ -544,6 +587,12 @@ namespace QuanoLix
         String = 0,
         Integer = 1,
         IntegerValueCaption = 2,
+        /// Names that the callers use for the existing types.
+        IntegerValue = Integer, IntEnum = Integer, StringValue = String, Native = String,
+        /// New members: kinds of their own that the callers name and no existing member holds.
+        BinaryEnum = 3,
+        /// No meaning readable from the callers: these names map to the neutral String.
+        cDisplayWithWhitespace = String,
     }
 
     public enum ExpandEditModes
@@ -565,31 +614,8 @@ namespace QuanoLix
         /// Protected; a name whose meaning gives no edit rule is ReadOnly, the zero value, which
         /// the reader treats as not editable.
         /// </summary>
-        ModeDisabled = None, EditableReadOnly = None, Read = None, Readonly = None, View = None,
-        ViewOnly = None, DONT_ALLOW_EDIT = None, No = None, NO = None, Never = None, Hidden = None,
-        NonEditable = None, NotEditable = None, NonEditableAuto = None, NOEDIT = None,
-        Disable = None, DoNotUse = None, EditReadOnly = None, ReadOnlyAllow = None,
-        NoForBuiltIn = None, @readonly = None,
-        editable = Always, Editable = Always, Both = Always, EditBoth = Always, Write = Always,
-        ReadWrite = Always, Enable = Always, Full = Always, Yes = Always, EDIT = Always,
-        VERTEDIT = Always, VisibleAndEditable = Always, EditableNoRescan = Always,
-        EditVerify = Always, EditOnlyInCellEditor = Always, EditInvoke = Always, Modify = Always,
-        EditOneLine = Always, EditInTextualEditor = Always, EditInGrid = Always,
-        editable_in_expand_select = Always, UPDATE_AFTER_EDIT = Always,
-        UPDATE_AND_REFRESH = Always, SetOnly = Always, AlwaysShow = Always,
-        AlwaysVisible = Always,
-        OnlyPublicObjects = Public,
-        AUTO = ReadOnly, NoboldOnly = ReadOnly, Visible = ReadOnly, List = ReadOnly,
-        ExpandMember = ReadOnly, WhenEmpty = ReadOnly, InDescProperty = ReadOnly,
-        ExpandOnly = ReadOnly, Design = ReadOnly, DesignOnly = ReadOnly, AllValues = ReadOnly,
-        SaveAndCollapse = ReadOnly, Collapse = ReadOnly, Object = ReadOnly, HasText = ReadOnly,
-        New = ReadOnly, Text = ReadOnly, Widget = ReadOnly, EverywhereOnLeftClick = ReadOnly,
-        aAlfaOn = ReadOnly, MemberExpanded = ReadOnly, QueryEntry = ReadOnly, Newline = ReadOnly,
-        HTML = ReadOnly, Wide = ReadOnly, Simple = ReadOnly, Raw = ReadOnly,
-        PropertyWindow = ReadOnly, AskWhenModified = ReadOnly, Cell = ReadOnly,
-        Special = ReadOnly, Release = ReadOnly, Member = ReadOnly, InWindow = ReadOnly,
-        InProcessProperty = ReadOnly, InMenu = ReadOnly, Group = ReadOnly, Combined = ReadOnly,
-        Bold = ReadOnly, AtDetailLevel = ReadOnly,
+
+         @readonly = None,
     }
 
     /// <summary>
@@ -633,6 +659,13 @@ namespace QuanoLix
         View = 32,
         SingleSource = 64,
         ShowInExpertMode = 128,
+        /// Names that the callers use for the existing flags.
+        FxEdit = DataEntry, FxView = Viewer, Explorer = Viewer, FxAdmin = Expert,
+        Action = Functional,
+        /// No meaning readable from the callers: these names map to the neutral 0 (no flag).
+        SwitchOnce = 0, ProfileUse = 0,
+        /// Analysis (functional expert use) is the combination Functional | Expert: a switch tells it apart from FxAdmin.
+        Analysis = Functional | Expert,
     }
 
     /// <summary>
@@ -654,23 +687,10 @@ namespace QuanoLix
         GraphicBaseRefInline = 11,
         GraphicBaseRefDialog = 12,
         AdHocReport = 13,
-        report = Report,
-        objectView = ObjectView,
-        graphicView = GraphicView,
+
         /// New kinds of their own: the start views of a project (the designer lists them apart), and the
         /// solution and role destinations that the web view panel handles in cases of their own.
         StartView = 14, Solution = 15, Role = 16,
-        /// Names that the callers use for the existing kinds.
-        BUSINESS_FUNCTION = BusinessFunction, glkBusinessFunction = BusinessFunction, BusinessProcess = BusinessFunction,
-        REPORT = Report, glkReport = Report, WebReport = Report, glkGView = GraphicView, TeamsCollaboration = GraphicView,
-        VIEW = GuideView, DATA_WORKBENCH = DataWorkbench, glkDataWorkbench = DataWorkbench, OPENLIST = DataWorkbench,
-        OBJECT_VIEW = ObjectView, glkObjectView = ObjectView, FullObjView = ObjectView, OPENOBJECT = ObjectView,
-        ObjectInGraphView = ObjectGraphicView, OPENNETWORKEDOBJECT = ObjectGraphicView,
-        Project = StartView, STARTVIEW = StartView, glkStartPage = StartView, SOLUTION = Solution, ROLE = Role, RERESENTEDROLE = Role,
-        /// Names that the link helpers treat like ObjectView (their fallback for any other kind).
-        Form = ObjectView, Element = ObjectView, Task = ObjectView, Object = ObjectView,
-        /// Names whose meaning the callers do not show (an initial value before parsing): the first value.
-        Unknown = BusinessFunction,
     }
 
     /// <summary>
@@ -715,6 +735,9 @@ namespace QuanoLix
 		None = 3,
 		Auto = 4,
 		center = Center,
+		/// Names that the callers use for the existing alignments.
+		Middle = Center, CENTER = Center, HCenter = Center, AlignCenter = Center, HLeft = Left, AlignLeft = Left,
+		LeftAlign = Left, LEFT = Left, HRight = Right, AlignRight = Right, RightAlign = Right, General = Auto,
 	}
 
     /// <summary>
@@ -1463,13 +1486,6 @@ namespace QuanoLix
 		DropdownList = 7,
 		ComoboboxAndSelectorDialog = 8,
 		Auto = 9,
-		DropDownList = DropdownList,
-		/// Names that the callers use for the existing styles (a fixed list, also as combo box; multi-select
-		/// checks; type-ahead lookups; a table dialog; a selector dialog).
-		List = FixedList, ListBox = FixedList, Combo = FixedList, ComboBox = FixedList, ButtonWithListOverlay = FixedList,
-		CheckCollection = MultiselectFixedList, Checkbox = MultiselectFixedList, DropList = DropdownList,
-		Lookahead = TypeAhead, LOOK_AHEAD = TypeAhead, Lookup = TypeAhead, ObjectAssignment2 = TypeAheadWithSelector,
-		ctrTabularDialog = Table, Popup = ComoboboxAndSelectorDialog, OpenObjectSelector = ComoboboxAndSelectorDialog,
 	}
 	/// <summary>
 	/// Bits up to Show (0x4000) have the same values and names as in DiagramItemOperations. Message
@@ -1507,6 +1523,8 @@ namespace QuanoLix
         DETACH = Detach,
         DELETE = Delete,
         CREATE = Create,
+        /// Names that the callers use for the existing operations.
+        Insert = Add, View = Show,
     }
 
     /// <summary>
@@ -1524,7 +1542,13 @@ namespace QuanoLix
         IE10,
         Gecko,
         iPad,
-        Android
+        Android,
+        /// Names that the callers use for the existing browsers.
+        OperaMini = Opera, Firefox = Mozilla,
+        /// New members: kinds of their own that the callers name and no existing member holds.
+        Safari = 11, WebSafari = Safari,
+        /// No meaning readable from the callers: these names map to the neutral Legacy.
+        NA = Legacy, Unknown = Legacy,
     }
 
     /// <summary>
@@ -1574,6 +1598,8 @@ namespace QuanoLix
         Best = 2,
         Standard = Information,
         Max = Debug,
+        /// Names that the callers use for the existing depths.
+        Infinity = Max, VERBOSE = Debug, High = Best, Normal = Standard, Off = None,
     }
 
     /// <summary>
@@ -1641,271 +1667,13 @@ namespace QuanoLix
         DataWorkbench = 1125899906842624UL,
         RightsRules = 2251799813685248UL,
         Port = 4503599627370496UL,
-        GENERAL = General,
-        Default = General,
-        DEFAULT = General,
-        Default_Subject = General,
-        Basic = General,
-        Std = General,
-        Common = General,
-        Global = General,
-        Generic = General,
-        GENERIC = General,
-        Other = General,
-        MISC = General,
-        Note = General,
-        Information = General,
-        Detail = General,
-        Unknown = General,
-        Undefined = General,
-        ariUnknown = General,
-        CurrentSubject = General,
-        MAIN_GENERAL_INFO = General,
-        GeneralEditing = General,
-        Free00 = General,
-        Important = General,
-        Version = General,
-        Utility = General,
-        Demo = General,
-        MESSAGES = General,
-        Ignor = General,
-        HAND = General,
-        apctr = General,
-        SP92 = General,
-        SP18 = General,
-        CORE = Core,
-        AlfaCore = Core,
-        TORDAFEN = Core,
-        TYPE_CORE = Core,
-        LS_CORE = Core,
-        CoreFunc = Core,
-        ALFA = Core,
-        Alfa = Core,
-        ALF = Core,
-        TAG_ALFA = Core,
-        AlfaFramework = Core,
-        AlfaObject = Core,
-        ALFAMS = Core,
-        Engine = Core,
-        Code = Core,
-        BusinessLogic = Core,
-        BusinessTransaction = Core,
-        RT = Core,
-        EXCEPTION = Exception,
-        Exc = Exception,
-        Exceptions = Exception,
-        EXCEPT = Exception,
-        CoreExceptions = Exception,
-        AlfaException = Exception,
-        alfaex = Exception,
-        ExceptionNoClearText = Exception,
-        ExceptionHandling = Exception,
-        CATCH = Exception,
-        ExceptionStackTrace = Exception,
-        GENERAL_EXCEPTION = Exception,
-        ExceptionCatched = Exception,
-        clSourceExceptionHandler = Exception,
-        FatalExceptions = Exception,
-        ERROR = Error,
-        Err = Error,
-        ErrorLog = Error,
-        LOGTYPE_INTERNAL_ERROR = Error,
-        LogicalError = Error,
-        ApplicationErrors = Error,
-        CriticalError = Error,
-        EnvironmentError = Error,
-        GenericError = Error,
-        LOG_ERROR = Error,
-        ErrorHandling = Error,
-        Misconfiguration = Error,
-        MainProgram = Application,
-        AlfaApp = Application,
-        App = Application,
-        APPLICATION = Application,
-        Main = Application,
-        SolutionApp = Application,
-        ApplicationControl = Application,
-        ApplicationObjects = Application,
-        LCS_APPLICATION = Application,
-        DesktopSurrogate = Application,
-        Client = Application,
-        UserData = Audit,
-        LCS_USERTRACKING = Audit,
-        MODIFY = Audit,
-        LAYOUT = Layout,
-        LayoutLog = Layout,
-        DBLAYOUT = Layout,
-        Content = Data,
-        Source = Data,
-        DataImport = Import,
-        JsonReading = Import,
-        AlfaDiag = Diagram,
-        Visualizer = Diagram,
-        Graphics = Diagram,
-        GraphicScreenManager = Diagram,
-        Rendering = Diagram,
-        ImagesConversion = Diagram,
-        DEBUG = Debug,
-        Debug1 = Debug,
-        Debug_Messages = Debug,
-        VSDEBUG = Debug,
-        UnconditionalDebug = Debug,
-        PresentationDebug = Debug,
-        DebugCore = Debug,
-        Diagnose = Debug,
-        PRESENTATION = Presentation,
-        PresentationLayer = Presentation,
-        PresentationUI = Presentation,
-        PresentationCore = Presentation,
-        PrideRen = Presentation,
-        PrideRen_General = Presentation,
-        BriritorPresentation = Presentation,
-        View = Presentation,
-        Views = Presentation,
-        ObjectView = Presentation,
-        ObjectViews = Presentation,
-        Ui = Presentation,
-        User_Interface = Presentation,
-        SS_UI = Presentation,
-        EXPLORER = Presentation,
-        HTML = Presentation,
-        Web = Presentation,
-        Controller = Presentation,
-        ENERGYPLANNINGVIEWCONTROLHANDLING = Presentation,
-        ControlEvaluation = Presentation,
-        SQL = Query,
-        TsqlParser = Query,
-        QuestionsAdHoc = Query,
-        STARTUP = Startup,
-        ALFA_STARTUP = Startup,
-        Initialization = Startup,
-        StartupConfiguration = Startup,
-        Infrastructure = Startup,
-        Configuration = Settings,
-        Profile = Settings,
-        FWD_PROFILE = Settings,
-        AuthenticationManegement = Authentication,
-        Login = Authentication,
-        LOGINS = Authentication,
-        FWD_SECURITY = Security,
-        kAlfaPL = Translation,
-        Culture = Translation,
-        MMCULTURES_EXTENDEDTRACE = Translation,
-        JOBS = Jobs,
+
         Task = Jobs,
-        Thread = Jobs,
-        BuildGp = Jobs,
-        SERVER = Server,
-        WebServer = Server,
-        W_SERVER = Server,
-        Service = Server,
-        REPO_SERVICE = Server,
-        SESSION = Session,
-        MODEL = Model,
-        ReadMetamodel = Model,
-        AlfaModelSource = Model,
-        CLASSES = Model,
-        ObdaLix = Model,
-        ObdaLixMakerSubject = Model,
-        XML = Xml,
-        ENGINEXML = Xml,
-        Analytic = Indicator,
-        CANCELAUTOQC = Indicator,
-        ARTIFACTHANDLING = ArtifactHandling,
-        ConvertLocalRightsRulesToBatchMode = RightsRules,
-        LocalRightsRulesConversion = RightsRules,
-        AlfaSystem = System,
-        Sistema = System,
-        Native = System,
-        DB = Database,
-        DATABASE = Database,
-        DataBase = Database,
-        DATABASE_CONNECT = Database,
-        DBCONNECTION = Database,
-        DbCommand = Database,
-        DatabaseAccessIssue = Database,
-        DBEL = Database,
-        Tables = Database,
-        DbTableReaders = Database,
-        Adif = ADIF,
-        AdifProcess = ADIF,
-        Interface = ADIF,
-        WORKFLOW = Workflow,
-        Lic = License,
-        LICENSING = License,
-        Licensing = License,
-        LicenseUsage = License,
-        WebReport = Report,
-        CustomReportExecutor = Report,
-        MpxOutputResult = Report,
-        CONDITION = Conditions,
-        PublicationGenerator = Publication,
-        PublicationGenAllCtx = Publication,
-        SEND_EMAIL = Email,
-        MAIL = Email,
-        EmailServer = Email,
-        API = REST,
-        Events = Event,
-        EVENT_BUS = Event,
-        PERFORMANCE = Performance,
-        PERFORMANCE_COUNTER = Performance,
-        DataWorkbench_Performance = Performance,
-        LS_NONE = None,
+
         All = ulong.MaxValue,
-        ALL = All,
-        AllSubject = All,
-        ALL_SUBJECTS = All,
-        Any = All,
-        /// Names that the callers use for Database (persistence, connections, database access).
-        ObjectPersistence = Database, SQLConnection = Database, DatabaseAccess = Database, DbAccess = Database, CORE_DB = Database, Connection = Database, Limingu = Database,
-        /// Names that the callers use for REST (web service and HTTP calls, also to external systems).
-        WEBSERVICE = REST, WebService = REST, WEB_SERVICE = REST, WebAPI = REST, RestApi = REST, RestAPI = REST, Rest = REST, ServerApi = REST, WebRequest = REST, HTTP_RESPONSE = REST, POST = REST,
-        SNOWExtensionTransaction = REST, ServiceNow = REST, ServiceNowAdapter = REST, ApptioConnector = REST, APInotics = REST,
-        /// Names that the callers use for Query.
-        DbQuery = Query, Parser = Query,
-        /// Names that the callers use for System, Internal and Server.
-        SYSTEM = System, Technical = Internal, HttpServer = Server, NETWORKING = Server, ServerLog = Server, BackEnd = Server, Backend = Server, SERVICES = Server,
-        /// Names that the callers use for Exception (caught exceptions and their traces).
-        SystemException = Exception, ERROR_CATCH = Exception, ExceptionCatch = Exception, Unexpected = Exception, Ex = Exception, ExceptionsOnly = Exception, StackTrace = Exception,
-        /// Names that the callers use for Error (failures, program errors).
-        SystemError = Error, INTERNAL_ERROR = Error, ProgramError = Error, ProgrammingError = Error, ScriptError = Error, LS_USER_ERROR = Error, OperationError = Error, AlfaError = Error,
-        BL_ERROR = Error, errors1 = Error, FATAL = Error, Critical = Error, Major = Error,
-        /// Names that the callers use for ADIF (interfaces, import/export handler).
-        ADIFHandler = ADIF, adifLogWriter = ADIF, AdifMon = ADIF, ADIF_Kernel = ADIF, Integration = ADIF, Interfaces = ADIF, INTERFACE = ADIF,
-        /// Names that the callers use for Import (import and export of data and models).
-        LOG_IMP_EXP = Import, DBImport = Import, ExportHandling = Import, Export = Import, AssistantExport = Import, ModelImportMessage = Import,
-        /// Names that the callers use for Application (solutions, programs, consoles, executables).
-        Solution = Application, SOLUTION = Application, Solutions = Application, SolutionLayer = Application, ITPLAN = Application, Console = Application, CONSOLE = Application,
-        Exec = Application, EXE = Application, Executable = Application, Execution = Application, Program = Application, Briritor = Application, ddGeneralApplicationLogic = Application,
-        /// Names that the callers use for Debug (traces and test output).
-        Trace = Debug, CommonTrace = Debug, GeneralTrace = Debug, DEBUG_INFO = Debug, CORETEST = Debug, Test = Debug,
-        /// Names that the callers use for SSO, Authentication, UserLogon and Security.
-        WEBSSO = SSO, SAML = SSO, LOGIN = Authentication, UserLogin = UserLogon, User = UserLogon,
-        SecurityException = Security, ExpandSecurity = Security, SecureCommunication = Security, AccessAndSecurity = Security, ComponentAccess = Security, AdminUsers = Security, AdminUserManager = Security,
-        /// Names that the callers use for Settings (configuration and administration).
-        Administrator = Settings, Admin = Settings, Configurator = Settings, ConfigurationChange = Settings, CONFIGURATION = Settings, Customization = Settings, AlfaConfigurationParsing = Settings, Config = Settings, Cfg = Settings,
-        /// Names that the callers use for WebApplication (HTML/JS web client).
-        HtmlInterface = WebApplication, JS = WebApplication, JSScanner = WebApplication, jsPresentation = WebApplication, WEB = WebApplication, Webportals = WebApplication, XMO = WebApplication,
-        /// Names that the callers use for Presentation (UI, controls, views).
-        GUICaught = Presentation, UI = Presentation, GUI = Presentation, GUIInfo = Presentation, Palette = Presentation, DASHBOARD = Presentation, Grid = Presentation, Controls = Presentation,
-        MessageBox = Presentation, Kanban = Presentation, EditorHandler = Presentation, Portlet = Presentation, PresentationUsage = Presentation, VisibleResponse = Presentation, ViewHandlers = Presentation,
-        Defects_AutoComplete = Presentation, VIEW = Presentation, LBDialog = Presentation, RenderingEngineHTML = Presentation, RenderControls = Presentation, AlfaControl = Presentation, PRESENTA = Presentation,
-        /// Names that the callers use for Model (meta-model, class model, metadata).
-        MM = Model, MetaModelUpdate = Model, MODELMANAGER = Model, ClassModelIntegration = Model, ClassModel = Model, ModelAccess = Model, AlfaMeta = Model, MetamodelXmlParserError = Model,
-        METADATA = Model, AlfaModel = Model, MD = Model,
+
         /// Names that the callers use for Core (the core, framework and business logic).
-        ALFACORE = Core, QuanoLix = Core, Framework = Core, Business = Core, CoreTreatMessage = Core, CORE_MAIN = Core, Base = Core, BASE = Core, BriritorCore = Core, Logic = Core,
-        /// Names that the callers use for the other subjects.
-        CurrentUserMonitoring = MonitoringEvents, Monitoring = MonitoringEvents, Design = DesignTime, Designer = DesignTime, DESIGN = DesignTime, MODULE_DEVELOPMENT = DesignTime,
-        Activity = Workflow, LifeCycle = Workflow, Reports = Report, Reporting = Report, PerformanceDebug = Performance, NOTIFY_DQ_RULE_VIOLATIONS_JOB = Jobs, JOB = Jobs, Scheduling = Jobs, subjBuild = Jobs,
-        DSComb = Data, DAT = Data, DATASET_OR_SCHEMA = Data, Json = Data, Synchronization = Data, DataKion = Session, XMLINET = Xml, PasswordGeneration = ResetPassword, ExtendedPassword = ResetPassword,
-        Initial = Startup, Preparation = Startup, Loader = Startup, EVENT = Event, AlfaEvents = Event, EventProcessing = Event, Drawing = Diagram, ZalsaLio = Help, Alfapedia = Help,
-        DESL = License, CW = License, CE = License, LegalCompliance = Audit, NONE = None, ANY = All,
-        /// Names whose meaning the callers do not show (custom, misc and unexplained subjects): the general subject.
-        CustomLogs = General, CUSTOM_LOG = General, A8KHubExtensionsConsole = General, UDEFINED = General, GENERAL_FLOW = General, PROCESS_IGNORE = General, AlfaDefault = General, ContinueScan = General,
-        VBSLogSubject_4 = General, EXTENSIONS = General, EXTENSION = General, Misc = General, File = General, Tr = General, IntegratedLogs = General, NOPROCESS = General, Super = General, DCT = General,
-        IN = General, Special = General, Capture = General, ADVANCED = General, EXPAND = General, EMMA = General, Project = General, Normal = General, Validation = General, Function = General,
-        IntIdL0 = General, ATM = General, ChatBot = General, Bot = General, BotController = General,
+         QuanoLix = Core,
     }
 
     public enum MMContent
@@ -1937,6 +1705,9 @@ namespace QuanoLix
         Close = 10,
         Ok = OK,
         NoYesCancel = YesNoCancel,
+        /// Names that the callers use for the existing button sets.
+        Default = OK, boOK = OK, AlfaOK = OK, QuestionYesNo = YesNo, YES_NO = YesNo, YesDefault = YesNo,
+        NoDefault = NoYes,
     }
 
     /// <summary>
@@ -1973,6 +1744,8 @@ namespace QuanoLix
         BackReference = 11,
         Aggregated = 12,
         Aggregate = 13,
+        /// New members: kinds of their own that the callers name and no existing member holds.
+        Connected = 14, Dependent = 15, SelectorQuery = 16,
     }
 
     /// <summary>
@@ -2016,19 +1789,9 @@ namespace QuanoLix
         BaseControl = 28,
         AllMode = 29,
         Add = 30,
-        WorkSpace = Workspace,
+
         /// New mode of its own: output for printing (controls drop their interactive parts).
         Print = 31,
-        /// Names that the callers use for the existing modes (normal runtime, content, compact, edit, show, design).
-        PrintPreview = Print, PrintMode = Print, Printing = Print, ExportFull = Print,
-        Runtime = Normal, Release = Normal, Presentation = Normal,
-        FormContent = ContentArea, ContentOnly = ContentArea, EmbeddedObject = ContentArea, ContentWithPanelExpanded = ContentArea,
-        Collapsed = Compact, Brief = Compact, Essential = Compact,
-        ReadOnly = Show, ViewOnly = Show, View = Show, ReadWrite = Edit, StandardReadWrite = Edit, EditModel = Edit, CreateNew = Add,
-        DesignOutput = Design, ViewAndDesign = Design, OriginalView = Standard, Wizard = GuidedDataView, InMDIPanel = Workspace, TabPerspective = Workspace,
-        GRID = Data, Table = Data, TABULAR = Data, Analytic = Data, DETAIL = ObjectView, OVER = ObjectView, Tree = TableOfContents,
-        /// Names whose meaning the callers do not show: the default mode ObjectView.
-        Default = ObjectView, Group = ObjectView, Category = ObjectView, MessageOnly = ObjectView, Finished = ObjectView,
     }
 
     /// <summary>
@@ -2039,6 +1802,9 @@ namespace QuanoLix
         Horizonatl = 1,
         Vertical = 2,
         Left = 3,
+        /// Names that the callers use for the existing orientations.
+        Horizontal = Horizonatl, oHorizontalLR = Horizonatl, Horisontal = Horizonatl,
+        POOR_Horizontal = Horizonatl, VERTICAL = Vertical, oVerticalLR = Vertical, POOR_Vertical = Vertical,
     }
 
     /// <summary>
@@ -2050,5 +1816,7 @@ namespace QuanoLix
         BMP, GIF, JPEG, PNG, TIFF, EMF, SVG, UNKNOWN = 100,
         Snapshot = 101,
         PNGI = 102,
+        /// Names that the callers use for JPEG.
+        DeferredMngJpg = JPEG,
     }
 }

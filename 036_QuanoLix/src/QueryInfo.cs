@@ -28,6 +28,12 @@ namespace QuanoLix {
 			Ignored,
 			OneForm = 9,
 			Error = 10,
+			/// Names that the callers use for the existing codes.
+			OK = None, Ok = None, scOK = None, Excluded = Ignored, scError = Error,
+			/// New members: kinds of their own that the callers name and no existing member holds.
+			NATIVE_SQL_FOUND = 11, scDeprecated = 12,
+			/// No meaning readable from the callers: these names map to the neutral None.
+			Unknown = None,
 			}
 		QueryInfo.ErrorCodes state = ErrorCodes.NotApplicable;
 		QueryInfo.ErrorCodes errCode = ErrorCodes.NotApplicable;
@@ -50,6 +56,10 @@ namespace QuanoLix {
             SQLServer = 5,
             Oracle = 6,
             Aql = AQL,
+            /// Names that the callers use for the existing types.
+            UnknownQueryType = Unknown, NativeSQL = NativeSql,
+            /// No meaning readable from the callers: these names map to the neutral Unknown.
+            MOSQL = Unknown, HIDE = Unknown,
         }
         QueryInfo.QueryType type = QueryType.Unknown;
 
@@ -60,6 +70,8 @@ namespace QuanoLix {
 			WorkflowStepPost,
 			Report = 13,
 			Global = 14,
+			/// No meaning readable from the callers: these names map to the neutral Unknown.
+			SQL = Unknown, AlfaClassOutput = Unknown,
 			}
 
         //--------------------------------------------------------

@@ -11,6 +11,8 @@ namespace QuanoLix
         Oracle = 2,
         MsSql = 3,
         Ansi = 4,
+        /// Names that the callers use for the existing standards.
+        OracleNet = Oracle, StandardExt = Common,
     }
     #endregion
 }

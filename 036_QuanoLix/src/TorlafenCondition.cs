@@ -38,6 +38,12 @@ namespace QuanoLix
             CT_QUERY = 4,
             CT_EXPRESSION = 5,
             CT_CODE = 6,
+            /// Names that the callers use for Report (a condition read from a report query).
+            Executable = Report, SearchCondition = Report, SQLWhere = Report,
+            /// Names that the callers use for Expression.
+            ByExpression = Expression, Parametric = Expression, Condition = Expression,
+            /// Names that the callers use for Method.
+            ByAssembly = Method,
         }
         public enum ResultTypes
         {
@@ -49,6 +55,8 @@ namespace QuanoLix
             Negative,
             RT_YES = 2,
             RT_NO = 3,
+            /// Names that the callers use for Negative.
+            ShowWarning = Negative, ShowError = Negative,
         }
         /// <summary>Name of the code class for e.g. wizard validation. It is defined by Torlafen</summary>
         public const string CODECLASSTYPE = "ConditionTemplate";

@@ -44,7 +44,9 @@ namespace QuanoLix
         public enum SubTypes
         {
             StringEnum,
-            InputSearch
+            InputSearch,
+            /// New members: kinds of their own that the callers name and no existing member holds.
+            BusinessGraphics = 2,
         }
 
         #endregion Sub types

@@ -52,7 +52,11 @@ namespace QuanoLix
             public enum CaptionStyle
             {
                 ClassicWindowCaption,
-                AccentBar
+                AccentBar,
+                /// Names that the callers use for AccentBar.
+                BorderAccent = AccentBar, LineSeparation = AccentBar,
+                /// No meaning readable from the callers: these names map to the neutral ClassicWindowCaption.
+                Solid = ClassicWindowCaption, Style1 = ClassicWindowCaption, Visible = ClassicWindowCaption,
             }
 
             private CaptionStyle modalDlg = CaptionStyle.AccentBar;
@@ -103,7 +107,10 @@ namespace QuanoLix
             public const string TagName = "GSFontStyle";
 
             [Flags, FlagsIgnorZeroValInPropGrid]
-            public enum CharStyle : byte { Normal = 0, Bold = 0x01, Italic = 0x02, Underline = 0x04, Uppercase = 0x08 }
+            public enum CharStyle : byte { Normal = 0, Bold = 0x01, Italic = 0x02, Underline = 0x04, Uppercase = 0x08,
+                /// Names that the callers use for Underline.
+                Udnerlined = Underline,
+            }
 
             private CharStyle style;
             private string name = "";

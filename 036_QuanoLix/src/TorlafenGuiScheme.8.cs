@@ -57,6 +57,8 @@ namespace QuanoLix
         UniversalControls = 2,
         Categorized = 3,
         CARD_GRID = 4,
+        /// Names that the callers use for Stack.
+        STACKED = Stack, Stacked = Stack,
       }
 
       public Style RenderingStyle
@@ -509,7 +511,10 @@ namespace QuanoLix
         UpperLeft = 1,
         UpperRight = 2,
         LowerLeft = 3,
-        LowerRight = 4
+        LowerRight = 4,
+        /// Names that the callers use for the existing positions.
+        DownLeft = LowerLeft, DownRight = LowerRight, UpLeft = UpperLeft, UpRight = UpperRight,
+        center_center = Center,
       }
 
       public AutomatedHelpWindowPos(AutomatedHelpOwner anEntClass)
@@ -578,7 +583,9 @@ namespace QuanoLix
       public enum MeasureUnits
       {
         Px = 0,
-        Percent = 1
+        Percent = 1,
+        /// Names that the callers use for Px.
+        pixels = Px,
       }
 
       /// <summary>

@@ -17,6 +17,8 @@ namespace QuanoLix
         TOP = Top,
         BOTTOM = Bottom,
         MIDDLE = Middle,
+        /// Names that the callers use for the existing alignments.
+        taMiddle = Middle, VA_Middle = Middle, VA_Top = Top, VA_Bottom = Bottom,
     }
 
     #endregion

@@ -31,7 +31,7 @@ namespace WelvaNix
         (2.0, 2.0)
       };
 
-      var roundMethod = new PlatformServiceNetFramework().GetCustomerFacedNumberRoundingMethod(AlfaCustomerFacedMidPointRoundingRule.RoundingDecimalPoint05ToOdd);
+      var roundMethod = new PlatformServiceNetFramework().GetCustomerFacedNumberRoundingMethod(AlfaCustomerFacedMidPointRoundingRule.ToZero);
 
       foreach ((double original, double roundedResult) tupl in testarray)
       {
@@ -63,7 +63,7 @@ namespace WelvaNix
         (-2.0, -2.0)
       };
 
-      var roundMethod = new PlatformServiceNetFramework().GetCustomerFacedNumberRoundingMethod(AlfaCustomerFacedMidPointRoundingRule.RoundingDecimalPoint05ToOdd);
+      var roundMethod = new PlatformServiceNetFramework().GetCustomerFacedNumberRoundingMethod(AlfaCustomerFacedMidPointRoundingRule.ToZero);
 
       foreach ((double original, double roundedResult) tupl in testarray)
       {
@@ -94,7 +94,7 @@ namespace WelvaNix
         (1.670, 1.67),
       };
 
-      var roundMethod = new PlatformServiceNetFramework().GetCustomerFacedNumberRoundingMethod(AlfaCustomerFacedMidPointRoundingRule.RoundingDecimalPoint05ToOdd);
+      var roundMethod = new PlatformServiceNetFramework().GetCustomerFacedNumberRoundingMethod(AlfaCustomerFacedMidPointRoundingRule.ToZero);
 
       foreach ((double original, double roundedResult) tupl in testarray)
       {
@@ -124,7 +124,7 @@ namespace WelvaNix
         (-1.670, -1.67),
       };
 
-      var roundMethod = new PlatformServiceNetFramework().GetCustomerFacedNumberRoundingMethod(AlfaCustomerFacedMidPointRoundingRule.RoundingDecimalPoint05ToOdd);
+      var roundMethod = new PlatformServiceNetFramework().GetCustomerFacedNumberRoundingMethod(AlfaCustomerFacedMidPointRoundingRule.ToZero);
 
       foreach ((double original, double roundedResult) tupl in testarray)
       {

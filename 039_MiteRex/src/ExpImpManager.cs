@@ -113,7 +113,7 @@ namespace MiteRex {
             header.FullDatabase = false;
 
             // We want to import only instances
-            header.InstImportType = AlfaInstImportType.OnlyInstances;
+            header.InstImportType = AlfaInstImportType.eSubstitute;
 
             // Set system culture for this thread for all calculations.
             // Change culture back to the one that was prev. set.

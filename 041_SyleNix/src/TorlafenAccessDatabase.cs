@@ -207,26 +207,26 @@ namespace SyleNix
             String databaseTypeName;
             switch (aType)
             {
-                case AlfaDbColumnType.SMALLINT:
+                case AlfaDbColumnType.Short:
                     databaseTypeName = "SHORT"; break;
-                case AlfaDbColumnType.INT:
+                case AlfaDbColumnType.Integer:
                     databaseTypeName = "INTEGER"; break;
                 // INT64 maps to Access LONG, which holds only 32 bits; see ToType, which reports
                 // Int32 for this type.
-                case AlfaDbColumnType.INT64:
+                case AlfaDbColumnType.Long:
                     databaseTypeName = "LONG"; break;
-                case AlfaDbColumnType.FLOAT:
+                case AlfaDbColumnType.Float:
                     databaseTypeName = "DOUBLE"; break;
-                case AlfaDbColumnType.BOOLEAN:
+                case AlfaDbColumnType.Bool:
                     databaseTypeName = "YESNO"; break;
-                case AlfaDbColumnType.DATETIME:
-                case AlfaDbColumnType.ALFADATETIME:
+                case AlfaDbColumnType.DateTime:
+                case AlfaDbColumnType.Timestamp:
                     databaseTypeName = "DATETIME"; break;
-                case AlfaDbColumnType.CURRENCY:
+                case AlfaDbColumnType.Money:
                     databaseTypeName = "CURRENCY"; break;
-                case AlfaDbColumnType.BLOB:
+                case AlfaDbColumnType.Blob:
                     databaseTypeName = "LONGBINARY"; break;
-                case AlfaDbColumnType.BLOB_FILE:
+                case AlfaDbColumnType.Binary:
                     if (aLength > 0)
                         databaseTypeName = "VARBINARY(" + aLength.ToString() + ")";
                     else
@@ -235,14 +235,14 @@ namespace SyleNix
                 // Access text columns hold at most 255 characters, so anything longer becomes
                 // MEMO. For example, a length of 300 gives MEMO, 40 gives VARCHAR(40), and 0 gives
                 // VARCHAR with no length.
-                case AlfaDbColumnType.VARCHAR:
+                case AlfaDbColumnType.String:
                     if (aLength > 255)
                         databaseTypeName = "MEMO";
                     else if (aLength > 0)
                         databaseTypeName = "VARCHAR(" + aLength.ToString() + ")";
                     else databaseTypeName = "VARCHAR";
                     break;
-                case AlfaDbColumnType.NVARCHAR:
+                case AlfaDbColumnType.UnicodeString:
                     if (aLength > 255)
                         databaseTypeName = "MEMO";
                     else if (aLength > 0)
@@ -267,7 +267,7 @@ namespace SyleNix
             int iCount = aList.Count;
             switch (anIndex.IndexType)
             {
-                case AlfaDbIndexType.PRIMARY:
+                case AlfaDbIndexType.Primary:
                     if (iCount > 0)
                     {
                         str = "PRIMARY KEY(";
@@ -282,7 +282,7 @@ namespace SyleNix
                         str += ")";
                     }
                     break;
-                case AlfaDbIndexType.UNIQUE:
+                case AlfaDbIndexType.Unique:
                     if (iCount > 0)
                     {
                         str = "UNIQUE (";
@@ -295,7 +295,7 @@ namespace SyleNix
                         str += ")";
                     }
                     break;
-                case AlfaDbIndexType.FOREIGN:
+                case AlfaDbIndexType.Foreign:
                     // A foreign key is emitted only when every local column has a referenced
                     // column and a referenced table is named; otherwise the method returns an
                     // empty string. An index with no columns also yields an empty string.
@@ -331,7 +331,7 @@ namespace SyleNix
         {
             // Int32 is reported here to match the LONG column type created for INT64; values
             // outside the 32-bit range cannot round-trip.
-            if (aType == AlfaDbColumnType.INT64)
+            if (aType == AlfaDbColumnType.Long)
                 return Type.GetType("System.Int32");
             else return base.ToType(aType);
         }

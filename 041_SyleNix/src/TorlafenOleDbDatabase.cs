@@ -93,7 +93,7 @@ namespace SyleNix
 
         public override AlfaDbExceptionType GetExceptionType(Exception ex)
         {
-            return AlfaDbExceptionType.OTHER;
+            return AlfaDbExceptionType.Unknown;
         }
     }
 }

@@ -39,7 +39,7 @@ namespace EvdeLio
 
 		public override void Close()
 		{
-			LogHelper.WriteInfo(LogSubjects.DbQuery, $"Reader.Close()");
+			LogHelper.WriteInfo(LogSubjects.Query, $"Reader.Close()");
 			var sb = new StringBuilder();
 			// Cancel runs before reader.Close so that closing does not wait for the rest of the
 			// result to be drained.
@@ -62,14 +62,14 @@ namespace EvdeLio
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.DbQuery, "DbReader.Close internal exception: " + ex.Message, exception: ex);
+				LogHelper.WriteDebug(LogSubjects.Query, "DbReader.Close internal exception: " + ex.Message, exception: ex);
 			}
 			finally
 			{
 				var msg = sb.ToString();
 				if (!string.IsNullOrWhiteSpace(msg))
 				{
-					LogHelper.WriteInfo(LogSubjects.DbQuery, sb.ToString());
+					LogHelper.WriteInfo(LogSubjects.Query, sb.ToString());
 				}
 			}
 		}
@@ -189,7 +189,7 @@ namespace EvdeLio
 			}
 			catch (IndexOutOfRangeException ex)
 			{
-				LogHelper.WriteError(LogSubjects.DbQuery, $"GetReferenceField IndexOutOfRangeException: {ex.Message}", ex);
+				LogHelper.WriteError(LogSubjects.Query, $"GetReferenceField IndexOutOfRangeException: {ex.Message}", ex);
 				throw;
 			}
 		}
@@ -220,7 +220,7 @@ namespace EvdeLio
 			}
 			catch (IndexOutOfRangeException ex)
 			{
-				LogHelper.WriteError(LogSubjects.DbQuery, $"GetStringField IndexOutOfRangeException: {ex.Message}", ex);
+				LogHelper.WriteError(LogSubjects.Query, $"GetStringField IndexOutOfRangeException: {ex.Message}", ex);
 				throw;
 			}
 		}
@@ -250,7 +250,7 @@ namespace EvdeLio
 			}
 			catch (IndexOutOfRangeException ex)
 			{
-				LogHelper.WriteError(LogSubjects.DbQuery, $"GetStringField GetGuidField: {ex.Message}", ex);
+				LogHelper.WriteError(LogSubjects.Query, $"GetStringField GetGuidField: {ex.Message}", ex);
 				throw;
 			}
 		}
@@ -281,7 +281,7 @@ namespace EvdeLio
 			}
 			catch (IndexOutOfRangeException ex)
 			{
-				LogHelper.WriteError(LogSubjects.DbQuery, $"GetStringField GetIntField: {ex.Message}", ex);
+				LogHelper.WriteError(LogSubjects.Query, $"GetStringField GetIntField: {ex.Message}", ex);
 				throw;
 			}
 		}//GetIntField
@@ -300,7 +300,7 @@ namespace EvdeLio
 			}
 			catch (IndexOutOfRangeException ex)
 			{
-				LogHelper.WriteError(LogSubjects.DbQuery, $"GetStringField GetInt64Field: {ex.Message}", ex);
+				LogHelper.WriteError(LogSubjects.Query, $"GetStringField GetInt64Field: {ex.Message}", ex);
 				throw;
 			}
 		}
@@ -320,7 +320,7 @@ namespace EvdeLio
 			}
 			catch (IndexOutOfRangeException ex)
 			{
-				LogHelper.WriteError(LogSubjects.DbQuery, $"GetStringField GetLongField: {ex.Message}", ex);
+				LogHelper.WriteError(LogSubjects.Query, $"GetStringField GetLongField: {ex.Message}", ex);
 				throw;
 			}
 		}
@@ -340,7 +340,7 @@ namespace EvdeLio
 			}
 			catch (IndexOutOfRangeException ex)
 			{
-				LogHelper.WriteError(LogSubjects.DbQuery, $"GetStringField GetDateTimeField: {ex.Message}", ex);
+				LogHelper.WriteError(LogSubjects.Query, $"GetStringField GetDateTimeField: {ex.Message}", ex);
 				throw;
 			}
 		}
@@ -359,7 +359,7 @@ namespace EvdeLio
 			}
 			catch (IndexOutOfRangeException ex)
 			{
-				LogHelper.WriteError(LogSubjects.DbQuery, $"GetStringField GetSingleField: {ex.Message}", ex);
+				LogHelper.WriteError(LogSubjects.Query, $"GetStringField GetSingleField: {ex.Message}", ex);
 				throw;
 			}
 		}
@@ -379,7 +379,7 @@ namespace EvdeLio
 			}
 			catch (IndexOutOfRangeException ex)
 			{
-				LogHelper.WriteError(LogSubjects.DbQuery, $"GetStringField GetFloatField: {ex.Message}", ex);
+				LogHelper.WriteError(LogSubjects.Query, $"GetStringField GetFloatField: {ex.Message}", ex);
 				throw;
 			}
 		}
@@ -409,7 +409,7 @@ namespace EvdeLio
 			}
 			catch (IndexOutOfRangeException ex)
 			{
-				LogHelper.WriteError(LogSubjects.DbQuery, $"GetStringField GetDoubleField: {ex.Message}", ex);
+				LogHelper.WriteError(LogSubjects.Query, $"GetStringField GetDoubleField: {ex.Message}", ex);
 				throw;
 			}
 		}
@@ -428,7 +428,7 @@ namespace EvdeLio
 			}
 			catch (IndexOutOfRangeException ex)
 			{
-				LogHelper.WriteError(LogSubjects.DbQuery, $"GetStringField GetBoolField: {ex.Message}", ex);
+				LogHelper.WriteError(LogSubjects.Query, $"GetStringField GetBoolField: {ex.Message}", ex);
 				throw;
 			}
 		}
@@ -449,7 +449,7 @@ namespace EvdeLio
 			}
 			catch (IndexOutOfRangeException ex)
 			{
-				LogHelper.WriteError(LogSubjects.DbQuery, $"GetStringField GetByteField: {ex.Message}", ex);
+				LogHelper.WriteError(LogSubjects.Query, $"GetStringField GetByteField: {ex.Message}", ex);
 				throw;
 			}
 		}
@@ -471,7 +471,7 @@ namespace EvdeLio
 			}
 			catch (IndexOutOfRangeException ex)
 			{
-				LogHelper.WriteError(LogSubjects.DbQuery, $"GetStringField GetBytesField: {ex.Message}", ex);
+				LogHelper.WriteError(LogSubjects.Query, $"GetStringField GetBytesField: {ex.Message}", ex);
 				throw;
 			}
 		}
@@ -484,7 +484,7 @@ namespace EvdeLio
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.DbQuery, $"GetBinaryFieldPart: {ex.Message}", ex);
+				LogHelper.WriteError(LogSubjects.Query, $"GetBinaryFieldPart: {ex.Message}", ex);
 				throw;
 			}
 		}
@@ -530,7 +530,7 @@ namespace EvdeLio
 			}
 			catch (IndexOutOfRangeException ex)
 			{
-				LogHelper.WriteError(LogSubjects.DbQuery, $"GetStringField GetBlobField: {ex.Message}", ex);
+				LogHelper.WriteError(LogSubjects.Query, $"GetStringField GetBlobField: {ex.Message}", ex);
 				throw;
 			}
 
@@ -584,7 +584,7 @@ namespace EvdeLio
 			}
 			catch (IndexOutOfRangeException ex)
 			{
-				LogHelper.WriteError(LogSubjects.DbQuery, $"GetStringField GetBlobField: {ex.Message}", ex);
+				LogHelper.WriteError(LogSubjects.Query, $"GetStringField GetBlobField: {ex.Message}", ex);
 				throw;
 			}
 
@@ -613,7 +613,7 @@ namespace EvdeLio
 			}
 			catch (IndexOutOfRangeException ex)
 			{
-				LogHelper.WriteError(LogSubjects.DbQuery, $"GetStringField GetBlobSize: {ex.Message}", ex);
+				LogHelper.WriteError(LogSubjects.Query, $"GetStringField GetBlobSize: {ex.Message}", ex);
 				throw;
 			}
 

@@ -46,7 +46,7 @@ namespace EvdeLio
                 if (!lProp.Auditable)
                     continue;
                 string lFieldName = aClass.DBFieldName(lProp);
-                if (lProp.Type == AlfaValueType.VT_Blob)
+                if (lProp.Type == AlfaValueType.Bindata)
                 {
                     // skip blob fields that are missing in the audit table
                     bool lBlobExists = false;

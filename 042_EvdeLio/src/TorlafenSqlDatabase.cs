@@ -492,7 +492,7 @@ namespace EvdeLio
             {
                 if (conn.State != ConnectionState.Open)
                 {
-                    lastException = new AlfaDBException(AlfaError.DatabaseConnectionClosed);
+                    lastException = new AlfaDBException(AlfaError.DB_CONNECTION_CLOSED);
                     throw lastException;
                 }
                 lastException = ex;
@@ -510,7 +510,7 @@ namespace EvdeLio
             {
                 if (conn.State != ConnectionState.Open)
                 {
-                    lastException = new AlfaDBException(AlfaError.DatabaseConnectionClosed);
+                    lastException = new AlfaDBException(AlfaError.DB_CONNECTION_CLOSED);
                     throw lastException;
                 }
                 lastException = ex;
@@ -528,8 +528,8 @@ namespace EvdeLio
 			// The table is always built from scratch, so any existing data in aTableName is lost.
 			DeleteTableIfExists(aTableName);
 			string sSql = "CREATE TABLE " + aTableName + " (";
-			sSql += "REFSTR " + GetColumnTypeSqlName(AlfaDbColumnType.TEXT, 20, false) + ",";
-			sSql += "INSTGUID " + GetColumnTypeSqlName(AlfaDbColumnType.TEXT, 33, true) + ",";
+			sSql += "REFSTR " + GetColumnTypeSqlName(AlfaDbColumnType.String, 20, false) + ",";
+			sSql += "INSTGUID " + GetColumnTypeSqlName(AlfaDbColumnType.String, 33, true) + ",";
 			AlfaPropertyArray classProps = aClass.GlobalProperties;
 			string sTableComment = "";
 		    AlfaIntArray dataLcids = ModelSource.SourceManager.MultiCultureManager.DataCultures;
@@ -542,7 +542,7 @@ namespace EvdeLio
 				}
                 if (property.IsStatic)
                     continue;
-				if(property.HasRefSupport && property.Type == AlfaValueType.RefOrUnit)
+				if(property.HasRefSupport && property.Type == AlfaValueType.SingleRelation)
 					continue;
 				
 				int nLength = property.Size;
@@ -551,61 +551,61 @@ namespace EvdeLio
 				switch(property.Type) 
 				{
 					case AlfaValueType.Integer:
-						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.INT, 0, true ) + ",";
+						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true ) + ",";
 						break;
 					case AlfaValueType.Real:
-						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.DOUBLE, 0, true ) + ",";
+						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.Double, 0, true ) + ",";
 						break;
 					case AlfaValueType.String:
 						// One extra character is reserved. For example a property of size 40
 						// becomes NVARCHAR(41).
-						sType = GetColumnTypeSqlName(AlfaDbColumnType.TEXTUNI, nLength + 1, true);
+						sType = GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, nLength + 1, true);
 						sSql += sDBFieldName + " " + sType + ",";
 						break;
-					case AlfaValueType.Ref:
-						sType = GetColumnTypeSqlName(AlfaDbColumnType.TEXT, 33, true);
+					case AlfaValueType.Reference:
+						sType = GetColumnTypeSqlName(AlfaDbColumnType.String, 33, true);
 						sSql += sDBFieldName + " " + sType + ",";
 						break;
 					case AlfaValueType.Guid:
-						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.TEXT, 20, true ) + ",";
+						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.String, 20, true ) + ",";
 						break;
 					case AlfaValueType.TimeSpan:
-					case AlfaValueType.TimeOnly:
-					case AlfaValueType.DateOnly:
-						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.DATE, 0, true ) + ",";
+					case AlfaValueType.Time:
+					case AlfaValueType.Date:
+						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.Date, 0, true ) + ",";
 						break;
-					case AlfaValueType.Bool:
-						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.BOOL, 0, true ) + ",";
+					case AlfaValueType.Boolean:
+						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.Bool, 0, true ) + ",";
 						break;
-					case AlfaValueType.BigList:
-					case AlfaValueType.SmallList:
-						sType = GetColumnTypeSqlName(AlfaDbColumnType.MEMOTEXT, 0, true);
+					case AlfaValueType.Array:
+					case AlfaValueType.StringArray:
+						sType = GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
 						sSql += sDBFieldName + " " + sType + ",";
 						break;
-					case AlfaValueType.Flags:
-						sType = GetColumnTypeSqlName(AlfaDbColumnType.MEMOTEXT, 0, true);
+					case AlfaValueType.EnumSet:
+						sType = GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
 						sSql += sDBFieldName + " " + sType + ",";
 						break;
-					case AlfaValueType.Password:
-						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.TEXTUNI, 513, true) + ",";
+					case AlfaValueType.String:
+						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, 513, true) + ",";
 						break;
-					case AlfaValueType.RefOrUnit:
-						sType = GetColumnTypeSqlName(AlfaDbColumnType.MEMOTEXT, 0, true);
+					case AlfaValueType.SingleRelation:
+						sType = GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
 						sSql += sDBFieldName + " " + sType + ",";
 						break;
 
-					case AlfaValueType.Media:
+					case AlfaValueType.Blob:
 					case AlfaValueType.File:
-					case AlfaValueType.Image:
+					case AlfaValueType.Picture:
 					case AlfaValueType.Picture:
 					case AlfaValueType.Memo:
 					case AlfaValueType.RichText:
-						sType = GetColumnTypeSqlName(AlfaDbColumnType.MEMOTEXT, 0, true);
+						sType = GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
 						sSql += sDBFieldName + " " + sType + ",";
 						break;
 
 					default:
-						sType = GetColumnTypeSqlName(AlfaDbColumnType.OBJECT, 0, true);
+						sType = GetColumnTypeSqlName(AlfaDbColumnType.Blob, 0, true);
 						sSql += sDBFieldName + " " + sType + ",";
 						break;
 				}
@@ -640,8 +640,8 @@ namespace EvdeLio
             }
             // TORLAFEN_INSTID is the only NOT NULL column here, and it is the one the primary key
             // uses.
-            sSql += "MANDATEMASK " + GetColumnTypeSqlName(AlfaDbColumnType.INT, 0, true) + ",";
-            sSql += "ALFA_INSTID " + GetColumnTypeSqlName(AlfaDbColumnType.INT, 0, false) + " ";
+            sSql += "MANDATEMASK " + GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true) + ",";
+            sSql += "ALFA_INSTID " + GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, false) + " ";
             if (bCreatePrimaryKey) 
 			{
 				sSql += ", ";
@@ -1293,7 +1293,7 @@ namespace EvdeLio
 				// An empty GUID, from no row or an empty value, always ends in
 				// DatabaseNotAccessible.
 				if (mmGuid=="")
-					throw new AlfaDBException(AlfaError.DatabaseNotAccessible);
+					throw new AlfaDBException(AlfaError.DB_CONREFUSED);
 			}
 			catch(Exception e)
 			{
@@ -1301,7 +1301,7 @@ namespace EvdeLio
 				// wrapped as DatabaseAccessFailed.
 				if (e is AlfaDBException)
 					throw;
-				throw new AlfaDBException(AlfaError.DatabaseAccessFailed, e.Message);
+				throw new AlfaDBException(AlfaError.DB_SQL_EXECUTION_ERROR, e.Message);
 			}
 			finally
 			{
@@ -1327,7 +1327,7 @@ namespace EvdeLio
 			// Only an admin-mode connection may restrict the database, because it has to run ALTER
 			// DATABASE.
 			if (UsageMode != UsageModes.AsAdmin)
-				throw new AlfaDBException(AlfaError.OperationNotAllowed);//Error: Operation not allowed. Database shortlived connection.
+				throw new AlfaDBException(AlfaError.DB_LOCK_INVALID_USAGEMODE);//Error: Operation not allowed. Database shortlived connection.
 
 			IDataReader reader = null;
 			IDbCommand cmd = null;
@@ -1357,7 +1357,7 @@ namespace EvdeLio
 						{
 							int btRes = reader.GetInt32(0);
 							if (btRes != 1)
-								throw new AlfaDBException(AlfaError.DatabaseNotAccessible);
+								throw new AlfaDBException(AlfaError.DB_CONREFUSED);
 							break;
 						}
 					}				
@@ -1376,7 +1376,7 @@ namespace EvdeLio
 							{
 								int btRes = reader.GetInt32(0);
 								if (btRes != 1)
-									throw new AlfaDBException(AlfaError.DatabaseNotAccessible);
+									throw new AlfaDBException(AlfaError.DB_CONREFUSED);
 								break;
 							}
 						}	
@@ -1399,7 +1399,7 @@ namespace EvdeLio
 					LogHelper.WriteError(LogSubjects.Database, "Exception: " + xe.Message, xe, false);
 				}
 				LogHelper.WriteError(LogSubjects.Database, "Exception: " + e.Message, e, false);
-				throw new AlfaDBException(AlfaError.DatabaseAccessFailed, e);
+				throw new AlfaDBException(AlfaError.DB_SQL_EXECUTION_ERROR, e);
 			}
 			finally
 			{
@@ -1589,7 +1589,7 @@ namespace EvdeLio
 			}
 
 			if(aRes == -1)
-				throw new AlfaLoginException(AlfaError.MaxConcurrentUsersReached);
+				throw new AlfaLoginException(AlfaError.ALFALICENSE_USERLIMITREACHED);
 		}
 		#endregion
 
@@ -2001,7 +2001,7 @@ namespace EvdeLio
         {
             // Anything other than a SqlException, and any number not listed, counts as Unknow.
             if (!(ex is SqlException))
-                return AlfaDbExceptionType.Unknow;
+                return AlfaDbExceptionType.Unknown;
 
             SqlException sqlEx = (SqlException)ex;
             switch (sqlEx.Number)
@@ -2010,16 +2010,16 @@ namespace EvdeLio
                 case 2512:
                 case 2601:
                 case 2627:  //Unique Constraint
-                    return AlfaDbExceptionType.UniqueConstraint;
+                    return AlfaDbExceptionType.KeyViolation;
                 case 1913://There is already an object named '%.*ls' in the database
-                    return AlfaDbExceptionType.DatabaseObjectExists;
+                    return AlfaDbExceptionType.ObjectExist;
                 case 3701:
-                    return AlfaDbExceptionType.DatabaseObjectNotExists;
+                    return AlfaDbExceptionType.KeyNotFound;
                 case 229:
                     //An unexpected error occurred while executing a query (229) :32767 SELECT permission denied on object '{0}', database '{1}', schema '{2}'.
-                    return AlfaDbExceptionType.ConnectionPermissions;
+                    return AlfaDbExceptionType.AccessDenied;
             }
-            return AlfaDbExceptionType.Unknow;
+            return AlfaDbExceptionType.Unknown;
         }
 		/// <summary>
 		/// Converts the SQL to the MS SQL Server dialect:
@@ -2143,55 +2143,55 @@ namespace EvdeLio
 			string sRet;
 			switch(aType) 
 			{
-				case AlfaDbColumnType.INT:
+				case AlfaDbColumnType.Integer:
 					sRet = @"INTEGER";
 					break;
-				case AlfaDbColumnType.BOOL:
+				case AlfaDbColumnType.Bool:
 					sRet = @"BIT";
 					break;
-				case AlfaDbColumnType.DOUBLE:
+				case AlfaDbColumnType.Double:
 					sRet = @"FLOAT";
 					break;
-				case AlfaDbColumnType.LONG:
+				case AlfaDbColumnType.Long:
 					sRet = @"BIGINT";
 					break;
-				case AlfaDbColumnType.DATETIME:
+				case AlfaDbColumnType.DateTime:
 					sRet = @"DATETIME";
 					break;
-				case AlfaDbColumnType.FLOAT:
+				case AlfaDbColumnType.Float:
 					sRet = @"FLOAT";
 					break;
-				case AlfaDbColumnType.BOR:
+				case AlfaDbColumnType.Unknown:
 					sRet = @"INTEGER";
 					break;
-				case AlfaDbColumnType.TEXT:
+				case AlfaDbColumnType.String:
 					// A length of 0 or less falls back to defaultStringLength.
 					if (aLength>0)
 						sRet = string.Format(@"VARCHAR({0})",aLength);
 					else
 						sRet = string.Format(@"VARCHAR({0})",defaultStringLength);
 					break;
-				case AlfaDbColumnType.TEXTUNI:
+				case AlfaDbColumnType.UnicodeString:
 					if (aLength>0)
                         sRet = string.Format(@"NVARCHAR({0})",aLength);
                     else
                         sRet = string.Format(@"VARCHAR({0})", defaultStringLength);
 					break;
 					
-				case AlfaDbColumnType.DATE:
+				case AlfaDbColumnType.Date:
 					sRet = @"DATETIME";
 					break;
-				case AlfaDbColumnType.BINARY:
+				case AlfaDbColumnType.Binary:
 					if (aLength>0)
 						sRet = string.Format(@"VARBINARY({0})",aLength);
 					else
 						sRet = @"VARBINARY(MAX)";
 					break;
 
-				case AlfaDbColumnType.OBJECT:
+				case AlfaDbColumnType.Blob:
 					sRet = @"IMAGE";
 					break;
-				case AlfaDbColumnType.MEMOTEXT:
+				case AlfaDbColumnType.Text:
 			        sRet = @"NVARCHAR(max)";
 			        // Servers older than 2005 get NTEXT instead of NVARCHAR(max).
 			        if(version < 2005) 
@@ -2221,21 +2221,21 @@ namespace EvdeLio
 
 			switch(columnType)
 			{
-				case AlfaDbColumnType.INT: nType = 8; break;
-				case AlfaDbColumnType.BOOL: nType = 2; break;
-				case AlfaDbColumnType.DOUBLE: nType = 6; break;
-				case AlfaDbColumnType.LONG: nType = 0; break;
-				case AlfaDbColumnType.DATETIME: nType = 4; break;
-				case AlfaDbColumnType.FLOAT: nType = 6; break;
-				case AlfaDbColumnType.BOR: nType = 8; break;
-				case AlfaDbColumnType.TEXT: nType = 22; break;
-				case AlfaDbColumnType.TEXTUNI: nType = 12; break;
+				case AlfaDbColumnType.Integer: nType = 8; break;
+				case AlfaDbColumnType.Bool: nType = 2; break;
+				case AlfaDbColumnType.Double: nType = 6; break;
+				case AlfaDbColumnType.Long: nType = 0; break;
+				case AlfaDbColumnType.DateTime: nType = 4; break;
+				case AlfaDbColumnType.Float: nType = 6; break;
+				case AlfaDbColumnType.Unknown: nType = 8; break;
+				case AlfaDbColumnType.String: nType = 22; break;
+				case AlfaDbColumnType.UnicodeString: nType = 12; break;
 
-				case AlfaDbColumnType.DATE: nType = 4; break;
-				case AlfaDbColumnType.BINARY: nType = 21; break;
-				case AlfaDbColumnType.OBJECT: nType = 7; break;
+				case AlfaDbColumnType.Date: nType = 4; break;
+				case AlfaDbColumnType.Binary: nType = 21; break;
+				case AlfaDbColumnType.Blob: nType = 7; break;
 
-				case AlfaDbColumnType.MEMOTEXT: nType = 12; break;
+				case AlfaDbColumnType.Text: nType = 12; break;
 
 				default: nType = 7; break;
 			}

@@ -92,7 +92,7 @@ namespace BelteNix
 			if (conn != null)
 			{
 				SqlConnection msConn = (SqlConnection)conn;
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, $"Connection Close {msConn.ClientConnectionId}");
+				LogHelper.WriteDebug(LogSubjects.Database, $"Connection Close {msConn.ClientConnectionId}");
                 // The audit row is removed and the EXECUTE AS context is reverted while the
                 // connection is still open. A pooled connection must not go back to the pool still
                 // impersonating the runtime user.
@@ -199,12 +199,12 @@ namespace BelteNix
 				// becomes Error_1000020, and its detail is only logged.
 				dbConn = CreateConnectionObject(aConnString) as SqlConnection;
 				dbConn?.Open();
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, $"Connection opened {dbConn?.ClientConnectionId}");
+				LogHelper.WriteDebug(LogSubjects.Database, $"Connection opened {dbConn?.ClientConnectionId}");
 			}
 			catch (Exception excp)
 			{
-				LogHelper.WriteError(LogSubjects.SQLConnection, excp.Message);
-				throw new AlfaException(AlfaError.Error_1000020);
+				LogHelper.WriteError(LogSubjects.Database, excp.Message);
+				throw new AlfaException(AlfaError.DB_CONREFUSED);
 			}
 
 			return dbConn;
@@ -262,8 +262,8 @@ namespace BelteNix
 			DeleteTableIfExists(aTableName);
 
 			string colsExpLn = $"CREATE TABLE {aTableName} (";
-			colsExpLn = colsExpLn + "REFSTR " + GetColumnTypeSqlName(AlfaDbColumnType.eVarchar, 20, false) + ",";
-			colsExpLn = colsExpLn + "INSTGUID " + GetColumnTypeSqlName(AlfaDbColumnType.eVarchar, 33, true) + ",";
+			colsExpLn = colsExpLn + "REFSTR " + GetColumnTypeSqlName(AlfaDbColumnType.String, 20, false) + ",";
+			colsExpLn = colsExpLn + "INSTGUID " + GetColumnTypeSqlName(AlfaDbColumnType.String, 33, true) + ",";
 
 			AlfaPropertyArray modelProperties = aClass.GlobalProperties;
 			var columnCollation = string.Empty;
@@ -273,71 +273,71 @@ namespace BelteNix
 				AlfaProperty aProp = modelProperties[i];
 				if (!aProp.IsPersistent || aProp.IsStatic || aProp.IsCalculated)
 					continue;
-				if (aProp.Type == AlfaValueType.eRefSet && aProp.HasRefSupport)
+				if (aProp.Type == AlfaValueType.ReferenceArray && aProp.HasRefSupport)
 					continue;
-				if (aProp.Type == AlfaValueType.eRefAbs && aProp.IsShadow)
+				if (aProp.Type == AlfaValueType.RefStr_ && aProp.IsShadow)
 					continue;
 				var propertySize = aProp.Size;
 				var propertyDbFieldName = aClass.DBFieldName(aProp);
 				var propertyDbFieldColumnDataTypeName = string.Empty;
 				switch (aProp.Type)
 				{
-					case AlfaValueType.eInteger:
-						colsExpLn += propertyDbFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.eInteger, 0, true) + ",";
+					case AlfaValueType.Integer:
+						colsExpLn += propertyDbFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true) + ",";
 						break;
-					case AlfaValueType.eFloat:
-						colsExpLn += propertyDbFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.eFloat, 0, true) + ",";
+					case AlfaValueType.Real:
+						colsExpLn += propertyDbFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.Float, 0, true) + ",";
 						break;
-					case AlfaValueType.eStr:
+					case AlfaValueType.String:
 						// A string column has one more character than the property size, so a size
 						// of 50 gives NVARCHAR(51).
-						propertyDbFieldColumnDataTypeName = GetColumnTypeSqlName(AlfaDbColumnType.eVarcharUnicode, propertySize + 1, true);
+						propertyDbFieldColumnDataTypeName = GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, propertySize + 1, true);
 						colsExpLn += propertyDbFieldName + " " + propertyDbFieldColumnDataTypeName + ",";
 						break;
-					case AlfaValueType.eRef:
+					case AlfaValueType.Reference:
 						// Reference columns are VARCHAR(33), the same width as INSTGUID, while
 						// REFSTR and eRefAbs columns are 20 wide.
-						propertyDbFieldColumnDataTypeName = GetColumnTypeSqlName(AlfaDbColumnType.eVarchar, 33, true);
+						propertyDbFieldColumnDataTypeName = GetColumnTypeSqlName(AlfaDbColumnType.String, 33, true);
 						colsExpLn += propertyDbFieldName + " " + propertyDbFieldColumnDataTypeName + ",";
 						break;
-					case AlfaValueType.eRefAbs:
-						colsExpLn += propertyDbFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.eVarchar, 20, true) + ",";
+					case AlfaValueType.RefStr_:
+						colsExpLn += propertyDbFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.String, 20, true) + ",";
 						break;
-					case AlfaValueType.eDate:
-					case AlfaValueType.eDateTime:
-					case AlfaValueType.eTime:
-						colsExpLn += propertyDbFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.eTimestamp, 0, true) + ",";
+					case AlfaValueType.Date:
+					case AlfaValueType.DateTime:
+					case AlfaValueType.Time:
+						colsExpLn += propertyDbFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.Timestamp, 0, true) + ",";
 						break;
-					case AlfaValueType.eBool:
-						colsExpLn += propertyDbFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.eBoolean, 0, true) + ",";
+					case AlfaValueType.Boolean:
+						colsExpLn += propertyDbFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.Bool, 0, true) + ",";
 						break;
-					case AlfaValueType.eMoney:
-					case AlfaValueType.eLocalizedMoney:
-						propertyDbFieldColumnDataTypeName = GetColumnTypeSqlName(AlfaDbColumnType.eTextBig, 0, true);
+					case AlfaValueType.Currency:
+					case AlfaValueType.Money:
+						propertyDbFieldColumnDataTypeName = GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
 						colsExpLn += propertyDbFieldName + " " + propertyDbFieldColumnDataTypeName + ",";
 						break;
-					case AlfaValueType.eConfDate:
-						propertyDbFieldColumnDataTypeName = GetColumnTypeSqlName(AlfaDbColumnType.eTextBig, 0, true);
+					case AlfaValueType.ShortDate:
+						propertyDbFieldColumnDataTypeName = GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
 						colsExpLn += propertyDbFieldName + " " + propertyDbFieldColumnDataTypeName + ",";
 						break;
-					case AlfaValueType.eLargeText:
-						colsExpLn += propertyDbFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.eVarcharUnicode, 513, true) + ",";
+					case AlfaValueType.Text:
+						colsExpLn += propertyDbFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, 513, true) + ",";
 						break;
-					case AlfaValueType.eRefSet:
-						propertyDbFieldColumnDataTypeName = GetColumnTypeSqlName(AlfaDbColumnType.eTextBig, 0, true);
+					case AlfaValueType.ReferenceArray:
+						propertyDbFieldColumnDataTypeName = GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
 						colsExpLn += propertyDbFieldName + " " + propertyDbFieldColumnDataTypeName + ",";
 						break;
-					case AlfaValueType.eDateSet:
-					case AlfaValueType.eDateTimeSet:
-					case AlfaValueType.eIntegerSet:
-					case AlfaValueType.eShortSet:
-					case AlfaValueType.eRefAbsSet:
-					case AlfaValueType.eTimeSet:
-						propertyDbFieldColumnDataTypeName = GetColumnTypeSqlName(AlfaDbColumnType.eTextBig, 0, true);
+					case AlfaValueType.DateArray:
+					case AlfaValueType.DateTimeArray:
+					case AlfaValueType.IntegerArray:
+					case AlfaValueType.ByteArray:
+					case AlfaValueType.StringArray:
+					case AlfaValueType.TimeArray:
+						propertyDbFieldColumnDataTypeName = GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
 						colsExpLn += propertyDbFieldName + " " + propertyDbFieldColumnDataTypeName + ",";
 						break;
 					default:
-						propertyDbFieldColumnDataTypeName = GetColumnTypeSqlName(AlfaDbColumnType.eImage, 0, true);
+						propertyDbFieldColumnDataTypeName = GetColumnTypeSqlName(AlfaDbColumnType.Blob, 0, true);
 						colsExpLn += propertyDbFieldName + " " + propertyDbFieldColumnDataTypeName + ",";
 						break;
 				}
@@ -373,11 +373,11 @@ namespace BelteNix
 			}
 
 			// New fields for Mandate Dimensions
-			colsExpLn += "MANDATEMASK " + GetColumnTypeSqlName(AlfaDbColumnType.eInteger, 0, true) + ",";
+			colsExpLn += "MANDATEMASK " + GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true) + ",";
 
 			// ALFA_INSTID is the only NOT NULL column. It becomes the primary key when
 			// bCreatePrimaryKey is set.
-			colsExpLn += "ALFA_INSTID " + GetColumnTypeSqlName(AlfaDbColumnType.eInteger, 0, false) + " ";
+			colsExpLn += "ALFA_INSTID " + GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, false) + " ";
 			if (bCreatePrimaryKey)
 			{
 				colsExpLn += ", ";
@@ -405,7 +405,7 @@ namespace BelteNix
 				}
 				catch (Exception e)
 				{
-					LogHelper.WriteDebug(LogSubjects.SQLConnection, e.Message, e);
+					LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
 				}
 			}
 		}
@@ -421,7 +421,7 @@ namespace BelteNix
 			cmd.CommandType = CommandType.Text;
 			cmd.CommandText = "\r\n\t        CREATE TABLE " + tableName + " (\r\n\t        \tTESTUSERID [nvarchar](40) NOT NULL,\r\n\t        \tTESTROLEID [nvarchar](40) NOT NULL,\r\n\t        )";
 
-			LogHelper.WriteDebug(LogSubjects.SQLConnection, $"Create Command Object Thread {Thread.CurrentThread.ManagedThreadId}, DB ID : {AlfaDatabaseId}, Using Connection with ID {GetConnectionID(conn)}");
+			LogHelper.WriteDebug(LogSubjects.Database, $"Create Command Object Thread {Thread.CurrentThread.ManagedThreadId}, DB ID : {AlfaDatabaseId}, Using Connection with ID {GetConnectionID(conn)}");
 			cmd.ExecuteNonQuery();
 			return true;
 		}
@@ -620,7 +620,7 @@ namespace BelteNix
 				var param = new SqlParameter(aParamName, SqlDbType.NVarChar) { Value = aParamValue };
 				cmd.Parameters.Add(param);
 
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, $"ExecuteStoredProcedure Thread {Thread.CurrentThread.ManagedThreadId}, DB ID : {AlfaDatabaseId}, Using Connection with ID {GetConnectionID(conn)}");
+				LogHelper.WriteDebug(LogSubjects.Database, $"ExecuteStoredProcedure Thread {Thread.CurrentThread.ManagedThreadId}, DB ID : {AlfaDatabaseId}, Using Connection with ID {GetConnectionID(conn)}");
 				cmd.ExecuteNonQuery();
 			}
 			catch (Exception e)
@@ -720,7 +720,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 
 			return indexNames;
@@ -770,67 +770,67 @@ namespace BelteNix
 			// NVarChar to match the NVARCHAR(max) columns, and unknown types map to Image.
 			switch (columnType)
 			{
-				case AlfaDbColumnType.eInteger:
+				case AlfaDbColumnType.Integer:
 				{
 					return (int)SqlDbType.Int;
 				}
 
-				case AlfaDbColumnType.eBoolean:
+				case AlfaDbColumnType.Bool:
 				{
 					return (int)SqlDbType.Bit;
 				}
 
-				case AlfaDbColumnType.eFloat:
+				case AlfaDbColumnType.Float:
 				{
 					return (int)SqlDbType.Float;
 				}
 
-				case AlfaDbColumnType.eBigInt:
+				case AlfaDbColumnType.Long:
 				{
 					return (int)SqlDbType.BigInt;
 				}
 
-				case AlfaDbColumnType.eDateTime:
+				case AlfaDbColumnType.DateTime:
 				{
 					return (int)SqlDbType.DateTime;
 				}
 
-				case AlfaDbColumnType.eDouble:
+				case AlfaDbColumnType.Double:
 				{
 					return (int)SqlDbType.Float;
 				}
 
-				case AlfaDbColumnType.eShort:
+				case AlfaDbColumnType.Short:
 				{
 					return (int)SqlDbType.Int;
 				}
 
-				case AlfaDbColumnType.eVarchar:
+				case AlfaDbColumnType.String:
 				{
 					return (int)SqlDbType.VarChar;
 				}
 
-				case AlfaDbColumnType.eVarcharUnicode:
+				case AlfaDbColumnType.UnicodeString:
 				{
 					return (int)SqlDbType.NVarChar;
 				}
 
-				case AlfaDbColumnType.eTimestamp:
+				case AlfaDbColumnType.Timestamp:
 				{
 					return (int)SqlDbType.DateTime;
 				}
 
-				case AlfaDbColumnType.eBinary:
+				case AlfaDbColumnType.Binary:
 				{
 					return (int)SqlDbType.VarBinary;
 				}
 
-				case AlfaDbColumnType.eImage:
+				case AlfaDbColumnType.Blob:
 				{
 					return (int)SqlDbType.Image;
 				}
 
-				case AlfaDbColumnType.eTextBig:
+				case AlfaDbColumnType.Text:
 				{
 					return (int)SqlDbType.NVarChar;
 				}
@@ -914,7 +914,7 @@ namespace BelteNix
 
 					case 18456:	// login failed - Mixed mode
 					{
-						packagedErr = AlfaError.Error_1000021.GetDescription();
+						packagedErr = AlfaError.DB_LOCKED_INTERMITTENTLY.GetDescription();
 
 						break;
 					}
@@ -942,7 +942,7 @@ namespace BelteNix
 					}
 
 					case 916:		// Backup file corrupted
-						return new AlfaDBException(AlfaError.Error_1000001);
+						return new AlfaDBException(AlfaError.DB_LOCKED);
 
 					default:
 					{
@@ -1116,7 +1116,7 @@ namespace BelteNix
 						}
 						catch (Exception exception)
 						{
-							LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+							LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 						}
 					}
 				}
@@ -1181,7 +1181,7 @@ namespace BelteNix
 					}
 					catch (Exception exception)
 					{
-						LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+						LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 					}
 				}
 			}
@@ -1211,7 +1211,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 				// if if the driver version doesn't support ALLOW_SNAPSHOT_ISOLATION and RECURSIVE_TRIGGERS ignore this part.
 			}
 
@@ -1227,7 +1227,7 @@ namespace BelteNix
 					}
 					catch (Exception exception)
 					{
-						LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+						LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 					}
 				}
 
@@ -1237,7 +1237,7 @@ namespace BelteNix
 				}
 				catch (Exception exception)
 				{
-					LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+					LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 				}
 			}
 		}
@@ -1324,7 +1324,7 @@ namespace BelteNix
 				// built elsewhere depends on this order.
 				string sql = "SET DATEFORMAT dmy";
 				cmd = CreateCommandObject(sql);
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, $"SetDataFormat Thread {Thread.CurrentThread.ManagedThreadId}, DB ID : {AlfaDatabaseId}, Using Connection with ID {GetConnectionID(conn)}");
+				LogHelper.WriteDebug(LogSubjects.Database, $"SetDataFormat Thread {Thread.CurrentThread.ManagedThreadId}, DB ID : {AlfaDatabaseId}, Using Connection with ID {GetConnectionID(conn)}");
 				cmd.ExecuteNonQuery();
 			}
 			finally
@@ -1397,7 +1397,7 @@ namespace BelteNix
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.SQLConnection, "Exception in GetSqlGlobalIdSystemPart: " + ex.Message, ex);
+				LogHelper.WriteError(LogSubjects.Database, "Exception in GetSqlGlobalIdSystemPart: " + ex.Message, ex);
 			}
 			finally
 			{
@@ -1448,7 +1448,7 @@ namespace BelteNix
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.SQLConnection, "Exception in GetAzureGlobalIdSystemPart: " + ex.Message, ex);
+				LogHelper.WriteError(LogSubjects.Database, "Exception in GetAzureGlobalIdSystemPart: " + ex.Message, ex);
 			}
 			finally
 			{
@@ -1479,7 +1479,7 @@ namespace BelteNix
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
 			}
 
 			idxName = $"AU_{aClass.Id}_KEY1";
@@ -1492,7 +1492,7 @@ namespace BelteNix
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
 			}
 
 			idxName = $"AU_{aClass.Id}_KEY2";
@@ -1505,7 +1505,7 @@ namespace BelteNix
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
 			}
 		}
 
@@ -1546,7 +1546,7 @@ namespace BelteNix
 				}
 				else
 				{
-					throw new AlfaDBException(AlfaError.Error_1000001);
+					throw new AlfaDBException(AlfaError.DB_LOCKED);
 				}
 			}
 			catch (AlfaDBException)
@@ -1563,7 +1563,7 @@ namespace BelteNix
 				// cancellation, not as a database error.
 				if (modelSource?.CancelToken.IsCancellationRequested == true)
 					throw new OperationCanceledException();
-				throw new AlfaDBException(AlfaError.Error_1000002, exception.Message);
+				throw new AlfaDBException(AlfaError.DB_MMINFO_ERROR, exception.Message);
 			}
 			finally
 			{
@@ -1582,7 +1582,7 @@ namespace BelteNix
 		{
 			// Only an admin-mode connection may restrict the database.
 			if (UsageMode != AlfaDatabase.UsageModes.BriritorAdmin)
-				throw new AlfaDBException(AlfaError.Error_1000005);
+				throw new AlfaDBException(AlfaError.DB_LOCK_INVALID_USAGEMODE);
 
 			IDataReader rdr = null;
 			IDbCommand sqlCmd = null;
@@ -1610,7 +1610,7 @@ namespace BelteNix
 					// database is not in normal state, and the call still succeeds. Only a
 					// returned value other than 1 counts as failure.
 					if (rdr.Read() && rdr.GetInt32(0) != 1)
-						throw new AlfaDBException(AlfaError.Error_1000001);
+						throw new AlfaDBException(AlfaError.DB_LOCKED);
 				}
 				else if (IsTableInDatabase("ALFADBSYS"))
 				{
@@ -1625,7 +1625,7 @@ namespace BelteNix
 					sqlCmd = CreateCommandObject(sqlText);
 					rdr = ExecuteReader(sqlCmd, CommandBehavior.SequentialAccess);
 					if (rdr.Read() && rdr.GetInt32(0) != 1)
-						throw new AlfaDBException(AlfaError.Error_1000001);
+						throw new AlfaDBException(AlfaError.DB_LOCKED);
 				}
 
 				dbInfo.State = DatabaseStates.Restricted;
@@ -1640,12 +1640,12 @@ namespace BelteNix
 				}
 				catch (Exception exc)
 				{
-					LogHelper.WriteError(LogSubjects.SQLConnection, "Exception: " + exc.Message, exc);
+					LogHelper.WriteError(LogSubjects.Database, "Exception: " + exc.Message, exc);
 					// Do nothing this error overshadow real one. Just log it for debug
 				}
 
-				LogHelper.WriteError(LogSubjects.SQLConnection, "Exception: " + exception.Message, exception);
-				throw new AlfaDBException(AlfaError.Error_1000002, exception);
+				LogHelper.WriteError(LogSubjects.Database, "Exception: " + exception.Message, exception);
+				throw new AlfaDBException(AlfaError.DB_MMINFO_ERROR, exception);
 			}
 			finally
 			{
@@ -1724,7 +1724,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 		}
 
@@ -1764,7 +1764,7 @@ namespace BelteNix
 				}
 				catch (Exception exception)
 				{
-					LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+					LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 				}
 
 				// if version not received we can't satrt defining other SQL parameters
@@ -1785,7 +1785,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 		}
 
@@ -1852,7 +1852,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteError(LogSubjects.SQLConnection, "Exception: " + exception.Message, exception);
+				LogHelper.WriteError(LogSubjects.Database, "Exception: " + exception.Message, exception);
 				_isDbVersionRead = false;
 			}
 			finally
@@ -1880,7 +1880,7 @@ namespace BelteNix
 			}
 
 			if (sqlErr == null)
-				return AlfaDbExceptionType.UnknownError;
+				return AlfaDbExceptionType.Unknown;
 
 			switch (sqlErr.Number)
 			{
@@ -1889,27 +1889,27 @@ namespace BelteNix
 				case 2601:
 				case 2627:
 				{
-					return AlfaDbExceptionType.UniqueConstraint;
+					return AlfaDbExceptionType.KeyViolation;
 				}
 
 				case 1913:
 				{
-					return AlfaDbExceptionType.IndexExists;
+					return AlfaDbExceptionType.KeyExist;
 				}
 
 				case 3701:
 				{
-					return AlfaDbExceptionType.ObjectNotExists;
+					return AlfaDbExceptionType.KeyNotFound;
 				}
 
 				case 229:
 				{
-					return AlfaDbExceptionType.DbAccessDenied;
+					return AlfaDbExceptionType.AccessDenied;
 				}
 
 				default:
 				{
-					return AlfaDbExceptionType.UnknownError;
+					return AlfaDbExceptionType.Unknown;
 				}
 			}
 		}
@@ -1972,7 +1972,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 			
 			try
@@ -1981,7 +1981,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 			
 			// Create protection to drop database whilst briritor users are using database
@@ -1994,7 +1994,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 
 			// Use roles in new SQL server version
@@ -2032,7 +2032,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 
 			// Use roles in new SQL server version
@@ -2081,7 +2081,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 
 			sqlText = "CREATE PROCEDURE " + sqlText + "(@aClassId INT, @aCount INT, @OLDID INT OUTPUT)\r\n" +
@@ -2111,7 +2111,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 
 			sqlText = @"CREATE PROCEDURE " + sqlText + " (@table_name nchar(128), @fragmentation_threshold int)\r\n\t\t\t\t\tWITH EXEC AS OWNER AS\r\n\t\t\t\t\tBEGIN TRY\r\n\t\t\t\t\tDECLARE FRAGMENTATION_CURSOR CURSOR\r\n\t\t\t\t\tFOR (\r\n\t\t\t\t\t\tSELECT\r\n\t\t  T.name as 'Table',\r\n\t\t  I.name as 'Index',\r\n\t\t  DDIPS.avg_fragmentation_in_percent  \r\n\t  FROM sys.dm_db_index_physical_stats(DB_ID(), NULL, NULL, NULL, NULL) AS DDIPS\r\n\t\t  INNER JOIN sys.tables T on T.object_id = DDIPS.object_id\t\t\t\t   \r\n\t\t  INNER JOIN sys.schemas S on T.schema_id = S.schema_id\t\t\t\t\t   \r\n\t\t  INNER JOIN sys.indexes I ON I.object_id = DDIPS.object_id\t\t\t\t   \r\n\t\t  AND DDIPS.index_id = I.index_id\t\t\t\t\t\t\t\t\t\t   \r\n\t  WHERE DDIPS.database_id = DB_ID()\t\t\t\t\t\t\t\t\t\t\t   \r\n\t\t  AND I.name is not null\t\t\t\t\t\t\t\t\t\t\t\t   \r\n\t\t  AND DDIPS.avg_fragmentation_in_percent >= 20\r\n\t);\r\n\t\t\tDECLARE\r\n\t\t\t\t@TABLE NVARCHAR(80), \r\n\t\t\t\t@INDEX NVARCHAR(80),\r\n\t\t\t\t@FRAGMENTATION DECIMAL,\r\n\t\t\t\t@SQL_COMMAND NVARCHAR(540),\r\n\t\t\t\t@FRAGMENTATION_LEVEL INT;\r\n\t\t\tBEGIN\r\n\t\t\t  IF @fragmentation_threshold is NULL\r\n\t\t\t\tSET @FRAGMENTATION_LEVEL = 20;\r\n\t\t\tELSE\r\n\t\t\t  SET @FRAGMENTATION_LEVEL = @fragmentation_threshold;\r\n\r\n\t\t\tOPEN FRAGMENTATION_CURSOR;\r\n\r\n\t\t\t--fetch first record\r\n\r\n\t  FETCH NEXT FROM FRAGMENTATION_CURSOR INTO\r\n\t\t\t@TABLE,\r\n\t\t\t@INDEX,\r\n\t\t\t@FRAGMENTATION;\r\n\r\n\t\t\tWHILE @@FETCH_STATUS = 0\r\n\r\n\t\tBEGIN\r\n\t\tIF (@table_name IS NULL OR @table_name = '')\r\n\t\t  BEGIN\r\n\r\n\t\t\tIF @FRAGMENTATION >= @FRAGMENTATION_LEVEL\r\n\t\t\t\tBEGIN\r\n\t\t\t\t\tSET @SQL_COMMAND = 'ALTER INDEX ' + @INDEX + ' ON ' + @TABLE + ' REORGANIZE';\r\n\t\t\t\t\tEXEC(@SQL_COMMAND);\r\n\t\t\t\tEND;\r\n\t\t  END;\r\n\t\t\tELSE\r\n\t\t\t  BEGIN\t\r\n\t\t\tIF @table_name = @TABLE\r\n\t\t\t  BEGIN\r\n\t\t\t\tIF @FRAGMENTATION >= @FRAGMENTATION_LEVEL\r\n\t\t\t\t\tBEGIN\r\n\t\t\t\t\t\tSET @SQL_COMMAND = 'ALTER INDEX ' + @INDEX + ' ON ' + @TABLE + ' REORGANIZE';\r\n\t\t\t\t\t\tEXEC(@SQL_COMMAND);\r\n\t\t\t\t\tEND;\r\n\t\t\t\tEND;\r\n\t\t\tEND;\r\n\t\t\t--fetch next record\r\n\r\n\t\t  FETCH NEXT FROM FRAGMENTATION_CURSOR INTO\r\n\t\t\t@TABLE,\r\n\t\t\t@INDEX,\r\n\t\t\t@FRAGMENTATION;\r\n\t\t\tEND;\r\n\r\n\t\t\tCLOSE FRAGMENTATION_CURSOR;\r\n\t\t\tDEALLOCATE FRAGMENTATION_CURSOR;\r\n\t\t\tEND\r\n\t\tEND TRY\r\n\t\tBEGIN CATCH\r\n\t\t  DECLARE @ErrorMessage NVARCHAR(4000);\r\n\t\t\tDECLARE @ErrorSeverity INT;\r\n\t\t\tDECLARE @ErrorState INT;\r\n\t\t\tSELECT @ErrorMessage = ERROR_MESSAGE(), @ErrorSeverity = ERROR_SEVERITY(), @ErrorState = ERROR_STATE();\r\n\t\t\tSET @ErrorMessage = '[RebuildIndices] Line: ' + CONVERT(VARCHAR(5), ERROR_LINE()) + ': ' + @ErrorMessage\r\n  RAISERROR(@ErrorMessage, @ErrorSeverity, @ErrorState);\r\n\t\t\tEND CATCH;";
@@ -2162,7 +2162,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 			
 			string sqlText =
@@ -2205,7 +2205,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 			
 			// Returns at most 300 events for the user. The window starts at the user's last check
@@ -2315,7 +2315,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 			
 			// The table type matches the 20-character width of a reference string. Both the drop
@@ -2328,7 +2328,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 		}
 
@@ -2343,7 +2343,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 			
 			// Emails are throttled. The batch size is @MAX_NUM_EMAILS minus the emails sent in the
@@ -2437,7 +2437,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 		}
 
@@ -2452,7 +2452,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 			
 			// Under SERIALIZABLE with UPDLOCK, this claims the highest-priority pending event that
@@ -2501,7 +2501,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 			
 			string sqlText =
@@ -2546,7 +2546,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 			// The hyphen must stay out of this class. The function replaces '-' with 'a' before
 			// the check, so a hyphen is accepted and is not treated as a range.
@@ -2586,7 +2586,7 @@ namespace BelteNix
 			                       "\t\t\t\t\t\t\t\t\tEND\r\n" +
 			                       "\t\t\t";
 
-			LogHelper.WriteDebug(LogSubjects.SQLConnection, $"Trying to create SQL SF {sqlText}");
+			LogHelper.WriteDebug(LogSubjects.Database, $"Trying to create SQL SF {sqlText}");
 			ExecuteSql(sqlText);
 		}
 
@@ -2596,7 +2596,7 @@ namespace BelteNix
 			// an error.
 			var dropSqlStatement = string.Format("IF EXISTS(SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[{0}]') AND type IN ( N'FN', N'IF', N'TF', N'FS', N'FT' ))\r\nDROP FUNCTION [dbo].[{0}]", functionName);
 
-			LogHelper.WriteDebug(LogSubjects.SQLConnection, $"Trying to delete SQL SF {dropSqlStatement}");
+			LogHelper.WriteDebug(LogSubjects.Database, $"Trying to delete SQL SF {dropSqlStatement}");
 			ExecuteSql(dropSqlStatement);
 		}
 
@@ -2667,7 +2667,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteError(LogSubjects.SQLConnection, Tr.Translate("Trying to access closed connection."), exception);
+				LogHelper.WriteError(LogSubjects.Database, Tr.Translate("Trying to access closed connection."), exception);
 				return false;
 			}
 
@@ -2725,7 +2725,7 @@ namespace BelteNix
 				}
 				catch (Exception exception)
 				{
-					LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+					LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 				}
 			}
 
@@ -2748,7 +2748,7 @@ namespace BelteNix
 				// and not as the driver's own exception.
 				if (conn.State != ConnectionState.Open)
 				{
-					lastException = new AlfaDBException(AlfaError.Error_1000003);
+					lastException = new AlfaDBException(AlfaError.DB_CONNECTION_CLOSED);
 					throw lastException;
 				}
 
@@ -2765,7 +2765,7 @@ namespace BelteNix
 		{
 			var sqlConn = (SqlConnection)connection;
 
-			LogHelper.WriteDebug(LogSubjects.SQLConnection, $"Connection opened asynchronous from pool {sqlConn.ClientConnectionId}");
+			LogHelper.WriteDebug(LogSubjects.Database, $"Connection opened asynchronous from pool {sqlConn.ClientConnectionId}");
 			sqlConn.OpenAsync(OperationCanellationToken).Wait();
 		}
 
@@ -2809,7 +2809,7 @@ namespace BelteNix
 			{
 				if (conn.State != ConnectionState.Open)
 				{
-					lastException = new AlfaDBException(AlfaError.Error_1000003);
+					lastException = new AlfaDBException(AlfaError.DB_CONNECTION_CLOSED);
 					throw lastException;
 				}
 
@@ -2872,7 +2872,7 @@ namespace BelteNix
 					}
 				}
 
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, $"ExecuteSqlWithParams Thread {Thread.CurrentThread.ManagedThreadId}, DB ID : {AlfaDatabaseId}, Using Connection with ID {GetConnectionID(conn)}");
+				LogHelper.WriteDebug(LogSubjects.Database, $"ExecuteSqlWithParams Thread {Thread.CurrentThread.ManagedThreadId}, DB ID : {AlfaDatabaseId}, Using Connection with ID {GetConnectionID(conn)}");
 				return ExecuteNonQueryImpl(pCmd);
 			}
 			catch (Exception e)
@@ -3049,7 +3049,7 @@ namespace BelteNix
 
 			SqlConnection dbConn = new SqlConnection(aConnString);
 
-			LogHelper.WriteDebug(LogSubjects.SQLConnection, "Using Connection with ID " + GetConnectionID(conn));
+			LogHelper.WriteDebug(LogSubjects.Database, "Using Connection with ID " + GetConnectionID(conn));
 			return dbConn;
 		}
 
@@ -3115,7 +3115,7 @@ namespace BelteNix
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteError(LogSubjects.SQLConnection, "A SQL connection error from CreateCommandObject().", e);
+				LogHelper.WriteError(LogSubjects.Database, "A SQL connection error from CreateCommandObject().", e);
 				// A failure from an async open arrives as an AggregateException, so its inner
 				// exception is the one converted.
 				throw e.GetType() == typeof(System.AggregateException) ? GetDatabaseError(e.InnerException) : GetDatabaseError(e);
@@ -3152,49 +3152,49 @@ namespace BelteNix
 		{
 			switch (aType)
 			{
-				case AlfaCore.AlfaDbColumnType.eInteger:
+				case AlfaCore.AlfaDbColumnType.Integer:
 				{
 					return "INTEGER";
 				}
 
-				case AlfaCore.AlfaDbColumnType.eBoolean:
+				case AlfaCore.AlfaDbColumnType.Bool:
 				{
 					return "BIT";
 				}
 
-				case AlfaCore.AlfaDbColumnType.eFloat:
+				case AlfaCore.AlfaDbColumnType.Float:
 				{
 					return "FLOAT";
 				}
 
-				case AlfaCore.AlfaDbColumnType.eBigInt:
+				case AlfaCore.AlfaDbColumnType.Long:
 				{
 					return "BIGINT";
 				}
 
-				case AlfaCore.AlfaDbColumnType.eDateTime:
+				case AlfaCore.AlfaDbColumnType.DateTime:
 				{
 					return "DATETIME";
 				}
 
-				case AlfaCore.AlfaDbColumnType.eDouble:
+				case AlfaCore.AlfaDbColumnType.Double:
 				{
 					return "FLOAT";
 				}
 
-				case AlfaCore.AlfaDbColumnType.eShort:
+				case AlfaCore.AlfaDbColumnType.Short:
 				{
 					return "INTEGER";
 				}
 
-				case AlfaCore.AlfaDbColumnType.eVarchar:
+				case AlfaCore.AlfaDbColumnType.String:
 				{
 					if (aLength <= 0)
 						return $"VARCHAR({defaultStringLength})";
 					return $"VARCHAR({aLength})";
 				}
 
-				case AlfaCore.AlfaDbColumnType.eVarcharUnicode:
+				case AlfaCore.AlfaDbColumnType.UnicodeString:
 				{
 					if (aLength <= 0)
 						return $"NVARCHAR({defaultStringLength})";
@@ -3202,24 +3202,24 @@ namespace BelteNix
 					return $"NVARCHAR({aLength})";
 				}
 
-				case AlfaCore.AlfaDbColumnType.eTimestamp:
+				case AlfaCore.AlfaDbColumnType.Timestamp:
 				{
 					return "DATETIME";
 				}
 
-				case AlfaCore.AlfaDbColumnType.eBinary:
+				case AlfaCore.AlfaDbColumnType.Binary:
 				{
 					if (aLength <= 0)
 						return "VARBINARY(MAX)";
 					return $"VARBINARY({aLength})";
 				}
 
-				case AlfaCore.AlfaDbColumnType.eImage:
+				case AlfaCore.AlfaDbColumnType.Blob:
 				{
 					return "IMAGE";
 				}
 
-				case AlfaCore.AlfaDbColumnType.eTextBig:
+				case AlfaCore.AlfaDbColumnType.Text:
 				{
 					// Servers before 2005 have no NVARCHAR(max), so large text falls back to
 					// NTEXT.
@@ -3247,49 +3247,49 @@ namespace BelteNix
 			string res;
 			switch (aType)
 			{
-				case AlfaCore.AlfaDbColumnType.eInteger:
+				case AlfaCore.AlfaDbColumnType.Integer:
 				{
 					res = "INTEGER";
 					break;
 				}
 
-				case AlfaCore.AlfaDbColumnType.eBoolean:
+				case AlfaCore.AlfaDbColumnType.Bool:
 				{
 					res = "BIT";
 					break;
 				}
 
-				case AlfaCore.AlfaDbColumnType.eFloat:
+				case AlfaCore.AlfaDbColumnType.Float:
 				{
 					res = "FLOAT";
 					break;
 				}
 
-				case AlfaCore.AlfaDbColumnType.eBigInt:
+				case AlfaCore.AlfaDbColumnType.Long:
 				{
 					res = "BIGINT";
 					break;
 				}
 
-				case AlfaCore.AlfaDbColumnType.eDateTime:
+				case AlfaCore.AlfaDbColumnType.DateTime:
 				{
 					res = "DATETIME";
 					break;
 				}
 
-				case AlfaCore.AlfaDbColumnType.eDouble:
+				case AlfaCore.AlfaDbColumnType.Double:
 				{
 					res = "FLOAT";
 					break;
 				}
 
-				case AlfaCore.AlfaDbColumnType.eShort:
+				case AlfaCore.AlfaDbColumnType.Short:
 				{
 					res = "INTEGER";
 					break;
 				}
 
-				case AlfaCore.AlfaDbColumnType.eVarchar:
+				case AlfaCore.AlfaDbColumnType.String:
 				{
 					if (aLength > 0)
 						res = $"VARCHAR({aLength})";
@@ -3298,7 +3298,7 @@ namespace BelteNix
 					break;
 				}
 
-				case AlfaCore.AlfaDbColumnType.eVarcharUnicode:
+				case AlfaCore.AlfaDbColumnType.UnicodeString:
 				{
 					if (aLength > 0)
 						res = $"NVARCHAR({aLength})";
@@ -3307,13 +3307,13 @@ namespace BelteNix
 					break;
 				}
 
-				case AlfaCore.AlfaDbColumnType.eTimestamp:
+				case AlfaCore.AlfaDbColumnType.Timestamp:
 				{
 					res = "DATETIME";
 					break;
 				}
 
-				case AlfaCore.AlfaDbColumnType.eBinary:
+				case AlfaCore.AlfaDbColumnType.Binary:
 				{
 					if (aLength > 0)
 						res = $"VARBINARY({aLength})";
@@ -3323,13 +3323,13 @@ namespace BelteNix
 					break;
 				}
 
-				case AlfaCore.AlfaDbColumnType.eImage:
+				case AlfaCore.AlfaDbColumnType.Blob:
 				{
 					res = "IMAGE";
 					break;
 				}
 
-				case AlfaCore.AlfaDbColumnType.eTextBig:
+				case AlfaCore.AlfaDbColumnType.Text:
 				{
 					if (version >= 2005)
 						res = "NVARCHAR(max)";
@@ -3426,7 +3426,7 @@ namespace BelteNix
 			}
 			catch (Exception exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.SQLConnection, exception.Message, exception);
+				LogHelper.WriteDebug(LogSubjects.Database, exception.Message, exception);
 			}
 		}
 
@@ -3658,7 +3658,7 @@ namespace BelteNix
 				foreach (string attrName in inf.PropNames)
 				{
 					AlfaProperty prop = attrClass.GetProperty(attrName);
-					if (prop == null || prop.IsStatic || !prop.IsPersistent || prop.Type != AlfaValueType.eRefAbs)
+					if (prop == null || prop.IsStatic || !prop.IsPersistent || prop.Type != AlfaValueType.RefStr_)
 						continue;
 
 					fields.Adjoin(attrClass.DBFieldName(prop));
@@ -3845,7 +3845,7 @@ namespace BelteNix
 
 		public override string GetConvertToUnicodeStringQueryExpression(string fieldExpression, AlfaValueType valueType)
 		{
-			if (valueType == AlfaValueType.eStr)
+			if (valueType == AlfaValueType.String)
 			{
 				// no need
 				return fieldExpression;
@@ -3856,13 +3856,13 @@ namespace BelteNix
 			// for now, lets limit to first 20 characters (cut the rest) (max double is 1.79E+308 (25-26 characters) which is 66 symbols with quotes, currencies can be very long (around 30).
 			string typeAndStrFliedLen = valueType switch
 			{
-				AlfaValueType.eStr => fieldExpression,
-				AlfaValueType.eRefAbs => "NVARCHAR(20), " + fieldExpression,
-				AlfaValueType.eInteger => "NVARCHAR(22), " + fieldExpression,
-				AlfaValueType.eDate => "NVARCHAR(11), " + fieldExpression + ", 103",
-				AlfaValueType.eDateTime => "NVARCHAR(27), " + fieldExpression + ", 131",
-				AlfaValueType.eBool => "NVARCHAR(20), " + fieldExpression,
-				AlfaValueType.eLocalizedMoney => "NVARCHAR(MAX), " + fieldExpression,
+				AlfaValueType.String => fieldExpression,
+				AlfaValueType.RefStr_ => "NVARCHAR(20), " + fieldExpression,
+				AlfaValueType.Integer => "NVARCHAR(22), " + fieldExpression,
+				AlfaValueType.Date => "NVARCHAR(11), " + fieldExpression + ", 103",
+				AlfaValueType.DateTime => "NVARCHAR(27), " + fieldExpression + ", 131",
+				AlfaValueType.Boolean => "NVARCHAR(20), " + fieldExpression,
+				AlfaValueType.Money => "NVARCHAR(MAX), " + fieldExpression,
 				_ => "NVARCHAR(MAX), " + fieldExpression,
 			};
 

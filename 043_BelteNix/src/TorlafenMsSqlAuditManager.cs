@@ -47,7 +47,7 @@ namespace BelteNix
                 if (!p.Auditable)
                     continue;
                 string dbFieldName = aClass.DBFieldName(p);
-                if (p.Type == AlfaValueType.SqlVariant)
+                if (p.Type == AlfaValueType.Unknown)
                 {
                     bool bDataTypeSet;
                     try

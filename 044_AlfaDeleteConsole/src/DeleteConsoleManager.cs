@@ -69,7 +69,7 @@ namespace AlfaDeleteConsole
                 }
                 catch (Exception exc)
                 {
-                    LogHelper.WriteDebug(LogSubjects.EXCEPTION, exc.Message, exc, false);
+                    LogHelper.WriteDebug(LogSubjects.Exception, exc.Message, exc, false);
                 }
             }
 

@@ -10,50 +10,50 @@ public class ADIF_AttributeTemplate
 	/// <summary>
 	/// Source column of the import; "Column" is the key used to find this member.
 	/// </summary>
-	[AlfaDMember("Import Column", "Column", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Import Column", "Column", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? column;
-	[AlfaDMember("Database Column", "DBColumn", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Database Column", "DBColumn", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? DBColumn;
 	/// <summary>
 	/// HasConverter means a descriptor can supply values for this field.
 	/// </summary>
-	[AlfaDMember("Property Name", "PropertyName", HasConverter = true, EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Property Name", "PropertyName", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? PropertyName;
-	[AlfaDMember("Language", "Language", HasConverter = true, EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Language", "Language", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? language;
-	[AlfaDMember("Data Type", "DataType", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Data Type", "DataType", EditInExpand = ExpandEditModes.ReadOnly)]
 	public ADIF_DataType DataType;
 	/// <summary>
 	/// Kept as text rather than a number.
 	/// </summary>
-	[AlfaDMember("Size", "Size", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Size", "Size", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? Size;
-	[AlfaDMember("Rescan Back Relations", "RescanBackRelations", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Rescan Back Relations", "RescanBackRelations", EditInExpand = ExpandEditModes.ReadOnly)]
 	public bool bRescanBackRelations;
 	/// <summary>
 	/// HasConverter means a descriptor can supply values for this field.
 	/// </summary>
-	[AlfaDMember("To Class", "ToClass", HasConverter = true, EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("To Class", "ToClass", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? ToClass;
-	[AlfaDMember("Back Relation", "BackRelation", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Back Relation", "BackRelation", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? BackRelation;
 	/// <summary>
 	/// Marks this attribute as a key of its class.
 	/// </summary>
-	[AlfaDMember("Is Class Key", "IsKey", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Is Class Key", "IsKey", EditInExpand = ExpandEditModes.ReadOnly)]
 	public bool bKey;
-	[AlfaDMember("Truncate to Size", "TruncateToSize", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Truncate to Size", "TruncateToSize", EditInExpand = ExpandEditModes.ReadOnly)]
 	public bool bTruncateToSize;
-	[AlfaDMember("Trim Start", "TrimStart", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Trim Start", "TrimStart", EditInExpand = ExpandEditModes.ReadOnly)]
 	public bool bTrimStart;
-	[AlfaDMember("Trim End", "TrimEnd", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Trim End", "TrimEnd", EditInExpand = ExpandEditModes.ReadOnly)]
 	public bool bTrimEnd;
 	/// <summary>
 	/// Input and output formats are set apart, so text can be converted on import.
 	/// </summary>
-	[AlfaDMember("Text Input Format", "InputTextFormat", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Text Input Format", "InputTextFormat", EditInExpand = ExpandEditModes.ReadOnly)]
 	public TextFormat eInputTextFormat;
-	[AlfaDMember("Text Output Format", "OutputTextFormat", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Text Output Format", "OutputTextFormat", EditInExpand = ExpandEditModes.ReadOnly)]
 	public TextFormat eOutTextFormat;
 	#endregion data members
 }

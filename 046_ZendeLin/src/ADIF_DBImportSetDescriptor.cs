@@ -26,7 +26,7 @@ namespace ZendeLin
         /// Defines the comments of the import set.
         /// </summary>
 		[AlfaDMember("Comments", "Comments", EditInExpand=ExpandEditModes.Always,
-			 DesignEditorType=AlfaPropGridEditorTypes.MultilineText)]
+			 DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
 		public string Comments;
         /// <summary>
         /// Defines the driver type of the import set.
@@ -37,14 +37,14 @@ namespace ZendeLin
         /// Defines the connection string of the import set.
         /// </summary>
 		[AlfaDMember("Connection String", "ConnectionString", EditInExpand=ExpandEditModes.Always,
-			 DesignEditorType=AlfaPropGridEditorTypes.MultilineText)]
+			 DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
 		public string ConnectionString;
         /// <summary>
         /// Defines the entries of the import set.
         /// </summary>
 		[AlfaDMember("Entries", "Entries", IsEditable=false,
 			 EditInExpand=ExpandEditModes.Always,
-			  DesignEditorType=AlfaPropGridEditorTypes.Collection,
+			  DesignEditorType=AlfaPropGridEditorTypes.CollectionEdit,
 			   Description="Defines an ordered list of entries.")]
 		public ADIF_ImportEntryArray entries;
         /// <summary>
@@ -69,13 +69,13 @@ namespace ZendeLin
         /// Defines the execution instructions of the import set.
         /// </summary>
 		[AlfaDMember("Execution Instructions", "ExecutionInstructions",
-			 DesignEditorType=AlfaPropGridEditorTypes.MultilineText, ShowInExpand=false,
+			 DesignEditorType=AlfaPropGridEditorTypes.TextEdit, ShowInExpand=false,
 			  Description="Updated based on creating entries from data connection.")]
 		public string executionInstructions;
         /// <summary>
         /// Defines the assistant of the import set.
         /// </summary>
-		[AlfaDMember("Assistant", "Assistant", EditInExpand=ExpandEditModes.Never,
+		[AlfaDMember("Assistant", "Assistant", EditInExpand=ExpandEditModes.None,
 			 Description="For internal use only.")]
 		public string Assistant;
 	}

@@ -11,20 +11,20 @@ public class ADIF_EventEntryTemplate
 	/// <summary>
 	/// Checked against a 128-character limit by ADIF_EventEntryDescriptor when changed.
 	/// </summary>
-	[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? name;
-	[AlfaDMember("Comments", "Comments", Group = "Entry", EditInExpand = ExpandEditModes.NoboldOnly, DesignEditorType = AlfaPropGridEditorTypes.MultiLine)]
+	[AlfaDMember("Comments", "Comments", Group = "Entry", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
 	public string? comments;
 	/// <summary>
 	/// Defines if object is active.
 	/// </summary>
-	[AlfaDMember("Is Active", "IsActive", IsEditable = true, EditInExpand = ExpandEditModes.NoboldOnly, Description = "Defines if object is active.", Group = "Entry")]
+	[AlfaDMember("Is Active", "IsActive", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "Defines if object is active.", Group = "Entry")]
 	public bool bActive;
 	/// <summary>
 	/// Key "EvTemplate" must match the descriptor, which offers event template names as an
 	/// exclusive pick list.
 	/// </summary>
-	[AlfaDMember("Event Template", "EvTemplate", HasConverter = true, EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Event Template", "EvTemplate", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? eventTemplate;
 	/// <summary>
 	/// Defines an object visibility.

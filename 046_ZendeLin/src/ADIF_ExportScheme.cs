@@ -18,43 +18,43 @@ namespace ZendeLin
 		/// argument is the member name the descriptors below match on, so renaming it breaks those
 		/// checks.
 		/// </summary>
-		[AlfaDMember("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		[AlfaDMember("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.Always)]
 		public bool Name;
 
-		[AlfaDMember("Description", "Description", EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = AlfaPropGridEditorTypes.MultilineText)]
+		[AlfaDMember("Description", "Description", EditInExpand = QuanoLix.ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
 		public String description;
 
-		[AlfaDMember("Commit After Run", "CommitAfterRun", EditInExpand = QuanoLix.ExpandEditModes.Disable)]
+		[AlfaDMember("Commit After Run", "CommitAfterRun", EditInExpand = QuanoLix.ExpandEditModes.None)]
 		public Boolean bCommitAfterRun;
 
-		[AlfaDMember("Debug Heart Beat", "DebugHeartBeat", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		[AlfaDMember("Debug Heart Beat", "DebugHeartBeat", EditInExpand = QuanoLix.ExpandEditModes.Always)]
 		public int bDebugHeartBeat;
 
-		[AlfaDMember("Sender Email", "SenderMail", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		[AlfaDMember("Sender Email", "SenderMail", EditInExpand = QuanoLix.ExpandEditModes.Always)]
 		public String senderMail;
 
-		[AlfaDMember("Recipient Email", "RecipientMail", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		[AlfaDMember("Recipient Email", "RecipientMail", EditInExpand = QuanoLix.ExpandEditModes.Always)]
 		public String recipientMail;
 
-		[AlfaDMember("Arguments Table Name", "ArgTableName", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		[AlfaDMember("Arguments Table Name", "ArgTableName", EditInExpand = QuanoLix.ExpandEditModes.Always)]
 		public String argTableName;
 
-		[AlfaDMember("Debug Arguments", "DebugArguments", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		[AlfaDMember("Debug Arguments", "DebugArguments", EditInExpand = QuanoLix.ExpandEditModes.Always)]
 		public String debugArgs;
 
-		[AlfaDMember("Drop Log Table", "DropLogTable", Description = "For internal use only.", EditInExpand = QuanoLix.ExpandEditModes.Disable)]
+		[AlfaDMember("Drop Log Table", "DropLogTable", Description = "For internal use only.", EditInExpand = QuanoLix.ExpandEditModes.None)]
 		public Boolean bDropLogTable;
 
-		[AlfaDMember("Applicable for REST API", "ApplicableForApi", EditInExpand = QuanoLix.ExpandEditModes.Enable, IsEditable = true)]
+		[AlfaDMember("Applicable for REST API", "ApplicableForApi", EditInExpand = QuanoLix.ExpandEditModes.Always, IsEditable = true)]
 		public Boolean bApplyApi;
 
-		[AlfaDMember("Estimated Execution Time", "EstimatedExecutionTime", EditInExpand = QuanoLix.ExpandEditModes.Enable, IsEditable = true)]
+		[AlfaDMember("Estimated Execution Time", "EstimatedExecutionTime", EditInExpand = QuanoLix.ExpandEditModes.Always, IsEditable = true)]
 		public int iEstimatedExecutionTime;
 
-		[AlfaDMember("Group", "Group", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		[AlfaDMember("Group", "Group", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.Always)]
 		public String group;
 
-		[AlfaDMember("Items", "Items", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = AlfaPropGridEditorTypes.ElementCollection, Description = "Defines an ordered list of entries.")]
+		[AlfaDMember("Items", "Items", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Defines an ordered list of entries.")]
 		public ADIF_IBaseArray items;
 
 		[AlfaDMember("Open Database Transaction", "Transactional", ShowInExpand = false, Description = "")]
@@ -66,10 +66,10 @@ namespace ZendeLin
 		[AlfaDMember("Accessibility", "Accessibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
 		public AlfaAccessibility accessibility;
 
-		[AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.MultilineText, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
+		[AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
 		public String executionInstructions;
 
-		[AlfaDMember("Assistant", "Assistant", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.Enable, Description = "For internal use only.")]
+		[AlfaDMember("Assistant", "Assistant", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = "For internal use only.")]
 		public String Assistant;
 
 		[AlfaDMember("Assembly", "AssemblyName", IsEditable = true, ShowInExpand = false)]
@@ -78,34 +78,34 @@ namespace ZendeLin
 		[AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = true, ShowInExpand = false, CodeClassType = "ADIF_ExportHandler")]
 		public String assemblyClass;
 
-		[AlfaDMember("Category", "Category", Group = "Common", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.Disable, Description = "For internal use only.")]
+		[AlfaDMember("Category", "Category", Group = "Common", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.None, Description = "For internal use only.")]
 		public String category;
 
-		[AlfaDMember("Caption", "Caption", IsEditable = true, EditInExpand = QuanoLix.ExpandEditModes.Disable, Group = "Formatting")]
+		[AlfaDMember("Caption", "Caption", IsEditable = true, EditInExpand = QuanoLix.ExpandEditModes.None, Group = "Formatting")]
 		public String caption;
 
-		[AlfaDMember("Header", "Header", IsEditable = true, ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.MultilineText, Description = "For internal use only.", Group = "Formatting")]
+		[AlfaDMember("Header", "Header", IsEditable = true, ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "For internal use only.", Group = "Formatting")]
 		public String header;
 
-		[AlfaDMember("Footer", "Footer", IsEditable = true, ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.MultilineText, Description = "For internal use only.", Group = "Formatting")]
+		[AlfaDMember("Footer", "Footer", IsEditable = true, ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "For internal use only.", Group = "Formatting")]
 		public String footer;
 
-		[AlfaDMember("Parameters Backward Compatibility Mode", "ParamBackwardCompatibilityMode", EditInExpand = QuanoLix.ExpandEditModes.Enable, Description = "", Group = "Advanced Settings")]
+		[AlfaDMember("Parameters Backward Compatibility Mode", "ParamBackwardCompatibilityMode", EditInExpand = QuanoLix.ExpandEditModes.Always, Description = "", Group = "Advanced Settings")]
 		public Boolean bParamBackwardCompatibilityMode;
 
-		[AlfaDMember("Water Sign", "WaterSign", EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = AlfaPropGridEditorTypes.MultilineText, Description = "For internal use only.")]
+		[AlfaDMember("Water Sign", "WaterSign", EditInExpand = QuanoLix.ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "For internal use only.")]
 		public String internalParams;
 
-		[AlfaDMember("Priority", "Priority", EditInExpand = QuanoLix.ExpandEditModes.Enable, IsEditable = true, Group = "Execution Policy", Description = "")]
+		[AlfaDMember("Priority", "Priority", EditInExpand = QuanoLix.ExpandEditModes.Always, IsEditable = true, Group = "Execution Policy", Description = "")]
 		public int pripority;
 
-		[AlfaDMember("Exclusive Database Access", "ExclusiveDbAccess", EditInExpand = QuanoLix.ExpandEditModes.Enable, IsEditable = true, Group = "Execution Policy", Description = "")]
+		[AlfaDMember("Exclusive Database Access", "ExclusiveDbAccess", EditInExpand = QuanoLix.ExpandEditModes.Always, IsEditable = true, Group = "Execution Policy", Description = "")]
 		public Boolean exclusiveDbAccess;
 
-		[AlfaDMember("Tech Info", "TechInfo", EditInExpand = QuanoLix.ExpandEditModes.Disable, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "For Briritor only. This information should not be edited.")]
+		[AlfaDMember("Tech Info", "TechInfo", EditInExpand = QuanoLix.ExpandEditModes.None, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "For Briritor only. This information should not be edited.")]
 		public int techInfo;
 
-		[AlfaDMember("Briritor User Interface Behavior", "AlfaUIBehaviour", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		[AlfaDMember("Briritor User Interface Behavior", "AlfaUIBehaviour", EditInExpand = QuanoLix.ExpandEditModes.Always)]
 		public String alfaUIBehaviour;
 
         /// <summary>

@@ -524,7 +524,7 @@ namespace ZendeLin
 		[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Always)]
 		public string Name;
 
-		[AlfaDMember("Comments", "Comments", EditInExpand = ExpandEditModes.Always, DesignEditorType=AlfaPropGridEditorTypes.MemoText)]
+		[AlfaDMember("Comments", "Comments", EditInExpand = ExpandEditModes.Always, DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
 		public string comments;
 
 		[AlfaDMember("Command Type", "CommandType", EditInExpand = ExpandEditModes.Always)]
@@ -546,13 +546,13 @@ namespace ZendeLin
 		[AlfaDMember("Execution Time", "Type", IsReadOnly = true)]
 		public string Type;
 
-		[AlfaDMember("Message", "Message", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.MemoText)]
+		[AlfaDMember("Message", "Message", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
 		public string message;
 
 		[AlfaDMember("Check Result Type", "ResultType", EditInExpand = ExpandEditModes.Always)]
 		public string ResultType;
 
-		[AlfaDMember("Text", "Text", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.Literal)]
+		[AlfaDMember("Text", "Text", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.None)]
 		public string Text;
 
 
@@ -574,7 +574,7 @@ namespace ZendeLin
 		public bool bFlag2;
 
 		[AlfaDMember("Sub-Commands", "SqlCommands", IsEditable=false,
-			EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.MetaAttributeCollection,
+			EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit,
 			Description="Defines an ordered list of commands.")]
 		public ADIF_SqlCommandArray subCommands;
 
@@ -711,7 +711,7 @@ namespace ZendeLin
 		public string Type;
 
 		[AlfaDMember("Sub-Commands", "SqlCommands", IsEditable = false,
-			EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.MetaAttributeCollection,
+			EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit,
 			Description = "Defines an ordered list of commands.")]
 		public ADIF_SqlCommandArray subCommands;
 	}

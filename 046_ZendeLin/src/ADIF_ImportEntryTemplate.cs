@@ -11,29 +11,29 @@ public class ADIF_ImportEntryTemplate
 	/// <summary>
 	/// The entry name
 	/// </summary>
-	[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? name;
 	/// <summary>
 	/// Import Entry comments
 	/// </summary>
-	[AlfaDMember("Comments", "Comments", Group = "Entry", EditInExpand = ExpandEditModes.NoboldOnly,
-		DesignEditorType = AlfaPropGridEditorTypes.MultiLine)]
+	[AlfaDMember("Comments", "Comments", Group = "Entry", EditInExpand = ExpandEditModes.ReadOnly,
+		DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
 	public string? comments;
 	/// <summary>
 	/// Defines if object is active.
 	/// </summary>
-	[AlfaDMember("Is Active", "IsActive", IsEditable = true, EditInExpand = ExpandEditModes.NoboldOnly,
+	[AlfaDMember("Is Active", "IsActive", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly,
 		Description = "Defines if object is active.", Group = "Entry")]
 	public bool bActive;
 	/// <summary>
 	/// Defines a table to import.
 	/// </summary>
-	[AlfaDMember("Import Table", "ImportTable", Group = "Data", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Import Table", "ImportTable", Group = "Data", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? importTable;
 	/// <summary>
 	/// Defines the column binding method
 	/// </summary>
-	[AlfaDMember("Import Column Binding", "ColumnBinding", EditInExpand = ExpandEditModes.NoboldOnly,
+	[AlfaDMember("Import Column Binding", "ColumnBinding", EditInExpand = ExpandEditModes.ReadOnly,
 		Description = "Defines whether import columns should be bound by column name or "
 			+ "column index.", Group = "Data")]
 	public ADIF_ColumnBinding colBinding;
@@ -41,68 +41,68 @@ public class ADIF_ImportEntryTemplate
 	/// First row of the source table read by the import; the description limits it to Excel and CSV
 	/// sources.
 	/// </summary>
-	[AlfaDMember("Import Start Row", "ImportStartRow", EditInExpand = ExpandEditModes.NoboldOnly,
+	[AlfaDMember("Import Start Row", "ImportStartRow", EditInExpand = ExpandEditModes.ReadOnly,
 		Description = "Defines row in the table where to start the data import. For Excel and CSV file only", Group = "Data")]
 	public int importStartRow;
 	/// <summary>
 	/// Name of the database table the import writes through before data reaches its target.
 	/// </summary>
-	[AlfaDMember("Temporary Database Table", "TempDBTable", Group = "Data", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Temporary Database Table", "TempDBTable", Group = "Data", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? tempDBTable;
-	[AlfaDMember("Table Owner", "TableOwner", Group = "Data", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Table Owner", "TableOwner", Group = "Data", EditInExpand = ExpandEditModes.ReadOnly)]
 	public bool bTableOwner;
-	[AlfaDMember("Read Parameter", "ReadParameters", Group = "Data", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Read Parameter", "ReadParameters", Group = "Data", EditInExpand = ExpandEditModes.ReadOnly)]
 	public bool bReadParameters;
-	[AlfaDMember("Squeeze Audit Table", "SqueezeAuditTable", Group = "Data", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Squeeze Audit Table", "SqueezeAuditTable", Group = "Data", EditInExpand = ExpandEditModes.ReadOnly)]
 	public bool bSqueezeAuditTable;
 	/// <summary>
 	/// Not editable in place; the list is edited through the collection editor, which copies the
 	/// events out and rebuilds them in order.
 	/// </summary>
-	[AlfaDMember("Events", "Events", IsEditable = false, EditInExpand = ExpandEditModes.Bold,
-		DesignEditorType = AlfaPropGridEditorTypes.Collection,
+	[AlfaDMember("Events", "Events", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly,
+		DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit,
 		Description = "Defines an ordered list of events.")]
 	public ADIF_EventEntryArray? events;
-	[AlfaDMember("Encoding", "Encoding", Group = "Formatting", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Encoding", "Encoding", Group = "Formatting", EditInExpand = ExpandEditModes.ReadOnly)]
 	public ADIF_Encoding encoding;
-	[AlfaDMember("Delimiter", "Delimiter", Group = "Formatting", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Delimiter", "Delimiter", Group = "Formatting", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? delimiter;
-	[AlfaDMember("Date Format", "DateFormat", Group = "Formatting", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Date Format", "DateFormat", Group = "Formatting", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? dateFormat;
-	[AlfaDMember("Number Decimal Digits", "NumberDecimalDigits", Group = "Formatting", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Number Decimal Digits", "NumberDecimalDigits", Group = "Formatting", EditInExpand = ExpandEditModes.ReadOnly)]
 	public int numDecimalDigits;
-	[AlfaDMember("Number Decimal Separator", "NumberDecimalSeparator", Group = "Formatting", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Number Decimal Separator", "NumberDecimalSeparator", Group = "Formatting", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? numDecimalSeparator;
-	[AlfaDMember("Number Group Separator", "NumberGroupSeparator", Group = "Formatting", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Number Group Separator", "NumberGroupSeparator", Group = "Formatting", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? numGroupSeparator;
-	[AlfaDMember("Boolean 'True'", "BooleanTrueValue", Group = "Formatting", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Boolean 'True'", "BooleanTrueValue", Group = "Formatting", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? booleanTrueValue;
-	[AlfaDMember("Boolean 'False'", "BooleanFalseValue", Group = "Formatting", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Boolean 'False'", "BooleanFalseValue", Group = "Formatting", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? booleanFalseValue;
 	/// <summary>
 	/// HasConverter lets the descriptor supply a pick list; only classes that have a table are
 	/// offered.
 	/// </summary>
-	[AlfaDMember("Class Name", "ClassName", HasConverter = true, Group = "Class", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Class Name", "ClassName", HasConverter = true, Group = "Class", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? className;
-	[AlfaDMember("Create Instances", "CreateInstances", Group = "Class", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Create Instances", "CreateInstances", Group = "Class", EditInExpand = ExpandEditModes.ReadOnly)]
 	public bool bCreateInstances;
-	[AlfaDMember("Update Instances", "UpdateInstances", Group = "Class", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Update Instances", "UpdateInstances", Group = "Class", EditInExpand = ExpandEditModes.ReadOnly)]
 	public bool bUpdateInstances;
-	[AlfaDMember("Use Update Properties", "UseUpdateProperties", Group = "Class", EditInExpand = ExpandEditModes.NoboldOnly,
+	[AlfaDMember("Use Update Properties", "UseUpdateProperties", Group = "Class", EditInExpand = ExpandEditModes.ReadOnly,
 		Description = "Update 'LAST_UPDATE' property with a new date for every import.")]
 	public bool bUseUpdateProperties;
 	/// <summary>
 	/// Kept out of the expanded view because it is filled when entries are created from a data
 	/// connection.
 	/// </summary>
-	[AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.MultiLine,
+	[AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
 			ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
 	public string? executionInstructions;
 	/// <summary>
 	/// EditInExpand is No, so this field cannot be edited in the expanded view.
 	/// </summary>
-	[AlfaDMember("Assistant", "Assistant", EditInExpand = ExpandEditModes.No, Description = "For internal use only.")]
+	[AlfaDMember("Assistant", "Assistant", EditInExpand = ExpandEditModes.None, Description = "For internal use only.")]
 	public string? Assistant;
 	/// <summary>
 	/// Defines an object visibility.

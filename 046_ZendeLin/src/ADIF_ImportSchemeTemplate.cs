@@ -15,85 +15,85 @@ public class ADIF_ImportSchemeTemplate
     /// The second attribute argument is the member name that the descriptor matches on, such as
     /// "Name", "AutoRun" or "Group". Renaming it breaks those checks.
     /// </summary>
-    [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Read)]
+    [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.None)]
     public bool Name;
 
-    [AlfaDMember("Caption", "Caption", IsEditable = true, EditInExpand = ExpandEditModes.List, Group = "Formatting")]
+    [AlfaDMember("Caption", "Caption", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly, Group = "Formatting")]
     public string caption;
 
-    [AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.Read, DesignEditorType = AlfaPropGridEditorTypes.Enumerable)]
+    [AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit)]
     public string description;
 
-    [AlfaDMember("Commit After Run", "CommitAfterRun", EditInExpand = ExpandEditModes.List)]
+    [AlfaDMember("Commit After Run", "CommitAfterRun", EditInExpand = ExpandEditModes.ReadOnly)]
     public bool bCommitAfterRun;
 
-    [AlfaDMember("Drop Temporary Tables", "DropTempTables", EditInExpand = ExpandEditModes.List)]
+    [AlfaDMember("Drop Temporary Tables", "DropTempTables", EditInExpand = ExpandEditModes.ReadOnly)]
     public bool bDropTempTables;
 
-    [AlfaDMember("Import File Required", "ImportDataRequired", EditInExpand = ExpandEditModes.Read)]
+    [AlfaDMember("Import File Required", "ImportDataRequired", EditInExpand = ExpandEditModes.None)]
     public bool bImportDataRequired;
 
-    [AlfaDMember("Debug Heart Beat", "DebugHeartBeat", EditInExpand = ExpandEditModes.Read)]
+    [AlfaDMember("Debug Heart Beat", "DebugHeartBeat", EditInExpand = ExpandEditModes.None)]
     public int bDebugHeartBeat;
 
-    [AlfaDMember("Sender Email", "SenderMail", EditInExpand = ExpandEditModes.Read)]
+    [AlfaDMember("Sender Email", "SenderMail", EditInExpand = ExpandEditModes.None)]
     public string senderMail;
 
-    [AlfaDMember("Recipient Email", "RecipientMail", EditInExpand = ExpandEditModes.Read)]
+    [AlfaDMember("Recipient Email", "RecipientMail", EditInExpand = ExpandEditModes.None)]
     public string recipientMail;
 
     /// <summary>
     /// Shown only when ParamBackwardCompatibilityMode is on; the descriptor keeps the two in step.
     /// </summary>
-    [AlfaDMember("Arguments Table Name", "ArgTableName", EditInExpand = ExpandEditModes.Read)]
+    [AlfaDMember("Arguments Table Name", "ArgTableName", EditInExpand = ExpandEditModes.None)]
     public string argTableName;
 
-    [AlfaDMember("Debug Arguments", "DebugArguments", EditInExpand = ExpandEditModes.Read)]
+    [AlfaDMember("Debug Arguments", "DebugArguments", EditInExpand = ExpandEditModes.None)]
     public string debugArgs;
 
-    [AlfaDMember("Auto-Run", "AutoRun", EditInExpand = ExpandEditModes.Read)]
+    [AlfaDMember("Auto-Run", "AutoRun", EditInExpand = ExpandEditModes.None)]
     public bool bAutoRun;
 
     /// <summary>
     /// Shown only while AutoRun is true. The descriptor toggles its visibility in the constructor
     /// and on each AutoRun change.
     /// </summary>
-    [AlfaDMember("Auto-Run Dependencies", "AutoRunDependencies", DesignEditorType = AlfaPropGridEditorTypes.EnumerableCollection, EditInExpand = ExpandEditModes.Read)]
+    [AlfaDMember("Auto-Run Dependencies", "AutoRunDependencies", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, EditInExpand = ExpandEditModes.None)]
     public AlfaStrArray bAutoRunDependencies;
 
-    [AlfaDMember("Block Processing", "BlockProcessing", Group = "Advanced Settings", EditInExpand = ExpandEditModes.List)]
+    [AlfaDMember("Block Processing", "BlockProcessing", Group = "Advanced Settings", EditInExpand = ExpandEditModes.ReadOnly)]
     public bool bBlockProcessing;
 
-    [AlfaDMember("Execute Data Quality Rules", "ExecuteDataQuality", Group = "Advanced Settings", EditInExpand = ExpandEditModes.List)]
+    [AlfaDMember("Execute Data Quality Rules", "ExecuteDataQuality", Group = "Advanced Settings", EditInExpand = ExpandEditModes.ReadOnly)]
     public bool bExecuteDataQuality;
 
-    [AlfaDMember("Applicable for REST API", "ApplicableForApi", IsEditable = true, EditInExpand = ExpandEditModes.Read)]
+    [AlfaDMember("Applicable for REST API", "ApplicableForApi", IsEditable = true, EditInExpand = ExpandEditModes.None)]
     public bool bApplyApi;
 
-    [AlfaDMember("Estimated Execution Time", "EstimatedExecutionTime", IsEditable = true, EditInExpand = ExpandEditModes.Read)]
+    [AlfaDMember("Estimated Execution Time", "EstimatedExecutionTime", IsEditable = true, EditInExpand = ExpandEditModes.None)]
     public int iEstimatedExecutionTime;
 
     /// <summary>
     /// Hidden unless the current user is a developer; visibility is set in the descriptor
     /// constructor.
     /// </summary>
-    [AlfaDMember("Drop Log Table", "DropLogTable", Description = "For internal use only.", EditInExpand = ExpandEditModes.Read)]
+    [AlfaDMember("Drop Log Table", "DropLogTable", Description = "For internal use only.", EditInExpand = ExpandEditModes.None)]
     public bool bDropLogTable;
 
-    [AlfaDMember("File Post-Action", "FilePostAction", EditInExpand = ExpandEditModes.Read)]
+    [AlfaDMember("File Post-Action", "FilePostAction", EditInExpand = ExpandEditModes.None)]
     public ADIF_FilePostAction filePostAction;
 
     /// <summary>
     /// HasConverter lets the grid offer a drop-down. For Group and Category the descriptor supplies
     /// the values and marks the list non-exclusive, so free text is also accepted.
     /// </summary>
-    [AlfaDMember("Group", "Group", HasConverter = true, EditInExpand = ExpandEditModes.Read)]
+    [AlfaDMember("Group", "Group", HasConverter = true, EditInExpand = ExpandEditModes.None)]
     public string group;
 
-    [AlfaDMember("Items", "Items", IsEditable = false, EditInExpand = ExpandEditModes.Read, DesignEditorType = AlfaPropGridEditorTypes.DialogCollectionDD, Description = "Defines an ordered list of items.")]
+    [AlfaDMember("Items", "Items", IsEditable = false, EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Defines an ordered list of items.")]
     public ADIF_IBaseArray items;
 
-    [AlfaDMember("Workflows", "Workflows", IsEditable = false, EditInExpand = ExpandEditModes.List, DesignEditorType = AlfaPropGridEditorTypes.DialogCollectionDD, Description = "Defines an ordered list of workflows.")]
+    [AlfaDMember("Workflows", "Workflows", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Defines an ordered list of workflows.")]
     public ADIF_WorkflowEntryArray workflows;
 
     [AlfaDMember("Open Database Transaction", "Transactional", ShowInExpand = false, Description = "")]
@@ -105,14 +105,14 @@ public class ADIF_ImportSchemeTemplate
     [AlfaDMember("Accessibility", "Accessibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
     public AlfaAccessibility accessibility;
 
-    [AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.Enumerable, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
+    [AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
     public string executionInstructions;
 
     /// <summary>
     /// The drop-down lists ADIF-scheme assistants plus an empty first entry. The descriptor rejects
     /// a change once the scheme already has assistant entries.
     /// </summary>
-    [AlfaDMember("Assistant", "Assistant", HasConverter = true, EditInExpand = ExpandEditModes.Read, Description = "For internal use only.")]
+    [AlfaDMember("Assistant", "Assistant", HasConverter = true, EditInExpand = ExpandEditModes.None, Description = "For internal use only.")]
     public string Assistant;
 
     [AlfaDMember("Assembly", "AssemblyName", IsEditable = true, ShowInExpand = false)]
@@ -121,22 +121,22 @@ public class ADIF_ImportSchemeTemplate
     [AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = true, ShowInExpand = false, CodeClassType = "ADIF_ImportHandler")]
     public string assemblyClass;
 
-    [AlfaDMember("Parameters Backward Compatibility Mode", "ParamBackwardCompatibilityMode", EditInExpand = ExpandEditModes.Read, Description = "", Group = "Advanced Settings")]
+    [AlfaDMember("Parameters Backward Compatibility Mode", "ParamBackwardCompatibilityMode", EditInExpand = ExpandEditModes.None, Description = "", Group = "Advanced Settings")]
     public bool bParamBackwardCompatibilityMode;
 
-    [AlfaDMember("Category", "Category", Group = "Common", HasConverter = true, EditInExpand = ExpandEditModes.List, Description = "For internal use only.")]
+    [AlfaDMember("Category", "Category", Group = "Common", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "For internal use only.")]
     public string category;
 
-    [AlfaDMember("XSL Transformation", "Xslt", EditInExpand = ExpandEditModes.Read, DesignEditorType = AlfaPropGridEditorTypes.Enumerable)]
+    [AlfaDMember("XSL Transformation", "Xslt", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit)]
     public string xslt;
 
-    [AlfaDMember("Priority", "Priority", EditInExpand = ExpandEditModes.Read, IsEditable = true, Group = "Execution Policy", Description = "")]
+    [AlfaDMember("Priority", "Priority", EditInExpand = ExpandEditModes.None, IsEditable = true, Group = "Execution Policy", Description = "")]
     public int pripority;
 
-    [AlfaDMember("Exclusive Database Access", "ExclusiveDbAccess", EditInExpand = ExpandEditModes.Read, IsEditable = true, Group = "Execution Policy", Description = "")]
+    [AlfaDMember("Exclusive Database Access", "ExclusiveDbAccess", EditInExpand = ExpandEditModes.None, IsEditable = true, Group = "Execution Policy", Description = "")]
     public bool exclusiveDbAccess;
 
-    [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.List, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "For Briritor only. This information should not be edited.")]
+    [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "For Briritor only. This information should not be edited.")]
     public int techInfo;
 
     /// <summary>
@@ -144,16 +144,16 @@ public class ADIF_ImportSchemeTemplate
     /// handler's OnInit method.
     /// </summary>
     [AlfaDMethod("ADIF_ImportHandler", "OnInit", "Methods")]
-    [AlfaDMember("Briritor User Interface Behavior", "AlfaUIBehaviour", EditInExpand = ExpandEditModes.Read)]
+    [AlfaDMember("Briritor User Interface Behavior", "AlfaUIBehaviour", EditInExpand = ExpandEditModes.None)]
     public string alfaUIBehaviour;
 
-    [AlfaDMember("Enable Retry", "EnableRetry", EditInExpand = ExpandEditModes.List, Group = "Retry Configuration")]
+    [AlfaDMember("Enable Retry", "EnableRetry", EditInExpand = ExpandEditModes.ReadOnly, Group = "Retry Configuration")]
     public bool bEnableRetry;
 
-    [AlfaDMember("Retry Delay", "RetryDelay", EditInExpand = ExpandEditModes.List, Group = "Retry Configuration")]
+    [AlfaDMember("Retry Delay", "RetryDelay", EditInExpand = ExpandEditModes.ReadOnly, Group = "Retry Configuration")]
     public int iRetryDelay;
 
-    [AlfaDMember("Number of Retries", "NumRetries", EditInExpand = ExpandEditModes.List, Group = "Retry Configuration", Description = "Number of times to retry the ADIF import execution appart from the initial intent.")]
+    [AlfaDMember("Number of Retries", "NumRetries", EditInExpand = ExpandEditModes.ReadOnly, Group = "Retry Configuration", Description = "Number of times to retry the ADIF import execution appart from the initial intent.")]
     public int numRetries;
 
     /// <summary>

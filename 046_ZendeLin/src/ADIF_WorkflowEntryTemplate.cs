@@ -11,20 +11,20 @@ public class ADIF_WorkflowEntryTemplate
 	/// <summary>
 	/// Checked against a 128-character limit by ADIF_WorkflowEntryDescriptor when changed.
 	/// </summary>
-	[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? name;
-	[AlfaDMember("Comments", "Comments", Group = "Entry", EditInExpand = ExpandEditModes.NoboldOnly, DesignEditorType = AlfaPropGridEditorTypes.MultiLine)]
+	[AlfaDMember("Comments", "Comments", Group = "Entry", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
 	public string? comments;
 	/// <summary>
 	/// Defines if object is active.
 	/// </summary>
-	[AlfaDMember("Is Active", "IsActive", IsEditable = true, EditInExpand = ExpandEditModes.NoboldOnly, Description = "Defines if object is active.", Group = "Entry")]
+	[AlfaDMember("Is Active", "IsActive", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "Defines if object is active.", Group = "Entry")]
 	public bool bActive;
 	/// <summary>
 	/// Key "WFTemplate" must match the descriptor, which offers design-time workflow templates as
 	/// an exclusive pick list.
 	/// </summary>
-	[AlfaDMember("Workflow Template", "WFTemplate", HasConverter = true, EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Workflow Template", "WFTemplate", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? workflow;
 	/// <summary>
 	/// Defines an object visibility.
@@ -39,13 +39,13 @@ public class ADIF_WorkflowEntryTemplate
 	/// <summary>
 	/// Kept out of the expanded view; filled when entries are created from a data connection.
 	/// </summary>
-	[AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.MultiLine, 
+	[AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, 
 		ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
 	public string? executionInstructions;
 	/// <summary>
 	/// EditInExpand is No, so this field cannot be edited in the expanded view.
 	/// </summary>
-	[AlfaDMember("Assistant", "Assistant", EditInExpand = ExpandEditModes.No, Description = "For internal use only.")]
+	[AlfaDMember("Assistant", "Assistant", EditInExpand = ExpandEditModes.None, Description = "For internal use only.")]
 	public string? Assistant;
 	#endregion data members
 }

@@ -12,12 +12,12 @@ public class ADIF_XmlAttributeTemplate
 	/// <summary>
 	/// Xml atribute name.
 	/// </summary>
-	[AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? name;
 	/// <summary>
 	/// Xml atribute value.
 	/// </summary>
-	[AlfaDMember("Value", "Value", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Value", "Value", EditInExpand = ExpandEditModes.ReadOnly)]
 	public string? value;
 	#endregion data members
 }

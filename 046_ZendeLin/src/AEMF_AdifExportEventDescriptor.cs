@@ -1,6 +1,5 @@
 using System;
 using QuanoLix;
-using AlfaPresentation;
 using PrideRen;
 using AlfaCore.Events;
 using System.Drawing.Design;
@@ -16,46 +15,46 @@ namespace ZendeLin
 	[AlfaClass("AlfaDesignTemplate")]
 	public class AEMF_AdifExportEventDesignTemplate : AlfaCore.Events.EventDesignTemplate
 	{
-		[AlfaDMember("ADIF Scheme", "Scheme", HasConverter = true, IsReadOnly = true, EditInExpand = ExpandEditModes.Both)]
+		[AlfaDMember("ADIF Scheme", "Scheme", HasConverter = true, IsReadOnly = true, EditInExpand = ExpandEditModes.Always)]
 		public string				Scheme;
 
-		[AlfaDMember("Inherit ADIF Parameters", "SupportParameters", EditInExpand = ExpandEditModes.Both)]
+		[AlfaDMember("Inherit ADIF Parameters", "SupportParameters", EditInExpand = ExpandEditModes.Always)]
 		public bool					bSupportParams;
 
-		[AlfaDMember("Values for Variables via Briritor Query", "VarAlfaSql_Design", IsReadOnly = true, EditInExpand = ExpandEditModes.Both, DesignEditorType = AlfaPropGridEditorTypes.AlfaSqlString)]
+		[AlfaDMember("Values for Variables via Briritor Query", "VarAlfaSql_Design", IsReadOnly = true, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.AqlEdit)]
 		public string				varQueryAlfaSql;
 
-		[AlfaDMember("Values for Variables via Native Query", "VarNativeSql_Design", IsReadOnly = true, EditInExpand = ExpandEditModes.Both, DesignEditorType = AlfaPropGridEditorTypes.NativeSqlString)]
+		[AlfaDMember("Values for Variables via Native Query", "VarNativeSql_Design", IsReadOnly = true, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit)]
 		public string				varQueryNativeSql;
 
-		[AlfaDMember("Values for Variables via Query as Text", "VarSql", IsReadOnly = true, EditInExpand = ExpandEditModes.Both, DesignEditorType = AlfaPropGridEditorTypes.MultilineText)]
+		[AlfaDMember("Values for Variables via Query as Text", "VarSql", IsReadOnly = true, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
 		public string				VarQueryAsText;
 
-		[AlfaDMember("Variable Names", "VarNames", DesignEditorType = AlfaPropGridEditorTypes.MultilineText, EditInExpand = ExpandEditModes.Both)]
+		[AlfaDMember("Variable Names", "VarNames", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = ExpandEditModes.Always)]
 		public AlfaStrArray			VarNames;
 
-		[AlfaDMember("Verbose Logging for ADIF Job", "Verbose", IsReadOnly = true, EditInExpand = ExpandEditModes.Both)]
+		[AlfaDMember("Verbose Logging for ADIF Job", "Verbose", IsReadOnly = true, EditInExpand = ExpandEditModes.Always)]
 		public bool					bVerbose;
 
-		[AlfaDMember("ADIF Job finishing mode", "FinishingMode", IsReadOnly = true, EditInExpand = ExpandEditModes.Both)]
+		[AlfaDMember("ADIF Job finishing mode", "FinishingMode", IsReadOnly = true, EditInExpand = ExpandEditModes.Always)]
 		public AEMF_EventTemplate.FinishingModes		mode;
 
-		[AlfaDMember("Enabled for Event Feedback", "SupportResulFeedback", EditInExpand = ExpandEditModes.Both, IsEditable = true, Group = "Event Feedback")]
+		[AlfaDMember("Enabled for Event Feedback", "SupportResulFeedback", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback")]
 		public bool					bSupportEventFeedback;
 
-		[AlfaDMember("Success Message", "ResultFeedbackSuccessMessage", EditInExpand = ExpandEditModes.Both, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.MultilineText)]
+		[AlfaDMember("Success Message", "ResultFeedbackSuccessMessage", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
 		public string				bSuccessMessage;
 
-		[AlfaDMember("Failure Message", "ResultFeedbackFailureMessage", EditInExpand = ExpandEditModes.Both, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.MultilineText)]
+		[AlfaDMember("Failure Message", "ResultFeedbackFailureMessage", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
 		public string				bFailureMessage;
 
-		[AlfaDMember("Download Caption", "ResultFeedbackDownloadCaption", EditInExpand = ExpandEditModes.Both, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.MultilineText)]
+		[AlfaDMember("Download Caption", "ResultFeedbackDownloadCaption", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
 		public string				bDownloadCaption;
 
-		[AlfaDMember("Log Caption", "ResultFeedbackLogCaption", EditInExpand = ExpandEditModes.Both, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.MultilineText)]
+		[AlfaDMember("Log Caption", "ResultFeedbackLogCaption", EditInExpand = ExpandEditModes.Always, IsEditable = true, Group = "Event Feedback", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
 		public string				bLogCaption;
 
-		[AlfaDMember("Reregister in Min", "ReregisterMin", EditInExpand = ExpandEditModes.Both)]
+		[AlfaDMember("Reregister in Min", "ReregisterMin", EditInExpand = ExpandEditModes.Always)]
 		public int					min;
 	}
 

@@ -23,9 +23,9 @@ namespace ZendeLin
       {
         // When monitoring logging is disabled, both monitoring event schedules are stopped, so
         // this handler will not keep firing and returns an error.
-        if (!ms.Alias.LogConfig.IsEnabled(LogSubjects.CurrentUserMonitoring))
+        if (!ms.Alias.LogConfig.IsEnabled(LogSubjects.MonitoringEvents))
         {
-          LogHelper.WriteInfo(LogSubjects.CurrentUserMonitoring, Tr.Translate("The monitoring event is disabled."));
+          LogHelper.WriteInfo(LogSubjects.MonitoringEvents, Tr.Translate("The monitoring event is disabled."));
 
           ret.SetError(Tr.Translate("The monitoring event is disabled."));
 
@@ -36,7 +36,7 @@ namespace ZendeLin
         }
 
 
-        LogHelper.WriteInfo(LogSubjects.CurrentUserMonitoring, Tr.Translate("Begin Executing Monitoring Event"));
+        LogHelper.WriteInfo(LogSubjects.MonitoringEvents, Tr.Translate("Begin Executing Monitoring Event"));
 
         // An empty reference signals that creation failed; the update and delete steps are then
         // skipped.
@@ -45,7 +45,7 @@ namespace ZendeLin
 
         try
         {
-          LogHelper.WriteInfo(LogSubjects.CurrentUserMonitoring, Tr.Translate("Creating Test ALFA_EVENT_MONITORING"));
+          LogHelper.WriteInfo(LogSubjects.MonitoringEvents, Tr.Translate("Creating Test ALFA_EVENT_MONITORING"));
           // Each step runs in its own transaction, so a failed update still lets the delete run
           // and remove the test record.
           ms.StartInMemoryTransaction(true);
@@ -60,7 +60,7 @@ namespace ZendeLin
         }
         catch (System.Exception e)
         {
-          LogHelper.WriteError(LogSubjects.CurrentUserMonitoring, e.Message);
+          LogHelper.WriteError(LogSubjects.MonitoringEvents, e.Message);
           // Rollback on failure keeps a half-created record from being left in memory.
           ms.EndInMemoryTransaction(false, false);
         }
@@ -71,7 +71,7 @@ namespace ZendeLin
         {
           if (!instRef.IsEmpty)
           {
-            LogHelper.WriteInfo(LogSubjects.CurrentUserMonitoring, Tr.Translate("Updating Test ALFA_EVENT_MONITORING"));
+            LogHelper.WriteInfo(LogSubjects.MonitoringEvents, Tr.Translate("Updating Test ALFA_EVENT_MONITORING"));
             ms.StartInMemoryTransaction(true);
 
             AlfaCore.AlfaInstance instanceObj = ms.GetInstanceForUpdate(instRef);
@@ -82,7 +82,7 @@ namespace ZendeLin
         }
         catch (System.Exception e)
         {
-          LogHelper.WriteError(LogSubjects.CurrentUserMonitoring, e.Message);
+          LogHelper.WriteError(LogSubjects.MonitoringEvents, e.Message);
           ms.EndInMemoryTransaction(false, false);
         }
 
@@ -91,7 +91,7 @@ namespace ZendeLin
         {
           if (!instRef.IsEmpty)
           {
-            LogHelper.WriteInfo(LogSubjects.CurrentUserMonitoring, Tr.Translate("Deleting Test ALFA_EVENT_MONITORING"));
+            LogHelper.WriteInfo(LogSubjects.MonitoringEvents, Tr.Translate("Deleting Test ALFA_EVENT_MONITORING"));
             ms.StartInMemoryTransaction(true);
 
             ms.DeleteInstance(instRef);
@@ -101,22 +101,22 @@ namespace ZendeLin
         }
         catch (System.Exception e)
         {
-          LogHelper.WriteError(LogSubjects.CurrentUserMonitoring, e.Message);
+          LogHelper.WriteError(LogSubjects.MonitoringEvents, e.Message);
           ms.EndInMemoryTransaction(false, false);
         }
 
 
-        LogHelper.WriteInfo(LogSubjects.CurrentUserMonitoring, Tr.Translate("End Executing Monitoring Event"));
+        LogHelper.WriteInfo(LogSubjects.MonitoringEvents, Tr.Translate("End Executing Monitoring Event"));
 
 
         // Step failures are only logged; the result is still OK, so callers see success even when
         // create, update or delete failed.
-        ret.Error = AppError.OK;
+        ret.Error = AppError.Ok;
         return ret;
       }//try
       catch (Exception e)
       {
-        ret.Set(e, AppError.WARNING);
+        ret.Set(e, AppError.Warning);
         return ret;
       }
     }

@@ -16,33 +16,33 @@ namespace ZendeLin
     /// </summary>
     public class AEMF_PublicationEventDesignTemplate : EventDesignTemplate
     {
-        [AlfaDMember("Publication Name", "Publication", IsEditable = false, HasConverter = true, EditInExpand = ExpandEditModes.Widget, Description = "Name of the publication to generate.")]
+        [AlfaDMember("Publication Name", "Publication", IsEditable = false, HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "Name of the publication to generate.")]
         public string publication;
 
         /// <summary>
         /// The three base query fields are alternative forms of one query; the descriptor enables
         /// them together from the current query text.
         /// </summary>
-        [AlfaDMember("Base Objects via Briritor Query", "BaseObjectsAlfaSql_Design", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.BaseObjectsAlfaSql_Design, EditInExpand = ExpandEditModes.Widget, Description = "")]
+        [AlfaDMember("Base Objects via Briritor Query", "BaseObjectsAlfaSql_Design", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public string baseAlfaSql;
 
-        [AlfaDMember("Base Objects via Native Query", "BaseObjectsNativeSql_Design", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.BaseObjectsNativeSql_Design, EditInExpand = ExpandEditModes.Widget, Description = "")]
+        [AlfaDMember("Base Objects via Native Query", "BaseObjectsNativeSql_Design", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public string baseNativeSql;
 
-        [AlfaDMember("Base Objects via Query as Text", "BaseObjectsSql", DesignEditorType = AlfaPropGridEditorTypes.MemberTextEditor, EditInExpand = ExpandEditModes.Widget, Description = "")]
+        [AlfaDMember("Base Objects via Query as Text", "BaseObjectsSql", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public string baseSqlAsText;
 
-        [AlfaDMember("IDOC Folder", "IDocFolderName", IsEditable = false, Group = "File Name", HasConverter = true, EditInExpand = ExpandEditModes.Widget, Description = "Select IDOC Folder to store the publication. (When no folder is selected the document will be stored by default in 'IDOC:\\PUBLICATION_EVT)' ")]
+        [AlfaDMember("IDOC Folder", "IDocFolderName", IsEditable = false, Group = "File Name", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "Select IDOC Folder to store the publication. (When no folder is selected the document will be stored by default in 'IDOC:\\PUBLICATION_EVT)' ")]
         public string iDocFolderName;
 
         /// <summary>
         /// ChangeMember rejects empty names, any dotted name not ending in .zip, and invalid file
         /// name characters; a name with no dot passes.
         /// </summary>
-        [AlfaDMember("Publication File Name", "OutputFileName", Group = "File Name", EditInExpand = ExpandEditModes.Widget, Description = "Publication File Name (extension must be .zip) .")]
+        [AlfaDMember("Publication File Name", "OutputFileName", Group = "File Name", EditInExpand = ExpandEditModes.ReadOnly, Description = "Publication File Name (extension must be .zip) .")]
         public string outputFileName;
 
-        [AlfaDMember("Concatenate Generation Date", "ConcatenateDate", Group = "File Name", EditInExpand = ExpandEditModes.Widget, Description = "Concatenate the datetime to the file name.")]
+        [AlfaDMember("Concatenate Generation Date", "ConcatenateDate", Group = "File Name", EditInExpand = ExpandEditModes.ReadOnly, Description = "Concatenate the datetime to the file name.")]
         public bool concatenateGenerationDate = true;
     }
     /// <summary>

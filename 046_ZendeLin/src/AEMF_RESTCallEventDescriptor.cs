@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using QuanoLix;
-using AlfaPresentation;
 using PrideRen;
 using AlfaCore.Events;
 using System.Drawing.Design;
@@ -12,16 +11,16 @@ namespace ZendeLin
 	[AlfaClass("AlfaDesignTemplate")]
 	public class AEMF_RESTCallEventDesignTemplate : AlfaCore.Events.EventDesignTemplate
 	{
-		[AlfaDMember("Report", "Report", Group = "JSON Request Payload", EditInExpand = ExpandEditModes.Both, HasConverter = true)]
+		[AlfaDMember("Report", "Report", Group = "JSON Request Payload", EditInExpand = ExpandEditModes.Always, HasConverter = true)]
 		public string report;
 
-		[AlfaDMember("Is List", "IsList", Group = "JSON Request Payload", EditInExpand = ExpandEditModes.Both)]
+		[AlfaDMember("Is List", "IsList", Group = "JSON Request Payload", EditInExpand = ExpandEditModes.Always)]
 		public bool					bList;
 
-		[AlfaDMember("Connection Report", "ConnectionReport", EditInExpand = ExpandEditModes.Both, HasConverter = true)]
+		[AlfaDMember("Connection Report", "ConnectionReport", EditInExpand = ExpandEditModes.Always, HasConverter = true)]
 		public string				connReport;
 
-		[AlfaDMember("Completion Event", "CompletionEvent", EditInExpand = ExpandEditModes.Both, HasConverter = true)]
+		[AlfaDMember("Completion Event", "CompletionEvent", EditInExpand = ExpandEditModes.Always, HasConverter = true)]
 		public string				completeEvent;
 	}
 

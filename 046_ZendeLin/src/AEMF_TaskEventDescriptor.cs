@@ -1,5 +1,4 @@
 using QuanoLix;
-using AlfaPresentation;
 using PrideRen;
 using AlfaCore.Events;
 using System.Drawing.Design;
@@ -10,7 +9,7 @@ namespace ZendeLin
 {
 	public class AEMF_TaskEventDesignTemplate : AlfaCore.Events.EventDesignTemplate
 	{
-		[AlfaDMember("Reregister in Min", "ReregisterMin", EditInExpand = ExpandEditModes.Both)]
+		[AlfaDMember("Reregister in Min", "ReregisterMin", EditInExpand = ExpandEditModes.Always)]
 		public int					min;
 
 		/// <summary>

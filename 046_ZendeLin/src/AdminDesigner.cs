@@ -452,7 +452,7 @@ namespace ZendeLin
 
       switch (vt)
       {
-        case AlfaViewType.NormalView:
+        case AlfaViewType.View:
           {
             aNode.Tag = vm.Views.FindByName(aName);
             aNode.Picture = "View.png";
@@ -1399,7 +1399,7 @@ namespace ZendeLin
         // read, so a target that is already too deep fails without parsing the clipboard.
         if(levelsToUserProfile.Item1 > ProfileMenuItem.MAX_USER_PROFILE_ITEM_SUBLEVELS)
         {
-          throw new AlfaSolutionException(Tr.Translate(AlfaError.UserProfileMenuCopySubLevelError));
+          throw new AlfaSolutionException(Tr.Translate(AlfaError.EXPAND_PASTE_MAX_USERPROFILEITEM_SUBLEVELS));
         }
         subLevels = levelsToUserProfile.Item1;
         prof = levelsToUserProfile.Item2;
@@ -1421,7 +1421,7 @@ namespace ZendeLin
             // 2 = 4, which is allowed, while depth 2 gives 5 and the paste is rejected.
             if(item.GetDepth()+1+ subLevels > ProfileMenuItem.MAX_USER_PROFILE_ITEM_SUBLEVELS+1)
             {
-              throw new AlfaSolutionException(Tr.Translate(AlfaError.UserProfileMenuCopySubLevelError));
+              throw new AlfaSolutionException(Tr.Translate(AlfaError.EXPAND_PASTE_MAX_USERPROFILEITEM_SUBLEVELS));
             }
             selectedNode.Items.Add(item);
             prof.Changed = true;

@@ -952,7 +952,7 @@ public class AlfaBuildHandler
                     ms.ViewManager.XmlObjects.Remove(obj);
                     ms.ViewManager.RemoveObject(obj);
                 }
-                else if (obj.IsProtected && string.IsNullOrWhiteSpace(obj.EssentialForUseCases))
+                else if (obj.IsProtected() && string.IsNullOrWhiteSpace(obj.EssentialForUseCases))
                 {
                     //empty content
                     obj.XmlDef = obj.EmptyDBContent;

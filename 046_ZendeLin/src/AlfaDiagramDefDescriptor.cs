@@ -18,7 +18,7 @@ namespace ZendeLin
 	{
 		[AlfaDMemberAttribute("Class Name", "ClassName",
 		IsEditable=true, HasConverter=true,
-		EditInExpand=ExpandEditModes.Newline)]
+		EditInExpand=ExpandEditModes.ReadOnly)]
 		public  string className;
 		[AlfaDMemberAttribute("Name", "Name")]
 		public  string name;
@@ -27,7 +27,7 @@ namespace ZendeLin
 		[AlfaDMemberAttribute("Icon", "Picture",
 		Group="Graphic",
 		IsEditable=true, HasPicture=true,EditStyle="DropDown",
-		DesignEditorType=AlfaPropGridEditorTypes.AlfaImageCollection,
+		DesignEditorType=AlfaPropGridEditorTypes.Icon,
 		Description="Defines the name of the icon (16x16).")]
 		public  int icon;
 		[AlfaDMemberAttribute("Hint", "Hint")]
@@ -47,23 +47,23 @@ namespace ZendeLin
 		public  string ShapeTemplate;
 		[AlfaDMemberAttribute("Object Selector", "ObjSelector",
 		HasConverter=true,
-		EditInExpand=ExpandEditModes.Newline)]
+		EditInExpand=ExpandEditModes.ReadOnly)]
 		public string objSelector;
 		[AlfaDMemberAttribute("Selected Class", "SelectedClass",
 		IsEditable=true,
 		HasConverter=true,
-		EditInExpand=ExpandEditModes.Newline)]
+		EditInExpand=ExpandEditModes.ReadOnly)]
 		public  string SelectedClass;
 		[AlfaDMemberAttribute("Expand Derivatives", "ExpandDerivatives")]
 		public  bool ExpandDerivated;
 		[AlfaDMemberAttribute("Show Stereotype Dialog", "ShowStereotypeDlg",
-		EditInExpand=ExpandEditModes.Newline,
+		EditInExpand=ExpandEditModes.ReadOnly,
 		Description="If True, a dialog box will be displayed asking the user to select the stereotype that the new object is based on before the object is created/created as copy.")]
 		public bool bShowStereotypeDlg;
 		[AlfaDMemberAttribute("Relation To Base", "RelationToBase",
 		IsEditable=true,
 		HasConverter=true,
-		EditInExpand=ExpandEditModes.Newline)]
+		EditInExpand=ExpandEditModes.ReadOnly)]
 			public string RelationToBase;
 
 	}
@@ -83,7 +83,7 @@ namespace ZendeLin
 		[AlfaDMemberAttribute("Icon", "Picture",
 		Group="Graphic",
 		IsEditable=true, HasPicture=true,EditStyle="DropDown",
-		DesignEditorType=AlfaPropGridEditorTypes.AlfaImageCollection,
+		DesignEditorType=AlfaPropGridEditorTypes.Icon,
 		Description="Defines the name of the icon (16x16).")]
 		public  int icon;
 		[AlfaDMemberAttribute("Hint", "Hint")]

@@ -22,22 +22,22 @@ namespace ZendeLin
         /// FileMustExist is false, so a solution file that does not exist yet may be entered. The
         /// help files below require an existing file.
         /// </summary>
-        [QuanoLix.AlfaDMemberAttribute("Source", "Source", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.FileName, FileFilter = ".NET Solution (*.sln)|*.sln", FileMustExist = false)]
+        [QuanoLix.AlfaDMemberAttribute("Source", "Source", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.SelectFile, FileFilter = ".NET Solution (*.sln)|*.sln", FileMustExist = false)]
 		public string solSrc;
 
 		[QuanoLix.AlfaDMemberAttribute("Namespace", "NameSpace", ShowInExpand = false)]
 		public string solNameSpace;
 
-		[QuanoLix.AlfaDMemberAttribute("Assembly Path: root version folder (C:\\CODE\\10.9)", "AssemblyPath", DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.FolderLocator, ShowInExpand = false)]
+		[QuanoLix.AlfaDMemberAttribute("Assembly Path: root version folder (C:\\CODE\\10.9)", "AssemblyPath", DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.FolderBrowserDialog, ShowInExpand = false)]
 		public string solAssmPath;
 
-		[QuanoLix.AlfaDMemberAttribute("Help File", "HelpFile", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.FileName, FileFilter = "HtmlHelp Files (*.chm)|*.chm", FileMustExist = true)]
+		[QuanoLix.AlfaDMemberAttribute("Help File", "HelpFile", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.SelectFile, FileFilter = "HtmlHelp Files (*.chm)|*.chm", FileMustExist = true)]
 		public string helpFile;
 
-		[QuanoLix.AlfaDMemberAttribute("Help Index File", "HelpIndexFile", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.FileName, FileFilter = "HtmlHelp Files (*.hhk)|*.hhk", FileMustExist = true)]
+		[QuanoLix.AlfaDMemberAttribute("Help Index File", "HelpIndexFile", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.SelectFile, FileFilter = "HtmlHelp Files (*.hhk)|*.hhk", FileMustExist = true)]
 		public string helpIndexFile;
 
-		[QuanoLix.AlfaDMemberAttribute("Assemblies", "AssembliesAsString", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.TextBlob)]
+		[QuanoLix.AlfaDMemberAttribute("Assemblies", "AssembliesAsString", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.TextEdit)]
 		public string assemblies;
 
 		[QuanoLix.AlfaDMemberAttribute("Concurrent User Limit", "ConcurrentUserLimit", ShowInExpand = false)]
@@ -49,28 +49,28 @@ namespace ZendeLin
 		[QuanoLix.AlfaDMemberAttribute("Product Name", "ProductName", ShowInExpand = false)]
 		public string productName;
 
-		[QuanoLix.AlfaDMemberAttribute("Product Version", "ProductVersion", ShowInExpand = true, EditInExpand = ExpandEditModes.Full, Description = "Provides information about the product version.")]
+		[QuanoLix.AlfaDMemberAttribute("Product Version", "ProductVersion", ShowInExpand = true, EditInExpand = ExpandEditModes.Always, Description = "Provides information about the product version.")]
 		public string productVersion;
 
-        [AlfaDMemberAttribute("Configuration Name", "ConfigName", EditInExpand = ExpandEditModes.PropertyWindow, DesignEditorType = AlfaPropGridEditorTypes.TextBlob)]
+        [AlfaDMemberAttribute("Configuration Name", "ConfigName", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string configName;
 
-        [AlfaDMemberAttribute("Configuration Version", "ConfigVersion", EditInExpand = ExpandEditModes.PropertyWindow, DesignEditorType = AlfaPropGridEditorTypes.TextBlob)]
+        [AlfaDMemberAttribute("Configuration Version", "ConfigVersion", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string configVersion;
 
-		[AlfaDMemberAttribute("Database Platform Compatibility", "SqlStandard", EditInExpand = ExpandEditModes.Full)]
+		[AlfaDMemberAttribute("Database Platform Compatibility", "SqlStandard", EditInExpand = ExpandEditModes.Always)]
 		public SqlStandards sqlStandard;
 
-		[QuanoLix.AlfaDMemberAttribute("Product Web Link", "ProductWebLink", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.TextBlob)]
+		[QuanoLix.AlfaDMemberAttribute("Product Web Link", "ProductWebLink", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.TextEdit)]
 		public string productWebLink;
 
-        [QuanoLix.AlfaDMemberAttribute("Add Assembly via Path", "AssemblyAddFromPath", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.FileName, FileFilter = ".NET Assembly Files (*.dll)|*.dll", FileMustExist = true)]
+        [QuanoLix.AlfaDMemberAttribute("Add Assembly via Path", "AssemblyAddFromPath", ShowInExpand = false, DesignEditorType = QuanoLix.AlfaPropGridEditorTypes.SelectFile, FileFilter = ".NET Assembly Files (*.dll)|*.dll", FileMustExist = true)]
         public string assemblyAddFromPath;
 
-		[QuanoLix.AlfaDMemberAttribute("Solution Handler Assembly", "SolutionHandlerAssembly", ShowInExpand = false, DesignEditorType=AlfaPropGridEditorTypes.TextBlob)]
+		[QuanoLix.AlfaDMemberAttribute("Solution Handler Assembly", "SolutionHandlerAssembly", ShowInExpand = false, DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
 		public string solutionHandlerAssembly;
 
-		[QuanoLix.AlfaDMemberAttribute("Solution Handler Class", "SolutionHandlerClass", ShowInExpand = false, DesignEditorType=AlfaPropGridEditorTypes.TextBlob)]
+		[QuanoLix.AlfaDMemberAttribute("Solution Handler Class", "SolutionHandlerClass", ShowInExpand = false, DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
 		public string solutionHandlerClass;
 
 		/// <summary>

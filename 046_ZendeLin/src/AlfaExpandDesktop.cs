@@ -79,7 +79,7 @@ namespace ZendeLin
             aViewDef.Controls.Add(aContDef);
 
             // Create AlfaView
-            AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "expand_" + AlfaViewManager.GetRunTimeId());
+            AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "expand_" + AlfaViewManager.GetNextRuntimeID());
             // Init builds the controls from the definition. FindControlByName can only find them
             // after this call.
             aView.Init();
@@ -205,7 +205,7 @@ namespace ZendeLin
                 aContDef.Dock = "Fill";
 
                 // Create AlfaView
-                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "ClassDesigner_" + AlfaViewManager.GetRunTimeId());
+                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "ClassDesigner_" + AlfaViewManager.GetNextRuntimeID());
                 aView.Init();
 
                 // set control's presentation object = new designer presentation object
@@ -260,7 +260,7 @@ namespace ZendeLin
                 aContDef.Dock = "Fill";
 
                 // Create AlfaView
-                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "PMDesigner_" + AlfaViewManager.GetRunTimeId());
+                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "PMDesigner_" + AlfaViewManager.GetNextRuntimeID());
                 aView.Init();
 
                 // set control's presentation object = new designer presentation object
@@ -312,7 +312,7 @@ namespace ZendeLin
                 aContDef.Dock = "Fill";
 
                 // Create AlfaView
-                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "IconDesigner_" + AlfaViewManager.GetRunTimeId());
+                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "IconDesigner_" + AlfaViewManager.GetNextRuntimeID());
                 aView.Init();
 
                 // set control's presentation object = new designer presentation object
@@ -364,7 +364,7 @@ namespace ZendeLin
                 aContDef.Dock = "Fill";
 
                 // Create AlfaView
-                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "AdminDesigner_" + AlfaViewManager.GetRunTimeId());
+                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "AdminDesigner_" + AlfaViewManager.GetNextRuntimeID());
                 aView.Init();
 
                 // set control's presentation object = new designer presentation object
@@ -416,7 +416,7 @@ namespace ZendeLin
                 aContDef.Dock = "Fill";
 
                 // Create AlfaView
-                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "ADIFDesigner_" + AlfaViewManager.GetRunTimeId());
+                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "ADIFDesigner_" + AlfaViewManager.GetNextRuntimeID());
                 aView.Init();
 
                 // set control's presentation object = new designer presentation object
@@ -468,7 +468,7 @@ namespace ZendeLin
                 aContDef.Dock = "Fill";
 
                 // Create AlfaView
-                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "AEMFDesigner_" + AlfaViewManager.GetRunTimeId());
+                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "AEMFDesigner_" + AlfaViewManager.GetNextRuntimeID());
                 aView.Init();
 
                 // set control's presentation object = new designer presentation object
@@ -519,7 +519,7 @@ namespace ZendeLin
                 aContDef.Dock = "Fill";
 
                 // Create AlfaView
-                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "DataWorkbenchDesigner_" + AlfaViewManager.GetRunTimeId());
+                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "DataWorkbenchDesigner_" + AlfaViewManager.GetNextRuntimeID());
                 aView.Init();
 
                 // set control's presentation object = new designer presentation object
@@ -571,7 +571,7 @@ namespace ZendeLin
                 aContDef.Dock = "Fill";
 
                 // Create AlfaView
-                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "ReportDesigner_" + AlfaViewManager.GetRunTimeId());
+                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "ReportDesigner_" + AlfaViewManager.GetNextRuntimeID());
                 aView.Init();
 
                 // set control's presentation object = new designer presentation object
@@ -623,7 +623,7 @@ namespace ZendeLin
                 aContDef.Dock = "Fill";
 
                 // Create AlfaView
-                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "PublicationDesigner_" + AlfaViewManager.GetRunTimeId());
+                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "PublicationDesigner_" + AlfaViewManager.GetNextRuntimeID());
                 aView.Init();
 
                 // set control's presentation object = new designer presentation object
@@ -675,7 +675,7 @@ namespace ZendeLin
                 aContDef.Dock = "Fill";
 
                 // Create AlfaView
-                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "SurveyDesigner_" + AlfaViewManager.GetRunTimeId());
+                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "SurveyDesigner_" + AlfaViewManager.GetNextRuntimeID());
                 aView.Init();
 
                 // set control's presentation object = new designer presentation object
@@ -727,7 +727,7 @@ namespace ZendeLin
                 aContDef.Dock = "Fill";
 
                 // Create AlfaView
-                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "WorkflowDesigner_" + AlfaViewManager.GetRunTimeId());
+                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "WorkflowDesigner_" + AlfaViewManager.GetNextRuntimeID());
                 aView.Init();
 
                 // set control's presentation object = new designer presentation object
@@ -780,7 +780,7 @@ namespace ZendeLin
                 aContDef.Dock = "Fill";
 
                 // Create AlfaView
-                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "UtilDesigner" + AlfaViewManager.GetRunTimeId());
+                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "UtilDesigner" + AlfaViewManager.GetNextRuntimeID());
                 aView.Init();
 
                 // set control's presentation object = new designer presentation object
@@ -1067,7 +1067,7 @@ namespace ZendeLin
                 aContDef.Dock = "Fill";
 
                 // Create AlfaView
-                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "DMDesigner_" + AlfaViewManager.GetRunTimeId());
+                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "DMDesigner_" + AlfaViewManager.GetNextRuntimeID());
                 aView.Init();
 
                 // set control's presentation object = new designer presentation object
@@ -1119,7 +1119,7 @@ namespace ZendeLin
                 aContDef.Dock = "Fill";
 
                 // Create AlfaView
-                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "SystemAdministrator_" + AlfaViewManager.GetRunTimeId());
+                AlfaView aView = new AlfaView(anApp.ModelSource, aViewDef, "SystemAdministrator_" + AlfaViewManager.GetNextRuntimeID());
                 aView.Init();
 
                 // set control's presentation object = new designer presentation object

@@ -51,10 +51,10 @@ namespace ZendeLin
          ds.SelectionMode = DataSetSelMode.MultiSelect;   
 
          ds.Info = new AlfaDataSetInfo();
-         ds.AddColumn("Object", AlfaValueType.AlfaString, true);
-         ds.AddColumn("State", AlfaValueType.AlfaString, true);
-         ds.AddColumn("Comment", AlfaValueType.AlfaText, false);
-         if (bAddCheckbox) ds.AddColumn("Selected", AlfaValueType.AlfaBoolean, false);
+         ds.AddColumn("Object", AlfaValueType.String, true);
+         ds.AddColumn("State", AlfaValueType.String, true);
+         ds.AddColumn("Comment", AlfaValueType.Text, false);
+         if (bAddCheckbox) ds.AddColumn("Selected", AlfaValueType.Boolean, false);
          // Column info is looked up by column name, so the captions here must match the names
          // passed to AddColumn above.
          ds.Info.CreateColInfo(Tr.Translate("Object"), ds.GetColIndex("Object"), 100);

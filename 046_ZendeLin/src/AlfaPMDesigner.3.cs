@@ -13,9 +13,6 @@ namespace ZendeLin
 {
     public partial class AlfaPMDesigner : ExpandDesignerBase_OLD
     {
-        private AlfaExplNode editViewRoot;
-        private AlfaExplNode customEditorRoot;
-        private AlfaExplNode visualizationRoot;
 
         private void CmSetFromXmlTemplate(PresentationEvent ev)
         {

@@ -375,7 +375,7 @@ namespace ZendeLin
 
 				// Sending is refused only when both the user's email and the overridden sender
 				// option are empty.
-				if (String.IsNullOrEmpty(ms.User.EMail) && String.IsNullOrEmpty(EMailInfo.GetOverridenValue(emailInfo.EmailOptions, AlfaServerOptions_PropsToOverride.EMailOptions_FROM_EMAIL)))
+				if (String.IsNullOrEmpty(ms.User.EMail) && String.IsNullOrEmpty(EMailInfo.GetOverridenValue(emailInfo.EmailOptions, AlfaServerOptions_PropsToOverride.SystemMailAccount)))
 				{
 					throw new AlfaCoreException(Tr.Translate("To send the test email, the email of the current user cannot be empty."));
 				}

@@ -13,23 +13,23 @@ namespace ZendeLin
   [AlfaClassAttribute("AlfaDesignTemplate")]
   public class SecondaryViewDefTemplate
   {
-    [AlfaDMemberAttribute("Name", "Name", EditInExpand = ExpandEditModes.AllValues)]
+    [AlfaDMemberAttribute("Name", "Name", EditInExpand = ExpandEditModes.ReadOnly)]
     public string name;
-    [AlfaDMemberAttribute("Caption", "Caption", EditInExpand = ExpandEditModes.AllValues)]
+    [AlfaDMemberAttribute("Caption", "Caption", EditInExpand = ExpandEditModes.ReadOnly)]
     public string caption;
-    [AlfaDMemberAttribute("Role", "Role", EditInExpand = ExpandEditModes.AllValues)]
+    [AlfaDMemberAttribute("Role", "Role", EditInExpand = ExpandEditModes.ReadOnly)]
     public string role;
-    [AlfaDMemberAttribute("View Type", "ViewType", HasConverter = true, EditInExpand = ExpandEditModes.AllValues)]
+    [AlfaDMemberAttribute("View Type", "ViewType", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly)]
     public string type;
-    [AlfaDMemberAttribute("View Name", "ViewName", IsEditable = false, HasConverter = true, EditInExpand = ExpandEditModes.AllValues)]
+    [AlfaDMemberAttribute("View Name", "ViewName", IsEditable = false, HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly)]
     public string viewName;
-    [AlfaDMemberAttribute("Width", "Width", Group = "Window", EditInExpand = ExpandEditModes.AllValues)]
+    [AlfaDMemberAttribute("Width", "Width", Group = "Window", EditInExpand = ExpandEditModes.ReadOnly)]
     public string width;
-    [AlfaDMemberAttribute("Height", "Height", Group = "Window", EditInExpand = ExpandEditModes.AllValues)]
+    [AlfaDMemberAttribute("Height", "Height", Group = "Window", EditInExpand = ExpandEditModes.ReadOnly)]
     public string height;
-    [AlfaDMemberAttribute("Position", "Position", Group = "Window", EditInExpand = ExpandEditModes.AllValues)]
+    [AlfaDMemberAttribute("Position", "Position", Group = "Window", EditInExpand = ExpandEditModes.ReadOnly)]
     public string position;
-    [AlfaDMemberAttribute("Auto-Show", "AutoShow", Group = "Window", EditInExpand = ExpandEditModes.AllValues)]
+    [AlfaDMemberAttribute("Auto-Show", "AutoShow", Group = "Window", EditInExpand = ExpandEditModes.ReadOnly)]
     public string autoShow;
   }
 
@@ -111,14 +111,14 @@ namespace ZendeLin
         switch (md.Name)
         {
           case "ViewType":
-            vals.Add(AlfaViewType.Class.ToString());
+            vals.Add(AlfaViewType.ObjectView.ToString());
             vals.Add(AlfaViewType.Report.ToString());
             break;
           case "ViewName":
             switch (def.ViewType)
             {
               // Class views offer no names, so the list holds only the empty entry.
-              case AlfaViewType.Class:
+              case AlfaViewType.ObjectView:
                 break;
               case AlfaViewType.Report:
                 {

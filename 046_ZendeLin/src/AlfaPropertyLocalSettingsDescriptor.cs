@@ -12,29 +12,29 @@ namespace ZendeLin
   [AlfaClassAttribute("AlfaDesignTemplate")]
   public class AlfaPropertyLocalSettingsTemplate
   {
-    [AlfaDMemberAttribute("Caption", "Caption", EditInExpand = ExpandEditModes.AllValues, 
+    [AlfaDMemberAttribute("Caption", "Caption", EditInExpand = ExpandEditModes.ReadOnly, 
       Description = "Enter a name for the property. This is the default caption that is displayed in the solution interface. " +
       "If no caption is defined, the value defined for the Name attribute is used.")]
     public string caption;
 
-    [AlfaDMemberAttribute("Hint", "Hint", EditInExpand = ExpandEditModes.AllValues, DesignEditorType = AlfaPropGridEditorTypes.TextArea, 
+    [AlfaDMemberAttribute("Hint", "Hint", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, 
       Description = "Specifies the tooltip displayed for the property in the Attributes section of object views. A maximum of 600 characters is allowed." )]
     public string hint;
 
-    [AlfaDMemberAttribute("Enable for Data Capture Templates", "EnableForDataCaptureTemplates_DesignTime", EditInExpand = ExpandEditModes.AlwaysVisible, HasConverter = true)]
+    [AlfaDMemberAttribute("Enable for Data Capture Templates", "EnableForDataCaptureTemplates_DesignTime", EditInExpand = ExpandEditModes.Always, HasConverter = true)]
     public string bEnableForDataCaptureTemplates;
     [AlfaDMemberAttribute("Can Change Enable for Data Capture Templates", "CanEnableDataCaptureTemplates", ShowInExpand = false)]
     public bool bCanEnableForDataCaptureTemplates;
 
-    [AlfaDMemberAttribute("Can Have Rich Text Content", "HasRichText_DesignTime", EditInExpand = ExpandEditModes.AllValues, HasConverter = true, 
+    [AlfaDMemberAttribute("Can Have Rich Text Content", "HasRichText_DesignTime", EditInExpand = ExpandEditModes.ReadOnly, HasConverter = true, 
       Description = "For property type Text. Specifies if the property can have a formatted content.")]
     public bool HasRichText_DesignTime;
 
-    [AlfaDMemberAttribute("Access in User Interface", "AccessRight_DesignTime", EditInExpand = ExpandEditModes.AllValues, HasConverter = true, 
+    [AlfaDMemberAttribute("Access in User Interface", "AccessRight_DesignTime", EditInExpand = ExpandEditModes.ReadOnly, HasConverter = true, 
       Description = "Specify whether the property should be hidden in data workbenches (No Access), be visible but not editable (Read Access), or be editable (Write Access)")]
     public PropAccessRight accessRight;
 
-    [AlfaDMemberAttribute("Property Group", "Group", EditInExpand = ExpandEditModes.AllValues, DesignEditorType = AlfaPropGridEditorTypes.MultiSelectEditor,
+    [AlfaDMemberAttribute("Property Group", "Group", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.MultiSelection,
       Description = "Specify the property group which is intended to be shown on the attribute section of object details")]
     public AlfaStrArray group;
   }
@@ -75,7 +75,7 @@ namespace ZendeLin
           for (int i = 0; i < parts.Count; i++)
           {
             if (propGrps.Find(p => p.Name == parts[i]) == null)
-              throw new AlfaException(string.Format(Tr.Translate(AlfaError.AE_DESIGN_PROP_GROUP_NOT_FOUND), parts[i]));
+              throw new AlfaException(string.Format(Tr.Translate(AlfaError.MM_INVALID_PROPERTY_GROUP), parts[i]));
           }
           // Duplicates are dropped after validation, so "A,A" is stored as one entry.
           parts.RemoveDuplications();

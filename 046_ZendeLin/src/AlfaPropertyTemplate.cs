@@ -11,14 +11,14 @@ namespace ZendeLin
     [AlfaCore.AlfaClassAttribute("AlfaDesignTemplate")]
     public class AlfaPropertyTemplate
     {
-        [AlfaDMemberAttribute("Name", "Name", EditInExpand = ExpandEditModes.Full, Description = "Specifies a unique name for the property used in the solution configuration. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
+        [AlfaDMemberAttribute("Name", "Name", EditInExpand = ExpandEditModes.Always, Description = "Specifies a unique name for the property used in the solution configuration. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public string name;
 
         /// <summary>
         /// Upper casing is applied to input here, so the stored technical name is upper-case
         /// regardless of what is typed.
         /// </summary>
-        [AlfaDMemberAttribute("Tech Name", "TechName", IsReadOnly = false, EditInExpand = ExpandEditModes.Full, CharCasing=AlfaCharacterCasing.Upper, Description = "Specifies the technical name for the property that is used in the database table.")]
+        [AlfaDMemberAttribute("Tech Name", "TechName", IsReadOnly = false, EditInExpand = ExpandEditModes.Always, CharCasing=AlfaCharacterCasing.Upper, Description = "Specifies the technical name for the property that is used in the database table.")]
         public string techName;
 
         /// <summary>
@@ -32,27 +32,27 @@ namespace ZendeLin
         /// The grid reads the member name with its _DesignTime suffix, not PartialTechName.
         /// HasConverter means the value goes through a converter before it is shown or stored.
         /// </summary>
-        [AlfaDMemberAttribute("Partial Tech Name", "PartialTechName_DesignTime", IsReadOnly = false, EditInExpand = ExpandEditModes.Full, HasConverter = true, CharCasing = AlfaCharacterCasing.Upper, Description = "Specifies the technical name for the property that is used as a last part of the database view name.")]
+        [AlfaDMemberAttribute("Partial Tech Name", "PartialTechName_DesignTime", IsReadOnly = false, EditInExpand = ExpandEditModes.Always, HasConverter = true, CharCasing = AlfaCharacterCasing.Upper, Description = "Specifies the technical name for the property that is used as a last part of the database view name.")]
         public string partialTechName;
 
-        [AlfaDMemberAttribute("Caption", "Caption", EditInExpand = ExpandEditModes.Full, Description = "Enter a name for the property. This is the default caption that is displayed in the solution interface. If no caption is defined, the value defined for the Name attribute is used. This attribute can only be edited for a custom property.")]
+        [AlfaDMemberAttribute("Caption", "Caption", EditInExpand = ExpandEditModes.Always, Description = "Enter a name for the property. This is the default caption that is displayed in the solution interface. If no caption is defined, the value defined for the Name attribute is used. This attribute can only be edited for a custom property.")]
         public string caption;
 
         [AlfaDMemberAttribute("GUID", "Guid", IsReadOnly = true, Description = "For Briritor only. This attribute should not be edited.")]
         public string guid;
 
-        [AlfaDMemberAttribute("Alias", "Alias", EditInExpand = ExpandEditModes.ExpandOnly)]
+        [AlfaDMemberAttribute("Alias", "Alias", EditInExpand = ExpandEditModes.ReadOnly)]
         public string alias;
 
-        [AlfaDMemberAttribute("Comments", "Comment", EditInExpand = ExpandEditModes.Full, DesignEditorType = AlfaPropGridEditorTypes.TextBlob, Description = "Provides information about the property.")]
+        [AlfaDMemberAttribute("Comments", "Comment", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Provides information about the property.")]
         public string comment;
 
 
-        [AlfaDMemberAttribute("Validator Message", "ValidatorMessage", EditInExpand = ExpandEditModes.ExpandOnly, Group = "Validator Definition", DesignEditorType = AlfaPropGridEditorTypes.TextBlob, Description = "")]
+        [AlfaDMemberAttribute("Validator Message", "ValidatorMessage", EditInExpand = ExpandEditModes.ReadOnly, Group = "Validator Definition", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "")]
         public string validatorMessage;
 
 
-        [AlfaDMemberAttribute("Hint", "Hint", EditInExpand = ExpandEditModes.Full, DesignEditorType = AlfaPropGridEditorTypes.TextBlob, Description = "Specifies the tooltip displayed for the property in the Attributes section of object views. A maximum of 600 characters is allowed. Not valid for property type ReferenceArray.")]
+        [AlfaDMemberAttribute("Hint", "Hint", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Specifies the tooltip displayed for the property in the Attributes section of object views. A maximum of 600 characters is allowed. Not valid for property type ReferenceArray.")]
         public string hint;
 
 
@@ -64,32 +64,32 @@ namespace ZendeLin
         [AlfaDMemberAttribute("Property Type", "Type", ShowInExpand = false, Description = "Specifies the property type. This attribute should not be changed if values have already been defined for the property in the solution interface and saved to the database.")]
         public AlfaValueType type;
 
-        [AlfaDMemberAttribute("Property Type", "CustomValueType", EditInExpand = ExpandEditModes.Full, Description = "Specifies the property type. This attribute should not be changed if values have already been defined for the property in the solution interface and saved to the database.")]
+        [AlfaDMemberAttribute("Property Type", "CustomValueType", EditInExpand = ExpandEditModes.Always, Description = "Specifies the property type. This attribute should not be changed if values have already been defined for the property in the solution interface and saved to the database.")]
         public AlfaCustomValueType customValType;
 
-        [AlfaDMemberAttribute("Property Type", "CustomValueTypeCalculatedClassProperty", EditInExpand = ExpandEditModes.Full, Description = "Specifies the property type. This attribute should not be changed if values have already been defined for the property in the solution interface and saved to the database.")]
+        [AlfaDMemberAttribute("Property Type", "CustomValueTypeCalculatedClassProperty", EditInExpand = ExpandEditModes.Always, Description = "Specifies the property type. This attribute should not be changed if values have already been defined for the property in the solution interface and saved to the database.")]
         public AlfaCustomValueTypeCalculatedClassProperty customValTypeCalculatedClassProperty;
 
         /// <summary>
         /// Stored as a string array. ClassList is the editor that lets several target classes be
         /// selected.
         /// </summary>
-        [AlfaDMemberAttribute("Type Info", "TypeInfo", HasConverter = true, EditInExpand = ExpandEditModes.Full, DesignEditorType = AlfaPropGridEditorTypes.ClassList, Description = "Select the object classes that the reference should be made to.")]
+        [AlfaDMemberAttribute("Type Info", "TypeInfo", HasConverter = true, EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.MultiSelection, Description = "Select the object classes that the reference should be made to.")]
         public AlfaStrArray typeInfo;
 
-        [AlfaDMemberAttribute("Back Reference", "BackReference", HasConverter = true, EditInExpand = ExpandEditModes.Full, Description = "Specifies the property of the object class that is back-referenced in the query. Leave blank if both object classes in the relationship should not be queried.")]
+        [AlfaDMemberAttribute("Back Reference", "BackReference", HasConverter = true, EditInExpand = ExpandEditModes.Always, Description = "Specifies the property of the object class that is back-referenced in the query. Leave blank if both object classes in the relationship should not be queried.")]
         public string backReference;
 
-        [AlfaDMemberAttribute("Shadow Reference", "IsShadow", EditInExpand = ExpandEditModes.Full, Description = "")]
+        [AlfaDMemberAttribute("Shadow Reference", "IsShadow", EditInExpand = ExpandEditModes.Always, Description = "")]
         public bool bShadow;
 
-        [AlfaDMemberAttribute("Precision", "Precision", EditInExpand = ExpandEditModes.Full, Description = "Specifies the number of decimal places allowed after a comma/period for a property of type Real.")]
+        [AlfaDMemberAttribute("Precision", "Precision", EditInExpand = ExpandEditModes.Always, Description = "Specifies the number of decimal places allowed after a comma/period for a property of type Real.")]
         public int precision;
 
         [AlfaDMemberAttribute("Mandatory", "Mandatory", ShowInExpand = false, Description = "Specifies whether the property is mandatory. No enforcement mechanism is implemented if the property is undefined unless the property is included in a class key definition.")]
         public bool bMandatory;
 
-        [AlfaDMemberAttribute("Size", "Size", EditInExpand = ExpandEditModes.Full, Description = "Specifies a number between 1-1999 to set the maximum number of characters in the string. Strings with more than 600 characters might exceed the size restrictions of the database server that hosts the Briritor database. It is recommended to use properties of type Text whenever more than 600 characters are to be stored.")]
+        [AlfaDMemberAttribute("Size", "Size", EditInExpand = ExpandEditModes.Always, Description = "Specifies a number between 1-1999 to set the maximum number of characters in the string. Strings with more than 600 characters might exceed the size restrictions of the database server that hosts the Briritor database. It is recommended to use properties of type Text whenever more than 600 characters are to be stored.")]
         public int size;
 
 
@@ -108,29 +108,29 @@ namespace ZendeLin
         /// The class-level setting overrides this one, and the target class's selector is used when
         /// none is set here. IsEditable allows free text alongside any converter values.
         /// </summary>
-        [AlfaDMemberAttribute("Selector Definition", "Selector", EditInExpand = ExpandEditModes.ExpandOnly, Group = "Selector Configuration", IsEditable = true, HasConverter = true, Description = "Define the selector for users to specify the target object. The Selector Definition attribute defined on the property in class settings will override this attribute. If no selector is defined for the property, the selector specified for the target object class is used.")]
+        [AlfaDMemberAttribute("Selector Definition", "Selector", EditInExpand = ExpandEditModes.ReadOnly, Group = "Selector Configuration", IsEditable = true, HasConverter = true, Description = "Define the selector for users to specify the target object. The Selector Definition attribute defined on the property in class settings will override this attribute. If no selector is defined for the property, the selector specified for the target object class is used.")]
         public string selector;
 
-        [AlfaDMemberAttribute("Hide Selector", "HideSelector", EditInExpand = ExpandEditModes.ExpandOnly, Group = "Selector Configuration", Description = "If set to True, the selector will be hidden and the Advanced Search functionality will be  deactivated. The Hide Selector attribute defined on the property in class settings will override this attribute.")]
+        [AlfaDMemberAttribute("Hide Selector", "HideSelector", EditInExpand = ExpandEditModes.ReadOnly, Group = "Selector Configuration", Description = "If set to True, the selector will be hidden and the Advanced Search functionality will be  deactivated. The Hide Selector attribute defined on the property in class settings will override this attribute.")]
         public bool hideSelector;
 
-        [AlfaDMemberAttribute("Limit to Classes or Stereotypes", "SelectableClasses", EditInExpand = ExpandEditModes.PropertyWindow, Group = "Value Range Definition", Description = "Limit permitted values to the given classes or stereotypes.", DesignEditorType = AlfaPropGridEditorTypes.ClassStereotypeList)]
+        [AlfaDMemberAttribute("Limit to Classes or Stereotypes", "SelectableClasses", EditInExpand = ExpandEditModes.ReadOnly, Group = "Value Range Definition", Description = "Limit permitted values to the given classes or stereotypes.", DesignEditorType = AlfaPropGridEditorTypes.MultiSelection)]
         public AlfaStrArray SelectableClasses;
 
         /// <summary>
         /// IsEditable is false, so only values offered by the converter can be chosen.
         /// </summary>
-        [AlfaDMemberAttribute("Enumeration", "EnumInfo", Group = "Value Range Definition", EditInExpand = ExpandEditModes.Full, IsEditable = false, HasConverter = true, Description = "Specifies the enumeration associated with the property.")]
+        [AlfaDMemberAttribute("Enumeration", "EnumInfo", Group = "Value Range Definition", EditInExpand = ExpandEditModes.Always, IsEditable = false, HasConverter = true, Description = "Specifies the enumeration associated with the property.")]
         public string enumInfo;
 
-        [AlfaDMemberAttribute("Range as Native SQL Query", "RangeAsNativeQuery", Group = "Value Range Definition", DesignEditorType = AlfaPropGridEditorTypes.SqlTextBlob, IsEditable = true, ShowInExpand = true, EditInExpand = ExpandEditModes.ExpandOnly, Description = "Defines property values range as a native SQL query.")]
+        [AlfaDMemberAttribute("Range as Native SQL Query", "RangeAsNativeQuery", Group = "Value Range Definition", DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, IsEditable = true, ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "Defines property values range as a native SQL query.")]
         public string rangeAsNativeQuery;
 
-        [AlfaDMemberAttribute("Range as Briritor Query", "RangeAsBriritorQuery", Group = "Value Range Definition", DesignEditorType = AlfaPropGridEditorTypes.AQLTextBlob, IsEditable = true, IsReadOnly = false, ShowInExpand = true, EditInExpand = ExpandEditModes.ExpandOnly, Description = "Defines property values range as an AQL query.")]
+        [AlfaDMemberAttribute("Range as Briritor Query", "RangeAsBriritorQuery", Group = "Value Range Definition", DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, IsEditable = true, IsReadOnly = false, ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "Defines property values range as an AQL query.")]
         public string rangeAsAQLQuery;
 
 
-        [AlfaDMemberAttribute("Enable Depending Range Query", "EnableDependingRangeQuery", Group = "Value Range Definition", EditInExpand = ExpandEditModes.ExpandOnly, Description = "Enable Depending Range Query")]
+        [AlfaDMemberAttribute("Enable Depending Range Query", "EnableDependingRangeQuery", Group = "Value Range Definition", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enable Depending Range Query")]
         public string enableDependingRangeQuery;
 
 
@@ -139,13 +139,13 @@ namespace ZendeLin
         /// editor. The member name spelling "deafultValue" is bound by field name only, so renaming
         /// the field does not change the grid member.
         /// </summary>
-        [AlfaDMemberAttribute("Default Value", "DefaultValueString", EditInExpand = ExpandEditModes.ExpandOnly, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.Blob, Description = "Specifies the default value for the property. A default value is highly recommended for properties of type Boolean. An enumeration item must be specified if the Enum attribute is defined.")]
+        [AlfaDMemberAttribute("Default Value", "DefaultValueString", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Specifies the default value for the property. A default value is highly recommended for properties of type Boolean. An enumeration item must be specified if the Enum attribute is defined.")]
         public AlfaCore.AlfaValue deafultValue;
 
-        [AlfaDMemberAttribute("Integrity", "IsIntegrity", EditInExpand = ExpandEditModes.Full)]
+        [AlfaDMemberAttribute("Integrity", "IsIntegrity", EditInExpand = ExpandEditModes.Always)]
         public bool integrity;
 
-        [AlfaDMemberAttribute("Reference Support", "HasRefSupport", EditInExpand = ExpandEditModes.Full, Description = "Specifies whether the reference is represented by RELATIONS table entries (True) or if it is represented as a property of its own in the class table (False).")]
+        [AlfaDMemberAttribute("Reference Support", "HasRefSupport", EditInExpand = ExpandEditModes.Always, Description = "Specifies whether the reference is represented by RELATIONS table entries (True) or if it is represented as a property of its own in the class table (False).")]
         public bool refSupport;
 
         [AlfaDMemberAttribute("Persistent", "IsPersistent", ShowInExpand = false)]
@@ -161,34 +161,34 @@ namespace ZendeLin
         public bool isVisible;
 
 
-        [AlfaDMemberAttribute("Access in User Interface", "AccessRight", EditInExpand = ExpandEditModes.ExpandOnly, HasConverter = true, Description = "Specify whether the property should be hidden in data workbenches (No Access), be visible but not editable (Read Access), or be editable (Write Access)")]
+        [AlfaDMemberAttribute("Access in User Interface", "AccessRight", EditInExpand = ExpandEditModes.ReadOnly, HasConverter = true, Description = "Specify whether the property should be hidden in data workbenches (No Access), be visible but not editable (Read Access), or be editable (Write Access)")]
         public PropAccessRight accessRight;
 
-        [AlfaDMemberAttribute("Property Group", "Group", EditInExpand = ExpandEditModes.ExpandOnly, DesignEditorType = AlfaPropGridEditorTypes.ClassPropStaticContentTargetSelector, Description = "Specify the property group which is intended to be shown on the property section of class-based content area.")]
+        [AlfaDMemberAttribute("Property Group", "Group", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.AlfaObjRefEdit, Description = "Specify the property group which is intended to be shown on the property section of class-based content area.")]
         public QuanoLix.AlfaStrArray group;
 
 
-        [AlfaDMemberAttribute("Validator", "Validator", EditInExpand = ExpandEditModes.ExpandOnly, Group = "Validator Definition", Description = "Specifies a required format for input values as a regular expression according to Microsoft syntax conventions.")]
+        [AlfaDMemberAttribute("Validator", "Validator", EditInExpand = ExpandEditModes.ReadOnly, Group = "Validator Definition", Description = "Specifies a required format for input values as a regular expression according to Microsoft syntax conventions.")]
         public string validator;
 
 
-        [AlfaDMemberAttribute("Encrypted", "IsEncrypted", ShowInExpand = true, EditInExpand = ExpandEditModes.Full)]
+        [AlfaDMemberAttribute("Encrypted", "IsEncrypted", ShowInExpand = true, EditInExpand = ExpandEditModes.Always)]
         public bool isEncrypted;
 
-        [AlfaDMemberAttribute("Disable Mass Update", "IsMassUpdateDisabled", ShowInExpand = true, EditInExpand = ExpandEditModes.Full)]
+        [AlfaDMemberAttribute("Disable Mass Update", "IsMassUpdateDisabled", ShowInExpand = true, EditInExpand = ExpandEditModes.Always)]
         public bool disableMassUpdate;
 
-        [AlfaDMemberAttribute("Enable for Data Capture Templates", "EnableForDataCaptureTemplates", ShowInExpand = true, EditInExpand = ExpandEditModes.ExpandOnly, Description = "")]
+        [AlfaDMemberAttribute("Enable for Data Capture Templates", "EnableForDataCaptureTemplates", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public bool bEnableForDataCaptureTemplate;
 
         /// <summary>
         /// The int field type is only a placeholder. The DesignTemplate string ("type, assembly")
         /// points to another template whose members are shown as a nested section.
         /// </summary>
-        [AlfaDMemberAttribute("Local Settings", "PropertyLocalSettings_DesignTime", EditInExpand = ExpandEditModes.ExpandOnly, DesignTemplate="ZendeLin.AlfaPropertyLocalSettingsTemplate,ZendeLin", Description = "Contains information about the implementation.")]
+        [AlfaDMemberAttribute("Local Settings", "PropertyLocalSettings_DesignTime", EditInExpand = ExpandEditModes.ReadOnly, DesignTemplate="ZendeLin.AlfaPropertyLocalSettingsTemplate,ZendeLin", Description = "Contains information about the implementation.")]
         public int propLocalSettings;
 
-        [AlfaDMemberAttribute("Help File", "HelpFile", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextBlob, Description = "Specifies the HTML file for the context-sensitive help.")]
+        [AlfaDMemberAttribute("Help File", "HelpFile", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Specifies the HTML file for the context-sensitive help.")]
         public string helpFile;
 
 
@@ -202,30 +202,30 @@ namespace ZendeLin
         /// <summary>
         /// Same nested-template pattern as Local Settings: the int type is not what gets edited.
         /// </summary>
-        [AlfaDMemberAttribute("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ExpandOnly, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains technical information about the implementation.")]
+        [AlfaDMemberAttribute("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains technical information about the implementation.")]
         public int techInfo;
 
 
-        [AlfaDMemberAttribute("Enable Data Translation", "DataTranslation", ShowInExpand=true, EditInExpand = ExpandEditModes.Full, Description = "Specifies whether the property data is available for translation.")]
+        [AlfaDMemberAttribute("Enable Data Translation", "DataTranslation", ShowInExpand=true, EditInExpand = ExpandEditModes.Always, Description = "Specifies whether the property data is available for translation.")]
         public AlfaCore.AlfaProperty.DataTranslatableOption dataTranslation;
 
-        [AlfaDMemberAttribute("Translatable in Meta-Model Vocabulary", "TranslatableMM", ShowInExpand = true, EditInExpand = ExpandEditModes.Full, Description = "Specifies whether the property is available in the vocabulary for translation.")]
+        [AlfaDMemberAttribute("Translatable in Meta-Model Vocabulary", "TranslatableMM", ShowInExpand = true, EditInExpand = ExpandEditModes.Always, Description = "Specifies whether the property is available in the vocabulary for translation.")]
         public bool translatableMM;
 
-        [AlfaDMemberAttribute("Searchable", "Searchable", EditInExpand = ExpandEditModes.ExpandOnly, Description = "Specifies whether the property can be used in the search functionalities.")]
+        [AlfaDMemberAttribute("Searchable", "Searchable", EditInExpand = ExpandEditModes.ReadOnly, Description = "Specifies whether the property can be used in the search functionalities.")]
         public bool searchable;
 
-        [AlfaDMemberAttribute("Has Full-Text Search Support", "HasFullTextSearchSupport", EditInExpand = ExpandEditModes.ExpandOnly, ShowInExpand = false, Description = "For property types String and Text. Specifies whether the property will be used in the full-text search.")]
+        [AlfaDMemberAttribute("Has Full-Text Search Support", "HasFullTextSearchSupport", EditInExpand = ExpandEditModes.ReadOnly, ShowInExpand = false, Description = "For property types String and Text. Specifies whether the property will be used in the full-text search.")]
         public bool bHasMSSQLFullTextSearchSupport;
 
-        [AlfaDMemberAttribute("Can Have Rich Text Content", "HasRichText", EditInExpand = ExpandEditModes.ExpandOnly, Description = "For property type Text. Specifies if the property can have a formatted content.")]
+        [AlfaDMemberAttribute("Can Have Rich Text Content", "HasRichText", EditInExpand = ExpandEditModes.ReadOnly, Description = "For property type Text. Specifies if the property can have a formatted content.")]
         public bool IsRichText;
 
         /// <summary>
         /// The Custom editor type uses the EditorWin string ("type, assembly") to pick the editor
         /// window.
         /// </summary>
-        [AlfaDMemberAttribute("Calculation SQL Query", "CalculationSQLQuery", EditInExpand = ExpandEditModes.ExpandOnly, DesignEditorType = AlfaPropGridEditorTypes.Custom, EditorWin = "BellaTra.SqlTextEditorWithSqlValidation, BellaTra", IsEditable = true, Description = "SQL query for calculating the property value.")]
+        [AlfaDMemberAttribute("Calculation SQL Query", "CalculationSQLQuery", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.Custom, EditorWin = "BellaTra.SqlTextEditorWithSqlValidation, BellaTra", IsEditable = true, Description = "SQL query for calculating the property value.")]
         public string CalculationSQLQuery;
 
         /// <summary>

@@ -219,7 +219,7 @@ namespace ZendeLin
       }
       catch (Exception ex)
       {
-        LogHelper.WriteDebug(LogSubjects.MODEL, ex.Message, ex, false);
+        LogHelper.WriteDebug(LogSubjects.Model, ex.Message, ex, false);
       }
     }
 

@@ -39,22 +39,22 @@ namespace ZendeLin
             Description = "For Briritor only. This information should not be edited.")]
         public string parameters;
 
-        [AlfaDMember("Sub-Items", "Items", DesignEditorType = AlfaPropGridEditorTypes.Collection,
+        [AlfaDMember("Sub-Items", "Items", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit,
             Description = "Specifies the sequence of the menu items displayed in the solution interface.")]
         public ProfileMenuItemArray items;
 
-        [AlfaDMember("Icon", "Icon", EditInExpand = ExpandEditModes.ExpandMember,
-            DesignEditorType = AlfaPropGridEditorTypes.DataStorage,
+        [AlfaDMember("Icon", "Icon", EditInExpand = ExpandEditModes.ReadOnly,
+            DesignEditorType = AlfaPropGridEditorTypes.AlfaObjRefEdit,
             Description = "Specifies the icon for the menu item.")]
         public string icon;
 
-        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ExpandMember,
+        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly,
             DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
             Description = "For Briritor only. This information should not be edited.", Group = "Expert")]
         public int techInfo;
 
         [AlfaDMember("Visibility Conditions", "VisibilityConditions", Group = "Conditions",
-            DesignEditorType = AlfaPropGridEditorTypes.ConnectedItemsCollection, Description = "")]
+            DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "")]
         public ExecutionObjectUseArray VisibilityConditions;
     }
 
@@ -110,7 +110,7 @@ namespace ZendeLin
             // Designer targets are offered by their descriptions, so a matching description is
             // converted back to the enum name before it is stored. A value that matches no
             // description is stored as given.
-            if (md.Name == "Target" && menuItem.TargetType == AlfaViewType.Designer)
+            if (md.Name == "Target" && menuItem.TargetType == AlfaViewType.DesignerView)
             {
                 foreach (Designers d in Enum.GetValues(typeof(Designers)))
                     if (d.GetDescription() == aVal as string)
@@ -153,7 +153,7 @@ namespace ZendeLin
             if (menuItem != null && pd.Name == "Target")
             {
                 object des;
-                if (menuItem.TargetType == AlfaViewType.Designer && StringExtensions.IsDefined(menuItem.Target) && 
+                if (menuItem.TargetType == AlfaViewType.DesignerView && StringExtensions.IsDefined(menuItem.Target) && 
                     Enum.TryParse(typeof(Designers), menuItem.Target, out des))
                 {
                     displayVal = ((Designers)des).GetDescription();
@@ -180,7 +180,7 @@ namespace ZendeLin
                 AlfaStrArray targets = new AlfaStrArray();
                 switch (menuItem.TargetType)
                 {
-                    case AlfaViewType.r3_Function:
+                    case AlfaViewType.BusinessFunction:
                         foreach (AlfaBFunction bf in ms.ViewManager.BusinessFunctions)
                             targets.Add(bf.Name);
                         break;
@@ -192,17 +192,17 @@ namespace ZendeLin
                         foreach (DataWorkbenchDef wb in ms.DataWorkbenchManager.DataWorkbenches)
                             targets.Add(wb.Name);
                         break;
-                    case AlfaViewType.Class:
+                    case AlfaViewType.ObjectView:
                         // Only views without base classes are offered as class targets.
                         foreach (AlfaViewDef view in ms.ViewManager.Views.Where(vitm => !vitm.BaseClasses.Any()))
                             targets.Add(view.Name);
                         break;
                     case AlfaViewType.Guide:
-                    case AlfaViewType.PresentationTemplate:
+                    case AlfaViewType.GuidePageView:
                         foreach (AlfaObjectViewDef view in ms.ViewManager.ObjectViews)
                             targets.Add(view.Name);
                         break;
-                    case AlfaViewType.Designer:
+                    case AlfaViewType.DesignerView:
                         // The designer list comes ready-made and skips the sort and the blank
                         // entry below.
                         return new TypeConverter.StandardValuesCollection(menuItem.GetTargetDesigner_Design());
@@ -262,7 +262,7 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class AlfaUserProfileTemplate
     {
-        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.ExpandMember,
+        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.ReadOnly,
             Description =
                 "Specifies a unique name for the user profile. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public string name;
@@ -271,86 +271,86 @@ namespace ZendeLin
             Description = "Specifies whether the user profile is activated.")]
         public bool bActive;
 
-        [AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.ExpandMember,
-            DesignEditorType = AlfaPropGridEditorTypes.LongString)]
+        [AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.ReadOnly,
+            DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string description;
 
         [AlfaDMember("Standard Context-Sensitive Help Index", "HelpIndex",
-            EditInExpand = ExpandEditModes.ExpandMember, Group = "Custom Help")]
+            EditInExpand = ExpandEditModes.ReadOnly, Group = "Custom Help")]
         public int helpIndex;
 
         [AlfaDMember("Custom Context-Sensitive Help URL", "CustomHelpIndex",
-            EditInExpand = ExpandEditModes.ExpandMember, Group = "Custom Help")]
+            EditInExpand = ExpandEditModes.ReadOnly, Group = "Custom Help")]
         public int customHelpIndex;
 
-        [AlfaDMember("Automated Assistant URL", "AutomatedHelpIndex", EditInExpand = ExpandEditModes.ExpandMember, Group = "Custom Help",
+        [AlfaDMember("Automated Assistant URL", "AutomatedHelpIndex", EditInExpand = ExpandEditModes.ReadOnly, Group = "Custom Help",
             Description = "Enter an external URL to configure the automated online Help for the object. For example http://urlname/main.html.")]
         public int automatedHelpIndex;
 
         [AlfaDMember("Automated Assistant Enabled", "AutomatedHelpEnabled", ShowInExpand = true,
-            EditInExpand = ExpandEditModes.ExpandMember, Group = "Custom Help",
+            EditInExpand = ExpandEditModes.ReadOnly, Group = "Custom Help",
             Description = "Activates the automated help functionality for the user profile.")]
         public bool bAutomatedHelpEnabled;
 
         [AlfaDMember("Enable Feedback for View", "EnableCheckFeedbackSameObject", ShowInExpand = true,
-            EditInExpand = ExpandEditModes.ExpandMember,
+            EditInExpand = ExpandEditModes.ReadOnly,
             Description = "Activates the functionality to check the feedback submitted for view for the user profile.")]
         public bool bEnableCheckFeedbackSameObject;
 
-        [AlfaDMember("Enable FAQ Bot", "HelpBotEnabled", ShowInExpand = true, EditInExpand = ExpandEditModes.ExpandMember,
+        [AlfaDMember("Enable FAQ Bot", "HelpBotEnabled", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly,
             Description = "Activates the user's FAQ Bot functionality for the user profile.")]
         public bool bHelpBotEnabled;
 
-        [AlfaDMember("Enable Feedback Bot", "FeedbackBotEnabled", ShowInExpand = true, EditInExpand = ExpandEditModes.ExpandMember,
+        [AlfaDMember("Enable Feedback Bot", "FeedbackBotEnabled", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly,
             Description = "Activates the Feedback Bot functionality for the user profile.")]
         public bool bFaqBotEnabled;
 
         [AlfaDMember("Standard Context-Sensitive Help Visible", "StandardHelpVisible",
-            EditInExpand = ExpandEditModes.ExpandMember, Group = "Custom Help")]
+            EditInExpand = ExpandEditModes.ReadOnly, Group = "Custom Help")]
         public bool standardHelpVisible;
 
-        [AlfaDMember("Type", "Type", EditInExpand = ExpandEditModes.ExpandMember,
+        [AlfaDMember("Type", "Type", EditInExpand = ExpandEditModes.ReadOnly,
             Description = "Specifies the access permissions for the user profile.")]
         public string type;
 
         [AlfaDMember("User Activity Type", "UserActivityType", ShowInExpand = false, IsEditable = false, IsReadOnly = true)]
         public FunctionUsageType uaType;
 
-        [AlfaDMember("Device Type", "ApplicableType", EditInExpand = ExpandEditModes.ExpandMember)]
+        [AlfaDMember("Device Type", "ApplicableType", EditInExpand = ExpandEditModes.ReadOnly)]
         public AlfaUserProfile.ApplicableTypes appType;
 
         /// <summary>
         /// True may be set only when the type is ReadOnly.
         /// </summary>
-        [AlfaDMember("Use for Anonymous Users", "Anonymous", EditInExpand = ExpandEditModes.ExpandMember,
+        [AlfaDMember("Use for Anonymous Users", "Anonymous", EditInExpand = ExpandEditModes.ReadOnly,
             Description =
                 "Specifies the user profile as the default profile for anonymous users to access the solution with. The value True can only be set if the Type attribute is set to ReadOnly.")]
         public bool bAnonymous;
 
         [AlfaDMember("View Scheme", "ViewScheme", HasConverter = true,
-            EditInExpand = ExpandEditModes.ExpandMember, IsEditable = false,
+            EditInExpand = ExpandEditModes.ReadOnly, IsEditable = false,
             Description = "Specifies the view scheme assigned to the user profile.")]
         public string viewScheme;
 
         [AlfaDMember("Guide Page", "GuidePage", HasConverter = true,
-            EditInExpand = ExpandEditModes.ExpandMember,
+            EditInExpand = ExpandEditModes.ReadOnly,
             Description = "Specifies the navigation page that should be implemented as the solution start page.")]
         public string guidePage;
 
         /// <summary>
         /// The menu items are shown only while the guide page is empty.
         /// </summary>
-        [AlfaDMember("Menu Items", "MenuItems", EditInExpand = ExpandEditModes.ExpandMember,
-            DesignEditorType = AlfaPropGridEditorTypes.Collection,
+        [AlfaDMember("Menu Items", "MenuItems", EditInExpand = ExpandEditModes.ReadOnly,
+            DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit,
             Description =
                 "Specifies the sequence of the menu items in the menu bar of the solution interface. The menu items will be only shown if the Guide Page attribute is empty.")]
         public ProfileMenuItemArray menuItems;
 
-        [AlfaDMember("Classes for New-Menu", "NewMenuClasses", EditInExpand = ExpandEditModes.ExpandMember,
-            DesignEditorType = AlfaPropGridEditorTypes.GenericViewPicker, Description = "")]
+        [AlfaDMember("Classes for New-Menu", "NewMenuClasses", EditInExpand = ExpandEditModes.ReadOnly,
+            DesignEditorType = AlfaPropGridEditorTypes.ViewSourceEdit, Description = "")]
         public AlfaStrArray newMenuClasses;
 
-        [AlfaDMember("Workflow Template", "Workflow", HasConverter = true, EditInExpand = ExpandEditModes.ExpandMember,
+        [AlfaDMember("Workflow Template", "Workflow", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly,
             Description = "Specifies the workflow template for the self administration capability.")]
         public string workflow;
 
@@ -365,13 +365,13 @@ namespace ZendeLin
         public bool bExpand;
 
         [AlfaDMember("GUI Scheme", "GuiSchemeName", IsEditable = false, HasConverter = true, 
-            EditInExpand = ExpandEditModes.ExpandMember,
+            EditInExpand = ExpandEditModes.ReadOnly,
             Description =
                 "Specifies the GUI scheme implemented for the user profile. The default GUI scheme will be used if no GUI scheme is specified.")]
         public string reportName;
 
         [AlfaDMember("Allowed Guide Views", "AllowedGuideViews", IsEditable = false,
-            DesignEditorType = AlfaPropGridEditorTypes.ViewPicker,
+            DesignEditorType = AlfaPropGridEditorTypes.ViewSourceEdit,
             Description = "Specify guide views the user is allowed to navigate to.")]
         public AlfaStrArray allowedGuideViews;
 
@@ -385,7 +385,7 @@ namespace ZendeLin
             Description = "Specify the custom explorer to use for the user's workflow activities. Leave this field blank to use the standard functionality.")]
         public string WfActivitiesExplorer;
 
-        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Special,
+        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly,
             DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
             Description = "For Briritor only. This information should not be edited.", Group = "Expert")]
         public int techInfo;

@@ -236,7 +236,7 @@ namespace ZendeLin
             AlfaControlDef parentCDef = viewDef.FindParentControl(cDef);
             // UseHeightAsMaxHeight applies only to an Attributes GroupBox in a wizard-mode view.
             // The GroupBox case further down hides AutoSize while it is set.
-            SetMemberVisible("UseHeightAsMaxHeight", viewDef.ObjectViewMode == ObjectViewMode.Wizard && cDef.Type=="GroupBox" && cDef.SubType=="Attributes");
+            SetMemberVisible("UseHeightAsMaxHeight", viewDef.ObjectViewMode == ObjectViewMode.GuidedDataView && cDef.Type=="GroupBox" && cDef.SubType=="Attributes");
             SetMemberVisible("IgnoreGUISchemeCommonContainerSkin", cDef.Type == "FlowPanel" || cDef.Type == "TableLayoutPanel");
 
             bool tableLayoutChild = false;
@@ -432,19 +432,19 @@ namespace ZendeLin
                     {
                         if (cDef.SubType.Equals("Icon"))
                         {
-                            pictureMemberDescriptor.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.PropGridPictureEditor;
+                            pictureMemberDescriptor.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Icon;
                         }
                         if (cDef.SubType.Equals("IconLarge"))
                         {
-                            pictureMemberDescriptor.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.PropGridPictureEditorLarge;
+                            pictureMemberDescriptor.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.LargeIcon;
                         }
                         if (cDef.SubType.Equals("IconFree"))
                         {
-                            pictureMemberDescriptor.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.PropGridFreePictureEditor;
+                            pictureMemberDescriptor.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.SelectFreeIconDlg;
                         }
                         if (cDef.SubType.Equals("SVGImage"))
                         {
-                            pictureMemberDescriptor.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.PropGridSvgImageEditor;
+                            pictureMemberDescriptor.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.SelectSvgImagesDlg;
                         }
                     }
                     SetMemberVisible("Source", true);
@@ -604,11 +604,11 @@ namespace ZendeLin
                     }
                     if (cDef.Type.Equals("Edit"))
                     {
-                        if (cDef.ValueType == AlfaValueType.Character || cDef.ValueType == AlfaValueType.Hyperlink)
+                        if (cDef.ValueType == AlfaValueType.CharString || cDef.ValueType == AlfaValueType.Url)
                         {
                             SetMemberVisible("AllowWildCard", true);
                         }
-                        if( cDef.ValueType == AlfaValueType.Character )
+                        if( cDef.ValueType == AlfaValueType.CharString )
                         {
                             // Look-ahead typing is offered only for character Edit controls
                             // outside popup dialogs and popup editors.
@@ -695,9 +695,9 @@ namespace ZendeLin
                     SetMemberVisible("PresenceCondition", true);
 					SetMemberVisible("RoleType", true);
 
-                    if (cDef.ValueType == AlfaValueType.Unassigned)
+                    if (cDef.ValueType == AlfaValueType.Unknown)
                     {
-                        cDef.ValueType = AlfaValueType.Object;
+                        cDef.ValueType = AlfaValueType.Reference;
                     }
                     break;
                 case "TimePicker":

@@ -21,22 +21,22 @@ namespace ZendeLin
     /// spaces or special characters. Nothing in this class enforces that; the rule lives with
     /// whatever consumes the template.
     /// </summary>
-    [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.View, Description = "Enter a technical name for the interface control. This name must be unique for the custom editor. The name may not contain spaces or special characters. A unique default name is automatically generated.")]
+    [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.None, Description = "Enter a technical name for the interface control. This name must be unique for the custom editor. The name may not contain spaces or special characters. A unique default name is automatically generated.")]
     public string name;
-    [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.View, DesignEditorType = AlfaPropGridEditorTypes.HTML, Description = "Enter the caption to display in the custom editor for the selected interface control. The caption is typically the same as the name of the associated custom property.")]
+    [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter the caption to display in the custom editor for the selected interface control. The caption is typically the same as the name of the associated custom property.")]
     public string aText;
-    [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.View, DesignEditorType = AlfaPropGridEditorTypes.HTML, Description = "Enter text providing the user with information about how to define the interface control. The Help text will be available in the user interface.")]
+    [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter text providing the user with information about how to define the interface control. The Help text will be available in the user interface.")]
     public string hint;
-    [AlfaDMember("Validator Message", "ValidatorMessage", Group = "Validator Definition", EditInExpand = ExpandEditModes.View, DesignEditorType = AlfaPropGridEditorTypes.HTML, Description = "")]
+    [AlfaDMember("Validator Message", "ValidatorMessage", Group = "Validator Definition", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "")]
     public string validatorMessage;
-    [AlfaDMember("Placeholder", "Placeholder", EditInExpand = ExpandEditModes.View, Description = "Enter the text that will show as a placeholder in empty interface controls.")]
+    [AlfaDMember("Placeholder", "Placeholder", EditInExpand = ExpandEditModes.None, Description = "Enter the text that will show as a placeholder in empty interface controls.")]
     public string placeholder;
     /// <summary>
     /// The caption "Placeholder" appears twice. This member differs from the plain one only in its
     /// attribute name and its HTML editor. The second attribute argument is what tells them apart,
     /// so it must stay distinct.
     /// </summary>
-    [AlfaDMember("Placeholder", "PlaceholderMemo", EditInExpand = ExpandEditModes.View, DesignEditorType = AlfaPropGridEditorTypes.HTML, Description = "Enter the text that will show as a placeholder in empty interface controls.")]
+    [AlfaDMember("Placeholder", "PlaceholderMemo", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter the text that will show as a placeholder in empty interface controls.")]
     public string placeholderMemo;
     /// <summary>
     /// Marked IsReadOnly, so the grid shows the control type but does not offer it for editing.
@@ -48,56 +48,56 @@ namespace ZendeLin
     /// description ties the Enum and SqlEnum choices to the kind of Property selected and to a
     /// query in Range.
     /// </summary>
-    [AlfaDMember("Sub-Type", "SubType", HasConverter = true, EditInExpand = ExpandEditModes.View, Description = "Select the type of values associated with the custom property defined in the Property attribute to determine the values that should be listed in, for example, a multi-select list box.  If the Property attribute is an enumeration, select Enum or if the Property attribute is a reference array, select SqlEnum. You may be required to enter a query in the Range property to determine the values to display in the multi-select list box.")]
+    [AlfaDMember("Sub-Type", "SubType", HasConverter = true, EditInExpand = ExpandEditModes.None, Description = "Select the type of values associated with the custom property defined in the Property attribute to determine the values that should be listed in, for example, a multi-select list box.  If the Property attribute is an enumeration, select Enum or if the Property attribute is a reference array, select SqlEnum. You may be required to enter a query in the Range property to determine the values to display in the multi-select list box.")]
     public string subType;
-    [AlfaDMember("Rich Text", "IsRichTextCapable", EditInExpand = ExpandEditModes.View, Description = "Set True if you want the control to contain a formatted text.")]
+    [AlfaDMember("Rich Text", "IsRichTextCapable", EditInExpand = ExpandEditModes.None, Description = "Set True if you want the control to contain a formatted text.")]
     public string IsRichTextCapable;
     [AlfaDMember("Dock", "Dock", HasConverter = true, Description = "Define the position of the selected interface control. Select None if the interface control should be manually positioned in the custom editor.")]
     public string dock;
-    [AlfaDMember("Property", "PropertyName", HasConverter = true, EditInExpand = ExpandEditModes.View, Description = "Select the custom property for which values can be defined in the selected interface control. You must ensure that the Property Type attribute of the custom property corresponds to the interface control. For example, a check box control will only function with a property that is of the property type Boolean (yes/no value).")]
+    [AlfaDMember("Property", "PropertyName", HasConverter = true, EditInExpand = ExpandEditModes.None, Description = "Select the custom property for which values can be defined in the selected interface control. You must ensure that the Property Type attribute of the custom property corresponds to the interface control. For example, a check box control will only function with a property that is of the property type Boolean (yes/no value).")]
     public string propName;
     /// <summary>
     /// The base object can be given three ways: as a query with the query editor, as native SQL, or
     /// as plain text holding either. All three are IsEditable. Which one wins when several are set
     /// is not decided here.
     /// </summary>
-    [AlfaDMember("Base Object via Briritor Query", "BaseObjectAlfaSql_Design", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.AlfaQuery, Description = "Specifies the Briritor query to change the base object for the interface control in the object cockpit.")]
+    [AlfaDMember("Base Object via Briritor Query", "BaseObjectAlfaSql_Design", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, Description = "Specifies the Briritor query to change the base object for the interface control in the object cockpit.")]
     public string baseObjQuery;
-    [AlfaDMember("Base Object via SQL Query", "BaseObjectNativeSql_Design", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.NativeQuery, Description = "Specifies the native SQL query to change the base object for the interface control in the object cockpit.")]
+    [AlfaDMember("Base Object via SQL Query", "BaseObjectNativeSql_Design", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, Description = "Specifies the native SQL query to change the base object for the interface control in the object cockpit.")]
     public string nativeObjQuery;
-    [AlfaDMember("Base Object via Query as Text", "BaseObjectQuery", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.HTML, Description = "Specifies the Briritor query or native SQL query to change the base object for the interface control in the object cockpit.")]
+    [AlfaDMember("Base Object via Query as Text", "BaseObjectQuery", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Specifies the Briritor query or native SQL query to change the base object for the interface control in the object cockpit.")]
     public string baseObjQueryAsText;
     /// <summary>
     /// ValueType is the only setting typed as AlfaValueType rather than a string, so the grid edits
     /// it through that type.
     /// </summary>
-    [AlfaDMember("Value Type", "ValueType", EditInExpand = ExpandEditModes.View)]
+    [AlfaDMember("Value Type", "ValueType", EditInExpand = ExpandEditModes.None)]
     public AlfaValueType valueType;
-    [AlfaDMember("Parameter", "Parameters", EditInExpand = ExpandEditModes.View, DesignEditorType = AlfaPropGridEditorTypes.HTML, Description = "This attribute should not be edited.")]
+    [AlfaDMember("Parameter", "Parameters", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "This attribute should not be edited.")]
     public string parameters;
-    [AlfaDMember("XML Definition", "XmlDef", EditInExpand = ExpandEditModes.View, DesignEditorType = AlfaPropGridEditorTypes.HTML, Description = "Displays the XML definition for the selected object.")]
+    [AlfaDMember("XML Definition", "XmlDef", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Displays the XML definition for the selected object.")]
     public string xmlDef;
-    [AlfaDMember("Image Properties", "ImageProperties", EditInExpand = ExpandEditModes.View, DesignEditorType = AlfaPropGridEditorTypes.PropertySelection, Description = "Select the attributes to display for the values listed in, for example, a multi-select list box. Define the sequence of the attributes using the Up/Down button in the editor.")]
+    [AlfaDMember("Image Properties", "ImageProperties", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.MultiSelection, Description = "Select the attributes to display for the values listed in, for example, a multi-select list box. Define the sequence of the attributes using the Up/Down button in the editor.")]
     public string imageProps;
-    [AlfaDMember("Sort Properties", "SortProperties", EditInExpand = ExpandEditModes.View, DesignEditorType = AlfaPropGridEditorTypes.PropertySelection, Description = "Select the attributes to sort the values listed in, for example, a multi-select list box. The result is first sorted based on the first criteria. All rows having an equal value are then sorted according to the second criteria, and so on. Define the sequence of the attributes using the Up/Down button in the editor.")]
+    [AlfaDMember("Sort Properties", "SortProperties", EditInExpand = ExpandEditModes.None, DesignEditorType = AlfaPropGridEditorTypes.MultiSelection, Description = "Select the attributes to sort the values listed in, for example, a multi-select list box. The result is first sorted based on the first criteria. All rows having an equal value are then sorted according to the second criteria, and so on. Define the sequence of the attributes using the Up/Down button in the editor.")]
     public string sortProps;
 
-    [AlfaDMember("Object Selector", "ObjectSelector", HasConverter = true, EditInExpand = ExpandEditModes.View, Description = "Enter the technical name of the object selector to implement for the EditSearch interface control. Please open a ticket in the Empower eService for the specification of the relevant selector.")]
+    [AlfaDMember("Object Selector", "ObjectSelector", HasConverter = true, EditInExpand = ExpandEditModes.None, Description = "Enter the technical name of the object selector to implement for the EditSearch interface control. Please open a ticket in the Empower eService for the specification of the relevant selector.")]
     public string objectSelector;
-    [AlfaDMember("Selected Class", "SelectedClass", HasConverter = true, EditInExpand = ExpandEditModes.View, Description = "")]
+    [AlfaDMember("Selected Class", "SelectedClass", HasConverter = true, EditInExpand = ExpandEditModes.None, Description = "")]
     public string selectedClass;
     /// <summary>
     /// Left, Top, Width and Height are whole pixels measured from the editor's upper-left corner.
     /// For example, Left 10, Top 20, Width 200 and Height 24 place a 200×24 control 10 pixels right
     /// of and 20 pixels below that corner.
     /// </summary>
-    [AlfaDMember("Left", "Left", Group = "Coordinates", EditInExpand = ExpandEditModes.View, Description = "Enter an integer to define the coordinates of placement and size for the interface control in pixel. The placement is determined from the left upper corner of the custom editor.")]
+    [AlfaDMember("Left", "Left", Group = "Coordinates", EditInExpand = ExpandEditModes.None, Description = "Enter an integer to define the coordinates of placement and size for the interface control in pixel. The placement is determined from the left upper corner of the custom editor.")]
     public int left;
-    [AlfaDMember("Top", "Top", Group = "Coordinates", EditInExpand = ExpandEditModes.View, Description = "Enter an integer to define the coordinates of placement and size for the interface control in pixel. The placement is determined from the left upper corner of the custom editor.")]
+    [AlfaDMember("Top", "Top", Group = "Coordinates", EditInExpand = ExpandEditModes.None, Description = "Enter an integer to define the coordinates of placement and size for the interface control in pixel. The placement is determined from the left upper corner of the custom editor.")]
     public int top;
-    [AlfaDMember("Width", "Width", Group = "Coordinates", EditInExpand = ExpandEditModes.View, Description = "Enter an integer to define the coordinates of placement and size for the interface control in pixel. The placement is determined from the left upper corner of the custom editor.")]
+    [AlfaDMember("Width", "Width", Group = "Coordinates", EditInExpand = ExpandEditModes.None, Description = "Enter an integer to define the coordinates of placement and size for the interface control in pixel. The placement is determined from the left upper corner of the custom editor.")]
     public int width;
-    [AlfaDMember("Height", "Height", Group = "Coordinates", EditInExpand = ExpandEditModes.View, Description = "Enter an integer to define the coordinates of placement and size for the interface control in pixel. The placement is determined from the left upper corner of the custom editor.")]
+    [AlfaDMember("Height", "Height", Group = "Coordinates", EditInExpand = ExpandEditModes.None, Description = "Enter an integer to define the coordinates of placement and size for the interface control in pixel. The placement is determined from the left upper corner of the custom editor.")]
     public int height;
     [AlfaDMember("Item Min. Width", "MinItemWidth", Group = "Coordinates")]
     public int minItemHeight;
@@ -107,38 +107,38 @@ namespace ZendeLin
     /// The description says the tab order is set through a separate menu command, not by typing
     /// this value.
     /// </summary>
-    [AlfaDMember("Tab Index", "TabIndex", EditInExpand = ExpandEditModes.View, Description = "Displays the position in the sequence of the interface controls when the user uses TAB key to move through the custom editor. The order must be defined via the menu option Format > Define Tab Order.")]
+    [AlfaDMember("Tab Index", "TabIndex", EditInExpand = ExpandEditModes.None, Description = "Displays the position in the sequence of the interface controls when the user uses TAB key to move through the custom editor. The order must be defined via the menu option Format > Define Tab Order.")]
     public int tabIndex;
-    [AlfaDMember("Standard Context-Sensitive Help Index", "HelpIndex", EditInExpand = ExpandEditModes.View, Description = "This attribute should not be edited.")]
+    [AlfaDMember("Standard Context-Sensitive Help Index", "HelpIndex", EditInExpand = ExpandEditModes.None, Description = "This attribute should not be edited.")]
     public string helpIndex;
-    [AlfaDMember("Automated Assistant URL", "AutomatedHelpIndex", EditInExpand = ExpandEditModes.View, Description = "Enter an external URL to configure the automated online Help for the object. For example http://urlname/main.html.")]
+    [AlfaDMember("Automated Assistant URL", "AutomatedHelpIndex", EditInExpand = ExpandEditModes.None, Description = "Enter an external URL to configure the automated online Help for the object. For example http://urlname/main.html.")]
     public string automatedHelpIndex;
-    [AlfaDMember("Default Button", "DefaultButton", EditInExpand = ExpandEditModes.View)]
+    [AlfaDMember("Default Button", "DefaultButton", EditInExpand = ExpandEditModes.None)]
     public bool bDefBtn;
-    [AlfaDMember("Collapsible", "Collapsable", EditInExpand = ExpandEditModes.View)]
+    [AlfaDMember("Collapsible", "Collapsable", EditInExpand = ExpandEditModes.None)]
     public bool bCollapsable;
-    [AlfaDMember("Expanded", "IsExpanded", EditInExpand = ExpandEditModes.View)]
+    [AlfaDMember("Expanded", "IsExpanded", EditInExpand = ExpandEditModes.None)]
     public bool bExpanded;
-    [AlfaDMember("Has Clear Button", "HasClearButton", EditInExpand = ExpandEditModes.View)]
+    [AlfaDMember("Has Clear Button", "HasClearButton", EditInExpand = ExpandEditModes.None)]
     public bool bClearButton;
     /// <summary>
     /// This member uses ShowInExpand instead of EditInExpand, unlike most of its neighbours.
     /// </summary>
     [AlfaDMember("Has Export Menu Bar", "HasExportMenuBar", ShowInExpand = true)]
     public bool HasExportMenuBar;
-    [AlfaDMember("Summary Relevant", "SummaryRelevant", EditInExpand = ExpandEditModes.View, Description = "Defines if the control is used when composing view summary.")]
+    [AlfaDMember("Summary Relevant", "SummaryRelevant", EditInExpand = ExpandEditModes.None, Description = "Defines if the control is used when composing view summary.")]
     public bool bSummaryRelevant;
-    [AlfaDMember("Enable LookAhead Typing", "EnableLookAheadTyping", EditInExpand = ExpandEditModes.View, Description = "If set to False, lookahead typing cannot be used.")]
+    [AlfaDMember("Enable LookAhead Typing", "EnableLookAheadTyping", EditInExpand = ExpandEditModes.None, Description = "If set to False, lookahead typing cannot be used.")]
     public bool bEnableLookAheadTyping;
 
-    [AlfaDMember("Allow Clear Value", "AllowClearValue", EditInExpand = ExpandEditModes.View, Description = "Defines if the control can be cleared if the user clicks 'Clear' button.")]
+    [AlfaDMember("Allow Clear Value", "AllowClearValue", EditInExpand = ExpandEditModes.None, Description = "Defines if the control can be cleared if the user clicks 'Clear' button.")]
     public bool bAllowClearValue;
 
     /// <summary>
     /// Per its description, True greys the background and overrides any Background Color that was
     /// set.
     /// </summary>
-    [AlfaDMember("Read-Only", "ReadOnly", EditInExpand = ExpandEditModes.View, Description = "Select True if the custom property should not be editable. The background color will be changed to grey and will override any other value defined for the Background Color attribute. Select False if the custom property should be editable.")]
+    [AlfaDMember("Read-Only", "ReadOnly", EditInExpand = ExpandEditModes.None, Description = "Select True if the custom property should not be editable. The background color will be changed to grey and will override any other value defined for the Background Color attribute. Select False if the custom property should be editable.")]
     public bool bReadOnly;
     [AlfaDMember("Multi-Select", "MultiSelect", ShowInExpand = false)]
     public bool bMultiSelect;
@@ -149,9 +149,9 @@ namespace ZendeLin
     /// single string, so several masters are allowed. The OnMasterPropertyValueChanged event below
     /// is the matching handler hook.
     /// </summary>
-    [AlfaDMember("Master Controls", "MasterNames", DesignEditorType = AlfaPropGridEditorTypes.PropertySelection, Description ="Defines names of master controls.")]
+    [AlfaDMember("Master Controls", "MasterNames", DesignEditorType = AlfaPropGridEditorTypes.MultiSelection, Description ="Defines names of master controls.")]
     public AlfaStrArray masters;
-    [AlfaDMember("Submit", "Submit", EditInExpand = ExpandEditModes.View)]
+    [AlfaDMember("Submit", "Submit", EditInExpand = ExpandEditModes.None)]
     public bool bSubmit;
     [AlfaDMember("Set Default Position", "DefaultSubmitButtonPosition", ShowInExpand = false, Group = "Subview")]
     public bool bDefaultSubmitButtonPosition;
@@ -159,7 +159,7 @@ namespace ZendeLin
     /// Per its description, this refreshes when any control with Submit set to True changes value,
     /// not only a specific master.
     /// </summary>
-    [AlfaDMember("Refresh on Submit", "RefreshOnSubmit", EditInExpand = ExpandEditModes.View, Description = "Set to True if the interface control should be refreshed when the value for any of the interface controls with Submit = True is changed.")]
+    [AlfaDMember("Refresh on Submit", "RefreshOnSubmit", EditInExpand = ExpandEditModes.None, Description = "Set to True if the interface control should be refreshed when the value for any of the interface controls with Submit = True is changed.")]
     public bool bRefereshOnSubmit;
     [AlfaDMember("Visible", "Visible", Description = "This attribute should not be edited.")]
     public bool bVisible;
@@ -167,19 +167,19 @@ namespace ZendeLin
     /// Visibility conditions are an array of execution-object uses. Read-only and presence take a
     /// single AlfaExecObjectUsage each.
     /// </summary>
-    [AlfaDMember("Visibility Conditions", "VisibilityConditions", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.VisibilityExecObjectUse, Description = "")]
+    [AlfaDMember("Visibility Conditions", "VisibilityConditions", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.ActionsUseEditor, Description = "")]
     public ExecutionObjectUseArray VisibilityConditions;
-    [AlfaDMember("Read-Only Condition", "ReadOnlyCondition", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.ExecObject, Description = "")]
+    [AlfaDMember("Read-Only Condition", "ReadOnlyCondition", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.ActionsUseEditor, Description = "")]
     public AlfaExecObjectUsage ReadOnlyCondition;
-    [AlfaDMember("Presence Condition", "PresenceCondition", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.ExecObject, Description = "")]
+    [AlfaDMember("Presence Condition", "PresenceCondition", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.ActionsUseEditor, Description = "")]
     public AlfaExecObjectUsage PresenceCondition;
-    [AlfaDMember("Source", "Source", DesignEditorType = AlfaPropGridEditorTypes.SourceObject, Description = "Defines source view, report or presentation object for the control.")]
+    [AlfaDMember("Source", "Source", DesignEditorType = AlfaPropGridEditorTypes.AlfaObjRefEdit, Description = "Defines source view, report or presentation object for the control.")]
     public string source;
     /// <summary>
     /// Per-language HTML goes inside tags named by a numeric language code, one pair of tags per
     /// language, following the example in the description.
     /// </summary>
-    [AlfaDMember("HTML Source", "HtmlSource", DesignEditorType = AlfaPropGridEditorTypes.HTML, Description = "Enter text and URL as HTML code to display formatted text or enter a fully-specified path to a document located in the Document Manager. If you require the HTML description in additional languages, each language text must be entered in the following tags: <1033>ENGLISH</1033> or <1031>DEUTSCH</1031>" )]
+    [AlfaDMember("HTML Source", "HtmlSource", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter text and URL as HTML code to display formatted text or enter a fully-specified path to a document located in the Document Manager. If you require the HTML description in additional languages, each language text must be entered in the following tags: <1033>ENGLISH</1033> or <1031>DEUTSCH</1031>" )]
     public string htmlSource;
 
     [AlfaDMember("Inline Edit", "InlineEdit", Description = "This attribute should not be edited.")]
@@ -202,15 +202,15 @@ namespace ZendeLin
     /// objects. For StringEnum it holds a comma-separated list, for example "Low,Medium,High" gives
     /// three choices.
     /// </summary>
-    [AlfaDMember("Range", "Range", DesignEditorType = AlfaPropGridEditorTypes.HTML, Description = "If the property SubType of the interface control is set to SqlEnum and the interface control allows objects referenced by a property of the type Reference or Reference Array to be selected, define an Briritor query to refine the field content. If the property SubType of the interface control is set to StringEnum, enter a comma-separated list of selectable strings.")]
+    [AlfaDMember("Range", "Range", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "If the property SubType of the interface control is set to SqlEnum and the interface control allows objects referenced by a property of the type Reference or Reference Array to be selected, define an Briritor query to refine the field content. If the property SubType of the interface control is set to StringEnum, enter a comma-separated list of selectable strings.")]
     public string range;
     /// <summary>
     /// These two members hold the range as a query or as native SQL through dedicated editors.
     /// Range itself holds free HTML text.
     /// </summary>
-    [AlfaDMember("Range as Briritor Query", "RangeAsAQLQuery", DesignEditorType = AlfaPropGridEditorTypes.AlfaQuery, Description = "Define an Briritor query for the field content.")]
+    [AlfaDMember("Range as Briritor Query", "RangeAsAQLQuery", DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, Description = "Define an Briritor query for the field content.")]
     public string rangeAsAQLQuery;
-    [AlfaDMember("Range as Native SQL Query", "RangeAsNativeQuery", DesignEditorType = AlfaPropGridEditorTypes.NativeQuery, Description = "Define an native SQL query for the field content.")]
+    [AlfaDMember("Range as Native SQL Query", "RangeAsNativeQuery", DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, Description = "Define an native SQL query for the field content.")]
     public string rangeAsNativeQuery;
     /// <summary>
     /// IsEditable is false while HasConverter is true: the value is chosen from the converter's
@@ -221,7 +221,7 @@ namespace ZendeLin
     /// <summary>
     /// Applies to StringEnum range values; False keeps them from being translated.
     /// </summary>
-    [AlfaDMember("Range Values Translatable", "RangeValuesTranslatable", EditInExpand = ExpandEditModes.View, Description = "Select False if the StringEnum range values defined are not translatable.")]
+    [AlfaDMember("Range Values Translatable", "RangeValuesTranslatable", EditInExpand = ExpandEditModes.None, Description = "Select False if the StringEnum range values defined are not translatable.")]
     public bool rangeValuesTranslatable;
     [AlfaDMember("Validator", "Validator", Group = "Validator Definition", Description = "This attribute should not be edited.")]
     public string formatString;
@@ -245,11 +245,11 @@ namespace ZendeLin
     public AlfaAccessibility accessibility;
     [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
     public Visibility visibility;
-    [AlfaDMember("Icon", "Picture", Group = "Graphic", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.PictureName, Description = "This attribute should not be edited.")]
+    [AlfaDMember("Icon", "Picture", Group = "Graphic", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.Icon, Description = "This attribute should not be edited.")]
     public string picture;
-    [AlfaDMember("Visibility Rules", "VisibilityRules", Group = "Rules", DesignEditorType = AlfaPropGridEditorTypes.PropertySelection, Description = "Select the visibility rules that should be used to determine the visibility of this tabbed page in the editor.")]
+    [AlfaDMember("Visibility Rules", "VisibilityRules", Group = "Rules", DesignEditorType = AlfaPropGridEditorTypes.MultiSelection, Description = "Select the visibility rules that should be used to determine the visibility of this tabbed page in the editor.")]
     public string visibilityRules;
-    [AlfaDMember("Java Script", "JavaScript", DesignEditorType = AlfaPropGridEditorTypes.HTML)]
+    [AlfaDMember("Java Script", "JavaScript", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
     public string javaScript;
     /// <summary>
     /// A real-number factor where 1 means unscaled. For example, 0.9 shows the view at 90% and 1.5
@@ -260,7 +260,7 @@ namespace ZendeLin
     [AlfaDMember("Has Caption Frame", "HasCaptionFrame", Description = "For internal use only")]
     public bool bHasCaptionFrame;
 
-    [AlfaDMember("Custom Attribute", "CustomAttribute", DesignEditorType = AlfaPropGridEditorTypes.HTML, Description = "For controls of the type combo-box or checked combo-box, the content of the combo-box may depend on another attribute. For example, if the release status definition of a project is dependent on the project stereotype definition, enter the name of the stereotype to fill the control with the available release status definitions. Or, if the lifecycle status definition is dependent on the object class configuration, enter the name of the object class to fill the control with the class’ configured lifecycle status definitions.")]
+    [AlfaDMember("Custom Attribute", "CustomAttribute", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "For controls of the type combo-box or checked combo-box, the content of the combo-box may depend on another attribute. For example, if the release status definition of a project is dependent on the project stereotype definition, enter the name of the stereotype to fill the control with the available release status definitions. Or, if the lifecycle status definition is dependent on the object class configuration, enter the name of the object class to fill the control with the class’ configured lifecycle status definitions.")]
     public string customAttribute;
     /// <summary>
     /// Six members share the caption "Value Definition". Each has its own attribute name and its
@@ -286,7 +286,7 @@ namespace ZendeLin
     /// Padding is set through its own template and uses EditInExpand Modify, unlike most members
     /// here, which use View.
     /// </summary>
-    [AlfaDMember("Test Padding", "Padding", EditInExpand = ExpandEditModes.Modify, DesignTemplate = "ZendeLin.PaddingTemplate,ZendeLin")]
+    [AlfaDMember("Test Padding", "Padding", EditInExpand = ExpandEditModes.Always, DesignTemplate = "ZendeLin.PaddingTemplate,ZendeLin")]
     public int padding;
     [AlfaDMember("Use Style", "UseStyle", Description = "Defines if the control style should be used.")]
     public bool bUseStyle;
@@ -300,7 +300,7 @@ namespace ZendeLin
     /// Also EditInExpand Modify, and both editable and converter-backed, so a value can be picked
     /// from the list or entered directly.
     /// </summary>
-    [AlfaDMember("Role Type", "RoleType", IsEditable = true, HasConverter = true, EditInExpand = ExpandEditModes.Modify, Description = "Select a Role Type for the Role Editor Control.")]
+    [AlfaDMember("Role Type", "RoleType", IsEditable = true, HasConverter = true, EditInExpand = ExpandEditModes.Always, Description = "Select a Role Type for the Role Editor Control.")]
     public string roleType;
     /// <summary>
     /// This and the following members up to LinksMouseHoverStyle share the "Guide View Relevant

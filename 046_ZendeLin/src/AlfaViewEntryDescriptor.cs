@@ -204,7 +204,7 @@ namespace ZendeLin
                     AlfaStrArray parts = new AlfaStrArray(propGrpsAsStr, ",");
                     for (int i = 0; i < parts.Count; i++)
                     {
-                        if (PropGrps.Find(p => p.Name == parts[i]) == null) throw new AlfaException(String.Format(Tr.Translate(AlfaError.ALFA_VIEW_ENTRY_UNKNOWN_PROPERTY_GROUP), parts[i]));
+                        if (PropGrps.Find(p => p.Name == parts[i]) == null) throw new AlfaException(String.Format(Tr.Translate(AlfaError.MM_INVALID_PROPERTY_GROUP), parts[i]));
                     }
                     parts.RemoveDuplications();
                     aVal = parts;

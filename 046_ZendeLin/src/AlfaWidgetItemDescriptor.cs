@@ -116,26 +116,26 @@ namespace ZendeLin
 			else
 			{
 				SetMemberVisible(_propertiesHiddenForGroupItem, true);
-				SetMemberVisible("AqlValue_Design", item.Type == AlfaWidgetItemType.Aql);
-				SetMemberVisible("SqlValue_Design", item.Type == AlfaWidgetItemType.Sql);
-				SetMemberVisible("ClassName", item.Type == AlfaWidgetItemType.Property);
+				SetMemberVisible("AqlValue_Design", item.Type == AlfaWidgetItemType.AQL);
+				SetMemberVisible("SqlValue_Design", item.Type == AlfaWidgetItemType.SQL);
+				SetMemberVisible("ClassName", item.Type == AlfaWidgetItemType.ClassProperty);
 				// PropertyName is offered only after a class is chosen, because its list comes
 				// from that class.
-				var isPropertyName = item.Type == AlfaWidgetItemType.Property && !string.IsNullOrWhiteSpace(item.ClassName);
+				var isPropertyName = item.Type == AlfaWidgetItemType.ClassProperty && !string.IsNullOrWhiteSpace(item.ClassName);
 				SetMemberVisible("PropertyName", isPropertyName);
 
 				var isBinaryMapping = item.MappingType == AlfaWidgetItemMappingType.Diagram;
-				SetMemberVisible("Value", !isBinaryMapping && item.Type == AlfaWidgetItemType.Value);
+				SetMemberVisible("Value", !isBinaryMapping && item.Type == AlfaWidgetItemType.Common);
 
-				var isIndicatorSemanticValue = item.Type == AlfaWidgetItemType.Property &&
+				var isIndicatorSemanticValue = item.Type == AlfaWidgetItemType.ClassProperty &&
 											   "Indicator".Equals(item.ClassName) &&
 											   "SemanticValue".Equals(item.PropertyName) &&
 											   _uiThemeRelatedMappingTypes.Contains(item.MappingType);
 				SetMemberVisible("UIItem_DesignTime",
-								 (!isBinaryMapping && item.Type == AlfaWidgetItemType.Value) ||
+								 (!isBinaryMapping && item.Type == AlfaWidgetItemType.Common) ||
 								 isIndicatorSemanticValue);
 
-				bool iconMapping = isBinaryMapping && (item.Type == AlfaWidgetItemType.Value);
+				bool iconMapping = isBinaryMapping && (item.Type == AlfaWidgetItemType.Common);
 				this.SetMemberVisible("Icon_Design", iconMapping);
 
 				bool colorMapping = item.MappingType == AlfaWidgetItemMappingType.Color;

@@ -28,7 +28,7 @@ namespace ZendeLin
         {
             AlfaIconType.System.ToString(),
             AlfaIconType.Format.ToString(),
-            AlfaIconType.Custom.ToString()
+            AlfaIconType.UserIcon.ToString()
         };
 
         public override bool HasMemberCollection(AlfaMemberDescriptor md)
@@ -98,12 +98,12 @@ namespace ZendeLin
 			switch (def.IconType)
             {
                 case AlfaIconType.Format:
-                    iconNameMember.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Format;
+                    iconNameMember.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.None;
                     break;
                 case AlfaIconType.System:
-                    iconNameMember.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.SysDefIcon;
+                    iconNameMember.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Icon;
                     break;
-                case AlfaIconType.Custom:
+                case AlfaIconType.UserIcon:
                     iconNameMember.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Icon;
                     break;
             }

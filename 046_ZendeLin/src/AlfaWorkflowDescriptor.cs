@@ -298,7 +298,7 @@ namespace ZendeLin
                             AlfaPropertyGroup p = pga.Find(x => x.Name == parts[i]);
                             if (p == null)
                             {
-                                throw new AlfaException(String.Format(Tr.Translate((AlfaError.PropertyGroupIsNotDefined)), parts[i]));
+                                throw new AlfaException(String.Format(Tr.Translate((AlfaError.MM_INVALID_PROPERTY_GROUP)), parts[i]));
                             }
                         }
                         // Duplicates are removed only after all names were validated.

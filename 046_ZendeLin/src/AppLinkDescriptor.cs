@@ -116,7 +116,7 @@ namespace ZendeLin
                 {
                     // A null type is treated as BUSINESS_FUNCTION, so clearing the type on a
                     // business-function link changes nothing.
-                    GPAppLinkType lType = aVal == null ? GPAppLinkType.BUSINESS_FUNCTION : (GPAppLinkType)aVal;
+                    GPAppLinkType lType = aVal == null ? GPAppLinkType.BusinessFunction : (GPAppLinkType)aVal;
                     if (lType != gpNode.AppLinkType)
                     {
                         gpNode.BusinessFunction = "";
@@ -199,7 +199,7 @@ namespace ZendeLin
 				{
 					// VIEW links offer only views visible to all, while the other types
 					// (STARTVIEW) offer the start views of the main design-time project.
-					if (gpNode.AppLinkType == GPAppLinkType.VIEW)
+					if (gpNode.AppLinkType == GPAppLinkType.GuideView)
 					{
 						for (int i = 0; i < designer.ModelSource.ViewManager.Views.Count; i++)
 						{
@@ -258,21 +258,21 @@ namespace ZendeLin
 
             GPAppLink gpNode = (GPAppLink)baseObject;
             lP = (AlfaObjPropDescriptor)Members.Find("BusinessFunction", false);
-            lP.Visible = linkType == GPAppLinkType.BUSINESS_FUNCTION;
+            lP.Visible = linkType == GPAppLinkType.BusinessFunction;
             lP = (AlfaObjPropDescriptor)Members.Find("Report", false);
-            lP.Visible = linkType == GPAppLinkType.REPORT;
+            lP.Visible = linkType == GPAppLinkType.Report;
             lP = (AlfaObjPropDescriptor)Members.Find("GraphicView", false);
             // One GraphicView field serves both VIEW and STARTVIEW links.
-            lP.Visible = linkType == GPAppLinkType.VIEW || linkType == GPAppLinkType.STARTVIEW;
+            lP.Visible = linkType == GPAppLinkType.GuideView || linkType == GPAppLinkType.StartView;
             lP = (AlfaObjPropDescriptor)Members.Find("ObjectView", false);
-            lP.Visible = linkType == GPAppLinkType.OBJECT_VIEW;
+            lP.Visible = linkType == GPAppLinkType.ObjectView;
             lP = (AlfaObjPropDescriptor)Members.Find("DataWorkbench", false);
-            lP.Visible = linkType == GPAppLinkType.DATA_WORKBENCH;
+            lP.Visible = linkType == GPAppLinkType.DataWorkbench;
             lP = (AlfaObjPropDescriptor)Members.Find("BaseRef", false);
-            lP.Visible = linkType == GPAppLinkType.OBJECT_VIEW || linkType == GPAppLinkType.OBJECT_VIEW;
+            lP.Visible = linkType == GPAppLinkType.ObjectView || linkType == GPAppLinkType.ObjectView;
             lP = (AlfaObjPropDescriptor)Members.Find("Arguments", false);
             // Start views and data workbenches take no arguments, so the field is hidden for them.
-            lP.Visible = linkType != GPAppLinkType.STARTVIEW && linkType != GPAppLinkType.DATA_WORKBENCH;
+            lP.Visible = linkType != GPAppLinkType.StartView && linkType != GPAppLinkType.DataWorkbench;
         }
     }
 }

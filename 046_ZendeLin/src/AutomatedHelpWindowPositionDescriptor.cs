@@ -10,12 +10,12 @@ namespace ZendeLin
 	[AlfaCore.AlfaClass("AlfaDesignTemplate")]
 	public class AutomatedHelpWindowPositionTemplate
 	{
-		[AlfaDMember("Window Position", "WindowPos", EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		[AlfaDMember("Window Position", "WindowPos", EditInExpand = ExpandEditModes.None)]
 		public String windowPos;
-		[AlfaDMember("Width", "Width", EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT,
+		[AlfaDMember("Width", "Width", EditInExpand = ExpandEditModes.None,
 			Description = "Window Width in Percentage of Browser's Window Width")]
 		public String width;
-		[AlfaDMember("Height", "Height", EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT,
+		[AlfaDMember("Height", "Height", EditInExpand = ExpandEditModes.None,
 			Description = "Window Height in Persent of the Browser's Window Height.")]
 		public String height;
 	}

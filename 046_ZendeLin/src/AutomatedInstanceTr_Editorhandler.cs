@@ -88,7 +88,7 @@ namespace ZendeLin
         			AlfaProperty prop = instance.Class.GlobalProperties.Find(property);
         			// Rich text (E_TXT) uses the text-block controls; every other type uses the
         			// single-line string controls, which are widened and stacked below.
-        			if (prop.Type == AlfaValueType.E_TXT)
+        			if (prop.Type == AlfaValueType.Text)
                     {
 						if (editTextCtrl != null)
                         {
@@ -226,7 +226,7 @@ namespace ZendeLin
 					// MaxLength is limited only for STR properties, to the property size.
 					if (textControl != null)
 					{
-						if ((prop != null) && (prop.Type == AlfaValueType.STR))
+						if ((prop != null) && (prop.Type == AlfaValueType.String))
 						{
 							textControl.MaxLength = prop.Size;
 						}
@@ -234,7 +234,7 @@ namespace ZendeLin
 					}
 					if (textTrControl != null)
 					{ 
-						if ((prop != null) && (prop.Type == AlfaValueType.STR))
+						if ((prop != null) && (prop.Type == AlfaValueType.String))
 						{
 							textTrControl.MaxLength = prop.Size;
 						}
@@ -244,7 +244,7 @@ namespace ZendeLin
 					}
 					if (textOriControl != null)
 					{
-						if ((prop != null) && (prop.Type == AlfaValueType.STR))
+						if ((prop != null) && (prop.Type == AlfaValueType.String))
 						{
 							textOriControl.MaxLength = prop.Size;
 						}
@@ -254,7 +254,7 @@ namespace ZendeLin
 			}
 			catch (Exception er)
 			{
-				 aView.ErrorState.Set(er, AppError.ERROR);
+				 aView.ErrorState.Set(er, AppError.Error);
 			}
 		}
 
@@ -298,10 +298,10 @@ namespace ZendeLin
 							
 							AlfaTranslationManager mng = new AlfaTranslationManager(Cntx.ModelSource);
 							
-							string trType = AlfaTranslationManager.AlfaTranslatableTextTypes.TEXT.ToString();
+							string trType = AlfaTranslationManager.AlfaTranslatableTextTypes.PlainText.ToString();
 							if (bIsRichText)
 							{
-								trType = AlfaTranslationManager.AlfaTranslatableTextTypes.E_TEXT.ToString();
+								trType = AlfaTranslationManager.AlfaTranslatableTextTypes.RichText.ToString();
 							}
 							
 							// Set the given primary value to all refreshed instances, including the instance itself
@@ -323,7 +323,7 @@ namespace ZendeLin
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ERROR);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

@@ -124,7 +124,7 @@ namespace ZendeLin
             // refreshed, so the grid never shows fields for the old type.
             if (md.Name == "AppLinkType")
             {
-               GPAppLinkType type = aVal == null ? GPAppLinkType.glkBusinessFunction : (GPAppLinkType)aVal;
+               GPAppLinkType type = aVal == null ? GPAppLinkType.BusinessFunction : (GPAppLinkType)aVal;
                if (type != link.AppLinkType)
                {
                   link.Arguments = "";
@@ -231,7 +231,7 @@ namespace ZendeLin
                // Under the graphic view type this list shows public views; under any other type,
                // which in practice means start page, it shows the start views of the main
                // design-time project.
-               if (topitem.AppLinkType == GPAppLinkType.glkGView)
+               if (topitem.AppLinkType == GPAppLinkType.GraphicView)
                {
                   for (int i = 0; i < designer.ModelSource.ViewManager.Views.Count; i++)
                   {
@@ -332,7 +332,7 @@ namespace ZendeLin
 
                md = (AlfaMemberDescriptor)Members.Find("Arguments", false);
                // Start pages and data workbenches take no arguments.
-               md.Visible = type != GPAppLinkType.glkStartPage && type != GPAppLinkType.glkDataWorkbench;
+               md.Visible = type != GPAppLinkType.StartView && type != GPAppLinkType.DataWorkbench;
 
                // enableOthers is always true here, so this loop only turns these fields back on.
                for (int i = 0; i < Members.Count; i++)
@@ -358,23 +358,23 @@ namespace ZendeLin
                }
 
                md = (AlfaMemberDescriptor)Members.Find("BusinessFunction", false);
-               md.Visible = type == GPAppLinkType.glkBusinessFunction;
+               md.Visible = type == GPAppLinkType.BusinessFunction;
 
                md = (AlfaMemberDescriptor)Members.Find("Report", false);
-               md.Visible = type == GPAppLinkType.glkReport;
+               md.Visible = type == GPAppLinkType.Report;
 
                md = (AlfaMemberDescriptor)Members.Find("GraphicView", false);
                // Start pages reuse the GraphicView field.
-               md.Visible = type == GPAppLinkType.glkGView || type == GPAppLinkType.glkStartPage;
+               md.Visible = type == GPAppLinkType.GraphicView || type == GPAppLinkType.StartView;
 
                md = (AlfaMemberDescriptor)Members.Find("DataWorkbench", false);
-               md.Visible = type == GPAppLinkType.glkDataWorkbench;
+               md.Visible = type == GPAppLinkType.DataWorkbench;
 
                md = (AlfaMemberDescriptor)Members.Find("ObjectView", false);
-               md.Visible = type == GPAppLinkType.glkObjectView;
+               md.Visible = type == GPAppLinkType.ObjectView;
 
                md = (AlfaMemberDescriptor)Members.Find("BaseRef", false);
-               md.Visible = type == GPAppLinkType.glkObjectView || type == GPAppLinkType.glkObjectView;
+               md.Visible = type == GPAppLinkType.ObjectView || type == GPAppLinkType.ObjectView;
 
             }
             else

@@ -136,7 +136,7 @@ namespace ZendeLin
             res.Add(AlfaViewType.ObjectView.GetDescription());
             res.Add(AlfaViewType.ReportView.GetDescription());
             res.Add(AlfaViewType.DataWorkbench.GetDescription());
-            res.Add(AlfaViewType.BusinessFunctionView.GetDescription());
+            res.Add(AlfaViewType.BusinessFunction.GetDescription());
             res.Add(AlfaViewType.ActionView.GetDescription());
             res.Sort();
             return new StandardValuesCollection(res);
@@ -172,7 +172,7 @@ namespace ZendeLin
                     res.Add(dataWorkbench.Name);
                 }
                 break;
-                case AlfaViewType.BusinessFunctionView:
+                case AlfaViewType.BusinessFunction:
                 foreach(AlfaBFunction function in ms.ViewManager.BusinessFunctions)
                 {
                     res.Add(function.Name);
@@ -181,7 +181,7 @@ namespace ZendeLin
                 // Action views and object view workspaces both draw their targets from the object
                 // view definitions.
                 case AlfaViewType.ActionView:
-                case AlfaViewType.ObjectViewWorkspace:
+                case AlfaViewType.WorkSpaceView:
                 foreach(AlfaObjectViewDef objectView in ms.ViewManager.ObjectViews)
                 {
                     res.Add(objectView.Name);

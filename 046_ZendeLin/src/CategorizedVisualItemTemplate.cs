@@ -14,22 +14,22 @@ namespace ZendeLin
         /// <summary>
         /// Template for categorized visual items; most fields stay shown in expand mode.
         /// </summary>
-        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.AlwaysShow,
+        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Always,
             Description = "Enter a technical name for the categorized visual item. Special characters are not allowed.")]
         public string name;
 
-        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.AlwaysShow)]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Always)]
         public string caption;
 
-        [AlfaDMember("Description", "Comment", EditInExpand = ExpandEditModes.AlwaysShow,
+        [AlfaDMember("Description", "Comment", EditInExpand = ExpandEditModes.Always,
             Description = "Enter text in order to provide information about the categorized visual item.")]
         public string comment;
 
-        [AlfaDMember("Image", "Image", EditInExpand = ExpandEditModes.AlwaysShow,
-            Description = "The image for the Categorized Visual Item.", DesignEditorType = AlfaPropGridEditorTypes.IconEditor)]
+        [AlfaDMember("Image", "Image", EditInExpand = ExpandEditModes.Always,
+            Description = "The image for the Categorized Visual Item.", DesignEditorType = AlfaPropGridEditorTypes.Icon)]
         public string image;
 
-        [AlfaDMember("Category", "CategorizedVisualItemCategory", EditInExpand = ExpandEditModes.AlwaysShow, 
+        [AlfaDMember("Category", "CategorizedVisualItemCategory", EditInExpand = ExpandEditModes.Always, 
             Description = "Select the Categorized Visual Item Category.", HasConverter = true)]
         public string categorizedVisualItemCategory;
 
@@ -37,32 +37,32 @@ namespace ZendeLin
         /// The drill-down type, target, category and content repository section each offer a value
         /// list.
         /// </summary>
-        [AlfaDMember("Drill Down Type", "DrillDownType_Design", EditInExpand = ExpandEditModes.AlwaysShow, 
+        [AlfaDMember("Drill Down Type", "DrillDownType_Design", EditInExpand = ExpandEditModes.Always, 
             Description = "Select the drill down type.", HasConverter = true)]
         public string drillDownType;
 
-        [AlfaDMember("Drill Down Target", "DrillDownTarget", EditInExpand = ExpandEditModes.AlwaysShow, 
+        [AlfaDMember("Drill Down Target", "DrillDownTarget", EditInExpand = ExpandEditModes.Always, 
             Description = "Select the drill down target.", HasConverter = true)]
         public string drillDownTarget;
 
-        [AlfaDMember("Secondary Placeholder", "SecondaryPlaceholder", EditInExpand = ExpandEditModes.AlwaysShow,
+        [AlfaDMember("Secondary Placeholder", "SecondaryPlaceholder", EditInExpand = ExpandEditModes.Always,
             Description = "Enter secondary placeholder value.")]
         public string secondaryPlaceholder;
 
-        [AlfaDMember("Content Repository Section", "ContentRepoSection", EditInExpand = ExpandEditModes.AlwaysShow, 
+        [AlfaDMember("Content Repository Section", "ContentRepoSection", EditInExpand = ExpandEditModes.Always, 
             Description = "Enter the content repository section name to which this categorized visual item should belong to.", HasConverter = true)]
         public string contentRepoSection;
 
         /// <summary>
         /// The layout template is read-only and not edited in expand mode.
         /// </summary>
-        [AlfaDMember("Layout Template", "LayoutTemplate", EditInExpand = ExpandEditModes.No, IsReadOnly = true)]
+        [AlfaDMember("Layout Template", "LayoutTemplate", EditInExpand = ExpandEditModes.None, IsReadOnly = true)]
         public string layoutTemplate;
 
         /// <summary>
         /// The XML definition is left out of expand mode and edited as multi-line text in the grid.
         /// </summary>
-        [AlfaDMember("XML Definition", "XmlDef", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.MultiLineText)]
+        [AlfaDMember("XML Definition", "XmlDef", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string xmlDef;
 
         [AlfaDMember("Visibility", "Visibility",

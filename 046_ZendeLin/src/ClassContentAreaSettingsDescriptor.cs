@@ -9,22 +9,22 @@ namespace ZendeLin
     /// </summary>
     public class ClassContentAreaSettingsTemplate
     {
-        [AlfaDMember("Content Area", "Name", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
+        [AlfaDMember("Content Area", "Name", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public string caName;
 
-        [AlfaDMember("Caption", "Caption", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
+        [AlfaDMember("Caption", "Caption", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public string caption;
 
         [AlfaDMember("Enable End User Created Pages", "EnableUserPagesConds", Group = "Conditions",
-            DesignEditorType = AlfaPropGridEditorTypes.ConditionArray, Description = "")]
+            DesignEditorType = AlfaPropGridEditorTypes.ConditionsUseHnadlerEdit, Description = "")]
         public ExecutionObjectUseArray EnableCustomPagesConds;
 
         [AlfaDMember("Enable Add Content to Page", "EnableAddContentConds", Group = "Conditions",
-            DesignEditorType = AlfaPropGridEditorTypes.ConditionArray, Description = "")]
+            DesignEditorType = AlfaPropGridEditorTypes.ConditionsUseHnadlerEdit, Description = "")]
         public ExecutionObjectUseArray EnableAddContentConds;
 
         [AlfaDMember("Show the 'Hide View' Option on Content Items", "HideViewVisibilityConditions", Group = "Conditions",
-            DesignEditorType = AlfaPropGridEditorTypes.ConditionArray, Description = "")]
+            DesignEditorType = AlfaPropGridEditorTypes.ConditionsUseHnadlerEdit, Description = "")]
         public ExecutionObjectUseArray HideViewVisibilityConditions;
     }
 

@@ -12,17 +12,17 @@ namespace ZendeLin
     /// </summary>
     public class ClassContentItemSettingsTemplate
     {
-        [AlfaDMember("Name", "Name", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
+        [AlfaDMember("Name", "Name", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public string name;
 
-        [AlfaDMember("Caption", "Caption", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
+        [AlfaDMember("Caption", "Caption", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public string caption;
 
         [AlfaDMember("Access in User Interface", "AccessRight", ShowInExpand = true,
-              EditInExpand = ExpandEditModes.Design, Description = "")]
+              EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public ViewAccessRight access;
 
-        [AlfaDMember("Properties", "Properties", DesignEditorType = AlfaPropGridEditorTypes.PropertiesOrder,
+        [AlfaDMember("Properties", "Properties", DesignEditorType = AlfaPropGridEditorTypes.ReorderEdit,
             Description = "Defines properties order.")]
         public AlfaStrArray props;
     }

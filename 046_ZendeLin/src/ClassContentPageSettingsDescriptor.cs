@@ -8,14 +8,14 @@ namespace ZendeLin
     /// </summary>
     public class ClassContentPageSettingsTemplate
     {
-        [AlfaDMember("Name", "Name", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
+        [AlfaDMember("Name", "Name", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public string name;
 
-        [AlfaDMember("Caption", "Caption", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
+        [AlfaDMember("Caption", "Caption", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public string caption;
 
         [AlfaDMember("Access in User Interface", "AccessRight", ShowInExpand = true,
-            EditInExpand = ExpandEditModes.Design, Description = "")]
+            EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public ViewAccessRight access;
 
     }

@@ -23,7 +23,7 @@ namespace ZendeLin
         /// </summary>
         [AlfaDMemberAttribute("Sort Class Operations", "SortedOperations",
                                 IsEditable = false, 
-                                DesignEditorType = AlfaPropGridEditorTypes.ClassOperations,
+                                DesignEditorType = AlfaPropGridEditorTypes.MultiSelection,
                                 Description = "To sort the class operations.")]
         public ClassOperations sortedClassOperations = null;
     }
@@ -103,34 +103,34 @@ namespace ZendeLin
                                 Description = "")]
         public bool bGeneric = false;
 
-        [AlfaDMemberAttribute("Comment", "Comment", ShowInExpand = true, DesignEditorType = AlfaPropGridEditorTypes.EditMult)]
+        [AlfaDMemberAttribute("Comment", "Comment", ShowInExpand = true, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string Comment = null;
 
         [AlfaDMemberAttribute("Name", "Name", ShowInExpand = true,
-                                EditInExpand = ExpandEditModes.EDIT,
+                                EditInExpand = ExpandEditModes.Always,
                                 Description = "")]
         public string name = null;
 
         [AlfaDMemberAttribute("Caption", "Caption", ShowInExpand = true,
-                                EditInExpand = ExpandEditModes.EDIT,
+                                EditInExpand = ExpandEditModes.Always,
                                 Description = "")]
         public string caption = null;
 
         [AlfaDMemberAttribute("Confirm Message", "ConfirmMessage",
-                        EditInExpand = ExpandEditModes.EDIT, DesignEditorType = AlfaPropGridEditorTypes.EditMult)]
+                        EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string confirmMessage = null;
 
         [AlfaDMemberAttribute("Type", "Type_Design", ShowInExpand = true,
-        EditInExpand = ExpandEditModes.EDIT, HasConverter=true,
+        EditInExpand = ExpandEditModes.Always, HasConverter=true,
                         Description = "")]
         public string type = null;
 
         [AlfaDMemberAttribute("Access in User Interface", "Access", ShowInExpand = true,
-                                EditInExpand = ExpandEditModes.NOEDIT,
+                                EditInExpand = ExpandEditModes.None,
                                     Description = "")]
         public ButtonAccessRight access;
 
-        [AlfaDMemberAttribute("Transaction","Transaction", ShowInExpand = true, EditInExpand = ExpandEditModes.EDIT,
+        [AlfaDMemberAttribute("Transaction","Transaction", ShowInExpand = true, EditInExpand = ExpandEditModes.Always,
                         Description = "")]
         public bool bTrans;
 
@@ -141,28 +141,28 @@ namespace ZendeLin
         public Visibility visibility;
 
         [AlfaDMemberAttribute("Base Context Class", "ContextClass", ShowInExpand = true,
-        HasConverter=true, EditInExpand = ExpandEditModes.EDIT,
+        HasConverter=true, EditInExpand = ExpandEditModes.Always,
                         Description = "Define a context class if the button shall only be displayed in a view with a base class that is the same as the context class.")]
         public ClassOperSources cntxClass = null;
 
         [AlfaDMemberAttribute("Source Class", "SourceClass", ShowInExpand = true,
-        HasConverter=true, EditInExpand = ExpandEditModes.EDIT,
+        HasConverter=true, EditInExpand = ExpandEditModes.Always,
                         Description = "If the button opens an editor, selector, or navigation target,  specify the object class for which the editor, selector, or view opens.")]
         public ClassOperSources srcClass = null;
 
         [AlfaDMemberAttribute("Target Class", "TargetClass", ShowInExpand = true,
-        HasConverter=true, EditInExpand = ExpandEditModes.EDIT,
+        HasConverter=true, EditInExpand = ExpandEditModes.Always,
                         Description = "If the button creates or deletes an object, specify the object class that is created or deleted.")]
         public ClassOperSources trgClass = null;
 
         [AlfaDMemberAttribute("Relation Class", "RelationClass",
-                        ShowInExpand = true, HasConverter = true, EditInExpand = ExpandEditModes.EDIT,
+                        ShowInExpand = true, HasConverter = true, EditInExpand = ExpandEditModes.Always,
                         Description = "For operations that add or delete relations, specify the object class with the property that determines the relation.")]
         public string relClass;
 
         [AlfaDMemberAttribute("Relation Property", "RelationProp",
                         Description = "For operations that add or delete relations, specify the object class property that determines the relation.",
-                        ShowInExpand = true, HasConverter = true, EditInExpand = ExpandEditModes.EDIT)]
+                        ShowInExpand = true, HasConverter = true, EditInExpand = ExpandEditModes.Always)]
         public string relProp;
 
         /// <summary>
@@ -170,16 +170,16 @@ namespace ZendeLin
         /// it is free text.
         /// </summary>
         [AlfaDMemberAttribute("Parameter", "View", Description = "Provide a parameter value. For testing.",
-                            IsEditable = true, HasConverter = true, Group = "Views", EditInExpand = ExpandEditModes.EDIT)]
+                            IsEditable = true, HasConverter = true, Group = "Views", EditInExpand = ExpandEditModes.Always)]
         public string parameter;
 
 
         [AlfaDMemberAttribute("Arguments", "Arguments", Description = "Provide arguments for the selected Parameter. For testing.", 
-                            IsEditable = true, HasConverter = false, Group = "Views", EditInExpand = ExpandEditModes.EDIT)]
+                            IsEditable = true, HasConverter = false, Group = "Views", EditInExpand = ExpandEditModes.Always)]
         public string arguments;
 
         [AlfaDMemberAttribute("Enabled", "ObjectBasedMode", Group = "Object-Based Operation Context", ShowInExpand = true,
-                                EditInExpand = ExpandEditModes.EDIT,
+                                EditInExpand = ExpandEditModes.Always,
                                  Description = "Select Disable to optionally hide the button from class-based content areas of the object class.")]
         public ClassOperObjectBasedModes objMode;
 
@@ -187,18 +187,18 @@ namespace ZendeLin
         /// The description lists the allowed values: Single, Multiple, Disabled and System.
         /// </summary>
         [AlfaDMemberAttribute("Source", "SelectionBasedMode", ShowInExpand = true, Group = "Selection-Based Operation Context",
-                                EditInExpand = ExpandEditModes.EDIT,
+                                EditInExpand = ExpandEditModes.Always,
                                 Description = "Define when the button shall be active. Single = a single object is selected, Multiple = multiple objects are selected, Disabled = button is never active, or System = button is always active.")]
         public ClassOperSelectionModes selMode;
 
-        [AlfaDMemberAttribute("Icon", "Picture", Group = "User Interface", EditInExpand = ExpandEditModes.EDIT,
-                IsEditable = true, HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.LocatedIcon,
+        [AlfaDMemberAttribute("Icon", "Picture", Group = "User Interface", EditInExpand = ExpandEditModes.Always,
+                IsEditable = true, HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon,
                 Description = "Defines the name of the icon. For testing.")]
         public int icon;
 
         [AlfaDMemberAttribute("Button Location",
                 "Location", Description = "Select one of the predefined values.",
-                                EditInExpand = ExpandEditModes.EDIT, Group = "User Interface", IsEditable = true)]
+                                EditInExpand = ExpandEditModes.Always, Group = "User Interface", IsEditable = true)]
         public ButtonLocation btnLoc;
     }
 }

@@ -8,14 +8,14 @@ namespace ZendeLin
     /// </summary>
     public class ClassObjectViewWorkspaceSettingsTemplate
     {
-        [AlfaDMember("Name", "Name", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, IsReadOnly = true, Description = "")]
+        [AlfaDMember("Name", "Name", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, IsReadOnly = true, Description = "")]
         public string name;
 
-        [AlfaDMember("Caption", "Caption", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, IsReadOnly = true, Description = "")]
+        [AlfaDMember("Caption", "Caption", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, IsReadOnly = true, Description = "")]
         public string caption;
 
         [AlfaDMember("Access in User Interface", "AccessRight", ShowInExpand = true,
-            EditInExpand = ExpandEditModes.Design, IsReadOnly = true, Description = "")]
+            EditInExpand = ExpandEditModes.ReadOnly, IsReadOnly = true, Description = "")]
         public ViewAccessRight access;
     }
 

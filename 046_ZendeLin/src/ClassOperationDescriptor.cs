@@ -44,7 +44,7 @@ namespace ZendeLin
       // for it because its editor type is no longer undefined.
       if (((AlfaObjPropDescriptor)md).Data.ToString() == nameof(ButtonOperation.Navigate))
       {
-        FindMember ("View").MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.AlfaDesignNavigate;
+        FindMember ("View").MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.ViewSourceEdit;
       }
     }
     public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
@@ -72,7 +72,7 @@ namespace ZendeLin
     public override bool HasMemberCollection (AlfaMemberDescriptor md)
     {
       // Members with an explicit design editor never offer a drop-down list, whatever their name.
-      if (md.MemberAttribute.DesignEditorType != AlfaPropGridEditorTypes.AlfaDesignUndefined)
+      if (md.MemberAttribute.DesignEditorType != AlfaPropGridEditorTypes.Undefined)
       {
         return false;
       }
@@ -82,8 +82,8 @@ namespace ZendeLin
         // The stored type is compared against descriptions for three operations and against the
         // enum name for WizardEdit. A list is offered only when one of those matches.
         if (((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.ImportData.GetDescription()) ||
-            ((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.AttachEvents.GetDescription()) ||
-            ((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.ExecuteWorkflow.GetDescription()) ||
+            ((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.EventOperation.GetDescription()) ||
+            ((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.RunWorkflow.GetDescription()) ||
             ((AlfaObjPropDescriptor)md1).Data.ToString().Equals (nameof(ButtonOperation.WizardEdit)))
         {
           return true;
@@ -127,7 +127,7 @@ namespace ZendeLin
         // so keep the two in step when adding types.
         if (((AlfaObjPropDescriptor)md1).Data.ToString().Equals ("ADIF_Operation") ||
             ((AlfaObjPropDescriptor)md1).Data.ToString().Equals ("AEMF_TriggerEvent") ||
-            ((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.ExecuteWorkflow.GetDescription()) ||
+            ((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.RunWorkflow.GetDescription()) ||
             ((AlfaObjPropDescriptor)md1).Data.ToString().Equals(nameof(ButtonOperation.WizardEdit)))
         {
           return true;
@@ -164,10 +164,10 @@ namespace ZendeLin
         // type last applied to the operation. Types with no case give only the blank entry.
         switch(classOper.Type)
         {
-          case ButtonOperation.EditView: case 
-               ButtonOperation.RelationEdit: case
-               ButtonOperation.ModalEdit: case
-               ButtonOperation.NewObjectEdit:
+          case ButtonOperation.OpenView: case 
+               ButtonOperation.Edit_rel: case
+               ButtonOperation.OpEdit: case
+               ButtonOperation.NewObject:
           {
             AlfaViewDefArray views = ms.ViewManager.EditViews;
             for (int i = 0; i < views.Count; i++)
@@ -185,7 +185,7 @@ namespace ZendeLin
             }
           }
           break;
-          case ButtonOperation.GenerateReport:
+          case ButtonOperation.ViewReport:
           {
             foreach (var report in ms.ReportManager.Reports)
             {
@@ -193,7 +193,7 @@ namespace ZendeLin
             }
           }
           break;
-          case ButtonOperation.ExecuteWorkflow:
+          case ButtonOperation.RunWorkflow:
           {
             foreach (var wf in ms.WorkflowManager.DesignTimeTemplates)
             {
@@ -201,7 +201,7 @@ namespace ZendeLin
             }
           }
           break;
-          case ButtonOperation.AttachEvents:
+          case ButtonOperation.EventOperation:
             foreach (var ev in ms.EventManager.EventTemplates)
             {
               arr.Add (ev.Name);

@@ -26,10 +26,10 @@ namespace ZendeLin
         /// </summary>
         public QuanoLix.ViewAccessRight vv;
 
-        [QuanoLix.AlfaDMemberAttribute("Caption", "Caption", ShowInExpand = true, EditInExpand = QuanoLix.ExpandEditModes.SetOnly, Description = "")]
+        [QuanoLix.AlfaDMemberAttribute("Caption", "Caption", ShowInExpand = true, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = "")]
         public string caption;
 
-        [QuanoLix.AlfaDMemberAttribute("Description", "Description", DesignEditorType = AlfaPropGridEditorTypes.Multiline, EditInExpand = QuanoLix.ExpandEditModes.SetOnly, Description = "")]
+        [QuanoLix.AlfaDMemberAttribute("Description", "Description", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, EditInExpand = QuanoLix.ExpandEditModes.Always, Description = "")]
         public string description;
     }
 

@@ -11,11 +11,11 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class ColumnAliasClassPropertiesUsageDesignTemplate
     {
-        [AlfaDMember("Column Alias", nameof(ColumnAlias), EditInExpand = ExpandEditModes.Editable,
+        [AlfaDMember("Column Alias", nameof(ColumnAlias), EditInExpand = ExpandEditModes.Always,
             RescanAfterChange = true, Description = "")]
         public string ColumnAlias;
 
-        [AlfaDMember("Is Manually Created", nameof(IsManual), EditInExpand = ExpandEditModes.NonEditable,
+        [AlfaDMember("Is Manually Created", nameof(IsManual), EditInExpand = ExpandEditModes.None,
             IsReadOnly = true, Description = "")]
         public bool IsManual;
     }

@@ -423,7 +423,7 @@ namespace ZendeLin
             DesignTemplate = "ZendeLin.AlfaDesignDTextAttributesTemplate,ZendeLin")]
         public string textAttr;
         [AlfaDMember("Text", "Text",
-            DesignEditorType = AlfaPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string content;
         [AlfaDMember("Rounded Box", "BoxRounded")]
         public bool rounded;
@@ -495,11 +495,11 @@ namespace ZendeLin
         public string designName;
         [AlfaDMember("Parameter", "Parameters",
             ShowInExpand = false,
-            DesignEditorType = AlfaPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string parameters;
         [AlfaDMember("Anchor", "Anchor",
             EditStyle = "DropDown",
-            DesignEditorType = AlfaPropGridEditorTypes.Aproperty_grid_editor_type_boolean_dropdown)]
+            DesignEditorType = AlfaPropGridEditorTypes.etDropDownList)]
         public int anchor;
         [AlfaDMember("Hint", "ToolTip")]
         public string toolTip;
@@ -528,11 +528,11 @@ namespace ZendeLin
         public string designName;
         [AlfaDMember("Parameter", "Parameters",
             ShowInExpand = false,
-            DesignEditorType = AlfaPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string parameters;
         [AlfaDMember("Anchor", "Anchor",
             EditStyle = "DropDown",
-            DesignEditorType = AlfaPropGridEditorTypes.Aproperty_grid_editor_type_boolean_dropdown)]
+            DesignEditorType = AlfaPropGridEditorTypes.etDropDownList)]
         public int anchor;
         [AlfaDMember("Hint", "ToolTip")]
         public string toolTip;
@@ -565,7 +565,7 @@ namespace ZendeLin
             DesignTemplate = "ZendeLin.AlfaDesignDTextAttributesTemplate,ZendeLin")]
         public string textAttr;
         [AlfaDMember("Text", "OriginalContentDesign",
-            DesignEditorType = AlfaPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string content;
         /// <summary>
         /// The design member, which has a converter, is shown for editing; the raw ContentType
@@ -620,17 +620,17 @@ namespace ZendeLin
         public bool IconSize;
         [AlfaDMember("Icon", "ImagePath",
             IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType =
-        AlfaPropGridEditorTypes.Aproperty_grid_editor_type_small_icon,
+        AlfaPropGridEditorTypes.SmallIcon,
             Description = "Defines an icon for the object.")]
         public string imagePath;
         [AlfaDMember("Icon", "DesignLargeImagePath",
             IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType =
-                AlfaPropGridEditorTypes.Aproperty_grid_editor_type_medium_icon,
+                AlfaPropGridEditorTypes.Icon,
             Description = "Defines an icon for the object.")]
         public string largeImagePath;
         [AlfaDMember("Icon", "DesignFreeImagePath",
             IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType =
-                AlfaPropGridEditorTypes.Aproperty_grid_editor_type_free_size_icon,
+                AlfaPropGridEditorTypes.SelectFreeIconDlg,
             Description = "Defines an icon for the object.")]
         public string freeImagePath;
         [AlfaDMember("Text Attributes", "TextAttr",
@@ -656,7 +656,7 @@ namespace ZendeLin
             DesignTemplate = "ZendeLin.AlfaDesignDTextAttributesTemplate,ZendeLin")]
         public string textAttr;
         [AlfaDMember("Text", "OriginalContentDesign",
-            DesignEditorType = AlfaPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string content;
         [AlfaDMember("Shadow", "Shadow")]
         public string shadow;
@@ -751,13 +751,13 @@ namespace ZendeLin
         [AlfaDMember("Name", "Name")]
         public string name;
         [AlfaDMember("Description", "Description",
-            DesignEditorType = AlfaPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string Description;
         [AlfaDMember("Hint", "Hint",
-            DesignEditorType = AlfaPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string Hint;
         [AlfaDMember("Tech Info", "TechInfo",
-            EditInExpand = ExpandEditModes.editable_in_expand_select,
+            EditInExpand = ExpandEditModes.Always,
             DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
             Description = "Contains information about the implementation.")]
         public int techInfo;

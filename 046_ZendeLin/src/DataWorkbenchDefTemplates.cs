@@ -20,10 +20,10 @@ namespace ZendeLin
         /// is the member of the edited object it binds to. The parentheses in "(Name)" follow the
         /// property-grid convention that keeps the name at the top of an alphabetical list.
         /// </summary>
-        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Both, Description = "Edit the technical name of the group.")]
+        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Always, Description = "Edit the technical name of the group.")]
         public string name;
 
-        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Both, Description = "Edit the caption of the group.")]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Always, Description = "Edit the caption of the group.")]
         public string caption;
 
         [AlfaDMember("Accessibility", "Accessibility", Accessibilities = Accessibilities.Editable, Description = "Select one of the predefined types.")]
@@ -36,7 +36,7 @@ namespace ZendeLin
         /// EditInExpand = New makes the icon editable only when the group is first created, while
         /// Both also allows editing later.
         /// </summary>
-        [AlfaDMember("Icon", "Icon", EditInExpand = ExpandEditModes.New, DesignEditorType = AlfaPropGridEditorTypes.MultipleFileOpen, Description = "Select an icon for the data workbench configured group in the Visualize menu in data workbenches.")]
+        [AlfaDMember("Icon", "Icon", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.SelectFile, Description = "Select an icon for the data workbench configured group in the Visualize menu in data workbenches.")]
         public string icon;
 
         /// <summary>
@@ -44,14 +44,14 @@ namespace ZendeLin
         /// list is built in DataWorkbenchReportGroupDefDescriptor.GetMemberCollection, and its
         /// first entry is empty so the class can be left unset.
         /// </summary>
-        [AlfaDMember("Automatically Apply to Data Workbenches of Same Class", "ApplyToClass", EditInExpand = ExpandEditModes.Both, HasConverter = true, Description = "(Optional) Select the class that the data workbench configured report group is eligible for. The data workbench configured report group will be automatically available in the user interface for data workbenches of the same class. The data workbench and data workbench configured report group must have the same class specified in the Class Name attribute.")]
+        [AlfaDMember("Automatically Apply to Data Workbenches of Same Class", "ApplyToClass", EditInExpand = ExpandEditModes.Always, HasConverter = true, Description = "(Optional) Select the class that the data workbench configured report group is eligible for. The data workbench configured report group will be automatically available in the user interface for data workbenches of the same class. The data workbench and data workbench configured report group must have the same class specified in the Class Name attribute.")]
         public string applyToClass;
 
         /// <summary>
         /// The int type only serves as a slot for the nested template named in DesignTemplate. The
         /// grid expands that template, so the field value itself carries no data.
         /// </summary>
-        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.New, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains information about the implementation.")]
+        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains information about the implementation.")]
         public int techInfo;
     }
 
@@ -62,56 +62,56 @@ namespace ZendeLin
     public class DataWorkbenchDefTemplate
     {
         #region Declarations
-        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Both, Description = "Edit the technical name of the data workbench.")]
+        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Always, Description = "Edit the technical name of the data workbench.")]
         public string name;
 
-        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Both, Description = "Edit the caption of the data workbench.")]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Always, Description = "Edit the caption of the data workbench.")]
         public string caption;
 
-        [AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.Both, DesignEditorType = AlfaPropGridEditorTypes.StringMemoEditDots, Description = "Edit the description of the data workbench.")]
+        [AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Edit the description of the data workbench.")]
         public string description;
 
-        [AlfaDMember("Data Workbench Group", "Group", EditInExpand = ExpandEditModes.Both, HasConverter = true, Description = "Defines the data workbench group folder that the data workbench is assigned to.")]
+        [AlfaDMember("Data Workbench Group", "Group", EditInExpand = ExpandEditModes.Always, HasConverter = true, Description = "Defines the data workbench group folder that the data workbench is assigned to.")]
         public string group;
 
         /// <summary>
         /// The value may be a plain class name or "Class:Stereotype". Sub-entry descriptors split
         /// it at the first ':' to find the parent class.
         /// </summary>
-        [AlfaDMember("Class / Stereotype Name", "ClassName", EditInExpand = ExpandEditModes.Both, HasConverter = true, Description = "(Mandatory) Select the object class of the data workbench. The data workbench enables editing and visualization for the objects of this object class.")]
+        [AlfaDMember("Class / Stereotype Name", "ClassName", EditInExpand = ExpandEditModes.Always, HasConverter = true, Description = "(Mandatory) Select the object class of the data workbench. The data workbench enables editing and visualization for the objects of this object class.")]
         public string className;
 
         /// <summary>
         /// This field and aqlQuery both bind to "AQLQuery_Design", so they are two editors over one
         /// stored query. Editing either one changes what the other shows.
         /// </summary>
-        [AlfaDMember("AQL Query as Text", "AQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.New, DesignEditorType = AlfaPropGridEditorTypes.StringMemoEditDots, Description = "Enter an Briritor query for the data workbench.")]
+        [AlfaDMember("AQL Query as Text", "AQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter an Briritor query for the data workbench.")]
         public string aqlQueryAsText;
 
-        [AlfaDMember("AQL Query", "AQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.New, DesignEditorType = AlfaPropGridEditorTypes.StringDialogQueryBibo, Description = "Define an Briritor query for the data workbench using the Briritor Query Builder.")]
+        [AlfaDMember("AQL Query", "AQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Define an Briritor query for the data workbench using the Briritor Query Builder.")]
         public string aqlQuery;
 
         /// <summary>
         /// sqlQuery and sqlQueryAsText share "SQLQuery_Design" in the same way, one through the SQL
         /// editor and one as plain text.
         /// </summary>
-        [AlfaDMember("SQL Query", "SQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.New, DesignEditorType = AlfaPropGridEditorTypes.Query, Description = "Define a native SQL query for the data workbench using the native SQL Editor.")]
+        [AlfaDMember("SQL Query", "SQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, Description = "Define a native SQL query for the data workbench using the native SQL Editor.")]
         public string sqlQuery;
 
-        [AlfaDMember("SQL Query as Text", "SQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.New, DesignEditorType = AlfaPropGridEditorTypes.StringMemoEditDots, Description = "Enter the native SQL for the data workbench.")]
+        [AlfaDMember("SQL Query as Text", "SQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Enter the native SQL for the data workbench.")]
         public string sqlQueryAsText;
 
-        [AlfaDMember("Query Type", "QueryType", Group = "Query Definition", EditInExpand = ExpandEditModes.New, Description = "Specifies the query type of the data workbench: AQL or Native SQL.")]
+        [AlfaDMember("Query Type", "QueryType", Group = "Query Definition", EditInExpand = ExpandEditModes.ReadOnly, Description = "Specifies the query type of the data workbench: AQL or Native SQL.")]
         public DataWorkbenchDef.QueryTypes queryType;
 
         /// <summary>
         /// This binds to the string member MaxCount_Design rather than a numeric field. The
         /// description states that "0" means no limit.
         /// </summary>
-        [AlfaDMember("Max. Records", "MaxCount_Design", EditInExpand = ExpandEditModes.Both, Description = "Specify the maximum number of records found by the query that shall be displayed in the data workbench. The default '0' indicates that all records found by the query shall be displayed.")]
+        [AlfaDMember("Max. Records", "MaxCount_Design", EditInExpand = ExpandEditModes.Always, Description = "Specify the maximum number of records found by the query that shall be displayed in the data workbench. The default '0' indicates that all records found by the query shall be displayed.")]
         public string maxCount;
 
-        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.New, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains information about the implementation.")]
+        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains information about the implementation.")]
         public int techInfo;
 
         [AlfaDMember("Accessibility", "Accessibility", Accessibilities = Accessibilities.Editable, Description = "Select one of the predefined types.")]
@@ -127,23 +127,23 @@ namespace ZendeLin
         [AlfaDMember("Standard Context-Sensitive Help Index", "HelpIndex", HasConverter = true, ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.None)]
         public string helpIndex;
 
-        [AlfaDMember("Custom Context-Sensitive Help URL", "CustomHelpIndex", ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.New)]
+        [AlfaDMember("Custom Context-Sensitive Help URL", "CustomHelpIndex", ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.ReadOnly)]
         public string customHelpIndex;
 
-        [AlfaDMember("Standard Context-Sensitive Help Visible", "StandardHelpVisible", ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.New)]
+        [AlfaDMember("Standard Context-Sensitive Help Visible", "StandardHelpVisible", ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.ReadOnly)]
         public bool standardHelpVisible;
 
-        [AlfaDMember("Automated Assistant URL", "AutomatedHelpIndex", ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.New, Description = "Enter an external URL to configure the automated online Help for the object. For example http://urlname/main.html.")]
+        [AlfaDMember("Automated Assistant URL", "AutomatedHelpIndex", ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter an external URL to configure the automated online Help for the object. For example http://urlname/main.html.")]
         public string automatedHelpIndex;
 
         /// <summary>
         /// Groups picked here are added to those that come in automatically through ApplyToClass on
         /// a group of the same class.
         /// </summary>
-        [AlfaDMember("Data Workbench Configured Report Groups", "ExtReportGroups", EditInExpand = ExpandEditModes.New, DesignEditorType = AlfaPropGridEditorTypes.MultipleStringDialogExt, Description = "(Optional) Select one or more data workbench configured report groups that can be used for this data workbench. Please note that if the attribute Apply to Data Workbenches of Same Class is defined for a data workbench configured report group based on the same class, those data workbench configured report groups will also be available automatically in the user interface for this data workbench.")]
+        [AlfaDMember("Data Workbench Configured Report Groups", "ExtReportGroups", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "(Optional) Select one or more data workbench configured report groups that can be used for this data workbench. Please note that if the attribute Apply to Data Workbenches of Same Class is defined for a data workbench configured report group based on the same class, those data workbench configured report groups will also be available automatically in the user interface for this data workbench.")]
         public AlfaStrArray extGroups;
 
-        [AlfaDMember("Enable Class Operations", "EnableClassOperations", EditInExpand = ExpandEditModes.Both, Description = "")]
+        [AlfaDMember("Enable Class Operations", "EnableClassOperations", EditInExpand = ExpandEditModes.Always, Description = "")]
         public bool bEnableClassOperations;
 
         #endregion Declarations
@@ -161,10 +161,10 @@ namespace ZendeLin
         /// Changing either one clears the dependent fields in
         /// DataWorkbenchSubEntryDefDescriptor.ChangeMember.
         /// </summary>
-        [AlfaDMember("Class / Stereotype Name", "ClassStereotypeName", EditInExpand = ExpandEditModes.Both, HasConverter = true, Description = "")]
+        [AlfaDMember("Class / Stereotype Name", "ClassStereotypeName", EditInExpand = ExpandEditModes.Always, HasConverter = true, Description = "")]
         public string className;
 
-        [AlfaDMember("Type of Relational Connection", "RelationalConnectionType", Group = "Query Definition", EditInExpand = ExpandEditModes.New, Description = "Specifies the query type of the data workbench: AQL or Native SQL.")]
+        [AlfaDMember("Type of Relational Connection", "RelationalConnectionType", Group = "Query Definition", EditInExpand = ExpandEditModes.ReadOnly, Description = "Specifies the query type of the data workbench: AQL or Native SQL.")]
         public DataWorkbenchSubEntryDef.RelationalConnectionTypes relationType;
 
         [AlfaDMember("Accessibility", "Accessibility", Accessibilities = Accessibilities.Editable, Description = "Select one of the predefined types.")]
@@ -177,10 +177,10 @@ namespace ZendeLin
         /// Choices are the properties that link the parent class to the class chosen above. The
         /// list is empty until a class that can be found is selected.
         /// </summary>
-        [AlfaDMember("Property", "Property", EditInExpand = ExpandEditModes.Both, HasConverter = true, Description = "")]
+        [AlfaDMember("Property", "Property", EditInExpand = ExpandEditModes.Always, HasConverter = true, Description = "")]
         public string property;
 
-        [AlfaDMember("Visualize", "Visualize", ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.New)]
+        [AlfaDMember("Visualize", "Visualize", ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.ReadOnly)]
         public bool bVisualize;
 
         #endregion Declarations

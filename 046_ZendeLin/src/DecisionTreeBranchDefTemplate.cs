@@ -9,22 +9,22 @@ namespace ZendeLin
     public class DecisionTreeBranchDefTemplate
     {
         [AlfaDMember("(Name)", "Name", IsEditable = false,
-            EditInExpand = ExpandEditModes.NonEditableAuto, Description = "Edit the technical name of the decision tree.")]
+            EditInExpand = ExpandEditModes.None, Description = "Edit the technical name of the decision tree.")]
         public string name;
 
         [AlfaDMember("Caption", "Caption", DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
-            EditInExpand = ExpandEditModes.Visible, Description = "Enter a caption for the decision tree. The caption will be displayed in the header of the decision tree.")]
+            EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter a caption for the decision tree. The caption will be displayed in the header of the decision tree.")]
         public string caption;
 
         [AlfaDMember("Default", "Default",
-            EditInExpand = ExpandEditModes.VisibleAndEditable)]
+            EditInExpand = ExpandEditModes.Always)]
         public bool bDefault;
 
         /// <summary>
         /// The int is a slot only; the descriptor's name-value hooks supply the branch values.
         /// </summary>
         [AlfaDMember("Values", "Values", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.NameValueEditor,
-            EditInExpand = ExpandEditModes.VisibleAndEditable, Description = "Contains branch value list.")]
+            EditInExpand = ExpandEditModes.Always, Description = "Contains branch value list.")]
         public int Values;
     }
 }

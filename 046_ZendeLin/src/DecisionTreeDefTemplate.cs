@@ -12,7 +12,7 @@ namespace ZendeLin
     public class DecisionTreeDefTemplate
     {
         [AlfaDMember("(Name)", "Name", 
-            EditInExpand = ExpandEditModes.VisibleAndEditable, Description = "Edit the technical name of the decision tree.")]
+            EditInExpand = ExpandEditModes.Always, Description = "Edit the technical name of the decision tree.")]
         public string name;
 
         /// <summary>
@@ -20,7 +20,7 @@ namespace ZendeLin
         /// an empty string.
         /// </summary>
         [AlfaDMember("Class Name", "ClassName",
-            EditInExpand = ExpandEditModes.VisibleAndEditable, HasConverter = true, Description = "Displays the base object class of the wizard. Any wizard check entries defined for this wizard may be executed as validation rules for objects of this object class in the context of the Execute Object Validation on Access functionality.")]
+            EditInExpand = ExpandEditModes.Always, HasConverter = true, Description = "Displays the base object class of the wizard. Any wizard check entries defined for this wizard may be executed as validation rules for objects of this object class in the context of the Execute Object Validation on Access functionality.")]
         public string className;
 
         /// <summary>
@@ -28,11 +28,11 @@ namespace ZendeLin
         /// of the chosen class.
         /// </summary>
         [AlfaDMember("Stereotypes", "Stereotypes", IsEditable = false,
-            EditInExpand = ExpandEditModes.Visible, DesignEditorType = AlfaPropGridEditorTypes.StringCollectionEditorNoQuoting, Description = "Defines a list of stereotypes that are managable by this tree.")]
+            EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "Defines a list of stereotypes that are managable by this tree.")]
         public AlfaStrArray baseClasses;
 
         [AlfaDMember("Caption", "Caption",
-            EditInExpand = ExpandEditModes.VisibleAndEditable, Description = "Enter a caption for the decision tree. The caption will be displayed in the header of the decision tree.")]
+            EditInExpand = ExpandEditModes.Always, Description = "Enter a caption for the decision tree. The caption will be displayed in the header of the decision tree.")]
         public string caption;
 
         [AlfaDMember("Technical Comment", "TechComment", Description = "Specify a comment for the Decision Tree.")]
@@ -42,10 +42,10 @@ namespace ZendeLin
         /// The group list is not exclusive, so typing a new name creates a new group.
         /// </summary>
         [AlfaDMember("Group", "Group", HasConverter = true,
-            EditInExpand = ExpandEditModes.Visible, Description = "Enter the name of a decision tree group to create a new group and assign the selected decision tree to it. The new wizard group will automatically be added to the explorer. Or select an existing decision tree group in the drop-down list to assign the selected decision tree to it.")]
+            EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter the name of a decision tree group to create a new group and assign the selected decision tree to it. The new wizard group will automatically be added to the explorer. Or select an existing decision tree group in the drop-down list to assign the selected decision tree to it.")]
         public string group;        
 
-        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Visible, 
+        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly, 
             DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains information about the implementation.")]
         public int techInfo;
 
@@ -63,17 +63,17 @@ namespace ZendeLin
         /// GetNameList supply the content.
         /// </summary>
         [AlfaDMember("Values", "Values", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.NameValueEditor,
-            EditInExpand = ExpandEditModes.VisibleAndEditable, Description = "Contains default values list.")]
+            EditInExpand = ExpandEditModes.Always, Description = "Contains default values list.")]
         public int values;
 
-        [AlfaDMember("Width", "Width", ShowInExpand = true, EditInExpand = ExpandEditModes.Visible)]        
+        [AlfaDMember("Width", "Width", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly)]        
         public int Width;
 
-        [AlfaDMember("Height", "Height", ShowInExpand = true, EditInExpand = ExpandEditModes.Visible)]        
+        [AlfaDMember("Height", "Height", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly)]        
         public int Height;
 
         [AlfaDMember("Type", "Type", ShowInExpand = true, 
-            EditInExpand = ExpandEditModes.VisibleAndEditable)]
+            EditInExpand = ExpandEditModes.Always)]
         public int type;
     }
 }

@@ -14,26 +14,26 @@ namespace ZendeLin
         /// the help text says edit.
         /// </summary>
         [AlfaDMember("(Name)", "Name", IsEditable = false, 
-            EditInExpand = ExpandEditModes.NonEditableAuto, Description = "Edit the technical name of the decision tree node.")]
+            EditInExpand = ExpandEditModes.None, Description = "Edit the technical name of the decision tree node.")]
         public string name;
 
         [AlfaDMember("Caption", "Caption", DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
-            EditInExpand = ExpandEditModes.Visible, Description = "Enter a caption for the decision tree node. The caption will be displayed in the header of the decision tree.")]
+            EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter a caption for the decision tree node. The caption will be displayed in the header of the decision tree.")]
         public string caption;
 
         [AlfaDMember("Short Caption", "ShortCaption",
-            EditInExpand = ExpandEditModes.Visible, Description = "Edit the short caption of the decision tree node to show in wizard step selector.")]
+            EditInExpand = ExpandEditModes.ReadOnly, Description = "Edit the short caption of the decision tree node to show in wizard step selector.")]
         public string shortCaption;
 
         /// <summary>
         /// The branch order is changed only through the collection editor; the int is just a slot.
         /// </summary>
         [AlfaDMember("Branches", "Branches", IsEditable = false,
-            EditInExpand = ExpandEditModes.Visible, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Order the sequence of the branches that have been assigned to the node.")]
+            EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Order the sequence of the branches that have been assigned to the node.")]
         public int branches;
 
         [AlfaDMember("Show As Combobox", "ShowAsCombobox",
-            EditInExpand = ExpandEditModes.VisibleAndEditable)]
+            EditInExpand = ExpandEditModes.Always)]
         public bool bShowAsCombobox;
     }
 }

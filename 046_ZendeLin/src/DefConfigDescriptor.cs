@@ -12,13 +12,13 @@ namespace ZendeLin
         public string wsid;
 
         [AlfaDMember("Configuration", nameof(DefConfig.Config_Design), IsEditable = false,
-                 DesignEditorType = AlfaPropGridEditorTypes.MultilineString)]
+                 DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string cnfg;
 
         [AlfaDMember("Priority", nameof(DefConfig.Priority), IsEditable = true)]
         public int prio;
 
-        [AlfaDMember("Tech Info", nameof(DefConfig.TechInfo), EditInExpand = ExpandEditModes.NonEditable,
+        [AlfaDMember("Tech Info", nameof(DefConfig.TechInfo), EditInExpand = ExpandEditModes.None,
                  DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin")]
         public int techInfo;
     }

@@ -25,7 +25,7 @@ namespace ZendeLin
         /// number of '|' separators must stay odd. FileMustExist makes the picker accept only
         /// existing files.
         /// </summary>
-        [AlfaDMemberAttribute("Welcome Name Picture", "NamePictureSrc", DesignEditorType = AlfaPropGridEditorTypes.Imagefile,
+        [AlfaDMemberAttribute("Welcome Name Picture", "NamePictureSrc", DesignEditorType = AlfaPropGridEditorTypes.ImgSelectFile,
          FileFilter = "Gif Files (*.gif)|*.gif|JPG Files (*.jpg)|*.jpg|JPE Files (*.jpe)|*.jpe|PNG Files (*.png)|*.png", FileMustExist = true, Group = "Welcome Panel Details")]        
         public string namePictureSrc;
         [AlfaDMemberAttribute("Welcome Name Picture Alt", "NamePictureAlt", Group = "Welcome Panel Details")]
@@ -34,14 +34,14 @@ namespace ZendeLin
         /// This uses the same four image types as the other picture fields. Change every copy
         /// together if the list of allowed formats changes.
         /// </summary>
-        [AlfaDMemberAttribute("Logo", "LogoSrc", DesignEditorType = AlfaPropGridEditorTypes.Imagefile, FileFilter = "Gif Files (*.gif)|*.gif|JPG Files (*.jpg)|*.jpg|JPE Files (*.jpe)|*.jpe|PNG Files (*.png)|*.png",
+        [AlfaDMemberAttribute("Logo", "LogoSrc", DesignEditorType = AlfaPropGridEditorTypes.ImgSelectFile, FileFilter = "Gif Files (*.gif)|*.gif|JPG Files (*.jpg)|*.jpg|JPE Files (*.jpe)|*.jpe|PNG Files (*.png)|*.png",
              FileMustExist = true, Group = "Welcome Panel Details")]
         public string logoSrc;
         [AlfaDMemberAttribute("Logo URL", "LogoUrl", Group = "Welcome Panel Details")]
         public string logoUrl;
         [AlfaDMemberAttribute("Logo Image Alt Text", "LogoAlt", Group = "Welcome Panel Details")]
         public string logoAlt;
-        [AlfaDMemberAttribute("Welcome Description Background Image", "DescrBackgroundImage", DesignEditorType = AlfaPropGridEditorTypes.Imagefile, 
+        [AlfaDMemberAttribute("Welcome Description Background Image", "DescrBackgroundImage", DesignEditorType = AlfaPropGridEditorTypes.ImgSelectFile, 
             FileFilter = "Gif Files (*.gif)|*.gif|JPG Files (*.jpg)|*.jpg|JPE Files (*.jpe)|*.jpe|PNG Files (*.png)|*.png", FileMustExist = true, Group = "Welcome Panel Details")]
         public string descrBackgroundImage;
         /// <summary>
@@ -85,15 +85,15 @@ namespace ZendeLin
         /// The Memo editor allows multi-line text, unlike the single-line default used for the
         /// header.
         /// </summary>
-        [AlfaDMemberAttribute("Topic Page Text", "TopicPageText", DesignEditorType = AlfaPropGridEditorTypes.Memo, Group = "Topic Page Details")]
+        [AlfaDMemberAttribute("Topic Page Text", "TopicPageText", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Group = "Topic Page Details")]
         public string topicPageText;
         /// <summary>
         /// IsEditable = false blocks direct typing in the cell. The NavigatorItemList editor is
         /// then the route for changing the list.
         /// </summary>
-        [AlfaDMemberAttribute("Sub-Items", "Items", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.NavigatorItemList, Group = "Navigator Item Details")]
+        [AlfaDMemberAttribute("Sub-Items", "Items", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Group = "Navigator Item Details")]
         public string items;
-        [AlfaDMemberAttribute("Topics", "Topics", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.NavigatorItemList, Group = "Navigator Item Details")]
+        [AlfaDMemberAttribute("Topics", "Topics", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Group = "Navigator Item Details")]
         public string topics;
 
     } 
@@ -106,7 +106,7 @@ namespace ZendeLin
     [AlfaClassAttribute("AlfaDesignTemplate")]
     public class NavigatorTemplate : DesignerNodeTemplate
     {
-        [AlfaDMemberAttribute("Items", "Items", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.NavigatorItemList, Group = "Navigator Details")]
+        [AlfaDMemberAttribute("Items", "Items", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Group = "Navigator Details")]
         public string items;
         [AlfaDMemberAttribute("Not Shown", "NotShown", Group = "Navigator Details")]
         public bool bNotShown;    
@@ -170,17 +170,17 @@ namespace ZendeLin
         public bool drawGridInExpantion;
         [AlfaDMemberAttribute("Click Text to Expand", "ClickOnTextExpand", Group = "Navigator Menu Behavior")]
         public bool bClickOnTextExpand;
-        [AlfaDMemberAttribute("Expanded Bullet Image", "NavItemOpenedSrc", DesignEditorType = AlfaPropGridEditorTypes.Imagefile,
+        [AlfaDMemberAttribute("Expanded Bullet Image", "NavItemOpenedSrc", DesignEditorType = AlfaPropGridEditorTypes.ImgSelectFile,
             FileFilter = "Gif Files (*.gif)|*.gif|JPG Files (*.jpg)|*.jpg|JPE Files (*.jpe)|*.jpe|PNG Files (*.png)|*.png", FileMustExist = true, Group = "Navigator Menu Appearance")]
         public string navItemOpenedSrc;
         [AlfaDMemberAttribute("Expanded Bullet Image Alt Text", "NavItemOpenedAlt", Group = "Navigator Menu Appearance")]
         public string navItemOpenedAlt;
-        [AlfaDMemberAttribute("Collapsed Bullet Image", "NavItemClosedSrc", DesignEditorType = AlfaPropGridEditorTypes.Imagefile,
+        [AlfaDMemberAttribute("Collapsed Bullet Image", "NavItemClosedSrc", DesignEditorType = AlfaPropGridEditorTypes.ImgSelectFile,
             FileFilter = "Gif Files (*.gif)|*.gif|JPG Files (*.jpg)|*.jpg|JPE Files (*.jpe)|*.jpe|PNG Files (*.png)|*.png", FileMustExist = true, Group = "Navigator Menu Appearance")]
         public string navItemClosedSrc;
         [AlfaDMemberAttribute("Collapsed Bullet Image Alt Text", "NavItemClosedAlt", Group = "Navigator Menu Appearance")]
         public string navItemClosedAlt;
-        [AlfaDMemberAttribute("Leaf Bullet Image", "NavItemLeafSrc", DesignEditorType = AlfaPropGridEditorTypes.Imagefile,
+        [AlfaDMemberAttribute("Leaf Bullet Image", "NavItemLeafSrc", DesignEditorType = AlfaPropGridEditorTypes.ImgSelectFile,
             FileFilter = "Gif Files (*.gif)|*.gif|JPG Files (*.jpg)|*.jpg|JPE Files (*.jpe)|*.jpe|PNG Files (*.png)|*.png", FileMustExist = true, Group = "Navigator Menu Appearance")]
         public string navItemLeafSrc;
         [AlfaDMemberAttribute("Leaf Bullet Image Alt Text", "NavItemLeafAlt", Group = "Navigator Menu Appearance")]

@@ -50,7 +50,7 @@ namespace ZendeLin
             }
             switch (DiagramIcon.AlfaIconType)
             {
-                case AlfaIconType.AlfaSmallIcon:
+                case AlfaIconType.Small:
                     opd = (AlfaObjPropDescriptor)FindMember("ImagePath");
                     if (opd != null)
                     {
@@ -72,7 +72,7 @@ namespace ZendeLin
                         opd.Visible = false;
                     }
                     break;
-                case AlfaIconType.AlfaBigIcon:
+                case AlfaIconType.Large:
                     opd = (AlfaObjPropDescriptor)FindMember("ImagePath");
                     if (opd != null)
                     {
@@ -94,7 +94,7 @@ namespace ZendeLin
                         opd.Visible = false;
                     }
                     break;
-                case AlfaIconType.AlfaFreeIcon:
+                case AlfaIconType.Free:
                     opd = (AlfaObjPropDescriptor)FindMember("ImagePath");
                     if (opd != null)
                     {
@@ -173,13 +173,13 @@ namespace ZendeLin
             {
                 switch (DiagramIcon.AlfaIconType)
                 {
-                    case AlfaIconType.AlfaSmallIcon:
+                    case AlfaIconType.Small:
                         alfaAttributeIcon = (AlfaIcon)ms.IconManager.SmallIcons.FindByName(anIconName);
                         break;
-                    case AlfaIconType.AlfaBigIcon:
+                    case AlfaIconType.Large:
                         alfaAttributeIcon = (AlfaIcon)ms.IconManager.LargeIcons.FindByName(anIconName);
                         break;
-                    case AlfaIconType.AlfaFreeIcon:
+                    case AlfaIconType.Free:
                         alfaAttributeIcon = (AlfaIcon)ms.IconManager.FreeIcons.FindByName(anIconName);
                         break;
                 }
@@ -471,7 +471,7 @@ namespace ZendeLin
         [AlfaDMember("Pool Text Attr.", "TextAttr", DesignTemplate = "ZendeLin.AlfaDesignDTextAttributesTemplate,ZendeLin")]
         public string textAttr;
 
-        [AlfaDMember("Pool Text", "OriginalContentDesign", DesignEditorType = AlfaPropGridEditorTypes.TextMultyLine)]
+        [AlfaDMember("Pool Text", "OriginalContentDesign", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string content;
 
         [AlfaDMember("Grid Pen Width", "GridPenWidth")]
@@ -634,7 +634,7 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class AlfaDesignDiagramTableColumnTemplate
     {
-        [AlfaDMember("Text", "Text", DesignEditorType = AlfaPropGridEditorTypes.TextMultyLine)]
+        [AlfaDMember("Text", "Text", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string text;
 
         [AlfaDMember("Color", "Color")]

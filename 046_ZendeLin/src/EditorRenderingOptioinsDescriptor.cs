@@ -13,34 +13,34 @@ namespace ZendeLin
 	[AlfaCore.AlfaClass("AlfaDesignTemplate")]
 	public class EditorRenderingOptioinsTemplate
 	{
-		[AlfaDMember("Rendering Style", "RenderingStyle", EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT,
+		[AlfaDMember("Rendering Style", "RenderingStyle", EditInExpand = ExpandEditModes.None,
 					 Description = "Define whether traditional or stacked layout should be used.")]
 		public string renderingStyle;
 
-		[AlfaDMember("Stack Layout Type", "StackType", EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT,
+		[AlfaDMember("Stack Layout Type", "StackType", EditInExpand = ExpandEditModes.None,
 					 Description = "Define how the stacked layout should be rendered.")]
 		public string stackType;
 
-		[AlfaDMember("Preserve Layout In Group Boxes", "PreserveLayoutInGroupBoxes", EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT,
+		[AlfaDMember("Preserve Layout In Group Boxes", "PreserveLayoutInGroupBoxes", EditInExpand = ExpandEditModes.None,
 					 Description = "Preserve traditional design layout in group boxes.")]
 		public string preserveLayoutInGroupBoxes;
 
-		[AlfaDMember("Collapsable Groupbox Frame Color", "CollapsableGroupboxFrameColor", ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.COLOR, EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		[AlfaDMember("Collapsable Groupbox Frame Color", "CollapsableGroupboxFrameColor", ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.None)]
 		public string collapsableGroupboxFrameColor;
 
-		[AlfaDMember("Collapsable Groupbox Caption Font Color", "CollapsableGroupboxCaptionFontColor", ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.COLOR, EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		[AlfaDMember("Collapsable Groupbox Caption Font Color", "CollapsableGroupboxCaptionFontColor", ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.None)]
 		public string collapsableGroupboxCaptionFontColor;
 
-		[AlfaDMember("Show Hint In-Line", "ShowHintInLine", EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT,
+		[AlfaDMember("Show Hint In-Line", "ShowHintInLine", EditInExpand = ExpandEditModes.None,
 					 Description = "Show interface control hints as in-line text.")]
 		public string showHintInLine;
 
-		[AlfaDMember("Show Collapse All Tabs Button", "ShowCollapseTabsButton", EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT,
+		[AlfaDMember("Show Collapse All Tabs Button", "ShowCollapseTabsButton", EditInExpand = ExpandEditModes.None,
 					 Description = "Show the button to collapse all tabs but one with the control in focus.")]
 		public string bShowCollapseTabsButton;
 
-		[AlfaDMember("Interface Control Hint Icon", "ControlHintIcon", HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.BITMAP_PICKER,
-					  EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT,
+		[AlfaDMember("Interface Control Hint Icon", "ControlHintIcon", HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.Icon,
+					  EditInExpand = ExpandEditModes.None,
 					 Description = "Defines the name of the icon for interface control hint sign.")]
 		public string controlHintIcon;
 
@@ -48,14 +48,14 @@ namespace ZendeLin
 		/// The description text matches PreserveLayoutInGroupBoxes. The row is shown only when the
 		/// options object has an override flag.
 		/// </summary>
-		[AlfaDMember("Override GUI Scheme Settings", "OverrideGuiScheme", EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT,
+		[AlfaDMember("Override GUI Scheme Settings", "OverrideGuiScheme", EditInExpand = ExpandEditModes.None,
 					 Description = "Preserve traditional design layout in group boxes.")]
 		public string overrideGuiScheme;
 
 		/// <summary>
 		/// Pixel width. The descriptor accepts 10 to 300 inclusive.
 		/// </summary>
-		[AlfaDMember("Captions Column Width", "CaptionColWidth", EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT,
+		[AlfaDMember("Captions Column Width", "CaptionColWidth", EditInExpand = ExpandEditModes.None,
 					 Description = "Captions Column Width in Pixels.")]
 		public string captionColWidth;
 	}

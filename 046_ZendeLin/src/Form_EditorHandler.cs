@@ -42,7 +42,7 @@ namespace ZendeLin
             catch (Exception ex)
             {
                 // Failures are recorded in the view's error state instead of being rethrown.
-                aView.ErrorState.Set(ex, AppError.TechnicalError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
 
         }
@@ -108,7 +108,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.TechnicalError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -150,7 +150,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.TechnicalError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -167,7 +167,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.TechnicalError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -201,7 +201,7 @@ namespace ZendeLin
                 }
                 catch (Exception ex)
                 {
-                    aView.ErrorState.Set(ex, AppError.TechnicalError);
+                    aView.ErrorState.Set(ex, AppError.Error);
                 }
             }
         }

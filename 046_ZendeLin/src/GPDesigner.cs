@@ -999,23 +999,23 @@ namespace ZendeLin
 
 			switch (ev.Type)
 			{
-				case PresentationEventType.SelectTreeNode:
+				case PresentationEventType.Explorer_SelectNode:
 					OnSelectTreeNode(ev);
 					break;
 
-				case PresentationEventType.ExpandTreeNode:
+				case PresentationEventType.Explorer_ExpandNode:
 					OnExpandTreeNode(ev);
 					break;
 
-				case PresentationEventType.CollapseTreeNode:
+				case PresentationEventType.Explorer_CollapseNode:
 					OnCollapseTreeNode(ev);
 					break;
 
-				case PresentationEventType.GetTreeNodeMenu:
+				case PresentationEventType.Explorer_GetCntxMenu:
 					OnGetTreeNodeMenu(ev);
 					break;
 
-				case PresentationEventType.ButtonClick:
+				case PresentationEventType.Action:
 				{
 					AlfaButton btn = FindButtonById(ev.ButtonId);
 					if (btn != null) ExecuteGPDesignerCommand(ev, btn.Name);
@@ -1121,7 +1121,7 @@ namespace ZendeLin
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.GeneralTrace, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
 				newProj.Dispose();
 				ms.GPManager.RemoveObject(newProj);
 				throw;
@@ -1173,7 +1173,7 @@ namespace ZendeLin
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.GeneralTrace, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
 				newProj.Dispose();
 				ms.GPManager.RemoveObject(newProj);
 				throw;

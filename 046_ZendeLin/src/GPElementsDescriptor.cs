@@ -72,9 +72,9 @@ namespace ZendeLin
 			{
 				// The order added here is the order the types appear in the pick list.
 				AlfaStrArray ops = new AlfaStrArray(4);
-                ops.Add(AlfaIconType.AlfaDesignIcon.ToString());
-                ops.Add(AlfaIconType.BuiltIn.ToString());
-                ops.Add(AlfaIconType.Custom.ToString());
+                ops.Add(AlfaIconType.Predefined.ToString());
+                ops.Add(AlfaIconType.System.ToString());
+                ops.Add(AlfaIconType.UserIcon.ToString());
                 ops.Add(AlfaIconType.App.ToString());
 				return new StandardValuesCollection( ops );
 			}
@@ -132,20 +132,20 @@ namespace ZendeLin
 			// editor that was last assigned.
 			switch( pictureDef.IconType )
 			{
-				case AlfaIconType.AlfaDesignIcon:
-					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.AlfaIcon;
+				case AlfaIconType.Predefined:
+					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Icon;
 					break;
 
 				case AlfaIconType.App:
-					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.AppIcon;
+					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Icon;
 					break;
 
-				case AlfaIconType.BuiltIn:
-					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.BuiltInIcon;
+				case AlfaIconType.System:
+					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Icon;
 					break;
 
-				case AlfaIconType.Custom:
-					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.BitMap;
+				case AlfaIconType.UserIcon:
+					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Icon;
 					break;
 			}
 		}

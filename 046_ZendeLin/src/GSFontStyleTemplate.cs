@@ -11,10 +11,10 @@ namespace ZendeLin
 	[AlfaCore.AlfaClass("AlfaDesignTemplate")]
 	public class GSFontStyleTemplate
 	{
-		[AlfaDMember("Font Style", "Style", EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.ENUM_COMBO_BOX, EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		[AlfaDMember("Font Style", "Style", EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.EnumEdit, EditInExpand = ExpandEditModes.None)]
 		public AlfaGuiScheme.GSFontStyle.CharStyle fontStyle;
 
-		[AlfaDMember("Font Color", "Color", ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.COLOR, EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		[AlfaDMember("Font Color", "Color", ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.None)]
 		public string color;
 
 	}

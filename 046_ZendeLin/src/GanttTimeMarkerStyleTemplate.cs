@@ -13,13 +13,13 @@ namespace ZendeLin
 	[AlfaCore.AlfaClass("AlfaDesignTemplate")]
 	public class GanttTimeMarkerStyleTemplate
 	{
-		[AlfaDMember("Line Color", "LineColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.COLOR, EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		[AlfaDMember("Line Color", "LineColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.None)]
 		public string lineColor;
 
-		[AlfaDMember("Line Style", "LineStyle", EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		[AlfaDMember("Line Style", "LineStyle", EditInExpand = ExpandEditModes.None)]
 		public string lineStyle;
 
-		[AlfaDMember("Line Width", "LineWidth", EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		[AlfaDMember("Line Width", "LineWidth", EditInExpand = ExpandEditModes.None)]
 		public string lineWidth;
 	}
 }

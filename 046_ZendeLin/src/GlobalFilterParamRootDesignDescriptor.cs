@@ -13,10 +13,10 @@ namespace ZendeLin
     [AlfaClassAttribute("AlfaDesignTemplate")]
     public abstract class GlobalFilterParamRootDescriptors
     {
-        [AlfaDMember("Default Prefix", "defaultPrefix", Description = "", EditInExpand = ExpandEditModes.Raw)]
+        [AlfaDMember("Default Prefix", "defaultPrefix", Description = "", EditInExpand = ExpandEditModes.ReadOnly)]
         public string defaultPrefix;
         
-        [AlfaDMember("Custom Prefix", "customPrefix", Description = "", EditInExpand = ExpandEditModes.Widget)]
+        [AlfaDMember("Custom Prefix", "customPrefix", Description = "", EditInExpand = ExpandEditModes.ReadOnly)]
         public string customPrefix;
 
         protected GlobalFilterParamRootDescriptors() { }

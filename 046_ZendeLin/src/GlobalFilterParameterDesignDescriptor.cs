@@ -15,28 +15,28 @@ namespace ZendeLin
     [AlfaClassAttribute("AlfaDesignTemplate")]
     public abstract class GlobalFilterParameterDescriptors 
     {
-        [AlfaDMember("(Name)", "Name", Description = "Unique name for the global filter.", EditInExpand = ExpandEditModes.HTML)]
+        [AlfaDMember("(Name)", "Name", Description = "Unique name for the global filter.", EditInExpand = ExpandEditModes.ReadOnly)]
         public string name;
 
-        [AlfaDMember("Parameter Name", "parameterName", Description = "Unique name for the global filter to be used in queries.", EditInExpand = ExpandEditModes.Raw)]
+        [AlfaDMember("Parameter Name", "parameterName", Description = "Unique name for the global filter to be used in queries.", EditInExpand = ExpandEditModes.ReadOnly)]
         public string parametername;
         
-        [AlfaDMember("Value Type", "valueType", ShowInExpand = false, EditInExpand = ExpandEditModes.HTML)]
+        [AlfaDMember("Value Type", "valueType", ShowInExpand = false, EditInExpand = ExpandEditModes.ReadOnly)]
         public AlfaValueType valueType;
 
-        [AlfaDMember("Control Type", "controlType", HasConverter = true, EditInExpand = ExpandEditModes.Raw, ShowInExpand = false, Description = "Displays the type of interface control that is currently selected.")]
+        [AlfaDMember("Control Type", "controlType", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, ShowInExpand = false, Description = "Displays the type of interface control that is currently selected.")]
         public string type;
 
-        [AlfaDMember("Sub-Type", "valueSubType", HasConverter = true, EditInExpand = ExpandEditModes.HTML, ShowInExpand = false, Description = "Select the type of values associated with the custom property defined in the Property attribute to determine the values that should be listed in, for example, a multi-select list box.  If the Property attribute is an enumeration, select Enum or if the Property attribute is a reference array, select SqlEnum. You may be required to enter a query in the Range property to determine the values to display in the multi-select list box.")]
+        [AlfaDMember("Sub-Type", "valueSubType", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, ShowInExpand = false, Description = "Select the type of values associated with the custom property defined in the Property attribute to determine the values that should be listed in, for example, a multi-select list box.  If the Property attribute is an enumeration, select Enum or if the Property attribute is a reference array, select SqlEnum. You may be required to enter a query in the Range property to determine the values to display in the multi-select list box.")]
         public string subType;
 
-        [AlfaDMember("Range", "range", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.MemberTextEditor, Description = "If the property SubType of the interface control is set to SqlEnum and the interface control allows objects referenced by a property of the type Reference or Reference Array to be selected, define an Briritor query to refine the field content. If the property SubType of the interface control is set to StringEnum, enter a comma-separated list of selectable strings.")]
+        [AlfaDMember("Range", "range", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "If the property SubType of the interface control is set to SqlEnum and the interface control allows objects referenced by a property of the type Reference or Reference Array to be selected, define an Briritor query to refine the field content. If the property SubType of the interface control is set to StringEnum, enter a comma-separated list of selectable strings.")]
         public string range;
 
-        [AlfaDMember("Object Selector", "selector", HasConverter = true, EditInExpand = ExpandEditModes.HTML, ShowInExpand = false, Description = "Enter the technical name of the object selector to implement for the EditSearch interface control. Please open a ticket in the Empower eService for the specification of the relevant selector.")]
+        [AlfaDMember("Object Selector", "selector", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, ShowInExpand = false, Description = "Enter the technical name of the object selector to implement for the EditSearch interface control. Please open a ticket in the Empower eService for the specification of the relevant selector.")]
         public string objectSelector;
 
-        [AlfaDMember("Query", "query", EditInExpand = ExpandEditModes.HTML, DesignEditorType = AlfaPropGridEditorTypes.MemberTextEditor, ShowInExpand = false, Description = "Enter AQL or Native SQL that returns data set.")]
+        [AlfaDMember("Query", "query", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, ShowInExpand = false, Description = "Enter AQL or Native SQL that returns data set.")]
         public string sql;
 
         [AlfaDMember("Accessibility", "Accessibility", Group = "Protection Info", Accessibilities = Accessibilities.Global, Description = "Select one of the predefined types")]
@@ -45,7 +45,7 @@ namespace ZendeLin
         [AlfaDMember("Visibility", "Visibility", Group = "Protection Info", Description = "Specifies whether the configuration object is visible in Briritor Expand.")]
         public Visibility visibility;
 
-        [AlfaDMember("Tech Info", "TechInfo", DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", EditInExpand = ExpandEditModes.Widget, Description = "Contains technical information about the implementation.")]
+        [AlfaDMember("Tech Info", "TechInfo", DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", EditInExpand = ExpandEditModes.ReadOnly, Description = "Contains technical information about the implementation.")]
         public int techInfo;
     }
 
@@ -115,7 +115,7 @@ namespace ZendeLin
             // derivation sees the state after this change.
             GlobalFilterParameter paramL1 = baseObject as GlobalFilterParameter;
             bool hasInputValueTypeChanged = false;
-            AlfaValueType inputValueType = AlfaValueType.AlfaAny;
+            AlfaValueType inputValueType = AlfaValueType.Unknown;
             if (string.Equals(md.Name, "valueType", StringComparison.OrdinalIgnoreCase))
             {
                 inputValueType = (AlfaValueType)aVal;
@@ -142,7 +142,7 @@ namespace ZendeLin
             string inputControlType = string.Empty;
             switch (inputValueType)
             {
-                case AlfaValueType.AlfaString:
+                case AlfaValueType.String:
                     // For strings and memos, SqlEnum maps to ComboBox and InputSearch to Edit;
                     // other sub-types leave it empty.
                     if (string.Equals(inputValueSubType, "SqlEnum", StringComparison.OrdinalIgnoreCase))
@@ -152,36 +152,36 @@ namespace ZendeLin
                         inputControlType = "Edit";
                     break;
 
-                case AlfaValueType.AlfaMemo:
+                case AlfaValueType.Text:
                     if (string.Equals(inputValueSubType, "SqlEnum", StringComparison.OrdinalIgnoreCase))
                         inputControlType = "ComboBox";
 
                     if (string.Equals(inputValueSubType, "InputSearch", StringComparison.OrdinalIgnoreCase))
                         inputControlType = "Edit";
                     break;
-                case AlfaValueType.AlfaNumeric:
-                case AlfaValueType.AlfaInteger:
+                case AlfaValueType.Real:
+                case AlfaValueType.Integer:
                     inputControlType = "Edit";
                     break;
                 // Example: a Date value type always gets CheckBox whatever its sub-type.
-                case AlfaValueType.AlfaDate:
+                case AlfaValueType.Date:
                     inputControlType = "CheckBox";
                     break;
-                case AlfaValueType.AlfaBool:
-                case AlfaValueType.AlfaReference:
+                case AlfaValueType.Boolean:
+                case AlfaValueType.Reference:
                     inputControlType = "Edit";
                     break;
                 // Enums default to Edit; only the StringEnum sub-type switches to CheckBox.
-                case AlfaValueType.AlfaEnum:
+                case AlfaValueType.Enum:
                     inputControlType = "Edit"; 
                     if (string.Equals(inputValueSubType, "StringEnum", StringComparison.OrdinalIgnoreCase))
                     {
                         inputControlType = "CheckBox";
                     }
                     break;
-                case AlfaValueType.AlfaStringArray:
+                case AlfaValueType.StringArray:
                     break;
-                case AlfaValueType.AlfaEnumArray:
+                case AlfaValueType.EnumSet:
                     break;
             }
 

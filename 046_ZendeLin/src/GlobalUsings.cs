@@ -3,6 +3,8 @@
 global using System;
 global using System.Collections;
 global using System.Collections.Generic;
+// So do the vocabulary export and the file upload handler: System.IO of the implicit set.
+global using System.IO;
 // The ADIF templates and descriptors, written with file-scoped namespaces, take the core's
 // namespaces and System.Collections for granted too (QuanoLix, AlfaCore, PrideRen).
 global using QuanoLix;
@@ -22,3 +24,10 @@ global using WebDesignerMenuItem = PrideRen.Expand.WebDesignerMenuItem;
 // So do ExpandDesigner and its view definition, which the designer factory hands on.
 global using ExpandDesigner = PrideRen.Expand.ExpandDesigner;
 global using ExpandDesignerViewDef = PrideRen.Expand.ExpandDesignerViewDef;
+// The publication designer and template editor name the core's binary export namespace by its last
+// part (AlfaBinaryExport.WordExporter, AlfaBinaryExport.WordFormatType), as the core's own files in
+// namespace AlfaCore do.
+global using AlfaBinaryExport = AlfaCore.AlfaBinaryExport;
+// The ADIF designer names the core's table-usage model the same way
+// (DatabaseTableUsageModel.DatabaseTablesUsage, DatabaseTableUsageModel.DatabaseTableUsageEntry).
+global using DatabaseTableUsageModel = AlfaCore.DatabaseTableUsageModel;

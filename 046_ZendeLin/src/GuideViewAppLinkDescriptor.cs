@@ -89,7 +89,7 @@ namespace ZendeLin
 				// empty entry.
 				switch( linkType )
 				{
-					case GPAppLinkType.BusinessProcess:
+					case GPAppLinkType.BusinessFunction:
 
 						for( int i = 0; i < ms.ViewManager.BusinessFunctions.Count; i++ )
 						{
@@ -120,7 +120,7 @@ namespace ZendeLin
 	
 						break;
 
-					case GPAppLinkType.Project:
+					case GPAppLinkType.StartView:
 
 						// With no design-time project loaded, the Project list stays at just the
 						// empty entry.
@@ -280,8 +280,8 @@ namespace ZendeLin
 			SetMemberVisible( "ObjectName", linkDef.LinkType == GuideViewLinkDef.Type.Application || linkDef.LinkType == GuideViewLinkDef.Type.ObjectDetails || linkDef.LinkType == GuideViewLinkDef.Type.WorkItem );
 			// A Project destination uses neither a base reference nor arguments, so both are
 			// hidden for it.
-			SetMemberVisible( "BaseRef", linkDef.LinkType == GuideViewLinkDef.Type.Application && linkDef.AppLinkDestination != GPAppLinkType.Project );
-			SetMemberVisible( "Arguments", linkDef.LinkType == GuideViewLinkDef.Type.Application && linkDef.AppLinkDestination != GPAppLinkType.Project );
+			SetMemberVisible( "BaseRef", linkDef.LinkType == GuideViewLinkDef.Type.Application && linkDef.AppLinkDestination != GPAppLinkType.StartView );
+			SetMemberVisible( "Arguments", linkDef.LinkType == GuideViewLinkDef.Type.Application && linkDef.AppLinkDestination != GPAppLinkType.StartView );
 			
 			// Object Link Type
 			SetMemberVisible( "ObjectClass", linkDef.LinkType == GuideViewLinkDef.Type.ObjectDetails );

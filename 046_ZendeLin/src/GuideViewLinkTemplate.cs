@@ -34,7 +34,7 @@ namespace ZendeLin
         /// <summary>
         /// Arguments are edited in a string collection editor rather than as one text line.
         /// </summary>
-        [AlfaDMember("Application Link Arguments", "Arguments", Group = "Application Link Details", DesignEditorType = AlfaPropGridEditorTypes.StringCollectionEditor)]
+        [AlfaDMember("Application Link Arguments", "Arguments", Group = "Application Link Details", DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray)]
 		public string arguments;
         
         [AlfaDMember("Object Class", "ObjectClass", Group = "Create Object Details")]

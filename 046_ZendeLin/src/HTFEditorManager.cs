@@ -128,7 +128,7 @@ namespace ZendeLin
             {
                 foreach (AlfaViewDef editor in createdEditors)
                 {
-                    editor.Accessibility = AlfaAccessibility.ReadWriteView;
+                    editor.Accessibility = AlfaAccessibility.ReadWrite;
                     editor.Visibility = Visibility.Public;
                 }
             }
@@ -139,7 +139,7 @@ namespace ZendeLin
             {
                 foreach (AlfaViewDef editor in createdEditors)
                 {
-                    editor.Accessibility = AlfaAccessibility.ReadWriteView;
+                    editor.Accessibility = AlfaAccessibility.ReadWrite;
                     editor.Visibility = Visibility.Public;
                 }
             }

@@ -13,7 +13,7 @@ namespace ZendeLin
   [AlfaClassAttribute("AlfaDesignTemplate")]
   public class AlfaIconTemplate
   {
-    [AlfaDMemberAttribute("Name", "Name", EditInExpand = ExpandEditModes.AlwaysVisible, Description = "Enter a name for the icon.")]
+    [AlfaDMemberAttribute("Name", "Name", EditInExpand = ExpandEditModes.Always, Description = "Enter a name for the icon.")]
     public string name;
     [AlfaDMemberAttribute("Size", "Size", IsReadOnly = true, Description = "Displays the size of the icon in pixels.")]
     public System.Drawing.Size size;
@@ -21,7 +21,7 @@ namespace ZendeLin
     public System.Drawing.Size fileExtension;
     [AlfaDMemberAttribute("Accessibility", "Accessibility", Description = "Select one of the predefined types.")]
     public AlfaAccessibility accessibility;
-    [AlfaDMemberAttribute("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.AllValues, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin"
+    [AlfaDMemberAttribute("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin"
     , Description = "For Briritor only. This information should not be edited.")]
     public int techInfo;
   }
@@ -33,7 +33,7 @@ namespace ZendeLin
     public AlfaIconDescriptor(IAlfaPropertyGrid aGrid, AlfaIcon anIcon) : base(aGrid, anIcon, "Icon Definition", "ZendeLin.AlfaIconTemplate,ZendeLin")
     {
       icon = anIcon;
-      ((AlfaObjPropDescriptor)FindMember("FileExtension")).Visible = anIcon.IconType == AlfaIconType.Original;
+      ((AlfaObjPropDescriptor)FindMember("FileExtension")).Visible = anIcon.IconType == AlfaIconType.OriginalImage;
     }
 
     // Primary object
@@ -70,7 +70,7 @@ namespace ZendeLin
         case AlfaIconType.Free:
           sameNick = grid.ModelSource.IconManager.FreeIcons.FindByName(aName);
           break;
-        case AlfaIconType.Original:
+        case AlfaIconType.OriginalImage:
           sameNick = grid.ModelSource.IconManager.OriginalImages.FindByName(aName);
           break;
       }

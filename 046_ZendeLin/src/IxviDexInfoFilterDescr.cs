@@ -67,7 +67,7 @@ namespace ZendeLin
 				string nonExCompArt = aVal as string;
 				if (null != nonExCompArt)
 				{
-					throw new AlfaCoreException(string.Format(Tr.Translate(AlfaError.MMREL + 0x05), nonExCompArt, Tr.TranslateMM(md.Name)));
+					throw new AlfaCoreException(string.Format(Tr.Translate(AlfaError.MM_ERROR + 0x05), nonExCompArt, Tr.TranslateMM(md.Name)));
 				}
 			}
 		}

@@ -11,13 +11,13 @@ namespace ZendeLin
 	[AlfaCore.AlfaClass("AlfaDesignTemplate")]
 	public class LWSkinTemplate
 	{
-		[AlfaDMember("Window Border Color", "BorderColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.COLOR, EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		[AlfaDMember("Window Border Color", "BorderColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.None)]
 		public string borderColor;
 
-		[AlfaDMember("Background Color", "BackColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.COLOR, EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		[AlfaDMember("Background Color", "BackColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.None)]
 		public string backColor;
 
-		[AlfaDMember("Font Color", "FontColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.COLOR, EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		[AlfaDMember("Font Color", "FontColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.None)]
 		public string fontColor;
 	}
 }

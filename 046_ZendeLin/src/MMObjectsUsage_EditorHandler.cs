@@ -34,7 +34,7 @@ namespace ZendeLin
          }
          catch (System.Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.Fatal);
+            aView.ErrorState.Set(ex, AppError.FatalAppError);
          }
       }
 
@@ -56,7 +56,7 @@ namespace ZendeLin
          }
          catch (System.Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.Fatal);
+            aView.ErrorState.Set(ex, AppError.FatalAppError);
          }
       }
 
@@ -79,7 +79,7 @@ namespace ZendeLin
          }
          catch (System.Exception ex)
          {
-            anObject.ErrorState.Set(ex, AppError.Fatal);
+            anObject.ErrorState.Set(ex, AppError.FatalAppError);
          }
       }
 

@@ -45,7 +45,7 @@ namespace ZendeLin
 			}
 			catch (Exception anException)
 			{
-				anObject.ErrorState.Set(anException, AppError.App);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -159,7 +159,7 @@ namespace ZendeLin
 			}
 			catch (Exception anException)
 			{
-				anObject.ErrorState.Set(anException, AppError.App);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 

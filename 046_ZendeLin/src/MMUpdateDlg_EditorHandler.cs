@@ -269,7 +269,7 @@ namespace ZendeLin
 					asmDataSet.AddColumn("Name", AlfaValueType.String, false);
 					asmDataSet.AddColumn("LastModified", AlfaValueType.DateTime, false);
 
-					asmDataSet.AddColumn("Upload", AlfaValueType.Bool, false);
+					asmDataSet.AddColumn("Upload", AlfaValueType.Boolean, false);
 					{
 						asmDataSet.Info = new AlfaDataSetInfo();
 						asmDataSet.Info.CreateColInfo(Tr.Translate("Name"), asmDataSet.GetColIndex("Name"));
@@ -607,7 +607,7 @@ namespace ZendeLin
 			ds.AddColumn("DisplayName", AlfaValueType.String, true);
 			ds.AddColumn("LastModifiedDate", AlfaValueType.String, true);
 			ds.AddColumn("LastModifiedTime", AlfaValueType.String, true);
-			ds.AddColumn("Checked", AlfaValueType.Bool, true);
+			ds.AddColumn("Checked", AlfaValueType.Boolean, true);
 			{
 				ds.Info = new AlfaDataSetInfo();
 				ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("Name"));

@@ -12,7 +12,7 @@ namespace ZendeLin
 	[AlfaClass("AlfaDesignTemplate")]
 	public class MappingInfoArrayTemplate
 	{
-		[AlfaDMember("Mappings", "Mappings", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.PublicationDefs, Description = "Defines an ordered list of items.")] public int items;
+		[AlfaDMember("Mappings", "Mappings", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.AlfaObjIdListEdit, Description = "Defines an ordered list of items.")] public int items;
 	}
 	public class MappingInfoArrayDescriptor : AlfaObjDescriptor
 	{

@@ -57,7 +57,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Worst);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -104,7 +104,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Worst);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

@@ -47,7 +47,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Worst);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -69,7 +69,7 @@ namespace ZendeLin
                 }
                 catch (Exception ex)
                 {
-                    aView.ErrorState.Set(ex, AppError.Worst);
+                    aView.ErrorState.Set(ex, AppError.Error);
                 }
             }
         }

@@ -63,7 +63,7 @@ namespace ZendeLin
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.SYSTEM);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -104,7 +104,7 @@ namespace ZendeLin
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.SYSTEM);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -168,7 +168,7 @@ namespace ZendeLin
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.SYSTEM);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -215,13 +215,13 @@ namespace ZendeLin
             catch (Exception ex)
             {
               // To trap the exception "System.ArgumentException: No data slot with that name was found"
-              LogHelper.WriteDebug(LogSubjects.ALFACORE, ex.Message, ex);
+              LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
             }
           }
         }
         catch (Exception ex)
         {
-          aView.ErrorState.Set(ex, AppError.SYSTEM);
+          aView.ErrorState.Set(ex, AppError.Error);
         }
       }
     }

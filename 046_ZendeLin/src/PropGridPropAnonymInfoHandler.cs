@@ -41,20 +41,20 @@ namespace ZendeLin
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.SYSTEM);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
     private void CreateDataSet()
     {
       ds = new AlfaDataSet("", "");
-      ds.AddColumn("Property Name", AlfaValueType.STRING);
-      ds.AddColumn("Type", AlfaValueType.STRING);
-      ds.AddColumn("Is Mandatory", AlfaValueType.STRING);
-      ds.AddColumn("Is Anonymization Key", AlfaValueType.STRING);
-      ds.AddColumn("In Unique Index", AlfaValueType.STRING);
-      ds.AddColumn("Has Validator", AlfaValueType.STRING);
-      ds.AddColumn("Anonymization Type", AlfaValueType.STRING);
+      ds.AddColumn("Property Name", AlfaValueType.String);
+      ds.AddColumn("Type", AlfaValueType.String);
+      ds.AddColumn("Is Mandatory", AlfaValueType.String);
+      ds.AddColumn("Is Anonymization Key", AlfaValueType.String);
+      ds.AddColumn("In Unique Index", AlfaValueType.String);
+      ds.AddColumn("Has Validator", AlfaValueType.String);
+      ds.AddColumn("Anonymization Type", AlfaValueType.String);
       ds.Info = new AlfaDataSetInfo();
       ds.Info.CreateColInfo(Tr.Translate("Property Name"), 0);
       ds.Info.CreateColInfo(Tr.Translate("Property Type"), 1);
@@ -110,7 +110,7 @@ namespace ZendeLin
       }
       catch (Exception ex)
       {
-        ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.SYSTEM);
+        ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -142,7 +142,7 @@ namespace ZendeLin
         }
         catch (Exception ex)
         {
-          aView.ErrorState.Set(ex, AppError.SYSTEM);
+          aView.ErrorState.Set(ex, AppError.Error);
         }
       }
     }

@@ -35,7 +35,7 @@ namespace ZendeLin
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.SYSTEM);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
     /// <summary>
@@ -54,9 +54,9 @@ namespace ZendeLin
     private void CreateDataSet()
     {
       ds = new AlfaDataSet("", "");
-      ds.AddColumn("Property Name", AlfaValueType.STRING);
-      ds.AddColumn("Type", AlfaValueType.STRING);
-      ds.AddColumn("Automated Translation Enabled", AlfaValueType.STRING);
+      ds.AddColumn("Property Name", AlfaValueType.String);
+      ds.AddColumn("Type", AlfaValueType.String);
+      ds.AddColumn("Automated Translation Enabled", AlfaValueType.String);
       ds.Info = new AlfaDataSetInfo();
       ds.Info.CreateColInfo(Tr.Translate("Property Name"), 0);
       ds.Info.CreateColInfo(Tr.Translate("Property Type"), 1);
@@ -97,7 +97,7 @@ namespace ZendeLin
       }
       catch (Exception ex)
       {
-        ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.SYSTEM);
+        ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -132,7 +132,7 @@ namespace ZendeLin
         }
         catch (Exception ex)
         {
-          aView.ErrorState.Set(ex, AppError.SYSTEM);
+          aView.ErrorState.Set(ex, AppError.Error);
         }
       }
     }

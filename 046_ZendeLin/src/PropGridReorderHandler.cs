@@ -53,7 +53,7 @@ namespace ZendeLin
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.SYSTEM);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -90,7 +90,7 @@ namespace ZendeLin
         }
         catch (Exception ex)
         {
-          aView.ErrorState.Set(ex, AppError.SYSTEM);
+          aView.ErrorState.Set(ex, AppError.Error);
         }
       }
     }

@@ -58,9 +58,9 @@ namespace ZendeLin
                 }
                 if (type == AlfaValueType.Boolean)
                     aControl = cmbCtrl;//Boolean - combobox
-                else if (type == AlfaValueType.Integer || type == AlfaValueType.Short ||
-                     type == AlfaValueType.Natural || type == AlfaValueType.NaturalShort || 
-                    type == AlfaValueType.Double || type == AlfaValueType.UnlimitedNatural || type == AlfaValueType.UnlimitedNaturalShort ||
+                else if (type == AlfaValueType.Integer || type == AlfaValueType.Integer ||
+                     type == AlfaValueType.Integer || type == AlfaValueType.Integer || 
+                    type == AlfaValueType.Real || type == AlfaValueType.Integer || type == AlfaValueType.Integer ||
                     type == AlfaValueType.String)
                 {
                     // A numeric or string value with enum info is picked from a list of the enum's
@@ -69,7 +69,7 @@ namespace ZendeLin
                         aControl = cmbCtrl;//Enums - combobox
                     else aControl = edtCtrl;
                 }
-                else if (type == AlfaValueType.Text || type == AlfaValueType.RichText || type == AlfaValueType.HtmlText)
+                else if (type == AlfaValueType.Text || type == AlfaValueType.RichText || type == AlfaValueType.HTMLText)
                     aControl = memoCtrl;//Text
                 else if (type == AlfaValueType.DateTime)
                 { 
@@ -109,9 +109,9 @@ namespace ZendeLin
                         aControl.DataSet[0].IsSelected = true;
                     else aControl.DataSet[1].IsSelected = true;
                 }
-                else if (type == AlfaValueType.Integer || type == AlfaValueType.Short ||
-                    type == AlfaValueType.Natural || type == AlfaValueType.NaturalShort ||
-                   type == AlfaValueType.Double || type == AlfaValueType.UnlimitedNatural || type == AlfaValueType.UnlimitedNaturalShort ||
+                else if (type == AlfaValueType.Integer || type == AlfaValueType.Integer ||
+                    type == AlfaValueType.Integer || type == AlfaValueType.Integer ||
+                   type == AlfaValueType.Real || type == AlfaValueType.Integer || type == AlfaValueType.Integer ||
                    type == AlfaValueType.String)
                 {
                     if (enumInfo != "")
@@ -137,7 +137,7 @@ namespace ZendeLin
                     else
                         aControl.Data = val;
                 }
-                else if (type == AlfaValueType.Text || type == AlfaValueType.RichText || type == AlfaValueType.HtmlText)
+                else if (type == AlfaValueType.Text || type == AlfaValueType.RichText || type == AlfaValueType.HTMLText)
                     aControl.Data = val; //Text
                 else if (type == AlfaValueType.DateTime)
                     aControl.Data = val; //DateTime

@@ -41,7 +41,7 @@ namespace ZendeLin
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Active);
+				aView.ErrorState.Set(e, AppError.None);
 			}
 
 			return;
@@ -66,7 +66,7 @@ namespace ZendeLin
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Active);
+				aView.ErrorState.Set(e, AppError.None);
 			}
 		}
 
@@ -113,7 +113,7 @@ namespace ZendeLin
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Active);
+				anObject.ErrorState.Set(e, AppError.None);
 			}
 		}
 
@@ -129,7 +129,7 @@ namespace ZendeLin
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Active);
+				anObject.ErrorState.Set(e, AppError.None);
 			}
 			return;
 		}

@@ -27,7 +27,7 @@ namespace ZendeLin
             ms = AlfaRunTimeEnv.ModelSource;
             if (ms == null)
             {
-                throw new AlfaModelSourceException(AlfaError.ObjectNotInitialized);
+                throw new AlfaModelSourceException(AlfaError.MS_NOT_OPENED);
             }
         }
         public QueryInfoCheck(AlfaModelSource ms)
@@ -1132,7 +1132,7 @@ namespace ZendeLin
                         {
                             // XML errors in an explorer function are only logged, so one bad
                             // definition does not stop the lookup.
-                            LogHelper.WriteDebug(LogSubjects.MetamodelXmlParserError, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Model, ex.Message, ex);
                         }
                         if (aDef != null)
                         {

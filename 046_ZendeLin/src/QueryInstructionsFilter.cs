@@ -103,9 +103,9 @@ namespace ZendeLin
                         //
 
                         AlfaStrArray sIconSize = new AlfaStrArray(3);
-                        sIconSize.Add(AlfaIconType.IconSmall.ToString());
-                        sIconSize.Add(AlfaIconType.IconLarge.ToString());
-                        sIconSize.Add(AlfaIconType.IconFree.ToString());
+                        sIconSize.Add(AlfaIconType.Small.ToString());
+                        sIconSize.Add(AlfaIconType.Large.ToString());
+                        sIconSize.Add(AlfaIconType.Free.ToString());
 
                         AlfaDataSet dsIconSize = Cntx.CreateStringDataSet(sIconSize, false, false, false);
                         // Selecting row 0 (IconSmall) is required before SetIconsCombo, which
@@ -258,7 +258,7 @@ namespace ZendeLin
                         }
                         catch (Exception e)
                         {
-                            LogHelper.WriteDebug(LogSubjects.Grid, e.Message, e);
+                            LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e);
                         }
                     }
 
@@ -295,7 +295,7 @@ namespace ZendeLin
                         case Mode.Picture:
                             // Base is the fallback when no icon is selected, because the switch
                             // below only runs inside the selection check.
-                            filter.SubType = AlfaDataSetColSubType.Base;
+                            filter.SubType = AlfaDataSetColSubType.None;
                             if (cmbIcon.DataSet.SelectedIndexes.Count > 0)
                             {
                                 string icoType = cmbIconType.DataSet[cmbIconType.DataSet.SelectedIndexes[0]][0].ToString();
@@ -314,7 +314,7 @@ namespace ZendeLin
                                 // 0..2 leaves the previous value; for SubType that is Base.
                                 switch (cmbRenderStyle.DataSet.SelectedIndexes[0])
                                 {
-                                    case 0: filter.SubType = AlfaDataSetColSubType.Base; break;
+                                    case 0: filter.SubType = AlfaDataSetColSubType.None; break;
                                     case 1: filter.SubType = AlfaDataSetColSubType.Icon; break;
                                     case 2: filter.SubType = AlfaDataSetColSubType.IconText; break;
                                 }
@@ -378,7 +378,7 @@ namespace ZendeLin
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Grid, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e);
             }
 
             // Transparent counts as undefined, the same as a value that failed to parse. Both
@@ -395,7 +395,7 @@ namespace ZendeLin
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Grid, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e);
             }
 
             if (vFgColor == Color.Empty || vFgColor == Color.Transparent)
@@ -458,7 +458,7 @@ namespace ZendeLin
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Grid, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e);
                     edtArg.Data = AlfaDsFilter.GetOperationDefaultArgument(op);
                 }
 
@@ -467,7 +467,7 @@ namespace ZendeLin
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Grid, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e);
             }
         }
 
@@ -501,13 +501,13 @@ namespace ZendeLin
 
             switch (iType)
             {
-                case AlfaIconType.IconSmall:
+                case AlfaIconType.Small:
                     cmbIcon.SubType = "Icon";
                     break;
-                case AlfaIconType.IconFree:
+                case AlfaIconType.Free:
                     cmbIcon.SubType = "IconFree";
                     break;
-                case AlfaIconType.IconLarge:
+                case AlfaIconType.Large:
                     cmbIcon.SubType = "IconLarge";
                     break;
             }

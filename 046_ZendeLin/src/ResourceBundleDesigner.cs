@@ -62,7 +62,7 @@ namespace ZendeLin
             }
             catch (Exception E)
             {
-                LogHelper.WriteDebug(LogSubjects.Technical, E.Message, E);
+                LogHelper.WriteDebug(LogSubjects.Internal, E.Message, E);
             }
         }
 
@@ -355,7 +355,7 @@ namespace ZendeLin
             }
             catch (Exception E)
             {
-                LogHelper.WriteDebug(LogSubjects.Technical, E.Message, E);
+                LogHelper.WriteDebug(LogSubjects.Internal, E.Message, E);
             }
             return true;
         }

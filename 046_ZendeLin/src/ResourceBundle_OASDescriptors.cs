@@ -13,13 +13,13 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
 	public abstract class ResourceBundle_OASDescriptors
 	{
-		[AlfaDMember("Name","Name", EditInExpand = ExpandEditModes.Simple, Description = "")]
+		[AlfaDMember("Name","Name", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
 		public string name;
 
-        [AlfaDMember("OAS Details", "OASDetails", DesignEditorType = AlfaPropGridEditorTypes.StringMLEditor, ShowInExpand = true, EditInExpand = ExpandEditModes.Simple)]
+        [AlfaDMember("OAS Details", "OASDetails", DesignEditorType = AlfaPropGridEditorTypes.TextEdit, ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly)]
         public string OASDetails;
 
-        [AlfaDMember("Response Configuration", "ResponseConfig", EditInExpand = ExpandEditModes.Simple, ShowInExpand = true, DesignEditorType = AlfaPropGridEditorTypes.StringMLEditor)]
+        [AlfaDMember("Response Configuration", "ResponseConfig", EditInExpand = ExpandEditModes.ReadOnly, ShowInExpand = true, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string ResponseConfig;
     }
 

@@ -31,7 +31,7 @@ namespace ZendeLin
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Active);
+				aView.ErrorState.Set(e, AppError.None);
 			}
 			return;
 		}
@@ -149,7 +149,7 @@ namespace ZendeLin
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Active);
+				anObject.ErrorState.Set(e, AppError.None);
 			}
 			return;
 		}
@@ -165,13 +165,13 @@ namespace ZendeLin
 				{
 					case "Download":
 						anInfo.ResultFile = filePath;
-						anInfo.NextOperation = ButtonOperation.ShowFile;
+						anInfo.NextOperation = ButtonOperation.OpenDocument;
 						break;
 				}
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Active);
+				anObject.ErrorState.Set(e, AppError.None);
 			}
 			return;
 		}
@@ -180,7 +180,7 @@ namespace ZendeLin
 		private AlfaDataSet CreateDataSet(string aText)
 		{
 			AlfaDataSet ds = Cntx.CreateDataSet();
-			ds.AddColumn("Text", AlfaValueType.Str, mandatoryFlag: false);
+			ds.AddColumn("Text", AlfaValueType.String, mandatoryFlag: false);
 
 			AlfaStrArray lines = new AlfaStrArray();
 			lines.SetFromText(aText);

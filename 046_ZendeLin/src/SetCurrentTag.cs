@@ -56,7 +56,7 @@ namespace ZendeLin
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.WARNING);
+        aView.ErrorState.Set(e, AppError.Warning);
       }
     }
     //-----------------------------------------------------------------------------------------
@@ -67,7 +67,7 @@ namespace ZendeLin
       try
       {
         AlfaDataSet dataSet = new AlfaDataSet();
-        dataSet.AddColumn("Name", AlfaValueType.AVTString, true);
+        dataSet.AddColumn("Name", AlfaValueType.String, true);
         // The leading empty row lets the user choose no tag; selecting it leads OnExitView to
         // store an empty tag.
         var emptyRow = dataSet.AddRow("");
@@ -86,7 +86,7 @@ namespace ZendeLin
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.WARNING);
+        aView.ErrorState.Set(e, AppError.Warning);
       }
     }
     //-----------------------------------------------------------------------------------------
@@ -146,7 +146,7 @@ namespace ZendeLin
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.WARNING);
+        aView.ErrorState.Set(e, AppError.Warning);
       }
     }
     //-----------------------------------------------------------------------------------------
@@ -183,7 +183,7 @@ namespace ZendeLin
         }
         catch (Exception e)
         {
-          aView.ErrorState.Set(e, AppError.WARNING);
+          aView.ErrorState.Set(e, AppError.Warning);
         }
       }
     }

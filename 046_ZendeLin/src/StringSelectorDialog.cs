@@ -26,7 +26,7 @@ namespace ZendeLin
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.WARNING);
+        aView.ErrorState.Set(e, AppError.Warning);
       }
     }
     //-----------------------------------------------------------------------------------------
@@ -51,7 +51,7 @@ namespace ZendeLin
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.WARNING);
+        aView.ErrorState.Set(e, AppError.Warning);
       }
     }
     //-----------------------------------------------------------------------------------------
@@ -77,7 +77,7 @@ namespace ZendeLin
         }
         catch (Exception e)
         {
-          aView.ErrorState.Set(e, AppError.WARNING);
+          aView.ErrorState.Set(e, AppError.Warning);
         }
       }
     }

@@ -72,7 +72,7 @@ namespace ZendeLin
             }
             catch (Exception E)
             {
-                LogHelper.WriteDebug(LogSubjects.Technical, E.Message, E);
+                LogHelper.WriteDebug(LogSubjects.Internal, E.Message, E);
             }
         }
 

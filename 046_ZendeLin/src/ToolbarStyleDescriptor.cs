@@ -9,16 +9,16 @@ namespace ZendeLin
 	[AlfaCore.AlfaClass("AlfaDesignTemplate")]
 	public class ToolbarStyleTemplate
 	{
-		[AlfaDMember("Background Color", "BackColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.COLOR, EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		[AlfaDMember("Background Color", "BackColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.None)]
 		public String backColor;
 
-		[AlfaDMember("Border Width", "BorderWidth", EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		[AlfaDMember("Border Width", "BorderWidth", EditInExpand = ExpandEditModes.None)]
 		public String borderWidth;
 
-		[AlfaDMember("Border Color", "BorderColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.COLOR, EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		[AlfaDMember("Border Color", "BorderColor", ConverterType = typeof(ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.ColorEditor, EditInExpand = ExpandEditModes.None)]
 		public String borderColor;
 
-		[AlfaDMember("Render Images in Gray Scale", "GrayScaleIcons", EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		[AlfaDMember("Render Images in Gray Scale", "GrayScaleIcons", EditInExpand = ExpandEditModes.None)]
 		public String grayScale;
 	}
 

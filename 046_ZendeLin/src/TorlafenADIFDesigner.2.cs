@@ -31,7 +31,7 @@ namespace ZendeLin
 				// for expansion. The check reads the scheme from GetScheme while the body casts
 				// the node tag, and both refer to the same scheme here because the tag is a
 				// scheme.
-				if (ms.ExpandManager.IsDeveloper || scheme.Accessibility == Accessibility.Expand)
+				if (ms.ExpandManager.IsDeveloper || scheme.Accessibility == AlfaAccessibility.Public)
 				{
 					var currentScheme = aNode.Tag as ADIF_Scheme;
 					if (!string.IsNullOrWhiteSpace(currentScheme.Assistant))
@@ -66,7 +66,7 @@ namespace ZendeLin
 			if (aNode.Tag is DatabaseTablesUsage databaseTablesUsage
 				&& databaseTablesUsage.All(e => !e.TableNameEditable)
 				&& aNode.Parent?.Tag is ADIF_Scheme adifScheme
-				&& (!ms.ExpandManager.IsExpand || adifScheme.Accessibility == Accessibility.Expand))
+				&& (!ms.ExpandManager.IsExpand || adifScheme.Accessibility == AlfaAccessibility.Public))
 			{
 				aMenu.AddItem(Tr.Translate("Add Table Usage"), "CmAddTableUsageManually");
 				aMenu.AddSeparator();
@@ -74,7 +74,7 @@ namespace ZendeLin
 
 			if (aNode.Tag is DatabaseTableUsageEntry databaseTableUsageEntry
 				&& aNode.Parent?.Parent?.Tag is ADIF_Scheme adifScheme2
-				&& (!ms.ExpandManager.IsExpand || adifScheme2.Accessibility == Accessibility.Expand)
+				&& (!ms.ExpandManager.IsExpand || adifScheme2.Accessibility == AlfaAccessibility.Public)
 				&& databaseTableUsageEntry.IsManualEntry)
 			{
 				aMenu.CreateDeleteItem();
@@ -495,7 +495,7 @@ namespace ZendeLin
 				// editable in that mode. The same rule applies to entries and sets created below.
 				if (ms.ExpandManager.IsExpand)
 				{
-					newScheme.Accessibility = Accessibility.Expand;
+					newScheme.Accessibility = AlfaAccessibility.Public;
 					newScheme.Visibility = Visibility.Visible;
 				}
 
@@ -532,7 +532,7 @@ namespace ZendeLin
 
 				if (ms.ExpandManager.IsExpand)
 				{
-					newScheme.Accessibility = Accessibility.Expand;
+					newScheme.Accessibility = AlfaAccessibility.Public;
 					newScheme.Visibility = Visibility.Visible;
 				}
 
@@ -567,7 +567,7 @@ namespace ZendeLin
 
 				if (ms.ExpandManager.IsExpand)
 				{
-					entry.Accessibility = Accessibility.Expand;
+					entry.Accessibility = AlfaAccessibility.Public;
 					entry.Visibility = Visibility.Visible;
 				}
 
@@ -616,7 +616,7 @@ namespace ZendeLin
 
 				if (ms.ExpandManager.IsExpand)
 				{
-					entry.Accessibility = Accessibility.Expand;
+					entry.Accessibility = AlfaAccessibility.Public;
 					entry.Visibility = Visibility.Visible;
 				}
 
@@ -663,7 +663,7 @@ namespace ZendeLin
 
 				if (ms.ExpandManager.IsExpand)
 				{
-					entry.Accessibility = Accessibility.Expand;
+					entry.Accessibility = AlfaAccessibility.Public;
 					entry.Visibility = Visibility.Visible;
 				}
 
@@ -717,7 +717,7 @@ namespace ZendeLin
 				ADIF_ImportSet set = (ADIF_ImportSet)newScheme.Items[0];
 				if (ms.ExpandManager.IsExpand)
 				{
-					set.Accessibility = Accessibility.Expand;
+					set.Accessibility = AlfaAccessibility.Public;
 					set.Visibility = Visibility.Visible;
 					// The accessibility and visibility set on the import set are passed down to
 					// its children here.

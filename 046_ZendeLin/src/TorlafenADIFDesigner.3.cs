@@ -8,7 +8,7 @@ using PrideRen;
 using QuanoLix;
 using ZalveDor;
 using static AlfaCore.ADIF_SchemeManager;
-using static AlfaCore.DatabaseTableUsageModel;
+using AlfaCore.DatabaseTableUsageModel;
 
 namespace ZendeLin
 {
@@ -56,7 +56,7 @@ namespace ZendeLin
                 // accessibility rule the XML editor checks.
                 if (ms.ExpandManager.IsExpand)
                 {
-                    entry.Accessibility = Accessibility.Internal;
+                    entry.Accessibility = AlfaAccessibility.Private;
                     entry.Visibility = Visibility.Enabled;
                 }
                 // The entry is added to the scheme before its commands are built. A class that
@@ -83,7 +83,7 @@ namespace ZendeLin
                         string s = cls.DBFieldName(prop);
                         // The alias carries a type suffix for flags and dates. For example a flag
                         // property "Active" whose field is ACTIVE gives: ACTIVE "Active[boolean]".
-                        if (prop.Type == AlfaValueType.Flag)
+                        if (prop.Type == AlfaValueType.Boolean)
                             s = s + " \"" + prop.Name + "[boolean]\"";
                         else if (prop.Type == AlfaValueType.DateTime)
                             s = s + " \"" + prop.Name + "[date]\"";
@@ -194,7 +194,7 @@ namespace ZendeLin
                 if (scheme == null) return;
                 // In expand mode only schemes with Internal accessibility may be rewritten from
                 // XML. Any other scheme returns without a change or an error.
-                if (ms.ExpandManager.IsExpand && scheme.Accessibility != Accessibility.Internal) return;
+                if (ms.ExpandManager.IsExpand && scheme.Accessibility != AlfaAccessibility.Private) return;
 
                 ADIF_Scheme newScheme = null;
                 if (scheme is ADIF_ImportScheme)
@@ -495,7 +495,7 @@ namespace ZendeLin
                     {
                         // Editing is allowed only when the flag computed above holds and the
                         // scheme is not internal.
-                        bool enabled = isDesignMode && showEntry.Accessibility != Accessibility.Internal;
+                        bool enabled = isDesignMode && showEntry.Accessibility != AlfaAccessibility.Private;
                         obj = new TableUsageDesignDescriptor(grid, tableUsageEntry, tableUsage, enabled, isDesignMode, true);
                         obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
                         obj.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);

@@ -37,7 +37,7 @@ namespace ZendeLin
 							// cannot be edited or seen outside the expansion.
 							if (ms.ExpandManager.IsExpand)
 							{
-								newScheme.Accessibility = QuanoLix.Accessibility.ReadOnly;
+								newScheme.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
 								newScheme.Visibility = QuanoLix.Visibility.Local;
 								// Pushes the read-only setting down to the children read from the
 								// XML; setting the property alone affects only this object.
@@ -59,7 +59,7 @@ namespace ZendeLin
 							importSet.ReadXml(reader);
 							if (ms.ExpandManager.IsExpand)
 							{
-								importSet.Accessibility = QuanoLix.Accessibility.ReadOnly;
+								importSet.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
 								importSet.Visibility = QuanoLix.Visibility.Local;
 								importSet.PropagateAccessibility();
 							}
@@ -79,7 +79,7 @@ namespace ZendeLin
 							importSet.ReadXml(reader);
 							if (ms.ExpandManager.IsExpand)
 							{
-								importSet.Accessibility = QuanoLix.Accessibility.ReadOnly;
+								importSet.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
 								importSet.Visibility = QuanoLix.Visibility.Local;
 								importSet.PropagateAccessibility();
 							}
@@ -95,7 +95,7 @@ namespace ZendeLin
 							importSet.ReadXml(reader);
 							if (ms.ExpandManager.IsExpand)
 							{
-								importSet.Accessibility = QuanoLix.Accessibility.ReadOnly;
+								importSet.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
 								importSet.Visibility = QuanoLix.Visibility.Local;
 								importSet.PropagateAccessibility();
 							}
@@ -111,7 +111,7 @@ namespace ZendeLin
 							importSet.ReadXml(reader);
 							if (ms.ExpandManager.IsExpand)
 							{
-								importSet.Accessibility = QuanoLix.Accessibility.ReadOnly;
+								importSet.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
 								importSet.Visibility = QuanoLix.Visibility.Local;
 								importSet.PropagateAccessibility();
 							}
@@ -129,7 +129,7 @@ namespace ZendeLin
 							importEntry.ReadXml(reader);
 							if (ms.ExpandManager.IsExpand)
 							{
-								importEntry.Accessibility = QuanoLix.Accessibility.ReadOnly;
+								importEntry.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
 								importEntry.Visibility = QuanoLix.Visibility.Local;
 							}
 							importEntry.Name = importScheme.Items.GetUniqueName(importEntry.Name);
@@ -144,7 +144,7 @@ namespace ZendeLin
 							workflow.ReadXml(reader);
 							if (ms.ExpandManager.IsExpand)
 							{
-								workflow.Accessibility = QuanoLix.Accessibility.ReadOnly;
+								workflow.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
 								workflow.Visibility = QuanoLix.Visibility.Local;
 							}
 							// The name is made unique against Items, but the workflow is added to
@@ -182,7 +182,7 @@ namespace ZendeLin
 							newSet.ReadXml(reader);
 							if (ms.ExpandManager.IsExpand)
 							{
-								newSet.Accessibility = QuanoLix.Accessibility.ReadOnly;
+								newSet.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
 								newSet.Visibility = QuanoLix.Visibility.Local;
 								newSet.PropagateAccessibility();
 							}
@@ -202,7 +202,7 @@ namespace ZendeLin
 							newSet.ReadXml(reader);
 							if (ms.ExpandManager.IsExpand)
 							{
-								newSet.Accessibility = QuanoLix.Accessibility.ReadOnly;
+								newSet.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
 								newSet.Visibility = QuanoLix.Visibility.Local;
 								newSet.PropagateAccessibility();
 							}
@@ -220,7 +220,7 @@ namespace ZendeLin
 							newSet.ReadXml(reader);
 							if (ms.ExpandManager.IsExpand)
 							{
-								newSet.Accessibility = QuanoLix.Accessibility.ReadOnly;
+								newSet.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
 								newSet.Visibility = QuanoLix.Visibility.Local;
 								newSet.PropagateAccessibility();
 							}
@@ -238,7 +238,7 @@ namespace ZendeLin
 							newSet.ReadXml(reader);
 							if (ms.ExpandManager.IsExpand)
 							{
-								newSet.Accessibility = QuanoLix.Accessibility.ReadOnly;
+								newSet.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
 								newSet.Visibility = QuanoLix.Visibility.Local;
 								newSet.PropagateAccessibility();
 							}
@@ -256,7 +256,7 @@ namespace ZendeLin
 							importEntry.ReadXml(reader);
 							if (ms.ExpandManager.IsExpand)
 							{
-								importEntry.Accessibility = QuanoLix.Accessibility.ReadOnly;
+								importEntry.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
 								importEntry.Visibility = QuanoLix.Visibility.Local;
 							}
 							importEntry.Name = importSet.Entries.GetUniqueName(importEntry.Name);

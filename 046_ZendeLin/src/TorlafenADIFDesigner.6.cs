@@ -10,15 +10,8 @@ using AlfaCore;
 using ZalveDor;
 using QuanoLix;
 using PrideRen;
-using ms = VantagePointCore.ModuleStatic;
 namespace ZendeLin {
   public partial class AlfaADIFDesigner : ExpandDesignerBase {
-    /// <summary>
-    /// Collection of export schemes edited by this designer; PasteInExportScheme replaces an entry
-    /// in place so its position stays the same.
-    /// </summary>
-    private ADIF_SchemeArray schemes;
-
     /// <summary>
     /// Replaces the SQL command on the selected node with a pasted one, keeping the old command's
     /// Type and Name so the slot keeps its identity in the entry.
@@ -107,7 +100,7 @@ namespace ZendeLin {
               // In expand mode pasted items are forced to public with default visibility, whatever
               // the clipboard held.
               if ( ms.ExpandManager.IsExpand ) {
-                entry.Accessibility = Accessibility.Public;
+                entry.Accessibility = AlfaAccessibility.Public;
                 entry.Visibility = Visibility.Default;
               }
 
@@ -165,7 +158,7 @@ namespace ZendeLin {
               newScheme.Reference = parentScheme.Reference;
               
               if ( ms.ExpandManager.IsExpand ) {
-                newScheme.Accessibility = Accessibility.Public;
+                newScheme.Accessibility = AlfaAccessibility.Public;
                 newScheme.Visibility = Visibility.Default;
                 // Sets and other children read from XML get the same public/default settings as
                 // the scheme.
@@ -190,7 +183,7 @@ namespace ZendeLin {
               xmlExportSet.ReadXml(reader);
               
               if ( ms.ExpandManager.IsExpand ) {
-                xmlExportSet.Accessibility = Accessibility.Public;
+                xmlExportSet.Accessibility = AlfaAccessibility.Public;
                 xmlExportSet.Visibility = Visibility.Default;
                 xmlExportSet.PropagateAccessibility();
               }
@@ -210,7 +203,7 @@ namespace ZendeLin {
               dbExportSet.ReadXml(reader);
               
               if ( ms.ExpandManager.IsExpand ) {
-                dbExportSet.Accessibility = Accessibility.Public;
+                dbExportSet.Accessibility = AlfaAccessibility.Public;
                 dbExportSet.Visibility = Visibility.Default;
                 dbExportSet.PropagateAccessibility();
               }
@@ -228,7 +221,7 @@ namespace ZendeLin {
               fileExportSet.ReadXml(reader);
               
               if ( ms.ExpandManager.IsExpand ) {
-                fileExportSet.Accessibility = Accessibility.Public;
+                fileExportSet.Accessibility = AlfaAccessibility.Public;
                 fileExportSet.Visibility = Visibility.Default;
                 fileExportSet.PropagateAccessibility();
               }
@@ -246,7 +239,7 @@ namespace ZendeLin {
               exportEntry.ReadXml(reader);
 
               if ( ms.ExpandManager.IsExpand ) {
-                exportEntry.Accessibility = Accessibility.Public;
+                exportEntry.Accessibility = AlfaAccessibility.Public;
                 exportEntry.Visibility = Visibility.Default;
               }
 
@@ -279,7 +272,7 @@ namespace ZendeLin {
               // branches it comes after. Both orders leave the old name.
               newExportSet.Name = exportSet.Name;
               if ( ms.ExpandManager.IsExpand ) {
-                newExportSet.Accessibility = Accessibility.Public;
+                newExportSet.Accessibility = AlfaAccessibility.Public;
                 newExportSet.Visibility = Visibility.Default;
                 newExportSet.PropagateAccessibility();
               }
@@ -295,7 +288,7 @@ namespace ZendeLin {
               ADIF_DatabaseExportSet newExportSet = new ADIF_DatabaseExportSet(aScheme);
               newExportSet.ReadXml(reader);
               if ( ms.ExpandManager.IsExpand ) {
-                newExportSet.Accessibility = Accessibility.Public;
+                newExportSet.Accessibility = AlfaAccessibility.Public;
                 newExportSet.Visibility = Visibility.Default;
                 newExportSet.PropagateAccessibility();
               }              
@@ -315,7 +308,7 @@ namespace ZendeLin {
               ADIF_FileExportSet newExportSet = new ADIF_FileExportSet(aScheme);
               newExportSet.ReadXml(reader);
               if ( ms.ExpandManager.IsExpand ) {
-                newExportSet.Accessibility = Accessibility.Public;
+                newExportSet.Accessibility = AlfaAccessibility.Public;
                 newExportSet.Visibility = Visibility.Default;
                 newExportSet.PropagateAccessibility();
               }              
@@ -333,7 +326,7 @@ namespace ZendeLin {
               newEntry.ReadXml(reader);
 
               if ( ms.ExpandManager.IsExpand ) {
-                newEntry.Accessibility = Accessibility.Public;
+                newEntry.Accessibility = AlfaAccessibility.Public;
                 newEntry.Visibility = Visibility.Default;
               }
               
@@ -382,7 +375,7 @@ namespace ZendeLin {
               newEntry.ReadXml(reader);
 
               if ( ms.ExpandManager.IsExpand ) {
-                newEntry.Accessibility = Accessibility.Public;
+                newEntry.Accessibility = AlfaAccessibility.Public;
                 newEntry.Visibility = Visibility.Default;
               }
               

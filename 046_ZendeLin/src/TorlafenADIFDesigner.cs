@@ -365,19 +365,19 @@ namespace ZendeLin
 				// entry, then from the owning scheme; the first object found decides.
 				ADIF_BaseObject obj = SelectedNode.Tag as ADIF_BaseObject;
 				if (obj != null)
-					bEnabled = obj.Accessibility == QuanoLix.Accessibility.Set;
+					bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.Set;
 				else
 				{
 					obj = GetCurrentEntry(aNode);
 					if (obj != null)
 					{
-						bEnabled = obj.Accessibility == QuanoLix.Accessibility.Set;
+						bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.Set;
 					}
 					else
 					{
 						obj = GetScheme(aNode);
 						if (obj != null)
-							bEnabled = obj.Accessibility == QuanoLix.Accessibility.Set;
+							bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.Set;
 						
 						// Parameter nodes of a scheme with an Assistant set cannot be deleted even
 						// when the scheme grants Set access.
@@ -399,19 +399,19 @@ namespace ZendeLin
 			{
 				ADIF_BaseObject obj = SelectedNode.Tag as ADIF_BaseObject;
 				if (obj != null)
-					bEnabled = obj.Accessibility == QuanoLix.Accessibility.Set;
+					bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.Set;
 				else
 				{
 					obj = GetCurrentEntry(aNode);
 					if (obj != null)
 					{
-						bEnabled = obj.Accessibility == QuanoLix.Accessibility.Set;
+						bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.Set;
 					}
 					else
 					{
 						obj = GetScheme(aNode);
 						if (obj != null)
-							bEnabled = obj.Accessibility == QuanoLix.Accessibility.Set;
+							bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.Set;
 						
 						if (bEnabled && (aNode.Tag is AlfaParameterDef || aNode.Tag == _paramsNode))
 							bEnabled = String.IsNullOrWhiteSpace(((ADIF_Scheme)obj).Assistant);
@@ -446,7 +446,7 @@ namespace ZendeLin
 			{
 				ADIF_BaseObject obj = SelectedNode.Tag as ADIF_BaseObject;
 				if (obj != null)
-					bEnabled = obj.Accessibility == QuanoLix.Accessibility.Set;
+					bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.Set;
 				else
 				{
 					// The entry is looked up from the selected node here, while the scheme below
@@ -454,13 +454,13 @@ namespace ZendeLin
 					obj = GetCurrentEntry(SelectedNode);
 					if (obj != null)
 					{
-						bEnabled = obj.Accessibility == QuanoLix.Accessibility.Set;
+						bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.Set;
 					}
 					else
 					{
 						obj = GetScheme(aNode);
 						if (obj != null)
-							bEnabled = obj.Accessibility == QuanoLix.Accessibility.Set;
+							bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.Set;
 					}
 				}
 			}
@@ -481,7 +481,7 @@ namespace ZendeLin
 			{
 				ADIF_Scheme scheme = GetScheme(aNode);
 				if (scheme != null)
-					if (scheme.Accessibility == QuanoLix.Accessibility.None)
+					if (scheme.Accessibility == QuanoLix.AlfaAccessibility.None)
 						canChange = false;
 					else
 					{
@@ -489,11 +489,11 @@ namespace ZendeLin
 						// itself, needs Set access; the scheme alone only needs access other than
 						// None.
 						if (SelectedNode.Tag is ADIF_BaseObject && SelectedNode.Tag != scheme)
-							canChange = (SelectedNode.Tag as ADIF_BaseObject).Accessibility == QuanoLix.Accessibility.Set;
+							canChange = (SelectedNode.Tag as ADIF_BaseObject).Accessibility == QuanoLix.AlfaAccessibility.Set;
 						else if (SelectedNode.Parent.Tag is ADIF_BaseObject && SelectedNode.Parent.Tag != scheme)
-							canChange = (SelectedNode.Parent.Tag as ADIF_BaseObject).Accessibility == QuanoLix.Accessibility.Set;
+							canChange = (SelectedNode.Parent.Tag as ADIF_BaseObject).Accessibility == QuanoLix.AlfaAccessibility.Set;
 						else
-							canChange = scheme.Accessibility != QuanoLix.Accessibility.None;
+							canChange = scheme.Accessibility != QuanoLix.AlfaAccessibility.None;
 					}
 			}
 			return canChange;

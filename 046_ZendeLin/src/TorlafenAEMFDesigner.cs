@@ -845,7 +845,7 @@ namespace ZendeLin {
                 CreateTreeNodes(aSelObj);
 
             } catch (Exception ex) {
-                LogHelper.WriteDebug(LogSubjects.Unknown, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
             }
         }
 
@@ -1374,7 +1374,7 @@ namespace ZendeLin {
                     throw new AlfaSolutionException(string.Format(Tr.Translate("An attempt to fetch a non-existent report was made."), requestEvent.Report));
                 }
 
-                GeneralQueryExecutor gqe = new GeneralQueryExecutor(ms, AlfaDbRestrictedUserType.Self, null);
+                GeneralQueryExecutor gqe = new GeneralQueryExecutor(ms, AlfaDbRestrictedUserType.CurrentUser, null);
                 // The report query runs as the current user, and each result row becomes a generic
                 // JSON object.
                 DataSet dsObjs = gqe.ExecuteQuery(report.Query, "");

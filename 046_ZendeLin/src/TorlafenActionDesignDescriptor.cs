@@ -23,12 +23,12 @@ namespace ZendeLin
         public string name;
 
         [AlfaDMember("Technical Comment", "TechComment",
-            DesignEditorType = AlfaPropGridEditorTypes.MultiLineText,
+            DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
             Description = "Enter technical information regarding the action.")]
         public string comment;
 
         [AlfaDMember("Check via Native Query", "NativeSql_Design", IsEditable = true, Group = "Condition",
-                    EditInExpand = ExpandEditModes.AskWhenModified, DesignEditorType = AlfaPropGridEditorTypes.TaskReportEditor,
+                    EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.AlfaObjRefEdit,
                     Description = "Define an native SQL query using the Briritor Query Builder.")]
         public string nativeSql;
 

@@ -367,14 +367,14 @@ namespace ZendeLin
             PrideRen.AlfaExplNode node = aParentNode.CreateNode(aFun.Name) as PrideRen.AlfaExplNode;
             node.Tag = aFun;
             node.Picture = "BusinessFunction";
-            if (aFun.Accessibility==QuanoLix.Accessibility.Private)
+            if (aFun.Accessibility==QuanoLix.AlfaAccessibility.Private)
             {
                 node.Picture = "BusinessFunction_private";
-            }else if (aFun.Accessibility == QuanoLix.Accessibility.Protected)
+            }else if (aFun.Accessibility == QuanoLix.AlfaAccessibility.Protected)
             {
                 node.Picture = "BusinessFunction_protected";
             }
-            else if (aFun.Accessibility == QuanoLix.Accessibility.Public)
+            else if (aFun.Accessibility == QuanoLix.AlfaAccessibility.Public)
             {
                 node.Picture = "BusinessFunction_public";
             }
@@ -403,7 +403,7 @@ namespace ZendeLin
         void SetBusinessFunctionNodeTag(PrideRen.AlfaExplNode aNode, string aName)
         {
             AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
-            QuanoLix.AlfaViewType aType = QuanoLix.AlfaViewType.AnyView;
+            QuanoLix.AlfaViewType aType = QuanoLix.AlfaViewType.None;
             try
             {
              // ParseViewLink strips the type prefix from aName in place. If parsing throws, the
@@ -495,7 +495,7 @@ namespace ZendeLin
         public void FillContextMenu(PrideRen.WebDesignerMenu aMenu, PrideRen.AlfaExplNode aNode)
         {
             if (aNode == null) return;
-            PrideRen.WebDesignerMenuItem item = null;
+            PrideRen.Expand.WebDesignerMenuItem item = null;
             if (aNode == this.mandateRoot)
             {
                 aMenu.AddItem(AlfaCore.Tr.Translate("New Mandate"), "CmCreateMandate");
@@ -593,7 +593,7 @@ namespace ZendeLin
                 }
 
                 // Outside design mode, only public functions can be saved to a file.
-                if (this.IsDesignMode || bFun.Accessibility == QuanoLix.Accessibility.Public)
+                if (this.IsDesignMode || bFun.Accessibility == QuanoLix.AlfaAccessibility.Public)
                 {
                     aMenu.AddItem(AlfaCore.Tr.Translate("Save As..."), "CmSaveAs");
                     aMenu.AddSeparator();
@@ -643,7 +643,7 @@ namespace ZendeLin
 
         void AddEditMenu(PrideRen.WebDesignerMenu aMenu)
         {
-            PrideRen.WebDesignerMenuItem item = aMenu.CreateCutItem();
+            PrideRen.Expand.WebDesignerMenuItem item = aMenu.CreateCutItem();
             this.CeCut(item);
             item = aMenu.CreateCopyItem();
             this.CeCopy(item);
@@ -654,7 +654,7 @@ namespace ZendeLin
         }
 
 
-        void CeDelete(PrideRen.WebDesignerMenuItem anItem)
+        void CeDelete(PrideRen.Expand.WebDesignerMenuItem anItem)
         {
             anItem.Enabled = false;
             PrideRen.AlfaExplNode node = this.SelectedNode;
@@ -667,17 +667,17 @@ namespace ZendeLin
             {
                 QuanoLix.AlfaObjectDef aVw = node.Tag as QuanoLix.AlfaObjectDef;
                 // Non-public views and functions can be deleted only in design mode.
-                anItem.Enabled = (aVw.Accessibility == QuanoLix.Accessibility.Public || this.IsDesignMode);
+                anItem.Enabled = (aVw.Accessibility == QuanoLix.AlfaAccessibility.Public || this.IsDesignMode);
             }
             else if (node.Tag is QuanoLix.AlfaBFunction)
             {
                 QuanoLix.AlfaBFunction aBF = node.Tag as QuanoLix.AlfaBFunction;
-                anItem.Enabled = aBF.Accessibility == QuanoLix.Accessibility.Public || this.IsDesignMode;
+                anItem.Enabled = aBF.Accessibility == QuanoLix.AlfaAccessibility.Public || this.IsDesignMode;
             }
             else anItem.Enabled = false;
         }
 
-        void CeCut(PrideRen.WebDesignerMenuItem anItem)
+        void CeCut(PrideRen.Expand.WebDesignerMenuItem anItem)
         {
             anItem.Enabled = false;
             PrideRen.AlfaExplNode node = this.SelectedNode;
@@ -686,7 +686,7 @@ namespace ZendeLin
             if (node.Tag is AlfaCore.ProfileMenuItem) anItem.Enabled = true;
         }
 
-        void CeCopy(PrideRen.WebDesignerMenuItem anItem)
+        void CeCopy(PrideRen.Expand.WebDesignerMenuItem anItem)
         {
             anItem.Enabled = false;
             PrideRen.AlfaExplNode node = this.SelectedNode;
@@ -695,7 +695,7 @@ namespace ZendeLin
             if (node.Tag is AlfaCore.ProfileMenuItem) anItem.Enabled = true;
         }
 
-        void CePaste(PrideRen.WebDesignerMenuItem anItem)
+        void CePaste(PrideRen.Expand.WebDesignerMenuItem anItem)
         {
             anItem.Enabled = false;
             // Paste is enabled for any node once the clipboard holds text; the type checks below
@@ -862,15 +862,15 @@ namespace ZendeLin
 
                 this.state.TreeChanged = true;
 
-                            if (fun.Accessibility == QuanoLix.Accessibility.Private)
+                            if (fun.Accessibility == QuanoLix.AlfaAccessibility.Private)
                             {
                                 aNode.Picture = "BusinessFunction_private";
                             }
-                            else if (fun.Accessibility == QuanoLix.Accessibility.Protected)
+                            else if (fun.Accessibility == QuanoLix.AlfaAccessibility.Protected)
                             {
                                 aNode.Picture = "BusinessFunction_protected";
                             }
-                            else if (fun.Accessibility == QuanoLix.Accessibility.Public)
+                            else if (fun.Accessibility == QuanoLix.AlfaAccessibility.Public)
                             {
                                 aNode.Picture = "BusinessFunction_public";
                             }
@@ -1509,15 +1509,15 @@ namespace ZendeLin
                 node.Tag = fun;
                 node.HasMenu = true;
                 node.Picture = "BusinessFunction";
-                if (fun.Accessibility == QuanoLix.Accessibility.Private)
+                if (fun.Accessibility == QuanoLix.AlfaAccessibility.Private)
                 {
                     node.Picture = "BusinessFunction_private";
                 }
-                else if (fun.Accessibility == QuanoLix.Accessibility.Protected)
+                else if (fun.Accessibility == QuanoLix.AlfaAccessibility.Protected)
                 {
                     node.Picture = "BusinessFunction_protected";
                 }
-                else if (fun.Accessibility == QuanoLix.Accessibility.Public)
+                else if (fun.Accessibility == QuanoLix.AlfaAccessibility.Public)
                 {
                     node.Picture = "BusinessFunction_public";
                 }
@@ -1541,7 +1541,7 @@ namespace ZendeLin
                 QuanoLix.AlfaBFunction fun = new QuanoLix.AlfaBFunction();
                 // Custom explorers are created public, visible and of custom type, which places
                 // them under the custom root when the tree is rescanned.
-                fun.Accessibility =QuanoLix.Accessibility.Public;
+                fun.Accessibility =QuanoLix.AlfaAccessibility.Public;
                 fun.UsageType = QuanoLix.FunctionUsageType.Explorer;
                 fun.Visibility = QuanoLix.Visibility.Visible;
                 fun.FunctionType = QuanoLix.BusinessFunctionType.Custom;
@@ -1553,15 +1553,15 @@ namespace ZendeLin
                 node.Tag = fun;
                 node.HasMenu = true;
                 node.Picture = "BusinessFunction";
-                if (fun.Accessibility == QuanoLix.Accessibility.Private)
+                if (fun.Accessibility == QuanoLix.AlfaAccessibility.Private)
                 {
                     node.Picture = "BusinessFunction_private";
                 }
-                else if (fun.Accessibility == QuanoLix.Accessibility.Protected)
+                else if (fun.Accessibility == QuanoLix.AlfaAccessibility.Protected)
                 {
                     node.Picture = "BusinessFunction_protected";
                 }
-                else if (fun.Accessibility == QuanoLix.Accessibility.Public)
+                else if (fun.Accessibility == QuanoLix.AlfaAccessibility.Public)
                 {
                     node.Picture = "BusinessFunction_public";
                 }

@@ -47,21 +47,21 @@ public class AlfaAuditKeyTemplate
     /// Shown as Columns but stored under techname Properties, as in the XML.
     /// </summary>
     [AlfaDMember("Columns", "Properties", EditInExpand = ExpandEditModes.Always,
-        DesignEditorType = AlfaPropGridEditorTypes.AlfaMMMain_ClassCapabilities_AStr,
+        DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray,
         Description = "Select columns for the class key.")]
     public string props;
 
     /// <summary>
     /// Set by the system and never editable in Expand.
     /// </summary>
-    [AlfaDMember("Activated", "IsActivated", IsReadOnly = true, EditInExpand = ExpandEditModes.Never,
+    [AlfaDMember("Activated", "IsActivated", IsReadOnly = true, EditInExpand = ExpandEditModes.None,
         Description = "Displays True if the audit key is activated and False if the audit key is not activated.")]
     public bool bActivated;
 
     /// <summary>
     /// Uses the shared TechInfo detail template.
     /// </summary>
-    [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.WhenEmpty,
+    [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly,
         DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains information" +
                                                              " about the implementation.")]
     public int techInfo;

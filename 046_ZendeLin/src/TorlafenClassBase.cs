@@ -155,7 +155,7 @@ namespace ZendeLin
                 }
                 EnableFields();
             }
-            else if (IsDesign && md.Name == "HasMandates" && pClass.IsProtected)
+            else if (IsDesign && md.Name == "HasMandates" && pClass.IsProtected())
             {
                 if (!(bool)aVal)
                 {
@@ -163,7 +163,7 @@ namespace ZendeLin
                 }
                 EnableFields();
             }
-            else if (IsDesign && md.Name == "EnableForDataCaptureTemplates" && pClass.IsProtected)
+            else if (IsDesign && md.Name == "EnableForDataCaptureTemplates" && pClass.IsProtected())
             {
                 if (!(bool)aVal)
                 {
@@ -226,10 +226,10 @@ namespace ZendeLin
         {
             // Full design mode follows accessibility; the light mode follows the class's own
             // CanChange flags.
-            bool bFlag = (IsDesign && !pClass.IsPublic) || (IsDesignLight && pClass.CanChangeMandates);
+            bool bFlag = (IsDesign && !pClass.IsPublic()) || (IsDesignLight && pClass.CanChangeMandates);
             SetMemberEditable("HasMandates", bFlag);
             SetMemberEnabled("HasMandates", bFlag);
-            bFlag = (IsDesign && !pClass.IsPrivate) || (IsDesignLight && pClass.CanChangeDataCaptureBehavior);
+            bFlag = (IsDesign && !pClass.IsPrivate()) || (IsDesignLight && pClass.CanChangeDataCaptureBehavior);
             SetMemberEditable("EnableForDataCaptureTemplates", bFlag);
             SetMemberEnabled("EnableForDataCaptureTemplates", bFlag);
 
@@ -245,11 +245,11 @@ namespace ZendeLin
             SetMemberEnabled("PropertyAutomatedTranslation", bFlag);
             SetMemberVisible("PropertyAutomatedTranslation", bFlag);
 
-            bFlag = !pClass.IsPrivate && pClass.HasTable;
+            bFlag = !pClass.IsPrivate() && pClass.HasTable;
             SetMemberEditable("ShouldBeAnonymized", bFlag);
             SetMemberEnabled("ShouldBeAnonymized", bFlag);
 
-            bFlag = !pClass.IsPrivate && pClass.HasTable && pClass.ShouldBeAnonymized;
+            bFlag = !pClass.IsPrivate() && pClass.HasTable && pClass.ShouldBeAnonymized;
             SetMemberEditable("PropertyAnonymization", bFlag);
             SetMemberEnabled("PropertyAnonymization", bFlag);
             SetMemberVisible("PropertyAnonymization", bFlag);
@@ -303,7 +303,7 @@ namespace ZendeLin
                     for (int i = 0; i < cls.GlobalProperties.Count; i++)
                     {
                         AlfaProperty p = cls.GlobalProperties[i];
-                        if (p.Type == AlfaValueType.AlfaClassReferenceArray && p.IsPersistent && !p.IsStatic)
+                        if (p.Type == AlfaValueType.ReferenceArray && p.IsPersistent && !p.IsStatic)
                         {
                             arr.Add(p.Name);
                         }

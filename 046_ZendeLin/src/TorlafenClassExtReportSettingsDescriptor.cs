@@ -12,13 +12,13 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class AlfaClassExtReportSettingsTemplate
     {
-        [AlfaDMember("Report Name", "ReportName", EditInExpand = ExpandEditModes.DesignOnly, HasConverter = true)]
+        [AlfaDMember("Report Name", "ReportName", EditInExpand = ExpandEditModes.ReadOnly, HasConverter = true)]
         public string aName;
 
-        [AlfaDMember("Report Caption", "ReportCaption", EditInExpand = ExpandEditModes.DesignOnly, HasConverter = true)]
+        [AlfaDMember("Report Caption", "ReportCaption", EditInExpand = ExpandEditModes.ReadOnly, HasConverter = true)]
         public string aCaption;
 
-        [AlfaDMember("Accessible for Data Workbenches", "AccessRight_Design", HasConverter = true, EditInExpand = ExpandEditModes.DesignOnly, Description = "If the report shall be used in the context of data workbenches, select Access if the report shall generally be available for data workbenches except where access is explicitly revoked via class settings. Select NoAccess if the report shall generally not be available for data workbenches except where access is explicitly granted via class settings.  If Access or NoAccess is selected, do not define the Apply to Class attribute for this configured report. In this case, the report must use the @BASES parameter to process the list of objects provided by the data workbench.")]
+        [AlfaDMember("Accessible for Data Workbenches", "AccessRight_Design", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "If the report shall be used in the context of data workbenches, select Access if the report shall generally be available for data workbenches except where access is explicitly revoked via class settings. Select NoAccess if the report shall generally not be available for data workbenches except where access is explicitly granted via class settings.  If Access or NoAccess is selected, do not define the Apply to Class attribute for this configured report. In this case, the report must use the @BASES parameter to process the list of objects provided by the data workbench.")]
         public string propAR;
 
         [AlfaDMember("Data Workbench Configured Report Group", "Group", HasConverter = true, IsEditable = false, Description = "Assign this configured report to a data workbench configured report group to make it eligible for use in data workbenches. If access permissions are defined for the user profile, then the report will be available in the data workbench in the Visualize menu below the data workbench configured group.")]
@@ -114,7 +114,7 @@ namespace ZendeLin
                 {
                     if (rep.DataWorkbenchAccessibility != DataWorkbenchReportAccessRight.Inherit)
                     {
-                        if (IsDesign || (rep.Visibility == Visibility.Visible && rep.Accessibility != AlfaAccessibility.NoAccess))
+                        if (IsDesign || (rep.Visibility == Visibility.Visible && rep.Accessibility != AlfaAccessibility.NotAccessible))
                             strs.Add(rep.Name);
                     }
                 }
@@ -133,7 +133,7 @@ namespace ZendeLin
 
                 foreach (var group in ms.DataWorkbenchManager.ReportGroups)
                 {
-                    if (IsDesign || (group.Visibility == Visibility.Visible && group.Accessibility != AlfaAccessibility.NoAccess))
+                    if (IsDesign || (group.Visibility == Visibility.Visible && group.Accessibility != AlfaAccessibility.NotAccessible))
                         strs.Add(group.Name);
                 }
 

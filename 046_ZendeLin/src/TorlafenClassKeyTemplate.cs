@@ -51,15 +51,15 @@ public class AlfaClassKeyTemplate
     /// <summary>
     /// Held as a string here, though the XML type is AStr. It uses the string-array editor.
     /// </summary>
-    [AlfaDMember("Properties", "Properties", EditInExpand = ExpandEditModes.WhenEmpty,
-        DesignEditorType = AlfaPropGridEditorTypes.AlfaMMMain_ClassCapabilities_AStr,
+    [AlfaDMember("Properties", "Properties", EditInExpand = ExpandEditModes.ReadOnly,
+        DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray,
         Description = "Select the properties whose values must be unique when an object is defined.")]
     public string props;
 
     /// <summary>
     /// Only editable in Expand while empty.
     /// </summary>
-    [AlfaDMember("Unique", "Unique", EditInExpand = ExpandEditModes.WhenEmpty,
+    [AlfaDMember("Unique", "Unique", EditInExpand = ExpandEditModes.ReadOnly,
         Description = "Specifies if the class key should ensure uniqueness of values for the specified " +
                       "combination of properties.")]
     public bool bUnique;
@@ -68,7 +68,7 @@ public class AlfaClassKeyTemplate
     /// Set by the system. The key is deactivated if existing data violates it, and saving the key
     /// again after correcting the data reactivates it.
     /// </summary>
-    [AlfaDMember("Activated", "IsActivated", IsReadOnly = true, EditInExpand = ExpandEditModes.Never,
+    [AlfaDMember("Activated", "IsActivated", IsReadOnly = true, EditInExpand = ExpandEditModes.None,
         Description =
             "Specifies whether the class key is activated. The class key will be deactivated during class key " +
             "creation if the class key is violated by existing data in the database. To activate the class key, " +
@@ -79,13 +79,13 @@ public class AlfaClassKeyTemplate
     /// The display name is Strict Null Handling, but the stored techname is AllowNulls. The XML
     /// keeps the same mapping.
     /// </summary>
-    [AlfaDMember("Strict Null Handling", "AllowNulls", EditInExpand = ExpandEditModes.WhenEmpty, Description = "")]
+    [AlfaDMember("Strict Null Handling", "AllowNulls", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
     public bool bAllowNulls;
     
     /// <summary>
     /// The same TechInfo detail template as the class template uses.
     /// </summary>
-    [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.WhenEmpty,
+    [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly,
         DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains technical information" +
                                                              " about the implementation.")]
     public int techInfo;

@@ -18,51 +18,51 @@ namespace ZendeLin;
 public class ClassPOButtonSettingsDescriptorTemplate
 {
     [AlfaDMember("Owner Type", "OwnerType", Group = "Presentation Object Owner", HasConverter = true,
-        EditInExpand = ExpandEditModes.Text | ExpandEditModes.List)]
+        EditInExpand = ExpandEditModes.ReadOnly | ExpandEditModes.ReadOnly)]
     public string vType;
 
     [AlfaDMember("Owner Name", "OwnerName", Group = "Presentation Object Owner", HasConverter = true,
-        EditInExpand = ExpandEditModes.Text | ExpandEditModes.List)]
+        EditInExpand = ExpandEditModes.ReadOnly | ExpandEditModes.ReadOnly)]
     public string vName;
 
     /// <summary>
     /// Read-only in the grid, though the descriptor still supplies a value list for it.
     /// </summary>
     [AlfaDMember("Operation Name", "OperName", IsReadOnly = true,
-        EditInExpand = ExpandEditModes.Text | ExpandEditModes.List)]
+        EditInExpand = ExpandEditModes.ReadOnly | ExpandEditModes.ReadOnly)]
     public string operName;
 
-    [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Text | ExpandEditModes.List)]
+    [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.ReadOnly | ExpandEditModes.ReadOnly)]
     public string caption;
 
     [AlfaDMember("Access in User Interface", "AccessRight", ShowInExpand = true,
-        EditInExpand = ExpandEditModes.Text | ExpandEditModes.List, Description = "")]
+        EditInExpand = ExpandEditModes.ReadOnly | ExpandEditModes.ReadOnly, Description = "")]
     public ViewAccessRight access;
 
     [AlfaDMember("Default Editor", "View", IsEditable = true, HasConverter = true, Group = "Views",
-        EditInExpand = ExpandEditModes.Text | ExpandEditModes.List)]
+        EditInExpand = ExpandEditModes.ReadOnly | ExpandEditModes.ReadOnly)]
     public string aView;
 
-    [AlfaDMember("Selector Definition", "Selector", EditInExpand = ExpandEditModes.Text | ExpandEditModes.List,
+    [AlfaDMember("Selector Definition", "Selector", EditInExpand = ExpandEditModes.ReadOnly | ExpandEditModes.ReadOnly,
         IsEditable = true, HasConverter = true)]
     public string selector;
 
     [AlfaDMember("Visibility Conditions", "VisibilityConditions", Group = "Conditions",
-        DesignEditorType = AlfaPropGridEditorTypes.ExecutionObjectUsages, Description = "")]
+        DesignEditorType = AlfaPropGridEditorTypes.ActionsUseEditor, Description = "")]
     public ExecutionObjectUseArray VisibilityConditions;
 
     [AlfaDMember("Read-Only Condition", "ReadOnlyCondition", Group = "Conditions",
-        DesignEditorType = AlfaPropGridEditorTypes.ExecutionObjectUsage, Description = "")]
+        DesignEditorType = AlfaPropGridEditorTypes.ActionsUseEditor, Description = "")]
     public AlfaExecObjectUsage ReadOnlyCondition;
 
     [AlfaDMember("Icon", "Picture", Group = "User Interface",
-        EditInExpand = ExpandEditModes.Text | ExpandEditModes.List, IsEditable = true, HasPicture = true,
-        DesignEditorType = AlfaPropGridEditorTypes.PictureList,
+        EditInExpand = ExpandEditModes.ReadOnly | ExpandEditModes.ReadOnly, IsEditable = true, HasPicture = true,
+        DesignEditorType = AlfaPropGridEditorTypes.Icon,
         Description = "Defines the name of the icon.")]
     public int icon;
 
     [AlfaDMember("Button Location", "Location", Description = "Select one of the predefined values.",
-        EditInExpand = ExpandEditModes.Text | ExpandEditModes.List, Group = "User Interface")]
+        EditInExpand = ExpandEditModes.ReadOnly | ExpandEditModes.ReadOnly, Group = "User Interface")]
     public ButtonLocation btnLoc;
 }
 
@@ -300,7 +300,7 @@ public class ClassButtonSettingsDescriptor : AlfaObjDescriptor
     public class AlfaClassPOButtonSettingsGroupTemplate
     {
         [AlfaDMember("Sort Class Operations", "Operations", IsEditable = false,
-            DesignEditorType = AlfaPropGridEditorTypes.ArrayList, Description = "")]
+            DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "")]
         public string opers;
     }
 

@@ -12,39 +12,39 @@ namespace ZendeLin
     public class AlfaClassOperSettingsTemplate
     {
 
-        [AlfaDMember("Operation Name", "OperName", EditInExpand = ExpandEditModes.Design, HasConverter = true)]
+        [AlfaDMember("Operation Name", "OperName", EditInExpand = ExpandEditModes.ReadOnly, HasConverter = true)]
         public string operName;
 
-        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Design)]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.ReadOnly)]
         public string caption;
 
         [AlfaDMember("Access in User Interface", "AccessRight", ShowInExpand = true,
-                              EditInExpand = ExpandEditModes.Design, Description = "")]
+                              EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public ViewAccessRight access;
 
-        [AlfaDMember("Default Editor", "View", IsEditable = true, HasConverter = true, Group = "Views", EditInExpand = ExpandEditModes.Design)]
+        [AlfaDMember("Default Editor", "View", IsEditable = true, HasConverter = true, Group = "Views", EditInExpand = ExpandEditModes.ReadOnly)]
         public string aView;
 
-        [AlfaDMember("Selector Definition", "Selector", EditInExpand = ExpandEditModes.Design, IsEditable = true, HasConverter = true)]
+        [AlfaDMember("Selector Definition", "Selector", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = true, HasConverter = true)]
         public string selector;
 
-        [AlfaDMember("Visibility Conditions", "VisibilityConditions", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.ConditionArray, Description = "")]
+        [AlfaDMember("Visibility Conditions", "VisibilityConditions", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.ConditionsUseHnadlerEdit, Description = "")]
         public ExecutionObjectUseArray VisibilityConditions;
 
         /// <summary>
         /// Takes a single condition, unlike the visibility conditions, which take an array.
         /// </summary>
-        [AlfaDMember("Read-Only Condition", "ReadOnlyCondition", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.OneConditionArray, Description = "")]
+        [AlfaDMember("Read-Only Condition", "ReadOnlyCondition", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.ConditionUseHnadlerEdit, Description = "")]
         public AlfaExecObjectUsage ReadOnlyCondition;
 
         /// <summary>
         /// Icon is stored as an int and edited through the picture source editor.
         /// </summary>
-        [AlfaDMember("Icon", "Picture", Group = "User Interface", EditInExpand = ExpandEditModes.Design, IsEditable = true, HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.PictureSource, Description = "Defines the name of the icon.")]
+        [AlfaDMember("Icon", "Picture", Group = "User Interface", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = true, HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, Description = "Defines the name of the icon.")]
         public int icon;
 
         [AlfaDMember("Button Location", "Location", Description = "Select one of the predefined values.",
-                            EditInExpand = ExpandEditModes.Design, Group = "User Interface")]
+                            EditInExpand = ExpandEditModes.ReadOnly, Group = "User Interface")]
         public ButtonLocation btnLoc;
     }
 }

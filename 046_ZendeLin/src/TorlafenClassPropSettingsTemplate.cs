@@ -11,51 +11,51 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class AlfaClassPropSettingsTemplate
     {
-        [AlfaDMember("Property Name", "PropName", EditInExpand = ExpandEditModes.EditOnlyInCellEditor, HasConverter = true)]
+        [AlfaDMember("Property Name", "PropName", EditInExpand = ExpandEditModes.Always, HasConverter = true)]
         public string aPropName;
 
-        [AlfaDMember("Access in User Interface", "AccessRight_Design", HasConverter = true, EditInExpand = ExpandEditModes.EditOnlyInCellEditor, Description = "Specify whether the property should be hidden in data workbenches (No Access), be visible but not editable (Read Access), or be editable (Write Access)")]
+        [AlfaDMember("Access in User Interface", "AccessRight_Design", HasConverter = true, EditInExpand = ExpandEditModes.Always, Description = "Specify whether the property should be hidden in data workbenches (No Access), be visible but not editable (Read Access), or be editable (Write Access)")]
         public string propAR;
 
-        [AlfaDMember("Property Group", "Group", EditInExpand = ExpandEditModes.EditOnlyInCellEditor, DesignEditorType = AlfaPropGridEditorTypes.StringArrayEditor, Description = "Specify the property group which is intended to be shown on the property section of class-based content area.")]
+        [AlfaDMember("Property Group", "Group", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "Specify the property group which is intended to be shown on the property section of class-based content area.")]
         public AlfaStrArray group;
 
-        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.EditOnlyInCellEditor, Description = "Specify the property group which is intended to be shown on the property section of class-based content area.")]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Always, Description = "Specify the property group which is intended to be shown on the property section of class-based content area.")]
         public string caption;
 
-        [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.EditOnlyInCellEditor, DesignEditorType = AlfaPropGridEditorTypes.Memo, Description = "Specifies the tooltip displayed for the property in the Attributes section of object views. A maximum of 600 characters is allowed.")]
+        [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Specifies the tooltip displayed for the property in the Attributes section of object views. A maximum of 600 characters is allowed.")]
         public string hint;
 
-        [AlfaDMember("Enable for Data Capture Templates", "EnableForDataCaptureTemplates_DesignTime", EditInExpand = ExpandEditModes.EditInTextualEditor, HasConverter = true, Description = "")]
+        [AlfaDMember("Enable for Data Capture Templates", "EnableForDataCaptureTemplates_DesignTime", EditInExpand = ExpandEditModes.Always, HasConverter = true, Description = "")]
         public string bEnableForDataCaptureTemplates;
 
-        [AlfaDMember("Selector Definition", "Selector", EditInExpand = ExpandEditModes.EditOnlyInCellEditor, Group = "Selector Configuration", IsEditable = true, HasConverter = true, Description = "Define the selector for users to specify the target object. This definition overrides the Selector Definition attribute of the object class property. If no selector is defined for the property, the selector specified for the target object class is used.")]
+        [AlfaDMember("Selector Definition", "Selector", EditInExpand = ExpandEditModes.Always, Group = "Selector Configuration", IsEditable = true, HasConverter = true, Description = "Define the selector for users to specify the target object. This definition overrides the Selector Definition attribute of the object class property. If no selector is defined for the property, the selector specified for the target object class is used.")]
         public string selector;
 
-        [AlfaDMember("Hide Selector", "HideSelector_DesignTime", EditInExpand = ExpandEditModes.EditOnlyInCellEditor, Group = "Selector Configuration", IsEditable = true, HasConverter = true, Description = " If set to True, the selector will be hidden and the Advanced Search functionality will be " +
+        [AlfaDMember("Hide Selector", "HideSelector_DesignTime", EditInExpand = ExpandEditModes.Always, Group = "Selector Configuration", IsEditable = true, HasConverter = true, Description = " If set to True, the selector will be hidden and the Advanced Search functionality will be " +
             " deactivated. This definition overrides the Hide Selector attribute of the object class property.")]
         public string hideSelector;
 
-        [AlfaDMember("Limit to Classes or Stereotypes", "SelectableClasses", EditInExpand = ExpandEditModes.EditInGrid, Group = "Value Range Definition", Description = "Limit permitted values to the given classes or stereotypes.", DesignEditorType = AlfaPropGridEditorTypes.ClassSelector)]
+        [AlfaDMember("Limit to Classes or Stereotypes", "SelectableClasses", EditInExpand = ExpandEditModes.Always, Group = "Value Range Definition", Description = "Limit permitted values to the given classes or stereotypes.", DesignEditorType = AlfaPropGridEditorTypes.AlfaObjRefEdit)]
         public AlfaStrArray SelectableClasses;
 
         [AlfaDMember("Range as Native SQL Query", "RangeAsNativeQuery", Group = "Value Range Definition",
-            DesignEditorType = AlfaPropGridEditorTypes.Memo, IsEditable = true, ShowInExpand = true,
-            EditInExpand = ExpandEditModes.EditOnlyInCellEditor, Description = "Defines property values range as a native SQL query.")]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEdit, IsEditable = true, ShowInExpand = true,
+            EditInExpand = ExpandEditModes.Always, Description = "Defines property values range as a native SQL query.")]
         public string rangeAsNativeQuery;
 
         [AlfaDMember("Range as Briritor Query", "RangeAsBriritorQuery", Group = "Value Range Definition",
             DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, IsEditable = true, IsReadOnly = false,
-            ShowInExpand = true, EditInExpand = ExpandEditModes.EditOnlyInCellEditor, Description = "Defines property values range as an AQL query.")]
+            ShowInExpand = true, EditInExpand = ExpandEditModes.Always, Description = "Defines property values range as an AQL query.")]
         public string rangeAsAQLQuery;
 
         [AlfaDMember("Enable Depending Range Query", "EnableDependingRangeQuery", Group = "Value Range Definition",
-            EditInExpand = ExpandEditModes.EditOnlyInCellEditor, Description = "Enable Depending Range Query")]
+            EditInExpand = ExpandEditModes.Always, Description = "Enable Depending Range Query")]
 
         public string enableDependingRangeQuery;
 
         [AlfaDMember("Visibility Conditions", "VisibilityConditions", Group = "Conditions",
-            DesignEditorType = AlfaPropGridEditorTypes.CondExpressionEditor, Description = "")]
+            DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "")]
         public ExecutionObjectUseArray VisibilityConditions;
     }
 
@@ -325,7 +325,7 @@ namespace ZendeLin
                             if (propGrpArray.Find(p => p.Name == parts[i]) == null)
                             {
                                 throw new AlfaException(
-                                    string.Format(Tr.Translate(AlfaError.Design_PropertyGroupNotFound),
+                                    string.Format(Tr.Translate(AlfaError.MM_INVALID_PROPERTY_GROUP),
                                     parts[i]));
                             }
                         }

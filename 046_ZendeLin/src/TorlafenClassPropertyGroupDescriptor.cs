@@ -12,12 +12,12 @@ namespace ZendeLin;
 
 public class ClassPropertyGroupDescriptorTemplate
 {
-    [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Text | ExpandEditModes.List)]
+    [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.ReadOnly | ExpandEditModes.ReadOnly)]
     public string caption;
 
     [AlfaDMember("Sort Grouped Properties", "AddedGrpProperties", IsEditable = false,
-        EditInExpand = ExpandEditModes.List,
-        DesignEditorType = AlfaPropGridEditorTypes.ArrayList,
+        EditInExpand = ExpandEditModes.ReadOnly,
+        DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit,
         Description = "Specifies the sequence of properties.")]
     public AlfaStrArray GroupProperties;
 

@@ -113,7 +113,7 @@ namespace ZendeLin
               for (int i = 0; i < parts.Count; i++)
               {
                 if (propgrps.Find(p => p.Name == parts[i]) == null)
-                  throw new AlfaException(String.Format(Tr.Translate(AlfaError.PropertyGroupNotFound), parts[i]));
+                  throw new AlfaException(String.Format(Tr.Translate(AlfaError.MM_INVALID_PROPERTY_GROUP), parts[i]));
               }
               // The value is replaced by the parsed array with duplicates removed, so "A,B,A" is
               // stored as A and B, and the base class receives a TorlafenStrArray rather than the
@@ -164,7 +164,7 @@ namespace ZendeLin
     {
       // Inherited is the only value rejected; the message states that a class setting may only be
       // public or private.
-      if (newAcs == AlfaAccessibility.Inherited)
+      if (newAcs == AlfaAccessibility.Protected)
         throw new Exception(Tr.Translate("Accessibility conflict") + ": " + Tr.Translate("A class setting can only be public or private."));
     }
 
@@ -237,7 +237,7 @@ namespace ZendeLin
           if (IsDesignLight && prop.Visibility == Visibility.Protected) //preview property must be always visible
             continue;
 
-          if (prop.IsSimple() || prop.Type == AlfaValueType.Picture || prop.Type == AlfaValueType.Multimedia)
+          if (prop.IsSimple() || prop.Type == AlfaValueType.Picture || prop.Type == AlfaValueType.Picture)
           {
             // Mandatory simple, picture or multimedia properties are always added to the
             // selection, even when they were not stored.
@@ -261,7 +261,7 @@ namespace ZendeLin
           if (IsDesignLight && prop.Visibility == Visibility.Protected) //preview property must be always visible
             continue;
 
-          if (prop.IsSimple() || prop.Type == AlfaValueType.Picture || prop.Type == AlfaValueType.Multimedia)
+          if (prop.IsSimple() || prop.Type == AlfaValueType.Picture || prop.Type == AlfaValueType.Picture)
             if (!resArray.Contains(prop.Name))
               resArray.Add(prop);
         }
@@ -627,7 +627,7 @@ namespace ZendeLin
           if (IsDesign && props[i].Visibility == Visibility.Protected)
             continue;
 
-          if (props[i].Type == AlfaValueType.Class && !props[i].IsStatic)
+          if (props[i].Type == AlfaValueType.ReferenceArray && !props[i].IsStatic)
             res.Add(props[i].Name);
         }
         res.AddAt("", 0);

@@ -93,8 +93,8 @@ public class AlfaClassTemplate
     /// <summary>
     /// Never editable in Expand. The XML marks it Readonly.
     /// </summary>
-    [AlfaDMember("Capabilities", "Capabilities", EditInExpand = ExpandEditModes.Never,
-        DesignEditorType = AlfaPropGridEditorTypes.AlfaMMMain_ClassCapabilities_AStr,
+    [AlfaDMember("Capabilities", "Capabilities", EditInExpand = ExpandEditModes.None,
+        DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray,
         Description = "For Briritor only. This attribute should not be edited.")]
     public AlfaStrArray capabilities;
 
@@ -103,7 +103,7 @@ public class AlfaClassTemplate
     /// there.
     /// </summary>
     [AlfaDMember("Audit", "Audit", IsReadOnly = false,
-        EditInExpand = ExpandEditModes.WhenEmpty, Description =
+        EditInExpand = ExpandEditModes.ReadOnly, Description =
             "Specifies whether the auditing functionality including audit index creation is activated.")]
     public bool bAudit;
 
@@ -111,18 +111,18 @@ public class AlfaClassTemplate
     /// Stored under CaptionRealValue, not Caption. The display name and techname differ on purpose
     /// in the XML.
     /// </summary>
-    [AlfaDMember("Caption", "CaptionRealValue", EditInExpand = ExpandEditModes.WhenEmpty,
+    [AlfaDMember("Caption", "CaptionRealValue", EditInExpand = ExpandEditModes.ReadOnly,
         Description = "Enter a caption for the selected class. This is the default caption that is displayed " +
                       "in the solution interface. If no caption is defined, the value defined for the Name " +
                       "attribute is used. This attribute can only be edited for a custom class.")]
     public string caption;
 
-    [AlfaDMember("Caption Plural", "CaptionPlural", EditInExpand = ExpandEditModes.WhenEmpty,
+    [AlfaDMember("Caption Plural", "CaptionPlural", EditInExpand = ExpandEditModes.ReadOnly,
         Description = "Enter the plural form of a caption for the selected class. This attribute can only be edited " +
                       "for a custom class.")]
     public string captionPlural;
 
-    [AlfaDMember("Alias", "Alias", EditInExpand = ExpandEditModes.WhenEmpty)]
+    [AlfaDMember("Alias", "Alias", EditInExpand = ExpandEditModes.ReadOnly)]
     public string alias;
 
     /// <summary>
@@ -134,11 +134,11 @@ public class AlfaClassTemplate
 
     [AlfaDMember("Comments", "Comment",
         EditInExpand = ExpandEditModes.Always, Description = "Provides information about the class.", 
-                    DesignEditorType = AlfaPropGridEditorTypes.AlfaMultiLine)]
+                    DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
     public string comment;
 
     [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.Always,
-        DesignEditorType = AlfaPropGridEditorTypes.AlfaMultiLine,
+        DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
         Description = "Specifies a description of the object class. This is not displayed in the solution " +
                       "interface. A maximum of 600 characters is allowed.")]
     public string hint;
@@ -156,14 +156,14 @@ public class AlfaClassTemplate
     /// text.
     /// </summary>
     [AlfaDMember("System Info", "SystemInfo", ShowInExpand = false,
-        DesignEditorType = AlfaPropGridEditorTypes.AlfaMultiLine, Description = "Specifies the parent class.")]
+        DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "Specifies the parent class.")]
     public string sysInfo;
 
     /// <summary>
     /// Multi-line XML text. Deleting a base object cascades to the dependent classes listed here.
     /// </summary>
     [AlfaDMember("Integrity Info", "IntegrityInfoXml", EditInExpand = ExpandEditModes.Always,
-        DesignEditorType = AlfaPropGridEditorTypes.AlfaMultiLine, Description =
+        DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description =
             "Specifies which classes are dependent on the base class. If an object in the base class is " +
             "deleted, all dependent objects in the dependent classes will also be deleted.")]
     public string integrityInfo;
@@ -208,7 +208,7 @@ public class AlfaClassTemplate
     /// Shown in Expand but never editable there.
     /// </summary>
     [AlfaDMember("Automatically Managed", "AutomaticallyManaged",
-        ShowInExpand = true, EditInExpand = ExpandEditModes.Never)]
+        ShowInExpand = true, EditInExpand = ExpandEditModes.None)]
     public bool bAutoManaged;
 
     [AlfaDMember("Has Table", "HasTable",
@@ -224,17 +224,17 @@ public class AlfaClassTemplate
     public string rightsPath;
 
     [AlfaDMember("Enable Data Translation", "EnableInstanceTranslation",
-        ShowInExpand = true, EditInExpand = ExpandEditModes.WhenEmpty, Group = "Data Translation",
+        ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Group = "Data Translation",
         Description = "Specify whether data translation is permissible for the object class.")]
     public bool bEnableInstanceTranslation;
 
     [AlfaDMember("Enable Statutory Language", "StatutoryLanguage",
-        ShowInExpand = true, EditInExpand = ExpandEditModes.WhenEmpty, Group = "Data Translation",
+        ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Group = "Data Translation",
         Description = "")]
     public bool bStatutoryLanguage;
 
     [AlfaDMember("Enable for Data Capture Templates", "EnableForDataCaptureTemplates",
-        ShowInExpand = true, EditInExpand = ExpandEditModes.WhenEmpty, Description = "")]
+        ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
     public bool bEnableForDataCaptureTemplate;
 
     /// <summary>
@@ -245,7 +245,7 @@ public class AlfaClassTemplate
     public AnalysisIntentMode analysisIntentMode;
 
     [AlfaDMember("Enable Automated Data Translation", "IsInstanceAutoTranslatable",
-        ShowInExpand = true, EditInExpand = ExpandEditModes.WhenEmpty, Group = "Data Translation",
+        ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Group = "Data Translation",
         Description = "Specify whether automated data translation is permissible for the object class.")]
     public bool bIsInstanceAutoTranslatable;
 
@@ -254,12 +254,12 @@ public class AlfaClassTemplate
     /// </summary>
     [AlfaDMember("Automated Translation Rules for Class Properties",
         "PropertyAutomatedTranslation",
-        ShowInExpand = true, EditInExpand = ExpandEditModes.WhenEmpty, Group = "Data Translation",
-        DesignEditorType = AlfaPropGridEditorTypes.AlfaPropertyAutomatedTranslation, Description = "")]
+        ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, Group = "Data Translation",
+        DesignEditorType = AlfaPropGridEditorTypes.PropAutoTransInfo, Description = "")]
     public PropertyAutoTrInfoArray propertyAutoTr;
 
     [AlfaDMember("Can Have Mandates", "HasMandates",
-        ShowInExpand = true, EditInExpand = ExpandEditModes.WhenEmpty,
+        ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly,
         Description = "Contributes to the activation of the mandate capability.")]
     public bool bMandate;
 
@@ -279,13 +279,13 @@ public class AlfaClassTemplate
     public bool bCanChangeStereotypes;
 
     [AlfaDMember("Anonymize", "ShouldBeAnonymized", ShowInExpand = true,
-        EditInExpand = ExpandEditModes.WhenEmpty, Group = "Anonymization",
+        EditInExpand = ExpandEditModes.ReadOnly, Group = "Anonymization",
         Description = "Specifies whether class data should be anonymized.")]
     public bool bShouldBeAnonymized;
 
     [AlfaDMember("Property Anonymization", "PropertyAnonymization", ShowInExpand = true,
-        EditInExpand = ExpandEditModes.WhenEmpty, Group = "Anonymization",
-        DesignEditorType = AlfaPropGridEditorTypes.AlfaPropertyAnonymizationProvider, Description = "")]
+        EditInExpand = ExpandEditModes.ReadOnly, Group = "Anonymization",
+        DesignEditorType = AlfaPropGridEditorTypes.PropAnonymInfo, Description = "")]
     public PropertyAnonymizationInfoArray propertyAnonymization;
 
     /// <summary>
@@ -300,26 +300,26 @@ public class AlfaClassTemplate
     /// </summary>
     [AlfaDMember("Essential For Use Cases", "EssentialForUseCases",
         IsReadOnly = false, ShowInExpand = false, Group = "Expert",
-        DesignEditorType = AlfaPropGridEditorTypes.AlfaMMMain_ClassCapabilities_AStr, Description = "")]
+        DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "")]
     public AlfaStrArray EssentialForUseCases;
 
     /// <summary>
     /// Shown in Expand but never editable there. It is changed in the designer only.
     /// </summary>
     [AlfaDMember("Allow Delete Class Table Content", "AllowDeleteClassTableContent",
-        IsReadOnly = false, ShowInExpand = true, EditInExpand = ExpandEditModes.Never,
+        IsReadOnly = false, ShowInExpand = true, EditInExpand = ExpandEditModes.None,
         Group = "Expert", Description = "")]
     public bool bAllowDeleteClassTableContent;
 
     [AlfaDMember("Allow Delete Audit Table Content", "AllowDeleteAuditTableContent",
-        IsReadOnly = false, ShowInExpand = true, EditInExpand = ExpandEditModes.Never,
+        IsReadOnly = false, ShowInExpand = true, EditInExpand = ExpandEditModes.None,
         Group = "Expert", Description = "")]
     public bool bAllowDeleteAuditTableContent;
 
     /// <summary>
     /// Multi-line XML text. The same name length and character rules apply as for class names.
     /// </summary>
-    [AlfaDMember("Stereotypes", "StereotypesXml", DesignEditorType = AlfaPropGridEditorTypes.AlfaMultiLine,
+    [AlfaDMember("Stereotypes", "StereotypesXml", DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
         Description =
             "Specifies the XML definition of the stereotype. The XML definition must be compliant with the XSD " +
             "specified by Briritor BD GmbH. The XML attribute Name should have no more than 64 characters and may " +
@@ -330,7 +330,7 @@ public class AlfaClassTemplate
     /// Calculated and non-persistent in the XML. It is hidden in Expand.
     /// </summary>
     [AlfaDMember("Help File", "HelpFile", ShowInExpand = false,
-        DesignEditorType = AlfaPropGridEditorTypes.AlfaMultiLine,
+        DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
         Description = "Specifies the HTML file for the context-sensitive help.")]
     public string helpFile;
 
@@ -343,7 +343,7 @@ public class AlfaClassTemplate
     /// Renaming IxviDexInfoTemplate breaks that lookup.
     /// </summary>
     [AlfaDMember("Tech Info", "TechInfo", Group = "Expert",
-        DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", EditInExpand = ExpandEditModes.WhenEmpty,
+        DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", EditInExpand = ExpandEditModes.ReadOnly,
         Description = "Contains technical information about the implementation.")]
     public int techInfo;
 

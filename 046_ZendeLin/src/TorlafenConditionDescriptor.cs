@@ -18,23 +18,23 @@ namespace ZendeLin
 
         [AlfaDMember("Technical Comment", "TechComment",
                     Description="Enter technical information regarding the configuration of the condition.",
-                    DesignEditorType = AlfaPropGridEditorTypes.MultiLineText)]
+                    DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string comment;
 
         /// <summary>
         /// Free text is allowed as well, because the report list is not exclusive.
         /// </summary>
         [AlfaDMember("Report", "Report",
-            EditInExpand=ExpandEditModes.AskWhenModified, HasConverter = true, 
+            EditInExpand=ExpandEditModes.ReadOnly, HasConverter = true, 
             Description="Enter an Briritor query or SQL query that determines the check that is executed to ascertain whether the condition has been fulfilled using a text editor. An SQL query must be of the type SELECT.")]
         public string report;
 
         [AlfaDMember("Expression", "Content", 
-            Description = "", DesignEditorType = AlfaPropGridEditorTypes.MultiLineText)]
+            Description = "", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string content;
 
         [AlfaDMember("Check Result Type", "ResultType",
-                        EditInExpand = ExpandEditModes.AskWhenModified,
+                        EditInExpand = ExpandEditModes.ReadOnly,
                     Description = "Select either Positive or Negative to define what constitutes a fulfilled condition. Positive means that the condition is fulfilled if the selected property has a value or the query has delivered a result (at least one row). Negative means that the condition is fulfilled if the selected property has no value or the query doesn't deliver any results.")]
         public AlfaRuleResultType resultType;
 
@@ -62,10 +62,10 @@ namespace ZendeLin
         /// Assembly fields stay hidden in expand mode and are shown only for assembly-based
         /// conditions.
         /// </summary>
-        [AlfaDMember("Assembly", "AssemblyName", IsEditable = false, EditInExpand = ExpandEditModes.Hidden, Description = "For Briritor only. This attribute should not be edited.")]
+        [AlfaDMember("Assembly", "AssemblyName", IsEditable = false, EditInExpand = ExpandEditModes.None, Description = "For Briritor only. This attribute should not be edited.")]
         public string assembly;
 
-        [AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = false, CodeClassType = "ConditionTemplate", EditInExpand = ExpandEditModes.Hidden, Description = "For Briritor only. This attribute should not be edited.")]
+        [AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = false, CodeClassType = "ConditionTemplate", EditInExpand = ExpandEditModes.None, Description = "For Briritor only. This attribute should not be edited.")]
         public string assemblyClass;
 
         /// <summary>
@@ -185,7 +185,7 @@ namespace ZendeLin
             {
                 // Errors are only logged, so a failure leaves the members as far as they had been
                 // locked.
-                LogHelper.WriteDebug(LogSubjects.Design, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.DesignTime, ex.Message, ex);
             }
         }
 

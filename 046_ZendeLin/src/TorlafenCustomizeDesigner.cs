@@ -54,7 +54,7 @@ namespace ZendeLin
                         exampleReference = res[0].Reference;
                     }
                 }
-                AlfaViewTestMode mode = AlfaViewTestMode.ObjectView;
+                AlfaViewTestMode mode = AlfaViewTestMode.CustomizeObjectView;
                 AlfaView objView = new AlfaView(ms, "objView");
                 objView.TestMode = mode;
                 objView.Parent = this;

@@ -127,15 +127,15 @@ namespace ZendeLin
                             {
                                 poObj = elem;
                             }
-                            else if (view.ObjectView != null && elem.ObjectViewMode == ObjectViewMode.DETAIL)
+                            else if (view.ObjectView != null && elem.ObjectViewMode == ObjectViewMode.ObjectView)
                             {
                                 poObj = elem;
                             }
-                            else if (view.ObjectView != null && elem.ObjectViewMode == ObjectViewMode.OVER)
+                            else if (view.ObjectView != null && elem.ObjectViewMode == ObjectViewMode.ObjectView)
                             {
                                 poObj = elem;
                             }
-                            else if (view.ObjectView != null && elem.ObjectViewMode == ObjectViewMode.GRID)
+                            else if (view.ObjectView != null && elem.ObjectViewMode == ObjectViewMode.Data)
                             {
                                 poObj = elem;
                             }
@@ -175,7 +175,7 @@ namespace ZendeLin
                                     {
                                         currentHandler = cstHandler;
                                     }
-                                    if (poObj.ObjectViewMode == ObjectViewMode.OVER)
+                                    if (poObj.ObjectViewMode == ObjectViewMode.ObjectView)
                                     {
                                         isPassivé = true;
                                     }
@@ -197,7 +197,7 @@ namespace ZendeLin
             }
             catch (Exception er)
             {
-                aView.ErrorState.Set(er, AppError.ERROR);
+                aView.ErrorState.Set(er, AppError.Error);
             }
 
         }
@@ -213,7 +213,7 @@ namespace ZendeLin
             {
                 AlfaStrArray keys = new AlfaStrArray(handlers.Keys);
                 AlfaDataSet ds = Cntx.CreateDataSet("", "");
-                ds.AddColumn("Name", AlfaValueType.STR, true);
+                ds.AddColumn("Name", AlfaValueType.String, true);
                 for (int i = 0; i < keys.Count; i++)
                 {
                     ds.AddRow("").Values[ds.GetColIndex("Name")].Set(keys[i]);
@@ -227,7 +227,7 @@ namespace ZendeLin
             }
             catch (Exception er)
             {
-                aView.ErrorState.Set(er, AppError.ERROR);
+                aView.ErrorState.Set(er, AppError.Error);
             }
         }
 
@@ -241,7 +241,7 @@ namespace ZendeLin
             try
             {
                 AlfaDataSet ds = Cntx.CreateDataSet("", "");
-                ds.AddColumn("Name", AlfaValueType.STR, true);
+                ds.AddColumn("Name", AlfaValueType.String, true);
                 for (int i = 0; i < currentHandler.ViewSchemes.Count; i++)
                 {
                     ds.AddRow("").Values[ds.GetColIndex("Name")].Set(currentHandler.ViewSchemes[i].Name);
@@ -253,7 +253,7 @@ namespace ZendeLin
             }
             catch (Exception er)
             {
-                aView.ErrorState.Set(er, AppError.ERROR);
+                aView.ErrorState.Set(er, AppError.Error);
             }
         }
 
@@ -267,7 +267,7 @@ namespace ZendeLin
             try
             {
                 AlfaDataSet ds = Cntx.CreateDataSet("", "");
-                ds.AddColumn("Name", AlfaValueType.STR, true);
+                ds.AddColumn("Name", AlfaValueType.String, true);
                 for (int i = 0; i < currentHandler.BaseClasses.Count; i++)
                 {
                     ds.AddRow("").Values[ds.GetColIndex("Name")].Set(currentHandler.BaseClasses[i]);
@@ -278,7 +278,7 @@ namespace ZendeLin
             }
             catch (Exception er)
             {
-                aView.ErrorState.Set(er, AppError.ERROR);
+                aView.ErrorState.Set(er, AppError.Error);
             }
         }
 
@@ -308,7 +308,7 @@ namespace ZendeLin
             }
             catch (Exception er)
             {
-                anObject.View.ErrorState.Set(er, AppError.ERROR);
+                anObject.View.ErrorState.Set(er, AppError.Error);
             }
         }
 
@@ -366,7 +366,7 @@ namespace ZendeLin
             }
             catch (Exception er)
             {
-                anObject.ErrorState.Set(er, AppError.ERROR);
+                anObject.ErrorState.Set(er, AppError.Error);
             }
         }
 
@@ -428,7 +428,7 @@ namespace ZendeLin
             }
             catch (Exception er)
             {
-                aView.ErrorState.Set(er, AppError.ERROR);
+                aView.ErrorState.Set(er, AppError.Error);
             }
         }
 
@@ -441,7 +441,7 @@ namespace ZendeLin
             }
             catch (Exception er)
             {
-                anObject.ErrorState.Set(er, AppError.ERROR);
+                anObject.ErrorState.Set(er, AppError.Error);
             }
 
         }

@@ -280,7 +280,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         }
         catch (Exception e)
         {
-            LogHelper.WriteDebug(LogSubjects.Misc, e.Message, e);
+            LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
         }
     }
 
@@ -1698,7 +1698,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         // In design-light mode only objects with Application accessibility can be deleted.
         if (IsDesignLightMode && selNode.Tag is IAlfaDesignLightInfo)
         {
-            anItem.Enabled = (((IAlfaDesignLightInfo)selNode.Tag).Accessibility == AlfaAccessibility.Application);
+            anItem.Enabled = (((IAlfaDesignLightInfo)selNode.Tag).Accessibility == AlfaAccessibility.Public);
         }
 
         // Delete command is not enabled when this is the node Custom Diagram Item Templates.
@@ -2602,7 +2602,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
 
             // Let's get read new Custom Template 
-            diag.Accessibility = AlfaAccessibility.Application;
+            diag.Accessibility = AlfaAccessibility.Public;
             diag.Visibility = Visibility.All;
 
             SetChanges(diag);
@@ -2637,7 +2637,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             AlfaDiagramGroup obj = pNode.Tag as AlfaDiagramGroup;
             AlfaDiagram diag = new AlfaDiagram(dm, dm.ModelSource);
 
-            diag.SetStateFlags(AlfaDiagramState.IsToolbox, true);
+            diag.SetStateFlags(AlfaDiagramState.Toolbox, true);
             diag.SetToolboxDefaultValues();
 
             string nm = "ToolboxItem";
@@ -2740,7 +2740,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
 
             // Let's get read new Custom Template 
-            diagDef.Accessibility = AlfaAccessibility.Application;
+            diagDef.Accessibility = AlfaAccessibility.Public;
             diagDef.Visibility = Visibility.All;
 
             diagDef.Group = gr;
@@ -2749,7 +2749,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             // The node is added under the selected node. A grouped definition created from the
             // root folder appears at the root until the next rescan.
             CreateDescriptionNode(SelectedNode, diagDef, diagDef);
-            diagDef.Accessibility = AlfaAccessibility.Application;
+            diagDef.Accessibility = AlfaAccessibility.Public;
             diagDef.Visibility = Visibility.All;
 
             SetChanges(diagDef);
@@ -3228,8 +3228,8 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                     // place stay the same.
                     newDiag.ItemName = diag.ItemName;
                     newDiag.Caption = diag.Caption;
-                    newDiag.SetStateFlags(AlfaDiagramState.IsTemplate, diag.IsTemplate);
-                    newDiag.SetStateFlags(AlfaDiagramState.IsToolbox, diag.IsToolbox);
+                    newDiag.SetStateFlags(AlfaDiagramState.Template, diag.IsTemplate);
+                    newDiag.SetStateFlags(AlfaDiagramState.Toolbox, diag.IsToolbox);
                     newDiag.DiagramGroupName = diag.DiagramGroupName;
                     newDiag.Reference = diag.Reference;
 
@@ -3296,7 +3296,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                     newDiag.ReadXml(xmlReader);
                     // Whatever the clipboard said, the pasted diagram takes its toolbox flag and
                     // group name from the target group.
-                    newDiag.SetStateFlags(AlfaDiagramState.IsToolbox, dGroup.Toolbox);
+                    newDiag.SetStateFlags(AlfaDiagramState.Toolbox, dGroup.Toolbox);
                     newDiag.DiagramGroupName = dGroup.Name;
 
                     // A name taken from the clipboard is made unique within the group, so pasting
@@ -3335,7 +3335,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 {
                     AlfaDiagram newDiag = new AlfaDiagram(dm, dm.ModelSource);
                     newDiag.ReadXml(xmlReader);
-                    newDiag.SetStateFlags(AlfaDiagramState.IsToolbox, dGroup.Toolbox);
+                    newDiag.SetStateFlags(AlfaDiagramState.Toolbox, dGroup.Toolbox);
                     newDiag.DiagramGroupName = dGroup.Name;
 
                     newDiag.ItemName = dGroup.GetDiagramUniqueName(newDiag.ItemName);
@@ -4486,7 +4486,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 // Only definitions that are not Application-accessible and are visible to everyone
                 // can serve as a base. Custom definitions therefore cannot be based on other
                 // custom ones.
-                if (dd.Accessibility != QuanoLix.AlfaAccessibility.Application && dd.Visibility == QuanoLix.Visibility.All)
+                if (dd.Accessibility != QuanoLix.AlfaAccessibility.Public && dd.Visibility == QuanoLix.Visibility.All)
                 {
                     AlfaDataSetRow nRow = dset.AddEmptyRow();
                     // The name is stored in the Caption column as its raw value, while the

@@ -142,7 +142,7 @@ namespace ZendeLin
 			aDiagram.Engine.CreateDiagramButtons();
 			AlfaDiagramDrawState state = new AlfaDiagramDrawState(null, null, ms.GuiScheme);
 			state.DefWinOrigin = new Point(0,0);
-			state.DesignRenderType = AlfaDiagramDesignRenderType.adrt_Designer;
+			state.DesignRenderType = AlfaDiagramDesignRenderType.Standard;
 			state.SetInitialState(aDiagram.PixelUnits);
 			state.SmoothingLength = aDiagram.Attributes.SmoothingLength;
 			aDiagram.State = state;

@@ -7,28 +7,28 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class AlfaDataCaptureInfoDesignTemplaste
     {
-        [AlfaDMember("Enable Data Capture Template Creation", nameof(AlfaDataCaptureInfo.EnableDataCaptureTemplateCreate), EditInExpand = ExpandEditModes.EditableNoRescan)]
+        [AlfaDMember("Enable Data Capture Template Creation", nameof(AlfaDataCaptureInfo.EnableDataCaptureTemplateCreate), EditInExpand = ExpandEditModes.Always)]
         public bool bCreate;
 
-        [AlfaDMember("Apply Query To", nameof(AlfaDataCaptureInfo.ApplyTo), HasConverter = true, EditInExpand = ExpandEditModes.EditableNoRescan)]
+        [AlfaDMember("Apply Query To", nameof(AlfaDataCaptureInfo.ApplyTo), HasConverter = true, EditInExpand = ExpandEditModes.Always)]
         public string applyTo;
 
-        [AlfaDMember("Data Capture Template Query as Text", nameof(AlfaDataCaptureInfo.TemplateQuery), EditInExpand = ExpandEditModes.EditableNoRescan,
-                  DesignEditorType = AlfaPropGridEditorTypes.MultilineString)]
+        [AlfaDMember("Data Capture Template Query as Text", nameof(AlfaDataCaptureInfo.TemplateQuery), EditInExpand = ExpandEditModes.Always,
+                  DesignEditorType = AlfaPropGridEditorTypes.TextEditor)]
         public string templAsText;
 
-        [AlfaDMember("Data Capture Template Briritor Query", nameof(AlfaDataCaptureInfo.AQLEditor), EditInExpand = ExpandEditModes.EditableNoRescan,
-                  DesignEditorType = AlfaPropGridEditorTypes.Sql)]
+        [AlfaDMember("Data Capture Template Briritor Query", nameof(AlfaDataCaptureInfo.AQLEditor), EditInExpand = ExpandEditModes.Always,
+                  DesignEditorType = AlfaPropGridEditorTypes.NativeEdit)]
         public string templAQL;
 
-        [AlfaDMember("Data Capture Template SQL Query", nameof(AlfaDataCaptureInfo.NativeSqlEditor), EditInExpand = ExpandEditModes.EditableNoRescan,
-                  DesignEditorType = AlfaPropGridEditorTypes.NativeSql)]
+        [AlfaDMember("Data Capture Template SQL Query", nameof(AlfaDataCaptureInfo.NativeSqlEditor), EditInExpand = ExpandEditModes.Always,
+                  DesignEditorType = AlfaPropGridEditorTypes.NativeEdit)]
         public string templSQL;
 
-        [AlfaDMember("Enable Data Capture Import File Upload", nameof(AlfaDataCaptureInfo.EnableDataCaptureUpload), EditInExpand = ExpandEditModes.EditableNoRescan)]
+        [AlfaDMember("Enable Data Capture Import File Upload", nameof(AlfaDataCaptureInfo.EnableDataCaptureUpload), EditInExpand = ExpandEditModes.Always)]
         public bool bUpload;
 
-        [AlfaDMember("Data Capture Template Status Report", nameof(AlfaDataCaptureInfo.DataCaptureTemplateStatusReport), HasConverter = true, EditInExpand = ExpandEditModes.EditableNoRescan)]
+        [AlfaDMember("Data Capture Template Status Report", nameof(AlfaDataCaptureInfo.DataCaptureTemplateStatusReport), HasConverter = true, EditInExpand = ExpandEditModes.Always)]
         public string dataCaptureTemplateStatusReport;
     }
     #region Descriptors

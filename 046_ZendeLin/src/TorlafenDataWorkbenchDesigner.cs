@@ -222,7 +222,7 @@ namespace ZendeLin
             // The rule reads SelectedNode, not aNode. Outside design mode only customer-accessible
             // definitions can be cut; group and root nodes cannot.
             AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = SelectedNode.Tag as AlfaCore.DataWorkbench.DataWorkbenchDef;
-            return (dwDef != null) ? dwDef.Accessibility == AlfaAccessibility.Customer : false;
+            return (dwDef != null) ? dwDef.Accessibility == AlfaAccessibility.Public : false;
         }
 
         public Boolean CanCreateDeleteEntry(AlfaExplNode aNode)
@@ -231,7 +231,7 @@ namespace ZendeLin
                 return true;
 
             AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = SelectedNode.Tag as AlfaCore.DataWorkbench.DataWorkbenchDef;
-            return (dwDef != null) ? dwDef.Accessibility == AlfaAccessibility.Customer : false;
+            return (dwDef != null) ? dwDef.Accessibility == AlfaAccessibility.Public : false;
         }
 
         public Boolean CanCreatePasteEntry(AlfaExplNode aNode)
@@ -248,7 +248,7 @@ namespace ZendeLin
             {
                 DataWorkbenchDef dwDef = SelectedNode.Tag as DataWorkbenchDef;
                 if (dwDef != null)
-                    return dwDef.Accessibility == AlfaAccessibility.Customer;
+                    return dwDef.Accessibility == AlfaAccessibility.Public;
             }
             else
             {
@@ -316,7 +316,7 @@ namespace ZendeLin
 
                 //DWs created in the TorlafenWeb environment can only be internal ones.
                 if (IsDesignLightMode)
-                    dwDef.Accessibility = AlfaAccessibility.Customer;
+                    dwDef.Accessibility = AlfaAccessibility.Public;
 
                 // SetChanges is called before Add. The definition has an empty Reference, so it is
                 // stamped as created.
@@ -488,7 +488,7 @@ namespace ZendeLin
                         // visible, matching what CmNewDataWorkbench enforces for new ones.
                         if (IsDesignLightMode)
                         {
-                            dwDef.Accessibility = AlfaAccessibility.Customer;
+                            dwDef.Accessibility = AlfaAccessibility.Public;
                             dwDef.Visibility = Visibility.Visible;
                         }
                         dwDefArray.Add(dwDef);
@@ -667,7 +667,7 @@ namespace ZendeLin
             {
                 // A failure here is only logged. The tree keeps the freshly created root with
                 // whatever nodes were built before the error.
-                LogHelper.WriteDebug(LogSubjects.AlfaEvents, e.Message, e, false);
+                LogHelper.WriteDebug(LogSubjects.Event, e.Message, e, false);
             }
         }
 

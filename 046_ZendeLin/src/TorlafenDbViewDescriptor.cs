@@ -251,7 +251,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Client, ex.Message);
+                LogHelper.WriteDebug(LogSubjects.Application, ex.Message);
             }
             return true;
         }
@@ -279,7 +279,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Client, ex.Message);
+                LogHelper.WriteDebug(LogSubjects.Application, ex.Message);
             }
 
             return classes;

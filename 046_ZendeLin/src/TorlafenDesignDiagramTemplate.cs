@@ -23,10 +23,10 @@ namespace ZendeLin
     [AlfaDMember("Caption", "DisplayName")]
     public string displayName;
 
-    [AlfaDMember("Description", "Description", DesignEditorType = AlfaPropGridEditorTypes.edtMultirowString)]
+    [AlfaDMember("Description", "Description", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
     public string Description;
 
-    [AlfaDMember("Hint", "Hint", DesignEditorType = AlfaPropGridEditorTypes.edtMultirowString)]
+    [AlfaDMember("Hint", "Hint", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
     public string Hint;
 
     [AlfaDMember("User Link", "UserLink", ShowInExpand = false)]
@@ -46,13 +46,13 @@ namespace ZendeLin
     public string assemblyClass;
    
     [AlfaDMember("Icon", "Icon", IsEditable = true, HasPicture = true, EditStyle = "DropDown",
-     DesignEditorType = AlfaPropGridEditorTypes.edtDropDown, Description = "Defines path to the picture.")]
+     DesignEditorType = AlfaPropGridEditorTypes.etDropDownList, Description = "Defines path to the picture.")]
     public string icon;
 
     [AlfaDMember("Icon Background Color", "IconBackColor")]
     public int IconBackColor;
 
-    [AlfaDMember("Parameter", "Parameters", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.edtMultirowString)]
+    [AlfaDMember("Parameter", "Parameters", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
     public string parameters;
 
     [AlfaDMember("Layout Type", "LayoutType", ShowInExpand = true)]
@@ -68,7 +68,7 @@ namespace ZendeLin
     [AlfaDMember("Base Item", "BaseItem", ShowInExpand = false)]
     public string baseItem;
 
-    [AlfaDMember("Show in Toolbox with Base Item", "ShowWithBaseItem", EditInExpand = ExpandEditModes.EditOneLine)]
+    [AlfaDMember("Show in Toolbox with Base Item", "ShowWithBaseItem", EditInExpand = ExpandEditModes.Always)]
     public string ShowWithBaseItem;
 
     [AlfaDMember("Group", "DesignGroup", HasConverter = true)]
@@ -80,7 +80,7 @@ namespace ZendeLin
     [AlfaDMember("Accessibility", "Accessibility", Group = "Expert", Description = "Select one of the predefined types.")]
     public AlfaAccessibility accessibility;
 
-    [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.InWindow, Group = "Expert",
+    [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly, Group = "Expert",
      DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
      Description = "Contains information about the implementation.")]
     public int techInfo;

@@ -21,12 +21,12 @@ namespace ZendeLin
 		[AlfaDMember("Caption","Caption",IsReadOnly=true)]
 		public String caption;
 		
-		[AlfaDMember("Comments","Comment",IsEditable=false,EditInExpand=ExpandEditModes.Hidden
-		          ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor)]
+		[AlfaDMember("Comments","Comment",IsEditable=false,EditInExpand=ExpandEditModes.None
+		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
 		public String comment;
 		
-		[AlfaDMember("Hint","Hint",IsEditable=false,EditInExpand=ExpandEditModes.Hidden
-		          ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor)]
+		[AlfaDMember("Hint","Hint",IsEditable=false,EditInExpand=ExpandEditModes.None
+		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
 		public String hint;
 		
 		[AlfaDMember("Property Type","Type",IsReadOnly=true)]
@@ -67,7 +67,7 @@ namespace ZendeLin
 		/// Shown in expand view but never editable there.
 		/// </summary>
 		[AlfaDMember("Automatically Managed","AutomaticallyManaged",ShowInExpand=true
-		             ,EditInExpand=ExpandEditModes.Hidden)]
+		             ,EditInExpand=ExpandEditModes.None)]
 		public bool bAutoManaged;
 
 	} // Class ADIF_PropertyTemplate
@@ -87,16 +87,16 @@ namespace ZendeLin
 		[AlfaDMember("Caption","CaptionRealValue",IsReadOnly=true)]
 		public String caption;
 		
-		[AlfaDMember("Comments","Comment",IsEditable=false,EditInExpand=ExpandEditModes.Hidden
-		          ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor)]
+		[AlfaDMember("Comments","Comment",IsEditable=false,EditInExpand=ExpandEditModes.None
+		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
 		public String comment;
 		
-		[AlfaDMember("Hint","Hint",IsEditable=false,EditInExpand=ExpandEditModes.Hidden
-		          ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor)]
+		[AlfaDMember("Hint","Hint",IsEditable=false,EditInExpand=ExpandEditModes.None
+		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
 		public String hint;
 		
-		[AlfaDMember("Integrity Info","IntegrityInfoXml",IsEditable=false,EditInExpand=ExpandEditModes.Hidden
-		          ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor)]
+		[AlfaDMember("Integrity Info","IntegrityInfoXml",IsEditable=false,EditInExpand=ExpandEditModes.None
+		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
 		public String integrityInfo;
 		
 		[AlfaDMember("ID Prefix","IDPrefix",IsReadOnly=true)]
@@ -109,11 +109,11 @@ namespace ZendeLin
 		public bool bMandate;		
 
 		[AlfaDMember("Object Class Stereotypes","StereotypesXml"
-		             ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor,IsEditable=false,EditInExpand=ExpandEditModes.Hidden)]		
+		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit,IsEditable=false,EditInExpand=ExpandEditModes.None)]		
 		public String stereotypes;
 		
 		[AlfaDMember("Automatically Managed","AutomaticallyManaged",ShowInExpand=true
-		             ,EditInExpand=ExpandEditModes.Hidden)]
+		             ,EditInExpand=ExpandEditModes.None)]
 		public bool bAutoManaged;
 		
 	} // ADIF_ClassTemplate
@@ -125,7 +125,7 @@ namespace ZendeLin
 		public String name;
 		
 		[AlfaDMember("Properties","Properties",IsReadOnly=true
-		             ,EditInExpand=ExpandEditModes.Hidden)]
+		             ,EditInExpand=ExpandEditModes.None)]
 		public String props;
 		
 		[AlfaDMember("Unique","Unique",IsReadOnly=true)]
@@ -142,11 +142,11 @@ namespace ZendeLin
 		public String name;
 
 		[AlfaDMember("Comments","Comment"
-		             ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor,IsEditable=false,EditInExpand=ExpandEditModes.Hidden)]
+		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit,IsEditable=false,EditInExpand=ExpandEditModes.None)]
 		public String comment;
 
 		[AlfaDMember("Items","ItemText"
-		             ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor,IsEditable=false,EditInExpand=ExpandEditModes.Hidden)]
+		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit,IsEditable=false,EditInExpand=ExpandEditModes.None)]
 		public String items;
 	} // ADIF_EnumTemplate
 
@@ -202,7 +202,7 @@ namespace ZendeLin
 			AlfaMemberDescriptor md = FindMember("TypeInfo");
 		  	if (md != null)
 		  	{
-			  	if (aType == AlfaValueType.OBJ_REF || aType == AlfaValueType.MASTER_DETAIL)
+			  	if (aType == AlfaValueType.Reference || aType == AlfaValueType.Reference)
 			  	{
 			  		md.Visible = true;
 			  		// Design-light mode needs a rescan of each member that becomes visible; hidden
@@ -225,9 +225,9 @@ namespace ZendeLin
 		  	if (md != null)
 		  	{
 		  		// Because of the last condition this is true for every type except REAL.
-		  		md.Visible =  aType == AlfaValueType.TENUM 
-		  						|| aType == AlfaValueType.INTEGER
-		  						|| aType != AlfaValueType.REAL;
+		  		md.Visible =  aType == AlfaValueType.Enum 
+		  						|| aType == AlfaValueType.Integer
+		  						|| aType != AlfaValueType.Real;
 		  		
 		  		if (IsDesignLight && md.Visible)
 		  			RescanMemberForDesignLight(md);
@@ -242,7 +242,7 @@ namespace ZendeLin
 		  	{
 		  		// Precision is only found if the template defines it; ADIF_PropertyTemplate has no
 		  		// such field, so FindMember may return null.
-		  		md.Visible = aType == AlfaValueType.REAL || aType == AlfaValueType.ENCRYPTED;		  				  		
+		  		md.Visible = aType == AlfaValueType.Real || aType == AlfaValueType.String;		  				  		
 		  		if (IsDesignLight && md.Visible)
 		  			RescanMemberForDesignLight(md);
 		  	} // if
@@ -254,7 +254,7 @@ namespace ZendeLin
 			AlfaMemberDescriptor md = FindMember("Size");
 		  	if (md != null)
 		  	{
-		  		md.Visible = aType == AlfaValueType.TENUM;		  				  		
+		  		md.Visible = aType == AlfaValueType.Enum;		  				  		
 		  		if (IsDesignLight && md.Visible)
 		  			RescanMemberForDesignLight(md);
 		  	} // if
@@ -269,8 +269,8 @@ namespace ZendeLin
 		  		md.Visible = false;
 		  		
 		  		if (IsDesign)
-			  		md.Visible = aType == AlfaValueType.OBJ_REF 
-			  						|| aType == AlfaValueType.MASTER_DETAIL;
+			  		md.Visible = aType == AlfaValueType.Reference 
+			  						|| aType == AlfaValueType.Reference;
 		  	} // if
 		} // EnableIntegrity()
 		
@@ -280,7 +280,7 @@ namespace ZendeLin
 		  	if (md != null)
 		  	{		  		
 		  		// Only for MASTER_DETAIL; no design-light rescan happens for this member.
-		  		md.Visible = aType == AlfaValueType.MASTER_DETAIL;
+		  		md.Visible = aType == AlfaValueType.Reference;
 		  	} // if
 		} // EnableReferenceSuport()
 
@@ -289,7 +289,7 @@ namespace ZendeLin
 			AlfaMemberDescriptor md = FindMember("BackReference");
 		  	if (md != null)
 		  	{		  		
-		  		md.Visible = aType == AlfaValueType.OBJ_REF  || aType == AlfaValueType.MASTER_DETAIL;
+		  		md.Visible = aType == AlfaValueType.Reference  || aType == AlfaValueType.Reference;
 		  		
 		  		if (IsDesignLight && md.Visible)
 		  			RescanMemberForDesignLight(md);		  		
@@ -307,7 +307,7 @@ namespace ZendeLin
 		  	if (md != null)
 		  	{
 		  		var p = baseObject as AlfaProperty;
-		  		if (aType == AlfaValueType.STRING || aType == AlfaValueType.TENUM)
+		  		if (aType == AlfaValueType.String || aType == AlfaValueType.Enum)
 		  		{
 		  			md.Visible = true;		  			
 		  			
@@ -329,13 +329,13 @@ namespace ZendeLin
 			AlfaMemberDescriptor md = FindMember("Searchable");
 		  	if (md != null)
 		  	{		  		
-		  		md.Visible = aType == AlfaValueType.BOOLEAN
-		  						|| aType == AlfaValueType.TENUM
-		  						|| aType == AlfaValueType.INTEGER
-		  						|| aType == AlfaValueType.REAL
+		  		md.Visible = aType == AlfaValueType.Boolean
+		  						|| aType == AlfaValueType.Enum
+		  						|| aType == AlfaValueType.Integer
+		  						|| aType == AlfaValueType.Real
 		  						|| aType == AlfaValueType.DATE
-		  						|| aType == AlfaValueType.DATETIME
-		  						|| aType == AlfaValueType.TEXT;
+		  						|| aType == AlfaValueType.DateTime
+		  						|| aType == AlfaValueType.Text;
 		  		if (IsDesignLight && md.Visible)
 		  			RescanMemberForDesignLight(md);
 		  	} // if
@@ -349,14 +349,14 @@ namespace ZendeLin
 		  		// Checks the property's own type rather than aType; both come from the same
 		  		// property in the constructor.
 		  		AlfaProperty p = baseObject as AlfaProperty;
-		  		md.Visible = p.Type == AlfaValueType.BOOLEAN
-		  					|| p.Type == AlfaValueType.TENUM
-		  					|| p.Type == AlfaValueType.INTEGER
-		  					|| p.Type == AlfaValueType.REAL
+		  		md.Visible = p.Type == AlfaValueType.Boolean
+		  					|| p.Type == AlfaValueType.Enum
+		  					|| p.Type == AlfaValueType.Integer
+		  					|| p.Type == AlfaValueType.Real
 		  					|| p.Type == AlfaValueType.DATE
-		  					|| p.Type == AlfaValueType.DATETIME
-		  					|| p.Type == AlfaValueType.STRING
-		  					|| p.Type == AlfaValueType.TEXT;
+		  					|| p.Type == AlfaValueType.DateTime
+		  					|| p.Type == AlfaValueType.String
+		  					|| p.Type == AlfaValueType.Text;
 		  		
 		  		if (IsDesignLight && md.Visible)
 		  			RescanMemberForDesignLight(md);
@@ -368,7 +368,7 @@ namespace ZendeLin
 			AlfaMemberDescriptor md = FindMember("Validator");
 		  	if (md != null)
 		  	{
-		  		md.Visible = aType == AlfaValueType.TENUM;		  				  		
+		  		md.Visible = aType == AlfaValueType.Enum;		  				  		
 		  		if (IsDesignLight && md.Visible)
 		  			RescanMemberForDesignLight(md);
 		  	} // if
@@ -379,7 +379,7 @@ namespace ZendeLin
 			AlfaMemberDescriptor md = FindMember("CounterStart");
 		  	if (md != null)
 		  	{
-		  		md.Visible = aType == AlfaValueType.INTEGER;
+		  		md.Visible = aType == AlfaValueType.Integer;
 		  		if (IsDesignLight && md.Visible)
 		  			RescanMemberForDesignLight(md);				  		
 		  	} // if

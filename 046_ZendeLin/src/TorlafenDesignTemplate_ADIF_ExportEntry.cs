@@ -15,27 +15,27 @@ namespace ZendeLin
 	[AlfaClass(AlfaClassmodelConstr.ClassnameAlfaDesignTemplate)]
 	public class ADIF_ExportEntryTemplate
 	{
-		[AlfaDMember("(Name)","Name",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("(Name)","Name",EditInExpand=ExpandEditModes.Always)]
 		public String name;
 
-		[AlfaDMember("Empty Table Before Export","EmptyTableBeforeExport",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Empty Table Before Export","EmptyTableBeforeExport",EditInExpand=ExpandEditModes.Always)]
 		public bool bEmptyTableBeforeExport;
 		
-		[AlfaDMember("Save Parameter","SaveParameters",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Save Parameter","SaveParameters",EditInExpand=ExpandEditModes.Always)]
 		public bool bSaveParameters;
 
-		[AlfaDMember("Separator Columns","SeparatorColumns",EditInExpand=ExpandEditModes.Editable
+		[AlfaDMember("Separator Columns","SeparatorColumns",EditInExpand=ExpandEditModes.Always
 		          ,Description="For internal use only.")]
 		public String separatorColumns;
 		
-		[AlfaDMember("Export Start Column","ExportStartColumn",EditInExpand=ExpandEditModes.Editable
+		[AlfaDMember("Export Start Column","ExportStartColumn",EditInExpand=ExpandEditModes.Always
 		          ,Description="For excel export only.")]
 		public int exportStartCol;		
 		
-		[AlfaDMember("Delete Table After Export","DeleteTableAfterExport",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Delete Table After Export","DeleteTableAfterExport",EditInExpand=ExpandEditModes.Always)]
 		public bool bDeleteTableAfterExport;
 		
-		[AlfaDMember("Export Table","ExportTable",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Export Table","ExportTable",EditInExpand=ExpandEditModes.Always)]
 		public String exportTable;
 				
 		[AlfaDMember("Export File Template","ExportFileTemplate",ShowInExpand=false)]
@@ -45,43 +45,43 @@ namespace ZendeLin
 		/// Offered as a fixed list of strings by GetMemberCollection, which needs both HasConverter
 		/// here and the overrides below.
 		/// </summary>
-		[AlfaDMember("Export Type","ExportTypeAsString",HasConverter=true,EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Export Type","ExportTypeAsString",HasConverter=true,EditInExpand=ExpandEditModes.Always)]
 		public String exportType;
 		
 		[AlfaDMember("Header Text","HeaderText"
-		             ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor
-		             ,EditInExpand=ExpandEditModes.Editable)]
+		             ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit
+		             ,EditInExpand=ExpandEditModes.Always)]
 		public String headerText;		
 		
-		[AlfaDMember("XML Root Tag","XmlRootTag",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("XML Root Tag","XmlRootTag",EditInExpand=ExpandEditModes.Always)]
 		public String rootXmlTag;
 		
-		[AlfaDMember("Encoding","Encoding",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Encoding","Encoding",Group="Formatting",EditInExpand=ExpandEditModes.Always)]
 		public ADIF_Encoding encoding;						
 		
-		[AlfaDMember("Delimiter","Delimiter",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Delimiter","Delimiter",Group="Formatting",EditInExpand=ExpandEditModes.Always)]
 		public String delimiter;
 					
-		[AlfaDMember("Date Format","DateFormat",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Date Format","DateFormat",Group="Formatting",EditInExpand=ExpandEditModes.Always)]
 		public String dateFormat;
 		
-		[AlfaDMember("Number Decimal Digits","NumberDecimalDigits",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Number Decimal Digits","NumberDecimalDigits",Group="Formatting",EditInExpand=ExpandEditModes.Always)]
 		public int numDecimalDigits;
 		
-		[AlfaDMember("Number Decimal Separator","NumberDecimalSeparator",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Number Decimal Separator","NumberDecimalSeparator",Group="Formatting",EditInExpand=ExpandEditModes.Always)]
 		public String numDecimalSeparator;
 		
-		[AlfaDMember("Number Group Separator","NumberGroupSeparator",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Number Group Separator","NumberGroupSeparator",Group="Formatting",EditInExpand=ExpandEditModes.Always)]
 		public String numGroupSeparator;
 		
-		[AlfaDMember("Boolean 'True'","BooleanTrueValue",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Boolean 'True'","BooleanTrueValue",Group="Formatting",EditInExpand=ExpandEditModes.Always)]
 		public String booleanTrueValue;
 		
-		[AlfaDMember("Boolean 'False'","BooleanFalseValue",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Boolean 'False'","BooleanFalseValue",Group="Formatting",EditInExpand=ExpandEditModes.Always)]
 		public String booleanFalseValue;
 		
-		[AlfaDMember("Comments","Comments",EditInExpand=ExpandEditModes.Editable
-		          ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor)]
+		[AlfaDMember("Comments","Comments",EditInExpand=ExpandEditModes.Always
+		          ,DesignEditorType=AlfaPropGridEditorTypes.TextEdit)]
 		public String comments;
 		
 		/// <summary>
@@ -92,20 +92,20 @@ namespace ZendeLin
 		public int excelCount;
 		
 		[AlfaDMember("Is Active","IsActive",IsEditable=true
-		             ,EditInExpand=QuanoLix.ExpandEditModes.Editable
+		             ,EditInExpand=QuanoLix.ExpandEditModes.Always
 		             ,Description="Defines if object is active.")]
 		public bool bActive;													
 		
 		/// <summary>
 		/// Values come from GetMemberCollection: only classes with a table, sorted by name.
 		/// </summary>
-		[AlfaDMember("Class Name","ClassName",HasConverter=true,Group = "Class",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Class Name","ClassName",HasConverter=true,Group = "Class",EditInExpand=ExpandEditModes.Always)]
 		public String className;
 		
-		[AlfaDMember("Generate Help","GenerateDoc",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Generate Help","GenerateDoc",EditInExpand=ExpandEditModes.Always)]
 		public bool bGenerateDoc;
 		
-		[AlfaDMember("User Data","XmlDef",DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor,EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("User Data","XmlDef",DesignEditorType=AlfaPropGridEditorTypes.TextEdit,EditInExpand=ExpandEditModes.Always)]
 		public String xmlDef;
 		
 		[AlfaDMember("Visibility","Visibility",ShowInExpand=false
@@ -116,13 +116,13 @@ namespace ZendeLin
 		             ,Description="Select one of the predefined types.")]
 		public AlfaAccessibility accessibility;
 		
-		[AlfaDMember("Execution Instructions","ExecutionInstructions",DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor
+		[AlfaDMember("Execution Instructions","ExecutionInstructions",DesignEditorType=AlfaPropGridEditorTypes.TextEdit
 		          ,ShowInExpand=false
 		          ,Description="Updated based on creating entries from data connection.")]
 		public String executionInstructions;
 		
 		[AlfaDMember("Assistant","Assistant"			
-			,EditInExpand = ExpandEditModes.Hidden
+			,EditInExpand = ExpandEditModes.None
 			,Description = "For internal use only.")]
 		public String Assistant;
 		

@@ -160,7 +160,7 @@ namespace ZendeLin
         [AlfaDMember("Standard Context-Sensitive Help Index", "HelpIndex", HasConverter = true, ShowInExpand = false)]
         public string helpIndex;
 
-        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Combined,
+        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly,
             DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
             Description = "Contains information about the implementation.",
             Group = "Expert")]
@@ -187,24 +187,24 @@ namespace ZendeLin
         /// The sequence members are declared as bool only to carry their attributes. They are
         /// edited as string collections in the expanded member.
         /// </summary>
-        [AlfaDMember("Toolbox Items Sequence", "CustomButtons", IsEditable = false, EditInExpand = ExpandEditModes.MemberExpanded,
-            DesignEditorType = AlfaPropGridEditorTypes.StringCollectionEditor, Description = "Define the sequence of the toolbox items that have been configured for the diagram designer.")]
+        [AlfaDMember("Toolbox Items Sequence", "CustomButtons", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly,
+            DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "Define the sequence of the toolbox items that have been configured for the diagram designer.")]
         public bool CustomButtons;
 
-        [AlfaDMember("Shape Sequence", "Buttons", IsEditable = false, EditInExpand = ExpandEditModes.MemberExpanded,
-            DesignEditorType = AlfaPropGridEditorTypes.StringCollectionEditor, Description = "Define the sequence of the shapes that have been configured for the diagram designer.")]
+        [AlfaDMember("Shape Sequence", "Buttons", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly,
+            DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "Define the sequence of the shapes that have been configured for the diagram designer.")]
         public bool Buttons;
 
-        [AlfaDMember("Nodes Sequence", "Nodes", IsEditable = false, EditInExpand = ExpandEditModes.MemberExpanded,
-            DesignEditorType = AlfaPropGridEditorTypes.StringCollectionEditor, Description = "Define the sequence of the nodes that have been configured for the diagram designer.")]
+        [AlfaDMember("Nodes Sequence", "Nodes", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly,
+            DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "Define the sequence of the nodes that have been configured for the diagram designer.")]
         public bool Nodes;
 
-        [AlfaDMember("Connections Sequence", "Connections", IsEditable = false, EditInExpand = ExpandEditModes.MemberExpanded,
-            DesignEditorType = AlfaPropGridEditorTypes.StringCollectionEditor, Description = "Define the sequence of the connections that have been configured for the diagram designer.")]
+        [AlfaDMember("Connections Sequence", "Connections", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly,
+            DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "Define the sequence of the connections that have been configured for the diagram designer.")]
         public bool Connections;
 
-        [AlfaDMember("Custom Actions", "CustomActions", IsEditable = false, EditInExpand = ExpandEditModes.MemberExpanded,
-            DesignEditorType = AlfaPropGridEditorTypes.StringPairArray, Description = "Define the list of custom actions availabe in diagram designer.")]
+        [AlfaDMember("Custom Actions", "CustomActions", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly,
+            DesignEditorType = AlfaPropGridEditorTypes.NameValueEditor, Description = "Define the list of custom actions availabe in diagram designer.")]
         public bool CustomActions;
 
         /// <summary>
@@ -339,7 +339,7 @@ namespace ZendeLin
         public string ShapeTemplate;
 
         [AlfaDMember("Images", "Images", ShowInExpand = false, IsEditable = false, 
-            DesignEditorType = AlfaPropGridEditorTypes.StringPairArray)]
+            DesignEditorType = AlfaPropGridEditorTypes.NameValueEditor)]
         public string images;
 
         [AlfaDMember("Node Group Item Only", "GroupItemOnly")]
@@ -427,25 +427,25 @@ namespace ZendeLin
         /// editor or a plain string editor.
         /// </summary>
         [AlfaDMember("Briritor Query", "AQLEditor", IsEditable = true,
-            EditInExpand = ExpandEditModes.MemberExpanded,
-            DesignEditorType = AlfaPropGridEditorTypes.AQSQLEditor,
+            EditInExpand = ExpandEditModes.ReadOnly,
+            DesignEditorType = AlfaPropGridEditorTypes.AqlEdit,
             Description = "Use the Briritor Query Builder to define an Briritor query.")]
         public string sql;
 
         [AlfaDMember("Native SQL Query", "NativeSqlEditor", IsEditable = true,
-            EditInExpand = ExpandEditModes.MemberExpanded,
+            EditInExpand = ExpandEditModes.ReadOnly,
             DesignEditorType = AlfaPropGridEditorTypes.SQLEditor,
             Description = "Define a native SQL query using a text editor.")]
         public string nativeSql;
 
         [AlfaDMember("Query as Text", "Query", IsEditable = true,
-            EditInExpand = ExpandEditModes.MemberExpanded,
-            DesignEditorType =AlfaPropGridEditorTypes.StringEditor,
+            EditInExpand = ExpandEditModes.ReadOnly,
+            DesignEditorType =AlfaPropGridEditorTypes.None,
             Description = "Define a query using a text editor.")]
         public string sqlAsText;
 
         [AlfaDMember("Information Message", "InfoMessage", IsEditable = true,
-            DesignEditorType = AlfaPropGridEditorTypes.StringEditor,
+            DesignEditorType = AlfaPropGridEditorTypes.None,
             Description = "Define an information message using a text editor.")]
         public string InfoMessage;
     }
@@ -500,7 +500,7 @@ namespace ZendeLin
         public string ShapeTemplate;
 
         [AlfaDMember("Images", "Images", ShowInExpand = false, IsEditable = false,
-            DesignEditorType = AlfaPropGridEditorTypes.StringPairArray)]
+            DesignEditorType = AlfaPropGridEditorTypes.NameValueEditor)]
         public string images;
 
         /// <summary>
@@ -560,7 +560,7 @@ namespace ZendeLin
         public string groupName;
 
         [AlfaDMember("Items", "Items", IsEditable = false,
-            DesignEditorType = AlfaPropGridEditorTypes.StringPairArray)]
+            DesignEditorType = AlfaPropGridEditorTypes.NameValueEditor)]
         public string items;
     }
 

@@ -21,31 +21,31 @@ namespace ZendeLin
     /// Bound to NativeValue. For Integer-typed enumerations, values that do not parse as int are
     /// rejected in ChangeMember.
     /// </summary>
-    [AlfaDMember ("Value", "NativeValue", EditInExpand = ExpandEditModes.Object,
+    [AlfaDMember ("Value", "NativeValue", EditInExpand = ExpandEditModes.ReadOnly,
       Description = "Specifies the name of the enumeration item. Only ASCII characters may be used in the enumeration item name.")]
     public string name;
 
-    [AlfaDMember ("Comments", "Comment", EditInExpand = ExpandEditModes.Object, DesignEditorType = AlfaPropGridEditorTypes.AlfaDesignMultilineString,
+    [AlfaDMember ("Comments", "Comment", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
       Description = "Provides information about the enumeration item.")]
     public string comment;
 
-    [AlfaDMember ("Hint", "Hint", EditInExpand = ExpandEditModes.Object, DesignEditorType = AlfaPropGridEditorTypes.AlfaDesignMultilineString,
+    [AlfaDMember ("Hint", "Hint", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
       Description = "Specifies the editor tooltip for the enumeration item. A maximum of 600 characters is allowed.")]
     public string hint;
 
-    [AlfaDMember ("Icon", "Icon", EditInExpand = ExpandEditModes.Object, DesignEditorType = AlfaPropGridEditorTypes.AlfaDesignIcon,
+    [AlfaDMember ("Icon", "Icon", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.Icon,
       Description = "")]
     public string icon;
 
-    [AlfaDMember ("Background Color", "BackgroundColor", EditInExpand = ExpandEditModes.Object, IsEditable = true,
+    [AlfaDMember ("Background Color", "BackgroundColor", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = true,
       Description = "")]
     public System.Drawing.Color backgroundColor;
 
-    [AlfaDMember ("Chart Color", "ChartColor", EditInExpand = ExpandEditModes.Object, IsEditable = true,
+    [AlfaDMember ("Chart Color", "ChartColor", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = true,
       Description = "")]
     public System.Drawing.Color chartColor;
 
-    [AlfaDMember ("Caption", "Caption", EditInExpand = ExpandEditModes.Object, IsEditable = true,
+    [AlfaDMember ("Caption", "Caption", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = true,
       Description = "")]
     public string caption;
 
@@ -53,11 +53,11 @@ namespace ZendeLin
     /// StyleGroup and Style get suggestion lists that are non-exclusive, so free text is still
     /// accepted.
     /// </summary>
-    [AlfaDMember ("Style Group", "StyleGroup", EditInExpand = ExpandEditModes.Object, IsEditable = true, HasConverter = true,
+    [AlfaDMember ("Style Group", "StyleGroup", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = true, HasConverter = true,
       Description = "")]
     public string StyleGroup;
 
-    [AlfaDMember ("Style", "Style", EditInExpand = ExpandEditModes.Object, IsEditable = true, HasConverter = true,
+    [AlfaDMember ("Style", "Style", EditInExpand = ExpandEditModes.ReadOnly, IsEditable = true, HasConverter = true,
       Description = "")]
     public string Style;
   }

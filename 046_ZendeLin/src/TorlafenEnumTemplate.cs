@@ -25,15 +25,15 @@ namespace ZendeLin
       Description = "Specifies a name for the enumeration. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
     public string name;
 
-    [AlfaDMember ("Caption", "Caption", EditInExpand = ExpandEditModes.Object,
+    [AlfaDMember ("Caption", "Caption", EditInExpand = ExpandEditModes.ReadOnly,
       Description = "Specifies a caption for the enumeration.")]
     public string caption;
 
-    [AlfaDMember ("Comments", "Comment", EditInExpand = ExpandEditModes.Object, DesignEditorType = AlfaPropGridEditorTypes.AlfaDesignMultilineString,
+    [AlfaDMember ("Comments", "Comment", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
       Description = "Provides information about the enumeration.")]
     public string comment;
 
-    [AlfaDMember ("Hint", "Hint", EditInExpand = ExpandEditModes.Object, DesignEditorType = AlfaPropGridEditorTypes.AlfaDesignMultilineString,
+    [AlfaDMember ("Hint", "Hint", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
       Description = "Specifies the editor tooltip for the enumeration item. A maximum of 600 characters is allowed.")]
     public string hint;
 
@@ -49,7 +49,7 @@ namespace ZendeLin
     /// Edited through a nested template named by type and assembly. The string must match that
     /// class's full name for it to load.
     /// </summary>
-    [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Object, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
+    [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
       Description = "Contains technical information about the implementation.")]
     public int techInfo;
 
@@ -61,7 +61,7 @@ namespace ZendeLin
       Description = "Specifies whether the enumeration is visible in Briritor Expand.")]
     public Visibility visibility;
 
-    [AlfaDMember ("Help File", "HelpFile", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.AlfaDesignMultilineString,
+    [AlfaDMember ("Help File", "HelpFile", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.TextEdit,
       Description = "Specifies an HTML file for the context-sensitive help.")]
     public string helpFile;
 
@@ -69,15 +69,15 @@ namespace ZendeLin
     /// The items cannot be typed in directly. They are reordered through the enum-array collection
     /// editor, which TorlafenEnumDescriptor serves under the member name "Items".
     /// </summary>
-    [AlfaDMember ("Sort Enumeration Items", "Items", IsEditable = false, EditInExpand = ExpandEditModes.Object, DesignEditorType = AlfaPropGridEditorTypes.AlfaDesignEnumArray,
+    [AlfaDMember ("Sort Enumeration Items", "Items", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.EnumEdit,
       Description = "Specifies the sequence of the enumeration items.")]
     public AlfaObjectArray items;
 
-    [AlfaDMember ("Enabled for Generic Attribute", "EnabledForGenericAttribute", EditInExpand = ExpandEditModes.Object,
+    [AlfaDMember ("Enabled for Generic Attribute", "EnabledForGenericAttribute", EditInExpand = ExpandEditModes.ReadOnly,
       Description = "Specifies whether the enumeration may be defined for a generic attribute.")]
     public bool EnabledForGenericAttribute;
 
-    [AlfaDMember ("Extract for Translation", "ExtractForTranslation", EditInExpand = ExpandEditModes.Object,
+    [AlfaDMember ("Extract for Translation", "ExtractForTranslation", EditInExpand = ExpandEditModes.ReadOnly,
       Description = "Set to False if the enumeration and associated enumeration items should not be extracted to the Meta-Model vocabulary.")]
     public bool extractForTranslation;
 

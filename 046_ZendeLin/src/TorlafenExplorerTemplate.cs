@@ -28,17 +28,17 @@ namespace ZendeLin
 		/// The StringArrayEditor lets this string be edited as a list of property names.
 		/// </summary>
 		[AlfaDMember("Image Properties", "ImageProperties",
-			DesignEditorType = AlfaPropGridEditorTypes.StringArrayEditor,
+			DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray,
 			Description = "Defines a list of properties used to build an image string of the node.")]
 		public string showProps;
 
 		[AlfaDMember("Sort Properties", "SortProperties",
-			DesignEditorType = AlfaPropGridEditorTypes.StringArrayEditor,
+			DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray,
 			Description = "Defines a list of properties used to sort child nodes.")]
 		public string sortProps;
 
 		[AlfaDMember("Preview Properties", "PreviewProperties",
-			DesignEditorType = AlfaPropGridEditorTypes.StringArrayEditor,
+			DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray,
 			Description = "Defines a list of properties used to build a preview table for the node.")]
 		public string previewProps;
 
@@ -52,7 +52,7 @@ namespace ZendeLin
 		public string nodeView;
 
 		[AlfaDMember("Child Properties", "ChildProperties",
-			DesignEditorType = AlfaPropGridEditorTypes.StringArrayEditor,
+			DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray,
 			Description = "Defines a list of properties used to build child nodes.")]
 		public string childProps;
 
@@ -61,7 +61,7 @@ namespace ZendeLin
 		/// Chosen from a picture drop-down and not typed, because IsEditable is false.
 		/// </summary>
 		[AlfaDMember("Icon", "Picture", IsEditable = false, HasPicture=true, EditStyle="DropDown",
-			DesignEditorType = AlfaPropGridEditorTypes.PictureEditor,
+			DesignEditorType = AlfaPropGridEditorTypes.Icon,
             Description = "Defines the name of the icon (22x22).")]
         public string picture;
 

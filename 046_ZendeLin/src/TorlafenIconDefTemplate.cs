@@ -11,17 +11,17 @@ namespace ZendeLin
     public class AlfaIconDefTemplate
     {
 
-        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.AUTO, Description = "Enter a name for the icon.")]
+        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter a name for the icon.")]
         public string name;
 
-        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.VERTEDIT, Description = "Enter a caption for the icon.")]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Always, Description = "Enter a caption for the icon.")]
         public string caption;
 
         /// <summary>
         /// Edited vertically with the Icon32 picture editor; the int value identifies the picture.
         /// </summary>
-        [AlfaDMember("Icon", "Picture", EditInExpand = ExpandEditModes.VERTEDIT, IsEditable = true, HasPicture = true,
-            DesignEditorType = AlfaPropGridEditorTypes.Icon32, Description = "Select the icon that you want to add to the icon group.")]
+        [AlfaDMember("Icon", "Picture", EditInExpand = ExpandEditModes.Always, IsEditable = true, HasPicture = true,
+            DesignEditorType = AlfaPropGridEditorTypes.LargeIcon, Description = "Select the icon that you want to add to the icon group.")]
         public int icon;
 
         //---- inherited properties ----

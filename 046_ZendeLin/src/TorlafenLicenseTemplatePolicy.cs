@@ -35,7 +35,7 @@ namespace ZendeLin
         /// <summary>
         /// Sub-Items
         /// </summary>
-        [AlfaDMember("Sub-Items", "AlfaLicenseItems", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.ATTRIBUTES, Description = "To arrange policy items")]
+        [AlfaDMember("Sub-Items", "AlfaLicenseItems", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.MultiSelection, Description = "To arrange policy items")]
         public AlfaLicenseItem[] items;       
 
     }
@@ -103,14 +103,14 @@ namespace ZendeLin
         /// Name property
         /// </summary>
         /// 
-        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.UPDATE_AFTER_EDIT, Description = "Specifies a unique name for the license template. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
+        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.Always, Description = "Specifies a unique name for the license template. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public String name;
 
         /// <summary>
         /// Description
         /// </summary>
         /// 
-        [AlfaDMember("Description", "Description", Description = "Specifies the description for the license template.", DesignEditorType = AlfaPropGridEditorTypes.DESCRIPTION)]
+        [AlfaDMember("Description", "Description", Description = "Specifies the description for the license template.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public String description;        
                 
         /// <summary>
@@ -176,19 +176,19 @@ namespace ZendeLin
         /// <summary>
         /// User Query
         /// </summary>
-        [AlfaDMember("User Query", "sUserQuery", Description = "Query to retrieve user information.", DesignEditorType = AlfaPropGridEditorTypes.FORMULA)]
+        [AlfaDMember("User Query", "sUserQuery", Description = "Query to retrieve user information.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public String UserQuery;
 
         /// <summary>
         /// User Profile Query
         /// </summary>
-        [AlfaDMember("User Profile Query", "sUserProfileQuery", Description = "Query to identify the user profiles that are relevant for the license item.", DesignEditorType = AlfaPropGridEditorTypes.FORMULA)]
+        [AlfaDMember("User Profile Query", "sUserProfileQuery", Description = "Query to identify the user profiles that are relevant for the license item.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public String UserProfileQuery;
 
         /// <summary>
         /// Consumption Query
         /// </summary>
-        [AlfaDMember("Policy Consumption Query", "sConsumptionQuery", Description = "Query to calculate the usage of appiled license item.", DesignEditorType = AlfaPropGridEditorTypes.FORMULA)]
+        [AlfaDMember("Policy Consumption Query", "sConsumptionQuery", Description = "Query to calculate the usage of appiled license item.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public String ConsumptionQuery;
        
     }
@@ -309,7 +309,7 @@ namespace ZendeLin
         /// <summary>
         /// Name property
         /// </summary>
-        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.UPDATE_AFTER_EDIT, Description = "Specifies a unique name for the license template. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
+        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.Always, Description = "Specifies a unique name for the license template. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public String name;
 
         /// <summary>
@@ -327,25 +327,25 @@ namespace ZendeLin
         /// <summary>
         /// Query
         /// </summary>
-        [AlfaDMember("Query", "sQuery", Description = "Query to retrieve the count of the items.", DesignEditorType = AlfaPropGridEditorTypes.FORMULA)]
+        [AlfaDMember("Query", "sQuery", Description = "Query to retrieve the count of the items.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public string Query;
 
         /// <summary>
         /// User Query
         /// </summary>
-        [AlfaDMember("User Query", "sUserQuery", Description = "To list down the users for which this subitem query is applied on.", DesignEditorType = AlfaPropGridEditorTypes.FORMULA)]
+        [AlfaDMember("User Query", "sUserQuery", Description = "To list down the users for which this subitem query is applied on.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public String UserQuery;
 
         /// <summary>
         /// User Profile Query
         /// </summary>
-        [AlfaDMember("User Profile Query", "sUserProfileQuery", Description = "Query to identify the user profiles that are relevant for the license item.", DesignEditorType = AlfaPropGridEditorTypes.FORMULA)]
+        [AlfaDMember("User Profile Query", "sUserProfileQuery", Description = "Query to identify the user profiles that are relevant for the license item.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public String UserProfileQuery;
 
         /// <summary>
         /// Functionalities
         /// </summary>
-        [AlfaDMember("List of functionalities", "Functionalities", Description = "Comma seperate list of functionalities.", DesignEditorType = AlfaPropGridEditorTypes.DESCRIPTION)]
+        [AlfaDMember("List of functionalities", "Functionalities", Description = "Comma seperate list of functionalities.", DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]
         public String Functionalities;
     }
     

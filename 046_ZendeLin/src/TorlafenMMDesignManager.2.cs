@@ -29,7 +29,7 @@ namespace ZendeLin
             {
                 case AlfaAccessibility.Local:
                 // Any other accessibility leaves the target untouched and returns false.
-                case AlfaAccessibility.External:
+                case AlfaAccessibility.Public:
                     {
                         if (AlfaDesignLightInfoUtiliies.IsPublic(srcDef))
                         {

@@ -85,7 +85,7 @@ namespace ZendeLin
                 
                 // Uses the presentation found before the merge, so it applies only when the item
                 // already existed and both sides are protected.
-                if (sourcePresDef != null && presDef != null && sourcePresDef.IsProtected && presDef.IsProtected)
+                if (sourcePresDef != null && presDef != null && sourcePresDef.IsProtected() && presDef.IsProtected())
                 {
                     AlfaButtonArray newButtons = presDef.GetAllButtons();
                     AlfaButtonArray sourceButtons = sourcePresDef.GetAllButtons();
@@ -159,7 +159,7 @@ namespace ZendeLin
                             // Only items of a protected monitor that are marked Full in the
                             // incoming model are checked. This only records results; it does not
                             // copy the items.
-                            if (cnfgItem.Accessibility == AlfaAccessibility.Full)
+                            if (cnfgItem.Accessibility == AlfaAccessibility.Public)
                             {
                                 AlfaStateMonitorItemDef oldItem = sourceMonDef.Items.FindByName(cnfgItem.Name);
                                 AlfaMMObjectChangesInfo changesInfoItem = AlfaMMObjectChangesInfo.Create(cnfgItem, oldItem);
@@ -168,7 +168,7 @@ namespace ZendeLin
                                 // accessibility is an error as well.
                                 if (oldItem == null || oldItem.Accessibility == AlfaAccessibility.None)
                                     changesInfoItem.State = AlfaMMObjectChangesInfo.States.Error;
-                                else if (oldItem.Accessibility == AlfaAccessibility.Full)
+                                else if (oldItem.Accessibility == AlfaAccessibility.Public)
                                     this.CompareMMObjectAttributes(changesInfoItem, true);
                                 else
                                     changesInfoItem.State = AlfaMMObjectChangesInfo.States.Error;
@@ -188,7 +188,7 @@ namespace ZendeLin
                 AlfaMMObjectChangesInfo changesInfo = objArr.Add(definition, sourceDefinition, definition.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.XmlObjects, bSystem, cnfgEnv);
                 // Tags of a protected XML object are replaced wholesale, and only in system mode.
-                if (sourceDefinition != null && sourceDefinition.IsProtected && bSystem)
+                if (sourceDefinition != null && sourceDefinition.IsProtected() && bSystem)
                 {
                     sourceDefinition.TechInfo.Tags.Clear();
                     sourceDefinition.TechInfo.Tags.Add(definition.TechInfo.Tags);
@@ -224,7 +224,7 @@ namespace ZendeLin
                         AlfaLocaleTextTemplate localeText = definition.LocaleTexts[j];
                         // Only AppendOnly locale texts of a protected template are processed.
                         // Texts with any other accessibility are left as the merge produced them.
-                        if (localeText.Accessibility == AlfaAccessibility.AppendOnly)
+                        if (localeText.Accessibility == AlfaAccessibility.Public)
                         {
                             AlfaLocaleTextTemplate oldLocaleText = sourceDefinition.LocaleTexts.FindByName(localeText.Name);
                             AlfaMMObjectChangesInfo changesInfoLt = AlfaMMObjectChangesInfo.Create(localeText, oldLocaleText);
@@ -241,7 +241,7 @@ namespace ZendeLin
                                 // Error, not just this locale text entry.
                                 changesInfo.State = AlfaMMObjectChangesInfo.States.Error;
                             }
-							else if (oldLocaleText.Accessibility == AlfaAccessibility.AppendOnly)
+							else if (oldLocaleText.Accessibility == AlfaAccessibility.Public)
                             {
                                 // An existing AppendOnly text is replaced by the incoming one, and
                                 // the entry is reported as Different.
@@ -359,7 +359,7 @@ namespace ZendeLin
                 // A protected object view has its entries and cockpits replaced wholesale by the
                 // incoming ones. The item is always reported as Different, even when nothing
                 // changed.
-                if (sourceObjViewDef != null && sourceObjViewDef.IsProtected)
+                if (sourceObjViewDef != null && sourceObjViewDef.IsProtected())
                 {
                     changesInfo.State = AlfaMMObjectChangesInfo.States.Different;
                     // Registers the change before the lists are modified.

@@ -58,7 +58,7 @@ namespace ZendeLin
                                 objInfo.State = AlfaMMObjectChangesInfo.States.Error;
                             }
                             break;
-                        case AlfaAccessibility.Company://rescriere peste company
+                        case AlfaAccessibility.Protected://rescriere peste company
 
                             // A system update overwrites Company templates. A non-system update
                             // that is not Private does not copy the content; it only logs the
@@ -378,7 +378,7 @@ namespace ZendeLin
                                             " SELECT ";
                     // REFSTR has the form "<classId>-<instId>-0". On MSSQL it is built with
                     // CONCAT, on other drivers with the || operator.
-                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL)
+                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         queryInsert = queryInsert + " CONCAT('" + voclzClass.Id.ToString() + "-',CONCAT(TMP1.ALFA_INSTID,'-0')) AS REFSTR, \r\n";
                     else
                         queryInsert = queryInsert + " '" + voclzClass.Id.ToString() + "-'||TMP1.ALFA_INSTID||'-0' AS REFSTR, \r\n";
@@ -386,7 +386,7 @@ namespace ZendeLin
                     queryInsert += " TMP1.INSTGUID, TMP1.ORIGINAL, 'EXTENSIONS' AS SOURCE, TMP1.TRANSLATION, TMP1.CUSTOMER_TRANSLATION, TMP1.ACCESSIBILITY, TMP1.AUTOMATED_TRANSLATION, TMP1.CULTURE, TMP1.ID_SYS AS HASHED_ID, TMP1.MANDATEMASK, TMP1.ALFA_INSTID";
                     queryInsert += " FROM (\t \r\n";
                     queryInsert += " SELECT TMP.*, ";
-                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL)
+                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                     {
                         // The ordering by ORIGINAL only decides which row gets which ID; every row
                         // still gets a unique ID inside the reserved block.

@@ -575,17 +575,17 @@ namespace ZendeLin
                     {
                         // CONFIG objects pass only in STANDARD and LABEL_EXPORT, so
                         // configuration-level content never enters a plain EXPORT model.
-                        case AlfaAccessibility.CONFIG:
+                        case AlfaAccessibility.Standard:
                             bSucceed = (anInfo.Type == AlfaMetaModelInfo.Types.STANDARD) ||
                                 (anInfo.Type == AlfaMetaModelInfo.Types.LABEL_EXPORT);
                             break;
-                        case AlfaAccessibility.PRIVATE:
+                        case AlfaAccessibility.Private:
                             bSucceed = true;
                             break;
                         // PUBLIC objects pass only in EXPORT and LABEL_EXPORT; combined with the
                         // CONFIG rule, LABEL_EXPORT is the only type that admits all three
                         // accessibility levels.
-                        case AlfaAccessibility.PUBLIC:
+                        case AlfaAccessibility.Public:
                             bSucceed = (anInfo.Type == AlfaMetaModelInfo.Types.EXPORT) ||
                                 (anInfo.Type == AlfaMetaModelInfo.Types.LABEL_EXPORT);
                             break;

@@ -28,7 +28,7 @@ namespace ZendeLin
                 // standard throws and leaves the model untouched.
                 if (!ms.EnvOptions.CheckSqlStandards(configModelSource.EnvOptions))
                 {
-                    throw new AlfaModelSourceException(AlfaError.IncompatibleSqlStandards);
+                    throw new AlfaModelSourceException(AlfaError.MM_SQLSTANDARDS_VIOLATION);
                 }
             }
 
@@ -114,7 +114,7 @@ namespace ZendeLin
 
                     if (!string.IsNullOrEmpty(warningLCConfigCultures))
                     {
-                        LogHelper.WriteDebug(LogSubjects.MetaModelUpdate, warningLCConfigCultures);
+                        LogHelper.WriteDebug(LogSubjects.Model, warningLCConfigCultures);
                         tracer?.LogWriter?.WriteWarning(warningLCConfigCultures);
                     }
                 }
@@ -134,7 +134,7 @@ namespace ZendeLin
 
                         if (!string.IsNullOrEmpty(warnings.Item2))
                         {
-                            LogHelper.WriteDebug(LogSubjects.MetaModelUpdate, warnings.Item2);
+                            LogHelper.WriteDebug(LogSubjects.Model, warnings.Item2);
                             tracer?.LogWriter?.WriteWarning(warnings.Item2);
                         }
                     }
@@ -193,7 +193,7 @@ namespace ZendeLin
                     catch (Exception e)
                     {
                         // The property 'anUpdateInfo.MetaModel.ModelSource' might be not loaded yet (=null). 
-                        LogHelper.WriteDebug(LogSubjects.MetaModelUpdate, e.Message);
+                        LogHelper.WriteDebug(LogSubjects.Model, e.Message);
                     }
                 }
 
@@ -233,7 +233,7 @@ namespace ZendeLin
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.MetaModelUpdate, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Model, e.Message, e);
                 }
 
                 // Every class is scanned here, not just the changed ones. This reports keys that
@@ -245,7 +245,7 @@ namespace ZendeLin
                         if (!key.IsActivated)
                         {
                             string warning = string.Format(Tr.Translate("The class key {0} from the class {1} has been inactivated because the database would not be able to enforce the key with the data in presence."), key.Name, clazz.Name);
-                            LogHelper.WriteDebug(LogSubjects.MetaModelUpdate, warning);
+                            LogHelper.WriteDebug(LogSubjects.Model, warning);
                             tracer?.LogWriter?.WriteWarning(warning);
                         }
                     }
@@ -262,7 +262,7 @@ namespace ZendeLin
 
                 if (!string.IsNullOrEmpty(warningLCConfigCultures))
                 {
-                    LogHelper.WriteDebug(LogSubjects.MetaModelUpdate, warningLCConfigCultures);
+                    LogHelper.WriteDebug(LogSubjects.Model, warningLCConfigCultures);
                     tracer?.LogWriter?.WriteWarning(warningLCConfigCultures);
                 }
 
@@ -281,7 +281,7 @@ namespace ZendeLin
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.MetaModelUpdate, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Model, e.Message, e);
                 }
             }
             else if (anUpdateInfo.MetaModelInfo.ContainsAPICultures)
@@ -643,7 +643,7 @@ namespace ZendeLin
                 // A reference data failure is reported and logged but not rethrown, so the update
                 // still ends at 100 percent.
                 Tracer.ReportError(e);
-                LogHelper.WriteError(LogSubjects.MetaModelUpdate, "UpdateMM Exception: " + e.Message, e);
+                LogHelper.WriteError(LogSubjects.Model, "UpdateMM Exception: " + e.Message, e);
             }
 
             tracer.ReportProgress(100, Tr.Translate("Configuration updated"));
@@ -675,7 +675,7 @@ namespace ZendeLin
                         tracer.ReportError(e);
                     }
 
-                    QuanoLix.LogHelper.WriteDebug(LogSubjects.MetaModelUpdate, e.Message, e);
+                    QuanoLix.LogHelper.WriteDebug(LogSubjects.Model, e.Message, e);
                 }
             });
         }
@@ -703,7 +703,7 @@ namespace ZendeLin
                         tracer.ReportError(e);
                     }
 
-                    QuanoLix.LogHelper.WriteDebug(LogSubjects.MetaModelUpdate, e.Message, e);
+                    QuanoLix.LogHelper.WriteDebug(LogSubjects.Model, e.Message, e);
                 }
             });
         }

@@ -97,7 +97,7 @@ namespace ZendeLin
 
 				if( cl == null )
 					continue;
-				if( !cl.IsPublic && !bSystem )
+				if( !cl.IsPublic() && !bSystem )
 					continue;
 
 				if( cl.TechInfo.Tags.Count > 0 )
@@ -619,7 +619,7 @@ namespace ZendeLin
 
 				// Such members are editable only on public objects, so they are left out for this
 				// object.
-				if( atr.EditInExpand == ExpandEditModes.OnlyPublicObjects && isSpecialObWithTechDi )
+				if( atr.EditInExpand == ExpandEditModes.Public && isSpecialObWithTechDi )
 					continue;
 
                 if( ( memdesc as AlfaObjPropDescriptor ).Visible && ( memdesc as AlfaObjPropDescriptor ).IsEnabled )

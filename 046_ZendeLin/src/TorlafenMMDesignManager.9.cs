@@ -218,7 +218,7 @@ namespace ZendeLin
 
         public static void ExecuteScript(AlfaModelSource ms, string codeToCompile, AlfaStrArray aRefs)
         {
-            LogHelper.WriteDebug(LogSubjects.MODELMANAGER, "ExecuteScript => Parsing the code into the SyntaxTree");
+            LogHelper.WriteDebug(LogSubjects.Model, "ExecuteScript => Parsing the code into the SyntaxTree");
             SyntaxTree tree = CSharpSyntaxTree.ParseText(codeToCompile);
             var appBase = AppDomain.CurrentDomain.BaseDirectory;
             string assemblyName = Path.GetRandomFileName();
@@ -240,14 +240,14 @@ namespace ZendeLin
             MetadataReference[] references =
                 dependecies.Select(r => MetadataReference.CreateFromFile(r)).ToArray();
 
-            LogHelper.WriteDebug(LogSubjects.MODELMANAGER, "ExecuteScript => Adding the following references");
+            LogHelper.WriteDebug(LogSubjects.Model, "ExecuteScript => Adding the following references");
 
             foreach (var ddd in dependecies)
             {
-                LogHelper.WriteDebug(LogSubjects.MODELMANAGER, "ExecuteScript => " + ddd);
+                LogHelper.WriteDebug(LogSubjects.Model, "ExecuteScript => " + ddd);
             }
 
-            LogHelper.WriteDebug(LogSubjects.MODELMANAGER, "ExecuteScript => Compiling...");
+            LogHelper.WriteDebug(LogSubjects.Model, "ExecuteScript => Compiling...");
 
             CSharpCompilation compilation = CSharpCompilation.Create(
                 assemblyName,
@@ -264,7 +264,7 @@ namespace ZendeLin
                     StringBuilder errorBuilder = new System.Text.StringBuilder();
                     errorBuilder.AppendLine("Compilation failed!");
 
-                    LogHelper.WriteError(LogSubjects.MODELMANAGER,"ExecuteScript => Compilation failed!");
+                    LogHelper.WriteError(LogSubjects.Model,"ExecuteScript => Compilation failed!");
 
                     IEnumerable<Diagnostic> failures = result.Diagnostics.Where(diagnostic =>
                         diagnostic.IsWarningAsError ||
@@ -272,14 +272,14 @@ namespace ZendeLin
 
                     foreach (Diagnostic diagnostic in failures)
                     {
-                        LogHelper.WriteError(LogSubjects.MODELMANAGER,$"ExecuteScript => {diagnostic.Id} {diagnostic.GetMessage()}");
+                        LogHelper.WriteError(LogSubjects.Model,$"ExecuteScript => {diagnostic.Id} {diagnostic.GetMessage()}");
                         errorBuilder.AppendLine($"{diagnostic.Id} {diagnostic.GetMessage()}");
                     }
 
                     throw new Exception(errorBuilder.ToString());
                 }
 
-                LogHelper.WriteDebug(LogSubjects.MODELMANAGER,"ExecuteScript => Compilation successful! Now instantiating and executing the code ...");
+                LogHelper.WriteDebug(LogSubjects.Model,"ExecuteScript => Compilation successful! Now instantiating and executing the code ...");
 
                 stream.Seek(0, SeekOrigin.Begin);
 

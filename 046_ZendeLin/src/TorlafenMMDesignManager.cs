@@ -210,13 +210,13 @@ namespace ZendeLin
                 }
                 else 
                 {
-                    if (!stndClass.IsPrivate)
+                    if (!stndClass.IsPrivate())
                     {
                         // Both sides public with no per-object instruction, or an explicit
                         // Overwrite: the config class replaces the standard one wholesale (else
                         // branch). Every other combination merges attribute by attribute and
                         // member by member.
-                        if (!(stndClass.IsPublic && srcClass.IsPublic && (objInfo == null || objInfo.Mode == AlfaMMUpdateObjectInfo.Modes.Overwrite)))
+                        if (!(stndClass.IsPublic() && srcClass.IsPublic() && (objInfo == null || objInfo.Mode == AlfaMMUpdateObjectInfo.Modes.Overwrite)))
                         {
                             CompareMMObjectAttributes(diffObj, true);
                             
@@ -881,7 +881,7 @@ namespace ZendeLin
                         }
                         break;
                     }
-                case AlfaAccessibility.Base:
+                case AlfaAccessibility.Locked:
                 case AlfaAccessibility.Private:
                     {
                         return false;

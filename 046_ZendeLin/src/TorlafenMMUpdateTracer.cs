@@ -185,7 +185,7 @@ namespace ZendeLin
       // log writing
       if (this.logWriter != null)
       {
-        this.logWriter.Write(AlfaLogEntryType.InProgress, this.msg);
+        this.logWriter.Write(AlfaLogEntryType.INFO, this.msg);
       }
     }
     public void ReportEnd(int iPrecentProgress)

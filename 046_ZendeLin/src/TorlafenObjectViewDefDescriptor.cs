@@ -345,47 +345,47 @@ namespace ZendeLin
         [AlfaDMemberAttribute("Type", "Type", IsReadOnly = true, Description = "The type information is set to Report and may not be edited.")]
         public AlfaViewEntry.Types aType;
 
-        [AlfaDMemberAttribute("Expand in Object Profile", "ExpandInProfile", ShowInExpand = true, EditInExpand = ExpandEditModes.Yes, Description = "Select False to display only the caption of the report in the object view. Select True to display the expanded report including its content in the object view.")]
+        [AlfaDMemberAttribute("Expand in Object Profile", "ExpandInProfile", ShowInExpand = true, EditInExpand = ExpandEditModes.Always, Description = "Select False to display only the caption of the report in the object view. Select True to display the expanded report including its content in the object view.")]
         public bool bExpand;
 
-        [AlfaDMemberAttribute("Visibility Conditions", "VisibilityConditions", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.Condition, Description = "")]
+        [AlfaDMemberAttribute("Visibility Conditions", "VisibilityConditions", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.ConditionUseHnadlerEdit, Description = "")]
         public ExecutionObjectUseArray VisibilityConditions;
 
-        [AlfaDMemberAttribute("Name", "Name", EditInExpand = ExpandEditModes.Yes)]
+        [AlfaDMemberAttribute("Name", "Name", EditInExpand = ExpandEditModes.Always)]
         public string aName;
 
         /// <summary>
         /// A second Name member maps to NameReadOnlyDescriptor and cannot be edited in expand mode,
         /// while the member above can.
         /// </summary>
-        [AlfaDMemberAttribute("Name", "NameReadOnlyDescriptor", EditInExpand = ExpandEditModes.No)]
+        [AlfaDMemberAttribute("Name", "NameReadOnlyDescriptor", EditInExpand = ExpandEditModes.None)]
         public string aNameReadOnly;
         
-        [AlfaDMemberAttribute("Parameter", "Parameter", EditInExpand = ExpandEditModes.Yes, DesignEditorType = AlfaPropGridEditorTypes.TextBox)]
+        [AlfaDMemberAttribute("Parameter", "Parameter", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.None)]
         public string aParam;
 
-        [AlfaDMemberAttribute("Caption", "Caption", EditInExpand = ExpandEditModes.Yes)]
+        [AlfaDMemberAttribute("Caption", "Caption", EditInExpand = ExpandEditModes.Always)]
         public string aCaption;
 
-        [AlfaDMemberAttribute("Description", "Description", EditInExpand = ExpandEditModes.Yes, DesignEditorType = AlfaPropGridEditorTypes.TextBox)]
+        [AlfaDMemberAttribute("Description", "Description", EditInExpand = ExpandEditModes.Always, DesignEditorType = AlfaPropGridEditorTypes.None)]
         public string aDesc;
 
-        [AlfaDMemberAttribute("Allow Moving Content Page Items", "AllowMoveContentPageItems", EditInExpand = ExpandEditModes.Yes)]
+        [AlfaDMemberAttribute("Allow Moving Content Page Items", "AllowMoveContentPageItems", EditInExpand = ExpandEditModes.Always)]
         public bool allowMove;
 
         /// <summary>
         /// The width is in twelfths of the line, so 6 is half the line and 12 the full line.
         /// </summary>
-        [AlfaDMemberAttribute("Width", "Width", Description = "Width in one twelves of total line width.", EditInExpand = ExpandEditModes.Yes)]
+        [AlfaDMemberAttribute("Width", "Width", Description = "Width in one twelves of total line width.", EditInExpand = ExpandEditModes.Always)]
         public int width;
 
         /// <summary>
         /// The height is in twelfths of the viewport, so 4 is one third of its height.
         /// </summary>
-        [AlfaDMemberAttribute("Height", "Height", Description = "Height in one twelves of total viewport height.", EditInExpand = ExpandEditModes.Yes)]
+        [AlfaDMemberAttribute("Height", "Height", Description = "Height in one twelves of total viewport height.", EditInExpand = ExpandEditModes.Always)]
         public int height;
 
-        [AlfaDMemberAttribute("Property Group", "PropertyGroup_Design", DesignEditorType = AlfaPropGridEditorTypes.AccordionEditor,
+        [AlfaDMemberAttribute("Property Group", "PropertyGroup_Design", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit,
             IsReadOnly = true, Description = "Specify the property group which is intended to be shown on the property section of class-based content area.")]
         public AlfaStrArray group;
 
@@ -393,45 +393,45 @@ namespace ZendeLin
         /// The sequence can only be changed through the reorder editor, because IsEditable is
         /// false.
         /// </summary>
-        [AlfaDMemberAttribute("Sort Content Page Items", "SubEntries", IsEditable = false, EditInExpand = ExpandEditModes.Yes,
-            DesignEditorType = AlfaPropGridEditorTypes.Reorder, Description = "Specifies the sequence of the page content items.")]
+        [AlfaDMemberAttribute("Sort Content Page Items", "SubEntries", IsEditable = false, EditInExpand = ExpandEditModes.Always,
+            DesignEditorType = AlfaPropGridEditorTypes.ReorderEdit, Description = "Specifies the sequence of the page content items.")]
         public AlfaObjectArray items;
 
-        [AlfaDMemberAttribute("Sort Content Page Buttons", "Buttons", IsEditable = false, EditInExpand = ExpandEditModes.Yes,
-            DesignEditorType = AlfaPropGridEditorTypes.Reorder, Description = "Specifies the sequence of the page button items.")]
+        [AlfaDMemberAttribute("Sort Content Page Buttons", "Buttons", IsEditable = false, EditInExpand = ExpandEditModes.Always,
+            DesignEditorType = AlfaPropGridEditorTypes.ReorderEdit, Description = "Specifies the sequence of the page button items.")]
         public AlfaObjectArray itmButtons;
 
         /// <summary>
         /// Grouped properties are ordered with the reorder editor and are not typed in directly.
         /// </summary>
-        [AlfaDMemberAttribute("Sort Grouped Properties", "AddedGrpProperties", IsEditable = false, EditInExpand = ExpandEditModes.Yes,
-            DesignEditorType = AlfaPropGridEditorTypes.Reorder, Description = "Specifies the sequence of properties.")]
+        [AlfaDMemberAttribute("Sort Grouped Properties", "AddedGrpProperties", IsEditable = false, EditInExpand = ExpandEditModes.Always,
+            DesignEditorType = AlfaPropGridEditorTypes.ReorderEdit, Description = "Specifies the sequence of properties.")]
         public AlfaStrArray GroupProperties;
 
         [AlfaDMemberAttribute("Item preview image", "PreviewImage", Description = "Image shown in content item as a preview.",
-            Group = "Content Item Preview", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.StaticPicture, HasPicture = true, EditInExpand = ExpandEditModes.Yes)]
+            Group = "Content Item Preview", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.Icon, HasPicture = true, EditInExpand = ExpandEditModes.Always)]
         public string prevImage;
 
         [AlfaDMemberAttribute("Item preview report", "PreviewReport", Description = "Report shown in content item as a preview.",
-            Group = "Content Item Preview", IsEditable = false, HasConverter = true, EditInExpand = ExpandEditModes.Yes)]
+            Group = "Content Item Preview", IsEditable = false, HasConverter = true, EditInExpand = ExpandEditModes.Always)]
         public string prevReport;
 
         /// <summary>
         /// The color is held as System.Drawing.Color, while the description speaks of HTML format.
         /// </summary>
         [AlfaDMemberAttribute("Foreground color", "ForeColor", Description = "Item's foreground color in HTML format.",
-            Group = "Content Item Preview", EditInExpand = ExpandEditModes.Yes)]
+            Group = "Content Item Preview", EditInExpand = ExpandEditModes.Always)]
         public System.Drawing.Color foreColor;
 
         [AlfaDMemberAttribute("Background color", "BackColor", Description = "Item's background color in HTML format.",
-            Group = "Content Item Preview", EditInExpand = ExpandEditModes.Yes)]
+            Group = "Content Item Preview", EditInExpand = ExpandEditModes.Always)]
         public System.Drawing.Color backColor;
 
-        [AlfaDMemberAttribute("Item preview image color Style Group", "StyleGroup", EditInExpand = ExpandEditModes.Yes, IsEditable = true,
+        [AlfaDMemberAttribute("Item preview image color Style Group", "StyleGroup", EditInExpand = ExpandEditModes.Always, IsEditable = true,
           HasConverter = true, Group = "Content Item Preview", Description = "")]
         public string StyleGroup;
 
-        [AlfaDMemberAttribute("Item preview image color Style", "Style", EditInExpand = ExpandEditModes.Yes, IsEditable = true,
+        [AlfaDMemberAttribute("Item preview image color Style", "Style", EditInExpand = ExpandEditModes.Always, IsEditable = true,
            HasConverter = true, Group = "Content Item Preview", Description = "")]
         public string Style;
 
@@ -439,7 +439,7 @@ namespace ZendeLin
         /// The tech info member is not editable in expand mode for built-in entries and appears at
         /// detail level under Expert, using its own template.
         /// </summary>
-        [AlfaDMemberAttribute("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.NoForBuiltIn | ExpandEditModes.AtDetailLevel,
+        [AlfaDMemberAttribute("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.None | ExpandEditModes.ReadOnly,
             DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "For Briritor only. This information should not be edited.", Group = "Expert")]
         public int techInfo;
                 
@@ -447,18 +447,18 @@ namespace ZendeLin
         /// The configuration name is shown under Content Repository Item and cannot be edited in
         /// expand mode.
         /// </summary>
-        [AlfaDMemberAttribute("Name", "ConfigName", EditInExpand = ExpandEditModes.No, Group = "Content Repository Item")]
+        [AlfaDMemberAttribute("Name", "ConfigName", EditInExpand = ExpandEditModes.None, Group = "Content Repository Item")]
         public string configName;
 
         // Item areas
 
-        [AlfaDMemberAttribute("Target Content Area", "TargetContentArea", EditInExpand = ExpandEditModes.Yes, IsEditable = true, HasConverter = true, Group = "Item Owner", Description = "")]
+        [AlfaDMemberAttribute("Target Content Area", "TargetContentArea", EditInExpand = ExpandEditModes.Always, IsEditable = true, HasConverter = true, Group = "Item Owner", Description = "")]
         public string contentArea;
 
-        [AlfaDMemberAttribute("Target Content Page", "TargetContentPage", EditInExpand = ExpandEditModes.Yes, IsEditable = true, HasConverter = true, Group = "Item Owner", Description = "")]
+        [AlfaDMemberAttribute("Target Content Page", "TargetContentPage", EditInExpand = ExpandEditModes.Always, IsEditable = true, HasConverter = true, Group = "Item Owner", Description = "")]
         public string contentAreaPage;
 
-        [AlfaDMemberAttribute("Default Visibility", "DefaultVisibility", EditInExpand = ExpandEditModes.Yes)]
+        [AlfaDMemberAttribute("Default Visibility", "DefaultVisibility", EditInExpand = ExpandEditModes.Always)]
         public Visibility defaultVisibility;
         #endregion Design Representation
     }

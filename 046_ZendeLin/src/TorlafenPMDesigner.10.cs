@@ -35,7 +35,7 @@ namespace ZendeLin
                 {
                     // In light mode an exec object may change state only when it is not private
                     // and the license manager matches it against the design workspaces.
-                    return !Tag.IsPrivate && this.ms.LicenseManager.IsMatchWorkspaces_Design(Tag);
+                    return !Tag.IsPrivate() && this.ms.LicenseManager.IsMatchWorkspaces_Design(Tag);
                 }
             }
             return true;

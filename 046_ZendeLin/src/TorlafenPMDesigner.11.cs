@@ -281,7 +281,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         // In light design mode new objects are open to all but private.
         if (IsDesignLightMode)
             {
-            o.Accessibility = AlfaAccessibility.All;
+            o.Accessibility = AlfaAccessibility.Public;
             o.Visibility = Visibility.Private;
             }
 
@@ -395,7 +395,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
             if (IsDesignLightMode)
                 {
-                newStyle.Accessibility = AlfaAccessibility.All;
+                newStyle.Accessibility = AlfaAccessibility.Public;
                 newStyle.Visibility = Visibility.Private;
                 }
 
@@ -425,7 +425,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 {
                 // A cockpit's rights come from its parent object view.
                 AlfaObjectViewDef ovDef = (AlfaObjectViewDef)aNode.Parent.Tag;
-                return ovDef.IsPublic || ovDef.IsProtected;
+                return ovDef.IsPublic() || ovDef.IsProtected();
                 }
             else
                 {
@@ -547,7 +547,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         // way.
         this.TmpFiles.Add(fileName);
 
-        AlfaButton b = new AlfaButton(ButtonOperation.PO_DesignerModel_XmlDlg_Dwld);
+        AlfaButton b = new AlfaButton(ButtonOperation.DownloadFile);
         ev.ActionInfo = new AlfaActionInfo(b);
         ev.ActionInfo.ResultFile = fileName;
 
@@ -626,7 +626,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             writer.WriteXls(fileName, ds);
             this.TmpFiles.Add(fileName);
 
-            AlfaButton b = new AlfaButton(ButtonOperation.PO_DesignerModel_XmlDlg_Dwld);
+            AlfaButton b = new AlfaButton(ButtonOperation.DownloadFile);
             ev.ActionInfo = new AlfaActionInfo(b);
             ev.ActionInfo.ResultFile = fileName;
             }

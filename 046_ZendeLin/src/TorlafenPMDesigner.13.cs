@@ -11,11 +11,6 @@ namespace ZendeLin
 {
     public partial class AlfaPMDesigner : ExpandDesignerBase_OLD
     {
-        AlfaExplNode root;
-        AlfaExplNode classSettingsRoot;
-        AlfaExplNode presentationRoot;
-        AlfaExplNode customEditorRoot;
-        AlfaExplNode wizardRoot;
 
         private void CmNewVisibilityRule(PresentationEvent ev)
         {
@@ -115,7 +110,7 @@ namespace ZendeLin
                     return;
 
                 AlfaViewDef customEditor = new AlfaViewDef();
-                customEditor.Accessibility = AlfaAccessibility.Executable;
+                customEditor.Accessibility = AlfaAccessibility.Public;
                 customEditor.Type = AlfaViewDef.Types.CustomEditor;
                 customEditor.ClassName = className;
 
@@ -173,7 +168,7 @@ namespace ZendeLin
                 // In design light mode, new objects are made executable and visible right away.
                 if (this.IsDesignLightMode)
                 {
-                    editView.Accessibility = AlfaAccessibility.Executable;
+                    editView.Accessibility = AlfaAccessibility.Public;
                     editView.Visibility = Visibility.Normal;
                     editView.PropagateDesignLightInfo();
                 }
@@ -693,7 +688,7 @@ namespace ZendeLin
 
             if (this.IsDesignLightMode)
             {
-                wizardDef.Accessibility = AlfaAccessibility.Executable;
+                wizardDef.Accessibility = AlfaAccessibility.Public;
                 wizardDef.Visibility = Visibility.Normal;
             }
 
@@ -723,7 +718,7 @@ namespace ZendeLin
 
                 if (this.IsDesignLightMode)
                 {
-                    newWizardDef.Accessibility = AlfaAccessibility.Executable;
+                    newWizardDef.Accessibility = AlfaAccessibility.Public;
                     newWizardDef.Visibility = Visibility.Normal;
                 }
 

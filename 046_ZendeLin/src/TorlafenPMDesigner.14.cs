@@ -213,7 +213,7 @@ namespace ZendeLin
                     // cannot override them.
                     if (this.IsDesignLightMode)
                     {
-                        newPresDef.Accessibility = AlfaAccessibility.AddDelete;
+                        newPresDef.Accessibility = AlfaAccessibility.Public;
                         newPresDef.Visibility = Visibility.User;
                     }
 
@@ -583,7 +583,7 @@ namespace ZendeLin
 
                     if (this.IsDesignLightMode)
                     {
-                        newViewDef.Accessibility = AlfaAccessibility.AddDelete;
+                        newViewDef.Accessibility = AlfaAccessibility.Public;
                         newViewDef.Visibility = Visibility.User;
                     }
 
@@ -620,7 +620,7 @@ namespace ZendeLin
 
                     if (this.IsDesignLightMode)
                     {
-                        newCS.Accessibility = AlfaAccessibility.AddDelete;
+                        newCS.Accessibility = AlfaAccessibility.Public;
                         newCS.Visibility = Visibility.User;
                     }
 
@@ -657,7 +657,7 @@ namespace ZendeLin
 
                     if (this.IsDesignLightMode)
                     {
-                        newDef.Accessibility = AlfaAccessibility.AddDelete;
+                        newDef.Accessibility = AlfaAccessibility.Public;
                         newDef.Visibility = Visibility.User;
                     }
 

@@ -222,7 +222,7 @@ namespace ZendeLin
                     // kind of item.
                     if (IsDesignLightMode)
                     {
-                        definition.Accessibility = AlfaAccessibility.ShowAll;
+                        definition.Accessibility = AlfaAccessibility.Public;
                         definition.Visibility = Visibility.Visible;
                     }
 
@@ -270,7 +270,7 @@ namespace ZendeLin
 
                         if (IsDesignLightMode)
                         {
-                            definition.Accessibility = AlfaAccessibility.ShowAll;
+                            definition.Accessibility = AlfaAccessibility.Public;
                             definition.Visibility = Visibility.Visible;
                         }
 
@@ -384,7 +384,7 @@ namespace ZendeLin
 
                     if (IsDesignLightMode)
                     {
-                        definition.Accessibility = AlfaAccessibility.ShowAll;
+                        definition.Accessibility = AlfaAccessibility.Public;
                         definition.Visibility = Visibility.Visible;
                     }
 
@@ -428,7 +428,7 @@ namespace ZendeLin
 
                     if (IsDesignLightMode)
                     {
-                        definition.Accessibility = AlfaAccessibility.ShowAll;
+                        definition.Accessibility = AlfaAccessibility.Public;
                         definition.Visibility = Visibility.Visible;
                     }
 
@@ -470,7 +470,7 @@ namespace ZendeLin
 
                     if (IsDesignLightMode)
                     {
-                        definition.Accessibility = AlfaAccessibility.ShowAll;
+                        definition.Accessibility = AlfaAccessibility.Public;
                         definition.Visibility = Visibility.Visible;
                     }
 
@@ -501,7 +501,7 @@ namespace ZendeLin
 
                     if (IsDesignLightMode)
                     {
-                        definition.Accessibility = AlfaAccessibility.ShowAll;
+                        definition.Accessibility = AlfaAccessibility.Public;
                         definition.Visibility = Visibility.Visible;
                     }
 
@@ -549,7 +549,7 @@ namespace ZendeLin
 
                 if (IsDesignLightMode)
                 {
-                    definition.Accessibility = AlfaAccessibility.ShowAll;
+                    definition.Accessibility = AlfaAccessibility.Public;
                     definition.Visibility = Visibility.Visible;
                 }
 
@@ -587,7 +587,7 @@ namespace ZendeLin
                 SetChanges(definition);
 
                 classEntry.ViewDef = new AlfaViewDef();
-                classEntry.ViewDef.Accessibility = AlfaAccessibility.ShowAll;
+                classEntry.ViewDef.Accessibility = AlfaAccessibility.Public;
                 classEntry.ViewDef.Visibility = Visibility.Visible;
                 classEntry.ViewDef.Type = AlfaViewDef.Types.Normal;
                 classEntry.ViewDef.DesignType = AlfaViewDef.DesignTypes.Code;
@@ -603,7 +603,7 @@ namespace ZendeLin
                 // already set just above, this has no extra effect here.
                 if (!ms.ExpandManager.IsDeveloper)
                 {
-                    classEntry.ViewDef.Accessibility = AlfaAccessibility.ShowAll;
+                    classEntry.ViewDef.Accessibility = AlfaAccessibility.Public;
                     classEntry.ViewDef.Visibility = Visibility.Visible;
                 }
 
@@ -699,7 +699,7 @@ namespace ZendeLin
 
                 if (IsDesignLightMode)
                 {
-                    definition.Accessibility = AlfaAccessibility.ShowAll;
+                    definition.Accessibility = AlfaAccessibility.Public;
                     definition.Visibility = Visibility.Visible;
                 }
 
@@ -735,7 +735,7 @@ namespace ZendeLin
 
                 if (IsDesignLightMode)
                 {
-                    definition.Accessibility = AlfaAccessibility.ShowAll;
+                    definition.Accessibility = AlfaAccessibility.Public;
                     definition.Visibility = Visibility.Visible;
                 }
 
@@ -777,7 +777,7 @@ namespace ZendeLin
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Alfapedia, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Help, e.Message, e);
                     }
 
                     // XmlDef is never left null for a solution-manager object.

@@ -241,7 +241,7 @@ namespace ZendeLin
                         report = ms.ReportManager.GetReport(aViewEntry.Name);
                     }
                     catch (Exception ex)
-                    { LogHelper.WriteDebug(LogSubjects.EMMA, ex.Message, ex, false); }
+                    { LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex, false); }
                     if (report == null)
                         checkTag = true;
 
@@ -622,7 +622,7 @@ namespace ZendeLin
             node.Tag = aDef;
             node.HasMenu = true;
             node.Picture = "SecondaryView.png";
-            node.PictureType = AlfaIconType.ITImage;
+            node.PictureType = AlfaIconType.IT_CLASS;
 
             // This sets SelectedNode directly instead of calling SelectNode like the other
             // builders.

@@ -708,7 +708,7 @@ namespace ZendeLin
 				newObj.Name = viewManager.Conditions.GetUniqueName("Condition");
 
 				if (IsDesignLightMode)
-					newObj.Accessibility = AlfaAccessibility.UserDefined;
+					newObj.Accessibility = AlfaAccessibility.Public;
 
 				newObj.TechInfo.ChangeTechInfoAsCreated(false);
 
@@ -760,7 +760,7 @@ namespace ZendeLin
 					{
 						// In light mode, private conditions keep their state and are not marked as
 						// changed.
-						if (ms.ViewManager.Conditions[i].IsPrivate && IsDesignLightMode)
+						if (ms.ViewManager.Conditions[i].IsPrivate() && IsDesignLightMode)
 							continue;
 						ms.ViewManager.Conditions[i].State = DefStates.Active;
 						ms.ViewManager.Conditions[i].Changed = true;

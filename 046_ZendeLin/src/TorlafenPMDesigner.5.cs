@@ -45,7 +45,7 @@ namespace ZendeLin
                     {
                         // In design light mode, private conditions are left untouched. In full
                         // design mode, every condition is changed.
-                        if (!ms.ViewManager.Conditions[j].IsPrivate || !IsDesignLightMode)
+                        if (!ms.ViewManager.Conditions[j].IsPrivate() || !IsDesignLightMode)
                         {
                             ms.ViewManager.Conditions[j].State = DefStates.inPlan;
                             ms.ViewManager.Conditions[j].Changed = true;
@@ -99,7 +99,7 @@ namespace ZendeLin
                     {
                         // The same visibility rule as planning: private conditions are skipped
                         // only in design light mode.
-                        if (!ms.ViewManager.Conditions[j].IsPrivate || !IsDesignLightMode)
+                        if (!ms.ViewManager.Conditions[j].IsPrivate() || !IsDesignLightMode)
                         {
                             ms.ViewManager.Conditions[j].State = DefStates.retired;
                             ms.ViewManager.Conditions[j].Changed = true;

@@ -444,7 +444,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             AlfaViewDef viewDef = null;
             // For steps that are not edit steps, viewDef stays null, and the check descriptor is
             // built without a view.
-            if (wizardStep.StepType == AlfaWizardStepType.Edit)
+            if (wizardStep.StepType == AlfaWizardStepType.Editor)
             {
                 viewDef = ms.ViewManager.GetEditViewDef(wizardStep.View);
                 if (viewDef != null)

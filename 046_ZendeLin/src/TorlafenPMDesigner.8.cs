@@ -217,7 +217,7 @@ namespace ZendeLin
 			{
 				// A failure while preparing the reader is only logged; the entry keeps whatever
 				// Enabled value it had, which is false unless it was already set above.
-				LogHelper.WriteDebug(LogSubjects.Designer, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.DesignTime, e.Message, e);
 			}
 			finally
 			{
@@ -301,7 +301,7 @@ namespace ZendeLin
 						AlfaObjectViewDef objectViewDef = GetObjectView(SelectedNode);
 						if (objectViewDef != null)
 						{
-							anItem.Enabled = objectViewDef.IsPublic || objectViewDef.IsProtected;
+							anItem.Enabled = objectViewDef.IsPublic() || objectViewDef.IsProtected();
 						}
 						else
 						{
@@ -326,7 +326,7 @@ namespace ZendeLin
 						}
 						else if (objectViewDef != null)
 						{
-							anItem.Enabled = objectViewDef.IsPublic || objectViewDef.IsProtected;
+							anItem.Enabled = objectViewDef.IsPublic() || objectViewDef.IsProtected();
 						}
 						else
 						{
@@ -415,7 +415,7 @@ namespace ZendeLin
 					else if (SelectedNode.Tag is AlfaObjectCockpitDef)
 					{
 						AlfaObjectViewDef viewDef = (AlfaObjectViewDef)SelectedNode.Parent.Tag;
-						anItem.Enabled = viewDef.IsPublic || viewDef.IsProtected;
+						anItem.Enabled = viewDef.IsPublic() || viewDef.IsProtected();
 					}
 					else if (SelectedNode.Tag is SecondaryViewDef)
 					{
@@ -425,7 +425,7 @@ namespace ZendeLin
 							// object view is two levels up, and under a wizard step the wizard is
 							// two levels up.
 							AlfaObjectViewDef viewDef = (AlfaObjectViewDef)SelectedNode.Parent.Parent.Tag;
-							anItem.Enabled = viewDef.IsPublic || viewDef.IsProtected;
+							anItem.Enabled = viewDef.IsPublic() || viewDef.IsProtected();
 						}else if (SelectedNode.Parent.Tag is AlfaWizardDef)
 						{
 							AlfaWizardDef wDef = (AlfaWizardDef)SelectedNode.Parent.Tag;
@@ -442,7 +442,7 @@ namespace ZendeLin
 						AlfaObjectViewDef viewDef = GetObjectView(SelectedNode);
 						if (viewDef != null)
 						{
-							anItem.Enabled = viewDef.IsPublic || viewDef.IsProtected;
+							anItem.Enabled = viewDef.IsPublic() || viewDef.IsProtected();
 						}
 					}
 					else if (SelectedNode.Tag is AlfaObjectCockpitViewEntry)
@@ -450,13 +450,13 @@ namespace ZendeLin
 						AlfaObjectViewDef viewDef = GetObjectView(SelectedNode);
 						if (viewDef != null)
 						{
-							anItem.Enabled = viewDef.IsPublic || viewDef.IsProtected;
+							anItem.Enabled = viewDef.IsPublic() || viewDef.IsProtected();
 						}
 					}
 					else if (SelectedNode.Tag is ProfilePropertyDef || SelectedNode.Tag is ProfileGroupDef)
 					{
 						AlfaObjectViewDef viewDef = (AlfaObjectViewDef)GetObjectViewNode(SelectedNode).Tag;
-						anItem.Enabled = viewDef.IsPublic || viewDef.IsProtected;
+						anItem.Enabled = viewDef.IsPublic() || viewDef.IsProtected();
 					}
 					else if (SelectedNode.Tag is AlfaSelectorDef)
 					{
@@ -485,7 +485,7 @@ namespace ZendeLin
 							{
 								if (SelectedNode.Tag is AlfaButton)
 								{
-									anItem.Enabled = !viewDef.IsPrivate;
+									anItem.Enabled = !viewDef.IsPrivate();
 								}
 								else
 								{

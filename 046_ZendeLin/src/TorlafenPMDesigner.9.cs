@@ -120,7 +120,7 @@ namespace ZendeLin {
           if (aNode.Tag is AlfaClassPropSettingsArray)
           {
             var clsNode = aNode.Parent.Parent.Tag as AlfaClass;
-            if (IsDesignMode || !clsNode.IsPrivate)
+            if (IsDesignMode || !clsNode.IsPrivate())
             {
               aMenu.AddItem(Tr.Translate("Modify Access for Data Workbenches"), "CmCreateClassPropSettings");
               aMenu.AddSeparator();
@@ -186,7 +186,7 @@ namespace ZendeLin {
             {
               aMenu.AddItem(Tr.Translate("Generate XSD from XML Template..."), "CmGenerateXsdFromXmlTemplate");
             }
-            if (IsDesignMode || !((AlfaXmlObject)aNode.Tag).IsPrivate)
+            if (IsDesignMode || !((AlfaXmlObject)aNode.Tag).IsPrivate())
             {
               if ((((AlfaXmlObject)aNode.Tag).XmlTemplate != ""))
               {
@@ -369,7 +369,7 @@ namespace ZendeLin {
             if (!IsDesignMode) return;
 
             var at = ((AlfaAppDef) aNode.Tag).AppType;
-            if (at == AlfaAppType.Main || at == AlfaAppType.Workbench)
+            if (at == AlfaAppType.ExplorerBased || at == AlfaAppType.WorkSpaceBased)
             {
               aMenu.AddItem (Tr.Translate("New Explorer..."), "CmNewExplorer");
               aMenu.AddItem (Tr.Translate("Manage Explorers..."), "CmManageAppExplorers");
@@ -545,7 +545,7 @@ namespace ZendeLin {
           if (IsViewEntryProfile(aNode) && ((AlfaViewEntry)aNode.Tag).Profile != null)
           {
             var vd = GetObjectView (aNode);
-            if (IsDesignMode || !vd.IsPrivate)
+            if (IsDesignMode || !vd.IsPrivate())
             {
               if (aNode.Parent.Tag is AlfaObjectViewDef)
               {
@@ -565,7 +565,7 @@ namespace ZendeLin {
           if (aNode.Tag is ProfileGroupDef)
           {
             var vd = GetObjectView (aNode);
-            if (IsDesignMode || !vd.IsPrivate)
+            if (IsDesignMode || !vd.IsPrivate())
             {
               aMenu.AddItem(Tr.Translate("New Property"), "CmNewProfileProperty");
             }
@@ -674,7 +674,7 @@ namespace ZendeLin {
           // happens only outside design mode.
           if (aNode.Tag is AlfaObjectCockpitDef)
           {
-            if (IsDesignMode || !((AlfaObjectViewDef)aNode.Parent.Tag).IsPrivate)
+            if (IsDesignMode || !((AlfaObjectViewDef)aNode.Parent.Tag).IsPrivate())
             {
               aMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
               aMenu.AddSeparator();

@@ -9,33 +9,33 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
     public class AlfaParameterDefTemplate
     {
-        [AlfaDMember("Name", nameof(AlfaParameterDef.Name), EditInExpand = ExpandEditModes.EditableNoRescan)]
+        [AlfaDMember("Name", nameof(AlfaParameterDef.Name), EditInExpand = ExpandEditModes.Always)]
         public string name;
 
-        [AlfaDMember("Description", nameof(AlfaParameterDef.Comment), DesignEditorType = AlfaPropGridEditorTypes.MultilineString, EditInExpand = ExpandEditModes.EditableNoRescan,
+        [AlfaDMember("Description", nameof(AlfaParameterDef.Comment), DesignEditorType = AlfaPropGridEditorTypes.TextEditor, EditInExpand = ExpandEditModes.Always,
                   Description = "Specifies a description of the parameter.")]
         public string comment;
 
-        [AlfaDMember("Parameter Type", nameof(AlfaParameterDef.CustomValueType), EditInExpand = ExpandEditModes.EditableNoRescan,
+        [AlfaDMember("Parameter Type", nameof(AlfaParameterDef.CustomValueType), EditInExpand = ExpandEditModes.Always,
                   Description = "")]
         public AlfaParamDefValueType customValType;
 
-        [AlfaDMember("Mandatory", nameof(Mandatory), EditInExpand = ExpandEditModes.EditableNoRescan)]
+        [AlfaDMember("Mandatory", nameof(Mandatory), EditInExpand = ExpandEditModes.Always)]
         public bool Mandatory;
 
-        [AlfaDMember("Default Value", nameof(AlfaParameterDef.DefaultValueString), EditInExpand = ExpandEditModes.EditableNoRescan, IsEditable = false,
-                  DesignEditorType = AlfaPropGridEditorTypes.AlfaValue,
+        [AlfaDMember("Default Value", nameof(AlfaParameterDef.DefaultValueString), EditInExpand = ExpandEditModes.Always, IsEditable = false,
+                  DesignEditorType = AlfaPropGridEditorTypes.Editor,
                   Description = "")]
         public AlfaValue deafultValue;
 
         [AlfaDMember("Value for Parameter via Query", nameof(AlfaParameterDef.VarSql), IsReadOnly = false,
-                  DesignEditorType = AlfaPropGridEditorTypes.Sql, EditInExpand = ExpandEditModes.NonEditable,
+                  DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, EditInExpand = ExpandEditModes.None,
                   Description = "")]
         public string VarQuery;
 
         [AlfaDMember("Value for Parameter via Query as Text", nameof(AlfaParameterDef.VarSql), IsReadOnly = false,
-                  EditInExpand = ExpandEditModes.NonEditable,
-                  DesignEditorType = AlfaPropGridEditorTypes.MultilineString,
+                  EditInExpand = ExpandEditModes.None,
+                  DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
                   Description = "")]
         public string VarQueryAsText;
 
@@ -139,15 +139,15 @@ namespace ZendeLin
             {
                 switch (aType)
                 {
-                    case AlfaParamDefValueType.BooleanT:
-                    case AlfaParamDefValueType.IntegerT:
-                    case AlfaParamDefValueType.DoubleT:
-                    case AlfaParamDefValueType.DateTimeT:
-                    case AlfaParamDefValueType.StringT:
+                    case AlfaParamDefValueType.Boolean:
+                    case AlfaParamDefValueType.Integer:
+                    case AlfaParamDefValueType.Real:
+                    case AlfaParamDefValueType.DateTime:
+                    case AlfaParamDefValueType.String:
                     case AlfaParamDefValueType.CommandT:
                     case AlfaParamDefValueType.LanguageT:
                     case AlfaParamDefValueType.OLEDocT:
-                    case AlfaParamDefValueType.NamedObjectT:
+                    case AlfaParamDefValueType.Reference:
                     case AlfaParamDefValueType.AlfaCrypt:
                         {
                             d.Visible = true;

@@ -173,7 +173,7 @@ namespace ZendeLin
         /// </summary>
         void ValidateShadowBackReference(bool bIsShadow, string backReference, AlfaValueType aPropType)
         {
-            if (bIsShadow && !string.IsNullOrEmpty(backReference) && aPropType == AlfaValueType.LIST_OF_REF)
+            if (bIsShadow && !string.IsNullOrEmpty(backReference) && aPropType == AlfaValueType.ReferenceArray)
             {
                 AlfaProperty pp = null;
                 for (int i = 0; i < alfaProp.TypeInfo.Count; i++)
@@ -185,13 +185,13 @@ namespace ZendeLin
                         pp = cls.GlobalProperties.Find(backReference);
                         if (pp != null)
                         {
-                            if (pp.Type != AlfaValueType.LIST_OF_REF || pp.HasRefSupport)
+                            if (pp.Type != AlfaValueType.ReferenceArray || pp.HasRefSupport)
                             {
                                 break;
                             }
                             else
                             {
-                                throw new AlfaException(Tr.Translate(AlfaError.BWdt_BackReference_HaveReferenceSupport));
+                                throw new AlfaException(Tr.Translate(AlfaError.DESIGN_PROPGRID_INVALID_BACK_REFERENCE));
                             }
                         }
                     }
@@ -218,7 +218,7 @@ namespace ZendeLin
                 // ":BASE" both match. The comparison ignores case.
                 if (String.Equals("BASE", prmName.Substring(1), StringComparison.InvariantCultureIgnoreCase))
                 {
-                    throw new AlfaException(Tr.Translate(AlfaError.CmnDt_NativeQuery_CannotContainBaseParameter));
+                    throw new AlfaException(Tr.Translate(AlfaError.DESIGN_PROPGRID_BASE_PARAMETER_NOT_SUPPORTED));
                 }
             }
         }
@@ -239,7 +239,7 @@ namespace ZendeLin
             q.GetParameterNames(prmNames);
             if (prmNames.Any(pn => "BASE".Equals(pn.Substring(1), StringComparison.InvariantCultureIgnoreCase)))
             {
-                throw new AlfaException(Tr.Translate(AlfaError.CmnDt_NativeQuery_CannotContainBaseParameter));
+                throw new AlfaException(Tr.Translate(AlfaError.DESIGN_PROPGRID_BASE_PARAMETER_NOT_SUPPORTED));
             }
         }
 
@@ -308,7 +308,7 @@ namespace ZendeLin
             if (md.Name == "Name")
             {
                 mmm.CheckPropertyName(alfaClass, (String) aVal);
-                if (alfaProp.Accessibility == AlfaAccessibility.IsPublic)
+                if (alfaProp.Accessibility == AlfaAccessibility.Public)
                     mmm.CheckPublicPropertyInHierarchy(alfaClass, (String) aVal);
             }
             if (md.Name == "TechName")
@@ -330,7 +330,7 @@ namespace ZendeLin
                         AlfaPropertyGroup gr = gg.Find(p => String.Equals(p.Name, parts[i]));
                         if (gr == null)
                         {
-                            throw new AlfaException(string.Format(Tr.Translate(AlfaError.ClmDt_PropGroup_GroupNotExists), parts[i]));
+                            throw new AlfaException(string.Format(Tr.Translate(AlfaError.MM_INVALID_PROPERTY_GROUP), parts[i]));
                         }
                     }
                     parts.RemoveDuplications();
@@ -353,7 +353,7 @@ namespace ZendeLin
             // Only a warning. The change still goes through even when the class is private and the
             // property is not.
             if (md.Name == "Accessibility"
-                    && ((AlfaAccessibility)aVal) != AlfaAccessibility.IsPrivate
+                    && ((AlfaAccessibility)aVal) != AlfaAccessibility.Private
                     && alfaClass.IsPrivate)
             {
                 grid.ShowMessage(Tr.Translate("Access to this class is more restricted than access to its properties."), MessageType.Warning);
@@ -375,7 +375,7 @@ namespace ZendeLin
                 }
                 if (alfaProp.TechName.Length > maxNameLength)
                 {
-                    throw new AlfaException(AlfaError.CmnDt_AlfaProperty_PropertyTechNameIsTooLong,
+                    throw new AlfaException(AlfaError.AE_NAME_TOO_LONG,
                         string.Format(errStr, alfaProp.TechName) + "\r\n" + string.Format(Tr.Translate("{0} characters are allowed"), maxNameLength));
                 }
                 // Culture columns are counted only if translation was not already active for this
@@ -404,7 +404,7 @@ namespace ZendeLin
                 }
                 if (alfaProp.TechName.Length > maxNameLength)
                 {
-                    throw new AlfaException(AlfaError.CmnDt_AlfaProperty_PropertyTechNameIsTooLong,
+                    throw new AlfaException(AlfaError.AE_NAME_TOO_LONG,
                         string.Format(errStr, alfaProp.TechName) + "\r\n" + string.Format(Tr.Translate("{0} characters are allowed"), maxNameLength));
                 }
                 int newColumns = 1;
@@ -529,7 +529,7 @@ namespace ZendeLin
             {
                 // Only reference types keep TypeInfo. For any other type the list is cleared, not
                 // just hidden, so stale class names do not survive a type change.
-                if (aType == AlfaValueType.REFERENCE || aType == AlfaValueType.LIST_OF_REF)
+                if (aType == AlfaValueType.Reference || aType == AlfaValueType.ReferenceArray)
                 {
                     ((AlfaObjPropDescriptor)md).Visible = true;
                     if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible)
@@ -548,8 +548,8 @@ namespace ZendeLin
             AlfaMemberDescriptor md = FindMember("EnumInfo");
             if ( md != null )
             {
-                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.BINARY_ENUM || aType == AlfaValueType.INT_ENUM
-                    || aType != AlfaValueType.REAL_NUMBER;
+                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.EnumSet || aType == AlfaValueType.Enum
+                    || aType != AlfaValueType.Real;
                 if ( IsDesignLight && ((AlfaObjPropDescriptor)md).Visible ) RescanMemberForDesignLight(md);
             }
         }
@@ -602,7 +602,7 @@ namespace ZendeLin
             AlfaMemberDescriptor md = FindMember("Precision");
             if (md != null)
             {
-                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.REAL_NUMBER || aType == AlfaValueType.MONEY;
+                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.Real || aType == AlfaValueType.Currency;
                 if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
             }
         }
@@ -612,7 +612,7 @@ namespace ZendeLin
             AlfaMemberDescriptor md = FindMember("Size");
             if (md != null)
             {
-                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.STRING;
+                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.String;
                 if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
             }
         }
@@ -626,7 +626,7 @@ namespace ZendeLin
                 // IsIntegrity is never shown outside design mode. In design mode it is shown only
                 // for reference types.
                 if (IsDesign)
-                    ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.REFERENCE || aType == AlfaValueType.LIST_OF_REF;
+                    ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.Reference || aType == AlfaValueType.ReferenceArray;
             }
         }
 
@@ -636,7 +636,7 @@ namespace ZendeLin
             AlfaMemberDescriptor md = FindMember("HasRefSupport");
             if (md != null)
             {
-                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.LIST_OF_REF && !alfaProp.IsShadow;
+                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.ReferenceArray && !alfaProp.IsShadow;
             }
         }
 
@@ -645,13 +645,13 @@ namespace ZendeLin
             AlfaMemberDescriptor md = FindMember("BackReference");
             if (md != null)
             {
-                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.LIST_OF_REF || aType == AlfaValueType.REFERENCE && !alfaProp.IsShadow;
+                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.ReferenceArray || aType == AlfaValueType.Reference && !alfaProp.IsShadow;
                 if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
             }
             md = FindMember("IsShadow");
             if (md != null)
             {
-                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.LIST_OF_REF;
+                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.ReferenceArray;
                 if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
             }
         }
@@ -666,7 +666,7 @@ namespace ZendeLin
             if (md != null)
             {
                 AlfaProperty aProp = (AlfaProperty)(object)BaseObject;
-                if (aType == AlfaValueType.STRING || aType == AlfaValueType.STRING_AS_BINARY)
+                if (aType == AlfaValueType.String || aType == AlfaValueType.Bindata)
                 {
                     ((AlfaObjPropDescriptor)md).Visible = true;
                     if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
@@ -683,7 +683,7 @@ namespace ZendeLin
             if (md != null)
             {
                 AlfaProperty aProp = (AlfaProperty)(object)BaseObject;
-                if (aType == AlfaValueType.STRING || aType == AlfaValueType.STRING_AS_BINARY)
+                if (aType == AlfaValueType.String || aType == AlfaValueType.Bindata)
                 {
                     ((AlfaObjPropDescriptor)md).Visible = true;
                     if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
@@ -748,7 +748,7 @@ namespace ZendeLin
         {
             bool enable = (!alfaClass.EnableInstanceTranslation ||
                 alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.NotDataTranslatable) &&
-                alfaProp.Type == AlfaValueType.SCRAMBLED_STRING;
+                alfaProp.Type == AlfaValueType.String;
             if (!enable)
             {
                 alfaProp.IsEncrypted = false;
@@ -762,9 +762,9 @@ namespace ZendeLin
             if (md != null)
             {
                 ((AlfaObjPropDescriptor)md).Visible =
-                aType == AlfaValueType.NUMBER
-                || aType == AlfaValueType.BINARY_ENUM || aType == AlfaValueType.INT_ENUM || aType == AlfaValueType.REAL_NUMBER
-                || aType == AlfaValueType.DATE || aType == AlfaValueType.TIME || aType == AlfaValueType.DATE_TIME;
+                aType == AlfaValueType.Real
+                || aType == AlfaValueType.EnumSet || aType == AlfaValueType.Enum || aType == AlfaValueType.Real
+                || aType == AlfaValueType.DATE || aType == AlfaValueType.Time || aType == AlfaValueType.DateTime;
                 if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
             }
         }
@@ -775,9 +775,9 @@ namespace ZendeLin
             if (md != null)
             {
                 AlfaProperty alfaProp = (AlfaProperty)(object)BaseObject;
-                ((AlfaObjPropDescriptor)md).Visible = alfaProp.Type == AlfaValueType.NUMBER || alfaProp.Type == AlfaValueType.BINARY_ENUM || alfaProp.Type == AlfaValueType.INT_ENUM
-                   || alfaProp.Type == AlfaValueType.REAL_NUMBER || alfaProp.Type == AlfaValueType.DATE
-                   || alfaProp.Type == AlfaValueType.TIME || alfaProp.Type == AlfaValueType.DATE_TIME || alfaProp.Type == AlfaValueType.SCRAMBLED_STRING;
+                ((AlfaObjPropDescriptor)md).Visible = alfaProp.Type == AlfaValueType.Real || alfaProp.Type == AlfaValueType.EnumSet || alfaProp.Type == AlfaValueType.Enum
+                   || alfaProp.Type == AlfaValueType.Real || alfaProp.Type == AlfaValueType.DATE
+                   || alfaProp.Type == AlfaValueType.Time || alfaProp.Type == AlfaValueType.DateTime || alfaProp.Type == AlfaValueType.String;
                 if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
             }
         }
@@ -787,14 +787,14 @@ namespace ZendeLin
             AlfaMemberDescriptor md = FindMember("Validator");
             if (md != null)
             {
-                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.STRING;
+                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.String;
                 if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
 
             }
             md = FindMember("ValidatorMessage");
             if (md != null)
             {
-                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.STRING;
+                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.String;
                 if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
             }
         }
@@ -804,7 +804,7 @@ namespace ZendeLin
             AlfaMemberDescriptor md = FindMember("CounterStart");
             if (md != null)
             {
-                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.INT_ENUM;
+                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.Enum;
                 if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
             }
         }
@@ -828,7 +828,7 @@ namespace ZendeLin
 
         internal static Boolean IsRichTextPropertyDescriptorVisible(AlfaProperty aProperty)
         {
-            return aProperty.Type == AlfaValueType.HTML_AS_STRING;
+            return aProperty.Type == AlfaValueType.Text;
         }
 
         /// <summary>
@@ -896,10 +896,10 @@ namespace ZendeLin
                 if (IsDesign)
                 {
                     AlfaStrArray enums = new AlfaStrArray();
-                    if (alfaProp.Type == AlfaValueType.INT_ENUM || alfaProp.Type == AlfaValueType.BINARY_ENUM)
+                    if (alfaProp.Type == AlfaValueType.Enum || alfaProp.Type == AlfaValueType.EnumSet)
                     {
                         EnumerationValuePropertyType valueType;
-                        if (alfaProp.Type == AlfaValueType.INT_ENUM)
+                        if (alfaProp.Type == AlfaValueType.Enum)
                             valueType = EnumerationValuePropertyType.IntEnum;
                         else
                             valueType = EnumerationValuePropertyType.BinaryEnum;
@@ -932,9 +932,9 @@ namespace ZendeLin
                     {
                         if (alfaEnum.Visibility == Visibility.IsPublic)
                         {
-                            if ((alfaProp.Type == AlfaValueType.INT_ENUM && alfaEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.IntEnum) ||
-                                ((alfaProp.Type == AlfaValueType.BINARY_ENUM && alfaEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.BinaryEnum)
-                               || (alfaProp.Type != AlfaValueType.INT_ENUM && alfaProp.Type != AlfaValueType.BINARY_ENUM)))
+                            if ((alfaProp.Type == AlfaValueType.Enum && alfaEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.IntEnum) ||
+                                ((alfaProp.Type == AlfaValueType.EnumSet && alfaEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.BinaryEnum)
+                               || (alfaProp.Type != AlfaValueType.Enum && alfaProp.Type != AlfaValueType.EnumSet)))
                             {
                                 enums.Add(alfaEnum.Name);
                             }

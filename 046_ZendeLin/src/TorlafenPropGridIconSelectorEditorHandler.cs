@@ -36,7 +36,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Worst);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         /// <summary>
@@ -51,8 +51,8 @@ namespace ZendeLin
             AlfaDataSetRow row1 = ds.AddEmptyRow();
             AlfaDataSetRow row2 = ds.AddEmptyRow();
             AlfaDataSetRow row3 = ds.AddEmptyRow();
-            row1[0].Set((AlfaValue)new AlfaStrValue(AlfaIconType.Icons.ToString(), AlfaIconType.Icons.ToString()));
-            row2[0].Set((AlfaValue)new AlfaStrValue(AlfaIconType.Graphic.ToString(), AlfaIconType.Graphic.ToString()));
+            row1[0].Set((AlfaValue)new AlfaStrValue(AlfaIconType.Small.ToString(), AlfaIconType.Small.ToString()));
+            row2[0].Set((AlfaValue)new AlfaStrValue(AlfaIconType.Image.ToString(), AlfaIconType.Image.ToString()));
             row3[0].Set((AlfaValue)new AlfaStrValue(AlfaIconType.User.ToString(), AlfaIconType.User.ToString()));
             aCtrl.DataSet = ds;
         }

@@ -431,7 +431,7 @@ namespace ZendeLin
                                     AlfaViewDefArray cockpitViews = viewManager.GetObjectCockpitAllViews(oc);
                                     views = allViews.Difference(cockpitViews);
                                 }
-                                else if (IsDesignLightMode && !ov.IsPrivate)
+                                else if (IsDesignLightMode && !ov.IsPrivate())
                                 {
                                     AlfaViewDefArray ovViews = viewManager.GetObjectViewAllViews(ov);
                                     AlfaObjectViewDef baseObjectView = viewManager.GetObjectViewDef(ov.OriginalObjectView);

@@ -110,7 +110,7 @@ namespace ZendeLin
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.subjBuild, ex.Message, ex, false);
+				LogHelper.WriteDebug(LogSubjects.Jobs, ex.Message, ex, false);
 			}
 		}
 
@@ -144,7 +144,7 @@ namespace ZendeLin
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.subjBuild, ex.Message, ex, false);
+				LogHelper.WriteDebug(LogSubjects.Jobs, ex.Message, ex, false);
 			}
 		}
 		

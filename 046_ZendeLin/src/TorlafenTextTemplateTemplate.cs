@@ -12,14 +12,14 @@ namespace ZendeLin
         /// first.
         /// </summary>
         [AlfaDMember("(Name)", "Name",
-            EditInExpand = ExpandEditModes.VisibleAndEditable, Description = "Enter a technical name for the custom text template.")]
+            EditInExpand = ExpandEditModes.Always, Description = "Enter a technical name for the custom text template.")]
         public string name;
 
         /// <summary>
         /// HasConverter supplies a list of existing groups to pick from.
         /// </summary>
         [AlfaDMember("Group", "Group", HasConverter = true,
-            EditInExpand = ExpandEditModes.Visible, Description = "Select the group that the custom text template belongs to.")]
+            EditInExpand = ExpandEditModes.ReadOnly, Description = "Select the group that the custom text template belongs to.")]
         public string group;        
 
         /// <summary>
@@ -27,7 +27,7 @@ namespace ZendeLin
         /// show it.
         /// </summary>
         [AlfaDMember("Caption", "Caption", HasConverter = false,
-            EditInExpand = ExpandEditModes.Visible, Description = "Enter a caption for the text template. The caption is displayed in the Subject field of the email. Please note that the caption is not displayed in the Subject field for concatenated workflow reminder email notifications.")]
+            EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter a caption for the text template. The caption is displayed in the Subject field of the email. Please note that the caption is not displayed in the Subject field for concatenated workflow reminder email notifications.")]
         public string caption;
 
         [AlfaDMember("Technical Comment", "TechComment", Description = "Specify a comment for the text template.")]
@@ -38,17 +38,17 @@ namespace ZendeLin
         /// edited, or a whole variable moved with its brackets.
         /// </summary>
         [AlfaDMember("Text", "Text", DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
-            EditInExpand = ExpandEditModes.Visible, Description = "Edit the text template. Modify any text outside of the curly brackets {} or move an entire variable (curly brackets and its expression) by means of cut and paste.")]
+            EditInExpand = ExpandEditModes.ReadOnly, Description = "Edit the text template. Modify any text outside of the curly brackets {} or move an entire variable (curly brackets and its expression) by means of cut and paste.")]
         public string xmlDef;
 
-        [AlfaDMember("Is HTML", "IsHtml", EditInExpand = ExpandEditModes.Visible, Description = "")]
+        [AlfaDMember("Is HTML", "IsHtml", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public TextType format;
 
         /// <summary>
         /// Like Local Settings, the int only hosts the nested ZendeLin.IxviDexInfoTemplate
         /// named by the string.
         /// </summary>
-        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Visible, 
+        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly, 
             DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "For Briritor only. This information should not be edited.")]
         public int techInfo;
 
@@ -76,15 +76,15 @@ namespace ZendeLin
         /// name.
         /// </summary>
         [AlfaDMember("Locale Name", "DisplayName", HasConverter = true,
-            EditInExpand = ExpandEditModes.Visible, Description = "Select the language that this local text template is defined for.")]
+            EditInExpand = ExpandEditModes.ReadOnly, Description = "Select the language that this local text template is defined for.")]
         public string name;
 
         [AlfaDMember("Caption", "Caption", HasConverter = false,
-            EditInExpand = ExpandEditModes.Visible, Description = "Enter a caption for the text template. The caption is displayed in the Subject field of the email.")]
+            EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter a caption for the text template. The caption is displayed in the Subject field of the email.")]
         public string caption;
 
         [AlfaDMember("Text", "Text", 
-            EditInExpand = ExpandEditModes.Visible, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Edit the text template. Modify any text outside of the curly brackets {} or move an entire variable (curly brackets and its expression) by means of cut and paste.")]
+            EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Edit the text template. Modify any text outside of the curly brackets {} or move an entire variable (curly brackets and its expression) by means of cut and paste.")]
         public string xmlDef;
 
     }

@@ -107,7 +107,7 @@ namespace ZendeLin
         aMenu.AddItem(Tr.Translate("Generate Meta-Model Information..."), "CmPublicateMMInfo", !ms.ExpandManager.Changed);
         aMenu.AddItem(Tr.Translate("Export All Queries..."), "CmExportAllQueriesFromReports", !ms.ExpandManager.Changed);
         aMenu.AddSeparator();
-        PrideRen.WebDesignerMenuItem migrationItem = aMenu.AddItem(Tr.Translate("Configuration Culture Meta-Model Texts Migration..."), "", !ms.ExpandManager.Changed);
+        PrideRen.Expand.WebDesignerMenuItem migrationItem = aMenu.AddItem(Tr.Translate("Configuration Culture Meta-Model Texts Migration..."), "", !ms.ExpandManager.Changed);
         migrationItem.AddItem(Tr.Translate("Update Report XML Configuration Texts..."), "CmConfigCultureMMReportTextsMigration");
         migrationItem.AddItem(Tr.Translate("Update Workflow XML Configuration Texts..."), "CmConfigCultureMMWorkflowTextsMigration");
         migrationItem.AddItem(Tr.Translate("Update Publication XML Configuration Texts..."), "CmConfigCultureMMPublicationTextsMigration");
@@ -141,7 +141,7 @@ namespace ZendeLin
         // update from the master database
         if (!ms.ExpandManager.Changed && ms.Alias != null && ms.MasterAlias != null)
         {
-          PrideRen.WebDesignerMenuItem masterItem = aMenu.AddItem(Tr.Translate("Update Meta-Model Configuration from Master Database"), "");
+          PrideRen.Expand.WebDesignerMenuItem masterItem = aMenu.AddItem(Tr.Translate("Update Meta-Model Configuration from Master Database"), "");
           masterItem.AddItem(Tr.Translate("Case-Sensitivity and Configuration Culture Check"), "CmUpdateConfigFromMaster", ms.Alias.MasterDatabasePermitted);
           masterItem.AddItem(Tr.Translate("No Case-Sensitivity Check"), "CmUpdateConfigFromMasterNoCaseSensitivityCheck", ms.Alias.MasterDatabasePermitted);
           masterItem.AddItem(Tr.Translate("No Configuration Culture Check"), "CmUpdateConfigFromMasterNoConfigCultureCheck", ms.Alias.MasterDatabasePermitted);
@@ -151,7 +151,7 @@ namespace ZendeLin
         // update from a file
         if (!ms.ExpandManager.Changed)
         {
-          PrideRen.WebDesignerMenuItem updateItem = aMenu.AddItem(Tr.Translate("Update Meta-Model Configuration"), "");
+          PrideRen.Expand.WebDesignerMenuItem updateItem = aMenu.AddItem(Tr.Translate("Update Meta-Model Configuration"), "");
           updateItem.AddItem(Tr.Translate("Case-Sensitivity and Configuration Culture Check"), "CmUpdateConfig", !ms.ExpandManager.Changed);
           updateItem.AddItem(Tr.Translate("No Case-Sensitivity Check"), "CmUpdateConfigNoCaseSensitivityCheck", !ms.ExpandManager.Changed);
           updateItem.AddItem(Tr.Translate("No Configuration Culture Check"), "CmUpdateConfigNoConfigCultureCheck", !ms.ExpandManager.Changed);
@@ -187,11 +187,11 @@ namespace ZendeLin
       else if (aNode.Tag is AlfaVocInfo)
       {
         AlfaVocInfo voc = (AlfaVocInfo)aNode.Tag;
-        PrideRen.WebDesignerMenuItem saveAsItem = aMenu.AddItem(Tr.Translate("Save As..."), "");
-        PrideRen.WebDesignerMenuItem excelItem = saveAsItem.AddItem("Excel file (.xlsx)", "");
+        PrideRen.Expand.WebDesignerMenuItem saveAsItem = aMenu.AddItem(Tr.Translate("Save As..."), "");
+        PrideRen.Expand.WebDesignerMenuItem excelItem = saveAsItem.AddItem("Excel file (.xlsx)", "");
         excelItem.AddItem("Include automated translations", "CmSaveAs");
         excelItem.AddItem("Do not include automated translations", "CmSaveAs_noAuto");
-        PrideRen.WebDesignerMenuItem vocItem = saveAsItem.AddItem("Vocabulary file (.voc)", "");
+        PrideRen.Expand.WebDesignerMenuItem vocItem = saveAsItem.AddItem("Vocabulary file (.voc)", "");
         vocItem.AddItem("Include automated translations", "CmSaveAsVoc");
         vocItem.AddItem("Do not include automated translations", "CmSaveAsVoc_noAuto");
         aMenu.AddItem(Tr.Translate("Update Customer Translation..."), "CmUpdateTranslation");
@@ -202,7 +202,7 @@ namespace ZendeLin
         // Sources are compared case-insensitively against five fixed names. Vocabularies from
         // those sources or of culture 1033 get no item, and neither does anything when automated
         // translations are disabled.
-        if (voc.Culture.LCID != 1033
+        if (voc.Culture != 1033
           && voc.Source.ToUpper() != "ITPlan".ToUpper()
           && voc.Source.ToUpper() != "PLATFORM".ToUpper()
           && voc.Source.ToUpper() != "Extensions".ToUpper()
@@ -564,7 +564,7 @@ namespace ZendeLin
         if (node.Tag is AlfaVocInfo)
         {
           AlfaVocInfo voc = node.Tag as AlfaVocInfo;
-          AlfaVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture.LCID, voc.Source);
+          AlfaVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture, voc.Source);
           if (vocabulary != null)
           {
             // After saving, the count on the node's info is set to zero instead of being read
@@ -890,7 +890,7 @@ namespace ZendeLin
           AlfaVocInfo)
         {
           AlfaVocInfo voc = node.Tag as AlfaVocInfo;
-          AlfaVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture.LCID, voc.Source);
+          AlfaVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture, voc.Source);
           if (vocabulary != null)
           {
             AlfaVocabularyArray vocabList = new AlfaVocabularyArray();
@@ -925,7 +925,7 @@ namespace ZendeLin
           AlfaVocInfo)
         {
           AlfaVocInfo voc = node.Tag as AlfaVocInfo;
-          AlfaVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture.LCID, voc.Source);
+          AlfaVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture, voc.Source);
           if (vocabulary != null)
           {
             AlfaVocabularyArray vocabList = new AlfaVocabularyArray();
@@ -961,7 +961,7 @@ namespace ZendeLin
         if (node.Tag is AlfaVocInfo)
         {
           AlfaVocInfo voc = node.Tag as AlfaVocInfo;
-          AlfaVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture.LCID, voc.Source);
+          AlfaVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture, voc.Source);
           if (vocabulary != null)
           {
             AlfaVocabularyArray vocabList = new AlfaVocabularyArray();
@@ -994,7 +994,7 @@ namespace ZendeLin
         if (node.Tag is AlfaVocInfo)
         {
           AlfaVocInfo voc = node.Tag as AlfaVocInfo;
-          AlfaVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture.LCID, voc.Source);
+          AlfaVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture, voc.Source);
           if (vocabulary != null)
           {
             AlfaVocabularyArray vocabList = new AlfaVocabularyArray();
@@ -1030,7 +1030,7 @@ namespace ZendeLin
         // This call will be executed asynchronously
         AlfaVocInfo currentVoc = this.SelectedNode.Tag as AlfaVocInfo;
         AlfaTranslationManagerGetAutoTranslationsInfo info = new AlfaTranslationManagerGetAutoTranslationsInfo();
-        info.Culture = currentVoc.Culture.LCID;
+        info.Culture = currentVoc.Culture;
         info.Source = currentVoc.Source;
         info.UserName = this.ms.User.PersonFullName;
         info.UserReference = this.ms.User.Reference.ToString();
@@ -1228,18 +1228,18 @@ namespace ZendeLin
                 // Entries with Unspecified accessibility get no translation. ReadWrite entries
                 // take the value as Translation and ReadOnly entries as CustomerTranslation, so
                 // one property file fills either field depending on the original.
-                if (origTrans.Accessibility == Accessibility.Unspecified)
+                if (origTrans.Accessibility == AlfaAccessibility.Unspecified)
                   continue;
                 AlfaVocEntry destTrans = new AlfaVocEntry(origTrans.Original);
                 destTrans.Accessibility = origTrans.Accessibility;
                 // Imported values are marked as not automated, whatever the original entry held.
                 destTrans.AutomatedTranslation = false;
 
-                if (origTrans.Accessibility == Accessibility.ReadWrite)
+                if (origTrans.Accessibility == AlfaAccessibility.ReadWrite)
                 {
                   destTrans.Translation = propVal;
                 }
-                else if (origTrans.Accessibility == Accessibility.ReadOnly)
+                else if (origTrans.Accessibility == AlfaAccessibility.ReadOnly)
                   destTrans.CustomerTranslation = propVal;
 
                 // add new translation to the list
@@ -1256,7 +1256,7 @@ namespace ZendeLin
         this.PrepareTreeUpdate(trRoot, lcidMetaModelCulture);
 
         // The same message goes into the notification event and into state.InfoMessage.
-        ev.CreateNextEvent(PresentationEventType.ShowInfoNotification);
+        ev.CreateNextEvent(PresentationEventType.Message_Show);
         ev.Message = Tr.Translate("Finished importing vocabularies using unique IDs.");
         state.InfoMessage = Tr.Translate("Finished importing vocabularies using unique IDs.");
       }
@@ -1275,7 +1275,7 @@ namespace ZendeLin
       try
       {
         AlfaVocInfo voc = this.SelectedNode.Tag as AlfaVocInfo;
-        AlfaVocabulary vocabulary = new AlfaVocabulary(voc.Culture.LCID, voc.Source);
+        AlfaVocabulary vocabulary = new AlfaVocabulary(voc.Culture, voc.Source);
         PrideRen.AlfaDataSetExcelReader reader = new PrideRen.AlfaDataSetExcelReader(ms, stream);
         reader.ColHeaderRow = 1;
         AlfaDataSet dataSet = reader.ReadXls();
@@ -1304,7 +1304,7 @@ namespace ZendeLin
 
         // The custom translation count is read back from storage after the import, so the tree
         // shows the stored value rather than one counted from the sheet.
-        AlfaVocInfo newVocInfo = trMan.ReadVocabularyInfo(voc.Culture.LCID, voc.Source);
+        AlfaVocInfo newVocInfo = trMan.ReadVocabularyInfo(voc.Culture, voc.Source);
         if (newVocInfo != null)
           voc.CustomTranslationCount = newVocInfo.CustomTranslationCount;
         this.PrepareTreeUpdate(trRoot, voc);
@@ -1347,9 +1347,9 @@ namespace ZendeLin
             // The file's Culture attribute must equal the node's LCID in decimal string form.
             // Source must match exactly, including case. Either mismatch aborts before anything is
             // imported.
-            if (culture != voc.Culture.LCID.ToString())
+            if (culture != voc.Culture.ToString())
             {
-              AlfaException alfaEx = new AlfaException(string.Format(Tr.Translate("File Culture must be '{0}' ({1})."), voc.Culture.LCID.ToString(), voc.Culture.DisplayName));
+              AlfaException alfaEx = new AlfaException(string.Format(Tr.Translate("File Culture must be '{0}' ({1})."), voc.Culture.ToString(), System.Globalization.CultureInfo.GetCultureInfo(voc.Culture).DisplayName));
               throw alfaEx;
             }
             if (source != voc.Source)
@@ -1359,14 +1359,14 @@ namespace ZendeLin
             }
             // Each TorlafenVocabulary element starts a fresh vocabulary. Entry elements are added
             // to the one most recently started, and only the final one is imported.
-            vocabulary = new AlfaVocabulary(voc.Culture.LCID, voc.Source);
+            vocabulary = new AlfaVocabulary(voc.Culture, voc.Source);
           }
           else if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "Entry"))
           {
             string original = "";
             string translation = "";
             string customtranslation = "";
-            Accessibility accessibility = Accessibility.Unspecified;
+            AlfaAccessibility accessibility = AlfaAccessibility.Unspecified;
             bool gotAccessibility = false;
             for (int j = 0; j < xmlReader.AttributeCount; j++)
             {
@@ -1405,7 +1405,7 @@ namespace ZendeLin
         AlfaMMUpdateErrorInfo errorInfo = new AlfaMMUpdateErrorInfo(ms);
         trMan.ImportVocabularies(vocabList, false, errorInfo, false);
 
-        AlfaVocInfo newVocInfo = trMan.ReadVocabularyInfo(voc.Culture.LCID, voc.Source);
+        AlfaVocInfo newVocInfo = trMan.ReadVocabularyInfo(voc.Culture, voc.Source);
         if (newVocInfo != null)
           voc.CustomTranslationCount = newVocInfo.CustomTranslationCount;
         this.PrepareTreeUpdate(trRoot, voc);
@@ -1427,7 +1427,7 @@ namespace ZendeLin
       try
       {
         ms.GenerateMMInfo();
-        ev.CreateNextEvent(PresentationEventType.ShowInfoNotification);
+        ev.CreateNextEvent(PresentationEventType.Message_Show);
         ev.Message = Tr.Translate("The meta-model information has been published.");
       }
       catch (Exception ex)
@@ -1516,7 +1516,7 @@ namespace ZendeLin
       catch (Exception ex)
       {
         // Failures are written to the development log as well as shown to the user.
-        LogHelper.WriteError(LogSubjects.MODULE_DEVELOPMENT, "MMUtilities.UpdateConfig", ex, false);
+        LogHelper.WriteError(LogSubjects.DesignTime, "MMUtilities.UpdateConfig", ex, false);
         state.SetError(ex);
       }
     }

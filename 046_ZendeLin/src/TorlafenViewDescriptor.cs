@@ -498,7 +498,7 @@ namespace ZendeLin
 					}
 				catch(Exception e)
 					{
-					LogHelper.WriteDebug(LogSubjects.ModelImportMessage, e.Message, e);
+					LogHelper.WriteDebug(LogSubjects.Import, e.Message, e);
 					}
 				return t;
 				}

@@ -20,7 +20,7 @@ namespace ZendeLin
 		/// The second argument of each member is the Getter name on the edited object. The first is
 		/// only the caption shown in the grid.
 		/// </summary>
-		[AlfaDMember("(Name)", "Name", EditInExpand=ExpandEditModes.EditVerify,
+		[AlfaDMember("(Name)", "Name", EditInExpand=ExpandEditModes.Always,
 			Description="Edit the technical name of the custom editor.")]
 		public string name;
 
@@ -30,16 +30,16 @@ namespace ZendeLin
 		/// <summary>
 		/// Generated ID, so both the grid and the expanded view keep it read-only.
 		/// </summary>
-		[AlfaDMember("GUID", "Guid", IsReadOnly = true, EditInExpand = ExpandEditModes.NotEditable,
+		[AlfaDMember("GUID", "Guid", IsReadOnly = true, EditInExpand = ExpandEditModes.None,
 			Description="Displays an automatically generated ID for the interface.", Group="Expert")]
 		public string guid;
 
-		[AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.EditVerify,
+		[AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Always,
             Description="Define the caption to display on the custom editor.")]
         public string caption;
 
 
-		[AlfaDMember("Description", "Comment", EditInExpand=ExpandEditModes.EditVerify,
+		[AlfaDMember("Description", "Comment", EditInExpand=ExpandEditModes.Always,
 			DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
 			Description="Enter text in order to provide information about the custom editor.")]
 		public string comment;
@@ -58,7 +58,7 @@ namespace ZendeLin
 		public string subType;
 
 		[AlfaDMember("Class Name", "ClassName", HasConverter=true,
-			EditInExpand = ExpandEditModes.EditVerify,
+			EditInExpand = ExpandEditModes.Always,
 			Description="Displays the object class that the custom editor is defined for.")]
 		public string aClassName;
 
@@ -77,22 +77,22 @@ namespace ZendeLin
 		/// Shown in the expanded view but never editable there; the converter supplies the choices.
 		/// </summary>
 		[AlfaDMember("Standard Context-Sensitive Help Index", "HelpIndex", HasConverter = true,
-			ShowInExpand=true, Group="Custom Help", EditInExpand=ExpandEditModes.NotEditable)]
+			ShowInExpand=true, Group="Custom Help", EditInExpand=ExpandEditModes.None)]
 		public string helpIndex;
 
 		/// <summary>
 		/// EditInvoke members apply through the handler; EditVerify members are checked first.
 		/// </summary>
 		[AlfaDMember("Custom Context-Sensitive Help URL", "CustomHelpIndex", 
-			ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.EditInvoke)]
+			ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.Always)]
 		public string customHelpIndex;
 
 		[AlfaDMember("Standard Context-Sensitive Help Visible", "StandardHelpVisible",
-            ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.EditInvoke)]
+            ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.Always)]
         public bool standardHelpVisible;
 
 		[AlfaDMember("Automated Assistant URL", "AutomatedHelpIndex",
-			ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.EditInvoke,
+			ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.Always,
             Description = "Enter an external URL to configure the automated online Help for the object. For example http://urlname/main.html.")]
 		public string automatedHelpIndex;
 
@@ -108,13 +108,13 @@ namespace ZendeLin
 			DesignEditorType=AlfaPropGridEditorTypes.TextEditor)]
 		public string objViewFilter;
 
-		[AlfaDMember("Check Rights", "CheckRights", EditInExpand= ExpandEditModes.EditVerify, Group="Expert")]
+		[AlfaDMember("Check Rights", "CheckRights", EditInExpand= ExpandEditModes.Always, Group="Expert")]
 		public bool bCheckRights;
 
-		[AlfaDMember("Can Create Bookmark", "CanCreateBookmark", EditInExpand = ExpandEditModes.EditInvoke, Group="Expert")]
+		[AlfaDMember("Can Create Bookmark", "CanCreateBookmark", EditInExpand = ExpandEditModes.Always, Group="Expert")]
         public bool bBookmark;
 
-		[AlfaDMember("Can Create Express View", "CanCreateExpressView", EditInExpand=ExpandEditModes.EditInvoke, Group="Expert")]
+		[AlfaDMember("Can Create Express View", "CanCreateExpressView", EditInExpand=ExpandEditModes.Always, Group="Expert")]
         public bool bExpressView;
 
 		[AlfaDMember("Context-Dependent", "ContextDependent", ShowInExpand=false,
@@ -127,7 +127,7 @@ namespace ZendeLin
 		[AlfaDMember("Visible", "Visible", ShowInExpand = false, Group = "Expert")]
 		public bool bVisible;
 
-		[AlfaDMember("Can Be Configured", "IsCustomizable", EditInExpand=ExpandEditModes.NotEditable, Group="Expert")]
+		[AlfaDMember("Can Be Configured", "IsCustomizable", EditInExpand=ExpandEditModes.None, Group="Expert")]
 		public bool bCustomizable;
 
 		[AlfaDMember("Has Cancel Button", "HasCancelButton", ShowInExpand=false, Group="Expert")]
@@ -141,7 +141,7 @@ namespace ZendeLin
 		public bool bPopupWindow;
 
 
-		[AlfaDMember("View Position", "ViewPosition", ShowInExpand=true, EditInExpand=ExpandEditModes.EditVerify,
+		[AlfaDMember("View Position", "ViewPosition", ShowInExpand=true, EditInExpand=ExpandEditModes.Always,
 			Group="Expert", Description="Use this attribute to handle the view position as in subviews.")]
 		public ViewPositionType viewPosition;
 
@@ -175,7 +175,7 @@ namespace ZendeLin
 		/// <summary>
 		/// Every class listed must be present before the view can open.
 		/// </summary>
-		[AlfaDMember("Base Classes", "BaseClasses", DesignEditorType = AlfaPropGridEditorTypes.StringArrayEditor,
+		[AlfaDMember("Base Classes", "BaseClasses", DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray,
 			ShowInExpand = false, 
 			Description="Defines a list of classes required to open this view.", Group="Expert")]
 		public AlfaStrArray baseClasses;
@@ -183,7 +183,7 @@ namespace ZendeLin
 		/// <summary>
 		/// The nested editor comes from IxviDexInfoTemplate in this assembly.
 		/// </summary>
-		[AlfaDMember("Tech Info", "TechInfo", EditInExpand=ExpandEditModes.EditVerify,
+		[AlfaDMember("Tech Info", "TechInfo", EditInExpand=ExpandEditModes.Always,
 			DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
 			Description="For Briritor only. This information should not be edited.", Group="Expert")]
 		public int techInfo;
@@ -193,7 +193,7 @@ namespace ZendeLin
 		public int headerHeight;
 
 		[AlfaDMember("Icon", "Picture", IsEditable = false, HasPicture = true, EditStyle = "DropDown",
-			DesignEditorType = AlfaPropGridEditorTypes.PictureEditor,
+			DesignEditorType = AlfaPropGridEditorTypes.Icon,
 			ShowInExpand = false,
 			Description = "Defines the name of the icon (22x22).", Group = "Expert")]
 		public string picture;
@@ -358,10 +358,10 @@ namespace ZendeLin
 	[AlfaClass("AlfaDesignTemplate")]
 	public class AlfaSelectorDefTemplate
 	{
-		[AlfaDMember("(Name)","Name", EditInExpand=ExpandEditModes.EditVerify)]
+		[AlfaDMember("(Name)","Name", EditInExpand=ExpandEditModes.Always)]
 		public string name;
 
-		[AlfaDMember("Caption","Caption", EditInExpand=ExpandEditModes.EditVerify)]
+		[AlfaDMember("Caption","Caption", EditInExpand=ExpandEditModes.Always)]
 		public string caption;
 
 		[AlfaDMember("GUID", "Guid", IsReadOnly = true)]
@@ -371,7 +371,7 @@ namespace ZendeLin
 		/// The field is named formatStr, but the Getter LookaheadQuery decides what gets bound.
 		/// </summary>
 		[AlfaDMember("Lookahead Query", "LookaheadQuery", DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
-			EditInExpand=ExpandEditModes.EditInvoke, 
+			EditInExpand=ExpandEditModes.Always, 
             Description = "Enter a query for the auto-fill function.")]
 		public string formatStr;
 
@@ -403,17 +403,17 @@ namespace ZendeLin
 		[AlfaDMember("Class Name","ClassName", IsReadOnly=false)]
 		public string name;
 
-		[AlfaDMember("Selectable Classes","SelectableClassesAsString", IsReadOnly=false, EditInExpand = ExpandEditModes.EditVerify)]
+		[AlfaDMember("Selectable Classes","SelectableClassesAsString", IsReadOnly=false, EditInExpand = ExpandEditModes.Always)]
 		public string selClasses;
 
 		/// <summary>
 		/// Edits are checked before they are applied, because this uses EditVerify mode in the
 		/// expanded view.
 		/// </summary>
-		[AlfaDMember("Max. Record Count","MaxRecCount", EditInExpand = ExpandEditModes.EditVerify)]
+		[AlfaDMember("Max. Record Count","MaxRecCount", EditInExpand = ExpandEditModes.Always)]
 		public int iMaxRecCount;
 
-		[AlfaDMember("Add My Objects Tab ","AddMyObjectsTab", IsReadOnly=false, EditInExpand=ExpandEditModes.EditInvoke)]
+		[AlfaDMember("Add My Objects Tab ","AddMyObjectsTab", IsReadOnly=false, EditInExpand=ExpandEditModes.Always)]
 		public bool bAddMyObjectsTab;
 	}
 
@@ -624,7 +624,7 @@ namespace ZendeLin
 	{
 
 
-		[AlfaDMember("Web Link", "WebLink", EditInExpand = ExpandEditModes.EditInvoke, HasConverter = true,
+		[AlfaDMember("Web Link", "WebLink", EditInExpand = ExpandEditModes.Always, HasConverter = true,
 			Description="Define the web link to display")]
 		public string webLink;
 

@@ -102,7 +102,7 @@ namespace ZendeLin
 			result.Caption = aCaption;
 			result.Tag = tag;
 			result.Picture = aPicture;
-			result.Operation = ButtonOperation.CreateObject;
+			result.Operation = ButtonOperation.Create;
 			result.Parameters = tag.Source;
 			result.ApplyTo = "System";
 			tag.Button = result;
@@ -122,7 +122,7 @@ namespace ZendeLin
 			result.Caption = aCaption;
 			result.Tag = tag;
 			result.Picture = aPicture;
-			result.Operation = ButtonOperation.CreateObject;
+			result.Operation = ButtonOperation.Create;
 			result.Parameters = tag.Source;
 			result.ApplyTo = "System";
 			tag.Button = result;
@@ -319,7 +319,7 @@ namespace ZendeLin
 			// Mark user items and links as not in sync after the base rescan.
 			foreach(AlfaDiagramObject obj in diagram.Objects)
 				if (obj is AlfaDiagramUserItem || obj is AlfaDiagramUserLink)
-					obj.SetStateFlags(AlfaDiagramObjectState.NotSync, true);
+					obj.SetStateFlags(AlfaDiagramObjectState.Modified, true);
 		}
 		
 		#region IPropertyHandling

@@ -137,7 +137,7 @@ namespace ZendeLin
 			
 			AlfaDiagramDrawState state = new AlfaDiagramDrawState(null, null, ms.GuiScheme);
 			state.DefWinOrigin = new Point(0,0);
-			state.DesignRenderType = AlfaDiagramDesignRenderType.DesignRender;
+			state.DesignRenderType = AlfaDiagramDesignRenderType.Standard;
 			state.SetInitialState(aDiagram.PixelUnits);
 			state.SmoothingLength = aDiagram.Attributes.SmoothingLength;
 			aDiagram.State = state;
@@ -148,7 +148,7 @@ namespace ZendeLin
 			}
 			catch(Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Initial, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Startup, ex.Message, ex);
 			}
 			aDiagram.Engine.OnStartDesigner();
 			aDiagram.RecreateIdHash();

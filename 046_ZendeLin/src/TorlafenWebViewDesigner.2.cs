@@ -241,7 +241,7 @@ namespace ZendeLin
 				}
 				catch (Exception exception)
 				{
-					LogHelper.WriteDebug(LogSubjects.Initial, exception.Message, exception);
+					LogHelper.WriteDebug(LogSubjects.Startup, exception.Message, exception);
 				}
 				this.rows[i] = n;
 			}
@@ -255,7 +255,7 @@ namespace ZendeLin
 				}
 				catch (Exception exception)
 				{
-					LogHelper.WriteDebug(LogSubjects.Initial, exception.Message, exception);
+					LogHelper.WriteDebug(LogSubjects.Startup, exception.Message, exception);
 				}
 				this.columns[i] = n;
 			}

@@ -115,7 +115,7 @@ namespace ZendeLin
             CreateDesignView(view);
             break;
           }
-        case AlfaViewType.ObjectViewDetail:
+        case AlfaViewType.ObjectCard:
           {
             AlfaStrArray vals = new AlfaStrArray(viewName, ':');
             string objName = vals[0];
@@ -232,9 +232,9 @@ namespace ZendeLin
           break;
         case AlfaViewType.ObjectView:
           break;
-        case AlfaViewType.Workitem:
+        case AlfaViewType.Workflow:
           break;
-        case AlfaViewType.Everything:
+        case AlfaViewType.None:
           break;
       }
 
@@ -1115,7 +1115,7 @@ namespace ZendeLin
       def.Type = aType;
       def.Name = designView.GetControlUniqueName(aType);
       if (ms.ExpandManager.IsExpand)
-        def.Accessibility = AlfaAccessibility.User;
+        def.Accessibility = AlfaAccessibility.Public;
 
       DesignControlDef dCtrl = null;
       DesignControlDef parent = null;
@@ -2017,7 +2017,7 @@ namespace ZendeLin
       for (int i = 0; i < allChildren.Count; ++i)
       {
         DesignControlDef ctrl = allChildren[i];
-        if (ctrl.ValueType == AlfaValueType.Date || ctrl.ValueType == AlfaValueType.DateEx)
+        if (ctrl.ValueType == AlfaValueType.Date || ctrl.ValueType == AlfaValueType.Date)
         {
           // Date fields are widened to at least 88 px. Controls to the right on the same line are
           // shifted by the same amount so they do not overlap.

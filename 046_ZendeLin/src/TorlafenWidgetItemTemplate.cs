@@ -17,38 +17,38 @@ namespace ZendeLin
     [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
     public class AlfaWidgetItemMappedPropertyTemplate
     {
-        [AlfaDMember("Name", "Name", Group = "", IsEditable = false, IsReadOnly = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
+        [AlfaDMember("Name", "Name", Group = "", IsEditable = false, IsReadOnly = true, EditInExpand = ExpandEditModes.ReadOnly)]  // LOC:PROPGRID
         public string name;         // LOC:PROPGRID
 
-        [AlfaDMember("User Interface Item", "UIItem_DesignTime", Group = "", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse, HasConverter = true)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
+        [AlfaDMember("User Interface Item", "UIItem_DesignTime", Group = "", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly, HasConverter = true)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
         public string uiItem;       // LOC:PROPGRID
 
-        [AlfaDMember("Value", "Value", Group = "", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
+        [AlfaDMember("Value", "Value", Group = "", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly)]  // LOC:PROPGRID
         public string value;      // LOC:PROPGRID
 
         /// <summary>
         /// Shares the "Value" label with the value row; EnableMembers shows only one of the two at
         /// a time, depending on whether the mapping type is Color.
         /// </summary>
-        [AlfaDMember("Value", "Color_DesignTime", Group = "", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]
+        [AlfaDMember("Value", "Color_DesignTime", Group = "", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly)]
         public Color colorValue;
 
-        [AlfaDMember("Type", "Type", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
+        [AlfaDMember("Type", "Type", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly)]  // LOC:PROPGRID
         public AlfaWidgetItemType type;   // LOC:PROPGRID
 
-        [AlfaDMember("Mapping Type", "MappingType", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
+        [AlfaDMember("Mapping Type", "MappingType", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly)]  // LOC:PROPGRID
         public string mappingType; // LOC:PROPGRID
 
-        [AlfaDMember("Briritor Query", "AqlValue_Design", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse, DesignEditorType = AlfaPropGridEditorTypes.PropertyGridEditorViewQuery)]  // LOC:PROPGRID, LOC:PROPGRID_WIN_VIEWQUERY
+        [AlfaDMember("Briritor Query", "AqlValue_Design", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.AqlEdit)]  // LOC:PROPGRID, LOC:PROPGRID_WIN_VIEWQUERY
         public string aql;  // LOC:PROPGRID
 
-        [AlfaDMember("Native Query", "SqlValue_Design", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse, DesignEditorType = AlfaPropGridEditorTypes.PropertyGridEditorNativeQuery)]  // LOC:PROPGRID, LOC:PROPGRID_WIN_NATIVE_SQL
+        [AlfaDMember("Native Query", "SqlValue_Design", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit)]  // LOC:PROPGRID, LOC:PROPGRID_WIN_NATIVE_SQL
         public string sql;  // LOC:PROPGRID
 
-        [AlfaDMember("Class Property", "PropertyName", Group = "", IsEditable = true, HasConverter = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
+        [AlfaDMember("Class Property", "PropertyName", Group = "", IsEditable = true, HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
         public string propName;
 
-        [AlfaDMember("Icon", "Icon_Design", Group = "", ShowInExpand = true, EditInExpand = ExpandEditModes.SaveAndCollapse, IsEditable = false, HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.PropertyGridEditorPictureSelector,
+        [AlfaDMember("Icon", "Icon_Design", Group = "", ShowInExpand = true, EditInExpand = ExpandEditModes.ReadOnly, IsEditable = false, HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.Icon,
             EditorWin = "BellaTra.AlfaPropGridArbitraryIconSelector,BellaTra", Description = "Defines the icon.")]
         public string icon;       // LOC:PROPGRID
     }
@@ -58,7 +58,7 @@ namespace ZendeLin
     [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
     public class AlfaWidgetItemTemplate : AlfaWidgetItemMappedPropertyTemplate
     {
-        [AlfaDMember("Class", "ClassName", Group = "", IsEditable = true, HasConverter = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
+        [AlfaDMember("Class", "ClassName", Group = "", IsEditable = true, HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
         public string className;
     }
 
@@ -123,21 +123,21 @@ namespace ZendeLin
         private void EnableMembers()
         {
             // Each query editor is shown only for its own item Type.
-            this.SetMemberVisible("SqlValue_Design", _item.Type == AlfaWidgetItemType.NativeQuery);
-            this.SetMemberVisible("AqlValue_Design", _item.Type == AlfaWidgetItemType.BriritorQuery);
+            this.SetMemberVisible("SqlValue_Design", _item.Type == AlfaWidgetItemType.SQL);
+            this.SetMemberVisible("AqlValue_Design", _item.Type == AlfaWidgetItemType.AQL);
             bool enabled = _item.Type == AlfaWidgetItemType.ClassProperty && !string.IsNullOrWhiteSpace(_parentClassName);
             SetMemberVisible("PropertyName", enabled);
-            bool isIcon = _item.MappingType == AlfaWidgetItemMappingType.Icon;
+            bool isIcon = _item.MappingType == AlfaWidgetItemMappingType.IconURL;
             // This setting is overridden at the end, where Value ends up shown exactly when the
             // mapping is not Color.
-            this.SetMemberVisible("Value", !isIcon && _item.Type == AlfaWidgetItemType.StaticValue);
+            this.SetMemberVisible("Value", !isIcon && _item.Type == AlfaWidgetItemType.Common);
             bool uiThemeItemsEnabled = _item.Type == AlfaWidgetItemType.ClassProperty
                 && "Indicator".Equals(_parentClassName) && "SemanticValue".Equals(_item.PropertyName)
                 && _uiThemeRelatedMappingTypes.Contains(_item.MappingType);
             // && binds tighter than ||, so the row shows for a non-icon static value or for a
             // Color mapping of Indicator SemanticValue.
-            this.SetMemberVisible("UIItem_DesignTime", !isIcon && _item.Type == AlfaWidgetItemType.StaticValue || uiThemeItemsEnabled);
-            var iconEnabled = isIcon && _item.Type == AlfaWidgetItemType.StaticValue;
+            this.SetMemberVisible("UIItem_DesignTime", !isIcon && _item.Type == AlfaWidgetItemType.Common || uiThemeItemsEnabled);
+            var iconEnabled = isIcon && _item.Type == AlfaWidgetItemType.Common;
             this.SetMemberVisible("Icon_Design", iconEnabled);
             var colorEnabled = _item.MappingType == AlfaWidgetItemMappingType.Color;
             this.SetMemberVisible("Color_DesignTime", colorEnabled);

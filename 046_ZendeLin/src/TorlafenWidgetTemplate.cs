@@ -12,22 +12,22 @@ namespace ZendeLin
     [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
     public class AlfaWidgetTemplate
     {
-        [AlfaDMember("Name", "Name", Group = "", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
+        [AlfaDMember("Name", "Name", Group = "", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly)]  // LOC:PROPGRID
         public string name;             // LOC:PROPGRID
 
         [AlfaDMember("Group", "Group", Group = "", IsEditable = true, HasConverter = true)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
         public string group;            // LOC:PROPGRID
 
-        [AlfaDMember("Caption", "Caption", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
+        [AlfaDMember("Caption", "Caption", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly)]  // LOC:PROPGRID
         public string caption;          // LOC:PROPGRID
 
-        [AlfaDMember("Hint", "Hint", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
+        [AlfaDMember("Hint", "Hint", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly)]  // LOC:PROPGRID
         public string hint;             // LOC:PROPGRID
 
-        [AlfaDMember("Type", "Type", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
+        [AlfaDMember("Type", "Type", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly)]  // LOC:PROPGRID
         public string type;             // LOC:PROPGRID
 
-        [AlfaDMember("Content", "Content", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse, DesignEditorType = AlfaPropGridEditorTypes.PropertyGridEditorMultiLineString)]  // LOC:DESCRIPTION, LOC:PROPGRID
+        [AlfaDMember("Content", "Content", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit)]  // LOC:DESCRIPTION, LOC:PROPGRID
         public string content;          // LOC:PROPGRID
 
         [AlfaDMember("User Interface Group", "UIGroup", Group = "", IsEditable = true, HasConverter = true)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
@@ -39,11 +39,11 @@ namespace ZendeLin
         [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types")]  // LOC:DESCRIPTION, LOC:PROPGRID
         public Visibility visibility;    // LOC:PROPGRID
 
-        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Collapse, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",     // LOC:PROPGRID
+        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",     // LOC:PROPGRID
              Description = "Contains information about the implementation.")]  // LOC:DESCRIPTION
         public int techInfo;            // LOC:PROPGRID
 
-        [AlfaDMember("Is Workbench Card", "IsWorkbenchCard", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID, 
+        [AlfaDMember("Is Workbench Card", "IsWorkbenchCard", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly)]  // LOC:PROPGRID, 
         public bool bIsWorkbenchCard;
     }
 

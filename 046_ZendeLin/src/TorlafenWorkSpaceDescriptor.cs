@@ -13,19 +13,19 @@ namespace ZendeLin
     [AlfaClass("AlfaDesignTemplate")]
 	public class AlfaWorkSpaceTemplate
 	{	
-		[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.QueryEntry, Description = "Enter a technical name for the workspace. This name cannot be changed once it has been defined.")]
+		[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter a technical name for the workspace. This name cannot be changed once it has been defined.")]
 		public string name;
-		[AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.QueryEntry, Description = "Enter a caption for the workspace. This is the default caption that is displayed in the solution interface.")]
+		[AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter a caption for the workspace. This is the default caption that is displayed in the solution interface.")]
 		public string caption;
 		[AlfaDMember("GUID", "Guid", IsReadOnly = true,  Description = "This attribute cannot be edited.")]
 		public string guid;
-        [AlfaDMember("View Sequence", "Entries", EditInExpand = ExpandEditModes.QueryEntry, DesignEditorType = AlfaPropGridEditorTypes.ViewEntriesEditor, Description = "Define the sequence of the page view and configured reports that have been configured for the object view.")]
+        [AlfaDMember("View Sequence", "Entries", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Define the sequence of the page view and configured reports that have been configured for the object view.")]
         public AlfaStrArray views;
-		[AlfaDMember("Icon","Picture",ShowInExpand=false, IsEditable=false,HasPicture=true,EditStyle="DropDown",DesignEditorType=AlfaPropGridEditorTypes.IconEditor, Description="Defines the name of the icon (32x32 or 28x28).")]
+		[AlfaDMember("Icon","Picture",ShowInExpand=false, IsEditable=false,HasPicture=true,EditStyle="DropDown",DesignEditorType=AlfaPropGridEditorTypes.Icon, Description="Defines the name of the icon (32x32 or 28x28).")]
 		public string picture;
-		[AlfaDMember("Tech Info","TechInfo",EditInExpand=ExpandEditModes.QueryEntry, DesignTemplate="ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "For Briritor only. This attribute should not be edited.")]
+		[AlfaDMember("Tech Info","TechInfo",EditInExpand=ExpandEditModes.ReadOnly, DesignTemplate="ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "For Briritor only. This attribute should not be edited.")]
 		public int techInfo;
-        [AlfaDMember("Visible", "Visible", EditInExpand = ExpandEditModes.QueryEntry, Description = "Select True if the workspace should be displayed in the custom view. Select False if the workspace should not be displayed in the custom view.")]
+        [AlfaDMember("Visible", "Visible", EditInExpand = ExpandEditModes.ReadOnly, Description = "Select True if the workspace should be displayed in the custom view. Select False if the workspace should not be displayed in the custom view.")]
         public bool bVisible;
         
         [AlfaDMember("Local Settings", "ViewEntry", DesignTemplate = "ZendeLin.AlfaViewEntryTemplate,ZendeLin", Description = "Contains information about the implementation.")]

@@ -21,19 +21,19 @@ public class AlfaWorkflowCheckDesignTemplate
     /// Both query entries target the runtime Sql member, one through the SQL editor and one as
     /// single-line text.
     /// </summary>
-    [AlfaDMember("Query", "Sql", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.SQLQuery, Description = "Specifies the query to check whether a condition has been fulfilled. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+    [AlfaDMember("Query", "Sql", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, Description = "Specifies the query to check whether a condition has been fulfilled. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
 	public string sql;
-    [AlfaDMember("Query as Text", "Sql", DesignEditorType = AlfaPropGridEditorTypes.SingleLineText, Description = "Specifies the query to check whether a condition has been fulfilled. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+    [AlfaDMember("Query as Text", "Sql", DesignEditorType = AlfaPropGridEditorTypes.None, Description = "Specifies the query to check whether a condition has been fulfilled. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
 	public string sqlAsText;
     /// <summary>
     /// Shown when the check fails; the 600-character limit is stated only in the description, not
     /// enforced here.
     /// </summary>
-    [AlfaDMember("Message", "Message", DesignEditorType=AlfaPropGridEditorTypes.SingleLineText, Description = "Specifies the error message for the condition explaining what is needed to fulfill the condition. A maximum of 600 characters is allowed.")]
+    [AlfaDMember("Message", "Message", DesignEditorType=AlfaPropGridEditorTypes.None, Description = "Specifies the error message for the condition explaining what is needed to fulfill the condition. A maximum of 600 characters is allowed.")]
 	public string message;
     [AlfaDMember("(Name)", "Name", Description = "Specifies the name of the condition. The name may not begin with an empty space nor include the following characters: < > / \\ ? = * |")]
 	public string name;
-    [AlfaDMember("Description", "Comment", Description = "Provides information about the condition.", DesignEditorType=AlfaPropGridEditorTypes.SingleLineText)]
+    [AlfaDMember("Description", "Comment", Description = "Provides information about the condition.", DesignEditorType=AlfaPropGridEditorTypes.None)]
 	public string comment;
 
 	/// <summary>

@@ -842,7 +842,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.PresentationCore, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
             }
         }
 
@@ -1599,7 +1599,7 @@ namespace ZendeLin
                 {
                     // In design light mode, private templates are skipped silently, so a group
                     // command changes only the public ones.
-                    if (aWFTemplate.IsPrivate && IsDesignLightMode)
+                    if (aWFTemplate.IsPrivate() && IsDesignLightMode)
                         continue;
 
                     if (!aWFTemplate.IsActive)
@@ -1637,7 +1637,7 @@ namespace ZendeLin
                 AlfaWorkflowTemplateArray aTemplates = GetTemplates();
                 foreach (AlfaWorkflowTemplate aWFTemplate in aTemplates)
                 {
-                    if (aWFTemplate.IsPrivate && IsDesignLightMode)
+                    if (aWFTemplate.IsPrivate() && IsDesignLightMode)
                         continue;
 
                     // The manager is told the new state by reference first, and only then is the
@@ -1672,7 +1672,7 @@ namespace ZendeLin
                 AlfaWorkflowTemplateArray aTemplates = GetTemplates();
                 foreach (AlfaWorkflowTemplate aWFTemplate in aTemplates)
                 {
-                    if (aWFTemplate.IsPrivate && IsDesignLightMode)
+                    if (aWFTemplate.IsPrivate() && IsDesignLightMode)
                         continue;
 
                     // Same order as for plan: manager first, then the in-memory state, then the
@@ -1870,7 +1870,7 @@ namespace ZendeLin
             // its workspace matches the license. Other nodes are always allowed.
             if (IsDesignLightMode)
                 return (!(SelectedNode.Tag is AlfaWorkflowTemplate)
-                        || (!(SelectedNode.Tag as AlfaWorkflowTemplate).IsPrivate
+                        || (!(SelectedNode.Tag as AlfaWorkflowTemplate).IsPrivate()
                             && ms.LicenseManager.IsMatchWorkspaces_Design(SelectedNode.Tag as QuanoLix.IIxviDexInfo)));
             return true;
         }

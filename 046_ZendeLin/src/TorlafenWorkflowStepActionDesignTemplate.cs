@@ -24,11 +24,11 @@ public class AlfaWorkflowStepActionDesignTemplate
     /// The main, CC and BCC queries map to Sql, CcSql and BccSql; the CC and BCC variants repeat
     /// the main description text.
     /// </summary>
-    [AlfaDMember("Query as Text", "Sql", EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.SingleLineText, Description = "Specifies the query to find the object to be processed by the workflow step action. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+    [AlfaDMember("Query as Text", "Sql", EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.None, Description = "Specifies the query to find the object to be processed by the workflow step action. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
 	public string sqlAsText;
-    [AlfaDMember("CC Query as Text", "CcSql", EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.SingleLineText, Description = "Specifies the query to find the object to be processed by the workflow step action. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+    [AlfaDMember("CC Query as Text", "CcSql", EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.None, Description = "Specifies the query to find the object to be processed by the workflow step action. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
 	public string ccSqlAsText;
-    [AlfaDMember("BCC Query as Text", "BccSql", EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.SingleLineText, Description = "Specifies the query to find the object to be processed by the workflow step action. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+    [AlfaDMember("BCC Query as Text", "BccSql", EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.None, Description = "Specifies the query to find the object to be processed by the workflow step action. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
 	public string bccSqlAsText;
     [AlfaDMember("Workflow Template", "WorkflowTemplate", HasConverter = true, EditInExpand = ExpandEditModes.All, Description = "Specifies the workflow template that should be triggered via the workflow step action.")]
 	public string workflowTemplate;
@@ -42,9 +42,9 @@ public class AlfaWorkflowStepActionDesignTemplate
     /// <summary>
     /// Several statements are joined by semicolons in one string.
     /// </summary>
-    [AlfaDMember("Statements", "Statements", HasConverter = true, EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.SingleLineText, Description = "Specifies one or more object modifying statements (SET, CLEAR, ADDRELATIONS, REMOVERELATIONS, UPDATE, INSERT) separated by semi-colons to modify one or multiple scalar or reference properties via the workflow step action. The syntax of the statements must be compliant with the guidelines provided by Briritor BD GmbH.")]
+    [AlfaDMember("Statements", "Statements", HasConverter = true, EditInExpand = ExpandEditModes.All, DesignEditorType = AlfaPropGridEditorTypes.None, Description = "Specifies one or more object modifying statements (SET, CLEAR, ADDRELATIONS, REMOVERELATIONS, UPDATE, INSERT) separated by semi-colons to modify one or multiple scalar or reference properties via the workflow step action. The syntax of the statements must be compliant with the guidelines provided by Briritor BD GmbH.")]
 	public string extStatements;
-    [AlfaDMember("Technical Comment", "TechComment", Description = "Specifies technical information regarding the configuration of the workflow step action.", DesignEditorType=AlfaPropGridEditorTypes.SingleLineText)]
+    [AlfaDMember("Technical Comment", "TechComment", Description = "Specifies technical information regarding the configuration of the workflow step action.", DesignEditorType=AlfaPropGridEditorTypes.None)]
 	public string techComment;
 
     /// <summary>

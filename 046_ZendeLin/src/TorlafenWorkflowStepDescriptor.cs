@@ -144,7 +144,7 @@ namespace ZendeLin
                     {
                         if (propGroups.Find(p => p.Name == parts[i]) == null)
                         {
-                            throw new AlfaException(string.Format(Tr.Translate(AlfaError.PropertyGroupNotFoundError), parts[i]));
+                            throw new AlfaException(string.Format(Tr.Translate(AlfaError.MM_INVALID_PROPERTY_GROUP), parts[i]));
                         }
                     }
                     // Duplicates are removed only after every part has been checked. The member

@@ -34,9 +34,9 @@ public class AlfaWorkflowStepDesignTemplate
 	public string name;
     [AlfaDMember("Caption", "CaptionRealValue", Description = "Enter a caption for the workflow step to be displayed in the solution interface. The caption may not have more than 64 characters.")]
 	public string caption;
-    [AlfaDMember("Description", "Comment", Description = "Specifies a description of the workflow step that is displayed in the solution interface. A maximum of 600 characters is allowed.", DesignEditorType = AlfaPropGridEditorTypes.SingleLineText)]
+    [AlfaDMember("Description", "Comment", Description = "Specifies a description of the workflow step that is displayed in the solution interface. A maximum of 600 characters is allowed.", DesignEditorType = AlfaPropGridEditorTypes.None)]
 	public string comment;
-    [AlfaDMember("Technical Comment", "TechComment", Description = "Specifies technical information regarding the configuration of the workflow step.", DesignEditorType = AlfaPropGridEditorTypes.SingleLineText)]
+    [AlfaDMember("Technical Comment", "TechComment", Description = "Specifies technical information regarding the configuration of the workflow step.", DesignEditorType = AlfaPropGridEditorTypes.None)]
 	public string techComment;
     [AlfaDMember("Confirmation Type", "ConfirmationType", Group = CONFIRM, Description = "Specifies the set of users that must confirm the workflow step in order for it to be completed.")]
 	public AlfaWorkflowStepTemplate.ConfirmTypes confirmationType;
@@ -50,7 +50,7 @@ public class AlfaWorkflowStepDesignTemplate
     /// Expanded per member and described by a separate template named as a type and assembly
     /// string, so renaming that template breaks this link without a compile error.
     /// </summary>
-    [AlfaDMember("Visualization", "Visualization", EditInExpand = ExpandEditModes.Member, DesignTemplate = "ZendeLin.WorkflowVisualizationInfoTemplate,ZendeLin", Description = "Specifies the button definitions for the workflow step.")]
+    [AlfaDMember("Visualization", "Visualization", EditInExpand = ExpandEditModes.ReadOnly, DesignTemplate = "ZendeLin.WorkflowVisualizationInfoTemplate,ZendeLin", Description = "Specifies the button definitions for the workflow step.")]
 	public WorkflowVisualizationInfo visual;
     /// <summary>
     /// HasConverter marks the four email template names as values offered through a converter
@@ -70,21 +70,21 @@ public class AlfaWorkflowStepDesignTemplate
     /// This entry and the next both target TypeQuery, one as plain text and one through the SQL
     /// editor, so both edit the same runtime value.
     /// </summary>
-    [AlfaDMember("View Query as Text", "TypeQuery", Group = TYPE, DesignEditorType = AlfaPropGridEditorTypes.SingleLineText, Description = "Specify a query as text to return a workflow step type and view name (for instance Wizard:{wizard name}). This is only relevant for workflow steps of type Dynamic.“")]
+    [AlfaDMember("View Query as Text", "TypeQuery", Group = TYPE, DesignEditorType = AlfaPropGridEditorTypes.None, Description = "Specify a query as text to return a workflow step type and view name (for instance Wizard:{wizard name}). This is only relevant for workflow steps of type Dynamic.“")]
 	public string typeQueryAsText;
-    [AlfaDMember("View Query", "TypeQuery", IsEditable=true, Group = TYPE, DesignEditorType = AlfaPropGridEditorTypes.SQLQuery, Description = "Specify a query to return a workflow step type and view name (for instance Wizard:{wizard name}). This is only relevant for workflow steps of type Dynamic.“")]
+    [AlfaDMember("View Query", "TypeQuery", IsEditable=true, Group = TYPE, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, Description = "Specify a query to return a workflow step type and view name (for instance Wizard:{wizard name}). This is only relevant for workflow steps of type Dynamic.“")]
 	public string typeQuery;
     /// <summary>
     /// The three base-object entries are alternative ways to set the target object. The first two
     /// target separate design members, while the text entry targets BaseObjectQuery.
     /// </summary>
-    [AlfaDMember("Base Object via Briritor Query", "BaseObjectAlfaSql_Design", IsEditable = true, Group = TYPE, DesignEditorType = AlfaPropGridEditorTypes.AlfaSQLQuery, Description = "Specifies the query to change the target object for the workflow step. The object class in the query must have an ID property. The query must be entered for each workflow step for which it is relevant. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+    [AlfaDMember("Base Object via Briritor Query", "BaseObjectAlfaSql_Design", IsEditable = true, Group = TYPE, DesignEditorType = AlfaPropGridEditorTypes.AqlEdit, Description = "Specifies the query to change the target object for the workflow step. The object class in the query must have an ID property. The query must be entered for each workflow step for which it is relevant. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
     public string baseObjectAlfaQuery;
 
-    [AlfaDMember("Base Object via Native Query", "BaseObjectNativeSql_Design", IsEditable = true, Group = TYPE, DesignEditorType = AlfaPropGridEditorTypes.SQLQuery, Description = "Specifies the query to change the target object for the workflow step. The object class in the query must have an ID property. The query must be entered for each workflow step for which it is relevant. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+    [AlfaDMember("Base Object via Native Query", "BaseObjectNativeSql_Design", IsEditable = true, Group = TYPE, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, Description = "Specifies the query to change the target object for the workflow step. The object class in the query must have an ID property. The query must be entered for each workflow step for which it is relevant. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
     public string baseObjectNativeQuery;
 
-    [AlfaDMember("Base Object via Query as Text", "BaseObjectQuery", Group = TYPE, DesignEditorType = AlfaPropGridEditorTypes.SingleLineText, Description = "Specifies the query to change the target object for the workflow step. The object class in the query must have an ID property. The query must be entered for each workflow step for which it is relevant. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+    [AlfaDMember("Base Object via Query as Text", "BaseObjectQuery", Group = TYPE, DesignEditorType = AlfaPropGridEditorTypes.None, Description = "Specifies the query to change the target object for the workflow step. The object class in the query must have an ID property. The query must be entered for each workflow step for which it is relevant. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
     public string baseObjectQueryAsText;
 
     [AlfaDMember("View", "View", HasConverter = true, Group = TYPE, Description = "Depending on the specification of the Type attribute, specifies the view/editor/wizard/report that will be displayed so that users can perform the workflow step.")]
@@ -100,7 +100,7 @@ public class AlfaWorkflowStepDesignTemplate
     /// <summary>
     /// Not editable inline; the list of step names is changed only through the string-array editor.
     /// </summary>
-    [AlfaDMember("Next Steps", "NextStepNames", Group = STEPS, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.StrArrayEditor, Description = "Specifies all potential workflow steps that may follow the workflow step.")]
+    [AlfaDMember("Next Steps", "NextStepNames", Group = STEPS, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "Specifies all potential workflow steps that may follow the workflow step.")]
 	public AlfaStrArray nextStepNames;
     [AlfaDMember("Refuse Step", "RefuseStepName", HasConverter = true, Group = STEPS, Description = "Specifies the workflow step that is to be started if the workflow step is refused by the user.")]
 	public string refuseStep;
@@ -124,17 +124,17 @@ public class AlfaWorkflowStepDesignTemplate
 	public bool bResponsibleUser;
     [AlfaDMember("Has Exclusive Edit Permissions", "HasExclusiveEditRights", Group = RESP, Description = "Specifies whether the user has exclusive access permissions to the object targeted by the workflow step.")]
 	public bool bHasExclusiveEditRights;
-    [AlfaDMember("Responsibles by Roles", "RoleTypes", IsEditable=false, Group = RESP, DesignEditorType = AlfaPropGridEditorTypes.StrArrayEditor, Description = "Specifies one or more role types to identify the users associated with an object targeted by the workflow step as the users responsible for performing the workflow step.")]
+    [AlfaDMember("Responsibles by Roles", "RoleTypes", IsEditable=false, Group = RESP, DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "Specifies one or more role types to identify the users associated with an object targeted by the workflow step as the users responsible for performing the workflow step.")]
 	public AlfaStrArray roleTypes;
-    [AlfaDMember("Responsibles by User Groups", "UserGroups", IsEditable=false, Group = RESP, DesignEditorType = AlfaPropGridEditorTypes.StrArrayEditor, Description = "Specifies one or more user groups to identify the users associated with an object targeted by the workflow step as the users responsible for performing the workflow step.")]
+    [AlfaDMember("Responsibles by User Groups", "UserGroups", IsEditable=false, Group = RESP, DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Description = "Specifies one or more user groups to identify the users associated with an object targeted by the workflow step as the users responsible for performing the workflow step.")]
 	public AlfaStrArray userGroups;
     /// <summary>
     /// Like the view query, this entry and the next both edit PersonSql, once with the SQL editor
     /// and once as plain text.
     /// </summary>
-    [AlfaDMember("Responsibles by Query", "PersonSql", IsEditable=true, Group=RESP, DesignEditorType = AlfaPropGridEditorTypes.SQLQuery, Description = "Specifies the query to find the user(s) to perform the workflow step. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+    [AlfaDMember("Responsibles by Query", "PersonSql", IsEditable=true, Group=RESP, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit, Description = "Specifies the query to find the user(s) to perform the workflow step. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
 	public string sql;
-    [AlfaDMember("Responsibles by Query as Text", "PersonSql", Group = RESP, DesignEditorType = AlfaPropGridEditorTypes.SingleLineText, Description = "Specifies the query to find the user(s) to perform the workflow step. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+    [AlfaDMember("Responsibles by Query as Text", "PersonSql", Group = RESP, DesignEditorType = AlfaPropGridEditorTypes.None, Description = "Specifies the query to find the user(s) to perform the workflow step. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
 	public string sqlAsText;
     [AlfaDMember("Synchronize Triggered Workflows ", "SubworkflowSynchType", IsEditable=false, Group = SUBWORKFLOWS, EditInExpand = ExpandEditModes.All, Description = "Specify the conditions that must be fulfilled before a subsequent workflow step can begin when multiple sub-workflows are triggered.")]
 	public AlfaWorkflowStepTemplate.SubworkflowSynchTypes subWFSynchType;
@@ -170,26 +170,26 @@ public class AlfaWorkflowStepDesignTemplate
     /// by TorlafenWorkflowStepActionDesignTemplate, and the order of elements is the order in which
     /// they run.
     /// </summary>
-    [AlfaDMember("On Enter Actions", "ActionsOnEnter", Group=ACTIONS, IsEditable=false, DesignEditorType = AlfaPropGridEditorTypes.ArrayEditor, Description = "Specifies the sequence of actions to be executed on entering the step.")]
+    [AlfaDMember("On Enter Actions", "ActionsOnEnter", Group=ACTIONS, IsEditable=false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence of actions to be executed on entering the step.")]
 	public AlfaWorkflowStepActionArray actions1;
-    [AlfaDMember("On Exit Actions", "ActionsOnExit", Group = ACTIONS, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.ArrayEditor, Description = "Specifies the sequence of actions to be executed on exiting the step.")]
+    [AlfaDMember("On Exit Actions", "ActionsOnExit", Group = ACTIONS, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence of actions to be executed on exiting the step.")]
 	public AlfaWorkflowStepActionArray actions2;
-    [AlfaDMember("On Refuse Actions", "ActionsOnRefuse", Group = ACTIONS, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.ArrayEditor, Description = "Specifies the sequence of actions to be executed on refusing the step.")]
+    [AlfaDMember("On Refuse Actions", "ActionsOnRefuse", Group = ACTIONS, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence of actions to be executed on refusing the step.")]
 	public AlfaWorkflowStepActionArray actions3;
-    [AlfaDMember("On Expire Actions", "ActionsOnExpire", Group = ACTIONS, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.ArrayEditor, Description = "Specifies the sequence of actions to be executed on expiring the step.")]
+    [AlfaDMember("On Expire Actions", "ActionsOnExpire", Group = ACTIONS, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence of actions to be executed on expiring the step.")]
 	public AlfaWorkflowStepActionArray actions4;
     /// <summary>
     /// Elements are described by TorlafenWorkflowCheckDesignTemplate; pre-conditions gate entry to
     /// the step and post-conditions gate its completion.
     /// </summary>
-    [AlfaDMember("Pre-Conditions", "PreConditions", Group = CHECKS, IsEditable=false, DesignEditorType = AlfaPropGridEditorTypes.ArrayEditor, Description = "Specifies the sequence that the pre-conditions defined for workflow step should be executed.")]
+    [AlfaDMember("Pre-Conditions", "PreConditions", Group = CHECKS, IsEditable=false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence that the pre-conditions defined for workflow step should be executed.")]
 	public AlfaWorkflowCheckArray checks1;
-    [AlfaDMember("Post-Conditions", "PostConditions", Group = CHECKS, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.ArrayEditor, Description = "Specifies the sequence that the post-conditions defined for workflow step should be executed.")]
+    [AlfaDMember("Post-Conditions", "PostConditions", Group = CHECKS, IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Description = "Specifies the sequence that the post-conditions defined for workflow step should be executed.")]
 	public AlfaWorkflowCheckArray checks2;
 
     /// <summary>
     /// Empty description, so the grid shows no help text for this preview entry.
     /// </summary>
-    [AlfaDMember("Preview Property Group", "PreviewPropertyGroup", EditInExpand = ExpandEditModes.Group, DesignEditorType = AlfaPropGridEditorTypes.GroupPreview, Description = "")]
+    [AlfaDMember("Preview Property Group", "PreviewPropertyGroup", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.None, Description = "")]
 	public AlfaStrArray group;
 }

@@ -12,11 +12,11 @@ namespace ZendeLin
 		/// <summary>
 		/// Leaving this empty suppresses the acknowledgement screen.
 		/// </summary>
-		[AlfaDMember("URL", "Url", EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT,
+		[AlfaDMember("URL", "Url", EditInExpand = ExpandEditModes.None,
 			Description = "URL to the HTML source for the usage terms acknowledgement screen. The screen will not be shown if this field is empty.")]
 		public string url;
 
-		[AlfaDMember("Button Text", "ButtonText", EditInExpand = ExpandEditModes.DONT_ALLOW_EDIT)]
+		[AlfaDMember("Button Text", "ButtonText", EditInExpand = ExpandEditModes.None)]
 		public string btnText;
 
 	}

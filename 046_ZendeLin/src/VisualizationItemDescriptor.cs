@@ -11,7 +11,7 @@ namespace ZendeLin
 	{
     [AlfaDMemberAttribute("(Name)", "Name")]
     public string name;
-    [AlfaDMemberAttribute("Description", "Description", EditInExpand=ExpandEditModes.AllValues, DesignEditorType=AlfaPropGridEditorTypes.TextArea, Description = "")]
+    [AlfaDMemberAttribute("Description", "Description", EditInExpand=ExpandEditModes.ReadOnly, DesignEditorType=AlfaPropGridEditorTypes.TextEdit, Description = "")]
     public string descr;
     [AlfaDMemberAttribute("Group", "Group")]
 		public string group;
@@ -19,9 +19,9 @@ namespace ZendeLin
     public VisualizationItem.Types type;
     [AlfaDMemberAttribute("Sub-Type", "SubType")]
     public VisualizationItem.SubTypes subType;
-    [AlfaDMemberAttribute("HTML Content", "Content", EditInExpand=ExpandEditModes.AllValues, DesignEditorType = AlfaPropGridEditorTypes.TextArea, Description = "")]
+    [AlfaDMemberAttribute("HTML Content", "Content", EditInExpand=ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, Description = "")]
     public string content;
-    [AlfaDMemberAttribute("Tech Info", "TechInfo", EditInExpand=ExpandEditModes.AllValues, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin"
+    [AlfaDMemberAttribute("Tech Info", "TechInfo", EditInExpand=ExpandEditModes.ReadOnly, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin"
     , Description = "For Briritor only. This information should not be edited.")]
     public int techInfo;
     [AlfaDMemberAttribute("Accessibility", "Accessibility", Description = "Select one of the predefined types.")]

@@ -796,7 +796,7 @@ namespace ZendeLin
                                 // For the Xls format the value is the translation. Entries with
                                 // the CUSTOMERINVISIBLE accessibility use the customer translation
                                 // instead.
-                                if (voc_el.Accessibility == QuanoLix.AlfaAccessibility.CUSTOMERINVISIBLE)
+                                if (voc_el.Accessibility == QuanoLix.AlfaAccessibility.Private)
                                 {
                                     translated = voc_el.CustomerTranslation;
                                     if (string.IsNullOrEmpty(translated))

@@ -317,7 +317,7 @@ namespace ZendeLin
             //     - la accesibilidad 'ProductOnly' no está permitida
             //     - públicos || privados
 
-            if (newAcs == AlfaAccessibility.ProductOnly)
+            if (newAcs == AlfaAccessibility.Private)
             {
                 throw new Exception(Tr.Translate("Accessibility conflict") + ": " + Tr.Translate("A wizard can only be public or private."));
             }
@@ -715,7 +715,7 @@ namespace ZendeLin
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Test, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
                     }
 
                     return step;

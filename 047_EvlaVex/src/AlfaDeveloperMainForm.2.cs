@@ -53,7 +53,7 @@ namespace EvlaVex
                 AlfaRunTimeEnv.ModelSource = modelSrc;
                 // DeveloperMode.None maps to Studio; every other mode maps to Expand.
                 // OpenModelSource uses the same mapping.
-                modelSrc.AlfaProduct = devMode == DeveloperMode.None ? AlfaProducts.Studio : AlfaProducts.Expand;
+                modelSrc.AlfaProduct = devMode == DeveloperMode.None ? AlfaProducts.Developer : AlfaProducts.ExpandWindows;
                 // GetService returns null when the accessor is not registered, so this line then
                 // throws.
                 modelSrc.ServiceProvider.GetService<IAdministrativeModelSourceAccessor>().AdministrativeModelSource = modelSrc;
@@ -345,7 +345,7 @@ namespace EvlaVex
 				}
 				catch(Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.GUICaught, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 				}
 			}
 
@@ -357,7 +357,7 @@ namespace EvlaVex
 				}
 				catch(Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.GUICaught, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 				}
 			}
 
@@ -369,7 +369,7 @@ namespace EvlaVex
 				}
 				catch(Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.GUICaught, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 				}
 			}
 
@@ -381,7 +381,7 @@ namespace EvlaVex
 				}
 				catch(Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.GUICaught, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 				}
 			}
 
@@ -393,7 +393,7 @@ namespace EvlaVex
 				}
 				catch(Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.GUICaught, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 				}
 			}
 
@@ -405,7 +405,7 @@ namespace EvlaVex
 				}
 				catch(Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.GUICaught, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 				}
 			}
 
@@ -417,7 +417,7 @@ namespace EvlaVex
 				}
 				catch(Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.GUICaught, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 				}
 			}
 
@@ -429,7 +429,7 @@ namespace EvlaVex
 				}
 				catch(Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.GUICaught, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 				}
 			}
 
@@ -441,7 +441,7 @@ namespace EvlaVex
 				}
 				catch(Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.GUICaught, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 				}
 			}
 
@@ -453,7 +453,7 @@ namespace EvlaVex
 				}
 				catch(Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.GUICaught, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 				}
 			}
 
@@ -465,7 +465,7 @@ namespace EvlaVex
 				}
 				catch(Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.GUICaught, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 				}
 			}
 
@@ -495,7 +495,7 @@ namespace EvlaVex
 
             AlfaRunTimeEnv.InitAssemblyManager();
 
-			MS.AlfaProduct = (devMode == DeveloperMode.None) ? AlfaProducts.Studio : AlfaProducts.Expand;
+			MS.AlfaProduct = (devMode == DeveloperMode.None) ? AlfaProducts.Developer : AlfaProducts.ExpandWindows;
 			MS.ServiceProvider = serviceProvider;
 
 			try
@@ -633,7 +633,7 @@ namespace EvlaVex
 			}
 			catch(Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.GUICaught, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 			}
 			SetDBInfoStatus();
 
@@ -692,36 +692,36 @@ namespace EvlaVex
 
 				MS.Start(adminLoginInfo, true, true, false);
 
-				LogHelper.WriteInfo(LogSubjects.GUIInfo, Tr.Translate("---------------  Forgot Password Action Started."));
+				LogHelper.WriteInfo(LogSubjects.Presentation, Tr.Translate("---------------  Forgot Password Action Started."));
 
 				AlfaUser user = MS.UserManager.ReadUser(loginInfo.Username);
 				if(user == null) 
 				{
 					string err = Tr.Translate("The user name you entered is not valid");
-					LogHelper.WriteError(LogSubjects.GUIInfo, err);
+					LogHelper.WriteError(LogSubjects.Presentation, err);
 					throw new Exception(err);
 				}
 				else if(MS.Alias.ServerOptions.MaxFailedLogins > 0 && user.FailedLoginCount >= MS.Alias.ServerOptions.MaxFailedLogins) 
 				{
 					string err = Tr.Translate("The user account has been locked. Please contact your system administrator.");
-					LogHelper.WriteError(LogSubjects.GUIInfo, err);
+					LogHelper.WriteError(LogSubjects.Presentation, err);
 					throw new Exception(err);
 				}
 
 				MS.UserManager.CreateActivationMail(user.Reference);
-				LogHelper.WriteInfo(LogSubjects.GUIInfo, Tr.Translate("---------------  Forgot Password Action Finished."));
+				LogHelper.WriteInfo(LogSubjects.Presentation, Tr.Translate("---------------  Forgot Password Action Finished."));
 				return true;
 			}
 			catch(Exception exp)
 			{
 				Cursor.Current = Cursors.Default;
 
-				LogHelper.WriteDebug(LogSubjects.GUIInfo, exp.Message);
+				LogHelper.WriteDebug(LogSubjects.Presentation, exp.Message);
 
 				base.Text = caption;
 
 				MS.Clear();
-				LogHelper.WriteInfo(LogSubjects.GUIInfo, Tr.Translate("---------------  Forgot Password Action Finished."));
+				LogHelper.WriteInfo(LogSubjects.Presentation, Tr.Translate("---------------  Forgot Password Action Finished."));
 				return false;
 			}
 		}

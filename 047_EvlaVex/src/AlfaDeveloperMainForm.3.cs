@@ -34,7 +34,7 @@ namespace EvlaVex
                     // A failure here is only logged, and the restore goes on with the current
                     // connection.
                     try { MS.DB.UseAsAdmin(); }
-                    catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.DB, ex.Message, ex); }  // необходимо использовать родительскую модель пользователем с правами администратора 
+                    catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex); }  // необходимо использовать родительскую модель пользователем с правами администратора 
                     AlfaLoginInfo  lainfo = null;
                     // Built before the dialog because it is needed to reopen the model after a
                     // restart. An enterprise developer with a logged-in user reopens under that
@@ -95,7 +95,7 @@ namespace EvlaVex
 
                     
                     AlfaModelSource ams = new AlfaModelSource(true);
-                    ams.AlfaProduct         = devMode == DeveloperMode.BasicDeveloper ? AlfaProducts.BasicDeveloper : AlfaProducts.EnterpriseDeveloper;
+                    ams.AlfaProduct         = devMode == DeveloperMode.BasicDeveloper ? AlfaProducts.Developer : AlfaProducts.Developer;
                     // Compatibility, version and lock checks are switched off for this temporary
                     // source and its database, so opening does not stop on them.
                     ams.CheckDbCompatibility = false;
@@ -215,7 +215,7 @@ namespace EvlaVex
             // the XML goes into it, and the database object's ModelSource is switched to it for
             // the check.
             AlfaModelSource ms = new AlfaModelSource(true);
-            ms.AlfaProduct = devMode == DeveloperMode.BasicDeveloper ? AlfaProducts.BasicDeveloper : AlfaProducts.EnterpriseDeveloper;
+            ms.AlfaProduct = devMode == DeveloperMode.BasicDeveloper ? AlfaProducts.Developer : AlfaProducts.Developer;
             ms.DB = MS.DB;
             ms.DB.ModelSource = ms;
             AlfaMetaModel mm = new AlfaMetaModel(ms);

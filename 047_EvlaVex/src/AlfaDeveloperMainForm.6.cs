@@ -104,7 +104,7 @@ namespace EvlaVex
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.GUI, ex.Message, ex, false);
+                            LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex, false);
                         }
                     }
 
@@ -437,8 +437,8 @@ namespace EvlaVex
                 // Both non-presentation branches yield the DevelopMetaModel product. Only
                 // DevelopPresentationModel selects the web application product.
                 modelSource.AlfaProduct = (AlfaCore.Design.DeveloperMode.DevelopPresentationModel == devMode) ? AlfaCore.AlfaProducts.EvlaVex_WebApplication :
-                    AlfaCore.Design.DeveloperMode.DevelopMetaModel == devMode ? AlfaCore.AlfaProducts.EvlaVex_DevelopMetaModel :
-                    AlfaCore.AlfaProducts.EvlaVex_DevelopMetaModel;
+                    AlfaCore.Design.DeveloperMode.DevelopMetaModel == devMode ? AlfaCore.AlfaProducts.Developer :
+                    AlfaCore.AlfaProducts.Developer;
 
                 AlfaMetaModel mmul = new AlfaMetaModel(modelSource);
                 mmul.ReadXml(fileDlg.FileName);
@@ -658,8 +658,8 @@ namespace EvlaVex
                 // read the file
                 AlfaModelSource modelSource = new AlfaModelSource(true);
                 modelSource.AlfaProduct = (AlfaCore.Design.DeveloperMode.DevelopPresentationModel == devMode) ? AlfaCore.AlfaProducts.EvlaVex_WebApplication :
-                  AlfaCore.Design.DeveloperMode.DevelopMetaModel == devMode ? AlfaCore.AlfaProducts.EvlaVex_DevelopMetaModel :
-                  AlfaCore.AlfaProducts.EvlaVex_DevelopMetaModel;
+                  AlfaCore.Design.DeveloperMode.DevelopMetaModel == devMode ? AlfaCore.AlfaProducts.Developer :
+                  AlfaCore.AlfaProducts.Developer;
 
                 // read the XML
                 FileInfo fileInfo = new FileInfo(fileDlg.FileName);

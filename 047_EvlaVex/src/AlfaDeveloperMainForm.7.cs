@@ -344,7 +344,7 @@ namespace EvlaVex
         // The return value only chooses between the "finished" and "finished, no results"
         // messages.
         if (trManager.ClearInstanceAutomatedTranslations())
-          BellaTra.AlfaGui.ShowInfo(AlfaCore.Tr.Translate(AlfaInfo.OPERATIONFINISHED.GetDescription()));
+          BellaTra.AlfaGui.ShowInfo(AlfaCore.Tr.Translate(AlfaInfo.OPERATION_FINISHED.GetDescription()));
         else
           BellaTra.AlfaGui.ShowInfo(AlfaCore.Tr.Translate(AlfaInfo.OPERATIONFINISHEDNORESULTS.GetDescription()));
       }

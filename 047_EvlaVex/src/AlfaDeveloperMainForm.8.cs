@@ -80,18 +80,18 @@ namespace EvlaVex
             {
                 AlfaDataSet ds = new AlfaDataSet();
                 ds.ModelSource = MS;
-                ds.AddColumn("Presentation Object Name", AlfaValueType.AVT_STRING, true);
-                ds.AddColumn("Parent View Name", AlfaValueType.AVT_STRING, true);
-                ds.AddColumn("Button Name", AlfaValueType.AVT_STRING, false);
-                ds.AddColumn("Button Caption", AlfaValueType.AVT_STRING, false);
-                ds.AddColumn("Button Hint", AlfaValueType.AVT_STRING, false);
-                ds.AddColumn("Button Confirmation Message", AlfaValueType.AVT_STRING, false);
-                ds.AddColumn("Button Operation Caption", AlfaValueType.AVT_STRING, false);
-                ds.AddColumn("Sub-Button Name", AlfaValueType.AVT_STRING, false);
-                ds.AddColumn("Sub-Button Caption", AlfaValueType.AVT_STRING, false);
-                ds.AddColumn("Sub-Button Hint", AlfaValueType.AVT_STRING, false);
-                ds.AddColumn("Sub-Button Confirmation Message", AlfaValueType.AVT_STRING, false);
-                ds.AddColumn("Sub-Button Operation Caption", AlfaValueType.AVT_STRING, false);
+                ds.AddColumn("Presentation Object Name", AlfaValueType.String, true);
+                ds.AddColumn("Parent View Name", AlfaValueType.String, true);
+                ds.AddColumn("Button Name", AlfaValueType.String, false);
+                ds.AddColumn("Button Caption", AlfaValueType.String, false);
+                ds.AddColumn("Button Hint", AlfaValueType.String, false);
+                ds.AddColumn("Button Confirmation Message", AlfaValueType.String, false);
+                ds.AddColumn("Button Operation Caption", AlfaValueType.String, false);
+                ds.AddColumn("Sub-Button Name", AlfaValueType.String, false);
+                ds.AddColumn("Sub-Button Caption", AlfaValueType.String, false);
+                ds.AddColumn("Sub-Button Hint", AlfaValueType.String, false);
+                ds.AddColumn("Sub-Button Confirmation Message", AlfaValueType.String, false);
+                ds.AddColumn("Sub-Button Operation Caption", AlfaValueType.String, false);
                 for (int p = 0; p < MS.ViewManager.Presentations.Count; p++)
                 {
                     AlfaPresentationDef presentation = MS.ViewManager.Presentations[p];
@@ -316,7 +316,7 @@ namespace EvlaVex
             try
             {
                 AlfaModelSource ms = new AlfaModelSource(false);
-                ms.AlfaProduct = (devMode == DeveloperMode.Mode_AlfaDeveloper) ? AlfaProducts.AP_ALFADEVELOPER : AlfaProducts.AP_ALFAMETA;
+                ms.AlfaProduct = (devMode == DeveloperMode.Mode_AlfaDeveloper) ? AlfaProducts.Developer : AlfaProducts.Developer;
                 ms.Alias = AlfaRunTimeEnv.ModelSource.Alias;
                 AlfaServerBridge threadClient = new AlfaServerBridge(ms);
                 threadClient.Connect(ms.Alias, false);
@@ -331,7 +331,7 @@ namespace EvlaVex
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.LS_USER_ERROR, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
             }
         }
 
@@ -381,7 +381,7 @@ namespace EvlaVex
                 db.DeleteTableIfExists(extTableName);
 
                 string sql = "CREATE TABLE " + extTableName + "(\r\n" +
-                    "ID_USER " + db.GetColumnTypeSqlName(AlfaDbColumnType.DBCT_STRING, 128, true) + "\r\n";
+                    "ID_USER " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 128, true) + "\r\n";
                 sql += ")";
                 db.ExecuteSql(sql);
 
@@ -411,11 +411,11 @@ namespace EvlaVex
                 db.DeleteTableIfExists(extTableName);
 
                 sql = "CREATE TABLE " + extTableName + "(\r\n" +
-                    "ID_USER " + db.GetColumnTypeSqlName(AlfaDbColumnType.DBCT_STRING, 128, true) + ", \r\n" +
-                    "NAME " + db.GetColumnTypeSqlName(AlfaDbColumnType.DBCT_STRING, 256, true) + ", \r\n" +
-                    "FIRSTNAME " + db.GetColumnTypeSqlName(AlfaDbColumnType.DBCT_STRING, 256, true) + ", \r\n" +
-                    "EMAIL " + db.GetColumnTypeSqlName(AlfaDbColumnType.DBCT_STRING, 128, true) + ", \r\n" +
-                    "LOCATION " + db.GetColumnTypeSqlName(AlfaDbColumnType.DBCT_STRING, 128, true);
+                    "ID_USER " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 128, true) + ", \r\n" +
+                    "NAME " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 256, true) + ", \r\n" +
+                    "FIRSTNAME " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 256, true) + ", \r\n" +
+                    "EMAIL " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 128, true) + ", \r\n" +
+                    "LOCATION " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 128, true);
                 sql += ")";
                 db.ExecuteSql(sql);
 
@@ -483,10 +483,10 @@ namespace EvlaVex
                 db.DeleteTableIfExists(extTableName);
 
                 string sql = "CREATE TABLE " + extTableName + "(\r\n" +
-                    "RECID " + db.GetColumnTypeSqlName(AlfaDbColumnType.DBCT_INT, 0, true) + ", \r\n" +
-                    "TIME " + db.GetColumnTypeSqlName(AlfaDbColumnType.DBCT_TIMESTAMP, 0, true) + ", \r\n" +
-                    "JOBSTATUS " + db.GetColumnTypeSqlName(AlfaDbColumnType.DBCT_STRING, 64, true) + ", \r\n" +
-                    "MESSAGE " + db.GetColumnTypeSqlName(AlfaDbColumnType.DBCT_STRING, 1902, true);
+                    "RECID " + db.GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true) + ", \r\n" +
+                    "TIME " + db.GetColumnTypeSqlName(AlfaDbColumnType.Timestamp, 0, true) + ", \r\n" +
+                    "JOBSTATUS " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 64, true) + ", \r\n" +
+                    "MESSAGE " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 1902, true);
                 sql += ")";
                 db.ExecuteSql(sql);
 
@@ -706,7 +706,7 @@ namespace EvlaVex
 
         private void OnMMChanged(Object sender, AlfaMMChangesEventArgs args)
         {
-            if (args.Type == AlfaMMChangesEventTypes.ET_METAMODEL_CHANGED)
+            if (args.Type == AlfaMMChangesEventTypes.MM_CHANGED)
             {
                 notifyIcon.ShowBalloonTip(10000, AlfaCore.Tr.Translate("Meta-model has been changed"), 
                     AlfaCore.Tr.Translate("Click to view Meta-Model Changes"), 
@@ -821,7 +821,7 @@ namespace EvlaVex
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.LS_USER_ERROR, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
                     }
                 }
                 // Recursing before deletion clears the attributes at every level before
@@ -835,7 +835,7 @@ namespace EvlaVex
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.LS_USER_ERROR, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
                 }
             }
         }

@@ -116,7 +116,7 @@ namespace EvlaVex
 			}
 			catch (System.Exception exception)
 			{
-				LogHelper.WriteError(LogSubjects.DESL, $"Error while deleting license content {exception}");
+				LogHelper.WriteError(LogSubjects.License, $"Error while deleting license content {exception}");
 			}
 		}
 		private void OnReadLicenseTemplateXML(object sender, EventArgs e)

@@ -402,7 +402,7 @@ namespace EvlaVex
             this.serviceProvider = serviceProvider;
             // AlfaMode and DebugMode are static settings shared by the whole process. DebugMode is
             // true only for DeveloperMode.Developer.
-            AlfaCore.AlfaRunTimeEnv.AlfaMode = AlfaCore.AlfaMode.Design;
+            AlfaCore.AlfaRunTimeEnv.AlfaMode = AlfaCore.AlfaMode.Designer;
             AlfaCore.AlfaRunTimeEnv.DebugMode = devMode == DeveloperMode.Developer;
             // Expand mode gets its own icon and a caption without the version; every other mode
             // uses the designer icon.

@@ -176,7 +176,7 @@ namespace EvlaVex
 							{
 								// A failed write is only logged. The summary line below still
 								// points to the .error file.
-								QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.EXCEPTION, ex.Message);
+								QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Exception, ex.Message);
 							}
 
 							#endregion
@@ -202,7 +202,7 @@ namespace EvlaVex
 			}
 			catch (Exception ex)
 			{
-				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.EXCEPTION, ex.Message);
+				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Exception, ex.Message);
 				AlfaGui.ShowError("Errors found during the execution:" + ex.Message);
 			}
 			finally

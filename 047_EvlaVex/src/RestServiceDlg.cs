@@ -8,7 +8,7 @@ namespace EvlaVex;
 /// Sends one request per Execute click and shows the response, the request URL and the elapsed
 /// milliseconds.
 /// </summary>
-[AlfaSourceCode( AlfaSourceCodeTranslationScan.NoScan )]
+[AlfaSourceCode( AlfaSourceCodeTranslationScan.Skip )]
 public class RestServiceDlg:Form
 {
 	private System.ComponentModel.IContainer? components = null;
@@ -177,7 +177,7 @@ public class RestServiceDlg:Form
                                         }
                                         catch( Exception ex )
                                         {
-                                            LogHelper.WriteDebug(LogSubjects.File,ex.Message,ex);
+                                            LogHelper.WriteDebug(LogSubjects.General,ex.Message,ex);
                                         }
                                         break;
                                     case "limit":
@@ -187,7 +187,7 @@ public class RestServiceDlg:Form
                                         }
                                         catch( Exception ex )
                                         {
-                                            LogHelper.WriteDebug(LogSubjects.File,ex.Message,ex);
+                                            LogHelper.WriteDebug(LogSubjects.General,ex.Message,ex);
                                         }
                                         break;
                                 }

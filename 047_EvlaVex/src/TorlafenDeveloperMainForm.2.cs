@@ -765,7 +765,7 @@ namespace EvlaVex
 			catch (Exception e)
 			{
 				// Shell failures are only logged as debug output; the user sees nothing.
-				LogHelper.WriteDebug(LogSubjects.View, e.Message, e, false);
+				LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e, false);
 			}
 		}
 

@@ -184,7 +184,7 @@ namespace EvlaVex
                     }
                     catch (Exception ex)
                     { 
-                        LogHelper.WriteDebug(LogSubjects.AlfaDefault, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                     }
                 }
             }
@@ -243,7 +243,7 @@ namespace EvlaVex
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.AlfaDefault, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                     }
                 }
             }
@@ -373,7 +373,7 @@ namespace EvlaVex
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.AlfaDefault, ex.Message,ex);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message,ex);
                 }
 
                 this.Cursor = Cursors.Default;

@@ -433,7 +433,7 @@ namespace EvlaVex
                 // The file name is based on the extension when it is not the default one, and on
                 // the current tag otherwise. For tag "Sales", the name starts with "Sales" and
                 // then the time is added.
-                var nameProp = MS.ExpandManager.Extension != AlfaExtensions.Default ? MS.ExpandManager.Extension.ToString() : MS.ExpandManager.Tag;
+                var nameProp = MS.ExpandManager.Extension != AlfaExtensions.None ? MS.ExpandManager.Extension.ToString() : MS.ExpandManager.Tag;
 
                 SaveFileDialog aDlg = new SaveFileDialog();
                 aDlg.Filter = "Briritor Meta-Model Update Files (*.amm)|*.amm";

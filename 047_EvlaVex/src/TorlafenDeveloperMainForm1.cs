@@ -218,9 +218,9 @@ namespace EvlaVex
         private void OnUndoMasterPropertyGroupChanges(object sender, EventArgs ev)
         {
             AlfaCore.AlfaDataSet ds = new AlfaCore.AlfaDataSet();
-            ds.AddColumn("Step", AlfaValueType.fvtString);
-            ds.AddColumn("Processesed Data", AlfaValueType.fvtString);
-            ds.AddColumn("Warning", AlfaValueType.fvtString);
+            ds.AddColumn("Step", AlfaValueType.String);
+            ds.AddColumn("Processesed Data", AlfaValueType.String);
+            ds.AddColumn("Warning", AlfaValueType.String);
             ds.CreateDefaultInfo();
             ds.Name = "AcceleratorPropertyGroupMigrationWarnings";
             ds.Caption = "Property Group Migration Warnings";
@@ -720,7 +720,7 @@ namespace EvlaVex
                         if (icon != null)
                         {
                             sb.AppendLine(acs.Name + separator + acs.Picture + separator + icon.Accessibility.ToString());
-                            if (icon.Accessibility == AlfaAccessibility.acsPrivate)
+                            if (icon.Accessibility == AlfaAccessibility.Private)
                             {
                                 if (!privates.Contains(acs.Picture))
                                 {

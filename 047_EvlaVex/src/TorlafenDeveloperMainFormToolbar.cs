@@ -231,7 +231,7 @@ namespace EvlaVex
                         designTreeContainer.InsertPage(index++, clsTree);
                     }
                 }
-                catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.INTERNAL_ERROR, ex.Message, ex); }
+                catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex); }
 
                 try
                 {
@@ -248,7 +248,7 @@ namespace EvlaVex
                         designTreeContainer.InsertPage(index++, adminTree);
                     }
                 }
-                catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.INTERNAL_ERROR, ex.Message, ex); }
+                catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex); }
 
                 try
                 {
@@ -265,7 +265,7 @@ namespace EvlaVex
                         designTreeContainer.InsertPage(index++, pmTree);
                     }
                 }
-                catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.INTERNAL_ERROR, ex.Message, ex); }
+                catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex); }
 
                 try
                 {
@@ -282,7 +282,7 @@ namespace EvlaVex
                         designTreeContainer.InsertPage(index++, appTree);
                     }
                 }
-                catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.INTERNAL_ERROR, ex.Message, ex); }
+                catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex); }
             }
 
             try
@@ -301,7 +301,7 @@ namespace EvlaVex
                     designTreeContainer.InsertPage(index++, reportTree);
                 }
             }
-            catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.INTERNAL_ERROR, ex.Message, ex); }
+            catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex); }
 
             try
             {
@@ -318,7 +318,7 @@ namespace EvlaVex
                     designTreeContainer.InsertPage(index++, pubTree);
                 }
             }
-            catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.INTERNAL_ERROR, ex.Message, ex); }
+            catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex); }
 
             try
             {
@@ -337,7 +337,7 @@ namespace EvlaVex
                     designTreeContainer.InsertPage(index++, dataWorkbenchTree);
                 }
             }
-            catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.INTERNAL_ERROR, ex.Message, ex); }
+            catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex); }
 
             if (MS.User.IsExpert == false)
             {
@@ -358,7 +358,7 @@ namespace EvlaVex
                         designTreeContainer.InsertPage(index++, wfTree);
                     }
                 }
-                catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.INTERNAL_ERROR, ex.Message, ex); }
+                catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex); }
             }
 
             try
@@ -379,7 +379,7 @@ namespace EvlaVex
                     designTreeContainer.InsertPage(index++, dgrmTree);
                 }
             }
-            catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.INTERNAL_ERROR, ex.Message, ex); }
+            catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex); }
 
             try
             {
@@ -396,7 +396,7 @@ namespace EvlaVex
                     designTreeContainer.InsertPage(index++, adifTree);
                 }
             }
-            catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.INTERNAL_ERROR, ex.Message, ex); }
+            catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex); }
 
             try
             {
@@ -416,7 +416,7 @@ namespace EvlaVex
                     designTreeContainer.InsertPage(index++, eventTree);
                 }
             }
-            catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.INTERNAL_ERROR, ex.Message, ex); }
+            catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex); }
 
             try
             {
@@ -433,7 +433,7 @@ namespace EvlaVex
                     designTreeContainer.InsertPage(index++, qsolTree);
                 }
             }
-            catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.INTERNAL_ERROR, ex.Message, ex); }
+            catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex); }
 
             // Select the first tab only when at least one module produced a tree.
             if (designTreeContainer.Items.Count > 0)

@@ -40,7 +40,7 @@ namespace CyriZa.Rest
         [AlfaMethod("RestApi", "OnExecuteRestMethod")]
         public RestUpdateMMResponse Rest_UpdateMM(RestUpdateMMRequest request)
         {
-            CheckRestMethodAccess(RestEndPointMethods.UpdateModel, AlfaError.ALFAE0961);
+            CheckRestMethodAccess(RestEndPointMethods.UpdateModel, AlfaError.REST_ERROR_UPDATE_MM_API_ACCESS_DENIED);
 
             var args = new AlfaInterfaceArguments();
             var response = new RestUpdateMMResponse();
@@ -67,7 +67,7 @@ namespace CyriZa.Rest
         [AlfaMethod("RestApi", "OnExecuteRestMethod")]
         public RestVarListResponse Rest_VarList(RestVarListRequest request)
         {
-            CheckRestMethodAccess(RestEndPointMethods.ReadServerVars, AlfaError.ALFAE0965);
+            CheckRestMethodAccess(RestEndPointMethods.ReadServerVars, AlfaError.REST_ERROR_VAR_ACCESS_DENIED);
             string xml = File.ReadAllText(request.FileName);
             var serverVars = new AlfaServerVars();
             XmlSerializableUtils.ReadXml(serverVars, "ServerVars", xml);
@@ -77,7 +77,7 @@ namespace CyriZa.Rest
         [AlfaMethod("RestApi", "OnExecuteRestMethod")]
         public RestVarUpdateResponse Rest_VarUpdate(RestVarUpdateRequest request)
         {
-            CheckRestMethodAccess(RestEndPointMethods.ReadServerVars, AlfaError.ALFAE0965);
+            CheckRestMethodAccess(RestEndPointMethods.ReadServerVars, AlfaError.REST_ERROR_VAR_ACCESS_DENIED);
             string xml = File.ReadAllText(request.FileName);
             var serverVars = new AlfaServerVars();
             XmlSerializableUtils.ReadXml(serverVars, "ServerVars", xml);

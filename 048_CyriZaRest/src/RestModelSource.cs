@@ -61,8 +61,8 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 					((AlfaTrValueArray)value.TranslatedDatum).Add(str, iCulture);
 					break;
 				}
-			case AlfaValueType.MemoText:
-			case AlfaValueType.HtmlText:
+			case AlfaValueType.Memo:
+			case AlfaValueType.HTMLText:
 				{
 					string str = aNewVal.ToString();
 					if (value.TranslatedDatum == null)
@@ -236,13 +236,13 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	{
 		if (aReport.ApplicableForApi == false)
 		{
-			throw new RestException(AlfaError.ReportNotApplicableForApi);
+			throw new RestException(AlfaError.REST_ERROR_REPORT_NOT_ALLOWED);
 		}
 		if (aReport.State != AlfaReport.States.Active)
-			throw new RestException(AlfaError.ReportNotApplicableForApi, aReport.Name, Tr.Translate("Report is not active."));
+			throw new RestException(AlfaError.REST_ERROR_REPORT_NOT_ALLOWED, aReport.Name, Tr.Translate("Report is not active."));
 		if (!IsReportAccessible(aReport) == true)
 		{
-			throw new RestException(AlfaError.ReportNotApplicableForApi, aReport.Name, Tr.Translate("You do not have permission to access the configured report."));
+			throw new RestException(AlfaError.REST_ERROR_REPORT_NOT_ALLOWED, aReport.Name, Tr.Translate("You do not have permission to access the configured report."));
 		}
 	}
 	#endregion
@@ -263,11 +263,11 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 			throw new AlfaSystemException(string.Format(Tr.Translate("The ADIF scheme {0} has not been found."), aScheme));
 		if (AlfaCore.MMUseCaseManager.CheckADIFCategory(this, AlfaCore.MMUseCaseManager.UseCases.CanRunImportWithCategory, scheme.Category))
 		{
-			CheckRestMethodAccess(RestEndPointMethods.adifImportAction, AlfaError.AccessDeniedToADIFCategoryForREST);
+			CheckRestMethodAccess(RestEndPointMethods.adifImportAction, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED);
 		}
 		else
 		{
-			CheckRestMethodAccess(RestEndPointMethods.adifExportAction, AlfaError.AccessDeniedToADIFImportExport);
+			CheckRestMethodAccess(RestEndPointMethods.adifExportAction, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED);
 		}
 		if (scheme.ApplicableForApi == false)
 			throw new AlfaSystemException(string.Format(Tr.Translate("The ADIF scheme {0} is not applicable for REST API."), aScheme));
@@ -277,7 +277,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestWorkflowResponse Rest_Workflow(RestWorkflowRequest aRequest)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.workflowAction, AlfaError.AccessDeniedToWorkflowExecutionForREST);
+		CheckRestMethodAccess(RestEndPointMethods.workflowAction, AlfaError.REST_ERROR_WORKFLOWAPI_ACCESS_DENIED);
 		AlfaWorkflowTemplate wft = AlfaWorkflowManager.ReadFromDatabase(this, aRequest.WorkflowTemplate);
 		if (wft == null)
 			throw new AlfaSystemException(string.Format(Tr.Translate("Workflow template {0} has not been found."), aRequest.WorkflowTemplate));
@@ -434,7 +434,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	public RestAdifSessionStatusResponse Rest_AdifSessionStatus(RestAdifSessionStatusRequest request)
 	{
 
-		CheckRestMethodAccess(RestEndPointMethods.adifExportAction, AlfaError.AccessDeniedToADIFImportExport); // same right as export for status check
+		CheckRestMethodAccess(RestEndPointMethods.adifExportAction, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED); // same right as export for status check
 
 		RestAdifSessionStatusResponse res = new RestAdifSessionStatusResponse();
 
@@ -465,14 +465,14 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 
 			if (Alias.ExecuteJobAsEvent == false)
 				// Session not found and jobs are not executed as events
-				throw new RestException(AlfaError.AdifSessionNotFound);
+				throw new RestException(AlfaError.REST_ERROR_ADIF_SESSION_NOTFOUND);
 
 			sql = @"SELECT REFSTR,NAME,STATE,START_TIME FROM ALFA_EVENT_BUS WHERE EVENT_ARGS LIKE '%" + EscapeSessionToken(request.SessionToken) + "%'";
 			ds = GetDataSetSql(sql);
 
 			if (ds.Count == 0)
 				// Session not found on active repository and not on job server
-				throw new RestException(AlfaError.AdifSessionNotFound);
+				throw new RestException(AlfaError.REST_ERROR_ADIF_SESSION_NOTFOUND);
 
 			// event found
 			res.SchemeName = ds.GetString(0, "NAME");
@@ -491,7 +491,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestAdifLogResponse Rest_AdifLog(RestAdifLogRequest request, string targetDir)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.adifExportAction, AlfaError.AccessDeniedToADIFImportExport); // same right as export for status check
+		CheckRestMethodAccess(RestEndPointMethods.adifExportAction, AlfaError.REST_ERROR_ADIF_API_ACCESS_DENIED); // same right as export for status check
 
 		string sql = @"SELECT REFSTR,LOG 
 									FROM ALFA_ADIF_SESSION
@@ -499,7 +499,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 
 		AlfaDataSet ds = GetDataSetSql(sql);
 		if (ds.Count == 0)
-			throw new RestException(AlfaError.AdifSessionNotFound);
+			throw new RestException(AlfaError.REST_ERROR_ADIF_SESSION_NOTFOUND);
 
 		RestAdifLogResponse res = new RestAdifLogResponse();
 
@@ -536,7 +536,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestIDocUploadResponse Rest_IDocUpload(RestIDocUploadRequest request, string localFile)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.iDocUploadAction, AlfaError.AccessDeniedToIDocUploadForREST);
+		CheckRestMethodAccess(RestEndPointMethods.iDocUploadAction, AlfaError.REST_ERROR_IDOCUPLOAD_API_ACCESS_DENIED);
 
 		RestIDocUploadResponse res = new RestIDocUploadResponse();
 
@@ -637,7 +637,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestIDocDownloadResponse Rest_IDocDownload(RestIDocDownloadRequest request, string targetDir)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.iDocDoanloadAction, AlfaError.AccessDeniedToIDocDownloadingForREST);
+		CheckRestMethodAccess(RestEndPointMethods.iDocDoanloadAction, AlfaError.REST_ERROR_IDOCDOWNLOAD_API_ACCESS_DENIED);
 		if (String.IsNullOrWhiteSpace(request.Path))
 		{
 			throw new Exception(Tr.Translate("Document path not specified."));
@@ -677,7 +677,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestIDocFileListResponse Rest_IDocFileList(RestIDocFileListRequest request)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.iDocFileListAction, AlfaError.AccessDeniedToIDocFileListing);
+		CheckRestMethodAccess(RestEndPointMethods.iDocFileListAction, AlfaError.REST_ERROR_IDOCFILELIST_API_ACCESS_DENIED);
 		DocNodeInfo folder = DocManager.FindFolderByPath(request.Path);
 		if (folder == null)
 		{

@@ -257,7 +257,7 @@ namespace AlfaExportUtil
 				}
 				catch(Exception ex)
 				{					
-					LogHelper.WriteDebug(LogSubjects.INTERFACE, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.ADIF, ex.Message, ex);
 				}
 				
 				sw = new StreamWriter(fs, encoding);

@@ -302,24 +302,24 @@ namespace BraraVio
     {
       switch (aType)
       {
-        case AlfaDbColumnType.Int16:
+        case AlfaDbColumnType.Short:
           return "SHORT";
-        case AlfaDbColumnType.Int32:
+        case AlfaDbColumnType.Integer:
           return "INTEGER";
-        case AlfaDbColumnType.Int64:
+        case AlfaDbColumnType.Long:
           return "LONG";
         case AlfaDbColumnType.Double:
           return "DOUBLE";
-        case AlfaDbColumnType.Yesno:
+        case AlfaDbColumnType.Bool:
           return "YESNO";            
-        case AlfaDbColumnType.SmallDateTime:
+        case AlfaDbColumnType.Date:
         case AlfaDbColumnType.DateTime:
           return "DATETIME";
         case AlfaDbColumnType.Money:
           return "CURRENCY";
         case AlfaDbColumnType.Blob:
           return "LONGBINARY";
-        case AlfaDbColumnType.ImageFile:
+        case AlfaDbColumnType.Binary:
           // A positive length gives a bounded type, for example 100 becomes "VARBINARY(100)"; zero
           // or less gives the unbounded form.
           if (aLength > 0)
@@ -327,7 +327,7 @@ namespace BraraVio
             return "VARBINARY" + "(" + aLength.ToString() + ")";
           }
           return "VARBINARY";
-        case AlfaDbColumnType.Char:
+        case AlfaDbColumnType.String:
           // Lengths above 255 become MEMO, so 256 gives "MEMO" while 255 gives "VARCHAR(255)".
           if (aLength > 255)
           {
@@ -338,7 +338,7 @@ namespace BraraVio
             return "VARCHAR(" + aLength.ToString() + ")";
           }
           return "VARCHAR";
-        case AlfaDbColumnType.Nchar:
+        case AlfaDbColumnType.UnicodeString:
           // Uses the same 255 threshold as Char, but the bounded form is NVARCHAR.
           if (aLength > 255) return "MEMO";
           else if (aLength > 0) return "NVARCHAR(" + aLength.ToString() + ")";

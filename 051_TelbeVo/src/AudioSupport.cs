@@ -26,7 +26,7 @@ namespace TelbeVo
             if(anOwner.App.ChatBot.CanUseSpeech2Text)
             {
                 sb.AppendLine(Environment.NewLine);
-                sb.AppendLine("SpeechToText.prototype.MikeImage = \"" + AlfaRunTimeEnv.GetGalleryIconFullPath("mike", AlfaIconType.LargeIcon) + "\";");
+                sb.AppendLine("SpeechToText.prototype.MikeImage = \"" + AlfaRunTimeEnv.GetGalleryIconFullPath("mike", AlfaIconType.Large) + "\";");
                 // Translated texts are inserted between double quotes without escaping, so a
                 // translation that contains a quote breaks the script.
                 sb.AppendLine("SpeechToText.prototype.RecShieldPrompt = \"" + Tr.Translate("To stop audio recording press any key.") + "\";");

@@ -86,7 +86,7 @@ namespace TelbeVo
             hdr.Attributes["hdr"] = "";
             // With visible secondary captions, the caption color becomes a thick leading border.
             // The side is chosen by page direction, and the header stays transparent.
-            if (owner.GuiScheme.WinCaptStyles.SecWin ==  WindowsCaptionStyles.CaptionStyle.Visible)
+            if (owner.GuiScheme.WinCaptStyles.SecWin ==  AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle.Visible)
             {
                 Style[PageDirectionSupport.BorderLeftStyleProperty(owner)]= "Solid 4px " + ColorTranslator.ToHtml(skin.CaptionBackColor) + " !important";
                 hdr.Style["background-color"] = "transparent !important" ;
@@ -96,7 +96,7 @@ namespace TelbeVo
             GenericControl moveGrip = hdr.CreateControl("div");
             moveGrip.Attributes["mvgrip"] = "";
             GenericControl img = moveGrip.CreateControl("img");
-            img.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(skin.ButtonPicture, AlfaIconType.DefaultIcon);
+            img.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(skin.ButtonPicture, AlfaIconType.Small);
             img.AddClass("alfa_fleft");
 
             //generate optional caption text with help html
@@ -112,7 +112,7 @@ namespace TelbeVo
             hideBtn.Attributes["hbtn"] = "";
             hideBtn.AddClass("alfa_fright");
             GenericControl img2 = hideBtn.CreateControl("img");
-            img2.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(skin.CaptCrossPicture, AlfaIconType.DefaultIcon);
+            img2.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(skin.CaptCrossPicture, AlfaIconType.Small);
             hideBtn.Attributes["onclick"] = jsVarName + ".Close()";
             hideBtn.Tooltip = Tr.Translate("Click the button to close this Assistant.");
             hideBtn.AddClass("authlp_close");

@@ -218,7 +218,7 @@ namespace TelbeVo
 				case PresentationEventType.TreeCollapseExtended:
 					// The extended variants are marked Unknown so later handlers ignore them; only
 					// the saved state changes and no HTML is sent back.
-					ev.Type = PresentationEventType.Unknown;
+					ev.Type = PresentationEventType.None;
 					{
 						var path = (string)ev.Arg;
 						var expNode = poDesktop.CollapseNode(path);
@@ -230,7 +230,7 @@ namespace TelbeVo
 					}
 					break;
 
-				case PresentationEventType.TreeCollapse:
+				case PresentationEventType.Explorer_CollapseNode:
 					{
 						var path = (string)ev.Arg;
 						var curNode = poDesktop.Explorer.SelectedNode;
@@ -249,8 +249,8 @@ namespace TelbeVo
 					break;
 
 				case PresentationEventType.TreeExpandExtended:
-				case PresentationEventType.TreeExpand:
-					ev.Type = PresentationEventType.Unknown;
+				case PresentationEventType.Explorer_ExpandNode:
+					ev.Type = PresentationEventType.None;
 					{
 						var path = (string)ev.Arg;
 						var expNode = poDesktop.ExpandNode(path);
@@ -272,7 +272,7 @@ namespace TelbeVo
 					}
 					break;
 
-				case PresentationEventType.TreeWidthChanged:
+				case PresentationEventType.Explorer_ChangeWidth:
 					{
 						string wdt = (string)ev.Arg;
 						// The argument is expected as "treeWidth,savedWidth", e.g. "250,180"; any

@@ -40,7 +40,7 @@ namespace TelbeVo
 			GenericControl toolarea = CreateToolBars();
 			toolarea.SetTabIndexAttribute(tabIndex++);
 
-			if (viewMode != ObjectViewMode.MessageOnly)
+			if (viewMode != ObjectViewMode.ObjectView)
 				ClientKeyNavHelper.EnableKeyNavigation(toolarea, "", Tr.Translate("Bookmarks Panel"));
 
 			var bmkTable = toolarea.CreateControl("table");

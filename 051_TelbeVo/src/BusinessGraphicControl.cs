@@ -65,7 +65,7 @@ namespace TelbeVo
       Style["overflow"] = "auto";
       Style["position"] = "relative";
    
-      if (viewMode == ObjectViewMode.Runtime)
+      if (viewMode == ObjectViewMode.Normal)
       {
         // In runtime mode the outer div needs an explicit pixel height. CreateContent clamps the
         // chart to this height less 10px.
@@ -85,7 +85,7 @@ namespace TelbeVo
 
     private void AddEmbeddedScriptsDevExpress()
     {
-      var jsonOptions = ((AlfaFusionChartsBusinessGraphicBase)bg.GraphicObject).CreateDevExpressChartClientObject(_controlSize.Width, _controlSize.Height, viewMode == ObjectViewMode.Runtime);
+      var jsonOptions = ((AlfaFusionChartsBusinessGraphicBase)bg.GraphicObject).CreateDevExpressChartClientObject(_controlSize.Width, _controlSize.Height, viewMode == ObjectViewMode.Normal);
 
       JObject ctorObject = new JObject
       {
@@ -116,7 +116,7 @@ namespace TelbeVo
       using (new TemporaryCultureSwitcher(null))
       {
         StringBuilder sb = new StringBuilder();
-        string sbody = ((AlfaFusionChartsBusinessGraphicBase)bg.GraphicObject).CreateFusionChartsClientScript(contentDivId, _controlSize.Width, _controlSize.Height, viewMode == ObjectViewMode.Runtime);
+        string sbody = ((AlfaFusionChartsBusinessGraphicBase)bg.GraphicObject).CreateFusionChartsClientScript(contentDivId, _controlSize.Width, _controlSize.Height, viewMode == ObjectViewMode.Normal);
        
         sb.AppendLine(sbody);
 
@@ -163,7 +163,7 @@ namespace TelbeVo
         try
         {
 
-          if (viewMode == ObjectViewMode.Runtime)
+          if (viewMode == ObjectViewMode.Normal)
           {
             // For example, a 400px control holding a 420px chart gives min(420, 390) = 390.
             objectHeight = Min(objectHeight, _controlSize.Height -10); //the 10px is for spare space for the scrollbar
@@ -179,7 +179,7 @@ namespace TelbeVo
 
 
           container = CreateToolBars();
-          if (viewMode != ObjectViewMode.Runtime)
+          if (viewMode != ObjectViewMode.Normal)
             ClientKeyNavHelper.EnableKeyNavigation(container, "", Tr.Translate("Business Graphics"));
 
           // The id must be set before AddEmbededScripts, which passes contentDivId to the client

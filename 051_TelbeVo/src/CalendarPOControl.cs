@@ -98,7 +98,7 @@ namespace TelbeVo
 
       try
       {
-        if (viewMode != ObjectViewMode.Runtime)
+        if (viewMode != ObjectViewMode.Normal)
           ClientKeyNavHelper.EnableKeyNavigation(container, "", Tr.Translate("Calendar"));
 
         string selectedItem = poCalendar.GetSelectionAsString();

@@ -221,7 +221,7 @@ namespace TelbeVo
           // one page.
           bool createToolbar = (poCardView.CanPrint || poCardView.Pager.PageCount > 1);
 
-          if(viewMode != ObjectViewMode.EditModel)
+          if(viewMode != ObjectViewMode.Edit)
             ClientKeyNavHelper.EnableKeyNavigation(container,"",Tr.Translate("Cards View Presentation"));
 
           CreateLayout(container);
@@ -601,7 +601,7 @@ namespace TelbeVo
             {
             switch(aVal.Type)
               {
-              case AlfaValueType.AlfaRealValueType:
+              case AlfaValueType.Real:
                 // An invalid format leaves the text empty instead of failing the render. Without a
                 // format, the number is shown with two decimals in the current culture.
                 if(aCellInfo.ValueFormat != "")
@@ -619,9 +619,9 @@ namespace TelbeVo
                   pictureString = ((AlfaRealValue)aVal).Datum.ToString("N2");
                   }
                 break;
-              case AlfaValueType.AlfaDateValueType:
-              case AlfaValueType.AlfaDateTimeValueType:
-              case AlfaValueType.AlfaYearMonthValueType:
+              case AlfaValueType.Date:
+              case AlfaValueType.DateTime:
+              case AlfaValueType.MonthYear:
                 if(!string.IsNullOrEmpty(aCellInfo.ValueFormat))
                   {
                   DateTime dateValue = ((AlfaDateTimeValue)aVal).Datum;
@@ -636,18 +636,18 @@ namespace TelbeVo
                   }
                 else
                   {
-                  if(aVal.Type == AlfaValueType.AlfaDateValueType)
+                  if(aVal.Type == AlfaValueType.Date)
                     pictureString = ((AlfaDateTimeValue)aVal).Datum.ToShortDateString();
-                  if(aVal.Type == AlfaValueType.AlfaDateTimeValueType)
+                  if(aVal.Type == AlfaValueType.DateTime)
                     pictureString = ((AlfaDateTimeValue)aVal).Datum.ToShortDateString() + " " + ((AlfaDateTimeValue)aVal).Datum.ToLongTimeString();
-                  if(aVal.Type == AlfaValueType.AlfaYearMonthValueType)
+                  if(aVal.Type == AlfaValueType.MonthYear)
                     pictureString = ((AlfaDateTimeValue)aVal).Datum.ToShortTimeString();
                   }
                 break;
-              case AlfaValueType.AlfaStoredEnumValueType:
+              case AlfaValueType.Enum:
                 pictureString = aVal.ToTranslatedString();
                 break;
-              case AlfaValueType.AlfaStringValueType:
+              case AlfaValueType.String:
                 pictureString = aVal.ToString();
                 break;
               default:
@@ -660,8 +660,8 @@ namespace TelbeVo
             bool writeValue = false;
             switch(subType)
               {
-              case AlfaDataSetColSubType.PictureLeftSubType:
-              case AlfaDataSetColSubType.PictureOnlySubType:
+              case AlfaDataSetColSubType.LeftIcon:
+              case AlfaDataSetColSubType.PictureOnly:
                 {
                 // The icon subtypes replace anything already in the div.
                 aParentDiv.Controls.Clear();
@@ -707,8 +707,8 @@ namespace TelbeVo
                 }
                 break;
               // Icon first, then text. Text is added only when it is not empty.
-              case AlfaDataSetColSubType.PictureTextLeftSubType:
-              case AlfaDataSetColSubType.PictureTextOnlySubType:
+              case AlfaDataSetColSubType.IconText:
+              case AlfaDataSetColSubType.PictureAndText:
                 {
                 aParentDiv.Controls.Clear();
                 DSIconInfo icon = AlfaDataSet.GetIconName(owner.App.ModelSource,aCellInfo,pictureString);
@@ -738,8 +738,8 @@ namespace TelbeVo
                 }
                 break;
               // Text first, then icon. Text is added only when it is not empty.
-              case AlfaDataSetColSubType.TextPictureLeftSubType:
-              case AlfaDataSetColSubType.TextPictureOnlySubType:
+              case AlfaDataSetColSubType.TextIcon:
+              case AlfaDataSetColSubType.IconRight:
                 {
                 aParentDiv.Controls.Clear();
                 DSIconInfo icon = AlfaDataSet.GetIconName(owner.App.ModelSource,aCellInfo,pictureString);
@@ -768,7 +768,7 @@ namespace TelbeVo
                 writeValue = true;
                 }
                 break;
-              case AlfaDataSetColSubType.ColorSubType:
+              case AlfaDataSetColSubType.Color:
                 Color color = Color.Empty;
                 // The value colours the background only when it parses as an HTML colour. The text
                 // is never written for this subtype.
@@ -786,10 +786,10 @@ namespace TelbeVo
               {
               // A boolean renders a checkbox mark only in ValueSubType and only when it is true. A
               // false value, or any other subtype, leaves the div empty.
-              if(aVal.Type == AlfaValueType.AlfaBoolValueType)
+              if(aVal.Type == AlfaValueType.Boolean)
                 {
                 bool boolValue = ((AlfaBoolValue)aVal).Datum;
-                if(subType == AlfaDataSetColSubType.ValueSubType)
+                if(subType == AlfaDataSetColSubType.None)
                   {
                   if(boolValue)
                     {

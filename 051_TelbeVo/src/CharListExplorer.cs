@@ -5,9 +5,7 @@ using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 using QuanoLix;
-using TemplateEngine.ToC;
 using System.Globalization;
-using TemplateEngine;
 
 namespace TelbeVo
 {
@@ -196,7 +194,7 @@ namespace TelbeVo
 
             switch (evType)
             {
-                case PresentationEventType.TreeNodeSelected:
+                case PresentationEventType.Explorer_SelectNode:
                 {
                     string nodeId = (string)ev.Arg;
                     // The selection is saved before the right view and toolbar are rebuilt, so
@@ -221,7 +219,7 @@ namespace TelbeVo
                     owner.AddContentObject("", null, JsVarName + ".SetSelection('" + EncodeJsString(nodeId) + "')");
                     break;
                 }
-                case PresentationEventType.ControlResizeHorizontal:
+                case PresentationEventType.Explorer_ChangeWidth:
                 {
                     string arg = (string)ev.Arg;
                     // The argument is expected as "explorerWidth,savedWidth", e.g. "250,300". Any

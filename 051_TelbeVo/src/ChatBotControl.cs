@@ -5,11 +5,9 @@ using PrideRen;
 using PrideRen.ChatBot;
 
 using PrideRen.Html;
-using TemplateEngine.ToC;
 using QuanoLix;
 using System.Globalization;
 using AlfaCore;
-using PrideRen.Application;
 
 namespace TelbeVo
 {
@@ -174,7 +172,7 @@ namespace TelbeVo
                 mBtn.AddClass("cb_btn");
                 mBtn.SetTabIndexAttribute(nTabInd);
                 mImg = mBtn.CreateControl("img");
-                mImg.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("Microphone", AlfaIconType.TreeFolder);
+                mImg.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("Microphone", AlfaIconType.Small);
                 
             }
 
@@ -182,7 +180,7 @@ namespace TelbeVo
             mBtn.AddClass("cb_btn");
             mBtn.SetTabIndexAttribute(nTabInd);
             mImg = mBtn.CreateControl("img");
-            mImg.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("AlfaBotSend", AlfaIconType.TreeFolder);
+            mImg.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("AlfaBotSend", AlfaIconType.Small);
             // The _snd attribute separates the send button from the microphone button, as both
             // carry the same class.
             mBtn.Attributes["_snd"] = "true";

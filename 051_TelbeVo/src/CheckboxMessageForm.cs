@@ -1,5 +1,4 @@
 using System;
-using TemplateEngine.ToC;
 using QuanoLix;
 using AlfaCore;
 using System.Drawing;

@@ -74,7 +74,7 @@ namespace TelbeVo {
         this.contentHeight = this.portfolio.Height;
         var toolsDiv = CreateToolBars();
 
-        if (viewMode != ObjectViewMode.Analytic)
+        if (viewMode != ObjectViewMode.Data)
           ClientKeyNavHelper.EnableKeyNavigation(toolsDiv, "", Tr.Translate("Circular Portfolio Presentation"));
 
         // The client script finds the drawing container by this id, so it must match the mainDiv

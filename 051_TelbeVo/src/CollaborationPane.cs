@@ -459,12 +459,12 @@ namespace TelbeVo
 
       switch (ev.Type)
       {
-        case PresentationEventType.CollaborationRemove:
+        case PresentationEventType.CLBR_RemoveUser:
           // View may be null. In that case the remove event does nothing here.
           if (collPO.View != null)
             collPO.View.DeleteCollaborationPO();
           break;
-        case PresentationEventType.CollaborationPost:
+        case PresentationEventType.CLBR_SendPost:
           // The post is created before the pane is rebuilt, so the new post shows in the refreshed
           // feed.
           collPO.CreateNewPost(ev);
@@ -474,12 +474,12 @@ namespace TelbeVo
           // the place of the one on the page.
           contProvider.AddContentObject("dscuss_pane", collPane, "");
           break;
-        case PresentationEventType.CollaborationDownload:
+        case PresentationEventType.CLBR_Download:
           DownloadDiscussion(collPO, contProvider);
           break;
         case PresentationEventType.CollaborationRemovePost:
-        case PresentationEventType.CollaborationRemoveBookmark:
-        case PresentationEventType.CollaborationRemoveDocument:
+        case PresentationEventType.CLBR_RemoveBookmark:
+        case PresentationEventType.CLBR_RemoveDocument:
           // The pane is rebuilt only when the removal reports success. Otherwise the page keeps
           // the old pane.
           if (collPO.ExecuteRemoveEvent(ev))
@@ -489,7 +489,7 @@ namespace TelbeVo
             contProvider.AddContentObject("dscuss_pane", collPane, "");
           }
           break;
-        case PresentationEventType.CollaborationChangeSelection:
+        case PresentationEventType.CLBR_SelectCollaboration:
           // If the event carries no CtrlVal element, the current collaboration is left unchanged
           // and nothing is rebuilt.
           XmlNodeList nodes = ev.XmlDocument.GetElementsByTagName("CtrlVal");

@@ -365,11 +365,11 @@ namespace TelbeVo
                 if (aControl.SubType == "Icon" || aControl.SubType == "IconLarge" || aControl.SubType == "IconFree")
                 {
                     this.WithPictures = true;
-                    AlfaIconType iconType = AlfaIconType.Default;
+                    AlfaIconType iconType = AlfaIconType.Small;
                     switch (aControl.SubType)
                     {
                         case "Icon":
-                            iconType = AlfaIconType.Default;
+                            iconType = AlfaIconType.Small;
                             break;
                         case "IconLarge":
                             iconType = AlfaIconType.Large;

@@ -45,10 +45,10 @@ namespace TelbeVo
             // image.
             bool showSkype = false;
             string defaultIconName = "skype_unknown";
-            string defaultIconPath = AlfaRunTimeEnv.GetGalleryIconFullPath(defaultIconName, AlfaIconType.Unspecified);
+            string defaultIconPath = AlfaRunTimeEnv.GetGalleryIconFullPath(defaultIconName, AlfaIconType.Unknown);
 
             string presenceIconName = string.Format("skype_{0}", "unknown");
-            string imgSrc = AlfaRunTimeEnv.GetGalleryIconFullPath(presenceIconName, AlfaIconType.Unspecified);
+            string imgSrc = AlfaRunTimeEnv.GetGalleryIconFullPath(presenceIconName, AlfaIconType.Unknown);
             if (string.IsNullOrEmpty(imgSrc)) imgSrc = defaultIconPath;
             GenericControl spSkype_presence_div = parent.CreateControl("span");
             if (!bIsTeams) spSkype_presence_div.AddClass("skype_presence_div");
@@ -114,29 +114,29 @@ namespace TelbeVo
 
             // Each presence state gets its icon path as an attribute, so client script can swap
             // the image without a server round trip. Skype and Teams use the same icon set.
-            string imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_online", AlfaIconType.Unspecified);
+            string imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_online", AlfaIconType.Unknown);
             imgSkype_presence.Attributes["presence_available"] = imgpath;
-            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_busy", AlfaIconType.Unspecified);
+            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_busy", AlfaIconType.Unknown);
             imgSkype_presence.Attributes["presence_busy"] = imgpath;
-            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_away", AlfaIconType.Unspecified);
+            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_away", AlfaIconType.Unknown);
             imgSkype_presence.Attributes["presence_away"] = imgpath;
-            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_do-not-disturb", AlfaIconType.Unspecified);
+            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_do-not-disturb", AlfaIconType.Unknown);
             imgSkype_presence.Attributes["presence_do-not-disturb"] = imgpath;
-            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_offline", AlfaIconType.Unspecified);
+            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_offline", AlfaIconType.Unknown);
             imgSkype_presence.Attributes["presence_offline"] = imgpath;
-            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_idle", AlfaIconType.Unspecified);
+            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_idle", AlfaIconType.Unknown);
             imgSkype_presence.Attributes["presence_ídle"] = imgpath;
-            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_idlebusy", AlfaIconType.Unspecified);
+            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_idlebusy", AlfaIconType.Unknown);
             imgSkype_presence.Attributes["presence_idlebusy"] = imgpath;
-            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_idleonline", AlfaIconType.Unspecified);
+            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_idleonline", AlfaIconType.Unknown);
             imgSkype_presence.Attributes["presence_idleonline"] = imgpath;
-            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_none", AlfaIconType.Unspecified);
+            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_none", AlfaIconType.Unknown);
             imgSkype_presence.Attributes["presence_none"] = imgpath;
-            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_be-right-back", AlfaIconType.Unspecified);
+            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_be-right-back", AlfaIconType.Unknown);
             imgSkype_presence.Attributes["presence_be-right-back"] = imgpath;
-            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_hidden", AlfaIconType.Unspecified);
+            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_hidden", AlfaIconType.Unknown);
             imgSkype_presence.Attributes["presence_hidden"] = imgpath;
-            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_unknown", AlfaIconType.Unspecified);
+            imgpath = AlfaRunTimeEnv.GetGalleryIconFullPath("skype_unknown", AlfaIconType.Unknown);
             imgSkype_presence.Attributes["presence_unknown"] = imgpath;
             // Returns the anchor, not the span, so callers add to or style the link itself.
             return aSkype_presence_link;
@@ -328,10 +328,10 @@ namespace TelbeVo
                 case AlfaValueType.Integer:
                     ret = Tr.Translate("Enter integer.");
                     break;
-                case AlfaValueType.Number:
+                case AlfaValueType.Real:
                     ret = Tr.Translate("Enter number.");
                     break;
-                case AlfaValueType.EmailAddress:
+                case AlfaValueType.Email:
                     ret = Tr.Translate("Enter email.");
                     break;
                 default:
@@ -355,7 +355,7 @@ namespace TelbeVo
             ret += "wu.arRight = \"" + GenericControl.SysGalleryImagePaths.CaretRightGrey + "\";" + Environment.NewLine;
             ret += "wu.chkSign = \"" + GenericControl.SysGalleryImagePaths.CheckSignGrey + "\";" + Environment.NewLine;
             ret += "wu.closeCross = \"" + GenericControl.SysGalleryImagePaths.CloseCross + "\";" + Environment.NewLine;
-            ret += "ObjectNavigator.prototype.docSignImg = \"" + AlfaRunTimeEnv.GetGalleryIconFullPath("DlDocWhite", AlfaIconType.Unspecified) + "\";" + Environment.NewLine;
+            ret += "ObjectNavigator.prototype.docSignImg = \"" + AlfaRunTimeEnv.GetGalleryIconFullPath("DlDocWhite", AlfaIconType.Unknown) + "\";" + Environment.NewLine;
             return ret;
         }
 
@@ -380,13 +380,13 @@ namespace TelbeVo
                 QuanoLix.AlfaViewType viewType = QuanoLix.AlfaObjectDef.ParseViewLink(ref sView);
                 switch (viewType)
                 {
-                    case AlfaViewType.ObjectInGraphView:
+                    case AlfaViewType.ObjectGraphView:
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowObjGraphViewExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.ObjectView:
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowObjectViewExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
-                    case AlfaViewType.Task:
+                    case AlfaViewType.Workflow:
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowTaskExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.BusinessFunction:
@@ -394,21 +394,21 @@ namespace TelbeVo
                         // together with the unparsed anInfo.View.
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowTaskExe) + "0-0-0&View={0}", Uri.EscapeDataString(anInfo.View));
                         break;
-                    case AlfaViewType.WebReport:
+                    case AlfaViewType.ReportView:
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowWebReportExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
-                    case AlfaViewType.GraphView:
+                    case AlfaViewType.GraphicView:
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowGraphViewExe) + "{0}", Uri.EscapeDataString(sView));
                         break;
-                    case AlfaViewType.Search:
+                    case AlfaViewType.SelectorView:
                         link = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowSearchExe) + Uri.EscapeDataString(sView);
                         break;
-                    case AlfaViewType.FolderView:
+                    case AlfaViewType.Folder:
                         link = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowFolderViewExe) + Uri.EscapeDataString(sView);
                         break;
                     // URL links take server variable substitution and return at once. They skip
                     // the common parameters, profile, encryption and prefix added below.
-                    case AlfaViewType.URL:
+                    case AlfaViewType.Url:
                         link = aContentProvider.ModelSource.Alias.ServerOptions.ServerVars.ApplyTo(sView, false);
                         link = "?Navigate_Url=" + link;
                         return link;
@@ -477,22 +477,22 @@ namespace TelbeVo
                 QuanoLix.AlfaViewType viewType = QuanoLix.AlfaObjectDef.ParseViewLink(ref sView);
                 switch (viewType)
                 {
-                    case AlfaViewType.ObjectInGraphView:
+                    case AlfaViewType.ObjectGraphView:
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowObjGraphViewExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
-                    case AlfaViewType.WebReport:
+                    case AlfaViewType.ReportView:
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowWebReportExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
                     case AlfaViewType.ObjectView:
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowObjectViewExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
-                    case AlfaViewType.Task:
+                    case AlfaViewType.Workflow:
                         link = string.Format(AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowTaskExe) + "{0}&View={1}", anInfo.Reference, Uri.EscapeDataString(sView));
                         break;
-                    case AlfaViewType.GraphView:
+                    case AlfaViewType.GraphicView:
                         link = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowGraphViewExe) + Uri.EscapeDataString(sView);
                         break;
-                    case AlfaViewType.Search:
+                    case AlfaViewType.SelectorView:
                         link = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.ShowSearchExe) + Uri.EscapeDataString(sView);
                         break;
                 }
@@ -651,7 +651,7 @@ namespace TelbeVo
             // setting is.
             aGPProject.SecMode = UrlSecurityMode.Encrypted;
             GPAppLink aGppAppLink = new GPAppLink(aGPProject);
-            if (appLinkTYpe == GPAppLinkType.ObjectInGraphView)
+            if (appLinkTYpe == GPAppLinkType.ObjectGraphicView)
             {
                 aGppAppLink.AppLinkType = appLinkTYpe;
                 aGppAppLink.GraphicView = aViewName;
@@ -661,7 +661,7 @@ namespace TelbeVo
                 aGppAppLink.AppLinkType = appLinkTYpe;
                 aGppAppLink.BusinessFunction = aViewName;
             }
-            else if (appLinkTYpe == GPAppLinkType.WebReport)
+            else if (appLinkTYpe == GPAppLinkType.Report)
             {
                 aGppAppLink.AppLinkType = appLinkTYpe;
                 aGppAppLink.Report = aViewName;
@@ -720,7 +720,7 @@ namespace TelbeVo
             GPProject aGPProject = new GPProject();
             aGPProject.SecMode = UrlSecurityMode.Encrypted;
             GPAppLink aGppAppLink = new GPAppLink(aGPProject);
-            if (appLinkTYpe == GPAppLinkType.ObjectInGraphView)
+            if (appLinkTYpe == GPAppLinkType.ObjectGraphicView)
             {
                 aGppAppLink.AppLinkType = appLinkTYpe;
                 aGppAppLink.GraphicView = aViewName;
@@ -730,7 +730,7 @@ namespace TelbeVo
                 aGppAppLink.AppLinkType = appLinkTYpe;
                 aGppAppLink.BusinessFunction = aViewName;
             }
-            else if (appLinkTYpe == GPAppLinkType.WebReport)
+            else if (appLinkTYpe == GPAppLinkType.Report)
             {
                 aGppAppLink.AppLinkType = appLinkTYpe;
                 aGppAppLink.Report = aViewName;

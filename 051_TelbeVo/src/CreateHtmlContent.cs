@@ -201,7 +201,7 @@ namespace TelbeVo
             if (!owner.UseAria)
             {
                 var icon = cell.CreateControl("img");
-                icon.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("DlCalendarDarkGrey", AlfaIconType.G_1616);
+                icon.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("DlCalendarDarkGrey", AlfaIconType.Small);
                 icon.AddClass("dpclndbtn");
             }
 
@@ -282,7 +282,7 @@ namespace TelbeVo
             // The "$" is put where the date pattern goes so that the client can swap in the actual
             // pattern.
             str += "Calendar.prototype.invalidInputWarning = \"" + String.Format(Tr.Translate("Invalid input. Please enter the date as follows: '{0}'"), "$").Replace("\"", "\\\"") + "\";" + Environment.NewLine;
-            str += "Calendar.prototype.imgTody = \"" + AlfaRunTimeEnv.GetGalleryIconFullPath("DlCalendarToday", AlfaIconType.G_1616) + "\";" + Environment.NewLine;
+            str += "Calendar.prototype.imgTody = \"" + AlfaRunTimeEnv.GetGalleryIconFullPath("DlCalendarToday", AlfaIconType.Small) + "\";" + Environment.NewLine;
 
             return str;
         }

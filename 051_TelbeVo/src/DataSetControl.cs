@@ -987,7 +987,7 @@ namespace TelbeVo
         {
             if (anInfo.DrawBooleanAsColor)
             {
-                if (aVal.Type == AlfaValueType.vtBool && aVal.Defined())
+                if (aVal.Type == AlfaValueType.Boolean && aVal.Defined())
                 {
                     if (((AlfaBoolValue)aVal).Datum)
                     {
@@ -1024,7 +1024,7 @@ namespace TelbeVo
                 {
                     switch (aVal.Type)
                     {
-                        case AlfaValueType.vtRealFixed:
+                        case AlfaValueType.Real:
                             // Use ValueFormat-information
                             if (aCellInfo.ValueFormat != "")
                             {
@@ -1042,9 +1042,9 @@ namespace TelbeVo
                             customClient = true;
                             td.AddClass("torlafen_tar");
                             break;
-                        case AlfaValueType.vtDate:
-                        case AlfaValueType.vtDateTime:
-                        case AlfaValueType.vtTime:
+                        case AlfaValueType.Date:
+                        case AlfaValueType.DateTime:
+                        case AlfaValueType.Time:
                             if (!string.IsNullOrEmpty(aCellInfo.ValueFormat))
                             {
                                 var x =((AlfaDateTimeValue)aVal).Datum;
@@ -1059,24 +1059,24 @@ namespace TelbeVo
                             }
                             else
                             {
-                                if (aVal.Type == AlfaValueType.vtDate)
+                                if (aVal.Type == AlfaValueType.Date)
                                     jmn = ((AlfaDateTimeValue)aVal).Datum.ToShortDateString();
-                                if (aVal.Type == AlfaValueType.vtDateTime)
+                                if (aVal.Type == AlfaValueType.DateTime)
                                     jmn = ((AlfaDateTimeValue)aVal).Datum.ToShortDateString()
                                             + " " + ((AlfaDateTimeValue)aVal).Datum.ToLongTimeString();
-                                if (aVal.Type == AlfaValueType.vtTime)
+                                if (aVal.Type == AlfaValueType.Time)
                                     jmn = ((AlfaDateTimeValue)aVal).Datum.ToShortTimeString();
                             }
                             break;
-                        case AlfaValueType.vtText:
+                        case AlfaValueType.Text:
                             td.Style["white-space"] = "nowrap";
                             jmn = aVal.ToTranslatedString();
                             if (aCellInfo.WidthRestriction > 0 && aCellInfo.HeightRestriction > 0 && aCellInfo.EditColExclusive)
                                 restrict = 3;
                             break;
-                        case AlfaValueType.vtBool:
+                        case AlfaValueType.Boolean:
                             bool bl = ((AlfaBoolValue)aVal).Datum;
-                            if (type == AlfaDataSetColSubType.ColSubNormal)
+                            if (type == AlfaDataSetColSubType.Normal)
                             {
                                 if (bl)
                                 {
@@ -1090,7 +1090,7 @@ namespace TelbeVo
                                 }
                             }
                             break;
-                        case AlfaValueType.vtRef:
+                        case AlfaValueType.Reference:
                             jmn = aVal.ToString();
                             customClient = true;
                             td.AddClass("torlafen_tar");
@@ -1140,8 +1140,8 @@ namespace TelbeVo
 
                 switch (type)
                 {
-                    case AlfaDataSetColSubType.ColSubImg:
-                    case AlfaDataSetColSubType.ColSubRefImg:
+                    case AlfaDataSetColSubType.Icon:
+                    case AlfaDataSetColSubType.SysIcon:
                         {
                             td.Controls.Clear();
                             DSIconInfo iconInfo1 = GetIconName(anApp.ModelSource, aCellInfo, jmn);
@@ -1175,8 +1175,8 @@ namespace TelbeVo
                                 imgCtrl1.Attributes["alt"] = iconInfo1.altText;
                             return td;
                         }
-                    case AlfaDataSetColSubType.ColSubImgTxt:
-                    case AlfaDataSetColSubType.ColSubRefImgTxt:
+                    case AlfaDataSetColSubType.IconText:
+                    case AlfaDataSetColSubType.SysIconText:
                         {
                             td.Controls.Clear();
 
@@ -1204,8 +1204,8 @@ namespace TelbeVo
                             }
                             return td;
                         }
-                    case AlfaDataSetColSubType.ColSubTxtImg:
-                    case AlfaDataSetColSubType.ColSubRefTxtImg:
+                    case AlfaDataSetColSubType.TextIcon:
+                    case AlfaDataSetColSubType.TextSysIcon:
                         {
                             td.Controls.Clear();
 
@@ -1233,7 +1233,7 @@ namespace TelbeVo
                                 imgCtrl3.Attributes["alt"] = iconInfo3.altText;
                             return td;
                         }
-                    case AlfaDataSetColSubType.ColSubColor:
+                    case AlfaDataSetColSubType.Color:
                         Color color = Color.Empty;
                         try
                         {
@@ -1246,18 +1246,18 @@ namespace TelbeVo
                     default:
                         // A boolean with a normal sub-type has already been rendered as a checkbox
                         // span or left empty.
-                        if (aVal.Type == AlfaValueType.vtBool)
+                        if (aVal.Type == AlfaValueType.Boolean)
                             return td;
                         if (string.IsNullOrEmpty(jmn))
                         {
                             td.InnerHtml = "&nbsp;";
                             return td;
                         }
-                        if (type == AlfaDataSetColSubType.ColSubPassword && aVal.Type == AlfaValueType.vtRefImage)
+                        if (type == AlfaDataSetColSubType.WriteOnlySmall && aVal.Type == AlfaValueType.RefImage)
                         {
                             AlfaReference aRef = ((AlfaRefImageValue)aVal).Datum.Reference;
                         }
-                        if (type == AlfaDataSetColSubType.ColSubHyperlink)
+                        if (type == AlfaDataSetColSubType.Url)
                         {
                             return td;
                         }
@@ -1310,8 +1310,8 @@ namespace TelbeVo
                         // An external link is tried only when there is no link filter, so
                         // navigation links inside the app take priority.
                         if (aVal.Defined() && aCellInfo.LinkFilter == null &&
-                            (aVal.Type == AlfaValueType.vtStr || aVal.Type == AlfaValueType.vtUrlValue ||
-                              aVal.Type == AlfaValueType.vtText)) // StyledText is also allowed
+                            (aVal.Type == AlfaValueType.String || aVal.Type == AlfaValueType.Url ||
+                              aVal.Type == AlfaValueType.Text)) // StyledText is also allowed
                         {
                             if (CreateExternalLinkCell(td, aVal))
                             {
@@ -1320,7 +1320,7 @@ namespace TelbeVo
                         }
 
                         // Render StyledText-style with different stylings
-                        if (aVal.Type == AlfaValueType.vtText)
+                        if (aVal.Type == AlfaValueType.Text)
                         {
                             GenericControl div = td.CreateControl("div");
                             div.ClassName = "ds_txt";
@@ -1351,13 +1351,13 @@ namespace TelbeVo
                 string link = "";
                 if (aVal == null || !aVal.Defined())
                     return ret;
-                if (aVal.Type == AlfaValueType.vtStr)
+                if (aVal.Type == AlfaValueType.String)
                 {
                     AlfaStrValue v = (AlfaStrValue)aVal;
                     text = v.Datum;
                     link = v.Datum;
                 }
-                else if (aVal.Type == AlfaValueType.vtText)
+                else if (aVal.Type == AlfaValueType.Text)
                 {
                     AlfaTextValue v = (AlfaTextValue)aVal;
                     text = v.Datum;
@@ -1365,7 +1365,7 @@ namespace TelbeVo
                     if (string.IsNullOrEmpty(text))
                         text = link;
                 }
-                else if (aVal.Type == AlfaValueType.vtUrlValue)
+                else if (aVal.Type == AlfaValueType.Url)
                 {
                     AlfaUrlValue v = (AlfaUrlValue)aVal;
                     AlfaUri uri = v.Datum;
@@ -1411,7 +1411,7 @@ namespace TelbeVo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.LBDialog, e.Message, e, false);
+                LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e, false);
             }
             return ret;
         }
@@ -1431,19 +1431,19 @@ namespace TelbeVo
                     {
                         switch (aCellInfo.LinkFilter.LinkType)
                         {
-                            case AlfaViewType.vtObj:
+                            case AlfaViewType.ObjectView:
                                 title = Tr.Translate("Single-click to navigate to object view...");
                                 break;
-                            case AlfaViewType.vtDataSet:
+                            case AlfaViewType.avtDataSet:
                                 title = Tr.Translate("Single-click to navigate to view...");
                                 break;
-                            case AlfaViewType.vtReport:
+                            case AlfaViewType.Report:
                                 title = Tr.Translate("Single-click to navigate to report...");
                                 break;
-                            case AlfaViewType.vtCard:
+                            case AlfaViewType.ObjectCard:
                                 title = Tr.Translate("Single-click to show editor...");
                                 break;
-                            case AlfaViewType.vtWizard:
+                            case AlfaViewType.Wizard:
                                 title = Tr.Translate("Single-click to show wizard...");
                                 break;
                         }
@@ -1482,7 +1482,7 @@ namespace TelbeVo
                 switch (ev.Type)
                 {
                     case PresentationEventType.ctDSReopen:
-                    case PresentationEventType.ctDSCollapse:
+                    case PresentationEventType.DS_CollapseRow:
                         {
                             int row = -1;
                             // For flat data and big trees, the client sends an index within the
@@ -1525,7 +1525,7 @@ namespace TelbeVo
                             break;
                         }
 
-                    case PresentationEventType.ctDSTreeLevel:
+                    case PresentationEventType.DS_ExpandRowsToLevel:
                         {
                             if (bBigTree)
                             {
@@ -1577,7 +1577,7 @@ namespace TelbeVo
                     owner.AddContentObject("", null, jScript);
                 }
                 // The event is consumed so that no further handler processes it.
-                ev.Type = PresentationEventType.ctNone;
+                ev.Type = PresentationEventType.None;
 
                 POControl.AddAdjustCockpitContainerHeightToContentScript(owner, this.poDataSet);
             }
@@ -1595,13 +1595,13 @@ namespace TelbeVo
 
         public static void HandleSubmittedEvent(IContentProvider anOwner, AlfaPresentationDataSet aPO, PresentationEvent anEvent)
         {
-            AlfaActionInfo ai = new AlfaActionInfo("Submit", ButtonOperation.boSubmit);
+            AlfaActionInfo ai = new AlfaActionInfo("Submit", ButtonOperation.Submit);
             aPO.PreprocessVisualState(anEvent, ai);
             if (!aPO.OnMasterPropertyValueChanged(ai))
             {
                 if (aPO.ErrorState != null && aPO.ErrorState.IsError)
                 {
-                    anEvent.Type = PresentationEventType.ctMsgBox;
+                    anEvent.Type = PresentationEventType.Message_Show;
                     anEvent.EventMessage = new EventMessage(aPO.ErrorState.Message, MessageType.Error, MessageBoxButtons.boOK);
                     if (aPO.LatestUpdateInfo != null && aPO.LatestUpdateInfo.Count > 0)
                     {
@@ -1625,7 +1625,7 @@ namespace TelbeVo
             ctrl.RestoreVisualState(ai);
             if (ai.EnableAction && QuanoLix.Utilities.StringExtensions.HasContent(ai.Message))
             {
-                anEvent.Type = PresentationEventType.ctMsgBox;
+                anEvent.Type = PresentationEventType.Message_Show;
                 anEvent.EventMessage = new EventMessage(ai.Message, MessageType.Error, MessageBoxButtons.boOK);
             }
         }
@@ -1648,7 +1648,7 @@ namespace TelbeVo
             if (cui == null || !cui.IsChanged)
                 return;
             cui.Apply();
-            AlfaActionInfo ai = new AlfaActionInfo(string.Empty, ButtonOperation.boOnPropertyValueChanged);
+            AlfaActionInfo ai = new AlfaActionInfo(string.Empty, ButtonOperation.DataGridMasterPropertyValueChanged);
             ai.Row = cui.Row.RowID;
             ai.Column = cui.CellInfo.Col;
             ai.Argument = cui.NewValue;
@@ -1693,7 +1693,7 @@ namespace TelbeVo
                     AlfaValue av = r[0];
                     string text;
                     string value;
-                    if (av.Type == AlfaValueType.vtRefImage && av.Defined())
+                    if (av.Type == AlfaValueType.RefImage && av.Defined())
                     {
                         AlfaRefImage img = ((AlfaRefImageValue)av).Datum;
                         text = img.Image;

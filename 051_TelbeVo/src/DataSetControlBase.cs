@@ -67,7 +67,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
             if (poDataSet.Control.IsMaster)
                 Attributes["submit"] = "true";
 
-            if (viewMode == QuanoLix.ObjectViewMode.Release)
+            if (viewMode == QuanoLix.ObjectViewMode.Normal)
                 Style["height"] = presObj.Control.Height + "px";
 
             if (bInlineEdit)
@@ -82,7 +82,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
 
         // In client web app mode the selection stays single even when the dataset allows multiple
         // selection.
-        if (PO.Application.WebAppMode != AlfaCore.AlfaWebAppMode.Client)
+        if (PO.Application.WebAppMode != AlfaCore.AlfaWebAppMode.Browser)
         {
             if (poDataSet.MultiSelect)
                 Attributes["selection_mode"] = "multiple";
@@ -144,7 +144,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
         }
         catch (Exception err)
         {
-            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.RenderingEngineHTML, err.Message);
+            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Presentation, err.Message);
             bResult = false;
         }
         return bResult;
@@ -208,7 +208,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
         containerDiv = container;
         
         string dsLocalizationElementName = AlfaCore.Tr.Translate("Dataset Presentation");
-        if(viewMode != QuanoLix.ObjectViewMode.Release)
+        if(viewMode != QuanoLix.ObjectViewMode.Normal)
             ClientKeyNavHelper.EnableKeyNavigation(container, "", dsLocalizationElementName);
 
         CreateDataset(container, bInsertScript);
@@ -438,13 +438,13 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
             if (aCellInfo.ChoicePresentationStyle == AlfaCore.AlfaDataSetChoicePresentationStyle.ChoiceMultipleSelect)
             {
                 list.MultiSelect = true;
-                if (aVal.Defined() && aVal.Type == QuanoLix.AlfaValueType.FormattedStr)                 
+                if (aVal.Defined() && aVal.Type == QuanoLix.AlfaValueType.TextFormattedOriginal)                 
                 {
                     // Formatted-string multiple choices are stored one per line, separated by
                     // CRLF, so each line is matched against the range values below.
                     aMultipleChoiceVals = System.Text.RegularExpressions.Regex.Split(((AlfaCore.AlfaTextValue)aVal).Datum, "\r\n");
                 }
-                if (aVal.Defined() && aVal.Type == QuanoLix.AlfaValueType.StrCollection)                
+                if (aVal.Defined() && aVal.Type == QuanoLix.AlfaValueType.StringArray)                
                 {
                     QuanoLix.AlfaStrArray values = (QuanoLix.AlfaStrArray)aVal.Datum;
                     aMultipleChoiceVals = new string[values.Count];
@@ -521,7 +521,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
         {
             switch (aVal.Type)
             {
-                case QuanoLix.AlfaValueType.Bool:                        
+                case QuanoLix.AlfaValueType.Boolean:                        
                     WebCheckBox checkb = new WebCheckBox(td.Owner);
                     checkb.DsControl = true;
                     checkb.ID = aCellInfo.ID;
@@ -576,7 +576,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                     break;
 
                 case QuanoLix.AlfaValueType.Integer:
-                case QuanoLix.AlfaValueType.Number:
+                case QuanoLix.AlfaValueType.Real:
                     Edit edit = new Edit(td.Owner);
                     edit.DsControl = true;
                     edit.ID        = aCellInfo.ID;
@@ -602,8 +602,8 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                     editableControl = edit;
                     editableControl.Style["min-width"] = "100px";
                     break;
-                case QuanoLix.AlfaValueType.SingleStr:
-                case QuanoLix.AlfaValueType.MultiStr:
+                case QuanoLix.AlfaValueType.String:
+                case QuanoLix.AlfaValueType.Text:
                 case QuanoLix.AlfaValueType.Url:
                     switch (aCellInfo.SubType)
                     {
@@ -669,8 +669,8 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                             break;
                     }
                     break;
-                case QuanoLix.AlfaValueType.FormattedStr:
-                case QuanoLix.AlfaValueType.StrCollection:
+                case QuanoLix.AlfaValueType.TextFormattedOriginal:
+                case QuanoLix.AlfaValueType.StringArray:
                     EditDropdown edd = new EditDropdown(td.Owner);
                     edd.DsControl = true;
                     edd.ID = aCellInfo.ID;
@@ -724,14 +724,14 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                 Attributes["input_focus"] = editableControl.ID;
             }
 
-            if (aVal.Type == QuanoLix.AlfaValueType.Bool)
+            if (aVal.Type == QuanoLix.AlfaValueType.Boolean)
             {
                 editableControl.AddClass("ds_edt_bool");
             }
 
             // In server mode the editor gets a form name like "_ipc_2_15" for column 2, row 15, so
             // the posted value can be traced back to its cell.
-            if (PO.Application.WebAppMode == AlfaCore.AlfaWebAppMode.Server)
+            if (PO.Application.WebAppMode == AlfaCore.AlfaWebAppMode.Service)
             {
                 editableControl.SetName("_ipc_" + aCellInfo.Col.ToString(CultureInfo.InvariantCulture) + "_" + aRowIndex.ToString(CultureInfo.InvariantCulture));
             }

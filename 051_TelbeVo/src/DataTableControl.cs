@@ -377,14 +377,14 @@ namespace TelbeVo
                 if (field.IsDummy)
                     continue;
                 AlfaValueType vType = field.ValueType;
-                if (!(vType == AlfaValueType.Bool ||
-                    vType == AlfaValueType.Duration ||
+                if (!(vType == AlfaValueType.Boolean ||
+                    vType == AlfaValueType.TimeSpan ||
                     vType == AlfaValueType.DateTime ||
-                    vType == AlfaValueType.Int ||
+                    vType == AlfaValueType.Integer ||
                     vType == AlfaValueType.Real ||
                     vType == AlfaValueType.Text ||
                     vType == AlfaValueType.RefImage ||
-                    vType == AlfaValueType.Country)
+                    vType == AlfaValueType.String)
                 )
                     continue;
                 dstFields.Add(field);
@@ -393,14 +393,14 @@ namespace TelbeVo
             {
                 DTField field = dataTable.DTDef.DataFields[i];
                 AlfaValueType vType = field.ValueType;
-                if (!(vType == AlfaValueType.Bool ||
-                    vType == AlfaValueType.Duration ||
+                if (!(vType == AlfaValueType.Boolean ||
+                    vType == AlfaValueType.TimeSpan ||
                     vType == AlfaValueType.DateTime ||
-                    vType == AlfaValueType.Int ||
+                    vType == AlfaValueType.Integer ||
                     vType == AlfaValueType.Real ||
                     vType == AlfaValueType.Text ||
                     vType == AlfaValueType.RefImage ||
-                    vType == AlfaValueType.Country))
+                    vType == AlfaValueType.String))
                     continue;
                 dstFields.Add(field); 
             }
@@ -1150,7 +1150,7 @@ namespace TelbeVo
                             }
                         } 
                         break;
-                    case AlfaDataSetColSubType.PictureImage:
+                    case AlfaDataSetColSubType.IconLeft:
                         {
                             DSIconInfo info = AlfaDataSet.GetIconName(ms, aCellInfo, aStr); // Lookup icon by name with given cell color
                             if (info == null || String.IsNullOrEmpty(info.picName))
@@ -1175,7 +1175,7 @@ namespace TelbeVo
 
                         }
                         break;
-                    case AlfaDataSetColSubType.TextAndPicture:
+                    case AlfaDataSetColSubType.IconRight:
                         {
                             aCtrl.Controls.Clear();
 
@@ -1450,10 +1450,10 @@ namespace TelbeVo
             AlfaPresentationDataTable dataTablePO = ev.Sender as AlfaPresentationDataTable;
             switch (ev.Type)
             {
-                case PresentationEventType.DT_PageNext:
-                case PresentationEventType.DT_PagePrevious:
-                case PresentationEventType.DT_PageBottom:
-                case PresentationEventType.DT_PageTop:
+                case PresentationEventType.SystemAction_PageNext:
+                case PresentationEventType.SystemAction_PagePrevious:
+                case PresentationEventType.SystemAction_PageBottom:
+                case PresentationEventType.SystemAction_PageTop:
                     {
                         dataTablePO.ClearScrollSettings();
                         DataTableControl dataTableControl = new DataTableControl(cp, dataTablePO);
@@ -1461,7 +1461,7 @@ namespace TelbeVo
                         return true;
                     }
 
-                case PresentationEventType.DT_ColumnResize:
+                case PresentationEventType.DT_ResizeCol:
                     {
                         dataTablePO.ClearScrollSettings();
                         DataTableControl dataTableControl = new DataTableControl(cp, dataTablePO);
@@ -1474,7 +1474,7 @@ namespace TelbeVo
                             jCol = dataTableControl.GetColVirtualIndex(jCol);
                         DTField col = dataTableControl.dataTable.DTDef.DataFields[jCol];
                         dataTableControl.dataTable.DTDef.ColWidths[col.ColName] = width;
-                        if (cp.App.TestMode == AlfaViewTestMode.AlfaReport)
+                        if (cp.App.TestMode == AlfaViewTestMode.CustomizeReport)
                             dataTableControl.SaveReportConfiguration();
                         dataTableControl.dataTablePO.SaveRunTimeSettings();
 
@@ -1526,7 +1526,7 @@ namespace TelbeVo
                         dataTableControl.CreatePictureRuleForm(ev);
                         return true;
                     }
-                case PresentationEventType.DT_SHOW_CONFIG_FORM:
+                case PresentationEventType.DT_ShowConfigForm:
                     {
                         dataTablePO.ClearScrollSettings();
                         DataTableControl dataTableControl = new DataTableControl(cp, dataTablePO);
@@ -1561,7 +1561,7 @@ namespace TelbeVo
                         }
                         return true;
                     }
-                case PresentationEventType.DT_SORT:
+                case PresentationEventType.DT_Sort:
                     {
                         dataTablePO.ClearScrollSettings();
                         DataTableControl dataTableControl = new DataTableControl(cp, dataTablePO);
@@ -1577,7 +1577,7 @@ namespace TelbeVo
                         return true;
                     }
 
-                case PresentationEventType.DT_ContentPage:
+                case PresentationEventType.DT_GetContentPage:
                     {
                         dataTablePO.ClearScrollSettings();
                         DataTableControl dataTableControl = new DataTableControl(cp, dataTablePO);
@@ -1608,7 +1608,7 @@ namespace TelbeVo
 
                         return true;
                     }
-                case PresentationEventType.DT_ColHeaderPage:
+                case PresentationEventType.DT_GetColHeaderPage:
                     {
                         DataTableControl dataTableControl = new DataTableControl(cp, dataTablePO);
                         dataTableControl.InitializeColHeaders();
@@ -1651,7 +1651,7 @@ namespace TelbeVo
                         cp.AddContentObject("", null, str);
                         return true;
                     }
-                case PresentationEventType.DT_Tree:
+                case PresentationEventType.DT_TreeEvent:
                     {
                         dataTablePO.ClearScrollSettings();
                         DataTableControl dataTableControl = new DataTableControl(cp, dataTablePO);
@@ -1796,22 +1796,22 @@ namespace TelbeVo
             int page = dataTablePO.Pager.CurrentPage;
             switch (ev.Type)
             { 
-                case PresentationEventType.DT_PageNext:
+                case PresentationEventType.SystemAction_PageNext:
                     if (dataTablePO.Pager.CurrentPage == dataTablePO.Pager.PageCount - 1)
                         return;
                     page++;
                     break;
-                case PresentationEventType.DT_PagePrevious:
+                case PresentationEventType.SystemAction_PagePrevious:
                     if (dataTablePO.Pager.CurrentPage == 0)
                         return;
                     page--;
                     break;
-                case PresentationEventType.DT_PageTop:
+                case PresentationEventType.SystemAction_PageTop:
                     if (page == 0)
                         return;
                     page = 0;
                     break;
-                case PresentationEventType.DT_PageBottom:
+                case PresentationEventType.SystemAction_PageBottom:
                     if (dataTablePO.Pager.CurrentPage == dataTablePO.Pager.PageCount - 1)
                         return;
                     page = dataTablePO.Pager.PageCount - 1;
@@ -1994,8 +1994,8 @@ namespace TelbeVo
                             }
 
                         case AlfaValueType.DateTime:
-                        case AlfaValueType.TimeOfDay:
-                        case AlfaValueType.Duration:
+                        case AlfaValueType.Time:
+                        case AlfaValueType.TimeSpan:
                             {
                                 if (!String.IsNullOrEmpty(aCellInfo.ValueFormat))
                                 {
@@ -2010,23 +2010,23 @@ namespace TelbeVo
                                 {
                                     if (aVal.Type == AlfaValueType.DateTime)
                                         str = ((AlfaDateTimeValue)aVal).Datum.ToShortDateString();
-                                    if (aVal.Type == AlfaValueType.Duration)
+                                    if (aVal.Type == AlfaValueType.TimeSpan)
                                         str = ((AlfaDateTimeValue)aVal).Datum.ToShortDateString() + " " + ((AlfaDateTimeValue)aVal).Datum.ToLongTimeString();
-                                    if (aVal.Type == AlfaValueType.TimeOfDay)
+                                    if (aVal.Type == AlfaValueType.Time)
                                         str = ((AlfaDateTimeValue)aVal).Datum.ToLongTimeString();                            
                                 }
                                 break;
                             }
-                        case AlfaValueType.Country:
+                        case AlfaValueType.String:
                             {
                                 aCtrl.Style["white-space"] = "nowrap";
                                 str = aVal.ToTranslatedString();
                                 break;
                             }
-                        case AlfaValueType.Bool:
+                        case AlfaValueType.Boolean:
                             {
                                 if (((AlfaBoolValue)aVal).Datum &&
-                                    subType == AlfaDataSetColSubType.BooleanCheck)
+                                    subType == AlfaDataSetColSubType.CheckMarks)
                                 {
                                     string imgName = "ico18 ico18-check";
                                     GenericControl imgOrWrap = aCtrl.CreateControl("span");
@@ -2034,7 +2034,7 @@ namespace TelbeVo
                                 }
                                 break;
                             }
-                        case AlfaValueType.Int:
+                        case AlfaValueType.Integer:
                             {
                                 str = aVal.ToString();
                                 break;
@@ -2098,7 +2098,7 @@ namespace TelbeVo
                                 img.Attributes["alt"] = info.altText;
                             return aCtrl;
                         }
-                    case AlfaDataSetColSubType.PictureImage:
+                    case AlfaDataSetColSubType.IconLeft:
                     case AlfaDataSetColSubType.IconText:
                         {
                             aCtrl.Controls.Clear();
@@ -2127,7 +2127,7 @@ namespace TelbeVo
 
                             return aCtrl;
                         }
-                    case AlfaDataSetColSubType.TextAndPicture:
+                    case AlfaDataSetColSubType.IconRight:
                     case AlfaDataSetColSubType.TextIcon:
                         {
                             aCtrl.Controls.Clear();
@@ -2157,7 +2157,7 @@ namespace TelbeVo
                                 img.Attributes["alt"] = info.altText;
                             return aCtrl;
                         }
-                    case AlfaDataSetColSubType.HtmlColor:
+                    case AlfaDataSetColSubType.HtmlClr:
                         {
                             Color clr = Color.Empty;
                             try
@@ -2172,7 +2172,7 @@ namespace TelbeVo
                         return aCtrl;
                     default:
                         {
-                            if (aVal.Type == AlfaValueType.Bool)
+                            if (aVal.Type == AlfaValueType.Boolean)
                                 return aCtrl; // Icon or color is rendered
 
                             if (String.IsNullOrEmpty(str))
@@ -2180,11 +2180,11 @@ namespace TelbeVo
                                 aCtrl.InnerHtml = "&nbsp;";
                                 return aCtrl;
                             }
-                            if (subType == AlfaDataSetColSubType.Option)
+                            if (subType == AlfaDataSetColSubType.None)
                             {
                                 AlfaReference refer = ((AlfaRefImageValue)aVal).Datum.Reference;
                             }
-                            if (subType == AlfaDataSetColSubType.Hidden)
+                            if (subType == AlfaDataSetColSubType.None)
                                 return aCtrl;
 
                             str = System.Net.WebUtility.HtmlEncode(str);
@@ -2257,7 +2257,7 @@ namespace TelbeVo
             AlfaStrArray sTable = new AlfaStrArray(Ds.Count);
             AlfaValueType type = aField.ValueType;
             var site_cult = System.Threading.Thread.CurrentThread.CurrentCulture;
-            if (type == AlfaValueType.DateTime || type == AlfaValueType.Duration)
+            if (type == AlfaValueType.DateTime || type == AlfaValueType.TimeSpan)
             {
                 List<DateTime> strDates = new List<DateTime>(Ds.Count);
                 for (int i = 0; i < dataTable.DataSet.Count; i++)
@@ -2278,7 +2278,7 @@ namespace TelbeVo
                     sTable.Add(str);
                 }
             }
-            else if (type == AlfaValueType.Int)
+            else if (type == AlfaValueType.Integer)
             {
                 List<int> strDates = new List<int>(Ds.Count);
                 for (int i = 0; i < dataTable.DataSet.Count; i++)
@@ -2320,7 +2320,7 @@ namespace TelbeVo
                     sTable.Add(str);
                 }
             }
-            else if (type == AlfaValueType.Country)
+            else if (type == AlfaValueType.String)
             {
 
             }
@@ -2342,7 +2342,7 @@ namespace TelbeVo
             }
 
             GenericControl row = table.CreateControl("tr");
-            if (type == AlfaValueType.Country)
+            if (type == AlfaValueType.String)
                 row.Style["visibility"] = "hidden";
             GenericControl cell = row.CreateControl("td");
             cell.Style["vertical-align"] = "middle";
@@ -2984,7 +2984,7 @@ namespace TelbeVo
             }
             dataTablePO.SaveRunTimeSettings();
             
-            if( owner.App.TestMode == AlfaViewTestMode.AlfaReport)
+            if( owner.App.TestMode == AlfaViewTestMode.CustomizeReport)
                 SaveReportConfiguration();
         }
         /// <summary>
@@ -2995,7 +2995,7 @@ namespace TelbeVo
             switch (aField.ValueType)
             {
                 case AlfaValueType.DateTime:
-                case AlfaValueType.Duration:
+                case AlfaValueType.TimeSpan:
                     {
                         DateTime date;
                         if (DateTime.TryParse(aStr, out date))
@@ -3004,7 +3004,7 @@ namespace TelbeVo
                         }
                         return "";
                     }
-                case AlfaValueType.Int:
+                case AlfaValueType.Integer:
                     {
                         int val;
                         if(int.TryParse(aStr, out val))
@@ -3027,7 +3027,7 @@ namespace TelbeVo
             switch (aField.ValueType)
             {
                 case AlfaValueType.DateTime:
-                case AlfaValueType.Duration:
+                case AlfaValueType.TimeSpan:
                     {
                         DateTime date; 
                         if (DateTime.TryParse(aStr, enGB, DateTimeStyles.None, out date))
@@ -3037,7 +3037,7 @@ namespace TelbeVo
                         }
                         return "";
                     }
-                case AlfaValueType.Int:
+                case AlfaValueType.Integer:
                     {
                         int val;
                         if (int.TryParse(aStr, System.Globalization.NumberStyles.Integer, enGB, out val))
@@ -3503,7 +3503,7 @@ namespace TelbeVo
             dataTable.DTDef.DataFields = dataFields;
             dataTablePO.SaveRunTimeSettings();
 
-            if( owner.App.TestMode == AlfaViewTestMode.AlfaReport)
+            if( owner.App.TestMode == AlfaViewTestMode.CustomizeReport)
                 SaveReportConfiguration();
 
         }
@@ -3637,7 +3637,7 @@ namespace TelbeVo
                 fldTag.SortOrder = SqlSortOrder.Descending;
             else fldTag.SortOrder = SqlSortOrder.Ascending;
 
-            if (owner.App.TestMode == AlfaViewTestMode.AlfaReport)
+            if (owner.App.TestMode == AlfaViewTestMode.CustomizeReport)
                 SaveReportConfiguration();
             dataTablePO.SaveRunTimeSettings();
         }

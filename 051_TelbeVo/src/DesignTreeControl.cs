@@ -364,7 +364,7 @@ namespace TelbeVo
 
                 // Size depends on the node's single PictureType, which both Picture and Picture2
                 // share: system icons are 16px, gallery icons 22px.
-                if (aNode.PictureType == AlfaIconType.FromSystem)
+                if (aNode.PictureType == AlfaIconType.System)
                 {
                     treeSign.Style["width"] = "16px";
                     treeSign.Style["height"] = "16px";
@@ -400,7 +400,7 @@ namespace TelbeVo
                 treeSign.Attributes["src"] = GetPicture2(aNode);
                 treeSign.ClassName = "tree_pic";
 
-                if (aNode.PictureType == AlfaIconType.FromSystem)
+                if (aNode.PictureType == AlfaIconType.System)
                 {
                     treeSign.Style["width"] = "16px";
                     treeSign.Style["height"] = "16px";
@@ -469,7 +469,7 @@ namespace TelbeVo
 
             string st = "";
 
-            if (aType == AlfaIconType.FromSystem)
+            if (aType == AlfaIconType.System)
             {
                 // A system name containing ".png" is used as is; any other name gets ".gif"
                 // appended, so "folder" becomes "folder.gif".

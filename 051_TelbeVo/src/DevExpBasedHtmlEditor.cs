@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.Html;
 using QuanoLix.Utilities;
 
 using AlfaCore;

@@ -139,7 +139,7 @@ public class DiagramControl : POControl
 
         try
         {
-          if (viewMode != ObjectViewMode.PrintPreview)
+          if (viewMode != ObjectViewMode.Print)
             ClientKeyNavHelper.EnableKeyNavigation(mainDiv, "", Tr.Translate("Diagram Presentation"));
 
           GenericControl cont = CreateContentDiv(mainDiv, cnv);
@@ -950,19 +950,19 @@ public class DiagramControl : POControl
 
       switch (ev.Type)
       {
-        case PresentationEventType.ZoomIn:
+        case PresentationEventType.SystemAction_ZoomIn:
           f = poDiagram.ZoomIn();
           break;
 
-        case PresentationEventType.ZoomOut:
+        case PresentationEventType.SystemAction_ZoomOut:
           f = poDiagram.ZoomOut();
           break;
 
-        case PresentationEventType.ResetZoom:
+        case PresentationEventType.SystemAction_OriginalSize:
           f = poDiagram.ResetZoom();
           break;
 
-        case PresentationEventType.FitToPage:
+        case PresentationEventType.SystemAction_Fit2Window:
           string width = ev.XmlAttributes["width"];
           string height = ev.XmlAttributes["height"];
 

@@ -354,7 +354,7 @@ public class DiagramDesignerControl : GenericControl
           // This fallback image is used when the item has no picture of its own.
           string image = "img/dd/rect.gif";
           Color bkColor = Color.Empty;
-          if (mitem.Picture != "") image = AlfaRunTimeEnv.GetGalleryIconFullPath(mitem.Picture, AlfaIconType.All);
+          if (mitem.Picture != "") image = AlfaRunTimeEnv.GetGalleryIconFullPath(mitem.Picture, AlfaIconType.Unknown);
 
           if (mitem.Tag != null && mitem.Tag is AlfaDiagramObjectImageAction)
             {
@@ -363,7 +363,7 @@ public class DiagramDesignerControl : GenericControl
             }
           
           // Add and PipeAdd items are passed as multi-click to CreateItem.
-          bool multiClick = (mitem.Operation == ButtonOperation.Add || mitem.Operation == ButtonOperation.PipeAdd);
+          bool multiClick = (mitem.Operation == ButtonOperation.Add || mitem.Operation == ButtonOperation.AddObjects);
           
           GenericControl item = aLeft.CreateItem(section, mitem.Caption, image, bkColor, multiClick);
           item.ID = mitem.Id;
@@ -393,7 +393,7 @@ public class DiagramDesignerControl : GenericControl
         // from the gallery instead.
         image = "img/dd/" + mitem.Picture + ".png";
         if (mitem.Tag1 != null && mitem.Tag1 is AlfaButtonDescription && ((AlfaButtonDescription)mitem.Tag1).IsDesignedShape)
-          image = AlfaRunTimeEnv.GetGalleryIconFullPath(mitem.Picture, AlfaIconType.All);
+          image = AlfaRunTimeEnv.GetGalleryIconFullPath(mitem.Picture, AlfaIconType.Unknown);
 
         Color bkColor = Color.Empty;
         GenericControl item = aLeft.CreateItem(section, mitem.Caption, image, bkColor);
@@ -406,7 +406,7 @@ public class DiagramDesignerControl : GenericControl
         if (mitem.Tag != null && mitem.Tag is AlfaDiagramObjectImageAction)
           {
           AlfaDiagramObjectImageAction diagraction = (AlfaDiagramObjectImageAction)mitem.Tag;
-          if (diagraction.Steps == AlfaDiagramObjectCreationSteps.Many)
+          if (diagraction.Steps == AlfaDiagramObjectCreationSteps.Multiple)
             item.Attributes["multiclick"] = "";
           }
 

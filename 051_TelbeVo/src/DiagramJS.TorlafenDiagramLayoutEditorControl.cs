@@ -126,7 +126,7 @@ namespace TelbeVo
 
 			ev.Arg = DiagramLayoutEditorControl.ToolPageName + UrlSuffix;
 			ev.Type = PresentationEventType.PageOpen;
-			ev.SubType = ButtonOperation.OpenBrowserWindow;
+			ev.SubType = ButtonOperation.OpenUrl;
 			// Leaves the event chain running so later handlers still process the event.
 			ev.Stop = false; //Normal processing of remaining items
 			return ev;

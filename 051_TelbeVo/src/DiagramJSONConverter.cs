@@ -14,7 +14,7 @@ namespace TelbeVo
     public partial class DiagramJSONConverter
     {
         private AlfaDiagram diagram = null;
-        private AlfaDiagramFormatSizeUnit sizeUnit = AlfaDiagramFormatSizeUnit.Mm;
+        private AlfaDiagramFormatSizeUnit sizeUnit = AlfaDiagramFormatSizeUnit.Millimeter;
         private bool bPixelUnits = false;
         private double pxMM = 4;
         private AlfaModelSource ms = null;
@@ -177,12 +177,12 @@ namespace TelbeVo
 
             switch (aDiagram.FormatSizeUnit)
             {
-                case AlfaDiagramFormatSizeUnit.Px:
+                case AlfaDiagramFormatSizeUnit.Pixel:
                     aSizeUnit = "px";
                     jsd.width = aDiagram.Width;
                     jsd.height = aDiagram.Height;
                     break;
-                case AlfaDiagramFormatSizeUnit.Pt:
+                case AlfaDiagramFormatSizeUnit.Point:
                     aSizeUnit = "pt";
                     jsd.width = this.GetDevValue(AlfaDiagram.ConvertToMillimeter(aDiagram.Width, aDiagram.FormatSizeUnit));
                     jsd.height = this.GetDevValue(AlfaDiagram.ConvertToMillimeter(aDiagram.Height, aDiagram.FormatSizeUnit));
@@ -192,7 +192,7 @@ namespace TelbeVo
                     jsd.width = this.GetDevValue(AlfaDiagram.ConvertToMillimeter(aDiagram.Width, aDiagram.FormatSizeUnit));
                     jsd.height = this.GetDevValue(AlfaDiagram.ConvertToMillimeter(aDiagram.Height, aDiagram.FormatSizeUnit));
                     break;
-                case AlfaDiagramFormatSizeUnit.Mm:
+                case AlfaDiagramFormatSizeUnit.Millimeter:
                     aSizeUnit = "mm";
                     jsd.width = this.GetDevValue(aDiagram.Width);
                     jsd.height = this.GetDevValue(aDiagram.Height);
@@ -297,11 +297,11 @@ namespace TelbeVo
             if (pageWidth <= 0 || pageHeight <= 0) return;
             switch (sizeUnit)
             {
-                case AlfaDiagramFormatSizeUnit.Px:
+                case AlfaDiagramFormatSizeUnit.Pixel:
                     jsa.px_width = (int)pageWidth;
                     jsa.px_height = (int)pageHeight;
                     break;
-                case AlfaDiagramFormatSizeUnit.Pt:
+                case AlfaDiagramFormatSizeUnit.Point:
                     jsa.px_width = (int)this.GetDevValue(AlfaDiagram.ConvertToMillimeter(pageWidth, sizeUnit));
                     jsa.px_height = (int)this.GetDevValue(AlfaDiagram.ConvertToMillimeter(pageHeight, sizeUnit));
 
@@ -311,7 +311,7 @@ namespace TelbeVo
                     jsa.px_height = (int)this.GetDevValue(AlfaDiagram.ConvertToMillimeter(pageHeight, sizeUnit));
 
                     break;
-                case AlfaDiagramFormatSizeUnit.Mm:
+                case AlfaDiagramFormatSizeUnit.Millimeter:
                     jsa.px_width = (int)this.GetDevValue(pageWidth);
                     jsa.px_height = (int)this.GetDevValue(pageHeight);
                     break;
@@ -509,7 +509,7 @@ namespace TelbeVo
             ret.id = anObj.UniqueIdStr;
             if (!String.IsNullOrEmpty(anObj.Source))
             {
-                bool bLoaded = (( anObj.StateFlags & AlfaDiagramObjectState.Resolved ) != 0);
+                bool bLoaded = (( anObj.StateFlags & AlfaDiagramObjectState.Initialized ) != 0);
                 // Only objects with a source get a status: 1 when resolved, 2 when not; others
                 // leave s at its default.
                 ret.s = bLoaded ? 1 : 2;
@@ -608,7 +608,7 @@ namespace TelbeVo
         {
             if (anObj.IsSemantic && anObj.CanEdit)
             {
-                anObj.StateFlags = anObj.StateFlags | AlfaDiagramObjectState.Editable;
+                anObj.StateFlags = anObj.StateFlags | AlfaDiagramObjectState.EditableContent;
             }
 
             if (anObj is AlfaDiagramNode)
@@ -649,7 +649,7 @@ namespace TelbeVo
                 {
                     // Items that cannot be resized are sent with the Selectable flag added; only
                     // the sent value changes, not the object.
-                    jso.pf = (int)(anObj.PersistentFlags | AlfaDiagramObjectPersistentState.Selectable);
+                    jso.pf = (int)(anObj.PersistentFlags | AlfaDiagramObjectPersistentState.None);
                 }
                 djso.oc = ni.OriginalContent;
             }

@@ -27,9 +27,9 @@ namespace TelbeVo
 		{
 			// Root nodes (no parent) show a drive icon, all others a folder icon.
 			if (aNode.Parent == null)
-				return AlfaRunTimeEnv.GetGalleryIconFullPath("drive_22", AlfaIconType.Root);
+				return AlfaRunTimeEnv.GetGalleryIconFullPath("drive_22", AlfaIconType.Unknown);
 			else
-				return AlfaRunTimeEnv.GetGalleryIconFullPath("folder_22", AlfaIconType.Root);
+				return AlfaRunTimeEnv.GetGalleryIconFullPath("folder_22", AlfaIconType.Unknown);
 		}
 	}
 }

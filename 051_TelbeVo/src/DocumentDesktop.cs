@@ -159,9 +159,9 @@ namespace TelbeVo
 			{
 				// Expand maps to CollapseNode and clicks to ExpandNode; the event is cleared so no
 				// further handling runs.
-				case PresentationEventType.StorageExpandFolder:
+				case PresentationEventType.Explorer_ExpandNode:
 					{
-						ev.Type = PresentationEventType.NoEvent;
+						ev.Type = PresentationEventType.None;
 
 						string nodeId = (string)ev.Arg;
 						AlfaExplNode node = poDesktop.CollapseNode(nodeId);
@@ -171,7 +171,7 @@ namespace TelbeVo
 						poDesktop.SaveSettings();
 					}
 					break;
-				case PresentationEventType.StorageCollapseFolder:
+				case PresentationEventType.Explorer_CollapseNode:
 					{
 						string nodeId = (string)ev.Arg;
 						AlfaExplNode currNode = poDesktop.Explorer.SelectedNode;
@@ -187,10 +187,10 @@ namespace TelbeVo
 						co.HtmlInsertType = HtmlInsertType.OuterHtml;
 					}
 					break;
-				case PresentationEventType.StorageDblClick:
-				case PresentationEventType.StorageSingleClick:
+				case PresentationEventType.DoubleClick:
+				case PresentationEventType.Explorer_SelectNode:
 					{
-						ev.Type = PresentationEventType.NoEvent;
+						ev.Type = PresentationEventType.None;
 
 						string nodeId = (string)ev.Arg;
 						AlfaExplNode node = poDesktop.ExpandNode(nodeId);
@@ -199,7 +199,7 @@ namespace TelbeVo
 						poDesktop.SaveSettings();
 					}
 					break;
-				case PresentationEventType.StorageCommitSelection:
+				case PresentationEventType.CommitSelection:
 					{
 						string s = (string)ev.Arg;
 						poDesktop.SelectFolder(s);
@@ -209,7 +209,7 @@ namespace TelbeVo
 						co.HtmlInsertType = HtmlInsertType.OuterHtml;
 					}
 					break;
-                case PresentationEventType.StorageResizeTreeComplete:
+                case PresentationEventType.Explorer_ChangeWidth:
                     // Expected "explorerWidth,savedWidth", e.g. "250,180"; any other field count
                     // is ignored, but non-numeric fields make int.Parse throw.
                     string sizes = (string)ev.Arg; //Explorer width and Saved width

@@ -238,7 +238,7 @@ namespace TelbeVo
 			//initvalue
 			if (refImage != null)
 			{ //add the data so that it sent to client along with the control creation -> helps as script is sent only once per session
-				QuanoLix.ValuePairArray initVal = new QuanoLix.ValuePairArray();
+				ValuePairArray initVal = new ValuePairArray();
 				initVal.AddItem(refImage.Image, refImage.Reference.ToString());
 				script.Controls.Add(new PrideRen.Html.LiteralControl(initVal.GetJSON()));
 			}
@@ -305,9 +305,9 @@ namespace TelbeVo
 		/// <summary>
 		/// aux to create a value pair array sized for the dataset
 		/// </summary>
-		public static QuanoLix.ValuePairArray GetDataFromDataset(AlfaCore.AlfaDataSet aDataset)
+		public static ValuePairArray GetDataFromDataset(AlfaCore.AlfaDataSet aDataset)
 		{
-			QuanoLix.ValuePairArray ret = new QuanoLix.ValuePairArray(aDataset.Count);
+			ValuePairArray ret = new ValuePairArray(aDataset.Count);
 
 			return ret;
 		}

@@ -82,7 +82,7 @@ namespace TelbeVo
             string caption = "";
             // In this mode the internal name is added after the caption, so filter editors can be
             // told apart.
-            if (owner.App.WebAppMode == AlfaWebAppMode.ReportDropDownListFilterEditor)
+            if (owner.App.WebAppMode == AlfaWebAppMode.Edit)
             {
                 // Add name attribute of translated view so we can easily see what this form is
                 if (wizard != null)

@@ -108,7 +108,7 @@ namespace TelbeVo
 				// A string property also shows its size, e.g. "Name [avtString 50]"; other types
 				// show only the type.
 				string sName = propNames[i] + " [" + prop.Type.ToString();
-				if (prop.Type == AlfaValueType.avtString)
+				if (prop.Type == AlfaValueType.String)
 					sName += (" " + prop.Size);
 				sName += "]";
 				td.InnerText = sName;

@@ -28,7 +28,7 @@ namespace TelbeVo
 			Attributes["selection_mode"] = "single";
 			// Selection mode and selectable classes are only read from the view's selector info
 			// outside WebAppMode.A; otherwise the mode stays "single".
-			if (owner.App.WebAppMode != WebAppMode.A)
+			if (owner.App.WebAppMode != AlfaWebAppMode.A)
 			{
 				if (anObj.View != null && anObj.View.SelectorInfo != null)
 				{
@@ -104,7 +104,7 @@ namespace TelbeVo
 				toolBarControl.Controls.Add(rightView);
 				DockedControlsArry arry = new DockedControlsArry(owner);
 				arry.AddDockedControl(treeControl, VSPanelDocking.Left, poExpl.ExplorerWidth, varName + ".TreeWidthChanged()");
-				arry.AddFillControl(rightView, true);
+				arry.AddFillControl(rightView, true, false);
                 List<VerticalSplitter> splitters = DockingSupport.DockControls(toolBarControl, arry);
 
 				// Only one control is docked beside the fill control, so exactly one splitter is
@@ -138,7 +138,7 @@ namespace TelbeVo
 
 			switch (ev.Type)
 			{
-				case PresentationEventType.CollapseNode:
+				case PresentationEventType.Explorer_CollapseNode:
 				{
 					string nodeId = (string)ev.Arg;
 					AlfaExplNode curNode = poExpl.Explorer.SelectedNode;
@@ -168,7 +168,7 @@ namespace TelbeVo
 					}					
 					break;
 				}
-				case PresentationEventType.ExpandNode:
+				case PresentationEventType.Explorer_ExpandNode:
 				{
 					string nodeId = (string)ev.Arg;
 					AlfaExplNode node = poExpl.ExpandNode(nodeId);
@@ -186,7 +186,7 @@ namespace TelbeVo
 				{
 					// Client-side-only expand and collapse: the state is saved, but nothing is
 					// re-rendered.
-					ev.Type = PresentationEventType.NoEvent;// to prevent update form dataserver
+					ev.Type = PresentationEventType.None;// to prevent update form dataserver
 					string nodeId = (string)ev.Arg;
 					AlfaExplNode node = poExpl.CollapseNode(nodeId);
 					if (node == null)
@@ -196,7 +196,7 @@ namespace TelbeVo
 				}
 				case PresentationEventType.DbExpandNode:
 				{
-					ev.Type = PresentationEventType.NoEvent;// to prevent update form dataserver
+					ev.Type = PresentationEventType.None;// to prevent update form dataserver
 					string nodeId = (string)ev.Arg;
 					AlfaExplNode node = poExpl.ExpandNode(nodeId);
 					if (node == null)
@@ -204,7 +204,7 @@ namespace TelbeVo
 					poExpl.SaveSettings();
 					break;
 				}
-				case PresentationEventType.SelectNode:
+				case PresentationEventType.Explorer_SelectNode:
 				{
 					string nodeId = (string)ev.Arg;
 					poExpl.SelectNode(nodeId);
@@ -221,7 +221,7 @@ namespace TelbeVo
 					}
 					break;
 				}
-				case PresentationEventType.SettingExplorer:
+				case PresentationEventType.Application_SetExplorer:
 				{
 					string result = (string)ev.Arg;
 					AlfaStrArray arr = new AlfaStrArray(result, ",");
@@ -234,7 +234,7 @@ namespace TelbeVo
 					poExpl.SaveSettings();
 					break;
 				}
-				case PresentationEventType.Search:
+				case PresentationEventType.Explorer_ShowSearchPage:
 				{
 					// Read before the search runs, because the search can change which node is
 					// selected.
@@ -261,7 +261,7 @@ namespace TelbeVo
 					{
 						// The event is turned into a warning box and the handler returns, so the
 						// NoEvent reset below does not overwrite it.
-						ev.Type = PresentationEventType.ShowMessageBox;
+						ev.Type = PresentationEventType.Message_Show;
 						ev.EventMessage = new EventMessage(poExpl.CreateEmptyResultMessage(), MessageType.Warning, MessageBoxButtons.Ok);
 						if (!isRootSel)
 							RefreshExplorer(ev, false);
@@ -284,7 +284,7 @@ namespace TelbeVo
 					{
 						// if only button clicked on explorer toolbar form client side like 
 						// find icon instead of enter otherwise ev.Result=""
-						ev.Type = PresentationEventType.NoEvent;
+						ev.Type = PresentationEventType.None;
 						return;
 					}
 					ev.Arg = rIndex;
@@ -299,19 +299,19 @@ namespace TelbeVo
 					}
 					else
 					{
-						ev.Type = PresentationEventType.ShowMessageBox;
+						ev.Type = PresentationEventType.Message_Show;
 						ev.EventMessage = new EventMessage(poExpl.CreateEmptyResultMessage(), MessageType.Warning, MessageBoxButtons.Ok);
 						return;
 					}
 					break;
 				}
-				case PresentationEventType.RefreshExplorer:
+				case PresentationEventType.Explorer_Refresh:
 					RefreshExplorer(ev, false);
 					break;
 			}
 			// Every handled event that reaches this point ends as NoEvent so the data server does
 			// not process it again.
-			ev.Type = PresentationEventType.NoEvent;// to prevent update form dataserver
+			ev.Type = PresentationEventType.None;// to prevent update form dataserver
 		}		
 
 		private void RefreshExplorer(PresentationEvent ev, bool bSelectRoot)

@@ -96,7 +96,7 @@ namespace TelbeVo
             if (!exportFmtVal.Contains(exportFmt))
                 return;
 
-            AlfaButton butt = new AlfaButton(ButtonOperation.ExportCustom);
+            AlfaButton butt = new AlfaButton(ButtonOperation.Export);
             butt.OperationInfo = exportFmt;
             butt.ApplyTo = "System";
             butt.Transaction = false;

@@ -176,7 +176,7 @@ namespace TelbeVo
                         // other type gets no topic and the generic icon.
                         if (sType == FeedbackItemBase.AlfaFeedbackType.SpecificFeedback.ToString())
                         {
-                            sImageSource = AlfaRunTimeEnv.GetGalleryIconFullPath(sIcon1, AlfaIconType.Icon16);
+                            sImageSource = AlfaRunTimeEnv.GetGalleryIconFullPath(sIcon1, AlfaIconType.Small);
                             // The topic is translated only when a service was configured;
                             // otherwise it stays empty even though the defaults above were set.
                             if (cbConfig != null && cbConfig.Services.Count > 0)
@@ -184,7 +184,7 @@ namespace TelbeVo
                         }
                         else if (sType == FeedbackItemBase.AlfaFeedbackType.SimpleFeedback.ToString())
                         {
-                            sImageSource = AlfaRunTimeEnv.GetGalleryIconFullPath(sIcon2, AlfaIconType.Icon16);
+                            sImageSource = AlfaRunTimeEnv.GetGalleryIconFullPath(sIcon2, AlfaIconType.Small);
                             if (cbConfig != null && cbConfig.Services.Count > 0)
                                 sTopic = Tr.TranslateMM(sMain);
                         }
@@ -192,7 +192,7 @@ namespace TelbeVo
                         // A missing configured icon, or an unrecognised type, falls back to the
                         // gallery icon "Feedback".
                         if (String.IsNullOrEmpty(sImageSource))
-                            sImageSource = AlfaRunTimeEnv.GetGalleryIconFullPath("Feedback", AlfaIconType.Icon16);
+                            sImageSource = AlfaRunTimeEnv.GetGalleryIconFullPath("Feedback", AlfaIconType.Small);
 
                         // Lowercasing only affects the constant prefix; the topic keeps its case.
                         // For example, topic "Bug" gives "viewcontextvals:Types=Bug".
@@ -229,7 +229,7 @@ namespace TelbeVo
                         span1.Attributes["align"] = "left";
                         // The topic is wrapped in single quotes for the link text argument and is
                         // not escaped, so a quote inside a title reaches that argument unchanged.
-                        ControlRenderingHelper.CreateAppLink(span1, anOwner.App.ModelSource, GPAppLinkType.Form, sConfPage, AlfaReference.Empty,
+                        ControlRenderingHelper.CreateAppLink(span1, anOwner.App.ModelSource, GPAppLinkType.ObjectView, sConfPage, AlfaReference.Empty,
                             "'" + sTopic + "'", true, anArg, "span-link");
 
                         td = tr.CreateControl("td");
@@ -244,7 +244,7 @@ namespace TelbeVo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Bot, e.Message, null, false);
+                LogHelper.WriteDebug(LogSubjects.General, e.Message, null, false);
             }
 
             return divOwner;

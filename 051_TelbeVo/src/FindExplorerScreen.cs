@@ -381,7 +381,7 @@ namespace TelbeVo
                   // otherwise.
                   if (ctrl.View.IsSecondaryView)
                      id = 1;
-                  String navUrl = ControlRenderingHelper.CreateViewNavigationLink(owner, "Application.aspx", nai, id);
+                  String navUrl = ControlRenderingHelper.CreateViewNavigationLink(owner, "Application.aspx", nai, id, null);
                   // With no URL the link keeps an empty alfaview attribute and no navigation image
                   // is added.
                   if (!String.IsNullOrEmpty(navUrl))

@@ -61,7 +61,7 @@ namespace TelbeVo
         /// <summary>
         /// Splitter between upper panel and error panel.
         /// </summary>
-        ObdaLix.HorizontalSplitter errSplitter = null;
+        HorizontalSplitter errSplitter = null;
 
         /// <summary>
         /// Constructor.
@@ -227,7 +227,7 @@ namespace TelbeVo
             POToolBar toolBar = new POToolBar(Owner, designer);
             aMenuDiv.Controls.Add(toolBar);
             toolBar.ShowDesignInfo = false;
-            toolBar.IconType = AlfaIconType.medium;
+            toolBar.IconType = AlfaIconType.Medium;
             toolBar.AddClass("po_toolbar_inline");
             // The toolbar stops 400px from the right, keeping room for the project selector and
             // its caption.

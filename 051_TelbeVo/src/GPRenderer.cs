@@ -1232,11 +1232,11 @@ namespace TelbeVo
             if (aLink.Tooltip != "")
                 vLink.Attributes["title"] = RemoveQuotesForTitle(proj.TranslateGP(aLink.Tooltip));
 
-            if (aLink.NavItem != null)
+            if (aLink.NavigatorItem != null)
             {
                 // A top-level target passes "none" as its parent ID.
-                string vNavParent = aLink.NavItem.Parent != null ? aLink.NavItem.Parent.GetElementId() : "none";
-                string vNavItem = aLink.NavItem.GetElementId();
+                string vNavParent = aLink.NavigatorItem.Parent != null ? aLink.NavigatorItem.Parent.GetElementId() : "none";
+                string vNavItem = aLink.NavigatorItem.GetElementId();
                 vLink.Attributes["onclick"] = "window.guidePage.JumpToNavNode('" + vNavParent + "','" + vNavItem + "')";
                 vLink.Attributes["onkeydown"] = "window.guidePage.InternalLinkKeyDown(event, '" + vNavParent + "','" + vNavItem + "')";
             }

@@ -81,7 +81,7 @@ namespace TelbeVo
 
             try
             {
-                if (viewMode != ObjectViewMode.PrintMode) ClientKeyNavHelper.EnableKeyNavigation(host, "", Tr.Translate("Gallery Diagram Presentation"));
+                if (viewMode != ObjectViewMode.Print) ClientKeyNavHelper.EnableKeyNavigation(host, "", Tr.Translate("Gallery Diagram Presentation"));
 
                 AlfaRefArray arSel = poDiagram.GetSelection();
                 // Only the first selected reference is sent to the client as selectedItem.

@@ -47,7 +47,7 @@ namespace TelbeVo
 			poGantt = (AlfaPresentationGanttDiagram)anObject;
 			pageSize = anOwner.ScreenSize;
 			ClassName = "jsobj po";
-			if (viewMode == ObjectViewMode.EmbeddedObject)
+			if (viewMode == ObjectViewMode.ContentArea)
 			{
 				Style["height"] = presObj.Control.Height.ToString() + "px";
 				// An embedded chart uses the control's own height as the page height, so one page
@@ -149,7 +149,7 @@ namespace TelbeVo
                 poGantt.CreateLayout();
 				genCntr = CreateToolBars();
 
-				if (viewMode != ObjectViewMode.EmbeddedObject)
+				if (viewMode != ObjectViewMode.ContentArea)
 					ClientKeyNavHelper.EnableKeyNavigation(genCntr, "", Tr.Translate("Gantt Diagram Presentation"));
 
 				Attributes["max_fx_width"] = poGantt.MaxFixedWidth.ToString(NumberFormatInfo.InvariantInfo);
@@ -240,11 +240,11 @@ namespace TelbeVo
 			// The header table must declare the same number of columns as the body table built in
 			// CreateFixedColsDiv: tree levels, then caption, then visible end columns. Otherwise
 			// the header and body columns misalign.
-			if (poGantt.TreeLevel > 0 && GanttStyle != AlfaGanttStyle.Flat)
+			if (poGantt.TreeLevel > 0 && GanttStyle != AlfaGanttStyle.StackedFlowGantt)
 				for (int i = 0; i < poGantt.TreeLevel; i++)
 					tbl.CreateControl("col");
 
-			if (this.ShowCaption || GanttStyle == AlfaGanttStyle.Flat)
+			if (this.ShowCaption || GanttStyle == AlfaGanttStyle.StackedFlowGantt)
 				tbl.CreateControl("col");
 
 			if (ds != null && endColumns.Count > 0)
@@ -253,7 +253,7 @@ namespace TelbeVo
 
 			GenericControl tr = tbl.CreateControl("tr");
 			GenericControl td = null;
-			if (poGantt.TreeLevel > 0 && GanttStyle != AlfaGanttStyle.Flat)
+			if (poGantt.TreeLevel > 0 && GanttStyle != AlfaGanttStyle.StackedFlowGantt)
 			{
 				for (int i = 0; i < poGantt.TreeLevel; i++)
 				{
@@ -272,7 +272,7 @@ namespace TelbeVo
 				}
 			}
 
-			if (this.ShowCaption || GanttStyle == AlfaGanttStyle.Flat)
+			if (this.ShowCaption || GanttStyle == AlfaGanttStyle.StackedFlowGantt)
 			{
 				td = tr.CreateControl("td");
 				td.ClassName = "ds_header_cell";
@@ -444,7 +444,7 @@ namespace TelbeVo
 			GanttDiagramRowArray rows = poGantt.GanttDiagram.Rows;
 			// In tree style the body columns mirror the header. In flat style the columns come
 			// from ColumnsWidth, and a single milestone row gets just one caption-width column.
-			if (GanttStyle != AlfaGanttStyle.Flat)
+			if (GanttStyle != AlfaGanttStyle.StackedFlowGantt)
 			{
 				if (poGantt.TreeLevel > 0)
 					for (int i = 0; i < poGantt.TreeLevel; i++)
@@ -496,9 +496,9 @@ namespace TelbeVo
                 // expanded children. In flat style each row at the deepest level, plus the
                 // milestone row, produces one table row.
                 if (
-                    rr.Level == 0 && GanttStyle != AlfaGanttStyle.Flat ||
-                    GanttStyle == AlfaGanttStyle.Flat && rr.Level + 1 == poGantt.GanttDiagram.TreeLevel ||
-                    GanttStyle == AlfaGanttStyle.Flat && poGantt.IsEnterpriseMilestoneRow(rr)
+                    rr.Level == 0 && GanttStyle != AlfaGanttStyle.StackedFlowGantt ||
+                    GanttStyle == AlfaGanttStyle.StackedFlowGantt && rr.Level + 1 == poGantt.GanttDiagram.TreeLevel ||
+                    GanttStyle == AlfaGanttStyle.StackedFlowGantt && poGantt.IsEnterpriseMilestoneRow(rr)
                 )
                 {
                     CreateGanttRow(tbl, rr, handledRows);
@@ -518,7 +518,7 @@ namespace TelbeVo
 
             GenericControl td = null;
 
-            if (GanttStyle == AlfaGanttStyle.Flat)
+            if (GanttStyle == AlfaGanttStyle.StackedFlowGantt)
             {
                 td = CreateStackedGanttRow(aRow, tr, table, handledRows);
             }
@@ -574,7 +574,7 @@ namespace TelbeVo
                     AlfaDataSetCellInfo ci = new AlfaDataSetCellInfo();
                     ci.HeightRestriction = aRow.Rectangle.Height - 5;
                     ci.IconFilter = new AlfaFilter("headerIcon");
-                    ci.SubType = AlfaDataSetColSubType.ClassIcon;
+                    ci.SubType = AlfaDataSetColSubType.Icon;
                     ci.Data = aRow.Picture;
 
                     AlfaStrValue vl = new AlfaStrValue(aRow.RefImage.Image);
@@ -771,7 +771,7 @@ namespace TelbeVo
         void SetupCaptionCell(AlfaGanttDiagramRow aRow, GenericControl td, GenericControl txtSpan, bool isLastLevel, bool boldBorder)
         {
             td.AddClass("gantt_td");
-            if (GanttStyle == AlfaGanttStyle.Flat && !String.IsNullOrEmpty(aRow.Picture))
+            if (GanttStyle == AlfaGanttStyle.StackedFlowGantt && !String.IsNullOrEmpty(aRow.Picture))
             {
                 var imgSpan = txtSpan.CreateControl("img");
                 imgSpan.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(aRow.Picture, AlfaIconType.Medium);
@@ -795,7 +795,7 @@ namespace TelbeVo
             td.Style["vertical-align"] = isLastLevel ? "middle" : "top";
             // A cell that closes the last branch of a group gets a thicker bottom border in flat
             // style, which separates the groups.
-            if (this.GanttStyle == AlfaGanttStyle.Flat && boldBorder)
+            if (this.GanttStyle == AlfaGanttStyle.StackedFlowGantt && boldBorder)
             {
                 td.Style["border-bottom"] = "3px solid transparent";
             }
@@ -974,9 +974,9 @@ namespace TelbeVo
 
                     // Only a 4px-high strip of a Base item is clickable, whatever its visual
                     // height.
-                    if (item.ItemType == AlfaGanttItemType.Base)
+                    if (item.ItemType == AlfaGanttItemType.Rectangle)
                         r.Height = 4;
-                    else if (item.ItemType == AlfaGanttItemType.Baseline)
+                    else if (item.ItemType == AlfaGanttItemType.StartEndLine)
                     {
                         // A Baseline rectangle is shifted left by half its width, centring it on
                         // its x position.
@@ -991,7 +991,7 @@ namespace TelbeVo
                     int offset = poGantt.GanttLabellingObj.rowIncrement / 2;
                     if (ms.IsRightToLeftCulture)
                     {
-                        if (item.ItemType == AlfaGanttItemType.Task)
+                        if (item.ItemType == AlfaGanttItemType.Rectangle)
                         {
                             // For right-to-left layout the horizontal coordinates are mirrored
                             // across the content width. For example, contentWidth 1000 and a
@@ -1009,7 +1009,7 @@ namespace TelbeVo
                     }
                     else
                     {
-                        if (item.ItemType == AlfaGanttItemType.Task)
+                        if (item.ItemType == AlfaGanttItemType.Rectangle)
                         {
                             string coords = String.Format("{0},{1},{2},{3}", r.Left, r.Top, r.Right, r.Bottom);
                             aa.Attributes["coords"] = coords;
@@ -1095,7 +1095,7 @@ namespace TelbeVo
 
         public bool HandleTreeEvent(PresentationEvent ev)
         {
-            if (ev.Type == PresentationEventType.GanttExpand)
+            if (ev.Type == PresentationEventType.Gantt_ToggleNode)
             {
                 try
                 {
@@ -1109,7 +1109,7 @@ namespace TelbeVo
                 }
                 catch { }
             }
-            if (ev.Type == PresentationEventType.GanttExpandLevel)
+            if (ev.Type == PresentationEventType.Gantt_TreeLevel)
             {
                 try
                 {
@@ -1149,7 +1149,7 @@ namespace TelbeVo
 
             switch (ev.Type)
             {
-                case PresentationEventType.GanttZoomOut:
+                case PresentationEventType.SystemAction_ZoomOut:
                     // Zooming stops at Day and at Year. Returning false at a limit skips the
                     // re-render entirely.
                     if (poGantt.GanttDiagram.TimeUnit > AlfaGanttTimeUnit.Day)
@@ -1158,7 +1158,7 @@ namespace TelbeVo
                         return false;
                     break;
 
-                case PresentationEventType.GanttZoomIn:
+                case PresentationEventType.SystemAction_ZoomIn:
                     if (poGantt.GanttDiagram.TimeUnit < AlfaGanttTimeUnit.Year)
                         poGantt.GanttDiagram.TimeUnit++;
                     else

@@ -17,5 +17,13 @@ namespace TelbeVo
                 Attributes[aName] = aValue;
             }
         }
+
+        /// <summary>
+        /// Creates the content with its embedded scripts, as CreateContent(true).
+        /// </summary>
+        public void CreateContent()
+        {
+            CreateContent(true);
+        }
     }
 }

@@ -589,7 +589,7 @@ namespace TelbeVo
         public static bool IgnorePadding(AlfaControl aControl)
         {
             // Reads View without a null check, so the control must have a view.
-            bool bIgnore = aControl.View.ObjectViewMode == ObjectViewMode.OriginalView &&
+            bool bIgnore = aControl.View.ObjectViewMode == ObjectViewMode.Standard &&
                             aControl.Type == "GroupBox" &&
                             aControl.SubType == "Attributes";
             return bIgnore;
@@ -680,7 +680,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCaretUpDarkGrey", AlfaIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCaretUpDarkGrey", AlfaIconType.SVG);
                 }
             }
 
@@ -688,7 +688,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCaretDownDarkGrey", AlfaIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCaretDownDarkGrey", AlfaIconType.SVG);
                 }
             }
 
@@ -696,7 +696,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCaretLeftDarkGrey", AlfaIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCaretLeftDarkGrey", AlfaIconType.SVG);
                 }
             }
 
@@ -704,7 +704,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCaretRightDarkGrey", AlfaIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCaretRightDarkGrey", AlfaIconType.SVG);
                 }
             }
 
@@ -712,7 +712,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCheckOnDarkGrey", AlfaIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCheckOnDarkGrey", AlfaIconType.SVG);
                 }
             }
 
@@ -720,7 +720,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCloseCrossDark", AlfaIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCloseCrossDark", AlfaIconType.SVG);
                 }
             }
             
@@ -728,7 +728,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlSelectAllDarkGrey", AlfaIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlSelectAllDarkGrey", AlfaIconType.SVG);
                 }
             }
             
@@ -736,7 +736,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlUnselsectAllDarkGrey", AlfaIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlUnselsectAllDarkGrey", AlfaIconType.SVG);
                 }
             }
             
@@ -744,7 +744,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlOkCloseDarkGrey", AlfaIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlOkCloseDarkGrey", AlfaIconType.SVG);
                 }
             }
             
@@ -752,7 +752,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCancelCloseDarkGrey", AlfaIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCancelCloseDarkGrey", AlfaIconType.SVG);
                 }
             }
             
@@ -760,7 +760,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlLensDarkGrey", AlfaIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlLensDarkGrey", AlfaIconType.SVG);
                 }
             }
         }
@@ -803,7 +803,7 @@ namespace TelbeVo
  
             public static void AddInplaceEditMouseHandler(IContentProvider anOwner)
             {
-                string sSrc = AlfaRunTimeEnv.GetGalleryIconFullPath("Edit", AlfaIconType.Svg);
+                string sSrc = AlfaRunTimeEnv.GetGalleryIconFullPath("Edit", AlfaIconType.SVG);
                 // The handler must be created under JsVarName, because the click attribute calls
                 // methods on that variable.
                 anOwner.AddContentObject("", null, "ImplaceEditMouseHandler.prototype.Create('" + JsVarName + "','" + sSrc + "','" + ControlClass + "','" + ClickAttribute + "')");

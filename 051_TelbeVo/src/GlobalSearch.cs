@@ -90,7 +90,7 @@ namespace TelbeVo
 
             GenericControl img1 = CreateControl("img");
             img1.AddClass("alfa_fleft");
-            img1.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(owner.GuiScheme.GlobalSearchStyle.Icon, AlfaIconType.DynamicIcon);
+            img1.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(owner.GuiScheme.GlobalSearchStyle.Icon, AlfaIconType.Unknown);
 
             GenericControl tb1 = CreateControl("input");
             tb1.AddClass("alfa_fleft");

@@ -119,13 +119,13 @@ namespace TelbeVo
             // Stores the shown step index so client script can tell which step the icon refers to.
             lanRatingLabel.Attributes["sel_ind"] = lanIndex.ToString(CultureInfo.InvariantCulture);
             // step state icon
-            lanRatingLabel.Attributes["src"]                = AlfaRunTimeEnv.GetGalleryIconFullPath("Goal", AlfaIconType.FullPath);
+            lanRatingLabel.Attributes["src"]                = AlfaRunTimeEnv.GetGalleryIconFullPath("Goal", AlfaIconType.OriginalImage);
             // Later assignments win, so the current-selection icon overrides the visited icon,
             // which overrides the default goal icon.
             if (_anGuidedNavClient.VisitedSteps.Contains(lanIndex))
-                lanRatingLabel.Attributes["src"]            = AlfaRunTimeEnv.GetGalleryIconFullPath("satisfaction_thumbs_gr_1", AlfaIconType.FullPath);
+                lanRatingLabel.Attributes["src"]            = AlfaRunTimeEnv.GetGalleryIconFullPath("satisfaction_thumbs_gr_1", AlfaIconType.OriginalImage);
             if (lanSelIndex == lanIndex)
-                lanRatingLabel.Attributes["src"]            = AlfaRunTimeEnv.GetGalleryIconFullPath("Action", AlfaIconType.FullPath);
+                lanRatingLabel.Attributes["src"]            = AlfaRunTimeEnv.GetGalleryIconFullPath("Action", AlfaIconType.OriginalImage);
             // name
             lanTd       = lanTr.CreateControl("td");
             lanTd.InnerText= lanSelStep.StepName;

@@ -130,26 +130,26 @@ namespace TelbeVo
         {
             switch (anItem.Type)
             {
-                case AlfaPOLegendItemType.Milestone:
+                case AlfaPOLegendItemType.ShapeWithCaption:
                     DrawShapeWithCaptionItem(aLegend, anItem, tr, true);
                     return;
                 case AlfaPOLegendItemType.Icon:
                     DrawIconItem(anItem, tr);
                     return;
-                case AlfaPOLegendItemType.Image:
+                case AlfaPOLegendItemType.POImage:
                     DrawPOImage(anItem, tr);
                     return;
-                case AlfaPOLegendItemType.Object:
+                case AlfaPOLegendItemType.PObject:
                     DrawPObject(aLegend, anItem, tr);
                     return;
-                case AlfaPOLegendItemType.Arc:
+                case AlfaPOLegendItemType.ArcImage:
                     DrawArcItem(anItem, tr);
                     return;
-                case AlfaPOLegendItemType.Rectangle:
+                case AlfaPOLegendItemType.Shape:
                     // A rectangle without a shape falls through to the generic box, while a
                     // rectangle with a shape is drawn as a bitmap with checkCaption false, so its
                     // caption is never painted inside it.
-                    if (anItem.Shape == AlfaMilestoneShape.None)
+                    if (anItem.Shape == AlfaMilestoneShape.Rectangle)
                         break;
                     DrawShapeWithCaptionItem(aLegend, anItem, tr, false);
                     return;
@@ -421,7 +421,7 @@ namespace TelbeVo
         /// </summary>
         private void DrawShapeWithCaptionItem(AlfaPOLegend aLegend, AlfaPOLegendItem anItem, GenericControl tr, bool checkCaption)
         {
-            if (anItem.Shape == AlfaMilestoneShape.None)
+            if (anItem.Shape == AlfaMilestoneShape.Rectangle)
             {
                 if (checkCaption)
                 {
@@ -562,7 +562,7 @@ namespace TelbeVo
                             Rectangle r1 = r;
                             if (bitmapCardenalShape)
                             {
-                                if (anItem.Shape != AlfaMilestoneShape.None)
+                                if (anItem.Shape != AlfaMilestoneShape.Rectangle)
                                 {
                                     // Shapes are drawn in a square taken from the smaller side, so
                                     // triangles, diamonds and circles are not stretched. For
@@ -574,7 +574,7 @@ namespace TelbeVo
 
                             switch (anItem.Shape)
                             {
-                                case AlfaMilestoneShape.ForwardTriangle:
+                                case AlfaMilestoneShape.Triangle:
                                     Point[] trPoints = GanttDiagramConverter.CalcTrianglePoints(r1);
                                     graph.FillPolygon(brush, trPoints);
                                     graph.DrawPolygon(pen, trPoints);
@@ -583,7 +583,7 @@ namespace TelbeVo
                                     // wider part of the shape.
                                     yOffset = 2;
                                     break;
-                                case AlfaMilestoneShape.BackwardTriangle:
+                                case AlfaMilestoneShape.FlippedTriangle:
                                     Point[] ftrPoints = GanttDiagramConverter.CalcFlippedTrianglePoints(r1);
                                     graph.FillPolygon(brush, ftrPoints);
                                     graph.DrawPolygon(pen, ftrPoints);

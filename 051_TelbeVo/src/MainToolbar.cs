@@ -255,7 +255,7 @@ namespace TelbeVo
         /// </summary>
         private GenericControl AddMainToolbarButton(GenericControl aParent, AlfaButton aBtn)
         {
-            string img_path = !string.IsNullOrEmpty(aBtn.Picture) ? AlfaRunTimeEnv.GetGalleryIconFullPath(aBtn.Picture, AlfaIconType.DynamicIcon) : "";
+            string img_path = !string.IsNullOrEmpty(aBtn.Picture) ? AlfaRunTimeEnv.GetGalleryIconFullPath(aBtn.Picture, AlfaIconType.Unknown) : "";
             // The "User" button shows the user's own picture from the temp folder instead of its
             // gallery icon when one is set.
             if (aBtn.Name == "User" && owner.App.UserButtonPicture != "")
@@ -307,7 +307,7 @@ namespace TelbeVo
 
                 img = div.CreateControl("img");
 
-                img.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(owner.GuiScheme.AppHeaderDDSignImg, AlfaIconType.DynamicIcon);
+                img.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(owner.GuiScheme.AppHeaderDDSignImg, AlfaIconType.Unknown);
 
                 CreateSubmenu(div, div, aBtn);
             }
@@ -393,7 +393,7 @@ namespace TelbeVo
                             // Items without a picture get a transparent placeholder so labels stay
                             // aligned with items that have one.
                             if (mnuItem.Picture != "")
-                                img.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(mnuItem.Picture, AlfaIconType.DynamicIcon);
+                                img.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(mnuItem.Picture, AlfaIconType.Unknown);
                             else
                                 img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("nil.gif");
 

@@ -884,16 +884,16 @@ namespace TelbeVo
             string selectedItem = ev.XmlAttributes["selectedItem"];
             switch (ev.Type)
             {
-                case PresentationEventType.ZoomIn:
+                case PresentationEventType.SystemAction_ZoomIn:
                     result = matrix.Zoom.ZoomIn();
                     break;
-                case PresentationEventType.ZoomOut:
+                case PresentationEventType.SystemAction_ZoomOut:
                     result = matrix.Zoom.ZoomOut();
                     break;
-                case PresentationEventType.ResetZoom:
+                case PresentationEventType.SystemAction_OriginalSize:
                     result = matrix.Zoom.ResetZoom();
                     break;
-                case PresentationEventType.FitToSize:
+                case PresentationEventType.SystemAction_Fit2Window:
                     {
                         string sWidth = ev.XmlAttributes["width"];
                         string sHeight = ev.XmlAttributes["height"];
@@ -1120,19 +1120,19 @@ namespace TelbeVo
             // The presence of a ctrlkey attribute, whatever its value, makes this a copy instead
             // of a move.
             if (ev.XmlAttributes["ctrlkey"] != null)
-                data.Operation = QuanoLix.ButtonOperation.PO_CopyTo;
+                data.Operation = QuanoLix.ButtonOperation.Copy;
             else
-                data.Operation = QuanoLix.ButtonOperation.PO_MoveTo;
+                data.Operation = QuanoLix.ButtonOperation.Move;
             matrix.Clipboard.Add(data);
             #endregion
 
             AlfaButton btn;
             btn = new AlfaButton();
-            btn.Operation = QuanoLix.ButtonOperation.PO_Paste;
+            btn.Operation = QuanoLix.ButtonOperation.Paste;
             btn.Name = "Move";
             btn.Transaction = true;
             btn.EnableAction = srcItem.ExecuteEnableAction;
-            ev.SubType = QuanoLix.ButtonOperation.PO_Paste;
+            ev.SubType = QuanoLix.ButtonOperation.Paste;
             ev.ActionInfo = new AlfaActionInfo(btn);
             return ev;
         }

@@ -167,21 +167,21 @@ namespace TelbeVo
                         string iconPath = AlfaRunTimeEnv.GetSystemIconFullPath("error32.png");
                         GenericControl img = td.CreateControl("img");
                         img.Attributes["src"] = iconPath;
-                        LogHelper.WriteError(LogSubjects.MessageBox, msg.Message + (!string.IsNullOrEmpty(msg.Details) ? Environment.NewLine + msg.Details : ""), null, false);
+                        LogHelper.WriteError(LogSubjects.Presentation, msg.Message + (!string.IsNullOrEmpty(msg.Details) ? Environment.NewLine + msg.Details : ""), null, false);
 
                         break;
                     case (int)MessageType.Error:
                         string errIconPath = AlfaRunTimeEnv.GetSystemIconFullPath("stop32.png");
                         GenericControl imgErr = td.CreateControl("img");
                         imgErr.Attributes["src"] = errIconPath;
-                        LogHelper.WriteError(LogSubjects.MessageBox, msg.Message + (!string.IsNullOrEmpty(msg.Details) ? Environment.NewLine + msg.Details : ""), null, false);
+                        LogHelper.WriteError(LogSubjects.Presentation, msg.Message + (!string.IsNullOrEmpty(msg.Details) ? Environment.NewLine + msg.Details : ""), null, false);
 
                         break;
                     case (int)MessageType.Warning:
                         string warningIconPath = AlfaRunTimeEnv.GetSystemIconFullPath("warning32.png");
                         GenericControl imgWarning = td.CreateControl("img");
                         imgWarning.Attributes["src"] = warningIconPath;
-                        LogHelper.WriteWarning(LogSubjects.MessageBox, msg.Message);
+                        LogHelper.WriteWarning(LogSubjects.Presentation, msg.Message);
                         break;
 
                     // Questions get an icon but are never logged.
@@ -195,7 +195,7 @@ namespace TelbeVo
                         string infoIconPath = AlfaRunTimeEnv.GetSystemIconFullPath("info32.png");
                         GenericControl imgInfo = td.CreateControl("img");
                         imgInfo.Attributes["src"] = infoIconPath;
-                        LogHelper.WriteInfo(LogSubjects.MessageBox, msg.Message);
+                        LogHelper.WriteInfo(LogSubjects.Presentation, msg.Message);
 
                         break;
                 }
@@ -262,7 +262,7 @@ namespace TelbeVo
                     GPProject project = new GPProject();
                     project.SecMode = UrlSecurityMode.Old;
                     GPAppLink appLink = new GPAppLink(project);
-                    appLink.AppLinkType = GPAppLinkType.FullObjView;
+                    appLink.AppLinkType = GPAppLinkType.ObjectView;
                     appLink.ObjectView = subjObjView;
                     appLink.BaseRef = subRef.ToString();
 

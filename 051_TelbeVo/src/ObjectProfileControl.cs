@@ -112,7 +112,7 @@ namespace TelbeVo
           var menuItem = menuButton.MenuItems[i];
           // Profile and Cockpit are skipped only for Generic_E views, while the count above
           // excluded them for every view type.
-          if (view.ViewType == AlfaViewType.Generic_E  && (menuItem.View.Equals("Profile") || menuItem.View.Equals("Cockpit")))
+          if (view.ViewType == AlfaViewType.None  && (menuItem.View.Equals("Profile") || menuItem.View.Equals("Cockpit")))
           {
           }
           else if (menuItem.Tag is AlfaWorkSpaceDef)
@@ -189,7 +189,7 @@ namespace TelbeVo
         actionInfo.Reference = presObj.BaseReference;
         actionInfo.Parameters = aBtn.Parameters;
         actionInfo.View = action;
-        String viAlfaViewAttr = ControlRenderingHelper.CreateViewNavigationLink(owner, "", actionInfo, 0);
+        String viAlfaViewAttr = ControlRenderingHelper.CreateViewNavigationLink(owner, "", actionInfo, 0, null);
         if (!String.IsNullOrEmpty(viAlfaViewAttr))
         {
           urlDiv.Attributes["alfaview"] = viAlfaViewAttr;           

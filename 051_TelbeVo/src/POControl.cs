@@ -56,7 +56,7 @@ namespace TelbeVo
 		protected string userAgent = "";
 		protected InternetBrowser browser = InternetBrowser.Unknown;
 		private static int runTimeId = 0;
-		protected ObjectViewMode viewMode = ObjectViewMode.Presentation;
+		protected ObjectViewMode viewMode = ObjectViewMode.Normal;
 		protected bool bHasPreview = false;
 		protected float vScrollWidth = 15;
 		protected float hScrollHeight = 15;

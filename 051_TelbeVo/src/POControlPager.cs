@@ -72,7 +72,7 @@ namespace TelbeVo
 			bool succ = true;
 			switch (ev.Type)
 			{
-				case PresentationEventType.PageNext:
+				case PresentationEventType.SystemAction_PageNext:
 					// Moving past either end leaves CurrentPage unchanged and reports failure, but
 					// the after-change script still runs.
 					if (pager.CurrentPage + 1 >= pager.PageCount)
@@ -84,7 +84,7 @@ namespace TelbeVo
 						pager.CurrentPage++;
 					}
 					break;
-				case PresentationEventType.PagePrevious:
+				case PresentationEventType.SystemAction_PagePrevious:
 					if (pager.CurrentPage - 1 < 0)
 					{
 						succ = false;
@@ -94,10 +94,10 @@ namespace TelbeVo
 						pager.CurrentPage--;
 					}
 					break;
-				case PresentationEventType.PageTop:
+				case PresentationEventType.SystemAction_PageTop:
 					pager.CurrentPage = 0;
 					break;
-				case PresentationEventType.PageBottom:
+				case PresentationEventType.SystemAction_PageBottom:
 					pager.CurrentPage = pager.PageCount - 1;
 					break;
 			}

@@ -171,7 +171,7 @@ namespace TelbeVo
         lastIcon.Attributes["onload"] = varName + ".OnResize();";
       }
 
-      if (po.Application.WebAppMode == AlfaWebAppMode.Designing && bShowDesignInfo)
+      if (po.Application.WebAppMode == AlfaWebAppMode.Design && bShowDesignInfo)
       {
         // The span created here is replaced straight away by the anchor. The link opens the design
         // info page for this object within the current sub-session.
@@ -268,9 +268,9 @@ namespace TelbeVo
           // While a view test mode is active, every button not applied to DesignTime counts as
           // enabled. Otherwise IsButtonEnabled decides. In both cases, ShowSetupForm stays
           // disabled for objects tagged "DevExpressPivotLayout".
-          if ((anObj.View != null && ((AlfaPresentationObject)anObj.View).TestMode != AlfaViewTestMode.NoTesting && button.ApplyTo != "DesignTime")
+          if ((anObj.View != null && ((AlfaPresentationObject)anObj.View).TestMode != AlfaViewTestMode.None && button.ApplyTo != "DesignTime")
               || anObj.IsButtonEnabled(button))
-            if ((button.Operation != ButtonOperation.ShowSetupForm) || !"DevExpressPivotLayout".Equals(anObj.Tag))
+            if ((button.Operation != ButtonOperation.Setting) || !"DevExpressPivotLayout".Equals(anObj.Tag))
               enabled = "1";
 
           res += button.Id + ":" + enabled;
@@ -407,7 +407,7 @@ namespace TelbeVo
     private static string GetPicture(string aPictName, AlfaIconType aType)
     {
       string res = "";
-      if (aType == AlfaIconType.Small16)
+      if (aType == AlfaIconType.Small)
         res = AlfaRunTimeEnv.GetSystemIconFullPath(aPictName + ".gif");
       else
         res = AlfaRunTimeEnv.GetGalleryIconFullPath(aPictName, aType);

@@ -406,7 +406,7 @@ namespace TelbeVo {
             optionsBtn.SetTabIndexAttribute(tabIndex);
             optionsBtn.Attributes["title"] = AlfaCore.Tr.Translate("Open to clear or hide filters and access help for filters.");
             GenericControl img = optionsBtn.CreateControl("img");
-            img.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("FilterPanelInteraction", AlfaIconType.Small16x16);
+            img.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("FilterPanelInteraction", AlfaIconType.Small);
 
             GenericControl sp = optionsBtn.CreateControl("span");
             sp.ClassName = "po_toolbar_dd";

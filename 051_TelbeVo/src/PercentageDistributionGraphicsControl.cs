@@ -80,7 +80,7 @@ namespace TelbeVo
                 this.contentWidth = _gr.Width;
                 this.contentHeight = _gr.Height;
                 GenericControl content = CreateToolBars();
-                if (viewMode != ObjectViewMode.DesignOutput)
+                if (viewMode != ObjectViewMode.Design)
                     ClientKeyNavHelper.EnableKeyNavigation(content, String.Empty, Tr.Translate("Percentage Distribution Presentation"));
                 _mainDiv = ID + "_cnt";
                 CreateGraphichsMarkup(content);

@@ -247,7 +247,7 @@ namespace TelbeVo
                 double factor = Math.Min(portfolio.Width, portfolio.Height) / 1000.0;
                 if (this.bg.Legend != null)
                 {
-                    foreach (AlfaPOLegendArcItemDescr arcItemDescr in this.bg.Legend.Groups.SelectMany(g => g.Items).Where(it => it.Type == AlfaPOLegendItemType.Arc).Select(it => it.ArcItemDescr))
+                    foreach (AlfaPOLegendArcItemDescr arcItemDescr in this.bg.Legend.Groups.SelectMany(g => g.Items).Where(it => it.Type == AlfaPOLegendItemType.ArcImage).Select(it => it.ArcItemDescr))
                     {
                         arcItemDescr.Width = (float)Math.Max(1, (int)(arcItemDescr.Width * factor));
                     }

@@ -8,9 +8,7 @@ using QuanoLix.Utilities;
 using AlfaCore;
 using AlfaDesign;
 using ZendeLin;
-using AlfaPresentation;
 using PrideRen;
-using PrideRen.Xml;
 
 namespace  TelbeVo
 {
@@ -293,7 +291,7 @@ namespace  TelbeVo
             catch( Exception ex)
             {
                 // Load error, write it to the debug log
-               LogHelper.WriteDebug( LogSubjects.jsPresentation, ex.Message, ex );
+               LogHelper.WriteDebug( LogSubjects.WebApplication, ex.Message, ex );
             }
             // Runs after the content is built so the padding passed to the client reflects whether
             // iframes were found; it still runs when parsing failed and the catch only logged.

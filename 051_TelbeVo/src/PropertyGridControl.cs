@@ -491,18 +491,18 @@ namespace TelbeVo
 							// The toYWF215Designable editor type is rewritten in place to
 							// toDefault on the shared member attribute. The change stays after
 							// this render, so the inline editor also sees toDefault later.
-							if(mpd.MemberAttribute.DesignEditorType == AlfaPropGridEditorTypes.toYWF215Designable)
-								mpd.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.toDefault;
+							if(mpd.MemberAttribute.DesignEditorType == AlfaPropGridEditorTypes.Custom)
+								mpd.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.None;
 
 							switch(mpd.MemberAttribute.DesignEditorType)
 							{
-                                case AlfaPropGridEditorTypes.toAlfaPictureIcon:
-                                case AlfaPropGridEditorTypes.toAlfaShapeIcon:
-                                case AlfaPropGridEditorTypes.toAlfaTaskIcon:
-                                case AlfaPropGridEditorTypes.toAlfaTreeIcon:
+                                case AlfaPropGridEditorTypes.Icon:
+                                case AlfaPropGridEditorTypes.AlfaDecorationImageSelectionEdit:
+                                case AlfaPropGridEditorTypes.AlfaValueImageSelectionEdit:
+                                case AlfaPropGridEditorTypes.AlfaListImageSelectionEdit:
 									this.RenderIconValue(td, mpd, aValue);
 									break;
-                                case AlfaPropGridEditorTypes.toExternalFilePicker:
+                                case AlfaPropGridEditorTypes.SelectFile:
 									{
 										if(!pd.IsReadOnly && bEditable)
 										{
@@ -585,20 +585,20 @@ namespace TelbeVo
 
 		private void RenderIconValue(GenericControl aParentCell, AlfaMemberDescriptor md, object aValue)
 		{
-			AlfaIconType iconType = AlfaIconType.alfa16;
+			AlfaIconType iconType = AlfaIconType.Small;
 			switch(md.MemberAttribute.DesignEditorType)
 			{
-				case AlfaPropGridEditorTypes.toAlfaShapeIcon:
-					iconType = AlfaIconType.alfa48;
+				case AlfaPropGridEditorTypes.AlfaDecorationImageSelectionEdit:
+					iconType = AlfaIconType.Large;
 					break;
-				case AlfaPropGridEditorTypes.toAlfaPictureIcon:
-					iconType = AlfaIconType.alfa32;
+				case AlfaPropGridEditorTypes.Icon:
+					iconType = AlfaIconType.Large32;
 					break;
-				case AlfaPropGridEditorTypes.toAlfaTaskIcon:
-					iconType = AlfaIconType.alfa16;
+				case AlfaPropGridEditorTypes.AlfaValueImageSelectionEdit:
+					iconType = AlfaIconType.Small;
 					break;
-				case AlfaPropGridEditorTypes.toAlfaTreeIcon:
-					iconType = AlfaIconType.alfa24;
+				case AlfaPropGridEditorTypes.AlfaListImageSelectionEdit:
+					iconType = AlfaIconType.Medium;
 					break;
 			}
 
@@ -730,12 +730,12 @@ namespace TelbeVo
 			AlfaDMemberAttribute ma = md.MemberAttribute;
 			switch(ma.DesignEditorType)
 			{
-                case AlfaPropGridEditorTypes.toSingleChoice:
+                case AlfaPropGridEditorTypes.etDropDownList:
                     // The single-choice list is always the list of available fonts, whatever the
                     // property is.
                     editor = CreateComboboxEditor(md, aValue.ToString(), AlfaObjDescriptor.GetAvailableFonts());
 					break;
-                case AlfaPropGridEditorTypes.toMultipleChoice:
+                case AlfaPropGridEditorTypes.EnumEdit:
 					{
 						Type enumType = aValue.GetType();
 						bool ignoreDefValue = AlfaPresentationPropertyGrid.IsIgnoreZeroMemberEnum(enumType);
@@ -803,24 +803,24 @@ namespace TelbeVo
 						editor = cbo;
 					}
 					break;
-                case AlfaPropGridEditorTypes.toAlfaPictureIcon:
-                case AlfaPropGridEditorTypes.toAlfaShapeIcon:
-                case AlfaPropGridEditorTypes.toAlfaTaskIcon:
-                case AlfaPropGridEditorTypes.toAlfaTreeIcon:
-					AlfaIconType iconType = AlfaIconType.alfa16;
+                case AlfaPropGridEditorTypes.Icon:
+                case AlfaPropGridEditorTypes.AlfaDecorationImageSelectionEdit:
+                case AlfaPropGridEditorTypes.AlfaValueImageSelectionEdit:
+                case AlfaPropGridEditorTypes.AlfaListImageSelectionEdit:
+					AlfaIconType iconType = AlfaIconType.Small;
 					switch(ma.DesignEditorType)
 					{
-						case AlfaPropGridEditorTypes.toAlfaShapeIcon:
-							iconType = AlfaIconType.alfa48;
+						case AlfaPropGridEditorTypes.AlfaDecorationImageSelectionEdit:
+							iconType = AlfaIconType.Large;
 							break;
-						case AlfaPropGridEditorTypes.toAlfaPictureIcon:
-							iconType = AlfaIconType.alfa32;
+						case AlfaPropGridEditorTypes.Icon:
+							iconType = AlfaIconType.Large32;
 							break;
-						case AlfaPropGridEditorTypes.toAlfaTaskIcon:
-							iconType = AlfaIconType.alfa16;
+						case AlfaPropGridEditorTypes.AlfaValueImageSelectionEdit:
+							iconType = AlfaIconType.Small;
 							break;
-						case AlfaPropGridEditorTypes.toAlfaTreeIcon:
-							iconType = AlfaIconType.alfa24;
+						case AlfaPropGridEditorTypes.AlfaListImageSelectionEdit:
+							iconType = AlfaIconType.Medium;
 							break;
 					}
 					AlfaIconManager im = ms.IconManager;
@@ -855,7 +855,7 @@ namespace TelbeVo
 						editor = cbo;
 					}
 					break;
-                case AlfaPropGridEditorTypes.toDefault:
+                case AlfaPropGridEditorTypes.None:
                     if (md.PropertyType.BaseType == typeof(Enum))
                     {
                         AlfaStrArray items = new AlfaStrArray();
@@ -1020,19 +1020,19 @@ namespace TelbeVo
 			
 			switch(md.MemberAttribute.DesignEditorType)
 			{
-                case AlfaPropGridEditorTypes.toMultilineString:
-                case AlfaPropGridEditorTypes.toPopupMultiline:
-                case AlfaPropGridEditorTypes.toStringCollection:
-                case AlfaPropGridEditorTypes.toCollectionEditor:
-                case AlfaPropGridEditorTypes.toExpressionEditor:
-                case AlfaPropGridEditorTypes.toScriptEditor:
-                case AlfaPropGridEditorTypes.toImagePicker:
-                case AlfaPropGridEditorTypes.toScriptFilePicker:
-                case AlfaPropGridEditorTypes.toExternalFilePicker:
-                case AlfaPropGridEditorTypes.toAttributesCheckList:
-                case AlfaPropGridEditorTypes.toGraphicsDataSourcePicker:
-                case AlfaPropGridEditorTypes.toBDTQueryFieldList:
-                case AlfaPropGridEditorTypes.toColumnargovSQL:
+                case AlfaPropGridEditorTypes.MULTILINE_STRING:
+                case AlfaPropGridEditorTypes.TextEdit:
+                case AlfaPropGridEditorTypes.AlfaStrArray:
+                case AlfaPropGridEditorTypes.CollectionEdit:
+                case AlfaPropGridEditorTypes.AqlEditSimple:
+                case AlfaPropGridEditorTypes.TextEditor:
+                case AlfaPropGridEditorTypes.ImgSelectFile:
+                case AlfaPropGridEditorTypes.EditFile:
+                case AlfaPropGridEditorTypes.SelectFile:
+                case AlfaPropGridEditorTypes.CheckCocllectionValue:
+                case AlfaPropGridEditorTypes.DatasourceDefTool:
+                case AlfaPropGridEditorTypes.MultiSelection:
+                case AlfaPropGridEditorTypes.NativeEdit:
 					return true;
 			}
 			return false;
@@ -1046,7 +1046,7 @@ namespace TelbeVo
 			// A size change with a content operation redraws the whole grid as inner HTML.
 			// Execution then goes on to the checks below, and a second redraw happens only for the
 			// event types listed there.
-			if(ev.Type == PresentationEventType.petSetSize && ev.SubType == ButtonOperation.boContentOperation)
+			if(ev.Type == PresentationEventType.petSetSize && ev.SubType == ButtonOperation.None)
 			{
 				PropertyGridControl pgc = new PropertyGridControl(anOwner, propGridPO);
 				pgc.ID = propGridPO.Id;
@@ -1061,11 +1061,11 @@ namespace TelbeVo
 				// In external-file-picker mode, any event other than a key press or a click opens
 				// the upload form instead of a redraw. The return skips the redraw below.
 				if(ev.Type != PresentationEventType.petKeyDown && ev.Type != PresentationEventType.petClickIn && 
-					propGridPO.CurrentMember.MemberAttribute.DesignEditorType == AlfaPropGridEditorTypes.toExternalFilePicker)
+					propGridPO.CurrentMember.MemberAttribute.DesignEditorType == AlfaPropGridEditorTypes.SelectFile)
 				{
 					PresentationEvent pe = new PresentationEvent();
 					pe.SenderId = propGridPO.Id;
-					AlfaButton btn = new AlfaButton(ButtonOperation.toFileOpen);
+					AlfaButton btn = new AlfaButton(ButtonOperation.OpenDocument);
 					btn.MultiSelect = false;
 					ev.ActionInfo = new AlfaActionInfo(btn);
 					ev.FileExt = GridUploadFile.AdjustFileFilterToWeb(mbAttr.FileFilter);

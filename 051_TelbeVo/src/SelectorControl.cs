@@ -304,7 +304,7 @@ namespace TelbeVo
                     if (clsSets != null)
                         res = clsSets.NewObjectButtonView; 
 
-                } catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.RenderControls, ex.Message, ex, false); }
+                } catch (Exception ex) { LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex, false); }
             }
 
             return res;

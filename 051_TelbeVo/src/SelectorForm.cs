@@ -1,9 +1,6 @@
 using System;
-using AlfaControls.Html;
-using AlfaCore.Html;
 using PrideRen;
 using PrideRen.Html;
-using AlfaControls;
 using AlfaCore;
 using QuanoLix;
 using System.Drawing;

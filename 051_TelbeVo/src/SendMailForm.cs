@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using AlfaControls.Html;
-using AlfaCore.Html;
 using PrideRen;
 using PrideRen.Html;
-using AlfaControls;
 using QuanoLix;
 using AlfaCore;
 using System.Web;

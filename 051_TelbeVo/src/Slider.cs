@@ -42,9 +42,9 @@ namespace TelbeVo
 			get { return "_slider_" + ID; }
 		}
 
-		private string SliderOpenImgSrc => AlfaRunTimeEnv.GetGalleryIconFullPath("Slider_Open", AlfaIconType.Smart);
+		private string SliderOpenImgSrc => AlfaRunTimeEnv.GetGalleryIconFullPath("Slider_Open", AlfaIconType.Auto);
 
-		private string SliderLockedImgSrc => AlfaRunTimeEnv.GetGalleryIconFullPath("Slider_Locked", AlfaIconType.Smart);
+		private string SliderLockedImgSrc => AlfaRunTimeEnv.GetGalleryIconFullPath("Slider_Locked", AlfaIconType.Auto);
 
 		public static void PutControlData(AlfaControl aControl, string dataString)
 		{

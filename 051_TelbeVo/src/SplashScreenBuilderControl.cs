@@ -364,7 +364,7 @@ namespace TelbeVo
             POToolBar tb = new POToolBar(this.Owner, poBuilder);
             this.toolbarPane.Controls.Add(tb);
             tb.ShowDesignInfo = false;
-            tb.IconType = AlfaIconType.AlfaDarkIcons16;
+            tb.IconType = AlfaIconType.SmallBlack;
             tb.AddClass("po_toolbar_inline");
             tb.CreateContent(true);
         }

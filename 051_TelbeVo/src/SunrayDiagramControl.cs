@@ -3,8 +3,6 @@ using Newtonsoft.Json.Linq;
 using System.Drawing;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.BusinessObjects;
-using AlfaGraph;
 using PrideRen;
 using PrideRen.Html;
 
@@ -90,7 +88,7 @@ namespace TelbeVo
                     
 
                     var divToolBar = CreateToolBars();
-                    if (viewMode != ObjectViewMode.ViewOnly)
+                    if (viewMode != ObjectViewMode.Show)
                             ClientKeyNavHelper.EnableKeyNavigation(divToolBar, string.Empty, Tr.Translate("Sunray Diagram Presentation"));
 
                     _mainDiv = this.ID + "_cnt";

@@ -341,7 +341,7 @@ namespace TelbeVo
 			divReplyTo.SetRightPos("16px", owner.IsRTL);
 			divReplyTo.Attributes["onclick"] = JsVarName + ".SendReplyPost('" + replyToMessageId + "')";
 			GenericControl imgSend = divReplyTo.CreateControl("img");
-			imgSend.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("AlfaBotSend", AlfaIconType.Medium16);
+			imgSend.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("AlfaBotSend", AlfaIconType.Small);
 			imgSend.AddClass("teams_clbr_img_send");
 			if (input_pane.Owner.GuiScheme.PresObjectToolbarStyle.GrayScaleIcons)
 				imgSend.AddClass("teams_clbr_img_grayscale");
@@ -359,7 +359,7 @@ namespace TelbeVo
 				divReplyToSnapshot.SetRightPos("16px", owner.IsRTL);
 				divReplyToSnapshot.Attributes["onclick"] = JsVarName + ".PostBookmarkSnapshot('" + replyToMessageId + "')";
 				GenericControl imgSendSnapshot = divReplyToSnapshot.CreateControl("img");
-				imgSendSnapshot.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(PostSnapshotImageName, AlfaIconType.Medium16);
+				imgSendSnapshot.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(PostSnapshotImageName, AlfaIconType.Small);
 				imgSendSnapshot.AddClass("teams_clbr_img_send");
 				if (input_pane.Owner.GuiScheme.PresObjectToolbarStyle.GrayScaleIcons)
 					imgSendSnapshot.AddClass("teams_clbr_img_grayscale");
@@ -397,7 +397,7 @@ namespace TelbeVo
 			divReplyTo.Style["height"] = "30px";
 			divReplyTo.Style["top"] = "16px";
 			GenericControl imgSend = divReplyTo.CreateControl("img");
-			imgSend.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("AlfaBotSend", AlfaIconType.Medium16);
+			imgSend.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("AlfaBotSend", AlfaIconType.Small);
 			imgSend.AddClass("teams_clbr_img_send");
 			if (input_pane.Owner.GuiScheme.PresObjectToolbarStyle.GrayScaleIcons)
 				imgSend.AddClass("teams_clbr_img_grayscale");
@@ -413,7 +413,7 @@ namespace TelbeVo
 				divReplyToSnapshot.Style["height"] = "30px";
 				divReplyToSnapshot.Style["top"] = "50px";
 				imgSend = divReplyToSnapshot.CreateControl("img");
-				imgSend.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(PostSnapshotImageName, AlfaIconType.Medium16);
+				imgSend.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(PostSnapshotImageName, AlfaIconType.Small);
 				imgSend.AddClass("teams_clbr_img_send");
 				imgSend.AddClass("postSnapshotBtn");
 				if (input_pane.Owner.GuiScheme.PresObjectToolbarStyle.GrayScaleIcons)
@@ -452,10 +452,10 @@ namespace TelbeVo
 					{
 						if (ms.User.Type != UserType.AlfaStudio)
 						{
-							if (!(viewToBeChecked.ViewType != AlfaViewType.PivotTable && viewToBeChecked.ViewType != AlfaViewType.AlfaDocument) || viewToBeChecked.ViewType == AlfaViewType.AlfaInbox)
+							if (!(viewToBeChecked.ViewType != AlfaViewType.PivotTable && viewToBeChecked.ViewType != AlfaViewType.Document) || viewToBeChecked.ViewType == AlfaViewType.AlfaInbox)
 							{
 								AlfaClass contExpRoot = ms.FindClassByName("CntxExplorerRoot");
-								if (aView.ViewType == AlfaViewType.AlfaDashboard && !aView.ViewDef.CanCreateExpressView)
+								if (aView.ViewType == AlfaViewType.Dashboard && !aView.ViewDef.CanCreateExpressView)
 									canCreateSnapshotView = false;
 								else if(viewToBeChecked.ViewDef.OwnerTag is AlfaReport)
 								{
@@ -725,7 +725,7 @@ namespace TelbeVo
 			}
 			catch (Exception eExp)
 			{
-				LogHelper.WriteDebug(LogSubjects.Connection, "AddTeamsPostItem " + eExp.Message);
+				LogHelper.WriteDebug(LogSubjects.Database, "AddTeamsPostItem " + eExp.Message);
 			}
 			return aReplyPane;
 		}
@@ -753,7 +753,7 @@ namespace TelbeVo
 				aBtn.Attributes["btnid"] = anId;
 			if (!string.IsNullOrEmpty(aPicture))
 			{
-				string aPic = AlfaRunTimeEnv.GetGalleryIconFullPath(aPicture, AlfaIconType.Medium16);
+				string aPic = AlfaRunTimeEnv.GetGalleryIconFullPath(aPicture, AlfaIconType.Small);
 				GenericControl iBtn = aBtn.CreateControl("img");
 				iBtn.Attributes["alt"] = aPicture;
 				iBtn.Attributes["src"] = aPic;
@@ -785,10 +785,10 @@ namespace TelbeVo
 					string iconTooltip = reactCongifured[key.ToLower()] as string;
 					if (!string.IsNullOrEmpty(iconTooltip))
 					{
-						if (aPO.ModelSource.IconManager.GetAllIcons(AlfaIconType.Medium16).FindByName(iconTooltip) != null)
+						if (aPO.ModelSource.IconManager.GetAllIcons(AlfaIconType.Small).FindByName(iconTooltip) != null)
 						{
 							GenericControl replyReaccionAdded = divReact.CreateControl("span");
-							string iconUrl = AlfaRunTimeEnv.GetGalleryIconFullPath("teams_reaction_" + key.ToLower(), AlfaIconType.Medium16);
+							string iconUrl = AlfaRunTimeEnv.GetGalleryIconFullPath("teams_reaction_" + key.ToLower(), AlfaIconType.Small);
 							GenericControl imgReaccionAdded = divReact.CreateControl("img");
 							imgReaccionAdded.Attributes["src"] = iconUrl;
 							imgReaccionAdded.Attributes["alt"] = key;
@@ -803,7 +803,7 @@ namespace TelbeVo
 				GenericControl replyNewPost = divReact.CreateControl("span");
 				iReactExist++;
 				string iconId = "Teams_NewPost";
-				string iconUrl = AlfaRunTimeEnv.GetGalleryIconFullPath(iconId, AlfaIconType.Medium16);
+				string iconUrl = AlfaRunTimeEnv.GetGalleryIconFullPath(iconId, AlfaIconType.Small);
 				string iconTooltip = "";
 				int uread = msg.UnreadReplies.Count;
 				if (uread == 0)

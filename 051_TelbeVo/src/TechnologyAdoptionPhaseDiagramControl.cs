@@ -102,7 +102,7 @@ public class TechnologyAdoptionPhaseDiagramControl : POControl
                     toolbarContainer.Style.Remove("overflow");
                     Style["overflow"] = bFixedSize ? "none" : "auto";
 
-                    if (viewMode != ObjectViewMode.ExportFull)
+                    if (viewMode != ObjectViewMode.Print)
                         ClientKeyNavHelper.EnableKeyNavigation(toolbarContainer, string.Empty, Tr.Translate(
                             "Technology Adoption Phase Diagram Presentation"));
 
@@ -164,13 +164,13 @@ public class TechnologyAdoptionPhaseDiagramControl : POControl
         bool needRedraw = false;
         switch (ev.Type)
         {
-            case PresentationEventType.ZoomIn:
+            case PresentationEventType.SystemAction_ZoomIn:
                 needRedraw = _bg.Zoom.ZoomIn();
                 break;
-            case PresentationEventType.ZoomOut:
+            case PresentationEventType.SystemAction_ZoomOut:
                 needRedraw = _bg.ZoomOut();
                 break;
-            case PresentationEventType.ZoomReset:
+            case PresentationEventType.SystemAction_OriginalSize:
                 needRedraw = _bg.ResetZoom();
                 break;
             case PresentationEventType.ZoomTo:

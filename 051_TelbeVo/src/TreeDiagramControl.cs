@@ -89,7 +89,7 @@ namespace TelbeVo
 			try
 			{
 
-				if (viewMode != ObjectViewMode.FormContent)
+				if (viewMode != ObjectViewMode.ContentArea)
 					ClientKeyNavHelper.EnableKeyNavigation(jsPOControl, "", Tr.Translate("Tree Diagram Presentation"));
 
 				if (poDiagram.SelectedNode != null)
@@ -229,7 +229,7 @@ namespace TelbeVo
 				pathNodex.Attributes["y"] = (realx - 11).ToString("F0");
 				pathNodex.Attributes["height"] = "22";
 				pathNodex.Attributes["width"] = "22";
-				pathNodex.Attributes["xlink:href"] = AlfaRunTimeEnv.GetGalleryIconFullPath(aNode.Picture, AlfaIconType.Regular);
+				pathNodex.Attributes["xlink:href"] = AlfaRunTimeEnv.GetGalleryIconFullPath(aNode.Picture, AlfaIconType.Normal);
 
 			}
 
@@ -379,16 +379,16 @@ namespace TelbeVo
 			bool backtocode = false;
 			switch (ev.Type)
 			{
-				case PresentationEventType.zoomInAction:
+				case PresentationEventType.SystemAction_ZoomIn:
 					backtocode = tr.ZoomIn();
 					break;
-				case PresentationEventType.zoomOutAction:
+				case PresentationEventType.SystemAction_ZoomOut:
 					backtocode = tr.ZoomOut();
 					break;
-				case PresentationEventType.restoreZoomAction:
+				case PresentationEventType.SystemAction_OriginalSize:
 					backtocode = tr.ResetZoom();
 					break;
-				case PresentationEventType.zoomToCanvasAction:
+				case PresentationEventType.SystemAction_Fit2Window:
 					string sw = ev.XmlAttributes["width"];
 					string sh = ev.XmlAttributes["height"];
 					if (String.IsNullOrEmpty(sw) || String.IsNullOrEmpty(sh))

@@ -14,7 +14,7 @@ namespace TelbeVo
 			: base(anOwner, anObj)
 		{
 			// Both branches set the same overflow, so the view mode makes no difference here.
-			if (viewMode != ObjectViewMode.FormContent)
+			if (viewMode != ObjectViewMode.ContentArea)
 			{
 				Style["overflow"] = "auto";
 			}

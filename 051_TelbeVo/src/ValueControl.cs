@@ -23,7 +23,7 @@ namespace TelbeVo
             // easily find the corresponding torlafenControl from a HTML control.
             ID = alfaControl.Id;
 
-            if (aControl.View != null && aControl.View.ViewType == AlfaViewType.Dialog)
+            if (aControl.View != null && aControl.View.ViewType == AlfaViewType.EmbeddedDialog)
                 // Remove default margins from board dialogs
                 Style["margin"] = "0px 0px 0px 0px";
         }
@@ -227,14 +227,14 @@ namespace TelbeVo
                                 }
                                 GenericControl collab = null;
                                 vc = null;
-                                if (showSkype && AlfaRunTimeEnv.UserPresence == AlfaUserPresence.SkypeCompatible)
+                                if (showSkype && AlfaRunTimeEnv.UserPresence == AlfaUserPresence.Skype)
                                 {
                                     if (collab == null)
                                         collab = td.CreateControl("div");
                                     vc = collab.CreateControl("span");
                                     ControlRenderingHelper.CreateSkypeImage(collab, skypeId, userRec, false);
                                 }
-                                if (showTeams && AlfaRunTimeEnv.UserPresence == AlfaUserPresence.TeamsCompatible)
+                                if (showTeams && AlfaRunTimeEnv.UserPresence == AlfaUserPresence.Teams)
                                 {
                                     if (collab == null)
                                         collab = td.CreateControl("div");
@@ -324,7 +324,7 @@ namespace TelbeVo
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.AlfaControl, ex.Message);
+                        LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message);
                     }
                     if (aData == null)
                         return;
@@ -332,7 +332,7 @@ namespace TelbeVo
                     if (alfaControl.ControlDef.ValueControlDef.ShowAssignments && aData.assignments != null)
                     {
                         GenericControl cc = wpDiv.CreateControl("div");
-                        GPAppLinkType appLinkType = GPAppLinkType.Unknown;
+                        GPAppLinkType appLinkType = GPAppLinkType.BusinessFunction;
                         string viewName = aData.assignments.viewname;
                         if (Enum.TryParse<GPAppLinkType>(aData.assignments.viewtype, out appLinkType))
                         {
@@ -342,7 +342,7 @@ namespace TelbeVo
                     if (alfaControl.ControlDef.ValueControlDef.ShowWorkflows && aData.workflows != null)
                     {
                         GenericControl wc = wpDiv.CreateControl("div");
-                        GPAppLinkType appLinkType = GPAppLinkType.Unknown;
+                        GPAppLinkType appLinkType = GPAppLinkType.BusinessFunction;
                         string viewName = aData.workflows.viewname;
                         if (Enum.TryParse<GPAppLinkType>(aData.workflows.viewtype, out appLinkType))
                         {
@@ -351,7 +351,7 @@ namespace TelbeVo
                     }
                     if (alfaControl.ControlDef.ValueControlDef.ShowTeamsMeetings && aData.teamsmeetings != null)
                     {
-                        GPAppLinkType appLinkType = GPAppLinkType.Unknown;
+                        GPAppLinkType appLinkType = GPAppLinkType.BusinessFunction;
                         if (Enum.TryParse<GPAppLinkType>(aData.teamsmeetings.viewtype, out appLinkType))
                         {
                             string viewName = aData.teamsmeetings.viewname;
@@ -374,7 +374,7 @@ namespace TelbeVo
                     }
                     if (alfaControl.ControlDef.ValueControlDef.ShowCollaborations && aData.collaborations != null)
                     {
-                        GPAppLinkType appLinkType = GPAppLinkType.Unknown;
+                        GPAppLinkType appLinkType = GPAppLinkType.BusinessFunction;
                         if (Enum.TryParse<GPAppLinkType>(aData.collaborations.viewtype, out appLinkType))
                         {
                             string viewName = aData.collaborations.viewname;
@@ -655,7 +655,7 @@ namespace TelbeVo
                         GenericControl collab = null;
                         vc = null;
                         int padding = 0;
-                        if (showSkype && AlfaRunTimeEnv.UserPresence == AlfaUserPresence.SkypeCompatible)
+                        if (showSkype && AlfaRunTimeEnv.UserPresence == AlfaUserPresence.Skype)
                         {
                             if (collab == null)
                                 collab = CreateControl("div");
@@ -664,7 +664,7 @@ namespace TelbeVo
                             ControlRenderingHelper.CreateSkypeImage(collab, skypeId, userRec, false);
                             padding += 26;
                         }
-                        if (showTeams && AlfaRunTimeEnv.UserPresence == AlfaUserPresence.TeamsCompatible)
+                        if (showTeams && AlfaRunTimeEnv.UserPresence == AlfaUserPresence.Teams)
                         {
                             if (collab == null)
                                 collab = CreateControl("div");
@@ -883,7 +883,7 @@ namespace TelbeVo
                                 }
 
                             case AlfaValueType.DateTime: // Datum
-                            case AlfaValueType.DateAndTimeLocal: // datum och tid
+                            case AlfaValueType.VtDateTime: // datum och tid
                             case AlfaValueType.Time: // tid
                                 {
                                     if (!string.IsNullOrEmpty(cinf.ValueFormat))
@@ -901,7 +901,7 @@ namespace TelbeVo
                                     {
                                         if (val.Type == AlfaValueType.DateTime)
                                             dataValue = ((AlfaDateTimeValue)val).Datum.ToShortDateString();
-                                        if (val.Type == AlfaValueType.DateAndTimeLocal)
+                                        if (val.Type == AlfaValueType.VtDateTime)
                                             dataValue = ((AlfaDateTimeValue)val).Datum.ToShortDateString() + " " + ((AlfaDateTimeValue)val).Datum.ToLongTimeString();
                                         if (val.Type == AlfaValueType.Time)
                                             dataValue = ((AlfaDateTimeValue)val).Datum.ToLongTimeString();
@@ -909,7 +909,7 @@ namespace TelbeVo
                                     break;
                                 }
 
-                            case AlfaValueType.Ref: // referens
+                            case AlfaValueType.Reference: // referens
                                 {
                                     dataValue = val.ToTranslatedString();
                                     break;
@@ -921,7 +921,7 @@ namespace TelbeVo
                                     break;
                                 }
 
-                            case AlfaValueType.Binary:
+                            case AlfaValueType.Bindata:
                                 {
                                     dataValue = val.ToString();
                                     break;

@@ -22,7 +22,7 @@ namespace TelbeVo {
 		protected string varName = "";
 		string focusItem = null;
 		GenericControl contentDiv = null;
-		AlfaViewType viewType = AlfaViewType.WorkflowStepView;
+		AlfaViewType viewType = AlfaViewType.Workflow;
 		bool isSelector = false;
 		GenericControl cstmBtn = null;
 
@@ -54,13 +54,13 @@ namespace TelbeVo {
 			this.contentDiv = this;
 			if (view.IsGuidePageView)
 				this.ID = "_gpview_id";
-			else if (this.viewType == AlfaViewType.WizardStepView || this.viewType == AlfaViewType.WorkflowStepView)
+			else if (this.viewType == AlfaViewType.Wizard || this.viewType == AlfaViewType.Workflow)
 				this.ID = aView.Id + "_inner_view_" + owner.PresentationManager.ModalLevel;
-			else if (this.viewType == AlfaViewType.InnerView)
+			else if (this.viewType == AlfaViewType.Internal)
 				this.ID = "inner_view_" + owner.PresentationManager.ModalLevel;
-			else if (this.viewType == AlfaViewType.EditorView)
+			else if (this.viewType == AlfaViewType.Editor)
 				this.ID = "editor_view_" + owner.PresentationManager.ModalLevel;
-			else if (this.viewType == AlfaViewType.DesignView)
+			else if (this.viewType == AlfaViewType.DesignerView)
 				this.ID = aView.Id;
 			else this.ID = "outer_view_" + owner.PresentationManager.ModalLevel;
 			if (aView.IsGuidePageView && aView.ViewDef.BColor != System.Drawing.Color.Empty)
@@ -84,7 +84,7 @@ namespace TelbeVo {
 			if (focusItem != null) itemStr = "'" + focusItem + "'";
 			string lastOnTopVar = "true";
 			// Stand-alone views pass false for the last-on-top flag; all others pass true.
-			if (viewType == AlfaViewType.StandAloneView) { lastOnTopVar = "false"; }
+			if (viewType == AlfaViewType.SimpleFrame) { lastOnTopVar = "false"; }
 			viewDef = string.Format(CultureInfo.InvariantCulture, "{0} = new View(\"{0}\", \"{1}\", \"{2}\", \"{3}\", {4}, {5}, {6});", varName, this.view.Id, this.ID, this.contentDiv.ID, itemStr, lastOnTopVar, owner.PresentationManager.ModalLevel);
 			scriptContent.AppendLine(viewDef);
 			if (view.IgnoreUserInput) scriptContent.AppendLine(varName + ".SetIgnoreInput();");
@@ -93,7 +93,7 @@ namespace TelbeVo {
 
 		public override void CreateContent(bool bInsertScript) {
 
-			if (owner.App.WebAppMode == AlfaWebAppMode.Development) view.PrepareForViewMode();
+			if (owner.App.WebAppMode == AlfaWebAppMode.Design) view.PrepareForViewMode();
 			System.Collections.Specialized.NameValueCollection url_params = WebUtils.GetUrlParams(owner.Url);
 			focusItem = WebUtils.CheckForScript(url_params["itm"]);
 			// headerHeight sums the pixel heights of everything stacked above the content: header,
@@ -102,9 +102,9 @@ namespace TelbeVo {
 			int headerHeight = 0;
 			bool bGotHeader = false;
 			int headerTitleHeight = 0;
-			if (viewType == AlfaViewType.WizardStepView || 
-				viewType == AlfaViewType.WorkflowStepView || 
-				viewType == AlfaViewType.InnerView || viewType == AlfaViewType.EmbeddedView) {
+			if (viewType == AlfaViewType.Wizard || 
+				viewType == AlfaViewType.Workflow || 
+				viewType == AlfaViewType.Internal || viewType == AlfaViewType.EmbeddedDialog) {
 				if (view.HasHeader) {
 					headerTitleHeight = CreateHeader();
 					headerHeight += headerTitleHeight;
@@ -155,7 +155,7 @@ namespace TelbeVo {
 					bool requiresSeparateExportCommand = toolBarObject.HasToolBar && presExportObj != null;
 					// The export command is added only if the root menu has no Excel export button
 					// yet, so repeated renders don't duplicate it.
-					bool alreadyHasExportCommand = requiresSeparateExportCommand && toolBarObject.RootButton.MenuItems.Cast<AlfaButton>().Any(b => b.Operation == ButtonOperation.OP_ExportToExcel);
+					bool alreadyHasExportCommand = requiresSeparateExportCommand && toolBarObject.RootButton.MenuItems.Cast<AlfaButton>().Any(b => b.Operation == ButtonOperation.File_Export);
 					if (requiresSeparateExportCommand) {
 						if (alreadyHasExportCommand == false)
 							toolBarObject.AddDelegatingMenu(view);
@@ -189,7 +189,7 @@ namespace TelbeVo {
 				// no toolbar is drawn for it. Outside development mode it is drawn as a fixed bar
 				// at the current header height.
 				if (crtlPO.SubType.Equals("ObjectProfileToolBar", StringComparison.InvariantCulture)) {
-					if (presObject != null && owner.App.WebAppMode != AlfaWebAppMode.Development && presObject.RenderForWebExport == WebExportRenderingOptions.None && presObject.HasToolBar) {
+					if (presObject != null && owner.App.WebAppMode != AlfaWebAppMode.Design && presObject.RenderForWebExport == WebExportRenderingOptions.None && presObject.HasToolBar) {
 						POToolBar toolbar = new POToolBar(owner, presObject);
 						toolbar.TabIndex = tabIndex++;
 						toolbar.AddClass("po_toolbar_ov");
@@ -391,7 +391,7 @@ namespace TelbeVo {
 				headerDiv.Style["height"] = view.HeaderHeight.ToString() + "px";
 			} else {
 			    if (!String.IsNullOrEmpty(view.Caption)) {
-                    if(owner.App.WebAppMode == AlfaWebAppMode.ExeCompatibility) {
+                    if(owner.App.WebAppMode == AlfaWebAppMode.View) {
                         AddPadLockImageIfAny(headerDiv);
                     }
 
@@ -407,7 +407,7 @@ namespace TelbeVo {
 						// the class or stereotype icon is used.
 						if (view.BaseInstance.Class.Name == "Person") {
 							AlfaValue v = view.ModelSource.GetValue(view.BaseInstance, "Picture");
-							if(v != null && v.Type == AlfaValueType.Image) {
+							if(v != null && v.Type == AlfaValueType.Picture) {
                                 List<string> info = PictureFactory.WriteTmpFile((AlfaPicValue)v);
                                 string file_name_only = info[0];
 								if (file_name_only != "")
@@ -428,7 +428,7 @@ namespace TelbeVo {
 					}
                     caption.Controls.Add(new LiteralControl(HttpUtility.HtmlEncode(view.Caption.CleanInvalidXmlChars())));
 					caption.Tooltip = view.Caption.CleanInvalidXmlChars();
-					if (owner.App.WebAppMode == AlfaWebAppMode.ExeCompatibility) {
+					if (owner.App.WebAppMode == AlfaWebAppMode.View) {
 						caption = headerDiv.CreateControl("a");
 						caption.Attributes["href"] = string.Format(CultureInfo.InvariantCulture, "DesignInfo.aspx?poid={0}&ssg={1}", view.Id, owner.SubSessionUid);
 						caption.Attributes["target"] = "_blank";
@@ -487,7 +487,7 @@ namespace TelbeVo {
         private void AddPadLockImageIfAny(GenericControl aHeaderDiv) {
             if(view.ShowPadlockInCaption()) {
                 GenericControl padlock = aHeaderDiv.CreateControl("img");
-                padlock.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("pad_lock_readonly_22", AlfaIconType.Icon);
+                padlock.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("pad_lock_readonly_22", AlfaIconType.Small);
                 padlock.Attributes["padlock"] = "";
 				padlock.Tooltip = Tr.Translate("You do not have permissions to make any changes to the current object.");
 			}
@@ -501,7 +501,7 @@ namespace TelbeVo {
 			string src = "";
 			AlfaValue v = ms.GetValue(anInst, "Icon");
 			if (v != null && v.Defined()) {
-				src = AlfaRunTimeEnv.GetGalleryIconFullPath(v.Datum.ToString(), AlfaIconType.Icon);
+				src = AlfaRunTimeEnv.GetGalleryIconFullPath(v.Datum.ToString(), AlfaIconType.Small);
 			} else {
 				// No Icon set. 
 				// Check if there is an icon for the default stereotype.
@@ -510,7 +510,7 @@ namespace TelbeVo {
 					cs = ms.Solution.GetClassSettings(anInst.Class.Name, anInst.StereotypeName);
 				else cs = ms.Solution.GetClassSettings(anInst.Class.Name);
 				if (cs != null && cs.Picture != "") {
-					src = AlfaRunTimeEnv.GetGalleryIconFullPath(cs.Picture, AlfaIconType.Icon);
+					src = AlfaRunTimeEnv.GetGalleryIconFullPath(cs.Picture, AlfaIconType.Small);
 				}
 			}
 			return src;
@@ -523,14 +523,14 @@ namespace TelbeVo {
 		/// </summary>
 		private GenericControl CreateCustomizeButtonIfRequired(GenericControl aParent, bool bOnEditor) {
 			if (cstmBtn != null) return cstmBtn;
-			if (owner.App.WebAppMode == AlfaWebAppMode.ExeCompatibility == false) return null;
+			if (owner.App.WebAppMode == AlfaWebAppMode.View == false) return null;
 			if (view == null) return null;
 			if (view.Name == "Tmp_CustomizeView") return null;
 			// Customization not allowed within wizard steps.
-			if (view.WizardStep != null && view.TestMode != AlfaViewTestMode.DesignDisplay) return null;
-			if (view.WorkflowStep != null && view.TestMode != AlfaViewTestMode.DesignEdit) return null;
+			if (view.WizardStep != null && view.TestMode != AlfaViewTestMode.CustomizeWizard) return null;
+			if (view.WorkflowStep != null && view.TestMode != AlfaViewTestMode.CustomizeWFView) return null;
 			if (view.ViewDef != null && view.ViewDef.Type == AlfaViewDef.Types.Report) return null;
-			if (view.LocalViewScheme != null && view.LocalViewScheme.OwnerTag is AlfaWorkflowStepTemplate && view.TestMode != AlfaViewTestMode.DesignEdit) return null;
+			if (view.LocalViewScheme != null && view.LocalViewScheme.OwnerTag is AlfaWorkflowStepTemplate && view.TestMode != AlfaViewTestMode.CustomizeWFView) return null;
 			if (view.RenderForWebExport != WebExportRenderingOptions.None) return null;
 			// No need to customize subviews.
 			if (view.PrimaryView != null)
@@ -540,14 +540,14 @@ namespace TelbeVo {
 			bool bNeedCustomizeBtn = false;
 			string div_class = "";
 			if (bOnEditor) {
-				if (((viewType == AlfaViewType.EditorView) || (viewType == AlfaViewType.CustomizeView)) && (view.ViewDef != null && view.ViewDef.IsCustomizable)) {
+				if (((viewType == AlfaViewType.Editor) || (viewType == AlfaViewType.EditProperties)) && (view.ViewDef != null && view.ViewDef.IsCustomizable)) {
 					bNeedCustomizeBtn = true;
 					div_class = "on_editor";
-					if (viewType == AlfaViewType.EditorView && (view.TestMode == AlfaViewTestMode.AppEdit || view.TestMode == AlfaViewTestMode.AppCreate)) {
+					if (viewType == AlfaViewType.Editor && (view.TestMode == AlfaViewTestMode.CustomizeEditor || view.TestMode == AlfaViewTestMode.CustomizeEditor)) {
 						var editorRenderOptions = view.GetEditorRenderingOptions();
 						if (editorRenderOptions.ShowCollapseTabsButton) div_class += " on_expand_customize";
 					}
-				} else if (view.ObjectView != null && view.ObjectViewMode == QuanoLix.ObjectViewMode.CreateNew) {
+				} else if (view.ObjectView != null && view.ObjectViewMode == QuanoLix.ObjectViewMode.Add) {
 					bNeedCustomizeBtn = true;
 					div_class = "torlafen_fright";
 				}
@@ -868,7 +868,7 @@ namespace TelbeVo {
 		private static void AddHintSign(GenericControl aParent, string aTooltip) {
 			GenericControl iHintSign = aParent.CreateControl("img");
 			iHintSign.AddClass("globe_image");
-			iHintSign.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(aParent.Owner.GuiScheme.EditorStyle.ControlHintIcon, AlfaIconType.Icon);
+			iHintSign.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(aParent.Owner.GuiScheme.EditorStyle.ControlHintIcon, AlfaIconType.Small);
 			iHintSign.Tooltip = aTooltip;
 			iHintSign.AddClass("ctrl_hint_sign");
 		}
@@ -1038,15 +1038,15 @@ namespace TelbeVo {
 							// as a normal icon.
 							if (picStr.StartsWith("IconLarge:")) {
 								picStr = picStr.Replace("IconLarge:", "");
-								picStr = AlfaRunTimeEnv.GetGalleryIconFullPath(picStr, AlfaIconType.IconLarge);
+								picStr = AlfaRunTimeEnv.GetGalleryIconFullPath(picStr, AlfaIconType.Large);
 							} else if (picStr.StartsWith("IconFree:")) {
 								picStr = picStr.Replace("IconFree:", "");
-								picStr = AlfaRunTimeEnv.GetGalleryIconFullPath(picStr, AlfaIconType.IconFree);
+								picStr = AlfaRunTimeEnv.GetGalleryIconFullPath(picStr, AlfaIconType.Free);
 							} else if (picStr.StartsWith("Icon:")) {
 								picStr = picStr.Replace("Icon:", "");
-								picStr = AlfaRunTimeEnv.GetGalleryIconFullPath(picStr, AlfaIconType.Icon);
+								picStr = AlfaRunTimeEnv.GetGalleryIconFullPath(picStr, AlfaIconType.Small);
 							} else {
-								picStr = AlfaRunTimeEnv.GetGalleryIconFullPath(picStr, AlfaIconType.Icon);
+								picStr = AlfaRunTimeEnv.GetGalleryIconFullPath(picStr, AlfaIconType.Small);
 							}
 							img.Attributes["src"] = picStr;
 							img.Style["margin-right"] = "4px";
@@ -1163,14 +1163,14 @@ namespace TelbeVo {
 						string iconName = aControl.Picture;
 						switch (aControl.SubType) {
 							case "IconLarge":
-								iconName = AlfaRunTimeEnv.GetGalleryIconFullPath(iconName, AlfaIconType.IconLarge);
+								iconName = AlfaRunTimeEnv.GetGalleryIconFullPath(iconName, AlfaIconType.Large);
 								break;
 							case "IconFree":
-								iconName = AlfaRunTimeEnv.GetGalleryIconFullPath(iconName, AlfaIconType.IconFree);
+								iconName = AlfaRunTimeEnv.GetGalleryIconFullPath(iconName, AlfaIconType.Free);
 								break;
 							case "Icon":
 							default:
-								iconName = AlfaRunTimeEnv.GetGalleryIconFullPath(iconName, AlfaIconType.Icon);
+								iconName = AlfaRunTimeEnv.GetGalleryIconFullPath(iconName, AlfaIconType.Small);
 								break;
 						}
 
@@ -1248,18 +1248,18 @@ namespace TelbeVo {
 							} else {
 								iconNameGV = aControl.ControlDef.PictDef.IconName;
 								switch (aControl.ControlDef.PictDef.IconType) {
-									case AlfaIconType.IconLarge:
-										iconNameGV = AlfaRunTimeEnv.GetGalleryIconFullPath(iconNameGV, AlfaIconType.IconLarge);
+									case AlfaIconType.Large:
+										iconNameGV = AlfaRunTimeEnv.GetGalleryIconFullPath(iconNameGV, AlfaIconType.Large);
 										break;
-									case AlfaIconType.IconFree:
-										iconNameGV = AlfaRunTimeEnv.GetGalleryIconFullPath(iconNameGV, AlfaIconType.IconFree);
+									case AlfaIconType.Free:
+										iconNameGV = AlfaRunTimeEnv.GetGalleryIconFullPath(iconNameGV, AlfaIconType.Free);
 										break;
 									case AlfaIconType.Flag:
 										iconNameGV = AlfaRunTimeEnv.GetGalleryIconFullPath(iconNameGV, AlfaIconType.Flag);
 										break;
-									case AlfaIconType.Icon:
+									case AlfaIconType.Small:
 									default:
-										iconNameGV = AlfaRunTimeEnv.GetGalleryIconFullPath(iconNameGV, AlfaIconType.Icon);
+										iconNameGV = AlfaRunTimeEnv.GetGalleryIconFullPath(iconNameGV, AlfaIconType.Small);
 										break;
 								}
 							}
@@ -1268,7 +1268,7 @@ namespace TelbeVo {
 						GenericControl img = new GenericControl(anOwner, "img");
 						img.Attributes["src"] = iconNameGV;
 						img.Style["margin"] = string.Format("{0}px {1}px {2}px {3}px", aControl.Style.Margin.Top, aControl.Style.Margin.Right, aControl.Style.Margin.Bottom, aControl.Style.Margin.Left);
-						if (aControl.ControlDef.PictDef.IconType == AlfaIconType.IconFree) {
+						if (aControl.ControlDef.PictDef.IconType == AlfaIconType.Free) {
 							img.Style["height"] = aControl.Height.ToString() + "px";
 						}
 
@@ -1299,7 +1299,7 @@ namespace TelbeVo {
 						if (po != null) {
 							if (aControl.SubType.Equals("ObjectProfileToolBar")) {
 								if (po.HasToolBar) {
-									if (anOwner.App.WebAppMode != AlfaWebAppMode.Development) {
+									if (anOwner.App.WebAppMode != AlfaWebAppMode.Design) {
 										POToolBar toolbar = new POToolBar(anOwner, po);
 										toolbar.TabIndex = aTabIndex;
 										toolbar.CreateContent(true);
@@ -1312,7 +1312,7 @@ namespace TelbeVo {
 								// as a view error.
 								if (po.View.ErrorState.Error == AppError.NoError &&
 									po.ErrorState.Error != AppError.NoError &&
-									po.ErrorState.Error != AppError.View_EditingNotAvailable) {
+									po.ErrorState.Error != AppError.Info) {
 									po.View.ErrorState.Error = po.ErrorState.Error;
 									po.View.ErrorState.Message = po.ErrorState.Message;
 								}
@@ -1417,7 +1417,7 @@ namespace TelbeVo {
 						wbtn.TabIndex = aTabIndex;
 						if (aControl.ControlDef.DefaultButton) {
 							wbtn.Default = true;
-							if ((aControl.View.ViewType == AlfaViewType.WizardStepView || aControl.View.ViewType == AlfaViewType.WorkflowStepView))
+							if ((aControl.View.ViewType == AlfaViewType.Wizard || aControl.View.ViewType == AlfaViewType.Workflow))
 								wbtn.SetPrimaryStyle();
 						}
 						wbtn.CreateContent(true);
@@ -1435,7 +1435,7 @@ namespace TelbeVo {
 						string subType = aControl.SubType;
 						// A Calendar value type overrides the subtype. Look-ahead typing, when
 						// allowed, overrides even that, because it is checked second.
-						if (alfaCtrlDef.ValueType == AlfaValueType.Calendar) subType = "Calendar";
+						if (alfaCtrlDef.ValueType == AlfaValueType.Date) subType = "Calendar";
 						if (aControl.Type == "Edit" && alfaCtrlDef.EnableLookAheadTyping && aControl.Suggestor != null && aControl.Enabled
 							&& !aControl.View.IsShowMode && !anOwner.UseAria) subType = "EditLookahead";
 						switch (subType)
@@ -1754,7 +1754,7 @@ namespace TelbeVo {
 
 				// Hidden controls are still rendered so the client can show them later.
 				if (aControl.Visible == false) ret.Style["display"] = "none";
-				if (anOwner.App.WebAppMode == AlfaWebAppMode.ExeCompatibility) {
+				if (anOwner.App.WebAppMode == AlfaWebAppMode.View) {
 					ret.SetName(aControl.Name);
 				}
 
@@ -2109,7 +2109,7 @@ namespace TelbeVo {
 							if (!string.IsNullOrEmpty(textVal)) {
 								aCtrl.Data = textVal.CleanInvalidXmlChars();
 								// Check for dates
-								if (aCtrl.ControlDef.ValueType == AlfaValueType.Calendar || aCtrl.ControlDef.ValueType == AlfaValueType.Date || aCtrl.ControlDef.ValueType == AlfaValueType.Duration) {
+								if (aCtrl.ControlDef.ValueType == AlfaValueType.Date || aCtrl.ControlDef.ValueType == AlfaValueType.Date || aCtrl.ControlDef.ValueType == AlfaValueType.TimeSpan) {
 									try {
 										// Date-like values arrive day-first, hence the fixed en-GB
 										// culture rather than the thread culture. If parsing
@@ -2459,20 +2459,20 @@ namespace TelbeVo {
 			{
 				switch (aDef.AppLinkDestination)
 				{
-					case GPAppLinkType.OPENOBJECT:
+					case GPAppLinkType.ObjectView:
 						opLink = PrideRen.AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.SelectObject_NoUrlParsing) + Uri.EscapeDataString(aDef.ObjectName);
 						break;
-					case GPAppLinkType.OPENLIST:
+					case GPAppLinkType.DataWorkbench:
 						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.MnemoCode_NoUrlParsing) + "0-0-0&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
-					case GPAppLinkType.SOLUTION:
+					case GPAppLinkType.Solution:
 						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.SolutionQueryParam) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
-					case GPAppLinkType.ROLE:
-					case GPAppLinkType.RERESENTEDROLE:
+					case GPAppLinkType.Role:
+					case GPAppLinkType.Role:
 						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.OpenRole_NoUrlParsing) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
-					case GPAppLinkType.OPENNETWORKEDOBJECT:
+					case GPAppLinkType.ObjectGraphicView:
 						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.RepresentObject_NoUrlParsing) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 				}

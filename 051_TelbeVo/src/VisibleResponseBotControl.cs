@@ -215,7 +215,7 @@ namespace TelbeVo
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.VisibleResponse, "GetResultInfo error: " + ex.Message, null, false);
+                            LogHelper.WriteDebug(LogSubjects.Presentation, "GetResultInfo error: " + ex.Message, null, false);
 
                             bot.EventResultsHash[evt.Reference] = rcd;
                             bot.TodaysEventResultsHash[evt.Reference] = rcd;
@@ -309,7 +309,7 @@ namespace TelbeVo
                             if (evResClass.Id == key.ClassId)
                             {
                                 GenericControl spDl = tdDl.CreateControl("span");
-                                ControlRenderingHelper.CreateAppLinkImg(spDl, anOwner.App.ModelSource, GPAppLinkType.Element, rcd.NavigationPath, key, rcd.NavigationCaption,
+                                ControlRenderingHelper.CreateAppLinkImg(spDl, anOwner.App.ModelSource, GPAppLinkType.ObjectView, rcd.NavigationPath, key, rcd.NavigationCaption,
                                 linkImg, true, "");
                             }
                             else if (rcd.NavigationPath.Contains(":"))
@@ -417,7 +417,7 @@ namespace TelbeVo
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteDebug(LogSubjects.VisibleResponse, ex.Message, null, false);
+                                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, null, false);
                                 strBody = "";
                             }
 
@@ -431,7 +431,7 @@ namespace TelbeVo
             catch (Exception ex)
             {
                 // An exception ends the loop, and the rows built so far are kept.
-                LogHelper.WriteDebug(LogSubjects.VisibleResponse, ex.Message, null, false);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, null, false);
             }
 
             if (nUserEventsCount > 0)
@@ -446,7 +446,7 @@ namespace TelbeVo
                 GenericControl spUserEva = td.CreateControl("span");
                 spUserEva.Attributes["align"] = "right";
                 string s1 = "USER_Events";
-                ControlRenderingHelper.CreateAppLink(spUserEva, anOwner.App.ModelSource, GPAppLinkType.Task, s1, AlfaReference.Empty,
+                ControlRenderingHelper.CreateAppLink(spUserEva, anOwner.App.ModelSource, GPAppLinkType.ObjectView, s1, AlfaReference.Empty,
                 Tr.Translate("Open User Events View"), true, "", "span-event-link");
 
                 spUserEva.ClassName = "button-link linkBorder span-text";

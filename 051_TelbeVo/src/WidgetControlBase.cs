@@ -1,27 +1,11 @@
 using System;
 using System.Web.UI;
-using Alfa.Api.Design;
-using AlfaAttributes;
 using QuanoLix;
-using QuanoLix.AlfaShapes.Circular;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaForms.COM;
-using TelbeVo.AlfaCharts;
-using TelbeVo.AlfaCharts.Axes;
-using TelbeVo.AlfaDT;
-using TelbeVo.AlfaMultiD;
-using TelbeVo.AlfaView;
 using PrideRen;
 using PrideRen.Html;
-using PrideRen.SvgShapes;
-using AlfaRenderer.Renderers.Basic;
-using AlfaRenderer.Renderers.Charts.Rendering;
-using AlfaRenderer.Renderers.Templ;
-using AlfaRenderer.Renderers.WebView;
 using Newtonsoft.Json;
-using Alfa.Api.Security;
-using AlfaRenderer.WebUtil;
 using System.Web.UI.WebControls;
 
 namespace TelbeVo

@@ -53,7 +53,7 @@ namespace TelbeVo
 
                     parent = this.CreateToolBars();
                     parent.Style["overflow"] = "auto";
-                    if (this.viewMode != QuanoLix.ObjectViewMode.Printing)
+                    if (this.viewMode != QuanoLix.ObjectViewMode.Print)
                         this.ClientKeyNavHelper.EnableKeyNavigation(parent, string.Empty,
                             AlfaCore.Tr.Translate("Words Cloud Presentation"));
                     }
@@ -110,7 +110,7 @@ namespace TelbeVo
                 {
                 anExportButtonIds = na
                     .Cast<AlfaButton>()
-                    .Where(b => b.Operation == ButtonOperation.ViewExport &&
+                    .Where(b => b.Operation == ButtonOperation.Export &&
                         b.OperationInfo.HasContent() && b.Id.HasContent())
                     .Select(b => b.Id)
                     .ToArray();

@@ -118,7 +118,7 @@ namespace ObdaLix
           }
           catch (Exception ex)
           {
-            LogHelper.WriteDebug(LogSubjects.LayoutLog, ex.Message, ex);
+            LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, ex);
           }
           break;
 
@@ -129,7 +129,7 @@ namespace ObdaLix
           }
           catch (Exception ex)
           {
-            LogHelper.WriteDebug(LogSubjects.LayoutLog, ex.Message, ex);
+            LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, ex);
           }
           break;
         case "OrientationLayouterEnabled":
@@ -139,7 +139,7 @@ namespace ObdaLix
           }
           catch (Exception ex)
           {
-            LogHelper.WriteDebug(LogSubjects.LayoutLog, ex.Message, ex);
+            LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, ex);
           }
           break;
         case "ParallelEdgeLayouterEnabled":
@@ -149,7 +149,7 @@ namespace ObdaLix
           }
           catch (Exception ex)
           {
-            LogHelper.WriteDebug(LogSubjects.LayoutLog, ex.Message, ex);
+            LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, ex);
           }
           break;
         case "SelfLoopLayouterEnabled":
@@ -159,7 +159,7 @@ namespace ObdaLix
           }
           catch (Exception ex)
           {
-            LogHelper.WriteDebug(LogSubjects.LayoutLog, ex.Message, ex);
+            LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, ex);
           }
           break;
 

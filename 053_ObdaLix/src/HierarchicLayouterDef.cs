@@ -118,7 +118,7 @@ namespace ObdaLix
           }
           catch (Exception ex)
           {
-            LogHelper.WriteDebug(LogSubjects.LayoutLog, ex.Message, ex);
+            LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, ex);
           }
           break;
 
@@ -131,7 +131,7 @@ namespace ObdaLix
           }
           catch (Exception ex)
           {
-            LogHelper.WriteDebug(LogSubjects.LayoutLog, ex.Message, ex);
+            LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, ex);
           }
           break;
         case "MinimalFirstSegmentLength":
@@ -141,7 +141,7 @@ namespace ObdaLix
           }
           catch (Exception ex)
           {
-            LogHelper.WriteDebug(LogSubjects.LayoutLog, ex.Message, ex);
+            LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, ex);
           }
           break;
         case "MinimalLastSegmentLength":
@@ -151,7 +151,7 @@ namespace ObdaLix
           }
           catch (Exception ex)
           {
-            LogHelper.WriteDebug(LogSubjects.LayoutLog, ex.Message, ex);
+            LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, ex);
           }
           break;
         case "MinimalLayerDistance":
@@ -161,7 +161,7 @@ namespace ObdaLix
           }
           catch (Exception ex)
           {
-            LogHelper.WriteDebug(LogSubjects.LayoutLog, ex.Message, ex);
+            LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, ex);
           }
           break;
         case "MinimalNodeDistance":
@@ -171,7 +171,7 @@ namespace ObdaLix
           }
           catch (Exception ex)
           {
-            LogHelper.WriteDebug(LogSubjects.LayoutLog, ex.Message, ex);
+            LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, ex);
           }
           break;
 
@@ -182,7 +182,7 @@ namespace ObdaLix
           }
           catch (Exception ex)
           {
-            LogHelper.WriteDebug(LogSubjects.LayoutLog, ex.Message, ex);
+            LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, ex);
           }
           break;
         case "RemoveFalseCrossings":
@@ -192,7 +192,7 @@ namespace ObdaLix
           }
           catch (Exception ex)
           {
-            LogHelper.WriteDebug(LogSubjects.LayoutLog, ex.Message, ex);
+            LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, ex);
           }
           break;
         case "RoutingStyle":

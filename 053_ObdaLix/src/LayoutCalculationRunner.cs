@@ -8,7 +8,7 @@ namespace ObdaLix
 {
   class LayoutCalculationRunner
   {
-    private const LogSubjects layoutMakerLogSubject = LogSubjects.ObdaLixMakerSubject;
+    private const LogSubjects layoutMakerLogSubject = LogSubjects.Model;
 
     /// <summary>
     /// Runs layout calculation 

@@ -343,7 +343,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "Deterministic":
@@ -355,7 +355,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "MinimalNodeDistance":
@@ -365,7 +365,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "NodeEdgeOverlapAvoided":
@@ -375,7 +375,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "NodeOverlapsAllowed":
@@ -385,7 +385,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
 
@@ -396,7 +396,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "PreferredEdgeLength":
@@ -406,7 +406,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "PreferredMinimalNodeDistance":
@@ -416,7 +416,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "OrganicEdgeRouterEnabled":
@@ -426,7 +426,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "OutputRestriction":
@@ -439,7 +439,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 default:
@@ -765,7 +765,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "LayoutStyle":
@@ -777,7 +777,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "TreeLayoutStyle":
@@ -787,7 +787,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "OptimizePerceivedBends":
@@ -797,7 +797,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "UseCrossingPostprocessing":
@@ -807,7 +807,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "UseFaceMaximization":
@@ -817,7 +817,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "UseLengthReduction":
@@ -827,7 +827,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "UseRandomization":
@@ -837,7 +837,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "UseSpacePostprocessing":
@@ -847,7 +847,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 default:
@@ -1079,7 +1079,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "MaximalDeviationAngle":
@@ -1091,7 +1091,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "PlaceChildrenOnCommonRadius":
@@ -1101,7 +1101,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "EdgeBundling":
@@ -1111,7 +1111,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "EdgeBundlingQuality":
@@ -1123,7 +1123,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 case "EdgeBundlingStrength":
@@ -1133,7 +1133,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Exc, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     }
                     break;
                 default:

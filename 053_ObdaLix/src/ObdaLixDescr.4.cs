@@ -118,7 +118,7 @@ namespace ObdaLix
                     }
                     catch(Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.LayoutLog,e.Message,e);
+                        LogHelper.WriteDebug(LogSubjects.Layout,e.Message,e);
                     }
                     break;
 
@@ -131,7 +131,7 @@ namespace ObdaLix
                     }
                     catch(Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.LayoutLog,e.Message,e);
+                        LogHelper.WriteDebug(LogSubjects.Layout,e.Message,e);
                     }
                     break;
                     
@@ -338,7 +338,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.LayoutLog, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Layout, e.Message, e);
                     }
                     break;
 
@@ -352,7 +352,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.LayoutLog, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Layout, e.Message, e);
                     }
                     break;
 
@@ -363,7 +363,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.LayoutLog, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Layout, e.Message, e);
                     }
                     break;
 
@@ -374,7 +374,7 @@ namespace ObdaLix
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.LayoutLog, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Layout, e.Message, e);
                     }
                     break;
 

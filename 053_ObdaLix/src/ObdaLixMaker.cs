@@ -95,7 +95,7 @@ namespace ObdaLix
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.LAYOUT, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, ex);
             }
 
             return calculationSucceeded;

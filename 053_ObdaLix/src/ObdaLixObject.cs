@@ -394,7 +394,7 @@ namespace ObdaLix
           }
         }
       }
-      catch( Exception ex ) { LogHelper.WriteDebug( LogSubjects.ObdaLix, ex.Message, ex ); }
+      catch( Exception ex ) { LogHelper.WriteDebug( LogSubjects.Model, ex.Message, ex ); }
 
       return graph;
     }
@@ -476,7 +476,7 @@ namespace ObdaLix
           }
         }
       }
-      catch( Exception ex ) { LogHelper.WriteDebug( LogSubjects.ObdaLix, ex.Message, ex ); }
+      catch( Exception ex ) { LogHelper.WriteDebug( LogSubjects.Model, ex.Message, ex ); }
 
       return graph;
     }

@@ -27,9 +27,9 @@ namespace ObteTro
         {
             switch (aRule)
             {
-                case AlfaCustomerFacedMidPointRoundingRule.CZ:
+                case AlfaCustomerFacedMidPointRoundingRule.AwayFromZero:
                     return (double aVal, int aDecimals) => Math.Round(aVal, aDecimals, MidpointRounding.AwayFromZero);
-                case AlfaCustomerFacedMidPointRoundingRule.USA:
+                case AlfaCustomerFacedMidPointRoundingRule.ToEven:
                     return (double aVal, int aDecimals) => Math.Round(aVal, aDecimals, MidpointRounding.ToEven);
                 case AlfaCustomerFacedMidPointRoundingRule.ToZero:
                 // Any rule not matched above also gets toward-zero midpoint rounding.

@@ -92,7 +92,7 @@ namespace AlfaODBCDriver
                 // the connection started. This way probably he would be able to do some work but not to startup a transaction, I guess ...
                 if (conn.State != ConnectionState.Open)
                 {
-                    lastException = new AlfaDBException(AlfaError.ECONNECTIONISLOST);
+                    lastException = new AlfaDBException(AlfaError.DB_CONNECTION_CLOSED);
                     throw lastException;
                 }
                 // Any other failure is recorded in lastException and rethrown with its stack trace
@@ -116,7 +116,7 @@ namespace AlfaODBCDriver
                 // the connection started. This way probably he would be able to do some work but not to startup a transaction, I guess ...
                 if (conn.State != ConnectionState.Open)
                 {
-                    lastException = new AlfaDBException(AlfaError.ECONNECTIONISLOST);
+                    lastException = new AlfaDBException(AlfaError.DB_CONNECTION_CLOSED);
                     throw lastException;
                 }
                 lastException = e;
@@ -367,21 +367,21 @@ namespace AlfaODBCDriver
             switch (aType)
             {
                 case AlfaDbColumnType.Short: return "SHORT";
-                case AlfaDbColumnType.Int: return "INTEGER";
+                case AlfaDbColumnType.Integer: return "INTEGER";
                 case AlfaDbColumnType.Long: return "LONG";
                 case AlfaDbColumnType.Double: return "DOUBLE";
-                case AlfaDbColumnType.Logical: return "YESNO";
+                case AlfaDbColumnType.Bool: return "YESNO";
                 case AlfaDbColumnType.DateTime: return "DATETIME";
                 case AlfaDbColumnType.Date: return "DATETIME";
-                case AlfaDbColumnType.Currency: return "CURRENCY";
-                case AlfaDbColumnType.Image: return "LONGBINARY";
+                case AlfaDbColumnType.Money: return "CURRENCY";
+                case AlfaDbColumnType.Blob: return "LONGBINARY";
                 case AlfaDbColumnType.Binary:
                     if (aLength > 0)
                     {
                         return "VARBINARY(" + aLength.ToString() + ")";
                     }
                     return "VARBINARY";
-                case AlfaDbColumnType.Char:
+                case AlfaDbColumnType.String:
                     // Character lengths above 255 map to MEMO; for example, 300 gives "MEMO" and
                     // 100 gives "VARCHAR(100)".
                     if (aLength > 255) return "MEMO";
@@ -391,7 +391,7 @@ namespace AlfaODBCDriver
                     }
                     // A length of zero or less gives an unsized type.
                     return "VARCHAR";
-                case AlfaDbColumnType.NChar:
+                case AlfaDbColumnType.UnicodeString:
                     if (aLength > 255) return "MEMO";
                     else if (aLength > 0)
                     {

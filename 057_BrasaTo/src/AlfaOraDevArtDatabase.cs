@@ -68,7 +68,7 @@ namespace BrasaTo
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
             }
 
             result = false;
@@ -167,7 +167,7 @@ namespace BrasaTo
                 param.Value = this.id;
                 myCommand.Parameters.Add(param);
 
-                LogHelper.WriteInfo(LogSubjects.DatabaseAccess, "Running " + myCommandText + ": " + this.id);
+                LogHelper.WriteInfo(LogSubjects.Database, "Running " + myCommandText + ": " + this.id);
 
                 this.ExecuteNonQuery(myCommand);
             }
@@ -208,7 +208,7 @@ namespace BrasaTo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
 
             this.SetDataFormat();
@@ -308,7 +308,7 @@ namespace BrasaTo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
         }
 
@@ -328,7 +328,7 @@ namespace BrasaTo
                     case (int)OracleError.ORA03113_END_OF_FILE_ON_COMMUNICATION_CHANNEL:
                     case (int)OracleError.ORA03114_NOT_CONNECTED_TO_ORACLE:
                         // Session has lost -> do reconnect
-                        return new AlfaDBException(AlfaError.SQLConnectionIsLost);
+                        return new AlfaDBException(AlfaError.DB_CONNECTION_CLOSED);
                 }
 
                 string errStr = tmp.Message + "\r\n" + "Number: " + tmp.Code;
@@ -353,7 +353,7 @@ namespace BrasaTo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
 
             // -------------------
@@ -506,7 +506,7 @@ namespace BrasaTo
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, "Exception in GetGlobalIdSystemPart: " + ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Database, "Exception in GetGlobalIdSystemPart: " + ex.Message, ex);
             }
             finally
             {
@@ -540,7 +540,7 @@ namespace BrasaTo
                 this.ExecuteNonQuery(myCommand);
 
                 if (param.Value == DBNull.Value)
-                    throw new AlfaDBException(AlfaError.SQLDatabaseIsLocked);
+                    throw new AlfaDBException(AlfaError.DB_LOCKED);
 
                 this.mmGuid = (string)param.Value;
             }
@@ -549,7 +549,7 @@ namespace BrasaTo
                 if (e is AlfaDBException)
                     throw;
 
-                throw new AlfaDBException(AlfaError.SQLConnectionFailed, e.Message);
+                throw new AlfaDBException(AlfaError.DB_CONREFUSED, e.Message);
             }
             finally
             {
@@ -579,7 +579,7 @@ namespace BrasaTo
         public override void SetDBLock()
         {
             if ((int) this.UsageMode != (int) DBUsageMode.Restricted)
-                throw new AlfaDBException(AlfaError.SQLInvalidLockingMode);
+                throw new AlfaDBException(AlfaError.DB_LOCK_INVALID_USAGEMODE);
 
             AlfaMSAlias LMSAlias = this.alias.Clone();
             this.LockConn = AlfaDatabase.CreateDatabaseObject(LMSAlias, "alfaLock_");
@@ -598,9 +598,9 @@ namespace BrasaTo
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DatabaseAccess, "Exception: " + ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Database, "Exception: " + ex.Message, ex);
                 }
-                throw new AlfaDBException(AlfaError.SQLConnectionFailed, e);
+                throw new AlfaDBException(AlfaError.DB_CONREFUSED, e);
             }
 
             // The transaction must be open before the LOCK TABLE, because Oracle holds a table
@@ -625,7 +625,7 @@ namespace BrasaTo
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DatabaseAccess, "Exception: " + ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Database, "Exception: " + ex.Message, ex);
                 }
                 // LockConn is cleared on every failure path, so IsDBLocker reports false
                 // afterwards.
@@ -637,7 +637,7 @@ namespace BrasaTo
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DatabaseAccess, "Exception: " + ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Database, "Exception: " + ex.Message, ex);
                 }
 
                 if (e is AlfaDBException)
@@ -646,7 +646,7 @@ namespace BrasaTo
                 }
                 else
                 {
-                    throw new AlfaDBException(AlfaError.SQLDatabaseIsLocked);
+                    throw new AlfaDBException(AlfaError.DB_LOCKED);
                 }
             }
         }
@@ -704,7 +704,7 @@ namespace BrasaTo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
                 this.LockConn = null;
             }
         }
@@ -732,7 +732,7 @@ namespace BrasaTo
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
                     }
                 }
             }
@@ -778,7 +778,7 @@ namespace BrasaTo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
         }
 
@@ -802,7 +802,7 @@ namespace BrasaTo
         public override AlfaDbExceptionType GetExceptionType(Exception ex)
         {
             if (!(ex is OracleException))
-                return AlfaDbExceptionType.Undefined;
+                return AlfaDbExceptionType.Unknown;
 
             OracleException oraEx = (OracleException)ex;
 
@@ -810,14 +810,14 @@ namespace BrasaTo
             {
                 case (int)OracleError.ORA00001_UNIQUE_CONSTRAINT_VIOLATED:
                 case (int)OracleError.ORA01452_CANNOT_CREATE_UNIQUE_INDEX_DUPLICATE_KEYS_FOUND:
-                    return AlfaDbExceptionType.UniqueKeyViolated;
+                    return AlfaDbExceptionType.KeyViolation;
                 case (int)OracleError.ORA00955_NAME_IS_ALREADY_USED_BY_AN_EXISTING_OBJECT:
-                    return AlfaDbExceptionType.AddExistingClass;
+                    return AlfaDbExceptionType.ObjectExist;
                 case (int)OracleError.ORA01418_SPECIFIED_INDEX_DOES_NOT_EXIST:
-                    return AlfaDbExceptionType.RemovableClass;
+                    return AlfaDbExceptionType.KeyNotFound;
             }
 
-            return AlfaDbExceptionType.Undefined;
+            return AlfaDbExceptionType.Unknown;
         }
 
         #endregion user handling
@@ -844,7 +844,7 @@ namespace BrasaTo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
 
             try
@@ -857,7 +857,7 @@ namespace BrasaTo
                 // instead of handling a generic error.
                 if (this.conn.State != ConnectionState.Open)
                 {
-                    this.lastException = new AlfaDBException(AlfaError.SQLConnectionIsLost);
+                    this.lastException = new AlfaDBException(AlfaError.DB_CONNECTION_CLOSED);
                     throw this.lastException;
                 }
                 else
@@ -920,7 +920,7 @@ namespace BrasaTo
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
                     }
                 }
             }
@@ -1026,7 +1026,7 @@ namespace BrasaTo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
 
             // Dropped name is "_INTEGRITY_2", but CreateClassIntegrityTriiger2 creates
@@ -1038,7 +1038,7 @@ namespace BrasaTo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
         }
 
@@ -1055,7 +1055,7 @@ namespace BrasaTo
             catch (Exception e)
             {
                 // Ignore not-existent triggers here
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
 
             return res;
@@ -1299,7 +1299,7 @@ namespace BrasaTo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
             finally
             {
@@ -1326,7 +1326,7 @@ namespace BrasaTo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
             finally
             {
@@ -1350,7 +1350,7 @@ namespace BrasaTo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
             finally
             {
@@ -1375,7 +1375,7 @@ namespace BrasaTo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
             finally
             {
@@ -1397,7 +1397,7 @@ namespace BrasaTo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
 
             indexName = "AU_" + aClass.Id + "_KEY1";
@@ -1408,7 +1408,7 @@ namespace BrasaTo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
 
             // Create index for the audit table's ALFA_INSTID
@@ -1420,7 +1420,7 @@ namespace BrasaTo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
         }
 
@@ -1450,7 +1450,7 @@ namespace BrasaTo
                 {
                     case AlfaValueType.Date:
                     case AlfaValueType.Boolean:
-                    case AlfaValueType.Category:
+                    case AlfaValueType.Classification:
                     case AlfaValueType.Integer:
                     case AlfaValueType.Decimal:
                     case AlfaValueType.Reference:
@@ -1479,13 +1479,13 @@ namespace BrasaTo
                     case AlfaValueType.Decimal:
                     case AlfaValueType.DateTime:
                         return $"TO_NCLOB(TO_CHAR({oldFieldName}))";
-                    case AlfaValueType.Category:
+                    case AlfaValueType.Classification:
                     case AlfaValueType.Reference:
                     case AlfaValueType.String:
                     case AlfaValueType.Text:
                     case AlfaValueType.Memo:
                     case AlfaValueType.Blob:
-                    case AlfaValueType.Html:
+                    case AlfaValueType.Text:
                     case AlfaValueType.RichText:
                         return $"TO_NCLOB({oldFieldName})";
                 }
@@ -1504,7 +1504,7 @@ namespace BrasaTo
                         return $"CAST({oldFieldName} AS {GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true)})";
                     case AlfaValueType.Boolean:
                     case AlfaValueType.Integer:
-                    case AlfaValueType.Category:
+                    case AlfaValueType.Classification:
                     case AlfaValueType.String:
                     case AlfaValueType.Memo:
                     case AlfaValueType.RichText:
@@ -1526,7 +1526,7 @@ namespace BrasaTo
                         return $"CAST({oldFieldName} AS {GetColumnTypeSqlName(AlfaDbColumnType.Float, 0, true)})";
                     case AlfaValueType.Date:
                     case AlfaValueType.Boolean:
-                    case AlfaValueType.Category:
+                    case AlfaValueType.Classification:
                     case AlfaValueType.String:
                     case AlfaValueType.Decimal:
                     case AlfaValueType.Memo:
@@ -1600,22 +1600,22 @@ namespace BrasaTo
                 case AlfaDbColumnType.Integer:
                     s = "INTEGER";
                     break;
-                case AlfaDbColumnType.LongInteger:
+                case AlfaDbColumnType.Long:
                     s = "INTEGER";
                     break;
                 case AlfaDbColumnType.Float:
                     s = "FLOAT";
                     break;
-                case AlfaDbColumnType.ShortInteger:
+                case AlfaDbColumnType.Short:
                     s = "INTEGER";
                     break;
-                case AlfaDbColumnType.TimeStamp:
+                case AlfaDbColumnType.Timestamp:
                     s = "TIMESTAMP(9)";
                     break;
-                case AlfaDbColumnType.DoubleFloat:
+                case AlfaDbColumnType.Double:
                     s = "FLOAT";
                     break;
-                case AlfaDbColumnType.Boolean:
+                case AlfaDbColumnType.Bool:
                     s = "INTEGER";
                     break;
                 case AlfaDbColumnType.String:
@@ -1633,16 +1633,16 @@ namespace BrasaTo
                 case AlfaDbColumnType.DateTime:
                     s = "TIMESTAMP(9)";
                     break;
-                case AlfaDbColumnType.ByteaString:
+                case AlfaDbColumnType.Binary:
                     if (aLength > 0)
                         s = $"RAW({aLength})";
                     else
                         s = "RAW(1)";
                     break;
-                case AlfaDbColumnType.UnicodeMemo:
+                case AlfaDbColumnType.Text:
                     s = "NCLOB";
                     break;
-                case AlfaDbColumnType.BinaryMemo:
+                case AlfaDbColumnType.Blob:
                     s = "BLOB";
                     break;
                 default:
@@ -1757,7 +1757,7 @@ namespace BrasaTo
 
             switch (anIndex.IndexType)
             {
-                case AlfaDbIndexType.PrimaryKey:
+                case AlfaDbIndexType.Primary:
                     if (cnt > 0)
                     {
                         sql = "CONSTRAINT " + anIndex.Name + " PRIMARY KEY (";
@@ -1787,7 +1787,7 @@ namespace BrasaTo
                     }
 
                     break;
-                case AlfaDbIndexType.ForeignKey:
+                case AlfaDbIndexType.Foreign:
 
                     if (anIndex.ReferencedColumnNames.Count != cnt || anIndex.ReferencedTable.Equals(""))
                         break;
@@ -1890,7 +1890,7 @@ namespace BrasaTo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
         }
 
@@ -1900,7 +1900,7 @@ namespace BrasaTo
         /// </summary>
         public override void RebuildTableIndices(string aTableName = "")
         {
-            LogHelper.WriteInfo(LogSubjects.DatabaseAccess, string.Format(Tr.Translate("Rebuild indexes for the database table '{0}'."), aTableName));
+            LogHelper.WriteInfo(LogSubjects.Database, string.Format(Tr.Translate("Rebuild indexes for the database table '{0}'."), aTableName));
             try
             {
                 StringBuilder myStr = new StringBuilder();
@@ -1924,7 +1924,7 @@ namespace BrasaTo
             }
             catch (Exception e)
             {
-                LogHelper.WriteError(LogSubjects.DatabaseAccess, nameof(RebuildTableIndices), e);
+                LogHelper.WriteError(LogSubjects.Database, nameof(RebuildTableIndices), e);
             }
         }
 
@@ -2228,7 +2228,7 @@ END SP_READPENDINGEMAILS;";
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
         }
 
@@ -2242,7 +2242,7 @@ END SP_READPENDINGEMAILS;";
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
 
             // Picks the highest-priority pending event that is due and shares no table with an
@@ -2343,7 +2343,7 @@ END;";
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
 
             // Takes the highest-priority unsolved event in CHECK_STATE, moves it to SET_STATE and
@@ -2474,7 +2474,7 @@ END;";
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
                 }
             }
         }
@@ -2564,7 +2564,7 @@ END;";
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
             finally
             {
@@ -2657,13 +2657,13 @@ END spReserveInstanceID;";
                                 return '1';
                              END;";
 
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, "Trying to create SQL SP " + sql);
+                LogHelper.WriteDebug(LogSubjects.Database, "Trying to create SQL SP " + sql);
 
                 this.ExecuteSql(sql);
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
         }
 
@@ -2722,13 +2722,13 @@ END spReserveInstanceID;";
 											 RETURN 0;
 										END; ";
 
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, "Trying to create SQL SF " + sql);
+                LogHelper.WriteDebug(LogSubjects.Database, "Trying to create SQL SF " + sql);
 
                 this.ExecuteSql(sql);
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
         }
         #endregion Licensing
@@ -2751,7 +2751,7 @@ END spReserveInstanceID;";
             {
                 myCommand.CommandType = CommandType.Text;
 
-                LogHelper.WriteInfo(LogSubjects.DatabaseAccess, "DeleteTable Executing SQL : " + myCommand.CommandText);
+                LogHelper.WriteInfo(LogSubjects.Database, "DeleteTable Executing SQL : " + myCommand.CommandText);
                 return myCommand.ExecuteNonQuery();
             }
             finally
@@ -2771,7 +2771,7 @@ END spReserveInstanceID;";
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
 
             // Oracle supports only these two isolation levels; any other is downgraded to
@@ -2809,7 +2809,7 @@ END spReserveInstanceID;";
                         }
                         catch (Exception e)
                         {
-                            LogHelper.WriteDebug(LogSubjects.DatabaseAccess, e.Message, e);
+                            LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
                         }
                         break;
                     case OracleFailoverState.Error:
@@ -2981,7 +2981,7 @@ END spReserveInstanceID;";
             catch (Exception e)
             {
                 this.failedSQLStatements++;
-                LogHelper.WriteDebug(LogSubjects.DatabaseAccess, "Exception: " + e.Message + Environment.NewLine + "while executing: " + cmd?.CommandText, e);
+                LogHelper.WriteDebug(LogSubjects.Database, "Exception: " + e.Message + Environment.NewLine + "while executing: " + cmd?.CommandText, e);
                 // An error on an open connection is mapped by GetDatabaseError; a closed
                 // connection always gives SQLConnectionIsLost.
                 if (this.conn != null && this.conn.State == ConnectionState.Open)
@@ -2991,7 +2991,7 @@ END spReserveInstanceID;";
                 }
                 else
                 {
-                    this.lastException = new AlfaDBException(AlfaError.SQLConnectionIsLost);
+                    this.lastException = new AlfaDBException(AlfaError.DB_CONNECTION_CLOSED);
                     throw this.lastException;
                 }
             }
@@ -3049,7 +3049,7 @@ END spReserveInstanceID;";
                 }
 
                 myCommand.CommandText = anSql;
-                LogHelper.WriteInfo(LogSubjects.DatabaseAccess, "ExecuteSqlWithParams Executing SQL : " + myCommand.CommandText);
+                LogHelper.WriteInfo(LogSubjects.Database, "ExecuteSqlWithParams Executing SQL : " + myCommand.CommandText);
                 return myCommand.ExecuteNonQuery();
             }
             catch (Exception e)

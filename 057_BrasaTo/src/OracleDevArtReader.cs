@@ -32,7 +32,7 @@ namespace BrasaTo
             string query = "SELECT * FROM " + aTableName + " ";
             cmd = db.CreateCommandObject(query);
 
-            LogHelper.WriteInfo(LogSubjects.Limingu, "DevArtReader Open Executing SQL : " + cmd.CommandText);
+            LogHelper.WriteInfo(LogSubjects.Database, "DevArtReader Open Executing SQL : " + cmd.CommandText);
             // Sequential access is faster and it is good for big selects and reading blob data
             reader = db.ExecuteReader(cmd, CommandBehavior.SequentialAccess);
             ReadTableSchema();
@@ -43,7 +43,7 @@ namespace BrasaTo
         /// </summary>
         public override void Close()
         {
-            LogHelper.WriteInfo(LogSubjects.Limingu, "Reader.Close()");
+            LogHelper.WriteInfo(LogSubjects.Database, "Reader.Close()");
             StringBuilder stc = new StringBuilder();
             try
             {
@@ -71,14 +71,14 @@ namespace BrasaTo
             catch (Exception e)
             {
                 // Errors during close are only logged, so Close never throws to the caller.
-                LogHelper.WriteDebug(LogSubjects.Limingu, "DbReader.Close internal exception: " + e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, "DbReader.Close internal exception: " + e.Message, e);
             }
             finally
             {
                 string loginfo = stc.ToString();
                 if (!string.IsNullOrWhiteSpace(loginfo))
                 {
-                    LogHelper.WriteInfo(LogSubjects.Limingu, stc.ToString());
+                    LogHelper.WriteInfo(LogSubjects.Database, stc.ToString());
                 }
             }
         }
@@ -94,7 +94,7 @@ namespace BrasaTo
             string query = "SELECT * FROM " + aTableName + " ORDER BY REFSTR, AUDIT_TIME1 DESC, AUDIT_TIME2 DESC ";
             cmd = db.CreateCommandObject(query);
 
-            LogHelper.WriteInfo(LogSubjects.Limingu, "OpenAuditOrderBy Executing SQL : " + cmd.CommandText);
+            LogHelper.WriteInfo(LogSubjects.Database, "OpenAuditOrderBy Executing SQL : " + cmd.CommandText);
             // Sequential access is faster and it is good for big selects and reading blob data
             reader = db.ExecuteReader(cmd, CommandBehavior.SequentialAccess);
             ReadTableSchema();
@@ -112,7 +112,7 @@ namespace BrasaTo
         {
             aSelectSql = db.GetDriverSpecificSql(aSelectSql);
             cmd = db.CreateCommandObject(aSelectSql);
-            LogHelper.WriteInfo(LogSubjects.Limingu, "Execute Executing SQL : " + cmd.CommandText);
+            LogHelper.WriteInfo(LogSubjects.Database, "Execute Executing SQL : " + cmd.CommandText);
             
             ((OracleCommand)cmd).FetchSize = 0;
 
@@ -135,7 +135,7 @@ namespace BrasaTo
             string query = db.GetSqlWithLimit(selectSql, resMaxCount);
 
             cmd = db.CreateCommandObject(query);
-            LogHelper.WriteInfo(LogSubjects.Limingu, "ExecuteWithLimit Executing SQL : " + cmd.CommandText);
+            LogHelper.WriteInfo(LogSubjects.Database, "ExecuteWithLimit Executing SQL : " + cmd.CommandText);
             ((OracleCommand)cmd).FetchSize = 0;
 
             //we need to cancel the pending request if the view is closed

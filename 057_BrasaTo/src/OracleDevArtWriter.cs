@@ -45,7 +45,7 @@ namespace BrasaTo
                 }
                 catch (System.Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Limingu, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
                 }
                 finally
                 {
@@ -69,7 +69,7 @@ namespace BrasaTo
                 }
                 catch (System.Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Limingu, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
                 }
                 finally
                 {
@@ -343,14 +343,14 @@ namespace BrasaTo
                             throw new Exception(string.Format(Tr.Translate("DevArtDriver:BulkInsert - The variable type {0} is unknown."), providerType));
                     }
                 }
-                LogHelper.WriteInfo(LogSubjects.Limingu, "Executing SQL : " + cmd.CommandText);
-                LogHelper.WriteInfo(LogSubjects.Limingu, $"Execution prepared in : {stopwatch.ElapsedMilliseconds} milliseconds");
+                LogHelper.WriteInfo(LogSubjects.Database, "Executing SQL : " + cmd.CommandText);
+                LogHelper.WriteInfo(LogSubjects.Database, $"Execution prepared in : {stopwatch.ElapsedMilliseconds} milliseconds");
                 stopwatch.Stop();
                 stopwatch.Reset();
                 stopwatch.Start();
                 // This execution method is very fast
                 int recordsAffected = db.ExecuteArray(cmd, rowCount);
-                LogHelper.WriteInfo(LogSubjects.Limingu, $"Execution run in : {stopwatch.ElapsedMilliseconds} milliseconds");
+                LogHelper.WriteInfo(LogSubjects.Database, $"Execution run in : {stopwatch.ElapsedMilliseconds} milliseconds");
                 stopwatch.Stop();
                 // The buffer is cleared only after success; on failure the rows stay buffered.
                 base.Clear();

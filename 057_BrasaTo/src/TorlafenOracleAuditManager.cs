@@ -42,7 +42,7 @@ namespace BrasaTo
                 if (!prop.Auditable) continue;
                 
                 string colName = aClass.DBFieldName(prop);
-                if (prop.Type == AlfaValueType.BigInteger)
+                if (prop.Type == AlfaValueType.Integer)
                 {
                     bool success = false;
                     try

@@ -267,7 +267,7 @@ namespace PrideRen
                     AlfaValue val = inst.GetValue(aPropName);
                     if (!AlfaValue.IsNullOrEmpty(val))
                     {
-                        if (val.Type == AlfaValueType.REF_ARRAY_VALUE)
+                        if (val.Type == AlfaValueType.ReferenceArray)
                         {
                             AlfaRefArray targetRefs = val.GetReferences();
                             for (int j = 0; j < targetRefs.Count; j++)
@@ -297,7 +297,7 @@ namespace PrideRen
                     AlfaValue val = inst.GetValue(aPropName);
                     if (val != null)
                     {
-                        if (val.Type == AlfaValueType.REF_ARRAY_VALUE)
+                        if (val.Type == AlfaValueType.ReferenceArray)
                         {
                             // Path expressions return an AlfaValue, so its Datum is unwrapped to
                             // reach the reference or array.
@@ -318,7 +318,7 @@ namespace PrideRen
                                     ms.AddRelation(inst.Reference, aPropName, aRefs[j]);
                             }
                         }
-                        else if (val.Type == AlfaValueType.REF_VALUE)
+                        else if (val.Type == AlfaValueType.Reference)
                         {
                             if (aVal is AlfaValue && ((AlfaValue)aVal).Defined())
                                 aVal = ((AlfaValue)aVal).Datum;
@@ -348,7 +348,7 @@ namespace PrideRen
                     AlfaValue val = inst.GetValue(aPropName);
                     if (val != null)
                     {
-                        if (val.Type == AlfaValueType.REF_ARRAY_VALUE)
+                        if (val.Type == AlfaValueType.ReferenceArray)
                         {
                             // add new values
                             if (aVal is AlfaReference)
@@ -361,7 +361,7 @@ namespace PrideRen
                                     ms.AddRelation(inst.Reference, aPropName, aRefs[j]);
                             }
                         }
-                        else if (val.Type == AlfaValueType.REF_VALUE && aVal is AlfaReference && !val.Defined())
+                        else if (val.Type == AlfaValueType.Reference && aVal is AlfaReference && !val.Defined())
                         {
                             ms.AddRelation(inst.Reference, aPropName, (AlfaReference)aVal);
                         }
@@ -386,7 +386,7 @@ namespace PrideRen
                     AlfaValue val = inst.GetValue(aPropName);
                     if (val != null)
                     {
-                        if (val.Type == AlfaValueType.REF_ARRAY_VALUE)
+                        if (val.Type == AlfaValueType.ReferenceArray)
                         {
                             AlfaRefArray refVals = val.GetReferences();
                             // remove existing values
@@ -402,7 +402,7 @@ namespace PrideRen
                                 }
                             }
                         }
-                        else if (val.Type == AlfaValueType.REF_VALUE && val.Defined())
+                        else if (val.Type == AlfaValueType.Reference && val.Defined())
                         {
                             AlfaReference refVal = ((AlfaRefValue)val).Datum;
                             // remove existing value

@@ -37,6 +37,8 @@ namespace PrideRen
       Inherited,
       Unchanged,
       Changed,
+      /// Names that the callers use for Unchanged.
+      NO = Unchanged,
       }
     /// <summary>
     /// One configurable level, for one view scheme and one base class ("All Classes", a class, or a
@@ -649,8 +651,8 @@ namespace PrideRen
       ds.AddColumn("Caption", AlfaValueType.String, false);
       ds.AddColumn("Type", AlfaValueType.String, false);
       ds.AddColumn("UsageType", AlfaValueType.String, false);
-      ds.AddColumn("InheritedExcluded", AlfaValueType.Bool, false);
-      ds.AddColumn("Excluded", AlfaValueType.Bool, false);
+      ds.AddColumn("InheritedExcluded", AlfaValueType.Boolean, false);
+      ds.AddColumn("Excluded", AlfaValueType.Boolean, false);
       ds.AddColumn("InheritedDefaultCockpit", AlfaValueType.String, false);
       ds.AddColumn("DefaultCockpit", AlfaValueType.String, false);
 
@@ -1013,8 +1015,8 @@ namespace PrideRen
       ds.AddColumn("Caption", AlfaValueType.String, false);
       ds.AddColumn("Type", AlfaValueType.String, false);
       ds.AddColumn("UsageType", AlfaValueType.String, false);
-      ds.AddColumn("InheritedExcluded", AlfaValueType.Bool, false);
-      ds.AddColumn("Excluded", AlfaValueType.Bool, false);
+      ds.AddColumn("InheritedExcluded", AlfaValueType.Boolean, false);
+      ds.AddColumn("Excluded", AlfaValueType.Boolean, false);
 
       ds.Info = new AlfaDataSetInfo(); ;
       ds.Info.TreeLevel = 3;
@@ -1138,8 +1140,8 @@ namespace PrideRen
       ds.IsTree = true;
       ds.AddColumn("Name", AlfaValueType.String, false);
       ds.AddColumn("Caption", AlfaValueType.String,false);
-      ds.AddColumn("InheritedExcluded", AlfaValueType.Bool, false);
-      ds.AddColumn("Excluded", AlfaValueType.Bool, false);
+      ds.AddColumn("InheritedExcluded", AlfaValueType.Boolean, false);
+      ds.AddColumn("Excluded", AlfaValueType.Boolean, false);
       if (gui)
         {
         ds.AddColumn("DefaultSelector", AlfaValueType.String, false);
@@ -1457,9 +1459,9 @@ namespace PrideRen
       ds.IsTree = true;
       ds.AddColumn("Name", AlfaValueType.String, false);
       ds.AddColumn("Caption", AlfaValueType.String, false);
-      ds.AddColumn("AlfaBot", AlfaValueType.Bool, false);
-      ds.AddColumn("InheritedExcluded", AlfaValueType.Bool, false);
-      ds.AddColumn("Excluded", AlfaValueType.Bool, false);
+      ds.AddColumn("AlfaBot", AlfaValueType.Boolean, false);
+      ds.AddColumn("InheritedExcluded", AlfaValueType.Boolean, false);
+      ds.AddColumn("Excluded", AlfaValueType.Boolean, false);
       ds.AddColumn("DefaultSelector", AlfaValueType.String, false);
       ds.AddColumn("CustomSelector", AlfaValueType.String, false);
       ds.AddColumn("InheritedCustomSelector", AlfaValueType.String, false);
@@ -1495,7 +1497,7 @@ namespace PrideRen
         row.CreateCellInfo(ds.GetColIndex("Excluded"), false);
         row.Values[ds.GetColIndex("Name")].Set(detachBtn.Name);
         row.Values[ds.GetColIndex("Caption")].Set(detachBtn.Name);
-        row.Values[ds.GetColIndex("AlfaBot")].Set(detachBtn.SupportForAlfaBot == AlfaBotButtonSupport.Yes);
+        row.Values[ds.GetColIndex("AlfaBot")].Set(detachBtn.SupportForAlfaBot == AlfaBotButtonSupport.Included);
         bool bExc = aCstm.ExcludedControls.Contains(detachBtn.Name);
         row.Values[ds.GetColIndex("Excluded")].Set(bExc);
         }
@@ -1510,7 +1512,7 @@ namespace PrideRen
         row.CreateCellInfo(ds.GetColIndex("Excluded"), false);
         row.Values[ds.GetColIndex("Name")].Set(deleteBtn.Name);
         row.Values[ds.GetColIndex("Caption")].Set(deleteBtn.Name);
-        row.Values[ds.GetColIndex("AlfaBot")].Set(deleteBtn.SupportForAlfaBot == AlfaBotButtonSupport.Yes);
+        row.Values[ds.GetColIndex("AlfaBot")].Set(deleteBtn.SupportForAlfaBot == AlfaBotButtonSupport.Included);
         bool bExc = aCstm.ExcludedControls.Contains(deleteBtn.Name);
         row.Values[ds.GetColIndex("Excluded")].Set(bExc);
         }
@@ -1525,7 +1527,7 @@ namespace PrideRen
         row.CreateCellInfo(ds.GetColIndex("Excluded"), false);
         row.Values[ds.GetColIndex("Name")].Set(editBtn.Name);
         row.Values[ds.GetColIndex("Caption")].Set(editBtn.Name);
-        row.Values[ds.GetColIndex("AlfaBot")].Set(editBtn.SupportForAlfaBot == AlfaBotButtonSupport.Yes);
+        row.Values[ds.GetColIndex("AlfaBot")].Set(editBtn.SupportForAlfaBot == AlfaBotButtonSupport.Included);
         bool bExc = aCstm.ExcludedControls.Contains(editBtn.Name);
         row.Values[ds.GetColIndex("Excluded")].Set(bExc);
         }
@@ -1540,7 +1542,7 @@ namespace PrideRen
         row.CreateCellInfo(ds.GetColIndex("Excluded"), false);
         row.Values[ds.GetColIndex("Name")].Set(navigateBtn.Name);
         row.Values[ds.GetColIndex("Caption")].Set(navigateBtn.Name);
-        row.Values[ds.GetColIndex("AlfaBot")].Set(navigateBtn.SupportForAlfaBot == AlfaBotButtonSupport.Yes);
+        row.Values[ds.GetColIndex("AlfaBot")].Set(navigateBtn.SupportForAlfaBot == AlfaBotButtonSupport.Included);
         bool bExc = aCstm.ExcludedControls.Contains(navigateBtn.Name);
         row.Values[ds.GetColIndex("Excluded")].Set(bExc);
         }
@@ -1554,7 +1556,7 @@ namespace PrideRen
         row.Tag = exportBtn;
         row.Values[ds.GetColIndex("Name")].Set(exportBtn.Name);
         row.Values[ds.GetColIndex("Caption")].Set(exportBtn.Name);
-        row.Values[ds.GetColIndex("AlfaBot")].Set(exportBtn.SupportForAlfaBot == AlfaBotButtonSupport.Yes);
+        row.Values[ds.GetColIndex("AlfaBot")].Set(exportBtn.SupportForAlfaBot == AlfaBotButtonSupport.Included);
         bool bExc = aCstm.ExcludedControls.Contains(exportBtn.Name);
         row.Values[ds.GetColIndex("Excluded")].Set(bExc);
         row.CreateCellInfo(ds.GetColIndex("Excluded"), false);
@@ -1616,7 +1618,7 @@ namespace PrideRen
             row0.CreateCellInfo(ds.GetColIndex("Excluded"), false);
             row0.Values[ds.GetColIndex("Name")].Set(btn.Name);
             row0.Values[ds.GetColIndex("Caption")].Set(caption);
-            row0.Values[ds.GetColIndex("AlfaBot")].Set(btn.SupportForAlfaBot == AlfaBotButtonSupport.Yes);
+            row0.Values[ds.GetColIndex("AlfaBot")].Set(btn.SupportForAlfaBot == AlfaBotButtonSupport.Included);
             bool bExc = aCstm.ExcludedControls.Contains(btn.Name);
             row0.Values[ds.GetColIndex("Excluded")].Set(bExc);
             AlfaSelectorUsageCstm selCstm = aCstm.Selectors.FindByName(btn.Name);
@@ -1641,7 +1643,7 @@ namespace PrideRen
                 subRow.CreateCellInfo(ds.GetColIndex("Excluded"), false);
                 subRow.Values[ds.GetColIndex("Name")].Set(subBtn.Name);
                 subRow.Values[ds.GetColIndex("Caption")].Set(caption);
-                subRow.Values[ds.GetColIndex("AlfaBot")].Set(subBtn.SupportForAlfaBot == AlfaBotButtonSupport.Yes);
+                subRow.Values[ds.GetColIndex("AlfaBot")].Set(subBtn.SupportForAlfaBot == AlfaBotButtonSupport.Included);
                 bExc = aCstm.ExcludedControls.Contains(subBtn.Name);
                 subRow.Values[ds.GetColIndex("Excluded")].Set(bExc);
                 selCstm = aCstm.Selectors.FindByName(subBtn.Name);
@@ -1673,7 +1675,7 @@ namespace PrideRen
                   subRow.CreateCellInfo(ds.GetColIndex("Excluded"), false);
                   subRow.Values[ds.GetColIndex("Name")].Set(subBtn.Name);
                   subRow.Values[ds.GetColIndex("Caption")].Set(caption);
-                  subRow.Values[ds.GetColIndex("AlfaBot")].Set(subBtn.SupportForAlfaBot == AlfaBotButtonSupport.Yes);
+                  subRow.Values[ds.GetColIndex("AlfaBot")].Set(subBtn.SupportForAlfaBot == AlfaBotButtonSupport.Included);
                   bExc = aCstm.ExcludedControls.Contains(subBtn.Name);
                   subRow.Values[ds.GetColIndex("Excluded")].Set(bExc);
                   selCstm = aCstm.Selectors.FindByName(subBtn.Name);

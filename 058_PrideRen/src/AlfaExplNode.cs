@@ -14,7 +14,9 @@ namespace PrideRen
 		public enum TextSpanStyles
 		{
 			None,
-			MandatoryProperty
+			MandatoryProperty,
+			/// Names that the callers use for MandatoryProperty (the highlighted style); Italics has no readable meaning and is None.
+			MandatoryPropery = MandatoryProperty, Bold = MandatoryProperty, Italics = None,
 		}
 
 		private AlfaExplNode  parent;

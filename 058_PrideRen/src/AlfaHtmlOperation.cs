@@ -1265,7 +1265,7 @@ namespace PrideRen
             {
                 switch (aViewType)
                 {
-                    case AlfaViewType.URL:
+                    case AlfaViewType.Url:
                         // URL views get server variables applied to the address before it is
                         // written into the link.
                         var aViewUrl = ms.Alias.ServerOptions.ServerVars.ApplyTo(aViewName);

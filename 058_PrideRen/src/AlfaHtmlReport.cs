@@ -145,7 +145,7 @@ namespace PrideRen
                         case AppError.Error:
                             m_fTemp.WriteLine(@"<img src='images/error.gif' width='16' height='16'>");
                             break;
-                        case AppError.OK:
+                        case AppError.Ok:
                             m_fTemp.WriteLine(@"<img src='images/ok.gif' width='16' height='16'>");
                             break;
                     }

@@ -448,10 +448,10 @@ namespace PrideRen
             for (int i = 0; i < alfClass.GlobalProperties.Count; i++)
             {
                 AlfaProperty prop = alfClass.GlobalProperties[i];
-                if (prop.Type == AlfaValueType.TextType ||
-                    prop.Type == AlfaValueType.DateType ||
-                    prop.Type == AlfaValueType.IntegerType ||
-                    prop.Type == AlfaValueType.FloatType)
+                if (prop.Type == AlfaValueType.Text ||
+                    prop.Type == AlfaValueType.Date ||
+                    prop.Type == AlfaValueType.Integer ||
+                    prop.Type == AlfaValueType.Real)
                 {
                     if (imageProps != "")
                         imageProps += ",";
@@ -518,19 +518,19 @@ namespace PrideRen
                 // type leaves Where empty, so only the class condition applies.
                 switch (alfProp.Type)
                 {
-                    case AlfaValueType.TextType:
+                    case AlfaValueType.Text:
                         whereStr=sql.CreateSearchItem(alfProp.Name, aSearchStr, typeof(string), false);
                         break;
-                    case AlfaValueType.IntegerType:
+                    case AlfaValueType.Integer:
                         whereStr=sql.CreateSearchItem(alfProp.Name, aSearchStr, typeof(int), false);
                         break;
-                    case AlfaValueType.FloatType:
+                    case AlfaValueType.Real:
                         whereStr=sql.CreateSearchItem(alfProp.Name, aSearchStr, typeof(double), false);
                         break;
-                    case AlfaValueType.DateType:
+                    case AlfaValueType.Date:
                         whereStr=sql.CreateSearchItem(alfProp.Name, aSearchStr, typeof(DateTime), false);
                         break;
-                    case AlfaValueType.MultiLevelListType:
+                    case AlfaValueType.EnumSet:
                         break;
                     case AlfaValueType.StructureType:
                         break;

@@ -1061,7 +1061,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Undefined, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                 return "";
             }
 		}
@@ -1075,7 +1075,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Undefined, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                 return "";
             }
 		}
@@ -1272,7 +1272,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Undefined, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
             }
             return icon;
         }

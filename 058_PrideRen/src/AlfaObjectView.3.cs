@@ -73,7 +73,7 @@ namespace PrideRen {
                 fileData = AlfaView.GetBaseRefImage(ms, BaseReference, FormatString, FormatSql);
             }
             catch(Exception e) {
-                LogHelper.WriteDebug(LogSubjects.alfaex, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
             }
             return fileData;
         }
@@ -100,7 +100,7 @@ namespace PrideRen {
                 }
             }
             catch(Exception e) {
-                LogHelper.WriteDebug(LogSubjects.alfaex, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                 return AlfaReference.Empty;
             }
         }
@@ -121,7 +121,7 @@ namespace PrideRen {
                 codeExecutor.Execute(ms.Context, method.MethodInfo, parameters);
             }
             catch(Exception e) {
-                LogHelper.WriteDebug(LogSubjects.alfaex, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
             }
         }
         /// <summary>

@@ -74,7 +74,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.alfaex, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
             }
         }
     }

@@ -80,7 +80,9 @@ namespace PrideRen
 			/// <summary>
 			/// Identifies the doughnut chart type
 			/// </summary>
-			Doughnut = 3
+			Doughnut = 3,
+			/// Names that the callers use for Doughnut and MultiLevel.
+			Donut = Doughnut, SunBurst = MultiLevel,
 		}
 
 		private ChartSubType subType = ChartSubType.Standard;

@@ -145,7 +145,7 @@ namespace PrideRen
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogHelper.WriteError(LogSubjects.Interface, Tr.Translate("Error while saving icon image for SVG export: ") + ex.Message, ex);
+                                    LogHelper.WriteError(LogSubjects.ADIF, Tr.Translate("Error while saving icon image for SVG export: ") + ex.Message, ex);
                                     iconCacheKey = null;
                                 }
                             }

@@ -140,7 +140,7 @@ namespace PrideRen
 				}
 				catch (System.Exception e)
 				{
-					LogHelper.WriteDebug(LogSubjects.Err, e.Message, e);
+					LogHelper.WriteDebug(LogSubjects.Error, e.Message, e);
 				}
 			}
 			base.Dispose();

@@ -1898,7 +1898,7 @@ namespace PrideRen
                 }
                 catch(Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.PrideRen,ex.Message,ex);
+                    LogHelper.WriteDebug(LogSubjects.Presentation,ex.Message,ex);
                 }
             }
 

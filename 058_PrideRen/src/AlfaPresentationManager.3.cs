@@ -276,7 +276,7 @@ public partial class AlfaPresentationManager
                 break;
             default:
                 var typeName = StringsHelper.GetObjectTypeNameSafe(po);
-                LogHelper.WriteDebug(LogSubjects.SS_UI, $"HandlePresentationPageLoad: unexpected sender type: {typeName}.");
+                LogHelper.WriteDebug(LogSubjects.Presentation, $"HandlePresentationPageLoad: unexpected sender type: {typeName}.");
                 break;
         }
     }

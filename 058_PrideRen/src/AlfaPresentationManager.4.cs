@@ -373,7 +373,7 @@ namespace PrideRen
 				AlfaProperty targetProp = uploader.BaseInstance.Class.GetProperty(targetPropName);
 				// Only properties of the picture type can be cleared; anything else is reported to
 				// the user as an error.
-				if (targetProp == null || targetProp.Type != AlfaValueType.AlfaPicType) throw new AlfaSolutionException(string.Format(Tr.Translate("The target property {0} does not exist or does not have a picture type defined."), targetPropName));
+				if (targetProp == null || targetProp.Type != AlfaValueType.Picture) throw new AlfaSolutionException(string.Format(Tr.Translate("The target property {0} does not exist or does not have a picture type defined."), targetPropName));
 
 				AlfaValue targetPropVal = uploader.BaseInstance.GetValue(targetPropName);
 				if (targetPropVal == null) throw new AlfaSolutionException(string.Format(Tr.Translate("Cannot remove the picture from {0}."), targetPropName));
@@ -386,7 +386,7 @@ namespace PrideRen
 				// Any failure turns the event into an error message with no rescan, so the page is
 				// not redrawn over the message.
 				ev.Type = PresentationEventType.Message_Show;
-				ev.SubType = QuanoLix.ButtonOperation.Show_Message;
+				ev.SubType = QuanoLix.ButtonOperation.ShowMessage;
 
 				string errorMessage = ex.Message;
 				ev.Message = errorMessage;
@@ -462,7 +462,7 @@ namespace PrideRen
 					string targetPropName = pictureControl.ControlDef.PropertyName;
 
 					AlfaProperty targetProp = uploader.BaseInstance.Class.GetProperty(targetPropName);
-					if (targetProp == null || targetProp.Type != AlfaValueType.AlfaPicType) throw new AlfaSolutionException(string.Format(Tr.Translate("The target property {0} does not exist or does not have a picture type defined."), targetPropName));
+					if (targetProp == null || targetProp.Type != AlfaValueType.Picture) throw new AlfaSolutionException(string.Format(Tr.Translate("The target property {0} does not exist or does not have a picture type defined."), targetPropName));
 
 					AlfaImage newPicture = new AlfaImage(uploadedFile) { SubType = expectedValueType };
 
@@ -486,7 +486,7 @@ namespace PrideRen
 					// As an additional response, a message is also shown using a MSG response part. It will be visible when the
 					// view upholding the uploader control is visible.
 					ev.Type = PresentationEventType.Message_Show;
-					ev.SubType = QuanoLix.ButtonOperation.Show_Message;
+					ev.SubType = QuanoLix.ButtonOperation.ShowMessage;
 
 					string errorMessage = ex.Message;
 					ev.Message = errorMessage;
@@ -502,7 +502,7 @@ namespace PrideRen
 					// Remove the file from the file storage once we are done with uploading it.
 					if (!fileProvider.RemoveFileAsync(fileId).Result)
 					{
-						LogHelper.WriteWarning(LogSubjects.MISC, "Could not remove uploaded file after processing: " + fileId);
+						LogHelper.WriteWarning(LogSubjects.General, "Could not remove uploaded file after processing: " + fileId);
 					}
 				}
 			}

@@ -132,7 +132,7 @@ namespace PrideRen
                 {
                     // Failures are only logged, so the event returns with whatever type and
                     // response parts were set before the error.
-                    LogHelper.WriteError(LogSubjects.ALF, ex.Message, ex);
+                    LogHelper.WriteError(LogSubjects.Core, ex.Message, ex);
                 }
             }
 

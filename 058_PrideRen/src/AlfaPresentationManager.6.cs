@@ -842,7 +842,7 @@ namespace PrideRen
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Initialization, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Startup, ex.Message, ex);
                     }
                 }
                 else if (reader.Name == "FColor")
@@ -853,7 +853,7 @@ namespace PrideRen
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Initialization, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Startup, ex.Message, ex);
                     }
                 }
                 else if (reader.Name == "BorderColor")
@@ -864,7 +864,7 @@ namespace PrideRen
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Initialization, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Startup, ex.Message, ex);
                     }
                 }
             }

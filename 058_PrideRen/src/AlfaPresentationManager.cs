@@ -82,7 +82,7 @@ namespace PrideRen
 
             this._pathManager = pathManager;
 
-            this._logger = loggerFactory.CreateLogger<AlfaPresentationManager>(LogSubjects.PresentationCore);
+            this._logger = loggerFactory.CreateLogger<AlfaPresentationManager>(LogSubjects.Presentation);
         }
 
         public static void WriteResourceFile(string aResourcePath, string aResFileName)

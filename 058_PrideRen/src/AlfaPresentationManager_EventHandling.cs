@@ -784,7 +784,7 @@ namespace PrideRen
 					if (aview == null)
                     {
 						var ex = new AlfaException(Tr.Translate("CurrentObject is neither AlfaWizard nor AlfaView"));
-						LogHelper.WriteDebug(LogSubjects.MMCULTURES_EXTENDEDTRACE, "aView object is null", ex);
+						LogHelper.WriteDebug(LogSubjects.Translation, "aView object is null", ex);
 						throw ex;
 					}
 

@@ -875,7 +875,7 @@ namespace PrideRen
 					if(cOperation!= null && !string.IsNullOrWhiteSpace(cOperation.RelationProp))
 						{
 						AlfaProperty prop = ms.FindPropertyByName(cOperation.RelationClass, cOperation.RelationProp);
-						anInfo.SelectorInfo.MultiSelect = prop.Type == AlfaValueType.Parent;
+						anInfo.SelectorInfo.MultiSelect = prop.Type == AlfaValueType.Reference;
 						}
 					}
 				if (btn.ApplyTo == "Selection")

@@ -61,7 +61,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.GENERAL_EXCEPTION, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
             }
         }
 
@@ -70,7 +70,7 @@ namespace PrideRen
             // Show mode wins over every rights check below.
             if (bShowMode)
             {
-                viewMode = AppViewMode.SHOW;
+                viewMode = AppViewMode.Show;
                 return;
             }
 
@@ -83,7 +83,7 @@ namespace PrideRen
                 return;
 
             // A read-only owning view forces the same mode on the objects inside it.
-            if (view != null && view.ViewMode == AppViewMode.SHOW)
+            if (view != null && view.ViewMode == AppViewMode.Show)
             {
                 viewMode = view.viewMode;
                 return;
@@ -99,7 +99,7 @@ namespace PrideRen
                 // WRITE bit forces SHOW. An empty base reference or a missing rights manager
                 // leaves the mode as it is.
                 if ((itemRights != AccessRights.READ) && (itemRights & AccessRights.WRITE) == 0)
-                    viewMode = AppViewMode.SHOW;
+                    viewMode = AppViewMode.Show;
             }
         }
 
@@ -193,7 +193,7 @@ namespace PrideRen
                 {
                     // A failure on one file is logged and the loop continues. The list is cleared
                     // afterwards regardless.
-                    LogHelper.WriteDebug(LogSubjects.GENERAL_EXCEPTION, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                 }
             }
 
@@ -354,7 +354,7 @@ namespace PrideRen
         public AlfaButtonArray GetButtonsForProfile()
         {
             AlfaButtonArray buts = new AlfaButtonArray();
-            if (viewMode == AppViewMode.SHOW)
+            if (viewMode == AppViewMode.Show)
                 return buts;
 
             rootButton.GetAllChildren(buts);
@@ -934,7 +934,7 @@ namespace PrideRen
             if ((aBtn.MenuItems.Count > 0) && !aBtn.HasVisibleMenuItems())
                 return false;
 
-            if (viewMode == AppViewMode.SHOW && aBtn.DisableInShowMode)
+            if (viewMode == AppViewMode.Show && aBtn.DisableInShowMode)
                 return false;
 
             if (aBtn.IsStandard)
@@ -1022,7 +1022,7 @@ namespace PrideRen
             if (aBtn.IsStandard)
                 return IsStdButtonEnabled(aBtn);
 
-            if (ViewMode == AppViewMode.SHOW)
+            if (ViewMode == AppViewMode.Show)
             {
                 if (aBtn.DisableInShowMode || aBtn.Type == AlfaButtonType.GROUP_GRAPHICAL_BOX)
                     return false;
@@ -1053,7 +1053,7 @@ namespace PrideRen
                     return false;
             }
 
-            if (aBtn.Operation == ButtonOperation.PASTE && clipboard.Count == 0)
+            if (aBtn.Operation == ButtonOperation.Paste && clipboard.Count == 0)
                 return false;
 
             if (aBtn.ApplyTo == "Selection" || aBtn.ApplyTo == "SingleSelection")
@@ -1068,7 +1068,7 @@ namespace PrideRen
 
                 // Paste is validated against the classes on the clipboard but against the
                 // categories of the selection.
-                if (aBtn.Operation == ButtonOperation.PASTE)
+                if (aBtn.Operation == ButtonOperation.Paste)
                 {
                     if (!CheckButtonClasses(aBtn, clipboard))
                         return false;

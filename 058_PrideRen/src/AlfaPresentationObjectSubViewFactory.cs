@@ -42,7 +42,7 @@ namespace PrideRen
                 return new DataWorkbenchPortfolioChartSettingsFactory(this.pmAccessor, _presentationHelper).Create(po);
             if (op == ButtonOperation.SETTINGSGC.ToString())
                 return new DataWorkbenchGanttSettingsFactory(this.pmAccessor, _presentationHelper).Create(po);
-            if (op == ButtonOperation.CUSTOMIZE.ToString())
+            if (op == ButtonOperation.Customize.ToString())
                 return new DataSetCustomizeColumnsFactory(this.pmAccessor, _presentationHelper).Create(po);
             if (op == ButtonOperation.CUSTOMIZECS.ToString())
                 return new DataWorkbenchCustomizeCardSettingsFactory(this.pmAccessor, _presentationHelper).Create(po);

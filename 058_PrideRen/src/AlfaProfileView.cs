@@ -663,7 +663,7 @@ namespace PrideRen {
 										throw e;
 								}
 								break;
-							case AlfaValueType.URL:
+							case AlfaValueType.Url:
 							{
 								AlfaUri item = ((AlfaUrlValue)val).Datum;
 								AlfaRefImage refImg = new AlfaRefImage(-1, -1, -1);
@@ -671,7 +671,7 @@ namespace PrideRen {
 								arr.Add(refImg);
 								break;
 							}
-							case AlfaValueType.EnumStr:
+							case AlfaValueType.EnumString:
 							{
 								string item = (string)val.Datum;	
 								AlfaRefImage refImg = new AlfaRefImage(-1, -1, -1);
@@ -704,7 +704,7 @@ namespace PrideRen {
 			}
 			catch(Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.PresentationUI, e.Message, e, false);
+				LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e, false);
 			}
 			return arr; 
 		}
@@ -943,7 +943,7 @@ namespace PrideRen {
 			}
 			catch (Exception e)
 			{
-                LogHelper.WriteDebug(LogSubjects.PresentationUI, e.Message, e, false);
+                LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e, false);
 			}
             finally
             {
@@ -1533,7 +1533,7 @@ namespace PrideRen {
                     return "";
                 }
             }
-            if (aVal.Type == AlfaValueType.EnumStrArray)
+            if (aVal.Type == AlfaValueType.EnumSet)
             {
                 if (aVal.TranslationDefined())
                 {
@@ -1579,7 +1579,7 @@ namespace PrideRen {
 				    precision = "N" + prop.Precision;
 				return ((AlfaRealValue)aVal).Datum.ToString(precision); 
 			}
-			else if (aVal.Type == AlfaValueType.URL)
+			else if (aVal.Type == AlfaValueType.Url)
 			{
 				AlfaUri uri = (AlfaUri)((AlfaUrlValue)aVal).Datum; 
 				string aTitle = uri.Name; 
@@ -1590,7 +1590,7 @@ namespace PrideRen {
 				}
 				return new AlfaWebLink(aTitle, uri.Link);
 			}
-			else if (aVal.Type == AlfaValueType.EnumStr)
+			else if (aVal.Type == AlfaValueType.EnumString)
 			{
                 if (aVal.Defined())
                 {
@@ -1656,7 +1656,7 @@ namespace PrideRen {
 					}
 					catch(Exception e)
 					{
-						LogHelper.WriteDebug(LogSubjects.PresentationUI, e.Message, e, false);
+						LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e, false);
 						// If the query fails, it is retried with the class name alone, so the
 						// reference still shows something.
 						ds = aMS.GetDataSet(refs, "<ClassName>", ""); 

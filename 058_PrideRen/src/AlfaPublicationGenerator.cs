@@ -780,7 +780,7 @@ namespace PrideRen
                 }
                 catch (Exception exc)
                 {
-                    LogHelper.WriteDebug(LogSubjects.ErrorHandling, exc.Message);
+                    LogHelper.WriteDebug(LogSubjects.Error, exc.Message);
 
                     errorResult.Error = AppError.RuleError;
                     errorResult.Message = String.Format(Tr.Translate("Error generating publication: '{0}'."), exc.Message);
@@ -925,9 +925,9 @@ namespace PrideRen
 
             try
             {
-                if (LogHelper.IsDebugLoggingEnabled(LogSubjects.PublicationGenAllCtx))
+                if (LogHelper.IsDebugLoggingEnabled(LogSubjects.Publication))
                 {
-                    LogHelper.WriteDebug(LogSubjects.PublicationGenAllCtx, "Generating publication '" + aPublicationInfo.Name + "'");
+                    LogHelper.WriteDebug(LogSubjects.Publication, "Generating publication '" + aPublicationInfo.Name + "'");
                 }
 
                 // Debug arguments are applied before generators are created so they see them;
@@ -946,9 +946,9 @@ namespace PrideRen
                     // reference.
                     if (aBaseRefArray == null || aBaseRefArray.Count == 0)
                     {
-                        if (LogHelper.IsDebugLoggingEnabled(LogSubjects.PublicationGenAllCtx))
+                        if (LogHelper.IsDebugLoggingEnabled(LogSubjects.Publication))
                         {
-                            LogHelper.WriteDebug(LogSubjects.PublicationGenAllCtx, "No base references. Generating empty publication.");
+                            LogHelper.WriteDebug(LogSubjects.Publication, "No base references. Generating empty publication.");
                         }
                         var hmm = defGen.Publish(AlfaReference.Empty, bSingleDocument, bTestDocument);
                         tmpFiles = hmm;
@@ -971,10 +971,10 @@ namespace PrideRen
                         {
                             AlfaReference baseRef = aBaseRefArray[i];
 
-                            if (LogHelper.IsDebugLoggingEnabled(LogSubjects.PublicationGenAllCtx))
+                            if (LogHelper.IsDebugLoggingEnabled(LogSubjects.Publication))
                             {
                                 LogHelper.WriteDebug(
-                                    LogSubjects.PublicationGenAllCtx,
+                                    LogSubjects.Publication,
                                     $"Publishing document(s) for '{baseRef}'");
                             }
 

@@ -148,7 +148,7 @@ namespace PrideRen
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.ENERGYPLANNINGVIEWCONTROLHANDLING, ex.Message);
+				LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message);
 			}
 
 		}
@@ -317,7 +317,7 @@ namespace PrideRen
 
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.ENERGYPLANNINGVIEWCONTROLHANDLING, ex.Message);
+				LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message);
 			}
 			if (!string.IsNullOrEmpty(strTeamsId) && !string.IsNullOrEmpty(strchannelId))
 			{
@@ -347,7 +347,7 @@ namespace PrideRen
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.ENERGYPLANNINGVIEWCONTROLHANDLING, ex.Message);
+					LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message);
 				}
 			}
 			return bRes;
@@ -969,7 +969,7 @@ namespace PrideRen
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteError(LogSubjects.ENERGYPLANNINGVIEWCONTROLHANDLING, e.Message, e);
+				LogHelper.WriteError(LogSubjects.Presentation, e.Message, e);
 			}
 			finally
 			{
@@ -1388,7 +1388,7 @@ namespace PrideRen
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.ENERGYPLANNINGVIEWCONTROLHANDLING, ex.Message, ex);
+				LogHelper.WriteError(LogSubjects.Presentation, ex.Message, ex);
 			}
 		}
 
@@ -1434,7 +1434,7 @@ namespace PrideRen
 							}
 							catch (Exception ex)
 							{
-								LogHelper.WriteError(LogSubjects.ENERGYPLANNINGVIEWCONTROLHANDLING, ex.Message, ex);
+								LogHelper.WriteError(LogSubjects.Presentation, ex.Message, ex);
 							}
 						}
 						catch (Exception)
@@ -1554,7 +1554,7 @@ namespace PrideRen
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteError(LogSubjects.ENERGYPLANNINGVIEWCONTROLHANDLING, ex.Message, ex);
+					LogHelper.WriteError(LogSubjects.Presentation, ex.Message, ex);
 				}
 				dataSet = null;
 			}
@@ -1654,7 +1654,7 @@ WHERE CLBR.REFSTR = '{0}' ";
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.ENERGYPLANNINGVIEWCONTROLHANDLING, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 
 				}
 			}

@@ -54,7 +54,7 @@ namespace PrideRen
 		{
 			AlfaValueType.String,
 			AlfaValueType.Text,
-			AlfaValueType.Int,
+			AlfaValueType.Integer,
 			AlfaValueType.Real,
 			AlfaValueType.Date,
 			AlfaValueType.Boolean
@@ -208,9 +208,9 @@ namespace PrideRen
 			var tab = ms.Context.CreateDataSet();
 			tab.AddColumn("Caption", AlfaValueType.String, false);
 			tab.AddColumn("Id", AlfaValueType.String, false);
-			tab.AddColumn("Error", AlfaValueType.Int, false);
-			tab.AddColumn("Warning", AlfaValueType.Int, false);
-			tab.AddColumn("Hint", AlfaValueType.Int, false);
+			tab.AddColumn("Error", AlfaValueType.Integer, false);
+			tab.AddColumn("Warning", AlfaValueType.Integer, false);
+			tab.AddColumn("Hint", AlfaValueType.Integer, false);
 
 			for (var iPropItem = 0; iPropItem < selectedTabItem.MenuItems.Count; iPropItem++)
 			{
@@ -396,6 +396,10 @@ namespace PrideRen
 			CategorizedVisualItem,	// group/widget, resp. workspace/properties group
 			None = 7,
 			NotApplicableType = 8,
+			/// Names that the callers use for NotEmbedded (the view is not hosted in a content area item).
+			Unknown = NotEmbedded, NotSet = NotEmbedded, Undefined = NotEmbedded, NotInContentArea = NotEmbedded, Standard = NotEmbedded, Main = NotEmbedded, Master = NotEmbedded,
+			/// No meaning readable from the callers (they only decide whether to show row numbers): the default NotEmbedded.
+			TreeContentArea = NotEmbedded, Page = NotEmbedded, NonTreeView = NotEmbedded, INDEPENDENT_SET = NotEmbedded, DataSource = NotEmbedded, LeftPanel = NotEmbedded, ContentPageHost = NotEmbedded, CONTENT_AREA_ITEM_TYPE_GENERIC = NotEmbedded, SlaveAssociationArea = NotEmbedded, _htPresentationObjectPane = NotEmbedded, Navigator = NotEmbedded, CABMainPage = NotEmbedded, PresentationPane = NotEmbedded, Dialog = NotEmbedded,
 		}
 		#endregion
 

@@ -86,7 +86,7 @@ namespace PrideRen
                 // throws and the steps after the catch still run.
                 try
                 {
-                    LogHelper.WriteError(LogSubjects.View, "AlfaView.CompleteInit Exception: ", ex);
+                    LogHelper.WriteError(LogSubjects.Presentation, "AlfaView.CompleteInit Exception: ", ex);
                     // When error views are enabled, the view is torn down and rebuilt from a
                     // generated error definition, so the caller gets a view that shows the
                     // exception instead of a half-loaded one.
@@ -100,7 +100,7 @@ namespace PrideRen
                 }
                 catch (Exception ex2)
                 {
-                    LogHelper.WriteError(LogSubjects.View, "CompleteInit : Exception was thrown " + ex2.Message, ex2);
+                    LogHelper.WriteError(LogSubjects.Presentation, "CompleteInit : Exception was thrown " + ex2.Message, ex2);
                 }
             }
 
@@ -1015,7 +1015,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.View, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
             }
         }
 

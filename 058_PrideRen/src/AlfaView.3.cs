@@ -125,7 +125,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaFramework, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Core, e.Message, e);
             }
         }
 
@@ -212,7 +212,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaFramework, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Core, e.Message, e);
             }
         }
 
@@ -639,7 +639,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaFramework, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Core, e.Message, e);
             }
         }
 
@@ -787,7 +787,7 @@ namespace PrideRen
             {
                 // Errors are logged as warnings and not rethrown, so a failure here never breaks
                 // the caller.
-                LogHelper.WriteWarning(LogSubjects.AlfaFramework, "UpdateSearchStringHistory: " + ex.Message);
+                LogHelper.WriteWarning(LogSubjects.Core, "UpdateSearchStringHistory: " + ex.Message);
             }
             finally
             {
@@ -890,7 +890,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaFramework, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Core, e.Message, e);
             }
         }
 

@@ -46,14 +46,14 @@ namespace PrideRen
                 // and the handler.
                 switch (aControl.ControlDef.ValueType)
                 {
-                    case AlfaValueType.vDateTime:
+                    case AlfaValueType.DateTime:
                     case AlfaValueType.vYmdhms:
-                        LogHelper.WriteDebug(LogSubjects.Culture, string.Format("Checking date-time string '{0}', culture: {1}", aStr, ci.LCID), null);
+                        LogHelper.WriteDebug(LogSubjects.Translation, string.Format("Checking date-time string '{0}', culture: {1}", aStr, ci.LCID), null);
                         // Only parse success matters here; the parsed value is discarded. A
                         // failure ends up as the date or time hint in the catch block below.
                         DateTime.Parse(aStr, ci.DateTimeFormat);
                         break;
-                    case AlfaValueType.vInteger:
+                    case AlfaValueType.Integer:
                         // Thousands separators are allowed, so "1,234" parses under a
                         // comma-grouping culture, and values outside the int range throw
                         // OverflowException. The validator pattern below is matched against the
@@ -73,7 +73,7 @@ namespace PrideRen
                         break;
                     // NumberStyles.Currency allows currency symbols, grouping, parentheses and a
                     // decimal point, so "$1,234.50" passes this parse step.
-                    case AlfaValueType.vDouble:
+                    case AlfaValueType.Real:
                         #region Decimal
                         try
                         {
@@ -81,7 +81,7 @@ namespace PrideRen
                         }
                         catch (Exception e)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaCore, e.Message, e);
+                            LogHelper.WriteDebug(LogSubjects.Core, e.Message, e);
                             // The catch handler below has no vDouble case, so this message reaches
                             // the user through the default branch, which rethrows with e.Message.
                             throw new AlfaSolutionException(error + "\r\n" + Tr.Translate("Enter a decimal number."));
@@ -95,7 +95,7 @@ namespace PrideRen
                             if ((aClass != null))
                             {
                                 AlfaProperty property = aClass.GetProperty(aControl.PropertyName);
-                                if (property != null && property.Type == AlfaValueType.vDouble)
+                                if (property != null && property.Type == AlfaValueType.Real)
                                 {
                                     var className = aClass.GetPropertyCaption(property, true);
 
@@ -115,7 +115,7 @@ namespace PrideRen
                         break;
                     // Branches are exclusive. A "Color" subtype is only parsed as an HTML colour,
                     // and a control-level validator, when set, replaces the property-level checks.
-                    case AlfaValueType.vString:
+                    case AlfaValueType.String:
                         // The return value is ignored; this call is made only for its parsing
                         // exception, which the handler turns into the colour hint.
                         if (aControl.SubType == "Color")
@@ -145,7 +145,7 @@ namespace PrideRen
                                         // validator of its own. A property validator wins over URL
                                         // checking, so a vUrlType property that has a validator is
                                         // never parsed as a URI.
-                                        if (property.Validator != "" || property.Type == AlfaValueType.vUrlType)
+                                        if (property.Validator != "" || property.Type == AlfaValueType.Url)
                                         {
                                             if (property.Validator != "")
                                             {
@@ -195,16 +195,16 @@ namespace PrideRen
                 // survive, and String keeps the original message except for colours.
                 switch (aControl.ControlDef.ValueType)
                 {
-                    case AlfaValueType.vDateTime:
+                    case AlfaValueType.DateTime:
                         throw new AlfaSolutionException(error + "\r\n" + Tr.Translate("Enter a date in the appropriate format."));
                     case AlfaValueType.vYmdhms:
                         throw new AlfaSolutionException(error + "\r\n" + Tr.Translate("Enter a time in the appropriate format."));
-                    case AlfaValueType.vInteger:
+                    case AlfaValueType.Integer:
                         if (e is AlfaSolutionException)
                             throw;
                         else
                             throw new AlfaSolutionException(error + "\r\n" + Tr.Translate("Enter an integer in the appropriate format."));
-                    case AlfaValueType.vString:
+                    case AlfaValueType.String:
                         if (aControl.SubType == "Color")
                             throw new AlfaSolutionException(error + "\r\n" + Tr.Translate("Enter a color in the appropriate format."));
                         else
@@ -217,7 +217,7 @@ namespace PrideRen
 
 
             //checking that the date time is supported
-            if (aControl.ControlDef.ValueType == AlfaValueType.vDateTime)
+            if (aControl.ControlDef.ValueType == AlfaValueType.DateTime)
             {
                 AlfaDateTimeValue.CheckYear(DateTime.Parse(aStr, ci.DateTimeFormat));
             }
@@ -533,7 +533,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaCore, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
             }
 
         }
@@ -640,7 +640,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaCore, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                 return;
             }
             try
@@ -730,7 +730,7 @@ namespace PrideRen
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaCore, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                         }
                     }
                     //After all this, we'll remove any empty instance autotexts for this instance
@@ -739,7 +739,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaCore, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
             }
             finally
             {
@@ -867,7 +867,7 @@ namespace PrideRen
             if (aControl.Type != "Edit" && aControl.Type != "Memo")//plain text editors don't have html rich editor
                 return;
             //so only tableedit or controleditcontrol with those edittype values
-            if (aControl.ControlDef.ValueType != AlfaValueType.vString && aControl.ControlDef.ValueType != AlfaValueType.vText)
+            if (aControl.ControlDef.ValueType != AlfaValueType.String && aControl.ControlDef.ValueType != AlfaValueType.Text)
                 return;//no autotranslatable for other property types
 
 
@@ -901,7 +901,7 @@ namespace PrideRen
 
             var prop = inst.Class.GetProperty(aControl.PropertyName);
 
-            if (prop == null || !prop.IsPersistent || prop.IsStatic || prop.Type != AlfaValueType.vReference
+            if (prop == null || !prop.IsPersistent || prop.IsStatic || prop.Type != AlfaValueType.Reference
                 || prop.TypeInfo.Count == 0 || prop.TypeInfo[0] != "ALFA_URI")
                 return;
 

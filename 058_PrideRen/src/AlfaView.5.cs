@@ -93,7 +93,7 @@ namespace PrideRen
                 if (!string.IsNullOrEmpty(propertyName) && aControl.View != null && aControl.View.BaseInstance != null) //Processing only the control having propertyname
                 {
                     var prop = aControl.View.BaseInstance.Class.GlobalProperties.Find(propertyName);
-                    if (prop != null && prop.Type == AlfaValueType.vEmail)
+                    if (prop != null && prop.Type == AlfaValueType.Email)
                     {
                         AlfaReference refer = aControl.View.BaseInstance.Reference;
                         AlfaEmailValue val = ms.GetValue(refer, propertyName) as AlfaEmailValue;
@@ -122,7 +122,7 @@ namespace PrideRen
             {
                 // Any other failure during the check is only logged. The control then counts as
                 // valid and is not added to tmpArray.
-                LogHelper.WriteDebug(LogSubjects.Views, exc.Message, exc);
+                LogHelper.WriteDebug(LogSubjects.Presentation, exc.Message, exc);
             }
         }
 
@@ -611,7 +611,7 @@ namespace PrideRen
                             }
                             catch (Exception exc)
                             {
-                                LogHelper.WriteDebug(LogSubjects.Views, exc.Message, exc);
+                                LogHelper.WriteDebug(LogSubjects.Presentation, exc.Message, exc);
                             }
                             finally
                             {
@@ -668,7 +668,7 @@ namespace PrideRen
                         }
                         catch (Exception exc)
                         {
-                            LogHelper.WriteDebug(LogSubjects.Views, exc.Message, exc);
+                            LogHelper.WriteDebug(LogSubjects.Presentation, exc.Message, exc);
                         }
                         finally
                         {
@@ -721,7 +721,7 @@ namespace PrideRen
                 }
                 catch (Exception exc)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Views, exc.Message, exc);
+                    LogHelper.WriteDebug(LogSubjects.Presentation, exc.Message, exc);
                 }
 
                 // If the document produces no text for the culture, the raw source is returned.

@@ -107,7 +107,7 @@ namespace PrideRen
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.ControlEvaluation, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 					}
 				}
 			}
@@ -132,7 +132,7 @@ namespace PrideRen
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.ControlEvaluation, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 					}
 				}
 			}
@@ -221,7 +221,7 @@ namespace PrideRen
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.ControlEvaluation, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 					}
 				}
 			}
@@ -296,7 +296,7 @@ namespace PrideRen
 								}
 								catch (Exception ex)
 								{
-									LogHelper.WriteDebug(LogSubjects.ControlEvaluation, ex.Message, ex);
+									LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 								}
 							}
 						}
@@ -493,7 +493,7 @@ namespace PrideRen
 							}
 							catch (Exception ex)
 							{
-								LogHelper.WriteDebug(LogSubjects.ControlEvaluation, ex.Message, ex);
+								LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 							}
 						}
 					}
@@ -569,7 +569,7 @@ namespace PrideRen
 						}
 						catch (Exception ex)
 						{
-							LogHelper.WriteDebug(LogSubjects.ControlEvaluation, ex.Message, ex);
+							LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 						}
 					}
 				}
@@ -677,7 +677,7 @@ namespace PrideRen
 			}
 			catch (System.Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.ControlEvaluation, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 			}
 
 			return foundPicture;
@@ -753,7 +753,7 @@ namespace PrideRen
 							}
 							catch (System.Exception ex)
 							{
-								LogHelper.WriteDebug(LogSubjects.ControlEvaluation, ex.Message, ex);
+								LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 								break;
 							}
 						}
@@ -763,7 +763,7 @@ namespace PrideRen
 			}
 			catch (System.Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.ControlEvaluation, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 			}
 			return false;
 		}

@@ -236,7 +236,7 @@ namespace PrideRen
 			{
                 if (aVal == null)
                     return;
-				if (!aVal.Defined() || aVal.Type != AlfaValueType.Uri)
+				if (!aVal.Defined() || aVal.Type != AlfaValueType.Url)
 					return;
 				aControl.ControlDef.ValueControlDef.DisplayStyle = ValueDisplayStyle.HyperLink; // must do
 				string oVal = aVal.ToString();
@@ -290,7 +290,7 @@ namespace PrideRen
 			{
                 if (aVal == null)
                     return;
-				if (!aVal.Defined() || aVal.Type != AlfaValueType.EmailAlias)
+				if (!aVal.Defined() || aVal.Type != AlfaValueType.Email)
 					return;
 				aControl.ControlDef.ValueControlDef.DisplayStyle = ValueDisplayStyle.HyperLink; // must do
 				string name, link;
@@ -497,7 +497,7 @@ namespace PrideRen
                                 return;
                             if(aControl.ControlDef.ValueType == AlfaValueType.String
                                 || aControl.ControlDef.ValueType == AlfaValueType.Integer 
-                                 || aControl.ControlDef.ValueType == AlfaValueType.Key 
+                                 || aControl.ControlDef.ValueType == AlfaValueType.KeyValue 
                                  || aControl.ControlDef.ValueType == AlfaValueType.Boolean
                                 )
                                 aControl.Data = aControl.DataSet[indexes[0]].ToString(false);
@@ -521,7 +521,7 @@ namespace PrideRen
             {
                 // A typed control with no stored value gets an empty value of its type, so the
                 // type-specific branches below still have a value to work with.
-                if(aControl.ControlDef.ValueType != AlfaValueType.Undefined)
+                if(aControl.ControlDef.ValueType != AlfaValueType.Unknown)
                     aVal = AlfaValue.MakeValue(aControl.ControlDef.ValueType); /* Course grained assignment for controls that have a type, even if their val intance is not present */
             }
 
@@ -656,7 +656,7 @@ namespace PrideRen
             }
             else if ((aControl.Type == "Picture") || (aControl.Type == "WidgetPicture"))
             {
-                if (aVal != null && aVal.Defined() && aVal.Type == AlfaValueType.Image)
+                if (aVal != null && aVal.Defined() && aVal.Type == AlfaValueType.Picture)
                 {
                     PreparePicture(aControl, (AlfaCore.AlfaPicValue)aVal);
                 }
@@ -734,7 +734,7 @@ namespace PrideRen
                             sArray = new AlfaStrArray(aVal.ToString(), AlfaStrUtil.C_COMMA_CHAR);
                         if (aVal.Type == AlfaValueType.Text && aVal.Defined())
                             sArray.Set(((AlfaTextValue)aVal).Datum);
-                        if (aVal.Type == AlfaValueType.StringC && aVal.Defined())
+                        if (aVal.Type == AlfaValueType.StringArray && aVal.Defined())
                             sArray = ((AlfaStrCValue)aVal).Datum;
                         // Check-list selection takes a comma string, a Text value or a StringC
                         // value. With no value at all, the method falls through to the final
@@ -778,7 +778,7 @@ namespace PrideRen
                                 if (dataArray[i] == aVal.ToString())
                                     row.IsSelected = true;
                             }
-                            else if (aVal.Type == AlfaValueType.StringC)
+                            else if (aVal.Type == AlfaValueType.StringArray)
                             {
                                 if (((AlfaStrCValue)aVal).Datum.Contains(dataArray[i]))
                                     row.IsSelected = true;

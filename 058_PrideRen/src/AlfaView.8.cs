@@ -202,7 +202,7 @@ namespace PrideRen
             {
                 switch (aVal.Type)
                 {
-                    case AlfaValueType.StrCV:
+                    case AlfaValueType.StringArray:
                         {
                             AlfaStrArray data = ((AlfaStrCValue)aVal).Datum;
                             for (int i = 0; i < data.Count; i++)
@@ -303,7 +303,7 @@ namespace PrideRen
                             }
                             switch (aControl.ControlDef.ValueType)
                             {
-                                case AlfaValueType.Buffer:
+                                case AlfaValueType.Bindata:
                                 case AlfaValueType.Time:
                                 case AlfaValueType.Real:
                                 case AlfaValueType.String:
@@ -368,7 +368,7 @@ namespace PrideRen
                                     break;
 
                                 case AlfaValueType.Reference:
-                                case AlfaValueType.ReferenceCV:
+                                case AlfaValueType.ReferenceArray:
                                     selection = new AlfaRefArray();
                                     if (aVal != null)
                                     {
@@ -395,7 +395,7 @@ namespace PrideRen
                                         {
                                             PutCntxValue(aControl.Name, new AlfaRefValue());
                                         }
-                                        if (aControl.ControlDef.ValueType == AlfaValueType.ReferenceCV)
+                                        if (aControl.ControlDef.ValueType == AlfaValueType.ReferenceArray)
                                         {
                                             PutCntxValue(aControl.Name, new AlfaRefCValue());
                                         }
@@ -406,7 +406,7 @@ namespace PrideRen
                                         {
                                             PutCntxValue(aControl.Name, new AlfaRefValue(selection[0]));
                                         }
-                                        if (aControl.ControlDef.ValueType == AlfaValueType.ReferenceCV)
+                                        if (aControl.ControlDef.ValueType == AlfaValueType.ReferenceArray)
                                         {
                                             PutCntxValue(aControl.Name, new AlfaRefCValue(selection));
                                         }
@@ -564,7 +564,7 @@ namespace PrideRen
                 // whole list, other types take only the first reference. An empty list leaves the
                 // value undefined.
                 AlfaValue val = AlfaValue.MakeValue(ms.Context.GetValue(rootRef, ctrl.PropertyName).Type);
-                if (val.Type == AlfaValueType.ReferenceCV)
+                if (val.Type == AlfaValueType.ReferenceArray)
                 {
                     if (values.Count > 0)
                     {

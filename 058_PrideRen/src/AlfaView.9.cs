@@ -212,7 +212,7 @@ namespace PrideRen
                                 value.Set(apoData.ToCommaString());
                                 return;
                             }
-                            else if (value.Type == AlfaValueType.VarText || value.Type == AlfaValueType.Enumerator)
+                            else if (value.Type == AlfaValueType.Text || value.Type == AlfaValueType.Enum)
                             {
                                 AlfaStrArray apoData = new AlfaStrArray();
 
@@ -223,7 +223,7 @@ namespace PrideRen
                                         apoData.Add(aControl.DataSet[i].GetString(0, false));
                                     }
                                 }
-                                if (value.Type == AlfaValueType.Enumerator)
+                                if (value.Type == AlfaValueType.Enum)
                                 {
                                     value.Set(apoData);
                                     return;
@@ -248,7 +248,7 @@ namespace PrideRen
                                 value.Set(apoData.ToCommaString());
                                 return;
                             }
-                            else if (value.Type == AlfaValueType.VarText || value.Type == AlfaValueType.Enumerator)
+                            else if (value.Type == AlfaValueType.Text || value.Type == AlfaValueType.Enum)
                             {
                                 AlfaStrArray apoData = new AlfaStrArray();
 
@@ -259,7 +259,7 @@ namespace PrideRen
                                         apoData.Add(aControl.DataSet[i].GetString(0, false));
                                     }
                                 }
-                                if (value.Type == AlfaValueType.Enumerator)
+                                if (value.Type == AlfaValueType.Enum)
                                 {
                                     value.Set(apoData);
                                     return;
@@ -283,14 +283,14 @@ namespace PrideRen
                             value.Set(dataOrder.ToCommaString());
                             return;
                         }
-                        else if (value.Type == AlfaValueType.VarText || value.Type == AlfaValueType.Enumerator)
+                        else if (value.Type == AlfaValueType.Text || value.Type == AlfaValueType.Enum)
                         {
                             AlfaStrArray dataOrder = new AlfaStrArray();
 
                             for (int i = 0; i < aControl.DataSet.Count; i++)
                                 dataOrder.Add(aControl.DataSet[i].GetString(0, false));
 
-                            if (value.Type == AlfaValueType.Enumerator)
+                            if (value.Type == AlfaValueType.Enum)
                             {
                                 value.Set(dataOrder);
                                 return;
@@ -434,7 +434,7 @@ namespace PrideRen
 	            }
                 else if (aControl.IsCheckedListBox)
                 {
-                    if (value.Type != AlfaValueType.RefArray)
+                    if (value.Type != AlfaValueType.ReferenceArray)
                     {
                         return; // !!!
                     }
@@ -464,7 +464,7 @@ namespace PrideRen
                 }
                 else if (aControl.Type == "ReorderControl")
                 {
-                    if (value.Type != AlfaValueType.RefArray)
+                    if (value.Type != AlfaValueType.ReferenceArray)
                     {
                         return; // !!!
                     }
@@ -622,7 +622,7 @@ namespace PrideRen
 
                 if (aControl.IsScalarType)
                 {
-                    if (aControl.ControlDef.ValueType != AlfaValueType.Text && aControl.ControlDef.ValueType != AlfaValueType.VarText)
+                    if (aControl.ControlDef.ValueType != AlfaValueType.Text && aControl.ControlDef.ValueType != AlfaValueType.Text)
                         return ret;
                    
                     bool IsDataValid = true;

@@ -782,7 +782,7 @@ namespace PrideRen
 			{
 				viewMode = AppViewMode.autoMode;
 				if (bShowMode)
-					viewMode = AppViewMode.showMode;
+					viewMode = AppViewMode.ShowMode;
 				else
 				{
 					if (viewDef.CheckRights)
@@ -790,7 +790,7 @@ namespace PrideRen
 						if (ms.RightsManager.GetInstanceRights(baseReference).HasFlag(AccessRights.Edit))
 							viewMode = AppViewMode.autoMode;
 						else
-							viewMode = AppViewMode.showMode;
+							viewMode = AppViewMode.ShowMode;
 					}
 				}
 			}
@@ -905,7 +905,7 @@ namespace PrideRen
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.Any, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.All, ex.Message, ex);
 				}
 				errorState.Clear();
 			}

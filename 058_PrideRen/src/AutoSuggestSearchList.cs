@@ -165,7 +165,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Source, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Data, e.Message, e);
             }
 
             return autoSuggestSearchList;
@@ -225,7 +225,7 @@ namespace PrideRen
                     autoSuggestSearchList = new AutoSuggestSearchList(aControl.View.ModelSource, classNames, contentQuery);
             }
             catch (Exception e) {
-                LogHelper.WriteDebug(LogSubjects.Source, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Data, e.Message, e);
             }
 
  	        return autoSuggestSearchList;
@@ -416,7 +416,7 @@ namespace PrideRen
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Source, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Data, e.Message, e);
                 }
             }
 

@@ -7,6 +7,8 @@ namespace PrideRen
 	{		
 		Wave = 1, // волнообразное портфолио
 		NestedSquare = 2, // вложенные квадраты
-		CheckerBoard = 3 // шахматная доска
+		CheckerBoard = 3, // шахматная доска
+		/// Names that the callers use for the backgrounds (nested rings, radar-like waves).
+		Ring = NestedSquare, Radar = Wave,
 	}
 }

@@ -130,7 +130,7 @@ namespace PrideRen
                 }
                 catch (System.Exception theExc)
                 {
-                    LogHelper.WriteDebug(LogSubjects.UnconditionalDebug, theExc.Message, theExc);
+                    LogHelper.WriteDebug(LogSubjects.Debug, theExc.Message, theExc);
                     // Any failure to allocate the bitmap is logged and reported as an image that
                     // is too large.
                     throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);

@@ -122,8 +122,8 @@ namespace PrideRen
             if (classOperationSettingExists && !classOperationSetting.Caption.IsEmptyOrNull())
                 buttonCaption = classOperationSetting.Caption;
             else if (!String.IsNullOrWhiteSpace(context.Stereotype) && context.OperationClass.HasStereotypes &&
-                     context.ClassOperation.Type == ButtonOperation.CREATE &&
-                     context.ClassOperation.Accessibility == AlfaAccessibility.STANDARD)
+                     context.ClassOperation.Type == ButtonOperation.Create &&
+                     context.ClassOperation.Accessibility == AlfaAccessibility.Standard)
                 buttonCaption = context.OperationClass.Stereotypes.Find(context.Stereotype)?.Caption;
             buttonCaption = Tr.TranslateMM(string.IsNullOrWhiteSpace(buttonCaption) ? context.ClassOperation.Caption : buttonCaption);
             var (className, source, sourceClass) = GetOperationApplyProperties(context);
@@ -244,7 +244,7 @@ namespace PrideRen
                             {
                                 // ADD takes its source from the operation; other types use ROW for
                                 // a selected-row mode and ALL otherwise.
-                                if (classOperation.Type == ButtonOperation.ADD)
+                                if (classOperation.Type == ButtonOperation.Add)
                                     source = classOperation.GetSource();
                                 else
                                     source = classOperation.SelectionBasedMode == ClassOperSelectionModes.SELECTED ? ClassOperSources.ROW : ClassOperSources.ALL;
@@ -260,7 +260,7 @@ namespace PrideRen
                             else if (!string.IsNullOrWhiteSpace(baseClassFullName) && baseClass == classOperation.ContextClass)
                             {
                                 // In a matching context class, ADD always works on the selection.
-                                if (classOperation.Type == ButtonOperation.ADD)
+                                if (classOperation.Type == ButtonOperation.Add)
                                     source = ClassOperSources.SELECTED;
                                 else
                                     source = classOperation.SelectionBasedMode == ClassOperSelectionModes.SELECTED ? ClassOperSources.ROW : ClassOperSources.ALL;

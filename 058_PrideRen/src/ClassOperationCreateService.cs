@@ -44,55 +44,55 @@ namespace PrideRen
         {
             // Skips adding if any CREATE operation already exists, whatever its name, so calling
             // this again does not add duplicates.
-            if (aClass.Operations.Find(o => o.Type == ButtonOperation.CREATE) != null)
+            if (aClass.Operations.Find(o => o.Type == ButtonOperation.Create) != null)
                 return;
 
             ClassOperation operCreate = new ClassOperation()
             {
                 Generic = true,
                 Access = ButtonAccessRight.ALLOW,
-                Type = ButtonOperation.CREATE,
+                Type = ButtonOperation.Create,
                 Name = "Create" + aClass.Name,
                 Caption = aClass.Caption,
                 TargetClass = aClass.Name,
-                Accessibility = AlfaAccessibility.STANDARD,
+                Accessibility = AlfaAccessibility.Standard,
                 SelectionBasedMode = ClassOperSelectionModes.FORM
             };
             aClass.Operations.Add(operCreate);
         }
         private void AddEditOperation(AlfaClass aClass)
         {
-            if (aClass.Operations.Find(o => o.Type == ButtonOperation.EDIT) != null)
+            if (aClass.Operations.Find(o => o.Type == ButtonOperation.Edit) != null)
                 return;
 
             ClassOperation operEdit = new ClassOperation()
             {
                 Generic = true,
                 Access = ButtonAccessRight.ALLOW,
-                Type = ButtonOperation.EDIT,
+                Type = ButtonOperation.Edit,
                 Name = "Edit" + aClass.Name,
                 Caption = "Edit",
                 SourceClass = aClass.Name,
                 ObjectBasedMode = ClassOperObjectBasedModes.DISTRIBUTED,
-                Accessibility = AlfaAccessibility.STANDARD,
+                Accessibility = AlfaAccessibility.Standard,
                 SelectionBasedMode = ClassOperSelectionModes.SELECTED
             };
             aClass.Operations.Add(operEdit);
         }
         private void AddDeleteOperation(AlfaClass aClass)
         {
-            if (aClass.Operations.Find(o => o.Type == ButtonOperation.DELETE) != null)
+            if (aClass.Operations.Find(o => o.Type == ButtonOperation.Delete) != null)
                 return;
 
             ClassOperation operDelete = new ClassOperation()
             {
                 Generic = true,
                 Access = ButtonAccessRight.ALLOW,
-                Type = ButtonOperation.DELETE,
+                Type = ButtonOperation.Delete,
                 Name = "Delete" + aClass.Name,
                 Caption = "Delete",
                 TargetClass = aClass.Name,
-                Accessibility = AlfaAccessibility.STANDARD,
+                Accessibility = AlfaAccessibility.Standard,
                 SelectionBasedMode = ClassOperSelectionModes.MARKED
             };
             aClass.Operations.Add(operDelete);
@@ -120,14 +120,14 @@ namespace PrideRen
                 });
 
                 // restore default selection based mode for create & delete
-                ClassOperation createOper = aClass.Operations.Find(o => o.Type == ButtonOperation.CREATE);
+                ClassOperation createOper = aClass.Operations.Find(o => o.Type == ButtonOperation.Create);
                 if (createOper != null)
                 {
                     createOper.SelectionBasedMode = ClassOperSelectionModes.FORM;
                     aClass.Changed = true;
                 }
 
-                ClassOperation deleteOper = aClass.Operations.Find(o => o.Type == ButtonOperation.DELETE);
+                ClassOperation deleteOper = aClass.Operations.Find(o => o.Type == ButtonOperation.Delete);
                 if (deleteOper != null)
                 {
                     deleteOper.SelectionBasedMode = ClassOperSelectionModes.MARKED;

@@ -16,14 +16,14 @@ namespace PrideRen
         /// </summary>
         private static readonly HashSet<ButtonOperation> rootButtonOperations = new HashSet<ButtonOperation>
         {
-            ButtonOperation.CLOSE,
+            ButtonOperation.Close,
             ButtonOperation.APPLY_FILTER_REFRESH,
-            ButtonOperation.LIST,
-            ButtonOperation.EDIT,
+            ButtonOperation.List,
+            ButtonOperation.Edit,
             ButtonOperation.REFRESH_ELEMENTS,
-            ButtonOperation.DELETE,
-            ButtonOperation.SHOW,
-            ButtonOperation.PRINT,
+            ButtonOperation.Delete,
+            ButtonOperation.Show,
+            ButtonOperation.Print,
             ButtonOperation.CLOSE_LINE_EDITION,
             ButtonOperation.OPEN_IN_NEW_TAB,
             ButtonOperation.UNMARK_ALL,
@@ -54,7 +54,7 @@ namespace PrideRen
                     newBtnGroup.Caption = Tr.TranslateMM("New");
                     newBtnGroup.Picture = "torlafen torlafen-icon-new";
                     newBtnGroup.Type = AlfaButtonType.GROUP;
-                    newBtnGroup.Operation = ButtonOperation.CREATE;
+                    newBtnGroup.Operation = ButtonOperation.Create;
                     newBtnGroup.ApplyTo = "System";
                     newBtnGroup.Tag = new ClassOperation { Name = "NewGroup" };
                 }
@@ -72,12 +72,12 @@ namespace PrideRen
 
                 // Designer profiles never get the data-editing operations.
                 if (ms.User.CurrentProfile.Type == UserProfileType.DESIGNER &&
-                        (classOperation.Type == ButtonOperation.ADD ||
-                         classOperation.Type == ButtonOperation.CREATE ||
-                         classOperation.Type == ButtonOperation.COPY ||
-                         classOperation.Type == ButtonOperation.EDIT ||
-                         classOperation.Type == ButtonOperation.DELETE ||
-                         classOperation.Type == ButtonOperation.SHOW))
+                        (classOperation.Type == ButtonOperation.Add ||
+                         classOperation.Type == ButtonOperation.Create ||
+                         classOperation.Type == ButtonOperation.Copy ||
+                         classOperation.Type == ButtonOperation.Edit ||
+                         classOperation.Type == ButtonOperation.Delete ||
+                         classOperation.Type == ButtonOperation.Show))
                 {
                     // If designer - these data operations are not offered
                     continue;

@@ -6,6 +6,8 @@ namespace PrideRen
 	public enum CollaborationType
 	{
 		Standalone,
-		ObjectBased
+		ObjectBased,
+		/// Names that the callers use for ObjectBased.
+		ctObject = ObjectBased,
 	}
 }

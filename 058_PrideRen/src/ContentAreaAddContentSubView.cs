@@ -131,7 +131,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.ExceptionCatched, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
             }
         }
     }

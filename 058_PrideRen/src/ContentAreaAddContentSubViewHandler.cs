@@ -599,7 +599,7 @@ namespace PrideRen
 			if (cboControl != null)
 			{
 				AlfaDataSet alfaDataSet = new AlfaDataSet();
-				alfaDataSet.AddColumn("Name", AlfaValueType.aluString, bAsSort: true);
+				alfaDataSet.AddColumn("Name", AlfaValueType.String, bAsSort: true);
 				alfaDataSet.AddEmptyRow();
 				alfaDataSet.PutValue(alfaDataSet.Count - 1, "Name", new AlfaStrValue(AlfaUIControlTexts.All.ToString(), Tr.Translate(AlfaUIControlTexts.All.GetDescription())));
 				alfaDataSet[alfaDataSet.Count - 1].IsSelected = true;
@@ -1109,11 +1109,11 @@ namespace PrideRen
 			}
 			AlfaDataSet alfaDataSet = new AlfaDataSet();
 			alfaDataSet = base.Cntx.CreateDataSet();
-			alfaDataSet.AddColumn("Picture", AlfaValueType.aluString, bAsSort: false);
-			alfaDataSet.AddColumn("Selected", AlfaValueType.aluBoolean, bAsSort: false);
-			alfaDataSet.AddColumn("ItemName", AlfaValueType.aluString, bAsSort: true);
-			alfaDataSet.AddColumn("ItemType", AlfaValueType.aluString, bAsSort: false);
-			alfaDataSet.AddColumn("Hint", AlfaValueType.aluString, bAsSort: false);
+			alfaDataSet.AddColumn("Picture", AlfaValueType.String, bAsSort: false);
+			alfaDataSet.AddColumn("Selected", AlfaValueType.Boolean, bAsSort: false);
+			alfaDataSet.AddColumn("ItemName", AlfaValueType.String, bAsSort: true);
+			alfaDataSet.AddColumn("ItemType", AlfaValueType.String, bAsSort: false);
+			alfaDataSet.AddColumn("Hint", AlfaValueType.String, bAsSort: false);
 			int colIndex = alfaDataSet.GetColIndex("ItemName");
 			int colIndex2 = alfaDataSet.GetColIndex("Selected");
 			int colIndex3 = alfaDataSet.GetColIndex("Hint");

@@ -249,7 +249,7 @@ namespace PrideRen
             result = Cntx.CreateDataSet("", "");
 
             result.AddColumn(ColNames.Picture, AlfaValueType.Text, false);
-            result.AddColumn(ColNames.Selected, AlfaValueType.Bool, false);
+            result.AddColumn(ColNames.Selected, AlfaValueType.Boolean, false);
             result.AddColumn(ColNames.ItemName, AlfaValueType.Text, true);
             result.AddColumn(ColNames.ItemType, AlfaValueType.Text, false);
             result.AddColumn(ColNames.Hint, AlfaValueType.Text, false);
@@ -502,7 +502,7 @@ namespace PrideRen
                     break;
             }
 
-            return GenericListDef.ListOptionsDef.CreateImageDefinitionString(img, AlfaIconType.Svg.ToString(), "");
+            return GenericListDef.ListOptionsDef.CreateImageDefinitionString(img, AlfaIconType.SVG.ToString(), "");
         }
 
         [AlfaMethod("ViewHandler", "OnButtonClick")]

@@ -28,7 +28,7 @@ public class CreateButtonFactory : ClassOperationButtonFactory
 		if (!string.IsNullOrWhiteSpace(settings?.Workflow))
 		{
 			var wf = _workflowTemplateProviderService.GetWorkflowTemplate(settings.Workflow);
-			buttonConfig.Operation = ButtonOperation.WorkflowCreate;
+			buttonConfig.Operation = ButtonOperation.Workflow_Create;
 			// The tag carries the template and whether it may start for a new object.
 			buttonConfig.Tag = new AlfaWorkflowInfo(wf, wf.CanStartForNewObject);
 		}

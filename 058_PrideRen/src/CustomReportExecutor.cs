@@ -97,7 +97,7 @@ namespace PrideRen
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteError(LogSubjects.Task, "CheckAsyncTask-CancelTask:", e);
+                    LogHelper.WriteError(LogSubjects.Jobs, "CheckAsyncTask-CancelTask:", e);
                 }
 
                 return true;
@@ -116,7 +116,7 @@ namespace PrideRen
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteError(LogSubjects.Task, "AsyncTask-Dispose:", e);
+                    LogHelper.WriteError(LogSubjects.Jobs, "AsyncTask-Dispose:", e);
                 }
                 return true;
             }
@@ -186,7 +186,7 @@ namespace PrideRen
                                ? ParameterProcessingHint.WildCardIfInputString
                                : ParameterProcessingHint.None,
                        SourceControlType = filterControl.Type,
-                       SourceControlDefinedValueType = filterControl.ControlDef?.ValueType ?? parameter?.Type ?? AlfaValueType.Undefined,
+                       SourceControlDefinedValueType = filterControl.ControlDef?.ValueType ?? parameter?.Type ?? AlfaValueType.Unknown,
                        ControlCaption = filterControl.Caption ?? string.Empty,
                        IsValueMandatory = filterControl.ControlDef.Presence == PropPresence.Mandatory
                    };
@@ -391,7 +391,7 @@ namespace PrideRen
 
                     if (aValType == AlfaValueType.Date ||
                         aValType == AlfaValueType.DateTime ||
-                        aValType == AlfaValueType.Number ||
+                        aValType == AlfaValueType.Real ||
                         aValType == AlfaValueType.Currency)
 
                     {
@@ -433,7 +433,7 @@ namespace PrideRen
 
                 case ControlTypeNames.CheckedComboBox:
                 case ControlTypeNames.CheckedListBox:
-                    if (aValType == AlfaValueType.Reference || aValType == AlfaValueType.ReferenceCollection)
+                    if (aValType == AlfaValueType.Reference || aValType == AlfaValueType.ReferenceArray)
                     {
                         AlfaRefArray refArray = aVal.GetReferences();
                         if (bMandateMask)
@@ -446,7 +446,7 @@ namespace PrideRen
                         break;
                     }
 
-                    if (aValType == AlfaValueType.StringCollection)
+                    if (aValType == AlfaValueType.StringArray)
                     {
                         AlfaStrArray array = ((AlfaStrCValue)aVal).Datum;
                         s = string.Join(",",
@@ -454,7 +454,7 @@ namespace PrideRen
                         break;
                     }
 
-                    if (aValType == AlfaValueType.SingleString)
+                    if (aValType == AlfaValueType.String)
                     {
                         AlfaStrArray array = new AlfaStrArray();
                         array.Set(aVal.ToString());
@@ -733,13 +733,13 @@ namespace PrideRen
                         break;
                     }
 
-                    if (aValType == AlfaValueType.Number)
+                    if (aValType == AlfaValueType.Real)
                     {
                         s = aVal.ToString();
                         break;
                     }
 
-                    if (aParamType == AlfaValueType.Currency || aParamType == AlfaValueType.Number)
+                    if (aParamType == AlfaValueType.Currency || aParamType == AlfaValueType.Real)
                     {
                         s = aVal.ToString();
                         break;
@@ -775,13 +775,13 @@ namespace PrideRen
                     if (string.IsNullOrEmpty(strVal))
                         break;
 
-                    if (aValType == AlfaValueType.ReferenceCollection)
+                    if (aValType == AlfaValueType.ReferenceArray)
                     {
                         s = ((AlfaRefCValue)aVal).Datum.ToSqlInClauseString();
                         break;
                     }
-                    if (aParamType == AlfaValueType.String || aParamType == AlfaValueType.SingleString
-                        || aParamType == AlfaValueType.StringCollection || aParamType == AlfaValueType.Reference)
+                    if (aParamType == AlfaValueType.String || aParamType == AlfaValueType.String
+                        || aParamType == AlfaValueType.StringArray || aParamType == AlfaValueType.Reference)
                     {
                         // quoted value string
                         s = bStoredProc ? strVal : "N'" + AlfaSql.GetSqlString(strVal) + "'";
@@ -794,7 +794,7 @@ namespace PrideRen
                 case ControlTypeNames.CheckedComboBox:
                 case ControlTypeNames.CheckedListBox:
 
-                    if (aValType == AlfaValueType.Reference || aValType == AlfaValueType.ReferenceCollection)
+                    if (aValType == AlfaValueType.Reference || aValType == AlfaValueType.ReferenceArray)
                     {
                         AlfaRefArray chkReferences = aVal.GetReferences();
                         if (bMandateMask)
@@ -808,7 +808,7 @@ namespace PrideRen
                         break;
                     }
 
-                    if (aValType == AlfaValueType.StringCollection)
+                    if (aValType == AlfaValueType.StringArray)
                     {
                         AlfaStrArray array = ((AlfaStrCValue)aVal).Datum;
                         s = string.Join(",",
@@ -817,7 +817,7 @@ namespace PrideRen
                         break;
                     }
 
-                    if (aValType == AlfaValueType.SingleString)
+                    if (aValType == AlfaValueType.String)
                     {
                         AlfaStrArray array = new AlfaStrArray();
                         array.Set(aVal.ToString());
@@ -1131,12 +1131,12 @@ namespace PrideRen
             }
             catch (DbException e)
             {
-                LogHelper.WriteError(LogSubjects.CustomReportExecutor, e.Message, e);
+                LogHelper.WriteError(LogSubjects.Report, e.Message, e);
                 throw new AlfaDBException(CoreErrors.ev_DbQueryExecutionError, e);
             }
             catch (Exception e)
             {
-                LogHelper.WriteError(LogSubjects.CustomReportExecutor, e.Message, e);
+                LogHelper.WriteError(LogSubjects.Report, e.Message, e);
                 if (isWebModel)
                     throw new AlfaDBException(CoreErrors.ev_GenericException);
                 else
@@ -1212,19 +1212,19 @@ namespace PrideRen
                                             }
                                             var nullValue = "NULL";
                                             var globalFilterParameter = ms.GlobalFilterManager_design.GetGlobalFilterParameterInfo(item.ParamName);
-                                            if (globalFilterParameter.valueType == AlfaValueType.ReferenceCollection ||
-                                                globalFilterParameter.valueType == AlfaValueType.StringCollection)
+                                            if (globalFilterParameter.valueType == AlfaValueType.ReferenceArray ||
+                                                globalFilterParameter.valueType == AlfaValueType.StringArray)
                                             {
                                                 nullValue = "('NULL')";
                                             }
                                             //1. Empty values -> set null
-                                            if (item.ParamType == AlfaValueType.Undefined)
+                                            if (item.ParamType == AlfaValueType.Unknown)
                                             {
                                                 sQuery = sQuery.Replace(item.ParamName, nullValue);
                                                 return;
                                             }
                                             // 2. Check for multi param values
-                                            if (item.ParamType == AlfaValueType.ReferenceCollection)
+                                            if (item.ParamType == AlfaValueType.ReferenceArray)
                                             {
                                                 string refCollection = ((AlfaRefArray)item.CurrentValue.Datum).ToSqlArray() ?? "";
                                                 //remove  '(' and  ')'
@@ -1253,7 +1253,7 @@ namespace PrideRen
                                                 return;
                                             }
                                             //6. string collection
-                                            if (item.ParamType == AlfaValueType.StringCollection)
+                                            if (item.ParamType == AlfaValueType.StringArray)
                                             {
                                                 var collection = ((AlfaStrArray)item.CurrentValue.Datum).ToString_NativeSql() ?? "";
                                                 collection = collection.Substring(1, collection.Length - 2);
@@ -1261,7 +1261,7 @@ namespace PrideRen
                                                 return;
                                             }
                                             //7. Other types
-                                            if (item.ParamType != AlfaValueType.Undefined)
+                                            if (item.ParamType != AlfaValueType.Unknown)
                                             {
                                                 var val = ((AlfaStrValue)item.CurrentValue.Datum).ToString() ?? "";
                                                 sQuery = sQuery.Replace(item.ParamName, val);

@@ -30,7 +30,7 @@ namespace PrideRen
 				{
 					Task<AlfaDataSet> t = Task.Factory.StartNew(() =>
 					{
-						LogHelper.WriteInfo(LogSubjects.DbCommand, "ExecuteWithTimeout: task started");
+						LogHelper.WriteInfo(LogSubjects.Database, "ExecuteWithTimeout: task started");
 
 						try
 						{
@@ -38,7 +38,7 @@ namespace PrideRen
 						}
 						catch (Exception ex)
 						{
-							LogHelper.WriteDebug(LogSubjects.DbCommand, $"ExecuteWithTimeout Exception inside task: {ex.Message}");
+							LogHelper.WriteDebug(LogSubjects.Database, $"ExecuteWithTimeout Exception inside task: {ex.Message}");
 							throw;
 						}
 					});
@@ -47,12 +47,12 @@ namespace PrideRen
 					// provider surfaces here or at t.Result wrapped in an AggregateException.
 					if (t.Wait(executionTimeout))
 					{
-						LogHelper.WriteInfo(LogSubjects.DbCommand, "ExecuteWithTimeout: Completed");
+						LogHelper.WriteInfo(LogSubjects.Database, "ExecuteWithTimeout: Completed");
 
 						return t.Result;
 					}
 
-					LogHelper.WriteInfo(LogSubjects.DbCommand, "ExecuteWithTimeout Cancel");
+					LogHelper.WriteInfo(LogSubjects.Database, "ExecuteWithTimeout Cancel");
 
 					// Cancels through the token installed on the model source, so the database
 					// work sees it; the task itself is not started with this token.

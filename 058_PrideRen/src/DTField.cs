@@ -364,11 +364,11 @@ namespace PrideRen
       AlfaStrArray list = new AlfaStrArray();
       switch (valueType)
       {
-        case AlfaValueType.Int16:
+        case AlfaValueType.Integer:
         case AlfaValueType.Int32:
         case AlfaValueType.Long:
         case AlfaValueType.String:
-        case AlfaValueType.Double:
+        case AlfaValueType.Real:
         case AlfaValueType.Currency:
         case AlfaValueType.Text:
           list.Add("EqualTo/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.EqualTo));
@@ -386,7 +386,7 @@ namespace PrideRen
           list.Add("DoesNotContain/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.DoesNotContain));
           break;
 
-        case AlfaValueType.Bool:
+        case AlfaValueType.Boolean:
           list.Add("EqualTo/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.EqualTo));
           list.Add("NotEqualTo/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.NotEqualTo));
           list.Add("IsNull/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.IsNull));

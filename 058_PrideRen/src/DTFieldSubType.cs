@@ -6,6 +6,8 @@ namespace PrideRen
 	public enum DTFieldSubType
 	{
 		DSColumn = 0,
-		AQLProperty = 1
+		AQLProperty = 1,
+		/// Names that the callers use for AQLProperty.
+		QueryClassGroupProp = AQLProperty,
 	}
 }

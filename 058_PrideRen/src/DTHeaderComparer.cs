@@ -66,7 +66,7 @@ namespace PrideRen
 				{
 					// Translated text and rich text compare on their displayed text, by
 					// culture-sensitive string comparison.
-					if (v1.Type == AlfaValueType.StrTr || v1.Type == AlfaValueType.Rtf) 
+					if (v1.Type == AlfaValueType.StrTr || v1.Type == AlfaValueType.Text) 
 					{
 						string s1 = v1.ToTranslatedString();
 						string s2 = v2.ToTranslatedString();
@@ -110,16 +110,16 @@ namespace PrideRen
 						// to that type.
 						switch (vt)
 						{
-							case AlfaValueType.Ref:
+							case AlfaValueType.Reference:
 								retval = ((AlfaRefValue)v1).Datum.CompareTo(((AlfaRefValue)v2).Datum);
 								break;
 							case AlfaValueType.RefImage:
 								retval = ((AlfaRefImageValue)v1).Datum.Image.CompareTo(((AlfaRefImageValue)v2).Datum.Image);
 								break; 
-							case AlfaValueType.Bool:
+							case AlfaValueType.Boolean:
 								retval = ((AlfaBoolValue)v1).Datum.CompareTo(((AlfaBoolValue)v2).Datum);
 								break;
-							case AlfaValueType.Int:
+							case AlfaValueType.Integer:
 								retval = ((AlfaIntValue)v1).Datum.CompareTo(((AlfaIntValue)v2).Datum);
 								break;
 							case AlfaValueType.Real:
@@ -175,7 +175,7 @@ namespace PrideRen
 
 			// Unlike the row comparer, headers are not checked for null; both headers and their
 			// values must be set.
-			if (v1.Type == AlfaValueType.StrTr || v1.Type == AlfaValueType.Rtf)
+			if (v1.Type == AlfaValueType.StrTr || v1.Type == AlfaValueType.Text)
 			{
 				string s1 = v1.ToTranslatedString();
 				string s2 = v2.ToTranslatedString();
@@ -219,16 +219,16 @@ namespace PrideRen
 
 				switch (vt)
 				{
-					case AlfaValueType.Ref:
+					case AlfaValueType.Reference:
 						retval = ((AlfaRefValue)v1).Datum.CompareTo(((AlfaRefValue)v2).Datum);
 						break;
 					case AlfaValueType.RefImage:
 						retval = ((AlfaRefImageValue)v1).Datum.Image.CompareTo(((AlfaRefImageValue)v2).Datum.Image);
 						break; 
-					case AlfaValueType.Bool:
+					case AlfaValueType.Boolean:
 						retval = ((AlfaBoolValue)v1).Datum.CompareTo(((AlfaBoolValue)v2).Datum);
 						break;
-					case AlfaValueType.Int:
+					case AlfaValueType.Integer:
 						retval = ((AlfaIntValue)v1).Datum.CompareTo(((AlfaIntValue)v2).Datum);
 						break;
 					case AlfaValueType.Real:

@@ -67,7 +67,7 @@ namespace PrideRen
                     {
                         if (values[i].Defined())
                         {
-                            if (values[i].Type == AlfaValueType.Int)
+                            if (values[i].Type == AlfaValueType.Integer)
                             {
                                 if (int_sum == Int32.MinValue)
                                 {
@@ -106,7 +106,7 @@ namespace PrideRen
                     // is cast to the same type.
                     switch (rr.Type)
                     {
-                        case AlfaValueType.Int:
+                        case AlfaValueType.Integer:
                             {
                                 // Int32.MinValue also marks "not set", so a genuine MinValue is
                                 // overwritten by the next defined value.
@@ -197,7 +197,7 @@ namespace PrideRen
                     AlfaValue rr = values[0];
                     switch (rr.Type)
                     {
-                        case AlfaValueType.Int:
+                        case AlfaValueType.Integer:
                             {
                                 int maxValue = Int32.MinValue;
                                 for (int i = 0; i < values.Count; ++i)
@@ -281,7 +281,7 @@ namespace PrideRen
                     AlfaValue rr = values[0];
                     switch (rr.Type)
                     {
-                        case AlfaValueType.Int:
+                        case AlfaValueType.Integer:
                             {
                                 // Integer average truncates toward zero, e.g. 1, 2 and 2 give 5 /
                                 // 3 = 1, and the sum can overflow.

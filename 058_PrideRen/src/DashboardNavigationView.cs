@@ -40,7 +40,7 @@ namespace PrideRen
                     // Read errors are logged and swallowed; the view is added only if a definition
                     // with this name was read.
                     vViewManager.ReadXml(vXmlReader);
-                    } catch (Exception vE) { LogHelper.WriteDebug(LogSubjects.JsonReading, vE.Message, vE); }
+                    } catch (Exception vE) { LogHelper.WriteDebug(LogSubjects.Import, vE.Message, vE); }
                 finally
                     {
                     vXmlReader?.Close();

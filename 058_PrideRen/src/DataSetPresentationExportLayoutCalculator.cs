@@ -881,10 +881,10 @@ namespace PrideRen
 
                         switch (val.Type)
                         {
-                            case AlfaValueType.Bool:
+                            case AlfaValueType.Boolean:
                                 cellInfo.Alignment = HorizontalAlignment.Center;
                                 break;
-                            case AlfaValueType.Int:
+                            case AlfaValueType.Integer:
                             case AlfaValueType.Real:
                                 cellInfo.Alignment = HorizontalAlignment.Right;
                                 break;
@@ -1101,11 +1101,11 @@ namespace PrideRen
                     case AlfaValueType.Enum:
                         strValue = aVal.ToTranslatedString();
                         break;
-                    case AlfaValueType.Bool:
+                    case AlfaValueType.Boolean:
                         if (((AlfaBoolValue)aVal).Datum && aSubType == AlfaDataSetColSubType.Standard)
                             strValue = "X";
                         break;
-                    case AlfaValueType.Int:
+                    case AlfaValueType.Integer:
                         strValue = aVal.ToString();
                         break;
                     default:

@@ -71,7 +71,7 @@ namespace PrideRen
             AlfaControlDef control = new AlfaControlDef();
             pan.Controls.Add(control);
             control.Type = "ComboBox";
-            control.ValueType = AlfaValueType.VarString;
+            control.ValueType = AlfaValueType.String;
             control.Name = DataWorkbenchCustomizeCardSettingsSubView.CardTemplateControlName;
             control.Height = 22;
             control.TabIndex = tabIndex++;
@@ -85,7 +85,7 @@ namespace PrideRen
             control = new AlfaControlDef();
             pan.Controls.Add(control);
             control.Type = "Edit";
-            control.ValueType = AlfaValueType.VarString;
+            control.ValueType = AlfaValueType.String;
             control.Name = DataWorkbenchCustomizeCardSettingsSubView.CardTitleControlName;
             control.Height = 22;
             control.TabIndex = tabIndex++;
@@ -100,7 +100,7 @@ namespace PrideRen
             control.Type = "Memo";
             control.Name = DataWorkbenchCustomizeCardSettingsSubView.CardDescriptionControlName;
             control.Height = 80;
-            control.ValueType = AlfaValueType.VText;
+            control.ValueType = AlfaValueType.Text;
             control.TabIndex = tabIndex++;
             control.Left = 10;
             control.Top = 70;
@@ -112,7 +112,7 @@ namespace PrideRen
             control.Type = "ComboBox";
             control.Name = DataWorkbenchCustomizeCardSettingsSubView.CardUIItem;
             control.Height = 22;
-            control.ValueType = AlfaValueType.VarString;
+            control.ValueType = AlfaValueType.String;
             control.TabIndex = tabIndex++;
             control.Left = 10;
             control.Top = 180;
@@ -175,7 +175,7 @@ namespace PrideRen
             control.Type = "CheckBox";
             control.Name = DataWorkbenchCustomizeCardSettingsSubView.CardUseDefaultCurrencyAsUnitControlName;
             control.Height = 22;
-            control.ValueType = AlfaValueType.VarBoolean;
+            control.ValueType = AlfaValueType.Boolean;
             control.TabIndex = tabIndex++;
             control.Left = 10;
             control.Top = 290;

@@ -51,9 +51,9 @@ public class DataWorkbenchCustomizeColumnsSubViewHandler : AlfaExecutable, IPres
     {
 
         AlfaDataSet ds = new AlfaDataSet();
-        ds.AddColumn("PropertyName", AlfaValueType.ValueTypeString, false);
-        ds.AddColumn("Selected", AlfaValueType.ValueTypeBoolean, false);
-        ds.AddColumn("Hint", AlfaValueType.ValueTypeString, false);
+        ds.AddColumn("PropertyName", AlfaValueType.String, false);
+        ds.AddColumn("Selected", AlfaValueType.Boolean, false);
+        ds.AddColumn("Hint", AlfaValueType.String, false);
 
         var colName = ds.GetColIndex("PropertyName");
         var colSel = ds.GetColIndex("Selected");

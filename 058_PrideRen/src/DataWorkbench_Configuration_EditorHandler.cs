@@ -296,14 +296,14 @@ namespace PrideRen
             SetupListDef(listDef);
 
             mainDataSet = Cntx.CreateDataSet();
-            mainDataSet.AddColumn(ColumnNames.RowDisabled, AlfaValueType.AlfaString);
-            mainDataSet.AddColumn(ColumnNames.Icon, AlfaValueType.AlfaString);
-            mainDataSet.AddColumn(ColumnNames.Column, AlfaValueType.AlfaString);
-            mainDataSet.AddColumn(ColumnNames.SubCaption, AlfaValueType.AlfaString);
-            mainDataSet.AddColumn(ColumnNames.Stereotypes, AlfaValueType.AlfaStringArray);
-            mainDataSet.AddColumn(ColumnNames.Visible, AlfaValueType.AlfaBool);
-            mainDataSet.AddColumn(ColumnNames.ColumnType, AlfaValueType.AlfaString);
-            mainDataSet.AddColumn(ColumnNames.ClassAlias, AlfaValueType.AlfaString);
+            mainDataSet.AddColumn(ColumnNames.RowDisabled, AlfaValueType.String);
+            mainDataSet.AddColumn(ColumnNames.Icon, AlfaValueType.String);
+            mainDataSet.AddColumn(ColumnNames.Column, AlfaValueType.String);
+            mainDataSet.AddColumn(ColumnNames.SubCaption, AlfaValueType.String);
+            mainDataSet.AddColumn(ColumnNames.Stereotypes, AlfaValueType.StringArray);
+            mainDataSet.AddColumn(ColumnNames.Visible, AlfaValueType.Boolean);
+            mainDataSet.AddColumn(ColumnNames.ColumnType, AlfaValueType.String);
+            mainDataSet.AddColumn(ColumnNames.ClassAlias, AlfaValueType.String);
 
             mainDataSet.CreateDefaultInfo();
             mainDataSet.Info.PersistClientSideState = false;
@@ -430,11 +430,11 @@ namespace PrideRen
 
             mainDataSet = Cntx.CreateDataSet();
 
-            mainDataSet.AddColumn(ColumnNames.Column, AlfaValueType.AlfaString);
-            mainDataSet.AddColumn(ColumnNames.Stereotypes, AlfaValueType.AlfaStringArray);
-            mainDataSet.AddColumn(ColumnNames.Visible, AlfaValueType.AlfaBool);
-            mainDataSet.AddColumn(ColumnNames.ColumnType, AlfaValueType.AlfaString);
-            mainDataSet.AddColumn(ColumnNames.ClassAlias, AlfaValueType.AlfaString);
+            mainDataSet.AddColumn(ColumnNames.Column, AlfaValueType.String);
+            mainDataSet.AddColumn(ColumnNames.Stereotypes, AlfaValueType.StringArray);
+            mainDataSet.AddColumn(ColumnNames.Visible, AlfaValueType.Boolean);
+            mainDataSet.AddColumn(ColumnNames.ColumnType, AlfaValueType.String);
+            mainDataSet.AddColumn(ColumnNames.ClassAlias, AlfaValueType.String);
 
             mainDataSet.Info = new AlfaDataSetInfo();
 
@@ -721,7 +721,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.PrideRen, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e);
             }
         }
 
@@ -795,7 +795,7 @@ namespace PrideRen
             {
                 var msgDetail = Tr.Translate("The search pattern uses an incorrect regular expression. Define the search pattern without the use of special characters like {,},[,] if the use of regular expressions in the search was unintended.") + "\r\n" + string.Format(Tr.Translate("Error: {0}"), e.Message);
 
-                LogHelper.WriteDebug(LogSubjects.PrideRen, msgDetail, e);
+                LogHelper.WriteDebug(LogSubjects.Presentation, msgDetail, e);
             }
         }
 

@@ -9,6 +9,10 @@ namespace PrideRen
 		ActualizeGroup = 2,
 		SubstituteNode = 3,
 		GenerateNet = 4,
-		GenerateDefaultObjects = 5
+		GenerateDefaultObjects = 5,
+		/// Names that the callers use for the engine actions, by meaning.
+		Substitute = SubstituteNode, DACReplace = SubstituteNode, AddLinksToDiagram = GenerateNet, Execute = Rescan,
+		/// Actions of their own that the diagram handlers switch on (new values).
+		DACCopyToClipboard = 6, Copy = DACCopyToClipboard, DACGenerateModelDocument = 7, DACPrint = 8,
 	}
 }

@@ -96,7 +96,7 @@ internal class EditPageOfContentAreaSubview(
         {
             // Failures are only logged, so a broken refresh leaves the panel response without
             // refresh parts.
-            LogHelper.WriteDebug(LogSubjects.Rendering, exception.Message, exception);
+            LogHelper.WriteDebug(LogSubjects.Diagram, exception.Message, exception);
         }
     }
 }

@@ -89,7 +89,7 @@ namespace PrideRen
             panel.Controls.Add(ceMain);
 
             ceMain.Type = "Edit";
-            ceMain.ValueType = AlfaValueType.Cha;
+            ceMain.ValueType = AlfaValueType.String;
             ceMain.Name = EditPageOfContentAreaSubview.PageCaption;
             ceMain.Height = 22;
             ceMain.TabIndex = tabIndex++;

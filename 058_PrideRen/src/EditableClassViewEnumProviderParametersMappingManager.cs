@@ -22,7 +22,7 @@ namespace PrideRen
             internal bool IsMandatory { get; set; }
             internal string ControlCaption { get; set; }
             internal string ControlType { get; set; } = String.Empty;
-            internal AlfaValueType ControlDefinedValueType { get; set; } = AlfaValueType.Null;
+            internal AlfaValueType ControlDefinedValueType { get; set; } = AlfaValueType.Unknown;
             internal AlfaValue ControlValue { get; set; }
 
             /// <summary>
@@ -91,7 +91,7 @@ namespace PrideRen
                                                        ControlValue            = aView.GetCntxValue(c.Name)})
                            .Concat(new MapEntry {SourceName              = SelectionParameterName, 
                                                  ControlType             = "CheckedComboBox",
-                                                 ControlDefinedValueType = AlfaValueType.Object,
+                                                 ControlDefinedValueType = AlfaValueType.Reference,
                                                  ControlValue            = aSelection}.ToEnumerable());
             // Sources are deduplicated by name with the parameter-name comparer, so a control
             // sharing a name with another input or with :SELECTION keeps only the first

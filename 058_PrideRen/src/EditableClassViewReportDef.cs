@@ -15,9 +15,18 @@ namespace PrideRen
 	{
 		#region nested types
 
-		public enum PropDataSetFillMode { Design, Runtime }
-		public enum EditableFieldType { ClassProperty, RoleType, Indicator }
-		public enum EditableClassViewEnumProviderType { Simple, LookAhead, Dependent }
+		public enum PropDataSetFillMode { Design, Runtime,
+		    /// Names that the callers use for Design and Runtime.
+		    Report = Design, FullNames = Design, OrderBy = Design, SelectedOnly = Runtime, OnlyForShowingInView = Runtime,
+		   }
+		public enum EditableFieldType { ClassProperty, RoleType, Indicator,
+		    /// Names that the callers use for the field kinds.
+		    Property = ClassProperty, Default = ClassProperty, Role = RoleType,
+		   }
+		public enum EditableClassViewEnumProviderType { Simple, LookAhead, Dependent,
+		    /// Names that the callers use for the providers; Reference has no readable meaning and is the default Simple.
+		    EnumProvider = Simple, Autocomplete = LookAhead, MasterField = Dependent, Reference = Simple,
+		   }
 
 		public class EditableClassViewEnumProviderParameterMap
 		{
@@ -2034,7 +2043,7 @@ namespace PrideRen
 		private AlfaDataSet CreateMasterFieldsDataSet(AlfaModelSource aMs, AlfaDataSet aPropsDataSet)
 		{
 			var result = new AlfaDataSet(string.Empty, string.Empty);
-			result.AddColumn("MasterField", AlfaValueType.CheckList, true);
+			result.AddColumn("MasterField", AlfaValueType.EnumSet, true);
 			result.AddEmptyRow();
 
 			var refProps = GetPropsOfReferenceType(aMs, ClassName);

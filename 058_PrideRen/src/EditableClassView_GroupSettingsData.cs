@@ -14,6 +14,8 @@ namespace PrideRen
 			Exclude = 1 << 0, // Excluded by the Role
 			ViewOnly = 1 << 1, // View only by Role
 			ShowInEditor = 1 << 2,  // Special settings 
+			/// Names that the callers use for None and ShowInEditor (flags).
+			Regular = None, ShowOnlyInEditor = ShowInEditor,
 		}
 
 		[Flags]
@@ -24,6 +26,8 @@ namespace PrideRen
 			RoleType = 1 << 1,
 			IndicatorType = 1 << 2,
 			Indicator = 8,
+			/// Names that the callers use for the attribute kinds (flags).
+			Property = ClassProperty, Class = ClassProperty, Role = RoleType,
 		}
 
 		public RoleInEditableView Role { get; set; }

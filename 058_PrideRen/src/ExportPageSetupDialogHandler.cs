@@ -237,7 +237,7 @@ namespace PrideRen
                 }
                 catch (Exception ex2)
                 {
-                    LogHelper.WriteError(LogSubjects.Undefined,
+                    LogHelper.WriteError(LogSubjects.General,
                         "Unexpected exception while handling the page setup dialog result.", ex2);
                 }
                 return;

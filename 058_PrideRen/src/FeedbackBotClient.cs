@@ -104,7 +104,7 @@ namespace PrideRen
                 {
                     // Any failure is only logged at debug level, so feedback submission never
                     // fails because of a missing snapshot.
-                    LogHelper.WriteDebug(LogSubjects.ApplicationErrors, string.Format(AlfaCore.Tr.Translate("Cannot attach image to feedback: {0}"), ex.Message));
+                    LogHelper.WriteDebug(LogSubjects.Error, string.Format(AlfaCore.Tr.Translate("Cannot attach image to feedback: {0}"), ex.Message));
                 }
             }
 
@@ -505,7 +505,7 @@ namespace PrideRen
                     }
                     catch (Exception e)
                     {
-                        QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.ApplicationErrors, "Unable to create Feedback Bot object.", e);
+                        QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.Error, "Unable to create Feedback Bot object.", e);
                     }
                 }
             }
@@ -530,7 +530,7 @@ namespace PrideRen
                     }
                     catch (Exception e)
                     {
-                        QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.ApplicationErrors, AlfaCore.Tr.Translate("Unable to create Feedback Bot object."), e);
+                        QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.Error, AlfaCore.Tr.Translate("Unable to create Feedback Bot object."), e);
                     }
                 }
             }
@@ -554,7 +554,7 @@ namespace PrideRen
                     // If the Feedback Bot could not be created,
                     // the application should still be capable of running.
                     //
-                    QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.ApplicationErrors, AlfaCore.Tr.Translate("Unable to create Feedback Bot object."), e);
+                    QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.Error, AlfaCore.Tr.Translate("Unable to create Feedback Bot object."), e);
                 }
             }
 

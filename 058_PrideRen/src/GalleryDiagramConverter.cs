@@ -118,7 +118,7 @@ namespace PrideRen
                 }
                 catch (Exception oe)
                 {
-                    LogHelper.WriteDebug(LogSubjects.GenericError, oe.Message, oe);
+                    LogHelper.WriteDebug(LogSubjects.Error, oe.Message, oe);
                     // Any failure to allocate the bitmap is reported as a too-large image, and the
                     // underlying exception is logged first.
                     throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);

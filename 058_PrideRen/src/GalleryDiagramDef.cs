@@ -464,7 +464,7 @@ namespace PrideRen
 						}
 						catch (Exception x)
 						{
-							LogHelper.WriteDebug(LogSubjects.Default, x.Message, x);
+							LogHelper.WriteDebug(LogSubjects.General, x.Message, x);
 						}
 					}
 					else if (reader.Name == "ShowLegend")
@@ -475,7 +475,7 @@ namespace PrideRen
 						}
 						catch (Exception x)
 						{
-							LogHelper.WriteDebug(LogSubjects.Default, x.Message, x);
+							LogHelper.WriteDebug(LogSubjects.General, x.Message, x);
 						}
 					}
 					else if (reader.Name == "AreaBackColor")
@@ -486,7 +486,7 @@ namespace PrideRen
 						}
 						catch (Exception x)
 						{
-							LogHelper.WriteDebug(LogSubjects.Default, x.Message, x);
+							LogHelper.WriteDebug(LogSubjects.General, x.Message, x);
 						}
 					}
                     else if (reader.Name == "AreaMargin")
@@ -497,7 +497,7 @@ namespace PrideRen
                         }
                         catch (Exception x)
                         {
-                            LogHelper.WriteDebug(LogSubjects.Default, x.Message, x);
+                            LogHelper.WriteDebug(LogSubjects.General, x.Message, x);
                         }
                     }
                     else if (reader.Name == "Rows")
@@ -508,7 +508,7 @@ namespace PrideRen
                         }
                         catch (Exception x)
                         {
-                            LogHelper.WriteDebug(LogSubjects.Default, x.Message, x);
+                            LogHelper.WriteDebug(LogSubjects.General, x.Message, x);
                         }
                     }
                     else if (reader.Name == "NodeBackColor")
@@ -519,7 +519,7 @@ namespace PrideRen
                         }
                         catch (Exception x)
                         {
-                            LogHelper.WriteDebug(LogSubjects.Default, x.Message, x);
+                            LogHelper.WriteDebug(LogSubjects.General, x.Message, x);
                         }
                     }
                     else if (reader.Name == "NodeTextColor")
@@ -530,7 +530,7 @@ namespace PrideRen
                         }
                         catch (Exception x)
                         {
-                            LogHelper.WriteDebug(LogSubjects.Default, x.Message, x);
+                            LogHelper.WriteDebug(LogSubjects.General, x.Message, x);
                         }
                     }
                     else if (reader.Name == "NodeBorderColor")
@@ -541,7 +541,7 @@ namespace PrideRen
                         }
                         catch (Exception x)
                         {
-                            LogHelper.WriteDebug(LogSubjects.Default, x.Message, x);
+                            LogHelper.WriteDebug(LogSubjects.General, x.Message, x);
                         }
                     }
                     else if (reader.Name == "NodeWidth")
@@ -552,7 +552,7 @@ namespace PrideRen
                         }
                         catch (Exception x)
                         {
-                            LogHelper.WriteDebug(LogSubjects.Default, x.Message, x);
+                            LogHelper.WriteDebug(LogSubjects.General, x.Message, x);
                         }
                     }
                     else if (reader.Name == "NodeHeight")
@@ -563,7 +563,7 @@ namespace PrideRen
                         }
                         catch (Exception x)
                         {
-                            LogHelper.WriteDebug(LogSubjects.Default, x.Message, x);
+                            LogHelper.WriteDebug(LogSubjects.General, x.Message, x);
                         }
                     }
 					else if (reader.Name == "NodeSpaceVert")
@@ -574,7 +574,7 @@ namespace PrideRen
 						}
 						catch (Exception x)
 						{
-							LogHelper.WriteDebug(LogSubjects.Default, x.Message, x);
+							LogHelper.WriteDebug(LogSubjects.General, x.Message, x);
 						}
 					}
 					else if (reader.Name == "NodeSpaceHorz")
@@ -585,7 +585,7 @@ namespace PrideRen
 						}
 						catch (Exception x)
 						{
-							LogHelper.WriteDebug(LogSubjects.Default, x.Message, x);
+							LogHelper.WriteDebug(LogSubjects.General, x.Message, x);
 						}
 					}
                     else if (reader.Name == "NodeRadius")
@@ -596,7 +596,7 @@ namespace PrideRen
                         }
                         catch (Exception x)
                         {
-                            LogHelper.WriteDebug(LogSubjects.Default, x.Message, x);
+                            LogHelper.WriteDebug(LogSubjects.General, x.Message, x);
                         }
                     }
 
@@ -639,7 +639,7 @@ namespace PrideRen
 						}
 						catch (Exception x)
 						{
-							LogHelper.WriteDebug(LogSubjects.Default, x.Message, x);
+							LogHelper.WriteDebug(LogSubjects.General, x.Message, x);
 						}
 					}
                     else if (reader.Name == "Shadow")
@@ -650,7 +650,7 @@ namespace PrideRen
                         }
                         catch (Exception x)
                         {
-                            LogHelper.WriteDebug(LogSubjects.Default, x.Message, x);
+                            LogHelper.WriteDebug(LogSubjects.General, x.Message, x);
                         }
                     }
 				}

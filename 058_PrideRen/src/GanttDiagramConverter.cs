@@ -2132,8 +2132,8 @@ namespace PrideRen
 
 			switch (aVal.Type)
 			{
-				case AlfaValueType.IconName:
-				case AlfaValueType.EnumName:
+				case AlfaValueType.String:
+				case AlfaValueType.Enum:
 					aCellRect.X += 4;
 					aCellRect.Width -= 4;
 					break;
@@ -2154,7 +2154,7 @@ namespace PrideRen
 
 				case AlfaValueType.UserId:
 				case AlfaValueType.Name:
-				case AlfaValueType.ColorName:
+				case AlfaValueType.Color:
 					format.Alignment = StringAlignment.Center;
 					break;
 
@@ -2188,7 +2188,7 @@ namespace PrideRen
 					}
 			}
 
-			if (aVal.Type == AlfaValueType.IconName)
+			if (aVal.Type == AlfaValueType.String)
 			{
 				AlfaDataSetColSubType subType = aCellInfo.SubType;
 				switch (subType)

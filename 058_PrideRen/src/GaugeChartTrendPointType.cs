@@ -7,6 +7,8 @@ namespace PrideRen
 	{
 		Marker = 1,
 		Arc = 2,
-		Sector = 3
+		Sector = 3,
+		/// Names that the callers use for Marker.
+		Vertical = Marker,
 	}
 }

@@ -520,7 +520,7 @@ namespace PrideRen
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.ariUnknown, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                     }
                 }
                 else if (reader.Name == "MinValue")
@@ -533,7 +533,7 @@ namespace PrideRen
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.ariUnknown, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                     }
                 }
                 else if (reader.Name == "StartColor")
@@ -546,7 +546,7 @@ namespace PrideRen
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.ariUnknown, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                     }
                 }
                 else if (reader.Name == "StartLabel")
@@ -836,7 +836,7 @@ namespace PrideRen
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.ariUnknown, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                 }
             }
             else if (reader.Name == "MaxValue")
@@ -847,7 +847,7 @@ namespace PrideRen
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.ariUnknown, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                 }
             }
             else if (reader.Name == "Color")
@@ -859,7 +859,7 @@ namespace PrideRen
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.ariUnknown, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                 }
             }
             else if (reader.Name == "Alpha")
@@ -870,7 +870,7 @@ namespace PrideRen
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.ariUnknown, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                 }
             }
         }
@@ -1042,7 +1042,7 @@ namespace PrideRen
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.ariUnknown, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                 }
             }
             else

@@ -367,7 +367,7 @@ namespace PrideRen
 			if (ds.ValueTypes == null || ds.ValueTypes.Length == 0) {return aValue;}
 			// Only datasets whose first column is a string are translated; any other data set
 			// passes the value through.
-			if (ds.ValueTypes[0] != AlfaValueType.AVT_STRING) {return aValue;}
+			if (ds.ValueTypes[0] != AlfaValueType.String) {return aValue;}
 
 
 			for (int i=0;i<ds.Count;i++)
@@ -402,7 +402,7 @@ namespace PrideRen
 			if (AlfaDataSet.IsNullOrEmpty(ds)) {return aTransValue;}
 
 			if (ds.ValueTypes == null || ds.ValueTypes.Length == 0) {return aTransValue;}
-			if (ds.ValueTypes[0] != AlfaValueType.AVT_STRING) {return aTransValue;}
+			if (ds.ValueTypes[0] != AlfaValueType.String) {return aTransValue;}
 
 
 			for (int i=0;i<ds.Count;i++)
@@ -440,7 +440,7 @@ namespace PrideRen
             if (AlfaDataSet.IsNullOrEmpty(ds)) { return res; }
 
             if (ds.ValueTypes == null || ds.ValueTypes.Length == 0) { return res; }
-            if (ds.ValueTypes[0] != AlfaValueType.AVT_STRING) { return res; }
+            if (ds.ValueTypes[0] != AlfaValueType.String) { return res; }
 
 
             for (int i = 0; i < ds.Count; i++)

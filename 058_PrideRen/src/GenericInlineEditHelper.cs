@@ -82,7 +82,7 @@ namespace PrideRen {
       if (aRange != null) {
         SetValueFromRangeSelection(aRange);
       }
-      else if (aVal.Type == AlfaValueType.VT_BOOLEAN && _valueFielHelper.BooleanStyle == ValueFieldFactoryHelper.BoolStyle.Combo) {
+      else if (aVal.Type == AlfaValueType.Boolean && _valueFielHelper.BooleanStyle == ValueFieldFactoryHelper.BoolStyle.Combo) {
         var range = ms.Context.CreateStringDataSet(_valueFielHelper.GetBooleanRange(getIsNullableBoolean()), false);
         SetValueFromRangeSelection(range);
         // The combo range is built only for this call, so its indices mean nothing to the caller
@@ -95,10 +95,10 @@ namespace PrideRen {
         msg = ValidateNewValue(aVal.Type, jv);
 
         switch (aVal.Type) {
-          case AlfaValueType.VT_ENUM:
-          case AlfaValueType.VT_ENUMARRAY:
+          case AlfaValueType.Enum:
+          case AlfaValueType.EnumSet:
             break;
-          case AlfaValueType.VT_BOOLEAN:
+          case AlfaValueType.Boolean:
             if (jv.Type == JTokenType.Boolean) {
               aNewVal.Set((bool)jv);
             }
@@ -115,17 +115,17 @@ namespace PrideRen {
             }
 
             break;
-          case AlfaValueType.VT_LONGSTRING:
-          case AlfaValueType.VT_EMAIL:
-          case AlfaValueType.VT_URL:
-          case AlfaValueType.VT_STRING: {
+          case AlfaValueType.Text:
+          case AlfaValueType.Email:
+          case AlfaValueType.Url:
+          case AlfaValueType.String: {
               var value = ((string?)jv) ?? string.Empty;
               // Trailing blanks are dropped, leading ones are kept here; the text update later
               // trims both ends before storing.
               aNewVal.Set(value.TrimEnd());
             }
             break;
-          case AlfaValueType.VT_INT: {
+          case AlfaValueType.Integer: {
 
               if (jv.Type == JTokenType.Integer) {
                 aNewVal.Set((int)jv);
@@ -140,7 +140,7 @@ namespace PrideRen {
             }
 
             break;
-          case AlfaValueType.VT_FLOAT:
+          case AlfaValueType.Real:
             if (jv.Type == JTokenType.Float) {
               aNewVal.Set((double)jv);
             }
@@ -150,8 +150,8 @@ namespace PrideRen {
             }
 
             break;
-          case AlfaValueType.VT_DATE:
-          case AlfaValueType.VT_ABSTIME:
+          case AlfaValueType.Date:
+          case AlfaValueType.DateTime:
           case AlfaValueType.VT_TIMESTAMP:
 
 
@@ -178,14 +178,14 @@ namespace PrideRen {
             }
 
             break;
-          case AlfaValueType.VT_REFERENCE: {
+          case AlfaValueType.Reference: {
 
               // The client may send one id or an array of ids; only the first array item is used.
               var refV = new AlfaReference(jv.Type == JTokenType.String ? jv.ToObject<string>() : jv.ToObject<string[]>().FirstOrDefault());
               aNewVal.Set(refV);
             }
             break;
-          case AlfaValueType.VT_REFIMAGE: {
+          case AlfaValueType.RefImage: {
               var jvstr = jv.Type == JTokenType.String ? jv.ToObject<string>() : jv.ToObject<string[]>().FirstOrDefault();
 
               // An empty picture reference leaves the new value untouched rather than clearing it.
@@ -206,7 +206,7 @@ namespace PrideRen {
 
             }
             break;
-          case AlfaValueType.VT_PICTURE: {
+          case AlfaValueType.Picture: {
               // Pictures arrive as an uploaded file id on the event, not in the JSON value. With
               // no file id the picture is cleared.
               var refId = extractorHelper.ev.FileIDs?.FirstOrDefault();
@@ -227,7 +227,7 @@ namespace PrideRen {
             }
 
             break;
-          case AlfaValueType.VT_REFSTRARRAY: {
+          case AlfaValueType.StringArray: {
               var jvstrArr = jv.ToObject<string[]>();
               var aryDataVal = new AlfaRefArray();
               // Empty references are filtered out before the images are looked up, so an all-empty
@@ -236,7 +236,7 @@ namespace PrideRen {
               aNewVal.Set(aryDataVal);
             }
             break;
-          case AlfaValueType.VT_REFIMAGEARRAY: {
+          case AlfaValueType.RefImageArray: {
               var jvstrArr = jv.ToObject<string[]>();
               var aryDataVal = new AlfaRefImageArray();
               aryDataVal.AddRange(jvstrArr.Select(v => new AlfaReference(v)).Where(v => !AlfaReference.IsNullOrEmpty(v)).Select(v => ms.GetRefImage(v)).ToArray());
@@ -265,10 +265,10 @@ namespace PrideRen {
       var row = aRange[aSelectedIndices[0]];
       var value = row[0];
 
-      if (aNewVal.Type == AlfaValueType.VT_REFERENCE) {
+      if (aNewVal.Type == AlfaValueType.Reference) {
         aNewVal.Set(row.Reference);
       }
-      else if (aNewVal.Type == AlfaValueType.VT_REFIMAGE) {
+      else if (aNewVal.Type == AlfaValueType.RefImage) {
         AlfaRefImage refImg = new AlfaRefImage(row.Reference, value.ToString());
         aNewVal.Set(refImg);
       }
@@ -278,7 +278,7 @@ namespace PrideRen {
             var s = aRange[anIndex][0].ToString();
             return s.IsEmptyOrNull() && anIndex == 0 ? null : s;
           }).Where(s => s != null);
-          if (aNewVal.Type == AlfaValueType.VT_STRINGARRAY) {
+          if (aNewVal.Type == AlfaValueType.StringArray) {
             var strArr = new AlfaStrArray();
             foreach (var datum in datums) {
               strArr.Add(datum);
@@ -322,7 +322,7 @@ namespace PrideRen {
         var aDatum = "";
 
         switch (aType) {
-          case AlfaValueType.VT_EMAIL:
+          case AlfaValueType.Email:
             try {
               aDatum = (string)jv;
               SecurityUtils.ValidateEMail(aDatum);
@@ -332,7 +332,7 @@ namespace PrideRen {
             }
 
             break;
-          case AlfaValueType.VT_URL:
+          case AlfaValueType.Url:
             try {
               aDatum = (string)jv;
 
@@ -366,9 +366,9 @@ namespace PrideRen {
 
             break;
           // Numbers already typed as JSON numbers need no format check.
-          case AlfaValueType.VT_INT or AlfaValueType.VT_FLOAT when (aType == AlfaValueType.VT_INT && jv.Type == JTokenType.Integer) || (aType == AlfaValueType.VT_FLOAT && jv.Type == JTokenType.Float):
+          case AlfaValueType.Integer or AlfaValueType.Real when (aType == AlfaValueType.Integer && jv.Type == JTokenType.Integer) || (aType == AlfaValueType.Real && jv.Type == JTokenType.Float):
             break;
-          case AlfaValueType.VT_INT or AlfaValueType.VT_FLOAT: {
+          case AlfaValueType.Integer or AlfaValueType.Real: {
               aDatum = ((string?)jv) ?? string.Empty;
               if (!string.IsNullOrEmpty(aDatum)) {
                 var aVal = AlfaValue.MakeValue(aType);
@@ -447,7 +447,7 @@ namespace PrideRen {
         }
       }
       catch (Exception ex) {
-        LogHelper.WriteDebug(LogSubjects.PRESENTATION, ex.Message, ex);
+        LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
         return false;
       }
 
@@ -479,7 +479,7 @@ namespace PrideRen {
       var inst = cntx.GetInstanceForUpdate(aRef);
 
       var createDefaultTranslation = false;
-      if (aProp.Type == AlfaValueType.VT_STRING || aProp.Type == AlfaValueType.VT_LONGSTRING) {
+      if (aProp.Type == AlfaValueType.String || aProp.Type == AlfaValueType.Text) {
         if (aClass.EnableInstanceTranslation && aClass.IsPropertyTranslatable(aProp.Name)) {
           // A translatable text property goes through the update path even when empty if the
           // current culture wants instance translations, so that a translation entry is written.
@@ -511,7 +511,7 @@ namespace PrideRen {
 
     private void UpdateInstanceValue(AlfaClass aClass, AlfaProperty aProp, AlfaValue aNewVal, AlfaInstance anInstance) {
       // we leave empty strings also to non translation property because of wuc text editor
-      if (aProp.Type == AlfaValueType.VT_STRING || aProp.Type == AlfaValueType.VT_STRINGARRAY || aProp.Type == AlfaValueType.VT_LONGSTRING) {
+      if (aProp.Type == AlfaValueType.String || aProp.Type == AlfaValueType.StringArray || aProp.Type == AlfaValueType.Text) {
         UpdateTextInstanceValue(aClass, aProp, aNewVal, anInstance);
       }
       else {
@@ -522,7 +522,7 @@ namespace PrideRen {
     private void UpdateTextInstanceValue(AlfaClass aClass, AlfaProperty aProp, AlfaValue aNewVal, AlfaInstance anInstance) {
       string aDatum = "";
 
-      if (aNewVal.Type == AlfaValueType.VT_STRINGARRAY) {
+      if (aNewVal.Type == AlfaValueType.StringArray) {
         aDatum = ((AlfaStrArray)aNewVal.Datum).ToDelimeterString("\r\n");
       }
       else if (aNewVal.Datum != null) {
@@ -530,7 +530,7 @@ namespace PrideRen {
       }
 
       var aRichTextDatum = "";
-      var hasRichText = aNewVal.Type == AlfaValueType.VT_LONGSTRING && aClass.GetEffectiveHasRichText(aProp.Name);
+      var hasRichText = aNewVal.Type == AlfaValueType.Text && aClass.GetEffectiveHasRichText(aProp.Name);
       if (hasRichText) {
         aRichTextDatum = ((AlfaTextValue)aNewVal).GetRichText(ms.DataCulture, ms.MultiCultureManager.DefaultOrConfigCultureCode);
       }
@@ -590,7 +590,7 @@ namespace PrideRen {
     /// an undefined one becomes null so nothing is written.
     /// </summary>
     private AlfaValue AdjustNewValueToReferencePropertyType(AlfaValueType propertyType, AlfaValue aNewVal) {
-      if (propertyType == AlfaValueType.VT_REFERENCE) {
+      if (propertyType == AlfaValueType.Reference) {
         if (aNewVal is AlfaRefImageValue aImgRefVal) {
           if (aNewVal.Defined()) {
             aNewVal = new AlfaRefValue((AlfaReference)aImgRefVal.Datum);
@@ -601,7 +601,7 @@ namespace PrideRen {
         }
       }
 
-      if (propertyType == AlfaValueType.VT_REFERENCE) {
+      if (propertyType == AlfaValueType.Reference) {
         if (aNewVal is AlfaRefValue aRefVal) {
           if (aNewVal.Defined()) {
             aNewVal = new AlfaRefValue(aRefVal.Datum);
@@ -675,14 +675,14 @@ namespace PrideRen {
       // Removing the raltion is not enough, if this property is not a multiple relaton.
       // Otherwise the class property would be visible and editable again. If present, the relation must be removed 
       // before putting a new relation in place. (This is (actually) the old value of this instance)
-      if (aProp.Type == AlfaValueType.VT_REFERENCE && aProp.HasRefSupport && !string.IsNullOrEmpty(aProp.BackReference)) {
+      if (aProp.Type == AlfaValueType.Reference && aProp.HasRefSupport && !string.IsNullOrEmpty(aProp.BackReference)) {
         // The old single target has to be unlinked before the new value is set, otherwise the
         // back-reference side would still show the old link.
         var curVal = anInstance.GetRefValue(aProp.Name);
         if (curVal != null && curVal.Defined()) {
           // If the other side is a single reference, the old target's back field is not cleared
           // here.
-          if (backProp == null || backProp.Type != AlfaValueType.VT_REFERENCE) {
+          if (backProp == null || backProp.Type != AlfaValueType.Reference) {
             cntx.ModelSource.RemoveRelation(anInstance.Reference, aProp.Name, curVal.Datum);
           }
         }
@@ -705,11 +705,11 @@ namespace PrideRen {
       // We have to destroy all present single back references of the other property that reference this
       // instance. So this instance will be the only back reference 
       // 3
-      if (aProp.Type == AlfaValueType.VT_REFERENCE && aProp.HasRefSupport && !string.IsNullOrEmpty(aProp.BackReference)) {
+      if (aProp.Type == AlfaValueType.Reference && aProp.HasRefSupport && !string.IsNullOrEmpty(aProp.BackReference)) {
         if (aNewVal is AlfaRefValue aRefVal) {
 
           // 2
-          if (aProp.IsShadow && backProp != null && backProp.Type == AlfaValueType.VT_REFERENCE) {
+          if (aProp.IsShadow && backProp != null && backProp.Type == AlfaValueType.Reference) {
             // For a shadow property whose back side is a single reference, the link is stored as
             // the back value on the target instead of as a relation.
             cntx.GetInstanceForUpdate(aRefVal.Datum).PutValue(backProp.Name, anInstance.Reference);
@@ -724,8 +724,8 @@ namespace PrideRen {
       //
       // Single or multiple reference property, the instance is inserted in the refstr variable
       //
-      if (aProp.Type == AlfaValueType.VT_ABSTIME || aProp.Type == AlfaValueType.VT_DATE ||
-          (aProp.Type == AlfaValueType.VT_REFERENCE && backProp != null && backProp.Type == AlfaValueType.VT_REFERENCE)) {
+      if (aProp.Type == AlfaValueType.DateTime || aProp.Type == AlfaValueType.Date ||
+          (aProp.Type == AlfaValueType.Reference && backProp != null && backProp.Type == AlfaValueType.Reference)) {
         // Dates and paired single references are also written to the context by their text form.
         cntx.PutValue(anInstance.Reference, aProp.Name, aNewVal.Datum.ToString());
       }
@@ -735,9 +735,9 @@ namespace PrideRen {
       // and for shadow properties
       // Removing the relations is also relevant for MultiRelativityMethodSelector used in a grid
       //  
-      if ((aProp.Type == AlfaValueType.VT_REFSTRARRAY && aProp.HasRefSupport) ||
-          (aProp.Type == AlfaValueType.VT_REFERENCE && aProp.IsShadow && backProp != null &&
-           backProp.Type == AlfaValueType.VT_REFSTRARRAY)) {
+      if ((aProp.Type == AlfaValueType.StringArray && aProp.HasRefSupport) ||
+          (aProp.Type == AlfaValueType.Reference && aProp.IsShadow && backProp != null &&
+           backProp.Type == AlfaValueType.StringArray)) {
         AlfaRefArray aryRef = null;
         {
           if (aNewVal is AlfaRefCValue aRefArr) {
@@ -765,7 +765,7 @@ namespace PrideRen {
             // For example new instance of Organisation has no Organisations yet, then instances for Organisations must be created.
             // If possible an other Organisation instances may have this new Organisation in its setIs set.
             // Then this single reference must be added additionally.
-            if (backProp != null && backProp.Type == AlfaValueType.VT_REFERENCE) {
+            if (backProp != null && backProp.Type == AlfaValueType.Reference) {
               // Remove references and values from all backProp instances
               var classes = cntx.ModelSource.ClassModelManager.GetBackPropertyClasses(aProp);
 
@@ -835,10 +835,10 @@ namespace PrideRen {
       //
       // !!! code is doubled for shadow und not shadow properties !!!
       //
-      if ((aProp.Type == AlfaValueType.VT_REFSTRARRAY && aProp.HasRefSupport) ||
-          (backProp != null && backProp.Type == AlfaValueType.VT_REFSTRARRAY)) {
-        if (aProp.Type == AlfaValueType.VT_REFSTRARRAY &&
-            aProp.IsShadow && backProp != null && backProp.Type == AlfaValueType.VT_REFERENCE) {
+      if ((aProp.Type == AlfaValueType.StringArray && aProp.HasRefSupport) ||
+          (backProp != null && backProp.Type == AlfaValueType.StringArray)) {
+        if (aProp.Type == AlfaValueType.StringArray &&
+            aProp.IsShadow && backProp != null && backProp.Type == AlfaValueType.Reference) {
           // Remove old single backrefs
           var classes = cntx.ModelSource.ClassModelManager.GetBackPropertyClasses(aProp);
 
@@ -879,11 +879,11 @@ namespace PrideRen {
       }
 
       // remove single ref properties
-      if (aProp.Type == AlfaValueType.VT_REFERENCE && aProp.HasRefSupport && !string.IsNullOrEmpty(aProp.BackReference)) {
+      if (aProp.Type == AlfaValueType.Reference && aProp.HasRefSupport && !string.IsNullOrEmpty(aProp.BackReference)) {
         // Remove old backrefs
         var curVal = anInstance.GetRefValue(aProp.Name);
         if (curVal != null && curVal.Defined()) {
-          if (backProp != null && backProp.Type == AlfaValueType.VT_REFERENCE) {
+          if (backProp != null && backProp.Type == AlfaValueType.Reference) {
             cntx.GetInstanceForUpdate(curVal.Datum).ClearValue(backProp.Name);
           }
           else {
@@ -904,12 +904,12 @@ namespace PrideRen {
 
       // Clear the actual value here.
       var multiCultureTrans = anInstance.Class.EnableInstanceTranslation && aProp.IsTranslatable &&
-                              (aProp.Type == AlfaValueType.VT_LONGSTRING ||
-                               aProp.Type == AlfaValueType.VT_STRING);
+                              (aProp.Type == AlfaValueType.Text ||
+                               aProp.Type == AlfaValueType.String);
       anInstance.ClearValue(aProp.Name, multiCultureTrans);
 
       // Also update 'refstr' attribute in the same way. - probably not needed
-      if (aProp.Type == AlfaValueType.VT_ABSTIME || aProp.Type == AlfaValueType.VT_DATE) {
+      if (aProp.Type == AlfaValueType.DateTime || aProp.Type == AlfaValueType.Date) {
         cntx.ClearValue(anInstance.Reference, aProp.Name);
       }
     }

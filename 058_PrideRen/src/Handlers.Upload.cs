@@ -198,7 +198,7 @@ namespace PrideRen
                                     {
                                         // Failures while checking for a rescan are only logged, so
                                         // the import message still reaches the user.
-                                        LogHelper.WriteDebug(LogSubjects.Note, ex1.Message, ex1, false);
+                                        LogHelper.WriteDebug(LogSubjects.General, ex1.Message, ex1, false);
                                     }
                                 }
                                 catch (Exception ex)

@@ -87,7 +87,7 @@ namespace PrideRen
                     var xmlObject = aViewManager?.GetXmlObjectDef(XmlObjectName);
                     if (string.IsNullOrEmpty(xmlObject?.XmlDef))
                     {
-                        WriteWarning(LogSubjects.Misconfiguration, "HTML Validation White List object was not found. Default white list is used.");
+                        WriteWarning(LogSubjects.Error, "HTML Validation White List object was not found. Default white list is used.");
                         initializeWhiteLists(HtmlValidationWhiteLists.Default);
                         // Both a missing XML object and an empty definition fall back to the
                         // default lists.

@@ -174,7 +174,7 @@ namespace PrideRen
       }
       catch (Exception ex)
       {
-        LogHelper.WriteDebug(LogSubjects.Default, ex.Message, ex);
+        LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
       }
       finally
       {

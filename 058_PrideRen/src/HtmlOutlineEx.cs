@@ -951,7 +951,7 @@ namespace PrideRen
                            case AlfaValueType.Real:
                               dsCellText = ((AlfaRealValue)val).Datum.ToString("N2");
                               break;
-                           case AlfaValueType.Bool:
+                           case AlfaValueType.Boolean:
                               if ( ((AlfaBoolValue)val).Datum == true )
                               {
                                  dsCellText = "x";

@@ -6,6 +6,8 @@ namespace PrideRen
   public enum LegendPosition
   {
     Right,
-    Below
+    Below,
+    /// Names that the callers use for Below; Left has no member of its own and is the default Right.
+    Bottom = Below, Left = Right,
   }
 }

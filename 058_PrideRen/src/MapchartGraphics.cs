@@ -511,7 +511,7 @@ namespace PrideRen
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.Alfa, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
 				}
 			}
 		}
@@ -588,7 +588,7 @@ namespace PrideRen
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.Alfa, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
 					}
 				}
 				if (reader.Name == "Sides")
@@ -599,7 +599,7 @@ namespace PrideRen
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.Alfa, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
 					}
 				}
 				if (reader.Name == "BackColor")
@@ -610,7 +610,7 @@ namespace PrideRen
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.Alfa, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
 					}
 				}
 				if (reader.Name == "BorderColor")
@@ -621,7 +621,7 @@ namespace PrideRen
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.Alfa, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
 					}
 				}
 				if (reader.Name == "LegendText")
@@ -640,7 +640,7 @@ namespace PrideRen
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.Alfa, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
 					}
 				}
 			}

@@ -281,7 +281,7 @@ public class MastheadSearchList : AutoSuggestList
                     list.Add("NULL '" + prop + "'");
                     continue;
                 }
-                if (propertyDef.Type == AlfaValueType.tRef)
+                if (propertyDef.Type == AlfaValueType.Reference)
                 {
                     // Reference-typed columns are remembered so their values can be swapped for
                     // image text after the query.
@@ -325,8 +325,8 @@ public class MastheadSearchList : AutoSuggestList
 		// Instance reference columns are shown as text, matching the image text written into
 		// reference cells above.
 		for (int i = 0; i < resultSet.ValueTypes.Length; i++)
-			if (resultSet.ValueTypes[i] == AlfaValueType.tInstRef)
-				resultSet.ValueTypes[i] = AlfaValueType.tText;
+			if (resultSet.ValueTypes[i] == AlfaValueType.Reference)
+				resultSet.ValueTypes[i] = AlfaValueType.Text;
 
         resultSet.Info = new AlfaDataSetInfo();
 
@@ -414,7 +414,7 @@ public class MastheadSearchList : AutoSuggestList
     }
 
     #region SearchInAllObjects
-    private static readonly List<AlfaValueType> _searchablePropTypes = new List<AlfaValueType> { AlfaValueType.tStr, AlfaValueType.tMStr, AlfaValueType.tRef };
+    private static readonly List<AlfaValueType> _searchablePropTypes = new List<AlfaValueType> { AlfaValueType.String, AlfaValueType.Text, AlfaValueType.Reference };
 
 	public class AlfaClassInfo
 	{

@@ -10,6 +10,9 @@ namespace PrideRen
     TopLeft,
     TopRight,
     BottomLeft,
-    BottomRight
+    BottomRight,
+    /// Names that the callers use for Caption, Details and the corner positions.
+    mtiTop = Caption, Text = Details, mtiLeft = Details, DecorationTL = TopLeft, Decoration = TopRight,
+    Mandatory = TopLeft, LeftBottom = BottomLeft, FromLeftBottom = BottomLeft, RightBottom = BottomRight, DecorationBR = BottomRight,
   }
 }

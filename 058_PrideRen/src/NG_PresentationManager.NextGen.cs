@@ -465,7 +465,7 @@ public partial class AlfaPresentationManager
          string url = first_item != null && !string.IsNullOrEmpty(first_item.Target) ? Model.ApplicationLinkFactory.GetLink(ModelSource, first_item.TargetType, first_item.Target) : string.Empty;
          if (string.IsNullOrWhiteSpace(url))
          {
-              LogHelper.WriteDebug(LogSubjects.Login, "No valid profile found to load home page.");
+              LogHelper.WriteDebug(LogSubjects.Authentication, "No valid profile found to load home page.");
               // A profile without any reachable target cannot log in.
               throw new AlfaLoginException(AlfaError.INVALIDMENUTHROWNEXCEPTION);
          }

@@ -314,8 +314,8 @@ namespace PrideRen
       var serializedState = new AlfaBufferValue(aSerializedState);
       var eventTemplate = new AEMF_OfflineExecutionEventTemplate();
       DatabaseTablesUsage.FillDatabaseTablesUsage(report.ClassPropertiesUsageInfo, ms, eventTemplate.TablesUsage);
-      if (LogHelper.IsDebugLoggingEnabled(LogSubjects.Events))
-        LogHelper.WriteDebug(LogSubjects.Events, "offline report table usage: " + string.Join(", ", eventTemplate.TablesUsage.Select(usg => usg.TableName)));
+      if (LogHelper.IsDebugLoggingEnabled(LogSubjects.Event))
+        LogHelper.WriteDebug(LogSubjects.Event, "offline report table usage: " + string.Join(", ", eventTemplate.TablesUsage.Select(usg => usg.TableName)));
       ms.StartInMemoryTransaction(true);
       var isTransactionSucceeded = false;
       var token = Base36Utility.CreateBase36Guid();
@@ -335,13 +335,13 @@ namespace PrideRen
         }.Build(ms);
 
         isTransactionSucceeded = true;
-        if (LogHelper.IsDebugLoggingEnabled(LogSubjects.WebReport))
-          LogHelper.WriteDebug(LogSubjects.WebReport, "Queued for offline execution report '" + report.Name + "', Event ID='" + eventObj.Reference.ToString() + "'");
+        if (LogHelper.IsDebugLoggingEnabled(LogSubjects.Report))
+          LogHelper.WriteDebug(LogSubjects.Report, "Queued for offline execution report '" + report.Name + "', Event ID='" + eventObj.Reference.ToString() + "'");
       }
       catch (System.Exception ex)
       {
-        if (LogHelper.IsDebugLoggingEnabled(LogSubjects.LogicalError))
-          LogHelper.WriteDebug(LogSubjects.LogicalError, "Attempt to queue for offline execution report '" + report.Name + "' was not successful: " + ex.Message, ex);
+        if (LogHelper.IsDebugLoggingEnabled(LogSubjects.Error))
+          LogHelper.WriteDebug(LogSubjects.Error, "Attempt to queue for offline execution report '" + report.Name + "' was not successful: " + ex.Message, ex);
         throw;
       }
       finally
@@ -496,8 +496,8 @@ namespace PrideRen
       };
       try
       {
-        if (LogHelper.IsDebugLoggingEnabled(LogSubjects.WebReport))
-          LogHelper.WriteDebug(LogSubjects.WebReport, "Executing offline the instance Ref '" + anOfflineInstRef.ToString() + "', view: " + offlineState.ViewName);
+        if (LogHelper.IsDebugLoggingEnabled(LogSubjects.Report))
+          LogHelper.WriteDebug(LogSubjects.Report, "Executing offline the instance Ref '" + anOfflineInstRef.ToString() + "', view: " + offlineState.ViewName);
         ams.Start(loginInfo, false, false, false);
         ams.LoginNamedUser(loginInfo, null);
         ams.SetMMCulture(offlineState.MMCulture);
@@ -522,7 +522,7 @@ namespace PrideRen
       }
       catch (System.Exception ex)
       {
-        LogHelper.WriteDebug(LogSubjects.LogicalError, "Exception while executing offline the instance Ref '" + anOfflineInstRef.ToString() + "'", ex);
+        LogHelper.WriteDebug(LogSubjects.Error, "Exception while executing offline the instance Ref '" + anOfflineInstRef.ToString() + "'", ex);
         throw;
       }
       finally
@@ -530,7 +530,7 @@ namespace PrideRen
         // Clearing the secondary session is guarded so that a failure while clearing does not hide
         // an exception from the execution itself.
         try { ams.Clear(); }
-        catch (System.Exception ex) { LogHelper.WriteDebug(LogSubjects.LogicalError, "exception while clearing model source." + ex.Message, ex); }
+        catch (System.Exception ex) { LogHelper.WriteDebug(LogSubjects.Error, "exception while clearing model source." + ex.Message, ex); }
       }
     }
 
@@ -550,7 +550,7 @@ namespace PrideRen
         };
         if (!AlfaDataSet.IsNullOrEmpty(offlineResults))
         {
-          LogHelper.WriteDebug(LogSubjects.WebReport, "Offering offline results for the report '" + report.Name + "' (" + offlineResults.Count.ToString() + " results)");
+          LogHelper.WriteDebug(LogSubjects.Report, "Offering offline results for the report '" + report.Name + "' (" + offlineResults.Count.ToString() + " results)");
           return new EventMessage(Tr.Translate("Results for the report already exist. Do you want to reuse those (Yes) or execute a new report (No)?"), MessageType.Question, MessageBoxButtons.YesNo, "")
           {
             MessageCloseEventType = PresentationEventType.OfflineExecution_Confirm
@@ -558,13 +558,13 @@ namespace PrideRen
         }
         else
         {
-          LogHelper.WriteDebug(LogSubjects.WebReport, "No offline results for the report '" + report.Name + "'");
+          LogHelper.WriteDebug(LogSubjects.Report, "No offline results for the report '" + report.Name + "'");
         }
         return null;
       }
       catch (System.Exception ex)
       {
-        LogHelper.WriteDebug(LogSubjects.LogicalError, "Unexpected exception while checking for offline execution results: " + ex.Message, ex);
+        LogHelper.WriteDebug(LogSubjects.Error, "Unexpected exception while checking for offline execution results: " + ex.Message, ex);
         throw;
       }
     }
@@ -581,7 +581,7 @@ namespace PrideRen
         var ds = aView.OfflineExecutionInfo?.OfflineExecutionResults;
         if (AlfaDataSet.IsNullOrEmpty(ds))
         {
-          LogHelper.WriteError(LogSubjects.LogicalError, "Application logic error: ProcessOfflineResultsConfirmationResponse is called without OfflineExecutionInfo.OfflineExecutionResults");
+          LogHelper.WriteError(LogSubjects.Error, "Application logic error: ProcessOfflineResultsConfirmationResponse is called without OfflineExecutionInfo.OfflineExecutionResults");
           ev.Type = PresentationEventType.None;
           return;
         }
@@ -595,19 +595,19 @@ namespace PrideRen
         if (ds.Count != 1)
         {
           actinf.DataSet = ResultsDsToNavigationDs(ds, aView.ModelSource, report);
-          LogHelper.WriteDebug(LogSubjects.WebReport, "Offering navigation selector for " + ds.Count.ToString() + " offline results for the report '" + report.Name + "'");
+          LogHelper.WriteDebug(LogSubjects.Report, "Offering navigation selector for " + ds.Count.ToString() + " offline results for the report '" + report.Name + "'");
         }
         else
         {
           actinf.Reference = report.Reference;
           var reportView = AlfaObjectDef.CreateViewLink(AlfaViewType.ReportHeader, report.Reference.ToString());
           actinf.View = CreateViewLink(ds[0].Reference, reportView);
-          LogHelper.WriteDebug(LogSubjects.WebReport, "Navigating directly to the results of the offline executed report: " + actinf.View);
+          LogHelper.WriteDebug(LogSubjects.Report, "Navigating directly to the results of the offline executed report: " + actinf.View);
         }
       }
       catch (System.Exception ex)
       {
-        LogHelper.WriteDebug(LogSubjects.LogicalError, "Unexpected exception processing offline results confirmation response: " + ex.Message, ex);
+        LogHelper.WriteDebug(LogSubjects.Error, "Unexpected exception processing offline results confirmation response: " + ex.Message, ex);
         throw;
       }
     }
@@ -681,12 +681,12 @@ namespace PrideRen
           Stage = OfflineExecutionStage.Presentation,
           DataStore = dataRepository
         };
-        LogHelper.WriteDebug(LogSubjects.WebReport, "Prepared offline result view for view: " + aResultPath);
+        LogHelper.WriteDebug(LogSubjects.Report, "Prepared offline result view for view: " + aResultPath);
         return RestoreViewIdentification(offlineData);
       }
       catch (AlfaOfflineResultException ex)
       {
-        LogHelper.WriteDebug(LogSubjects.LogicalError, "Offline result view preparation threw exception: " + ex.Message, ex);
+        LogHelper.WriteDebug(LogSubjects.Error, "Offline result view preparation threw exception: " + ex.Message, ex);
         aView.OfflineExecutionInfo = new OfflineExecutionInformation() { Stage = OfflineExecutionStage.ExecutionResultExpired };
         var (originalType, refAndView) = AlfaObjectDef.ParseViewLink(originalViewName);
         return (originalType, refAndView, false);
@@ -732,7 +732,7 @@ namespace PrideRen
         Details = offlineExecutionName,
         Conclusion = Tr.Translate("Non-empty name must be defined.")
       };
-      LogHelper.WriteDebug(LogSubjects.WebReport, "Offering a name for offline execution '" + offlineExecutionName + "'");
+      LogHelper.WriteDebug(LogSubjects.Report, "Offering a name for offline execution '" + offlineExecutionName + "'");
       return true;
     }
 
@@ -763,7 +763,15 @@ namespace PrideRen
       SubmittedForOfflineExecution,
       Procurement,
       Presentation,
-      ExecutionResultExpired
+      ExecutionResultExpired,
+      /// Names that the callers use for None (no offline execution).
+      NoOffline = None, NotOffline = None,
+      /// Names that the callers use for the stages of an offline execution.
+      RequestOfflineExecution = Preparation, FilterRequested = Preparation, ConfigurationRequested = Preparation, SaveInfo = Preparation, ExecuteOffline = SubmittedForOfflineExecution,
+      GetResult = Procurement, OfflineExecuted = Procurement, Executed = Procurement, DataAvailable = Presentation, Expired = ExecutionResultExpired,
+      /// A stage of its own (new value): an offline report with no execution info yet; the report
+      /// handlers switch on it beside NotOffline.
+      Unknown = 6,
     }
 
     internal class ExecutionEnvironmentRestoreData

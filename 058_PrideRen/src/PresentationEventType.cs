@@ -51,7 +51,7 @@ namespace PrideRen
         Editor_Message_Close = 46,
         Editor_Validation_Error = 47,
         Editor_Cancel = 48,
-        
+
         /// <summary>
         /// Numbers skip values between members and between groups. A new member needs a number no
         /// other member uses, because the compiler accepts two members with the same value without
@@ -166,7 +166,7 @@ namespace PrideRen
         SelectDragDropOperation = 190,
         SaveSubsessionForNewWindowOrTab = 191,
         RecreatePageModel = 192,
-        
+
         Workflow_Empty = 200,
         Workflow_StepCompleteDlgShow = 201,
         Workflow_StepCompleteDlgClose = 202,
@@ -219,7 +219,7 @@ namespace PrideRen
         CustomizeView_Show = 444,
         CustomizeView_Close = 445,
         PropertyGrid_Cmd = 447,
-        
+
         Navigate_DesignInfo = 460,
         DesignInfo_Show = 461,
         DesignInfo_Close = 462,
@@ -383,7 +383,7 @@ namespace PrideRen
         AsyncOperation_Start = 10001,
         AsyncOperation_Completed = 10002,
         AsyncOperation_Poll = 10003,
-        
+
         /// <summary>
         /// These values, 1101 to 1103, are declared after the 10000s but fall between
         /// BkmDesktop_ItemMoved (1100) and CreatePageContent (1150). A number search that only
@@ -392,12 +392,12 @@ namespace PrideRen
         OfflineExecution_Confirm = 1101,
         OfflineExecution_ChooseResult = 1102,
         OfflineExecution_SetName = 1103,
-        
+
         CreatePageContent = 1150,
 
         WebPolling = 1200,
         KeepAliveSession = 1201,
-        
+
         Navigate_OpenDataWorkbench = 1300,
         DataWorkbench_NavigateToDataSet = 1301,
         DataWorkbench_GetDataWorkbenchData = 1302,
@@ -466,128 +466,6 @@ namespace PrideRen
         Navigate_Url = 100006,
         ExecuteButton = 100007,
 
-        /// <summary>Names that the callers use for None (no event: the caller stops further handling).</summary>
-        Null = None, NoEvent = None, DoNothing = None, NoOp = None, Nothing = None, none = None, NONE = None,
-        NoAction = None, NoActivity = None, NullEvent = None, ctNone = None,
-        /// <summary>Names that the callers use for Empty (the empty event).</summary>
-        EMPTY_EVENT = Empty,
-        /// <summary>Names that the callers use for Action (a button or action of a view, told apart by SubType/ButtonOperation).</summary>
-        ButtonClick = Action, Button = Action, ButtonPressed = Action, ExecuteButtonAction = Action,
-        ExecuteAction = Action, UserCommandBtn = Action, ActionEvent = Action,
-        /// <summary>Names that the callers use for Message_Show / Message_Close (a message form shown to the user / closed).</summary>
-        ShowMessage = Message_Show, Message = Message_Show, message = Message_Show, MessageBox = Message_Show,
-        ShowMessageBox = Message_Show, MessageForm = Message_Show, AlfaMessageForm = Message_Show,
-        AlfaMessage = Message_Show, ctMsgBox = Message_Show, AlertMessage = Message_Show, ShowInfoMsg = Message_Show,
-        WebMessage = Message_Show, MessageFormClose = Message_Close, ShowNotification = Message_Show,
-        ShowInfoNotification = Message_Show, FormattedMessage = Message_Show, ErrorMessage = Message_Show,
-        ShowDialog = Message_Show, Warning = Message_Show, Confirm = Message_Show, Confirmation = Message_Show,
-        Text = Message_Show, MessageBoxReturn = Message_Close,
-        /// <summary>Names that the callers use for ExceptionMessage_Show (an exception shown to the user).</summary>
-        AlfaExceptionOccurred = ExceptionMessage_Show,
-        /// <summary>Names that the callers use for the SystemAction zoom, legend and paging members.</summary>
-        ZoomIn = SystemAction_ZoomIn, zoomInAction = SystemAction_ZoomIn, GanttZoomIn = SystemAction_ZoomIn,
-        ZoomOut = SystemAction_ZoomOut, zoomOutAction = SystemAction_ZoomOut, GanttZoomOut = SystemAction_ZoomOut,
-        ResetZoom = SystemAction_OriginalSize, ZoomReset = SystemAction_OriginalSize,
-        restoreZoomAction = SystemAction_OriginalSize, DefaultZoom = SystemAction_OriginalSize,
-        FitToPage = SystemAction_Fit2Window, FitToSize = SystemAction_Fit2Window,
-        zoomToCanvasAction = SystemAction_Fit2Window, ShowDiagramLegend = SystemAction_ShowLegend,
-        PageNext = SystemAction_PageNext, NextPage = SystemAction_PageNext, DT_PageNext = SystemAction_PageNext,
-        PagePrevious = SystemAction_PagePrevious, PreviousPage = SystemAction_PagePrevious,
-        DT_PagePrevious = SystemAction_PagePrevious, PageTop = SystemAction_PageTop,
-        FirstPage = SystemAction_PageTop, DT_PageTop = SystemAction_PageTop, PageBottom = SystemAction_PageBottom,
-        LastPage = SystemAction_PageBottom, DT_PageBottom = SystemAction_PageBottom,
-        PrintView = SystemAction_PrintShow, PrintOk = SystemAction_PrintClose, ExportView = SystemAction_ExportShow,
-        ExportOk = SystemAction_ExportClose, KillSession = SystemAction_KillSession,
-        DiagramSessionKill = SystemAction_KillSession,
-        /// <summary>Names that the callers use for the DT_ (data table) members.</summary>
-        DT_ColumnResize = DT_ResizeCol, DT_SHOW_CONFIG_FORM = DT_ShowConfigForm, DT_SORT = DT_Sort,
-        DT_ContentPage = DT_GetContentPage, DT_ColHeaderPage = DT_GetColHeaderPage, DT_Tree = DT_TreeEvent,
-        /// <summary>Names that the callers use for control, selector, toolbar, bot and builder members (same event, other spelling).</summary>
-        EditSearchGetDDData = Control_EditSearchGetDDData,
-        Control_RoleEditSearch_SetDDData = Control_RoleEditSearchSetDDData,
-        ChangeSelectorClass = Selector_ChangeClass, AppToolbarClicked = MainAppToolbarClick,
-        MainSlideInToolbarClicked = MainSlideInToolbarCommand, HelpBotFilterCommand = HelpBotFilter,
-        OpenChatBotFromFAQBot = OpenChatBot, OpenFeedbackBotFromFAQBot = OpenFeedbackBot,
-        SearchHelpCommand = ShowSearchHelpDialog, SearchHelpCommandInstant = SearchHelp, ShowTooltipHelp = ShowHelp,
-        BkmDesktopItemMovedAfter = BkmDesktop_ItemMoved, AQLBuilderCommand = AQLBulder_Cmd,
-        ClassPropSelectorCommand = ClassPropSelector_Cmd, SplashScreenBuilderEvent = SplashScreenBulder_Cmd,
-        DevExpressDashboardInteraction = DevExpressDashboard_Cmd,
-        DoNotAutoTranslatePropertyFromView = DoNotAutoTranslate,
-        SubmitAutomatedHelpMonitor = AutomatedPopupWinCommand, GPGetTopicsPageMarkup = GP_GetTopicsMarkup,
-        GPNavigate = GP_AppLinkNavigate, OpenDocument = Navigate_OpenDocument, PropertyGridEvent = PropertyGrid_Cmd,
-        ObjectViewInplaceEdit = StartGenericInplaceEdit, ObjectViewInplaceEditEnd = EndGenericInplaceEdit,
-        NavigateSolutionHtmlLink = SolutionHtmlEvent, TABPAGE_CHANGE = CTRL_Tab_SelectPage,
-        CreateSelector = Selector_Show, CreateStereotype = StereotypeSelector_Show,
-        StereotypeSelected = StereotypeSelector_Close, CreateLeadLanguageSelector = LeadLanguageSelector_Show,
-        LeadLanguageSelected = LeadLanguageSelector_Close, DoubleClicked = DoubleClick,
-        StorageCommitSelection = CommitSelection, OnDataSetSortColumn = SortDataSet,
-        DataSetInplaceFilterCommand = DsColHeaderInplaceFilterCommand, DataSetCellNavigation = DS_CellNavigation,
-        DataSetValueChanged = DS_ValueChanged, ctDSTreeLevel = DS_ExpandRowsToLevel, ctDSCollapse = DS_CollapseRow,
-        CreateAQL = AQLBulder_Cmd, ClassPropSelector = ClassPropSelector_Cmd,
-        CreateSplashScreen = SplashScreenBulder_Cmd, CreateDevExpressDashboard = DevExpressDashboard_Cmd,
-        PropertyGridAction = PropertyGrid_Cmd, AsOnDblClick = DoubleClick, TreeDoubleClick = DoubleClick,
-        StorageDblClick = DoubleClick, CmDesignerDbClick = DoubleClick, AlfaSingleDoubleClick = DoubleClick,
-        /// <summary>Names that the callers use for the Explorer_ and Gantt_ tree members.</summary>
-        ExpandNode = Explorer_ExpandNode, ExplorerTreeExpand = Explorer_ExpandNode, TreeExpand = Explorer_ExpandNode,
-        CollapseNode = Explorer_CollapseNode, TreeCollapse = Explorer_CollapseNode, SelectNode = Explorer_SelectNode,
-        ExplorerSelect = Explorer_SelectNode, TreeNodeSelected = Explorer_SelectNode,
-        RefreshExplorer = Explorer_Refresh, SettingExplorer = Application_SetExplorer,
-        TreeWidthChanged = Explorer_ChangeWidth, ControlResizeHorizontal = Explorer_ChangeWidth,
-        ExplorerContextMenu = Explorer_GetCntxMenu, ExplorerMenuEvent = Explorer_MenuCmd,
-        GanttExpand = Gantt_ToggleNode, GanttExpandLevel = Gantt_TreeLevel, GanttTreeExpand = Gantt_ToggleNode,
-        ExplorerSelectionChange = Explorer_SelectNode, SelectTreeNode = Explorer_SelectNode,
-        AlfaTreeNodeClick = Explorer_SelectNode, TreeClick = Explorer_SelectNode,
-        StorageSingleClick = Explorer_SelectNode, NodeExpand = Explorer_ExpandNode,
-        WebNodeExpanded = Explorer_ExpandNode, ExpandTreeNode = Explorer_ExpandNode,
-        AlfaTreeNodeExpand = Explorer_ExpandNode, StorageExpandFolder = Explorer_ExpandNode,
-        NodeCollapse = Explorer_CollapseNode, WebNodeCollapsed = Explorer_CollapseNode,
-        CollapseTreeNode = Explorer_CollapseNode, AlfaTreeNodeCollapse = Explorer_CollapseNode,
-        StorageCollapseFolder = Explorer_CollapseNode, GetTreeNodeMenu = Explorer_GetCntxMenu,
-        TreeContextMenu = Explorer_GetCntxMenu, ExplorerExtendedMenu = Explorer_MenuCmd,
-        WebExplorerMenu = Explorer_MenuCmd, explmenu = Explorer_MenuCmd, CmDesignerExplorerMenu = Explorer_MenuCmd,
-        ExecuteMenuCommand = Explorer_MenuCmd, CallDesignerMenuCommand = Explorer_MenuCmd,
-        InvokeMenu = Explorer_MenuCmd, StorageResizeTreeComplete = Explorer_ChangeWidth,
-        /// <summary>Names that the callers use for the CLBR_ (collaboration) members.</summary>
-        CollaborationPost = CLBR_SendPost, CollaborationRemove = CLBR_RemoveUser,
-        CollaborationRemoveBookmark = CLBR_RemoveBookmark, CollaborationRemoveDocument = CLBR_RemoveDocument,
-        CollaborationDownload = CLBR_Download, CollaborationChangeSelection = CLBR_SelectCollaboration,
-        /// <summary>Names that the callers use for the Wizard_, upload, culture and async members.</summary>
-        NextWizard = Wizard_Forward, NextWizardStep = Wizard_Forward, PrevWizard = Wizard_Back,
-        FileUploaded = UploadFile_Completed, FinishedUpload = UploadFile_Completed,
-        UploadFileCheck = UploadFile_Check, UploadFileOnserver = UploadFile,
-        ChangeDataCultureAfterMessage = ChangeDataCulture_TrToPrimaryMessage_Close,
-        DataCultureChanged = ChangeDataCulture, LngDataTrToPrimaryValue = ChangeDataCultureCheckTrToPrimary,
-        AsyncOperationStarted = AsyncOperation_Start, AsyncOperationFinished = AsyncOperation_Completed,
-        AsyncOperationCompleted = AsyncOperation_Completed,
-        /// <summary>Names that the callers use for the login, sign-on and session members.</summary>
-        LoginRqst = Login, HANDLE_LOGIN_EVENT = Login, PasswordChangeRqst = ChangePassword,
-        ChangePasswordCompleted = ChangePassword, HANDLE_RESET_PASSWORD_EVENT = ResetForgotPassword,
-        AcknowledgeUsageTerms = UsageTermsAknowledged, UsageTermsAck = UsageTermsAknowledged,
-        CheckboxConfirmMsgFormEvent = CheckboxMessageFormEvent, HANDLE_SINGLE_SIGN_ON_EVENT = SingleSignOnLogin,
-        HANDLE_SINGLE_SIGN_OUT_EVENT = SingleSignOnLogout, HANDLE_WINDOWS_SIGN_ON_EVENT = WindowsSignOnLogin,
-        HANDLE_WINDOWS_SIGN_OUT_EVENT = WindowsSignOnLogout, HANDLE_OAUTH_SIGN_ON_EVENT = OAuthSignOnLogin,
-        HANDLE_OAUTH_SIGN_OUT_EVENT = OAuthSignOnLogout,
-        HANDLE_EXTERNAL_ACCESS_BOOKMARK = StartupNavigationForExternalAccess, WEB_ASYNC_POLL = WebPolling,
-        LoginOk = Login,
-        /// <summary>Names that the callers use for the Design_ members.</summary>
-        DesignCustomizeEditor = Design_CustomizeEditor, DesignCustomizeCustomEditor = Design_CustomizeCustomEditor,
-        DesignCustomizeGraphicView = Design_CustomizeGraphicView,
-        DesignCustomizeClassNavigator = Design_CustomizeClassNavigator,
-        DesignCustomizeObjectView = Design_CustomizeObjectView, DesignCustomizeSelector = Design_CustomizeSelector,
-        DesignCustomizeReport = Design_CustomizeReport, DesignCustomizeWizard = Design_CustomizeWizard,
-        DesignCustomizeWFView = Design_CustomizeWFView, DesignCustomizeAssistant = Design_StartAssistant,
-        DesignCustomizeExpand = Design_RunExpand,
-        /// <summary>Further names that the callers use for existing members (same event under another name).</summary>
-        Wizard = Wizard_Show, ShowEditor = Editor_Show, DownloadFile = Download_File,
-        ValidationError = Editor_Validation_Error, RoleEditSearch = Control_RoleEditSearch,
-        RoleEditSearchOk = Control_RoleEditSearchClosed, CancelOperation = Editor_Cancel,
-        EditSearchProcessEvent = Control_EditSearch, DiagramEvent = DiagramAction, CmDiagramAction = DiagramAction,
-        ExcelExport = Export, ObjViewEditClose = Editor_Close, GO_TO_PAGE = Navigate, GotoView = Navigate,
-        OpenLink = Navigate_ExternalUrl, NavigateGuidedNavigation = GuidedNavCommand,
-        ShowArbitraryPage = ShowView_NavigateToUrl, DragAndDrop = DropExternalObject, FinishWizard = Wizard_Close,
-        Search = Explorer_ShowSearchPage,
-        /// <summary>Names whose meaning gives no clue (no meaning readable from the callers): None.</summary>
-        Undefined = None, Unknown = None,
         /// <summary>Event kinds that the callers raise or handle and that no member held: new members, each with a
         /// number of its own (13001 on; no other member uses these numbers).</summary>
         RenderEvent = 13001, FinishedNavigate = 13002, CmDiagramClientAction = 13003, CustomActionEvent = 13004,

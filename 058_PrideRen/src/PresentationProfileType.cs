@@ -8,6 +8,8 @@ namespace PrideRen
 public enum PresentationProfileType
 {
   Profile = 1,
-  Preview = 2
+  Preview = 2,
+  /// Names that the callers use for Profile.
+  ALFA_ProfLayoutDocs = Profile,
 }
 }

@@ -285,7 +285,7 @@ namespace PrideRen
             }
             catch (Exception oe)
             {
-                LogHelper.WriteDebug(LogSubjects.GenericError, oe.Message, oe);
+                LogHelper.WriteDebug(LogSubjects.Error, oe.Message, oe);
                 throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
             }
 
@@ -314,7 +314,7 @@ namespace PrideRen
             }
             catch (Exception oe)
             {
-                LogHelper.WriteDebug(LogSubjects.GenericError, oe.Message, oe);
+                LogHelper.WriteDebug(LogSubjects.Error, oe.Message, oe);
                 throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
             }
 

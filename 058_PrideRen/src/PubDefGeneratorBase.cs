@@ -189,8 +189,8 @@ namespace PrideRen
 
                         catch (Exception ex)
                         {
-                            if (LogHelper.IsErrorLoggingEnabled(LogSubjects.PublicationGenerator))
-                                LogHelper.WriteError(LogSubjects.PublicationGenerator,
+                            if (LogHelper.IsErrorLoggingEnabled(LogSubjects.Publication))
+                                LogHelper.WriteError(LogSubjects.Publication,
                                                      String.Format(Tr.Translate("Exception Collecting Table usage date for Entry '{0}', Exception Message: {1}, Stack Trace: {2}"),
                                                                    entry.Name, ex.Message, ex.StackTrace ?? " (no stack trace provided)"));
                         }
@@ -255,8 +255,8 @@ namespace PrideRen
                                                              anEntry.Name));
             }
 
-            if (LogHelper.IsDebugLoggingEnabled(LogSubjects.PublicationGenerator))
-                LogHelper.WriteDebug(LogSubjects.PublicationGenerator,
+            if (LogHelper.IsDebugLoggingEnabled(LogSubjects.Publication))
+                LogHelper.WriteDebug(LogSubjects.Publication,
                                      String.Format(Tr.Translate("Begin Publishing Entry '{0}'"),
                                                    anEntry.Name));
 
@@ -297,8 +297,8 @@ namespace PrideRen
                     }
                     catch (Exception ex)
                     {
-                        if (LogHelper.IsDebugLoggingEnabled(LogSubjects.PublicationGenerator))
-                            LogHelper.WriteDebug(LogSubjects.PublicationGenerator,
+                        if (LogHelper.IsDebugLoggingEnabled(LogSubjects.Publication))
+                            LogHelper.WriteDebug(LogSubjects.Publication,
                                                  String.Format(Tr.Translate("Exception Publishing Entry '{0}', Exception Message: {1}, Stack Trace: {2}"),
                                                                anEntry.Name, ex.Message, ex.StackTrace ?? " (no stack trace provided)"));
                         // Query failures are rethrown with the failing entry attached, so the
@@ -335,8 +335,8 @@ namespace PrideRen
                                                                          objRef.ToSqlString()));
                         }
 
-                        if (LogHelper.IsDebugLoggingEnabled(LogSubjects.PublicationGenerator))
-                            LogHelper.WriteDebug(LogSubjects.PublicationGenerator,
+                        if (LogHelper.IsDebugLoggingEnabled(LogSubjects.Publication))
+                            LogHelper.WriteDebug(LogSubjects.Publication,
                                                  String.Format(Tr.Translate("Publishing Object '{0}'"), objRef.ToSqlString()));
 
                         string documentFileName = GetEntryLevelDocument(anEntry, doc, bSingleDocument, bTestDocument);
@@ -924,7 +924,7 @@ namespace PrideRen
                     break;
 
                 case "TODAY":
-                    paramValue = new AlfaDateTimeValue(DateTime.Today, AlfaValueType.AlfaDateType);
+                    paramValue = new AlfaDateTimeValue(DateTime.Today, AlfaValueType.Date);
                     break;
 
                 case AlfaParamStack.BaseKey:
@@ -994,7 +994,7 @@ namespace PrideRen
                 // continue from it.
                 if (i < paramStringArray.Length - 1)  // If it is middle level, then result should be reference value
                 {
-                    if (aProperty.Type != AlfaValueType.AlfaRefType)
+                    if (aProperty.Type != AlfaValueType.Reference)
                     {
                         throw new PrideRenException(string.Format(Tr.Translate("No reference property {0} is available in the statement {1}"), aProperty.Name, aParamPath));
                     }

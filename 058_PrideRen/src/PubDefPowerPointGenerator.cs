@@ -632,7 +632,7 @@ namespace PrideRen
         {
             AlfaDataSet dsResult = new AlfaDataSet();
             dsResult.ModelSource = ds.ModelSource;
-            dsResult.AddColumn("Image", AlfaValueType.PictureType);
+            dsResult.AddColumn("Image", AlfaValueType.Picture);
             // Mapping formats store line breaks as the two-character escapes \r and \n. They are
             // turned into real control characters here, so "A\nB" renders on two lines.
             String format = aMappingInfo.StringFormat.Replace("\\r", "\r").Replace("\\n", "\n");

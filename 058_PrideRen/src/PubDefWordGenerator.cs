@@ -699,7 +699,7 @@ namespace PrideRen
                 {
                     // Errors for one diagram are only logged, so the publication is still
                     // produced.
-                    QuanoLix.LogHelper.WriteDebug(LogSubjects.Common, ex.Message, ex);
+                    QuanoLix.LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                 }
                 finally
                 {

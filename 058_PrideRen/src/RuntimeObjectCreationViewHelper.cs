@@ -233,11 +233,11 @@ namespace PrideRen
                 aControlDef.Presence = PropPresence.Mandatory;
             }
 
-            if (aProp.Type == AlfaValueType.BOOLEAN)
+            if (aProp.Type == AlfaValueType.Boolean)
             {
                 aControlDef.Type = "CheckBox";
             }
-            else if (aProp.Type == AlfaValueType.TEXT) //Property type
+            else if (aProp.Type == AlfaValueType.Text) //Property type
             {
                 // A text property with enum info becomes a combo of the enum's native values. If
                 // the enum cannot be found, the field stays a plain edit.
@@ -254,7 +254,7 @@ namespace PrideRen
                         }
                         aControlDef.Type = "ComboBox";
                         aControlDef.SubType = "StringEnum";
-                        aControlDef.ValueType = AlfaValueType.TEXT;
+                        aControlDef.ValueType = AlfaValueType.Text;
                         aControlDef.Range = strSet.ToCommaString();
                         aControlDef.RangeValuesTranslatable = true;
                     }
@@ -266,7 +266,7 @@ namespace PrideRen
                     AlfaStrArray strSet = releaseStatusMgr.GetObjectStatusSet(anInst.Reference);
                     aControlDef.Type = "ComboBox";
                     aControlDef.SubType = "StringEnum";
-                    aControlDef.ValueType = AlfaValueType.TEXT;
+                    aControlDef.ValueType = AlfaValueType.Text;
                     aControlDef.Range = strSet.ToCommaString();
                     aControlDef.RangeValuesTranslatable = true;
                 }
@@ -275,7 +275,7 @@ namespace PrideRen
                     AlfaStrArray strSet = ObjectStateManager.GetStateNames(ms.Context);
                     aControlDef.Type = "ComboBox";
                     aControlDef.SubType = "StringEnum";
-                    aControlDef.ValueType = AlfaValueType.TEXT;
+                    aControlDef.ValueType = AlfaValueType.Text;
                     aControlDef.Range = strSet.ToCommaString();
                     aControlDef.RangeValuesTranslatable = true;
                 }
@@ -290,18 +290,18 @@ namespace PrideRen
 
                     aControlDef.Type = "ComboBox";
                     aControlDef.SubType = "StringEnum";
-                    aControlDef.ValueType = AlfaValueType.TEXT;
+                    aControlDef.ValueType = AlfaValueType.Text;
                     aControlDef.Range = strSet.ToCommaString();
                     aControlDef.RangeValuesTranslatable = true;
                 }
                 else if (aProp.Name == "Color")
                 {
                     aControlDef.SubType = "Color";
-                    aControlDef.ValueType = AlfaValueType.TEXT;
+                    aControlDef.ValueType = AlfaValueType.Text;
                 }
 
             }
-            else if (aProp.Type == AlfaValueType.CMPREF) //Property type
+            else if (aProp.Type == AlfaValueType.Reference) //Property type
             {
                 aControlDef.Type = "EditSearch";
                 string selector = GetSelector(anInst.Reference, aProp, ms, _valueFieldHelper);
@@ -316,7 +316,7 @@ namespace PrideRen
                     aControlDef.Methods.Add(method);
                 }
             }
-            else if (aProp.Type == AlfaValueType.MCMPREF) //Property type
+            else if (aProp.Type == AlfaValueType.ReferenceArray) //Property type
             {
                 aControlDef.Type = "CheckedListBox";
                 aControlDef.CheckBoxStyle = CheckBoxStyle.CheckBox;
@@ -422,11 +422,11 @@ namespace PrideRen
                     aControlDef.Range = sqlExp;
                 }
             }
-            else if (aProp.Type == AlfaValueType.MEMO) //Property type
+            else if (aProp.Type == AlfaValueType.Text) //Property type
             {
                 aControlDef.Type = "Memo";
             }
-            else if (aProp.Type == AlfaValueType.PICTURE) //Property type
+            else if (aProp.Type == AlfaValueType.Picture) //Property type
             {
                 aControlDef.Type = "Picture";
             }

@@ -10,6 +10,8 @@ namespace PrideRen
     None,
     Instance,
     IDocument,
-    File
+    File,
+    /// Names that the callers use for File.
+    SELECTOR_UPLOAD_FILE = File,
   }
 }

@@ -9,6 +9,8 @@ public enum ShowViewerType
   Instance,
   IDocument,
   Url,
-  File
+  File,
+  /// Names that the callers use for IDocument and File.
+  DocViewer = IDocument, ImageViewer = File,
 }
 }

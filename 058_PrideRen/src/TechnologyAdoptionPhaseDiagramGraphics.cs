@@ -26,7 +26,9 @@ namespace PrideRen
             HideLabels,
             InsidePlotArea,
             InsideShell,
-            OutsidePlotArea
+            OutsidePlotArea,
+            /// Names that the callers use for the placements.
+            Center = InsidePlotArea, RotatedLeft = InsideShell, RotatedRight = OutsidePlotArea,
         }
 
         /// <summary>

@@ -578,7 +578,9 @@ namespace PrideRen
 
       NavigationMenu = 4,
 
-      GlobalInformationArea = 8
+      GlobalInformationArea = 8,
+      /// Names that the callers use for the areas to rescan; RefreshAll is all of them.
+      Content = CurrentContentItem, UpdateListAndSelectors = WholeContentArea, RefreshAll = WholeContentArea | CurrentContentItem | NavigationMenu | GlobalInformationArea,
     }
 
     public ClassOperationEndInfo ClassOperationEndInfo { get; set; }

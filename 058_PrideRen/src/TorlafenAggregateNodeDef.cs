@@ -271,12 +271,12 @@ namespace PrideRen
                 // they are always read as strings.
                 if(props[i] == "<ClassName>")
                 {
-                    valueTypes[i] = AlfaValueType.Str;
+                    valueTypes[i] = AlfaValueType.String;
                     continue;
                 }
                 if (props[i] == "<ClassCaption>")
                 {
-                    valueTypes[i] = AlfaValueType.Str;
+                    valueTypes[i] = AlfaValueType.String;
                     continue;
                 }
                 // Splits a path such as "A.B.C" into its segments; each segment except the last

@@ -524,7 +524,7 @@ namespace PrideRen
                     ds.Info.CreateColInfo((String)ds.Columns[i], i, colCnt);
                 }
             }
-            ds.AddColumn("$Link$", AlfaValueType.StringVal, false);
+            ds.AddColumn("$Link$", AlfaValueType.String, false);
             ds.Info.CreateColInfo(Tr.Translate("Link"), ds.GetColIndex("$Link$"), 10).SubType = AlfaDataSetColSubType.HTMLLink;
 
             for (int i = 0; i < ds.Count; i++)

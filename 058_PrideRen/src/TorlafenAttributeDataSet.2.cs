@@ -312,7 +312,7 @@ namespace PrideRen
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(QuanoLix.LogSubjects.Global,ex.Message,ex);
+						LogHelper.WriteDebug(QuanoLix.LogSubjects.General,ex.Message,ex);
 					}
 				}
 

@@ -276,7 +276,7 @@ namespace PrideRen
                         }
                     catch ( Exception e )
                         {
-                        LogHelper.WriteDebug ( LogSubjects.App, e.Message, e );
+                        LogHelper.WriteDebug ( LogSubjects.Application, e.Message, e );
                         }
                     }
                 else if ( reader.Name == "RefValue" )
@@ -296,7 +296,7 @@ namespace PrideRen
                         }
                     catch ( Exception e )
                         {
-                        LogHelper.WriteDebug ( LogSubjects.App, e.Message, e );
+                        LogHelper.WriteDebug ( LogSubjects.Application, e.Message, e );
                         }
                     }
                 else if ( reader.Name == "NumValue" )
@@ -307,7 +307,7 @@ namespace PrideRen
                         }
                     catch ( Exception e )
                         {
-                        LogHelper.WriteDebug ( LogSubjects.App, e.Message, e );
+                        LogHelper.WriteDebug ( LogSubjects.Application, e.Message, e );
                         }
                     }
                 else if ( reader.Name == "Visible" )
@@ -318,7 +318,7 @@ namespace PrideRen
                         }
                     catch ( Exception e )
                         {
-                        LogHelper.WriteDebug ( LogSubjects.App, e.Message, e );
+                        LogHelper.WriteDebug ( LogSubjects.Application, e.Message, e );
                         }
                     }
                 else if ( reader.Name == "Reference" )
@@ -527,7 +527,7 @@ namespace PrideRen
 				}
 			catch ( Exception e )
 				{
-				LogHelper.WriteDebug ( LogSubjects.App, e.Message, e );
+				LogHelper.WriteDebug ( LogSubjects.Application, e.Message, e );
 				}
 			return color;
 			}
@@ -549,7 +549,7 @@ namespace PrideRen
 				}
 			catch ( Exception e )
 				{
-				LogHelper.WriteDebug ( LogSubjects.App, e.Message, e );
+				LogHelper.WriteDebug ( LogSubjects.Application, e.Message, e );
 				}
 			// If the conversion failed the text becomes empty, which Defined treats as unset.
 			textValue = strColor;
@@ -672,7 +672,7 @@ namespace PrideRen
 							}
 						catch ( Exception e )
 							{
-							LogHelper.WriteDebug ( LogSubjects.App, e.Message, e );
+							LogHelper.WriteDebug ( LogSubjects.Application, e.Message, e );
 							}
 						}
                     break;
@@ -687,7 +687,7 @@ namespace PrideRen
 							}
 						catch ( Exception e )
 							{
-							LogHelper.WriteDebug ( LogSubjects.App, e.Message, e );
+							LogHelper.WriteDebug ( LogSubjects.Application, e.Message, e );
 							}
 						}
                     break;
@@ -714,7 +714,7 @@ namespace PrideRen
 							}
 						catch ( Exception e )
 							{
-							LogHelper.WriteDebug ( LogSubjects.App, e.Message, e );
+							LogHelper.WriteDebug ( LogSubjects.Application, e.Message, e );
 							}
 						}
                     break;

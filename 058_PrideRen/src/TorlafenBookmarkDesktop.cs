@@ -620,7 +620,7 @@ namespace PrideRen
             // no empty parent reaches the IN list.
             allBelongstoRefs.Remove(AlfaReference.Empty);
             allBelongstoRefs.RemoveDuplications();
-            currentBookmarks.AddColumn("REFSTR", AlfaValueType.AlfaReference);
+            currentBookmarks.AddColumn("REFSTR", AlfaValueType.Reference);
             for (int i1 = 0; i1 < currentBookmarks.Count; i1++)
             {
                 currentBookmarks.SetValue(i1, "REFSTR", currentBookmarks[i1].Reference);
@@ -735,7 +735,7 @@ namespace PrideRen
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Source, e.Message);
+                        LogHelper.WriteDebug(LogSubjects.Data, e.Message);
                     }
                 }
                 else if (aView.ViewType == AlfaViewType.View) {
@@ -921,7 +921,7 @@ namespace PrideRen
             }
             catch (Exception exception)
             {
-                LogHelper.WriteDebug(LogSubjects.Source, exception.Message);
+                LogHelper.WriteDebug(LogSubjects.Data, exception.Message);
             }
 
             return queriedBookmarks;
@@ -943,8 +943,8 @@ namespace PrideRen
             
             allBookmarks.AddColumn("NAME", AlfaValueType.String);
             allBookmarks.AddColumn("DESCRIPTION", AlfaValueType.Text);
-            allBookmarks.AddColumn("ROW", AlfaValueType.Int);
-            allBookmarks.AddColumn("COLUMN", AlfaValueType.Int);
+            allBookmarks.AddColumn("ROW", AlfaValueType.Integer);
+            allBookmarks.AddColumn("COLUMN", AlfaValueType.Integer);
             allBookmarks.AddColumn("CREATION_DATE", AlfaValueType.Date);
             allBookmarks.AddColumn("BGCOLOR", AlfaValueType.String);
             allBookmarks.AddColumn("BOOKMARK_TYPE", AlfaValueType.String);
@@ -1079,7 +1079,7 @@ namespace PrideRen
 							ds[i].RowInfo = new AlfaDataSetRowInfo(System.Drawing.ColorTranslator.FromHtml(strColor),
 								System.Drawing.ColorTranslator.FromHtml(strBGColor));
 						} catch (Exception exception) {
-							LogHelper.WriteDebug(LogSubjects.Source, exception.Message, exception);
+							LogHelper.WriteDebug(LogSubjects.Data, exception.Message, exception);
 						}
 					}
 				} else
@@ -1273,7 +1273,7 @@ namespace PrideRen
 							ds[i].RowInfo = new AlfaDataSetRowInfo(ColorTranslator.FromHtml(strColor),
 								ColorTranslator.FromHtml(strBGColor));
 						} catch (Exception exception) {
-							LogHelper.WriteDebug(LogSubjects.Source, exception.Message, exception);
+							LogHelper.WriteDebug(LogSubjects.Data, exception.Message, exception);
 						}
 					}
 				} else
@@ -1841,7 +1841,7 @@ namespace PrideRen
                 }
                 catch (Exception exception)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Source, exception.Message, exception);
+                    LogHelper.WriteDebug(LogSubjects.Data, exception.Message, exception);
                 }
             }
         }
@@ -2310,7 +2310,7 @@ namespace PrideRen
             }
             catch (Exception exception)
             {
-                LogHelper.WriteError(LogSubjects.Source, exception.Message, exception);
+                LogHelper.WriteError(LogSubjects.Data, exception.Message, exception);
             }
 
             return errorMsg;

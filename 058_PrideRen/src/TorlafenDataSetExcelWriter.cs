@@ -1113,9 +1113,9 @@ namespace PrideRen
                             xls1.SetCellValue(CurRow, firstColumn + j + 1, value.Datum, FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
                             break;
                         case AlfaValueType.String:
-                        case AlfaValueType.MultiLineText:
+                        case AlfaValueType.Text:
                         case AlfaValueType.Url:
-                        case AlfaValueType.IndicatorUnDefined:
+                        case AlfaValueType.Unknown:
                         case AlfaValueType.RichText:
                             format = GetCellFormat(xls1, cellInfo, rowInfo, colInfo, iRow);
                             format.Format = "";

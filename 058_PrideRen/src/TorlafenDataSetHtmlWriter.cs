@@ -631,7 +631,7 @@ namespace PrideRen
 					{
 						style += GetColorAttributes(cellInfo);
 					}
-					if(value.Type == AlfaValueType.Double || value.Type == AlfaValueType.Float 
+					if(value.Type == AlfaValueType.Real || value.Type == AlfaValueType.Real 
 						|| value.Type == AlfaValueType.Xml)
 					{
 						// This is a spreadsheet-specific style so these values are not reformatted

@@ -13,6 +13,6 @@ namespace PrideRen
 		/// <summary>
 		/// Render the table as an html object
 		/// </summary>
-		Html = 1
+		Html = 1,
 	}
 }

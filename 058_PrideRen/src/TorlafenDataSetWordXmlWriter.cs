@@ -462,7 +462,7 @@ namespace PrideRen
 					wr.WriteEndElement();
 				}
 
-				if (aVal.Defined() && aVal.Type == AlfaValueType.Bool)
+				if (aVal.Defined() && aVal.Type == AlfaValueType.Boolean)
 				{
 					wr.WriteStartElement("w:pPr");
 					wr.WriteStartElement("w:jc");
@@ -511,7 +511,7 @@ namespace PrideRen
 				wr.WriteEndElement();
 
 				string pic = null;
-				if ((colInfo != null) && (aVal.Type == AlfaValueType.Image))
+				if ((colInfo != null) && (aVal.Type == AlfaValueType.Picture))
 				{
 					string cell = ((AlfaStrValue)aVal).Datum;
 
@@ -566,7 +566,7 @@ namespace PrideRen
 					wr.WriteStartElement("w:t");
 					switch (aVal.Type)
 					{
-						case AlfaValueType.Bool:
+						case AlfaValueType.Boolean:
 							// A bool is shown as "x" only when its value text is "1". Any other
 							// value gives an empty cell.
 							if (aVal.Datum.ToString() == "1")

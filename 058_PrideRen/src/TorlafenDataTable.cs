@@ -1265,7 +1265,7 @@ namespace PrideRen
                 switch (aVal.Type)
                 {
                     case AlfaValueType.Text:
-                    case AlfaValueType.Password:
+                    case AlfaValueType.String:
                         return aVal.TranslationDefined() ? aVal.ToTranslatedString().Trim() : ((string)aVal.Datum).Trim();
                     case AlfaValueType.Date:
                         // "d" is the short date pattern of ci, so the same date gives different
@@ -1279,7 +1279,7 @@ namespace PrideRen
                         if ( ((AlfaBoolValue)aVal).Datum )
                             return "true";
                         return "false";
-                    case AlfaValueType.ReferenceImage: 
+                    case AlfaValueType.RefImage: 
                         return ((AlfaRefImageValue)aVal).Datum.Image.Trim();
                     default:
                         return aVal.ToString().Trim();

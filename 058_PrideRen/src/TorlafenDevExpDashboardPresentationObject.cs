@@ -113,7 +113,9 @@ namespace PrideRen
         public enum DashboardPresentationMode
         {
             View,
-            Edit
+            Edit,
+            /// Names that the callers use for View and Edit.
+            DataView = View, PlanPresentation = View, DesignMode = Edit,
         }
 
        

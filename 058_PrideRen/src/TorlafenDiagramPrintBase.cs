@@ -287,7 +287,7 @@ namespace PrideRen
 
             if (diagram.Header != null)
             {
-                if (diagram.Attributes.RepeatHeader != AlfaDiagramRepeatTitle.rtNone)
+                if (diagram.Attributes.RepeatHeader != AlfaDiagramRepeatTitle.None)
                 {
                     diagram.Header.SetPaperSize(paperSize);
                     diagram.Header.PrintDate = aTime;
@@ -300,7 +300,7 @@ namespace PrideRen
 
             if (diagram.Footer != null)
             {
-                if (diagram.Attributes.RepeatFooter != AlfaDiagramRepeatTitle.rtNone)
+                if (diagram.Attributes.RepeatFooter != AlfaDiagramRepeatTitle.None)
                 {
                     diagram.Footer.SetPaperSize(paperSize);
                     diagram.Footer.PrintDate = aTime;
@@ -366,12 +366,12 @@ namespace PrideRen
             {
                 if (diagram.Header.Objects.Count > 0)
                 {
-                    if (diagram.Attributes.RepeatHeader != AlfaDiagramRepeatTitle.rtNone)
+                    if (diagram.Attributes.RepeatHeader != AlfaDiagramRepeatTitle.None)
                     {
                         // With rtPerLastPage the title prints on every page except the first, not
                         // only on the last one.
-                        if (diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.rtPerPage
-                            || (diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.rtPerFirstPage && currentPage == 1)
+                        if (diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.EveryPage
+                            || (diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.FirstPage && currentPage == 1)
                             || (diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.rtPerLastPage && currentPage != 1))
                         {
                             return true;
@@ -388,10 +388,10 @@ namespace PrideRen
             {
                 if (diagram.Footer.Objects.Count > 0)
                 {
-                    if (diagram.Attributes.RepeatFooter != AlfaDiagramRepeatTitle.rtNone)
+                    if (diagram.Attributes.RepeatFooter != AlfaDiagramRepeatTitle.None)
                     {
-                        if (diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.rtPerPage
-                            || (diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.rtPerFirstPage && currentPage == 1)
+                        if (diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.EveryPage
+                            || (diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.FirstPage && currentPage == 1)
                             || (diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.rtPerLastPage && currentPage != 1))
                         {
                             return true;

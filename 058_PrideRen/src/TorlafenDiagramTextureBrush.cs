@@ -621,7 +621,7 @@ namespace PrideRen
 				}
 				catch (Exception anException)
 				{
-					LogHelper.WriteDebug(LogSubjects.ImagesConversion, anException.Message, anException);
+					LogHelper.WriteDebug(LogSubjects.Diagram, anException.Message, anException);
 					// Any failure while scaling or allocating the bitmap is reported as a
 					// too-large-image error; the cause is logged only at debug level.
 					throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
@@ -664,7 +664,7 @@ namespace PrideRen
 				}
 				catch (Exception anException)
 				{
-					LogHelper.WriteDebug(LogSubjects.ImagesConversion, anException.Message, anException);
+					LogHelper.WriteDebug(LogSubjects.Diagram, anException.Message, anException);
 					throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
 				}
 				graph = Graphics.FromImage(bmp);
@@ -804,7 +804,7 @@ namespace PrideRen
 				}
 				catch (Exception anException)
 				{
-					LogHelper.WriteDebug(LogSubjects.ImagesConversion, anException.Message, anException);
+					LogHelper.WriteDebug(LogSubjects.Diagram, anException.Message, anException);
 					throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
 				}
 				graph = Graphics.FromImage(bmp);

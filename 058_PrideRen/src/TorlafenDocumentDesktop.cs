@@ -280,7 +280,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Views, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
             }
         }
         
@@ -436,14 +436,14 @@ namespace PrideRen
                 if (!this.HasRightsOnNode(docNodeInfo, IDocRights.Read))
                     return;
                 AlfaDataSet dataSet = this.ms.Context.CreateDataSet();
-                dataSet.AddColumn("PICTURE", AlfaValueType.BLOB, true);
-                dataSet.AddColumn("NAME", AlfaValueType.BLOB, true);
-                dataSet.AddColumn("SIZE", AlfaValueType.Number, true);
-                dataSet.AddColumn("PATH", AlfaValueType.BLOB, true);
+                dataSet.AddColumn("PICTURE", AlfaValueType.Bindata, true);
+                dataSet.AddColumn("NAME", AlfaValueType.Bindata, true);
+                dataSet.AddColumn("SIZE", AlfaValueType.Real, true);
+                dataSet.AddColumn("PATH", AlfaValueType.Bindata, true);
                 dataSet.AddColumn("CREATION_DATE", AlfaValueType.Date, true);
                 dataSet.AddColumn("CHANGE_DATE", AlfaValueType.Date, true);
                 dataSet.AddColumn("EXPIRE_DATE", AlfaValueType.Date, true);
-                dataSet.AddColumn("CATEGORY", AlfaValueType.BLOB, true);
+                dataSet.AddColumn("CATEGORY", AlfaValueType.Bindata, true);
                 // Subfolders come first and need Read rights to be listed. Documents follow with
                 // no per-document rights check.
                 for (int index = 0; index < docNodeInfo.Folders.Count; ++index)

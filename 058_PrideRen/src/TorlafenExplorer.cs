@@ -300,7 +300,7 @@ namespace PrideRen
             } catch (Exception e) {
               // Reaching the search limit ends up here as well. The exception is only logged, so
               // the search stops with the nodes collected so far.
-              LogHelper.WriteDebug(LogSubjects.STARTUP, e.Message, e, false);
+              LogHelper.WriteDebug(LogSubjects.Startup, e.Message, e, false);
             }
         }
 
@@ -472,7 +472,7 @@ namespace PrideRen
                 AlfaExplNode n = aNodes[i];
                 // Every node has its picture type reset, including nodes that already have a
                 // picture.
-                n.PictureType = AlfaIconType.NONE;
+                n.PictureType = AlfaIconType.None;
                 // Only nodes that have a reference but no picture get one. It comes from the class
                 // settings, looked up by class and stereotype name.
                 if (n.Picture == "" && !n.Reference.IsEmpty)
@@ -1243,7 +1243,7 @@ namespace PrideRen
             {
                 AlfaExplNodeDef def = GetNodeDefinition(aNode);
                 if (def == null || def.NodeView == "")
-                    return AlfaViewType.NONE;
+                    return AlfaViewType.None;
                 return def.GetNodeView(ref aViewName);
             }
 

@@ -174,7 +174,7 @@ namespace PrideRen
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.EXPLORER, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
                 }
             }
         }

@@ -665,7 +665,7 @@ namespace PrideRen
                                     AlfaProperty p2 = ((q != null) ? q.GetProperty(this.ModelSource) : null);
                                     switch (val.Type)
                                     {
-                                        case AlfaValueType.Enumeration:
+                                        case AlfaValueType.Enum:
                                             {
                                                 // An enumeration gets a background colour only when
                                                 // its property is Status, ObjectState or an enum
@@ -677,7 +677,7 @@ namespace PrideRen
                                                     if (q!.Type == "Property")
                                                     {
                                                         if (p2 == null) break;
-                                                        if (p2.Name == "Status" || p2.Name == "ObjectState" || (p2.Type == AlfaValueType.Enumeration && !string.IsNullOrEmpty(p2.EnumInfo)))
+                                                        if (p2.Name == "Status" || p2.Name == "ObjectState" || (p2.Type == AlfaValueType.Enum && !string.IsNullOrEmpty(p2.EnumInfo)))
                                                             isEnumOrObjSt = true;
                                                     }
                                                     else if (q!.Type == "GenericAttribute")
@@ -704,7 +704,7 @@ namespace PrideRen
                                                 }
                                                 break;
                                             }
-                                        case AlfaValueType.Float:
+                                        case AlfaValueType.Real:
                                             // With a value format the number is shown with
                                             // decimal's default ToString, and a failed conversion
                                             // leaves showText empty. Without one it gets two
@@ -758,16 +758,16 @@ namespace PrideRen
                                         case AlfaValueType.Boolean:
                                             showText = val.ToString();
                                             break;
-                                        case AlfaValueType.BinData:
+                                        case AlfaValueType.Bindata:
                                             showText = val.ToTranslatedString();
                                             break;
-                                        case AlfaValueType.Ref:
+                                        case AlfaValueType.Reference:
                                             AlfaRefImageValue rif = (AlfaRefImageValue)val;
                                             showText = val.ToTranslatedString();
                                             RefImageItemInfo info4 = new RefImageItemInfo((AlfaRefImage)rif.Datum);
                                             list5.Add(info4);
                                             break;
-                                        case AlfaValueType.RefSet:
+                                        case AlfaValueType.ReferenceArray:
                                             AlfaRefImageArrayValue Values = (AlfaRefImageArrayValue)val;
                                             AlfaReference cr = null;
                                             showText = val.ToTranslatedString();

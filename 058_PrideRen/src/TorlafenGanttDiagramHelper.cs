@@ -154,7 +154,7 @@ namespace PrideRen
                 AlfaDataSet	retVal = new AlfaDataSet();
                 retVal.Info = new AlfaDataSetInfo();
                 retVal.Info.Layout = AlfaDataSetLayout.HL;
-                retVal.AddColumn(	"GanttCol"	,	AlfaValueType.ValString	,	false	);
+                retVal.AddColumn(	"GanttCol"	,	AlfaValueType.String	,	false	);
                 retVal.Info.CreateColInfo(	aDiagram.GanttDiagram.Caption	,	retVal.GetColIndex(	"GanttCol"	)	,	40	);
                 if	(	aDiagram.DataSet	!=	null	)
                     {
@@ -176,7 +176,7 @@ namespace PrideRen
                 int	year = begin.Year;
                 for	(	int	i = 0 ;	i	<	yearCount ; i++	)
                     {
-                        retVal.AddColumn(	year.ToString() ,	AlfaValueType.ValString	,	false	);
+                        retVal.AddColumn(	year.ToString() ,	AlfaValueType.String	,	false	);
                         retVal.Info.CreateColInfo(	year.ToString(),	retVal.GetColIndex(	year.ToString()		)	,	10	);
                         year ++;
                     }

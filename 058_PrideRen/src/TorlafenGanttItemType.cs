@@ -11,6 +11,6 @@ namespace PrideRen
 		Rectangle = 1,
 		StartEndLine = 2,
 		Milestone = 3,
-		IconLine = 4
+		IconLine = 4,
 	}
 }

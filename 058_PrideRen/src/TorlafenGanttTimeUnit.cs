@@ -10,6 +10,6 @@ namespace PrideRen
 		Week = 2,
 		Month = 3,
 		Quarter = 4,
-		Year = 5
+		Year = 5,
 	}
 };

@@ -460,7 +460,7 @@ ORDER BY CREATIONDATE";
         }
 
         // The IMAGE column holds the name of the temporary file, not the picture bytes.
-        workDataSet.AddColumn("IMAGE", AlfaValueType.Image, false);
+        workDataSet.AddColumn("IMAGE", AlfaValueType.Picture, false);
 
         for (int i = 0; i < workDataSet.Count; i++)
         {

@@ -1273,7 +1273,7 @@ public class AlfaLinechartGraphic : AlfaFusionChartsBusinessGraphicBase
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.BusinessTransaction, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Core, e.Message, e);
                         return i.ToString(CultureInfo.CurrentCulture);
                     }
                 }
@@ -1288,7 +1288,7 @@ public class AlfaLinechartGraphic : AlfaFusionChartsBusinessGraphicBase
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.BusinessTransaction, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Core, e.Message, e);
                         return d.ToString(CultureInfo.CurrentCulture);
                     }
                 }

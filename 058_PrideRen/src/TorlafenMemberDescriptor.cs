@@ -195,7 +195,7 @@ namespace PrideRen
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Information, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
 			}
 
 			if (MemberType == typeof(bool?))

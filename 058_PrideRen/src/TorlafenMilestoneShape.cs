@@ -10,6 +10,6 @@ namespace PrideRen
 		Circle = 2,
 		Diamond = 3,
 		FlippedTriangle = 4,
-		Icon = 5
+		Icon = 5,
 	}
 }

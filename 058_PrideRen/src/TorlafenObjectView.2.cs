@@ -377,11 +377,11 @@ namespace PrideRen
             def.Name = p.Name;
             def.PropertyName = p.Name;
             def.ValueControlDef.PropName = p.Name;
-            if (p.Type == AlfaValueType.LongStringAttribute || p.Type == AlfaValueType.XML_MODEL)
+            if (p.Type == AlfaValueType.Text || p.Type == AlfaValueType.Xml)
             {
                 def.ValueControlDef.DisplayStyle = ValueDisplayStyle.EditControl;
             }
-            else if (p.Type == AlfaValueType.REF_URL)
+            else if (p.Type == AlfaValueType.Url)
             {
                 def.ValueControlDef.DisplayStyle = ValueDisplayStyle.HTML;
                 def.Width = 100;

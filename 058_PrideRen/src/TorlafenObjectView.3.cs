@@ -286,7 +286,7 @@ namespace PrideRen
             {
                 // Any failure while resolving workflow data is only logged at debug level. The
                 // page is then built with whatever entries were added before the failure.
-                LogHelper.WriteDebug(LogSubjects.ObjectView, exception.Message, exception);
+                LogHelper.WriteDebug(LogSubjects.Presentation, exception.Message, exception);
             }
         }
 
@@ -593,7 +593,7 @@ namespace PrideRen
                 {
                     // An item whose link cannot be parsed is logged and ignored, and the result it
                     // had reached so far stands.
-                    LogHelper.WriteDebug(LogSubjects.ObjectView, exception.Message, exception);
+                    LogHelper.WriteDebug(LogSubjects.Presentation, exception.Message, exception);
                 }
             }
 

@@ -688,7 +688,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
                         }
                     }
 
-                    objViewMode = ObjectViewMode.WorkSpace;
+                    objViewMode = ObjectViewMode.Workspace;
                     v = new AlfaViewDef();
                     if (objViewDef != null)
                     {

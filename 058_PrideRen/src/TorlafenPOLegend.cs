@@ -479,7 +479,7 @@ namespace PrideRen
                             rectWidth = 22;
                             rectHeight = 22;
                             break;
-                        case AlfaIconType.Big:
+                        case AlfaIconType.Large:
                             rectWidth = 32;
                             rectHeight = 32;
                             break;

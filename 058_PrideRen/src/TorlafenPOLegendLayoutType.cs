@@ -6,6 +6,6 @@ namespace PrideRen
 	public enum AlfaPOLegendLayoutType
 	{
 		Vertical = 0,	// Use vertical orientation
-		Horizontal = 1	// Use horizontal orientation
+		Horizontal = 1,	// Use horizontal orientation
 	}
 }

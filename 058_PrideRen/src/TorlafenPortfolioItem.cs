@@ -17,7 +17,9 @@ namespace PrideRen
         public enum ItemShapeSource
         {
             Enumeration,
-            Icon
+            Icon,
+            /// Names that the callers use for Enumeration and Icon.
+            FixedSource = Enumeration, FixedIcon = Icon,
         }
 
         private string symbolInside = " ";

@@ -1987,7 +1987,7 @@ namespace PrideRen
             response.Menu.AddItem("IS NOT NULL", "OnCondition").UserString = "IS NOT NULL";
             switch (aProp.Type)
             {
-                case AlfaValueType.Char:
+                case AlfaValueType.String:
                 case AlfaValueType.Data:
                 case AlfaValueType.Form:
                     response.Menu.AddItem("LIKE...", "OnCondition").UserString = "LIKE";
@@ -2017,11 +2017,11 @@ namespace PrideRen
                         response.Menu.AddItem("NOT IN", "OnCondition").UserString = "NOT IN";
                     }
                     break;
-                case AlfaValueType.Logical:
+                case AlfaValueType.Boolean:
                     response.Menu.AddItem("=...", "OnCondition").UserString = "=";
                     break;
-                case AlfaValueType.Int:
-                case AlfaValueType.Double:
+                case AlfaValueType.Integer:
+                case AlfaValueType.Real:
                 case AlfaValueType.Money:
                     response.Menu.AddItem("=...", "OnCondition").UserString = "=";
                     response.Menu.AddItem("BETWEEN...", "OnCondition").UserString = "BETWEEN";
@@ -2195,12 +2195,12 @@ namespace PrideRen
             AlfaDataSet ds = presShowProps.DataSet == null ? new AlfaDataSet() : presShowProps.DataSet;
             ds.Info = null;
 
-            ds.AddColumn("Class", AlfaValueType.Char, false);
-            ds.AddColumn("Property", AlfaValueType.Char, false);
-            ds.AddColumn("Type", AlfaValueType.Char, false);
-            ds.AddColumn("Alias", AlfaValueType.Char, false);
-            ds.AddColumn("Function", AlfaValueType.Char, false);
-            ds.AddColumn("ShowAsIcon", AlfaValueType.Logical, false);
+            ds.AddColumn("Class", AlfaValueType.String, false);
+            ds.AddColumn("Property", AlfaValueType.String, false);
+            ds.AddColumn("Type", AlfaValueType.String, false);
+            ds.AddColumn("Alias", AlfaValueType.String, false);
+            ds.AddColumn("Function", AlfaValueType.String, false);
+            ds.AddColumn("ShowAsIcon", AlfaValueType.Boolean, false);
             ds.CreateDefaultInfoNoTranslation();
 
             ds.Info.GetColInfo("Class").ShowName = Tr.Translate("Class");
@@ -2250,9 +2250,9 @@ namespace PrideRen
             AlfaDataSet ds = presSortProps.DataSet == null ? new AlfaDataSet() : presSortProps.DataSet;
             ds.Info = null;
 
-            ds.AddColumn("Class", AlfaValueType.Char, false);
-            ds.AddColumn("Property", AlfaValueType.Char, false);
-            ds.AddColumn("Type", AlfaValueType.Char, false);
+            ds.AddColumn("Class", AlfaValueType.String, false);
+            ds.AddColumn("Property", AlfaValueType.String, false);
+            ds.AddColumn("Type", AlfaValueType.String, false);
             ds.CreateDefaultInfoNoTranslation();
             ds.Info.GetColInfo("Class").ShowName = Tr.Translate("Class");
             ds.Info.GetColInfo("Property").ShowName = Tr.Translate("Property");
@@ -2746,10 +2746,10 @@ namespace PrideRen
                         // types are single-quoted, except SYSDATE.
                         switch (propItem.Property.Type)
                         {
-                            case AlfaValueType.Logical:
+                            case AlfaValueType.Boolean:
                             case AlfaValueType.Numeric:
                             case AlfaValueType.Decimal:
-                            case AlfaValueType.Int8:
+                            case AlfaValueType.Integer:
                                 propItem.Value.Set(vals);
                                 break;
                             default:

@@ -554,7 +554,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
     this.Reset();
 
     var before2 = DateTime.UtcNow.Subtract(before);    
-    LogHelper.WriteDebug(LogSubjects.MpxOutputResult, $"ExecuteNavigationEvent (1) {before2.TotalSeconds} seconds");
+    LogHelper.WriteDebug(LogSubjects.Report, $"ExecuteNavigationEvent (1) {before2.TotalSeconds} seconds");
 
     this.ms.CacheInstancesTmp = true;
     AlfaView aView = null;
@@ -675,7 +675,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
     finally
     {
       before2 = DateTime.UtcNow.Subtract(before);
-      LogHelper.WriteDebug(LogSubjects.MpxOutputResult, $"ExecuteNavigationEvent (2) {before2.TotalSeconds} seconds");
+      LogHelper.WriteDebug(LogSubjects.Report, $"ExecuteNavigationEvent (2) {before2.TotalSeconds} seconds");
        
       before = DateTime.UtcNow;
       // The instance cache flag is reset in finally because the try turned it on. Leaving it on
@@ -695,7 +695,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
       this.SetNavMenuSelection(ms.User.CurrentProfile.Menu, selectedBookmark);
       
       before2 = DateTime.UtcNow.Subtract(before);
-      LogHelper.WriteDebug(LogSubjects.MpxOutputResult, $"ExecuteNavigationEvent (3) {before2.TotalSeconds} seconds");
+      LogHelper.WriteDebug(LogSubjects.Report, $"ExecuteNavigationEvent (3) {before2.TotalSeconds} seconds");
       
       // A bookmark URL or a pending navigation makes the client navigate. The current view's
       // globals are saved under a key so the target view can pick them up.
@@ -4624,7 +4624,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
       alView.CreateFromString(anOper.GetNameForObjectView());
 
       var before2 = DateTime.UtcNow.Subtract(before);
-      LogHelper.WriteDebug(LogSubjects.MpxOutputResult, $"CreateCurrentViewFromString (1) {before2.TotalSeconds} seconds");
+      LogHelper.WriteDebug(LogSubjects.Report, $"CreateCurrentViewFromString (1) {before2.TotalSeconds} seconds");
       
       this.SetCurrentView(alView);
     }

@@ -44,12 +44,16 @@ namespace PrideRen
         public enum Command
         {
             ToggleColumnsPanel,
+            /// A command of its own that the cards view control switches on (new value).
+            ToggleFilterSortPanel = 1,
         }
 
         public enum LayoutType
         {
             Stack,
             Flow,
+            /// Names that the callers use for Stack.
+            OneLineCardV = Stack,
         }
         #endregion
 

@@ -417,7 +417,7 @@ namespace PrideRen
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteDebug(LogSubjects.DesktopSurrogate, ex.Message, ex);
+                                LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                                 break;
                             }
                         }
@@ -454,7 +454,7 @@ namespace PrideRen
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteDebug(LogSubjects.DesktopSurrogate, ex.Message, ex);
+                                LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                                 break;
                             }
                         }
@@ -492,7 +492,7 @@ namespace PrideRen
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogHelper.WriteDebug(LogSubjects.DesktopSurrogate, ex.Message, ex);
+                                    LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                                     break;
                                 }
                             }
@@ -645,7 +645,7 @@ namespace PrideRen
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.DesktopSurrogate, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                         }
                     }
                 }
@@ -703,7 +703,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.DesktopSurrogate, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
             }
 
             return null;
@@ -1408,12 +1408,12 @@ namespace PrideRen
             AlfaValue value = row.Values[c].GetCopy();
             switch (value.Type)
             {
-                case AlfaValueType.DatumArray:
+                case AlfaValueType.DateArray:
                     {
                         value.Set(aResult);
                         break;
                     }
-                case AlfaValueType.Ref:
+                case AlfaValueType.Reference:
                     {
                         if (aResult.Count > 0)
                         {
@@ -1426,7 +1426,7 @@ namespace PrideRen
 
                         break;
                     }
-                case AlfaValueType.Image:
+                case AlfaValueType.Picture:
                     {
                         if (aResult.Count > 0)
                         {
@@ -1882,7 +1882,7 @@ namespace PrideRen
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.DesktopSurrogate, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                     }
                 }
             }
@@ -2238,7 +2238,7 @@ namespace PrideRen
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DesktopSurrogate, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                 }
 
                 files.Add(url);
@@ -3645,7 +3645,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.DesktopSurrogate, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
             }
         }
 

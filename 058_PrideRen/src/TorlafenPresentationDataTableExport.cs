@@ -258,14 +258,14 @@ namespace PrideRen
 			switch (aVal.Type)
 			{
 				case AlfaValueType.StrTr:
-				case AlfaValueType.Rtf:
+				case AlfaValueType.Text:
                     aVal.Set(" ");
 					break;
-				case AlfaValueType.Int:
+				case AlfaValueType.Integer:
 				case AlfaValueType.Real:
                     aVal.Set(0);
 					break;
-				case AlfaValueType.Bool:
+				case AlfaValueType.Boolean:
 					aVal.Set(true);
 					break;
 				case AlfaValueType.Date:
@@ -273,7 +273,7 @@ namespace PrideRen
 					aVal.Set(DateTime.Now);
 					break;
 				// Niet leeg laten want raakt de rijhoogte af ==> langer dan nodig scrollen.
-				case AlfaValueType.Ref:
+				case AlfaValueType.Reference:
 					aVal.Set(new AlfaReference(-1, 1));
 					break;
 			}

@@ -424,8 +424,8 @@ namespace PrideRen
         AlfaControl ctrl = aView.FindControlById(changedValue.GetAttribute("id"));
         // Hidden or disabled controls and non multi-culture value types never trigger the prompt.
         if (ctrl == null || !ctrl.Visible || !ctrl.Enabled) continue;
-        if (ctrl.ControlDef.ValueType != AlfaValueType.MultiCultureString &&
-          ctrl.ControlDef.ValueType != AlfaValueType.MultiCultureMemo) continue;
+        if (ctrl.ControlDef.ValueType != AlfaValueType.String &&
+          ctrl.ControlDef.ValueType != AlfaValueType.Text) continue;
 
         switch(ctrl.Type)
         {
@@ -1025,7 +1025,7 @@ namespace PrideRen
                     }
                     catch (Exception ex)
                     {
-                      LogHelper.WriteDebug(LogSubjects.User_Interface, ex.Message);
+                      LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message);
                     }
                   }
                 }
@@ -1093,7 +1093,7 @@ namespace PrideRen
                   }
                   catch (Exception ex)
                   {
-                    LogHelper.WriteDebug(LogSubjects.User_Interface, ex.Message);
+                    LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message);
                   }
                 }
               }
@@ -1129,7 +1129,7 @@ namespace PrideRen
       }
       catch (Exception ex)
       {
-        LogHelper.WriteDebug(LogSubjects.User_Interface, ex.Message);
+        LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message);
       }
 
       // The throw sits outside the try, so a class mismatch always reaches the caller. Any other
@@ -1482,7 +1482,7 @@ namespace PrideRen
                 catch (Exception ex)
                 {
                   // A failed single upload is logged and left out of the returned list.
-                  LogHelper.WriteDebug(LogSubjects.User_Interface, ex.Message, ex);
+                  LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
                 }
 
               }

@@ -154,7 +154,7 @@ namespace PrideRen
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.AlfaObject, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                     WriteCurrFile(htmlFileName, htmlText);
                     htmlText = AlfaRunTimeEnv.GetRuntimeRelFilePath(htmlFileName);
                 }
@@ -255,7 +255,7 @@ namespace PrideRen
                 }   
                 catch(Exception ex)
                 {
-                    LogHelper.WriteDebug(QuanoLix.LogSubjects.AlfaObject, ex.Message, ex);
+                    LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                 }                
              }
 
@@ -269,7 +269,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaObject, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
             }
 
             switch (type)
@@ -299,7 +299,7 @@ namespace PrideRen
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteDebug(LogSubjects.AlfaObject, ex.Message, ex);
+                                LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                             }
                             finally
                             {

@@ -391,7 +391,7 @@ namespace PrideRen
          {
             case QuanoLix.ButtonOperation.ChangePassword:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerUserChangePassword(this); break;
-            case QuanoLix.ButtonOperation.Group_Edit:
+            case QuanoLix.ButtonOperation.GroupEdit:
                hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerGroupEdit(this); break;
             case QuanoLix.ButtonOperation.Edit:
             case QuanoLix.ButtonOperation.Edit_rel:
@@ -403,7 +403,7 @@ namespace PrideRen
             case QuanoLix.ButtonOperation.Close:
             case QuanoLix.ButtonOperation.Postback:
             case QuanoLix.ButtonOperation.Find:
-            case QuanoLix.ButtonOperation.GoTo:
+            case QuanoLix.ButtonOperation.Goto:
             case QuanoLix.ButtonOperation.GoToSync:
             case QuanoLix.ButtonOperation.Result:
             case QuanoLix.ButtonOperation.LogOff:

@@ -638,7 +638,7 @@ namespace PrideRen
 					}
 					catch(Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.LAYOUT, ex.Message, (Exception)ex);
+						LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, (Exception)ex);
 					}
 				}
 				else if(reader.Name=="FColor")				
@@ -649,7 +649,7 @@ namespace PrideRen
 					}
 					catch(Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.LAYOUT, ex.Message, (Exception)ex);
+						LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, (Exception)ex);
 					}
 				}
 				else if(reader.Name=="AttrColor")				
@@ -660,7 +660,7 @@ namespace PrideRen
 					}
 					catch(Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.LAYOUT, ex.Message, (Exception)ex);
+						LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, (Exception)ex);
 					}
 				}
 				else if(reader.Name=="BorderColor")				
@@ -671,7 +671,7 @@ namespace PrideRen
 					}
 					catch(Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.LAYOUT, ex.Message, (Exception)ex);
+						LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, (Exception)ex);
 					}
 				}
 				else if(reader.Name == "DetailsOffset")
@@ -700,7 +700,7 @@ namespace PrideRen
 					}
 					catch(Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.LAYOUT, ex.Message, (Exception)ex);
+						LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, (Exception)ex);
 					}
 				}
 			}
@@ -1151,7 +1151,7 @@ namespace PrideRen
 					}
 					catch(Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.LAYOUT, ex.Message, (Exception)ex);
+						LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, (Exception)ex);
 					}
 				}
 				else if(reader.Name=="ShowDetails")

@@ -56,7 +56,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
                 }
                 case "GroupEdit":
                 {
-                    e.ActionInfo = new AlfaActionInfo("GroupEdit", ButtonOperation.Group_Edit);
+                    e.ActionInfo = new AlfaActionInfo("GroupEdit", ButtonOperation.GroupEdit);
                     break;
                 }
                 case "Show":
@@ -155,7 +155,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
             }
             break;
         }
-        case ButtonOperation.Group_Edit:
+        case ButtonOperation.GroupEdit:
         {
             actionInfo.RefBlock.Set(t_ao);
             if (ExecuteActionEvent("OnBeforeGroupEdit", actionInfo) == false) {

@@ -184,7 +184,7 @@ namespace PrideRen
                 btnZoomIn.ApplyTo = "BaseInstance";
                 btnZoomIn.IsStandard = true;
                 btnZoomIn.DisableInShowMode = false;
-                btnZoomIn.Operation = ButtonOperation.Zoomin;
+                btnZoomIn.Operation = ButtonOperation.ZoomIn;
                 btnZoomIn.Name = "Zoomin";
                 btnZoomIn.Caption = AlfaCore.Tr.Translate("Zoom In");
                 btnZoomIn.Shortcut = "Ctrl+Add";
@@ -193,7 +193,7 @@ namespace PrideRen
                 var btnZoomOut = this.rootButton.CreateChildButton();
                 btnZoomOut.IsStandard = true;
                 btnZoomOut.DisableInShowMode = false;
-                btnZoomOut.Operation = ButtonOperation.Zoomout;
+                btnZoomOut.Operation = ButtonOperation.ZoomOut;
                 btnZoomOut.Name = "Zoomout";
                 btnZoomOut.Caption = AlfaCore.Tr.Translate("Zoom Out");
                 btnZoomOut.Shortcut = "Ctrl+Subtract";

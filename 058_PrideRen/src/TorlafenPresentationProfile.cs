@@ -540,8 +540,8 @@ namespace PrideRen
 					QuanoLix.AlfaValueType t = val.Type;
 					switch (t)
 					{
-						case QuanoLix.AlfaValueType.HyperRelationship:
-						case QuanoLix.AlfaValueType.RelationshipSet:
+						case QuanoLix.AlfaValueType.Reference:
+						case QuanoLix.AlfaValueType.ReferenceArray:
 							AlfaCore.AlfaRefArray refs = val.GetReferences();
 							if (refs.Count == 0)
 								return;
@@ -600,7 +600,7 @@ namespace PrideRen
 							rs = WebUtility.HtmlEncode(rs);
 							sb.AppendLine(rs);
 							break;
-						case QuanoLix.AlfaValueType.Bool:
+						case QuanoLix.AlfaValueType.Boolean:
 							bool bval = ((AlfaCore.AlfaBoolValue)val).Datum;
 							string bs = Tr.Translate("yes");
 							if (!bval)
@@ -638,7 +638,7 @@ namespace PrideRen
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.SolutionApp, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.Application, e.Message, e);
 			}
 		}
 

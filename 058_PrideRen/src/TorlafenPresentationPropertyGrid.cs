@@ -33,12 +33,17 @@ namespace PrideRen
             Memebers,
             Methods,
             Properties = 2,
+            /// Names that the callers use for Properties.
+            ctProperties = Properties,
             }
         //
         public enum ViewTypes
             {
             Categorized,
-            Alphabetical
+            Alphabetical,
+            /// Names that the callers use for Categorized and Alphabetical.
+            AttributesInCategories = Categorized, MIXED = Categorized, Settings = Categorized, ptSorted = Alphabetical, Attributes = Alphabetical,
+            ATTRIBUTES_ONLY = Alphabetical, List = Alphabetical,
             }
         //
         public const string EventTag = "prop_grid";
@@ -770,7 +775,7 @@ namespace PrideRen
                                         }
                                     catch(Exception em)
                                         {
-                                        LogHelper.WriteDebug(LogSubjects.Other, em.Message, em);
+                                        LogHelper.WriteDebug(LogSubjects.General, em.Message, em);
                                         }
                                     res = color;
                                     break;

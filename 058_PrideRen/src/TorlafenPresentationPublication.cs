@@ -844,7 +844,9 @@ namespace PrideRen
         public enum PublicationViewModes
         {
             Icons = 0,
-            Details = 1
+            Details = 1,
+            /// Names that the callers use for Details (one line per file).
+            IndividualFiles = Details,
         }
 
         /// <summary>

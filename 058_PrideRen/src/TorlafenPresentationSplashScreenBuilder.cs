@@ -35,7 +35,9 @@ namespace PrideRen
 			Unknown,
 			DesignPane,
 			PagePane,
-			ViewCtrl
+			ViewCtrl,
+			/// Names that the callers use for the selection kinds.
+			None = Unknown, PageDiv = PagePane, ViewControl = ViewCtrl,
 		}
 
 		/// <summary>

@@ -40,7 +40,10 @@ namespace PrideRen
         /// <summary>
         /// Radar chart render type definition enumeration
         /// </summary>
-        public enum RenderTypeEnum : byte { Radar = 1, RadarLine, Polar }
+        public enum RenderTypeEnum : byte { Radar = 1, RadarLine, Polar,
+            /// Names that the callers use for Radar and RadarLine.
+            Stacked = Radar, Line = RadarLine,
+           }
 
         /// <summary>
         /// Creates new instance of <see cref="TorlafenRadarchartGraphics"/> 

@@ -30,7 +30,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Demo, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
             }
         }
 
@@ -509,7 +509,7 @@ namespace PrideRen
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Demo, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                 }
 
 
@@ -661,7 +661,7 @@ namespace PrideRen
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Demo, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
             }
         }
 

@@ -23,7 +23,7 @@ namespace PrideRen
       // Null means the control carries no context value at all. A non-null result can still be
       // undefined when the control has no data or nothing selected, so callers must check
       // Defined() and not just test for null.
-      if (aCtrl.ControlDef.ValueType == AlfaValueType.Undefined) return null;
+      if (aCtrl.ControlDef.ValueType == AlfaValueType.Unknown) return null;
       AlfaValue val = AlfaValue.MakeValue(aCtrl.ControlDef.ValueType);
 
       switch (aCtrl.Type)
@@ -42,13 +42,13 @@ namespace PrideRen
           if ((sel?.Count??0) == 0) break;
           switch (aCtrl.ControlDef.ValueType)
           {
-            case AlfaValueType.Int:
+            case AlfaValueType.Integer:
             case AlfaValueType.DateTime:
             case AlfaValueType.Real:
             case AlfaValueType.String:
               val.Set(aCtrl.Data);
               break;
-            case AlfaValueType.RefAlfa:
+            case AlfaValueType.Reference:
               // Only the first selected index is used, so a multi-selection yields a single
               // reference. An empty reference leaves the value unset.
               AlfaReference reference = aCtrl.DataSet?[sel[0]].Reference;
@@ -77,7 +77,7 @@ namespace PrideRen
               if (sval.Count == 0) break;	//don't set empty array
               val.Set(sval);
               break;
-            case AlfaValueType.RefAlfaArray:
+            case AlfaValueType.ReferenceArray:
               AlfaRefArray ralfa = new AlfaRefArray();
               for (int i = 0; i < aCtrl.DataSet.Count; i++)
               {
@@ -87,7 +87,7 @@ namespace PrideRen
               if (ralfa.Count == 0) break;	//не установливаем пустой массив
               val.Set(ralfa);
               break;
-            case AlfaValueType.IntArray:
+            case AlfaValueType.IntegerArray:
               AlfaIntArray ival = new AlfaIntArray();
               for (int i = 0; i < aCtrl.DataSet.Count; i++)
               {
@@ -103,7 +103,7 @@ namespace PrideRen
                   }
                   catch (Exception ex)
                   {
-                    LogHelper.WriteDebug(QuanoLix.LogSubjects.Unknown , ex.Message, ex);
+                    LogHelper.WriteDebug(QuanoLix.LogSubjects.General , ex.Message, ex);
                   }
                 }
               }
@@ -125,7 +125,7 @@ namespace PrideRen
                   }
                   catch (Exception ex)
                   {
-                    LogHelper.WriteDebug(QuanoLix.LogSubjects.Unknown , ex.Message, ex);
+                    LogHelper.WriteDebug(QuanoLix.LogSubjects.General , ex.Message, ex);
                   }
                 }
               }
@@ -168,7 +168,7 @@ namespace PrideRen
               if (sval.Count == 0) break;	//don't set empty array
               val.Set(sval);
               break;
-            case AlfaValueType.RefAlfaArray:
+            case AlfaValueType.ReferenceArray:
               AlfaRefArray ralfa = new AlfaRefArray();
               for (int i = 0; i < aCtrl.DataSet.Count; i++)
               {
@@ -180,7 +180,7 @@ namespace PrideRen
               if (ralfa.Count == 0) break;	//не установливаем пустой массив
               val.Set(ralfa);
               break;
-            case AlfaValueType.IntArray:
+            case AlfaValueType.IntegerArray:
               AlfaIntArray ival = new AlfaIntArray();
               for (int i = 0; i < aCtrl.DataSet.Count; i++)
               {
@@ -191,7 +191,7 @@ namespace PrideRen
                 }
                 catch (Exception ex)
                 {
-                  LogHelper.WriteDebug(QuanoLix.LogSubjects.Unknown , ex.Message, ex);
+                  LogHelper.WriteDebug(QuanoLix.LogSubjects.General , ex.Message, ex);
                 }
               }
               if (ival.Count == 0) break;	//не установливаем пустой массив
@@ -208,7 +208,7 @@ namespace PrideRen
                 }
                 catch (Exception ex)
                 {
-                  LogHelper.WriteDebug(QuanoLix.LogSubjects.Unknown , ex.Message, ex);
+                  LogHelper.WriteDebug(QuanoLix.LogSubjects.General , ex.Message, ex);
                 }
               }
               if (rval.Count == 0) break;	//не установливаем пустой массив
@@ -493,7 +493,7 @@ namespace PrideRen
       AlfaValue val = (AlfaValue)cntxValueHash[aCtrlName];
       if (val != null && val.Defined())
       {
-        if (val.Type == AlfaValueType.Int)
+        if (val.Type == AlfaValueType.Integer)
           retInt = ((AlfaIntValue)val).Datum;
         else
           if (val.Type == AlfaValueType.String)
@@ -546,7 +546,7 @@ namespace PrideRen
       AlfaValue val = (AlfaValue)cntxValueHash[aCtrlName];
       if (val != null && val.Defined())
       {
-        if (val.Type == AlfaValueType.Bool)
+        if (val.Type == AlfaValueType.Boolean)
           retVal = ((AlfaBoolValue)val).Datum;
         else
           if (val.Type == AlfaValueType.String)
@@ -571,7 +571,7 @@ namespace PrideRen
       AlfaValue val = (AlfaValue)cntxValueHash[aCtrlName];
       if (val != null && val.Defined())
       {
-        if (val.Type == AlfaValueType.Bool)
+        if (val.Type == AlfaValueType.Boolean)
           retVal = ((AlfaBoolValue)val).Datum;
         else
           if (val.Type == AlfaValueType.String)
@@ -618,7 +618,7 @@ namespace PrideRen
       AlfaValue val = (AlfaValue)cntxValueHash[aCtrlName];
       if (val != null && val.Defined())
       {
-        if (val.Type == AlfaValueType.RefAlfa)
+        if (val.Type == AlfaValueType.Reference)
           retRef = ((AlfaRefValue)val).Datum;
         else
           if (val.Type == AlfaValueType.String)
@@ -638,7 +638,7 @@ namespace PrideRen
       AlfaValue val = (AlfaValue)cntxValueHash[aCtrlName];
       if (val != null && val.Defined())
       {
-        if (val.Type == AlfaValueType.RefAlfaArray)
+        if (val.Type == AlfaValueType.ReferenceArray)
           refArrayValue = ((AlfaRefCValue)val).Datum;
         else
           if (val.Type == AlfaValueType.String)

@@ -206,7 +206,7 @@ namespace PrideRen
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteError(LogSubjects.Ui, "AlfaView.CreateFromString Exception: ", e, false);
+                    LogHelper.WriteError(LogSubjects.Presentation, "AlfaView.CreateFromString Exception: ", e, false);
                     if (Application != null)
                     {
                         aViewDef = CreateErrorViewDef(e, Application.DebugMode);
@@ -601,7 +601,7 @@ namespace PrideRen
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Ui, e.Message, e, false);
+                        LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e, false);
                     }
                 }
 
@@ -880,7 +880,7 @@ namespace PrideRen
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Ui, e.Message, e, false);
+                LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e, false);
                 return "";
             }
         }

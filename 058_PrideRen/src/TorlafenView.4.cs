@@ -94,7 +94,7 @@ namespace PrideRen
                         dataSet = new AlfaCore.AlfaDataSet();
                         for (i = 0; i < propertieNames.Count; i++)
                         {
-                            dataSet.AddColumn(propertieNames[i], QuanoLix.AlfaValueType.TypeString, false);
+                            dataSet.AddColumn(propertieNames[i], QuanoLix.AlfaValueType.String, false);
                         }
                         dataSet.AddEmptyRow();
                         for (i = 0; i < propertieNames.Count; i++)

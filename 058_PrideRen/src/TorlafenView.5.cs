@@ -579,7 +579,7 @@ namespace PrideRen
                     // Any failure reading the workbench name falls back to the view definition's
                     // name.
                     captionSubTitle = aView.ViewDef.Name.CleanInvalidXmlChars();
-                    LogHelper.WriteDebug(LogSubjects.Service, e.Message);
+                    LogHelper.WriteDebug(LogSubjects.Server, e.Message);
                 }
 
             }

@@ -863,7 +863,7 @@ namespace PrideRen
                                 // When creating an object, a reverse relation list property allows
                                 // more than one object to be picked. GetProperty is used without a
                                 // null check here.
-                                if(ownerCreationClass != null && ownerCreationClass.GetProperty(control.PropertyName).Type == AlfaValueType.ReverseRelationList)
+                                if(ownerCreationClass != null && ownerCreationClass.GetProperty(control.PropertyName).Type == AlfaValueType.ReferenceArray)
                                 {
                                     e.ActionInfo.SelectorInfo.MultiSelect = true;
                                 }
@@ -890,12 +890,12 @@ namespace PrideRen
                                 AlfaProperty property = alfaClass.GetProperty(control.PropertyName);
                                 // Only Object properties get past this check, so the
                                 // ReverseRelationList test below can never match.
-                                if (property == null || property.Type != AlfaValueType.Object || property.TypeInfo.Count == 0)
+                                if (property == null || property.Type != AlfaValueType.Reference || property.TypeInfo.Count == 0)
                                 {
                                     throw new PrideRenException(Tr.Translate("The control property has not been defined or has an invalid type or type info."));
                                 }
 
-                                if (property.Type == AlfaValueType.ReverseRelationList)
+                                if (property.Type == AlfaValueType.ReferenceArray)
                                 {
                                     e.ActionInfo.SelectorInfo.MultiSelect = true;
                                 }

@@ -185,7 +185,7 @@ namespace PrideRen
 				}
 			catch (Exception ex)
 				{
-				LogHelper.WriteDebug(LogSubjects.HTML | LogSubjects.CATCH, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Presentation | LogSubjects.Exception, ex.Message, ex);
 				}
 			finally
 				{
@@ -212,7 +212,7 @@ namespace PrideRen
 				}
 			catch (Exception ex)
 				{
-				LogHelper.WriteDebug(LogSubjects.HTML | LogSubjects.CATCH, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Presentation | LogSubjects.Exception, ex.Message, ex);
 				}
 			finally
 				{
@@ -245,7 +245,7 @@ namespace PrideRen
 				}
 			catch (Exception ex)
 				{
-				LogHelper.WriteDebug(LogSubjects.HTML | LogSubjects.CATCH, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Presentation | LogSubjects.Exception, ex.Message, ex);
 				}
 			finally
 				{

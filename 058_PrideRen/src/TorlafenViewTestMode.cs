@@ -14,6 +14,6 @@ namespace PrideRen
 		CustomizeSelector = 6,
 		CustomizeWizard = 7,
 		CustomizeWFView = 8,
-		RunAssistant = 9
+		RunAssistant = 9,
 	}
 }

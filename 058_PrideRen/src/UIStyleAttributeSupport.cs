@@ -39,12 +39,12 @@ namespace PrideRen
                 case UIStyleAttributeValueType.String:
                     ret = new AlfaStrValue(Value);
                     break;
-                case UIStyleAttributeValueType.Integer:
+                case UIStyleAttributeValueType.Int:
                     ret = new AlfaIntValue(GetInteger());
                     break;
                 case UIStyleAttributeValueType.Color:
                     break;
-                case UIStyleAttributeValueType.Icon:
+                case UIStyleAttributeValueType.Image:
                     break;
             }
             return ret;
@@ -64,13 +64,13 @@ namespace PrideRen
                     string s = (aValue as AlfaStrValue).Datum;
                     SetString(s);
                     break;
-                case UIStyleAttributeValueType.Integer:
+                case UIStyleAttributeValueType.Int:
                     int i = (aValue as AlfaIntValue).Datum;
                     SetInteger(i);
                     break;
                 // Colours and icons arrive as AlfaStrValue text, not as Color objects.
                 case UIStyleAttributeValueType.Color:
-                case UIStyleAttributeValueType.Icon:
+                case UIStyleAttributeValueType.Image:
                     string v = (aValue as AlfaStrValue).Datum;
                     SetString(v);
                     break;
@@ -103,10 +103,10 @@ namespace PrideRen
             {
                 case UIStyleAttributeValueType.String:
                     return (object)Value;
-                case UIStyleAttributeValueType.Integer:
+                case UIStyleAttributeValueType.Int:
                     return (object)GetInteger();
                 case UIStyleAttributeValueType.Color:
-                case UIStyleAttributeValueType.Icon:
+                case UIStyleAttributeValueType.Image:
                     return (object)Value;
                 default:
                     return "";
@@ -205,12 +205,12 @@ namespace PrideRen
                     string s = aValue as string;
                     SetString(s);
                     break;
-                case UIStyleAttributeValueType.Integer:
+                case UIStyleAttributeValueType.Int:
                     int i = (int)aValue;
                     SetInteger(i);
                     break;
                 case UIStyleAttributeValueType.Color:
-                case UIStyleAttributeValueType.Icon:
+                case UIStyleAttributeValueType.Image:
                     string v = aValue as string;
                     SetString(v);
                     break;
@@ -243,7 +243,7 @@ namespace PrideRen
                 case UIStyleAttributeValueType.Color:
                     attribute.DesignEditorType = AlfaPropGridEditorTypes.ColorAttr;
                     break;
-                case UIStyleAttributeValueType.Icon:
+                case UIStyleAttributeValueType.Image:
                     attribute.DesignEditorType = AlfaPropGridEditorTypes.EditFile;
                     // Icon files must exist, and the picker offers only the supported image
                     // extensions, joined with commas.
@@ -334,13 +334,13 @@ namespace PrideRen
                 case UIStyleAttributeValueType.Color:
                     valType = typeof(Color);
                     break;
-                case UIStyleAttributeValueType.Integer:
+                case UIStyleAttributeValueType.Int:
                     valType = typeof(string);
                     break;
                 case UIStyleAttributeValueType.String:
                     valType = typeof(string);
                     break;
-                case UIStyleAttributeValueType.Icon:
+                case UIStyleAttributeValueType.Image:
                     valType = typeof(string);
                     break;
             }
@@ -404,11 +404,11 @@ namespace PrideRen
             {
                 case UIStyleAttributeValueType.Color:
                     return GetColor(anAttr.TechName);
-                case UIStyleAttributeValueType.Integer:
+                case UIStyleAttributeValueType.Int:
                     return GetInteger(anAttr.TechName);
                 case UIStyleAttributeValueType.String:
                     return GetString(anAttr.TechName);
-                case UIStyleAttributeValueType.Icon:
+                case UIStyleAttributeValueType.Image:
                     return GetString(anAttr.TechName);
                 default:
                     return "";
@@ -428,7 +428,7 @@ namespace PrideRen
                     Color c = (Color)aValue;
                     SetColor(anAttr.TechName, c);
                     break;
-                case UIStyleAttributeValueType.Integer:
+                case UIStyleAttributeValueType.Int:
                     // The grid supplies integer text here, not an int.
                     string i = aValue as string;
                     SetInteger(anAttr.TechName, i);
@@ -437,7 +437,7 @@ namespace PrideRen
                     string s = aValue as string;
                     SetString(anAttr.TechName, s);
                     break;
-                case UIStyleAttributeValueType.Icon:
+                case UIStyleAttributeValueType.Image:
                     string v = aValue as string;
                     SetString(anAttr.TechName, v);
                     break;
@@ -520,7 +520,7 @@ namespace PrideRen
             {
                 return aValue;
             }
-            if(ds.ValueTypes == null || ds.ValueTypes.Length == 0 || ds.ValueTypes[0] != AlfaValueType.Strg)
+            if(ds.ValueTypes == null || ds.ValueTypes.Length == 0 || ds.ValueTypes[0] != AlfaValueType.String)
             {
                 return aValue;
             }
@@ -541,7 +541,7 @@ namespace PrideRen
             {
                 return aTransValue;
             }
-            if (ds.ValueTypes == null || ds.ValueTypes.Length == 0 || ds.ValueTypes[0] != AlfaValueType.Strg)
+            if (ds.ValueTypes == null || ds.ValueTypes.Length == 0 || ds.ValueTypes[0] != AlfaValueType.String)
             {
                 return aTransValue;
             }
@@ -579,7 +579,7 @@ namespace PrideRen
             {
                 return ret;
             }
-            if (ds.ValueTypes == null || ds.ValueTypes.Length == 0 || ds.ValueTypes[0] != AlfaValueType.Strg)
+            if (ds.ValueTypes == null || ds.ValueTypes.Length == 0 || ds.ValueTypes[0] != AlfaValueType.String)
             {
                 return ret;
             }

@@ -99,7 +99,7 @@ namespace PrideRen
             controlDef.Controls.Add(imageControl);
 
             imageControl.Type = AlfaControlDef.Types.Picture;
-            imageControl.ValueType = AlfaValueType.Image;
+            imageControl.ValueType = AlfaValueType.Picture;
 
             imageControl.Name = AlfaPresentationAppSubView.UserPicture;
             imageControl.PropertyName = "Picture";

@@ -115,7 +115,7 @@ namespace PrideRen
                 AlfaMMCultureArray cultures = Cntx.ModelSource.MultiCultureManager.MMCultures;
 
                 dsCultures = Cntx.CreateDataSet();
-                dsCultures.AddColumn("Name", AlfaValueType.STRING);
+                dsCultures.AddColumn("Name", AlfaValueType.String);
 
                 for (int i = 0; i < cultures.Count; i++)
                 {
@@ -220,9 +220,9 @@ namespace PrideRen
         {
             AlfaDataSet ds = new AlfaDataSet();
 
-            ds.AddColumn(ColNames.PropertyName, AlfaValueType.STRING);
-            ds.AddColumn(ColNames.Selected, AlfaValueType.BOOLEAN);
-            ds.AddColumn(ColNames.Hint, AlfaValueType.STRING);
+            ds.AddColumn(ColNames.PropertyName, AlfaValueType.String);
+            ds.AddColumn(ColNames.Selected, AlfaValueType.Boolean);
+            ds.AddColumn(ColNames.Hint, AlfaValueType.String);
 
             var lPropertyNameCol = ds.GetColIndex(ColNames.PropertyName);
             var lSelectedCol = ds.GetColIndex(ColNames.Selected);

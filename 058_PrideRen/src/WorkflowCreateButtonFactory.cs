@@ -47,5 +47,5 @@ public class WorkflowCreateButtonFactory : ClassOperationButtonFactory
 		}
 	}
 
-	public override ButtonOperation OperationType => ButtonOperation.WorkflowCreate;
+	public override ButtonOperation OperationType => ButtonOperation.Workflow_Create;
 }

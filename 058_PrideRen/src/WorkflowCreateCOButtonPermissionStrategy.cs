@@ -50,5 +50,5 @@ public class WorkflowCreateCOButtonPermissionStrategy : ButtonPermissionStrategy
 		return false;
 	}
 
-	public override ButtonOperation OperationType => ButtonOperation.WorkflowCreate;
+	public override ButtonOperation OperationType => ButtonOperation.Workflow_Create;
 }

@@ -13,5 +13,7 @@ namespace MibeNor.Model
         UpdateData = 7,
         SimplePage = 8,
         ShellPage = 9,
+        /// Names that the callers use for GuiUpdate and SimplePage.
+        ALFA_AJAX_RESPONSE = GuiUpdate, Content = SimplePage,
     }
 }

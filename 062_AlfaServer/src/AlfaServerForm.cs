@@ -648,7 +648,7 @@ namespace AlfaServer
             if (_server != null)
             {
                 AlfaGui.ShowInfo(Tr.Translate("Server is already running."));
-                LogHelper.WriteWarning(LogSubjects.SERVER, Tr.Translate("Server is already running."));
+                LogHelper.WriteWarning(LogSubjects.Server, Tr.Translate("Server is already running."));
                 return;
             }
 
@@ -669,10 +669,10 @@ namespace AlfaServer
             try
             {
                 _server = new AlfaCore.AlfaServer(serviceProvider);
-                AlfaCore.AlfaServer.RunMode = AlfaServerRunMode.Server;
+                AlfaCore.AlfaServer.RunMode = AlfaServerRunMode.Application;
 
                 Refresh();
-                LogHelper.WriteInfo(LogSubjects.SERVER, "Starting Briritor Application Server...");
+                LogHelper.WriteInfo(LogSubjects.Server, "Starting Briritor Application Server...");
                 _statusPanel.Text = "Start server...";
                 Cursor.Current = Cursors.WaitCursor;
                 _server.Start(this._loginInfo);
@@ -698,7 +698,7 @@ namespace AlfaServer
 
                 _bSystemRestart = false;
                 _statusPanel.Text = "The server is running";
-                LogHelper.WriteInfo(LogSubjects.SERVER, _statusPanel.Text);
+                LogHelper.WriteInfo(LogSubjects.Server, _statusPanel.Text);
 
                 // The count is compared with 1, so this instance is included; more than one means
                 // another server is running on the same alias. This is only reported, and the
@@ -710,7 +710,7 @@ namespace AlfaServer
                             "An instance of the application server is already running on the selected alias {0}."),
                         _loginInfo.Alias.Name);
                     AlfaGui.ShowInfo(str);
-                    LogHelper.WriteInfo(LogSubjects.SERVER, str);
+                    LogHelper.WriteInfo(LogSubjects.Server, str);
                 }
 
                 // ReportAboutModelSource replaces the text box content and hides the splash
@@ -729,10 +729,10 @@ namespace AlfaServer
                 // Any start failure stops a partly started server and clears _server and the
                 // connection controller, so Start can be tried again. No timer is created on this
                 // path.
-                LogHelper.WriteError(LogSubjects.SERVER, AlfaCore.AlfaServer.GetExceptionText(e, false));
+                LogHelper.WriteError(LogSubjects.Server, AlfaCore.AlfaServer.GetExceptionText(e, false));
                 Cursor.Current = Cursors.Default;
                 AlfaGui.ShowError(this, e);
-                LogHelper.WriteWarning(LogSubjects.SERVER, "Server Stop");
+                LogHelper.WriteWarning(LogSubjects.Server, "Server Stop");
 
                 if (_server != null)
                     _server.Stop();
@@ -772,14 +772,14 @@ namespace AlfaServer
             {
                 try
                 {
-                    LogHelper.WriteInfo(LogSubjects.SERVER, "Server Stop");
+                    LogHelper.WriteInfo(LogSubjects.Server, "Server Stop");
                     _server.Stop();
                 }
                 catch (Exception e)
                 {
                     // The exception is rethrown so that CmStop shows it and skips resetting the
                     // window to the stopped state.
-                    LogHelper.WriteError(LogSubjects.SERVER, Tr.Translate("Server Stop exception: \r\n") + e.Message);
+                    LogHelper.WriteError(LogSubjects.Server, Tr.Translate("Server Stop exception: \r\n") + e.Message);
                     throw;
                 }
 
@@ -881,12 +881,12 @@ namespace AlfaServer
                 {
                     try
                     {
-                        LogHelper.WriteInfo(LogSubjects.SERVER, "Server Stop");
+                        LogHelper.WriteInfo(LogSubjects.Server, "Server Stop");
                         _server.Stop();
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteInfo(LogSubjects.SERVER, "Server Stop exception: \r\n" + ex.Message);
+                        LogHelper.WriteInfo(LogSubjects.Server, "Server Stop exception: \r\n" + ex.Message);
                         // Stop errors are logged and swallowed so the window still closes. The
                         // error box appears only when the user closed the window interactively.
                         if (_systemShutdown == false)
@@ -914,7 +914,7 @@ namespace AlfaServer
             // check connection
             if (_dbControler != null && !_dbControler.CheckConnection())
             {
-                LogHelper.WriteError(LogSubjects.SERVER,
+                LogHelper.WriteError(LogSubjects.Server,
                     Tr.Translate("Connection to database has been lost. Server is shutting down."));
                 // The timer is stopped, disposed and nulled before Close. OnClosing only asks
                 // "stop server?" while _serverTimer is set, so the prompt is skipped, but the
@@ -941,7 +941,7 @@ namespace AlfaServer
             // if server has to stop because the model file has been updated
             if (_server.MustStop)
             {
-                LogHelper.WriteError(LogSubjects.SERVER, Tr.Translate("Server Must Stop"));
+                LogHelper.WriteError(LogSubjects.Server, Tr.Translate("Server Must Stop"));
                 // This is the same teardown as for a lost connection. Clearing the timer first
                 // lets OnClosing stop the server without asking.
                 _serverTimer.Stop();
@@ -957,14 +957,14 @@ namespace AlfaServer
                 // called on that stopped instance. DoStart then skips the forced password change
                 // and clears the flag again.
                 _bSystemRestart = true;
-                LogHelper.WriteInfo(LogSubjects.SERVER,
+                LogHelper.WriteInfo(LogSubjects.Server,
                     string.Format(Tr.Translate("Briritor Server Must Stop for '{0}'"), _server.SystemTask.Message));
                 DoStop();
                 // ExecuteSystemTask runs between the stop and the new start, while the server is
                 // down. The UI thread is blocked for the 10 s wait.
                 System.Threading.Thread.Sleep(10000);
                 _server.ExecuteSystemTask();
-                LogHelper.WriteInfo(LogSubjects.SERVER, "Briritor Service Restarting");
+                LogHelper.WriteInfo(LogSubjects.Server, "Briritor Service Restarting");
                 DoStart();
                 return;
             }
@@ -1143,9 +1143,9 @@ namespace AlfaServer
             try
             {
                 AlfaDataSet ds = new AlfaDataSet();
-                ds.AddColumn("Database", AlfaValueType.AlfaBaseTypeString, true);
-                ds.AddColumn("Type", AlfaValueType.AlfaBaseTypeString, true);
-                ds.AddColumn("Message", AlfaValueType.AlfaBaseTypeString, true);
+                ds.AddColumn("Database", AlfaValueType.String, true);
+                ds.AddColumn("Type", AlfaValueType.String, true);
+                ds.AddColumn("Message", AlfaValueType.String, true);
 
                 // The display captions differ from the column names (Type is shown as Task,
                 // Message as Information). Values are set by column name.
@@ -1190,8 +1190,8 @@ namespace AlfaServer
             try
             {
                 AlfaDataSet ds = new AlfaDataSet();
-                ds.AddColumn("Name", AlfaValueType.AlfaBaseTypeString, true);
-                ds.AddColumn("Count", AlfaValueType.AlfaBaseTypeString, true);
+                ds.AddColumn("Name", AlfaValueType.String, true);
+                ds.AddColumn("Count", AlfaValueType.String, true);
 
                 ds.Info = new AlfaDataSetInfo();
                 ds.Info.CreateColInfo("Connections", ds.GetColIndex("Name"));

@@ -126,7 +126,7 @@ namespace AlfaServerService
                 msg = ex.Message + "\r\n" + ex.StackTrace;
             }
 
-            LogHelper.WriteError(LogSubjects.SYSTEM,"Services is aborted: Unhandled exception.\r\n"+msg);
+            LogHelper.WriteError(LogSubjects.System,"Services is aborted: Unhandled exception.\r\n"+msg);
         }
 
 
@@ -208,13 +208,13 @@ namespace AlfaServerService
                     if(alias == null)
                         throw new Exception(string.Format(Tr.Translate("Briritor alias '{0}' not found"),this.alfaServerName));
 
-                    LogHelper.WriteInfo(LogSubjects.SYSTEM, "Briritor Server : Briritor alias '"+this.alfaServerName+"' selected");
+                    LogHelper.WriteInfo(LogSubjects.System, "Briritor Server : Briritor alias '"+this.alfaServerName+"' selected");
                     this.loginInfo = AlfaCore.AlfaLoginInfo.CreateSysAdminLoginInfo(alias);
                     // Logging is set up from the chosen alias before the server is created, so
                     // start messages reach that log.
                     AlfaRunTimeEnv.InitBriritorLogging(this.loginInfo.Alias,false);
 
-                    AlfaServer.RunMode = AlfaServerRunMode.AlfaSrv;
+                    AlfaServer.RunMode = AlfaServerRunMode.Service;
                 }
 
                 // The flag is cleared before the new server is created, so a later Stop or failure
@@ -228,13 +228,13 @@ namespace AlfaServerService
                 msg += "\r\nDatabase: " + this.loginInfo.Alias.Server;
                 msg += "\r\nPort: " + this.loginInfo.Alias.Port.ToString();
                 msg += "\r\nBase Dir: " + AppDomain.CurrentDomain.BaseDirectory;
-                LogHelper.WriteInfo(LogSubjects.SYSTEM, msg);
+                LogHelper.WriteInfo(LogSubjects.System, msg);
                 
                 // Errors reported by the server after Start are only logged and do not abort the
                 // start.
                 AlfaStrArray errors = this.server.GetErrors();
                 if(errors.Count > 0)
-                    LogHelper.WriteError(LogSubjects.SYSTEM,errors.ToText());
+                    LogHelper.WriteError(LogSubjects.System,errors.ToText());
                 
                 // New Timer: each 10 sec
                 TimerCallback tcb = new TimerCallback(OnServerTimerEvent);
@@ -246,13 +246,13 @@ namespace AlfaServerService
             }
             catch( Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.SYSTEM,"Briritor Server Exception\r\n"+AlfaServer.GetExceptionText(ex));
+                LogHelper.WriteError(LogSubjects.System,"Briritor Server Exception\r\n"+AlfaServer.GetExceptionText(ex));
                 
                 // Everything created so far is torn down, and then the exception is rethrown so
                 // the start is reported as failed.
                 if(this.server != null)
                 {
-                    LogHelper.WriteError(LogSubjects.SYSTEM,"Briritor Server FailureAudit : Stop Server",ex);
+                    LogHelper.WriteError(LogSubjects.System,"Briritor Server FailureAudit : Stop Server",ex);
                     this.server.Stop();
                     this.server = null;
                 }
@@ -260,7 +260,7 @@ namespace AlfaServerService
                 {
                     this.serverTimer.Dispose();
                     this.serverTimer = null;
-                    LogHelper.WriteError(LogSubjects.SYSTEM,"Briritor Server FailureAudit : Stop ServerTimer");
+                    LogHelper.WriteError(LogSubjects.System,"Briritor Server FailureAudit : Stop ServerTimer");
                 }
                 if(this.dbControler != null)
                 {
@@ -268,7 +268,7 @@ namespace AlfaServerService
                     this.dbControler = null;
                 }
 
-                LogHelper.WriteError(LogSubjects.SYSTEM,"Briritor Server cannot be started",ex);
+                LogHelper.WriteError(LogSubjects.System,"Briritor Server cannot be started",ex);
                 throw ex;
             }
         }
@@ -280,7 +280,7 @@ namespace AlfaServerService
         {
             try
             {
-                LogHelper.WriteInfo(LogSubjects.SYSTEM,"Briritor Server OnStop");
+                LogHelper.WriteInfo(LogSubjects.System,"Briritor Server OnStop");
 
                 // Each teardown step has its own try block, so a failure in one still lets the
                 // later steps run. Every field is checked for null, so repeated calls are
@@ -288,12 +288,12 @@ namespace AlfaServerService
                 if(this.serverTimer != null)
                 {
                     try
-                    {LogHelper.WriteInfo(LogSubjects.SYSTEM,"Briritor Server OnStop : Stop ServerTimer");
+                    {LogHelper.WriteInfo(LogSubjects.System,"Briritor Server OnStop : Stop ServerTimer");
                         this.serverTimer.Dispose();
                     }
                     catch(Exception ex)
                     {
-                        LogHelper.WriteError(LogSubjects.SYSTEM, "Briritor Server cannot be stoped",ex);
+                        LogHelper.WriteError(LogSubjects.System, "Briritor Server cannot be stoped",ex);
                     }
                     this.serverTimer = null;
                 }
@@ -305,12 +305,12 @@ namespace AlfaServerService
                 {
                     try
                     {
-                        LogHelper.WriteInfo(LogSubjects.SYSTEM,"Briritor Server OnStop : Stop DBController");
+                        LogHelper.WriteInfo(LogSubjects.System,"Briritor Server OnStop : Stop DBController");
                         this.dbControler.Close();
                     }
                     catch(Exception ex)
                     {
-                        LogHelper.WriteError(LogSubjects.SYSTEM, "Briritor Server can't be stoped",ex);
+                        LogHelper.WriteError(LogSubjects.System, "Briritor Server can't be stoped",ex);
                     }
                     this.dbControler = null;
                 }
@@ -319,23 +319,23 @@ namespace AlfaServerService
                 {
                     try
                     {
-                        LogHelper.WriteInfo(LogSubjects.SYSTEM,"Briritor Server OnStop : Stop Server");
+                        LogHelper.WriteInfo(LogSubjects.System,"Briritor Server OnStop : Stop Server");
                         this.server.Stop();
                     }
                     catch(Exception ex)
                     {
-                        LogHelper.WriteError(LogSubjects.SYSTEM, "Briritor Server cannot be stoped",ex);
+                        LogHelper.WriteError(LogSubjects.System, "Briritor Server cannot be stoped",ex);
                     }
                     // The server object is kept when bSystemRestart is set, because
                     // OnServerTimerEvent calls ExecuteSystemTask on it after DoStop. Clearing it
                     // here would leave that call with no server.
                     if(!bSystemRestart)
                         this.server = null;
-                    LogHelper.WriteInfo(LogSubjects.SYSTEM,"Briritor Server is stoped.");
+                    LogHelper.WriteInfo(LogSubjects.System,"Briritor Server is stoped.");
                 }
             }catch(Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.SYSTEM, "Briritor Server cannot be stoped",ex);
+                LogHelper.WriteError(LogSubjects.System, "Briritor Server cannot be stoped",ex);
             }
         }
 
@@ -413,17 +413,17 @@ namespace AlfaServerService
                 startInfo.Arguments = Process.GetCurrentProcess().Id.ToString();
                 try
                 {
-                    LogHelper.WriteInfo(LogSubjects.SYSTEM, "Briritor Server : StartWatcher");
+                    LogHelper.WriteInfo(LogSubjects.System, "Briritor Server : StartWatcher");
                     Process.Start(startInfo);
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteError(LogSubjects.SYSTEM, "Briritor Server StartWatcher Exception",ex);
+                    LogHelper.WriteError(LogSubjects.System, "Briritor Server StartWatcher Exception",ex);
                 }
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.SYSTEM, "Briritor Server StartWatcher Exception",ex);
+                LogHelper.WriteError(LogSubjects.System, "Briritor Server StartWatcher Exception",ex);
             }
         }
 
@@ -441,7 +441,7 @@ namespace AlfaServerService
                 // starts the next count.
                 if (this.heartBeatTime > this.heartBeatInterval)
                 {
-                    LogHelper.WriteDebug(LogSubjects.SYSTEM, "Debug Message: Service is alive " + DateTime.Now, null);
+                    LogHelper.WriteDebug(LogSubjects.System, "Debug Message: Service is alive " + DateTime.Now, null);
                     this.heartBeatTime = 0;
                 }
                 else
@@ -452,7 +452,7 @@ namespace AlfaServerService
             {
                 if (this.dbControler.CheckConnection() == false)
                 {
-                    LogHelper.WriteInfo(LogSubjects.SYSTEM, "Connection to database has been lost. Server is shutting down.");
+                    LogHelper.WriteInfo(LogSubjects.System, "Connection to database has been lost. Server is shutting down.");
 
                     //Cleanup timer
                     this.serverTimer.Dispose();
@@ -473,7 +473,7 @@ namespace AlfaServerService
             // OnStop and so DoStop for the rest of the teardown.
             if (server.MustStop) // Server is stopped externally
             {
-                LogHelper.WriteInfo(LogSubjects.SYSTEM, "Try to stop service because server is stopped");
+                LogHelper.WriteInfo(LogSubjects.System, "Try to stop service because server is stopped");
 
                 this.serverTimer.Dispose();
                 this.serverTimer = null;
@@ -514,7 +514,7 @@ namespace AlfaServerService
                     // later tick.
                     if (timeToShutDown.TotalSeconds<=0)
                     {
-                        LogHelper.WriteInfo(LogSubjects.SYSTEM, "CheckShutDownTime= true. Try to stop Briritor Server");
+                        LogHelper.WriteInfo(LogSubjects.System, "CheckShutDownTime= true. Try to stop Briritor Server");
                         this.server.StopServer();
                     }
                 }

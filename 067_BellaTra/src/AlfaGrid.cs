@@ -94,7 +94,7 @@ namespace BellaTra {
 		private int maxRowsShow = -1;								// Для сохранения пропорций строн
 
 		private GridSelectionMode gridSelMode = GridSelectionMode.Horizontal;
-		private DataSetGridStyle gridStyle = DataSetGridStyle.Excel;
+		private DataSetGridStyle gridStyle = DataSetGridStyle.Full;
 		private int rowId;										// Оригинальный ID строки в базе
 
 		private bool bAllowResize = true;							// Размер растягивается до конца
@@ -210,7 +210,7 @@ namespace BellaTra {
 				minusBmp = ReadImageFromResource("BellaTra.Resources.minus.png");
 				
 			} catch (Exception ex) {
-                LogHelper.WriteDebug(LogSubjects.Critical, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
             }
 		}
 
@@ -360,7 +360,7 @@ namespace BellaTra {
 				// missing images.
 				return null;
 			} catch (Exception ex) {
-                LogHelper.WriteDebug(LogSubjects.Critical, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
 				return null;
 			} finally {
 				if (resourceStream != null) {

@@ -1,7 +1,5 @@
 using System;
 
-using EO.WebBrowser;
-using EO.WebBrowser.DOM;
 
 using System.Windows.Forms;
 using QuanoLix;

@@ -58,45 +58,45 @@ namespace BellaTra
             
             if (pd is AlfaMemberDescriptor md && md.MemberAttribute != null)
             {
-                if (!pd.IsReadOnly || md.MemberAttribute.DesignEditorType == AlfaPropGridEditorTypes.MultilineString)
+                if (!pd.IsReadOnly || md.MemberAttribute.DesignEditorType == AlfaPropGridEditorTypes.TextEditor)
                 {
                     // Type of editor
                     switch (md.MemberAttribute.DesignEditorType)
                     {
-                        case AlfaPropGridEditorTypes.MultilineString: et = Type.GetType("BellaTra.AlfaPropGridTextEditor,BellaTra"); break;
-                        case AlfaPropGridEditorTypes.SqlSelect: et = Type.GetType("BellaTra.AlfaSqlBuilderDbViewExDlg,BellaTra"); break;
-                        case AlfaPropGridEditorTypes.SqlQuery: et = Type.GetType("BellaTra.AlfaSqlBuilderExDlg,BellaTra"); break;
-                        case AlfaPropGridEditorTypes.SqlNative: et = Type.GetType("BellaTra.AlfaNativeSqlDlg,BellaTra"); break;
-                        case AlfaPropGridEditorTypes.EditorFormulaSql: et = Type.GetType("BellaTra.SqlTextEditor,BellaTra"); break;
-                        case AlfaPropGridEditorTypes.TagList: et = Type.GetType("AlfaDesign.MMTagEditor,AlfaDesign"); break;
-                        case AlfaPropGridEditorTypes.UuidWorkspaceSelector: et = Type.GetType("AlfaDesign.MMWorkspaceSelector,AlfaDesign"); break;
-                        case AlfaPropGridEditorTypes.LegacyType: et = Type.GetType("AlfaDesign.AlfaDTypeInfoEditor,AlfaDesign"); break;
+                        case AlfaPropGridEditorTypes.TextEditor: et = Type.GetType("BellaTra.AlfaPropGridTextEditor,BellaTra"); break;
+                        case AlfaPropGridEditorTypes.AQLEditorNoInstruction: et = Type.GetType("BellaTra.AlfaSqlBuilderDbViewExDlg,BellaTra"); break;
+                        case AlfaPropGridEditorTypes.AQLEditor: et = Type.GetType("BellaTra.AlfaSqlBuilderExDlg,BellaTra"); break;
+                        case AlfaPropGridEditorTypes.SQLEditor: et = Type.GetType("BellaTra.AlfaNativeSqlDlg,BellaTra"); break;
+                        case AlfaPropGridEditorTypes.SQLEditorNoInstructions: et = Type.GetType("BellaTra.SqlTextEditor,BellaTra"); break;
+                        case AlfaPropGridEditorTypes.MMTagEditor: et = Type.GetType("AlfaDesign.MMTagEditor,AlfaDesign"); break;
+                        case AlfaPropGridEditorTypes.MMWorkspaceSelector: et = Type.GetType("AlfaDesign.MMWorkspaceSelector,AlfaDesign"); break;
+                        case AlfaPropGridEditorTypes.PropTypeInfoEditor: et = Type.GetType("AlfaDesign.AlfaDTypeInfoEditor,AlfaDesign"); break;
                         case AlfaPropGridEditorTypes.PropAnonymInfo: et = Type.GetType("AlfaDesign.AlfaPropAnonymInfoEditor,AlfaDesign"); break;
-                        case AlfaPropGridEditorTypes.PropAutoTrInfo: et = Type.GetType("AlfaDesign.AlfaPropAutoTrInfoEditor,AlfaDesign"); break;
-                        case AlfaPropGridEditorTypes.EditorSmallIconSelector: et = Type.GetType("BellaTra.AlfaPropGridSelectIconEditor,BellaTra"); break;
-                        case AlfaPropGridEditorTypes.EditorLargeIconSelector: et = Type.GetType("BellaTra.AlfaPropGridSelectLargeIconEditor,BellaTra"); break;
-                        case AlfaPropGridEditorTypes.EditorFreeIconSelector: et = Type.GetType("BellaTra.AlfaPropGridSelectFreeIconEditor,BellaTra"); break;
-                        case AlfaPropGridEditorTypes.EditorLogoIconSelector: et = Type.GetType("BellaTra.AlfaPropGridSelectOriginalImageEditor,BellaTra"); break;
-                        case AlfaPropGridEditorTypes.EditorLogoSVGIconSelector: et = Type.GetType("BellaTra.AlfaPropGridSelectSVGImageEditor,BellaTra"); break;
-                        case AlfaPropGridEditorTypes.EditorArbitraryIconSelector: et = Type.GetType("BellaTra.AlfaPropGridIconSelector,BellaTra"); break;
-                        case AlfaPropGridEditorTypes.MultiSelectList: et = Type.GetType("AlfaDesign.AlfaCheckObjectsDlg,AlfaDesign"); break;
-                        case AlfaPropGridEditorTypes.SortedMultiSelectList: et = Type.GetType("AlfaDesign.AlfaCheckObjectsWithSortDlg,AlfaDesign"); break;
-                        case AlfaPropGridEditorTypes.MultiSorterList: et = Type.GetType("AlfaDesign.AlfaOrderObjectsDlg,AlfaDesign"); break;
-                        case AlfaPropGridEditorTypes.EditorValuesList: et = Type.GetType("BellaTra.AlfaPropGridValueEditor,BellaTra"); break;
-                        case AlfaPropGridEditorTypes.EditorByteEnum: et = Type.GetType("AlfaDesign.ByteEnumEditor,AlfaDesign"); break;
-                        case AlfaPropGridEditorTypes.EditorFontDialog: et = Type.GetType("BellaTra.PropGridFontSelector,BellaTra"); break;
-                        case AlfaPropGridEditorTypes.NameValueList: et = Type.GetType("AlfaDesign.AlfaNameValueEditor,AlfaDesign"); break;
-                        case AlfaPropGridEditorTypes.ObjectControlEditor: et = Type.GetType("AlfaDesign.AlfaControlSourceEditor,AlfaDesign"); break;
-                        case AlfaPropGridEditorTypes.ControlViewSource: et = Type.GetType("AlfaDesign.AlfaViewSourceEditor,AlfaDesign"); break;
-                        case AlfaPropGridEditorTypes.EditorSelectFile: et = typeof(OpenFileDialog); break;
-                        case AlfaPropGridEditorTypes.EditorSelectFolder: et = typeof(FolderBrowserDialog); break;
-                        case AlfaPropGridEditorTypes.EditorList: et = Type.GetType("BellaTra.AlfaCollectionEditor,BellaTra"); break;
-                        case AlfaPropGridEditorTypes.CustomEditor: et = Type.GetType(((AlfaMemberDescriptor)pd as AlfaMemberDescriptor).MemberAttribute.EditorWin); break;
-                        case AlfaPropGridEditorTypes.EditorConditionUse: et = Type.GetType("AlfaDesign.AlfaConditionUseEditor,AlfaDesign"); break;
-                        case AlfaPropGridEditorTypes.EditorConditionsUse: et = Type.GetType("AlfaDesign.AlfaConditionsUseEditor,AlfaDesign"); break;
-                        case AlfaPropGridEditorTypes.EditorLocalSettings: et = Type.GetType("AlfaDesign.AlfaClassLocalSettingsEditor,AlfaDesign"); break;
-                        case AlfaPropGridEditorTypes.EditorLicenseTemplateParameters: et = Type.GetType("AlfaDesign.AlfaLicenseTemplateParametersEditor,AlfaDesign"); break;
-                        case AlfaPropGridEditorTypes.ClassGroupList: et = Type.GetType("BellaTra.PropGridGroupSelector,BellaTra"); break;
+                        case AlfaPropGridEditorTypes.PropAutoTrInfoEditor: et = Type.GetType("AlfaDesign.AlfaPropAutoTrInfoEditor,AlfaDesign"); break;
+                        case AlfaPropGridEditorTypes.SelectIconDlg: et = Type.GetType("BellaTra.AlfaPropGridSelectIconEditor,BellaTra"); break;
+                        case AlfaPropGridEditorTypes.SelectLargeIconDlg: et = Type.GetType("BellaTra.AlfaPropGridSelectLargeIconEditor,BellaTra"); break;
+                        case AlfaPropGridEditorTypes.SelectFreeIconDlg: et = Type.GetType("BellaTra.AlfaPropGridSelectFreeIconEditor,BellaTra"); break;
+                        case AlfaPropGridEditorTypes.SelectOriginalImagesDlg: et = Type.GetType("BellaTra.AlfaPropGridSelectOriginalImageEditor,BellaTra"); break;
+                        case AlfaPropGridEditorTypes.SelectSvgImagesDlg: et = Type.GetType("BellaTra.AlfaPropGridSelectSVGImageEditor,BellaTra"); break;
+                        case AlfaPropGridEditorTypes.IconSelector: et = Type.GetType("BellaTra.AlfaPropGridIconSelector,BellaTra"); break;
+                        case AlfaPropGridEditorTypes.CheckObjectsDlg: et = Type.GetType("AlfaDesign.AlfaCheckObjectsDlg,AlfaDesign"); break;
+                        case AlfaPropGridEditorTypes.CheckObjectsWithSortDlg: et = Type.GetType("AlfaDesign.AlfaCheckObjectsWithSortDlg,AlfaDesign"); break;
+                        case AlfaPropGridEditorTypes.OrderObjectsDlg: et = Type.GetType("AlfaDesign.AlfaOrderObjectsDlg,AlfaDesign"); break;
+                        case AlfaPropGridEditorTypes.ValueEditor: et = Type.GetType("BellaTra.AlfaPropGridValueEditor,BellaTra"); break;
+                        case AlfaPropGridEditorTypes.ByteEnumEditor: et = Type.GetType("AlfaDesign.ByteEnumEditor,AlfaDesign"); break;
+                        case AlfaPropGridEditorTypes.FontNameEditor: et = Type.GetType("BellaTra.PropGridFontSelector,BellaTra"); break;
+                        case AlfaPropGridEditorTypes.NameValueEditor: et = Type.GetType("AlfaDesign.AlfaNameValueEditor,AlfaDesign"); break;
+                        case AlfaPropGridEditorTypes.ControlSourceEditor: et = Type.GetType("AlfaDesign.AlfaControlSourceEditor,AlfaDesign"); break;
+                        case AlfaPropGridEditorTypes.ViewSourceEditor: et = Type.GetType("AlfaDesign.AlfaViewSourceEditor,AlfaDesign"); break;
+                        case AlfaPropGridEditorTypes.OpenFileDialog: et = typeof(OpenFileDialog); break;
+                        case AlfaPropGridEditorTypes.FolderBrowserDialog: et = typeof(FolderBrowserDialog); break;
+                        case AlfaPropGridEditorTypes.CollectionEditor: et = Type.GetType("BellaTra.AlfaCollectionEditor,BellaTra"); break;
+                        case AlfaPropGridEditorTypes.Custom: et = Type.GetType(((AlfaMemberDescriptor)pd as AlfaMemberDescriptor).MemberAttribute.EditorWin); break;
+                        case AlfaPropGridEditorTypes.ConditionUseEditor: et = Type.GetType("AlfaDesign.AlfaConditionUseEditor,AlfaDesign"); break;
+                        case AlfaPropGridEditorTypes.ConditionsUseEditor: et = Type.GetType("AlfaDesign.AlfaConditionsUseEditor,AlfaDesign"); break;
+                        case AlfaPropGridEditorTypes.ClassLocalSettingsEditor: et = Type.GetType("AlfaDesign.AlfaClassLocalSettingsEditor,AlfaDesign"); break;
+                        case AlfaPropGridEditorTypes.LicenseTemplateParameterEditor: et = Type.GetType("AlfaDesign.AlfaLicenseTemplateParametersEditor,AlfaDesign"); break;
+                        case AlfaPropGridEditorTypes.PropGroupSelector: et = Type.GetType("BellaTra.PropGridGroupSelector,BellaTra"); break;
                         default: et = md.MemberAttribute.EditorType; break;
                     }
                 }
@@ -226,7 +226,7 @@ namespace BellaTra
                     }
                     catch (Exception exa)
                     {
-                        LogHelper.WriteDebug(LogSubjects.GENERIC, exa.Message, exa);
+                        LogHelper.WriteDebug(LogSubjects.General, exa.Message, exa);
                     }
 
                     // Wenn die Werte identisch sind
@@ -327,7 +327,7 @@ namespace BellaTra
             }
             catch (Exception exa)
             {
-                LogHelper.WriteDebug(LogSubjects.GENERIC, exa.Message, exa);
+                LogHelper.WriteDebug(LogSubjects.General, exa.Message, exa);
             }
 
             return false;
@@ -391,7 +391,7 @@ namespace BellaTra
             }
             catch (Exception exa)
             {
-                LogHelper.WriteDebug(LogSubjects.GENERIC, exa.Message, exa);
+                LogHelper.WriteDebug(LogSubjects.General, exa.Message, exa);
             }
 
             // Zeige Fileselector
@@ -492,7 +492,7 @@ namespace BellaTra
     public class AlfaPropGridArbitraryIconSelector : AlfaPropGridIconSelector
     {
         static readonly AlfaIconType[] _iconTypes =
-            new AlfaIconType[]{ AlfaIconType.Large, AlfaIconType.LargeDetail, AlfaIconType.Large32pt, AlfaIconType.Large40pt, AlfaIconType.Large48pt };
+            new AlfaIconType[]{ AlfaIconType.Large, AlfaIconType.Large, AlfaIconType.Large32, AlfaIconType.Large, AlfaIconType.Large };
 
         //-------------------------------------------------------------------
         public AlfaPropGridArbitraryIconSelector(AlfaModelSource aMS) : base(aMS)

@@ -72,7 +72,7 @@ namespace BellaTra
             AlfaDMemberAttribute attr = (AlfaDMemberAttribute)md.MemberAttribute;
 
             // Font handle is not quite supported in the Alfa
-            if(attr.DesignEditorType == AlfaPropGridEditorTypes.PropGridFontPicker) {
+            if(attr.DesignEditorType == AlfaPropGridEditorTypes.FontNameEditor) {
                 // The font picker is routed to the color editor, and this writes to the shared
                 // attribute, so later calls see the changed editor type.
                 editorBaseType = typeof(System.Drawing.Design.UITypeEditor);
@@ -107,7 +107,7 @@ namespace BellaTra
             switch ( aVal ) {
                 case AlfaCharacterCasing.Upper:
                     return CharacterCasing.Upper;
-                case AlfaCharacterCasing.Lower:
+                case AlfaCharacterCasing.Low:
                     return CharacterCasing.Lower;
                 default:
                     return CharacterCasing.Normal;

@@ -687,7 +687,7 @@ public partial class AlfaSamlConfigurationDialog : Form
         catch (Exception ex)
         {
             AlfaGui.ShowError("Error while creating SAML configuration. " + ex.StackTrace);
-            LogHelper.WriteError(LogSubjects.Config, ex.Message, ex);
+            LogHelper.WriteError(LogSubjects.Settings, ex.Message, ex);
         }
     }
 

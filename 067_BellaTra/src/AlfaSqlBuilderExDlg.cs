@@ -679,7 +679,7 @@ namespace BellaTra
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.ClassModel, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Model, ex.Message, ex);
 				AlfaGui.ShowError(AlfaCore.Tr.Translate("An error has occurred. It may be that the Briritor query is not complete."));
 				return;
 			}
@@ -760,7 +760,7 @@ namespace BellaTra
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.ClassModel, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Model, ex.Message, ex);
 				AlfaGui.ShowError(AlfaCore.Tr.Translate("An error has occurred. It may be that the Briritor query is not complete."));
 				return;
 			}
@@ -966,7 +966,7 @@ namespace BellaTra
 									GetClassAndProperty(dragOut, out classOut, out propOut);
 									if (classOut != null && propOut != null)
 									{
-										if (propOut.SupportsSqlSearch() || propOut.Type == AlfaValueType.Object)
+										if (propOut.SupportsSqlSearch() || propOut.Type == AlfaValueType.Reference)
 										{
 											AlfaSqlItem sqlItem = anItem.AddChild(SqlNodeType.Property);
 											sqlItem.Name = dragOut.GetClassName();
@@ -1013,17 +1013,17 @@ namespace BellaTra
 										{
 											if (propIn.Type != propOut.Type)
 											{
-												if (propIn.Type == AlfaValueType.IDocument &&
+												if (propIn.Type == AlfaValueType.Document &&
 													propOut.Name.ToUpperInvariant().CompareTo("REFSTR") == 0)
 													AddAnItemToProperty(anItem, dragOut);
-												else if (propOut.Type == AlfaValueType.IDocument &&
+												else if (propOut.Type == AlfaValueType.Document &&
 												propIn.Name.ToUpperInvariant().CompareTo("REFSTR") == 0)
 													AddAnItemToProperty(anItem, dragOut);
-												else if (propIn.Type == AlfaValueType.Object &&
+												else if (propIn.Type == AlfaValueType.Reference &&
 												propOut.Name.ToUpperInvariant().CompareTo("REFSTR") == 0)
 													AddAnItemToProperty(anItem, dragOut);
-                                                else if (propIn.Type == AlfaValueType.Object &&
-                                                propOut.Type == AlfaValueType.IDocument)
+                                                else if (propIn.Type == AlfaValueType.Reference &&
+                                                propOut.Type == AlfaValueType.Document)
                                                     AddAnItemToProperty(anItem, dragOut);
                                                 else
                                                     dragDropErrors.Errors.Add(AlfaCore.Tr.Translate("The properties specified for the JOIN condition are not compatible."));
@@ -1039,22 +1039,22 @@ namespace BellaTra
 											// REFSTR, each in either order.
 											if (propIn.Type != propOut.Type)
 											{
-												if (propIn.Type == AlfaValueType.IDocument &&
+												if (propIn.Type == AlfaValueType.Document &&
 													propOut.Name.ToUpperInvariant().CompareTo("REFSTR") == 0)
 													AddAnItemToProperty(anItem, dragOut);
-												else if (propOut.Type == AlfaValueType.IDocument &&
+												else if (propOut.Type == AlfaValueType.Document &&
 												propIn.Name.ToUpperInvariant().CompareTo("REFSTR") == 0)
 													AddAnItemToProperty(anItem, dragOut);
-												else if (propIn.Type == AlfaValueType.IDocument &&
-												propOut.Type == AlfaValueType.Object)
+												else if (propIn.Type == AlfaValueType.Document &&
+												propOut.Type == AlfaValueType.Reference)
 													AddAnItemToProperty(anItem, dragOut);
-												else if (propOut.Type == AlfaValueType.IDocument &&
-												propIn.Type == AlfaValueType.Object)
+												else if (propOut.Type == AlfaValueType.Document &&
+												propIn.Type == AlfaValueType.Reference)
 													AddAnItemToProperty(anItem, dragOut);
-												else if (propIn.Type == AlfaValueType.Object &&
+												else if (propIn.Type == AlfaValueType.Reference &&
 												propOut.Name.ToUpperInvariant().CompareTo("REFSTR") == 0)
 													AddAnItemToProperty(anItem, dragOut);
-                                                else if (propOut.Type == AlfaValueType.Object &&
+                                                else if (propOut.Type == AlfaValueType.Reference &&
                                                 propIn.Name.ToUpperInvariant().CompareTo("REFSTR") == 0)
                                                     AddAnItemToProperty(anItem, dragOut);
                                                 else
@@ -1349,13 +1349,13 @@ namespace BellaTra
 			aDataSet.Info.ShowRowNumbers		= false;
 			aDataSet.IsTree						= false;
 			
-			aDataSet.AddColumn("Function", AlfaValueType.Char, false);
-			aDataSet.AddColumn("Class", AlfaValueType.Char, false);
-			aDataSet.AddColumn("Property", AlfaValueType.Char, false);
-			aDataSet.AddColumn("Type", AlfaValueType.Char, false);
-			aDataSet.AddColumn("Alias", AlfaValueType.Char, false);
-			aDataSet.AddColumn("Sortable", AlfaValueType.Bool, false);    
-            aDataSet.AddColumn("ShowAsIcon", AlfaValueType.Bool, false);    
+			aDataSet.AddColumn("Function", AlfaValueType.String, false);
+			aDataSet.AddColumn("Class", AlfaValueType.String, false);
+			aDataSet.AddColumn("Property", AlfaValueType.String, false);
+			aDataSet.AddColumn("Type", AlfaValueType.String, false);
+			aDataSet.AddColumn("Alias", AlfaValueType.String, false);
+			aDataSet.AddColumn("Sortable", AlfaValueType.Boolean, false);    
+            aDataSet.AddColumn("ShowAsIcon", AlfaValueType.Boolean, false);    
 
 			aDataSet.Info.CreateColInfo(AlfaCore.Tr.Translate("Function"), aDataSet.GetColIndex("Function"));
 			aDataSet.Info.CreateColInfo(AlfaCore.Tr.Translate("Class"), aDataSet.GetColIndex("Class"));
@@ -1944,7 +1944,7 @@ namespace BellaTra
 						aProp.ShowName = val.ToString();
 						break;
 					case "Sortable":
-						if (val.Type == AlfaValueType.Bool)
+						if (val.Type == AlfaValueType.Boolean)
 							if (val.Defined())
 							{
 								if (((AlfaBoolValue)val).Datum)
@@ -1956,7 +1956,7 @@ namespace BellaTra
                                 RemoveSortProp(aProp);
                         break;
                     case "ShowAsIcon":
-                            if (val.Type == AlfaValueType.Bool)
+                            if (val.Type == AlfaValueType.Boolean)
                                 if (val.Defined())
                                     aProp.ShowAsIcon = ((AlfaBoolValue)val).Datum;
                             break;
@@ -2170,9 +2170,9 @@ namespace BellaTra
 				sqlToolStrip.Items.Add(mi);
 				switch (aProp.Type) 
 				{
-					case AlfaValueType.Char: 
+					case AlfaValueType.String: 
 					case AlfaValueType.Text: 
-					case AlfaValueType.Duration: 
+					case AlfaValueType.TimeSpan: 
 						mi = CreateToolStripButton("LIKE...", new System.EventHandler(this.OnCondition));
 						mi.Tag = "LIKE";
 						sqlToolStrip.Items.Add(mi);
@@ -2218,15 +2218,15 @@ namespace BellaTra
 						mi.Tag = "CONTAINSOR";
 						sqlToolStrip.Items.Add(mi);
 						break;
-					case AlfaValueType.IDocument: 
-					case AlfaValueType.Object: 
+					case AlfaValueType.Document: 
+					case AlfaValueType.Reference: 
 						mi = CreateToolStripButton("CONTAINS...", new System.EventHandler(this.OnCondition));
 						mi.Tag = "CONTAINS";
 						sqlToolStrip.Items.Add(mi);
 						mi = CreateToolStripButton("CONTAINSOR...", new System.EventHandler(this.OnCondition));
 						mi.Tag = "CONTAINSOR";
 						sqlToolStrip.Items.Add(mi);
-						if (aProp.Type == AlfaValueType.IDocument) 
+						if (aProp.Type == AlfaValueType.Document) 
 						{
 							mi = CreateToolStripButton("IN", new System.EventHandler(this.OnCondition));
 							mi.Tag = "IN";
@@ -2236,13 +2236,13 @@ namespace BellaTra
 							sqlToolStrip.Items.Add(mi);
 						}
 						break;
-					case AlfaValueType.Bool: 
+					case AlfaValueType.Boolean: 
 						mi = CreateToolStripButton("=...", new System.EventHandler(this.OnCondition));
 						mi.Tag = "=";
 						sqlToolStrip.Items.Add(mi);
 						break;
-					case AlfaValueType.Int: 
-					case AlfaValueType.Double: 
+					case AlfaValueType.Integer: 
+					case AlfaValueType.Real: 
 						mi = CreateToolStripButton("=...", new System.EventHandler(this.OnCondition));
 						mi.Tag = "=";
 						sqlToolStrip.Items.Add(mi);
@@ -2302,11 +2302,11 @@ namespace BellaTra
 						sqlToolStrip.Items.Add(mi);
 						break;
 					// These types offer only IS NULL and IS NOT NULL.
-					case AlfaValueType.Void: 
-					case AlfaValueType.Bitmap: 
+					case AlfaValueType.Unknown: 
+					case AlfaValueType.Picture: 
 					case AlfaValueType.Formula: 
 					case AlfaValueType.Enum: 
-					case AlfaValueType.Indicator: 
+					case AlfaValueType.LinearIndicator: 
 					case AlfaValueType.Role: 
 						break;			
 				}
@@ -2455,10 +2455,10 @@ namespace BellaTra
 						// type is wrapped in single quotes by InApostrof.
 						switch (anItem.Property.Type)
 						{
-							case AlfaValueType.Bool :
+							case AlfaValueType.Boolean :
 							case AlfaValueType.Date :
 							case AlfaValueType.DateTime :
-							case AlfaValueType.ObjectRef :
+							case AlfaValueType.Reference :
                                 anItem.Value.Set(opVals);
                                 break;
                             default:
@@ -3343,7 +3343,7 @@ namespace BellaTra
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.ClassModel, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Model, ex.Message, ex);
 						AlfaGui.ShowError(AlfaCore.Tr.Translate("Invalid alias name or alias already exists") + ".\r\n");
                         return;
 					}
@@ -3482,7 +3482,7 @@ namespace BellaTra
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.ClassModel, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Model, ex.Message, ex);
 				}
                 BuildWhereTree();
                 WhereView_Click(sender, e);
@@ -3620,7 +3620,7 @@ namespace BellaTra
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.ClassModel, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Model, ex.Message, ex);
 				AlfaGui.ShowError(AlfaCore.Tr.Translate("An error has occurred. It may be that the Briritor query is not complete."));
 				return;
 			}
@@ -3839,7 +3839,7 @@ namespace BellaTra
 			gridShow.Dock = System.Windows.Forms.DockStyle.Fill;
 			gridShow.Font = new System.Drawing.Font("Arial", 8F);
 			gridShow.GridSelMode = GridSelectionMode.Horizontal;
-			gridShow.GridStyle = DataSetGridStyle.Grid;
+			gridShow.GridStyle = DataSetGridStyle.Full;
 			gridShow.Init = true;
 			gridShow.LastSelectedRow = -1;
 			gridShow.Location = new System.Drawing.Point(0, 25);

@@ -391,7 +391,7 @@ namespace BellaTra
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Trace, e.Message, e, false);
+                LogHelper.WriteDebug(LogSubjects.Debug, e.Message, e, false);
             }
         }
 
@@ -420,7 +420,7 @@ namespace BellaTra
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Trace, e.Message, e, false);
+                LogHelper.WriteDebug(LogSubjects.Debug, e.Message, e, false);
             }
         }
 

@@ -255,12 +255,12 @@ namespace BellaTra
 			try {
 				dtStart = DateTime.Parse(edtStart.Text);
 			} catch(Exception ex) {
-				LogHelper.WriteDebug(LogSubjects.DataBase, ex.Message, ex, false, nameof(OnUpdate));
+				LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex, false, nameof(OnUpdate));
 			}
 			try {
 				dtEnd = DateTime.Parse(edtEnd.Text);
 			} catch(Exception ex) {
-				LogHelper.WriteDebug(LogSubjects.DataBase, ex.Message, ex, false, nameof(OnUpdate));
+				LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex, false, nameof(OnUpdate));
 			}
 			FileStream fs = null;
 			try {
@@ -269,13 +269,13 @@ namespace BellaTra
 				fs = new FileStream(sFile, FileMode.Open);
 				BinaryReader br = new BinaryReader(fs, Encoding.UTF8);
 				AlfaDataSet ds = new AlfaDataSet();
-				ds.AddColumn("Time", AlfaValueType.DateTimeType, true);
-				ds.AddColumn("Command", AlfaValueType.TextType, false);
-				ds.AddColumn("Tr", AlfaValueType.DoubleType, false);
-				ds.AddColumn("State", AlfaValueType.DoubleType, false);
-				ds.AddColumn("Exception", AlfaValueType.TextType, false);
-				ds.AddColumn("ExceptionStack", AlfaValueType.TextType, false);
-				ds.AddColumn("CallStack", AlfaValueType.TextType, false);
+				ds.AddColumn("Time", AlfaValueType.DateTime, true);
+				ds.AddColumn("Command", AlfaValueType.Text, false);
+				ds.AddColumn("Tr", AlfaValueType.Real, false);
+				ds.AddColumn("State", AlfaValueType.Real, false);
+				ds.AddColumn("Exception", AlfaValueType.Text, false);
+				ds.AddColumn("ExceptionStack", AlfaValueType.Text, false);
+				ds.AddColumn("CallStack", AlfaValueType.Text, false);
 				ds.Info = new AlfaDataSetInfo();
 				ds.Info.CreateColInfo("Time", ds.GetColIndex("Time"), 10);
 				ds.Info.CreateColInfo("Command", ds.GetColIndex("Command"), 70);
@@ -311,7 +311,7 @@ namespace BellaTra
 						ds.PutValue(i, "ExceptionStack", ole.ExceptionStack);
 						ds.PutValue(i, "CallStack", ole.CallStack);
 					} catch(Exception ex) {
-						LogHelper.WriteDebug(LogSubjects.DataBase, ex.Message, ex, false, nameof(OnUpdate));
+						LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex, false, nameof(OnUpdate));
 						break;
 					}
 				}

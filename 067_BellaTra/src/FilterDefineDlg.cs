@@ -49,9 +49,9 @@ namespace BellaTra
 
                 // Items are enum values, not text, because SetUpIconsSelector casts the selected
                 // item back to TorlafenIconType.
-                cmbIconType.Items.Add(AlfaIconType.EmbeddedIcon);
-                cmbIconType.Items.Add(AlfaIconType.File);
-                cmbIconType.Items.Add(AlfaIconType.Resource);
+                cmbIconType.Items.Add(AlfaIconType.OriginalInline);
+                cmbIconType.Items.Add(AlfaIconType.OriginalImage);
+                cmbIconType.Items.Add(AlfaIconType.Predefined);
                 // Setting the index raises OnIconTypeChanged, which also sets up the icon
                 // selector.
                 cmbIconType.SelectedIndex = 0;
@@ -183,7 +183,7 @@ namespace BellaTra
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Program, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
             }
             if (op == (AlfaDsFilterOperation)0)
             {
@@ -238,10 +238,10 @@ namespace BellaTra
                             filter.SubType = AlfaDataSetColSubType.Picture;
                             break;
                         case 1:
-                            filter.SubType = AlfaDataSetColSubType.CellControlPictureOverString;
+                            filter.SubType = AlfaDataSetColSubType.PictureAndText;
                             break;
                         case 2:
-                            filter.SubType = AlfaDataSetColSubType.CellControlStringOverPicture;
+                            filter.SubType = AlfaDataSetColSubType.TextIcon;
                             break;
                     }
                     break;
@@ -299,7 +299,7 @@ namespace BellaTra
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Program, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                     // When the current argument does not fit the newly chosen operation, both the
                     // filter and the edit box get the operation's default argument.
                     filter.Arg = AlfaDsFilter.GetOperationDefaultArgument(op);
@@ -308,7 +308,7 @@ namespace BellaTra
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Program, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
             }
         }
         private void OnIconTypeChanged(object sender, EventArgs e)

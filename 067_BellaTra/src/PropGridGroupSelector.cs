@@ -96,8 +96,8 @@ namespace BellaTra
 		private void PopulateGrid()
 		{
 			AlfaDataSet ds = new AlfaDataSet("", "");
-			ds.AddColumn("NAME", AlfaValueType.vtString, true);
-			ds.AddColumn("CAPTION", AlfaValueType.vtString, true);
+			ds.AddColumn("NAME", AlfaValueType.String, true);
+			ds.AddColumn("CAPTION", AlfaValueType.String, true);
 			ds.Info = new AlfaDataSetInfo();
 			ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("NAME"));
 			ds.Info.CreateColInfo(Tr.Translate("Caption"), ds.GetColIndex("CAPTION"));
@@ -227,7 +227,7 @@ namespace BellaTra
 			this.alfaPropGrpGrid.DefRowHeight = 18;
 			this.alfaPropGrpGrid.Font = new System.Drawing.Font("Arial", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
 			this.alfaPropGrpGrid.GridSelMode = GridSelectionMode.Horizontal;
-			this.alfaPropGrpGrid.GridStyle = DataSetGridStyle.Small;
+			this.alfaPropGrpGrid.GridStyle = DataSetGridStyle.Light;
 			this.alfaPropGrpGrid.Init = true;
 			this.alfaPropGrpGrid.LastSelectedRow = -1;
 			this.alfaPropGrpGrid.Location = new System.Drawing.Point(-2, 84);

@@ -906,7 +906,7 @@ namespace BellaTra
 							{
 								whereCondition += "\r\n" + pair.ToPropName;
 								sqlOk = true;
-								if ( pair.Value.Type == AlfaValueType.Text || pair.Value.Type == AlfaValueType.WebUrl || pair.Value.Type == AlfaValueType.EmailAddr )
+								if ( pair.Value.Type == AlfaValueType.Text || pair.Value.Type == AlfaValueType.Url || pair.Value.Type == AlfaValueType.Email )
 								{
 									// An empty text value is matched as IS NULL rather than as an
 									// empty literal.

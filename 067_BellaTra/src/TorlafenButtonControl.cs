@@ -141,7 +141,7 @@ namespace BellaTra
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Major, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
 			}
 		}
 
@@ -502,7 +502,7 @@ namespace BellaTra
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Major, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
 			}
 			aPen.Dispose();
 		}
@@ -530,7 +530,7 @@ namespace BellaTra
 				Area.Width -= Area.X;
 			}
 			// Every type except Normal reserves ddWidth on the right for its glyph.
-			if (type != AlfaButtonControlType.Normal)
+			if (type != AlfaButtonControlType.Simple)
 			{
 				Area.Width -= ddWidth;
 			}

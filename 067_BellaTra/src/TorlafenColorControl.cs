@@ -169,7 +169,7 @@ namespace BellaTra
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.Unknown, exc.Message, exc);
+                LogHelper.WriteDebug(LogSubjects.General, exc.Message, exc);
             }
         }
     }

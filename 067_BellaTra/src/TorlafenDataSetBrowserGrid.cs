@@ -210,7 +210,7 @@ namespace BellaTra
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.DSComb, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Data, ex.Message, ex);
 					}
 				}
 				else
@@ -493,7 +493,7 @@ namespace BellaTra
 					for (int j = 0; j < info.FixedColCount; j++)
 					{
 						int width = colInfoArray[j].Width;
-						if (info.Layout == AlfaDataSetLayout.Vertical)
+						if (info.Layout == AlfaDataSetLayout.Resizable)
 						{
 							// In the vertical layout widths are given in characters and are
 							// converted to pixels here.
@@ -507,7 +507,7 @@ namespace BellaTra
 					for (int j = info.FixedColCount; j < colInfoArray.Count; j++)
 					{
 						int width = colInfoArray[j].Width;
-						if (info.Layout == AlfaDataSetLayout.Vertical)
+						if (info.Layout == AlfaDataSetLayout.Resizable)
 						{
 							width = width * charWidth;
 						}
@@ -517,7 +517,7 @@ namespace BellaTra
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.DSComb, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Data, ex.Message, ex);
 				}
 			}
 			else
@@ -534,16 +534,16 @@ namespace BellaTra
 					string col = DataSet.Columns[j];
 					switch (value.Type)
 					{
-						case AlfaValueType.Str:
+						case AlfaValueType.String:
 							// String columns are at least 64 pixels wide; the header name length
 							// counts in characters, not pixels, so it only wins past 64
 							// characters.
 							SetColWidth(firstCol + j, Math.Max(64, col.Length));
 							break;
-						case AlfaValueType.Bool:
-						case AlfaValueType.Char:
-						case AlfaValueType.Filter:
-						case AlfaValueType.Month:
+						case AlfaValueType.Boolean:
+						case AlfaValueType.String:
+						case AlfaValueType.Unknown:
+						case AlfaValueType.MonthYear:
 						case AlfaValueType.Real:
 						case AlfaValueType.Time:
 							SetColWidth(firstCol + j, 14);
@@ -713,7 +713,7 @@ namespace BellaTra
 					}
 				}
 
-				if ((colInfo.Accessibility == AlfaAccessibility.NotUsed) || (colInfo.Accessibility == AlfaAccessibility.Disabled))
+				if ((colInfo.Accessibility == AlfaAccessibility.NotAccessible) || (colInfo.Accessibility == AlfaAccessibility.NotAccessible))
 				{
 					textColor = Color.Gray;
 				}
@@ -935,7 +935,7 @@ namespace BellaTra
 					fieldValue = dataSet[dataRow].Values[dataCol];
 				}
 
-				if (fieldValue.Type == AlfaValueType.Bool)
+				if (fieldValue.Type == AlfaValueType.Boolean)
 				{
 					bool bValue = false;
 					if (fieldValue.Defined())
@@ -974,7 +974,7 @@ namespace BellaTra
 					return;
 				}
 				#region Shows a icon
-				if ((colInfo != null) && (fieldValue.Type == AlfaValueType.Str) && (colInfo.SubType == AlfaDataSetColSubType.Color))
+				if ((colInfo != null) && (fieldValue.Type == AlfaValueType.String) && (colInfo.SubType == AlfaDataSetColSubType.Color))
 				{
 					string icon = ((AlfaStrValue)fieldValue).Datum;
 					Color dColor = Color.Empty;
@@ -986,7 +986,7 @@ namespace BellaTra
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.DSComb, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Data, ex.Message, ex);
 					}
 					if (dColor == Color.Empty)
 					{
@@ -1004,7 +1004,7 @@ namespace BellaTra
 					return;
 				}
 
-				if ((colInfo != null) && (fieldValue.Type == AlfaValueType.Str))
+				if ((colInfo != null) && (fieldValue.Type == AlfaValueType.String))
 				{
 					string icon = ((AlfaStrValue)fieldValue).Datum;
 					string iconStr = "Icon:";
@@ -1016,14 +1016,14 @@ namespace BellaTra
 
 						if (colInfo.SubType == AlfaDataSetColSubType.Image)
 						{
-							AlfaIcon image = ms.IconManager.GetIcon(icon, AlfaIconType.IC_UNASSIGNED);
+							AlfaIcon image = ms.IconManager.GetIcon(icon, AlfaIconType.None);
 							DrawCustomIcon(graph, aCellRect, colInfo, image);
 							return;
 						}
 					}
 				}
 
-				if ((colInfo != null) && (fieldValue.Type == AlfaValueType.Str) && (colInfo.SubType == AlfaDataSetColSubType.HotSpot))
+				if ((colInfo != null) && (fieldValue.Type == AlfaValueType.String) && (colInfo.SubType == AlfaDataSetColSubType.HotSpot))
 				{
 					// Hot spot values have the form "target|caption"; the caption is shown when
 					// present, otherwise the whole first part.
@@ -1073,7 +1073,7 @@ namespace BellaTra
 				#endregion
 
 				#region Manages references
-				if (fieldValue.Type == AlfaValueType.Ref)
+				if (fieldValue.Type == AlfaValueType.Reference)
 				{
 					AlfaReference reference = ((AlfaRefValue)fieldValue).Datum;
 					AlfaDataSet range = null;
@@ -1167,7 +1167,7 @@ namespace BellaTra
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.DSComb, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Data, ex.Message, ex);
 			}
 		}
 
@@ -1337,7 +1337,7 @@ namespace BellaTra
 				Point point = Control.MousePosition;
 				Point pt = PointToClient(point);
 				GridHitTest ght = HitTest(pt.X, pt.Y);
-				if (ght.Type != GridHitType.NoCell)
+				if (ght.Type != GridHitType.Nowhere)
 				{
 					int dsRow = GetDsRow(ght.Cell.Row);
 					int dsCol = GetDsCol(ght.Cell.Col);
@@ -1368,7 +1368,7 @@ namespace BellaTra
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.DSComb, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Data, ex.Message, ex);
 			}
 		}
 
@@ -1381,7 +1381,7 @@ namespace BellaTra
 			try
 			{
 				GridHitTest ght = HitTest(e.X, e.Y);
-				if (ght.Type != GridHitType.NoCell)
+				if (ght.Type != GridHitType.Nowhere)
 				{
 					int dsRow = GetDsRow(ght.Cell.Row);
 
@@ -1452,7 +1452,7 @@ namespace BellaTra
 					AlfaDataSetColInfo colInfo = info.GetEndColumns()[dsCol];
 					AlfaValue value = dataSet[dsRow].Values[colInfo.ColIndex];
 					// Button columns raise the hot spot event and never start an edit.
-					if (colInfo.SubType == AlfaDataSetColSubType.ButtonColumn)
+					if (colInfo.SubType == AlfaDataSetColSubType.Action)
 					{
 						if (OnClickHotSpot != null)
 						{
@@ -1463,7 +1463,7 @@ namespace BellaTra
 
 					if (colInfo.SubType == AlfaDataSetColSubType.HotSpot)
 					{
-						if (value.Defined() && (value.Type == AlfaValueType.Str))
+						if (value.Defined() && (value.Type == AlfaValueType.String))
 						{
 							string sValue = ((AlfaStrValue)value).Datum;
 							if (OnDataSetNavigateToUrl != null)
@@ -1502,7 +1502,7 @@ namespace BellaTra
 						}
 
 						// If value is boolean changes automatically the value.
-						if (value.Type == AlfaValueType.Bool)
+						if (value.Type == AlfaValueType.Boolean)
 						{
 							bool bValue = false;
 							if (value.Defined())
@@ -1528,7 +1528,7 @@ namespace BellaTra
 						}
 
 						// If value is boolean changes automatically the value.
-						if (value.Type == AlfaValueType.Bool)
+						if (value.Type == AlfaValueType.Boolean)
 						{
 							bool bValue = false;
 							if (value.Defined())
@@ -1575,7 +1575,7 @@ namespace BellaTra
 						// chosen index back to a row of it.
 						inplaceCombo.Tag = range;
 					}
-					else if (value.Type == AlfaValueType.Month)
+					else if (value.Type == AlfaValueType.MonthYear)
 					{
 						// Month values are edited with the calendar.
 						ShowCalendar(ght.Cell.Col, ght.Cell.Row);
@@ -1598,7 +1598,7 @@ namespace BellaTra
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.DSComb, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Data, ex.Message, ex);
 			}
 		}
 
@@ -1806,7 +1806,7 @@ namespace BellaTra
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.DSComb, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Data, ex.Message, ex);
 			}
 		}
 
@@ -1846,7 +1846,7 @@ namespace BellaTra
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.DSComb, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Data, ex.Message, ex);
 				AlfaGui.ShowError(Tr.Translate("Invalid format of input value."));
 			}
 		}
@@ -1884,7 +1884,7 @@ namespace BellaTra
 
 			// Reference values take the chosen range row's reference, an empty reference becoming
 			// an empty value; other types take the range's first column.
-			if (assignValue.Type == AlfaValueType.Ref)
+			if (assignValue.Type == AlfaValueType.Reference)
 			{
 				if (auxDs[selIndex].Reference.IsEmpty)
 				{
@@ -1911,7 +1911,7 @@ namespace BellaTra
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.DSComb, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Data, ex.Message, ex);
 			}
 		}
 
@@ -1925,7 +1925,7 @@ namespace BellaTra
 			try
 			{
 				GridHitTest ght = HitTest(e.X, e.Y);
-				if (ght.Type != GridHitType.NoCell)
+				if (ght.Type != GridHitType.Nowhere)
 				{
 					// During a resize the base class keeps handling the mouse move.
 					if ((gridState.Action == GridAction.HorResize) || (gridState.Action == GridAction.VertResize))
@@ -1975,7 +1975,7 @@ namespace BellaTra
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.DSComb, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Data, ex.Message, ex);
 				return true;
 			}
 		}
@@ -2047,7 +2047,7 @@ namespace BellaTra
 			}
 
 			GridHitTest ght = HitTest(e.X, e.Y);
-			if (ght.Type == GridHitType.NoCell)
+			if (ght.Type == GridHitType.Nowhere)
 			{
 				return;
 			}
@@ -2180,7 +2180,7 @@ namespace BellaTra
 					// Columns stretch to the client width only without saved geometry and outside
 					// the vertical layout, whose widths are in characters.
 					if ((dataSet != null) &&
-						((dataSet.Info == null) || (dataSet.Info.Layout != AlfaDataSetLayout.Vertical)))
+						((dataSet.Info == null) || (dataSet.Info.Layout != AlfaDataSetLayout.Resizable)))
 					{
 						AdjustColumnsToClient();
 					}

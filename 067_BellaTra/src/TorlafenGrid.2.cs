@@ -43,7 +43,7 @@ namespace BellaTra
 				else
 				{
 					LBrush = new SolidBrush(aCellInfo.BgColor);
-					if (aCellInfo.SubType == AlfaDataSetColSubType.MultiLineText)
+					if (aCellInfo.SubType == AlfaDataSetColSubType.Text)
 					{
 						aCellRect.Inflate(-2, -2);
 					}
@@ -145,7 +145,7 @@ namespace BellaTra
 								}
 								catch (Exception e2)
 								{
-									LogHelper.WriteDebug(LogSubjects.Framework, e2.Message, e2);
+									LogHelper.WriteDebug(LogSubjects.Core, e2.Message, e2);
 								}
 							}
 							else
@@ -167,7 +167,7 @@ namespace BellaTra
 							break;
 						}
 
-					case AlfaValueType.Int:
+					case AlfaValueType.Integer:
 						{
 							stringFormat.Alignment = StringAlignment.Far;
 							LTextFormatFlags = TextFormatFlags.Right | TextFormatFlags.VerticalCenter;
@@ -193,7 +193,7 @@ namespace BellaTra
 								}
 								catch (Exception e2)
 								{
-									LogHelper.WriteDebug(LogSubjects.Framework, e2.Message, e2);
+									LogHelper.WriteDebug(LogSubjects.Core, e2.Message, e2);
 								}
 							}
 							stringFormat.Alignment = StringAlignment.Center;
@@ -223,7 +223,7 @@ namespace BellaTra
 							break;
 						}
 
-					case AlfaValueType.Ref:
+					case AlfaValueType.Reference:
 						{
 							AlfaReference LRef = ((AlfaRefValue)LData).Datum;
 
@@ -244,14 +244,14 @@ namespace BellaTra
 							}
 							break;
 						}
-					case AlfaValueType.RefImg:
+					case AlfaValueType.RefImage:
 						{
 							AlfaRefImage LRefImg = ((AlfaRefImageValue)LData).Datum;
 							LStr = LRefImg.Image;
 							// Only a non-empty image reference with a positive instance id becomes
 							// a blue underlined link; the new font is marked for disposal in the
 							// finally block.
-							if (!LRefImg.IsEmpty && LRefImg.Reference.InstanceId > 0 && LRefImg.Image != "" && aCellInfo.SubType == AlfaDataSetColSubType.TextHyperLink)
+							if (!LRefImg.IsEmpty && LRefImg.Reference.InstanceId > 0 && LRefImg.Image != "" && aCellInfo.SubType == AlfaDataSetColSubType.Url)
 							{
 								aCellInfo.Font = new Font(aCellInfo.Font, aCellInfo.Font.Style | FontStyle.Underline);
 								aCellInfo.DisposeFont = true;
@@ -284,7 +284,7 @@ namespace BellaTra
 						}
 				}
 
-				if (aCellInfo.SubType == AlfaDataSetColSubType.MultiLineText)
+				if (aCellInfo.SubType == AlfaDataSetColSubType.Text)
 				{
 					// Gives back one of the two pixels per side taken from multi-line cells before
 					// filling, so the text uses a slightly taller area.
@@ -308,7 +308,7 @@ namespace BellaTra
 
 				catch (System.Exception e2)
 				{
-					LogHelper.WriteDebug(LogSubjects.Framework, e2.Message, e2);
+					LogHelper.WriteDebug(LogSubjects.Core, e2.Message, e2);
 				}
 
 				DrawComboBoxIfAny(e, aCellInfo, aCellRect);
@@ -384,7 +384,7 @@ namespace BellaTra
 
 			catch (System.Exception e2)
 			{
-				LogHelper.WriteDebug(LogSubjects.Framework, e2.Message, e2);
+				LogHelper.WriteDebug(LogSubjects.Core, e2.Message, e2);
 			}
 		}
 
@@ -395,9 +395,9 @@ namespace BellaTra
 		/// </summary>
 		protected void DrawHotSpotIfAny(PaintEventArgs e, AlfaDataSetCellInfo aCellInfo, Rectangle aCellRect)
 		{
-			if ((aCellInfo.SubType == AlfaDataSetColSubType.Account) ||
-				(aCellInfo.SubType == AlfaDataSetColSubType.SubAccount) ||
-				(aCellInfo.SubType == AlfaDataSetColSubType.Person))
+			if ((aCellInfo.SubType == AlfaDataSetColSubType.None) ||
+				(aCellInfo.SubType == AlfaDataSetColSubType.None) ||
+				(aCellInfo.SubType == AlfaDataSetColSubType.None))
 			{
 				Pen LPen = new Pen(Color.Black);
 				LPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
@@ -438,7 +438,7 @@ namespace BellaTra
 			}
 			catch (Exception e2)
 			{
-				LogHelper.WriteDebug(LogSubjects.Framework, e2.Message, e2);
+				LogHelper.WriteDebug(LogSubjects.Core, e2.Message, e2);
 			}
 
 			if (LColor == Color.Empty)
@@ -484,7 +484,7 @@ namespace BellaTra
 				var LPic = LButton.Picture;
 				// A button without a picture name falls back to the "Edit" icon.
 				if (String.IsNullOrEmpty(LPic)) LPic = "Edit";
-				var LIcon = AlfaRunTimeEnv.ModelSource.IconManager.GetIcon(LPic, AlfaIconType.S);
+				var LIcon = AlfaRunTimeEnv.ModelSource.IconManager.GetIcon(LPic, AlfaIconType.Small);
 				if (LIcon == null)
 				{
 					tiLeft += 26;
@@ -536,7 +536,7 @@ namespace BellaTra
 				case AlfaDataSetColSubType.Icon:
 				case AlfaDataSetColSubType.TextIcon:
 				case AlfaDataSetColSubType.IconText:
-					AlfaIcon LIcon = AlfaRunTimeEnv.ModelSource.IconManager.GetIcon(LStr, AlfaIconType.S);
+					AlfaIcon LIcon = AlfaRunTimeEnv.ModelSource.IconManager.GetIcon(LStr, AlfaIconType.Small);
 					DrawCustomIcon(g, aCellRect, aCellInfo, LIcon, aStr);
 					return true;
 			}

@@ -8,7 +8,6 @@ using QuanoLix;
 using AlfaCore;
 using MibeNor;
 using AlfaWin;
-using ZalveDor;
 
 #pragma warning disable 1591
 
@@ -32,7 +31,7 @@ namespace BellaTra
 
             Pen gridPen = new(Color.FromArgb(109, 127, 139));
 
-            if (gridStyle != DataSetGridStyle.Invisible)
+            if (gridStyle != DataSetGridStyle.None)
             {
                 gridPen.Color = AlfaGuiScheme.CurrentScheme.DSHeaderGridColor;
                 e.Graphics.DrawLine(gridPen, rcBack.Left, rcBack.Bottom - 1, rcBack.Right, rcBack.Bottom - 1);
@@ -141,8 +140,8 @@ namespace BellaTra
 
             // The first row, invisible style, and unlined alternate rows fill the whole cell;
             // other rows leave the top pixel for the grid line.
-            if (yStart == 0 || gridStyle == DataSetGridStyle.Invisible ||
-                (gridStyle == DataSetGridStyle.Alternate && (iRow % 2 != 0)) || bAlSelected)
+            if (yStart == 0 || gridStyle == DataSetGridStyle.None ||
+                (gridStyle == DataSetGridStyle.Light && (iRow % 2 != 0)) || bAlSelected)
             {
                 e.Graphics.FillRectangle(b, aCellRect.Left, yStart, aCellRect.Width, aCellRect.Height);
             }
@@ -165,11 +164,11 @@ namespace BellaTra
                     TextFormatFlags flags = TextFormatFlags.Right | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.NoPadding | TextFormatFlags.EndEllipsis;
                     TextRenderer.DrawText(e.Graphics, strRow, aCellInfo.Font, aCellRect, aCellInfo.FgColor, flags);
 
-                    if (gridStyle == DataSetGridStyle.Grid)
+                    if (gridStyle == DataSetGridStyle.Full)
                     {
                         e.Graphics.DrawLine(gridPen, 0, yEnd, adminPanel.Width, yEnd);
                     }
-                    else if ((gridStyle == DataSetGridStyle.Alternate &&
+                    else if ((gridStyle == DataSetGridStyle.Light &&
                               (iRow % 2 != 0)) || bAlSelected)
                     {
                         e.Graphics.DrawLine(gridPen, 0, yEnd, adminPanel.Width, yEnd);
@@ -179,11 +178,11 @@ namespace BellaTra
                 
             }
 
-            if (gridStyle == DataSetGridStyle.Grid)
+            if (gridStyle == DataSetGridStyle.Full)
             {
                 e.Graphics.DrawLine(gridPen, 0, yEnd, adminPanel.Width, yEnd);
             }
-            else if ((gridStyle == DataSetGridStyle.Alternate &&
+            else if ((gridStyle == DataSetGridStyle.Light &&
                       (iRow % 2 != 0)) || bAlSelected)
             {
                 e.Graphics.DrawLine(gridPen, 0, yEnd, adminPanel.Width, yEnd);
@@ -270,7 +269,7 @@ namespace BellaTra
 
         protected virtual void DrawGrid(PaintEventArgs e, Rectangle aGridRect, Rectangle aPixRect)
         {
-            if (gridStyle == DataSetGridStyle.Invisible)
+            if (gridStyle == DataSetGridStyle.None)
             {
                 return;
             }
@@ -291,17 +290,17 @@ namespace BellaTra
                 // drawing.
                 iTop += GetRowHeight(i);
 
-                if (gridStyle == DataSetGridStyle.Grid)
+                if (gridStyle == DataSetGridStyle.Full)
                 {
                     e.Graphics.DrawLine(gridPen, iLeft, iTop, iRight, iTop);
                 }
-                else if ((gridStyle == DataSetGridStyle.Alternate && (i % 2 != 0)) || ds[i].IsSelected)
+                else if ((gridStyle == DataSetGridStyle.Light && (i % 2 != 0)) || ds[i].IsSelected)
                 {
                     e.Graphics.DrawLine(gridPen, iLeft, iTop, iRight, iTop);
                 }
             }
 
-            if (gridStyle == DataSetGridStyle.Grid)
+            if (gridStyle == DataSetGridStyle.Full)
             {
                 iTop = aPixRect.Top;
                 for (int i = iFirstCol; i <= iLastCol; i++)
@@ -730,7 +729,7 @@ namespace BellaTra
             Point p = new Point(e.X, e.Y);
             GridHit hit = GetHit((Panel)sender, p);
 
-            if (hit.Position == GridPosition.Invalid)
+            if (hit.Position == GridPosition.None)
             {
                 panel.Cursor = Cursors.Default;
                 toolTip.RemoveAll();

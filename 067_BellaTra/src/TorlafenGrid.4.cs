@@ -405,7 +405,7 @@ namespace BellaTra {
       try {
         aColInfo = (AlfaCore.AlfaDataSetColInfo)endColumns[iCol];
       } catch (Exception ex) {
-        LogHelper.WriteDebug(LogSubjects.Trace, ex.Message, ex);
+        LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
       }
 
       if (aColInfo == null) {
@@ -446,8 +446,8 @@ namespace BellaTra {
       }
 
       if (aCellInfo.SubType == AlfaDataSetColSubType.Link ||
-          aCellInfo.SubType == AlfaDataSetColSubType.DateLink ||
-          aCellInfo.SubType == AlfaDataSetColSubType.TimeLink) {
+          aCellInfo.SubType == AlfaDataSetColSubType.Link ||
+          aCellInfo.SubType == AlfaDataSetColSubType.Link) {
         int top = GetRowOffset(iRow);
         int left = GetColOffset(iCol);
         int width = GetCellDrawWidth(iCol, aCellInfo);
@@ -467,13 +467,13 @@ namespace BellaTra {
         }
       }
 
-      if (aCellInfo.SubType == AlfaDataSetColSubType.Graphics) {
+      if (aCellInfo.SubType == AlfaDataSetColSubType.Picture) {
         if (!aValue.Defined()) {
           return;
         }
 
         switch (aValue.Type) {
-          case AlfaValueType.Image:
+          case AlfaValueType.Picture:
             string strValue = ((AlfaCore.AlfaStrValue)aValue).Datum;
             if (this.OnDataSetNavigateToUrl != null) {
               // An image value may hold several '|'-separated parts, and only the first one is
@@ -482,7 +482,7 @@ namespace BellaTra {
               this.OnDataSetNavigateToUrl(objList[0]);
             }
             break;
-          case AlfaValueType.Object:
+          case AlfaValueType.Reference:
             AlfaRefImage imgValue = ((AlfaCore.AlfaRefImageValue)aValue).Datum;
             if (this.OnDataSetNavigateToObject != null) {
               this.OnDataSetNavigateToObject(imgValue);
@@ -692,7 +692,7 @@ namespace BellaTra {
           }
         }
       } catch (Exception ex) {
-        LogHelper.WriteDebug(LogSubjects.Trace, ex.Message, ex);
+        LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
       }
     }
 

@@ -35,7 +35,7 @@ namespace BellaTra
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.Parser, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Query, ex.Message, ex);
 				}
 				// A column index that cannot be resolved returns a default cell info before
 				// ds[iRow] is read, so nothing below runs for that cell.
@@ -81,7 +81,7 @@ namespace BellaTra
 
 			// Html cells return here with only their font resolved. Their colours stay as stored,
 			// and neither selection nor hover colouring is applied.
-			if (cellInfo.SubType == AlfaCore.AlfaDataSetColSubType.Html)
+			if (cellInfo.SubType == AlfaCore.AlfaDataSetColSubType.None)
 			{
 				return cellInfo;
 			}
@@ -163,7 +163,7 @@ namespace BellaTra
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.Parser, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Query, ex.Message, ex);
 				}
 				if (colInfo == null) { return cellInfo; }
 
@@ -202,7 +202,7 @@ namespace BellaTra
 				cellInfo.Font = this.Font;
 			}
 
-			if (cellInfo.SubType == AlfaCore.AlfaDataSetColSubType.Html)
+			if (cellInfo.SubType == AlfaCore.AlfaDataSetColSubType.None)
 			{
 				return cellInfo;
 			}
@@ -516,7 +516,7 @@ namespace BellaTra
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Parser, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Query, ex.Message, ex);
 			}
 			if (colInfo == null) { return; }
 

@@ -442,7 +442,7 @@ namespace BellaTra {
 			// A Bool cell toggles in place on space and opens no editor. It returns false, so the
 			// key press stays unhandled.
 			AlfaValue val = currentRow[colIndex].GetCopy();
-			if (val.Type == AlfaValueType.Bool) {
+			if (val.Type == AlfaValueType.Boolean) {
 				if (aChar == ' ') {
 					currentRow[colIndex].Set(currentRow.GetBool(colIndex) == false);
 					RepaintCell(row, col);
@@ -461,7 +461,7 @@ namespace BellaTra {
 				return true;
 			}
 
-			if (val.Type == AlfaValueType.RefTime) {
+			if (val.Type == AlfaValueType.Time) {
 				ShowCalendar(aPanel, cellInfo, val);
 				return true;
 			}
@@ -554,7 +554,7 @@ namespace BellaTra {
 				string val = range.GetRefImage(i, " ", false).Image;
 				string image = range.GetRefImage(i, " ", true).Image;
 				inplaceCombobox.Items.Add(image);
-				if (aVal.Defined() && aVal.Type == AlfaValueType.Ref) {
+				if (aVal.Defined() && aVal.Type == AlfaValueType.Reference) {
 					if (range[i].Reference.Equals(((AlfaRefValue)aVal).Datum)) {
 						inplaceCombobox.SelectedIndex = i;
 					}
@@ -597,7 +597,7 @@ namespace BellaTra {
 				rows = ds.HeaderRows;
 			}
 
-			if (aVal.Type == AlfaValueType.Bool) {
+			if (aVal.Type == AlfaValueType.Boolean) {
 				bool bEnabled = false;
 				if (aVal.Defined()) {
 					bEnabled = ((AlfaBoolValue)aVal).Datum;
@@ -656,11 +656,11 @@ namespace BellaTra {
 				ShowCombobox(aPanel, aCellInfo, aVal);
 				return;
 			}
-			if (aVal.Type == AlfaValueType.RefTime) {
+			if (aVal.Type == AlfaValueType.Time) {
 				ShowCalendar(aPanel, aCellInfo, aVal);
 				return;
 			}
-            if (aVal.Type == AlfaValueType.Color && aCellInfo.SubType == AlfaDataSetColSubType.IntervalMarkerColor) {
+            if (aVal.Type == AlfaValueType.Color && aCellInfo.SubType == AlfaDataSetColSubType.Color) {
                 ShowColorControl(aPanel, aCellInfo, aVal.ToString());
                 return;
             }

@@ -60,7 +60,7 @@ namespace BellaTra
 				}
 				catch (Exception e)
 				{
-					LogHelper.WriteDebug(LogSubjects.Exceptions, e.Message, e);
+					LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
 					AlfaGui.ShowError(Tr.Translate("Invalid format of input value."));
 				}
 				finally
@@ -111,7 +111,7 @@ namespace BellaTra
 					AlfaValue neuVal = null;
 					// Enum cells store a reference; an empty reference in the list becomes an
 					// empty reference value rather than a copy.
-					if (aVal.Type == AlfaValueType.EnumValue)
+					if (aVal.Type == AlfaValueType.Enum)
 					{
 						if (lista[info].Reference.IsEmpty)
 							neuVal = new AlfaRefValue();
@@ -138,7 +138,7 @@ namespace BellaTra
 				}
 				catch (Exception e)
 				{
-					LogHelper.WriteDebug(LogSubjects.Exceptions, e.Message, e);
+					LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
 				}
 				finally
 				{
@@ -179,7 +179,7 @@ namespace BellaTra
 				}
 				catch (Exception e)
 				{
-					LogHelper.WriteDebug(LogSubjects.Exceptions, e.Message, e);
+					LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
 					AlfaGui.ShowError(Tr.Translate("Invalid format of input value."));
 				}
 				finally
@@ -325,7 +325,7 @@ namespace BellaTra
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.Exceptions, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
 			}
 			inplaceColorControl.BackColor = aColor;
 			inplaceColorControl.Text = aText;
@@ -349,7 +349,7 @@ namespace BellaTra
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.Exceptions, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
 			}
 			ColorDialog dlg = new ColorDialog();
 			dlg.Color = aColor;
@@ -364,7 +364,7 @@ namespace BellaTra
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.Exceptions, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
 			}
 			aCtrl.BackColor = aColor;
 		}

@@ -519,7 +519,7 @@ namespace BellaTra
                     int wDraw = GetCellDrawWidth(iCol, cellInfo);
                     Rectangle rc = new Rectangle(xOffset, yOffset, wDraw, height);
                     DrawDataCell(e, cellInfo, rc, aRow, iCol);
-                    if (cellInfo.HintType != AlfaDataSetCellHintType.None)
+                    if (cellInfo.HintType != AlfaDataSetCellHintType.Regular)
                     {
                         DrawHintIcon(e, cellInfo, rc, iRow, iCol);
                     }
@@ -618,7 +618,7 @@ namespace BellaTra
                     int wDraw = GetCellDrawWidth(iCol, cellInfo);
                     Rectangle rc = new Rectangle(xOffset, yOffset, wDraw, rowHeight);
                     DrawDataCell(e, cellInfo, rc, aRow, iCol);
-                    if (cellInfo.HintType != AlfaDataSetCellHintType.None)
+                    if (cellInfo.HintType != AlfaDataSetCellHintType.Regular)
                     {
                         DrawHintIcon(e, cellInfo, rc, iRow, iCol);
                     }

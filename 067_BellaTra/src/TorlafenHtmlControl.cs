@@ -37,7 +37,7 @@ namespace BellaTra
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Controls, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
             }
         }
 
@@ -124,7 +124,7 @@ namespace BellaTra
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Controls, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
             }
         }
 
@@ -185,7 +185,7 @@ namespace BellaTra
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Controls, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
                 }
 
             }
@@ -213,7 +213,7 @@ namespace BellaTra
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Controls, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
                 return "";
             }
 
@@ -232,7 +232,7 @@ namespace BellaTra
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Controls, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
                 return "";
             }
         }

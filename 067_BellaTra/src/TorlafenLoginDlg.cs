@@ -424,7 +424,7 @@ public class AlfaLoginDlg : Form
 	    catch (Exception ex)
 	    {
 		    // Alias read errors are logged only, so the dialog still opens.
-		    LogHelper.WriteDebug((LogSubjects.SecureCommunication), ex.Message, ex);
+		    LogHelper.WriteDebug((LogSubjects.Security), ex.Message, ex);
 	    }
 
 	    if (bFillUserNameOnShow)
@@ -486,7 +486,7 @@ public class AlfaLoginDlg : Form
 	    }
 	    catch (Exception ex)
 	    {
-		    LogHelper.WriteDebug((LogSubjects.SecureCommunication), ex.Message, ex);
+		    LogHelper.WriteDebug((LogSubjects.Security), ex.Message, ex);
 	    }
 	}
 
@@ -555,7 +555,7 @@ public class AlfaLoginDlg : Form
 		}
 		catch (Exception e)
 		{
-			LogHelper.WriteDebug((LogSubjects.SecureCommunication), e.Message, e);
+			LogHelper.WriteDebug((LogSubjects.Security), e.Message, e);
 			aliasInfo = null;
 		}
 

@@ -8,7 +8,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaRest;
 using PrideRen;
-using ZalveDor;
 using AlfaWin;
 
 namespace BellaTra

@@ -37,7 +37,7 @@ namespace DemoReports
 
 				// Define diagram's plan view 
 				string planName = SolTr.Translate("Project Comparison");
-				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, planName, stepID, AlfaGanttStyle.GanttStyle_SameRowStyle);
+				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, planName, stepID, AlfaGanttStyle.StackedFlowGantt);
 
 				// Collect all Projects
 				AlfaRefArray prjRefs = new AlfaRefArray();

@@ -322,7 +322,7 @@ namespace ZalveDor.SAML
         {
             // The path is logged before the existence check, so a failed load can still be traced
             // to the file it tried.
-            LogHelper.WriteInfo(LogSubjects.SAML, "Loading X.509 certificate file " + certificatePath + ".");
+            LogHelper.WriteInfo(LogSubjects.SSO, "Loading X.509 certificate file " + certificatePath + ".");
 
             // A missing file becomes an ArgumentException that names the path, so the cause is
             // clear rather than left to a cryptographic error.

@@ -17,7 +17,7 @@ namespace ZalveDor.SAML
         {
             // Logging happens on construction, so an instance is logged even if it is never
             // thrown.
-            LogHelper.WriteError(LogSubjects.WebRequest, message, this, true);
+            LogHelper.WriteError(LogSubjects.REST, message, this, true);
         }
 
         /// <summary>
@@ -27,9 +27,9 @@ namespace ZalveDor.SAML
         /// <param name="innerException">The exception that is the cause of the current exception. If the innerException parameter is not null, the current exception is raised in a catch block that handles the inner exception.</param>
         public SsoConfigurationException(string message, Exception innerException) : base(message, innerException)
         {
-            LogHelper.WriteError(LogSubjects.WebRequest, message, this, true);
+            LogHelper.WriteError(LogSubjects.REST, message, this, true);
             // innerException must not be null here. Its message is logged as a second entry.
-            LogHelper.WriteError(LogSubjects.WebRequest, innerException.Message, innerException, true);
+            LogHelper.WriteError(LogSubjects.REST, innerException.Message, innerException, true);
         }
 
         /// <summary>

@@ -37,10 +37,10 @@ namespace EvmeVik
 
             switch (aRule)
             {
-                case AlfaCustomerFacedMidPointRoundingRule.ROUND_TO_EVEN:
+                case AlfaCustomerFacedMidPointRoundingRule.ToEven:
                     roundingType = MidpointRounding.ToEven;
                     break;
-                case AlfaCustomerFacedMidPointRoundingRule.ROUND_TO_ZERO:
+                case AlfaCustomerFacedMidPointRoundingRule.ToZero:
                     // A midpoint rule like the other two: only an exact midpoint goes toward zero
                     // (1.5 gives 1, -1.5 gives -1, 1.6 gives 2). MidpointRounding.ToZero would
                     // truncate every value (1.6 would give 1).
@@ -51,7 +51,7 @@ namespace EvmeVik
                         double lPower = Math.Pow(10, aDecimals) * Math.Sign(aValue);
                         return aValue == 0 ? aValue : Math.Ceiling(aValue * lPower - 0.5) / lPower;
                     };
-                case AlfaCustomerFacedMidPointRoundingRule.ROUND_AWAY_FROM_ZERO:
+                case AlfaCustomerFacedMidPointRoundingRule.AwayFromZero:
                     roundingType = MidpointRounding.AwayFromZero;
                     break;
                 default:

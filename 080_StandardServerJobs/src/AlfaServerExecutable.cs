@@ -51,7 +51,7 @@ namespace StandardServerJobs
 
         protected virtual void BeginExecute(AlfaCore.RemoteProcedureCall aRPC)
         {
-            LogHelper.WriteDebug(QuanoLix.LogSubjects.Default, $"RPCJob.Execute: {aRPC.Assembly}.{aRPC.Class}.{aRPC.Method}");
+            LogHelper.WriteDebug(QuanoLix.LogSubjects.General, $"RPCJob.Execute: {aRPC.Assembly}.{aRPC.Class}.{aRPC.Method}");
             ms = Cntx.ModelSource;
             rpc = aRPC;
             // парсинг входных атрибутов RPC
@@ -63,7 +63,7 @@ namespace StandardServerJobs
             }
             catch (System.Exception ex)
             {
-                LogHelper.WriteDebug(QuanoLix.LogSubjects.Default, ex.Message, ex);
+                LogHelper.WriteDebug(QuanoLix.LogSubjects.General, ex.Message, ex);
             }
             // Only the presence of the key matters; any value, even an empty one, turns verbose
             // mode on.
@@ -95,14 +95,14 @@ namespace StandardServerJobs
             }
             catch (System.Exception ex)
             {
-                LogHelper.WriteDebug(QuanoLix.LogSubjects.Default, ex.Message, ex);
+                LogHelper.WriteDebug(QuanoLix.LogSubjects.General, ex.Message, ex);
             }
 
             // остановка hb-таймера
             try { EndHartbeat(); }
             catch (System.Exception ex)
             {
-                LogHelper.WriteDebug(QuanoLix.LogSubjects.Default, ex.Message, ex);
+                LogHelper.WriteDebug(QuanoLix.LogSubjects.General, ex.Message, ex);
             }
 
             // выход из базы
@@ -116,7 +116,7 @@ namespace StandardServerJobs
             }
             catch (System.Exception ex)
             {
-                LogHelper.WriteDebug(QuanoLix.LogSubjects.Default, ex.Message, ex);
+                LogHelper.WriteDebug(QuanoLix.LogSubjects.General, ex.Message, ex);
             }
         }
 
@@ -150,11 +150,11 @@ namespace StandardServerJobs
                 }
                 catch (System.Exception e)
                 {
-                    LogHelper.WriteDebug(QuanoLix.LogSubjects.Default, "Exception: " + e.Message);
+                    LogHelper.WriteDebug(QuanoLix.LogSubjects.General, "Exception: " + e.Message);
                     if (logDB != null)
                     {
                         try { logDB.CloseConnection(); }
-                        catch (System.Exception ex) { LogHelper.WriteDebug(QuanoLix.LogSubjects.Default, "Exception: " + ex.Message); }
+                        catch (System.Exception ex) { LogHelper.WriteDebug(QuanoLix.LogSubjects.General, "Exception: " + ex.Message); }
                         logDB = null;
                     }
                 }
@@ -175,13 +175,13 @@ namespace StandardServerJobs
                     try { logDB.CloseConnection(); }
                     catch (System.Exception ex)
                     {
-                        LogHelper.WriteDebug(QuanoLix.LogSubjects.Default, ex.Message, ex);
+                        LogHelper.WriteDebug(QuanoLix.LogSubjects.General, ex.Message, ex);
                     }
                     logDB = null;
                 }
                 catch (System.Exception ex)
                 {
-                    LogHelper.WriteDebug(QuanoLix.LogSubjects.Default, ex.Message, ex);
+                    LogHelper.WriteDebug(QuanoLix.LogSubjects.General, ex.Message, ex);
                 }
             }
         }
@@ -204,13 +204,13 @@ namespace StandardServerJobs
         {
             switch (anEntryType)
             {
-                case QuanoLix.AlfaLogEntryType.Error: Write(Tr.Translate("ERROR"), aMessage); break;
-                case QuanoLix.AlfaLogEntryType.Warning: Write(Tr.Translate("WARNING"), aMessage); break;
+                case QuanoLix.AlfaLogEntryType.ERROR: Write(Tr.Translate("ERROR"), aMessage); break;
+                case QuanoLix.AlfaLogEntryType.WARNING: Write(Tr.Translate("WARNING"), aMessage); break;
                 case QuanoLix.AlfaLogEntryType.Information: Write(Tr.Translate("INFO"), aMessage); break;
                 // Debug entries have an empty type, and WriteDB then leaves JOBSTATUS null.
                 case QuanoLix.AlfaLogEntryType.Debug: Write("", aMessage); break;
-                case QuanoLix.AlfaLogEntryType.Begin: Write(Tr.Translate("BEGIN"), aMessage); break;
-                case QuanoLix.AlfaLogEntryType.End: Write(Tr.Translate("END"), aMessage); break;
+                case QuanoLix.AlfaLogEntryType.BEGIN: Write(Tr.Translate("BEGIN"), aMessage); break;
+                case QuanoLix.AlfaLogEntryType.END: Write(Tr.Translate("END"), aMessage); break;
             }
         }
         public void WriteInfo(string aMessage)
@@ -281,7 +281,7 @@ namespace StandardServerJobs
             // example 4000 characters become 1900, 1900 and 200 under three RECIDs with the same
             // timestamp.
             int maxmessage = 1900;
-            if (logDB.DriverType == AlfaCore.AlfaDbDriverType.OracleOdp)
+            if (logDB.DriverType == AlfaCore.AlfaDbDriverType.Oracle_Odp)
                 maxmessage = 500;
 
             try
@@ -316,7 +316,7 @@ namespace StandardServerJobs
                     }
                     catch (System.Exception ex)
                     {
-                        LogHelper.WriteDebug(QuanoLix.LogSubjects.Default, ex.Message, ex);
+                        LogHelper.WriteDebug(QuanoLix.LogSubjects.General, ex.Message, ex);
                     }
                 }
                 finally
@@ -330,7 +330,7 @@ namespace StandardServerJobs
             }
             catch (System.Exception ex)
             {
-                LogHelper.WriteDebug(QuanoLix.LogSubjects.Default, ex.Message, ex);
+                LogHelper.WriteDebug(QuanoLix.LogSubjects.General, ex.Message, ex);
             }
         }
 
@@ -376,40 +376,40 @@ namespace StandardServerJobs
         {
             // Writes through this interface by string type are not recorded; only a warning is
             // logged.
-            LogHelper.WriteWarning(QuanoLix.LogSubjects.Default, "Method 'AlfaServerExecutable.Write' Not Implemented");
+            LogHelper.WriteWarning(QuanoLix.LogSubjects.General, "Method 'AlfaServerExecutable.Write' Not Implemented");
         }
 
         void IAlfaLogWriter.Write(QuanoLix.AlfaLogEntryType anEntryType, string aMessage)
         {
             switch (anEntryType)
             {
-                case QuanoLix.AlfaLogEntryType.Begin: LogHelper.WriteInfo(QuanoLix.LogSubjects.Default, aMessage); break;
-                case QuanoLix.AlfaLogEntryType.End: LogHelper.WriteInfo(QuanoLix.LogSubjects.Default, aMessage); break;
-                case QuanoLix.AlfaLogEntryType.Information: LogHelper.WriteInfo(QuanoLix.LogSubjects.Default, aMessage); break;
-                case QuanoLix.AlfaLogEntryType.Error: LogHelper.WriteError(QuanoLix.LogSubjects.Default, aMessage); break;
-                case QuanoLix.AlfaLogEntryType.Warning: LogHelper.WriteWarning(QuanoLix.LogSubjects.Default, aMessage); break;
+                case QuanoLix.AlfaLogEntryType.BEGIN: LogHelper.WriteInfo(QuanoLix.LogSubjects.General, aMessage); break;
+                case QuanoLix.AlfaLogEntryType.END: LogHelper.WriteInfo(QuanoLix.LogSubjects.General, aMessage); break;
+                case QuanoLix.AlfaLogEntryType.Information: LogHelper.WriteInfo(QuanoLix.LogSubjects.General, aMessage); break;
+                case QuanoLix.AlfaLogEntryType.ERROR: LogHelper.WriteError(QuanoLix.LogSubjects.General, aMessage); break;
+                case QuanoLix.AlfaLogEntryType.WARNING: LogHelper.WriteWarning(QuanoLix.LogSubjects.General, aMessage); break;
                 case QuanoLix.AlfaLogEntryType.Debug: LogHelper.WriteInfo(QuanoLix.LogSubjects.None, aMessage); break;
             }
         }
 
         void IAlfaLogWriter.WriteInfo(string anInfo)
         {
-            LogHelper.WriteInfo(QuanoLix.LogSubjects.Default, anInfo);
+            LogHelper.WriteInfo(QuanoLix.LogSubjects.General, anInfo);
         }
 
         void IAlfaLogWriter.WriteWarning(string aWarning)
         {
-            LogHelper.WriteWarning(QuanoLix.LogSubjects.Default, aWarning);
+            LogHelper.WriteWarning(QuanoLix.LogSubjects.General, aWarning);
         }
 
         void IAlfaLogWriter.WriteError(string anError)
         {
-            LogHelper.WriteError(QuanoLix.LogSubjects.Default, anError);
+            LogHelper.WriteError(QuanoLix.LogSubjects.General, anError);
         }
 
         void IAlfaLogWriter.WriteError(Exception ex)
         {
-            LogHelper.WriteError(QuanoLix.LogSubjects.Default, ex.Message, ex);
+            LogHelper.WriteError(QuanoLix.LogSubjects.General, ex.Message, ex);
         }
     }
 }

@@ -35,7 +35,7 @@ namespace StandardServerJobs
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(QuanoLix.LogSubjects.Default, ex.Message, ex);
+                    LogHelper.WriteDebug(QuanoLix.LogSubjects.General, ex.Message, ex);
                 }
                 // Values below 60, and unparsable ones, which leave the default, all end up as 60
                 // seconds.
@@ -143,7 +143,7 @@ namespace StandardServerJobs
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(QuanoLix.LogSubjects.Default, ex.Message, ex);
+                LogHelper.WriteDebug(QuanoLix.LogSubjects.General, ex.Message, ex);
             }
             return false;
         }
@@ -158,7 +158,7 @@ namespace StandardServerJobs
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(QuanoLix.LogSubjects.Default, ex.Message, ex);
+                LogHelper.WriteDebug(QuanoLix.LogSubjects.General, ex.Message, ex);
             }
         }
     }

@@ -145,7 +145,7 @@ namespace AlfaInterfaceCommon
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.EXE, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                     }
                 }
 
@@ -329,7 +329,7 @@ namespace AlfaInterfaceCommon
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.EXE, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                     Console.WriteLine(string.Format(Tr.Translate("Argument {0} is not valid. Please check value '{1}'."), "culture", argVal));
                     Console.WriteLine("");
                     this.arguments.ShowCommandLineHelp();
@@ -359,7 +359,7 @@ namespace AlfaInterfaceCommon
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.EXE, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                     this.currentCulture = 1033;
                 }
             }
@@ -522,7 +522,7 @@ namespace AlfaInterfaceCommon
             // Open the execution context
             ms.AlfaProduct = AlfaProducts.Briritor;
             ms.ServiceProvider = serviceProvider;
-            AlfaRunTimeEnv.AlfaMode = AlfaMode.Batch;// The use of BATCH mode instead of NORMAL was introduced to skip the license checking of the AlfaUserLicense.xml               
+            AlfaRunTimeEnv.AlfaMode = AlfaMode.Service;// The use of BATCH mode instead of NORMAL was introduced to skip the license checking of the AlfaUserLicense.xml               
             ms.Start(alfaLogin, true, true, false);
             AlfaRunTimeEnv.InitFenlaNex(ms);
             AlfaRunTimeEnv.CreateTmpDir();

@@ -91,7 +91,7 @@ namespace ZentaTro.ArisImport
 					}
 					catch (Exception ex)
 					{
-						QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Project, ex.Message, ex);
+						QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, ex.Message, ex);
 					}
 					break;
 			}

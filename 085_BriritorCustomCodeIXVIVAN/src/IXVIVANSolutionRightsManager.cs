@@ -66,7 +66,7 @@ public class IXVIVANSolutionRightsManager : AlfaExecutable
     {
         // Batch form of OnGetObjectRights with the same three rules, checked as one SQL query per
         // rule instead of one per instance.
-        LogHelper.WriteDebug(LogSubjects.Exec, "OnGetMultipleObjectsRights => Start");
+        LogHelper.WriteDebug(LogSubjects.Application, "OnGetMultipleObjectsRights => Start");
 
         var htRet = new Hashtable();
         var objsRefs = new AlfaRefArray();
@@ -95,7 +95,7 @@ public class IXVIVANSolutionRightsManager : AlfaExecutable
                 personRefStr = aPersonRef.ToString();
             }
 
-            LogHelper.WriteDebug(LogSubjects.Exec,
+            LogHelper.WriteDebug(LogSubjects.Application,
                 string.Format("OnGetMultipleObjectsRights => Checking instance references={0}, aPersonRef={1}",
                     objRefsStr, personRefStr));
 
@@ -105,7 +105,7 @@ public class IXVIVANSolutionRightsManager : AlfaExecutable
 
             if (objsRefs.Count > 0)
             {
-                LogHelper.WriteDebug(LogSubjects.Exec,
+                LogHelper.WriteDebug(LogSubjects.Application,
                     $"OnGetMultipleObjectsRights => Checking Assignment for {objsRefs.Count} instances");
             }
             
@@ -155,7 +155,7 @@ public class IXVIVANSolutionRightsManager : AlfaExecutable
             // Check if person is DEPUTY of an ASSIGNMENT that BELONGSTO to an instance, if yes then grants  all rights
             if (objsRefs.Count > 0)
             {
-                LogHelper.WriteDebug(LogSubjects.Exec,
+                LogHelper.WriteDebug(LogSubjects.Application,
                     $"OnGetMultipleObjectsRights => Checking Deputy for {objsRefs.Count} instances");
             }
             
@@ -201,7 +201,7 @@ public class IXVIVANSolutionRightsManager : AlfaExecutable
             // Check if person is RESPONSIBLE of ROLE for this object, if yes then grants  all rights
             if (objsRefs.Count > 0)
             {
-                LogHelper.WriteDebug(LogSubjects.Exec,
+                LogHelper.WriteDebug(LogSubjects.Application,
                     $"OnGetMultipleObjectsRights => Checking Role for {objsRefs.Count} instances");
             }
             
@@ -243,7 +243,7 @@ public class IXVIVANSolutionRightsManager : AlfaExecutable
             // Instances that have no users in common with this instance are assigning AccessRights.None by default
             if (objsRefs.Count > 0)
             {
-                LogHelper.WriteDebug(LogSubjects.Exec,
+                LogHelper.WriteDebug(LogSubjects.Application,
                     $"OnGetMultipleObjectsRights => assingning AccessRights.None by default for {objsRefs.Count} instances");
             }
             // Every remaining object gets an explicit None, so each non-empty input reference has
@@ -254,7 +254,7 @@ public class IXVIVANSolutionRightsManager : AlfaExecutable
             }
         }
 
-        LogHelper.WriteDebug(LogSubjects.Exec, "OnGetMultipleObjectsRights => End");
+        LogHelper.WriteDebug(LogSubjects.Application, "OnGetMultipleObjectsRights => End");
         return htRet;
     }
 }

@@ -99,13 +99,13 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
             switch(uiStyleAttributeGrid.Type)
             {
                 case UIStyleAttributeValueType.Color:
-                    alfaMemberValue.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.ColorPickerEditor;
+                    alfaMemberValue.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.ColorEditor;
                     // Color values are shown and parsed through ColorConverter, so the stored
                     // string must be in a form it accepts.
                     alfaMemberValue.MemberAttribute.ConverterType = typeof (System.Drawing.ColorConverter);
                     break;
                 case UIStyleAttributeValueType.String:
-                    alfaMemberValue.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Text;
+                    alfaMemberValue.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.None;
                     break;
             }
 
@@ -123,7 +123,7 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
         public string name;
         [AlfaDMember ("Caption", "Caption", Description = "Enter a caption for the selected style.")]
         public string caption;
-        [AlfaDMember ("Sort style lists", "UIStyleAttributes", IsEditable = false, EditInExpand = ExpandEditModes.EverywhereOnLeftClick, DesignEditorType = AlfaPropGridEditorTypes.ListboxItemOrderEditor, 
+        [AlfaDMember ("Sort style lists", "UIStyleAttributes", IsEditable = false, EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.ReorderEdit, 
             Description = "Order list of items.")]
         public UIStyleAttributeGridList uIStyles = null;
     }

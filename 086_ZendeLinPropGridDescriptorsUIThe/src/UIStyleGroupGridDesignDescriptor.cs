@@ -20,15 +20,15 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
     {
         [AlfaDMember ("Name", "Name", Description = "Specifies a unique name for the user profile. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public string name;
-        [AlfaDMember ("Caption", "Caption", EditInExpand = ExpandEditModes.EverywhereOnLeftClick, Description = "Enter a caption for the selected style group.")]
+        [AlfaDMember ("Caption", "Caption", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter a caption for the selected style group.")]
         public string caption;
-        [AlfaDMember ("Type", "Type", HasConverter = true, EditInExpand = ExpandEditModes.EverywhereOnLeftClick, Description = "Select the required style group to be defined.")]
+        [AlfaDMember ("Type", "Type", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "Select the required style group to be defined.")]
         public UIStyleGroupType type;
         [AlfaDMember ("Accessibility", "Accessibility", Group="Protection Info", Accessibilities = Accessibilities.UserAccessibility , Description = "Select one of the predefined types")]
         public AlfaAccessibility accessibility;
         [AlfaDMember ("Visibility", "Visibility", Group="Protection Info", Description = "Specifies whether the configuration object is visible in Expand.")]
         public Visibility visibility;
-        [AlfaDMember ("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.EverywhereOnLeftClick, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "Contains technical information about the implementation.")]
+        [AlfaDMember ("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "Contains technical information about the implementation.")]
         public int techInfo;
     }
     

@@ -39,11 +39,11 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
             switch(uiThemeGroupItemGrid.Type)
             {
                 case UIStyleAttributeValueType.Color:
-                    alfaMemberValue.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.ColorPickerEditor;
+                    alfaMemberValue.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.ColorEditor;
                     alfaMemberValue.MemberAttribute.ConverterType = typeof (System.Drawing.ColorConverter);
                     break;
                 case UIStyleAttributeValueType.String:
-                    alfaMemberValue.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Text;
+                    alfaMemberValue.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.None;
                     break;
             }
 

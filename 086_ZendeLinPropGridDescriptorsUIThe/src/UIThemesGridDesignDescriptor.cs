@@ -15,9 +15,9 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
     [AlfaClass("AlfaDesignTemplate")]
     public class UIThemeGridDesignDescriptor
     {
-        [AlfaDMember ("Name", "Name", EditInExpand = ExpandEditModes.EverywhereOnLeftClick, Description = "Specifies a unique name for the user profile. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
+        [AlfaDMember ("Name", "Name", EditInExpand = ExpandEditModes.ReadOnly, Description = "Specifies a unique name for the user profile. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public string name;
-        [AlfaDMember ("Caption", "Caption", EditInExpand = ExpandEditModes.EverywhereOnLeftClick, Description = "Enter a caption for the selected style group.")]
+        [AlfaDMember ("Caption", "Caption", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter a caption for the selected style group.")]
         public string caption;
         /// <summary>
         /// Default is read-only, so it cannot be changed from the grid.
@@ -26,15 +26,15 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
         public string Default = null ;
         [AlfaDMember ("Active", "IsActive", Description = "")]
         public string IsActive = null;
-        [AlfaDMember ("Customer Configurable", "CustomerConfigurable", Description = "", EditInExpand = ExpandEditModes.EverywhereOnLeftClick)]
+        [AlfaDMember ("Customer Configurable", "CustomerConfigurable", Description = "", EditInExpand = ExpandEditModes.ReadOnly)]
         public string CustomerConfigurable = null;
-        [AlfaDMember ("Type", "Type", Description = "", EditInExpand = ExpandEditModes.EverywhereOnLeftClick)]
+        [AlfaDMember ("Type", "Type", Description = "", EditInExpand = ExpandEditModes.ReadOnly)]
         public string Type = null;
         [AlfaDMember ("Accessibility", "Accessibility", Group="Protection Info", Accessibilities = Accessibilities.UserAccessibility , Description = "Select one of the predefined types")]
         public AlfaAccessibility accessibility;
         [AlfaDMember ("Visibility", "Visibility", Group="Protection Info", Description = "Specifies whether the configuration object is visible in Expand.")]
         public Visibility visibility;
-        [AlfaDMember ("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.EverywhereOnLeftClick, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "Contains technical information about the implementation.")]
+        [AlfaDMember ("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "Contains technical information about the implementation.")]
         public int techInfo;
     }
     

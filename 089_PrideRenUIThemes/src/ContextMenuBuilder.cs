@@ -139,7 +139,7 @@ namespace PrideRen.UIThemes
             {
                 cm = new ThemeContextMenuModel
                 {
-                    Name = AlfaUIControlTexts.CreateStyleAttribute.GetDescription(),
+                    Name = AlfaUIControlTexts.UI_Create_StyleAttribute.GetDescription(),
                     Command = "CmNewStyleAttribute"
                 };
                 ThemeContextMenuModel defaultAttributeMenu = new ThemeContextMenuModel
@@ -160,7 +160,7 @@ namespace PrideRen.UIThemes
                 {
                     cm = new ThemeContextMenuModel
                     {
-                        Name = AlfaUIControlTexts.CreateStyleAttribute.GetDescription(),
+                        Name = AlfaUIControlTexts.UI_Create_StyleAttribute.GetDescription(),
                         Command = "CmDefaultUIItems"
                     };
                     alfaRefs.Add(cm);
@@ -250,21 +250,21 @@ namespace PrideRen.UIThemes
             {
                 var cmSetAsDefaultTheme = new ThemeContextMenuModel
                 {
-                    Name = AlfaUIControlTexts.CmSetAsDefaultTheme.GetDescription(),
+                    Name = AlfaUIControlTexts.UI_Set_DefaultTheme.GetDescription(),
                     Command = "CmSetAsDefaultTheme"
                 };
                 alfaRefs.Add(cmSetAsDefaultTheme);
             }
             // In expand mode, an inaccessible theme keeps only the optional "set as default"
             // entry.
-            if (_aMS.ExpandManager.IsExpand && _uiThemeGrid.Accessibility == AlfaAccessibility.NotAccessibile)
+            if (_aMS.ExpandManager.IsExpand && _uiThemeGrid.Accessibility == AlfaAccessibility.NotAccessible)
             {
                 return alfaRefs;
             }
           
             var cm = new ThemeContextMenuModel
             {
-                Name = AlfaUIControlTexts.CmAddGroup.GetDescription(),
+                Name = AlfaUIControlTexts.UI_Add_StyleGroup.GetDescription(),
                 Command = "CmAddGroup"
             };
             alfaRefs.Add(cm);
@@ -307,7 +307,7 @@ namespace PrideRen.UIThemes
             }
             var cm = new ThemeContextMenuModel
             {
-                Name = AlfaUIControlTexts.UpdateThemeGroupAttribute.GetDescription(),
+                Name = AlfaUIControlTexts.UI_Update_ThemeStyleGroupAttribute.GetDescription(),
                 Command = "CmUpdateThemeGroupAttributes"
             };
             alfaRefs.Add(cm);

@@ -69,7 +69,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anExplorer.ErrorState.Set(ex, AppError.AlfaExplorerError);
+				anExplorer.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

@@ -85,7 +85,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anExplorer.ErrorState.Set(ex, AppError.AlfaExplorerError);
+				anExplorer.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

@@ -40,9 +40,9 @@ namespace ITPlanSolution
                                         "INSTANCE_REFERENCE " + db.GetColumnTypeSqlName(AlfaDbColumnType.Text, 20, false) + ", \r\n" +
                                         "CLASS_NAME " + db.GetColumnTypeSqlName(AlfaDbColumnType.Text, 150, false) + ", \r\n" +
                                         "PROPERTY_NAME " + db.GetColumnTypeSqlName(AlfaDbColumnType.Text, 150, false) + ",\r\n" +
-                                        "CULTURE " + db.GetColumnTypeSqlName(AlfaDbColumnType.Int, 4, false) + ",\r\n" +
-                                        "TEXT " + db.GetColumnTypeSqlName(AlfaDbColumnType.Varchar, 0, false) + ",\r\n" +
-                                        "IS_RICH_TEXT " + db.GetColumnTypeSqlName(AlfaDbColumnType.Bit, 0, true) + ")";
+                                        "CULTURE " + db.GetColumnTypeSqlName(AlfaDbColumnType.Integer, 4, false) + ",\r\n" +
+                                        "TEXT " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 0, false) + ",\r\n" +
+                                        "IS_RICH_TEXT " + db.GetColumnTypeSqlName(AlfaDbColumnType.Bool, 0, true) + ")";
 
             db.ExecuteSql(createTableString);
 
@@ -224,7 +224,7 @@ namespace ITPlanSolution
                     {
                         // A failure on one row is written to the debug log and the loop goes on,
                         // so one bad row does not abort the import.
-                        LogHelper.WriteDebug(LogSubjects.AlfaModel, ex.Message, ex, false);
+                        LogHelper.WriteDebug(LogSubjects.Model, ex.Message, ex, false);
                     }
                 }
 
@@ -237,7 +237,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Logic, ex.Message, ex, false);
+                LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex, false);
             }
             finally
             {
@@ -310,7 +310,7 @@ namespace ITPlanSolution
                 int rpcount = instCountDB.ReopenCount;
                 string trNum = QuanoLix.AlfaGuid.New();
                 string strSql = "";
-                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Sql)
+                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     // A quote in the name is doubled once because the SQL Server statement has one
                     // literal level. The name is written with an N prefix, so non-ASCII names

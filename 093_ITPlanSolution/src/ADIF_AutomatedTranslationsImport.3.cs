@@ -9,7 +9,6 @@ using QuanoLix;
 using QuanoLix.Collections;
 using QuanoLix.WebQueryEvaluator;
 using AlfaCore;
-using CyriZa;
 using FlexCel.Core;
 using FlexCel.XlsAdapter;
 using Syncfusion.XlsIO;
@@ -40,7 +39,7 @@ namespace ITPlanSolution
             // other case writes into TRANSLATION. This column name is later put straight into the
             // insert and update statements.
             string defaultTranslationFieldName = "TRANSLATION";
-            if (!bIsExpand && accesibility == AlfaAccessibility.Customer)
+            if (!bIsExpand && accesibility == AlfaAccessibility.Public)
             {
                 defaultTranslationFieldName = "CUSTOMER_TRANSLATION";
             }
@@ -214,12 +213,12 @@ namespace ITPlanSolution
                     // HASHED_ID is the only column declared without the nullable flag, and the
                     // later renew matching joins on it.
                     string sqlsent = "CREATE TABLE " + tmpAutoTranslations + "(\r\nORIGINAL "  +
-                        ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.NVarchar, 2000, true) + ", \r\nTRANSLATION " +
-                        ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.NVarchar, 2000, true) + ", \r\nSOURCE " +
-                        ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.NVarchar, 128, true) + ",\r\nAUTOMATED_TRANSLATION " +
+                        ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, 2000, true) + ", \r\nTRANSLATION " +
+                        ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, 2000, true) + ", \r\nSOURCE " +
+                        ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, 128, true) + ",\r\nAUTOMATED_TRANSLATION " +
                         ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Bool, 0, false) + ",\r\nACCESSIBILITY " +
-                        ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Varchar, 32, true) + ",\r\nHASHED_ID " +
-                        ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Varchar, 40, false) + ")";
+                        ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 32, true) + ",\r\nHASHED_ID " +
+                        ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 40, false) + ")";
 
                     instCountDB.ExecuteSql(sqlsent);
                     SaveOriginalsTmp(dsBaseTexts, tmpAutoTranslations, ms);
@@ -244,12 +243,12 @@ namespace ITPlanSolution
                         sqlsent = "";
                         // SQL Server builds the table with SELECT ... INTO, while the other driver
                         // uses CREATE TABLE ... AS; the clause order changes with it.
-                        if (ms.Alias.DatabaseDriver != AlfaDbDriverType.SQLServer)
+                        if (ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                         {
                             sqlsent = sqlsent + " CREATE TABLE " + tmpAutoTranslationsR + " AS ";
                         }
                         sqlsent = sqlsent + " SELECT ORIGINAL, TRANSLATION, SOURCE, AUTOMATED_TRANSLATION, ACCESSIBILITY, HASHED_ID ";
-                        if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SQLServer)
+                        if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         {
                             sqlsent = sqlsent + " INTO " + tmpAutoTranslationsR + " ";
                         }
@@ -258,12 +257,12 @@ namespace ITPlanSolution
                     else
                     {
                         sqlsent = "";
-                        if (ms.Alias.DatabaseDriver != AlfaDbDriverType.SQLServer)
+                        if (ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                         {
                             sqlsent = sqlsent + " CREATE TABLE " + tmpAutoTranslationsR + " AS ";
                         }
                         sqlsent = sqlsent + " SELECT ORIGINAL, TRANSLATION, SOURCE, AUTOMATED_TRANSLATION, ACCESSIBILITY, HASHED_ID ";
-                        if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SQLServer)
+                        if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         {
                             sqlsent = sqlsent + " INTO " + tmpAutoTranslationsR + " ";
                         }
@@ -307,7 +306,7 @@ namespace ITPlanSolution
                         // Looks for translations in the instance vocabulary: first manual ones,
                         // then automated ones, which overwrite them, then the same two in reverse
                         // direction. The last statement that matches decides the flag.
-                        if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SQLServer)
+                        if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         {
                             string sqlDelete = " UPDATE " + tmpAutoTranslationsR + " SET TRANSLATION =  (SELECT TOP 1 SUBSTRING(TRANSLATION,0,2000) FROM ALFA_INSTANCE_VOCABULARY WHERE ORIGINAL = " + tmpAutoTranslationsR + ".ORIGINAL AND FROM_CULTURE = " + fromCulture.ToString() + " AND TO_CULTURE =" + idAuxCulture.ToString() + " AND AUTOMATED_TRANSLATION = 0 ), AUTOMATED_TRANSLATION = 0 ";
                             sqlDelete += " WHERE EXISTS (SELECT 1 FROM ALFA_INSTANCE_VOCABULARY WHERE ORIGINAL = " + tmpAutoTranslationsR + ".ORIGINAL AND FROM_CULTURE = " + fromCulture.ToString() + " AND TO_CULTURE =" + idAuxCulture.ToString() + " AND AUTOMATED_TRANSLATION = 0 )";
@@ -350,7 +349,7 @@ namespace ITPlanSolution
                     }
                     else
                     {
-                        if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SQLServer)
+                        if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         {
                             // Without a WHERE, each update resets every row, so only the result of
                             // the last statement is kept.
@@ -508,7 +507,7 @@ namespace ITPlanSolution
                                 // with 5 rows and instId 100 the rows get 101 to 105 and REFSTR
                                 // values such as "<classId>-101-0".
                                 int instId = instCountDB.ReserveInstanceId(cls.Id, iRowCount + 1);
-                                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SQLServer)
+                                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                 {
                                     // ROW_NUMBER starts at 1, so ALFA_INSTID and the middle part
                                     // of REFSTR never reuse the reserved base id itself. INSTGUID
@@ -548,7 +547,7 @@ namespace ITPlanSolution
                                 // add after its NOT EXISTS filter, so the generated ids stay
                                 // inside the reserved block.
                                 int instId = instCountDB.ReserveInstanceId(cls.Id, iRowCount + 1);
-                                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SQLServer)
+                                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                 {
                                     // Skips a pair when the instance vocabulary already holds it
                                     // in either direction, from-to by ORIGINAL or to-from by
@@ -609,7 +608,7 @@ namespace ITPlanSolution
 
                                     // ROW BELONGS REFSTR VALUE THE OLD TRANSLATION
                                     string sqlQuery = "";
-                                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SQLServer)
+                                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                     {
                                         // Keeps, for each renewed original, the REFSTR and current
                                         // translation of the matching instance vocabulary row, so
@@ -626,7 +625,7 @@ namespace ITPlanSolution
                                     instCountDB.ExecuteSql(sqlQuery);
 
                                     sqlQuery = "";
-                                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SQLServer)
+                                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                     {
                                         // The same capture for pairs stored in reverse, where the
                                         // text being renewed sits in TRANSLATION and the old
@@ -664,7 +663,7 @@ namespace ITPlanSolution
                                         logWriter.WriteInfo(strVerbose);
                                     }
                                     string strUpInsVocRenew = "";
-                                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SQLServer)
+                                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                     {
                                         // MAX picks one translation when several temp rows share a
                                         // REFSTR. The computed column follows the same text so the
@@ -681,7 +680,7 @@ namespace ITPlanSolution
                                     }
                                     ms.ExecuteNativeSqlDirect(strUpInsVocRenew);
 
-                                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SQLServer)
+                                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                     {
                                         // Reverse pairs are refreshed by rewriting ORIGINAL,
                                         // because in those rows the renewed text stands on the
@@ -743,7 +742,7 @@ namespace ITPlanSolution
                                 // the non-renew branch.
                                 int instId = instCountDB.ReserveInstanceId(cls.Id, iRowCount + 1);
 
-                                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SQLServer)
+                                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                 {
                                     sqlsent = "INSERT INTO ALFA_INSTANCE_VOCABULARY (ORIGINAL, TRANSLATION, COMPUTED_ORIGINAL, COMPUTED_TRANSLATION, LAST_UPDATE, AUTOMATED_TRANSLATION,FROM_CULTURE, TO_CULTURE,MANDATEMASK,REFSTR,ALFA_INSTID,INSTGUID) \r\n" +
                                               "SELECT TMP.ORIGINAL, TMP.TRANSLATION, SUBSTRING(REPLACE(ORIGINAL,'[','%'),0,400) , SUBSTRING(REPLACE(TRANSLATION,'[','%'),0,400), GETDATE(), 1, " + fromCulture.ToString() + ", " + idAuxCulture.ToString() + ",1,CONCAT('" + cls.Id.ToString() + "-',(" + instId.ToString() + "+ ROW_NUMBER() OVER (ORDER BY TMP.ORIGINAL) ))+'-0',(" + instId.ToString() + "+ ROW_NUMBER() OVER (ORDER BY TMP.ORIGINAL)), SUBSTRING(REPLACE(CONVERT(varchar(255), NEWID()),'-',''), 0, 33)  FROM (SELECT ORIGINAL, TRANSLATION FROM " + tmpAutoTranslationsR + " WHERE TRANSLATION IS NOT NULL AND AUTOMATED_TRANSLATION = 1  " +
@@ -763,7 +762,7 @@ namespace ITPlanSolution
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Export, ex.Message, ex, false);
+                        LogHelper.WriteDebug(LogSubjects.Import, ex.Message, ex, false);
                         throw ex;
                     }
                     finally

@@ -227,14 +227,14 @@ namespace ITPlanSolution
                 qry += " SET " + toNewDbField + " = ( \r\n";
                 if (isrl)
                 {
-                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         qry += "\t\t\t\t\t  SELECT TOP 1 SUBSTRING(A." + newTranslationField + ",0," + size + ") \r\n ";
                     else
                         qry += "\t\t\t\t\t  SELECT SUBSTR(A." + newTranslationField + ",0," + size + ") \r\n ";
                 }
                 else
                 {
-                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         qry += "\t\t\t\t\t  SELECT TOP 1 A." + newTranslationField + " \r\n ";
                     else
                         qry += "\t\t\t\t\t  SELECT A." + newTranslationField + " \r\n ";
@@ -248,7 +248,7 @@ namespace ITPlanSolution
                 else
                     qry += " AND T.IS_RICH_TEXT = 1 ";
 
-                if (ms.Alias.DatabaseDriver != AlfaDbDriverType.MsSql)
+                if (ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                     qry += "                AND ROWNUM < 2 ";
 
                 qry += " ) \r\n";
@@ -293,17 +293,17 @@ namespace ITPlanSolution
             db.DeleteTableIfExists(tableName);
 
             AlfaDbTable tmpTable = new AlfaDbTable(tableName);
-            AlfaDbColumn col1 = new AlfaDbColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.ORIGINAL.ToString(), AlfaDbColumnType.Varchar, 2000, false);
+            AlfaDbColumn col1 = new AlfaDbColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.ORIGINAL.ToString(), AlfaDbColumnType.String, 2000, false);
             tmpTable.AddColumn(col1);
-            col1 = new AlfaDbColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.SOURCE.ToString(), AlfaDbColumnType.Varchar, 128, false);
+            col1 = new AlfaDbColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.SOURCE.ToString(), AlfaDbColumnType.String, 128, false);
             tmpTable.AddColumn(col1);
-            col1 = new AlfaDbColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.TRANSLATION.ToString(), AlfaDbColumnType.Varchar, 2000, true);
+            col1 = new AlfaDbColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.TRANSLATION.ToString(), AlfaDbColumnType.String, 2000, true);
             tmpTable.AddColumn(col1);
-            col1 = new AlfaDbColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.NEW_TRANSLATED.ToString(), AlfaDbColumnType.Varchar, 2000, true);
+            col1 = new AlfaDbColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.NEW_TRANSLATED.ToString(), AlfaDbColumnType.String, 2000, true);
             tmpTable.AddColumn(col1);
             col1 = new AlfaDbColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.AUTOMATED_TRANSLATION.ToString(), AlfaDbColumnType.Bool, 32, false);
             tmpTable.AddColumn(col1);
-            col1 = new AlfaDbColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.ACCESSIBILITY.ToString(), AlfaDbColumnType.Numeric);
+            col1 = new AlfaDbColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.ACCESSIBILITY.ToString(), AlfaDbColumnType.Double);
             tmpTable.AddColumn(col1);
             col1 = new AlfaDbColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.HASHED_ID.ToString(), AlfaDbColumnType.Bool, 40, false);
             tmpTable.AddColumn(col1);
@@ -365,7 +365,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.DBImport, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Import, ex.Message, ex);
             }
             finally
             {
@@ -422,7 +422,7 @@ namespace ITPlanSolution
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Generic, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                     }
                 }
                 writer.ApplyBulk();
@@ -431,7 +431,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.DBImport, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Import, ex.Message, ex);
             }
             finally
             {

@@ -296,7 +296,7 @@ namespace ITPlanSolution
 				string sql = "";
 				
 				sql = "";
-				if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Sql)
+				if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
 				{
 					sql = " CREATE TABLE "+tempQueTable +" AS SELECT * ";
 				}
@@ -306,7 +306,7 @@ namespace ITPlanSolution
 				}
 				sql +=" FROM QUESTIONARYINDICATOR ";
 				
-				if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Sql)
+				if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
 				{
 					sql += " WHERE ROWNUM < 1 ";
 				}
@@ -314,7 +314,7 @@ namespace ITPlanSolution
 				instCountDB.ExecuteSql(sql);
 
 				sql = "";
-				if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Sql)
+				if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
 				{
 					sql = " CREATE TABLE "+tempRelTable +" AS SELECT * ";
 				}
@@ -325,7 +325,7 @@ namespace ITPlanSolution
 
 				sql +=" FROM RELATIONS ";
 				
-				if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Sql)
+				if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
 				{
 					sql += " WHERE ROWNUM < 1 ";
 				}
@@ -334,7 +334,7 @@ namespace ITPlanSolution
 				
 				
 				sql = "";
-				if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Sql)
+				if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
 				{
 					sql = " CREATE TABLE "+tempEvalTable +" AS SELECT * ";
 				}
@@ -345,7 +345,7 @@ namespace ITPlanSolution
 
 				sql +=" FROM QUESTIONNAIREEVALUATION ";
 				
-				if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Sql)
+				if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
 				{
 					sql += " WHERE ROWNUM < 1 ";
 				}
@@ -390,7 +390,7 @@ namespace ITPlanSolution
 					}
 
 					string sqlCurrentDate = "GETDATE()";
-					if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Sql)
+					if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
 					{
 						sqlCurrentDate = "SYSDATE";
 					}
@@ -498,13 +498,13 @@ namespace ITPlanSolution
 						bool collaborativePrev = Cntx.GetBoolValue(instPrevQue,"IsCollaborative");
 						instCountDB.DeleteTableIfExists(tempAnswerTable);
 						sql = "";
-						if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Sql)
+						if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
 						{
 							sql = "CREATE TABLE "+tempAnswerTable+" AS ";
 						}
 
 						sql += "SELECT REFSTR, ANSWER ";
-						if(Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Sql)
+						if(Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
 						{
 							sql += " INTO " +tempAnswerTable + " \r\n";
 						}
@@ -556,12 +556,12 @@ namespace ITPlanSolution
 
 						instCountDB.DeleteTableIfExists(tempAnswerTable);
 						sql = "";
-						if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Sql)
+						if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
 						{
 							sql = "CREATE TABLE "+tempAnswerTable+" AS ";
 						}
 						sql += "SELECT REFSTR, ANSWERTEXT ";
-						if(Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Sql)
+						if(Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
 						{
 							sql += " INTO " +tempAnswerTable + " \r\n";
 						}
@@ -588,7 +588,7 @@ namespace ITPlanSolution
 						// (TOP 1 or ROWNUM < 2). Without that limit the scalar subquery would fail
 						// on more than one row.
 						sql = "UPDATE "+tempQueTable + " SET ISCOMPLETED=1, ANSWERTEXT = ( \r\n";
-						if(Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Sql)
+						if(Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
 						{
 							sql +=" SELECT TOP 1 ANSWERTEXT \r\n";
 						}
@@ -597,7 +597,7 @@ namespace ITPlanSolution
 							sql +=" SELECT ANSWERTEXT \r\n";
 						}
 						sql +=" FROM  " + tempAnswerTable + " T WHERE T.REFSTR = "+tempQueTable+".REFSTR \r\n";
-						if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Sql)
+						if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
 						{
 							sql += " AND ROWNUM < 2 \r\n";
 						}
@@ -608,13 +608,13 @@ namespace ITPlanSolution
 						instCountDB.DeleteTableIfExists(tempAnswerTable);
 
 						sql = "";
-						if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Sql)
+						if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
 						{
 							sql = "CREATE TABLE "+tempAnswerTable+" AS ";
 						}
 
 						sql += "SELECT REFSTR, ANSWER ";
-						if(Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Sql)
+						if(Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
 						{
 							sql += " INTO " +tempAnswerTable + " \r\n";
 						}
@@ -651,12 +651,12 @@ namespace ITPlanSolution
 
 						instCountDB.DeleteTableIfExists(tempAnswerTable);
 						sql = "";
-						if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Sql)
+						if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
 						{
 							sql = "CREATE TABLE "+tempAnswerTable+" AS ";
 						}
 						sql += "SELECT REFSTR, ANSWERTEXT ";
-						if(Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Sql)
+						if(Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
 						{
 							sql += " INTO " +tempAnswerTable + " \r\n";
 						}
@@ -679,7 +679,7 @@ namespace ITPlanSolution
 						instCountDB.ExecuteSql(sql);
 						
 						sql = "UPDATE "+tempQueTable + " SET ISCOMPLETED=1, ANSWERTEXT = ( \r\n";
-						if(Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Sql)
+						if(Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
 						{
 							sql +=" SELECT TOP 1 ANSWERTEXT \r\n";
 						}
@@ -688,7 +688,7 @@ namespace ITPlanSolution
 							sql +=" SELECT ANSWERTEXT \r\n";
 						}
 						sql +=" FROM  " + tempAnswerTable + " T WHERE T.REFSTR = "+tempQueTable+".REFSTR \r\n";
-						if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Sql)
+						if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
 						{
 							sql += " AND ROWNUM < 2 \r\n";
 						}

@@ -47,7 +47,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				aView.ErrorState.Set( e, AppError.Fatal );
+				aView.ErrorState.Set( e, AppError.FatalAppError );
 			}
 		}
 
@@ -88,7 +88,7 @@ namespace ITPlanSolution
 					return;
 
 				AlfaDataSet data = this.Cntx.CreateDataSet();
-				data.AddColumn( "NAME", AlfaValueType.Str, false );
+				data.AddColumn( "NAME", AlfaValueType.String, false );
 
 				// A class with stereotypes lists one "Class:Stereotype" row each and preselects
 				// the stored name, so the stored value must include the same stereotype to be
@@ -114,7 +114,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				aView.ErrorState.Set( e, AppError.Fatal );
+				aView.ErrorState.Set( e, AppError.FatalAppError );
 			}
 		}
 		#endregion
@@ -152,13 +152,13 @@ namespace ITPlanSolution
 				AlfaStrArray selectedProps = new AlfaStrArray( allProps, ',' );
 
 				AlfaDataSet data = this.Cntx.CreateDataSet();
-				data.AddColumn( "NAME", AlfaValueType.Str, false );
+				data.AddColumn( "NAME", AlfaValueType.String, false );
 
 				foreach ( AlfaProperty prop in aClass.GlobalProperties )
 				{
 					// Only public, instance, persistent properties that are sortable or documents
 					// are offered, and only those with a caption.
-					if ( !prop.IsPrivate && !prop.IsStatic && prop.IsPersistent && (prop.IsSortable || prop.Type == AlfaValueType.Doc))
+					if ( !prop.IsPrivate && !prop.IsStatic && prop.IsPersistent && (prop.IsSortable || prop.Type == AlfaValueType.Document))
 					{
 						if ( !String.IsNullOrEmpty( prop.Caption ) )
 						{
@@ -177,7 +177,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				aView.ErrorState.Set( e, AppError.Fatal );
+				aView.ErrorState.Set( e, AppError.FatalAppError );
 			}
 		}
 		#endregion
@@ -218,7 +218,7 @@ namespace ITPlanSolution
 				AlfaStrArray mandatoryArray = new AlfaStrArray( mandatoryProps, ',' );
 
 				AlfaDataSet data = this.Cntx.CreateDataSet();
-				data.AddColumn( "NAME", AlfaValueType.Str, false );
+				data.AddColumn( "NAME", AlfaValueType.String, false );
 
 				foreach ( string prop in selectedProps )
 				{
@@ -233,7 +233,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				aView.ErrorState.Set( e, AppError.Fatal );
+				aView.ErrorState.Set( e, AppError.FatalAppError );
 			}
 		}
 		#endregion
@@ -311,7 +311,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				aView.ErrorState.Set( e, AppError.Fatal );
+				aView.ErrorState.Set( e, AppError.FatalAppError );
 			}
 		}
 		#endregion
@@ -337,7 +337,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				aView.ErrorState.Set( e, AppError.Fatal );
+				aView.ErrorState.Set( e, AppError.FatalAppError );
 			}
 		}
 
@@ -403,7 +403,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				aView.ErrorState.Set( e, AppError.Fatal );
+				aView.ErrorState.Set( e, AppError.FatalAppError );
 			}
 		}
 		#endregion
@@ -418,7 +418,7 @@ namespace ITPlanSolution
 				return;
 			try
 			{
-				bool isOracle9 = Cntx.ModelSource.DatabaseDriver == AlfaCore.AlfaDbDriverType.Oracle9;
+				bool isOracle9 = Cntx.ModelSource.DatabaseDriver == AlfaCore.AlfaDbDriverType.Oracle;
 				// sumarizing ADIF scheme
 
 				string xmlClassName = GetSelectedClassName( aView );
@@ -567,7 +567,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				aView.ErrorState.Set( e, AppError.Fatal );
+				aView.ErrorState.Set( e, AppError.FatalAppError );
 			}
 		}
 		#endregion

@@ -152,19 +152,19 @@ namespace ITPlanSolution
         sql.AppendLine(",");
         // Besides the mapped columns, the table holds the matched record's reference and its old
         // value and semantic value. ProcessEntry uses these to detect unchanged rows.
-        sql.Append("    REFSTR " + db.GetColumnTypeSqlName(AlfaDbColumnType.TEXT, 32));
+        sql.Append("    REFSTR " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 32));
         sql.AppendLine(",");
-        sql.Append("    OLDSEMVAL__ " + db.GetColumnTypeSqlName(AlfaDbColumnType.TEXT, 128));
+        sql.Append("    OLDSEMVAL__ " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 128));
         sql.AppendLine(",");
-        sql.Append("    OLDVAL__ " + db.GetColumnTypeSqlName(AlfaDbColumnType.DOUBLE));
+        sql.Append("    OLDVAL__ " + db.GetColumnTypeSqlName(AlfaDbColumnType.Double));
         // Project indicators also keep the old current and target values so they can be compared
         // too.
         if (anEntry.Class.HasParent("ProjectIndicator"))
         {
           sql.AppendLine(",");
-          sql.Append("    OLDCURRVAL__ " + db.GetColumnTypeSqlName(AlfaDbColumnType.DOUBLE));
+          sql.Append("    OLDCURRVAL__ " + db.GetColumnTypeSqlName(AlfaDbColumnType.Double));
           sql.AppendLine(",");
-          sql.Append("    OLDTARGETVAL__ " + db.GetColumnTypeSqlName(AlfaDbColumnType.DOUBLE));
+          sql.Append("    OLDTARGETVAL__ " + db.GetColumnTypeSqlName(AlfaDbColumnType.Double));
         }
         sql.AppendLine(")");
         string s = sql.ToString();

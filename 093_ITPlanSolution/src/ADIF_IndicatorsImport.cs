@@ -143,7 +143,7 @@ namespace ITPlanSolution
                     anInfo.ClassName = anInfo.Instance.Class.Name;
 
                     anObject.Globals[CurrentEntryKey] = anEntry;
-                    anInfo.NextOperation = ButtonOperation.Update;
+                    anInfo.NextOperation = ButtonOperation.Refresh;
                 }
             }
             catch (Exception exc)

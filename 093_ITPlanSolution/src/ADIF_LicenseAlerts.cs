@@ -29,8 +29,8 @@ namespace ITPlanSolution
             if (string.IsNullOrWhiteSpace(sReportName))
             {
                 string sMsg = Tr.Translate("There are no valid report name mentioned.");
-                LogHelper.WriteInfo(LogSubjects.CW, sMsg);
-                LogHelper.WriteError(LogSubjects.CE, sMsg);
+                LogHelper.WriteInfo(LogSubjects.License, sMsg);
+                LogHelper.WriteError(LogSubjects.License, sMsg);
                 anImport.LogWriter.WriteError(sMsg);
                 return;
             }
@@ -42,7 +42,7 @@ namespace ITPlanSolution
             if (string.IsNullOrWhiteSpace(sAlert))
             {
                 string sMsg = Tr.Translate("There no license alerts !");
-                LogHelper.WriteInfo(LogSubjects.CW, sMsg);
+                LogHelper.WriteInfo(LogSubjects.License, sMsg);
                 anImport.LogWriter.WriteWarning(sMsg);
                 return;
             }
@@ -52,8 +52,8 @@ namespace ITPlanSolution
             if (!lstPersons.Any())
             {
                 string sMsg = string.Format(Tr.Translate("There are no valid userIDs to add the alert message - \"{0}\"."), sAlert);
-                LogHelper.WriteInfo(LogSubjects.CW, sMsg);
-                LogHelper.WriteError(LogSubjects.CE, sMsg);
+                LogHelper.WriteInfo(LogSubjects.License, sMsg);
+                LogHelper.WriteError(LogSubjects.License, sMsg);
                 anImport.LogWriter.WriteError(sMsg);
                 return;
             }
@@ -151,7 +151,7 @@ namespace ITPlanSolution
             }
             catch(Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.CE, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.License, ex.Message, ex);
             }
             finally
             {

@@ -26,7 +26,7 @@ namespace ITPlanSolution
 		[AlfaMethod("ADIF_ImportHandler", "OnProcess")]
 		public void RescanIndicators(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
-			LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.RescanIndicators");
+			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.RescanIndicators");
 			// The context's log writer is switched to the import's writer for the job's output. It
 			// is restored in finally, so the handler's writer comes back even when the job throws.
 			IAlfaLogWriter lOldLogWriter = Cntx.LogWriter;
@@ -69,7 +69,7 @@ namespace ITPlanSolution
         [AlfaMethod("ADIF_ImportHandler", "OnProcess")]
         public void RescanIndicatorsFlex(ADIF_Import anImport, ADIF_ImportEntry anEntry)
         {
-            LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.RescanIndicatorsFlex");
+            LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.RescanIndicatorsFlex");
             IAlfaLogWriter lOldLogWriter = Cntx.LogWriter;
             try
             {
@@ -102,7 +102,7 @@ namespace ITPlanSolution
         [AlfaMethod("ADIF_ImportHandler", "OnProcess")]
         public void RescanColorRules(ADIF_Import anImport, ADIF_ImportEntry anEntry)
         {
-            LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.RescanColorRules");
+            LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.RescanColorRules");
             anImport.DebugProcess(anEntry, Tr.Translate("The RescanColorRules job is running."), null, LogLevelDepth.Infinity);
 
             AlfaInterfaceArguments lArguments = new AlfaInterfaceArguments();
@@ -116,7 +116,7 @@ namespace ITPlanSolution
 		[AlfaMethod("ADIF_ImportHandler", "OnProcess")]
 		public void FullTextSearchUtil(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
-			LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.FullTextSearchUtil");
+			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.FullTextSearchUtil");
 			anImport.DebugProcess(anEntry, Tr.Translate("The FullTextSearchUtil.exe is running."), null, LogLevelDepth.Infinity);
 			
 			AlfaInterfaceArguments lArguments = new AlfaInterfaceArguments();
@@ -131,7 +131,7 @@ namespace ITPlanSolution
 		[AlfaMethod("ADIF_ImportHandler", "OnProcess")]
 		public void ClearADIFSessionContent(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
-			LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.ClearADIFSessionContent");
+			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.ClearADIFSessionContent");
 
 			string lSchemeName = anImport.Arguments.UserArgs["@SchemeName"];
 			// Throws if the argument is missing or not an integer, before anything is cleared.
@@ -146,7 +146,7 @@ namespace ITPlanSolution
         [AlfaMethod("ADIF_ImportHandler", "OnProcess")]
         public void DeleteClassTableContent(ADIF_Import anImport, ADIF_ImportEntry anEntry)
         {
-            LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.DeleteClassTableContent");
+            LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.DeleteClassTableContent");
 
             AlfaModelSource lSource = anImport.Cntx.ModelSource;
             string lClassName = anImport.Arguments.UserArgs["@ClassName"];
@@ -173,7 +173,7 @@ namespace ITPlanSolution
             else
                 throw new AlfaSystemException(SolTr.Translate("Report type not supported"));
 
-            CustomReportExecutor lReportExecutor = new CustomReportExecutor(lSource, AlfaDbRestrictedUserType.Content, lReport);
+            CustomReportExecutor lReportExecutor = new CustomReportExecutor(lSource, AlfaDbRestrictedUserType.Report, lReport);
             AlfaRefArray lRows = lReportExecutor.ExecuteQuery(lQueryString, "", QuanoLix.AlfaReference.Empty, QuanoLix.AlfaReference.Empty, anImport.Arguments.UserArgs, null).GetRowsReferences();
 
             // The report's row references are the instances removed, so the report decides the
@@ -184,7 +184,7 @@ namespace ITPlanSolution
 	    [AlfaMethod("ADIF_ImportHandler", "OnProcess")]
 		public void DeleteAuditTableContent(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
-			LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.DeleteAuditTableContent");
+			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.DeleteAuditTableContent");
 
 			AlfaModelSource lSource = anImport.Cntx.ModelSource;
 			string lClassName = anImport.Arguments.UserArgs["@ClassName"];
@@ -208,7 +208,7 @@ namespace ITPlanSolution
 			else
 				throw new AlfaSystemException(SolTr.Translate("Report type not supported"));
 
-			CustomReportExecutor lReportExecutor = new CustomReportExecutor(lSource, AlfaDbRestrictedUserType.Content, null);
+			CustomReportExecutor lReportExecutor = new CustomReportExecutor(lSource, AlfaDbRestrictedUserType.Report, null);
 			AlfaRefArray lRows = lReportExecutor.ExecuteQuery(lQueryString, "", QuanoLix.AlfaReference.Empty, QuanoLix.AlfaReference.Empty, anImport.Arguments.UserArgs, null).GetRowsReferences();
 
 			// With an empty report result the loop does nothing and no audit rows are touched.
@@ -225,7 +225,7 @@ namespace ITPlanSolution
 		[AlfaMethod("ADIF_ImportHandler", "OnProcess")]
 		public void RebuildTableIndices(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
-			LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.RebuildTableIndices");
+			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.RebuildTableIndices");
 			AlfaStrArray lClassNames = anImport.Arguments.UserArgs.GetStrArray("@ClassNames");
 			AlfaStrArray lTableNames = anImport.Arguments.UserArgs.GetStrArray("@TableNames");
 			bool lAll = anImport.Arguments.UserArgs.GetBool("@All");
@@ -246,7 +246,7 @@ namespace ITPlanSolution
 		[AlfaMethod("ADIF_ImportHandler", "OnProcess")]
 		public void UpdateMaintenanceWindowDef(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
-			LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.UpdateMaintenanceWindowDef");
+			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.UpdateMaintenanceWindowDef");
 
 			IJobScheduleManager lManager = JobScheduleManager.CreateJobScheduleManager(Cntx.ModelSource);
 
@@ -272,7 +272,7 @@ namespace ITPlanSolution
 		[AlfaMethod("ADIF_ImportHandler", "OnProcess")]
 		public void BatchJobExecutor(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
-			LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.BatchJobExecutor");
+			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.BatchJobExecutor");
 			try
 			{				
 				anImport.DebugProcess(anEntry, Tr.Translate("The BatchJobExecutor job is running."), null, LogLevelDepth.Infinity);
@@ -310,7 +310,7 @@ namespace ITPlanSolution
 		[AlfaMethod("ADIF_ImportHandler", "OnProcess")]
 		public void WorkflowCommandPrompt(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
-			LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.WorkflowCommandPrompt");
+			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.WorkflowCommandPrompt");
 			try
 			{				
 				anImport.DebugProcess(anEntry, Tr.Translate("The WorkflowCommandPrompt job is running."), null, LogLevelDepth.Infinity);
@@ -373,7 +373,7 @@ namespace ITPlanSolution
 		[AlfaMethod("ADIF_ImportHandler", "OnProcess")]
 		public void RegisterJobScheduleWakeUpEvent(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
-			LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.RegisterJobScheduleWakeUpEvent");
+			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.RegisterJobScheduleWakeUpEvent");
 			try
 			{
 				// Create manager
@@ -392,7 +392,7 @@ namespace ITPlanSolution
 		[AlfaMethod("ADIF_ImportHandler", "OnProcess")]
 		public void PublicationEvent(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
-			LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.PublicationEvent");
+			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.PublicationEvent");
 			anImport.DebugProcess(anEntry, Tr.Translate("The PublicationEvent job is running."), null, LogLevelDepth.Infinity);
 
 			AlfaInterfaceArguments lArguments = new AlfaInterfaceArguments();
@@ -420,7 +420,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				LogHelper.WriteDebug(LogSubjects.Normal, exc.Message);
+				LogHelper.WriteDebug(LogSubjects.General, exc.Message);
 				lCallbackRef = AlfaReference.Empty;
 			}
 
@@ -435,7 +435,7 @@ namespace ITPlanSolution
 		[AlfaMethod("ADIF_ImportHandler", "OnProcess")]
 		public void UpdateMM(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
-			LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.UpdateMM");
+			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.UpdateMM");
 			anImport.DebugProcess(anEntry, Tr.Translate("The Update Meta-Model job is running."), null, LogLevelDepth.Infinity);
 			
 			//Get update config file
@@ -466,7 +466,7 @@ namespace ITPlanSolution
 		[AlfaMethod("ADIF_ImportHandler", "OnProcess")]
 		public void ExternalSourceSynchronization(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
-			LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.ExternalSourceSynchronization");
+			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.ExternalSourceSynchronization");
 			IAlfaLogWriter lOldLogWriter = Cntx.LogWriter;
 			try
 			{
@@ -493,7 +493,7 @@ namespace ITPlanSolution
 		[AlfaMethod("ADIF_ImportHandler", "OnProcess")]
 		public void SetStereotypeID(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
-			LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.SetStereotypeID");
+			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.SetStereotypeID");
 			IAlfaLogWriter lOldLogWriter = Cntx.LogWriter;
 			try
 			{
@@ -522,7 +522,7 @@ namespace ITPlanSolution
         [AlfaMethod("ADIF_ImportHandler", "OnProcess")]
 		public void AdminUserPasswords(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
-			LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.AdminUserPasswords");
+			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.AdminUserPasswords");
 			IAlfaLogWriter lOldLogWriter = Cntx.LogWriter;
 			try
 			{
@@ -550,7 +550,7 @@ namespace ITPlanSolution
         [AlfaMethod("ADIF_ImportHandler", "OnProcess")]
 		public void SyncronizeCalendarEvents(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
-			LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.SyncronizeCalendarEvents");
+			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.SyncronizeCalendarEvents");
 			IAlfaLogWriter lOldLogWriter = Cntx.LogWriter;
 			try
 			{
@@ -575,7 +575,7 @@ namespace ITPlanSolution
 	    [AlfaMethod("ADIF_ImportHandler", "OnProcess")]
 	    public void RescanDataQualityRules(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 	    {
-            LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.RescanDataQualityRules");
+            LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.RescanDataQualityRules");
             IAlfaLogWriter lOldLogWriter = Cntx.LogWriter;
             try
             {
@@ -610,7 +610,7 @@ namespace ITPlanSolution
         [AlfaMethod("ADIF_ImportHandler", "OnProcess")]
         public void RescanContentAreasAfterContentRepositoryDeletion(ADIF_Import anImport, ADIF_ImportEntry anEntry)
         {
-            LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.RescanContentAreas");
+            LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.RescanContentAreas");
             IAlfaLogWriter lOldLogWriter = Cntx.LogWriter;
             try
             {
@@ -639,12 +639,12 @@ namespace ITPlanSolution
         [AlfaMethod("ADIF_ImportHandler", "OnProcess")]
         public void NotifyDataQualityRuleViolations(ADIF_Import anImport, ADIF_ImportEntry anEntry)
         {
-            LogHelper.WriteDebug(LogSubjects.ADIFHandler, "ADIFHandler.NotifyDataQualityRuleViolations");
+            LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.NotifyDataQualityRuleViolations");
             IAlfaLogWriter lOldLogWriter = Cntx.LogWriter;
             try
             {
                 Cntx.LogWriter = anImport.LogWriter;
-                anImport.DebugProcess(anEntry, Tr.Translate(AlfaLog.ADIFHandler_NotifyDataQualityRuleViolations.GetDescription()), null, LogLevelDepth.Infinity);
+                anImport.DebugProcess(anEntry, Tr.Translate(AlfaLog.ADIF_NOTIFYDATAQUALITYRULES_STARTED.GetDescription()), null, LogLevelDepth.Infinity);
 
                 AlfaInterfaceArguments lArguments = new AlfaInterfaceArguments();
                 lArguments.ResultArguments["MinSeverity"] = anImport.Arguments.UserArgs["@MinSeverity"];

@@ -1491,7 +1491,7 @@ namespace ITPlanSolution
 			{
 				case AlfaValueType.Text:
 				case AlfaValueType.String:
-				case AlfaValueType.Translatable:
+				case AlfaValueType.MLString:
 				{
 					return aClass.DBFieldName(prop) + " = " + GetSqlString(tpData);
 				}
@@ -1614,7 +1614,7 @@ namespace ITPlanSolution
 			{
 				case AlfaValueType.Text:
 				case AlfaValueType.String:
-				case AlfaValueType.Translatable:
+				case AlfaValueType.MLString:
 				{
 					sqlValue = this.GetSqlString(aVal);
 					break;
@@ -2314,11 +2314,11 @@ namespace ITPlanSolution
 				return false;
 			}
 			prop = cls.GetProperty("BelongsTo");
-			if ((prop == null)||(prop.Type != AlfaValueType.Relational)) {
+			if ((prop == null)||(prop.Type != AlfaValueType.Reference)) {
 				return false;
 			}
 			prop = cls.GetProperty("ConsistsOf");
-			if ((prop == null)||(prop.Type != AlfaValueType.Backrelational)) {
+			if ((prop == null)||(prop.Type != AlfaValueType.ReferenceArray)) {
 				return false;
 			}
 			prop = cls.GetProperty("TP_ID");

@@ -49,7 +49,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ScriptError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -98,7 +98,7 @@ namespace ITPlanSolution
 
                 // The column is added before the row loop so that each row can be given a value in
                 // it.
-                anObject.DataSet.AddColumn("LASTLOGIN", AlfaValueType.AlfaDate, true);
+                anObject.DataSet.AddColumn("LASTLOGIN", AlfaValueType.Date, true);
 
                 AlfaColInfo colInfo = anObject.DataSet.Info.CreateColInfo(SolTr.Translate("Last Login"), anObject.DataSet.GetColIndex("LASTLOGIN"));
 
@@ -255,7 +255,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ScriptError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -425,7 +425,7 @@ namespace ITPlanSolution
                                     // the next one. Only the final message reports that some users
                                     // failed.
                                     bIssues = true;
-                                    LogHelper.WriteDebug(LogSubjects.AlfaCore, ex.Message, ex);
+                                    LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                                 }
                             }
                         }
@@ -465,7 +465,7 @@ namespace ITPlanSolution
                                 catch (Exception ex)
                                 {
                                     bIssrExt = true;
-                                    LogHelper.WriteDebug(LogSubjects.AlfaCore, ex.Message, ex);
+                                    LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                                 }
                             }
                         }
@@ -574,7 +574,7 @@ namespace ITPlanSolution
                         {
                             bIssrUser = true;
                             errMsg = exp.Message;
-                            LogHelper.WriteDebug(LogSubjects.AlfaCore, exp.Message, exp);
+                            LogHelper.WriteDebug(LogSubjects.Core, exp.Message, exp);
                         }
                         finally
                         {
@@ -625,11 +625,11 @@ namespace ITPlanSolution
                         // whether the failed login count is reset along with the new password.
                         if (anInfo.Name == "ResetFailedLoginRegeneratePassword")
                         {
-                            LogHelper.WriteInfo(LogSubjects.Activity, SolTr.Translate("---------------  Reset Failed Login Count and Regenerate Password Action Started."));
+                            LogHelper.WriteInfo(LogSubjects.Workflow, SolTr.Translate("---------------  Reset Failed Login Count and Regenerate Password Action Started."));
                         }
                         else
                         {
-                            LogHelper.WriteInfo(LogSubjects.Activity, SolTr.Translate("---------------  Regenerate Passwords Action Started."));
+                            LogHelper.WriteInfo(LogSubjects.Workflow, SolTr.Translate("---------------  Regenerate Passwords Action Started."));
                         }
 
                         AlfaUserManager regenUsrLib = new AlfaUserManager(Cntx.ModelSource);
@@ -658,22 +658,22 @@ namespace ITPlanSolution
                                 catch (Exception ex)
                                 {
                                     bIssrUsr = true;
-                                    LogHelper.WriteDebug(LogSubjects.AlfaCore, ex.Message, ex);
+                                    LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                                 }
                             }
                         }
 
                         // Log in case no users were selected.
                         if (regenUsrRefs.Count == 0)
-                            LogHelper.WriteInfo(LogSubjects.Activity, SolTr.Translate("No users have been found."));
+                            LogHelper.WriteInfo(LogSubjects.Workflow, SolTr.Translate("No users have been found."));
 
                         if (anInfo.Name == "ResetFailedLoginRegeneratePassword")
                         {
-                            LogHelper.WriteInfo(LogSubjects.Activity, SolTr.Translate("---------------  Reset Failed Login Count and Regenerate Password Action Finished."));
+                            LogHelper.WriteInfo(LogSubjects.Workflow, SolTr.Translate("---------------  Reset Failed Login Count and Regenerate Password Action Finished."));
                         }
                         else
                         {
-                            LogHelper.WriteInfo(LogSubjects.Activity, SolTr.Translate("---------------  Regenerate Passwords Finished."));
+                            LogHelper.WriteInfo(LogSubjects.Workflow, SolTr.Translate("---------------  Regenerate Passwords Finished."));
                         }
 
                         if (regenUsrRefs.Count == 0)
@@ -694,7 +694,7 @@ namespace ITPlanSolution
                         break;
 
                     case "ResetPassword":
-                        LogHelper.WriteInfo(LogSubjects.Activity, Tr.Translate("---------------  Clear Passwords Action Started."));
+                        LogHelper.WriteInfo(LogSubjects.Workflow, Tr.Translate("---------------  Clear Passwords Action Started."));
 
                         AlfaUserManager resetUsrLib = new AlfaUserManager(Cntx.ModelSource);
                         AlfaRefArray resetUsrRefs = new AlfaRefArray();
@@ -713,7 +713,7 @@ namespace ITPlanSolution
                                 catch (Exception ex)
                                 {
                                     bIssr = true;
-                                    LogHelper.WriteDebug(LogSubjects.AlfaCore, ex.Message, ex);
+                                    LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                                 }
                             }
                         }
@@ -727,7 +727,7 @@ namespace ITPlanSolution
                             anInfo.Message = SolTr.Translate("The passwords have been cleared.");
 
 
-                        LogHelper.WriteInfo(LogSubjects.Activity, SolTr.Translate("---------------  Clear Passwords Action Finished."));
+                        LogHelper.WriteInfo(LogSubjects.Workflow, SolTr.Translate("---------------  Clear Passwords Action Finished."));
 
                         anInfo.NextOperation = ButtonOperation.Refresh;
                         break;
@@ -785,7 +785,7 @@ namespace ITPlanSolution
             }
             catch (Exception exception)
             {
-                anObject.ErrorState.Set(exception, AppError.ScriptError);
+                anObject.ErrorState.Set(exception, AppError.Error);
             }
         }
         #endregion Method OnExecuteAction (SRCH_SimpleSearch ADMINTRIAL)
@@ -814,7 +814,7 @@ namespace ITPlanSolution
             }
             catch (Exception exception)
             {
-                anObject.ErrorState.Set(exception, AppError.ScriptError);
+                anObject.ErrorState.Set(exception, AppError.Error);
             }
         }
 
@@ -861,7 +861,7 @@ namespace ITPlanSolution
             }
             catch (Exception exception)
             {
-                anObject.ErrorState.Set(exception, AppError.ScriptError);
+                anObject.ErrorState.Set(exception, AppError.Error);
             }
         }
         #endregion Method OnBeforeEdit (SRCH_SimpleSearch ADMINTRIAL)

@@ -26,7 +26,7 @@ namespace ITPlanSolution
 
                 AlfaDataSet dataSet = Cntx.GetDataSet( dsSql );
 
-                dataSet.AddColumn( "TypeName", AlfaValueType.STRING, false );
+                dataSet.AddColumn( "TypeName", AlfaValueType.String, false );
                 for( int i = 0; i < dataSet.Count; i++ )
                 {
                     // Only TYPE 0 reads as ReadOnly; every other value, not just 1, is shown as

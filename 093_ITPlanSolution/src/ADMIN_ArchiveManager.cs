@@ -5,7 +5,6 @@ using ZendeLin;
 using PrideRen;
 using MibeNor;
 using Syncfusion.XlsIO;
-using DateTools=AlfaCore.DateTools;
 using System.Drawing.Printing;
 
 namespace ITPlanSolution
@@ -66,7 +65,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e)
 			{
-				anObject.ErrorState.Set(e,AppError.ERROR);
+				anObject.ErrorState.Set(e,AppError.Error);
 			}
 		}
 
@@ -85,7 +84,7 @@ namespace ITPlanSolution
             }
             catch( Exception e )
             {
-                anObject.ErrorState.Set( e, AppError.ERROR );
+                anObject.ErrorState.Set( e, AppError.Error );
             }
         }
 
@@ -102,13 +101,13 @@ namespace ITPlanSolution
                         // The result file is the "IDocument:" prefix followed by the reference
                         // text, which the DOWNLOAD_DOCUMENT operation set next uses.
                         anInfo.ResultFile = "IDocument:" + objRef;
-                        anInfo.NextOperation = ButtonOperation.DOWNLOAD_DOCUMENT;
+                        anInfo.NextOperation = ButtonOperation.DownloadFile;
                     }
                 }
             }
             catch( Exception e )
             {
-                anObject.ErrorState.Set( e, AppError.ERROR );
+                anObject.ErrorState.Set( e, AppError.Error );
             }
         }
 	}

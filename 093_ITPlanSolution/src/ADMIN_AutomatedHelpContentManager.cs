@@ -5,7 +5,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
 using PrideRen;
-using static PrideRen.EditorPoTree;
 
 
 namespace ITPlanSolution
@@ -82,7 +81,7 @@ namespace ITPlanSolution
             string result = "";
             switch ( ctrl.ControlDef.ValueType )
             {
-                case AlfaValueType.Bool 	:
+                case AlfaValueType.Boolean 	:
                     bool r = aView.GetCntxBoolValue( aCtrlName );
                     result = "N";
                     if ( r )
@@ -230,7 +229,7 @@ namespace ITPlanSolution
 
 
                 resultDS.Info = new AlfaDataSetInfo();
-                resultDS.TreeInfoType = DSTreeInfoType.ObjectType;
+                resultDS.TreeInfoType = DSTreeInfoType.RowId;
                 resultDS.Info.TreeLevel = 2;
 
                 resultDS.Info.CreateColInfo( SolTr.Translate( " " )  , resultDS.GetColIndex( "TreeNode" ) );

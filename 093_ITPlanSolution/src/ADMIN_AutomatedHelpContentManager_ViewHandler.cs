@@ -74,7 +74,7 @@ namespace ITPlanSolution
          }
          catch (Exception exc)
          {
-            aView.ErrorState.Set(exc, AppError.Internal);
+            aView.ErrorState.Set(exc, AppError.Error);
          }
       }
 
@@ -241,7 +241,7 @@ namespace ITPlanSolution
          }
          catch (Exception exc)
          {
-            aView.ErrorState.Set(exc, AppError.Internal);
+            aView.ErrorState.Set(exc, AppError.Error);
          }
       }
 

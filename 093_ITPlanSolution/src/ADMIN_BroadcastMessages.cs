@@ -67,7 +67,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.ALFA_ERROR);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -105,7 +105,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.ALFA_ERROR);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
     }

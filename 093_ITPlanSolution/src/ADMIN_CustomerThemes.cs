@@ -88,7 +88,7 @@ namespace ITPlanSolution
           newInstance.PutValue("ISCUSTOMERCONFIGURABLE", true);
           newInstance.PutValue("ISACTIVE", false);
           newInstance.PutValue("ISDEFAULT", false);
-          newInstance.PutValue("ACCESSIBILITY", AlfaAccessibility.Customer.ToString());
+          newInstance.PutValue("ACCESSIBILITY", AlfaAccessibility.Public.ToString());
           newInstance.PutValue("VISIBILITY", Visibility.Copyable.ToString());
           AlfaStrValue nameVal = srcInstance.GetStrValue("NAME");
           if (nameVal != null && nameVal.Defined())

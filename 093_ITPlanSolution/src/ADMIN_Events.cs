@@ -369,9 +369,9 @@ namespace ITPlanSolution
 
                 AlfaDataSet ds = Cntx.CreateDataSet("", "");
                 ds.IsTree = true;
-                ds.AddColumn("ALFA_EVENT_BUS.REFSTR", AlfaValueType.LinkType, true);
-                ds.AddColumn("ALFA_EVENT_BUS.OCCURRENCE_TIME", AlfaValueType.DateTimeType, true);
-                ds.AddColumn("ALFA_EVENT_BUS.START_TIME", AlfaValueType.DateTimeType, true);
+                ds.AddColumn("ALFA_EVENT_BUS.REFSTR", AlfaValueType.Reference, true);
+                ds.AddColumn("ALFA_EVENT_BUS.OCCURRENCE_TIME", AlfaValueType.DateTime, true);
+                ds.AddColumn("ALFA_EVENT_BUS.START_TIME", AlfaValueType.DateTime, true);
                 ds.AddColumn("ALFA_EVENT_BUS.CONNECTION_NAME", AlfaValueType.String, true);
                 ds.AddColumn("ALFA_EVENT_BUS.STATE", AlfaValueType.String, true);
                 ds.AddColumn("ALFA_EVENT_BUS.MESSAGE", AlfaValueType.String, true);
@@ -391,7 +391,7 @@ namespace ITPlanSolution
                 ds.AddColumn("ALFA_EVENT_BUS.EVENT_TYPE", AlfaValueType.String, true);
 
               ds.Info = new AlfaDataSetInfo();
-              ds.TreeInfoType = DSTreeInfoType.TreeRelationInformation;
+              ds.TreeInfoType = DSTreeInfoType.RowId;
               ds.Info.TreeLevel = 4;
               // Row numbers are shown only when the view is hosted in a tree content area.
               ds.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.TreeContentArea);
@@ -935,7 +935,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Application);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -1071,14 +1071,14 @@ namespace ITPlanSolution
                         // Empty references mean the monitoring event has no source, target or
                         // connection.
                         Cntx.ModelSource.EventManager.RegisterEvent("MonitoringEventSingle", AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty, null);
-                        anInfo.NextOperation = ButtonOperation.RefreshParent;
+                        anInfo.NextOperation = ButtonOperation.Refresh;
                         anInfo.Message = SolTr.Translate("Single Monitoring Event successfully triggered.");
                     }
                     break;
                 case "TriggerMonitoringEventCyclic":
                     {                        
                         Cntx.ModelSource.EventManager.RegisterEvent("MonitoringEventCyclic", AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty, null);
-                        anInfo.NextOperation = ButtonOperation.RefreshParent;
+                        anInfo.NextOperation = ButtonOperation.Refresh;
                         anInfo.Message = SolTr.Translate("Cyclic monitoring event successfully triggered.");
                     }
                     break;
@@ -1086,7 +1086,7 @@ namespace ITPlanSolution
                     {
                         // Stops every running cyclic monitoring event, not just one.
                         Cntx.ModelSource.EventManager.StopEvents("MonitoringEventCyclic");
-                        anInfo.NextOperation = ButtonOperation.RefreshParent;
+                        anInfo.NextOperation = ButtonOperation.Refresh;
                         anInfo.Message = SolTr.Translate("All cyclic monitoring events have been stopped.");
                     }
                     break;

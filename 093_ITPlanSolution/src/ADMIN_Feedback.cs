@@ -139,7 +139,7 @@ namespace ITPlanSolution
             }
             catch(Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.ExceptionsOnly, ex.Message);
+                LogHelper.WriteDebug(LogSubjects.Exception, ex.Message);
             }
         }
 
@@ -452,7 +452,7 @@ namespace ITPlanSolution
                 {
                     dSet.AddColumn("VOTE", AlfaValueType.String, true);
                     dSet.AddColumn("VERSION", AlfaValueType.String, true);
-                    dSet.AddColumn("ALFAQUESTIONID", AlfaValueType.Float, true);
+                    dSet.AddColumn("ALFAQUESTIONID", AlfaValueType.Real, true);
                 }
                 if (strLastType == FeedbackItemBase.AlfaFeedbackType.Specific.ToString())
                 {
@@ -855,7 +855,7 @@ namespace ITPlanSolution
             {
                 // Any failure is reported as fatal on the presentation object rather than thrown.
                 // The cache is left as it was.
-                anObject.ErrorState.Set(ex, AppError.Fatal);
+                anObject.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
     }

@@ -29,7 +29,7 @@ namespace ITPlanSolution
             AlfaFeedbackBotConfig feedbackBotConfig = new AlfaFeedbackBotConfig(Cntx.ModelSource);
             feedbackBotConfig.Init();
             AlfaDataSet dataset = new AlfaDataSet("Name");
-            string lItemText = FeedbackItemBase.AlfaFeedbackType.GeneralFeedback.ToString();
+            string lItemText = FeedbackItemBase.AlfaFeedbackType.SimpleFeedback.ToString();
             // When a feedback bot service is configured, its page titles replace the enum names as
             // row text. Only the first service is used.
             if (feedbackBotConfig.Services != null && feedbackBotConfig.Services.Count > 0)
@@ -267,7 +267,7 @@ namespace ITPlanSolution
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.Designer, ex.Message, null);
+                            LogHelper.WriteDebug(LogSubjects.DesignTime, ex.Message, null);
                         }
                     }
                     // The suggestor is cleared before Init so that it is rebuilt from the new
@@ -281,7 +281,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                ((AlfaView)aView).GetFirstDataSetPresentationObject().ErrorState.Set(ex, AppError.View);
+                ((AlfaView)aView).GetFirstDataSetPresentationObject().ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -342,7 +342,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                ((AlfaView)aView).GetFirstDataSetPresentationObject().ErrorState.Set(ex, AppError.View);
+                ((AlfaView)aView).GetFirstDataSetPresentationObject().ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -467,7 +467,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.View);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 

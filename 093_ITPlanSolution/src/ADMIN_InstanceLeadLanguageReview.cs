@@ -7,7 +7,6 @@ using System.Globalization;
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;
-using CyriZa;
 using PrideRen;
 
 
@@ -164,7 +163,7 @@ namespace ITPlanSolution
                 ds.AddColumn("Data Source", ValueTypes.avString);
 
                 ds.Info = new AlfaDataSetInfo();
-                ds.TreeInfoType = DSTreeInfoType.it_Class;
+                ds.TreeInfoType = DSTreeInfoType.RowId;
                 ds.Info.TreeLevel = 0;
                 ds.Info.CreateColInfo(SolTr.Translate("Name"), ds.GetColIndex("NAME"), (int)DataSetColWidth.dcWMidString);
                 ds.Info.CreateColInfo(SolTr.Translate("ID"), ds.GetColIndex("ID"), (int)DataSetColWidth.dcWMidString);
@@ -522,7 +521,7 @@ namespace ITPlanSolution
                         string sqlAutomatedTranslationCheck = "";
                         // The single-row limit syntax differs by driver: TOP 1 for SQL Server,
                         // ROWNUM < 2 otherwise.
-                        if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                        if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         {
                             sqlAutomatedTranslationCheck = "SELECT TOP 1 REFSTR FROM ALFA_INSTANCE_VOC_AUTO WHERE A_REF = '" + ArrayRes[0].ToString() + "' AND CULTURE =" + iEnglishBaseCulture;
                         }
@@ -544,7 +543,7 @@ namespace ITPlanSolution
                         // Copies the button with the composed confirm message and changes the next
                         // operation to Yes/No, so the framework asks before the "...OK" action
                         // runs.
-                        anInfo.NextOperation = ButtonOperation.boYesNo;
+                        anInfo.NextOperation = ButtonOperation.YesNo;
                         anInfo.ShowConfirmation = true;
                         AlfaButton boYesNo = new AlfaButton();
                         boYesNo.XmlDef = anInfo.Button.XmlDef;
@@ -681,7 +680,7 @@ namespace ITPlanSolution
                 }
 
                 string sqlAutomatedTranslationCheck = "";
-                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     sqlAutomatedTranslationCheck = "SELECT TOP 1 REFSTR FROM ALFA_INSTANCE_VOC_AUTO WHERE A_REF = '" + ArrayLanguage[0].ToString() + "' AND CULTURE =" + iTempCulture;
                 }
@@ -698,7 +697,7 @@ namespace ITPlanSolution
                 }
                 messageStatutoryLanguageChange = messageStatutoryLanguageChange + " " + SolTr.Translate("Do you want to continue?");
 
-                anInfo.NextOperation = ButtonOperation.boYesNo;
+                anInfo.NextOperation = ButtonOperation.YesNo;
                 anInfo.ShowConfirmation = true;
                 AlfaButton boYesNo = new AlfaButton();
                 boYesNo.XmlDef = anInfo.Button.XmlDef;

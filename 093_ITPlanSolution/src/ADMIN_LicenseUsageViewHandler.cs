@@ -39,12 +39,12 @@ namespace ITPlanSolution
 			}
 			// Only the User and Object policy types produce a dataset. Any other type leaves
 			// DataSet untouched.
-			if (_anPolicyItemType == AlfaCore.Licensing.AlfaLicensePolicyTypes.User)
+			if (_anPolicyItemType == AlfaCore.Licensing.AlfaLicensePolicyTypes.UserLoginPolicy)
 			{
 				anObject.DataSet = GetUserLoginChartDetails();
 				anObject.CaptionBarString = SolTr.Translate("Login over time");
 			}
-			if (_anPolicyItemType == AlfaCore.Licensing.AlfaLicensePolicyTypes.Object)
+			if (_anPolicyItemType == AlfaCore.Licensing.AlfaLicensePolicyTypes.ObjectCreationPolicy)
 			{
 				anObject.DataSet = GetObjectCreationDetails();
 			}
@@ -74,11 +74,11 @@ namespace ITPlanSolution
 				DateTime.TryParse(anDate, out _dtSelectedDate);
 			}
 			
-			if (_anPolicyItemType == AlfaCore.Licensing.AlfaLicensePolicyTypes.User)
+			if (_anPolicyItemType == AlfaCore.Licensing.AlfaLicensePolicyTypes.UserLoginPolicy)
 			{
 				anObject.GraphicObject = GetConsumptioninBarChartDetails(AlfaCore.Tr.Translate("User Login Over Time"));
 			}
-			if (_anPolicyItemType == AlfaCore.Licensing.AlfaLicensePolicyTypes.Object)
+			if (_anPolicyItemType == AlfaCore.Licensing.AlfaLicensePolicyTypes.ObjectCreationPolicy)
 			{
 				anObject.GraphicObject = GetConsumptioninBarChartDetails(AlfaCore.Tr.Translate("Object Creation Over Time"));
 			}

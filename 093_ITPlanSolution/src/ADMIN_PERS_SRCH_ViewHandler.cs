@@ -256,7 +256,7 @@ namespace ITPlanSolution
 								catch (Exception ex)
 								{
 									hasErrorsSR = true;
-									LogHelper.WriteDebug(LogSubjects.Generic, ex.Message, ex);
+									LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
 								}
 							}
 						}
@@ -267,7 +267,7 @@ namespace ITPlanSolution
 							anInfo.Message = SolTr.Translate("The operation has been completed but errors have occurred.");
 						else
 							anInfo.Message = SolTr.Translate("The users have been successfully changed.");
-						anInfo.NextOperation = ButtonOperation.Execute;
+						anInfo.NextOperation = ButtonOperation.ExecuteAction;
 						break;
 
 					case "SetAsExternalUser":
@@ -298,7 +298,7 @@ namespace ITPlanSolution
 								catch (Exception ex)
 								{
 									hasErrors = true;
-									LogHelper.WriteDebug(LogSubjects.Generic, ex.Message, ex);
+									LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
 								}
 							}
 						}
@@ -309,7 +309,7 @@ namespace ITPlanSolution
 							anInfo.Message = SolTr.Translate("The operation has been completed but errors have occurred.");
 						else
 							anInfo.Message = SolTr.Translate("The users have been successfully changed.");
-						anInfo.NextOperation = ButtonOperation.Execute;
+						anInfo.NextOperation = ButtonOperation.ExecuteAction;
 						break;
 
 					case "AnonymizeUser":
@@ -322,7 +322,7 @@ namespace ITPlanSolution
 						if (!personAB.ShouldBeAnonymized)
 						{
 							anInfo.Message = SolTr.Translate("The class Person has not been specified to allow data anonymization.");
-							anInfo.NextOperation = ButtonOperation.Execute;
+							anInfo.NextOperation = ButtonOperation.ExecuteAction;
 							break;
 						}
 
@@ -385,7 +385,7 @@ namespace ITPlanSolution
 									string stConfirm = SolTr.Translate("This operation will anonymize the user's information. Would you like to proceed?");
 									if (bExpandMM)
 										stConfirm = SolTr.Translate("This operation will anonymize the user's information. It will also change meta-model objects to anonymize any technical information associated with the user. Changing the technical information associated with that user will result in a server disconnection and will require a restart of the server upon completion of the anonymization action. Would you like to proceed?");
-									anInfo.NextOperation = ButtonOperation.ConfirmAndExecute;
+									anInfo.NextOperation = ButtonOperation.Confirm;
 									anInfo.ShowConfirmation = true;
 									AlfaButton buttonNew = new AlfaButton();
 									buttonNew.XmlDef = anInfo.Button.XmlDef;
@@ -409,7 +409,7 @@ namespace ITPlanSolution
 						{
 							bHasErrors = true;
 							stMessage = ex.Message;
-							LogHelper.WriteDebug(LogSubjects.Generic, ex.Message, ex);
+							LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
 						}
 						finally
 						{
@@ -433,7 +433,7 @@ namespace ITPlanSolution
 							anObject.SetSelection(new AlfaRefArray());
 						}
 
-						anInfo.NextOperation = ButtonOperation.Execute;
+						anInfo.NextOperation = ButtonOperation.ExecuteAction;
 						break;
 
 					case "RegenerateAllPasswords":
@@ -443,14 +443,14 @@ namespace ITPlanSolution
 						Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.ClearAndRegenerate, null, "AdminUserPasswords");
 
 						anInfo.Message = SolTr.Translate("The passwords will be regenerated asynchronously.");
-						anInfo.NextOperation = ButtonOperation.Execute;
+						anInfo.NextOperation = ButtonOperation.ExecuteAction;
 						break;
 
 					case "RegenerateEmptyPasswords":
 						Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateEmpty, null, "AdminUserPasswords");
 
 						anInfo.Message = SolTr.Translate("The passwords will be regenerated asynchronously.");
-						anInfo.NextOperation = ButtonOperation.Execute;
+						anInfo.NextOperation = ButtonOperation.ExecuteAction;
 						break;
 
 					case "RegeneratePassword":
@@ -489,7 +489,7 @@ namespace ITPlanSolution
 								catch (Exception ex)
 								{
 									hasErrorsRP = true;
-									LogHelper.WriteDebug(LogSubjects.Generic, ex.Message, ex);
+									LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
 								}
 							}
 						}
@@ -508,14 +508,14 @@ namespace ITPlanSolution
 							anInfo.Message = SolTr.Translate("The passwords have been regenerated with errors. See log for details.");
 						else
 							anInfo.Message = SolTr.Translate("The passwords have been regenerated.");
-						anInfo.NextOperation = ButtonOperation.Execute;
+						anInfo.NextOperation = ButtonOperation.ExecuteAction;
 						break;
 
 					case "ResetAllPasswords":
 						Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.Clear, null, "AdminUserPasswords");
 
 						anInfo.Message = SolTr.Translate("The passwords will be cleared asynchronously.");
-						anInfo.NextOperation = ButtonOperation.Execute;
+						anInfo.NextOperation = ButtonOperation.ExecuteAction;
 						break;
 
 					case "ResetPassword":
@@ -543,7 +543,7 @@ namespace ITPlanSolution
 								catch (Exception ex)
 								{
 									hasErrors2 = true;
-									LogHelper.WriteDebug(LogSubjects.Generic, ex.Message, ex);
+									LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
 								}
 							}
 						}
@@ -556,7 +556,7 @@ namespace ITPlanSolution
 							anInfo.Message = SolTr.Translate("The passwords have been cleared.");
 
 						LogHelper.WriteInfo(LogSubjects.Security, SolTr.Translate("---------------  Clear Passwords Action Finished."));
-						anInfo.NextOperation = ButtonOperation.Execute;
+						anInfo.NextOperation = ButtonOperation.ExecuteAction;
 						break;
 
 					case "ClearRecentPasswords":
@@ -565,7 +565,7 @@ namespace ITPlanSolution
 						amgr.ClearUserRecentPasswords(anInfo.Reference);
 
 						anInfo.Message = SolTr.Translate("The recent passwords have been cleared.");
-						anInfo.NextOperation = ButtonOperation.Execute;
+						anInfo.NextOperation = ButtonOperation.ExecuteAction;
 						break;
 
 
@@ -588,7 +588,7 @@ namespace ITPlanSolution
 						}
 
 						anInfo.Message = SolTr.Translate("The user context settings have been successfully cleared.");
-						anInfo.NextOperation = ButtonOperation.Execute;
+						anInfo.NextOperation = ButtonOperation.ExecuteAction;
 						break;
 					case "ResetFailedLoginCount":
 						AlfaUserManager userManager3 = new AlfaUserManager(Cntx.ModelSource);
@@ -606,7 +606,7 @@ namespace ITPlanSolution
 								Cntx.ModelSource.UserManager.UpdateUserLoginDetail(usr, false, false);
 							}
 						}
-						anInfo.NextOperation = ButtonOperation.Execute;
+						anInfo.NextOperation = ButtonOperation.ExecuteAction;
 						anInfo.Message = SolTr.Translate("The Maximum Number of Failed Logins field has been reset to 0.");
 						break;
 					case "ResetRegeneratedPasswordsCounter":
@@ -625,7 +625,7 @@ namespace ITPlanSolution
 								Cntx.ModelSource.UserManager.UpdateUserLoginDetail(usr, false, false);
 							}
 						}
-						anInfo.NextOperation = ButtonOperation.Execute;
+						anInfo.NextOperation = ButtonOperation.ExecuteAction;
 						anInfo.Message = SolTr.Translate("The Number of Regenerated Passwords attribute has been reset to 0.");
 						break;
 				}

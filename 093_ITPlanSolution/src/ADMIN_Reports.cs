@@ -44,7 +44,7 @@ namespace ITPlanSolution
     public void OnGetData(AlfaPresentationDataSet anObject)
     {
       // Create a logger for this object type
-      var logger = Cntx.ModelSource.ServiceProvider.GetRequiredService<MibeNor.Factories.IBriritorLoggerFactory>().CreateLogger<ADMIN_Reports>(LogSubjects.PRESENTA);
+      var logger = Cntx.ModelSource.ServiceProvider.GetRequiredService<MibeNor.Factories.IBriritorLoggerFactory>().CreateLogger<ADMIN_Reports>(LogSubjects.Presentation);
       bool debugEnabled = logger.IsEnabled(LogLevel.Debug);
 
 
@@ -65,7 +65,7 @@ namespace ITPlanSolution
         // refreshes from searching for it again.
         if (!bInit)
         {
-          if (AlfaRunTimeEnv.AlfaMode == AlfaMode.WebAdmin)
+          if (AlfaRunTimeEnv.AlfaMode == AlfaMode.Web)
           {
             button = buttons.FindByName("BuildQuery");
             if (button != null)  // only applicable to desktop - it is a GUI-dependent feature
@@ -92,14 +92,14 @@ namespace ITPlanSolution
         ds = Cntx.CreateDataSet("", "");
         // IsTree is set to true again below, whether or not any root folders exist.
         ds.IsTree = folderChildNodes.Count > 0;
-        ds.AddColumn("NAME", AlfaValueType.ALFA_VT_STRING, true);
-        ds.AddColumn("CAPTION", AlfaValueType.ALFA_VT_STRING, true);
-        ds.AddColumn("STATE", AlfaValueType.ALFA_VT_STRING, true);
-        ds.AddColumn("DESCRIPTION", AlfaValueType.ALFA_VT_PATH, true);
-        ds.AddColumn("TYPE", AlfaValueType.ALFA_VT_STRING, true);
-        ds.AddColumn("APPLYTOCLASS", AlfaValueType.ALFA_VT_STRING, true);
-        ds.AddColumn("BASECLASSES", AlfaValueType.ALFA_VT_STRING, true);
-        ds.AddColumn("VIEWRESTRICTTOADMINPROFILES", AlfaValueType.ALFA_VT_BOOL, true);
+        ds.AddColumn("NAME", AlfaValueType.String, true);
+        ds.AddColumn("CAPTION", AlfaValueType.String, true);
+        ds.AddColumn("STATE", AlfaValueType.String, true);
+        ds.AddColumn("DESCRIPTION", AlfaValueType.Path, true);
+        ds.AddColumn("TYPE", AlfaValueType.String, true);
+        ds.AddColumn("APPLYTOCLASS", AlfaValueType.String, true);
+        ds.AddColumn("BASECLASSES", AlfaValueType.String, true);
+        ds.AddColumn("VIEWRESTRICTTOADMINPROFILES", AlfaValueType.Boolean, true);
 
         ds.Info = new AlfaDataSetInfo();
 
@@ -394,7 +394,7 @@ namespace ITPlanSolution
             finally { Cntx.EndTransaction(transactionSuccessful); }
             
             // A refresh reloads the tree so the changed flags are shown.
-            anInfo.NextOperation = ButtonOperation.RefreshObject;
+            anInfo.NextOperation = ButtonOperation.Refresh;
             anInfo.Message = SolTr.Translate("Applicable for REST API successfully set for Selected Reports");
             break;
           
@@ -419,7 +419,7 @@ namespace ITPlanSolution
               throw new AlfaSolutionException(ex);
             }
             finally { Cntx.EndTransaction(transactionSuccessful); }
-            anInfo.NextOperation = ButtonOperation.RefreshObject;
+            anInfo.NextOperation = ButtonOperation.Refresh;
             anInfo.Message = SolTr.Translate("Not Applicable for REST API successfully set for Selected Reports");
             break;
 
@@ -445,7 +445,7 @@ namespace ITPlanSolution
             }
             finally { Cntx.EndTransaction(transactionSuccessful); }
             
-            anInfo.NextOperation = ButtonOperation.RefreshObject;
+            anInfo.NextOperation = ButtonOperation.Refresh;
             anInfo.Message = SolTr.Translate("Applicable for AlfaBot successfully set for Selected Reports");
             break;
 
@@ -470,7 +470,7 @@ namespace ITPlanSolution
               throw new AlfaSolutionException(ex);
             }
             finally { Cntx.EndTransaction(transactionSuccessful); }
-            anInfo.NextOperation = ButtonOperation.RefreshObject;
+            anInfo.NextOperation = ButtonOperation.Refresh;
             anInfo.Message = SolTr.Translate("Not Applicable for AlfaBot successfully set for Selected Reports");
             break;
 
@@ -484,7 +484,7 @@ namespace ITPlanSolution
               for (int i = 0; i < aSelection.Count; i++)
               {
                 AlfaReport aReport = Cntx.ModelSource.ReportManager.GetReport(aSelection[i]);
-                aReport.AlfaUIBehaviour = AlfaUIReportBehaviourTypes.AlwaysVisible;
+                aReport.AlfaUIBehaviour = AlfaUIReportBehaviourTypes.Visible;
                 AlfaInstance anInstance = Cntx.GetInstanceForUpdate(aReport.Reference);
                 aReport.PutIntoInstance(anInstance);
                 transactionSuccessful = true;
@@ -496,7 +496,7 @@ namespace ITPlanSolution
             }
             finally { Cntx.EndTransaction(transactionSuccessful); }
             
-            anInfo.NextOperation = ButtonOperation.RefreshObject;
+            anInfo.NextOperation = ButtonOperation.Refresh;
             anInfo.Message = SolTr.Translate("Selector Behaviour successfully set to Visible for the Selected Reports.");
             break;
 
@@ -510,7 +510,7 @@ namespace ITPlanSolution
               for (int i = 0; i < aSelection.Count; i++)
               {
                 AlfaReport aReport = Cntx.ModelSource.ReportManager.GetReport(aSelection[i]);
-                aReport.AlfaUIBehaviour = AlfaUIReportBehaviourTypes.AlwaysHidden;
+                aReport.AlfaUIBehaviour = AlfaUIReportBehaviourTypes.NotVisible;
                 AlfaInstance anInstance = Cntx.GetInstanceForUpdate(aReport.Reference);
                 aReport.PutIntoInstance(anInstance);
                 transactionSuccessful = true;
@@ -522,16 +522,16 @@ namespace ITPlanSolution
             }
             finally { Cntx.EndTransaction(transactionSuccessful); }
             
-            anInfo.NextOperation = ButtonOperation.RefreshObject;
+            anInfo.NextOperation = ButtonOperation.Refresh;
             anInfo.Message = SolTr.Translate("Selector Behaviour successfully set to Not Visible for the Selected Reports.");
             break;
 
           case "FolderUIBehaviourTrue":
           case "FolderUIBehaviourFalse":
             // Hidden is the default, and only the True action switches it to visible.
-            AlfaUIReportBehaviourTypes setValue = AlfaUIReportBehaviourTypes.AlwaysHidden;
+            AlfaUIReportBehaviourTypes setValue = AlfaUIReportBehaviourTypes.NotVisible;
             if (anInfo.Name == "FolderUIBehaviourTrue")
-              setValue = AlfaUIReportBehaviourTypes.AlwaysVisible;
+              setValue = AlfaUIReportBehaviourTypes.Visible;
 
             aSelection = ((PageableDataSetBasedPO)anObject).DataSet.GetSelection();
             transactionSuccessful = false;
@@ -588,9 +588,9 @@ namespace ITPlanSolution
             }
             finally { Cntx.EndTransaction(transactionSuccessful); }
             
-            anInfo.NextOperation = ButtonOperation.RefreshObject;
+            anInfo.NextOperation = ButtonOperation.Refresh;
 
-            if (setValue == AlfaUIReportBehaviourTypes.AlwaysVisible)
+            if (setValue == AlfaUIReportBehaviourTypes.Visible)
               anInfo.Message = SolTr.Translate("Selector Behaviour successfully set to Visible for the Selected Report Folders.");
             else
               anInfo.Message = SolTr.Translate("Selector Behaviour successfully set to Not Visible for the Selected Report Folders.");
@@ -603,7 +603,7 @@ namespace ITPlanSolution
             // this handler.
             Cntx.ModelSource.ContextInstanceManager.ClearSettingsForReports(aSelection);
             
-            anInfo.NextOperation = ButtonOperation.RefreshObject;
+            anInfo.NextOperation = ButtonOperation.Refresh;
             anInfo.Message = SolTr.Translate("User Context Settings cleared for Selected Reports.");
             break;
         }

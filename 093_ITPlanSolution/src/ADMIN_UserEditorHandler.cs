@@ -135,7 +135,7 @@ namespace ITPlanSolution
             }
             catch (Exception x)
             {
-                aView.ErrorState.Set(x, AppError.ERROR);
+                aView.ErrorState.Set(x, AppError.Error);
             }
         }
 
@@ -181,7 +181,7 @@ namespace ITPlanSolution
                 userTypeDS.Select(str, true);
                 aCtrl.DataSet = userTypeDS;
             }
-            catch (Exception x) { aView.ErrorState.Set(x, AppError.ERROR); }
+            catch (Exception x) { aView.ErrorState.Set(x, AppError.Error); }
         }
 
         [AlfaMethod("EditorHandler", "OnGetControlData")]
@@ -192,7 +192,7 @@ namespace ITPlanSolution
                 if (aCtrl.Visible)
                     aCtrl.Data = user.PersonalAccessToken;
             }
-            catch (Exception x) { aView.ErrorState.Set(x, AppError.ERROR); }
+            catch (Exception x) { aView.ErrorState.Set(x, AppError.Error); }
         }
 
         [AlfaMethod("EditorHandler", "OnGetControlData")]
@@ -227,7 +227,7 @@ namespace ITPlanSolution
                 aCtrl.DataSet = restAccessDS;
 
             }
-            catch (Exception x) { aView.ErrorState.Set(x, AppError.ERROR); }
+            catch (Exception x) { aView.ErrorState.Set(x, AppError.Error); }
         }
 
         [AlfaMethod("EditorHandler", "OnGetControlData")]
@@ -253,7 +253,7 @@ namespace ITPlanSolution
 
                 aCtrl.DataSet = expandAccessDS;
             }
-            catch (Exception x) { aView.ErrorState.Set(x, AppError.ERROR); }
+            catch (Exception x) { aView.ErrorState.Set(x, AppError.Error); }
         }
 
         [AlfaMethod("EditorHandler", "OnGetControlData")]
@@ -287,7 +287,7 @@ namespace ITPlanSolution
                 dataSet.Sort();
                 aCtrl.DataSet = dataSet;
             }
-            catch (Exception x) { aView.ErrorState.Set(x, AppError.ERROR); }
+            catch (Exception x) { aView.ErrorState.Set(x, AppError.Error); }
         }
 
         [AlfaMethod("EditorHandler", "OnGetControlData")]
@@ -300,7 +300,7 @@ namespace ITPlanSolution
                 // so characters in the hash cannot change the markup.
                 aCtrl.Data = "<dummy><table class=\"htmlviewtxt\"><tr><td>" + System.Net.WebUtility.HtmlEncode(apiPassWord) + "</td></tr></table></dummy>";  //$NON-NLS-1$ //$NON-NLS-2$ //$NON-NLS-3$
             }
-            catch (Exception x) { aView.ErrorState.Set(x, AppError.ERROR); }
+            catch (Exception x) { aView.ErrorState.Set(x, AppError.Error); }
         }
 
         [AlfaMethod("EditorHandler", "OnGetControlData")]
@@ -318,7 +318,7 @@ namespace ITPlanSolution
                 }
                 aCtrl.Data = apiTokenDuration;
             }
-            catch (Exception x) { aView.ErrorState.Set(x, AppError.ERROR); }
+            catch (Exception x) { aView.ErrorState.Set(x, AppError.Error); }
         }
 
         [AlfaMethod("EditorHandler", "OnButtonClick")]
@@ -621,7 +621,7 @@ namespace ITPlanSolution
                 }
 
             }
-            catch (Exception x) { aView.ErrorState.Set(x, AppError.ERROR); }
+            catch (Exception x) { aView.ErrorState.Set(x, AppError.Error); }
         }
 
         protected void CheckMandateMode(IAlfaView aView)

@@ -131,10 +131,10 @@ namespace ITPlanSolution
             // The filter shows translated accessibility captions, but the column stores the enum
             // name, so captions are mapped back before quoting; an unmatched value is passed
             // through as typed.
-            if (tempString == Tr.TranslateMM(AlfaAccessibility.Customizable.ToString()))
-              tempString = AlfaAccessibility.Customizable.ToString();
-            else if (tempString == Tr.TranslateMM(AlfaAccessibility.DeveloperControlled.ToString()))
-              tempString = AlfaAccessibility.DeveloperControlled.ToString();
+            if (tempString == Tr.TranslateMM(AlfaAccessibility.Public.ToString()))
+              tempString = AlfaAccessibility.Public.ToString();
+            else if (tempString == Tr.TranslateMM(AlfaAccessibility.Private.ToString()))
+              tempString = AlfaAccessibility.Private.ToString();
             else if (tempString == Tr.TranslateMM(AlfaAccessibility.ReadOnly.ToString()))
               tempString = AlfaAccessibility.ReadOnly.ToString();
 
@@ -157,31 +157,31 @@ namespace ITPlanSolution
         AlfaDataSet ds = this.Cntx.CreateDataSet("", "");
         ds.IsTree = false;
 
-        ds.AddColumn("Original", AlfaValueType.AlfaStrValue, true);
+        ds.AddColumn("Original", AlfaValueType.String, true);
         ds.AddColumn("Length", AlfaValueType.AlfaIntValue, true);
-        ds.AddColumn("EndsWithBlanks", AlfaValueType.AlfaBoolValue, true);
-        ds.AddColumn("Source", AlfaValueType.AlfaRefValue, true);
-        ds.AddColumn("CreateDate", AlfaValueType.AlfaDateValue, true);
-        ds.AddColumn("Obsolete", AlfaValueType.AlfaBoolValue, true);
-        ds.AddColumn("ObsoleteDate", AlfaValueType.AlfaDateValue, true);
-        ds.AddColumn("DevOwner", AlfaValueType.AlfaRefValue, true);
-        ds.AddColumn("Reviewer", AlfaValueType.AlfaRefValue, true);
-        ds.AddColumn("ReviewComment", AlfaValueType.AlfaStrValue, true);
-        ds.AddColumn("ReviewDate", AlfaValueType.AlfaDateValue, true);
-        ds.AddColumn("Implementer", AlfaValueType.AlfaRefValue, true);
-        ds.AddColumn("ImplementedChange", AlfaValueType.AlfaStrValue, true);
-        ds.AddColumn("ImplementationComment", AlfaValueType.AlfaStrValue, true);
-        ds.AddColumn("ImplementationDate", AlfaValueType.AlfaDateValue, true);
-        ds.AddColumn("ChangeRequested", AlfaValueType.AlfaBoolValue, true);
-        ds.AddColumn("RequiresReviewDiscussion", AlfaValueType.AlfaBoolValue, true);
-        ds.AddColumn("RequiresDeveloperReview", AlfaValueType.AlfaBoolValue, true);
-        ds.AddColumn("ProposedChange", AlfaValueType.AlfaStrValue, true);
+        ds.AddColumn("EndsWithBlanks", AlfaValueType.Boolean, true);
+        ds.AddColumn("Source", AlfaValueType.Reference, true);
+        ds.AddColumn("CreateDate", AlfaValueType.Date, true);
+        ds.AddColumn("Obsolete", AlfaValueType.Boolean, true);
+        ds.AddColumn("ObsoleteDate", AlfaValueType.Date, true);
+        ds.AddColumn("DevOwner", AlfaValueType.Reference, true);
+        ds.AddColumn("Reviewer", AlfaValueType.Reference, true);
+        ds.AddColumn("ReviewComment", AlfaValueType.String, true);
+        ds.AddColumn("ReviewDate", AlfaValueType.Date, true);
+        ds.AddColumn("Implementer", AlfaValueType.Reference, true);
+        ds.AddColumn("ImplementedChange", AlfaValueType.String, true);
+        ds.AddColumn("ImplementationComment", AlfaValueType.String, true);
+        ds.AddColumn("ImplementationDate", AlfaValueType.Date, true);
+        ds.AddColumn("ChangeRequested", AlfaValueType.Boolean, true);
+        ds.AddColumn("RequiresReviewDiscussion", AlfaValueType.Boolean, true);
+        ds.AddColumn("RequiresDeveloperReview", AlfaValueType.Boolean, true);
+        ds.AddColumn("ProposedChange", AlfaValueType.String, true);
 
         // Replaces is the only column added as not read-only.
-        ds.AddColumn("Replaces", AlfaValueType.AlfaReferenceValue, false);
-        ds.AddColumn("NumberOfOccurrences", AlfaValueType.AlfaStrValue, true);
-        ds.AddColumn("Accessibility", AlfaValueType.AlfaRefValue, true);
-        ds.AddColumn("ORIG_CULTURE", AlfaValueType.AlfaRefValue, true);
+        ds.AddColumn("Replaces", AlfaValueType.Reference, false);
+        ds.AddColumn("NumberOfOccurrences", AlfaValueType.String, true);
+        ds.AddColumn("Accessibility", AlfaValueType.Reference, true);
+        ds.AddColumn("ORIG_CULTURE", AlfaValueType.Reference, true);
 
 
         ds.Info = new AlfaDataSetInfo();
@@ -522,7 +522,7 @@ namespace ITPlanSolution
       {
         // Any failure while loading is reported as a fatal error on the presentation object rather
         // than thrown.
-        anObject.ErrorState.Set(e, AppError.Fatal);
+        anObject.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 
@@ -535,7 +535,7 @@ namespace ITPlanSolution
       if (actionName == "ShowOccurrences")
       {
         // Occurrences are shown through a refresh only; no data changes.
-        anInfo.NextOperation = ButtonOperation.RefreshBack;
+        anInfo.NextOperation = ButtonOperation.Refresh;
       }
       else if (actionName == "MarkAsReviewed")
       {
@@ -555,7 +555,7 @@ namespace ITPlanSolution
         }
 
         // Set even when nothing is selected, so the message appears without any change.
-        anInfo.NextOperation = ButtonOperation.RefreshView;
+        anInfo.NextOperation = ButtonOperation.Refresh;
         anInfo.Message = SolTr.Translate("The selected strings have been marked as reviewed.");
       }
       else if (actionName == "ResetRequiresReviewDiscussion")
@@ -573,7 +573,7 @@ namespace ITPlanSolution
           }
         }
 
-        anInfo.NextOperation = ButtonOperation.RefreshView;
+        anInfo.NextOperation = ButtonOperation.Refresh;
         anInfo.Message = SolTr.Translate("The review discussion property of the selected strings has been reset.");
       }
     }
@@ -603,7 +603,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fatal);
+        anObject.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 

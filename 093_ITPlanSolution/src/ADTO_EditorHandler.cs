@@ -73,7 +73,7 @@ namespace ITPlanSolution
                     Cntx.ClearValue( aView.BaseReference, "LASTORIGINAL" );
                 }
             }
-            catch( Exception x ) { aView.ErrorState.Set( x, AppError.ERROR ); }
+            catch( Exception x ) { aView.ErrorState.Set( x, AppError.Error ); }
         }
 
         [AlfaMethod("EditorHandler", "OnGetControlData")]
@@ -93,7 +93,7 @@ namespace ITPlanSolution
                    aCtrl.Data = val;
                 }
             }
-            catch( Exception x ) { aView.ErrorState.Set( x, AppError.ERROR ); }
+            catch( Exception x ) { aView.ErrorState.Set( x, AppError.Error ); }
         }
 
         [AlfaMethod( "EditorHandler", "OnGetControlData" )]
@@ -108,7 +108,7 @@ namespace ITPlanSolution
                 }
                 aCtrl.Data = val;
             }
-            catch( Exception x ) { aView.ErrorState.Set( x, AppError.ERROR ); }
+            catch( Exception x ) { aView.ErrorState.Set( x, AppError.Error ); }
         }
 
 

@@ -34,7 +34,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aDiagram.ErrorState.Set(ex, AppError.Failed);
+				aDiagram.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -80,7 +80,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aDiagram.ErrorState.Set(ex, AppError.Failed);
+				aDiagram.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -101,7 +101,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aDiagram.ErrorState.Set(ex, AppError.Failed);
+				aDiagram.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -114,7 +114,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aDiagram.ErrorState.Set(ex, AppError.Failed);
+				aDiagram.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -128,7 +128,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aDiagram.ErrorState.Set(ex, AppError.Failed);
+				aDiagram.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -142,7 +142,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aDiagram.ErrorState.Set(ex, AppError.Failed);
+				aDiagram.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -156,7 +156,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aDiagram.ErrorState.Set(ex, AppError.Failed);
+				aDiagram.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

@@ -55,7 +55,7 @@ namespace ITPlanSolution
                 // Users without full mandate rights get the mandate show type, which limits the
                 // profile properties listed in FillDataSet.
                 if (Cntx.RightsManager.MandateMode && Cntx.ModelSource.MandateManager.CheckInstanceMandates(objInst.Mandates, Cntx.ModelSource.User.MandateMask) != AccessRights.Full)
-                    showType = AlfaShowType.Mandate;
+                    showType = AlfaShowType.MandateProfile;
 
                 docInfo = new ObjectPublishInfo();
 
@@ -301,7 +301,7 @@ namespace ITPlanSolution
                     ds.IsTree = true;
 
                     ds.AddColumn("Name", AlfaValueType.String);
-                    ds.AddColumn("Include", AlfaValueType.Bool);
+                    ds.AddColumn("Include", AlfaValueType.Boolean);
                     ds.AddColumn("Orientation", AlfaValueType.String);
 
                     ds.Info = new AlfaDataSetInfo();
@@ -413,7 +413,7 @@ namespace ITPlanSolution
                             // link type leaves the tag null.
                             switch (viewType)
                             {
-                                case AlfaViewType.StandardObjectView:
+                                case AlfaViewType.ObjectView:
                                     viewEntry = new AlfaViewEntry(obj, AlfaViewEntry.Types.ObjectView);
                                     break;
                                 case AlfaViewType.WorkSpace:

@@ -215,7 +215,7 @@ namespace ITPlanSolution
                 {
                     anInfo.Instance = anObject.View.BaseInstance;
 
-                    anInfo.NextOperation = ButtonOperation.Interface;
+                    anInfo.NextOperation = ButtonOperation.None;
 
                     if (this.vx.Entries.Count > 0)
                     {

@@ -121,13 +121,13 @@ namespace ITPlanSolution
                         // duplicate runs, so both version steps see the prepared target.
                         ApplicationMngr.CreateNewVersion(aSrcRef, anInfo.Reference);
                         base.OnDuplicateInstance(anObject, anInfo, aSrcRef);
-                        anInfo.NextOperation = ButtonOperation.Done;
+                        anInfo.NextOperation = ButtonOperation.NoAction;
                         anInfo.Message = SolTr.Translate("A new version of the application was created.");
                         break;
                     case "CreateNewVariant":
                         ApplicationMngr.CreateNewVariant(aSrcRef, anInfo.Reference, "Var");
                         base.OnDuplicateInstance(anObject, anInfo, aSrcRef);
-                        anInfo.NextOperation = ButtonOperation.Done;
+                        anInfo.NextOperation = ButtonOperation.NoAction;
                         anInfo.Message = SolTr.Translate("A new variant of the application was created.");
                         break;
                     case "CreateAsCopy":
@@ -217,7 +217,7 @@ namespace ITPlanSolution
                     anInfo.SelectorInfo.DataSet = Cntx.GetDataSet(aRefArray, "Name,Version", "Name,Version");
                     anInfo.SelectorInfo.MultiSelect = true;
                     anInfo.SelectorInfo.Caption = "Select Application To Add";
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.ClassSelector;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                 }
                 else
                 {
@@ -278,7 +278,7 @@ namespace ITPlanSolution
                         }
 
                         Cntx.ModelSource.ExecuteNativeSqlDirect(sSql, true);
-                        anInfo.NextOperation = ButtonOperation.Done;
+                        anInfo.NextOperation = ButtonOperation.NoAction;
                         anInfo.Message = sSql;
 
                         break;

@@ -74,7 +74,7 @@ namespace ITPlanSolution
 
 			catch (Exception anException)
 			{
-				anExplorer.ErrorState.Set(anException, AppError.AlfaExplorerError);
+				anExplorer.ErrorState.Set(anException, AppError.Error);
 			}
 
 		}

@@ -55,7 +55,7 @@ namespace ITPlanSolution
 
                 AlfaDataSetColInfo ci;
                 ci = ds.Info.CreateColInfo(SolTr.Translate("Name"), 0, 70);
-                ci.SubType = AlfaDataSetColSubType.DrillDown;
+                ci.SubType = AlfaDataSetColSubType.LinkToObject;
                 ci.TextFont = ds.GetFont(ta.Name, ta.Size, System.Drawing.FontStyle.Underline);
 
                 ci = ds.Info.CreateColInfo(SolTr.Translate("Object State"), 1, 10);

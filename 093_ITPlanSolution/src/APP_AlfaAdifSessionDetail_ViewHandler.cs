@@ -53,7 +53,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                anObject.ErrorState.Set(aErr, AppError.Fatal);
+                anObject.ErrorState.Set(aErr, AppError.FatalAppError);
             }
         }
     }

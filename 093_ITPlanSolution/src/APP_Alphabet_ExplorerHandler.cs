@@ -87,7 +87,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				anExplorer.ErrorState.Set(anException, AppError.AlfaExplorerError);
+				anExplorer.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 

@@ -76,7 +76,7 @@ namespace ITPlanSolution
             }
             catch (Exception err)
             {
-                aView.ErrorState.Set(err, AppError.E_APPLY);
+                aView.ErrorState.Set(err, AppError.Error);
             }
         }
 
@@ -105,7 +105,7 @@ namespace ITPlanSolution
             }
             catch (Exception err)
             {
-                aView.ErrorState.Set(err, AppError.E_APPLY);
+                aView.ErrorState.Set(err, AppError.Error);
             }
         }
 

@@ -211,7 +211,7 @@ namespace ITPlanSolution
                     AlfaDataSet orgaRoles = Cntx.GetDataSet(sql);
                     // Organisation rows have no email, so an empty column is added to match the
                     // person query before the two sets are merged.
-                    orgaRoles.AddColumn("Resp.EMail", QuanoLix.AlfaValueType.STRING, true);
+                    orgaRoles.AddColumn("Resp.EMail", QuanoLix.AlfaValueType.String, true);
 
 
                     sql = new AlfaSql("Role", "RoleType.Name,Resp.Name,Resp.FirstName,Resp.EMail", "RoleType.Name,Resp.Name,Resp.FirstName,Resp.EMail");
@@ -251,7 +251,7 @@ namespace ITPlanSolution
                     button.Caption = Tr.Translate("Create");
                     button.Hint = Tr.Translate("Add New Role");
                     button.Picture = "Create";
-                    button.Operation = ButtonOperation.Execute;
+                    button.Operation = ButtonOperation.ExecuteAction;
                     // Both buttons run without a transaction. They only change the displayed set
                     // and the queue, and nothing is stored until exit.
                     button.Transaction = false;
@@ -263,7 +263,7 @@ namespace ITPlanSolution
                     button.Caption = Tr.Translate("Delete");
                     button.Hint = Tr.Translate("Delete Existing Role...");
                     button.Picture = "Delete";
-                    button.Operation = ButtonOperation.Execute;
+                    button.Operation = ButtonOperation.ExecuteAction;
                     button.Transaction = false;
                     orgaRoles.Info.RowButtons.Add(button);
 

@@ -180,7 +180,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			CreatePropertiesDataSet();
         }
 		catch (Exception E) {
-			aView.ErrorState.Set(E, AppError.Fatal);
+			aView.ErrorState.Set(E, AppError.FatalAppError);
 		}
 	}
 
@@ -195,7 +195,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			anObject.DataSet = dsIF;
         }
 		catch (Exception E) {
-			anObject.ErrorState.Set(E, AppError.Fatal);
+			anObject.ErrorState.Set(E, AppError.FatalAppError);
 			anObject.CaptionBarString = E.Message;
 		}
 	}
@@ -208,7 +208,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			anObject.DataSet = dsBS;
         }
 		catch (Exception E) {
-			anObject.ErrorState.Set(E, AppError.Fatal);
+			anObject.ErrorState.Set(E, AppError.FatalAppError);
 			anObject.CaptionBarString = E.Message;
 		}
 	}
@@ -221,7 +221,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			anObject.DataSet = dsBServ;
         }
 		catch (Exception E) {
-			anObject.ErrorState.Set(E, AppError.Fatal);
+			anObject.ErrorState.Set(E, AppError.FatalAppError);
 			anObject.CaptionBarString = E.Message;
 		}
 	}
@@ -234,7 +234,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			anObject.DataSet = dsComp;
         }
 		catch(Exception E) {
-			anObject.ErrorState.Set(E, AppError.Fatal);
+			anObject.ErrorState.Set(E, AppError.FatalAppError);
 			anObject.CaptionBarString = E.Message;
 		}
 	}
@@ -247,7 +247,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			anObject.DataSet = dsData;
         }
 		catch (Exception E) {
-			anObject.ErrorState.Set(E, AppError.Fatal);
+			anObject.ErrorState.Set(E, AppError.FatalAppError);
 			anObject.CaptionBarString = E.Message;
 		}
 	}
@@ -259,7 +259,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			anObject.DataSet = dsVariants;
         }
 		catch (Exception E) {
-			anObject.ErrorState.Set(E, AppError.Fatal);
+			anObject.ErrorState.Set(E, AppError.FatalAppError);
 			anObject.CaptionBarString = E.Message;
 		}
 	}
@@ -271,7 +271,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			anObject.DataSet = dsProps;
         }
 		catch (Exception E) {
-			anObject.ErrorState.Set(E, AppError.Fatal);
+			anObject.ErrorState.Set(E, AppError.FatalAppError);
 			anObject.CaptionBarString = E.Message;
 		}
 	}
@@ -323,7 +323,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			ClearRunTimeSettings(aView);
         }
 		catch (Exception E) {
-			aView.ErrorState.Set(E, AppError.Fatal);
+			aView.ErrorState.Set(E, AppError.FatalAppError);
 		}
 	}
 
@@ -339,7 +339,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			}
         }
 		catch (Exception E) {
-			aView.ErrorState.Set(E, AppError.Fatal);
+			aView.ErrorState.Set(E, AppError.FatalAppError);
 		}
 	}
 
@@ -354,7 +354,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			}
         }
 		catch (Exception E) {
-			aView.ErrorState.Set(E, AppError.Fatal);
+			aView.ErrorState.Set(E, AppError.FatalAppError);
 		}
 	}
 
@@ -369,7 +369,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			}
         }
 		catch (Exception E) {
-			aView.ErrorState.Set(E, AppError.Fatal);
+			aView.ErrorState.Set(E, AppError.FatalAppError);
 		}
 	}
 
@@ -385,7 +385,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			}
         }
 		catch (Exception E) {
-			aView.ErrorState.Set(E, AppError.Fatal);
+			aView.ErrorState.Set(E, AppError.FatalAppError);
 		}
 	}
 
@@ -401,7 +401,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			}
         }
 		catch (Exception E) {
-			aView.ErrorState.Set(E, AppError.Fatal);
+			aView.ErrorState.Set(E, AppError.FatalAppError);
 		}
 	}
 
@@ -416,7 +416,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			}
         }
 		catch (Exception E) {
-			aView.ErrorState.Set(E, AppError.Fatal);
+			aView.ErrorState.Set(E, AppError.FatalAppError);
 		}
 	}
 
@@ -532,7 +532,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 			DemandManager.MergeDemandArch(Cntx, baseInst.Reference, new AlfaRefArray(fromInst.Reference));
         }
 		catch(Exception E) {
-			aView.ErrorState.Set(E, AppError.Fatal);
+			aView.ErrorState.Set(E, AppError.FatalAppError);
 		}
 	}
 
@@ -547,7 +547,7 @@ public class APP_MergeEditorHandler : AlfaExecutable
 		dsProps.AddColumn("ATTR", AlfaValueType.String, true);
 		dsProps.AddColumn("FROM", AlfaValueType.String, false);
 		dsProps.AddColumn("TO", AlfaValueType.String, false);
-		dsProps.AddColumn("COPY", AlfaValueType.Bool, false);
+		dsProps.AddColumn("COPY", AlfaValueType.Boolean, false);
 
 		// Nothing in this file reads COPY back, so the grid only displays the values.
 		for (int iIdx = 0; iIdx < fromInst.Class.GlobalProperties.Count; iIdx++) {

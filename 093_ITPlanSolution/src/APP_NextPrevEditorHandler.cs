@@ -52,7 +52,7 @@ public class APP_NextPrevEditorHandler : AlfaExecutable
         }
         catch (Exception E)
         {
-            aView.ErrorState.Set(E, AppError.Fatal);
+            aView.ErrorState.Set(E, AppError.FatalAppError);
         }
     }
 
@@ -112,7 +112,7 @@ public class APP_NextPrevEditorHandler : AlfaExecutable
         }
         catch (Exception E)
         {
-            aView.ErrorState.Set(E, AppError.Fatal);
+            aView.ErrorState.Set(E, AppError.FatalAppError);
         }
     }
 
@@ -132,7 +132,7 @@ public class APP_NextPrevEditorHandler : AlfaExecutable
         }
         catch (Exception E)
         {
-            aView.ErrorState.Set(E, AppError.Fatal);
+            aView.ErrorState.Set(E, AppError.FatalAppError);
         }
     }
 
@@ -153,7 +153,7 @@ public class APP_NextPrevEditorHandler : AlfaExecutable
 			}
         }
 		catch (Exception E) {
-			aView.ErrorState.Set(E, AppError.Fatal);
+			aView.ErrorState.Set(E, AppError.FatalAppError);
 		}
 	}
 

@@ -27,7 +27,7 @@ namespace ITPlanSolution
             extensionManager.ReadXml();
             // The manager can be null, and its buttons are enabled only when it exists.
             jiraManager = extensionManager.CreateSolutionManager<JIRAIntegrationManagerBase>(
-                AlfaExtensions.Synchronizer,
+                AlfaExtensions.JIRA,
                 "JIRAVersionIntegrationManager",
                 true);
 
@@ -215,7 +215,7 @@ namespace ITPlanSolution
                             // Leaves if the edit failed, unless it was a Change whose target row
                             // still exists. Otherwise it moves to viewing the created object
                             // without a rescan.
-                            if (!bRes && (anInfo.Operation != ButtonOperation.Change ||
+                            if (!bRes && (anInfo.Operation != ButtonOperation.Modify ||
                                 AlfaDataSet.IsNullOrEmpty(Cntx.GetDataSet (new AlfaSelectSql( Cntx.GetClassName(refVal) ,refVal)))))
                                 return;
                             anInfo.NextOperation = ButtonOperation.View;

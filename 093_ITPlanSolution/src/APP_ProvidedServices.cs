@@ -124,7 +124,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.DiagnosticError);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -147,7 +147,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.DiagnosticError);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -198,14 +198,14 @@ namespace ITPlanSolution
             dsResult.Info.CreateColInfo(Tr.Translate("Provider"), dsResult.GetColIndex("Provider"), 50);
 
             anInfo.SelectorInfo.DataSet = dsResult;
-            anInfo.SelectorInfo.SelectorType = AlfaSelectorType.MultipleUngroupedByList;
+            anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
             anInfo.SelectorInfo.SelectableClasses.Add("BusinessService");
             break;
         }
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.DiagnosticError);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
   }

@@ -83,7 +83,7 @@ namespace ITPlanSolution
                             Cntx.EndTransaction(trOK);
                         }
                     }
-                    anInfo.NextOperation = ButtonOperation.OpenWizard;
+                    anInfo.NextOperation = ButtonOperation.StartWizard;
                     anInfo.View = "Wizard:APP_Risk_Wizard";
                 }
             }

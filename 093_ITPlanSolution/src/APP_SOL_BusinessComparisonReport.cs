@@ -102,9 +102,9 @@ namespace ITPlanSolution
                 // The result is a tree whose top rows are the two versions; each comparator adds
                 // its category and item rows beneath the row passed in.
                 result.IsTree = true;
-                result.AddColumn("Application", QuanoLix.AlfaValueType.Str, false);
-                result.AddColumn("Category", QuanoLix.AlfaValueType.Str, false);
-                result.AddColumn("Overlap", QuanoLix.AlfaValueType.Str, false);
+                result.AddColumn("Application", QuanoLix.AlfaValueType.String, false);
+                result.AddColumn("Category", QuanoLix.AlfaValueType.String, false);
+                result.AddColumn("Overlap", QuanoLix.AlfaValueType.String, false);
                 result.Info = new alfac.AlfaDataSetInfo();
                 result.Info.TreeLevel = 3;
                 result.Info.CreateColInfo(SolTr.Translate("Application"), 0, 30);
@@ -146,7 +146,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, QuanoLix.AppError.ApplicationError);
+                anObject.ErrorState.Set(ex, QuanoLix.AppError.Error);
             }
         }
         #endregion

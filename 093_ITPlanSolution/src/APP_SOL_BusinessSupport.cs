@@ -129,7 +129,7 @@ namespace ITPlanSolution
 
                 applications.Info = new alfac.AlfaDataSetInfo();
                 applications.Info.FixedColCount = vx.NumberOfFixedColumns;
-                applications.Info.Layout = alfac.AlfaDataSetLayout.Blocks;
+                applications.Info.Layout = alfac.AlfaDataSetLayout.Resizable;
 
                 // Extra columns appear only for classes other than the root class that actually
                 // occur; procs[0] is read for column types, so Count must be non-zero.
@@ -308,7 +308,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, QuanoLix.AppError.ApplicationError);
+                anObject.ErrorState.Set(ex, QuanoLix.AppError.Error);
             }
         }
 
@@ -331,7 +331,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, QuanoLix.AppError.ApplicationError);
+                anObject.ErrorState.Set(ex, QuanoLix.AppError.Error);
             }
         }
 
@@ -364,7 +364,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, QuanoLix.AppError.ApplicationError);
+                anObject.ErrorState.Set(ex, QuanoLix.AppError.Error);
             }
         }
 
@@ -416,7 +416,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, QuanoLix.AppError.ApplicationError);
+                anObject.ErrorState.Set(ex, QuanoLix.AppError.Error);
             }
         }
 
@@ -475,7 +475,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, QuanoLix.AppError.ApplicationError);
+                anObject.ErrorState.Set(ex, QuanoLix.AppError.Error);
             }
         }
         #endregion

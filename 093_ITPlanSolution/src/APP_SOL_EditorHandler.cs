@@ -38,7 +38,7 @@ public class APP_SOL_EditorHandler : ArtifactEditorHandler
 		}
 		catch (Exception ex)
 		{
-			aView.ErrorState.Set(ex, AppError.State);
+			aView.ErrorState.Set(ex, AppError.None);
 		}
 	}
 
@@ -63,7 +63,7 @@ public class APP_SOL_EditorHandler : ArtifactEditorHandler
 		}
 		catch (Exception ex)
 		{
-			aView.ErrorState.Set(ex, AppError.State);
+			aView.ErrorState.Set(ex, AppError.None);
 		}
 	}
 
@@ -135,7 +135,7 @@ public class APP_SOL_EditorHandler : ArtifactEditorHandler
 		}
 		catch (Exception ex)
 		{
-			aView.ErrorState.Set(ex, AppError.State);
+			aView.ErrorState.Set(ex, AppError.None);
 		}
 	}
 }

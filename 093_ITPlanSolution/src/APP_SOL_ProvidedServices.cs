@@ -107,7 +107,7 @@ public class APP_SOL_ProvidedServices : BSVC_ServicesDataSet
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.Information);
+            anObject.ErrorState.Set(e, AppError.Ok);
         }
     }
 
@@ -131,7 +131,7 @@ public class APP_SOL_ProvidedServices : BSVC_ServicesDataSet
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.Information);
+            anObject.ErrorState.Set(e, AppError.Ok);
         }
     }
 
@@ -154,7 +154,7 @@ public class APP_SOL_ProvidedServices : BSVC_ServicesDataSet
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.Information);
+            anObject.ErrorState.Set(e, AppError.Ok);
         }
     }
 
@@ -180,7 +180,7 @@ public class APP_SOL_ProvidedServices : BSVC_ServicesDataSet
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.Information);
+            anObject.ErrorState.Set(e, AppError.Ok);
         }
     }
 
@@ -239,7 +239,7 @@ public class APP_SOL_ProvidedServices : BSVC_ServicesDataSet
                         aDs.Info.CreateColInfo(SolTr.Translate("Business Service"), aDs.GetColIndex("Service"), 50);
                         aDs.Info.CreateColInfo(SolTr.Translate("Provider"), aDs.GetColIndex("Provider"), 50);
                         anInfo.SelectorInfo.DataSet = aDs;
-                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Interactive;
+                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                         anInfo.SelectorInfo.SelectableClasses.Add("SolutionBusinessService");
                     }
                     break;
@@ -323,7 +323,7 @@ public class APP_SOL_ProvidedServices : BSVC_ServicesDataSet
                         rsDs.Info.CreateColInfo(SolTr.Translate("Provider"), rsDs.Columns.IndexOf("Application"), 50);
                         rsDs.Info.CreateColInfo(SolTr.Translate("Business Service"), rsDs.Columns.IndexOf("Name"), 50);
                         anInfo.SelectorInfo.DataSet = rsDs;
-                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Interactive;
+                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                         anInfo.SelectorInfo.SelectableClasses.Add("BusinessService");
                         anInfo.SelectorInfo.SelectableClasses.Add("SolutionBusinessService");
                     }
@@ -332,7 +332,7 @@ public class APP_SOL_ProvidedServices : BSVC_ServicesDataSet
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.Information);
+            anObject.ErrorState.Set(e, AppError.Ok);
         }
     }
 }

@@ -42,7 +42,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ErrProcessing);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

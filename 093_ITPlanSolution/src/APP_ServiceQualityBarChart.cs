@@ -136,7 +136,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.DiagnosticError);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 

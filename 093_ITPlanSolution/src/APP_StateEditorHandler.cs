@@ -49,7 +49,7 @@ public class APP_StateEditorHandler : ArtifactEditorHandler
 		}
 		catch (Exception ex)
 		{
-			aView.ErrorState.Set(ex, AppError.State);
+			aView.ErrorState.Set(ex, AppError.None);
 		}
 	}
 
@@ -132,7 +132,7 @@ public class APP_StateEditorHandler : ArtifactEditorHandler
 		catch (Exception ex)
 		{
 			// The message is also shown in the caption bar so the user sees why the grid is empty.
-			anObject.ErrorState.Set(ex, AppError.State);
+			anObject.ErrorState.Set(ex, AppError.None);
 			anObject.CaptionBarString = ex.Message;
 		}
 	}
@@ -211,7 +211,7 @@ public class APP_StateEditorHandler : ArtifactEditorHandler
 		}
 		catch (Exception ex)
 		{
-			anObject.ErrorState.Set(ex, AppError.State);
+			anObject.ErrorState.Set(ex, AppError.None);
 			anObject.CaptionBarString = ex.Message;
 		}
 	}
@@ -252,7 +252,7 @@ public class APP_StateEditorHandler : ArtifactEditorHandler
 		}
 		catch (Exception ex)
 		{
-			aView.ErrorState.Set(ex, AppError.State);
+			aView.ErrorState.Set(ex, AppError.None);
 		}
 	}
 
@@ -301,7 +301,7 @@ public class APP_StateEditorHandler : ArtifactEditorHandler
 		}
 		catch (Exception ex)
 		{
-			aView.ErrorState.Set(ex, AppError.State);
+			aView.ErrorState.Set(ex, AppError.None);
 		}
 	}
 
@@ -407,7 +407,7 @@ public class APP_StateEditorHandler : ArtifactEditorHandler
 
 		// ISys gathers every interface system of a flow into a single cell, because the left join
 		// returns one row per interface system.
-		dsIF.AddColumn("ISys", AlfaValueType.RefCValue, false);
+		dsIF.AddColumn("ISys", AlfaValueType.ReferenceArray, false);
 		int sysIndex = dsIF.GetColIndex("ISys");
 		RefHashArray allObjs = new RefHashArray();
 		Dictionary<AlfaReference, AlfaDataSetRow> rowsHash = new Dictionary<AlfaReference, AlfaDataSetRow>();
@@ -617,7 +617,7 @@ public class APP_StateEditorHandler : ArtifactEditorHandler
 			i0 = i0 + anStep;
 		}
 
-		isFlows.AddColumn("ISys", AlfaValueType.RefCValue, false);
+		isFlows.AddColumn("ISys", AlfaValueType.ReferenceArray, false);
 		int sysIndx = isFlows.GetColIndex("ISys");
 
 		for (int i = 0; i < isFlows.Count; i++)

@@ -47,7 +47,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anExplorer.ErrorState.Set(ex, AppError.ErrProcessing);
+				anExplorer.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

@@ -37,14 +37,14 @@ namespace ITPlanSolution
         [AlfaMethod("WizardHandler", "OnExecuteAction")]
         public void OnEnterAction(AlfaWizard aWizard, AlfaWizardStep aStep, AlfaWizardAction anAction, AlfaWizardOperation anOper)
         {
-            if (AlfaRunTimeEnv.AlfaMode == AlfaMode.ALFA_DESIGN)
+            if (AlfaRunTimeEnv.AlfaMode == AlfaMode.Designer)
                 return;
         }
 
         [AlfaMethod("WizardHandler", "OnExecuteAction")]
         public void OnExitAction(AlfaWizard aWizard, AlfaWizardStep aStep, AlfaWizardAction anAction, AlfaWizardOperation anOper)
         {
-            if (AlfaRunTimeEnv.AlfaMode == AlfaMode.ALFA_DESIGN)
+            if (AlfaRunTimeEnv.AlfaMode == AlfaMode.Designer)
                 return;
         }
 

@@ -391,7 +391,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            anObject.ErrorState.Set(e, AppError.Fatal);
+            anObject.ErrorState.Set(e, AppError.FatalAppError);
          }
       }
    }
@@ -432,7 +432,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-               anObject.ErrorState.Set(e, AppError.Fatal);
+               anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
          }
       }
@@ -493,7 +493,7 @@ namespace ITPlanSolution
 
             ds = Cntx.CreateDataSet();
             ds.AddColumn("NAME", AlfaValueType.String, false);
-            ds.AddColumn("HIDDEN", AlfaValueType.Bool, false);
+            ds.AddColumn("HIDDEN", AlfaValueType.Boolean, false);
             ds.AddColumn("VARIANT", AlfaValueType.String, false);
 
             for (int i = 0; i < tree.RootNodes.Count; i++)
@@ -541,7 +541,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            anObject.ErrorState.Set(e, AppError.Fatal);
+            anObject.ErrorState.Set(e, AppError.FatalAppError);
          }
       }
 
@@ -583,7 +583,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            anObject.ErrorState.Set(e, AppError.Fatal);
+            anObject.ErrorState.Set(e, AppError.FatalAppError);
          }
       }
 
@@ -621,7 +621,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            anObject.ErrorState.Set(e, AppError.Fatal);
+            anObject.ErrorState.Set(e, AppError.FatalAppError);
          }
       }
 
@@ -697,7 +697,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            anObject.ErrorState.Set(e, AppError.Fatal);
+            anObject.ErrorState.Set(e, AppError.FatalAppError);
          }
       }
 

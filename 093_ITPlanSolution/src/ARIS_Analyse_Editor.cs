@@ -33,9 +33,9 @@ namespace ITPlanSolution
                string sBase = ArisHelper.GetTypeName( Cntx.GetInstance(aref).Class.Name)+ ":" + Cntx.GetStrValue(aref, "AT_NAME");
 
                AlfaDataSet ds = Cntx.CreateDataSet();
-               ds.AddColumn("FROM", AlfaValueType.TString);
-               ds.AddColumn("RELATION", AlfaValueType.TString);
-               ds.AddColumn("TO", AlfaValueType.TString);
+               ds.AddColumn("FROM", AlfaValueType.String);
+               ds.AddColumn("RELATION", AlfaValueType.String);
+               ds.AddColumn("TO", AlfaValueType.String);
                // Single quotes are doubled because the reference is placed inside a quoted SQL
                // literal.
                string sRef = aref.ToString().Replace("'", "''");
@@ -122,9 +122,9 @@ namespace ITPlanSolution
                string sBase = Cntx.GetStrValue(aref, "AT_NAME");
 
                AlfaDataSet ds = Cntx.CreateDataSet();
-               ds.AddColumn("OBJECT", AlfaValueType.TString);
-               ds.AddColumn("DIAGRAM", AlfaValueType.TString);
-               ds.AddColumn("DIAGRAM_TYPE", AlfaValueType.TString);
+               ds.AddColumn("OBJECT", AlfaValueType.String);
+               ds.AddColumn("DIAGRAM", AlfaValueType.String);
+               ds.AddColumn("DIAGRAM_TYPE", AlfaValueType.String);
                string sRef = aref.ToString().Replace("'", "''");
                // Ermittle Diagramme, in denen aref vorkommt
                string selSql = $"SELECT D.NAME DGRM, D.ARIS_MODELTYPE DGRMTYPE FROM RELATIONS R INNER JOIN ARIS_DIAGRAM D ON D.REFSTR = R.FROMREF AND R.TOREF = '{sRef}' AND R.PROPERTY = N'SEMOBJECTS' ";

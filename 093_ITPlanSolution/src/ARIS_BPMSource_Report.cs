@@ -36,8 +36,8 @@ public class ARIS_BPMSource_Report : AlfaExecutable
 
       anObject.DataSet = null;
       AlfaDataSet ds = Cntx.CreateDataSet();
-      ds.AddColumn("ICON", AlfaValueType.Icon, false);
-      ds.AddColumn("NAME", AlfaValueType.Icon, false);
+      ds.AddColumn("ICON", AlfaValueType.Picture, false);
+      ds.AddColumn("NAME", AlfaValueType.Picture, false);
 
       ds.Info = new AlfaDataSetInfo();
       ds.Info.CreateColInfo(SolTr.Translate("Info"), ds.GetColIndex("ICON")).SubType = AlfaDataSetColSubType.Icon;
@@ -103,8 +103,8 @@ public class ARIS_BPMSource_Report : AlfaExecutable
       }
                     
       AlfaPOLegendGroup legendGroup = anObject.CreateLegend().CreateGroup();
-      legendGroup.CreateIcon("WF_Completed2", AlfaIconType.Ptr, SolTr.Translate("Non-Critical Changes"));
-      legendGroup.CreateIcon("WF_ActivityPending", AlfaIconType.Ptr, SolTr.Translate("Critical Changes"));
+      legendGroup.CreateIcon("WF_Completed2", AlfaIconType.Unknown, SolTr.Translate("Non-Critical Changes"));
+      legendGroup.CreateIcon("WF_ActivityPending", AlfaIconType.Unknown, SolTr.Translate("Critical Changes"));
 
 
       anObject.DataSet = ds;
@@ -166,7 +166,7 @@ public class ARIS_BPMSource_Report : AlfaExecutable
           DateTime importTime = DateTime.Now;
           string nameProp = "ARIS Business Process Model " + importTime.ToShortDateString() + " " + importTime.ToShortTimeString();
           bpmInstance.PutValue("Name", nameProp);
-          anInfo.NextOperation = ButtonOperation.OpenPropView;
+          anInfo.NextOperation = ButtonOperation.OpenView;
           anInfo.Message = string.Format(SolTr.Translate("New business process solution {0} has been created."), nameProp);
           break;
       }

@@ -142,7 +142,7 @@ public class ARIS_DiagramLinks : ObjectRelationDataSet
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.Information);
+            anObject.ErrorState.Set(e, AppError.Ok);
         }
     }
 
@@ -163,7 +163,7 @@ public class ARIS_DiagramLinks : ObjectRelationDataSet
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.Information);
+            anObject.ErrorState.Set(e, AppError.Ok);
         }
     }
 
@@ -193,7 +193,7 @@ public class ARIS_DiagramLinks : ObjectRelationDataSet
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.Information);
+            anObject.ErrorState.Set(e, AppError.Ok);
         }
     }
 

@@ -55,7 +55,7 @@ public class ARIS_GenericDiagram : AlfaExecutable
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.Information);
+            anObject.ErrorState.Set(e, AppError.Ok);
         }
     }
 
@@ -71,7 +71,7 @@ public class ARIS_GenericDiagram : AlfaExecutable
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.Information);
+            anObject.ErrorState.Set(e, AppError.Ok);
         }
     }
 
@@ -96,7 +96,7 @@ public class ARIS_GenericDiagram : AlfaExecutable
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.Information);
+            anObject.ErrorState.Set(e, AppError.Ok);
         }
     }
 
@@ -175,7 +175,7 @@ public class ARIS_GenericDiagram : AlfaExecutable
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.Information);
+            anObject.ErrorState.Set(e, AppError.Ok);
         }
     }
 }

@@ -23,8 +23,8 @@ namespace ITPlanSolution
             {
                 AlfaInstance inst = Cntx.GetInstance(aView.BaseReference);
                 dsAttr = Cntx.CreateDataSet();
-                dsAttr.AddColumn("ATTR", AlfaValueType.TString, true);
-                dsAttr.AddColumn("VALUE", AlfaValueType.TString, true);
+                dsAttr.AddColumn("ATTR", AlfaValueType.String, true);
+                dsAttr.AddColumn("VALUE", AlfaValueType.String, true);
                 dsAttr.AddEmptyRow();
                 dsAttr.PutValue(dsAttr.Count - 1, "ATTR", "BRIRITOR_CLASS");
                 string sClassName = inst.Class.Name;

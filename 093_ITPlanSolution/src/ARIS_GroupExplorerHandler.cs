@@ -70,7 +70,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception anException)
             {
-                anExplorer.ErrorState.Set(anException, AppError.AlfaExplorerError);
+                anExplorer.ErrorState.Set(anException, AppError.Error);
             }
         }
     }

@@ -30,7 +30,7 @@ namespace ITPlanSolution
 
           // The icon column goes in at index 0, so object rows later write icon, name and class
           // into columns 0, 1 and 2 to match PIC, NAME and ARIS_MODELTYPE.
-          Ds.InsertColumn(0, "PIC", AlfaValueType.Icon, false);
+          Ds.InsertColumn(0, "PIC", AlfaValueType.Picture, false);
           for (int i = 0; i < Ds.Count; i++)
           {
             Ds.PutValue(i, "PIC", "Icon:ARIS_DIAGRAM");

@@ -26,7 +26,7 @@ namespace ITPlanSolution
 				{
 					AlfaReference pr = Cntx.RightsManager.PersonRef;
 					AlfaDataSet ds = Cntx.CreateDataSet();
-					ds.AddColumn("Name",AlfaValueType.String_);
+					ds.AddColumn("Name",AlfaValueType.String);
 					GetUserGroups(aView,ds,pr);
 					if(!pr.IsEmpty)
 					{
@@ -64,7 +64,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				aView.ErrorState.Set(exc,AppError.Internal);
+				aView.ErrorState.Set(exc,AppError.Error);
 			}
 		}
 
@@ -172,7 +172,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				aView.ErrorState.Set(exc,AppError.Internal);
+				aView.ErrorState.Set(exc,AppError.Error);
 			}
 		}
 

@@ -41,15 +41,15 @@ namespace ITPlanSolution
 																					
 				//--- creates data set for audit trail representation
 				AlfaDataSet dsAuditInfo = Cntx.CreateDataSet("", "");
-				dsAuditInfo.AddColumn("Name", AlfaValueType.AlfaString, true); //read from instance content
-				dsAuditInfo.AddColumn("TargetDate", AlfaValueType.AlfaDateTime, true); //read from instance content
-				dsAuditInfo.AddColumn("Status", AlfaValueType.AlfaString, true); //read from instance content		
-				dsAuditInfo.AddColumn("AssignedTo", AlfaValueType.AlfaString, true); //read from instance content as "Name || FirstName"
+				dsAuditInfo.AddColumn("Name", AlfaValueType.String, true); //read from instance content
+				dsAuditInfo.AddColumn("TargetDate", AlfaValueType.DateTime, true); //read from instance content
+				dsAuditInfo.AddColumn("Status", AlfaValueType.String, true); //read from instance content		
+				dsAuditInfo.AddColumn("AssignedTo", AlfaValueType.String, true); //read from instance content as "Name || FirstName"
 				// Not captioned; it only parks an assignee reference until the second user lookup
 				// can turn it into a name.
-				dsAuditInfo.AddColumn("AssignedToRef", AlfaValueType.AlfaReference, false);
-				dsAuditInfo.AddColumn("ChangeDate", AlfaValueType.AlfaDateTime, true);
-				dsAuditInfo.AddColumn("ChangeUser", AlfaValueType.AlfaString, true);
+				dsAuditInfo.AddColumn("AssignedToRef", AlfaValueType.Reference, false);
+				dsAuditInfo.AddColumn("ChangeDate", AlfaValueType.DateTime, true);
+				dsAuditInfo.AddColumn("ChangeUser", AlfaValueType.String, true);
 
 				//--- adds data set rows from instance content
 				AlfaRefArray refArrayForUsersToShow = new AlfaRefArray();
@@ -125,7 +125,7 @@ namespace ITPlanSolution
 
 				// Only date-time columns are translated, so the status text copied from the
 				// content stays as it is.
-				dsAuditInfo.TranslateEnumValues(AlfaValueType.AlfaDateTime);//here only DateTime
+				dsAuditInfo.TranslateEnumValues(AlfaValueType.DateTime);//here only DateTime
 
 				//--- sets presentation related info: captions, col widths
 				dsAuditInfo.Info = new AlfaDataSetInfo();
@@ -144,7 +144,7 @@ namespace ITPlanSolution
 			{
 				// Failures are recorded on the presentation object instead of being thrown to the
 				// caller.
-				anObject.ErrorState.Set(e, AppError.Fail);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 

@@ -125,7 +125,7 @@ namespace ITPlanSolution
 			//--- add column for calculated active sub Assignments 
 			if (this.iActiveSubCol != -1)
 			{
-				dsAssignments.AddColumn(this.colNameActiveSub, AlfaValueType.AlfaUInt, false); 				
+				dsAssignments.AddColumn(this.colNameActiveSub, AlfaValueType.Integer, false); 				
 			}
 			
 			//--- add info for assignments
@@ -305,7 +305,7 @@ namespace ITPlanSolution
 			if (objTypeInd != -1)
 			{
 				//---- add Object Type column
-				dsResult.AddColumn(this.colNameObjectType, AlfaValueType.AlfaString, false);
+				dsResult.AddColumn(this.colNameObjectType, AlfaValueType.String, false);
 				for (int i = 0; i < dsResult.Count; i++)
 				{
 					AlfaDataSetRow assignRow = dsResult[i];
@@ -330,7 +330,7 @@ namespace ITPlanSolution
 			{
 				dsAssignments.Info = new AlfaDataSetInfo();
 				// Layout is set only so the new info object is complete.
-				dsAssignments.Info.Layout = AlfaDataSetLayout.Grid;//any value is allowed here
+				dsAssignments.Info.Layout = AlfaDataSetLayout.Resizable;//any value is allowed here
 			}
 
 			AlfaStrArray props = new AlfaStrArray(this.vx.GetClassShowProps(aDefClass), ',');
@@ -372,7 +372,7 @@ namespace ITPlanSolution
 				string propName = dsFrom.Columns[j];	
 				propName = aBindColumnName + "." + propName;
 	
-				AlfaValueType valueType = AlfaValueType.AlfaString;
+				AlfaValueType valueType = AlfaValueType.String;
 				if (dsRow != null)
 				{
 					valueType = dsRow[j].Type;
@@ -503,7 +503,7 @@ namespace ITPlanSolution
 			if (dsAssignments.Info == null)
 			{
 				dsAssignments.Info = new AlfaDataSetInfo();
-				dsAssignments.Info.Layout = AlfaDataSetLayout.Grid;//any value is allowed here
+				dsAssignments.Info.Layout = AlfaDataSetLayout.Resizable;//any value is allowed here
 			}
 
 			//--- add prefix to the captions
@@ -553,7 +553,7 @@ namespace ITPlanSolution
 			if (dsAssignments.Info == null)
 			{
 				dsAssignments.Info = new AlfaDataSetInfo();
-				dsAssignments.Info.Layout = AlfaDataSetLayout.Grid;//any value is allowed here
+				dsAssignments.Info.Layout = AlfaDataSetLayout.Resizable;//any value is allowed here
 			}
 
 			//--- add prefix to the captions

@@ -35,7 +35,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Fail);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -51,7 +51,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Fail);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -67,7 +67,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Fail);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -89,7 +89,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Fail);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}		    
 	}

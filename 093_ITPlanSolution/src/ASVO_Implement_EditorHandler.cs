@@ -36,7 +36,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.AppMustTerminate);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -62,7 +62,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.AppMustTerminate);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -103,7 +103,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.AppMustTerminate);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -124,7 +124,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.AppMustTerminate);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -145,7 +145,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.AppMustTerminate);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -163,7 +163,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.AppMustTerminate);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -184,7 +184,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.AppMustTerminate);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
     #endregion

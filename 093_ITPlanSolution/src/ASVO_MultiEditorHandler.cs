@@ -52,7 +52,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.AppMustTerminate);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -70,7 +70,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.AppMustTerminate);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -231,7 +231,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.AppMustTerminate);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
     #endregion
@@ -250,30 +250,30 @@ namespace ITPlanSolution
       AlfaDataSet resultDs = (AlfaDataSet)this.Cntx.CreateDataSet("", "");
       resultDs.IsTree = false;
 
-      resultDs.AddColumn("Original", AlfaValueType.StringValue, true);
-      resultDs.AddColumn("Length", AlfaValueType.IntValue, true);
-      resultDs.AddColumn("EndsWithBlanks", AlfaValueType.BoolValue, true);
-      resultDs.AddColumn("Source", AlfaValueType.EntRefValue, true);
-      resultDs.AddColumn("CreateDate", AlfaValueType.DateTimeValue, true);
-      resultDs.AddColumn("Obsolete", AlfaValueType.BoolValue, true);
-      resultDs.AddColumn("ObsoleteDate", AlfaValueType.DateTimeValue, true);
+      resultDs.AddColumn("Original", AlfaValueType.String, true);
+      resultDs.AddColumn("Length", AlfaValueType.Integer, true);
+      resultDs.AddColumn("EndsWithBlanks", AlfaValueType.Boolean, true);
+      resultDs.AddColumn("Source", AlfaValueType.Reference, true);
+      resultDs.AddColumn("CreateDate", AlfaValueType.DateTime, true);
+      resultDs.AddColumn("Obsolete", AlfaValueType.Boolean, true);
+      resultDs.AddColumn("ObsoleteDate", AlfaValueType.DateTime, true);
 
-      resultDs.AddColumn("Reviewer", AlfaValueType.EntRefValue, true);
-      resultDs.AddColumn("ReviewComment", AlfaValueType.StringValue, true);
-      resultDs.AddColumn("ReviewDate", AlfaValueType.DateTimeValue, true);
+      resultDs.AddColumn("Reviewer", AlfaValueType.Reference, true);
+      resultDs.AddColumn("ReviewComment", AlfaValueType.String, true);
+      resultDs.AddColumn("ReviewDate", AlfaValueType.DateTime, true);
 
-      resultDs.AddColumn("Implementer", AlfaValueType.EntRefValue, true);
-      resultDs.AddColumn("ImplementedChange", AlfaValueType.StringValue, true);
-      resultDs.AddColumn("ImplementationComment", AlfaValueType.StringValue, true);
-      resultDs.AddColumn("ImplementationDate", AlfaValueType.DateTimeValue, true);
+      resultDs.AddColumn("Implementer", AlfaValueType.Reference, true);
+      resultDs.AddColumn("ImplementedChange", AlfaValueType.String, true);
+      resultDs.AddColumn("ImplementationComment", AlfaValueType.String, true);
+      resultDs.AddColumn("ImplementationDate", AlfaValueType.DateTime, true);
 
-      resultDs.AddColumn("ChangeRequested", AlfaValueType.BoolValue, true);
-      resultDs.AddColumn("RequiresReviewDiscussion", AlfaValueType.BoolValue, true);
-      resultDs.AddColumn("RequiresDeveloperReview", AlfaValueType.BoolValue, true);
-      resultDs.AddColumn("ProposedChange", AlfaValueType.StringValue, true);
-      resultDs.AddColumn("Replaces", AlfaValueType.SelectionOneValue, false);
-      resultDs.AddColumn("NumberOfOccurrences", AlfaValueType.EntRefValue, true);
-      resultDs.AddColumn("Accessibility", AlfaValueType.EntRefValue, true);
+      resultDs.AddColumn("ChangeRequested", AlfaValueType.Boolean, true);
+      resultDs.AddColumn("RequiresReviewDiscussion", AlfaValueType.Boolean, true);
+      resultDs.AddColumn("RequiresDeveloperReview", AlfaValueType.Boolean, true);
+      resultDs.AddColumn("ProposedChange", AlfaValueType.String, true);
+      resultDs.AddColumn("Replaces", AlfaValueType.Enum, false);
+      resultDs.AddColumn("NumberOfOccurrences", AlfaValueType.Reference, true);
+      resultDs.AddColumn("Accessibility", AlfaValueType.Reference, true);
 
       resultDs.Info = new AlfaDataSetInfo();
       resultDs.Info.FixedColCount = 2;

@@ -43,7 +43,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.DefaultEditorError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
 		}
 		
@@ -92,7 +92,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.DefaultEditorError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }        
         }
 
@@ -105,7 +105,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.DefaultEditorError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
 		}
 
@@ -118,7 +118,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.View.ErrorState.Set(ex, AppError.DefaultEditorError);
+                anObject.View.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -147,7 +147,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.DefaultEditorError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -166,7 +166,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.DefaultEditorError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
 		}
 
@@ -185,7 +185,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.DefaultEditorError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
 		}
 
@@ -204,7 +204,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.DefaultEditorError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
 		}
     }

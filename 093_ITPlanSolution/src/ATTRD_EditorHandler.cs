@@ -54,7 +54,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.DefaultEditorError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -90,7 +90,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.DefaultEditorError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }  
         
@@ -158,7 +158,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.DefaultEditorError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -184,7 +184,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception ex)
                 {
-                    aView.ErrorState.Set(ex, AppError.DefaultEditorError);
+                    aView.ErrorState.Set(ex, AppError.Error);
                 }
             }
         }

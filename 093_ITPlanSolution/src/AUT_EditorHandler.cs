@@ -82,7 +82,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            aView.ErrorState.Set(err, AppError.Fatal);
+            aView.ErrorState.Set(err, AppError.FatalAppError);
          }
       }
 
@@ -109,7 +109,7 @@ namespace ITPlanSolution
                // prototype and never as the default.
                Cntx.PutValue(aView.BaseReference, "ISCUSTOMERCONFIGURABLE", true);
                Cntx.PutValue(aView.BaseReference, "ISDEFAULT", false);
-               Cntx.PutValue(aView.BaseReference, "ACCESSIBILITY", AlfaAccessibility.User.ToString());
+               Cntx.PutValue(aView.BaseReference, "ACCESSIBILITY", AlfaAccessibility.Public.ToString());
                Cntx.PutValue(aView.BaseReference, "VISIBILITY", Visibility.Prototype.ToString());
             }
 
@@ -212,7 +212,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            aView.ErrorState.Set(err, AppError.Fatal);
+            aView.ErrorState.Set(err, AppError.FatalAppError);
          }
       }
 
@@ -245,7 +245,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            aView.ErrorState.Set(err, AppError.Fatal);
+            aView.ErrorState.Set(err, AppError.FatalAppError);
          }
       }
    }

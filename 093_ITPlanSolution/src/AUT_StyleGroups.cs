@@ -141,7 +141,7 @@ namespace ITPlanSolution
                             var alfaImage = new AlfaImage();
                             alfaImage.Name = styleAttributeValueValue;
 
-                            var value = AlfaValue.MakeValue(AlfaValueType.ImageType);
+                            var value = AlfaValue.MakeValue(AlfaValueType.Picture);
                             value.Set(alfaImage);
 
                             dsStyleGroups.Rows[i].Values[dsStyleGroups.GetColIndex("SAV_VALUE")] = value;
@@ -182,7 +182,7 @@ namespace ITPlanSolution
             {
                 if (anInfo.Name == "Edit")
                 {
-                    anInfo.NextOperation = ButtonOperation.FullScreenForm; 
+                    anInfo.NextOperation = ButtonOperation.Modeless; 
                     anInfo.View = "StyleAttributeValue_Editor";
                     anInfo.Instance = Cntx.GetInstance(anInfo.Reference);
                     return;
@@ -265,14 +265,14 @@ namespace ITPlanSolution
                 var iconManager = Cntx.ModelSource.IconManager;
                 iconManager.Initialize(Cntx.ModelSource);
 
-                newThemeValue = iconManager.GetUniqueName(uniqueNameInput, AlfaIconType.PNGIcon);
-                var alfaIconType = AlfaIconType.PNGIcon;
+                newThemeValue = iconManager.GetUniqueName(uniqueNameInput, AlfaIconType.Image);
+                var alfaIconType = AlfaIconType.Image;
 
                 // SVG files are stored as SVG icons; every other extension is stored as PNG.
                 if (fi.Extension.Equals(".svg", StringComparison.OrdinalIgnoreCase))
                 {
-                    alfaIconType = AlfaIconType.SVGIcon;
-                    newThemeValue = iconManager.GetUniqueName(uniqueNameInput, AlfaIconType.SVGIcon);
+                    alfaIconType = AlfaIconType.SVG;
+                    newThemeValue = iconManager.GetUniqueName(uniqueNameInput, AlfaIconType.SVG);
                 }
 
                 // The new icon is saved under its unique name, and that name, not the file name,

@@ -80,11 +80,11 @@ using System.Collections.Generic;
 		/// </summary>
 		public AlfaDataSet CreateEmptyObjectDataSet() {
 			AlfaDataSet dsObjects = Cntx.CreateDataSet();
-			dsObjects.AddColumn("<ClassStereotypeCaption>", AlfaValueType.avString, true);
-			dsObjects.AddColumn("Name", AlfaValueType.avString, true);
-			dsObjects.AddColumn("ID", AlfaValueType.avString, false);
-			dsObjects.AddColumn("Version", AlfaValueType.avString, false);
-			dsObjects.AddColumn("LevelID", AlfaValueType.avString, false);
+			dsObjects.AddColumn("<ClassStereotypeCaption>", AlfaValueType.String, true);
+			dsObjects.AddColumn("Name", AlfaValueType.String, true);
+			dsObjects.AddColumn("ID", AlfaValueType.String, false);
+			dsObjects.AddColumn("Version", AlfaValueType.String, false);
+			dsObjects.AddColumn("LevelID", AlfaValueType.String, false);
 
 			return dsObjects;
 		}
@@ -171,7 +171,7 @@ using System.Collections.Generic;
 					caption = classStereotype.Caption;
 				}
 
-				AlfaButton btn = new AlfaButton(ButtonOperation.CustomButton);
+				AlfaButton btn = new AlfaButton(ButtonOperation.Custom);
 				// The "AddCustom_" prefix is what IsDynamicAddButton and UpdateSelectorInfo later
 				// use to recognise these buttons.
 				btn.Name = "AddCustom_" + className;
@@ -181,7 +181,7 @@ using System.Collections.Generic;
 				btn.Caption = String.Format(SolTr.Translate("Add {0}") + "...", Tr.TranslateMM(caption));
 				btn.Visible = true;
 				btn.DisableInShowMode = true;
-				btn.ViewMode = AppViewMode.Always;
+				btn.ViewMode = AppViewMode.Both;
 				btn.EditAfterCreate = false;
 
 				btn.SelectedClass = className;
@@ -301,7 +301,7 @@ using System.Collections.Generic;
 			// The first two buttons always apply to an Application selection. The process button
 			// follows the caller's applyTo and applyToClass.
 			void AddAppButtons(AlfaButtonArray buttons, string applyTo, string applyToClass) {
-				buttons.Add(new AlfaButton(ButtonOperation.CustomButton) {
+				buttons.Add(new AlfaButton(ButtonOperation.Custom) {
 					Name = "AddApplicationsViaInputs",
 					Transaction = true,
 					ApplyTo = "Selection",
@@ -310,12 +310,12 @@ using System.Collections.Generic;
 					Caption = SolTr.Translate("Add Existing Application via Inputs") + "...",
 					Visible = true,
 					DisableInShowMode = true,
-					ViewMode = AppViewMode.Always,
+					ViewMode = AppViewMode.Both,
 					EditAfterCreate = false,
 					ClassName = "Application",
 					ObjectSelector = "SimpleSelector:EMPTY_SelectorDef"
 				});
-				buttons.Add(new AlfaButton(ButtonOperation.CustomButton) {
+				buttons.Add(new AlfaButton(ButtonOperation.Custom) {
 					Name = "AddApplicationsViaOutputs",
 					Transaction = true,
 					ApplyTo = "Selection",
@@ -324,12 +324,12 @@ using System.Collections.Generic;
 					Caption = SolTr.Translate("Add Existing Application via Outputs") + "...",
 					Visible = true,
 					DisableInShowMode = true,
-					ViewMode = AppViewMode.Always,
+					ViewMode = AppViewMode.Both,
 					EditAfterCreate = false,
 					ClassName = "Application",
 					ObjectSelector = "SimpleSelector:EMPTY_SelectorDef"
 				});
-				buttons.Add(new AlfaButton(ButtonOperation.CustomButton) {
+				buttons.Add(new AlfaButton(ButtonOperation.Custom) {
 					Name = "AddApplicationsViaProcess",
 					Transaction = true,
 					ApplyTo = applyTo,
@@ -338,7 +338,7 @@ using System.Collections.Generic;
 					Caption = SolTr.Translate("Add Existing Application via Business Process") + "...",
 					Visible = true,
 					DisableInShowMode = true,
-					ViewMode = AppViewMode.Always,
+					ViewMode = AppViewMode.Both,
 					EditAfterCreate = false,
 					ClassName = "Application",
 					ObjectSelector = "APP_VIA_PROC_Selector:APP_VIA_PROC_SelectorDef"
@@ -346,7 +346,7 @@ using System.Collections.Generic;
 			}
 
 			void AddProjectRelatedButtons(AlfaButtonArray buttons, string applyTo) {
-				buttons.Add(new AlfaButton(ButtonOperation.CustomCommand) {
+				buttons.Add(new AlfaButton(ButtonOperation.RunCommand) {
 					Name = "AddAllDemandElements",
 					Transaction = true,
 					ApplyTo = applyTo,
@@ -355,10 +355,10 @@ using System.Collections.Generic;
 					Caption =  SolTr.Translate("Assign All Architecture Elements from Demands"),
 					Visible = true,
 					DisableInShowMode = true,
-					ViewMode = AppViewMode.Always,
+					ViewMode = AppViewMode.Both,
 					EditAfterCreate = false
 				});
-				buttons.Add(new AlfaButton(ButtonOperation.CustomButton) {
+				buttons.Add(new AlfaButton(ButtonOperation.Custom) {
 					Name = "AddAllElementsFromProject",
 					Transaction = true,
 					ApplyTo = applyTo,
@@ -367,12 +367,12 @@ using System.Collections.Generic;
 					Caption = SolTr.Translate("Assign All Architecture Elements from Project") + "...",
 					Visible = true,
 					DisableInShowMode = true,
-					ViewMode = AppViewMode.Always,
+					ViewMode = AppViewMode.Both,
 					EditAfterCreate = false,
 					ClassName = "Prpject",
 					ObjectSelector = "PRJ_Selector:PRJ_SelectorDef"
 				});
-				buttons.Add(new AlfaButton(ButtonOperation.CustomCommand) {
+				buttons.Add(new AlfaButton(ButtonOperation.RunCommand) {
 					Name = "AddAllParentElements",
 					Transaction = true,
 					ApplyTo = applyTo,
@@ -381,13 +381,13 @@ using System.Collections.Generic;
 					Caption = SolTr.Translate("Assign All Architecture Elements from Parent"),
 					Visible = true,
 					DisableInShowMode = true,
-					ViewMode = AppViewMode.Always,
+					ViewMode = AppViewMode.Both,
 					EditAfterCreate = false
 				});
 			}
 
 			void AddDemandRelatedButtons(AlfaButtonArray buttons, string applyTo) {
-				buttons.Add(new AlfaButton(ButtonOperation.CustomButton) {
+				buttons.Add(new AlfaButton(ButtonOperation.Custom) {
 					Name = "AddAllElementsFromDemand",
 					Transaction = true,
 					ApplyTo = applyTo,
@@ -396,7 +396,7 @@ using System.Collections.Generic;
 					Caption = SolTr.Translate("Assign All Architecture Elements from Project") + "...",
 					Visible = true,
 					DisableInShowMode = true,
-					ViewMode = AppViewMode.Always,
+					ViewMode = AppViewMode.Both,
 					EditAfterCreate = false,
 					ClassName = "Demand",
 					ObjectSelector = "StandardSelector:DEM_SelectorDef"
@@ -405,7 +405,7 @@ using System.Collections.Generic;
 
 			void AddRemoveAll(AlfaButtonArray buttons, string applyTo, string applyToClass) {
 				buttons.Add(CreateSeparatorButton());
-				buttons.Add(new AlfaButton(ButtonOperation.CustomCommand) {
+				buttons.Add(new AlfaButton(ButtonOperation.RunCommand) {
 					Name = "RemoveAll",
 					Transaction = true,
 					ApplyTo = applyTo,
@@ -415,7 +415,7 @@ using System.Collections.Generic;
 					ConfirmMessage = SolTr.Translate("Would you like to remove all assigned architecture elements?"),
 					Visible = true,
 					DisableInShowMode = true,
-					ViewMode = AppViewMode.Always,
+					ViewMode = AppViewMode.Both,
 					EditAfterCreate = false
 				});
 			}

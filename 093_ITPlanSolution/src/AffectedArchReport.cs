@@ -163,7 +163,7 @@ SHOW
             // related item, image, icon and colour per row.
             columnInfo.ColumnRefColumn = ds.GetColIndex(columnName);
             columnName = AffectedArchReport.InternalArchColumn;
-            ds.AddColumn(columnName, AlfaValueType.ItemRef);
+            ds.AddColumn(columnName, AlfaValueType.Reference);
             columnInfo.RelItemRefColumn = ds.GetColIndex(columnName);
             columnName = AffectedArchReport.InternalImageColumn;
             ds.AddColumn(columnName);
@@ -233,9 +233,9 @@ SHOW
             Hashtable connRefHT = ds.CreateHashTableForColumn(this.reportDef.ArchitectureProperty);
             var pds = this.Cntx.CreateDataSet();
             pds.IsTree = true;
-            pds.TreeInfoType = DSTreeInfoType.Level;
+            pds.TreeInfoType = DSTreeInfoType.RowId;
             pds.AddColumn("Name");
-            pds.AddColumn(AffectedArchReport.InternalArchColumn, AlfaValueType.ItemRef);
+            pds.AddColumn(AffectedArchReport.InternalArchColumn, AlfaValueType.Reference);
             // The first column stays fixed when scrolling, and the tree is two levels deep:
             // category rows and element rows.
             pds.Info = new AlfaDataSetInfo() { FixedColCount = 1, TreeLevel = 2 };

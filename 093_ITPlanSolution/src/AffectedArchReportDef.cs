@@ -398,7 +398,7 @@ namespace ITPlanSolution
                                 int refProps = 0;
                                 foreach (AlfaProperty ap in acSem.GlobalProperties)
                                 {
-                                    if (ap.Type == AlfaValueType.kReference)
+                                    if (ap.Type == AlfaValueType.Reference)
                                     {
                                         refProps++;
                                     }

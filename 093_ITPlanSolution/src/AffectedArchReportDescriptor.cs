@@ -64,9 +64,9 @@ namespace ITPlanSolution
 
 		[AlfaDMember("Lexicographic Sorting of Column Header ", "ClassesSorting", Group = "Common")]
 		public bool ColHeaderSorting;
-        [AlfaDMember("Architecture Classes", "ArchitectureClasses", DesignEditorType = AlfaPropGridEditorTypes.kCollection, Group = "Common")]
+        [AlfaDMember("Architecture Classes", "ArchitectureClasses", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Group = "Common")]
         public string archClasses;
-        [AlfaDMember("Show Properties", "ShowProps", DesignEditorType = AlfaPropGridEditorTypes.kCollection, Group = "Common")]
+        [AlfaDMember("Show Properties", "ShowProps", DesignEditorType = AlfaPropGridEditorTypes.CollectionEdit, Group = "Common")]
         public string showProps;
 
         [AlfaDMember("Single Object", "SingleObject", Group = "Common")]
@@ -307,7 +307,7 @@ namespace ITPlanSolution
 					{
 						// Only persistent reference properties can hold the owner or the
 						// architecture element.
-						if (ap.IsPersistent && ap.Type == AlfaValueType.kReference)
+						if (ap.IsPersistent && ap.Type == AlfaValueType.Reference)
 						{
 							propArray.Add(ap);
 						}
@@ -339,7 +339,7 @@ namespace ITPlanSolution
 					{
 						// Type properties must be persistent strings, for example "Type" or
 						// "Stereotype" in the built-in definitions.
-						if (ap.IsPersistent && ap.Type == AlfaValueType.kString)
+						if (ap.IsPersistent && ap.Type == AlfaValueType.String)
 						{
 							propArray.Add(ap);
 						}

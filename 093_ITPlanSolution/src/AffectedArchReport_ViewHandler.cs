@@ -40,7 +40,7 @@ namespace ITPlanSolution
 
 				Type = AlfaViewDef.Types.External,
 				DesignType = AlfaViewDef.DesignTypes.Managed,
-				Accessibility = AlfaAccessibility.NoChange,
+				Accessibility = AlfaAccessibility.Locked,
 				
 				AssemblyName = "ITPlan",
 				AssemblyClass = $"{typeof(AffectedArchReport_ViewHandler).FullName}"
@@ -111,12 +111,12 @@ namespace ITPlanSolution
 			
     		// Without a transaction, the New button only opens its menu. The menu items run their
     		// own transactions.
-    		AlfaButton NewButton = new AlfaButton(ButtonOperation.AddInstance) { Transaction = false, ApplyTo = "BaseInstance", RescanAfterExecution = true, Caption = "New", Name = "&New", Picture = "New" };
+    		AlfaButton NewButton = new AlfaButton(ButtonOperation.AddObject) { Transaction = false, ApplyTo = "BaseInstance", RescanAfterExecution = true, Caption = "New", Name = "&New", Picture = "New" };
 			apo.Buttons.Add(NewButton);
 			apo.Buttons.Add(new AlfaButton(ButtonOperation.DetachInstance) { Transaction = true, ApplyTo = "SingleSelection", ApplyToCategory = "SEMOBJ", RescanAfterExecution = true, Hint = "Detach Architecture Element...", Name = "DeleteConnection", Picture = "Detach" });
-			apo.Buttons.Add(new AlfaButton(ButtonOperation.EditInstance) { Transaction = true, ApplyTo = "SingleSelection", ApplyToCategory = "SEMOBJ", RescanAfterExecution = true, Caption = "Edit", Name = "EditArch", Picture = "Edit" });
+			apo.Buttons.Add(new AlfaButton(ButtonOperation.Edit) { Transaction = true, ApplyTo = "SingleSelection", ApplyToCategory = "SEMOBJ", RescanAfterExecution = true, Caption = "Edit", Name = "EditArch", Picture = "Edit" });
 
-			NewButton.MenuItems.Add(new AlfaButton(ButtonOperation.CreateConnection) { Transaction = true, ApplyTo = "BaseInstance", RescanAfterExecution = true, Caption = "Add Existing Architecture Element...", Name = "CreateConnection", Operation = ButtonOperation.CreateConnection, Visible = true, DisableInShowMode = true, ViewMode = default(AppViewMode), EditAfterCreate = false });
+			NewButton.MenuItems.Add(new AlfaButton(ButtonOperation.Connect) { Transaction = true, ApplyTo = "BaseInstance", RescanAfterExecution = true, Caption = "Add Existing Architecture Element...", Name = "CreateConnection", Operation = ButtonOperation.Connect, Visible = true, DisableInShowMode = true, ViewMode = default(AppViewMode), EditAfterCreate = false });
 		
             var ai = new AlfaPresentationItemDef("Artifact") {
                 CanDelete = false,
@@ -643,7 +643,7 @@ namespace ITPlanSolution
 						                                              "Name,Version,ObjectState");
 						anInfo.SelectorInfo.MultiSelect = true;
 						anInfo.SelectorInfo.Caption = "Select Application To Add";
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Instance;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						break;
 				}
 			}

@@ -87,7 +87,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.PROGRAM_ERROR);				
+				anObject.ErrorState.Set(exc, AppError.Error);				
 			}			
 		}
 		
@@ -132,7 +132,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.PROGRAM_ERROR);			
+				anObject.ErrorState.Set(exc, AppError.Error);			
 			}
 		}
 
@@ -286,7 +286,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.PROGRAM_ERROR);			
+				anObject.ErrorState.Set(exc, AppError.Error);			
 			}
 			
 		}
@@ -341,7 +341,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.PROGRAM_ERROR);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 			
 			// Also reached after an exception, so the base data still loads with the error state
@@ -385,7 +385,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.PROGRAM_ERROR);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 

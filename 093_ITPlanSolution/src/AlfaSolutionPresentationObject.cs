@@ -42,7 +42,7 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
         {
             // Column configuration is offered only for configurable objects running in MVC web
             // mode with a current view scheme.
-            this.bAllowConfig = anObject.IsConfigurable && ((this.viewScheme != null) && (this.Cntx.ModelSource.PresentationApp != null) && ((AlfaPresentationApp)this.Cntx.ModelSource.PresentationApp).WebAppMode == AlfaWebAppMode.MVC);
+            this.bAllowConfig = anObject.IsConfigurable && ((this.viewScheme != null) && (this.Cntx.ModelSource.PresentationApp != null) && ((AlfaPresentationApp)this.Cntx.ModelSource.PresentationApp).WebAppMode == AlfaWebAppMode.View);
         }
 
         // Stops early when neither button can be added, which skips the button scans below.
@@ -63,7 +63,7 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
                 for (int i = 0; i < toolbtn.MenuItems.Count; i++)
                 {
                     toolbtn.MenuItems[i].GetAllChildren(flatButtons);
-                    if (flatButtons != null && flatButtons.FindByOperation(ButtonOperation.PersonalClipboard) != null)
+                    if (flatButtons != null && flatButtons.FindByOperation(ButtonOperation.AddToClipboard) != null)
                     {
                         addClipboardButton = false;
                         break;
@@ -75,7 +75,7 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
                 for (int i = 0; i < anObject.Buttons.Count; i++)
                 {
                     anObject.Buttons[i].GetAllChildren(flatButtons);
-                    if (flatButtons != null && flatButtons.FindByOperation(ButtonOperation.PersonalClipboard) != null)
+                    if (flatButtons != null && flatButtons.FindByOperation(ButtonOperation.AddToClipboard) != null)
                     {
                         addClipboardButton = false;
                         break;
@@ -91,9 +91,9 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
                 clipboardButton.Name = "_alfaToolsClipboard";
                 clipboardButton.Caption = SolTr.Translate("Add to Clipboard");
                 clipboardButton.Hint = SolTr.Translate("Add the selected object(s) to the clipboard.");
-                clipboardButton.Type = AlfaButtonType.Custom;
+                clipboardButton.Type = AlfaButtonType.CustomButton;
                 clipboardButton.DisableInShowMode = false;
-                clipboardButton.Operation = ButtonOperation.PersonalClipboard;
+                clipboardButton.Operation = ButtonOperation.AddToClipboard;
                 clipboardButton.ApplyTo = "Selection";
                 clipboardButton.MultiSelect = true;
                 if (toolbtn != null)
@@ -125,7 +125,7 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
                     AlfaButton confBtn = new AlfaButton();
                     confBtn.Name = "Configure";
                     confBtn.Caption = SolTr.Translate("Configure");
-                    confBtn.Type = AlfaButtonType.Custom;
+                    confBtn.Type = AlfaButtonType.CustomButton;
                     confBtn.Operation = ButtonOperation.ExecuteAction;
                     confBtn.Transaction = true;
                     confBtn.ApplyTo = "BaseInstance";
@@ -172,13 +172,13 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
     {
         AlfaButton _confBtn = new AlfaButton();
         _confBtn.Name = "StructureColumns";
-        _confBtn.Caption = Tr.Translate(AlfaUIControlTexts.UIPOConfigureView.GetDescription());
+        _confBtn.Caption = Tr.Translate(AlfaUIControlTexts.StructureColumnsButton.GetDescription());
         if (bSetPicture)
         {
             _confBtn.Picture = "dlt-icon-layout-details_Teal";
         }
         _confBtn.Location = ButtonLocation.Menu;
-        _confBtn.Type = AlfaButtonType.Custom;
+        _confBtn.Type = AlfaButtonType.CustomButton;
         _confBtn.Operation = ButtonOperation.ExecuteAction;
         _confBtn.ApplyTo = "BaseInstance";
         _confBtn.MultiSelect = true;
@@ -230,7 +230,7 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
                         anObject.Globals["ObjConfInst"] = this.anObjConfInst;
                         anObject.Globals["StructureOperation"] = "PresentationObject";
                         anInfo.Instance = this.anObjConfInst;
-                        anInfo.NextOperation = ButtonOperation.OpenStructure;
+                        anInfo.NextOperation = ButtonOperation.ShowView;
                         break;
                     }
                 case "DsReorderCols":

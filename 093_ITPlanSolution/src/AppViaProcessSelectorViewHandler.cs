@@ -32,7 +32,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                aView.ErrorState.Set(aErr, AppError.Fatal);
+                aView.ErrorState.Set(aErr, AppError.FatalAppError);
             }
         }
 
@@ -56,7 +56,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                aView.ErrorState.Set(aErr, AppError.Fatal);
+                aView.ErrorState.Set(aErr, AppError.FatalAppError);
             }
         }
 

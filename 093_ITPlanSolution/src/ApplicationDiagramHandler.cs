@@ -41,7 +41,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aDiagram.ErrorState.Set(ex, AppError.Failed);
+				aDiagram.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -70,7 +70,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aDiagram.ErrorState.Set(ex, AppError.Failed);
+				aDiagram.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -91,7 +91,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aDiagram.ErrorState.Set(ex, AppError.Failed);
+				aDiagram.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -298,7 +298,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aDiagram.ErrorState.Set(ex, AppError.Failed);
+				aDiagram.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -341,7 +341,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aDiagram.ErrorState.Set(ex, AppError.Failed);
+				aDiagram.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

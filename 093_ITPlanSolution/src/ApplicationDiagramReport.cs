@@ -26,7 +26,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                aView.ErrorState.Set(aErr, AppError.Fatal);
+                aView.ErrorState.Set(aErr, AppError.FatalAppError);
             }
         }
 
@@ -52,7 +52,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                aView.ErrorState.Set(aErr, AppError.Fatal);
+                aView.ErrorState.Set(aErr, AppError.FatalAppError);
             }
         }
 
@@ -78,7 +78,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                aView.ErrorState.Set(aErr, AppError.Fatal);
+                aView.ErrorState.Set(aErr, AppError.FatalAppError);
             }
         }
 
@@ -99,7 +99,7 @@ namespace ITPlanSolution
             }
             catch (Exception aErr)
             {
-                aView.ErrorState.Set(aErr, AppError.Fatal);
+                aView.ErrorState.Set(aErr, AppError.FatalAppError);
             }
         }
 

@@ -703,7 +703,7 @@ namespace ITPlanSolution {
 		}
 
 		public void DeleteApplication(AlfaReference anAppRef) {
-			OnDeleteICTObject(Cntx, anAppRef);
+			ICTObjectManager.OnDeleteICTObject(Cntx, anAppRef);
 		}
 
 		/// <summary> Move local component from one application to another </summary>

@@ -150,7 +150,7 @@ namespace ITPlanSolution
 			AlfaDataSet dsResult = aCntx.GetDataSet( tmpRefs, "ID,Name,ShortName,Version,VariantOf", "Name,Version" );
 			// Variant is true for applications whose VariantOf is set; the other groups have no
 			// such field, so their Variant stays false.
-			dsResult.AddColumn( "Variant", AlfaValueType.Bool, false );
+			dsResult.AddColumn( "Variant", AlfaValueType.Boolean, false );
 			int i1 = dsResult.GetColIndex( "VariantOf" );
 			int i2 = dsResult.GetColIndex( "Variant" );
 			for ( i = 0; i < dsResult.Count; i++ )
@@ -174,25 +174,25 @@ namespace ITPlanSolution
 			tmpRefs = new AlfaRefArray( compRefs );
 			tmpRefs.Add( solCompRefs );
 			AlfaDataSet dsComps = aCntx.GetDataSet( tmpRefs, "ID,Name,ShortName,Version", "Name,Version" );
-			dsComps.AddColumn( "Variant", AlfaValueType.Bool, false );
+			dsComps.AddColumn( "Variant", AlfaValueType.Boolean, false );
 
 			// Retrieve Peripherals
 			tmpRefs = new AlfaRefArray( periRefs );
 			tmpRefs.Add( solPeriRefs );
 			AlfaDataSet dsPeris = aCntx.GetDataSet( tmpRefs, "ID,Name,ShortName,Version", "Name,Version" );
-			dsPeris.AddColumn( "Variant", AlfaValueType.Bool, false );
+			dsPeris.AddColumn( "Variant", AlfaValueType.Boolean, false );
 
 			// Retrieve Devices
 			tmpRefs = new AlfaRefArray( deviRefs );
 			tmpRefs.Add( solDeviRefs );
 			AlfaDataSet dsDevis = aCntx.GetDataSet( tmpRefs, "ID,Name,ShortName,Version", "Name,Version" );
-			dsDevis.AddColumn( "Variant", AlfaValueType.Bool, false );
+			dsDevis.AddColumn( "Variant", AlfaValueType.Boolean, false );
 
 			// Retrieve Platforms
 			tmpRefs = new AlfaRefArray( platRefs );
 			tmpRefs.Add( solPlatRefs );
 			AlfaDataSet dsPlats = aCntx.GetDataSet( tmpRefs, "ID,Name,ShortName,Version", "Name,Version" );
-			dsPlats.AddColumn( "Variant", AlfaValueType.Bool, false );
+			dsPlats.AddColumn( "Variant", AlfaValueType.Boolean, false );
 
 			// Retrieve Flows
 			tmpRefs = new AlfaRefArray( appRefs );
@@ -229,7 +229,7 @@ namespace ITPlanSolution
 			dsFlows.AddDataSet( tmpSet1, true );
 			// Variant is added after the merge so the flow columns line up with the other groups
 			// when appended to the result.
-			dsFlows.AddColumn( "Variant", AlfaValueType.Bool, false );
+			dsFlows.AddColumn( "Variant", AlfaValueType.Boolean, false );
 
 			//Remove retired and updating objects
 			dsResult.RemoveRows( retiredApps );
@@ -287,9 +287,9 @@ namespace ITPlanSolution
 
 			// Prepare bottom columns
 			dsResult.AddColumn( "Comments", AlfaValueType.Text, false );
-			dsResult.AddColumn( "Base", AlfaValueType.Ref, false );
-			dsResult.AddColumn( "Deleted", AlfaValueType.Bool, false );
-			dsResult.AddColumn( "Updating", AlfaValueType.Bool, false );
+			dsResult.AddColumn( "Base", AlfaValueType.Reference, false );
+			dsResult.AddColumn( "Deleted", AlfaValueType.Boolean, false );
+			dsResult.AddColumn( "Updating", AlfaValueType.Boolean, false );
 
 			for ( i = 0; i < dsResult.Count; i++ )
 			{

@@ -30,7 +30,7 @@ namespace ITPlanSolution
 
             return new AlfaButton(anInst.Class.Name)
             {
-                Operation = ButtonOperation.TextExtraService,
+                Operation = ButtonOperation.None,
                 Name = "Navigate",
                 Id = "Navigate",
                 View = url,

@@ -42,7 +42,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ErrProcessing);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -66,7 +66,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ErrProcessing);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -105,7 +105,7 @@ namespace ITPlanSolution
 					AlfaDataSet dset = Cntx.CreateDataSet();
 
 					dset.AddColumn("NAME", AlfaValueType.Long, true);
-					dset.AddColumn("DESCR", AlfaValueType.Longstring, true);
+					dset.AddColumn("DESCR", AlfaValueType.Text, true);
 					dset.AddColumn("TYPE", AlfaValueType.Long, true);
 
 					int classId = Cntx.GetClassId("ArisDiagramLink");
@@ -387,7 +387,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ErrProcessing);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

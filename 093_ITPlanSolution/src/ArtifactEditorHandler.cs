@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using CyriZa.Excel;
 
 namespace ITPlanSolution
 {
@@ -246,7 +245,7 @@ namespace ITPlanSolution
           return;
 
         AlfaDataSet ds = Cntx.CreateDataSet ();
-        ds.AddColumn ("Name", AlfaValueType._ALFA_TSTRING, false);
+        ds.AddColumn ("Name", AlfaValueType.String, false);
         for (int i = 0; i < cls.Stereotypes.Count; i++)
         {
           AlfaStereotype stereotype = cls.Stereotypes[i];
@@ -302,7 +301,7 @@ namespace ITPlanSolution
       try
       {
         AlfaDataSet ds = new AlfaDataSet ();
-        ds.AddColumn ("Name", AlfaValueType._ALFA_TSTRING, false);
+        ds.AddColumn ("Name", AlfaValueType.String, false);
 
         ds.AddEmptyRow ();
         ds.PutValue (ds.Count - 1, "Name", "None");
@@ -520,7 +519,7 @@ namespace ITPlanSolution
     {
       try
       {
-        AlfaIconType type = AlfaIconType._IT_NONE;
+        AlfaIconType type = AlfaIconType.None;
 
         List<AlfaIcon> icons = Cntx.ModelSource.IconManager.GetAllIcons (type);
         AlfaStrArray names = new AlfaStrArray (icons.Count);

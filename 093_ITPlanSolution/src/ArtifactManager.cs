@@ -421,7 +421,7 @@ namespace ITPlanSolution
             // An empty property list selects every ALFA_URI property.
             if (aShowProps == "")
             {
-                aShowProps = urlClass.GetPropertiesNames().ToCommaString();
+                aShowProps = urlClass.GetGlobalPropertiesNames().ToCommaString();
             }
 
             Core.AlfaSql sql = new Core.AlfaSql(urlClass.Name, aShowProps);

@@ -71,7 +71,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalError);
+				anObject.ErrorState.Set(e, AppError.FatalAppError);
 			}
 		}
 
@@ -116,7 +116,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalError);
+				anObject.ErrorState.Set(e, AppError.FatalAppError);
 			}
 		}
 	}

@@ -57,7 +57,7 @@ namespace ITPlanSolution
             }
             catch(Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Internal);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -86,7 +86,7 @@ namespace ITPlanSolution
             }
             catch(Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Internal);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -110,7 +110,7 @@ namespace ITPlanSolution
             }
             catch(Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Internal);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 

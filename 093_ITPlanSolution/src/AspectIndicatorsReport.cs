@@ -170,9 +170,9 @@ namespace ITPlanSolution
             dsRep.Info = new AlfaDataSetInfo() ;
             // Column order is relied on elsewhere. Each reference column sits directly after its
             // caption column, so callers read LeadRef as "Lead" + 1 and SubRef as "Sub" + 1.
-            dsRep.AddColumn("Lead", AlfaValueType.Str, false);
+            dsRep.AddColumn("Lead", AlfaValueType.String, false);
             dsRep.AddColumn("LeadRef", AlfaValueType.Reference, false);
-            dsRep.AddColumn("Sub", AlfaValueType.Str, false);
+            dsRep.AddColumn("Sub", AlfaValueType.String, false);
             dsRep.AddColumn("SubRef", AlfaValueType.Reference, false);
 
             // When only the value is shown, headers are flat. Otherwise every column sits under a
@@ -221,7 +221,7 @@ namespace ITPlanSolution
                 // which can happen when two queries return the same item.
                 groupInfoDict.Add(item.Reference, colIndex);
                 dsRep.AddColumn("IRef" + suff, AlfaValueType.Reference, false);
-                dsRep.AddColumn("IVal" + suff, AlfaValueType.Str, false);
+                dsRep.AddColumn("IVal" + suff, AlfaValueType.String, false);
                 dsRep.AddColumn("ICom" + suff, AlfaValueType.Memo, false);
                 dsRep.AddColumn("IDate" + suff, AlfaValueType.Date, false);
                 AlfaDataSetColInfo colInfo = null;
@@ -473,7 +473,7 @@ namespace ITPlanSolution
         public AlfaDataSet GetObjectDataSet(AlfaRefArray excluded) 
         {
             AlfaDataSet dsObjs = Cntx.CreateDataSet();
-            dsObjs.AddColumn("Name", AlfaValueType.Str, false);
+            dsObjs.AddColumn("Name", AlfaValueType.String, false);
             foreach (AlfaRefImage item in objectList) 
             {
                 if( !excluded.Contains( item.Reference))
@@ -805,7 +805,7 @@ namespace ITPlanSolution
             var view = pObject.View;
             AlfaViewDef vd = view.ViewDef;
             AlfaReport report = vd.OwnerTag as AlfaReport;
-            var executor = new CustomReportExecutor(cntx.ModelSource, AlfaDbRestrictedUserType.CustomReportUser, report);
+            var executor = new CustomReportExecutor(cntx.ModelSource, AlfaDbRestrictedUserType.Report, report);
 
             AlfaDataSet ds = null;
             if (pObject != null)

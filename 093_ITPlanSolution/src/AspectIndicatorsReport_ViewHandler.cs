@@ -41,7 +41,7 @@ namespace ITPlanSolution
             viewDef.Type = AlfaViewDef.Types.FormsViewDef;
             viewDef.DesignType = AlfaViewDef.DesignTypes.DesignTypeForm;
             viewDef.Accessibility = AlfaAccessibility.Public;
-            viewDef.ObjectViewMode = ObjectViewMode.Default;
+            viewDef.ObjectViewMode = ObjectViewMode.ObjectView;
             viewDef.AssemblyName = typeof(AspectIndicatorsReport_ViewHandler).Assembly.GetName().Name;
             viewDef.AssemblyClass = typeof(AspectIndicatorsReport_ViewHandler).FullName;
 
@@ -142,7 +142,7 @@ namespace ITPlanSolution
             });
             // The copy action hangs under the New button rather than on the toolbar directly, so
             // hiding New in UpdateButtons also hides the copy entry.
-            newBtn.MenuItems.Add(new AlfaButton(ButtonOperation.AddInstance)
+            newBtn.MenuItems.Add(new AlfaButton(ButtonOperation.AddObject)
             {
                 Transaction = true,
                 ApplyTo = "SingleSelection",
@@ -318,7 +318,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.PresentationComponent);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion OnExecuteAction
@@ -347,7 +347,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.PresentationComponent);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion OnAddInstance
@@ -374,7 +374,7 @@ namespace ITPlanSolution
             }
             catch(Exception ex) 
             {
-                anObject.ErrorState.Set(ex, AppError.PresentationComponent);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion OnBeforeEdit
@@ -406,13 +406,13 @@ namespace ITPlanSolution
                     anInfo.SelectorInfo.SelectableClasses.Clear();
                     foreach (string cls in classes.Keys) anInfo.SelectorInfo.SelectableClasses.Add(cls);
                     anInfo.SelectorInfo.DataSet = objectDS;
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Simple;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                     anInfo.SelectorInfo.Caption = "Select Target Objects";
                 }
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.PresentationComponent);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion OnGetSelector

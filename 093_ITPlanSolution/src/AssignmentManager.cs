@@ -929,7 +929,7 @@ namespace ITPlanSolution
 			{
 				(AlfaViewType viewType, string defaultViewName) = aCntx.ModelSource.Solution.GetClassNavigationView(anObjectCaption);
 				anObjectView = defaultViewName;
-				if (viewType == AlfaViewType.Query)
+				if (viewType == AlfaViewType.SqlQuery)
 					bmType = BookmarkType.Query;
 			}
 

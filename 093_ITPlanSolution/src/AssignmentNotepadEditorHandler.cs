@@ -74,7 +74,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.AppMustTerminate);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -87,7 +87,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.AppMustTerminate);
+        anObject.ErrorState.Set(ex, AppError.Error);
         anObject.CaptionBarString = ex.Message;
       }
     }
@@ -120,7 +120,7 @@ namespace ITPlanSolution
         }
         catch (Exception ex)
         {
-          aView.ErrorState.Set(ex, AppError.AppMustTerminate);
+          aView.ErrorState.Set(ex, AppError.Error);
         }
       }
     }

@@ -89,7 +89,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            aView.ErrorState.Set(err, AppError.Fatal);
+            aView.ErrorState.Set(err, AppError.FatalAppError);
          }
       }
 
@@ -108,7 +108,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            anObject.ErrorState.Set(err, AppError.Fatal);
+            anObject.ErrorState.Set(err, AppError.FatalAppError);
          }
       }
 
@@ -136,7 +136,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            anObject.ErrorState.Set(err, AppError.Fatal);
+            anObject.ErrorState.Set(err, AppError.FatalAppError);
          }
       }
 
@@ -175,12 +175,12 @@ namespace ITPlanSolution
                valueSet.Info.CreateColInfo(SolTr.Translate("Type Caption"), valueSet.GetColIndex("TypeCaption"), 20);
 
                anInfo.SelectorInfo.DataSet = valueSet;
-               anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Object;
+               anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
             }
          }
          catch (System.Exception err)
          {
-            anObject.ErrorState.Set(err, AppError.Fatal);
+            anObject.ErrorState.Set(err, AppError.FatalAppError);
          }
       }
 
@@ -257,7 +257,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            anObject.ErrorState.Set(err, AppError.Fatal);
+            anObject.ErrorState.Set(err, AppError.FatalAppError);
          }
       }
 
@@ -276,7 +276,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception err)
             {
-               aView.ErrorState.Set(err, AppError.Fatal);
+               aView.ErrorState.Set(err, AppError.FatalAppError);
             }
          }
       }

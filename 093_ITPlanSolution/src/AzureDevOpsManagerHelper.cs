@@ -11,7 +11,7 @@ namespace ITPlanSolution
         {
             AlfaExtensionManager iMgr = new AlfaExtensionManager(ms);
             iMgr.ReadXml();
-            return iMgr.CreateCodeHandler<IAzureDevOpsManager>(AlfaExtensions.Utility, "SolutionManagerHandler", "AzureDevOpsManager");
+            return iMgr.CreateCodeHandler<IAzureDevOpsManager>(AlfaExtensions.ADO, "SolutionManagerHandler", "AzureDevOpsManager");
         }
     }
 }

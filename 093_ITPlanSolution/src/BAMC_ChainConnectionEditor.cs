@@ -29,7 +29,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            aView.ErrorState.Set(err, AppError.Fatal);
+            aView.ErrorState.Set(err, AppError.FatalAppError);
          }
       }
 
@@ -47,7 +47,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            aView.ErrorState.Set(err, AppError.Fatal);
+            aView.ErrorState.Set(err, AppError.FatalAppError);
          }
       }
 
@@ -64,7 +64,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            aView.ErrorState.Set(err, AppError.Fatal);
+            aView.ErrorState.Set(err, AppError.FatalAppError);
          }
       }
 
@@ -92,7 +92,7 @@ namespace ITPlanSolution
          }
          catch (System.Exception err)
          {
-            aView.ErrorState.Set(err, AppError.Fatal);
+            aView.ErrorState.Set(err, AppError.FatalAppError);
          }
       }
    }

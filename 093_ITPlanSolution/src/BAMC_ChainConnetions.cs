@@ -44,8 +44,8 @@ namespace ITPlanSolution
 
                 // Name columns are added because the query returns only references, and names come
                 // from the chain supports.
-                ds.AddColumn("FromName", AlfaValueType.TextType, false);
-                ds.AddColumn("ToName", AlfaValueType.TextType, false);
+                ds.AddColumn("FromName", AlfaValueType.Text, false);
+                ds.AddColumn("ToName", AlfaValueType.Text, false);
 
                 var bm = new BusinessModuleManager(Cntx);
                 var dsSup = bm.GetChainSupports(anObject.BaseReference);

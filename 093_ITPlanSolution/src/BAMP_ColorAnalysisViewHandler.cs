@@ -43,7 +43,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.HandleAndLog);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -57,7 +57,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.HandleAndLog);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -70,7 +70,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.HandleAndLog);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -103,7 +103,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.HandleAndLog);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -133,7 +133,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.HandleAndLog);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -146,7 +146,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.HandleAndLog);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -166,7 +166,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.HandleAndLog);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -184,7 +184,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.HandleAndLog);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -197,7 +197,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.HandleAndLog);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -227,7 +227,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.HandleAndLog);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

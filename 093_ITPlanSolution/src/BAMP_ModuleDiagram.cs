@@ -60,7 +60,7 @@ namespace ITPlanSolution
             {
                 // Any failure is reported on the screen object with STOP rather than thrown to the
                 // caller.
-                anObject.ErrorState.Set(e, AppError.STOP);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -110,7 +110,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.STOP);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -182,7 +182,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.STOP);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -202,12 +202,12 @@ namespace ITPlanSolution
                     ds.Info.CreateColInfo(SolTr.Translate("Name"), ds.GetColIndex("Name"), 100);
                     ds.Info.CreateColInfo(SolTr.Translate("Type"), ds.GetColIndex("Type"), 20);
                     anInfo.SelectorInfo.DataSet = ds;
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Instance;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                 }
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.STOP);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

@@ -57,7 +57,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.STOP);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -92,7 +92,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.STOP);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -117,7 +117,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.STOP);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -128,7 +128,7 @@ namespace ITPlanSolution
         protected void SetNavigation(AlfaPresentationObject anObject, AlfaActionInfo anInfo, AlfaReference aPresRef,
                                        string aPresType)
         {
-            anInfo.NextOperation = ButtonOperation.BUFocus;
+            anInfo.NextOperation = ButtonOperation.None;
             anInfo.View = "GraphicView:" + anObject.View.ViewDef.Name;
             anInfo.Reference = aPresRef;
         }

@@ -58,7 +58,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.STOP);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

@@ -667,7 +667,7 @@ namespace ITPlanSolution
 		{
 			AlfaModelSource mSource = Cntx.ModelSource;
 			AlfaDiagram diagram = mSource.DiagramManager.LoadRuntimeDiagram(aDiagramRef, mSource);
-			diagram.DesignRenderType = AlfaDiagramDesignRenderType.DesignTimeRuntime;
+			diagram.DesignRenderType = AlfaDiagramDesignRenderType.Standard;
 			diagram.CreateDefaultDrawState(mSource.GuiScheme);
 			diagram.Name = "EmptyDiagram";
 			diagram.Landscape = true;
@@ -691,7 +691,7 @@ namespace ITPlanSolution
 		{
 			AlfaModelSource mSource = Cntx.ModelSource;
 			AlfaDiagram diagram = mSource.DiagramManager.LoadRuntimeDiagram(aDiagramRef, mSource);
-			diagram.DesignRenderType = AlfaDiagramDesignRenderType.DesignTimeRuntime;
+			diagram.DesignRenderType = AlfaDiagramDesignRenderType.Standard;
 			diagram.CreateDefaultDrawState(mSource.GuiScheme);
 			diagram.Name = "2DDiagram";
 			diagram.Landscape = true;
@@ -1394,7 +1394,7 @@ namespace ITPlanSolution
 		{
 			AlfaModelSource mSource = Cntx.ModelSource;
 			AlfaDiagram diagram = mSource.DiagramManager.LoadRuntimeDiagram(aDiagramRef, mSource);
-			diagram.DesignRenderType = AlfaDiagramDesignRenderType.DesignTimeRuntime;
+			diagram.DesignRenderType = AlfaDiagramDesignRenderType.Standard;
 			diagram.CreateDefaultDrawState(mSource.GuiScheme);
 			diagram.Name = "HierarchyDiagram";
 			diagram.Landscape = true;
@@ -1583,7 +1583,7 @@ namespace ITPlanSolution
 		{
 			AlfaModelSource mSource = Cntx.ModelSource;
 			AlfaDiagram diagram = mSource.DiagramManager.LoadRuntimeDiagram(aDiagramRef, mSource);
-			diagram.DesignRenderType = AlfaDiagramDesignRenderType.DesignTimeRuntime;
+			diagram.DesignRenderType = AlfaDiagramDesignRenderType.Standard;
 			diagram.CreateDefaultDrawState(mSource.GuiScheme);
 			diagram.Name = "2LDiagram";
 			diagram.Landscape = true;
@@ -2262,7 +2262,7 @@ namespace ITPlanSolution
 
 			AlfaModelSource mSource = Cntx.ModelSource;
 			AlfaDiagram diagram = mSource.DiagramManager.LoadRuntimeDiagram(aDiagramRef, mSource);
-			diagram.DesignRenderType = AlfaDiagramDesignRenderType.DesignTimeRuntime;
+			diagram.DesignRenderType = AlfaDiagramDesignRenderType.Standard;
 			diagram.CreateDefaultDrawState(mSource.GuiScheme);
 			diagram.Landscape = true;
 			diagram.SetDefaultFormat();

@@ -73,7 +73,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.STOP);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -98,7 +98,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.STOP);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -141,12 +141,12 @@ namespace ITPlanSolution
                     ds.Info.CreateColInfo(SolTr.Translate("Name"), ds.GetColIndex("Name"), 100);
                     ds.Info.CreateColInfo(SolTr.Translate("Type"), ds.GetColIndex("TypeCaption"), 20);
                     anInfo.SelectorInfo.DataSet = ds;
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Instance;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                 }
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.STOP);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -218,7 +218,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.STOP);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

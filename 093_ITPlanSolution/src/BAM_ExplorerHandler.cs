@@ -33,7 +33,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				anExplorer.ErrorState.Set(anException, AppError.AlfaExplorerError);
+				anExplorer.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -73,7 +73,7 @@ namespace ITPlanSolution
             }
             catch (Exception anException)
             {
-                anExplorer.ErrorState.Set(anException, AppError.AlfaExplorerError);
+                anExplorer.ErrorState.Set(anException, AppError.Error);
             }
         }
 
@@ -102,7 +102,7 @@ namespace ITPlanSolution
             }
             catch (Exception anException)
             {
-                anExplorer.ErrorState.Set(anException, AppError.AlfaExplorerError);
+                anExplorer.ErrorState.Set(anException, AppError.Error);
             }
         }
     }

@@ -44,7 +44,7 @@ namespace ITPlanSolution
 			viewDef.SaveContext = true;
 			viewDef.Type = ( AlfaViewDef.Types.Simple);
 			viewDef.DesignType = ( AlfaViewDef.DesignTypes.Simple);
-			viewDef.Accessibility = ( AlfaAccessibility.User);
+			viewDef.Accessibility = ( AlfaAccessibility.Public);
 			viewDef.AssemblyName = ( "ITPlan"); 
 			viewDef.AssemblyClass = ( "ITPlanSolution.BAM_PrimaryDiagramReportView");
 			AlfaMethod m1 = new AlfaMethod( "OnEnterView", "OnEnterView");
@@ -112,7 +112,7 @@ namespace ITPlanSolution
 			AlfaButton actPayload = new AlfaButton();
 			actPayload.Name = ( "DrillDown");
 			actPayload.Caption = "Drill Down";
-			actPayload.Operation = ( ButtonOperation.CommandExecute);
+			actPayload.Operation = ( ButtonOperation.RunCommand);
 			actPayload.ApplyTo = ( "SingleSelection");
 			actPayload.Picture = "Search";
 			actPayload.Transaction = ( false);			
@@ -145,7 +145,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception ex)
 			{
-				aView.ErrorState.Set( ex, AppError.Fatal);
+				aView.ErrorState.Set( ex, AppError.FatalAppError);
 			}
 		}
 
@@ -182,7 +182,7 @@ namespace ITPlanSolution
 				} catch {}
 			}
 			catch (Exception ex) {
-				aView.ErrorState.Set( ex, AppError.Fatal);
+				aView.ErrorState.Set( ex, AppError.FatalAppError);
 			}
 		}			
 
@@ -234,7 +234,7 @@ namespace ITPlanSolution
 				}
 			}
 			catch( Exception ex) {
-        anObject.ErrorState.Set( ex, AppError.Fatal);
+        anObject.ErrorState.Set( ex, AppError.FatalAppError);
 			}
 		}
 
@@ -395,7 +395,7 @@ namespace ITPlanSolution
 		{
 			if (rules.Count == 0) { return; }
 			AlfaPOLegendGroup lg = aLegend.CreateGroup( SolTr.Translate( "Colors"));
-			lg.Layout = AlfaPOLegendLayoutType.Copy;
+			lg.Layout = AlfaPOLegendLayoutType.Vertical;
 			// The first group is a single column; after every fourth entry a new unnamed group
 			// with four columns follows. With 6 rules, entries 1-4 fill the first group and
 			// entries 5-6 the second.
@@ -408,7 +408,7 @@ namespace ITPlanSolution
 				// empty group.
 				if (ri != rules.Count-1 && ri%4 == 3) {
 					lg = aLegend.CreateGroup( "");
-					lg.Layout = AlfaPOLegendLayoutType.Copy;
+					lg.Layout = AlfaPOLegendLayoutType.Vertical;
 					lg.ColumnCount = 4;
 				}
 			}
@@ -434,7 +434,7 @@ namespace ITPlanSolution
 				
 				trClName = SolTr.Translate( "Indicators for") + " " + trClName;
 				AlfaPOLegendGroup lg = aLegend.CreateGroup( trClName);
-				lg.Layout = AlfaPOLegendLayoutType.Copy;
+				lg.Layout = AlfaPOLegendLayoutType.Vertical;
 				lg.ColumnCount = rids.Count;
 				string ruleString = "";
 				Size sz = new Size( 20, 20);
@@ -471,7 +471,7 @@ namespace ITPlanSolution
 				string ssValue = (string) indTypeTrHash[ rule.Target];
 				if (string.IsNullOrEmpty( ssValue)) { ssValue = rule.Target; }
 				AlfaPOLegendGroup lg = aLegend.CreateGroup( ssValue);
-				lg.Layout = AlfaPOLegendLayoutType.Copy;
+				lg.Layout = AlfaPOLegendLayoutType.Vertical;
 				lg.ColumnCount = ceni.Icons.Count;
 				for (int iconIndex=0; iconIndex<ceni.Icons.Count; iconIndex++)
 				{
@@ -498,7 +498,7 @@ namespace ITPlanSolution
 						}
 					}
 					if ( caption != "") {
-						lg.CreateIcon( icon.picture, AlfaIconType.Picture, caption);
+						lg.CreateIcon( icon.picture, AlfaIconType.Image, caption);
 					}
 				}		
 			}
@@ -843,7 +843,7 @@ namespace ITPlanSolution
 			// An empty query returns null, and callers treat that as "no matches".
 			if (aQuery == "") { return null; }
 
-			CustomReportExecutor exec = new CustomReportExecutor( Cntx.ModelSource, AlfaDbRestrictedUserType.UserBased, GetReport( anObject));
+			CustomReportExecutor exec = new CustomReportExecutor( Cntx.ModelSource, AlfaDbRestrictedUserType.CurrentUser, GetReport( anObject));
       exec.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
 			AlfaDataSet dset = null;
 			aQuery = AlfaSql.GetParametrizedSql( Cntx.ModelSource, aQuery, new AlfaRefArray(){ aBaseRef }, 

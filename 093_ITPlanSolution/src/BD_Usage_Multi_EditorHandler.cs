@@ -30,14 +30,14 @@ namespace ITPlanSolution
                 ds = Cntx.GetDataSet(biDataArray, "Name,Version", "Name,Version");
                 // Name and version are shown as one text, for example "Orders v. 2".
                 ds.JoinColumns("Name,Version", "Name", " v. ");
-                ds.AddColumn("Create", AlfaValueType.BOOL);
-                ds.AddColumn("Read", AlfaValueType.BOOL);
-                ds.AddColumn("Update", AlfaValueType.BOOL);
-                ds.AddColumn("Delete", AlfaValueType.BOOL);
-                ds.AddColumn("Processing", AlfaValueType.BOOL);
-                ds.AddColumn("IsInput", AlfaValueType.BOOL);
-                ds.AddColumn("IsOutput", AlfaValueType.BOOL);
-                ds.AddColumn("DataUsage", AlfaValueType.REF);
+                ds.AddColumn("Create", AlfaValueType.Boolean);
+                ds.AddColumn("Read", AlfaValueType.Boolean);
+                ds.AddColumn("Update", AlfaValueType.Boolean);
+                ds.AddColumn("Delete", AlfaValueType.Boolean);
+                ds.AddColumn("Processing", AlfaValueType.Boolean);
+                ds.AddColumn("IsInput", AlfaValueType.Boolean);
+                ds.AddColumn("IsOutput", AlfaValueType.Boolean);
+                ds.AddColumn("DataUsage", AlfaValueType.Reference);
                 AlfaReference rObject = aView.BaseReference;
                 AlfaSql sql = new AlfaSql("BusinessDataUsage", "Data,Create,Read,Update,Delete,Processing,IsInput,IsOutput");
                 // Loads the usage records already stored between this object and any of the listed

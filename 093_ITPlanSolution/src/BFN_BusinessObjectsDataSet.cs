@@ -128,8 +128,8 @@ namespace ITPlanSolution
                 colCount--;
             }
 
-            dSet.InsertColumn(colCount, "CRUDP", AlfaValueType.Str, true);
-            dSet.InsertColumn(colCount + 1, "In/Out", AlfaValueType.Str, true);
+            dSet.InsertColumn(colCount, "CRUDP", AlfaValueType.String, true);
+            dSet.InsertColumn(colCount + 1, "In/Out", AlfaValueType.String, true);
 
             // Letters are always added in the order C, R, U, D, P. A row with Create and Update
             // gives "CU", and a row with no flags gives an empty string.

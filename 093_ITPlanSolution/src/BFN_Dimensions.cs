@@ -93,10 +93,10 @@ namespace ITPlanSolution
                 AlfaDataSet ds = Cntx.CreateDataSet();
                 ds.IsTree = true;
 
-                ds.TreeInfoType = DSTreeInfoType.Operation;
-                ds.AddColumn("Name", AlfaValueType.Str, false);
-                ds.AddColumn("ID", AlfaValueType.Str, false);
-                ds.AddColumn("AffectedArch", AlfaValueType.Ref, false);
+                ds.TreeInfoType = DSTreeInfoType.RowId;
+                ds.AddColumn("Name", AlfaValueType.String, false);
+                ds.AddColumn("ID", AlfaValueType.String, false);
+                ds.AddColumn("AffectedArch", AlfaValueType.Reference, false);
                 ds.Info = new AlfaDataSetInfo();
                 ds.Info.FixedColCount = vx.NumberOfFixedColumns;
                 // A tree of two levels: the group row and the affected object rows.
@@ -105,7 +105,7 @@ namespace ITPlanSolution
                 AlfaDataSetColInfo infoName = ds.Info.CreateColInfo(SolTr.Translate("Name"), ds.GetColIndex("Name"), 50);
                 if (anObject.View.RescanMode == PORescanMode.Used)
                 {
-                    infoName.SubType = AlfaDataSetColSubType.AsyncPictureSet;
+                    infoName.SubType = AlfaDataSetColSubType.Picture;
                 }
 
                 ds.Info.CreateColInfo(SolTr.Translate("ID"), ds.GetColIndex("ID"), 10);
@@ -175,7 +175,7 @@ namespace ITPlanSolution
                     }
                 }
 
-                if (anObject.View.ObjectViewMode == ObjectViewMode.Tree)
+                if (anObject.View.ObjectViewMode == ObjectViewMode.TableOfContents)
                 {
                     // The tree view keeps only the first column. The loop stops at index 0 so that
                     // column stays.

@@ -829,7 +829,7 @@ namespace ITPlanSolution
                                 if (aValue.Type == AlfaValueType.DateTime)
                                     return ((DateTime)aValue.Datum).ToShortDateString() + " " +
                                            ((DateTime)aValue.Datum).ToLongTimeString();
-                                if (aValue.Type == AlfaValueType.Format_Unix_Date)
+                                if (aValue.Type == AlfaValueType.POSIX)
                                 {
                                     try
                                     {

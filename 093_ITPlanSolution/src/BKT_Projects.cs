@@ -63,7 +63,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Fatal);
+                anObject.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
         [AlfaMethod("PresentationObjectHandler", "OnAddInstance")]
@@ -117,7 +117,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Fatal);
+                anObject.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
         [AlfaMethod("PresentationObjectHandler", "OnExecuteAction")]
@@ -162,7 +162,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Fatal);
+                anObject.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
         [AlfaMethod("PresentationObjectHandler", "OnAfterEdit")]
@@ -178,7 +178,7 @@ namespace ITPlanSolution
                     if (!string.IsNullOrWhiteSpace(fileName))
                     {
                         System.IO.FileInfo file = new System.IO.FileInfo(fileName);
-                        anInfo.NextOperation = ButtonOperation.DownLoad;
+                        anInfo.NextOperation = ButtonOperation.Download;
                         anInfo.ResultFile = file.Name;
                         anObject.TmpFiles.Add(fileName);
                     }
@@ -186,7 +186,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Fatal);
+                anObject.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
 

@@ -59,15 +59,15 @@ namespace ITPlanSolution
         defaultFolderIconName = new Lazy<string>(() =>
           ms.Solution.GetClassSettings(AppBookMark.FolderClass, false).Picture);
         sharedByMeFolderIconName = new Lazy<string>(() =>
-          ms.GetIconInfoByIconName(AppBookMark.FavoritesFolder_SharedByMe, AlfaIconType.Icon16).picName);
+          ms.GetIconInfoByIconName(AppBookMark.FavoritesFolder_SharedByMe, AlfaIconType.Small).picName);
         sharedByOthersFolderIconName = new Lazy<string>(() =>
-          ms.GetIconInfoByIconName(AppBookMark.FavoritesFolder_SharedByOthers, AlfaIconType.Icon16).picName);
+          ms.GetIconInfoByIconName(AppBookMark.FavoritesFolder_SharedByOthers, AlfaIconType.Small).picName);
         defaultBookmarkIconName = new Lazy<string>(() =>
           ms.Solution.GetClassSettings(AppBookMark.BookmarkClass, false).Picture);
         sharedByMeBookmarkIconName = new Lazy<string>(() =>
-          ms.GetIconInfoByIconName(AppBookMark.Bookmark_SharedByMe, AlfaIconType.Icon16).picName);
+          ms.GetIconInfoByIconName(AppBookMark.Bookmark_SharedByMe, AlfaIconType.Small).picName);
         sharedByOthersBookmarkIconName = new Lazy<string>(() =>
-          ms.GetIconInfoByIconName(AppBookMark.Bookmark_SharedByOthers, AlfaIconType.Icon16).picName);
+          ms.GetIconInfoByIconName(AppBookMark.Bookmark_SharedByOthers, AlfaIconType.Small).picName);
       }
 
       internal String DefaultFolderIconName => defaultFolderIconName.Value;
@@ -191,7 +191,7 @@ namespace ITPlanSolution
         ds.AddColumn(DataSetDefinition.DESCRIPTION_COL, AlfaValueType.String);
         ds.AddColumn(DataSetDefinition.CREATION_DATE_COL, AlfaValueType.String);
         ds.AddColumn(DataSetDefinition.USER_COL, AlfaValueType.Reference);
-        ds.AddColumn(DataSetDefinition.PUBLIC_COL, AlfaValueType.Bool);
+        ds.AddColumn(DataSetDefinition.PUBLIC_COL, AlfaValueType.Boolean);
 
         // Must be a tree before sub-rows are created by CreateSubRows.
         ds.IsTree = true;
@@ -250,7 +250,7 @@ namespace ITPlanSolution
           CreateCellInfoData(newRow, 0, iconName);
         }
 
-        ds.TreeInfoType = DSTreeInfoType.ExpandedState;
+        ds.TreeInfoType = DSTreeInfoType.RowId;
 
         // prepare presentation data
         ds.Info = new AlfaDataSetInfo();
@@ -266,12 +266,12 @@ namespace ITPlanSolution
         ds.Info.AllowReorder = true;
         ds.Info.AllowReorderDropInsideRow = true;
 
-        if (anObject.ViewMode == AppViewMode.Read && ds.Count > 1)
+        if (anObject.ViewMode == AppViewMode.ReadOnly && ds.Count > 1)
           anObject.CaptionBarString = "Assign bookmarks to bookmark folders via drag-and-drop.";
 
         // The caption test above reads the incoming view mode, so it has to run before the mode is
         // forced to Read here.
-        anObject.ViewMode = AppViewMode.Read;
+        anObject.ViewMode = AppViewMode.ReadOnly;
 
         // The saved order is a comma-separated list of references; each reference gets its list
         // position as its sort key. Example: "a,b,c" gives a=0, b=1, c=2.
@@ -289,7 +289,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.DisplayMessage);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -299,7 +299,7 @@ namespace ITPlanSolution
     private void CreateCellInfoData(AlfaDataSetRow aRow, int i, string iconName)
     {
       var cellInfo = aRow.CreateCellInfo(i);
-      cellInfo.SubType = AlfaDataSetColSubType.ClassIcon;
+      cellInfo.SubType = AlfaDataSetColSubType.Icon;
       cellInfo.Data = iconName;
     }
 
@@ -449,7 +449,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.DisplayMessage);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -494,7 +494,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.DisplayMessage);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -517,7 +517,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.DisplayMessage);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -537,7 +537,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.DisplayMessage);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -584,7 +584,7 @@ namespace ITPlanSolution
         throw new ActionEnableException(
           numSelectedBookmarks > 1 ?
             $"{string.Format(Tr.Translate(AlfaUIControlTexts.AreYouSureYouWantToDeleteNumRowsItem), numSelectedBookmarks)}\r\n{Tr.Translate(AlfaUIControlTexts.AreYouSureYouWantToDeleteSelectedRowsItem)}"
-            : Tr.Translate(AlfaUIControlTexts.AreYouSureYouWantToDeleteSelectedRowsItem));
+            : Tr.Translate(AlfaUIControlTexts.BookMarkDeleteMessage));
       }
 
       foreach (var reference in rowsScheduledForDeletion)
@@ -592,7 +592,7 @@ namespace ITPlanSolution
         Cntx.DeleteInstance(reference);
       }
 
-      anInfo.SetOperation(ButtonOperation.EditInstance);
+      anInfo.SetOperation(ButtonOperation.Edit);
       anInfo.AreaToRescan = AlfaActionInfo.AreaToRescanType.RefreshAll;
     }
 
@@ -684,7 +684,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.DisplayMessage);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -755,11 +755,11 @@ namespace ITPlanSolution
 
 
         anInfo.SelectorInfo.DataSet = ds;
-        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Refs;
+        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.DisplayMessage);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -919,7 +919,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.DisplayMessage);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
       finally
       {

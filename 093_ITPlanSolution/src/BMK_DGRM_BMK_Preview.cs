@@ -5,7 +5,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using MibeNor;
-using CyriZa;
 
 namespace ITPlanSolution
 {

@@ -1,5 +1,4 @@
 using System;
-using Syncfusion.Windows.Shared;
 
 using QuanoLix;
 using AlfaCore;

@@ -7,9 +7,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using MibeNor;
-using CyriZa;
 using System.Security.Cryptography;
-using Syncfusion.Windows.Shared;
 
 namespace ITPlanSolution
 {

@@ -70,7 +70,7 @@ namespace ITPlanSolution
 
                 // Each node shows its caption with a summary of its path, drawn from the first
                 // column.
-                ds.TreeInfoType = DSTreeInfoType.CaptionAndPathSummary;
+                ds.TreeInfoType = DSTreeInfoType.RowId;
                 ds.SetTreeColumns(ds.Columns[0]);
 
                 anObject.DataSet = ds;

@@ -9,7 +9,6 @@ using QuanoLix.FileStorage;
 using AlfaCore;
 using PrideRen;
 using MibeNor;
-using CyriZa;
 
 namespace ITPlanSolution
 {
@@ -96,7 +95,7 @@ namespace ITPlanSolution
 			// The legend group has no title; the single entry uses the same back colour as the
 			// items, so it must run after the colours are read.
 			AlfaPOLegendGroup gr = anObject.CreateLegend().CreateGroup(SolTr.Translate(""));
-			gr.Layout = AlfaPOLegendLayoutType.Grid;
+			gr.Layout = AlfaPOLegendLayoutType.Horizontal;
 			gr.ColumnCount = 2;
 			gr.CreateRectangle(SolTr.Translate("Blockout day"), bColor);
 		}

@@ -44,7 +44,7 @@ namespace ITPlanSolution
                 int minYear = d.Year - 10;
                 int maxYear = d.Year + 20;
                 dsYears = Cntx.CreateDataSet();
-                dsYears.AddColumn("Name", AlfaValueType.STRING, false);
+                dsYears.AddColumn("Name", AlfaValueType.String, false);
                 string year = Cntx.GetStrValue(aView.BaseReference, "Year");
                 // int.MinValue stays when the stored year is empty or unparsable, so no generated
                 // row matches and nothing is preselected.
@@ -68,7 +68,7 @@ namespace ITPlanSolution
             catch (Exception ex)
             {
                 //HandleException
-                aView.ErrorState.Set(ex, AppError.APP_ERROR);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         //---------------------------------------------------------------------
@@ -103,7 +103,7 @@ namespace ITPlanSolution
             catch (Exception ex)
             {
                 //HandleException
-                aView.ErrorState.Set(ex, AppError.APP_ERROR);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         //---------------------------------------------------------------------
@@ -133,7 +133,7 @@ namespace ITPlanSolution
             catch (Exception ex)
             {
                 //HandleException
-                aView.ErrorState.Set(ex, AppError.APP_ERROR);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         //---------------------------------------------------------------------
@@ -182,7 +182,7 @@ namespace ITPlanSolution
                 }
                 // The "Exists" column is added before any row is marked, so rows default to false
                 // until a match is found.
-                dsCalendars.AddColumn("Exists", AlfaValueType.BOOLEAN, false);
+                dsCalendars.AddColumn("Exists", AlfaValueType.Boolean, false);
                 dsCalendars.Info = new AlfaDataSetInfo();
                 dsCalendars.Info.CreateColInfo(SolTr.Translate("Year"), dsCalendars.GetColIndex("CALENDAR_YEAR"));
                 dsCalendars.Info.CreateColInfo(SolTr.Translate("Calendar Name"), dsCalendars.GetColIndex("CALENDAR_NAME"));
@@ -194,7 +194,7 @@ namespace ITPlanSolution
                 if (AlfaDataSet.IsNullOrEmpty(dsCalendars))
                 {
                     AlfaDataSet dsOut = Cntx.CreateDataSet();
-                    dsOut.AddColumn("Calendars", AlfaValueType.STRING, false);
+                    dsOut.AddColumn("Calendars", AlfaValueType.String, false);
                     AlfaDataSetRow row = dsOut.AddEmptyRow();
                     dsOut.PutValue(dsOut.Count - 1, "Calendars", SolTr.Translate("No calendars have been found for import"));
                     row.IsSelectable = false;
@@ -227,7 +227,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.APP_ERROR);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         //---------------------------------------------------------------------
@@ -318,7 +318,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.APP_ERROR);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         //---------------------------------------------------------------------

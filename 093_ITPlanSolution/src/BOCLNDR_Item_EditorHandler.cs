@@ -43,7 +43,7 @@ namespace ITPlanSolution
             catch (Exception ex)
             {
                 //HandleException
-                aView.ErrorState.Set(ex, AppError.APP_ERROR);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         //---------------------------------------------------------------------
@@ -116,7 +116,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.APP_ERROR);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         //---------------------------------------------------------------------

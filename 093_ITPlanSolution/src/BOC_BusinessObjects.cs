@@ -47,7 +47,7 @@ namespace ITPlanSolution
 
                         BusinessObjectManager.MergeBusinessObjects(Cntx, targetBO, refArray);
                         // Need to re-read the DataSet so that we're not using deleted object
-                        anInfo.NextOperation = ButtonOperation.OpDDS;
+                        anInfo.NextOperation = ButtonOperation.None;
                         anInfo.Message = SolTr.Translate("The merge action has been successful.");
                     }
                 }

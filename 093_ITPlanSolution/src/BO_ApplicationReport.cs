@@ -85,7 +85,7 @@ namespace ITPlanSolution
 					}
 					// The class caption becomes column 2, "Object Type", so rows from different
 					// classes can be told apart.
-					recDs.AddColumn("ClassCaption", AlfaValueType.aStr, true);
+					recDs.AddColumn("ClassCaption", AlfaValueType.String, true);
 					recDs.SetColumnValue("ClassCaption", Tr.TranslateMM(objClass.Caption));
 
 					if (ds == null)

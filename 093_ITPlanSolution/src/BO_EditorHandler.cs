@@ -47,7 +47,7 @@ namespace ITPlanSolution
             catch (Exception ex)
             {
                 //HandleException
-                aView.ErrorState.Set(ex, AppError.APP_ERROR);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         //---------------------------------------------------------------------
@@ -96,7 +96,7 @@ namespace ITPlanSolution
                 // Raw references are swapped for display images via a temporary column, which then
                 // takes over the "Reference" name so column lookups keep working.
                 Dictionary<AlfaReference, AlfaRefImage> dict = Cntx.ModelSource.GetRefImages(arr, " ").ToRefDictionary();
-                ds.AddColumn("__Reference", AlfaValueType.REFERENCE, false);
+                ds.AddColumn("__Reference", AlfaValueType.Reference, false);
                 int colIndex = ds.GetColIndex("__Reference");
                 if (dict.Count > 0)
                 {
@@ -130,7 +130,7 @@ namespace ITPlanSolution
                             case "Type": info.Range = attrTypesEnumDS; break;
                             case "Cardinality": info.Range = attrCardinalityEnumDS; break;
                             case "Reference":
-                                info.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.LOOK_AHEAD;
+                                info.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.TypeAhead;
                                 // The look-ahead picker for Reference uses the selector chosen in
                                 // GetClassSelector for this object's class.
                                 info.ObjectSelector = classSelector;
@@ -145,7 +145,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.APP_ERROR);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         //---------------------------------------------------------------------
@@ -228,7 +228,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.APP_ERROR);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         //---------------------------------------------------------------------

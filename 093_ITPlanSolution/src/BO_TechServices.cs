@@ -229,7 +229,7 @@ namespace ITPlanSolution
             {
                 // Any failure is reported on the view instead of thrown, leaving the dataset as it
                 // was before the call.
-                anObject.ErrorState.Set(anException, AppError.Normal);
+                anObject.ErrorState.Set(anException, AppError.Error);
             }
         }
 

@@ -47,7 +47,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception anException)
 			{
-				anObject.ErrorState.Set(anException, AppError.Normal);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 		
@@ -67,7 +67,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception anException)
 			{
-				anObject.ErrorState.Set(anException, AppError.Normal);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
 		}		
 		#endregion

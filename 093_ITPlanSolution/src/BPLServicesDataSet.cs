@@ -31,7 +31,7 @@ namespace ITPlanSolution
 			}
             catch (Exception anException)
 			{
-				anObject.ErrorState.Set(anException, AppError.Normal);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -46,7 +46,7 @@ namespace ITPlanSolution
 			}
             catch (Exception anException)
 			{
-				anObject.ErrorState.Set(anException, AppError.Normal);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
         }
         #endregion

@@ -48,7 +48,7 @@ namespace ITPlanSolution
             catch (Exception ex)
             {
                 //HandleException
-                aView.ErrorState.Set(ex, AppError.APP_ERROR);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         //---------------------------------------------------------------------
@@ -78,7 +78,7 @@ namespace ITPlanSolution
             catch (Exception ex)
             {
                 //HandleException
-                aView.ErrorState.Set(ex, AppError.APP_ERROR);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         //---------------------------------------------------------------------

@@ -64,7 +64,7 @@ namespace ITPlanSolution
             }
             catch (Exception anException)
             {
-                anObject.ErrorState.Set(anException, AppError.Normal);
+                anObject.ErrorState.Set(anException, AppError.Error);
             }
         }
 
@@ -167,7 +167,7 @@ namespace ITPlanSolution
             }
             catch (Exception anException)
             {
-                ((AlfaPresentationObject)anObject).ErrorState.Set(anException, AppError.Normal);
+                ((AlfaPresentationObject)anObject).ErrorState.Set(anException, AppError.Error);
             }
         }
 
@@ -188,7 +188,7 @@ namespace ITPlanSolution
             }
             catch (Exception anException)
             {
-                anObject.ErrorState.Set(anException, AppError.Normal);
+                anObject.ErrorState.Set(anException, AppError.Error);
             }
 		}
     }

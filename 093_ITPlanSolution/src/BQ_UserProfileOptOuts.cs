@@ -49,8 +49,8 @@ namespace ITPlanSolution
 		{
 			AlfaReference BQReference = anObject.View.BaseReference;
 			AlfaDataSet ds = new AlfaDataSet();
-			ds.AddColumn("UserProfile", AlfaValueType.acString, true);
-			ds.AddColumn("OptedOut", AlfaValueType.acBoolean, true);
+			ds.AddColumn("UserProfile", AlfaValueType.String, true);
+			ds.AddColumn("OptedOut", AlfaValueType.Boolean, true);
 
 			for (int i = 0; i < profiles.Count; i++) {
 				AlfaUserProfile profile = profiles[i];

@@ -74,7 +74,7 @@ public class BSP_Aspects_ViewHandler : AlfaExecutable
             {
                 // IsUsed starts false for every row; the loop below sets it only for aspects
                 // already linked.
-                aspects.AddColumn("IsUsed", AlfaValueType.AlfaBool, false);
+                aspects.AddColumn("IsUsed", AlfaValueType.Boolean, false);
                 // RemoveDuplications returns a new set, so the result must be reassigned.
                 aspects = aspects.RemoveDuplications();
             }
@@ -116,7 +116,7 @@ public class BSP_Aspects_ViewHandler : AlfaExecutable
             {
                 // The class caption is added before sorting because it is the first sort key,
                 // which groups rows by aspect type.
-                aspects.AddColumn("ClassCaption", AlfaValueType.AlfaStr, true);
+                aspects.AddColumn("ClassCaption", AlfaValueType.String, true);
                 for (int i = 0; i < aspects.Count; i++)
                     aspects.PutValue(i, "ClassCaption", Tr.TranslateMM(Cntx.FindClassById(aspects[i].Reference.ClassId).Caption));
 

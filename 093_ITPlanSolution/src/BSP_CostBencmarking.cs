@@ -46,13 +46,13 @@ namespace ITPlanSolution
 				AlfaStringArray costTypeNames = Cntx.GetDataSet( costTypeRefs, "Name", "").GetColumnStrArray("Name", false);
 
 				AlfaDataSet ds = Cntx.CreateDataSet("", "");
-				ds.AddColumn("Evaluation", AlfaValueType.acString, false);			
-				ds.AddColumn("Indicator", AlfaValueType.acString, false);			
-				ds.AddColumn("Value", AlfaValueType.acReal, false);			
+				ds.AddColumn("Evaluation", AlfaValueType.String, false);			
+				ds.AddColumn("Indicator", AlfaValueType.String, false);			
+				ds.AddColumn("Value", AlfaValueType.Real, false);			
 				// One real column per year, named by the invariant year number so SetValue by
 				// yearText finds it later.
 				for( int iAdd = startYear; iAdd <= endYear; iAdd ++)
-					ds.AddColumn( iAdd.ToString(CultureInfo.InvariantCulture), AlfaValueType.acReal, false);			
+					ds.AddColumn( iAdd.ToString(CultureInfo.InvariantCulture), AlfaValueType.Real, false);			
 
 				ds.Info = new AlfaDataSetInfo();
 				int iCol = 0;

@@ -97,7 +97,7 @@ namespace ITPlanSolution
                 // Rows have three levels: organisation, process or domain, and application (the
                 // business support row).
                 ds.Info.TreeLevel = 3;
-                ds.TreeInfoType = DSTreeInfoType.StartDateEndDate;
+                ds.TreeInfoType = DSTreeInfoType.RowId;
 
                 AlfaDataSetColInfo colInfo = ds.Info.CreateColInfo("", -1);
                 colInfo.CreateColInfo(SolTr.Translate("Object"), ds.GetColIndex("Object"), 30);

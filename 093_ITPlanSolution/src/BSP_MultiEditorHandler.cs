@@ -44,7 +44,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ERR3);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -90,7 +90,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ERR3);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -104,7 +104,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ERR3);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -142,7 +142,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ERR3);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -229,7 +229,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ERR3);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -297,7 +297,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ERR3);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -371,7 +371,7 @@ namespace ITPlanSolution
 
 			// Name goes in as column 0 so it comes first. Later lookups go by column name, so the
 			// shifted indexes do not matter.
-			this.ds.InsertColumn(0, "Name", AlfaValueType.IMAGE, false);
+			this.ds.InsertColumn(0, "Name", AlfaValueType.Picture, false);
 
 			AlfaRefImageArray caps = BusinessSupportManager.GetBusinessSupportCaptions(this.Cntx, arr, sClassName);
 			for (int i = 0; i < this.ds.Count; i++)

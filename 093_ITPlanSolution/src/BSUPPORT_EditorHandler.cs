@@ -96,7 +96,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Fatal);
+                aView.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 
@@ -142,7 +142,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Fatal);
+                aView.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 
@@ -173,7 +173,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Fatal);
+                aView.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 
@@ -325,7 +325,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Fatal);
+                aView.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 
@@ -415,7 +415,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Fatal);
+                aView.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 
@@ -452,7 +452,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Fatal);
+                aView.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 
@@ -486,7 +486,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Fatal);
+                aView.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 
@@ -540,7 +540,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Fatal);
+                aView.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
         /// <summary>
@@ -767,7 +767,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Fatal);
+                aView.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 
@@ -787,7 +787,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Fatal);
+                aView.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 

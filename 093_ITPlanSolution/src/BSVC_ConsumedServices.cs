@@ -64,7 +64,7 @@ namespace ITPlanSolution
                     ds.AddColumn(pArr[i], prop.Type, false);
                 }
 
-                ds.AddColumn("Consumed", AlfaValueType.Bool, false);
+                ds.AddColumn("Consumed", AlfaValueType.Boolean, false);
 
                 for (int i = 0; i < serDs.Count; i++)
                 {

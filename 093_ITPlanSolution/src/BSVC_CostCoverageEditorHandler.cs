@@ -40,7 +40,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.PresentationError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -104,7 +104,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.PresentationError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

@@ -31,7 +31,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.PresentationError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         /// <summary>
@@ -57,7 +57,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.PresentationError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
   

@@ -75,7 +75,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fail);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -147,13 +147,13 @@ namespace ITPlanSolution
           dataSet.ExpandAllRows();
         }
 
-        dataSet.TreeInfoType = DSTreeInfoType.MBQBigSize;
+        dataSet.TreeInfoType = DSTreeInfoType.RowId;
         dataSet.SetTreeColumns(dataSet.Columns[0]);
         anObject.DataSet = dataSet;
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fail);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -221,7 +221,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fail);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -241,7 +241,7 @@ namespace ITPlanSolution
       }
       catch(Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fail);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -279,7 +279,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fail);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -346,13 +346,13 @@ namespace ITPlanSolution
           availableServices.Info = new AlfaDataSetInfo();
           availableServices.Info.CreateColInfo(SolTr.Translate("Business Service"), availableServices.GetColIndex("Name"), 100);
           anInfo.SelectorInfo.DataSet = availableServices;
-          anInfo.SelectorInfo.SelectorType = AlfaSelectorType.MultiSelection;
+          anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
           anInfo.SelectorInfo.SelectableClasses.Add("BusinessService");
         }
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fail);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -389,7 +389,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fail);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
   }

@@ -54,7 +54,7 @@ namespace ITPlanSolution
                 // Starts at 1 so the first end column keeps its subtype.
                 for (int i = 1; i < endColInfos.Count; ++i)
                 {
-                    endColInfos[i].SubType = AlfaDataSetColSubType.CT_None;
+                    endColInfos[i].SubType = AlfaDataSetColSubType.None;
                 }
 
                 for (int row = 0; row < ds.Count; ++row)
@@ -64,7 +64,7 @@ namespace ITPlanSolution
                         AlfaDataSetCellInfo aCell = ds[row].GetCellInfo(col);
                         if (aCell != null)
                         {
-                            aCell.SubType = AlfaDataSetColSubType.CT_None;
+                            aCell.SubType = AlfaDataSetColSubType.None;
                             if (aCell.ReadOnly)
                             {
                                 // Read-only cells get a grey background so they stand apart from
@@ -77,7 +77,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.PresentationError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -90,7 +90,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.PresentationError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -150,7 +150,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.PresentationError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 

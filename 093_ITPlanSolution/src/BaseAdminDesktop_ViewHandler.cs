@@ -262,7 +262,7 @@ namespace ITPlanSolution
 						}
 					}
 					anInfo.SelectorInfo.Caption = SolTr.Translate("Select the target to which you want to add the selected objects.");
-					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Directed;
+					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 				}
 			}
 			catch (Exception e)
@@ -460,7 +460,7 @@ namespace ITPlanSolution
         {
             // Brief mode follows Join only while view settings are in use.
             if (bUseViewSettings && bJoin)
-                anObject.ViewMode = AppViewMode.Brief;
+                anObject.ViewMode = AppViewMode.None;
             else
                 anObject.ViewMode = AppViewMode.Normal;
         }

@@ -85,7 +85,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ManagedException);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -109,7 +109,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ManagedException);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -122,7 +122,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ManagedException);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -153,7 +153,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ManagedException);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -183,7 +183,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.ManagedException);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -239,7 +239,7 @@ namespace ITPlanSolution
 				//---------------------------------------------------
 				dsProcesses.AddColumn(axisColumnName, AlfaValueType.String, false);
 				dsProcesses.AddColumn("Application", AlfaValueType.String, false);
-				dsProcesses.AddColumn("AllBSCount", AlfaValueType.Int, false);
+				dsProcesses.AddColumn("AllBSCount", AlfaValueType.Integer, false);
 				if (mmDef.BusinessSupportServiceCosts)
 				{
 					dsProcesses.AddColumn("Service", AlfaValueType.String, false);
@@ -617,7 +617,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.ManagedException);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 

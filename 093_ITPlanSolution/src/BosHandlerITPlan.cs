@@ -6,7 +6,6 @@ using System.Linq;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using CyriZa;
 using QuanoLix.Cryptography;
 using FlexCel.Core;
 using FlexCel.XlsAdapter;
@@ -63,7 +62,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.SERVER);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 
@@ -76,7 +75,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.SERVER);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 
@@ -92,7 +91,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.SERVER);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 
@@ -158,7 +157,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.SERVER);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 
@@ -210,7 +209,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.SERVER);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 	}
@@ -233,7 +232,7 @@ namespace ITPlanSolution
 			{
 				// Only the plain add operation links anything; other operations routed here are
 				// ignored.
-				if(anInfo.Operation == ButtonOperation.OP_ADD)
+				if(anInfo.Operation == ButtonOperation.OpAdd)
 				{
 					// Each selected business support gets a BPVersion relation pointing back to
 					// this version.
@@ -243,7 +242,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.SERVER);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 
@@ -259,7 +258,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.SERVER);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 
@@ -276,13 +275,13 @@ namespace ITPlanSolution
 				AlfaReference porocVersionRef = Cntx.GetRefValue(anObject.BaseReference, "VersionOf");
 				AlfaDataSet dataSet = GetBusinessSupportDataSet(porocVersionRef);
 				anInfo.SelectorInfo.DataSet = dataSet;
-				anInfo.SelectorInfo.SelectorType = AlfaSelectorType.ADD;
+				anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 
 				anInfo.SelectorInfo.SelectableClasses.Add(bsClassName);
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.SERVER);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 	}
@@ -378,7 +377,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.SERVER);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 
@@ -404,7 +403,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.SERVER);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 
@@ -430,7 +429,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.SERVER);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 	}
@@ -544,7 +543,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-            anObject.ErrorState.Set(exc, AppError.SERVER);
+            anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 

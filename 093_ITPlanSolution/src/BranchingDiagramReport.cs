@@ -111,7 +111,7 @@ namespace ITPlanSolution
 			viewDef.SaveContext = true;
 			viewDef.Type = AlfaViewDef.Types.Standard;
 			viewDef.DesignType = AlfaViewDef.DesignTypes.Report;
-			viewDef.Accessibility = AlfaAccessibility.Normal;
+			viewDef.Accessibility = AlfaAccessibility.Public;
 			viewDef.AssemblyName = "ITPlan";
 			viewDef.AssemblyClass = "ITPlanSolution.BranchingDiagramReport";
 
@@ -246,7 +246,7 @@ namespace ITPlanSolution
 
 
 				CustomReportExecutor reportExecutor =
-					new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Normal, report);
+					new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Undefined, report);
 
 				// Compose filters and queries
 				for (int i = 0; i < reportDef.RootQueries.Count; i++)
@@ -336,7 +336,7 @@ namespace ITPlanSolution
 					// Nodes with a picture appear as an icon in the legend, others as a rectangle
 					// in their fill and border colours.
 					if (!string.IsNullOrEmpty(node.Picture))
-						group.CreateIcon(node.Picture, AlfaIconType.ResourceManager, caption);
+						group.CreateIcon(node.Picture, AlfaIconType.Predefined, caption);
 					else
 						group.CreateRectangle(caption, node.BackColor, node.BorderColor);
 				}

@@ -103,7 +103,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.PresentationError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -152,7 +152,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.PresentationError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -303,7 +303,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.PresentationError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 

@@ -172,7 +172,7 @@ namespace ITPlanSolution
         {
             AlfaPOLegend legend = anObject.CreateLegend();
             AlfaPOLegendGroup group = legend.CreateGroup(SolTr.Translate(""));
-            group.Layout = AlfaPOLegendLayoutType.Table;
+            group.Layout = AlfaPOLegendLayoutType.Horizontal;
             group.ColumnCount = 2;
             group.CreateRectangle(SolTr.Translate(BusinessCaseManager.Income), BusinessCaseManager.incomeColor);
             group.CreateRectangle(SolTr.Translate(BusinessCaseManager.Cost), BusinessCaseManager.costColor);
@@ -265,7 +265,7 @@ namespace ITPlanSolution
 
             if (bValueColumn)
             {
-                ds.AddColumn("BusinessCase", AlfaValueType.Double, false);
+                ds.AddColumn("BusinessCase", AlfaValueType.Real, false);
                 ds.Info.Columns[1].CreateColInfo(SolTr.Translate("Business Case"),
                                 ds.GetColIndex("BusinessCase"), 14);
             }
@@ -368,15 +368,15 @@ namespace ITPlanSolution
             for (int year = startYear; year <= endYear; year++)
             {
                 string yearStr = year.ToString(CultureInfo.InvariantCulture);
-                ds.AddColumn(yearStr, AlfaValueType.Double, false);
-                ds.AddColumn(yearStr + "Ref", AlfaValueType.Ref, false);
+                ds.AddColumn(yearStr, AlfaValueType.Real, false);
+                ds.AddColumn(yearStr + "Ref", AlfaValueType.Reference, false);
                 ci.CreateColInfo(yearStr, ds.GetColIndex(yearStr), 14, bReadOnly);
             }
 
             if (bIncludeComments)
             {
                 ds.AddColumn("Comment", AlfaValueType.Text, false);
-                ds.AddColumn("CommentRef", AlfaValueType.Ref, false);
+                ds.AddColumn("CommentRef", AlfaValueType.Reference, false);
                 ci = ds.Info.CreateColInfo("");
                 ci.CreateColInfo(SolTr.Translate("Comment"), ds.GetColIndex("Comment"), 40, bReadOnly);
             }
@@ -938,7 +938,7 @@ namespace ITPlanSolution
                 return;
             }
             int startIx = 2;
-            if (ds[0].Values[startIx].Type != AlfaValueType.Double)
+            if (ds[0].Values[startIx].Type != AlfaValueType.Real)
             {
                 return; // no summary
             }
@@ -990,7 +990,7 @@ namespace ITPlanSolution
             dsProp.Caption = SolTr.Translate("Business Case Values");
             dsProp.Info = new AlfaDataSetInfo();
             dsProp.AddColumn("Property", AlfaValueType.String, false);
-            dsProp.AddColumn("Value", AlfaValueType.Double, false);
+            dsProp.AddColumn("Value", AlfaValueType.Real, false);
             ci = dsProp.Info.CreateColInfo(SolTr.Translate("Property"), 0, 50);
             ci.CaptionFont = dsProp.GetFont(DSStyle.TextFont);
             ci.TextFont = dsProp.GetFont(DSStyle.TextFont);

@@ -107,7 +107,7 @@ namespace ITPlanSolution
 				switch (dataSource.GetColumnType(i))
 				{
 					case AlfaValueType.DateTime:
-					case AlfaValueType.MutableInteger:
+					case AlfaValueType.Integer:
 						{
 							colAffinity |= Affinity.YColumn;
 							colAffinity |= Affinity.YSelectionColumn;

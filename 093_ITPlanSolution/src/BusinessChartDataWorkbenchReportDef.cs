@@ -9,7 +9,6 @@ using AlfaCore;
 using QuanoLix;
 using MibeNor;
 using AlfaPresentationWeb;
-using CyriZa;
 using AlfaPresentationPrint;
 using AlfaDocumentGeneratorEngine;
 using Microsoft.AspNetCore.Components;
@@ -360,7 +359,7 @@ namespace ITPlanSolution
 				return false;
 			}
 
-			if (aProp.Type == AlfaValueType.alEnum)
+			if (aProp.Type == AlfaValueType.Enum)
 			{
 				if (!String.IsNullOrEmpty(aProp.EnumInfo))
 				{

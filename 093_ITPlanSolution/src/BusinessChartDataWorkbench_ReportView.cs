@@ -356,7 +356,7 @@ namespace ITPlanSolution
            
             try
             {
-                CustomReportExecutor reportExecutor = new CustomReportExecutor(this.Cntx.ModelSource, AlfaDbRestrictedUserType.Predefined, (IAlfaDbRestrictedObject)null);
+                CustomReportExecutor reportExecutor = new CustomReportExecutor(this.Cntx.ModelSource, AlfaDbRestrictedUserType.Report, (IAlfaDbRestrictedObject)null);
                 reportExecutor.AutoWildCard = this.Cntx.ModelSource.SearchManager.AutoWildCard;
                 AlfaDataSet dataSet = null;
                 try
@@ -415,7 +415,7 @@ namespace ITPlanSolution
                             {
                                 AlfaProperty dbProp = cls.GetProperty(propName);
                                 if (dbProp != null &&
-                                    dbProp.Type == AlfaValueType.enumaration &&
+                                    dbProp.Type == AlfaValueType.Enum &&
                                     !String.IsNullOrWhiteSpace(dbProp.EnumInfo))
                                 {
                                     isEnum = true;

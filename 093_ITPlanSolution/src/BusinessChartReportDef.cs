@@ -859,7 +859,7 @@ namespace ITPlanSolution
 						}
 						catch (Exception exc)
 						{
-							LogHelper.WriteDebug(LogSubjects.Solution, exc.Message, exc);
+							LogHelper.WriteDebug(LogSubjects.Application, exc.Message, exc);
 						}
 						break;
 
@@ -1060,7 +1060,7 @@ namespace ITPlanSolution
 						}
 						catch (Exception exc)
 						{
-							LogHelper.WriteDebug(LogSubjects.Solution, exc.Message, exc);
+							LogHelper.WriteDebug(LogSubjects.Application, exc.Message, exc);
 						}
 
 						break;
@@ -1072,7 +1072,7 @@ namespace ITPlanSolution
 						}
 						catch (Exception exc)
 						{
-							LogHelper.WriteDebug(LogSubjects.Solution, exc.Message, exc);
+							LogHelper.WriteDebug(LogSubjects.Application, exc.Message, exc);
 						}
 
 						break;
@@ -1103,7 +1103,7 @@ namespace ITPlanSolution
 						catch (Exception exc)
 						{
 							ScatterChartXAxisMinValue = null;
-							LogHelper.WriteDebug(LogSubjects.Solution, exc.Message, exc);
+							LogHelper.WriteDebug(LogSubjects.Application, exc.Message, exc);
 						}
 
 						break;
@@ -1116,7 +1116,7 @@ namespace ITPlanSolution
 						catch (Exception exc)
 						{
 							ScatterChartXAxisMaxValue = null;
-							LogHelper.WriteDebug(LogSubjects.Solution, exc.Message, exc);
+							LogHelper.WriteDebug(LogSubjects.Application, exc.Message, exc);
 						}
 
 						break;

@@ -4,7 +4,6 @@ using ObdaLix;
 using System.ComponentModel;
 using System.Drawing.Drawing2D;
 using QuanoLix;
-using ColorCode = ObdaLix.ColorCode;
 
 namespace ITPlanSolution
 {

@@ -372,7 +372,7 @@ namespace ITPlanSolution
       viewDef.SaveContext = true;
       viewDef.Type = AlfaViewDef.Types.Standard;
       viewDef.DesignType = AlfaViewDef.DesignTypes.Portlet;
-      viewDef.Accessibility = AlfaAccessibility.MandatoryAccess;
+      viewDef.Accessibility = AlfaAccessibility.Public;
       viewDef.AssemblyName = "ITPlan";
       // The handler is located by assembly and class name strings; renaming or moving this class
       // requires updating them.
@@ -504,7 +504,7 @@ namespace ITPlanSolution
 
       try
       {
-        var executor = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.DbUser, GetReport(anObject))
+        var executor = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Report, GetReport(anObject))
         {
           AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard
         };
@@ -1785,7 +1785,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        LogHelper.WriteDebug(LogSubjects.WEB, ex.Message, ex);
+        LogHelper.WriteDebug(LogSubjects.WebApplication, ex.Message, ex);
       }
 
       return strArr;
@@ -1820,7 +1820,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        LogHelper.WriteDebug(LogSubjects.WEB, ex.Message, ex);
+        LogHelper.WriteDebug(LogSubjects.WebApplication, ex.Message, ex);
       }      
     }
 

@@ -586,7 +586,7 @@ namespace ITPlanSolution
             AlfaProperty classifProp = classifClass.GetProperty(aPropName);
             if (classifProp == null) throw new AlfaSolutionException(String.Format(
                 Tr.Translate("Property '{0}' not found."), aClassName + "." + aPropName));
-            if (classifProp.Type == AlfaValueType.aqlVtReference)
+            if (classifProp.Type == AlfaValueType.Reference)
             {
                 AlfaUpdateSql update = new AlfaUpdateSql(aClassName);
                 update.ExecutionType = AQLExecutionType.aqlIgnoreAccessConstraints;

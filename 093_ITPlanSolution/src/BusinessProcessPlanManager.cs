@@ -149,8 +149,8 @@ namespace ITPlanSolution {
 
                     for (int p = 0; p < lClass.GlobalProperties.Count; p++) {
                         AlfaProperty lProp = lClass.GlobalProperties[p];
-                        if (lProp.Accessibility != AlfaAccessibility.available || lProp.Visibility == Visibility.Hidden) continue;
-                        if (lProp.Type != AlfaValueType.arReference && lProp.Type != AlfaValueType.Reference) continue;
+                        if (lProp.Accessibility != AlfaAccessibility.Public || lProp.Visibility == Visibility.Hidden) continue;
+                        if (lProp.Type != AlfaValueType.Reference && lProp.Type != AlfaValueType.Reference) continue;
                         if (lProp.TypeInfo == null || !lProp.TypeInfo.Contains("BusinessProcess")) continue;
 
                         // The "Class,Prop" key format is what UseCases, CreateCustomReferences and
@@ -159,7 +159,7 @@ namespace ITPlanSolution {
                     }
                 }
             } catch(Exception e) {
-                LogHelper.WriteError(LogSubjects.SOLUTION, e.Message, e);
+                LogHelper.WriteError(LogSubjects.Application, e.Message, e);
             }
 
             return customBusinessProcessProps;
@@ -966,7 +966,7 @@ namespace ITPlanSolution {
         private void BackupProcesses(AlfaDataTreeNodeArray aNodes, AlfaXmlWriter writer) {
             // Sorts siblings on the first tree column, LevelIDNum, so the backup follows level
             // order.
-            aNodes.Sort(0);
+            aNodes.Sort(new AlfaIntArray { 0 });
 
             for (int i = 0; i < aNodes.Count; i++) {
                 AlfaDataTreeNode lNode = aNodes[i];

@@ -45,7 +45,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.PresentationError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

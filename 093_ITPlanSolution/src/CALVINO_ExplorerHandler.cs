@@ -77,7 +77,7 @@ namespace ITPlanSolution
 			{
 				// Errors are recorded on the explorer rather than thrown, so a failed expansion
 				// leaves the node without children.
-				anExplorer.ErrorState.Set(ex, AppError.ChkAll);
+				anExplorer.ErrorState.Set(ex, AppError.None);
 			}
 		}
 	}

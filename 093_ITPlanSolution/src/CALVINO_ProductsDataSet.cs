@@ -52,7 +52,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.Fatal);
+				anObject.ErrorState.Set(e,AppError.FatalAppError);
 				}
 			}
 			[AlfaMethod("PresentationObjectHandler","OnAddInstance")]
@@ -109,7 +109,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.Fatal);
+				anObject.ErrorState.Set(e,AppError.FatalAppError);
 				}
 			}
 			[AlfaMethod("PresentationObjectHandler","OnDeleteInstance")]
@@ -121,7 +121,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.Fatal);
+				anObject.ErrorState.Set(e,AppError.FatalAppError);
 				}
 			}
 			[AlfaMethod("PresentationObjectHandler","OnDuplicateInstance")]
@@ -148,7 +148,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.Fatal);
+				anObject.ErrorState.Set(e,AppError.FatalAppError);
 				}
 			}
 
@@ -169,7 +169,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.Fatal);
+				anObject.ErrorState.Set(e,AppError.FatalAppError);
 				}
 			}
 

@@ -80,7 +80,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fail);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -98,7 +98,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fail);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -114,7 +114,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fail);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 

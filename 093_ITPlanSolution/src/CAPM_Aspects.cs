@@ -42,7 +42,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fail);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -55,7 +55,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fail);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -72,7 +72,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fail);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -86,7 +86,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fail);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
   }

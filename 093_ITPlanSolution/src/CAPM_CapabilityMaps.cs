@@ -46,7 +46,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fail);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -60,7 +60,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fail);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
   }

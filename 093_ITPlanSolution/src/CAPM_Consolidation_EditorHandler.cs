@@ -156,8 +156,8 @@ namespace ITPlanSolution
                 else
                 {
                     dsRes = Cntx.CreateDataSet("", "");
-                    dsRes.AddColumn("Aspect", AlfaValueType.Str, false);
-                    dsRes.AddColumn("Evaluator", AlfaValueType.Str, false);
+                    dsRes.AddColumn("Aspect", AlfaValueType.String, false);
+                    dsRes.AddColumn("Evaluator", AlfaValueType.String, false);
                     for (int i = 0; i < dsAsp.Count; i++)
                     {
                         dsRes.AddEmptyRow(dsAsp[i].Reference);
@@ -196,8 +196,8 @@ namespace ITPlanSolution
                 {
                     AlfaStrArray arr = new AlfaStrArray(((IndicatorVisualization)evType.IndicatorTypes[i]).Name, '.');
                     string name = arr[arr.Count - 1];
-                    dsRes.AddColumn(name + "Current", AlfaValueType.Double, false);
-                    dsRes.AddColumn(name + "Plan", AlfaValueType.Double, false);
+                    dsRes.AddColumn(name + "Current", AlfaValueType.Real, false);
+                    dsRes.AddColumn(name + "Plan", AlfaValueType.Real, false);
 
                     AlfaDataSetColInfo dsInfo = dsRes.Info.CreateColInfo(name, -1);
                     dsInfo.CreateColInfo(sCurrent, colCount + i * 2, 10).Alignment = HorizontalAlignment.Center;

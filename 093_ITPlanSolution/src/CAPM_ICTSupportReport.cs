@@ -62,8 +62,8 @@ namespace ITPlanSolution
 				result.AddColumn("ICTObject", AlfaValueType.String);
 				result.AddColumn("Function", AlfaValueType.String);
 				result.AddColumn("Application", AlfaValueType.Reference);
-				result.AddColumn("ServCount", AlfaValueType.Int);
-				result.AddColumn("BSPCount", AlfaValueType.Int);
+				result.AddColumn("ServCount", AlfaValueType.Integer);
+				result.AddColumn("BSPCount", AlfaValueType.Integer);
 				result.Info = new AlfaDataSetInfo();
 				result.Info.ShowRowNumbers = false;
 				result.Info.CreateColInfo(SolTr.Translate("Business Capability"), result.GetColIndex("Capability"), 25);

@@ -39,7 +39,7 @@ namespace ITPlanSolution
         [AlfaMethod("PresentationObjectHandler", "OnGetData")]
         public override void OnGetData(AlfaPresentationDataSet anObject)
         {
-            anObject.ViewMode = AppViewMode.Tree;
+            anObject.ViewMode = AppViewMode.None;
             base.OnGetData(anObject);
             if (anObject.ErrorState.IsError)
                 return;
@@ -96,7 +96,7 @@ namespace ITPlanSolution
                        
                     }
                 }
-                dataSet.TreeInfoType = DSTreeInfoType.TreeView;
+                dataSet.TreeInfoType = DSTreeInfoType.RowId;
                 anObject.DataSet = dataSet;
                 EnableButtons(anObject);
                 CreateLegend(anObject);

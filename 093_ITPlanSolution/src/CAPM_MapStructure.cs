@@ -144,7 +144,7 @@ namespace ITPlanSolution
             Font captionFont = new Font("Tahoma", 8, FontStyle.Bold);
             
             AlfaPOLegendGroup group = anObject.CreateLegend(110).CreateGroup();
-            group.Layout = AlfaPOLegendLayoutType.ColumnsFirst;
+            group.Layout = AlfaPOLegendLayoutType.Vertical;
             group.ColumnCount = 3;
             AlfaPOLegendItem item = group.CreateRectangleWithCaption(SolTr.Translate("Current"), "C", Color.WhiteSmoke, Color.DarkGray, AlfaMilestoneShape.Rectangle);
             item.CaptionFont = captionFont;

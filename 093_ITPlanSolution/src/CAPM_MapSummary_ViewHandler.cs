@@ -87,7 +87,7 @@ public class CAPM_MapSummary_ViewHandler : CAPM_Map_ViewHandler
                     dataSet.PutValue(i, "Name", text);
                 }
             }
-            dataSet.AddColumn("Weight", AlfaValueType.AlfaReal, false);
+            dataSet.AddColumn("Weight", AlfaValueType.Real, false);
 
             // Stored weights have the form "ref weight;ref weight" with an invariant-culture
             // number, the format OnClickUpdate writes.
@@ -203,7 +203,7 @@ public class CAPM_MapSummary_ViewHandler : CAPM_Map_ViewHandler
         }
         catch (Exception e)
         {
-            aView.ErrorState.Set(e, AppError.DB);
+            aView.ErrorState.Set(e, AppError.Error);
         }
     }
 }

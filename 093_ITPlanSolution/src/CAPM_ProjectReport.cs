@@ -90,8 +90,8 @@ namespace ITPlanSolution
           // The "_I_" prefix keeps indicator columns apart from the project properties of the same
           // name.
           string colname = "_I_" + name;
-          dsData.AddColumn(colname, AlfaValueType.LimString, false);
-          dsData.Info.CreateColInfo(name, dsData.GetColIndex(colname), 10).SubType = AlfaDataSetColSubType.Image100x100;
+          dsData.AddColumn(colname, AlfaValueType.String, false);
+          dsData.Info.CreateColInfo(name, dsData.GetColIndex(colname), 10).SubType = AlfaDataSetColSubType.Image;
         }
 
         string monUnit = Cntx.CustomUnitManager.MonetaryUnit;      

@@ -37,7 +37,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ProcessError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion
@@ -145,7 +145,7 @@ ORDER BY CLBR.NAME";
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ProcessError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion
@@ -165,7 +165,7 @@ ORDER BY CLBR.NAME";
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ProcessError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion
@@ -180,7 +180,7 @@ ORDER BY CLBR.NAME";
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ProcessError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion

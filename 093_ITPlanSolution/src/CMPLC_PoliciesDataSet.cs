@@ -54,8 +54,8 @@ namespace ITPlanSolution
         AlfaDataSet ds = Cntx.CreateDataSet("","");
         ds.AddColumn("BaseUse", AlfaValueType.Boolean, false);
         ds.AddColumn("Update", AlfaValueType.Boolean, false);
-        ds.AddColumn("Name", AlfaValueType.LimString, false);
-        ds.AddColumn("Class", AlfaValueType.LimString, false);
+        ds.AddColumn("Name", AlfaValueType.String, false);
+        ds.AddColumn("Class", AlfaValueType.String, false);
 
         ds.Info = new AlfaDataSetInfo();
         ds.Info.CreateColInfo(SolTr.Translate("Base Use"), ds.Columns.IndexOf("BaseUse"), 30, true);

@@ -415,7 +415,7 @@ namespace ITPlanSolution
                             // OnGetData.
                             cmplMan.NotifyPersons(csInst, AlfaReference.Empty);
                             anInfo.Message = String.Format(SolTr.Translate("The assignments have been successfully created."));
-                            anInfo.NextOperation = ButtonOperation.ReloadDataSet;
+                            anInfo.NextOperation = ButtonOperation.Refresh;
                         }
                         break;
                     case "ViewByObjects":

@@ -82,7 +82,7 @@ namespace ITPlanSolution
                     if(classSetting != null && classSetting.Selector != "")
                     {
                         AlfaButton btn = new AlfaButton(selClass);
-                        btn.Operation = ButtonOperation.AddInstance;
+                        btn.Operation = ButtonOperation.AddObject;
                         btn.Transaction = false;
                         btn.ApplyTo = "BaseInstance";
                         btn.Name = "Add" + selClass;
@@ -237,7 +237,7 @@ namespace ITPlanSolution
                         {
                             cmplMan.NotifyPersons(csInst, AlfaReference.Empty);
                             anInfo.Message = String.Format(SolTr.Translate("The assignments have been successfully created."));
-                            anInfo.NextOperation = ButtonOperation.ReloadDataSet;
+                            anInfo.NextOperation = ButtonOperation.Refresh;
                         }
                         break;
                     case "&Detach":

@@ -471,7 +471,7 @@ namespace ITPlanSolution
                     // An empty reference plus DrawDiagram redraws the same graphic view for the
                     // newly chosen class instead of opening the clicked object.
                     anInfo.Reference = AlfaReference.Empty;
-                    anInfo.NextOperation = ButtonOperation.DrawDiagram;
+                    anInfo.NextOperation = ButtonOperation.OpenDiagram;
                 }
             }
             catch (Exception exc)

@@ -139,7 +139,7 @@ namespace ITPlanSolution
             {
                 // Errors are reported on the explorer instead of thrown, so a failing branch
                 // leaves the tree usable.
-                anExplorer.ErrorState.Set(e, AppError.MajorError);
+                anExplorer.ErrorState.Set(e, AppError.Error);
             }
         }
     }

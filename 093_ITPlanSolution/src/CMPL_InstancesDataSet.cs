@@ -195,7 +195,7 @@ namespace ITPlanSolution
 			{
 				// Acts only on a real duplicate operation. It uses the control set and domain
 				// remembered from the last data load.
-				if (anInfo.Operation == ButtonOperation.DUPLICATEOBJECT)
+				if (anInfo.Operation == ButtonOperation.ObjectDuplicate)
 				{
 					ComplianceControlSet csSpec = new ComplianceControlSet(controlSetRef);
 					csSpec.Read(Cntx);
@@ -225,7 +225,7 @@ namespace ITPlanSolution
 				if (isAmend)
 				{
 					anInfo.Reference = baseRef;
-					anInfo.NextOperation = ButtonOperation.AMEND;
+					anInfo.NextOperation = ButtonOperation.Modify;
 					anInfo.Name = "AmendInstance";
 				}
 			}
@@ -259,7 +259,7 @@ namespace ITPlanSolution
 						cmplMan.ActivateCSInstanceAsynch(anInfo.Reference);
 					}
 					anInfo.Message = SolTr.Translate("Your compliance project has been submitted for activation.\r\nDuring the time that the activation is in progress, the compliance project will be highlighted gray.\r\nClick the Update button to confirm completion of the activation process.");
-					anInfo.NextOperation = ButtonOperation.UPDATE;
+					anInfo.NextOperation = ButtonOperation.Refresh;
 					break;
 
 				case "CloseInstance":
@@ -270,7 +270,7 @@ namespace ITPlanSolution
 
 					cmplMan.CloseActiveCSInstance(anInfo.Reference);
 					anInfo.Message = string.Format(SolTr.Translate("The {0} has been set to a retired status."), CommonUtil.GetClassTrCaption(Cntx, "ComplianceControlSetInstance"));
-					anInfo.NextOperation = ButtonOperation.UPDATE;
+					anInfo.NextOperation = ButtonOperation.Refresh;
 					break;
 
 				case "NotifyPersons":
@@ -290,7 +290,7 @@ namespace ITPlanSolution
 						throw new AlfaSolutionException(string.Format(SolTr.Translate("Cannot access object of type {0}."), CommonUtil.GetClassTrCaption(Cntx, "ComplianceControlSetInstance")));
 					cmplMan.AmendCSInstanceAsynch(anInfo.Reference);
 					anInfo.Message = SolTr.Translate("Your compliance project has been submitted for amendment.\r\nDuring the time that the amendment is in progress, the compliance project will be colored gray.\r\nClick the Update button to confirm completion of the amendment process.");
-					anInfo.NextOperation = ButtonOperation.UPDATE;
+					anInfo.NextOperation = ButtonOperation.Refresh;
 					break;
 
 				case "ChangeEndDate":
@@ -299,7 +299,7 @@ namespace ITPlanSolution
 					tmpInst = Cntx.CreateTmpInstance("CntxCMPLI_ChangeEndDate");
 					Cntx.PutValue(tmpInst, "BASE", anInfo.Reference);
 					anInfo.Reference = tmpInst.Reference;
-					anInfo.NextOperation = ButtonOperation.EDIT;
+					anInfo.NextOperation = ButtonOperation.Edit;
 					break;
 
 				default:

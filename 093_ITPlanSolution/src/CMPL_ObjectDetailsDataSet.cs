@@ -90,7 +90,7 @@ namespace ITPlanSolution
                 // Tree level 2 gives control rows with person sub-rows beneath them.
                 ds.IsTree = true;
                 ds.Info.TreeLevel = 2;
-                ds.AddColumn("Responsibility", AlfaValueType.Image, true);
+                ds.AddColumn("Responsibility", AlfaValueType.Picture, true);
                 ds.Info.CreateColInfo(Tr.Translate("Responsibility"), ds.GetColIndex("Responsibility"));
                 for (int i = 0; i < ds.Count; i++)
                 {

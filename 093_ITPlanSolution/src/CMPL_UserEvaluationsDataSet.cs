@@ -222,7 +222,7 @@ namespace ITPlanSolution
                 dataSetControls.Info.CreateColInfo(colName, dataSetControls.GetColIndex(propShow[ii]));
               }
 
-              dataSetControls.AddColumn("Complete", AlfaValueType.AlfaLongStr, true);
+              dataSetControls.AddColumn("Complete", AlfaValueType.Text, true);
               dataSetControls.Info.CreateColInfo(Tr.Translate("Complete"), dataSetControls.GetColIndex("Complete"));
 
               // Controls without a computed percentage show 0% and are coloured red.

@@ -38,8 +38,8 @@ namespace ITPlanSolution
 
         AlfaDataSet dataSet = Cntx.GetDataSet(sql);
 
-        dataSet.AddColumn("ArtifactName", AlfaValueType.AlfaLongStr, false);
-        dataSet.AddColumn("ArtifactID", AlfaValueType.AlfaLongStr, false);
+        dataSet.AddColumn("ArtifactName", AlfaValueType.Text, false);
+        dataSet.AddColumn("ArtifactID", AlfaValueType.Text, false);
         string unitStr = Cntx.GetStrValue(anObject.BaseReference, "Unit");
 
         int volID = dataSet.GetColIndex("Volume");
@@ -48,7 +48,7 @@ namespace ITPlanSolution
         {
           // The Unit column exists only if Volume is shown, placed right after it; the same unit
           // string fills every row.
-          dataSet.InsertColumn(volID + 1, "Unit", AlfaValueType.AlfaLongStr, false);
+          dataSet.InsertColumn(volID + 1, "Unit", AlfaValueType.Text, false);
         }
 
         AlfaRefArray userArr = dataSet.GetColumnRefArray("User");

@@ -84,7 +84,7 @@ namespace ITPlanSolution
 
 
 				string diagramName = SolTr.Translate("Contracts/Items/Deliverables");
-				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, diagramName, step, AlfaGanttStyle.Complete);
+				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, diagramName, step, AlfaGanttStyle.DetailedGantt);
 
 				for (int i = 0; i < ds.Count; i++)
 				{
@@ -152,7 +152,7 @@ namespace ITPlanSolution
 				if (contractStatusColorHash.Count > 0)
 				{
 					AlfaPOLegendGroup group = legend.CreateGroup(SolTr.Translate("Contract (Contract Item) Status"));
-					group.Layout = AlfaPOLegendLayoutType.Matrix;
+					group.Layout = AlfaPOLegendLayoutType.Horizontal;
 					group.ColumnCount = 6;
 
 					IDictionaryEnumerator customColorsEn = contractStatusColorHash.GetEnumerator();
@@ -167,7 +167,7 @@ namespace ITPlanSolution
 				if (deliverableStatusColorHash.Count > 0)
 				{
 					AlfaPOLegendGroup group = legend.CreateGroup(SolTr.Translate("Deliverable Status"));
-					group.Layout = AlfaPOLegendLayoutType.Matrix;
+					group.Layout = AlfaPOLegendLayoutType.Horizontal;
 					group.ColumnCount = 6;
 
 					IDictionaryEnumerator customColorsEn = deliverableStatusColorHash.GetEnumerator();
@@ -215,7 +215,7 @@ namespace ITPlanSolution
 					// Each deliverable is drawn as a single date event captioned "D", not as a
 					// bar.
 					item.Caption = "D";
-					item.ItemType = AlfaGanttItemType.Event;
+					item.ItemType = AlfaGanttItemType.Milestone;
 					row.Items.Add(item);
 				}
 			}

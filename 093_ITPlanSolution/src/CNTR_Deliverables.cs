@@ -72,12 +72,12 @@ namespace ITPlanSolution
 						if (prop != null)
 						{
 							if (prop.Name == "Name")
-								dataSet.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.Entity), i, 20);
+								dataSet.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.ContractDeliverable), i, 20);
 							else
 								dataSet.Info.CreateColInfo(Cntx.GetPropertyCaption(cls, prop, true), i, AlfaDataSet.GetDataSetColDefaultWidth(prop));
 						}
 						else
-							dataSet.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.Artifact), i, 20);
+							dataSet.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.Object), i, 20);
 					}
 				}
 

@@ -181,7 +181,7 @@ namespace ITPlanSolution
             catch (Exception e)
             {
                 // Errors are reported on the screen object instead of being thrown to the caller.
-                anObject.ErrorState.Set(e, AppError.ERRORS);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -219,7 +219,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ERRORS);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -237,7 +237,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ERRORS);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -259,7 +259,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ERRORS);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

@@ -37,7 +37,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ERRORS);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -51,7 +51,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ERRORS);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }

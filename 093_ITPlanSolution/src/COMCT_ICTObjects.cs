@@ -170,7 +170,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ERRORS);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -202,7 +202,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ERRORS);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -219,7 +219,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ERRORS);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -241,7 +241,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ERRORS);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

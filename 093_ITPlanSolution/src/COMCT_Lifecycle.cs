@@ -36,7 +36,7 @@ namespace ITPlanSolution
                 ReadGanttContext(anObject);
                 SetGanttButtonState(anObject);
                 SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("Component Catalog Elements Lifecycle"), step,
-                    AlfaGanttStyle.STYLE_TWOROWS);
+                    AlfaGanttStyle.DetailedGantt);
                 // Rows are filled before the begin and end are adjusted, so the range can cover
                 // the loaded dates; sorting and milestones follow on the full row set.
                 FillGantt(anObject, anObject.BaseReference);
@@ -53,7 +53,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ERRORS);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

@@ -26,7 +26,7 @@ namespace ITPlanSolution
             // jiraManager then stays null.
             try
             {
-                jiraManager = extensionManager.CreateSolutionManager<JIRAIntegrationManagerBase>(AlfaExtensions.Synchronizer, "JIRAComponentIntegrationManager", true);
+                jiraManager = extensionManager.CreateSolutionManager<JIRAIntegrationManagerBase>(AlfaExtensions.JIRA, "JIRAComponentIntegrationManager", true);
                 jiraManager?.EnableButtons(anObject);
             }
             catch(Exception ex)

@@ -89,7 +89,7 @@ namespace ITPlanSolution
                     ds2.Info = new AlfaDataSetInfo();
                     ds2.Info.CreateColInfo(SolTr.Translate("Local Component"), ds2.GetColIndex("Name"), 100);
                     anInfo.SelectorInfo.DataSet = ds2;
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Selector;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                     anInfo.SelectorInfo.Caption = SolTr.Translate("Select Local Component.");
                     anInfo.SelectorInfo.SelectableClasses.Add("LocalComponent");
                     anInfo.SelectorInfo.SelectableClasses.Add("SolutionLocalComponent");

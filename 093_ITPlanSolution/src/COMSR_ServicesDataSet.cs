@@ -73,7 +73,7 @@ namespace ITPlanSolution
                     // non-blank address.
                     if (!string.IsNullOrWhiteSpace(url))
                     {
-                        anInfo.SetOperation(ButtonOperation.ExternalURL);
+                        anInfo.SetOperation(ButtonOperation.NavigateToExternalUrl);
                         anInfo.View = url;
                     }
                 }
@@ -92,7 +92,7 @@ namespace ITPlanSolution
                     anInfo.DataSet = srManager.GetServicePreview(aPO.DataSet, aPO.DataSet.SelectedIndexes[0]);
                 }
             }
-            catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Solution, e.Message, e); aPO.ErrorState.Set(e, AppError.Error); }
+            catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Application, e.Message, e); aPO.ErrorState.Set(e, AppError.Error); }
         }
 
         [AlfaMethod("PresentationObjectHandler", "OnAddInstance")]
@@ -124,7 +124,7 @@ namespace ITPlanSolution
                     if (refs.Count > 0) { count = srManager.UpdateServicesInSR(refs); }
 
                     anInfo.Message = string.Format(SolTr.Translate("{0} technical service(s) have been created in Briritor."), count);
-                    anInfo.NextOperation = ButtonOperation.CloseDialog;
+                    anInfo.NextOperation = ButtonOperation.Close;
                 }
             }
             catch (Exception e) { anObject.ErrorState.Set(e, AppError.Error); }
@@ -148,7 +148,7 @@ namespace ITPlanSolution
                         syncServices.RemoveEmpty();
                         syncServices = srManager.SynchronizeServices(syncServices, anInfo);
                         anInfo.Message = syncServices.Count.ToString() + " " + SolTr.Translate("Technical service(s) have been updated in Briritor");
-                        anInfo.NextOperation = ButtonOperation.CloseDialog;
+                        anInfo.NextOperation = ButtonOperation.Close;
                     }
                 }
             }

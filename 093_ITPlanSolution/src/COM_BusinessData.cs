@@ -168,7 +168,7 @@ namespace ITPlanSolution
                         dataSet.Info.TreeLevel = 2;
                         dataSet.ExpandAllRows();
                     }
-                    dataSet.TreeInfoType = DSTreeInfoType.ByCategory;
+                    dataSet.TreeInfoType = DSTreeInfoType.RowId;
                 }
                 anObject.DataSet = dataSet;
             }
@@ -428,7 +428,7 @@ namespace ITPlanSolution
 
                         anInfo.SelectorInfo.SelectableClasses.Add("BusinessDataUsage");
                         anInfo.SelectorInfo.DataSet = result_from_base;
-                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Instance;
+                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                         break;
                     case "CopyDataFromLC":
                         AlfaReference owner_from_LC = anObject.BaseReference;
@@ -455,7 +455,7 @@ namespace ITPlanSolution
 
                         anInfo.SelectorInfo.SelectableClasses.Add("BusinessDataUsage");
                         anInfo.SelectorInfo.DataSet = result_from_LC;
-                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Instance;
+                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                         break;
                     case "CopyDataFromParent":
                         // For a local component the source of the data is its Owner. Data already
@@ -485,7 +485,7 @@ namespace ITPlanSolution
 
                         anInfo.SelectorInfo.SelectableClasses.Add("BusinessDataUsage");
                         anInfo.SelectorInfo.DataSet = result_from_LocalBO;
-                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Instance;
+                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                         break;
                     default:
                         base.OnGetSelector(anObject, anInfo);

@@ -103,7 +103,7 @@ namespace ITPlanSolution
 
                 lcModulesAndProjects.Info.FixedColCount = vx.NumberOfFixedColumns;
                 lcModulesAndProjects.IsTree = true;
-                lcModulesAndProjects.TreeInfoType = DSTreeInfoType.NewStyle;
+                lcModulesAndProjects.TreeInfoType = DSTreeInfoType.RowId;
                 lcModulesAndProjects.Info.TreeLevel = 2;
                 lcModulesAndProjects.SortColumns.Set(lcModulesAndProjects.Columns);
                 lcModulesAndProjects.Sort();
@@ -234,7 +234,7 @@ namespace ITPlanSolution
                     lcLocalComponentsDS.Info = new AlfaDataSetInfo();
                     lcLocalComponentsDS.Info.CreateColInfo(SolTr.Translate("Local Component"), lcLocalComponentsDS.GetColIndex("Name"), 100);
                     anInfo.SelectorInfo.DataSet = lcLocalComponentsDS;
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Selector;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                     anInfo.SelectorInfo.Caption = SolTr.Translate("Select Local Component.");
                 }
             }

@@ -52,7 +52,7 @@ namespace ITPlanSolution
                 //Create diagram
                 string sTimeDescription = "";
                 SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, sTimeDescription,
-                    sTimeStep, AlfaGanttStyle.SimpleOneRow);
+                    sTimeStep, AlfaGanttStyle.StackedFlowGantt);
 
                 //Create base row
                 AlfaRefImage refImage = baseDataSet.GetRefImage(0, "Name,Version", " v.");
@@ -99,7 +99,7 @@ namespace ITPlanSolution
                         // start and end dates, so the flow's dates can be compared against the
                         // element's lifespan on the same row.
                         item = new AlfaGanttItem(Cntx.ModelSource.GuiScheme, fromDate, toDate);
-                        item.ItemType = AlfaGanttItemType.TimeLine;
+                        item.ItemType = AlfaGanttItemType.StartEndLine;
                         item.SetDefaultTimeLineColor(Cntx, null);
                         row.Items.Add(item);
                     }
@@ -189,7 +189,7 @@ namespace ITPlanSolution
                         // The base element's lifespan is drawn again as a timeline on every
                         // support row, in the same way as on the flow rows.
                         item = new AlfaGanttItem(Cntx.ModelSource.GuiScheme, fromDate, toDate);
-                        item.ItemType = AlfaGanttItemType.TimeLine;
+                        item.ItemType = AlfaGanttItemType.StartEndLine;
                         item.SetDefaultTimeLineColor(Cntx, null);
                         row.Items.Add(item);
                     }
@@ -214,7 +214,7 @@ namespace ITPlanSolution
 					oPOLegend = anObject.CreateLegend();
 				}
 				AlfaPOLegendGroup oGroup = oPOLegend.CreateGroup(SolTr.Translate("Object State"));
-                oGroup.Layout = AlfaPOLegendLayoutType.Table;
+                oGroup.Layout = AlfaPOLegendLayoutType.Horizontal;
                 // Three columns hold the plan, active and retired entries in a single row.
                 oGroup.ColumnCount = 3;
 

@@ -82,7 +82,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                anExplorer.ErrorState.Set(e, AppError.MajorError);
+                anExplorer.ErrorState.Set(e, AppError.Error);
             }
         }
     }

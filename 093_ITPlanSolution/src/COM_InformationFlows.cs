@@ -97,14 +97,14 @@ namespace ITPlanSolution
                 //- [$50557]
                 ds.SortColumns.Set(ds.Columns);
                 //- Make sure the full hierarchy is always loaded
-                ds.TreeInfoType = DSTreeInfoType.FULL;
+                ds.TreeInfoType = DSTreeInfoType.RowId;
 
                 anObject.DataSet = ds;
             }
             catch (Exception ex)
             {
 
-                anObject.ErrorState.Set(ex, AppError.LOCAL_OP);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -119,14 +119,14 @@ namespace ITPlanSolution
             {
                 if (ds != null)
                 {
-                    ds.AddColumn(TaggedProperty.Proposed, AlfaValueType.BOOLVAL, false);
+                    ds.AddColumn(TaggedProperty.Proposed, AlfaValueType.Boolean, false);
                     ds.Info.CreateColInfo(SolTr.Translate(TaggedProperty.Proposed), ds.GetColIndex(TaggedProperty.Proposed));
                 }
 
                 AlfaDataSet dsProposed = GetClassDataSet(aBaseRef, TaggedClasses.ProposedInformationFlow);
                 if (dsProposed != null)
                 {
-                    dsProposed.AddColumn(TaggedProperty.Proposed, AlfaValueType.BOOLVAL, false);
+                    dsProposed.AddColumn(TaggedProperty.Proposed, AlfaValueType.Boolean, false);
                     int colIndex = dsProposed.GetColIndex(TaggedProperty.Proposed);
                     dsProposed.Info.CreateColInfo(SolTr.Translate(TaggedProperty.Proposed), colIndex);
                     dsProposed.SetColumnValue(TaggedProperty.Proposed, true);
@@ -250,12 +250,12 @@ namespace ITPlanSolution
             var ds3 = Cntx.GetDataSetEx(refArr, "Name,Version,StartDate,EndDate", "");
 
             var newDs = Cntx.CreateDataSet("", "");
-            newDs.AddColumn("Inputs", AlfaValueType.STRINGVAL, false);
-            newDs.AddColumn("I", AlfaValueType.STRINGVAL, false);
-            newDs.AddColumn(TaggedClasses.Object, AlfaValueType.STRINGVAL, false);
-            newDs.AddColumn("O", AlfaValueType.STRINGVAL, false);
+            newDs.AddColumn("Inputs", AlfaValueType.String, false);
+            newDs.AddColumn("I", AlfaValueType.String, false);
+            newDs.AddColumn(TaggedClasses.Object, AlfaValueType.String, false);
+            newDs.AddColumn("O", AlfaValueType.String, false);
 
-            newDs.AddColumn("Outputs", AlfaValueType.STRINGVAL, false);
+            newDs.AddColumn("Outputs", AlfaValueType.String, false);
 
             for (int i = 0; i < classProps.Count; i++)
             {
@@ -263,8 +263,8 @@ namespace ITPlanSolution
                 newDs.AddColumn(prop.Name, prop.Type, false);
             }
 
-            newDs.AddColumn(TaggedProperty.FromOwner, AlfaValueType.REF, false);
-            newDs.AddColumn(TaggedProperty.ToOwner, AlfaValueType.REF, false);
+            newDs.AddColumn(TaggedProperty.FromOwner, AlfaValueType.Reference, false);
+            newDs.AddColumn(TaggedProperty.ToOwner, AlfaValueType.Reference, false);
 
             newDs.Info = new AlfaDataSetInfo();
             newDs.Info.FixedColCount = StaticMethods.NumberOfFixedColumns;
@@ -512,7 +512,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.LOCAL_OP);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -560,7 +560,7 @@ namespace ITPlanSolution
 
                         warnings.Add(SolTr.Translate("Review the start and end dates of the source and target objects by navigating to their object profiles and adjust the dates as needed."));
                         
-                        anInfo.NextOperation = ButtonOperation.REFRESH;
+                        anInfo.NextOperation = ButtonOperation.Refresh;
                         anInfo.Message = warnings.ToString("\r\n");
 
                         break;
@@ -572,7 +572,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.LOCAL_OP);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

@@ -42,13 +42,13 @@ namespace ITPlanSolution
 
                 // Every column is passed as a sort column.
                 dataSet.SortColumns.Set(dataSet.Columns);
-                dataSet.TreeInfoType = DSTreeInfoType.EditedRows;
+                dataSet.TreeInfoType = DSTreeInfoType.RowId;
 
                 anObject.DataSet = dataSet;
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Failed);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -87,7 +87,7 @@ namespace ITPlanSolution
         /// </summary>
         private Dictionary<Tuple<AlfaReference, AlfaReference>, AlfaIntArray> PrepareAllDataSet(AlfaDataSet ds, RefHashArray objs)
         {
-            ds.AddColumn("ISys", AlfaValueType.ReferenceCParr, false);
+            ds.AddColumn("ISys", AlfaValueType.ReferenceArray, false);
             ds.Columns.RemovePrefix("InformationFlow.");
             int colISys = ds.GetColIndex("ISys");
             var res = new Dictionary<Tuple<AlfaReference, AlfaReference>, AlfaIntArray>();
@@ -424,7 +424,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Failed);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }

@@ -135,7 +135,7 @@ namespace ITPlanSolution
 
 
 				var parentLevel = "";
-				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, parentLevel, anTimeStep, AlfaGanttStyle.Default);
+				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, parentLevel, anTimeStep, AlfaGanttStyle.DetailedGantt);
 
 				var diagram = anObject.GanttDiagram;
 
@@ -325,7 +325,7 @@ namespace ITPlanSolution
 
 						Cntx.RemoveRelation(anInfo.Reference, "Successor", refValue);
 
-						anInfo.NextOperation = ButtonOperation.ReloadContextInstance;
+						anInfo.NextOperation = ButtonOperation.Refresh;
 						anInfo.Message = SolTr.Translate("The successor has been removed.");
 
 						break;

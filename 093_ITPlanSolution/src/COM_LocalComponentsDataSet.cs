@@ -299,7 +299,7 @@ namespace ITPlanSolution
 							anInfo.SelectorInfo.DataSet = dataSet;
 							anInfo.SelectorInfo.MultiSelect = true;
 							anInfo.SelectorInfo.Caption = "Select Replacing Proposed Component";
-							anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Search;
+							anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						}
 
 						break;
@@ -380,8 +380,8 @@ namespace ITPlanSolution
 
 					
 					propDS.AddColumn("Proposed", AlfaValueType.Boolean, false);
-					propDS.AddColumn("Replaced", AlfaValueType.Html, false);
-					propDS.AddColumn("ReplacedRef", AlfaValueType.RefArray, false);
+					propDS.AddColumn("Replaced", AlfaValueType.Text, false);
+					propDS.AddColumn("ReplacedRef", AlfaValueType.ReferenceArray, false);
 					var colIndexPr = propDS.GetColIndex("Proposed");
 
 					for (int i = 0; i < propDS.Count; i++)
@@ -419,8 +419,8 @@ namespace ITPlanSolution
 						// The local set gets the same three extra columns so that AddDataSet can
 						// append the proposal rows.
 						dataSet.AddColumn("Proposed", AlfaValueType.Boolean, false);
-						dataSet.AddColumn("Replaced", AlfaValueType.Html, false);
-						dataSet.AddColumn("ReplacedRef", AlfaValueType.RefArray, false);
+						dataSet.AddColumn("Replaced", AlfaValueType.Text, false);
+						dataSet.AddColumn("ReplacedRef", AlfaValueType.ReferenceArray, false);
 						for(int i = 0; i < dataSet.Count; i++)
 						{
 							var lcompRef = dataSet[i].Reference;

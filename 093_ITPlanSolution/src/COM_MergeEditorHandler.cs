@@ -50,7 +50,7 @@ namespace ITPlanSolution
 				// ensures.
 				this.dsDerivedElements = GetDerivedElements();
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ProgramError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -60,7 +60,7 @@ namespace ITPlanSolution
 			try {
 				((PageableDataSetBasedPO)anObject).DataSet = dsDerivedComps;
 			} catch (Exception ex) {
-				anObject.ErrorState.Set(ex, AppError.ProgramError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 				anObject.CaptionBarString = ex.Message;
 			}
 		}
@@ -76,7 +76,7 @@ namespace ITPlanSolution
 				if (ctrl != null)
 					ctrl.ClearCoreRunTimeSettings();
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ProgramError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -86,7 +86,7 @@ namespace ITPlanSolution
 			try {
 				((PageableDataSetBasedPO)anObject).DataSet = dsDerivedElements;
 			} catch (Exception ex) {
-				anObject.ErrorState.Set(ex, AppError.ProgramError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 				anObject.CaptionBarString = ex.Message;
 			}
 		}
@@ -100,7 +100,7 @@ namespace ITPlanSolution
 				if (ctrl != null)
 					ctrl.ClearCoreRunTimeSettings();
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ProgramError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -116,7 +116,7 @@ namespace ITPlanSolution
 				if (dsDerivedElements != null)
 					this.SelectDataSet(dsDerivedElements, aBtn);
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ProgramError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -157,7 +157,7 @@ namespace ITPlanSolution
 				}
 
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ProgramError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
     	}
 		

@@ -113,7 +113,7 @@ namespace ITPlanSolution
         dsInfo.CreateColInfo(SolTr.Translate("Standard Platform"), 1);
         anInfo.SelectorInfo.DataSet = ds;
         anInfo.SelectorInfo.SelectableClasses.Add("StandardPlatformDiagram");
-        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.ObjectsWithDataSet;
+        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
         anInfo.SelectorInfo.Caption = SolTr.Translate("Select Standard Platform Diagram");
       }
       catch (Exception e)

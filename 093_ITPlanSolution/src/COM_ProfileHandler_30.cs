@@ -25,7 +25,7 @@ namespace ITPlanSolution
             extensionManager = new AlfaExtensionManager(Cntx.ModelSource);
             extensionManager.ReadXml();
             jiraManager = extensionManager.CreateSolutionManager<JIRAIntegrationManagerBase>(
-                AlfaExtensions.Synchronizer,
+                AlfaExtensions.JIRA,
                 "JIRAVersionIntegrationManager",
                 true);
 
@@ -101,7 +101,7 @@ namespace ITPlanSolution
                 if (anInfo.Name == "CreateNewVersion")
                 {
                     AlfaReference refVal = anInfo.Reference;
-                    if (!bRes && ( anInfo.Operation != ButtonOperation.Change || 
+                    if (!bRes && ( anInfo.Operation != ButtonOperation.Modify || 
                         AlfaDataSet.IsNullOrEmpty(Cntx.GetDataSet (new AlfaSelectSql( Cntx.GetClassName(refVal) ,refVal)))))
                             return;
                     anInfo.NextOperation = ButtonOperation.View;

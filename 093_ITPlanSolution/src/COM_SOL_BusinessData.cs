@@ -112,12 +112,12 @@ namespace ITPlanSolution
 					aDataSet.Info.TreeLevel = 2 ;
 					aDataSet.ExpandAllRows();
 				}
-				aDataSet.TreeInfoType = DSTreeInfoType.ParentChild ;
+				aDataSet.TreeInfoType = DSTreeInfoType.RowId ;
 				anObject.DataSet = aDataSet ;
 			}
 			catch ( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.ESTATE_EXCEPTION );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}
 		}
 
@@ -175,8 +175,8 @@ namespace ITPlanSolution
 			// "3" become "Customer v.3".
 			aDataSet.JoinColumns("BusinessData.Name,BusinessData.Version", "BusinessData.Name", " v." );
 
-			aDataSet.InsertColumn(anArtefactNameColIndex, "CRUDP", AlfaValueType.Str, true);
-			aDataSet.InsertColumn( anArtefactNameColIndex+1, "In/Out", AlfaValueType.Str, true);
+			aDataSet.InsertColumn(anArtefactNameColIndex, "CRUDP", AlfaValueType.String, true);
+			aDataSet.InsertColumn( anArtefactNameColIndex+1, "In/Out", AlfaValueType.String, true);
 
 			// Convert CRUDP booleans to string fields
 			for ( int i=0 ; i < aDataSet.Count ; i++ )
@@ -313,7 +313,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.ESTATE_EXCEPTION );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}
 		}
 
@@ -340,7 +340,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.ESTATE_EXCEPTION );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}
 		}
 
@@ -356,7 +356,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.ESTATE_EXCEPTION );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}
 		}
 
@@ -377,7 +377,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.ESTATE_EXCEPTION );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}
 		}
 
@@ -410,7 +410,7 @@ namespace ITPlanSolution
 						aDataSet.Info.CreateColInfo(SolTr.Translate("Version"),1,10,true);
 
 						anInfo.SelectorInfo.DataSet = aDataSet;
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Simple;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						anInfo.SelectorInfo.SelectableClasses.Clear();
 						anInfo.SelectorInfo.SelectableClasses.Add("SolutionBusinessData");
 						anInfo.SelectorInfo.SelectableClasses.Add("BusinessData");
@@ -462,7 +462,7 @@ namespace ITPlanSolution
 
 						anInfo.SelectorInfo.SelectableClasses.Add("BusinessDataUsage");
 						anInfo.SelectorInfo.DataSet = aDataSet;
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Simple;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 
 					} break;
 
@@ -504,7 +504,7 @@ namespace ITPlanSolution
 
 						anInfo.SelectorInfo.SelectableClasses.Add("BusinessDataUsage");
 						anInfo.SelectorInfo.DataSet = aDataSet;
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Simple;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 
 					} break;
 
@@ -538,7 +538,7 @@ namespace ITPlanSolution
 
 						anInfo.SelectorInfo.SelectableClasses.Add("BusinessDataUsage");
 						anInfo.SelectorInfo.DataSet = aDataSet;
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Simple;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 
 					} break;
 
@@ -546,7 +546,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.ESTATE_EXCEPTION );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}
 		}
 
@@ -588,7 +588,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.ESTATE_EXCEPTION ) ;
+				anObject.ErrorState.Set( e, AppError.Error ) ;
 			}
 		}
 
@@ -606,7 +606,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception e )
 			{
-				anObject.ErrorState.Set( e, AppError.ESTATE_EXCEPTION );
+				anObject.ErrorState.Set( e, AppError.Error );
 			}
 		}
 	}

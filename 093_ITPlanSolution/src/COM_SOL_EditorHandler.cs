@@ -31,7 +31,7 @@ namespace ITPlanSolution
 				this.oldName = this.Cntx.GetValue(aView.BaseReference, "Name").GetCopy();
 				this.oldVersion = this.Cntx.GetStrValue(aView.BaseReference, "Version");
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ProgramError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -56,7 +56,7 @@ namespace ITPlanSolution
 
 				aCtrl.DataSet = ds;
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ProgramError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -99,7 +99,7 @@ namespace ITPlanSolution
 					}
 				}
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ProgramError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

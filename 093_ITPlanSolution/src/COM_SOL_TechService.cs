@@ -133,7 +133,7 @@ namespace ITPlanSolution
                             // selected and 2 failed gives 3 created and 2 updated.
                             anInfo.Message = (selObjs.Count - failedRefs.Count).ToString() + " technical service(s) have been successfully created in the service registry.\r\n"
                                 + failedRefs.Count.ToString() + " technical service(s) have been updated in Briritor.";
-                            anInfo.NextOperation = ButtonOperation.UpdateScreen;
+                            anInfo.NextOperation = ButtonOperation.Refresh;
                         }
                         break;
 
@@ -144,7 +144,7 @@ namespace ITPlanSolution
                             // written to.
                             string dir = ServiceRegistryManager.GenerateWSDL(Cntx, generateRefs);
                             anInfo.Message = "WSDL files have been generated in " + dir;
-                            anInfo.NextOperation = ButtonOperation.UpdateScreen;
+                            anInfo.NextOperation = ButtonOperation.Refresh;
                         }
                         break;
                 }

@@ -282,7 +282,7 @@ namespace ITPlanSolution
                     anInfo.SelectorInfo.Caption= SolTr.Translate("Select Technical Service Operation");
                     anInfo.SelectorInfo.MultiSelect = true;
                     anInfo.SelectorInfo.DataSet = selSet;
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.List;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                 }
             }
             catch (Exception ex)

@@ -29,7 +29,7 @@ namespace ITPlanSolution
         ReadGanttContext(anObject);
         SetGanttButtonState(anObject);
         AlfaDataSet dsStacks = StackManager.GetObjectRootStacksDataSet(Cntx, anObject.BaseReference);
-        SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, "", timeStep, AlfaGanttStyle.Line);
+        SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, "", timeStep, AlfaGanttStyle.DetailedGantt);
         AlfaDataSet ds = Cntx.GetDataSet(anObject.BaseReference, "Name,Version,StartDate,EndDate", "");
         // Returns after the default diagram is created, so an object with no data row shows an
         // empty diagram rather than an error.

@@ -87,7 +87,7 @@ namespace ITPlanSolution
           dsSupportedProcess.Info.TreeLevel = 2;
           dsSupportedProcess.ExpandAllRows();
         }
-        dsSupportedProcess.TreeInfoType = DSTreeInfoType.OvwUsingTotalRowsSetCategories;
+        dsSupportedProcess.TreeInfoType = DSTreeInfoType.RowId;
         anObject.DataSet = dsSupportedProcess;
       }
       catch (Exception e)

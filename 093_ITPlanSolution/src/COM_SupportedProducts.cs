@@ -81,7 +81,7 @@ namespace ITPlanSolution
           dsSupportedProduct.Info.TreeLevel = 2;
           dsSupportedProduct.ExpandAllRows();
         }
-        dsSupportedProduct.TreeInfoType = DSTreeInfoType.OvwUsingTotalRowsSetCategories;
+        dsSupportedProduct.TreeInfoType = DSTreeInfoType.RowId;
         anObject.DataSet = dsSupportedProduct;
       }
       catch (Exception e)

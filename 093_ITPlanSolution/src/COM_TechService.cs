@@ -192,12 +192,12 @@ namespace ITPlanSolution
                     mainDS.Info.TreeLevel = 2;
                     mainDS.ExpandAllRows();
                 }
-                mainDS.TreeInfoType = DSTreeInfoType.TreeStructure;
+                mainDS.TreeInfoType = DSTreeInfoType.RowId;
                 anObject.DataSet = mainDS;
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Fatal);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
                 anObject.EnableAllButtons(false);
             }
         }
@@ -255,7 +255,7 @@ namespace ITPlanSolution
                         // The count reported is the number the registry update returned, not the
                         // number of rows created. If nothing was selected, it reports 0.
                         anInfo.Message = string.Format(SolTr.Translate("{0} technical service(s) have been created in Briritor."), updated);
-                        anInfo.NextOperation = ButtonOperation.NavigateToResult;
+                        anInfo.NextOperation = ButtonOperation.Navigate;
                         anObject.Tag = null;
                     }
                 }
@@ -269,7 +269,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Fatal);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
     
@@ -292,7 +292,7 @@ namespace ITPlanSolution
                     AlfaRefArray selectedRefs = ((AlfaPresentationDataSet)anObject).DataSet.Selection;
                     string resultFolder = ServiceRegistryManager.GenerateWSDL(Cntx, selectedRefs);
                     anInfo.Message = string.Format(SolTr.Translate("WSDL files have been generated in {0}"), resultFolder);
-                    anInfo.NextOperation = ButtonOperation.NavigateToResult;
+                    anInfo.NextOperation = ButtonOperation.Navigate;
                 }
                 else if (anInfo.Name == "CreateWSDL")
                 {
@@ -317,12 +317,12 @@ namespace ITPlanSolution
                     AlfaRefArray selectedRefs = ((AlfaPresentationDataSet)anObject).DataSet.Selection;
                     AlfaRefArray synchedRefs = srManager.SynchronizeServices(selectedRefs, anInfo);
                     anInfo.Message = synchedRefs.Count.ToString() + " " + SolTr.Translate(" technical services(s) have been successfully exported to the operational repository.");
-                    anInfo.NextOperation = ButtonOperation.NavigateToResult;
+                    anInfo.NextOperation = ButtonOperation.Navigate;
                 }
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Fatal);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
     
@@ -342,14 +342,14 @@ namespace ITPlanSolution
                     string url = srManager.GetExternalUrlFromSR(((AlfaPresentationDataSet)anObject).DataSet, ((AlfaPresentationDataSet)anObject).DataSet.SelectedIndexes[0]);
                     if (!string.IsNullOrWhiteSpace(url))
                     {
-                        anInfo.SetOperation(ButtonOperation.ExternalNavigation);
+                        anInfo.SetOperation(ButtonOperation.NavigateToExternalUrl);
                         anInfo.View = url;
                     }
                 }
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Fatal);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 
@@ -374,13 +374,13 @@ namespace ITPlanSolution
                     anInfo.SelectorInfo.Caption = SolTr.Translate("Select Business Service");
                     anInfo.SelectorInfo.MultiSelect = true;
                     anInfo.SelectorInfo.DataSet = bsDataSet;
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Search;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                     anInfo.SelectorInfo.SelectableClasses.Add("BusinessService");
                 }
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Fatal);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
     
@@ -399,7 +399,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Fatal);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
     }

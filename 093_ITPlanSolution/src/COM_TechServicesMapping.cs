@@ -49,7 +49,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Fatal);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
     
@@ -84,7 +84,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Fatal);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
     
@@ -124,7 +124,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Fatal);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
     
@@ -216,12 +216,12 @@ InnerJoin PlatformElement ON PlatformElement.Component = Component.RefStr";
                     anInfo.SelectorInfo.Caption = SolTr.Translate("Select Technical Service Operation");
                     anInfo.SelectorInfo.MultiSelect = true;
                     anInfo.SelectorInfo.DataSet = ds;
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Search;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                 }
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Fatal);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
     }

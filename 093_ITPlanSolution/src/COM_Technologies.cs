@@ -83,7 +83,7 @@ namespace ITPlanSolution
           dsTechnology.Info.TreeLevel = 2;
           dsTechnology.ExpandAllRows();
         }
-        dsTechnology.TreeInfoType = DSTreeInfoType.OvwUsingTotalRowsSetCategories;
+        dsTechnology.TreeInfoType = DSTreeInfoType.RowId;
 
         // Enum columns are translated only when the show properties include them.
         if (dsTechnology.Columns.IndexOf("ObjectState") != -1)

@@ -1,7 +1,6 @@
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;
-using CyriZa;
 using PrideRen;
 using MibeNor;
 using System;
@@ -73,7 +72,7 @@ namespace ITPlanSolution
 
 																						// For the subscribed objects build up their life-cycles 
 				string sLifeCycleName = SolTr.Translate ("Component Usage Lifecycle");
-				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, sLifeCycleName, sTimeStep, AlfaGanttStyle.Normal);
+				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, sLifeCycleName, sTimeStep, AlfaGanttStyle.DetailedGantt);
 				AlfaGanttDiagram ganttDiagram = anObject.GanttDiagram;
 				
 																						// Find all interested endpoint classes
@@ -183,7 +182,7 @@ namespace ITPlanSolution
 			{
 				// Any failure is recorded on the diagram as recoverable rather than thrown to the
 				// caller.
-				anObject.ErrorState.Set(exc,AppError.Recoverable);
+				anObject.ErrorState.Set(exc,AppError.Error);
 			}
 		}
 		#endregion//event handlers

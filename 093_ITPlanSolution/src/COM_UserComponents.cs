@@ -107,7 +107,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.eDataError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -121,7 +121,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.eDataError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -186,7 +186,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.eDataError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -232,7 +232,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.eDataError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -246,7 +246,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.eDataError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -298,7 +298,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.eDataError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -333,7 +333,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.eDataError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -355,7 +355,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.eDataError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 	}

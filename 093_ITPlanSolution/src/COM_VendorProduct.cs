@@ -90,7 +90,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.eDataError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -122,7 +122,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObj.ErrorState.Set(e, AppError.eDataError);
+				anObj.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -143,7 +143,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObj.ErrorState.Set(e, AppError.eDataError);
+				anObj.ErrorState.Set(e, AppError.Error);
 			}
 		}
 

@@ -52,7 +52,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObj.ErrorState.Set(exc, AppError.Fatal);
+                anObj.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
 
@@ -77,7 +77,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObj.ErrorState.Set(exc, AppError.Fatal);
+                anObj.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
 
@@ -96,7 +96,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObj.ErrorState.Set(exc, AppError.Fatal);
+                anObj.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
 

@@ -30,7 +30,7 @@ namespace ITPlanSolution
 				ds.Select(name, true);
 				aCtrl.DataSet = ds;
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ProgramError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -55,7 +55,7 @@ namespace ITPlanSolution
 				
 
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ProgramError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		

@@ -41,7 +41,7 @@ namespace ITPlanSolution
                     // show.
                     if (ds.Columns.Count == 0) //Refresh query. Show all objects and create RefStr column
                     {
-                        ds.AddColumn("RefStr", AlfaValueType.ST_MemoText);
+                        ds.AddColumn("RefStr", AlfaValueType.Text);
                         for (int i = 0; i < ds.Count; i++)
                         {
                             var row = ds[i];

@@ -101,7 +101,7 @@ namespace ITPlanSolution
                 bool enable = true;
                 // Editing is disabled in a non-default web mode without an expand manager, and for
                 // a missing or guest user.
-                if (anObject.Application.WebAppMode != AlfaWebAppMode.Default && Cntx.ModelSource.ExpandManager == null)
+                if (anObject.Application.WebAppMode != AlfaWebAppMode.View && Cntx.ModelSource.ExpandManager == null)
                     enable = false;
                 if (Cntx.ModelSource.User == null || Cntx.ModelSource.User.Type == UserType.Guest)
                     enable = false;
@@ -137,7 +137,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                QuanoLix.LogHelper.WriteDebug(LogSubjects.Briritor, ex.Message);
+                QuanoLix.LogHelper.WriteDebug(LogSubjects.Application, ex.Message);
             }
         }
 

@@ -108,7 +108,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                anExplorer.ErrorState.Set(e, AppError.MajorError);
+                anExplorer.ErrorState.Set(e, AppError.Error);
             }
         }
 

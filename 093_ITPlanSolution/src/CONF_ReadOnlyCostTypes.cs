@@ -70,7 +70,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ErrorWithMessage);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -105,7 +105,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ErrorWithMessage);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 

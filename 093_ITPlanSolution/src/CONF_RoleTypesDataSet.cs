@@ -80,7 +80,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ErrorWithMessage);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -113,7 +113,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ErrorWithMessage);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
     [AlfaMethod(AlfaPresentationObjectHandler.SClassName, AlfaPresentationObjectHandler.MOnDetachInstance)]
@@ -129,7 +129,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ErrorWithMessage);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
   }

@@ -37,7 +37,7 @@ namespace ITPlanSolution
           if(oldInstance != null)
           {
             var newInstance = Cntx.CreateInstance("SkillRequest");
-            AlfaStrArray propNamesForCopying = newInstance.Class.GetPropertiesNames();
+            AlfaStrArray propNamesForCopying = newInstance.Class.GetGlobalPropertiesNames();
             // Template and Project are left out of the copy, so the clone is not tied to the
             // source template or its project; it is then pointed at the new template.
             propNamesForCopying.Remove("Template");
@@ -49,7 +49,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ErrorWithMessage);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 

@@ -26,7 +26,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ErrorWithMessage);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 

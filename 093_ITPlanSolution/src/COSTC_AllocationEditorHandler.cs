@@ -29,7 +29,7 @@ namespace ITPlanSolution
 				AlfaDataSet ds = manager.CreateCCAllocationPresentationDataSet(aView.BaseReference);
 				aCtrl.DataSet = ds;
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ProgramError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -52,7 +52,7 @@ namespace ITPlanSolution
 				CostCentreManager manager = new CostCentreManager(Cntx);
 				manager.UpdateCCAllocation(ds);
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ProgramError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

@@ -50,7 +50,7 @@ namespace ITPlanSolution
 				this.dsCosts = this.manager.CreateCostDataSet(aView.BaseReference, false, true, AlfaReference.Empty);		
 
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ProgramError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -63,7 +63,7 @@ namespace ITPlanSolution
 				aCtrl.DataSet.CopyFrom(this.dsCosts);
 				
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ProgramError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -102,7 +102,7 @@ namespace ITPlanSolution
 				}
 					
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ProgramError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

@@ -66,7 +66,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Fatal);
+                aView.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
 
@@ -81,7 +81,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Fatal);
+                aView.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
 
@@ -95,7 +95,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Fatal);
+                aView.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
 
@@ -105,7 +105,7 @@ namespace ITPlanSolution
             // equals the stored point is selected, which matches the ToString values written in
             // OnEnterView.
             AlfaDataSet ds = Cntx.CreateDataSet("", "");
-            ds.AddColumn("Year", AlfaValueType.Table, false);
+            ds.AddColumn("Year", AlfaValueType.Unknown, false);
 
             for (int i = iStartYear; i <= iEndYear; i++)
             {

@@ -38,7 +38,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Fatal);
+                anObject.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
 

@@ -32,7 +32,7 @@ namespace ITPlanSolution
 				dsObjects = (AlfaDataSet)aView.Activator.Globals["dsObjects"];;				
 				
 			} catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ProgramError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -46,7 +46,7 @@ namespace ITPlanSolution
 		    // The copy gets the Exclude column, so the shared data set from the globals keeps its
 		    // columns.
 		    ds.CopyFrom(dsData);
-				ds.AddColumn("Exclude", AlfaValueType.Bool, false);
+				ds.AddColumn("Exclude", AlfaValueType.Boolean, false);
 				ds.Info = new AlfaDataSetInfo();
 				ds.Info.CreateColInfo(SolTr.Translate("Name"), ds.GetColIndex("Name"), 90, false);
 				ds.Info.CreateColInfo(SolTr.Translate("Exclude"), ds.GetColIndex("Exclude"), 10, false);
@@ -68,7 +68,7 @@ namespace ITPlanSolution
 					return;
 				AlfaDataSet ds = Cntx.CreateDataSet("", "");
 		    ds.CopyFrom(dsObjects);
-				ds.AddColumn("Exclude", AlfaValueType.Bool, false);
+				ds.AddColumn("Exclude", AlfaValueType.Boolean, false);
 				ds.Info = new AlfaDataSetInfo();
 				ds.Info.CreateColInfo(SolTr.Translate("Name"), ds.GetColIndex("Name"), 90, false);
 				ds.Info.CreateColInfo(SolTr.Translate("Exclude"), ds.GetColIndex("Exclude"), 10, false);
@@ -112,7 +112,7 @@ namespace ITPlanSolution
 					}
 					
 				} catch (Exception ex) {
-					aView.ErrorState.Set(ex, AppError.ProgramError);
+					aView.ErrorState.Set(ex, AppError.Error);
 				}
 			}
 		}

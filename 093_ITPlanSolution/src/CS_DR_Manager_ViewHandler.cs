@@ -48,7 +48,7 @@ namespace ITPlanSolution
 
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
       
     }
@@ -95,7 +95,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
     #endregion
@@ -130,7 +130,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 
@@ -164,7 +164,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 
@@ -220,7 +220,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
     #endregion
@@ -300,7 +300,7 @@ namespace ITPlanSolution
 
         ds.Info = new AlfaDataSetInfo();
         ds.Info.TreeLevel = 3;
-        ds.TreeInfoType =  DSTreeInfoType.SingleMulti;
+        ds.TreeInfoType =  DSTreeInfoType.RowId;
         ds.Info.CreateColInfo(SolTr.Translate("ICT Object"), ds.GetColIndex("ICTObject.Name"));
         // The domain column is only described when the checkbox is set; otherwise it stays in the
         // data without a header.
@@ -336,7 +336,7 @@ namespace ITPlanSolution
       catch (Exception exc)
       {
 
-        anObject.ErrorState.Set(exc, AppError.Fatal);
+        anObject.ErrorState.Set(exc, AppError.FatalAppError);
       }
     }
 
@@ -415,7 +415,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fatal);
+        anObject.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 
@@ -434,7 +434,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fatal);
+        anObject.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 

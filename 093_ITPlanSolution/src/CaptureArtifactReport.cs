@@ -656,7 +656,7 @@ namespace ITPlanSolution
                 {
                     Name = EditableViewButtonName,
                     Caption = SolTr.Translate("Bulk Edit"),
-                    Operation = ButtonOperation.MultiEdit,
+                    Operation = ButtonOperation.GroupEdit,
                     ApplyTo = "Selection",
                     Transaction = false,
                     View = "EditableClassView_Editor",
@@ -676,7 +676,7 @@ namespace ITPlanSolution
                 var btn1 = btn.CreateChildButton();
                 btn1.Name = EditableViewEditAll;
                 btn1.Caption = SolTr.Translate("Edit Individual Values in Table");
-                btn1.Operation = ButtonOperation.MultiEdit;
+                btn1.Operation = ButtonOperation.GroupEdit;
                 btn1.ApplyTo = "Selection";
                 btn1.Transaction = false;
                 btn1.View = "EditableClassView_Editor";
@@ -687,7 +687,7 @@ namespace ITPlanSolution
                     var btnChild = btn.CreateChildButton();
                     btnChild.Name = m;
                     btnChild.Caption = modNames[m];
-                    btnChild.Operation = ButtonOperation.MultiEdit;
+                    btnChild.Operation = ButtonOperation.GroupEdit;
                     btnChild.ApplyTo = "Selection";
                     // Set-same-value edits run in a transaction, unlike the table editor, so the
                     // same value is applied to all selected objects as one change.

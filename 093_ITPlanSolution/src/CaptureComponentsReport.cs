@@ -43,7 +43,7 @@ namespace ITPlanSolution
                             mngr.CreateNewVersion(aSrcRef, anInfo.Reference);
                             // After the version is created the framework is told to continue with
                             // creating an instance, and the user sees a confirmation message.
-                            anInfo.NextOperation = ButtonOperation.CreateInstance;
+                            anInfo.NextOperation = ButtonOperation.Create;
                             anInfo.Message = SolTr.Translate("A new version of the component has been created.");
                             break;
                         }

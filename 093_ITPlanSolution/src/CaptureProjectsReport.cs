@@ -145,7 +145,7 @@ namespace ITPlanSolution
 
                             // Switches to the linked milestone view, which reads
                             // "MilestoneTemplate" from Globals.
-                            anInfo.NextOperation = ButtonOperation.LinkedView;
+                            anInfo.NextOperation = ButtonOperation.OpenView;
                             anInfo.View = "OBRATIX_CreateMilestones";
                             break;
                         }

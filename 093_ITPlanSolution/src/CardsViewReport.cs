@@ -74,7 +74,7 @@ namespace ITPlanSolution
             }
             catch ( Exception exc )
             {
-                LogHelper.WriteDebug( LogSubjects.DAT, exc.Message, exc );
+                LogHelper.WriteDebug( LogSubjects.Data, exc.Message, exc );
             }
             return scanner;
         }
@@ -103,7 +103,7 @@ namespace ITPlanSolution
             }
             catch ( Exception exc )
             {
-                LogHelper.WriteDebug( LogSubjects.DAT, exc.Message, exc );
+                LogHelper.WriteDebug( LogSubjects.Data, exc.Message, exc );
             }
         }
 
@@ -123,7 +123,7 @@ namespace ITPlanSolution
             viewDef.SaveContext=true;
             viewDef.Type=AlfaViewDef.Types.InputAndView;
             viewDef.DesignType=AlfaViewDef.DesignTypes.Form;
-            viewDef.Accessibility=AlfaAccessibility.role;
+            viewDef.Accessibility=AlfaAccessibility.Public;
             viewDef.AssemblyName="ITPlan";
             // This must match this class's full name so the view's methods bind back to this
             // handler.
@@ -263,7 +263,7 @@ namespace ITPlanSolution
                 if ( anObject.ReportDef == null )
                     Init( anObject, baseArtifact );
 
-                CustomReportExecutor crx=new CustomReportExecutor( Cntx.ModelSource, AlfaDbRestrictedUserType.eFromOwner, rep );
+                CustomReportExecutor crx=new CustomReportExecutor( Cntx.ModelSource, AlfaDbRestrictedUserType.Report, rep );
                 crx.AutoWildCard=Cntx.ModelSource.SearchManager.AutoWildCard;
 
                 CardsViewReportDef _reportDef=anObject.ReportDef;

@@ -65,7 +65,7 @@ namespace ITPlanSolution
 				}
 				catch (Exception e)
 				{
-					LogHelper.WriteDebug(LogSubjects.ContinueScan, e.Message, e);
+					LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
 				}
 			}
 
@@ -79,7 +79,7 @@ namespace ITPlanSolution
 				}
 				catch (Exception e)
 				{
-					LogHelper.WriteDebug(LogSubjects.ContinueScan, e.Message, e);
+					LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
 				}
 			}
 
@@ -111,7 +111,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.ContinueScan, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
 			}
 		}
 
@@ -132,8 +132,8 @@ namespace ITPlanSolution
 				SaveContext = true,
 				Type = AlfaViewDef.Types.Internal,
 				DesignType = AlfaViewDef.DesignTypes.View,
-				Accessibility = AlfaAccessibility.Full,
-				ObjectViewMode = ObjectViewMode.InMDIPanel,
+				Accessibility = AlfaAccessibility.Public,
+				ObjectViewMode = ObjectViewMode.Workspace,
 				AssemblyName = typeof(ChordDiagramReport_ViewHandler).Assembly.GetName().Name,
 				AssemblyClass = typeof(ChordDiagramReport_ViewHandler).FullName
 			};
@@ -269,7 +269,7 @@ namespace ITPlanSolution
 			{
 				// Any failure is shown as a non-fatal error on the control instead of propagating
 				// out of the data callback.
-				anObject.ErrorState.Set(e, AppError.Nofatal);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 

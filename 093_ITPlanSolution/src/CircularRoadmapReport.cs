@@ -72,7 +72,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception e)
 			{
-				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Default, e.Message, exception: e);
+				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, e.Message, exception: e);
 			}
 
 			return strs;
@@ -102,7 +102,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception e)
 			{
-				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Default, e.Message, exception: e);
+				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, e.Message, exception: e);
 			}
 		}
 
@@ -121,8 +121,8 @@ namespace ITPlanSolution
 			vDef.SaveContext = true;
 			vDef.Type = AlfaViewDef.Types.StructureView;
 			vDef.DesignType = AlfaViewDef.DesignTypes.ModulePlugInView;
-			vDef.Accessibility = AlfaAccessibility.General;
-			vDef.ObjectViewMode = ObjectViewMode.Finished;
+			vDef.Accessibility = AlfaAccessibility.Public;
+			vDef.ObjectViewMode = ObjectViewMode.ObjectView;
 			vDef.AssemblyName = Assembly.GetExecutingAssembly().GetName().Name;
 			vDef.AssemblyClass = typeof(CircularRoadmapReport).FullName;
 
@@ -262,7 +262,7 @@ namespace ITPlanSolution
 			catch (Exception e)
 			{
 				// Errors are reported on the presentation object rather than thrown to the view.
-				anObject.ErrorState.Set(e, AppError.Show);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -450,7 +450,7 @@ namespace ITPlanSolution
 				Color bColor = Color.Empty;
 				Color bBorderColor = Color.Empty;
 				string bType = "";
-				AlfaMilestoneShape bShape = AlfaMilestoneShape.Default;
+				AlfaMilestoneShape bShape = AlfaMilestoneShape.Rectangle;
 				string iconName = null;
 
 				if (labelColumn != "")
@@ -570,7 +570,7 @@ namespace ITPlanSolution
 					{
 						DSIconInfo iconInfo;
 						if (!iconInfoCache.ContainsKey(iconName))
-							iconInfo = iconInfoCache[iconName] = Cntx.ModelSource.GetIconInfoByIconName(iconName, AlfaIconType.Instance);
+							iconInfo = iconInfoCache[iconName] = Cntx.ModelSource.GetIconInfoByIconName(iconName, AlfaIconType.Unknown);
 						else iconInfo = iconInfoCache[iconName];
 						item.ItemIcon = iconInfo;
 					}
@@ -615,7 +615,7 @@ namespace ITPlanSolution
 							else
 							{
 								// If the item has a defined icon, add a legend entry for it.
-								AlfaPOLegendItem legendEntry = legendGroup.CreateIcon(string.Empty, AlfaIconType.Instance, legendEntryStr);
+								AlfaPOLegendItem legendEntry = legendGroup.CreateIcon(string.Empty, AlfaIconType.Unknown, legendEntryStr);
 								legendEntry.BorderColor = bBorderColor;
 								legendGroupEntries[entryKey] = legendEntry;
 								if (item.ItemIcon != null)
@@ -644,7 +644,7 @@ namespace ITPlanSolution
 			if (iconizedItemsRefMap.Any())
 			{
 				// Retrieve icon infos for items with defined icons. 
-				foreach (var pair in Cntx.ModelSource.GetInstanceIconsInfo(iconizedItemsRefMap.Keys, AlfaIconType.Instance))
+				foreach (var pair in Cntx.ModelSource.GetInstanceIconsInfo(iconizedItemsRefMap.Keys, AlfaIconType.Unknown))
 				{
 					foreach (AlfaPortfolioItem item in iconizedItemsRefMap[pair.Key])
 					{
@@ -860,7 +860,7 @@ namespace ITPlanSolution
 			string query = q.TrimStart('\r', '\n', '\t', ' ');
 			if (query == "") return null;
 
-			CustomReportExecutor exec = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.UserInClass, GetReport(anObject));
+			CustomReportExecutor exec = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Report, GetReport(anObject));
 			exec.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
 			AlfaDataSet ds = null;
 			// With a presentation object the executor runs the query in the view's context.

@@ -57,7 +57,7 @@ namespace ITPlanSolution
         /// <returns>Sample: return (AlfaViewType.Runtime, Cntx.ModelSource.GetThirdKey(aClass.Name, "_Create")), or (AlfaViewType.TextMessage, "Hello!") </returns>
         public virtual (QuanoLix.AlfaViewType type, string data) GetClassOperationView(ClassOperation clsOper, AlfaClass aClass)
         {
-            return (AlfaViewType.RuntimeView, string.Empty);
+            return (AlfaViewType.ScriptRuntime, string.Empty);
         }
 
         public virtual string GetDefaultStereotype(ClassOperation clsOper, AlfaClass aClass)
@@ -83,7 +83,7 @@ namespace ITPlanSolution
             // Clear: a selected row of the relation class drops the relation it holds through
             // RelationProp. Any other row, when a base exists in ifExists mode, is removed from
             // the base's RelationProp instead.
-            if (aClassOperation.Type == ButtonOperation.Clear)
+            if (aClassOperation.Type == ButtonOperation.ObjectClear)
             {
                 foreach (AlfaReference auxRef in selection)
                 {

@@ -5,7 +5,6 @@ using System;
 using System.Text;
 using AlfaCore;
 using QuanoLix;
-using CyriZa;
 
 public class ClearInvalidRoles : AlfaExecutable
 {

@@ -41,7 +41,7 @@ namespace ITPlanSolution {
 				// Row numbers appear only when the view is hosted as a data source.
 				ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.DataSource;
 				ds.Info.TreeLevel = 2;
-				ds.TreeInfoType = DSTreeInfoType.Markup;
+				ds.TreeInfoType = DSTreeInfoType.RowId;
 				ds.Info.CreateColInfo(SolTr.Translate("Group"), ds.GetColIndex("ColorRuleGroup.Name"), 55);
 				ds.Info.CreateColInfo(SolTr.Translate("Rule"), ds.GetColIndex("ColorRule.Name"), 55);
 				ds.Info.CreateColInfo(SolTr.Translate("Color"), ds.GetColIndex("ColorRule.Color"), 10).SubType = AlfaDataSetColSubType.Color;
@@ -68,7 +68,7 @@ namespace ITPlanSolution {
 							ColorRuleManager crm = new ColorRuleManager(base.Cntx, refValue);
 							// Empty references are passed for both arguments of the rule run.
 							crm.ExecuteRule(AlfaReference.Empty, AlfaReference.Empty);
-							anInfo.NextOperation = ButtonOperation.RefreshDataSet;
+							anInfo.NextOperation = ButtonOperation.Refresh;
 							anInfo.Message = SolTr.Translate("The selected rules have been activated.");
 						}
 						break;
@@ -78,7 +78,7 @@ namespace ITPlanSolution {
 							AlfaReference refValue = anObject.DataSet[i].Reference;
 							ColorRuleManager crm = new ColorRuleManager(base.Cntx, refValue);
 							crm.ClearRuleObjects();
-							anInfo.NextOperation = ButtonOperation.RefreshDataSet;
+							anInfo.NextOperation = ButtonOperation.Refresh;
 							anInfo.Message = SolTr.Translate("The selected rules have been deactivated.");
 						}
 						break;

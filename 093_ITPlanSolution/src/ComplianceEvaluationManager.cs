@@ -192,10 +192,10 @@ namespace ITPlanSolution
 
             indicatorSet.Sort();
             AlfaDataSet resultSet = Cntx.CreateDataSet("", "");
-            resultSet.AddColumn("Control", AlfaValueType.PIN, false);
-            resultSet.AddColumn("Object", AlfaValueType.PIN, false);
-            resultSet.AddColumn("SemanticValue", AlfaValueType.STRING, false);
-            resultSet.AddColumn("Value", AlfaValueType.NUMERIC, false);
+            resultSet.AddColumn("Control", AlfaValueType.String, false);
+            resultSet.AddColumn("Object", AlfaValueType.String, false);
+            resultSet.AddColumn("SemanticValue", AlfaValueType.String, false);
+            resultSet.AddColumn("Value", AlfaValueType.Real, false);
             resultSet.AddColumn("ValidityDate", AlfaValueType.DATE, false);
 
             Hashtable addedObs = new Hashtable();

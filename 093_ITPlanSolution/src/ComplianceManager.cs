@@ -438,7 +438,7 @@ namespace ITPlanSolution
 			if (dtree.Roots.Count > 0) {
 				int idx = dtree[0].GetValueIndex("LevelIDNum");
 				if (idx >= 0) {
-					dtree.Roots.Sort(idx);
+					dtree.Roots.Sort(new AlfaIntArray { idx });
 				}
 			}
 			for (int i = 0; i < dtree.Count; i++) {
@@ -486,7 +486,7 @@ namespace ITPlanSolution
 			Cntx.PutValue(copyCRef, "Leaf", aNode.Nodes.Count == 0);
 			int idx = aNode.GetValueIndex("LevelIDNum");
 			if (idx >= 0) {
-				aNode.Nodes.Sort(idx);
+				aNode.Nodes.Sort(new AlfaIntArray { idx });
 			}
 			for (int i = 0; i < aNode.Nodes.Count; i++) {
 				AlfaDataTreeNode childNode = aNode.Nodes[i];

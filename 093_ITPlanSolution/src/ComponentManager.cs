@@ -4,8 +4,6 @@ using System.Collections;
 using QuanoLix;
 using AlfaCore;
 using static PrideRen.CommonUtil;
-using static PrideRen.ApplicationCatalog;
-using CyriZa.VersionHandler;
 
 using QuanoLix.Utilities;
 using System.Linq;
@@ -612,7 +610,7 @@ namespace ITPlanSolution
 			string s = "StartDate,EndDate";
 
 			AlfaDataSet res = aCntx.GetDataSetEx(compRefs, s, "");
-			res.AddColumn("Complient", AlfaValueType.BooleanValue, false);
+			res.AddColumn("Complient", AlfaValueType.Boolean, false);
 			
 			// Every row starts as compliant. A row missing either date stays compliant. Otherwise
 			// the given date must lie within the interval, and if a status is given, a matching
@@ -807,14 +805,14 @@ namespace ITPlanSolution
 
 			// Skapa DataSet med gemensam lista	
 			AlfaDataSet uniqueDataSet = Cntx.CreateDataSet("", "");
-			uniqueDataSet.AddColumn("BusinessServiceRef", AlfaValueType.ReferenceValue, false);
-			uniqueDataSet.AddColumn("BusinessService", AlfaValueType.StringValue, false);
-			uniqueDataSet.AddColumn("BusinessOperation", AlfaValueType.StringValue, false);
-			uniqueDataSet.AddColumn("OperationRef", AlfaValueType.StringValue, false);	
-			uniqueDataSet.AddColumn("TechService", AlfaValueType.StringValue, false);
-			uniqueDataSet.AddColumn("TechServiceRef", AlfaValueType.StringValue, false);          
-			uniqueDataSet.AddColumn("TechOperation", AlfaValueType.StringValue, false);
-			uniqueDataSet.AddColumn("TechOperationRef", AlfaValueType.StringValue, false);       
+			uniqueDataSet.AddColumn("BusinessServiceRef", AlfaValueType.Reference, false);
+			uniqueDataSet.AddColumn("BusinessService", AlfaValueType.String, false);
+			uniqueDataSet.AddColumn("BusinessOperation", AlfaValueType.String, false);
+			uniqueDataSet.AddColumn("OperationRef", AlfaValueType.String, false);	
+			uniqueDataSet.AddColumn("TechService", AlfaValueType.String, false);
+			uniqueDataSet.AddColumn("TechServiceRef", AlfaValueType.String, false);          
+			uniqueDataSet.AddColumn("TechOperation", AlfaValueType.String, false);
+			uniqueDataSet.AddColumn("TechOperationRef", AlfaValueType.String, false);       
 		
 			// Hämta unika affärsservicereferenser		
 			AlfaRefArray uniqueRefsSm = BSDataSet.GetRowsReferences();

@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Xml;
 
-using AlfaCappGen;
 using QuanoLix;
 using AlfaCore;
-using AlfaModelDef;
 
 namespace ITPlanSolution
 {
@@ -166,7 +164,7 @@ namespace ITPlanSolution
         public AlfaDataSet CreateSymbolsDataSet(AlfaReference aSelection)
         {
             AlfaDataSet ds = cntx.CreateDataSet();
-            ds.AddColumn("Name", AlfaValueType.wCharType, false);
+            ds.AddColumn("Name", AlfaValueType.String, false);
             int sel = -1;
             for (int iRootCur = 0; iRootCur < rootCurrencies.Count; iRootCur++)
             {
@@ -335,8 +333,8 @@ namespace ITPlanSolution
             AlfaSql sql = new AlfaSql("CurrencyExchangeRate", "FromCurrency,ToCurrency,Start,Rate", "Start");
             sql.Where = "(AND FromCurrency = '" + ebcCur.Reference.ToString() + "' ToCurrency = '" + cur.Reference.ToString() + "')";
             AlfaDataSet ds = cntx.GetDataSet(sql);
-            ds.AddColumn("Name1", AlfaValueType.wCharType, false);
-            ds.AddColumn("Name2", AlfaValueType.wCharType, false);
+            ds.AddColumn("Name1", AlfaValueType.String, false);
+            ds.AddColumn("Name2", AlfaValueType.String, false);
 
             for (int i = 0; i < 10; i++) ds.AddEmptyRow();
             for (int iRow = 0; iRow < ds.Count; iRow++)
@@ -348,7 +346,7 @@ namespace ITPlanSolution
             }
 
             ds.Info = new AlfaDataSetInfo();
-            AlfaColumnInfo colInf;
+            AlfaDataSetColInfo colInf;
             colInf = ds.Info.CreateColInfo(ebcCur.Name + " (" + ebcCur.Code + ")", ds.GetColIndex("Name1"));
             colInf.ReadOnly = true;
             colInf = ds.Info.CreateColInfo(SolTr.Translate("Valid From"), ds.GetColIndex("Start"));
@@ -440,9 +438,9 @@ namespace ITPlanSolution
         public StandardCurrenciesDS(IAlfaContext aCntx)
         {
             ModelSource = aCntx.ModelSource;
-            AddColumn("Name", AlfaValueType.wCharType, false);
-            AddColumn("Code", AlfaValueType.wCharType, false);
-            AddColumn("Symbol", AlfaValueType.wCharType, false);
+            AddColumn("Name", AlfaValueType.String, false);
+            AddColumn("Code", AlfaValueType.String, false);
+            AddColumn("Symbol", AlfaValueType.String, false);
             this.Info = new AlfaDataSetInfo();
             Info.CreateColInfo(SolTr.Translate("Name"), GetColIndex("Name"));
             Info.CreateColInfo(SolTr.Translate("Currency Code"), GetColIndex("Code"));

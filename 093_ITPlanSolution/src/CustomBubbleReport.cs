@@ -90,10 +90,10 @@ namespace ITPlanSolution
         Type = AlfaViewDef.Types.View,
         DesignType = AlfaViewDef.DesignTypes.AlPresentation,
         Name = "CustomBubbleReport_View",
-        ObjectViewMode = ObjectViewMode.ReadWrite,
+        ObjectViewMode = ObjectViewMode.Edit,
         AssemblyClass = typeof(CustomBubbleReportHandler).FullName,
         AssemblyName = typeof(CustomBubbleReportHandler).Assembly.GetName().Name,
-        Accessibility = AlfaAccessibility.AllUsers,
+        Accessibility = AlfaAccessibility.Public,
         SaveContext = true,
         OwnerTag = aReport
       };
@@ -289,12 +289,12 @@ namespace ITPlanSolution
           .GroupBy(item => item.LegendGroup))
         {
           var group = legend.CreateGroup(itemsByLegendGroup.First().LegendGroup);
-          group.Layout = AlfaPOLegendLayoutType.VerticalFlow;
+          group.Layout = AlfaPOLegendLayoutType.Vertical;
           var uniqueItems = itemsByLegendGroup.GroupBy(gg => new { gg.LegendText, gg.BubbleColor }).Select(gg => gg.First()).ToArray();
           // One column per unique entry, so each group is laid out as a single row of entries.
           group.ColumnCount = uniqueItems.Count();
           foreach (var item in uniqueItems)
-            group.CreateShape(AlfaMilestoneShape.shCircle, item.LegendText, item.BubbleColor);
+            group.CreateShape(AlfaMilestoneShape.Circle, item.LegendText, item.BubbleColor);
         }
       }
 
@@ -447,7 +447,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        LogHelper.WriteDebug(LogSubjects.DESIGN, ex.Message, ex);
+        LogHelper.WriteDebug(LogSubjects.DesignTime, ex.Message, ex);
       }
     }
   }

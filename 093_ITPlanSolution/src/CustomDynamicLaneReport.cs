@@ -197,7 +197,7 @@ namespace ITPlanSolution
                 rep.LayoutReport();
 
                 AlfaDiagram diag = anObject.CreateDiagram();
-                diag.State.DesignRenderType = AlfaDiagramDesignRenderType.Visual;
+                diag.State.DesignRenderType = AlfaDiagramDesignRenderType.ClearType;
                 diag.State.SetInitialState();
                 diag.State.UsePenWidthForTexts = false;
                 diag.BaseReference = baseRefImpl;

@@ -102,7 +102,7 @@ namespace ITPlanSolution
 			{
 				// A failure stops scanning the remaining items, and only the strings found so far
 				// are returned.
-				LogHelper.WriteDebug(LogSubjects.Customization, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Settings, ex.Message, ex);
 			}
 
 			return strArray;
@@ -141,7 +141,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Customization, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Settings, ex.Message, ex);
 			}
 
 			// Registers every item's items query, recursing into all nested items, under the
@@ -248,7 +248,7 @@ namespace ITPlanSolution
 			AlfaButton button = new AlfaButton();
 			button.Name = "Save";
 			button.Caption = "Save";
-			button.Operation = ButtonOperation.Execute;
+			button.Operation = ButtonOperation.ExecuteAction;
 			button.DisableInShowMode = true;
 			button.ApplyTo = "BaseInstance";
 			button.Picture = "Save";
@@ -266,7 +266,7 @@ namespace ITPlanSolution
 			subButton.Name = "Copy";
 			subButton.Caption = " Copy Indicators to All Child Objects";
 			subButton.Hint = " Copy Indicators to All Child Objects";
-			subButton.Operation = ButtonOperation.Execute;
+			subButton.Operation = ButtonOperation.ExecuteAction;
 			subButton.ApplyTo = "SingleSelection";
 			subButton.ApplyToClass = "Artifact";
 			subButton.DisableInShowMode = false;
@@ -276,7 +276,7 @@ namespace ITPlanSolution
 			subButton.Name = "Compute";
 			subButton.Caption = "Compute Indicators for All Objects in the Report";
 			subButton.Hint = "Compute Indicators for All Objects in the Report";
-			subButton.Operation = ButtonOperation.Execute;
+			subButton.Operation = ButtonOperation.ExecuteAction;
 			subButton.ApplyTo = "System";
 			subButton.DisableInShowMode = true;
 			subButton.ConfirmMessage = SolTr.Translate("The computation of indicators can take some time. Would you like to perform the computation?");
@@ -706,7 +706,7 @@ namespace ITPlanSolution
 			// indicator rows.
 			ds.Info.TreeLevel = ds.TreeDepth() + 1;
 
-			ds.TreeInfoType = DSTreeInfoType.Aggregate;
+			ds.TreeInfoType = DSTreeInfoType.RowId;
 
 			return ds;
 		}
@@ -726,7 +726,7 @@ namespace ITPlanSolution
 
 			var report = GetReport(anObject);
 
-			var exec = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.ShowWindow, report)
+			var exec = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Report, report)
 			{
 				AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard
 			};

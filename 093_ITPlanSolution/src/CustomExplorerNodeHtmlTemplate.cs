@@ -61,20 +61,20 @@ namespace ITPlanSolution
 					// operation gives a cell with no click handler.
 					switch (buttons[i].Operation)
 					{
-						case ButtonOperation.WorkFlowPerformOperation:
+						case ButtonOperation.WorkflowStepPerform:
 							ltd.SetAttribute("onclick", "alfaHtmlEvent(this, \'WF_StepPerform\', \'" + nodeRef + "\', null);");
 							break;
-						case ButtonOperation.WorkFlowCompleteOperation:
+						case ButtonOperation.WorkflowStepComplete:
 							ltd.SetAttribute("onclick", "alfaHtmlEvent(this, \'WF_StepComplete\', \'" + nodeRef + "\', null);");
 							break;
-						case ButtonOperation.WorkFlowConfirmOperation:
+						case ButtonOperation.WorkflowStepConfirm:
 							ltd.SetAttribute("onclick", "alfaHtmlEvent(this, \'WF_StepConfirm\', \'" + nodeRef + "\', null);");
 							break;
-						case ButtonOperation.WorkFlowDelegateOperation:
+						case ButtonOperation.WorkflowStepDelegate:
 							ltd.SetAttribute("onclick", "alfaHtmlEvent(this, \'WF_StepDelegate\', \'" + nodeRef + "\', null);");
 							break;
 
-						case ButtonOperation.WorkFlowRefuseOperation:
+						case ButtonOperation.WorkflowStepRefuse:
 							ltd.SetAttribute("onclick", "alfaHtmlEvent(this, \'WF_StepRefuse\', \'" + nodeRef + "\', null);");
 							break;
 					}

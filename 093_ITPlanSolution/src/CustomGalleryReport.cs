@@ -113,7 +113,7 @@ namespace ITPlanSolution
             view.SaveContext = true;
             view.Type = AlfaViewDef.Types.Dialog;
             view.DesignType = AlfaViewDef.DesignTypes.Dialog;
-            view.Accessibility = AlfaAccessibility.Client;
+            view.Accessibility = AlfaAccessibility.Public;
             view.AssemblyName = "ITPlan";
             view.AssemblyClass = "ITPlanSolution.CustomGalleryReport";
 
@@ -248,7 +248,7 @@ namespace ITPlanSolution
                 // An empty query leaves the object's data set unchanged.
                 if (string.IsNullOrEmpty(Query) == false)
                 {
-                    AlfaDataSet ds = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.ResitrictedWhereApplicable, GetReport(anObject)).ExecuteQuery(anObject, Query, "", baseArtifact);
+                    AlfaDataSet ds = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Report, GetReport(anObject)).ExecuteQuery(anObject, Query, "", baseArtifact);
                     if (reportDef.ShowClassIcon)
                     {
                         FillIconInformation(ds);

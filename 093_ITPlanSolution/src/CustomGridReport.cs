@@ -100,7 +100,7 @@ namespace ITPlanSolution
 			btnDefinitionSize.Name = "DefinitionSize";
 			btnDefinitionSize.Hint = "Definition Size";
 			btnDefinitionSize.Caption = "Definition Size";
-			btnDefinitionSize.Operation = ButtonOperation.Metofice;
+			btnDefinitionSize.Operation = ButtonOperation.None;
 			btnDefinitionSize.ApplyTo = "System";
 			btnDefinitionSize.DisableInShowMode = false;
 			btnDefinitionSize.Transaction = false;
@@ -110,7 +110,7 @@ namespace ITPlanSolution
 				Name = "btnConnections",
 				Hint = "Show/hide connections between objects.",
 				Caption = "Connections",
-				Operation = ButtonOperation.Metofice,
+				Operation = ButtonOperation.None,
 				ApplyTo = "System",
 				DisableInShowMode = false,
 				Transaction = false,
@@ -123,7 +123,7 @@ namespace ITPlanSolution
 				Name = "btnConnectionsShowAll",
 				Hint = "Show all connections",
 				Caption = "Show All Connections",
-				Operation = ButtonOperation.Metofice,
+				Operation = ButtonOperation.None,
 				ApplyTo = "System",
 				DisableInShowMode = false,
 				Transaction = false,
@@ -135,7 +135,7 @@ namespace ITPlanSolution
 				Name = "btnConnectionsHideAll",
 				Hint = "Hide all connections",
 				Caption = "Hide All Connections",
-				Operation = ButtonOperation.Metofice,
+				Operation = ButtonOperation.None,
 				ApplyTo = "System",
 				DisableInShowMode = false,
 				Transaction = false,
@@ -147,7 +147,7 @@ namespace ITPlanSolution
 				Name = "btnConnectionsShowAllOnSel",
 				Hint = "Show all connections for selected object",
 				Caption = "Show All Connections for Selected Object",
-				Operation = ButtonOperation.Metofice,
+				Operation = ButtonOperation.None,
 				ApplyTo = "System",
 				DisableInShowMode = false,
 				Transaction = false,
@@ -159,7 +159,7 @@ namespace ITPlanSolution
 				Name = "btnConnectionsShowIncomingOnSel",
 				Hint = "Show incoming connections for selected object",
 				Caption = "Show Incoming Connections for Selected Object",
-				Operation = ButtonOperation.Metofice,
+				Operation = ButtonOperation.None,
 				ApplyTo = "System",
 				DisableInShowMode = false,
 				Transaction = false,
@@ -171,7 +171,7 @@ namespace ITPlanSolution
 				Name = "btnConnectionsShowOutgoingOnSel",
 				Hint = "Show outgoing connections for selected object",
 				Caption = "Show Outgoing Connections for Selected Object",
-				Operation = ButtonOperation.Metofice,
+				Operation = ButtonOperation.None,
 				ApplyTo = "System",
 				DisableInShowMode = false,
 				Transaction = false,
@@ -265,7 +265,7 @@ namespace ITPlanSolution
 				} catch (Exception) {
 				}
 			} catch (Exception ex) {
-				LogHelper.WriteDebug(LogSubjects.ViewHandlers, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 			}
 			return list;
 		}
@@ -349,7 +349,7 @@ namespace ITPlanSolution
 					aQueryInfoObj.AddQuery(indicatorRule, SolTr.Translate("Indicator Rule Query"));
 				}
 			} catch (Exception ex) {
-				LogHelper.WriteDebug(LogSubjects.ViewHandlers, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 			}
 
 			// Recurses through nested items so queries at every level are registered.
@@ -422,7 +422,7 @@ namespace ITPlanSolution
 				// The saved connections mode is applied before rendering so the first drawing
 				// already shows or hides connectors as the user last chose.
 				GridReport.SetConnectionsDisplayMode(anObject, reportSettings.ConnectionsDisplayMode);
-				diagram.State.DesignRenderType = AlfaDiagramDesignRenderType.Silverlight4;
+				diagram.State.DesignRenderType = AlfaDiagramDesignRenderType.Sl_100;
 				diagram.State.SetInitialState();
 				diagram.State.UsePenWidthForTexts = false;
 				diagram.BaseReference = aBaseRef;

@@ -350,7 +350,7 @@ namespace ITPlanSolution
 				rep.CreateReport(anObject, baseRef, anObject.ContextReference);
 				rep.LayoutReport();
 				AlfaDiagram diag = anObject.CreateDiagram();
-				diag.State.DesignRenderType = AlfaDiagramDesignRenderType.RuleBased;
+				diag.State.DesignRenderType = AlfaDiagramDesignRenderType.Standard;
 				diag.State.SetInitialState();
 
 				diag.State.UsePenWidthForTexts = false;

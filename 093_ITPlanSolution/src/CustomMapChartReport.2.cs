@@ -445,7 +445,7 @@ namespace ITPlanSolution
           // A bad hover color is logged instead of ignored silently. The previous color is kept
           // and loading goes on.
           try { this.ElementHoverColor = AlfaColorTranslator.FromHtml(reader.Value); }
-          catch (Exception e) { LogHelper.WriteError(LogSubjects.Common, e.Message, e); }
+          catch (Exception e) { LogHelper.WriteError(LogSubjects.General, e.Message, e); }
         }
       }
       // Returns to the element node so that IsEmptyElement refers to the element itself and not to
@@ -815,19 +815,19 @@ namespace ITPlanSolution
 
     [AlfaDMember("Icon", "SmallIconDesign", Group = "Common", IsEditable = true,
       HasPicture = true, EditStyle = "DropDown",
-      DesignEditorType = AlfaPropGridEditorTypes.CustomEditor1,
+      DesignEditorType = AlfaPropGridEditorTypes.Custom,
       Description = "Defines the name of the icon (22x22).")]
     public int SmallIconDesign;
 
     [AlfaDMember("Icon", "LargeIconDesign", Group = "Common", IsEditable = true,
       HasPicture = true, EditStyle = "DropDown",
-      DesignEditorType = AlfaPropGridEditorTypes.CustomEditor2,
+      DesignEditorType = AlfaPropGridEditorTypes.Custom,
       Description = "Defines the name of the icon (32x32).")]
     public int LargeIconDesign;
 
     [AlfaDMember("Icon", "FreeIconDesign", Group = "Common", IsEditable = true,
       HasPicture = true, EditStyle = "DropDown",
-      DesignEditorType = AlfaPropGridEditorTypes.CustomEditor3,
+      DesignEditorType = AlfaPropGridEditorTypes.Custom,
       Description = "Defines the name of the icon.")]
     public int FreeIconDesign;
   }

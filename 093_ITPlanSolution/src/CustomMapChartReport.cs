@@ -416,7 +416,7 @@ namespace ITPlanSolution
             if (query == string.Empty)
                 return null;
 
-            CustomReportExecutor executor = new CustomReportExecutor(this.Cntx.ModelSource, AlfaDbRestrictedUserType.View, GetReport(anObject));
+            CustomReportExecutor executor = new CustomReportExecutor(this.Cntx.ModelSource, AlfaDbRestrictedUserType.Report, GetReport(anObject));
             executor.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
             AlfaDataSet queriedDS = null;
             // With a presentation object the executor resolves parameters itself; without one, the

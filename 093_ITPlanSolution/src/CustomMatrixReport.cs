@@ -71,7 +71,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Defects_AutoComplete, ex.Message, ex, false, "GetTranslatableStrings");
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex, false, "GetTranslatableStrings");
             }
             return strArray;
         }
@@ -96,7 +96,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Defects_AutoComplete, ex.Message, ex, false, "ScanForQueries");
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex, false, "ScanForQueries");
             }
         }
         
@@ -152,7 +152,7 @@ namespace ITPlanSolution
             alfaViewDef.SaveContext = true;
             alfaViewDef.Type = AlfaViewDef.Types.Regular;
             alfaViewDef.DesignType = AlfaViewDef.DesignTypes.View;
-            alfaViewDef.Accessibility = AlfaAccessibility.New_Modify_Copy;
+            alfaViewDef.Accessibility = AlfaAccessibility.Public;
             aReport.ViewDef = alfaViewDef;
             aReport.View = XmlSerializableUtils.WriteXml(alfaViewDef);
         }
@@ -349,7 +349,7 @@ namespace ITPlanSolution
             AlfaDataSet colDs = null;
             AlfaDataSet rowDs = null;
             CustomReportExecutor customReportExecutor 
-                = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Admin, GetReport(anObject));
+                = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.System, GetReport(anObject));
             customReportExecutor.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
             AlfaSqlStatementArray sqlStatementArray = reportDef.Commands.GetByType("ColumnQuery");
             for (int index = 0; index < sqlStatementArray.Count; ++index)
@@ -732,7 +732,7 @@ namespace ITPlanSolution
         public virtual AlfaPOLegend CreateLegend(AlfaMatrix anObject)
         {
             AlfaPOLegend legend = anObject.CreateLegend();
-            legend.Layout = AlfaPOLegendLayoutType.Grid;
+            legend.Layout = AlfaPOLegendLayoutType.Horizontal;
             AlfaPOLegendGroup group = legend.CreateGroup();
             group.Text = SolTr.Translate("Color map");
             group.ColumnCount = 4;

@@ -51,7 +51,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Tr, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
             }
 
             return ret;
@@ -79,7 +79,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Tr, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
             }
         }
         
@@ -299,7 +299,7 @@ namespace ITPlanSolution
                         // once. Both list only DevExpressPivotTableSettings instances.
                         anInfo.SelectorInfo.MultiSelect = false;
                         anInfo.SelectorInfo.Caption = "Select Settings to Load";
-                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.QuerySelector;
+                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                         anInfo.SelectorInfo.SelectableClasses.Add("DevExpressPivotTableSettings");
                         break;
                     case ("RemovePivotTable"):
@@ -307,7 +307,7 @@ namespace ITPlanSolution
                         anInfo.SelectorInfo.DataSet = datas;
                         anInfo.SelectorInfo.MultiSelect = true;
                         anInfo.SelectorInfo.Caption = "Select Settings to Remove";
-                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.QuerySelector;
+                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                         anInfo.SelectorInfo.SelectableClasses.Add("DevExpressPivotTableSettings");
                         break;
                     case ("DevExpressSelector"):

@@ -437,7 +437,7 @@ namespace ITPlanSolution
                                 break;
                             }
                         default:
-                            item.Shape = AlfaMilestoneShape.RoundedSquare;
+                            item.Shape = AlfaMilestoneShape.Rectangle;
                             break;
                     }
 
@@ -647,7 +647,7 @@ namespace ITPlanSolution
             string qry = q.TrimStart('\r', '\n', '\t', ' ');
             if (qry == "")
                 return null;
-            CustomReportExecutor re = new CustomReportExecutor(this.Cntx.ModelSource, AlfaDbRestrictedUserType.Restricted, GetReport(anObject));
+            CustomReportExecutor re = new CustomReportExecutor(this.Cntx.ModelSource, AlfaDbRestrictedUserType.Undefined, GetReport(anObject));
 
             re.AutoWildCard = this.Cntx.ModelSource.SearchManager.AutoWildCard;
             AlfaDataSet ds = null;

@@ -200,7 +200,7 @@ namespace ITPlanSolution
             vDef.SaveContext = true;
             vDef.Type = AlfaViewDef.Types.Client;
             vDef.DesignType = AlfaViewDef.DesignTypes.Manual;
-            vDef.Accessibility = AlfaAccessibility.ReadAny;
+            vDef.Accessibility = AlfaAccessibility.Read;
 
             vDef.AssemblyName = "ITPlan";
             vDef.AssemblyClass = "ITPlanSolution.CustomQuestionnaireEvaluationReport";
@@ -284,8 +284,8 @@ namespace ITPlanSolution
             AlfaButton btn = btns.CreateChildButton();
             btn.Name = "CopyAnswerToOtherObjects";
             btn.Caption = "Copy Answer to Other Objects";
-            btn.Operation = QuanoLix.ButtonOperation.Execute;
-            btn.Type = AlfaButtonType.ExecuteAndOpen;
+            btn.Operation = QuanoLix.ButtonOperation.ExecuteAction;
+            btn.Type = AlfaButtonType.Execute;
             btn.RescanAfterExecution = true;
             btn.ViewMode = QuanoLix.AppViewMode.Edit;
             btn.ApplyTo = "SingleSelection";
@@ -301,7 +301,7 @@ namespace ITPlanSolution
             parentBtn.Name = "ComputeAll";
             parentBtn.Caption = "Compute Scores for All Objects in the Report";
             parentBtn.Hint = "Compute Scores for All Objects in the Report";
-            parentBtn.Operation = QuanoLix.ButtonOperation.Execute;
+            parentBtn.Operation = QuanoLix.ButtonOperation.ExecuteAction;
             parentBtn.ApplyTo = "System";
             parentBtn.DisableInShowMode = true;
             parentBtn.ConfirmMessage = SolTr.Translate("The computation of indicators can take some time. Would you like to perform the computation?");
@@ -312,7 +312,7 @@ namespace ITPlanSolution
             parentBtn.Name = "Compute";
             parentBtn.Caption = "Compute Scores for Selection";
             parentBtn.Hint = "Compute Scores for Selection";
-            parentBtn.Operation = QuanoLix.ButtonOperation.Execute;
+            parentBtn.Operation = QuanoLix.ButtonOperation.ExecuteAction;
             parentBtn.ApplyTo = "SingleSelection";
             parentBtn.DisableInShowMode = true;
             parentBtn.ConfirmMessage = SolTr.Translate("Would you like to compute the selected object?");
@@ -324,7 +324,7 @@ namespace ITPlanSolution
             btn.Operation = QuanoLix.ButtonOperation.Edit;
             btn.DisableInShowMode = true;
             btn.Picture = "MultiEdit";
-            btn.Type = AlfaButtonType.ExecuteAndOpen;
+            btn.Type = AlfaButtonType.Execute;
             btn.RescanAfterExecution = true;
             btn.Transaction = true;
             btn.ApplyTo = "Selection";
@@ -346,7 +346,7 @@ namespace ITPlanSolution
             parentBtn = btn.CreateChildButton();
             parentBtn.Name = "SortBy_QS_O_Q";
             parentBtn.Caption = "Sort By Question Set, Object and Question";
-            parentBtn.Operation = QuanoLix.ButtonOperation.Execute;
+            parentBtn.Operation = QuanoLix.ButtonOperation.ExecuteAction;
             parentBtn.ApplyTo = "System";
             parentBtn.DisableInShowMode = false;
             parentBtn.Transaction = false;
@@ -355,7 +355,7 @@ namespace ITPlanSolution
             parentBtn = btn.CreateChildButton();
             parentBtn.Name = "SortBy_QS_Q_O";
             parentBtn.Caption = "Sort By Question Set, Question and Object";
-            parentBtn.Operation = QuanoLix.ButtonOperation.Execute;
+            parentBtn.Operation = QuanoLix.ButtonOperation.ExecuteAction;
             parentBtn.ApplyTo = "System";
             parentBtn.DisableInShowMode = false;
             parentBtn.Transaction = false;
@@ -647,7 +647,7 @@ namespace ITPlanSolution
                             if (this.Save(this.dataSet))
                             {
                                 anInfo.Message = SolTr.Translate("The data has been saved.");
-                                anInfo.NextOperation = ButtonOperation.Rescan;
+                                anInfo.NextOperation = ButtonOperation.Operation_Rescan;
                             }
                         }
                         break;
@@ -667,14 +667,14 @@ namespace ITPlanSolution
                             }
 
                             anInfo.Message = SolTr.Translate("Scores have been computed.");
-                            anInfo.NextOperation = ButtonOperation.Rescan;
+                            anInfo.NextOperation = ButtonOperation.Operation_Rescan;
                         }
                         break;
                     case "ComputeAll":
                         {
                             ComputeIndicators();
                             anInfo.Message = SolTr.Translate("Scores have been computed.");
-                            anInfo.NextOperation = ButtonOperation.Rescan;
+                            anInfo.NextOperation = ButtonOperation.Operation_Rescan;
                         }
                         break;
                     case "CopyAnswerToOtherObjects":
@@ -701,7 +701,7 @@ namespace ITPlanSolution
                                 msg = SolTr.Translate("No questionnaire indicators to copy the selected answer to.");
                             }
                             anInfo.Message = msg;
-                            anInfo.NextOperation = ButtonOperation.Rescan;
+                            anInfo.NextOperation = ButtonOperation.Operation_Rescan;
                         }
                         break;
                 }
@@ -941,7 +941,7 @@ namespace ITPlanSolution
                                 if (p != null)
                                 {
 
-                                    if (p.Type == AlfaValueType.ObjectReferenceType)
+                                    if (p.Type == AlfaValueType.Reference)
                                     {
                                         if (ReportDataSet[row][col] is AlfaRefImageValue v)
                                         {
@@ -1014,7 +1014,7 @@ namespace ITPlanSolution
                 ds.Info.FixedColCount = this.numberOfFreezeHeaderColumnsQuestionnaire;
             }
             ds.IsTree = bGroupByQuestionSet;
-            ds.TreeInfoType = DSTreeInfoType.TwoWays;
+            ds.TreeInfoType = DSTreeInfoType.RowId;
 
             for (int i = 0; i < this.reportDef.Items.Count; i++)
             {
@@ -1287,7 +1287,7 @@ namespace ITPlanSolution
                     CustomEvReportSortType.QuestionSet_Object_Question;
             }
             CustomReportExecutor exec = new CustomReportExecutor(Cntx.ModelSource,
-                AlfaDbRestrictedUserType.DbRestrictedUserTypeInstance, GetReport(anObject));
+                AlfaDbRestrictedUserType.Report, GetReport(anObject));
 
             exec.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
 
@@ -1303,7 +1303,7 @@ namespace ITPlanSolution
             if (ds.IsTree)
             {
                 ds.AddColumn("TreeNode", AlfaValueType.String, true);
-                ds.TreeInfoType = DSTreeInfoType.Plain;
+                ds.TreeInfoType = DSTreeInfoType.RowId;
                 ds.Info.TreeLevel = 2;
                 ds.Info.CreateColInfo(SolTr.Translate(" "), ds.GetColIndex("TreeNode"));
             }
@@ -1328,7 +1328,7 @@ namespace ITPlanSolution
                         ds.AddColumn(showProperties[p],
                             AlfaValueType.Text, false);
                     }
-                    else if (aProp.Type == AlfaValueType.ObjectReferenceType)
+                    else if (aProp.Type == AlfaValueType.Reference)
                     {
                         // Only reference properties that can be edited as custom properties get a
                         // changeable reference column; other references are shown as their text
@@ -1336,7 +1336,7 @@ namespace ITPlanSolution
                         if (customProps.Contains(aProp))
                         {
                             ds.AddColumn(showProperties[p],
-                                AlfaValueType.ObjReferenceChangeableCatType, false);
+                                AlfaValueType.Reference, false);
                         }
                         else
                         {
@@ -1344,7 +1344,7 @@ namespace ITPlanSolution
                                 AlfaValueType.String, false);
                         }
                     }
-                    else if (aProp.Type == AlfaValueType.StringArrayType)
+                    else if (aProp.Type == AlfaValueType.StringArray)
                     {
                         ds.AddColumn(showProperties[p], 
                             AlfaValueType.Text, false);
@@ -1370,8 +1370,8 @@ namespace ITPlanSolution
                         ds.Info.CreateColInfo(className + " " + propertyName,
                             ds.GetColIndex(showProperties[p]));
 
-                    if (aProp.Type == AlfaValueType.DateTimeType
-                          || aProp.Type == AlfaValueType.TimeType)
+                    if (aProp.Type == AlfaValueType.DateTime
+                          || aProp.Type == AlfaValueType.Time)
                     {
                         colInfo.ValueFormat =
                             this.Cntx.ModelSource.CurrentCulture.DateTimeFormat.
@@ -1390,12 +1390,12 @@ namespace ITPlanSolution
                 ds.AddColumn("QuestionaryIndicator.Object", AlfaValueType.String, true);
             }
 
-            ds.AddColumn("IsTargetQuestion", AlfaValueType.BooleanType, false);
+            ds.AddColumn("IsTargetQuestion", AlfaValueType.Boolean, false);
             if (!reportDef.ReadOnly && !bRenderReadOnly)
             {
                 ds.Info.CreateColInfo(SolTr.Translate("Target in Question Dependency"),
                     ds.GetColIndex("IsTargetQuestion"));
-                ds.AddColumn("SourceQuestion_Internal", AlfaValueType.ObjectReferenceType, false);
+                ds.AddColumn("SourceQuestion_Internal", AlfaValueType.Reference, false);
             }
 
             for (int i = 0; i < setResultsToShow.Columns.Count; i++)
@@ -2254,7 +2254,7 @@ namespace ITPlanSolution
 
                                     if (bMultiselectAns)
                                     {
-                                        ci1.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.CheckCollection;
+                                        ci1.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.MultiselectFixedList;
                                         answerSetValues.SelectionMode = DataSetSelMode.MultiSelect;
                                         AlfaValue visualValue = AlfaValue.MakeValue(AlfaValueType.Text);
                                         // The cell shows the selected choice names as text. The
@@ -2262,13 +2262,13 @@ namespace ITPlanSolution
                                         // multi-select layout.
                                         editHelper.SetValueFromRange(visualValue, answerSetValues,
                                             answerSetValues.SelectedIndexes,
-                                            ci1.ChoicePresentationStyle == InplaceEditChoicePresentationStyle.CheckCollection);
+                                            ci1.ChoicePresentationStyle == InplaceEditChoicePresentationStyle.MultiselectFixedList);
 
                                         rowDataToShow.Values[j].Set(visualValue);
                                     }
                                     else
                                     {
-                                        ci1.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.Combo;
+                                        ci1.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.FixedList;
                                         AlfaValue v = AlfaValue.MakeValue(AlfaValueType.Text);
                                         editHelper.SetValueFromRange(v, answerSetValues,
                                             answerSetValues.SelectedIndexes, false);
@@ -2301,7 +2301,7 @@ namespace ITPlanSolution
                                 AlfaValue val = null;
 
                                 if (p.Type == AlfaValueType.String
-                                    || p.Type == AlfaValueType.StringArrayType
+                                    || p.Type == AlfaValueType.StringArray
                                     || p.Type == AlfaValueType.Text)
                                 {
                                     string v = Cntx.GetStrValue(InstanceSourceData, propName);
@@ -2354,7 +2354,7 @@ namespace ITPlanSolution
 
                                 // Reference properties can only be edited inline when the target
                                 // class has a selector. Without one the cell stays read-only.
-                                if (p.Type == AlfaValueType.ObjectReferenceType)
+                                if (p.Type == AlfaValueType.Reference)
                                 {
                                     cell.ReadOnly = true;
                                     string strSel = "";
@@ -2363,7 +2363,7 @@ namespace ITPlanSolution
                                         strSel = Cntx.ModelSource.Solution.GetClassSelector(p.TypeInfo[0]);
                                         if (!string.IsNullOrEmpty(strSel))
                                         {
-                                            cell.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.ObjectAssignment2;
+                                            cell.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.TypeAheadWithSelector;
                                             cell.ObjectSelector = strSel;
                                             cell.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Immediately;
                                             cell.ReadOnly = false;
@@ -2371,7 +2371,7 @@ namespace ITPlanSolution
                                     }
                                 }
                                 else if (!string.IsNullOrEmpty(p.EnumInfo)
-                                    && (p.Type == AlfaValueType.StringArrayType
+                                    && (p.Type == AlfaValueType.StringArray
                                         || p.Type == AlfaValueType.String))
                                 {
                                     // Properties with enum info become choice lists: array
@@ -2379,14 +2379,14 @@ namespace ITPlanSolution
                                     AlfaDataSet enumDS = Cntx.CreateEnumDataSet(p.EnumInfo, true);
                                     cell.Range = enumDS;
                                     //CP-2334
-                                    if (p.Type == AlfaValueType.StringArrayType)
+                                    if (p.Type == AlfaValueType.StringArray)
                                     {
-                                        cell.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.CheckCollection;
+                                        cell.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.MultiselectFixedList;
                                         enumDS.SelectionMode = DataSetSelMode.MultiSelect;
                                     }
                                     else
                                     {
-                                        cell.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.Combo;
+                                        cell.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.FixedList;
                                     }
                                 }
                             }
@@ -2792,7 +2792,7 @@ namespace ITPlanSolution
                 return filter;
             filter = new AlfaDsFilter("LINKASSIGNMENT");
             filter.Arg = natView;
-            filter.LinkType = AlfaViewType.LinkHierarchy;
+            filter.LinkType = AlfaViewType.HierarchyView;
             filter.ColumnName = columnName;
             filter.ColumnName2 = "";
             return filter;
@@ -3357,7 +3357,7 @@ namespace ITPlanSolution
                             if (!empty)
                             {
                                 if (p.Type == AlfaValueType.String || 
-                                    p.Type == AlfaValueType.StringArrayType || 
+                                    p.Type == AlfaValueType.StringArray || 
                                     p.Type == AlfaValueType.Text)
                                 {
                                     string s = (string)value.Datum;
@@ -3398,7 +3398,7 @@ namespace ITPlanSolution
                                 else
                                 {
                                     // map the AlfaRefImageValue to an AlfaRefValue
-                                    if (p.Type == AlfaValueType.ObjectReferenceType)
+                                    if (p.Type == AlfaValueType.Reference)
                                     {
                                         // Reference editors return an image value, and it is
                                         // turned back into a plain reference before storing. An
@@ -3419,8 +3419,8 @@ namespace ITPlanSolution
                                     {
                                         inst.PutValue(propName, value);
 
-                                        if (p.Type == AlfaValueType.DateTimeType
-                                            || p.Type == AlfaValueType.DateType)
+                                        if (p.Type == AlfaValueType.DateTime
+                                            || p.Type == AlfaValueType.Date)
                                         {
                                             // Date values are also written through the context as
                                             // text, in addition to PutValue.
@@ -3431,8 +3431,8 @@ namespace ITPlanSolution
                                     {
                                         inst.ClearValue(propName, false);
 
-                                        if (p.Type == AlfaValueType.DateTimeType
-                                            || p.Type == AlfaValueType.DateType)
+                                        if (p.Type == AlfaValueType.DateTime
+                                            || p.Type == AlfaValueType.Date)
                                         {
                                             Cntx.ClearValue(inst.Reference, propName);
                                         }

@@ -97,7 +97,7 @@ namespace ITPlanSolution
                 if (!legendGroupEntries.TryGetValue(groupEntryKey, out entry))
                 {
                     entry = group.CreateRectangle(entryName, anItem.BackColor);
-                    entry.Type = AlfaPOLegendItemType.FullColor;
+                    entry.Type = AlfaPOLegendItemType.Shape;
                     entry.RectangleSize = new Size(16, 16);
                     entry.BorderColor = anItem.BorderColor;
 

@@ -95,7 +95,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Fatal);
+				aView.ErrorState.Set(e, AppError.FatalAppError);
 			}
 		}
 
@@ -228,7 +228,7 @@ namespace ITPlanSolution
 					row.IsExpanded = true;
 					for (int i = 0; i < dsRecent.ValueTypes.Length; i++)
 					{
-						if (dsRecent.ValueTypes[i] == AlfaValueType.Image || dsRecent.ValueTypes[i] == AlfaValueType.ObjectReference)
+						if (dsRecent.ValueTypes[i] == AlfaValueType.Picture || dsRecent.ValueTypes[i] == AlfaValueType.Reference)
 						{
 							row[i].Set(SolTr.Translate("Recent"));
 							// The header text fills the first image or reference column and spans
@@ -258,7 +258,7 @@ namespace ITPlanSolution
 					row.IsExpanded = true;
 					for (int i = 0; i < dsClipboard.ValueTypes.Length; i++)
 					{
-						if (dsClipboard.ValueTypes[i] == AlfaValueType.Image || dsClipboard.ValueTypes[i] == AlfaValueType.ObjectReference)
+						if (dsClipboard.ValueTypes[i] == AlfaValueType.Picture || dsClipboard.ValueTypes[i] == AlfaValueType.Reference)
 						{
 							row[i].Set(SolTr.Translate("Clipboard"));
 							row.CreateCellInfo(i).ColSpan = dsClipboard.ValueTypes.Length - i;
@@ -636,7 +636,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Fatal);
+				anObject.ErrorState.Set(e, AppError.FatalAppError);
 			}
 		}
 
@@ -740,7 +740,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Fatal);
+				anObject.ErrorState.Set(e, AppError.FatalAppError);
 			}
 		}
 
@@ -816,7 +816,7 @@ namespace ITPlanSolution
 			// preferred over IMAGE when both exist.
 			if (ds.Info == null)
 			{
-				ds.AddColumn("CLASS_NAME", AlfaValueType.Image, true);
+				ds.AddColumn("CLASS_NAME", AlfaValueType.Picture, true);
 				int classNameCol = ds.Columns.IndexOf("CLASS_NAME");
 
 				for (int i = 0; i < ds.Count; i++)

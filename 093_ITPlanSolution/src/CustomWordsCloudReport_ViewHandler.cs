@@ -78,7 +78,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Reports, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Report, ex.Message, ex);
                 }
             }
 
@@ -117,7 +117,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Reports, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Report, ex.Message, ex);
             }
         }
 
@@ -139,7 +139,7 @@ namespace ITPlanSolution
                 Type = AlfaViewDef.Types.Standard,
                 DesignType = AlfaViewDef.DesignTypes.Visual,
                 Accessibility = AlfaAccessibility.Private,
-                ObjectViewMode = ObjectViewMode.ContentWithPanelExpanded,
+                ObjectViewMode = ObjectViewMode.ContentArea,
 
                 AssemblyName = typeof(CustomWordsCloudReport_ViewHandler).Assembly.GetName().Name,
                 AssemblyClass = typeof(CustomWordsCloudReport_ViewHandler).FullName
@@ -363,7 +363,7 @@ namespace ITPlanSolution
             CustomReportExecutor rptManager =
                 new CustomReportExecutor(
                     Cntx.ModelSource,
-                    AlfaDbRestrictedUserType.Designer,
+                    AlfaDbRestrictedUserType.Report,
                     GetReport(anObject));
             rptManager.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
             AlfaDataSet? ds;

@@ -39,7 +39,7 @@ namespace ITPlanSolution
             catch (Exception anException)
             {
                 // A failed copy is shown on the view as a recoverable error and is not rethrown.
-                anObject.ErrorState.Set(anException, AppError.RecoverableGeneralError);
+                anObject.ErrorState.Set(anException, AppError.Error);
             }
         }
 
@@ -74,7 +74,7 @@ namespace ITPlanSolution
                         }
                         catch (Exception anException)
                         {
-                            anObject.ErrorState.Set(anException, AppError.RecoverableGeneralError);
+                            anObject.ErrorState.Set(anException, AppError.Error);
                         }
                         finally
                         {
@@ -116,7 +116,7 @@ namespace ITPlanSolution
                         }
                         catch (Exception anException)
                         {
-                            anObject.ErrorState.Set(anException, AppError.RecoverableGeneralError);
+                            anObject.ErrorState.Set(anException, AppError.Error);
                         }
                         finally
                         {
@@ -164,13 +164,13 @@ namespace ITPlanSolution
                 }
                 catch (Exception anException)
                 {
-                    anObject.ErrorState.Set(anException, AppError.RecoverableGeneralError);
+                    anObject.ErrorState.Set(anException, AppError.Error);
                 }
             }
             catch (Exception anException)
             {
                 anObject.ErrorState.Set(anException, 
-                    AppError.RecoverableGeneralError);
+                    AppError.Error);
             }
         }
 

@@ -36,7 +36,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exception)
 			{
-				anExplorer.ErrorState.Set(exception, AppError.ChkAll);
+				anExplorer.ErrorState.Set(exception, AppError.None);
 			}
 		}
 	}

@@ -63,7 +63,7 @@ namespace ITPlanSolution
                                 Cntx.ModelSource.GetInstanceForUpdate(objectSet[i]).PutValue("IsActive", false);
                             DoWellExecutedAll = true;
                         } catch(Exception anException) {
-                            anObject.ErrorState.Set(anException, AppError.RecoverableGeneralError);
+                            anObject.ErrorState.Set(anException, AppError.Error);
                         } finally {
                             // The flag decides whether the transaction commits. It is false if any
                             // update threw.
@@ -99,7 +99,7 @@ namespace ITPlanSolution
                                 Cntx.ModelSource.GetInstanceForUpdate(objectSet[i]).PutValue("IsActive", true);
                             DoWellExecutedAll = true;
                         } catch(Exception anException) {
-                            anObject.ErrorState.Set(anException, AppError.RecoverableGeneralError);
+                            anObject.ErrorState.Set(anException, AppError.Error);
                         } finally {
                             Cntx.ModelSource.EndInMemoryTransaction(DoWellExecutedAll);
                         }

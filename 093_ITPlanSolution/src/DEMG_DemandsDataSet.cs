@@ -271,7 +271,7 @@ namespace ITPlanSolution
             }
             catch (Exception anException)
             {
-                anObject.ErrorState.Set(anException, AppError.RecoverableGeneralError);
+                anObject.ErrorState.Set(anException, AppError.Error);
             }
         }
 
@@ -335,7 +335,7 @@ namespace ITPlanSolution
             }
             catch (Exception anException)
             {
-                anObject.ErrorState.Set(anException, AppError.RecoverableGeneralError);
+                anObject.ErrorState.Set(anException, AppError.Error);
             }
 
         }
@@ -350,7 +350,7 @@ namespace ITPlanSolution
             }
             catch (Exception anException)
             {
-                anObject.ErrorState.Set(anException, AppError.RecoverableGeneralError);
+                anObject.ErrorState.Set(anException, AppError.Error);
             }
         }
 
@@ -380,7 +380,7 @@ namespace ITPlanSolution
             }
             catch (Exception anException)
             {
-                anObject.ErrorState.Set(anException, AppError.RecoverableGeneralError);
+                anObject.ErrorState.Set(anException, AppError.Error);
             }
         }
 
@@ -437,7 +437,7 @@ namespace ITPlanSolution
             }
             catch (Exception anException)
             {
-                anObject.ErrorState.Set(anException, AppError.RecoverableGeneralError);
+                anObject.ErrorState.Set(anException, AppError.Error);
             }
         }
 

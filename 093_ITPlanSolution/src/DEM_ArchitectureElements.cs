@@ -89,7 +89,7 @@ namespace ITPlanSolution
                 // The class link subtype is applied only on a complete rescan, matching the image
                 // column created at the end.
                 if (anObject.View.RescanMode == PORescanMode.Complete)
-                    nameCol.SubType = AlfaDataSetColSubType.ClassLink;
+                    nameCol.SubType = AlfaDataSetColSubType.LinkToObject;
                 ds.Info.CreateColInfo(SolTr.Translate("ID"), ds.GetColIndex("ID"), 10);
                 AlfaDataSetRowInfo catInfo = DSStyle.GetCategoryInfo(ds);
 
@@ -302,7 +302,7 @@ namespace ITPlanSolution
                         anInfo.SelectorInfo.DataSet = Cntx.GetDataSet(safeObjects, "Name,Version,ObjectState", "Name,Version,ObjectState");
                         anInfo.SelectorInfo.MultiSelect = true;
                         anInfo.SelectorInfo.Caption = "Select Application To Add";
-                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Table;
+                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                     }
                 }
             }

@@ -45,7 +45,7 @@ namespace ITPlanSolution
         // info is set on every call.
         if (!mainDataSet.Columns.Contains("Copy"))
         {
-          mainDataSet.AddColumn("Copy", AlfaValueType.AlfaBool, false);
+          mainDataSet.AddColumn("Copy", AlfaValueType.Boolean, false);
           mainDataSet.SetColumnValue("Copy", new AlfaBoolValue(true));
         }
 

@@ -278,7 +278,7 @@ namespace ITPlanSolution
             roles.SortColumns.Set(roles.Columns);
             roles.Sort();
             // Every row starts ticked for copying.
-            roles.AddColumn("Copy", AlfaValueType.Bool, false);
+            roles.AddColumn("Copy", AlfaValueType.Boolean, false);
             roles.SetColumnValue("Copy", new AlfaBoolValue(true));
             roles.Info = new AlfaDataSetInfo();
             roles.Info.CreateColInfo(SolTr.Translate("Role Type"), roles.GetColIndex("RoleType.Name"),
@@ -301,7 +301,7 @@ namespace ITPlanSolution
             AlfaDataSet arch = Cntx.GetDataSet(sql);
             arch.AddColumn("ObjectName", AlfaValueType.String, false);
             arch.AddColumn("ClassName", AlfaValueType.String, false);
-            arch.AddColumn("Copy", AlfaValueType.Bool, false);
+            arch.AddColumn("Copy", AlfaValueType.Boolean, false);
             arch.SetColumnValue("Copy", new AlfaBoolValue(true));
             AlfaRefArray objects = arch.GetColumnRefArray("Object");
             // Duplicates are removed so each object is looked up once even when several rows share
@@ -412,7 +412,7 @@ namespace ITPlanSolution
             }
             inds.SortColumns.Set(inds.Columns);
             inds.Sort();
-            inds.AddColumn("Copy", AlfaValueType.Bool, false);
+            inds.AddColumn("Copy", AlfaValueType.Boolean, false);
             inds.SetColumnValue("Copy", new AlfaBoolValue(true));
             inds.Info = new AlfaDataSetInfo();
             inds.Info.CreateColInfo(SolTr.Translate("Evaluation"), inds.GetColIndex("EvaluationType.Name"),
@@ -453,7 +453,7 @@ namespace ITPlanSolution
                     data.Rows.RemoveAt(i);
                 }
             }
-            data.AddColumn("Copy", AlfaValueType.Bool, false);
+            data.AddColumn("Copy", AlfaValueType.Boolean, false);
             data.SetColumnValue("Copy", new AlfaBoolValue(true));
             data.SortColumns.Set(data.Columns);
             data.Sort();

@@ -45,14 +45,14 @@ namespace ITPlanSolution
                         {
                             var sepBut = newButton.CreateChildButton();
                             sepBut.Transaction = false;
-                            sepBut.Operation = ButtonOperation.Nil;
+                            sepBut.Operation = ButtonOperation.SEPARATOR;
                             sepBut.Name = "Separator";
                             sepBut.Caption = "-";
                             separator = false;
                         }
                         var cBtn = newButton.CreateChildButton();
                         cBtn.Transaction = true;
-                        cBtn.Operation = ButtonOperation.OnCreateNew;
+                        cBtn.Operation = ButtonOperation.New;
                         // OnDuplicateInstance matches the "CreateAffected" prefix of this name to
                         // fill in the new feature.
                         cBtn.Name = "CreateAffected" + cls.Name;
@@ -104,7 +104,7 @@ namespace ITPlanSolution
                 }
                 // Translate the Statuses
                 CommonUtil.TranslateStereotype(Cntx, ds, "Stereotype");
-                ds.TreeInfoType = DSTreeInfoType.SubTree;
+                ds.TreeInfoType = DSTreeInfoType.RowId;
                 anObject.DataSet = ds;
             }
             catch (Exception x)
@@ -123,7 +123,7 @@ namespace ITPlanSolution
                     AlfaStrArray array = new AlfaStrArray(mngr.AvailableClasses);
                     AlfaDataSet ds = CreateAffectedArchitectureDataSet(anObject.BaseReference, array);
                     anInfo.SelectorInfo.DataSet = ds;
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Tree;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataTree;
                     anInfo.SelectorInfo.SelectableClasses.AddRange(array);
                 }
             }

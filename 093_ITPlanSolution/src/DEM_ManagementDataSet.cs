@@ -5,7 +5,6 @@ using System.Drawing.Design;
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;
-using CyriZa;
 using ObdaLix;
 using PrideRen;
 
@@ -333,7 +332,7 @@ namespace ITPlanSolution
             {
                 // Any failure while building the list is reported on the presentation object
                 // instead of being thrown.
-                anObject.ErrorState.Set(ex2, AppError.Major);
+                anObject.ErrorState.Set(ex2, AppError.Error);
             }
         }
         
@@ -483,7 +482,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex2)
             {
-                anObject.ErrorState.Set(ex2, AppError.Major);
+                anObject.ErrorState.Set(ex2, AppError.Error);
             }
 
         }
@@ -506,7 +505,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex2)
             {
-                anObject.ErrorState.Set(ex2, AppError.Major);
+                anObject.ErrorState.Set(ex2, AppError.Error);
             }
         }
 

@@ -45,7 +45,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ShowMessageBox);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -91,7 +91,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ShowMessageBox);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -118,7 +118,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ShowMessageBox);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -143,7 +143,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ShowMessageBox);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -185,7 +185,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ShowMessageBox);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

@@ -244,7 +244,7 @@ namespace ITPlanSolution
             }
             catch (Exception err)
             {
-                anObject.ErrorState.Set(err, AppError.ErrorCritical);
+                anObject.ErrorState.Set(err, AppError.Error);
             }
         }
 
@@ -262,7 +262,7 @@ namespace ITPlanSolution
             }
             catch (Exception err)
             {
-                anObject.ErrorState.Set(err, AppError.ErrorCritical);
+                anObject.ErrorState.Set(err, AppError.Error);
             }
         }
 
@@ -292,7 +292,7 @@ namespace ITPlanSolution
             }
             catch (Exception err)
             {
-                anObject.ErrorState.Set(err, AppError.ErrorCritical);
+                anObject.ErrorState.Set(err, AppError.Error);
             }
         }
 
@@ -312,7 +312,7 @@ namespace ITPlanSolution
             }
             catch (Exception err)
             {
-                anObject.ErrorState.Set(err, AppError.ErrorCritical);
+                anObject.ErrorState.Set(err, AppError.Error);
             }
         }
 
@@ -347,7 +347,7 @@ namespace ITPlanSolution
             }
             catch (Exception err)
             {
-                anObject.ErrorState.Set(err, AppError.ErrorCritical);
+                anObject.ErrorState.Set(err, AppError.Error);
             }
         }
 

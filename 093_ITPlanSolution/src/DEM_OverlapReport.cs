@@ -33,9 +33,9 @@ namespace ITPlanSolution
                 arStatus.SetFromText(statusSet);
                 AlfaDataSet rslDs = Cntx.CreateDataSet("", "");
                 rslDs.IsTree = true;
-                rslDs.AddColumn("Object", AlfaValueType.Enumeration, false);
-                rslDs.AddColumn("Demand", AlfaValueType.Enumeration, false);
-                rslDs.AddColumn("Status", AlfaValueType.Enumeration, false);
+                rslDs.AddColumn("Object", AlfaValueType.Enum, false);
+                rslDs.AddColumn("Demand", AlfaValueType.Enum, false);
+                rslDs.AddColumn("Status", AlfaValueType.Enum, false);
                 rslDs.Info = new AlfaDataSetInfo();
                 rslDs.Info.CreateColInfo(SolTr.Translate("Architecture Element"), rslDs.Columns.IndexOf("Object"), 35);
                 rslDs.Info.CreateColInfo(SolTr.Translate("Demand"), rslDs.Columns.IndexOf("Demand"), 35);
@@ -70,7 +70,7 @@ namespace ITPlanSolution
             }
             catch (Exception err)
             {
-                anObject.ErrorState.Set(err, AppError.ErrorCritical);
+                anObject.ErrorState.Set(err, AppError.Error);
             }
         }
 

@@ -37,7 +37,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ShowMessageBox);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -94,7 +94,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ShowMessageBox);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -120,7 +120,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ShowMessageBox);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

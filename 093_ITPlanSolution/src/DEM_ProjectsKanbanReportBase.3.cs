@@ -239,7 +239,7 @@ namespace ITPlanSolution
 		private AlfaDataSet GetStatusDataSet(string aClassName)
 		{
 			string stereotypeName = "";
-			string className = AlfaClass.ParseClassName(aClassName, out stereotypeName);
+			string className = AlfaClass.ParseClassName(aClassName, ref stereotypeName);
 			AlfaDataSet result = Cntx.CreateDataSet();
 			AlfaStrArray statuses = new AlfaStrArray();
 			AlfaStrArray hints = new AlfaStrArray();
@@ -275,11 +275,11 @@ namespace ITPlanSolution
 
 			AlfaDataSet ds = Cntx.CreateDataSet();
 			ds.Caption = clCaption; // взамен общего заголовка.
-			ds.AddColumn("Image", AlfaValueType.Unicode, false);
-			ds.AddColumn("Value", AlfaValueType.Unicode, false);
-			ds.AddColumn("Tooltip", AlfaValueType.Unicode, false);
-			ds.AddColumn("QValue", AlfaValueType.Unicode, false);	// Хак, обязательный для построителя порли выбора.
-			ds.AddColumn("QImage", AlfaValueType.Unicode, false);	// Хак, обязательный для построителя порли выбора.
+			ds.AddColumn("Image", AlfaValueType.String, false);
+			ds.AddColumn("Value", AlfaValueType.String, false);
+			ds.AddColumn("Tooltip", AlfaValueType.String, false);
+			ds.AddColumn("QValue", AlfaValueType.String, false);	// Хак, обязательный для построителя порли выбора.
+			ds.AddColumn("QImage", AlfaValueType.String, false);	// Хак, обязательный для построителя порли выбора.
 
 			for (int i = 0; i < statuses.Count; i++)
 			{

@@ -53,7 +53,7 @@ namespace ITPlanSolution
 				// ParseClassName returns the bare class name and puts the stereotype in the out
 				// parameter. When the view is opened on a Demand, that demand's own stereotype
 				// wins.
-				if (AlfaClass.ParseClassName(className, out stereotypeName) == "Demand")
+				if (AlfaClass.ParseClassName(className, ref stereotypeName) == "Demand")
 				{
 					Cntx.PutValue(aView.ContextReference, "DemandStereotype", stereotypeName);
 
@@ -360,7 +360,7 @@ namespace ITPlanSolution
 				string activeStereotype = Cntx.GetStrValue(aView.ContextReference, "ProjectStereotype");
 
 				AlfaDataSet ds = Cntx.CreateDataSet("", "");
-				ds.AddColumn("Name", AlfaValueType.Unicode, false);
+				ds.AddColumn("Name", AlfaValueType.String, false);
 
 				bool haveSelected = false;
 				// Row 0 is the fallback when no stereotype is marked DefaultForDemand.

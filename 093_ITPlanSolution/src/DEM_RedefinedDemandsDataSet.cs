@@ -38,7 +38,7 @@ namespace ITPlanSolution
             }
             catch (Exception err)
             {
-                anObject.ErrorState.Set(err, AppError.ErrorCritical);
+                anObject.ErrorState.Set(err, AppError.Error);
             }
         }
 
@@ -62,7 +62,7 @@ namespace ITPlanSolution
             }
             catch (Exception err)
             {
-                anObject.ErrorState.Set(err, AppError.ErrorCritical);
+                anObject.ErrorState.Set(err, AppError.Error);
             }
         }
     }

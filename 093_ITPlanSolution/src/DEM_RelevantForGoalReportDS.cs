@@ -109,7 +109,7 @@ namespace ITPlanSolution
             }
             catch (Exception err)
             {
-                anObject.ErrorState.Set(err, AppError.ErrorCritical);
+                anObject.ErrorState.Set(err, AppError.Error);
             }
         }
     }

@@ -144,7 +144,7 @@ namespace ITPlanSolution
             }
             catch ( Exception anException )
             {
-                anObject.ErrorState.Set( anException, AppError.SOLUTION );
+                anObject.ErrorState.Set( anException, AppError.Error );
             }
         }
 
@@ -166,7 +166,7 @@ namespace ITPlanSolution
             }
             catch ( Exception anException )
             {
-                anObject.ErrorState.Set( anException, AppError.SOLUTION );
+                anObject.ErrorState.Set( anException, AppError.Error );
             }
         }
 

@@ -197,7 +197,7 @@ namespace ITPlanSolution
         }
       }
       catch ( Exception anException ) {
-        anObject.ErrorState.Set( anException, AppError.SOLUTION );
+        anObject.ErrorState.Set( anException, AppError.Error );
       }
     }
 

@@ -55,7 +55,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception aExc)
 			{
-				anObject.ErrorState.Set(aExc, AppError.CriticalError);
+				anObject.ErrorState.Set(aExc, AppError.Error);
 			}
         }
 
@@ -92,7 +92,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception aExc)
 			{
-				anObject.ErrorState.Set(aExc, AppError.CriticalError);
+				anObject.ErrorState.Set(aExc, AppError.Error);
 			}
         }
     }

@@ -114,7 +114,7 @@ namespace ITPlanSolution
 			}
             catch (Exception aEx)
             {
-                anObject.ErrorState.Set(aEx, AppError.CriticalError);
+                anObject.ErrorState.Set(aEx, AppError.Error);
             }
         }
     }

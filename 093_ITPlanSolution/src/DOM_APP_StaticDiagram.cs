@@ -178,7 +178,7 @@ namespace ITPlanSolution
             }
             catch (Exception aEx)
             {
-                anObject.ErrorState.Set(aEx, AppError.CriticalError);
+                anObject.ErrorState.Set(aEx, AppError.Error);
             }
         }
 
@@ -204,7 +204,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception aExc)
 			{
-				anObject.ErrorState.Set(aExc, AppError.CriticalError);
+				anObject.ErrorState.Set(aExc, AppError.Error);
 			}
         }
 
@@ -233,7 +233,7 @@ namespace ITPlanSolution
 			}
             catch (Exception aEx)
             {
-                anObject.ErrorState.Set(aEx, AppError.CriticalError);
+                anObject.ErrorState.Set(aEx, AppError.Error);
             }
         }
 

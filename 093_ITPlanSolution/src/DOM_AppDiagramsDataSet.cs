@@ -38,7 +38,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception aExc)
 			{
-				anObject.ErrorState.Set(aExc, AppError.CriticalError);
+				anObject.ErrorState.Set(aExc, AppError.Error);
 			}
         }
 
@@ -66,7 +66,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception aExc)
 			{
-				anObject.ErrorState.Set(aExc, AppError.CriticalError);
+				anObject.ErrorState.Set(aExc, AppError.Error);
 			}
         }
 
@@ -89,7 +89,7 @@ namespace ITPlanSolution
             }
             catch (Exception aEx)
             {
-                anObject.ErrorState.Set(aEx, AppError.CriticalError);
+                anObject.ErrorState.Set(aEx, AppError.Error);
             }
         }
 

@@ -15,7 +15,6 @@ using Lucene.Net.Analysis.Standard;
 using Lucene.Net.Index;
 using Lucene.Net.Documents;
 using System.Web;
-using CyriZa.Exchanging;
 using System.IO.Compression;
 using ObdaLix;
 using System.Xml.Linq;

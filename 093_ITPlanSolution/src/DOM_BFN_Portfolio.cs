@@ -73,7 +73,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception aExc)
 			{
-				anObject.ErrorState.Set(aExc, AppError.CriticalError);
+				anObject.ErrorState.Set(aExc, AppError.Error);
 			}
 
         }

@@ -259,7 +259,7 @@ namespace ITPlanSolution
                                 evMngr.ClearAllIndicators(ds[i].Reference);
                             }
 
-                            anInfo.NextOperation = ButtonOperation.PerformAnotherAction;
+                            anInfo.NextOperation = ButtonOperation.ExecuteAction;
                             anInfo.Message = SolTr.Translate("The indicators have been cleared.");
                             break;
                         }
@@ -297,7 +297,7 @@ namespace ITPlanSolution
                                 SaveDataSetIfNeeded(evMngr, ds[i].Reference, dsRes);
                             }
 
-                            anInfo.NextOperation = ButtonOperation.PerformAnotherAction;
+                            anInfo.NextOperation = ButtonOperation.ExecuteAction;
                             anInfo.Message = SolTr.Translate("The indicators have been successfully computed.");
                             break;
                         }
@@ -438,7 +438,7 @@ namespace ITPlanSolution
                 // The column header falls back to the full name when there is no short name.
                 if (strName == "")
                     strName = indType.Name;
-                ds.AddColumn(strName, AlfaValueType.Icon, false);
+                ds.AddColumn(strName, AlfaValueType.Picture, false);
             }
         }
 

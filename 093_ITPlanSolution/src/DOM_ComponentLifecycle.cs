@@ -60,7 +60,7 @@ namespace ITPlanSolution
                 string strMessage = "";
 
                 anObject.GanttDiagram = null;
-                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx,anObject, strMessage, strTimeStep, PrideRen.AlfaGanttStyle.Project);
+                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx,anObject, strMessage, strTimeStep, PrideRen.AlfaGanttStyle.DetailedGantt);
 
                 for (int i = 0; i < ds3.Count; i++)
                 {

@@ -125,7 +125,7 @@ public class DOM_DomainObjects : ObjectRelationDataSet
 			// The sort columns are cleared here and rebuilt in the column loop below, using only
 			// properties that are marked sortable.
 			primaryDataSet.SortColumns.Clear();
-			primaryDataSet.TreeInfoType = AlfaCore.DSTreeInfoType.tiInitial;
+			primaryDataSet.TreeInfoType = AlfaCore.DSTreeInfoType.RowId;
 
 			// Join the columns for ClassName.Version with ClassName.Name
 			if (primaryDataSet.Columns.Contains(cls + ".Version"))

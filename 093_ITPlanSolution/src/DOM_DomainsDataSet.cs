@@ -93,7 +93,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.ERR_SOLUTION);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -133,7 +133,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.ERR_SOLUTION);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -191,7 +191,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.ERR_SOLUTION);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -222,7 +222,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.ERR_SOLUTION);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -243,7 +243,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.ERR_SOLUTION);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -256,7 +256,7 @@ namespace ITPlanSolution
         {
           CapabilityManager cpbMngr = new CapabilityManager(Cntx);
           cpbMngr.NumerateCapabilities();
-          anInfo.NextOperation = ButtonOperation.REPAINT;
+          anInfo.NextOperation = ButtonOperation.Refresh;
           anInfo.Message = SolTr.Translate("The business capabilities have been enumerated.");
         }
         else
@@ -266,7 +266,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.ERR_SOLUTION);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 

@@ -189,7 +189,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.ERR_SOLUTION);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -305,7 +305,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.ERR_SOLUTION);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -436,7 +436,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.ERR_SOLUTION);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -478,7 +478,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.ERR_SOLUTION);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -492,11 +492,11 @@ namespace ITPlanSolution
       // domain.
       if (bJoin)
       {
-        anObject.ViewMode = AppViewMode.PRESENT;
+        anObject.ViewMode = AppViewMode.Presentation;
       }
       else if (Cntx.RightsManager.HasEditRights(leftDomain))
       {
-        anObject.ViewMode = AppViewMode.WRITE;
+        anObject.ViewMode = AppViewMode.Edit;
       }
     }
 

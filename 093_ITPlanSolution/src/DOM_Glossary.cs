@@ -57,7 +57,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.ERR_SOLUTION);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -72,7 +72,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.ERR_SOLUTION);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -85,7 +85,7 @@ namespace ITPlanSolution
         {
           case "CreateGlossary":
             mngr.CreateGlossary(anObject.BaseReference);
-            anInfo.NextOperation = ButtonOperation.REPAINT;
+            anInfo.NextOperation = ButtonOperation.Refresh;
             anInfo.Message = SolTr.Translate("The glossary has been created/updated.");
             break;
           case "ClearGlossary":
@@ -98,7 +98,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.ERR_SOLUTION);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 

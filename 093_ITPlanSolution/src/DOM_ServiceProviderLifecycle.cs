@@ -111,7 +111,7 @@ namespace ITPlanSolution
 					servicesDataSet.JoinColumns("Application.Name,Application.Version", "Application.Name", " ");
 					
 					string strDiagramName =	"";
-					SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, strDiagramName, strTimeStep,	AlfaGanttStyle.NavigationBar);
+					SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, strDiagramName, strTimeStep,	AlfaGanttStyle.DetailedGantt);
 			
 					AlfaRefArray refArray =	servicesDataSet.GetColumnRefArray("Application.RefStr");
 					AlfaDataSet	planDataSet	=	null;
@@ -177,7 +177,7 @@ namespace ITPlanSolution
 								itemApp	= new AlfaGanttItem(Cntx.ModelSource.GuiScheme,
 									startDate,
 									endDate);
-								itemApp.ItemType =	AlfaGanttItemType.TimeLine;
+								itemApp.ItemType =	AlfaGanttItemType.StartEndLine;
 								itemApp.SetDefaultTimeLineColor(Cntx, null);
 								currBusApplicationRow.Items.Add(itemApp);
 							}
@@ -256,7 +256,7 @@ namespace ITPlanSolution
 					servicesDataSet.JoinColumns("Application.Name,Application.Version", "Application.Name", " ");
 				
 					string strDiagramName =	SolTr.Translate("Business Service Provider Lifecycle");
-					SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, strDiagramName, strTimeStep, AlfaGanttStyle.NavigationBar);
+					SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, strDiagramName, strTimeStep, AlfaGanttStyle.DetailedGantt);
 				
 					AlfaRefArray refArray =	servicesDataSet.GetColumnRefArray("Application.RefStr");
 					AlfaDataSet	planDataSet	=	null;
@@ -290,7 +290,7 @@ namespace ITPlanSolution
 					yObjectArray.RemoveDuplications();
 					AlfaDataSet	xObjectDataSet = Cntx.GetDataSet(xObjectArray, "Name", "Name");
 					AlfaDataSet	yObjectDataSet = Cntx.GetDataSet(yObjectArray, "Name", "Name");
-					servicesDataSet.AddColumn("BusinessSupport.Name", AlfaValueType.StringValue, false);
+					servicesDataSet.AddColumn("BusinessSupport.Name", AlfaValueType.String, false);
 				
 					string strSupportName = "";
 					// The label reads "person / position". The separator is added only when both
@@ -374,7 +374,7 @@ namespace ITPlanSolution
 								itemApp	= new AlfaGanttItem(Cntx.ModelSource.GuiScheme,
 									startDate,
 									endDate);
-								itemApp.ItemType = AlfaGanttItemType.TimeLine;
+								itemApp.ItemType = AlfaGanttItemType.StartEndLine;
 								itemApp.SetDefaultTimeLineColor(Cntx, null);
 								currBusApplicationRow.Items.Add(itemApp);
 							}
@@ -407,7 +407,7 @@ namespace ITPlanSolution
 								itemApp	= new AlfaGanttItem(Cntx.ModelSource.GuiScheme,
 									startDate,
 									endDate);
-								itemApp.ItemType = AlfaGanttItemType.TimeLine;
+								itemApp.ItemType = AlfaGanttItemType.StartEndLine;
 								itemApp.SetDefaultTimeLineColor(Cntx, null);
 								currBusSupportRow.Items.Add(itemApp);
 							}
@@ -488,7 +488,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception anEx)
 			{
-				anObject.ErrorState.Set(anEx, AppError.Fatal);
+				anObject.ErrorState.Set(anEx, AppError.FatalAppError);
 			}
 		}
 
@@ -554,7 +554,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception anEx)
 			{
-				anObject.ErrorState.Set(anEx, AppError.Fatal);
+				anObject.ErrorState.Set(anEx, AppError.FatalAppError);
 			}
 		}
 
@@ -574,7 +574,7 @@ namespace ITPlanSolution
 						Cntx.RemoveRelation(anObject.BaseReference, "Successor", successorRef);
 
 						// Reinsert the object into the table or gantt diagram
-						anInfo.NextOperation = ButtonOperation.Reinsert;
+						anInfo.NextOperation = ButtonOperation.Operation_Insert;
 						anInfo.Message = SolTr.Translate("The successor has been removed.");
 					}
 				}
@@ -586,7 +586,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception anEx)
 			{
-				anObject.ErrorState.Set(anEx, AppError.Fatal);
+				anObject.ErrorState.Set(anEx, AppError.FatalAppError);
 			}
 		}
 	}

@@ -65,7 +65,7 @@ namespace ITPlanSolution
 				Hashtable symbolTable = ObjectLifeCycleManager.GetObjectsLifeCycleAsHash(Cntx, ds.GetRowsReferences());
 				string strDiagramName =	"";
 				anObject.GanttDiagram =	null;
-				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, strDiagramName, strTimeStep, AlfaGanttStyle.NavigationBar);
+				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, strDiagramName, strTimeStep, AlfaGanttStyle.DetailedGantt);
 				
 				for(int	i =	0; i < ds.Count; ++i)
 				{
@@ -92,7 +92,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception anEx)
 			{
-				anObject.ErrorState.Set(anEx, AppError.Fatal);
+				anObject.ErrorState.Set(anEx, AppError.FatalAppError);
 			}
 		}
 	}

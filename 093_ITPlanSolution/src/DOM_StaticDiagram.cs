@@ -141,7 +141,7 @@ namespace ITPlanSolution
                         Cntx.AddRelation(copyRef, "MASTEROBJECT", baseRef);
                 }                    
             }
-            catch (Exception e) { anObject.ErrorState.Set(e, AppError.MethodFailure); }
+            catch (Exception e) { anObject.ErrorState.Set(e, AppError.Error); }
         }
 
         [AlfaMethod("PresentationObjectHandler", "OnExecuteAction")]
@@ -160,7 +160,7 @@ namespace ITPlanSolution
                 else
                     base.OnExecuteAction(anObject, anInfo); 
             }
-            catch (Exception e) { anObject.ErrorState.Set(e, AppError.MethodFailure); }
+            catch (Exception e) { anObject.ErrorState.Set(e, AppError.Error); }
         }
 
         [AlfaMethod("PresentationObjectHandler", "OnOpenPresentationDiagram")]
@@ -182,7 +182,7 @@ namespace ITPlanSolution
                 if (!diagramRef.IsEmpty)
                     anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.Diagram);
             }
-            catch (Exception e) { anObject.ErrorState.Set(e, AppError.MethodFailure); }
+            catch (Exception e) { anObject.ErrorState.Set(e, AppError.Error); }
         }
     }
 }

@@ -31,7 +31,7 @@ namespace ITPlanSolution
                 // vx is null.
                 EnableButtons(anObject, aSt);
             }
-            catch (Exception e) { anObject.ErrorState.Set(e, AppError.MethodFailure); }
+            catch (Exception e) { anObject.ErrorState.Set(e, AppError.Error); }
         }
 
         [AlfaMethod("PresentationObjectHandler", "OnAddInstance")]
@@ -59,7 +59,7 @@ namespace ITPlanSolution
                     }
                 }
             }
-            catch (Exception e) { anObject.ErrorState.Set(e, AppError.MethodFailure); }
+            catch (Exception e) { anObject.ErrorState.Set(e, AppError.Error); }
         }
 
         /// <summary>

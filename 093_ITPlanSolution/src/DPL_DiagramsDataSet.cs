@@ -32,7 +32,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.SeverityRecoverableError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

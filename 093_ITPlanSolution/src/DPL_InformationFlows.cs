@@ -52,7 +52,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.SeverityRecoverableError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -130,7 +130,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.SeverityRecoverableError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -199,7 +199,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.SeverityRecoverableError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -240,13 +240,13 @@ namespace ITPlanSolution
 					anInfo.SelectorInfo.DataSet = ds;
 					// Restricting selection to the Deployment class keeps anInfo.Reference a
 					// deployment in OnAddInstance.
-					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.SelectorTypeToEdit;
+					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 					anInfo.SelectorInfo.SelectableClasses.Add("Deployment");
 				}
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.SeverityRecoverableError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

@@ -36,7 +36,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Fatal);
+                aView.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 
@@ -84,7 +84,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Fatal);
+                aView.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 
@@ -201,7 +201,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Fatal);
+                aView.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 

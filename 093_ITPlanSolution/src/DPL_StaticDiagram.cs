@@ -49,7 +49,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.SeverityRecoverableError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -65,7 +65,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.SeverityRecoverableError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

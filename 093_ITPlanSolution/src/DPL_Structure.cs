@@ -215,7 +215,7 @@ namespace ITPlanSolution
           }
           anInfo.SelectorInfo.SelectableClasses.Add("Deployment");
           anInfo.SelectorInfo.Caption = SolTr.Translate("Select Existing Deployment");
-          anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Dialog;
+          anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
           anInfo.SelectorInfo.DataSet = defs;
         }
       }

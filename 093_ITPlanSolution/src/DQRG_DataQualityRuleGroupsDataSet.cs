@@ -110,7 +110,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fatal);
+        anObject.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 
@@ -130,7 +130,7 @@ namespace ITPlanSolution
       catch (Exception e)
       {
 
-        anObject.ErrorState.Set(e, AppError.Fatal);
+        anObject.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
     //------------------------------------------------------------------------------

@@ -124,7 +124,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fatal);
+        anObject.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 
@@ -165,7 +165,7 @@ namespace ITPlanSolution
           }
           catch (Exception e)
           {
-            anObject.ErrorState.Set(e, AppError.Fatal);
+            anObject.ErrorState.Set(e, AppError.FatalAppError);
           }
           finally
           {
@@ -177,7 +177,7 @@ namespace ITPlanSolution
           if (bSuccess)
           {
 
-            anInfo.Message = SolTr.Translate(AlfaInfo.DataIsUpdated.GetDescription());
+            anInfo.Message = SolTr.Translate(AlfaInfo.DWB_CONTENT_UPDATED.GetDescription());
             anInfo.NextOperation = ButtonOperation.Refresh;
           }
           break;
@@ -212,7 +212,7 @@ namespace ITPlanSolution
           }
           catch (Exception e)
           {
-            anObject.ErrorState.Set(e, AppError.Fatal);
+            anObject.ErrorState.Set(e, AppError.FatalAppError);
           }
           finally
           {
@@ -264,12 +264,12 @@ namespace ITPlanSolution
         }
         catch (Exception e)
         {
-          anObject.ErrorState.Set(e, AppError.Fatal);
+          anObject.ErrorState.Set(e, AppError.FatalAppError);
         }
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fatal);
+        anObject.ErrorState.Set(e, AppError.FatalAppError);
       }
     }//method End
 

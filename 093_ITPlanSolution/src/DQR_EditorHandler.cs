@@ -108,8 +108,8 @@ namespace ITPlanSolution
                 }
 
                 invalidObjectsDS = new AlfaDataSet();
-                invalidObjectsDS.AddColumn("REFSTR", QuanoLix.AlfaValueType.VAL_REFERENCE, false);
-                invalidObjectsDS.AddColumn("ID", QuanoLix.AlfaValueType.VAL_STRING, false);
+                invalidObjectsDS.AddColumn("REFSTR", QuanoLix.AlfaValueType.Reference, false);
+                invalidObjectsDS.AddColumn("ID", QuanoLix.AlfaValueType.String, false);
 
                 string rvn = Cntx.GetStrValue(aView.BaseReference, "ResolutionView");
 
@@ -135,7 +135,7 @@ namespace ITPlanSolution
             catch (Exception e)
             {
                 // Errors are shown in the view instead of being thrown, so the editor still opens.
-                aView.ErrorState.Set(e, QuanoLix.AppError.ERR_ERROR);
+                aView.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
         }
 
@@ -500,7 +500,7 @@ namespace ITPlanSolution
             string notiTarget = Cntx.GetStrValue(aView.BaseReference, "NotificationTarget");
 
             AlfaDataSet ds = new AlfaDataSet();
-            ds.AddColumn("Name", AlfaValueType.VAL_STRING, false);
+            ds.AddColumn("Name", AlfaValueType.String, false);
             ds.AddEmptyRow();
 
             ds.PutValue(ds.Count - 1, "Name", new AlfaCore.AlfaStrValue(DataQualityRulesManager.NoticationTargetEnum.ROLETYPE.ToString(), EnumCommonExtensions.GetDescription(DataQualityRulesManager.NoticationTargetEnum.ROLETYPE).TranslateMM()));
@@ -544,7 +544,7 @@ namespace ITPlanSolution
                 }
 
 
-                string respUserProperty = QuanoLix.EnumCommonExtensions.GetDescription(QuanoLix.AlfaUIControlTexts.TX_RESPONSIBLEUSER);
+                string respUserProperty = QuanoLix.EnumCommonExtensions.GetDescription(QuanoLix.AlfaUIControlTexts.ResponsibleUser);
                 bool notifyRespUser = Cntx.GetBoolValue(aView.BaseReference, "NotifyResponsibleUser");
                 // This reads NotifyRoles but writes NotifyUsers below. OnExitView only reads
                 // NotifyRoles.
@@ -653,7 +653,7 @@ namespace ITPlanSolution
                 }
 
                 AlfaDataSet ds = new AlfaDataSet();
-                ds.AddColumn("Name", AlfaValueType.VAL_STRING, true);
+                ds.AddColumn("Name", AlfaValueType.String, true);
                 // Two passes put the selected rows before the unselected ones. Pass 0 adds the
                 // selected rows and pass 1 adds the others.
                 for (int i = 0; i < 2; i++)
@@ -680,7 +680,7 @@ namespace ITPlanSolution
                         string roleNameTr = "";
                         if (roleName == respUserProperty)
                         {
-                            roleNameTr = QuanoLix.EnumCommonExtensions.GetDescription(QuanoLix.AlfaUIControlTexts.TX_RESPONSIBLEUSER).Translate();
+                            roleNameTr = QuanoLix.EnumCommonExtensions.GetDescription(QuanoLix.AlfaUIControlTexts.ResponsibleUser).Translate();
                             val.TranslatedDatum = roleNameTr;
                             // This is the same empty-reference marker that OnExitView turns into
                             // NotifyResponsibleUser.
@@ -705,7 +705,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, QuanoLix.AppError.ERR_ERROR);
+                aView.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
         }
 
@@ -727,12 +727,12 @@ namespace ITPlanSolution
                 }
 
                 AlfaDataSet ds = new AlfaDataSet();
-                ds.AddColumn("Name", AlfaValueType.VAL_STRING, true);
+                ds.AddColumn("Name", AlfaValueType.String, true);
 
                 for (int i = 0; i < times; i++)
                 {
                     AlfaDataSet partialDs = new AlfaDataSet();
-                    partialDs.AddColumn("Name", AlfaValueType.VAL_STRING, true);
+                    partialDs.AddColumn("Name", AlfaValueType.String, true);
                     foreach(AlfaCore.AlfaClass cl in availableClasses)
                     {
                         // In the two-pass mode, pass 0 keeps only the selected classes and pass 1
@@ -768,7 +768,7 @@ namespace ITPlanSolution
             }
             catch(Exception e)
             {
-                aView.ErrorState.Set(e, QuanoLix.AppError.ERR_ERROR);
+                aView.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
         }
 
@@ -802,8 +802,8 @@ namespace ITPlanSolution
                 // the field in the finally block, so a failed run still replaces the earlier
                 // results.
                 AlfaDataSet invalidObjectsDS = new AlfaDataSet();
-                invalidObjectsDS.AddColumn("REFSTR", AlfaValueType.VAL_STRING, false);
-                invalidObjectsDS.AddColumn("ID", AlfaValueType.VAL_STRING, false);
+                invalidObjectsDS.AddColumn("REFSTR", AlfaValueType.String, false);
+                invalidObjectsDS.AddColumn("ID", AlfaValueType.String, false);
                 invalidObjectsDS.Info = new AlfaDataSetInfo();
                 invalidObjectsDS.Info.CreateColInfo("REFSTR", invalidObjectsDS.GetColIndex("REFSTR"));
                 invalidObjectsDS.Info.CreateColInfo("ID", invalidObjectsDS.GetColIndex("ID"));
@@ -987,7 +987,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, QuanoLix.AppError.ERR_ERROR);
+                aView.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
         }
 
@@ -1058,8 +1058,8 @@ namespace ITPlanSolution
                 if (invalidObjectsDS == null)
                 {
                     AlfaDataSet ds = new AlfaDataSet();
-                    ds.AddColumn("REFSTR", AlfaValueType.VAL_STRING, false);
-                    ds.AddColumn("ID", AlfaValueType.VAL_STRING, false);
+                    ds.AddColumn("REFSTR", AlfaValueType.String, false);
+                    ds.AddColumn("ID", AlfaValueType.String, false);
                     ds.Info = new AlfaDataSetInfo();
                     ds.Info.CreateColInfo("REFSTR", ds.GetColIndex("REFSTR"));
                     ds.Info.CreateColInfo("ID", ds.GetColIndex("ID"));
@@ -1077,7 +1077,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.View.ErrorState.Set(e, QuanoLix.AppError.ERR_ERROR);
+                anObject.View.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
         }
 
@@ -1097,7 +1097,7 @@ namespace ITPlanSolution
             try
             {
                 AlfaDataSet ds = new AlfaDataSet();
-                ds.AddColumn("Name", AlfaValueType.VAL_STRING, true);
+                ds.AddColumn("Name", AlfaValueType.String, true);
 
                 AlfaDataSetRow dsRow = ds.AddEmptyRow();
                 dsRow[0].Set(1);
@@ -1139,7 +1139,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, QuanoLix.AppError.ERR_ERROR);
+                aView.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
         }
 
@@ -1151,7 +1151,7 @@ namespace ITPlanSolution
                 string drSeverity = Cntx.GetStrValue(aView.BaseReference, "Severity");
                 AlfaEnum severityEnum = Cntx.ModelSource.EnumManager.FindEnum("DataQualityRuleSeverity");
                 AlfaDataSet ds = new AlfaDataSet();
-                ds.AddColumn("Name", AlfaValueType.VAL_STRING, true);
+                ds.AddColumn("Name", AlfaValueType.String, true);
 
                 if (severityEnum != null)
                 {
@@ -1189,7 +1189,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, QuanoLix.AppError.ERR_ERROR);
+                aView.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
         }
 
@@ -1201,7 +1201,7 @@ namespace ITPlanSolution
                 string drRuleType = Cntx.GetStrValue(aView.BaseReference, "RuleType");
                 AlfaEnum ruleTypeEnum = Cntx.ModelSource.EnumManager.FindEnum("DataQualityRuleType");
                 AlfaDataSet ds = new AlfaDataSet();
-                ds.AddColumn("Name", AlfaValueType.VAL_STRING, true);
+                ds.AddColumn("Name", AlfaValueType.String, true);
 
                 if (ruleTypeEnum != null)
                 {
@@ -1240,7 +1240,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, QuanoLix.AppError.ERR_ERROR);
+                aView.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
         }
 
@@ -1277,7 +1277,7 @@ namespace ITPlanSolution
                             AlfaProperty prop = cl.GlobalProperties[i];
                             // A property can be offered when it supports SQL search or is a blob,
                             // and it must also be visible.
-                            if (prop.SupportsSqlSearch() || prop.Type == AlfaValueType.VAL_BLOB)
+                            if (prop.SupportsSqlSearch() || prop.Type == AlfaValueType.Bindata)
                             {
                                 if (prop.Visibility == Visibility.VN_VISIBLE)
                                 {
@@ -1312,14 +1312,14 @@ namespace ITPlanSolution
                 }
 
                 AlfaDataSet ds = new AlfaDataSet();
-                ds.AddColumn("Name", AlfaValueType.VAL_STRING, true);
+                ds.AddColumn("Name", AlfaValueType.String, true);
 
                 if (commonProps != null)
                 {
                     for (int i = 0; i < times; i++)
                     {
                         AlfaDataSet partialDs = new AlfaDataSet();
-                        partialDs.AddColumn("Name", AlfaValueType.VAL_STRING, true);
+                        partialDs.AddColumn("Name", AlfaValueType.String, true);
                         foreach (string propName in commonProps)
                         {
                             // Properties are matched by name across classes, so the caption shown
@@ -1359,7 +1359,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, QuanoLix.AppError.ERR_ERROR);
+                aView.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
         }
 
@@ -1404,7 +1404,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, QuanoLix.AppError.ERR_ERROR);
+                aView.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
         }
 
@@ -1438,7 +1438,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, QuanoLix.AppError.ERR_ERROR);
+                aView.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
         }
 
@@ -1468,7 +1468,7 @@ namespace ITPlanSolution
                 QuanoLix.AlfaStrArray rvNames = new QuanoLix.AlfaStrArray();
                 System.Collections.Hashtable rvCaptions = new Hashtable();
 
-                if (selectedViewType == AlfaViewType.VN_TYPE_STD.ToString())
+                if (selectedViewType == AlfaViewType.ObjectView.ToString())
                 {
                     for (int i = 0; i < Cntx.ModelSource.ViewManager.Views.Count; i++)
                     {
@@ -1480,7 +1480,7 @@ namespace ITPlanSolution
                         }
                     }
                 }
-                else if (selectedViewType == AlfaViewType.VN_TYPE_WIZARD_RESULT.ToString())
+                else if (selectedViewType == AlfaViewType.OfflineResult.ToString())
                 {
                     if (bReadReports)
                     {
@@ -1508,7 +1508,7 @@ namespace ITPlanSolution
                         }
                     }
                 }
-                else if (selectedViewType == AlfaViewType.VN_TYPE_WORKBENCH.ToString())
+                else if (selectedViewType == AlfaViewType.DataWorkbench.ToString())
                 {
                     for (int i = 0; i < Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.Count; i++)
                     {
@@ -1522,7 +1522,7 @@ namespace ITPlanSolution
                 }
 
                 AlfaDataSet ds = new AlfaDataSet();
-                ds.AddColumn("Name", AlfaValueType.VAL_STRING, true);
+                ds.AddColumn("Name", AlfaValueType.String, true);
 
                 // The leading empty row lets the user choose no resolution view. It is selected
                 // when no name is set.
@@ -1568,7 +1568,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, QuanoLix.AppError.ERR_ERROR);
+                aView.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
         }
 
@@ -1582,7 +1582,7 @@ namespace ITPlanSolution
             try
             {
                 AlfaDataSet ds = new AlfaDataSet();
-                ds.AddColumn("Name", AlfaValueType.VAL_STRING, true);
+                ds.AddColumn("Name", AlfaValueType.String, true);
 
                 AlfaDataSetRow dsRow = ds.AddEmptyRow();
                 if (string.IsNullOrEmpty(selectedViewType))
@@ -1591,25 +1591,25 @@ namespace ITPlanSolution
                 }
 
                 dsRow = ds.AddEmptyRow();
-                dsRow[0].Set(AlfaViewType.VN_TYPE_STD);
+                dsRow[0].Set(AlfaViewType.ObjectView);
                 dsRow[0].TranslatedDatum = SolTr.Translate("Standard View");
-                if (selectedViewType == AlfaViewType.VN_TYPE_STD.ToString())
+                if (selectedViewType == AlfaViewType.ObjectView.ToString())
                 {
                     dsRow.IsSelected = true;
                 }
 
                 dsRow = ds.AddEmptyRow();
-                dsRow[0].Set(AlfaViewType.VN_TYPE_WIZARD_RESULT);
+                dsRow[0].Set(AlfaViewType.OfflineResult);
                 dsRow[0].TranslatedDatum = SolTr.Translate("Configured Report");
-                if (selectedViewType == AlfaViewType.VN_TYPE_WIZARD_RESULT.ToString())
+                if (selectedViewType == AlfaViewType.OfflineResult.ToString())
                 {
                     dsRow.IsSelected = true;
                 }
 
                 dsRow = ds.AddEmptyRow();
-                dsRow[0].Set(AlfaViewType.VN_TYPE_WORKBENCH);
+                dsRow[0].Set(AlfaViewType.DataWorkbench);
                 dsRow[0].TranslatedDatum = EnumCommonExtensions.GetDescription(AlfaViewEntry.Types.DataWorkbench).Translate();
-                if (selectedViewType == AlfaViewType.VN_TYPE_WORKBENCH.ToString())
+                if (selectedViewType == AlfaViewType.DataWorkbench.ToString())
                 {
                     dsRow.IsSelected = true;
                 }
@@ -1618,7 +1618,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, QuanoLix.AppError.ERR_ERROR);
+                aView.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
         }
 

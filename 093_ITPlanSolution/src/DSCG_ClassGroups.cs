@@ -64,7 +64,7 @@ namespace ITPlanSolution
 
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fatal);
+        anObject.ErrorState.Set(e, AppError.FatalAppError);
       }
 
     }
@@ -91,7 +91,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fatal);
+        anObject.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
     #endregion

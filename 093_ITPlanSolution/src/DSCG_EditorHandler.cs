@@ -102,7 +102,7 @@ namespace ITPlanSolution
 			}
             catch (Exception anErrException)
             {
-                aView.ErrorState.Set(anErrException, AppError.ae_Stop);
+                aView.ErrorState.Set(anErrException, AppError.Error);
             }
         }
 		
@@ -140,7 +140,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anErr)
 			{
-				aView.ErrorState.Set(anErr, AppError.ae_Stop);
+				aView.ErrorState.Set(anErr, AppError.Error);
 			}
 		}
 
@@ -179,7 +179,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anErr)
 			{
-				aView.ErrorState.Set(anErr, AppError.ae_Stop);
+				aView.ErrorState.Set(anErr, AppError.Error);
 			}
 		}
 
@@ -214,7 +214,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anErr)
 			{
-				aView.ErrorState.Set(anErr, AppError.ae_Stop);
+				aView.ErrorState.Set(anErr, AppError.Error);
 			}
 		}
 
@@ -235,7 +235,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anErr)
 			{
-				aView.ErrorState.Set(anErr, AppError.ae_Stop);
+				aView.ErrorState.Set(anErr, AppError.Error);
 			}
 		}
 
@@ -371,7 +371,7 @@ namespace ITPlanSolution
 				}
 				catch (Exception e)
 				{
-					aView.ErrorState.Set(e, AppError.ae_Stop);
+					aView.ErrorState.Set(e, AppError.Error);
 				}
 			}
 		}
@@ -397,7 +397,7 @@ namespace ITPlanSolution
 
 			AlfaDataSet ds = Cntx.CreateDataSet("", "");
 
-			ds.AddColumn("Name", AlfaValueType.vt_Char, false);
+			ds.AddColumn("Name", AlfaValueType.String, false);
 
 			string mmCulture = new AlfaMMCulture(Cntx.ModelSource.MMCulture).Name;
 

@@ -48,7 +48,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception anErr)
 			{
-				aView.ErrorState.Set(anErr, AppError.ae_Stop);
+				aView.ErrorState.Set(anErr, AppError.Error);
 			}
 		}
 
@@ -61,7 +61,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception anErr)
 			{
-				aView.ErrorState.Set(anErr, AppError.ae_Stop);
+				aView.ErrorState.Set(anErr, AppError.Error);
 				// "None" is returned as the header text when building the header fails; the error
 				// itself is recorded on the view.
 				return "None";
@@ -77,7 +77,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception anErr)
 			{
-				anObject.ErrorState.Set(anErr, AppError.ae_Stop);
+				anObject.ErrorState.Set(anErr, AppError.Error);
 				anObject.CaptionBarString = anErr.Message;
 			}
 		}
@@ -102,7 +102,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception anErr)
 			{
-				aView.ErrorState.Set(anErr, AppError.ae_Stop);
+				aView.ErrorState.Set(anErr, AppError.Error);
 			}
 		}
 
@@ -153,7 +153,7 @@ namespace ITPlanSolution
 				}
 				catch (System.Exception anErr)
 				{
-					aView.ErrorState.Set(anErr, AppError.ae_Stop);
+					aView.ErrorState.Set(anErr, AppError.Error);
 				}
 			}
 		}

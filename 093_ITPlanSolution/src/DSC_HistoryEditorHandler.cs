@@ -45,7 +45,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception anErr)
 			{
-				aView.ErrorState.Set(anErr, AppError.ae_Stop);
+				aView.ErrorState.Set(anErr, AppError.Error);
 			}
 		}
 
@@ -58,7 +58,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception anErr)
 			{
-				aView.ErrorState.Set(anErr, AppError.ae_Stop);
+				aView.ErrorState.Set(anErr, AppError.Error);
 				return "None";
 			}
 		}
@@ -72,7 +72,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception anErr)
 			{
-				anObject.ErrorState.Set(anErr, AppError.ae_Stop);
+				anObject.ErrorState.Set(anErr, AppError.Error);
 				anObject.CaptionBarString = anErr.Message;
 			}
 		}

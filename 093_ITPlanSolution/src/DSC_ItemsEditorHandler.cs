@@ -48,7 +48,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ShowMessageBox | AppError.WriteToLog);
+				aView.ErrorState.Set(e, AppError.Error | AppError.Error);
 			}
 		}
 
@@ -61,7 +61,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ShowMessageBox | AppError.WriteToLog);
+				aView.ErrorState.Set(e, AppError.Error | AppError.Error);
 				return "None";
 			}
 		}
@@ -77,7 +77,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.ShowMessageBox | AppError.WriteToLog);
+				anObject.ErrorState.Set(e, AppError.Error | AppError.Error);
 			}
 		}
 
@@ -101,7 +101,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ShowMessageBox | AppError.WriteToLog);
+				aView.ErrorState.Set(e, AppError.Error | AppError.Error);
 			}
 		}
 

@@ -42,7 +42,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Fatal);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 
@@ -76,7 +76,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Fatal);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
         //------------------------------------------------------------------------------
@@ -103,7 +103,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Fatal);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
     }

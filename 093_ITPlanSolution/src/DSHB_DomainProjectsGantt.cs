@@ -102,7 +102,7 @@ namespace ITPlanSolution
 				string sTimeScale = "Monthly";
 				
 				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate(""),
-					sTimeScale, AlfaGanttStyle.HistogramStyle);
+					sTimeScale, AlfaGanttStyle.DetailedGantt);
 
 				// Must run before the rows are created, because CreateProjectRow appends one
 				// indicator row per Gantt row.

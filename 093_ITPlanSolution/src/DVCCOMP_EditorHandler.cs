@@ -40,7 +40,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ShowMessageBox | AppError.WriteToLog);
+				aView.ErrorState.Set(e, AppError.Error | AppError.Error);
 			}
 		}
 
@@ -53,7 +53,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ShowMessageBox | AppError.WriteToLog);
+				aView.ErrorState.Set(e, AppError.Error | AppError.Error);
 			}
 		}
 	}

@@ -39,7 +39,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ShowMessageBox | AppError.WriteToLog);
+				aView.ErrorState.Set(e, AppError.Error | AppError.Error);
 			}
 		}
 		[AlfaMethod("EditorHandler", "OnExitView")]
@@ -83,7 +83,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ShowMessageBox | AppError.WriteToLog);
+				aView.ErrorState.Set(e, AppError.Error | AppError.Error);
 			}
 		}
 	}

@@ -79,7 +79,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				anObject.ErrorState.Set(anException, AppError.Application);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -92,7 +92,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				anObject.ErrorState.Set(anException, AppError.Application);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -105,7 +105,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				anObject.ErrorState.Set(anException, AppError.Application);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -169,7 +169,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				anObject.ErrorState.Set(anException, AppError.Application);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -199,7 +199,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				anObject.ErrorState.Set(anException, AppError.Application);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -233,7 +233,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				anObject.ErrorState.Set(anException, AppError.Application);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 	}

@@ -72,8 +72,8 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        LogHelper.WriteError(LogSubjects.APPLICATION, "DVEXPD OnInitObject exception.", ex);
-        anObject.ErrorState.Set(ex, AppError.APP_ERR_ERROR);
+        LogHelper.WriteError(LogSubjects.Application, "DVEXPD OnInitObject exception.", ex);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -87,7 +87,7 @@ namespace ITPlanSolution
       {
         // Clicks go to drill-down handling, and every other operation is dispatched by action
         // name. Exceptions are stored in ErrorState, not rethrown to the host.
-        if (anActionInfo.Operation == ButtonOperation.ON_CLICK)
+        if (anActionInfo.Operation == ButtonOperation.Click)
         {
           ProcessInteraction(anObject, anActionInfo);
         }
@@ -98,7 +98,7 @@ namespace ITPlanSolution
       }
       catch (Exception lE)
       {
-        anObject.ErrorState.Set(lE, AppError.APP_ERR_ERROR);
+        anObject.ErrorState.Set(lE, AppError.Error);
       }
     }
 
@@ -155,7 +155,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        LogHelper.WriteError(LogSubjects.APPLICATION, "DVEXPD ExecuteAction exception.", ex);
+        LogHelper.WriteError(LogSubjects.Application, "DVEXPD ExecuteAction exception.", ex);
         throw;
       }
     }
@@ -173,7 +173,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        LogHelper.WriteError(LogSubjects.APPLICATION, "DVEXPD ProcessInteraction exception.", ex);
+        LogHelper.WriteError(LogSubjects.Application, "DVEXPD ProcessInteraction exception.", ex);
         throw;
       }
     }
@@ -231,7 +231,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        LogHelper.WriteError(LogSubjects.APPLICATION, SolTr.Translate("Error while parsing the JSON data in the drill-down event handler of the analytics dashboard."), ex);
+        LogHelper.WriteError(LogSubjects.Application, SolTr.Translate("Error while parsing the JSON data in the drill-down event handler of the analytics dashboard."), ex);
         return;
       }
       if (lInfo == null)
@@ -347,7 +347,7 @@ namespace ITPlanSolution
         }
         catch (Exception ex)
         {
-          LogHelper.WriteError(LogSubjects.APPLICATION, "incompatible types encountered.", ex);
+          LogHelper.WriteError(LogSubjects.Application, "incompatible types encountered.", ex);
         }
 
         // If conversion fails, null is returned. The value then can never match a non-null cell,

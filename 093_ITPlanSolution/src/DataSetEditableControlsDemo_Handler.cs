@@ -116,7 +116,7 @@ namespace ITPlanSolution
                 AlfaDataSet ds = Cntx.CreateDataSet(String.Empty, String.Empty);
                 ds.AddColumn("Col1", AlfaValueType.String, false);
                 ds.AddColumn("Col2", AlfaValueType.String, false);
-                ds.AddColumn("Col3", AlfaValueType.Bool, false); // submit column
+                ds.AddColumn("Col3", AlfaValueType.Boolean, false); // submit column
                 ds.AddColumn("Col4", AlfaValueType.String, false);
 
                 AlfaStrArray col1Values = new AlfaStrArray();

@@ -160,7 +160,7 @@ namespace ITPlanSolution
                             }
                             catch (Exception e_)
                             {
-                                LogHelper.WriteDebug(LogSubjects.ITPLAN, e_.Message, e_);
+                                LogHelper.WriteDebug(LogSubjects.Application, e_.Message, e_);
                             }
                         }
                         else
@@ -297,7 +297,7 @@ namespace ITPlanSolution
             }
             // The Planning style shows only one caption column, so every column after the first is
             // dropped.
-            if (this.GanttStyle == AlfaGanttStyle.Planning && aShowColumns.Count > 0)
+            if (this.GanttStyle == AlfaGanttStyle.DetailedGantt && aShowColumns.Count > 0)
             {
                 AlfaStrArray xaColumns = new AlfaStrArray();
                 xaColumns.Add(aShowColumns[0]);
@@ -378,7 +378,7 @@ namespace ITPlanSolution
                 if (prop.IsProperty)
                 {
                     AlfaProperty ct = prop.GetProperty(ms);
-                    if (ct != null && ct.IsCalculated && ct.Type == AlfaValueType.VT_Reference && ds.Columns.Contains(prop.ClassName + "." + prop.Name))
+                    if (ct != null && ct.IsCalculated && ct.Type == AlfaValueType.Reference && ds.Columns.Contains(prop.ClassName + "." + prop.Name))
                         PropsToProc.Add(prop);
                 }
             }
@@ -412,7 +412,7 @@ namespace ITPlanSolution
                                     ds[j].Values[colIdx] = new AlfaRefImageValue(Img);
                                 }
                             }
-                            ds.SetColDateSubType(svalue, AlfaValueType.VT_RefImage);
+                            ds.SetColDateSubType(svalue, AlfaValueType.RefImage);
                         }
                     }
                 }
@@ -486,7 +486,7 @@ namespace ITPlanSolution
                                 }
                             }
                         }
-                        else if (queryProp != null && queryProp.IsProperty && ds.GetColumnType(j) == AlfaValueType.VT_RefC)
+                        else if (queryProp != null && queryProp.IsProperty && ds.GetColumnType(j) == AlfaValueType.ReferenceArray)
                         {
                             ds.SetColRefImageArraySubType(colName);
                             AlfaRefArray Refs = ds.GetColumnRefArray(colName);
@@ -536,7 +536,7 @@ namespace ITPlanSolution
 
             dsExtension = null;
             reportObject = anObject;
-            reportExecutor = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Gantt, GetReport(anObject));
+            reportExecutor = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Report, GetReport(anObject));
             reportExecutor.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
             reportParams = new AlfaNameValueCollection();
             reportBaseRef = aBaseRef;
@@ -610,7 +610,7 @@ namespace ITPlanSolution
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.ITPLAN, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                         }
                     }
 
@@ -694,7 +694,7 @@ namespace ITPlanSolution
                                 htLC = ObjectLifeCycleManager.GetObjectsLifeCycleAsHash(Cntx, refs);
                             }
                             // Flat data is always drawn in the Hierarchical style.
-                            anObject.GanttDiagram.GanttStyle = AlfaGanttStyle.Hierarchical;
+                            anObject.GanttDiagram.GanttStyle = AlfaGanttStyle.DetailedGantt;
                             ProcessGanttItem(null, ds, item, htLC);
                         }
                         AppendCustomMilestoneHash(item, aBaseRef);

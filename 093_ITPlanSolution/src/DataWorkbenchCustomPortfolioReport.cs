@@ -209,7 +209,7 @@ namespace ITPlanSolution
             {
                 // Filling is best effort: any failure is only logged and the chart is drawn from
                 // whatever the data set holds at that point.
-                LogHelper.WriteDebug(LogSubjects.EventProcessing, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Event, ex.Message, ex);
             }
         }
 
@@ -321,14 +321,14 @@ namespace ITPlanSolution
                 AlfaProperty prop = cls.GetProperty(qProp.Name);
                 if (prop != null)
                 {
-                    if (prop.Type == AlfaValueType.StringEnum || prop.Type == AlfaValueType.ObjectEnum)
+                    if (prop.Type == AlfaValueType.EnumString || prop.Type == AlfaValueType.Enum)
                     {
                         // String and object enumerations are accepted as axes by
                         // GetNextAvailableProp but have no numeric bands here, so the axis keeps
                         // its current zones.
                         return null;
                     }
-                    else if (prop.Type == AlfaValueType.IntEnum)
+                    else if (prop.Type == AlfaValueType.Enum)
                     {
                         AlfaStrArray strArray = new AlfaStrArray();
 
@@ -435,11 +435,11 @@ namespace ITPlanSolution
                     AlfaProperty prop = cls.GetProperty(qProp.Name);
                     if (prop != null)
                     {
-                        if (prop.Type == AlfaValueType.StringEnum || prop.Type == AlfaValueType.ObjectEnum)
+                        if (prop.Type == AlfaValueType.EnumString || prop.Type == AlfaValueType.Enum)
                         {
                             return i;
                         }
-                        else if (prop.Type == AlfaValueType.IntEnum)
+                        else if (prop.Type == AlfaValueType.Enum)
                         {
                             if (!string.IsNullOrEmpty(prop.EnumInfo))
                             {

@@ -60,7 +60,7 @@ namespace ITPlanSolution
                 bExecute = AlfaView.ShallExecuteReportOnEnter((AlfaView)aView, report);
 
                 // Set user-specific UI hints. For reports, they are specified on the report definition (assigned report) but can be overridden based on user profile on report instance
-                new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.StoryBoardUser, report).CreateControlUserHints((AlfaView)aView);
+                new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Report, report).CreateControlUserHints((AlfaView)aView);
 
                 // An artifact that the view was opened on is placed into the base artifact
                 // selector so the query can pick it up.
@@ -144,7 +144,7 @@ namespace ITPlanSolution
             alfaButton.Name = "Configure";
             alfaButton.Picture = "Configure";
             alfaButton.DisableInShowMode = false;
-            alfaButton.Operation = ButtonOperation.WbRepFormConfiguration;
+            alfaButton.Operation = ButtonOperation.Customize;
             alfaButton.ApplyTo = "System";
             presentationDef.Buttons.Add(alfaButton);
 
@@ -211,7 +211,7 @@ namespace ITPlanSolution
                             viewButton = chartButton.CreateChildButton();
                             viewButton.Name = ChartNavigationPrefix + ":" + viewName;
                             viewButton.Caption = Tr.TranslateMM(viewDef.Caption);
-                            viewButton.Operation = ButtonOperation.ChartAnalysis;
+                            viewButton.Operation = ButtonOperation.AnalyticalDrillThrough;
                             viewButton.View = "GraphicView:" + viewName;
                             viewButton.ApplyTo = "BaseInstance";
                             viewButton.DisableInShowMode = false;
@@ -244,8 +244,8 @@ namespace ITPlanSolution
                 if (ctrl.Name == AlfaReport.BASEARTIFACTSELECTOR)
                     continue;
 
-                if (ctrl.ControlDef.ValueType != AlfaValueType.Ref &&
-                    ctrl.ControlDef.ValueType != AlfaValueType.RefStr)
+                if (ctrl.ControlDef.ValueType != AlfaValueType.Reference &&
+                    ctrl.ControlDef.ValueType != AlfaValueType.Reference)
                     continue;
 
                 // Parameters have the form "Class|Attribute|Type". Fewer than three parts means
@@ -307,8 +307,8 @@ namespace ITPlanSolution
                 if (ctrl.Name == AlfaReport.BASEARTIFACTSELECTOR)
                     continue;
 
-                if (ctrl.ControlDef.ValueType != AlfaValueType.Ref &&
-                    ctrl.ControlDef.ValueType != AlfaValueType.RefStr)
+                if (ctrl.ControlDef.ValueType != AlfaValueType.Reference &&
+                    ctrl.ControlDef.ValueType != AlfaValueType.Reference)
                     continue;
 
                 AlfaStrArray sa = new AlfaStrArray(ctrl.Parameters, '|');
@@ -390,11 +390,11 @@ namespace ITPlanSolution
                     saParams = new AlfaStrArray();
                     // Stored values may be a comma-separated string, a string array or a single
                     // enum value. Any other type selects nothing.
-                    if (val.Type == AlfaValueType.Str)
+                    if (val.Type == AlfaValueType.String)
                     {
                         saParams = new AlfaStrArray(val.ToString(), ',');
                     }
-                    else if (val.Type == AlfaValueType.StrArray)
+                    else if (val.Type == AlfaValueType.StringArray)
                     {
                         saParams = ((AlfaStrCValue)val).Datum;
                     }
@@ -561,11 +561,11 @@ namespace ITPlanSolution
                 if (!AlfaValue.IsNullOrEmpty(val))
                 {
                     saParams = new AlfaStrArray();
-                    if (val.Type == AlfaValueType.Str)
+                    if (val.Type == AlfaValueType.String)
                     {
                         saParams = new AlfaStrArray(val.ToString(), ',');
                     }
-                    else if (val.Type == AlfaValueType.StrArray)
+                    else if (val.Type == AlfaValueType.StringArray)
                     {
                         saParams = ((AlfaStrCValue)val).Datum;
                     }
@@ -603,11 +603,11 @@ namespace ITPlanSolution
                 if (!AlfaValue.IsNullOrEmpty(val))
                 {
                     statusNames = new AlfaStrArray();
-                    if (val.Type == AlfaValueType.Str)
+                    if (val.Type == AlfaValueType.String)
                     {
                         statusNames = new AlfaStrArray(val.ToString(), ',');
                     }
-                    else if (val.Type == AlfaValueType.StrArray)
+                    else if (val.Type == AlfaValueType.StringArray)
                     {
                         statusNames = ((AlfaStrCValue)val).Datum;
                     }
@@ -902,7 +902,7 @@ namespace ITPlanSolution
 
         private void CustomizeForTestMode(AlfaPresentationDataSet anObject)
         {
-            if (anObject.View.TestMode == AlfaViewTestMode.View)
+            if (anObject.View.TestMode == AlfaViewTestMode.CustomizeReport)
             {
                 for (int i = anObject.RootButton.MenuItems.Count - 1; i >= 0; --i)
                     if (anObject.RootButton.MenuItems[i].Name != "Export")
@@ -1208,7 +1208,7 @@ namespace ITPlanSolution
                 }
             }
 
-            if (anObject.View.TestMode == AlfaViewTestMode.View)
+            if (anObject.View.TestMode == AlfaViewTestMode.CustomizeReport)
             {
                 for (int i = anObject.RootButton.MenuItems.Count - 1; i >= 0; --i)
                     if (anObject.RootButton.MenuItems[i].Name != "Export")
@@ -1253,7 +1253,7 @@ namespace ITPlanSolution
                 }
             }
 
-            if (anObject.View.TestMode == AlfaViewTestMode.View)
+            if (anObject.View.TestMode == AlfaViewTestMode.CustomizeReport)
             {
                 for (int i = anObject.RootButton.MenuItems.Count - 1; i >= 0; --i)
                     if (anObject.RootButton.MenuItems[i].Name != "Export")
@@ -1361,7 +1361,7 @@ namespace ITPlanSolution
                             if (dsConfigInst == null)
                                 dsConfigInst = Cntx.CreateTmpInstance("CntxEmptyEditor");
                             anObject.Globals["ObjConfInst"] = dsConfigInst;
-                            anInfo.NextOperation = ButtonOperation.WbRepColStructure;
+                            anInfo.NextOperation = ButtonOperation.CustomizeDWColumns;
                             anObject.Globals["StructureOperation"] = "CustomSelectorConfiguration";
                             anObject.Globals["DataSetColumns"] = new AlfaStrArray(ds.Columns);
                             // The same list instances are handed over through Globals. The lists
@@ -1398,7 +1398,7 @@ namespace ITPlanSolution
                                 dsConfigInst = Cntx.CreateTmpInstance("CntxEmptyEditor");
 
                             anInfo.Instance = dsConfigInst;
-                            anInfo.NextOperation = ButtonOperation.CreateNewObject;
+                            anInfo.NextOperation = ButtonOperation.NewObject;
                             anInfo.View = "CustomSelectorConfiguration_Editor";
                             anObject.Globals["DataSetColumns"] = new AlfaStrArray(ds.Columns);
                             anObject.Globals["VisibleColumns"] = visibleColumns;
@@ -1615,7 +1615,7 @@ namespace ITPlanSolution
             // Check for Core mode (Client, Server nav...)
             CheckCriticalOperation(anObject);
 
-            if (anObject.View.TestMode == AlfaViewTestMode.View)
+            if (anObject.View.TestMode == AlfaViewTestMode.CustomizeReport)
             {
                 for (int i = anObject.RootButton.MenuItems.Count - 1; i >= 0; --i)
                     if (anObject.RootButton.MenuItems[i].Name != "Export")

@@ -26,7 +26,7 @@ namespace ITPlanSolution
       }
       catch (System.Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
     /// <summary>
@@ -46,7 +46,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 
@@ -66,7 +66,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 
@@ -85,7 +85,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 
@@ -102,7 +102,7 @@ namespace ITPlanSolution
       // Twenty years starting ten years back; e.g. in 2030 the list runs 2020 to 2039.
       DateTime dt = DateTime.Today.AddYears(-10);
       AlfaDataSet ds =this.Cntx.CreateDataSet("", "");
-      ds.AddColumn("Year", AlfaValueType.AlfaStringValue, false);
+      ds.AddColumn("Year", AlfaValueType.String, false);
       
       // add the empty row
       ds.AddEmptyRow();

@@ -134,16 +134,16 @@ namespace ITPlanSolution
             // This is a display data set with one row per deployment element. The row reference is
             // the element itself, which the parent-name pass below relies on.
             AlfaDataSet docDs = Cntx.CreateDataSet("", "");
-            docDs.AddColumn("Type", AlfaValueType.Alfanumeric, false);
-            docDs.AddColumn("Component", AlfaValueType.Alfanumeric, false);
-            docDs.AddColumn("Stack", AlfaValueType.Alfanumeric, false);
-            docDs.AddColumn("ParentElement", AlfaValueType.Alfanumeric, false);
-            docDs.AddColumn("Device", AlfaValueType.Alfanumeric, false);
-            docDs.AddColumn("Location", AlfaValueType.Alfanumeric, false);
-            docDs.AddColumn("UsedDeployment", AlfaValueType.Alfanumeric, false);
-            docDs.AddColumn("Tier", AlfaValueType.Alfanumeric, false);
-            docDs.AddColumn("Layer", AlfaValueType.Alfanumeric, false);
-            docDs.AddColumn("ObjectState", AlfaValueType.Alfanumeric, false);
+            docDs.AddColumn("Type", AlfaValueType.String, false);
+            docDs.AddColumn("Component", AlfaValueType.String, false);
+            docDs.AddColumn("Stack", AlfaValueType.String, false);
+            docDs.AddColumn("ParentElement", AlfaValueType.String, false);
+            docDs.AddColumn("Device", AlfaValueType.String, false);
+            docDs.AddColumn("Location", AlfaValueType.String, false);
+            docDs.AddColumn("UsedDeployment", AlfaValueType.String, false);
+            docDs.AddColumn("Tier", AlfaValueType.String, false);
+            docDs.AddColumn("Layer", AlfaValueType.String, false);
+            docDs.AddColumn("ObjectState", AlfaValueType.String, false);
 
             AlfaDataSetRow row = null;
 
@@ -1101,11 +1101,11 @@ namespace ITPlanSolution
                 compNames.Add(compsDs[i].Reference, name);
             }
             AlfaDataSet newDs = Cntx.CreateDataSet("", "");
-            newDs.AddColumn("Inputs", AlfaValueType.Alfanumeric, false);
-            newDs.AddColumn("I", AlfaValueType.Alfanumeric, false);
-            newDs.AddColumn("Object", AlfaValueType.Alfanumeric, false);
-            newDs.AddColumn("O", AlfaValueType.Alfanumeric, false);
-            newDs.AddColumn("Outputs", AlfaValueType.Alfanumeric, false);
+            newDs.AddColumn("Inputs", AlfaValueType.String, false);
+            newDs.AddColumn("I", AlfaValueType.String, false);
+            newDs.AddColumn("Object", AlfaValueType.String, false);
+            newDs.AddColumn("O", AlfaValueType.String, false);
+            newDs.AddColumn("Outputs", AlfaValueType.String, false);
             for (int i = 0; i < aShowProps.Count; i++)
             {
                 AlfaProperty prop = ifClass.GetProperty(aShowProps[i]);

@@ -275,9 +275,9 @@ namespace ITPlanSolution
         private  AlfaDataSet CreateSeriesCustomizationDataSet(AlfaDataSet customisationDataSet)
         {
             AlfaDataSet dsEditor = Cntx.CreateDataSet(string.Empty, string.Empty);
-            dsEditor.AddColumn("Select", AlfaValueType.alfaBoolean);
-            dsEditor.AddColumn("Series Name", AlfaValueType.alfaString);
-            dsEditor.AddColumn("Chart Type", AlfaValueType.alfaString);
+            dsEditor.AddColumn("Select", AlfaValueType.Boolean);
+            dsEditor.AddColumn("Series Name", AlfaValueType.String);
+            dsEditor.AddColumn("Chart Type", AlfaValueType.String);
 
             int editorNameIndex = dsEditor.GetColIndex("Series Name");
             int editorTypeIndex = dsEditor.GetColIndex("Chart Type");
@@ -485,11 +485,11 @@ namespace ITPlanSolution
         virtual public void OnGetRows(AlfaPresentationDataSet anObject)
         {
             AlfaDataSet ds = new AlfaDataSet(string.Empty, string.Empty);
-            ds.AddColumn("Name", AlfaValueType.alfaString);
-            ds.AddColumn("SortOrder", AlfaValueType.alfaInteger);
+            ds.AddColumn("Name", AlfaValueType.String);
+            ds.AddColumn("SortOrder", AlfaValueType.Integer);
             ds.AddEmptyRow();
             anObject.DataSet = ds;
-            anObject.RenderMode = AlfaDataSetRenderMode.Tree;
+            anObject.RenderMode = AlfaDataSetRenderMode.Grid;
         }
 
         [AlfaMethod("EditorHandler", "OnGetPresentationData")]

@@ -435,7 +435,7 @@ namespace ITPlanSolution
                 dSet.Info.CreateColInfo(SolTr.Translate("Name"), dSet.GetColIndex("Name"));
                 anInfo.SelectorInfo.DataSet = dSet;
                 anInfo.SelectorInfo.Caption = "Select Migration Object";
-                anInfo.SelectorInfo.SelectorType = AlfaSelectorType.ListSelect;
+                anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
             }
             return;
         }
@@ -470,7 +470,7 @@ namespace ITPlanSolution
 				dSet.Caption = SolTr.Translate("Chain Support Objects");
 				anInfo.SelectorInfo.DataSet = dSet;
 				anInfo.SelectorInfo.Caption = "Select Chain Support Object";
-				anInfo.SelectorInfo.SelectorType = AlfaSelectorType.ListSelect;
+				anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 			}
 
 		}
@@ -603,7 +603,7 @@ namespace ITPlanSolution
                 }
                 anInfo.SelectorInfo.DataSet = dSet;
                 anInfo.SelectorInfo.Caption = "Select Application";
-                anInfo.SelectorInfo.SelectorType = AlfaSelectorType.ListSelect;
+                anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
             }
         }
 
@@ -634,7 +634,7 @@ namespace ITPlanSolution
                 }
                 anInfo.SelectorInfo.DataSet = dSet;
                 anInfo.SelectorInfo.Caption = "Select Business Function";
-                anInfo.SelectorInfo.SelectorType = AlfaSelectorType.ListSelect;
+                anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
             }
         }
 
@@ -661,7 +661,7 @@ namespace ITPlanSolution
 			anInfo.SelectorInfo.SelectableClasses.Add("BusinessService");
 			anInfo.SelectorInfo.DataSet = dSet;
 			anInfo.SelectorInfo.Caption = "Select Business Service";
-			anInfo.SelectorInfo.SelectorType = AlfaSelectorType.ListSelect;
+			anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 		}
 
 		public static void OnGetDomainSelector(IAlfaContext aCntx, AlfaReference aBaseRef, AlfaActionInfo anInfo)
@@ -680,7 +680,7 @@ namespace ITPlanSolution
 				dsInfo.CreateColInfo(SolTr.Translate("Name"), 1);
 				anInfo.SelectorInfo.DataSet = dSet;
 				anInfo.SelectorInfo.Caption = SolTr.Translate("Select Domain");
-				anInfo.SelectorInfo.SelectorType = AlfaSelectorType.ListSelect;
+				anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 			}
 		}
 
@@ -698,7 +698,7 @@ namespace ITPlanSolution
 			dsInfo.CreateColInfo(SolTr.Translate("Layer"), 2);
 			anInfo.SelectorInfo.DataSet = dSet;
 			anInfo.SelectorInfo.Caption = SolTr.Translate("Select Component");
-			anInfo.SelectorInfo.SelectorType = AlfaSelectorType.ListSelect;
+			anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 			anInfo.SelectorInfo.SelectableClasses.Adjoin("LocalComponent");
 			anInfo.SelectorInfo.SelectableClasses.Adjoin("SolutionLocalComponent");
 		}
@@ -716,7 +716,7 @@ namespace ITPlanSolution
 
 			anInfo.SelectorInfo.DataSet = dSet;
 			anInfo.SelectorInfo.Caption = "Solution Peripherals";
-			anInfo.SelectorInfo.SelectorType = AlfaSelectorType.ListSelect;
+			anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 			anInfo.SelectorInfo.SelectableClasses.Adjoin("Peripheral");
 			anInfo.SelectorInfo.SelectableClasses.Adjoin("SolutionPeripheral");
 		}
@@ -783,7 +783,7 @@ namespace ITPlanSolution
 			{
 				anInfo.SelectorInfo.DataSet = dSet;
 				anInfo.SelectorInfo.Caption = "Select Platform Element";
-				anInfo.SelectorInfo.SelectorType = AlfaSelectorType.ListSelect;
+				anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 			}
 		}
 
@@ -807,7 +807,7 @@ namespace ITPlanSolution
 			AlfaDataSet dSet = aCntx.GetDataSet(refArrPlatforms, "Name", "Name");
 			anInfo.SelectorInfo.DataSet = dSet;
 			anInfo.SelectorInfo.Caption = SolTr.Translate("Select Platform");
-			anInfo.SelectorInfo.SelectorType = AlfaSelectorType.ListSelect;
+			anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 		}
 
 		#endregion //Selectors

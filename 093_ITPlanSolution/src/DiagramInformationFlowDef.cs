@@ -107,7 +107,7 @@ namespace ITPlanSolution
 		public AlfaDataSet CreateSizeDefDataSet( IAlfaContext aCntx )
 		{
 			AlfaDataSet ds = aCntx.CreateDataSet( "", "" );
-			ds.AddColumn( "Name", AlfaValueType.Str, false );
+			ds.AddColumn( "Name", AlfaValueType.String, false );
 			ds.AddEmptyRow();
 			for (int i = 0; i < sizeDefs.Count; i++)
 			{

@@ -382,7 +382,7 @@ public class DiagramItemBase : IRefStereotypable, IReferencable, IIndicatorValue
 			result = AlfaLinkArrowStyle.Circle;
 			break;
 		case ReportLineCap.Square:
-			result = AlfaLinkArrowStyle.RectangleArrow;
+			result = AlfaLinkArrowStyle.Square;
 			break;
 		case ReportLineCap.Rhomb:
 			result = AlfaLinkArrowStyle.Rhomb;

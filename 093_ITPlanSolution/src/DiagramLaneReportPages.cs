@@ -213,7 +213,7 @@ namespace ITPlanSolution
         public int ItemForeColor;
         [AlfaDMember("Item Border Color", "ItemBorderColor", Group = "Common")]
         public int ItemBorderColor;
-        [AlfaDMember("Icon", "ItemPicture", Group = "Common", Description = "Defines the name of the icon (22x22).", HasPicture = true, EditStyle = "DropDown", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.DropDownListUpDown)]
+        [AlfaDMember("Icon", "ItemPicture", Group = "Common", Description = "Defines the name of the icon (22x22).", HasPicture = true, EditStyle = "DropDown", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.etDropDownList)]
         public string Picture;
         [AlfaDMember("Format", "Format", Group = "Common")]
         public int Format;

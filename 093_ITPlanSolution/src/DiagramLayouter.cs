@@ -285,7 +285,7 @@ namespace ITPlanSolution
         private int? GetMaximumLayoutCalculationDuration(AlfaPresentationObject po)
         {
             // A null po always falls through to the solution option.
-            if (po != null && po.RenderSettings.ExportType == AlfaExportType.Any)
+            if (po != null && po.RenderSettings.ExportType == AlfaExportType.Export)
                 return null;
 
             return SolutionOptionsManager.GetOptions(cntx).MaxLayoutCalculationDuration;

@@ -573,7 +573,7 @@ namespace ITPlanSolution
                 return null;
             }
 
-            CustomReportExecutor sqlEx = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.DiagramRuleHandler, wj);
+            CustomReportExecutor sqlEx = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Report, wj);
             sqlEx.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
             AlfaDataSet res = null;
             if (anObject != null)

@@ -20,7 +20,7 @@ namespace ITPlanSolution
 		{
 			MState = new AlfaDiagramDrawState( null, null, aGuiScheme );
 			MState.DefWinOrigin = new Point( 0, 0 );
-			MState.DesignRenderType = AlfaDiagramDesignRenderType.RuleBased;
+			MState.DesignRenderType = AlfaDiagramDesignRenderType.Standard;
 			MState.SetInitialState();
 		}
 

@@ -28,7 +28,7 @@ namespace ITPlanSolution
         protected Color itemBoxBackColor = Color.White;
         protected Color itemLinkColor = Color.Black;
         protected string relationName = "";
-        protected AlfaOrientation orientation = AlfaOrientation.aVertical;
+        protected AlfaOrientation orientation = AlfaOrientation.Vertical;
 
         protected bool showMode;
         protected string shapeName = "";
@@ -355,7 +355,7 @@ namespace ITPlanSolution
                         AlfaDiagramLine line = CreateLine(aDiagram);
                         line.PenAttr.Set(linkPen);
 
-                        if (orientation == AlfaOrientation.aVertical)
+                        if (orientation == AlfaOrientation.Vertical)
                         {
                             AlfaDPoint child = new AlfaDPoint(structureItem.Rect.CenterX, structureItem.Rect.Top);
                             AlfaDPoint parent = new AlfaDPoint(child.X, (structureItem.Parent.Rect.Bottom + structureItem.Rect.Top) / 2);
@@ -384,7 +384,7 @@ namespace ITPlanSolution
                         DiagramStructureItem firstChild = structureItem.Children[0];
                         DiagramStructureItem lastChild = structureItem.Children[childrenCount - 1];
 
-                        if (orientation == AlfaOrientation.aVertical)
+                        if (orientation == AlfaOrientation.Vertical)
                         {
                             AlfaDPoint parent = new AlfaDPoint(structureItem.Rect.CenterX, structureItem.Rect.Bottom);
                             AlfaDPoint child = new AlfaDPoint(parent.X, (structureItem.Rect.Bottom + firstChild.Rect.Top) / 2);
@@ -469,7 +469,7 @@ namespace ITPlanSolution
             SetPositionInfo();
 
             // add after-last position
-            if (info.Orientation == AlfaOrientation.aVertical)
+            if (info.Orientation == AlfaOrientation.Vertical)
             {
                 // Starting at minus the gap makes the first box on a level land exactly at 0.
                 info.FreePos.Add(-info.Distance.Width);
@@ -492,7 +492,7 @@ namespace ITPlanSolution
             stack.Add(root);
             root.Opened = 0;
     
-            if (info.Orientation == AlfaOrientation.aVertical)
+            if (info.Orientation == AlfaOrientation.Vertical)
             {
 
                 while (stack.Count > 0)
@@ -619,7 +619,7 @@ namespace ITPlanSolution
                 if (info.FreePos[i] > dMaxFreePos)
                     dMaxFreePos = info.FreePos[i];
 
-            if (info.Orientation == AlfaOrientation.aVertical)
+            if (info.Orientation == AlfaOrientation.Vertical)
             {
                 // If no level extends past 0, the width falls back to a single item.
                 if (dMaxFreePos == 0)

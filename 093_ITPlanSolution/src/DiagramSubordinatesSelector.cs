@@ -193,7 +193,7 @@ namespace ITPlanSolution
             for (int i = 0; i < ds.ValueTypes.Length; i++)
             {
                 AlfaValueType vType = ds.ValueTypes[i];
-                if ((vType == AlfaValueType.AlfaString) || (vType == AlfaValueType.Id) || (vType == AlfaValueType.Text))
+                if ((vType == AlfaValueType.String) || (vType == AlfaValueType.String) || (vType == AlfaValueType.Text))
                     strIndexes.Add(i);
             }
             if (strIndexes.Count == 0)

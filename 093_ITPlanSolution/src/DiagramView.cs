@@ -385,7 +385,7 @@ namespace ITPlanSolution
       AlfaDataSet ds = null;
       // Only an enumerated string property gets a value list; otherwise ds stays null and the
       // Value column has no Range, so free text can be typed.
-      if(prop.Type == AlfaValueType.alfaString && prop.EnumInfo != "")
+      if(prop.Type == AlfaValueType.String && prop.EnumInfo != "")
       {
         AlfaEnum aEnum = aCntx.ModelSource.EnumManager.FindEnum(prop.EnumInfo);
         if(aEnum != null)
@@ -394,8 +394,8 @@ namespace ITPlanSolution
         }
       }
       AlfaDataSet valIcons = aCntx.CreateDataSet("", "");
-      valIcons.AddColumn("Icon", AlfaValueType.alfaString, false);
-      valIcons.AddColumn("Value", AlfaValueType.alfaString, false);
+      valIcons.AddColumn("Icon", AlfaValueType.String, false);
+      valIcons.AddColumn("Value", AlfaValueType.String, false);
       for(int i=0; i < igDef.Icons.Count; i++)
       {
         valIcons.AddEmptyRow();
@@ -417,7 +417,7 @@ namespace ITPlanSolution
       // Each icon of the group gets exactly one row, tagged with an "Icon:" prefix for the picture
       // column; when several rules share an icon, the first one's value is shown. Icons in the
       // rules but not in the group get no row.
-      valIcons.Info.CreateColInfo(SolTr.Translate("Icon"), valIcons.Columns.IndexOf("Icon"), 22, true).SubType = AlfaCore.AlfaDataSetColSubType.pictureDiagramIcon;
+      valIcons.Info.CreateColInfo(SolTr.Translate("Icon"), valIcons.Columns.IndexOf("Icon"), 22, true).SubType = AlfaCore.AlfaDataSetColSubType.Icon;
       valIcons.Info.CreateColInfo(SolTr.Translate("Value"), valIcons.Columns.IndexOf("Value"), 46, false).Range = ds;
       return valIcons;
     }

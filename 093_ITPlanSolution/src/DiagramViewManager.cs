@@ -267,7 +267,7 @@ namespace ITPlanSolution
             for (int i = 0; i < persistentShowProps.Count; i++)
             {
                AlfaProperty ap = aClass.GetProperty(persistentShowProps[i]);
-               if (ap == null || ap.Type == AlfaValueType.AlfaBlob)
+               if (ap == null || ap.Type == AlfaValueType.Bindata)
                {
                   bIsPersistent = false;
                   break; // switch to the slower procedure
@@ -336,15 +336,15 @@ namespace ITPlanSolution
                      {
                         // Active content nodes show their translated design caption only when the
                         // property has a value, and show empty text otherwise.
-                        if (theNode.ContentType == AlfaDiagramObjectContentType.aActive) //Special case - show friendly caption
+                        if (theNode.ContentType == AlfaDiagramObjectContentType.PlainText) //Special case - show friendly caption
                         {
                            String objValue = "";
                            if (pdef.IsImageDefined(values))
                               objValue = theNode.OriginalContent.TranslateMM();
                            tpObj.SetText(theNode.DesignName, objValue);
                         }
-                        else if (theNode.ContentType == AlfaDiagramObjectContentType.aText ||
-                                 theNode.ContentType == AlfaDiagramObjectContentType.aSystemText)
+                        else if (theNode.ContentType == AlfaDiagramObjectContentType.Text ||
+                                 theNode.ContentType == AlfaDiagramObjectContentType.PlainText)
                         {
                            string objValue = pdef.GetImage(values);
                            tpObj.SetText(theNode.DesignName, objValue);
@@ -687,7 +687,7 @@ namespace ITPlanSolution
                   continue;
 
                String stereoName = "";
-               String clsName = AlfaClass.ParseClassName(item.ClassName, out stereoName);
+               String clsName = AlfaClass.ParseClassName(item.ClassName, ref stereoName);
 
 					AlfaClass aClass = cntx.ModelSource.FindClassByName(clsName);
 
@@ -966,7 +966,7 @@ namespace ITPlanSolution
 		{
 			string sCaption = SolTr.Translate("Color Map");
 			AlfaPOLegendGroup aLG = aLegend.CreateGroup(sCaption);
-			aLG.Layout = AlfaPOLegendLayoutType.aHorizontal;
+			aLG.Layout = AlfaPOLegendLayoutType.Horizontal;
 
 			AlfaStrArray strArr = new AlfaStrArray();
 			IDictionaryEnumerator e = usedColors.GetEnumerator();
@@ -1007,7 +1007,7 @@ namespace ITPlanSolution
 				caption += "." + sCaption;
 
 			AlfaPOLegendGroup aLG = aLegend.CreateGroup(caption);
-			aLG.Layout = AlfaPOLegendLayoutType.aHorizontal;
+			aLG.Layout = AlfaPOLegendLayoutType.Horizontal;
 
 
 			for (int i = 0; i < iConfig.Count; i++)
@@ -1033,7 +1033,7 @@ namespace ITPlanSolution
             return;
 
 			AlfaPOLegendGroup aLG = aLegend.CreateGroup(iType.Name);
-         aLG.Layout = AlfaPOLegendLayoutType.aHorizontal;
+         aLG.Layout = AlfaPOLegendLayoutType.Horizontal;
 			
 			for (int i = 0; i < iconConfig.Count; i++)
 			{
@@ -1409,7 +1409,7 @@ namespace ITPlanSolution
                continue;
 
             String clsName = "", itemSource = "";
-            AlfaDiagramSource.ParseItemSourceString(viewItem.UserItem, out clsName, out itemSource);
+            AlfaDiagramSource.ParseItemSourceString(viewItem.UserItem, ref clsName, ref itemSource);
             AlfaDiagram toolboxItem = aDiagram.DiagramManager.GetToolboxItem(clsName, itemSource);
             if (toolboxItem == null)
                continue;
@@ -1464,12 +1464,12 @@ namespace ITPlanSolution
          for (int i = 0; i < gProps.Count; i++)
          {
             AlfaProperty aProp = gProps[i];
-            if (aProp.Type == AlfaValueType.AlfaString && aProp.Name.IndexOf("CustomProperty") == 0)
+            if (aProp.Type == AlfaValueType.String && aProp.Name.IndexOf("CustomProperty") == 0)
             {
                DiagramViewItemPropDef newProp = new DiagramViewItemPropDef(aProp.Name);
                allCustomPropNames.Add(newProp);
             }
-            if (aProp.Type == AlfaValueType.AlfaInstance && aProp.Name.IndexOf("IndicatorType") == 0)
+            if (aProp.Type == AlfaValueType.Reference && aProp.Name.IndexOf("IndicatorType") == 0)
             {
                DiagramViewItemPropDef newProp = new DiagramViewItemPropDef(aProp.Name);
                allIndicatorNames.Add(newProp);

@@ -611,7 +611,7 @@ namespace ITPlanSolution
             {
                 AlfaButton b1 = b.CreateChildButton(AlfaButton.Types.Group);
                 b1.Name = "EditDiagram";
-                b1.Operation = ButtonOperation.OpenPresentationDiagram;
+                b1.Operation = ButtonOperation.Design_OpenPresentationDiagram;
                 b1.ApplyTo = AlfaArtifacts.bsChoiceBaseInstance;
                 b1.DisableInShowMode = true;
                 b1.ViewMode = AppViewMode.Edit;

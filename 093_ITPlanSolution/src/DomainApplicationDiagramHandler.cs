@@ -26,7 +26,7 @@ namespace ITPlanSolution {
 			catch(Exception e){
 				// Failures are recorded on the diagram's error state instead of propagating to the
 				// diagram engine.
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		

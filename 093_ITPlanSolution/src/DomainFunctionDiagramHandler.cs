@@ -28,7 +28,7 @@ namespace ITPlanSolution
 				GetBaseRef(aDiagram);
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		
@@ -52,7 +52,7 @@ namespace ITPlanSolution
 				aNode.CanComeInGroup = false;
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		
@@ -64,7 +64,7 @@ namespace ITPlanSolution
 				DiagramHandlerHelper.OnGetDomainSelector(Cntx,refBase,anInfo);
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		
@@ -75,7 +75,7 @@ namespace ITPlanSolution
 				DiagramHandlerHelper.OnGetBusinessFunctionSelector(Cntx,refBase,anInfo);
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 

@@ -901,7 +901,7 @@ namespace ITPlanSolution
 			AlfaDataSet ds = Cntx.GetDataSet(refs, "LevelIDNum,LevelID,Name", "LevelIDNum");
 			ds.RemoveColumn("LevelIDNum");
 			ds.JoinColumns("LevelID,Name", "Name", " ");
-			ds.AddColumn("Age", AlfaValueType.Number, false);
+			ds.AddColumn("Age", AlfaValueType.Real, false);
 			ds.AddColumn("PictureIndex", AlfaValueType.Text, false);
 			for (int i = 0; i < ds.Count; i++)
 			{

@@ -175,7 +175,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.Validation, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.General, ex.Message, ex);
             }
             return customDomainprops;
         }

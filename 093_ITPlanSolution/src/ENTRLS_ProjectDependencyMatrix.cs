@@ -4,7 +4,6 @@ namespace ITPlanSolution
 	using System.Collections;
 	using AlfaCore;
 	using QuanoLix;
-	using QuanoLix.Data;
 	using PrideRen;
 
 	/// <summary>
@@ -192,7 +191,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				anObject.ErrorState.Set(anException, AppError.Application);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 

@@ -34,7 +34,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				aView.ErrorState.Set(anException, AppError.E_ExecState_Presentation);
+				aView.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -62,7 +62,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				aView.ErrorState.Set(anException, AppError.E_ExecState_Presentation);
+				aView.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 	}
@@ -155,7 +155,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				aView.ErrorState.Set(anException, AppError.E_ExecState_Presentation);
+				aView.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -188,7 +188,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				aView.ErrorState.Set(anException, AppError.E_ExecState_Presentation);
+				aView.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -224,7 +224,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				aView.ErrorState.Set(anException, AppError.E_ExecState_Presentation);
+				aView.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 	}
@@ -263,7 +263,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				aView.ErrorState.Set(anException, AppError.E_ExecState_Presentation);
+				aView.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 	}

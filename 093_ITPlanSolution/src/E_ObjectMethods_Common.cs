@@ -79,7 +79,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				aView.ErrorState.Set(anException, AppError.E_ExecState_Presentation);
+				aView.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -129,7 +129,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				aView.ErrorState.Set(anException, AppError.E_ExecState_Presentation);
+				aView.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -169,7 +169,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				aView.ErrorState.Set(anException, AppError.E_ExecState_Presentation);
+				aView.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -194,7 +194,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				aView.ErrorState.Set(anException, AppError.E_ExecState_Presentation);
+				aView.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -253,7 +253,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				aView.ErrorState.Set(anException, AppError.E_ExecState_Presentation);
+				aView.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 	}
@@ -291,7 +291,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				aView.ErrorState.Set(anException, AppError.E_ExecState_Presentation);
+				aView.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -330,7 +330,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				aView.ErrorState.Set(anException, AppError.E_ExecState_Presentation);
+				aView.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 	}
@@ -442,7 +442,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				aView.ErrorState.Set(anException, AppError.E_ExecState_Presentation);
+				aView.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -459,7 +459,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				anObject.ErrorState.Set(anException, AppError.E_ExecState_Presentation);
+				anObject.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -555,7 +555,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				aView.ErrorState.Set(anException, AppError.E_ExecState_Presentation);
+				aView.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 
@@ -659,7 +659,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				aView.ErrorState.Set(anException, AppError.E_ExecState_Presentation);
+				aView.ErrorState.Set(anException, AppError.Error);
 			}
 		}
 

@@ -34,7 +34,7 @@ namespace ITPlanSolution
         /// The parameter mapping is edited through a custom dialog, with separate editor types for
         /// web and Windows.
         /// </summary>
-        [AlfaDMember("Parameters Mapping", "EnumProviderParametersMapDesign", DesignEditorType = AlfaPropGridEditorTypes.CustomDialog, EditorWeb = "EditableClassViewEnumProviderParameterMappingsEditorWeb",
+        [AlfaDMember("Parameters Mapping", "EnumProviderParametersMapDesign", DesignEditorType = AlfaPropGridEditorTypes.Custom, EditorWeb = "EditableClassViewEnumProviderParameterMappingsEditorWeb",
             EditorWin = "ITPlanDesign.EditableClassViewEnumProviderParameterMappingsEditor,ITPlanDesign", Group = "Common", Description = "Map report parameters to enumeration provider parameters")]
         public int EnumProviderParametersMap;
 

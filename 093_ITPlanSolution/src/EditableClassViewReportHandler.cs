@@ -130,10 +130,10 @@ namespace ITPlanSolution
 									  Type = AlfaViewDef.Types.Local,
 									  DesignType = AlfaViewDef.DesignTypes.Undefined,
 									  Name = "EditableClass_View",
-									  ObjectViewMode = ObjectViewMode.Presentation,
+									  ObjectViewMode = ObjectViewMode.Normal,
 									  AssemblyClass = typeof(EditableClassViewReportHandler).FullName,
 									  AssemblyName = typeof(EditableClassViewReportHandler).Assembly.GetName().Name,
-									  Accessibility = AlfaAccessibility.User,
+									  Accessibility = AlfaAccessibility.Public,
 									  SaveContext = true,
 									  OwnerTag = aReport,
 								  };
@@ -206,7 +206,7 @@ namespace ITPlanSolution
 											 {
 												 Name = ButtonConfigure,
 												 Caption = "Configure",
-												 Operation = ButtonOperation.tranFullEdit,
+												 Operation = ButtonOperation.Edit,
 												 ApplyTo = "System",
 												 Transaction = false,
 												 View = "EditableClassView_Configurator_Editor",
@@ -222,7 +222,7 @@ namespace ITPlanSolution
 											 {
 												 Name = ButtonStructure,
 												 Caption = "Structure",
-												 Operation = ButtonOperation.AlfaButNavigateObjView,
+												 Operation = ButtonOperation.NavigateView,
 												 ApplyTo = "BaseInstance",
 												 Transaction = false,
 												 View = "",
@@ -240,7 +240,7 @@ namespace ITPlanSolution
 									{
 										Name = ButtonEdit,
 										Caption = "Edit",
-										Operation = ButtonOperation.tranFullEdit,
+										Operation = ButtonOperation.Edit,
 										ApplyTo = "Selection",
 										Transaction = false,
 										View = EditViewDefName,
@@ -259,7 +259,7 @@ namespace ITPlanSolution
 				{
 					Name = name,
 					Caption = caption,
-					Operation = ButtonOperation.tranFullEdit,
+					Operation = ButtonOperation.Edit,
 					ApplyTo = "Selection",
 					Transaction = true,
 					View = EditAllViewDefName,
@@ -460,14 +460,14 @@ namespace ITPlanSolution
 			aq.TextOnly = true;
 
 			AlfaDataSet ds = null;
-			var tmpMs = alfaMs.GetMSForSpecificDbAccess(AlfaDbRestrictedUserType.DbRestrictedSolverOrIdentity);
+			var tmpMs = alfaMs.GetMSForSpecificDbAccess(AlfaDbRestrictedUserType.Undefined);
 			try
 			{
 				ds = tmpMs.GetDataSet(aq);
 			}
 			catch (Exception x)
 			{
-				LogHelper.WriteError(LogSubjects.DataBase, x.Message, x);
+				LogHelper.WriteError(LogSubjects.Database, x.Message, x);
 				// When the restricted model source fails, the original error is logged and
 				// replaced with a "process already accessing database" error; any other source
 				// rethrows the original exception.
@@ -505,7 +505,7 @@ namespace ITPlanSolution
 				if (propFieldDef != null && propFieldDef.IsColor)
 				{
 					var colInfo = dsInfo.GetColInfo(index) ?? dsInfo.CreateColInfo(qp.ShowName, index);
-					colInfo.SubType = AlfaDataSetColSubType.datasubKColour;
+					colInfo.SubType = AlfaDataSetColSubType.Color;
 				}
 
 				// image
@@ -513,9 +513,9 @@ namespace ITPlanSolution
 				// Image properties are switched to an image-URL value type. Their references are
 				// grouped so that all images are fetched in one GetRefImages call rather than one
 				// per cell.
-				if (pi.Type == AlfaValueType.valTypeImage)
+				if (pi.Type == AlfaValueType.Picture)
 				{
-					ds.ValueTypes[index] = AlfaValueType.valTypeImageUrl;
+					ds.ValueTypes[index] = AlfaValueType.Url;
 
 					for (int dsRowIdx = 0; dsRowIdx < ds.Count; ++dsRowIdx)
 					{
@@ -661,7 +661,7 @@ namespace ITPlanSolution
 					anObject.Globals["EditableClassView_ConfigurationData"] = configurationData;
 					break;
 				default:
-					if (anInfo.Button.IsStandard && anInfo.Operation == ButtonOperation.tranFullEdit)
+					if (anInfo.Button.IsStandard && anInfo.Operation == ButtonOperation.Edit)
 						return;
 					break;
 			}

@@ -34,7 +34,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ShowMessageBox | AppError.WriteToLog);
+				aView.ErrorState.Set(e, AppError.Error | AppError.Error);
 			}
 		}
 
@@ -43,7 +43,7 @@ namespace ITPlanSolution
 		public void OnGetData(AlfaPresentationDataSet anObject)
 		{
 			anObject.DataSet = propertiesDs;
-			anObject.ToolbarIconType = AlfaIconType.ToolBar16;
+			anObject.ToolbarIconType = AlfaIconType.Small;
 		}
 
 		[AlfaMethod("EditorHandler", "OnGetControlData")]

@@ -141,7 +141,7 @@ namespace ITPlanSolution
                                 if (po.Type == AlfaValueType.Integer)
                                 {
                                     aColumn.ChoicePresentationStyle =
-                                        InplaceEditChoicePresentationStyle.List;
+                                        InplaceEditChoicePresentationStyle.FixedList;
                                 }
                             }
                             else if (po.Type == AlfaValueType.Reference)
@@ -204,7 +204,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(QuanoLix.LogSubjects.Solutions, "error while preparing the editable data set properties", ex);
+                    LogHelper.WriteDebug(QuanoLix.LogSubjects.Application, "error while preparing the editable data set properties", ex);
                     throw;
                 }
             }

@@ -388,7 +388,7 @@ namespace ITPlanSolution
 
                         // Reference properties are stored as relations, so they go through
                         // remove/add of relations instead of PutValue.
-                        if (classProps.Find(prop).Type == AlfaValueType.ReferenceStringType)
+                        if (classProps.Find(prop).Type == AlfaValueType.Reference)
                         {
                             UpdateReferencePropertyValueInternal(inst, prop, (AlfaReference)(object)val.Datum, ms);
                         }
@@ -416,7 +416,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteError(LogSubjects.Solution, $"{logPrefix.Value}{Tr.Translate("Unexpected error while starting Shadow Edit operation.")}", e);
+                    LogHelper.WriteError(LogSubjects.Application, $"{logPrefix.Value}{Tr.Translate("Unexpected error while starting Shadow Edit operation.")}", e);
                     return false;
                 }
                 
@@ -455,14 +455,14 @@ namespace ITPlanSolution
                         }
                         catch (Exception e)
                         {
-                            LogHelper.WriteError(LogSubjects.Solution, $"{logPrefix.Value}{Tr.Translate("Unexpected error while collecting data from wizard for Shadow Edit operation.")}", e);
+                            LogHelper.WriteError(LogSubjects.Application, $"{logPrefix.Value}{Tr.Translate("Unexpected error while collecting data from wizard for Shadow Edit operation.")}", e);
                         }
                     }
                     else
                     {
                         _editCompletionEventType =
                         _editValidationEventType =
-                            _ev.Type = PresentationEventType.CancelOperation;
+                            _ev.Type = PresentationEventType.Editor_Cancel;
                         appendControls(objEditor as AlfaView, null);                                
                     }
 
@@ -485,7 +485,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteError(LogSubjects.Solution, $"{logPrefix.Value}{Tr.Translate("Unexpected error while collecting data for Shadow Edit operation.")}", e);
+                    LogHelper.WriteError(LogSubjects.Application, $"{logPrefix.Value}{Tr.Translate("Unexpected error while collecting data for Shadow Edit operation.")}", e);
                     return false;
                 }
             }
@@ -547,7 +547,7 @@ namespace ITPlanSolution
                             }
                             catch (Exception e)
                             {
-                                LogHelper.WriteError(LogSubjects.Solution, $"{logPrefix.Value}{Tr.Translate("Unexpected error while navigating to wizard view.")}", e);
+                                LogHelper.WriteError(LogSubjects.Application, $"{logPrefix.Value}{Tr.Translate("Unexpected error while navigating to wizard view.")}", e);
                                 continue;
                             }
                         }
@@ -558,7 +558,7 @@ namespace ITPlanSolution
 
                         if (edView == null)
                         {
-                            LogHelper.WriteWarning(LogSubjects.Solution, $"{logPrefix.Value}{Tr.Translate("Could not find a view to edit the property.")}");
+                            LogHelper.WriteWarning(LogSubjects.Application, $"{logPrefix.Value}{Tr.Translate("Could not find a view to edit the property.")}");
                             // Without an edit view, no later property can be adjusted either, so
                             // the loop ends here instead of continuing.
                             return;
@@ -567,7 +567,7 @@ namespace ITPlanSolution
                         var ctr = edView.TraverseControls().FirstOrDefault(c => c.PropertyName == prop);
                         if (ctr == null)
                         {
-                            LogHelper.WriteWarning(LogSubjects.Solution, $"{logPrefix.Value}{Tr.Translate("Could not find an interface control to edit the property ")}{prop}");
+                            LogHelper.WriteWarning(LogSubjects.Application, $"{logPrefix.Value}{Tr.Translate("Could not find an interface control to edit the property ")}{prop}");
                             continue;
                         }
 
@@ -663,7 +663,7 @@ namespace ITPlanSolution
                         }
                         catch (Exception e)
                         {
-                            LogHelper.WriteError(LogSubjects.Solution, $"{logPrefix.Value}{Tr.Translate("Unexpected error while navigating to wizard view.")}", e);
+                            LogHelper.WriteError(LogSubjects.Application, $"{logPrefix.Value}{Tr.Translate("Unexpected error while navigating to wizard view.")}", e);
                             return true;
                         }
                     }
@@ -674,14 +674,14 @@ namespace ITPlanSolution
 
                     if (edView == null)
                     {
-                        LogHelper.WriteWarning(LogSubjects.Solution, $"{logPrefix.Value}{Tr.Translate("Could not find a view to edit the property.")}");
+                        LogHelper.WriteWarning(LogSubjects.Application, $"{logPrefix.Value}{Tr.Translate("Could not find a view to edit the property.")}");
                         return true;
                     }
                     
                     var ctr = edView.TraverseControls().FirstOrDefault(c => c.PropertyName == prop);
                     if (ctr == null)
                     {
-                        LogHelper.WriteWarning(LogSubjects.Solution, $"{logPrefix.Value}{Tr.Translate("Could not find an interface control to edit the property ")}{prop}");
+                        LogHelper.WriteWarning(LogSubjects.Application, $"{logPrefix.Value}{Tr.Translate("Could not find an interface control to edit the property ")}{prop}");
                         return true;
                     }
                     
@@ -741,7 +741,7 @@ namespace ITPlanSolution
                     _pm.HandleEvent(_ev);
 
                     // here, in case some event handler sends error messages through this - process too
-                    if (_ev.Type == PresentationEventType.ErrorMessage 
+                    if (_ev.Type == PresentationEventType.Message_Show 
                         || _ev.Type == PresentationEventType.EventMessage 
                         || _ev.Type == PresentationEventType.MessageAndCompleteOperation)
                     {
@@ -1022,7 +1022,7 @@ namespace ITPlanSolution
                 case "Property":
                 {
                     var prop = ms.FindPropertyByName(reportDef.ClassName, queryProp.Name);
-                    if (prop?.Type != AlfaValueType.ReferenceStringType || prop.TypeInfo is null)
+                    if (prop?.Type != AlfaValueType.Reference || prop.TypeInfo is null)
                         return;
 
                     selInfo.SelectableClasses.Set(prop.TypeInfo);
@@ -1149,7 +1149,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Solution, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Application, e.Message, e);
                 }
 
                 selDef.ViewName = tokens[0];
@@ -1166,7 +1166,7 @@ namespace ITPlanSolution
         
         protected bool IsChoicePresentationStyleFixedList(InplaceEditChoicePresentationStyle aStyle)
         {
-            return aStyle == InplaceEditChoicePresentationStyle.ComboBox
+            return aStyle == InplaceEditChoicePresentationStyle.FixedList
                    || aStyle == InplaceEditChoicePresentationStyle.FixedList;
         }
         
@@ -1188,9 +1188,9 @@ namespace ITPlanSolution
             
             var name = enumProvDef.ProviderName;
             if (name.HasContent())
-                return InplaceEditChoicePresentationStyle.Lookahead;
+                return InplaceEditChoicePresentationStyle.TypeAhead;
             
-            defStyle = InplaceEditChoicePresentationStyle.Popup;
+            defStyle = InplaceEditChoicePresentationStyle.ComoboboxAndSelectorDialog;
 
             var sol = ms.Solution;
             foreach (var className in GetSelectableClassNames(aQueryProperty))
@@ -1208,7 +1208,7 @@ namespace ITPlanSolution
                     return defStyle;
             }
             
-            return InplaceEditChoicePresentationStyle.Lookahead;
+            return InplaceEditChoicePresentationStyle.TypeAhead;
         }
 
         private IEnumerable<string> GetSelectableClassNames(AlfaQueryProperty aQueryProperty)
@@ -1434,7 +1434,7 @@ namespace ITPlanSolution
         protected AlfaDataSet CreateRangeDataSet()
         {
             AlfaDataSet ds = Cntx.CreateDataSet();
-            ds.AddColumn("Image", AlfaValueType.ImageType, false);
+            ds.AddColumn("Image", AlfaValueType.Picture, false);
             ds.AddEmptyRow();
             return ds;
         }

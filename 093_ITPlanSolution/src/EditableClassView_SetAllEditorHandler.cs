@@ -213,8 +213,8 @@ namespace ITPlanSolution
                                 var enumDs = ms.Context.CreateEnumDataSet(prop.EnumInfo, true, true);
 
                                 col.Range = enumDs;
-                                if (prop.Type == AlfaValueType.Enumeration) {
-                                    col.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.ListBox;
+                                if (prop.Type == AlfaValueType.Enum) {
+                                    col.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.FixedList;
                                 }
                             }
 
@@ -260,7 +260,7 @@ namespace ITPlanSolution
                             }
 
                             if (reportDef.IsColorProperty(qp)) {
-                                col.SubType = AlfaDataSetColSubType.ColorLink;
+                                col.SubType = AlfaDataSetColSubType.Color;
                             }
 
                             break;

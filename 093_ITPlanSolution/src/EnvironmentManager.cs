@@ -54,13 +54,13 @@ namespace ITPlanSolution
             {
                 // Read-only grids show the value as text; editable grids keep a reference so a
                 // choice list can be attached.
-                itemDefSet.InsertColumn(itemDefSet.GetColIndex("Name") + 1, "Value", AlfaValueType.STRING, false);
+                itemDefSet.InsertColumn(itemDefSet.GetColIndex("Name") + 1, "Value", AlfaValueType.String, false);
             }
             else
-                itemDefSet.InsertColumn(itemDefSet.GetColIndex("Name") + 1, "Value", AlfaValueType.PIN, false);
+                itemDefSet.InsertColumn(itemDefSet.GetColIndex("Name") + 1, "Value", AlfaValueType.String, false);
 
             // Uses Name + 2 because Value now sits at Name + 1, so Comments follows it.
-            itemDefSet.InsertColumn(itemDefSet.GetColIndex("Name") + 2, "Comments", AlfaValueType.TEXT, false);
+            itemDefSet.InsertColumn(itemDefSet.GetColIndex("Name") + 2, "Comments", AlfaValueType.Text, false);
 
             // read the environment instances
             sql = new AlfaSql("EnvironmentItem", "ItemDef,Value,Comments");

@@ -36,7 +36,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ErrorWithMessage);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -66,7 +66,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ErrorWithMessage);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -81,7 +81,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ErrorWithMessage);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
   }

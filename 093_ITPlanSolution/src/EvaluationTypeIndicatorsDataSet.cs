@@ -60,7 +60,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ErrorWithMessage);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -73,7 +73,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ErrorWithMessage);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -86,7 +86,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ErrorWithMessage);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -114,7 +114,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ErrorWithMessage);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 

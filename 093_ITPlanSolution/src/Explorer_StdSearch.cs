@@ -46,7 +46,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Err);
+        anObject.ErrorState.Set(e, AppError.Error);
         anObject.CaptionBarString = e.Message;
       }
     }
@@ -64,7 +64,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Err);
+        anObject.ErrorState.Set(e, AppError.Error);
         anObject.CaptionBarString = e.Message;
       }
     }
@@ -98,7 +98,7 @@ namespace ITPlanSolution
           prf = ovDef.Profile;
         }
 
-        if (aNavViewType == AlfaViewType.ProcedureView)
+        if (aNavViewType == AlfaViewType.Program)
         {
           if (Cntx.ModelSource.ViewManager.GetGuidedDataViewDef(aNavigationViewName) is null)
             continue;

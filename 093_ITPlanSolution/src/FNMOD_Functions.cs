@@ -40,7 +40,7 @@ namespace ITPlanSolution
                 }
                 anObject.DataSet = ds;
             }
-            catch (Exception e) { anObject.ErrorState.Set(e, AppError.MethodFailure); }
+            catch (Exception e) { anObject.ErrorState.Set(e, AppError.Error); }
         }
 
         [AlfaMethod("PresentationObjectHandler", "OnAddInstance")]
@@ -52,7 +52,7 @@ namespace ITPlanSolution
                 for (int i = 0; i < anInfo.RefBlock.Count; i++)
                     Cntx.AddRelation(anObject.BaseReference, "BusinessFunctions", anInfo.RefBlock[i]);
             }
-            catch (Exception e) { anObject.ErrorState.Set(e, AppError.MethodFailure); }
+            catch (Exception e) { anObject.ErrorState.Set(e, AppError.Error); }
         }
 
         [AlfaMethod("PresentationObjectHandler", "OnDetachInstance")]
@@ -62,7 +62,7 @@ namespace ITPlanSolution
             {
                 Cntx.RemoveRelation(anObject.BaseReference, "BusinessFunctions", anInfo.Reference);
             }
-            catch (Exception e) { anObject.ErrorState.Set(e, AppError.MethodFailure); }
+            catch (Exception e) { anObject.ErrorState.Set(e, AppError.Error); }
         }
     }
 }

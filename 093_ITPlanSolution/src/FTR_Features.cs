@@ -32,7 +32,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.ShowStatusLine);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -94,12 +94,12 @@ namespace ITPlanSolution
                     }
                 }
 
-                ds.TreeInfoType = DSTreeInfoType.LinkDependentNodes;
+                ds.TreeInfoType = DSTreeInfoType.RowId;
                 anObject.DataSet = ds;
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.ShowStatusLine);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -243,7 +243,7 @@ namespace ITPlanSolution
 	        }
 	        catch (Exception exc)
 	        {
-                anObject.ErrorState.Set(exc, AppError.ShowStatusLine);
+                anObject.ErrorState.Set(exc, AppError.Error);
 	        }
         }
 
@@ -309,7 +309,7 @@ namespace ITPlanSolution
 	        }
 	        catch (Exception exc)
 	        {
-                anObject.ErrorState.Set(exc, AppError.ShowStatusLine);
+                anObject.ErrorState.Set(exc, AppError.Error);
 	        }
         }
 

@@ -53,7 +53,7 @@ namespace ITPlanSolution
                 FeatureNodeArray aNodesArr = mngr.LoadFeatureStructure(anObject.BaseReference);
                 // The default diagram has to exist before any row is created, since every later
                 // step works on anObject.GanttDiagram.
-                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, "", timeStep, AlfaGanttStyle.Trimester);
+                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, "", timeStep, AlfaGanttStyle.DetailedGantt);
 
                 foreach (FeatureNode aNode in aNodesArr)
                 {
@@ -129,7 +129,7 @@ namespace ITPlanSolution
                 "", estimatedColor, estimatedColor, AlfaMilestoneShape.Diamond);
             rect.RectangleSize = new Size(16, 16);
             rect = aGroup.CreateRectangleWithCaption(CommonUtil.GetPropTrCaption(Cntx, "Feature", "TargetCompletionDate"),
-                "", targetColor, targetColor, AlfaMilestoneShape.Flag);
+                "", targetColor, targetColor, AlfaMilestoneShape.Triangle);
             rect.RectangleSize = new Size(16, 16);
 
             return aLegend;
@@ -180,7 +180,7 @@ namespace ITPlanSolution
                 aItem.Begin = aNode.Target;
                 aItem.Hint = CommonUtil.GetPropTrCaption(Cntx, "Feature", "TargetCompletionDate")
                     + " : " + aNode.Target.ToShortDateString();
-                aItem.Shape = AlfaMilestoneShape.Flag;
+                aItem.Shape = AlfaMilestoneShape.Triangle;
                 aItem.Color = targetColor;
             }
         }

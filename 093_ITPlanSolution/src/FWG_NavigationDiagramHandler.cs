@@ -28,7 +28,7 @@ namespace ITPlanSolution {
 				Init(aDiagram.ContextReference);
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		
@@ -47,7 +47,7 @@ namespace ITPlanSolution {
 				aNode.CanLeaveGroup = false;
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		

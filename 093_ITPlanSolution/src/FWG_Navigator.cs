@@ -33,7 +33,7 @@ namespace ITPlanSolution
                 // The web client opens a new view per diagram, so there is no local history and
                 // Back/Home are hidden; other clients enable them only when the stack is
                 // non-empty.
-                if (Cntx.ModelSource.GuiMode == AlfaGuiMode.Web)
+                if (Cntx.ModelSource.GuiMode == AlfaGuiMode.Gui_30)
                 {
                     AlfaButton btn = anObject.FindButtonByName("Back");
                     if (btn != null) btn.Visible = false;
@@ -113,7 +113,7 @@ namespace ITPlanSolution
                             // On the web the group's diagram opens in a new view. Elsewhere the
                             // current diagram is pushed so Back can return to it, and the next
                             // OnGetData shows the group's diagram.
-                            if (Cntx.ModelSource.GuiMode == AlfaGuiMode.Web)
+                            if (Cntx.ModelSource.GuiMode == AlfaGuiMode.Gui_30)
                             {
                                 anInfo.NextOperation = ButtonOperation.Open;
                                 anInfo.View = "GraphicView:" + anObject.View.ViewDef.Name;

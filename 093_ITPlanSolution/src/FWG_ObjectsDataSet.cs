@@ -27,8 +27,8 @@ namespace ITPlanSolution
                 AlfaModelSource src = Cntx.ModelSource;
                 AlfaDataSet ds = Cntx.CreateDataSet("", "");
                 ds.IsTree = true;
-                ds.AddColumn("Object", AlfaValueType.VString, true);
-                ds.AddColumn("State", AlfaValueType.VString, true);
+                ds.AddColumn("Object", AlfaValueType.String, true);
+                ds.AddColumn("State", AlfaValueType.String, true);
                 AlfaDataSetRowInfo rowInfo = DSStyle.GetCategoryInfo(ds);
                 // SortReferencesByClass is relied on to move one class's references out of raRefs
                 // on each call. An empty batch ends the loop; a batch still left in raRefs would

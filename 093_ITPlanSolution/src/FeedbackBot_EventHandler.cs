@@ -15,7 +15,7 @@ namespace ITPlanSolution
             // the parameters replaces it with an error state built from that exception, so it is
             // returned rather than thrown.
             ErrorState MyErrorState = new ErrorState();
-            MyErrorState.Error = AppError.eInfo;
+            MyErrorState.Error = AppError.Ok;
             MyErrorState.Message = SolTr.Translate("Feedback processed.");
             FeedbackBotManager manager = new FeedbackBotManager(Cntx.ModelSource);
             try

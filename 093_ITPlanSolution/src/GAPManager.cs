@@ -51,7 +51,7 @@ namespace ITPlanSolution
 				platform1 = aCntx.CreateDataSet("","");
 				platform1.AddColumn("Name", AlfaValueType.String, false);
 				platform1.AddColumn("Version", AlfaValueType.String, false);
-				platform1.AddColumn("ConsistsOf", AlfaValueType.ReferencesArray, false);				
+				platform1.AddColumn("ConsistsOf", AlfaValueType.ReferenceArray, false);				
 				platform1.AddEmptyRow();
 			}
 
@@ -70,7 +70,7 @@ namespace ITPlanSolution
 				platform2 = aCntx.CreateDataSet("","");
 				platform2.AddColumn("Name", AlfaValueType.String, false);
 				platform2.AddColumn("Version", AlfaValueType.String, false);
-				platform2.AddColumn("ConsistsOf", AlfaValueType.ReferencesArray, false);				
+				platform2.AddColumn("ConsistsOf", AlfaValueType.ReferenceArray, false);				
 				platform2.AddEmptyRow();
 			}
 
@@ -183,7 +183,7 @@ namespace ITPlanSolution
 				sourceData = aCntx.CreateDataSet("","");
 				sourceData.AddColumn("Name", AlfaValueType.String, false);
 				sourceData.AddColumn("Version", AlfaValueType.String, false);
-				sourceData.AddColumn("Data", AlfaValueType.ReferencesArray, false);				
+				sourceData.AddColumn("Data", AlfaValueType.ReferenceArray, false);				
 				sourceData.AddColumn("Platform", AlfaValueType.Reference, false);
 				sourceData.AddEmptyRow();
 			}
@@ -504,7 +504,7 @@ namespace ITPlanSolution
 				sourceData = aCntx.CreateDataSet("","");
 				sourceData.AddColumn("Name", AlfaValueType.String, false);
 				sourceData.AddColumn("Version", AlfaValueType.String, false);
-				sourceData.AddColumn("Data", AlfaValueType.ReferencesArray, false);				
+				sourceData.AddColumn("Data", AlfaValueType.ReferenceArray, false);				
 				sourceData.AddEmptyRow();
 			}
 

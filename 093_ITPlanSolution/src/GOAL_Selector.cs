@@ -200,7 +200,7 @@ namespace ITPlanSolution
                 // YearGap 5 and today in year Y, it lists Y-5 to Y+4.
                 DateTime dtYear = DateTime.Today.AddYears(-ValueManager30.YearGap);
                 AlfaDataSet ds = Cntx.CreateDataSet("", "");
-                ds.AddColumn("Year", AlfaValueType.AnyType);
+                ds.AddColumn("Year", AlfaValueType.Unknown);
                 // The leading empty row allows the year to be left blank.
                 ds.AddEmptyRow();
                 int YearGap = (ValueManager30.YearGap * 2);

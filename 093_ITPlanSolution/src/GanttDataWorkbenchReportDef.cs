@@ -16,7 +16,6 @@ using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using static PrideRen.AlfaPropertyGrid;
 using System.Reflection;
-using CyriZa;
 using System.Drawing;
 using System.Globalization;
 using System.Security.Principal;
@@ -341,7 +340,7 @@ namespace ITPlanSolution
                         GanttReportItem reportItem = new GanttReportItem();
                         Items.Clear();
                         reportItem.Name = Items.GetUniqueName("Main Query");
-                        reportItem.GanttItemType = AlfaGanttItemType.agitQuery;
+                        reportItem.GanttItemType = AlfaGanttItemType.Rectangle;
                         reportItem.Color = ColorTranslator.FromHtml(DataWorkbenchCustomGanttReport.DEFAULT_HTML_COLOR_DWGANTT);
 
                         Items.Add(reportItem);
@@ -412,7 +411,7 @@ namespace ITPlanSolution
         [AlfaDMember("Object Attributes in One Column", "AllObjectIdentifierColumnsAsCaptionDW", Group = "Common")] 
         public int AllObjectIdentifierColumnsAsCaptionDW;
 
-        [AlfaDMember("Object Attributes to Display", "DataSetPropertiesDesignerDW", DesignEditorType = AlfaPropGridEditorTypes.xseStrArrColEditor, Group ="Common")] 
+        [AlfaDMember("Object Attributes to Display", "DataSetPropertiesDesignerDW", DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Group ="Common")] 
         public AlfaStrArray DataSetPropertiesDesignerDW;
 
         [AlfaDMember("1. Start Date", "StartDatePropertyDW", HasConverter = true, Group = "TimeLine")] 
@@ -489,7 +488,7 @@ namespace ITPlanSolution
                         if (qp.IsProperty)
                         {
                             AlfaProperty p = qp.GetProperty(ms);
-                            if (p.Type == AlfaValueType.vtDateTime || p.Type == AlfaValueType.vtDate)
+                            if (p.Type == AlfaValueType.DateTime || p.Type == AlfaValueType.Date)
                                 properties.Add(qp.Name);
                         }
                         else if (qp.Type == "GenericAttribute")
@@ -513,7 +512,7 @@ namespace ITPlanSolution
                     {
                         AlfaProperty p = qp.GetProperty(ms);
                         // Container properties are left out, except for vtQString.
-                        if (!p.IsContainer() || p.Type == AlfaValueType.vtQString)
+                        if (!p.IsContainer() || p.Type == AlfaValueType.String)
                             properties.Add(qp.Name);
                     }
                     else if (qp.Type == "GenericAttribute")
@@ -562,7 +561,7 @@ namespace ITPlanSolution
                     if (qp.IsProperty)
                     {
                         AlfaProperty p = qp.GetProperty(ms);
-                        if (!p.IsContainer() || p.Type == AlfaValueType.vtQString)
+                        if (!p.IsContainer() || p.Type == AlfaValueType.String)
                             allprops.Add(qp.Name);
                     }
                     else if (qp.Type == "GenericAttribute")

@@ -447,7 +447,7 @@ public class GanttReportDef : IAlfaXmlSerializable
                     // the fallback assignment is needed to land on Legacy.
                     if (!Enum.TryParse(reader.Value, out ganttStyle))
                     {
-                        ganttStyle = AlfaGanttStyle.Legacy;
+                        ganttStyle = AlfaGanttStyle.DetailedGantt;
                     }
                     break;
             }
@@ -663,7 +663,7 @@ public class GanttReportItem : IAlfaXmlSerializable, INameable, IReportQuery
 
     private string lcQuery = "";
 
-    private AlfaGanttItemType ganttItemType = AlfaGanttItemType.Duration;
+    private AlfaGanttItemType ganttItemType = AlfaGanttItemType.Rectangle;
 
     private Color color = Color.Red;
 

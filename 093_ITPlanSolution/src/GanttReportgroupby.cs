@@ -952,7 +952,7 @@ namespace ITPlanSolution
         [AlfaDMember("Parameter Name", "ParamName", Group = "Common")]
         public int ParamName;
 
-        [AlfaDMember("LC Query", "LCQuery", Group = "Common", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.NativeSqlEditor,
+        [AlfaDMember("LC Query", "LCQuery", Group = "Common", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.NativeEdit,
             Description = "Define a lifecycle query using a text editor.")]
         public int LCQuery;
         //--------------------------------------------

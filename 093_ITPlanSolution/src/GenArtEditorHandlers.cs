@@ -57,7 +57,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				aView.ErrorState.Set(exc, AppError.Notification);
+				aView.ErrorState.Set(exc, AppError.Ok);
 			}
 		}
 		#endregion OnEnterView
@@ -118,7 +118,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				aView.ErrorState.Set(exc, AppError.Notification);
+				aView.ErrorState.Set(exc, AppError.Ok);
 			}
 		}
 
@@ -152,7 +152,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				aView.ErrorState.Set(exc, AppError.Notification);
+				aView.ErrorState.Set(exc, AppError.Ok);
 			}
 		}
 
@@ -185,7 +185,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				aView.ErrorState.Set(exc, AppError.Notification);
+				aView.ErrorState.Set(exc, AppError.Ok);
 			}
 		}
 
@@ -227,7 +227,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				aView.ErrorState.Set(exc, AppError.Notification);
+				aView.ErrorState.Set(exc, AppError.Ok);
 			}
 		}
 
@@ -262,7 +262,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				aView.ErrorState.Set(exc, AppError.Notification);
+				aView.ErrorState.Set(exc, AppError.Ok);
 			}
 		}
 		#endregion OnExitView
@@ -301,7 +301,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				aView.ErrorState.Set(exc, AppError.Notification);
+				aView.ErrorState.Set(exc, AppError.Ok);
 			}
 		}
 		#endregion OnEnterView
@@ -335,7 +335,7 @@ namespace ITPlanSolution
 				}
 				catch (Exception exc)
 				{
-					aView.ErrorState.Set(exc, AppError.Notification);
+					aView.ErrorState.Set(exc, AppError.Ok);
 				}
 			}
 
@@ -410,7 +410,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				aView.ErrorState.Set(exc, AppError.Notification);
+				aView.ErrorState.Set(exc, AppError.Ok);
 			}
 		}
 		#endregion OnEnterView
@@ -460,7 +460,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				aView.ErrorState.Set(exc, AppError.Notification);
+				aView.ErrorState.Set(exc, AppError.Ok);
 			}
 		}
 
@@ -581,7 +581,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				aView.ErrorState.Set(exc, AppError.Notification);
+				aView.ErrorState.Set(exc, AppError.Ok);
 			}
 		}
 
@@ -661,7 +661,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				aView.ErrorState.Set(exc, AppError.Notification);
+				aView.ErrorState.Set(exc, AppError.Ok);
 			}
 
 		}
@@ -695,7 +695,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				aView.ErrorState.Set(exc, AppError.Notification);
+				aView.ErrorState.Set(exc, AppError.Ok);
 			}
 
 		}

@@ -41,7 +41,7 @@ namespace ITPlanSolution {
 				}
 				catch (Exception ex) 
 				{
-					aView.ErrorState.Set(ex, AppError.SUCCESS);
+					aView.ErrorState.Set(ex, AppError.Ok);
 				}
 			}
 

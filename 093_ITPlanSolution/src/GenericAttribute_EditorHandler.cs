@@ -59,7 +59,7 @@ namespace ITPlanSolution {
 			}
 			catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.SUCCESS);
+                aView.ErrorState.Set(ex, AppError.Ok);
             }
 
         }
@@ -83,7 +83,7 @@ namespace ITPlanSolution {
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.SUCCESS);
+                aView.ErrorState.Set(ex, AppError.Ok);
             }
 
 
@@ -111,7 +111,7 @@ namespace ITPlanSolution {
 			}
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.SUCCESS);
+                aView.ErrorState.Set(ex, AppError.Ok);
             }
         }
 
@@ -134,7 +134,7 @@ namespace ITPlanSolution {
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.SUCCESS);
+                aView.ErrorState.Set(ex, AppError.Ok);
             }
         }
 
@@ -154,7 +154,7 @@ namespace ITPlanSolution {
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.SUCCESS);
+                aView.ErrorState.Set(ex, AppError.Ok);
             }
         }
 
@@ -230,7 +230,7 @@ namespace ITPlanSolution {
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.SUCCESS);
+                aView.ErrorState.Set(ex, AppError.Ok);
             }
         }
 
@@ -295,7 +295,7 @@ namespace ITPlanSolution {
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.SUCCESS);
+                aView.ErrorState.Set(ex, AppError.Ok);
             }
         }
     }

@@ -61,7 +61,7 @@ namespace ITPlanSolution {
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.SUCCESS);
+                aView.ErrorState.Set(ex, AppError.Ok);
             }
         }
 
@@ -116,7 +116,7 @@ namespace ITPlanSolution {
 			}
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.SUCCESS);
+                aView.ErrorState.Set(ex, AppError.Ok);
             }
 
 			return;

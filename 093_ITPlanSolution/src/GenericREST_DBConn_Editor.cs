@@ -53,7 +53,7 @@ namespace ITPlanSolution {
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.SUCCESS);
+                aView.ErrorState.Set(ex, AppError.Ok);
             }
 
         }
@@ -71,7 +71,7 @@ namespace ITPlanSolution {
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.SUCCESS);
+                aView.ErrorState.Set(ex, AppError.Ok);
             }
         }
 
@@ -101,7 +101,7 @@ namespace ITPlanSolution {
             {
                 AlfaDataSet connDS = Cntx.CreateStringDataSet(connections,false, false, false);
                 AlfaDataSet ds = new AlfaDataSet();
-                ds.AddColumn("Name", AlfaValueType.STRING, true);
+                ds.AddColumn("Name", AlfaValueType.String, true);
                 string connection = Cntx.GetStrValue(aView.BaseReference, "Connection");
                 currConnection = connection;
 
@@ -123,7 +123,7 @@ namespace ITPlanSolution {
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.SUCCESS);
+                aView.ErrorState.Set(ex, AppError.Ok);
             }
         }
 
@@ -167,7 +167,7 @@ namespace ITPlanSolution {
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.SUCCESS);
+                aView.ErrorState.Set(ex, AppError.Ok);
             }
         }
     }

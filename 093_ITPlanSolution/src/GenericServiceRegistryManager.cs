@@ -52,7 +52,7 @@ namespace ITPlanSolution
                     // Registration order here sets the iteration order of SupportedExtensions.
                     // That order decides which extension wins in the first-non-empty fallbacks of
                     // CreateServiceInBriritor and GetExternalUrlFromSR.
-                    InitSRManager(AlfaExtensions.Briritor);
+                    InitSRManager(AlfaExtensions.CORE);
                     InitSRManager(AlfaExtensions.NLobito);
                     InitSRManager(AlfaExtensions.LDE);
                     InitSRManager(AlfaExtensions.MioPro);
@@ -77,7 +77,7 @@ namespace ITPlanSolution
             if (reportExt == null)
             {
                 LogHelper.WriteError(
-                    QuanoLix.LogSubjects.Configuration,
+                    QuanoLix.LogSubjects.Settings,
                     String.Format(SolTr.Translate("The extension {0} has not been found."), extType));
 
                 return;
@@ -86,7 +86,7 @@ namespace ITPlanSolution
             if (string.IsNullOrWhiteSpace(reportExt.ConnectionClass))
             {
                 LogHelper.WriteError(
-                    QuanoLix.LogSubjects.Configuration,
+                    QuanoLix.LogSubjects.Settings,
                     String.Format(SolTr.Translate("Extension {0} class not found"), reportExt.Name)
                     );
 
@@ -98,7 +98,7 @@ namespace ITPlanSolution
             if (cId == -1)
             {
                 LogHelper.WriteError(
-                    QuanoLix.LogSubjects.Configuration,
+                    QuanoLix.LogSubjects.Settings,
                     String.Format(SolTr.Translate("Extension {0} class {1} not found"), reportExt.Name, reportExt.ConnectionClass)
                     );
 
@@ -110,7 +110,7 @@ namespace ITPlanSolution
             if (Cntx.ModelSource.GetRecordsCount(cId) == 0)
             {
                 //Solve the problem for empty connectors until all customers are updated
-                LogHelper.WriteWarning(QuanoLix.LogSubjects.Configuration,
+                LogHelper.WriteWarning(QuanoLix.LogSubjects.Settings,
                     String.Format(SolTr.Translate("Extension {0} connections not found"), reportExt.Name)
                     );
                 return;
@@ -120,7 +120,7 @@ namespace ITPlanSolution
 
             if (pe == null)
             {
-                LogHelper.WriteError(QuanoLix.LogSubjects.Configuration, String.Format(SolTr.Translate("Extension {0} handler could not be created"), reportExt.Name)
+                LogHelper.WriteError(QuanoLix.LogSubjects.Settings, String.Format(SolTr.Translate("Extension {0} handler could not be created"), reportExt.Name)
                     );
                 return;
             }

@@ -30,7 +30,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -47,7 +47,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -62,7 +62,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

@@ -1172,7 +1172,7 @@ namespace ITPlanSolution
 			if (headerIconHash != null && headerIconHash.Count > 0)
 			{
 				AlfaPOLegendGroup aLogicalGroup = legend.CreateGroup(SolTr.Translate("Object Icon"));
-				aLogicalGroup.Layout = AlfaPOLegendLayoutType.Column;
+				aLogicalGroup.Layout = AlfaPOLegendLayoutType.Vertical;
 				foreach (KeyValuePair<string, string> kvp in headerIconHash)
 				{
 					string msFullClassName = kvp.Key;
@@ -1867,7 +1867,7 @@ namespace ITPlanSolution
 			if (!legendGroupEntries.TryGetValue(key, out var entry))
 			{
 				entry = group.CreateRectangle(entryName, anItem.BackColor);
-				entry.Type = AlfaPOLegendItemType.Rectangle;
+				entry.Type = AlfaPOLegendItemType.Shape;
 				entry.RectangleSize = new Size(16, 16);
 				entry.BorderColor = anItem.BorderColor;
 				legendGroupEntries[key] = entry;
@@ -3193,7 +3193,7 @@ namespace ITPlanSolution
 			info.Cell = aCell;
 			info.MState = new AlfaDiagramDrawState(null, null, cntx.ModelSource.GuiScheme);
 			info.MState.DefWinOrigin = new Point(0, 0);
-			info.MState.DesignRenderType = AlfaDiagramDesignRenderType.Print;
+			info.MState.DesignRenderType = AlfaDiagramDesignRenderType.ToImage;
 			info.MState.SetInitialState();
 			info.MGraphics = info.MState.GetMeasureGraphics();
 			try

@@ -23,7 +23,7 @@ namespace ITPlanSolution
 		public Int32 ForeColor;
 		[AlfaDMember("Border Color", "BorderColor", Group = "Common")]
 		public Int32 BorderColor;
-		[AlfaDMember("Icon", "Picture", Group = "Common", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.DropDownList, Description = "Defines the name of the icon (22x22).")]
+		[AlfaDMember("Icon", "Picture", Group = "Common", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.etDropDownList, Description = "Defines the name of the icon (22x22).")]
 		public string Picture;
 		[AlfaDMember("Item Size", "ItemSizeDesign", Group = "Common", DesignTemplate = "ITPlanSolution.SizeDesignTemplate,ITPlan")]
 		public string ItemSize;

@@ -51,7 +51,7 @@ namespace ITPlanSolution {
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.SUCCESS);
+                aView.ErrorState.Set(ex, AppError.Ok);
             }
         }
 
@@ -91,7 +91,7 @@ namespace ITPlanSolution {
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.SUCCESS);
+                aView.ErrorState.Set(ex, AppError.Ok);
             }
         }
 

@@ -116,7 +116,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -143,7 +143,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -179,7 +179,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }

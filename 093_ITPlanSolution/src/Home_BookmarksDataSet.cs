@@ -51,7 +51,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -111,7 +111,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }

@@ -95,7 +95,7 @@ namespace ITPlanSolution
                         // With an empty group the statement ends at WHERE.
                         Cntx.ModelSource.ExecuteNativeSqlDirect(strSql, true);
 
-                        anInfo.NextOperation = ButtonOperation.ReloadContentAndStay;
+                        anInfo.NextOperation = ButtonOperation.Refresh;
                         // The SQL text itself is shown to the user as the message.
                         anInfo.Message = strSql;
                         break;

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using QuanoLix;
 using AlfaCore;
-using CyriZa;
 using ZendeLin;
 using PrideRen;
 using MibeNor;

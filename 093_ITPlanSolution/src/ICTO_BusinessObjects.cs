@@ -51,7 +51,7 @@ namespace ITPlanSolution
                 AlfaDataSet ds = Cntx.GetDataSet(sql);
 
                 // Computed column filled in the loop below. It is not read from storage.
-                ds.AddColumn("CRUDP", AlfaValueType.TypeStr, true);
+                ds.AddColumn("CRUDP", AlfaValueType.String, true);
                 AlfaClass cls;
                 AlfaProperty prop;
                 string caption;
@@ -238,7 +238,7 @@ namespace ITPlanSolution
                     ds.Info.CreateColInfo(SolTr.Translate("Version"), 1);
                     anInfo.SelectorInfo.SelectableClasses.Add("BusinessObject");
                     anInfo.SelectorInfo.DataSet = ds;
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.List;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                     anInfo.SelectorInfo.Caption = SolTr.Translate("Select Business Object.");
                 }
             }

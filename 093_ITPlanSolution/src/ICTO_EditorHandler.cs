@@ -48,7 +48,7 @@ namespace ITPlanSolution {
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.SUCCESS);
+                aView.ErrorState.Set(ex, AppError.Ok);
             }
         }
 
@@ -79,7 +79,7 @@ namespace ITPlanSolution {
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.SUCCESS);
+                aView.ErrorState.Set(ex, AppError.Ok);
             }
         }
     }

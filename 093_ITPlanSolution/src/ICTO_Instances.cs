@@ -200,7 +200,7 @@ namespace ITPlanSolution
 					throw new AlfaSolutionException (String.Format(SolTr.Translate("The object {0} is not an ICT object version."), clName));
 			}
 			// After a version is created the UI moves on to the overall configuration-item search.
-			anInfo.NextOperation = ButtonOperation.ConfigurationItemSearchOverall;
+			anInfo.NextOperation = ButtonOperation.Find;
 			anInfo.Message = "New Version of " + clName + " created.";
 		}
 
@@ -230,7 +230,7 @@ namespace ITPlanSolution
 				default:
 					throw new AlfaSolutionException (String.Format(SolTr.Translate("The object {0} is not an ICT object version."), clName));
 			}
-			anInfo.NextOperation = ButtonOperation.ConfigurationItemSearchOverall;
+			anInfo.NextOperation = ButtonOperation.Find;
 			anInfo.Message = "New Version of " + clName + " created.";
 		}
 

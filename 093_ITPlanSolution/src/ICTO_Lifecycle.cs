@@ -67,7 +67,7 @@ namespace ITPlanSolution
                     return;
                 }
 
-                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("ICT Object Lifecycle"), step, AlfaGanttStyle.Simple);
+                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("ICT Object Lifecycle"), step, AlfaGanttStyle.DetailedGantt);
 
                 for (int i = 0; i < ganttDataSet.Count; i++)
                 {
@@ -156,7 +156,7 @@ namespace ITPlanSolution
                 DateTime startDate = aRow.GetDate(aColumns.IndexOf("StartDate"));
                 DateTime endDate = aRow.GetDate(aColumns.IndexOf("EndDate"));
                 AlfaGanttItem item = new AlfaGanttItem(Cntx.ModelSource.GuiScheme, startDate, endDate);
-                item.ItemType = AlfaGanttItemType.Diamond;
+                item.ItemType = AlfaGanttItemType.Milestone;
                 item.SetDefaultTimeLineColor(Cntx, null);
                 newRow.Items.Add(item);
 

@@ -13,7 +13,6 @@ using AlfaCore;
 using PrideRen;
 using PrideRen.PresentationExport;
 using ZendeLin;
-using CyriZa;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace ITPlanSolution
@@ -31,7 +30,7 @@ namespace ITPlanSolution
 		{
 			cntx = aCntx;
 			
-			renderSettings.ExportType = AlfaExportType.Intern;
+			renderSettings.ExportType = AlfaExportType.Export;
 			renderSettings.RenderFormat = AlfaRenderFormat.Png;
 			renderSettings.Size = new Size(280, 160);
 			renderSettings.LegendPosition = LegendPosition.Bottom;
@@ -347,7 +346,7 @@ namespace ITPlanSolution
 			// PrimarySortedRows layout is set before captions are attached, as the captions belong
 			// to this new info.
 			xmlGet.Info = new AlfaDataSetInfo();
-			xmlGet.Info.Layout = AlfaDataSetLayout.PrimarySortedRows;
+			xmlGet.Info.Layout = AlfaDataSetLayout.Resizable;
 
 			//merge xObjectsDs with xmlGet
 			if (xObjectsDs.Count != 0)

@@ -99,7 +99,7 @@ namespace ITPlanSolution
 						
 						// Success is set explicitly after the services are created; other action
 						// names leave the error state untouched.
-						anObject.ErrorState.Error = AppError.Success;
+						anObject.ErrorState.Error = AppError.Ok;
 
 						break;
 				}

@@ -1,7 +1,6 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using UP = PrideRen.CommonUserPrivilege;
 using PH = PrideRen;
 
 

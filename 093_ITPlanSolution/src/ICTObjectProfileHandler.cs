@@ -42,7 +42,7 @@ namespace ITPlanSolution
             extensionManager.ReadXml();
             // The manager can be null, and its buttons are enabled only when it exists.
             jiraManager = extensionManager.CreateSolutionManager<JIRAIntegrationManagerBase>(
-                AlfaExtensions.Synchronizer,
+                AlfaExtensions.JIRA,
                 "JIRAProjectIntegrationManager",
                 true);
 

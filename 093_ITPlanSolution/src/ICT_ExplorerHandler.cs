@@ -250,7 +250,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anExplorer.ErrorState.Set(e, AppError.Err);
+        anExplorer.ErrorState.Set(e, AppError.Error);
       }
     }
   }
@@ -332,7 +332,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anExplorer.ErrorState.Set(e, AppError.Err);
+        anExplorer.ErrorState.Set(e, AppError.Error);
       }
     }
   }
@@ -384,7 +384,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anExplorer.ErrorState.Set(e, AppError.Err);
+        anExplorer.ErrorState.Set(e, AppError.Error);
       }
     }
   }
@@ -456,7 +456,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anExplorer.ErrorState.Set(e, AppError.Err);
+        anExplorer.ErrorState.Set(e, AppError.Error);
       }
     }
   }

@@ -14,7 +14,7 @@ namespace ITPlanSolution
       {
          public const string Name = "Type";
          public static readonly string Header = SolTr.Translate("Type");
-         public const AlfaValueType Type = AlfaValueType.StringValue;
+         public const AlfaValueType Type = AlfaValueType.String;
          /// <summary>
          /// Index fixes the column order, so Type is column 0 and Name is column 1; keep the
          /// indexes unique and contiguous.
@@ -26,7 +26,7 @@ namespace ITPlanSolution
       {
          public const string Name = "Name";
          public static readonly string Header = SolTr.Translate("Name");
-         public const AlfaValueType Type = AlfaValueType.StringValue;
+         public const AlfaValueType Type = AlfaValueType.String;
          public const int Index = 1;
       }
    }

@@ -86,7 +86,7 @@ namespace ITPlanSolution
             }
             catch (Exception lException)
             {
-                anObject.ErrorState.Set(lException, AppError.Failed);
+                anObject.ErrorState.Set(lException, AppError.Error);
             }
         }
 
@@ -113,7 +113,7 @@ namespace ITPlanSolution
             }
             catch (Exception lException)
             {
-                anObject.ErrorState.Set(lException, AppError.Failed);
+                anObject.ErrorState.Set(lException, AppError.Error);
             }
 		}
 
@@ -134,7 +134,7 @@ namespace ITPlanSolution
             }
             catch (Exception lException)
             {
-                anObject.ErrorState.Set(lException, AppError.Failed);
+                anObject.ErrorState.Set(lException, AppError.Error);
             }
 
         }

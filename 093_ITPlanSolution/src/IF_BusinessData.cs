@@ -135,7 +135,7 @@ namespace ITPlanSolution
 						includedBusinessData.JoinColumns("BusinessData.Name,BusinessData.Version", "BusinessData.Name", " v.");
 						anInfo.SelectorInfo.DataSet = includedBusinessData;
 						anInfo.SelectorInfo.Caption = SolTr.Translate("Select Business Data");
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Checkbox;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						anInfo.SelectorInfo.SelectableClasses.Add("BusinessData");
 					}
 				}

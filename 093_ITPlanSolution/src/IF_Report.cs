@@ -97,9 +97,9 @@ namespace ITPlanSolution
 				// column with no value set.
 				if (proposedObjectHandling)
 				{
-					ifs.AddColumn("Proposed", AlfaValueType.BooleanType);
+					ifs.AddColumn("Proposed", AlfaValueType.Boolean);
 					AlfaDataSet ifpFlows = ApplicationManager.GetConnectionsDataSetReport(Cntx, objects, "ProposedInformationFlow");
-					ifpFlows.AddColumn("Proposed", AlfaValueType.BooleanType);
+					ifpFlows.AddColumn("Proposed", AlfaValueType.Boolean);
 					ifpFlows.SetColumnValue("Proposed", true);
 					// If no real flows exist the proposed set is used as is, so it must already
 					// carry the Proposed column.
@@ -154,9 +154,9 @@ namespace ITPlanSolution
 				reportSet.AddColumn("Roles", AlfaValueType.String);
 				reportSet.AddColumn("SourceInterface", AlfaValueType.String);
 				reportSet.AddColumn("TargetInterface", AlfaValueType.String);
-				reportSet.AddColumn("InterfaceSystems", AlfaValueType.Any);
+				reportSet.AddColumn("InterfaceSystems", AlfaValueType.Unknown);
 				if (proposedObjectHandling)
-					reportSet.AddColumn("Proposed", AlfaValueType.BooleanType);
+					reportSet.AddColumn("Proposed", AlfaValueType.Boolean);
 
 				AlfaDataSetRow inputsRow = null;
 				AlfaDataSetRow outputsRow = null;

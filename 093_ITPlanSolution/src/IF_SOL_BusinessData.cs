@@ -136,7 +136,7 @@ namespace ITPlanSolution
 
 						anInfo.SelectorInfo.DataSet = pltds;
 						anInfo.SelectorInfo.Caption = SolTr.Translate("Select Business Data");
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.SingleRow;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						anInfo.SelectorInfo.SelectableClasses.Add("BusinessData");
 						anInfo.SelectorInfo.SelectableClasses.Add("SolutionBusinessData");
 					}

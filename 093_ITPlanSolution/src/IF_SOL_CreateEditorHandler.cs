@@ -43,7 +43,7 @@ namespace ITPlanSolution
           asIsDs = Cntx.CreateDataSet("Name,Version");
         // The Deleted flag is added so that as-is rows and solution rows share a column layout for
         // AddDataSet. It is dropped again after the comments are built.
-        asIsDs.AddColumn("Deleted", AlfaValueType.AlfaBool, false); // store delete flag for later comment generation
+        asIsDs.AddColumn("Deleted", AlfaValueType.Boolean, false); // store delete flag for later comment generation
 
         refs = ArchitecturePlanManager.GetSolutionApplications(Cntx, project);
         refs.Adjoin(ArchitecturePlanManager.GetSolutionPeripherals(Cntx, project));
@@ -51,7 +51,7 @@ namespace ITPlanSolution
         AlfaDataSet ds = Cntx.GetDataSet(refs, "Name,Version,Deleted", "");
 
         asIsDs.AddDataSet(ds, false);
-        asIsDs.AddColumn("Comment", AlfaValueType.AlfaText);
+        asIsDs.AddColumn("Comment", AlfaValueType.Text);
 
         int appId = Cntx.GetClassId("Application");
         string retiredCaption = ObjectStateManager.GetRetiredStateName(Cntx);

@@ -111,7 +111,7 @@ namespace ITPlanSolution
 
 			// Current entries have no Deleted value of their own, so the column is added with
 			// false before the planned entries, which carry one, are appended.
-			dsAll.AddColumn("Deleted", AlfaValueType.BOOL_TYPE, false);
+			dsAll.AddColumn("Deleted", AlfaValueType.Boolean, false);
 
 			AlfaRefArray toBeApplRefs = ArchitecturePlanManager.GetSolutionApplications(Cntx, projectRef);
 			toBeApplRefs.Adjoin(ArchitecturePlanManager.GetSolutionPeripherals(Cntx, projectRef));
@@ -119,7 +119,7 @@ namespace ITPlanSolution
 			AlfaDataSet dsToBe = Cntx.GetDataSet(toBeApplRefs, "Name,Version,Deleted", "");
 			dsAll.AddDataSet(dsToBe, false);
 
-			dsAll.AddColumn("Comment", AlfaValueType.STRING_TYPE, false);
+			dsAll.AddColumn("Comment", AlfaValueType.String, false);
 
 			int iApplCid = Cntx.GetClassId("Application");
 			string sRetiredName = ObjectStateManager.GetRetiredStateName(Cntx);

@@ -82,7 +82,7 @@ namespace ITPlanSolution
         ds.AddColumn("Roles", AlfaValueType.String);
         ds.AddColumn("SourceInterface", AlfaValueType.String);
         ds.AddColumn("TargetInterface", AlfaValueType.String);
-        ds.AddColumn("InterfaceSystems", AlfaValueType.StrCmemosArray);
+        ds.AddColumn("InterfaceSystems", AlfaValueType.StringArray);
 
         AlfaDataSetRow inputds = null;
         AlfaDataSetRow outputds = null;

@@ -38,7 +38,7 @@ namespace ITPlanSolution
               anInfo.SelectorInfo.SelectableClasses.Set("LocalComponent,SolutionLocalComponent", ',');
               anInfo.SelectorInfo.HasClassSelection = false;
               anInfo.SelectorInfo.DataSet = ds;
-              anInfo.SelectorInfo.SelectorType = AlfaSelectorType.SingleRow;
+              anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
               anInfo.SelectorInfo.Caption = "Select Source Interface";
             }
             break;
@@ -51,7 +51,7 @@ namespace ITPlanSolution
               anInfo.SelectorInfo.SelectableClasses.Set("LocalComponent,SolutionLocalComponent", ',');
               anInfo.SelectorInfo.HasClassSelection = false;
               anInfo.SelectorInfo.DataSet = ds;
-              anInfo.SelectorInfo.SelectorType = AlfaSelectorType.SingleRow;
+              anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
               anInfo.SelectorInfo.Caption = "Select Target Interface";
           }
             break;
@@ -79,7 +79,7 @@ namespace ITPlanSolution
               anInfo.SelectorInfo.DataSet = ds;
               anInfo.SelectorInfo.SelectableClasses.Set("Application,SolutionApplication", ',');
               anInfo.SelectorInfo.HasClassSelection = false;
-              anInfo.SelectorInfo.SelectorType = AlfaSelectorType.SingleRow;
+              anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
               anInfo.SelectorInfo.Caption = "Select Interface Applications";
             }
             break;

@@ -366,7 +366,7 @@ namespace ITPlanSolution
 							throw new AlfaSolutionException(SolTr.Translate("The source application has no interface elements. Local components must be defined for the source application."));
 							
 						anInfo.SelectorInfo.DataSet = newtwork;
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Checkbox;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						// These captions are not translated, unlike the error messages.
 						anInfo.SelectorInfo.Caption = "Select Source Interface";
 					}
@@ -379,7 +379,7 @@ namespace ITPlanSolution
 							throw new AlfaSolutionException(SolTr.Translate("The target application has no interface elements. Local components must be defined for the target application."));
 
 						anInfo.SelectorInfo.DataSet = newtwork;
-						anInfo.SelectorInfo.SelectorType =AlfaSelectorType.Checkbox;
+						anInfo.SelectorInfo.SelectorType =AlfaSelectorType.DataSet;
 						anInfo.SelectorInfo.Caption = "Select Target Interface";
 					}
 						break;

@@ -59,7 +59,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, QuanoLix.AppError.Fatal);
+                aView.ErrorState.Set(ex, QuanoLix.AppError.FatalAppError);
             }
         }
 
@@ -139,7 +139,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, QuanoLix.AppError.Fatal);
+                aView.ErrorState.Set(ex, QuanoLix.AppError.FatalAppError);
             }
         }
 
@@ -166,7 +166,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, QuanoLix.AppError.Fatal);
+                aView.ErrorState.Set(ex, QuanoLix.AppError.FatalAppError);
             }
         }
 
@@ -190,7 +190,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, QuanoLix.AppError.Fatal);
+                aView.ErrorState.Set(ex, QuanoLix.AppError.FatalAppError);
             }
         }
 
@@ -242,7 +242,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, QuanoLix.AppError.Fatal);
+                aView.ErrorState.Set(ex, QuanoLix.AppError.FatalAppError);
             }
         }
 

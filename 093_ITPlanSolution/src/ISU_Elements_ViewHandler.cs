@@ -71,7 +71,7 @@ namespace ITPlanSolution
             }
             catch (Exception lException)
             {
-                anObject.ErrorState.Set(lException, AppError.Failed);
+                anObject.ErrorState.Set(lException, AppError.Error);
             }
         }
 

@@ -49,10 +49,10 @@ namespace ITPlanSolution
 				// Create the DataSet
 				AlfaCore.AlfaDataSet ds = Cntx.CreateDataSet();
 				ds.IsTree = true;
-				ds.TreeInfoType = DSTreeInfoType.Full;
+				ds.TreeInfoType = DSTreeInfoType.RowId;
 				ds.Info = new AlfaCore.AlfaDataSetInfo();
 				ds.Info.AllowCellSelection = true;
-				ds.Info.Layout = AlfaCore.AlfaDataSetLayout.Side_By_Side;
+				ds.Info.Layout = AlfaCore.AlfaDataSetLayout.HL;
 				ds.Info.FixedColCount = 4;
 
 				AlfaDataSetColInfo ci = ds.Info.CreateColInfo("", -1);
@@ -165,7 +165,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception aErr)
 			{
-				anObject.ErrorState.Set(aErr, AppError.DialogError);
+				anObject.ErrorState.Set(aErr, AppError.Error);
 			}
 		}
 
@@ -222,7 +222,7 @@ namespace ITPlanSolution
 			#region Catch
 			catch (System.Exception aErr)
 			{
-				anObject.ErrorState.Set(aErr, AppError.DialogError);
+				anObject.ErrorState.Set(aErr, AppError.Error);
 			}
 			#endregion
 		}
@@ -258,7 +258,7 @@ namespace ITPlanSolution
 			#region Catch
 			catch (System.Exception aErr)
 			{
-				anObject.ErrorState.Set(aErr, AppError.DialogError);
+				anObject.ErrorState.Set(aErr, AppError.Error);
 			}
 			#endregion
 		}
@@ -277,7 +277,7 @@ namespace ITPlanSolution
 			#region Catch
 			catch (System.Exception aErr)
 			{
-				anObject.ErrorState.Set(aErr, AppError.DialogError);
+				anObject.ErrorState.Set(aErr, AppError.Error);
 			}
 			#endregion
 		}
@@ -420,7 +420,7 @@ namespace ITPlanSolution
 			#region Catch
 			catch (System.Exception aErr)
 			{
-				anObject.ErrorState.Set(aErr, AppError.DialogError);
+				anObject.ErrorState.Set(aErr, AppError.Error);
 			}
 			#endregion
 		}

@@ -51,7 +51,7 @@ namespace ITPlanSolution
             }
             catch (Exception lException)
             {
-                aView.ErrorState.Set(lException, AppError.Failed);
+                aView.ErrorState.Set(lException, AppError.Error);
             }
             
         }
@@ -87,7 +87,7 @@ namespace ITPlanSolution
             }
             catch (Exception lException)
             {
-                aView.ErrorState.Set(lException, AppError.Failed);
+                aView.ErrorState.Set(lException, AppError.Error);
             }
         }
 
@@ -102,7 +102,7 @@ namespace ITPlanSolution
             }
             catch (Exception lException)
             {
-                aView.ErrorState.Set(lException, AppError.Failed);
+                aView.ErrorState.Set(lException, AppError.Error);
             }
         }
 

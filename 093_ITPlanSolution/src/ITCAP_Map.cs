@@ -68,7 +68,7 @@ namespace ITPlanSolution
 
                 AlfaDataSet newDS = Cntx.CreateDataSet();
                 newDS.IsTree = true;
-                newDS.TreeInfoType = DSTreeInfoType.Hierarchical;
+                newDS.TreeInfoType = DSTreeInfoType.RowId;
 
                 newDS.AddColumn("Capability", AlfaValueType.String, false);
                 newDS.AddColumn("Technology", AlfaValueType.String, false);
@@ -111,7 +111,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Terminating);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

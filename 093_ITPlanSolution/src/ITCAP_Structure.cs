@@ -114,7 +114,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Terminating);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -134,7 +134,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Terminating);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
 		}
 
@@ -148,7 +148,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Terminating);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
 		}
 
@@ -162,7 +162,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Terminating);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
 		}
 
@@ -175,7 +175,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Terminating);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
 		}
 
@@ -188,7 +188,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Terminating);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
 		}
 	}

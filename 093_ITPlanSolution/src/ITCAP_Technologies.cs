@@ -74,7 +74,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Terminating);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
 		}
 
@@ -97,7 +97,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Terminating);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
 		}
 
@@ -115,7 +115,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Terminating);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -128,7 +128,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Terminating);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
 		}
 	}

@@ -81,7 +81,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Terminating);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -97,7 +97,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Terminating);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -126,7 +126,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Terminating);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }

@@ -52,7 +52,7 @@ namespace ITPlanSolution
             }
             catch (Exception lException)
             {
-                aView.ErrorState.Set(lException, AppError.Failed);
+                aView.ErrorState.Set(lException, AppError.Error);
             }
 
         }
@@ -131,7 +131,7 @@ namespace ITPlanSolution
             }
             catch (Exception lException)
             {
-                aView.ErrorState.Set(lException, AppError.Failed);
+                aView.ErrorState.Set(lException, AppError.Error);
             }
         }
 

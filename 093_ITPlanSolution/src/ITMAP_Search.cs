@@ -51,7 +51,7 @@ namespace ITPlanSolution
                 dsetRes.AddColumn("Type", AlfaValueType.String, true);
                 dsetRes.AddColumn("Name", AlfaValueType.String, true);
                 dsetRes.AddColumn("OwnerName", AlfaValueType.String, true);
-                dsetRes.AddColumn("Owner", AlfaValueType.AlfaReference, true);
+                dsetRes.AddColumn("Owner", AlfaValueType.Reference, true);
 
                 // The control parameter picks the map kind; any value other than the two cases
                 // yields an empty table that still gets its column headers.
@@ -171,7 +171,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.DebugOnly);
+                anObject.ErrorState.Set(ex, AppError.None);
             }
         }
 

@@ -59,7 +59,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.VIEW, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
             }
             return oStrings;
         }
@@ -84,7 +84,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.VIEW, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
             }
         }
 
@@ -115,7 +115,7 @@ namespace ITPlanSolution
             view.SaveContext = true;
             view.Type = AlfaViewDef.Types.Standalone;
             view.DesignType = AlfaViewDef.DesignTypes.Assembly;
-            view.Accessibility = AlfaAccessibility.All;
+            view.Accessibility = AlfaAccessibility.Public;
             view.AssemblyName = "ITPlan";
             view.AssemblyClass = "ITPlanSolution.ITMAP_TableReportView";
 
@@ -140,7 +140,7 @@ namespace ITPlanSolution
             {
                 Name = ":ITSTRATEGY",
                 Type = "ComboBox",
-                ValueType = AlfaValueType.CtrlId,
+                ValueType = AlfaValueType.String,
                 Width = 200,
                 Caption = "IT Strategy",
                 Submit = false,
@@ -158,7 +158,7 @@ namespace ITPlanSolution
             {
                 Name = ":ITMASTERPLAN",
                 Type = "ComboBox",
-                ValueType = AlfaValueType.CtrlId,
+                ValueType = AlfaValueType.String,
                 Width = 200,
                 Caption = "Master Plan",
                 Submit = false,
@@ -241,7 +241,7 @@ namespace ITPlanSolution
             btn.Name = EditButtonName;
             btn.Caption = EditButtonName;
             btn.ApplyTo = "System";
-            btn.Operation = ButtonOperation.Empty;
+            btn.Operation = ButtonOperation.Nothing;
             btn.Transaction = false;
             btn.Picture = EditButtonName;
             // The button is disabled in show mode, so it can be used only where editing is
@@ -318,7 +318,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.AppWarning);
+                aView.ErrorState.Set(e, AppError.Warning);
             }
         }
 
@@ -352,7 +352,7 @@ namespace ITPlanSolution
 
                 EnableButtons(anObject);
 
-                CustomReportExecutor executor = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Historical, (IAlfaDbRestrictedObject)GetReport(anObject));
+                CustomReportExecutor executor = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Report, (IAlfaDbRestrictedObject)GetReport(anObject));
                 executor.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
                 String query = reportDef.VertQuery;						// Vertical and horizontal graph
                 AlfaDataSet vert = executor.ExecuteQuery(anObject, query, reportDef.VertQueryInstructions, baseArtifact, AlfaReference.Empty);
@@ -435,7 +435,7 @@ namespace ITPlanSolution
             for (int i = 0; i < oBtns.Count; i++)
             {
                 AlfaButton btn = oBtns[i];
-                if (btn.Operation == ButtonOperation.Empty && btn.Name == EditButtonName)
+                if (btn.Operation == ButtonOperation.Nothing && btn.Name == EditButtonName)
                 {
                     if (_isEditMode)
                         btn.Enabled = false;
@@ -476,7 +476,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.AppWarning);
+                anObject.ErrorState.Set(e, AppError.Warning);
             }
         }
 
@@ -501,7 +501,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.AppWarning);
+                anObject.ErrorState.Set(e, AppError.Warning);
             }
         }
 
@@ -526,7 +526,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.AppWarning);
+                anObject.ErrorState.Set(e, AppError.Warning);
             }
         }
 
@@ -564,7 +564,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.AppWarning);
+                anObject.ErrorState.Set(e, AppError.Warning);
             }
             finally
             {
@@ -654,7 +654,7 @@ namespace ITPlanSolution
                             cellInfo.ReadOnly = true;				// Disable all
                             cellInfo.CanCopy = false;
                             cellInfo.CanPaste = false;
-                            if (cellInfo.HintType == AlfaDataSetCellHintType.NoHint)
+                            if (cellInfo.HintType == AlfaDataSetCellHintType.Regular)
                                 cellInfo.Hint = "";
                             // In edit mode, only leaf-row matrix cells without a hint are
                             // unlocked. Header cells of leaf rows instead allow copy and paste.
@@ -662,7 +662,7 @@ namespace ITPlanSolution
                             {
                                 if (cellInfo.Col >= colOffset)
                                 {
-                                    if (cellInfo.HintType == AlfaDataSetCellHintType.NoHint)
+                                    if (cellInfo.HintType == AlfaDataSetCellHintType.Regular)
                                         cellInfo.ReadOnly = false;			// Enable if no hint specified
                                 }
                                 else
@@ -914,7 +914,7 @@ namespace ITPlanSolution
                     // Any cell with a hint is marked 2 and locked, whatever its tick state.
                     // SetCellValue gives this kind of hint to cells holding more than one business
                     // support.
-                    if (info != null && info.HintType != AlfaDataSetCellHintType.NoHint)
+                    if (info != null && info.HintType != AlfaDataSetCellHintType.Regular)
                         map[j, i] = 2;
                 }
             }
@@ -1057,7 +1057,7 @@ namespace ITPlanSolution
                 info.BgColor = Color.LightGray;										// Change color of cell
                 ds[iRow][iCol].Set(false);
                 info.Hint = SolTr.Translate("More than one business support exists in the matrix cell. The matrix cell cannot be edited.");		// More than one artifact in cell, can't be editted
-                info.HintType = AlfaDataSetCellHintType.Warning;
+                info.HintType = AlfaDataSetCellHintType.Error;
             }
             else
                 ds[iRow][iCol].Set(aVal);

@@ -62,7 +62,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Serious);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -87,7 +87,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Serious);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -110,7 +110,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Serious);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -138,7 +138,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Serious);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -164,7 +164,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Serious);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -186,7 +186,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Serious);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -211,7 +211,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Serious);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -233,7 +233,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Serious);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -258,7 +258,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Serious);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -291,7 +291,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Serious);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -312,7 +312,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Serious);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -359,7 +359,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Serious);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -398,7 +398,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Serious);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -425,7 +425,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Serious);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 

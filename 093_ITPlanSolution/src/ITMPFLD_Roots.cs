@@ -42,7 +42,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.DebugOnly);
+				anObject.ErrorState.Set(ex, AppError.None);
 			}
 		}
 		
@@ -58,7 +58,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex) 
 			{ 
-				anObject.ErrorState.Set(ex, AppError.DebugOnly);
+				anObject.ErrorState.Set(ex, AppError.None);
 			}
 		}
 	}

@@ -126,7 +126,7 @@ namespace ITPlanSolution
             }
 
             SetMatrixSize( anObject );
-            CreateMapItems( anObject, AppViewMode.avmDesignView, false, false, this.map.ShowTimeInfo, this.map.ShowServices );
+            CreateMapItems( anObject, AppViewMode.Design, false, false, this.map.ShowTimeInfo, this.map.ShowServices );
 
             MatrixUtil
                joiner = new MatrixUtil();
@@ -184,7 +184,7 @@ namespace ITPlanSolution
          {
             // Any failure is reported as fatal on the matrix instead of being thrown back to the
             // framework.
-            anObject.ErrorState.Set( anEx, AppError.Fatal );
+            anObject.ErrorState.Set( anEx, AppError.FatalAppError );
          }
       }
 

@@ -39,7 +39,7 @@ namespace ITPlanSolution
          }
          catch ( System.Exception anEx )
          {
-            anObject.ErrorState.Set( anEx, AppError.Fatal );
+            anObject.ErrorState.Set( anEx, AppError.FatalAppError );
          }
       }
 
@@ -68,7 +68,7 @@ namespace ITPlanSolution
          }
          catch ( System.Exception anEx )
          {
-            anObject.ErrorState.Set( anEx, AppError.Fatal );
+            anObject.ErrorState.Set( anEx, AppError.FatalAppError );
          }
 
       }

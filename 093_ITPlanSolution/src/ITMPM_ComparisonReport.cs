@@ -134,13 +134,13 @@ namespace ITPlanSolution
         // unique to side 2), each holding support rows as children.
         AlfaDataSet ds = Cntx.CreateDataSet("", "");
         ds.IsTree = true;
-        ds.AddColumn("Application", AlfaValueType.AlfaStringValueType, false);
-        ds.AddColumn("XObject", AlfaValueType.AlfaStringValueType, false);
-        ds.AddColumn("YObject", AlfaValueType.AlfaStringValueType, false);
-        ds.AddColumn("StartDate", AlfaValueType.AlfaDateValueType, false);
-        ds.AddColumn("EndDate", AlfaValueType.AlfaDateValueType, false);
-        ds.AddColumn("ObjectState", AlfaValueType.AlfaStringValueType, false);
-        ds.AddColumn("SecondObject", AlfaValueType.AlfaReferenceValueType, false);
+        ds.AddColumn("Application", AlfaValueType.String, false);
+        ds.AddColumn("XObject", AlfaValueType.String, false);
+        ds.AddColumn("YObject", AlfaValueType.String, false);
+        ds.AddColumn("StartDate", AlfaValueType.Date, false);
+        ds.AddColumn("EndDate", AlfaValueType.Date, false);
+        ds.AddColumn("ObjectState", AlfaValueType.String, false);
+        ds.AddColumn("SecondObject", AlfaValueType.Reference, false);
         AlfaDataSetRowInfo rowInfo = DSStyle.GetObjectGroupInfo(ds);
         AlfaRefArray compObjects = new AlfaRefArray();
         AlfaDataSetRow row = ds.AddEmptyRow();

@@ -232,7 +232,7 @@ namespace ITPlanSolution
 				aDS.IsTree = true;
 				aDS.Info = new AlfaDataSetInfo();
 				aDS.Info.ShowRowNumbers = false;
-				aDS.TreeInfoType = DSTreeInfoType.TreeInfo;
+				aDS.TreeInfoType = DSTreeInfoType.RowId;
 
 				aDS.Info.CreateColInfo(SolTr.Translate("Object Type"), aDS.GetColIndex("ObjectType"), 20);
 				aDS.Info.CreateColInfo(SolTr.Translate("Object"), aDS.GetColIndex("Object"), 50);
@@ -244,7 +244,7 @@ namespace ITPlanSolution
 				aDS.Info.CreateColInfo(SolTr.Translate("End Date"), aDS.GetColIndex("EndDate"), 10);
 				aDS.Info.CreateColInfo(SolTr.Translate("Release Status"), aDS.GetColIndex("Status"), 10);
 
-				aDS.TreeInfoType = DSTreeInfoType.Tree;
+				aDS.TreeInfoType = DSTreeInfoType.RowId;
 
 				anObject.DataSet = aDS;
 			}

@@ -73,7 +73,7 @@ namespace ITPlanSolution
                 if (anObject.MatrixSize.Width == 0 && anObject.MatrixSize.Height == 0)
                     return;
 
-                CreateMapItems(anObject, AppViewMode.AVM_Normal, false, false, map.ShowTimeInfo, map.ShowServices);
+                CreateMapItems(anObject, AppViewMode.Normal, false, false, map.ShowTimeInfo, map.ShowServices);
 
                 MatrixUtil mu = new MatrixUtil();
                 // Duplicates are removed before layout optimization, so joining works on unique
@@ -123,7 +123,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Fatal);
+                anObject.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
 
@@ -192,7 +192,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Fatal);
+                anObject.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
 

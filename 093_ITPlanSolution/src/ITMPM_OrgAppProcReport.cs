@@ -38,7 +38,7 @@ namespace ITPlanSolution
                 SetGanttButtonState(anObject);
 
                 // The default diagram must exist before rows are added to it.
-                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, "", map.TimeStep, AlfaGanttStyle.Gantt);
+                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, "", map.TimeStep, AlfaGanttStyle.DetailedGantt);
 
                 // Rows appear in this order: the organisation, then the application, then its
                 // indented processes.
@@ -146,7 +146,7 @@ namespace ITPlanSolution
                 if (suppIndex == -1)
                 {
                     AlfaGanttItem item = new AlfaGanttItem(Cntx.ModelSource.GuiScheme, new AlfaRefImage(), tmpStart, tmpEnd);
-                    item.ItemType = AlfaGanttItemType.ProcessBar;
+                    item.ItemType = AlfaGanttItemType.Rectangle;
                     item.SetDefaultTimeLineColor(Cntx, null);
                     row.Items.Add(item);
                 }

@@ -132,16 +132,16 @@ namespace ITPlanSolution
 				
 				AlfaDataSet ds = Cntx.CreateDataSet("", "");
 				
-				ds.AddColumn("Name", AlfaValueType.Object, false);
-				ds.AddColumn("XObject", AlfaValueType.Object, false);
-				ds.AddColumn("YObject", AlfaValueType.Object, false);
-				ds.AddColumn("Object", AlfaValueType.Object, false);
+				ds.AddColumn("Name", AlfaValueType.Reference, false);
+				ds.AddColumn("XObject", AlfaValueType.Reference, false);
+				ds.AddColumn("YObject", AlfaValueType.Reference, false);
+				ds.AddColumn("Object", AlfaValueType.Reference, false);
 				ds.AddColumn("StartDateCurrent", AlfaValueType.Date, false);
 				ds.AddColumn("EndDateCurrent", AlfaValueType.Date, false);
-				ds.AddColumn("StatusCurrent", AlfaValueType.Object, false);
+				ds.AddColumn("StatusCurrent", AlfaValueType.Reference, false);
 				ds.AddColumn("StartDateSelected", AlfaValueType.Date, false);
 				ds.AddColumn("EndDateSelected", AlfaValueType.Date, false);
-				ds.AddColumn("StatusSelected", AlfaValueType.Object, false);
+				ds.AddColumn("StatusSelected", AlfaValueType.Reference, false);
 				ds.AddColumn("TBSSelected", AlfaValueType.Reference, false);
 				
 				AlfaDataSetInfo info = new AlfaDataSetInfo();

@@ -34,7 +34,7 @@ namespace ITPlanSolution
 				ReadGanttContext(anObject);
 				SetGanttButtonState(anObject);
 				
-				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, "", map.TimeStep, AlfaGanttStyle.Default);
+				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, "", map.TimeStep, AlfaGanttStyle.DetailedGantt);
 				
 				CreateProcessRow(anObject, xRef);
 				// The plan reference is passed as the application: the base reference of this view
@@ -146,7 +146,7 @@ namespace ITPlanSolution
 				if (idx == -1)
 				{
 					AlfaGanttItem item = new AlfaGanttItem(Cntx.ModelSource.GuiScheme, new AlfaRefImage(), tmpStart, tmpEnd);
-					item.ItemType = AlfaGanttItemType.Connecter;
+					item.ItemType = AlfaGanttItemType.StartEndLine;
 					item.SetDefaultTimeLineColor(Cntx, null);
 					row.Items.Add(item);
 				}

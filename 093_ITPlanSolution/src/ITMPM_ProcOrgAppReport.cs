@@ -199,7 +199,7 @@ namespace ITPlanSolution
                     if (appStart != DateTime.MinValue && appEnd != DateTime.MinValue)
                     {
                         AlfaGanttItem gRun = new AlfaGanttItem(Cntx.ModelSource.GuiScheme, appStart, appEnd);
-                        gRun.ItemType = AlfaGanttItemType.Line;
+                        gRun.ItemType = AlfaGanttItemType.StartEndLine;
                         gRun.SetDefaultTimeLineColor(this.Cntx);
                         cr.Items.Add(gRun);
                     }

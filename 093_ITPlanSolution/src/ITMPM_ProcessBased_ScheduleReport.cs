@@ -2,7 +2,6 @@ using System;
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;
-using static PrideRen.GraphDiagram;
 using PrideRen;
 using System.Drawing;
 

@@ -185,7 +185,7 @@ namespace ITPlanSolution
 			AlfaDataSet states = map.States;
 			if ( AlfaDataSet.IsNullOrEmpty( states ) )
 				return;
-			states.AddColumn( "YObjects", AlfaValueType.List );
+			states.AddColumn( "YObjects", AlfaValueType.Array );
 			Hashtable tagYRefsHash = new Hashtable();
 
 			// Iterates backwards so RemoveAt does not shift rows not yet visited.
@@ -228,7 +228,7 @@ namespace ITPlanSolution
 			AlfaDataSet states = map.States;
 			if ( AlfaDataSet.IsNullOrEmpty( states ) )
 				return;
-			states.AddColumn( "YObjects", AlfaValueType.List );
+			states.AddColumn( "YObjects", AlfaValueType.Array );
 			Hashtable appXRefsHash = new Hashtable();
 
 			for ( int i = states.Count - 1; i >= 0; i-- )

@@ -44,7 +44,7 @@ namespace ITPlanSolution
                 ClearGanttHashes();
                 ReadGanttContext(anObject);
                 SetGanttButtonState(anObject);
-                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, "", map.TimeStep, AlfaGanttStyle.Block);
+                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, "", map.TimeStep, AlfaGanttStyle.DetailedGantt);
 
                 AlfaStrArray objectDescriptors = GetArrangementLevels(map.Arrangement);
                 string xObjectDescr = objectDescriptors[0];
@@ -184,7 +184,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Fatal);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 

@@ -51,7 +51,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Fatal);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 
@@ -80,7 +80,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Fatal);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 
@@ -123,7 +123,7 @@ namespace ITPlanSolution
             AlfaDataSet app_bs = Cntx.CreateDataSet("", "");
             app_bs.AddColumn("XObject", AlfaValueType.Reference, true);
             app_bs.Info = new AlfaDataSetInfo();
-            app_bs.Info.Layout = AlfaDataSetLayout.FixedColumns;
+            app_bs.Info.Layout = AlfaDataSetLayout.Fixed;
             app_bs.Info.FixedColCount = 1;
             app_bs.Info.RowHeight = 22;
             AlfaDataSetColInfo colInfo = app_bs.Info.CreateColInfo("", -1);
@@ -215,7 +215,7 @@ namespace ITPlanSolution
                     {
                         AlfaDataSetCellInfo cellInfo = app_bs.CreateCellInfo(rowIndex, colIndex, bReadOnly);
                         if (!bReadOnly)
-                            cellInfo.SubType = AlfaDataSetColSubType.IsPresentCheckCrossEditor;
+                            cellInfo.SubType = AlfaDataSetColSubType.CheckMarks;
                         continue;
                     }
                     AlfaRefArray aspectArr = (AlfaRefArray)bsHash[xRef + "_" + yRef];
@@ -228,7 +228,7 @@ namespace ITPlanSolution
                     {
                         AlfaDataSetCellInfo cellInfo = app_bs.CreateCellInfo(rowIndex, colIndex, bReadOnly);
                         if (!bReadOnly)
-                            cellInfo.SubType = AlfaDataSetColSubType.IsPresentCheckCrossEditor;
+                            cellInfo.SubType = AlfaDataSetColSubType.CheckMarks;
                     }
                     else
                     {

@@ -599,9 +599,9 @@ namespace ITPlanSolution
     public static AlfaDataSet GetObjectsDataSet(IAlfaContext aCntx, AlfaDataSet aSourceDS)
     {
       AlfaDataSet ds = aCntx.CreateDataSet();
-      ds.AddColumn("ObjectName", AlfaValueType._string, true);
-      ds.AddColumn("ObjectShortName", AlfaValueType._string, true);
-      ds.AddColumn("ObjectIcon", AlfaValueType._string);
+      ds.AddColumn("ObjectName", AlfaValueType.String, true);
+      ds.AddColumn("ObjectShortName", AlfaValueType.String, true);
+      ds.AddColumn("ObjectIcon", AlfaValueType.String);
 
       // The result always has its three columns, even when the source is null or empty.
       if (AlfaDataSet.IsNullOrEmpty(aSourceDS))
@@ -750,7 +750,7 @@ namespace ITPlanSolution
         ds.SetRowReferenceFromColumn("BSREF");
         ds.RemoveColumn("BSREF");
         CreateTranslatedValue(cntx, ds, "ObjectName");
-        ds.AddColumn("VariantOf", AlfaValueType._reference, false);
+        ds.AddColumn("VariantOf", AlfaValueType.Reference, false);
         // The state column is blanked for strategic supports, so BSState carries no value on this
         // map.
         ds.SetColumnValue("BSSTate", "");
@@ -837,7 +837,7 @@ namespace ITPlanSolution
         // Only Application selects VariantOf, so the other providers get an empty column and all
         // partial datasets keep the same columns for AddDataSet.
         if (!c.Name.Equals("Application"))
-          ds.AddColumn("VariantOf", AlfaValueType._reference, false);
+          ds.AddColumn("VariantOf", AlfaValueType.Reference, false);
         ConsolidateRowAspects(cntx, ds, null);
         if (bs == null)
           bs = ds;
@@ -913,7 +913,7 @@ namespace ITPlanSolution
         }
 
         if (!c.Name.Equals("Application"))
-          ds.AddColumn("VariantOf", AlfaValueType._reference, false);
+          ds.AddColumn("VariantOf", AlfaValueType.Reference, false);
         ConsolidateRowAspects(cntx, ds, null);
         if (bs == null)
           bs = ds;
@@ -991,7 +991,7 @@ namespace ITPlanSolution
         }
 
         if (!c.Name.Equals("Application"))
-          ds.AddColumn("VariantOf", AlfaValueType._reference, false);
+          ds.AddColumn("VariantOf", AlfaValueType.Reference, false);
         ConsolidateRowAspects(cntx, ds, null);
 
         if(aRetiredBaseHash != null)
@@ -1042,12 +1042,12 @@ namespace ITPlanSolution
       AlfaDataSet bs = cntx.ModelSource.GetDataSetSql(strCmd);
       bs.SetRowReferenceFromColumn("BSREF");
       bs.RemoveColumn("BSREF");
-      bs.AddColumn("ObjectName", AlfaValueType._string);
-      bs.AddColumn("ObjectShortName", AlfaValueType._string);
-      bs.AddColumn("ObjectState", AlfaValueType._string);
-      bs.AddColumn("ObjectStereotype", AlfaValueType._string);
-      bs.AddColumn("ObjectIcon", AlfaValueType._string);
-      bs.AddColumn("VariantOf", AlfaValueType._reference);
+      bs.AddColumn("ObjectName", AlfaValueType.String);
+      bs.AddColumn("ObjectShortName", AlfaValueType.String);
+      bs.AddColumn("ObjectState", AlfaValueType.String);
+      bs.AddColumn("ObjectStereotype", AlfaValueType.String);
+      bs.AddColumn("ObjectIcon", AlfaValueType.String);
+      bs.AddColumn("VariantOf", AlfaValueType.Reference);
       ConsolidateRowAspects(cntx, bs, usedAspects);
       return bs;
     }
@@ -2047,7 +2047,7 @@ namespace ITPlanSolution
     {
       // The Aspect column is added before the AspectRef check, so callers always get it even when
       // the dataset has no AspectRef column.
-      ds.AddColumn("Aspect", AlfaValueType._string, false);
+      ds.AddColumn("Aspect", AlfaValueType.String, false);
       int iRef = ds.GetColIndex("AspectRef");
       if (iRef == -1)
         return;
@@ -2452,8 +2452,8 @@ namespace ITPlanSolution
 
       string strCmd = "";
       AlfaDataSet ds = aCntx.CreateDataSet("", "");
-      ds.AddColumn("ShortName", AlfaValueType._string);
-      ds.AddColumn("ClassName", AlfaValueType._string);
+      ds.AddColumn("ShortName", AlfaValueType.String);
+      ds.AddColumn("ClassName", AlfaValueType.String);
 
       for (int i = 0; i < aspectClasses.Count; i++)
       {
@@ -2476,7 +2476,7 @@ namespace ITPlanSolution
 
         if (AlfaDataSet.IsNullOrEmpty(compDs))
           continue;
-        compDs.AddColumn("ClassName", AlfaValueType._string);
+        compDs.AddColumn("ClassName", AlfaValueType.String);
         compDs.SetColumnValue("ClassName", Tr.TranslateMM(cntxClass.Caption));
         compDs.SetRowReferenceFromColumn("AREF");
         compDs.RemoveColumn("AREF");

@@ -51,7 +51,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, QuanoLix.AppError.Terminating);
+                anObject.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
         }
     }

@@ -1037,7 +1037,7 @@ namespace ITPlanSolution
         {
             ITMapDef mapDef = ITMapDef.CreateMapDef(Cntx);
             AlfaPOLegend legend = anObject.CreateLegend();
-            legend.Layout = AlfaPOLegendLayoutType.vertical;
+            legend.Layout = AlfaPOLegendLayoutType.Vertical;
             AlfaPOLegendGroup group = legend.CreateGroup();
             group.Text = SolTr.Translate("Business Supports");
             group.ColumnCount = 5;
@@ -1081,7 +1081,7 @@ namespace ITPlanSolution
             {
                 string name = statedef.Name;
                 string txt = ObjectStateManager.GetStateAbbreviation(Cntx, name);
-                MatrixLegendItem matrixLegendItem = group.CreateRectangleWithCaption(statedef.NameTr, txt, Color.White, Color.Black, AlfaMilestoneShape.RoundRectangle);
+                MatrixLegendItem matrixLegendItem = group.CreateRectangleWithCaption(statedef.NameTr, txt, Color.White, Color.Black, AlfaMilestoneShape.Rectangle);
                 matrixLegendItem.Hint = statedef.Hint;
             }
             statedef = ObjectStateManager.GetActiveStateDef(Cntx);
@@ -1089,7 +1089,7 @@ namespace ITPlanSolution
             {
                 string name2 = statedef.Name;
                 string txt2 = ObjectStateManager.GetStateAbbreviation(Cntx, name2);
-                MatrixLegendItem matrixLegendItem = group.CreateRectangleWithCaption(statedef.NameTr, txt2, Color.White, Color.Black, AlfaMilestoneShape.RoundRectangle);
+                MatrixLegendItem matrixLegendItem = group.CreateRectangleWithCaption(statedef.NameTr, txt2, Color.White, Color.Black, AlfaMilestoneShape.Rectangle);
                 matrixLegendItem.Hint = statedef.Hint;
             }
             statedef = ObjectStateManager.GetRetiredStateDef(Cntx);
@@ -1097,7 +1097,7 @@ namespace ITPlanSolution
             {
                 string name3 = statedef.Name;
                 string txt3 = ObjectStateManager.GetStateAbbreviation(Cntx, name3);
-                group.CreateRectangleWithCaption(statedef.NameTr, txt3, Color.White, Color.Black, AlfaMilestoneShape.RoundRectangle).Hint = statedef.Hint;
+                group.CreateRectangleWithCaption(statedef.NameTr, txt3, Color.White, Color.Black, AlfaMilestoneShape.Rectangle).Hint = statedef.Hint;
             }
             ITMapAspectNameArray aspects2 = map.GetUsedAspects();
             if (aspects2.Count > 0)
@@ -1105,11 +1105,11 @@ namespace ITPlanSolution
                 group = legend.CreateGroup();
                 group.ColumnCount = 1;
                 group.Text = SolTr.Translate("Aspects");
-                group.Layout = AlfaPOLegendLayoutType.vertical;
+                group.Layout = AlfaPOLegendLayoutType.Vertical;
                 for (int i = 0; i < aspects2.Count; i++)
                 {
                     ITMapAspectName ana = aspects2[i];
-                    group.CreateRectangleWithCaption(Tr.TranslateMM(ana.ClassName) + ": " + ana.Name, ana.ShortName, Color.White, Color.DarkGray, AlfaMilestoneShape.RoundRectangle);
+                    group.CreateRectangleWithCaption(Tr.TranslateMM(ana.ClassName) + ": " + ana.Name, ana.ShortName, Color.White, Color.DarkGray, AlfaMilestoneShape.Rectangle);
                 }
             }
             // The time group needs both bounds from CreateTimeInfo, so CreateTimeInfo has to run
@@ -1119,8 +1119,8 @@ namespace ITPlanSolution
                 group = legend.CreateGroup();
                 group.Text = SolTr.Translate("Time Info");
                 group.ColumnCount = 2;
-                group.CreateRectangleWithCaption("-", gStart.ToShortDateString(), Color.White, Color.DarkGray, AlfaMilestoneShape.RoundRectangle);
-                group.CreateRectangleWithCaption("", gEnd.ToShortDateString(), Color.White, Color.DarkGray, AlfaMilestoneShape.RoundRectangle);
+                group.CreateRectangleWithCaption("-", gStart.ToShortDateString(), Color.White, Color.DarkGray, AlfaMilestoneShape.Rectangle);
+                group.CreateRectangleWithCaption("", gEnd.ToShortDateString(), Color.White, Color.DarkGray, AlfaMilestoneShape.Rectangle);
             }
             // Fonts are cloned so the matrix owns its own copies rather than sharing the map
             // definition's Font objects.
@@ -1486,7 +1486,7 @@ namespace ITPlanSolution
                         item.BColor = GetClassBColor(anObject, rImage.Reference, iconText);
                         item.FColor = GetClassFColor(anObject, rImage.Reference, iconText);
                     }
-                    if (anObject.ViewMode == AppViewMode.USER)
+                    if (anObject.ViewMode == AppViewMode.Normal)
                     {
                         item.CanDrag = xMove;
                     }
@@ -1517,7 +1517,7 @@ namespace ITPlanSolution
                         item.BColor = GetClassBColor(anObject, rImage.Reference, iconText);
                         item.FColor = GetClassFColor(anObject, rImage.Reference, iconText);
                     }
-                    if (anObject.ViewMode == AppViewMode.USER)
+                    if (anObject.ViewMode == AppViewMode.Normal)
                     {
                         item.CanDrag = yMove;
                     }
@@ -1625,7 +1625,7 @@ namespace ITPlanSolution
                         {
                             item.Category = "BS,ICTOVirtual";
                         }
-                        if (aViewMode == AppViewMode.USER)
+                        if (aViewMode == AppViewMode.Normal)
                         {
                             item.CanDrag = true;
                         }

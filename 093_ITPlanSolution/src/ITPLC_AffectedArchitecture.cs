@@ -92,7 +92,7 @@ namespace ITPlanSolution
 
 				AlfaDataSet res = Cntx.CreateDataSet();
 				res.IsTree = true;
-				res.TreeInfoType = DSTreeInfoType.Root;
+				res.TreeInfoType = DSTreeInfoType.VisibleRoot;
 				res.AddColumn("Name", AlfaValueType.String);
 				res.AddColumn("ID", AlfaValueType.String);
 				// Hidden column holding the ITPolicyArch link reference of each element row;
@@ -106,7 +106,7 @@ namespace ITPlanSolution
 					AlfaDataSetColInfo objColInfo = res.Info.CreateColInfo(SolTr.Translate("Name"), res.GetColIndex("Name"), 50);
 					// Rename is not good if we are in a composite architec screen - its supported though.
 					if (anObject.View.RescanMode == PORescanMode.Properties)
-						objColInfo.SubType = AlfaDataSetColSubType.ModelElementName;
+						objColInfo.SubType = AlfaDataSetColSubType.None;
 				}
 				if (objShowProps.Contains("ID"))
 					res.Info.CreateColInfo(SolTr.Translate("ID"), res.GetColIndex("ID"), 10);
@@ -174,7 +174,7 @@ namespace ITPlanSolution
 				}
 
 
-				if (anObject.View.ObjectViewMode == ObjectViewMode.Collapsed)
+				if (anObject.View.ObjectViewMode == ObjectViewMode.Compact)
 				{
 					// Collapsed view keeps only the first column; the loop stops above index 0 so
 					// that column survives.

@@ -87,7 +87,7 @@ namespace ITPlanSolution
 
 				AlfaDataSet res = Cntx.CreateDataSet();
 				res.IsTree = true;
-				res.TreeInfoType = DSTreeInfoType.Root;
+				res.TreeInfoType = DSTreeInfoType.VisibleRoot;
 				res.AddColumn("Name", AlfaValueType.String);
 				res.AddColumn("ID", AlfaValueType.String);
 				// Hidden column holding each row's link reference, used by detach and edit.
@@ -100,7 +100,7 @@ namespace ITPlanSolution
 					AlfaDataSetColInfo objColInfo = res.Info.CreateColInfo(SolTr.Translate("Name"), res.GetColIndex("Name"), 50);
 					// Rename is not good if we are in a composite architec screen - its supported though.
 					if (anObject.View.RescanMode == PORescanMode.Properties)
-						objColInfo.SubType = AlfaDataSetColSubType.ModelElementName;
+						objColInfo.SubType = AlfaDataSetColSubType.None;
 				}
 				if (objShowProps.Contains("ID"))
 					res.Info.CreateColInfo(SolTr.Translate("ID"), res.GetColIndex("ID"), 10);
@@ -167,7 +167,7 @@ namespace ITPlanSolution
 				}
 
 
-				if (anObject.View.ObjectViewMode == ObjectViewMode.Collapsed)
+				if (anObject.View.ObjectViewMode == ObjectViewMode.Compact)
 				{
 					// Removes every column except column 0 for the collapsed view.
 					for (int i = res.Info.Columns.Count - 1; i > 0; i--)

@@ -1,5 +1,4 @@
 using QuanoLix;
-using CyriZa;
 using AlfaCore;
 using System;
 using System.Collections.Generic;

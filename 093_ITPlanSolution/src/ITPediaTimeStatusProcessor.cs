@@ -124,7 +124,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.DataImport, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.Import, ex.Message, ex);
                 result = false;
             }
 
@@ -139,7 +139,7 @@ namespace ITPlanSolution
             // columns, because LCPhases[iLC - 1] labels the pair ending at column iLC.
             if (_aITPediaMgr.aClassMapping.LCPhases.Count != _lstAClasss_TimeStatus_LCPhases.Count - 1)
             {
-                LogHelper.WriteError(LogSubjects.DataImport, "LifeCycle defined in ITPediaConfig.xml and expected LC count is not matching.");
+                LogHelper.WriteError(LogSubjects.Import, "LifeCycle defined in ITPediaConfig.xml and expected LC count is not matching.");
                 return;
             }
 

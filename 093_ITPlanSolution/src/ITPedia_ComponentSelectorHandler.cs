@@ -84,7 +84,7 @@ namespace ITPlanSolution
             }
             catch (Exception exp)
             {
-                LogHelper.WriteError( LogSubjects.Configurator, exp.Message, exp );
+                LogHelper.WriteError( LogSubjects.Settings, exp.Message, exp );
             }
         }
 
@@ -145,7 +145,7 @@ namespace ITPlanSolution
                     string psLifeCycleKeyCol = _aITPediaMgr.sLifeCycleKeyCol;
 
                     psSql = $"SELECT * FROM {_anPrimaryEntry.TempDBTable} anPrimary, {_anLifeCycleEntry.TempDBTable} anLifeCycle where anPrimary.{psLifeCycleKeyCol} = anLifeCycle.{psLifeCycleKeyCol}";
-                    LogHelper.WriteDebug( LogSubjects.Configurator, "Fetching ITPedia data from temp tables using : " + psSql );
+                    LogHelper.WriteDebug( LogSubjects.Settings, "Fetching ITPedia data from temp tables using : " + psSql );
                 }
 
                 AlfaDataSet anITPediaDst = Cntx.ModelSource.GetDataSetSql( psSql );
@@ -172,7 +172,7 @@ namespace ITPlanSolution
             }
             catch ( Exception exp )
             {
-                LogHelper.WriteError( LogSubjects.Configurator, exp.Message, exp );
+                LogHelper.WriteError( LogSubjects.Settings, exp.Message, exp );
                 anObject.View.ErrorState.Set( exp );
             }
         }
@@ -195,7 +195,7 @@ namespace ITPlanSolution
 
             if (!string.IsNullOrWhiteSpace( sFilterValues ))
             {
-                LogHelper.WriteInfo( LogSubjects.Configurator, "Filter value to send to ITPedia : " + sFilterValues );
+                LogHelper.WriteInfo( LogSubjects.Settings, "Filter value to send to ITPedia : " + sFilterValues );
                 args.UserArgs.Add( "$filter", sFilterValues );
             }
 
@@ -217,7 +217,7 @@ namespace ITPlanSolution
 
             if (!string.IsNullOrWhiteSpace( sFilterValues ))
             {
-                LogHelper.WriteInfo( LogSubjects.Configurator, "Filter value to send to ITPedia : " + sFilterValues );
+                LogHelper.WriteInfo( LogSubjects.Settings, "Filter value to send to ITPedia : " + sFilterValues );
                 args.UserArgs.Add( "$filter", sFilterValues );
             }
 
@@ -274,7 +274,7 @@ namespace ITPlanSolution
             }
             catch (Exception exp)
             {
-                LogHelper.WriteError( LogSubjects.Configurator, exp.Message, exp );
+                LogHelper.WriteError( LogSubjects.Settings, exp.Message, exp );
                 // A failure turns the transaction end into a rollback. The finally block still
                 // deletes the view instance.
                 bRes = false;
@@ -395,7 +395,7 @@ namespace ITPlanSolution
 
             if (!string.IsNullOrWhiteSpace( sRetMsg ))
             {
-                LogHelper.WriteInfo( LogSubjects.Configurator, srcSchemeName + " - " + sRetMsg );
+                LogHelper.WriteInfo( LogSubjects.Settings, srcSchemeName + " - " + sRetMsg );
             }
         }
 
@@ -564,7 +564,7 @@ namespace ITPlanSolution
                 sReturn = string.Join( " and " , lstFilterValues );
             }
 
-            LogHelper.WriteDebug( LogSubjects.Configurator, "Filter tobe applied on ITPedia API fetch : " + sReturn );
+            LogHelper.WriteDebug( LogSubjects.Settings, "Filter tobe applied on ITPedia API fetch : " + sReturn );
             return sReturn;
         }
 

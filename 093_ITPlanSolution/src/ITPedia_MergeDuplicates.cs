@@ -143,7 +143,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.Function, ex.Message, ex, false, "OnGetSourceObjects");
+                LogHelper.WriteError(LogSubjects.General, ex.Message, ex, false, "OnGetSourceObjects");
                 anObject.View.ErrorState.Set(ex);
             }
         }
@@ -240,7 +240,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.Execution, ex.Message, ex, false, "OnExitView");
+                LogHelper.WriteError(LogSubjects.Application, ex.Message, ex, false, "OnExitView");
             }
             finally
             {

@@ -162,7 +162,7 @@ namespace ITPlanSolution
           AlfaProperty prop = clazz.GlobalProperties[i];
           // Only enum properties whose enum actually resolves are offered, because value icons are
           // keyed by enum values.
-          if (prop.Type == AlfaValueType.ENUM && prop.EnumInfo != "")
+          if (prop.Type == AlfaValueType.Enum && prop.EnumInfo != "")
           {
             AlfaEnum Enum = Cntx.ModelSource.EnumManager.FindEnum(prop.EnumInfo);
             if (Enum != null)
@@ -177,7 +177,7 @@ namespace ITPlanSolution
         if (propList.Count == 0) return;
 
         AlfaDataSet ds = Cntx.CreateDataSet("", "");
-        ds.AddColumn("Name", AlfaValueType.ENUM, false);
+        ds.AddColumn("Name", AlfaValueType.Enum, false);
         for (int i = 0; i < propList.Count; i++)
         {
           AlfaProperty prop = propList[i];
@@ -220,7 +220,7 @@ namespace ITPlanSolution
           if (nodeDef != null)
           {
             AlfaDataSet ds = Cntx.CreateDataSet();
-            ds.AddColumn("Name", AlfaValueType.ENUM, false);
+            ds.AddColumn("Name", AlfaValueType.Enum, false);
             // Tracks item sources already added, since several images and custom items can share
             // one source and each must appear only once.
             Hashtable processedClasses = new Hashtable();
@@ -295,8 +295,8 @@ namespace ITPlanSolution
       try
       {
         AlfaDataSet ds = Cntx.CreateDataSet("", "");
-        ds.AddColumn("EvaluationType", AlfaValueType.ENUM, false);
-        ds.AddColumn("IndicatorType", AlfaValueType.ENUM, false);
+        ds.AddColumn("EvaluationType", AlfaValueType.Enum, false);
+        ds.AddColumn("IndicatorType", AlfaValueType.Enum, false);
         ds.Info = new AlfaDataSetInfo();
         ds.Info.CreateColInfo(SolTr.Translate("Evaluation Type"), 0, 50, true);
         ds.Info.CreateColInfo(SolTr.Translate("Indicator Type"), 1, 50, true);
@@ -456,7 +456,7 @@ namespace ITPlanSolution
     public AlfaDataSet GetPropertiesDataSet(string aClassName, string aSelectedProperty)
     {
       AlfaDataSet ds = Cntx.CreateDataSet("", "");
-      ds.AddColumn("Name", AlfaValueType.ENUM, true);
+      ds.AddColumn("Name", AlfaValueType.Enum, true);
       // Row 0 is a blank entry, so property i in sorted order sits at data set row i + 1.
       ds.AddEmptyRow();
 

@@ -229,7 +229,7 @@ namespace ITPlanSolution
 				if (startInfo.Sources != null && startInfo.Sources.Count > 0)
 				{
 					if (DataQualityRulesManager.GenerateRescanDataQualityRulesForRulesEvent(Cntx.ModelSource, startInfo.Sources, false))
-						endInfo.Message = Tr.Translate(AlfaLog.Operation_succeeded);
+						endInfo.Message = Tr.Translate(AlfaLog.ADIF_FINISHED);
 				}
 			}
 		}

@@ -56,11 +56,11 @@ namespace ITPlanSolution
                         AlfaDataSet treeDs = CommonUtil.CreateTreeDataSet(
                             Cntx, "Location", "ConsistsOf", "Name", "Name", parentRefs);
                         treeDs.Columns[0] = "Location";
-                        treeDs.AddColumn("ID", AlfaValueType.Char, false);
-                        treeDs.AddColumn("Deployment", AlfaValueType.Char, false);
+                        treeDs.AddColumn("ID", AlfaValueType.String, false);
+                        treeDs.AddColumn("Deployment", AlfaValueType.String, false);
                         treeDs.AddColumn("StartDate", AlfaValueType.Date, false);
                         treeDs.AddColumn("EndDate", AlfaValueType.Date, false);
-                        treeDs.AddColumn("Status", AlfaValueType.Char, false);
+                        treeDs.AddColumn("Status", AlfaValueType.String, false);
                         // Here Locations is read as a reference array so that it can be matched
                         // against the tree rows.
                         sql = new AlfaSql("Deployment", "ID,Name,StartDate,EndDate,Status,Locations", "Name");
@@ -100,7 +100,7 @@ namespace ITPlanSolution
                         break;
                 }
             }
-            catch (Exception e) { anObject.ErrorState.Set(e, AppError.MethodFailure); }
+            catch (Exception e) { anObject.ErrorState.Set(e, AppError.Error); }
         }
     }
 
@@ -120,7 +120,7 @@ namespace ITPlanSolution
                 // Components get one blocking message row instead of data.
                 if (Cntx.GetClassName(baseRef) == "Component")
                 {
-                    anObject.ViewMode = AppViewMode.Blocking;
+                    anObject.ViewMode = AppViewMode.ReadOnly;
                     anObject.DataSet = Cntx.CreateDataSet("Business Support","");
                     anObject.DataSet.AddEmptyRow()[0].Set(
                         SolTr.Translate("The component can have a business support only as a part of an application."));
@@ -132,7 +132,7 @@ namespace ITPlanSolution
                 }
                 anObject.DataSet = ds;
             }
-            catch (Exception e) { anObject.ErrorState.Set(e, AppError.MethodFailure); }
+            catch (Exception e) { anObject.ErrorState.Set(e, AppError.Error); }
         }
 
         [AlfaMethod("PresentationObjectHandler", "OnAddInstance")]
@@ -142,7 +142,7 @@ namespace ITPlanSolution
             {
                 BusinessSupportManager.AddDeploymentToBusinessSupport(Cntx, anInfo.Reference, anObject.BaseReference);
             }
-            catch (Exception e) { anObject.ErrorState.Set(e, AppError.MethodFailure); }
+            catch (Exception e) { anObject.ErrorState.Set(e, AppError.Error); }
         }
 
         [AlfaMethod("PresentationObjectHandler", "OnDetachInstance")]
@@ -153,7 +153,7 @@ namespace ITPlanSolution
                 AlfaReference refObject = anInfo.Reference;
                 BusinessSupportManager.RemoveDeploymentFromBusinessSupport(Cntx, refObject, anObject.BaseReference);
             }
-            catch (Exception e) { anObject.ErrorState.Set(e, AppError.MethodFailure); }
+            catch (Exception e) { anObject.ErrorState.Set(e, AppError.Error); }
         }
 
         /// <summary>
@@ -183,10 +183,10 @@ namespace ITPlanSolution
                         ds.Rows.RemoveAt(i);
                 }
                 anInfo.SelectorInfo.Caption = "Select Organisation/Process that are supported with deployment";
-                anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Datasheet;
+                anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                 anInfo.SelectorInfo.DataSet = ds;
             }
-            catch (Exception e) { anObject.ErrorState.Set(e, AppError.MethodFailure); }
+            catch (Exception e) { anObject.ErrorState.Set(e, AppError.Error); }
         }
     }
 
@@ -225,7 +225,7 @@ namespace ITPlanSolution
                 ds.Info.CreateColInfo(SolTr.Translate("End Date"), ds.GetColIndex("EndDate"), 10).IsTreeColumn = false;
                 anObject.DataSet = ds;
             }
-            catch (Exception e) { anObject.ErrorState.Set(e, AppError.MethodFailure); }
+            catch (Exception e) { anObject.ErrorState.Set(e, AppError.Error); }
         }
 
         /// <summary>

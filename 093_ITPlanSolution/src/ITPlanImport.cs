@@ -1050,7 +1050,7 @@ namespace ITPlanSolution
 			if (anInst.Class.IDPrefix != "")
 			{
 				AlfaProperty prop = anInst.Class.GetProperty("ID");
-				if (prop != null && prop.Type == AlfaValueType.Str)
+				if (prop != null && prop.Type == AlfaValueType.String)
 				{
 					anInst.PutValue("ID", anInst.Class.IDPrefix + "-" + anInst.Id.ToString());
 				}
@@ -1412,7 +1412,7 @@ namespace ITPlanSolution
 				this.CanDeleteRelation(fromImpInst, impRel);
 				// A single-reference (ORef) value also lives on the instance itself, so it is
 				// cleared or set there as well as in the relation lists.
-				if (prop.Type == AlfaValueType.ORef)
+				if (prop.Type == AlfaValueType.Reference)
 				{
 					fromImpInst.AlfaInstance.ClearValue(prop.Name, false);
 				}
@@ -1420,7 +1420,7 @@ namespace ITPlanSolution
 			}
 			else
 			{
-				if (prop.Type == AlfaValueType.ORef)
+				if (prop.Type == AlfaValueType.Reference)
 				{
 					fromImpInst.AlfaInstance.PutValue(prop.Name, toRef);
 				}
@@ -1509,7 +1509,7 @@ namespace ITPlanSolution
 						{
 							errors.Add(SolTr.Translate("The project stereotype has not been defined."));
 						}
-						if (av.Type != AlfaValueType.Str)
+						if (av.Type != AlfaValueType.String)
 						{
 							errors.Add(SolTr.Translate("The project stereotype must be a string."));
 						}

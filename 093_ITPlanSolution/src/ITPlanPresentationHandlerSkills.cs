@@ -52,7 +52,7 @@
               bShowSkills = Cntx.GetBoolValue(anObject.ContextReference, "ShowSkillRequests");
               bShowResources = Cntx.GetBoolValue(anObject.ContextReference, "ShowResources");
 
-              SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("Time Schedule"), sStep, AlfaGanttStyle.Assisted);
+              SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("Time Schedule"), sStep, AlfaGanttStyle.DetailedGantt);
 
               SkillManager sm = new SkillManager(Cntx);
               sm.InitColors();

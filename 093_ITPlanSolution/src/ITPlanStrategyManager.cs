@@ -228,7 +228,7 @@ namespace ITPlanSolution
 			
 			// Classes whose navigation view is a network graph get a net-type bookmark; every
 			// other view type keeps the org-type default.
-			if (aViewType == AlfaViewType.vtNetGraph)
+			if (aViewType == AlfaViewType.ObjectGraphView)
 				aBmType = BookmarkType.SingleContainerNet;
 			// The current function is stored only when one is active, so the link opens in the
 			// same function.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using QuanoLix;
-using QuanoLix.Utils;
 using ITPlanSolution;
 
 namespace ITPlanSolution

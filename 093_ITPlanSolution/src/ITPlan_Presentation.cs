@@ -114,7 +114,7 @@ namespace ITPlanSolution
 				// create a tree displayset
 				AlfaDataSet ds = Cntx.CreateDataSet(); 
 				ds.IsTree = true; 
-				ds.TreeInfoType = DSTreeInfoType.Plus; 
+				ds.TreeInfoType = DSTreeInfoType.RowId; 
 				
 				AlfaDataSetInfo info = new AlfaDataSetInfo(); 
 				ds.Info = info; 
@@ -128,10 +128,10 @@ namespace ITPlanSolution
 				
 				if (refRange.Count > 0)
 				{
-					ds.AddColumn("Siblings", AlfaValueType.Logical);
+					ds.AddColumn("Siblings", AlfaValueType.Boolean);
 					ci = info.CreateColInfo("", -1); 
 					ci.CreateColInfo(SolTr.Translate("Siblings"), ds.GetColIndex("Siblings"), 5, false); 
-					ds.AddColumn("Children", AlfaValueType.Logical);
+					ds.AddColumn("Children", AlfaValueType.Boolean);
 					ci = info.CreateColInfo("", -1); 
 					ci.CreateColInfo(SolTr.Translate("Children"), ds.GetColIndex("Children"), 5, false); 
 				
@@ -147,8 +147,8 @@ namespace ITPlanSolution
 						AlfaRefImage refImage = refImageRange[i]; 
 						
 						string tag = i.ToString();
-						ds.AddColumn(tag, AlfaValueType.Logical); 
-						ci.CreateColInfo(refImage.Image, ds.GetColIndex(tag), 5).SubType = AlfaDataSetColSubType.Hotspot; 
+						ds.AddColumn(tag, AlfaValueType.Boolean); 
+						ci.CreateColInfo(refImage.Image, ds.GetColIndex(tag), 5).SubType = AlfaDataSetColSubType.HotSpot; 
 						
 					}
 				}

@@ -98,10 +98,10 @@ namespace ITPlanSolution {
 
 				AlfaDataSet result = Cntx.CreateDataSet();
 				result.IsTree = true;
-				result.TreeInfoType = DSTreeInfoType.Tree;
-				result.AddColumn( "Name", AlfaValueType.Char );
-				result.AddColumn( "ID", AlfaValueType.Char );
-				result.AddColumn( "ITPolicyArch", AlfaValueType.References );
+				result.TreeInfoType = DSTreeInfoType.RowId;
+				result.AddColumn( "Name", AlfaValueType.String );
+				result.AddColumn( "ID", AlfaValueType.String );
+				result.AddColumn( "ITPolicyArch", AlfaValueType.ReferenceArray );
 				result.Info = new AlfaDataSetInfo() {
 					FixedColCount = vx.NumberOfFixedColumns,
 					TreeLevel = 2
@@ -110,7 +110,7 @@ namespace ITPlanSolution {
 				if ( SmartCols.Contains( "Name" ) ) {
 					AlfaDataSetColInfo clinfoName = result.Info.CreateColInfo( SolTr.Translate( "Name" ), result.GetColIndex( "Name" ), 50 );
 					if ( anObject.View.RescanMode == PORescanMode.Hot ) {
-						clinfoName.SubType = AlfaDataSetColSubType.RefImage;
+						clinfoName.SubType = AlfaDataSetColSubType.Image;
 					}
 				}
 				if ( SmartCols.Contains( "ID" ) ) {
@@ -183,7 +183,7 @@ namespace ITPlanSolution {
 
 				}
 
-				if ( anObject.View.ObjectViewMode == ObjectViewMode.View ) {
+				if ( anObject.View.ObjectViewMode == ObjectViewMode.Show ) {
 					for ( int i = result.Info.Columns.Count - 1; i > 0; i-- ) {
 						result.Info.Columns.RemoveAt( i );
 					}

@@ -36,7 +36,7 @@ public class ITSMFLD_Roots : ObjectRelationDataSet
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.UserError);
+            anObject.ErrorState.Set(e, AppError.Error);
         }
     }
 
@@ -52,7 +52,7 @@ public class ITSMFLD_Roots : ObjectRelationDataSet
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.UserError);
+            anObject.ErrorState.Set(e, AppError.Error);
         }
     }
 }

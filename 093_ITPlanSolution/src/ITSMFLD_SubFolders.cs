@@ -17,7 +17,7 @@ public class ITSMFLD_SubFolders : ObjectRelationDataSet
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.UserError);
+            anObject.ErrorState.Set(e, AppError.Error);
         }
     }
 
@@ -52,7 +52,7 @@ public class ITSMFLD_SubFolders : ObjectRelationDataSet
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.UserError);
+            anObject.ErrorState.Set(e, AppError.Error);
         }
     }
 
@@ -68,7 +68,7 @@ public class ITSMFLD_SubFolders : ObjectRelationDataSet
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.UserError);
+            anObject.ErrorState.Set(e, AppError.Error);
         }
     }
 }

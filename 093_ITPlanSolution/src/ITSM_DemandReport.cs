@@ -88,7 +88,7 @@ public class ITSM_DemandReport : ObjectRelationDataSet
                 resDs.Info.CreateColInfo(Cntx.GetPropertyCaption(demandClass, prop, true), i);
             }
 
-            resDs.AddColumn("Object", AlfaValueType.Object, false);
+            resDs.AddColumn("Object", AlfaValueType.Reference, false);
             resDs.Info.CreateColInfo(SolTr.Translate("Object"), resDs.GetColIndex("Object"));
 
             AlfaDataSetRow denRow = null;
@@ -121,7 +121,7 @@ public class ITSM_DemandReport : ObjectRelationDataSet
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.UserError);
+            anObject.ErrorState.Set(e, AppError.Error);
         }
     }
 }

@@ -103,7 +103,7 @@ namespace ITPlanSolution
 					ds.AddColumn( "Project." + prop.Name, prop.Type, false );
 					ds.Info.CreateColInfo( Cntx.GetPropertyCaption( cls, prop, true ), i );
 				}
-				ds.AddColumn( "Object", AlfaValueType.avReference, false );
+				ds.AddColumn( "Object", AlfaValueType.Reference, false );
 				ds.Info.CreateColInfo( SolTr.Translate( "Object" ), ds.GetColIndex( "Object" ) );
 
 				AlfaDataSetRow row = null;

@@ -53,7 +53,7 @@ namespace ITPlanSolution
 				SetMatrixSize( anObject );
 
 				bluePrintOffset = map.BluePrintOffset;
-				CreateMapItems( anObject, AppViewMode.Collapsed, false, false, false, false );
+				CreateMapItems( anObject, AppViewMode.None, false, false, false, false );
 
 				MatrixUtil mu = new MatrixUtil();
 				// Duplicates are removed before links are built, so each link is created only once

@@ -68,7 +68,7 @@ public class ITSOLMAP_MatrixHandler : ITMap_Handler
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.UserError);
+            anObject.ErrorState.Set(e, AppError.Error);
         }
     }
 
@@ -112,7 +112,7 @@ public class ITSOLMAP_MatrixHandler : ITMap_Handler
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.UserError);
+            anObject.ErrorState.Set(e, AppError.Error);
         }
     }
 
@@ -145,7 +145,7 @@ public class ITSOLMAP_MatrixHandler : ITMap_Handler
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.UserError);
+            anObject.ErrorState.Set(e, AppError.Error);
         }
     }
 
@@ -198,7 +198,7 @@ public class ITSOLMAP_MatrixHandler : ITMap_Handler
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.UserError);
+            anObject.ErrorState.Set(e, AppError.Error);
         }
     }
 
@@ -228,7 +228,7 @@ public class ITSOLMAP_MatrixHandler : ITMap_Handler
                 anInfo.SelectorInfo.Caption = "Select Application";
                 anInfo.SelectorInfo.SelectableClasses.Add("Application");
                 anInfo.SelectorInfo.SelectableClasses.Add("SolutionApplication");
-                anInfo.SelectorInfo.SelectorType = AlfaSelectorType.SingleSimple;
+                anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
             }
             else
             {
@@ -237,7 +237,7 @@ public class ITSOLMAP_MatrixHandler : ITMap_Handler
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.UserError);
+            anObject.ErrorState.Set(e, AppError.Error);
         }
     }
 
@@ -284,14 +284,14 @@ public class ITSOLMAP_MatrixHandler : ITMap_Handler
                         throw new AlfaSolutionException(SolTr.Translate("Cannot find the object."));
                     }
 
-                    anInfo.ViewMode = AppViewMode.View;
+                    anInfo.ViewMode = AppViewMode.Show;
                     anInfo.Reference = origAppRef;
                 }
             }
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.UserError);
+            anObject.ErrorState.Set(e, AppError.Error);
         }
 
         base.OnBeforeNavigate(anObject, anInfo);
@@ -318,7 +318,7 @@ public class ITSOLMAP_MatrixHandler : ITMap_Handler
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.UserError);
+            anObject.ErrorState.Set(e, AppError.Error);
         }
     }
 

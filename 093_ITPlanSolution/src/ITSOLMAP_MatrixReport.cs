@@ -69,14 +69,14 @@ public class ITSOLMAP_MatrixReport : ITMPM_MatrixReport
                         throw new AlfaSolutionException(SolTr.Translate("Cannot find the object."));
                     }
 
-                    anInfo.ViewMode = AppViewMode.View;
+                    anInfo.ViewMode = AppViewMode.Show;
                     anInfo.Reference = origAppRef;
                 }
             }
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.UserError);
+            anObject.ErrorState.Set(e, AppError.Error);
         }
 
         base.OnBeforeNavigate(anObject, anInfo);

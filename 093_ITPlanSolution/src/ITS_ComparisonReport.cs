@@ -57,10 +57,10 @@ namespace ITPlanSolution
 				AlfaDataSet dsYObject = Cntx.GetDataSet( refs, "Name", "" );
 
 				AlfaDataSet dsRes = Cntx.CreateDataSet( "","" );
-				dsRes.AddColumn( "Item", AlfaValueType.avReference );
-				dsRes.AddColumn( "Object", AlfaValueType.avReference );
-				dsRes.AddColumn( "XObject", AlfaValueType.avReference );
-				dsRes.AddColumn( "YObject", AlfaValueType.avReference );
+				dsRes.AddColumn( "Item", AlfaValueType.Reference );
+				dsRes.AddColumn( "Object", AlfaValueType.Reference );
+				dsRes.AddColumn( "XObject", AlfaValueType.Reference );
+				dsRes.AddColumn( "YObject", AlfaValueType.Reference );
 
 				for( int i=0; i<dsFrom.Count; i++ )
 				{

@@ -161,8 +161,8 @@ namespace ITPlanSolution
 			aDSet.SetRowReferenceFromColumn("BSREF");
 			aDSet.RemoveColumn("BSREF");
 			ConsolidateRowAspects(aCntx, aDSet);
-			aDSet.AddColumn("ObjectName", AlfaValueType.s_String);
-			aDSet.AddColumn("ObjectIcon", AlfaValueType.s_String);
+			aDSet.AddColumn("ObjectName", AlfaValueType.String);
+			aDSet.AddColumn("ObjectIcon", AlfaValueType.String);
 			AlfaRefArray refs = aDSet.GetColumnRefArray("Object");
 			// Duplicates and empty references are removed so that names and icons are fetched once
 			// per distinct object.

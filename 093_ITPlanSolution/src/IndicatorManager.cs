@@ -142,7 +142,7 @@ namespace ITPlanSolution
             {
                 // The data set is created with two empty name arguments.
                 AlfaDataSet dSet = new AlfaDataSet("","");
-                dSet.AddColumn("Value", AlfaValueType.STRING, false);
+                dSet.AddColumn("Value", AlfaValueType.String, false);
                 for(int i = 0; i < Values.Count; i++)
                 {
                     dSet.AddEmptyRow().Values[0].Set(Values[i]);

@@ -44,7 +44,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				aView.ErrorState.Set(x, AppError.Generic);
+				aView.ErrorState.Set(x, AppError.Error);
 			}
 		}
 		//-----------------------------------------------------------------------
@@ -80,7 +80,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				aView.ErrorState.Set(x, AppError.Generic);
+				aView.ErrorState.Set(x, AppError.Error);
 			}
 		}
 		AlfaDataSet CreateEmptyTestDS()
@@ -112,7 +112,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.View.ErrorState.Set(x, AppError.Generic);
+				anObject.View.ErrorState.Set(x, AppError.Error);
 			}
 		}
 		//-----------------------------------------------------------------------
@@ -173,7 +173,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				aView.ErrorState.Set(x, AppError.Generic);
+				aView.ErrorState.Set(x, AppError.Error);
 			}
 		}
 		//-----------------------------------------------------------------------
@@ -191,7 +191,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				aView.ErrorState.Set(x, AppError.Generic);
+				aView.ErrorState.Set(x, AppError.Error);
 			}
 		}
 		//-----------------------------------------------------------------------
@@ -235,7 +235,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				aView.ErrorState.Set(x, AppError.Generic);
+				aView.ErrorState.Set(x, AppError.Error);
 			}
 		}
 		//-----------------------------------------------------------------------
@@ -251,7 +251,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				aView.ErrorState.Set(x, AppError.Generic);
+				aView.ErrorState.Set(x, AppError.Error);
 			}
 		}
 		//-----------------------------------------------------------------------
@@ -312,7 +312,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				aView.ErrorState.Set(x, AppError.Generic);
+				aView.ErrorState.Set(x, AppError.Error);
 			}
 		}
 		[AlfaMethodAttribute("EditorHandler", "OnGetPresentationData")]
@@ -331,7 +331,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.Generic);
+				anObject.ErrorState.Set(x, AppError.Error);
 			}
 		}
 		(bool bOk, string strQueryText,IndicatorTypeComputationRule crit) GetParsedQueryFromQueriesXml(string aQuery)
@@ -383,7 +383,7 @@ namespace ITPlanSolution
                 catch (Exception x)
                 {
                     bOk = false;
-                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Generic, x.Message, x, false);
+                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, x.Message, x, false);
                 }
 			}
 			return (bOk, finalRuleQueryText, crit);
@@ -429,7 +429,7 @@ namespace ITPlanSolution
 			catch (Exception x)
 			{
 				bOk = false;
-				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Generic, x.Message, x, false);
+				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, x.Message, x, false);
 			}
 			return (bOk, crit); 
 		}
@@ -496,7 +496,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				aView.ErrorState.Set(x, AppError.Generic);
+				aView.ErrorState.Set(x, AppError.Error);
 			}
 		}
 		//---------------------------------------------------------------------------
@@ -559,14 +559,14 @@ namespace ITPlanSolution
 					// The elapsed time is reported only for a run without errors.
 					if (bTestErrors)
 					{
-						testWarning = Tr.Translate(AlfaLog.IndicatorTypeRuleQueryExecutionResultNOK);
+						testWarning = Tr.Translate(AlfaLog.SCAN_IND_COMPUTATION_RULE_ISSUES_FOUND);
 					}
 					else
 					{
-						testWarning = Tr.Translate(AlfaLog.IndicatorTypeRuleQueryExecutionResultOK);
+						testWarning = Tr.Translate(AlfaLog.SCAN_IND_COMPUTATION_RULE_NO_ISSUES_FOUND);
 						if (sbErrors.Length == 0)
 						{
-							testWarning += "\r\n" + string.Format(Tr.Translate(AlfaLog.IndicatorTypeRuleExecutionTime), (DateTime.Now - startTime).TotalSeconds);
+							testWarning += "\r\n" + string.Format(Tr.Translate(AlfaLog.SCAN_IND_COMPUTATION_RULE_EXEC_TIME), (DateTime.Now - startTime).TotalSeconds);
 						}
 					}
 					if (sbWarnings.Length > 0)
@@ -588,7 +588,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				aView.ErrorState.Set(x, AppError.Generic);
+				aView.ErrorState.Set(x, AppError.Error);
 			}
 		}
 		//---------------------------------------------------------------------------
@@ -670,7 +670,7 @@ namespace ITPlanSolution
 				// value; this only warns and does not block the test.
 				if (!finalQueryText.Contains(dummyBaseRef.ToString()))
 				{
-					sbWarnings.AppendLine(string.Format(Tr.Translate(AlfaLog.IndicatorTypeRuleYourQueryMayReturnMigh), Tr.Translate(AlfaLog.IndicatorTypeRuleYourSupplyMorSalesValue)));
+					sbWarnings.AppendLine(string.Format(Tr.Translate(AlfaLog.RESCAN_INDICATORS_REVIEW_RULE), Tr.Translate(AlfaLog.RESCAN_INDICATORS_REVIEW_RULE)));
 				}
 
 				try
@@ -681,7 +681,7 @@ namespace ITPlanSolution
 					// follows the same split.
 					if (!bIsAql && dsResult.Columns.Count != 1 || bIsAql && dsResult.Columns.Count != 3)
 					{
-						sbErrors.AppendLine(string.Format(Tr.Translate(AlfaError.EFAppIndicatorTypeFormulaType),": " + Tr.Translate(AlfaError.EFAppIndicatorTypeInvalidColumnNumbers)));
+						sbErrors.AppendLine(string.Format(Tr.Translate(AlfaError.EFAppIndicatorTypeFormulaType),": " + Tr.Translate(AlfaError.IND_SCAN_QUERY_MORE_THAN_ONE_COL)));
 						return (sbErrors, sbWarnings);
 					}
 
@@ -696,7 +696,7 @@ namespace ITPlanSolution
 					// value with GetReal and an indicator is a single number.
 					if (valueType != AlfaValueType.Integer && valueType != AlfaValueType.Real)
 					{
-						sbErrors.AppendLine(string.Format(Tr.Translate(AlfaError.EFAppIndicatorTypeFormulaType),": " + Tr.Translate(AlfaError.EFAppIndicatorTypeInvalidColumnType)));
+						sbErrors.AppendLine(string.Format(Tr.Translate(AlfaError.EFAppIndicatorTypeFormulaType),": " + Tr.Translate(AlfaError.IND_SCAN_QUERY_VALUE_NOT_NUMERIC)));
 						return (sbErrors, sbWarnings);
 					}
 

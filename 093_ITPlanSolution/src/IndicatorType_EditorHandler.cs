@@ -25,8 +25,8 @@ namespace ITPlanSolution
         private AlfaDataSet widgetsDs;
         record DrillDownViewTypeElement(AlfaViewType ViewType, string ViewTypeName);
         DrillDownViewTypeElement[] drillDownViewTypesCollection = {
-            new DrillDownViewTypeElement(AlfaViewType.Standard, Tr.Translate("Standard View")),
-            new DrillDownViewTypeElement(AlfaViewType.CustomReport, Tr.Translate("Custom Report")),
+            new DrillDownViewTypeElement(AlfaViewType.ObjectView, Tr.Translate("Standard View")),
+            new DrillDownViewTypeElement(AlfaViewType.Report, Tr.Translate("Custom Report")),
             new DrillDownViewTypeElement(AlfaViewType.DataWorkbench, Tr.Translate("Data Workbench")),
         };
         AlfaDataSet drillDownViewTypesDs;
@@ -521,7 +521,7 @@ namespace ITPlanSolution
             IEnumerable<DrillDownViewElement> names = null;
             switch (vt)
             {
-                case AlfaViewType.Standard:
+                case AlfaViewType.ObjectView:
                     // Standard views are not cached here; the list is rebuilt from the view
                     // manager on every call.
                     names = ms.ViewManager.Views.Where(vw => vw.Visibility == Visibility.External)
@@ -532,7 +532,7 @@ namespace ITPlanSolution
                 case AlfaViewType.DataWorkbench:
                     names = this.GetDataWorkBenchViewNames();
                     break;
-                case AlfaViewType.CustomReport:
+                case AlfaViewType.Report:
                     names = this.GetReportViewNames();
                     break;
 
@@ -743,7 +743,7 @@ namespace ITPlanSolution
 
             if (!bDefFound)
                 throw new AlfaSolutionException(
-                    string.Format(Tr.Translate(AlfaError.DEFAULT_VALUE_OUT_OF_RANGE), def));
+                    string.Format(Tr.Translate(AlfaError.INDICATORTYPE_DEFAULTVALUE_NOTVALID), def));
         }
 
         /// <summary>

@@ -100,7 +100,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalError);
+                anObject.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
 
@@ -123,7 +123,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalError);
+                anObject.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
 
@@ -169,7 +169,7 @@ namespace ITPlanSolution
                 button.Name = "SaveObjectLayout";
                 button.Caption = SolTr.Translate("Save Layout");
                 button.DisableInShowMode = false;
-                button.Operation = ButtonOperation.Execute;
+                button.Operation = ButtonOperation.ExecuteAction;
                 button.ApplyTo = "BaseInstance";
                 button.Enabled = true;
                 button.Picture = "Save";
@@ -285,7 +285,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.FatalError);
+                anObject.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
 
@@ -303,7 +303,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.FatalError);
+                anObject.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
 

@@ -319,7 +319,7 @@ namespace ITPlanSolution
 					// The column is added after TranslateDataSet, so enum translation never sees
 					// it. It is ListString, not a reference type, so ResolveReferenceColumns
 					// leaves it alone.
-					ds.AddColumn(strIntSystem, AlfaValueType.ListString, false);
+					ds.AddColumn(strIntSystem, AlfaValueType.StringArray, false);
 					
 					AlfaDataSet intSystemDs = InformationFlowManager.GetInterfaceSystemsWithNames(cntx, objRefs);
 					// This maps each flow reference to the rows of intSystemDs that belong to it.
@@ -691,7 +691,7 @@ namespace ITPlanSolution
 		public LinkDecoration GetLinkDecorationDef(AlfaDiagramLink aLink, string aLinkText)
 		{
 			//link decoration def
-			LinkDecoration def = new LinkDecoration(AlfaDecorationPosition.TO, aLinkText);
+			LinkDecoration def = new LinkDecoration(AlfaDecorationPosition.Target, aLinkText);
 			def.AlwaysNew = true;
 			
 			InformationFlowClassDef classDef = GetIFClassDef(cntx.GetClassName(aLink.ObjRef));
@@ -710,7 +710,7 @@ namespace ITPlanSolution
 			{
 				// A text box placed by the user keeps its manual position instead of the class
 				// default.
-				def.Position = AlfaDecorationPosition.MANUAL;
+				def.Position = AlfaDecorationPosition.UserDefined;
 				def.AlwaysNew = false;
 			}
 			
@@ -819,7 +819,7 @@ namespace ITPlanSolution
 			for (int nColIndex = 0; nColIndex < nColCnt; ++nColIndex)
 			{
 				AlfaValueType valType = ds.GetColumnType(nColIndex);
-				if (valType == AlfaValueType.Reference || valType == AlfaValueType.ListReference)
+				if (valType == AlfaValueType.Reference || valType == AlfaValueType.ReferenceArray)
 				{
 					string sColName = ds.Columns[nColIndex];
 					// The reference column is renamed so the new string column can take its
@@ -828,8 +828,8 @@ namespace ITPlanSolution
 					
 					//create new string column of the same name
 					AlfaValueType nResType = AlfaValueType.String;
-					if (valType == AlfaValueType.ListReference)
-						nResType = AlfaValueType.ListString;
+					if (valType == AlfaValueType.ReferenceArray)
+						nResType = AlfaValueType.StringArray;
 					ds.AddColumn(sColName, nResType, false);
 					
 					strColDict.Add(nColIndex, ds.GetColIndex(sColName));

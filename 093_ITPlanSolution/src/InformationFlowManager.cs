@@ -9,11 +9,8 @@ using AlfaCore;
 
 using ZendeLin;
 
-using CyriZa;
-using CyriZa.GraphLayout;
 
 using ObdaLix;
-using ObdaLix.LayoutModels;
 
 using PrideRen;
 
@@ -739,7 +736,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        LogHelper.WriteDebug(LogSubjects.SolutionLayer | LogSubjects.IntIdL0, ex.Message, ex);
+        LogHelper.WriteDebug(LogSubjects.Application | LogSubjects.General, ex.Message, ex);
       }
       AlfaDataSet dsTmp = aCntx.GetDataSet(objRefs, "StartDate,EndDate,ObjectState", "");
       // Two rows are needed. An owner that was filtered out, is empty, or is the same object at

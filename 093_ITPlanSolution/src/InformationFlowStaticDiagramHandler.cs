@@ -25,7 +25,7 @@ namespace ITPlanSolution
 				Init(aDiagram);
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		
@@ -43,7 +43,7 @@ namespace ITPlanSolution
 				}
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		

@@ -116,7 +116,7 @@ namespace ITPlanSolution
                         else
                         {
                             AlfaProperty property = p.GetProperty(ms);
-                            if (!property.IsContainer() || property.Type == AlfaValueType.RefArray)
+                            if (!property.IsContainer() || property.Type == AlfaValueType.ReferenceArray)
                                 aList.Add(p.Name);
                         }
                     }
@@ -140,7 +140,7 @@ namespace ITPlanSolution
                         continue;
                     }
                     AlfaProperty property = p.GetProperty(ms);
-                    if (!property.IsContainer() || property.Type == AlfaValueType.RefArray)
+                    if (!property.IsContainer() || property.Type == AlfaValueType.ReferenceArray)
                         properties.Add(p.Name);
                 }
 
@@ -172,7 +172,7 @@ namespace ITPlanSolution
                         continue;
                     }
                     AlfaProperty property = p.GetProperty(ms);
-                    if (!property.IsContainer() || property.Type == AlfaValueType.RefArray)
+                    if (!property.IsContainer() || property.Type == AlfaValueType.ReferenceArray)
                         availProperties.Add(p.Name);
                 }
                 return availProperties;

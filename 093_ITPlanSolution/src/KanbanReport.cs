@@ -119,14 +119,14 @@ namespace ITPlanSolution
 			presDef.Buttons.Add(presButton);
 			presButton.Name = "&CreateObject";
 			presButton.Caption = Tr.Translate("Create");
-			presButton.Type = AlfaButtonType.Operation;
+			presButton.Type = AlfaButtonType.Action;
 			presButton.ClassName = "";
 			presButton.Picture = "New";
 			presButton.Hint = "Create Object...";
 			presButton.Visible = true;
 			presButton.DisableInShowMode = true;
 			presButton.ApplyTo = "BaseInstance";
-			presButton.ViewMode = AppViewMode.All;
+			presButton.ViewMode = AppViewMode.Both;
 			presButton.Operation = ButtonOperation.Create;
 			presButton.EditAfterCreate = true;
 			
@@ -135,14 +135,14 @@ namespace ITPlanSolution
 			presDef.Buttons.Add(presButton);
 			presButton.Name = "&AddObject";
 			presButton.Caption = Tr.Translate("Add");
-			presButton.Type = AlfaButtonType.Operation;
+			presButton.Type = AlfaButtonType.Action;
 			presButton.ClassName = "";
 			presButton.Picture = "AddObject";
 			presButton.Hint = "Add Object...";
 			presButton.Visible = true;
 			presButton.DisableInShowMode = true;
 			presButton.ApplyTo = "BaseInstance";
-			presButton.ViewMode = AppViewMode.All;
+			presButton.ViewMode = AppViewMode.Both;
 			presButton.Operation = ButtonOperation.Add;
 			presButton.MultiSelect = true;
 			
@@ -159,7 +159,7 @@ namespace ITPlanSolution
 			presButton.DisableInShowMode = true;
 			presButton.ApplyTo = "SingleSelection";
 			presButton.ApplyToCategory = "SEMOBJ";
-			presButton.ViewMode = AppViewMode.All;
+			presButton.ViewMode = AppViewMode.Both;
 			presButton.Operation = ButtonOperation.Delete;
 			presButton.MultiSelect = true;
 			
@@ -176,7 +176,7 @@ namespace ITPlanSolution
 			presButton.DisableInShowMode = true;
 			presButton.ApplyTo = "SingleSelection";
 			presButton.ApplyToCategory = "SEMOBJ";
-			presButton.ViewMode = AppViewMode.All;
+			presButton.ViewMode = AppViewMode.Both;
 			presButton.Operation = ButtonOperation.Detach;
 			presButton.MultiSelect = true;
 			
@@ -683,7 +683,7 @@ namespace ITPlanSolution
 					
 				if (!anEntry.RowBackRelation)
 				{
-					if (rowProp.Type != AlfaValueType.RefArray)
+					if (rowProp.Type != AlfaValueType.ReferenceArray)
 						throw new AlfaSolutionException(string.Format(SolTr.Translate("Copy operation is not allowed for property '{0}' of class '{1}'"),
 							anEntry.RowProperty, rowCls.Name));
 				}
@@ -694,7 +694,7 @@ namespace ITPlanSolution
 					if (rowProp.BackReference != "")
 					{
 						AlfaProperty rowBackProp = anEntry.Class.GetProperty(rowProp.BackReference);
-						if (rowBackProp != null && rowBackProp.Type != AlfaValueType.RefArray)
+						if (rowBackProp != null && rowBackProp.Type != AlfaValueType.ReferenceArray)
 							throw new AlfaSolutionException(string.Format(SolTr.Translate("Copy operation is not allowed for property '{0}' of class '{1}'"),
 								anEntry.RowProperty, rowCls.Name));
 					}
@@ -715,7 +715,7 @@ namespace ITPlanSolution
 						
 				if (!anEntry.ColumnBackRelation)
 				{
-					if (colProp.Type != AlfaValueType.RefArray)
+					if (colProp.Type != AlfaValueType.ReferenceArray)
 						throw new AlfaSolutionException(string.Format(SolTr.Translate("Copy operation is not allowed for property '{0}' of class '{1}'"),
 							anEntry.ColumnProperty, anEntry.Class.Name));
 				}
@@ -724,7 +724,7 @@ namespace ITPlanSolution
 					if (colProp.BackReference != "")
 					{
 						AlfaProperty colBackProp = anEntry.Class.GetProperty(colProp.BackReference);
-						if (colBackProp != null && colBackProp.Type != AlfaValueType.RefArray)
+						if (colBackProp != null && colBackProp.Type != AlfaValueType.ReferenceArray)
 							throw new AlfaSolutionException(string.Format(SolTr.Translate("Copy operation is not allowed for property '{0}' of class '{1}'"),
 								anEntry.ColumnProperty, colCls.Name));
 					}
@@ -1199,7 +1199,7 @@ namespace ITPlanSolution
 				case AlfaValueType.DateTime:
 					result = AlfaSql.GetDateTimeSql((aValue as AlfaDateTimeValue).Datum, Cntx.ModelSource.DatabaseDriver);
 					break;
-				case AlfaValueType.Int:
+				case AlfaValueType.Integer:
 					result = (aValue as AlfaIntValue).Datum.ToString(CultureInfo.InvariantCulture);
 					break;
 				case AlfaValueType.Real:
@@ -1366,7 +1366,7 @@ namespace ITPlanSolution
 							newCreateButton.ClassName = classEntry.BaseClassName;
 							newCreateButton.ApplyToCategory = classEntry.CellId;
 							newCreateButton.DisableInShowMode = true;
-							newCreateButton.ViewMode = AppViewMode.All;
+							newCreateButton.ViewMode = AppViewMode.Both;
 							newCreateButton.EditAfterCreate = true;
 							if (classEntry.Stereotype != "")
 								newCreateButton.Stereotypes.Add(classEntry.Stereotype);

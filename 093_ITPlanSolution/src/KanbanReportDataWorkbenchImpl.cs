@@ -277,7 +277,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.SYSTEM, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.System, e.Message, e);
             }
         }
     }

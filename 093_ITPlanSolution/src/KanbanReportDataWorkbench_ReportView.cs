@@ -187,7 +187,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Kanban, ex.Message);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message);
             }
             CheckCanCreate(Cntx.ModelSource.FindClassByName("Role"));
             bool success = false;
@@ -752,7 +752,7 @@ namespace ITPlanSolution
                         //the reference is not modifiable and not other value types are expected
                         if (!anEntry.RowBackRelation)
                         {
-                            if (propItem.Type != AlfaValueType.ref_string)
+                            if (propItem.Type != AlfaValueType.Reference)
                             {
                                 throw new AlfaSolutionException(string.Format(SolTr.Translate("Copy operation is not allowed for property '{0}' of class '{1}'"), anEntry.RowProperty, rowClass.Name));
                             }
@@ -762,7 +762,7 @@ namespace ITPlanSolution
                             if (propItem.BackReference != "")
                             {
                                 AlfaProperty backProp = anEntry.Class.GetProperty(propItem.BackReference);
-                                if (backProp != null && backProp.Type != AlfaValueType.ref_string)
+                                if (backProp != null && backProp.Type != AlfaValueType.Reference)
                                 {
                                     throw new AlfaSolutionException(string.Format(SolTr.Translate("Copy operation is not allowed for property '{0}' of class '{1}'"), anEntry.RowProperty, rowClass.Name));
                                 }
@@ -802,7 +802,7 @@ namespace ITPlanSolution
                         //the reference is not modifiable and not other value types are expected
                         if (!anEntry.ColumnBackRelation)
                         {
-                            if (propItem.Type != AlfaValueType.ref_string)
+                            if (propItem.Type != AlfaValueType.Reference)
                             {
                                 throw new AlfaSolutionException(string.Format(SolTr.Translate("Copy operation is not allowed for property '{0}' of class '{1}'"), anEntry.ColumnProperty, anEntry.Class.Name));
                             }
@@ -812,7 +812,7 @@ namespace ITPlanSolution
                             if (propItem.BackReference != "")
                             {
                                 AlfaProperty backProp = anEntry.Class.GetProperty(propItem.BackReference);
-                                if (backProp != null && backProp.Type != AlfaValueType.ref_string)
+                                if (backProp != null && backProp.Type != AlfaValueType.Reference)
                                 {
                                     throw new AlfaSolutionException(string.Format(SolTr.Translate("Copy operation is not allowed for property '{0}' of class '{1}'"), anEntry.ColumnProperty, colClass.Name));
                                 }
@@ -1578,7 +1578,7 @@ namespace ITPlanSolution
                 }
 
             }
-            else if (property != null && property.Type == AlfaValueType.char_string && property.EnumInfo != "")
+            else if (property != null && property.Type == AlfaValueType.String && property.EnumInfo != "")
             {
                 AlfaEnum enumType = Cntx.ModelSource.EnumManager.FindEnum(property.EnumInfo);
                 if (enumType != null)
@@ -1824,24 +1824,24 @@ namespace ITPlanSolution
 
             //overcreate the required dataset column set to prevent potential problems
             AlfaDataSet dataSet = Cntx.CreateDataSet();
-            dataSet.AddColumn(imageColumn, AlfaValueType.char_string, false);
-            dataSet.AddColumn(valueColumn, AlfaValueType.char_string, false);
-            dataSet.AddColumn(tooltipColumn, AlfaValueType.char_string, false);
-            dataSet.AddColumn("__IsIndicator__", AlfaValueType.int_string, false);
-            dataSet.AddColumn("__IsRole__", AlfaValueType.int_string, false);
-            dataSet.AddColumn("__RoleTypeRef__", AlfaValueType.ref_string, false);
-            dataSet.AddColumn("__IndTypeRef__", AlfaValueType.ref_string, false);
-            dataSet.AddColumn("__EvTypeRef__", AlfaValueType.ref_string, false);
-            dataSet.AddColumn("__IndicatorPicture__", AlfaValueType.char_string, false);
-            dataSet.AddColumn("__ResponsibleRef__", AlfaValueType.char_string, false);
-            dataSet.AddColumn("__GenericAttributeRef__", AlfaValueType.char_string, false);
-            dataSet.AddColumn("__IsGA__", AlfaValueType.int_string, false);
-            dataSet.AddColumn("__IsEnum__", AlfaValueType.int_string, false);
-            dataSet.AddColumn("__EnumItemPicture__", AlfaValueType.char_string, false);
-            dataSet.AddColumn("__EnumItemBgColor__", AlfaValueType.char_string, false);
-            dataSet.AddColumn("__EnumItemFgColor__", AlfaValueType.char_string, false);
-            dataSet.AddColumn("__IsObjectState__", AlfaValueType.int_string, false);
-            dataSet.AddColumn("__IsStatus__", AlfaValueType.int_string, false);
+            dataSet.AddColumn(imageColumn, AlfaValueType.String, false);
+            dataSet.AddColumn(valueColumn, AlfaValueType.String, false);
+            dataSet.AddColumn(tooltipColumn, AlfaValueType.String, false);
+            dataSet.AddColumn("__IsIndicator__", AlfaValueType.String, false);
+            dataSet.AddColumn("__IsRole__", AlfaValueType.String, false);
+            dataSet.AddColumn("__RoleTypeRef__", AlfaValueType.Reference, false);
+            dataSet.AddColumn("__IndTypeRef__", AlfaValueType.Reference, false);
+            dataSet.AddColumn("__EvTypeRef__", AlfaValueType.Reference, false);
+            dataSet.AddColumn("__IndicatorPicture__", AlfaValueType.String, false);
+            dataSet.AddColumn("__ResponsibleRef__", AlfaValueType.String, false);
+            dataSet.AddColumn("__GenericAttributeRef__", AlfaValueType.String, false);
+            dataSet.AddColumn("__IsGA__", AlfaValueType.String, false);
+            dataSet.AddColumn("__IsEnum__", AlfaValueType.String, false);
+            dataSet.AddColumn("__EnumItemPicture__", AlfaValueType.String, false);
+            dataSet.AddColumn("__EnumItemBgColor__", AlfaValueType.String, false);
+            dataSet.AddColumn("__EnumItemFgColor__", AlfaValueType.String, false);
+            dataSet.AddColumn("__IsObjectState__", AlfaValueType.String, false);
+            dataSet.AddColumn("__IsStatus__", AlfaValueType.String, false);
 
             for (int i = 0; i < activeStatusNames.Count; i++)
             {
@@ -1904,7 +1904,7 @@ namespace ITPlanSolution
                     }
                     catch (Exception e1)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Kanban, e1.Message, e1);
+                        LogHelper.WriteDebug(LogSubjects.Presentation, e1.Message, e1);
                     }
                 }
 				
@@ -1926,7 +1926,7 @@ namespace ITPlanSolution
                     }
                     catch (Exception e1)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Kanban, e1.Message, e1);
+                        LogHelper.WriteDebug(LogSubjects.Presentation, e1.Message, e1);
                     }
                 }
 
@@ -1943,7 +1943,7 @@ namespace ITPlanSolution
                     }
                     catch (Exception e1)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Kanban, e1.Message, e1);
+                        LogHelper.WriteDebug(LogSubjects.Presentation, e1.Message, e1);
                     }
                 }
 

@@ -257,7 +257,7 @@ namespace ITPlanSolution
 				{
 					AlfaPropertyArray pArr = new AlfaPropertyArray();
 					foreach(AlfaProperty p in c.GlobalProperties)
-						if(!p.IsContainer() || p.Type == AlfaValueType.EmbeddedObject)
+						if(!p.IsContainer() || p.Type == AlfaValueType.Reference)
 							pArr.Add(p);
 					AlfaStrArray names = pArr.GetPrintNames();
 					// Names are sorted for display; this does not change the class's property
@@ -382,7 +382,7 @@ namespace ITPlanSolution
 				{
 					AlfaPropertyArray pArr = new AlfaPropertyArray();
 					foreach(AlfaProperty p in c.GlobalProperties)
-						if(!p.IsContainer() || p.Type == AlfaValueType.EmbeddedObject)
+						if(!p.IsContainer() || p.Type == AlfaValueType.Reference)
 							pArr.Add(p);
 					AlfaStrArray names = pArr.GetPrintNames();
 					names.Sort();
@@ -491,7 +491,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception err)
 			{
-				LogHelper.WriteDebug(LogSubjects.User, err.Message, err);
+				LogHelper.WriteDebug(LogSubjects.UserLogon, err.Message, err);
 			}
 			// An empty selection becomes null, so the query builder gets no property list rather
 			// than an empty one. Errors above are logged and whatever was gathered before the
@@ -644,7 +644,7 @@ namespace ITPlanSolution
 	[AlfaClass("AlfaDesignTemplate")]
 	public class KanbanDataWorkbenchReportTemplate : KanbanReportTemplate
 	{
-		[AlfaDMember("Image Column", "ImageColumnsDesigner", DesignEditorType = AlfaPropGridEditorTypes.StringArrayProperty, Group = "Data")]
+		[AlfaDMember("Image Column", "ImageColumnsDesigner", DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, Group = "Data")]
 		public AlfaStrArray ImageColumnsDesigner;
 		[AlfaDMember("Can Edit Item", "CanEditItem", Group = "Common")]
 		public bool CanEditItem;

@@ -54,7 +54,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception excp)
             {
-                ((AlfaPresentationObject)anObject).ErrorState.Set((System.Exception)excp, (AppError)AppError.Failed);
+                ((AlfaPresentationObject)anObject).ErrorState.Set((System.Exception)excp, (AppError)AppError.Error);
             }
         }
     }

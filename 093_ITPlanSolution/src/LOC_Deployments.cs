@@ -49,7 +49,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception excp)
             {
-                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Failed);
+                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Error);
             }
         }
 
@@ -64,7 +64,7 @@ namespace ITPlanSolution
             }
             catch (Exception excp)
             {
-                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Failed);
+                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Error);
             }
         }
 
@@ -79,7 +79,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception excp)
             {
-                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Failed);
+                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Error);
             }
         }
 
@@ -92,7 +92,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception excp)
             {
-                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Failed);
+                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Error);
             }
         }
     }

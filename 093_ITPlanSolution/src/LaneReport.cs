@@ -783,7 +783,7 @@ namespace ITPlanSolution
 			if (sql == "")
 				return null;
 
-			CustomReportExecutor dsProvider = new CustomReportExecutor(cntx.ModelSource, AlfaDbRestrictedUserType.ReportSystem, report);
+			CustomReportExecutor dsProvider = new CustomReportExecutor(cntx.ModelSource, AlfaDbRestrictedUserType.Report, report);
 			dsProvider.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
 
 			AlfaDataSet ds = null;

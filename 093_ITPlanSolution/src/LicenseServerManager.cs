@@ -442,8 +442,8 @@ namespace ITPlanSolution
             AlfaDataSet ds = Cntx.GetDataSet(sql);
             // Include and Used are added after the query. Used is filled from usage records below,
             // and Include from the deployment's current LCS_Items.
-            ds.AddColumn("Include", AlfaValueType.Bool, true);
-            ds.AddColumn("Used", AlfaValueType.Int, true);
+            ds.AddColumn("Include", AlfaValueType.Boolean, true);
+            ds.AddColumn("Used", AlfaValueType.Integer, true);
 
             ds.Info = new AlfaDataSetInfo();
             ds.Info.CreateColInfo(SolTr.Translate("ID"), ds.GetColIndex("Component.ID"));

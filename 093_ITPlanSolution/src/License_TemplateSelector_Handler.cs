@@ -134,14 +134,14 @@ namespace ITPlanSolution
             var bRet = ValidateUserInputParameters();
             if (!string.IsNullOrWhiteSpace(bRet))
             {
-                aView.ErrorState.Set(new Exception(bRet), AppError.Danger);
+                aView.ErrorState.Set(new Exception(bRet), AppError.Error);
                 return;
             }
 
             var lstGeneratedLicParams = GenerateLicenseParamInputs();
             if (lstGeneratedLicParams == null)
             {
-                aView.ErrorState.Set(new Exception(Tr.Translate("Error in reading user input values.")), AppError.Danger);
+                aView.ErrorState.Set(new Exception(Tr.Translate("Error in reading user input values.")), AppError.Error);
                 return;
             }
 
@@ -151,7 +151,7 @@ namespace ITPlanSolution
 
             if (!ReplaceParameters(ref sLicTemplate, lstGeneratedLicParams))
             {
-                aView.ErrorState.Set(new Exception(sLicTemplate), AppError.Danger);
+                aView.ErrorState.Set(new Exception(sLicTemplate), AppError.Error);
                 return;
             }
 
@@ -472,7 +472,7 @@ namespace ITPlanSolution
                     var sSearchKey = item.Name;
                     if (!Enum.TryParse(item.anValueType.ToString(), out AttributeType anGenAttType))
                     {
-                        LogHelper.WriteDebug(LogSubjects.EditorHandler,
+                        LogHelper.WriteDebug(LogSubjects.Presentation,
                             "Invalid Briritor enumeration found on tempate file.");
                         bRetNull = true;
                         return;
@@ -515,7 +515,7 @@ namespace ITPlanSolution
 
                     if (string.IsNullOrWhiteSpace(kvpMatch.Key) || kvpMatch.Value == null)
                     {
-                        LogHelper.WriteDebug(LogSubjects.EditorHandler, "Could not find the value for " + item.Name + " parameter.");
+                        LogHelper.WriteDebug(LogSubjects.Presentation, "Could not find the value for " + item.Name + " parameter.");
                         bRetNull = true;
                         return;
                     }
@@ -528,7 +528,7 @@ namespace ITPlanSolution
                         var anValue = kvpMatch.Value.GetDate();
                         if (LicenseCommon.IsDateValid(anValue) == false)
                         {
-                            LogHelper.WriteDebug(LogSubjects.EditorHandler,
+                            LogHelper.WriteDebug(LogSubjects.Presentation,
                                 $"Invalid date found for {item.Name}-{item.SrcName} parameter.");
                             bRetNull = true;
                             return;
@@ -557,7 +557,7 @@ namespace ITPlanSolution
             {
                 // Any failure while building the list, including a duplicate match above, makes
                 // OnExitView report the generic "Error in reading user input values" message.
-                LogHelper.WriteError(LogSubjects.EditorHandler, "Error in GenerateLicenseParamInputs() - ", ex);
+                LogHelper.WriteError(LogSubjects.Presentation, "Error in GenerateLicenseParamInputs() - ", ex);
                 return null;
             }
             return lstParametersReplace;
@@ -881,10 +881,10 @@ namespace ITPlanSolution
             }
             // Middleware mode lists every enum item. Otherwise only Productive and, when allowed,
             // Evaluation are listed.
-            var bWebAppLevel = Cntx.ModelSource.PresentationApp.WebAppMode == AlfaWebAppMode.Middleware;
+            var bWebAppLevel = Cntx.ModelSource.PresentationApp.WebAppMode == AlfaWebAppMode.Service;
 
             AlfaDataSet anDataSet = new AlfaDataSet();
-            anDataSet.AddColumn("Name", AlfaValueType.AlfaString, false);
+            anDataSet.AddColumn("Name", AlfaValueType.String, false);
             for (int i = 0; i < anLicModeEnum.Items.Count; i++)
             {
                 var enumItem = anLicModeEnum.Items[i];

@@ -102,7 +102,7 @@ namespace ITPlanSolution
                 dsApp.Sort();
 
                 string ganttDiagramCaption = SolTr.Translate("Lifecycle Comparison");
-                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, ganttDiagramCaption, timeStep, AlfaGanttStyle.Basic);
+                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, ganttDiagramCaption, timeStep, AlfaGanttStyle.DetailedGantt);
 
                 AlfaGanttDiagramRow gr = null;
                 // The base set normally has one row, and only the last row created is kept in gr.
@@ -150,7 +150,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Fail);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

@@ -30,7 +30,7 @@ namespace ITPlanSolution
             }
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Fail);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
     }

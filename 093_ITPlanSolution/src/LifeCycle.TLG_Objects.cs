@@ -1,7 +1,6 @@
 using System;
 using AlfaCore;
 using QuanoLix;
-using AlfaTypes;
 using PrideRen;
 
 namespace ITPlanSolution
@@ -73,7 +72,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Fail);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         /// <summary>
@@ -92,7 +91,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Fail);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         /// <summary>
@@ -107,7 +106,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Fail);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

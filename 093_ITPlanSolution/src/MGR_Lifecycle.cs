@@ -67,7 +67,7 @@ namespace ITPlanSolution
 
                 if (!AlfaCore.AlfaDataSet.IsNullOrEmpty(migrations))
                 {
-                    SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, "", TimeStep, AlfaGanttStyle.Current);
+                    SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, "", TimeStep, AlfaGanttStyle.DetailedGantt);
 
                     // Lifecycles are fetched for all rows in one call rather than one call per
                     // row.
@@ -179,7 +179,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception excp)
             {
-                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Failed);
+                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Error);
             }
         }
 
@@ -213,7 +213,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception excp)
             {
-                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Failed);
+                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Error);
             }
         }
 

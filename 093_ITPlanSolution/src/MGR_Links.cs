@@ -49,7 +49,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception excp)
             {
-                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Failed);
+                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Error);
             }
         }
 
@@ -71,7 +71,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception excp)
             {
-                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Failed);
+                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Error);
             }
         }
     }

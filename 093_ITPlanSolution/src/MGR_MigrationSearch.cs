@@ -74,7 +74,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception excp)
             {
-                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Failed);
+                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Error);
             }
         }
     }

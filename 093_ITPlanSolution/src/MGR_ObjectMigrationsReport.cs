@@ -101,7 +101,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception excp)
             {
-                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Failed);
+                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Error);
             }
         }
 
@@ -123,7 +123,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception excp)
             {
-                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Failed);
+                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Error);
             }
         }
 

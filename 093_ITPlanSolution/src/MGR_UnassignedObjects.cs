@@ -48,7 +48,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception excp)
             {
-                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Failed);
+                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Error);
             }
         }
 
@@ -68,7 +68,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception excp)
             {
-                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Failed);
+                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Error);
             }
         }
     }

@@ -2,7 +2,6 @@ using QuanoLix;
 using AlfaCore;
 using ZendeLin;
 using PrideRen;
-using AlfaUtils.PresentationUtils.Widgets;
 using System;
 using System.ComponentModel;
 
@@ -124,7 +123,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception excp)
             {
-                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Failed);
+                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Error);
             }
         }
 
@@ -140,7 +139,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception excp)
             {
-                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Failed);
+                anObject.ErrorState.Set((System.Exception)excp, (AppError)AppError.Error);
             }
         }
 

@@ -78,7 +78,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.Abort);
+        aView.ErrorState.Set(ex, AppError.Cancelled);
       }
     }
 
@@ -123,7 +123,7 @@ namespace ITPlanSolution
         }
         catch (Exception ex)
         {
-          aView.ErrorState.Set(ex, AppError.Abort);
+          aView.ErrorState.Set(ex, AppError.Cancelled);
         }
       }
     }

@@ -50,7 +50,7 @@ public class MON_ActivityMonitorObjectsDataSet : AlfaExecutable
                 AlfaDataSet result = Cntx.CreateDataSet("", "");
                 result.AddColumn("ID", AlfaValueType.String, true);		//COLID0
                 result.AddColumn("Name", AlfaValueType.String, true);		//COLID1
-                result.AddColumn("MOC", AlfaValueType.ObjectRef, false);	//COLID2
+                result.AddColumn("MOC", AlfaValueType.Reference, false);	//COLID2
 
                 // Fill dataset with information about the objects the monitor object copies refer to
                 string imgProps = mon.ObjectImageProps.ToCommaString();
@@ -89,7 +89,7 @@ public class MON_ActivityMonitorObjectsDataSet : AlfaExecutable
             }
             catch (Exception ex)
             {
-                ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.PresetationObjectHandlerError);
+                ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.Error);
             }
         }
 	
@@ -121,7 +121,7 @@ public class MON_ActivityMonitorObjectsDataSet : AlfaExecutable
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.PresetationObjectHandlerError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
 
 
@@ -148,7 +148,7 @@ public class MON_ActivityMonitorObjectsDataSet : AlfaExecutable
             }
             catch (Exception ex)
             {
-                ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.PresetationObjectHandlerError);
+                ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.Error);
             }
         }
 	
@@ -170,7 +170,7 @@ public class MON_ActivityMonitorObjectsDataSet : AlfaExecutable
             }
             catch (Exception ex)
             {
-                ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.PresetationObjectHandlerError);
+                ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.Error);
             }
         }
 	

@@ -76,7 +76,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.Abort);
+        aView.ErrorState.Set(ex, AppError.Cancelled);
       }
     }
 
@@ -106,7 +106,7 @@ namespace ITPlanSolution
         }
         catch (Exception ex)
         {
-          aView.ErrorState.Set(ex, AppError.Abort);
+          aView.ErrorState.Set(ex, AppError.Cancelled);
         }
       }
     }

@@ -47,7 +47,7 @@ public class MON_DateMonitorObjectsDataSet : AlfaExecutable
 		    AlfaDataSet result = Cntx.CreateDataSet("", "");
 		    result.AddColumn("ID", AlfaValueType.String, true);		//COLID0
 		    result.AddColumn("Name", AlfaValueType.String, true);		//COLID1
-		    result.AddColumn("MOC", AlfaValueType.ObjectRef, false);	//COLID2
+		    result.AddColumn("MOC", AlfaValueType.Reference, false);	//COLID2
 						
 		    // Fill dataset with information about the objects the monitor object copies refer to
 		    string imgProps = mon.ObjectImageProps.ToCommaString();
@@ -82,7 +82,7 @@ public class MON_DateMonitorObjectsDataSet : AlfaExecutable
 	}
 	catch(Exception ex)
 	{
-		((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.PresetationObjectHandlerError);
+		((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.Error);
 	}
 	}
 	
@@ -114,7 +114,7 @@ public class MON_DateMonitorObjectsDataSet : AlfaExecutable
 			}
 			catch(Exception ex)
 			{
-					anObject.ErrorState.Set(ex, AppError.PresetationObjectHandlerError);
+					anObject.ErrorState.Set(ex, AppError.Error);
 			}
 
 	
@@ -139,7 +139,7 @@ public class MON_DateMonitorObjectsDataSet : AlfaExecutable
 	        }
 	        catch(Exception ex)
 	        {
-	            ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.PresetationObjectHandlerError);
+	            ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.Error);
 	        }
 	}
 	
@@ -160,7 +160,7 @@ public class MON_DateMonitorObjectsDataSet : AlfaExecutable
 	    }
 	    catch(Exception ex)
 	    {
-	        ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.PresetationObjectHandlerError);
+	        ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.Error);
 	    }
 	}
 }

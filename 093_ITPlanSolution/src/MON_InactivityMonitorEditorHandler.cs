@@ -26,7 +26,7 @@ namespace ITPlanSolution
         }
         catch (Exception ex)
         {
-          aView.ErrorState.Set(ex, AppError.Abort);
+          aView.ErrorState.Set(ex, AppError.Cancelled);
         }
       }
     }

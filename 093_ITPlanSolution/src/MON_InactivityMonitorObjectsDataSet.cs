@@ -50,7 +50,7 @@ public class MON_InactivityMonitorObjectsDataSet : AlfaExecutable
                 result.AddColumn("ID", AlfaValueType.String, true);		//COLID0
                 result.AddColumn("Name", AlfaValueType.String, true);		//COLID1
                 result.AddColumn("ReviewDate", AlfaValueType.DateTime, true);		//COLID2
-                result.AddColumn("MOC", AlfaValueType.ObjectRef, false);	//COLID3
+                result.AddColumn("MOC", AlfaValueType.Reference, false);	//COLID3
 
                 // Fill dataset with information about the objects the monitor object copies refer to
                 string imgProps = mon.ObjectImageProps.ToCommaString();
@@ -91,7 +91,7 @@ public class MON_InactivityMonitorObjectsDataSet : AlfaExecutable
             }
             catch (Exception ex)
             {
-                ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.PresetationObjectHandlerError);
+                ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.Error);
             }
         }
 	
@@ -122,7 +122,7 @@ public class MON_InactivityMonitorObjectsDataSet : AlfaExecutable
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.PresetationObjectHandlerError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
 
 
@@ -146,7 +146,7 @@ public class MON_InactivityMonitorObjectsDataSet : AlfaExecutable
             }
             catch (Exception ex)
             {
-                ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.PresetationObjectHandlerError);
+                ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.Error);
             }
         }
 	
@@ -167,7 +167,7 @@ public class MON_InactivityMonitorObjectsDataSet : AlfaExecutable
             }
             catch (Exception ex)
             {
-                ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.PresetationObjectHandlerError);
+                ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.Error);
             }
         }
 	
@@ -195,7 +195,7 @@ public class MON_InactivityMonitorObjectsDataSet : AlfaExecutable
             }
             catch (Exception ex)
             {
-                ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.PresetationObjectHandlerError);
+                ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.Error);
             }
 	}
 	

@@ -37,7 +37,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.Abort);
+        aView.ErrorState.Set(ex, AppError.Cancelled);
       }
     }
 
@@ -67,7 +67,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.Abort);
+        aView.ErrorState.Set(ex, AppError.Cancelled);
       }
     }
 
@@ -130,7 +130,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.Abort);
+        aView.ErrorState.Set(ex, AppError.Cancelled);
       }
     }
 
@@ -165,7 +165,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.Abort);
+        aView.ErrorState.Set(ex, AppError.Cancelled);
       }
     }
 
@@ -180,7 +180,7 @@ namespace ITPlanSolution
         }
         catch (Exception ex)
         {
-          aView.ErrorState.Set(ex, AppError.Abort);
+          aView.ErrorState.Set(ex, AppError.Cancelled);
         }
       }
     }

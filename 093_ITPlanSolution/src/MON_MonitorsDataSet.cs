@@ -36,7 +36,7 @@ public class MON_MonitorsDataSet : AlfaExecutable
 
                 // Add extra columns
                 monitors.AddColumn("NextExecutionDate", AlfaValueType.DateTime, false);
-                monitors.AddColumn("IsActive", AlfaValueType.Bool, false);
+                monitors.AddColumn("IsActive", AlfaValueType.Boolean, false);
 
                 // Fill new columns
                 for (int row = 0; row < monitors.Count; row++)
@@ -83,7 +83,7 @@ public class MON_MonitorsDataSet : AlfaExecutable
             }
             catch (Exception ex)
             {
-                ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.PresetationObjectHandlerError);
+                ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.Error);
             }
         }
 	
@@ -104,7 +104,7 @@ public class MON_MonitorsDataSet : AlfaExecutable
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.PresetationObjectHandlerError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 	
@@ -131,7 +131,7 @@ public class MON_MonitorsDataSet : AlfaExecutable
             }
             catch (Exception ex)
             {
-                ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.PresetationObjectHandlerError);
+                ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.Error);
             }
 	}
 }

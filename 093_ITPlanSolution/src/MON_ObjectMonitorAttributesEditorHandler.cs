@@ -40,7 +40,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.Abort);
+        aView.ErrorState.Set(ex, AppError.Cancelled);
       }
     }
 

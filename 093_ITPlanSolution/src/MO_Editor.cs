@@ -278,7 +278,7 @@ namespace ITPlanSolution
 					attributes.RemoveAt(i);
 					continue;
 				}
-				if (prop.Type == AlfaValueType.StrType)
+				if (prop.Type == AlfaValueType.String)
 				{
 					if (prop.Name.Equals("Status"))
 					{
@@ -317,7 +317,7 @@ namespace ITPlanSolution
 						continue;
 					}
 				}
-				if (prop.Type == AlfaValueType.RefType && !string.IsNullOrEmpty(attributes[i].Query))
+				if (prop.Type == AlfaValueType.Reference && !string.IsNullOrEmpty(attributes[i].Query))
 				{
 					string query = attributes[i].Query;
 					AlfaDataSet dataSet = new CustomReportExecutor(ms).ExecuteQuery(query, "", aBaseRef, AlfaReference.Empty, null);
@@ -350,8 +350,8 @@ namespace ITPlanSolution
 			if (ms.Solution.GetClassExcludedProperties(className).Contains(aProp.Name))
 				return false;
 
-			if (aProp.Type != AlfaValueType.StrType && aProp.Type != AlfaValueType.IntType && aProp.Type != AlfaValueType.RealType &&
-				 aProp.Type != AlfaValueType.DateType && aProp.Type != AlfaValueType.BoolType && aProp.Type != AlfaValueType.RefType)
+			if (aProp.Type != AlfaValueType.String && aProp.Type != AlfaValueType.Integer && aProp.Type != AlfaValueType.Real &&
+				 aProp.Type != AlfaValueType.Date && aProp.Type != AlfaValueType.Boolean && aProp.Type != AlfaValueType.Reference)
 				return false;
 			if (aProp.Name.Equals("Stereotype") || aProp.Name.Equals("REFSTR") || aProp.Name.Equals("MANDATEMASK"))
 				return false;

@@ -58,7 +58,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.NotSet);
+        anObject.ErrorState.Set(e, AppError.None);
       }
     }
 
@@ -76,7 +76,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.NotSet);
+        anObject.ErrorState.Set(e, AppError.None);
       }
     }
 
@@ -118,7 +118,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.NotSet);
+        anObject.ErrorState.Set(e, AppError.None);
       }
     }
 
@@ -132,7 +132,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.NotSet);
+        anObject.ErrorState.Set(e, AppError.None);
       }
     }
   }

@@ -93,7 +93,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.NotSet);
+        anObject.ErrorState.Set(e, AppError.None);
       }
     }
 
@@ -110,7 +110,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.NotSet);
+        anObject.ErrorState.Set(e, AppError.None);
       }
     }
 
@@ -142,7 +142,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.NotSet);
+        anObject.ErrorState.Set(e, AppError.None);
       }
     }
 
@@ -168,7 +168,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.NotSet);
+        anObject.ErrorState.Set(e, AppError.None);
       }
     }
     #endregion

@@ -273,7 +273,7 @@ namespace ITPlanSolution
                     AlfaValue v = r.Values[colInfo.ColIndex];
                     if (v == null)
                     {
-                        ds.AddColumn(colName, AlfaValueType.AnyType);
+                        ds.AddColumn(colName, AlfaValueType.Unknown);
                     }
                     else
                     {

@@ -43,7 +43,7 @@ namespace ITPlanSolution
          ALFA_URI_CLASS = Cntx.ModelSource.FindClassByName( "ALFA_URI" );
          if( ALFA_URI_CLASS == null )
          {
-            throw new AlfaSolutionException( AlfaError.ClassNotFound, "ALFA_URI" );
+            throw new AlfaSolutionException( AlfaError.MS_CLASS_NOT_FOUND, "ALFA_URI" );
          }
 
          tm = new TeamsManager( Cntx.ModelSource );
@@ -119,7 +119,7 @@ namespace ITPlanSolution
          }
          catch( Exception e )
          {
-            aView.ErrorState.Set( e, AppError.Fatal );
+            aView.ErrorState.Set( e, AppError.FatalAppError );
          }
       }
 
@@ -306,7 +306,7 @@ namespace ITPlanSolution
          }
          catch( Exception e )
          {
-            anObject.ErrorState.Set( e, AppError.Fatal );
+            anObject.ErrorState.Set( e, AppError.FatalAppError );
             anObject.CaptionBarString = e.Message;
             anObject.DataSet = null;
             // After an error no cached rows remain, so OnExitView creates no links.
@@ -418,7 +418,7 @@ namespace ITPlanSolution
          }
          catch( Exception e )
          {
-            aView.ErrorState.Set( e, AppError.Fatal );
+            aView.ErrorState.Set( e, AppError.FatalAppError );
          }
       }
 
@@ -476,7 +476,7 @@ namespace ITPlanSolution
          }
          catch( Exception e )
          {
-            anObject.ErrorState.Set( e, AppError.Fatal );
+            anObject.ErrorState.Set( e, AppError.FatalAppError );
          }
       }
 
@@ -512,7 +512,7 @@ namespace ITPlanSolution
          }
          catch( Exception e )
          {
-            aView.ErrorState.Set( e, AppError.Fatal );
+            aView.ErrorState.Set( e, AppError.FatalAppError );
          }
          finally
          {
@@ -563,7 +563,7 @@ namespace ITPlanSolution
             }
             if( inst == null )
             {
-               throw new AlfaSolutionException( AlfaError.CannotCreateInstance, ALFA_URI_CLASS.Name );
+               throw new AlfaSolutionException( AlfaError.MS_INSATNCE_NOT_CREATED, ALFA_URI_CLASS.Name );
             }
 
             string name = row.GetString( nameCol, true );
@@ -634,7 +634,7 @@ namespace ITPlanSolution
          }
          catch( Exception e )
          {
-            aPO.ErrorState.Set( e, AppError.Fatal );
+            aPO.ErrorState.Set( e, AppError.FatalAppError );
          }
       }
    }

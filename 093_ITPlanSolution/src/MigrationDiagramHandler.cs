@@ -36,7 +36,7 @@ namespace ITPlanSolution {
 				migrationLinks = new RefHashArray(self);
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		[AlfaMethod("DiagramHandler","OnPostRescan")]
@@ -65,7 +65,7 @@ namespace ITPlanSolution {
 				}
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}	
 		
@@ -77,7 +77,7 @@ namespace ITPlanSolution {
 				DiagramHandlerHelper.OnGetMigrationNodeSelector(Cntx,refBase,anInfo);
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		

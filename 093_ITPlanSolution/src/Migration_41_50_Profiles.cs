@@ -5,7 +5,6 @@ using System.IO;
 using AlfaCore;
 using QuanoLix;
 using ZendeLin;
-using CyriZa;
 
 public class Migration_41_50_Profiles : AlfaExecutable
 {

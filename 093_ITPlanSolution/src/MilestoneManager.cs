@@ -231,7 +231,7 @@ namespace ITPlanSolution
             AlfaDataSet ds = Cntx.GetDataSet(aSql);
 
             // Add Commited column
-            ds.AddColumn("Commited", AlfaValueType.Bool);  // Doesn't exist in Milestone - only used in MilestoneHistory
+            ds.AddColumn("Commited", AlfaValueType.Boolean);  // Doesn't exist in Milestone - only used in MilestoneHistory
             ds.AddColumn("PrevPlanDate", AlfaValueType.DateTime);
             ds.AddColumn("Comment", AlfaValueType.Text);
 
@@ -428,7 +428,7 @@ namespace ITPlanSolution
                 anItem.Begin = dt;
                 anItem.Color = aColor;
                 anItem.Caption = sName;
-                anItem.ItemType = AlfaGanttItemType.EnterpriseMilestone;
+                anItem.ItemType = AlfaGanttItemType.Milestone;
                 anItem.Hint = sName + " : " + dt.ToShortDateString();
 
                 // The icon is used only if the group, the named icon and its picture all exist.
@@ -463,7 +463,7 @@ namespace ITPlanSolution
             if (milestoneIcons.Count > 0)
             {
                 AlfaPOLegendGroup aGroup = aLegend.CreateGroup(SolTr.Translate("Enterprise Milestones"));
-                aGroup.Layout = AlfaPOLegendLayoutType.ColumnAlignment;
+                aGroup.Layout = AlfaPOLegendLayoutType.Vertical;
                 aGroup.ColumnCount = 6;
 
                 for (int i = 0; i < milestoneIcons.Count; i++)
@@ -476,7 +476,7 @@ namespace ITPlanSolution
                     }
                     else
                     {
-                        aGroup.CreateIcon(anItem.Icon, AlfaIconType.StandardEnabled, anItem.Caption);
+                        aGroup.CreateIcon(anItem.Icon, AlfaIconType.Small, anItem.Caption);
                     }
                 }
             }
@@ -511,7 +511,7 @@ namespace ITPlanSolution
 
                     // create milestone description group
                     AlfaPOLegendGroup aGroup = aLegend.CreateGroup();
-                    aGroup.Layout = AlfaPOLegendLayoutType.ColumnAlignment;
+                    aGroup.Layout = AlfaPOLegendLayoutType.Vertical;
                     aGroup.ColumnCount = 6;
                     aGroup.Text = Tr.TranslateMM(aTemplate.Caption) + " - " + SolTr.Translate("Abbreviation");
                     
@@ -526,7 +526,7 @@ namespace ITPlanSolution
                     aGroup = aLegend.CreateGroup();
                     aGroup.Text = Tr.TranslateMM(aTemplate.Caption) + " - " + SolTr.Translate("Color scheme");
 
-                    aGroup.Layout = AlfaPOLegendLayoutType.ColumnAlignment;
+                    aGroup.Layout = AlfaPOLegendLayoutType.Vertical;
                     aGroup.ColumnCount = 6;
 
                     for (int j = 0; j < aTemplate.ColorDefs.Count; j++)
@@ -544,7 +544,7 @@ namespace ITPlanSolution
                 AlfaPOLegendGroup aGroup = aLegend.CreateGroup();
                 aGroup.Text = Tr.TranslateMM(aTemplate.Caption) + " - " + SolTr.Translate("Color scheme");
 
-                aGroup.Layout = AlfaPOLegendLayoutType.ColumnAlignment;
+                aGroup.Layout = AlfaPOLegendLayoutType.Vertical;
                 aGroup.ColumnCount = 6;
 
                 for (int j = 0; j < aTemplate.ColorDefs.Count; j++)

@@ -214,7 +214,7 @@ namespace ITPlanSolution
 			AlfaDataSet ds = cntx.CreateDataSet();
 			ds.AddColumn("Owner", AlfaValueType.Reference, false);
 			ds.AddColumn("MonetaryType", AlfaValueType.Reference, false);
-			ds.AddColumn("Year", AlfaValueType.Int, false);
+			ds.AddColumn("Year", AlfaValueType.Integer, false);
 			ds.AddColumn("MonetaryCodeId", AlfaValueType.String, false);
 			ds.AddColumn("Value", AlfaValueType.Real, false);
 			ds.AddColumn("Currency", AlfaValueType.Reference, false);
@@ -564,7 +564,7 @@ namespace ITPlanSolution
 			AlfaDataSet ds = aCntx.CreateDataSet("", "");
 			ds.AddColumn("Owner", AlfaValueType.Reference, false);
 			ds.AddColumn("MonetaryType", AlfaValueType.Reference, false);
-			ds.AddColumn("Year", AlfaValueType.Int, false);
+			ds.AddColumn("Year", AlfaValueType.Integer, false);
 			ds.AddColumn("MonetaryCodeId", AlfaValueType.String, false);
 			ds.AddColumn("Value", AlfaValueType.Real, false);
 			ds.AddColumn("Currency", AlfaValueType.Reference, false);

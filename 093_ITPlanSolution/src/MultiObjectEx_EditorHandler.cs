@@ -75,7 +75,7 @@ namespace ITPlanSolution
             {
                 // Errors are reported through the view's error state rather than thrown to the
                 // caller.
-                aView.ErrorState.Set(ex, AppError.ShowAllMessages);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -111,7 +111,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ShowAllMessages);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -141,7 +141,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ShowAllMessages);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -162,7 +162,7 @@ namespace ITPlanSolution
                     return;
                 switch (this.property.Type)
                 {
-                    case AlfaValueType.StrType:
+                    case AlfaValueType.String:
                         // Enum-like strings use the option list that Init prepared in ValueHash.
                         if (this.editor.IsEnumProperty(this.property))
                         {
@@ -184,7 +184,7 @@ namespace ITPlanSolution
                         }
                         aCtrl.Data = aView.GetCntxStrValue(aCtrl.Name);
                         return;
-                    case AlfaValueType.DateType:
+                    case AlfaValueType.Date:
                         DateTime cntxDateValue = aView.GetCntxDateValue(aCtrl.Name);
                         // DateTime.MinValue is the "no value" marker, so the control is left
                         // empty.
@@ -192,14 +192,14 @@ namespace ITPlanSolution
                             return;
                         aCtrl.Data = cntxDateValue.ToShortDateString();
                         return;
-                    case AlfaValueType.IntType:
+                    case AlfaValueType.Integer:
                         int anIntValue1 = aView.GetCntxIntValue(aCtrl.Name);
                         // int.MinValue is the "no value" marker.
                         if (anIntValue1 == int.MinValue)
                             return;
                         aCtrl.Data = anIntValue1.ToString();
                         return;
-                    case AlfaValueType.RealType:
+                    case AlfaValueType.Real:
                         double cntxRealValue = aView.GetCntxRealValue(aCtrl.Name);
                         // double.MinValue is the "no value" marker.
                         if (cntxRealValue == double.MinValue)
@@ -208,10 +208,10 @@ namespace ITPlanSolution
                         // "3.14".
                         aCtrl.Data = cntxRealValue.ToString("F" + (object)this.property.Precision);
                         return;
-                    case AlfaValueType.BoolType:
+                    case AlfaValueType.Boolean:
                         aCtrl.Data = aView.GetCntxBoolValue(aCtrl.Name).ToString();
                         return;
-                    case AlfaValueType.RefType:
+                    case AlfaValueType.Reference:
                         // Reference choices come from the attribute's query, loaded in Init.
                         if (this.editor.ValueHash != null)
                         {
@@ -236,7 +236,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ShowAllMessages);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -258,7 +258,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ShowAllMessages);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -301,7 +301,7 @@ namespace ITPlanSolution
                                 {
                                     switch (this.property.Type)
                                     {
-                                        case AlfaValueType.StrType:
+                                        case AlfaValueType.String:
                                             if (this.editor.IsEnumProperty(this.property))
                                             {
                                                 string str = aView.GetCntxStrValue(":ENUM").Trim();
@@ -321,7 +321,7 @@ namespace ITPlanSolution
                                                 continue;
                                             }
                                             continue;
-                                        case AlfaValueType.DateType:
+                                        case AlfaValueType.Date:
                                             DateTime anObj1_1 = aView.GetCntxDateValue(":DATE");
                                             if (!(anObj1_1 == DateTime.MinValue) || attributeByName.CanBeNull)
                                             {
@@ -331,11 +331,11 @@ namespace ITPlanSolution
                                             continue;
                                         // A bool has no "no value" marker, so it is always
                                         // written.
-                                        case AlfaValueType.BoolType:
+                                        case AlfaValueType.Boolean:
                                             bool anObj2 = aView.GetCntxBoolValue(":BOOL");
                                             instanceForUpdate.PutValue(this.property.Name, anObj2);
                                             continue;
-                                        case AlfaValueType.IntType:
+                                        case AlfaValueType.Integer:
                                             int aNum = aView.GetCntxIntValue(":INTEGER");
                                             if (aNum != int.MinValue || attributeByName.CanBeNull)
                                             {
@@ -343,7 +343,7 @@ namespace ITPlanSolution
                                                 continue;
                                             }
                                             continue;
-                                        case AlfaValueType.RealType:
+                                        case AlfaValueType.Real:
                                             double anObj1_2 = aView.GetCntxRealValue(":REAL");
                                             if (anObj1_2 != double.MinValue || attributeByName.CanBeNull)
                                             {
@@ -351,7 +351,7 @@ namespace ITPlanSolution
                                                 continue;
                                             }
                                             continue;
-                                        case AlfaValueType.RefType:
+                                        case AlfaValueType.Reference:
                                             AlfaReference cntxRefValue = aView.GetCntxRefValue(":REFERENCE");
                                             if (!cntxRefValue.IsEmpty || attributeByName.CanBeNull)
                                             {
@@ -387,7 +387,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ShowAllMessages);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -437,7 +437,7 @@ namespace ITPlanSolution
                 vallaFentrol7.Visible = false;
             switch (aProp.Type)
             {
-                case AlfaValueType.StrType:
+                case AlfaValueType.String:
                     // Enum-like strings use the option list control instead of free text.
                     if (this.editor.IsEnumProperty(aProp))
                     {
@@ -450,27 +450,27 @@ namespace ITPlanSolution
                         break;
                     vallaFentrol2.Visible = true;
                     break;
-                case AlfaValueType.DateType:
+                case AlfaValueType.Date:
                     if (vallaFentrol3 == null)
                         break;
                     vallaFentrol3.Visible = true;
                     break;
-                case AlfaValueType.RealType:
+                case AlfaValueType.Real:
                     if (vallaFentrol7 == null)
                         break;
                     vallaFentrol7.Visible = true;
                     break;
-                case AlfaValueType.BoolType:
+                case AlfaValueType.Boolean:
                     if (vallaFentrol4 == null)
                         break;
                     vallaFentrol4.Visible = true;
                     break;
-                case AlfaValueType.RefType:
+                case AlfaValueType.Reference:
                     if (vallaFentrol5 == null)
                         break;
                     vallaFentrol5.Visible = true;
                     break;
-                case AlfaValueType.IntType:
+                case AlfaValueType.Integer:
                     if (vallaFentrol6 == null)
                         break;
                     vallaFentrol6.Visible = true;

@@ -90,7 +90,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ErrorClient);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         /// <summary>
@@ -108,7 +108,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ErrorClient);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -141,7 +141,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ErrorClient);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

@@ -73,7 +73,7 @@ namespace ITPlanSolution
          }
          catch( Exception e )
          {
-            aView.ErrorState.Set( e, AppError.Fatal );
+            aView.ErrorState.Set( e, AppError.FatalAppError );
          }
       }
 
@@ -92,7 +92,7 @@ namespace ITPlanSolution
          }
          catch( Exception e )
          {
-            aView.ErrorState.Set( e, AppError.Fatal );
+            aView.ErrorState.Set( e, AppError.FatalAppError );
          }
       }
 

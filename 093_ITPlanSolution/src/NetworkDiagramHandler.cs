@@ -30,7 +30,7 @@ namespace ITPlanSolution {
 				RescanDevices(nodes);	
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		[AlfaMethod("DiagramHandler","OnPostRescan")]
@@ -45,7 +45,7 @@ namespace ITPlanSolution {
 				}
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		
@@ -60,7 +60,7 @@ namespace ITPlanSolution {
 				DiagramHandlerHelper.OnCreateNetworkRoute(Cntx,aLink,nwm);
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		

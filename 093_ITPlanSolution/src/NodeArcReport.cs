@@ -307,7 +307,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.BackEnd, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Server, e.Message, e);
                 }
 
                 try
@@ -320,7 +320,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.BackEnd, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Server, e.Message, e);
             }
 
             return translatableStrings;
@@ -355,7 +355,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.BackEnd, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Server, e.Message, e);
             }
         }
 
@@ -677,7 +677,7 @@ namespace ITPlanSolution
                     // Try to propose that the user can load a shared saved diagram
                     else if (isSharedLayout)
                     {
-                        var buttonLoadShared = new AlfaButton(ButtonOperation.NONE)
+                        var buttonLoadShared = new AlfaButton(ButtonOperation.None)
                         {
                             Caption = AlfaCore.Tr.Translate("click here"),
                             Hint = AlfaCore.Tr.Translate("Display diagram with the enhanced layout."),
@@ -1317,7 +1317,7 @@ namespace ITPlanSolution
             newDiagInstance.PutValue(IsSharedPropName, shareLayout);
 
             anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.ReadOnly);
-            anInfo.NextOperation = ButtonOperation.OpenPresentationDiagram;
+            anInfo.NextOperation = ButtonOperation.Design_OpenPresentationDiagram;
             // The next data request must return this exact diagram so the editor opens what was
             // saved. Clearing anObject.Diagram forces that request.
             bSkipGetData = true;
@@ -1577,7 +1577,7 @@ namespace ITPlanSolution
             foreach (var group in legendCollection)
             {
                 AlfaPOLegendGroup legendGroup = legend.CreateGroup(group.Key);
-                legendGroup.Layout = AlfaPOLegendLayoutType.Table;
+                legendGroup.Layout = AlfaPOLegendLayoutType.Horizontal;
 
                 Dictionary<string, LegendItemDescrBase> items = group.Value;
                 // One column per entry lays each legend group out as a single row.
@@ -2089,7 +2089,7 @@ namespace ITPlanSolution
                     // INT and STR columns both parse the text first and fall back to GetInt. Other
                     // types read GetInt directly.
                     columnToIntConverter =
-                        arcLineWidthType == AlfaValueType.INT || arcLineWidthType == AlfaValueType.STR
+                        arcLineWidthType == AlfaValueType.Integer || arcLineWidthType == AlfaValueType.String
                             ? StringColumnToIntConverter
                             : DefaultColumnToIntConverter;
                 }

@@ -81,7 +81,7 @@ namespace ITPlanSolution
 		/// </summary>
 		public StringImageObject DefaultNodeShapeSourceDesign { get => defaultNodeShapeSourceDesign; set { defaultNodeShapeSourceDesign = value; DefaultNodeShapeSource = value.Object as string; } }
 		public string DefaultNodeShapeSource { get; set; } = "ApplicationItem:Application";
-		public AlfaDecorationPosition DefaultArcLabelPosition { get; set; } = AlfaDecorationPosition.OtherLocation;
+		public AlfaDecorationPosition DefaultArcLabelPosition { get; set; } = AlfaDecorationPosition.None;
 		public Color DefaultNodeBackgroundColor { get; set; } = Color.White;
 		public Color DefaultArcColor { get; set; } = Color.Black;
 		public Color DefaultArcLabelBackColor { get; set; } = Color.Black;
@@ -159,7 +159,7 @@ namespace ITPlanSolution
 
 			public string ShapeColumn { get; set; } = string.Empty;
 			public string SizeColumn { get; set; } = string.Empty;
-			public AlfaLinkArrowSize DefaultArrowSize { get; set; } = AlfaLinkArrowSize.Wide;
+			public AlfaLinkArrowSize DefaultArrowSize { get; set; } = AlfaLinkArrowSize.Large;
 			public string Name { get; set; } = string.Empty;
 			public AlfaLinkArrowStyle DefaultArrowStyle { get; set; }
 
@@ -548,7 +548,7 @@ namespace ITPlanSolution
 						}
 						catch (Exception exception)
 						{
-							LogHelper.WriteDebug(LogSubjects.CommonTrace, exception.Message, exception);
+							LogHelper.WriteDebug(LogSubjects.Debug, exception.Message, exception);
 						}
 						break;
 					case "HighlightingColorOpaque":
@@ -564,7 +564,7 @@ namespace ITPlanSolution
 						}
 						catch (Exception exception)
 						{
-							LogHelper.WriteDebug(LogSubjects.CommonTrace, exception.Message, exception);
+							LogHelper.WriteDebug(LogSubjects.Debug, exception.Message, exception);
 						}
 						break;
 					case "SelectionColor":
@@ -578,7 +578,7 @@ namespace ITPlanSolution
 						}
 						catch (Exception exception)
 						{
-							LogHelper.WriteDebug(LogSubjects.CommonTrace, exception.Message, exception);
+							LogHelper.WriteDebug(LogSubjects.Debug, exception.Message, exception);
 						}
 						break;
 					case "ConnectorsBusRouting":
@@ -590,7 +590,7 @@ namespace ITPlanSolution
 						}
 						catch (Exception exception)
 						{
-							LogHelper.WriteDebug(LogSubjects.CommonTrace, exception.Message, exception);
+							LogHelper.WriteDebug(LogSubjects.Debug, exception.Message, exception);
 						}
 						break;
 					case "ConnectorsBusOrientation":
@@ -606,7 +606,7 @@ namespace ITPlanSolution
 						}
 						catch (Exception exception)
 						{
-							LogHelper.WriteDebug(LogSubjects.CommonTrace, exception.Message, exception);
+							LogHelper.WriteDebug(LogSubjects.Debug, exception.Message, exception);
 						}
 						break;
 					case "EnableInNodeRendering":
@@ -617,7 +617,7 @@ namespace ITPlanSolution
 						}
 						catch(Exception exception)
 						{
-							LogHelper.WriteDebug(LogSubjects.CommonTrace, exception.Message, exception);
+							LogHelper.WriteDebug(LogSubjects.Debug, exception.Message, exception);
                         }
 						break;
 					case "IsSavedDiagramShared":
@@ -628,7 +628,7 @@ namespace ITPlanSolution
 						}
 						catch (Exception exception)
 						{
-							LogHelper.WriteDebug(LogSubjects.CommonTrace, exception.Message, exception);
+							LogHelper.WriteDebug(LogSubjects.Debug, exception.Message, exception);
 						}
 						break;
 				}

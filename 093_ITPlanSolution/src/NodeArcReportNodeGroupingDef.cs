@@ -78,7 +78,7 @@ public class NodeArcReportNodeGroupingDef
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.ConfigurationChange, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Settings, ex.Message, ex);
                     }
 
                     break;
@@ -90,7 +90,7 @@ public class NodeArcReportNodeGroupingDef
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.ConfigurationChange, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Settings, ex.Message, ex);
                     }
 
                     break;
@@ -102,7 +102,7 @@ public class NodeArcReportNodeGroupingDef
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.ConfigurationChange, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Settings, ex.Message, ex);
                     }
 
                     break;
@@ -132,7 +132,7 @@ public class NodeArcReportNodeGroupingDef
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.ConfigurationChange, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Settings, ex.Message, ex);
                     }
 
                     break;
@@ -144,7 +144,7 @@ public class NodeArcReportNodeGroupingDef
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.ConfigurationChange, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Settings, ex.Message, ex);
                     }
 
                     break;

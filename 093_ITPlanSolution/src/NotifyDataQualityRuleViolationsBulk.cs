@@ -56,7 +56,7 @@ namespace ITPlanSolution
 
 		private void WriteError(string msg, Exception ex)
 		{
-			QuanoLix.LogHelper.WriteError(LogSubjects.LegalCompliance, msg, ex);
+			QuanoLix.LogHelper.WriteError(LogSubjects.Audit, msg, ex);
 			if (serverExecutable != null)
 			{
 				serverExecutable.WriteError(msg);
@@ -65,7 +65,7 @@ namespace ITPlanSolution
 
 		private void WriteError(string msg)
 		{
-			QuanoLix.LogHelper.WriteError(LogSubjects.LegalCompliance, msg);
+			QuanoLix.LogHelper.WriteError(LogSubjects.Audit, msg);
 			if (serverExecutable != null)
 			{
 				serverExecutable.WriteError(msg);
@@ -74,7 +74,7 @@ namespace ITPlanSolution
 
 		private void WriteInfo(string msg)
 		{
-			QuanoLix.LogHelper.WriteInfo(LogSubjects.LegalCompliance, msg);
+			QuanoLix.LogHelper.WriteInfo(LogSubjects.Audit, msg);
 			if (serverExecutable != null)
 			{
 				serverExecutable.WriteInfo(msg);
@@ -83,7 +83,7 @@ namespace ITPlanSolution
 
 		private void WriteWarning(string msg)
 		{
-			QuanoLix.LogHelper.WriteWarning(LogSubjects.LegalCompliance, msg);
+			QuanoLix.LogHelper.WriteWarning(LogSubjects.Audit, msg);
 			if (serverExecutable != null)
 			{
 				serverExecutable.WriteWarning(msg);
@@ -92,7 +92,7 @@ namespace ITPlanSolution
 
 		private void WriteDebug(string msg)
 		{
-			QuanoLix.LogHelper.WriteDebug(LogSubjects.LegalCompliance, msg);
+			QuanoLix.LogHelper.WriteDebug(LogSubjects.Audit, msg);
 		}
 
 		internal class FindingData
@@ -130,7 +130,7 @@ namespace ITPlanSolution
 				minSeverity = ms.GetEnumName(DataQualityRulesManager.DataQualityRuleSeverity.Warning);
 			}
 
-			string sMessage = Tr.Translate(AlfaLog.NotifyViolatedDataQualityRulesStartMessage.GetDescription());
+			string sMessage = Tr.Translate(AlfaLog.ADIF_NOTIFYDATAQUALITYRULES_STARTED.GetDescription());
 			WriteInfo(sMessage);
 
 			string notificationAccount = "";
@@ -140,7 +140,7 @@ namespace ITPlanSolution
 				webServer = ms.GetWebServer();
 				if (string.IsNullOrEmpty(webServer))
 				{
-					sMessage = Tr.Translate(AlfaError.NotifyViolatedDataQualityRulesNoWebServerDefined.GetDescription());
+					sMessage = Tr.Translate(AlfaError.ADIF_WEBSERVER_EMPTY.GetDescription());
 					throw new AlfaCoreException(sMessage);
 				}
 
@@ -157,7 +157,7 @@ namespace ITPlanSolution
 				// severities are kept.
 				if (thresholdSeverity == DataQualityRulesManager.DataQualityRuleSeverity.Critical)
 				{
-					sMessage = string.Format(Tr.Translate(AlfaError.NotifyViolatedDataQualityRulesSeverityNotAllowed.GetDescription()), minSeverity);
+					sMessage = string.Format(Tr.Translate(AlfaError.ADIF_INVALIDSEVERITY.GetDescription()), minSeverity);
 					throw new AlfaCoreException(sMessage);
 				}
 
@@ -166,7 +166,7 @@ namespace ITPlanSolution
 				// account exists.
 				if (ms.Alias.ServerOptions.SystemMailAccount == "" && ms.Alias.ServerOptions.FailoverMailAccount == "")
 				{
-					throw new AlfaCoreException(Tr.Translate(AlfaError.NotifyViolatedDataQualityRulesNoMailAccountErr.GetDescription()));
+					throw new AlfaCoreException(Tr.Translate(AlfaError.ADIF_SENDEREMAILNOTVALID.GetDescription()));
 				}
 
 				notificationAccount = ms.Alias.ServerOptions.SystemMailAccount;
@@ -188,7 +188,7 @@ namespace ITPlanSolution
 
 					instCountDB.DeleteTableIfExists(TMP_ALFA_EMAIL_BUS);
 
-					sMessage = string.Format(Tr.Translate(AlfaLog.NotifyViolatedDataQualityRulesStep1Message.GetDescription()));
+					sMessage = string.Format(Tr.Translate(AlfaLog.ADIF_TMP_EMAILS_TABLE.GetDescription()));
 					WriteDebug(sMessage);
 
 
@@ -291,7 +291,7 @@ namespace ITPlanSolution
 						}
 					}
 
-					sMessage = string.Format(Tr.Translate(AlfaLog.NotifyViolatedDataQualityRulesStep2Message.GetDescription()));
+					sMessage = string.Format(Tr.Translate(AlfaLog.ADIF_TMP_FINDINGS_TABLE.GetDescription()));
 					WriteDebug(sMessage);
 					// The class id is read from the object reference text before the first dash.
 					// This first query collects findings whose rules notify by role, one row per
@@ -340,7 +340,7 @@ namespace ITPlanSolution
 					instCountDB.ExecuteSql($"CREATE INDEX {TMP_ALFA_EVENTS}_I2 ON {TMP_ALFA_EVENTS}(OBJECT) ");
 					instCountDB.ExecuteSql($"CREATE INDEX {TMP_ALFA_EVENTS}_I3 ON {TMP_ALFA_EVENTS}(NOTIFYRESP) ");
 
-					sMessage = string.Format(Tr.Translate(AlfaLog.NotifyViolatedDataQualityRulesStep3Message.GetDescription()));
+					sMessage = string.Format(Tr.Translate(AlfaLog.ADIF_READING_USER_DATA.GetDescription()));
 					WriteDebug(sMessage);
 
 					// Person resolution runs once per class, because every class has its own table
@@ -449,7 +449,7 @@ namespace ITPlanSolution
 						instCountDB.ExecuteSql($"CREATE INDEX {TMP_ALFA_EVENTS2}_I1 ON {TMP_ALFA_EVENTS2}(STEREOTYPE,CLASS_NAME) ");
 						instCountDB.ExecuteSql($"CREATE INDEX {TMP_ALFA_EVENTS2}_I2 ON {TMP_ALFA_EVENTS2}(OBJECT) ");
 
-						sMessage = string.Format(Tr.Translate(AlfaLog.NotifyViolatedDataQualityRulesStep4Message.GetDescription()));
+						sMessage = string.Format(Tr.Translate(AlfaLog.ADIF_READING_OBJECTIMAGE.GetDescription()));
 						WriteDebug(sMessage);
 
 						bWillInsert = false;
@@ -567,7 +567,7 @@ namespace ITPlanSolution
 								bWillInsert = true;
 							}
 
-							sMessage = string.Format(Tr.Translate(AlfaLog.NotifyViolatedDataQualityRulesStep5Message.GetDescription()));
+							sMessage = string.Format(Tr.Translate(AlfaLog.ADIF_ADD_ROWNUM.GetDescription()));
 							WriteDebug(sMessage);
 
 							// Row numbers give the temporary rows a dense numeric key so they can
@@ -579,7 +579,7 @@ namespace ITPlanSolution
 
 							instCountDB.ExecuteSql($"CREATE INDEX {TMP_ALFA_EVENTS4}_I1 ON {TMP_ALFA_EVENTS4}(ROWNUMBER) ");
 
-							sMessage = string.Format(Tr.Translate(AlfaLog.NotifyViolatedDataQualityRulesStep6Message.GetDescription()));
+							sMessage = string.Format(Tr.Translate(AlfaLog.ADIF_GROUPFINDINGS.GetDescription()));
 							WriteDebug(sMessage);
 
 							int LastRowNum = 0;
@@ -657,7 +657,7 @@ namespace ITPlanSolution
 
 							if (htCollections.Count > 0)
 							{
-								sMessage = string.Format(Tr.Translate(AlfaLog.NotifyViolatedDataQualityRulesStep7Message.GetDescription()));
+								sMessage = string.Format(Tr.Translate(AlfaLog.ADIF_GENERATE_EMAILS_TMP.GetDescription()));
 								WriteDebug(sMessage);
 							}
 						}
@@ -766,7 +766,7 @@ namespace ITPlanSolution
 				{
 					// Errors are logged and not rethrown, so the outer finally still writes the
 					// end message and closes the connection.
-					sMessage = Tr.Translate(AlfaError.NotifyViolatedDataQualityRulesOGenericError.GetDescription());
+					sMessage = Tr.Translate(AlfaError.ADIF_ERRORS_NOTIFYDATAQUALITY.GetDescription());
 					WriteError(sMessage + ":" + ex.Message);
 				}
 				finally
@@ -783,7 +783,7 @@ namespace ITPlanSolution
 			}
 			finally
 			{
-				sMessage = string.Format(Tr.Translate(AlfaLog.NotifyViolatedDataQualityRulesStep8Message.GetDescription()));
+				sMessage = string.Format(Tr.Translate(AlfaLog.ADIF_REGISTER_EMAILS.GetDescription()));
 				WriteInfo(sMessage);
 
 				if (instCountDB != null)
@@ -801,7 +801,7 @@ namespace ITPlanSolution
 				return;
 			}
 
-			string sMessage = string.Format(Tr.Translate(AlfaLog.NotifyViolatedDataQualityRulesStep9Message.GetDescription()));
+			string sMessage = string.Format(Tr.Translate(AlfaLog.ADIF_FINISHED.GetDescription()));
 			WriteDebug(sMessage);
 
 			// Chunks are copied one at a time by A_CHUNK, which keeps each INSERT ... SELECT to at
@@ -923,7 +923,7 @@ namespace ITPlanSolution
 						var viewFields = findingData.ResolutionView.Split(':');
 						if (viewFields.Length > 1 && Enum.TryParse(viewFields[0], out AlfaViewType aType))
 						{
-							if (aType != AlfaViewType.Null)
+							if (aType != AlfaViewType.None)
 							{
 								AlfaReference objRef = findingData.ObjectRef;
 								resolutionLink = GetLink(aType, viewFields[1], objRef);
@@ -959,11 +959,11 @@ namespace ITPlanSolution
 					if (findingDetails.Count == 0)
 					{
 						findingDetails.Add("<table><tr>");
-						findingDetails.Add("<th>" + WebUtility.HtmlEncode(Tr.Translate(AlfaUIControlTexts.SearchPredicateRuleId.GetDescription())) + "</th>");
-						findingDetails.Add("<th>" + WebUtility.HtmlEncode(Tr.Translate(AlfaUIControlTexts.SearchPredicateObjId.GetDescription())) + "</th>");
-						findingDetails.Add("<th>" + WebUtility.HtmlEncode(Tr.Translate(AlfaUIControlTexts.CommandPropertyObject.GetDescription())) + "</th>");
-						findingDetails.Add("<th>" + WebUtility.HtmlEncode(Tr.Translate(AlfaUIControlTexts.SearchPredicateSeverity.GetDescription())) + "</th>");
-						findingDetails.Add("<th>" + WebUtility.HtmlEncode(Tr.Translate(AlfaUIControlTexts.DataQualityFindingResolution.GetDescription())) + "</th>");
+						findingDetails.Add("<th>" + WebUtility.HtmlEncode(Tr.Translate(AlfaUIControlTexts.RuleID.GetDescription())) + "</th>");
+						findingDetails.Add("<th>" + WebUtility.HtmlEncode(Tr.Translate(AlfaUIControlTexts.ObjectID.GetDescription())) + "</th>");
+						findingDetails.Add("<th>" + WebUtility.HtmlEncode(Tr.Translate(AlfaUIControlTexts.Object.GetDescription())) + "</th>");
+						findingDetails.Add("<th>" + WebUtility.HtmlEncode(Tr.Translate(AlfaUIControlTexts.Severity.GetDescription())) + "</th>");
+						findingDetails.Add("<th>" + WebUtility.HtmlEncode(Tr.Translate(AlfaUIControlTexts.ResolutionCaption.GetDescription())) + "</th>");
 						findingDetails.Add("</tr>");
 					}
 
@@ -978,7 +978,7 @@ namespace ITPlanSolution
 						string sRes = findingData.Resolution;
 						if (string.IsNullOrEmpty(sRes))
 						{
-							sRes = AlfaUIControlTexts.CommandScriptActionGoThere.GetDescription();
+							sRes = AlfaUIControlTexts.HereLink.GetDescription();
 						}
 
 						// The link text is HTML-encoded and the URL is inserted as it is. If the
@@ -994,23 +994,23 @@ namespace ITPlanSolution
 				}
 				else
 				{
-					findingDetails.Add("- " + Tr.Translate(AlfaUIControlTexts.SearchPredicateRuleId.GetDescription()) + ": " + findingData.RuleId);
-					findingDetails.Add("- " + Tr.Translate(AlfaUIControlTexts.SearchPredicateObjId.GetDescription()) + ": " + findingData.ObjectId);
-					findingDetails.Add("- " + Tr.Translate(AlfaUIControlTexts.CommandPropertyObject.GetDescription()) + ": " + findingData.ObjectImage);
-					findingDetails.Add("- " + Tr.Translate(AlfaUIControlTexts.SearchPredicateSeverity.GetDescription()) + ": " + Tr.TranslateMM(findingData.Severity));
+					findingDetails.Add("- " + Tr.Translate(AlfaUIControlTexts.RuleID.GetDescription()) + ": " + findingData.RuleId);
+					findingDetails.Add("- " + Tr.Translate(AlfaUIControlTexts.ObjectID.GetDescription()) + ": " + findingData.ObjectId);
+					findingDetails.Add("- " + Tr.Translate(AlfaUIControlTexts.Object.GetDescription()) + ": " + findingData.ObjectImage);
+					findingDetails.Add("- " + Tr.Translate(AlfaUIControlTexts.Severity.GetDescription()) + ": " + Tr.TranslateMM(findingData.Severity));
 					if (!string.IsNullOrEmpty(resolutionLink))
 					{
 						string sRes = findingData.Resolution;
 						if (string.IsNullOrEmpty(sRes))
 						{
-							sRes = AlfaUIControlTexts.CommandScriptActionGoThere.GetDescription();
+							sRes = AlfaUIControlTexts.HereLink.GetDescription();
 						}
 
 						findingDetails.Add("- " + Tr.Translate(sRes) + ": " + resolutionLink);
 					}
 					else
 					{
-						findingDetails.Add("- " + Tr.Translate(AlfaUIControlTexts.DataQualityFindingResolution.GetDescription()) + ": " + Tr.TranslateMM(findingData.Resolution));
+						findingDetails.Add("- " + Tr.Translate(AlfaUIControlTexts.ResolutionCaption.GetDescription()) + ": " + Tr.TranslateMM(findingData.Resolution));
 					}
 					findingDetails.Add("");
 				}
@@ -1030,14 +1030,14 @@ namespace ITPlanSolution
 			if (ttcMail.Text.Contains("Link:LinkToUserFindingsView"))
 			{
 				string viewName = "USER_NotifiedDataQualityFindings";
-				string link = GetLink(AlfaViewType.Window, viewName);
+				string link = GetLink(AlfaViewType.SimpleFrame, viewName);
 				if (!ttcMail.IsHtml)
 				{
 					ttcMail["Link:LinkToUserFindingsView"] = link;
 				}
 				else
 				{
-					ttcMail["Link:LinkToUserFindingsView"] = string.Format("<a href=\"{0}\">{1}</a>", link, WebUtility.HtmlEncode(Tr.Translate(AlfaUIControlTexts.PrincipalDisplayPropertyRoles.GetDescription())));
+					ttcMail["Link:LinkToUserFindingsView"] = string.Format("<a href=\"{0}\">{1}</a>", link, WebUtility.HtmlEncode(Tr.Translate(AlfaUIControlTexts.HereLink.GetDescription())));
 				}
 			}
 
@@ -1084,7 +1084,7 @@ namespace ITPlanSolution
 			// A missing template aborts the whole run before any table is created.
 			if (ttcMail.GetTextTemplateName() == "Unknown")
 			{
-				throw new AlfaCoreException(string.Format(Tr.Translate(AlfaError.NotifyViolatedDataQualityRulesTextTemplateNotFound.GetDescription()), subjectName));
+				throw new AlfaCoreException(string.Format(Tr.Translate(AlfaError.ADIF_MAILTEMPLATE_EMPTY.GetDescription()), subjectName));
 			}
 
 			bGenerateViewLink = ttcMail.Text.Contains("Link:LinkToUserFindingsView");

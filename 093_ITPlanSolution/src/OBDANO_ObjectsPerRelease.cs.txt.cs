@@ -149,7 +149,7 @@ namespace ITPlanSolution
 
                 // ObjectType is filled in per row because the four classes share one list, and it
                 // is the first sort key.
-                dataSet.AddColumn("ObjectType", AlfaValueType.AlfaString, false);
+                dataSet.AddColumn("ObjectType", AlfaValueType.String, false);
                 int iColObjType = dataSet.GetColIndex("ObjectType");
                 for (int i = 0; i < dataSet.Count; i++)
                 {

@@ -91,7 +91,7 @@ namespace ITPlanSolution
                 dsProps.AddColumn("Name", AlfaValueType.Text, false);
                 dsProps.AddColumn("Type", AlfaValueType.Text, false);
                 dsProps.AddColumn("Comments", AlfaValueType.Text, false);
-                dsProps.AddColumn("Update", AlfaValueType.Logical, false);
+                dsProps.AddColumn("Update", AlfaValueType.Boolean, false);
 
                 AlfaStrArray excludedProps = Cntx.ModelSource.Solution.GetClassExcludedProperties(baseClass.Name);
 

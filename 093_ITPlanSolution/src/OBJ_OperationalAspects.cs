@@ -57,7 +57,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Programm);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 
@@ -89,7 +89,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Programm);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 
@@ -191,7 +191,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Programm);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 
@@ -295,7 +295,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Programm);
+				anObject.ErrorState.Set(exc, AppError.Error);
 			}
 		}
 
@@ -347,7 +347,7 @@ namespace ITPlanSolution
 					button.Name = "Add" + alfaClass.Name + representation;
 					button.ClassName = nameRepr;
 					button.Caption = string.Format(SolTr.Translate("Add {0}"), CommonUtil.GetClassTrCaption(Cntx,nameRepr));
-					button.Operation = ButtonOperation.NewInstance;
+					button.Operation = ButtonOperation.New;
 					button.EditAfterCreate = false;
 					button.ApplyTo = "BaseInstance";
 					button.ObjectSelector = Cntx.ModelSource.Solution.GetClassSelector(nameRepr);

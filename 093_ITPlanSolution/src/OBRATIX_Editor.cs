@@ -82,7 +82,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.Abort);
+        aView.ErrorState.Set(ex, AppError.Cancelled);
       }
     }
 
@@ -104,7 +104,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.Abort);
+        aView.ErrorState.Set(ex, AppError.Cancelled);
       }
     }
 
@@ -136,7 +136,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.Abort);
+        aView.ErrorState.Set(ex, AppError.Cancelled);
       }
     }
 
@@ -156,7 +156,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.Abort);
+        aView.ErrorState.Set(ex, AppError.Cancelled);
       }
     }
 

@@ -45,11 +45,11 @@ public class OBRATIX_SubProjects : ObjectRelationDataSet
 			ds.Info.CreateColInfo(SolTr.Translate("Name"),0,90,true);
 			ds.Info.CreateColInfo(SolTr.Translate("Number"),1,10,true);
 			anInfo.SelectorInfo.DataSet = ds;
-			anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Tree;
+			anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataTree;
 		}
 		catch (Exception ex)
 		{
-			anObject.ErrorState.Set(ex, AppError.PresetationObjectHandlerError);
+			anObject.ErrorState.Set(ex, AppError.Error);
 		}
 	}
 }

@@ -89,7 +89,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ErrorClient);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

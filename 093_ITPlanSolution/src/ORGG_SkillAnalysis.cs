@@ -89,7 +89,7 @@ namespace ITPlanSolution
 
                 string chartName = SolTr.Translate( "Organization Skill Offer" );
                 anObject.GanttDiagram = null;
-                SolutionCommonUtil.CreateDefaultGanttDiagram( Cntx, anObject, chartName, step, AlfaGanttStyle.Default );
+                SolutionCommonUtil.CreateDefaultGanttDiagram( Cntx, anObject, chartName, step, AlfaGanttStyle.DetailedGantt );
 				
                 // The capacity vectors built here are reduced later by CreateProjectRows, so this
                 // call must come first.
@@ -121,7 +121,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception anException ) 
 			{
-				anObject.ErrorState.Set(anException, AppError.Fatal);
+				anObject.ErrorState.Set(anException, AppError.FatalAppError);
 			}
 	
 		}
@@ -139,7 +139,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception anException ) 
 			{
-				anObject.ErrorState.Set(anException, AppError.Fatal);
+				anObject.ErrorState.Set(anException, AppError.FatalAppError);
 			}
 
 		}
@@ -163,7 +163,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception anException ) 
 			{
-				anObject.ErrorState.Set(anException, AppError.Fatal);
+				anObject.ErrorState.Set(anException, AppError.FatalAppError);
 			}
 		}
 
@@ -190,7 +190,7 @@ namespace ITPlanSolution
 			}
 			catch( Exception anException ) 
 			{
-				anObject.ErrorState.Set(anException, AppError.Fatal);
+				anObject.ErrorState.Set(anException, AppError.FatalAppError);
 			}
 
 		}
@@ -204,12 +204,12 @@ namespace ITPlanSolution
 					dsOrga.Caption = SolTr.Translate("Organizations in Group");
 					anInfo.SelectorInfo.DataSet      = dsOrga;
 					anInfo.SelectorInfo.Caption      = "Select Organization";
-					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.CheckListSingleSelect;
+					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 				}
 			}
 			catch( Exception anException ) 
 			{
-				anObject.ErrorState.Set(anException, AppError.Fatal);
+				anObject.ErrorState.Set(anException, AppError.FatalAppError);
 			}
 		}
 
@@ -884,7 +884,7 @@ namespace ITPlanSolution
 				bool bHasCapacity = false;
 				foreach( AlfaWizardStep ws in wizDef.Steps )
 				{
-					if( ws.StepType == AlfaWizardStepType.Request && 
+					if( ws.StepType == AlfaWizardStepType.View && 
 				        ws.View == "SKLR_AssignedCapacity" )
 					{
 					      bHasCapacity = true;

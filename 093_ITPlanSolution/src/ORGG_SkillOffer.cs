@@ -78,7 +78,7 @@ namespace ITPlanSolution
         AlfaDataSet dsSkill = base.Cntx.GetDataSet(sqlSK);
         string aTitle = SolTr.Translate("Organization Skill Offer");
         anObject.GanttDiagram = null;
-        SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, aTitle, aStep, PrideRen.AlfaGanttStyle.Year);
+        SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, aTitle, aStep, PrideRen.AlfaGanttStyle.DetailedGantt);
         CreateSkillOfferRows(anObject, dsOrga, dsSkill, dsSkillOffer, aStep, start, end);
         anObject.GanttDiagram.Begin = start;
         anObject.GanttDiagram.End = end;

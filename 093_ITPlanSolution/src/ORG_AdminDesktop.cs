@@ -261,7 +261,7 @@ namespace ITPlanSolution
           }
           anInfo.SelectorInfo.DataSet = ds;
           anInfo.SelectorInfo.Caption = SolTr.Translate("Select the organization that you want to move the selected objects to.");
-          anInfo.SelectorInfo.SelectorType = AlfaSelectorType.List;
+          anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
         }
       }
       catch (Exception exc)

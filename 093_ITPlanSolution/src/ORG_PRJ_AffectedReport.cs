@@ -29,12 +29,12 @@ namespace ITPlanSolution
                 {
                     AlfaDataSet result = Cntx.CreateDataSet("", "");
                     result.IsTree = true;
-                    result.AddColumn("Object", AlfaValueType.aVtString, false);
-                    result.AddColumn("ObjectType", AlfaValueType.aVtString, false);
-                    result.AddColumn("Project", AlfaValueType.aVtString, false);
-                    result.AddColumn("Status", AlfaValueType.aVtString, false);
-                    result.AddColumn("StartDate", AlfaValueType.aVtDateTime, false);
-                    result.AddColumn("EndDate", AlfaValueType.aVtDateTime, false);
+                    result.AddColumn("Object", AlfaValueType.String, false);
+                    result.AddColumn("ObjectType", AlfaValueType.String, false);
+                    result.AddColumn("Project", AlfaValueType.String, false);
+                    result.AddColumn("Status", AlfaValueType.String, false);
+                    result.AddColumn("StartDate", AlfaValueType.DateTime, false);
+                    result.AddColumn("EndDate", AlfaValueType.DateTime, false);
 
                     int ictObjectClassId = Cntx.GetClassId("ICTObject");
                     int applicationClassId = Cntx.GetClassId("Application");
@@ -48,7 +48,7 @@ namespace ITPlanSolution
                     }
                     // The Version column is added so the ICT rows line up with the Application
                     // rows when the two data sets are merged.
-                    allObjects1.AddColumn("Version", AlfaValueType.aVtString, false);
+                    allObjects1.AddColumn("Version", AlfaValueType.String, false);
                     sql = new AlfaSql("Application", "Name,StartDate,EndDate,Version", "Name,Version");
                     // Applications are taken only when they are linked to one of the owned ICT
                     // objects.
@@ -123,12 +123,12 @@ namespace ITPlanSolution
                 {
                     AlfaDataSet result = Cntx.CreateDataSet("", "");
                     result.IsTree = true;
-                    result.AddColumn("Application", AlfaValueType.aVtString, false);
-                    result.AddColumn("Process", AlfaValueType.aVtString, false);
-                    result.AddColumn("Project", AlfaValueType.aVtString, false);
-                    result.AddColumn("Status", AlfaValueType.aVtString, false);
-                    result.AddColumn("StartDate", AlfaValueType.aVtDateTime, false);
-                    result.AddColumn("EndDate", AlfaValueType.aVtDateTime, false);
+                    result.AddColumn("Application", AlfaValueType.String, false);
+                    result.AddColumn("Process", AlfaValueType.String, false);
+                    result.AddColumn("Project", AlfaValueType.String, false);
+                    result.AddColumn("Status", AlfaValueType.String, false);
+                    result.AddColumn("StartDate", AlfaValueType.DateTime, false);
+                    result.AddColumn("EndDate", AlfaValueType.DateTime, false);
 
                     Cntx.GetClassId("BusinessSupport");
                     Cntx.GetClassId("Application");
@@ -204,7 +204,7 @@ namespace ITPlanSolution
             {
                 // Errors are reported through the data set as fatal instead of being thrown to the
                 // caller.
-                anObject.ErrorState.Set(Ex, AppError.aErrFatal);
+                anObject.ErrorState.Set(Ex, AppError.Error);
             }
         }
 

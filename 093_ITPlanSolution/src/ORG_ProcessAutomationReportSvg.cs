@@ -170,7 +170,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ThrowError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }

@@ -31,7 +31,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ManagedException);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -53,7 +53,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ManagedException);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 

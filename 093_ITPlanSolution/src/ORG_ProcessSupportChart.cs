@@ -30,7 +30,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ThrowError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }

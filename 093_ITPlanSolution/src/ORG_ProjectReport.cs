@@ -27,7 +27,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ThrowError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -43,7 +43,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ThrowError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }

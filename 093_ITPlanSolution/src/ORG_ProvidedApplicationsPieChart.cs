@@ -87,7 +87,7 @@ INNERJOIN OrgaUnit ON ICTObject.Owner = OrgaUnit.REFSTR";
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ThrowError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }

@@ -171,7 +171,7 @@ namespace ITPlanSolution
                 resultDataSet.Info = new AlfaDataSetInfo();
 
                 resultDataSet.Info.FixedColCount = vx.NumberOfFixedColumns;
-                resultDataSet.Info.Layout = AlfaDataSetLayout.VERTICAL_GROUPED;
+                resultDataSet.Info.Layout = AlfaDataSetLayout.Resizable;
 
                 // Columns are only added when the group has at least one row, because the value
                 // type of each column is taken from the first row.
@@ -319,7 +319,7 @@ namespace ITPlanSolution
                 // The Aspects column only exists when the map definition has aspect classes.
                 if (mapDef.AspectClasses.Count > 0)
                 {
-                    resultDataSet.AddColumn("Aspects", AlfaValueType.StrValue, false);
+                    resultDataSet.AddColumn("Aspects", AlfaValueType.String, false);
                     resultDataSet.Info.CreateColInfo(SolTr.Translate("Aspects"),
                         resultDataSet.GetColIndex("Aspects"), 10);
 
@@ -382,7 +382,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ERRLV_ERROR);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -401,7 +401,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ERRLV_ERROR);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -443,7 +443,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ERRLV_ERROR);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -538,7 +538,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ERRLV_ERROR);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -618,7 +618,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.ERRLV_ERROR);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
         protected virtual void EnableButtons(AlfaPresentationObject anObject)

@@ -106,8 +106,8 @@ namespace ITPlanSolution
     {
       cntx = aCntx;
       userRef = aUserRef;
-      renderSettings.ExportType = AlfaExportType.HTMLReport;
-      renderSettings.RenderFormat = AlfaRenderFormat.Image;
+      renderSettings.ExportType = AlfaExportType.Html;
+      renderSettings.RenderFormat = AlfaRenderFormat.Png;
       // Every chart and diagram in the publication is rendered as a 280 by 160 PNG with its legend
       // drawn inside the image.
       renderSettings.Size = new System.Drawing.Size( 280, 160 );

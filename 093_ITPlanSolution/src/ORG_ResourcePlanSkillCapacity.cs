@@ -150,7 +150,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.Err);
+        anObject.ErrorState.Set(ex, AppError.Error);
         return null;
       }
     }

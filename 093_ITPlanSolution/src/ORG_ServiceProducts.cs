@@ -52,7 +52,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.NoUserRestart);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -75,7 +75,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.NoUserRestart);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -96,7 +96,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.NoUserRestart);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 	}

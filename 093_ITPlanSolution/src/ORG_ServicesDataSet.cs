@@ -69,7 +69,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.Err); 
+        anObject.ErrorState.Set(ex, AppError.Error); 
       }
     }
     [AlfaMethod("PresentationObjectHandler", "OnDuplicateInstance")]
@@ -82,12 +82,12 @@ namespace ITPlanSolution
         if (anInfo.Name == "CreateNewServices")
         {
           BusinessServiceManager.CreateBusinessServiceFromFunction(Cntx, anObject.BaseReference, aSrcRef, anInfo.Instance);
-          anObject.ErrorState.Error = AppError.Succeed;
+          anObject.ErrorState.Error = AppError.Ok;
         }
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.Err);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
   }

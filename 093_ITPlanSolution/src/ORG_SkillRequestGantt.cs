@@ -111,7 +111,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.Err);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
     /// <summary>
@@ -224,7 +224,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.Err);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
   }

@@ -30,7 +30,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.GENERAL);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -52,7 +52,7 @@ namespace ITPlanSolution
 				AlfaStrArray aProjectStereotypes = AlfaStrArray.FromText(Cntx.GetStrValue(aView.ContextReference, "ProjectStereotypes"));
 
 				AlfaDataSet aDs = Cntx.CreateDataSet("", "");
-				aDs.AddColumn("Name", AlfaValueType.STRING);
+				aDs.AddColumn("Name", AlfaValueType.String);
 
 				ProjectStereotypeArray stereotypes = pm.GetAllStereotypes();
 
@@ -92,7 +92,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.GENERAL);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -121,7 +121,7 @@ namespace ITPlanSolution
 				AlfaStrArray aSelStatuses = AlfaStrArray.FromText(Cntx.GetStrValue(aView.ContextReference, "ProjectStatuses"));
 
 				AlfaDataSet aDs = Cntx.CreateDataSet("", "");
-				aDs.AddColumn("Name", AlfaValueType.STRING);
+				aDs.AddColumn("Name", AlfaValueType.String);
 
 				foreach (string status in objectStatuses)
 				{
@@ -145,7 +145,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.GENERAL);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

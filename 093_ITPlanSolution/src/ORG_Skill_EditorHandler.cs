@@ -80,7 +80,7 @@ namespace ITPlanSolution
                 }
                 dsRes.Info = new AlfaDataSetInfo();
                 dsRes.Info.FixedColCount = 1;
-                dsRes.Info.Layout = AlfaDataSetLayout.Tabular;
+                dsRes.Info.Layout = AlfaDataSetLayout.Resizable;
 
                 string[] months = System.Threading.Thread.CurrentThread.CurrentCulture.DateTimeFormat.AbbreviatedMonthNames;
                 x = start;

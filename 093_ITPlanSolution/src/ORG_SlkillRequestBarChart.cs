@@ -8,7 +8,6 @@ using AlfaCore;
 using QuanoLix;
 using ZendeLin;
 using PrideRen;
-using CyriZa;
 using ObdaLix;
 
 namespace ITPlanSolution
@@ -174,7 +173,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.Err);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
   }

@@ -38,7 +38,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-	 			aView.ErrorState.Set(ex, AppError.GENERAL);
+	 			aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -97,16 +97,16 @@ namespace ITPlanSolution
 				AlfaDataSet means = Cntx.CreateDataSet();
 				means.Info = new AlfaDataSetInfo();
 				AlfaDataSetColInfo colInfo = means.Info.CreateColInfo("", -1);
-				means.AddColumn("VMPerspective.Name", AlfaValueType.STRING);
+				means.AddColumn("VMPerspective.Name", AlfaValueType.String);
 				if (aPersNames.Count > 0)
 				{
 					colInfo.CreateColInfo(SolTr.Translate("Perspective"), means.GetColIndex("VMPerspective.Name"));
 				}
-				means.AddColumn("ValueNode.Name", AlfaValueType.STRING);
+				means.AddColumn("ValueNode.Name", AlfaValueType.String);
 				colInfo.CreateColInfo(SolTr.Translate("Value Node"), means.GetColIndex("ValueNode.Name"));
-				means.AddColumn("ValueNode.Stereotype", AlfaValueType.STRING);
+				means.AddColumn("ValueNode.Stereotype", AlfaValueType.String);
 				colInfo.CreateColInfo(SolTr.Translate("Stereotype"), means.GetColIndex("ValueNode.Stereotype"));
-				means.AddColumn("VMObjective.Name", AlfaValueType.STRING);
+				means.AddColumn("VMObjective.Name", AlfaValueType.String);
 				colInfo.CreateColInfo(SolTr.Translate("Objective"), means.GetColIndex("VMObjective.Name"));
 
 				AlfaDataSet series = new AlfaDataSet("Name,Date,Visible", "Date");
@@ -114,9 +114,9 @@ namespace ITPlanSolution
 
 				if (aTarget || aRated)
 				{
-					means.AddColumn("Measure", AlfaValueType.STRING);
+					means.AddColumn("Measure", AlfaValueType.String);
 					colInfo.CreateColInfo(SolTr.Translate("Measure"), means.GetColIndex("Measure"));
-					means.AddColumn("Unit", AlfaValueType.STRING);
+					means.AddColumn("Unit", AlfaValueType.String);
 					colInfo.CreateColInfo(SolTr.Translate("Unit"), means.GetColIndex("Unit"));
 
 					AlfaRefArray aHierMeasures = new AlfaRefArray();
@@ -168,7 +168,7 @@ namespace ITPlanSolution
 						string aSql = "";
 						for (int i = 0; i < aHierMeasures.Count; i++)
 						{
-							if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL)
+							if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
 							{
 								aSql = "SELECT I.REFSTR FROM INDTIMESERIES I, INDTIMESERIESGROUP G WHERE G.REFSTR = '" + aHierMeasures[i] + "' AND G.INDTIMESERIES IS NOT NULL AND ','+G.INDTIMESERIES+',' LIKE '%,'+ I.REFSTR +',%'";
 							}
@@ -212,13 +212,13 @@ namespace ITPlanSolution
 							{
 								colInfo = means.Info.CreateColInfo(series.GetString(i, "Name"), -1);
 								string aColName = (new AlfaReference(rs.ClassId, rs.InstanceId, 1)).ToString();
-								means.AddColumn(aColName, AlfaValueType.REAL);
+								means.AddColumn(aColName, AlfaValueType.Real);
 								colInfo.CreateColInfo(SolTr.Translate("Target"), means.GetColIndex(aColName));
 							}
 							if (aRated)
 							{
 								string aColName = (new AlfaReference(rs.ClassId, rs.InstanceId, 2)).ToString();
-								means.AddColumn(aColName, AlfaValueType.REAL);
+								means.AddColumn(aColName, AlfaValueType.Real);
 								colInfo.CreateColInfo(SolTr.Translate("Rated"), means.GetColIndex(aColName));
 							}
 						}
@@ -311,7 +311,7 @@ namespace ITPlanSolution
 				}
 
 				means.IsTree = true;
-				means.TreeInfoType = DSTreeInfoType.COLUMN_NAMES;
+				means.TreeInfoType = DSTreeInfoType.RowId;
 				means.Info.TreeLevel = 3;
 				if (aPersNames.Count > 0)
 				{
@@ -324,7 +324,7 @@ namespace ITPlanSolution
 			}	
 	 		catch(Exception ex)
 	 		{
-	 			anObject.ErrorState.Set(ex, AppError.GENERAL);
+	 			anObject.ErrorState.Set(ex, AppError.Error);
 	 		}
 		}
 	}

@@ -105,9 +105,9 @@ namespace ITPlanSolution
 
                 AlfaDataSet ds = Cntx.CreateDataSet();
                 ds.IsTree = true;
-                ds.TreeInfoType = DSTreeInfoType.VArray_Rows;
-                ds.AddColumn("Name", AlfaValueType.ShortString, false);
-                ds.AddColumn("ID", AlfaValueType.ShortString, false);
+                ds.TreeInfoType = DSTreeInfoType.RowId;
+                ds.AddColumn("Name", AlfaValueType.String, false);
+                ds.AddColumn("ID", AlfaValueType.String, false);
                 ds.AddColumn("AffectedArch", AlfaValueType.Reference, false);
                 ds.Info = new AlfaDataSetInfo();
                 ds.Info.FixedColCount = vx.NumberOfFixedColumns;
@@ -184,7 +184,7 @@ namespace ITPlanSolution
                     }
                 }
 
-                if (((AlfaPresentationObject)((AlfaPresentationObject)anObject).View).ObjectViewMode == ObjectViewMode.Table)
+                if (((AlfaPresentationObject)((AlfaPresentationObject)anObject).View).ObjectViewMode == ObjectViewMode.Data)
                 {
                     // Stops above 0 so only the first (Name) column remains in table mode.
                     for (int i = ds.Info.Columns.Count - 1; i > 0; i--)

@@ -39,7 +39,7 @@ namespace ITPlanSolution
                 if (!man.ComplianceClasses.Contains(aClassName))  // not authorised as an object for the compliance management functionality
                 {
                     AlfaDataSet ds = Cntx.CreateDataSet("", "");
-                    ds.AddColumn("Name", AlfaValueType.ShortString, false);
+                    ds.AddColumn("Name", AlfaValueType.String, false);
                     string secondRow = String.Format(SolTr.Translate("'{0}' is not allowed for the Compliance Management functionality."), aClassName);
                     ds.Info = new AlfaDataSetInfo();
                     ds.Info.CreateColInfo(secondRow, 0);
@@ -63,13 +63,13 @@ namespace ITPlanSolution
                 aql.Mandates = Cntx.GetCurrentUser().MandateMask;
                 AlfaDataSet masterDs = Cntx.GetDataSet(aql);
                 AlfaDataSet resultDs = Cntx.CreateDataSet("", "");
-                resultDs.AddColumn("CSInstance", AlfaValueType.ShortString, true);
-                resultDs.AddColumn("CSet", AlfaValueType.ShortString, true);
-                resultDs.AddColumn("Domain", AlfaValueType.ShortString, true);
+                resultDs.AddColumn("CSInstance", AlfaValueType.String, true);
+                resultDs.AddColumn("CSet", AlfaValueType.String, true);
+                resultDs.AddColumn("Domain", AlfaValueType.String, true);
                 resultDs.AddColumn("StartDate", AlfaValueType.Date, true);
                 resultDs.AddColumn("EndDate", AlfaValueType.Date, true);
-                resultDs.AddColumn("Status", AlfaValueType.ShortString, true);
-                resultDs.AddColumn("Responsible", AlfaValueType.ShortString, true);
+                resultDs.AddColumn("Status", AlfaValueType.String, true);
+                resultDs.AddColumn("Responsible", AlfaValueType.String, true);
 
                 resultDs.Info = new AlfaDataSetInfo();
                 resultDs.Info.CreateColInfo(CommonUtil.GetClassTrCaption(Cntx, "ComplianceControlSetInstance"), resultDs.GetColIndex("CSInstance"));

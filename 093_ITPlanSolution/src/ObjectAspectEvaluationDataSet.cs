@@ -67,7 +67,7 @@ namespace ITPlanSolution
                }
 
                // The extra column carries the group name; it is filled only on the group rows.
-               tmpds.AddColumn("Group", AlfaValueType.alfaString, false);
+               tmpds.AddColumn("Group", AlfaValueType.String, false);
                AlfaDataSetRow grouprow;
                if (retDataSet == null)
                {

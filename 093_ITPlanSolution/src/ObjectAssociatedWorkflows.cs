@@ -55,9 +55,9 @@ namespace ITPlanSolution
 				resultSet.AddColumn("Start", AlfaValueType.Date, true);
 				resultSet.AddColumn("End", AlfaValueType.Date, true);
 				resultSet.AddColumn("State", AlfaValueType.String, true);
-				resultSet.AddColumn("My", AlfaValueType.Bool, true);
-				resultSet.AddColumn("CurrentStepComment", AlfaValueType.Bool, true);
-				resultSet.AddColumn("PreviousStepComment", AlfaValueType.Bool, true);
+				resultSet.AddColumn("My", AlfaValueType.Boolean, true);
+				resultSet.AddColumn("CurrentStepComment", AlfaValueType.Boolean, true);
+				resultSet.AddColumn("PreviousStepComment", AlfaValueType.Boolean, true);
 				resultSet.AddColumn("LockedBy", AlfaValueType.String, false);
 				resultSet.Info = new AlfaDataSetInfo();
 				// Three levels: template, then workflow, then step.

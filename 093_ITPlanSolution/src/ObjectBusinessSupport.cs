@@ -211,7 +211,7 @@ namespace ITPlanSolution
 			mainDs.SortColumns.Clear();
 			mainDs.Info = new AlfaDataSetInfo();
 			mainDs.Info.FixedColCount = vx.NumberOfFixedColumns;
-			mainDs.Info.Layout = AlfaDataSetLayout.Collapsible;
+			mainDs.Info.Layout = AlfaDataSetLayout.Resizable;
 			
 			// Provider columns are added only when the base is not itself a provider, since that
 			// column would repeat the base. The column types come from row 0, so an empty set adds

@@ -109,15 +109,15 @@ namespace ITPlanSolution
 				// These three columns must stay the last ones added, in this order, because the
 				// column info at the end locates them as Count-3, Count-2 and Count-1.
 				AlfaDataSet ads = anObject.DataSet;
-				ads.AddColumn("ChangeType", AlfaValueType.OString, true);
-				ads.AddColumn("ChangeSubType", AlfaValueType.OString, true);
+				ads.AddColumn("ChangeType", AlfaValueType.String, true);
+				ads.AddColumn("ChangeSubType", AlfaValueType.String, true);
 
 				TextAttributes ta = Cntx.ModelSource.GuiScheme.AppFont;
 				// The strikeout font is built once, outside the loop, and shared by every
 				// vanishing row.
 				Font VanishingFont = anObject.DataSet.GetFont(ta.Name, ta.Size, System.Drawing.FontStyle.Strikeout);
 
-				anObject.DataSet.AddColumn("InProgress", AlfaValueType.OString, true);
+				anObject.DataSet.AddColumn("InProgress", AlfaValueType.String, true);
 				// This is fetched once so that every sub-assignment status in every row can be
 				// compared against the same list.
 				AlfaStrArray completedStatusesList = AssignmentManager.GetCompletedStatuses(Cntx);

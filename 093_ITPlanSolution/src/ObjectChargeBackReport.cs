@@ -29,7 +29,7 @@ namespace ITPlanSolution
 
                 AlfaDataSet reportDs = Cntx.CreateDataSet("", "");
                 reportDs.AddColumn("Template", AlfaValueType.String, false);
-                reportDs.AddColumn("Usage",AlfaValueType.Int,false) ;
+                reportDs.AddColumn("Usage",AlfaValueType.Integer,false) ;
                 reportDs.AddColumn("TotalPrice",AlfaValueType.Real,false) ;
 
             

@@ -236,7 +236,7 @@ namespace ITPlanSolution
       // assigned colour shown as a text box.
       dsInfo.CreateColInfo(Tr.Translate("Name"), dsAttributes.GetColIndex("Caption"), 60);
       dsInfo.CreateColInfo(SolTr.Translate("Color"), dsAttributes.GetColIndex("ValueImage"), 20);
-      dsInfo.CreateColInfo(Tr.Translate("Assigned Color"), dsAttributes.GetColIndex("AssignedColor"), 30).SubType = AlfaDataSetColSubType.W_TextBox;
+      dsInfo.CreateColInfo(Tr.Translate("Assigned Color"), dsAttributes.GetColIndex("AssignedColor"), 30).SubType = AlfaDataSetColSubType.Text;
       dsAttributes.Info = dsInfo;
       dsAttributes.IsTree = false;
     }

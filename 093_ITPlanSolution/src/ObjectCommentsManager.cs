@@ -1,6 +1,5 @@
 using System;
 using AlfaCore;
-using CyriZa;
 using QuanoLix;
 
 namespace ITPlanSolution

@@ -21,7 +21,7 @@ namespace ITPlanSolution
 				// This covers 20 integer years starting ten years back, after a leading empty row.
 				// No row is selected.
 				aCtrl.DataSet = Cntx.CreateDataSet("", "");
-				aCtrl.DataSet.AddColumn("Year", QuanoLix.AlfaValueType.AlfaIntegerType, false);
+				aCtrl.DataSet.AddColumn("Year", QuanoLix.AlfaValueType.Integer, false);
 				aCtrl.DataSet.AddEmptyRow();
 				for (int i = 0; i < 20; i++)
 				{

@@ -60,7 +60,7 @@ namespace ITPlanSolution
 
             mainDataSet.AddColumn("DocType", AlfaValueType.Text, true);
             mainDataSet.AddColumn("Shared", AlfaValueType.Integer, true);
-            mainDataSet.AddColumn("SharedReferences", AlfaValueType.Long_Set, false);
+            mainDataSet.AddColumn("SharedReferences", AlfaValueType.IntegerArray, false);
             iColDocTypeIndex = mainDataSet.Columns.IndexOf("DocType");
             iColSharedIndex = mainDataSet.Columns.IndexOf("Shared");
             iColSharedReferencesIndex = mainDataSet.Columns.IndexOf("SharedReferences");
@@ -400,7 +400,7 @@ namespace ITPlanSolution
                         mainDataSet[i].Values[linkCol] = x;
                         AlfaDataSetCellInfo cellInfo = mainDataSet.CreateCellInfo(i, linkCol);
                         cellInfo.LinkFilter = new AlfaDsFilter("link");
-                        cellInfo.LinkFilter.LinkType = AlfaViewType.OPENURL;
+                        cellInfo.LinkFilter.LinkType = AlfaViewType.Url;
                     }
                 }
             }
@@ -434,7 +434,7 @@ namespace ITPlanSolution
 
                             AlfaDataSetCellInfo cellInfo = mainDataSet.CreateCellInfo(i, nameCol);
                             cellInfo.LinkFilter = new AlfaDsFilter("link");
-                            cellInfo.LinkFilter.LinkType = AlfaViewType.OPENURL;
+                            cellInfo.LinkFilter.LinkType = AlfaViewType.Url;
                             cellInfo.LinkFilter.Arg = uri.ToString();
                         }
                     }
@@ -443,7 +443,7 @@ namespace ITPlanSolution
                         string name = mainDataSet.GetString(i, mainDataSet.Columns[nameCol]);
                         AlfaDataSetCellInfo cellInfo = mainDataSet.CreateCellInfo(i, nameCol);
                         cellInfo.LinkFilter = new AlfaDsFilter("link");
-                        cellInfo.LinkFilter.LinkType = AlfaViewType.OPENDOCUMENT;
+                        cellInfo.LinkFilter.LinkType = AlfaViewType.Document;
                         cellInfo.Reference  = mainDataSet[i].Reference;
                     }
 

@@ -189,7 +189,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Definition);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -238,7 +238,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Definition);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -325,7 +325,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Definition);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -367,7 +367,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Definition);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

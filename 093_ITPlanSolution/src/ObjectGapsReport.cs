@@ -59,7 +59,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Definition);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

@@ -116,7 +116,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Definition);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -148,7 +148,7 @@ namespace ITPlanSolution
 
                     if (newAttrs.Count == 0)
                     {
-                        anInfo.NextOperation = ButtonOperation.RefreshDataSet;
+                        anInfo.NextOperation = ButtonOperation.Refresh;
                         anInfo.Message = SolTr.Translate("No new generic attributes have been found.");
                         return;
                     }
@@ -167,7 +167,7 @@ namespace ITPlanSolution
                             newInst.PutValue("Owner", anObject.BaseReference);
                         }
                     }
-                    anInfo.NextOperation = ButtonOperation.RefreshDataSet;
+                    anInfo.NextOperation = ButtonOperation.Refresh;
                     // The count is of all fetched attributes, including any whose instance could
                     // not be loaded and was not copied.
                     anInfo.Message = string.Format(SolTr.Translate("{0} generic attribute(s) created."), attrs.Count);
@@ -175,7 +175,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Definition);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -211,7 +211,7 @@ namespace ITPlanSolution
                         }
                     }
 
-                    anInfo.NextOperation = ButtonOperation.RefreshDataSet;
+                    anInfo.NextOperation = ButtonOperation.Refresh;
                     if (newAdded == 0)
                     {
                         anInfo.Message = SolTr.Translate("No new generic attributes have been found.");
@@ -228,7 +228,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Definition);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

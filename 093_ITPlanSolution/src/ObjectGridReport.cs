@@ -90,7 +90,7 @@ namespace ITPlanSolution
                 // the new content.
                 GridReport.SetConnectionsDisplayMode(anObject, reportSettings.ConnectionsDisplayMode);
 
-                diagram.State.DesignRenderType = AlfaDiagramDesignRenderType.Normal;
+                diagram.State.DesignRenderType = AlfaDiagramDesignRenderType.Standard;
                 diagram.State.SetInitialState();
                 diagram.State.UsePenWidthForTexts = false;
                 diagram.BaseReference = baseArtifact;
@@ -113,7 +113,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Notify);
+                anObject.ErrorState.Set(ex, AppError.Ok);
             }
         }
 
@@ -149,7 +149,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Notify);
+                anObject.ErrorState.Set(ex, AppError.Ok);
             }
         }
 

@@ -43,7 +43,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.VIEWHANDLER);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion
@@ -86,7 +86,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.VIEWHANDLER);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion
@@ -111,7 +111,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.VIEWHANDLER);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion

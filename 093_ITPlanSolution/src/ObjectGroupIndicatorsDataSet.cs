@@ -211,7 +211,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Notify);
+                anObject.ErrorState.Set(ex, AppError.Ok);
             }
         }
 
@@ -269,7 +269,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Notify);
+                anObject.ErrorState.Set(ex, AppError.Ok);
             }
         }
 

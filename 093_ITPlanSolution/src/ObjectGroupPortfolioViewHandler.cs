@@ -40,7 +40,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.VIEWHANDLER);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion
@@ -82,7 +82,7 @@ namespace ITPlanSolution
             }
             catch( Exception ex )
             {
-                aView.ErrorState.Set( ex, AppError.VIEWHANDLER );
+                aView.ErrorState.Set( ex, AppError.Error );
             }
 
         }
@@ -106,7 +106,7 @@ namespace ITPlanSolution
             }
             catch( Exception ex )
             {
-                aView.ErrorState.Set( ex, AppError.VIEWHANDLER );
+                aView.ErrorState.Set( ex, AppError.Error );
             }
 
         }
@@ -146,7 +146,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.VIEWHANDLER);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
 
         }

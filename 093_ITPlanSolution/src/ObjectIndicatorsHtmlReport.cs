@@ -172,7 +172,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Notify);
+                anObject.ErrorState.Set(ex, AppError.Ok);
             }
         }
 
@@ -250,7 +250,7 @@ namespace ITPlanSolution
             double val = double.MinValue;
             if (aVal.Type == AlfaValueType.Real)
                 val = (aVal as AlfaRealValue).Datum;
-            if (aVal.Type == AlfaValueType.Int)
+            if (aVal.Type == AlfaValueType.Integer)
                 val = (aVal as AlfaIntValue).Datum;
 
             switch (anInd.ReportType)

@@ -50,7 +50,7 @@ namespace ITPlanSolution
             if(aStart != DateTime.MinValue && anEnd != DateTime.MinValue)
             {
                 AlfaGanttItem anItem = new AlfaGanttItem(aCntx.ModelSource.GuiScheme, aStart, anEnd);
-                anItem.ItemType = AlfaGanttItemType.center;
+                anItem.ItemType = AlfaGanttItemType.Rectangle;
                 anItem.SetDefaultTimeLineColor(aCntx, aSemRef);
                 aGanttRow.Items.Add(anItem);
             }
@@ -91,7 +91,7 @@ namespace ITPlanSolution
             AlfaInstance anInstance = aCntx.ModelSource.CreateTmpInstance(aClass);
             anInstance.PutValue("Objects", objects);
 
-            anInfo.NextOperation = ButtonOperation.TopWindow;
+            anInfo.NextOperation = ButtonOperation.None;
             anInfo.View = "ShiftTime_Editor";
             anInfo.Instance = anInstance;
         }
@@ -395,7 +395,7 @@ namespace ITPlanSolution
             if(aStart != DateTime.MinValue && anEnd != DateTime.MinValue)
             {
                 AlfaGanttItem anItem = new AlfaGanttItem(aCntx.ModelSource.GuiScheme, aStart, anEnd);
-                anItem.ItemType = AlfaGanttItemType.defaultItem;
+                anItem.ItemType = AlfaGanttItemType.Rectangle;
                 anItem.BackColor = backColor;
                 aGanttRow.Items.Add(anItem);
             }

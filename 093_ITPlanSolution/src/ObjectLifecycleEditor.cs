@@ -130,7 +130,7 @@ namespace ITPlanSolution
 				AlfaDataSet ds = Cntx.CreateDataSet();
 
 				ds.AddColumn("Name", AlfaValueType.String, false);
-				ds.AddColumn("Active", AlfaValueType.Bool, false);
+				ds.AddColumn("Active", AlfaValueType.Boolean, false);
 				ds.AddColumn("StartDate", AlfaValueType.Date, false);
 				ds.AddColumn("EndDate", AlfaValueType.Date, false);
 

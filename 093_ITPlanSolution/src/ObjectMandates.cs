@@ -32,7 +32,7 @@ namespace ITPlanSolution
                 if (ds.Count == 0) return;
                 
                 // Every row starts inactive until the mask marks it.
-                ds.AddColumn("Active", AlfaValueType.BooleanEnum, false );
+                ds.AddColumn("Active", AlfaValueType.Boolean, false );
 
                 int instanceMask = Cntx.ModelSource.GetInstanceMandates(anObject.BaseReference);
 

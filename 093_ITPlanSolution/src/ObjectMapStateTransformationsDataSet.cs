@@ -66,7 +66,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ErrorClient);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -85,7 +85,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ErrorClient);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -108,7 +108,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ErrorClient);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

@@ -79,7 +79,7 @@ namespace ITPlanSolution
             }
             catch ( Exception ex )
             {
-                aView.ErrorState.Set( ex, AppError.VIEWHANDLER );
+                aView.ErrorState.Set( ex, AppError.Error );
             }
         }
 
@@ -125,7 +125,7 @@ namespace ITPlanSolution
             }
             catch ( Exception ex )
             {
-                aView.ErrorState.Set( ex, AppError.VIEWHANDLER );
+                aView.ErrorState.Set( ex, AppError.Error );
             }
         }
 
@@ -163,7 +163,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.VIEWHANDLER);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -202,7 +202,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.VIEWHANDLER);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -240,7 +240,7 @@ namespace ITPlanSolution
             }
             catch ( Exception ex )
             {
-                aView.ErrorState.Set( ex, AppError.VIEWHANDLER );
+                aView.ErrorState.Set( ex, AppError.Error );
             }
         }
 
@@ -297,7 +297,7 @@ namespace ITPlanSolution
             }
             catch ( Exception ex )
             {
-                aView.ErrorState.Set( ex, AppError.VIEWHANDLER );
+                aView.ErrorState.Set( ex, AppError.Error );
             }
         }
 

@@ -8,7 +8,6 @@ using QuanoLix.Utilities;
 using PrideRen;
 using ZendeLin;
 using ObdaLix;
-using CyriZa;
 
 namespace ITPlanSolution
 {
@@ -36,7 +35,7 @@ namespace ITPlanSolution
 
             viewDef.Type = QuanoLix.AlfaViewDef.Types.AlfaView;
             viewDef.DesignType = QuanoLix.AlfaViewDef.DesignTypes.Standard;
-            viewDef.Accessibility = AlfaAccessibility.Removed;
+            viewDef.Accessibility = AlfaAccessibility.NotAccessible;
 
             viewDef.AssemblyName = "ITPlan";
             viewDef.AssemblyClass = "ITPlanSolution.ObjectMatrixDiagramReport";
@@ -319,7 +318,7 @@ namespace ITPlanSolution
                     // The render type and initial state are set before RenderToDiagram.
                     // UsePenWidthForTexts is set after SetInitialState, which could otherwise
                     // reset it.
-                    diagram.State.DesignRenderType = AlfaDiagramDesignRenderType.Report;
+                    diagram.State.DesignRenderType = AlfaDiagramDesignRenderType.Standard;
                     diagram.State.SetInitialState();
                     diagram.State.UsePenWidthForTexts = false;
                     diagram.BaseReference = baseRef;

@@ -5,7 +5,6 @@ using QuanoLix.Utilities;
 using PrideRen;
 using ZendeLin;
 using ObdaLix;
-using CyriZa;
 
 namespace ITPlanSolution
 {
@@ -64,7 +63,7 @@ namespace ITPlanSolution
                 if (anObject is AlfaPresentationDiagram)
                 {
                     AlfaDiagram diagram = ((AlfaPresentationDiagram)anObject).CreateDiagram();
-                    diagram.State.DesignRenderType = AlfaDiagramDesignRenderType.Report;
+                    diagram.State.DesignRenderType = AlfaDiagramDesignRenderType.Standard;
                     diagram.State.SetInitialState();
                     diagram.State.UsePenWidthForTexts = false;
                     diagram.BaseReference = baseRef;

@@ -40,7 +40,7 @@ public class ObjectNavigationDiagram : AlfaExecutable
             // First clear the object diagram to fix bug 1261886
             anObject.Diagram = null;
             // Web users never drill down, so Back and Home are hidden there rather than disabled.
-            if (Cntx.ModelSource.GuiMode == AlfaGuiMode.Web)
+            if (Cntx.ModelSource.GuiMode == AlfaGuiMode.Gui_30)
             {
                 AlfaButton ab = anObject.FindButtonByName("Back");
                 if (ab != null) ab.Visible = false;
@@ -110,9 +110,9 @@ public class ObjectNavigationDiagram : AlfaExecutable
                     // view configured for its class.
                     if (IsNavigatorObject(anInfo.Reference, _navRef)) // selected object is a navigator object, we must present the view
                     {
-                        if (Cntx.ModelSource.GuiMode == AlfaGuiMode.Web)
+                        if (Cntx.ModelSource.GuiMode == AlfaGuiMode.Gui_30)
                         {
-                            anInfo.NextOperation = ButtonOperation.PresentView;
+                            anInfo.NextOperation = ButtonOperation.ShowView;
                             anInfo.View = "GraphicView:" + viewName;
                             anInfo.Instance = Cntx.GetInstance(_navRef);
                         }
@@ -133,7 +133,7 @@ public class ObjectNavigationDiagram : AlfaExecutable
                     var (viewType, _viewName) = Cntx.ModelSource.Solution.GetClassNavigationView(_className);
                     if (_viewName.IsEmptyOrNull())
                         throw new AlfaSolutionException(SolTr.Translate("The object view has not been defined for the class") + " " + _className);
-                    anInfo.NextOperation = ButtonOperation.PresentView;
+                    anInfo.NextOperation = ButtonOperation.ShowView;
                     anInfo.View = AlfaObjectDef.CreateViewLink(viewType, _viewName);
                     anInfo.Instance = Cntx.GetInstance(anInfo.Reference);
                     break;

@@ -6,7 +6,6 @@ using AlfaCore;
 using QuanoLix.Serialization;
 using PrideRen;
 using ObdaLix;
-using CyriZa;
 
 #endregion
 
@@ -97,7 +96,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.HighError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -313,7 +312,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.HighError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -486,7 +485,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.HighError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -560,7 +559,7 @@ namespace ITPlanSolution
             btnChild.Id = aBtn.Id + "_" + anIndex.ToString();
             btnChild.ClassName = aBtn.ClassName;
             btnChild.Tag = aTypeRef;
-            btnChild.Operation = ButtonOperation.InputObject;
+            btnChild.Operation = ButtonOperation.SelectObject;
             btnChild.DisableInShowMode = true;
             btnChild.Transaction = false;
             btnChild.ApplyTo = "BaseInstance";

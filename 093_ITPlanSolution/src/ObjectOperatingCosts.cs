@@ -4,7 +4,6 @@ using System;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using CyriZa;
 using MibeNor;
 
 #endregion
@@ -121,7 +120,7 @@ namespace ITPlanSolution
 					objectManager.ResultCurrency = resultCurrencyRef;
 				}
 
-				bool isInShowMode = (anObject.View != null && anObject.View.ViewMode == AppViewMode.ShowData);
+				bool isInShowMode = (anObject.View != null && anObject.View.ViewMode == AppViewMode.Show);
 
 				AlfaDataSet ds = objectManager.CreateMaintenanceCostDataSet(anObject.BaseReference, isInShowMode, true, resultCurrencyRef, true);
 				anObject.Globals["CostStartYear"] = startYear;
@@ -138,7 +137,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.HighError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -158,7 +157,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.HighError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -177,7 +176,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.HighError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -228,7 +227,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.HighError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

@@ -4,7 +4,6 @@ using System;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using CyriZa;
 using MibeNor;
 
 #endregion

@@ -43,7 +43,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Dialog);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
     #endregion
@@ -75,7 +75,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Dialog);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
     #endregion

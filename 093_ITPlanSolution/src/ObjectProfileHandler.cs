@@ -302,13 +302,13 @@ namespace ITPlanSolution
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteError(LogSubjects.Misc, string.Format( AlfaCore.Tr.Translate( "Error occurred while collecting database table usage data for the object publication of base ref: {0}, error message: {1}" ) , anObject.BaseReference.ToString() , ex.Message ) , ex );
+					LogHelper.WriteError(LogSubjects.General, string.Format( AlfaCore.Tr.Translate( "Error occurred while collecting database table usage data for the object publication of base ref: {0}, error message: {1}" ) , anObject.BaseReference.ToString() , ex.Message ) , ex );
 					publishingObjectDatabaseTablesUsage = new AlfaCore.DatabaseTableUsageModel.DatabaseTablesUsage();
 				}
 
 				String sMessageGuid = PrideRen.OfflineExecution.OfflinePublicationManager.QueueObjectPublication( anObject , sPublishObjectOffline , publishingObjectDatabaseTablesUsage );
 				
-				anInfo.NextOperation = ButtonOperation.op_Done;
+				anInfo.NextOperation = ButtonOperation.NoAction;
 				anInfo.Message = 
 					String.Format( 
 						SolTr.Translate( "{0} has been submitted for asynchronous execution. You will receive an event feedback message upon completion." )
@@ -329,7 +329,7 @@ namespace ITPlanSolution
 				if( oDocinfo == null )
 					throw new AlfaSolutionException( SolTr.Translate( "Object publication IDOC node was not found." ) );
 
-				anInfo.NextOperation = ButtonOperation.op_Navigate;
+				anInfo.NextOperation = ButtonOperation.Navigate;
 				anInfo.ResultFile = oDocinfo.Path;
 				anInfo.Reference = oDocinfo.Reference;
 			}
@@ -354,7 +354,7 @@ namespace ITPlanSolution
 						if ( Cntx.ReleaseStatusManager.GetChangeToReleaseStatuses( anObject.BaseReference ).Count == 0 )
 							throw new AlfaSolutionException( SolTr.Translate( "The status cannot be changed." ) );
 
-						anInfo.NextOperation = ButtonOperation.op_Edit;
+						anInfo.NextOperation = ButtonOperation.Edit;
 						break;
 					case "MarkReviewed":
 						{
@@ -369,7 +369,7 @@ namespace ITPlanSolution
 							int iActCnt = MonitorManager.SetObjectReviewDate( Cntx , anObject.BaseReference , oCurrPerson , dtRevDate );
 
 							
-							anInfo.NextOperation = ButtonOperation.op_Done;
+							anInfo.NextOperation = ButtonOperation.NoAction;
 
 							String msg = "";
 							if( iActCnt > 0 )
@@ -401,7 +401,7 @@ namespace ITPlanSolution
 							// assignment is then opened in edit mode for the user to complete.
 							AssignmentManager.CreateAssignment( Cntx , oAssignmentInstance.Reference , "" , AssignmentType.Optional , dtExpiry , anObject.BaseReference , oCurrPerson , oResponsible );
 							anInfo.Instance = oAssignmentInstance;
-							anInfo.NextOperation = ButtonOperation.op_Edit;							
+							anInfo.NextOperation = ButtonOperation.Edit;							
 						}
 
 						break;
@@ -503,7 +503,7 @@ namespace ITPlanSolution
 				// Integration setup failures are added as error details rather than set as the
 				// error state, so the profile still loads. A null manager leaves the integration
 				// buttons untouched.
-				jiraManager = extensionManager.CreateSolutionManager<JIRAIntegrationManagerBase>( AlfaExtensions.ALFA_EXT_JIRA_MNGR , "AlfaProjectJIRAIntegrationManager" , true );
+				jiraManager = extensionManager.CreateSolutionManager<JIRAIntegrationManagerBase>( AlfaExtensions.JIRA , "AlfaProjectJIRAIntegrationManager" , true );
 				jiraManager?.EnableButtons( anObject );
 			}
 			catch ( Exception e )
@@ -513,7 +513,7 @@ namespace ITPlanSolution
 
 			try
 			{
-				mppManager = extensionManager.CreateSolutionManager<MicrosoftProjectIntegrationManagerBase>( AlfaExtensions.ALFA_MPP_INTEGRATION_MNGR , "MPPIntegrationManager" , true );
+				mppManager = extensionManager.CreateSolutionManager<MicrosoftProjectIntegrationManagerBase>( AlfaExtensions.MSPP , "MPPIntegrationManager" , true );
 				if ( mppManager != null )
 				{
 					mppManager.EnableButtons( anObject );
@@ -588,7 +588,7 @@ namespace ITPlanSolution
 						if ( !string.IsNullOrWhiteSpace( filePath ) )
 						{
 							FileInfo fiOut = new FileInfo( filePath );
-							anInfo.NextOperation = ButtonOperation.op_Navigate;
+							anInfo.NextOperation = ButtonOperation.Navigate;
 							anInfo.ResultFile = fiOut.Name;
 							return;
 						}
@@ -637,7 +637,7 @@ namespace ITPlanSolution
 
 			// Unlike the project handler, this one creates the manager during init without a try
 			// block, so an exception here propagates out of OnInitObject.
-			jiraManager = extensionManager.CreateSolutionManager<JIRAIntegrationManagerBase>( AlfaExtensions.ALFA_EXT_JIRA_MNGR , "JIRAVersionIntegrationManager" , true );
+			jiraManager = extensionManager.CreateSolutionManager<JIRAIntegrationManagerBase>( AlfaExtensions.JIRA , "JIRAVersionIntegrationManager" , true );
 			jiraManager?.EnableButtons( anObject );
         }
 
@@ -790,7 +790,7 @@ namespace ITPlanSolution
 
 			try
 			{
-				jiraManager = extensionManager.CreateSolutionManager<JIRAIntegrationManagerBase>( AlfaExtensions.ALFA_EXT_JIRA_MNGR , "JIRAComponentIntegrationManager" , true );
+				jiraManager = extensionManager.CreateSolutionManager<JIRAIntegrationManagerBase>( AlfaExtensions.JIRA , "JIRAComponentIntegrationManager" , true );
 				jiraManager?.EnableButtons( anObject );
 			}
 			catch ( Exception oEx )
@@ -1033,7 +1033,7 @@ namespace ITPlanSolution
                 {
                     anInfo.SelectorInfo.MultiSelect = false;
                     anInfo.SelectorInfo.Caption = SolTr.Translate( "Select Service Product to Copy SLA From" );
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.ALFA_SEL_Instance;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                     anInfo.SelectorInfo.SelectableClasses.Add( "ServiceProduct" );
 
                     // Only service products that already have an SLA are offered as sources to

@@ -48,7 +48,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Fatal);
+				anObject.ErrorState.Set(exc, AppError.FatalAppError);
 			}
 		}
 		
@@ -65,7 +65,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Fatal);
+				anObject.ErrorState.Set(exc, AppError.FatalAppError);
 			}
 		}
 		
@@ -85,7 +85,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Fatal);
+				anObject.ErrorState.Set(exc, AppError.FatalAppError);
 			}
 		}
 		
@@ -105,7 +105,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Fatal);
+				anObject.ErrorState.Set(exc, AppError.FatalAppError);
 			}
 		}
 	}

@@ -48,8 +48,8 @@ namespace ITPlanSolution
 
           AlfaRefArray readOnly = monMgr.GetReadOnlyCostTypes(anObject.BaseReference);
           // add extra columns with the read-only state
-          ds.AddColumn("ReadOnly", AlfaValueType.Bool, false);
-          ds.AddColumn("RO_Config", AlfaValueType.Bool, false);
+          ds.AddColumn("ReadOnly", AlfaValueType.Boolean, false);
+          ds.AddColumn("RO_Config", AlfaValueType.Boolean, false);
           ds.AddColumn("RO_Object", AlfaValueType.Reference, false);
           ds.Info.CreateColInfo(SolTr.Translate("Is Read-Only"), ds.GetColIndex("ReadOnly"));
 
@@ -96,7 +96,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Dialog);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -148,7 +148,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Dialog);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
     #endregion

@@ -108,7 +108,7 @@ namespace ITPlanSolution
               if (vRefList.Type == AlfaValueType.Reference)
                 refs.Add(((AlfaRefValue)vRefList).Datum);
 
-              if (vRefList.Type == AlfaValueType.RefList)
+              if (vRefList.Type == AlfaValueType.ReferenceArray)
                 refs.Set(((AlfaRefCValue)vRefList).Datum);
             }
 
@@ -181,7 +181,7 @@ namespace ITPlanSolution
       {
         // Any failure is reported to the user through ErrorState, not rethrown; DataSet keeps the
         // empty set made at the start unless ds was already assigned.
-        anObject.ErrorState.Set(anException, AppError.UserError);
+        anObject.ErrorState.Set(anException, AppError.Error);
       }
     }
     // ***************************************************************************
@@ -378,7 +378,7 @@ namespace ITPlanSolution
       }
       catch (Exception anException)
       {
-        anObject.ErrorState.Set(anException, AppError.UserError);
+        anObject.ErrorState.Set(anException, AppError.Error);
       }
     }
     // ***************************************************************************
@@ -407,7 +407,7 @@ namespace ITPlanSolution
       }
       catch (Exception anException)
       {
-        anObject.ErrorState.Set(anException, AppError.UserError);
+        anObject.ErrorState.Set(anException, AppError.Error);
       }
     }
     // ***************************************************************************
@@ -458,7 +458,7 @@ namespace ITPlanSolution
       }
       catch (Exception anException)
       {
-        anObject.ErrorState.Set(anException, AppError.UserError);
+        anObject.ErrorState.Set(anException, AppError.Error);
       }
     }
     // ***************************************************************************
@@ -479,7 +479,7 @@ namespace ITPlanSolution
       }
       catch (Exception anException)
       {
-        anObject.ErrorState.Set(anException, AppError.UserError);
+        anObject.ErrorState.Set(anException, AppError.Error);
       }
     }
     // ***************************************************************************
@@ -532,7 +532,7 @@ namespace ITPlanSolution
       }
       catch (Exception anException)
       {
-        anObject.ErrorState.Set(anException, AppError.UserError);
+        anObject.ErrorState.Set(anException, AppError.Error);
       }
     }
     // ***************************************************************************
@@ -560,7 +560,7 @@ namespace ITPlanSolution
       }
       catch (Exception anException)
       {
-        anObject.ErrorState.Set(anException, AppError.UserError);
+        anObject.ErrorState.Set(anException, AppError.Error);
       }
     } // OnGetSelector
     // ***************************************************************************
@@ -591,7 +591,7 @@ namespace ITPlanSolution
 
         case AlfaValueType.Integer :
         case AlfaValueType.Real :
-        case AlfaValueType.Character :
+        case AlfaValueType.CharString :
         case AlfaValueType.DateTime :
         case AlfaValueType.Boolean :
               return 10;

@@ -66,7 +66,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Fatal);
+				anObject.ErrorState.Set(e, AppError.FatalAppError);
 			}
 		}
 
@@ -114,7 +114,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Fatal);
+				anObject.ErrorState.Set(e, AppError.FatalAppError);
 			}
 		}
 
@@ -135,7 +135,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Fatal);
+				anObject.ErrorState.Set(e, AppError.FatalAppError);
 			}
 		}
 
@@ -170,7 +170,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Fatal);
+				anObject.ErrorState.Set(e, AppError.FatalAppError);
 			}
 		}
 
@@ -192,7 +192,7 @@ namespace ITPlanSolution
 
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Fatal);
+				anObject.ErrorState.Set(e, AppError.FatalAppError);
 			}
 		}
 
@@ -234,7 +234,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Fatal);
+				anObject.ErrorState.Set(e, AppError.FatalAppError);
 			}
 		}
 
@@ -256,7 +256,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Fatal);
+				anObject.ErrorState.Set(e, AppError.FatalAppError);
 			}
 		}
 

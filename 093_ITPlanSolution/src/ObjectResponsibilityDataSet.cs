@@ -72,9 +72,9 @@ namespace ITPlanSolution
 				}
 
 				AlfaDataSet result = Cntx.CreateDataSet("", "");
-				result.AddColumn("RoleType", AlfaValueType.REF, true);
-				result.AddColumn("ObjectClass", AlfaValueType.REF, true);
-				result.AddColumn("Object", AlfaValueType.REF, true);				
+				result.AddColumn("RoleType", AlfaValueType.Reference, true);
+				result.AddColumn("ObjectClass", AlfaValueType.Reference, true);
+				result.AddColumn("Object", AlfaValueType.Reference, true);				
 
 				for (int i = 0; i < responsibilities.Count; i++)
 				{
@@ -113,14 +113,14 @@ namespace ITPlanSolution
 				result.Sort();
 				result.Info = new AlfaDataSetInfo();
 				result.Info.CreateColInfo(SolTr.Translate("Responsibility Type"), result.Columns.IndexOf("RoleType"), 33);
-				result.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.PM_Class), result.Columns.IndexOf("ObjectClass"), 33);
-				result.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.A_Object), result.Columns.IndexOf("Object"), 33);
+				result.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.Class), result.Columns.IndexOf("ObjectClass"), 33);
+				result.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.Object), result.Columns.IndexOf("Object"), 33);
 
 				anObject.DataSet = result;
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Fatal);
+				anObject.ErrorState.Set(e, AppError.FatalAppError);
 			}
 		}
 
@@ -177,7 +177,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Fatal);
+				anObject.ErrorState.Set(e, AppError.FatalAppError);
 			}
 		}
 
@@ -221,7 +221,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Fatal);
+				anObject.ErrorState.Set(e, AppError.FatalAppError);
 			}
 		}
 
@@ -241,13 +241,13 @@ namespace ITPlanSolution
 				// Navigation goes to the role's target object, not to the role row itself, using
 				// the target class's default view.
 				anInfo.Reference = aSelRef;
-				anInfo.NextOperation = ButtonOperation.DIRECT_OPEN;
+				anInfo.NextOperation = ButtonOperation.Open;
 				anInfo.View = AlfaObjectDef.CreateViewLink(viewType, sDefaultView);
-				anInfo.ViewMode = AppViewMode.TABULAR;
+				anInfo.ViewMode = AppViewMode.None;
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Fatal);
+				anObject.ErrorState.Set(e, AppError.FatalAppError);
 			}
 		}
 	}

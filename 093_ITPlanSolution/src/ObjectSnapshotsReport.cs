@@ -77,7 +77,7 @@ namespace ITPlanSolution
             }
             catch ( Exception ex )
             {
-                aView.ErrorState.Set( ex, AppError.VIEWHANDLER );
+                aView.ErrorState.Set( ex, AppError.Error );
             }
         }
 
@@ -109,7 +109,7 @@ namespace ITPlanSolution
             }
             catch ( Exception ex )
             {
-                aView.ErrorState.Set( ex, AppError.VIEWHANDLER );
+                aView.ErrorState.Set( ex, AppError.Error );
             }
         }
 
@@ -126,7 +126,7 @@ namespace ITPlanSolution
             }
             catch ( Exception ex )
             {
-                aView.ErrorState.Set( ex, AppError.VIEWHANDLER );
+                aView.ErrorState.Set( ex, AppError.Error );
             }
         }
 
@@ -184,7 +184,7 @@ namespace ITPlanSolution
             }
             catch ( Exception ex )
             {
-                aView.ErrorState.Set( ex, AppError.VIEWHANDLER );
+                aView.ErrorState.Set( ex, AppError.Error );
             }
         }
 

@@ -40,7 +40,7 @@ namespace ITPlanSolution
             }
             catch( Exception ex )
             {
-                aView.ErrorState.Set( ex, AppError.VIEWHANDLER );
+                aView.ErrorState.Set( ex, AppError.Error );
             }
         }
         #endregion

@@ -31,7 +31,7 @@ namespace ITPlanSolution
 		{
 			diagramViewRef = Cntx.GetRefValue(anObject.ContextReference, "DiagramView");
 
-			if (anObject.ObjectViewMode == ObjectViewMode.TABULAR)
+			if (anObject.ObjectViewMode == ObjectViewMode.Data)
 			{
 				diagramSearchXmlDef = anObject.Control.XmlDef;
 				return;
@@ -126,7 +126,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Fatal);
+				anObject.ErrorState.Set(e, AppError.FatalAppError);
 			}
 		}
 

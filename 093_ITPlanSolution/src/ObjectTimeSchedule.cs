@@ -144,7 +144,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set((Exception)e, AppError.ERROR);
+                anObject.ErrorState.Set((Exception)e, AppError.Error);
             }
         }        
 
@@ -217,7 +217,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set((Exception)e, AppError.ERROR);
+                anObject.ErrorState.Set((Exception)e, AppError.Error);
             }
         }
 
@@ -333,7 +333,7 @@ namespace ITPlanSolution
 
                     AlfaPOLegendGroup g = aLegend.CreateGroup(cycle.TmpClassNames.ToString(", ") + " " + SolTr.Translate("Lifecycle"));
 
-                    g.Layout = AlfaPOLegendLayoutType.ColumnWise;
+                    g.Layout = AlfaPOLegendLayoutType.Vertical;
                     g.ColumnCount = 6;
 
                     AlfaPOLegendItem item = null;
@@ -591,7 +591,7 @@ namespace ITPlanSolution
 
             AlfaPOLegendGroup g = aLegend.CreateGroup(SolTr.Translate("Object Type"));
 
-            g.Layout = AlfaPOLegendLayoutType.ColumnWise;
+            g.Layout = AlfaPOLegendLayoutType.Vertical;
             g.ColumnCount = 6;
 
             IDictionaryEnumerator cEnum = objectInfoHash.GetEnumerator();
@@ -610,7 +610,7 @@ namespace ITPlanSolution
                 }
                 else
                 {
-                    g.CreateIcon(objectInfo.Picture, AlfaIconType.COMMON, className);
+                    g.CreateIcon(objectInfo.Picture, AlfaIconType.ClassCommon, className);
                 }
             }
         }

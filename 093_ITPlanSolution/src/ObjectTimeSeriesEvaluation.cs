@@ -7,7 +7,6 @@ using ZendeLin;
 using MibeNor;
 using PrideRen;
 using QuanoLix;
-using CyriZa;
 
 namespace ITPlanSolution
 {
@@ -76,7 +75,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Fatal);
+				anObject.ErrorState.Set(exc, AppError.FatalAppError);
 			}
 		}
 		
@@ -115,7 +114,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Fatal);
+				anObject.ErrorState.Set(exc, AppError.FatalAppError);
 			}
 		}
 		
@@ -150,7 +149,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Fatal);
+				anObject.ErrorState.Set(exc, AppError.FatalAppError);
 			}
 		}		
 	}

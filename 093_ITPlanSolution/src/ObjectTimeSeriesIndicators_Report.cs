@@ -47,7 +47,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Fatal);
+                anObject.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
 
@@ -131,7 +131,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Fatal);
+                anObject.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
     }

@@ -62,7 +62,7 @@ namespace ITPlanSolution
 				// Must run before FillGantt, which writes rows into anObject.GanttDiagram.
 				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, Title, TimeStep, default(AlfaGanttStyle));
 
-				FillGantt(anObject.GanttDiagram, anObject.ViewMode == AppViewMode.READONLY);
+				FillGantt(anObject.GanttDiagram, anObject.ViewMode == AppViewMode.ReadOnly);
 				AdjustDiagramBeginEnd(anObject);
 
 				// Sorting and milestones come after filling and the begin/end adjustment, so they
@@ -80,7 +80,7 @@ namespace ITPlanSolution
 					var currentItem = anObject.GanttDiagram.Rows[i];
 					if (currentItem.Items != null)
 					{
-						var items = currentItem.Items.FindAll(item => item.ItemType == AlfaGanttItemType.SCHEDULE);
+						var items = currentItem.Items.FindAll(item => item.ItemType == AlfaGanttItemType.Rectangle);
 						if (items != null && items.Count > 0)
 							currentItem.Categories.Add(DataWorkbenchCustomGanttReport.HasLifecycleCateogry);
 					}
@@ -90,7 +90,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.WARNING);
+				anObject.ErrorState.Set(e, AppError.Warning);
 			}
 		}
 
@@ -197,20 +197,20 @@ namespace ITPlanSolution
 					dsObjects = Cntx.GetDataSet(anInfo.Refs, "Component.Name,Component.Version,StartDate,EndDate", "");
 					dsObjects.RenameColumn("Component.Name", "Name");
 					dsObjects.RenameColumn("Component.Version", "Version");
-					dsObjects.AddColumn("ICTObject", AlfaValueType.REFERENCE);
+					dsObjects.AddColumn("ICTObject", AlfaValueType.Reference);
 					break;
 
 				case "PlatformCatalogElement":
 					dsObjects = Cntx.GetDataSet(anInfo.Refs, "Platform.Name,Platform.Version,StartDate,EndDate", "");
 					dsObjects.RenameColumn("Platform.Name", "Name");
 					dsObjects.RenameColumn("Platform.Version", "Version");
-					dsObjects.AddColumn("ICTObject", AlfaValueType.REFERENCE);
+					dsObjects.AddColumn("ICTObject", AlfaValueType.Reference);
 					break;
 
 				case "ICTObjectCatalogElement":
 					dsObjects = Cntx.GetDataSet(anInfo.Refs, "ICTObject.Name,StartDate,EndDate", "");
 					dsObjects.RenameColumn("ICTObject.Name", "Name");
-					dsObjects.AddColumn("ICTObject", AlfaValueType.REFERENCE);
+					dsObjects.AddColumn("ICTObject", AlfaValueType.Reference);
 					break;
 				case "MasterPlatform":
 				case "Device":
@@ -271,7 +271,7 @@ namespace ITPlanSolution
 					dsObjects = Cntx.GetDataSet(anInfo.Refs, "Object.Name,Object.Version,StartDate,EndDate", "");
 					if (dsObjects.Count == 0)
 						return;
-					dsObjects.AddColumn("ICTObject", AlfaValueType.REFERENCE);
+					dsObjects.AddColumn("ICTObject", AlfaValueType.Reference);
 					// Merges name and version into a single Name column, because these rows have
 					// no separate Version.
 					dsObjects.JoinColumns("Object.Name,Object.Version", "Object.Name");

@@ -65,7 +65,7 @@ namespace ITPlanSolution {
                 // The combined set needs the same trailing column as each per-class set so that
                 // the copied rows line up. The caption applied further down assumes it is the last
                 // column.
-                dataSet.AddColumn( "Comments", AlfaValueType.NText );
+                dataSet.AddColumn( "Comments", AlfaValueType.Text );
 
                 // sort to work elements
                 for( int i = 0; i < mTypes.Count; i++ ) {
@@ -82,7 +82,7 @@ namespace ITPlanSolution {
                     if( dsrc.Count == 0 )
                         continue;
 
-                    dsrc.AddColumn( "Comments", AlfaValueType.NText );
+                    dsrc.AddColumn( "Comments", AlfaValueType.Text );
                     // Fills each row's Comments cell from the comment record whose SubObject
                     // matches that row.
                     AlfaDataSet.JoinDataSets( dsrc, "Comments", dsComments, "SubObject", "Comments" );

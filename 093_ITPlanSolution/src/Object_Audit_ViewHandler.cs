@@ -66,15 +66,15 @@ namespace ITPlanSolution
                     // values are display captions. A later assignment to the same key overwrites
                     // an earlier one.
                     var translations = new Hashtable();
-                    translations["AUDIT EVENT"] = Tr.Translate(AlfaUIControlTexts.AE__rel___1);
-                    translations["AUDIT TIME"] = Tr.Translate(AlfaUIControlTexts.AT__rel___1);
-                    translations["AUDIT USER"] = Tr.Translate(AlfaUIControlTexts.AU__rel___1);
-                    translations["REL FROM"] = Tr.Translate(AlfaUIControlTexts.RF__rel___1);
-                    translations["RELATION FROM"] = Tr.Translate(AlfaUIControlTexts.RF__rel___1);
-                    translations["RELATION"] = Tr.Translate(AlfaUIControlTexts.R__rel___1);
-                    translations["REL TO"] = Tr.Translate(AlfaUIControlTexts.RT__rel___1);
-                    translations["RELATION TO"] = Tr.Translate(AlfaUIControlTexts.RT__rel___1);
-                    translations["MANDATE MASK"] = Tr.Translate(AlfaUIControlTexts.MM__Mask);
+                    translations["AUDIT EVENT"] = Tr.Translate(AlfaUIControlTexts.AuditEventColCaption);
+                    translations["AUDIT TIME"] = Tr.Translate(AlfaUIControlTexts.AuditTimeColCaption);
+                    translations["AUDIT USER"] = Tr.Translate(AlfaUIControlTexts.AuditUserColCaption);
+                    translations["REL FROM"] = Tr.Translate(AlfaUIControlTexts.RelationFromColCaption);
+                    translations["RELATION FROM"] = Tr.Translate(AlfaUIControlTexts.RelationFromColCaption);
+                    translations["RELATION"] = Tr.Translate(AlfaUIControlTexts.RelationColCaption);
+                    translations["REL TO"] = Tr.Translate(AlfaUIControlTexts.RelationToColCaption);
+                    translations["RELATION TO"] = Tr.Translate(AlfaUIControlTexts.RelationToColCaption);
+                    translations["MANDATE MASK"] = Tr.Translate(AlfaUIControlTexts.MandateMaskCaption);
                     for (int i = 0; i < objClass.GlobalProperties.Count; i++)
                     {
                         AlfaProperty prop = objClass.GlobalProperties[i];
@@ -87,23 +87,23 @@ namespace ITPlanSolution
                         // data culture. A per-culture key ends in "_<culture id>", for example
                         // "_1031", and its caption ends in the culture's two-letter language or
                         // culture name.
-                        if (prop.Type == AlfaValueType.Table || prop.Type == AlfaValueType.MltTable)
+                        if (prop.Type == AlfaValueType.Unknown || prop.Type == AlfaValueType.Unknown)
                         {
-                            translations[prop.TechName + "_RT"] = caption + " "+ Tr.Translate(AlfaUIControlTexts.RT__rel___1);
+                            translations[prop.TechName + "_RT"] = caption + " "+ Tr.Translate(AlfaUIControlTexts.RelationToColCaption);
                             if (!String.IsNullOrEmpty(prop.Caption))
-                                translations[prop.Caption.ToUpper() + "_RT"] = caption + " " + Tr.Translate(AlfaUIControlTexts.RT__rel___1);
+                                translations[prop.Caption.ToUpper() + "_RT"] = caption + " " + Tr.Translate(AlfaUIControlTexts.RelationToColCaption);
                             for (int j = 0; j < Cntx.ModelSource.MultiCultureManager.DataCultures.Count; j++)
                             {
                                 int cultId = Cntx.ModelSource.MultiCultureManager.DataCultures[j];
                                 CultureInfo culture = CultureInfo.GetCultureInfo(cultId);
                                 translations[Tr.TranslateMM(prop.TechName) + "_" + cultId] = caption + " " + culture.TwoLetterISOLanguageName;
-                                translations[Tr.TranslateMM(prop.TechName) + "_RT_" + cultId] = caption + " " + Tr.Translate(AlfaUIControlTexts.RT__rel___1) + " "  + culture.Name;
+                                translations[Tr.TranslateMM(prop.TechName) + "_RT_" + cultId] = caption + " " + Tr.Translate(AlfaUIControlTexts.RelationToColCaption) + " "  + culture.Name;
                                 translations[Tr.TranslateMM(prop.Name).ToUpper() + "_" + cultId] = caption + " " + culture.TwoLetterISOLanguageName;
-                                translations[Tr.TranslateMM(prop.Name).ToUpper() + "_RT_" + cultId] = caption + " " + Tr.Translate(AlfaUIControlTexts.RT__rel___1) + " " + culture.Name;
+                                translations[Tr.TranslateMM(prop.Name).ToUpper() + "_RT_" + cultId] = caption + " " + Tr.Translate(AlfaUIControlTexts.RelationToColCaption) + " " + culture.Name;
                                 if (!String.IsNullOrEmpty(prop.Caption))
                                 {
                                     translations[Tr.TranslateMM(prop.Caption).ToUpper() + "_" + cultId] = caption + " " + culture.TwoLetterISOLanguageName;
-                                    translations[Tr.TranslateMM(prop.Caption).ToUpper() + "_RT_" + cultId] = caption + " "+ Tr.Translate(AlfaUIControlTexts.RT__rel___1) + " " + culture.Name;
+                                    translations[Tr.TranslateMM(prop.Caption).ToUpper() + "_RT_" + cultId] = caption + " "+ Tr.Translate(AlfaUIControlTexts.RelationToColCaption) + " " + culture.Name;
                                 }
                             }
                         }
@@ -124,7 +124,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Fatal);
+                anObject.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
 
@@ -140,7 +140,7 @@ namespace ITPlanSolution
                 if (instance != null)
                 {
                     anInfo.Instance = instance;
-                    anInfo.NextOperation = ButtonOperation.Instance;
+                    anInfo.NextOperation = ButtonOperation.OpenObject;
                     return;
                 }
 
@@ -189,7 +189,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Fatal);
+                anObject.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
     }

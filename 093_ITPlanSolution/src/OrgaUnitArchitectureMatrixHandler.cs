@@ -6,45 +6,9 @@ using System.Drawing;
 
 using PrideRen;
 using MibeNor;
-using AlfaAdvancedModeCore;
 
-using AlfaClientInterface;
-using AlfaSimModel;
-using AlfaSpecificForms;
-using AlfaUtility;
-using AlfaIntegrationScheduler;
-using AlfaArchiMate;
-using AlfaWorkflow;
-using AlfaSimSimulationSimul;
-using AlfaSimSimulInterface;
-using AlfaSimSimulOutput;
-using AlfaSimSimulOutputParams;
-using AlfaOperations;
-using AlfaPriorities;
-using AlfaCAMatrixCore;
-using AlfaArchiMateCore;
-using AlfaGeneral;
-using AlfaReportGen;
-using AlfaDataIntegration;
-using AlfaBSC;
-using AlfaDynamicNavigation;
-using AlfaSimSimulAssistIntegrationWizardImp;
-using AlfaSimSimulAssistModellingImp;
-using AlfaSimulation;
-using AlfaAdaptiveArchitecture;
 using AlfaCore;
-using AlfaGraphics;
-using AlfaKPIMesPack;
-using AlfaKPIResidual;
-using AlfaKPIPredictability;
-using AlfaImpactAnalysis;
-using AlfaImpactAnalysisStandard;
-using AlfaScheduling;
-using AlfaScLight;
-using AlfaObjectRoleCommon;
-using AlfaPresentationCompanion;
 using QuanoLix.Cryptography;
-using AlfaRoleSpecialization;
 using QuanoLix;
 
 using System.Data.Common;
@@ -129,7 +93,7 @@ namespace ITPlanSolution
       }
       catch( Exception ex )
       {
-        anObject.ErrorState.Set( ex, AppError.ErrorClient );
+        anObject.ErrorState.Set( ex, AppError.Error );
       }
     }
 
@@ -175,7 +139,7 @@ namespace ITPlanSolution
       }
       catch( Exception ex )
       {
-        anObject.ErrorState.Set( ex, AppError.ErrorClient );
+        anObject.ErrorState.Set( ex, AppError.Error );
       }
     }
 
@@ -206,7 +170,7 @@ namespace ITPlanSolution
       }
       catch( Exception ex )
       {
-        anObject.ErrorState.Set( ex, AppError.ErrorClient );
+        anObject.ErrorState.Set( ex, AppError.Error );
       }
     }
 
@@ -244,7 +208,7 @@ namespace ITPlanSolution
       }
       catch( Exception ex )
       {
-        anObject.ErrorState.Set( ex, AppError.ErrorClient );
+        anObject.ErrorState.Set( ex, AppError.Error );
       }
     }
 
@@ -286,7 +250,7 @@ namespace ITPlanSolution
       }
       catch( Exception ex )
       {
-        anObject.ErrorState.Set( ex, AppError.ErrorClient );
+        anObject.ErrorState.Set( ex, AppError.Error );
       }
     }
 
@@ -317,7 +281,7 @@ namespace ITPlanSolution
       }
       catch( Exception ex )
       {
-        anObject.ErrorState.Set( ex, AppError.ErrorClient );
+        anObject.ErrorState.Set( ex, AppError.Error );
       }
     }
   }

@@ -67,7 +67,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ErrorClient);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -85,7 +85,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ErrorClient);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -103,7 +103,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.ErrorClient);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

@@ -100,7 +100,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                aView.ErrorState.Set(exc, QuanoLix.AppError.AlfaSolutionError);
+                aView.ErrorState.Set(exc, QuanoLix.AppError.Error);
             }
         }
 
@@ -120,7 +120,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                aView.ErrorState.Set(exc, QuanoLix.AppError.AlfaSolutionError);
+                aView.ErrorState.Set(exc, QuanoLix.AppError.Error);
             }
         }
 
@@ -144,7 +144,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                aView.ErrorState.Set(exc, QuanoLix.AppError.AlfaSolutionError);
+                aView.ErrorState.Set(exc, QuanoLix.AppError.Error);
             }
         }
 
@@ -174,7 +174,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                aView.ErrorState.Set(exc, QuanoLix.AppError.AlfaSolutionError);
+                aView.ErrorState.Set(exc, QuanoLix.AppError.Error);
             }
         }
 
@@ -209,7 +209,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                aView.ErrorState.Set(exc, QuanoLix.AppError.AlfaSolutionError);
+                aView.ErrorState.Set(exc, QuanoLix.AppError.Error);
             }
         }
 
@@ -222,7 +222,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                aView.ErrorState.Set(exc, QuanoLix.AppError.AlfaSolutionError);
+                aView.ErrorState.Set(exc, QuanoLix.AppError.Error);
             }
         }
 
@@ -235,7 +235,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                aView.ErrorState.Set(exc, QuanoLix.AppError.AlfaSolutionError);
+                aView.ErrorState.Set(exc, QuanoLix.AppError.Error);
             }
         }
 
@@ -268,7 +268,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.AlfaSolutionError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -287,7 +287,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception exc)
             {
-                aView.ErrorState.Set(exc, QuanoLix.AppError.AlfaSolutionError);
+                aView.ErrorState.Set(exc, QuanoLix.AppError.Error);
             }
         }
         #endregion eventhandlers
@@ -590,8 +590,8 @@ namespace ITPlanSolution
                 String sCol = col.ToString(CultureInfo.InvariantCulture);
                 // Each day adds a pair of columns: hours, then comment. Other code reaches the
                 // comment column as the hours index + 1, so this order must not change.
-                ds.AddColumn(sCol + col_suffix_val, QuanoLix.AlfaValueType.AlfaRealType, false);
-                ds.AddColumn(sCol + col_suffix_descr, QuanoLix.AlfaValueType.AlfaStringViewType, false);
+                ds.AddColumn(sCol + col_suffix_val, QuanoLix.AlfaValueType.Real, false);
+                ds.AddColumn(sCol + col_suffix_descr, QuanoLix.AlfaValueType.String, false);
                 DateTime cellDate = fdow.AddDays(col);
                 bool isBlockedOut = blockouts.ContainsKey(cellDate);
                 int iColVal = ds.GetColIndex(sCol + col_suffix_val);

@@ -90,7 +90,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
 			}
 		}
 		
@@ -114,7 +114,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
 			}
 		}
 		
@@ -152,7 +152,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
 			}
 		}
 		
@@ -179,7 +179,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
 			}
 		}
 		
@@ -210,7 +210,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
 			}
 		}
 		
@@ -251,7 +251,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Cancel);
+				anObject.ErrorState.Set(e, AppError.Cancelled);
 			}
 		}
 		
@@ -306,7 +306,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
 			}
 		}
 
@@ -326,7 +326,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
             }
         }
 		

@@ -67,7 +67,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.NotSet);
+        anObject.ErrorState.Set(e, AppError.None);
       }
     }
 
@@ -131,7 +131,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.NotSet);
+        anObject.ErrorState.Set(e, AppError.None);
       }
     }
   }

@@ -119,7 +119,7 @@ namespace ITPlanSolution
         resultDs.AddColumn("Layer", AlfaValueType.Array, false);
         resultDs.AddColumn("Obj1", AlfaValueType.Array, false);
         resultDs.AddColumn("Obj2", AlfaValueType.Array, false);
-        resultDs.AddColumn("Equal", AlfaValueType.Bool, false);
+        resultDs.AddColumn("Equal", AlfaValueType.Boolean, false);
         int nMatches = 0;
         int nObj2 = 0;
         for (int i = 0; i < tierDs.Count; i++)
@@ -210,7 +210,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.NotSet);
+        anObject.ErrorState.Set(e, AppError.None);
       }
     }
   }

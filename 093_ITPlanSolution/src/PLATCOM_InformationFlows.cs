@@ -44,7 +44,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.NotSet);
+        anObject.ErrorState.Set(e, AppError.None);
       }
     }
 
@@ -63,7 +63,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.NotSet);
+        anObject.ErrorState.Set(e, AppError.None);
       }
     }
   }

@@ -734,7 +734,7 @@ namespace ITPlanSolution
 						throw new AlfaSolutionException(SolTr.Translate("There are no local components to add to the platform."));
 
 					anInfo.SelectorInfo.DataSet = dsUnassignedLocal;
-					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Grid;
+					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 					anInfo.SelectorInfo.Caption = "Select local compontent";
 				}
 				else if (actionName == "&PLC_Add")
@@ -746,7 +746,7 @@ namespace ITPlanSolution
 							throw new AlfaSolutionException(SolTr.Translate("There are no proposed local components to add to the platform."));
 
 						anInfo.SelectorInfo.DataSet = dsUnassignedPLC;
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Grid;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						anInfo.SelectorInfo.Caption = "Select proposed local compontent";
 					}
 					else
@@ -777,7 +777,7 @@ namespace ITPlanSolution
 							anInfo.SelectorInfo.DataSet = propDS;
 							anInfo.SelectorInfo.MultiSelect = true;
 							anInfo.SelectorInfo.Caption = "Select Proposed Local Component To Add";
-							anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Grid;
+							anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						}
 					}
 				}

@@ -123,13 +123,13 @@ namespace ITPlanSolution
                             var proposedInfo = ds.Info.CreateColInfo(SolTr.Translate("Proposed"), ds.GetColIndex("Proposed"));
                             break;
                         case "Replaced":
-                            ds.AddColumn("Replaced", AlfaValueType.UnicodeStringList, false);
+                            ds.AddColumn("Replaced", AlfaValueType.StringArray, false);
                             var replacedInfo = ds.Info.CreateColInfo(SolTr.Translate("Replaced Object"), ds.GetColIndex("Replaced"));
                             break;
                         case "ReplacedRef":
                             // ReplacedRef has no column info, so it is carried as data for
                             // navigation and not displayed.
-                            ds.AddColumn("ReplacedRef", AlfaValueType.AlfaReferenceArray, false);
+                            ds.AddColumn("ReplacedRef", AlfaValueType.ReferenceArray, false);
                             break;
                         default:
                             {
@@ -196,7 +196,7 @@ namespace ITPlanSolution
                 ds.SortColumns.Clear();
                 // maxLevel is raised during the recursion and sets how deep the tree is expanded.
                 ds.Info.TreeLevel = maxLevel;
-                ds.TreeInfoType = DSTreeInfoType.IndentAndPlusMinus;
+                ds.TreeInfoType = DSTreeInfoType.RowId;
                 anObject.DataSet = ds;
             }
             catch (Exception ex)
@@ -396,8 +396,8 @@ namespace ITPlanSolution
                     // repeats.
                     var pMapping = new Dictionary<AlfaReference, Tuple<AlfaStrArray, AlfaRefArray>>();
                     dsPrp.AddColumn("Proposed", AlfaValueType.Boolean, false);
-                    dsPrp.AddColumn("Replaced", AlfaValueType.UnicodeStringList, false);
-                    dsPrp.AddColumn("ReplacedRef", AlfaValueType.AlfaReferenceArray, false);
+                    dsPrp.AddColumn("Replaced", AlfaValueType.StringArray, false);
+                    dsPrp.AddColumn("ReplacedRef", AlfaValueType.ReferenceArray, false);
                     int propIdx = dsPrp.GetColIndex("Proposed");
                     for (var i = 0; i < dsPrp.Count; i++)
                     {
@@ -431,8 +431,8 @@ namespace ITPlanSolution
                     else
                     {
                         ds.AddColumn("Proposed", AlfaValueType.Boolean, false);
-                        ds.AddColumn("Replaced", AlfaValueType.UnicodeStringList, false);
-                        ds.AddColumn("ReplacedRef", AlfaValueType.AlfaReferenceArray, false);
+                        ds.AddColumn("Replaced", AlfaValueType.StringArray, false);
+                        ds.AddColumn("ReplacedRef", AlfaValueType.ReferenceArray, false);
 
 
                         for (var i = 0; i < ds.Count; i++)
@@ -495,8 +495,8 @@ namespace ITPlanSolution
                 // These columns are added to the target set so that it matches the proposed
                 // columns built at top level.
                 ds.AddColumn("Proposed", AlfaValueType.Boolean, false);
-                ds.AddColumn("Replaced", AlfaValueType.UnicodeStringList, false);
-                ds.AddColumn("ReplacedRef", AlfaValueType.AlfaReferenceArray, false);
+                ds.AddColumn("Replaced", AlfaValueType.StringArray, false);
+                ds.AddColumn("ReplacedRef", AlfaValueType.ReferenceArray, false);
             }
 
             if (dsTmp.Count > 0)

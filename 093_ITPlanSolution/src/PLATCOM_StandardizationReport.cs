@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 
 using QuanoLix;
 using AlfaCore;
-using CyriZa;
 using ObdaLix;
 
 using PrideRen;
@@ -98,7 +97,7 @@ namespace ITPlanSolution
 				resultDS.AddColumn("Layer", AlfaValueType.Reference, false);
 				resultDS.AddColumn("Obj1", AlfaValueType.Reference, false);
 				resultDS.AddColumn("Obj2", AlfaValueType.Reference, false);
-				resultDS.AddColumn("Equal", AlfaValueType.Bool, false);
+				resultDS.AddColumn("Equal", AlfaValueType.Boolean, false);
 
 				int intersectionCount = 0;
 				int propertyCount = 0;

@@ -32,7 +32,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
             }
         }
 
@@ -54,7 +54,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
             }
         }
 
@@ -74,7 +74,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
             }
         }
 
@@ -115,7 +115,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
             }
         }
 

@@ -141,7 +141,7 @@ namespace ITPlanSolution
 				}
 				ds = cntx.CreateDataSet("", "");
 				ds.AddColumn("Class", AlfaValueType.String, false);
-				ds.AddColumn("Visible", AlfaValueType.Bool, false);
+				ds.AddColumn("Visible", AlfaValueType.Boolean, false);
 				ds.AddColumn("Property", AlfaValueType.String, false);
 				ds.AddColumn("Caption", AlfaValueType.String, false);
 				ds.Info = new AlfaDataSetInfo();

@@ -34,7 +34,7 @@ namespace ITPlanSolution
             {
                 // Any failure is reported on the presentation object, so the action never throws
                 // into the caller.
-                anObject.ErrorState.Set(exc, AppError.Hard);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
     }

@@ -62,7 +62,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Hard);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
         [AlfaMethod("PresentationObjectHandler", "OnCreateInstance")]
@@ -74,7 +74,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Hard);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
         [AlfaMethod("PresentationObjectHandler", "OnDeleteInstance")]
@@ -86,7 +86,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Hard);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
         [AlfaMethod("PresentationObjectHandler", "OnBeforeEdit")]
@@ -133,7 +133,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Hard);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -162,7 +162,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Hard);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
     }

@@ -122,7 +122,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Hard);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
     }

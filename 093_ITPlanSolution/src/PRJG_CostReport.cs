@@ -185,7 +185,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Hard);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
 		}
 

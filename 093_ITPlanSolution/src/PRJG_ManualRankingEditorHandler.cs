@@ -50,7 +50,7 @@ namespace ITPlanSolution
 			} 
 			catch (Exception e) 
 			{
-				aView.ErrorState.Set(e, AppError.All);
+				aView.ErrorState.Set(e, AppError.None);
 			}
 		}
 
@@ -63,7 +63,7 @@ namespace ITPlanSolution
 			} 
 			catch (Exception e) 
 			{
-				aView.ErrorState.Set(e, AppError.All);
+				aView.ErrorState.Set(e, AppError.None);
 			}
 		}
 
@@ -119,7 +119,7 @@ namespace ITPlanSolution
 			} 
 			catch (Exception e) 
 			{
-				aView.ErrorState.Set(e, AppError.All);
+				aView.ErrorState.Set(e, AppError.None);
 			}
 		}
 

@@ -29,7 +29,7 @@ namespace ITPlanSolution
       }
       catch(Exception e)
       {
-        aView.ErrorState.Set(e, AppError.All);
+        aView.ErrorState.Set(e, AppError.None);
       }
     }
 
@@ -71,7 +71,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.All);
+				aView.ErrorState.Set(e, AppError.None);
 			}
 		}
   }

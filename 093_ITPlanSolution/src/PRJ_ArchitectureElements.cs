@@ -93,10 +93,10 @@ namespace ITPlanSolution
 
 				AlfaDataSet ds = Cntx.CreateDataSet();
 				ds.IsTree = true;
-				ds.TreeInfoType = DSTreeInfoType.Extended;
-				ds.AddColumn("Name", AlfaValueType.TextType, false);
-				ds.AddColumn("ID", AlfaValueType.TextType, false);
-				ds.AddColumn("ProjectArch", AlfaValueType.ReferenceType, false);
+				ds.TreeInfoType = DSTreeInfoType.RowId;
+				ds.AddColumn("Name", AlfaValueType.Text, false);
+				ds.AddColumn("ID", AlfaValueType.Text, false);
+				ds.AddColumn("ProjectArch", AlfaValueType.Reference, false);
 				string archTitle = SolTr.Translate("Architecture Element");
 				ds.Info = new AlfaDataSetInfo();
 				ds.Info.FixedColCount = vx.NumberOfFixedColumns;
@@ -105,7 +105,7 @@ namespace ITPlanSolution
 				AlfaDataSetColInfo info = ds.Info.CreateColInfo(archTitle + " " + SolTr.Translate("Name"), ds.GetColIndex("Name"), 50);
 				if (anObject.View.RescanMode == PORescanMode.List)
 				{
-					info.SubType = AlfaDataSetColSubType.Reference;
+					info.SubType = AlfaDataSetColSubType.LinkToObject;
 				}
 				ds.Info.CreateColInfo(archTitle + " " + SolTr.Translate("ID"), ds.GetColIndex("ID"), 10);
 
@@ -274,7 +274,7 @@ namespace ITPlanSolution
 					}
 				}
 
-				if (anObject.View.ObjectViewMode == ObjectViewMode.Essential)
+				if (anObject.View.ObjectViewMode == ObjectViewMode.Compact)
 				{
 					// The loop stops at index 1, so only the first column stays in essential mode.
 					for (int j = ds.Info.Columns.Count - 1; j > 0; j--)
@@ -601,7 +601,7 @@ namespace ITPlanSolution
 					anInfo.SelectorInfo.DataSet = Cntx.GetDataSet(selected, "Name,Version,ObjectState", "Name,Version,ObjectState");
 					anInfo.SelectorInfo.MultiSelect = true;
 					anInfo.SelectorInfo.Caption = "Select Application To Add";
-					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Results;
+					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 				}
 				else
 				{

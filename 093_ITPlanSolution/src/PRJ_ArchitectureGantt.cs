@@ -53,7 +53,7 @@ namespace ITPlanSolution
 
 				// The default diagram is created before the group class is checked. An unsupported
 				// base class therefore still leaves an empty diagram behind.
-				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("Time Schedule"), timeStep, AlfaGanttStyle.StartPoint);
+				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("Time Schedule"), timeStep, AlfaGanttStyle.DetailedGantt);
 
 				// Zielklasse
 				string anObjClass = "";
@@ -138,7 +138,7 @@ namespace ITPlanSolution
 			caption = caption + " : " + Tr.TranslateMM(c.Caption);
 
 			AlfaPOLegendGroup groupPhases = anObject.CreateLegend().CreateGroup(caption);
-			groupPhases.Layout = AlfaPOLegendLayoutType.Matrix;
+			groupPhases.Layout = AlfaPOLegendLayoutType.Horizontal;
 			// Phases are laid out in a matrix of six columns. Twelve phases, for example, fill two
 			// rows.
 			groupPhases.ColumnCount = 6;
@@ -152,7 +152,7 @@ namespace ITPlanSolution
 			}
 
 			// Activities
-			groupPhases.CreateIcon("GantAnchor", AlfaIconType.Default, SolTr.Translate("Active Period"));
+			groupPhases.CreateIcon("GantAnchor", AlfaIconType.Small, SolTr.Translate("Active Period"));
 		}
 
 		private void CreateObjectGantt(AlfaPresentationGanttDiagram anObject, ProjectStereotype ps, string anObjClass, string aGroupProp)
@@ -288,7 +288,7 @@ namespace ITPlanSolution
 					if (beginDate != DateTime.MinValue && endDate != DateTime.MinValue)
 					{
 						item = new AlfaGanttItem(Cntx.ModelSource.GuiScheme, new AlfaRefImage(), beginDate, endDate);
-						item.ItemType = AlfaGanttItemType.TimeRange;
+						item.ItemType = AlfaGanttItemType.Rectangle;
 						item.SetDefaultTimeLineColor(Cntx, null);
 						masterRow.Items.Add(item);
 					}
@@ -479,7 +479,7 @@ namespace ITPlanSolution
 					if (beginDate != DateTime.MinValue && endDate != DateTime.MinValue)
 					{
 						AlfaGanttItem item = new AlfaGanttItem(Cntx.ModelSource.GuiScheme, new AlfaRefImage(), beginDate, endDate);
-						item.ItemType = AlfaGanttItemType.TimeRange;
+						item.ItemType = AlfaGanttItemType.Rectangle;
 						item.SetDefaultTimeLineColor(Cntx, null);
 						objRow.Items.Add(item);
 					}

@@ -87,7 +87,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalError);
+                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
             }
         }
 
@@ -119,7 +119,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalError);
+                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
             }
         }
 
@@ -134,7 +134,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalError);
+                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
             }
         }
 
@@ -144,11 +144,11 @@ namespace ITPlanSolution
             try
             {
                 // Navigating from this list always opens the target in table view.
-                anInfo.ViewMode = AppViewMode.Table;
+                anInfo.ViewMode = AppViewMode.None;
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalError);
+                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
             }
         }
     }

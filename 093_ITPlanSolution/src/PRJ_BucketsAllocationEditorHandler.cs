@@ -19,7 +19,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e) 
 			{
-				aView.ErrorState.Set(e, AppError.All);
+				aView.ErrorState.Set(e, AppError.None);
 			}
 		}
 
@@ -34,7 +34,7 @@ namespace ITPlanSolution
 			} 
 			catch(Exception e) 
 			{
-				aView.ErrorState.Set(e, AppError.All);
+				aView.ErrorState.Set(e, AppError.None);
 			}
 		}
 
@@ -57,7 +57,7 @@ namespace ITPlanSolution
 			} 
 			catch(Exception e) 
 			{
-				aView.ErrorState.Set(e, AppError.All);
+				aView.ErrorState.Set(e, AppError.None);
 			}
 		}
 	}

@@ -70,7 +70,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalError);
+                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
             }
         }
 
@@ -123,7 +123,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalError);
+                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
             }
         }
 
@@ -169,7 +169,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalError);
+                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
             }
         }
     }

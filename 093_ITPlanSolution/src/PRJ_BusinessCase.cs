@@ -154,7 +154,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalError);
+                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
             }
         }
 
@@ -179,7 +179,7 @@ namespace ITPlanSolution
                         }
                         else
                         {
-                            anInfo.NextOperation = ButtonOperation.Disable;
+                            anInfo.NextOperation = ButtonOperation.None;
                             anInfo.Message = SolTr.Translate("The business case cannot be opened.");
                         }
                         break;
@@ -217,7 +217,7 @@ namespace ITPlanSolution
             }
             catch (Exception anEx)
             {
-                anObject.ErrorState.Set(anEx, AppError.FatalError);
+                anObject.ErrorState.Set(anEx, AppError.FatalAppError);
             }
         }
     }

@@ -48,7 +48,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e) 
 			{
-				aView.ErrorState.Set(e, AppError.All);
+				aView.ErrorState.Set(e, AppError.None);
 			}
 		}
 
@@ -66,7 +66,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e) 
 			{
-				aView.ErrorState.Set(e, AppError.All);
+				aView.ErrorState.Set(e, AppError.None);
 			}
 		}
 
@@ -83,7 +83,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e) 
 			{
-				anObject.ErrorState.Set(e, AppError.All);
+				anObject.ErrorState.Set(e, AppError.None);
 			}
 		}
 
@@ -106,7 +106,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e) 
 			{
-				aView.ErrorState.Set(e, AppError.All);
+				aView.ErrorState.Set(e, AppError.None);
 			}
 		}
 
@@ -126,7 +126,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e) 
 			{
-				aView.ErrorState.Set(e, AppError.All);
+				aView.ErrorState.Set(e, AppError.None);
 			}
 		}
 	}

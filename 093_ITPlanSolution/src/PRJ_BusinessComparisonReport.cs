@@ -207,7 +207,7 @@ public class PRJ_BusinessComparisonReport : AlfaExecutable
         {
             // Any failure is reported through the object's error state as fatal instead of being
             // thrown to the caller.
-            anObject.ErrorState.Set(E, AppError.ES_Fatal);
+            anObject.ErrorState.Set(E, AppError.Error);
         }
     }
 }

@@ -634,7 +634,7 @@ namespace ITPlanSolution
             anObject.Globals["MilestoneTemplate"] = sMilestoneTemplate;
             // After a successful create, the milestone creation view opens with the template name
             // passed through Globals.
-            anInfo.NextOperation = ButtonOperation.nextOpOpenObject;
+            anInfo.NextOperation = ButtonOperation.OpenObject;
             anInfo.View = "OBRATIX_CreateMilestones";
             break;
           case "CreateProjectAsCopy":
@@ -649,7 +649,7 @@ namespace ITPlanSolution
               if (!string.IsNullOrWhiteSpace((createdFileName)))
               {
                 FileInfo info = new FileInfo(createdFileName);
-                anInfo.NextOperation = ButtonOperation.nextOpCreateLink;
+                anInfo.NextOperation = ButtonOperation.Link;
                 anInfo.ResultFile = info.Name;
                 // The file is registered as a temporary file of this object, and only its name is
                 // returned as the link to the result.

@@ -535,7 +535,7 @@ namespace ITPlanSolution
 
                         // After a successful edit, the view moves on to milestone creation using
                         // the template's milestone template.
-                        anInfo.NextOperation = ButtonOperation.SuccessorSearch;
+                        anInfo.NextOperation = ButtonOperation.Find;
                         anInfo.View = "OBRATIX_CreateMilestones";
                         break;
                     case "CreateProjectAsCopy":
@@ -549,7 +549,7 @@ namespace ITPlanSolution
                             {
                                 System.IO.FileInfo fi = new System.IO.FileInfo(mppFile);
 
-                                anInfo.NextOperation = ButtonOperation.TransferFileFromLibSystem;
+                                anInfo.NextOperation = ButtonOperation.TransferArtifact;
                                 anInfo.ResultFile = fi.Name;
                                 // Registered as a temporary file so it is cleaned up with the
                                 // object after the transfer.

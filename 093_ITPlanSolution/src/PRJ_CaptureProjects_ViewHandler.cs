@@ -85,7 +85,7 @@ namespace ITPlanSolution {
 				aCtrl.DataSet = ds;
 			}
 			catch ( Exception ex ) {
-				aView.ErrorState.Set( ex, AppError.GeneralError );
+				aView.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 		
@@ -124,7 +124,7 @@ namespace ITPlanSolution {
 				aCtrl.DataSet = ds;
 			}
 			catch ( Exception ex ) {
-				aView.ErrorState.Set( ex, AppError.GeneralError );
+				aView.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 		
@@ -151,7 +151,7 @@ namespace ITPlanSolution {
 				aCtrl.DataSet = ds;
 			}
 			catch ( Exception ex ) {
-				aView.ErrorState.Set( ex, AppError.GeneralError );
+				aView.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 	}

@@ -87,7 +87,7 @@ namespace ITPlanSolution
       }
       catch(Exception e)
       {
-        aView.ErrorState.Set(e, AppError.All);
+        aView.ErrorState.Set(e, AppError.None);
       }
     }
 
@@ -117,7 +117,7 @@ namespace ITPlanSolution
       }
       catch(Exception e)
       {
-        aView.ErrorState.Set(e, AppError.All);
+        aView.ErrorState.Set(e, AppError.None);
       }
     }
 
@@ -149,7 +149,7 @@ namespace ITPlanSolution
       }
       catch(Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.All);
+        anObject.ErrorState.Set(e, AppError.None);
       }
     }
 
@@ -171,7 +171,7 @@ namespace ITPlanSolution
       }
       catch(Exception e)
       {
-        aView.ErrorState.Set(e, AppError.All);
+        aView.ErrorState.Set(e, AppError.None);
       }
     }
   }

@@ -37,7 +37,7 @@ namespace ITPlanSolution {
 				Cntx.PutValue( aView.ContextReference, "FiscalYear", fiscalYear );
 			}
 			catch ( Exception ex ) {
-				aView.ErrorState.Set( ex, AppError.GeneralError );
+				aView.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 		
@@ -61,7 +61,7 @@ namespace ITPlanSolution {
 				aCtrl.DataSet = ds;
 			}
 			catch ( Exception ex ) {
-				aView.ErrorState.Set( ex, AppError.GeneralError );
+				aView.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 		

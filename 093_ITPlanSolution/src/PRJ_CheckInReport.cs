@@ -252,7 +252,7 @@ namespace ITPlanSolution
 						{
 							AlfaReference aSolutionRef = anInfo.Reference;
 							ArchitecturePlanManager.CheckInSolution(Cntx, aSolutionRef);
-							anInfo.NextOperation = ButtonOperation.ReloadActivePOs;
+							anInfo.NextOperation = ButtonOperation.Refresh;
 							String strEnding = SolTr.Translate("The objects have been transferred to the inventory.");
 							strEnding += "\r\n" + SolTr.Translate("Please navigate to the object profile of the selected solution to review the check-in protocol.");
 							anInfo.Message = strEnding;
@@ -268,7 +268,7 @@ namespace ITPlanSolution
 						{
 							AlfaReference aSolutionRef = anInfo.Reference;
 							ArchitecturePlanManager.UndoSolution(Cntx, aSolutionRef);
-							anInfo.NextOperation = ButtonOperation.ReloadActivePOs;
+							anInfo.NextOperation = ButtonOperation.Refresh;
 							String strEnding = SolTr.Translate("The objects have been withdrawn from the inventory.");
 							strEnding += "\r\n" + SolTr.Translate("Please navigate to the object profile of the selected solution to review the check-in protocol.");
 							anInfo.Message = strEnding;

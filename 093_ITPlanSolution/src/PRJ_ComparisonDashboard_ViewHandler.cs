@@ -397,10 +397,10 @@ namespace ITPlanSolution
 				anObject.DataSet = null;
 				
 				AlfaDataSet ds = Cntx.CreateDataSet();
-				ds.AddColumn("Project", AlfaValueType.STRING);
-				ds.AddColumn("Cost", AlfaValueType.REAL);
-				ds.AddColumn("Income", AlfaValueType.REAL);
-				ds.AddColumn("Diff", AlfaValueType.REAL);
+				ds.AddColumn("Project", AlfaValueType.String);
+				ds.AddColumn("Cost", AlfaValueType.Real);
+				ds.AddColumn("Income", AlfaValueType.Real);
+				ds.AddColumn("Diff", AlfaValueType.Real);
 				
 				// Header of table
 				ds.Info = new AlfaDataSetInfo();
@@ -472,7 +472,7 @@ namespace ITPlanSolution
 				
 				// Resulting dataset
 				AlfaDataSet ds = Cntx.CreateDataSet();
-				ds.AddColumn("Project", AlfaValueType.STRING);
+				ds.AddColumn("Project", AlfaValueType.String);
 				
 				// fill dataset as a table with <none> table cells
 				ds.Info = new AlfaDataSetInfo();
@@ -498,8 +498,8 @@ namespace ITPlanSolution
 					{
 						IndicatorType indType = et.IndicatorTypes[i];
 						
-						ds.AddColumn(indType.Name, AlfaValueType.STRING);
-						dsci.CreateColInfo(indType.Name, (ds.Columns.Count-1)).SubType = AlfaDataSetColSubType.Rows;
+						ds.AddColumn(indType.Name, AlfaValueType.String);
+						dsci.CreateColInfo(indType.Name, (ds.Columns.Count-1)).SubType = AlfaDataSetColSubType.HotSpotRow;
 						
 						// Column index per indicator type lets values be placed directly without
 						// looking up names.
@@ -583,7 +583,7 @@ namespace ITPlanSolution
 
 				// Create default gantt settings
 				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, 
-					SolTr.Translate("Projects Time Schedule"), "Quarterly", AlfaGanttStyle.Default);
+					SolTr.Translate("Projects Time Schedule"), "Quarterly", AlfaGanttStyle.DetailedGantt);
 				
 				(AlfaDataSet msDsFromObj, AlfaDataSet msDsAdHocFromObj) msRes = msMngr.GetMilestonesForObjects(prjRefs);
 

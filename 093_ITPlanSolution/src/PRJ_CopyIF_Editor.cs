@@ -73,7 +73,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 
@@ -126,13 +126,13 @@ namespace ITPlanSolution
         // One as-is row is followed by up to three solution rows (ToBe->ToBe, AsIs->ToBe,
         // ToBe->AsIs), depending on which ends have to-be counterparts.
         AlfaDataSet dsFlow = Cntx.CreateDataSet("", "");
-        dsFlow.AddColumn("InformationFlow", AlfaValueType.Str, false);
-        dsFlow.AddColumn("Solution", AlfaValueType.Str, false);
-        dsFlow.AddColumn("Implement", AlfaValueType.Bool, false);
-        dsFlow.AddColumn("Type", AlfaValueType.Str, false);
-        dsFlow.AddColumn("Base", AlfaValueType.Ref, false);
-        dsFlow.AddColumn("From", AlfaValueType.Ref, false);
-        dsFlow.AddColumn("To", AlfaValueType.Ref, false);
+        dsFlow.AddColumn("InformationFlow", AlfaValueType.String, false);
+        dsFlow.AddColumn("Solution", AlfaValueType.String, false);
+        dsFlow.AddColumn("Implement", AlfaValueType.Boolean, false);
+        dsFlow.AddColumn("Type", AlfaValueType.String, false);
+        dsFlow.AddColumn("Base", AlfaValueType.Reference, false);
+        dsFlow.AddColumn("From", AlfaValueType.Reference, false);
+        dsFlow.AddColumn("To", AlfaValueType.Reference, false);
         dsFlow.Info = new AlfaDataSetInfo();
         dsFlow.Info.CreateColInfo(SolTr.Translate("As-Is Information Flow"), 0, 45, true);
         dsFlow.Info.CreateColInfo(SolTr.Translate("Solution Information Flow"), 1, 45, true);
@@ -264,7 +264,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fatal);
+        anObject.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 
@@ -285,7 +285,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObj.ErrorState.Set(e, AppError.Fatal);
+        anObj.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 

@@ -116,7 +116,7 @@ namespace ITPlanSolution
           }
         catch (Exception ex)
         {
-          anObject.ErrorState.Set(ex, AppError.ecFormHandling);
+          anObject.ErrorState.Set(ex, AppError.Error);
         }
     }
 
@@ -148,7 +148,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ecFormHandling);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -194,7 +194,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ecFormHandling);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -214,7 +214,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ecFormHandling);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
   }

@@ -55,7 +55,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 
@@ -68,7 +68,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fatal);
+        anObject.ErrorState.Set(e, AppError.FatalAppError);
         anObject.CaptionBarString = e.Message;
       }
     }
@@ -87,7 +87,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
   }

@@ -51,7 +51,7 @@ namespace ITPlanSolution
             }
             catch (Exception aExc)
             {
-                aView.ErrorState.Set(aExc, AppError.FatalError);
+                aView.ErrorState.Set(aExc, AppError.FatalAppError);
             }
         }
 
@@ -69,7 +69,7 @@ namespace ITPlanSolution
             }
             catch (Exception aExc)
             {
-                aView.ErrorState.Set(aExc, AppError.FatalError);
+                aView.ErrorState.Set(aExc, AppError.FatalAppError);
             }
         }
 
@@ -87,7 +87,7 @@ namespace ITPlanSolution
             }
             catch (Exception aExc)
             {
-                aView.ErrorState.Set(aExc, AppError.FatalError);
+                aView.ErrorState.Set(aExc, AppError.FatalAppError);
             }
         }
 
@@ -103,7 +103,7 @@ namespace ITPlanSolution
             }
             catch (Exception aExc)
             {
-                aView.ErrorState.Set(aExc, AppError.FatalError);
+                aView.ErrorState.Set(aExc, AppError.FatalAppError);
             }
         }
         

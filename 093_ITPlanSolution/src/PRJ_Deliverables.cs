@@ -61,9 +61,9 @@ namespace ITPlanSolution
         AlfaSql sql = new AlfaSql("ProjectDeliverable", "Object," + sCols.ToCommaString()) { Where = "Project CONTAINS '" + projRef + "'" };
         AlfaDataSet ds = Cntx.GetDataSet(sql);
         // use the extra columns for info about the plan items
-        ds.InsertColumn(0, "PlanComments", AlfaValueType.atStr, false);
-        ds.InsertColumn(0, "ClassName", AlfaValueType.atStr, false);
-        ds.InsertColumn(0, "ObjectName", AlfaValueType.atStr, false);
+        ds.InsertColumn(0, "PlanComments", AlfaValueType.String, false);
+        ds.InsertColumn(0, "ClassName", AlfaValueType.String, false);
+        ds.InsertColumn(0, "ObjectName", AlfaValueType.String, false);
 
         ds.Info = new AlfaDataSetInfo { FixedColCount = vx.NumberOfFixedColumns };
         ds.Info.CreateColInfo(Tr.TranslateMM("Object"), ds.GetColIndex("ObjectName"), 20);
@@ -123,7 +123,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ecFormHandling);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -139,7 +139,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ecFormHandling);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -154,7 +154,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ecFormHandling);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -169,7 +169,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ecFormHandling);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -189,7 +189,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ecFormHandling);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
   }

@@ -75,7 +75,7 @@ namespace ITPlanSolution
         }
         ds.IsTree = true;
 
-        ds.TreeInfoType = DSTreeInfoType.Text;
+        ds.TreeInfoType = DSTreeInfoType.RowId;
 
         AlfaClass pdClass = Cntx.ModelSource.FindClassByName("ProjectDependency");
         showProps = new AlfaStrArray(pdEntry.ShowProps, ',');
@@ -99,7 +99,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ecFormHandling);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -161,7 +161,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ecFormHandling);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -185,7 +185,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ecFormHandling);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -205,7 +205,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ecFormHandling);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -226,7 +226,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.ecFormHandling);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
   }

@@ -104,7 +104,7 @@ namespace ITPlanSolution
             }
             catch (Exception aExc)
             {
-                aView.ErrorState.Set(aExc, AppError.FatalError);
+                aView.ErrorState.Set(aExc, AppError.FatalAppError);
             }
         }
     } // PRJ_DependencyMap_ViewHandler

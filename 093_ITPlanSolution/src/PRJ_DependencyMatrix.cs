@@ -92,7 +92,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Anyway);
+				anObject.ErrorState.Set(exc, AppError.None);
 			}
 		}
 
@@ -147,7 +147,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Anyway);
+				anObject.ErrorState.Set(exc, AppError.None);
 			}
 		}
 
@@ -173,7 +173,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception exc) 
 			{
-				anObject.ErrorState.Set(exc, AppError.Anyway);
+				anObject.ErrorState.Set(exc, AppError.None);
 			}
 
 		}
@@ -192,7 +192,7 @@ namespace ITPlanSolution
 			}			
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Anyway);
+				anObject.ErrorState.Set(exc, AppError.None);
 			}
 		}
 
@@ -211,7 +211,7 @@ namespace ITPlanSolution
 			}			
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Anyway);
+				anObject.ErrorState.Set(exc, AppError.None);
 			}
 		}		
 
@@ -243,7 +243,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Anyway);
+				anObject.ErrorState.Set(exc, AppError.None);
 			}
 		}
 
@@ -266,14 +266,14 @@ namespace ITPlanSolution
 					ds.Caption = "Select Target Rows";
 					anInfo.Button.ObjectSelector = "SimpleSelector:EMPTY_SelectorDef";
 					anInfo.SelectorInfo.DataSet = ds;
-					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Multiple;
+					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 					anInfo.SelectorInfo.SelectableClasses.Add("Project");
 				
 				}
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Anyway);
+				anObject.ErrorState.Set(exc, AppError.None);
 			}
 		}
 

@@ -46,7 +46,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 
@@ -90,7 +90,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 
@@ -110,7 +110,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 
@@ -154,7 +154,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 

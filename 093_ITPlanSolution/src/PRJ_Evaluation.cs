@@ -97,7 +97,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Anyway);
+				anObject.ErrorState.Set(exc, AppError.None);
 			}
 		}
 
@@ -122,7 +122,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Anyway);
+                anObject.ErrorState.Set(exc, AppError.None);
             }
         }
 
@@ -144,7 +144,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Anyway);
+				anObject.ErrorState.Set(exc, AppError.None);
 			}
 		}
 

@@ -57,7 +57,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Anyway);
+				anObject.ErrorState.Set(exc, AppError.None);
 			}
 		}
 

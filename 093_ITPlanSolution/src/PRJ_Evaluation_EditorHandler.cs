@@ -28,7 +28,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 
@@ -53,7 +53,7 @@ namespace ITPlanSolution
             AlfaDataSetCellInfo ci = dsEval.GetCellInfo(i, iValInd);
             if (ci != null && ci.Range != null)
             {
-              ci.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.List;
+              ci.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.FixedList;
               ci.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Modify;
               AlfaValue val = dsEval[i].Values[iValInd];
               if (val != null && val.Defined())
@@ -76,7 +76,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Fatal);
+        anObject.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
 
@@ -98,11 +98,11 @@ namespace ITPlanSolution
       catch (AlfaLockException)
       {
         Exception e = new AlfaSolutionException(SolTr.Translate("Another user is currently changing the same data. Try to save again later, or close the dialog box by clicking the Cancel button."));
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Fatal);
+        aView.ErrorState.Set(e, AppError.FatalAppError);
       }
     }
   }

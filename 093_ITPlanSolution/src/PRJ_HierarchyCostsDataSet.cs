@@ -86,7 +86,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Anyway);
+                anObject.ErrorState.Set(exc, AppError.None);
             }
         }
 
@@ -110,7 +110,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception exc)
 			{
-				anObject.ErrorState.Set(exc, AppError.Anyway);
+				anObject.ErrorState.Set(exc, AppError.None);
 			}
 		}
 		#endregion Event Handlers  

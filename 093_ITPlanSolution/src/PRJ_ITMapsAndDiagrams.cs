@@ -26,9 +26,9 @@ namespace ITPlanSolution
                 AlfaReference prjRef = anObject.BaseReference;
                 AlfaDataSet ds = Cntx.CreateDataSet();
                 ds.IsTree = true;
-                ds.TreeInfoType = DSTreeInfoType.Horizontal;
+                ds.TreeInfoType = DSTreeInfoType.RowId;
                 ds.AddColumn("Name", AlfaValueType.Text, false);
-                ds.AddColumn("Description", AlfaValueType.Unlimited, false);
+                ds.AddColumn("Description", AlfaValueType.Text, false);
 
                 ds.Info = new AlfaDataSetInfo();
                 ds.Info.CreateColInfo(SolTr.Translate("Name"), ds.GetColIndex("Name"), 50);
@@ -70,7 +70,7 @@ namespace ITPlanSolution
             }
             catch (Exception excp)
             {
-                anObject.ErrorState.Set(excp, AppError.Programmatic);
+                anObject.ErrorState.Set(excp, AppError.Error);
             }
         }
 
@@ -98,7 +98,7 @@ namespace ITPlanSolution
             }
             catch (Exception excp)
             {
-                anObject.ErrorState.Set(excp, AppError.Programmatic);
+                anObject.ErrorState.Set(excp, AppError.Error);
             }
         }
 
@@ -181,7 +181,7 @@ namespace ITPlanSolution
             }
             catch (Exception excp)
             {
-                anObject.ErrorState.Set(excp, AppError.Programmatic);
+                anObject.ErrorState.Set(excp, AppError.Error);
             }
         }
 
@@ -200,7 +200,7 @@ namespace ITPlanSolution
             }
             catch (Exception excp)
             {
-                anObject.ErrorState.Set(excp, AppError.Programmatic);
+                anObject.ErrorState.Set(excp, AppError.Error);
             }
         }
 
@@ -242,7 +242,7 @@ namespace ITPlanSolution
             }
             catch (Exception excp)
             {
-                anObject.ErrorState.Set(excp, AppError.Programmatic);
+                anObject.ErrorState.Set(excp, AppError.Error);
             }
         }
 

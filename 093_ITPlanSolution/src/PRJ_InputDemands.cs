@@ -214,7 +214,7 @@ namespace ITPlanSolution
                     childRow.AddRows(childDs.Rows);
                 }
 
-                ds.TreeInfoType = DSTreeInfoType.Horizontal;
+                ds.TreeInfoType = DSTreeInfoType.RowId;
                 CommonUtil.TranslateStereotype(Cntx, ds, "Stereotype");
                 anObject.DataSet = ds;
             }
@@ -222,7 +222,7 @@ namespace ITPlanSolution
             {
                 // Errors are recorded on the presentation object, not thrown, so the screen keeps
                 // no half-built data set.
-                anObject.ErrorState.Set(excp, AppError.Programmatic);
+                anObject.ErrorState.Set(excp, AppError.Error);
             }
         }
 
@@ -271,7 +271,7 @@ namespace ITPlanSolution
             }
             catch (Exception excp)
             {
-                anObject.ErrorState.Set(excp, AppError.Programmatic);
+                anObject.ErrorState.Set(excp, AppError.Error);
             }
         }
 
@@ -284,7 +284,7 @@ namespace ITPlanSolution
             }
             catch (Exception excp)
             {
-                anObject.ErrorState.Set(excp, AppError.Programmatic);
+                anObject.ErrorState.Set(excp, AppError.Error);
             }
         }
 
@@ -312,7 +312,7 @@ namespace ITPlanSolution
             }
             catch (Exception excp)
             {
-                anObject.ErrorState.Set(excp, AppError.Programmatic);
+                anObject.ErrorState.Set(excp, AppError.Error);
             }
         }
 
@@ -329,7 +329,7 @@ namespace ITPlanSolution
             }
             catch (Exception excp)
             {
-                anObject.ErrorState.Set(excp, AppError.Programmatic);
+                anObject.ErrorState.Set(excp, AppError.Error);
             }
         }
 

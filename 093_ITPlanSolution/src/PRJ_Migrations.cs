@@ -29,7 +29,7 @@ namespace ITPlanSolution
             }
             catch (Exception excp)
             {
-                anObject.ErrorState.Set(excp, AppError.Programmatic);
+                anObject.ErrorState.Set(excp, AppError.Error);
             }
         }
 
@@ -50,7 +50,7 @@ namespace ITPlanSolution
             }
             catch (Exception excp)
             {
-                anObject.ErrorState.Set(excp, AppError.Programmatic);
+                anObject.ErrorState.Set(excp, AppError.Error);
             }
         }
 

@@ -133,7 +133,7 @@ namespace ITPlanSolution
 				int cpc = ds.GetColIndex("Completed");
 				// Regular milestones get an empty Commited column at the same position as the ad
 				// hoc view, so AddDataSet can combine both sets.
-				ds.InsertColumn(cpc + 1, "Commited", AlfaValueType.BOOL, false);
+				ds.InsertColumn(cpc + 1, "Commited", AlfaValueType.Boolean, false);
 			}
 			AlfaDataSet rDs = ds.CreateEmptyCopy(false);
 			rDs.IsTree = true;

@@ -207,7 +207,7 @@ namespace ITPlanSolution
                     case "Application":
                     case "InformationFlow":
                         // Inventory objects always open in edit mode.
-                        anInfo.ViewMode = AppViewMode.EDIT;
+                        anInfo.ViewMode = AppViewMode.Edit;
                         break;
                     case "SolutionStandardPlatform":
                     case "SolutionDevice":
@@ -227,7 +227,7 @@ namespace ITPlanSolution
                             AlfaReference oRef = anObject.DataSet.GetReference(idx, "Base");
                             if (oRef.IsEmpty)
                                 throw new AlfaSolutionException(SolTr.Translate("Cannot find the object."));
-                            anInfo.ViewMode = AppViewMode.EDIT;
+                            anInfo.ViewMode = AppViewMode.Edit;
                             anInfo.Reference = oRef;
                             AlfaPresentationItemDef d = anObject.GetItemDef(oRef);
                             if (d == null)
@@ -246,7 +246,7 @@ namespace ITPlanSolution
                                 throw new AlfaSolutionException(SolTr.Translate("Cannot find the object."));
                             // Unlike the other solution classes, the view is left unchanged here.
                             anInfo.Reference = oRef;
-                            anInfo.ViewMode = AppViewMode.EDIT;
+                            anInfo.ViewMode = AppViewMode.Edit;
                         }
                         break;
                 }

@@ -105,7 +105,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.AUTOMATIC);
+        anObject.ErrorState.Set(e, AppError.None);
       }
     }
 
@@ -138,7 +138,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.AUTOMATIC);
+        anObject.ErrorState.Set(e, AppError.None);
       }
     }
 
@@ -169,12 +169,12 @@ namespace ITPlanSolution
       AlfaDataSet ds = Cntx.CreateDataSet("", "");
 
       ds.IsTree = true;
-      ds.AddColumn("Project", AlfaValueType.VT_STRING, false);
-      ds.AddColumn("Stereotype", AlfaValueType.VT_STRING, false);
-      ds.AddColumn("Status", AlfaValueType.VT_STRING, false);
-      ds.AddColumn("StartDate", AlfaValueType.VT_DATE, false);
-      ds.AddColumn("EndDate", AlfaValueType.VT_DATE, false);
-      ds.AddColumn("Element", AlfaValueType.VT_STRING, false);
+      ds.AddColumn("Project", AlfaValueType.String, false);
+      ds.AddColumn("Stereotype", AlfaValueType.String, false);
+      ds.AddColumn("Status", AlfaValueType.String, false);
+      ds.AddColumn("StartDate", AlfaValueType.Date, false);
+      ds.AddColumn("EndDate", AlfaValueType.Date, false);
+      ds.AddColumn("Element", AlfaValueType.String, false);
 
       ds.Info = new AlfaDataSetInfo();
       ds.Info.CreateColInfo(SolTr.Translate("Project"), ds.Columns.IndexOf("Project"), 30);
@@ -256,12 +256,12 @@ namespace ITPlanSolution
       AlfaDataSet ds = Cntx.CreateDataSet("", "");
 
       ds.IsTree = true;
-      ds.AddColumn("Element", AlfaValueType.VT_STRING, false);
-      ds.AddColumn("Project", AlfaValueType.VT_STRING, false);
-      ds.AddColumn("Stereotype", AlfaValueType.VT_STRING, false);
-      ds.AddColumn("Status", AlfaValueType.VT_STRING, false);
-      ds.AddColumn("StartDate", AlfaValueType.VT_DATE, false);
-      ds.AddColumn("EndDate", AlfaValueType.VT_DATE, false);
+      ds.AddColumn("Element", AlfaValueType.String, false);
+      ds.AddColumn("Project", AlfaValueType.String, false);
+      ds.AddColumn("Stereotype", AlfaValueType.String, false);
+      ds.AddColumn("Status", AlfaValueType.String, false);
+      ds.AddColumn("StartDate", AlfaValueType.Date, false);
+      ds.AddColumn("EndDate", AlfaValueType.Date, false);
 
       ds.Info = new AlfaDataSetInfo();
       ds.Info.CreateColInfo(SolTr.Translate("Element"), ds.Columns.IndexOf("Element"), 30);
@@ -356,10 +356,10 @@ namespace ITPlanSolution
 
       AlfaDataSet ds = Cntx.CreateDataSet();
 
-      ds.AddColumn("<ClassName>", AlfaValueType.VT_STRING, true);
-      ds.AddColumn("Name", AlfaValueType.VT_STRING, true);
-      ds.AddColumn("Version", AlfaValueType.VT_STRING, false);
-      ds.AddColumn("LevelID", AlfaValueType.VT_STRING, false);
+      ds.AddColumn("<ClassName>", AlfaValueType.String, true);
+      ds.AddColumn("Name", AlfaValueType.String, true);
+      ds.AddColumn("Version", AlfaValueType.String, false);
+      ds.AddColumn("LevelID", AlfaValueType.String, false);
 
       Cntx.FillDataSet(ds, refs);
 

@@ -106,7 +106,7 @@ public class PRJ_Parent : AlfaExecutable
       ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("Name"));
       ds.Info.CreateColInfo(Tr.Translate("Type"), ds.GetColIndex("Stereotype"));
       // The single parent is shown as one horizontal record.
-      ds.TreeInfoType = DSTreeInfoType.HORIZONTAL_SINGLE;
+      ds.TreeInfoType = DSTreeInfoType.RowId;
       
       anObject.DataSet = ds;
     }

@@ -32,7 +32,7 @@ namespace ITPlanSolution
             }
             catch (Exception aExc)
             {
-                aView.ErrorState.Set(aExc, AppError.FatalError);
+                aView.ErrorState.Set(aExc, AppError.FatalAppError);
             }
         }
     } // PRJ_ProjectConflictReport_ViewHandler

@@ -122,7 +122,7 @@ namespace ITPlanSolution
 				//
 				// Generate an empty Gantt diagram.
 				//
-				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("Task Schedule"), sTimeStep, AlfaGanttStyle.Default);
+				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("Task Schedule"), sTimeStep, AlfaGanttStyle.DetailedGantt);
 
 				AlfaSql sql = new AlfaSql("Skill", "Skill.Name", "Skill.Name");
 				sql.Join = "INNERJOIN SkillRequest ON SkillRequest.Skill = Skill.REFSTR";
@@ -1068,7 +1068,7 @@ namespace ITPlanSolution
 					anInfo.SelectorInfo.SelectableClasses.Clear();
 					anInfo.SelectorInfo.SelectableClasses.Add("ITResource");
 					anInfo.SelectorInfo.SelectableClasses.Add("SkillRequest");
-					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Multiple;
+					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 				}
 				else
 				{

@@ -50,7 +50,7 @@ namespace ITPlanSolution
         // Drops the empty entry that an unset Statuses value would add. Without this, the IN
         // filter would still be applied.
         statuses.Remove("");
-        SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("Task Schedule"), aTimeStep, AlfaGanttStyle.BarTask);
+        SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("Task Schedule"), aTimeStep, AlfaGanttStyle.DetailedGantt);
 
         AlfaReference objRef = anObject.BaseReference;
         AlfaInstance inst = Cntx.GetInstance(objRef);
@@ -113,7 +113,7 @@ namespace ITPlanSolution
       }
       catch (System.Exception E)
       {
-        anObject.ErrorState.Set(E, AppError.Fatal);
+        anObject.ErrorState.Set(E, AppError.FatalAppError);
       }
     }
 

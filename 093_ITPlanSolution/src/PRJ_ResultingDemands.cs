@@ -65,7 +65,7 @@ namespace ITPlanSolution
       }
       catch (Exception E)
       {
-        anObject.ErrorState.Set(E, AppError.Fatal);
+        anObject.ErrorState.Set(E, AppError.FatalAppError);
       }
     }
 

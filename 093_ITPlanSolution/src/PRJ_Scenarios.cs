@@ -54,7 +54,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.CommatException);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -94,7 +94,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.CommatException);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -116,7 +116,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.CommatException);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -130,7 +130,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.CommatException);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -142,9 +142,9 @@ namespace ITPlanSolution
     {
       AlfaStrArray classes = GetStatClasses();
       AlfaDataSet ds = cntx.CreateDataSet();
-      ds.AddColumn("Class", AlfaValueType.StringValueType, false);
-      ds.AddColumn("Before", AlfaValueType.IntegerValueType, false);
-      ds.AddColumn("After", AlfaValueType.IntegerValueType, false);
+      ds.AddColumn("Class", AlfaValueType.String, false);
+      ds.AddColumn("Before", AlfaValueType.Integer, false);
+      ds.AddColumn("After", AlfaValueType.Integer, false);
       for (int i = 0; i < classes.Count; i++)
       {
         ds.AddEmptyRow();
@@ -196,7 +196,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.CommatException);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -218,7 +218,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.CommatException);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
   }

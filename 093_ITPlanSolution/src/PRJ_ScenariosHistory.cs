@@ -5,7 +5,6 @@ using QuanoLix;
 using QuanoLix.Xml;
 
 using AlfaCore;
-using CyriZa;
 using ZendeLin;
 using PrideRen;
 
@@ -49,7 +48,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.CommatException);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
   }

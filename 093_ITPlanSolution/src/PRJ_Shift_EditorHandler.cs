@@ -85,7 +85,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Fatal);
+                aView.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
 
@@ -112,7 +112,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Fatal);
+                aView.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
 
@@ -188,7 +188,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Fatal);
+                aView.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
 

@@ -54,7 +54,7 @@ namespace ITPlanSolution
         rowsReferences.Remove(anObject.BaseReference);
         // The base project is moved to the first row whatever position it had in the result.
         rowsReferences.Insert(0, anObject.BaseReference);
-        SolutionCommonUtil.CreateDefaultGanttDiagram(cntx, anObject, SolTr.Translate("Time Schedule"), timeStep, AlfaGanttStyle.StyleA);
+        SolutionCommonUtil.CreateDefaultGanttDiagram(cntx, anObject, SolTr.Translate("Time Schedule"), timeStep, AlfaGanttStyle.DetailedGantt);
         for (int i = 0; i < rowsReferences.Count; i++)
         {
           AlfaReference prjRef = rowsReferences[i];
@@ -79,7 +79,7 @@ namespace ITPlanSolution
       }
       catch (Exception exception)
       {
-        anObject.ErrorState.Set(exception, AppError.CommatException);
+        anObject.ErrorState.Set(exception, AppError.Error);
       }
     }
   }

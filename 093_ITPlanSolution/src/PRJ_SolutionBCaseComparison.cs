@@ -128,7 +128,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.CommatException);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -149,7 +149,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.CommatException);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -174,7 +174,7 @@ namespace ITPlanSolution
 					continue;
 				// Insert additional columns
 				for (int j = 1; j < dsSolutions.Count; j++)
-					ds.InsertColumn(iIndex + j, sCol + j.ToString(), AlfaValueType.CurrencyValueType, false);
+					ds.InsertColumn(iIndex + j, sCol + j.ToString(), AlfaValueType.Currency, false);
 			}
 
 			// Modify colinfo

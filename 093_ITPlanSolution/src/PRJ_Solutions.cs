@@ -2,7 +2,6 @@ using System;
 using QuanoLix;
 using PrideRen;
 using ObdaLix;
-using CyriZa;
 using AlfaCore;
 
 namespace ITPlanSolution
@@ -76,7 +75,7 @@ namespace ITPlanSolution
 						}
 					}
 
-					ds.TreeInfoType = DSTreeInfoType.LevelAndEnd;
+					ds.TreeInfoType = DSTreeInfoType.RowId;
 					((PageableDataSetBasedPO)anObject).DataSet = ds;
 				}
 			}

@@ -42,7 +42,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Fatal);
+                aView.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
 
@@ -91,7 +91,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Fatal);
+                aView.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
 
@@ -130,7 +130,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Fatal);
+                aView.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
 
@@ -185,7 +185,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Fatal);
+                aView.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
     }

@@ -3,7 +3,6 @@ using QuanoLix;
 using PrideRen;
 using ObdaLix;
 using AlfaCore;
-using CyriZa;
 
 namespace ITPlanSolution
 {
@@ -91,7 +90,7 @@ namespace ITPlanSolution
                         ds[i].Category = ds.GetString(i, "Stereotype", false);
                 }
 
-                ds.TreeInfoType = DSTreeInfoType.LevelAndEnd;
+                ds.TreeInfoType = DSTreeInfoType.RowId;
 				((PageableDataSetBasedPO)anObject).DataSet = ds;
 			}
 			catch (Exception e)

@@ -31,7 +31,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Fatal);
+                aView.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
 
@@ -56,7 +56,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Fatal);
+                aView.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
 
@@ -83,7 +83,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Fatal);
+                aView.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
 
@@ -105,7 +105,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Fatal);
+                aView.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
 
@@ -117,7 +117,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Fatal);
+                aView.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
 

@@ -75,11 +75,11 @@ namespace ITPlanSolution
                 // empty status.
                 statuses.Remove("");
 
-                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("Time Schedule"), timeStep, AlfaGanttStyle.Normal);
+                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("Time Schedule"), timeStep, AlfaGanttStyle.DetailedGantt);
 
                 AlfaRefImage prjImage = new AlfaRefImage(prjNode.Reference, prjNode.Name);
                 AlfaGanttDiagramRow prjRow = anObject.GanttDiagram.CreateRow(prjImage);
-                prjRow.IsReadOnly = anObject.ViewMode == AppViewMode.Report;
+                prjRow.IsReadOnly = anObject.ViewMode == AppViewMode.Presentation;
 
                 CreateProjectRow(anObject, prjNode, prjRow);
 
@@ -360,7 +360,7 @@ namespace ITPlanSolution
                 statuses.SetFromText(statusText);
                 statuses.Remove("");
 
-                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("Time Schedule"), timeStep, AlfaGanttStyle.Normal);
+                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("Time Schedule"), timeStep, AlfaGanttStyle.DetailedGantt);
                 // Must run before the project rows are built, because CreateProjectRow appends one
                 // indicator row per diagram row and stores its index.
                 CreateIndicatorDataSet(anObject);
@@ -489,7 +489,7 @@ namespace ITPlanSolution
                     shortName = indTypeDS.GetString(i, "Name");
 
                 dsIndicators.AddColumn(shortName, AlfaValueType.Picture, false);
-                dsIndicators.Info.CreateColInfo(shortName, i, 4).SubType = AlfaDataSetColSubType.GanttStatus;
+                dsIndicators.Info.CreateColInfo(shortName, i, 4).SubType = AlfaDataSetColSubType.Indicator;
             }
 
             anObject.DataSet = dsIndicators;
@@ -706,7 +706,7 @@ namespace ITPlanSolution
 
                 anObject.GanttDiagram = null;
 
-                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, caption, timeStep, AlfaGanttStyle.Normal);
+                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, caption, timeStep, AlfaGanttStyle.DetailedGantt);
                 FillGantt(anObject.GanttDiagram, false);
 
                 AdjustDiagramBeginEnd(anObject);

@@ -101,7 +101,7 @@ public class PRJ_TimeSchedule : ObjectRelationDataSet {
 			AlfaReference aPrjRef = anObject.BaseReference;
 			prjNode = prjMngr.GetProjectStructure(aPrjRef);
 			AlfaDataSet dsRes = Cntx.CreateDataSet();
-			dsRes.TreeInfoType = DSTreeInfoType.NodesOnly;
+			dsRes.TreeInfoType = DSTreeInfoType.RowId;
 			dsRes.Info = new AlfaDataSetInfo();
 			dsRes.Info.FixedColCount = vx.NumberOfFixedColumns;
 			dsRes.IsTree = true;
@@ -635,7 +635,7 @@ public class PRJ_TimeSchedule : ObjectRelationDataSet {
 					anInfo.SelectorInfo.DataSet = dsSkillReq;
 					anInfo.SelectorInfo.SelectableClasses.Clear();
 					anInfo.SelectorInfo.SelectableClasses.Add("SkillRequest");
-					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.ClassData;
+					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 					break;
 				}
 				case "CopyIRFromParent":
@@ -692,7 +692,7 @@ public class PRJ_TimeSchedule : ObjectRelationDataSet {
 					anInfo.SelectorInfo.DataSet = dsITRes;
 					anInfo.SelectorInfo.SelectableClasses.Clear();
 					anInfo.SelectorInfo.SelectableClasses.Add("ITRequest");
-					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.ClassData;
+					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 					break;
 				}
 			}

@@ -45,7 +45,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            anObject.ErrorState.Set(e, AppError.Fatal);
+            anObject.ErrorState.Set(e, AppError.FatalAppError);
          }
       }
 
@@ -63,7 +63,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            anObject.ErrorState.Set(e, AppError.Fatal);
+            anObject.ErrorState.Set(e, AppError.FatalAppError);
          }
       }
 
@@ -76,7 +76,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            anObject.ErrorState.Set(e, AppError.Fatal);
+            anObject.ErrorState.Set(e, AppError.FatalAppError);
          }
       }
 
@@ -92,7 +92,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            anObject.ErrorState.Set(e, AppError.Fatal);
+            anObject.ErrorState.Set(e, AppError.FatalAppError);
          }
       }
 

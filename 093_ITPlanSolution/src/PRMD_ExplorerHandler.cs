@@ -42,7 +42,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				anExplorer.ErrorState.Set(ex, AppError.FATAL_STATE_ERROR);
+				anExplorer.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -69,7 +69,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				anExplorer.ErrorState.Set(ex, AppError.FATAL_STATE_ERROR);
+				anExplorer.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -107,7 +107,7 @@ namespace ITPlanSolution
             }
             catch(Exception ex)
             {
-                anExplorer.ErrorState.Set(ex, AppError.FATAL_STATE_ERROR);
+                anExplorer.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

@@ -82,7 +82,7 @@ namespace ITPlanSolution
                         manager.CheckInSolution(anInfo.Reference);
                         anInfo.Message = SolTr.Translate("The solution has been successfully checked-in.");
                         // Check-in refreshes the whole application instead of just this screen.
-                        anInfo.NextOperation = ButtonOperation.RefreshApplication;
+                        anInfo.NextOperation = ButtonOperation.Refresh;
                         break;
                 }
             }

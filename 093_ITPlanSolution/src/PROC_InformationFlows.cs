@@ -48,11 +48,11 @@ namespace ITPlanSolution
                 // Five columns in a fixed order: source process, marker, flow name, marker, target
                 // process. The column infos below address them by index 0 to 4.
                 AlfaDataSet result = Cntx.CreateDataSet("", "");
-                result.AddColumn("Inputs", AlfaValueType.StringArrayType, false);
-                result.AddColumn("I", AlfaValueType.StringArrayType, false);
-                result.AddColumn("Object", AlfaValueType.StringArrayType, false);
-                result.AddColumn("O", AlfaValueType.StringArrayType, false);
-                result.AddColumn("Outputs", AlfaValueType.StringArrayType, false);
+                result.AddColumn("Inputs", AlfaValueType.StringArray, false);
+                result.AddColumn("I", AlfaValueType.StringArray, false);
+                result.AddColumn("Object", AlfaValueType.StringArray, false);
+                result.AddColumn("O", AlfaValueType.StringArray, false);
+                result.AddColumn("Outputs", AlfaValueType.StringArray, false);
 
                 result.Info = new AlfaDataSetInfo();
                 

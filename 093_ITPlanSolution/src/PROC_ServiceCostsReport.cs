@@ -267,7 +267,7 @@ namespace ITPlanSolution
 	      }
 	      catch ( Exception ex )
 	      {
-					anObject.ErrorState.Set( ex, AppError.Alert );
+					anObject.ErrorState.Set( ex, AppError.Error );
 	      }
 	    }
 
@@ -284,7 +284,7 @@ namespace ITPlanSolution
 	      }
 	      catch ( Exception ex )
 	      {
-					anObject.ErrorState.Set( ex, AppError.Alert );
+					anObject.ErrorState.Set( ex, AppError.Error );
 	      }
 	    }
 

@@ -36,7 +36,7 @@ namespace ITPlanSolution
       }
       catch ( Exception ex )
       {
-				anObject.ErrorState.Set( ex, AppError.Alert );
+				anObject.ErrorState.Set( ex, AppError.Error );
       }
     }
 

@@ -102,7 +102,7 @@ namespace ITPlanSolution
                 {
                     FixedColCount = vx.NumberOfFixedColumns
                 };
-                dataSet.Info.Layout = AlfaDataSetLayout.Horizontal;
+                dataSet.Info.Layout = AlfaDataSetLayout.HL;
                 // Column i of the result matches column info i, so aliases and widths line up with
                 // the queried order.
                 for (int i = 0; i < dataSet.Columns.Count; i++)
@@ -116,7 +116,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -130,7 +130,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -144,7 +144,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -158,7 +158,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -174,7 +174,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }
@@ -252,7 +252,7 @@ namespace ITPlanSolution
                 {
                     FixedColCount = vx.NumberOfFixedColumns
                 };
-                dataSet.Info.Layout = AlfaDataSetLayout.Horizontal;
+                dataSet.Info.Layout = AlfaDataSetLayout.HL;
                 for (int i = 0; i < dataSet.Columns.Count; i++)
                 {
                     string attrName = dataSet.Columns[i];
@@ -264,7 +264,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -278,7 +278,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -310,7 +310,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -334,7 +334,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }
@@ -375,7 +375,7 @@ namespace ITPlanSolution
                 {
                     FixedColCount = vx.NumberOfFixedColumns
                 };
-                dataSet.Info.Layout = AlfaDataSetLayout.Horizontal;
+                dataSet.Info.Layout = AlfaDataSetLayout.HL;
                 for (int i = 0; i < dataSet.Columns.Count; i++)
                 {
                     string attrName = dataSet.Columns[i];
@@ -387,7 +387,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -402,7 +402,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.DataError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }

@@ -66,7 +66,7 @@ namespace ITPlanSolution
           // The prefixed reference tells the client to fetch the stored document as the result
           // file.
           anInfo.ResultFile = "IDocument:"+ anInfo.Reference;
-          anInfo.NextOperation = ButtonOperation.ExportWord;
+          anInfo.NextOperation = ButtonOperation.ExportToFile;
         }
       }
       catch (Exception e)

@@ -60,7 +60,7 @@ namespace ITPlanSolution
 				}
 				catch (Exception e)
 				{
-					LogHelper.WriteDebug(LogSubjects.Reports, e.Message, e);
+					LogHelper.WriteDebug(LogSubjects.Report, e.Message, e);
 				}
 			}
 
@@ -90,7 +90,7 @@ namespace ITPlanSolution
 				}
 				catch (Exception e)
 				{
-					LogHelper.WriteDebug(LogSubjects.Reports, e.Message, e);
+					LogHelper.WriteDebug(LogSubjects.Report, e.Message, e);
 				}
 			}
 		}
@@ -113,7 +113,7 @@ namespace ITPlanSolution
 				Type = AlfaViewDef.Types.Main,
 				DesignType = AlfaViewDef.DesignTypes.Custom,
 				Accessibility = AlfaAccessibility.Read,
-				ObjectViewMode = ObjectViewMode.TabPerspective,
+				ObjectViewMode = ObjectViewMode.Workspace,
 				AssemblyName = typeof(PercentageDistributionReportViewHandler).Assembly.GetName().Name,
 				AssemblyClass = typeof(PercentageDistributionReportViewHandler).FullName
 			};
@@ -241,7 +241,7 @@ namespace ITPlanSolution
 			{
 				// Errors are set on the presentation's error state instead of propagating out of
 				// the data callback.
-				anObject.ErrorState.Set(e, AppError.AlfaInternalError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -264,7 +264,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.AlfaInternalError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 		#endregion View Events

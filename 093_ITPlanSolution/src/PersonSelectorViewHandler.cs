@@ -35,7 +35,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.GENERAL);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

@@ -130,7 +130,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.ProgramError, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
                 }
                 finally
                 {
@@ -210,7 +210,7 @@ namespace ITPlanSolution
             {
                 error = true;
                 errMsg = ex.Message;
-                LogHelper.WriteDebug(LogSubjects.ProgramError, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
             }
             finally
             {
@@ -253,7 +253,7 @@ namespace ITPlanSolution
             switch (clsOpName)
             {
                 case CLSOPER_RESETFAILEDLOGINCOUNT_REGENERATEPWD:
-                    LogHelper.WriteInfo(LogSubjects.Default, SolTr.Translate("---------------  Reset Failed Login Count and Regenerate Password Action Started."));
+                    LogHelper.WriteInfo(LogSubjects.General, SolTr.Translate("---------------  Reset Failed Login Count and Regenerate Password Action Started."));
                     AlfaRefArray refArr = startInfo.Sources;
                     AlfaStrArray lstUsers = new AlfaStrArray();
                     bool error = false;            
@@ -273,7 +273,7 @@ namespace ITPlanSolution
                             catch (Exception ex)
                             {
                                 error = true;
-                                LogHelper.WriteDebug(LogSubjects.ProgramError, ex.Message, ex);
+                                LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
                             }
                         }
                     }
@@ -281,9 +281,9 @@ namespace ITPlanSolution
                     // message.
                     if (refArr.Count == 0)
                     {
-                        LogHelper.WriteInfo(LogSubjects.Default, SolTr.Translate("No users have been found."));
+                        LogHelper.WriteInfo(LogSubjects.General, SolTr.Translate("No users have been found."));
                     }
-                    LogHelper.WriteInfo(LogSubjects.Default, SolTr.Translate("---------------  Reset Failed Login Count and Regenerate Password Action Finished."));
+                    LogHelper.WriteInfo(LogSubjects.General, SolTr.Translate("---------------  Reset Failed Login Count and Regenerate Password Action Finished."));
                     if (refArr.Count == 0)
                     {
                         endInfo.Message = SolTr.Translate("No users have been found.");
@@ -320,7 +320,7 @@ namespace ITPlanSolution
                             catch (Exception ex)
                             {
                                 error1 = true;
-                                LogHelper.WriteDebug(LogSubjects.ProgramError, ex.Message, ex);
+                                LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
                             }
                         }                        
                     }
@@ -359,7 +359,7 @@ namespace ITPlanSolution
                             catch (Exception ex1)
                             {
                                 error2 = true;
-                                LogHelper.WriteDebug(LogSubjects.ProgramError, ex1.Message, ex1);
+                                LogHelper.WriteDebug(LogSubjects.Error, ex1.Message, ex1);
                             }
                         }                        
                     }
@@ -417,7 +417,7 @@ namespace ITPlanSolution
                             catch (Exception ex4)
                             {
                                 error4 = true;
-                                LogHelper.WriteDebug(LogSubjects.ProgramError, ex4.Message, ex4);
+                                LogHelper.WriteDebug(LogSubjects.Error, ex4.Message, ex4);
                             }
                         }                       
                     }
@@ -455,7 +455,7 @@ namespace ITPlanSolution
                     break;
 
                 case CLSOPER_REGENERATEPWD:
-                    LogHelper.WriteInfo(LogSubjects.Default, SolTr.Translate("---------------  Regenerate Passwords Action Started."));
+                    LogHelper.WriteInfo(LogSubjects.General, SolTr.Translate("---------------  Regenerate Passwords Action Started."));
                     AlfaRefArray refArr6 = new AlfaRefArray();
                     refArr6 = startInfo.Sources;
                     AlfaStrArray lstUsers6 = new AlfaStrArray();
@@ -476,15 +476,15 @@ namespace ITPlanSolution
                             catch (Exception ex)
                             {
                                 error6 = true;
-                                LogHelper.WriteDebug(LogSubjects.ProgramError, ex.Message, ex);
+                                LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
                             }
                         }                        
                     }
                     if (refArr6.Count == 0)
                     {
-                        LogHelper.WriteInfo(LogSubjects.Default, SolTr.Translate("No users have been found."));
+                        LogHelper.WriteInfo(LogSubjects.General, SolTr.Translate("No users have been found."));
                     }
-                    LogHelper.WriteInfo(LogSubjects.Default, SolTr.Translate("---------------  Regenerate Passwords Finished."));
+                    LogHelper.WriteInfo(LogSubjects.General, SolTr.Translate("---------------  Regenerate Passwords Finished."));
                     if (refArr6.Count == 0)
                     {
                         endInfo.Message = SolTr.Translate("No users have been found.");
@@ -548,7 +548,7 @@ namespace ITPlanSolution
                     endInfo.Message = SolTr.Translate("The passwords will be cleared asynchronously.");
                     break;
                 case CLSOPER_CLEARPWD:
-                    LogHelper.WriteInfo(LogSubjects.Default, Tr.Translate("---------------  Clear Passwords Action Started."));
+                    LogHelper.WriteInfo(LogSubjects.General, Tr.Translate("---------------  Clear Passwords Action Started."));
                     AlfaRefArray refArr10 = startInfo.Sources;
                     bool error10 = false;                    
                     for (int i = 0; i < refArr10.Count; i++)
@@ -565,7 +565,7 @@ namespace ITPlanSolution
                             catch (Exception ex)
                             {
                                 error10 = true;
-                                LogHelper.WriteDebug(LogSubjects.ProgramError, ex.Message, ex);
+                                LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
                             }
                         }                        
                     }
@@ -584,7 +584,7 @@ namespace ITPlanSolution
                             endInfo.Message = SolTr.Translate("The passwords have been cleared.");
                         }
                     }
-                    LogHelper.WriteInfo(LogSubjects.Default, SolTr.Translate("---------------  Clear Passwords Action Finished."));
+                    LogHelper.WriteInfo(LogSubjects.General, SolTr.Translate("---------------  Clear Passwords Action Finished."));
                     break;
 
                 default:

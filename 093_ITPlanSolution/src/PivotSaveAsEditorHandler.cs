@@ -29,7 +29,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e) 
 			{
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
 			}
 		}
 
@@ -43,7 +43,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e) 
 			{
-				anObject.ErrorState.Set(e, AppError.Cancel);
+				anObject.ErrorState.Set(e, AppError.Cancelled);
 			}
 		}
 
@@ -77,7 +77,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e) 
 			{
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
 			}
 		}
 	}

@@ -111,7 +111,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Programm);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
 
         }
@@ -172,7 +172,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Programm);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
 
         }
@@ -186,7 +186,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Programm);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -217,7 +217,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Programm);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -239,7 +239,7 @@ namespace ITPlanSolution
                         anInfo.SelectorInfo.DataSet = loadDs;
                         anInfo.SelectorInfo.MultiSelect = false;
                         anInfo.SelectorInfo.Caption = "Select Settings to Load";
-                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.ByClass;
+                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                         anInfo.SelectorInfo.SelectableClasses.Add("DevExpressPivotTableSettings");
                         break;
                     case "RemovePivotTable":
@@ -247,7 +247,7 @@ namespace ITPlanSolution
                         anInfo.SelectorInfo.DataSet = removeDs;
                         anInfo.SelectorInfo.MultiSelect = true;
                         anInfo.SelectorInfo.Caption = "Select Settings to Remove";
-                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.ByClass;
+                        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                         anInfo.SelectorInfo.SelectableClasses.Add("DevExpressPivotTableSettings");
                         break;
                     case "DevExpressSelector":
@@ -257,7 +257,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Programm);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -286,7 +286,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Programm);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -319,7 +319,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Programm);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
 
         }

@@ -568,7 +568,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.UnexpectedError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -1020,7 +1020,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.UnexpectedError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -1064,7 +1064,7 @@ namespace ITPlanSolution
         // Sets the action's operation to DevExpress view navigation.
         public static void SetDevExpressNavigationContext(AlfaActionInfo anInfo)
         {
-            anInfo.SetOperation(ButtonOperation.DevExpressViewNavigation);
+            anInfo.SetOperation(ButtonOperation.NavigateToDevExpress);
         }
 
         //Important implementation note: When passing enquoted connection string via ASPX page request,

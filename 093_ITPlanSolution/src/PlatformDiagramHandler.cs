@@ -66,7 +66,7 @@ namespace ITPlanSolution
 				InitDiagramInfo(aDiagram);
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		
@@ -105,7 +105,7 @@ namespace ITPlanSolution
 				}
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		[AlfaMethod("DiagramHandler","OnBeforeEdit")]
@@ -139,7 +139,7 @@ namespace ITPlanSolution
 			}
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		
@@ -159,7 +159,7 @@ namespace ITPlanSolution
 				}
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		
@@ -169,7 +169,7 @@ namespace ITPlanSolution
 				DiagramHandlerHelper.OnCreatePlatformInformationFlow(Cntx,aLink,GetBaseRef(aDiagram));
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		
@@ -182,7 +182,7 @@ namespace ITPlanSolution
 				DiagramHandlerHelper.OnGetLocalComponentSelector(Cntx,baseRef,anInfo);
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		
@@ -195,7 +195,7 @@ namespace ITPlanSolution
 				DiagramHandlerHelper.OnGetStandardPlatformSelector(Cntx,baseRef,anInfo);
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		
@@ -205,7 +205,7 @@ namespace ITPlanSolution
 				DiagramHandlerHelper.OnGetPlatformElementSelector(Cntx,baseRef,anInfo);
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		
@@ -243,7 +243,7 @@ namespace ITPlanSolution
 				anInfo.DataSet = dataSet;
 			}
 			catch(Exception e){
-				aDiagram.ErrorState.Set(e,AppError.ET_INTERNAL);
+				aDiagram.ErrorState.Set(e,AppError.Error);
 			}
 		}
 		void GetPlatformConnections(IAlfaDiagram aDiagram){

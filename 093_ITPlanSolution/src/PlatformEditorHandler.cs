@@ -23,7 +23,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
             }
         }
 
@@ -43,7 +43,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
             }
         }
 
@@ -87,7 +87,7 @@ namespace ITPlanSolution
             }
             catch (Exception e) 
             {
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
             }
         }
     }

@@ -39,7 +39,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
             }
         }
 
@@ -69,7 +69,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
             }
         }
 
@@ -78,7 +78,7 @@ namespace ITPlanSolution
         {
             try
             {
-                AlfaIconType iconType = AlfaIconType.Platform;
+                AlfaIconType iconType = AlfaIconType.System;
                 var test = Cntx.ModelSource.IconManager.GetAllIcons(iconType);
                 AlfaStrArray iconNames = new AlfaStrArray(test.Count);
                 foreach (var icon in test)
@@ -94,7 +94,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Cancel);
+                aView.ErrorState.Set(e, AppError.Cancelled);
             }
         }
     }

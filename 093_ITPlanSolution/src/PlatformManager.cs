@@ -6,11 +6,7 @@ using AlfaCore;
 using static ITPlanSolution.ComponentManager;
 using static ITPlanSolution.PlatformManager;
 using static ITPlanSolution.ProjectManager;
-using static ITPlanSolution.SetManager;
 using static ITPlanSolution.StandardPlatformManager;
-using static ITPlanSolution.ITPlanSolution.PlanTransferManager;
-using static ITPlanSolution.ITPlanSolution.SAFeManager;
-using static ITPlanSolution.ITPlanSolution.SolutionElements;
 
 namespace ITPlanSolution
 {
@@ -432,8 +428,8 @@ namespace ITPlanSolution
 			}
 
 
-			dset.AddColumn("Source", AlfaValueType.alfString, false);
-			dset.AddColumn("Target", AlfaValueType.alfString, false);
+			dset.AddColumn("Source", AlfaValueType.String, false);
+			dset.AddColumn("Target", AlfaValueType.String, false);
 			for (int i = 0; i < dset.Count; i++)
 			{
 				AlfaReference fromRef = dset.GetReference(i, "From");

@@ -20,7 +20,7 @@ namespace ITPlanSolution
     public int Name;
     [AlfaDMember("Quadrant Layout", "QuadrantLayout", Group = "Common")]
     public int QuadrantLayout;
-    [AlfaDMember("Quadrants", "QuadrantsDesign", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.TypeEditor, Group = "Common")]
+    [AlfaDMember("Quadrants", "QuadrantsDesign", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.ValueTypeInfoEdit, Group = "Common")]
     public int QuadrantsDesign;
     [AlfaDMember("Add Power To Tooltip", "AddPowerToTooltip", Group = "Common")]
     public int AddPowerToTooltip;
@@ -87,7 +87,7 @@ namespace ITPlanSolution
     public int WaveType;
     [AlfaDMember("Default Background Color", "DefaultBackColor", Group = "Common")]
     public int DefaultBackColor;
-    [AlfaDMember("Background Info", "BackInfo", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.StringListEditor, EditorWin = "ITPlanDesign.PortfolioColorRangeEditor,ITPlanDesign", EditorWeb = "PortfolioColorRangeEditorWeb", Group = "Common")]
+    [AlfaDMember("Background Info", "BackInfo", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.AlfaStrArray, EditorWin = "ITPlanDesign.PortfolioColorRangeEditor,ITPlanDesign", EditorWeb = "PortfolioColorRangeEditorWeb", Group = "Common")]
     public int BackInfo;
     [AlfaDMember("Background Orientation", "BackgroundOrientation", Group = "Common")]
     public int BackgroundOrientation;

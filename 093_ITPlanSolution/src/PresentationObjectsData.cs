@@ -78,7 +78,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.Fatal);
+        anObject.ErrorState.Set(ex, AppError.FatalAppError);
       }
     }
   }
@@ -108,7 +108,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.Fatal);
+        anObject.ErrorState.Set(ex, AppError.FatalAppError);
       }
     }
 
@@ -126,7 +126,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.Fatal);
+        anObject.ErrorState.Set(ex, AppError.FatalAppError);
       }
     }
 
@@ -188,7 +188,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.Fatal);
+        anObject.ErrorState.Set(ex, AppError.FatalAppError);
       }
     }
 
@@ -244,7 +244,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.Fatal);
+        anObject.ErrorState.Set(ex, AppError.FatalAppError);
       }
     }
 
@@ -571,7 +571,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.Fatal);
+        anObject.ErrorState.Set(ex, AppError.FatalAppError);
       }
     }
   }
@@ -654,7 +654,7 @@ namespace ITPlanSolution
         if (!view.IsEmptyOrNull())
         {
           string profile = "";
-          if (viewType != AlfaViewType.DiagramLink)
+          if (viewType != AlfaViewType.Diagram)
           {
             AlfaObjectViewDef viewDef = Cntx.ModelSource.ViewManager.GetObjectViewDef(view);
             if (viewDef is not null) profile = viewDef.Profile;
@@ -676,7 +676,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.Fatal);
+        anObject.ErrorState.Set(ex, AppError.FatalAppError);
       }
     }
 
@@ -700,7 +700,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.Fatal);
+        anObject.ErrorState.Set(ex, AppError.FatalAppError);
       }
     }
 
@@ -722,7 +722,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.Fatal);
+        anObject.ErrorState.Set(ex, AppError.FatalAppError);
       }
     }
   }

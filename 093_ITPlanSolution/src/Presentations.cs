@@ -336,7 +336,7 @@ namespace ITPlanSolution
 					// that the UI is told to continue with the add-version step.
 					ComponentMngr.CreateNewVersion(aSrcRef, anInfo.Reference);
 					base.OnDuplicateInstance(anObject, anInfo, aSrcRef);
-					anInfo.NextOperation = ButtonOperation.AddVersion;
+					anInfo.NextOperation = ButtonOperation.DuplicateVersion;
 					anInfo.Message = "New version of component has been created.";
 					break;
 				case "CreateAsCopy":
@@ -726,7 +726,7 @@ namespace ITPlanSolution
 				case "CreateNewVersion":
 					ComponentMngr.CreateNewVersion(aSrcRef, anInfo.Reference);
 					base.OnDuplicateInstance(anObject, anInfo, aSrcRef);
-					anInfo.NextOperation = ButtonOperation.AddVersion;
+					anInfo.NextOperation = ButtonOperation.DuplicateVersion;
 					anInfo.Message = "New version of component has been created.";
 					break;
 				case "CreateAsCopy":

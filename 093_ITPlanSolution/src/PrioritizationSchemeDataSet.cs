@@ -69,7 +69,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Hard);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -108,7 +108,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Hard);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -146,7 +146,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Hard);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 

@@ -30,7 +30,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Fatal);
+                aView.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
         #endregion
@@ -50,7 +50,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Fatal);
+                aView.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
         #endregion
@@ -67,7 +67,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Fatal);
+                anObject.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
         #endregion
@@ -93,7 +93,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Fatal);
+                aView.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
         #endregion

@@ -52,8 +52,8 @@ public class ProjectEvaluationManager: EvaluationManager
 
         // The value columns are added after the base dataset is built, so they start empty for
         // every row until a matching stored record fills them.
-        ds.AddColumn("TargetValue", AlfaValueType.VT_REAL, false);
-        ds.AddColumn("CurrentValue", AlfaValueType.VT_REAL, false);
+        ds.AddColumn("TargetValue", AlfaValueType.Real, false);
+        ds.AddColumn("CurrentValue", AlfaValueType.Real, false);
         ds.Info.CreateColInfo(SolTr.Translate("Target Value"), ds.GetColIndex("TargetValue"), DataSetColType.DSCT_INST_WIDTH, bReadOnly);
         ds.Info.CreateColInfo(SolTr.Translate("Current Value"), ds.GetColIndex("CurrentValue"), DataSetColType.DSCT_INST_WIDTH, bReadOnly);
 
@@ -161,8 +161,8 @@ public class ProjectEvaluationManager: EvaluationManager
     /// если значение колонки равно double.MinValue - иконка не добавляется</param>
     public  void AddPictureColumn(AlfaDataSet ds, string aValueColName)
     {
-        ds.AddColumn("Icon", AlfaValueType.VT_PICTURE, false);
-        ds.Info.CreateColInfo(SolTr.Translate("Icon"), ds.GetColIndex("Icon"), DataSetColType.DSCT_INST_PICTURE).SubType = AlfaDataSetColSubType.DSCST_PICTURE_ONLY;
+        ds.AddColumn("Icon", AlfaValueType.Picture, false);
+        ds.Info.CreateColInfo(SolTr.Translate("Icon"), ds.GetColIndex("Icon"), DataSetColType.DSCT_INST_PICTURE).SubType = AlfaDataSetColSubType.PictureOnly;
         for (int i = 0; i < ds.Count; i++)
         {
             double val = ds.GetReal(i, aValueColName);

@@ -77,7 +77,7 @@ namespace ITPlanSolution
                 // Without any application, no diagram, milestones or legend are built.
                 if(AlfaDataSet.IsNullOrEmpty(lvDS)) return;
 
-                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("Time Schedule"), lvStep, AlfaGanttStyle.Milestone);
+                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("Time Schedule"), lvStep, AlfaGanttStyle.DetailedGantt);
               
                 // From here lvBaseRefs holds the listed applications, so their lifecycles are
                 // loaded in one call.
@@ -194,7 +194,7 @@ namespace ITPlanSolution
                 {
                     ObjectLifeCycle lvCycle = (ObjectLifeCycle)lvCycleArr[j];
                     AlfaPOLegendGroup lvGrp = lvLeg.CreateGroup(lvCycle.TmpClassNames.ToString(", ") + " " + SolTr.Translate("Lifecycle"));
-                    lvGrp.Layout = AlfaPOLegendLayoutType.FormatGrid;
+                    lvGrp.Layout = AlfaPOLegendLayoutType.Horizontal;
                     // The phases are laid out in a grid six items wide.
                     lvGrp.ColumnCount = 6;
 
@@ -211,7 +211,7 @@ namespace ITPlanSolution
 
                     // Each lifecycle group ends with the anchor icon that marks the active period
                     // between the start and end dates.
-                    lvItem = lvGrp.CreateIcon("GantAnchor", AlfaIconType.StandardImage, SolTr.Translate("Active Period"));
+                    lvItem = lvGrp.CreateIcon("GantAnchor", AlfaIconType.Small, SolTr.Translate("Active Period"));
                     lvItem.Hint = SolTr.Translate("The Active Period corresponds to the object's start and end dates.");;
                 }
             }

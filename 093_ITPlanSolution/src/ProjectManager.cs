@@ -1009,7 +1009,7 @@ public class ProjectManager:IAlfaXmlSerializable
                 ret.Add(inst);
                 // The ID from creation is kept across the full copy.
                 string id = cntx.GetStrValue(inst, "ID");
-                AlfaStrArray props = inst.Class.GetPropertiesNames();
+                AlfaStrArray props = inst.Class.GetGlobalPropertiesNames();
                 props.Remove("Template");
                 props.Remove("Project");
                 cntx.ModelSource.CopyInstance(srcInst, inst, props.ToCommaString());
@@ -1049,9 +1049,9 @@ public class ProjectManager:IAlfaXmlSerializable
         AlfaDataSet currencyDs = cm.CreateSymbolsDataSet(AlfaReference.Empty);
         AlfaDataSet dsTmp = Cntx.CreateDataSet();
         dsTmp.Info = new AlfaCore.AlfaDataSetInfo();
-        dsTmp.AddColumn("Project", AlfaValueType.TextType, false);
+        dsTmp.AddColumn("Project", AlfaValueType.Text, false);
         dsTmp.Info.CreateColInfo(SolTr.Translate("Project"), dsTmp.GetColIndex("Project"), 15);
-        dsTmp.AddColumn("Skill", AlfaValueType.TextType, false);
+        dsTmp.AddColumn("Skill", AlfaValueType.Text, false);
         AlfaCore.AlfaDataSetColInfo ci = dsTmp.Info.CreateColInfo(SolTr.Translate("Skill/Resource"), dsTmp.GetColIndex("Skill"), 10);
 
         AlfaClass skillReqClass = cntx.ModelSource.FindClassByName("SkillRequest");
@@ -1072,7 +1072,7 @@ public class ProjectManager:IAlfaXmlSerializable
                 // Currency holds a reference image (symbol plus reference) rather than the stored
                 // property type.
                 if (prop.Name == "Currency")
-                    type = AlfaValueType.ObjType;
+                    type = AlfaValueType.Reference;
                 dsTmp.AddColumn(prop.Name, type, false);
                 ci = dsTmp.Info.CreateColInfo(Tr.TranslateMM(cntx.GetPropertyCaption(skillReqClass, prop, false)), dsTmp.GetColIndex(prop.Name), width, false);
                 if (prop.Name == "Type")
@@ -1081,9 +1081,9 @@ public class ProjectManager:IAlfaXmlSerializable
                     ci.Range = currencyDs;
             }
         }
-        dsTmp.AddColumn("Organization", AlfaValueType.ObjType, false);
+        dsTmp.AddColumn("Organization", AlfaValueType.Reference, false);
         ci = dsTmp.Info.CreateColInfo(SolTr.Translate("Providing Resource"), dsTmp.GetColIndex("Organization"), 10);
-        dsTmp.AddColumn("Person", AlfaValueType.ObjType, false);
+        dsTmp.AddColumn("Person", AlfaValueType.Reference, false);
         ci = dsTmp.Info.CreateColInfo(SolTr.Translate("Providing Person"), dsTmp.GetColIndex("Person"), 10);
 
         FillSkillRequestEditDateSet(dsTmp, aPrjNode, aResourcePlan, showProps, bSubProjects, bSkills, bResources);
@@ -2091,7 +2091,7 @@ public class ProjectManager:IAlfaXmlSerializable
             var elemDs = Cntx.GetDataSet(sql);
             if (elemDs.Count == 0)
                 continue;
-            elemDs.AddColumn("ClassName", AlfaValueType.TextType, false);
+            elemDs.AddColumn("ClassName", AlfaValueType.Text, false);
             for (int j = 0; j < elemDs.Count; j++)
                 elemDs.PutValue(j, "ClassName", Tr.TranslateMM(cls.Caption));
             if (showProps.Contains("Version"))

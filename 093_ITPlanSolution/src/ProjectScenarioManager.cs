@@ -878,14 +878,14 @@ INNER JOIN {0} ON {0}.REFSTR = BDU.OBJECT AND {0}.PROJECT = '{1}'";
               AlfaInstance newRef;
               switch (aVal.Type)
               {
-                case AlfaValueType.Ref:
+                case AlfaValueType.Reference:
                   oldRef = ((AlfaRefValue)aVal).Datum;
                   newRef = instHash[oldRef] as AlfaInstance;
                   if (newRef == null)
 				    continue;
                   aVal.Set(newRef.Reference);
                   continue;
-                case AlfaValueType.RefC:
+                case AlfaValueType.ReferenceArray:
                   AlfaRefArray oldReffs = ((AlfaRefCValue)aVal).Datum;
                   // The collection is cleared and set again with the remapped list. For
                   // relation-backed properties, each entry is also written to the relation store,
@@ -928,14 +928,14 @@ INNER JOIN {0} ON {0}.REFSTR = BDU.OBJECT AND {0}.PROJECT = '{1}'";
             AlfaInstance newRef;
             switch (aVal.Type)
             {
-              case AlfaValueType.Ref:
+              case AlfaValueType.Reference:
                 oldRef = ((AlfaRefValue)aVal).Datum;
                 newRef = instHash[oldRef] as AlfaInstance;
                 if (newRef == null)
                   continue;
                 aVal.Set(newRef.Reference);
                 continue;
-              case AlfaValueType.RefC:
+              case AlfaValueType.ReferenceArray:
                 AlfaRefArray oldReffs = ((AlfaRefCValue)aVal).Datum;
                 aVal.Clear();
                 for (int j = 0; j < oldReffs.Count; j++)
@@ -974,7 +974,7 @@ INNER JOIN {0} ON {0}.REFSTR = BDU.OBJECT AND {0}.PROJECT = '{1}'";
           if (pNames.Count == 0) //all properties
           {
             foreach (AlfaProperty prop in fromInst.Class.GlobalProperties)
-              if (prop.Accessibility != AlfaAccessibility.Extended || !prop.IsShadow)
+              if (prop.Accessibility != AlfaAccessibility.Protected || !prop.IsShadow)
                 pNames.Add(prop.Name);
             pNames.Remove("ID");
           }
@@ -1000,7 +1000,7 @@ INNER JOIN {0} ON {0}.REFSTR = BDU.OBJECT AND {0}.PROJECT = '{1}'";
           for (int i = 0; i < props.Count; i++)
           {
             AlfaProperty aProp = props[i];
-            if (aProp.Accessibility == AlfaAccessibility.Extended && !aProp.IsShadow)
+            if (aProp.Accessibility == AlfaAccessibility.Protected && !aProp.IsShadow)
               pNames.Add(aProp.Name);
           }
           if (pNames.Count == 0)

@@ -36,7 +36,7 @@ namespace ITPlanSolution
         public PublicationManager() : base()
         {
             rs.ExportType = AlfaExportType.Word;
-            rs.RenderFormat = AlfaRenderFormat.PNG;
+            rs.RenderFormat = AlfaRenderFormat.Png;
             rs.Size = new System.Drawing.Size(280, 160);
             rs.LegendPosition = LegendPosition.Left;
             rs.ImageFormat = ImageFormat.Png;
@@ -56,7 +56,7 @@ namespace ITPlanSolution
                 if (anInfo.Name == "Publish"
                     && DoPublish(anObject))
                 {
-                    anInfo.NextOperation = ButtonOperation.CloseAndSaveContext;
+                    anInfo.NextOperation = ButtonOperation.Close;
                     anInfo.Message = "Publication has been completed";
                 }
             }
@@ -111,7 +111,7 @@ namespace ITPlanSolution
                             sta.Set(av.ToString());
                             PublishTextValueWordXml(xmlWriter, exportProps[i], sta);
                             break;
-                        case AlfaValueType.ActiveText:
+                        case AlfaValueType.Text:
                             {
                                 AlfaStrCValue asc = (AlfaStrCValue)av;
                                 AlfaStrArray ast = asc.Datum;

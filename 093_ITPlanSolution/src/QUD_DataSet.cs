@@ -179,7 +179,7 @@ namespace ITPlanSolution
                 // Add columns for propsArrayQuestionDependency
                 for (int i = 0; i < thePropsArrayQuestionDependency.Count; i++)
                 {
-                    theDataSet.AddColumn("QuestionDependency." + thePropsArrayQuestionDependency[i], AlfaValueType.StrType, true);
+                    theDataSet.AddColumn("QuestionDependency." + thePropsArrayQuestionDependency[i], AlfaValueType.String, true);
                     string fullPropertyCaption = Cntx.GetPropertyCaption(qTionDepClass, thePropsArrayQuestionDependency[i], true);
                     // The caption dictionary is keyed by the full column name; Add throws on a
                     // duplicate key, so a property listed twice in the show-props string fails the
@@ -190,7 +190,7 @@ namespace ITPlanSolution
                 // Add columns for propsArrayQuestionSetCategory with Source Prefix
                 for (int i = 0; i < thePropsArrayQuestionSetCategory.Count; i++)
                 {
-                    theDataSet.AddColumn("QuestionSetCategory." + thePropsArrayQuestionSetCategory[i] + "_source", AlfaValueType.StrType, true);
+                    theDataSet.AddColumn("QuestionSetCategory." + thePropsArrayQuestionSetCategory[i] + "_source", AlfaValueType.String, true);
                     string fullPropertyCaption = Cntx.GetPropertyCaption(qTionSetCClass, thePropsArrayQuestionSetCategory[i], true);
                     theCaptions.Add("QuestionSetCategory." + thePropsArrayQuestionSetCategory[i] + "_source", SolTr.Translate("Source") + " " + Tr.TranslateMM(qTionSetCClass.Caption) + " " + fullPropertyCaption);
                 }
@@ -198,7 +198,7 @@ namespace ITPlanSolution
                 // Add columns for propsArrayQuestionSet with Source Prefix
                 for (int i = 0; i < thePropsArrayQuestionSet.Count; i++)
                 {
-                    theDataSet.AddColumn("QuestionSet." + thePropsArrayQuestionSet[i] + "_source", AlfaValueType.StrType, true);
+                    theDataSet.AddColumn("QuestionSet." + thePropsArrayQuestionSet[i] + "_source", AlfaValueType.String, true);
                     string fullPropertyCaption = Cntx.GetPropertyCaption(qTionSetClass, thePropsArrayQuestionSet[i], true);
                     theCaptions.Add("QuestionSet." + thePropsArrayQuestionSet[i] + "_source", SolTr.Translate("Source") + " " + Tr.TranslateMM(qTionSetClass.Caption) + " " + fullPropertyCaption);
                 }
@@ -206,7 +206,7 @@ namespace ITPlanSolution
                 // Add columns for propsArrayQuestion with Source Prefix
                 for (int i = 0; i < thePropsArrayQuestion.Count; i++)
                 {
-                    theDataSet.AddColumn("Question." + thePropsArrayQuestion[i] + "_source", AlfaValueType.StrType, true);
+                    theDataSet.AddColumn("Question." + thePropsArrayQuestion[i] + "_source", AlfaValueType.String, true);
                     AlfaProperty theProperty = qTionClass.GetProperty(thePropsArrayQuestion[i]);
                     string fullPropertyCaption = Cntx.GetPropertyCaption(qTionClass, thePropsArrayQuestion[i], true);
                     // Name and Description of a question get fixed captions instead of the model
@@ -227,14 +227,14 @@ namespace ITPlanSolution
                 // Add columns for propsArrayQuestionSetCategory with target Prefix
                 for (int i = 0; i < thePropsArrayQuestionSetCategory.Count; i++)
                 {
-                    theDataSet.AddColumn("QuestionSetCategory." + thePropsArrayQuestionSetCategory[i] + "_target", AlfaValueType.StrType, true);
+                    theDataSet.AddColumn("QuestionSetCategory." + thePropsArrayQuestionSetCategory[i] + "_target", AlfaValueType.String, true);
                     string fullPropertyCaption = Cntx.GetPropertyCaption(qTionSetCClass, thePropsArrayQuestionSetCategory[i], true);
                     theCaptions.Add("QuestionSetCategory." + thePropsArrayQuestionSetCategory[i] + "_target", SolTr.Translate("Target") + " " + Tr.TranslateMM(qTionSetCClass.Caption) + " " + fullPropertyCaption);
                 }
                 // Add columns for propsArrayQuestionSet with target Prefix
                 for (int i = 0; i < thePropsArrayQuestionSet.Count; i++)
                 {
-                    theDataSet.AddColumn("QuestionSet." + thePropsArrayQuestionSet[i] + "_target", AlfaValueType.StrType, true);
+                    theDataSet.AddColumn("QuestionSet." + thePropsArrayQuestionSet[i] + "_target", AlfaValueType.String, true);
                     string fullPropertyCaption = Cntx.GetPropertyCaption(qTionSetClass, thePropsArrayQuestionSet[i], true);
                     theCaptions.Add("QuestionSet." + thePropsArrayQuestionSet[i] + "_target", SolTr.Translate("Target") + " " + Tr.TranslateMM(qTionSetClass.Caption) + " " + fullPropertyCaption);
                 }
@@ -242,7 +242,7 @@ namespace ITPlanSolution
                 // Add columns for propsArrayQuestion with target Prefix
                 for (int i = 0; i < thePropsArrayQuestion.Count; i++)
                 {
-                    theDataSet.AddColumn("Question." + thePropsArrayQuestion[i] + "_target", AlfaValueType.StrType, true);
+                    theDataSet.AddColumn("Question." + thePropsArrayQuestion[i] + "_target", AlfaValueType.String, true);
                     AlfaProperty theProperty = qTionClass.GetProperty(thePropsArrayQuestion[i]);
                     string fullPropertyCaption = Cntx.GetPropertyCaption(qTionClass, thePropsArrayQuestion[i], true);
                     // Same caption rule as the source loop above; the two loops must stay in step

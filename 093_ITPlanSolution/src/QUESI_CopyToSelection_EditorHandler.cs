@@ -281,7 +281,7 @@ namespace ITPlanSolution
             ds.AddColumn("QuestionSet.Name", AlfaValueType.String, true);
             ds.AddColumn("Question.Name", AlfaValueType.String, true);
             ds.AddColumn("QuestionaryIndicator.Object", AlfaValueType.String, true);
-            ds.AddColumn("IsTargetQuestion", AlfaValueType.Bool, false);
+            ds.AddColumn("IsTargetQuestion", AlfaValueType.Boolean, false);
             // Hidden columns that SetDSColor fills for rows that depend on a condition.
             ds.AddColumn("SourceQuestion_Internal", AlfaValueType.Reference, false);
 

@@ -469,7 +469,7 @@ namespace ITPlanSolution
                                 {
                                     anAlfaValueType = AlfaValueType.DateTime;
                                 }
-                                else if (anProperty.Type == AlfaValueType.Count)
+                                else if (anProperty.Type == AlfaValueType.Integer)
                                 {
                                     anAlfaValueType = AlfaValueType.Integer;
                                 }
@@ -551,7 +551,7 @@ namespace ITPlanSolution
                     }
                 } // Koniec Loop wszystkich Propsow Do czytania
                 resDS.Info = new AlfaDataSetInfo();
-                resDS.TreeInfoType = DSTreeInfoType.TOWN;
+                resDS.TreeInfoType = DSTreeInfoType.RowId;
                 resDS.Info.TreeLevel = 2;
                 resDS.Info.CreateColInfo(SolTr.Translate(" "), resDS.GetColIndex("TreeNode"));
                 AlfaDataSetColInfo aAlfaDataSetColInfo = null;
@@ -784,7 +784,7 @@ namespace ITPlanSolution
                                 if (!string.IsNullOrEmpty(search) && search != "%")
                                 {
                                     string sql2 = "SELECT 1 ";
-                                    if (Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MSSQL)
+                                    if (Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                                     {
                                         sql2 += " FROM DUAL ";
                                     }
@@ -1057,7 +1057,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ANY, ex.Message, null);
+                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.All, ex.Message, null);
             }
         }
 

@@ -589,7 +589,7 @@ namespace ITPlanSolution
 			}
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.FatalError);
+                aView.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
 
@@ -683,13 +683,13 @@ namespace ITPlanSolution
                             switch (prop.Type)
                             {
                                 case AlfaValueType.Integer:
-                                case AlfaValueType.Floating:
+                                case AlfaValueType.Real:
                                 case AlfaValueType.DateTime:
                                 case AlfaValueType.String:
                                 case AlfaValueType.Email:
-                                case AlfaValueType.HyperLink:
-                                case AlfaValueType.Enumeration:
-                                case AlfaValueType.HaltedEnumeration:
+                                case AlfaValueType.Url:
+                                case AlfaValueType.Enum:
+                                case AlfaValueType.EnumString:
                                     def = new AlfaControlDef();
 
                                     // An empty EnumInfo means a plain value and gets an Edit. An
@@ -700,7 +700,7 @@ namespace ITPlanSolution
                                         def.Name = "Edit" + strGuid;
                                         def.Type = "Edit";
                                     }
-                                    else if (prop.Type == AlfaValueType.Enumeration && controlType == "RadioButtonGroup")
+                                    else if (prop.Type == AlfaValueType.Enum && controlType == "RadioButtonGroup")
                                     {
                                         def.Name = controlType + strGuid;
                                         def.Type = controlType;
@@ -756,12 +756,12 @@ namespace ITPlanSolution
                                     }
                                     break;
 
-                                case AlfaValueType.EnumArray:
+                                case AlfaValueType.EnumSet:
                                 case AlfaValueType.ReferenceArray:
                                     def = new AlfaControlDef();
                                     def.Name = "CheckedListBox" + strGuid;
                                     def.Type = "CheckedListBox";
-                                    if (prop.Type == AlfaValueType.EnumArray)
+                                    if (prop.Type == AlfaValueType.EnumSet)
                                     {
                                         if (string.IsNullOrEmpty(prop.EnumInfo))
                                         {
@@ -769,7 +769,7 @@ namespace ITPlanSolution
                                         }
                                         else
                                         {
-                                            if (prop.Type == AlfaValueType.EnumArray && controlType == "CheckedComboBox")
+                                            if (prop.Type == AlfaValueType.EnumSet && controlType == "CheckedComboBox")
                                             {
                                                 def.Name = controlType + strGuid;
                                                 def.Type = controlType;
@@ -1055,7 +1055,7 @@ namespace ITPlanSolution
             catch (Exception ex)
             {
                 LogHelper.WriteDebug(LogSubjects.Presentation, "OnExitView QUESI_EditorHandler " + ex.Message);
-                aView.ErrorState.Set(ex, AppError.FatalError);
+                aView.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
 

@@ -150,7 +150,7 @@ namespace ITPlanSolution
                                     }
                                     catch (Exception ex)
                                     {
-                                        LogHelper.WriteDebug(LogSubjects.DEFAULT, ex.Message);
+                                        LogHelper.WriteDebug(LogSubjects.General, ex.Message);
                                     }
                                     finally
                                     {
@@ -485,9 +485,9 @@ namespace ITPlanSolution
             ds.AddColumn("Questionary.Name", AlfaValueType.String, true);
             ds.AddColumn("QuestionSet.Name", AlfaValueType.String, true);
             ds.AddColumn("Question.Name", AlfaValueType.String, true);
-            ds.AddColumn("Answer.Name", AlfaValueType.Multiline, true);
-            ds.AddColumn("QuestionaryIndicator.AnswerText", AlfaValueType.Multiline, true);
-            ds.AddColumn("QuestionaryIndicator.Comment", AlfaValueType.Multiline, true);
+            ds.AddColumn("Answer.Name", AlfaValueType.Text, true);
+            ds.AddColumn("QuestionaryIndicator.AnswerText", AlfaValueType.Text, true);
+            ds.AddColumn("QuestionaryIndicator.Comment", AlfaValueType.Text, true);
 
             ds.AddColumn("QuestionaryIndicator.Object", AlfaValueType.String, true);
             // IsTargetQuestion and SourceQuestion_Internal carry dependency state set by
@@ -531,9 +531,9 @@ namespace ITPlanSolution
                         {
                             type = AlfaValueType.RefImage;
                         }
-                        else if (prop.Type == AlfaValueType.List)
+                        else if (prop.Type == AlfaValueType.Array)
                         {
-                            type = AlfaValueType.Multiline;
+                            type = AlfaValueType.Text;
                         }
                         ds.AddColumn("QuestionaryIndicator." + prop.Name, type, false);
                         AlfaDataSetColInfo dsInfoCol = ds.Info.CreateColInfo(CreateShowName(QI_Class, prop.Name), ds.GetColIndex("QuestionaryIndicator." + prop.Name));
@@ -545,7 +545,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DEFAULT, ex.Message);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message);
                 }
             }
 
@@ -596,7 +596,7 @@ namespace ITPlanSolution
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.DEFAULT, ex.Message);
+                            LogHelper.WriteDebug(LogSubjects.General, ex.Message);
                         }
                     }
                 }
@@ -830,7 +830,7 @@ namespace ITPlanSolution
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteDebug(LogSubjects.DEFAULT, ex.Message);
+                                LogHelper.WriteDebug(LogSubjects.General, ex.Message);
                             }
                             finally
                             {
@@ -867,7 +867,7 @@ namespace ITPlanSolution
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteDebug(LogSubjects.DEFAULT, ex.Message);
+                                LogHelper.WriteDebug(LogSubjects.General, ex.Message);
                             }
                             finally
                             {
@@ -1065,7 +1065,7 @@ namespace ITPlanSolution
                         string newStrValue = "";
                         if (value != null && value.Defined())
                         {
-                            if (value.Type == AlfaValueType.List)
+                            if (value.Type == AlfaValueType.Array)
                             {
                                 newStrValue = ((AlfaStrArray)value.Datum).ToDelimeterString("\r\n");
                             }
@@ -1168,7 +1168,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DEFAULT, ex.Message);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message);
                 }
                 finally
                 {
@@ -1246,7 +1246,7 @@ namespace ITPlanSolution
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.DEFAULT, ex.Message);
+                        LogHelper.WriteDebug(LogSubjects.General, ex.Message);
                     }
                     finally
                     {
@@ -1345,7 +1345,7 @@ namespace ITPlanSolution
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogHelper.WriteDebug(LogSubjects.DEFAULT, ex.Message);
+                                    LogHelper.WriteDebug(LogSubjects.General, ex.Message);
                                 }
                                 finally
                                 {
@@ -1381,7 +1381,7 @@ namespace ITPlanSolution
                             {
                                 // Text-like values are trimmed and go to the translation when the
                                 // property, culture and class allow it, as for comments.
-                                if (prop.Type == AlfaValueType.String || prop.Type == AlfaValueType.List || prop.Type == AlfaValueType.Multiline)
+                                if (prop.Type == AlfaValueType.String || prop.Type == AlfaValueType.Array || prop.Type == AlfaValueType.Text)
                                 {
                                     string strValue = (string)newStrValue.Datum;
                                     if (!string.IsNullOrEmpty(strValue.Trim()))
@@ -1446,7 +1446,7 @@ namespace ITPlanSolution
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.DEFAULT, ex.Message);
+                            LogHelper.WriteDebug(LogSubjects.General, ex.Message);
                         }
                         finally
                         {
@@ -1627,16 +1627,16 @@ namespace ITPlanSolution
 
                             if (bIsMultiChoice)
                             {
-                                dsInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.List;
+                                dsInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.FixedList;
                                 dsAnswer.SelectionMode = DataSetSelMode.Multi;
-                                AlfaValue av = AlfaValue.MakeValue(AlfaValueType.Multiline);
-                                cache.SetValueFromRange(av, dsAnswer, dsAnswer.SelectedIndexes, dsInfo.ChoicePresentationStyle == InplaceEditChoicePresentationStyle.List);
+                                AlfaValue av = AlfaValue.MakeValue(AlfaValueType.Text);
+                                cache.SetValueFromRange(av, dsAnswer, dsAnswer.SelectedIndexes, dsInfo.ChoicePresentationStyle == InplaceEditChoicePresentationStyle.FixedList);
                                 aRow.Values[i].Set(av);
                             }
                             else
                             {
-                                dsInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.Combo;
-                                AlfaValue av = AlfaValue.MakeValue(AlfaValueType.Multiline);
+                                dsInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.FixedList;
+                                AlfaValue av = AlfaValue.MakeValue(AlfaValueType.Text);
                                 cache.SetValueFromRange(av, dsAnswer, dsAnswer.SelectedIndexes, false);
                                 aRow.Values[i].Set(av);
                             }
@@ -1684,7 +1684,7 @@ namespace ITPlanSolution
                             AlfaProperty prop = QI_Class.GetProperty(nameCol);
                             if (prop != null)
                             {
-                                if (prop.Type == AlfaValueType.String || prop.Type == AlfaValueType.List || prop.Type == AlfaValueType.Multiline)
+                                if (prop.Type == AlfaValueType.String || prop.Type == AlfaValueType.Array || prop.Type == AlfaValueType.Text)
                                 {
                                     string strValue = Cntx.GetStrValue(instance, nameCol);
                                     aRow.Values[i].Set(strValue);
@@ -1741,7 +1741,7 @@ namespace ITPlanSolution
                                         strObjSelector = Cntx.ModelSource.Solution.GetClassSelector(prop.TypeInfo[0]);
                                         if (!string.IsNullOrEmpty(strObjSelector))
                                         {
-                                            cellInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.OpenObjectSelector;
+                                            cellInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.ComoboboxAndSelectorDialog;
                                             cellInfo.ObjectSelector = strObjSelector;
                                             cellInfo.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.FireValueApplied;
                                             cellInfo.ReadOnly = false;
@@ -1751,20 +1751,20 @@ namespace ITPlanSolution
                                 }
                                 else if (!string.IsNullOrEmpty(prop.EnumInfo)) //enum object edit 
                                 {
-                                    if (prop.Type == AlfaValueType.List || prop.Type == AlfaValueType.String)
+                                    if (prop.Type == AlfaValueType.Array || prop.Type == AlfaValueType.String)
                                     {
                                         AlfaDataSet dsEnum = Cntx.CreateEnumDataSet(prop.EnumInfo, true, false);
                                         cellInfo.Range = dsEnum;
                                         // List enum properties allow several choices; string enums
                                         // allow one.
-                                        if (prop.Type == AlfaValueType.List)//für Multiple uf List
+                                        if (prop.Type == AlfaValueType.Array)//für Multiple uf List
                                         {
-                                            cellInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.List;
+                                            cellInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.FixedList;
                                             dsEnum.SelectionMode = DataSetSelMode.Multi;
                                         }
                                         else
                                         {
-                                            cellInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.Combo;
+                                            cellInfo.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.FixedList;
                                         }
                                     }
                                 }

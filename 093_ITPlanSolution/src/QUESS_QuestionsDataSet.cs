@@ -104,7 +104,7 @@ namespace ITPlanSolution
             {
                 // Every failure, including the refusal above, is shown as a fatal error on the
                 // view and is not thrown further.
-                anObject.ErrorState.Set(e, AppError.FatalError);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 
@@ -176,7 +176,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalError);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 
@@ -190,7 +190,7 @@ namespace ITPlanSolution
                 if (anInfo.Name == "DefineSortOrder")
                 {
                     anInfo.Instance = anObject.View.BaseInstance;
-                    anInfo.NextOperation = QuanoLix.ButtonOperation.UpdateInstance;
+                    anInfo.NextOperation = QuanoLix.ButtonOperation.ObjectUpdate;
                     if (vx.Entries.Count > 0)
                     {
                         anInfo.View = "SortOrder_Configurator_Editor";
@@ -202,7 +202,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalError);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 
@@ -217,7 +217,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalError);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 
@@ -400,7 +400,7 @@ namespace ITPlanSolution
             }
             catch(Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.FatalError);
+				anObject.ErrorState.Set(e, AppError.FatalAppError);
 			}
 		}
 
@@ -416,7 +416,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalError);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
         }
 

@@ -130,7 +130,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Save);
+                aView.ErrorState.Set(ex, AppError.None);
             }
 
         }
@@ -195,7 +195,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Save);
+                aView.ErrorState.Set(ex, AppError.None);
             }
         }
         [AlfaMethodAttribute(AlfaEventRegisterType.EditorHandler, AlfaEventMethodType.OnGetControlData)]
@@ -248,7 +248,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Save);
+                aView.ErrorState.Set(ex, AppError.None);
             }
         }
 
@@ -358,7 +358,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Save);
+                anObject.ErrorState.Set(ex, AppError.None);
             }
         }
 
@@ -912,12 +912,12 @@ namespace ITPlanSolution
                 ds.AddColumn("Answer", AlfaValueType.Text, false);
                 ds.AddColumn("Comment", AlfaValueType.Text, false);
                 ds.AddColumn("TreeNode", AlfaValueType.Text, true);
-                ds.AddColumn("IsTargetQuestion", AlfaValueType.Bool, false);
+                ds.AddColumn("IsTargetQuestion", AlfaValueType.Boolean, false);
                 ds.AddColumn("SourceQuestion_Internal", AlfaValueType.Reference, false);
 
                 ds.Info = new AlfaDataSetInfo();
                 ds.IsTree = true;
-                ds.TreeInfoType = DSTreeInfoType.SingleColumn;
+                ds.TreeInfoType = DSTreeInfoType.RowId;
                 ds.Info.TreeLevel = 4;
                 ds.Info.CreateColInfo(SolTr.Translate(" "), ds.GetColIndex("TreeNode"), 70);
                 AlfaDataSetRowInfo RowInfo = DSStyle.GetObjectGroupInfo(ds); // Define RowInfo; Used for grouping
@@ -1245,17 +1245,17 @@ namespace ITPlanSolution
                             cInfo1.ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.Immediate;
                             if (multiSelect)
                             {
-                                cInfo1.ChoicePresentationStyle = QuanoLix.InplaceEditChoicePresentationStyle.Checkbox;
+                                cInfo1.ChoicePresentationStyle = QuanoLix.InplaceEditChoicePresentationStyle.MultiselectFixedList;
                                 posAnsDs.SelectionMode = DataSetSelMode.OrderedMultiple_RW;
                                 AlfaValue cbAlfaValue = AlfaValue.MakeValue(AlfaValueType.Text);
                                 // The cell text is built from the range selection, replacing the
                                 // text set just above.
-                                inlineEditHelper.SetValueFromRange(cbAlfaValue, posAnsDs, posAnsDs.SelectedIndexes, cInfo1.ChoicePresentationStyle == QuanoLix.InplaceEditChoicePresentationStyle.Checkbox);
+                                inlineEditHelper.SetValueFromRange(cbAlfaValue, posAnsDs, posAnsDs.SelectedIndexes, cInfo1.ChoicePresentationStyle == QuanoLix.InplaceEditChoicePresentationStyle.MultiselectFixedList);
                                 row.Values[1].Set(cbAlfaValue);
                             }
                             else
                             {
-                                cInfo1.ChoicePresentationStyle = QuanoLix.InplaceEditChoicePresentationStyle.Combo;
+                                cInfo1.ChoicePresentationStyle = QuanoLix.InplaceEditChoicePresentationStyle.FixedList;
                                 AlfaValue cbAlfaValue = AlfaValue.MakeValue(AlfaValueType.Text);
                                 inlineEditHelper.SetValueFromRange(cbAlfaValue, posAnsDs, posAnsDs.SelectedIndexes, false);
                                 row.Values[1].Set(cbAlfaValue);
@@ -1300,7 +1300,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.View.ErrorState.Set(ex, AppError.Save);
+                anObject.View.ErrorState.Set(ex, AppError.None);
             }
         }
         private void SetDSColor(AlfaDataSet dsTmp, AlfaRefArray selected_questionnaires)
@@ -1742,7 +1742,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Save);
+                aView.ErrorState.Set(ex, AppError.None);
             }
         }
 
@@ -1760,7 +1760,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Save);
+                aView.ErrorState.Set(ex, AppError.None);
                 // if the OnExitView method has failed, then set the bOnExit to false and set the View to be dirty
                 bOnExitFailed = true;
             }

@@ -38,7 +38,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ERR_FATAL);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -53,7 +53,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ERR_FATAL);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -84,7 +84,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ERR_FATAL);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

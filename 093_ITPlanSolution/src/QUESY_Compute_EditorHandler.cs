@@ -91,7 +91,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                ((AlfaView)aView).GetFirstDataSetPresentationObject().ErrorState.Set(ex, AppError.ERR_FATAL);
+                ((AlfaView)aView).GetFirstDataSetPresentationObject().ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -140,7 +140,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                ((AlfaView)aView).GetFirstDataSetPresentationObject().ErrorState.Set(ex, AppError.ERR_FATAL);
+                ((AlfaView)aView).GetFirstDataSetPresentationObject().ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -283,7 +283,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.View.ErrorState.Set(ex, AppError.ERR_FATAL);
+                anObject.View.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -369,7 +369,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ERR_FATAL);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 

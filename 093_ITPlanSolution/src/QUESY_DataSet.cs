@@ -5,7 +5,6 @@ using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using ObdaLix;
-using CyriZa;
 using System.Linq;
 using ZendeLin;
 
@@ -83,7 +82,7 @@ namespace ITPlanSolution
                         // One multi-value column is added per configured policy property. It is
                         // sortable when the name appears in the policy sort string, which is a
                         // plain substring check.
-                        lDataSetView.AddColumn(ClassName.QuestionPolicy + "." + lStrArray[i], AlfaValueType.Multiple, lStrQesPlcPropsForSort.Contains(lStrArray[i]));   //add calculated property
+                        lDataSetView.AddColumn(ClassName.QuestionPolicy + "." + lStrArray[i], AlfaValueType.Unknown, lStrQesPlcPropsForSort.Contains(lStrArray[i]));   //add calculated property
                         string lStrClsCaption = lClsPlc.Caption;
                         if (string.IsNullOrEmpty(lStrClsCaption))
                             lStrClsCaption = lClsPlc.Name;
@@ -196,7 +195,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FatalError);
+                anObject.ErrorState.Set(e, AppError.FatalAppError);
             }
 
         }
@@ -209,7 +208,7 @@ namespace ITPlanSolution
              }
              catch (Exception e)
              {
-                 anObject.ErrorState.Set(e, AppError.FatalError);
+                 anObject.ErrorState.Set(e, AppError.FatalAppError);
              }
          }
 
@@ -269,13 +268,13 @@ namespace ITPlanSolution
                     CreateNewVersion(aSrcRef, anInfo.Reference);
                     base.OnDuplicateInstance(anObject, anInfo, aSrcRef);
 
-                    anInfo.NextOperation = QuanoLix.ButtonOperation.UpdateDataSet;
+                    anInfo.NextOperation = QuanoLix.ButtonOperation.Refresh;
                     anInfo.Message = SolTr.Translate("A new version of the questionnaire was created.");
                 }
              }
              catch (Exception e)
              {
-                 anObject.ErrorState.Set(e, AppError.FatalError);
+                 anObject.ErrorState.Set(e, AppError.FatalAppError);
              }
          }
 
@@ -288,7 +287,7 @@ namespace ITPlanSolution
              }
              catch (Exception e)
              {
-                 anObject.ErrorState.Set(e, AppError.FatalError);
+                 anObject.ErrorState.Set(e, AppError.FatalAppError);
              }
          }
 
@@ -301,7 +300,7 @@ namespace ITPlanSolution
              }
              catch (Exception e)
              {
-                 anObject.ErrorState.Set(e, AppError.FatalError);
+                 anObject.ErrorState.Set(e, AppError.FatalAppError);
              }
          }
     }

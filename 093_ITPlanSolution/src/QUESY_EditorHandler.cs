@@ -265,7 +265,7 @@ namespace ITPlanSolution
                 ds.AddColumn("QuestionSetName", AlfaValueType.String);
                 ds.AddColumn("QuestionName", AlfaValueType.String);
                 ds.AddColumn("SubstitutedQuestionName", AlfaValueType.String);                
-                ds.AddColumn("Question", AlfaValueType.Ref);
+                ds.AddColumn("Question", AlfaValueType.Reference);
                 
                 ds.Info = new AlfaDataSetInfo();
                 ds.IsTree = false;
@@ -593,7 +593,7 @@ namespace ITPlanSolution
 				        this.prevSubstitutedQuestions.AddColumn("QuestionSetName", AlfaValueType.String);
 				        this.prevSubstitutedQuestions.AddColumn("QuestionName", AlfaValueType.String);
 				        this.prevSubstitutedQuestions.AddColumn("SubstitutedQuestionName", AlfaValueType.String);                
-				        this.prevSubstitutedQuestions.AddColumn("Question", AlfaValueType.Ref);
+				        this.prevSubstitutedQuestions.AddColumn("Question", AlfaValueType.Reference);
 				        
 				        this.prevSubstitutedQuestions.Info = new AlfaDataSetInfo();
 				        this.prevSubstitutedQuestions.IsTree = false;

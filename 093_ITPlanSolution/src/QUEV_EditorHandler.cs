@@ -122,7 +122,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.ERROR);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -153,7 +153,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.ERROR);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
         #endregion

@@ -94,23 +94,23 @@ namespace ITPlanSolution
                         AlfaProperty prop = alfaProps[i];
                         // A property is offered only when it is editable, shown, visible and
                         // public, and has one of the listed value types.
-                        if ((prop.Accessibility == AlfaAccessibility.Editable) && (prop.Visibility == Visibility.Show) &&
+                        if ((prop.Accessibility == AlfaAccessibility.Public) && (prop.Visibility == Visibility.Show) &&
                             prop.IsVisible && pubProps.Contains(prop.Name))
                         {
 
-                            if (prop.Type == AlfaValueType.Bool8 ||
-                                prop.Type == AlfaValueType.Char ||
+                            if (prop.Type == AlfaValueType.Boolean ||
+                                prop.Type == AlfaValueType.String ||
                                 prop.Type == AlfaValueType.Int32 ||
-                                prop.Type == AlfaValueType.Int64 ||
+                                prop.Type == AlfaValueType.Integer ||
                                 prop.Type == AlfaValueType.Real ||
                                 prop.Type == AlfaValueType.Money ||
                                 prop.Type == AlfaValueType.Enum ||
                                 prop.Type == AlfaValueType.Text ||
-                                prop.Type == AlfaValueType.EnumColl ||
-                                prop.Type == AlfaValueType.Ref)
+                                prop.Type == AlfaValueType.EnumSet ||
+                                prop.Type == AlfaValueType.Reference)
                             {
 
-                                if (prop.Type == AlfaValueType.Ref || prop.Type == AlfaValueType.Class)
+                                if (prop.Type == AlfaValueType.Reference || prop.Type == AlfaValueType.ReferenceArray)
                                 {
                                     // A reference is offered only when it targets exactly one
                                     // class and that class has a Selector configured, because
@@ -128,7 +128,7 @@ namespace ITPlanSolution
 
                                 // An enum collection without enum values has nothing to choose
                                 // from, so it is skipped.
-                                if (prop.Type == AlfaValueType.EnumColl && string.IsNullOrEmpty(prop.EnumInfo))
+                                if (prop.Type == AlfaValueType.EnumSet && string.IsNullOrEmpty(prop.EnumInfo))
                                 {
                                     continue;
                                 }
@@ -153,14 +153,14 @@ namespace ITPlanSolution
                 subtype = "";
                 switch (aProp.Type)
                 {
-                    case AlfaValueType.Char:
-                    case AlfaValueType.StrSmart:
+                    case AlfaValueType.String:
+                    case AlfaValueType.ALFASTRING:
                     case AlfaValueType.Enum:
                     case AlfaValueType.Int32:
-                    case AlfaValueType.Int64:
+                    case AlfaValueType.Integer:
                     case AlfaValueType.Real:
                     case AlfaValueType.Money:
-                    case AlfaValueType.Local:
+                    case AlfaValueType.MLString:
                         // A scalar with enum values gets a combo box. Only a true Enum also allows
                         // a radio group.
                         if (aProp.EnumInfo == "")
@@ -180,16 +180,16 @@ namespace ITPlanSolution
                     case AlfaValueType.Text:
                         ctList.Add(ControlType.Memo);
                         break;
-                    case AlfaValueType.Bool8:
+                    case AlfaValueType.Boolean:
                         ctList.Add(ControlType.Checkbox);
                         break;
-                    case AlfaValueType.Ref:
+                    case AlfaValueType.Reference:
                         ctList.Add(ControlType.EditSearch);
                         break;
-                    case AlfaValueType.Class:
-                    case AlfaValueType.EnumColl:
+                    case AlfaValueType.ReferenceArray:
+                    case AlfaValueType.EnumSet:
                         // multiple options that apply in AlfaValueType.EnumColl and AlfaValueType.Class
-                        if (aProp.Type == AlfaValueType.EnumColl)
+                        if (aProp.Type == AlfaValueType.EnumSet)
                         {
                             if (!string.IsNullOrEmpty(aProp.EnumInfo))
                             {
@@ -212,13 +212,13 @@ namespace ITPlanSolution
                             }
                         }
                         break;
-                    case AlfaValueType.Collection:
+                    case AlfaValueType.InstanceCollection:
                         break;
                     case AlfaValueType.DataSet:
                         break;
-                    case AlfaValueType.Other:
+                    case AlfaValueType.Custom:
                         break;
-                    case AlfaValueType.None:
+                    case AlfaValueType.Unknown:
                         break;
                     default:
                         break;
@@ -507,7 +507,7 @@ namespace ITPlanSolution
                 AlfaDataSet ds = aCntx.ModelSource.GetDataSetSql(sql);
                 if (ds.Count == 0)
                 {
-                    if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MicrosoftSQLServer)
+                    if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                     {
                         sql = " SELECT SORTNUMBER FROM QUESTION WHERE QUESTIONSET = '" + aQSRef.ToString() + "' ORDER BY CAST(SORTNUMBER as int) DESC ";
                     }
@@ -557,7 +557,7 @@ namespace ITPlanSolution
                 AlfaDataSet ds = aCntx.ModelSource.GetDataSetSql(sql);
                 if (ds.Count == 0)
                 {
-                    if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MicrosoftSQLServer)
+                    if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                     {
                         sql = " SELECT SORTNUMBER FROM QUESTIONSET WHERE QUESTIONSETCATEGORY = '" + aQSCRef.ToString() + "' ORDER BY CAST(SORTNUMBER as int) DESC ";
                     }
@@ -601,7 +601,7 @@ namespace ITPlanSolution
                 AlfaDataSet ds = aCntx.ModelSource.GetDataSetSql(sql);
                 if (ds.Count == 0)
                 {
-                    if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MicrosoftSQLServer)
+                    if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                     {
                         sql = " SELECT SORTNUMBER FROM QUESTIONSETCATEGORY ORDER BY CAST(SORTNUMBER as int) DESC ";
                     }
@@ -649,7 +649,7 @@ namespace ITPlanSolution
                 AlfaReference aCategoryRef = aCntx.GetRefValue(aAnswerSetRef, "AnswerSetCategory");
 
                 string sql = "";
-                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MicrosoftSQLServer)
+                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     // SORTNUMBER is stored as text, so it is cast to a number for ordering. A text
                     // order would put "9" above "10". The first row is the current maximum.
@@ -717,7 +717,7 @@ namespace ITPlanSolution
                 string aQuestSortNumNum = aCntx.GetStrValue(question.Reference, "SortNumberNum");
 
                 string sql = "";
-                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MicrosoftSQLServer)
+                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     sql = " SELECT SORTNUMBER FROM QUESTION WHERE QUESTIONSET = '" + aQuestionSetRef.ToString() + "' ORDER BY CAST(SORTNUMBER as int) DESC ";
                 }
@@ -815,7 +815,7 @@ namespace ITPlanSolution
                 string aQuestSortNumNum = aCntx.GetStrValue(_questionSet.Reference, "SortNumberNum");
 
                 string sql = "";
-                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MicrosoftSQLServer)
+                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     sql = " SELECT SORTNUMBER FROM QUESTIONSET WHERE QUESTIONSETCATEGORY = '" + aQuestionSetCategoryRef.ToString() + "' ORDER BY CAST(SORTNUMBER as int) DESC ";
                 }
@@ -1389,7 +1389,7 @@ namespace ITPlanSolution
                 // Oracle uses CREATE TABLE ... AS in front of the SELECT. Each statement below is
                 // built in this order for that reason, so the INTO insert must stay between the
                 // SELECT list and FROM.
-                if (aCntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MicrosoftSQLServer)  // Oracle is by default
+                if (aCntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)  // Oracle is by default
                 {
                     sql += " CREATE TABLE " + aREPORT_QI_TABLE + " AS \r\n ";
                 }
@@ -1398,7 +1398,7 @@ namespace ITPlanSolution
                 // Free-text questions, ignored answer values and indicators excluded by
                 // dependencies are left out.
                 sql += " SELECT REFSTR, ISCOMPLETED, QUESTION,SCORINGAGGREGATIONLOGIC,ANSWER, QUESTIONSET, WEIGHT, ISCOLLABORATIVE, A_USER, A_OBJECT, SUM(VALUE) VALUE \r\n";
-                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MicrosoftSQLServer)
+                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     sql += " INTO " + aREPORT_QI_TABLE + "		\r\n"; // SQL server makes table directly
                 }
@@ -1430,12 +1430,12 @@ namespace ITPlanSolution
                 // turpinam - filtrējam pēc objekta
                 // jānofiltrē pēc objekta izvēlētās 
                 sql = "";
-                if (aCntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MicrosoftSQLServer)  // Oracle is by default
+                if (aCntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)  // Oracle is by default
                 {
                     sql += " CREATE TABLE " + aREPORT_QS + " AS \r\n ";
                 }
                 sql += " SELECT REFSTR, A_USER, A_OBJECT, ISCOMPLETED, QUESTION,SCORINGAGGREGATIONLOGIC, ANSWER, QUESTIONSET, WEIGHT, ISCOLLABORATIVE, SUM(VALUE) VALUE \r\n";
-                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MicrosoftSQLServer)
+                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     sql += " INTO " + aREPORT_QS + "		\r\n"; // SQL server makes table directly
                 }
@@ -1455,14 +1455,14 @@ namespace ITPlanSolution
 
                 //uzskaitits jautājumkopas svars
                 sql = "";
-                if (aCntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MicrosoftSQLServer)  // Oracle is by default
+                if (aCntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)  // Oracle is by default
                 {
                     sql += " CREATE TABLE " + aREPORT_INDICATORS + " AS \r\n ";
                 }
                 // SUM_QS is the sum of WEIGHT over all rows of the unfiltered first table for each
                 // user, object and question set. It is the denominator of each indicator's share.
                 sql += " SELECT A_USER, A_OBJECT, QUESTIONSET, SUM(WEIGHT) AS SUM_QS \r\n ";
-                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MicrosoftSQLServer)
+                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     sql += " INTO " + aREPORT_INDICATORS + "		\r\n"; // SQL server makes table directly
                 }
@@ -1475,7 +1475,7 @@ namespace ITPlanSolution
 
                 //aprēķins jautājumu kopu vērtējumiem
                 sql = "";
-                if (aCntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MicrosoftSQLServer)  // Oracle is by default
+                if (aCntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)  // Oracle is by default
                 {
                     sql += " CREATE TABLE " + aREPORT_SCORE_QS + " AS \r\n ";
                 }
@@ -1497,7 +1497,7 @@ namespace ITPlanSolution
                 sql += @"  ELSE 0 END AS SCORE 
  ";
 
-                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MicrosoftSQLServer)
+                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     sql += " INTO " + aREPORT_SCORE_QS + "		\r\n"; // SQL server makes table directly
                 }
@@ -1626,14 +1626,14 @@ namespace ITPlanSolution
                 //aprēķinu tabula
                 string sql = "";
 
-                if (aCntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MicrosoftSQLServer)  // Oracle is by default
+                if (aCntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)  // Oracle is by default
                 {
                     sql += " CREATE TABLE " + aREPORT_QI_CATEGORY + " AS \r\n ";
                 }
                 // This table reads QUESTIONSETSCORE, so ComputeQuestionSetScore must have run
                 // first for the same indicator. ComputeQuestionIndicatorScores keeps that order.
                 sql += " SELECT REFSTR, A_USER, A_OBJECT,ISCOMPLETED, QUESTION, QUESTIONSET, QUESTIONSETCATEGORY, QUESTIONSETSCORE, QW, WEIGHT, ISCOLLABORATIVE 	\r\n";
-                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MicrosoftSQLServer)
+                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     sql += " INTO " + aREPORT_QI_CATEGORY + "		\r\n"; // SQL server makes table directly
                 }
@@ -1666,14 +1666,14 @@ namespace ITPlanSolution
 
                 //uzskaitits jautājumkopas kategorijas svars
                 sql = "";
-                if (aCntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MicrosoftSQLServer)  // Oracle is by default
+                if (aCntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)  // Oracle is by default
                 {
                     sql += " CREATE TABLE " + aREPORT_QSC + " AS \r\n ";
                 }
                 // The inner GROUP BY reduces the rows to one per question set before summing. This
                 // way each set's weight is counted once per category, not once per indicator.
                 sql += " SELECT A_USER, A_OBJECT, QUESTIONSETCATEGORY, SUM(WEIGHT) AS SUM_QSC \r\n ";
-                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MicrosoftSQLServer)
+                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     sql += " INTO " + aREPORT_QSC + "		\r\n"; // SQL server makes table directly
                 }
@@ -1690,7 +1690,7 @@ namespace ITPlanSolution
 
                 //aprēķins jautājumu kopu novērtējumiem
                 sql = "";
-                if (aCntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MicrosoftSQLServer)  // Oracle is by default
+                if (aCntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)  // Oracle is by default
                 {
                     sql += " CREATE TABLE " + aREPORT_SCORE_QSC + " AS \r\n ";
                 }
@@ -1701,7 +1701,7 @@ namespace ITPlanSolution
                 // with no set score get 0.
                 sql += " CASE WHEN T.ISCOMPLETED = 1 AND T.QUESTIONSETSCORE IS NOT NULL THEN (T.WEIGHT*T.QUESTIONSETSCORE/SUM_QSC) ELSE 0 END AS SCORE \r\n ";
 
-                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MicrosoftSQLServer)
+                if (aCntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     sql += " INTO " + aREPORT_SCORE_QSC + "		\r\n"; // SQL server makes table directly
                 }

@@ -18,7 +18,7 @@ namespace ITPlanSolution
 			// Starts as success. Any exception below replaces it with an ErrorState built from
 			// that exception.
 			QuanoLix.ErrorState oErrorState = new QuanoLix.ErrorState();
-			oErrorState.Error = QuanoLix.AppError.Success;
+			oErrorState.Error = QuanoLix.AppError.Ok;
 			oErrorState.Message = SolTr.Translate("Event processed.");
 
 			try

@@ -552,7 +552,7 @@ namespace ITPlanSolution
 	[AlfaClass("AlfaDesignTemplate")]
 	public class QuestionnaireEvaluationReportItemTemplate : ReportQueryBaseTemplate
 	{
-		[AlfaDMember("Show Properties", "ShowPropertiesList", Group="Common", IsEditable=false, DesignEditorType= AlfaPropGridEditorTypes.StringArray)]
+		[AlfaDMember("Show Properties", "ShowPropertiesList", Group="Common", IsEditable=false, DesignEditorType= AlfaPropGridEditorTypes.AlfaStrArray)]
 		public int ShowPropertiesList;
 
 		public QuestionnaireEvaluationReportItemTemplate()

@@ -20,7 +20,7 @@ namespace ITPlanSolution
             // The default result is information, not error. It is replaced only when an exception
             // reaches the outer catch.
             ErrorState es = new ErrorState();
-            es.Error = AppError.Information;
+            es.Error = AppError.Ok;
             es.Message = SolTr.Translate("Event processed.");
             try
             {

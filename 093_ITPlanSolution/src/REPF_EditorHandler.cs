@@ -20,7 +20,7 @@ namespace ITPlanSolution
 		AlfaReportFolder folder;
 		private AlfaReportFolder folderBkp = new AlfaReportFolder();
 
-		AlfaUIReportBehaviourTypes initialUIBehavior = AlfaUIReportBehaviourTypes.Enabled;
+		AlfaUIReportBehaviourTypes initialUIBehavior = AlfaUIReportBehaviourTypes.Visible;
 
 		#endregion
 
@@ -97,7 +97,7 @@ namespace ITPlanSolution
 			}
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.ERROR);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -250,7 +250,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ERROR);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -263,15 +263,15 @@ namespace ITPlanSolution
 				// Enabled, the first entry, and selected.
 				AlfaDataSet dsValues = new AlfaDataSet("Name", "Name");
 				dsValues.AddEmptyRow();
-				AlfaStrValue val = new AlfaStrValue(AlfaUIReportBehaviourTypes.Enabled.ToString(), Tr.TranslateMM(AlfaUIReportBehaviourTypesUtils.ToString(AlfaUIReportBehaviourTypes.Enabled)));
+				AlfaStrValue val = new AlfaStrValue(AlfaUIReportBehaviourTypes.Visible.ToString(), Tr.TranslateMM(AlfaUIReportBehaviourTypesUtils.ToString(AlfaUIReportBehaviourTypes.Visible)));
 				dsValues.PutValue(dsValues.Count - 1, "Name", val);
 				dsValues.AddEmptyRow();
-				val = new AlfaStrValue(AlfaUIReportBehaviourTypes.Disabled.ToString(), Tr.TranslateMM(AlfaUIReportBehaviourTypesUtils.ToString(AlfaUIReportBehaviourTypes.Disabled)));
+				val = new AlfaStrValue(AlfaUIReportBehaviourTypes.NotVisible.ToString(), Tr.TranslateMM(AlfaUIReportBehaviourTypesUtils.ToString(AlfaUIReportBehaviourTypes.NotVisible)));
 				dsValues.PutValue(dsValues.Count - 1, "Name", val);
 
 				var strArray = new AlfaStrArray();
-				strArray.Add(AlfaUIReportBehaviourTypes.Enabled.ToString());
-				strArray.Add(AlfaUIReportBehaviourTypes.Disabled.ToString());
+				strArray.Add(AlfaUIReportBehaviourTypes.Visible.ToString());
+				strArray.Add(AlfaUIReportBehaviourTypes.NotVisible.ToString());
 
 				string aValue = Cntx.GetStrValue(aView.BaseReference, "ALFAUIBEHAVIOUR");
 
@@ -294,7 +294,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ERROR);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 		#endregion

@@ -153,16 +153,16 @@ namespace ITPlanSolution
                 AlfaDataSet ds = new AlfaDataSet("Name", "Name");
 
                 ds.AddEmptyRow();
-                AlfaStrValue sval = new AlfaStrValue(AlfaUIReportBehaviourTypes.DEFAULT.ToString(), Tr.TranslateMM(AlfaUIReportBehaviourTypesUtils.ToString(AlfaUIReportBehaviourTypes.DEFAULT)));
+                AlfaStrValue sval = new AlfaStrValue(AlfaUIReportBehaviourTypes.Visible.ToString(), Tr.TranslateMM(AlfaUIReportBehaviourTypesUtils.ToString(AlfaUIReportBehaviourTypes.Visible)));
                 ds.PutValue(ds.Count - 1, "Name", sval);
 
                 ds.AddEmptyRow();
-                sval = new AlfaStrValue(AlfaUIReportBehaviourTypes.DETAIL.ToString(), Tr.TranslateMM(AlfaUIReportBehaviourTypesUtils.ToString(AlfaUIReportBehaviourTypes.DETAIL)));
+                sval = new AlfaStrValue(AlfaUIReportBehaviourTypes.Dialog.ToString(), Tr.TranslateMM(AlfaUIReportBehaviourTypesUtils.ToString(AlfaUIReportBehaviourTypes.Dialog)));
                 ds.PutValue(ds.Count - 1, "Name", sval);
 
                 AlfaStrArray options = new AlfaStrArray();
-                options.Add(AlfaUIReportBehaviourTypes.DEFAULT.ToString());
-                options.Add(AlfaUIReportBehaviourTypes.DETAIL.ToString());
+                options.Add(AlfaUIReportBehaviourTypes.Visible.ToString());
+                options.Add(AlfaUIReportBehaviourTypes.Dialog.ToString());
 
                 string value = Cntx.GetStrValue(aView.BaseReference, "ALFAUIBEHAVIOUR");
 

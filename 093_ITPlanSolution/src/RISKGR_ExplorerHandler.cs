@@ -72,7 +72,7 @@ namespace ITPlanSolution
             }
             catch(Exception ex)
             {
-                anExplorer.ErrorState.Set(ex, AppError.FATAL_STATE_ERROR);
+                anExplorer.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

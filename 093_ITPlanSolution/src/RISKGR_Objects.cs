@@ -49,7 +49,7 @@ namespace ITPlanSolution
                 string caption = mngr.GetClassCaption(arr[i]);
 
                 AlfaButton aBtn = aNewBtn.CreateChildButton();
-                aBtn.Operation = ButtonOperation.Attach;
+                aBtn.Operation = ButtonOperation.Add;
                 aBtn.ClassName = "RiskObject";
                 aBtn.Transaction = true;
                 aBtn.ApplyTo = "BaseInstance";
@@ -197,7 +197,7 @@ namespace ITPlanSolution
         private void CreateSnapshot(AlfaPresentationDataSet anObject)
         {
             PORenderSettings renderSettings = new PORenderSettings();
-            renderSettings.ExportType = AlfaExportType.ExcelXml;
+            renderSettings.ExportType = AlfaExportType.Excel2007plus;
             AlfaDataSetExcelWriter writer = new AlfaDataSetExcelWriter(Cntx.ModelSource, renderSettings);
             writer.StartDocument(1);
 

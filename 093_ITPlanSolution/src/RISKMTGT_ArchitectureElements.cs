@@ -94,7 +94,7 @@ namespace ITPlanSolution
 
                 AlfaDataSet ds = Cntx.CreateDataSet();
                 ds.IsTree = true;
-                ds.TreeInfoType = DSTreeInfoType.TreeList;
+                ds.TreeInfoType = DSTreeInfoType.RowId;
                 ds.AddColumn("Name", AlfaValueType.String, false);
                 ds.AddColumn("ID", AlfaValueType.String, false);
                 ds.AddColumn("AffectedArch", AlfaValueType.Reference, false);
@@ -107,7 +107,7 @@ namespace ITPlanSolution
                 AlfaDataSetColInfo nameColumn = ds.Info.CreateColInfo(SolTr.Translate("Name"), ds.GetColIndex("Name"), 50);
 
                 if (anObject.View.RescanMode == PORescanMode.View)
-                    nameColumn.SubType = AlfaDataSetColSubType.ImageText;
+                    nameColumn.SubType = AlfaDataSetColSubType.IconText;
 
                 ds.Info.CreateColInfo(SolTr.Translate("ID"), ds.GetColIndex("ID"), 10);
 
@@ -181,7 +181,7 @@ namespace ITPlanSolution
                     }
                 }
 
-                if (anObject.View.ObjectViewMode == ObjectViewMode.Brief)
+                if (anObject.View.ObjectViewMode == ObjectViewMode.Compact)
                 {
                     // Brief mode keeps only the first column info (Name). The loop stops before
                     // index 0.

@@ -37,7 +37,7 @@ namespace ITPlanSolution
             } 
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Fatal);
+                aView.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
 
@@ -69,11 +69,11 @@ namespace ITPlanSolution
                 ds.AddColumn("Value", AlfaValueType.Text, false);
                 ds.Info.CreateColInfo(SolTr.Translate("Value"), ds.GetColIndex("Value"), 15, true);
 
-                ds.AddColumn("Comments", AlfaValueType.AlfaString, false);
+                ds.AddColumn("Comments", AlfaValueType.String, false);
                 ds.Info.CreateColInfo(SolTr.Translate("Comments"), ds.GetColIndex("Comments"), 35, true);
 
                 // RealValue has no column info, so it holds the numeric answer used on save.
-                ds.AddColumn("RealValue", AlfaValueType.AlfaReal, false);
+                ds.AddColumn("RealValue", AlfaValueType.Real, false);
 
                 AlfaSql sql = new AlfaSql("Indicator", "IndicatorType,Value,SemanticValue,Comments", "");
                 // Only indicators with no aspect that belong to this object are loaded.
@@ -135,7 +135,7 @@ namespace ITPlanSolution
             } 
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Fatal);
+                anObject.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
 
@@ -234,11 +234,11 @@ namespace ITPlanSolution
             catch (AlfaLockException)
             {
                 Exception ex = new AlfaSolutionException(SolTr.Translate("Another user is currently changing the same data. Try to save again later, or close the dialog box by clicking the Cancel button."));
-                aView.ErrorState.Set(ex, AppError.Fatal);
+                aView.ErrorState.Set(ex, AppError.FatalAppError);
             } 
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Fatal);
+                aView.ErrorState.Set(ex, AppError.FatalAppError);
             }
         }
     }

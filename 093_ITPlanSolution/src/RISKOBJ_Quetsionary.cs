@@ -76,13 +76,13 @@ namespace ITPlanSolution
             AlfaDataSet ds = this.Cntx.CreateDataSet();
             ds.Info = new AlfaDataSetInfo();
 
-            ds.AddColumn("Question", AlfaValueType.refStr);
+            ds.AddColumn("Question", AlfaValueType.Reference);
             // Each column gets a group header with an empty caption so the two fixed columns line
             // up with the grouped indicator columns added below.
             AlfaDataSetColInfo cinfo = ds.Info.CreateColInfo("", -1);
             cinfo.CreateColInfo(SolTr.Translate("Question"), ds.GetColIndex("Question"));
 
-            ds.AddColumn("Value", AlfaValueType.refStr);
+            ds.AddColumn("Value", AlfaValueType.Reference);
             cinfo = ds.Info.CreateColInfo("", -1);
             cinfo.CreateColInfo(SolTr.Translate("Value"), ds.GetColIndex("Value"));
 
@@ -106,7 +106,7 @@ namespace ITPlanSolution
                 {
                     IndicatorType aIndType = evType.IndicatorTypes[j];
 
-                    ds.AddColumn(aIndType.Name, AlfaValueType.refStr);
+                    ds.AddColumn(aIndType.Name, AlfaValueType.Reference);
                     cinfo.CreateColInfo(aIndType.Name, ds.GetColIndex(aIndType.Name)).Reference = aIndType.Reference;
 
                     // The order of additions must match the order of the columns added just above,
@@ -204,7 +204,7 @@ namespace ITPlanSolution
             ds.IsTree = true;
             // A fixed two-level tree matches the evaluation type rows with their indicator
             // sub-rows.
-            ds.TreeInfoType = DSTreeInfoType.FixedLevel;
+            ds.TreeInfoType = DSTreeInfoType.RowId;
             ds.Info.TreeLevel = 2;
 
             ds.ExpandAllRows();

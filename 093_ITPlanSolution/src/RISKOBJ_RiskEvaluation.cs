@@ -109,11 +109,11 @@ namespace ITPlanSolution
             IndicatorType damageType = this.evMngr.GetIndicatorType(impactTypeRef);
             IndicatorType probabilityType = this.evMngr.GetIndicatorType(probabilityTypeRef);
 
-            ds.AddColumn("DamageStr", AlfaValueType.refStr);
-            ds.AddColumn("ProbabilityStr", AlfaValueType.refStr);
+            ds.AddColumn("DamageStr", AlfaValueType.Reference);
+            ds.AddColumn("ProbabilityStr", AlfaValueType.Reference);
 
-            ds.AddColumn("DamageStr_M", AlfaValueType.refStr);
-            ds.AddColumn("ProbabilityStr_M", AlfaValueType.refStr);
+            ds.AddColumn("DamageStr_M", AlfaValueType.Reference);
+            ds.AddColumn("ProbabilityStr_M", AlfaValueType.Reference);
 
             for (int i = 0; i < ds.Count; i++)
             {
@@ -374,7 +374,7 @@ namespace ITPlanSolution
 
                             anInfo.SelectorInfo.DataSet = dsTemplate;
                             anInfo.SelectorInfo.Caption = SolTr.Translate("Select Risk Set To Be Copied");
-                            anInfo.SelectorInfo.SelectorType = AlfaSelectorType.SeveralObjectRelatedSelector;
+                            anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 
                             break;
                         }
@@ -395,7 +395,7 @@ namespace ITPlanSolution
 
                             anInfo.SelectorInfo.DataSet = dsGroup;
                             anInfo.SelectorInfo.Caption = SolTr.Translate("Select Object(s) with Risks To Be Copied");
-                            anInfo.SelectorInfo.SelectorType = AlfaSelectorType.SeveralObjectRelatedSelector;
+                            anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 
                             break;
                         }

@@ -102,7 +102,7 @@ namespace ITPlanSolution
 					bAdd.Name = "Add" + s;
 					string sCaption = SolTr.Translate("Add") + " " + tr + "...";
 					bAdd.Caption = sCaption;
-					bAdd.Operation = ButtonOperation.AddInstancePage;
+					bAdd.Operation = ButtonOperation.AddObject;
 					bAdd.DisableInShowMode = true;
 					bAdd.Transaction = true;
 					bAdd.EditAfterCreate = false;
@@ -115,7 +115,7 @@ namespace ITPlanSolution
 					sCaption = SolTr.Translate("Create") + " " + tr + "...";
 					bCreate.Caption = sCaption;
 					// Modal default editors create and link in a dialog, otherwise on a page.
-					bCreate.Operation = (objSettings.DefaultEditorType == DefaultEditorType.Modal) ? ButtonOperation.CreateAndLinkModal : ButtonOperation.CreateAndLinkPage;
+					bCreate.Operation = (objSettings.DefaultEditorType == DefaultEditorType.Modal) ? ButtonOperation.CreateAndAddRelation : ButtonOperation.CreateAndAddRelation;
 					bCreate.DisableInShowMode = true;
 					bCreate.Transaction = true;
 					bCreate.EditAfterCreate = true;

@@ -42,7 +42,7 @@ namespace ITPlanSolution
 				anObject.GanttDiagram = null;
 				
 				string sView = "";
-				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, sView, sTimeStep, AlfaGanttStyle.PortfolioView);
+				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, sView, sTimeStep, AlfaGanttStyle.DetailedGantt);
 
 				FillGantt(anObject);
 				// Layout runs before sorting and milestones, so both see the final date range.
@@ -225,7 +225,7 @@ namespace ITPlanSolution
 			if(resourceHash.Count != 0)
 			{
 				AlfaPOLegendGroup lGroup = legend.CreateGroup(SolTr.Translate("Resources"));
-				lGroup.Layout = AlfaPOLegendLayoutType.Column;
+				lGroup.Layout = AlfaPOLegendLayoutType.Vertical;
 				lGroup.ColumnCount = 6;
 
 				System.Collections.IDictionaryEnumerator enumerator = resourceHash.GetEnumerator();

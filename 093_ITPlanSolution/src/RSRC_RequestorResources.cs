@@ -262,7 +262,7 @@ namespace ITPlanSolution
 					subBtn.Caption = Tr.TranslateMM(customCaption);
 				else
 					subBtn.Caption = string.Format(SolTr.Translate("Create {0} Resource"), Tr.TranslateMM(subSt.Caption));
-				subBtn.Operation = ButtonOperation.CreateInstance;
+				subBtn.Operation = ButtonOperation.Create;
 				subBtn.ApplyTo = "BaseInstance";
 				subBtn.EditAfterCreate = true;
 				subBtn.Transaction = true;

@@ -122,7 +122,7 @@ namespace ITPlanSolution
                     }
                 }
                 AlfaDataSet rds = Cntx.CreateDataSet("", "");
-                rds.AddColumn("Object", AlfaValueType.csRefImageType, false);
+                rds.AddColumn("Object", AlfaValueType.RefImage, false);
                 int currClassId = 0;
                 AlfaDataSetRow? sr = null;
 
@@ -168,7 +168,7 @@ namespace ITPlanSolution
             {
                 // Any failure is reported through the presentation's error state instead of
                 // propagating to the caller.
-                anObject.ErrorState.Set(ex, AppError.csError);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -227,7 +227,7 @@ namespace ITPlanSolution
                     AlfaViewType viewType;
                     String viewName;
                     (viewType, viewName) = Cntx.ModelSource.Solution.GetClassNavigationView(aClassNames[i]);
-                    if (viewType == AlfaViewType.csNameView || viewType == AlfaViewType.csSimpleTreeView)
+                    if (viewType == AlfaViewType.View || viewType == AlfaViewType.HierarchyView)
                     {
                         //Check that the navigation view for this class is actually available,
                         //if instead we have a default view it might be that the nav view def has been deleted
@@ -238,7 +238,7 @@ namespace ITPlanSolution
                             continue;
                         prof = classNavigationObjectViewDef.Profile;
                     }
-                    else if (viewType == AlfaViewType.csGuidedDataViewDef && Cntx.ModelSource.ViewManager.GetGuidedDataViewDef(viewName) == null)
+                    else if (viewType == AlfaViewType.GuidedDataView && Cntx.ModelSource.ViewManager.GetGuidedDataViewDef(viewName) == null)
                     {
                         //Check that the navigation view for this class is actually available,
                         //if instead we have a default view it might be that the nav view def has been deleted

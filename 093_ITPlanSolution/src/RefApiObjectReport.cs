@@ -217,7 +217,7 @@ namespace ITPlanSolution
             cb.Hint = "Add new objects.";
             cb.Visible = true;
             cb.DisableInShowMode = true;
-            cb.ViewMode = QuanoLix.AppViewMode.AnyMode;
+            cb.ViewMode = QuanoLix.AppViewMode.Both;
 
             QuanoLix.AlfaButton subcb;
 
@@ -237,8 +237,8 @@ namespace ITPlanSolution
             subcb.DisableInShowMode = true;
             // Applies to the base instance, so objects can be added even when no row is selected.
             subcb.ApplyTo = "BaseInstance";
-            subcb.ViewMode = QuanoLix.AppViewMode.AnyMode;
-            subcb.Operation = QuanoLix.ButtonOperation.Read;
+            subcb.ViewMode = QuanoLix.AppViewMode.Both;
+            subcb.Operation = QuanoLix.ButtonOperation.View;
             subcb.MultiSelect = true;
 
             cb = new QuanoLix.AlfaButton();
@@ -254,7 +254,7 @@ namespace ITPlanSolution
             cb.ApplyTo = "SingleSelection";
             cb.Visible = true;
             cb.DisableInShowMode = false;
-            cb.ViewMode = QuanoLix.AppViewMode.AnyMode;
+            cb.ViewMode = QuanoLix.AppViewMode.Both;
 
             QuanoLix.AlfaPresentationItemDef pdefite = new QuanoLix.AlfaPresentationItemDef("SEMANTICCLASS");
             pdefite.CanDelete = true;
@@ -402,7 +402,7 @@ namespace ITPlanSolution
             if (queryStr == "")
                 return null;
 
-            CustomReportExecutor executor = new CustomReportExecutor(Cntx.ModelSource, AlfaCore.AlfaDbRestrictedUserType.CustomReport, (AlfaCore.IAlfaDbRestrictedObject)GetReport(anObject));
+            CustomReportExecutor executor = new CustomReportExecutor(Cntx.ModelSource, AlfaCore.AlfaDbRestrictedUserType.Report, (AlfaCore.IAlfaDbRestrictedObject)GetReport(anObject));
             executor.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
 
             AlfaCore.AlfaDataSet ds = null;
@@ -525,7 +525,7 @@ namespace ITPlanSolution
                     // the operation below opens it outside the application.
                     string myLink = manager.CreateNavigationLink(anInfo.Reference);
 
-                    anInfo.SetOperation(QuanoLix.ButtonOperation.NavigateExtern);
+                    anInfo.SetOperation(QuanoLix.ButtonOperation.NavigateToExternalUrl);
                     anInfo.View = myLink;
                 }
 
@@ -554,7 +554,7 @@ namespace ITPlanSolution
 
                 anInfo.SelectorInfo.MultiSelect = reportDef.AllowMultiSelect;
                 anInfo.SelectorInfo.Caption = "Select Objects";
-                anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Simple;
+                anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                 anInfo.SelectorInfo.SelectableClasses.Add(manager.ClassConfig.ClassName);
 
                 AlfaSelectorDef selDef = new AlfaSelectorDef();

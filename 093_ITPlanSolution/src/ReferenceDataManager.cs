@@ -150,8 +150,8 @@ namespace ITPlanSolution
                     catch (Exception ex)
                     {
                         // Errors are logged and counted. The loop continues with the next row.
-                        LogHelper.WriteDebug(LogSubjects.CORE_DB, ex.Message, ex);
-                        LogHelper.WriteInfo(LogSubjects.LOG_IMP_EXP, "On Update from External Ref Data " + ds[j].Reference.ToString() + ": " + ex.Message, "OnUpdateFromExternalRefData");
+                        LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
+                        LogHelper.WriteInfo(LogSubjects.Import, "On Update from External Ref Data " + ds[j].Reference.ToString() + ": " + ex.Message, "OnUpdateFromExternalRefData");
                         ErrorData++;
 
                     }
@@ -260,8 +260,8 @@ namespace ITPlanSolution
                     string pn = anInst.Class.GlobalProperties[j].Name;
                     string pv = aData[pn.ToLower()];
                     
-                    if (anInst.Class.GlobalProperties[j].Type != AlfaValueType.ani
-                            && anInst.Class.GlobalProperties[j].Type != AlfaValueType.translation)
+                    if (anInst.Class.GlobalProperties[j].Type != AlfaValueType.Unknown
+                            && anInst.Class.GlobalProperties[j].Type != AlfaValueType.MLString)
                     {
                         // Id and the four audit columns are not copied from the master. They are
                         // set locally below.
@@ -274,7 +274,7 @@ namespace ITPlanSolution
                             AlfaProperty prop = anInst.Class.GlobalProperties[j];
                             // Every comma-separated value of a string enum must exist in the local
                             // enum. An unknown enum name or value aborts the whole instance.
-                            if (prop.Type == AlfaValueType.strenum && !string.IsNullOrEmpty(prop.EnumInfo))
+                            if (prop.Type == AlfaValueType.EnumString && !string.IsNullOrEmpty(prop.EnumInfo))
                             {
                                 bool enumPropOK = false;
 
@@ -390,7 +390,7 @@ namespace ITPlanSolution
 
 
                     }
-                    else if (anInst.Class.GlobalProperties[j].Type == AlfaValueType.ani)
+                    else if (anInst.Class.GlobalProperties[j].Type == AlfaValueType.Unknown)
                     {
                         string bRef = anInst.Class.GlobalProperties[j].BackReference;
                         // An empty value clears the reference without touching the relation table.
@@ -868,8 +868,8 @@ namespace ITPlanSolution
 
             } catch (System.Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.CORE_DB, ex.Message, ex);
-                LogHelper.WriteInfo(LogSubjects.LOG_IMP_EXP, "On Update from External Ref Data cannot find object " + aRefStr + ": " + ex.Message, "FindObject");
+                LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
+                LogHelper.WriteInfo(LogSubjects.Import, "On Update from External Ref Data cannot find object " + aRefStr + ": " + ex.Message, "FindObject");
 
                 bCanUpdate = false;
                 return null;
@@ -1386,7 +1386,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.CORE_DB, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
                 return FindBriritorInstance(aClassName, aDS, aRow, out fromRef);
             }
         }
@@ -1570,7 +1570,7 @@ namespace ITPlanSolution
             {
                 string pn = aClass.GlobalProperties[j].Name;
                 keyCol.Add(pn.ToLower());
-                ds.AddColumn(pn.ToLower(), AlfaValueType.strenum, false);
+                ds.AddColumn(pn.ToLower(), AlfaValueType.EnumString, false);
             }
             ds.InsertRow(0);
             AlfaNameValueCollection aDataCol = new AlfaNameValueCollection();
@@ -1610,8 +1610,8 @@ namespace ITPlanSolution
 
             if (aClass.Visibility == Visibility.SYSTEM) {
                 ds.InsertRow(ds.Count);
-                ds.AddColumn("Name", AlfaValueType.strenum, false);
-                ds.AddColumn("Type", AlfaValueType.strenum, false);
+                ds.AddColumn("Name", AlfaValueType.EnumString, false);
+                ds.AddColumn("Type", AlfaValueType.EnumString, false);
                 ds.PutValue(ds.Count - 1, "Name", "Name");
                 ds.PutValue(ds.Count - 1, "Type", "String");
                 return ds;
@@ -1658,7 +1658,7 @@ namespace ITPlanSolution
                         {
                             if (ds.Columns.Contains(key) == false)
                             {
-                                ds.AddColumn(key, AlfaValueType.strenum, false);
+                                ds.AddColumn(key, AlfaValueType.EnumString, false);
                             }
                             ds.PutValue(ds.Count - 1, key, found.Attributes[key]);
                         }

@@ -37,7 +37,7 @@ namespace ITPlanSolution
             oViewDef.SaveContext = true;
             oViewDef.Type = AlfaViewDef.Types.Main;
             oViewDef.DesignType = AlfaViewDef.DesignTypes.ReportBased;
-            oViewDef.Accessibility = AlfaAccessibility.Development;
+            oViewDef.Accessibility = AlfaAccessibility.Private;
             oViewDef.AssemblyName = typeof(RelationshipEditable_ReportView).Assembly.GetName().Name;
             oViewDef.AssemblyClass = typeof(RelationshipEditable_ReportView).FullName;
 
@@ -164,7 +164,7 @@ namespace ITPlanSolution
             {
                 // A failed save is marked as incomplete on the presentation object, so the error
                 // shows on the screen and the view stays open.
-                oDataSetControl.PresentationObject.ErrorState.Set(e, AppError.PutIncomplete);
+                oDataSetControl.PresentationObject.ErrorState.Set(e, AppError.Error);
             }
 
         }

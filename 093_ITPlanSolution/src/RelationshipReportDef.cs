@@ -537,7 +537,7 @@ namespace ITPlanSolution
 				property = prop;
 				// A Connection property allows only one target per source, so the From side
 				// becomes exclusive: rows when fromLocation is "ROW", otherwise columns.
-				if (prop.Type == AlfaValueType.Connection)
+				if (prop.Type == AlfaValueType.Reference)
 				{
 					if (fromLocation.Equals("ROW"))
 					{
@@ -557,7 +557,7 @@ namespace ITPlanSolution
 					if (cls != null)
 					{
 						AlfaProperty backProp = cls.GetProperty(prop.BackReference);
-						if (backProp != null && backProp.Type == AlfaValueType.Connection)
+						if (backProp != null && backProp.Type == AlfaValueType.Reference)
 						{
 							if (fromLocation.Equals("ROW"))
 							{
@@ -588,14 +588,14 @@ namespace ITPlanSolution
 
 				AlfaProperty colProperty = relClass.GetProperty(colProp);
 				if (colProperty == null ||
-					colProperty.Type != AlfaValueType.Connection)
+					colProperty.Type != AlfaValueType.Reference)
 				{
 					throw new AlfaSolutionException(String.Format(SolTr.Translate("The Relation class {0} does not have property {1} or has an invalid type."), cn, colProp));
 				}
 
 				AlfaProperty rowProperty = relClass.GetProperty(rowProp);
 				if (rowProperty == null ||
-					rowProperty.Type != AlfaValueType.Connection)
+					rowProperty.Type != AlfaValueType.Reference)
 				{
 					throw new AlfaSolutionException(String.Format(SolTr.Translate("The Relation class {0} does not have property {1} or has an invalid type."), cn, rowProp));
 				}

@@ -138,7 +138,7 @@ namespace ITPlanSolution
 			viewDef.SaveContext = true;
 			viewDef.Type = AlfaViewDef.Types.Standard;
 			viewDef.DesignType = AlfaViewDef.DesignTypes.FixedLayout;
-			viewDef.Accessibility = AlfaAccessibility.Normal;
+			viewDef.Accessibility = AlfaAccessibility.Public;
 			viewDef.AssemblyName = "ITPlan";
 			viewDef.AssemblyClass = "ITPlanSolution.Relationship_ReportView";
 
@@ -270,7 +270,7 @@ namespace ITPlanSolution
 				}
 
 				//Execute horizontal and vertical queries
-				CustomReportExecutor queryExecutor = new CustomReportExecutor(this.Cntx.ModelSource, AlfaDbRestrictedUserType.WorkflowUserClass, GetReport(anObject));
+				CustomReportExecutor queryExecutor = new CustomReportExecutor(this.Cntx.ModelSource, AlfaDbRestrictedUserType.Report, GetReport(anObject));
 				queryExecutor.AutoWildCard = this.Cntx.ModelSource.SearchManager.AutoWildCard;
 
 				string sqlVert = reportDef.VertQuery;
@@ -394,7 +394,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Fatal);
+				anObject.ErrorState.Set(ex, AppError.FatalAppError);
 			}
 		}
 
@@ -415,7 +415,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Fatal);
+				anObject.ErrorState.Set(ex, AppError.FatalAppError);
 			}
 			finally
 			{
@@ -617,7 +617,7 @@ namespace ITPlanSolution
 			{
 				//if it has no children, it's an end column (the last one on a branch)
 				colNum = dsRows.Columns.Count;
-				dsRows.AddColumn(colNum.ToString(), AlfaValueType.Bool, false);
+				dsRows.AddColumn(colNum.ToString(), AlfaValueType.Boolean, false);
 
 				//after adding columns, add values for the rows
 				for (int i = 0; i < dsRows.Count; i++)
@@ -666,7 +666,7 @@ namespace ITPlanSolution
 		/// <param name="aRow">DataSetRow</param>
 		private void AddRowValue(AlfaDataSetRow aRow)
 		{
-			aRow.Values.Add(AlfaValue.MakeValue(AlfaValueType.Bool));
+			aRow.Values.Add(AlfaValue.MakeValue(AlfaValueType.Boolean));
 			if (aRow.HasChildren)
 			{
 				for (int i = 0; i < aRow.Rows.Count; i++)
@@ -835,8 +835,8 @@ namespace ITPlanSolution
 			AlfaProperty relationCol = itmve.GetProperty((reportDef.ColProperty));
 			if (relationRow == null || relationCol == null)
 				return;
-			if (relationRow.Type != AlfaValueType.InstanceReference ||
-				relationCol.Type != AlfaValueType.InstanceReference )
+			if (relationRow.Type != AlfaValueType.Reference ||
+				relationCol.Type != AlfaValueType.Reference )
 				return;
 
 			//read the link instance references from database
@@ -956,8 +956,8 @@ namespace ITPlanSolution
 
 			if (relationRow == null || relationCol == null)
 				return;
-			if (relationRow.Type != AlfaValueType.InstanceReference ||
-				relationCol.Type != AlfaValueType.InstanceReference)
+			if (relationRow.Type != AlfaValueType.Reference ||
+				relationCol.Type != AlfaValueType.Reference)
 				return;
 
 			AlfaInstance inst = Cntx.CreateInstance(reportDef.RelClass.Name);
@@ -1006,8 +1006,8 @@ namespace ITPlanSolution
 			if (relationRow == null || relationCol == null)
 				return;
 
-			if (relationRow.Type != AlfaValueType.InstanceReference ||
-				relationCol.Type != AlfaValueType.InstanceReference)
+			if (relationRow.Type != AlfaValueType.Reference ||
+				relationCol.Type != AlfaValueType.Reference)
 				return;
 
 			string sql = "DELETE FROM {0} WHERE {1} = '{2}' AND {3} = '{4}'";

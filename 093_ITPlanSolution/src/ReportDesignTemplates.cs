@@ -3,7 +3,6 @@ using System.Linq.Expressions;
 using AlfaCore;
 using QuanoLix;
 using ZendeLin;
-using CyriZa;
  
 using System.Drawing.Design;
 

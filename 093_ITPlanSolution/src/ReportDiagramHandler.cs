@@ -412,7 +412,7 @@ namespace ITPlanSolution
 					data.Info.CreateColInfo(SolTr.Translate("Version"), data.GetColIndex("Version"));
 					anInfo.SelectorInfo.DataSet = data;
                     anInfo.SelectorInfo.Caption = "Select Application";
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Normal;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                 }
             }
             catch (Exception ex)

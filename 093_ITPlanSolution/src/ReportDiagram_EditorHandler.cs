@@ -37,7 +37,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception e)
                 {
-                    aView.ErrorState.Set(e, AppError.ERROR);
+                    aView.ErrorState.Set(e, AppError.Error);
                 }
             }
 
@@ -49,7 +49,7 @@ namespace ITPlanSolution
 					Dictionary<string, AlfaDiagramDescription> availableDiags = Cntx.ModelSource.DiagramManager.GetDescriptionDictionary();
                     string sDefName = Cntx.GetStrValue(aView.BaseReference, "DIAGRAMDEF");
 					AlfaDataSet ds = Cntx.CreateDataSet();
-					ds.AddColumn("Name", AlfaValueType.STRING, false);
+					ds.AddColumn("Name", AlfaValueType.String, false);
 					var found = false;
 
 					if(availableDefs != null)
@@ -84,7 +84,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception e)
                 {
-                    aView.ErrorState.Set(e, AppError.ERROR);
+                    aView.ErrorState.Set(e, AppError.Error);
                 }
             }
 
@@ -121,7 +121,7 @@ namespace ITPlanSolution
 				}
                 catch (Exception e)
                 {
-                    aView.ErrorState.Set(e, AppError.ERROR);
+                    aView.ErrorState.Set(e, AppError.Error);
                 }
             }
         }

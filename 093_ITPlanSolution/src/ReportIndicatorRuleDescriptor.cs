@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using AlfaCore;
 using QuanoLix;
 using ZendeLin;
-using CyriZa;
  
 using System.Drawing.Design;
 using System.Collections;

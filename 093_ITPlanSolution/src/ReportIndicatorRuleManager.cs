@@ -234,7 +234,7 @@ namespace ITPlanSolution
                             // Only Integer and Real columns produce values. For any other type
                             // indValue stays at double.MinValue and no entry goes into
                             // objValueHash.
-                            AlfaValueType indValueType = AlfaValueType.Undefined;
+                            AlfaValueType indValueType = AlfaValueType.Unknown;
                             if (ds.ValueTypes.Length > indTypeValueColIndex)
                             {
                                 if (ds.ValueTypes[indTypeValueColIndex] == AlfaValueType.Integer ||
@@ -413,7 +413,7 @@ namespace ITPlanSolution
                                 if (isIcon)
                                 {
                                     if (indIconName.HasContent())
-                                        legendItem = legendGroup.CreateIcon(indIconName, AlfaIconType.Design, legendEntryName);
+                                        legendItem = legendGroup.CreateIcon(indIconName, AlfaIconType.Predefined, legendEntryName);
                                     else
                                         legendItem = legendGroup.CreateRectangleWithCaption(legendEntryName, "", Color.White, Color.DimGray, new Size(18, 18));
                                 }

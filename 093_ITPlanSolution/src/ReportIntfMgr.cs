@@ -444,7 +444,7 @@ namespace ITPlanSolution
 				}
 				if (caption != "")
 				{
-					legendGroup.CreateIcon(icn.picture, AlfaIconType.Simple, caption);
+					legendGroup.CreateIcon(icn.picture, AlfaIconType.Small, caption);
 				}
 			}
 		}

@@ -52,7 +52,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.FATAL);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -94,7 +94,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.FATAL);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -131,7 +131,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.FATAL);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -181,7 +181,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.FATAL);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
             finally
             {

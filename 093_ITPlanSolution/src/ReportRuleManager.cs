@@ -385,7 +385,7 @@ namespace ITPlanSolution
 				aLegendRowItemCount = rules.Count;
 
 			AlfaPOLegendGroup grp = aLegend.CreateGroup(aGroupCaption);
-			grp.Layout = AlfaPOLegendLayoutType.Matrix;
+			grp.Layout = AlfaPOLegendLayoutType.Horizontal;
 			grp.ColumnCount = aLegendRowItemCount;			
 			
 			for (int i=0; i<rules.Count; i++)
@@ -763,7 +763,7 @@ namespace ITPlanSolution
 				aLegendRowItemCount = rules.Count;
 
 			AlfaPOLegendGroup grp = aLegend.CreateGroup(aGroupCaption);
-			grp.Layout = AlfaPOLegendLayoutType.Matrix;
+			grp.Layout = AlfaPOLegendLayoutType.Horizontal;
 			grp.ColumnCount = aLegendRowItemCount;
 
 			for (int i=0; i<rules.Count; i++)

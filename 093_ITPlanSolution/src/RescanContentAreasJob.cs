@@ -47,7 +47,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.EVENT, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Event, ex.Message, ex);
             }
             return false;
         }
@@ -79,7 +79,7 @@ namespace ITPlanSolution
                     }
                     catch (Exception)
                     {
-                        message = String.Format(SolTr.Translate(AlfaError.ARGUMENT_WRONG.GetDescription()), objectList);
+                        message = String.Format(SolTr.Translate(AlfaError.SOL_ADIF_OBJECTS_NOTVALID.GetDescription()), objectList);
                         WriteError(message);
                         // A malformed object list stops the job before any rescan; the finally
                         // block still closes the heartbeat and log.
@@ -113,7 +113,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.JOB, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.Jobs, ex.Message, ex);
                 WriteError(ex);
                 // The original error is already logged; callers only get a generic translated
                 // message.

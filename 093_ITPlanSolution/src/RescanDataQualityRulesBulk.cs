@@ -183,36 +183,36 @@ namespace ITPlanSolution
             ms = Cntx.ModelSource;
             // Only SQL Server gets the SQL Server syntax. Every other driver gets the Oracle
             // syntax.
-            bIsSqlServer = ms.Alias.DatabaseDriver == AlfaDbDriverType.MicrosoftSqlServer;
+            bIsSqlServer = ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer;
         }
 
         private void WriteError(string msg, Exception ex)
         {
-            LogHelper.WriteError(LogSubjects.ClassModelIntegration, msg, ex);
+            LogHelper.WriteError(LogSubjects.Model, msg, ex);
             if (serverExecutable != null)
                 serverExecutable.WriteError(msg);
         }
         private void WriteError(string msg)
         {
-            LogHelper.WriteError(LogSubjects.ClassModelIntegration, msg);
+            LogHelper.WriteError(LogSubjects.Model, msg);
             if (serverExecutable != null)
                 serverExecutable.WriteError(msg);
         }
         private void WriteInfo(string msg)
         {
-            LogHelper.WriteInfo(LogSubjects.ClassModelIntegration, msg);
+            LogHelper.WriteInfo(LogSubjects.Model, msg);
             if (serverExecutable != null)
                 serverExecutable.WriteInfo(msg);
         }
         private void WriteWarning(string msg)
         {
-            LogHelper.WriteWarning(LogSubjects.ClassModelIntegration, msg);
+            LogHelper.WriteWarning(LogSubjects.Model, msg);
             if (serverExecutable != null)
                 serverExecutable.WriteWarning(msg);
         }
         private void WriteDebug(string msg)
         {
-            LogHelper.WriteDebug(LogSubjects.ClassModelIntegration, msg);
+            LogHelper.WriteDebug(LogSubjects.Model, msg);
         }
         protected AlfaDatabase instCountDB;
         private AlfaServerExecutable serverExecutable;
@@ -1109,7 +1109,7 @@ namespace ITPlanSolution
             for (int i = 0; i < relatedProperties.Count; i++)
             {
                 AlfaProperty aProp = aClass.GetProperty(relatedProperties[i]);
-                if (aProp != null && !string.IsNullOrEmpty(aProp.TechName) && aProp.Type == AlfaValueType.AlfaStrValue)
+                if (aProp != null && !string.IsNullOrEmpty(aProp.TechName) && aProp.Type == AlfaValueType.String)
                 {
                     cols += ", " + aProp.TechName + " \r\n";
                     f++;
@@ -1197,7 +1197,7 @@ namespace ITPlanSolution
                             {
                                 bSqlh = true;
                             }
-                            if (aProp.Type == AlfaValueType.AlfaRefArray && aProp.HasRefSupport && !aProp.IsShadow)
+                            if (aProp.Type == AlfaValueType.ReferenceArray && aProp.HasRefSupport && !aProp.IsShadow)
                             {
                                 // A reference-array property with relation support counts as empty
                                 // when RELATIONS has no row from the object under that property
@@ -1209,7 +1209,7 @@ namespace ITPlanSolution
                                 AlfaProperty backProperty = ms.ClassModelManager.GetBackProperty(aProp);
                                 if (backProperty != null)
                                 {
-                                    if (backProperty.Type == AlfaValueType.AlfaRefValue)
+                                    if (backProperty.Type == AlfaValueType.Reference)
                                     {
                                         for (int ii = 0; ii < aProp.TypeInfo.Count; ii++)
                                         {
@@ -1283,8 +1283,8 @@ namespace ITPlanSolution
         public AlfaDataSet CheckSQLQueryRuleAsDataSet(AlfaClass aClass, string ruleDefinition, int maxRecords, bool bComplexSQL, AlfaReference anObject = null, AlfaModelSource aMS = null)
         {
             AlfaDataSet ret = new AlfaDataSet();
-            ret.AddColumn("REFSTR", AlfaValueType.AlfaRefValue);
-            ret.AddColumn("ID", AlfaValueType.AlfaStrValue);
+            ret.AddColumn("REFSTR", AlfaValueType.Reference);
+            ret.AddColumn("ID", AlfaValueType.String);
             AlfaModelSource ams = Cntx.ModelSource;
             if (aMS != null)
             {
@@ -1465,7 +1465,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.QuanoLix, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                 return false;
             }
         }
@@ -1605,7 +1605,7 @@ namespace ITPlanSolution
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.QuanoLix, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                             throw new AlfaSolutionException(SolTr.Translate("The rule definition must return a valid reference value."));
                         }
                         if (dsDupCheck?.Count > 0)
@@ -1637,7 +1637,7 @@ namespace ITPlanSolution
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.QuanoLix, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                             throw new AlfaSolutionException(SolTr.Translate("The rule definition must return a valid reference value."));
                         }
                     }
@@ -1673,7 +1673,7 @@ namespace ITPlanSolution
                             hasErrors = true;
                             ret.AppendLine(string.Format(SolTr.Translate("The property {0} does not have technical name."), relatedProperties[i]));
                         }
-                        if (aProp.Type != AlfaValueType.AlfaStrValue)
+                        if (aProp.Type != AlfaValueType.String)
                         {
                             ret.AppendLine(SolTr.Translate("Regular Expressions only apply to string properties. Properties of other types will be ignored."));
                         }
@@ -1709,8 +1709,8 @@ namespace ITPlanSolution
         public AlfaDataSet CheckRegExpressionRuleAsDataSet(AlfaClass aClass, AlfaStrArray relatedProperties, string ruleDefinition, int maxRecords, AlfaReference anObject = null)
         {
             AlfaDataSet ret = new AlfaDataSet();
-            ret.AddColumn("REFSTR", AlfaValueType.AlfaRefValue);
-            ret.AddColumn("ID", AlfaValueType.AlfaStrValue);
+            ret.AddColumn("REFSTR", AlfaValueType.Reference);
+            ret.AddColumn("ID", AlfaValueType.String);
 
             if (relatedProperties?.Count == 0)
             {
@@ -1813,8 +1813,8 @@ namespace ITPlanSolution
         public AlfaDataSet CheckMandatoryPropertyRuleAsDataSet(AlfaClass aClass, AlfaStrArray relatedProperties, int maxRecords, AlfaReference anObject = null, AlfaModelSource aMS = null)
         {
             AlfaDataSet ret = new AlfaDataSet();
-            ret.AddColumn("REFSTR", AlfaValueType.AlfaRefValue);
-            ret.AddColumn("ID", AlfaValueType.AlfaStrValue);
+            ret.AddColumn("REFSTR", AlfaValueType.Reference);
+            ret.AddColumn("ID", AlfaValueType.String);
             AlfaModelSource ams = Cntx.ModelSource;
             if (aMS != null)
             {
@@ -1855,14 +1855,14 @@ namespace ITPlanSolution
                             sql += " ( ";
                             bSqlh = true;
                         }
-                        if (aProp.Type == AlfaValueType.AlfaRefArray && aProp.HasRefSupport && !aProp.IsShadow)
+                        if (aProp.Type == AlfaValueType.ReferenceArray && aProp.HasRefSupport && !aProp.IsShadow)
                         {
                             sql += $" NOT EXISTS (SELECT 1 FROM RELATIONS WHERE FROMREF = {aClass.DBTableName}.REFSTR AND PROPERTY = '{aProp.Name.Replace("'", "''")}' ) \r\n";
                         }
                         else if (aProp.IsShadow)
                         {
                             AlfaProperty backProperty = ms.ClassModelManager.GetBackProperty(aProp);
-                            if (backProperty.Type == AlfaValueType.AlfaRefValue)
+                            if (backProperty.Type == AlfaValueType.Reference)
                             {
                                 for (int ii = 0; ii < aProp.TypeInfo.Count; ii++)
                                 {
@@ -2131,7 +2131,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.QuanoLix, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                 WriteWarning(string.Format(SolTr.Translate("An error occurred validating the regular expression: {0}"), ex.Message));
                 return false;
             }
@@ -2621,7 +2621,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.ClassModelIntegration, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Model, ex.Message, ex);
                 }
             }
             string sqlDelete1 = "";
@@ -2668,7 +2668,7 @@ namespace ITPlanSolution
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.ClassModelIntegration, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Model, ex.Message, ex);
                     }
                 }
             }
@@ -2910,7 +2910,7 @@ namespace ITPlanSolution
         /// <param name="aDate">Date</param>
         private string GetDateTimeSql(DateTime aDate, AlfaDbDriverType aType)
         {
-            if (aType == AlfaDbDriverType.OracleDatabase)
+            if (aType == AlfaDbDriverType.Oracle)
             {
                 // For Oracle the literal is built with an explicit format, so the session's date
                 // settings do not matter.

@@ -12,7 +12,6 @@ namespace ITPlanSolution {
 	using PrideRen;
 	using MibeNor;
 
-    using Syncfusion.Drawing;
     public class ResourceManager : SolutionStereotypeManager {
 		private AlfaStrArray providerClasses = new AlfaStrArray();
 		private AlfaStrArray requestorClasses = new AlfaStrArray();

@@ -48,7 +48,7 @@ public class RightsDependendObjects : AlfaExecutable
                 {
                 // Errors are reported as a soft error on the presentation, not thrown to the
                 // caller.
-                anObject.ErrorState.Set(e, AppError.SoftError);
+                anObject.ErrorState.Set(e, AppError.Error);
                 }
 			}
 
@@ -404,7 +404,7 @@ public class RightsDependendObjects : AlfaExecutable
                     }
                     catch (Exception e)
 					{
-                        anObject.ErrorState.Set(e, AppError.SoftError);
+                        anObject.ErrorState.Set(e, AppError.Error);
                     }
                     
 				}
@@ -483,7 +483,7 @@ public class RightsDependendObjects : AlfaExecutable
                     }
                     catch (Exception e)
 					{
-                        anObject.ErrorState.Set(e, AppError.SoftError);
+                        anObject.ErrorState.Set(e, AppError.Error);
                     }
                     
 				}
@@ -520,7 +520,7 @@ public class RightsDependendObjects : AlfaExecutable
 					}
                 catch (Exception e)
 					{
-                        anObject.ErrorState.Set(e, AppError.SoftError);
+                        anObject.ErrorState.Set(e, AppError.Error);
                     }
 			}
     }

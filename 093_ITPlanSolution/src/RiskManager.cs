@@ -22,8 +22,8 @@ namespace ITPlanSolution
         {
             // create class: caption dataset
             AlfaCore.AlfaDataSet DS = cntx.CreateDataSet("", "");
-            DS.AddColumn("Name", QuanoLix.AlfaValueType.alfaString, false);
-            DS.AddColumn("TrCaption", QuanoLix.AlfaValueType.alfaString, false);
+            DS.AddColumn("Name", QuanoLix.AlfaValueType.String, false);
+            DS.AddColumn("TrCaption", QuanoLix.AlfaValueType.String, false);
             for (int i = 0; i < classes.Count; i++)
             {
                 string className = classes[i];
@@ -122,10 +122,10 @@ namespace ITPlanSolution
         public AlfaCore.AlfaDataSet GetRiskGroupObjects(QuanoLix.AlfaReference aGroupRef)
         {
             AlfaCore.AlfaDataSet DS = cntx.CreateDataSet();
-            DS.AddColumn("ClassName", QuanoLix.AlfaValueType.alfaString, true);
-            DS.AddColumn("Name", QuanoLix.AlfaValueType.alfaString, true);
-            DS.AddColumn("Position", QuanoLix.AlfaValueType.alfaInteger, true);
-            DS.AddColumn("Object", QuanoLix.AlfaValueType.alfaReference, false);
+            DS.AddColumn("ClassName", QuanoLix.AlfaValueType.String, true);
+            DS.AddColumn("Name", QuanoLix.AlfaValueType.String, true);
+            DS.AddColumn("Position", QuanoLix.AlfaValueType.Integer, true);
+            DS.AddColumn("Object", QuanoLix.AlfaValueType.Reference, false);
             QuanoLix.AlfaStrArray clsNames = GetRiskObjectClasses(aGroupRef);
             for (int i = 0; i < clsNames.Count; i++)
             {

@@ -112,7 +112,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.E_SEVERE);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -143,7 +143,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.E_SEVERE);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -217,7 +217,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.E_SEVERE);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -232,7 +232,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.E_SEVERE);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -379,7 +379,7 @@ namespace ITPlanSolution
                                     if (!AlfaReference.IsNullOrEmpty(wflow.Reference))
                                     {
                                         var strView = GetObjectView(wflow.Reference, wfTemplate);
-                                        var strLink = CommonUtil.CreateAppLink(Cntx.ModelSource, GPAppLinkType.Object, strView, wflow.Reference, wflow.Name, true);
+                                        var strLink = CommonUtil.CreateAppLink(Cntx.ModelSource, GPAppLinkType.ObjectView, strView, wflow.Reference, wflow.Name, true);
                                         strMessage = String.Format(SolTr.Translate("This change will cancel the currently running role transition workflow({0})."), strLink);
                                     }
 
@@ -396,7 +396,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.E_SEVERE);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 

@@ -1,27 +1,15 @@
 using System;
 using System.Data;
 
-using Excel = Microsoft.Office.Interop.Excel;
-using Microsoft.Office.Interop.Excel;
 
 using AlfaCore;
 using QuanoLix;
 using ObdaLix;
-using AlfaWord;
-using AlfaExcel;
-using AlfaPowerPoint;
-using QuanoLix.ClientServerInfo;
 using PrideRen;
 using MibeNor;
-using AlfaServerCore;
-using CyriZa;
-using AlfaLinq;
 
 using Lucene.Net;
-using CyriZa;
 using QuanoLix.Cryptography;
-using AlfaCore.SchemaCheck;
-using AlfaCore.DataCheck;
 
 using System.Data;
 using System.Dynamic;
@@ -166,7 +154,7 @@ namespace ITPlanSolution
                     anInfo.SelectorInfo.DataSet = ds;
                     // Only the caption of the selector is not passed through SolTr.Translate.
                     anInfo.SelectorInfo.Caption = "Select Solution Building Block";
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.SelectOne;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                 }
             }
             catch (Exception exc)

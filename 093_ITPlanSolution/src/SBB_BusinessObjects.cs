@@ -253,7 +253,7 @@ namespace ITPlanSolution
 
 						anInfo.SelectorInfo.SelectableClasses.Add("BusinessDataUsage");
 						anInfo.SelectorInfo.DataSet = outputSet;
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.MultipleReference;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						break;
 					}
 					case "AddFromDomain":
@@ -280,7 +280,7 @@ namespace ITPlanSolution
 
 						anInfo.SelectorInfo.SelectableClasses.Add("BusinessObject");
 						anInfo.SelectorInfo.DataSet = outputSet;
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.MultipleReference;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						break;
 					}
 				}

@@ -143,7 +143,7 @@ namespace ITPlanSolution
 		
 						anInfo.SelectorInfo.SelectableClasses.Add("BusinessFunction");
 						anInfo.SelectorInfo.DataSet = ds1;
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.PrintColumn;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						break;
 						
 					case "CreateFromICTObject":
@@ -161,7 +161,7 @@ namespace ITPlanSolution
 		
 						anInfo.SelectorInfo.SelectableClasses.Add("BusinessService");
 						anInfo.SelectorInfo.DataSet = ds2;
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.PrintColumn;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						break;
 				}
 			}

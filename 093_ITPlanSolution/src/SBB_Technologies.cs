@@ -4,11 +4,7 @@ using AlfaCore;
 using ZendeLin;
 using PrideRen;
 using ITPlanSolution;
-using QuanoLix.Collections;
-using AlfaCore.DTO;
 using MibeNor;
-using AlfaCore.Persistence;
-using AlfaCore.Persistence.Element;
 
 namespace ITPlanSolution
 {

@@ -74,7 +74,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.General);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -88,7 +88,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.General);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -105,7 +105,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.General);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 

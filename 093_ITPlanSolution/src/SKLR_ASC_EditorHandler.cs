@@ -51,7 +51,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.General);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -64,7 +64,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.General);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -80,7 +80,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.General);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -98,7 +98,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.General);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
   }

@@ -67,7 +67,7 @@ namespace ITPlanSolution
                         domMngr.CheckIn(anInfo.Reference);
                         anInfo.Message = SolTr.Translate("The solution domain project has been successfully checked in.");
                         // Check-in refreshes the whole application instead of just this screen.
-                        anInfo.NextOperation = ButtonOperation.RefreshApplication;
+                        anInfo.NextOperation = ButtonOperation.Refresh;
                         break;
                     case "ChangeStatus":
                         // The status change is refused when the release status manager offers no

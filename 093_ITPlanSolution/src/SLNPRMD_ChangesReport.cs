@@ -62,7 +62,7 @@ namespace ITPlanSolution
             //Vytvor pomocny dataset pre report
             AlfaDataSet changeDs = Cntx.CreateDataSet();
             changeDs.AddColumn("Process", AlfaValueType.String, false);
-            changeDs.AddColumn("Changes", AlfaValueType.URLJazyk, false);
+            changeDs.AddColumn("Changes", AlfaValueType.Url, false);
             changeDs.Info = new AlfaDataSetInfo();
             changeDs.Info.CreateColInfo(SolTr.Translate("Solution Business Process"), changeDs.GetColIndex("Process"));
             changeDs.Info.CreateColInfo(SolTr.Translate("Changes"), changeDs.GetColIndex("Changes"));

@@ -37,7 +37,7 @@ namespace ITPlanSolution
 				else
 					bFreezed = false;
 
-				AlfaButton SolButton = anObject.Buttons.FindByOperation(ButtonOperation.Solution);
+				AlfaButton SolButton = anObject.Buttons.FindByOperation(ButtonOperation.None);
 				// The Solution button is enabled only while the solution is under review.
 				if(SolButton != null) SolButton.Enabled = bFreezed;
 				AlfaReference solution = anObject.BaseReference;
@@ -159,7 +159,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception ex )
 			{
-				anObject.ErrorState.Set( ex, AppError.Medium );
+				anObject.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 
@@ -178,7 +178,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ei)
 			{
-				anObject.ErrorState.Set(ei, AppError.Medium);        
+				anObject.ErrorState.Set(ei, AppError.Error);        
 			}
 		}
 
@@ -195,7 +195,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception ex )
 			{
-				anObject.ErrorState.Set( ex, AppError.Medium );
+				anObject.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 
@@ -221,7 +221,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception ex )
 			{
-				anObject.ErrorState.Set( ex, AppError.Medium );
+				anObject.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 

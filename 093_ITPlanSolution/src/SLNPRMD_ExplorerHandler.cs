@@ -108,7 +108,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anExplorer.ErrorState.Set(ex, AppError.AccessError);
+                anExplorer.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -135,7 +135,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anExplorer.ErrorState.Set(ex, AppError.AccessError);
+                anExplorer.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -174,7 +174,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anExplorer.ErrorState.Set(ex, AppError.AccessError);
+                anExplorer.ErrorState.Set(ex, AppError.Error);
             }
         }
 

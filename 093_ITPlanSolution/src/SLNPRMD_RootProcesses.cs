@@ -46,7 +46,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception ex )
 			{
-				anObject.ErrorState.Set( ex, AppError.Medium );
+				anObject.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 
@@ -62,7 +62,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception ex )
 			{
-				anObject.ErrorState.Set( ex, AppError.Medium );
+				anObject.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 
@@ -88,7 +88,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception ex )
 			{
-				anObject.ErrorState.Set( ex, AppError.Medium );
+				anObject.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 

@@ -131,7 +131,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception ex )
 			{
-				anObject.ErrorState.Set( ex, AppError.Medium );
+				anObject.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 
@@ -144,7 +144,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception ex )
 			{
-				anObject.ErrorState.Set( ex, AppError.Medium );
+				anObject.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 
@@ -172,7 +172,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception ex )
 			{
-				anObject.ErrorState.Set( ex, AppError.Medium );
+				anObject.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 
@@ -193,7 +193,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception ex )
 			{
-				anObject.ErrorState.Set( ex, AppError.Medium );
+				anObject.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 

@@ -99,7 +99,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception ex )
 			{
-				anObject.ErrorState.Set( ex, AppError.Medium );
+				anObject.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 
@@ -139,7 +139,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception ex )
 			{
-				anObject.ErrorState.Set( ex, AppError.Medium );
+				anObject.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 
@@ -156,7 +156,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception ex )
 			{
-				anObject.ErrorState.Set( ex, AppError.Medium );
+				anObject.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 

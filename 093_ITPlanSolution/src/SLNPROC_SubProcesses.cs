@@ -44,7 +44,7 @@ namespace ITPlanSolution
 			}
 			catch ( Exception ex )
 			{
-				anObject.ErrorState.Set( ex, AppError.Medium );
+				anObject.ErrorState.Set( ex, AppError.Error );
 			}
 		}
 

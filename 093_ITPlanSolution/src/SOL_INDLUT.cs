@@ -39,7 +39,7 @@ namespace ITPlanSolution
                 }
                 AlfaDataSet ds = Cntx.CreateDataSet("", "");
                 ds.IsTree = true;
-                ds.TreeInfoType = DSTreeInfoType.AddNodes;
+                ds.TreeInfoType = DSTreeInfoType.RowId;
                 ds.Info = new AlfaDataSetInfo();
                 // Three levels match the tree built below: group row, evaluation type row,
                 // indicator type row.
@@ -86,7 +86,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.ShowStatusLine);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -166,7 +166,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.ShowStatusLine);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -191,7 +191,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.ShowStatusLine);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -243,7 +243,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.ShowStatusLine);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -296,7 +296,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.ShowStatusLine);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
     }

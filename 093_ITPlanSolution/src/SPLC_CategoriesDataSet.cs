@@ -101,7 +101,7 @@ namespace ITPlanSolution
 					}
 
 					Cntx.AddRelation(anObject.BaseReference, "ConsistsOf", anInfo.Reference);
-					anObject.ErrorState.Error = AppError.Success;
+					anObject.ErrorState.Error = AppError.Ok;
 				}
 			}
 			catch (Exception ex)

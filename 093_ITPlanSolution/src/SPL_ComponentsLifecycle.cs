@@ -82,7 +82,7 @@ namespace ITPlanSolution
 					return;
 				}
 					
-				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx,anObject,"",tmPeriod,AlfaGanttStyle.Extended);
+				SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx,anObject,"",tmPeriod,AlfaGanttStyle.DetailedGantt);
 				
 				//Create and get all object life cycles hash table
 				Hashtable clHash = ObjectLifeCycleManager.GetObjectsLifeCycleAsHash(Cntx, ds.GetRowsReferences());
@@ -130,7 +130,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e)
 			{
-				anObject.ErrorState.Set(e,AppError.Interactive);
+				anObject.ErrorState.Set(e,AppError.None);
 			}
 		}
 
@@ -588,7 +588,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e)
 			{
-				anObject.ErrorState.Set(e,AppError.Interactive);
+				anObject.ErrorState.Set(e,AppError.None);
 			}
 		}
 
@@ -622,7 +622,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e)
 			{
-				anObject.ErrorState.Set(e,AppError.Interactive);
+				anObject.ErrorState.Set(e,AppError.None);
 			}
 		} 
 
@@ -662,11 +662,11 @@ namespace ITPlanSolution
 				anInfo.SelectorInfo.DataSet = ds;
 				anInfo.SelectorInfo.MultiSelect = false;
 				anInfo.SelectorInfo.Caption = "Select Dependent Element"; 
-				anInfo.SelectorInfo.SelectorType = AlfaSelectorType.GridSelector;
+				anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 			}
 			catch(Exception e)
 			{
-				anObject.ErrorState.Set(e,AppError.Interactive);
+				anObject.ErrorState.Set(e,AppError.None);
 			}
 		}	
 	}

@@ -167,7 +167,7 @@ namespace ITPlanSolution
 				ds.SortColumns.Clear();
 
 				ds.Info.TreeLevel = maxLevel;
-				ds.TreeInfoType = DSTreeInfoType.Category;
+				ds.TreeInfoType = DSTreeInfoType.RowId;
 				anObject.DataSet = ds;
 			}
 			catch( Exception ex )

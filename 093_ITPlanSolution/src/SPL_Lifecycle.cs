@@ -84,7 +84,7 @@ namespace ITPlanSolution
 
 				anObject.GanttDiagram = null;
 				string diagramName = "";
-				SolutionCommonUtil.CreateDefaultGanttDiagram( Cntx, anObject, diagramName, resolution, AlfaGanttStyle.Standard );
+				SolutionCommonUtil.CreateDefaultGanttDiagram( Cntx, anObject, diagramName, resolution, AlfaGanttStyle.DetailedGantt );
 				AlfaGanttDiagram itsDiagram = anObject.GanttDiagram;
 
 				AlfaRefArray allRefs = ds.GetRowsReferences();

@@ -309,7 +309,7 @@ namespace ITPlanSolution {
             } catch (Exception e) {
                 // Any failure is reported through the object's error state instead of being thrown
                 // to the presentation framework.
-                anObject.ErrorState.Set(e, AppError.Logic);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -321,7 +321,7 @@ namespace ITPlanSolution {
                     anObject.ErrorState.SetError("The operation is not allowed.");
                 }
             } catch (Exception ex) {
-                anObject.ErrorState.Set(ex, AppError.Logic);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -366,7 +366,7 @@ namespace ITPlanSolution {
                     StandardPlatformManager.AttachElement(Cntx, anObject.BaseReference, aSrcRef, anInfo.Instance, tier, layer);
                 }
             } catch (Exception e) {
-                anObject.ErrorState.Set(e, AppError.Logic);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -437,7 +437,7 @@ namespace ITPlanSolution {
                         }
                 }
             } catch (Exception e) {
-                anObject.ErrorState.Set(e, AppError.Logic);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -463,7 +463,7 @@ namespace ITPlanSolution {
                     }
                 }
             } catch (Exception ex) {
-                anObject.ErrorState.Set(ex, AppError.Logic);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -486,7 +486,7 @@ namespace ITPlanSolution {
                     }
                 }
             } catch (Exception e) {
-                anObject.ErrorState.Set(e, AppError.Logic);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -527,7 +527,7 @@ namespace ITPlanSolution {
                         break;
                 }
             } catch (Exception e) {
-                anObject.ErrorState.Set(e, AppError.Logic);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -543,11 +543,11 @@ namespace ITPlanSolution {
 
                     anInfo.SelectorInfo.SelectableClasses.Add("PlatformElement");
                     anInfo.SelectorInfo.DataSet = dsUnassignedLocal;
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.List;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                     anInfo.SelectorInfo.Caption = "Select existing platform element";
                 }
             } catch (Exception ex) {
-                anObject.ErrorState.Set(ex, AppError.Logic);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -592,7 +592,7 @@ namespace ITPlanSolution {
                     }
                 }
             } catch (Exception e) {
-                anObject.ErrorState.Set(e, AppError.Logic);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -611,7 +611,7 @@ namespace ITPlanSolution {
                     }
                 }
             } catch (Exception e) {
-                anObject.ErrorState.Set(e, AppError.Logic);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -642,7 +642,7 @@ namespace ITPlanSolution {
                     }
                 }
             } catch (Exception e) {
-                anObject.ErrorState.Set(e, AppError.Logic);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

@@ -81,11 +81,11 @@ namespace ITPlanSolution
         }
 
         AlfaDataSet resultSet = Cntx.CreateDataSet("", "");
-        resultSet.AddColumn("Component", AlfaValueType.Str, false);
-        resultSet.AddColumn("Tier", AlfaValueType.Str, false);
-        resultSet.AddColumn("Layer", AlfaValueType.Str, false);
-        resultSet.AddColumn("DependentComponent", AlfaValueType.Str, false);
-        resultSet.AddColumn("Description", AlfaValueType.Str, false);
+        resultSet.AddColumn("Component", AlfaValueType.String, false);
+        resultSet.AddColumn("Tier", AlfaValueType.String, false);
+        resultSet.AddColumn("Layer", AlfaValueType.String, false);
+        resultSet.AddColumn("DependentComponent", AlfaValueType.String, false);
+        resultSet.AddColumn("Description", AlfaValueType.String, false);
         AlfaIntArray sortCols = new AlfaIntArray();
         sortCols.Add(resultSet.GetColIndex("DependentComponent"));
 
@@ -200,7 +200,7 @@ namespace ITPlanSolution
         anInfo.SelectorInfo.DataSet = dataSet;
         anInfo.SelectorInfo.MultiSelect = false;
         anInfo.SelectorInfo.Caption = "Select Dependent Element";
-        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.PageableSelector;
+        anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
       }
       catch (Exception error)
       { anObject.ErrorState.Set(error, AppError.Error); }

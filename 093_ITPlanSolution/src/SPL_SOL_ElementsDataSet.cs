@@ -148,7 +148,7 @@ namespace ITPlanSolution
 				// maxLevel is only raised, never reset here, so the depth of an earlier load can
 				// carry over.
 				psimpleDs.Info.TreeLevel = maxLevel;
-				psimpleDs.TreeInfoType = DSTreeInfoType.AllLevels;
+				psimpleDs.TreeInfoType = DSTreeInfoType.RowId;
 
 				// Assign table as pageable data set
 				((PageableDataSetBasedPO)anObject).DataSet = psimpleDs;
@@ -339,7 +339,7 @@ namespace ITPlanSolution
 					AlfaDataSet ds = Cntx.GetDataSet(sqlPlatform);
 					anInfo.SelectorInfo.SelectableClasses.Clear();
 					anInfo.SelectorInfo.DataSet = ds;
-					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.List;
+					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 					anInfo.SelectorInfo.Caption = SolTr.Translate("Select Solution Component");
 					anInfo.SelectorInfo.SelectableClasses.Add("SolutionComponent");
 					anInfo.SelectorInfo.StartClass = "SolutionComponent";
@@ -356,7 +356,7 @@ namespace ITPlanSolution
 					AlfaDataSet ds = Cntx.GetDataSet(sqlPlatform);
 					anInfo.SelectorInfo.SelectableClasses.Clear();
 					anInfo.SelectorInfo.DataSet = ds;
-					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.List;
+					anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 					anInfo.SelectorInfo.Caption = SolTr.Translate("Select Solution Standard Platform");
 					anInfo.SelectorInfo.SelectableClasses.Add("SolutionStandardPlatform");
 					anInfo.SelectorInfo.StartClass = "SolutionStandardPlatform";

@@ -530,7 +530,7 @@ namespace ITPlanSolution
 						}
 						anInfo.SelectorInfo.SelectableClasses.Add("SolutionPlatformElement");
 						anInfo.SelectorInfo.DataSet = dsUnassignedLocal;
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.List;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						anInfo.SelectorInfo.Caption = "Select existing platform element";
 						break;
 					case "&AddSolutionComponent":
@@ -542,7 +542,7 @@ namespace ITPlanSolution
 						AlfaDataSet dsSelComponents = Cntx.GetDataSet(sqlSolutionComponents);
 						anInfo.SelectorInfo.SelectableClasses.Clear();
 						anInfo.SelectorInfo.DataSet = dsSelComponents;
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.List;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						anInfo.SelectorInfo.Caption = SolTr.Translate("Select Solution Component");
 						anInfo.SelectorInfo.SelectableClasses.Add("SolutionComponent");
 						anInfo.SelectorInfo.StartClass = "SolutionComponent";
@@ -556,7 +556,7 @@ namespace ITPlanSolution
 						AlfaDataSet dsSelPlatforms = Cntx.GetDataSet(sqlSolutionPlatforms);
 						anInfo.SelectorInfo.SelectableClasses.Clear();
 						anInfo.SelectorInfo.DataSet = dsSelPlatforms;
-						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.List;
+						anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 						anInfo.SelectorInfo.Caption = SolTr.Translate("Select Solution Standard Platform");
 						anInfo.SelectorInfo.SelectableClasses.Add("SolutionStandardPlatform");
 						anInfo.SelectorInfo.StartClass = "SolutionStandardPlatform";

@@ -35,7 +35,7 @@ namespace ITPlanSolution {
                 vx.CreateDataSetInfo(ds, null);
                 anObject.DataSet = ds;
             } catch (Exception e) {
-                anObject.ErrorState.Set(e, AppError.Logic);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -50,7 +50,7 @@ namespace ITPlanSolution {
                     Cntx.AddRelation(selection[i], "Category", anInfo.Reference);
                 }
             } catch (Exception e) {
-                anObject.ErrorState.Set(e, AppError.Logic);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }

@@ -31,7 +31,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Transparent);
+                anObject.ErrorState.Set(e, AppError.None);
             }
         }
         protected override void EnableButtons(AlfaPresentationObject anObject)
@@ -96,7 +96,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Transparent);
+                anObject.ErrorState.Set(e, AppError.None);
                 return "";
             }
         }

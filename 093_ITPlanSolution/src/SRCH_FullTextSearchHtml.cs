@@ -44,7 +44,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Transparent);
+                anObject.ErrorState.Set(e, AppError.None);
             }
         }
         //*******************************************************************
@@ -72,7 +72,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Transparent);
+                anObject.ErrorState.Set(e, AppError.None);
             }
         }
         //*******************************************************************
@@ -198,7 +198,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Transparent);
+                anObject.ErrorState.Set(e, AppError.None);
             }
         }
     }

@@ -51,7 +51,7 @@ namespace ITPlanSolution
 				else if(btnCtrl != null && !aView.BaseReference.IsEmpty)
 				{
 					// With a base reference the button stays visible except in web mode.
-					if (((AlfaView)aView).ViewMode == AppViewMode.WebMode)
+					if (((AlfaView)aView).ViewMode == AppViewMode.None)
 					{
 						btnCtrl.Visible = false;
 					}
@@ -66,7 +66,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ShowStatus);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -81,7 +81,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ShowStatus);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -99,7 +99,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ShowStatus);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -134,7 +134,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ShowStatus);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -160,7 +160,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ShowStatus);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 		

@@ -113,7 +113,7 @@ namespace ITPlanSolution
 			}	
 			catch(Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ShowStatus);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 

@@ -70,7 +70,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ReportError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -95,7 +95,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ReportError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -108,7 +108,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ReportError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		/// <summary>
@@ -183,7 +183,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ReportError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -289,7 +289,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ReportError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -617,7 +617,7 @@ namespace ITPlanSolution
 					}
 					PrepareReorderColumns(anObject, anObject.Globals, anInfo);
 					anInfo.Instance = configInst;
-					anInfo.NextOperation = ButtonOperation.AlfaOperation;
+					anInfo.NextOperation = ButtonOperation.Action;
 					anInfo.View = "PO_Configurator_Editor";					
 					return;
 				}
@@ -635,7 +635,7 @@ namespace ITPlanSolution
 					anObject.Globals["ObjConfInst"] = configInst;
 					anObject.Globals["StructureOperation"] = "PresentationObject";
 					anInfo.Instance = configInst;
-					anInfo.NextOperation = ButtonOperation.StructureExtension;									
+					anInfo.NextOperation = ButtonOperation.None;									
 					return;
 
 				}
@@ -659,7 +659,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ReportError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		/// <summary>
@@ -855,7 +855,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ReportError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -870,7 +870,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ReportError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -901,7 +901,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ReportError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -939,7 +939,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.ReportError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 						
@@ -973,7 +973,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ReportError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -986,7 +986,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ReportError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		/// <summary>
@@ -1072,7 +1072,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ReportError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 				return "";
 			}
 		}

@@ -228,7 +228,7 @@ namespace ITPlanSolution
             catch (Exception e)
             {
                 aView.ErrorState.Set(e);
-                LogHelper.WriteDebug(LogSubjects.ScriptError, "SRCH_ImportDataSimple_ViewHandler.OnLoadClasses: " + e.Message);
+                LogHelper.WriteDebug(LogSubjects.Error, "SRCH_ImportDataSimple_ViewHandler.OnLoadClasses: " + e.Message);
             }
 
         }
@@ -317,7 +317,7 @@ namespace ITPlanSolution
             catch (Exception e)
             {
                 aView.ErrorState.Set(e);
-                LogHelper.WriteDebug(LogSubjects.ScriptError, "SRCH_ImportDataSimple_ViewHandler.OnGetConnections: " + e.Message);
+                LogHelper.WriteDebug(LogSubjects.Error, "SRCH_ImportDataSimple_ViewHandler.OnGetConnections: " + e.Message);
             }
         }
 
@@ -342,7 +342,7 @@ namespace ITPlanSolution
             catch (Exception e)
             {
                 aView.ErrorState.Set(e);
-                LogHelper.WriteDebug(LogSubjects.ScriptError, "SRCH_ImportDataSimple_ViewHandler.OnGetSearchPattern: " + e.Message);
+                LogHelper.WriteDebug(LogSubjects.Error, "SRCH_ImportDataSimple_ViewHandler.OnGetSearchPattern: " + e.Message);
             }
         }
 
@@ -433,7 +433,7 @@ namespace ITPlanSolution
             catch (Exception e)
             {
                 aView.ErrorState.Set(e);
-                LogHelper.WriteDebug(LogSubjects.ScriptError, "SRCH_ImportDataSimple_ViewHandler.OnSearch: " + e.Message);
+                LogHelper.WriteDebug(LogSubjects.Error, "SRCH_ImportDataSimple_ViewHandler.OnSearch: " + e.Message);
             }
         }
 
@@ -569,7 +569,7 @@ namespace ITPlanSolution
                         }
                         catch (Exception e)
                         {
-                            LogHelper.WriteDebug(LogSubjects.ScriptError, e.Message, e);
+                            LogHelper.WriteDebug(LogSubjects.Error, e.Message, e);
                         }
                     }
                 }
@@ -696,7 +696,7 @@ namespace ITPlanSolution
             catch (Exception e)
             {
                 aView.ErrorState.Set(e);
-                LogHelper.WriteDebug(LogSubjects.ScriptError, "SRCH_ImportDataSimple_ViewHandler.OnGetSearchProperties: " + e.Message);
+                LogHelper.WriteDebug(LogSubjects.Error, "SRCH_ImportDataSimple_ViewHandler.OnGetSearchProperties: " + e.Message);
                 aCtrl.DataSet = null;
                 // The stored selection is cleared on failure so the next load starts again from
                 // the default selection.

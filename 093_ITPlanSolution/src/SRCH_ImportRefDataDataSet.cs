@@ -512,7 +512,7 @@ namespace ITPlanSolution
                                                 }
                                                 catch (Exception exp)
                                                 {
-                                                    LogHelper.WriteInfo(LogSubjects.DATASET_OR_SCHEMA, "Get Reference Data from External Source column " + actCol + " error loading dataset: " + exp.Message, nameof(OnGetRefereceData));
+                                                    LogHelper.WriteInfo(LogSubjects.Data, "Get Reference Data from External Source column " + actCol + " error loading dataset: " + exp.Message, nameof(OnGetRefereceData));
                                                 }
                                             }
 
@@ -699,7 +699,7 @@ namespace ITPlanSolution
                                                 }
                                                 catch (Exception exp)
                                                 {
-                                                    LogHelper.WriteInfo(LogSubjects.DATASET_OR_SCHEMA, $"Get Reference Data from External Source column {actCol} error reading translation {lcid}" + ": " + exp.Message, nameof(OnGetRefereceData));
+                                                    LogHelper.WriteInfo(LogSubjects.Data, $"Get Reference Data from External Source column {actCol} error reading translation {lcid}" + ": " + exp.Message, nameof(OnGetRefereceData));
                                                 }
                                             }
                                         }
@@ -904,7 +904,7 @@ namespace ITPlanSolution
                                     }
                                     else
                                     {
-                                        LogHelper.WriteDebug(LogSubjects.DATASET_OR_SCHEMA, "Import Data Search - Colum not found in dataset: " + tempProps[i]);
+                                        LogHelper.WriteDebug(LogSubjects.Data, "Import Data Search - Colum not found in dataset: " + tempProps[i]);
                                     }
                                 }
 
@@ -922,7 +922,7 @@ namespace ITPlanSolution
                         }
                         else
                         {
-                            LogHelper.WriteDebug(LogSubjects.DATASET_OR_SCHEMA, "Import Data Search - Colum not found in dataset: " + tempProps[i]);
+                            LogHelper.WriteDebug(LogSubjects.Data, "Import Data Search - Colum not found in dataset: " + tempProps[i]);
                         }
                     }
                 }
@@ -984,7 +984,7 @@ namespace ITPlanSolution
                 catch (Exception exc1)
                 {
                     //could not get error meesage
-                    LogHelper.WriteDebug(LogSubjects.DATASET_OR_SCHEMA, exc1.Message, exc1);
+                    LogHelper.WriteDebug(LogSubjects.Data, exc1.Message, exc1);
                 }
 
 

@@ -44,7 +44,7 @@ namespace ITPlanSolution
 			   
 			// The logger is resolved per call, and timing runs only when Debug logging is enabled,
 			// so the stopwatch is null otherwise.
-			var logger = Cntx.ModelSource.ServiceProvider.GetRequiredService<IBriritorLoggerFactory>().CreateLogger<SRCH_Reports>(LogSubjects.Reporting);
+			var logger = Cntx.ModelSource.ServiceProvider.GetRequiredService<IBriritorLoggerFactory>().CreateLogger<SRCH_Reports>(LogSubjects.Report);
 				var measureTimes = logger.IsEnabled(Microsoft.Extensions.Logging.LogLevel.Debug);
                 System.Diagnostics.Stopwatch watch = null;
 				if (measureTimes)
@@ -122,7 +122,7 @@ namespace ITPlanSolution
                 ds.AddColumn("NAME", AlfaValueType.Text, true);
                 ds.AddColumn("CAPTION", AlfaValueType.Text, true);
 				ds.AddColumn("STATE", AlfaValueType.Text, true);
-				ds.AddColumn("DESCRIPTION", AlfaValueType.LongText, true);
+				ds.AddColumn("DESCRIPTION", AlfaValueType.Text, true);
 				ds.AddColumn("TYPE", AlfaValueType.Text, true);
 				ds.AddColumn("ACCESSIBILITY", AlfaValueType.Text, true);
 				ds.AddColumn("VISIBILITY", AlfaValueType.Text, true);
@@ -253,7 +253,7 @@ namespace ITPlanSolution
             
 				// Errors go to the presentation object instead of propagating; the timing log
 				// below still runs.
-				anObject.ErrorState.Set(e, AppError.NoUserRestart);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 				if (measureTimes)
 				{
@@ -445,7 +445,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                    anObject.ErrorState.Set(e, AppError.NoUserRestart);        
+                    anObject.ErrorState.Set(e, AppError.Error);        
             }
         }
         
@@ -516,7 +516,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.NoUserRestart);
+                anObject.ErrorState.Set(e, AppError.Error);
             }         
         }  
         

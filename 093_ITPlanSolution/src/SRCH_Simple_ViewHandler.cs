@@ -471,7 +471,7 @@ namespace ITPlanSolution
 				}
 
 				// Runtime settings are dropped while the view is still being built.
-				if (anObject.View.BuildState == AlfaViewBuildState.Constructing)
+				if (anObject.View.BuildState == AlfaViewBuildState.Initial)
 				{
 					anObject.RunTimeSettings.Clear();
 				}
@@ -553,7 +553,7 @@ namespace ITPlanSolution
 							AlfaProperty aProperty = aClass.GetProperty(searchProps[j]);
 							if (aProperty != null)
 							{
-								if ((aProperty.Type == AlfaValueType.String)	|| (aProperty.Type == AlfaValueType.ShortString))
+								if ((aProperty.Type == AlfaValueType.String)	|| (aProperty.Type == AlfaValueType.String))
 								{
 									searchItem = "*" + searchItem + "*";
 								}
@@ -770,7 +770,7 @@ namespace ITPlanSolution
 						// PrepareReorderColumns already set.
 						anInfo.Instance = configInst;
 						// Configurate the configuration attributes first
-						anInfo.NextOperation = ButtonOperation.BrowseNext;
+						anInfo.NextOperation = ButtonOperation.PageNext;
 						// Use our custom view				
                         anInfo.View = "PO_Configurator_Editor";
 						break;
@@ -788,7 +788,7 @@ namespace ITPlanSolution
                         anObject.Globals["ObjConfInst"] = configInst;
                         anObject.Globals["StructureOperation"] = "PresentationObject";
                         anInfo.Instance = configInst;
-                        anInfo.NextOperation = ButtonOperation.EditConfiguratedPO;
+                        anInfo.NextOperation = ButtonOperation.Design_POSettings;
                         break;
 
                     case "DsReorderCols":
@@ -837,7 +837,7 @@ namespace ITPlanSolution
             }
             configInst.PutValue("CONF_CLASSES", curClass);
             anInfo.Instance = configInst;
-            anInfo.NextOperation = ButtonOperation.BrowseNext;
+            anInfo.NextOperation = ButtonOperation.PageNext;
             // Use our custom view				
             anInfo.View = "PO_Configurator_Editor";
 

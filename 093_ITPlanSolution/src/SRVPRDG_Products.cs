@@ -92,7 +92,7 @@ namespace ITPlanSolution
                     for (int i = 0; i < refs.Count; i++)
                         Cntx.ModelSource.AddRelation(refs[i], "Provider", anInfo.Reference);
                     anInfo.Message = string.Format(SolTr.Translate("Provider has been changed for {0} service products."), refs.Count);
-                    anInfo.NextOperation = ButtonOperation.RefreshForm;
+                    anInfo.NextOperation = ButtonOperation.Refresh;
                 }
                 else
                     base.OnAddInstance(anObject, anInfo);

@@ -151,7 +151,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anExplorer.ErrorState.Set(ex, AppError.AccessError);
+				anExplorer.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		

@@ -44,7 +44,7 @@ namespace ITPlanSolution
                 // refresh.
                 anObject.GanttDiagram = null;
                 string diagStyle = "";
-                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, diagStyle, timeStep, AlfaGanttStyle.LeftIndents);
+                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, diagStyle, timeStep, AlfaGanttStyle.DetailedGantt);
 
                 this.FillGantt(anObject);
                 // Bounds are fixed before sorting and milestones so those see the final time
@@ -374,7 +374,7 @@ namespace ITPlanSolution
                 {
                     ObjectLifeCycle defStatus = (ObjectLifeCycle)lifeCycles[item];
                     AlfaPOLegendGroup group = legend.CreateGroup(defStatus.TmpClassNames.ToString(", ") + " " + SolTr.Translate("Lifecycle"));
-                    group.Layout = AlfaPOLegendLayoutType.MultiColumn;
+                    group.Layout = AlfaPOLegendLayoutType.Vertical;
                     group.ColumnCount = 6;
 
                     AlfaPOLegendItem legendItem = null;
@@ -386,7 +386,7 @@ namespace ITPlanSolution
                         if (!string.IsNullOrEmpty(defStatus.Phases[phase].Hint))
                             legendItem.Hint = Tr.TranslateMM(defStatus.Phases[phase].Hint);
                     }
-                    legendItem = group.CreateIcon("GantAnchor", AlfaIconType.IconIndex, SolTr.Translate("Active Period"));
+                    legendItem = group.CreateIcon("GantAnchor", AlfaIconType.FromList, SolTr.Translate("Active Period"));
                     legendItem.Hint = SolTr.Translate("The Active Period corresponds to the object's start and end dates.");
                 }
             }

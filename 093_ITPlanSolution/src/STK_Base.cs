@@ -46,7 +46,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.IsError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 		
@@ -72,7 +72,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.IsError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -87,7 +87,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.IsError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -163,14 +163,14 @@ namespace ITPlanSolution
 						// Elements owned by another stack can be opened but not changed.
 						if (!Cntx.GetRefValue(anInfo.Reference, "Stack").Equals(anObject.BaseReference))
 						{
-							anInfo.ViewMode = AppViewMode.VIEW_ONLY;
+							anInfo.ViewMode = AppViewMode.ShowOnly;
 						}
 						break;
 				}
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.IsError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 		
@@ -187,7 +187,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.IsError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -203,7 +203,7 @@ namespace ITPlanSolution
 					case "RescanStack":
 						string message = StackManager.RescanObjectStack(Cntx, stack);
 						// The rescan result is shown as a message and the list is reloaded.
-						anInfo.NextOperation = ButtonOperation.new_set;
+						anInfo.NextOperation = ButtonOperation.New;
 						anInfo.Message = message;
 						break;
 					case "IncludeInStack":
@@ -228,7 +228,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.IsError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 		#endregion

@@ -226,7 +226,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aPresObject.ErrorState.Set(e, AppError.IsError);
+				aPresObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 		
@@ -284,7 +284,7 @@ namespace ITPlanSolution
 						// told why.
 						if (stackMaxStart >= stackMinEnd)
 						{
-							anInfo.NextOperation = ButtonOperation.new_set;
+							anInfo.NextOperation = ButtonOperation.New;
 							anInfo.Message = SolTr.Translate("The stack's start/end date cannot be aligned.");
 							anInfo.Message = anInfo.Message + "\r\n" + SolTr.Translate("Some components in the stack do not overlap in time.");
 							return;
@@ -322,7 +322,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.IsError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 		#endregion

@@ -25,7 +25,7 @@ namespace ITPlanSolution
 			{
 				// Failures are reported on the presentation object rather than thrown, so the user
 				// sees the error.
-				anObject.ErrorState.Set(e, AppError.IsError);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 

@@ -39,7 +39,7 @@ namespace ITPlanSolution
 			catch (Exception ex)
 			{
 				// Failures go to the object's error state instead of propagating to the framework.
-				anObject.ErrorState.Set(ex, AppError.Operation);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -82,12 +82,12 @@ namespace ITPlanSolution
                     ds.Info.CreateColInfo(SolTr.Translate("Version"), 1, 20);
 
                     anInfo.SelectorInfo.DataSet = ds;
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.AlfaSelectorRef;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                 }
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Operation);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

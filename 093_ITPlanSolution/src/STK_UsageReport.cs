@@ -160,7 +160,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Operation);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

@@ -71,7 +71,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Operation);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -91,7 +91,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Operation);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

@@ -68,7 +68,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Operation);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -88,7 +88,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Operation);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

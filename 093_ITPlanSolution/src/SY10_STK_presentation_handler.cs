@@ -100,7 +100,7 @@ namespace ITPlanSolution
                 AlfaDataSet aResDs = Cntx.CreateDataSet("","");
                 aResDs.AddColumn("Tier/Layer",AlfaValueType.String,false);        
                 aResDs.AddColumn("Component",AlfaValueType.String,false);
-                aResDs.AddColumn("Standard",AlfaValueType.BooleanType,false);
+                aResDs.AddColumn("Standard",AlfaValueType.Boolean,false);
                 aResDs.AddColumn("Stack",AlfaValueType.String,false);
             
                 aResDs.AddColumn("ObjectState",AlfaValueType.String,false);            

@@ -213,7 +213,7 @@ namespace ITPlanSolution
                 anInfo.SelectorInfo.MultiSelect = false;
                 anInfo.SelectorInfo.Caption = "Select Class Configuration";
                 anInfo.SelectorInfo.DataSet = res;
-                anInfo.SelectorInfo.SelectorType = AlfaSelectorType.TypeGroup;
+                anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                 anInfo.SelectorInfo.SelectableClasses.Add("ClassConfiguration");
             }
             catch (Exception e)

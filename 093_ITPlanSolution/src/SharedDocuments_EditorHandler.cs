@@ -126,7 +126,7 @@ namespace ITPlanSolution
       }
       catch (Exception aE)
       {
-        aView.ErrorState.Set(aE, AppError.General);
+        aView.ErrorState.Set(aE, AppError.Error);
       }
       finally
       {
@@ -161,7 +161,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.General);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -367,7 +367,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        anObject.ErrorState.Set(ex, AppError.General);
+        anObject.ErrorState.Set(ex, AppError.Error);
       }
     }
 

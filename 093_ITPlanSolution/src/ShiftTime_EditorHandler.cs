@@ -32,7 +32,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.General);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -66,7 +66,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.General);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -84,7 +84,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.General);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 
@@ -158,7 +158,7 @@ namespace ITPlanSolution
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.General);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
 

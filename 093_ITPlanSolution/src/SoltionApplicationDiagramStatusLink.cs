@@ -58,7 +58,7 @@ public class SoltionApplicationDiagramStatusLink : AlfaExecutable
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.Information);
+            anObject.ErrorState.Set(e, AppError.Ok);
         }
     }
 
@@ -75,7 +75,7 @@ public class SoltionApplicationDiagramStatusLink : AlfaExecutable
         }
         catch (Exception e)
         {
-            anObject.ErrorState.Set(e, AppError.Information);
+            anObject.ErrorState.Set(e, AppError.Ok);
         }
     }
 }

@@ -13,11 +13,9 @@ using QuanoLix.ClientServerInfo;
 using PrideRen;
 using MibeNor;
 using AlfaServerCore;
-using CyriZa;
 using AlfaLinq;
 
 using Lucene.Net;
-using CyriZa;
 using QuanoLix.Cryptography;
 using AlfaCore.SchemaCheck;
 using AlfaCore.DataCheck;

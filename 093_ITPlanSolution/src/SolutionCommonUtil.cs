@@ -17,18 +17,18 @@ namespace ITPlanSolution
     {
         private static readonly Dictionary<string, AlfaGanttTimeUnit> _ganttCalendarStepToTimeUnitMap = new()
         {
-            { "Weekly", AlfaGanttTimeUnit.week },
-            { "Monthly", AlfaGanttTimeUnit.month },
-            { "Quarterly", AlfaGanttTimeUnit.quarter },
-            { "Yearly", AlfaGanttTimeUnit.year }
+            { "Weekly", AlfaGanttTimeUnit.Week },
+            { "Monthly", AlfaGanttTimeUnit.Month },
+            { "Quarterly", AlfaGanttTimeUnit.Quarter },
+            { "Yearly", AlfaGanttTimeUnit.Year }
         };
 
         private static readonly Dictionary<string, AlfaGanttTimeUnit> _ganttCalendarStepZoomEventStringToTimeUnitMap = new()
         {
-            { "weeks", AlfaGanttTimeUnit.week },
-            { "months", AlfaGanttTimeUnit.month },
-            { "quarters", AlfaGanttTimeUnit.quarter },
-            { "years", AlfaGanttTimeUnit.year }
+            { "weeks", AlfaGanttTimeUnit.Week },
+            { "months", AlfaGanttTimeUnit.Month },
+            { "quarters", AlfaGanttTimeUnit.Quarter },
+            { "years", AlfaGanttTimeUnit.Year }
         };
 
         private static readonly Dictionary<string, TimePeriodicity> _ganttCalendarStepZoomEventStringToCalendarStepMap = new()
@@ -41,7 +41,7 @@ namespace ITPlanSolution
 
         #region Gantt utils methods
 
-        public static void CreateDefaultGanttDiagram(IAlfaContext aCntx, AlfaPresentationGanttDiagram anObject, string aCaption, string aStep, AlfaGanttStyle ganttStyle = AlfaGanttStyle.Separated)
+        public static void CreateDefaultGanttDiagram(IAlfaContext aCntx, AlfaPresentationGanttDiagram anObject, string aCaption, string aStep, AlfaGanttStyle ganttStyle = AlfaGanttStyle.DetailedGantt)
         {
             AlfaGanttDiagram ganttDiagram = CreateDefaultGanttDiagram(aCntx.ModelSource.GuiScheme, aCaption, aStep, ganttStyle);
             anObject.GanttDiagram = ganttDiagram;
@@ -106,11 +106,11 @@ namespace ITPlanSolution
             return period;
         }
 
-        public static AlfaGanttDiagram CreateDefaultGanttDiagram(AlfaGuiScheme aGuiScheme, string aCaption, string aStep, AlfaGanttStyle ganttStyle = AlfaGanttStyle.Separated)
+        public static AlfaGanttDiagram CreateDefaultGanttDiagram(AlfaGuiScheme aGuiScheme, string aCaption, string aStep, AlfaGanttStyle ganttStyle = AlfaGanttStyle.DetailedGantt)
         {
             AlfaGanttDiagram ganttDiagram = new(aGuiScheme);
             ganttDiagram.GanttStyle = ganttStyle;
-            ganttDiagram.TimeUnit = AlfaGanttTimeUnit.month;
+            ganttDiagram.TimeUnit = AlfaGanttTimeUnit.Month;
             ganttDiagram.MonthSeparatorColor = aGuiScheme.GanttMonthStyle.LineColor;
             ganttDiagram.QuarterSeparatorColor = aGuiScheme.GanttQuarterStyle.LineColor;
             ganttDiagram.YearSeparatorColor = aGuiScheme.GanttYearStyle.LineColor;
@@ -130,7 +130,7 @@ namespace ITPlanSolution
         /// </summary>
         public static AlfaGanttTimeUnit GanttCalendarStepToTimeUnit(string aStep)
         {
-            return _ganttCalendarStepToTimeUnitMap.TryGetValue(aStep, out var timeUnit) ? timeUnit : AlfaGanttTimeUnit.month;
+            return _ganttCalendarStepToTimeUnitMap.TryGetValue(aStep, out var timeUnit) ? timeUnit : AlfaGanttTimeUnit.Month;
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace ITPlanSolution
         /// </summary>
         public static AlfaGanttTimeUnit GanttCalendarStepZoomEventStringToTimeUnit(string aStep)
         {
-            return _ganttCalendarStepZoomEventStringToTimeUnitMap.TryGetValue(aStep, out var timeUnit) ? timeUnit : AlfaGanttTimeUnit.day;
+            return _ganttCalendarStepZoomEventStringToTimeUnitMap.TryGetValue(aStep, out var timeUnit) ? timeUnit : AlfaGanttTimeUnit.Day;
         }
 
         /// <summary>

@@ -216,7 +216,7 @@ namespace ITPlanSolution
             // organises. UNION removes rows that appear in both halves.
             string strSql = "SELECT T.REFSTR \r\n FROM TEAMSMEETING T, TEAMSMEETINGATTENDEES A, PERSON P \r\n WHERE A.A_REF = T.REFSTR \r\n";
 
-            if (Cntx.ModelSource.DatabaseDriver == AlfaDbDriverType.Orcl9)
+            if (Cntx.ModelSource.DatabaseDriver == AlfaDbDriverType.Oracle)
             {
                 // On Oracle, TRUNC strips the time part, while other drivers use CONVERT(DATE,
                 // ...). Either way, a meeting that is not all-day matches on every calendar day
@@ -242,7 +242,7 @@ namespace ITPlanSolution
             // begin with AND, the same way as the first branch.
             strSql += " UNION SELECT T.REFSTR \r\n FROM TEAMSMEETING T, PERSON P \r\n WHERE 1 = 1 \r\n";
 
-            if (Cntx.ModelSource.DatabaseDriver == AlfaDbDriverType.Orcl9)
+            if (Cntx.ModelSource.DatabaseDriver == AlfaDbDriverType.Oracle)
             {
                 strSql += " AND (CASE WHEN (T.ISALLDAY IS NULL OR T.ISALLDAY = 0) AND " + AlfaSql.GetDateSql(today, Cntx.ModelSource.DatabaseDriver) + " BETWEEN TRUNC(T.STARTDATE)  AND TRUNC(T.ENDDATE) THEN 1 \r\n ";
             }
@@ -272,7 +272,7 @@ namespace ITPlanSolution
             {
                 GPPersonalInfoLink link = topic.AddLink();
                 link.LinkType = GPPersonalInfoLink.PersLinkTyp.TeamsMeeting;
-                link.AppLinkType = GPAppLinkType.TeamsCollaboration;
+                link.AppLinkType = GPAppLinkType.GraphicView;
                 link.GraphicView = "USER_MS_MyTeamsMeetings";
                 if (topic.CustomStringMSTeamMeeting != "")
                 {
@@ -327,7 +327,7 @@ namespace ITPlanSolution
             {
                 GPPersonalInfoLink link = topic.AddLink();
                 link.LinkType = GPPersonalInfoLink.PersLinkTyp.Collaboration;
-                link.AppLinkType = GPAppLinkType.TeamsCollaboration;
+                link.AppLinkType = GPAppLinkType.GraphicView;
                 link.GraphicView = "USER_TeamsCollaborations";
                 if (topic.CustomStringCollaborations != "")
                 {
@@ -602,7 +602,7 @@ namespace ITPlanSolution
             // further limited to meetings whose ARTIFACT is the shown object.
             string strSql = "SELECT T.REFSTR \r\n FROM TEAMSMEETING T, TEAMSMEETINGATTENDEES A, PERSON P \r\n WHERE A.A_REF = T.REFSTR AND T.ARTIFACT = '" + artifact.ToString() + "' \r\n";
 
-            if (Cntx.ModelSource.DatabaseDriver == AlfaDbDriverType.Orcl9)
+            if (Cntx.ModelSource.DatabaseDriver == AlfaDbDriverType.Oracle)
             {
                 strSql += " AND (CASE WHEN (T.ISALLDAY IS NULL OR T.ISALLDAY = 0) AND " + AlfaSql.GetDateSql(today, Cntx.ModelSource.DatabaseDriver) + " BETWEEN TRUNC(T.STARTDATE)  AND TRUNC(T.ENDDATE) THEN 1 \r\n ";
             }
@@ -619,7 +619,7 @@ namespace ITPlanSolution
             strSql += " AND P.REFSTR = '" + userRef.ToString() + "'  \r\n ";
             strSql += " UNION SELECT T.REFSTR \r\n FROM TEAMSMEETING T, PERSON P \r\n WHERE T.ARTIFACT = '" + artifact.ToString() + "'  \r\n";
 
-            if (Cntx.ModelSource.DatabaseDriver == AlfaDbDriverType.Orcl9)
+            if (Cntx.ModelSource.DatabaseDriver == AlfaDbDriverType.Oracle)
             {
                 strSql += " AND (CASE WHEN (T.ISALLDAY IS NULL OR T.ISALLDAY = 0) AND " + AlfaSql.GetDateSql(today, Cntx.ModelSource.DatabaseDriver) + " BETWEEN TRUNC(T.STARTDATE)  AND TRUNC(T.ENDDATE) THEN 1 \r\n ";
             }
@@ -992,7 +992,7 @@ namespace ITPlanSolution
             // back to the class wizard.
             for (int i = 0; i < allChildren.Count; i++)
             {
-                if (allChildren[i].Operation == ButtonOperation.OpenWizardForNewObject)
+                if (allChildren[i].Operation == ButtonOperation.WizardCreate)
                 {
                     hasWizButton = allChildren[i];
                     wizardName = hasWizButton.View;

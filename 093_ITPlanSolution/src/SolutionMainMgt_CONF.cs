@@ -27,7 +27,7 @@ namespace ITPlanSolution
 
                 AlfaSql ssql = new AlfaSql("Currency", "Name,Code,Symbol,Factor,EBC,IsDefault,Parent", "Name");
                 AlfaDataSet ds = Cntx.GetDataSet(ssql);
-                ds.AddColumn("ExchangeRate", AlfaValueType.yString,false);
+                ds.AddColumn("ExchangeRate", AlfaValueType.String,false);
 
                 // Rows are copied rather than moved so that the result can be built as a two-level
                 // tree, with main currencies at the top and sub-units hung below them, while the
@@ -179,7 +179,7 @@ namespace ITPlanSolution
                     anInfo.SelectorInfo.DataSet = ds;
                     anInfo.SelectorInfo.MultiSelect = false;
                     anInfo.SelectorInfo.Caption = "Select Currency";
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.yTreeSelector;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataTree;
                     anInfo.SelectorInfo.SelectableClasses.Add("Currency");
                 }
             }
@@ -395,7 +395,7 @@ namespace ITPlanSolution
 						}
 					}
 
-					anInfo.NextOperation = ButtonOperation.RefreshGUI;
+					anInfo.NextOperation = ButtonOperation.Refresh;
 					anInfo.Message = SolTr.Translate("Result of currencies migration.") + "\r\n";
 					if (converted.Count != 0)
 						anInfo.Message += SolTr.Translate("The following currencies have been converted:") + " " + converted.ToString(",") + "\r\n";
@@ -421,7 +421,7 @@ namespace ITPlanSolution
                 if (curMngr == null)
                     curMngr = new CurrencyManager(Cntx);
 
-                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("Currency Exchange Rate"), "Quarter", AlfaGanttStyle.yDefault);
+                SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, SolTr.Translate("Currency Exchange Rate"), "Quarter", AlfaGanttStyle.DetailedGantt);
                 for (int i = 0; i < curMngr.RootCurrencies.Count; i++) 
                 {
                     Currency cur = curMngr.RootCurrencies[i];
@@ -548,7 +548,7 @@ namespace ITPlanSolution
                 AlfaStrArray mtArr = Cntx.ModelSource.ViewManager.GetAllMonitorNames();
                 AlfaDataSet ds = Cntx.CreateDataSet("", "");
 
-                ds.AddColumn("Name", AlfaValueType.yString, false);
+                ds.AddColumn("Name", AlfaValueType.String, false);
 
                 for (int i = 0; i < mtArr.Count; i++)
                 {

@@ -38,7 +38,7 @@ namespace ITPlanSolution
 					AlfaValue lValue = aContextInst.GetValue(lPropName);
 					if (lValue == null || !lValue.Defined())
 						lPropNames[i] = aClassName + '|' + lPropName + '|' + '*';
-					else if (lValue.Type == AlfaValueType.Type_AlfaStrCValue)
+					else if (lValue.Type == AlfaValueType.StringArray)
 						lPropNames[i] = aClassName + '|' + lPropName + '|' + ((AlfaStrCValue)lValue).Datum.ToCommaString();
 					else
 						lPropNames[i] = aClassName + '|' + lPropName + '|' + lValue.ToString();
@@ -112,7 +112,7 @@ namespace ITPlanSolution
 								if (lArr[2].Equals("*"))
 									aContextInst.ClearValue(lArr[1], false);
 								else
-								if (lValue.Type == AlfaValueType.Type_AlfaStrCValue)
+								if (lValue.Type == AlfaValueType.StringArray)
 								{
 									// Multi-valued strings were saved comma-joined and are split
 									// back here; a value containing a pipe would have been cut by

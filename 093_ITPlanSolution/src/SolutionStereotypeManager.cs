@@ -239,7 +239,7 @@ namespace ITPlanSolution
                     // Without a button name, picks a leaf menu item that creates a new instance of
                     // the base class.
                     button = anObject.RootButton?.MenuItems?.FindRecursive(b => b.MenuItems.Count == 0 &&
-                                (b.Operation == Common.ButtonOperation.CreateAsNewInstance) &&
+                                (b.Operation == Common.ButtonOperation.CreateAsCopy) &&
                                  b.ClassName == baseClass.Name);
                 }
                 if (button != null)

@@ -13,7 +13,7 @@ namespace ITPlanSolution
     public ErrorState OnExecute (AEMF_TaskEventArg arg)
     {
       ErrorState mErrState = new ErrorState();
-      mErrState.Error = AppError.NoErrOK;
+      mErrState.Error = AppError.Ok;
       mErrState.Message = SolTr.Translate("Event processed.");
 
       try

@@ -60,7 +60,7 @@ namespace ITPlanSolution
 				artifactRef = aView.BaseReference;
 				bExecute = AlfaView.ShallExecuteReportOnEnter((AlfaView)aView, wj);
 
-				CustomReportExecutor crExecutor = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Designer, wj);
+				CustomReportExecutor crExecutor = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Report, wj);
 				crExecutor.CreateControlUserHints((AlfaView)aView);
 
 				if (!artifactRef.IsEmpty)
@@ -145,7 +145,7 @@ namespace ITPlanSolution
 			child.Name = "Configure";
 			child.Picture = "Configure";
 			child.DisableInShowMode = false;
-			child.Operation = ButtonOperation.Reconfigure;
+			child.Operation = ButtonOperation.Customize;
 			child.ApplyTo = "System";
 
 			po.Buttons.Add(child);
@@ -165,11 +165,11 @@ namespace ITPlanSolution
 
 
 			AlfaButton child = new AlfaButton();
-			child.Caption = Tr.Translate(AlfaUIControlTexts.BtnStructure_Caption.GetDescription());
+			child.Caption = Tr.Translate(AlfaUIControlTexts.StructureColumnsButton.GetDescription());
 			child.Name = "StructureColumns";
 			child.Picture = "alfa alfa-icon-structure-columns";
 			child.DisableInShowMode = false;
-			child.Operation = ButtonOperation.Reconfigure;
+			child.Operation = ButtonOperation.Customize;
 			child.ApplyTo = "System";
 			child.RescanAfterExecution = false;
 
@@ -233,7 +233,7 @@ namespace ITPlanSolution
 								AlfaButton bt = btn.CreateChildButton();
 								bt.Name = ChartNavigationPrefix + ":" + viewName;
 								bt.Caption = Tr.TranslateMM(def.Caption);
-								bt.Operation = ButtonOperation.GotoView;
+								bt.Operation = ButtonOperation.NavigateView;
 								bt.View = "GraphicView:" + viewName;
 								bt.ApplyTo = "BaseInstance";
 								bt.DisableInShowMode = false; 
@@ -254,7 +254,7 @@ namespace ITPlanSolution
 
 				if (ctrl.Type == "EditSearch" && ctrl.Name != BASEARTIFACTSELECTOR)
 				{
-					if (ctrl.ControlDef.ValueType == AlfaValueType.Reference || ctrl.ControlDef.ValueType == AlfaValueType.ReferenceSelection)
+					if (ctrl.ControlDef.ValueType == AlfaValueType.Reference || ctrl.ControlDef.ValueType == AlfaValueType.ReferenceArray)
 					{
 						AlfaStrArray arrParams = new AlfaStrArray(ctrl.Parameters, '|');
 						// Parameters are "class|property|filter"; a REFSTR property refers to the
@@ -307,7 +307,7 @@ namespace ITPlanSolution
 
 				if (ctrl.Type == "EditSearch" && ctrl.Name != BASEARTIFACTSELECTOR)
 				{
-					if (ctrl.ControlDef.ValueType == AlfaValueType.Reference || ctrl.ControlDef.ValueType == AlfaValueType.ReferenceSelection)
+					if (ctrl.ControlDef.ValueType == AlfaValueType.Reference || ctrl.ControlDef.ValueType == AlfaValueType.ReferenceArray)
 					{
 						AlfaStrArray arrParams = new AlfaStrArray(ctrl.Parameters, '|');
 						// Native SQL needs exactly three parameters here, while AQL 5.0 accepts
@@ -897,7 +897,7 @@ namespace ITPlanSolution
 		}
         private void CustomizeForTestMode(AlfaPresentationDataSet anObject)
 		{
-			if (anObject.View.TestMode == AlfaViewTestMode.QueryTest)
+			if (anObject.View.TestMode == AlfaViewTestMode.CustomizeReport)
 			{
 				for (int i = anObject.RootButton.MenuItems.Count - 1; i >= 0; i--)
 				{
@@ -1110,11 +1110,11 @@ namespace ITPlanSolution
                 // A menu with more than one item keeps its location, or goes to the top right when
                 // it has none; single-item menus and the chart workspace toggle default to the top
                 // left.
-                if ((itmButton.Operation == ButtonOperation.AutomaticConfigureButtonMenu || itmButton.Operation == ButtonOperation.MenuRoot) && itmButton.MenuItems.Count > 1)
+                if ((itmButton.Operation == ButtonOperation.Menu || itmButton.Operation == ButtonOperation.Menu) && itmButton.MenuItems.Count > 1)
                 {
                     mainLocation = itmButton.Location == ButtonLocation.None ? ButtonLocation.RightTop : itmButton.Location;
                 }
-                else if(itmButton.Operation == ButtonOperation.AutomaticConfigureButtonMenu || itmButton.Operation == ButtonOperation.ConfigureHideChartWorkspace || itmButton.Operation == ButtonOperation.MenuRoot)
+                else if(itmButton.Operation == ButtonOperation.Menu || itmButton.Operation == ButtonOperation.Customize || itmButton.Operation == ButtonOperation.Menu)
 				{
                     mainLocation = ButtonLocation.LeftTop;
                 }
@@ -1220,7 +1220,7 @@ namespace ITPlanSolution
 			if (!string.IsNullOrEmpty(wj.ApplyToClass) && artifactRef.IsEmpty)
 				return;
 
-			if (anObject.View.TestMode == AlfaViewTestMode.QueryTest)
+			if (anObject.View.TestMode == AlfaViewTestMode.CustomizeReport)
 			{
 				for (int i = anObject.RootButton.MenuItems.Count - 1; i >= 0; i--)
 				{
@@ -1260,7 +1260,7 @@ namespace ITPlanSolution
 			if (!string.IsNullOrEmpty(wj.ApplyToClass) && artifactRef.IsEmpty)
 				return;
 
-			if (anObject.View.TestMode == AlfaViewTestMode.QueryTest)
+			if (anObject.View.TestMode == AlfaViewTestMode.CustomizeReport)
 			{
 				for (int i = anObject.RootButton.MenuItems.Count - 1; i >= 0; i--)
 				{
@@ -1419,7 +1419,7 @@ namespace ITPlanSolution
 								anObject.Globals["EditableClassView_ConfigurationData"] = ((EditableClassViewReportHandler)this).ConfigurationData;
 							}
 
-							anInfo.NextOperation = ButtonOperation.EditReportStructure;
+							anInfo.NextOperation = ButtonOperation.DataSetCustomizeColumns;
 							anObject.Globals["StructureOperation"] = "ButtonStructureReportConfiguration";
 						}
 						break;
@@ -1435,7 +1435,7 @@ namespace ITPlanSolution
 								dsConfigInst = Cntx.CreateTmpInstance("CntxEmptyEditor");
 
 							anObject.Globals["ObjConfInst"] = dsConfigInst;
-							anInfo.NextOperation = ButtonOperation.EditReportStructure;
+							anInfo.NextOperation = ButtonOperation.DataSetCustomizeColumns;
 							anObject.Globals["StructureOperation"] = "CustomSelectorConfiguration";
 							anObject.Globals["DataSetColumns"] = new AlfaStrArray(ds.Columns);
 							anObject.Globals["VisibleColumns"] = visibleColumns;
@@ -1633,7 +1633,7 @@ namespace ITPlanSolution
 		{
 			CheckCriticalOperation(anObject);
 
-			if (anObject.View.TestMode == AlfaViewTestMode.QueryTest)
+			if (anObject.View.TestMode == AlfaViewTestMode.CustomizeReport)
 			{
 				for (int i = anObject.RootButton.MenuItems.Count - 1; i >= 0; i--)
 				{

@@ -92,7 +92,7 @@ namespace ITPlanSolution
                     lSearchStr = aSearchStr.Replace("*", "%");
                     lSearchStr = lSearchStr.Replace("'", "''");
                     return aPropName + " like '" + lSearchStr + "' ";
-                case AlfaValueType.Translatable:
+                case AlfaValueType.MLString:
                     string lSearchStrTr;
                     lSearchStrTr = aSearchStr.Replace("*", "%");
                     lSearchStrTr = lSearchStrTr.Replace("'", "''");

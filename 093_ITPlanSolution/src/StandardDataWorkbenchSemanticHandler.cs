@@ -370,7 +370,7 @@ namespace ITPlanSolution
 								if (relProp == null)
 									continue;
 
-								if (relProp.Type == AlfaValueType.Images)
+								if (relProp.Type == AlfaValueType.ImageArray)
 								{
 									continue;
 								}
@@ -378,7 +378,7 @@ namespace ITPlanSolution
 							else
 							{
 								var localProp = dataClass.GetProperty(qryProp.Name);
-								if (localProp == null || localProp.Type == AlfaValueType.Images)
+								if (localProp == null || localProp.Type == AlfaValueType.ImageArray)
 								{
 									continue;
 								}
@@ -517,7 +517,7 @@ namespace ITPlanSolution
 									continue;
 
 								var relProp = relClass.GetProperty(qryProp.Name);
-								if (relProp == null || relProp.Type == AlfaValueType.Images)
+								if (relProp == null || relProp.Type == AlfaValueType.ImageArray)
 									continue;
 								// A calculated property is selected as its parenthesised query
 								// expression under the column name. It is still grouped by the
@@ -531,7 +531,7 @@ namespace ITPlanSolution
 							else
 							{
 								var localProp = dataClass.GetProperty(qryProp.Name);
-								if (localProp == null || localProp.Type == AlfaValueType.Images)
+								if (localProp == null || localProp.Type == AlfaValueType.ImageArray)
 								{
 									continue;
 								}
@@ -680,7 +680,7 @@ namespace ITPlanSolution
 							AlfaProperty prop = query.GetProperty(this.Cntx.ModelSource);
 							// Container properties are excluded unless they are extended
 							// references. An extended reference must still pass the filter below.
-							if (!prop.IsContainer() || prop.Type == AlfaValueType.ExtendedReference)
+							if (!prop.IsContainer() || prop.Type == AlfaValueType.Reference)
 							{
 								// Accepted are Status or ObjectState, enum strings, and plain
 								// references.
@@ -781,7 +781,7 @@ namespace ITPlanSolution
 			// configuration and perspective name. Buttons opened from outside a workbench view use
 			// it as their target view.
 			string viewName = AlfaViewDef.AdjustViewNameToConfiguration(
-				AlfaObjectDef.CreateViewLink(AlfaViewType.LazyBlank, dwName), configName, true, perspectiveName);
+				AlfaObjectDef.CreateViewLink(AlfaViewType.DataWorkbench, dwName), configName, true, perspectiveName);
 			return viewName;
 		}
 
@@ -864,19 +864,19 @@ namespace ITPlanSolution
 
 				// All five entries share btnCounter, so every button Id created on this object
 				// stays unique.
-				CreateSubChartButton(this._workbench, anObject, Tr.Translate(AlfaUIControlTexts.ChartTypeBarChart.GetDescription()),
+				CreateSubChartButton(this._workbench, anObject, Tr.Translate(AlfaUIControlTexts.BarChart.GetDescription()),
 					"", aChartType,
 					bFromDWBView, bSubmenuEnabled, chartDef, "BarChart", "alfa alfa-icon-bar-chart", ref btnCounter);
-				CreateSubChartButton(this._workbench, anObject, Tr.Translate(AlfaUIControlTexts.ChartTypeLineChart.GetDescription()),
+				CreateSubChartButton(this._workbench, anObject, Tr.Translate(AlfaUIControlTexts.LineChart.GetDescription()),
 					"", aChartType, bFromDWBView,
 					bSubmenuEnabled, chartDef, "LineChart", "alfa alfa-icon-line-chart", ref btnCounter);
-				CreateSubChartButton(this._workbench, anObject, Tr.Translate(AlfaUIControlTexts.ChartTypePieChart.GetDescription()),
+				CreateSubChartButton(this._workbench, anObject, Tr.Translate(AlfaUIControlTexts.PieChart.GetDescription()),
 					"", aChartType,
 					bFromDWBView, bSubmenuEnabled, chartDef, "PieChart", "alfa alfa-icon-pie-chart", ref btnCounter);
-				CreateSubChartButton(this._workbench, anObject, Tr.Translate(AlfaUIControlTexts.ChartTypeRadarChart.GetDescription()),
+				CreateSubChartButton(this._workbench, anObject, Tr.Translate(AlfaUIControlTexts.RadarChart.GetDescription()),
 					"", aChartType,
 					bFromDWBView, bSubmenuEnabled, chartDef, "RadarChart", "alfa alfa-icon-radar-chart", ref btnCounter);
-				CreateSubChartButton(this._workbench, anObject, Tr.Translate(AlfaUIControlTexts.ChartTypeDoughnutChart.GetDescription()), "", aChartType,
+				CreateSubChartButton(this._workbench, anObject, Tr.Translate(AlfaUIControlTexts.DoughnutChart.GetDescription()), "", aChartType,
 					bFromDWBView, bSubmenuEnabled, chartDef, "DoughnutChart", "alfa alfa-icon-donut-chart", ref btnCounter);
 
 			}
@@ -988,7 +988,7 @@ namespace ITPlanSolution
 						{
 							// A workbench without a data class cannot get a New button. This
 							// exception is not caught here.
-							throw new AlfaSolutionException(Tr.Translate(AlfaError.DataWorkbenchDataClassIsUndefined));
+							throw new AlfaSolutionException(Tr.Translate(AlfaError.UI_DWB_CLASS_NOT_DEFINED));
 						}
 
 						string stereotype = this._workbench.GetStereotype();
@@ -1010,7 +1010,7 @@ namespace ITPlanSolution
 
 						if (bAddNewInstanceOperationForClass)
 						{
-							string sNewInstanceOfClassCaption = string.Format(Tr.Translate(AlfaUIControlTexts.CreateNewInstance), sClassCaption);
+							string sNewInstanceOfClassCaption = string.Format(Tr.Translate(AlfaUIControlTexts.CreateNew), sClassCaption);
 							btnNewClassOperationChild = this._workbench.CreateToolbarButton(anObject, anObject.RootButton, AlfaDataWorkbench.EventType.GetFromITPedia, SolTr.Translate("New"), sNewInstanceOfClassCaption, ref btnCounter);
 							btnNewClassOperationChild.Picture = "alfa alfa-icon-new";
 							btnNewClassOperationChild.Operation = ButtonOperation.New;
@@ -1052,7 +1052,7 @@ namespace ITPlanSolution
 
 				// Create the perspective
 				btnShowPerspMenuItem = this._workbench.CreateToolbarButton(anObject, anObject.RootButton,
-					AlfaDataWorkbench.EventType.MenuPerspectives, Tr.Translate(AlfaUIControlTexts.ShowPersp.GetDescription()), SolTr.Translate("Choose a data visualization to display."), ref btnCounter, !bFromDWBView, index);
+					AlfaDataWorkbench.EventType.MenuPerspectives, Tr.Translate(AlfaUIControlTexts.Visualize.GetDescription()), SolTr.Translate("Choose a data visualization to display."), ref btnCounter, !bFromDWBView, index);
 				btnShowPerspMenuItem.Picture = "alfa alfa-icon-visualize";
 				btnShowPerspMenuItem.Location = ButtonLocation.ShowInToolbar;
 
@@ -1075,7 +1075,7 @@ namespace ITPlanSolution
 				}
 
 				// Create the data set button
-				btnShowDataSet = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowDataSet, Tr.Translate(AlfaUIControlTexts.ShowDataSet.GetDescription()),
+				btnShowDataSet = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowDataSet, Tr.Translate(AlfaUIControlTexts.DataTable.GetDescription()),
 					SolTr.Translate("Display the data in a table format."), ref btnCounter);
 				btnShowDataSet.RescanAfterExecution = false;
 				btnShowDataSet.Picture = "alfa alfa-icon-data-table";
@@ -1092,20 +1092,20 @@ namespace ITPlanSolution
 				else
 				if (isContainedDwbView)
 				{
-					btnShowDataSet.Operation = ButtonOperation.ContentDwbSwitchVisualization;
+					btnShowDataSet.Operation = ButtonOperation.DataWorkbenchSwitchVisualization;
 					btnShowDataSet.Name = anObject.View.HostingContentAreaItemButton.Id;
 					btnShowDataSet.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.ShowDataSet);
 				}
 
 				// Create the business chart button
-				btnShowBusinessGraphics = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowBusinessGraphics, Tr.Translate(AlfaUIControlTexts.ShowBusinessGraphic.GetDescription()), SolTr.Translate("Display the data as a business chart."), ref btnCounter);
+				btnShowBusinessGraphics = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowBusinessGraphics, Tr.Translate(AlfaUIControlTexts.BusinessCharts.GetDescription()), SolTr.Translate("Display the data as a business chart."), ref btnCounter);
 				btnShowBusinessGraphics.RescanAfterExecution = false;
 				btnShowBusinessGraphics.Picture = "alfa alfa-icon-business-charts";
 				this.CreateSubChartOptions(anObject, btnShowBusinessGraphics, ref btnCounter);
 
 				// Create the kanban button
 				btnShowKanban = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowKanbanReport,
-					Tr.Translate(AlfaUIControlTexts.ShowKanban.GetDescription()), Tr.Translate(AlfaUIControlTexts.KanbanReportDescription.GetDescription()), ref btnCounter);
+					Tr.Translate(AlfaUIControlTexts.MatrixReport.GetDescription()), Tr.Translate(AlfaUIControlTexts.MatrixReportHint.GetDescription()), ref btnCounter);
 				btnShowKanban.RescanAfterExecution = false;
 				btnShowKanban.Picture = "alfa alfa-icon-matrix-visualization";
 				if (!bFromDWBView)
@@ -1118,13 +1118,13 @@ namespace ITPlanSolution
 				else
 				if (isContainedDwbView)
 				{
-					btnShowKanban.Operation = ButtonOperation.ContentDwbSwitchVisualization;
+					btnShowKanban.Operation = ButtonOperation.DataWorkbenchSwitchVisualization;
 					btnShowKanban.Name = anObject.View.HostingContentAreaItemButton.Id;
 					btnShowKanban.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.ShowKanbanReport);
 				}
 				// Create the gantt button 
 				btnShowGantt = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowGanttReport, 
-					Tr.Translate(AlfaUIControlTexts.ShowGantt.GetDescription()), SolTr.Translate("Display the data as a Gantt chart."), ref btnCounter);
+					Tr.Translate(AlfaUIControlTexts.GanttChart.GetDescription()), SolTr.Translate("Display the data as a Gantt chart."), ref btnCounter);
 				btnShowGantt.RescanAfterExecution = false;
 				btnShowGantt.Picture = "alfa alfa-icon-gantt-chart";
 				if (!bFromDWBView)
@@ -1136,14 +1136,14 @@ namespace ITPlanSolution
 				}
 				else if (isContainedDwbView)
 				{
-					btnShowGantt.Operation = ButtonOperation.ContentDwbSwitchVisualization;
+					btnShowGantt.Operation = ButtonOperation.DataWorkbenchSwitchVisualization;
 					btnShowGantt.Name = anObject.View.HostingContentAreaItemButton.Id;
 					btnShowGantt.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.ShowGanttReport);
 				}
 
 				// Create the portfolio button
 				btnShowPortfolioReport = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowPortfolioReport, 
-					Tr.Translate(AlfaUIControlTexts.ShowPortfolioReport.GetDescription()), SolTr.Translate("Display the data as a Portfolio report."), ref btnCounter);
+					Tr.Translate(AlfaUIControlTexts.PortfolioReport.GetDescription()), SolTr.Translate("Display the data as a Portfolio report."), ref btnCounter);
 				btnShowPortfolioReport.RescanAfterExecution = false;
 				btnShowPortfolioReport.Picture = "alfa alfa-icon-portfolio-chart";
 				if (!bFromDWBView)
@@ -1156,7 +1156,7 @@ namespace ITPlanSolution
 				else
 				if (isContainedDwbView)
 				{
-					btnShowPortfolioReport.Operation = ButtonOperation.ContentDwbSwitchVisualization;
+					btnShowPortfolioReport.Operation = ButtonOperation.DataWorkbenchSwitchVisualization;
 					btnShowPortfolioReport.Name = anObject.View.HostingContentAreaItemButton.Id;
 					btnShowPortfolioReport.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.ShowPortfolioReport);
 				}
@@ -1165,7 +1165,7 @@ namespace ITPlanSolution
 				if (!isContainedDwbView)
 				{
 					btnShowCard = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowCard,
-						Tr.Translate(AlfaUIControlTexts.Perspective_Card.GetDescription()), SolTr.Translate("Display the data as a card."), ref btnCounter);
+						Tr.Translate(AlfaUIControlTexts.Card.GetDescription()), SolTr.Translate("Display the data as a card."), ref btnCounter);
 					btnShowCard.RescanAfterExecution = false;
 					btnShowCard.Picture = "alfa alfa-icon-card-visualization";
 					btnShowCard.Enabled = !(this._workbench.CurrentPerspective is DataWorkbenchCardDef);
@@ -1180,7 +1180,7 @@ namespace ITPlanSolution
 
 				// Data Quality
 				btnShowDataQuality = this._workbench.CreateToolbarButton(anObject, btnShowPerspMenuItem, AlfaDataWorkbench.EventType.ShowDataQuality, 
-					Tr.Translate(AlfaUIControlTexts.AnalyzeDataQuality.GetDescription()), SolTr.Translate(""), ref btnCounter);
+					Tr.Translate(AlfaUIControlTexts.DataQuality.GetDescription()), SolTr.Translate(""), ref btnCounter);
 				btnShowDataQuality.RescanAfterExecution = false;
 				btnShowDataQuality.Picture = "alfa alfa-icon-data-quality";
 				if (!bFromDWBView)
@@ -1193,7 +1193,7 @@ namespace ITPlanSolution
 				else
 				if (isContainedDwbView)
 				{
-					btnShowDataQuality.Operation = ButtonOperation.ContentDwbSwitchVisualization;
+					btnShowDataQuality.Operation = ButtonOperation.DataWorkbenchSwitchVisualization;
 					btnShowDataQuality.Name = anObject.View.HostingContentAreaItemButton.Id;
 					btnShowDataQuality.View = AlfaDataWorkbench.CreateContItemVisualizeMenuCommandArgument(AlfaDataWorkbench.EventType.ShowDataQuality);
 				}
@@ -1252,7 +1252,7 @@ namespace ITPlanSolution
 							AlfaDataWorkbench.EventType.EditPhaseDefinition, SolTr.Translate("Edit Lifecycle"), "", ref btnCounter);
 						this.btnEditPhaseLifeCycle.Picture = "alfa alfa-icon-edit";
 						this.btnEditPhaseLifeCycle.Operation = ButtonOperation.Edit;
-						this.btnEditPhaseLifeCycle.Type = AlfaButtonType.MenuItem;
+						this.btnEditPhaseLifeCycle.Type = AlfaButtonType.MENU;
 						this.btnEditPhaseLifeCycle.View = "ObjectLifecycleEditor";
 						this.btnEditPhaseLifeCycle.ApplyTo = "Selection";
 						this.btnEditPhaseLifeCycle.ClassName = this._workbench.GetClass().Name;
@@ -1423,7 +1423,7 @@ namespace ITPlanSolution
 				btnChild.Caption = exportTypes[i];
 				btnChild.Operation = ButtonOperation.Export;
 				btnChild.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
-				btnChild.Type = AlfaButtonType.MenuItem;
+				btnChild.Type = AlfaButtonType.MENU;
 				btnChild.ApplyTo = "BaseInstance";
 				btnChild.IsStandard = true;
 			}
@@ -1447,9 +1447,9 @@ namespace ITPlanSolution
 
 			// Customize colums
 			btn = po.RootButton.CreateChildButton();
-			btn.Operation = ButtonOperation.StructureColumns;
+			btn.Operation = ButtonOperation.DataSetCustomizeColumns;
 			btn.Name = btnName;
-			btn.Caption = Tr.Translate(AlfaUIControlTexts.StructureColumnsAndSorting.GetDescription());
+			btn.Caption = Tr.Translate(AlfaUIControlTexts.StructureColumnsSubviewCaption.GetDescription());
 			// The counter is incremented before use. Counter 4 gives the id "<po.Id>_scb5".
 			btn.Id = po.Id + "_scb" + (++aCounter).ToString(CultureInfo.InvariantCulture);
 			btn.Picture = "alfa alfa-icon-structure-columns";
@@ -1524,7 +1524,7 @@ namespace ITPlanSolution
 			}
 			result = rootBtn.CreateChildButton();
 			result.Tag = report;
-			result.Operation = ButtonOperation.RunReport;
+			result.Operation = ButtonOperation.ViewReport;
 			// The view argument is "Report:" followed by the report reference. The Tag keeps the
 			// report object itself.
 			result.View = "Report:" + report.Reference;
@@ -1765,9 +1765,9 @@ namespace ITPlanSolution
 
 			btn = po.RootButton.CreateChildButton();
 			btnCounter++;
-			btn.Operation = ButtonOperation.DataWorkbenchBusinessChart;
+			btn.Operation = ButtonOperation.CustomizeBusinessChartSettings;
 			btn.Name = btnName;
-			btn.Caption = Tr.Translate(AlfaUIControlTexts.ChartProperties.GetDescription());
+			btn.Caption = Tr.Translate(AlfaUIControlTexts.BusinessChartSettings.GetDescription());
 			btn.Id = po.Id + "_bcs" + btnCounter.ToString(CultureInfo.InvariantCulture);
 			btn.Picture = "alfa alfa-icon-settings";
 			btn.DisableInShowMode = false;
@@ -1787,9 +1787,9 @@ namespace ITPlanSolution
 
 			btn = po.RootButton.CreateChildButton();
 			btnCounter++;
-			btn.Operation = ButtonOperation.DataWorkbenchCustomGantt;
+			btn.Operation = ButtonOperation.CustomizeGanttSettings;
 			btn.Name = btnName;
-			btn.Caption = Tr.Translate(AlfaUIControlTexts.GanttChartProperties.GetDescription());
+			btn.Caption = Tr.Translate(AlfaUIControlTexts.GanttSettings.GetDescription());
 			btn.Id = po.Id + "_cgs" + btnCounter.ToString(CultureInfo.InvariantCulture);
 			btn.Picture = "alfa alfa-icon-settings";
 			btn.DisableInShowMode = false;
@@ -1800,7 +1800,7 @@ namespace ITPlanSolution
 
 		public AlfaButton CreateRescanIndicatorsButton(AlfaPresentationObject po, ref int btnCounter)
 		{
-			AlfaButton btn = po.RootButton.MenuItems.Find(i => i.Name == AlfaUIControlTexts.Rescan_Indicators.ToString());
+			AlfaButton btn = po.RootButton.MenuItems.Find(i => i.Name == AlfaUIControlTexts.RescanIndicators.ToString());
 			if (btn != null)
 			{
 				return btn;
@@ -1814,9 +1814,9 @@ namespace ITPlanSolution
 
 			btn = po.RootButton.CreateChildButton();
 			btnCounter++;
-			btn.Operation = ButtonOperation.DataWorkbenchRescanIndicators;
-			btn.Name = AlfaUIControlTexts.Rescan_Indicators.ToString();
-			btn.Caption = Tr.Translate(AlfaUIControlTexts.Rescan_Indicators.GetDescription());
+			btn.Operation = ButtonOperation.RescanIndicators;
+			btn.Name = AlfaUIControlTexts.RescanIndicators.ToString();
+			btn.Caption = Tr.Translate(AlfaUIControlTexts.RescanIndicators.GetDescription());
 			btn.Id = po.Id + "_rdwbi" + btnCounter.ToString(CultureInfo.InvariantCulture);
 			btn.Picture = "SVG:clock-refresh";
 			btn.DisableInShowMode = true;
@@ -1841,7 +1841,7 @@ namespace ITPlanSolution
 				return null;
 			}
 
-			AlfaButton btn = po.RootButton.MenuItems.Find(i => i.Operation == ButtonOperation.RestoreContentDwbDefaultContent);
+			AlfaButton btn = po.RootButton.MenuItems.Find(i => i.Operation == ButtonOperation.RestoreDwbContent);
 			if (btn != null)
 			{
 				return btn;
@@ -1855,10 +1855,10 @@ namespace ITPlanSolution
 
 			btn = po.RootButton.CreateChildButton();
 			btnCounter++;
-			btn.Operation = ButtonOperation.RestoreContentDwbDefaultContent;
+			btn.Operation = ButtonOperation.RestoreDwbContent;
 			// The name carries the hosting item id, which identifies the content area to restore.
 			btn.Name = po.View.HostingContentAreaItemButton.Id;
-			btn.Caption = Tr.Translate(AlfaUIControlTexts.RestoreContentDwbDefaultContent.GetDescription());
+			btn.Caption = Tr.Translate(AlfaUIControlTexts.RestoreContentItem.GetDescription());
 			btn.Id = po.Id + "_rtdwbi" + btnCounter.ToString(CultureInfo.InvariantCulture);
 			btn.Picture = "alfa alfa-icon-restore-content-page";
 			btn.DisableInShowMode = false;
@@ -1881,9 +1881,9 @@ namespace ITPlanSolution
 
 			btn = po.RootButton.CreateChildButton();
 			btnCounter++;
-			btn.Operation = ButtonOperation.DataWorkbenchDataQuality;
+			btn.Operation = ButtonOperation.CustomizeDataQualitySettings;
 			btn.Name = btnName;
-			btn.Caption = Tr.Translate(AlfaUIControlTexts.CustomizeDataQualityAnalysis.GetDescription());
+			btn.Caption = Tr.Translate(AlfaUIControlTexts.DataQualitySettings.GetDescription());
 			btn.Id = po.Id + "_dqs" + btnCounter.ToString(CultureInfo.InvariantCulture);
 			btn.Picture = "alfa alfa-icon-settings";
 			btn.DisableInShowMode = false;
@@ -1927,7 +1927,7 @@ namespace ITPlanSolution
 			btnCounter++;
 			btn.Operation = ButtonOperation.ShowKanbanSettings;
 			btn.Name = btnName;
-			btn.Caption = Tr.Translate(AlfaUIControlTexts.ShowKanbanSettings.GetDescription());
+			btn.Caption = Tr.Translate(AlfaUIControlTexts.KanbanSettings.GetDescription());
 			btn.Id = po.Id + "_ks" + btnCounter.ToString(CultureInfo.InvariantCulture);
 			btn.Picture = "alfa alfa-icon-settings";
 			btn.DisableInShowMode = false;
@@ -1947,9 +1947,9 @@ namespace ITPlanSolution
 
 			btn = po.RootButton.CreateChildButton();
 			btnCounter++;
-			btn.Operation = ButtonOperation.ShowPortfolioReportSettings;
+			btn.Operation = ButtonOperation.CustomizePortfolioReportSettings;
 			btn.Name = btnName;
-			btn.Caption = Tr.Translate(AlfaUIControlTexts.Custom_Portfolio_Settings.GetDescription());
+			btn.Caption = Tr.Translate(AlfaUIControlTexts.PortfolioReportSettings.GetDescription());
 			btn.Id = po.Id + "_prs" + btnCounter.ToString(CultureInfo.InvariantCulture);
 			btn.Picture = "alfa alfa-icon-settings";
 			btn.DisableInShowMode = false;
@@ -1960,7 +1960,7 @@ namespace ITPlanSolution
 
 		public AlfaButton GetOrCreateCustomizeCardSettingsButton(AlfaPresentationObject po, ref int btnCounter)
 		{
-			AlfaButton btn = po.RootButton.TraverseButtons().FirstOrDefault(b => b.Operation == ButtonOperation.DataWorkbenchCardSettings);
+			AlfaButton btn = po.RootButton.TraverseButtons().FirstOrDefault(b => b.Operation == ButtonOperation.CustomizeCardSettings);
 			if (btn != null)
 			{
 				return btn;
@@ -1968,9 +1968,9 @@ namespace ITPlanSolution
 
 			btn = po.RootButton.CreateChildButton();
 			btnCounter++;
-			btn.Operation = ButtonOperation.DataWorkbenchCardSettings;
+			btn.Operation = ButtonOperation.CustomizeCardSettings;
 			btn.Name = "CardSettings";
-			btn.Caption = Tr.Translate(AlfaUIControlTexts.Card_Settings.GetDescription());
+			btn.Caption = Tr.Translate(AlfaUIControlTexts.CardSettings.GetDescription());
 			btn.Id = po.Id + "_wcb" + btnCounter.ToString(CultureInfo.InvariantCulture);
 			btn.Picture = "alfa alfa-icon-settings";
 			btn.DisableInShowMode = false;

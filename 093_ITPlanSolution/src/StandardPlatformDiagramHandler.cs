@@ -1,27 +1,15 @@
 using System;
 using System.Data;
 
-using Excel = Microsoft.Office.Interop.Excel;
-using Microsoft.Office.Interop.Excel;
 
 using AlfaCore;
 using QuanoLix;
 using ObdaLix;
-using AlfaWord;
-using AlfaExcel;
-using AlfaPowerPoint;
-using QuanoLix.ClientServerInfo;
 using PrideRen;
 using MibeNor;
-using AlfaServerCore;
-using CyriZa;
-using AlfaLinq;
 
 using Lucene.Net;
-using CyriZa;
 using QuanoLix.Cryptography;
-using AlfaCore.SchemaCheck;
-using AlfaCore.DataCheck;
 
 using System.Linq;
 using System.Data;
@@ -204,7 +192,7 @@ namespace ITPlanSolution
                 info.CreateColInfo(SolTr.Translate("Layer"), 2);
                 anInfo.SelectorInfo.DataSet = ds;
                 anInfo.SelectorInfo.Caption = "Select Platform Element";
-                anInfo.SelectorInfo.SelectorType = AlfaSelectorType.SelectOne;
+                anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
             }
             catch (Exception exc)
             {

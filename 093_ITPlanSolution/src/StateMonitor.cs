@@ -329,7 +329,7 @@ namespace ITPlanSolution
         }
         catch (Exception exc)
         {
-          errorState.Set(exc, AppError.ErrorProgramFatal);
+          errorState.Set(exc, AppError.Error);
         }
       }
     }
@@ -348,7 +348,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        errorState.Set(exc, AppError.ErrorProgramFatal);
+        errorState.Set(exc, AppError.Error);
       }
 
       return ds;
@@ -380,7 +380,7 @@ namespace ITPlanSolution
         }
         catch (Exception exc)
         {
-          errorState.Set(exc, AppError.ErrorProgramFatal);
+          errorState.Set(exc, AppError.Error);
         }
       }
     }
@@ -518,7 +518,7 @@ namespace ITPlanSolution
           AlfaProperty property = classProperties.Find(aPropNames[i]);
 
           // Only properties of the DateTime type are kept, under their class spelling of the name.
-          if (property != null && property.Type == AlfaValueType.TypeDateTime)
+          if (property != null && property.Type == AlfaValueType.DateTime)
           {
             validProps.Add(property.Name);
           }
@@ -559,7 +559,7 @@ namespace ITPlanSolution
         {
           AlfaProperty property = classProperties.Find(aPropNames[i]);
 
-          if (property != null && property.Type == AlfaValueType.TypeDateTime)
+          if (property != null && property.Type == AlfaValueType.DateTime)
           {
             props.Add(property);
           }

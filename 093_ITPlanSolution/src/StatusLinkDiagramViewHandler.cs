@@ -27,7 +27,7 @@ namespace ITPlanSolution
             lClass = Cntx.FindClassById(aView.BaseReference.ClassId);
             if (lClass != null && lClass.HasParent("USERPROJECT"))
             {
-               if (((AlfaView)aView).ViewMode == AppViewMode.All)
+               if (((AlfaView)aView).ViewMode == AppViewMode.Both)
                {
                   AlfaReference lMasterRef;
                   lMasterRef = Cntx.GetRefValue(aView.BaseReference, "MASTEROBJECT");
@@ -40,7 +40,7 @@ namespace ITPlanSolution
                      // edit the master object; an empty master reference keeps full edit mode.
                      if (!ia.CanEditInstance(lMasterRef))
                      {
-                        ((AlfaView)aView).ViewMode = AppViewMode.Read;
+                        ((AlfaView)aView).ViewMode = AppViewMode.ReadOnly;
                      }
                      
                   }
@@ -53,7 +53,7 @@ namespace ITPlanSolution
          {
             // Any failure is reported on the view as fatal instead of propagating to the
             // framework.
-            aView.ErrorState.Set(ex, AppError.Fatal);
+            aView.ErrorState.Set(ex, AppError.FatalAppError);
          }
          
       }

@@ -492,12 +492,12 @@ namespace ITPlanSolution {
 			
 			AlfaDataSet ds = aCntx.CreateDataSet("", "");
 			
-			ds.AddColumn("Strategy", AlfaValueType.AlfaStrValueType, false);
-			ds.AddColumn("StartDate", AlfaValueType.AlfaDateValueType, false);
-			ds.AddColumn("EndDate", AlfaValueType.AlfaDateValueType, false);
-			ds.AddColumn("CreationDate", AlfaValueType.AlfaDateValueType, false);
-			ds.AddColumn("KPI", AlfaValueType.AlfaStrValueType, false);
-			ds.AddColumn("KPITarget", AlfaValueType.AlfaStrValueType, false);
+			ds.AddColumn("Strategy", AlfaValueType.String, false);
+			ds.AddColumn("StartDate", AlfaValueType.Date, false);
+			ds.AddColumn("EndDate", AlfaValueType.Date, false);
+			ds.AddColumn("CreationDate", AlfaValueType.Date, false);
+			ds.AddColumn("KPI", AlfaValueType.String, false);
+			ds.AddColumn("KPITarget", AlfaValueType.String, false);
 			
 			AlfaDataSetRowInfo rowInfo = DSStyle.GetObjectGroupInfo(ds);
 
@@ -589,13 +589,13 @@ namespace ITPlanSolution {
 		public static AlfaDataSet CreateGoalByOrgaUnitDataSet(IAlfaContext aCntx, AlfaRefArray refs) {
 			
             AlfaDataSet newDS = aCntx.CreateDataSet("", "");
-			newDS.AddColumn("Strategy", AlfaValueType.AlfaStrValueType, false);
-			newDS.AddColumn("StartDate", AlfaValueType.AlfaDateValueType, false);
-			newDS.AddColumn("EndDate", AlfaValueType.AlfaDateValueType, false);
-			newDS.AddColumn("CreationDate", AlfaValueType.AlfaDateValueType, false);
-			newDS.AddColumn("KPI", AlfaValueType.AlfaStrValueType, false);
-			newDS.AddColumn("KPITarget", AlfaValueType.AlfaStrValueType, false);
-			newDS.AddColumn("OrgaUnit", AlfaValueType.AlfaStrValueType, false);
+			newDS.AddColumn("Strategy", AlfaValueType.String, false);
+			newDS.AddColumn("StartDate", AlfaValueType.Date, false);
+			newDS.AddColumn("EndDate", AlfaValueType.Date, false);
+			newDS.AddColumn("CreationDate", AlfaValueType.Date, false);
+			newDS.AddColumn("KPI", AlfaValueType.String, false);
+			newDS.AddColumn("KPITarget", AlfaValueType.String, false);
+			newDS.AddColumn("OrgaUnit", AlfaValueType.String, false);
 			
             AlfaDataSetRowInfo rowInfo = DSStyle.GetObjectGroupInfo(newDS);
 			CreateStdGoalDataSetInfo(newDS);

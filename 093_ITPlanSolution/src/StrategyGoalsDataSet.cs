@@ -38,7 +38,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Operation);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -86,7 +86,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Operation);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -107,7 +107,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Operation);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -124,7 +124,7 @@ namespace ITPlanSolution
                         // iYear + 1 assumes a year was read, which CheckObjectValues ensures.
                         AlfaRefArray roots = StrategyGoalManager.GetOrgaUnitRoots(Cntx, orgaUnit, iYear);
                         StrategyGoalManager.CopyToPeriod(Cntx, roots, iYear + 1);
-                        anInfo.NextOperation = ButtonOperation.Mask;
+                        anInfo.NextOperation = ButtonOperation.None;
                         anInfo.Message = SolTr.Translate("Operation has been successfully completed.");
                         break;
 
@@ -134,14 +134,14 @@ namespace ITPlanSolution
                         // The selection is copied as given; an empty selection is passed on
                         // unchecked.
                         StrategyGoalManager.CopyToPeriod(Cntx, selRef, iYear + 1);
-                        anInfo.NextOperation = ButtonOperation.Mask;
+                        anInfo.NextOperation = ButtonOperation.None;
                         anInfo.Message = SolTr.Translate("Operation has been successfully completed.");
                         break;
                 }
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Operation);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

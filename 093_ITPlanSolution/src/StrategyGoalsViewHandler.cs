@@ -34,7 +34,7 @@ namespace ITPlanSolution
          }
          catch (Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.Fatal);
+            aView.ErrorState.Set(ex, AppError.FatalAppError);
          }
 
       }
@@ -61,7 +61,7 @@ namespace ITPlanSolution
          }
          catch (Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.Fatal);
+            aView.ErrorState.Set(ex, AppError.FatalAppError);
          }
 
       }
@@ -165,7 +165,7 @@ namespace ITPlanSolution
          }
          catch (Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.Fatal);
+            aView.ErrorState.Set(ex, AppError.FatalAppError);
          }
 
       }
@@ -227,7 +227,7 @@ namespace ITPlanSolution
          }
          catch (Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.Fatal);
+            aView.ErrorState.Set(ex, AppError.FatalAppError);
          }
 
       }

@@ -117,11 +117,11 @@ namespace ITPlanSolution
 
             switch (anAttr.Type)
             {
-                case UIStyleAttributeValueType.COLOR:
+                case UIStyleAttributeValueType.Color:
                     // Color values get a color picker cell; other types keep the default editor.
-                    cellInfo.SubType = AlfaDataSetColSubType.ColorEditor;
+                    cellInfo.SubType = AlfaDataSetColSubType.ColorDialog;
                     break;
-                case UIStyleAttributeValueType.STRING:
+                case UIStyleAttributeValueType.String:
                     break;
             }
             return ds;
@@ -199,11 +199,11 @@ namespace ITPlanSolution
                 UIStyleAttributeDictionary aDict = new UIStyleAttributeDictionary();
                 aDict.Add(attr.Name, attr);
                 // Image attributes get an extra Upload entry beside the value.
-                if (attr.Type == UIStyleAttributeValueType.IMAGE)
+                if (attr.Type == UIStyleAttributeValueType.Image)
                 {
                     UIStyleAttributeSupport f = new UIStyleAttributeSupport();
                     f.Name = "Upload";
-                    f.Type = UIStyleAttributeValueType.UPLOAD;
+                    f.Type = UIStyleAttributeValueType.File;
                     aDict.Add(f.Name, f);
                 }
 

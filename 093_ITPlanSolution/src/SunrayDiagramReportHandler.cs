@@ -171,8 +171,8 @@ namespace ITPlanSolution
                 SaveContext = true,
                 Type = QuanoLix.AlfaViewDef.Types.Form,
                 DesignType = QuanoLix.AlfaViewDef.DesignTypes.Default,
-                Accessibility = AlfaAccessibility.PublicEditable,
-                ObjectViewMode = QuanoLix.ObjectViewMode.ViewAndDesign,
+                Accessibility = AlfaAccessibility.Public,
+                ObjectViewMode = QuanoLix.ObjectViewMode.Design,
                 AssemblyName = typeof(SunrayDiagramReportHandler).Assembly.GetName().Name,
                 AssemblyClass = typeof(SunrayDiagramReportHandler).FullName
             };
@@ -934,7 +934,7 @@ namespace ITPlanSolution
                     {
                         return;
                     }
-                    var iconLegendItem = legendGroup.CreateIcon(iconName, AlfaIconType.AlfaVectorImage, anItem.LegendText);
+                    var iconLegendItem = legendGroup.CreateIcon(iconName, AlfaIconType.Vector, anItem.LegendText);
                     iconLegendItem.BorderColor = anItem.BorderColor;
                     _itemsLegendSet.Add(legendKey);
                     return;

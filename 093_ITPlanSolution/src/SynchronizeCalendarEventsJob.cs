@@ -47,7 +47,7 @@ namespace ITPlanSolution
                 {
 					// The parse failure is logged in detail, then rethrown with a message showing
 					// the raw value.
-					LogHelper.WriteError(LogSubjects.App, e.Message, e);
+					LogHelper.WriteError(LogSubjects.Application, e.Message, e);
 
 					info = String.Format(SolTr.Translate("Invalid Parameter '@ArtifactReference': '{0}'."), artifactRef);
 					throw new AlfaCoreException(info);
@@ -95,7 +95,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception anException)
 			{
-				LogHelper.WriteError(LogSubjects.App, anException.Message, anException);
+				LogHelper.WriteError(LogSubjects.Application, anException.Message, anException);
 
 				WriteError(anException);
 			}

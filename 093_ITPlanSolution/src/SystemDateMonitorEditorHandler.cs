@@ -46,7 +46,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Fatal);
+                aView.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
         #endregion
@@ -119,7 +119,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Fatal);
+                aView.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
         [AlfaMethod("EditorHandler", "OnGetControlData")]
@@ -180,7 +180,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Fatal);
+                aView.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
         #endregion
@@ -241,7 +241,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.Fatal);
+                aView.ErrorState.Set(exc, AppError.FatalAppError);
             }
         }
         #endregion

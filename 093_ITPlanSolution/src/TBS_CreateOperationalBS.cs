@@ -1,5 +1,4 @@
 using ITPlanSolution;
-using CyriZa;
 using System;
 using AlfaCore;
 using QuanoLix;
@@ -68,7 +67,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        aView.ErrorState.Set(exc, AppError.MessageBox);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -98,7 +97,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        aView.ErrorState.Set(exc, AppError.MessageBox);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -141,7 +140,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        aView.ErrorState.Set(exc, AppError.MessageBox);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
   }
@@ -195,7 +194,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        aView.ErrorState.Set(exc, AppError.MessageBox);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -218,7 +217,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        aView.ErrorState.Set(exc, AppError.MessageBox);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -282,7 +281,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        anObject.View.ErrorState.Set(exc, AppError.MessageBox);
+        anObject.View.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -332,7 +331,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        aView.ErrorState.Set(exc, AppError.MessageBox);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -357,7 +356,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        aView.ErrorState.Set(exc, AppError.MessageBox);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -371,7 +370,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        anObject.ErrorState.Set(exc, AppError.MessageBox);
+        anObject.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -419,7 +418,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        aView.ErrorState.Set(exc, AppError.MessageBox);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -458,7 +457,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        aView.ErrorState.Set(exc, AppError.MessageBox);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -484,7 +483,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        aView.ErrorState.Set(exc, AppError.MessageBox);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -498,7 +497,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        aView.ErrorState.Set(exc, AppError.MessageBox);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -515,7 +514,7 @@ namespace ITPlanSolution
       }
       catch (Exception exc)
       {
-        aView.ErrorState.Set(exc, AppError.MessageBox);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 

@@ -368,9 +368,9 @@ public class TeamsMeeting_EditorHandler : AlfaExecutable
         {
             AlfaClass personClass = Cntx.ModelSource.FindClassByName("Person");
             dsUsersDataSet = new AlfaDataSet();
-            dsUsersDataSet.AddColumn("Type", AlfaValueType.STR, true);
-            dsUsersDataSet.AddColumn("Name", AlfaValueType.STR, true);
-            dsUsersDataSet.AddColumn("TeamsUserId", AlfaValueType.STR, true);
+            dsUsersDataSet.AddColumn("Type", AlfaValueType.String, true);
+            dsUsersDataSet.AddColumn("Name", AlfaValueType.String, true);
+            dsUsersDataSet.AddColumn("TeamsUserId", AlfaValueType.String, true);
 
             dsUsersDataSet.Info = new();
             dsUsersDataSet.Info.CreateColInfo(SolTr.Translate("Type"), dsUsersDataSet.GetColIndex("Type"));
@@ -378,7 +378,7 @@ public class TeamsMeeting_EditorHandler : AlfaExecutable
             dsUsersDataSet.Info.CreateColInfo(Tr.TranslateMM(personClass.GetPropertyCaption("Name", true)), dsUsersDataSet.GetColIndex("Name"));
 
             AlfaDataSet typeListDs = new AlfaDataSet();
-            typeListDs.AddColumn("Name", AlfaValueType.STR, true);
+            typeListDs.AddColumn("Name", AlfaValueType.String, true);
 
             typeListDs.AddEmptyRow();
             typeListDs.PutValue(typeListDs.Count - 1, "Name", new AlfaStrValue("required", SolTr.Translate("required")));
@@ -508,7 +508,7 @@ public class TeamsMeeting_EditorHandler : AlfaExecutable
             dsUsersDataSet.PutValue(dsUsersDataSet.Count - 1, "TeamsUserId", aUser.EMail);
 
         AlfaDataSet typeListDs = new AlfaDataSet();
-        typeListDs.AddColumn("Name", AlfaValueType.STR, true);
+        typeListDs.AddColumn("Name", AlfaValueType.String, true);
 
         typeListDs.AddEmptyRow();
         typeListDs.PutValue(typeListDs.Count - 1, "Name", new AlfaStrValue("required", SolTr.Translate("required")));
@@ -619,7 +619,7 @@ public class TeamsMeeting_EditorHandler : AlfaExecutable
                 }
                 catch (Exception exc) 
                 {
-                    LogHelper.WriteDebug(LogSubjects.SOLUTION, exc.Message, exc);
+                    LogHelper.WriteDebug(LogSubjects.Application, exc.Message, exc);
                 }
             }
             // -1 marks a time that was missing or failed to parse; parse errors are only logged so
@@ -638,7 +638,7 @@ public class TeamsMeeting_EditorHandler : AlfaExecutable
                 }
                 catch (Exception exc) 
                 {
-                    LogHelper.WriteDebug(LogSubjects.SOLUTION, exc.Message, exc);
+                    LogHelper.WriteDebug(LogSubjects.Application, exc.Message, exc);
                 }
                 // The end time is checked only when its control has data. If it is empty, the end
                 // hour and minute stay -1, and the start-before-end check below rejects the slot.
@@ -921,13 +921,13 @@ public class TeamsMeeting_EditorHandler : AlfaExecutable
             if (aCtrl != null)
             {
                 AlfaDataSet availabilityTimes = new AlfaDataSet();
-                availabilityTimes.AddColumn("Start", AlfaValueType.STR, true);
-                availabilityTimes.AddColumn("End", AlfaValueType.STR, true);
-                availabilityTimes.AddColumn("StartDateTime", AlfaValueType.DTM, true);
-                availabilityTimes.AddColumn("EndDateTime", AlfaValueType.DTM, true);
-                availabilityTimes.AddColumn("Reason", AlfaValueType.STR, true);
-                availabilityTimes.AddColumn("Confidence", AlfaValueType.STR, true);
-                availabilityTimes.AddColumn("NotAvailable", AlfaValueType.TEXT, true);
+                availabilityTimes.AddColumn("Start", AlfaValueType.String, true);
+                availabilityTimes.AddColumn("End", AlfaValueType.String, true);
+                availabilityTimes.AddColumn("StartDateTime", AlfaValueType.DateTime, true);
+                availabilityTimes.AddColumn("EndDateTime", AlfaValueType.DateTime, true);
+                availabilityTimes.AddColumn("Reason", AlfaValueType.String, true);
+                availabilityTimes.AddColumn("Confidence", AlfaValueType.String, true);
+                availabilityTimes.AddColumn("NotAvailable", AlfaValueType.Text, true);
 
                 availabilityTimes.Info = new();
                 availabilityTimes.Info.CreateColInfo(SolTr.Translate("% Attendance"), availabilityTimes.GetColIndex("Confidence"));
@@ -1047,7 +1047,7 @@ public class TeamsMeeting_EditorHandler : AlfaExecutable
                     string valueString = "";
                     if (val != null && val.Defined())
                     {
-                        if (val.Type == AlfaValueType.STR_ARRAY)
+                        if (val.Type == AlfaValueType.StringArray)
                             valueString = ((AlfaStrArray)val.Datum).ToDelimeterString("\r\n");
                         else
                             valueString = (string)val.Datum;
@@ -1154,7 +1154,7 @@ public class TeamsMeeting_EditorHandler : AlfaExecutable
         if (aCtrl.DataSet.Count == 0)
         {
             AlfaDataSet tmpDs = new AlfaDataSet();
-            tmpDs.AddColumn("Name", AlfaValueType.STR, true);
+            tmpDs.AddColumn("Name", AlfaValueType.String, true);
             // An empty first row is added only when the control allows clearing, so the selected
             // "work" row is then the second.
             if (aCtrl.ControlDef.AllowClearValue)
@@ -1222,7 +1222,7 @@ public class TeamsMeeting_EditorHandler : AlfaExecutable
         }
         catch (Exception exc)
         {
-            LogHelper.WriteDebug(LogSubjects.SOLUTION, exc.Message, exc);
+            LogHelper.WriteDebug(LogSubjects.Application, exc.Message, exc);
         }
         return str;
     }

@@ -111,21 +111,21 @@ namespace ITPlanSolution
                     anInfo.SelectorInfo.DataSet = GetSelectorDataSet_Roles(anObject);
                     anInfo.SelectorInfo.MultiSelect = anInfo.Button.MultiSelect;
                     anInfo.SelectorInfo.Caption = SolTr.Translate("Select Users To Add");
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Filter;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                 }
                 else if (anInfo.Name == "AddUsers")
                 {
                     anInfo.SelectorInfo.DataSet = GetSelectorDataSet_Users(anObject);
                     anInfo.SelectorInfo.MultiSelect = anInfo.Button.MultiSelect;
                     anInfo.SelectorInfo.Caption = SolTr.Translate("Select Users To Add");
-                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.Filter;
+                    anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
                 }
             }
             catch (Exception e)
             {
                 // Any failure while building the picker is recorded on the presentation object
                 // instead of being thrown to the editor.
-                anObject.ErrorState.Set(e, AppError.CodeError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 	}

@@ -28,7 +28,7 @@ public class TechnologyAdoptionPhaseDiagramReportDef : IAlfaXmlSerializable
     /// Only these arrow endings are offered for axes, in this order.
     /// </summary>
     private static AlfaLinkArrowStyle[] _allowedAxeEndingStyles =
-        { AlfaLinkArrowStyle.Closed45, AlfaLinkArrowStyle.NoEnding, AlfaLinkArrowStyle.OpenArrow, AlfaLinkArrowStyle.Triangle };
+        { AlfaLinkArrowStyle.Triangle, AlfaLinkArrowStyle.None, AlfaLinkArrowStyle.Angle, AlfaLinkArrowStyle.Triangle };
 
     /// <summary>
     /// The same tag is used to write the root element and to find it in ReadXml(string). Changing

@@ -88,7 +88,7 @@ namespace ITPlanSolution
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.MODEL, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Model, ex.Message, ex);
 				}
 			}
 
@@ -121,7 +121,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.MODEL, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Model, ex.Message, ex);
 			}
 		}
 		#endregion
@@ -141,8 +141,8 @@ namespace ITPlanSolution
 				SaveContext = true,
 				Type = AlfaViewDef.Types.View,
 				DesignType = AlfaViewDef.DesignTypes.Report,
-				Accessibility = AlfaAccessibility.PrivilegedUSer,
-				ObjectViewMode = ObjectViewMode.StandardReadWrite,
+				Accessibility = AlfaAccessibility.Private,
+				ObjectViewMode = ObjectViewMode.Edit,
 				AssemblyName = typeof(TechnologyAdoptionPhaseDiagramReport_ViewHandler).Assembly.GetName().Name,
 				AssemblyClass = typeof(TechnologyAdoptionPhaseDiagramReport_ViewHandler).FullName
 			};
@@ -321,7 +321,7 @@ namespace ITPlanSolution
 			{
 				// Errors are reported through the presentation's error state rather than
 				// propagated.
-				anObject.ErrorState.Set(ex, AppError.Error2);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -373,8 +373,8 @@ namespace ITPlanSolution
 					// Image points are shown by their icon. All other shapes become a rectangle
 					// item whose Shape is set to the point's shape. An Image point always has
 					// ItemIcon set, because the factory sets Image only when the icon was found.
-					if (pt.Shape == AlfaMilestoneShape.Image)
-						grp.CreateIcon(pt.ItemIcon.picName, AlfaIconType.Undefined, pt.LegendCaption);
+					if (pt.Shape == AlfaMilestoneShape.Icon)
+						grp.CreateIcon(pt.ItemIcon.picName, AlfaIconType.Unknown, pt.LegendCaption);
 					else
 						grp.CreateRectangle(pt.LegendCaption, pt.BackgroundColor, pt.BorderColor).Shape = pt.Shape;
 				}
@@ -577,7 +577,7 @@ namespace ITPlanSolution
                 // only when an icon column is configured and the model source returns icon info
                 // for the name. This way a point never carries the Image shape without an
                 // ItemIcon.
-                if (shape == AlfaMilestoneShape.Image)
+                if (shape == AlfaMilestoneShape.Icon)
                 {
                     shape = AlfaMilestoneShape.Rectangle;
 
@@ -589,12 +589,12 @@ namespace ITPlanSolution
                         // is looked up only once.
                         if (!_iconInfos.TryGetValue(iconName, out aIconInfo))
                         {
-                            aIconInfo = _cntx.ModelSource.GetIconInfoByIconName(iconName, AlfaIconType.Undefined);
+                            aIconInfo = _cntx.ModelSource.GetIconInfoByIconName(iconName, AlfaIconType.Unknown);
                             _iconInfos.Add(iconName, aIconInfo);
                         }
 
                         if (aIconInfo != null)
-                            shape = AlfaMilestoneShape.Image;
+                            shape = AlfaMilestoneShape.Icon;
                     }
                 }
 

@@ -792,14 +792,14 @@ namespace ITPlanSolution
 			switch (prop.Type)
 			{
 				case AlfaValueType.String:
-				case AlfaValueType.LongText:
+				case AlfaValueType.Text:
 				case AlfaValueType.RichText:
 				{
 					anInst.PutValue(prop.Name, val);
 					break;
 				}
 
-				case AlfaValueType.Number:
+				case AlfaValueType.Real:
 				{
 					double dVal;
 
@@ -988,7 +988,7 @@ namespace ITPlanSolution
 				}
                 catch (Exception ex)
                 {
-					QuanoLix.LogHelper.WriteDebug(LogSubjects.Solution, ex.Message, ex);
+					QuanoLix.LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
 				}
             }
         }

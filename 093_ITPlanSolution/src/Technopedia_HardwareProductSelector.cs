@@ -302,7 +302,7 @@ public class Technopedia_HardwareProductSelector : Technopedia_ProductSelector
                     {
                         // A failure to register the translation event is only logged and does not
                         // keep the created products out of the selection.
-                        LogHelper.WriteDebug(LogSubjects.ERROR_CATCH, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
                     }
                     finally { Cntx.EndTransaction(bCommit); }
                 }

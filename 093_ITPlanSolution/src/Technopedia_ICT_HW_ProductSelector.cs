@@ -276,7 +276,7 @@ public class Technopedia_ICT_HW_ProductSelector : Technopedia_ICT_SW_ProductSele
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.ERROR_CATCH, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
                     }
                     finally { Cntx.EndTransaction(bCommit); }
                 }

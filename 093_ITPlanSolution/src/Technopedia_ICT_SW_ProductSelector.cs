@@ -268,7 +268,7 @@ public class Technopedia_ICT_SW_ProductSelector : Technopedia_ProductSelector
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.ERROR_CATCH, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
                     }
                     finally { Cntx.EndTransaction(bCommit); }
                 }

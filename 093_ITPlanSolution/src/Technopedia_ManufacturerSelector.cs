@@ -176,9 +176,9 @@ namespace ITPlanSolution
             // the translated captions.
             for (int i = 0; i < attrs.Count; i++)
             {
-                ds.AddColumn(attrs[i], AlfaValueType.tString, true);
+                ds.AddColumn(attrs[i], AlfaValueType.String, true);
             }
-            ds.AddColumn(ExistsInDBColumn, AlfaValueType.tBool, false);
+            ds.AddColumn(ExistsInDBColumn, AlfaValueType.Boolean, false);
 
             int classId = Cntx.GetClassId("Vendor");
             int id = -1;
@@ -350,7 +350,7 @@ namespace ITPlanSolution
             string res = "";
             switch (lCtrl.ControlDef.ValueType)
             {
-                case AlfaValueType.tBool:
+                case AlfaValueType.Boolean:
                     bool b = aView.GetCntxBoolValue(aCtrlName);
                     // Boolean controls are sent as "Y" or "N" so every parameter is a string.
                     res = "N";
@@ -511,7 +511,7 @@ namespace ITPlanSolution
                                     // literal. The check is registered as a fatal precondition on
                                     // the active transaction.
                                     lTACondition.Query = string.Format("SELECT REFSTR FROM VENDOR WHERE TP_ID = '{0}'", sId?.Replace("'", "''"));
-                                    lTACondition.ResultType = AlfaRuleResultType.rtFatal;
+                                    lTACondition.ResultType = AlfaRuleResultType.Error;
                                     lMemTransaction.AddPreCondition(lTACondition);
                                 }
                                 bCommit = true;
@@ -599,7 +599,7 @@ namespace ITPlanSolution
                             continue;
                         }
                         string val = values[0];
-                        ds.AddColumn(key, AlfaValueType.tString, false);
+                        ds.AddColumn(key, AlfaValueType.String, false);
                         // All attributes go into one row, created on the first attribute that has
                         // a value.
                         if (rr == null)

@@ -31,7 +31,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.RuntimeException);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         /// <summary>

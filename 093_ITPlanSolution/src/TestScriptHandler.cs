@@ -156,6 +156,6 @@ public class TestScriptHandler : AlfaExecutable
 
 
         // Written at Error level, so the listing appears in the tracer log under that entry type.
-        aHelper.DesignManager.Tracer.LogWriter.Write(AlfaLogEntryType.Error, sb.ToString());
+        aHelper.DesignManager.Tracer.LogWriter.Write(AlfaLogEntryType.ERROR, sb.ToString());
     }
 }

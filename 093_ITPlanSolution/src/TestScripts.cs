@@ -11,7 +11,6 @@ using System.Xml.Serialization;
 using AlfaCore;
 using QuanoLix;
 using ZendeLin;
-using CyriZa;
 using ObdaLix;
 using ITPlanModels;
 
@@ -357,7 +356,7 @@ public class TestScripts : AlfaExecutable
 
 			foreach (AlfaProperty p in cls.Properties)
 			{
-				if (p.Type != AlfaValueType.vtReference && p.Type != AlfaValueType.vtReferenceList) continue;
+				if (p.Type != AlfaValueType.Reference && p.Type != AlfaValueType.ReferenceArray) continue;
 
 				if (p.TypeInfo.Count == 0)
 				{
@@ -392,11 +391,11 @@ public class TestScripts : AlfaExecutable
 
 							switch (p.Type)
 							{
-								case AlfaValueType.vtReference:
-									if (rp.Type == AlfaValueType.vtReferenceList) cc = "1 : N";
+								case AlfaValueType.Reference:
+									if (rp.Type == AlfaValueType.ReferenceArray) cc = "1 : N";
 									break;
-								case AlfaValueType.vtReferenceList:
-									if (rp.Type == AlfaValueType.vtReferenceList)
+								case AlfaValueType.ReferenceArray:
+									if (rp.Type == AlfaValueType.ReferenceArray)
 										cc = "N : M";
 									else cc = "N : 1";
 									break;

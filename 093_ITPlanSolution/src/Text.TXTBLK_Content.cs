@@ -124,7 +124,7 @@ ORDER BY ASSOC.POSITION";
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Fail);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

@@ -104,11 +104,11 @@ namespace ITPlanSolution {
 			string skName = ds.GetString(0, "SkillRequest.Name");
 
 			AlfaDataSet rds = cntx.CreateDataSet();
-			rds.AddColumn("Date", AlfaValueType.TimeAttr, false);
-			rds.AddColumn("Day", AlfaValueType.TextAttr, false);
-			rds.AddColumn("Value", AlfaValueType.RealAttr, false);
+			rds.AddColumn("Date", AlfaValueType.Time, false);
+			rds.AddColumn("Day", AlfaValueType.Text, false);
+			rds.AddColumn("Value", AlfaValueType.Real, false);
 			rds.AddColumn("Comments", AlfaValueType.Text, false);
-			rds.AddColumn("Status", AlfaValueType.TextAttr, false);
+			rds.AddColumn("Status", AlfaValueType.Text, false);
 
 			CultureInfo ci = System.Threading.Thread.CurrentThread.CurrentCulture;
 			string[] monthNames = ci.DateTimeFormat.MonthNames;
@@ -411,7 +411,7 @@ namespace ITPlanSolution {
 		void MergeImageWithClassCaption(AlfaDataSet ds) {
 			if (ds == null)
 				return;
-			ds.AddColumn("Class", AlfaValueType.TextAttr, false);
+			ds.AddColumn("Class", AlfaValueType.Text, false);
 			for (int i=0; i<ds.Count; i++) {
 				ds.SetValue(i, "Class", GetClassCaption(ds[i].Reference, ds[i].Stereotype));
 			}

@@ -188,7 +188,7 @@ namespace ITPlanSolution
 
                     AlfaReport report = anObject.View.ViewDef.OwnerTag as AlfaReport;
 
-                    CustomReportExecutor executor = new CustomReportExecutor(cntx.ModelSource, AlfaDbRestrictedUserType.Consumer, report) {AutoWildCard = cntx.ModelSource.SearchManager.AutoWildCard};
+                    CustomReportExecutor executor = new CustomReportExecutor(cntx.ModelSource, AlfaDbRestrictedUserType.Report, report) {AutoWildCard = cntx.ModelSource.SearchManager.AutoWildCard};
                     AlfaDataSet ds = executor.ExecuteQuery(anObject, searchEntry.Query, "", aBaseRef, aContextRef);
 
                     if (CommonUtil.RequireRowStereotypes(searchEntry.Query))
@@ -278,7 +278,7 @@ namespace ITPlanSolution
                     if (searchEntry.Query == "")
                         continue;
 
-                    CustomReportExecutor executor = new CustomReportExecutor(cntx.ModelSource, AlfaDbRestrictedUserType.Consumer, report) {AutoWildCard = cntx.ModelSource.SearchManager.AutoWildCard};
+                    CustomReportExecutor executor = new CustomReportExecutor(cntx.ModelSource, AlfaDbRestrictedUserType.Report, report) {AutoWildCard = cntx.ModelSource.SearchManager.AutoWildCard};
                     AlfaDataSet ds = executor.ExecuteQuery(anObject, searchEntry.Query, "", aBaseRef, aContextRef);
 
                     if (CommonUtil.RequireRowStereotypes(searchEntry.Query))

@@ -922,7 +922,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Exceptions, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
             }
             return res;
         }
@@ -959,7 +959,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Exceptions, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
             }
         }
 

@@ -67,7 +67,7 @@ namespace ITPlanSolution
 
                 // Rows are kept unique by NAME, so FindByName maps each row to one scheme.
                 P_Schemes = P_Schemes.RemoveDuplications("NAME");
-                P_Schemes.AddColumn("NEW_CAPTION", AlfaValueType.STR, true);
+                P_Schemes.AddColumn("NEW_CAPTION", AlfaValueType.String, true);
 
                 int index = 0;
                 // A while loop is used because removing a row shifts the next row into the current
@@ -77,7 +77,7 @@ namespace ITPlanSolution
                     var name = P_Schemes.GetString(index, "NAME");
                     var sch = schemes.FindByName(name);
 
-                    if (sch.Visibility == Visibility.Invisible || sch.AlfaUIBehaviour == AlfaUIBehaviourTypes.View)
+                    if (sch.Visibility == Visibility.Invisible || sch.AlfaUIBehaviour == AlfaUIBehaviourTypes.VisibleNotExecutable)
                     {
                         P_Schemes.RemoveRow(P_Schemes[index].Reference);
                         continue;

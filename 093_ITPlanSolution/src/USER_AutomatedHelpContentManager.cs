@@ -1,7 +1,6 @@
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using static PrideRen.EditorPoTree;
 
 namespace ITPlanSolution
 {

@@ -82,7 +82,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.HandleAndLog);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -267,7 +267,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.HandleAndLog);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 

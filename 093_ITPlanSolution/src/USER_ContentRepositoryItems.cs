@@ -129,10 +129,10 @@ namespace ITPlanSolution
 				outDs.AddColumn("OBJECT_TYPE", AlfaValueType.String, true);
 				outDs.Info = new AlfaDataSetInfo();
 				outDs.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.Creator.GetDescription()), outDs.GetColIndex("CREATOR"));
-				outDs.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.ObjectName.GetDescription()), outDs.GetColIndex("OBJECT_NAME"));
+				outDs.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.ViewName.GetDescription()), outDs.GetColIndex("OBJECT_NAME"));
 				outDs.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.ConfigName.GetDescription()), outDs.GetColIndex("CONFIG_NAME"));
-				outDs.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.ConfigComment.GetDescription()), outDs.GetColIndex("CONFIG_COMMENT"));
-				outDs.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.ObjectType.GetDescription()), outDs.GetColIndex("OBJECT_TYPE"));
+				outDs.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.Description.GetDescription()), outDs.GetColIndex("CONFIG_COMMENT"));
+				outDs.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.ConfigurationType.GetDescription()), outDs.GetColIndex("OBJECT_TYPE"));
 
 				bool atMaxCount = false;
 				bool hasExpandAccess = Cntx.ModelSource.User?.HasExpandAccess == true;
@@ -215,12 +215,12 @@ namespace ITPlanSolution
 				if(atMaxCount)
 				{
                     anObject.CaptionBarType = CaptionBarType.Warning;
-					anObject.CaptionBarString = string.Format(Tr.Translate(AlfaInfo.MaxRowsCountExceeded.GetDescription()), 300);
+					anObject.CaptionBarString = string.Format(Tr.Translate(AlfaInfo.ALFA_DS_FIRST_RESULTS.GetDescription()), 300);
 				}
 				else
 				{
                     anObject.CaptionBarType = CaptionBarType.Info;
-					anObject.CaptionBarString = string.Format(Tr.Translate(AlfaInfo.ListShowsCountOutOf.GetDescription()), outDs.Count);
+					anObject.CaptionBarString = string.Format(Tr.Translate(AlfaInfo.ALFA_DS_FIRST_RESULTS.GetDescription()), outDs.Count);
 				}
 
 				anObject.DataSet = outDs;

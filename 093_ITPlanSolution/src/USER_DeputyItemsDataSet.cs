@@ -90,7 +90,7 @@ namespace ITPlanSolution
           // a row are dropped by the inner joins.
           s.Where = s.Where + " Deputy.Deputy contains '" + (personRef) + "')";
           ds = Cntx.GetDataSet(s);
-          ds.AddColumn("AuthorizedAccess", AlfaValueType.StrArray);
+          ds.AddColumn("AuthorizedAccess", AlfaValueType.StringArray);
           int authorizedAccessColumnIndex = ds.Columns.Count - 1;
           for (int i = 0; i < ds.Count; i++)
           {
@@ -197,8 +197,8 @@ namespace ITPlanSolution
 
       // Inserted at position 0 so the caption column is the first column, which is why its header
       // below is created at index 0.
-      ds1.InsertColumn(0, "Object", AlfaValueType.StrArray); //for clickable 
-      ds1.AddColumn("AuthorizedAccess", AlfaValueType.StrArray);
+      ds1.InsertColumn(0, "Object", AlfaValueType.StringArray); //for clickable 
+      ds1.AddColumn("AuthorizedAccess", AlfaValueType.StringArray);
 
       int authorizedAccessColumnIndex = ds1.Columns.Count - 1;
       for (int i = 0; i < ds1.Count; i++)

@@ -40,7 +40,7 @@ namespace ITPlanSolution
                         throw new AlfaSolutionException(SolTr.Translate("We couldn't find the selected meeting in your calendar. It may have been moved, deleted or declined."));
                     }
                     string webLink = (string)eventObject;
-                    anInfo.SetOperation(ButtonOperation.NavigateExternal);
+                    anInfo.SetOperation(ButtonOperation.NavigateToExternalUrl);
                     anInfo.View = webLink;
                 }
                 else if(anInfo.Name == "Join")
@@ -50,7 +50,7 @@ namespace ITPlanSolution
                         return;
                     }
                     string joinUrl = Cntx.GetStrValue(anInfo.Reference, "JOINURL");
-                    anInfo.SetOperation(ButtonOperation.NavigateExternal);
+                    anInfo.SetOperation(ButtonOperation.NavigateToExternalUrl);
                     anInfo.View = joinUrl;
                 }
                 else if (bReadAllArtifactMeetings)
@@ -71,7 +71,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.TechnicalError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -141,7 +141,7 @@ namespace ITPlanSolution
 
                     anInfo.Instance = optionsInstance;
                     anInfo.View = "TeamsMeeting_Options_Editor";
-                    anInfo.NextOperation = ButtonOperation.Post;
+                    anInfo.NextOperation = ButtonOperation.Postback;
                 }
                 else if (anInfo.Name == "Detach")
                 {
@@ -231,7 +231,7 @@ namespace ITPlanSolution
 
                     anInfo.Instance = optionsInstance;
                     anInfo.View = "TeamsMeeting_Options_Editor";
-                    anInfo.NextOperation = ButtonOperation.Post;
+                    anInfo.NextOperation = ButtonOperation.Postback;
 
                 }
             }
@@ -241,11 +241,11 @@ namespace ITPlanSolution
                 // the message text is reported.
                 if(!string.IsNullOrEmpty(exc.Message))
                 {
-                    anObject.ErrorState.Set(new AlfaCoreException(exc.Message), AppError.TechnicalError);
+                    anObject.ErrorState.Set(new AlfaCoreException(exc.Message), AppError.Error);
                 }
                 else
                 {
-                    anObject.ErrorState.Set(exc, AppError.TechnicalError);
+                    anObject.ErrorState.Set(exc, AppError.Error);
                 }
             }
         }
@@ -261,7 +261,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.TechnicalError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -295,7 +295,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.TechnicalError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -316,7 +316,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.TechnicalError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -460,7 +460,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception exc)
                 {
-                    LogHelper.WriteError(LogSubjects.UI, exc.Message, exc, false, "CheckButtonVisibility");
+                    LogHelper.WriteError(LogSubjects.Presentation, exc.Message, exc, false, "CheckButtonVisibility");
                     teamsButtonsEnabled = false;
                 }
             }
@@ -582,14 +582,14 @@ namespace ITPlanSolution
                 AlfaDataSet ds = Cntx.CreateDataSet("", "");
                 ds.IsTree = false;
 
-                ds.AddColumn("MeetingId", AlfaValueType.Chars, true);
-                ds.AddColumn("MeetingTitle", AlfaValueType.Chars, true);
-                ds.AddColumn("Creator", AlfaValueType.Chars, true);
+                ds.AddColumn("MeetingId", AlfaValueType.String, true);
+                ds.AddColumn("MeetingTitle", AlfaValueType.String, true);
+                ds.AddColumn("Creator", AlfaValueType.String, true);
                 ds.AddColumn("StartDate", AlfaValueType.DateTime, true);
                 ds.AddColumn("EndDate", AlfaValueType.DateTime, true);
-                ds.AddColumn("IsAllDay", AlfaValueType.Bool, true);
-                ds.AddColumn("Artifact", AlfaValueType.Chars, true);
-                ds.AddColumn("ResponseStatus", AlfaValueType.Chars, true);
+                ds.AddColumn("IsAllDay", AlfaValueType.Boolean, true);
+                ds.AddColumn("Artifact", AlfaValueType.String, true);
+                ds.AddColumn("ResponseStatus", AlfaValueType.String, true);
                 ds.Info = new AlfaDataSetInfo();
                 ds.Info.CreateColInfo(SolTr.Translate("Meeting Subject"), ds.GetColIndex("MeetingTitle"));
                 ds.Info.CreateColInfo(SolTr.Translate("Organizer"), ds.GetColIndex("Creator"));                
@@ -603,7 +603,7 @@ namespace ITPlanSolution
                 }
 
                 bool mariaDb = false;
-                if(Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MySql_MariaDB)
+                if(Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.AlfaMySql)
                 {
                     mariaDb = true;
                 }
@@ -834,7 +834,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.TechnicalError);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
     }

@@ -66,7 +66,7 @@ namespace ITPlanSolution
          }
          catch (Exception e)
          {
-            ((AlfaView)aView).GetFirstDataSetPresentationObject().ErrorState.Set(e, AppError.Fatal);
+            ((AlfaView)aView).GetFirstDataSetPresentationObject().ErrorState.Set(e, AppError.FatalAppError);
          }
       }
 
@@ -91,7 +91,7 @@ namespace ITPlanSolution
          catch (Exception e)
          {
             // Failures here are only logged at debug level, so the control still renders.
-            LogHelper.WriteDebug(LogSubjects.App, "OnGetSelectorData: " + e.Message);
+            LogHelper.WriteDebug(LogSubjects.Application, "OnGetSelectorData: " + e.Message);
          }
       }
 

@@ -114,16 +114,16 @@ namespace ITPlanSolution
                 ds.AddColumn("DATA_QUALITY_RULE_DESCRIPTION", AlfaValueType.Text, true);
                 ds.AddColumn("RESOLUTION_HINT", AlfaValueType.String, true);
                 ds.AddColumn("RESPONSIBILITY", AlfaValueType.String, true);
-                ds.AddColumn("SeverityId", AlfaValueType.Int64, true);
+                ds.AddColumn("SeverityId", AlfaValueType.Integer, true);
                 
                 ds.Info = new AlfaDataSetInfo();
                 ds.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.Object.GetDescription()), ds.GetColIndex("OBJECT_ID"));
                 ds.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.ObjectImage.GetDescription()), ds.GetColIndex("OBJECT_IMAGE"));
                 ds.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.Severity.GetDescription()), ds.GetColIndex("SEVERITY"));
                 ds.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.DataQualityRule.GetDescription()), ds.GetColIndex("DATA_QUALITY_RULE"));
-                ds.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.DataQualityRuleDescription.GetDescription()), ds.GetColIndex("DATA_QUALITY_RULE_DESCRIPTION"));
-                ds.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.RuleResolutionAid.GetDescription()), ds.GetColIndex("RESOLUTION_HINT"));
-                ds.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.ResponsibleRole.GetDescription()), ds.GetColIndex("RESPONSIBILITY"));
+                ds.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.Description.GetDescription()), ds.GetColIndex("DATA_QUALITY_RULE_DESCRIPTION"));
+                ds.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.ResolutionHint.GetDescription()), ds.GetColIndex("RESOLUTION_HINT"));
+                ds.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.Responsibility.GetDescription()), ds.GetColIndex("RESPONSIBILITY"));
                 
                 // Get the classes with non waived data quality findings
                 string sql = "";
@@ -422,7 +422,7 @@ namespace ITPlanSolution
 
                             // To notify the responsible user of the object
                             ////////////////////////////////////////////////////////////////////////////////////
-                            string ownerStr = AlfaUIControlTexts.OwnerOrganizationalUnit.GetDescription();
+                            string ownerStr = AlfaUIControlTexts.ResponsibleUser.GetDescription();
                             
                             sql = "";
                             // Path three: findings on objects whose RESPONSIBLEUSER is this
@@ -529,7 +529,7 @@ namespace ITPlanSolution
 
                                             if (!String.IsNullOrEmpty(acs.Picture))
                                             {
-                                                col.SubType = AlfaDataSetColSubType.Bitmap;
+                                                col.SubType = AlfaDataSetColSubType.Picture;
                                                 col.Data = acs.Picture;
                                             }
                                         }
@@ -589,7 +589,7 @@ namespace ITPlanSolution
                                             if (parts.Length > 1 && 
                                                 Enum.TryParse(typeof(AlfaViewType), parts[0], out object aParsedValue))
                                             {
-                                                if (aParsedValue is AlfaViewType viewType && viewType != AlfaViewType.Empty)
+                                                if (aParsedValue is AlfaViewType viewType && viewType != AlfaViewType.None)
                                                 {
                                                     AlfaDataSetCellInfo acol = ds[ds.Count - 1].GetCellInfo(ds.GetColIndex("RESOLUTION_HINT"));
                                                     if (acol == null)
@@ -608,7 +608,7 @@ namespace ITPlanSolution
                                                     // rule" text, so the link always has a caption.
                                                     if (String.IsNullOrEmpty(resolution) || resolution == (ruleId + ": "))
                                                     {
-                                                        resolution = ruleId + ": " + Tr.Translate(AlfaUIControlTexts.DisplayRule.GetDescription());
+                                                        resolution = ruleId + ": " + Tr.Translate(AlfaUIControlTexts.NavigateToResolution.GetDescription());
                                                         ds.PutValue(ds.Count - 1, "RESOLUTION_HINT", resolution);
                                                     }
                                                     
@@ -618,7 +618,7 @@ namespace ITPlanSolution
 
                                                     // These view types take the bare name as the link
                                                     // argument rather than a built view link.
-                                                    if (viewType == AlfaViewType.DQADetail || viewType == AlfaViewType.Drawing)
+                                                    if (viewType == AlfaViewType.DQADetail || viewType == AlfaViewType.Diagram)
                                                     {
                                                         acol.LinkFilter.Arg = parts[1];
                                                     }
@@ -644,12 +644,12 @@ namespace ITPlanSolution
                     anObject.CaptionBarType = CaptionBarType.Warning;
                     // The message reports the cap, not the number of available findings, which is
                     // unknown once the limit stops reading.
-                    anObject.CaptionBarString = string.Format(Tr.Translate(AlfaInfo.LimitedResultMsg.GetDescription()), 300);
+                    anObject.CaptionBarString = string.Format(Tr.Translate(AlfaInfo.ALFA_DS_FIRST_RESULTS.GetDescription()), 300);
                 }
                 else
                 {
                     anObject.CaptionBarType = CaptionBarType.Information;
-                    anObject.CaptionBarString = string.Format(Tr.Translate(AlfaInfo.NumberOfElements.GetDescription()), ds.Count);
+                    anObject.CaptionBarString = string.Format(Tr.Translate(AlfaInfo.ALFA_DS_RESULTS.GetDescription()), ds.Count);
                 }
 
                 // Sorting happens after the caption count is set; it changes the row order, not
@@ -660,7 +660,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.RegularException);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         

@@ -64,7 +64,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.RegularException);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -78,7 +78,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.RegularException);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -102,7 +102,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.RegularException);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

@@ -46,7 +46,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Technical);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -65,7 +65,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Technical);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

@@ -92,7 +92,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Technical);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -124,7 +124,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Technical);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

@@ -224,7 +224,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Technical);
+                anObject.ErrorState.Set(ex, AppError.Error);
                 anObject.CaptionBarString = ex.Message;
             }
         }
@@ -333,7 +333,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Technical);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         [AlfaMethod("PresentationObjectHandler", "OnBeforeEdit")]
@@ -374,7 +374,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Technical);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -398,7 +398,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Technical);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -475,7 +475,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Technical);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

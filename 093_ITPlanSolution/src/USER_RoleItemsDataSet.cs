@@ -121,8 +121,8 @@ namespace ITPlanSolution
 					{
 						// The P1 columns are still added as empty columns when the class has no
 						// ResponsibleUser, so the data set has the same layout either way.
-						resultDataSet.AddColumn ("P1.Name", AlfaValueType.StrValue, true);
-						resultDataSet.AddColumn ("P1.FirstName", AlfaValueType.StrValue, true);
+						resultDataSet.AddColumn ("P1.Name", AlfaValueType.String, true);
+						resultDataSet.AddColumn ("P1.FirstName", AlfaValueType.String, true);
 					}
 
 					AlfaDataSet pObject = Cntx.GetDataSet (aRef, PersShowProps, "");
@@ -138,7 +138,7 @@ namespace ITPlanSolution
 					// "Smith Anna", before it is renamed.
 					resultDataSet.JoinColumns ("P1.Name,P1.FirstName", "P1.Name", " ");
 					resultDataSet.RenameColumn ("P1.Name", "AuthorizedAccess");
-					resultDataSet.AddColumn ("RoleResponsible", AlfaValueType.StrValue, false);
+					resultDataSet.AddColumn ("RoleResponsible", AlfaValueType.String, false);
 					for (int i = 0; i < resultDataSet.Count; i++)
 					{
 						resultDataSet.GetCombinedString (i, aPersClassProp.ToCommaString (), " ");
@@ -246,8 +246,8 @@ namespace ITPlanSolution
 			AlfaRefImageArray aImageRefs = BusinessSupportManager.GetBusinessSupportCaptions (Cntx, resultDataSet.GetColumnRefArray ("Role.Object"), aClassName);
 			// Object is inserted at index 0, which shifts every column by one; the Object caption
 			// below uses index 0.
-			resultDataSet.InsertColumn (0, "Object", AlfaValueType.StrValue, false);
-			resultDataSet.AddColumn ("AuthorizedAccess", AlfaValueType.StrValue, false);
+			resultDataSet.InsertColumn (0, "Object", AlfaValueType.String, false);
+			resultDataSet.AddColumn ("AuthorizedAccess", AlfaValueType.String, false);
 
 			// AuthorizedAccess is the last column, because it was added right after the insert.
 			int AuthorizedAccess = resultDataSet.Columns.Count - 1;

@@ -205,9 +205,9 @@ namespace ITPlanSolution
                 return newDS;
             }
 
-            newDS.AddColumn(_sBaseObjectName.Datum, AlfaValueType.Str, true);
-            newDS.AddColumn(_sObjectClass, AlfaValueType.Str, false);
-            newDS.AddColumn(_sVisitedTime.Datum, AlfaValueType.Str, true);
+            newDS.AddColumn(_sBaseObjectName.Datum, AlfaValueType.String, true);
+            newDS.AddColumn(_sObjectClass, AlfaValueType.String, false);
+            newDS.AddColumn(_sVisitedTime.Datum, AlfaValueType.String, true);
 
             int iObjCol = newDS.GetColIndex(_sBaseObjectName.Datum);
             int iClassCol = newDS.GetColIndex(_sObjectClass);
@@ -295,10 +295,10 @@ namespace ITPlanSolution
             AlfaDataSet newDS = Cntx.CreateDataSet();
 
             newDS.AddColumn(_RefstrCol, AlfaValueType.Reference, false);
-            newDS.AddColumn(_sBaseObjectName.Datum, AlfaValueType.Str, true);
-            newDS.AddColumn(_sVisitedCounts.Datum, AlfaValueType.Str, true);
-            newDS.AddColumn(_sVisitedTime.Datum, AlfaValueType.Str, true);
-            newDS.AddColumn(_BaseObjRefstr, AlfaValueType.Str, false);
+            newDS.AddColumn(_sBaseObjectName.Datum, AlfaValueType.String, true);
+            newDS.AddColumn(_sVisitedCounts.Datum, AlfaValueType.String, true);
+            newDS.AddColumn(_sVisitedTime.Datum, AlfaValueType.String, true);
+            newDS.AddColumn(_BaseObjRefstr, AlfaValueType.String, false);
 
 
             int iBOCol = newDS.GetColIndex(_sBaseObjectName.Datum);

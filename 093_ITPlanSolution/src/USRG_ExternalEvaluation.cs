@@ -50,12 +50,12 @@ namespace ITPlanSolution
 				// distinct type fills column Ev2.
 				evaltypes.RemoveDuplications();
 				AlfaDataSet dsEvals = Cntx.CreateDataSet("", "");
-				dsEvals.AddColumn("Class", AlfaValueType.cvString);
-				dsEvals.AddColumn("Object", AlfaValueType.cvString);
-				dsEvals.AddColumn("Date", AlfaValueType.cvString);
+				dsEvals.AddColumn("Class", AlfaValueType.String);
+				dsEvals.AddColumn("Object", AlfaValueType.String);
+				dsEvals.AddColumn("Date", AlfaValueType.String);
 				for (int i = 0; i < evaltypes.Count; i++)
 				{
-					dsEvals.AddColumn("Ev" + i.ToString(), AlfaValueType.cvString);
+					dsEvals.AddColumn("Ev" + i.ToString(), AlfaValueType.String);
 				}
 				AlfaDataSetRowInfo catRowInfo = DSStyle.GetCategoryInfo(dsEvals);
 				string searchStr = Cntx.GetStrValue(anObject.ContextReference, "SearchString");
@@ -175,13 +175,13 @@ namespace ITPlanSolution
 					EvaluationType evType = evalManager.GetEvaluationType(evaltypes[i]);
 					// Column headers follow the same index order as the Ev columns added above.
 					AlfaDataSetColInfo colInfo = dsEvals.Info.CreateColInfo(evType.Name, dsEvals.Columns.IndexOf(sCol), 10);
-					colInfo.SubType = AlfaDataSetColSubType.cstStereotype;
+					colInfo.SubType = AlfaDataSetColSubType.None;
 				}
 				((PageableDataSetBasedPO)anObject).DataSet = dsEvals;
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ApplicationError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -218,7 +218,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ApplicationError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -240,7 +240,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ApplicationError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -258,7 +258,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ApplicationError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -282,13 +282,13 @@ namespace ITPlanSolution
 					throw new AlfaSolutionException(SolTr.Translate("The object view has not been defined for the class") + " " + className);
 				}
 				anInfo.Reference = evloc;
-				anInfo.NextOperation = ButtonOperation.btnShow;
+				anInfo.NextOperation = ButtonOperation.Show;
 				anInfo.View = AlfaObjectDef.CreateViewLink(viewType, viewName);
 				anInfo.ViewMode = AppViewMode.Show;
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ApplicationError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -383,7 +383,7 @@ namespace ITPlanSolution
 				btnClass.Name = "Add" + alfaClass.Name;
 				string cap = SolTr.Translate("Add") + " " + CommonUtil.GetClassTrCaption(Cntx, alfaClass.Name) + "...";
 				btnClass.Caption = cap;
-				btnClass.Operation = ButtonOperation.btnSearchAndAssign;
+				btnClass.Operation = ButtonOperation.Assign;
 				btnClass.DisableInShowMode = true;
 				btnClass.Transaction = true;
 				btnClass.EditAfterCreate = false;

@@ -25,9 +25,9 @@ namespace ITPlanSolution
 				root.GetAllEndChildren(allEndChildren);
 
 				AlfaDataSet dsEval = Cntx.CreateDataSet("", "");
-				dsEval.AddColumn("Class", AlfaValueType.cvString);
-				dsEval.AddColumn("EvaluationType", AlfaValueType.cvString);
-				dsEval.AddColumn("Active", AlfaValueType.cvBoolean);
+				dsEval.AddColumn("Class", AlfaValueType.String);
+				dsEval.AddColumn("EvaluationType", AlfaValueType.String);
+				dsEval.AddColumn("Active", AlfaValueType.Boolean);
 				for (int i = 0; i < allEndChildren.Count; i++)
 				{
 					string className = allEndChildren[i].Name;
@@ -81,7 +81,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ApplicationError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -114,7 +114,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ApplicationError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

@@ -5,7 +5,6 @@ using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using ZendeLin;
-using CyriZa;
 using ObdaLix;
 using MibeNor;
 using QuanoLix.Cryptography;
@@ -305,7 +304,7 @@ namespace ITPlanSolution
 			{
 				// Failures while filling the dialog are reported on the view. Controls not yet
 				// reached keep their unset state.
-				aView.ErrorState.Set(ex, AppError.SolutionInternalError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -321,7 +320,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.SolutionInternalError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -335,7 +334,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.SolutionInternalError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -349,7 +348,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.SolutionInternalError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -363,7 +362,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.SolutionInternalError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -377,7 +376,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.SolutionInternalError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -391,7 +390,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.SolutionInternalError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -405,7 +404,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.SolutionInternalError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -421,7 +420,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.SolutionInternalError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -475,7 +474,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.SolutionInternalError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		#endregion
@@ -855,7 +854,7 @@ namespace ITPlanSolution
 			{
 				// Any validation exception thrown above lands here before ChangeUserSettings runs,
 				// so one bad numeric field stops every change from being saved.
-				aView.ErrorState.Set(ex, AppError.SolutionInternalError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

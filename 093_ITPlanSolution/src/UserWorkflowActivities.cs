@@ -341,11 +341,11 @@ namespace ITPlanSolution
 
 									// These computed columns start empty and are filled row by row
 									// after all classes are merged.
-									ds.AddColumn("Remain", AlfaValueType.Int, true);
+									ds.AddColumn("Remain", AlfaValueType.Integer, true);
 									ds.AddColumn("PreviousStep", AlfaValueType.String, true);
                                     ds.AddColumn("LockedBy", AlfaValueType.String, true);
-                                    ds.AddColumn("CurrentStepComment", AlfaValueType.Bool, true);
-									ds.AddColumn("PreviousStepComment", AlfaValueType.Bool, true);
+                                    ds.AddColumn("CurrentStepComment", AlfaValueType.Boolean, true);
+									ds.AddColumn("PreviousStepComment", AlfaValueType.Boolean, true);
 
 
 									for(int m = 0; m < ds.Count; m++)
@@ -530,7 +530,7 @@ namespace ITPlanSolution
 							}
 						}
 
-						allDs.TreeInfoType = DSTreeInfoType.GroupHeaderRow;
+						allDs.TreeInfoType = DSTreeInfoType.RowId;
 					}
 
 					// The caption reads as shown rows, then the first-pass count in brackets.
@@ -592,7 +592,7 @@ namespace ITPlanSolution
 						string viewName = viewInfo.Item2;
 						if (!string.IsNullOrEmpty(viewName))
                         {
-							anInfo.NextOperation = ButtonOperation.NavigateToObject;
+							anInfo.NextOperation = ButtonOperation.NavigateObject;
 							anInfo.Reference = step.Artifact;
 							anInfo.View = AlfaObjectDef.CreateViewLink(viewType, viewName);
 						}
@@ -623,7 +623,7 @@ namespace ITPlanSolution
 						// reload then redraws the row without the red style.
 						AlfaWorkflow.UnlockStep( Cntx.ModelSource, anInfo.Reference );
 						anInfo.Message = SolTr.Translate("The workflow lock has been released.");
-						anInfo.NextOperation = ButtonOperation.Reload;
+						anInfo.NextOperation = ButtonOperation.Refresh;
 					}
 				}
 				catch( Exception ex )
@@ -717,11 +717,11 @@ namespace ITPlanSolution
 							// Both entries of a template get the same name. They differ only by
 							// the workflow info in the tag.
 							part.Name = "New_" + dsMnu.GetString( i, "Name" );   //don't translate 
-							part.Operation = ButtonOperation.CreateObject;
+							part.Operation = ButtonOperation.Create;
 							part.Tag = dsMnu[i].Tag;
 							part.Transaction = false;
 							part.Caption = dsMnu.GetString( i, AlfaObject.ATT_CAPTION );
-							part.Type = AlfaButtonType.DropdownItem;
+							part.Type = AlfaButtonType.Item;
 							part.ApplyTo = "BaseInstance";
 
 							button.MenuItems.Add(part);

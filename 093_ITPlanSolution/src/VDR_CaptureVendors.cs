@@ -64,7 +64,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ApplicationError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

@@ -22,7 +22,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ApplicationError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -60,7 +60,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ApplicationError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

@@ -544,7 +544,7 @@ namespace ITPlanSolution
                 Dictionary<string, AlfaIntArray> objName2Index = obinfo.Item2;
                 AlfaDataSet treeDs = this.Cntx.CreateDataSet();
                 treeDs.IsTree = true;
-                treeDs.TreeInfoType = DSTreeInfoType.Name;
+                treeDs.TreeInfoType = DSTreeInfoType.RowId;
                 treeDs.AddColumn("Name", AlfaValueType.String);
                 treeDs.AddColumn("ID", AlfaValueType.String);
                 treeDs.AddColumn("VMMeasureTypeArch", AlfaValueType.Reference);
@@ -554,7 +554,7 @@ namespace ITPlanSolution
                 AlfaDataSetColInfo nameCol1 = treeDs.Info.CreateColInfo(SolTr.Translate("Name"), treeDs.GetColIndex("Name"), 50);
                 if (anObject.View.RescanMode == PORescanMode.Full)
                 {
-                    nameCol1.SubType = AlfaDataSetColSubType.Name;
+                    nameCol1.SubType = AlfaDataSetColSubType.Text;
                 }
                 treeDs.Info.CreateColInfo(SolTr.Translate("ID"), treeDs.GetColIndex("ID"), 10);
                 AlfaDataSetRowInfo categoryInfo = DSStyle.GetCategoryInfo(treeDs);
@@ -612,7 +612,7 @@ namespace ITPlanSolution
                         }
                     }
                 }
-                if (anObject.View.ObjectViewMode == ObjectViewMode.Category)
+                if (anObject.View.ObjectViewMode == ObjectViewMode.ObjectView)
                 {
                     // In category mode every column except the first (Name) is removed. Counting
                     // downward keeps the indices that remain valid while columns are removed.

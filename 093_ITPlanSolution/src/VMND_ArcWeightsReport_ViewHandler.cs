@@ -24,7 +24,7 @@ namespace ITPlanSolution
          }
          catch (Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.Fatal);
+            aView.ErrorState.Set(ex, AppError.FatalAppError);
          }
          
       }
@@ -73,7 +73,7 @@ namespace ITPlanSolution
          }
          catch (Exception ex)
          {
-            anObject.ErrorState.Set(ex, AppError.Fatal);
+            anObject.ErrorState.Set(ex, AppError.FatalAppError);
          }
          
       }

@@ -183,7 +183,7 @@ namespace ITPlanSolution
                                 ab.Name = "Add" + classNames[i];
                                 caption = string.Format(SolTr.Translate("Add Existing {0}..."), CommonUtil.GetClassTrCaption(Cntx, classNames[i]));
                                 ab.Caption = caption;
-                                ab.Operation = ButtonOperation.AppendInstance;
+                                ab.Operation = ButtonOperation.AddObject;
                                 ab.DisableInShowMode = true;
                                 ab.Transaction = true; // PO transaction is default true will be overwritten just here
                                 ab.EditAfterCreate = false;
@@ -201,7 +201,7 @@ namespace ITPlanSolution
                                     ab.Name = "AddNew" + classNames[i];
                                     caption = string.Format(SolTr.Translate("Create New {0}..."), CommonUtil.GetClassTrCaption(Cntx, classNames[i]));
                                     ab.Caption = caption;
-                                    ab.Operation = ButtonOperation.AppendNew;
+                                    ab.Operation = ButtonOperation.New;
                                     ab.DisableInShowMode = true;
                                     ab.Transaction = true; // PO transaction is default true will be overwritten just here
                                     ab.EditAfterCreate = true;
@@ -276,7 +276,7 @@ namespace ITPlanSolution
 
                 AlfaDataSet aresds = Cntx.CreateDataSet();
                 aresds.IsTree = true;
-                aresds.TreeInfoType = DSTreeInfoType.ArbitraryTree;
+                aresds.TreeInfoType = DSTreeInfoType.RowId;
 
                 aresds.AddColumn("Name", (byte)AlfaObject.Tstring, false);
                 aresds.AddColumn("ID", (byte)AlfaObject.Tstring, false);
@@ -292,7 +292,7 @@ namespace ITPlanSolution
                 {
                     AlfaDataSetColInfo nameSofi = aresds.Info.CreateColInfo(SolTr.Translate("Architecture Element"), aresds.GetColIndex("Name"), 50);
                     if (anObject.View.RescanMode == PORescanMode.AllRescan)
-                        nameSofi.SubType = AlfaDataSetColSubType.Hyperlink;
+                        nameSofi.SubType = AlfaDataSetColSubType.Url;
                 }
 
                 if (wecols.Contains("ID"))

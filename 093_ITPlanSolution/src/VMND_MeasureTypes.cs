@@ -27,13 +27,13 @@ public class VMND_MeasureTypes : AlfaExecutable {
             // Unit is inserted before Description so the category set lines up with the measure
             // type columns.
             categories.InsertColumn(categories.GetColIndex("Description"), 
-                "Unit", AlfaValueType.Cstring, false);
+                "Unit", AlfaValueType.String, false);
             sql = new AlfaSql("VMMeasureType","Category,Name,Unit,Description", "Name");
             AlfaDataSet measureTypes = Cntx.GetDataSet(sql);
             AlfaDataSet newDs = Cntx.CreateDataSet();
-            newDs.AddColumn("Name", AlfaValueType.Cstring, false);
-            newDs.AddColumn("Type", AlfaValueType.Cstring, false);
-            newDs.AddColumn("Unit", AlfaValueType.Cstring, false);
+            newDs.AddColumn("Name", AlfaValueType.String, false);
+            newDs.AddColumn("Type", AlfaValueType.String, false);
+            newDs.AddColumn("Unit", AlfaValueType.String, false);
             newDs.AddColumn("Description", AlfaValueType.String, false);
             AlfaDataSetRowInfo boldInfo = DSStyle.GetBoldInfo(newDs);
             
@@ -53,10 +53,10 @@ public class VMND_MeasureTypes : AlfaExecutable {
 
             AlfaDataSet ds = Cntx.CreateDataSet();
             ds.IsTree = true;
-            ds.TreeInfoType = DSTreeInfoType.RDT_ADJANCENCY_LIST;
-            ds.AddColumn("Name", AlfaValueType.Cstring, false);
-            ds.AddColumn("Type", AlfaValueType.Cstring, false);
-            ds.AddColumn("Unit", AlfaValueType.Cstring, false);
+            ds.TreeInfoType = DSTreeInfoType.RowId;
+            ds.AddColumn("Name", AlfaValueType.String, false);
+            ds.AddColumn("Type", AlfaValueType.String, false);
+            ds.AddColumn("Unit", AlfaValueType.String, false);
             ds.AddColumn("Description", AlfaValueType.String, false);
             for (int i = 0; i < categories.Count; i++){
                 AlfaReference catRef = categories[i].Reference;

@@ -52,7 +52,7 @@ public class VMND_MeasuresOverlapReport : AlfaExecutable {
             sq.SetVersion5();
             sq.Where = "ValueNode.REFSTR IN " + allObjectives.ToString_AQL();
             AlfaDataSet ds2 = Cntx.GetDataSet(sq);
-            ds2.AddColumn("VMObjective.Name", AlfaValueType.Cstring, false);
+            ds2.AddColumn("VMObjective.Name", AlfaValueType.String, false);
             ds2.AddColumn("VMObjective.REFSTR", AlfaValueType.Reference, false);
             ds1.AddDataSet(ds2, true);
             ds1.Info = new AlfaDataSetInfo();
@@ -108,7 +108,7 @@ public class VMND_MeasuresOverlapReport : AlfaExecutable {
                 }
             }
             ds1.IsTree = true;
-            ds1.TreeInfoType = DSTreeInfoType.RDT_ADJANCENCY_LIST;
+            ds1.TreeInfoType = DSTreeInfoType.RowId;
             // Level 2 matches the shape built here: object rows with one level of measure sub
             // rows.
             ds1.Info.TreeLevel = 2;    

@@ -29,7 +29,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.NoDiag);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
     }

@@ -34,7 +34,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.NoDiag);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -58,12 +58,12 @@ namespace ITPlanSolution
                         anInfo.Message = SolTr.Translate("Incomplete subordinate trees have been identified.");
 
                     // 26442 Hack: Refresh the whole page to see results ... For some unknown reason ButtonOperation.None is not accepted even though ...
-                    anInfo.NextOperation = ButtonOperation.UpdateView;
+                    anInfo.NextOperation = ButtonOperation.Refresh;
                 }
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.NoDiag);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
     }

@@ -24,7 +24,7 @@ namespace ITPlanSolution
          }
          catch (Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.Fatal);
+            aView.ErrorState.Set(ex, AppError.FatalAppError);
          }
       }
 
@@ -41,7 +41,7 @@ namespace ITPlanSolution
          }
          catch (Exception ex)
          {
-            aView.ErrorState.Set(ex, AppError.Fatal);
+            aView.ErrorState.Set(ex, AppError.FatalAppError);
          }
 
       }

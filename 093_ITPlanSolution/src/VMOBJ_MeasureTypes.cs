@@ -61,7 +61,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.NoDiag);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

@@ -223,7 +223,7 @@ WHERE (/*INDTIMESERIES.A_GROUP = N'{2}' AND*/ INDTIMESERIES.VISIBLE = 1) ", objS
                     // String concatenation is "+" on SQL Server and "||" on other drivers.
                     // Wrapping both sides in commas makes the LIKE match whole list entries only.
                     // Example: ",A1,B2," matches "%,B2,%" but not "%,B,%".
-                    if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Microsot_SQLServer)
+                    if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         sql += @" AND ',' +G.INDTIMESERIES+',' LIKE '%,' + I.REFSTR + ',%' 
 ";
                     else
@@ -274,7 +274,7 @@ WHERE (/*INDTIMESERIES.A_GROUP = N'{1}' AND*/ INDTIMESERIES.VISIBLE = 1) ", objS
                     sql += @" FROM INDTIMESERIES I, INDTIMESERIESGROUP G, VMMEASURETYPE V	
  WHERE G.REFSTR = V.INDSUBTIMESERIES	AND  G.INDTIMESERIES IS NOT NULL 
 ";
-                    if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Microsot_SQLServer)
+                    if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         sql += @" AND ',' +G.INDTIMESERIES+',' LIKE '%,' + I.REFSTR + ',%' 
 ";
                     else

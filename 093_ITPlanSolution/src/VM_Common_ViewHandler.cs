@@ -43,7 +43,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Abort);
+                aView.ErrorState.Set(ex, AppError.Cancelled);
             }
         }
 
@@ -86,7 +86,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Abort);
+                aView.ErrorState.Set(ex, AppError.Cancelled);
             }
         }
 
@@ -147,7 +147,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Abort);
+                aView.ErrorState.Set(ex, AppError.Cancelled);
             }
         }
 
@@ -193,7 +193,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Abort);
+                anObject.ErrorState.Set(ex, AppError.Cancelled);
             }
         }
 
@@ -219,7 +219,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Abort);
+                aView.ErrorState.Set(ex, AppError.Cancelled);
             }
         }
 

@@ -168,7 +168,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Abort);
+                anObject.ErrorState.Set(ex, AppError.Cancelled);
             }
             finally
             {
@@ -338,7 +338,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Abort);
+                anObject.ErrorState.Set(ex, AppError.Cancelled);
             }
             finally
             {

@@ -22,7 +22,7 @@ namespace ITPlanSolution {
         }
 
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.Fatal);
+        aView.ErrorState.Set(ex, AppError.FatalAppError);
       }
     }
 
@@ -37,7 +37,7 @@ namespace ITPlanSolution {
         }
 
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.Fatal);
+        aView.ErrorState.Set(ex, AppError.FatalAppError);
       }
     }
   }

@@ -49,7 +49,7 @@ namespace ITPlanSolution
 				ds.Info = new AlfaDataSetInfo();
 				ds.Info.ShowRowNumbers = false;
 				ds.Info.FixedColCount = 1;
-				ds.Info.Layout = AlfaDataSetLayout.Parallel;
+				ds.Info.Layout = AlfaDataSetLayout.HL;
 
 				ds.AddColumn("Goal", AlfaValueType.Reference, false);
 				ds.AddColumn("Template", AlfaValueType.Reference, false);

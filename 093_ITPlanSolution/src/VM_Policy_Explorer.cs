@@ -60,7 +60,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anExplorer.ErrorState.Set(ex, AppError.Failure);
+				anExplorer.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

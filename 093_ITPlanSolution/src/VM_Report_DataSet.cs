@@ -268,7 +268,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Failure);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -295,12 +295,12 @@ namespace ITPlanSolution
 				AlfaDataSet ds = this.Cntx.CreateDataSet("", "");
 				ds.Info = new AlfaDataSetInfo();
 				ds.Info.ShowRowNumbers = false;
-				ds.AddColumn("Name", AlfaValueType.kUndefinedAlfaValue, false);
+				ds.AddColumn("Name", AlfaValueType.Unknown, false);
 				ds.Info.CreateColInfo(SolTr.Translate("Name"), 0, 50, true);
 				for (int i=0; i < pds.Count; i++)
 				{
 					string colName = pds[i].GetString(0, true);
-					ds.AddColumn(colName, AlfaValueType.kUndefinedAlfaValue, false);
+					ds.AddColumn(colName, AlfaValueType.Unknown, false);
 					// Period columns start at index 1, after the Name column.
 					ds.Info.CreateColInfo(colName, i+1);
 				}

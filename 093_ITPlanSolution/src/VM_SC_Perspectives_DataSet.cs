@@ -43,10 +43,10 @@ public class VM_SC_Perspectives_DataSet : AlfaSolutionPresentationObject
 			}
 
 			AlfaDataSet ds = Cntx.CreateDataSet("", "");
-			ds.AddColumn("SortOrder", AlfaValueType.vtInt, false);
-			ds.AddColumn("ID", AlfaValueType.vtString, false);
-			ds.AddColumn("Name", AlfaValueType.vtString, false);
-			ds.AddColumn("Description", AlfaValueType.vtString, false);
+			ds.AddColumn("SortOrder", AlfaValueType.Integer, false);
+			ds.AddColumn("ID", AlfaValueType.String, false);
+			ds.AddColumn("Name", AlfaValueType.String, false);
+			ds.AddColumn("Description", AlfaValueType.String, false);
 			ds.Info = new AlfaDataSetInfo();
 			ds.Info.CreateColInfo(SolTr.Translate("Sort Order"), 0, 10, true);
 			ds.Info.CreateColInfo(SolTr.Translate("ID"), 1, 10, true);
@@ -206,9 +206,9 @@ public class VM_SC_Perspectives_DataSet : AlfaSolutionPresentationObject
 			}
 
 			AlfaDataSet ds = Cntx.CreateDataSet("", "");
-			ds.AddColumn("ID", AlfaValueType.vtString, false);
-			ds.AddColumn("Name", AlfaValueType.vtString, true);
-			ds.AddColumn("Parent", AlfaValueType.vtString, false);
+			ds.AddColumn("ID", AlfaValueType.String, false);
+			ds.AddColumn("Name", AlfaValueType.String, true);
+			ds.AddColumn("Parent", AlfaValueType.String, false);
 
 			// Organizational goals
 			AlfaSql sql = new AlfaSql("Goal", "ID,Name", "Name");
@@ -268,7 +268,7 @@ public class VM_SC_Perspectives_DataSet : AlfaSolutionPresentationObject
 
 			// Group selection restricted to goals lets the user pick several goals, whose rows
 			// carry the Parent caption.
-			anInfo.SelectorInfo.SelectorType = AlfaSelectorType.GroupSelection;
+			anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
 			anInfo.SelectorInfo.SelectableClasses.Set("Goal");
 			anInfo.SelectorInfo.DataSet = ds;
 		}

@@ -17,7 +17,7 @@ namespace ITPlanSolution {
         base.OnExitView(aView, bRes);
 
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.Fatal);
+        aView.ErrorState.Set(ex, AppError.FatalAppError);
       }
     }
   }

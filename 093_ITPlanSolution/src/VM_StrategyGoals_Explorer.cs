@@ -200,7 +200,7 @@ public class VM_StrategyGoals_Explorer : AlfaExecutable
 		}
 		catch (Exception ex)
 		{
-			anExplorer.ErrorState.Set(ex, AppError.error);
+			anExplorer.ErrorState.Set(ex, AppError.Error);
 		}
 	} // GetExplorerNodes
 

@@ -135,7 +135,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, QuanoLix.AppError.Fatal);
+                anObject.ErrorState.Set(e, QuanoLix.AppError.FatalAppError);
             }
         }
         //-----------------------------------------------------------------------
@@ -169,15 +169,15 @@ namespace ITPlanSolution
                 resDS.AddColumn("CurrentValue", QuanoLix.AlfaValueType.Real, false);
                 resDS.AddColumn("Target", QuanoLix.AlfaValueType.Real, false);
                 resDS.AddColumn("ForecastValue", QuanoLix.AlfaValueType.Real, false);
-                resDS.AddColumn("SetTrafficLightsManually", QuanoLix.AlfaValueType.Bool, false);
+                resDS.AddColumn("SetTrafficLightsManually", QuanoLix.AlfaValueType.Boolean, false);
                 resDS.AddColumn("Visibility", QuanoLix.AlfaValueType.Enum, false);
                 resDS.AddColumn("Description", QuanoLix.AlfaValueType.Text, false);
-                resDS.AddColumn("IDCReference", QuanoLix.AlfaValueType.Ref, false);
+                resDS.AddColumn("IDCReference", QuanoLix.AlfaValueType.Reference, false);
             }
 
             // Template and Name follow all period blocks, so their indexes depend on the period
             // count.
-            resDS.AddColumn("Template", QuanoLix.AlfaValueType.Ref, false);
+            resDS.AddColumn("Template", QuanoLix.AlfaValueType.Reference, false);
             resDS.AddColumn("Name", QuanoLix.AlfaValueType.Enum, false);
             tmplColIndex = resDS.Columns.IndexOf("Template");
             nameColIndex = resDS.Columns.IndexOf("Name");
@@ -300,7 +300,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, QuanoLix.AppError.Fatal);
+                anObject.ErrorState.Set(e, QuanoLix.AppError.FatalAppError);
             }
         }
     }

@@ -30,7 +30,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.Fatal);
+				anObject.ErrorState.Set(e,AppError.FatalAppError);
 				}
 			}
 
@@ -75,7 +75,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.Fatal);
+				anObject.ErrorState.Set(e,AppError.FatalAppError);
 				}
 			}
 			[AlfaMethod("PresentationObjectHandler","OnDeleteInstance")]
@@ -87,7 +87,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.Fatal);
+				anObject.ErrorState.Set(e,AppError.FatalAppError);
 				}
 			}
 
@@ -108,7 +108,7 @@ namespace ITPlanSolution
 				}
 			catch(Exception e)
 				{
-				anObject.ErrorState.Set(e,AppError.Fatal);
+				anObject.ErrorState.Set(e,AppError.FatalAppError);
 				}
 			}
 

@@ -32,7 +32,7 @@ namespace ITPlanSolution {
           }
         }
       } catch (Exception ex) {
-        aView.ErrorState.Set(ex, AppError.Fatal);
+        aView.ErrorState.Set(ex, AppError.FatalAppError);
       }
     }
 
@@ -63,7 +63,7 @@ namespace ITPlanSolution {
             }            
           }
         } catch (Exception ex) {
-          aView.ErrorState.Set(ex, AppError.Fatal);
+          aView.ErrorState.Set(ex, AppError.FatalAppError);
         }
       }
     }

@@ -67,7 +67,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ErrProcessing);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		/// <summary>

@@ -329,7 +329,7 @@ namespace ITPlanSolution
 			List<ValueStereotype> nextStereotypes = null;
 
 			string stName = Cntx.ModelSource.GetClassAndStereotypeName(aNode);
-			AlfaClass.ParseClassName(stName, out stName);
+			AlfaClass.ParseClassName(stName, ref stName);
 
 			if (string.IsNullOrEmpty(stName))
 				return nextStereotypes;
@@ -440,7 +440,7 @@ namespace ITPlanSolution
 		public List<ValueStereotype> GetNextStereotypes(AlfaReference aNode)
 		{
 			string stName = Cntx.ModelSource.GetClassAndStereotypeName(aNode);
-			AlfaClass.ParseClassName(stName, out stName);
+			AlfaClass.ParseClassName(stName, ref stName);
 
 			if (string.IsNullOrEmpty(stName))
 				return null;

@@ -36,7 +36,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aDiagram.ErrorState.Set(ex, AppError.DiagramHandlerOnRescan);
+                aDiagram.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -58,7 +58,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aDiagram.ErrorState.Set(ex, AppError.DiagramHandlerOnRescan);
+                aDiagram.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion
@@ -76,7 +76,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aDiagram.ErrorState.Set(ex, AppError.DiagramHandlerOnRescan);
+                aDiagram.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion
@@ -94,7 +94,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aDiagram.ErrorState.Set(ex, AppError.DiagramHandlerOnRescan);
+                aDiagram.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion
@@ -111,7 +111,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aDiagram.ErrorState.Set(ex, AppError.DiagramHandlerOnRescan);
+                aDiagram.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion

@@ -315,11 +315,11 @@ namespace ITPlanSolution
                     // shown.
                     if (string.IsNullOrEmpty(wfsInfo.StepTemplate) || Cntx.ModelSource.ViewManager.GetVisualizationItem(wfsInfo.StepTemplate) == null)
                     {
-                        node.View = AlfaObjectDef.CreateViewLink(AlfaViewType.File, Cntx.ModelSource.Solution.GetClassContentArea("WorkflowStep"));
+                        node.View = AlfaObjectDef.CreateViewLink(AlfaViewType.WebFile, Cntx.ModelSource.Solution.GetClassContentArea("WorkflowStep"));
                     }
                     else
                     {
-                        node.View = AlfaObjectDef.CreateViewLink(AlfaViewType.CustomView, "WFS_Performer");
+                        node.View = AlfaObjectDef.CreateViewLink(AlfaViewType.View, "WFS_Performer");
                     }
 
                     node.Comment = dsWF.GetString(i, "ArtifactName");
@@ -608,7 +608,7 @@ namespace ITPlanSolution
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Undefined, ex.Message, ex, false);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex, false);
                     dt = "99999999999999999";
                 }
                 if (!string.IsNullOrEmpty(dt))
@@ -696,13 +696,13 @@ namespace ITPlanSolution
                 string message = string.Format(SolTr.Translate("The node has not been found in the Workflow Activities Explorer. The path is: {0}."), aPath);
                 if (string.IsNullOrEmpty(state))
                 {
-                    LogHelper.WriteError(LogSubjects.ProgrammingError, message);
+                    LogHelper.WriteError(LogSubjects.Error, message);
                     throw new AlfaSolutionException(message);
                 }
                 else
                 {
                     message = string.Format(SolTr.Translate("The workflow step state is '{0}'. The node has not been found in the Workflow Explorer."), state);
-                    LogHelper.WriteError(LogSubjects.ProgrammingError, message);
+                    LogHelper.WriteError(LogSubjects.Error, message);
                     throw new AlfaSolutionException(message);
                 }
             }

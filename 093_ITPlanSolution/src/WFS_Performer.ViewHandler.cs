@@ -63,19 +63,19 @@ namespace ITPlanSolution
           // operations get no click handler.
           switch(buttons[i].Operation) 
           {
-            case ButtonOperation.WorkflowPerform:
+            case ButtonOperation.WorkflowStepPerform:
               td2.SetAttribute("onclick", "alfaHtmlEvent(this, 'WF_StepPerform', '" + stepRef + "', null);");
             break;                              
-            case ButtonOperation.WorkflowComplete:
+            case ButtonOperation.WorkflowStepComplete:
               td2.SetAttribute("onclick", "alfaHtmlEvent(this, 'WF_StepComplete', '" + stepRef + "', null);");
             break;
-            case ButtonOperation.WorkflowConfirm:
+            case ButtonOperation.WorkflowStepConfirm:
               td2.SetAttribute("onclick", "alfaHtmlEvent(this, 'WF_StepConfirm', '" + stepRef + "', null);");
             break;
-            case ButtonOperation.WorkflowDelegate:
+            case ButtonOperation.WorkflowStepDelegate:
               td2.SetAttribute("onclick", "alfaHtmlEvent(this, 'WF_StepDelegate', '" + stepRef + "', null);");
             break;
-            case ButtonOperation.WorkflowRefuse:
+            case ButtonOperation.WorkflowStepRefuse:
               td2.SetAttribute("onclick", "alfaHtmlEvent(this, 'WF_StepRefuse', '" + stepRef + "', null);");
             break;
           }
@@ -95,7 +95,7 @@ namespace ITPlanSolution
             img.IsEmpty = true;
             td3.AppendChild(img);
             // Button pictures are gallery names resolved to 32-pixel icon paths.
-            string imgPath = AlfaRunTimeEnv.GetGalleryIconFullPath(buttons[i].Picture, AlfaIconType.Icon32);
+            string imgPath = AlfaRunTimeEnv.GetGalleryIconFullPath(buttons[i].Picture, AlfaIconType.Large32);
             img.SetAttribute("src", imgPath);
             img.SetAttribute("style", "text-align:left;vertical-align:middle;");
           }

@@ -225,7 +225,7 @@ namespace ITPlanSolution
         }
         catch (Exception ex) 
         {
-            LogHelper.WriteDebug(LogSubjects.ATM, ex.Message, ex);
+            LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
         }
         return wfDiag;
     }
@@ -248,7 +248,7 @@ namespace ITPlanSolution
         AlfaModelSource modelSource = Cntx.ModelSource;
         AlfaDiagram diagram = new AlfaDiagram(modelSource.DiagramManager, modelSource);
         diagram.ModelSource = modelSource;
-        diagram.SetStateFlags(AlfaDiagramState.DiagramWasModified, true);
+        diagram.SetStateFlags(AlfaDiagramState.Modified, true);
         diagram.DesignMode = true;
         diagram.AlwaysNotifyModified = true;
         diagram.BaseReference = wfRef;

@@ -73,7 +73,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ErrProcessing);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -130,7 +130,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ErrProcessing);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

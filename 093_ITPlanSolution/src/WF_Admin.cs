@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;
-using CyriZa;
 using AlfaMetaModels;
 using PrideRen;
 using Syncfusion.XlsIO;
@@ -127,16 +126,16 @@ namespace ITPlanSolution
 				// The tree has three levels: the two group rows, then templates or workflows, then
 				// open steps under each workflow.
 				dataset.Info.TreeLevel = 3;
-				dataset.AddColumn("Caption", AlfaValueType.AlfaStaticTextValue, true);
-				dataset.AddColumn("ID", AlfaValueType.AlfaStaticTextValue, true);
-				dataset.AddColumn("State", AlfaValueType.AlfaStaticTextValue, true);
-				dataset.AddColumn("Owner", AlfaValueType.AlfaStaticTextValue, true);
-				dataset.AddColumn("Start", AlfaValueType.AlfaDateTimeValue, true);
-				dataset.AddColumn("Artifact.ID", AlfaValueType.AlfaStaticTextValue, true);
-				dataset.AddColumn("Artifact.Name", AlfaValueType.AlfaStaticTextValue, true);
-				dataset.AddColumn("CurrentStep.Caption", AlfaValueType.AlfaStaticTextValue, true);
-				dataset.AddColumn("CurrentStep.Start", AlfaValueType.AlfaDateTimeValue, true);
-				dataset.AddColumn("LockedBy", AlfaValueType.AlfaStaticTextValue, true);
+				dataset.AddColumn("Caption", AlfaValueType.String, true);
+				dataset.AddColumn("ID", AlfaValueType.String, true);
+				dataset.AddColumn("State", AlfaValueType.String, true);
+				dataset.AddColumn("Owner", AlfaValueType.String, true);
+				dataset.AddColumn("Start", AlfaValueType.DateTime, true);
+				dataset.AddColumn("Artifact.ID", AlfaValueType.String, true);
+				dataset.AddColumn("Artifact.Name", AlfaValueType.String, true);
+				dataset.AddColumn("CurrentStep.Caption", AlfaValueType.String, true);
+				dataset.AddColumn("CurrentStep.Start", AlfaValueType.DateTime, true);
+				dataset.AddColumn("LockedBy", AlfaValueType.String, true);
 
 				AlfaStrArray showProps = new AlfaStrArray(SolutionBasics.GetClassShowProps("Workflow"), ',');
 				
@@ -628,7 +627,7 @@ namespace ITPlanSolution
 					AlfaWorkflowManager.CollectValidatedTemplates = false;
 
 					anInfo.Message = String.Format(SolTr.Translate("{0} new workflows have been created."), startedInstances.Count);
-					anInfo.NextOperation = ButtonOperation.RefreshAll;
+					anInfo.NextOperation = ButtonOperation.Refresh;
 
                     break;
         		case "CheckDuration":
@@ -677,7 +676,7 @@ namespace ITPlanSolution
                         anInfo.Message = SolTr.Translate("The workflow step's deadline has been reviewed. If necessary, reminder emails will be generated to notify the responsible users that the deadline is approaching.");
                     }
 						
-					anInfo.NextOperation = ButtonOperation.RefreshAll;
+					anInfo.NextOperation = ButtonOperation.Refresh;
                     
                     break;
         		case "AutoStepClosure":
@@ -691,7 +690,7 @@ namespace ITPlanSolution
                     AlfaWorkflowManager.SendCollectedEMais(Cntx.ModelSource);
                     AlfaWorkflowManager.CollectValidatedTemplates = false;
                     anInfo.Message = autoErr.Message;
-					anInfo.NextOperation = ButtonOperation.RefreshAll;
+					anInfo.NextOperation = ButtonOperation.Refresh;
                     break;
         		case "ReleaseLock":
                     string cl = Cntx.GetClassName(anInfo.Reference);
@@ -710,7 +709,7 @@ namespace ITPlanSolution
                         anInfo.Message = SolTr.Translate("The workflow activity lock has been released.");
                     }
 
-					anInfo.NextOperation = ButtonOperation.RefreshAll;
+					anInfo.NextOperation = ButtonOperation.Refresh;
                     break;
         		case "ResetDelegation":
                     RescanResponsibility(anInfo, WorkflowRescanModes.ReEvaluateAndClearSteps);
@@ -736,7 +735,7 @@ namespace ITPlanSolution
                     }
 
 					anInfo.Message = String.Format(SolTr.Translate("{0} workflow(s) have been withdrawn."), successCount);
-					anInfo.NextOperation = ButtonOperation.RefreshAll;
+					anInfo.NextOperation = ButtonOperation.Refresh;
         			break;
 				}
 			}
@@ -771,7 +770,7 @@ namespace ITPlanSolution
                 anInfo.Message = String.Format(SolTr.Translate("The responsible users have been updated for the current workflow steps of the selected workflow."));
             }
 
-            anInfo.NextOperation = ButtonOperation.RefreshAll;
+            anInfo.NextOperation = ButtonOperation.Refresh;
         }
     }
 }

@@ -50,7 +50,7 @@ namespace ITPlanSolution
 
             //By using translated columns, we can change the language after the view is created
             AlfaDataSet ds = Cntx.CreateDataSet("", "");
-            ds.AddColumn("Name", AlfaValueType.STRING);
+            ds.AddColumn("Name", AlfaValueType.String);
 
             AlfaDataSetRow row1 = null;
             // Each action row is added only if the workflow allows that action.

@@ -105,10 +105,10 @@ namespace ITPlanSolution
 
 					AlfaDataSet ds = Cntx.GetDataSet(asql);
 
-					ds.AddColumn("Remain", AlfaValueType.Int);
-					ds.AddColumn("LockedBy", AlfaValueType.Str);
-					ds.AddColumn("CurrentStepComment", AlfaValueType.Bool);
-					ds.AddColumn("PreviousStepComment", AlfaValueType.Bool);
+					ds.AddColumn("Remain", AlfaValueType.Integer);
+					ds.AddColumn("LockedBy", AlfaValueType.String);
+					ds.AddColumn("CurrentStepComment", AlfaValueType.Boolean);
+					ds.AddColumn("PreviousStepComment", AlfaValueType.Boolean);
 
 					ds.Info = new AlfaDataSetInfo();
 					ds.Info.CreateColInfo(SolTr.Translate("Workflow"), ds.GetColIndex("Workflow.Caption"));
@@ -208,7 +208,7 @@ namespace ITPlanSolution
 					anInfo.Message = SolTr.Translate("The lock for the workflow step has been released.");
 					// ObjectChange makes the view reload so the lock column and red styling
 					// disappear.
-					anInfo.NextOperation = ButtonOperation.ObjectChange;
+					anInfo.NextOperation = ButtonOperation.ObjectUpdate;
 				}
 			}
 			catch (System.Exception ex)

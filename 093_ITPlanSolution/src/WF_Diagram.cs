@@ -129,7 +129,7 @@ namespace ITPlanSolution
 			AlfaDiagram diagram = new AlfaDiagram(ms.DiagramManager, ms);
 
 			diagram.ModelSource = ms;
-			diagram.SetStateFlags(AlfaDiagramState.DesignOnly, true);
+			diagram.SetStateFlags(AlfaDiagramState.DesignMode, true);
 			diagram.DesignMode = true;
 			diagram.AlwaysNotifyModified = true;
 			diagram.BaseReference = wfRef;

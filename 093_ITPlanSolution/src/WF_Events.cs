@@ -123,8 +123,8 @@ namespace ITPlanSolution
 				asql.Where = "(AND " + asql.Where + ")";
 
 				AlfaDataSet ds = Cntx.GetDataSet(asql);
-				ds.AddColumn("WorkflowEventTable.StepName", AlfaValueType.Str, false);
-				ds.AddColumn("WorkflowEventTable.ConfirmType", AlfaValueType.Str, false);
+				ds.AddColumn("WorkflowEventTable.StepName", AlfaValueType.String, false);
+				ds.AddColumn("WorkflowEventTable.ConfirmType", AlfaValueType.String, false);
 
 				ds.Info = new AlfaDataSetInfo();
 				ds.Info.VariableRowHeight = true;

@@ -64,7 +64,7 @@ namespace ITPlanSolution
         eventTypes.Add(AlfaWorkflowEvent.Types.OnT4Timer.ToString());        
 
         AlfaDataSet dSet = new AlfaDataSet("", "");
-        dSet.AddColumn("Name", AlfaValueType.MMString, true);
+        dSet.AddColumn("Name", AlfaValueType.MLString, true);
 
         int i=0;
         // Rows follow enum order, not the order of the list above.
@@ -99,7 +99,7 @@ namespace ITPlanSolution
         stepsStr.SetFromText(strValue);
        
         AlfaDataSet dSet = new AlfaDataSet("", "");
-        dSet.AddColumn("Name", AlfaValueType.MMString, true);
+        dSet.AddColumn("Name", AlfaValueType.MLString, true);
         for (int i = 0; i < workflow.Template.StepTemplates.Count; i++)
         {
           AlfaWorkflowStepTemplate stepTemplate = workflow.Template.StepTemplates[i];

@@ -34,7 +34,7 @@ namespace ITPlanSolution
         public void OnGetNextSteps(IAlfaView aView, IAlfaControl aCtrl)
         {
             AlfaDataSet ds = Cntx.CreateDataSet("", "");            
-            ds.AddColumn("Name", AlfaValueType.STRING);
+            ds.AddColumn("Name", AlfaValueType.String);
             // Each row keeps its template in Tag, so the chosen row leads straight to the
             // template; the Name value holds the template name and its translated caption.
             for (int i = 0; i < workflow.Template.StepTemplates.Count; i++)

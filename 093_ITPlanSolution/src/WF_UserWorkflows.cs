@@ -137,7 +137,7 @@ namespace ITPlanSolution
                 result_ds.AddColumn("Workflow.NewArtifact", AlfaValueType.Boolean, true);
 
                 result_ds.Info = new AlfaDataSetInfo();
-                result_ds.TreeInfoType = DSTreeInfoType.StandardTwoStep;
+                result_ds.TreeInfoType = DSTreeInfoType.RowId;
                 result_ds.Info.TreeLevel = 3;
                 result_ds.Info.ShowRowNumbers = (anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.Dialog);
                 result_ds.Info.CreateColInfo(SolTr.Translate("Workflow"), result_ds.GetColIndex("Workflow.Caption"), 100);

@@ -21,7 +21,7 @@ namespace ITPlanSolution
         AlfaWorkflowTemplateArray wfTemplates = AlfaWorkflowManager.GetUserWorkflowTemplates(Cntx.ModelSource, Cntx.GetCurrentUser(), MMUseCaseManager.UseCases.InAll);
         
         AlfaDataSet dSet = Cntx.CreateDataSet("", "");
-        dSet.AddColumn("Name", AlfaValueType.MMString, true);
+        dSet.AddColumn("Name", AlfaValueType.MLString, true);
         
         for (int i = 0; i < wfTemplates.Count; i++) 
         {

@@ -59,7 +59,7 @@ namespace ITPlanSolution
 				}
             catch (Exception e)
 				{
-                anObject.ErrorState.Set(e, AppError.SoftError);
+                anObject.ErrorState.Set(e, AppError.Error);
                 }
 			}
 		/// <summary>

@@ -2,7 +2,6 @@ using QuanoLix;
 using System;
 using System.Collections.Generic;
 using AlfaCore;
-using CyriZa;
 using PrideRen;
 using System.Linq;
 using System.Drawing;
@@ -477,7 +476,7 @@ namespace ITPlanSolution
                 }
             }
             catch (Exception e) {
-                LogHelper.WriteDebug(LogSubjects.GENERAL, e.Message, e, false);
+                LogHelper.WriteDebug(LogSubjects.General, e.Message, e, false);
             }
             try {
                 for (int i = 0; i < reportDef.FieldDefs.Count; i++) {
@@ -487,7 +486,7 @@ namespace ITPlanSolution
                 }
             }
             catch (Exception e) {
-                LogHelper.WriteDebug(LogSubjects.GENERAL, e.Message, e, false);
+                LogHelper.WriteDebug(LogSubjects.General, e.Message, e, false);
             }
 
             return result;
@@ -521,7 +520,7 @@ namespace ITPlanSolution
                 }
             }
             catch (Exception e) {
-                LogHelper.WriteDebug(LogSubjects.GENERAL, e.Message, e, false);
+                LogHelper.WriteDebug(LogSubjects.General, e.Message, e, false);
             }
         }
 

@@ -178,8 +178,8 @@ namespace ITPlanSolution
     public static AlfaDataSet CreateWidgetSourcesDataSet(AlfaModelSource ms)
     {
       AlfaDataSet widgetSourceDataSet = ms.Context.CreateDataSet();
-      widgetSourceDataSet.AddColumn("Name", AlfaValueType.ExtendedString, false);
-      widgetSourceDataSet.AddColumn("Description", AlfaValueType.ExtendedString, false);
+      widgetSourceDataSet.AddColumn("Name", AlfaValueType.String, false);
+      widgetSourceDataSet.AddColumn("Description", AlfaValueType.String, false);
 
       widgetSourceDataSet.Info = new AlfaDataSetInfo();
       widgetSourceDataSet.Info.CreateColInfo(Tr.Translate("Name"), widgetSourceDataSet.GetColIndex("Name"));

@@ -37,7 +37,7 @@ namespace ITPlanSolution
         /// Read-only in the grid, so the source can only be picked through the custom selector
         /// editor named here.
         /// </summary>
-        [AlfaDMember("Widget Source", "SourceWidgetName", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.CustomEditor, EditorWeb = "WidgetSourceSelector", EditorWin = "ITPlanDesign.WidgetSourceSelector,ITPlanDesign", Group = CommonGroupName)]
+        [AlfaDMember("Widget Source", "SourceWidgetName", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.Custom, EditorWeb = "WidgetSourceSelector", EditorWin = "ITPlanDesign.WidgetSourceSelector,ITPlanDesign", Group = CommonGroupName)]
         public Int32 sourceWidgetName;
         [AlfaDMember("Width", "Width", Group = CommonGroupName)]
         public Int32 width;

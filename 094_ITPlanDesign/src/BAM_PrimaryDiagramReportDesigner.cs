@@ -174,7 +174,7 @@ namespace ITPlanDesign
 					{
 						string xmlString = queryRuleGroup.ToXmlString();
 						controlDef.XmlDef = xmlString;
-						controlDef.ValueType = AlfaValueType.XmlString;
+						controlDef.ValueType = AlfaValueType.String;
 						if ( controlDef.Methods.FindByType( "OnGetControlData" ) == null )
 						{
 							AlfaMethod getColorMethod = new AlfaMethod( "OnGetQueryGroup", "OnGetControlData" );

@@ -142,17 +142,17 @@ namespace ITPlanDesign {
                         if (propsNames.Contains(prop.Name)) {
                             // Only these value types are offered. Properties of other types are
                             // left out even when they are named.
-                            if (prop.Type == AlfaValueType.INT ||
-                                prop.Type == AlfaValueType.LONG ||
-                                prop.Type == AlfaValueType.FLOAT ||
-                                prop.Type == AlfaValueType.DATETIME ||
-                                prop.Type == AlfaValueType.CHAR ||
-                                prop.Type == AlfaValueType.STRING ||
-                                prop.Type == AlfaValueType.SHORTSTRING ||
-                                prop.Type == AlfaValueType.BOOL ||
-                                prop.Type == AlfaValueType.HTML ||
-                                prop.Type == AlfaValueType.ObjectReference ||
-                                prop.Type == AlfaValueType.IntArray)
+                            if (prop.Type == AlfaValueType.Integer ||
+                                prop.Type == AlfaValueType.Integer ||
+                                prop.Type == AlfaValueType.Real ||
+                                prop.Type == AlfaValueType.DateTime ||
+                                prop.Type == AlfaValueType.String ||
+                                prop.Type == AlfaValueType.String ||
+                                prop.Type == AlfaValueType.String ||
+                                prop.Type == AlfaValueType.Boolean ||
+                                prop.Type == AlfaValueType.Text ||
+                                prop.Type == AlfaValueType.Reference ||
+                                prop.Type == AlfaValueType.IntegerArray)
                                 showPropsList.Add(cl.Name + "." + prop.Name);
                         }
                     }

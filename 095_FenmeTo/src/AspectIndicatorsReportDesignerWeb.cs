@@ -56,7 +56,7 @@ namespace FenmeTo
             }
             catch (System.Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Exceptional);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -81,7 +81,7 @@ namespace FenmeTo
             }
             catch (System.Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Exceptional);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 

@@ -93,7 +93,7 @@ namespace FenmeTo
                         {
                             string strWrite = ruleGroup.ToXmlString();
                             controlDef.XmlDef = strWrite;
-                            controlDef.ValueType = AlfaValueType.evQueryRuleGroup;
+                            controlDef.ValueType = AlfaValueType.Unknown;
                             // The method is added only when no OnGetControlData handler exists
                             // yet, which keeps repeated saves from adding duplicates and leaves
                             // any other existing handler in place.

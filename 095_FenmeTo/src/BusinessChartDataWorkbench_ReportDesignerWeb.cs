@@ -7,8 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using ITPlanSolution;
-using ITPlanSolution.Viewers;
-using PrideRen.Viewers;
 
 namespace FenmeTo
 {

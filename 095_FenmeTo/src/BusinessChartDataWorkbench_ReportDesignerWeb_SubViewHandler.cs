@@ -10,7 +10,7 @@ using static PrideRen.SubViews.PresObjButtonOpSubviews.PresentationObjectButtonO
 
 namespace FenmeTo
 {
-    [AlfaClass(AlfaClass.EditorHandler)]
+    [AlfaClass("EditorHandler")]
     public class BusinessChartDataWorkbench_ReportDesignerWeb_SubViewHandler : BusinessChart_ReportDesignerWeb
     {
         public enum BusinessCharOrderByTypes
@@ -285,7 +285,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogHelper.LogSubjects.Model, e.Message, null, false);
+                LogHelper.WriteDebug(LogSubjects.Model, e.Message, null, false);
             }
         }
 
@@ -301,7 +301,7 @@ namespace FenmeTo
             {
                 for (int idx = 0; idx < visibleCols.Count; idx++)
                 {
-                    AlfaValueType type = AlfaValueType.Mobject;
+                    AlfaValueType type = AlfaValueType.Reference;
                     AlfaQueryProperty aProp = visibleCols[idx];
                     string showName = aProp.Name;
                     if (aProp.IsProperty)
@@ -312,25 +312,25 @@ namespace FenmeTo
                         type = prop.Type;
                         // ID and lookup properties are shown as objects, and system objects as
                         // strings. Every other property keeps its own type.
-                        if (prop.Type == AlfaValueType.ID || prop.Type == AlfaValueType.Lookup || prop.Type == AlfaValueType.SecLookup)
-                            type = AlfaValueType.Mobject;
-                        else if (prop.Type == AlfaValueType.SysObject)
+                        if (prop.Type == AlfaValueType.String || prop.Type == AlfaValueType.Reference || prop.Type == AlfaValueType.Reference)
+                            type = AlfaValueType.Reference;
+                        else if (prop.Type == AlfaValueType.Reference)
                             type = AlfaValueType.String;
                     }
                     else if (aProp.Type == "Indicator")
                     {
-                        type = AlfaValueType.Mobject;
+                        type = AlfaValueType.Reference;
                     }
                     else if (aProp.Type == "RoleType")
                     {
-                        type = AlfaValueType.Mobject;
+                        type = AlfaValueType.Reference;
                     }
                     else if (aProp.Type == "GenericAttribute")
                     {
                         // Generic attributes are named by their show name, while all other columns
                         // use their Name.
                         showName = aProp.ShowName;
-                        type = AlfaValueType.Mobject;
+                        type = AlfaValueType.Reference;
                     }
                     else
                     {
@@ -341,7 +341,7 @@ namespace FenmeTo
             }
             // The count column is always added, even when visibleCols is null or empty, so a chart
             // can count rows without any value column.
-            columnsDS.AddColumn(DataWorkbench.DataWorkbenchManager.CHART_COUNT_COLUMN_NAME, AlfaValueType.Int);
+            columnsDS.AddColumn(DataWorkbench.DataWorkbenchManager.CHART_COUNT_COLUMN_NAME, AlfaValueType.Integer);
             return columnsDS;
         }
 
@@ -396,7 +396,7 @@ namespace FenmeTo
             }
         }
 
-        [AlfaMethod(AlfaClass.EditorHandler, AlfaMethod.OnEnterView)]
+        [AlfaMethod("EditorHandler", "OnEnterView")]
         public override void OnEnterView(IAlfaView aView)
         {
             // Order matters: the workbench and report must be set up before the instance values
@@ -419,7 +419,7 @@ namespace FenmeTo
             }
         }
 
-        [AlfaMethod(AlfaClass.EditorHandler, AlfaTarget.Editor_OnGetControlData)]
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
         public override void OnGetSerieColumns(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
@@ -518,7 +518,7 @@ namespace FenmeTo
 
         }
 
-        [AlfaMethod(AlfaClass.EditorHandler, AlfaTarget.Editor_OnGetControlData)]
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
         public override void OnGetXColumns(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
@@ -607,7 +607,7 @@ namespace FenmeTo
         }
 
 
-        [AlfaMethod(AlfaClass.EditorHandler, AlfaTarget.Editor_OnGetControlData)]
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
         public void OnGetOrderBy(IAlfaView aView, IAlfaControl aCtrl)
         {
             // The order list is built once per handler. Later calls return at once and leave the
@@ -618,7 +618,7 @@ namespace FenmeTo
             try
             {
                 AlfaDataSet ds = new AlfaDataSet();
-                ds.AddColumn("Name", AlfaValueType.Mobject);
+                ds.AddColumn("Name", AlfaValueType.Reference);
                 ds.AddEmptyRow();
                 ds.PutValue(ds.Count - 1, "Name", new AlfaStrValue(
                   BusinessCharOrderByTypes.Alphabetically.ToString(),
@@ -649,7 +649,7 @@ namespace FenmeTo
         }
 
 
-        [AlfaMethod(AlfaClass.EditorHandler, AlfaTarget.Editor_OnGetControlData)]
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
         public void OnGetYColumn(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
@@ -715,7 +715,7 @@ namespace FenmeTo
             }
         }
 
-        [AlfaMethod(AlfaClass.EditorHandler, "OnButtonClick")]
+        [AlfaMethod("EditorHandler", "OnButtonClick")]
         public void OnButtonClick(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
@@ -1168,7 +1168,7 @@ namespace FenmeTo
             }
         }
 
-        [AlfaMethod(AlfaClass.EditorHandler, AlfaTarget.Editor_OnGetControlData)]
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
         public void OnGetBarsOrientationList(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
@@ -1197,7 +1197,7 @@ namespace FenmeTo
                     // selects Vertical.
                     bool vertical = report.Vertical;
                     AlfaDataSet ds = new AlfaDataSet();
-                    ds.AddColumn("Name", AlfaValueType.Mobject);
+                    ds.AddColumn("Name", AlfaValueType.Reference);
                     ds.AddEmptyRow();
                     ds.PutValue(ds.Count - 1, "Name", new AlfaStrValue("Horizontal", ITPlanSolution.SolTr.Translate("Horizontal")));
                     if (!vertical)
@@ -1223,7 +1223,7 @@ namespace FenmeTo
         /// The BarsOrientation check box is enabled only for bar charts and shows the instance
         /// value, not the report value.
         /// </summary>
-        [AlfaMethod(AlfaClass.EditorHandler, AlfaTarget.Editor_OnGetControlData)]
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
         private void OnGetBarsOrientation(IAlfaView aView, IAlfaControl aCtrl)
         {
             aCtrl.Enabled = false;
@@ -1254,7 +1254,7 @@ namespace FenmeTo
         /// The vertical value tag applies only to bar charts. For other or unknown types the
         /// control stays disabled and its data is left as it is.
         /// </summary>
-        [AlfaMethod(AlfaClass.EditorHandler, AlfaTarget.Editor_OnGetControlData)]
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
         private void OnGetValueTagVertical(IAlfaView aView, IAlfaControl aCtrl)
         {
             ITPlanSolution.BusinessChartReportType type = ITPlanSolution.BusinessChartReportType.Bar;
@@ -1285,7 +1285,7 @@ namespace FenmeTo
         /// name kept as the value. The row whose name exactly matches the instance value is
         /// selected.
         /// </summary>
-        [AlfaMethod(AlfaClass.EditorHandler, AlfaTarget.Editor_OnGetControlData)]
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
         private void OnGetBarSeriesPlacement(IAlfaView aView, IAlfaControl aCtrl)
         {
             ITPlanSolution.BusinessChartReportType type = ITPlanSolution.BusinessChartReportType.Bar;
@@ -1308,7 +1308,7 @@ namespace FenmeTo
             string value = Cntx.GetStrValue(aView.BaseReference, "BarSeriesPlacement");
 
             AlfaDataSet ds = new AlfaDataSet();
-            ds.AddColumn("Name", AlfaValueType.Mobject, true);
+            ds.AddColumn("Name", AlfaValueType.Reference, true);
             foreach (var o in Enum.GetValues(typeof(AlfaBarchartGraphics.BarSeriesPlacementType)))
             {
                 ds.AddEmptyRow();

@@ -65,7 +65,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.MsgTp.Error);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -125,7 +125,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.MsgTp.Error);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -171,7 +171,7 @@ namespace FenmeTo
             try
             {
                 List<string> eligibleColumns = _eligibleColumnsCollections.GetCollection(BusinessChartReportDef.EligibleColumnsCollections.CollectionType.AllColums);
-                aCtrl.DataSet = Cntx.CreateStringDataSet(eligibleColumns);
+                aCtrl.DataSet = Cntx.CreateStringDataSet(eligibleColumns, false, false);
                 AlfaStrArray setColumns = Cntx.GetStrArrayValue(aView.BaseReference, "SerieCols");
                 AlfaStrArray checkedColumns = new AlfaStrArray();
 
@@ -191,7 +191,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.MsgTp.Error);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -201,7 +201,7 @@ namespace FenmeTo
             try
             {
                 List<string> xEligibleColumns = _eligibleColumnsCollections.GetCollection(BusinessChartReportDef.EligibleColumnsCollections.CollectionType.CategoryColumns);
-                aCtrl.DataSet = Cntx.CreateStringDataSet(xEligibleColumns);
+                aCtrl.DataSet = Cntx.CreateStringDataSet(xEligibleColumns, false, false);
                 AlfaStrArray setColumns = Cntx.GetStrArrayValue(aView.BaseReference, "XCols");
                 AlfaStrArray checkedColumns = new AlfaStrArray();
 
@@ -221,7 +221,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.MsgTp.Error);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -253,7 +253,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.MsgTp.Error);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -341,7 +341,7 @@ namespace FenmeTo
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.MsgTp.Error);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 

@@ -28,7 +28,7 @@ namespace FenmeTo
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.MsgTp.Error);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -73,7 +73,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.MsgTp.Error);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
     }

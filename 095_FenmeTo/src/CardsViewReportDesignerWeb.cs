@@ -62,7 +62,7 @@ namespace FenmeTo
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.Fatal);
+				aView.ErrorState.Set(ex, AppError.FatalAppError);
 			}
 		}
 
@@ -86,7 +86,7 @@ namespace FenmeTo
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.Fatal);
+				aView.ErrorState.Set(ex, AppError.FatalAppError);
 			}
 		}
 
@@ -108,7 +108,7 @@ namespace FenmeTo
 				if (IsPictContNode(aNode))
 				{
 					mi = aMenu.AddItem(Tr.Translate("Add Picture Definition"), "CmAddNewPictDef");
-					mi.PictureType = AlfaIconType.mit_Menu;
+					mi.PictureType = AlfaIconType.Menu;
 				}
 				else
 				if (lNode.Tag is ReportQueryDef)
@@ -154,7 +154,7 @@ namespace FenmeTo
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.Fatal);
+				anObject.ErrorState.Set(ex, AppError.FatalAppError);
 			}
 		}
 

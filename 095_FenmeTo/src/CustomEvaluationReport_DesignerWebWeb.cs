@@ -51,7 +51,7 @@ namespace FenmeTo {
 				}
 			}
 			catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ERROR);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -71,7 +71,7 @@ namespace FenmeTo {
 				}
 			}
 			catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ERROR);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

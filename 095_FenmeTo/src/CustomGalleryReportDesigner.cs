@@ -45,7 +45,7 @@ namespace FenmeTo {
 				}
 			}
 			catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ERROR);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -61,7 +61,7 @@ namespace FenmeTo {
 				grid.SelectedObject = descriptor;
 			}
 			catch (Exception ex) {
-				anObject.ErrorState.Set(ex, AppError.ERROR);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -81,7 +81,7 @@ namespace FenmeTo {
 				reportDesigner.SetChanges(alfaReport);
 			}
 			catch (Exception ex) {
-				aView.ErrorState.Set(ex, AppError.ERROR);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

@@ -10,14 +10,9 @@ using PrideRen;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
 using PrideRen.DataWorkbench;
-using PrideRen.Tools;
-using PrideRen.Intellisense;
-using PrideRen.Settings;
 using PrideRen.Expand;
-using PrideRen.Script;
 using ITPlanSolution;
 
-using ITPlanSolution.Report;
 
 namespace FenmeTo
 {
@@ -79,7 +74,7 @@ namespace FenmeTo
                 // change without a stored definition.
                 AlfaGanttTimeUnit newGanttUnit = SolutionCommonUtil.GanttCalendarStepZoomEventStringToTimeUnit(calendarUnit);
                 // A mapping to days makes the method return false without touching the diagram.
-                if(newGanttUnit == AlfaGanttTimeUnit.days)
+                if(newGanttUnit == AlfaGanttTimeUnit.Day)
                     return false;
 
                 // The comparison uses names, so an unchanged unit avoids a redundant save.
@@ -93,7 +88,7 @@ namespace FenmeTo
             }
             catch(Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.errors1, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Error, e.Message, e);
             }
 
             return false;
@@ -141,7 +136,7 @@ namespace FenmeTo
             }
             catch(Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.error);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -167,7 +162,7 @@ namespace FenmeTo
             }
             catch(Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.error);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 

@@ -68,7 +68,7 @@ namespace FenmeTo
             {
                 // Failures are recorded on the view's error state instead of being thrown to the
                 // host.
-                aView.ErrorState.Set(ex, AppError.AppError_Normal);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
 
         }
@@ -95,7 +95,7 @@ namespace FenmeTo
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.AppError_Normal);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 

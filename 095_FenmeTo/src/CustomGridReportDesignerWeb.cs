@@ -67,7 +67,7 @@ namespace FenmeTo
 			}
 			catch(Exception e)
 			{
-				aView.ErrorState.Set( e, AppError.ERROR );
+				aView.ErrorState.Set( e, AppError.Error );
 				return;
 			}
 
@@ -95,7 +95,7 @@ namespace FenmeTo
 			}
 			catch(Exception e)
 			{
-				aView.ErrorState.Set( e, AppError.ERROR );
+				aView.ErrorState.Set( e, AppError.Error );
 				return;
 			}
 

@@ -76,7 +76,7 @@ namespace FenmeTo
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Stop);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -98,7 +98,7 @@ namespace FenmeTo
 
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Stop);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -183,7 +183,7 @@ namespace FenmeTo
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.Stop);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 

@@ -78,7 +78,7 @@ namespace FenmeTo
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.AppXmlDefError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -107,7 +107,7 @@ namespace FenmeTo
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.AppXmlDefError);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -193,7 +193,7 @@ namespace FenmeTo
 			}
 			catch (Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.AppXmlDefError);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

@@ -53,7 +53,7 @@ namespace FenmeTo
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.AppXmlDefError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -77,7 +77,7 @@ namespace FenmeTo
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.AppXmlDefError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 

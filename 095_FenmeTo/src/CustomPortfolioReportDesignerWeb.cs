@@ -55,7 +55,7 @@ namespace FenmeTo
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set (e, AppError.AppFatal);
+				aView.ErrorState.Set (e, AppError.Error);
 			}
 		}
 
@@ -115,7 +115,7 @@ namespace FenmeTo
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set (e, AppError.AppFatal);
+				aView.ErrorState.Set (e, AppError.Error);
 			}
 		}
 		

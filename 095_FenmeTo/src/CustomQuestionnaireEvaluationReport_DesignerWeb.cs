@@ -173,13 +173,13 @@ namespace FenmeTo
                             if ((aProperty.Type == AlfaValueType.Boolean)
                                 || (aProperty.Type == AlfaValueType.Date)
                                 || (aProperty.Type == AlfaValueType.DateTime)
-                                || (aProperty.Type == AlfaValueType.Double)
+                                || (aProperty.Type == AlfaValueType.Real)
                                 || (aProperty.Type == AlfaValueType.Enum)
-                                || (aProperty.Type == AlfaValueType.Float)
-                                || (aProperty.Type == AlfaValueType.Int)
-                                || (aProperty.Type == AlfaValueType.LongText)
+                                || (aProperty.Type == AlfaValueType.Real)
+                                || (aProperty.Type == AlfaValueType.Integer)
+                                || (aProperty.Type == AlfaValueType.Text)
                                 || (aProperty.Type == AlfaValueType.Memo)
-                                || (aProperty.Type == AlfaValueType.RawData)
+                                || (aProperty.Type == AlfaValueType.Bindata)
                                 || (aProperty.Type == AlfaValueType.Text)
                             )
                             {
@@ -572,7 +572,7 @@ namespace FenmeTo
             catch (Exception e)
             {
                 // Failures here are only logged, so entering the editor still succeeds.
-                LogHelper.WriteDebug(LogSubjects.Reports, e.Message);
+                LogHelper.WriteDebug(LogSubjects.Report, e.Message);
             }
 
         }

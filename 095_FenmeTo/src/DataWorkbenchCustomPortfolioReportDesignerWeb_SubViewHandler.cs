@@ -58,7 +58,7 @@ namespace FenmeTo
         void InitForDataWorbench(IAlfaView aView)
         {
 
-            aView.Caption = Tr.Translate(QuanoLix.EnumCommonExtensions.GetDescription(AlfaUIControlTexts.USAUICONTROLTEXTPORTFOLIOREPORTCOLUMN));
+            aView.Caption = Tr.Translate(QuanoLix.EnumCommonExtensions.GetDescription(AlfaUIControlTexts.PortfolioReportSettings));
             
             // The workbench set by the form is the fallback. When a presentation object is
             // present, its view definition's owner tag replaces it, even if that tag is not a
@@ -149,7 +149,7 @@ namespace FenmeTo
                     if (
                          (alfaProp != null)
                          && (!alfaProp.IsShadow) &&
-                         (!alfaProp.IsContainer() || alfaProp.Type == AlfaValueType.lvtAttribute)
+                         (!alfaProp.IsContainer() || alfaProp.Type == AlfaValueType.Unknown)
                         )
                     {
                         aTranslationNames.Add(Tr.TranslateMM(prop.ShowName));
@@ -224,7 +224,7 @@ namespace FenmeTo
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ByException);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         
@@ -243,7 +243,7 @@ namespace FenmeTo
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ByException);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
             
         }
@@ -266,7 +266,7 @@ namespace FenmeTo
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ByException);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         #region EditorHandler
@@ -283,7 +283,7 @@ namespace FenmeTo
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ByException);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
 
         }
@@ -330,7 +330,7 @@ namespace FenmeTo
                 // perspective is written, so nothing is saved when it fails.
                 if (string.IsNullOrEmpty(report.XValColumn) || string.IsNullOrEmpty(report.YValColumn))
                 {
-                    throw new  AlfaSolutionException(Tr.Translate(QuanoLix.EnumCommonExtensions.GetDescription(AlfaError.AE_PORTFOLIOWIZARDPARAMETERSERROR)));
+                    throw new  AlfaSolutionException(Tr.Translate(QuanoLix.EnumCommonExtensions.GetDescription(AlfaError.UI_DWB_PORFOLIO_MANDATORYFIELDS)));
                 }
                 currentPerspective.ReportDef = report.WriteXml();
                 
@@ -350,7 +350,7 @@ namespace FenmeTo
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ByException);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         #endregion EditorHandler

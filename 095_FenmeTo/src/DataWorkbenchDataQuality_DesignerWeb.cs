@@ -89,7 +89,7 @@ namespace FenmeTo
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex,AppError.ByException);
+                aView.ErrorState.Set(ex,AppError.Error);
             }
         }
 
@@ -107,7 +107,7 @@ namespace FenmeTo
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex,AppError.ByException);
+                aView.ErrorState.Set(ex,AppError.Error);
             }
 
         }
@@ -120,7 +120,7 @@ namespace FenmeTo
                 AlfaStrArray assignedDataQualityGroups = currentPerspective.DataQualityGroups;
 
                 AlfaDataSet AlfaDataSet = new AlfaDataSet();
-                AlfaDataSet.AddColumn("Name", AlfaValueType.lvtString, true);
+                AlfaDataSet.AddColumn("Name", AlfaValueType.String, true);
 
                 AlfaSql sql = new AlfaSql("DataQualityRuleGroup", "Name", "Name");
                 AlfaDataSet alfaDs = ms.GetDataSet(sql);
@@ -203,7 +203,7 @@ namespace FenmeTo
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.ByException);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 

@@ -51,7 +51,7 @@ namespace FenmeTo {
         InitForDataWorbench(aView);        
 
       } catch(Exception exc) {
-        aView.ErrorState.Set(exc, AppError.ERROR);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -61,7 +61,7 @@ namespace FenmeTo {
         // These four names are the only steps the list offers; a stored step with any other
         // spelling is shown with no selection.
         AlfaStrArray calendarStepsSA = new AlfaStrArray("Yearly,Quarterly,Monthly,Weekly", ',');
-        aCtrl.DataSet = Cntx.CreateStringDataSet(calendarStepsSA);
+        aCtrl.DataSet = Cntx.CreateStringDataSet(calendarStepsSA, false, false);
         DataWorkbenchGanttReportDef currentPerspective = workbench.CurrentPerspective as DataWorkbenchGanttReportDef;
         // This handler builds its own report from the saved perspective XML instead of using the
         // editor's report field, so the step shown is the last saved one.
@@ -76,7 +76,7 @@ namespace FenmeTo {
           aCtrl.DataSet.Select(calendarStep);
         }        
       } catch(Exception exc) {
-        aView.ErrorState.Set(exc, AppError.ERROR);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -158,7 +158,7 @@ namespace FenmeTo {
           ds.Select(value);
         }
       } catch(Exception exc) {
-        aView.ErrorState.Set(exc, AppError.ERROR);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -200,7 +200,7 @@ namespace FenmeTo {
         }
 
       } catch(Exception exc) {
-        aView.ErrorState.Set(exc, AppError.ERROR);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
 
@@ -220,7 +220,7 @@ namespace FenmeTo {
               AlfaProperty p = item.GetProperty(ms);
               // Plain properties, and container properties of the value list types, are offered;
               // other container properties are left out.
-              if (!p.IsContainer() || p.Type == AlfaValueType.ValueList || p.Type == AlfaValueType.ValueListStr) {
+              if (!p.IsContainer() || p.Type == AlfaValueType.Enum || p.Type == AlfaValueType.EnumString) {
                 ds.AddEmptyRow();
                 ds.PutValue(ds.Count - 1, "Name", new AlfaStrValue(item.Name, item.ShowName));
 
@@ -260,7 +260,7 @@ namespace FenmeTo {
 
         aCtrl.DataSet = ds;
       } catch(Exception exc) {
-        aView.ErrorState.Set(exc, AppError.ERROR);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
     
@@ -535,7 +535,7 @@ namespace FenmeTo {
         Cntx.ModelSource.RuntimeDataWorkbenchManager.UpdateUsage(workbench.Def.Reference, workbench.Def.Name, Cntx.ModelSource.User?.Reference, workbench.Cnfg, false, "", false);
 
       } catch(Exception exc) {
-        aView.ErrorState.Set(exc, AppError.ERROR);
+        aView.ErrorState.Set(exc, AppError.Error);
       }
     }
   }

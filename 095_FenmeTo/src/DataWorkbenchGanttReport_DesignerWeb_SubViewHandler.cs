@@ -419,7 +419,7 @@ namespace FenmeTo
 
                                 // Container properties are left out, except for Indicator and
                                 // RoleType.
-                                if (!pr.IsContainer() || (pr.Type == AlfaValueType.Indicator || pr.Type == AlfaValueType.RoleType))
+                                if (!pr.IsContainer() || (pr.Type == AlfaValueType.LinearIndicator || pr.Type == AlfaValueType.Reference))
                                 {
                                     aSet.AddEmptyRow();
                                     aSet.PutValue(aSet.Count - 1, "Name", new AlfaStrValue(newProp.Name, Tr.TranslateMM(newProp.ShowName)));

@@ -5,9 +5,6 @@ using PrideRen;
 using PrideRen.DataWorkbench;
 using PrideRen.SubViews.PresObjButtonOpSubviews;
 using ITPlanSolution;
-using ITPlanSolution.Formats;
-using ITPlanSolution.PrivateFormats;
-using ReportDesignerWeb;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -59,7 +56,7 @@ namespace FenmeTo
         }
         private void InitForDataWorbench(IAlfaView aView)
         {
-            aView.Caption = Tr.Translate((AlfaUIControlTexts.ReportDesigner.GetDescription()));
+            aView.Caption = Tr.Translate((AlfaUIControlTexts.KanbanSettings.GetDescription()));
             workbench = (AlfaDataWorkbench)aView.Globals["DataWorkbenchObject"];
             AlfaPresentationObject po = (AlfaPresentationObject)aView.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey];
             // The presentation object, when present, overrides the workbench taken from the view
@@ -140,7 +137,7 @@ namespace FenmeTo
                     }
                 }
 
-                aCtrl.DataSet = Cntx.CreateStringDataSet(values, names);
+                aCtrl.DataSet = Cntx.CreateStringDataSet(values, names, false, false);
                 aCtrl.DataSet.Sort();
                 string rowProp = (report as KanbanReportDef).RowProperty;
                 // A saved row property is selected only if it is still among the offered values. A
@@ -153,7 +150,7 @@ namespace FenmeTo
             {
                 // Errors are reported through the view's error state instead of propagating to the
                 // framework.
-                aView.ErrorState.Set(e, AppError.GenericError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -208,7 +205,7 @@ namespace FenmeTo
                     }
                 }
 
-                aCtrl.DataSet = Cntx.CreateStringDataSet(values, names);
+                aCtrl.DataSet = Cntx.CreateStringDataSet(values, names, false, false);
                 aCtrl.DataSet.Sort();
                 string colProp = (report as KanbanReportDef).ColumnProperty;
                 // Same rule as for rows: a stale column property is simply not selected.
@@ -218,7 +215,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.GenericError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -294,7 +291,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.GenericError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -309,7 +306,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.GenericError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -386,7 +383,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.GenericError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
     }

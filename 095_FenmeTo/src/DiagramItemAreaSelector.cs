@@ -12,7 +12,7 @@ namespace FenmeTo
 	/// Edits a map from diagram item qualified name to container area, adding items through a
 	/// multi-select selector.
 	/// </summary>
-	[AlfaClass( EditorHandler = "EditorHandler" )]
+	[AlfaClass( "EditorHandler" )]
 	public class DiagramItemAreaSelector : AlfaExecutable
 	{
 		AlfaObjDescriptor baseObj;
@@ -21,7 +21,7 @@ namespace FenmeTo
 		private DiagramItemSourceDataSetHelper _rowBuilder;
 		private AlfaDataSet _selectorDataSet;
 		
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnEnterView" )]
+		[AlfaMethod( "EditorHandler", "OnEnterView" )]
 		public void OnEnterView( IAlfaView aView )
 		{
 			try
@@ -44,7 +44,7 @@ namespace FenmeTo
 			}
 		}
 		
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnGetPresentationData" )]
+		[AlfaMethod( "EditorHandler", "OnGetPresentationData" )]
 		public void OnGetDataSet( AlfaPresentationDataSet anObject )
 		{
 			try
@@ -57,7 +57,7 @@ namespace FenmeTo
 			}
 		}
 		
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnExitView" )]
+		[AlfaMethod( "EditorHandler", "OnExitView" )]
 		public void OnExitView( IAlfaView aView, Boolean bRes )
 		{
 			if( !bRes )
@@ -89,14 +89,14 @@ namespace FenmeTo
 			}
 		}
 		
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnGetSelector" )]
+		[AlfaMethod( "EditorHandler", "OnGetSelector" )]
 		public void OnGetSelector( AlfaPresentationObject anObject, AlfaActionInfo anInfo )
 		{
 			try
 			{
 				AlfaSelectorInfo info = anInfo.SelectorInfo;
 				
-				info.SelectorType = AlfaSelectorType.PortfolioSingleSelect;
+				info.SelectorType = AlfaSelectorType.DataSet;
 				
 				// Cache the selector data set so that repeated selector interactions stay fast
 				if (_selectorDataSet == null) 
@@ -126,7 +126,7 @@ namespace FenmeTo
 			}
 		}
 		
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnAddInstance" )]
+		[AlfaMethod( "EditorHandler", "OnAddInstance" )]
 		public void OnAddInstance( AlfaPresentationObject anObject, AlfaActionInfo anInfo )
 		{
 			try
@@ -163,7 +163,7 @@ namespace FenmeTo
 			}
 		}
 
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnExecuteAction" )]
+		[AlfaMethod( "EditorHandler", "OnExecuteAction" )]
 		public void OnExecuteAction( AlfaPresentationDataSet anObject, AlfaActionInfo anInfo )
 		{
 			try

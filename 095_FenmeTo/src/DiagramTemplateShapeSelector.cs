@@ -10,7 +10,7 @@ namespace FenmeTo
 	/// Single selection of a template shape. The stored value is either a plain qualified name or a
 	/// StringImageObject holding the name and caption.
 	/// </summary>
-	[AlfaClass( EditorHandler = "EditorHandler" )]
+	[AlfaClass( "EditorHandler" )]
 	public class DiagramTemplateShapeSelector : AlfaExecutable
 	{
 		AlfaObjDescriptor baseObj;
@@ -18,7 +18,7 @@ namespace FenmeTo
 		object editValue;
 		AlfaDataSet dsValues;
 			
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnEnterView" )]
+		[AlfaMethod( "EditorHandler", "OnEnterView" )]
 		public void OnEnterView( IAlfaView aView )
 		{
 			try
@@ -40,7 +40,7 @@ namespace FenmeTo
 			}
 		}
 		
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnGetPresentationData" )]
+		[AlfaMethod( "EditorHandler", "OnGetPresentationData" )]
 		public void OnGetDataSet( AlfaPresentationDataSet anObject )
 		{
 			try
@@ -53,7 +53,7 @@ namespace FenmeTo
 			}
 		}
 		
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnExitView" )]
+		[AlfaMethod( "EditorHandler", "OnExitView" )]
 		public void OnExitView( IAlfaView aView, Boolean bRes )
 		{
 			if( !bRes )

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using PrideRen.EditableClassViewReportDef;
+using static PrideRen.EditableClassViewReportDef;
 
 namespace FenmeTo
 {
@@ -11,7 +11,7 @@ namespace FenmeTo
 	/// Edits the parameter mappings of a field's custom enum provider. Building and saving the grid
 	/// are left to the parent report definition.
 	/// </summary>
-	[AlfaClass( EditorHandler = "EditorHandler" )]
+	[AlfaClass( "EditorHandler" )]
 	public class EditableClassViewEnumProviderParameterMappingsEditorWeb_EditorHandler : AlfaExecutable
 	{
 		AlfaObjDescriptor baseObj;
@@ -20,7 +20,7 @@ namespace FenmeTo
 		ICollection<EditableClassViewEnumProviderParameterMap> maps;
 		EditableClassViewFieldDef parentFieldDef;
 			
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnEnterView" )]
+		[AlfaMethod( "EditorHandler", "OnEnterView" )]
 		public void OnEnterView( IAlfaView aView )
 		{
 			try
@@ -46,13 +46,13 @@ namespace FenmeTo
 			}
 		}
 		
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnGetPresentationData" )]
+		[AlfaMethod( "EditorHandler", "OnGetPresentationData" )]
 		public void OnGetMappingsDataSet( AlfaPresentationDataSet anObject )
 		{
 			anObject.DataSet = dsMappings;
 		}
 		
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnExitView" )]
+		[AlfaMethod( "EditorHandler", "OnExitView" )]
 		public void OnExitView( IAlfaView aView, Boolean bRes )
 		{
 			if( !bRes )

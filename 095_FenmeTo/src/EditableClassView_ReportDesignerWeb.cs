@@ -95,7 +95,7 @@ namespace FenmeTo {
 				CheckQueryChanged(anObject.View);
 				CreateLayoutDs();
 				anObject.DataSet = layoutDs;
-				anObject.ToolbarIconType = AlfaIconType.Dialog;
+				anObject.ToolbarIconType = AlfaIconType.Unknown;
 			}
 			catch (Exception e) {
 				anObject.CaptionBarException = e;
@@ -126,7 +126,7 @@ namespace FenmeTo {
 				CheckQueryChanged(anObject.View);
 				CreateSortByDataSet();
 				anObject.DataSet = sortByDs;
-				anObject.ToolbarIconType = AlfaIconType.Dialog;
+				anObject.ToolbarIconType = AlfaIconType.Unknown;
 			}
 			catch (Exception e) {
 				anObject.CaptionBarException = e;
@@ -144,7 +144,7 @@ namespace FenmeTo {
 				return;
 			}
 			if (layoutDs == null) {
-				aComboCtrl.DataSet = base.Cntx.CreateStringDataSet(new AlfaStrArray());
+				aComboCtrl.DataSet = base.Cntx.CreateStringDataSet(new AlfaStrArray(), false, false);
 				return;
 			}
 			// The combo offers 0 to Count - 1 frozen columns, one entry per layout row; with 4
@@ -152,7 +152,7 @@ namespace FenmeTo {
 			AlfaStrArray oNames = new(
 				Enumerable.Range(0, layoutDs.Count).Select(n => n.ToString("0")).ToArray()
 			);
-			AlfaDataSet columnDataSet = aComboCtrl.DataSet = base.Cntx.CreateStringDataSet(oNames);
+			AlfaDataSet columnDataSet = aComboCtrl.DataSet = base.Cntx.CreateStringDataSet(oNames, false, false);
 			int nVal = aTargetView.BaseInstance.GetIntValue("NumberOfFrozenColumns").Datum;
 			// A stored value outside the list range leaves the combo with no selection instead of
 			// failing.
@@ -615,7 +615,7 @@ namespace FenmeTo {
 
 		private void CreateSortByDataSet() {
 			var sortByDs = new AlfaDataSet(string.Empty, string.Empty);
-			sortByDs.AddColumn("SortBy", AlfaValueType.Object, false);
+			sortByDs.AddColumn("SortBy", AlfaValueType.Reference, false);
 			AlfaDataSetInfo info = sortByDs.Info = new();
 			info.CreateColInfo(Tr.TranslateMM("Sort By"), 0);
 			info.ShowRowNumbers = false;

@@ -46,7 +46,7 @@ namespace FenmeTo
                 if (_groupSettings is null)
                     return;
                 var curAttrType = _groupSettings.AttrType;
-                var correctTypesData = Cntx.CreateDataSet("AttributeType");
+                var correctTypesData = Cntx.CreateDataSet("AttributeType", "");
                 int colId = correctTypesData.GetColIndex("AttributeType");
                 var newRow = correctTypesData.AddEmptyRow();
                 newRow[colId].Set(new AlfaStrValue("Class Properties", SolTr.Translate("Class Properties")));
@@ -79,7 +79,7 @@ namespace FenmeTo
                 if (_groupSettings is null)
                     return;
                 var curAttrType = _groupSettings.Role;
-                var correctTypesData = Cntx.CreateDataSet("AttributeType");
+                var correctTypesData = Cntx.CreateDataSet("AttributeType", "");
                 int colId = correctTypesData.GetColIndex("AttributeType");
                 var newRow = correctTypesData.AddEmptyRow();
                 newRow[colId].Set(new AlfaStrValue("Exclude", SolTr.Translate("Exclude")));
@@ -108,7 +108,7 @@ namespace FenmeTo
         {
             try
             {
-                var correctTypesData = Cntx.CreateDataSet("Operation");
+                var correctTypesData = Cntx.CreateDataSet("Operation", "");
                 int colId = correctTypesData.GetColIndex("Operation");
                 var newRow = correctTypesData.AddEmptyRow();
                 newRow[colId].Set(new AlfaStrValue("Set All", SolTr.Translate("Set All")));

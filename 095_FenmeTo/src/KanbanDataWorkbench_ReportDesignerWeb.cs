@@ -30,7 +30,7 @@ namespace FenmeTo
 
         private void InitForDataWorbench(IAlfaView aView)
         {
-            aView.Caption = Tr.Translate(EnumCommonExtensions.GetDescription(AlfaUIControlTexts.AppTitle));
+            aView.Caption = Tr.Translate(EnumCommonExtensions.GetDescription(AlfaUIControlTexts.KanbanSettings));
             // The view must carry the workbench under "DataWorkbenchObject". If it holds something
             // else, the cast throws and OnEnterView records the error.
             workbench = (AlfaDataWorkbench)aView.Globals["DataWorkbenchObject"];
@@ -58,7 +58,7 @@ namespace FenmeTo
                     {
                         var property = prop.GetProperty(ms);
                         // Container properties are left out unless their type is Dependence.
-                        if (!property.IsContainer() || property.Type == AlfaValueType.Dependence)
+                        if (!property.IsContainer() || property.Type == AlfaValueType.ReferenceArray)
                         {
                             dataArr.Add(Tr.TranslateMM(prop.ShowName));
                             nameArr.Add(prop.Name);
@@ -123,7 +123,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Debug);
+                aView.ErrorState.Set(e, AppError.None);
             }
         }
 
@@ -143,7 +143,7 @@ namespace FenmeTo
                     if (prop.IsProperty)
                     {
                         var property = prop.GetProperty(ms);
-                        if (!property.IsContainer() || property.Type == AlfaValueType.Dependence)
+                        if (!property.IsContainer() || property.Type == AlfaValueType.ReferenceArray)
                         {
                             dataArr.Add(Tr.TranslateMM(prop.ShowName));
                             nameArr.Add(prop.Name);
@@ -200,7 +200,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Debug);
+                aView.ErrorState.Set(e, AppError.None);
             }
         }
 
@@ -222,7 +222,7 @@ namespace FenmeTo
                     if (prop.IsProperty)
                     {
                         var property = prop.GetProperty(ms);
-                        if (!property.IsContainer() || property.Type == AlfaValueType.Dependence)
+                        if (!property.IsContainer() || property.Type == AlfaValueType.ReferenceArray)
                         {
                             dataArr.Add(Tr.TranslateMM(prop.ShowName));
                             nameArr.Add(prop.Name);
@@ -292,7 +292,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Debug);
+                aView.ErrorState.Set(e, AppError.None);
             }
         }
 
@@ -347,7 +347,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Debug);
+                aView.ErrorState.Set(e, AppError.None);
             }
         }
 
@@ -424,7 +424,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.Debug);
+                aView.ErrorState.Set(e, AppError.None);
             }
         }
     }

@@ -2,7 +2,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using PrideRen.Expand;
-using ITPlan.CustomData;
 using ITPlanSolution;
 using System;
 using System.Collections;
@@ -61,7 +60,7 @@ namespace FenmeTo
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Internal);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -85,7 +84,7 @@ namespace FenmeTo
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Internal);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 

@@ -7,7 +7,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using PrideRen.Expand;
-using ITPlanWeb;
 using ITPlanSolution;
 using static ITPlanSolution.CustomMatrixReportDef;
 
@@ -75,7 +74,7 @@ namespace FenmeTo
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.ViewCommand);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
     
@@ -101,7 +100,7 @@ namespace FenmeTo
       }
       catch (Exception ex)
       {
-        aView.ErrorState.Set(ex, AppError.ViewCommand);
+        aView.ErrorState.Set(ex, AppError.Error);
       }
     }
     #endregion

@@ -7,10 +7,6 @@ using QuanoLix;
 using QuanoLix.Utilities;
 
 using AlfaCore;
-using AlfaCore.Expressions;
-using AlfaCore.Logic;
-using AlfaCore.OA;
-using AlfaCore.Server;
 
 using PrideRen;
 using PrideRen.Expand;

@@ -8,7 +8,7 @@ namespace FenmeTo
 	/// <summary>
 	/// Edits name/value pairs of node query column to template shape in a two-column grid.
 	/// </summary>
-	[AlfaClass( EditorHandler = "EditorHandler" )]
+	[AlfaClass( "EditorHandler" )]
 	public class NodeLabelsAndAreas_EditorHandler : AlfaExecutable
 	{
 		AlfaObjDescriptor baseObj;
@@ -16,7 +16,7 @@ namespace FenmeTo
 		AlfaNameValueCollection nvCollection;
 		AlfaDataSet dsValues;
 			
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnEnterView" )]
+		[AlfaMethod( "EditorHandler", "OnEnterView" )]
 		public void OnEnterView( IAlfaView aView )
 		{
 			try
@@ -36,7 +36,7 @@ namespace FenmeTo
 			}
 		}
 		
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnGetPresentationData" )]
+		[AlfaMethod( "EditorHandler", "OnGetPresentationData" )]
 		public void OnGetLabelAndAreasDataSet( AlfaPresentationDataSet anObject )
 		{
 			try
@@ -49,7 +49,7 @@ namespace FenmeTo
 			}
 		}
 		
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnButtonClick" )]
+		[AlfaMethod( "EditorHandler", "OnButtonClick" )]
 		public void OnAddValue( IAlfaView aView, IAlfaControl aCtrl )
 		{
 			try
@@ -76,7 +76,7 @@ namespace FenmeTo
 			}
 		}
 		
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnButtonClick" )]
+		[AlfaMethod( "EditorHandler", "OnButtonClick" )]
 		public void OnRemoveSelected( IAlfaView aView, IAlfaControl aCtrl )
 		{
 			try
@@ -99,7 +99,7 @@ namespace FenmeTo
 			}
 		}
 		
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnExitView" )]
+		[AlfaMethod( "EditorHandler", "OnExitView" )]
 		public void OnExitView( IAlfaView aView, Boolean bRes )
 		{
 			if( !bRes )

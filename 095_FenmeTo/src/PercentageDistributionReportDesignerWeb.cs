@@ -3,8 +3,6 @@ using QuanoLix;
 using QuanoLix.Utilities;
 
 using AlfaCore;
-using AlfaCore.OA;
-using AlfaCore.Server;
 
 using PrideRen;
 using PrideRen.Expand;

@@ -11,13 +11,13 @@ namespace FenmeTo
 	/// later row is one range, columns 0 and 1 are label and minimum value, and column 2 onward
 	/// holds one colour per series.
 	/// </summary>
-	[AlfaClass( EditorHandler = "EditorHandler" )]
+	[AlfaClass( "EditorHandler" )]
 	public class PortfolioColorRangeEditorWeb : AlfaExecutable
 	{
 		private AlfaPresentationPropertyGrid grid;
 		private PortfolioReportDef reportDef;
 
-		[AlfaMethod( EditorHandler = "EditorHandler", Id = "OnEnterView" )]
+		[AlfaMethod( "EditorHandler", "OnEnterView" )]
 		public void OnEnterView( IAlfaView aView )
 		{
 			try
@@ -32,7 +32,7 @@ namespace FenmeTo
 			}
 		}
 		
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnGetPresentationData" )]
+		[AlfaMethod( "EditorHandler", "OnGetPresentationData" )]
 		public void OnGetDataSet( AlfaPresentationDataSet anObj )
 		{
 			try
@@ -138,7 +138,7 @@ namespace FenmeTo
 			}
 		}
 		
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnExitView" )]
+		[AlfaMethod( "EditorHandler", "OnExitView" )]
 		public void OnExitView( IAlfaView aView, Boolean bRes )
 		{
 			if( !bRes )

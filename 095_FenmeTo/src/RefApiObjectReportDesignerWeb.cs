@@ -6,7 +6,6 @@ using AlfaCore;
 using ZendeLin;
 using PrideRen;
 using PrideRen.Expand;
-using PelleTroSolution;
 
 namespace FenmeTo
 {

@@ -218,7 +218,7 @@ namespace FenmeTo
                 
                 AlfaDataSet dSet = new AlfaDataSet();
                 dSet.ModelSource = Cntx.ModelSource;
-                dSet.AddColumn("Name", AlfaValueType.Object, false);
+                dSet.AddColumn("Name", AlfaValueType.Reference, false);
 
                 for (int i = 0; i < aClassArr.Count; ++i)
                 {
@@ -266,7 +266,7 @@ namespace FenmeTo
                 }
                 AlfaDataSet dSet = new AlfaDataSet();
                 dSet.ModelSource = Cntx.ModelSource;
-                dSet.AddColumn("Name", AlfaValueType.Object, false);
+                dSet.AddColumn("Name", AlfaValueType.Reference, false);
 
                 for (int i = 0; i < fromClass.GlobalProperties.Count; i++)
                 {
@@ -353,7 +353,7 @@ namespace FenmeTo
                 string strToClassName = Cntx.GetStrValue(aView.BaseReference, "ToClassName");
                 AlfaDataSet dSet = new AlfaDataSet();
                 dSet.ModelSource = Cntx.ModelSource;
-                dSet.AddColumn("Name", AlfaValueType.Object, false);
+                dSet.AddColumn("Name", AlfaValueType.Reference, false);
 
                 for (int i = 0; i < aToClasses.Count; i++)
                 {
@@ -392,7 +392,7 @@ namespace FenmeTo
                 AlfaStrArray strClasses = ITPlanSolution.RelationshipReportDef.GetComplexRelationClasses();
                 AlfaDataSet dSet = new AlfaDataSet();
                 dSet.ModelSource = Cntx.ModelSource;
-                dSet.AddColumn("Name", AlfaValueType.Object, false);
+                dSet.AddColumn("Name", AlfaValueType.Reference, false);
                 for (int i = 0; i < strClasses.Count; ++i)
                 {
  
@@ -439,7 +439,7 @@ namespace FenmeTo
                 }
                 AlfaDataSet dSet = new AlfaDataSet();
                 dSet.ModelSource = Cntx.ModelSource;
-                dSet.AddColumn("Name", AlfaValueType.Object, false);
+                dSet.AddColumn("Name", AlfaValueType.Reference, false);
 
                 for (int i = 0; i < cls.GlobalProperties.Count; ++i)
                 {
@@ -493,7 +493,7 @@ namespace FenmeTo
                 }
                 AlfaDataSet dSet = new AlfaDataSet();
                 dSet.ModelSource = Cntx.ModelSource;
-                dSet.AddColumn("Name", AlfaValueType.Object, false);
+                dSet.AddColumn("Name", AlfaValueType.Reference, false);
 
                 for (int i = 0; i < cls.GlobalProperties.Count; ++i)
                 {

@@ -7,7 +7,6 @@ using System;
 using System.CodeDom.Compiler;
 using System.Text.Json.Nodes;
 using System.Xml;
-using PrideRen.Controls;
 using ITPlanSolution;
 
 namespace FenmeTo

@@ -8,7 +8,6 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using PrideRen;
 using System.Xml;
-using AlfaBusinessCore;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Reflection;
@@ -746,7 +745,7 @@ namespace FenmeTo
                     // menu is updated.
                     childBtn.JavaScript = $"{aVarName}.getDesignResults({i});";
                     childBtn.Transaction = false;
-                    childBtn.Operation = ButtonOperation.SetOnToolBar;
+                    childBtn.Operation = ButtonOperation.None;
                     childBtn.ApplyTo = "System";
                     childBtn.Checked = i == _activeCurveIndex;
                 }

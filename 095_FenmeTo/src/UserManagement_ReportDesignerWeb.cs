@@ -5,10 +5,8 @@ using System.Data;
 using QuanoLix;
 
 using AlfaCore;
-using AlfaCore.Report;
 
 using PrideRen;
-using PrideRen.Controls;
 using ZendeLin;
 using ZendeLin.Expand;
 
@@ -77,7 +75,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.AppErrorError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -112,7 +110,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.AppErrorError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -159,7 +157,7 @@ namespace FenmeTo
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.AppErrorError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 

@@ -7,10 +7,8 @@ using System.Xml;
 using QuanoLix;
 
 using AlfaCore;
-using AlfaCore.Report;
 
 using PrideRen;
-using PrideRen.Controls;
 using PrideRen.Expand;
 using ZendeLin;
 using ZendeLin.Expand;
@@ -75,7 +73,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.AppErrorError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -88,7 +86,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.AppErrorError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -121,7 +119,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.AppErrorError);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

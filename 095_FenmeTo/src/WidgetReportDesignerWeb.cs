@@ -3,7 +3,6 @@ using System.Xml;
 
 using AlfaCore;
 using AlfaCore.Widget;
-using AlfaCore.Report;
 
 using PrideRen;
 using PrideRen.Expand;
@@ -14,7 +13,6 @@ using QuanoLix.Widgets;
 
 using ITPlanSolution;
 using ZendeLin.Expand;
-using PrideRen.Controls;
 
 namespace FenmeTo
 {
@@ -67,7 +65,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.AppErrorError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -99,7 +97,7 @@ namespace FenmeTo
             }
             catch (Exception e)
             {
-                aView.ErrorState.Set(e, AppError.AppErrorError);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 

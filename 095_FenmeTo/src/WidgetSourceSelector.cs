@@ -9,7 +9,7 @@ namespace FenmeTo
 	/// <summary>
 	/// Single selection of a widget data source by name.
 	/// </summary>
-	[AlfaClass( EditorHandler = "EditorHandler" )]
+	[AlfaClass( "EditorHandler" )]
 	public class WidgetSourceSelector : AlfaExecutable
 	{
 		AlfaObjDescriptor baseObj;
@@ -17,7 +17,7 @@ namespace FenmeTo
 		object editValue;
 		AlfaDataSet dsValues;
 			
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnEnterView" )]
+		[AlfaMethod( "EditorHandler", "OnEnterView" )]
 		public void OnEnterView( IAlfaView aView )
 		{
 			try
@@ -39,7 +39,7 @@ namespace FenmeTo
 			}
 		}
 
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnGetPresentationData" )]
+		[AlfaMethod( "EditorHandler", "OnGetPresentationData" )]
 		public void OnGetDataSet( AlfaPresentationDataSet anObject )
 		{
 			try
@@ -52,7 +52,7 @@ namespace FenmeTo
 			}
 		}
 		
-		[AlfaMethod( EditorHandler = "EditorHandler", Id="OnExitView" )]
+		[AlfaMethod( "EditorHandler", "OnExitView" )]
 		public void OnExitView( IAlfaView aView, Boolean bRes )
 		{
 			if( !bRes )

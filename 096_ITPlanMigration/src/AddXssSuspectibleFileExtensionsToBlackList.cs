@@ -39,7 +39,7 @@ namespace ITPlanMigration
                 defFreema = new AlfaXmlObject()
                 {
                     Name = "FileExtensionLists",
-                    Accessibility = AlfaAccessibility.Internal,
+                    Accessibility = AlfaAccessibility.Private,
                     Group = "Administration",
                     CachedDef = true,
                     Visibility = default(Visibility)

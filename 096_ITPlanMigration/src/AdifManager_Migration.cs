@@ -87,16 +87,16 @@ namespace ITPlanMigration
             for (int i = 0; i < schemeArray.Count; i++)
             {
                 ADIF_Scheme currentScheme = schemeArray[i];
-                if (currentScheme.Accessibility == AlfaAccessibility.NoUpdate)
+                if (currentScheme.Accessibility == AlfaAccessibility.Private)
                 {
                     for (int j = 0; j < currentScheme.Items.Count; j++)
                     {
                         ADIF_BaseObject obj = currentScheme.Items[j] as ADIF_BaseObject;
                         // Items that are not ADIF_BaseObject come out null and are skipped, as are
                         // null entries in the sets below.
-                        if (obj != null && obj.Accessibility != AlfaAccessibility.NoUpdate)
+                        if (obj != null && obj.Accessibility != AlfaAccessibility.Private)
                         {
-                            obj.Accessibility = AlfaAccessibility.NoUpdate;
+                            obj.Accessibility = AlfaAccessibility.Private;
                             currentScheme.Changed = true;
                         }
                         if (obj is ADIF_ImportSet)
@@ -105,9 +105,9 @@ namespace ITPlanMigration
                             for (int k = 0; k < importSet.Entries.Count; k++)
                             {
                                 ADIF_BaseObject entry = importSet.Entries[k];
-                                if (entry != null && entry.Accessibility != AlfaAccessibility.NoUpdate)
+                                if (entry != null && entry.Accessibility != AlfaAccessibility.Private)
                                 {
-                                    entry.Accessibility = AlfaAccessibility.NoUpdate;
+                                    entry.Accessibility = AlfaAccessibility.Private;
                                     currentScheme.Changed = true;
                                 }
                             }
@@ -118,9 +118,9 @@ namespace ITPlanMigration
                             for (int k = 0; k < exportSet.Entries.Count; k++)
                             {
                                 ADIF_BaseObject entry = exportSet.Entries[k];
-                                if (entry != null && entry.Accessibility != AlfaAccessibility.NoUpdate)
+                                if (entry != null && entry.Accessibility != AlfaAccessibility.Private)
                                 {
-                                    entry.Accessibility = AlfaAccessibility.NoUpdate;
+                                    entry.Accessibility = AlfaAccessibility.Private;
                                     currentScheme.Changed = true;
                                 }
                             }

@@ -21,14 +21,14 @@ namespace ITPlanMigration
             try
             {
                 bool bTableInDb = ms.DB.IsTableInDatabase("ALFA_PRES_USAGE_TRACKING");
-                LogHelper.WriteDebug(LogSubjects.Business, $"{"ALFA_PRES_USAGE_TRACKING"} System table exists={bTableInDb}");
+                LogHelper.WriteDebug(LogSubjects.Core, $"{"ALFA_PRES_USAGE_TRACKING"} System table exists={bTableInDb}");
                 // With no old table there is nothing to preserve.
                 if (!bTableInDb) return;
 
                 // if class is created, that means  data is migrated to new class ALFA_PRES_USAGE_TRACKING
                 if (ms.FindClassByName("ALFA_PRES_USAGE_TRACKING") != null)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Business, $"ALFA_PRES_USAGE_TRACKING System class exists already.");
+                    LogHelper.WriteDebug(LogSubjects.Core, $"ALFA_PRES_USAGE_TRACKING System class exists already.");
                     return;
                 }
 
@@ -39,7 +39,7 @@ namespace ITPlanMigration
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.Business, $"Failed OnBeforeAlfaPresUsageTracking(...) - " + ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.Core, $"Failed OnBeforeAlfaPresUsageTracking(...) - " + ex.Message, ex);
             }
         }
 
@@ -58,7 +58,7 @@ namespace ITPlanMigration
                 // The table name matches the one OnBeforeAlfaPresUsageTracking renames to. If the
                 // before step did not run or returned early, there is nothing to copy.
                 bool bTableInDb = ms.DB.IsTableInDatabase(sTableName);
-                LogHelper.WriteDebug(LogSubjects.Business, $"{sTableName} exists={bTableInDb}");
+                LogHelper.WriteDebug(LogSubjects.Core, $"{sTableName} exists={bTableInDb}");
                 if (!bTableInDb) return;
 
                 // The copy needs the new class to exist. Without it the temporary table is kept
@@ -129,7 +129,7 @@ namespace ITPlanMigration
                     Cntx.ModelSource.InsertInstancesIntoDatabase(instanceArray, true);
                 });
 
-                LogHelper.WriteInfo(LogSubjects.Business, $"Insert inside OnAfterAlfaPresUsageTracking(..) took - {(int)DateTime.Now.Subtract(dtStart).TotalSeconds} seconds.");
+                LogHelper.WriteInfo(LogSubjects.Core, $"Insert inside OnAfterAlfaPresUsageTracking(..) took - {(int)DateTime.Now.Subtract(dtStart).TotalSeconds} seconds.");
 
                 // The temporary table is dropped only after every range has been inserted without
                 // an exception reaching this point. If anything failed, the catch leaves it in
@@ -138,7 +138,7 @@ namespace ITPlanMigration
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.Business, $"Failed OnAfterAlfaPresUsageTracking(...) - " + ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.Core, $"Failed OnAfterAlfaPresUsageTracking(...) - " + ex.Message, ex);
             }
         }
 
@@ -356,7 +356,7 @@ namespace ITPlanMigration
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogHelper.WriteDebug(LogSubjects.ExceptionCatch, ex.Message);
+                                    LogHelper.WriteDebug(LogSubjects.Exception, ex.Message);
                                 }
                             }
                         }
@@ -484,7 +484,7 @@ namespace ITPlanMigration
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteDebug(LogSubjects.ExceptionCatch, ex.Message);
+                                LogHelper.WriteDebug(LogSubjects.Exception, ex.Message);
                             }
                         }
                     }

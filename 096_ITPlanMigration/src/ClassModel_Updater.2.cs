@@ -186,7 +186,7 @@ namespace ITPlanMigration
                                         aHelper.DesignManager.Tracer.WriteLogWarning(message);
                                     }
                                     catch (Exception) { }
-                                    LogHelper.WriteDebug(LogSubjects.GENERAL, message);
+                                    LogHelper.WriteDebug(LogSubjects.General, message);
                                 }
                                 continue;
                             }
@@ -371,7 +371,7 @@ namespace ITPlanMigration
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteError(LogSubjects.GENERAL, "UpdateAlfaPM_AlfaMMCreateDate " + ex.Message, ex);
+                    LogHelper.WriteError(LogSubjects.General, "UpdateAlfaPM_AlfaMMCreateDate " + ex.Message, ex);
                 }
 
                 try
@@ -380,7 +380,7 @@ namespace ITPlanMigration
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteError(LogSubjects.GENERAL, "UpdateAlfaPM_AlfaMMCreateDate " + ex.Message, ex);
+                    LogHelper.WriteError(LogSubjects.General, "UpdateAlfaPM_AlfaMMCreateDate " + ex.Message, ex);
                 }
             }
 
@@ -443,7 +443,7 @@ namespace ITPlanMigration
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteError(LogSubjects.GENERAL, "MicrosoftTeamsIntegrationConfig XmlDef could not be parsed " + error + ": " + ex.Message);
+                    LogHelper.WriteError(LogSubjects.General, "MicrosoftTeamsIntegrationConfig XmlDef could not be parsed " + error + ": " + ex.Message);
                 }
             }
         }
@@ -460,7 +460,7 @@ namespace ITPlanMigration
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.GENERAL, ex.Message);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message);
             }
         }
 
@@ -601,7 +601,7 @@ namespace ITPlanMigration
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.GENERAL, ex.Message);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message);
                 }
             }
         }
@@ -640,7 +640,7 @@ namespace ITPlanMigration
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.GENERAL, ex.Message);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message);
             }
             finally
             {
@@ -650,7 +650,7 @@ namespace ITPlanMigration
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.GENERAL, ex.Message);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message);
                 }
             }
 
@@ -676,7 +676,7 @@ namespace ITPlanMigration
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.GENERAL, ex.Message);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message);
             }
 
         }

@@ -99,7 +99,7 @@ namespace ITPlanMigration
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.PROCESS_IGNORE, "GenerateQuestionnaireDataRuntimeCopy error: " + ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.General, "GenerateQuestionnaireDataRuntimeCopy error: " + ex.Message, ex);
             }
         }
 
@@ -148,7 +148,7 @@ namespace ITPlanMigration
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.PROCESS_IGNORE, "GenerateQuestionnaireDataRuntimeCopy error: " + ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.General, "GenerateQuestionnaireDataRuntimeCopy error: " + ex.Message, ex);
             }
         }
 
@@ -179,7 +179,7 @@ namespace ITPlanMigration
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.PROCESS_IGNORE, "UpdateReportUIBehavior error: " + ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.General, "UpdateReportUIBehavior error: " + ex.Message, ex);
             }
         }
 
@@ -297,7 +297,7 @@ namespace ITPlanMigration
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.PROCESS_IGNORE, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                     }
                     finally
                     {
@@ -408,7 +408,7 @@ namespace ITPlanMigration
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.PROCESS_IGNORE, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                         }
                         finally
                         {
@@ -608,7 +608,7 @@ namespace ITPlanMigration
                 {
                     // A parse failure is logged and leaves XmlDef unchanged. The template below is
                     // still tried.
-                    LogHelper.WriteDebug(LogSubjects.NOPROCESS, "ValueManager XmlDef could not be parsed: " + ex.Message);
+                    LogHelper.WriteDebug(LogSubjects.General, "ValueManager XmlDef could not be parsed: " + ex.Message);
                 }
 
                 doc = null;
@@ -629,7 +629,7 @@ namespace ITPlanMigration
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.NOPROCESS, "ValueManager XmlTemplate could not be parsed: " + ex.Message);
+                    LogHelper.WriteDebug(LogSubjects.General, "ValueManager XmlTemplate could not be parsed: " + ex.Message);
                 }
 
                 // The object is saved only if at least one of the two texts was replaced.

@@ -231,13 +231,13 @@ namespace ITPlanMigration
             prp = cls.GetProperty("Object");
             // A reference-typed Object means this conversion already ran, so a second run changes
             // nothing.
-            if (prp == null || prp.Type == AlfaValueType.alfaRef)
+            if (prp == null || prp.Type == AlfaValueType.Reference)
             {
                 return;
             }
             newPrp = new AlfaProperty();
             newPrp.Set(prp);
-            newPrp.Type = AlfaValueType.alfaRef;
+            newPrp.Type = AlfaValueType.Reference;
             newProps.Add(newPrp);
 
             // The old property is renamed before the new one is added under the original name, so
@@ -251,7 +251,7 @@ namespace ITPlanMigration
             prp = cls.GetProperty("SubObject");
             newPrp = new AlfaProperty();
             newPrp.Set(prp);
-            newPrp.Type = AlfaValueType.alfaRef;
+            newPrp.Type = AlfaValueType.Reference;
             newProps.Add(newPrp);
 
             prp.Name = prp.Name + "_OLD";
@@ -261,7 +261,7 @@ namespace ITPlanMigration
             prp = cls.GetProperty("Person");
             newPrp = new AlfaProperty();
             newPrp.Set(prp);
-            newPrp.Type = AlfaValueType.alfaRef;
+            newPrp.Type = AlfaValueType.Reference;
             newProps.Add(newPrp);
 
             prp.Name = prp.Name + "_OLD";
@@ -555,11 +555,11 @@ WHERE {0}.REFSTR IS NULL AND OC.{1} LIKE '{2}-%'
                 for (int j = 0; j < cls.Keys.Count; j++)
                 {
                     var key = cls.Keys[j];
-                    if (key.Accessibility == AlfaAccessibility.alfaAccessAdmin)
+                    if (key.Accessibility == AlfaAccessibility.Private)
                     {
                         Akeys.Add(key);
                     }
-                    else if (key.Accessibility == AlfaAccessibility.alfaAccessNormal)
+                    else if (key.Accessibility == AlfaAccessibility.Public)
                     {
                         Nkeys.Add(key);
                     }
@@ -618,11 +618,11 @@ WHERE {0}.REFSTR IS NULL AND OC.{1} LIKE '{2}-%'
                     for (int j = 0; j < cls.AuditKeys.Count; j++)
                     {
                         var key = cls.AuditKeys[j];
-                        if (key.Accessibility == AlfaAccessibility.alfaAccessAdmin)
+                        if (key.Accessibility == AlfaAccessibility.Private)
                         {
                             AkeysA.Add(key);
                         }
-                        else if (key.Accessibility == AlfaAccessibility.alfaAccessNormal)
+                        else if (key.Accessibility == AlfaAccessibility.Public)
                         {
                             NkeysA.Add(key);
                         }
@@ -733,11 +733,11 @@ WHERE {0}.REFSTR IS NULL AND OC.{1} LIKE '{2}-%'
         public void CheckWronglyRenamedEmbeddedObjects(AlfaMMDesignHelper aHelper)
         {
             AlfaDataSet resultDataSet = new AlfaDataSet();
-            resultDataSet.AddColumn("Error", AlfaValueType.alfaString, false);
-            resultDataSet.AddColumn("ObjectType", AlfaValueType.alfaString, false);
-            resultDataSet.AddColumn("ObjectName", AlfaValueType.alfaString, false);
-            resultDataSet.AddColumn("Path", AlfaValueType.alfaString, false);
-            resultDataSet.AddColumn("Comment", AlfaValueType.alfaString, false);
+            resultDataSet.AddColumn("Error", AlfaValueType.String, false);
+            resultDataSet.AddColumn("ObjectType", AlfaValueType.String, false);
+            resultDataSet.AddColumn("ObjectName", AlfaValueType.String, false);
+            resultDataSet.AddColumn("Path", AlfaValueType.String, false);
+            resultDataSet.AddColumn("Comment", AlfaValueType.String, false);
             resultDataSet.CreateDefaultInfo();
             resultDataSet.Name = "WrongPresentationObjects";
             resultDataSet.Caption = "Wrong Presentation Objects";

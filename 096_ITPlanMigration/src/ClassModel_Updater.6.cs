@@ -65,7 +65,7 @@ namespace ITPlanMigration
                                 buttonMultiEdit.ApplyToClass = "QuestionaryIndicator";
                                 buttonMultiEdit.MultiSelect = true;
                                 buttonMultiEdit.View = "QUESI_MultiEditor";
-                                buttonMultiEdit.ViewMode = AppViewMode.Modal;
+                                buttonMultiEdit.ViewMode = AppViewMode.None;
                                 presObj.Buttons.Add(buttonMultiEdit);
                                 report.Changed = true;
                                 changed = true;
@@ -106,10 +106,10 @@ namespace ITPlanMigration
                                     AlfaButton buttonCopyAnswerToOtherObjects = buttonAction.CreateChildButton();
                                     buttonCopyAnswerToOtherObjects.Name = "CopyAnswerToOtherObjects";
                                     buttonCopyAnswerToOtherObjects.Caption = "Copy Answer to Other Objects";
-                                    buttonCopyAnswerToOtherObjects.Operation = ButtonOperation.ExecuteJob;
+                                    buttonCopyAnswerToOtherObjects.Operation = ButtonOperation.ExecuteAction;
                                     buttonCopyAnswerToOtherObjects.Type = AlfaButtonType.Context;
                                     buttonCopyAnswerToOtherObjects.RescanAfterExecution = true;
-                                    buttonCopyAnswerToOtherObjects.ViewMode = AppViewMode.Modal;
+                                    buttonCopyAnswerToOtherObjects.ViewMode = AppViewMode.None;
                                     buttonCopyAnswerToOtherObjects.ApplyTo = "SingleSelection";
                                     buttonCopyAnswerToOtherObjects.ApplyToClass = "QuestionaryIndicator";
                                     buttonCopyAnswerToOtherObjects.MultiSelect = true;
@@ -136,7 +136,7 @@ namespace ITPlanMigration
                                     AlfaButton buttonSort_QS_Obj_Q = buttonSortMenu.CreateChildButton();
                                     buttonSort_QS_Obj_Q.Name = "SortBy_QS_O_Q";
                                     buttonSort_QS_Obj_Q.Caption = "Sort By Question Set, Object and Question";
-                                    buttonSort_QS_Obj_Q.Operation = ButtonOperation.ExecuteJob;
+                                    buttonSort_QS_Obj_Q.Operation = ButtonOperation.ExecuteAction;
                                     buttonSort_QS_Obj_Q.ApplyTo = "System";
                                     buttonSort_QS_Obj_Q.DisableInShowMode = false;
                                     buttonSort_QS_Obj_Q.Transaction = false;
@@ -145,7 +145,7 @@ namespace ITPlanMigration
                                     AlfaButton buttonSort_QS_Q_Obj = buttonSortMenu.CreateChildButton();
                                     buttonSort_QS_Q_Obj.Name = "SortBy_QS_Q_O";
                                     buttonSort_QS_Q_Obj.Caption = "Sort By Question Set, Question and Object";
-                                    buttonSort_QS_Q_Obj.Operation = ButtonOperation.ExecuteJob;
+                                    buttonSort_QS_Q_Obj.Operation = ButtonOperation.ExecuteAction;
                                     buttonSort_QS_Q_Obj.ApplyTo = "System";
                                     buttonSort_QS_Q_Obj.DisableInShowMode = false;
                                     buttonSort_QS_Q_Obj.Transaction = false;
@@ -533,7 +533,7 @@ namespace ITPlanMigration
             {
                 // Errors outside the per-class loop are logged at debug level and not thrown
                 // again, so a failure here does not stop the wider script run.
-                LogHelper.WriteDebug(LogSubjects.SystemError, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
             }
         }
         #endregion

@@ -33,10 +33,10 @@ namespace ITPlanMigration
                 String sql = "";
                 // MsSql has no CREATE TABLE AS, so the same query is built as SELECT ... INTO for
                 // it. Every scratch-table step below repeats this split.
-                if (Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MsSql)
+                if (Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                     sql += " CREATE TABLE " + table1 + " AS ";
                 sql += " SELECT ORIGINAL, FROM_CULTURE, TO_CULTURE ";
-                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                     sql += " INTO " + table1;
                 sql += " FROM ALFA_INSTANCE_VOCABULARY ";
                 sql += " GROUP BY ORIGINAL, FROM_CULTURE, TO_CULTURE ";
@@ -52,13 +52,13 @@ namespace ITPlanMigration
                 sql += " CREATE INDEX " + table1 + "3 ON " + table1 + " (TO_CULTURE)";
                 Cntx.ModelSource.ExecuteNativeSqlDirect(sql);
                 sql = "";
-                if (Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MsSql)
+                if (Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                     sql += " CREATE TABLE " + table2 + " AS ";
                 // The survivor of each duplicate group is the row with the highest REFSTR. With
                 // REFSTR values 10, 14 and 22 in one group, 22 is kept, and 10 and 14 are mapped
                 // to it in table3.
                 sql += " SELECT B.ORIGINAL, B.FROM_CULTURE, B.TO_CULTURE, MAX(B.REFSTR) AS REFSTR ";
-                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                     sql += " INTO " + table2;
                 sql += " FROM " + table1 + " A, ALFA_INSTANCE_VOCABULARY B ";
                 sql += " WHERE A.FROM_CULTURE = B.FROM_CULTURE ";
@@ -67,7 +67,7 @@ namespace ITPlanMigration
                 // The pattern match against COMPUTED_ORIGINAL is written per driver because the
                 // statement is native SQL. MsSql uses CONCAT and Oracle-style engines use the ||
                 // operator. The replaced wildcard character differs between the two branches.
-                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                     sql += " AND A.ORIGINAL LIKE CONCAT(REPLACE(B.COMPUTED_ORIGINAL,'[','%'),'%') ";
                 else
                     sql += " AND A.ORIGINAL LIKE REPLACE(B.COMPUTED_ORIGINAL,'_','%')||'%' ";
@@ -83,16 +83,16 @@ namespace ITPlanMigration
                 sql += " CREATE INDEX " + table2 + "3 ON " + table2 + " (TO_CULTURE)";
                 Cntx.ModelSource.ExecuteNativeSqlDirect(sql);
                 sql = "";
-                if (Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MsSql)
+                if (Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                     sql += " CREATE TABLE " + table3 + " AS ";
                 sql += " SELECT A.REFSTR AS MAX_REFSTR, B.REFSTR ";
-                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                     sql += " INTO " + table3;
                 sql += " FROM " + table2 + " A, ALFA_INSTANCE_VOCABULARY B ";
                 sql += " WHERE A.FROM_CULTURE = B.FROM_CULTURE ";
                 sql += " AND A.ORIGINAL = B.ORIGINAL ";
                 sql += " AND A.TO_CULTURE = B.TO_CULTURE ";
-                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                     sql += " AND A.ORIGINAL LIKE CONCAT(REPLACE(B.COMPUTED_ORIGINAL,'[','%'),'%') ";
                 else
                     sql += " AND A.ORIGINAL LIKE REPLACE(B.COMPUTED_ORIGINAL,'_','%')||'%' ";
@@ -118,14 +118,14 @@ namespace ITPlanMigration
                 String sql3 = "DELETE FROM ALFA_INSTANCE_VOCABULARY WHERE REFSTR IN (SELECT REFSTR FROM " + table3 + ")";
                 Cntx.ModelSource.ExecuteNativeSqlDirect(sql3);
                 sql = "";
-                if (Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MsSql)
+                if (Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                     sql += " CREATE TABLE " + table4 + " AS ";
                 // This is the second pass. Entries in ALFA_INSTANCE_VOC_AUTO that are duplicated
                 // for the same instance, culture and property are reduced to the one with the
                 // highest REFSTR. It runs after the first pass, so A_TR_REF values are already
                 // repointed.
                 sql += " SELECT A_REF, CULTURE, PROP_NAME ";
-                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                     sql += " INTO " + table4;
                 sql += " FROM ALFA_INSTANCE_VOC_AUTO ";
                 sql += " GROUP BY A_REF, CULTURE, PROP_NAME ";
@@ -141,10 +141,10 @@ namespace ITPlanMigration
                 sql += " CREATE INDEX " + table4 + "3 ON " + table4 + " (CULTURE)";
                 Cntx.ModelSource.ExecuteNativeSqlDirect(sql);
                 sql = "";
-                if (Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MsSql)
+                if (Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                     sql += " CREATE TABLE " + table5 + " AS ";
                 sql += " SELECT B.CULTURE, B.PROP_NAME, B.A_REF, MAX(B.REFSTR) AS REFSTR ";
-                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                     sql += " INTO " + table5;
                 sql += " FROM " + table4 + " A, ALFA_INSTANCE_VOC_AUTO B ";
                 sql += " WHERE A.CULTURE = B.CULTURE ";
@@ -165,10 +165,10 @@ namespace ITPlanMigration
                 sql += " CREATE INDEX " + table5 + "4 ON " + table5 + " (A_REF)";
                 Cntx.ModelSource.ExecuteNativeSqlDirect(sql);
                 sql = "";
-                if (Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MsSql)
+                if (Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                     sql += " CREATE TABLE " + table6 + " AS ";
                 sql += " SELECT A.REFSTR AS MAX_REFSTR, B.REFSTR ";
-                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                     sql += " INTO " + table6;
                 sql += " FROM " + table5 + " A, ALFA_INSTANCE_VOC_AUTO B ";
                 sql += " WHERE A.CULTURE = B.CULTURE ";
@@ -191,7 +191,7 @@ namespace ITPlanMigration
             }
             catch (Exception Exception)
             {
-                LogHelper.WriteDebug(LogSubjects.EXCEPTION, Exception.Message, Exception, false);
+                LogHelper.WriteDebug(LogSubjects.Exception, Exception.Message, Exception, false);
             }
             finally
             {
@@ -238,7 +238,7 @@ namespace ITPlanMigration
                                                 propTechName += "_" + cult.ToString();
                                             sql5 = " UPDATE " + c.DBTableName;
                                             sql5 += " SET " + propTechName + " = ";
-                                            if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                                            if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                             {
                                                 // TOP 1 on MsSql and ROWNUM < 2 elsewhere keep the
                                                 // scalar subquery to a single row when several
@@ -267,7 +267,7 @@ namespace ITPlanMigration
                                             // is inlined into the SQL literal.
                                             sql5 += " AND A.PROP_NAME = '" + propName.Replace("'", "''") + "' ";
                                             sql5 += " AND A.CULTURE = '" + cult.ToString() + "' ";
-                                            if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                                            if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                                 sql5 += " ) ";
                                             else
                                                 sql5 += " AND ROWNUM < 2 ) ";
@@ -319,7 +319,7 @@ namespace ITPlanMigration
                                                 propTechName += "_" + cult.ToString();
                                             sql5 = " UPDATE " + c.DBTableName;
                                             sql5 += " SET " + propTechName + " = ";
-                                            if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                                            if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                             {
                                                 sql5 += " ( SELECT TOP 1 ";
                                                 if (properties[i].Type != AlfaValueType.Text)
@@ -340,7 +340,7 @@ namespace ITPlanMigration
                                             sql5 += " AND " + c.DBTableName + ".REFSTR = A.A_REF ";
                                             sql5 += " AND A.PROP_NAME = '" + propName.Replace("'", "''") + "' ";
                                             sql5 += " AND A.CULTURE = '" + cult.ToString() + "' ";
-                                            if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                                            if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                                 sql5 += " ) ";
                                             else
                                                 sql5 += " AND ROWNUM < 2 ) ";
@@ -365,7 +365,7 @@ namespace ITPlanMigration
                 }
                 catch (Exception Exception) 
                 {
-                    LogHelper.WriteDebug(LogSubjects.EXCEPTION, Exception.Message, Exception, false);
+                    LogHelper.WriteDebug(LogSubjects.Exception, Exception.Message, Exception, false);
                 }
                 finally
                 {

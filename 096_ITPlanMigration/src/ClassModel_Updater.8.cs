@@ -149,7 +149,7 @@ public void UpdateClassIdAlfaInstanceVocAuto ( ZendeLin.AlfaMMDesignHelper aHelp
 {
 AlfaModelSource ms = Cntx.ModelSource;
 String aSql = "";
-if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaCore.AlfaDbDriverType.MsSql)
+if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaCore.AlfaDbDriverType.SqlServer)
         {
         // The class id is taken as the part of A_REF before the first '-'. For example, with A_REF
         // '12-345' and a start position of 0, SUBSTRING returns '12'. Failures are ignored so the

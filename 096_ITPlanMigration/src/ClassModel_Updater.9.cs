@@ -301,7 +301,7 @@ namespace ITPlanMigration {
         return true; // skip test if db is null
 
       // Only checked for SQL Server
-      if ( ms.Alias.DatabaseDriver!=AlfaDbDriverType.SqlServerDriver )
+      if ( ms.Alias.DatabaseDriver!=AlfaDbDriverType.SqlServer )
         return true;
 
       if ( ms.DB.Connection is SqlConnection ) {
@@ -343,7 +343,7 @@ namespace ITPlanMigration {
       // LEN is the SQL Server function. Oracle needs LENGTH, so the query is replaced for that
       // driver below.
       string query = $"SELECT ORIGINAL, SOURCE, ACCESSIBILITY FROM {tableName} WHERE LEN(ORIGINAL) > {stringSize} ";
-      if ( ms.Alias.DatabaseDriver==AlfaDbDriverType.OracleDriver ) {
+      if ( ms.Alias.DatabaseDriver==AlfaDbDriverType.Oracle ) {
         query = $"SELECT ORIGINAL, SOURCE, ACCESSIBILITY FROM {tableName} WHERE LENGTH(ORIGINAL) > {stringSize} ";
       }
 
@@ -397,7 +397,7 @@ namespace ITPlanMigration {
         // The per-culture tables also carry the translation columns, so those are copied into the
         // reported entry.
         query = $"SELECT ORIGINAL, SOURCE, TRANSLATION, CUSTOMER_TRANSLATION, ACCESSIBILITY FROM {tableName} WHERE LEN(ORIGINAL) > {stringSize} ";
-        if ( ms.Alias.DatabaseDriver==AlfaDbDriverType.OracleDriver ) {
+        if ( ms.Alias.DatabaseDriver==AlfaDbDriverType.Oracle ) {
           query = $"SELECT ORIGINAL, SOURCE, TRANSLATION, CUSTOMER_TRANSLATION, ACCESSIBILITY FROM {tableName} WHERE LENGTH(ORIGINAL) > {stringSize} ";
         }
 
@@ -458,7 +458,7 @@ namespace ITPlanMigration {
 
         for ( int j=0; j<cls.GlobalProperties.Count; j++ ) {
           AlfaProperty prop = cls.GlobalProperties[j];
-          if ( prop.IsStatic || !prop.IsPersistent || prop.Type != AlfaValueType.NonRefRelation || prop.HasRefSupport ) continue;
+          if ( prop.IsStatic || !prop.IsPersistent || prop.Type != AlfaValueType.Reference || prop.HasRefSupport ) continue;
 
           // Every relation row of this class is deleted for non-reference-support relation
           // properties, whatever the target is.

@@ -231,7 +231,7 @@ namespace ITPlanMigration
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.ALFACORE, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
             }
         }
 
@@ -325,7 +325,7 @@ namespace ITPlanMigration
             {
                 // Only objects whose accessibility and visibility are both SystemInfo are
                 // considered. Objects with existing EmptyDB content are left unchanged.
-                if(xmlObject.Accessibility != AlfaAccessibility.SystemInfo || xmlObject.Visibility != Visibility.SystemInfo)
+                if(xmlObject.Accessibility != AlfaAccessibility.System || xmlObject.Visibility != Visibility.SystemInfo)
                 {
                     continue;
                 }
@@ -350,7 +350,7 @@ namespace ITPlanMigration
             {
                 int UPD_CHUNK_SIZE = 500;
                 int lastID = 0;
-                bool isOracle = Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.ORACLE;
+                bool isOracle = Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Oracle;
                 funName = "Drop tmp table " + tmpTableName;
                 Cntx.ModelSource.DB.DeleteTableIfExists(tmpTableName);
 
@@ -437,7 +437,7 @@ namespace ITPlanMigration
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.ALFACORE, "Error migrating RestAPIPermissions ('" + funName + "'): " + ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.Core, "Error migrating RestAPIPermissions ('" + funName + "'): " + ex.Message, ex);
                 throw;
             }
             finally
@@ -450,7 +450,7 @@ namespace ITPlanMigration
                 }
                 catch (Exception ex2)
                 {
-                    LogHelper.WriteDebug(LogSubjects.ALFACORE, "MigrateRESTAPIPermissions_PLAN30862 - Error deleting tmp table '" + tmpTableName + "': " + ex2.Message);
+                    LogHelper.WriteDebug(LogSubjects.Core, "MigrateRESTAPIPermissions_PLAN30862 - Error deleting tmp table '" + tmpTableName + "': " + ex2.Message);
                 }
             }
         }
@@ -487,7 +487,7 @@ namespace ITPlanMigration
             }
             catch(Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.ALFACORE, "UpdateUnreadTeamsCollaborations " + ex.Message);
+                LogHelper.WriteDebug(LogSubjects.Core, "UpdateUnreadTeamsCollaborations " + ex.Message);
             }
         }
         [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]

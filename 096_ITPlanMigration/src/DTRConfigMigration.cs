@@ -111,7 +111,7 @@ namespace ITPlanMigration
 
                 // Only instance list and report views are written; rows for other view types are
                 // dropped when the table is removed.
-                if (viewType == AlfaViewType.InstanceList || viewType == AlfaViewType.AlfaReport)
+                if (viewType == AlfaViewType.DefaultList || viewType == AlfaViewType.Report)
                 {
                     ViewConfigurationTable.EntryType eType = ViewConfigurationTable.GetConfEntryType(viewType);
 

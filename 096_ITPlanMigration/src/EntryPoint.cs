@@ -510,7 +510,7 @@ public class EntryPoint : AlfaExecutable
         }
         catch (Exception ex)
         {
-            LogHelper.WriteDebug(LogSubjects.Trace, $"Exception: {ex.Message}");
+            LogHelper.WriteDebug(LogSubjects.Debug, $"Exception: {ex.Message}");
         }
         finally
         {
@@ -524,7 +524,7 @@ public class EntryPoint : AlfaExecutable
         }
         catch (Exception ex)
         {
-            LogHelper.WriteDebug(LogSubjects.Trace, $"RemoveUnusedVocabularies: {ex.Message}");
+            LogHelper.WriteDebug(LogSubjects.Debug, $"RemoveUnusedVocabularies: {ex.Message}");
             manager.Tracer.ReportError(ex);
         }
         finally
@@ -706,7 +706,7 @@ public class EntryPoint : AlfaExecutable
         }
         catch (Exception ex)
         {
-            LogHelper.WriteDebug(LogSubjects.Trace, $"Exception: {ex.Message}");
+            LogHelper.WriteDebug(LogSubjects.Debug, $"Exception: {ex.Message}");
         }
         finally
         {
@@ -931,7 +931,7 @@ public class EntryPoint : AlfaExecutable
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Trace, $" SetInitialDesignTemplateOriginal Exception: {e.Message}");
+                LogHelper.WriteDebug(LogSubjects.Debug, $" SetInitialDesignTemplateOriginal Exception: {e.Message}");
             }
             manager.Tracer.ReportEnd(2);
         }
@@ -1567,7 +1567,7 @@ public class EntryPoint : AlfaExecutable
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Trace, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Debug, e.Message, e);
             }
         }
         if ((int)CustomProdVersion <= 11040)

@@ -53,7 +53,7 @@ namespace ITPlanMigration
 					// Any exception rolls back the whole project, including profiles already
 					// changed by earlier start views.
 					commit = false;
-					LogHelper.WriteDebug(LogSubjects.Design, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.DesignTime, ex.Message, ex);
 				}
 				finally
 				{
@@ -231,7 +231,7 @@ namespace ITPlanMigration
 				{
 					ProfileMenuItem func = new ProfileMenuItem();
 					func.Caption = nodeLink.Text;
-					func.TargetType = AlfaViewType.NewStyle;
+					func.TargetType = AlfaViewType.ContentArea;
 					func.Target = nodeLink.BusinessFunction;
 
 					funcs.Add(func);
@@ -319,12 +319,12 @@ namespace ITPlanMigration
 					// the profile menu instead.
 					if (pageContentArea.Entries.Count == 0)
 					{
-						LogHelper.WriteDebug(LogSubjects.Design, $"There is no tab/page in '{ startView.Name }'.");
+						LogHelper.WriteDebug(LogSubjects.DesignTime, $"There is no tab/page in '{ startView.Name }'.");
 						AddLinksToUserMenu(startView);
 						continue;
 					}
 
-					LogHelper.WriteDebug(LogSubjects.Design, $"Content area '{ pageContentArea.Name }' has been created.");
+					LogHelper.WriteDebug(LogSubjects.DesignTime, $"Content area '{ pageContentArea.Name }' has been created.");
 					_ms.ViewManager.SaveInstance(cGuideF, pageContentArea, pageContentArea.Name, AlfaViewTypeNames.ObjectView);
 					AssignCAToUserProfile(startView.Name, pageContentArea.Name);
 				}
@@ -342,7 +342,7 @@ namespace ITPlanMigration
 					// it to the content area. An empty menu throws, and the catch in Convert rolls
 					// back the whole migration.
 					var homeMenuItem = profile.MenuItems.First();
-					homeMenuItem.TargetType = AlfaViewType.ViewContentArea;
+					homeMenuItem.TargetType = AlfaViewType.ContentArea;
 					homeMenuItem.Target = caName;
 					profile.Changed = true;
 				}
@@ -412,7 +412,7 @@ namespace ITPlanMigration
 			contentArea.Group = "Migrated Home Page Content Areas";
 			contentArea.Caption = startView.Name;
 			contentArea.TechInfo.ChangeTechInfoAsCreated(false);
-			contentArea.Accessibility = AlfaAccessibility.ProAndBasic;
+			contentArea.Accessibility = AlfaAccessibility.Protected;
 			contentArea.Visibility = Visibility.Business;
 			CreateContentAreaPage(startView, contentArea);
 
@@ -486,7 +486,7 @@ namespace ITPlanMigration
 			// Control names are logged as a JSON array of ControlInfo objects, prefixed with
 			// "GTC:" so the entries can be found in the debug log.
 			var nonMigratableControls = JsonUtils.SerializeObject(infos, false);
-			LogHelper.WriteDebug(LogSubjects.Design, $"GTC:List of non-migratable controls in '{viewName}':{nonMigratableControls}");
+			LogHelper.WriteDebug(LogSubjects.DesignTime, $"GTC:List of non-migratable controls in '{viewName}':{nonMigratableControls}");
 		}
 
 		/// <summary>
@@ -833,14 +833,14 @@ namespace ITPlanMigration
 					appLinkTypeNew = AlfaViewType.ObjectView;
 					break;
 				case GPAppLinkType.BusinessFunction:
-					appLinkTypeNew = AlfaViewType.NewStyle;
+					appLinkTypeNew = AlfaViewType.ContentArea;
 					break;
 				case GPAppLinkType.DataWorkbench:
-					appLinkTypeNew = AlfaViewType.WorkflowStepsExplorer;
+					appLinkTypeNew = AlfaViewType.Workflow;
 					break;
 				// Unknown link types map to a content-area target.
 				default:
-					appLinkTypeNew = AlfaViewType.ViewContentArea;
+					appLinkTypeNew = AlfaViewType.ContentArea;
 					break;
 			}
 			return appLinkTypeNew;
@@ -923,7 +923,7 @@ namespace ITPlanMigration
 					{
 						// The name is null when Source does not start with "Report:".
 						vEntry = new AlfaViewEntry(GetPresentationReport(aCtrlDef), AlfaViewEntry.Types.ReportPreview);
-						vEntry.Accessibility = AlfaAccessibility.ProAndBasic;
+						vEntry.Accessibility = AlfaAccessibility.Protected;
 					}
 					break;
 				case ViewDefTypesNames.GVPicture:
@@ -932,7 +932,7 @@ namespace ITPlanMigration
 						{
 							AlfaViewEntry.Types viewType = GetViewEntryType(aCtrlDef.LinkDef.AppLinkDestination);
 							vEntry = new AlfaViewEntry(aCtrlDef.LinkDef.ObjectName, viewType);
-							vEntry.Accessibility = AlfaAccessibility.ProAndBasic;
+							vEntry.Accessibility = AlfaAccessibility.Protected;
 							vEntry.PreviewImage = aCtrlDef.PictDef.IconName;
 						}
 					}
@@ -943,7 +943,7 @@ namespace ITPlanMigration
 						{
 							AlfaViewEntry.Types viewType = GetViewEntryType(aCtrlDef.LinkDef.AppLinkDestination);
 							vEntry = new AlfaViewEntry(aCtrlDef.LinkDef.ObjectName, viewType);
-							vEntry.Accessibility = AlfaAccessibility.ProAndBasic;
+							vEntry.Accessibility = AlfaAccessibility.Protected;
 							vEntry.Caption = aCtrlDef.Caption;
 						}
 					}
@@ -972,7 +972,7 @@ namespace ITPlanMigration
 			var viewType = GetViewEntryType(linkDef.AppLinkDestination);
 			return new AlfaViewEntry(linkDef.ObjectName, viewType) 
 			{ 
-				Accessibility = AlfaAccessibility.ProAndBasic, 
+				Accessibility = AlfaAccessibility.Protected, 
 				Caption = caption
 			};
 		}

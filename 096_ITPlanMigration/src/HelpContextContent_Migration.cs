@@ -32,12 +32,12 @@ namespace ITPlanMigration
                 // Per CONTEXTID only the row with the highest ALFA_INSTID survives; rows with a
                 // null CONTEXTID match no MAX and are left for the next step.
                 int result = Cntx.ModelSource.ExecuteNativeSqlDirect(sql);
-                LogHelper.WriteDebug(LogSubjects.Default, $"Total number of deleted rows:{result}");
+                LogHelper.WriteDebug(LogSubjects.General, $"Total number of deleted rows:{result}");
 
                 // Removes rows without CONTEXTID
                 sql = "Delete ah1 from ALFA_HELPCONTEXTCONTENT ah1 where CONTEXTID IS NULL";
                 result = Cntx.ModelSource.ExecuteNativeSqlDirect(sql);
-                LogHelper.WriteDebug(LogSubjects.Default, $"Total number of null CONTEXTID deleted rows:{result}");
+                LogHelper.WriteDebug(LogSubjects.General, $"Total number of null CONTEXTID deleted rows:{result}");
 
                 aHelper.DesignManager.Tracer.WriteLogInfo("End HelpContextContent cleanup.");
             }

@@ -141,7 +141,7 @@ namespace ITPlanMigration
             {
                 aHelper.CreateClassProperties("BusinessAppraisal", "AspectRef");
                 AlfaProperty p = appraisalClass.GetProperty("AspectRef");
-                p.Type = AlfaValueType.AlfaReference;
+                p.Type = AlfaValueType.Reference;
                 p.TechName = "ASPECTREF";
                 aHelper.SaveMetaModel();
             }

@@ -118,7 +118,7 @@ namespace ITPlanMigration {
       ds.Caption = "Report Help Index";
 
       if (tracer.LogWriter != null) {
-        tracer.LogWriter.Write(AlfaLogEntryType.GroupStart, SolTr.Translate("Check Report Standard Context-Sensitive Help Link") + "...");
+        tracer.LogWriter.Write(AlfaLogEntryType.BEGIN, SolTr.Translate("Check Report Standard Context-Sensitive Help Link") + "...");
       }
 
       try {
@@ -137,7 +137,7 @@ namespace ITPlanMigration {
         tracer.WriteLogError(aEx.Message + "\r\n" + aEx.StackTrace);
       } finally {
         if (tracer.LogWriter != null) {
-          tracer.LogWriter.Write(AlfaLogEntryType.GroupEnd, SolTr.Translate("Check Report Standard Context-Sensitive Help Link"));
+          tracer.LogWriter.Write(AlfaLogEntryType.END, SolTr.Translate("Check Report Standard Context-Sensitive Help Link"));
         }
 
         if (ds.Count > 0) {
@@ -176,7 +176,7 @@ namespace ITPlanMigration {
       ds.Caption = "Check Property TechName";
 
       if (tracer.LogWriter != null) {
-        tracer.LogWriter.Write(AlfaLogEntryType.GroupStart, SolTr.Translate("Check Property TechName") + "...");
+        tracer.LogWriter.Write(AlfaLogEntryType.BEGIN, SolTr.Translate("Check Property TechName") + "...");
       }
 
       try {
@@ -212,7 +212,7 @@ namespace ITPlanMigration {
         tracer.WriteLogError(aEx.Message + "\r\n" + aEx.StackTrace);
       } finally {
         if (tracer.LogWriter != null) {
-          tracer.LogWriter.Write(AlfaLogEntryType.GroupEnd, SolTr.Translate("Check Property TechName"));
+          tracer.LogWriter.Write(AlfaLogEntryType.END, SolTr.Translate("Check Property TechName"));
         }
 
         // The result is taken in finally, so the return depends only on collected rows and not on
@@ -271,7 +271,7 @@ namespace ITPlanMigration {
       tracer.UpdateErrors.Errors.Add(ds);
 
       if (tracer.LogWriter != null) {
-        tracer.LogWriter.Write(AlfaLogEntryType.GroupStart, SolTr.Translate("Check User Profiles View Scheme") + "...");
+        tracer.LogWriter.Write(AlfaLogEntryType.BEGIN, SolTr.Translate("Check User Profiles View Scheme") + "...");
       }
 
       try {
@@ -307,7 +307,7 @@ namespace ITPlanMigration {
         tracer.WriteLogWarning("CheckUserProfilesViewScheme: " + aEx.Message + "\r\n" + aEx.StackTrace);
       } finally {
         if (tracer.LogWriter != null) {
-          tracer.LogWriter.Write(AlfaLogEntryType.GroupEnd, SolTr.Translate("Check User Profiles View Scheme"));
+          tracer.LogWriter.Write(AlfaLogEntryType.END, SolTr.Translate("Check User Profiles View Scheme"));
         }
       }
     }
@@ -419,7 +419,7 @@ namespace ITPlanMigration {
       tracer = aHelper.DesignManager.Tracer;
 
       if (tracer.LogWriter != null) {
-        tracer.LogWriter.Write(AlfaLogEntryType.GroupStart, SolTr.Translate("Check Value Manager Classes") + "...");
+        tracer.LogWriter.Write(AlfaLogEntryType.BEGIN, SolTr.Translate("Check Value Manager Classes") + "...");
       }
 
       try {
@@ -452,7 +452,7 @@ namespace ITPlanMigration {
         tracer.WriteLogWarning("CheckValueManagerClasses: " + aEx.Message + "\r\n" + aEx.StackTrace);
       } finally {
         if (tracer.LogWriter != null) {
-          tracer.LogWriter.Write(AlfaLogEntryType.GroupEnd, SolTr.Translate("Check Value Manager Classes"));
+          tracer.LogWriter.Write(AlfaLogEntryType.END, SolTr.Translate("Check Value Manager Classes"));
         }
       }
     }
@@ -483,7 +483,7 @@ namespace ITPlanMigration {
       tracer.UpdateErrors.Errors.Add(ds);
 
       if (tracer.LogWriter != null) {
-        tracer.LogWriter.Write(AlfaLogEntryType.GroupStart, SolTr.Translate("Check Indicator Computation rules: Classes Properties") + "...");
+        tracer.LogWriter.Write(AlfaLogEntryType.BEGIN, SolTr.Translate("Check Indicator Computation rules: Classes Properties") + "...");
       }
 
       try {
@@ -531,7 +531,7 @@ namespace ITPlanMigration {
         tracer.WriteLogError(aEx.Message + "\r\n" + aEx.StackTrace);
       } finally {
         if (tracer.LogWriter != null) {
-          tracer.LogWriter.Write(AlfaLogEntryType.GroupEnd, SolTr.Translate("Check Indicator Computation rules: Classes Properties"));
+          tracer.LogWriter.Write(AlfaLogEntryType.END, SolTr.Translate("Check Indicator Computation rules: Classes Properties"));
         }
       }
     }
@@ -557,7 +557,7 @@ namespace ITPlanMigration {
       tracer.UpdateErrors.Errors.Add(ds);
 
       if (tracer.LogWriter != null) {
-        tracer.LogWriter.Write(AlfaLogEntryType.GroupStart, SolTr.Translate("Check Queries") + "...");
+        tracer.LogWriter.Write(AlfaLogEntryType.BEGIN, SolTr.Translate("Check Queries") + "...");
       }
 
       try {
@@ -584,7 +584,7 @@ namespace ITPlanMigration {
         tracer.WriteLogError(aEx.Message + "\r\n" + aEx.StackTrace);
       } finally {
         if (tracer.LogWriter != null) {
-          tracer.LogWriter.Write(AlfaLogEntryType.GroupEnd, SolTr.Translate("Check Queries"));
+          tracer.LogWriter.Write(AlfaLogEntryType.END, SolTr.Translate("Check Queries"));
         }
       }
     }
@@ -680,7 +680,7 @@ namespace ITPlanMigration {
       tracer = aHelper.DesignManager.Tracer;
 
       if (tracer.LogWriter != null) {
-        tracer.LogWriter.Write(AlfaLogEntryType.GroupStart, "Check PM...");
+        tracer.LogWriter.Write(AlfaLogEntryType.BEGIN, "Check PM...");
       }
 
       try {
@@ -736,7 +736,7 @@ namespace ITPlanMigration {
         tracer.WriteLogError(aEx.Message + "\r\n" + aEx.StackTrace);
       } finally {
         if (tracer.LogWriter != null) {
-          tracer.LogWriter.Write(AlfaLogEntryType.GroupEnd, "Check PM");
+          tracer.LogWriter.Write(AlfaLogEntryType.END, "Check PM");
         }
       }
     }
@@ -911,7 +911,7 @@ namespace ITPlanMigration {
         if (anInfo.Query.Contains(aClass.DBTableName)) {
           for (int i = 0; i < deletedProperties.Count; i++) {
             AlfaProperty prop = deletedProperties[i];
-            if (prop.Type == AlfaValueType.Object) {
+            if (prop.Type == AlfaValueType.Reference) {
               string strRelationName = prop.Name;
               if (anInfo.Query.Contains(strRelationName)) {
                 relations.Add(strRelationName);

@@ -45,7 +45,7 @@ namespace ITPlanMigration
           for (int j = 0; j < cls.Properties.Count; j++)
           {
             AlfaProperty prop = cls.Properties[j];
-            if (prop.Type == AlfaValueType.vtString)
+            if (prop.Type == AlfaValueType.String)
             {
               if (prop.IsPrivate)
               {

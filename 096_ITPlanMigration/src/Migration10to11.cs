@@ -148,7 +148,7 @@ namespace ITPlanMigration
             catch (Exception ex)
             {
                 // A failing update is only logged, so the rest of the migration still runs.
-                LogHelper.WriteError(LogSubjects.MD, "SetDefaultGenericAttributesPropertyGroup", ex);
+                LogHelper.WriteError(LogSubjects.Model, "SetDefaultGenericAttributesPropertyGroup", ex);
             }
         }
 
@@ -166,9 +166,9 @@ namespace ITPlanMigration
                 // Problems are collected as rows in this data set and handed to the tracer at the
                 // end; single bad rows never stop the step.
                 AlfaDataSet warnings = new AlfaDataSet();
-                warnings.AddColumn("Step", AlfaValueType.AlfaString, false);
-                warnings.AddColumn("Processesed Data", AlfaValueType.AlfaString, false);
-                warnings.AddColumn("Warning", AlfaValueType.AlfaString, false);
+                warnings.AddColumn("Step", AlfaValueType.String, false);
+                warnings.AddColumn("Processesed Data", AlfaValueType.String, false);
+                warnings.AddColumn("Warning", AlfaValueType.String, false);
                 warnings.CreateDefaultInfo();
                 warnings.Name = "AcceleratorPropertyGroupMigrationWarnings";
                 warnings.Caption = "Property Group Migration Warnings";
@@ -397,8 +397,8 @@ namespace ITPlanMigration
                 AlfaIconArray icons = aHelper.MS.IconManager.GetAllIcons();
                 AlfaModelSource ms = aHelper.MS;
                 AlfaDataSet warnings = new AlfaDataSet();
-                warnings.AddColumn("Step", AlfaValueType.AlfaString, false);
-                warnings.AddColumn("Warning", AlfaValueType.AlfaString, false);
+                warnings.AddColumn("Step", AlfaValueType.String, false);
+                warnings.AddColumn("Warning", AlfaValueType.String, false);
                 warnings.CreateDefaultInfo();
                 warnings.Name = "AcceleratorIconMigrationWarnings";
                 warnings.Caption = "Icon Migration Warnings";
@@ -743,7 +743,7 @@ namespace ITPlanMigration
                                 break;
                             case AlfaViewType.Domain:
                                 break;
-                            case AlfaViewType.ClassWorkbench:
+                            case AlfaViewType.GraphicView:
                                 viewDef = Cntx.ModelSource.ViewManager.GetGraphicViewDef(link);
                                 if (viewDef == null)
                                 {
@@ -768,7 +768,7 @@ namespace ITPlanMigration
                                     ve.SubEntries.Add(embViewEntry);
                                 }
                                 break;
-                            case AlfaViewType.CockpitDef:
+                            case AlfaViewType.Cockpit:
                                 newDef.Entries.Add(CreateErrorItem(caption, oldDef));
                                 break;
                             case AlfaViewType.Report:
@@ -839,11 +839,11 @@ namespace ITPlanMigration
                                 break;
                             case AlfaViewType.Workbench:
                                 break;
-                            case AlfaViewType.BoardingPass:
+                            case AlfaViewType.GuidePage:
                                 break;
                             case AlfaViewType.ContentArea:
                                 break;
-                            case AlfaViewType.All:
+                            case AlfaViewType.None:
                                 break;
                             default:
                                 break;

@@ -132,7 +132,7 @@ namespace ITPlanMigration
 			}
 			catch (Exception anException)
 			{
-				LogHelper.WriteError(LogSubjects.CORE_MAIN, "CleanUpWizardUsage", anException, false,
+				LogHelper.WriteError(LogSubjects.Core, "CleanUpWizardUsage", anException, false,
 									 "CleanUpWizardUsage");
 			}
 		}
@@ -173,36 +173,36 @@ namespace ITPlanMigration
 					{
 						switch (aButton.Operation)
 						{
-							case ButtonOperation.CUSTOM:
+							case ButtonOperation.Custom:
 								aButton.Caption = "Action";
 								break;
 
-							case ButtonOperation.ADD:
-							case ButtonOperation.COMMAND_ADD_TO_SET:
+							case ButtonOperation.Add:
+							case ButtonOperation.AddObjects:
 								aButton.Caption = "Add";
 								break;
 
-							case ButtonOperation.NEW_OBJECT:
+							case ButtonOperation.Create:
 								aButton.Caption = "Create";
 								break;
 
-							case ButtonOperation.NEW_OBJECT_AS_COPY:
+							case ButtonOperation.CreateAsCopy:
 								aButton.Caption = "Create as Copy..";
 								break;
 
-							case ButtonOperation.DELETE:
+							case ButtonOperation.Delete:
 								aButton.Caption = "Delete";
 								break;
 
-							case ButtonOperation.DETACH:
+							case ButtonOperation.Detach:
 								aButton.Caption = "Detach";
 								break;
 
-							case ButtonOperation.EDIT:
+							case ButtonOperation.Edit:
 								aButton.Caption = "Edit";
 								break;
 
-							case ButtonOperation.NAVIGATE:
+							case ButtonOperation.Navigate:
 								aButton.Caption = "Navigate";
 								break;
 
@@ -310,7 +310,7 @@ namespace ITPlanMigration
 			{
 				AlfaWizardDef def = manager.Wizards[i];
 
-				if (def.Accessibility == AlfaAccessibility.PROTECTED)
+				if (def.Accessibility == AlfaAccessibility.Protected)
 				{
 					{
 						// A protected wizard with the same name in the resource model source gets
@@ -321,7 +321,7 @@ namespace ITPlanMigration
 						{
 							AlfaWizardDef newWizard = new AlfaWizardDef(def);
 							newWizard.Name = manager.GetWizardUniqueName("CSTM_" + def.Name);
-							newWizard.Accessibility = AlfaAccessibility.PUBLIC;
+							newWizard.Accessibility = AlfaAccessibility.Public;
 							newWizard.Visibility = Visibility.EDITABLE;
 
 							manager.Wizards.Add(newWizard);
@@ -330,7 +330,7 @@ namespace ITPlanMigration
 						}
 						else
 						{
-							def.Accessibility = AlfaAccessibility.PUBLIC;
+							def.Accessibility = AlfaAccessibility.Public;
 							manager.ChangeObject(def);
 							aHelper.DesignManager.Tracer.UpdateErrors.AddMMError("Protected Wizard found", "Wizard", def.Name, "Accessibility has been changed from Protected to Public");
 						}
@@ -382,7 +382,7 @@ namespace ITPlanMigration
 						if (setting.IsDefault && !oldClassSettingsNewClassSetting.TryGetValue(setting.Name, out aNew))
 						{
 							aNew = new AlfaClassSettings(setting);
-							aNew.Accessibility = AlfaAccessibility.PUBLIC;
+							aNew.Accessibility = AlfaAccessibility.Public;
 							aNew.Visibility = Visibility.EDITABLE;
 							aNew.Name = manager.GetClassSettingsUniqueName("CSTM_" + setting.Name);
 							aNew.Wizard = newWizard;
@@ -407,7 +407,7 @@ namespace ITPlanMigration
 								if (aNew == null)
 								{
 									aNew = new AlfaClassSettings(setting);
-									aNew.Accessibility = AlfaAccessibility.PUBLIC;
+									aNew.Accessibility = AlfaAccessibility.Public;
 									aNew.Visibility = Visibility.EDITABLE;
 									aNew.Name = manager.GetClassSettingsUniqueName("CSTM_" + setting.Name);
 									aNew.Wizard = newWizard;
@@ -430,7 +430,7 @@ namespace ITPlanMigration
 								else
 								{
 									AlfaViewScheme newView = new AlfaViewScheme(viewScheme);
-									newView.Accessibility = AlfaAccessibility.PUBLIC;
+									newView.Accessibility = AlfaAccessibility.Public;
 									newView.Visibility = Visibility.EDITABLE;
 
 									newView.Name = manager.GetViewSchemeUniqueName("CSTM_" + aNew.Name);
@@ -509,7 +509,7 @@ namespace ITPlanMigration
 			AlfaGuiScheme migBaseGuiScheme = manager.GuiSchemes.FindByName("ZensaZo_101Styles");
 			if (migBaseGuiScheme != null)
 			{
-				migBaseGuiScheme.Accessibility = AlfaAccessibility.PUBLIC;
+				migBaseGuiScheme.Accessibility = AlfaAccessibility.Public;
 				manager.ChangeObject(migBaseGuiScheme);
 
 				manager.SaveIntoDatabase();
@@ -707,7 +707,7 @@ namespace ITPlanMigration
 							AlfaProperty aProperty = aClass.GetProperty(ctrlDef.ValueControlDef.PropName);
 							// Instance-reference property controls with no show properties get
 							// "Name" as their displayed property.
-							if ((aProperty != null) && (aProperty.Type == AlfaValueType.INSTANCE_REF) && ((String.IsNullOrWhiteSpace(ctrlDef.ValueControlDef.ShowProps))))
+							if ((aProperty != null) && (aProperty.Type == AlfaValueType.Reference) && ((String.IsNullOrWhiteSpace(ctrlDef.ValueControlDef.ShowProps))))
 							{
 								ctrlDef.ValueControlDef.ShowProps = "Name";
 								viewManager.ChangeObject(objView);
@@ -947,7 +947,7 @@ namespace ITPlanMigration
 					// Graphic views that allow bookmarks become protected. The others lose
 					// express-view creation. Every graphic view is marked changed.
 					if(viewDef.CanCreateBookmark)
-						viewDef.Accessibility = AlfaAccessibility.PROTECTED;
+						viewDef.Accessibility = AlfaAccessibility.Protected;
 					else
 						viewDef.CanCreateExpressView = false;
 					manager.ChangeObject(viewDef);
@@ -1039,7 +1039,7 @@ namespace ITPlanMigration
 			for (int i = manager.WorkSpaces.Count - 1; i >= 0; i--)
 			{
 				var workspace = manager.WorkSpaces[i];
-				if (workspace.Accessibility == AlfaAccessibility.PUBLIC)
+				if (workspace.Accessibility == AlfaAccessibility.Public)
 				{
 					manager.WorkSpaces.Remove(workspace);
 					manager.RemoveObject(workspace);
@@ -1148,7 +1148,7 @@ namespace ITPlanMigration
 					iUpdated++;
 				}
 			}
-			LogHelper.WriteInfo(LogSubjects.CORE_MAIN, $"UpdateDefaultEditorType done for {iUpdated} item.", "UpdateDefaultEditorType");
+			LogHelper.WriteInfo(LogSubjects.Core, $"UpdateDefaultEditorType done for {iUpdated} item.", "UpdateDefaultEditorType");
 			manager.SaveIntoDatabase();
 		}
 	}

@@ -153,7 +153,7 @@ namespace ITPlanMigration
 		{
 			AlfaModelSource ms = aHelper.MS;
 
-			bool isMS = ms.DB.DriverType == AlfaDbDriverType.MsSql;
+			bool isMS = ms.DB.DriverType == AlfaDbDriverType.SqlServer;
 			string sqlConstr;
 
 			// Each pair of statements takes the same assignment in two dialects. SQL Server gets

@@ -53,7 +53,7 @@ namespace ITPlanMigration
                             AlfaButton b = def.PresentationObjects[0].Buttons.FindByName("ChangeLayout");
                             if (b != null)
                             {
-                                b.Operation = ButtonOperation.OpenDiagramView;
+                                b.Operation = ButtonOperation.OpenDiagram;
                                 localChanged = true;
                             }
                         }

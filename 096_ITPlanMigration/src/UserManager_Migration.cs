@@ -530,7 +530,7 @@ namespace ITPlanMigration
             {
                 // add all persons with columns
                 string sql = "";
-                if (ms.DB.DriverType == AlfaDbDriverType.MsSql)
+                if (ms.DB.DriverType == AlfaDbDriverType.SqlServer)
                 {
                     // LOGINDETAIL becomes a reference string "classId-instanceId-0"; with class ID
                     // 12 and person 345 this is "12-345-0". Oracle's CONCAT takes only two
@@ -570,7 +570,7 @@ namespace ITPlanMigration
                 ms.DB.ExecuteSql(sql);
 
                 // set up GUIDs
-                if (ms.DB.DriverType == AlfaDbDriverType.MsSql)
+                if (ms.DB.DriverType == AlfaDbDriverType.SqlServer)
                 {
                     // Each copied row gets its own GUID with the dashes removed.
                     sql = "UPDATE " + ulDetailClass.DBTableName + " SET INSTGUID =  REPLACE(CONVERT(varchar(60), NEWID()), '-', '')";

@@ -41,7 +41,7 @@ namespace ITPlanMigration
 					foreach (string attributeName in integrityInfo.PropNames)
 					{
 						AlfaProperty attribute = currentClass.GetProperty(attributeName);
-						if(attribute == null || attribute.Type != AlfaValueType.Ref)
+						if(attribute == null || attribute.Type != AlfaValueType.Reference)
 							continue;
 
 						aHelper.DesignManager.Tracer.LogWriter.WriteInfo("Class: " + aClass.Name + " Prop: " + attribute.Name);

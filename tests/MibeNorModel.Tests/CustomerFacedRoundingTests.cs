@@ -13,7 +13,7 @@ public class CustomerFacedRoundingTests
     [Fact]
     public void ToZeroRuleMovesOnlyTheMidpoint()
     {
-        var round = AlfaRunTimeEnv.RuntimePlatformService.GetCustomerFacedNumberRoundingMethod(AlfaCustomerFacedMidPointRoundingRule.ROUND_TO_ZERO);
+        var round = AlfaRunTimeEnv.RuntimePlatformService.GetCustomerFacedNumberRoundingMethod(AlfaCustomerFacedMidPointRoundingRule.ToZero);
 
         Assert.Equal(1.0, round(1.5, 0));
         Assert.Equal(-1.0, round(-1.5, 0));

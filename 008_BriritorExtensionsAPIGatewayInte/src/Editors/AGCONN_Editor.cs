@@ -39,7 +39,7 @@ namespace Briritor.Extensions.APIGatewayInterface.Editors
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.I);
+                aView.ErrorState.Set(ex, AppError.None);
             }
         }
     }

@@ -38,7 +38,7 @@ namespace Briritor.Extensions.APIGatewayInterface.Editors
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.I);
+                anObject.ErrorState.Set(ex, AppError.None);
             }
 
         }
@@ -90,7 +90,7 @@ namespace Briritor.Extensions.APIGatewayInterface.Editors
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.I);
+                anObject.ErrorState.Set(ex, AppError.None);
             }
         }
     }

@@ -63,7 +63,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                     request.NextToken = responseXml.NextToken;
                 } while (request.NextToken != null);
 
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeInstancesData.Instances.Count, "EC2 Instances", Region), this.LogWriter, QuanoLix.AlfaLogEntryType.Notification, null);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeInstancesData.Instances.Count, "EC2 Instances", Region), this.LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 return describeInstancesData;
             }
             finally
@@ -98,7 +98,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 var responseXml = UnmarshallXmlResponseData<DescribeVpcsResponse>(new DescribeVpcsUnmarshaller(Region));
                 describeVpcsData.Vpcs.AddRange(responseXml.Vpcs);
 
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeVpcsData.Vpcs.Count, "VPCs", Region), this.LogWriter, QuanoLix.AlfaLogEntryType.Notification, null);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeVpcsData.Vpcs.Count, "VPCs", Region), this.LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 return describeVpcsData;
             }
             finally
@@ -147,7 +147,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 var responseXml = UnmarshallXmlResponseData<DescribeImagesResponse>(new DescribeImagesUnmarshaller(Region));
                 describeImagesData.Images.AddRange(responseXml.Images);
 
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeImagesData.Images.Count, "EC2 Images", Region), this.LogWriter, QuanoLix.AlfaLogEntryType.Notification, null);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeImagesData.Images.Count, "EC2 Images", Region), this.LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 return describeImagesData;
             }
             finally
@@ -185,7 +185,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                     request.NextToken = responseXml.NextToken;
                 } while (request.NextToken != null);
 
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeVolumesData.Volumes.Count, "EC2 Volumes", Region), this.LogWriter, QuanoLix.AlfaLogEntryType.Notification, null);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeVolumesData.Volumes.Count, "EC2 Volumes", Region), this.LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 return describeVolumesData;
             }
             finally
@@ -223,7 +223,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                     request.NextToken = responseXml.NextToken;
                 } while (request.NextToken != null);
 
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeSecurityGroupsData.SecurityGroups.Count, "EC2 Security Groups", Region), this.LogWriter, QuanoLix.AlfaLogEntryType.Notification, null);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeSecurityGroupsData.SecurityGroups.Count, "EC2 Security Groups", Region), this.LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 return describeSecurityGroupsData;
             }
             finally
@@ -261,7 +261,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                     request.NextToken = responseXml.NextToken;
                 } while (request.NextToken != null);
 
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeSubnetsData.Subnets.Count, "EC2 Subnets", Region), this.LogWriter, QuanoLix.AlfaLogEntryType.Notification, null);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeSubnetsData.Subnets.Count, "EC2 Subnets", Region), this.LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 return describeSubnetsData;
             }
             finally

@@ -65,7 +65,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                     request.Marker = responseXml.Marker;
                 } while (request.Marker != null);
 
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeCacheClustersData.Clusters.Count, "ElastiCache Cache Clusters", Region), this.LogWriter, QuanoLix.AlfaLogEntryType.Notification, null);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), describeCacheClustersData.Clusters.Count, "ElastiCache Cache Clusters", Region), this.LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 return describeCacheClustersData;
             }
             finally
@@ -101,7 +101,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 {
                     // The culture is fixed to invariant so the logged message is formatted the
                     // same way on every machine.
-                    FileHelper.WriteLogs(string.Format(CultureInfo.InvariantCulture, ExtensionsTr.Tr(Constants.Messages.Error.AWS_ELASTICACHE_TAGS_ERROR), clusterARN, Region, ex.Message), this.LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(string.Format(CultureInfo.InvariantCulture, ExtensionsTr.Tr(Constants.Messages.Error.AWS_ELASTICACHE_TAGS_ERROR), clusterARN, Region, ex.Message), this.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
         }

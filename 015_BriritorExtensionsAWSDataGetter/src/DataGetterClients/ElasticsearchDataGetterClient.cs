@@ -60,7 +60,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 // with the number of domains.
                 AddTagsInfo(responseXml.ElasticsearchDomains);
                 result.ElasticsearchDomains.AddRange(responseXml.ElasticsearchDomains);
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), result.ElasticsearchDomains.Count, "Elasticsearch Domains", Region), this.LogWriter, QuanoLix.AlfaLogEntryType.Notification, null);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), result.ElasticsearchDomains.Count, "Elasticsearch Domains", Region), this.LogWriter, QuanoLix.AlfaLogEntryType.INFO, null);
                 return result;
             }
             finally

@@ -94,7 +94,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 while (request.Marker != null);
 
                 // The count covers every page collected in this region, not just the last one.
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), helper.DBInstances.Count, "RDS Instances", Region), LogWriter, AlfaLogEntryType.Statistic);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), helper.DBInstances.Count, "RDS Instances", Region), LogWriter, AlfaLogEntryType.INFO);
 
                 return helper;
             }
@@ -132,7 +132,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 }
                 catch (AWSDBInstanceNotFoundException awsEx)
                 {
-                    FileHelper.WriteLogs(string.Format(CultureInfo.InvariantCulture, ExtensionsTr.Tr(Constants.Messages.Error.AWS_RDS_TAGS_ERROR), arn, Region, awsEx.Message), LogWriter, AlfaLogEntryType.Warning);
+                    FileHelper.WriteLogs(string.Format(CultureInfo.InvariantCulture, ExtensionsTr.Tr(Constants.Messages.Error.AWS_RDS_TAGS_ERROR), arn, Region, awsEx.Message), LogWriter, AlfaLogEntryType.WARNING);
                 }
             }
         }

@@ -87,7 +87,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 while (request.Marker != null);
 
                 // Logs the total number of clusters found in this region across all pages.
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), helper.Clusters.Count, "Redshift Clusters", Region), LogWriter, AlfaLogEntryType.Statistic);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), helper.Clusters.Count, "Redshift Clusters", Region), LogWriter, AlfaLogEntryType.INFO);
 
                 return helper;
             }

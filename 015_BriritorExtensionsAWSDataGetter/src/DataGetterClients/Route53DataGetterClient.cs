@@ -94,7 +94,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 while (request.Marker != null);
 
                 // Hosted zones are global, so this message has no region argument.
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS), helper.HostedZones.Count, "Route53 Hosted Zones"), LogWriter, AlfaLogEntryType.Statistic);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS), helper.HostedZones.Count, "Route53 Hosted Zones"), LogWriter, AlfaLogEntryType.INFO);
 
                 return helper;
             }
@@ -155,7 +155,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 while (request.Marker != null || !string.IsNullOrEmpty(request.NextRecordName));
 
                 // Logs the total number of record sets collected for this zone over all pages.
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS), helper.ResourceRecordSets.Count, "Route53 Hosted Zones"), LogWriter, AlfaLogEntryType.Statistic);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS), helper.ResourceRecordSets.Count, "Route53 Hosted Zones"), LogWriter, AlfaLogEntryType.INFO);
 
                 return helper;
             }

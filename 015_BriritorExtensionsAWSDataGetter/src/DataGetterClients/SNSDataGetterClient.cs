@@ -93,7 +93,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 while (request.NextToken != null);
 
                 // Logs the number of subscriptions collected in this region over all pages.
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), helper.Subscriptions.Count, "SNS Subscriptions", Region), LogWriter, AlfaLogEntryType.Statistic);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), helper.Subscriptions.Count, "SNS Subscriptions", Region), LogWriter, AlfaLogEntryType.INFO);
 
                 return helper;
             }

@@ -68,7 +68,7 @@ public class SQSDataGetterClient : DataGetterClient
             // Fills the message slots with the count, the resource label and the region. Example:
             // 3 queues in region eu-west-1 give "Data for 3 SQS Queues was imported from the
             // region eu-west-1."
-            FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), dataResult.Queues.Count, "SQS Queues", this.Region), LogWriter, AlfaLogEntryType.Success, null);
+            FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), dataResult.Queues.Count, "SQS Queues", this.Region), LogWriter, AlfaLogEntryType.INFO, null);
             return dataResult;
         }
         finally

@@ -35,7 +35,7 @@ namespace Briritor.Extensions.Core.ADIF_Handlers
                     }
                 }
 
-                FileHelper.WriteLogs(ExtensionsTr.Translate("Data capture template export started asynchronously."), this.Cntx.LogWriter, AlfaLogEntryType.Info);
+                FileHelper.WriteLogs(ExtensionsTr.Translate("Data capture template export started asynchronously."), this.Cntx.LogWriter, AlfaLogEntryType.INFO);
                 // The export's open database transaction is ended before the work and restarted in
                 // finally, so the database is left in the state it was found.
                 if (export.Database.IsOpen())
@@ -82,13 +82,13 @@ namespace Briritor.Extensions.Core.ADIF_Handlers
                 var memTransInstance1 = this.Cntx.ModelSource.MemTransaction.CreatedInstances.Find(excelResponse.RDCT);
                 this.Cntx.PutValue(memTransInstance1, "IDOC", uploadDocment.Reference);
                 AlfaExportImport.DeleteTmpExportDir(export.TempDir);
-                FileHelper.WriteLogs(ExtensionsTr.Translate("Data capture template export completed asynchronously."), this.Cntx.LogWriter, AlfaLogEntryType.Info);
+                FileHelper.WriteLogs(ExtensionsTr.Translate("Data capture template export completed asynchronously."), this.Cntx.LogWriter, AlfaLogEntryType.INFO);
             }
             catch (Exception ex)
             {
                 // Failures are logged rather than rethrown, so the export run carries on and the
                 // caller gets no error.
-                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), this.Cntx.LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
             }
             finally
             {

@@ -86,7 +86,7 @@ namespace Briritor.Extensions.Core.ADIF_Handlers
                 }
                 if (string.IsNullOrWhiteSpace(filePath))
                 {
-                    FileHelper.WriteLogs(DCTErrorMsg.NoFile, this.Cntx.LogWriter, AlfaLogEntryType.Error);
+                    FileHelper.WriteLogs(DCTErrorMsg.NoFile, this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
                     throw new Exception(DCT.DCTErrorMsg.NoFile);
                 }
                 // A missing callback ID is passed on as an empty reference, so the import runs
@@ -104,16 +104,16 @@ namespace Briritor.Extensions.Core.ADIF_Handlers
                 // logged after it.
                 if (result.ErrorMsg != null)
                 {
-                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(result.ErrorMsg.Msg), this.Cntx.LogWriter, AlfaLogEntryType.Error);
+                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(result.ErrorMsg.Msg), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
                 }
                 FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("*** Total Records: {0};\r\nProcessed Records: {1};\r\nDiscarded Records: {2};"),
                     result.TotalRecords,
                     result.ProcessedRecords,
-                    result.DiscardedRecords), this.Cntx.LogWriter, AlfaLogEntryType.Info);
+                    result.DiscardedRecords), this.Cntx.LogWriter, AlfaLogEntryType.INFO);
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), this.Cntx.LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
             }
             finally
             {
@@ -125,7 +125,7 @@ namespace Briritor.Extensions.Core.ADIF_Handlers
                 }
                 catch (Exception ex)
                 {
-                    FileHelper.WriteToADIFAndLogHelper(string.Format(ExtensionsTr.Tr(DCTErrorMsg.SqlError), this.Cntx.GetCurrentUser().Reference,dctName ,ex.Message).GetExceptionMessage(), this.Cntx.LogWriter, AlfaLogEntryType.Error);
+                    FileHelper.WriteToADIFAndLogHelper(string.Format(ExtensionsTr.Tr(DCTErrorMsg.SqlError), this.Cntx.GetCurrentUser().Reference,dctName ,ex.Message).GetExceptionMessage(), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
                 }
 
             }

@@ -68,7 +68,7 @@ namespace Briritor.Extensions.Core.DCT
               str1 = Tr.TranslateMM(text);
             }
             anInfo.Message = string.Format(Tr.Translate((Enum) AlfaInfo.AsyncCleanupOperationInfo), (object) str1);
-            anInfo.NextOperation = ButtonOperation.ReloadCurrentPage;
+            anInfo.NextOperation = ButtonOperation.Refresh;
             break;
           }
           anInfo.ResultFile = excelResponse.path;
@@ -91,7 +91,7 @@ namespace Briritor.Extensions.Core.DCT
             break;
           }
           ADIF_Scheme scheme = ADIF_SchemeManager.ReadScheme(this.Cntx, "DCTImport");
-          anInfo.NextOperation = ButtonOperation.ExecuteImportDCT;
+          anInfo.NextOperation = ButtonOperation.Import_DataCaptureTemplateFile;
           // The button definition is serialized as XML into the action so the client can run the
           // DCTImport scheme as an asynchronous job.
           ADIF_Button adifButton = new ADIF_Button();
@@ -199,7 +199,7 @@ namespace Briritor.Extensions.Core.DCT
       if (!alfaClass.EnableForDataCaptureTemplates)
       {
         string message = string.Format(ExtensionsTr.Tr((Enum) DCTErrorMsg.EnableDCT), (object) alfaClass.Name);
-        FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(message), this.Cntx.LogWriter, AlfaLogEntryType.Error);
+        FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(message), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
         anObject.ErrorState.Set((Exception) new Exception(message), AppError.Error);
       }
       else

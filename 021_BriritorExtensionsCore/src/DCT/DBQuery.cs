@@ -338,7 +338,7 @@ namespace Briritor.Extensions.Core.DCT
             AlfaSql sqlm = null;
             if (aCntx.FindClassByName(className) == null)
             {
-                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(string.Format(DCTErrorMsg.InvalidClass, className), AlfaExtensions.Core), aCntx.LogWriter, AlfaLogEntryType.WARNING);
+                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(string.Format(DCTErrorMsg.InvalidClass, className), AlfaExtensions.CORE), aCntx.LogWriter, AlfaLogEntryType.WARNING);
                 return ds;
             }
 

@@ -62,7 +62,7 @@ namespace Briritor.Extensions.Core.DCT
                     if (!alfaClass.EnableForDataCaptureTemplates)
                     {
                         string errorMessage = string.Format(ExtensionsTr.Tr(DCTErrorMsg.EnableDCT), alfaClass.Name);
-                        FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(errorMessage, AlfaExtensions.DynEn5), Cntx.LogWriter, AlfaLogEntryType.Error, null);
+                        FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(errorMessage, AlfaExtensions.CORE), Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
                         aView.ErrorState.Set(new Exception(errorMessage), AppError.Warning);
                     }
                 }

@@ -589,27 +589,27 @@ namespace Briritor.Extensions.Core.DCT
             // Dictionary.Add throws on a duplicate key, so adding a member twice fails at
             // construction time.
             this.Map = new Dictionary<SupportedPropertyType, AlfaValueType>();
-            this.Map.Add(SupportedPropertyType.Boolean, AlfaValueType.Bool);
+            this.Map.Add(SupportedPropertyType.Boolean, AlfaValueType.Boolean);
             this.Map.Add(SupportedPropertyType.Date, AlfaValueType.Date);
-            this.Map.Add(SupportedPropertyType.DateArray, AlfaValueType.DateArr);
+            this.Map.Add(SupportedPropertyType.DateArray, AlfaValueType.DateArray);
             this.Map.Add(SupportedPropertyType.DateTime, AlfaValueType.DateTime);
-            this.Map.Add(SupportedPropertyType.DateTimeArray, AlfaValueType.DateTimeArr);
-            this.Map.Add(SupportedPropertyType.Integer, AlfaValueType.Int);
-            this.Map.Add(SupportedPropertyType.IntegerArray, AlfaValueType.IntArr);
+            this.Map.Add(SupportedPropertyType.DateTimeArray, AlfaValueType.DateTimeArray);
+            this.Map.Add(SupportedPropertyType.Integer, AlfaValueType.Integer);
+            this.Map.Add(SupportedPropertyType.IntegerArray, AlfaValueType.IntegerArray);
             this.Map.Add(SupportedPropertyType.PropertySet, AlfaValueType.PropertySet);
             this.Map.Add(SupportedPropertyType.Real, AlfaValueType.Real);
-            this.Map.Add(SupportedPropertyType.RealArray, AlfaValueType.RealArr);
-            this.Map.Add(SupportedPropertyType.Reference, AlfaValueType.Ref);
-            this.Map.Add(SupportedPropertyType.ReferenceArray, AlfaValueType.RefArr);
-            this.Map.Add(SupportedPropertyType.String, AlfaValueType.Str);
-            this.Map.Add(SupportedPropertyType.StringArray, AlfaValueType.StrArr);
+            this.Map.Add(SupportedPropertyType.RealArray, AlfaValueType.RealArray);
+            this.Map.Add(SupportedPropertyType.Reference, AlfaValueType.Reference);
+            this.Map.Add(SupportedPropertyType.ReferenceArray, AlfaValueType.ReferenceArray);
+            this.Map.Add(SupportedPropertyType.String, AlfaValueType.String);
+            this.Map.Add(SupportedPropertyType.StringArray, AlfaValueType.StringArray);
             this.Map.Add(SupportedPropertyType.Text, AlfaValueType.Text);
             // TimeArray is the only time type listed. A SupportedPropertyType with no entry here
             // has no mapped value type, and a direct indexer lookup on it throws
             // KeyNotFoundException.
-            this.Map.Add(SupportedPropertyType.TimeArray, AlfaValueType.TimeArr);
+            this.Map.Add(SupportedPropertyType.TimeArray, AlfaValueType.TimeArray);
             this.Map.Add(SupportedPropertyType.Url, AlfaValueType.Url);
-            this.Map.Add(SupportedPropertyType.UrlArray, AlfaValueType.UrlArr);
+            this.Map.Add(SupportedPropertyType.UrlArray, AlfaValueType.UrlArray);
             this.Map.Add(SupportedPropertyType.Email, AlfaValueType.Email);
         }
 
@@ -700,7 +700,7 @@ namespace Briritor.Extensions.Core.DCT
             // (LevelID, BSDate or IFDate) with a translated caption. If no condition holds, the
             // set has the column and no rows.
             AlfaDataSet ds = new AlfaDataSet();
-            ds.AddColumn("Name", AlfaValueType.Str, false);
+            ds.AddColumn("Name", AlfaValueType.String, false);
             if (isLeveledClass)
             {
                 // The stored value must stay equal to the property name checked above, because
@@ -742,7 +742,7 @@ namespace Briritor.Extensions.Core.DCT
         public static AlfaDataSet GetDataSet()
         {
             AlfaDataSet ds = new AlfaDataSet();
-            ds.AddColumn("Name", AlfaValueType.Str, false);
+            ds.AddColumn("Name", AlfaValueType.String, false);
             // Set returns the datum, so its TranslatedDatum can be assigned in the same statement.
             ds.AddEmptyRow()[0].Set(BusinessCase).TranslatedDatum = ExtensionsTr.Tr(BusinessCaseCAP);
             ds.AddEmptyRow()[0].Set(CostAccrual).TranslatedDatum = ExtensionsTr.Tr(CostAccrualCAP);

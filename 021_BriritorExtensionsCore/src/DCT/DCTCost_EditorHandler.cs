@@ -69,7 +69,7 @@ namespace Briritor.Extensions.Core.DCT
 					AlfaClass existClass = Cntx.FindClassByName(exDCT.Class);
 					if (!existClass.EnableForDataCaptureTemplates) {
 						string msg = string.Format(ExtensionsTr.Tr(DCTErrorMsg.EnableDCT), existClass.Name);
-						FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(msg, AlfaExtensions.Core), Cntx.LogWriter, AlfaLogEntryType.Warning, null);
+						FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(msg, AlfaExtensions.CORE), Cntx.LogWriter, AlfaLogEntryType.WARNING, null);
 						aView.ErrorState.Set(new Exception(msg), AppError.Warning);
 					}
 				}

@@ -35,7 +35,7 @@ namespace Briritor.Extensions.Core.DCT
 
             // Both null-conditionals must yield MsSql to switch forms; a null alias or driver
             // keeps the TOP 1 query.
-            if (aCntx.ModelSource?.Alias?.DatabaseDriver == AlfaDbDriverType.MsSql)
+            if (aCntx.ModelSource?.Alias?.DatabaseDriver == AlfaDbDriverType.SqlServer)
             {
                 query = $"SELECT REFSTR FROM ALFA_RUNTIME_DCT WHERE DATACAPTURETEMPLATE='{dctRef}' " +
                         $"AND CREATION_USER_REF='{aCntx.ModelSource.User.Reference}' AND IDOC IS NOT NULL ORDER BY CREATION_DATE DESC OFFSET 0 ROWS FETCH NEXT 1 ROWS ONLY";
@@ -79,7 +79,7 @@ namespace Briritor.Extensions.Core.DCT
             // Same driver switch as GetLatestRDCT: TOP 1 by default, OFFSET/FETCH when the driver
             // is MsSql.
             var query = $"SELECT TOP 1 REFSTR FROM ALFA_DCT_STATUS WHERE DCT = '{dctRef}' AND RUNTIME_DCT = '{rdctRef}' order by CREATION_DATE DESC";
-            if (aCntx.ModelSource?.Alias?.DatabaseDriver == AlfaDbDriverType.MsSql)
+            if (aCntx.ModelSource?.Alias?.DatabaseDriver == AlfaDbDriverType.SqlServer)
             {
                 query = $"SELECT REFSTR FROM ALFA_DCT_STATUS WHERE DCT = '{dctRef}' AND RUNTIME_DCT = '{rdctRef}' order by CREATION_DATE DESC OFFSET 0 ROWS FETCH NEXT 1 ROWS ONLY";
             }
@@ -100,7 +100,7 @@ namespace Briritor.Extensions.Core.DCT
         {
             // Selects every column of the newest status row for this template and runtime pair.
             string query = $"SELECT TOP 1 * FROM ALFA_DCT_STATUS WHERE DCT = '{dctRef}' AND RUNTIME_DCT = '{rdctRef}' order by CREATION_DATE DESC";
-            if (aCntx.ModelSource?.Alias?.DatabaseDriver == AlfaDbDriverType.MsSql)
+            if (aCntx.ModelSource?.Alias?.DatabaseDriver == AlfaDbDriverType.SqlServer)
             {
                 query = $"SELECT * FROM ALFA_DCT_STATUS WHERE DCT = '{dctRef}' AND RUNTIME_DCT = '{rdctRef}' order by CREATION_DATE DESC OFFSET 0 ROWS FETCH NEXT 1 ROWS ONLY";
             }
@@ -374,7 +374,7 @@ namespace Briritor.Extensions.Core.DCT
         public static AlfaDataSet GetImagePropertyDataSet(AlfaDataSet ds)
         {
             AlfaDataSet dsRet = new AlfaDataSet();
-            dsRet.AddColumn("Name", AlfaValueType.vper_stringtype, true);
+            dsRet.AddColumn("Name", AlfaValueType.String, true);
             foreach (AlfaDataSetRow dsRow in ds.Rows)
             {
                 AlfaDataSetRow relationRow = dsRet.AddEmptyRow();

@@ -27,7 +27,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -55,7 +55,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.TEXT;
+            public const AlfaValueType Type = AlfaValueType.Text;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -83,7 +83,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.BOOLEAN;
+            public const AlfaValueType Type = AlfaValueType.Boolean;
 
             /// <summary>
             /// The Column Index in the DataSet

@@ -31,7 +31,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -60,7 +60,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -89,7 +89,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -114,7 +114,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -142,7 +142,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.BOOLEAN;
+            public const AlfaValueType Type = AlfaValueType.Boolean;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -171,7 +171,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.DATETIME;
+            public const AlfaValueType Type = AlfaValueType.DateTime;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -200,7 +200,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.INTEGER;
+            public const AlfaValueType Type = AlfaValueType.Integer;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -229,7 +229,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.INTEGER;
+            public const AlfaValueType Type = AlfaValueType.Integer;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -254,7 +254,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.INTEGER;
+            public const AlfaValueType Type = AlfaValueType.Integer;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -282,7 +282,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.VECTOR;
+            public const AlfaValueType Type = AlfaValueType.Array;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -311,7 +311,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.BOOLEAN;
+            public const AlfaValueType Type = AlfaValueType.Boolean;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -339,7 +339,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet

@@ -52,7 +52,7 @@ namespace Briritor.Extensions.Core.DCT
                     if (!clas.EnableForDataCaptureTemplates)
                     {
                         var msg = string.Format(ExtensionsTr.Tr(DCTErrorMsg.EnableDCT), clas.Name);
-                        FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + msg.GetExceptionMessage(AlfaExtensions.DataCaptureTemplates), Cntx.LogWriter, AlfaLogEntryType.Instance, null);
+                        FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + msg.GetExceptionMessage(AlfaExtensions.CORE), Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
                         aView.ErrorState.Set(new Exception(msg), AppError.Warning);
                     }
                 }

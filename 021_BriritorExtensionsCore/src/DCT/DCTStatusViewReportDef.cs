@@ -96,7 +96,7 @@ namespace Briritor.Extensions.Core.DCT
             var ds = new AlfaDataSet(String.Empty, String.Empty);
             ds.AddColumn(PropNameCol, AlfaValueType.String);
             ds.AddColumn(PropTypeCol, AlfaValueType.String);
-            ds.AddColumn(PropSelectedCol, AlfaValueType.Bool);
+            ds.AddColumn(PropSelectedCol, AlfaValueType.Boolean);
 
             if (aClass == null)
                 return ds;

@@ -144,10 +144,10 @@ namespace Briritor.Extensions.Core.DCT
                     case QuanoLix.AlfaValueType.Real:
                         property.Type = AlfaCore.AttributeType.Real;
                         break;
-                    case QuanoLix.AlfaValueType.Refstr:
+                    case QuanoLix.AlfaValueType.Reference:
                         property.Type = AlfaCore.AttributeType.String;
                         break;
-                    case QuanoLix.AlfaValueType.Variant:
+                    case QuanoLix.AlfaValueType.Unknown:
                         property.Type = AlfaCore.AttributeType.Reference;
                         break;
                     case QuanoLix.AlfaValueType.String:
@@ -189,9 +189,9 @@ namespace Briritor.Extensions.Core.DCT
                         break;
                     case QuanoLix.AlfaValueType.Real:
                         break;
-                    case QuanoLix.AlfaValueType.Refstr:
+                    case QuanoLix.AlfaValueType.Reference:
                         break;
-                    case QuanoLix.AlfaValueType.Variant:
+                    case QuanoLix.AlfaValueType.Unknown:
                         break;
                     case QuanoLix.AlfaValueType.String:
                         break;
@@ -985,7 +985,7 @@ namespace Briritor.Extensions.Core.DCT
                 catch (Exception e)
                 {
                     var exceptionMsg = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(e);
-                    FileHelper.WriteLogs(exceptionMsg, Cntx.LogWriter, QuanoLix.AlfaLogEntryType.Error);
+                    FileHelper.WriteLogs(exceptionMsg, Cntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR);
                 }
             }
 

@@ -27,7 +27,7 @@ namespace Briritor.Extensions.Core.DCT
       // yet added" test.
       if (ds.GetColIndex("IsValid") < 0)
       {
-        ds.AddColumn("IsValid", AlfaValueType.Binary, false);
+        ds.AddColumn("IsValid", AlfaValueType.Bindata, false);
         // The index is looked up after AddColumn, because the new column may not be last if the
         // data set already had columns.
         ds.Info.CreateColInfo(DCTPresentationDataSetColumn.IsValid.Header, ds.GetColIndex("IsValid"));
@@ -107,22 +107,22 @@ namespace Briritor.Extensions.Core.DCT
        AlfaDataSet pPropertyDs = aCntx.CreateDataSet();
        pPropertyDs.AddColumn("Name", AlfaValueType.String, true);
        pPropertyDs.AddColumn("Caption", AlfaValueType.String, false);
-       pPropertyDs.AddColumn("Mandatory", AlfaValueType.Binary, true);
+       pPropertyDs.AddColumn("Mandatory", AlfaValueType.Bindata, true);
        pPropertyDs.AddColumn("Property", AlfaValueType.String, true);
-       pPropertyDs.AddColumn("Include", AlfaValueType.Binary, true);
+       pPropertyDs.AddColumn("Include", AlfaValueType.Bindata, true);
        pPropertyDs.AddColumn("PropertyType", AlfaValueType.String, true);
        pPropertyDs.AddColumn("PropertyDetails", AlfaValueType.Memo, false);
        pPropertyDs.AddColumn("ReferenceClassFilterType", AlfaValueType.String, false);
-       pPropertyDs.AddColumn("ReferenceClassFilter", AlfaValueType.Id, false);
+       pPropertyDs.AddColumn("ReferenceClassFilter", AlfaValueType.String, false);
        pPropertyDs.AddColumn("ReferenceClassStereotype", AlfaValueType.Memo, false);
        pPropertyDs.AddColumn("EditHint", AlfaValueType.Memo, false);
-       pPropertyDs.AddColumn("AllowAdhocCreation", AlfaValueType.Binary, false);
-       pPropertyDs.AddColumn("ReplaceOnDataLoad", AlfaValueType.Binary, false);
+       pPropertyDs.AddColumn("AllowAdhocCreation", AlfaValueType.Bindata, false);
+       pPropertyDs.AddColumn("ReplaceOnDataLoad", AlfaValueType.Bindata, false);
        // ColumnOrder through PropertyGroup get no header info below, so they hold data without a
        // configured header.
-       pPropertyDs.AddColumn("ColumnOrder", AlfaValueType.Int, false);
-       pPropertyDs.AddColumn("CustomProperty", AlfaValueType.Binary, false);
-       pPropertyDs.AddColumn("CustomerProperty", AlfaValueType.Binary, false);
+       pPropertyDs.AddColumn("ColumnOrder", AlfaValueType.Integer, false);
+       pPropertyDs.AddColumn("CustomProperty", AlfaValueType.Bindata, false);
+       pPropertyDs.AddColumn("CustomerProperty", AlfaValueType.Bindata, false);
        pPropertyDs.AddColumn("PropertyGroup", AlfaValueType.String, false);
        
        // Info is replaced rather than reused, because this data set was just created.
@@ -146,12 +146,12 @@ namespace Briritor.Extensions.Core.DCT
        lPropertyDetailsDesc.ReadOnly = false;
        // PropertyDetails is edited through a button that opens a list overlay rather than by
        // typing.
-       lPropertyDetailsDesc.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.ButtonWithListOverlay;
+       lPropertyDetailsDesc.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.FixedList;
 
        pPropertyDs.Info.CreateColInfo(ExtensionsTr.Tr(DCTPropertyDataSetColumn.ReferenceClassFilterType.Header), 7);
        pPropertyDs.Info.CreateColInfo(ExtensionsTr.Tr(DCTPropertyDataSetColumn.ReferenceClassFilter.Header), 8);
        AlfaDataSetColInfo lRefereneClassStereotypePresentationList = pPropertyDs.Info.CreateColInfo(ExtensionsTr.Tr(DCTPropertyDataSetColumn.ReferenceClassStereotype.Header), 9);
-       lRefereneClassStereotypePresentationList.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.ButtonWithListOverlay;
+       lRefereneClassStereotypePresentationList.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.FixedList;
 
        pPropertyDs.Info.CreateColInfo(ExtensionsTr.Tr(DCTPropertyDataSetColumn.EditHint.Header), 10);
 
@@ -225,7 +225,7 @@ namespace Briritor.Extensions.Core.DCT
       AlfaDataSet pHelpDS = aCntx.CreateDataSet();
       pHelpDS.AddColumn("PropertyName", AlfaValueType.String, false);
       pHelpDS.AddColumn("Description", AlfaValueType.Memo, false);
-      pHelpDS.AddColumn("Mandatory", AlfaValueType.Binary, false);
+      pHelpDS.AddColumn("Mandatory", AlfaValueType.Bindata, false);
       pHelpDS.Info = new AlfaDataSetInfo();
       // Here the enum values serve as column indexes, so DCTHelpDataSetColumn must follow the
       // column order PropertyName, Description, Mandatory.
@@ -264,12 +264,12 @@ namespace Briritor.Extensions.Core.DCT
       pDCTPresentationDataSet.AddColumn("Class Stereotype", AlfaValueType.String, true);
       pDCTPresentationDataSet.AddColumn("Stereotype", AlfaValueType.String, true);
       pDCTPresentationDataSet.AddColumn("TemplateName", AlfaValueType.String, true);
-      pDCTPresentationDataSet.AddColumn("AsyncTemplate", AlfaValueType.Binary, true);
+      pDCTPresentationDataSet.AddColumn("AsyncTemplate", AlfaValueType.Bindata, true);
       pDCTPresentationDataSet.AddColumn("UploadedDate", AlfaValueType.DateTime, true);
-      pDCTPresentationDataSet.AddColumn("TotalRecords", AlfaValueType.Int, true);
-      pDCTPresentationDataSet.AddColumn("ProcessedRecords", AlfaValueType.Int, true);
-      pDCTPresentationDataSet.AddColumn("DiscardedRecords", AlfaValueType.Int, true);
-      pDCTPresentationDataSet.AddColumn("DCTStatus", AlfaValueType.Id, false);
+      pDCTPresentationDataSet.AddColumn("TotalRecords", AlfaValueType.Integer, true);
+      pDCTPresentationDataSet.AddColumn("ProcessedRecords", AlfaValueType.Integer, true);
+      pDCTPresentationDataSet.AddColumn("DiscardedRecords", AlfaValueType.Integer, true);
+      pDCTPresentationDataSet.AddColumn("DCTStatus", AlfaValueType.String, false);
       pDCTPresentationDataSet.Info = new AlfaDataSetInfo();
       pDCTPresentationDataSet.Info.CreateColInfo(ExtensionsTr.Tr(DCTPresentationDataSetColumn.ClassName.Header), pDCTPresentationDataSet.GetColIndex("Class"));
       // The stereotype and async columns stay in the data but are hidden from the user.
@@ -347,9 +347,9 @@ namespace Briritor.Extensions.Core.DCT
       AlfaDataSet pDCTStatusDataSet = new AlfaDataSet();
       pDCTStatusDataSet.AddColumn("DCT", AlfaValueType.String, false);      
       pDCTStatusDataSet.AddColumn("CREATION_DATE", AlfaValueType.DateTime, false);
-      pDCTStatusDataSet.AddColumn("TOTAL_RECORDS", AlfaValueType.Int, false);
-      pDCTStatusDataSet.AddColumn("UPLOADED_RECORDS", AlfaValueType.Int, false);
-      pDCTStatusDataSet.AddColumn("DISCARDED_RECORDS", AlfaValueType.Int, false);
+      pDCTStatusDataSet.AddColumn("TOTAL_RECORDS", AlfaValueType.Integer, false);
+      pDCTStatusDataSet.AddColumn("UPLOADED_RECORDS", AlfaValueType.Integer, false);
+      pDCTStatusDataSet.AddColumn("DISCARDED_RECORDS", AlfaValueType.Integer, false);
       pDCTStatusDataSet.Info = new AlfaDataSetInfo();
       pDCTStatusDataSet.Info.CreateColInfo("Data Capture Template Name", 0);
       pDCTStatusDataSet.Info.CreateColInfo("Timestamp of Upload", 1);

@@ -48,7 +48,7 @@ namespace Briritor.Extensions.Core.DCT
             {
                 errMsg.HasError = true;
                 errMsg.Msg = Briritor.Extensions.Helpers.ExtensionsTr.Tr(DCTErrorMsg.InvalidDCT);
-                errMsg.ErrorType = AppError.ConfigurationError;
+                errMsg.ErrorType = AppError.Error;
                 return errMsg;
             }
 
@@ -839,7 +839,7 @@ namespace Briritor.Extensions.Core.DCT
                 if (aProp == null)
                 {
                     string sErrMsg = string.Format(Briritor.Extensions.Helpers.ExtensionsTr.Tr(DCTErrorMsg.InvalidProperty), property.Name);
-                    Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper(Briritor.Extensions.Helpers.CommonUtils.GetCurrentMethodName() + Briritor.Extensions.Helpers.APIExManager.GetExceptionMessage(sErrMsg, AlfaExtensions.DCT), LogSubjects.DCT, LogHelperType.Fatal);
+                    Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper(Briritor.Extensions.Helpers.CommonUtils.GetCurrentMethodName() + Briritor.Extensions.Helpers.APIExManager.GetExceptionMessage(sErrMsg, AlfaExtensions.CORE), LogSubjects.General, LogHelperType.Fatal);
                     continue;
                 }
                 foreach (AlfaDataSetRow row in lsRows)
@@ -1959,7 +1959,7 @@ namespace Briritor.Extensions.Core.DCT
                 for (int j = 0; j < akey.Content.Count; j++)
                 {
                     AlfaValue aValue = anInst.GetValue(akey.Content[j]);
-                    if (aValue.Type == AlfaValueType.Binary)
+                    if (aValue.Type == AlfaValueType.Bindata)
                     {
                         if (tryAgain)
                         {
@@ -2474,15 +2474,15 @@ namespace Briritor.Extensions.Core.DCT
                 if (aClass == null)
                 {
                     string sErrMsg = string.Format(DCTErrorMsg.InvalidTypeInfo, property, type);
-                    sErrMsg = Briritor.Extensions.Helpers.CommonUtils.GetCurrentMethodName() + Briritor.Extensions.Helpers.APIExManager.GetExceptionMessage(sErrMsg, AlfaExtensions.DCT);
-                    FileHelper.WriteLogs(sErrMsg, aCntx.LogWriter, AlfaLogEntryType.Error);
+                    sErrMsg = Briritor.Extensions.Helpers.CommonUtils.GetCurrentMethodName() + Briritor.Extensions.Helpers.APIExManager.GetExceptionMessage(sErrMsg, AlfaExtensions.CORE);
+                    FileHelper.WriteLogs(sErrMsg, aCntx.LogWriter, AlfaLogEntryType.ERROR);
                     continue;
                 }
                 else if (!aClass.HasTable)
                 {
                     string sErrMsg = string.Format(DCTErrorMsg.InvalidTypeInfoTable, property, type);
-                    sErrMsg = Briritor.Extensions.Helpers.CommonUtils.GetCurrentMethodName() + Briritor.Extensions.Helpers.APIExManager.GetExceptionMessage(sErrMsg, AlfaExtensions.DCT);
-                    FileHelper.WriteLogs(sErrMsg, aCntx.LogWriter, AlfaLogEntryType.Error);
+                    sErrMsg = Briritor.Extensions.Helpers.CommonUtils.GetCurrentMethodName() + Briritor.Extensions.Helpers.APIExManager.GetExceptionMessage(sErrMsg, AlfaExtensions.CORE);
+                    FileHelper.WriteLogs(sErrMsg, aCntx.LogWriter, AlfaLogEntryType.ERROR);
                     continue;
                 }
                 validTI.Add(type);

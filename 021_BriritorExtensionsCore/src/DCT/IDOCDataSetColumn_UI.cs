@@ -28,7 +28,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -53,7 +53,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -81,7 +81,7 @@ namespace Briritor.Extensions.Core.DCT
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.BOOLEAN;
+            public const AlfaValueType Type = AlfaValueType.Boolean;
 
             /// <summary>
             /// The Column Index in the DataSet

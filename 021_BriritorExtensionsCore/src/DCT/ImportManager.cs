@@ -831,7 +831,7 @@ namespace Briritor.Extensions.Core.DCT
                     aCntx.ModelSource.MemTransaction.DeleteInstance(ai);
                     row.Values[isValidIndex].Set(false);
                     row.Values[isErrorMsgIndex].Set(ex.Message);
-                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                     continue;
                 }
             }
@@ -861,7 +861,7 @@ namespace Briritor.Extensions.Core.DCT
                     aCntx.ModelSource.MemTransaction.DeleteInstance(ai);
                     row.Values[isValidIndex].Set(false);
                     row.Values[isErrorMsgIndex].Set(ex.Message);
-                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
 
@@ -2282,7 +2282,7 @@ namespace Briritor.Extensions.Core.DCT
                 {
                     row.Values[isValidIndex].Set(false);
                     row.Values[isErrorMsgIndex].Set(ex.Message);
-                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                     continue;
                 }
             }
@@ -3230,7 +3230,7 @@ namespace Briritor.Extensions.Core.DCT
                     aCntx.ModelSource.MemTransaction.DeleteInstance(ai);
                     row.Values[isValidIndex].Set(false);
                     row.Values[isErrorMsgIndex].Set(ex.Message);
-                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
             excelInfo.StatusDetails.Add(statusDetails);
@@ -3383,7 +3383,7 @@ namespace Briritor.Extensions.Core.DCT
                     aCntx.ModelSource.MemTransaction.DeleteInstance(ai);
                     row.Values[isValidIndex].Set(false);
                     row.Values[isErrorMsgIndex].Set(ex.Message);
-                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
             excelInfo.StatusDetails.Add(statusDetails);

@@ -38,7 +38,7 @@ public class PO_DCT_IDOC_Editor:ArtifactEditorHandler
 		AlfaReference closestIdoc = null;
 		if (dsIdoc != null)
 		{
-			AlfaValue value = AlfaValue.MakeValue(AlfaValueType.vtBoolean);
+			AlfaValue value = AlfaValue.MakeValue(AlfaValueType.Boolean);
 			value.Set(true);
 			rows = dsIdoc.FindRowsByValue("Select", value);
 			if (rows != null && rows.Count > 1)
@@ -132,7 +132,7 @@ public class PO_DCT_IDOC_Editor:ArtifactEditorHandler
 			base.OnExitView(aView, bRes);
 			var po = (AlfaPresentationDataSet)aView.FindControl("PresentationIdoc").PresentationObject;
 
-			AlfaValue value = AlfaValue.MakeValue(AlfaValueType.vtBoolean);
+			AlfaValue value = AlfaValue.MakeValue(AlfaValueType.Boolean);
 			value.Set(true);
 			AlfaDataSetRow row = po.DataSet?.FindRowByValue("Select", value);
 			var refParam = row?.Reference;

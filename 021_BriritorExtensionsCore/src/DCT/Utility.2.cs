@@ -39,7 +39,7 @@ namespace Briritor.Extensions.Core.DCT
 
             exportDataSet.Name = "Export";
 
-            exportDataSet.AddColumn(DCTConstantsTr.ColHeaderOperation, AlfaValueType.cpString);
+            exportDataSet.AddColumn(DCTConstantsTr.ColHeaderOperation, AlfaValueType.String);
             exportDataSet.Info = new AlfaDataSetInfo();
             // The operation column is fixed at index 0, so the template columns start at 2 and
             // colNum is initialised to match.
@@ -48,7 +48,7 @@ namespace Briritor.Extensions.Core.DCT
             alfaDataSetColInfo.Range = enumOperation.GetTranslatedDataSet(rtDCT.Operations);
             alfaDataSetColInfo.Range.Name = DCTConstantsTr.ColHeaderOperation;
 
-            exportDataSet.AddColumn("Reference", AlfaValueType.cpString);
+            exportDataSet.AddColumn("Reference", AlfaValueType.String);
             // Column 1 carries the object reference and is hidden so it is exported but not shown
             // as a data column.
             exportDataSet.Info.CreateColInfo("Reference", 1).IsVisible = false;
@@ -93,7 +93,7 @@ namespace Briritor.Extensions.Core.DCT
                 // because continue skips the increment at the end of the loop.
                 if (dataCaptureTemplateDetail.DontFill)
                 {
-                    exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.cpString);
+                    exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.String);
                     AddDCTDRow(dsDCTD, dataCaptureTemplateDetail.RefStr, dataCaptureTemplateDetail.Name, dataCaptureTemplateDetail.Caption);
                     exportDataSet.Info.CreateColInfo(dataCaptureTemplateDetail.Caption, colNum);
                     colNum++;
@@ -108,7 +108,7 @@ namespace Briritor.Extensions.Core.DCT
 
                         // Integer values are written as strings rather than through the type map;
                         // String and Text use the mapped type.
-                        AlfaValueType valueType2 = dataCaptureTemplateDetail.PropertyType == SupportedPropertyType.Integer ? AlfaValueType.cpString : mapping.Map[dataCaptureTemplateDetail.PropertyType];
+                        AlfaValueType valueType2 = dataCaptureTemplateDetail.PropertyType == SupportedPropertyType.Integer ? AlfaValueType.String : mapping.Map[dataCaptureTemplateDetail.PropertyType];
 
                         exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, valueType2);
                         AlfaDataSetColInfo stranis = exportDataSet.Info.CreateColInfo(dataCaptureTemplateDetail.Caption, colNum);
@@ -147,7 +147,7 @@ namespace Briritor.Extensions.Core.DCT
                                 colNum++;
                                 string strsupPropertyName = DataCaptureTemplateDetails.GenerateSupportedLanguageColumnName(dataCaptureTemplateDetail.Name, lang);
                                 string sypportPropCaption = DataCaptureTemplateDetails.GenerateSupportedLanguageColumnCaption(dataCaptureTemplateDetail.Caption, lang);
-                                exportDataSet.AddColumn(strsupPropertyName, AlfaValueType.cpString);
+                                exportDataSet.AddColumn(strsupPropertyName, AlfaValueType.String);
                                 exportDataSet.Info.CreateColInfo(sypportPropCaption, colNum);
                                 AddDCTDRow(dsDCTD, dataCaptureTemplateDetail.RefStr, strsupPropertyName, sypportPropCaption);
                             }
@@ -155,31 +155,31 @@ namespace Briritor.Extensions.Core.DCT
                         break;
 
                     case SupportedPropertyType.Date:
-                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.cpDate);
+                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.Date);
                         exportDataSet.Info.CreateColInfo(dataCaptureTemplateDetail.Caption, colNum);
                         AddDCTDRow(dsDCTD, dataCaptureTemplateDetail.RefStr, dataCaptureTemplateDetail.Name, dataCaptureTemplateDetail.Caption);
                         break;
 
                     case SupportedPropertyType.DateTime:
-                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.cpDateTime);
+                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.DateTime);
                         exportDataSet.Info.CreateColInfo(dataCaptureTemplateDetail.Caption, colNum);
                         AddDCTDRow(dsDCTD, dataCaptureTemplateDetail.RefStr, dataCaptureTemplateDetail.Name, dataCaptureTemplateDetail.Caption);
                         break;
 
                     case SupportedPropertyType.Url:
-                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.cpString);
+                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.String);
                         exportDataSet.Info.CreateColInfo(dataCaptureTemplateDetail.Caption, colNum);
                         AddDCTDRow(dsDCTD, dataCaptureTemplateDetail.RefStr, dataCaptureTemplateDetail.Name, dataCaptureTemplateDetail.Caption);
                         break;
 
                     case SupportedPropertyType.Email:
-                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.cpString);
+                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.String);
                         exportDataSet.Info.CreateColInfo(dataCaptureTemplateDetail.Caption, colNum);
                         AddDCTDRow(dsDCTD, dataCaptureTemplateDetail.RefStr, dataCaptureTemplateDetail.Name, dataCaptureTemplateDetail.Caption);
                         break;
 
                     case SupportedPropertyType.Boolean:
-                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.cpString);
+                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.String);
                         AlfaDataSetColInfo boolean = exportDataSet.Info.CreateColInfo(dataCaptureTemplateDetail.Caption, colNum);
                         AddDCTDRow(dsDCTD, dataCaptureTemplateDetail.RefStr, dataCaptureTemplateDetail.Name, dataCaptureTemplateDetail.Caption);
                         boolean.Range = AlfaDataSetExtensions.GetBoolDataSet();
@@ -187,13 +187,13 @@ namespace Briritor.Extensions.Core.DCT
                         break;
 
                     case SupportedPropertyType.Real:
-                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.cpString);
+                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.String);
                         exportDataSet.Info.CreateColInfo(dataCaptureTemplateDetail.Caption, colNum);
                         AddDCTDRow(dsDCTD, dataCaptureTemplateDetail.RefStr, dataCaptureTemplateDetail.Name, dataCaptureTemplateDetail.Caption);
                         break;
 
                     case SupportedPropertyType.Time:
-                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.cpString);
+                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.String);
                         exportDataSet.Info.CreateColInfo(dataCaptureTemplateDetail.Caption, colNum);
                         AddDCTDRow(dsDCTD, dataCaptureTemplateDetail.RefStr, dataCaptureTemplateDetail.Name, dataCaptureTemplateDetail.Caption);
                         break;
@@ -205,7 +205,7 @@ namespace Briritor.Extensions.Core.DCT
                     case SupportedPropertyType.DateArray:
                     case SupportedPropertyType.TimeArray:
                     case SupportedPropertyType.DateTimeArray:
-                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.cpString);
+                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.String);
                         exportDataSet.Info.CreateColInfo(dataCaptureTemplateDetail.Caption, colNum);
                         AddDCTDRow(dsDCTD, dataCaptureTemplateDetail.RefStr, dataCaptureTemplateDetail.Name, dataCaptureTemplateDetail.Caption);
                         break;
@@ -224,7 +224,7 @@ namespace Briritor.Extensions.Core.DCT
                             dataSetRef.ds.Rows.AddRange(propReference.Rows);
                         }
 
-                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.cpString);
+                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.String);
                         AlfaDataSetColInfo referenceColumn = exportDataSet.Info.CreateColInfo(dataCaptureTemplateDetail.Caption, colNum);
 
                         allValRef.AddRange(dataSetRef.ds.GetColumnStrArray("ImageProperty"));
@@ -256,7 +256,7 @@ namespace Briritor.Extensions.Core.DCT
                             dataSetRefArray.ds.Rows.AddRange(propReferenceArray.Rows);
                         }
 
-                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.cpString);
+                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.String);
                         AlfaDataSetColInfo referenceArrayColumn = exportDataSet.Info.CreateColInfo(dataCaptureTemplateDetail.Caption, colNum);
 
                         allValRefArray.AddRange(dataSetRefArray.ds.GetColumnStrArray("ImageProperty"));
@@ -291,7 +291,7 @@ namespace Briritor.Extensions.Core.DCT
                             dataSetRole.ds.Rows.AddRange(propRole.Rows);
                         }
 
-                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.cpString);
+                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.String);
                         AlfaDataSetColInfo roleColumn = exportDataSet.Info.CreateColInfo(dataCaptureTemplateDetail.Caption, colNum);
 
                         allValRole.AddRange(dataSetRole.ds.GetColumnStrArray("ImageProperty"));
@@ -319,7 +319,7 @@ namespace Briritor.Extensions.Core.DCT
 
                         if (dctIndicator == null)
                         {
-                            FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage($"Selected indicator '{dataCaptureTemplateDetail.Name}' doesn't exist", AlfaExtensions.DCT), cntx.LogWriter, AlfaLogEntryType.cpWarning, null);
+                            FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage($"Selected indicator '{dataCaptureTemplateDetail.Name}' doesn't exist", AlfaExtensions.CORE), cntx.LogWriter, AlfaLogEntryType.WARNING, null);
                             // A missing indicator adds no column, so colNum is stepped back to
                             // cancel the increment at the end of the loop and keep the following
                             // columns contiguous.
@@ -327,7 +327,7 @@ namespace Briritor.Extensions.Core.DCT
                         }
                         else
                         {
-                            exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.cpString);
+                            exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.String);
                             AlfaDataSetColInfo locIndicator = exportDataSet.Info.CreateColInfo(dataCaptureTemplateDetail.Caption, colNum);
                             // The range is only attached when the indicator has range values;
                             // otherwise the column is free text.
@@ -343,7 +343,7 @@ namespace Briritor.Extensions.Core.DCT
 
                     case SupportedPropertyType.TimeStatus:
                         // TimeStatus is exported as a date column.
-                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.cpDate);
+                        exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.Date);
                         exportDataSet.Info.CreateColInfo(dataCaptureTemplateDetail.Caption, colNum);
                         AddDCTDRow(dsDCTD, dataCaptureTemplateDetail.RefStr, dataCaptureTemplateDetail.Name, dataCaptureTemplateDetail.Caption);
                         break;
@@ -357,7 +357,7 @@ namespace Briritor.Extensions.Core.DCT
             {
                 if (dataCaptureTemplateDetail.PropertyGroup == PropertyGroup.GenericAttribute)
                 {
-                    exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.cpString);
+                    exportDataSet.AddColumn(dataCaptureTemplateDetail.Name, AlfaValueType.String);
                     AlfaDataSetColInfo generic = exportDataSet.Info.CreateColInfo(dataCaptureTemplateDetail.Caption, colNum);
 
                     // The attribute is looked up by detail name in the class configuration's

@@ -197,7 +197,7 @@ namespace Briritor.Extensions.Core.DCT
                     reportParamDataSet = new AlfaDataSet();
                     reportParamDataSet.Name = report.Name;
                     string strLog = DCTErrorMsg.InvalidReportParams;
-                    strLog = CommonUtils.GetCurrentMethodName() + strLog.GetExceptionMessage(AlfaExtensions.AlfaExtensions);
+                    strLog = CommonUtils.GetCurrentMethodName() + strLog.GetExceptionMessage(AlfaExtensions.None);
                     FileHelper.WriteLogs(strLog, aCntx.LogWriter, QuanoLix.AlfaLogEntryType.Information, null);
                     return reportParamDataSet;
                 }
@@ -241,7 +241,7 @@ namespace Briritor.Extensions.Core.DCT
                     reportParamDataSet = new AlfaDataSet();
                     reportParamDataSet.Name = alfaReport.Name;
                     string strLog = DCTErrorMsg.InvalidReportParams;
-                    strLog = CommonUtils.GetCurrentMethodName() + strLog.GetExceptionMessage(AlfaExtensions.AlfaExtensions);
+                    strLog = CommonUtils.GetCurrentMethodName() + strLog.GetExceptionMessage(AlfaExtensions.None);
                     FileHelper.WriteLogs(strLog, aCntx.LogWriter, QuanoLix.AlfaLogEntryType.Information, null);
                     return reportParamDataSet;
                 }
@@ -601,7 +601,7 @@ namespace Briritor.Extensions.Core.DCT
                 if (AlfaValue.IsNullOrEmpty(value))
                     continue;
                 // Reference arrays are written as relations rather than with PutValue.
-                if (item.Type == AlfaValueType.Reference_Array)
+                if (item.Type == AlfaValueType.ReferenceArray)
                 {
                     var references = value.GetReferences();
                     aCntx.AddRelations(neInst.Reference, item.Name, references);

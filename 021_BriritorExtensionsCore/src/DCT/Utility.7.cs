@@ -173,14 +173,14 @@ namespace Briritor.Extensions.Core.DCT
             AlfaClass aClass = aCntx.FindClassByName(aClassName);
             // Drops value types that have no capture column here, plus the ID property, before any
             // settings are consulted, so settings cannot bring these back.
-            oPropArray.RemoveAll(s => s.Type == AlfaValueType.UndefinedType ||
-                                        s.Type == AlfaValueType.DirectoryType ||
-                                        s.Type == AlfaValueType.PictureType ||
-                                        s.Type == AlfaValueType.PasswordType ||
-                                        s.Type == AlfaValueType.BinaryType ||
-                                        s.Type == AlfaValueType.CommentType ||
-                                        s.Type == AlfaValueType.BlobFileReferenceType ||
-                                        s.Type == AlfaValueType.BooleanType ||
+            oPropArray.RemoveAll(s => s.Type == AlfaValueType.Unknown ||
+                                        s.Type == AlfaValueType.Path ||
+                                        s.Type == AlfaValueType.Picture ||
+                                        s.Type == AlfaValueType.String ||
+                                        s.Type == AlfaValueType.Bindata ||
+                                        s.Type == AlfaValueType.Memo ||
+                                        s.Type == AlfaValueType.File ||
+                                        s.Type == AlfaValueType.Boolean ||
                                         s.Name.Equals("ID"));
             string fullClassName;
             // Class settings are looked up by "Class:Stereotype" when a stereotype is given, e.g.
@@ -293,7 +293,7 @@ namespace Briritor.Extensions.Core.DCT
                 {
                     string msg = String.Format(DCTErrorMsg.InvalidTypeInfo, property, tr);
                     msg = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(msg);
-                    FileHelper.WriteLogs(msg, aCntx.LogWriter, AlfaLogEntryType.Warning);
+                    FileHelper.WriteLogs(msg, aCntx.LogWriter, AlfaLogEntryType.WARNING);
                     continue;
                 }
                 if (removeTypeWithoutTable)
@@ -333,7 +333,7 @@ namespace Briritor.Extensions.Core.DCT
                 AlfaClassUtils.GetAllAlfaClassNamesWithTr(dctCntx.Cntx, typeInfo.Keys.ToList());
             switch (property.Type)
             {
-                case AlfaValueType.AlfaReferenceType:
+                case AlfaValueType.Reference:
                     AlfaStrArray names = new AlfaStrArray(typeInfo.Keys);
                     // With several target classes, column 6 becomes a list of class names and the
                     // default type shows them one per line.
@@ -355,7 +355,7 @@ namespace Briritor.Extensions.Core.DCT
                     oARow.CreateCellInfo((int)DCTColumnNo.REFERENCE, false);
                     oARow.Values[(int)DCTColumnNo.REFERENCE].Set(true);
                     break;
-                case AlfaValueType.AlfaReferenceArrayType:
+                case AlfaValueType.ReferenceArray:
                     // A reference array to exactly one class without stereotypes keeps the single
                     // row, like a single reference.
                     if (typeInfo.Count == 1 && typeInfo.First().Value == null)
@@ -546,20 +546,20 @@ namespace Briritor.Extensions.Core.DCT
             // handle if the column needs replacing on the DCT data load ...
             switch (property.Type)
             {
-                case AlfaValueType.TextType:
-                case AlfaValueType.EnumeratorType:
-                case AlfaValueType.MultiEnumeratorType:
-                case AlfaValueType.IntegerType:
-                case AlfaValueType.RealType:
-                case AlfaValueType.AlfaReferenceArrayType:
-                case AlfaValueType.DateType:
-                case AlfaValueType.StringType:
+                case AlfaValueType.Text:
+                case AlfaValueType.Enum:
+                case AlfaValueType.EnumSet:
+                case AlfaValueType.Integer:
+                case AlfaValueType.Real:
+                case AlfaValueType.ReferenceArray:
+                case AlfaValueType.Date:
+                case AlfaValueType.String:
                     oARow.CreateCellInfo(12, false);
                     oARow.Values[12].Set(false);
                     break;
-                case AlfaValueType.UndefinedType:
+                case AlfaValueType.Unknown:
                     break;
-                case AlfaValueType.CommentType:
+                case AlfaValueType.Memo:
                     break;
                 default:
                     return;

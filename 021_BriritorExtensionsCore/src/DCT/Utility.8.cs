@@ -322,7 +322,7 @@ namespace Briritor.Extensions.Core.DCT
                 {
                     AlfaReport report = GetReport(aCntx, rpf);
                     string exceptionMessage = string.Format(ExtensionsTr.Tr(DCTErrorMsg.NoREFSTR), report.Caption);
-                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(exceptionMessage, AlfaExtensions.Core), aCntx.LogWriter, AlfaLogEntryType.Error, null);
+                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(exceptionMessage, AlfaExtensions.CORE), aCntx.LogWriter, AlfaLogEntryType.ERROR, null);
                     throw new Exception(exceptionMessage);
                 }
             }
@@ -425,7 +425,7 @@ namespace Briritor.Extensions.Core.DCT
                                             CultureInfo suppLangCCInfo = GetCultureInfoByName(suppLang);
                                             if (suppLangCCInfo == null)
                                             {
-                                                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ExtensionsTr.Translate($"CultureInfo '{suppLang}' doesn't exist", true), AlfaExtensions.Core), aCntx.LogWriter, AlfaLogEntryType.ModelDataAccessInformation, null);
+                                                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ExtensionsTr.Translate($"CultureInfo '{suppLang}' doesn't exist", true), AlfaExtensions.CORE), aCntx.LogWriter, AlfaLogEntryType.INFO, null);
                                                 continue;
                                             }
 

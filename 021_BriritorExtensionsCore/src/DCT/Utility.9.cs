@@ -104,7 +104,7 @@ namespace Briritor.Extensions.Core.DCT
                                         // other languages are still filled.
                                         if (tempCulture == null)
                                         {
-                                            FileHelper.WriteLogs($"{CommonUtils.GetCurrentMethodName()}{APIExManager.GetExceptionMessage(ExtensionsTr.Translate(string.Format("CultureInfo '{0}' doesn't exist", language), true), AlfaExtensions.Web)}", aCntx.LogWriter, AlfaLogEntryType.Error);
+                                            FileHelper.WriteLogs($"{CommonUtils.GetCurrentMethodName()}{APIExManager.GetExceptionMessage(ExtensionsTr.Translate(string.Format("CultureInfo '{0}' doesn't exist", language), true), AlfaExtensions.Web)}", aCntx.LogWriter, AlfaLogEntryType.ERROR);
                                             continue;
                                         }
                                         string languageValue = inst.GetValueByCulture(aCntx, dctDetails.Property, tempCulture.LCID);

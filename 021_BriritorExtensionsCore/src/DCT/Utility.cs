@@ -137,7 +137,7 @@ namespace Briritor.Extensions.Core.DCT
                 }
                
             }
-            else if(property.Type == AlfaValueType.Report && dctCntx.ReportDataSet != null)
+            else if(property.Type == AlfaValueType.Document && dctCntx.ReportDataSet != null)
             {
                 
                 // Column 6 must already hold the report type, set by FillTypeInfo. Only the REFSTR
@@ -353,14 +353,14 @@ namespace Briritor.Extensions.Core.DCT
             var alfaDCTProperties = GetValidDCTProperties(aCntx, className, sClassSterotype);
             // Report-typed properties are excluded here and returned separately by
             // GetValidDCTRefProperties.
-            alfaDCTProperties.RemoveAll(p => p.Type == AlfaValueType.Report);
+            alfaDCTProperties.RemoveAll(p => p.Type == AlfaValueType.Document);
             return alfaDCTProperties;
         }
 
         public static List<AlfaProperty> GetValidDCTRefProperties(IAlfaContext aCntx, string className,
             string sClassSterotype)
         {
-            return GetValidDCTProperties(aCntx, className, sClassSterotype).Where(s => s.Type == AlfaValueType.Report)
+            return GetValidDCTProperties(aCntx, className, sClassSterotype).Where(s => s.Type == AlfaValueType.Document)
                 .ToList().OrderByDescending(s => s.Mandatory).ThenBy(s => s.Name).ToList();
         }
         #endregion

@@ -31,7 +31,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -56,7 +56,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -84,7 +84,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.BOOLEAN;
+            public const AlfaValueType Type = AlfaValueType.Boolean;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -113,7 +113,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -141,7 +141,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet

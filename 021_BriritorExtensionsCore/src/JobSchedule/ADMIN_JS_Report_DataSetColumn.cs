@@ -32,7 +32,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -57,7 +57,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -86,7 +86,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -114,7 +114,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -142,7 +142,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -172,7 +172,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.REAL;
+            public const AlfaValueType Type = AlfaValueType.Real;
 
             /// <summary>
             /// The Column Index in the DataSet

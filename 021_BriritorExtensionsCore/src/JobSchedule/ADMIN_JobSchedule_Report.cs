@@ -133,7 +133,7 @@ namespace Briritor.Extensions.Core.JobSchedule {
 
 				case "miDownloadLog":
 					anInfo.ResultFile = JSUtility.GetJobLog(Cntx, anInfo.Reference);
-					anInfo.NextOperation = ButtonOperation.ResultFile;
+					anInfo.NextOperation = ButtonOperation.DownloadResultFile;
 					break;
 
 				}

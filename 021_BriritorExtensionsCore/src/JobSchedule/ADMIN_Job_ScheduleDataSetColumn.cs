@@ -34,7 +34,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -63,7 +63,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -92,7 +92,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -120,7 +120,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -149,7 +149,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.DATETIME;
+            public const AlfaValueType Type = AlfaValueType.DateTime;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -177,7 +177,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -207,7 +207,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.DATETIME;
+            public const AlfaValueType Type = AlfaValueType.DateTime;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -236,7 +236,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.DATETIME;
+            public const AlfaValueType Type = AlfaValueType.DateTime;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -264,7 +264,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.DATETIME;
+            public const AlfaValueType Type = AlfaValueType.DateTime;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -292,7 +292,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet

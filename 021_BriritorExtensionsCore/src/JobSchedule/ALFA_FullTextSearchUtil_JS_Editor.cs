@@ -139,9 +139,9 @@ namespace Briritor.Extensions.Core.JobSchedule
             }
             // The search group parameter is always added, even when nothing is selected; the
             // language is only added when chosen.
-            schemeParams.Add(new SchemeParameter() { Name = "@SearchGroupName", TypeString = AlfaValueType.StrMM.ToString(), Type = AlfaValueType.StrMM, Value = searchGroupName });
+            schemeParams.Add(new SchemeParameter() { Name = "@SearchGroupName", TypeString = AlfaValueType.MLString.ToString(), Type = AlfaValueType.MLString, Value = searchGroupName });
             if(languageValue != null) 
-                schemeParams.Add(new SchemeParameter() { Name = "@Language", TypeString = AlfaValueType.StrMM.ToString(), Type = AlfaValueType.StrMM, Value = languageValue });
+                schemeParams.Add(new SchemeParameter() { Name = "@Language", TypeString = AlfaValueType.MLString.ToString(), Type = AlfaValueType.MLString, Value = languageValue });
 
             GaldaTochedule js = new GaldaTochedule()
             {

@@ -33,7 +33,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.STRING;
+            public const AlfaValueType Type = AlfaValueType.String;
 
             /// <summary>
             /// The Column Index in the DataSet
@@ -61,7 +61,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// <summary>
             /// The Column Type
             /// </summary>
-            public const AlfaValueType Type = AlfaValueType.BOOLEAN;
+            public const AlfaValueType Type = AlfaValueType.Boolean;
 
             /// <summary>
             /// The Column Index in the DataSet

@@ -125,8 +125,8 @@ namespace Briritor.Extensions.Core.JobSchedule
             SchemeParameter day = new SchemeParameter
             {
                 Name = "@NumberOfDays",
-                TypeString = AlfaValueType.Int.ToString(),
-                Type = AlfaValueType.Int,
+                TypeString = AlfaValueType.Integer.ToString(),
+                Type = AlfaValueType.Integer,
                 Value = noOfDays
             };
             schemeParams.Add(day);

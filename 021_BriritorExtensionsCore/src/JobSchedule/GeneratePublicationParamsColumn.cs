@@ -13,13 +13,13 @@ namespace Briritor.Extensions.Core.JobSchedule
         public static class AttachToObjectsReport
         {
             public const string Name = "@AttachToObjectsReport";
-            public const AlfaValueType Type = AlfaValueType.Id;
+            public const AlfaValueType Type = AlfaValueType.String;
         }
 
         public static class BaseObject
         {
             public const string Name = "@BaseObject";
-            public const AlfaValueType Type = AlfaValueType.Id;
+            public const AlfaValueType Type = AlfaValueType.String;
         }
 
         public static class ConcatenateDate
@@ -62,7 +62,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             /// two must not be swapped.
             /// </summary>
             public const string Name = "@Report";
-            public const AlfaValueType Type = AlfaValueType.Id;
+            public const AlfaValueType Type = AlfaValueType.String;
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 // dropped from the list.
                 if (scheme == null ||
                     scheme.Visibility == QuanoLix.Visibility.Invisible ||
-                    scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.HideOnView)
+                    scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.NotVisible)
                 {
                     // After RemoveAt the next row moves into slot i. Decrementing i makes the loop
                     // re-read that slot instead of skipping a row.
@@ -84,7 +84,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 ADIF_Scheme scheme = schemes.FindByName(schemeName);
                 if (scheme == null ||
                     scheme.Visibility == QuanoLix.Visibility.Invisible ||
-                    scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.HideOnView ||
+                    scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.NotVisible ||
                     !categories.Contains(scheme.Category))
                 {
                     schemeDs.Rows.RemoveAt(i);
@@ -133,7 +133,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 ADIF_Scheme scheme = schemes.FindByName(schemeDs.GetString(i, "NAME"));
                 if(scheme == null ||
                     scheme.Visibility == QuanoLix.Visibility.Invisible ||
-                    scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.HideOnView)
+                    scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.NotVisible)
                 {
                     schemeDs.Rows.RemoveAt(i);
                     i--;
@@ -207,7 +207,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     ADIF_Scheme scheme = dctschemes.FindByName(schemeName);
                     if (scheme == null ||
                         scheme.Visibility == QuanoLix.Visibility.Invisible ||
-                        scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.HideOnView ||
+                        scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.NotVisible ||
                         !categories.Contains(scheme.Category))
                     {
                         schemeDs.RemoveRow(schemeDs[i].Reference);
@@ -277,7 +277,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     // settings.
                     switch (p.Type)
                     {
-                        case AlfaValueType.Bool:
+                        case AlfaValueType.Boolean:
                             AlfaStrArray AlfaStrArrayOfBoolValues = new AlfaStrArray();
                             AlfaStrArrayOfBoolValues.Add("True");
                             AlfaStrArrayOfBoolValues.Add("False");
@@ -287,10 +287,10 @@ namespace Briritor.Extensions.Core.JobSchedule
                         case AlfaValueType.String:
                             row.CreateCellInfo(4, false);
                             break;
-                        case AlfaValueType.Int:
+                        case AlfaValueType.Integer:
                             row.CreateCellInfo(4, false);
                             break;
-                        case AlfaValueType.Float:
+                        case AlfaValueType.Real:
                             row.CreateCellInfo(4, false);
                             break;
                         case AlfaValueType.ShortDate:
@@ -299,7 +299,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         case AlfaValueType.LongString:
                             row.CreateCellInfo(4, false);
                             break;
-                        case AlfaValueType.LongInt:
+                        case AlfaValueType.Long:
                             row.CreateCellInfo(4, false);
                             break;
                         default:
@@ -334,7 +334,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     row.Values[3].Set(p.DefaultValueString);
                     switch (p.Type)
                     {
-                        case QuanoLix.AlfaValueType.Bool:
+                        case QuanoLix.AlfaValueType.Boolean:
                             AlfaStrArray AlfaStrArrayOfBoolValues = new AlfaStrArray();
                             AlfaStrArrayOfBoolValues.Add("True");
                             AlfaStrArrayOfBoolValues.Add("False");
@@ -344,10 +344,10 @@ namespace Briritor.Extensions.Core.JobSchedule
                         case QuanoLix.AlfaValueType.String:
                             row.CreateCellInfo(4, false);
                             break;
-                        case QuanoLix.AlfaValueType.Int:
+                        case QuanoLix.AlfaValueType.Integer:
                             row.CreateCellInfo(4, false);
                             break;
-                        case QuanoLix.AlfaValueType.Float:
+                        case QuanoLix.AlfaValueType.Real:
                             row.CreateCellInfo(4, false);
                             break;
                         case QuanoLix.AlfaValueType.ShortDate:
@@ -356,7 +356,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         case QuanoLix.AlfaValueType.LongString:
                             row.CreateCellInfo(4, false);
                             break;
-                        case QuanoLix.AlfaValueType.LongInt:
+                        case QuanoLix.AlfaValueType.Long:
                             row.CreateCellInfo(4, false);
                             break;
                         default:

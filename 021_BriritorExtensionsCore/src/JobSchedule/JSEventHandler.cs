@@ -41,16 +41,16 @@ namespace Briritor.Extensions.Core.JobSchedule
             }
             if (AlfaReference.IsNullOrEmpty(jsRef))
             {
-                error.Error = AppError.Success;
+                error.Error = AppError.Ok;
                 return error;
             }
             ArrayList jobs = (ArrayList)Cntx.GetRefArrayValue(jsRef, "OnCompleteJobs");
             foreach (AlfaReference job in jobs)
             {
                 JSManager.RegisterImmediateWakeUpEvent(Cntx, job);
-                FileHelper.WriteToLogHelper(APIExManager.GetExceptionMessage(string.Format(JSErrorMsg.iWakeUpRegistered, job), AlfaExtensions.Validation), LogSubjects.Technical, LogHelperType.Information);
+                FileHelper.WriteToLogHelper(APIExManager.GetExceptionMessage(string.Format(JSErrorMsg.iWakeUpRegistered, job), AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Information);
             }
-            error.Error = AppError.Success;
+            error.Error = AppError.Ok;
             return error;
         }
 
@@ -62,7 +62,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         [AlfaMethod("EvenCodeHandler", "OnExecute")]
         public ErrorState OnExecute(AEMF_TaskEventArg arg)
         {
-            FileHelper.WriteToLogHelper(JSErrorMsg.WakeUpStart.GetExceptionMessage(AlfaExtensions.Validation), LogSubjects.Technical, LogHelperType.Information);
+            FileHelper.WriteToLogHelper(JSErrorMsg.WakeUpStart.GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Information);
             ErrorState error = new ErrorState();
             try
             {
@@ -77,8 +77,8 @@ namespace Briritor.Extensions.Core.JobSchedule
                     int valueToShift = 0;
                     Int32.TryParse(val, out valueToShift);
                     JSUtility.ShiftExecutionTime(Cntx, valueToShift);
-                    error.Error = AppError.Success;
-                    FileHelper.WriteToLogHelper("Execution time shifted successfully.".GetExceptionMessage(AlfaExtensions.Validation), LogSubjects.Technical, LogHelperType.Information);
+                    error.Error = AppError.Ok;
+                    FileHelper.WriteToLogHelper("Execution time shifted successfully.".GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Information);
                     return error;
                 }
                 var jsReference = arg.Event.BaseObject;
@@ -105,9 +105,9 @@ namespace Briritor.Extensions.Core.JobSchedule
                         if (nextRun == DateTime.MinValue)
                         {
                             string aLogMessage = string.Format(JSErrorMsg.MaxOccurence.Tr(), jsReference.ToString());
-                            aLogMessage = CommonUtils.GetCurrentMethodName() + aLogMessage.GetExceptionMessage(AlfaExtensions.Validation);
-                            FileHelper.WriteToLogHelper(aLogMessage, LogSubjects.Technical, LogHelperType.Error);
-                            error.Error = AppError.Success;
+                            aLogMessage = CommonUtils.GetCurrentMethodName() + aLogMessage.GetExceptionMessage(AlfaExtensions.CORE);
+                            FileHelper.WriteToLogHelper(aLogMessage, LogSubjects.Internal, LogHelperType.Error);
+                            error.Error = AppError.Ok;
                             return error;
                         }
                         // No second wake-up is registered when one already exists for the computed
@@ -115,16 +115,16 @@ namespace Briritor.Extensions.Core.JobSchedule
                         if (JSUtility.IsWakeUpEventExist(Cntx, jsReference, nextRun))
                         {
                             string aLogMessage = string.Format(JSErrorMsg.WakeupExist.Tr(), nextRun.ToString());
-                            aLogMessage = CommonUtils.GetCurrentMethodName() + aLogMessage.GetExceptionMessage(AlfaExtensions.Validation);
-                            FileHelper.WriteToLogHelper(aLogMessage, LogSubjects.Technical, LogHelperType.Warning);
-                            error.Error = AppError.Success;
+                            aLogMessage = CommonUtils.GetCurrentMethodName() + aLogMessage.GetExceptionMessage(AlfaExtensions.CORE);
+                            FileHelper.WriteToLogHelper(aLogMessage, LogSubjects.Internal, LogHelperType.Warning);
+                            error.Error = AppError.Ok;
                             return error;
                         }
                         JSUtility.UpdateNextRunTime(Cntx, jsReference, true);
                         var wakeEvent = JSManager.RegisterWakeUpEvent(Cntx, jsReference, null);
                         error.Message = string.Format(JSErrorMsg.MWSkipped, arg.Event.Reference, wakeEvent);
-                        FileHelper.WriteToLogHelper(error.Message.GetExceptionMessage(AlfaExtensions.Validation), LogSubjects.Technical, LogHelperType.FileLogOnly);
-                        error.Error = AppError.Information;
+                        FileHelper.WriteToLogHelper(error.Message.GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.FileLogOnly);
+                        error.Error = AppError.Ok;
                         return error;
                     }
 
@@ -134,9 +134,9 @@ namespace Briritor.Extensions.Core.JobSchedule
                     var delayRunTime = mwEnd.AddMinutes(1);
                     JSUtility.UpdateNextRunTime(Cntx, jsReference, delayRunTime);
                     JSManager.RegisterWakeUpEvent(Cntx, jsReference, null);
-                    error.Error = AppError.Information;
+                    error.Error = AppError.Ok;
                     error.Message = string.Format(JSErrorMsg.MWDefined, delayRunTime);
-                    FileHelper.WriteToLogHelper(string.Format(JSErrorMsg.MWDefinedREF, arg.Event.Reference, delayRunTime).GetExceptionMessage(AlfaExtensions.Validation), LogSubjects.Technical, LogHelperType.FileLogOnly);
+                    FileHelper.WriteToLogHelper(string.Format(JSErrorMsg.MWDefinedREF, arg.Event.Reference, delayRunTime).GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.FileLogOnly);
                     return error;
                 }
                 // Only timed events need a valid user profile. Events that are not timed skip this
@@ -145,8 +145,8 @@ namespace Briritor.Extensions.Core.JobSchedule
                 {
                     JSUtility.UpdateEventVisibleResponse(Cntx, arg.Event.Reference);
                     var atMsg = JSErrorMsg.NoUserProfile.Tr();
-                    atMsg = atMsg.GetExceptionMessage(AlfaExtensions.Validation);
-                    FileHelper.WriteToLogHelper(atMsg, LogSubjects.Technical, LogHelperType.Warning);
+                    atMsg = atMsg.GetExceptionMessage(AlfaExtensions.CORE);
+                    FileHelper.WriteToLogHelper(atMsg, LogSubjects.Internal, LogHelperType.Warning);
                     error.Set(new Exception(atMsg), AppError.Error);
                     return error;
                 }
@@ -155,14 +155,14 @@ namespace Briritor.Extensions.Core.JobSchedule
                 // recurrence keeps going whatever the run's outcome.
                 RegisterNextWakeupEvent(arg, error);
                 JSManager.RegisterJSEvent(Cntx, jsReference, arg.Event);
-                error.Error = AppError.Success;
-                FileHelper.WriteToLogHelper(JSErrorMsg.WakeUpEnd.GetExceptionMessage(AlfaExtensions.Validation), LogSubjects.Technical, LogHelperType.Information);
+                error.Error = AppError.Ok;
+                FileHelper.WriteToLogHelper(JSErrorMsg.WakeUpEnd.GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Information);
             }
             catch (Exception ex)
             {
                 // Updates the event's visible response before the error is logged and returned.
                 JSUtility.UpdateEventVisibleResponse(Cntx, arg.Event.Reference);
-                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + ex.GetExceptionMessage(AlfaExtensions.Validation), Cntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
+                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + ex.GetExceptionMessage(AlfaExtensions.CORE), Cntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 error.Set(ex, AppError.Error);
             }
             return error;
@@ -175,8 +175,8 @@ namespace Briritor.Extensions.Core.JobSchedule
             int valueToShift = 0;
             Int32.TryParse(val, out valueToShift);
             JSUtility.ShiftExecutionTime(Cntx, valueToShift);
-            error.Error = AppError.Success;
-            FileHelper.WriteToLogHelper("Execution time shifted successfully.".GetExceptionMessage(AlfaExtensions.Validation), LogSubjects.Technical, LogHelperType.Information);
+            error.Error = AppError.Ok;
+            FileHelper.WriteToLogHelper("Execution time shifted successfully.".GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Information);
             return error;
         }
 
@@ -214,7 +214,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 arg.Event.NextState_RT = EventStates.Postponed_RT;
                 error.Error = AppError.Error;
                 error.Message = JSErrorMsg.WaitTime;
-                FileHelper.WriteToLogHelper(string.Format(JSErrorMsg.WaitTimeRef, Cntx.GetStrValue(jsReference, "Name")).GetExceptionMessage(AlfaExtensions.Validation), LogSubjects.Technical, LogHelperType.Warning);
+                FileHelper.WriteToLogHelper(string.Format(JSErrorMsg.WaitTimeRef, Cntx.GetStrValue(jsReference, "Name")).GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Warning);
                 return error;
             }
 
@@ -252,9 +252,9 @@ namespace Briritor.Extensions.Core.JobSchedule
             JSManager.ReregisterWakeUpEvent(Cntx, arg.Event, argList, error.Message);
             arg.Event.ReregisterMin = 0;
             arg.Event.NextState_RT = EventStates.BackReg_RT;
-            error.Error = AppError.Success;
+            error.Error = AppError.Ok;
             error.Message = string.Format(JSErrorMsg.DependentRunnig, nextRuntime);
-            FileHelper.WriteToLogHelper(string.Format(JSErrorMsg.DependentRunnigREF, arg.Event.Reference, nextRuntime).GetExceptionMessage(AlfaExtensions.Validation), LogSubjects.Technical, LogHelperType.Warning);
+            FileHelper.WriteToLogHelper(string.Format(JSErrorMsg.DependentRunnigREF, arg.Event.Reference, nextRuntime).GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Warning);
             return error;
         }
 
@@ -273,8 +273,8 @@ namespace Briritor.Extensions.Core.JobSchedule
             }
             if (executeNow)
             {
-                errorState.Error = AppError.Success;
-                FileHelper.WriteToLogHelper(JSErrorMsg.ExecuteNow.Tr().GetExceptionMessage(AlfaExtensions.Validation), LogSubjects.Technical, Helpers.LogHelperType.Information);
+                errorState.Error = AppError.Ok;
+                FileHelper.WriteToLogHelper(JSErrorMsg.ExecuteNow.Tr().GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, Helpers.LogHelperType.Information);
                 return;
             }
             var jobSchedule = JSUtility.GetJobSchedule(Cntx, jsReference);
@@ -283,17 +283,17 @@ namespace Briritor.Extensions.Core.JobSchedule
             if (nextRun == DateTime.MinValue)
             {
                 string aLogMessage = string.Format(JSErrorMsg.MaxOccurence.Tr(), jsReference.ToString());
-                aLogMessage = CommonUtils.GetCurrentMethodName() + aLogMessage.GetExceptionMessage(AlfaExtensions.Validation);
-                FileHelper.WriteToLogHelper(aLogMessage, LogSubjects.Technical, Helpers.LogHelperType.Error);
-                errorState.Error = AppError.Success;
+                aLogMessage = CommonUtils.GetCurrentMethodName() + aLogMessage.GetExceptionMessage(AlfaExtensions.CORE);
+                FileHelper.WriteToLogHelper(aLogMessage, LogSubjects.Internal, Helpers.LogHelperType.Error);
+                errorState.Error = AppError.Ok;
                 return;
             }
             if (JSUtility.IsWakeUpEventExist(Cntx, jsReference, nextRun))
             {
                 string aLogMessage = string.Format(JSErrorMsg.WakeupExist.Tr(), nextRun.ToString());
-                aLogMessage = CommonUtils.GetCurrentMethodName() + aLogMessage.GetExceptionMessage(AlfaExtensions.Validation);
-                FileHelper.WriteToLogHelper(aLogMessage, LogSubjects.Technical, Helpers.LogHelperType.Warning);
-                errorState.Error = AppError.Success;
+                aLogMessage = CommonUtils.GetCurrentMethodName() + aLogMessage.GetExceptionMessage(AlfaExtensions.CORE);
+                FileHelper.WriteToLogHelper(aLogMessage, LogSubjects.Internal, Helpers.LogHelperType.Warning);
+                errorState.Error = AppError.Ok;
                 return;
             }
             JSUtility.UpdateNextRunTime(Cntx, jsReference, true);

@@ -151,7 +151,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             // not local time, so server clock skew does not decide it.
             if (nextRuntime < dbTime)
             {
-                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ExtensionsTr.Tr(JSErrorMsg.InvalidSchedule), AlfaExtensions.PDI), aCntx.LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ExtensionsTr.Tr(JSErrorMsg.InvalidSchedule), AlfaExtensions.CORE), aCntx.LogWriter, AlfaLogEntryType.ERROR);
                 return wakeUpEventRef;
             }
             AlfaReference execUser = AlfaReference.Empty;
@@ -184,7 +184,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             // A null result from RegisterEvent gives the empty reference and skips the log entry.
             if (jobScheduleWakeUpEvent == null) return wakeUpEventRef;
             wakeUpEventRef = jobScheduleWakeUpEvent.Reference;
-            FileHelper.WriteLogs(APIExManager.GetExceptionMessage(string.Format(JSErrorMsg.WakeUpRegistered, jobScheduleWakeUpEvent.Reference, refJobSchedule), AlfaExtensions.PDI), aCntx.LogWriter, AlfaLogEntryType.Information);
+            FileHelper.WriteLogs(APIExManager.GetExceptionMessage(string.Format(JSErrorMsg.WakeUpRegistered, jobScheduleWakeUpEvent.Reference, refJobSchedule), AlfaExtensions.CORE), aCntx.LogWriter, AlfaLogEntryType.Information);
             return wakeUpEventRef;
         }
 
@@ -197,7 +197,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             // reading instead of querying the database once per schedule.
             if (nextRuntime < dbTime)
             {
-                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ExtensionsTr.Tr(JSErrorMsg.InvalidSchedule), AlfaExtensions.PDI), aCntx.LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ExtensionsTr.Tr(JSErrorMsg.InvalidSchedule), AlfaExtensions.CORE), aCntx.LogWriter, AlfaLogEntryType.ERROR);
                 return wakeUpEventRef;
             }
             AlfaReference execUser = AlfaReference.Empty;
@@ -228,7 +228,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             wakeUpEventRef = jobScheduleWakeUpEvent.Reference;
             // Unlike the overload that takes a reference, this log message also passes the next
             // run time as long date plus long time.
-            FileHelper.WriteLogs(APIExManager.GetExceptionMessage(string.Format(JSErrorMsg.WakeUpRegistered, jobScheduleWakeUpEvent.Reference, aInst.Reference, nextRuntime.ToLongDateString() + " " + nextRuntime.ToLongTimeString()), AlfaExtensions.PDI), aCntx.LogWriter, AlfaLogEntryType.Information);
+            FileHelper.WriteLogs(APIExManager.GetExceptionMessage(string.Format(JSErrorMsg.WakeUpRegistered, jobScheduleWakeUpEvent.Reference, aInst.Reference, nextRuntime.ToLongDateString() + " " + nextRuntime.ToLongTimeString()), AlfaExtensions.CORE), aCntx.LogWriter, AlfaLogEntryType.Information);
             return wakeUpEventRef;
         }
 

@@ -182,7 +182,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 var errorMsg = string.Format(ExtensionsTr.Tr(JSErrorMsg.MaxOccurence), refJobSchedule);
                 errorMsg = CommonUtils.GetCurrentMethodName() + errorMsg.GetExceptionMessage();
 
-                FileHelper.WriteToLogHelper(errorMsg, LogSubjects.JS, LogHelperType.Error);
+                FileHelper.WriteToLogHelper(errorMsg, LogSubjects.WebApplication, LogHelperType.Error);
 
                 return nextRun;
             }
@@ -193,7 +193,7 @@ namespace Briritor.Extensions.Core.JobSchedule
 
             if (nextRun < dbTime)
             {
-                FileHelper.WriteToLogHelper((CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ExtensionsTr.Tr(JSErrorMsg.InvalidSchedule))).GetExceptionMessage(), LogSubjects.JS, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper((CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ExtensionsTr.Tr(JSErrorMsg.InvalidSchedule))).GetExceptionMessage(), LogSubjects.WebApplication, LogHelperType.Debug);
                 return nextRun;
             }
 
@@ -229,12 +229,12 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 var errorMsg = string.Format(ExtensionsTr.Tr(JSErrorMsg.MaxOccurence), galdaTochedule.REFSTR);
                 errorMsg = CommonUtils.GetCurrentMethodName() + errorMsg.GetExceptionMessage();
-                FileHelper.WriteToLogHelper(errorMsg, LogSubjects.JS, LogHelperType.Error);
+                FileHelper.WriteToLogHelper(errorMsg, LogSubjects.WebApplication, LogHelperType.Error);
                 return nextRun;
             }
             if (nextRun < dbTime)
             {
-                FileHelper.WriteToLogHelper((CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ExtensionsTr.Tr(JSErrorMsg.InvalidSchedule))).GetExceptionMessage(), LogSubjects.JS, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper((CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ExtensionsTr.Tr(JSErrorMsg.InvalidSchedule))).GetExceptionMessage(), LogSubjects.WebApplication, LogHelperType.Debug);
                 return nextRun;
             }
             aInst.PutValue("NextRunTime", nextRun);
@@ -334,7 +334,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 var errorMsg = string.Format(ExtensionsTr.Tr(JSErrorMsg.MaxOccurence), galdaTochedule.REFSTR);
                 errorMsg = CommonUtils.GetCurrentMethodName() + errorMsg.GetExceptionMessage();
 
-                FileHelper.WriteToLogHelper(errorMsg, LogSubjects.JS, LogHelperType.Error);
+                FileHelper.WriteToLogHelper(errorMsg, LogSubjects.WebApplication, LogHelperType.Error);
             }
             
             return galdaTochedule;
@@ -2292,9 +2292,9 @@ namespace Briritor.Extensions.Core.JobSchedule
             var aClass = ms.FindClassByName("ALFA_JOB_SCHEDULE");
             List<AlfaValueType> valTypes = new List<AlfaValueType>()
             {
-                AlfaValueType.Boolean, AlfaValueType.Number, AlfaValueType.Text, AlfaValueType.DateTime,
-                AlfaValueType.Reference, AlfaValueType.TimeSpan, AlfaValueType.String, AlfaValueType.Binary,
-                AlfaValueType.WorkflowState
+                AlfaValueType.Boolean, AlfaValueType.Real, AlfaValueType.Text, AlfaValueType.DateTime,
+                AlfaValueType.Reference, AlfaValueType.TimeSpan, AlfaValueType.String, AlfaValueType.Bindata,
+                AlfaValueType.Statuses
             };
             List<string> propsToRemove = new List<string>()
             {
@@ -2425,7 +2425,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             }
             catch (Exception e)
             {
-                FileHelper.WriteLogs(e.Message, Cntx.LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(e.Message, Cntx.LogWriter, AlfaLogEntryType.ERROR);
             }
         }
 
@@ -2463,7 +2463,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 var errorMsg = string.Format(ExtensionsTr.Tr(JSErrorMsg.MaxOccurence), jobRef);
                 errorMsg = CommonUtils.GetCurrentMethodName() + errorMsg.GetExceptionMessage();
 
-                FileHelper.WriteToLogHelper(errorMsg, LogSubjects.JS, LogHelperType.Error);
+                FileHelper.WriteToLogHelper(errorMsg, LogSubjects.WebApplication, LogHelperType.Error);
 
                 return;
             }
@@ -2477,7 +2477,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             }
             else
             {
-                FileHelper.WriteToLogHelper(CommonUtils.GetCurrentMethodName() + ExtensionsTr.Tr(JSErrorMsg.InvalidSchedule).GetExceptionMessage(), LogSubjects.JSScanner, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper(CommonUtils.GetCurrentMethodName() + ExtensionsTr.Tr(JSErrorMsg.InvalidSchedule).GetExceptionMessage(), LogSubjects.WebApplication, LogHelperType.Debug);
             }
         }
 
@@ -2786,7 +2786,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             }
             catch (Exception e)
             {
-                FileHelper.WriteLogs(e.Message, Cntx.LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(e.Message, Cntx.LogWriter, AlfaLogEntryType.ERROR);
                 Cntx.ModelSource.EndInMemoryTransaction(false, false);
             }
         }

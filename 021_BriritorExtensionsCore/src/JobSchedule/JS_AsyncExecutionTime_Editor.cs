@@ -38,7 +38,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
             string logMessage = "JSLog:Async Shifting Execution Time Started";
-            JSUtility.LogErrors(Cntx, logMessage, AlfaLogEntryType.Hint);
+            JSUtility.LogErrors(Cntx, logMessage, AlfaLogEntryType.INFO);
 
             try
             {
@@ -66,14 +66,14 @@ namespace Briritor.Extensions.Core.JobSchedule
             catch(Exception exception)
             {
                 string logError = "JSLog:Async Shifting Execution Time Error:" + exception.Message;
-                JSUtility.LogErrors(Cntx, logError, AlfaLogEntryType.Hint);
+                JSUtility.LogErrors(Cntx, logError, AlfaLogEntryType.INFO);
                 aView.ErrorState.Set(exception, AppError.Error);
             }
 
             // This is also logged after validation or registration errors, so it does not prove
             // that a shift was registered.
             string logMessageCompleted = "JSLog:Async Shifting Execution Time Registered.";
-            JSUtility.LogErrors(Cntx, logMessageCompleted, AlfaLogEntryType.Hint);
+            JSUtility.LogErrors(Cntx, logMessageCompleted, AlfaLogEntryType.INFO);
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             // Start and end log lines bracket the shift. The end line is written after success or
             // a caught error, but not after the zero-hour early return.
             string acheron = "JSLog:Shifting Execution Time Started";
-            JSUtility.LogErrors(base.Cntx, acheron, AlfaLogEntryType.Info);
+            JSUtility.LogErrors(base.Cntx, acheron, AlfaLogEntryType.INFO);
             try
             {
                 string text = (aView.FindControl("eHours") as AlfaControl).Data;
@@ -55,17 +55,17 @@ namespace Briritor.Extensions.Core.JobSchedule
                 }
                 else
                 {
-                    aView.ErrorState.Set(new Exception(ExtensionsTr.Tr(JSErrorMsg.InvalidShiftTime)), AppError.ValidationError);
+                    aView.ErrorState.Set(new Exception(ExtensionsTr.Tr(JSErrorMsg.InvalidShiftTime)), AppError.Error);
                 }
             }
             catch (Exception ex)
             {
                 string text = "JSLog:Shifting Execution Time Error:" + ex.Message;
-                JSUtility.LogErrors(base.Cntx, text, AlfaLogEntryType.Error);
-                aView.ErrorState.Set(ex, AppError.ValidationError);
+                JSUtility.LogErrors(base.Cntx, text, AlfaLogEntryType.ERROR);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
             string text2 = "JSLog:Shifting Execution Time Ended.";
-            JSUtility.LogErrors(base.Cntx, text2, AlfaLogEntryType.Info);
+            JSUtility.LogErrors(base.Cntx, text2, AlfaLogEntryType.INFO);
         }
     }
 }

@@ -47,7 +47,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             if (anInfo.Name == "ShowLog")
             {
                 anInfo.ResultFile = JSUtility.GetJobLog(Cntx, anInfo.Reference);
-                anInfo.NextOperation = ButtonOperation.ShowResultFile;
+                anInfo.NextOperation = ButtonOperation.DownloadResultFile;
             }
         }
     }

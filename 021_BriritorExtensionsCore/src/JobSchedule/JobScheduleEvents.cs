@@ -32,7 +32,7 @@ namespace Briritor.Extensions.Core.JobSchedule {
 			switch(anInfo.Name) {
 				case "miDownloadLog":
 					anInfo.ResultFile = JSUtility.GetJobLog(Cntx, anInfo.Reference);
-					anInfo.NextOperation = ButtonOperation.ResultFile;
+					anInfo.NextOperation = ButtonOperation.DownloadResultFile;
 					break;
 			}
 		}

@@ -40,7 +40,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 // reaches the XML parser.
                 if (string.IsNullOrWhiteSpace(content) || content.Equals("NULL"))
                 {
-                    FileHelper.WriteLogs(ExtensionsTr.Translate("Input content of the XML MaintenanceWindow is empty.", true), Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+                    FileHelper.WriteLogs(ExtensionsTr.Translate("Input content of the XML MaintenanceWindow is empty.", true), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
                     return;
                 }
 
@@ -48,7 +48,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 string currentDefinition = MVManager.ReadMaintenanceWindowXML(this.Cntx);
                 // The previous definition is logged before anything changes, so the log keeps a
                 // copy of what was there before the write.
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Maintenance window content before adding data:{0}", true), currentDefinition), Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Maintenance window content before adding data:{0}", true), currentDefinition), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
 
                 MaintenanceWindows currentMaintenanceWindows = MVManager.ReadMaintenanceWindows(this.Cntx);
 
@@ -68,11 +68,11 @@ namespace Briritor.Extensions.Core.JobSchedule
                 currentMaintenanceWindows.MaintenanceWindow.AddRange(newDefinition.MaintenanceWindow);
                 MVManager.WriteMaintenanceWindows(this.Cntx, currentMaintenanceWindows);
 
-                FileHelper.WriteLogs(ExtensionsTr.Translate("Maintenance window has been updated.", true), Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+                FileHelper.WriteLogs(ExtensionsTr.Translate("Maintenance window has been updated.", true), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), Cntx.LogWriter, AlfaLogEntryType.MethodCallParameters, null);
+                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
             }
         }
 
@@ -88,13 +88,13 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 if (string.IsNullOrWhiteSpace(content) || content.Equals("NULL"))
                 {
-                    FileHelper.WriteLogs(ExtensionsTr.Translate("Input content of the XML MaintenanceWindow is empty.", true), Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+                    FileHelper.WriteLogs(ExtensionsTr.Translate("Input content of the XML MaintenanceWindow is empty.", true), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
                     return;
                 }
 
                 //Read the current definition
                 string currentDefinition = MVManager.ReadMaintenanceWindowXML(this.Cntx);
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Maintenance window content before replacing data:{0}", true), currentDefinition), Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Maintenance window content before replacing data:{0}", true), currentDefinition), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
 
                 MaintenanceWindows newMaintenanceWindows = XmlHelper.XmlDeserialize<MaintenanceWindows>(content);
 
@@ -102,11 +102,11 @@ namespace Briritor.Extensions.Core.JobSchedule
                 // parsed content remains.
                 MVManager.WriteMaintenanceWindows(this.Cntx, newMaintenanceWindows);
 
-                FileHelper.WriteLogs(ExtensionsTr.Translate("Maintenance window has been replaced.", true), Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+                FileHelper.WriteLogs(ExtensionsTr.Translate("Maintenance window has been replaced.", true), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), Cntx.LogWriter, AlfaLogEntryType.MethodCallParameters, null);
+                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
             }
         }
         /// <summary>
@@ -120,7 +120,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             GaldaTochedule jobSchedule = JSUtility.GetJobSchedule(this.Cntx, jobScheduleName);
             if (jobSchedule == null)
             {
-                FileHelper.WriteLogs(ExtensionsTr.Translate(string.Format("Job schedule '{0}' doesn't exist.", jobScheduleName), true), Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+                FileHelper.WriteLogs(ExtensionsTr.Translate(string.Format("Job schedule '{0}' doesn't exist.", jobScheduleName), true), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
                 return;
             }
 
@@ -135,7 +135,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 // the refreshed time and not a stale one.
                 JSUtility.UpdateNextRunTime(Cntx, jobSchedule.REFSTR, true);
                 JSManager.RegisterWakeUpEvent(this.Cntx, jobSchedule.REFSTR);
-                FileHelper.WriteLogs(ExtensionsTr.Translate(string.Format("The next wake-up event has been created for the job schedule '{0}'.", jobScheduleName), true), Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+                FileHelper.WriteLogs(ExtensionsTr.Translate(string.Format("The next wake-up event has been created for the job schedule '{0}'.", jobScheduleName), true), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
                 return;
             }
 
@@ -158,12 +158,12 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 JSUtility.UpdateNextRunTime(Cntx, jobSchedule.REFSTR, true);
                 JSManager.RegisterWakeUpEvent(this.Cntx, jobSchedule.REFSTR);
-                FileHelper.WriteLogs(ExtensionsTr.Translate(string.Format("The next wake-up event has been created for the job schedule '{0}'.", jobScheduleName), true), Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+                FileHelper.WriteLogs(ExtensionsTr.Translate(string.Format("The next wake-up event has been created for the job schedule '{0}'.", jobScheduleName), true), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
             }
             else
             {
                 //Event already exist
-                FileHelper.WriteLogs(ExtensionsTr.Translate(string.Format("The next wake-up event is already exist for the job schedule '{0}'.", jobScheduleName), true), Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+                FileHelper.WriteLogs(ExtensionsTr.Translate(string.Format("The next wake-up event is already exist for the job schedule '{0}'.", jobScheduleName), true), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
             }
         }
 
@@ -201,7 +201,7 @@ namespace Briritor.Extensions.Core.JobSchedule
 
             // This unconditionally overwrites the caption set in both branches above, so the
             // success and failure captions never reach the result.
-            info.LogCaption = AlfaNotificationText.LogCaption.GetDescription();
+            info.LogCaption = AlfaNotificationText.JS_Download_Log.GetDescription();
 
             // The download caption and path come from the event's own result info, when there is
             // one.
@@ -252,7 +252,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         /// </summary>
         public void RestartEvents(string state, int maxExecutionTime, int reregisterMin)
         {
-            FileHelper.WriteLogs("RestartEvents: JobScheduleManager started.", Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+            FileHelper.WriteLogs("RestartEvents: JobScheduleManager started.", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
             // Events are sorted by checking whether their base object's class is
             // ALFA_JOB_SCHEDULE.
             AlfaClass jobScheduleClass = Cntx.FindClassByName("ALFA_JOB_SCHEDULE");
@@ -261,7 +261,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             //Find all 'Executing' events!
             AlfaDataSet jsDataSet = JSUtility.GetExecutingEvents(this.Cntx, state, maxExecutionTime);
             string execEventList = String.Join(",", jsDataSet.GetRowReferences());
-            FileHelper.WriteLogs("RestartEvents: List of events: '" + execEventList + "'.", Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+            FileHelper.WriteLogs("RestartEvents: List of events: '" + execEventList + "'.", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
 
             //start transaction
             bool trStarted = false;
@@ -281,7 +281,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 //update wakeup time
                 if (exeEvent.BaseObject.ClassId == jobScheduleClass.Id)
                 {
-                    FileHelper.WriteLogs(string.Format("RestartEvents:JobSchedule wakeup event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+                    FileHelper.WriteLogs(string.Format("RestartEvents:JobSchedule wakeup event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
                     RestartJobSchedulerEvent(exeEvent.BaseObject, row.Reference);
                 }
                 else if (exeEvent.TriggerType == EventTriggerTypes.Triggered)
@@ -292,13 +292,13 @@ namespace Briritor.Extensions.Core.JobSchedule
                     exeEvent = eventManager.ReadEvent(exeEvent.BaseObject);
                     if (exeEvent.BaseObject.ClassId == jobScheduleClass.Id)
                     {
-                        FileHelper.WriteLogs(string.Format("RestartEvents:JobSchedule actual event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+                        FileHelper.WriteLogs(string.Format("RestartEvents:JobSchedule actual event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
                         RestartJobSchedulerEvent(exeEvent.BaseObject, row.Reference);
                     }
                 }
                 else
                 {
-                    FileHelper.WriteLogs(string.Format("RestartEvents:Non-JobSchedule event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+                    FileHelper.WriteLogs(string.Format("RestartEvents:Non-JobSchedule event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
                     //register same event.
                     exeEvent.ReregisterMin = reregisterMin;
                     RestartOtherEvent(eventManager, exeEvent);
@@ -308,7 +308,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 Cntx.EndTransaction(trStarted);
             }
-            FileHelper.WriteLogs("RestartEvents: JobScheduleManager completed.", Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+            FileHelper.WriteLogs("RestartEvents: JobScheduleManager completed.", Cntx.LogWriter, AlfaLogEntryType.Debug, null);
         }
 
         /// <summary>
@@ -322,7 +322,7 @@ namespace Briritor.Extensions.Core.JobSchedule
 
             //Terminate executing event.
             JSDBQuery.StopExecutingEvent(Cntx, wakeupEventRef);
-            FileHelper.WriteLogs(string.Format("RestartEvents: Terminated event:'{0}'.", wakeupEventRef), Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+            FileHelper.WriteLogs(string.Format("RestartEvents: Terminated event:'{0}'.", wakeupEventRef), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
 
             //Cancel all schedule
             JSUtility.CancelAllSchedule(Cntx, jobRef, eventMessage);
@@ -331,15 +331,15 @@ namespace Briritor.Extensions.Core.JobSchedule
             JSUtility.UpdateNextRunTime(Cntx, jobRef, false);
             //create fresh event;
             AlfaReference reEventRef = JSManager.RegisterWakeUpEvent(Cntx, jobRef);
-            FileHelper.WriteLogs(string.Format("RestartEvents: Registered wakeup event:'{0}'.", reEventRef), Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+            FileHelper.WriteLogs(string.Format("RestartEvents: Registered wakeup event:'{0}'.", reEventRef), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
         }
 
         private void RestartOtherEvent(AlfaCore.Events.EventManager eventManager, AlfaCore.Events.Event exeEvent)
         {
             JSDBQuery.StopExecutingEvent(Cntx, exeEvent.Reference);
-            FileHelper.WriteLogs(string.Format("RestartEvents: Terminated event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+            FileHelper.WriteLogs(string.Format("RestartEvents: Terminated event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
             eventManager.ReregisterEvent(exeEvent);
-            FileHelper.WriteLogs(string.Format("RestartEvents: Reregistered event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.MethodCall, null);
+            FileHelper.WriteLogs(string.Format("RestartEvents: Reregistered event:'{0}'.", exeEvent.Reference), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
         }
 
         //Custom IJobScheduleManager option.

@@ -226,8 +226,8 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 SchemeParameter schemeParameter2 = new SchemeParameter();
                 schemeParameter2.Name = "@Report";
-                schemeParameter2.TypeString = AlfaValueType.RefStr.ToString();
-                schemeParameter2.Type = AlfaValueType.RefStr;
+                schemeParameter2.TypeString = AlfaValueType.Reference.ToString();
+                schemeParameter2.Type = AlfaValueType.Reference;
                 schemeParameter2.Value = reference.ToString();
                 list.Add(schemeParameter2);
             }
@@ -235,8 +235,8 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 SchemeParameter schemeParameter3 = new SchemeParameter();
                 schemeParameter3.Name = "@AttachToObjectsReport";
-                schemeParameter3.TypeString = AlfaValueType.RefStr.ToString();
-                schemeParameter3.Type = AlfaValueType.RefStr;
+                schemeParameter3.TypeString = AlfaValueType.Reference.ToString();
+                schemeParameter3.Type = AlfaValueType.Reference;
                 schemeParameter3.Value = reference2.ToString();
                 list.Add(schemeParameter3);
             }
@@ -253,8 +253,8 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 SchemeParameter schemeParameter5 = new SchemeParameter();
                 schemeParameter5.Name = "@BaseObject";
-                schemeParameter5.TypeString = AlfaValueType.RefStr.ToString();
-                schemeParameter5.Type = AlfaValueType.RefStr;
+                schemeParameter5.TypeString = AlfaValueType.Reference.ToString();
+                schemeParameter5.Type = AlfaValueType.Reference;
                 schemeParameter5.Value = reference3.ToString();
                 list.Add(schemeParameter5);
             }

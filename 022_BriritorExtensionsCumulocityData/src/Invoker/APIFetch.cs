@@ -45,7 +45,7 @@ namespace Briritor.Extensions.CumulocityDataGetter.Invoker
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + ex.GetCombinedMessageFromAllExceptions(), aCntx?.LogWriter, AlfaLogEntryType.ETerror);
+                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + ex.GetCombinedMessageFromAllExceptions(), aCntx?.LogWriter, AlfaLogEntryType.ERROR);
                 throw new AlfaDataGetterException(CommonUtils.GetCurrentMethodName() + ex.GetCombinedMessageFromAllExceptions());
             }
         }

@@ -23,7 +23,7 @@ namespace Briritor.Extensions.CumulocityDataGetter.Invoker
             {
                 // The error is logged to the import's own log writer before it is rethrown to the
                 // host.
-                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + ex.GetCombinedMessageFromAllExceptions(), anImport.LogWriter, AlfaLogEntryType.ETerror);
+                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + ex.GetCombinedMessageFromAllExceptions(), anImport.LogWriter, AlfaLogEntryType.ERROR);
                 throw new AlfaDataGetterException(CommonUtils.GetCurrentMethodName() + ex.GetCombinedMessageFromAllExceptions());
             }
         }

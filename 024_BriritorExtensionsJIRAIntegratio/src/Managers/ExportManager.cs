@@ -243,23 +243,23 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
             DisposePooledManagers();
 
-            FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.IssuesCreatedDuringExport), _createdIssues), LogWriter, AlfaLogEntryType.Important);
+            FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.IssuesCreatedDuringExport), _createdIssues), LogWriter, AlfaLogEntryType.INFO);
 
-            FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.IssuesUpdatedDuringExport), _updatedIssues), LogWriter, AlfaLogEntryType.Important);
+            FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.IssuesUpdatedDuringExport), _updatedIssues), LogWriter, AlfaLogEntryType.INFO);
 
             if (_partiallyCreatedIssues > 0)
             {
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.IssuesPartiallyCreatedDuringExport), _partiallyCreatedIssues), LogWriter, AlfaLogEntryType.Important);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.IssuesPartiallyCreatedDuringExport), _partiallyCreatedIssues), LogWriter, AlfaLogEntryType.INFO);
             }
 
             if (_partiallyUpdatedIssues > 0)
             {
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.IssuesPartiallyUpdatedDuringExport), _partiallyUpdatedIssues), LogWriter, AlfaLogEntryType.Important);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.IssuesPartiallyUpdatedDuringExport), _partiallyUpdatedIssues), LogWriter, AlfaLogEntryType.INFO);
             }
 
             if (_orphanSecondaryRows > 0)
             {
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.OrphanSecondaryReportRecordsFound), _orphanSecondaryRows), LogWriter, AlfaLogEntryType.Important);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.OrphanSecondaryReportRecordsFound), _orphanSecondaryRows), LogWriter, AlfaLogEntryType.INFO);
             }
         }
 
@@ -377,7 +377,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                 catch (IntegrationException ex)
                 {
                     // A failing row is logged and skipped. The remaining rows are still processed.
-                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.ExportError), ex.GetErrorMessageIncludingResponse()), LogWriter, AlfaLogEntryType.Error);
+                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.ExportError), ex.GetErrorMessageIncludingResponse()), LogWriter, AlfaLogEntryType.ERROR);
 
                     continue;
                 }
@@ -608,7 +608,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                         {
                             FileHelper.WriteLogs(string.Format(Constants.Messages.Error.OrphanSecondaryReportRecordFound, briritorReportExportInfo.Report.Caption.TranslateMM(),
                                 ExtensionsTr.Tr(Constants.ExportMappingTableFields.ConnectionId), connectionIdValue, ExtensionsTr.Tr(Constants.ExportMappingTableFields.Issue),
-                                issueValue, ExtensionsTr.Tr(Constants.ExportMappingTableFields.Project), projectValue, ExtensionsTr.Tr(Constants.ExportMappingTableFields.AlfaObjectId), alfaObjIdValue), LogWriter, AlfaLogEntryType.Important);
+                                issueValue, ExtensionsTr.Tr(Constants.ExportMappingTableFields.Project), projectValue, ExtensionsTr.Tr(Constants.ExportMappingTableFields.AlfaObjectId), alfaObjIdValue), LogWriter, AlfaLogEntryType.INFO);
 
                             // Orphan rows are counted for the summary logged at the end of
                             // ExportData.
@@ -617,7 +617,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                     }
                     catch (IntegrationException ex)
                     {
-                        FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.SecondaryReportRecordProcessingError), ex.Message), LogWriter, AlfaLogEntryType.Error);
+                        FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.SecondaryReportRecordProcessingError), ex.Message), LogWriter, AlfaLogEntryType.ERROR);
 
                         continue;
                     }
@@ -907,7 +907,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                 }
                 catch (IntegrationException ex)
                 {
-                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.GetProjectStatusError), ex.GetCombinedMessageFromExceptions()), LogWriter, AlfaLogEntryType.Error);
+                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.GetProjectStatusError), ex.GetCombinedMessageFromExceptions()), LogWriter, AlfaLogEntryType.ERROR);
                 }
             });
         }
@@ -966,7 +966,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                 }
                 catch (IntegrationException ex)
                 {
-                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.GetProjectCreateSchemeError), ex.GetCombinedMessageFromExceptions()), LogWriter, AlfaLogEntryType.Error);
+                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.GetProjectCreateSchemeError), ex.GetCombinedMessageFromExceptions()), LogWriter, AlfaLogEntryType.ERROR);
                 }
             });
         }
@@ -1031,17 +1031,17 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                     // it exists in the issue tracker without a usage instance.
                     Interlocked.Increment(ref _partiallyCreatedIssues);
 
-                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.PartialCreateIssueError), issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.JiraProjectIdOrKey, issue.ConnectionName, ex.GetErrorMessageIncludingResponse()), LogWriter, AlfaLogEntryType.Error);
+                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.PartialCreateIssueError), issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.JiraProjectIdOrKey, issue.ConnectionName, ex.GetErrorMessageIncludingResponse()), LogWriter, AlfaLogEntryType.ERROR);
                 }
                 catch (UpdateIssuePartialException ex)
                 {
                     Interlocked.Increment(ref _partiallyCreatedIssues);
 
-                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.PartialCreateIssueError), issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.JiraProjectIdOrKey, issue.ConnectionName, ex.GetErrorMessageIncludingResponse()), LogWriter, AlfaLogEntryType.Error);
+                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.PartialCreateIssueError), issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.JiraProjectIdOrKey, issue.ConnectionName, ex.GetErrorMessageIncludingResponse()), LogWriter, AlfaLogEntryType.ERROR);
                 }
                 catch (IntegrationException ex)
                 {
-                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.CreateIssueError), issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.JiraProjectIdOrKey, issue.ConnectionName, ex.GetErrorMessageIncludingResponse()), LogWriter, AlfaLogEntryType.Error);
+                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.CreateIssueError), issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.JiraProjectIdOrKey, issue.ConnectionName, ex.GetErrorMessageIncludingResponse()), LogWriter, AlfaLogEntryType.ERROR);
 
                     return;
                 }
@@ -1182,7 +1182,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                 return;
             }
 
-            FileHelper.WriteLogs("Create issues bulk start.", LogWriter,             AlfaLogEntryType.Important);
+            FileHelper.WriteLogs("Create issues bulk start.", LogWriter,             AlfaLogEntryType.INFO);
 
             List<BulkExportIssue> bulkExportIssuesToCreate = CreateBulkExportIssues(issuesToCreate, _config.ExportSettings.BulkCreateBatchSize);
 
@@ -1236,7 +1236,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
                     errorBuilder.Append("\r\n").Append(string.Format(ExtensionsTr.Translate("Records have been skipped : {0}"), ex.GetCombinedMessageFromExceptions()));
 
-                    FileHelper.WriteLogs(errorBuilder.ToString(), LogWriter, AlfaLogEntryType.Error);
+                    FileHelper.WriteLogs(errorBuilder.ToString(), LogWriter, AlfaLogEntryType.ERROR);
                 }
             });
 
@@ -1255,7 +1255,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                 CreateUsageInstancesBulk(updatedIssues.ToList());
             }
 
-            FileHelper.WriteLogs("Create issues bulk end.", LogWriter, AlfaLogEntryType.Important);
+            FileHelper.WriteLogs("Create issues bulk end.", LogWriter, AlfaLogEntryType.INFO);
         }
 
         private List<BulkExportIssue> CreateBulkExportIssues(List<ExportIssue> issuesToCreate, int pageSize)
@@ -1324,7 +1324,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                 }
                 catch (IntegrationException ex)
                 {
-                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.CreateIssueError), issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.JiraProjectIdOrKey, issue.ConnectionName, ex.GetErrorMessageIncludingResponse()), LogWriter, AlfaLogEntryType.Error);
+                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.CreateIssueError), issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.JiraProjectIdOrKey, issue.ConnectionName, ex.GetErrorMessageIncludingResponse()), LogWriter, AlfaLogEntryType.ERROR);
 
                     // Issues that fail validation leave the batch here. They are never sent,
                     // counted or given a usage instance.
@@ -1399,7 +1399,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
                 string errorMessage = string.Join(", ", bulkIssueError.ElementErrors);
 
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.CreateIssueError), issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.JiraProjectIdOrKey, issue.ConnectionName, errorMessage), LogWriter, AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.CreateIssueError), issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.JiraProjectIdOrKey, issue.ConnectionName, errorMessage), LogWriter, AlfaLogEntryType.ERROR);
 
                 erroredIssues.Add(keyValuePair);
             }
@@ -1472,7 +1472,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
                 sw.Stop();
 
-                FileHelper.WriteLogs("Create usage instances : " + sw.Elapsed.ToString(), LogWriter, AlfaLogEntryType.Important);
+                FileHelper.WriteLogs("Create usage instances : " + sw.Elapsed.ToString(), LogWriter, AlfaLogEntryType.INFO);
             }
         }
 
@@ -1508,7 +1508,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
             {
                 sw.Stop();
 
-                FileHelper.WriteLogs("Create usage instances : " + sw.Elapsed.ToString(), LogWriter, AlfaLogEntryType.Important);
+                FileHelper.WriteLogs("Create usage instances : " + sw.Elapsed.ToString(), LogWriter, AlfaLogEntryType.INFO);
             }
         }
 
@@ -1583,11 +1583,11 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                 {
                     Interlocked.Increment(ref _partiallyUpdatedIssues);
 
-                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.PartialUpdateIssueError), issue.IssueIdOrKey, issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.JiraProjectIdOrKey, issue.ConnectionName, ex.GetErrorMessageIncludingResponse()), LogWriter, AlfaLogEntryType.Error);
+                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.PartialUpdateIssueError), issue.IssueIdOrKey, issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.JiraProjectIdOrKey, issue.ConnectionName, ex.GetErrorMessageIncludingResponse()), LogWriter, AlfaLogEntryType.ERROR);
                 }
                 catch (IntegrationException ex)
                 {
-                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.UpdateIssueError), issue.IssueIdOrKey, issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.JiraProjectIdOrKey, issue.ConnectionName, ex.GetErrorMessageIncludingResponse()), LogWriter, AlfaLogEntryType.Error);
+                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.UpdateIssueError), issue.IssueIdOrKey, issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.JiraProjectIdOrKey, issue.ConnectionName, ex.GetErrorMessageIncludingResponse()), LogWriter, AlfaLogEntryType.ERROR);
 
                     return;
                 }

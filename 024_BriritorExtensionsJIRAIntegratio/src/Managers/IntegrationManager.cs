@@ -1,6 +1,5 @@
 using Briritor.Extensions.JIRAIntegration.Data;
 using Briritor.Extensions.Helpers;
-using Briritor.Extensions.Helpers.Plugins;
 using Newtonsoft.Json;
 using System;
 using System.IO.Compression;

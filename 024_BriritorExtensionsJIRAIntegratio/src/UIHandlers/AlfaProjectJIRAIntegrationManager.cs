@@ -3,14 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 
 using AlfaCore;
-using AlfaCore.IO;
 using QuanoLix;
-using AlfaModel;
 using ZendeLin;
 using PrideRen;
-using AlfaGraphicCore;
-using AlfaExceptions;
-using AlfaCore.Tools;
 using ITPlanSolution;
 using Briritor.Extensions.JIRAIntegration.Data;
 using Briritor.Extensions.JIRAIntegration.Common;

@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.Events;
 using AlfaCore;
 using AlfaCore.Events;
 using PrideRen;

@@ -1,6 +1,5 @@
 using Briritor.Extensions.Helpers;
 using Briritor.Extensions.JIRAIntegration.Common;
-using Briritor.Extensions.JIRAIntegration.Constants.UIMessage;
 using Briritor.Extensions.JIRAIntegration.Data.Models;
 using Briritor.Extensions.JIRAIntegration.Exceptions;
 using QuanoLix;
@@ -64,7 +63,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 // Connection lookup failures are shown as an alert on the view instead of being
                 // passed on, and the control keeps its previous dataset.
                 view.ErrorState.SetError(e.Message);
-                view.ErrorState.Error = AppError.Alert;
+                view.ErrorState.Error = AppError.Error;
             }
         }
 

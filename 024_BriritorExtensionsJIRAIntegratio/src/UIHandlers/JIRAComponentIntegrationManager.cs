@@ -3,25 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 
 using AlfaCore;
-using AlfaCore.IO;
 using QuanoLix;
-using AlfaModel;
 using ZendeLin;
 using PrideRen;
-using AlfaGraphicCore;
-using AlfaExceptions;
-using AlfaCore.Tools;
 using ITPlanSolution;
 using Briritor.Extensions.JIRAIntegration.Common;
 using Briritor.Extensions.JIRAIntegration.Data;
-using Briritor.Extensions.JIRAIntegration.Data.FilterEndpointApi;
 using Briritor.Extensions.JIRAIntegration.Data.Models;
 using Briritor.Extensions.JIRAIntegration.Managers;
 using Briritor.Extensions.JIRAIntegration.Exceptions;
 using System.Net.Http;
 using Briritor.Extensions.Helpers;
 using Newtonsoft.Json.Linq;
-using Briritor.Extensions.JIRAIntegration.Extensions;
 
 namespace Briritor.Extensions.JIRAIntegration.UIHandlers
 {

@@ -5,29 +5,14 @@ using System.Security.Cryptography;
 
 using ITPlanSolution;
 using AlfaCore;
-using AlfaModel;
 using QuanoLix;
-using AlfaExceptions;
-using AlfaServices.Services;
 using ZendeLin;
 using PrideRen;
-using AlfaHtml;
-using AlfaGraphicCore;
-using AlfaCore.IO;
-using AlfaCore.Database;
 using AlfaCore.DatabaseTableUsageModel;
-using AlfaCore.FileImport;
-using AlfaUtilities;
-using AlfaLicensing;
-using AlfaTemplates.Services;
-using AlfaTemplates.Extensions;
-using AlfaTemplates.Support;
-using AlfaTemplates.Model;
 using Briritor.Extensions.Helpers;
 using Briritor.Extensions.JIRAIntegration.Exceptions;
 using Briritor.Extensions.JIRAIntegration.Data.Models;
 using Briritor.Extensions.JIRAIntegration.Data;
-using Briritor.Extensions.JIRAIntegration.Extensions;
 
 
 namespace Briritor.Extensions.JIRAIntegration.UIHandlers

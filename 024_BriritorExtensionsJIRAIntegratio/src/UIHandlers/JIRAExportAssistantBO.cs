@@ -8,7 +8,7 @@ using Briritor.Extensions.JIRAIntegration.Data.Models;
 using Briritor.Extensions.JIRAIntegration.Managers;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.MMUseCaseManager;
+using static AlfaCore.MMUseCaseManager;
 
 namespace Briritor.Extensions.JIRAIntegration.UIHandlers
 {

@@ -8,7 +8,6 @@ using Briritor.Extensions.Helpers;
 using Briritor.Extensions.JIRAIntegration.Common;
 using Briritor.Extensions.JIRAIntegration.Data.Models;
 using Briritor.Extensions.JIRAIntegration.Exceptions;
-using Briritor.Extensions.JIRAIntegration.Manager;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
@@ -57,12 +56,12 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
         /// <inheritdoc />
         public override ErrorState PreprocessStartAssistant(ADIF_Scheme scheme)
         {
-            var errorState = new ErrorState { Error = AppError.Success };
+            var errorState = new ErrorState { Error = AppError.Ok };
             // An empty scheme needs no warning. Any existing item triggers a confirmation before
             // the assistant opens.
             if (scheme.Items.Count == 0) return errorState;
 
-            errorState.Error = AppError.Question;
+            errorState.Error = AppError.Warning;
             errorState.Message = ExtensionsTr.Translate("Modifying an existing JIRA ADIF scheme using the JIRA Export Assistant may make the ADIF scheme unusable. Are you sure that you want to modify the ADIF scheme via the JIRA Export Assistant?");
 
             return errorState;
@@ -806,10 +805,10 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             var group = legend.CreateGroup(ExtensionsTr.Translate("Icon Descriptions"));
             group.Layout = AlfaPOLegendLayoutType.Vertical;
 
-            group.CreateIcon(GetAlfaIconText(FieldIntegrationStatus.ItemUnchanged), AlfaIconType.SmallIcon, ExtensionsTr.Tr("Object unchanged"));
-            group.CreateIcon(GetAlfaIconText(FieldIntegrationStatus.ItemAddedExternal), AlfaIconType.SmallIcon, ExtensionsTr.Tr("Object added newly"));
-            group.CreateIcon(GetAlfaIconText(FieldIntegrationStatus.ItemRemovedExternal), AlfaIconType.SmallIcon, ExtensionsTr.Tr("Object removed"));
-            group.CreateIcon(GetAlfaIconText(FieldIntegrationStatus.ItemChangedExternal), AlfaIconType.SmallIcon, ExtensionsTr.Tr("Object changed in JIRA"));
+            group.CreateIcon(GetAlfaIconText(FieldIntegrationStatus.ItemUnchanged), AlfaIconType.Small, ExtensionsTr.Tr("Object unchanged"));
+            group.CreateIcon(GetAlfaIconText(FieldIntegrationStatus.ItemAddedExternal), AlfaIconType.Small, ExtensionsTr.Tr("Object added newly"));
+            group.CreateIcon(GetAlfaIconText(FieldIntegrationStatus.ItemRemovedExternal), AlfaIconType.Small, ExtensionsTr.Tr("Object removed"));
+            group.CreateIcon(GetAlfaIconText(FieldIntegrationStatus.ItemChangedExternal), AlfaIconType.Small, ExtensionsTr.Tr("Object changed in JIRA"));
 
             group.CreateRectangleWithCaption(ExtensionsTr.Translate("Mandatory"), "M", false);
             group.CreateRectangleWithCaption(ExtensionsTr.Translate("Not to be used for Create or Update operations."), "N", false);
@@ -1080,8 +1079,8 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
 
             // SQL result columns carry no reference, list or formatted-text types. Fields of those
             // kinds are therefore matched against plain string columns instead.
-            if (fieldCompatibleTypes.Equals(Constants.SupportedJiraIssueFieldTypeCaptions.Reference) || fieldCompatibleTypes.Equals(AlfaValueType.ShortStringList.ToString()) ||
-                fieldCompatibleTypes.Equals(AlfaValueType.DateList.ToString()) || fieldCompatibleTypes.Equals(AlfaValueType.FormattedText.ToString()))
+            if (fieldCompatibleTypes.Equals(Constants.SupportedJiraIssueFieldTypeCaptions.Reference) || fieldCompatibleTypes.Equals(AlfaValueType.StringArray.ToString()) ||
+                fieldCompatibleTypes.Equals(AlfaValueType.DateArray.ToString()) || fieldCompatibleTypes.Equals(AlfaValueType.Text.ToString()))
             {
                 fieldCompatibleTypes = Constants.SupportedJiraIssueFieldTypeCaptions.String;
             }

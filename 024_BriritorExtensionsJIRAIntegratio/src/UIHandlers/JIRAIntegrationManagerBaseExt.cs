@@ -2,14 +2,9 @@ using System;
 using System.Collections.Generic;
 
 using AlfaCore;
-using AlfaCore.IO;
 using QuanoLix;
-using AlfaModel;
 using ZendeLin;
 using PrideRen;
-using AlfaGraphicCore;
-using AlfaExceptions;
-using AlfaCore.Tools;
 using ITPlanSolution;
 using AlfaCore.Events;
 using Briritor.Extensions.JIRAIntegration.Data;

@@ -6,8 +6,6 @@ using Briritor.Extensions.JIRAIntegration.Managers;
 using AlfaCore;
 using QuanoLix;
 using PrideRen;
-using AlfaCore.Server.Utils;
-using ITPlanSolution.Reports.JIRAIntegration;
 using ITPlanSolution;
 using System.Text;
 using Briritor.Extensions.Helpers;

@@ -7,14 +7,13 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using ITPlanSolution;
-using Briritor.Extensions.JIRAIntegration.BusinessLogic;
 using Briritor.Extensions.JIRAIntegration.Common;
 using Briritor.Extensions.JIRAIntegration.Data.Models;
 using Briritor.Extensions.JIRAIntegration.Exceptions;
 #endregion
 namespace Briritor.Extensions.JIRAIntegration.UIHandlers
 {
-    [AlfaClass(classID: "ViewHandler")]
+    [AlfaClass("ViewHandler")]
     public class LinkToJIRAProjectComponentEditorHandler : LinkToJIRAObjectEditorHandlerBase
     {
         /// <summary>
@@ -43,7 +42,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
         private Predicate<ProjectVersion> _projectVersionSearchPredicate;
         private Predicate<ProjectComponent> _projectComponentSearchPredicate;
 
-        [AlfaMethod(classID: "ViewHandler", methodID: "OnEnterView")]
+        [AlfaMethod("ViewHandler", "OnEnterView")]
         public override void OnEnterView(IAlfaView view)
         {
             base.OnEnterView(view);
@@ -94,7 +93,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             return Cntx.GetStrValue(view.BaseReference, componentNameClassProperty);
         }
 
-        [AlfaMethod(classID: "ViewHandler", methodID: "OnGetControlData")]
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
         public void GetIntegrationConnections(IAlfaView view, IAlfaControl ctrl)
         {
             try
@@ -161,7 +160,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             return intNameDS;
         }
 
-        [AlfaMethod(classID: "ViewHandler", methodID: "OnButtonClick")]
+        [AlfaMethod("ViewHandler", "OnButtonClick")]
         public void OnIntegrationConnectionChanged(IAlfaView view, IAlfaControl ctrl)
         {
             try
@@ -181,14 +180,14 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             }
         }
 
-        [AlfaMethod(classID: "ViewHandler", methodID: "OnGetControlData")]
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
         public void GetIntegrationConnectionDescription(IAlfaView view, IAlfaControl ctrl)
         {
             ctrl.Data = _selectedIntConn.Description;
             ctrl.Hint = _selectedIntConn.Description;
         }
 
-        [AlfaMethod(classID: "ViewHandler", methodID: "OnGetControlData")]
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
         public void GetSearchOptions(IAlfaView view, IAlfaControl ctrl)
         {
             // The keys are property names; GetFilterString combines them with the operation, so
@@ -205,7 +204,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             ctrl.DataSet = dataSet;
         }
 
-        [AlfaMethod(classID: "ViewHandler", methodID: "OnButtonClick")]
+        [AlfaMethod("ViewHandler", "OnButtonClick")]
         public void Search(IAlfaView view, IAlfaControl ctrl)
         {
             var integrationConnNameDS = view.GetControlValue("cmbIntConnection", true);
@@ -274,7 +273,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             return predicate;
         }
 
-        [AlfaMethod(classID: "ViewHandler", methodID: "OnGetPresentationData")]
+        [AlfaMethod("ViewHandler", "OnGetPresentationData")]
         public void GetProjectComponentsTable(AlfaPresentationDataSet presentationObject)
         {
             try
@@ -404,7 +403,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             }
         }
 
-        [AlfaMethod(classID: "ViewHandler", methodID: "OnGetPreviewDataSet")]
+        [AlfaMethod("ViewHandler", "OnGetPreviewDataSet")]
         public virtual void OnGetPreviewDataSet(AlfaPresentationDataSet presentationObject, AlfaActionInfo anInfo)
         {
             try
@@ -475,7 +474,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             return ds;
         }
 
-        [AlfaMethod(classID: "ViewHandler", methodID: "OnExitView")]
+        [AlfaMethod("ViewHandler", "OnExitView")]
         public virtual void OnExitView(IAlfaView view, bool bRes)
         {
             var filteredProjectComponentsDS = view.GetControlDataSet("pstFilteredProjectComponents");

@@ -1,7 +1,6 @@
 using Briritor.Extensions.JIRAIntegration.Common;
 using Briritor.Extensions.JIRAIntegration.Data.Models;
 using Briritor.Extensions.JIRAIntegration.Exceptions;
-using Briritor.Extensions.JIRAIntegration.Reports;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
@@ -13,7 +12,7 @@ using System.Linq;
 
 namespace Briritor.Extensions.JIRAIntegration.UIHandlers
 {
-    [AlfaClass(nameof(ViewHandler))]
+    [AlfaClass("ViewHandler")]
     public class LinkToJIRAProjectEditorHandler : LinkToJIRAObjectEditorHandlerBase
     {
         /// <summary>
@@ -28,7 +27,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
 
         const string ProcessingMessageControl = "htmProcessingMessage";
 
-        [AlfaMethod(nameof(ViewHandler), nameof(OnEnterView))]
+        [AlfaMethod("ViewHandler", nameof(OnEnterView))]
         public override void OnEnterView(IAlfaView view)
         {
             base.OnEnterView(view);
@@ -54,7 +53,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             ctrlLinkedProject.Hint = projectName;
         }
 
-        [AlfaMethod(nameof(ViewHandler), nameof(OnGetControlData))]
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
         public void GetIntegrationConnections(IAlfaView view, IAlfaControl ctrl)
         {
             try
@@ -125,7 +124,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             return allIntConnectionsDataSet;
         }
 
-        [AlfaMethod(nameof(ViewHandler), nameof(OnButtonClick))]
+        [AlfaMethod("ViewHandler", "OnButtonClick")]
         public void OnIntegrationConnectionChanged(IAlfaView view, IAlfaControl ctrl)
         {
             try
@@ -143,14 +142,14 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             }
         }
 
-        [AlfaMethod(nameof(ViewHandler), nameof(OnGetControlData))]
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
         public void GetIntegrationConnectionDescription(IAlfaView view, IAlfaControl ctrl)
         {
             ctrl.Data = _selectedIntConn.Description;
             ctrl.Hint = _selectedIntConn.Description;
         }
 
-        [AlfaMethod(nameof(ViewHandler), nameof(OnGetControlData))]
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
         public void GetSearchOptions(IAlfaView view, IAlfaControl ctrl)
         {
             Dictionary<string, string> options = new Dictionary<string, string>
@@ -162,7 +161,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             ctrl.DataSet = options.CreateDataSetFromDictionary();
         }
 
-        [AlfaMethod(nameof(ViewHandler), nameof(OnButtonClick))]
+        [AlfaMethod("ViewHandler", "OnButtonClick")]
         public void Search(IAlfaView view, IAlfaControl ctrl)
         {
             // Searching has no effect until a connection is chosen, since the project list belongs
@@ -197,7 +196,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             _searchedProjects = FilterProjects(_filteredProjects, searchPredicate);
         }
 
-        [AlfaMethod(nameof(ViewHandler), nameof(OnGetPresentationData))]
+        [AlfaMethod("ViewHandler", "OnGetPresentationData")]
         public void GetProjectsTable(AlfaPresentationDataSet presentationObject)
         {
             try
@@ -222,17 +221,17 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             }
             catch (Exception ex)
             {
-                presentationObject.ErrorState.Set(ex, AppError.CRITICAL);
+                presentationObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
         private void CreateProjectTableStructure(AlfaDataSet ds)
         {
-            ds.AddColumn(ExtensionsTr.Translate(nameof(Project.Name)), AlfaValueType.Undefined);
-            ds.AddColumn(ExtensionsTr.Translate(nameof(Project.Key)), AlfaValueType.Undefined, true);
-            ds.AddColumn(ExtensionsTr.Translate(nameof(Project.Type)), AlfaValueType.Undefined);
-            ds.AddColumn(ExtensionsTr.Translate("Category"), AlfaValueType.Undefined);
-            ds.AddColumn(ExtensionsTr.Translate("Mapped Briritor Object"), AlfaValueType.Undefined);
+            ds.AddColumn(ExtensionsTr.Translate(nameof(Project.Name)), AlfaValueType.Unknown);
+            ds.AddColumn(ExtensionsTr.Translate(nameof(Project.Key)), AlfaValueType.Unknown, true);
+            ds.AddColumn(ExtensionsTr.Translate(nameof(Project.Type)), AlfaValueType.Unknown);
+            ds.AddColumn(ExtensionsTr.Translate("Category"), AlfaValueType.Unknown);
+            ds.AddColumn(ExtensionsTr.Translate("Mapped Briritor Object"), AlfaValueType.Unknown);
 
             ds.Info = new AlfaDataSetInfo();
             ds.Info.CreateColInfo(ExtensionsTr.Translate(nameof(Project.Name)), PROJECT_NAME_COLUMN_INDEX);
@@ -280,7 +279,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             }
         }
 
-        [AlfaMethod(nameof(ViewHandler), nameof(OnGetPreviewDataSet))]
+        [AlfaMethod("ViewHandler", nameof(OnGetPreviewDataSet))]
         public virtual void OnGetPreviewDataSet(AlfaPresentationDataSet presentationObject, AlfaActionInfo anInfo)
         {
             try
@@ -317,18 +316,18 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
         private AlfaDataSet GetPreviewDataSet(Project project)
         {
             AlfaDataSet ds = Cntx.CreateDataSet();
-            ds.AddColumn("Id", AlfaValueType.Undefined);
-            ds.AddColumn("Name", AlfaValueType.Undefined);
-            ds.AddColumn("Key", AlfaValueType.Undefined);
-            ds.AddColumn("Type", AlfaValueType.Undefined);
-            ds.AddColumn("Description", AlfaValueType.Undefined);
-            ds.AddColumn("Lead", AlfaValueType.Undefined);
-            ds.AddColumn("Project Category Id", AlfaValueType.Undefined);
-            ds.AddColumn("Project Category Name", AlfaValueType.Undefined);
-            ds.AddColumn("Components", AlfaValueType.Undefined);
-            ds.AddColumn("Versions", AlfaValueType.Undefined);
-            ds.AddColumn("Issue Types", AlfaValueType.Undefined);
-            ds.AddColumn("Roles", AlfaValueType.Undefined);
+            ds.AddColumn("Id", AlfaValueType.Unknown);
+            ds.AddColumn("Name", AlfaValueType.Unknown);
+            ds.AddColumn("Key", AlfaValueType.Unknown);
+            ds.AddColumn("Type", AlfaValueType.Unknown);
+            ds.AddColumn("Description", AlfaValueType.Unknown);
+            ds.AddColumn("Lead", AlfaValueType.Unknown);
+            ds.AddColumn("Project Category Id", AlfaValueType.Unknown);
+            ds.AddColumn("Project Category Name", AlfaValueType.Unknown);
+            ds.AddColumn("Components", AlfaValueType.Unknown);
+            ds.AddColumn("Versions", AlfaValueType.Unknown);
+            ds.AddColumn("Issue Types", AlfaValueType.Unknown);
+            ds.AddColumn("Roles", AlfaValueType.Unknown);
 
             var row = ds.AddEmptyRow();
             row.Values[0].Set(project.Id);
@@ -358,7 +357,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             return ds;
         }
 
-        [AlfaMethod(nameof(ViewHandler), nameof(OnExitView))]
+        [AlfaMethod("ViewHandler", nameof(OnExitView))]
         public virtual void OnExitView(IAlfaView view, bool bRes)
         {
             AlfaDataSet allIntConnectionsDataSet = view.GetControlDataSet("pstFilteredProjects");
@@ -376,7 +375,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             else if (selection.Count > 1)
             {
                 view.ErrorState.SetError(ExtensionsTr.Tr(Constants.Messages.Error.MultipleJIRAProjectsSelected));
-                view.ErrorState.Error =AppError.CRITICAL;
+                view.ErrorState.Error =AppError.Error;
                 return;
             }
             // Exactly one reference is selected here, and its row carries the Project set as the
@@ -388,7 +387,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             if (JIRAContext.GetIntegrationConnectionUsageRecords(Cntx, selectedProject.Id, "JIRAProject").Count > 0)
             {
                 view.ErrorState.SetError(string.Format(ExtensionsTr.Tr(Constants.Messages.Error.JIRAProjectAlreadyLinked), selectedProject.Name));
-                view.ErrorState.Error = AppError.CRITICAL;
+                view.ErrorState.Error = AppError.Error;
                 return;
             }
 

@@ -62,7 +62,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             {
                 view.ErrorState.SetError(error.Message);
                 // Marks the view as a configuration error, not just a message.
-                view.ErrorState.Error = AppError.ErrorConfiguration;
+                view.ErrorState.Error = AppError.Error;
             }
         }
         [AlfaMethod("EditorHandler", "OnGetControlData")]

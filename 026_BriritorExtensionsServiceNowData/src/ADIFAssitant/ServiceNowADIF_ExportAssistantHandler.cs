@@ -61,7 +61,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
             {
                 return oErrorState;
             }
-            oErrorState.Error = AppError.ElementNotFound;
+            oErrorState.Error = AppError.Warning;
             oErrorState.Message = ExtensionsTr.Translate("Modifying an existing ServiceNow ADIF scheme using the ServiceNow Export Assistant may make the ADIF scheme unusable. Are you sure that you want to modify the ADIF scheme via the ServiceNow Export Assistant?", true);
             return oErrorState;
         }
@@ -478,7 +478,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
             {
                 string sMessage = ExtensionsTr.Translate("You are trying to close the assistant without creating/updating the entries.", true);
                 aView.ErrorState.SetError(sMessage);
-                aView.ErrorState.Error = AppError.External;
+                aView.ErrorState.Error = AppError.Error;
                 return;
             }
             // The invoker class defaults are set only when empty, so existing assembly settings
@@ -628,14 +628,14 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
         AlfaDataSet CreateColumnEditScheme(IAlfaView aView, EntryExecutionInstruction oSNOWExeInst, int iReportDisplayOption)
         {
             AlfaDataSet dsSchemaColumn = Cntx!.CreateDataSet();
-            dsSchemaColumn.AddColumn(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_SERVICECOLUMNNAME, AlfaValueType.StrVal, true);
-            dsSchemaColumn.AddColumn(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_ALFAEXISTINGCLSPROP, AlfaValueType.StrVal, false);
-            dsSchemaColumn.AddColumn(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_BRIRITORCLASSPROPERTY, AlfaValueType.StrVal, false);
-            dsSchemaColumn.AddColumn(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_CHARACTERISTIC, AlfaValueType.StrVal, false);
-            dsSchemaColumn.AddColumn(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_SERVICEPROPERTY, AlfaValueType.StrVal, false);
-            dsSchemaColumn.AddColumn(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_SERVICEPROPERTYTYPE, AlfaValueType.StrVal, false);
-            dsSchemaColumn.AddColumn(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_SERVICETABLENAME, AlfaValueType.StrVal, false);
-            dsSchemaColumn.AddColumn(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_SERVICETRANSFORMMAPNAME, AlfaValueType.StrVal, false);
+            dsSchemaColumn.AddColumn(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_SERVICECOLUMNNAME, AlfaValueType.String, true);
+            dsSchemaColumn.AddColumn(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_ALFAEXISTINGCLSPROP, AlfaValueType.String, false);
+            dsSchemaColumn.AddColumn(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_BRIRITORCLASSPROPERTY, AlfaValueType.String, false);
+            dsSchemaColumn.AddColumn(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_CHARACTERISTIC, AlfaValueType.String, false);
+            dsSchemaColumn.AddColumn(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_SERVICEPROPERTY, AlfaValueType.String, false);
+            dsSchemaColumn.AddColumn(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_SERVICEPROPERTYTYPE, AlfaValueType.String, false);
+            dsSchemaColumn.AddColumn(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_SERVICETABLENAME, AlfaValueType.String, false);
+            dsSchemaColumn.AddColumn(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_SERVICETRANSFORMMAPNAME, AlfaValueType.String, false);
             _iColIdxSNOWWSColumnName = dsSchemaColumn.GetColIndex(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_SERVICECOLUMNNAME);
             _iColIdxAlfaExistClassPropertyName = dsSchemaColumn.GetColIndex(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_ALFAEXISTINGCLSPROP);
             _iColIdxAlfaClassPropertyName = dsSchemaColumn.GetColIndex(BriritorServiceNowConstants.SNOWEXPORTATTRMAPCOLUMN_BRIRITORCLASSPROPERTY);
@@ -698,14 +698,14 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 aDSRow.Values[_iColIdxSNOWCharacteristics].Set(GetFieldCharacterictics(item));
                 if (CheckMismatchSNOWDataTypes(item.WSFieldInternalType!))
                 {
-                    AddIcon(dsSchemaColumn, iRowIndex, _iColIdxSNOWPropertyName, "Info", AlfaDataSetColSubType.ColSubImage);
+                    AddIcon(dsSchemaColumn, iRowIndex, _iColIdxSNOWPropertyName, "Info", AlfaDataSetColSubType.Icon);
                 }
                 aDSRow.Values[_iColIdxSNOWPropertyName].Set(GetDisplayFieldValue(item.WSFieldTargetColumnName!));
                 // One row is only the blank entry, so no report property has a type accepted for
                 // this ServiceNow field.
                 if (oReportClasses.Rows!.Count <= 1)
                 {
-                    AddIcon(dsSchemaColumn, iRowIndex, _iColIdxSNOWPropertyType, "Info", AlfaDataSetColSubType.ColSubImage);
+                    AddIcon(dsSchemaColumn, iRowIndex, _iColIdxSNOWPropertyType, "Info", AlfaDataSetColSubType.Icon);
                 }
                 aDSRow.Values[_iColIdxSNOWPropertyType].Set(GetDisplayFieldValue(item.WSFieldInternalType!));
                 aDSRow.Values[_iColIdxSNOWTableName].Set(GetDisplayFieldValue(item.WSFieldTargetTableName!));
@@ -1187,7 +1187,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
             {
                 ClassName = "NA",
                 PropertyName = "PageSetREFSTR",
-                PropertyType = AlfaValueType.StrVal,
+                PropertyType = AlfaValueType.String,
                 PropertySize = 50
             };
             lstCldClasses.Add(oClassProdetail);
@@ -1278,7 +1278,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
             string sWsFldStatus = AlfaUtils.GetRequiredIcon(oFldStatus);
             if (!string.IsNullOrWhiteSpace(sWsFldStatus))
             {
-                AddIcon(dsSchemaColumn, iRowIndex, icolIndex, sWsFldStatus, AlfaDataSetColSubType.ColSubImage);
+                AddIcon(dsSchemaColumn, iRowIndex, icolIndex, sWsFldStatus, AlfaDataSetColSubType.Icon);
             }
         }
 
@@ -1585,7 +1585,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 GetBriritorClassDetails(ref briritorClassPropertyDetail, dtClassPropDetails);
                 // Properties whose type could not be resolved are kept as strings only when the
                 // query item is not a plain property. Unresolved plain properties are dropped.
-                if (briritorClassPropertyDetail.PropertyType != AlfaValueType.None)
+                if (briritorClassPropertyDetail.PropertyType != AlfaValueType.Unknown)
                 {
                     lstCResults.Add(briritorClassPropertyDetail);
                 }
@@ -1593,7 +1593,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 {
                     if (!string.Equals(oAqlShowProp.Type, "Property", StringComparison.OrdinalIgnoreCase))
                     {
-                        briritorClassPropertyDetail.PropertyType = AlfaValueType.StrVal;
+                        briritorClassPropertyDetail.PropertyType = AlfaValueType.String;
                         lstCResults.Add(briritorClassPropertyDetail);
                     }
                 }
@@ -1617,7 +1617,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 {
                     ClassName = "NA",
                     PropertyName = oAlfaReportList.Columns[iColIndex],
-                    PropertyType = AlfaValueType.StrVal,
+                    PropertyType = AlfaValueType.String,
                     PropertySize = 250
                 };
                 lstCResults.Add(briritorClassPropertyDetail);

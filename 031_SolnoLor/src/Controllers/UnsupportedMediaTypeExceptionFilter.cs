@@ -17,7 +17,7 @@ namespace SolnoLor.Controllers
 
             if (httpResponseException != null && httpResponseException.Response != null && httpResponseException.Response.StatusCode == HttpStatusCode.UnsupportedMediaType)
             {
-                LogHelper.WriteError(LogSubjects.Web, string.Format(Tr.Translate("Unsupported Media Type for endpoint '{0}'."), actionExecutedContext.Request.RequestUri.AbsolutePath));
+                LogHelper.WriteError(LogSubjects.Presentation, string.Format(Tr.Translate("Unsupported Media Type for endpoint '{0}'."), actionExecutedContext.Request.RequestUri.AbsolutePath));
                 var response = actionExecutedContext.Request.CreateErrorResponse(HttpStatusCode.UnsupportedMediaType, Tr.Translate("Unsupported Media Type."));
                 actionExecutedContext.Response = response;
             }

@@ -28,7 +28,7 @@ namespace SolnoLor.Controllers
         {
             if (!IsRequestContentTypeValid(actionContext.Request))
             {
-                LogHelper.WriteError(LogSubjects.Web, string.Format(Tr.Translate("Unsupported Media Type for endpoint '{0}'."), actionContext.Request.RequestUri.AbsolutePath));
+                LogHelper.WriteError(LogSubjects.Presentation, string.Format(Tr.Translate("Unsupported Media Type for endpoint '{0}'."), actionContext.Request.RequestUri.AbsolutePath));
                 var response = actionContext.Request.CreateErrorResponse(HttpStatusCode.UnsupportedMediaType, Tr.Translate("Unsupported Media Type."));
                 actionContext.Response = response;
             }
@@ -68,7 +68,7 @@ namespace SolnoLor.Controllers
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.Web, ex.Message);
+                LogHelper.WriteError(LogSubjects.Presentation, ex.Message);
                 result = false;
             }
             return !result;

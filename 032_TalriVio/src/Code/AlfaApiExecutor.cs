@@ -42,11 +42,11 @@ namespace TalriVio.Code
 
         public void Init()
         {
-            LogHelper.WriteDebug(LogSubjects.API, "Entered AlfaApiExecutor");
+            LogHelper.WriteDebug(LogSubjects.REST, "Entered AlfaApiExecutor");
 
             if (_connectedAlias == null)
             {
-                LogHelper.WriteError(LogSubjects.API, "Init Api Bearear Modelsource failed connection alias not defined");
+                LogHelper.WriteError(LogSubjects.REST, "Init Api Bearear Modelsource failed connection alias not defined");
                 throw new ArgumentNullException(nameof(_connectedAlias));
             }
             var requestStart = DateTime.Now.Ticks;
@@ -75,7 +75,7 @@ namespace TalriVio.Code
             finally
             {
                 var dif = DateTime.Now.Ticks - requestStart;
-                LogHelper.WriteInfo(LogSubjects.API, $"Init Api Bearear Modelsource duration in ticks: {dif}");
+                LogHelper.WriteInfo(LogSubjects.REST, $"Init Api Bearear Modelsource duration in ticks: {dif}");
             }
         }
 
@@ -110,7 +110,7 @@ namespace TalriVio.Code
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.API, $"Exception in ReadTokenUser", ex);
+                LogHelper.WriteDebug(LogSubjects.REST, $"Exception in ReadTokenUser", ex);
             }
 
             return null;
@@ -137,56 +137,56 @@ namespace TalriVio.Code
                 }
                 catch (AlfaDBException ex)
                 {
-                    LogHelper.WriteError(LogSubjects.API, "ReadUser", ex);
-                    if (ex.Error == AlfaError.Database_ConnectionFailed)
+                    LogHelper.WriteError(LogSubjects.REST, "ReadUser", ex);
+                    if (ex.Error == AlfaError.DB_CONREFUSED)
                     {
-                        throw new RestException(AlfaError.API_DatabaseNotAvailable,
+                        throw new RestException(AlfaError.REST_ERROR_INVALID_DB_CONNECTION,
                             "", Tr.Translate("The database connection failed."));
                     }
-                    throw new RestException(AlfaError.API_DatabaseNotAvailable, "", ex.Message);
+                    throw new RestException(AlfaError.REST_ERROR_INVALID_DB_CONNECTION, "", ex.Message);
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteInfo(LogSubjects.API, ex.ToString());
+                    LogHelper.WriteInfo(LogSubjects.REST, ex.ToString());
                     return (user, dbUser, userTrackingName);
                 }
 
                 if (user == null)
                 {
-                    LogHelper.WriteInfo(LogSubjects.API, "User : " + userName + " not found");
-                    throw new RestException(AlfaError.API_UserNotFound, "",
+                    LogHelper.WriteInfo(LogSubjects.REST, "User : " + userName + " not found");
+                    throw new RestException(AlfaError.REST_ERROR_USER_NOT_FOUND, "",
                         Tr.Translate("The user does not exist."));
                 }
 
                 if (!user.HasApiAccess)
                 {
-                    LogHelper.WriteInfo(LogSubjects.API, "User : " + userName + " has no API ACCESS");
-                    throw new RestException(AlfaError.API_UserHasNoAccess);
+                    LogHelper.WriteInfo(LogSubjects.REST, "User : " + userName + " has no API ACCESS");
+                    throw new RestException(AlfaError.REST_ERROR_NOACCESS_USER_DENIED);
                 }
 
                 if (user.Type == UserType.Internal)
                 {
-                    LogHelper.WriteInfo(LogSubjects.API, "User : " + userName + " ACCESS DENIED");
+                    LogHelper.WriteInfo(LogSubjects.REST, "User : " + userName + " ACCESS DENIED");
                     throw new RestException(AlfaError.API_InvalidUserType);
                 }
 
                 if (user.ChangePassword)
                 {
-                    LogHelper.WriteInfo(LogSubjects.API, "User : " + userName + " ACCESS DENIED");
-                    throw new RestException(AlfaError.API_UserHasNoAccess);
+                    LogHelper.WriteInfo(LogSubjects.REST, "User : " + userName + " ACCESS DENIED");
+                    throw new RestException(AlfaError.REST_ERROR_NOACCESS_USER_DENIED);
                 }
 
                 if (user.DeletionRequested)
                 {
-                    LogHelper.WriteInfo(LogSubjects.API, "User : " + userName + " ACCESS DENIED");
-                    throw new RestException(AlfaError.API_UserHasNoAccess);
+                    LogHelper.WriteInfo(LogSubjects.REST, "User : " + userName + " ACCESS DENIED");
+                    throw new RestException(AlfaError.REST_ERROR_NOACCESS_USER_DENIED);
                 }
 
                 if (_connectedAlias.ServerOptions.MaxFailedLogins > 0 && user.FailedLoginCount >=
                     _connectedAlias.ServerOptions.MaxFailedLogins)
                 {
-                    LogHelper.WriteInfo(LogSubjects.API, "User : " + userName + " ACCESS DENIED");
-                    throw new RestException(AlfaError.API_UserHasNoAccess);
+                    LogHelper.WriteInfo(LogSubjects.REST, "User : " + userName + " ACCESS DENIED");
+                    throw new RestException(AlfaError.REST_ERROR_NOACCESS_USER_DENIED);
                 }
 
                 return (user, dbUser, userTrackingName);
@@ -195,7 +195,7 @@ namespace TalriVio.Code
             {
                 _msTaskLock.Release();
                 var dif = DateTime.Now.Ticks - requestStart;
-                LogHelper.WriteInfo(LogSubjects.API, $"ReadUser duration in ticks: {dif}");
+                LogHelper.WriteInfo(LogSubjects.REST, $"ReadUser duration in ticks: {dif}");
             }
         }
 
@@ -208,7 +208,7 @@ namespace TalriVio.Code
             }
             string userTrackingName = "";
             AlfaUser user = null;
-            if (account == AlfaUserAccounts.LocalUser)
+            if (account == AlfaUserAccounts.Standard)
             {
                 user = _workingAlfaModelSource.UserManager.ReadUser(userName);
                 if (user != null)
@@ -216,7 +216,7 @@ namespace TalriVio.Code
                     userTrackingName = _workingAlfaModelSource.GetUserTrackingName(user);
                 }
             }
-            else if (account == AlfaUserAccounts.SystemUser)
+            else if (account == AlfaUserAccounts.System)
             {
                 var systemUser = _workingAlfaModelSource.UserManager.ReadSystemUser(userName);
                 if (systemUser != null)
@@ -227,10 +227,10 @@ namespace TalriVio.Code
 
             if (user == null)
             {
-                throw new RestException(AlfaError.InvalidUser, "User " + userName + " not found.");
+                throw new RestException(AlfaError.REST_ERROR_USER_NOT_FOUND, "User " + userName + " not found.");
             }
 
-            var dbUser = AlfaDbExtManager.GetDbUser(_workingAlfaModelSource, user, AlfaDbRestrictedUserType.ApiUser, null);
+            var dbUser = AlfaDbExtManager.GetDbUser(_workingAlfaModelSource, user, AlfaDbRestrictedUserType.REST, null);
             return (user, dbUser, userTrackingName);
         }
 
@@ -261,7 +261,7 @@ namespace TalriVio.Code
 
         protected virtual void Dispose(bool disposing)
         {
-            LogHelper.WriteDebug(LogSubjects.API, "Disposing AlfaApiExecutor");
+            LogHelper.WriteDebug(LogSubjects.REST, "Disposing AlfaApiExecutor");
             if (disposing)
             {
                 if (_workingAlfaModelSource != null && _workingAlfaModelSource.IsDatabaseAttached)

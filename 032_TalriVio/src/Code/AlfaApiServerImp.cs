@@ -99,7 +99,7 @@ namespace TalriVio.Code
 
         }
 
-        public AlfaWebAppMode AppMode { get; set; } = AlfaWebAppMode.server;
+        public AlfaWebAppMode AppMode { get; set; } = AlfaWebAppMode.Service;
 
         public void SetReadyState(bool aState)
         {
@@ -164,10 +164,10 @@ namespace TalriVio.Code
             {
                 try
                 {
-                    LogHelper.WriteDebug(LogSubjects.PerformanceDebug, "Open Main Model Source");
+                    LogHelper.WriteDebug(LogSubjects.Performance, "Open Main Model Source");
                     _mainMs = CreateLocalModelSource(anAlias);
                     AlfaRunTimeEnv.InitReportExecutionTimeout(anAlias);
-                    LogHelper.WriteDebug(LogSubjects.PerformanceDebug, "Initialize Translations");
+                    LogHelper.WriteDebug(LogSubjects.Performance, "Initialize Translations");
                     Tr.InitRuntimeTranslation(_mainMs);
                     Tr.InitDesignTemplatesRuntimeTranslation(_mainMs);
                     _mainMs.SetDefaultCulture();
@@ -182,7 +182,7 @@ namespace TalriVio.Code
                     _productInfo = _mainMs.EnvOptions.ProductInfo.GetProductFullVersionText(_mainMs, withAppProperties);
 
                     _mainMs.EventManager.CheckTerminatedEvents();
-                    if (anAlias.LogConfig.IsEnabled(LogSubjects.Monitoring))
+                    if (anAlias.LogConfig.IsEnabled(LogSubjects.MonitoringEvents))
                     {
                         try
                         {
@@ -192,7 +192,7 @@ namespace TalriVio.Code
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.PerformanceDebug, Tr.Translate("Register Monitoring Event"), ex);
+                            LogHelper.WriteDebug(LogSubjects.Performance, Tr.Translate("Register Monitoring Event"), ex);
                         }
                     }
                     _solutionTitle = _mainMs.GetSolutionCaption();
@@ -201,7 +201,7 @@ namespace TalriVio.Code
                     SetReadyState(true);
                    
                     _mainMs.AlfaProduct = AlfaProducts.BRIRITOR; // for Init AlfaLicenceManager
-                    LogHelper.WriteDebug(LogSubjects.PerformanceDebug, "Initialize FenlaNex");
+                    LogHelper.WriteDebug(LogSubjects.Performance, "Initialize FenlaNex");
                     SolutionOptionsManager.Reset();
                     GenericAttributeClassConfigurationManager.Reset();
                     DataQualityRulesConfiguration.Reset();
@@ -219,7 +219,7 @@ namespace TalriVio.Code
                         }
                         catch
                         {
-                            LogHelper.WriteWarning(LogSubjects.PerformanceDebug, "Unable to create AAD token cache db table");
+                            LogHelper.WriteWarning(LogSubjects.Performance, "Unable to create AAD token cache db table");
                         }
                     }
                     // The database connection is held only during start-up; MmGuid keeps the
@@ -231,7 +231,7 @@ namespace TalriVio.Code
                     // Failure clears any partly opened source and marks the server not ready; the
                     // rethrow reaches InitBriritorApplicationAsync, which stores it in InitError
                     // instead of letting it escape.
-                    LogHelper.WriteError(LogSubjects.PerformanceDebug, "Unable to create start model Source " + ex.Message);
+                    LogHelper.WriteError(LogSubjects.Performance, "Unable to create start model Source " + ex.Message);
                     _mainMs?.Clear();
                     SetReadyState(false);
                     throw;

@@ -67,16 +67,16 @@ namespace TalriVio.Controllers
 			try
 			{
 				sw.Start();
-				LogHelper.WriteDebug(LogSubjects.ObjectPersistence, "REST: update scim");
+				LogHelper.WriteDebug(LogSubjects.Database, "REST: update scim");
 
 				var endpoints = RestEndPoints.All;
 
 				rms = CreateModelSource(endpoints);
-				rms.CheckRestMethodAccess(RestEndPointMethods.Post, AlfaError.RestOperationAccess);
+				rms.CheckRestMethodAccess(RestEndPointMethods.Post, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
 				var externalUserClass = rms.FindClassByName("ALFA_EXTERNAL_USER");
 				if (externalUserClass == null)
 				{
-					LogHelper.WriteError(LogSubjects.ObjectPersistence, "REST call Exception: unable to find ALFA_EXTERNAL_USER Class");
+					LogHelper.WriteError(LogSubjects.Database, "REST call Exception: unable to find ALFA_EXTERNAL_USER Class");
 					rms?.Clear();
 					return ResponseErrorResult(new Exception("Unable to import external users, class not found"));
 				}
@@ -91,18 +91,18 @@ namespace TalriVio.Controllers
 				catch (Exception ex)
 				{
 					bRes = false;
-					LogHelper.WriteError(LogSubjects.ObjectPersistence, "REST call Exception: unable to clean ALFA_EXTERNAL_USER table: " + ex.Message);
+					LogHelper.WriteError(LogSubjects.Database, "REST call Exception: unable to clean ALFA_EXTERNAL_USER table: " + ex.Message);
 				}
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.ObjectPersistence, $"REST call Exception: {ex.Message}.");
+				LogHelper.WriteError(LogSubjects.Database, $"REST call Exception: {ex.Message}.");
 				return ResponseErrorResult(ex);
 			}
 			finally
 			{
 				sw.Stop();
-				LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call Time required {sw.Elapsed}");
+				LogHelper.WriteInfo(LogSubjects.Database, $"REST call Time required {sw.Elapsed}");
 				var trans = rms?.DB.Transaction;
 				rms?.Clear();
 			}
@@ -115,19 +115,19 @@ namespace TalriVio.Controllers
 		{
 			var sw = new Stopwatch();
 			sw.Start();
-			LogHelper.WriteDebug(LogSubjects.ObjectPersistence, "REST: update scim");
+			LogHelper.WriteDebug(LogSubjects.Database, "REST: update scim");
 
 			// An empty user list returns OK before any database work, so the staging table and the
 			// external user table stay untouched.
 			if (scimUpdateUsers.Users.Count == 0)
 			{
-				LogHelper.WriteDebug(LogSubjects.ObjectPersistence, "REST: update scim, nothing to do user list is empty");
+				LogHelper.WriteDebug(LogSubjects.Database, "REST: update scim, nothing to do user list is empty");
 				sw.Stop();
-				LogHelper.WriteError(LogSubjects.ObjectPersistence, $"REST call Time required, nothing to do {sw.Elapsed}");
+				LogHelper.WriteError(LogSubjects.Database, $"REST call Time required, nothing to do {sw.Elapsed}");
 				return ResponseOkResult("OK");
 			}
 
-			LogHelper.WriteDebug(LogSubjects.ObjectPersistence, "REST: update scim");
+			LogHelper.WriteDebug(LogSubjects.Database, "REST: update scim");
 			Logger.LogTrace("Enter ScimUpdate");
 			await RegisterZenviRexUser().ConfigureAwait(false);
 
@@ -138,12 +138,12 @@ namespace TalriVio.Controllers
 				var endpoints = RestEndPoints.All;
 
 				rms = CreateModelSource(endpoints);
-				rms.CheckRestMethodAccess(RestEndPointMethods.Post, AlfaError.RestOperationAccess);
+				rms.CheckRestMethodAccess(RestEndPointMethods.Post, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
 				List<ScimUser> users = scimUpdateUsers.Users;
 				var externalUserClass = rms.FindClassByName("ALFA_EXTERNAL_USER");
 				if (externalUserClass == null)
 				{
-					LogHelper.WriteError(LogSubjects.ObjectPersistence, "REST call Exception: unable to find ALFA_EXTERNAL_USER Class");
+					LogHelper.WriteError(LogSubjects.Database, "REST call Exception: unable to find ALFA_EXTERNAL_USER Class");
 					rms.Clear();
 					return ResponseErrorResult(new Exception("Unable to import external users, class not found"));
 				}
@@ -229,19 +229,19 @@ namespace TalriVio.Controllers
 				try
 				{
 					sw.Restart();
-					LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call first update command  {updateExistingScript}");
+					LogHelper.WriteInfo(LogSubjects.Database, $"REST call first update command  {updateExistingScript}");
 					var command = rms.DB.CreateCommandObject(updateExistingScript);
 					rms.DB.ExecuteNonQuery(command);
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call Error first update  {sw.Elapsed}");
-					LogHelper.WriteDebug(LogSubjects.ObjectPersistence, $"REST call Error first update ex {ex.Message}");
+					LogHelper.WriteInfo(LogSubjects.Database, $"REST call Error first update  {sw.Elapsed}");
+					LogHelper.WriteDebug(LogSubjects.Database, $"REST call Error first update ex {ex.Message}");
 				}
 				finally
 				{
 					sw.Stop();
-					LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call Time required until success {sw.Elapsed}");
+					LogHelper.WriteInfo(LogSubjects.Database, $"REST call Time required until success {sw.Elapsed}");
 				}
 
 				// After this delete, the import table holds only users with no row yet in the
@@ -253,19 +253,19 @@ namespace TalriVio.Controllers
 				try
 				{
 					sw.Restart();
-					LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call first update command  {deleteUpdatedExternalScimUsersFromImportTableScript}");
+					LogHelper.WriteInfo(LogSubjects.Database, $"REST call first update command  {deleteUpdatedExternalScimUsersFromImportTableScript}");
 					var command = rms.DB.CreateCommandObject(deleteUpdatedExternalScimUsersFromImportTableScript);
 					rms.DB.ExecuteNonQuery(command);
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call Error first update  {sw.Elapsed}");
-					LogHelper.WriteDebug(LogSubjects.ObjectPersistence, $"REST call Error first update ex {ex.Message}");
+					LogHelper.WriteInfo(LogSubjects.Database, $"REST call Error first update  {sw.Elapsed}");
+					LogHelper.WriteDebug(LogSubjects.Database, $"REST call Error first update ex {ex.Message}");
 				}
 				finally
 				{
 					sw.Stop();
-					LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call Time required until success {sw.Elapsed}");
+					LogHelper.WriteInfo(LogSubjects.Database, $"REST call Time required until success {sw.Elapsed}");
 				}
 
 				// The count is taken after the delete, so ids are reserved only for new users.
@@ -281,7 +281,7 @@ namespace TalriVio.Controllers
 						// Two more ids than the row count are reserved. The new rows are numbered
 						// from startId + 1, as shown below.
 						var startId = rms.DB.ModelSource.ReserveInstanceId(externalUserClass, startCountRecord + 2);
-						LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"startId {startId} for class id {externalUserClass.Id} count {startCountRecord}");
+						LogHelper.WriteInfo(LogSubjects.Database, $"startId {startId} for class id {externalUserClass.Id} count {startCountRecord}");
 
 						var sql = "select max(ALFA_INSTID) from " + externalUserClass.DBTableName;
 						var cmd = rms.DB.CreateCommandObject(sql);
@@ -293,14 +293,14 @@ namespace TalriVio.Controllers
 						// becomes the value that call returns.
 						if (int.TryParse(res.ToString(), out var maxResult))
 						{
-							LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"maxResult {maxResult} startId {startId} used for class id {externalUserClass.Id} count {startCountRecord}");
+							LogHelper.WriteInfo(LogSubjects.Database, $"maxResult {maxResult} startId {startId} used for class id {externalUserClass.Id} count {startCountRecord}");
 
 							if (maxResult > startId)
 							{
 								var newStartCount = maxResult - startId + 1;
 
 								startId = rms.DB.ModelSource.ReserveInstanceId(externalUserClass, newStartCount);
-								LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"maxResult {maxResult} startId {startId} used for class id {externalUserClass.Id} count {startCountRecord}");
+								LogHelper.WriteInfo(LogSubjects.Database, $"maxResult {maxResult} startId {startId} used for class id {externalUserClass.Id} count {startCountRecord}");
 							}
 						}
 
@@ -319,26 +319,26 @@ namespace TalriVio.Controllers
 							$"                              ) b ON b.EXTERNALID = a.EXTERNALID";
 						try
 						{
-							LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call first update command  {scriptAssignInstIdToImportedScimUser}");
+							LogHelper.WriteInfo(LogSubjects.Database, $"REST call first update command  {scriptAssignInstIdToImportedScimUser}");
 							var commandAssignInstId = rms.DB.CreateCommandObject(scriptAssignInstIdToImportedScimUser);
 							rms.DB.ExecuteNonQuery(commandAssignInstId);
 						}
 						catch (Exception ex)
 						{
-							LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call Error first update  {sw.Elapsed}");
-							LogHelper.WriteDebug(LogSubjects.ObjectPersistence, $"REST call Error first update ex {ex.Message}");
+							LogHelper.WriteInfo(LogSubjects.Database, $"REST call Error first update  {sw.Elapsed}");
+							LogHelper.WriteDebug(LogSubjects.Database, $"REST call Error first update ex {ex.Message}");
 						}
 					}
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call Error first update  {sw.Elapsed}");
-					LogHelper.WriteDebug(LogSubjects.ObjectPersistence, $"REST call Error first update ex {ex.Message}");
+					LogHelper.WriteInfo(LogSubjects.Database, $"REST call Error first update  {sw.Elapsed}");
+					LogHelper.WriteDebug(LogSubjects.Database, $"REST call Error first update ex {ex.Message}");
 				}
 				finally
 				{
 					sw.Stop();
-					LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call Time required until success {sw.Elapsed}");
+					LogHelper.WriteInfo(LogSubjects.Database, $"REST call Time required until success {sw.Elapsed}");
 				}
 
 				try
@@ -395,31 +395,31 @@ namespace TalriVio.Controllers
 						$"		   );\r\n";
 					try
 					{
-						LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call first update command  {writeToExternalUserClassScript}");
+						LogHelper.WriteInfo(LogSubjects.Database, $"REST call first update command  {writeToExternalUserClassScript}");
 						var command = rms.DB.CreateCommandObject(writeToExternalUserClassScript);
 						rms.DB.ExecuteNonQuery(command);
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call Error first update  {sw.Elapsed}");
-						LogHelper.WriteDebug(LogSubjects.ObjectPersistence, $"REST call Error first update ex {ex.Message}");
+						LogHelper.WriteInfo(LogSubjects.Database, $"REST call Error first update  {sw.Elapsed}");
+						LogHelper.WriteDebug(LogSubjects.Database, $"REST call Error first update ex {ex.Message}");
 					}
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call Error first update {ex.Message} elapsed: {sw.Elapsed}");
+					LogHelper.WriteInfo(LogSubjects.Database, $"REST call Error first update {ex.Message} elapsed: {sw.Elapsed}");
 				}
 				finally
 				{
 					sw.Stop();
-					LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call Time required until success {sw.Elapsed}");
+					LogHelper.WriteInfo(LogSubjects.Database, $"REST call Time required until success {sw.Elapsed}");
 				}
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.ObjectPersistence, $"REST call Exception: {ex.Message}.");
+				LogHelper.WriteError(LogSubjects.Database, $"REST call Exception: {ex.Message}.");
 				sw.Stop();
-				LogHelper.WriteError(LogSubjects.ObjectPersistence, $"REST call Time required until failure {sw.Elapsed}");
+				LogHelper.WriteError(LogSubjects.Database, $"REST call Time required until failure {sw.Elapsed}");
 				return ResponseErrorResult(ex);
 			}
 			finally
@@ -427,7 +427,7 @@ namespace TalriVio.Controllers
 				var trans = rms?.DB.Transaction;
 				rms?.Clear();
 				sw.Stop();
-				LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call Time required until success {sw.Elapsed}");
+				LogHelper.WriteInfo(LogSubjects.Database, $"REST call Time required until success {sw.Elapsed}");
 			}
 
 			return ResponseOkResult("OK");
@@ -440,17 +440,17 @@ namespace TalriVio.Controllers
 		{
 			var sw = new Stopwatch();
 			sw.Start();
-			LogHelper.WriteDebug(LogSubjects.ObjectPersistence, "REST: update scim");
+			LogHelper.WriteDebug(LogSubjects.Database, "REST: update scim");
 
 			if (scimUpdateGroups.Groups.Count == 0)
 			{
-				LogHelper.WriteDebug(LogSubjects.ObjectPersistence, "REST: update scim, nothing to do group list is empty");
+				LogHelper.WriteDebug(LogSubjects.Database, "REST: update scim, nothing to do group list is empty");
 				sw.Stop();
-				LogHelper.WriteError(LogSubjects.ObjectPersistence, $"REST call Time required, nothing to do {sw.Elapsed}");
+				LogHelper.WriteError(LogSubjects.Database, $"REST call Time required, nothing to do {sw.Elapsed}");
 				return ResponseOkResult("OK");
 			}
 
-			LogHelper.WriteDebug(LogSubjects.ObjectPersistence, "REST: update scim");
+			LogHelper.WriteDebug(LogSubjects.Database, "REST: update scim");
 			Logger.LogTrace("Enter ScimUpdate");
 			await RegisterZenviRexUser().ConfigureAwait(false);
 
@@ -462,11 +462,11 @@ namespace TalriVio.Controllers
 				var endpoints = RestEndPoints.All;
 
 				rms = CreateModelSource(endpoints);
-				rms.CheckRestMethodAccess(RestEndPointMethods.Post, AlfaError.RestOperationAccess);
+				rms.CheckRestMethodAccess(RestEndPointMethods.Post, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
 				var externalGroupClass = rms.FindClassByName("ALFA_EXTERNAL_USERGROUP");
 				if (externalGroupClass == null)
 				{
-					LogHelper.WriteError(LogSubjects.ObjectPersistence, "REST call Exception: unable to find ALFA_EXTERNAL_USERGROUP Class");
+					LogHelper.WriteError(LogSubjects.Database, "REST call Exception: unable to find ALFA_EXTERNAL_USERGROUP Class");
 					rms.Clear();
 					return ResponseErrorResult(new Exception("Unable to import external groups, class not found"));
 				}
@@ -661,14 +661,14 @@ END
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteError(LogSubjects.ObjectPersistence, $"REST call Exception: unable to fill ALFA_EXTERNAL_USERGROUP table {ex.Message}");
+					LogHelper.WriteError(LogSubjects.Database, $"REST call Exception: unable to fill ALFA_EXTERNAL_USERGROUP table {ex.Message}");
 				}
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.ObjectPersistence, $"REST call Exception: {ex.Message}");
+				LogHelper.WriteError(LogSubjects.Database, $"REST call Exception: {ex.Message}");
 				sw.Stop();
-				LogHelper.WriteError(LogSubjects.ObjectPersistence, $"REST call Time required until failure {sw.Elapsed}");
+				LogHelper.WriteError(LogSubjects.Database, $"REST call Time required until failure {sw.Elapsed}");
 				return ResponseErrorResult(ex);
 			}
 			finally
@@ -684,7 +684,7 @@ END
 			}
 
 			sw.Stop();
-			LogHelper.WriteError(LogSubjects.ObjectPersistence, $"REST call Time required until success {sw.Elapsed}");
+			LogHelper.WriteError(LogSubjects.Database, $"REST call Time required until success {sw.Elapsed}");
 			return ResponseOkResult("OK");
 		}
 		#endregion
@@ -702,8 +702,8 @@ END
 			var sw = new Stopwatch();
 			sw.Start();
 			var duration = TimeSpan.Zero;
-			LogHelper.WriteDebug(LogSubjects.ObjectPersistence, "REST: update Briritor users from SCIM import");
-			LogHelper.WriteDebug(LogSubjects.ObjectPersistence, "REST: update scim");
+			LogHelper.WriteDebug(LogSubjects.Database, "REST: update Briritor users from SCIM import");
+			LogHelper.WriteDebug(LogSubjects.Database, "REST: update scim");
 			Logger.LogTrace("Enter ScimUpdate");
 			await RegisterZenviRexUser();
 
@@ -713,14 +713,14 @@ END
 				var endpoints = RestEndPoints.All;
 
 				rms = CreateModelSource(endpoints);
-				rms.CheckRestMethodAccess(RestEndPointMethods.Post, AlfaError.RestOperationAccess);
-				rms.CheckRestMethodAccess(RestEndPointMethods.Transaction, AlfaError.RestOperationAccess);
+				rms.CheckRestMethodAccess(RestEndPointMethods.Post, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
+				rms.CheckRestMethodAccess(RestEndPointMethods.Transaction, AlfaError.REST_ERROR_METHOD_FORBIDDEN);
 
 				// write import results to class external user
 				// that is: through temporary table
 				sw.Stop();
 				duration = sw.Elapsed;
-				LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call Time required for connection init {sw.Elapsed}");
+				LogHelper.WriteInfo(LogSubjects.Database, $"REST call Time required for connection init {sw.Elapsed}");
 				sw.Restart();
 
 				var personClass = rms.FindClassByName("Person");
@@ -749,7 +749,7 @@ END
 
 				sw.Stop();
 				duration += sw.Elapsed;
-				LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call Time required for temp import of data {sw.Elapsed}");
+				LogHelper.WriteInfo(LogSubjects.Database, $"REST call Time required for temp import of data {sw.Elapsed}");
 				sw.Restart();
 
 				CreateNewUsersInPersonTable(rms, personClass, loginDetail, externalUserClass, scimUpgrade.ScimMappingUser, scimUpgrade.UserNameMigration);
@@ -758,7 +758,7 @@ END
 
 				sw.Stop();
 				duration += sw.Elapsed;
-				LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call Time required for updating of person data {sw.Elapsed}");
+				LogHelper.WriteInfo(LogSubjects.Database, $"REST call Time required for updating of person data {sw.Elapsed}");
 				sw.Restart();
 
 				// write update results to profile relations
@@ -766,15 +766,15 @@ END
 
 				sw.Stop();
 				duration += sw.Elapsed;
-				LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call Time required for updating of profiles based on group data {sw.Elapsed}");
+				LogHelper.WriteInfo(LogSubjects.Database, $"REST call Time required for updating of profiles based on group data {sw.Elapsed}");
 				sw.Restart();
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.ObjectPersistence, $"REST call Exception: {ex.Message}");
+				LogHelper.WriteError(LogSubjects.Database, $"REST call Exception: {ex.Message}");
 				sw.Stop();
 				duration += sw.Elapsed;
-				LogHelper.WriteError(LogSubjects.ObjectPersistence, $"REST call Time required until failure {duration}");
+				LogHelper.WriteError(LogSubjects.Database, $"REST call Time required until failure {duration}");
 				return ResponseErrorResult(ex);
 			}
 			finally
@@ -785,7 +785,7 @@ END
 
 			sw.Stop();
 			duration += sw.Elapsed;
-			LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call Time required until success {duration}");
+			LogHelper.WriteInfo(LogSubjects.Database, $"REST call Time required until success {duration}");
 			return ResponseOkResult("OK");
 		}
 
@@ -822,7 +822,7 @@ delete from RELATIONS
 			where RELATIONS.FROMREF = d.FROMREF and d.TOREF = RELATIONS.TOREF and RELATIONS.PROPERTY = 'PROFILES'); 
 
 ";
-				LogHelper.WriteDebug(LogSubjects.ObjectPersistence, "REST call SQL " + sql);
+				LogHelper.WriteDebug(LogSubjects.Database, "REST call SQL " + sql);
 
 				var cmd = ms.DB.CreateCommandObject(sql);
 				cmd.ExecuteNonQuery();
@@ -881,7 +881,7 @@ delete from RELATIONS
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.ObjectPersistence,
+				LogHelper.WriteError(LogSubjects.Database,
 					$"REST call Exception: unable to update Group {scimGroup.GroupName} {ex.Message}.{Environment.NewLine}Abort execution.");
 			}
 		}
@@ -935,7 +935,7 @@ delete from RELATIONS
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.ObjectPersistence,
+				LogHelper.WriteError(LogSubjects.Database,
 					$"REST call Exception: unable to update Group {scimGroup.GroupName} {ex.Message}.{Environment.NewLine}Abort execution.");
 			}
 		}
@@ -1098,7 +1098,7 @@ delete from RELATIONS
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.ObjectPersistence,
+				LogHelper.WriteError(LogSubjects.Database,
 					$"REST call Exception: unable to find user {scimUser.UserName} {ex.Message}{Environment.NewLine}Abort execution.");
 			}
 		}
@@ -1118,7 +1118,7 @@ delete from RELATIONS
 				set u.ALFA_REFSTR = p.REFSTR
 				from {classPerson.DBTableName} p, {classExternalUser.DBTableName} u 
 				where p.USER_NAME = u.USERNAME and p.EMAIL = u.EMAIL";
-			LogHelper.WriteDebug(LogSubjects.ObjectPersistence, "REST call SQL " + updateRefstrFromExistingPersonScript);
+			LogHelper.WriteDebug(LogSubjects.Database, "REST call SQL " + updateRefstrFromExistingPersonScript);
 
 			var cmd = ms.DB.CreateCommandObject(updateRefstrFromExistingPersonScript);
 			cmd.ExecuteNonQuery();
@@ -1128,7 +1128,7 @@ delete from RELATIONS
       INSERT INTO {_refstrsTableName} (EXTERNALID, ALFA_REFSTR)
 	         select u.EXTERNALID, u.ALFA_REFSTR from {classPerson.DBTableName} p, {classExternalUser.DBTableName} u 
              where p.USER_NAME = u.USERNAME and p.EMAIL = u.EMAIL";
-			LogHelper.WriteDebug(LogSubjects.ObjectPersistence, "REST call SQL " + fillTempTableWithUsedPersonReferencesScript);
+			LogHelper.WriteDebug(LogSubjects.Database, "REST call SQL " + fillTempTableWithUsedPersonReferencesScript);
 
 			var cmd2 = ms.DB.CreateCommandObject(fillTempTableWithUsedPersonReferencesScript);
 			cmd2.ExecuteNonQuery();
@@ -1140,7 +1140,7 @@ delete from RELATIONS
 				from {classExternalUser.DBTableName} u, {classPerson.DBTableName} p
                 where u.USERNAME = p.USER_NAME and u.EMAIL <> p.EMAIL and
                  (p.REFSTR not in (select  ALFA_REFSTR from {_refstrsTableName}))";
-			LogHelper.WriteDebug(LogSubjects.ObjectPersistence, "REST call SQL " + fillRemainingPersons1);
+			LogHelper.WriteDebug(LogSubjects.Database, "REST call SQL " + fillRemainingPersons1);
 
 			var cmd3 = ms.DB.CreateCommandObject(fillRemainingPersons1);
 			cmd3.ExecuteNonQuery();
@@ -1153,7 +1153,7 @@ delete from RELATIONS
 	         select u.EXTERNALID, u.ALFA_REFSTR from {classPerson.DBTableName} p, {classExternalUser.DBTableName} u 
              where p.USER_NAME = u.USERNAME and p.EMAIL <> u.EMAIL
 	          and (p.REFSTR not in (select ALFA_REFSTR from {_refstrsTableName}))";
-				LogHelper.WriteDebug(LogSubjects.ObjectPersistence, "REST call SQL " + fillTempTableWithUsedPersonReferencesScript2);
+				LogHelper.WriteDebug(LogSubjects.Database, "REST call SQL " + fillTempTableWithUsedPersonReferencesScript2);
 
 				var cmd4 = ms.DB.CreateCommandObject(fillTempTableWithUsedPersonReferencesScript2);
 				cmd4.ExecuteNonQuery();
@@ -1168,14 +1168,14 @@ delete from RELATIONS
         where e.USERNAME = p.USER_NAME and e.EMAIL = p.EMAIL)
 	    and p.refstr in (select p.REFSTR from PERSON p where p.REFSTR not in (select ALFA_REFSTR from {_refstrsTableName})))
 ";
-				LogHelper.WriteDebug(LogSubjects.ObjectPersistence, "REST call SQL " + fillRemainingPersons2);
+				LogHelper.WriteDebug(LogSubjects.Database, "REST call SQL " + fillRemainingPersons2);
 
 				var cmd5 = ms.DB.CreateCommandObject(fillRemainingPersons2);
 				cmd5.ExecuteNonQuery();
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.ObjectPersistence, "REST call Exception: " + ex.Message);
+				LogHelper.WriteError(LogSubjects.Database, "REST call Exception: " + ex.Message);
 			}
 		}
 
@@ -1221,7 +1221,7 @@ update #TempManagerTable
 
 update u set u.ALFA_{d} = t.ALFA_REFSTR from {classExternalUser.DBTableName} u, #TempManagerTable t
 		where u.{d} = t.{d} AND u.{d} not like '{classPerson.Id}-';";
-						LogHelper.WriteInfo(LogSubjects.ObjectPersistence, "REST call SQL " + sql);
+						LogHelper.WriteInfo(LogSubjects.Database, "REST call SQL " + sql);
 
 						var cmd = ms.DB.CreateCommandObject(sql);
 						cmd.ExecuteNonQuery();
@@ -1275,7 +1275,7 @@ update u set u.ALFA_{d} = t.ALFA_REFSTR from {classExternalUser.DBTableName} u, 
 					{
 						// When either column name is empty, the mapping is left out of the MERGE,
 						// so an unknown name does not break the SQL.
-						LogHelper.WriteError(LogSubjects.ObjectPersistence, $"Mapping for SCIM is ignored for property {briritorPropertyColumn}");
+						LogHelper.WriteError(LogSubjects.Database, $"Mapping for SCIM is ignored for property {briritorPropertyColumn}");
 					}
 				}
 			}
@@ -1284,10 +1284,10 @@ update u set u.ALFA_{d} = t.ALFA_REFSTR from {classExternalUser.DBTableName} u, 
 			// new ids already have it set.
 			var updatePersonIdScript =
 				$"update {classExternalUser.DBTableName} set PERSON_ID = (select ALFA_INSTID from {classPerson.DBTableName} where REFSTR = ALFA_REFSTR) where PERSON_ID is null";
-			LogHelper.WriteDebug(LogSubjects.ObjectPersistence, "REST call SQL " + updatePersonIdScript);
+			LogHelper.WriteDebug(LogSubjects.Database, "REST call SQL " + updatePersonIdScript);
 			var cmd0 = ms.DB.CreateCommandObject(updatePersonIdScript);
 			var count0 = cmd0.ExecuteNonQuery();
-			LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call affected {count0} lines in person table");
+			LogHelper.WriteInfo(LogSubjects.Database, $"REST call affected {count0} lines in person table");
 
 			var createPersonScript =
 				$"MERGE INTO {classPerson.DBTableName} /* WITH (UpdLock, HoldLock) */ AS TARGET    \r\n" +
@@ -1358,12 +1358,12 @@ update u set u.ALFA_{d} = t.ALFA_REFSTR from {classExternalUser.DBTableName} u, 
 				$"						SOURCE.PERSON_ID\r\n" +
 				$"						{columsValueString}\r\n" +
 				$"						);";
-			LogHelper.WriteDebug(LogSubjects.ObjectPersistence, "REST call SQL " + createPersonScript);
+			LogHelper.WriteDebug(LogSubjects.Database, "REST call SQL " + createPersonScript);
 
 			var cmd1 = ms.DB.CreateCommandObject(createPersonScript);
 			var count = cmd1.ExecuteNonQuery();
 
-			LogHelper.WriteInfo(LogSubjects.ObjectPersistence, $"REST call affected {count} lines in person table");
+			LogHelper.WriteInfo(LogSubjects.Database, $"REST call affected {count} lines in person table");
 		}
 
 		/// <summary>
@@ -1381,7 +1381,7 @@ update u set u.ALFA_{d} = t.ALFA_REFSTR from {classExternalUser.DBTableName} u, 
 			}
 			catch (Exception)
 			{
-				LogHelper.WriteDebug(LogSubjects.ObjectPersistence, $"Search for Property {searchPropertyName} for class {alfaClass.Name} by name failed.");
+				LogHelper.WriteDebug(LogSubjects.Database, $"Search for Property {searchPropertyName} for class {alfaClass.Name} by name failed.");
 			}
 
 			if (string.IsNullOrEmpty(classPropertyColumn) || string.IsNullOrWhiteSpace(classPropertyColumn))
@@ -1394,7 +1394,7 @@ update u set u.ALFA_{d} = t.ALFA_REFSTR from {classExternalUser.DBTableName} u, 
 				}
 				catch (Exception)
 				{
-					LogHelper.WriteDebug(LogSubjects.ObjectPersistence, $"Search for Property {searchPropertyName} for class {alfaClass.Name} by tech-name failed.");
+					LogHelper.WriteDebug(LogSubjects.Database, $"Search for Property {searchPropertyName} for class {alfaClass.Name} by tech-name failed.");
 				}
 			}
 
@@ -1435,7 +1435,7 @@ update u set u.ALFA_{d} = t.ALFA_REFSTR from {classExternalUser.DBTableName} u, 
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.Rest, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.REST, ex.Message, ex);
 					}
 				}
 			}
@@ -1540,7 +1540,7 @@ update u set u.ALFA_{d} = t.ALFA_REFSTR from {classExternalUser.DBTableName} u, 
 				$"								1,\r\n" +
 				$"								SOURCE.DETAIL_ID\r\n" +
 				$"							);";
-			LogHelper.WriteDebug(LogSubjects.ObjectPersistence, "REST call SQL " + createUserDetailsScript);
+			LogHelper.WriteDebug(LogSubjects.Database, "REST call SQL " + createUserDetailsScript);
 			var cmd2 = ms.DB.CreateCommandObject(createUserDetailsScript);
 			cmd2.ExecuteNonQuery();
 		}

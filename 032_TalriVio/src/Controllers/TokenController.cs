@@ -74,7 +74,7 @@ namespace TalriVio.Controllers
                 if (aUser == null || ApiPasswordMatches(aUser.ApiHash, userLogins.Password) == false)
                 {
                     LogHelper.WriteInfo(LogSubjects.REST, "User : " + userLogins.Username + " authentication error.", "Login");
-                    return Unauthorized(AlfaError.INVALID_USER_TOKEN.GetDescription());
+                    return Unauthorized(AlfaError.REST_ERROR_UNAUTHORIZED.GetDescription());
                 }
                 if (!Enum.TryParse<RestEndPoints>(userLogins.Access_Type, true, out RestEndPoints aAccessType))
                 {
@@ -185,7 +185,7 @@ namespace TalriVio.Controllers
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.EXCEPTION, e.Message, e, false, "ResponseErrorResult");
+                LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e, false, "ResponseErrorResult");
                 return Problem(statusCode: 500, detail: JsonUtils.SerializeObject(e.Message, false, false));
             }
         }

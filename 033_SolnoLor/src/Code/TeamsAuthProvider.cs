@@ -88,7 +88,7 @@ namespace SolnoLor.Code
         }
         catch (Exception ex)
         {
-          LogHelper.WriteDebug(LogSubjects.NONE, ex.Message);
+          LogHelper.WriteDebug(LogSubjects.None, ex.Message);
         }
       }
       return false;

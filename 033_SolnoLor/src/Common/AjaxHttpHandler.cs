@@ -49,7 +49,7 @@ namespace SolnoLor.Common
         /// </summary>
         public void ProcessRequest(HttpContext context)
         {
-            LogHelper.WriteDebug(LogSubjects.XMO, "INV: AjaxHttpHandler.ProcessRequest()");
+            LogHelper.WriteDebug(LogSubjects.WebApplication, "INV: AjaxHttpHandler.ProcessRequest()");
             ContentProvider anObj = null;
             try
             {
@@ -110,7 +110,7 @@ namespace SolnoLor.Common
                 {
                     anObj.SubSession.RereadModelSource();
                     anObj.SubSession.LogoutUser(false);
-                    throw new AlfaException(AlfaError.REQUEST_SERVICING_TIMEOUT_EXPIRED, Tr.Translate("Servicing of your request has been aborted due to the execution timeout."));
+                    throw new AlfaException(AlfaError.WEB_REQUEST_EXECUTION_ABORTED, Tr.Translate("Servicing of your request has been aborted due to the execution timeout."));
                 }
                 anObj.SubSession.RequestServicingState.SetOngoing();
 
@@ -150,7 +150,7 @@ namespace SolnoLor.Common
                 string sMsg = String.Format("ProcessRequest {0},{1}referral {2}{3}", context.Request.RawUrl, Environment.NewLine, context.Request.UrlReferrer, Environment.NewLine);
                 sMsg += String.Format("ErrorStateError {0},{1}Exception {2}{3}", err.Error, Environment.NewLine, e.Message, Environment.NewLine);
 
-                LogHelper.WriteInfo(LogSubjects.SYSTEM, sMsg);
+                LogHelper.WriteInfo(LogSubjects.System, sMsg);
 
 
                 if (anObj != null)

@@ -46,7 +46,7 @@ namespace SolnoLor.Common
             var protoPathQueryHeader = aPage.Request.ServerVariables["HTTP_X_FORWARDED_QUERY"];
 
 
-            LogHelper.WriteDebug(LogSubjects.UserLogin | LogSubjects.AccessAndSecurity, "Got redirect URL creation: RemoteAddress: " + remoteAddress +
+            LogHelper.WriteDebug(LogSubjects.UserLogon | LogSubjects.Security, "Got redirect URL creation: RemoteAddress: " + remoteAddress +
                                                                                         ", LoadBalancer: " + loadBalancer +
                                                                                         ", Host1: " + host + " ");
 
@@ -72,7 +72,7 @@ namespace SolnoLor.Common
 
                 redirectUrl = (new Uri(baseUrl, aPage.ResolveUrl(relativeUrl))).ToString();
 
-                LogHelper.WriteDebug(LogSubjects.UserLogin | LogSubjects.AccessAndSecurity,
+                LogHelper.WriteDebug(LogSubjects.UserLogon | LogSubjects.Security,
                     "Generated redirect URL: " + redirectUrl);
             }
 

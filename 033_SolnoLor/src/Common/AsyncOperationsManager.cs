@@ -1,7 +1,6 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using CyriZa;
 using TelbeVo;
 using PrideRen;
 
@@ -36,7 +35,7 @@ namespace SolnoLor.Common
                     TelbeVo.WaitCompletionForm.AddContinueWaitScript(anOwner, variableName, waitTime);
                     ResetNeedRescan(ev);
                     break;
-                case PresentationEventType.AsyncOperationCompleted:
+                case PresentationEventType.AsyncOperation_Completed:
                     TelbeVo.WaitCompletionForm.AddEndWaitScript(anOwner, variableName);
                     if (ev.PendingEvent != null)
                     {

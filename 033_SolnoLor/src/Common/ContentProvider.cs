@@ -12,7 +12,6 @@ using QuanoLix;
 using PrideRen;
 using AlfaCore;
 using TelbeVo;
-using ZalveDor;
 using Microsoft.Owin.Security;
 
 using SolnoLor.Code;
@@ -187,14 +186,14 @@ namespace SolnoLor.Common
 			{
 				WebXmlObject req = new WebXmlObject();
 				string s = WebXmlObject.GetDocTypeHeader(context.MapPath("~/")) + aStrXml;
-				LogHelper.WriteInfo(LogSubjects.Web, "LoadRequestFromString: " + aStrXml);
+				LogHelper.WriteInfo(LogSubjects.Presentation, "LoadRequestFromString: " + aStrXml);
 				req.LoadXml(s);
-				LogHelper.WriteInfo(LogSubjects.Web, "LoadRequestFromString: LoadCompleted.");
+				LogHelper.WriteInfo(LogSubjects.Presentation, "LoadRequestFromString: LoadCompleted.");
 				return req;
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.Web, "LoadRequestFromString: Exception: " + ex.Message, ex);
+				LogHelper.WriteError(LogSubjects.Presentation, "LoadRequestFromString: Exception: " + ex.Message, ex);
 			}
 			return aXmlReq;
 		}
@@ -217,8 +216,8 @@ namespace SolnoLor.Common
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.Web, "InitSubSession: Exception: " + ex.Message, ex);
-				throw new AlfaException(AlfaError.MalformedXml, AlfaCore.Tr.Translate("Error reading request XML:") + Environment.NewLine + ex.Message);
+				LogHelper.WriteError(LogSubjects.Presentation, "InitSubSession: Exception: " + ex.Message, ex);
+				throw new AlfaException(AlfaError.WEB_MALFORMED_REQUEST_XML, AlfaCore.Tr.Translate("Error reading request XML:") + Environment.NewLine + ex.Message);
 			}
 			args = req.DocumentElement;
 
@@ -814,7 +813,7 @@ namespace SolnoLor.Common
 												}
 												catch (Exception aee)
 												{
-													LogHelper.WriteDebug(LogSubjects.Web, aee.Message, aee);
+													LogHelper.WriteDebug(LogSubjects.Presentation, aee.Message, aee);
 												}
 											}
 											else
@@ -855,7 +854,7 @@ namespace SolnoLor.Common
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.Web, "GetCurrentViewForFeedbackCheck " + ex.Message);
+					LogHelper.WriteDebug(LogSubjects.Presentation, "GetCurrentViewForFeedbackCheck " + ex.Message);
 				}
 			}
 			if (!string.IsNullOrEmpty(currentViewName))
@@ -892,7 +891,7 @@ namespace SolnoLor.Common
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.Web, ex.Message);
+						LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message);
 					}
 				}
 				App.MainSlideIn.ClearSection(MainSlideInToolbar.SectionType.CheckFeedbackObj);
@@ -900,7 +899,7 @@ namespace SolnoLor.Common
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Web, ex.Message);
+				LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message);
 			}
 
 			AlfaCore.AlfaDataSet args = null;
@@ -942,7 +941,7 @@ namespace SolnoLor.Common
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Web, ex.Message);
+				LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message);
 			}
 
 			bool b = false;
@@ -1093,7 +1092,7 @@ namespace SolnoLor.Common
 			strCss += Environment.NewLine + ".ddmenu_table[main_tlbr] tr._it[keyrow] td, .ddmenu_table[main_tlbr] tr._it[keyrow] button { color:" + ColorTranslator.ToHtml(GuiScheme.AppHeaderSubmenuItemKeySelectForeColor) + " !important; }" + Environment.NewLine;
 			strCss += Environment.NewLine + ".ddmenu_table[main_tlbr] tr._it[selected=true] { background-color:" + ColorTranslator.ToHtml(GuiScheme.AppHeaderSubmenuItemSelectedBackColor) + " !important; }" + Environment.NewLine;
 			strCss += Environment.NewLine + ".ddmenu_table[main_tlbr] tr._it[selected=true] td, .ddmenu_table[main_tlbr] tr._it[selected=true] button { color:" + ColorTranslator.ToHtml(GuiScheme.AppHeaderSubmenuItemSelectedForeColor) + " !important; }" + Environment.NewLine;
-			strCss += Environment.NewLine + ".ddmenu_table[main_tlbr] td.rarrow { background-image:url('" + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath(GuiScheme.AppHeaderSubmenuRightArrowImg, AlfaIconType.Png) + "') !important; background-repeat:no-repeat; background-position:10px 10px !important; }" + Environment.NewLine;					
+			strCss += Environment.NewLine + ".ddmenu_table[main_tlbr] td.rarrow { background-image:url('" + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath(GuiScheme.AppHeaderSubmenuRightArrowImg, AlfaIconType.Image) + "') !important; background-repeat:no-repeat; background-position:10px 10px !important; }" + Environment.NewLine;					
 
 			strCss += Environment.NewLine + "#loginform button:active, #loginform button:hover {background-color:" + ColorTranslator.ToHtml(GuiScheme.LoginFormBtnBackColorHover) + " !important;}" + Environment.NewLine;
 			strCss += Environment.NewLine + "#loginform input[type=text]:focus, #loginform input[type=password]:focus {border:solid 1px " + ColorTranslator.ToHtml(GuiScheme.LoginFormFieldBorderColorFocus) + ";box-shadow: 0px 0px 4px 0px " + ColorTranslator.ToHtml(GuiScheme.LoginFormFieldBorderColorFocus) + ";}" + Environment.NewLine;
@@ -1414,14 +1413,14 @@ namespace SolnoLor.Common
 
 
             strCss += Environment.NewLine + ".web_chkbox[aria-checked=true] tr > td:nth-child(1) > span {background-image: url('"
-                          + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlCheckboxChecked_darkgrey", AlfaIconType.Png) + "') !important;}" + Environment.NewLine;
+                          + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlCheckboxChecked_darkgrey", AlfaIconType.Image) + "') !important;}" + Environment.NewLine;
             strCss += Environment.NewLine + ".web_chkbox[aria-checked=false] tr > td:nth-child(1) > span {background-image: url('"
-                          + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlCheckboxUnchecked_darkgrey", AlfaIconType.Png) + "') !important;}" + Environment.NewLine;
+                          + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlCheckboxUnchecked_darkgrey", AlfaIconType.Image) + "') !important;}" + Environment.NewLine;
 
             strCss += Environment.NewLine + ".web_rdb_row[aria-checked=true] span {background-image: url('"
-                            + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlRadioCheckedDarkGrey", AlfaIconType.Png) + "') !important;}" + Environment.NewLine;
+                            + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlRadioCheckedDarkGrey", AlfaIconType.Image) + "') !important;}" + Environment.NewLine;
             strCss += Environment.NewLine + ".web_rdb_row[aria-checked=false] span {background-image: url('"
-                          + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlRadioUncheckedDarkGrey", AlfaIconType.Png) + "') !important;}" + Environment.NewLine;
+                          + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlRadioUncheckedDarkGrey", AlfaIconType.Image) + "') !important;}" + Environment.NewLine;
 
 			strCss += Environment.NewLine + ".btn-selectall-14 {background-image: url('"
 						  + GenericControl.SysGalleryImagePaths.SelectAll + "') !important;}" + Environment.NewLine;
@@ -1472,7 +1471,7 @@ namespace SolnoLor.Common
             AddGlobalControlStyle(this, "cardsview div[_cd][_ucs]", cardStyle, ref strCss);
             AddGlobalControlStyle(this, "download_btn", GuiScheme.PrimaryButtonSkin, ref strCss);
 			strCss += Environment.NewLine + ".download_btn span.pic {background-image: url('"
-						 + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlFileDownloadWhite", AlfaIconType.Png) + "') !important;}" + Environment.NewLine;
+						 + AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("DlFileDownloadWhite", AlfaIconType.Image) + "') !important;}" + Environment.NewLine;
 
 			// matrix visual selection layout
 			AlfaGuiScheme.VisualSelectionLayout layout = GuiScheme.MatrixVisualSelectionLayout;
@@ -1852,7 +1851,7 @@ namespace SolnoLor.Common
 			subSession.LastSuccessUrl = ControlRenderingHelper.AddSessionExpiredUrlParam(pageUrl);
 			string sMsg = Tr.Translate("Your session has expired. The Briritor Web Application will be automatically restarted.");
 			
-			AlfaLoginException ex = new AlfaLoginException(AlfaError.WebSessionExpired, sMsg, "");
+			AlfaLoginException ex = new AlfaLoginException(AlfaError.WEB_SESSION_EXPIRED, sMsg, "");
 			ex.SessionExpireLogoFileName = this.SubSession.ModelSource.GuiScheme.ExpireLogoRuntimeFileName;
 			throw ex;
 		}
@@ -1992,7 +1991,7 @@ namespace SolnoLor.Common
 								}
 								catch (Exception ex)
 								{
-									LogHelper.WriteDebug(LogSubjects.Web, ex.Message, ex);
+									LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 								}
 							}
 
@@ -2021,7 +2020,7 @@ namespace SolnoLor.Common
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Web, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
 			}
 
 			//Remove widespread changes for this session
@@ -2038,7 +2037,7 @@ namespace SolnoLor.Common
 		{
 			subSession.LastSuccessUrl = pageUrl;
 			SubSessionManager mgr = SubSessionManager.GetFromSession(Session);
-			AlfaError ae = AlfaError.Unspecified;
+			AlfaError ae = AlfaError.UNKNOWN_ERROR;
 			string logoFileName = "";
 
 			if (null != mgr)
@@ -2046,18 +2045,18 @@ namespace SolnoLor.Common
 				logoFileName = this.SubSession.ModelSource.GuiScheme.ExpireLogoRuntimeFileName;
 				if (mgr.SubSessions.Count > 1)
 				{
-					ae = AlfaError.WebSessionExpired;
+					ae = AlfaError.WEB_SESSION_EXPIRED;
 					if (null != subSession)
 						mgr.DisposeSubSession(subSession);
 				}
 				else
 				{
-					ae = AlfaError.WebSessionKilled;
+					ae = AlfaError.WEB_KILL_SESSION;
 				}
 			}
 			else
 			{
-				ae = AlfaError.WebSessionKilled;
+				ae = AlfaError.WEB_KILL_SESSION;
 			}
 			AlfaLoginException ex = new AlfaLoginException(ae, "", "");
 			ex.SessionExpireLogoFileName = logoFileName;
@@ -2210,7 +2209,7 @@ namespace SolnoLor.Common
 			if (App.CurrentView != null)
 			{
 				captionStr = (App.CurrentView as AlfaPresentationObject).Caption;
-				if (App.CurrentView.ViewType != AlfaViewType.BusinessProcess && !string.IsNullOrEmpty(App.CurrentView.SubCaption))
+				if (App.CurrentView.ViewType != AlfaViewType.Workflow && !string.IsNullOrEmpty(App.CurrentView.SubCaption))
 					captionStr += "/" + App.CurrentView.SubCaption;
 
 				// Remove unwanted control chars from text, e.g. when echoing back a malevolent URL

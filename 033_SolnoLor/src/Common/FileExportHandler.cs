@@ -249,22 +249,22 @@ namespace SolnoLor.Common
                     {
                         // Need to show something for a file not found
                         string errorComment = Tr.Translate("Requested file does not exist.");
-                        LogHelper.WriteError(LogSubjects.ExportHandling, errorComment);
+                        LogHelper.WriteError(LogSubjects.Import, errorComment);
                         RedirectToErrorPage(context, errorComment);
                     }
                 }
                 else
                 {
                     string errorComment = Tr.Translate("Download of requested file not possible");
-                    LogHelper.WriteError(LogSubjects.ExportHandling, errorComment);
+                    LogHelper.WriteError(LogSubjects.Import, errorComment);
                     RedirectToErrorPage(context, errorComment);
                 }
             }
             else
             {
-                LogHelper.WriteWarning(LogSubjects.ExportHandling, Tr.Translate("Export file handler called without session state."));
+                LogHelper.WriteWarning(LogSubjects.Import, Tr.Translate("Export file handler called without session state."));
                 string errorComment = Tr.Translate("Download of requested file not possible");
-                LogHelper.WriteError(LogSubjects.ExportHandling, errorComment);
+                LogHelper.WriteError(LogSubjects.Import, errorComment);
                 RedirectToErrorPage(context, errorComment);
             }
         }
@@ -344,7 +344,7 @@ namespace SolnoLor.Common
         {
             try
             {
-                LogHelper.WriteDebug(LogSubjects.ExportHandling, Tr.Translate("FileExportHandler received request " + context.Request.Url.ToString()));
+                LogHelper.WriteDebug(LogSubjects.Import, Tr.Translate("FileExportHandler received request " + context.Request.Url.ToString()));
                 UploadFileToCustomer(context);
             }
             catch (Exception e)

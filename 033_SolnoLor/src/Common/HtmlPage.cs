@@ -110,7 +110,7 @@ namespace SolnoLor.Common
       {
         // A failure while collecting includes is only logged at debug level, and the page still
         // renders without those includes.
-        LogHelper.WriteDebug(LogSubjects.HTML, "HtmlPage OnPreRender exception", ex);
+        LogHelper.WriteDebug(LogSubjects.Presentation, "HtmlPage OnPreRender exception", ex);
       }
     }
 

@@ -345,9 +345,9 @@ namespace SolnoLor.Common
             // Presence is never confirmed on the server, so the image is always emitted hidden and
             // with zero width. Client script is expected to reveal it using the attributes below.
             bool bConfirmSkype = false;
-            string unknownIcon = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_unknown", AlfaIconType.Standard);
+            string unknownIcon = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_unknown", AlfaIconType.Small);
             string availabilityIcon = "unknown";
-            string presenceStatusIcon = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_" + availabilityIcon, AlfaIconType.Standard);
+            string presenceStatusIcon = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_" + availabilityIcon, AlfaIconType.Small);
             if (String.IsNullOrEmpty(presenceStatusIcon)) presenceStatusIcon = unknownIcon;
             GenericControl wrapperDiv = parent.CreateControl("span");
             if (!bIsTeams) wrapperDiv.AddClass("skype_presence_div"); else  wrapperDiv.AddClass("teams_presence_div");
@@ -410,29 +410,29 @@ namespace SolnoLor.Common
             else result.Tooltip = Tr.Translate("Click to start MS Teams chat with:") + " " + toSkypeId + " (" + Tr.Translate("presence") + " " + Tr.Translate(availability) + ")";
             // Icon paths for each presence state are attached so the client can swap the image
             // source. Teams uses the same skype_ icon names.
-            String imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_online", AlfaIconType.Standard);
+            String imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_online", AlfaIconType.Small);
             result.Attributes["presence_available"] = imgFileName;
-            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_busy", AlfaIconType.Standard);
+            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_busy", AlfaIconType.Small);
             result.Attributes["presence_busy"] = imgFileName;
-            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_away", AlfaIconType.Standard);
+            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_away", AlfaIconType.Small);
             result.Attributes["presence_away"] = imgFileName;
-            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_do-not-disturb", AlfaIconType.Standard);
+            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_do-not-disturb", AlfaIconType.Small);
             result.Attributes["presence_do-not-disturb"] = imgFileName;
-            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_offline", AlfaIconType.Standard);
+            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_offline", AlfaIconType.Small);
             result.Attributes["presence_offline"] = imgFileName;
-            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_idle", AlfaIconType.Standard);
+            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_idle", AlfaIconType.Small);
             result.Attributes["presence_ídle"] = imgFileName;
-            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_idlebusy", AlfaIconType.Standard);
+            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_idlebusy", AlfaIconType.Small);
             result.Attributes["presence_idlebusy"] = imgFileName;
-            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_idleonline", AlfaIconType.Standard);
+            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_idleonline", AlfaIconType.Small);
             result.Attributes["presence_idleonline"] = imgFileName;
-            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_none", AlfaIconType.Standard);
+            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_none", AlfaIconType.Small);
             result.Attributes["presence_none"] = imgFileName;
-            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_be-right-back", AlfaIconType.Standard);
+            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_be-right-back", AlfaIconType.Small);
             result.Attributes["presence_be-right-back"] = imgFileName;
-            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_hidden", AlfaIconType.Standard);
+            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_hidden", AlfaIconType.Small);
             result.Attributes["presence_hidden"] = imgFileName;
-            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_unknown", AlfaIconType.Standard);
+            imgFileName = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("skype_unknown", AlfaIconType.Small);
             result.Attributes["presence_unknown"] = imgFileName;
             // The anchor is returned, not the image, so callers work with the clickable element.
             return linkAnchor;
@@ -466,7 +466,7 @@ namespace SolnoLor.Common
                 for (int i = menu.Count - 1; i >= 0; i--)
                 {
                     AlfaButton btn = menu[i];
-                    if (btn.Operation == ButtonOperation.ShowInSeparatedForm || btn.Operation == ButtonOperation.ShowInNewForm)
+                    if (btn.Operation == ButtonOperation.Modeless || btn.Operation == ButtonOperation.Modeless)
                     {
                         // Without an instance, the first matching button counted from the end is
                         // always taken, and its caption is left unchanged.
@@ -498,7 +498,7 @@ namespace SolnoLor.Common
                                 navButton.Caption = Tr.Translate("Open Folder");
                             }
                             else if (btn.IsStandard ||
-                                (btn.Operation == ButtonOperation.ShowInSeparatedForm &&
+                                (btn.Operation == ButtonOperation.Modeless &&
                                 btn.View == ""))
                             {
                                 navButton = btn;
@@ -584,7 +584,7 @@ namespace SolnoLor.Common
                     if (imgFileName != "")
                     {
                         btnElement.SetAttribute("haspic", "true");
-                        imgFileName = AlfaRunTimeEnv.GetGalleryIconFullPath(imgFileName, AlfaIconType.Standard);
+                        imgFileName = AlfaRunTimeEnv.GetGalleryIconFullPath(imgFileName, AlfaIconType.Small);
                     }
                     else
                     {

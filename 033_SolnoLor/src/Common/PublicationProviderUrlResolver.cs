@@ -14,9 +14,9 @@ namespace SolnoLor.Common
   /// Maps URLs requested by the internal browser to physical files under the application root or to
   /// downloaded export files.
   /// </summary>
-  public class PublicationProviderUrlResolver : IInternalBrowserUrlResolver
+  public class PublicationProviderUrlResolver : ObveVo.IInternalBrowserUrlResolver
   {
-    private const LogSubjects resolverSubject = LogSubjects.HTML;
+    private const LogSubjects resolverSubject = LogSubjects.Presentation;
 
     private static int _instanceIdGenerator = 0;
     /// <summary>

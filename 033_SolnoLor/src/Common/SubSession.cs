@@ -295,16 +295,16 @@ namespace SolnoLor.Common
             {
                 case AppClientType.WebCommon:
                     currMs = new AlfaWebModelSource(mainMs);
-                    currMs.AlfaProduct = AlfaProducts.AlfaWeb;
+                    currMs.AlfaProduct = AlfaProducts.WebApplication;
                     break;
                 case AppClientType.WebExpand:
-                    if (!bDesignTest && !AlfaWebApplication.CanCreateNewExpandSubSession()) throw new AlfaCore.AlfaException(AlfaError.WEB_EXPAND_SESSIONS_EXHAUSTED, Tr.Translate("Web Expand sessions limit has been exhausted."));
+                    if (!bDesignTest && !AlfaWebApplication.CanCreateNewExpandSubSession()) throw new AlfaCore.AlfaException(AlfaError.WEB_WEB_EXPAND_SESSION_LIMIT, Tr.Translate("Web Expand sessions limit has been exhausted."));
                     currMs = new AlfaModelSource(true);
-                    currMs.AlfaProduct = AlfaProducts.AlfaWebExpand;
+                    currMs.AlfaProduct = AlfaProducts.ExpandWeb;
                     break;
                 case AppClientType.WebStateless:
                     currMs = new AlfaStatelessModelSource(mainMs);
-                    currMs.AlfaProduct = AlfaProducts.AlfaWeb;
+                    currMs.AlfaProduct = AlfaProducts.WebApplication;
                     break;
                 default:
                     throw new AlfaException(Tr.Translate("Unknown client type"));
@@ -500,7 +500,7 @@ namespace SolnoLor.Common
             if (bWriteLog) {
                 string userName = ModelSource.GetUserTrackingName();
                 string s = string.Format(Tr.Translate("The user {0} has logged out successfully."), userName);
-                LogHelper.WriteInfo(LogSubjects.LOGIN, s);
+                LogHelper.WriteInfo(LogSubjects.Authentication, s);
             }
 
             loginInfo.Username = "";
@@ -698,7 +698,7 @@ namespace SolnoLor.Common
                 
             }catch(Exception e)
             {
-                LogHelper.WriteError(LogSubjects.LOGIN, Tr.Translate(""), e);
+                LogHelper.WriteError(LogSubjects.Authentication, Tr.Translate(""), e);
             }
         }
 
@@ -723,7 +723,7 @@ namespace SolnoLor.Common
                 }
             }catch(Exception e)
             {
-                LogHelper.WriteError(LogSubjects.LOGIN, Tr.Translate(""), e);
+                LogHelper.WriteError(LogSubjects.Authentication, Tr.Translate(""), e);
             }
         }
 

@@ -26,7 +26,7 @@ namespace SolnoLor.Controllers
       // Only bearer tokens issued for the ApiV2 endpoint may activate licences; anything else is
       // refused with ACCESS_DENIED.
       if (rp != AlfaCore.Rest.RestEndPoints.ApiV2)
-        throw new AlfaCore.Rest.v2.RestException(QuanoLix.AlfaError.ACCESS_DENIED);
+        throw new AlfaCore.Rest.v2.RestException(QuanoLix.AlfaError.REST_ERROR_ACCESS_DENIED);
 
       LicenseInfo lnfo = new LicenseInfo();
       lnfo.EnvID = req.EnvID;

@@ -9,7 +9,6 @@ using AlfaCore;
 using AlfaCore.Rest;
 using AlfaCore.Rest.v2;
 using SolnoLor.Code;
-using CyriZa;
 using CyriZa.Rest;
 using System.Web.Http.Results;
 

@@ -22,7 +22,7 @@ namespace SolnoLor.Controllers
 
         void IHttpHandler.ProcessRequest(HttpContext context)
         {
-            throw new AlfaLoginException(AlfaError.LicensingModuleInitializationFailed);
+            throw new AlfaLoginException(AlfaError.ALFALICENSE_UNDEFINED);
         }
 
     }

@@ -50,17 +50,17 @@ namespace SolnoLor.Controllers
             try
             {
                 sw.Start();
-                LogHelper.WriteDebug(LogSubjects.WEBSERVICE, "REST: update scim");
+                LogHelper.WriteDebug(LogSubjects.REST, "REST: update scim");
                 RestEndPoints restEndpoint = RestEndPoints.briritor;
                 ms = CreateModelSource(restEndpoint);
-                ms.CheckRestMethodAccess(RestEndPointMethods.DataUpdate, AlfaError.AE_RESTNOACCESSREQUESTCHANGEALLOWED);
+                ms.CheckRestMethodAccess(RestEndPointMethods.DataUpdate, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
                 ms.DB.Connection.Close();
                 ms.DB.Connection.Open();
 
                 AlfaClass aUserClass = ms.FindClassByName("ALFA_EXTERNAL_USER");
                 if (aUserClass == null)
                 {
-                    LogHelper.WriteError(LogSubjects.WEBSERVICE, "REST call Exception: unable to find ALFA_EXTERNAL_USER Class");
+                    LogHelper.WriteError(LogSubjects.REST, "REST call Exception: unable to find ALFA_EXTERNAL_USER Class");
                     ms?.Clear();
 
                     return ResponseErrorResult(new Exception("Unable to import external users, class not found"));
@@ -77,18 +77,18 @@ namespace SolnoLor.Controllers
                 catch (Exception ex)
                 {
                     bRes = false;
-                    LogHelper.WriteError(LogSubjects.WEBSERVICE, "REST call Exception: unable to clean ALFA_EXTERNAL_USER table: " + ex.Message);
+                    LogHelper.WriteError(LogSubjects.REST, "REST call Exception: unable to clean ALFA_EXTERNAL_USER table: " + ex.Message);
                 }
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.WEBSERVICE, "REST call Exception: " + ex.Message + ".");
+                LogHelper.WriteError(LogSubjects.REST, "REST call Exception: " + ex.Message + ".");
                 return ResponseErrorResult(ex);
             }
             finally
             {
                 sw.Stop();
-                LogHelper.WriteInfo(LogSubjects.WEBSERVICE, $"REST call Time required {sw.Elapsed}");
+                LogHelper.WriteInfo(LogSubjects.REST, $"REST call Time required {sw.Elapsed}");
                 ms?.Clear();
             }
 
@@ -109,13 +109,13 @@ namespace SolnoLor.Controllers
         {
             Stopwatch sw = new Stopwatch();
             sw.Start();
-            LogHelper.WriteDebug(LogSubjects.WEBSERVICE, "REST: update scim");
+            LogHelper.WriteDebug(LogSubjects.REST, "REST: update scim");
 
             if (scimUpdateUsers.Users.Count == 0)
             {
-                LogHelper.WriteDebug(LogSubjects.WEBSERVICE, "REST: update scim, nothing to do user list is empty");
+                LogHelper.WriteDebug(LogSubjects.REST, "REST: update scim, nothing to do user list is empty");
                 sw.Stop();
-                LogHelper.WriteError(LogSubjects.WEBSERVICE, $"REST call Time required, nothing to do {sw.Elapsed}");
+                LogHelper.WriteError(LogSubjects.REST, $"REST call Time required, nothing to do {sw.Elapsed}");
                 return ResponseOkResult("OK");
             }
 
@@ -125,7 +125,7 @@ namespace SolnoLor.Controllers
             {
                 RestEndPoints restEndpoint = RestEndPoints.briritor;
                 ms = CreateModelSource( restEndpoint );
-                ms.CheckRestMethodAccess( RestEndPointMethods.DataUpdate, AlfaError.AE_RESTNOACCESSREQUESTCHANGEALLOWED );
+                ms.CheckRestMethodAccess( RestEndPointMethods.DataUpdate, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED );
                 ms.DB.Connection.Close();
                 ms.DB.Connection.Open();
                 List<ScimUser> usersToUpdate = scimUpdateUsers.Users;
@@ -133,7 +133,7 @@ namespace SolnoLor.Controllers
                 AlfaClass aUserClass = ms.FindClassByName("ALFA_EXTERNAL_USER");
                 if (aUserClass == null)
                 {
-                    LogHelper.WriteError(LogSubjects.WEBSERVICE, "REST call Exception: unable to find ALFA_EXTERNAL_USER Class");
+                    LogHelper.WriteError(LogSubjects.REST, "REST call Exception: unable to find ALFA_EXTERNAL_USER Class");
                     if (ms is object)
                         ms.Clear();
 
@@ -224,20 +224,20 @@ namespace SolnoLor.Controllers
                     try
                     {
                         sw.Restart();
-                        LogHelper.WriteInfo(LogSubjects.WEBSERVICE, "REST call first update command  " + updateStatement);
+                        LogHelper.WriteInfo(LogSubjects.REST, "REST call first update command  " + updateStatement);
                         IDbCommand updCmd = ms.DB.CreateCommandObject(updateStatement);
                         ms.DB.ExecuteNonQuery(updCmd);
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteInfo(LogSubjects.WEBSERVICE, $"REST call Error first update  {sw.Elapsed}");
-                        LogHelper.WriteDebug(LogSubjects.WEBSERVICE, "REST call Error first update ex " + ex.Message);
+                        LogHelper.WriteInfo(LogSubjects.REST, $"REST call Error first update  {sw.Elapsed}");
+                        LogHelper.WriteDebug(LogSubjects.REST, "REST call Error first update ex " + ex.Message);
                     }
                 }
                 finally
                 {
                     sw.Stop();
-                    LogHelper.WriteInfo(LogSubjects.WEBSERVICE, $"REST call Time required until success {sw.Elapsed}");
+                    LogHelper.WriteInfo(LogSubjects.REST, $"REST call Time required until success {sw.Elapsed}");
                 }
 
                 // Step 2 removes the users that step 1 just updated from staging. After this, the
@@ -253,20 +253,20 @@ namespace SolnoLor.Controllers
                     try
                     {
                         sw.Restart();
-                        LogHelper.WriteInfo(LogSubjects.WEBSERVICE, "REST call first update command  " + saveDeleteStatement);
+                        LogHelper.WriteInfo(LogSubjects.REST, "REST call first update command  " + saveDeleteStatement);
                         IDbCommand updCmd = ms.DB.CreateCommandObject(saveDeleteStatement);
                         ms.DB.ExecuteNonQuery(updCmd);
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteInfo(LogSubjects.WEBSERVICE, $"REST call Error first update  {sw.Elapsed}");
-                        LogHelper.WriteDebug(LogSubjects.WEBSERVICE, "REST call Error first update ex " + ex.Message);
+                        LogHelper.WriteInfo(LogSubjects.REST, $"REST call Error first update  {sw.Elapsed}");
+                        LogHelper.WriteDebug(LogSubjects.REST, "REST call Error first update ex " + ex.Message);
                     }
                 }
                 finally
                 {
                     sw.Stop();
-                    LogHelper.WriteInfo(LogSubjects.WEBSERVICE, $"REST call Time required until success {sw.Elapsed}");
+                    LogHelper.WriteInfo(LogSubjects.REST, $"REST call Time required until success {sw.Elapsed}");
                 }
 
                 string countStatement = @"select count(*) from " + importTableName;
@@ -284,14 +284,14 @@ namespace SolnoLor.Controllers
                             // ROW_NUMBER numbering below starts at startId+1, which keeps it
                             // inside the reserved range.
                             int startId = ms.DB.ModelSource.ReserveInstanceId(aUserClass, countResult + 2);
-                            LogHelper.WriteInfo(LogSubjects.WEBSERVICE, $"startId {startId} for class id {aUserClass.Id} count {countResult}");
+                            LogHelper.WriteInfo(LogSubjects.REST, $"startId {startId} for class id {aUserClass.Id} count {countResult}");
 
                             string maxResultStatement = @"select max(ALFA_INSTID) from " + aUserClass.DBTableName;
                             IDbCommand maxResultCmd = ms.DB.CreateCommandObject(maxResultStatement);
                             var rslt = ms.DB.ExecuteScalar(maxResultCmd);
                             if (int.TryParse(rslt.ToString(), out int maxResult))
                             {
-                                LogHelper.WriteInfo(LogSubjects.WEBSERVICE,
+                                LogHelper.WriteInfo(LogSubjects.REST,
                                     $"maxResult {maxResult} startId {startId} used for class id {aUserClass.Id} count {countResult}");
                                 // The counter can lag behind IDs already present in the table. If
                                 // the table max is 900 and startId is 850, another 51 IDs are
@@ -302,7 +302,7 @@ namespace SolnoLor.Controllers
                                 {
                                     int requestNew = maxResult - startId + 1;
                                     startId = ms.DB.ModelSource.ReserveInstanceId(aUserClass, requestNew);
-                                    LogHelper.WriteInfo(LogSubjects.WEBSERVICE,
+                                    LogHelper.WriteInfo(LogSubjects.REST,
                                         $"maxResult {maxResult} startId {startId} used for class id {aUserClass.Id} count {countResult}");
                                 }
                             }
@@ -322,27 +322,27 @@ namespace SolnoLor.Controllers
 
                             try
                             {
-                                LogHelper.WriteInfo(LogSubjects.WEBSERVICE, "REST call first update command  " + updateExternalIdStatement);
+                                LogHelper.WriteInfo(LogSubjects.REST, "REST call first update command  " + updateExternalIdStatement);
                                 IDbCommand updCmd = ms.DB.CreateCommandObject(updateExternalIdStatement);
                                 ms.DB.ExecuteNonQuery(updCmd);
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteInfo(LogSubjects.WEBSERVICE, $"REST call Error first update  {sw.Elapsed}");
-                                LogHelper.WriteDebug(LogSubjects.WEBSERVICE, "REST call Error first update ex " + ex.Message);
+                                LogHelper.WriteInfo(LogSubjects.REST, $"REST call Error first update  {sw.Elapsed}");
+                                LogHelper.WriteDebug(LogSubjects.REST, "REST call Error first update ex " + ex.Message);
                             }
                         }
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteInfo(LogSubjects.WEBSERVICE, $"REST call Error first update  {sw.Elapsed}");
-                        LogHelper.WriteDebug(LogSubjects.WEBSERVICE, "REST call Error first update ex " + ex.Message);
+                        LogHelper.WriteInfo(LogSubjects.REST, $"REST call Error first update  {sw.Elapsed}");
+                        LogHelper.WriteDebug(LogSubjects.REST, "REST call Error first update ex " + ex.Message);
                     }
                 }
                 finally
                 {
                     sw.Stop();
-                    LogHelper.WriteInfo(LogSubjects.WEBSERVICE, $"REST call Time required until success {sw.Elapsed}");
+                    LogHelper.WriteInfo(LogSubjects.REST, $"REST call Time required until success {sw.Elapsed}");
                 }
 
                 try
@@ -401,43 +401,43 @@ namespace SolnoLor.Controllers
 
                         try
                         {
-                            LogHelper.WriteInfo(LogSubjects.WEBSERVICE,
+                            LogHelper.WriteInfo(LogSubjects.REST,
                                 "REST call first update command  " + insertNewUserStatement);
                             IDbCommand updCmd = ms.DB.CreateCommandObject(insertNewUserStatement);
                             ms.DB.ExecuteNonQuery(updCmd);
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteInfo(LogSubjects.WEBSERVICE, $"REST call Error first update  {sw.Elapsed}");
-                            LogHelper.WriteDebug(LogSubjects.WEBSERVICE,
+                            LogHelper.WriteInfo(LogSubjects.REST, $"REST call Error first update  {sw.Elapsed}");
+                            LogHelper.WriteDebug(LogSubjects.REST,
                                 "REST call Error first update ex " + ex.Message);
                         }
                     }
                     catch (Exception)
                     {
-                        LogHelper.WriteInfo(LogSubjects.WEBSERVICE, $"REST call Error first update  {sw.Elapsed}");
+                        LogHelper.WriteInfo(LogSubjects.REST, $"REST call Error first update  {sw.Elapsed}");
                     }
                 }
                 finally
                 {
                     sw.Stop();
-                    LogHelper.WriteInfo(LogSubjects.WEBSERVICE, $"REST call Time required until success {sw.Elapsed}");
+                    LogHelper.WriteInfo(LogSubjects.REST, $"REST call Time required until success {sw.Elapsed}");
                 }
 
                 bRes = true;
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.WEBSERVICE, "REST call Exception: " + ex.Message + ".");
+                LogHelper.WriteError(LogSubjects.REST, "REST call Exception: " + ex.Message + ".");
                 sw.Stop();
-                LogHelper.WriteError(LogSubjects.WEBSERVICE, $"REST call Time required until failure {sw.Elapsed}");
+                LogHelper.WriteError(LogSubjects.REST, $"REST call Time required until failure {sw.Elapsed}");
                 return ResponseErrorResult(ex);
             }
             finally
             {
                 ms?.Clear();
                 sw.Stop();
-                LogHelper.WriteInfo(LogSubjects.WEBSERVICE, $"REST call Time required until success {sw.Elapsed}");
+                LogHelper.WriteInfo(LogSubjects.REST, $"REST call Time required until success {sw.Elapsed}");
             }
 
             return ResponseOkResult("OK");
@@ -458,13 +458,13 @@ namespace SolnoLor.Controllers
         {
             Stopwatch sw = new Stopwatch();
             sw.Start();
-            LogHelper.WriteInfo(LogSubjects.WEBSERVICE, "REST: update scim");
+            LogHelper.WriteInfo(LogSubjects.REST, "REST: update scim");
 
             if (scimUpdateGroups.Groups.Count == 0)
             {
-                LogHelper.WriteInfo(LogSubjects.WEBSERVICE, "REST: update scim, nothing to do group list is empty");
+                LogHelper.WriteInfo(LogSubjects.REST, "REST: update scim, nothing to do group list is empty");
                 sw.Stop();
-                LogHelper.WriteInfo(LogSubjects.WEBSERVICE, $"REST call Time required, nothing to do {sw.Elapsed}");
+                LogHelper.WriteInfo(LogSubjects.REST, $"REST call Time required, nothing to do {sw.Elapsed}");
                 return ResponseOkResult("OK");
             }
 
@@ -474,7 +474,7 @@ namespace SolnoLor.Controllers
             {
                 RestEndPoints restEndpoint = RestEndPoints.briritor;
                 ms = CreateModelSource(restEndpoint);
-                ms.CheckRestMethodAccess(RestEndPointMethods.DataUpdate, AlfaError.AE_RESTNOACCESSREQUESTCHANGEALLOWED);
+                ms.CheckRestMethodAccess(RestEndPointMethods.DataUpdate, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
                 ms.DB.Connection.Close();
                 ms.DB.Connection.Open();
 
@@ -482,7 +482,7 @@ namespace SolnoLor.Controllers
 
                 if (aUserGroupClass == null)
                 {
-                    LogHelper.WriteError(LogSubjects.WEBSERVICE, "REST call Exception: unable to find ALFA_EXTERNAL_USERGROUP Class");
+                    LogHelper.WriteError(LogSubjects.REST, "REST call Exception: unable to find ALFA_EXTERNAL_USERGROUP Class");
                     if (ms != null)
                         ms.Clear();
                     return ResponseErrorResult(new Exception("Unable to import external groups, class not found"));
@@ -672,14 +672,14 @@ END
                 catch (Exception ex)
                 {
                     bRes = false;
-                    LogHelper.WriteError(LogSubjects.WEBSERVICE, "REST call Exception: unable to clean ALFA_EXTERNAL_USERGROUP table " + ex.Message);
+                    LogHelper.WriteError(LogSubjects.REST, "REST call Exception: unable to clean ALFA_EXTERNAL_USERGROUP table " + ex.Message);
                 }
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.WEBSERVICE, "REST call Exception: " + ex.Message);
+                LogHelper.WriteError(LogSubjects.REST, "REST call Exception: " + ex.Message);
                 sw.Stop();
-                LogHelper.WriteError(LogSubjects.WEBSERVICE, $"REST call Time required until failure {sw.Elapsed}");
+                LogHelper.WriteError(LogSubjects.REST, $"REST call Time required until failure {sw.Elapsed}");
                 return ResponseErrorResult(ex);
             }
             finally
@@ -695,7 +695,7 @@ END
             }
 
             sw.Stop();
-            LogHelper.WriteInfo(LogSubjects.WEBSERVICE, $"REST call Time required until success {sw.Elapsed}");
+            LogHelper.WriteInfo(LogSubjects.REST, $"REST call Time required until success {sw.Elapsed}");
             return ResponseOkResult("OK");
         }
 
@@ -714,20 +714,20 @@ END
             Stopwatch sw = new Stopwatch();
             sw.Start();
             TimeSpan completeTime = TimeSpan.Zero;
-            LogHelper.WriteInfo(LogSubjects.WEBSERVICE, "REST: update Briritor users from SCIM import");
+            LogHelper.WriteInfo(LogSubjects.REST, "REST: update Briritor users from SCIM import");
             RestModelSource ms = null;
             bool bRes = false;
             try
             {
                 RestEndPoints restEndpoint = RestEndPoints.briritor;
                 ms = CreateModelSource( restEndpoint);
-                ms.CheckRestMethodAccess(RestEndPointMethods.DataUpdate, AlfaError.AE_RESTNOACCESSREQUESTCHANGEALLOWED);
-                ms.CheckRestMethodAccess(RestEndPointMethods.DataDelete, AlfaError.AE_RESTNOACCESSREQUESTCHANGEALLOWED);
+                ms.CheckRestMethodAccess(RestEndPointMethods.DataUpdate, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
+                ms.CheckRestMethodAccess(RestEndPointMethods.DataDelete, AlfaError.REST_ERROR_UPDATE_ACCESS_DENIED);
                 ms.DB.Connection.Close();
                 ms.DB.Connection.Open();
                 sw.Stop();
                 completeTime = sw.Elapsed;
-                LogHelper.WriteInfo(LogSubjects.WEBSERVICE,
+                LogHelper.WriteInfo(LogSubjects.REST,
                    $"REST call Time required for connection init {sw.Elapsed}");
                 sw.Restart();
                 AlfaClass aUserClass = ms.FindClassByName("Person");
@@ -756,7 +756,7 @@ END
 
                 sw.Stop();
                 completeTime += sw.Elapsed;
-                LogHelper.WriteInfo(LogSubjects.WEBSERVICE,
+                LogHelper.WriteInfo(LogSubjects.REST,
                     $"REST call Time required for temp import of data {sw.Elapsed}");
                 sw.Restart();
 
@@ -768,7 +768,7 @@ END
 
                 sw.Stop();
                 completeTime += sw.Elapsed;
-                LogHelper.WriteInfo(LogSubjects.WEBSERVICE,
+                LogHelper.WriteInfo(LogSubjects.REST,
                     $"REST call Time required for updating of person data {sw.Elapsed}");
                 sw.Restart();
 
@@ -777,16 +777,16 @@ END
 
                 sw.Stop();
                 completeTime += sw.Elapsed;
-                LogHelper.WriteInfo(LogSubjects.WEBSERVICE,
+                LogHelper.WriteInfo(LogSubjects.REST,
                     $"REST call Time required for updating of profiles based on group data {sw.Elapsed}");
                 sw.Restart();
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.WEBSERVICE, "REST call Exception: " + ex.Message);
+                LogHelper.WriteError(LogSubjects.REST, "REST call Exception: " + ex.Message);
                 sw.Stop();
                 completeTime += sw.Elapsed;
-                LogHelper.WriteError(LogSubjects.WEBSERVICE, $"REST call Time required until failure {completeTime}");
+                LogHelper.WriteError(LogSubjects.REST, $"REST call Time required until failure {completeTime}");
                 return ResponseErrorResult(ex);
             }
             finally
@@ -796,7 +796,7 @@ END
 
             sw.Stop();
             completeTime += sw.Elapsed;
-            LogHelper.WriteInfo(LogSubjects.WEBSERVICE, $"REST call Time required until success {completeTime}");
+            LogHelper.WriteInfo(LogSubjects.REST, $"REST call Time required until success {completeTime}");
             return ResponseOkResult("OK");
         }
 
@@ -832,7 +832,7 @@ delete from RELATIONS
 			where RELATIONS.FROMREF = d.FROMREF and d.TOREF = RELATIONS.TOREF and RELATIONS.PROPERTY = 'PROFILES'); 
 
 ";
-                LogHelper.WriteDebug(LogSubjects.WEBSERVICE, "REST call SQL " + profileRelationsQuery);
+                LogHelper.WriteDebug(LogSubjects.REST, "REST call SQL " + profileRelationsQuery);
                 var profileRelationsCmd = ms.DB.CreateCommandObject(profileRelationsQuery);
                 // This runs the command directly, outside the ms.DB helper used by the endpoints.
                 profileRelationsCmd.ExecuteNonQuery();
@@ -903,7 +903,7 @@ delete from RELATIONS
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.WEBSERVICE,
+                LogHelper.WriteError(LogSubjects.REST,
                     "REST call Exception: unable to update Group " + scimGroup.GroupName + " " + ex.Message + "." +
                     Environment.NewLine + "Abort execution.");
             }
@@ -955,7 +955,7 @@ delete from RELATIONS
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.WEBSERVICE,
+                LogHelper.WriteError(LogSubjects.REST,
                     "REST call Exception: unable to update Group " + scimGroup.GroupName + " " + ex.Message + "." +
                     Environment.NewLine + "Abort execution.");
             }
@@ -1126,7 +1126,7 @@ delete from RELATIONS
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.WEBSERVICE, "REST call Exception: unable to find user " + scimUser.UserName + " " + ex.Message +
+                LogHelper.WriteError(LogSubjects.REST, "REST call Exception: unable to find user " + scimUser.UserName + " " + ex.Message +
                                                   Environment.NewLine + "Abort execution.");
             }
         }
@@ -1140,7 +1140,7 @@ delete from RELATIONS
 				set u.ALFA_REFSTR = p.REFSTR
 				from {classPerson.DBTableName} p, {classExternalUser.DBTableName} u 
 				where p.USER_NAME = u.USERNAME and p.EMAIL = u.EMAIL";
-            LogHelper.WriteDebug(LogSubjects.WEBSERVICE, "REST call SQL " + sqlStr);
+            LogHelper.WriteDebug(LogSubjects.REST, "REST call SQL " + sqlStr);
             IDbCommand cmd = ms.DB.CreateCommandObject(sqlStr);
             cmd.ExecuteNonQuery();
 
@@ -1148,7 +1148,7 @@ delete from RELATIONS
       INSERT INTO {refstrsTableName} (EXTERNALID, ALFA_REFSTR)
 	         select u.EXTERNALID, u.ALFA_REFSTR from {classPerson.DBTableName} p, {classExternalUser.DBTableName} u 
              where p.USER_NAME = u.USERNAME and p.EMAIL = u.EMAIL";
-            LogHelper.WriteDebug(LogSubjects.WEBSERVICE,
+            LogHelper.WriteDebug(LogSubjects.REST,
                 "REST call SQL " + sqlStrStoreRefs);
             IDbCommand cmdStoreRefs = ms.DB.CreateCommandObject(sqlStrStoreRefs);
             cmdStoreRefs.ExecuteNonQuery();
@@ -1161,7 +1161,7 @@ delete from RELATIONS
 				from {classExternalUser.DBTableName} u, {classPerson.DBTableName} p
                 where u.USERNAME = p.USER_NAME and u.EMAIL <> p.EMAIL and
                  (p.REFSTR not in (select  ALFA_REFSTR from {refstrsTableName}))";
-            LogHelper.WriteDebug(LogSubjects.WEBSERVICE, "REST call SQL " + sqlStrAgain);
+            LogHelper.WriteDebug(LogSubjects.REST, "REST call SQL " + sqlStrAgain);
             IDbCommand cmdAgain = ms.DB.CreateCommandObject(sqlStrAgain);
             cmdAgain.ExecuteNonQuery();
 
@@ -1177,7 +1177,7 @@ delete from RELATIONS
 	         select u.EXTERNALID, u.ALFA_REFSTR from {classPerson.DBTableName} p, {classExternalUser.DBTableName} u 
              where p.USER_NAME = u.USERNAME and p.EMAIL <> u.EMAIL
 	          and (p.REFSTR not in (select ALFA_REFSTR from {refstrsTableName}))";
-                LogHelper.WriteDebug(LogSubjects.WEBSERVICE,
+                LogHelper.WriteDebug(LogSubjects.REST,
                     "REST call SQL " + sqlStrStorInsertRefs);
                 IDbCommand cmdStorInsertRefs = ms.DB.CreateCommandObject(sqlStrStorInsertRefs);
                 cmdStorInsertRefs.ExecuteNonQuery();
@@ -1194,14 +1194,14 @@ delete from RELATIONS
         where e.USERNAME = p.USER_NAME and e.EMAIL = p.EMAIL)
 	    and p.refstr in (select p.REFSTR from PERSON p where p.REFSTR not in (select ALFA_REFSTR from {refstrsTableName})))
 ";
-                LogHelper.WriteDebug(LogSubjects.WEBSERVICE,
+                LogHelper.WriteDebug(LogSubjects.REST,
                     "REST call SQL " + sqlStrAgainEm);
                 IDbCommand cmdAgainEm = ms.DB.CreateCommandObject(sqlStrAgainEm);
                 cmdAgainEm.ExecuteNonQuery();
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.WEBSERVICE, "REST call Exception: " + ex.Message);
+                LogHelper.WriteError(LogSubjects.REST, "REST call Exception: " + ex.Message);
             }
 
         }
@@ -1244,7 +1244,7 @@ update #TempManagerTable
 update u set u.ALFA_{graphColumnName} = t.ALFA_REFSTR from {classExternalUser.DBTableName} u, #TempManagerTable t
 		where u.{graphColumnName} = t.{graphColumnName} AND u.{graphColumnName} not like '{classPerson.Id}-';";
 
-                            LogHelper.WriteInfo(LogSubjects.WEBSERVICE,
+                            LogHelper.WriteInfo(LogSubjects.REST,
                             "REST call SQL " + updateReferenceIdColumns);
                             IDbCommand cmdStorInsertRefs3 = ms.DB.CreateCommandObject(updateReferenceIdColumns);
                             cmdStorInsertRefs3.ExecuteNonQuery();
@@ -1297,7 +1297,7 @@ update u set u.ALFA_{graphColumnName} = t.ALFA_REFSTR from {classExternalUser.DB
                     }
                     else
                     {
-                        LogHelper.WriteError(LogSubjects.WEBSERVICE,
+                        LogHelper.WriteError(LogSubjects.REST,
                             "Mapping for SCIM is ignored for property " + value);
                     }
                 }
@@ -1306,13 +1306,13 @@ update u set u.ALFA_{graphColumnName} = t.ALFA_REFSTR from {classExternalUser.DB
             // update existing userIds from person table
             string updateExistingUserSql = $"update {classExternalUser.DBTableName} set PERSON_ID = (select ALFA_INSTID from {classPerson.DBTableName} where REFSTR = ALFA_REFSTR) where PERSON_ID is null";
 
-            LogHelper.WriteDebug(LogSubjects.WEBSERVICE,
+            LogHelper.WriteDebug(LogSubjects.REST,
                 "REST call SQL " + updateExistingUserSql);
 
             var updateExternalUserCmd = ms.DB.CreateCommandObject(updateExistingUserSql);
             var affectedLines = updateExternalUserCmd.ExecuteNonQuery();
 
-            LogHelper.WriteInfo(LogSubjects.WEBSERVICE, $"REST call affected {affectedLines} lines in person table");
+            LogHelper.WriteInfo(LogSubjects.REST, $"REST call affected {affectedLines} lines in person table");
 
             // merge new lines person based on the part where there is no alfa_refstr
 
@@ -1388,13 +1388,13 @@ update u set u.ALFA_{graphColumnName} = t.ALFA_REFSTR from {classExternalUser.DB
 						);", classPerson.DBTableName, classExternalUser.DBTableName, extendedName, extendedNameInsert,
                 classLoginDetail.Id, extendedNameSelect);
 
-            LogHelper.WriteDebug(LogSubjects.WEBSERVICE,
+            LogHelper.WriteDebug(LogSubjects.REST,
                 "REST call SQL " + sqlNewPerson);
 
             var newPersonCmd = ms.DB.CreateCommandObject(sqlNewPerson);
             var newPersonAffected = newPersonCmd.ExecuteNonQuery();
 
-            LogHelper.WriteInfo(LogSubjects.WEBSERVICE, $"REST call affected {newPersonAffected} lines in person table");
+            LogHelper.WriteInfo(LogSubjects.REST, $"REST call affected {newPersonAffected} lines in person table");
         }
 
         private static string GetColumnDbNameFromClassByNameOrTechName(AlfaClass alfaClass, string searchPropertyName)
@@ -1409,7 +1409,7 @@ update u set u.ALFA_{graphColumnName} = t.ALFA_REFSTR from {classExternalUser.DB
             }
             catch (Exception )
             {
-                LogHelper.WriteDebug(LogSubjects.WEBSERVICE,
+                LogHelper.WriteDebug(LogSubjects.REST,
                     "Search for Property " + searchPropertyName + " for class " + alfaClass.Name +
                     " by name failed.");
             }
@@ -1424,7 +1424,7 @@ update u set u.ALFA_{graphColumnName} = t.ALFA_REFSTR from {classExternalUser.DB
                 }
                 catch (Exception )
                 {
-                    LogHelper.WriteDebug(LogSubjects.WEBSERVICE,
+                    LogHelper.WriteDebug(LogSubjects.REST,
                         "Search for Property " + searchPropertyName + " for class " + alfaClass.Name +
                         " by tech-name failed.");
                 }
@@ -1477,7 +1477,7 @@ update u set u.ALFA_{graphColumnName} = t.ALFA_REFSTR from {classExternalUser.DB
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.FATAL, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
                     }
                 }
             // assign the new person references, ids and initial passwords
@@ -1581,7 +1581,7 @@ update u set u.ALFA_{graphColumnName} = t.ALFA_REFSTR from {classExternalUser.DB
 								SOURCE.DETAIL_ID
 							);", classLoginDetail.DBTableName, classExternalUser.DBTableName, classLoginDetail.Id, classLoginDetail.Id);
 
-            LogHelper.WriteDebug(LogSubjects.WEBSERVICE,
+            LogHelper.WriteDebug(LogSubjects.REST,
                 "REST call SQL " + sqlNewUserDetail);
 
             var newPersonCmd = ms.DB.CreateCommandObject(sqlNewUserDetail);

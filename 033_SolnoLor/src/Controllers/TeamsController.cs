@@ -35,7 +35,7 @@ namespace SolnoLor.Controllers {
             Activity sampleCustomBotResponseActivity;
             try {
                 if (AlfaWebApplication.MainMS.Alias.TeamsWebhookNoAuth == false) {
-                    LogHelper.WriteDebug(LogSubjects.RestApi, "outgoingwebhook access denied");
+                    LogHelper.WriteDebug(LogSubjects.REST, "outgoingwebhook access denied");
                     throw new RestException(999, "", Tr.Translate("No access to the outgoing webhook REST API endpoint."));
                 }
 
@@ -43,11 +43,11 @@ namespace SolnoLor.Controllers {
                 sampleCustomBotResponseActivity = await GetOutgoingWebhookResponseActivity(msgContent, delay);
             }
             catch (RestException ex) {
-                LogHelper.WriteError(LogSubjects.RestApi, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.REST, ex.Message, ex);
                 throw;
             }
             catch (Exception ex) {
-                LogHelper.WriteError(LogSubjects.RestApi, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.REST, ex.Message, ex);
                 throw new RestException(900, "", ex.Message);
             }
 
@@ -64,7 +64,7 @@ namespace SolnoLor.Controllers {
         [ValidateRequestContentTypeActionFilter()]
         [UnsupportedMediaTypeExceptionFilter()]
         public async Task<Activity> GetDataAfterAuth(string id = null, int delay = 0) {
-            LogSubjects subject = LogSubjects.RestApi;
+            LogSubjects subject = LogSubjects.REST;
             LogHelper.WriteDebug(subject, "authenticatedoutgoingwebhook start " + DateTime.Now.ToUniversalTime());
             var msgContent = await Request.Content.ReadAsStringAsync();
             try {
@@ -77,11 +77,11 @@ namespace SolnoLor.Controllers {
                 return sampleCustomBotResponseActivity;
             }
             catch (RestException ex) {
-                LogHelper.WriteError(LogSubjects.RestApi, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.REST, ex.Message, ex);
                 throw;
             }
             catch (Exception ex) {
-                LogHelper.WriteError(LogSubjects.RestApi, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.REST, ex.Message, ex);
                 throw new RestException(900, "", ex.Message);
             }
         }
@@ -156,7 +156,7 @@ namespace SolnoLor.Controllers {
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.RestApi, "TeamsController.GetContentAsHeroCard - " + ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.REST, "TeamsController.GetContentAsHeroCard - " + ex.Message, ex);
             }
 
             return thumbCardAttachment;
@@ -210,12 +210,12 @@ namespace SolnoLor.Controllers {
                     AppBookMark bookmark = WebUtils.GetExternalBookMark(link);
                     if (bookmark != null && bookmark.IsVisitor() && !string.IsNullOrEmpty(bookmark.Guid) ) {
                         try {
-                            LogHelper.WriteDebug(LogSubjects.RestApi, "Creating Visitor MS for Teams user " + incomingActivity.From.Id);
+                            LogHelper.WriteDebug(LogSubjects.REST, "Creating Visitor MS for Teams user " + incomingActivity.From.Id);
                             ms = CreateModelSource(RestEndPoints.BookmarkAttributesAPI_v10_15);
                             ms.RestUser.RestUsage.SetAccess(RestEndPointMethods.UseBookmarkFilter, true);
                         }
                         catch (Exception ex) {
-                            LogHelper.WriteError(LogSubjects.RestApi, "TeamsController.GetResponseActivity - " + ex.Message, ex);
+                            LogHelper.WriteError(LogSubjects.REST, "TeamsController.GetResponseActivity - " + ex.Message, ex);
                             errMsg = Tr.Translate("Access denied");
                             throw new RestException(999, "", errMsg);
                         }
@@ -273,7 +273,7 @@ namespace SolnoLor.Controllers {
                     }
                 }
                 catch (Exception ex) {
-                    LogHelper.WriteError(LogSubjects.BotController, "REST call Exception: " + ex.Message);
+                    LogHelper.WriteError(LogSubjects.General, "REST call Exception: " + ex.Message);
                 }
                 finally {
                     if (ms != null) ms.Clear();

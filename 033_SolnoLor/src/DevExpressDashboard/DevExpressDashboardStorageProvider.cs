@@ -46,10 +46,10 @@ namespace SolnoLor.DevExpressDashboard
         /// </returns>
         protected override IEnumerable<string> GetAvailableDashboardsID()
         {
-            LogHelper.WriteInfo(LogSubjects.DASHBOARD, $"DEVEXPD GetAvailableDashboardsID called.");
+            LogHelper.WriteInfo(LogSubjects.Presentation, $"DEVEXPD GetAvailableDashboardsID called.");
             AlfaDevExpDashboardPresentationObject po = GetDevExpDashboardPresentationObject();
             string dashboardName = po?.DashboardName ?? "no name";
-            LogHelper.WriteInfo(LogSubjects.DASHBOARD, $"DEVEXPD GetAvailableDashboardsID yields {dashboardName}");
+            LogHelper.WriteInfo(LogSubjects.Presentation, $"DEVEXPD GetAvailableDashboardsID yields {dashboardName}");
             // Always yields exactly one id; when no presentation object is found it is the
             // placeholder "no name", so the list is never empty.
             yield return dashboardName;
@@ -61,7 +61,7 @@ namespace SolnoLor.DevExpressDashboard
             // The dashboardID argument is ignored; the dashboard always comes from the
             // presentation object resolved for the current request.
             if (po != null) return po.GetDasboard();
-            LogHelper.WriteError(LogSubjects.DASHBOARD, $"DEVEXPD LoadDashboard could not locate the dashboard presentation object.");
+            LogHelper.WriteError(LogSubjects.Presentation, $"DEVEXPD LoadDashboard could not locate the dashboard presentation object.");
             return null;
         }
 
@@ -97,12 +97,12 @@ namespace SolnoLor.DevExpressDashboard
                 }
                 else
                 {
-                    LogHelper.WriteError(LogSubjects.DASHBOARD, $"DEVEXPD OnDataLoading could not locate the dashboard data set.");
+                    LogHelper.WriteError(LogSubjects.Presentation, $"DEVEXPD OnDataLoading could not locate the dashboard data set.");
                 }
             }
             else
             {
-                LogHelper.WriteError(LogSubjects.DASHBOARD, $"DEVEXPD OnDataLoading could not locate the dashboard presentation object.");
+                LogHelper.WriteError(LogSubjects.Presentation, $"DEVEXPD OnDataLoading could not locate the dashboard presentation object.");
             }
         }
 

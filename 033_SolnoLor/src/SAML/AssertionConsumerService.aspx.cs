@@ -13,7 +13,6 @@ using System.Web.Security;
 using ComponentSpace.SAML2;
 using ComponentSpace.SAML2.Assertions;
 using ComponentSpace.SAML2.Exceptions;
-using ZalveDor;
 using AlfaCore;
 using QuanoLix;
 using SolnoLor.Code;
@@ -69,19 +68,19 @@ namespace SolnoLor.SAML
             }
             catch (SAMLErrorStatusException exInner)
             {
-                LogHelper.WriteError(LogSubjects.WEBSSO, "AssertionConsumerService, User Session ID : " + sessionIdSAML + ", SAML Exception " + exInner.Message, exInner);
+                LogHelper.WriteError(LogSubjects.SSO, "AssertionConsumerService, User Session ID : " + sessionIdSAML + ", SAML Exception " + exInner.Message, exInner);
                 AlfaException exTmp = new AlfaException(ErrorCode.SolutionError, Tr.Translate("Error in communication with SSO system, see log for detailed message"));
                 SystemError.RedirectToErrorPage(Response, exTmp);
                 return;
             }
             catch (System.Threading.ThreadAbortException exAbort)
             {
-                LogHelper.WriteError(LogSubjects.WEBSSO, "AssertionConsumerService, User Session ID : " + sessionIdSAML + ", see previous errors " + exAbort.Message, exAbort);
+                LogHelper.WriteError(LogSubjects.SSO, "AssertionConsumerService, User Session ID : " + sessionIdSAML + ", see previous errors " + exAbort.Message, exAbort);
                 return;
             }
             catch (Exception exOuter)
             {
-                LogHelper.WriteError(LogSubjects.WEBSSO, "AssertionConsumerService, User Session ID : " + sessionIdSAML + ", " + exOuter.Message, exOuter);
+                LogHelper.WriteError(LogSubjects.SSO, "AssertionConsumerService, User Session ID : " + sessionIdSAML + ", " + exOuter.Message, exOuter);
                 AlfaException exTmp = new AlfaException(ErrorCode.SolutionError, Tr.Translate("General Error in communication with SSO system, see log for detailed message"));
                 SystemError.RedirectToErrorPage(Response, exTmp);
                 return;
@@ -126,17 +125,17 @@ namespace SolnoLor.SAML
                             {
                                 sbSAMLValues.AppendLine("                                 " + sValue);
                             }
-                            LogHelper.WriteDebug(LogSubjects.WEBSSO, "User Session ID : " + sessionIdSAML + ", " + sbSAMLValues.ToString());
+                            LogHelper.WriteDebug(LogSubjects.SSO, "User Session ID : " + sessionIdSAML + ", " + sbSAMLValues.ToString());
                         }
                         else
                         {
-                            LogHelper.WriteDebug(LogSubjects.WEBSSO, "AssertionConsumerService, User Session ID : " + sessionIdSAML + ", attribute name: " + attributeType.Name + " value: not defined");
+                            LogHelper.WriteDebug(LogSubjects.SSO, "AssertionConsumerService, User Session ID : " + sessionIdSAML + ", attribute name: " + attributeType.Name + " value: not defined");
                         }
                     }
                 }
                 else
                 {
-                    LogHelper.WriteDebug(LogSubjects.WEBSSO, "AssertionConsumerService, User Session ID : " + sessionIdSAML + ", attrubuteSamlAttributes empty");
+                    LogHelper.WriteDebug(LogSubjects.SSO, "AssertionConsumerService, User Session ID : " + sessionIdSAML + ", attrubuteSamlAttributes empty");
                 }
                 try
                 {
@@ -147,23 +146,23 @@ namespace SolnoLor.SAML
                     {
                         usrSession.SessionUserName = sUserName;
                         Session[AttributesSessionKey] = dictIDPAttributes;
-                        LogHelper.WriteDebug(LogSubjects.WEBSSO, "AssertionConsumerService, User Session ID : " + sessionIdSAML + ", attrubuteSamlAttributes added to the session");
+                        LogHelper.WriteDebug(LogSubjects.SSO, "AssertionConsumerService, User Session ID : " + sessionIdSAML + ", attrubuteSamlAttributes added to the session");
                     }
                 }
                 catch (Exception exAWUS)
                 {
-                    LogHelper.WriteError(LogSubjects.WEBSSO, "AssertionConsumerService,User Session ID : " + sessionIdSAML + " : AlfaWebUserSession " + exAWUS.Message, exAWUS);
+                    LogHelper.WriteError(LogSubjects.SSO, "AssertionConsumerService,User Session ID : " + sessionIdSAML + " : AlfaWebUserSession " + exAWUS.Message, exAWUS);
                 }
                 try
                 {
-                    LogHelper.WriteDebug(LogSubjects.WEBSSO, "AssertionConsumerService, Redirecting to" + sURL);
+                    LogHelper.WriteDebug(LogSubjects.SSO, "AssertionConsumerService, Redirecting to" + sURL);
                     // With false the response is not ended here. If the redirect throws, a 301 is
                     // sent by hand to the same URL.
                     Response.Redirect(sURL, false);
                 }
                 catch (Exception exThreadAbort)
                 {
-                    LogHelper.WriteError(LogSubjects.WEBSSO, "AssertionConsumerService,User Session ID : " + sessionIdSAML + ", Redirect Exception " + exThreadAbort.Message, exThreadAbort);
+                    LogHelper.WriteError(LogSubjects.SSO, "AssertionConsumerService,User Session ID : " + sessionIdSAML + ", Redirect Exception " + exThreadAbort.Message, exThreadAbort);
                     Response.StatusCode = 301;
                     Response.StatusDescription = "Moved Permanently";
                     Response.RedirectLocation = sURL;
@@ -173,7 +172,7 @@ namespace SolnoLor.SAML
             }
             else
             {
-                LogHelper.WriteError(LogSubjects.WEBSSO, "SSO, User Session ID : " + sessionIdSAML + ", UserName is empty");
+                LogHelper.WriteError(LogSubjects.SSO, "SSO, User Session ID : " + sessionIdSAML + ", UserName is empty");
                 AlfaException exTmp = new AlfaLoginException(ErrorCode.LoginError, Tr.Translate("SSO UserName is empty."), "");
                 SystemError.RedirectToErrorPage(Response, exTmp);
             }

@@ -51,7 +51,7 @@ namespace SolnoLor.SAML
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteError(LogSubjects.WEBSSO, "Configuration error " + ex.Message);
+                    LogHelper.WriteError(LogSubjects.SSO, "Configuration error " + ex.Message);
                     Response.ClearContent();
                     Response.ContentType = "text/html";
                     Response.Write(Tr.Translate("Please configure the Federated SSO on the server"));
@@ -69,7 +69,7 @@ namespace SolnoLor.SAML
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteError(LogSubjects.WEBSSO, "Configuration error " + ex.Message);
+                    LogHelper.WriteError(LogSubjects.SSO, "Configuration error " + ex.Message);
                     Response.ClearContent();
                     Response.ContentType = "text/html";
                     Response.Write(Tr.Translate("Please configure the Federated SSO on the server"));

@@ -30,7 +30,7 @@ namespace SolnoLor.SAML
                 }
                 catch (Exception exInner)
                 {
-                    LogHelper.WriteError(LogSubjects.WEBSSO, "SLOService : " + exInner.Message, exInner);
+                    LogHelper.WriteError(LogSubjects.SSO, "SLOService : " + exInner.Message, exInner);
 
                 }
                 if (done)
@@ -82,7 +82,7 @@ namespace SolnoLor.SAML
             catch (Exception ouEx)
             {
                 // Any failure is only logged, and the user gets no error page.
-                LogHelper.WriteError(LogSubjects.WEBSSO, "SLOService : " + ouEx.Message, ouEx);
+                LogHelper.WriteError(LogSubjects.SSO, "SLOService : " + ouEx.Message, ouEx);
             }
         }
     }

@@ -8,7 +8,9 @@ namespace ClipperLib {
         ctIntersection,
         ctUnion,
         ctDifference,
-        ctXor
+        ctXor,
+        /// Names that the callers use for the ct-prefixed members.
+        Intersection = ctIntersection, Union = ctUnion, Difference = ctDifference, Xor = ctXor,
     };
     internal enum Direction {
         dRightToLeft,

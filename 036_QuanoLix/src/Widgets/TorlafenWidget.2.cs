@@ -12,6 +12,8 @@ namespace QuanoLix.Widgets
         IconURL = 4,
         FontWeight,
         Class_Based = 6,
+        /// New members: kinds of their own that the callers name and no existing member holds.
+        Method = 7, Runtime = 8, UIItem = 9, Diagram = 10, Attribute = 11,
     }
 
     /// <summary>
@@ -24,5 +26,7 @@ namespace QuanoLix.Widgets
         AQL,
         SQL,
         MultiValueItem = 4,
+        /// New members: kinds of their own that the callers name and no existing member holds.
+        StandardObjectChild = 5, UserQuery = 6,
     }
 }

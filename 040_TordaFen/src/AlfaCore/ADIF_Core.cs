@@ -228,7 +228,7 @@ namespace AlfaCore
 					}
 					catch(Exception X)
 					{
-						LogHelper.WriteDebug(LogSubjects.TYPE_CORE, X.Message, X);
+						LogHelper.WriteDebug(LogSubjects.Core, X.Message, X);
 					}
 				}
 			}
@@ -316,7 +316,7 @@ namespace AlfaCore
 			// (MSSqlClient)".
 			if (driverSubType == AlfaDbDriverSubType.Unspecified)
 			{
-				if (driverType == AlfaDbDriverType.MsSql)
+				if (driverType == AlfaDbDriverType.SqlServer)
 				{
 					driverSubType = AlfaDbDriverSubType.MSSqlClient;
 				}
@@ -628,7 +628,7 @@ namespace AlfaCore
 										}
 										catch (Exception X)
 										{
-											LogHelper.WriteDebug(LogSubjects.TYPE_CORE, X.Message, X);
+											LogHelper.WriteDebug(LogSubjects.Core, X.Message, X);
 										}
 										break;
 									case TypeCode.Double:
@@ -642,7 +642,7 @@ namespace AlfaCore
 										}
 										catch (Exception X)
 										{
-											LogHelper.WriteDebug(LogSubjects.TYPE_CORE, X.Message, X);
+											LogHelper.WriteDebug(LogSubjects.Core, X.Message, X);
 										}
 										break;
 									case TypeCode.DateTime:
@@ -656,7 +656,7 @@ namespace AlfaCore
 										}
 										catch (Exception X)
 										{
-											LogHelper.WriteDebug(LogSubjects.TYPE_CORE, X.Message, X);
+											LogHelper.WriteDebug(LogSubjects.Core, X.Message, X);
 										}
 										break;
 									case TypeCode.Boolean:
@@ -699,7 +699,7 @@ namespace AlfaCore
 										}
 										catch (Exception X)
 										{
-											LogHelper.WriteDebug(LogSubjects.TYPE_CORE, X.Message, X);
+											LogHelper.WriteDebug(LogSubjects.Core, X.Message, X);
 										}
 										break;
 									case TypeCode.Boolean:
@@ -740,7 +740,7 @@ namespace AlfaCore
 										}
 										catch (Exception X)
 										{
-											LogHelper.WriteDebug(LogSubjects.TYPE_CORE, X.Message, X);
+											LogHelper.WriteDebug(LogSubjects.Core, X.Message, X);
 										}
 										break;
 									case TypeCode.Boolean:
@@ -903,7 +903,7 @@ namespace AlfaCore
 					}
 					catch(Exception X)
 					{
-						LogHelper.WriteDebug(LogSubjects.TYPE_CORE, X.Message, X);
+						LogHelper.WriteDebug(LogSubjects.Core, X.Message, X);
 					}
 				}
 			}
@@ -1023,7 +1023,7 @@ namespace AlfaCore
 					}
 					catch(Exception X)
 					{
-						LogHelper.WriteDebug(LogSubjects.TYPE_CORE, X.Message, X);
+						LogHelper.WriteDebug(LogSubjects.Core, X.Message, X);
 					}
 				}
 			}

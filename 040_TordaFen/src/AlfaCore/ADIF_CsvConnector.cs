@@ -48,11 +48,11 @@ namespace AlfaCore
             }
             catch (AdifCsvAbortException e)
             {
-                LogHelper.WriteInfo(LogSubjects.Adif, e.Message);
+                LogHelper.WriteInfo(LogSubjects.ADIF, e.Message);
             }
             catch (CursivelyHeaderIsTooLongException e)
             {
-                LogHelper.WriteInfo(LogSubjects.Adif, e.Message);
+                LogHelper.WriteInfo(LogSubjects.ADIF, e.Message);
                 throw new AdifCsvException("Unable to parse file, possibly wrong field separator");
             }
             return null;
@@ -79,11 +79,11 @@ namespace AlfaCore
             }
             catch (AdifCsvAbortException e)
             {
-                LogHelper.WriteInfo(LogSubjects.Adif, e.Message);
+                LogHelper.WriteInfo(LogSubjects.ADIF, e.Message);
             }
             catch (CursivelyHeaderIsTooLongException e)
             {
-                LogHelper.WriteInfo(LogSubjects.Adif, e.Message);
+                LogHelper.WriteInfo(LogSubjects.ADIF, e.Message);
                 throw new AdifCsvException("Unable to parse file, possibly wrong field separator");
             }
             return null;
@@ -216,13 +216,13 @@ namespace AlfaCore
             // IsNullOrWhiteSpace already covers the null and empty cases.
             if (string.IsNullOrEmpty(aStream.FileName) || string.IsNullOrWhiteSpace(aStream.FileName))
             {
-                LogHelper.WriteWarning(LogSubjects.Adif, "Can not process CSV import, file name is empty");
+                LogHelper.WriteWarning(LogSubjects.ADIF, "Can not process CSV import, file name is empty");
                 return;
             }
 
             if (aStream.Stream != null)
             {
-                LogHelper.WriteInfo(LogSubjects.Adif, "Processing CSV import, from stream, file name " + aStream.FileName);
+                LogHelper.WriteInfo(LogSubjects.ADIF, "Processing CSV import, from stream, file name " + aStream.FileName);
                 // The position is restored even when parsing throws, so the caller can read the
                 // stream again afterwards.
                 var tmpPos = aStream.Stream.Position;
@@ -240,12 +240,12 @@ namespace AlfaCore
                 FileInfo anAlfaFI = new FileInfo(aStream.FileName);
                 if (anAlfaFI.Exists)
                 {
-                    LogHelper.WriteInfo(LogSubjects.Adif, "Processing CSV import, from file, file name " + aStream.FileName);
+                    LogHelper.WriteInfo(LogSubjects.ADIF, "Processing CSV import, from file, file name " + aStream.FileName);
                     ProcessCsvFile(anEntry, true, anAlfaFI.FullName);
                 }
                 else 
                 {
-                    LogHelper.WriteWarning(LogSubjects.Adif, "Can not process CSV import, file does not exist, file name " + aStream.FileName);
+                    LogHelper.WriteWarning(LogSubjects.ADIF, "Can not process CSV import, file does not exist, file name " + aStream.FileName);
                 }
             }
         }
@@ -460,7 +460,7 @@ namespace AlfaCore
                             }
                             else
                             {
-                                LogHelper.WriteDebug(LogSubjects.Adif, $"Adif import unable to convert {cs} {attr.DataType}");
+                                LogHelper.WriteDebug(LogSubjects.ADIF, $"Adif import unable to convert {cs} {attr.DataType}");
                                 anArray.Add(null);
                             }
                             break;
@@ -473,7 +473,7 @@ namespace AlfaCore
                             }
                             else
                             {
-                                LogHelper.WriteDebug(LogSubjects.Adif, $"Adif import unable to convert {cs} {attr.DataType}");
+                                LogHelper.WriteDebug(LogSubjects.ADIF, $"Adif import unable to convert {cs} {attr.DataType}");
                                 anArray.Add(null);
                             }
                             break;
@@ -487,7 +487,7 @@ namespace AlfaCore
                             }
                             else
                             {
-                                LogHelper.WriteDebug(LogSubjects.Adif, $"Adif import unable to convert {cs} {attr.DataType}");
+                                LogHelper.WriteDebug(LogSubjects.ADIF, $"Adif import unable to convert {cs} {attr.DataType}");
                                 anArray.Add(null);
                             }
                             break;
@@ -513,7 +513,7 @@ namespace AlfaCore
                             }
                             else
                             {
-                                LogHelper.WriteDebug(LogSubjects.Adif, $"Adif import unable to convert {cs} {attr.DataType}");
+                                LogHelper.WriteDebug(LogSubjects.ADIF, $"Adif import unable to convert {cs} {attr.DataType}");
                                 anArray.Add(null);
                             }
                             break;
@@ -530,7 +530,7 @@ namespace AlfaCore
                 {
                     // An exception here adds nothing for this attribute, shifting later values in
                     // the row.
-                    LogHelper.WriteDebug(LogSubjects.Adif, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.ADIF, e.Message, e);
                 }
             }
             return anArray;

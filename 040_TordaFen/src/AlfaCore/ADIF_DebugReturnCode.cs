@@ -13,5 +13,7 @@ namespace AlfaCore
 		Continue,
 		Abort,
 		DetachDebugger,
+		/// <summary>Names that the callers use for Continue / Abort / DetachDebugger.</summary>
+		NextStep = Continue, StopProcess = Abort, DetachProcess = DetachDebugger,
 	}
 }

@@ -332,11 +332,11 @@ namespace AlfaCore
 
             for (int i = 0; i < logWriter.Warnings.Count; i++)
             {
-              LogWriter.Write(AlfaLogEntryType.Warning.ToString(), logWriter.Warnings[i]);
+              LogWriter.Write(AlfaLogEntryType.WARNING.ToString(), logWriter.Warnings[i]);
             }
             for (int i = 0; i < logWriter.Errors.Count; i++)
             {
-              LogWriter.Write(AlfaLogEntryType.Error.ToString(), logWriter.Errors[i]);
+              LogWriter.Write(AlfaLogEntryType.ERROR.ToString(), logWriter.Errors[i]);
             }
           }
         }
@@ -816,7 +816,7 @@ namespace AlfaCore
                       break;
                     }
 
-                  case AlfaValueType.Int:
+                  case AlfaValueType.Integer:
                     {
                       string str2 = v.ToString();
 
@@ -832,7 +832,7 @@ namespace AlfaCore
                       break;
                     }
 
-                  case AlfaValueType.Bool:
+                  case AlfaValueType.Boolean:
                     {
                       string b = "";
                       if (((AlfaBoolValue)v).Datum == true)
@@ -1357,7 +1357,7 @@ namespace AlfaCore
             break;
           }
 
-        case AlfaValueType.Int:
+        case AlfaValueType.Integer:
           {
             if (aDataType == ADIF_DataType.Boolean)
             {
@@ -1379,7 +1379,7 @@ namespace AlfaCore
             break;
           }
 
-        case AlfaValueType.Bool:
+        case AlfaValueType.Boolean:
           {
             if (((AlfaBoolValue)aVal).Datum == true)
               str = anEntry.BooleanTrueValue;

@@ -38,7 +38,9 @@ namespace AlfaCore
 		{
 			Excel,
 			CSV,
-			HierarchicalJson
+			HierarchicalJson,
+			/// <summary>New kind: import from an Access database file.</summary>
+			Access = 3,
         }
         public SubTypes SubType { get; set; }
 		
@@ -291,7 +293,7 @@ namespace AlfaCore
 							attr.DataType = ADIF_DataType.Text;
 						}
 						
-						if (attr.Property.Type == AlfaValueType.XmlText)
+						if (attr.Property.Type == AlfaValueType.Text)
 						{
 							attr.DataType = ADIF_DataType.Text;
 						}

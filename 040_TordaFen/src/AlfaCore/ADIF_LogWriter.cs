@@ -151,14 +151,14 @@ namespace AlfaCore
         {
             switch (anEntryType)
             {
-                case AlfaLogEntryType.Error:
+                case AlfaLogEntryType.ERROR:
                     WriteError(aMessage);
                     break;
-                case AlfaLogEntryType.Warning:
+                case AlfaLogEntryType.WARNING:
                     WriteWarning(aMessage);
                     break;
                 case AlfaLogEntryType.Information:
-                case AlfaLogEntryType.Info:
+                case AlfaLogEntryType.INFO:
                     WriteInfo(aMessage);
                     break;
                 // Debug entries carry an empty type field.

@@ -421,7 +421,7 @@ namespace AlfaCore {
             if (!string.IsNullOrWhiteSpace(schemeName) && !schemeName.Equals("NULL")) {
                 statementBuilder.AppendLine($"SCHEME_NAME = '{AlfaSql.GetSqlString(schemeName)}' AND");
             }
-            if (ms.DB.DriverType == AlfaDbDriverType.Sqlserver) {
+            if (ms.DB.DriverType == AlfaDbDriverType.SqlServer) {
                 statementBuilder.AppendLine($" END_TIME < DATEADD(day, {-numberOfDays}, GETDATE())");
             } else {
                 statementBuilder.AppendLine($" END_TIME < sysdate -{numberOfDays}");
@@ -578,7 +578,7 @@ namespace AlfaCore {
                 pel.SetAttribute("SubType", bIsHierarchy ? ADIF_AttrSubType.Hierarchy.ToString() : ADIF_AttrSubType.Attribute.ToString());
 
                 aProperties = "";
-                if (prop.Type == AlfaValueType.REFERENCE && prop.TypeInfo.Count == 1) {
+                if (prop.Type == AlfaValueType.Reference && prop.TypeInfo.Count == 1) {
                     AlfaClass aDestClass = ms.FindClassByName(prop.TypeInfo[0]);
                     if (aDestClass != null) {
                         iRole++;
@@ -618,11 +618,11 @@ namespace AlfaCore {
                     envAttr.Column = prop.Name;
                     envAttr.Caption = aName;
                     envAttr.Comments = aHint;
-                    if (prop.Type == AlfaValueType.STRING) {
+                    if (prop.Type == AlfaValueType.String) {
                         envAttr.Comments = envAttr.Comments + string.Format(Tr.Translate("The '{0}' is a string of up to {1} characters."), aName, prop.Size);
                     }
                     envAttr.GenerateDoc = true;
-                    if (prop.Type == AlfaValueType.BOOLEAN) {
+                    if (prop.Type == AlfaValueType.Boolean) {
                         envAttr.Range = "ADIF_RANGE:\r\nx";
                         aName = aName + "[boolean]";
                     }
@@ -1119,7 +1119,7 @@ namespace AlfaCore {
                 }
                 envAttr.SubType = subType;
                 entry.Attributes.Add(envAttr);
-                if (prop.Type == AlfaValueType.REFERENCE && prop.TypeInfo.Count == 1) {
+                if (prop.Type == AlfaValueType.Reference && prop.TypeInfo.Count == 1) {
                     AlfaClass aDestClass = aMS.FindClassByName(prop.TypeInfo[0]);
                     if (aDestClass != null) {
                         // change attribute to a real reference

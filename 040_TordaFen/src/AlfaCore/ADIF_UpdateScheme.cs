@@ -157,7 +157,7 @@ namespace AlfaCore
 						}
 						catch (Exception e)
 						{
-							LogHelper.WriteDebug(LogSubjects.XML, e.Message, e);
+							LogHelper.WriteDebug(LogSubjects.Xml, e.Message, e);
 						}
 					}
 				}
@@ -189,7 +189,7 @@ namespace AlfaCore
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.XML, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.Xml, e.Message, e);
 			}
 		}
 		/// <summary>
@@ -260,7 +260,7 @@ namespace AlfaCore
 									// EnumInfo get a command. Those are the columns stored in the
 									// class table. The match on EnumInfo is exact and
 									// case-sensitive.
-									if ((aProperty.Type == AlfaValueType.EnumType) && (!aProperty.IsStatic) && (aProperty.IsPersistent) && (!string.IsNullOrEmpty(aProperty.EnumInfo.Trim())))
+									if ((aProperty.Type == AlfaValueType.Enum) && (!aProperty.IsStatic) && (aProperty.IsPersistent) && (!string.IsNullOrEmpty(aProperty.EnumInfo.Trim())))
 									{
 										if (aProperty.EnumInfo.Equals(aEnumName))
 										{
@@ -749,7 +749,7 @@ namespace AlfaCore
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.XML, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.Xml, e.Message, e);
 				return "";
 			}
 		}

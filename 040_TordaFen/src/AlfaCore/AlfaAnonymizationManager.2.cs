@@ -130,8 +130,8 @@ namespace AlfaCore
 					if (aProp.Type == QuanoLix.AlfaValueType.String
                     || aProp.Type == QuanoLix.AlfaValueType.Text                    
                     || aProp.Type == QuanoLix.AlfaValueType.RichText
-					|| aProp.Type == QuanoLix.AlfaValueType.MMEmail
-                    || aProp.Type == QuanoLix.AlfaValueType.MMPhone) {
+					|| aProp.Type == QuanoLix.AlfaValueType.Email
+                    || aProp.Type == QuanoLix.AlfaValueType.String) {
 						// Properties with an enum list are skipped, since replacing them would
 						// store values that are not in the list. Properties set to None are also
 						// dropped, so callers only get work to do.
@@ -373,7 +373,7 @@ namespace AlfaCore
 									if (aAnonProps[i].AnonymType == AnonymizationType.UseId) {
 										string newVal = "REFSTR";
 										if (aProp.Type == AlfaValueType.String) {
-											if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL)
+											if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
 												newVal = " SUBSTRING(REFSTR, 0, " + aProp.Size.ToString() + "+1) ";
 											else
 												newVal = " SUBSTR(REFSTR, 0, " + aProp.Size.ToString() + "+1) ";
@@ -502,7 +502,7 @@ namespace AlfaCore
 				useText = true;
 			}
 
-			if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL) {
+			if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer) {
 				sqlStrU = "";
 				sqlStrU = sqlStrU + " UPDATE " + table + " \r\n";
 				if (useText)
@@ -569,7 +569,7 @@ namespace AlfaCore
 				for (int i = 0; i < cults.Count; i++) {
 					field = AlfaTranslationManager.GetDBColName(ms.MultiCultureManager.DefaultOrConfigCultureCode, cults[i], aProperty, true); // include the rich text part
 
-					if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL) {
+					if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer) {
 						sqlStrU = "";
 						sqlStrU = sqlStrU + " UPDATE " + table + " \r\n";
 						if (useText)
@@ -625,7 +625,7 @@ namespace AlfaCore
 				for (int i = 0; i < allCultures.Count; i++) {
 					field = aClass.DBFieldName(aProperty) + "_" + allCultures[i].ToString();
 
-					if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL) {
+					if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer) {
 						sqlStrU = "";
 						sqlStrU = sqlStrU + " UPDATE " + table + " \r\n";
 						if (useText)

@@ -91,7 +91,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
             string propertyText = " ( ";
             if (
               ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer
-              && property.Type == AlfaValueType.NOTEPAD
+              && property.Type == AlfaValueType.Text
             ) {
               propertyText +=
                 " TO_CHAR(" + aClass.AuditTableName + "." + aClass.DBFieldName(property) + ") != TO_CHAR(C." + aClass.DBFieldName(property) + ") ";
@@ -127,7 +127,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
             filterPropertyNull += propertyText;
             // Translated text lives in one extra column per culture, named field_code; a field
             // NAME with culture code 1033 gives NAME_1033.
-            if (property.Type == AlfaValueType.STRING || property.Type == AlfaValueType.NOTEPAD) {
+            if (property.Type == AlfaValueType.String || property.Type == AlfaValueType.Text) {
               if (aClass.EnableInstanceTranslation && property.IsTranslatable) {
                 for (int j = 0; j < instTransCodes.Count; j++) {
                   if (!string.IsNullOrEmpty(setPropertyText)) {
@@ -151,7 +151,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
                   propertyText = " ( ";
                   if (
                     ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer
-                    && property.Type == AlfaValueType.NOTEPAD
+                    && property.Type == AlfaValueType.Text
                   ) {
                     propertyText +=
                       "TO_CHAR("
@@ -915,7 +915,7 @@ public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizati
 
       if (pInfo.AnonymType == AnonymizationType.Portion) {
         string pRefStr = "REFSTR";
-        if (aProperty.Type == AlfaValueType.STRING) {
+        if (aProperty.Type == AlfaValueType.String) {
           if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer) {
             // SQL Server counts start position 0 as one place before the first character, so
             // SUBSTRING(REFSTR, 0, Size+1) returns the first Size characters. For Size 10,

@@ -146,7 +146,7 @@ namespace AlfaCore
                         // USER_TEXT/RANDOM pairs filled here.
                         InsertNewUsersInTmp(aClass.AuditTableName, colName, and);
 
-                        if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.MSSQL)
+                        if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                         {
                             AnonymizeNoPersonUserOracle(aClass.AuditTableName, colName, and, true, false);
                         }
@@ -167,7 +167,7 @@ namespace AlfaCore
                     }
 
 
-                    if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.MSSQL)
+                    if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                     {
                         AnonymizeInPersonUserOracle(aClass.AuditTableName, colName, and, "USER_NAME", true, false);
                     }
@@ -176,7 +176,7 @@ namespace AlfaCore
 
                         SQL = "";
                         SQL += "UPDATE " + aClass.AuditTableName;
-                        if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL)
+                        if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         {
                             SQL += " SET " + colName + " = ";
                         }
@@ -200,7 +200,7 @@ namespace AlfaCore
                             filter += " AND P.REFSTR IN " + personRefsToAnonymize.ToString_NativeSql();
                         // This branch runs only for MSSQL, so the correlated-subquery form is
                         // never built here.
-                        if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.MSSQL)
+                        if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                         {
                             SQL += filter + " )";
                             SQL += " WHERE EXISTS (SELECT " + filter + " )";
@@ -242,7 +242,7 @@ namespace AlfaCore
             string newTable = "TMP" + AlfaGuid.New().Replace("-", "").Substring(0, 15);
             string newTable2 = "TMP" + AlfaGuid.New().Replace("-", "").Substring(0, 15);
             string SQL = "";
-            if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL)
+            if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
             {
                 SQL = SQL + " SELECT " + tableName + "." + colName + " AS USER_TEXT " + "\r\n";
                 SQL = SQL + " INTO " + newTable + " " + "\r\n";
@@ -309,7 +309,7 @@ namespace AlfaCore
 
             string strSQLAddValues = " INSERT INTO " + TMP_ANON_USER_TABLE + " (USER_TEXT, RANDOM) ";
             strSQLAddValues += " SELECT TMP.USER_TEXT, " + " \r\n";
-            if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL)
+            if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 strSQLAddValues += " SUBSTRING(CONVERT(varchar(4000), NEWID()), 0, LEN(TMP.USER_TEXT)+1) AS RANDOM" + "\r\n";
             else
                 strSQLAddValues += " dbms_random.string('P', LENGTH(TMP.USER_TEXT)) AS RANDOM" + "\r\n";
@@ -609,7 +609,7 @@ namespace AlfaCore
                                     {
                                         InsertNewUsersInTmp(tableName, colUserName, and);
 
-                                        if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.MSSQL)
+                                        if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                                         {
                                             AnonymizeNoPersonUserOracle(tableName, colUserName, and, true, true);
                                         }
@@ -627,7 +627,7 @@ namespace AlfaCore
                                         }
                                     }
 
-                                    if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.MSSQL)
+                                    if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                                     {
                                         AnonymizeInPersonUserOracle(tableName, colUserName, and, colName, true, true);
                                     }
@@ -657,7 +657,7 @@ namespace AlfaCore
                                     {
                                         InsertNewUsersInTmp(tableName, colUserName, and);
 
-                                        if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.MSSQL)
+                                        if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                                         {
                                             AnonymizeNoPersonUserOracle(tableName, colUserName, and, true, false);
                                         }
@@ -675,7 +675,7 @@ namespace AlfaCore
                                         }
                                     }
 
-                                    if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.MSSQL)
+                                    if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                                     {
                                         AnonymizeInPersonUserOracle(tableName, colUserName, and, colName, true, false);
                                     }
@@ -753,7 +753,7 @@ namespace AlfaCore
                     if (!SomePersonRefsToAnonymize)//Cazul in care avem un singur Person tergetat pentru anonimizare  nu trebuie s template-urim utilizatorii nc apareti din personref-ul targetat, avem nevoie de User pentru audit
                     {
                         InsertNewUsersInTmp(tableNameAudit, colName, and);
-                        if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.MSSQL)
+                        if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                         {
                             AnonymizeNoPersonUserOracle(tableNameAudit, colName, and, true, false);
                         }
@@ -771,7 +771,7 @@ namespace AlfaCore
                         }
                     }
 
-                    if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.MSSQL)
+                    if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                     {
                         AnonymizeInPersonUserOracle(tableName, colName, and, "USER_NAME", true, false);
                     }
@@ -848,7 +848,7 @@ namespace AlfaCore
                     {
                         InsertNewUsersInTmp(aClass.AuditTableName, colName, and);
 
-                        if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.MSSQL)
+                        if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                         {
                             AnonymizeNoPersonUserOracle(aClass.AuditTableName, colName, and, true, false);
                         }
@@ -868,7 +868,7 @@ namespace AlfaCore
                         }
                     }
 
-                    if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.MSSQL)
+                    if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                     {
                         AnonymizeInPersonUserOracle(aClass.AuditTableName, colName, and, "TECH_NAME", true, false);
                     }
@@ -878,7 +878,7 @@ namespace AlfaCore
                         SQL = "";
                         filter = "";
                         SQL = SQL + "UPDATE " + aClass.AuditTableName;
-                        if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL)
+                        if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         {
                             SQL = SQL + " SET " + colName + " = ";
                         }
@@ -894,7 +894,7 @@ namespace AlfaCore
                             filter += and;
                         if (SomePersonRefsToAnonymize)
                             filter = filter + " AND P.REFSTR IN " + personRefsToAnonymize.ToString_NativeSql();
-                        if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.MSSQL)
+                        if (this.ms.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                         {
                             SQL += filter + " )";
                             SQL = SQL + " WHERE EXISTS (SELECT " + filter + " )";

@@ -417,9 +417,9 @@ namespace AlfaCore
                                 AlfaProperty oClassProperty = oAlfaClass.GetProperty(oAlfaClass.PropertyAnonymization.GetItemAt(j).PropName);
                                 if (oClassProperty is not null && oClassProperty.IsPersistent == true)
                                 {
-                                    if (oClassProperty.Type == QuanoLix.AlfaValueType.Text || oClassProperty.Type == QuanoLix.AlfaValueType.EnumList ||
-                                        oClassProperty.Type == QuanoLix.AlfaValueType.Almacenamiento || oClassProperty.Type == QuanoLix.AlfaValueType.Objeto ||
-                                        oClassProperty.Type == QuanoLix.AlfaValueType.Proxy)
+                                    if (oClassProperty.Type == QuanoLix.AlfaValueType.Text || oClassProperty.Type == QuanoLix.AlfaValueType.EnumSet ||
+                                        oClassProperty.Type == QuanoLix.AlfaValueType.Almacenamiento || oClassProperty.Type == QuanoLix.AlfaValueType.Reference ||
+                                        oClassProperty.Type == QuanoLix.AlfaValueType.Reference)
                                     {
                                         if (string.IsNullOrEmpty(oClassProperty.EnumInfo) && oAlfaClass.PropertyAnonymization.GetItemAt(j).AnonymType != AnonymizationType.NoAnonym)
                                         {

@@ -63,7 +63,7 @@ namespace AlfaCore
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.Exceptions, e.Message, e, false);
+				LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e, false);
 				if (ms != null)
 				{
 					ms.Clear();

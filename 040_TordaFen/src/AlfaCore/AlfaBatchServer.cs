@@ -100,12 +100,12 @@ namespace AlfaCore
 					} catch (Exception e) {						
 						// A job that fails to start is logged and dropped; the loop goes on with
 						// the next one.
-						LogHelper.WriteDebug( LogSubjects.CORE, e.Message, e, false );						
+						LogHelper.WriteDebug( LogSubjects.Core, e.Message, e, false );						
 					}
 				}
 			} catch (ThreadAbortException) {
 			} catch (Exception e) {
-				LogHelper.WriteDebug( LogSubjects.CORE, e.Message, e, false );
+				LogHelper.WriteDebug( LogSubjects.Core, e.Message, e, false );
 			}
 		}
 	}

@@ -24,14 +24,14 @@ namespace AlfaCore
 
 
     public AlfaBoolValue()
-                  : base(AlfaValueType.BOOL)
+                  : base(AlfaValueType.Boolean)
     {
       datum = UNDEFINED;
     }
 
 
     public AlfaBoolValue(bool aVal)
-                  : base(AlfaValueType.BOOL)
+                  : base(AlfaValueType.Boolean)
     {
       if (aVal)
       {
@@ -45,7 +45,7 @@ namespace AlfaCore
 
 
     public AlfaBoolValue(int aVal)
-                  : base(AlfaValueType.BOOL)
+                  : base(AlfaValueType.Boolean)
     {
       if (aVal == 0)
       {
@@ -220,12 +220,12 @@ namespace AlfaCore
         {
           // Text goes through Set(string): only "true" or "false" (any case) give a value, and
           // anything else clears it.
-          case AlfaValueType.STRING:
+          case AlfaValueType.String:
             {
               string s = ((AlfaStrValue)aVal).Datum;
               return Set(s);
             }
-          case AlfaValueType.INTEGER:
+          case AlfaValueType.Integer:
             {
               if (((AlfaIntValue)aVal).Datum != 0)
               {
@@ -237,7 +237,7 @@ namespace AlfaCore
               }
               break;
             }
-          case AlfaValueType.REAL:
+          case AlfaValueType.Real:
             {
               if (((AlfaRealValue)aVal).Datum != 0)
               {
@@ -249,13 +249,13 @@ namespace AlfaCore
               }
               break;
             }
-          case AlfaValueType.BOOL:
+          case AlfaValueType.Boolean:
             {
               Datum = ((AlfaBoolValue)aVal).Datum;
               break;
             }
           // A reference source leaves the current value unchanged instead of clearing it.
-          case AlfaValueType.REFERENCE:
+          case AlfaValueType.Reference:
           default:
             break;
         }

@@ -100,7 +100,7 @@ namespace AlfaCore
                     }
                     catch(Exception ex)
                     {
-                        QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.SP18, "ClassModel.ReadFromDatabase", ex, false); 
+                        QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.General, "ClassModel.ReadFromDatabase", ex, false); 
                     }
                 }
 
@@ -524,7 +524,7 @@ namespace AlfaCore
             }
             catch(Exception ex)
             {
-                QuanoLix.LogHelper.WriteDebug(LogSubjects.SP92, ex.Message, ex, false);            
+                QuanoLix.LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex, false);            
             }
 
             return anShadowProps;

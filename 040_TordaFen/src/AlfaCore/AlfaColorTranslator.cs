@@ -88,9 +88,9 @@ namespace AlfaCore
 				int r = 0, g = 0, b = 0;
 				// An unparsable part is logged and left at 0, so "12,x,40" gives (12,0,40).
 				// Out-of-range numbers still make FromArgb throw.
-				try { r = int.Parse(sa[0].Trim()); } catch (Exception e) { LogHelper.WriteDebug(LogSubjects.TAG_ALFA, e.Message, e); }
-				try { g = int.Parse(sa[1].Trim()); } catch (Exception e) { LogHelper.WriteDebug(LogSubjects.TAG_ALFA, e.Message, e); }
-				try { b = int.Parse(sa[2].Trim()); } catch (Exception e) { LogHelper.WriteDebug(LogSubjects.TAG_ALFA, e.Message, e); }
+				try { r = int.Parse(sa[0].Trim()); } catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Core, e.Message, e); }
+				try { g = int.Parse(sa[1].Trim()); } catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Core, e.Message, e); }
+				try { b = int.Parse(sa[2].Trim()); } catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Core, e.Message, e); }
 				return System.Drawing.Color.FromArgb(r, g, b);
 			}
 			return System.Drawing.Color.Empty;

@@ -1103,7 +1103,7 @@ namespace AlfaCore
 
       // A single reference is wrapped into a one-element array, so callers can treat both relation
       // kinds the same way.
-      if (aValue.Type == AlfaValueType.DirectRelations)
+      if (aValue.Type == AlfaValueType.ReferenceArray)
         return new AlfaRefArray((aValue as AlfaRefCValue).Datum);
       else if (aValue.Type == AlfaValueType.Reference)
         return new AlfaRefArray((aValue as AlfaRefValue).Datum);
@@ -1120,7 +1120,7 @@ namespace AlfaCore
       if (aValue.Defined() == false)
         return new AlfaRefArray();
 
-      if (aValue.Type == AlfaValueType.DirectRelations)
+      if (aValue.Type == AlfaValueType.ReferenceArray)
         return new AlfaRefArray((aValue as AlfaRefCValue).Datum);
       else if (aValue.Type == AlfaValueType.Reference)
         return new AlfaRefArray((aValue as AlfaRefValue).Datum);
@@ -1188,7 +1188,7 @@ namespace AlfaCore
       if (aValue.Defined() == false)
         return null;
 
-      if (aValue.Type != AlfaValueType.Buffer)
+      if (aValue.Type != AlfaValueType.Bindata)
         return (null);
       return ((aValue as AlfaBufferValue).Datum);
     }
@@ -1200,7 +1200,7 @@ namespace AlfaCore
         return null;
       if (aValue.Defined() == false)
         return null;
-      if (aValue.Type != AlfaValueType.Buffer)
+      if (aValue.Type != AlfaValueType.Bindata)
         return (null);
       return ((aValue as AlfaBufferValue).Datum);
     }
@@ -1629,7 +1629,7 @@ namespace AlfaCore
         // A relation property with a back reference is followed from the target side: each target
         // class in TypeInfo is asked for the objects whose back reference contains any reference
         // in the chunk.
-        if (prop.Type == AlfaValueType.DirectRelations && prop.BackReference != "" && prop.TypeInfo.Count != 0)
+        if (prop.Type == AlfaValueType.ReferenceArray && prop.BackReference != "" && prop.TypeInfo.Count != 0)
         {
           for (int j = 0; j < prop.TypeInfo.Count; j++)
           {

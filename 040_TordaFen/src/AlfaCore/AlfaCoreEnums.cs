@@ -51,6 +51,10 @@ namespace AlfaCore
         All = 65536,
         READ = Read,
         DELETE = Delete,
+        /// <summary>Names that the callers use for Edit (the right to change an object).</summary>
+        RIGHT_UPDATE = Edit, Modify = Edit, Update = Edit, Change = Edit, Customize = Edit, Rename = Edit,
+        /// <summary>Names that the callers use for Read, Master (all rights), NoAccess and Unknown (not determined).</summary>
+        ReadOnly = Read, Execute = Read, Full = Master, SRUD = Master, SI = Master, No = NoAccess, NotSet = Unknown,
     }
 
     public enum AdminUserFunctionsBulk
@@ -58,7 +62,15 @@ namespace AlfaCore
         None,
         ClearAllPasswords,
         RegenerateEmptyPasswords,
-        RegenerateAllPasswords
+        RegenerateAllPasswords,
+        /// <summary>Names that the callers use for ClearAllPasswords (reset: the passwords are removed).</summary>
+        Reset = ClearAllPasswords, ResetAllPasswords = ClearAllPasswords, ClearAll = ClearAllPasswords, Clear = ClearAllPasswords, ClearPwds = ClearAllPasswords,
+        /// <summary>Names that the callers use for RegenerateAllPasswords (new password and activation mail for every user).</summary>
+        RegenerateAll = RegenerateAllPasswords, FullRegenerate = RegenerateAllPasswords, RegeneratePasswordsAll = RegenerateAllPasswords,
+        ClearAndRegenerate = RegenerateAllPasswords, SendActivationEmailToAllUsers = RegenerateAllPasswords,
+        /// <summary>Names that the callers use for RegenerateEmptyPasswords (only the users without a password).</summary>
+        RegenerateEmpty = RegenerateEmptyPasswords, RegenerateUnset = RegenerateEmptyPasswords, EmptyRegenerate = RegenerateEmptyPasswords,
+        RegeneratePasswordsEmpty = RegenerateEmptyPasswords, SendActivationEmailToEmptyUsers = RegenerateEmptyPasswords,
     }
 
     /// <summary>
@@ -86,10 +98,6 @@ namespace AlfaCore
     {
         Regular,
         Error,
-        /// Names that the callers use for Regular (no problem flagged).
-        NoHint = Regular, None = Regular,
-        /// Names that the callers use for Error (the nearest to a warning hint).
-        Warning = Error,
     }
 
     public enum AlfaDataSetColSubType
@@ -174,25 +182,6 @@ namespace AlfaCore
         BinDataAsIconAilas = 77,
         /// A kind of its own that the callers keep apart from Image and Link (new value).
         CalendarEvent = 78,
-        /// Names that the callers use for the existing subtypes (icon/text order, picture, color, link, control).
-        ICON = Icon, ClassSpecific = Icon, ClassIcon = Icon, ColSubImage = Icon, ColSubImg = Icon,
-        pictureDiagramIcon = Icon, ColSubRefImg = SysIcon, ColSubImgTxt = IconText, ImageText = IconText,
-        PictureTextLeftSubType = IconText, ColSubRefImgTxt = SysIconText, ColSubTxtImg = TextIcon,
-        TextPictureLeftSubType = TextIcon, CellControlStringOverPicture = TextIcon, ColSubRefTxtImg = TextSysIcon,
-        PictureImage = IconLeft, TextAndPicture = IconRight, TextPictureOnlySubType = IconRight,
-        PictureLeftSubType = LeftIcon, PictureOnlySubType = PictureOnly, DSCST_PICTURE_ONLY = PictureOnly,
-        PictureTextOnlySubType = PictureAndText, CellControlPictureOverString = PictureAndText, GlobalImage = Image,
-        Image100x100 = Image, RefImage = Image, Graphics = Picture, AsyncPictureSet = Picture, Bitmap = Picture,
-        ColorSubType = Color, ColSubColor = Color, IntervalMarkerColor = Color, datasubKColour = Color,
-        ColorLink = Color, ColorEditor = ColorDialog, HtmlColor = HtmlClr, GlobalLink = Link, DateLink = Link,
-        TimeLink = Link, BlobLink = DbFileLink, ColSubHyperlink = Url, Hyperlink = Url, TextHyperLink = Url,
-        DrillDown = LinkToObject, ClassLink = LinkToObject, Reference = LinkToObject, Hotspot = HotSpot,
-        Rows = HotSpotRow, Button = Action, ButtonColumn = Action, BooleanCheck = CheckMarks,
-        IsPresentCheckCrossEditor = CheckMarks, ColSubPassword = WriteOnlySmall, GanttStatus = Indicator,
-        MultiLineText = Text, W_TextBox = Text, Name = Text, ColSubNormal = Normal,
-        /// No meaning readable from the callers: the neutral None.
-        CT_None = None, Base = None, HTML = None, Html = None, ModelElementName = None, ValueSubType = None,
-        Option = None, Hidden = None, Account = None, SubAccount = None, Person = None, cstStereotype = None,
     }
 
     public enum AlfaDataSetLayout
@@ -200,11 +189,6 @@ namespace AlfaCore
         Resizable,
         Fixed,
         HL = 2,
-        /// Names that the callers use for Fixed and HL (side by side).
-        FixedColumns = Fixed, Horizontal = HL, Side_By_Side = HL, Parallel = HL,
-        /// No meaning readable from the callers: the neutral Resizable.
-        Vertical = Resizable, Grid = Resizable, Blocks = Resizable, PrimarySortedRows = Resizable,
-        VERTICAL_GROUPED = Resizable, Tabular = Resizable, Collapsible = Resizable,
     }
 
     public enum AlfaExtensions
@@ -235,14 +219,11 @@ namespace AlfaCore
         /// Service-registry extensions of their own that GenericServiceRegistryManager registers beside Briritor (new values).
         NLobito = 23, LDE = 24, MioPro = 25,
         /// Names that the callers use for CORE (the core extension and its job scheduler and data capture templates; Briritor is the product).
-        Core = CORE, Validation = CORE, DCT = CORE, PDI = CORE, DataCaptureTemplates = CORE, DynEn5 = CORE,
-        Web = CORE, Briritor = CORE,
+          DCT = CORE,   
+         Briritor = CORE,
         /// Names that the callers use for APIP, APIG, APIGEE, CentraSite, JIRA, MSPP and ADO.
-        APIPortalInterface = APIP, APIPortal = APIP, Alfatross = APIG, APIIntegration = APIG,
-        APIIntegrationSync = APIG, ApigeeInterface = APIGEE, csSVC_Registry = CentraSite, ALFA_EXT_JIRA_MNGR = JIRA,
-        Synchronizer = JIRA, ALFA_MPP_INTEGRATION_MNGR = MSPP, Utility = ADO,
-        /// Names for no extension, and names with no meaning readable from the callers: the neutral None.
-        NoExtension = None, Default = None, General = None, AlfaExtensions = None,
+
+          Utility = ADO,
     }
 
     public enum AlfaGuiMode
@@ -266,7 +247,7 @@ namespace AlfaCore
     {
         eSubstitute,
         eMerge,
-        eNew
+        eNew,
     }
 
     public enum AlfaInstTSState
@@ -297,13 +278,13 @@ namespace AlfaCore
     {
         TestMailAccount,
         FailoverMailAccount,
-        SystemMailAccount
+        SystemMailAccount,
     }
 
     public enum AlfaSourceCodeTranslationScan
     {
         All,
-        Skip
+        Skip,
     }
 
     /// <summary>
@@ -328,13 +309,15 @@ namespace AlfaCore
     public enum AlfaUserAccounts
     {
         Standard,
-        System
+        System,
     }
 
     public enum AlfaUserPresence
     {
         None,
-        Teams
+        Teams,
+        /// <summary>New kind: Skype presence, which the callers keep apart from Teams.</summary>
+        Skype = 2,
     }
 
     public enum AlfaUserState
@@ -359,7 +342,9 @@ namespace AlfaCore
 
     public enum Briritor_OverrideAliasSettingsTypes
     {
-        AliasMailAccounts
+        AliasMailAccounts,
+        /// <summary>New kinds of overridden settings (stored by name), which the callers keep apart from the mail accounts.</summary>
+        _Config_path = 1, Options = 2
     }
 
     /// <summary>
@@ -472,7 +457,9 @@ namespace AlfaCore
         Test,
         DeepL,
         GoogleAdvanced,
-        AzureCognitive
+        AzureCognitive,
+        /// <summary>Names that the callers use for GoogleAdvanced.</summary>
+        GOOGLE_ADVANCED = GoogleAdvanced
     }
 
     public enum BookmarkDesktopViewType
@@ -480,6 +467,8 @@ namespace AlfaCore
         Icons,
         Details,
         Tree = 2,
+        /// <summary>Names that the callers use for Details (a list / grid of the bookmarks).</summary>
+        Grid = Details,
     }
 
     /// <summary>
@@ -506,6 +495,11 @@ namespace AlfaCore
         CustomFunction = 10,
         Workflow = 11,
         GuidedData = 12,
+        /// <summary>Names that the callers use for Explorer, Report, ObjectView, GraphicView and BusinessFunction.</summary>
+        BookmarkExplorer = Explorer, Reports = Report, Query = Report, Object = ObjectView,
+        SingleContainerOrg = GraphicView, SingleContainerNet = GraphicView, GenericWorkMenu = BusinessFunction,
+        /// <summary>New kinds: bookmarks of a dashboard, of the home page and of a web link, which the callers keep apart.</summary>
+        Dashboard = 13, Home = 14, WebLink = 15,
     }
 
     public enum CollaborationMode
@@ -518,7 +512,9 @@ namespace AlfaCore
     public enum CsvDelimiter
     {
         COMMA,
-        SEMICOLON
+        SEMICOLON,
+        /// <summary>Names that the callers use for COMMA (also the default delimiter) and SEMICOLON.</summary>
+        Comma = COMMA, CommaDelimiter = COMMA, DefaultDelimiter = COMMA, Semicolon = SEMICOLON, SemicolonDelimiter = SEMICOLON,
     }
 
     public enum DSRenderType
@@ -534,21 +530,6 @@ namespace AlfaCore
         RowNumber,
         RowReference,
         VisibleRoot = 3,
-        /// Names that the callers use for VisibleRoot.
-        Root = VisibleRoot,
-        /// No meaning readable from the callers (the core reads only RowId/RowNumber/RowReference): the neutral RowId, parents by row id.
-        OvwUsingTotalRowsSetCategories = RowId, Tree = RowId, Horizontal = RowId, LevelAndEnd = RowId,
-        Category = RowId, RDT_ADJANCENCY_LIST = RowId, ALFA_DS_TREE_INFO_IMAGE_ONLY = RowId, ObjectType = RowId,
-        TreeRelationInformation = RowId, it_Class = RowId, Level = RowId, Operation = RowId, ExpandedState = RowId,
-        CaptionAndPathSummary = RowId, StartDateEndDate = RowId, MBQBigSize = RowId, TreeView = RowId,
-        ByCategory = RowId, NewStyle = RowId, FULL = RowId, EditedRows = RowId, ParentChild = RowId,
-        TreeStructure = RowId, SingleMulti = RowId, Markup = RowId, Aggregate = RowId, TwoWays = RowId,
-        Plain = RowId, SubTree = RowId, tiInitial = RowId, LinkDependentNodes = RowId, Full = RowId,
-        Hierarchical = RowId, TreeInfo = RowId, Plus = RowId, TreeInColumns = RowId, Normal_LastLevel = RowId,
-        MultiLevel = RowId, COLUMN_NAMES = RowId, VArray_Rows = RowId, IndentAndPlusMinus = RowId, Extended = RowId,
-        Text = RowId, HORIZONTAL_SINGLE = RowId, NodesOnly = RowId, TOWN = RowId, SingleColumn = RowId,
-        TreeList = RowId, FixedLevel = RowId, AddNodes = RowId, AllLevels = RowId, GroupHeaderRow = RowId,
-        Name = RowId, ArbitraryTree = RowId, StandardTwoStep = RowId,
     }
 
     public enum DataSetSelMode
@@ -564,13 +545,21 @@ namespace AlfaCore
         ComplexSelection = 8,
         SINGLE = Single,
         MULTIPLE = Multiple,
+        /// <summary>Names that the callers use for Single (one row), Multiple (several rows), selTable (cells) and None.</summary>
+        ByRow = Single, SingleWithoutCheckboxes = Single,
+        MultiSelect = Multiple, MultiRows = Multiple, DiscontiguousRange = Multiple, OrderedMultiple_RW = Multiple,
+        Cells = selTable, NoSelection = None,
+        /// <summary>No meaning readable from the callers: the default mode.</summary>
+        Legacy = None,
     }
 
     public enum DbWriteOperation
     {
         Insert,
         InsertBatch,
-        Update
+        Update,
+        /// <summary>Names that the callers use for Insert (a writer that inserts rows).</summary>
+        Create = Insert, DBWO_INSERT = Insert
     }
 
     public enum DocErrorType
@@ -584,6 +573,8 @@ namespace AlfaCore
         UploadNotallowed = 6,
         OK = 7,
         IdenticalName = 8,
+        /// <summary>Names that the callers use for OK, Exist (a warning: the document is there already) and NotAllowed (an error).</summary>
+        Ok = OK, Warning = Exist, Error = NotAllowed,
     }
 
     public enum DocNodeType
@@ -599,13 +590,19 @@ namespace AlfaCore
         dntDocument = 8,
         File = 9,
         AFileNode = 10,
+        /// <summary>Names that the callers use for Document.</summary>
+        ARCHIVE_DOCUMENT = Document, Doc = Document,
     }
 
     public enum ExternalAccess
     {
         NotAllowed,
         AllowedAsVisitor,
-        AllowedAsAuthenticatedUser
+        AllowedAsAuthenticatedUser,
+        /// <summary>Names that the callers use for NotAllowed, AllowedAsVisitor (anonymous) and AllowedAsAuthenticatedUser.</summary>
+        Forbidden = NotAllowed, NoExternalAccess = NotAllowed,
+        AsVisitor = AllowedAsVisitor, Anonymous = AllowedAsVisitor, AnonymousUser = AllowedAsVisitor,
+        AsAuthenticated = AllowedAsAuthenticatedUser, AAD = AllowedAsAuthenticatedUser, UserProfileOnly = AllowedAsAuthenticatedUser,
     }
 
     public enum GPAlign
@@ -641,7 +638,12 @@ namespace AlfaCore
         TopicsContainer,
         StartPage,
         GuideView,
-        Search
+        Search,
+        /// <summary>Names that the callers use for the node types of the guided-portal designer (Project is the top level).</summary>
+        GPtopLevel = Project, PersonalInfoTopic = PersTopic, GuideViewNode = GuideView,
+        GuideAppLink = AppLink, GuideExternalLink = ExternalLink, StylesContainer = Styles,
+        /// <summary>New kind: a guide page, which the callers keep apart from Topic in one switch.</summary>
+        PageNode = 25,
     }
 
     public enum GPElementSizeUnit
@@ -660,7 +662,9 @@ namespace AlfaCore
     public enum GPIncludedObjectType
     {
         Report,
-        GraphicView
+        GraphicView,
+        /// <summary>Names that the callers use for Report and GraphicView.</summary>
+        glkReport = Report, glkGraphicView = GraphicView
     }
 
     public enum GPValign

@@ -85,6 +85,8 @@ namespace AlfaCore
             ALFA_INSTID,
             ISAUTO = 13,
             ISOLD = 14,
+            /// <summary>New column: the callers create a column of this name (the name is used as column name).</summary>
+            NEW_TRANSLATED = 15,
         }
 
         /// <summary>
@@ -317,7 +319,7 @@ namespace AlfaCore
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
                         errors += "Error migrating old sys vocs: " + ex.Message + "\r\n";
                         bSuccess = false;
                     }
@@ -433,7 +435,7 @@ namespace AlfaCore
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex.Message, ex);
+                                    LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
                                     errors += "Error migrating old vocs: " + ex.Message + "\r\n";
                                     bSuccess = false;
                                 }
@@ -636,7 +638,7 @@ namespace AlfaCore
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
                         retVal = "DesignTemplatesVocabulariesMigration error: " + ex.Message;
                     }
                     finally
@@ -650,7 +652,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.GENERAL, "DesignTemplatesVocabulariesMigration error: " + ex.Message, null);
+                LogHelper.WriteDebug(LogSubjects.General, "DesignTemplatesVocabulariesMigration error: " + ex.Message, null);
                 retVal = "DesignTemplatesVocabulariesMigration error: " + ex.Message;
             }
             finally
@@ -682,7 +684,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.GENERAL, "VocabulariesMigration10_7 error: " + ex.Message, null);
+                LogHelper.WriteDebug(LogSubjects.General, "VocabulariesMigration10_7 error: " + ex.Message, null);
                 retVal = "VocabulariesMigration10_7 error: " + ex.Message;
             }
 
@@ -774,7 +776,7 @@ namespace AlfaCore
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
                         errors += "Error migrating old sys vocs: " + ex.Message + "\r\n";
                         bSuccess = false;
                     }
@@ -879,7 +881,7 @@ namespace AlfaCore
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex.Message, ex);
+                                    LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
                                     errors += "Error migrating old vocs: " + ex.Message + "\r\n";
                                     bSuccess = false;
                                 }
@@ -1036,7 +1038,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
             }
         }
          
@@ -1371,9 +1373,9 @@ namespace AlfaCore
 
                 try
                 {
-                    LogHelper.WriteDebug(LogSubjects.GENERAL, "SaveOccurrencesAmm start", null);
+                    LogHelper.WriteDebug(LogSubjects.General, "SaveOccurrencesAmm start", null);
 
-                    LogHelper.WriteDebug(LogSubjects.GENERAL, "Reserve instances", null);
+                    LogHelper.WriteDebug(LogSubjects.General, "Reserve instances", null);
 
                     AlfaClass sysVocClass = ms.FindClassByName(DBTABLE_SYS_VOC);
 
@@ -1382,7 +1384,7 @@ namespace AlfaCore
                     long strInstID = 1;
 
                     
-                    LogHelper.WriteDebug(LogSubjects.GENERAL, "generate Create/Update instances in memory", null);
+                    LogHelper.WriteDebug(LogSubjects.General, "generate Create/Update instances in memory", null);
 
                     for (int i = 0; i < vocEntriesToCheck.Count; i++)
                     {
@@ -1437,7 +1439,7 @@ namespace AlfaCore
                         }
                     }
 
-                    LogHelper.WriteDebug(LogSubjects.GENERAL, "RestoreInstances", null);
+                    LogHelper.WriteDebug(LogSubjects.General, "RestoreInstances", null);
                     if (tempInstances.Count > 0)
                     {
                         AddVocInstancesBulk(tempInstances, tmpOccClass);
@@ -1476,7 +1478,7 @@ namespace AlfaCore
                             // CONCAT on SQL Server and || on Oracle.
                             string insertSql = " INSERT INTO ALFA_VOC_OCCURRENCES (REFSTR, INSTGUID, ORIGINAL, SOURCE, ORI_HASHED_ID, OBSOLETE, SOURCE_CONTEXT, SOURCE_TECHINFO, CREATE_DATE, OBSOLETE_DATE, ORIGINAL_REF, OCC_HASHED_ID, ORIG_CULTURE, WORK_ITEM_URL, MANDATEMASK, ALFA_INSTID)  SELECT ";
 
-                            if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MSSql)
+                            if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                             {
                                 insertSql = insertSql + " CONCAT('" + occClass.Id.ToString() + "-',CONCAT(TMP1.ALFA_INSTID_NEW,'-0')) AS REFSTR, \r\n";
                             }
@@ -1489,7 +1491,7 @@ namespace AlfaCore
 
                             insertSql += " FROM (\t \r\n";
                             insertSql += " SELECT TMP.*, ";
-                            if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MSSql)
+                            if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                             {
                                 insertSql = insertSql + " " + strInstID + " + ROW_NUMBER() OVER (ORDER BY TMP.ORIGINAL) AS ALFA_INSTID_NEW ";
                                 insertSql += " , SUBSTRING(REPLACE(CONVERT(varchar(255), NEWID()),'-',''), 0, 33) AS INSTGUID_NEW \r\n";
@@ -1505,17 +1507,17 @@ namespace AlfaCore
                         }
                     }
 
-                    LogHelper.WriteDebug(LogSubjects.GENERAL, "Save Occurrences End", null);
+                    LogHelper.WriteDebug(LogSubjects.General, "Save Occurrences End", null);
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
                 }
 
             }
             catch (Exception ex2)
             {
-                LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex2.Message, ex2);
+                LogHelper.WriteDebug(LogSubjects.Database, ex2.Message, ex2);
             }
             finally
             {
@@ -1797,7 +1799,7 @@ namespace AlfaCore
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
                     }
                     finally
                     {
@@ -1882,7 +1884,7 @@ namespace AlfaCore
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
                     }
                     finally
                     {
@@ -2027,7 +2029,7 @@ namespace AlfaCore
                 // Whatever is left in tmpTableName is new. It gets the reference
                 // "<classId>-<id>-0", a new GUID, and MANDATEMASK 1.
                 strSql = " INSERT INTO ALFA_DESIGNTEMPLATE_ORIGINALS (REFSTR, INSTGUID, ORIGINAL, CLASSNAME, FIELDNAME, MEMBERNAME, IDENTIFIERPATH, CREATE_DATE, UPDATE_DATE, REVIEWER, REQUIRES_DISCUSSION, A_COMMENTS, CS_FILENAME, LASTORIGINAL, OBSOLETE, OBSOLETE_DATE,MANDATEMASK, ALFA_INSTID)  SELECT ";
-                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MSSql)
+                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     strSql = strSql + " CONCAT('" + aClass.Id.ToString() + "-',CONCAT(TMP1.ALFA_INSTID,'-0')) AS REFSTR_1, \r\n";
                 }
@@ -2039,7 +2041,7 @@ namespace AlfaCore
                 strSql += " TMP1.INSTGUID, TMP1.ORIGINAL, TMP1.CLASSNAME, TMP1.FIELDNAME, TMP1.MEMBERNAME, TMP1.IDENTIFIERPATH, TMP1.CREATE_DATE, TMP1.UPDATE_DATE, TMP1.REVIEWER, TMP1.REQUIRES_DISCUSSION, TMP1.A_COMMENTS,TMP1.CS_FILENAME, TMP1.LASTORIGINAL, TMP1.OBSOLETE, TMP1.OBSOLETE_DATE, TMP1.MANDATEMASK, TMP1.ALFA_INSTID";
                 strSql += " FROM (\t \r\n";
                 strSql += " SELECT TMP.*, ";
-                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MSSql)
+                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     strSql = strSql + " " + countNew + " + ROW_NUMBER() OVER (ORDER BY TMP.ORIGINAL) AS ALFA_INSTID ";
                     strSql += " , SUBSTRING(REPLACE(CONVERT(varchar(255), NEWID()),'-',''), 0, 33) AS INSTGUID\t\r\n";
@@ -2057,7 +2059,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
             }
             finally
             {
@@ -2086,7 +2088,7 @@ namespace AlfaCore
 
                 Hashtable htEntries = new Hashtable();
 
-                LogHelper.WriteDebug(LogSubjects.GENERAL, "Check not saved originals (lenght too long)", null);
+                LogHelper.WriteDebug(LogSubjects.General, "Check not saved originals (lenght too long)", null);
 
                 int countNew = 0;
 
@@ -2130,7 +2132,7 @@ namespace AlfaCore
 
                 AlfaInstArray newInsts = new AlfaInstArray();
                 AlfaInstArray updInsts = new AlfaInstArray();
-                LogHelper.WriteDebug(LogSubjects.GENERAL, "Reserve instances", null);
+                LogHelper.WriteDebug(LogSubjects.General, "Reserve instances", null);
                 long nextInstanceId = 0;
                 // Ids are reserved only for entries without a reference. Entries in the loop below
                 // take them in turn, starting at nextInstanceId.
@@ -2139,7 +2141,7 @@ namespace AlfaCore
                     nextInstanceId = ms.ReserveInstanceId(aClass.Id, countNew);
                 }
 
-                LogHelper.WriteDebug(LogSubjects.GENERAL, "Create/Update ALFA_SYS_VOCABULARY instances in memory ", null);
+                LogHelper.WriteDebug(LogSubjects.General, "Create/Update ALFA_SYS_VOCABULARY instances in memory ", null);
                 try
                 {
                     if (htEntries.Count > 0)
@@ -2250,7 +2252,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex2)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex2.Message, ex2);
+                    LogHelper.WriteDebug(LogSubjects.Database, ex2.Message, ex2);
                 }
                 //Restore Instances
 
@@ -2312,16 +2314,16 @@ namespace AlfaCore
                     AddVocInstancesBulk(newInsts, aClass);
                 }
 
-                LogHelper.WriteDebug(LogSubjects.GENERAL, "SaveOccurrences", null);
+                LogHelper.WriteDebug(LogSubjects.General, "SaveOccurrences", null);
                 SaveOccurrences(sourceInTrs, sources, bObsoleteEntries);
 
-                LogHelper.WriteDebug(LogSubjects.GENERAL, "End SaveOriginalTable New", null);
+                LogHelper.WriteDebug(LogSubjects.General, "End SaveOriginalTable New", null);
 
                 return;
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
             }
             finally
             {
@@ -2419,7 +2421,7 @@ namespace AlfaCore
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
                     }
                     finally
                     {
@@ -2452,7 +2454,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
             }
             finally
             {
@@ -2768,7 +2770,7 @@ namespace AlfaCore
             }
             catch(Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
             }
 
             return comp;
@@ -2845,7 +2847,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
             }
 
             return comp;
@@ -3008,12 +3010,12 @@ namespace AlfaCore
                 string tmpTable100Name = "AUTO_TR0_" + tmpSuffix;
 
                 string strSql = " ";
-                if (db.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MSSql)
+                if (db.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                 {
                     strSql = strSql + " CREATE TABLE " + tmpTable100Name + " AS ";
                 }                    
                 strSql += " SELECT V.ORIGINAL, V.SOURCE, V.CULTURE, V.ORIG_CULTURE, CASE WHEN V.TRANSLATION IS NULL THEN V.CUSTOMER_TRANSLATION ELSE V.TRANSLATION END TRANSLATION  ";
-                if (db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSSql)
+                if (db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     strSql = strSql + " INTO " + tmpTable100Name;
                 }
@@ -3028,18 +3030,18 @@ namespace AlfaCore
                 // delete duplicate values and copy once
                 string tmpTable101Name = "AUTO_TRC_" + tmpSuffix;
                 strSql = "";
-                if (db.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MSSql)
+                if (db.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                 {
                     strSql = strSql + " CREATE TABLE " + tmpTable101Name  +  " AS ";
                 }
                 strSql += " SELECT B.REFSTR, V.TRANSLATION ";
-                if (db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSSql)
+                if (db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     strSql = strSql + " INTO " + tmpTable101Name;
                 }
                 strSql += $" FROM {tmpTable100Name} V, ALFA_INSTANCE_VOCABULARY B ";
                 strSql += " WHERE B.FROM_CULTURE = V.ORIG_CULTURE AND B.TO_CULTURE = " + toCulture;
-                if (db.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MSSql)
+                if (db.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                 {
                     // Oracle compares only the first 850 characters of the instance original, the
                     // length vocabulary originals are cut to.
@@ -3071,7 +3073,7 @@ namespace AlfaCore
 
                     if (totalInsts > 0)
                     {
-                        if (db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSSql)
+                        if (db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         {
                             strSql = " UPDATE ALFA_INSTANCE_VOCABULARY  ";
                             // COMPUTED_TRANSLATION keeps the first 400 characters with '['
@@ -3105,7 +3107,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.GENERAL, "RegisterTranslationsForAutomatedVocabulary update error: " + ex.Message, null);
+                    LogHelper.WriteDebug(LogSubjects.General, "RegisterTranslationsForAutomatedVocabulary update error: " + ex.Message, null);
                 }
 
                 tmpSuffix = AlfaGuid.New().Replace("-", "");
@@ -3113,14 +3115,14 @@ namespace AlfaCore
                 string tmpTable102Name = "AUTO_TR_" + tmpSuffix;
 
                 strSql = " ";
-                if (db.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MSSql)
+                if (db.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                 {
                     strSql = strSql + " CREATE TABLE " + tmpTable102Name + " AS ";
                 }                    
                 // One row per original and translation pair. It is flagged automated if any source
                 // row was.
                 strSql += " SELECT MAX(CASE WHEN AUTOMATED_TRANSLATION = 1 THEN 1 ELSE 0 END) AUTOMATED_TRANSLATION, ORIGINAL, TRANSLATION, ";
-                if (db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSSql)
+                if (db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     strSql += " RTRIM(REPLACE(SUBSTRING(ORIGINAL,0,401),'[','%')) AS COMPUTED_ORIGINAL, ";
                     strSql += " RTRIM(REPLACE(SUBSTRING(TRANSLATION,0,401),'[','%')) AS COMPUTED_TRANSLATION ";
@@ -3131,14 +3133,14 @@ namespace AlfaCore
                     strSql += " RTRIM(REPLACE(SUBSTR(TRANSLATION,0,401),'_','%')) AS COMPUTED_TRANSLATION ";
                 }
 
-                if (db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSSql)
+                if (db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     strSql = strSql + " INTO " + tmpTable102Name;
                 }
                 strSql += " FROM ( ";
                 strSql += " SELECT AUTOMATED_TRANSLATION, ORIGINAL, TRANSLATION, MAX(ROWNUM1) AS ROWNUM1 FROM ( ";
                 strSql += " SELECT AUTOMATED_TRANSLATION, ORIGINAL, CASE WHEN V.TRANSLATION IS NULL THEN V.CUSTOMER_TRANSLATION ELSE V.TRANSLATION END TRANSLATION ";
-                if (db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSSql)
+                if (db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     strSql += " , ROW_NUMBER() OVER(ORDER BY ORIGINAL) AS ROWNUM1 ";
                 }
@@ -3162,7 +3164,7 @@ namespace AlfaCore
                 strSql += "\tSELECT 1 FROM ALFA_INSTANCE_VOCABULARY A\t ";
                 strSql = strSql + "\tWHERE A.FROM_CULTURE = V.ORIG_CULTURE AND A.TO_CULTURE = " + toCulture;
                 strSql = strSql + " AND V.ORIG_CULTURE " + strIn + " \r\n";
-                if (db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSSql)
+                if (db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     strSql += " AND V.ORIGINAL LIKE CONCAT(A.COMPUTED_ORIGINAL,'%') ";
                     strSql += " AND V.ORIGINAL = A.ORIGINAL ";
@@ -3190,7 +3192,7 @@ namespace AlfaCore
                         strSql = "";
                         strSql += " INSERT INTO ALFA_INSTANCE_VOCABULARY (LAST_UPDATE, AUTOMATED_TRANSLATION, ORIGINAL, TRANSLATION, FROM_CULTURE, TO_CULTURE, ALFA_INSTID, MANDATEMASK, INSTGUID, COMPUTED_ORIGINAL, COMPUTED_TRANSLATION, REFSTR) \r\n";
 
-                        if (db.Alias.DatabaseDriver == AlfaDbDriverType.MSSql)
+                        if (db.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         {
                             strSql += " SELECT GETDATE(), ";
                         }
@@ -3199,7 +3201,7 @@ namespace AlfaCore
                             strSql += " SELECT SYSDATE, ";
                         }
                         strSql = strSql + " TMP1.AUTOMATED_TRANSLATION, TMP1.ORIGINAL, TMP1.TRANSLATION, 1033, " + toCulture.ToString() + ", TMP1.ALFA_INSTID, TMP1.MANDATEMASK, TMP1.INSTGUID, TMP1.COMPUTED_ORIGINAL, TMP1.COMPUTED_TRANSLATION, ";
-                        if (db.Alias.DatabaseDriver == AlfaDbDriverType.MSSql)
+                        if (db.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         {
                             strSql = strSql + " CONCAT('" + instVocClass.Id.ToString() + "-',CONCAT(TMP1.ALFA_INSTID,'-0')) AS REFSTR \r\n";
                         }
@@ -3209,7 +3211,7 @@ namespace AlfaCore
                         }
                         strSql += " FROM (\t \r\n";
                         strSql += " SELECT TMP.*, ";
-                        if (db.Alias.DatabaseDriver == AlfaDbDriverType.MSSql)
+                        if (db.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         {
                             strSql = strSql + " " + next + " + ROW_NUMBER() OVER (ORDER BY TMP.ORIGINAL) AS ALFA_INSTID ";
                             strSql += " , SUBSTRING(REPLACE(CONVERT(varchar(255), NEWID()),'-',''), 0, 33) AS INSTGUID\t\r\n";
@@ -3227,7 +3229,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.GENERAL, "RegisterTranslationsForAutomatedVocabulary error: " + ex.Message, null);
+                    LogHelper.WriteDebug(LogSubjects.General, "RegisterTranslationsForAutomatedVocabulary error: " + ex.Message, null);
                 }
 
                 // The work tables are dropped only on this path. An exception before this point
@@ -3238,7 +3240,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.GENERAL, "RegisterTranslationsForAutomatedVocabulary error: " + ex.Message, null);
+                LogHelper.WriteDebug(LogSubjects.General, "RegisterTranslationsForAutomatedVocabulary error: " + ex.Message, null);
             }
         }
 
@@ -3333,7 +3335,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
             }
             finally
             {
@@ -3361,7 +3363,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
             }        
         }
 
@@ -3371,7 +3373,7 @@ namespace AlfaCore
             bool loggingEnabled = false;
             if (loggingEnabled)
             {
-                LogHelper.WriteDebug(LogSubjects.GENERAL, "UpdateTranslationVocabulary start", null);
+                LogHelper.WriteDebug(LogSubjects.General, "UpdateTranslationVocabulary start", null);
             }
             AlfaStrArray retVal = new AlfaStrArray();
             Hashtable htDistinct = new Hashtable();
@@ -3398,7 +3400,7 @@ namespace AlfaCore
                         {
                             if (loggingEnabled)
                             {
-                                LogHelper.WriteDebug(LogSubjects.GENERAL, "loop over entries to detect new/update", null);
+                                LogHelper.WriteDebug(LogSubjects.General, "loop over entries to detect new/update", null);
                             }
                             Dictionary<string, AlfaVocEntry>.Enumerator entryEnum = voc.Entries.GetEnumerator();
                             while (entryEnum.MoveNext())
@@ -3445,7 +3447,7 @@ namespace AlfaCore
                     }
                 }
 
-                LogHelper.WriteDebug(LogSubjects.GENERAL, "Reserve instances", null);
+                LogHelper.WriteDebug(LogSubjects.General, "Reserve instances", null);
                 long nextInstanceId2 = 0;
                 if (countNew > 0)
                 {
@@ -3454,7 +3456,7 @@ namespace AlfaCore
 
                 AlfaInstArray newInstances = new AlfaInstArray();
                 AlfaInstArray updInstances = new AlfaInstArray();
-                LogHelper.WriteDebug(LogSubjects.GENERAL, "Create/Update ALFA_SYS_VOCABULARY instances in memory ", null);
+                LogHelper.WriteDebug(LogSubjects.General, "Create/Update ALFA_SYS_VOCABULARY instances in memory ", null);
                 try
                 {
                     if (htDistinct.Count > 0)
@@ -3552,11 +3554,11 @@ namespace AlfaCore
                 }
                 catch (Exception ex2)
                 {
-                    LogHelper.WriteDebug(LogSubjects.GENERAL, ex2.Message, null);
+                    LogHelper.WriteDebug(LogSubjects.General, ex2.Message, null);
                 }
                 if (loggingEnabled)
                 {
-                    LogHelper.WriteDebug(LogSubjects.GENERAL, "end", null);
+                    LogHelper.WriteDebug(LogSubjects.General, "end", null);
                 }
             }
             finally
@@ -3645,7 +3647,7 @@ namespace AlfaCore
 
                     string sAutoOrigVal = origOrig.Replace("'", "''");
                     string searchSql = " SELECT COUNT(1) AS TOTAL FROM " + DBTABLE_TRI + " WHERE ORIGINAL = '" + sAutoOrigVal + "' ";
-                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MSSql)
+                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                     {
                         searchSql += " AND '" + sAutoOrigVal + "' LIKE CONCAT(COMPUTED_ORIGINAL,'%') ";
                     }
@@ -3666,7 +3668,7 @@ namespace AlfaCore
                         else
                         {
                             searchSql = " SELECT COUNT(1) AS TOTAL FROM " + DBTABLE_TRI + " WHERE TRANSLATION = '" + sAutoOrigVal + "' ";
-                            if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MSSql)
+                            if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                             {
                                 searchSql += " AND '" + sAutoOrigVal + "' LIKE CONCAT(COMPUTED_TRANSLATION,'%') ";
                             }
@@ -3756,7 +3758,7 @@ namespace AlfaCore
                         // wildcard-prone character replaced by '%', first 400 characters, trailing
                         // blanks trimmed. The lookups above compare against it with LIKE.
                         string tmp = origOrig;
-                        if (db.Alias.DatabaseDriver == AlfaDbDriverType.MSSql)
+                        if (db.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         {
                             tmp = tmp.Replace("[", "%");
                         }
@@ -3772,7 +3774,7 @@ namespace AlfaCore
                         writer.PutStringField(writer.GetFieldIndex("COMPUTED_ORIGINAL"), tmp, false);
 
                         tmp = origTrans;
-                        if (db.Alias.DatabaseDriver == AlfaDbDriverType.MSSql)
+                        if (db.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         {
                             tmp = tmp.Replace("[", "%");
                         }
@@ -3804,7 +3806,7 @@ namespace AlfaCore
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.GENERAL, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                     }
                 }
                 writer.ApplyBulk();
@@ -3813,7 +3815,7 @@ namespace AlfaCore
             }
             catch (Exception ex2)
             {
-                LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex2.Message, ex2);
+                LogHelper.WriteDebug(LogSubjects.Database, ex2.Message, ex2);
             }
             finally
             {
@@ -3867,7 +3869,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.DBCONNECTION, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
             }
             finally
             {

@@ -78,7 +78,7 @@ namespace AlfaCore
 			{
 				if( showProps[i] == "<ClassName>" || showProps[i] == "<ClassCaption>" )
 				{
-					valueTypes[i] = AlfaValueType.Str;
+					valueTypes[i] = AlfaValueType.String;
 					continue;
 				}
 				// A path "A.B.C": every segment but the last is a reference property whose first

@@ -49,7 +49,7 @@ public partial class AlfaDataSet : IDisposable
                 // One entry is added per e-mail typed cell, row by row. An undefined address adds
                 // "" so that the positions stay one per cell.
                 AlfaValue valueEmail = GetData(i, columns[j]);
-                if (valueEmail.Type == AlfaValueType.EMail)
+                if (valueEmail.Type == AlfaValueType.Email)
                 {
                     if ((valueEmail != null) && (valueEmail.Defined()))
                     {
@@ -152,7 +152,7 @@ public partial class AlfaDataSet : IDisposable
                 AlfaValue val = rows[index].Values[info.ColIndex];
                 // Binary and string-array values have no single-line text, so they never enter the
                 // image.
-                if ((val.Type == AlfaValueType.Binary) || (val.Type == AlfaValueType.StrCArray))
+                if ((val.Type == AlfaValueType.Bindata) || (val.Type == AlfaValueType.StringArray))
                 {
                     continue;
                 }
@@ -219,7 +219,7 @@ public partial class AlfaDataSet : IDisposable
             }
 
             AlfaValue val = row.Values[i];
-            if ((val.Type == AlfaValueType.Binary) || (val.Type == AlfaValueType.StrCArray))
+            if ((val.Type == AlfaValueType.Bindata) || (val.Type == AlfaValueType.StringArray))
             {
                 continue;
             }
@@ -568,7 +568,7 @@ public partial class AlfaDataSet : IDisposable
             // An undefined cell has no sub-entries, so its row is skipped.
             if (value.Defined())
             {
-                if (value.Type != AlfaValueType.StrCArray)
+                if (value.Type != AlfaValueType.StringArray)
                 {
                    // Only a string array column can be tested against a string. A defined value of
                    // any other type aborts the whole operation, and rows already processed stay
@@ -596,23 +596,23 @@ public partial class AlfaDataSet : IDisposable
                                 // would fall out of step with the others.
                                 switch (valueToRemove.Type)
                                 {
-                                    case AlfaValueType.StrCArray:
+                                    case AlfaValueType.StringArray:
                                         ((AlfaStrCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                
-                                    case AlfaValueType.RefCArray:
+                                    case AlfaValueType.ReferenceArray:
                                         ((AlfaRefCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                     
-                                    case AlfaValueType.IntCArray:
+                                    case AlfaValueType.IntegerArray:
                                         ((AlfaIntCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                 
-                                    case AlfaValueType.RealCArray:
+                                    case AlfaValueType.RealArray:
                                         ((AlfaRealCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                           
-                                    case AlfaValueType.DateTimeCArray:
+                                    case AlfaValueType.DateTimeArray:
                                         ((AlfaDateTimeCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                     
@@ -637,7 +637,7 @@ public partial class AlfaDataSet : IDisposable
             AlfaValue value = row.Values[iCol];
             if (value.Defined())
             {
-                if (value.Type != AlfaValueType.StrCArray)
+                if (value.Type != AlfaValueType.StringArray)
                 {
                    throw new AlfaCoreException(Tr.Translate("Invalid row value for operation."));   
                 }
@@ -656,23 +656,23 @@ public partial class AlfaDataSet : IDisposable
                             {
                                 switch (valueToRemove.Type)
                                 {
-                                    case AlfaValueType.StrCArray:
+                                    case AlfaValueType.StringArray:
                                         ((AlfaStrCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                
-                                    case AlfaValueType.RefCArray:
+                                    case AlfaValueType.ReferenceArray:
                                         ((AlfaRefCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                     
-                                    case AlfaValueType.IntCArray:
+                                    case AlfaValueType.IntegerArray:
                                         ((AlfaIntCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                 
-                                    case AlfaValueType.RealCArray:
+                                    case AlfaValueType.RealArray:
                                         ((AlfaRealCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                           
-                                    case AlfaValueType.DateTimeCArray:
+                                    case AlfaValueType.DateTimeArray:
                                         ((AlfaDateTimeCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                         
@@ -697,7 +697,7 @@ public partial class AlfaDataSet : IDisposable
             AlfaValue value = row.Values[iCol];
             if (value.Defined())
             {
-                if (value.Type != AlfaValueType.StrCArray)
+                if (value.Type != AlfaValueType.StringArray)
                 {
                    throw new AlfaCoreException(Tr.Translate("Invalid row value for operation."));   
                 }
@@ -716,23 +716,23 @@ public partial class AlfaDataSet : IDisposable
                             {
                                 switch (valueToRemove.Type)
                                 {
-                                    case AlfaValueType.StrCArray:
+                                    case AlfaValueType.StringArray:
                                         ((AlfaStrCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                
-                                    case AlfaValueType.RefCArray:
+                                    case AlfaValueType.ReferenceArray:
                                         ((AlfaRefCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                     
-                                    case AlfaValueType.IntCArray:
+                                    case AlfaValueType.IntegerArray:
                                         ((AlfaIntCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                 
-                               case AlfaValueType.RealCArray:
+                               case AlfaValueType.RealArray:
                                         ((AlfaRealCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                           
-                                    case AlfaValueType.DateTimeCArray:
+                                    case AlfaValueType.DateTimeArray:
                                         ((AlfaDateTimeCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                         
@@ -755,7 +755,7 @@ public partial class AlfaDataSet : IDisposable
             AlfaValue value = row.Values[iCol];
             if (value.Defined())
             {
-                if (value.Type != AlfaValueType.StrCArray)
+                if (value.Type != AlfaValueType.StringArray)
                 {
                    throw new AlfaCoreException(Tr.Translate("Invalid row value for operation."));   
                 }
@@ -774,23 +774,23 @@ public partial class AlfaDataSet : IDisposable
                             {
                                 switch (valueToRemove.Type)
                                 {
-                                    case AlfaValueType.StrCArray:
+                                    case AlfaValueType.StringArray:
                                         ((AlfaStrCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                
-                                    case AlfaValueType.RefCArray:
+                                    case AlfaValueType.ReferenceArray:
                                         ((AlfaRefCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                     
-                                    case AlfaValueType.IntCArray:
+                                    case AlfaValueType.IntegerArray:
                                         ((AlfaIntCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                 
-                                    case AlfaValueType.RealCArray:
+                                    case AlfaValueType.RealArray:
                                         ((AlfaRealCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                           
-                                    case AlfaValueType.DateTimeCArray:
+                                    case AlfaValueType.DateTimeArray:
                                         ((AlfaDateTimeCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                         
@@ -816,7 +816,7 @@ public partial class AlfaDataSet : IDisposable
             {
                 // The class filters compare the class id of each reference, so the tested column
                 // must be a reference array.
-                if (value.Type != AlfaValueType.RefCArray)
+                if (value.Type != AlfaValueType.ReferenceArray)
                 {
                    throw new AlfaCoreException(Tr.Translate("Invalid row value for operation."));   
                 }
@@ -835,23 +835,23 @@ public partial class AlfaDataSet : IDisposable
                             {
                                 switch (valueToRemove.Type)
                                 {
-                                    case AlfaValueType.StrCArray:
+                                    case AlfaValueType.StringArray:
                                         ((AlfaStrCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                
-                                    case AlfaValueType.RefCArray:
+                                    case AlfaValueType.ReferenceArray:
                                         ((AlfaRefCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                     
-                                    case AlfaValueType.IntCArray:
+                                    case AlfaValueType.IntegerArray:
                                         ((AlfaIntCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                 
-                                    case AlfaValueType.RealCArray:
+                                    case AlfaValueType.RealArray:
                                         ((AlfaRealCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                           
-                                    case AlfaValueType.DateTimeCArray:
+                                    case AlfaValueType.DateTimeArray:
                                         ((AlfaDateTimeCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                         
@@ -875,7 +875,7 @@ public partial class AlfaDataSet : IDisposable
             AlfaValue value = row.Values[iCol];
             if (value.Defined())
             {
-                if (value.Type != AlfaValueType.RefCArray)
+                if (value.Type != AlfaValueType.ReferenceArray)
                 {
                    throw new AlfaCoreException(Tr.Translate("Invalid row value for operation."));   
                 }
@@ -893,23 +893,23 @@ public partial class AlfaDataSet : IDisposable
                             {
                                 switch (valueToRemove.Type)
                                 {
-                                    case AlfaValueType.StrCArray:
+                                    case AlfaValueType.StringArray:
                                         ((AlfaStrCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                
-                                    case AlfaValueType.RefCArray:
+                                    case AlfaValueType.ReferenceArray:
                                         ((AlfaRefCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                     
-                                    case AlfaValueType.IntCArray:
+                                    case AlfaValueType.IntegerArray:
                                         ((AlfaIntCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                 
-                                    case AlfaValueType.RealCArray:
+                                    case AlfaValueType.RealArray:
                                         ((AlfaRealCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                           
-                                    case AlfaValueType.DateTimeCArray:
+                                    case AlfaValueType.DateTimeArray:
                                         ((AlfaDateTimeCValue) valueToRemove).Datum.RemoveAt(iValue);
                                         break;
                                         
@@ -1026,7 +1026,7 @@ public partial class AlfaDataSet : IDisposable
 
                         break;
                     
-                    case AlfaValueType.RefCArray:
+                    case AlfaValueType.ReferenceArray:
                         // Each element of a reference array is checked on its own against the
                         // empty check and the duplicate check.
                         foreach (AlfaReference valRefItem in (ArrayList) val.GetReferences())
@@ -1099,7 +1099,7 @@ public partial class AlfaDataSet : IDisposable
         }
         catch (Exception ex)
         {
-            LogHelper.WriteDebug(LogSubjects.GENERAL, ex.Message, ex);
+            LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
         }
     }
     
@@ -1146,7 +1146,7 @@ public partial class AlfaDataSet : IDisposable
 
                 // A string array adds a single entry holding its joined or translated text when
                 // translated, and otherwise adds its own string array.
-                if (val.Type == AlfaValueType.StrCArray)
+                if (val.Type == AlfaValueType.StringArray)
                 {
                     if (bGetTranslated)
                     {

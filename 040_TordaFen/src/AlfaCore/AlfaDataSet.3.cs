@@ -47,7 +47,7 @@ namespace AlfaCore
             for (int fi = 0; fi < aList.Count; fi++)
             {
                 int iCol = GetColIndex(aList[fi]);
-                if (valueTypes[iCol] == AlfaValueType.atPosix)
+                if (valueTypes[iCol] == AlfaValueType.POSIX)
                 {
                     continue;
                 }
@@ -59,7 +59,7 @@ namespace AlfaCore
                     }
                     rows[r].ConvertValueToPosix(iCol, aKind);
                 }
-                valueTypes[iCol] = AlfaValueType.atPosix;
+                valueTypes[iCol] = AlfaValueType.POSIX;
             }
         }
         public void RetrieveIDOCPath(string aColName)
@@ -93,7 +93,7 @@ namespace AlfaCore
             for (int fi = 0; fi < aList.Count; fi++)
             {
                 int iCol = GetColIndex(aList[fi]);
-                if (valueTypes[iCol] == AlfaValueType.atBoolean)
+                if (valueTypes[iCol] == AlfaValueType.Boolean)
                 {
                     continue;
                 }
@@ -105,7 +105,7 @@ namespace AlfaCore
                     }
                     rows[r].ConvertValueToBoolean(iCol, aPattern);
                 }
-                valueTypes[iCol] = AlfaValueType.atBoolean;
+                valueTypes[iCol] = AlfaValueType.Boolean;
             }
         }
         /// <summary>
@@ -126,7 +126,7 @@ namespace AlfaCore
             for (int fi = 0; fi < aList.Count; fi++)
             {
                 int iCol = GetColIndex(aList[fi]);
-                if (valueTypes[iCol] == AlfaValueType.atBoolean)
+                if (valueTypes[iCol] == AlfaValueType.Boolean)
                 {
                     for (int r = 0; r < rows.Count; r++)
                     {
@@ -136,7 +136,7 @@ namespace AlfaCore
                         }
                         rows[r].ConvertBooleanValueToString(iCol, aTrueValue, aFalseValue, anUndefinedValue);
                     }
-                    valueTypes[iCol] = AlfaValueType.atString;
+                    valueTypes[iCol] = AlfaValueType.String;
                 }
             }
         }
@@ -257,7 +257,7 @@ namespace AlfaCore
                 return;
             }
             int iTarget = Columns.IndexOf(targetCol);
-            if (iTarget == -1 || ((valueTypes[iTarget] != AlfaValueType.atString) && (valueTypes[iTarget] != AlfaValueType.atEnum)))
+            if (iTarget == -1 || ((valueTypes[iTarget] != AlfaValueType.String) && (valueTypes[iTarget] != AlfaValueType.Enum)))
 
                 return;
             AlfaStrArray sourceCols = new AlfaStrArray(srcCols, ',');
@@ -349,13 +349,13 @@ namespace AlfaCore
             }
             // The type check comes after source resolution, so an unsuitable target returns
             // without changing anything, including the column type.
-            if ((valueTypes[iTarget] != AlfaValueType.atReference) && (valueTypes[iTarget] != AlfaValueType.atString))
+            if ((valueTypes[iTarget] != AlfaValueType.Reference) && (valueTypes[iTarget] != AlfaValueType.String))
             {
                 return;
             }
             // The column type changes before any row is converted. Every row of the tree is then
             // replaced by an AlfaRefImageValue, so the cells agree with the new column type.
-            valueTypes[iTarget] = AlfaValueType.atRefImage;
+            valueTypes[iTarget] = AlfaValueType.RefImage;
             AlfaDataSetRowArray rowList = new AlfaDataSetRowArray();
             for (int r = 0; r < rows.Count; r++)
             {
@@ -376,11 +376,11 @@ namespace AlfaCore
                     {
                         AlfaReference rv = AlfaReference.Empty;
                         string cv = "";
-                        if (vt.Type == AlfaValueType.atReference)
+                        if (vt.Type == AlfaValueType.Reference)
                         {
                             rv = ((AlfaRefValue)vt).Datum;
                         }
-                        else if (vt.Type == AlfaValueType.atString)
+                        else if (vt.Type == AlfaValueType.String)
                         {
                             // A string cell is parsed as a reference. If the result is empty, the
                             // cell becomes an empty image instead of carrying text.
@@ -450,11 +450,11 @@ namespace AlfaCore
             {
                 return;
             }
-            if ((valueTypes[iTarget] != AlfaValueType.atReference) && (valueTypes[iTarget] != AlfaValueType.atString))
+            if ((valueTypes[iTarget] != AlfaValueType.Reference) && (valueTypes[iTarget] != AlfaValueType.String))
             {
                 return;
             }
-            valueTypes[iTarget] = AlfaValueType.atRefImage;
+            valueTypes[iTarget] = AlfaValueType.RefImage;
             AlfaDataSetRowArray rowList = new AlfaDataSetRowArray();
             for (int r = 0; r < rows.Count; r++)
             {
@@ -474,11 +474,11 @@ namespace AlfaCore
                     else
                     {
                         AlfaReference rv = AlfaReference.Empty;
-                        if (vt.Type == AlfaValueType.atReference)
+                        if (vt.Type == AlfaValueType.Reference)
                         {
                             rv = ((AlfaRefValue)vt).Datum;
                         }
-                        else if (vt.Type == AlfaValueType.atString)
+                        else if (vt.Type == AlfaValueType.String)
                         {
                             rv = new AlfaReference(((AlfaStrValue)vt).Datum);
                         }

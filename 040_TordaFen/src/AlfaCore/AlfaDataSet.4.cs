@@ -853,9 +853,9 @@ namespace AlfaCore
             {
                 case QuanoLix.AlfaValueType.Date:
                 case QuanoLix.AlfaValueType.DateTime:
-                case QuanoLix.AlfaValueType.Double:
+                case QuanoLix.AlfaValueType.Real:
                 case QuanoLix.AlfaValueType.Decimal:
-                case QuanoLix.AlfaValueType.Int:
+                case QuanoLix.AlfaValueType.Integer:
                 case QuanoLix.AlfaValueType.String:
                 case QuanoLix.AlfaValueType.Time:
                     return true;
@@ -1038,7 +1038,7 @@ namespace AlfaCore
 
                         int iRowLines = 0;
 
-                        if (v.Type == QuanoLix.AlfaValueType.StrC)
+                        if (v.Type == QuanoLix.AlfaValueType.StringArray)
                         {
                             iRowLines = ((AlfaStrCValue)v).Datum.Count;
                         }

@@ -544,7 +544,7 @@ namespace AlfaCore
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.AlfaCore, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.Core, e.Message, e);
 			}
 			if (level < 0)
 			{
@@ -575,7 +575,7 @@ namespace AlfaCore
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.AlfaCore, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.Core, e.Message, e);
 			}
 			if (level < 0)
 			{

@@ -723,7 +723,7 @@ public partial class AlfaDataSet : IDisposable
 			}
 			if (argument.Equals("POSIX", StringComparison.InvariantCulture))
 			{
-				SetColDateSubType(columnName, AlfaValueType.POSIXTime);
+				SetColDateSubType(columnName, AlfaValueType.POSIX);
 				for (int j = 0; j < Rows.Count; j++)
 				{
 					AlfaValue value = GetValue(j, columnName);

@@ -671,13 +671,13 @@ namespace AlfaCore
             //0. column
             string columnName = DecodeColumnNames(anInstr.Args[0]);
             int iColIndex = GetColIndex(columnName);
-            if (iColIndex == -1 || valueTypes[iColIndex] != AlfaValueType.Text && valueTypes[iColIndex] != AlfaValueType.MultilineText)
+            if (iColIndex == -1 || valueTypes[iColIndex] != AlfaValueType.Text && valueTypes[iColIndex] != AlfaValueType.Text)
                 throw new AlfaCoreException(string.Format(Tr.Translate("Set Class Name: Invalid column name/type {0}."), anInstr.Args[0]));
 
             //1. column
             columnName = DecodeColumnNames(anInstr.Args[1]);
             int iColIndex2 = GetColIndex(columnName);
-            if (iColIndex2 == -1 || valueTypes[iColIndex2] != AlfaValueType.MultilineText)
+            if (iColIndex2 == -1 || valueTypes[iColIndex2] != AlfaValueType.Text)
                 throw new AlfaCoreException(string.Format(Tr.Translate("Set Class Name: Invalid column name/type {0}."), anInstr.Args[1]));
 
             SetClassName(iColIndex, iColIndex2);
@@ -696,13 +696,13 @@ namespace AlfaCore
             //0. column
             string columnName = DecodeColumnNames(anInstr.Args[0]);
             int iColIndex = GetColIndex(columnName);
-            if (iColIndex == -1 || valueTypes[iColIndex] != AlfaValueType.Text && valueTypes[iColIndex] != AlfaValueType.MultilineText)
+            if (iColIndex == -1 || valueTypes[iColIndex] != AlfaValueType.Text && valueTypes[iColIndex] != AlfaValueType.Text)
                 throw new AlfaCoreException(string.Format(Tr.Translate("Invalid column name/type {0}."), anInstr.Args[0]));
 
             //1. column
             columnName = DecodeColumnNames(anInstr.Args[1]);
             int iColIndex2 = GetColIndex(columnName);
-            if (iColIndex2 == -1 || valueTypes[iColIndex2] != AlfaValueType.MultilineText)
+            if (iColIndex2 == -1 || valueTypes[iColIndex2] != AlfaValueType.Text)
                 throw new AlfaCoreException(string.Format(Tr.Translate("Invalid column name/type {0}."), anInstr.Args[1]));
 
             SetClassCaption(iColIndex, iColIndex2);

@@ -29,7 +29,7 @@ namespace AlfaCore
 			//source col
 			string colS = DecodeColumnNames(anInstr.Args[0]);
 			int rowAliasJustPassiveFlagCol = GetColIndex(colS);
-			if (rowAliasJustPassiveFlagCol == -1 || valueTypes[rowAliasJustPassiveFlagCol]!=AlfaValueType.Generic)
+			if (rowAliasJustPassiveFlagCol == -1 || valueTypes[rowAliasJustPassiveFlagCol]!=AlfaValueType.Unknown)
 				throw new AlfaCoreException(string.Format(Tr.Translate("Invalid column name/type {0}."), anInstr.Args[0]));
 
 			//source col
@@ -39,7 +39,7 @@ namespace AlfaCore
 			// returned it.
 			if (!string.IsNullOrEmpty(anInstr.Args[1].Trim()))
 			{
-				if (valueCol == -1 || valueTypes[valueCol] != AlfaValueType.Generic)
+				if (valueCol == -1 || valueTypes[valueCol] != AlfaValueType.Unknown)
 					throw new AlfaCoreException(string.Format(Tr.Translate("Invalid column name/type {0}."), anInstr.Args[1]));
 			}
 
@@ -48,7 +48,7 @@ namespace AlfaCore
 			int valueClassIdCol = GetColIndex(colS);
 			if (!string.IsNullOrEmpty(anInstr.Args[2].Trim()))
 			{
-				if (valueClassIdCol == -1 || valueTypes[valueClassIdCol] != AlfaValueType.Generic)
+				if (valueClassIdCol == -1 || valueTypes[valueClassIdCol] != AlfaValueType.Unknown)
 					throw new AlfaCoreException(string.Format(Tr.Translate("Invalid column name/type {0}."), anInstr.Args[2]));
 			}
 
@@ -57,7 +57,7 @@ namespace AlfaCore
 			int valueClassNumCol = GetColIndex(colS);
 			if (!string.IsNullOrEmpty(anInstr.Args[3].Trim()))
 			{
-				if (valueClassNumCol == -1 || valueTypes[valueClassNumCol] != AlfaValueType.Generic)
+				if (valueClassNumCol == -1 || valueTypes[valueClassNumCol] != AlfaValueType.Unknown)
 					throw new AlfaCoreException(string.Format(Tr.Translate("Invalid column name/type {0}."), anInstr.Args[3]));
 			}
 
@@ -66,7 +66,7 @@ namespace AlfaCore
 			int classDescriptionCol = GetColIndex(colS);
             if (!string.IsNullOrEmpty(anInstr.Args[4].Trim()))
             {
-                if (classDescriptionCol == -1 || valueTypes[classDescriptionCol] != AlfaValueType.Generic)
+                if (classDescriptionCol == -1 || valueTypes[classDescriptionCol] != AlfaValueType.Unknown)
 					throw new AlfaCoreException(string.Format(Tr.Translate("Invalid column name/type {0}."), anInstr.Args[4]));
 			}
 
@@ -83,12 +83,12 @@ namespace AlfaCore
             int valueCol = GetColIndex(colS);
             // The value column may be absent (-1). If it is present, it must be Generic or
             // Statuses.
-            if (valueCol != -1 && valueTypes[valueCol] != AlfaValueType.Generic && valueTypes[valueCol] != AlfaValueType.Statuses)
+            if (valueCol != -1 && valueTypes[valueCol] != AlfaValueType.Unknown && valueTypes[valueCol] != AlfaValueType.Statuses)
                 throw new AlfaCoreException(string.Format(Tr.Translate("SetStereotypeCaption Invalid column name/type {0}."), anInstr.Args[0]));
             //column with names of stereotypes to match with value
             colS = DecodeColumnNames(anInstr.Args[1]);
             int stereotypeCol = GetColIndex(colS);
-            if (stereotypeCol == -1 || valueTypes[stereotypeCol] != AlfaValueType.Generic)
+            if (stereotypeCol == -1 || valueTypes[stereotypeCol] != AlfaValueType.Unknown)
                 throw new AlfaCoreException(string.Format(Tr.Translate("SetStereotypeCaption Invalid column name/type {0}."), anInstr.Args[1]));
 
             //targetColInfo
@@ -102,7 +102,7 @@ namespace AlfaCore
                             
                 //Index of virtual (output) col to put caption to
                 int targetCol = GetColIndex(colS);
-                if (targetCol == -1 || valueTypes[targetCol] != AlfaValueType.Generic)
+                if (targetCol == -1 || valueTypes[targetCol] != AlfaValueType.Unknown)
                     throw new AlfaCoreException(string.Format(Tr.Translate("SetStereotypeCaption Invalid column name/type {0}."), anInstr.Args[2]));
 
             AlfaDsFilter filter = new AlfaDsFilter("SetStereotypeCaption");
@@ -121,7 +121,7 @@ namespace AlfaCore
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Common, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                     }
                 }
                 filter.SubType = theValueSubType;
@@ -142,7 +142,7 @@ namespace AlfaCore
             string colS = DecodeColumnNames(anInstr.Args[0]);
             //Index of virtual (output) col to put icon have setted
             int targetCol = GetColIndex(colS);
-            if (targetCol == -1 || valueTypes[targetCol] != AlfaValueType.Generic)
+            if (targetCol == -1 || valueTypes[targetCol] != AlfaValueType.Unknown)
                 throw new AlfaCoreException(string.Format(Tr.Translate("SetObjectIcon: Invalid column name/type {0}."), anInstr.Args[0]));
 
             AlfaDataSetColInfo colInfo = GetColInfo(colS);
@@ -162,7 +162,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Common, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                     throw new AlfaCoreException(string.Format(Tr.Translate("Invalid icon setting {0} in instruction {1}."), anInstr.Args[1], anInstr.Expression));
                 }
                 // Only the icon layouts are accepted here. Other subtypes are rejected even when

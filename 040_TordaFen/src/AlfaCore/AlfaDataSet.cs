@@ -295,11 +295,11 @@ namespace AlfaCore
 					if (val == null)
 					{
 						// If value is not defined its type equals common type (Null type).
-						row.Values.Add(AlfaValue.MakeValue(AlfaValueType.Null));
+						row.Values.Add(AlfaValue.MakeValue(AlfaValueType.Unknown));
 					}
 					else
 					{
-						if (val.Type == AlfaValueType.Iml)
+						if (val.Type == AlfaValueType.ImageArray)
 						{
 							// Imls should be converted to string (their content are not interpreted).
 							AlfaStrValue v = new AlfaStrValue(val.ToString());
@@ -547,7 +547,7 @@ namespace AlfaCore
 			{
 				for (int i = 0; i < this.columns.Count; i++)
 				{
-					row.Values.Add(AlfaValue.MakeValue(AlfaValueType.Null));
+					row.Values.Add(AlfaValue.MakeValue(AlfaValueType.Unknown));
 				}
 			}
 			this.headerRows.Add(row);
@@ -576,7 +576,7 @@ namespace AlfaCore
 			{
 				for (int i = 0; i < this.columns.Count; i++)
 				{
-					row.Values.Add(AlfaValue.MakeValue(AlfaValueType.Null));
+					row.Values.Add(AlfaValue.MakeValue(AlfaValueType.Unknown));
 				}
 			}
 			this.rows.Add(row);
@@ -609,7 +609,7 @@ namespace AlfaCore
 			{
 				for (int i = 0; i < this.columns.Count; i++)
 				{
-					row.Values.Add(AlfaValue.MakeValue(AlfaValueType.Null));
+					row.Values.Add(AlfaValue.MakeValue(AlfaValueType.Unknown));
 				}
 			}
 			if (bShouldAttach)
@@ -758,7 +758,7 @@ namespace AlfaCore
 					if (val == null)
 					{
 						// If value is not defined its type equals common type (Null type).
-						row.Values.Add(AlfaValue.MakeValue(AlfaValueType.Null));
+						row.Values.Add(AlfaValue.MakeValue(AlfaValueType.Unknown));
 					}
 					else
 					{

@@ -182,7 +182,7 @@ namespace AlfaCore
             // an undefined value.
             if (string.IsNullOrEmpty(aVal))
             {
-				this.Put((byte)AlfaValueType.VtInvalid);
+				this.Put((byte)AlfaValueType.Unknown);
 			}
 			else
             { 
@@ -200,7 +200,7 @@ namespace AlfaCore
             // same applies to double.MinValue and DateTime.MinValue below.
             if (aVal == int.MinValue) // Undefined
             {
-                this.Put((byte)AlfaValueType.VtInvalid);
+                this.Put((byte)AlfaValueType.Unknown);
                 return;
             }
             this.Put((byte)aType);
@@ -214,7 +214,7 @@ namespace AlfaCore
         {
             if (aVal == double.MinValue) // Undefined
             {
-                this.Put((byte)AlfaValueType.VtInvalid);
+                this.Put((byte)AlfaValueType.Unknown);
                 return;
             }
             this.Put((byte)aType);
@@ -228,7 +228,7 @@ namespace AlfaCore
         {
             if (aVal == DateTime.MinValue)// Undefined
             {
-                this.Put((byte)AlfaValueType.VtInvalid);
+                this.Put((byte)AlfaValueType.Unknown);
                 return;
             }
             this.Put((byte)aType);
@@ -243,9 +243,9 @@ namespace AlfaCore
         public void WriteRowValue(AlfaValueType aType, bool aVal)
         {
             // For booleans, "undefined" is signalled by the type argument, not by the value.
-            if (aType == AlfaValueType.VtInvalid) // Undefined
+            if (aType == AlfaValueType.Unknown) // Undefined
             {
-                this.Put((byte)AlfaValueType.VtInvalid);
+                this.Put((byte)AlfaValueType.Unknown);
                 return;
             }
             this.Put((byte)aType);
@@ -259,7 +259,7 @@ namespace AlfaCore
         {
             if (aVal == null)
             {
-                this.Put((byte)AlfaValueType.VtInvalid);
+                this.Put((byte)AlfaValueType.Unknown);
                 return;
             }
             this.Put((byte)aType);
@@ -364,53 +364,53 @@ namespace AlfaCore
                 {
 					// An undefined value has no payload after its tag and stays as MakeValue
 					// created it.
-					case AlfaValueType.VtInvalid:
+					case AlfaValueType.Unknown:
                         break;
-					case AlfaValueType.VtBinData:
+					case AlfaValueType.Bindata:
                         break;
-					case AlfaValueType.VtMoment:
+					case AlfaValueType.DateTime:
                         break;
 					case AlfaValueType.VtMetaClass:
                         break;
 					case AlfaValueType.VtMetaStruct:
                         break;
-					case AlfaValueType.VtEnum:
+					case AlfaValueType.Enum:
 						value.Set(this.GetString());
 						break;
 					case AlfaValueType.VtMetaProp:
 						value.Set(this.GetString());
 						break;
-					case AlfaValueType.VtString:
+					case AlfaValueType.String:
 						value.Set(this.GetString());
 						break;
-					case AlfaValueType.VtUrl:
+					case AlfaValueType.Url:
                         ((AlfaUrlValue)value).SetFromText(this.GetString());
                         break;
-					case AlfaValueType.VtEmail:
+					case AlfaValueType.Email:
                         ((AlfaEmailValue)value).SetFromText(this.GetString());
                         break;
 					case AlfaValueType.VtLink:
                         AlfaReference dr = new AlfaReference(this.GetString());
                         value.Set(dr);
                         break;
-					case AlfaValueType.VtInt:
+					case AlfaValueType.Integer:
                         value.Set(this.GetInt());
                         break;
-					case AlfaValueType.VtFloat:
+					case AlfaValueType.Real:
                         value.Set(this.GetDouble());
                         break;
-					case AlfaValueType.VtBool:
+					case AlfaValueType.Boolean:
                         value.Set(this.GetBoolean());
                         break;
-					case AlfaValueType.VtDate:
+					case AlfaValueType.Date:
 					case AlfaValueType.VtDateTime:
-					case AlfaValueType.VtTime:
+					case AlfaValueType.Time:
 						long vTicks = this.GetLong();
                         // Rebuilt from ticks with Kind Unspecified.
                         DateTime dtDate = new DateTime(vTicks);
 						value.Set(dtDate);
 						break;
-					case AlfaValueType.VtObject:
+					case AlfaValueType.Reference:
                         // Object payloads are length-prefixed; a negative length is rejected
                         // before any bytes are read.
                         int chunkSize = this.GetInt();

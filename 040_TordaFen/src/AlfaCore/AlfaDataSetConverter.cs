@@ -228,7 +228,7 @@ namespace AlfaCore
             // column's .NET type. Unmapped types are stringified. Undefined values become DBNull.
             if (_alfaTypeToNetTypeMap.ContainsKey(aT))
             {
-                if (aT == AlfaValueType.VtEnum)
+                if (aT == AlfaValueType.Enum)
                 {
                     if (!aV.Defined())
                     {
@@ -275,15 +275,15 @@ namespace AlfaCore
         /// </remarks>
         private static readonly Dictionary<AlfaValueType, Type> _alfaTypeToNetTypeMap = new Dictionary<AlfaValueType, Type>
         {
-            { AlfaValueType.VtBool, typeof(bool) },
-            { AlfaValueType.VtDate, typeof(DateTime) },
+            { AlfaValueType.Boolean, typeof(bool) },
+            { AlfaValueType.Date, typeof(DateTime) },
             { AlfaValueType.VtDateTime, typeof(DateTime) },
-            { AlfaValueType.VtBinData, typeof(byte[]) },
-            { AlfaValueType.VtInt, typeof(int) },
-            { AlfaValueType.VtMoment, typeof(byte[]) },
-            { AlfaValueType.VtFloat, typeof(double) },
-            { AlfaValueType.VtTime, typeof(DateTime) },
-            { AlfaValueType.VtEnum, typeof(string) }
+            { AlfaValueType.Bindata, typeof(byte[]) },
+            { AlfaValueType.Integer, typeof(int) },
+            { AlfaValueType.DateTime, typeof(byte[]) },
+            { AlfaValueType.Real, typeof(double) },
+            { AlfaValueType.Time, typeof(DateTime) },
+            { AlfaValueType.Enum, typeof(string) }
         };
         #endregion
     }

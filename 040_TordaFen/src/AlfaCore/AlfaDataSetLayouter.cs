@@ -313,7 +313,7 @@ namespace AlfaCore
                     // A float value ends the scan right away with a width of 20, and a calendar
                     // week ends it with the width of a fixed sample text; either result ignores
                     // the widths measured so far.
-                    if (val.Type == AlfaValueType.Float)
+                    if (val.Type == AlfaValueType.Real)
                         return 20;
 
                     System.Drawing.Size size = new System.Drawing.Size(20, 0);
@@ -345,32 +345,32 @@ namespace AlfaCore
                         {
                             switch (val.Type)
                             {
-                                case AlfaValueType.SalesPrice:
+                                case AlfaValueType.Currency:
                                     try
                                     {
                                         size = this.MeasureText(g, " " + val.ToString() + " ", font, 400, true);
                                     }
                                     catch (Exception ex)
                                     {
-                                        LogHelper.WriteDebug(LogSubjects.Unknown, ex.Message, ex);
+                                        LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                                     }
                                     break;
-                                case AlfaValueType.Image:
-                                case AlfaValueType.Int:
-                                case AlfaValueType.Duration:
+                                case AlfaValueType.Picture:
+                                case AlfaValueType.Integer:
+                                case AlfaValueType.TimeSpan:
                                 case AlfaValueType.Money:
-                                case AlfaValueType.Bool:
+                                case AlfaValueType.Boolean:
                                 case AlfaValueType.Year:
                                 case AlfaValueType.WeekDay:
-                                case AlfaValueType.DocumentCode:
-                                case AlfaValueType.UnikatCode:
+                                case AlfaValueType.Document:
+                                case AlfaValueType.Guid:
                                     try
                                     {
                                         size = this.MeasureText(g, " " + val.ToString() + " ", font, 0, false);
                                     }
                                     catch (Exception ex)
                                     {
-                                        LogHelper.WriteDebug(LogSubjects.Unknown, ex.Message, ex);
+                                        LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                                     }
                                     break;
                                 case AlfaValueType.Date:
@@ -418,7 +418,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Unknown, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                 }
 
                 int w = size.Width;
@@ -512,7 +512,9 @@ namespace AlfaCore
         public enum UpdateOperation
         {
             None,
-            UpdateCellValuesRange
+            UpdateCellValuesRange,
+            /// <summary>New kind: the whole data set is reloaded; the callers keep it apart from a cell-range update.</summary>
+            Reload = 2
         }
 
 

@@ -66,7 +66,7 @@ namespace AlfaCore
 
 			if( r == null )
 			{
-				LogHelper.WriteDebug( LogSubjects.DEBUG, String.Format( "XML Update: Instance with guid {0}.{1} has not been found.", aClass.Name, aGuid ), null );
+				LogHelper.WriteDebug( LogSubjects.Debug, String.Format( "XML Update: Instance with guid {0}.{1} has not been found.", aClass.Name, aGuid ), null );
 				// Looks only in the given class's table. Single quotes in the guid are doubled so
 				// the guid stays inside the SQL string literal.
 				string sql = string.Format( "SELECT REFSTR FROM {0} WHERE INSTGUID = '{1}'", aClass.DBTableName, aGuid.Replace( "'", "''" ) );

@@ -15,14 +15,14 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
             // The counter is incremented before the call, so it includes statements that fail.
             drabeDexCount++;
             var dbUser = GetConnectionDbUser(cmd.Connection);
-            LogHelper.WriteDebug(LogSubjects.DATABASE_CONNECT, $"ExecuteNonQuery Thread {System.Threading.Thread.CurrentThread.ManagedThreadId}, DB ID : {AlfaDatabaseId} SQL : {cmd.CommandText}");
+            LogHelper.WriteDebug(LogSubjects.Database, $"ExecuteNonQuery Thread {System.Threading.Thread.CurrentThread.ManagedThreadId}, DB ID : {AlfaDatabaseId} SQL : {cmd.CommandText}");
 
             return ExecuteNonQueryImpl(cmd);
         }
         catch (Exception ex)
         {
             failedSQLStatements++;
-            LogHelper.WriteDebug(LogSubjects.DATABASE_CONNECT, $"Exception: {ex.Message}{Environment.NewLine}while executing: {cmd?.CommandText}", ex);
+            LogHelper.WriteDebug(LogSubjects.Database, $"Exception: {ex.Message}{Environment.NewLine}while executing: {cmd?.CommandText}", ex);
             // When the connection is no longer open, callers get DatabaseInconsistent instead of
             // the driver error. The driver error is still logged above.
             if (conn == null || conn.State != ConnectionState.Open)
@@ -165,7 +165,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
         }
         catch (Exception excp)
         {
-            LogHelper.WriteDebug(LogSubjects.DATABASE_CONNECT, "Exception while executing CreateDatabaseObject",
+            LogHelper.WriteDebug(LogSubjects.Database, "Exception while executing CreateDatabaseObject",
                 excp);
             throw;
         }
@@ -175,7 +175,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
     {
         if (conn != null)
         { 
-            LogHelper.WriteDebug(LogSubjects.DATABASE_CONNECT, "Connection Close " + GetConnectionID(conn));
+            LogHelper.WriteDebug(LogSubjects.Database, "Connection Close " + GetConnectionID(conn));
             conn.Close();
             conn.Dispose();
             conn = null;
@@ -210,7 +210,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
         }
         catch (Exception e)
         {
-            LogHelper.WriteDebug(LogSubjects.DATABASE_CONNECT, e.Message, e);
+            LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
         }
 
         int iCnt = modelSource.Classes.Count;
@@ -225,7 +225,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DATABASE_CONNECT, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
                 }
         }
     }
@@ -285,7 +285,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DATABASE_CONNECT, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
                     if (GetExceptionType(ex) == AlfaDbExceptionType.AccessDenied)
                         throw new AlfaSystemException(ServerErrors.DatabaseAccessDenied);
                 }
@@ -307,7 +307,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
                     }
                     catch (Exception e1)
                     {
-                        LogHelper.WriteError(LogSubjects.DATABASE_CONNECT, e1.Message, e1);
+                        LogHelper.WriteError(LogSubjects.Database, e1.Message, e1);
                         lastException = e1;
                         CloseConnection();
                         throw;
@@ -328,7 +328,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
             // On any failure the mode is reset to Admin so the object is not left in a
             // half-switched state.
             usageMode = UsageModes.Admin;
-            LogHelper.WriteError(LogSubjects.DATABASE_CONNECT,
+            LogHelper.WriteError(LogSubjects.Database,
                 "A SQL connection error from OpenBriritorConnection().", ex);
             // For an AggregateException only its InnerException is translated, and any other inner
             // exceptions are dropped.
@@ -352,7 +352,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
     // get a SQL connection from the pool and initialize it
     private void OpenSqlConnectionFromPool(bool bUseAsAdmin)
     {
-        LogHelper.WriteDebug(LogSubjects.DATABASE_CONNECT, "OpenSqlConnectionFromPool");
+        LogHelper.WriteDebug(LogSubjects.Database, "OpenSqlConnectionFromPool");
         // At most two attempts. lastException is cleared at the start of each one so that only an
         // error from the current attempt counts, and a failed attempt closes the connection before
         // the next one begins.
@@ -366,11 +366,11 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
 
             if (lastException == null && IsConnectionOpen())
             {
-                if (LogHelper.IsDebugLoggingEnabled(LogSubjects.DATABASE_CONNECT))
+                if (LogHelper.IsDebugLoggingEnabled(LogSubjects.Database))
                 {
                     // The attempt number is derived from the countdown: i = 2 gives attempt 1, and
                     // i = 1 gives attempt 2.
-                    LogHelper.WriteDebug(LogSubjects.DATABASE_CONNECT, $@"A SQL connection was obtained from the pool on the attempt # {2 - i + 1}.");
+                    LogHelper.WriteDebug(LogSubjects.Database, $@"A SQL connection was obtained from the pool on the attempt # {2 - i + 1}.");
                 }
 
                 // reset the connection mode
@@ -382,7 +382,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
                 return;
             }
 
-            LogHelper.WriteDebug(LogSubjects.DATABASE_CONNECT, "Getting a SQL connection from the pool was not successful, retrying...");
+            LogHelper.WriteDebug(LogSubjects.Database, "Getting a SQL connection from the pool was not successful, retrying...");
             CloseConnection();
         }
 
@@ -398,7 +398,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
 
     protected virtual void OpenSqlConnectionImpl(IDbConnection connection)
     {
-        LogHelper.WriteDebug(LogSubjects.DATABASE_CONNECT, "Connection opened from pool", null);
+        LogHelper.WriteDebug(LogSubjects.Database, "Connection opened from pool", null);
         connection.Open();
     }
 
@@ -425,7 +425,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
             }
             catch (Exception e)
             {
-                LogHelper.WriteError(LogSubjects.EXCEPTION, "AlfaDatabase.PingReopen.Close", e);
+                LogHelper.WriteError(LogSubjects.Exception, "AlfaDatabase.PingReopen.Close", e);
             }
 
             if (bReopenIfRequired)
@@ -433,7 +433,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
                 {
                     try
                     {
-                        LogHelper.WriteDebug(LogSubjects.EXCEPTION, $"{nameof(AlfaDatabase)}.{nameof(PingReopen)}\r\n" + reopenMsg);
+                        LogHelper.WriteDebug(LogSubjects.Exception, $"{nameof(AlfaDatabase)}.{nameof(PingReopen)}\r\n" + reopenMsg);
                         OpenBriritorConnection(false);
                         pingOk = true;
                         break;
@@ -443,7 +443,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
                         // After a failed reopen, conn is cleared so IsConnectionOpen reports
                         // false.
                         conn = null;
-                        LogHelper.WriteError(LogSubjects.EXCEPTION,
+                        LogHelper.WriteError(LogSubjects.Exception,
                             "AlfaDatabase.PingReopen.OpenBriritorConnection", e);
                     }
                 }
@@ -476,7 +476,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
         }
         catch (Exception e)
         {
-            LogHelper.WriteDebug(LogSubjects.DATABASE_CONNECT, e.Message, e);
+            LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             throw new AlfaCoreException(Tr.Translate("The database seems to be an incorrect Briritor database."));
         }
     }
@@ -492,12 +492,12 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
         }
         catch (Exception e)
         {
-            LogHelper.WriteDebug(LogSubjects.DATABASE_CONNECT, e.Message, e);
+            LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
         }
 
         if (adbVersion != AlfaDBVersion.Version)
         {
-            LogHelper.WriteDebug(LogSubjects.DATABASE_CONNECT,
+            LogHelper.WriteDebug(LogSubjects.Database,
                 $"adbVersion = {adbVersion}\tAlfaDBVersion = {AlfaDBVersion.Version}");
             throw new AlfaDBException(ServerErrors.DatabaseIcompatible, AlfaDBVersion.Version.ToString(),
                 adbVersion.ToString());
@@ -644,7 +644,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DATABASE_CONNECT, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
 
             try
@@ -654,7 +654,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DATABASE_CONNECT, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
 
             try
@@ -664,7 +664,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DATABASE_CONNECT, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
 
             try
@@ -674,7 +674,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DATABASE_CONNECT, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
 
             bOK = true;
@@ -744,7 +744,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
         }
         catch (Exception e)
         {
-            LogHelper.WriteError(LogSubjects.DATABASE_CONNECT, "Close DbReader", e);
+            LogHelper.WriteError(LogSubjects.Database, "Close DbReader", e);
         }
 
         CloseConnection();
@@ -872,7 +872,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
         }
         catch (Exception e1)
         {
-            LogHelper.WriteDebug(LogSubjects.EXCEPTION, e1.Message, e1);
+            LogHelper.WriteDebug(LogSubjects.Exception, e1.Message, e1);
         }
 
         UpdateIgnoreDuplicateIndex("UAT", "UAT_KEY", "UAT_KEY");
@@ -891,7 +891,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
         }
         catch (Exception e)
         {
-            LogHelper.WriteError(LogSubjects.EXCEPTION, e.Message, e);
+            LogHelper.WriteError(LogSubjects.Exception, e.Message, e);
         }
 
         try
@@ -900,7 +900,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
         }
         catch (Exception e)
         {
-            LogHelper.WriteError(LogSubjects.EXCEPTION, e.Message, e);
+            LogHelper.WriteError(LogSubjects.Exception, e.Message, e);
         }
 
         try
@@ -909,7 +909,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
         }
         catch (Exception e)
         {
-            LogHelper.WriteError(LogSubjects.EXCEPTION, e.Message, e);
+            LogHelper.WriteError(LogSubjects.Exception, e.Message, e);
         }
 
         try
@@ -918,7 +918,7 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
         }
         catch (Exception e)
         {
-            LogHelper.WriteError(LogSubjects.EXCEPTION, e.Message, e);
+            LogHelper.WriteError(LogSubjects.Exception, e.Message, e);
         }
     }
 }

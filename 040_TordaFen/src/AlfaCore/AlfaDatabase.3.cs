@@ -370,7 +370,7 @@ namespace AlfaCore
 
 		public string StartTransaction()
         {
-            LogHelper.WriteInfo(LogSubjects.DB, "-------------------------- BEGIN TRANSACTION --------------------------");
+            LogHelper.WriteInfo(LogSubjects.Database, "-------------------------- BEGIN TRANSACTION --------------------------");
 			try
 			{
 				// PrepareTransaction runs before the database transaction is opened, and its
@@ -378,7 +378,7 @@ namespace AlfaCore
 				// string.
 				string result = PrepareTransaction();
 				StartTransactionInternal();
-                LogHelper.WriteInfo(LogSubjects.DB, "TRANSACTION START: " + trans.GetTransactionId());
+                LogHelper.WriteInfo(LogSubjects.Database, "TRANSACTION START: " + trans.GetTransactionId());
 				return result;
 			}
 			catch(Exception ex)
@@ -410,13 +410,13 @@ namespace AlfaCore
 				{
 					if (bCommit)
                     {
-                        LogHelper.WriteInfo(LogSubjects.DB, " Statements executed " + drabeDexCount + ", statements failed " + failedSQLStatements + " ");
-                        LogHelper.WriteInfo(LogSubjects.DB, "-------------------------- COMMIT TRANSACTION " + trans.GetTransactionId() + " --------------------------");
+                        LogHelper.WriteInfo(LogSubjects.Database, " Statements executed " + drabeDexCount + ", statements failed " + failedSQLStatements + " ");
+                        LogHelper.WriteInfo(LogSubjects.Database, "-------------------------- COMMIT TRANSACTION " + trans.GetTransactionId() + " --------------------------");
 						trans.Commit();
 					}
 					else
                     {
-                        LogHelper.WriteInfo(LogSubjects.DB, "-------------------------- ROLLBACK TRANSACTION " + trans.GetTransactionId() + " ------------------------");
+                        LogHelper.WriteInfo(LogSubjects.Database, "-------------------------- ROLLBACK TRANSACTION " + trans.GetTransactionId() + " ------------------------");
 						trans.Rollback();
 					}
 				}
@@ -513,7 +513,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteError(LogSubjects.DB, "A SQL connection error from ExecuteSql(string sql).", e);
+                LogHelper.WriteError(LogSubjects.Database, "A SQL connection error from ExecuteSql(string sql).", e);
                 // An AggregateException is unwrapped to its inner exception before it is mapped to
                 // a database error, so the caller sees the real driver failure.
                 throw e.GetType() == typeof(AggregateException) ? GetDatabaseError(e.InnerException) : GetDatabaseError(e);
@@ -542,7 +542,7 @@ namespace AlfaCore
                 // in ExecuteSql. Driver exceptions reach the caller unchanged.
                 cmd.CommandType = CommandType.StoredProcedure;
 
-                LogHelper.WriteDebug(LogSubjects.DB, $"ExecuteStoredProcedure Thread {Thread.CurrentThread.ManagedThreadId}, DB ID : {AlfaDatabaseId}, Using Connection with ID {GetConnectionID(conn)}");
+                LogHelper.WriteDebug(LogSubjects.Database, $"ExecuteStoredProcedure Thread {Thread.CurrentThread.ManagedThreadId}, DB ID : {AlfaDatabaseId}, Using Connection with ID {GetConnectionID(conn)}");
                 ExecuteNonQueryImpl(cmd);
             }
             finally
@@ -599,7 +599,7 @@ namespace AlfaCore
                     command.Parameters.Add(param);
                 }
 
-                LogHelper.WriteDebug(LogSubjects.DB, $"ExecuteStoredProcedure 2 Thread {Thread.CurrentThread.ManagedThreadId}, DB ID : {AlfaDatabaseId}, Using Connection with ID {GetConnectionID(conn)}");
+                LogHelper.WriteDebug(LogSubjects.Database, $"ExecuteStoredProcedure 2 Thread {Thread.CurrentThread.ManagedThreadId}, DB ID : {AlfaDatabaseId}, Using Connection with ID {GetConnectionID(conn)}");
                 ExecuteNonQueryImpl(command);
             }
             finally
@@ -633,7 +633,7 @@ namespace AlfaCore
                     command.Parameters.Add(aParams[i]);
                 }
                 
-                LogHelper.WriteDebug(LogSubjects.DB, $"ExecuteStoredProcedure 3 Thread {Thread.CurrentThread.ManagedThreadId}, DB ID : {AlfaDatabaseId}, Using Connection with ID {GetConnectionID(conn)}");
+                LogHelper.WriteDebug(LogSubjects.Database, $"ExecuteStoredProcedure 3 Thread {Thread.CurrentThread.ManagedThreadId}, DB ID : {AlfaDatabaseId}, Using Connection with ID {GetConnectionID(conn)}");
                 ExecuteNonQueryImpl(command);
             }
             finally
@@ -652,7 +652,7 @@ namespace AlfaCore
 
         public virtual IDbCommand CreateCommandObject(string sql)
         {
-            LogHelper.WriteDebug(LogSubjects.DB, $"Create Command Object Thread {Thread.CurrentThread.ManagedThreadId}, DB ID : {AlfaDatabaseId}, Using Connection with ID {GetConnectionID(conn)}\n{sql}");
+            LogHelper.WriteDebug(LogSubjects.Database, $"Create Command Object Thread {Thread.CurrentThread.ManagedThreadId}, DB ID : {AlfaDatabaseId}, Using Connection with ID {GetConnectionID(conn)}\n{sql}");
             var command = CreateCommandObject();
             command.CommandText = sql;
             return command;
@@ -770,7 +770,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-                LogHelper.WriteDebug(LogSubjects.DB, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
 			}
 
 			string sql = GetTableCreateSqlQuery(aTable);
@@ -1047,7 +1047,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.DB, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
 			}
 			return ret;
 		}
@@ -1060,7 +1060,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.DB, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
 			}
 		}
 
@@ -1073,7 +1073,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.DB, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
 			}
 		}
 

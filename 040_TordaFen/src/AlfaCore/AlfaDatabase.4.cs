@@ -753,18 +753,18 @@ namespace AlfaCore
 			{
 				switch (oldProp.Type)
 				{
-					case AlfaValueType.Bool:
+					case AlfaValueType.Boolean:
 					case AlfaValueType.Date:
 					case AlfaValueType.Timestamp:
 					case AlfaValueType.Integer:
-					case AlfaValueType.Double:
+					case AlfaValueType.Real:
 					case AlfaValueType.Reference:
 					case AlfaValueType.String:
 					case AlfaValueType.THTMLText:
 					case AlfaValueType.Time:
 					case AlfaValueType.Text:
 					case AlfaValueType.RichText:
-					case AlfaValueType.ReferenceList:
+					case AlfaValueType.ReferenceArray:
 						return "CAST(" + aSourceField + " AS " + GetColumnTypeSqlName(
 						AlfaDbColumnType.UnicodeString, newProp.Size, true) + ")";
 				}
@@ -774,34 +774,34 @@ namespace AlfaCore
 			{
 				switch (oldProp.Type)
 				{
-					case AlfaValueType.Bool:
+					case AlfaValueType.Boolean:
 					case AlfaValueType.Date:
 					case AlfaValueType.Timestamp:
 					case AlfaValueType.Integer:
-					case AlfaValueType.Double:
+					case AlfaValueType.Real:
 					case AlfaValueType.Reference:
 					case AlfaValueType.String:
 					case AlfaValueType.THTMLText:
 					case AlfaValueType.Time:
 					case AlfaValueType.Text:
 					case AlfaValueType.RichText:
-					case AlfaValueType.ReferenceList:
+					case AlfaValueType.ReferenceArray:
 						return "CAST(" + aSourceField + " AS " + GetColumnTypeSqlName(
 							AlfaDbColumnType.UnicodeString, 0x201, true) + ")";
 				}
 				return "";
 			}
 			if (newProp.Type == AlfaValueType.THTMLText ||
-				newProp.Type == AlfaValueType.ReferenceList ||
+				newProp.Type == AlfaValueType.ReferenceArray ||
 				newProp.Type == AlfaValueType.Text)
 			{
 				switch (oldProp.Type)
 				{
-					case AlfaValueType.Bool:
+					case AlfaValueType.Boolean:
 					case AlfaValueType.Date:
 					case AlfaValueType.Timestamp:
 					case AlfaValueType.Integer:
-					case AlfaValueType.Double:
+					case AlfaValueType.Real:
 					case AlfaValueType.Reference:
 					case AlfaValueType.String:
 					case AlfaValueType.THTMLText:
@@ -809,7 +809,7 @@ namespace AlfaCore
 					case AlfaValueType.Text:
 					case AlfaValueType.RichText:
 					case AlfaValueType.Relation:
-					case AlfaValueType.ReferenceList:
+					case AlfaValueType.ReferenceArray:
 						return "CAST(" + aSourceField + " AS " + GetColumnTypeSqlName(
 						AlfaDbColumnType.Text, 0, true) + ")";
 				}
@@ -818,14 +818,14 @@ namespace AlfaCore
 			// Integer accepts only Double, and Double accepts only Integer.
 			if (newProp.Type == AlfaValueType.Integer)
 			{
-				if (oldProp.Type == AlfaValueType.Double)
+				if (oldProp.Type == AlfaValueType.Real)
 				{
 					return "CAST(" + aSourceField + " AS " + GetColumnTypeSqlName(
 						AlfaDbColumnType.Integer, 0, true) + ")";
 				}
 				return "";
 			}
-			if (newProp.Type == AlfaValueType.Double)
+			if (newProp.Type == AlfaValueType.Real)
 			{
 				if (oldProp.Type == AlfaValueType.Integer)
 				{

@@ -25,7 +25,7 @@ namespace AlfaCore
         if (fromClass == null)
           continue;
         AlfaProperty aProp = fromClass.GlobalProperties[aRel.PropId];
-        if (aProp.Type != AlfaValueType.REF_ARRAY)
+        if (aProp.Type != AlfaValueType.ReferenceArray)
           continue;
         AlfaNameObjectCollection pars = new AlfaNameObjectCollection();
         pars.Add("FROMREF", aRel.FromRef.ToString());
@@ -80,7 +80,7 @@ namespace AlfaCore
       }
       catch (Exception e)
       {
-        LogHelper.WriteError(LogSubjects.DATABASE_CONNECT, "Close DbReader", e);
+        LogHelper.WriteError(LogSubjects.Database, "Close DbReader", e);
       }
     }
 
@@ -271,9 +271,9 @@ namespace AlfaCore
           return GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, 0x201, true);
         case AlfaValueType.Integer:
           return GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true);
-        case AlfaValueType.Double:
+        case AlfaValueType.Real:
           return GetColumnTypeSqlName(AlfaDbColumnType.Double, 0, true);
-        case AlfaValueType.Bool:
+        case AlfaValueType.Boolean:
           return GetColumnTypeSqlName(AlfaDbColumnType.Bool, 0, true);
         case AlfaValueType.Reference:
           return GetColumnTypeSqlName(AlfaDbColumnType.String, 33, true);
@@ -475,7 +475,7 @@ namespace AlfaCore
         }
         catch (Exception ex)
         {
-          LogHelper.WriteDebug(LogSubjects.DB, ex.Message, ex);
+          LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
         }
       }
       return deleted;

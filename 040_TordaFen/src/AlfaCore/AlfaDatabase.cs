@@ -649,7 +649,7 @@ namespace AlfaCore
             writer.PutStringField(7, prop.TypeInfo.ToString(","), true);
             // ATTR_SIZE is written only for full-string properties and stays null for all other
             // types.
-            if (prop.Type == AlfaValueType.Full_String)
+            if (prop.Type == AlfaValueType.String)
               writer.PutIntField(8, prop.Size);
             if (!String.IsNullOrEmpty(prop.EnumInfo)) writer.PutStringField(9, prop.EnumInfo, true);
             writer.PutBoolField(10, prop.Mandatory);
@@ -918,7 +918,7 @@ namespace AlfaCore
       }
       catch (Exception aE)
       {
-        LogHelper.WriteDebug(LogSubjects.DataBase, aE.Message, error: aE);
+        LogHelper.WriteDebug(LogSubjects.Database, aE.Message, error: aE);
       }
       // This also covers the case where type lookup by name returns null.
       return AlfaDbDriverType.SqlServer; // default case
@@ -961,7 +961,7 @@ namespace AlfaCore
       }
       catch (Exception any)
       {
-        const LogSubjects ls = LogSubjects.DataBase;
+        const LogSubjects ls = LogSubjects.Database;
         LogHelper.WriteDebug(ls, $"Exception: {any.Message}{Environment.NewLine}while executing: {cmd?.CommandText}", any);
         // A failure that happens before cmd exists logs an empty statement.
         if (!IsConnectionOpen())
@@ -989,7 +989,7 @@ namespace AlfaCore
         // failedSQLStatements.
         drabeDexCount++;
         String sUser = GetConnectionDbUser(cmd.Connection);
-        const LogSubjects ls = LogSubjects.DataBase;
+        const LogSubjects ls = LogSubjects.Database;
         LogHelper.WriteInfo(ls, $"ExecuteScalar Running with DB User : {sUser}{Environment.NewLine}" +
           $"Executing SQL : {cmd.CommandText}");
         return ExecuteScalarImpl(cmd);
@@ -997,7 +997,7 @@ namespace AlfaCore
       catch (Exception any)
       {
         failedSQLStatements++;
-        const LogSubjects ls = LogSubjects.DataBase;
+        const LogSubjects ls = LogSubjects.Database;
         LogHelper.WriteDebug(ls, $"Exception: {any.Message}{Environment.NewLine}while executing: {cmd?.CommandText}", any);
         if (!IsConnectionOpen())
         {
@@ -1023,7 +1023,7 @@ namespace AlfaCore
       {
         drabeDexCount++;
         String sUser = GetConnectionDbUser(cmd.Connection);
-        const LogSubjects ls = LogSubjects.DataBase;
+        const LogSubjects ls = LogSubjects.Database;
         LogHelper.WriteInfo(ls, $"ExecuteReader 2 Running for connection {GetConnectionID(Connection)} with DB User : {sUser} in" +
         $" Mode: {UsageMode}, CMD Timeout: {cmd.CommandTimeout} seconds. {Environment.NewLine} Executing SQL : {cmd.CommandText}");
         cmd.Connection = Connection;
@@ -1033,7 +1033,7 @@ namespace AlfaCore
       catch (Exception any)
       {
         failedSQLStatements++;
-        const LogSubjects ls = LogSubjects.DataBase;
+        const LogSubjects ls = LogSubjects.Database;
         LogHelper.WriteDebug(ls, $"Exception for connection {GetConnectionID(Connection)}: {any.Message}{Environment.NewLine}" +
           $"while executing: {cmd?.CommandText}", any);
         // A closed connection after a failure is reported as the fatal connection-closed error

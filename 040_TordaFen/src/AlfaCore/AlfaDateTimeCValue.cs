@@ -12,7 +12,7 @@ public class AlfaDateTimeCValue : AlfaValue {
 	 * <summary>Construct an empty DateTimeCValue with type of DATE_TIME_ARR</summary>
 	 */
 	public AlfaDateTimeCValue()
-		: base(AlfaValueType.TDATE_TIME_ARR) {
+		: base(AlfaValueType.DateTimeArray) {
 	}
 
 	/**
@@ -20,7 +20,7 @@ public class AlfaDateTimeCValue : AlfaValue {
 	 * <param name="aVal">DateTime array which is a base for the construction</param>
 	 */
 	public AlfaDateTimeCValue(AlfaDTArray aVal)
-		: base(AlfaValueType.TDATE_TIME_ARR) {
+		: base(AlfaValueType.DateTimeArray) {
 		datum = new AlfaDTArray(aVal);
 	}
 
@@ -76,17 +76,17 @@ public class AlfaDateTimeCValue : AlfaValue {
 			switch (aVal.Type) {
 
 				// Single date, time and date-time values are wrapped as a one-item array.
-				case AlfaValueType.TDATE:
-				case AlfaValueType.TTIME:
-				case AlfaValueType.TDATE_TIME: {
+				case AlfaValueType.Date:
+				case AlfaValueType.Time:
+				case AlfaValueType.DateTime: {
 					datum = new AlfaDTArray();
 					((AlfaDTArray)datum).Add(((AlfaDateTimeValue)aVal).Datum);
 					break;
 				}
 
-				case AlfaValueType.TDATE_TIME_ARR:
-				case AlfaValueType.TDATE_ARR:
-				case AlfaValueType.TTIME_ARR: {
+				case AlfaValueType.DateTimeArray:
+				case AlfaValueType.DateArray:
+				case AlfaValueType.TimeArray: {
 					// The cast assumes that every array date type is an AlfaDateTimeCValue.
 					datum = new AlfaDTArray(((AlfaDateTimeCValue)aVal).Datum);
 					break;
@@ -233,25 +233,25 @@ public class AlfaDateTimeCValue : AlfaValue {
 			// Any type outside these three adds nothing except the separators, and the switch
 			// below then writes no attribute.
 			switch(type) {
-				case AlfaValueType.TDATE_ARR:
+				case AlfaValueType.DateArray:
 					str += System.Xml.XmlConvert.ToString(arr[i], System.Xml.XmlDateTimeSerializationMode.Unspecified);
 					break;
-				case AlfaValueType.TTIME_ARR:
+				case AlfaValueType.TimeArray:
 					str += System.Xml.XmlConvert.ToString(arr[i], System.Xml.XmlDateTimeSerializationMode.Unspecified);
 					break;
-				case AlfaValueType.TDATE_TIME_ARR:
+				case AlfaValueType.DateTimeArray:
 					str += System.Xml.XmlConvert.ToString(arr[i], System.Xml.XmlDateTimeSerializationMode.Unspecified);
 					break;
 			}
 		}
 		switch(type) {
-			case AlfaValueType.TDATE_ARR:
+			case AlfaValueType.DateArray:
 				xmlWriter.WriteAttributeString("Datum", str);
 				break;
-			case AlfaValueType.TTIME_ARR:
+			case AlfaValueType.TimeArray:
 				xmlWriter.WriteAttributeString("Datum", str);
 				break;
-			case AlfaValueType.TDATE_TIME_ARR:
+			case AlfaValueType.DateTimeArray:
 				xmlWriter.WriteAttributeString("Datum", str);
 				break;
 		}
@@ -266,7 +266,7 @@ public class AlfaDateTimeCValue : AlfaValue {
 			xmlReader.MoveToAttribute(i);
 
 			switch(type) {
-				case AlfaValueType.TDATE_ARR:
+				case AlfaValueType.DateArray:
 					if(xmlReader.Name == "DateArrayValue" || xmlReader.Name == "Datum" || xmlReader.Name == "Value") {
 						string[] sArr = xmlReader.Value.Split(' ');
 						AlfaDTArray arr = new AlfaDTArray(sArr.Length);
@@ -275,7 +275,7 @@ public class AlfaDateTimeCValue : AlfaValue {
 						datum = arr;
 					}
 					break;
-				case AlfaValueType.TTIME_ARR:
+				case AlfaValueType.TimeArray:
 					if(xmlReader.Name == "TimeArrayValue" || xmlReader.Name == "Datum" || xmlReader.Name == "Value") {
 						string[] sArr = xmlReader.Value.Split(' ');
 						AlfaDTArray arr = new AlfaDTArray(sArr.Length);
@@ -284,7 +284,7 @@ public class AlfaDateTimeCValue : AlfaValue {
 						datum = arr;
 					}
 					break;
-				case AlfaValueType.TDATE_TIME_ARR:
+				case AlfaValueType.DateTimeArray:
 					// For date-time arrays only "DateTimeArrayValue" and "Datum" are accepted, not
 					// "Value".
 					if(xmlReader.Name == "DateTimeArrayValue" || xmlReader.Name == "Datum") {
@@ -370,7 +370,7 @@ public class AlfaDateTimeCValue : AlfaValue {
 				aVal.Add(dt);
 			}
 			catch(Exception exp) {
-				LogHelper.WriteDebug(LogSubjects.LS_CORE, exp.Message, exp);
+				LogHelper.WriteDebug(LogSubjects.Core, exp.Message, exp);
 			}
 		}
 

@@ -136,7 +136,7 @@ namespace AlfaCore
     {
       if (aSubType == AlfaValueType.DATE ||
                  aSubType == AlfaValueType.DATE_ONLY ||
-                 aSubType == AlfaValueType.TIME_ONLY)
+                 aSubType == AlfaValueType.Time)
       {
         type = aSubType;
       }
@@ -175,7 +175,7 @@ namespace AlfaCore
         // type is ignored.
         switch (aVal.Type)
         {
-          case AlfaValueType.STRING:
+          case AlfaValueType.String:
             try
             {
               string s = ((AlfaStrValue)aVal).Datum;
@@ -199,8 +199,8 @@ namespace AlfaCore
               datum = ((AlfaDateTimeValue)aVal).Datum;
             }
             break;
-          case AlfaValueType.TIME_ONLY:
-            if (type == AlfaValueType.TIME_ONLY)
+          case AlfaValueType.Time:
+            if (type == AlfaValueType.Time)
             {
               datum = ((AlfaDateTimeValue)aVal).Datum;
             }
@@ -305,7 +305,7 @@ namespace AlfaCore
           // is the same pairing Parse tries first, so the text round-trips within one culture.
           s = ((DateTime)datum).ToShortDateString() + " " + Datum.ToLongTimeString();
           break;
-        case AlfaValueType.TIME_ONLY:
+        case AlfaValueType.Time:
           s = ((DateTime)datum).ToShortTimeString();
           break;
       }
@@ -403,7 +403,7 @@ namespace AlfaCore
           s = XmlConvert.ToString(Datum, XmlDateTimeSerializationMode.Unspecified);
           xmlWriter.WriteAttributeString("Datum", s);
           break;
-        case AlfaValueType.TIME_ONLY:
+        case AlfaValueType.Time:
           s = XmlConvert.ToString(Datum, XmlDateTimeSerializationMode.Unspecified);
           xmlWriter.WriteAttributeString("Datum", s);
           break;
@@ -434,7 +434,7 @@ namespace AlfaCore
               Datum = XmlConvert.ToDateTime(xmlReader.Value, XmlDateTimeSerializationMode.Unspecified);
             }
             break;
-          case AlfaValueType.TIME_ONLY:
+          case AlfaValueType.Time:
             if (xmlReader.Name == "TimeValue" || xmlReader.Name == "Datum" || xmlReader.Name == "Value")
             {
               Datum = XmlConvert.ToDateTime(xmlReader.Value, XmlDateTimeSerializationMode.Unspecified);

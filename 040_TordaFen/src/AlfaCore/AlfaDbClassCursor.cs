@@ -541,7 +541,7 @@ public class AlfaDbClassCursor
         {
           pv.Set(rel.ToRef);
         }
-        else if (pv.Type == AlfaValueType.RefC)
+        else if (pv.Type == AlfaValueType.ReferenceArray)
         {
           ((AlfaRefCValue)pv).Add(rel.ToRef);
         }
@@ -603,7 +603,7 @@ public class AlfaDbClassCursor
         {
           // These properties take no column, so iField is not advanced. Their values are filled
           // later from the relation manager.
-          if (aProp.Type == AlfaValueType.RefC && aProp.HasRefSupport)
+          if (aProp.Type == AlfaValueType.ReferenceArray && aProp.HasRefSupport)
           {
             valProperty.Clear();
             continue;
@@ -774,7 +774,7 @@ public class AlfaDbClassCursor
           }
           break;
         }
-      case AlfaValueType.Logical:
+      case AlfaValueType.Boolean:
         {
           bool datum = dbReader.GetBoolField(iField++, out isNull);
           if (isNull)
@@ -787,7 +787,7 @@ public class AlfaDbClassCursor
           }
           break;
         }
-      case AlfaValueType.StrC:
+      case AlfaValueType.StringArray:
         {
           string datum = dbReader.GetStringField(iField++, out isNull);
           if (isNull || datum.Equals(""))
@@ -826,7 +826,7 @@ public class AlfaDbClassCursor
           }
           break;
         }
-      case AlfaValueType.RefC:
+      case AlfaValueType.ReferenceArray:
         {
           // The stored text carries a leading space, added on write, so it is trimmed before the
           // empty test.
@@ -955,7 +955,7 @@ public class AlfaDbClassCursor
       {
         // Reference collections with ref support and shadow references have no column of their
         // own. They are skipped here and in Record2Instance, and their values live in relations.
-        if (prop.Type == AlfaValueType.RefC && prop.HasRefSupport)
+        if (prop.Type == AlfaValueType.ReferenceArray && prop.HasRefSupport)
         {
           continue;
         }
@@ -1136,7 +1136,7 @@ public class AlfaDbClassCursor
             }
             break;
 
-          case AlfaValueType.Logical:
+          case AlfaValueType.Boolean:
             if (!val.Defined())
             {
               aWriter.PutEmptyField(iField++);
@@ -1148,7 +1148,7 @@ public class AlfaDbClassCursor
             }
             break;
 
-          case AlfaValueType.StrC:
+          case AlfaValueType.StringArray:
             if (!val.Defined())
             {
               aWriter.PutEmptyField(iField++);
@@ -1242,7 +1242,7 @@ public class AlfaDbClassCursor
             }
             break;
 
-          case AlfaValueType.RefC:
+          case AlfaValueType.ReferenceArray:
             if (!val.Defined())
             {
               aWriter.PutEmptyField(iField++);

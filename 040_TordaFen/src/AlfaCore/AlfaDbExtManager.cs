@@ -61,7 +61,7 @@ namespace AlfaCore
 				else
 				{
 					AlfaAccessibility accessibility=thisView.Accessibility;
-					if(accessibility!=AlfaAccessibility.STANDARD)
+					if(accessibility!=AlfaAccessibility.Standard)
 					{
 						if(accessibility==AlfaAccessibility.CUSTOM && view.Accessibility==AlfaAccessibility.CUSTOM)
 						{

@@ -17,7 +17,9 @@ namespace AlfaCore
 		{
 
             NativeSql,
-            AQL
+            AQL,
+            /// <summary>Names that the callers use for AQL (a query of the Briritor model) and NativeSql (a table / native SQL view).</summary>
+            Query = AQL, AQLReport = AQL, Briritor = AQL, Table = NativeSql
 
 		};
         public Types Type { get; set; }

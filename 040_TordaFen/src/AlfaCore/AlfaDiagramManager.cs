@@ -130,7 +130,7 @@ namespace AlfaCore
                 catch (Exception e)
                 {
                     // Broken options fall back to the defaults.
-                    LogHelper.WriteDebug(LogSubjects.RT, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Core, e.Message, e);
                 }
             }
             return options;
@@ -265,7 +265,7 @@ namespace AlfaCore
                 catch (Exception e)
                 {
                     // A row that cannot be read is logged and left out.
-                    LogHelper.WriteDebug(LogSubjects.RT, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Core, e.Message, e);
                 }
             }
             AddDiagramsToGroups(diagrams);

@@ -165,7 +165,7 @@ namespace AlfaCore
 					} 
 					catch(Exception ex) 
 					{
-					    LogHelper.WriteDebug(LogSubjects.Default, ex.Message, ex);
+					    LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
 					}
 
 					// Create default folder for the external storage
@@ -191,7 +191,7 @@ namespace AlfaCore
 							}
 							catch (Exception ex)
 							{
-								LogHelper.WriteDebug(LogSubjects.Default, ex.Message, ex);
+								LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
 							}
 							finally
 							{
@@ -225,7 +225,7 @@ namespace AlfaCore
 							}
 							catch (Exception ex)
 							{
-								LogHelper.WriteDebug(LogSubjects.Default, ex.Message, ex);
+								LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
 							}
 							finally
 							{

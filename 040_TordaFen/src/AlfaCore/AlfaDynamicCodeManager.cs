@@ -472,14 +472,14 @@ namespace AlfaCore {
 						cs.Dispose();
 				}
 				catch (Exception e) {
-					LogHelper.WriteDebug(LogSubjects.ERROR, e.Message, e);
+					LogHelper.WriteDebug(LogSubjects.Error, e.Message, e);
 				}
 				try {
 					if (solutionPath != "")
 						Directory.Delete(solutionPath, true);
 				}
 				catch (Exception e) {
-					LogHelper.WriteDebug(LogSubjects.ERROR, e.Message, e);
+					LogHelper.WriteDebug(LogSubjects.Error, e.Message, e);
 				}
 				try {
 					// The output file, if present in the base directory, is read into bytes and
@@ -499,7 +499,7 @@ namespace AlfaCore {
 					}
 				}
 				catch (Exception e) {
-					LogHelper.WriteDebug(LogSubjects.ERROR, e.Message, e);
+					LogHelper.WriteDebug(LogSubjects.Error, e.Message, e);
 				}
 			}
 		}

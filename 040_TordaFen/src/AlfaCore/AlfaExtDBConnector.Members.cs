@@ -19,7 +19,7 @@ namespace AlfaCore
 		/// </summary>
 		public override void AuthenticateUser(AuthConfiguration authConfig, AlfaLoginInfo anInfo)
 		{
-			LogHelper.WriteDebug(LogSubjects.AuthenticationManegement, "DB.AuthenticateUser: '" + anInfo.Username + "'");
+			LogHelper.WriteDebug(LogSubjects.Authentication, "DB.AuthenticateUser: '" + anInfo.Username + "'");
 			AlfaExternalAttribute userNameAttr = FindPersonUserNameMapping();
 
 			if (string.IsNullOrWhiteSpace(anInfo.Username))
@@ -30,7 +30,7 @@ namespace AlfaCore
 			// mapping gives no way to check one against the database: refuse the login.
 			if (anInfo.IsCheckPassword)
 			{
-				LogHelper.WriteDebug(LogSubjects.AuthenticationManegement, "DB.AuthenticateUser: a database external source cannot check the password.");
+				LogHelper.WriteDebug(LogSubjects.Authentication, "DB.AuthenticateUser: a database external source cannot check the password.");
 				ThrowNewLoginException();
 			}
 
@@ -42,7 +42,7 @@ namespace AlfaCore
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.AuthenticationManegement, "DB.SearchUser Error: '" + e.Message + "'");
+				LogHelper.WriteDebug(LogSubjects.Authentication, "DB.SearchUser Error: '" + e.Message + "'");
 				if (e is AlfaLoginException || e is AlfaSystemException)
 				{
 					throw;
@@ -77,7 +77,7 @@ namespace AlfaCore
 		/// </summary>
 		public override void ActualizeUser(AuthConfiguration authConfig, AlfaLoginInfo anInfo)
 		{
-			LogHelper.WriteDebug(LogSubjects.AuthenticationManegement, "DB.ActualizeUser: '" + anInfo.Username + "'");
+			LogHelper.WriteDebug(LogSubjects.Authentication, "DB.ActualizeUser: '" + anInfo.Username + "'");
 
 			if (modelSource.FindClassByName(PERSON_CLASS) == null)
 			{
@@ -164,7 +164,7 @@ namespace AlfaCore
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.AuthenticationManegement, "DB.ActualizeUser Error: '" + e.Message + "'");
+				LogHelper.WriteDebug(LogSubjects.Authentication, "DB.ActualizeUser Error: '" + e.Message + "'");
 				throw;
 			}
 			finally
@@ -225,7 +225,7 @@ namespace AlfaCore
 			{
 				sq = sq + " AND ( " + currExtObject.AdditionalCondition + " )";
 			}
-			LogHelper.WriteDebug(LogSubjects.AuthenticationManegement, "DB.SearchUser: '" + sq + "'");
+			LogHelper.WriteDebug(LogSubjects.Authentication, "DB.SearchUser: '" + sq + "'");
 
 			IDbCommand command = null;
 			try

@@ -154,7 +154,7 @@ namespace AlfaCore
 			switch (aType)
 			{
 				case (AlfaValueType.Text):
-				case (AlfaValueType.NString):
+				case (AlfaValueType.String):
 					// Single quotes are doubled and '*' becomes the SQL '%' wildcard, e.g. O'Br*
 					// becomes 'O''Br%'.
 					aSearchMask = aSearchMask.Replace("'", "''");

@@ -20,7 +20,9 @@ namespace AlfaCore
     {
       V2 = 0,
       V3,
-      NA
+      NA,
+      /// <summary>Names that the callers use for V2, V3 and NA (protocol not given).</summary>
+      v2 = V2, Version2 = V2, LDAP3 = V3, Unknown = NA,
     }
 
 
@@ -600,7 +602,7 @@ namespace AlfaCore
     public override void AuthenticateUser(AuthConfiguration authConfig, AlfaLoginInfo anInfo)
     {
       DateTime dtStart = DateTime.Now;
-      LogHelper.WriteDebug(LogSubjects.AuthenticationManegement, "LDAP.AuthenticateUser: '" + anInfo.Username + "'");
+      LogHelper.WriteDebug(LogSubjects.Authentication, "LDAP.AuthenticateUser: '" + anInfo.Username + "'");
       // The Person mapping and a key USER_NAME attribute are required before anything is sent to
       // the directory. Empty user name or password is rejected here, before any connection is
       // opened.
@@ -654,19 +656,19 @@ namespace AlfaCore
           ThrowNewSystemException(Tr.Translate("Invalid connection"));
         }
 
-        LogHelper.WriteDebug(LogSubjects.AuthenticationManegement, $"LDAP.SearchUser: Filter '{whereStatement}' Attributes '{attrList.ToCommaString()}'");
+        LogHelper.WriteDebug(LogSubjects.Authentication, $"LDAP.SearchUser: Filter '{whereStatement}' Attributes '{attrList.ToCommaString()}'");
         userDN = _currHandler.GetDistinguishedName(whereStatement, attrList);
         if (string.IsNullOrWhiteSpace(userDN))
         {
           ThrowNewSystemException(Tr.Translate("User DN is empty."));
         }
-        LogHelper.WriteDebug(LogSubjects.AuthenticationManegement, "LDAP.SearchUser: Found User DB '" + userDN + "'");
+        LogHelper.WriteDebug(LogSubjects.Authentication, "LDAP.SearchUser: Found User DB '" + userDN + "'");
         anInfo.IsSSOUser = currExtObject.CreateIfNotFound;
       }
       catch (Exception e)
       {
         Close();
-        LogHelper.WriteDebug(LogSubjects.AuthenticationManegement, "LDAP.SearchUser Error: '" + e.Message + "'");
+        LogHelper.WriteDebug(LogSubjects.Authentication, "LDAP.SearchUser Error: '" + e.Message + "'");
         // Login and system exceptions keep their original type; any other error is wrapped as a
         // system exception.
         if (e is AlfaLoginException || e is AlfaSystemException)
@@ -727,7 +729,7 @@ namespace AlfaCore
           Close();
         }
       }
-      LogHelper.WriteDebug(LogSubjects.AuthenticationManegement, $"LDAP.AuthenticateUser completed in '{DateTime.Now.Subtract(dtStart).TotalSeconds}' seconds.");
+      LogHelper.WriteDebug(LogSubjects.Authentication, $"LDAP.AuthenticateUser completed in '{DateTime.Now.Subtract(dtStart).TotalSeconds}' seconds.");
     }
 
     /// <summary>
@@ -737,7 +739,7 @@ namespace AlfaCore
     /// </summary>
     public override void ActualizeUser(AuthConfiguration authConfig, AlfaLoginInfo anInfo)
     {
-      LogHelper.WriteDebug(LogSubjects.AuthenticationManegement, "LDAP.ActualizeUser: '" + anInfo.Username + "'");
+      LogHelper.WriteDebug(LogSubjects.Authentication, "LDAP.ActualizeUser: '" + anInfo.Username + "'");
 
       if (modelSource.FindClassByName("Person") == null)
       {
@@ -788,7 +790,7 @@ namespace AlfaCore
           ThrowNewSystemException(Tr.Translate("Invalid connection"));
         }
 
-        LogHelper.WriteDebug(LogSubjects.AuthenticationManegement, $"LDAP.SearchUser: Filter '{whereStatement}' Attributes '{attrList.ToCommaString()}'");
+        LogHelper.WriteDebug(LogSubjects.Authentication, $"LDAP.SearchUser: Filter '{whereStatement}' Attributes '{attrList.ToCommaString()}'");
         AlfaDataSet ds = _currHandler.GetDataSet("Person", whereStatement, attrList);
         if (ds == null || ds.Count == 0)
         {
@@ -800,7 +802,7 @@ namespace AlfaCore
         {
           ThrowNewSystemException(Tr.Translate("No value is specified for the USER_NAME attribute."));
         }
-        LogHelper.WriteDebug(LogSubjects.AuthenticationManegement, "LDAP.SearchUser: Found User DB '" + userDN + "'");
+        LogHelper.WriteDebug(LogSubjects.Authentication, "LDAP.SearchUser: Found User DB '" + userDN + "'");
 
         if (sDomain != "")
         {
@@ -950,7 +952,7 @@ namespace AlfaCore
       }
       catch (Exception e)
       {
-        LogHelper.WriteDebug(LogSubjects.AuthenticationManegement, "LDAP.SearchUser Error: '" + e.Message + "'");
+        LogHelper.WriteDebug(LogSubjects.Authentication, "LDAP.SearchUser Error: '" + e.Message + "'");
         // Rethrowing with "throw e" resets the stack trace of the original exception.
         throw e;
       }

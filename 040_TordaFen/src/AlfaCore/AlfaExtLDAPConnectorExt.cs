@@ -268,7 +268,7 @@ namespace AlfaCore
                 }
                 // Columns whose mapped property is not found on the class fall back to character
                 // type.
-                AlfaValueType propType = AlfaValueType._Char;
+                AlfaValueType propType = AlfaValueType.String;
                 if (!string.IsNullOrWhiteSpace(attr.AlfaProperty))
                 {
                     string strName = _connector.ClassMapping.Attributes[i].ExternalName;
@@ -371,7 +371,7 @@ namespace AlfaCore
             foreach (SearchResultEntry entry in result.Entries)
             {
                 // Several values of the attribute arrive joined by CRLF in one string.
-                string dn = GetDirectoryAttributeValue(entry.Attributes[extAttr], AlfaValueType._Char) as string;
+                string dn = GetDirectoryAttributeValue(entry.Attributes[extAttr], AlfaValueType.String) as string;
                 if (string.IsNullOrWhiteSpace(dn))
                 {
                     continue;
@@ -425,7 +425,7 @@ namespace AlfaCore
                 // Binary values are decoded as UTF-8 text unless an image is wanted.
                 if (innerObj.GetType() == typeof(byte[]))
                 {
-                    if (aPropType == AlfaValueType._Image)
+                    if (aPropType == AlfaValueType.Picture)
                     {
                         return new AlfaImage("", (byte[])innerObj);
                     }

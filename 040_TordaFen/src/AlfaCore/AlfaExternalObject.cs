@@ -267,7 +267,7 @@ namespace AlfaCore
 				}
 				catch (Exception exc)
 				{
-					LogHelper.WriteDebug(LogSubjects.Important, exc.Message, exc);
+					LogHelper.WriteDebug(LogSubjects.General, exc.Message, exc);
 				}
 			}
 			// The older flat mapping attributes are read before the child elements, which then add
@@ -429,7 +429,7 @@ namespace AlfaCore
 						}
 						catch (Exception exc)
 						{
-							LogHelper.WriteDebug(LogSubjects.Important, exc.Message, exc);
+							LogHelper.WriteDebug(LogSubjects.General, exc.Message, exc);
 						}
 					}
 				}

@@ -18,7 +18,9 @@ namespace AlfaCore
             LDAP,
             SQLServer,
             ORACLE,
-            ACCESS
+            ACCESS,
+            /// <summary>Names that the callers use for SQLServer, ORACLE and ACCESS.</summary>
+            SqlServer = SQLServer, Oracle = ORACLE, Access = ACCESS
         }
 
         public const string XMLTAG = "ExternalSource";

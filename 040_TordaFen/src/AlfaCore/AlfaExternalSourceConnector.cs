@@ -145,7 +145,7 @@ namespace AlfaCore
                     }
                     catch (Exception ex)
                     {
-                        QuanoLix.LogHelper.WriteDebug(LogSubjects.Diagnose, ex.Message, ex);
+                        QuanoLix.LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
                     }
                 }
             }
@@ -159,7 +159,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    QuanoLix.LogHelper.WriteDebug(LogSubjects.Diagnose, ex.Message, ex);
+                    QuanoLix.LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
                 }
             }
             if (alfaClass.HasProperty("EXTERNAL_SYNCTIME"))
@@ -170,7 +170,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    QuanoLix.LogHelper.WriteDebug(LogSubjects.Diagnose, ex.Message, ex);
+                    QuanoLix.LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
                 }
             }
             return inst;
@@ -218,7 +218,7 @@ namespace AlfaCore
                     }
                     catch (Exception ex)
                     {
-                        QuanoLix.LogHelper.WriteDebug(LogSubjects.Diagnose, ex.Message, ex);
+                        QuanoLix.LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
                     }
                 }
 
@@ -230,7 +230,7 @@ namespace AlfaCore
                     }
                     catch (Exception ex)
                     {
-                        QuanoLix.LogHelper.WriteDebug(LogSubjects.Diagnose, ex.Message, ex);
+                        QuanoLix.LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
                     }
                 }
 
@@ -246,7 +246,7 @@ namespace AlfaCore
                     }
                     catch (Exception ex)
                     {
-                        QuanoLix.LogHelper.WriteDebug(LogSubjects.Diagnose, ex.Message, ex);
+                        QuanoLix.LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
                     }
                 }
             }
@@ -276,7 +276,7 @@ namespace AlfaCore
                         {
                             switch (val.Type)
                             {
-                                case AlfaValueType.Int:
+                                case AlfaValueType.Integer:
                                     string valInt = val.ToString();
                                     sb.Append(String.Format("{0} = {1}", propName, valInt));
                                     break;

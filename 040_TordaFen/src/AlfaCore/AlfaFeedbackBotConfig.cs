@@ -54,7 +54,7 @@ namespace AlfaCore
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.EnvironmentError, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Error, e.Message, e);
                     throw new AlfaSolutionException(Tr.Translate("XML object '") + XML_OBJECT + Tr.Translate("' does not have a correct syntax."));
                 }
                 
@@ -75,7 +75,7 @@ namespace AlfaCore
                         sUV += aUnresolvedVars[i];
                     }
                     sUV = string.Format(Tr.Translate("There are unresolved server variables ({0}) in the XML object {1}. Please inform your solution designer."), sUV, XML_OBJECT);
-                    LogHelper.WriteWarning(LogSubjects.EnvironmentError, sUV);
+                    LogHelper.WriteWarning(LogSubjects.Error, sUV);
                 }
                 // Reads the text after substitution, not the original definition.
                 XmlSerializableUtils.ReadXml(this, XML_OBJECT, xDef);

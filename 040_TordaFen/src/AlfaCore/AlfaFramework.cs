@@ -64,7 +64,7 @@ namespace AlfaCore
         V11080 = 11080,
         V11090 = 11090,
         V11091 = 11091,
-        V11092 = 11092        
+        V11092 = 11092,
     }
 
     /// <summary>
@@ -95,6 +95,6 @@ namespace AlfaCore
     public enum AlfaServerRunMode
     {
         Application,
-        Service
+        Service,
     }
 }

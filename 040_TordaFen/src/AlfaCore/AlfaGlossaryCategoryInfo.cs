@@ -35,7 +35,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Global, ex.Message, null, false);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, null, false);
             }
             return false;
         }
@@ -300,7 +300,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.Global, ex.Message, null, false);
+                            LogHelper.WriteDebug(LogSubjects.General, ex.Message, null, false);
                         }
                         break;
                     case "CultureCodesTo":
@@ -317,7 +317,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.Global, ex.Message, null, false);
+                            LogHelper.WriteDebug(LogSubjects.General, ex.Message, null, false);
                         }
                         break;
                 }

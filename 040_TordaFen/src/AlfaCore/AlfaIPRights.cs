@@ -158,7 +158,7 @@ namespace AlfaCore
           }
           catch(Exception exp)
           {
-            LogHelper.WriteDebug(LogSubjects.AlfaCore, exp.Message, exp);
+            LogHelper.WriteDebug(LogSubjects.Core, exp.Message, exp);
           }
         }
         else if (sKey == AlfaTags.Rights)
@@ -177,7 +177,7 @@ namespace AlfaCore
           }
           catch(Exception expR)
           {
-            LogHelper.WriteDebug (LogSubjects.AlfaCore, expR.Message, expR);
+            LogHelper.WriteDebug (LogSubjects.Core, expR.Message, expR);
           }
         }
       }

@@ -255,7 +255,7 @@ namespace AlfaCore
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.CORE, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                     }
                 }
             }

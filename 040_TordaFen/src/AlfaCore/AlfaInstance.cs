@@ -136,7 +136,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.GENERAL, ex.Message, ex, false);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex, false);
             }
         }
 
@@ -184,7 +184,7 @@ namespace AlfaCore
             AlfaValue oVal = properties[anIndex];
             if (oVal == null || !oVal.Defined()) return;
 
-            if (oVal.Type == AlfaValueType.REF_CARR)
+            if (oVal.Type == AlfaValueType.ReferenceArray)
             {
                 for (int i = 0; i < oVal.Size(); i++)
                 {
@@ -195,7 +195,7 @@ namespace AlfaCore
                 }
             }
 
-            if (oVal.Type == AlfaValueType.REF)
+            if (oVal.Type == AlfaValueType.Reference)
             {
                 AlfaRelation aRel = new AlfaRelation(this, anIndex);
                 aRel.ToRef = ((AlfaRefValue)oVal).Datum;
@@ -242,7 +242,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.REPO_SERVICE, "Error on CreateUpdateInfo - " + ex.Message + ".");
+                LogHelper.WriteError(LogSubjects.Server, "Error on CreateUpdateInfo - " + ex.Message + ".");
             }
 
 
@@ -688,7 +688,7 @@ namespace AlfaCore
             for (i = 0; i < Class.GlobalProperties.Count; i++)
             {
                 AlfaProperty oProp = Class.GlobalProperties[i];
-                if (oProp.Type == AlfaValueType.STRING)
+                if (oProp.Type == AlfaValueType.String)
                 {
                     strVal = GetStrValue(oProp.Name);
                     if (strVal != null)
@@ -700,7 +700,7 @@ namespace AlfaCore
             for (i = 0; i < Class.GlobalProperties.Count; i++)
             {
                 AlfaProperty oProp = Class.GlobalProperties[i];
-                if (oProp.Type == AlfaValueType.DATETIME)
+                if (oProp.Type == AlfaValueType.DateTime)
                 {
                     AlfaValue v = GetValue(oProp.Name);
                     if (v != null)
@@ -712,7 +712,7 @@ namespace AlfaCore
             for (i = 0; i < Class.GlobalProperties.Count; i++)
             {
                 AlfaProperty oProp = Class.GlobalProperties[i];
-                if (oProp.Type == AlfaValueType.TIME)
+                if (oProp.Type == AlfaValueType.Time)
                 {
                     AlfaValue v = GetValue(oProp.Name);
                     if (v != null)
@@ -736,7 +736,7 @@ namespace AlfaCore
             for (i = 0; i < Class.GlobalProperties.Count; i++)
             {
                 AlfaProperty oProp = Class.GlobalProperties[i];
-                if (oProp.Type == AlfaValueType.INTEGER)
+                if (oProp.Type == AlfaValueType.Integer)
                 {
                     AlfaValue v = GetValue(oProp.Name);
                     if (v != null)
@@ -748,7 +748,7 @@ namespace AlfaCore
             for (i = 0; i < Class.GlobalProperties.Count; i++)
             {
                 AlfaProperty oProp = Class.GlobalProperties[i];
-                if (oProp.Type == AlfaValueType.REAL)
+                if (oProp.Type == AlfaValueType.Real)
                 {
                     AlfaValue v = GetValue(oProp.Name);
                     if (v != null)
@@ -795,7 +795,7 @@ namespace AlfaCore
                         //RF-0008311
                         AlfaProperty prop = Class.GlobalProperties.Find(aName);
                         if (prop != null &&
-                            prop.Type == AlfaValueType.REF &&
+                            prop.Type == AlfaValueType.Reference &&
                             prop.TypeInfo.Count > 0)
                         {
                             if (propValue is AlfaRefValue || initialValue is AlfaRefValue)
@@ -806,7 +806,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.GENERAL, ex.Message, ex, false);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex, false);
             }
         }
 
@@ -851,7 +851,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return null;
-            if (aVal.Type != AlfaValueType.STRING)
+            if (aVal.Type != AlfaValueType.String)
                 return null;
             return (AlfaStrValue)aVal;
         }
@@ -860,7 +860,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return null;
-            if (aVal.Type != AlfaValueType.INTEGER) return null;
+            if (aVal.Type != AlfaValueType.Integer) return null;
             return (AlfaIntValue)aVal;
         }
 
@@ -868,7 +868,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return null;
-            if (aVal.Type != AlfaValueType.REAL) return null;
+            if (aVal.Type != AlfaValueType.Real) return null;
             return (AlfaRealValue)aVal;
         }
 
@@ -876,7 +876,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return null;
-            if (aVal.Type != AlfaValueType.BOOLEAN) return null;
+            if (aVal.Type != AlfaValueType.Boolean) return null;
             return (AlfaBoolValue)aVal;
         }
 
@@ -885,8 +885,8 @@ namespace AlfaCore
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return null;
             if (aVal.Type != AlfaValueType.DATE &&
-                aVal.Type != AlfaValueType.DATETIME &&
-                aVal.Type != AlfaValueType.TIME) return null;
+                aVal.Type != AlfaValueType.DateTime &&
+                aVal.Type != AlfaValueType.Time) return null;
             return (AlfaDateTimeValue)aVal;
         }
 
@@ -894,7 +894,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return null;
-            if (aVal.Type != AlfaValueType.REF) return null;
+            if (aVal.Type != AlfaValueType.Reference) return null;
             return (AlfaRefValue)aVal;
 
 
@@ -904,7 +904,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return null;
-            if (aVal.Type != AlfaValueType.BINDATA) return null;
+            if (aVal.Type != AlfaValueType.Bindata) return null;
             return (AlfaBindataValue)aVal;
         }
 
@@ -912,7 +912,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return null;
-            if (aVal.Type != AlfaValueType.URL) return null;
+            if (aVal.Type != AlfaValueType.Url) return null;
             return (AlfaUrlValue)aVal;
         }
 
@@ -920,7 +920,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return null;
-            if (aVal.Type != AlfaValueType.EMAIL) return null;
+            if (aVal.Type != AlfaValueType.Email) return null;
             return (AlfaEmailValue)aVal;
         }
 
@@ -928,7 +928,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return null;
-            if (aVal.Type != AlfaValueType.BYTE_CARR) return null;
+            if (aVal.Type != AlfaValueType.ByteArray) return null;
             return (AlfaBufferValue)aVal;
         }
 
@@ -936,7 +936,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return null;
-            if (aVal.Type != AlfaValueType.REF_CARR) return null;
+            if (aVal.Type != AlfaValueType.ReferenceArray) return null;
             return (AlfaRefCValue)aVal;
         }
 
@@ -944,7 +944,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return null;
-            if (aVal.Type != AlfaValueType.STR_CARR) return null;
+            if (aVal.Type != AlfaValueType.StringArray) return null;
             return (AlfaStrCValue)aVal;
         }
 
@@ -952,7 +952,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return null;
-            if (aVal.Type != AlfaValueType.BINDATA_CARR) return null;
+            if (aVal.Type != AlfaValueType.BindataArray) return null;
             return (AlfaBindataCValue)aVal;
         }
 
@@ -960,7 +960,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return null;
-            if (aVal.Type != AlfaValueType.TEXT) return null;
+            if (aVal.Type != AlfaValueType.Text) return null;
             return (AlfaTextValue)aVal;
         }
 
@@ -968,7 +968,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return null;
-            if (aVal.Type != AlfaValueType.INT_CARR) return null;
+            if (aVal.Type != AlfaValueType.IntegerArray) return null;
             return (AlfaIntCValue)aVal;
         }
 
@@ -976,7 +976,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return null;
-            if (aVal.Type != AlfaValueType.REAL_CARR) return null;
+            if (aVal.Type != AlfaValueType.RealArray) return null;
             return (AlfaRealCValue)aVal;
         }
 
@@ -984,7 +984,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return null;
-            if (aVal.Type != AlfaValueType.DATETIME_CARR) return null;
+            if (aVal.Type != AlfaValueType.DateTimeArray) return null;
             return (AlfaDateTimeCValue)aVal;
         }
 
@@ -1057,8 +1057,8 @@ namespace AlfaCore
             AlfaValue aVal = GetValue(aName);
             if (aVal != null)
                 if (aVal.Type == AlfaValueType.DATE ||
-                    aVal.Type == AlfaValueType.DATETIME ||
-                    aVal.Type == AlfaValueType.TIME)
+                    aVal.Type == AlfaValueType.DateTime ||
+                    aVal.Type == AlfaValueType.Time)
                 {
                     AlfaValue oOldVal = aVal.GetCopy();
                     aVal.Set(aDate);
@@ -1070,7 +1070,7 @@ namespace AlfaCore
         public void PutValue(string aName, bool aBool)
         {
             AlfaValue aVal = GetValue(aName);
-            if (aVal != null && aVal.Type == AlfaValueType.BOOLEAN)
+            if (aVal != null && aVal.Type == AlfaValueType.Boolean)
             {
                 AlfaValue oOldVal = aVal.GetCopy();
                 aVal.Set(aBool);
@@ -1090,11 +1090,11 @@ namespace AlfaCore
             if (aVal != null)
             {
                 AlfaValue oOldVal = aVal.GetCopy();
-                if (aVal.Type == AlfaValueType.REF)
+                if (aVal.Type == AlfaValueType.Reference)
                 {
                     aVal.Set(aRef);
                 }
-                if (aVal.Type == AlfaValueType.REF_CARR)
+                if (aVal.Type == AlfaValueType.ReferenceArray)
                 {
                     aVal.Set(aRef);
                 }
@@ -1106,7 +1106,7 @@ namespace AlfaCore
         public void PutValue(string aName, AlfaRefArray aRefArray)
         {
             AlfaValue aVal = GetValue(aName);
-            if (aVal != null && aVal.Type == AlfaValueType.REF_CARR)
+            if (aVal != null && aVal.Type == AlfaValueType.ReferenceArray)
             {
                 AlfaValue oOldVal = aVal.GetCopy();
                 aVal.Set(aRefArray);
@@ -1119,9 +1119,9 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal != null)
-                if (aVal.Type == AlfaValueType.TEXT ||
-                    aVal.Type == AlfaValueType.STR_CARR ||
-                    aVal.Type == AlfaValueType.BINDATA_CARR)
+                if (aVal.Type == AlfaValueType.Text ||
+                    aVal.Type == AlfaValueType.StringArray ||
+                    aVal.Type == AlfaValueType.BindataArray)
                 {
                     AlfaValue oOldVal = aVal.GetCopy();
                     aVal.Set(anArray);
@@ -1133,7 +1133,7 @@ namespace AlfaCore
         public void PutValue(string aName, AlfaIntArray anArray)
         {
             AlfaValue aVal = GetValue(aName);
-            if (aVal != null && aVal.Type == AlfaValueType.INT_CARR)
+            if (aVal != null && aVal.Type == AlfaValueType.IntegerArray)
             {
                 AlfaValue oOldVal = aVal.GetCopy();
                 aVal.Set(anArray);
@@ -1146,7 +1146,7 @@ namespace AlfaCore
         {
             AlfaValue aVal = GetValue(aName);
             if (aVal != null)
-                if (aVal.Type == AlfaValueType.REAL_CARR)
+                if (aVal.Type == AlfaValueType.RealArray)
                 {
                     AlfaValue oOldVal = aVal.GetCopy();
                     aVal.Set(anArray);
@@ -1253,7 +1253,7 @@ namespace AlfaCore
                 return -1;
 
             AlfaValue oOldVal = aVal.GetCopy();
-            if (aVal.Type == AlfaValueType.REF_CARR)
+            if (aVal.Type == AlfaValueType.ReferenceArray)
             {
                 if (!aVal.Defined())
                 {
@@ -1277,7 +1277,7 @@ namespace AlfaCore
                     return count;
                 }
             }
-            if (aVal.Type == AlfaValueType.REF)
+            if (aVal.Type == AlfaValueType.Reference)
             {
                 if (aVal.Defined())
                 {
@@ -1308,7 +1308,7 @@ namespace AlfaCore
             AlfaValue aVal = GetValue(aName);
             if (aVal == null) return -1;
             AlfaValue oOldVal = aVal.GetCopy();
-            if (aVal.Type == AlfaValueType.REF_CARR)
+            if (aVal.Type == AlfaValueType.ReferenceArray)
             {
                 if (!aVal.Defined()) return -1;
                 int i = ((AlfaRefCValue)aVal).Datum.IndexOf(aRef);
@@ -1322,7 +1322,7 @@ namespace AlfaCore
                 IsDirty = true;
                 return i;
             }
-            if (aVal.Type == AlfaValueType.REF)
+            if (aVal.Type == AlfaValueType.Reference)
             {
                 if (!aVal.Defined()) return -1;
                 if (((AlfaRefValue)aVal).Datum.Equals(aRef))
@@ -1372,7 +1372,7 @@ namespace AlfaCore
                     {
                         switch (properties[i].Type)
                         {
-                            case AlfaValueType.TEXT:
+                            case AlfaValueType.Text:
                                 {
                                     AlfaStrArray aStrArr = new AlfaStrArray();
                                     aStrArr.Set(properties[i].ToString());
@@ -1381,7 +1381,7 @@ namespace AlfaCore
                                         printStr += sTab + sTab + aStrArr[j] + "\r\n";
                                 }
                                 break;
-                            case AlfaValueType.STR_CARR:
+                            case AlfaValueType.StringArray:
                                 {
                                     printStr += sTab + "\r\n";
                                     AlfaStrCValue aStrValue = (AlfaStrCValue)properties[i];
@@ -1630,8 +1630,8 @@ namespace AlfaCore
                             // Because && binds tighter than ||, references are written only when
                             // bWriteRefs is true, while other defined types are always written.
                             if (properties[i].Defined())
-                                if (oProp.Type != AlfaValueType.REF &&
-                                    oProp.Type != AlfaValueType.REF_CARR ||
+                                if (oProp.Type != AlfaValueType.Reference &&
+                                    oProp.Type != AlfaValueType.ReferenceArray ||
                                     bWriteRefs)
                                     WritePropertyValue(xmlWriter, owner.GlobalProperties[i].Name, properties[i]);
                         }
@@ -1666,8 +1666,8 @@ namespace AlfaCore
                         if (propsToWrite.IndexOf(oProp.Name) != -1)
                         {
                             if (properties[i].Defined())
-                                if (oProp.Type != AlfaValueType.REF &&
-                                    oProp.Type != AlfaValueType.REF_CARR ||
+                                if (oProp.Type != AlfaValueType.Reference &&
+                                    oProp.Type != AlfaValueType.ReferenceArray ||
                                     bWriteRefs)
                                     WritePropertyValue(xmlWriter, owner.GlobalProperties[i].Name, properties[i]);
                         }
@@ -1717,15 +1717,15 @@ namespace AlfaCore
 
                 switch (oPropVal.Type)
                 {
-                    case AlfaValueType.DATETIME:
+                    case AlfaValueType.DateTime:
                     case AlfaValueType.DATE:
-                    case AlfaValueType.TIME:
+                    case AlfaValueType.Time:
                         {
                             aWriter.WriteProperty(prop.Name, ((AlfaDateTimeValue)oPropVal).Datum);
                         }
                         break;
-                    case AlfaValueType.STRING:
-                    case AlfaValueType.TEXT:
+                    case AlfaValueType.String:
+                    case AlfaValueType.Text:
                         {
                             // The translated text is preferred over the primary datum.
                             if (oPropVal.TranslationDefined())
@@ -1734,12 +1734,12 @@ namespace AlfaCore
                                 aWriter.WriteProperty(prop.Name, (string)oPropVal.Datum);
                         }
                         break;
-                    case AlfaValueType.REF:
+                    case AlfaValueType.Reference:
                         {
                             aWriter.WriteProperty(prop.Name, ((AlfaRefValue)oPropVal).Datum.ToRefString());
                         }
                         break;
-                    case AlfaValueType.REF_CARR:
+                    case AlfaValueType.ReferenceArray:
                         {
                             aWriter.WriteProperty(prop.Name, ((AlfaRefCValue)oPropVal).Datum.ToCommaString());
                         }
@@ -1778,7 +1778,7 @@ namespace AlfaCore
                 AlfaValue val1 = this.Properties[i];
                 AlfaValue val2 = anInst.Properties[i];
 
-                if (val1.Type == AlfaValueType.STRING || val1.Type == AlfaValueType.TEXT)
+                if (val1.Type == AlfaValueType.String || val1.Type == AlfaValueType.Text)
                 {
                     if (!AlfaTrValue.CompareValues(val1, val2, null, null, true))
                         return false;
@@ -1804,7 +1804,7 @@ namespace AlfaCore
             if (!string.IsNullOrEmpty(aStereotype) && Class != null && Class.HasStereotypes)
             {
                 AlfaProperty prop = Class.GetProperty("ID");
-                if (prop != null && prop.Type == AlfaValueType.STRING)
+                if (prop != null && prop.Type == AlfaValueType.String)
                 {
                     AlfaStereotype alfaStereotype = Class.Stereotypes.Find(aStereotype);
                     if (alfaStereotype != null)

@@ -53,21 +53,21 @@ namespace AlfaCore
                 switch (av1.Type)
                 {
 
-                    case QuanoLix.AlfaValueType.STR:
+                    case QuanoLix.AlfaValueType.String:
                         res = ((AlfaStrValue)av1).Datum.CompareTo(((AlfaStrValue)av2).Datum);
                         break;
 
-                    case QuanoLix.AlfaValueType.INT:
+                    case QuanoLix.AlfaValueType.Integer:
                         res = ((AlfaIntValue)av1).Datum.CompareTo(((AlfaIntValue)av2).Datum);
                         break;
 
-                    case QuanoLix.AlfaValueType.REAL:
+                    case QuanoLix.AlfaValueType.Real:
                         res = ((AlfaRealValue)av1).Datum.CompareTo(((AlfaRealValue)av2).Datum);
                         break;
 
                     case QuanoLix.AlfaValueType.DATE:
-                    case QuanoLix.AlfaValueType.TIME:
-                    case QuanoLix.AlfaValueType.DATE_TIME:
+                    case QuanoLix.AlfaValueType.Time:
+                    case QuanoLix.AlfaValueType.DateTime:
                         res = ((AlfaDateTimeValue)av1).Datum.CompareTo(((AlfaDateTimeValue)av2).Datum);
                         break;
 

@@ -15,7 +15,7 @@ namespace AlfaCore
         /// <summary>
         /// Default constructor.
         /// </summary>
-        public AlfaIntValue() : base(AlfaValueType.INTEGER)
+        public AlfaIntValue() : base(AlfaValueType.Integer)
         {
             // Not a valid value as initialization.
             this.datum = int.MinValue;
@@ -25,7 +25,7 @@ namespace AlfaCore
         /// Constructor with int init value.
         /// </summary>
         /// <param name="aNum">An init value.</param>
-        public AlfaIntValue(int aNum) : base(AlfaValueType.INTEGER)
+        public AlfaIntValue(int aNum) : base(AlfaValueType.Integer)
         {
             // int.MinValue is the undefined marker, so constructing with that number gives an
             // undefined value.
@@ -36,7 +36,7 @@ namespace AlfaCore
         /// Constructor with long init value.
         /// </summary>
         /// <param name="aNum">An init value.</param>
-        public AlfaIntValue(long aNum) : base(AlfaValueType.INTEGER)
+        public AlfaIntValue(long aNum) : base(AlfaValueType.Integer)
         {
             try
             {
@@ -46,7 +46,7 @@ namespace AlfaCore
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaCore, exc.Message, exc, false);
+                LogHelper.WriteDebug(LogSubjects.Core, exc.Message, exc, false);
             }
         }
 
@@ -54,7 +54,7 @@ namespace AlfaCore
         /// Constructor with double init value.
         /// </summary>
         /// <param name="aNum">An init value.</param>
-        public AlfaIntValue(double aNum) : base(AlfaValueType.INTEGER)
+        public AlfaIntValue(double aNum) : base(AlfaValueType.Integer)
         {
             try
             {
@@ -65,7 +65,7 @@ namespace AlfaCore
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaCore, exc.Message, exc, false);
+                LogHelper.WriteDebug(LogSubjects.Core, exc.Message, exc, false);
             }
         }
 
@@ -73,7 +73,7 @@ namespace AlfaCore
         /// Constructor initializing with string using a specified culture.
         /// </summary>
         /// <param name="sNum">An init value.</param>
-        public AlfaIntValue(string sNum) : base(AlfaValueType.INTEGER)
+        public AlfaIntValue(string sNum) : base(AlfaValueType.Integer)
         {
             try
             {
@@ -88,7 +88,7 @@ namespace AlfaCore
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaCore, exc.Message, exc, false);
+                LogHelper.WriteDebug(LogSubjects.Core, exc.Message, exc, false);
             }
         }
 
@@ -215,15 +215,15 @@ namespace AlfaCore
                 // unchanged. A STRING source goes through the culture parse in Set(string).
                 switch (aVal.Type)
                 {
-                    case AlfaValueType.STRING:
+                    case AlfaValueType.String:
                         Set(((AlfaStrValue)aVal).Datum);
                         break;
 
-                    case AlfaValueType.INTEGER:
+                    case AlfaValueType.Integer:
                         Set(((AlfaIntValue)aVal).Datum);
                         break;
 
-                    case AlfaValueType.REAL:
+                    case AlfaValueType.Real:
                         Set(((AlfaRealValue)aVal).Datum);
                         break;
                 }
@@ -308,7 +308,7 @@ namespace AlfaCore
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaCore, exc.Message, exc, false);
+                LogHelper.WriteDebug(LogSubjects.Core, exc.Message, exc, false);
             }
             finally
             {
@@ -335,7 +335,7 @@ namespace AlfaCore
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaCore, exc.Message, exc, false);
+                LogHelper.WriteDebug(LogSubjects.Core, exc.Message, exc, false);
             }
             finally
             {

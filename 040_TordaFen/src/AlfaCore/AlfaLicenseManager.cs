@@ -88,7 +88,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.Lic, "Lic reading the database id failed", ex);
+                LogHelper.WriteError(LogSubjects.License, "Lic reading the database id failed", ex);
                 return string.Empty;
             }
         }
@@ -121,7 +121,7 @@ namespace AlfaCore
             }
             if (_CurrentLicMode == LicenseMode.None)
             {
-                LogHelper.WriteInfo(LogSubjects.Lic, "Lic no licence entry found for this environment.");
+                LogHelper.WriteInfo(LogSubjects.License, "Lic no licence entry found for this environment.");
                 return;
             }
 
@@ -137,7 +137,7 @@ namespace AlfaCore
         {
             if (CurrentRules == null || !CurrentRules.HasActiveLicense())
             {
-                LogHelper.WriteWarning(LogSubjects.Lic, "Lic no valid licence: the environment is not licensed.");
+                LogHelper.WriteWarning(LogSubjects.License, "Lic no valid licence: the environment is not licensed.");
                 CurrentRules = null;
                 CurrentLicense = null;
                 return;
@@ -167,7 +167,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteWarning(LogSubjects.Lic, "Lic content could not be read: " + ex.Message);
+                LogHelper.WriteWarning(LogSubjects.License, "Lic content could not be read: " + ex.Message);
                 return null;
             }
         }
@@ -236,7 +236,7 @@ namespace AlfaCore
         {
             if (CurrentRules == null)
             {
-                LogHelper.WriteWarning(LogSubjects.Lic, "Lic " + sProduct + ": not licensed.");
+                LogHelper.WriteWarning(LogSubjects.License, "Lic " + sProduct + ": not licensed.");
                 return false;
             }
             AlfaLicenseValidationState state = CurrentRules.CheckUserLogin(anUser, CurrentRules);
@@ -248,7 +248,7 @@ namespace AlfaCore
                 case AlfaLicenseValidationState.Results.Warning:
                     return true;
                 default:
-                    LogHelper.WriteWarning(LogSubjects.Lic, "Lic " + sProduct + ": " + state.Message);
+                    LogHelper.WriteWarning(LogSubjects.License, "Lic " + sProduct + ": " + state.Message);
                     return false;
             }
         }

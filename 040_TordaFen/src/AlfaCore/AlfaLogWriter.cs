@@ -154,7 +154,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Free00, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                 }
             }
 
@@ -213,7 +213,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Free00, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                 }
             }
             else if ((clearUpDays != Int32.MinValue) && bAppend)
@@ -418,7 +418,7 @@ namespace AlfaCore
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Free00, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                     }
                     if (dt == DateTime.MinValue)
                         continue;
@@ -508,10 +508,10 @@ namespace AlfaCore
         {
             switch (anEntryType)
             {
-                case AlfaLogEntryType.Error:
+                case AlfaLogEntryType.ERROR:
                     Write(Tr.Translate("ERROR"), aMessage);
                     break;
-                case AlfaLogEntryType.Warning:
+                case AlfaLogEntryType.WARNING:
                     Write(Tr.Translate("WARNING"), aMessage);
                     break;
                 case AlfaLogEntryType.Information:

@@ -64,7 +64,7 @@ namespace AlfaCore
 				}
 				catch( Exception ex )
 				{
-					LogHelper.WriteDebug( LogSubjects.AlfaCore, ex.Message, ex );
+					LogHelper.WriteDebug( LogSubjects.Core, ex.Message, ex );
 					return false;
 				}
 			}
@@ -91,7 +91,7 @@ namespace AlfaCore
 				}
 				catch( Exception ex )
 				{
-					LogHelper.WriteDebug( LogSubjects.AlfaCore, ex.Message, ex );
+					LogHelper.WriteDebug( LogSubjects.Core, ex.Message, ex );
 				}
 			}
 		}
@@ -157,7 +157,7 @@ namespace AlfaCore
 			}
 			catch( Exception ex )
 			{
-				LogHelper.WriteDebug( LogSubjects.AlfaCore, ex.Message, ex );
+				LogHelper.WriteDebug( LogSubjects.Core, ex.Message, ex );
 			}
 		}
 

@@ -27,7 +27,9 @@ namespace AlfaCore
         public enum MeasurmentUnits
         {
             Centimeter = 0,
-            Inch = 1
+            Inch = 1,
+            /// <summary>Names that the callers use for Centimeter (metric units).</summary>
+            Metric = Centimeter
         }
 
         private int baseCulture = CultureInfo.InvariantCulture.LCID;

@@ -161,7 +161,7 @@ public class AlfaMSAliasManager
         }
         catch (Exception exc)
         {
-            QuanoLix.LogHelper.WriteDebug(LogSubjects.MODIFY, filePath + "-" + exc.Message, exc);
+            QuanoLix.LogHelper.WriteDebug(LogSubjects.Audit, filePath + "-" + exc.Message, exc);
             throw;
         }
     }

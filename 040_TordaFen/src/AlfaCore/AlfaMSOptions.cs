@@ -1166,7 +1166,9 @@ namespace AlfaCore
         public enum EmailModesEnum
         {
             SMTP = 0,
-            MSGraphAPI = 1
+            MSGraphAPI = 1,
+            /// <summary>Names that the callers use for SMTP (mail through an SMTP server) and MSGraphAPI (Microsoft Graph with OAuth).</summary>
+            SendMailNow = SMTP, LibMailKit = SMTP, Graph = MSGraphAPI, OAuth = MSGraphAPI
         }
 
         public static string GetOriginal(EmailModesEnum aMode)
@@ -1207,7 +1209,11 @@ namespace AlfaCore
             [System.ComponentModel.Description("SSL")]
             SSL = 1,
             [System.ComponentModel.Description("TLS")]
-            TLS = 2
+            TLS = 2,
+            /// <summary>Names that the callers use for SSL (implicit, on connect) and TLS (explicit STARTTLS).</summary>
+            Implicit = SSL, Explicit = TLS, ForceSTARTTLS = TLS, StartTlsAlways = TLS,
+            /// <summary>New kind: let the mail library detect the secure mode; the callers list it beside the others.</summary>
+            AutoDetect = 3,
         }
 
         public static string GetOriginal(SMTPSSLModesEnum aMode)

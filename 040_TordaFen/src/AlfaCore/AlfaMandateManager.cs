@@ -116,7 +116,7 @@ namespace AlfaCore
 				}
 				catch(Exception ex)
 				{
-                    LogHelper.WriteDebug(LogSubjects.Free00, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
 				}
 			}
 		}

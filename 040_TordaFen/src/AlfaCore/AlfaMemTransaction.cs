@@ -662,7 +662,7 @@ namespace AlfaCore
                 // the value.
                 if (deletedRelations.Contains(rel) == true)
                     deletedRelations.Remove(rel);
-                else if(IsInstanceNew(fromRef) == false || pInfo.Type != AlfaValueType.REFERENCE)
+                else if(IsInstanceNew(fromRef) == false || pInfo.Type != AlfaValueType.Reference)
                     createdRelations.Adjoin(rel);
             }
 
@@ -712,7 +712,7 @@ namespace AlfaCore
                     {
                         deletedRelations.Remove(rel);
                     }
-                    else if(IsInstanceNew(toRef) == false || backRefInfo.Type != AlfaValueType.REFERENCE)
+                    else if(IsInstanceNew(toRef) == false || backRefInfo.Type != AlfaValueType.Reference)
                         createdRelations.Adjoin(rel);
                 }
             }
@@ -1249,7 +1249,7 @@ namespace AlfaCore
                     // When the source instance is already being updated and the property is a
                     // plain REFERENCE, the link is carried by that instance's stored value, so no
                     // separate relation row is written.
-                    if (anInst == null || anInst.Class.GlobalProperties[rel.PropId].Type != AlfaValueType.REFERENCE)
+                    if (anInst == null || anInst.Class.GlobalProperties[rel.PropId].Type != AlfaValueType.Reference)
                         dbTrans.InsertRelation(rel);
                 }
             }
@@ -1260,7 +1260,7 @@ namespace AlfaCore
                 if (rel.FromRef.InstanceId > 0 && rel.ToRef.InstanceId > 0)
                 {
                     AlfaInstance anInst = dbTrans.InstancesToUpdate.Find(rel.FromRef);
-                    if (anInst == null || anInst.Class.GlobalProperties[rel.PropId].Type != AlfaValueType.REFERENCE)
+                    if (anInst == null || anInst.Class.GlobalProperties[rel.PropId].Type != AlfaValueType.Reference)
                     {
                         // A relation deletion on an instance that is being inserted is skipped,
                         // since the row was never stored.
@@ -1353,10 +1353,10 @@ namespace AlfaCore
                 if (pInfo.IsCalculated)
                     continue;
 
-                if (pInfo.Type == AlfaValueType.STRREF && pInfo.HasRefSupport)
+                if (pInfo.Type == AlfaValueType.Reference && pInfo.HasRefSupport)
                     continue;
 
-                if (pInfo.Type == AlfaValueType.REFERENCE)
+                if (pInfo.Type == AlfaValueType.Reference)
                 {
                     if (pInfo.IsShadow == true)
                         continue;
@@ -1366,7 +1366,7 @@ namespace AlfaCore
 
                 // INSTANCE and STRING values are compared through AlfaTrValue.CompareValues; all
                 // other types use Equals.
-                if (aVal1.Type == AlfaValueType.INSTANCE || aVal1.Type == AlfaValueType.STRING)
+                if (aVal1.Type == AlfaValueType.Reference || aVal1.Type == AlfaValueType.String)
                 {
                     if (AlfaTrValue.CompareValues(aVal1, aVal2, pInfo, anInst1.Class, true) == false)
                         return false;

@@ -32,7 +32,9 @@ namespace AlfaCore
         ClassTableNotFound,
         RightsTableNotFound,
         ClassKeyNotFound,
-        BackRefPropNotFound
+        BackRefPropNotFound,
+        /// <summary>New kinds: missing attributes, which the callers label beside the invalid ones in one switch.</summary>
+        MissingAttribute = 10, MissingPropertyAttribute = 11,
     }
     
     public enum AlfaMMErrorMsgType
@@ -58,7 +60,7 @@ namespace AlfaCore
         UserItem,
         Generator,
         View,
-        ViewControl
+        ViewControl,
     }
 
 

@@ -191,7 +191,7 @@ namespace AlfaCore
 				{
 					if (!bOnlyVisible || alfaClass.Visibility == Visibility.visVisible)
 					{
-						if (!bOnlyPublic || alfaClass.Accessibility == AlfaAccessibility.enPublic)
+						if (!bOnlyPublic || alfaClass.Accessibility == AlfaAccessibility.Public)
 						{
 							alfaStrArray.Add(alfaClass.Name);
 							if (bStereotypes)
@@ -817,9 +817,9 @@ namespace AlfaCore
 		/// </summary>
 		public AlfaUser LoginNamedUser(AlfaLoginInfo anInfo, AlfaUser aUser = null)
 		{
-			if (LogHelper.IsDebugLoggingEnabled(LogSubjects.Login))
+			if (LogHelper.IsDebugLoggingEnabled(LogSubjects.Authentication))
 			{
-				LogHelper.WriteDebug(LogSubjects.Login, string.Format("LoginNamedUser started, LoginInfo: {0}, AlfaUser: {1}", anInfo.SerializeToString(true), (aUser != null) ? aUser.Name : "(null)"), null, false, "LoginNamedUser", "C:\\a\\1\\s\\Core\\AlfaCore\\ModelSource\\AlfaModelSource.cs", 2096);
+				LogHelper.WriteDebug(LogSubjects.Authentication, string.Format("LoginNamedUser started, LoginInfo: {0}, AlfaUser: {1}", anInfo.SerializeToString(true), (aUser != null) ? aUser.Name : "(null)"), null, false, "LoginNamedUser", "C:\\a\\1\\s\\Core\\AlfaCore\\ModelSource\\AlfaModelSource.cs", 2096);
 			}
 			this.guiMode = this.alias.GuiMode;
 			anInfo.IsVisitor = false;
@@ -1102,7 +1102,7 @@ namespace AlfaCore
 			}
 			foreach (AlfaProperty alfaProperty in alfaClass.GlobalProperties)
 			{
-				if (alfaProperty.IsPersistent && !alfaProperty.IsStatic && (alfaProperty.Type != AlfaValueType.enReference || !alfaProperty.HasRefSupport) && (alfaProperty.Type != AlfaValueType.enBinary || !alfaProperty.IsShadow))
+				if (alfaProperty.IsPersistent && !alfaProperty.IsStatic && (alfaProperty.Type != AlfaValueType.Reference || !alfaProperty.HasRefSupport) && (alfaProperty.Type != AlfaValueType.Bindata || !alfaProperty.IsShadow))
 				{
 					alfaStrArray.Add(alfaProperty.Name);
 				}

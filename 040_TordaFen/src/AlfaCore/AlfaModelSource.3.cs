@@ -180,7 +180,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.LCS_APPLICATION, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
 				lcid = 1033;
 			}
 			// This query returns no rows; it is run only to learn the table's column names, so the
@@ -632,7 +632,7 @@ namespace AlfaCore
 		{
 			string text = GetUserTrackingName(user);
 			AlfaReference reference = user.Reference;
-			LogHelper.WriteInfo(LogSubjects.LCS_USERTRACKING, "GetUserTrackingInfo - " + reference.ToRefString() + "-" + text);
+			LogHelper.WriteInfo(LogSubjects.Audit, "GetUserTrackingInfo - " + reference.ToRefString() + "-" + text);
 			return (reference, text);
 		}
 
@@ -1007,7 +1007,7 @@ namespace AlfaCore
 					AlfaProperty property = alfaClass2.GetProperty(classRelationInfo.PropName);
 					if (property != null && !property.IsStatic && property.IsPersistent)
 					{
-						if (property.Type == AlfaValueType.AVT_OBJECT)
+						if (property.Type == AlfaValueType.Reference)
 						{
 							text = "SELECT COUNT(REFSTR) FROM " + alfaClass2.DBTableName + " WHERE " + alfaClass2.DBFieldName(property) + " = '" + aRef + "'";
 							if (GetDataSetSql(text)[0].GetInt(0) > 0)
@@ -1015,7 +1015,7 @@ namespace AlfaCore
 								return true;
 							}
 						}
-						if (property.Type == AlfaValueType.AVT_OBJECTARRAY)
+						if (property.Type == AlfaValueType.ReferenceArray)
 						{
 							text = "SELECT COUNT(REFSTR) FROM " + alfaClass2.DBTableName + " WHERE " + alfaClass2.DBFieldName(property) + " LIKE '% " + aRef + "%'";
 							if (GetDataSetSql(text)[0].GetInt(0) > 0)

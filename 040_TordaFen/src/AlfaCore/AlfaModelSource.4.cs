@@ -394,7 +394,7 @@ namespace AlfaCore
 				{
 					foreach (AlfaProperty globalProperty in fromInst.Class.GlobalProperties)
 					{
-						if (globalProperty.Accessibility != AlfaAccessibility.PrivateRead || !globalProperty.IsShadow)
+						if (globalProperty.Accessibility != AlfaAccessibility.Private || !globalProperty.IsShadow)
 						{
 							alfaStrArray.Add(globalProperty.Name);
 						}
@@ -473,7 +473,7 @@ namespace AlfaCore
 				AlfaProperty alfaProperty = globalProperties[i];
 				// Only PrivateRead properties that are not shadows are copied; with none,
 				// CopyInstance is not called at all.
-				if (alfaProperty.Accessibility == AlfaAccessibility.PrivateRead && !alfaProperty.IsShadow)
+				if (alfaProperty.Accessibility == AlfaAccessibility.Private && !alfaProperty.IsShadow)
 				{
 					alfaStrArray.Add(alfaProperty.Name);
 				}
@@ -538,13 +538,13 @@ namespace AlfaCore
 					}
 					switch (value.Type)
 					{
-						case AlfaValueType.Ref:
+						case AlfaValueType.Reference:
 							if (value.Defined())
 							{
 								alfaInstRefArray2.Add(((AlfaRefValue)value).Datum);
 							}
 							break;
-						case AlfaValueType.RefArray:
+						case AlfaValueType.ReferenceArray:
 							if (value.Defined())
 							{
 								alfaInstRefArray2.Add(((AlfaRefCValue)value).Datum);
@@ -580,7 +580,7 @@ namespace AlfaCore
 				return (instance, instance.GetValue(array[array.Length - 1]));
 			}
 			IAlfaArray alfaArray = null;
-			AlfaValueType alfaValueType = AlfaValueType.Undefined;
+			AlfaValueType alfaValueType = AlfaValueType.Unknown;
 			AlfaInstance item = null;
 			for (int k = 0; k < alfaInstRefArray.Count; k++)
 			{
@@ -611,17 +611,17 @@ namespace AlfaCore
 						case AlfaValueType.Time:
 							alfaArray = new AlfaDTArray();
 							break;
-						case AlfaValueType.Undefined:
+						case AlfaValueType.Unknown:
 							alfaArray = new AlfaStrArray();
 							break;
 						case AlfaValueType.Boolean:
 							// Boolean results leave the array null, so a Boolean gathered across
 							// several instances returns a null value.
 							break;
-						case AlfaValueType.Ref:
+						case AlfaValueType.Reference:
 							alfaArray = new AlfaRefArray();
 							break;
-						case AlfaValueType.RefArray:
+						case AlfaValueType.ReferenceArray:
 							alfaArray = new AlfaRefArray();
 							break;
 					}
@@ -631,7 +631,7 @@ namespace AlfaCore
 				if (value2.Type == alfaValueType)
 				{
 					item = alfaInstRefArray[k].Instance;
-					if (alfaArray is AlfaRefArray && value2.Type == AlfaValueType.RefArray)
+					if (alfaArray is AlfaRefArray && value2.Type == AlfaValueType.ReferenceArray)
 					{
 						((AlfaRefArray)alfaArray).Add(((AlfaRefCValue)value2).Datum);
 						continue;
@@ -689,7 +689,7 @@ namespace AlfaCore
 					}
 					switch (value.Type)
 					{
-						case AlfaValueType.Ref:
+						case AlfaValueType.Reference:
 							if (value.Defined())
 							{
 								alfaInstRefArray2.Add(((AlfaRefValue)value).Datum);
@@ -699,7 +699,7 @@ namespace AlfaCore
 								alfaInstRefArray2.Add(AlfaReference.Empty);
 							}
 							break;
-						case AlfaValueType.RefArray:
+						case AlfaValueType.ReferenceArray:
 							if (value.Defined())
 							{
 								alfaInstRefArray2.Add(((AlfaRefCValue)value).Datum);
@@ -736,7 +736,7 @@ namespace AlfaCore
 			alfaInstRefArray.RemoveNullInstances();
 			IAlfaArray alfaArray = null;
 			AlfaTrValueArray alfaTrValueArray = null;
-			AlfaValueType alfaValueType = AlfaValueType.Undefined;
+			AlfaValueType alfaValueType = AlfaValueType.Unknown;
 			for (int k = 0; k < alfaInstRefArray.Count; k++)
 			{
 				string text = array[array.Length - 1];
@@ -763,7 +763,7 @@ namespace AlfaCore
 							alfaArray = new AlfaStrArray();
 							alfaTrValueArray = new AlfaTrValueArray();
 							break;
-						case AlfaValueType.Undefined:
+						case AlfaValueType.Unknown:
 							alfaArray = new AlfaStrArray();
 							break;
 						case AlfaValueType.DateTime:
@@ -773,10 +773,10 @@ namespace AlfaCore
 							break;
 						case AlfaValueType.Boolean:
 							break;
-						case AlfaValueType.Ref:
+						case AlfaValueType.Reference:
 							alfaArray = new AlfaRefArray();
 							break;
-						case AlfaValueType.RefArray:
+						case AlfaValueType.ReferenceArray:
 							alfaArray = new AlfaRefArray();
 							break;
 					}
@@ -788,7 +788,7 @@ namespace AlfaCore
 				}
 				switch (value2.Type)
 				{
-					case AlfaValueType.Ref:
+					case AlfaValueType.Reference:
 						if (value2.Defined())
 						{
 							((AlfaRefArray)alfaArray).Add(((AlfaRefValue)value2).Datum);
@@ -798,7 +798,7 @@ namespace AlfaCore
 							((AlfaRefArray)alfaArray).Add(AlfaReference.Empty);
 						}
 						continue;
-					case AlfaValueType.RefArray:
+					case AlfaValueType.ReferenceArray:
 						if (value2.Defined())
 						{
 							((AlfaRefArray)alfaArray).Add(((AlfaRefCValue)value2).Datum);

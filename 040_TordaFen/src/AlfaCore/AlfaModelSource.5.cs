@@ -477,7 +477,7 @@ namespace AlfaCore
                     for (int i = 0; i < arr.Count; i++) 
                     {
                         AlfaProperty p = cls.GetProperty(arr[i]);
-                        if (p == null || (p.Type == AlfaValueType.MultiRef))
+                        if (p == null || (p.Type == AlfaValueType.ReferenceArray))
                         {
                             bImprovedQueryMode = false;
                             break;

@@ -94,7 +94,7 @@ public partial class AlfaModelSource :
               {
                 if (queryProp.Function == "COUNT")
                 {
-                  newValueType = AlfaValueType.Int;
+                  newValueType = AlfaValueType.Integer;
                 }
                 if (queryProp.Function == "AVG")
                 {
@@ -360,7 +360,7 @@ public partial class AlfaModelSource :
                     val = new AlfaBoolValue(bool_value);
                 }
                   break;
-                case AlfaValueType.Instance:
+                case AlfaValueType.Reference:
                 {
                   // Instance values are read as text. A null or empty reference leaves the value
                   // unset.
@@ -393,7 +393,7 @@ public partial class AlfaModelSource :
                     val = new AlfaRealValue(real_value);
                 }
                   break;
-                case AlfaValueType.Int:
+                case AlfaValueType.Integer:
                 {
                   int int_value = reader.GetIntField(colCnt++, out isNull);
                   if (isNull)
@@ -589,7 +589,7 @@ public partial class AlfaModelSource :
           AlfaProperty prop = FindClassByName(showProp.ClassName).GetProperty(showProp.Name);
           columnType = prop.Type;
           if (showProp.Function == "COUNT")
-            columnType = AlfaValueType.Int;
+            columnType = AlfaValueType.Integer;
           // Unlike the indirect path, AVG turns the column into Real only for numeric properties.
           if (showProp.Function == "AVG" && prop.IsNumeric())
             columnType = AlfaValueType.Real;
@@ -757,7 +757,7 @@ public partial class AlfaModelSource :
                       val = new AlfaBoolValue(bool_value);
                   }
                     break;
-                  case AlfaValueType.Instance:
+                  case AlfaValueType.Reference:
                   {
                     string char_value = reader.GetStringField(colCnt++, out isNull); // Read string to check that is not NULL
                     val = new AlfaRefValue();
@@ -788,7 +788,7 @@ public partial class AlfaModelSource :
                       val = new AlfaRealValue(real_value);
                   }
                     break;
-                  case AlfaValueType.Int:
+                  case AlfaValueType.Integer:
                   {
                     int int_value = reader.GetIntField(colCnt++, out isNull);
                     if (isNull)
@@ -885,7 +885,7 @@ public partial class AlfaModelSource :
               if (!isNull)
                 aRow.HasHierarchicalSubLevels = valueBool;
             }
-            else if (showProp.SubSelectQueryProperty.ColType == AlfaValueType.Int)
+            else if (showProp.SubSelectQueryProperty.ColType == AlfaValueType.Integer)
             {
               int valueInt = reader.GetIntField(colCnt++, out isNull);
               if (!isNull)

@@ -221,7 +221,7 @@ namespace AlfaCore
       }
       catch (Exception e)
       {
-        LogHelper.WriteDebug(LogSubjects.Any, e.Message);
+        LogHelper.WriteDebug(LogSubjects.All, e.Message);
       }
     }
 
@@ -264,7 +264,7 @@ namespace AlfaCore
       }
       catch (Exception e)
       {
-        LogHelper.WriteDebug(LogSubjects.Any, e.Message, e);
+        LogHelper.WriteDebug(LogSubjects.All, e.Message, e);
       }
     }
 
@@ -401,7 +401,7 @@ namespace AlfaCore
         if (instance != null)
         {
           AlfaValue val = instance.Properties[rel.PropId];
-          if (val.Type == AlfaValueType.Ref)
+          if (val.Type == AlfaValueType.Reference)
           {
             ((AlfaRefValue)val).Set(rel.ToRef);
           }
@@ -439,7 +439,7 @@ namespace AlfaCore
         if (instance != null)
         {
           AlfaValue val = instance.GetValue(rel.Property);
-          if (val.Type == AlfaValueType.Ref)
+          if (val.Type == AlfaValueType.Reference)
           {
             ((AlfaRefValue)val).Set(rel.ToRef);
           }
@@ -477,7 +477,7 @@ namespace AlfaCore
         if (instance != null)
         {
           AlfaValue val = instance.Properties[rel.PropId];
-          if (val.Type == AlfaValueType.Ref)
+          if (val.Type == AlfaValueType.Reference)
           {
             ((AlfaRefValue)val).Set(rel.ToRef);
           }
@@ -515,7 +515,7 @@ namespace AlfaCore
         if (instance != null)
         {
           AlfaValue val = instance.GetValue(rel.Property);
-          if (val.Type == AlfaValueType.Ref)
+          if (val.Type == AlfaValueType.Reference)
           {
             ((AlfaRefValue)val).Set(rel.ToRef);
           }
@@ -763,7 +763,7 @@ namespace AlfaCore
       }
       catch (Exception e)
       {
-        LogHelper.WriteDebug(LogSubjects.Any, e.Message, e);
+        LogHelper.WriteDebug(LogSubjects.All, e.Message, e);
         throw new AlfaSolutionException(Tr.Translate("Empty or invalid external storage path."));
       }
       if (!di.Exists)

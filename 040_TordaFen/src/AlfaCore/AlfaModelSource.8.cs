@@ -357,7 +357,7 @@ namespace AlfaCore
 			}
 			catch (System.Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.CurrentSubject, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
 			}
 
 			return aMap;
@@ -391,7 +391,7 @@ namespace AlfaCore
 			}
 			catch (System.Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.CurrentSubject, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
 			}
 			finally
 			{
@@ -426,7 +426,7 @@ namespace AlfaCore
 			}
 			catch (System.Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.CurrentSubject, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
 			}
 			finally
 			{
@@ -681,7 +681,7 @@ namespace AlfaCore
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.CurrentSubject, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
 				}
 			}
 			if (schemesToRun.Count == 0)
@@ -719,7 +719,7 @@ namespace AlfaCore
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.CurrentSubject, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
 				}
 			}
 		}

@@ -48,7 +48,7 @@ namespace AlfaCore
             AlfaConditionDef condDef = ViewManager.GetConditiontDef(usage.Name);
             if (condDef == null)
             {
-                LogHelper.WriteWarning(LogSubjects.CONDITION, string.Format(Tr.Translate("An attempt to fetch a non-existent {0} condition was made."), usage.Name));
+                LogHelper.WriteWarning(LogSubjects.Conditions, string.Format(Tr.Translate("An attempt to fetch a non-existent {0} condition was made."), usage.Name));
                 return err;
             }
 
@@ -56,17 +56,17 @@ namespace AlfaCore
             {
                 if (condDef.State == DefStates.ST_NEW)
                 {
-                    LogHelper.WriteWarning(LogSubjects.CONDITION, string.Format(Tr.Translate("Condition {0} is not active and cannot be executed."), condDef.Name));
+                    LogHelper.WriteWarning(LogSubjects.Conditions, string.Format(Tr.Translate("Condition {0} is not active and cannot be executed."), condDef.Name));
                     return err;
                 }
                 else if (condDef.State == DefStates.ST_RETIRED)
                 {
-                    LogHelper.WriteWarning(LogSubjects.CONDITION, string.Format(Tr.Translate("Condition {0} is retired and cannot be executed."), condDef.Name));
+                    LogHelper.WriteWarning(LogSubjects.Conditions, string.Format(Tr.Translate("Condition {0} is retired and cannot be executed."), condDef.Name));
                     return err;
                 }
             }
 
-            LogHelper.WriteDebug(LogSubjects.CONDITION, string.Format(Tr.Translate("Execute Condition {0}"), condDef.Name));
+            LogHelper.WriteDebug(LogSubjects.Conditions, string.Format(Tr.Translate("Execute Condition {0}"), condDef.Name));
 
             switch (condDef.Type)
             {
@@ -76,7 +76,7 @@ namespace AlfaCore
                         AlfaReport report = ReportManager.GetReport(condDef.Report);
                         if (report == null)
                         {
-                            LogHelper.WriteWarning(LogSubjects.CONDITION, string.Format(Tr.Translate("An attempt to fetch a non-existent report {0} was made."), condDef.Report));
+                            LogHelper.WriteWarning(LogSubjects.Conditions, string.Format(Tr.Translate("An attempt to fetch a non-existent report {0} was made."), condDef.Report));
                             err.Error = AppError.DB_FAILED;
                             return err;
                         }
@@ -84,7 +84,7 @@ namespace AlfaCore
                         AlfaViewDef viewDef = report.CreateTmpView(this);
                         if (viewDef == null)
                         {
-                            LogHelper.WriteWarning(LogSubjects.CONDITION, string.Format(Tr.Translate("Can't ceate view for report {0}."), condDef.Report));
+                            LogHelper.WriteWarning(LogSubjects.Conditions, string.Format(Tr.Translate("Can't ceate view for report {0}."), condDef.Report));
                             err.Error = AppError.DB_FAILED;
                             return err;
                         }
@@ -109,7 +109,7 @@ namespace AlfaCore
                                 if (controlDef != null)
                                 {
                                     AlfaValueType valueType = controlDef.ValueType;
-                                    if (valueType == AlfaValueType.VT_STRING || valueType == AlfaValueType.VT_CHAR)
+                                    if (valueType == AlfaValueType.String || valueType == AlfaValueType.String)
                                         value = "'" + value + "'";
                                 }
 
@@ -370,7 +370,7 @@ namespace AlfaCore
 
                 string sql = "";
 
-                if (Alias.DatabaseDriver == AlfaDbDriverType.ADT_SQLSERVER)
+                if (Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     sql = @"IF OBJECT_ID('{0}', 'U') IS NOT NULL begin IF EXISTS (SELECT * FROM {0} WHERE ALFA_WSID = {6} )
 BEGIN UPDATE {0} SET ALFA_TR = '{2}', ALFA_USER = '{3}', RP_COUNT = {5} WHERE ALFA_WSID = {6} END

@@ -328,7 +328,7 @@ namespace AlfaCore
                 }
                 if (!string.IsNullOrWhiteSpace(attr.AlfaProperty))
                 {
-                    AlfaValueType propType = AlfaValueType._Char;
+                    AlfaValueType propType = AlfaValueType.String;
                     string strName = attr.ExternalName;
                     AlfaProperty prop = aClass.GetProperty(attr.AlfaProperty);
                     if (prop != null)

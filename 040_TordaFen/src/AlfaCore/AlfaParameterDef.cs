@@ -112,7 +112,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.ALL_SUBJECTS, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.All, ex.Message, ex);
             }
 
             this.VarSql = XmlSerializableUtils.GetStringValue(xmlReader, "VarSql");

@@ -204,7 +204,7 @@ public class AlfaProductInfo
         }
         catch (Exception exc)
         {
-            QuanoLix.LogHelper.WriteDebug(LogSubjects.MODIFY, exc.Message, exc);
+            QuanoLix.LogHelper.WriteDebug(LogSubjects.Audit, exc.Message, exc);
         }
       }
       else if (reader.Name == "CustomerLastUpdate")
@@ -215,7 +215,7 @@ public class AlfaProductInfo
         }
         catch (Exception exc2)
         {
-            QuanoLix.LogHelper.WriteDebug(LogSubjects.MODIFY, exc2.Message, exc2);
+            QuanoLix.LogHelper.WriteDebug(LogSubjects.Audit, exc2.Message, exc2);
         }
           }
           else if (reader.Name == "ConfigName")

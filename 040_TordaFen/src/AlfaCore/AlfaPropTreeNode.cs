@@ -120,7 +120,7 @@ namespace AlfaCore
 			AlfaValueType[] types = aDs.ValueTypes;
 			if (types != null && aCol < types.Length)
 				return AlfaValue.MakeValue(types[aCol]);
-			return AlfaValue.MakeValue(AlfaValueType.Null);
+			return AlfaValue.MakeValue(AlfaValueType.Unknown);
 		}
 	}
 }

@@ -396,6 +396,8 @@ public class AlfaPublicationDef : IAlfaPublicationNode, IAlfaXmlSerializable, IC
         PDF = 1,
         PowerPoint = 2,
         Powerpoint = PowerPoint,
+        /// <summary>Names that the callers use for PowerPoint (a presentation of slides).</summary>
+        Presentation = PowerPoint, Slide = PowerPoint,
     }
 
     /// <summary>
@@ -438,7 +440,7 @@ public class AlfaPublicationDef : IAlfaPublicationNode, IAlfaXmlSerializable, IC
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Configuration, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Settings, ex.Message, ex);
             }
         }
         value = xmlReader.GetAttribute("Group");
@@ -465,7 +467,7 @@ public class AlfaPublicationDef : IAlfaPublicationNode, IAlfaXmlSerializable, IC
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Configuration, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Settings, ex.Message, ex);
             }
         }
         value = xmlReader.GetAttribute("DebugArguments");
@@ -482,7 +484,7 @@ public class AlfaPublicationDef : IAlfaPublicationNode, IAlfaXmlSerializable, IC
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Configuration, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Settings, ex.Message, ex);
             }
         }
         value = xmlReader.GetAttribute("InsertTOC");

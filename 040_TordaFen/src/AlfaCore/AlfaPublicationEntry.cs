@@ -355,7 +355,7 @@ public class AlfaPublicationEntry : IAlfaPublicationNode, IAlfaXmlSerializable
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Configuration, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Settings, ex.Message, ex);
             }
         }
         value = xmlReader.GetAttribute("SeparatePage");

@@ -482,7 +482,7 @@ namespace AlfaCore
                         }
                         catch (Exception e)
                         {
-							LogHelper.WriteDebug(LogSubjects.API, e.Message, e);
+							LogHelper.WriteDebug(LogSubjects.REST, e.Message, e);
 						}
                         break;
                     case "ImageProps1":
@@ -498,7 +498,7 @@ namespace AlfaCore
                         }
                         catch (Exception e)
                         {
-							LogHelper.WriteDebug(LogSubjects.API, e.Message, e);
+							LogHelper.WriteDebug(LogSubjects.REST, e.Message, e);
 						}
 						break;
                     case "MeasurmentUnit":
@@ -604,18 +604,18 @@ namespace AlfaCore
 			if(type == AlfaQueryProperty.QueryPropertyRoleType)
 			{
 
-				return AlfaValueType.Person;
+				return AlfaValueType.Reference;
 			}
 			if(type == AlfaQueryProperty.QueryPropertyIndicator)
 			{
-				return AlfaValueType.DBReal;
+				return AlfaValueType.Real;
 			}
             if (this.IsSubSelectField)
             {
                 if (this.SubSelectQueryProperty == null) return AlfaValueType.String;
                 return SubSelectQueryProperty.ColType;
             }
-			return AlfaValueType.DBReal;
+			return AlfaValueType.Real;
         }
     }
 
@@ -638,7 +638,7 @@ namespace AlfaCore
                 }
                 AlfaProperty prop = cls.GetProperty(qp.Name);
                 if (prop == null) return false;
-                if (prop.Type != AlfaValueType.AlfaDocument && prop.Type != AlfaValueType.BLOB)
+                if (prop.Type != AlfaValueType.Document && prop.Type != AlfaValueType.Bindata)
                 {
                     return true;
                 }                
@@ -761,7 +761,7 @@ namespace AlfaCore
 			}
 			catch( Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.API, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.REST, ex.Message, ex);
 			}
 			return returnValue;
 		}
@@ -783,7 +783,7 @@ namespace AlfaCore
 				}
 				AlfaProperty prop = cls.GetProperty(qp.Name);
 				if (prop == null) return false;
-				if (prop.Type != AlfaValueType.AlfaDocument && prop.Type != AlfaValueType.BLOB)
+				if (prop.Type != AlfaValueType.Document && prop.Type != AlfaValueType.Bindata)
 				{
 					return true;
 				}
@@ -934,7 +934,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.API, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.REST, ex.Message, ex);
 			}
 			return returnValue;
 		}

@@ -14,7 +14,7 @@ public class AlfaRealCValue : AlfaValue {
 	 * <summary>Construct an empty RealCValue</summary>
 	 */
 	public AlfaRealCValue()
-		: base(AlfaValueType.TREAL_ARR) {
+		: base(AlfaValueType.RealArray) {
 	}
 
 	/*
@@ -22,7 +22,7 @@ public class AlfaRealCValue : AlfaValue {
 	 * <param name="aVal"> real array which is a base for the construction
 	 */
 	public AlfaRealCValue(AlfaRealArray aVal)
-		: base(AlfaValueType.TREAL_ARR) {
+		: base(AlfaValueType.RealArray) {
 		datum = new AlfaRealArray(aVal);
 	}
 
@@ -69,25 +69,25 @@ public class AlfaRealCValue : AlfaValue {
 			// Source types not listed here leave datum unchanged, but the change check still runs.
 			switch (aVal.Type) {
 
-				case AlfaValueType.TREAL: {
+				case AlfaValueType.Real: {
 					datum = new AlfaRealArray();
 					((AlfaRealArray)datum).Add(((AlfaRealValue)aVal).Datum);
 					break;
 				}
 
-				case AlfaValueType.TINT: {
+				case AlfaValueType.Integer: {
 					datum = new AlfaRealArray();
 					((AlfaRealArray)datum).Add(((AlfaIntValue)aVal).Datum);
 					break;
 				}
 
-				case AlfaValueType.TINT_ARR: {
+				case AlfaValueType.IntegerArray: {
 					datum = new AlfaRealArray(((AlfaIntCValue)aVal).Datum);
 					break;
 				}
 
 				// A new array is built so this value never shares storage with the source.
-				case AlfaValueType.TREAL_ARR: {
+				case AlfaValueType.RealArray: {
 					datum = new AlfaRealArray(((AlfaRealCValue)aVal).Datum);
 					break;
 				}
@@ -344,7 +344,7 @@ public class AlfaRealCValue : AlfaValue {
 				aVal.Add(rVal);
 			}
 			catch(Exception exp) {
-				LogHelper.WriteDebug(LogSubjects.LS_CORE, exp.Message, exp);
+				LogHelper.WriteDebug(LogSubjects.Core, exp.Message, exp);
 			}
 		}
 

@@ -21,7 +21,7 @@ namespace AlfaCore
         /// <summary>
         /// Default constructor.
         /// </summary>
-        public AlfaRealValue() : base(AlfaValueType.REAL)
+        public AlfaRealValue() : base(AlfaValueType.Real)
         {
             // double.MinValue is the undefined marker, so that number cannot be held as a real
             // value.
@@ -32,7 +32,7 @@ namespace AlfaCore
         /// Constructor with int init value.
         /// </summary>
         /// <param name="aNum">An init value.</param>
-        public AlfaRealValue(int aNum) : base(AlfaValueType.REAL)
+        public AlfaRealValue(int aNum) : base(AlfaValueType.Real)
         {
             try
             {
@@ -41,7 +41,7 @@ namespace AlfaCore
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaCore, exc.Message, exc, false);
+                LogHelper.WriteDebug(LogSubjects.Core, exc.Message, exc, false);
             }
         }
 
@@ -49,7 +49,7 @@ namespace AlfaCore
         /// Constructor with long init value.
         /// </summary>
         /// <param name="aNum">An init value.</param>
-        public AlfaRealValue(long aNum) : base(AlfaValueType.REAL)
+        public AlfaRealValue(long aNum) : base(AlfaValueType.Real)
         {
             try
             {
@@ -59,7 +59,7 @@ namespace AlfaCore
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaCore, exc.Message, exc, false);
+                LogHelper.WriteDebug(LogSubjects.Core, exc.Message, exc, false);
             }
         }
 
@@ -67,7 +67,7 @@ namespace AlfaCore
         /// Constructor with double init value.
         /// </summary>
         /// <param name="aNum">An init value.</param>
-        public AlfaRealValue(double aNum) : base(AlfaValueType.REAL)
+        public AlfaRealValue(double aNum) : base(AlfaValueType.Real)
         {
             this.datum = aNum;
         }
@@ -76,7 +76,7 @@ namespace AlfaCore
         /// Constructor with string init value.
         /// </summary>
         /// <param name="sNum">An init value.</param>
-        public AlfaRealValue(string sNum) : base(AlfaValueType.REAL)
+        public AlfaRealValue(string sNum) : base(AlfaValueType.Real)
         {
             // Goes through Set(string), so the culture parsing and clearing rules match later
             // assignments.
@@ -169,7 +169,7 @@ namespace AlfaCore
                 {
                     // Text that does not parse clears the value, unlike AlfaIntValue, which keeps
                     // its previous value.
-                    case AlfaValueType.STRING:
+                    case AlfaValueType.String:
                         try
                         {
                             string str = ((AlfaStrValue)aVal).Datum;
@@ -183,12 +183,12 @@ namespace AlfaCore
 
                         break;
 
-                    case AlfaValueType.REAL:
+                    case AlfaValueType.Real:
                         // Assigns directly, so only this method's change check runs.
                         this.datum = ((AlfaRealValue)aVal).Datum;
                         break;
 
-                    case AlfaValueType.INTEGER:
+                    case AlfaValueType.Integer:
                         Set(((AlfaIntValue)aVal).Datum);
                         break;
                 }
@@ -273,7 +273,7 @@ namespace AlfaCore
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaCore, exc.Message, exc, false);
+                LogHelper.WriteDebug(LogSubjects.Core, exc.Message, exc, false);
             }
             finally
             {
@@ -356,7 +356,7 @@ namespace AlfaCore
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaCore, exc.Message, exc, false);
+                LogHelper.WriteDebug(LogSubjects.Core, exc.Message, exc, false);
             }
             finally
             {

@@ -13,25 +13,25 @@ namespace AlfaCore
   {
     //reference-image
     public AlfaRefImageValue()
-      : base(AlfaValueType.REFERENCE_IMAGE)
+      : base(AlfaValueType.RefImage)
     {
       datum = null;
     }
     
     public AlfaRefImageValue(AlfaReference aVal)
-      : base(AlfaValueType.REFERENCE_IMAGE)
+      : base(AlfaValueType.RefImage)
     {
       datum = new AlfaRefImage(aVal);
     }
     
     public AlfaRefImageValue(AlfaRefImage aVal)
-      : base(AlfaValueType.REFERENCE_IMAGE)
+      : base(AlfaValueType.RefImage)
     {
       datum = new AlfaRefImage(aVal);
     }
     
     public AlfaRefImageValue(string aVal)
-      : base(AlfaValueType.REFERENCE_IMAGE)
+      : base(AlfaValueType.RefImage)
     {
       datum = new AlfaRefImage(aVal);
     }
@@ -65,22 +65,22 @@ namespace AlfaCore
         }
         switch (aVal.Type)
         {
-          case AlfaValueType.STRING:
+          case AlfaValueType.String:
             datum = new AlfaRefImage(((AlfaStrValue)aVal).Datum);
             if (Datum.IsEmpty)
             {
               datum = null;
             }
             break;
-          case AlfaValueType.REFERENCE_IMAGE:
+          case AlfaValueType.RefImage:
             datum = new AlfaRefImage(((AlfaRefImageValue)aVal).Datum);
             break;
-          case AlfaValueType.REFERENCE_IMAGE_ARRAY:
+          case AlfaValueType.RefImageArray:
             // This branch stores an AlfaRefImageArray. The Datum getter casts to AlfaRefImage, so
             // that cast holds only if AlfaRefImageArray derives from AlfaRefImage.
             datum = new AlfaRefImageArray(((AlfaRefImageArrayValue)aVal).Datum);
             break;
-          case AlfaValueType.REFERENCE:
+          case AlfaValueType.Reference:
             datum = new AlfaRefImage(((AlfaRefValue)aVal).Datum);
             break;
         }

@@ -12,13 +12,13 @@ namespace AlfaCore
   public class AlfaRefValue : AlfaValue
   {
     public AlfaRefValue()
-      : base(AlfaValueType.REFERENCE)
+      : base(AlfaValueType.Reference)
     {
       datum = null;
     }
     
     public AlfaRefValue(AlfaReference aVal)
-      : base(AlfaValueType.REFERENCE)
+      : base(AlfaValueType.Reference)
     {
       datum = new AlfaReference(aVal);
     }
@@ -46,7 +46,7 @@ namespace AlfaCore
         }
         switch (aVal.Type)
         {
-          case AlfaValueType.STRING:
+          case AlfaValueType.String:
             {
               datum = new AlfaReference(((AlfaStrValue)aVal).Datum);
               // A string that yields an empty reference is stored as null, so the value reads as
@@ -57,18 +57,18 @@ namespace AlfaCore
               }
               break;
             }
-          case AlfaValueType.REFERENCE:
+          case AlfaValueType.Reference:
             {
               datum = new AlfaReference(((AlfaRefValue)aVal).Datum);
               break;
             }
-          case AlfaValueType.REFERENCE_ARRAY:
+          case AlfaValueType.ReferenceArray:
             {
               // Only the first element of a reference array is taken. An empty array throws here.
               datum = new AlfaReference(((AlfaRefCValue)aVal).Datum[0]);
               break;
             }
-          case AlfaValueType.REFERENCE_IMAGE:
+          case AlfaValueType.RefImage:
             {
               datum = new AlfaReference(((AlfaRefImageValue)aVal).Datum.Reference);
               if (Datum.IsEmpty == true)

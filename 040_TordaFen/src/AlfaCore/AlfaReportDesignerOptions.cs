@@ -23,6 +23,10 @@ public class AlfaReportDesignerOptions
         /// Публікація
         /// </summary>
         Publication = 1,
+        /// <summary>Names that the callers use for Report (a data report).</summary>
+        DataReport = Report,
+        /// <summary>New kind: a card report, which the callers keep apart from the data report.</summary>
+        Card = 2,
     }
 
     /// <summary>
@@ -39,6 +43,8 @@ public class AlfaReportDesignerOptions
         /// Складний
         /// </summary>
         Complex = 1,
+        /// <summary>Names that the callers use for Simple and Complex.</summary>
+        SimpleFilter = Simple, ComplexFilter = Complex,
     }
 
     /// <summary>
@@ -55,6 +61,8 @@ public class AlfaReportDesignerOptions
         /// Дві сторінки на лист А4
         /// </summary>
         Double = 1,
+        /// <summary>Names that the callers use for Single and Double (two pages).</summary>
+        SinglePage = Single, TwoPages = Double,
     }
 
     /// <summary>

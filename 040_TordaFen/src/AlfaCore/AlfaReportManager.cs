@@ -261,7 +261,7 @@ namespace AlfaCore
                     catch (Exception e)
                     {
                         // A report that cannot be read is logged and left out.
-                        LogHelper.WriteDebug(LogSubjects.RT, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Core, e.Message, e);
                         continue;
                     }
                     reports.Add(report);
@@ -876,7 +876,7 @@ namespace AlfaCore
             catch (Exception e)
             {
                 errStr = string.Format(Tr.Translate("Error Updating {0} Configuration Texts '{1}'"), AlfaReportBase.REPORT_CLASS, e.Message);
-                LogHelper.WriteDebug(LogSubjects.AlfaException, errStr, e);
+                LogHelper.WriteDebug(LogSubjects.Exception, errStr, e);
             }
             return errStr;
         }

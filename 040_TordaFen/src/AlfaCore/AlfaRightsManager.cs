@@ -196,7 +196,7 @@ namespace AlfaCore
             }
             catch (Exception anExc)
             {
-                LogHelper.WriteDebug(LogSubjects.CORE, anExc.Message, anExc);
+                LogHelper.WriteDebug(LogSubjects.Core, anExc.Message, anExc);
             }
             finally
             {
@@ -239,7 +239,7 @@ namespace AlfaCore
             }
             catch (Exception anExc)
             {
-                LogHelper.WriteDebug(LogSubjects.CORE, anExc.Message, anExc);
+                LogHelper.WriteDebug(LogSubjects.Core, anExc.Message, anExc);
             }
             finally
             {
@@ -287,7 +287,7 @@ namespace AlfaCore
                     }
                     catch (Exception exc)
                     {
-                        LogHelper.WriteWarning(LogSubjects.ConvertLocalRightsRulesToBatchMode,
+                        LogHelper.WriteWarning(LogSubjects.RightsRules,
                             string.Format(Tr.Translate("Error occurred while preparing rights rule '{0}' for batch execution: {1}"), localRule.Name, exc.Message));
                         // If conversion fails, the rule is stored as a plain copy flagged as not
                         // batchable, so it still runs per instance at runtime.
@@ -1385,7 +1385,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.CORE, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                     return AccessRights.None;
                 }
             }
@@ -1491,7 +1491,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.CORE, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                     return AccessRights.None;
                 }
             }
@@ -1715,7 +1715,7 @@ namespace AlfaCore
                         }
                         catch (Exception exc)
                         {
-                            LogHelper.WriteWarning(LogSubjects.ConvertLocalRightsRulesToBatchMode,
+                            LogHelper.WriteWarning(LogSubjects.RightsRules,
                                 $"Local rights rule batch execution failed. for rule '{executableRule.Name}'. " +
                                 $"Marking rule as not suitable for batches.{Environment.NewLine}{exc.Message}");
 
@@ -1814,8 +1814,8 @@ namespace AlfaCore
                     if (ruleExecutedSuccessfully == false)
                     {
                         var message = string.Format(Tr.Translate(AlfaLog.AccessRightsRuleNotExecuted), rule.Name, rule.Query, ruleSql);
-                        LogHelper.WriteWarning(LogSubjects.CORE, message);
-                        LogHelper.WriteDebug(LogSubjects.SQL, "GetRightsBySolutionHandler -> ProcessRulesInBatches: " + message);
+                        LogHelper.WriteWarning(LogSubjects.Core, message);
+                        LogHelper.WriteDebug(LogSubjects.Query, "GetRightsBySolutionHandler -> ProcessRulesInBatches: " + message);
                         // A null entry marks the rule as already tried and not batchable, so it is
                         // not retried for later instances, and the entry in
                         // rulesNotSupportedInBatchesDs makes the caller run it per instance.
@@ -1831,8 +1831,8 @@ namespace AlfaCore
                         if (ds == null || ds.Columns.Count == 0)
                         {
                             var message = string.Format(Tr.Translate(AlfaLog.AccessRightsRuleNotExecuted), rule.Name, rule.Query, ruleSql);
-                            LogHelper.WriteWarning(LogSubjects.CORE, message);
-                            LogHelper.WriteDebug(LogSubjects.SQL, "GetRightsBySolutionHandler -> ProcessRulesInBatches: " + message);
+                            LogHelper.WriteWarning(LogSubjects.Core, message);
+                            LogHelper.WriteDebug(LogSubjects.Query, "GetRightsBySolutionHandler -> ProcessRulesInBatches: " + message);
                             rulesDs[hashKey] = null;
                             rulesNotSupportedInBatchesDs[hashKey] = null;
                             continue;
@@ -1847,7 +1847,7 @@ namespace AlfaCore
                         errors.Add(string.Format(Tr.Translate(AlfaError.InvalidRightsRule), rule.Name) + "\r\n" + ex.Message);
 
                         // это условие добавлено для подстраховки - т.к. у нас правила могут со временем меняться
-                        QuanoLix.LogHelper.WriteWarning(QuanoLix.LogSubjects.CORE,
+                        QuanoLix.LogHelper.WriteWarning(QuanoLix.LogSubjects.Core,
                               String.Format(AlfaCore.Tr.Translate(AlfaLog.AccessRightsRuleNotExecuted), rule.Name, rule.Query, ruleSql) +
                                           "\r\n" + String.Format(AlfaCore.Tr.Translate(AlfaLog.AccessRightsRuleNotExecutedBecauseOfException), ex.Message));
 
@@ -1921,7 +1921,7 @@ namespace AlfaCore
                 }
                 catch (Exception exc)
                 {
-                    LogHelper.WriteDebug(LogSubjects.CORE, exc.Message, exc);
+                    LogHelper.WriteDebug(LogSubjects.Core, exc.Message, exc);
 
                     return (instances, result);
                 }
@@ -1951,7 +1951,7 @@ namespace AlfaCore
                     }
                     catch (Exception exc)
                     {
-                        LogHelper.WriteDebug(LogSubjects.CORE, exc.Message, exc);
+                        LogHelper.WriteDebug(LogSubjects.Core, exc.Message, exc);
                     }
                 }
             }
@@ -2108,7 +2108,7 @@ namespace AlfaCore
             Hashtable rulesDs = new Hashtable();
             Hashtable dsRefsHash = new Hashtable();
 
-            LogHelper.WriteDebug(LogSubjects.SQL, "GetRightsBySolutionHandler -> Process Local Rules (bProcessRulesInBatches = "
+            LogHelper.WriteDebug(LogSubjects.Query, "GetRightsBySolutionHandler -> Process Local Rules (bProcessRulesInBatches = "
                 + this._isBatchExecutionOfSimpleLocalRulesEnabled + ") - START ");
             DateTime start = DateTime.Now;
 
@@ -2203,7 +2203,7 @@ namespace AlfaCore
             }
 
             DateTime end = DateTime.Now;
-            long s = (long)LogSubjects.SQL;
+            long s = (long)LogSubjects.Query;
             LogHelper.WriteDebug((LogSubjects)s, $"GetRightsBySolutionHandler -> Process Local Rules (ProcessRulesInBatches = {this._isBatchExecutionOfSimpleLocalRulesEnabled}) - END: {(end - start).TotalSeconds} seconds");
 
             if (batchNotProcessedInsts.Count > 0)
@@ -2239,7 +2239,7 @@ namespace AlfaCore
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.CORE, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                     }
                 }
 

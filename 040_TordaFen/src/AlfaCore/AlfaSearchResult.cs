@@ -45,7 +45,7 @@ namespace AlfaCore
           }
           catch (Exception exp)
           {
-            LogHelper.WriteDebug(LogSubjects.AlfaCore, exp.Message, exp);
+            LogHelper.WriteDebug(LogSubjects.Core, exp.Message, exp);
           }
           // A hit is skipped only when its mandates are above 1, the mask is positive, and they
           // share no bits. For example, mask 4 with mandates 3 gives 0, so the hit is skipped;

@@ -350,7 +350,7 @@ namespace AlfaCore
                     msg.message += ex.StackTrace;
                 }
             }
-            QuanoLix.LogHelper.WriteError(LogSubjects.MainProgram, "AlfaServer:" + msg.message, ex);
+            QuanoLix.LogHelper.WriteError(LogSubjects.Application, "AlfaServer:" + msg.message, ex);
         }
 
         internal byte[] ReturnBuffer(AlfaBuffer aBuffer)
@@ -372,7 +372,7 @@ namespace AlfaCore
                 return tmp;
             }
 
-            QuanoLix.LogHelper.WriteDebug(LogSubjects.MainProgram, string.Format("Recieve Buffer {0}", msg.bufferSize));
+            QuanoLix.LogHelper.WriteDebug(LogSubjects.Application, string.Format("Recieve Buffer {0}", msg.bufferSize));
             AlfaBufferReciever buff = GetBufferReciever(msg.bufferGuid);
 
             if (buff == null)
@@ -429,13 +429,13 @@ namespace AlfaCore
         {
             IsServerReady = false;
             msAlias = anInfo.Alias;
-            QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, "AlfaServer Start Entered\r\n");
+            QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, "AlfaServer Start Entered\r\n");
 
             errors = new AlfaStrArray();
             AlfaServer.serverStamp = AlfaGuid.New();
 
             dbDriver = msAlias.DatabaseDriver.ToString();
-            QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, "AlfaServer Start: \r\n" + "DatabaseDriver : ");
+            QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, "AlfaServer Start: \r\n" + "DatabaseDriver : ");
             msAlias.ServerOptions.ServerVars.Check(errors, true);
 
             startTime = DateTime.Now;
@@ -444,7 +444,7 @@ namespace AlfaCore
             _stopServerTime = default;
             transferBufferSize = (int)(msAlias.ServerOptions.TransferBufferSize * 1024.0 * 1024.0);
 
-            QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, "AlfaServer Start: \r\n" + "new AlfaModelSource()");
+            QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, "AlfaServer Start: \r\n" + "new AlfaModelSource()");
 
             mainSource = new AlfaModelSource(true) { ServiceProvider = _serviceProvider };
             mainSource.Alias = msAlias;
@@ -455,36 +455,36 @@ namespace AlfaCore
             AlfaRunTimeEnv.ReportExecutionTimeout = null;
 
 
-            QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, "Server started " + System.DateTime.Now.ToString());
+            QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, "Server started " + System.DateTime.Now.ToString());
 
             mainSource.CheckProductVersion = true;
 
-            QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, "AlfaServer Start: \r\n" + " new AlfaLoginInfo()");
+            QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, "AlfaServer Start: \r\n" + " new AlfaLoginInfo()");
             mainSource.Start(anInfo, true, true, true);
 
-            QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, "AlfaServer Start: \r\nmainSource.Start)");
+            QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, "AlfaServer Start: \r\nmainSource.Start)");
 
             mainSource.UserManager.SetUserCurrentProfile(mainSource.User);
            
             if (!AlfaRunTimeEnv.LicenseManager.ValidateQuanoLixLicense(mainSource.User, AlfaProducts.AlfaServer.ToString()))
             {
-                LogHelper.WriteError(LogSubjects.MainProgram, "Server cannot be started due to license issues.");
+                LogHelper.WriteError(LogSubjects.Application, "Server cannot be started due to license issues.");
                 throw new AlfaLicenseException(AlfaError.AlfaLicenseError);
 
             }
 
-            QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, "AlfaServer Start: \r\n" + "EnableAudit");
+            QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, "AlfaServer Start: \r\n" + "EnableAudit");
             mainSource.EnableAudit(msAlias.Audit);
 
             if (msAlias.ServerOptions.RebuildIndicesOnServerStart)
             {
-                QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, $"AlfaServer Start: \r\n" + $"Analyze and rebuild fragmented indices - Begin: {DateTime.Now}");
+                QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, $"AlfaServer Start: \r\n" + $"Analyze and rebuild fragmented indices - Begin: {DateTime.Now}");
 
                 mainSource.RebuildTableIndices(null);
-                QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, $"AlfaServer Start: \r\n" + $"Analyze and rebuild fragmented indices - End: {DateTime.Now}");
+                QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, $"AlfaServer Start: \r\n" + $"Analyze and rebuild fragmented indices - End: {DateTime.Now}");
             }
 
-            QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, "AlfaServer Start: \r\n" + "mainSource.UserActivityTracking.Start");
+            QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, "AlfaServer Start: \r\n" + "mainSource.UserActivityTracking.Start");
 
             mainSource.UserActivityTracking.Start(true);
             StartRTPolling();
@@ -494,11 +494,11 @@ namespace AlfaCore
             System.Runtime.GCSettings.LargeObjectHeapCompactionMode = System.Runtime.GCLargeObjectHeapCompactionMode.CompactOnce;
             GC.Collect();
 
-            QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, "Server is ready to work " + System.DateTime.Now.ToString());
+            QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, "Server is ready to work " + System.DateTime.Now.ToString());
 
-            QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, "Alias = " + msAlias.ToString());
+            QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, "Alias = " + msAlias.ToString());
 
-            QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, "AlfaServer Start: \r\nServer is ready to work" + "\r\n" + "Alias = " + msAlias.ToString());
+            QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, "AlfaServer Start: \r\nServer is ready to work" + "\r\n" + "Alias = " + msAlias.ToString());
             IsServerReady = true;
         }
 
@@ -530,14 +530,14 @@ namespace AlfaCore
 
         public void Stop()
         {
-            QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, "AlfaServer Stop enterd\r\n");
+            QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, "AlfaServer Stop enterd\r\n");
 
             IsServerReady = false;
 
             RequestServerStop();
             AlfaServer.shutDownTime = DateTime.MinValue;
             AlfaServer._stopServerTime = DateTime.Now;
-            QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, "AlfaServer Stop: \r\n" + "mainSource.UserActivityTracking.Stop()");
+            QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, "AlfaServer Stop: \r\n" + "mainSource.UserActivityTracking.Stop()");
 
             mainSource.UserActivityTracking.Stop();
 
@@ -546,16 +546,16 @@ namespace AlfaCore
             StopRTPolling();
             CloseDbConnections();
             
-            QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, "AlfaServer Stop: \r\n" + "mainSource.Clear()");
+            QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, "AlfaServer Stop: \r\n" + "mainSource.Clear()");
             mainSource.Clear();
 
             for (int i = 0; i < AlfaServer.transConnections.Count; i++)
             {
-                QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, "AlfaServer Stop: \r\n" + "db.Close()");
+                QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, "AlfaServer Stop: \r\n" + "db.Close()");
                 AlfaServer.transConnections[i].Close();
             }
 
-            QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, "AlfaServer Stop: \r\n" + "transConnections.Clear()");
+            QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, "AlfaServer Stop: \r\n" + "transConnections.Clear()");
             AlfaServer.transConnections.Clear();
         }
 
@@ -578,7 +578,7 @@ namespace AlfaCore
 
                 if (this.SystemTask.RPC != null)
                 {
-                    QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, this.SystemTask.Message);
+                    QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, this.SystemTask.Message);
                     throw new NGT_NotImplementedException(".Net Remoting is not supported");
                 }
                 else
@@ -591,7 +591,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                QuanoLix.LogHelper.WriteError(LogSubjects.MainProgram, this.SystemTask.Message, ex);
+                QuanoLix.LogHelper.WriteError(LogSubjects.Application, this.SystemTask.Message, ex);
             }
             finally
             {
@@ -619,7 +619,7 @@ namespace AlfaCore
                         {
                             if (bWriteLog)
                             {
-                                LogHelper.WriteError(LogSubjects.MainProgram, AlfaCore.Tr.Translate("Make sure that the database server service is running.\r\nContact your database administrator."));
+                                LogHelper.WriteError(LogSubjects.Application, AlfaCore.Tr.Translate("Make sure that the database server service is running.\r\nContact your database administrator."));
                             }
 
                             return AlfaCore.Tr.Translate("Make sure that the database server service is running.\r\nContact your database administrator.");
@@ -628,7 +628,7 @@ namespace AlfaCore
                         {
                             if (bWriteLog)
                             {
-                                LogHelper.WriteError(LogSubjects.MainProgram, AlfaCore.Tr.Translate("Invalid database.\r\nPlease contact your system administrator."));
+                                LogHelper.WriteError(LogSubjects.Application, AlfaCore.Tr.Translate("Invalid database.\r\nPlease contact your system administrator."));
                             }
 
                             return AlfaCore.Tr.Translate("Invalid database.\r\nPlease contact your system administrator.");
@@ -637,7 +637,7 @@ namespace AlfaCore
                         {
                             if (bWriteLog)
                             {
-                                LogHelper.WriteError(LogSubjects.MainProgram, AlfaCore.Tr.Translate("Database connection refused\r\nPlease contact your administrator."));
+                                LogHelper.WriteError(LogSubjects.Application, AlfaCore.Tr.Translate("Database connection refused\r\nPlease contact your administrator."));
                             }
 
                             return AlfaCore.Tr.Translate("Database connection refused\r\nPlease contact your administrator.");
@@ -652,7 +652,7 @@ namespace AlfaCore
             AlfaDatabase db = AlfaDatabase.CreateDatabaseObject(AlfaServer.msAlias, conndIdPrefix);
             if (db == null)
             {
-                LogHelper.WriteError(LogSubjects.MainProgram, "AlfaServer CreateDBConnection\r\n" + "Cannot create the connection to database.");
+                LogHelper.WriteError(LogSubjects.Application, "AlfaServer CreateDBConnection\r\n" + "Cannot create the connection to database.");
                 throw new AlfaCoreException(Tr.Translate("Cannot create the connection to database."));
 
             }
@@ -668,7 +668,7 @@ namespace AlfaCore
             {
                 for (int i = 0; i < _dbConnections.Count; i++)
                 {
-                    QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, "AlfaServer Stop: \r\n" + "db.Close()");
+                    QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, "AlfaServer Stop: \r\n" + "db.Close()");
                     _dbConnections[i].ReleaseConnectionToPool();
                 }
                 _dbConnections.Clear();
@@ -773,7 +773,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                QuanoLix.LogHelper.WriteDebug(LogSubjects.MainProgram, ex.Message, ex);
+                QuanoLix.LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
             }
             finally
             {
@@ -783,7 +783,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    QuanoLix.LogHelper.WriteDebug(LogSubjects.MainProgram, ex.Message, ex);
+                    QuanoLix.LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                 }
             }
         }
@@ -1066,7 +1066,7 @@ namespace AlfaCore
                 if (al == null)
                 {
                     msg.message = string.Format(AlfaCore.Tr.Translate("Alias {0} not found"), aliasName);
-                    LogHelper.WriteDebug(LogSubjects.MainProgram, msg.message); 
+                    LogHelper.WriteDebug(LogSubjects.Application, msg.message); 
                     return null;
 
                 }
@@ -1074,7 +1074,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.MainProgram, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
             }
 
             return null;
@@ -1094,7 +1094,7 @@ namespace AlfaCore
             AlfaDatabase db = AlfaDatabase.CreateDatabaseObject(alias, cpool);
             if (db == null)
             {
-                LogHelper.WriteError(LogSubjects.MainProgram, "AlfaServer CreateDBConnection\r\n" + "Cannot create the connection to database.");
+                LogHelper.WriteError(LogSubjects.Application, "AlfaServer CreateDBConnection\r\n" + "Cannot create the connection to database.");
                 throw new AlfaCoreException(Tr.Translate("Cannot create the connection to database."));
 
             }
@@ -1500,7 +1500,7 @@ namespace AlfaCore
         public void StartEmailServer()
         {
             string info = "Briritor Server: Start Email Server";
-            QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, info);
+            QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, info);
 
             try
             {
@@ -1509,7 +1509,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                QuanoLix.LogHelper.WriteError(LogSubjects.MainProgram, info, ex);
+                QuanoLix.LogHelper.WriteError(LogSubjects.Application, info, ex);
             }
         }
 
@@ -1520,7 +1520,7 @@ namespace AlfaCore
             string info = "Briritor Server: Stop Email Server";
             if (emailServer != null)
             {
-                QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, info);
+                QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, info);
 
                 try
                 {
@@ -1529,7 +1529,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    QuanoLix.LogHelper.WriteError(LogSubjects.MainProgram, info + " Exception: " + ex.Message, ex, true);
+                    QuanoLix.LogHelper.WriteError(LogSubjects.Application, info + " Exception: " + ex.Message, ex, true);
                 }
                 finally
                 {
@@ -1543,7 +1543,7 @@ namespace AlfaCore
         public void StartEventServer()
         {
             string info = "Briritor Server: Start Event Server";
-            QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, info);
+            QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, info);
 
             try
             {
@@ -1552,7 +1552,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                QuanoLix.LogHelper.WriteError(LogSubjects.MainProgram, "StartEventServer", ex);
+                QuanoLix.LogHelper.WriteError(LogSubjects.Application, "StartEventServer", ex);
             }
         }
 
@@ -1563,7 +1563,7 @@ namespace AlfaCore
             string info = "Briritor Server: Stop Event Server";
             if (eventServer != null)
             {
-                QuanoLix.LogHelper.WriteInfo(LogSubjects.MainProgram, info);
+                QuanoLix.LogHelper.WriteInfo(LogSubjects.Application, info);
 
                 try
                 {
@@ -1572,7 +1572,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    QuanoLix.LogHelper.WriteError(LogSubjects.MainProgram, info + " Exception: " + ex.Message, ex, true);
+                    QuanoLix.LogHelper.WriteError(LogSubjects.Application, info + " Exception: " + ex.Message, ex, true);
                 }
                 finally
                 {

@@ -247,15 +247,15 @@ namespace AlfaCore
         {
             switch (anEntryType)
             {
-                case AlfaLogEntryType.Error:
+                case AlfaLogEntryType.ERROR:
                     Write(Tr.Translate("ERROR"), aMessage);
                     break;
 
-                case AlfaLogEntryType.Warning:
+                case AlfaLogEntryType.WARNING:
                     Write(Tr.Translate("WARNING"), aMessage);
                     break;
 
-                case AlfaLogEntryType.Info:
+                case AlfaLogEntryType.INFO:
                     Write(Tr.Translate("INFO"), aMessage);
                     break;
 
@@ -475,17 +475,17 @@ namespace AlfaCore
                 case AlfaLogEntryType.Finish: 
                     LogHelper.WriteInfo(LogSubjects.Core, aMessage);
 					break;
-                case AlfaLogEntryType.Info: 
+                case AlfaLogEntryType.INFO: 
                     LogHelper.WriteInfo(LogSubjects.Core, aMessage);
 					break;
-                case AlfaLogEntryType.Error: 
+                case AlfaLogEntryType.ERROR: 
                     LogHelper.WriteError(LogSubjects.Core, aMessage);
 					break;
-                case AlfaLogEntryType.Warning: 
+                case AlfaLogEntryType.WARNING: 
                     LogHelper.WriteWarning(LogSubjects.Core, aMessage);
 					break;
                 case AlfaLogEntryType.Debug: 
-                    LogHelper.WriteInfo(LogSubjects.Default, aMessage);
+                    LogHelper.WriteInfo(LogSubjects.General, aMessage);
 					break;
 			}
 		}

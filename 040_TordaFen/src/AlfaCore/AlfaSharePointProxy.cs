@@ -244,7 +244,7 @@ namespace AlfaCore
 				ali.Name = aName;
 				ali.FileRef = aName;
 			} catch ( Exception e ) {
-				LogHelper.WriteDebug( LogSubjects.CORE, e.Message, e, false );
+				LogHelper.WriteDebug( LogSubjects.Core, e.Message, e, false );
 			}
 			return ali;
 		}
@@ -438,7 +438,7 @@ namespace AlfaCore
 						try {
 							listsProxy.GetListCollection();
 						} catch ( Exception e ) {
-							LogHelper.WriteDebug( LogSubjects.CORE, e.Message, e, false );
+							LogHelper.WriteDebug( LogSubjects.Core, e.Message, e, false );
 							bVerified = false;
 						}
 					}
@@ -448,7 +448,7 @@ namespace AlfaCore
 						try {
 							webClient.DownloadData( aSpSite );
 						} catch ( Exception e ) {
-							LogHelper.WriteDebug( LogSubjects.CORE, e.Message, e, false );
+							LogHelper.WriteDebug( LogSubjects.Core, e.Message, e, false );
 							bVerified = false;
 						}
 					}

@@ -1697,8 +1697,8 @@ namespace AlfaCore
 
 			// The columns are added under fixed keys so PutValue can address them, then renamed to
 			// translated captions last. Renaming first would break the PutValue lookups.
-			ds.AddColumn("INDTYPEDESCR", AlfaValueType.AlfaText, false);
-			ds.AddColumn("INDTYPERANGE", AlfaValueType.AlfaText, false);
+			ds.AddColumn("INDTYPEDESCR", AlfaValueType.Text, false);
+			ds.AddColumn("INDTYPERANGE", AlfaValueType.Text, false);
 
 			//Translation reqiured
 			AlfaTextValue tv = (AlfaTextValue)inst.GetTextValue("Description");

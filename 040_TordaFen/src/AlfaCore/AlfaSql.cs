@@ -272,7 +272,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.DATABASE, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
 			}
 
 			return iVersion;
@@ -877,7 +877,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.DATABASE, ex.Message, ex);
+				LogHelper.WriteError(LogSubjects.Database, ex.Message, ex);
 			}
 
 			return retVal;
@@ -1103,7 +1103,7 @@ namespace AlfaCore
 						}
 						catch (Exception ex)
 						{
-							LogHelper.WriteDebug(LogSubjects.DATABASE, ex.Message, ex);
+							LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
 							return "";
 						}
 					}
@@ -1117,7 +1117,7 @@ namespace AlfaCore
 						}
 						catch (Exception ex)
 						{
-							LogHelper.WriteDebug(LogSubjects.DATABASE, ex.Message, ex);
+							LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
 							return "";
 						}
 					}
@@ -1133,7 +1133,7 @@ namespace AlfaCore
 						}
 						catch (Exception ex)
 						{
-							LogHelper.WriteDebug(LogSubjects.DATABASE, ex.Message, ex);
+							LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
 							return "";
 						}
 					}
@@ -1201,7 +1201,7 @@ namespace AlfaCore
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.DATABASE, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
 				}
 			}
 
@@ -1320,7 +1320,7 @@ namespace AlfaCore
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.DATABASE, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
 				}
 			}
 

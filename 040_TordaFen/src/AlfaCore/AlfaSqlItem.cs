@@ -270,7 +270,7 @@ namespace AlfaCore
 						{
 							case AlfaValueType.Integer:
 							case AlfaValueType.Long:
-							case AlfaValueType.SingleFloat:
+							case AlfaValueType.Real:
 							case AlfaValueType.DoubleFloat:
 							case AlfaValueType.Currency:
 							case AlfaValueType.Yn:

@@ -423,16 +423,16 @@ namespace AlfaCore
                 return;
             switch (propType)
             {
-                case AlfaValueType.avt_String:
+                case AlfaValueType.String:
                     if (currentToken.Type != SqlTokenType.SQString && currentToken.Type != SqlTokenType.Param)
                         throw new AlfaSqlParserException(AlfaError.E_PARSERINVALIDTYPE);
                     break;
-                case AlfaValueType.avt_Number:
+                case AlfaValueType.Real:
                 case AlfaValueType.avt_Decimal:
                     if (!IsNumber())
                         throw new AlfaSqlParserException(AlfaError.E_PARSERINVALIDTYPE);
                     break;
-                case AlfaValueType.avt_Boolean:
+                case AlfaValueType.Boolean:
                     if (!IsNumber() && !IsBooleanValue() && currentToken.Type != SqlTokenType.Id && currentToken.Type != SqlTokenType.SQString)
                     {
                         throw new AlfaSqlParserException(AlfaError.E_PARSERINVALIDTYPE);
@@ -445,7 +445,7 @@ namespace AlfaCore
                         throw new AlfaSqlParserException(AlfaError.E_PARSERINVALIDTYPE);
                     }
                     break;
-                case AlfaValueType.avt_DateTime:
+                case AlfaValueType.DateTime:
                     if (currentToken.Type != SqlTokenType.SQString && currentToken.Type != SqlTokenType.Param && currentToken.Type != SqlTokenType.SysDate)
                     {
                         throw new AlfaSqlParserException(AlfaError.E_PARSERINVALIDTYPE);
@@ -595,7 +595,7 @@ namespace AlfaCore
                 else
                     if (currentToken.Type == SqlTokenType.SQString)
                 {
-                    if (currentItem.Property != null && bTypeCheck && currentItem.Property.Type != AlfaValueType.avt_String)
+                    if (currentItem.Property != null && bTypeCheck && currentItem.Property.Type != AlfaValueType.String)
                         throw new AlfaSqlParserException(AlfaError.E_PARSERINVALIDTYPE);
                     string s = "";
                     if (currentToken.Type == SqlTokenType.SQString)
@@ -791,7 +791,7 @@ namespace AlfaCore
             }
             if (currentToken.Type == SqlTokenType.Like)
             {
-                if (currentItem != null && currentItem.Property != null && bTypeCheck && currentItem.Property.Type != AlfaValueType.avt_String)
+                if (currentItem != null && currentItem.Property != null && bTypeCheck && currentItem.Property.Type != AlfaValueType.String)
                     throw new AlfaSqlParserException(AlfaError.E_PARSERINVALIDTOKEN);
                 if (!NextToken())
                     throw new AlfaSqlParserException(AlfaError.E_PARSERUNEXPECTEDEOF);
@@ -808,7 +808,7 @@ namespace AlfaCore
                     {
                         if (currentItem != null)
                         {
-                            if (currentItem.Property != null && bTypeCheck && currentItem.Property.Type != AlfaValueType.avt_String)
+                            if (currentItem.Property != null && bTypeCheck && currentItem.Property.Type != AlfaValueType.String)
                                 throw new AlfaSqlParserException(AlfaError.E_PARSERINVALIDTYPE);
                             string s = "";
                             if (currentToken.Type == SqlTokenType.SQString)
@@ -863,7 +863,7 @@ namespace AlfaCore
                         {
                             if (currentItem.Property != null && bTypeCheck)
                             {
-                                if (currentItem.Property.Type == AlfaValueType.avt_String)
+                                if (currentItem.Property.Type == AlfaValueType.String)
                                 {
                                     if (currentToken.Type != SqlTokenType.SQString && !this.IsParameter())
                                         throw new AlfaSqlParserException(AlfaError.E_PARSERINVALIDTYPE);
@@ -1116,7 +1116,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.GENERAL, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                     throw new AlfaCoreException(Tr.Translate("Invalid audit date format"));
                 }
             }

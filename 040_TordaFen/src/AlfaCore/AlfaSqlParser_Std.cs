@@ -415,7 +415,7 @@ namespace AlfaCore
 
             switch (propType)
             {
-                case AlfaValueType.clStr: {
+                case AlfaValueType.String: {
                     if ((this.currentToken.Type != SqlTokenType.SQString) && (this.currentToken.Type != SqlTokenType.Param))
                     {
                         this.ErrorValueTypeMismatch();
@@ -423,7 +423,7 @@ namespace AlfaCore
                     break;
                 }
 
-                case AlfaValueType.clDecimal:
+                case AlfaValueType.Real:
                 case AlfaValueType.clFloat: {
                     if (this.IsNumber() == false)
                     {
@@ -434,7 +434,7 @@ namespace AlfaCore
 
                 // A boolean value may be a boolean token, or a number, identifier or quoted string
                 // whose lowercase text is true, false, 1 or 0.
-                case AlfaValueType.clBool: {
+                case AlfaValueType.Boolean: {
                     if ((this.IsNumber() == false) &&
                         (this.IsBooleanValue() == false) &&
                         (this.currentToken.Type != SqlTokenType.Id) &&
@@ -457,7 +457,7 @@ namespace AlfaCore
                 }
 
                 // For this type, only a quoted string or a parameter passes the check.
-                case AlfaValueType.clInt: {
+                case AlfaValueType.Integer: {
                     if ((this.currentToken.Type != SqlTokenType.SQString) && (this.currentToken.Type != SqlTokenType.Param))
                     {
                         this.ErrorValueTypeMismatch();
@@ -965,7 +965,7 @@ namespace AlfaCore
             // When type checking is on, LIKE requires a string property.
             if (this.currentToken.Type == SqlTokenType.Like)
             {
-                if (currentItem != null && currentItem.Property != null && this.bTypeCheck && currentItem.Property.Type != AlfaValueType.clStr)
+                if (currentItem != null && currentItem.Property != null && this.bTypeCheck && currentItem.Property.Type != AlfaValueType.String)
                 {
                     this.ErrorInvalidToken("WHERE");
                 }
@@ -982,7 +982,7 @@ namespace AlfaCore
 
                 if (currentItem != null)
                 {
-                    if (currentItem.Property != null && this.bTypeCheck && currentItem.Property.Type != AlfaValueType.clStr)
+                    if (currentItem.Property != null && this.bTypeCheck && currentItem.Property.Type != AlfaValueType.String)
                     {
                         this.ErrorValueTypeMismatch();
                     }
@@ -1050,7 +1050,7 @@ namespace AlfaCore
                         // Other property types are checked by CheckValueType.
                         if (currentItem.Property != null && this.bTypeCheck)
                         {
-                            if (currentItem.Property.Type == AlfaValueType.clStr)
+                            if (currentItem.Property.Type == AlfaValueType.String)
                             {
                                 if ((this.currentToken.Type != SqlTokenType.SQString && this.IsParameter() == false))
                                 {
@@ -1493,7 +1493,7 @@ namespace AlfaCore
                 }
                 catch (Exception exc)
                 {
-                    LogHelper.WriteDebug(LogSubjects.clSourceExceptionHandler, exc.Message, exc);
+                    LogHelper.WriteDebug(LogSubjects.Exception, exc.Message, exc);
                     throw new AlfaCoreException(Tr.Translate("Invalid audit date format"));
                 }
             }

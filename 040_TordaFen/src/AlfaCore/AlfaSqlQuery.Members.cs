@@ -34,12 +34,12 @@ namespace AlfaCore
                 case AlfaValueType.Memo:
                 case AlfaValueType.LongString:
                 case AlfaValueType.Boolean:
-                case AlfaValueType.Instance:
+                case AlfaValueType.Reference:
                 case AlfaValueType.Date:
                 case AlfaValueType.Time:
                 case AlfaValueType.TimeStamp:
                 case AlfaValueType.Real:
-                case AlfaValueType.Int:
+                case AlfaValueType.Integer:
                 case AlfaValueType.Enum:
                 case AlfaValueType.Url:
                 case AlfaValueType.Email:

@@ -961,7 +961,7 @@ namespace AlfaCore
                 {
                     return false;
                 }
-                if (prop.Type != AlfaValueType.Binary && prop.Type != AlfaValueType.Text)
+                if (prop.Type != AlfaValueType.Bindata && prop.Type != AlfaValueType.Text)
                 {
                     return true;
                 }

@@ -17,7 +17,7 @@ public class AlfaStrCValue : AlfaValue {
 	 * <summary>Construct an empty StrCValue</summary>
 	 */
 	public AlfaStrCValue()
-		: base(AlfaValueType.TSTR_ARR) {
+		: base(AlfaValueType.StringArray) {
 	}
 
 	/**
@@ -25,12 +25,12 @@ public class AlfaStrCValue : AlfaValue {
 	 * <param name="aVal"> string array which is a base for the construction
 	 */
 	public AlfaStrCValue(AlfaStrArray aVal)
-		: base(AlfaValueType.TSTR_ARR) {
+		: base(AlfaValueType.StringArray) {
 		datum = new AlfaStrArray(aVal);
 	}
 
 	public AlfaStrCValue(AlfaStrCValue aVal)
-		: base(AlfaValueType.TSTR_ARR) {
+		: base(AlfaValueType.StringArray) {
 		if(aVal.Defined()) {
 			// The datum array itself is shared with the source, not copied, while a translation
 			// array is copied.
@@ -81,12 +81,12 @@ public class AlfaStrCValue : AlfaValue {
 
 			switch (aVal.Type) {
 
-				case AlfaValueType.TSTR: {
+				case AlfaValueType.String: {
 					datum = new AlfaStrArray(((AlfaStrValue)aVal).Datum);
 					break;
 				}
 
-				case AlfaValueType.TSTR_ARR: {
+				case AlfaValueType.StringArray: {
 					datum = new AlfaStrArray(((AlfaStrCValue)aVal).Datum);
 					break;
 				}
@@ -216,7 +216,7 @@ public class AlfaStrCValue : AlfaValue {
 			}
 		}
 		catch(Exception exp) {
-			LogHelper.WriteDebug(LogSubjects.LS_CORE, exp.Message, exp);
+			LogHelper.WriteDebug(LogSubjects.Core, exp.Message, exp);
 		}
 
 		return aVal;

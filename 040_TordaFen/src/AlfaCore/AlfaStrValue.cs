@@ -20,7 +20,7 @@ namespace AlfaCore
         /// <summary>
         /// Default constructor.
         /// </summary>
-        public AlfaStrValue() : base(AlfaValueType.STRING)
+        public AlfaStrValue() : base(AlfaValueType.String)
         {
             // Initialized to null in base, too. (This is a clear()).
             this.datum = null;
@@ -30,7 +30,7 @@ namespace AlfaCore
         /// Constructor with string init value.
         /// </summary>
         /// <param name="aStr">Init value.</param>
-        public AlfaStrValue(string aStr) : base(AlfaValueType.STRING)
+        public AlfaStrValue(string aStr) : base(AlfaValueType.String)
         {
             // Empty input is stored as null. Defined treats null and "" alike as undefined.
             if (!String.IsNullOrEmpty(aStr))
@@ -44,7 +44,7 @@ namespace AlfaCore
         /// </summary>
         /// <param name="aStr">Init value - the "real" string.</param>
         /// <param name="aTransStr">Init value for the translated string.</param>
-        public AlfaStrValue(string aStr, string aTransStr) : base(AlfaValueType.STRING)
+        public AlfaStrValue(string aStr, string aTransStr) : base(AlfaValueType.String)
         {
             if (!string.IsNullOrEmpty(aStr))
             {
@@ -63,7 +63,7 @@ namespace AlfaCore
         /// Copy constructor.
         /// </summary>
         /// <param name="aVal">The init value - AlfaStrValue.</param>
-        public AlfaStrValue(AlfaStrValue aVal) : base(AlfaValueType.STRING)
+        public AlfaStrValue(AlfaStrValue aVal) : base(AlfaValueType.String)
         {
             // An undefined source copies nothing, translations included. A translation array is
             // cloned. Any other translation object is shared by reference.
@@ -219,7 +219,7 @@ namespace AlfaCore
 
                 switch (aVal.Type)
                 {
-                    case AlfaValueType.STRING:
+                    case AlfaValueType.String:
                         this.datum = ((AlfaStrValue)aVal).Datum;
                         // A translation array is cloned so the two values do not share mutable
                         // entries. A string translation is immutable and is shared.
@@ -242,7 +242,7 @@ namespace AlfaCore
                         }
                         break;
 
-                    case AlfaValueType.TEXT:
+                    case AlfaValueType.Text:
                         this.datum = ((AlfaTextValue)aVal).Datum;
                         if (aVal.TranslatedDatum is AlfaTrValueArray)
                         {
@@ -254,21 +254,21 @@ namespace AlfaCore
                         }
                         break;
 
-                    case AlfaValueType.KEYWORD:
+                    case AlfaValueType.KeyValue:
                     case AlfaValueType.RECORD:
                         this.datum = aVal.ToString();
                         break;
 
-                    case AlfaValueType.BOOLEAN:
-                    case AlfaValueType.INTEGER:
-                    case AlfaValueType.REAL:
+                    case AlfaValueType.Boolean:
+                    case AlfaValueType.Integer:
+                    case AlfaValueType.Real:
                         if (aVal.Datum != null)
                         {
                             this.datum = aVal.Datum.ToString();
                         }
                         break;
 
-                    case AlfaValueType.REFERENCE:
+                    case AlfaValueType.Reference:
                         if (aVal.Datum != null)
                         {
                             this.datum = ((AlfaRefValue)aVal).Datum.ToRefString();

@@ -34,7 +34,7 @@ namespace AlfaCore
             {
                 switch (aProp.Type)
                 {
-                    case AlfaValueType.Bool:
+                    case AlfaValueType.Boolean:
                     case AlfaValueType.CharString:
                     case AlfaValueType.Date:
                     case AlfaValueType.InstanceSet:
@@ -297,7 +297,7 @@ namespace AlfaCore
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Exceptions, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                 }
                 instWriter.Close();
             }
@@ -309,7 +309,7 @@ namespace AlfaCore
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Exceptions, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                 }
                 relWriter.Close();
             }
@@ -357,7 +357,7 @@ namespace AlfaCore
                                     }
                                     catch (Exception e)
                                     {
-                                        LogHelper.WriteDebug(LogSubjects.Exceptions, e.Message, e);
+                                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                                     }
                                 }
                                 if (r.Name == "errorFile")
@@ -712,7 +712,7 @@ namespace AlfaCore
                                 type = AlfaDbColumnType.Date;
                                 break;
                             }
-                        case AlfaValueType.Bool:
+                        case AlfaValueType.Boolean:
                             {
                                 type = AlfaDbColumnType.Bool;
                                 break;
@@ -736,7 +736,7 @@ namespace AlfaCore
                         // Reference-valued properties get no column here. Their links are written
                         // to the shared relations table by WriteRelations, so they keep no
                         // ColIndex.
-                        case AlfaValueType.InstanceArray:
+                        case AlfaValueType.ReferenceArray:
                         case AlfaValueType.InstanceCollection:
                         case AlfaValueType.InstanceSet:
                             {
@@ -867,7 +867,7 @@ namespace AlfaCore
                     {
                         switch (v.Type)
                         {
-                            case AlfaValueType.InstanceArray:
+                            case AlfaValueType.ReferenceArray:
                             case AlfaValueType.Document:
                                 {
                                     {
@@ -900,7 +900,7 @@ namespace AlfaCore
                                     instWriter.PutDateTimeField(pe.ColIndex, val.Datum);
                                     break;
                                 }
-                            case AlfaValueType.Bool:
+                            case AlfaValueType.Boolean:
                                 {
                                     AlfaBoolValue val = (AlfaBoolValue)v;
                                     instWriter.PutBoolField(pe.ColIndex, val.Datum);

@@ -154,7 +154,7 @@ namespace AlfaCore
 					}	
 				
 					// current culture is being asked to be read
-					if (trVal.Type == AlfaValueType.String || trVal.Type == AlfaValueType.Password)
+					if (trVal.Type == AlfaValueType.String || trVal.Type == AlfaValueType.String)
 					{
 						strTr = dbReader.GetStringField(iField++, out isNull);
 						if (bAnonymize && !String.IsNullOrEmpty(strTr))
@@ -178,7 +178,7 @@ namespace AlfaCore
 				}
 				else	// all value translations should be loaded
 				{
-					if (trVal.Type == AlfaValueType.String || trVal.Type == AlfaValueType.Password)
+					if (trVal.Type == AlfaValueType.String || trVal.Type == AlfaValueType.String)
 					{
 						strTr = dbReader.GetStringField(iField++, out isNull);
 						if (bAnonymize && !String.IsNullOrEmpty(strTr))
@@ -487,9 +487,9 @@ namespace AlfaCore
 
 				int iGlobalIndex = aReader.ReadInt32();
 				AlfaValueType vType = (AlfaValueType)aReader.ReadInt32();
-				if (vType == AlfaValueType.String || vType == AlfaValueType.Password)
+				if (vType == AlfaValueType.String || vType == AlfaValueType.String)
 					valStr = aReader.ReadString();
-				else if (vType == AlfaValueType.ValueArray)
+				else if (vType == AlfaValueType.Array)
 				{
 					AlfaStrArray valStrs = new AlfaStrArray();
 					valStrs.GetFromStream(aReader);

@@ -70,7 +70,7 @@ namespace AlfaCore
             }
             catch (Exception e1)
             {
-                LogHelper.WriteDebug(QuanoLix.LogSubjects.LOG_ERROR, e1.Message, e1, false, "ExecuteScanOriginalsJob");
+                LogHelper.WriteDebug(QuanoLix.LogSubjects.Error, e1.Message, e1, false, "ExecuteScanOriginalsJob");
                 lw.WriteError(e1);
                 lw.Close();
                 lw.WriteError(e1);
@@ -158,12 +158,12 @@ namespace AlfaCore
             }
 
             AlfaDataSet newTranslations = new AlfaDataSet();
-            newTranslations.AddColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.ORIGINAL.ToString(), AlfaValueType.AlfaValueType_Str, true);
-            newTranslations.AddColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.SOURCE.ToString(), AlfaValueType.AlfaValueType_Str, true);
-            newTranslations.AddColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.TRANSLATION.ToString(), AlfaValueType.AlfaValueType_Str, false);
-            newTranslations.AddColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.CUSTOMER_TRANSLATION.ToString(), AlfaValueType.AlfaValueType_Str, false);
-            newTranslations.AddColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.ACCESSIBILITY.ToString(), AlfaValueType.AlfaValueType_Str, false);
-            newTranslations.AddColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.ORIG_CULTURE.ToString(), AlfaValueType.AlfaValueType_Int, false);
+            newTranslations.AddColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.ORIGINAL.ToString(), AlfaValueType.String, true);
+            newTranslations.AddColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.SOURCE.ToString(), AlfaValueType.String, true);
+            newTranslations.AddColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.TRANSLATION.ToString(), AlfaValueType.String, false);
+            newTranslations.AddColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.CUSTOMER_TRANSLATION.ToString(), AlfaValueType.String, false);
+            newTranslations.AddColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.ACCESSIBILITY.ToString(), AlfaValueType.String, false);
+            newTranslations.AddColumn(AlfaDBTranslationManager.DBVOCTABLE_COLS.ORIG_CULTURE.ToString(), AlfaValueType.Integer, false);
 
             //
             // Build a vector with the originals have no translation: newTranslation
@@ -247,7 +247,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DB, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
                 throw e;
             }
             finally
@@ -321,7 +321,7 @@ namespace AlfaCore
                                 // reused.
                                 string sqlCheckExtensionTranslation = " SELECT TRANSLATION, AUTOMATED_TRANSLATION FROM ALFA_INSTANCE_VOCABULARY ";
                                 sqlCheckExtensionTranslation += $" WHERE ORIGINAL = '{originalStr}' ";
-                                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MS_SQL_SERVER)
+                                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                 {
                                     // The LIKE test requires the text to begin with
                                     // COMPUTED_ORIGINAL. MySQL needs CONCAT because it does not
@@ -340,7 +340,7 @@ namespace AlfaCore
                                 // The reverse half matches the text against TRANSLATION and
                                 // COMPUTED_TRANSLATION with the cultures swapped.
                                 sqlCheckExtensionTranslation += $" WHERE TRANSLATION = '{originalStr}' ";
-                                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MS_SQL_SERVER)
+                                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                 {
                                     sqlCheckExtensionTranslation += $" AND '{originalStr}' LIKE CONCAT(COMPUTED_TRANSLATION,'%') ";
                                 }// MySQL
@@ -592,7 +592,7 @@ namespace AlfaCore
             }//try
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DB, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
                 throw e;
             }
 
@@ -837,7 +837,7 @@ namespace AlfaCore
             }
             catch (System.Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.DBLAYOUT, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Layout, ex.Message, ex);
                 bCommitTransaction = false;
                 return;
             }

@@ -681,7 +681,7 @@ namespace AlfaCore
                 "AND FROM_CULTURE = " + from.ToString() + " AND TO_CULTURE=" + to.ToString();
 
             // SQL Server uses CONCAT; other drivers use || for string concatenation.
-            if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MS_SQL_SERVER)
+            if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 strSql += " AND '" + original.Replace("'", "''") + "' LIKE CONCAT(COMPUTED_ORIGINAL,'%')";
             else
                 strSql += " AND '" + original.Replace("'", "''") + "' LIKE COMPUTED_ORIGINAL||'%' "; 
@@ -727,7 +727,7 @@ namespace AlfaCore
                 // The computed columns hold LIKE patterns: truncated to 400, trailing spaces
                 // trimmed, and a wildcard-sensitive character replaced by %. '[' is treated
                 // specially by SQL Server's LIKE, and '_' by other databases' LIKE.
-                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MS_SQL_SERVER)
+                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                 {
                     // 400 is the max of COMPUTED_ORIGINAL and COMPUTED_TRANSLATON.
                     if (translationUpd.Length > 400)
@@ -943,7 +943,7 @@ namespace AlfaCore
                     // dashes.
                     String strFk = cls.Id.ToString() + "-" + iAlfaID.ToString() + "-" + (0).ToString();
                     strSql = "INSERT INTO ALFA_INSTANCE_PROP_CONFIG (PROP_NAME,PROP_ATTRIBUTE,A_VALUE,INSTANCE_REF,LAST_CHANGED,REFSTR,MANDATEMASK,ALFA_INSTID,INSTGUID)";
-                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MS_SQL_SERVER)
+                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                     {
     	              strSql += " VALUES ('" + EscapeSqlLiteral(propName) + "','DataTranslation','" + EscapeSqlLiteral(value) + "','" + aRef.ToString() + "',GETDATE(),'" + strFk +
                            "'," + "1" + "," + iAlfaID.ToString() + ",'" + AlfaGuid.New() + "')";

@@ -385,7 +385,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Translation, ex.Message, ex);
 			}
 			finally
 			{
@@ -935,7 +935,7 @@ namespace AlfaCore
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Translation, ex.Message, ex);
 					}
 				}
 			}
@@ -991,7 +991,7 @@ namespace AlfaCore
 						}
 						catch (Exception ex)
 						{
-							LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message, ex);
+							LogHelper.WriteDebug(LogSubjects.Translation, ex.Message, ex);
 							return;
 						}
 						strs = profile.GetTranslatableStrings();
@@ -1004,7 +1004,7 @@ namespace AlfaCore
 						}
 						catch (Exception ex)
 						{
-							LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message, ex);
+							LogHelper.WriteDebug(LogSubjects.Translation, ex.Message, ex);
 							return;
 						}
 						strs = selector.GetTranslatableStrings();
@@ -1033,7 +1033,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Translation, ex.Message, ex);
 			}
 		}
 
@@ -1341,7 +1341,7 @@ namespace AlfaCore
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message);
+						LogHelper.WriteDebug(LogSubjects.Translation, ex.Message);
 					}
 				}
 			}
@@ -1413,7 +1413,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Translation, ex.Message, ex);
 			}
 		}
 
@@ -1471,7 +1471,7 @@ namespace AlfaCore
 						}
 						catch (Exception ex)
 						{
-							LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message, ex);
+							LogHelper.WriteDebug(LogSubjects.Translation, ex.Message, ex);
 						}
 					}
 					if (!string.IsNullOrWhiteSpace(report.Template))
@@ -1482,7 +1482,7 @@ namespace AlfaCore
 						}
 						catch (Exception ex)
 						{
-							LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message, ex);
+							LogHelper.WriteDebug(LogSubjects.Translation, ex.Message, ex);
 						}
 					}
 					if (report.ViewDef != null)
@@ -1493,7 +1493,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Translation, ex.Message, ex);
 			}
 		}
 
@@ -1519,7 +1519,7 @@ namespace AlfaCore
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message);
+					LogHelper.WriteDebug(LogSubjects.Translation, ex.Message);
 				}
 			}
 			else
@@ -1606,7 +1606,7 @@ namespace AlfaCore
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message);
+					LogHelper.WriteDebug(LogSubjects.Translation, ex.Message);
 				}
 			}
 			else
@@ -1692,7 +1692,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Translation, ex.Message, ex);
 			}
 			LogContext("Report", aReport.Name);
 			for (int i = 0; i < strings.Count; i++)
@@ -1750,7 +1750,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Translation, ex.Message, ex);
 			}
 		}
 
@@ -1836,7 +1836,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Translation, ex.Message, ex);
 			}
 		}
 
@@ -2170,7 +2170,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Translation, ex.Message, ex);
 			}
 		}
 
@@ -2203,7 +2203,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Translation, ex.Message, ex);
 			}
 			finally
 			{
@@ -2269,13 +2269,13 @@ namespace AlfaCore
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Translation, ex.Message, ex);
 					}
 				}
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Translation, ex.Message, ex);
 			}
 		}
 		#endregion
@@ -2320,10 +2320,10 @@ namespace AlfaCore
 				scanner.MetaModel = new AlfaMetaModel(manager.MS);
 				scanner.MetaModel.ADIFSchemes = ADIF_SchemeManager.ReadFromDatabase(manager.MS.Context);
 				Log = new AlfaDataSet("", "");
-				Log.AddColumn("Source", AlfaValueType.kString, false);
-				Log.AddColumn("Original", AlfaValueType.kString, false);
-				Log.AddColumn("Context", AlfaValueType.kString, false);
-				Log.AddColumn("TechInfo", AlfaValueType.kString, false);
+				Log.AddColumn("Source", AlfaValueType.String, false);
+				Log.AddColumn("Original", AlfaValueType.String, false);
+				Log.AddColumn("Context", AlfaValueType.String, false);
+				Log.AddColumn("TechInfo", AlfaValueType.String, false);
 				Log.CreateDefaultInfo();
 
 				Logs.Add("METAMODEL", Log);
@@ -2347,10 +2347,10 @@ namespace AlfaCore
 					scanner.Vocabulary.SetIsMasterOriginal(true);
 
 				Log = new AlfaDataSet("", "");
-				Log.AddColumn("Source", AlfaValueType.kString, false);
-				Log.AddColumn("Original", AlfaValueType.kString, false);
-				Log.AddColumn("Context", AlfaValueType.kString, false);
-				Log.AddColumn("TechInfo", AlfaValueType.kString, false);
+				Log.AddColumn("Source", AlfaValueType.String, false);
+				Log.AddColumn("Original", AlfaValueType.String, false);
+				Log.AddColumn("Context", AlfaValueType.String, false);
+				Log.AddColumn("TechInfo", AlfaValueType.String, false);
 				Log.CreateDefaultInfo();
 
 				Logs.Add("GUIDEPAGES", Log);
@@ -2378,10 +2378,10 @@ namespace AlfaCore
 			if (platformDir != "" || webDir != "")
 			{
 				Log = new AlfaDataSet("", "");
-				Log.AddColumn("Source", AlfaValueType.kString, false);
-				Log.AddColumn("Original", AlfaValueType.kString, false);
-				Log.AddColumn("Context", AlfaValueType.kString, false);
-				Log.AddColumn("TechInfo", AlfaValueType.kString, false);
+				Log.AddColumn("Source", AlfaValueType.String, false);
+				Log.AddColumn("Original", AlfaValueType.String, false);
+				Log.AddColumn("Context", AlfaValueType.String, false);
+				Log.AddColumn("TechInfo", AlfaValueType.String, false);
 				Log.CreateDefaultInfo();
 
 				Logs.Add("PLATFORM", Log);
@@ -2456,10 +2456,10 @@ namespace AlfaCore
 			if (platformDir != "")
 			{
 				Log = new AlfaDataSet("", "");
-				Log.AddColumn("Source", AlfaValueType.kString, false);
-				Log.AddColumn("Original", AlfaValueType.kString, false);
-				Log.AddColumn("Context", AlfaValueType.kString, false);
-				Log.AddColumn("TechInfo", AlfaValueType.kString, false);
+				Log.AddColumn("Source", AlfaValueType.String, false);
+				Log.AddColumn("Original", AlfaValueType.String, false);
+				Log.AddColumn("Context", AlfaValueType.String, false);
+				Log.AddColumn("TechInfo", AlfaValueType.String, false);
 				Log.CreateDefaultInfo();
 
 				Logs.Add("DesignTemplates", Log);
@@ -2518,10 +2518,10 @@ namespace AlfaCore
 				FileInfo fi = projects[i].Object;
 				curLogSource = projects[i].Name;
 				Log = new AlfaDataSet("", "");
-				Log.AddColumn("Source", AlfaValueType.kString, false);
-				Log.AddColumn("Original", AlfaValueType.kString, false);
-				Log.AddColumn("Context", AlfaValueType.kString, false);
-				Log.AddColumn("TechInfo", AlfaValueType.kString, false);
+				Log.AddColumn("Source", AlfaValueType.String, false);
+				Log.AddColumn("Original", AlfaValueType.String, false);
+				Log.AddColumn("Context", AlfaValueType.String, false);
+				Log.AddColumn("TechInfo", AlfaValueType.String, false);
 				Log.CreateDefaultInfo();
 				Logs.Add(fi.Name, Log);
 				scanner.ScanInProject_VS80(fi.FullName);
@@ -2553,7 +2553,7 @@ namespace AlfaCore
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Translation, ex.Message, ex);
 				}
 			}
 		}
@@ -2604,7 +2604,7 @@ namespace AlfaCore
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.kAlfaPL, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Translation, ex.Message, ex);
 				}
 			}
 		}
@@ -2648,7 +2648,7 @@ namespace AlfaCore
 					}
 					catch (Exception ex1)
 					{
-						LogHelper.WriteDebug(LogSubjects.kAlfaPL, "ScanDesignTemplates processing " + assembly.FullName + " - " + ex1.Message, ex1);
+						LogHelper.WriteDebug(LogSubjects.Translation, "ScanDesignTemplates processing " + assembly.FullName + " - " + ex1.Message, ex1);
 						continue;
 					}
 				}

@@ -269,7 +269,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Global, ex.Message, null, false);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, null, false);
             }
             return result;
         }

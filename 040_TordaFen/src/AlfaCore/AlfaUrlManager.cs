@@ -73,11 +73,11 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteError(LogSubjects.Web, e.Message, e);
+                LogHelper.WriteError(LogSubjects.Presentation, e.Message, e);
             }
             
-            if (LogHelper.IsDebugLoggingEnabled(LogSubjects.Web))
-                LogHelper.WriteDebug(LogSubjects.Web, $"Decrypt \nBefore: {aStr}\nAfter: {retVal}");
+            if (LogHelper.IsDebugLoggingEnabled(LogSubjects.Presentation))
+                LogHelper.WriteDebug(LogSubjects.Presentation, $"Decrypt \nBefore: {aStr}\nAfter: {retVal}");
             
             return retVal;            
         }

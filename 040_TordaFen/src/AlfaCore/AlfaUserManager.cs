@@ -993,7 +993,7 @@ namespace AlfaCore
 			{
 				ms.StartInMemoryTransaction(true);
 			}
-			QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.FWD_PROFILE, "UpdateUserLoginDetail - started.", nameof(UpdateUserLoginDetail));
+			QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.Settings, "UpdateUserLoginDetail - started.", nameof(UpdateUserLoginDetail));
 			bool bOk = false;
 			try
 			{
@@ -1043,7 +1043,7 @@ namespace AlfaCore
 				{
 					ms.EndInMemoryTransaction(bOk, false);
 				}
-				QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.FWD_PROFILE, "UpdateUserLoginDetail - completed.", nameof(UpdateUserLoginDetail));
+				QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.Settings, "UpdateUserLoginDetail - completed.", nameof(UpdateUserLoginDetail));
 			}
 		}
 
@@ -1080,7 +1080,7 @@ namespace AlfaCore
 			}
 			catch (Exception error)
 			{
-				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Basic, $"UpdateUserLoginDetail_DisableExpandCultureWarning error {error.Message}");
+				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, $"UpdateUserLoginDetail_DisableExpandCultureWarning error {error.Message}");
 			}
 		}
 		/// <summary>
@@ -1098,7 +1098,7 @@ namespace AlfaCore
 				{
 					ms.StartInMemoryTransaction(true);
 				}
-				QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.FWD_PROFILE, "UpdateProfileToLoginSession - started.", nameof(UpdateUserLoginDetail_LassAccess));
+				QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.Settings, "UpdateProfileToLoginSession - started.", nameof(UpdateUserLoginDetail_LassAccess));
 
 				bool bOk = false;
 				try
@@ -1134,12 +1134,12 @@ namespace AlfaCore
 					{
 						ms.EndInMemoryTransaction(bOk, false);
 					}
-					QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.FWD_PROFILE, "UpdateProfileToLoginSession - completed.", nameof(UpdateUserLoginDetail_LassAccess));
+					QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.Settings, "UpdateProfileToLoginSession - completed.", nameof(UpdateUserLoginDetail_LassAccess));
 				}
 			}
 			catch (Exception error)
 			{
-				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Basic, $"UpdateUserLoginDetail_LassAccess error {error.Message}");
+				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, $"UpdateUserLoginDetail_LassAccess error {error.Message}");
 			}
 		}
 
@@ -1241,7 +1241,7 @@ namespace AlfaCore
 			{
 				ms.StartInMemoryTransaction(true);
 			}
-			QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.FWD_PROFILE, "UpdateUserTermsConfirmationTime - started.", nameof(UpdateUserTermsConfirmationTime));
+			QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.Settings, "UpdateUserTermsConfirmationTime - started.", nameof(UpdateUserTermsConfirmationTime));
 			bool bOk = false;
 			try
 			{
@@ -1255,7 +1255,7 @@ namespace AlfaCore
 				{
 					ms.EndInMemoryTransaction(bOk, false);
 				}
-				QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.FWD_PROFILE, "UpdateUserTermsConfirmationTime - completed.", nameof(UpdateUserTermsConfirmationTime));
+				QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.Settings, "UpdateUserTermsConfirmationTime - completed.", nameof(UpdateUserTermsConfirmationTime));
 			}
 		}
 		/// <summary>
@@ -1475,12 +1475,12 @@ namespace AlfaCore
 			if (!OnboardingMailForUser(user))
 				return;
 
-			QuanoLix.LogHelper.WriteDebug(LogSubjects.SEND_EMAIL, "SendUserOnboardingMail Started");
+			QuanoLix.LogHelper.WriteDebug(LogSubjects.Email, "SendUserOnboardingMail Started");
 
 			if (string.IsNullOrEmpty(user.EMail))
 			{
 				string errMessage = Tr.Translate("An Briritor-managed user cannot be created without a proper email address.");
-				QuanoLix.LogHelper.WriteError(LogSubjects.SEND_EMAIL, "SendUserOnboardingMail: " + errMessage);
+				QuanoLix.LogHelper.WriteError(LogSubjects.Email, "SendUserOnboardingMail: " + errMessage);
 				throw new AlfaCoreException(errMessage);
 			}
 			else
@@ -1491,7 +1491,7 @@ namespace AlfaCore
 				}
 				catch (Exception mailEx)
 				{
-					QuanoLix.LogHelper.WriteError(LogSubjects.SEND_EMAIL, "SendUserOnboardingMail.CreateActivationMail: " + mailEx.Message);
+					QuanoLix.LogHelper.WriteError(LogSubjects.Email, "SendUserOnboardingMail.CreateActivationMail: " + mailEx.Message);
 					throw new AlfaCoreException(String.Format(Tr.Translate("Error generating the user onboarding email: {0}"), mailEx.Message));
 				}
 			}
@@ -1667,7 +1667,7 @@ namespace AlfaCore
 						ms.SendMail("", sEmails[i].FromEMail, sEmails[i].ToEMail, sEmails[i].Subject, sEmails[i].Body, sEmails[i].IsHtml);
 					}
 					bResult = true;
-					QuanoLix.LogHelper.WriteInfo(LogSubjects.SEND_EMAIL, "(" + Tr.Translate("User Name:") + user.Name + ") " + Tr.Translate("Password Regenerated."));
+					QuanoLix.LogHelper.WriteInfo(LogSubjects.Email, "(" + Tr.Translate("User Name:") + user.Name + ") " + Tr.Translate("Password Regenerated."));
 
 					var wsce = ms.ServiceProvider?.GetService<IWidespreadChangesCollection>();
 					if (wsce != null)
@@ -1678,7 +1678,7 @@ namespace AlfaCore
 				}
 				catch (Exception ex)
 				{
-					QuanoLix.LogHelper.WriteError(LogSubjects.SEND_EMAIL, "(" + Tr.Translate("User Name:") + user.Name + ") " + Tr.Translate("Regenerate Password Error: ") + ex.Message);
+					QuanoLix.LogHelper.WriteError(LogSubjects.Email, "(" + Tr.Translate("User Name:") + user.Name + ") " + Tr.Translate("Regenerate Password Error: ") + ex.Message);
 					throw ex;
 				}
 				finally
@@ -1903,7 +1903,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Basic, ex.Message, ex);
+				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, ex.Message, ex);
 			}
 			return aUser;
 		}
@@ -2172,7 +2172,7 @@ namespace AlfaCore
 					}
 					catch (Exception ex)
 					{
-						QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Basic, ex.Message, ex);
+						QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, ex.Message, ex);
 					}
 					var wsc = new WidespreadChangeUserProfile(ms.WebSessionID, aProfileRef, uName, anUserRef);
 					wsce.Add(wsc);
@@ -2613,11 +2613,11 @@ namespace AlfaCore
 				aPersonLoginDetailInst.PutValue("PASSWORD", encPwdRes);
 				aPersonLoginDetailInst.PutValue("PWD_REGENERATION_COUNT", 0);
 
-				QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.SEND_EMAIL, "(" + Tr.Translate("User Name:") + sUserName + ") " + Tr.Translate("Password Reset."));
+				QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.Email, "(" + Tr.Translate("User Name:") + sUserName + ") " + Tr.Translate("Password Reset."));
 			}
 			catch (Exception ex)
 			{
-				QuanoLix.LogHelper.WriteError(LogSubjects.SEND_EMAIL, "(" + Tr.Translate("User Name:") + sUserName + ") " + Tr.Translate("Clear Password Error: ") + ex.Message);
+				QuanoLix.LogHelper.WriteError(LogSubjects.Email, "(" + Tr.Translate("User Name:") + sUserName + ") " + Tr.Translate("Clear Password Error: ") + ex.Message);
 				exError = ex;
 			}
 			finally
@@ -2784,7 +2784,7 @@ namespace AlfaCore
 				}
 				catch (Exception exEnd)
 				{
-					QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Basic, "ChangeUserMaxFailedLoginCount: " + exEnd.Message);
+					QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, "ChangeUserMaxFailedLoginCount: " + exEnd.Message);
 				}
 			}
 			else
@@ -2808,7 +2808,7 @@ namespace AlfaCore
 				}
 				catch (Exception exEnd)
 				{
-					QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Basic, "ChangeUserMaxFailedLoginCount: " + exEnd.Message);
+					QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, "ChangeUserMaxFailedLoginCount: " + exEnd.Message);
 				}
 				finally
 				{
@@ -3095,7 +3095,7 @@ namespace AlfaCore
 				}
 				string userName = ms.GetUserTrackingName(anUser);
 				string msg = string.Format(Tr.Translate("The user {0} has logged in successfully."), userName);
-				QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.FWD_SECURITY, msg);
+				QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.Security, msg);
 			}
 			catch (Exception ex)
 			{
@@ -3106,7 +3106,7 @@ namespace AlfaCore
 				}
 
 				string msg = string.Format(Tr.Translate("The login of user {0} has failed."), anInfo.Username);
-				QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.FWD_SECURITY, msg, ex);
+				QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.Security, msg, ex);
 				if (ex is AlfaLoginException)
 				{
 					throw;
@@ -3225,7 +3225,7 @@ namespace AlfaCore
 					}
 					catch (Exception ex)
 					{
-						QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Basic, ex.Message, ex);
+						QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, ex.Message, ex);
 					}
 					return anUser.CreateSessionUser();
 				}
@@ -3247,7 +3247,7 @@ namespace AlfaCore
 					}
 					catch (Exception ex)
 					{
-						QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Basic, ex.Message, ex);
+						QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, ex.Message, ex);
 					}
 				}
 				//User Found
@@ -3319,7 +3319,7 @@ namespace AlfaCore
 				}
 				catch (Exception ex)
 				{
-					QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.Basic, ex.Message, ex);
+					QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.General, ex.Message, ex);
 				}
 				//aggiorno le info sui dati globali
 				
@@ -3583,7 +3583,7 @@ namespace AlfaCore
 			{
 				ms.StartInMemoryTransaction(true);
 			}
-			QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.FWD_PROFILE, "CreateAnonymousLoginDetail - started.", nameof(CreateAnonymousLoginDetail));
+			QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.Settings, "CreateAnonymousLoginDetail - started.", nameof(CreateAnonymousLoginDetail));
 			AlfaReference aInstanceRef = AlfaReference.Empty;
 			bool bOk = false;
 			try

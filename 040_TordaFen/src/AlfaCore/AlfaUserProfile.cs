@@ -29,6 +29,8 @@ namespace AlfaCore
 			All = 0,
 			Browser = 1,
 			App = 2,
+			/// <summary>Names that the callers use for All (every device).</summary>
+			Full = All,
 		}
 
 		private string name = "";

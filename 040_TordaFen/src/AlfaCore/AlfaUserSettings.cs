@@ -626,7 +626,7 @@ namespace AlfaCore
                 }
                 catch (System.Exception ex)
                 {
-                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                 }
             }
             iv = inst.GetIntValue("WFGUI_VERSION");
@@ -638,7 +638,7 @@ namespace AlfaCore
                 }
                 catch (System.Exception ex)
                 {
-                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                 }
             }
             iv = inst.GetIntValue("COLLABORATION");
@@ -650,7 +650,7 @@ namespace AlfaCore
                 }
                 catch (System.Exception ex)
                 {
-                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                 }
             }
             bv = inst.GetBoolValue("SHOW_RETIRED_OBJECTS");
@@ -683,7 +683,7 @@ namespace AlfaCore
                 }
                 catch (System.Exception ex)
                 {
-                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                 }
             }
             bv = inst.GetBoolValue("SHOW_PREVIEW");
@@ -711,7 +711,7 @@ namespace AlfaCore
             }
             catch (Exception ex2)
             {
-                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex2.Message, ex2);
+                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex2.Message, ex2);
             }
             
             iv = inst.GetIntValue("INCLUDE_FILTER_SUMMARY");
@@ -723,7 +723,7 @@ namespace AlfaCore
                 }
                 catch (System.Exception ex)
                 {
-                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                 }
             }
             
@@ -772,7 +772,7 @@ namespace AlfaCore
                 }
                 catch (System.Exception ex)
                 {
-                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                 }
             }
 
@@ -827,7 +827,7 @@ namespace AlfaCore
                 }
                 catch (System.Exception ex)
                 {
-                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                     _WFS_Explorer_SortMode = WFS_Explorer_SortModes.ByRemainDays;
                 }
             }
@@ -1084,7 +1084,7 @@ namespace AlfaCore
             }
             catch (System.Exception ex)
             {
-                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
             }
             finally
             {
@@ -1154,7 +1154,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                         }
                         break;
                     case "ShowObjectPreview":
@@ -1176,7 +1176,7 @@ namespace AlfaCore
                             }
                             catch (Exception ex)
                             {
-                                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                             }
                         }
                         break;
@@ -1193,7 +1193,7 @@ namespace AlfaCore
                         }
                         catch (System.Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                         }
                         break;
                     case "WFGuiVersion":
@@ -1204,7 +1204,7 @@ namespace AlfaCore
                         }
                         catch (System.Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                         }
                         break;
                     case "IncludeFilterSummary":
@@ -1215,7 +1215,7 @@ namespace AlfaCore
                         }
                         catch (System.Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                         }
                         break;
                     case "Collaboration":
@@ -1226,7 +1226,7 @@ namespace AlfaCore
                         }
                         catch (System.Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                         }
                         break;
                     // Same field as MaxTextLenDsCells. When both attributes are present, the later
@@ -1239,7 +1239,7 @@ namespace AlfaCore
                         }
                         catch (System.Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                         }
                         break;
                     case "ValidateIFlowDates":
@@ -1249,7 +1249,7 @@ namespace AlfaCore
                         }
                         catch (System.Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                         }
                         break;
                     case "EnableSplashScreen":
@@ -1259,7 +1259,7 @@ namespace AlfaCore
                         }
                         catch (System.Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                         }
                         break;
                     case "EnableAutoHelp":
@@ -1269,7 +1269,7 @@ namespace AlfaCore
                         }
                         catch (System.Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                         }
                         break;
                     case "EnableCheckFeedbackSameObject":
@@ -1279,7 +1279,7 @@ namespace AlfaCore
                         }
                         catch (System.Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                         }
                         break;
                     case "EnableHelpBot":
@@ -1289,7 +1289,7 @@ namespace AlfaCore
                         }
                         catch (System.Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                         }
                         break;
                     case "EnableFeedbackBot":
@@ -1299,7 +1299,7 @@ namespace AlfaCore
                         }
                         catch (System.Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                         }
                         break;
                     case "UseWebUIPolling":
@@ -1309,7 +1309,7 @@ namespace AlfaCore
                         }
                         catch (System.Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                         }
                         break;
                     case "CaptureTranslatableContentInCurrentUILanguage":
@@ -1319,7 +1319,7 @@ namespace AlfaCore
                         }
                         catch (System.Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                         }
                         break;
                     case "PowerPointExportFormat":
@@ -1329,7 +1329,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                         }
                         break;
                     // These three integer attributes have no local handler. A bad value stops the
@@ -1352,7 +1352,7 @@ namespace AlfaCore
                         }
                         catch (System.Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                         }
                         break;
 
@@ -1364,7 +1364,7 @@ namespace AlfaCore
                         }
                         catch (System.Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                         }
                         break;
                     case "WFS_MoveToNextOpenActivity":
@@ -1374,7 +1374,7 @@ namespace AlfaCore
                         }
                         catch (System.Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                         }
                         break;
                     case "WFS_Explorer_SortMode":
@@ -1385,7 +1385,7 @@ namespace AlfaCore
                         }
                         catch (System.Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.ALFA, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, ex.Message, ex);
                             // If the sort mode cannot be parsed, it is reset to ByRemainDays, not
                             // kept.
                             _WFS_Explorer_SortMode = WFS_Explorer_SortModes.ByRemainDays;

@@ -283,7 +283,7 @@ namespace AlfaCore
             {
                 // Only defined REFERENCE elements contribute. String elements are not parsed here,
                 // even though AlfaStrValue.GetReferences can extract a reference from text.
-                if (this[i].Defined() && this[i].Type == AlfaValueType.REFERENCE)
+                if (this[i].Defined() && this[i].Type == AlfaValueType.Reference)
                 {
                     rarr.Add(((AlfaRefValue)this[i]).Datum);
                 }

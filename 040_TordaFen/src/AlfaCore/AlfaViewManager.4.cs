@@ -412,12 +412,12 @@ namespace AlfaCore
 					QuanoLix.AlfaControlDef control = null;
 					switch (property.Type)
 					{
-						case QuanoLix.AlfaValueType.Int:
+						case QuanoLix.AlfaValueType.Integer:
 						case QuanoLix.AlfaValueType.Long:
-						case QuanoLix.AlfaValueType.Double:
+						case QuanoLix.AlfaValueType.Real:
 						case QuanoLix.AlfaValueType.DateTime:
 						case QuanoLix.AlfaValueType.Time:
-						case QuanoLix.AlfaValueType.ObjectReference:
+						case QuanoLix.AlfaValueType.Reference:
 						case QuanoLix.AlfaValueType.String:
 						case QuanoLix.AlfaValueType.Decimal:
 							control = new QuanoLix.AlfaControlDef();
@@ -461,7 +461,7 @@ namespace AlfaCore
 								control.SubType = "Enum";
 							}
 							break;
-						case QuanoLix.AlfaValueType.Image:
+						case QuanoLix.AlfaValueType.Picture:
 							control = new QuanoLix.AlfaControlDef();
 							control.Name = "Picture" + (++nPictureCount).ToString();
 							control.Type = "Picture";
@@ -654,12 +654,12 @@ namespace AlfaCore
 					QuanoLix.AlfaControlDef control = null;
 					switch (property.Type)
 					{
-						case QuanoLix.AlfaValueType.Int:
+						case QuanoLix.AlfaValueType.Integer:
 						case QuanoLix.AlfaValueType.Long:
-						case QuanoLix.AlfaValueType.Double:
+						case QuanoLix.AlfaValueType.Real:
 						case QuanoLix.AlfaValueType.DateTime:
 						case QuanoLix.AlfaValueType.Time:
-						case QuanoLix.AlfaValueType.ObjectReference:
+						case QuanoLix.AlfaValueType.Reference:
 						case QuanoLix.AlfaValueType.String:
 						case QuanoLix.AlfaValueType.Decimal:
 							control = new QuanoLix.AlfaControlDef();
@@ -700,7 +700,7 @@ namespace AlfaCore
 								control.SubType = "Enum";
 							}
 							break;
-						case QuanoLix.AlfaValueType.Image:
+						case QuanoLix.AlfaValueType.Picture:
 							control = new QuanoLix.AlfaControlDef();
 							control.Name = "Picture" + (++nPictureCount).ToString();
 							control.Type = "Picture";

@@ -133,10 +133,10 @@ namespace AlfaCore
 				case AlfaIconType.Free:
 					iconPath = AlfaRunTimeEnv.FreeIconsPhysPath;
 					break;
-				case AlfaIconType.Original:
+				case AlfaIconType.OriginalImage:
 					iconPath = AlfaRunTimeEnv.OriginalImagesPhysPath;
 					break;
-				case AlfaIconType.HelpContents:
+				case AlfaIconType.HelpContentImage:
 					iconPath = AlfaRunTimeEnv.OriginalImagesPhysPath;
 					break;
 			}
@@ -454,7 +454,7 @@ namespace AlfaCore
 					var lVal = aMS.GetValue(anInst, visRule.Property);
 					// A property rule is checked only when the value is a string. A null or
 					// non-string value leaves the rule passed.
-					if (lVal != null && lVal.Type == AlfaValueType.StringValue)
+					if (lVal != null && lVal.Type == AlfaValueType.String)
 					{
 						var sVal = lVal.ToString();
 						if (visRule.ResultType == AlfaRuleResultType.Visible)

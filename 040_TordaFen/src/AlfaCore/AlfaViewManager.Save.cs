@@ -238,7 +238,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.VSDEBUG, "Exception occurred while raising 'OnSaveIntoDatabase' event: " + e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Debug, "Exception occurred while raising 'OnSaveIntoDatabase' event: " + e.Message, e);
             }
         }
 

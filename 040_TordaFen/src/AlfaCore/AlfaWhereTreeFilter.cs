@@ -19,7 +19,7 @@ namespace AlfaCore
             if (p == null)
                 return false;
             // Documents and BLOBs cannot be compared in a condition.
-            return p.Type != AlfaValueType.Document && p.Type != AlfaValueType.BLOB;
+            return p.Type != AlfaValueType.Document && p.Type != AlfaValueType.Bindata;
         }
 
         public override bool CanSelect(AlfaClass aClass)

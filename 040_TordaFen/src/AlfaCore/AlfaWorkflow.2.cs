@@ -256,7 +256,7 @@ namespace AlfaCore {
                 }
                 catch (Exception ex) {
                     // NativeQuery exception felfüggesztve, Workflown nem áll meg a dolog.
-                    LogHelper.WriteDebug(LogSubjects.Native, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.System, ex.Message, ex);
                 }
 
             }

@@ -15,7 +15,7 @@ namespace AlfaCore
         /// </summary>
         public void WithdrawWorkflow()
         {
-            QuanoLix.LogHelper.WriteDebug(LogSubjects.WORKFLOW, "WithdrawWorkflow: " + reference);
+            QuanoLix.LogHelper.WriteDebug(LogSubjects.Workflow, "WithdrawWorkflow: " + reference);
 
             bool bMarkTransactionAsCompleted = false;
             Cntx.StartTransaction();
@@ -74,7 +74,7 @@ namespace AlfaCore
         /// </summary>
         public void ExpireStep(AlfaWorkflowStep aStep)
         {
-            QuanoLix.LogHelper.WriteDebug(LogSubjects.WORKFLOW, "ExpireStep: " + aStep.Name);
+            QuanoLix.LogHelper.WriteDebug(LogSubjects.Workflow, "ExpireStep: " + aStep.Name);
 
             ErrorState result = ExecuteActions(aStep, AlfaWorkflowEvent.Types.StepExpired, null);
             if (result.IsError)

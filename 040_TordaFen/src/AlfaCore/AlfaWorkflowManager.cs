@@ -254,8 +254,8 @@ namespace AlfaCore
                 }
                 // Both columns are added before the query runs, so the caller can read CAPTION_CFG
                 // and A_COMMENT_CFG even when the query fails or returns no rows.
-                ds.AddColumn("CAPTION_CFG", AlfaValueType.Txt, false);
-                ds.AddColumn("A_COMMENT_CFG", AlfaValueType.Txt, false);
+                ds.AddColumn("CAPTION_CFG", AlfaValueType.Text, false);
+                ds.AddColumn("A_COMMENT_CFG", AlfaValueType.Text, false);
                 string sql = $"SELECT REFSTR, CAPTION{caint} AS CAPTION_CFG, " +
                              $"A_COMMENT{caint} AS A_COMMENT_CFG FROM {tableName} ";
                 if (!AlfaReference.IsNullOrEmpty(aRef))
@@ -299,7 +299,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaException,Tr.Translate("Error reading publication configuration texts"), ex);
+                LogHelper.WriteDebug(LogSubjects.Exception,Tr.Translate("Error reading publication configuration texts"), ex);
             }
         }
 
@@ -530,7 +530,7 @@ namespace AlfaCore
             catch (Exception e)
             {
                 errStr = string.Format(Tr.Translate("Error Updating {0} Configuration Texts '{1}'"), ModelSourceConstants.WorkflowTemplate.CLASS_NAME, e.Message);
-                LogHelper.WriteDebug(LogSubjects.AlfaException, errStr, e);
+                LogHelper.WriteDebug(LogSubjects.Exception, errStr, e);
             }
             return errStr;
         }
@@ -1884,7 +1884,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaException, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                 // The original exception is logged with its stack trace, then rethrown as a
                 // solution exception that carries only the message.
                 throw new AlfaSolutionException(e.Message);
@@ -1930,7 +1930,7 @@ namespace AlfaCore
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.AlfaException, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                     throw new AlfaSolutionException(wftTemplHead + ": " + e.Message);
                 }
             }           

@@ -12,12 +12,34 @@ namespace AlfaCore
     {
         public const string XMLTAG = "AlfaWorkflowStep";
 
-        [Flags] public enum Buttons { BTN_PERFORM = 0x01, BTN_CONFIRM = 0x02, BTN_REFUSE = 0x04, BTN_DELEGATE = 0x08, BTN_COMPLETE = 0x10 };
+        [Flags] public enum Buttons {
+            BTN_PERFORM = 0x01, BTN_CONFIRM = 0x02, BTN_REFUSE = 0x04, BTN_DELEGATE = 0x08, BTN_COMPLETE = 0x10,
+            /// <summary>Names that the callers use for the buttons of a workflow step (the flag values stay).</summary>
+            Perform = BTN_PERFORM, PerformWorkflowStep = BTN_PERFORM, btnPerform = BTN_PERFORM, Execute = BTN_PERFORM,
+            Confirm = BTN_CONFIRM, ConfirmWorkflowStep = BTN_CONFIRM, btnConfirm = BTN_CONFIRM,
+            Refuse = BTN_REFUSE, RefuseWorkflowStep = BTN_REFUSE, btnRefuse = BTN_REFUSE,
+            Delegate = BTN_DELEGATE, DelegateWorkflowStep = BTN_DELEGATE, btnDelegate = BTN_DELEGATE,
+            Complete = BTN_COMPLETE, CompleteWorkflowStep = BTN_COMPLETE, btnComplete = BTN_COMPLETE
+        };
         public enum CompletionTypes { AutoConfirm = 0, ConfirmPrompt = 1, NotSpecified = 2 };
-        public enum ConfirmTypes { AllUsers = 0, SingleUser = 1, SingleUserOfEachUserGroup = 2 };
+        public enum ConfirmTypes {
+            AllUsers = 0, SingleUser = 1, SingleUserOfEachUserGroup = 2,
+            /// <summary>Names that the callers use for AllUsers, SingleUser and SingleUserOfEachUserGroup.</summary>
+            All = AllUsers, Single = SingleUser, EachGroup = SingleUserOfEachUserGroup
+        };
         public enum SubworkflowStopTypes { NoStop = 0, StopAll = 1 };
         public enum SubworkflowSynchTypes { NoWait = 0, WaitForFirstFinished = 1, WaitForAllCompleted = 2, WaitForUserConfirmation = 3 };
-        public enum Types { Unknown = 0, Editor = 1, Wizard = 2, System = 3, Navigate = 4, GraphicView = 5, Report = 6, Dynamic = 7, GuidedDataView = 8, ContentArea = 9, WorkflowStepType = 10, TaskList = 11, HumanActor = 12 };
+        public enum Types {
+            Unknown = 0, Editor = 1, Wizard = 2, System = 3, Navigate = 4, GraphicView = 5, Report = 6, Dynamic = 7, GuidedDataView = 8, ContentArea = 9, WorkflowStepType = 10, TaskList = 11, HumanActor = 12,
+            /// <summary>Names that the callers use for Editor (the performer edits in a form / screen) and GraphicView.</summary>
+            Screen = Editor, Form = Editor, EditView = Editor, Manual = Editor, Graph = GraphicView, Visualization = GraphicView,
+            /// <summary>Names that the callers use for Navigate (go to an object or page), Wizard (create), System (automatic), Dynamic (gateway) and ContentArea.</summary>
+            Object = Navigate, ObjectView = Navigate, ReedirectToSurveyEvaluationPage = Navigate, ReedirectToApproveSurveyEvaluationPage = Navigate,
+            Create = Wizard, Update = System, ExpressionAggregator = System, Gateway = Dynamic, UpdateContentAreas = ContentArea,
+            /// <summary>New kinds that the callers keep apart from the others in one switch: a read-only view step (also view-or-approve),
+            /// a visualization in a content area, and the start step.</summary>
+            View = 13, ViewOrApprove = View, VisualizationContentArea = 14, Start = 15,
+        };
 
         #region properties
 

@@ -11,7 +11,7 @@ namespace AlfaCore
     /// instance (design time) and copied into runtime templates when activated.
     /// </summary>
     [Serializable]
-    public class AlfaWorkflowTemplate : IDefAttributes, IIxviDexInfo, IAlfaDynamicCodeOwner, IAlfaDesignLightInfo
+    public partial class AlfaWorkflowTemplate : IDefAttributes, IIxviDexInfo, IAlfaDynamicCodeOwner, IAlfaDesignLightInfo
     {
         public const string XMLTAG = "AlfaWorkflowTemplate";
         /// <summary>Element under which a template is stored in the XMLDEF of its instance.</summary>

@@ -763,7 +763,7 @@ namespace AlfaCore
 		private void ReadContextValue(XmlReader reader)
 		{
 			string name = "";
-            AlfaValueType type = AlfaValueType.ALFA_VALUE_UNDEF;
+            AlfaValueType type = AlfaValueType.Unknown;
 			for (int i = 0; i < reader.AttributeCount; i++)
 			{
 				reader.MoveToAttribute(i);
@@ -786,7 +786,7 @@ namespace AlfaCore
 			}
 			// The entry is kept only with a name and a type that parsed, ignoring case. If the
 			// name already exists, the first value wins and this datum is not read.
-			if (name != "" && type != AlfaValueType.ALFA_VALUE_UNDEF && !cntxValueHash.ContainsKey(name))
+			if (name != "" && type != AlfaValueType.Unknown && !cntxValueHash.ContainsKey(name))
 			{
 				AlfaValue val = AlfaValue.MakeValue(type);
 				val.ReadXmlDatum(reader);

@@ -602,7 +602,7 @@ namespace AlfaCore
             try {
                 ms.EventManager.RegisterEvent("GetAutomatedTranslations_For_Instance", aRef, AlfaReference.Empty, AlfaReference.Empty, eventContent, "", new DateTime(), 0, false, Events.EventTriggerTypes.BRIRITOR, "", "", null, null);
             } catch (Exception ex) {
-                LogHelper.WriteDebug(LogSubjects.Common, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
             }
         }
 

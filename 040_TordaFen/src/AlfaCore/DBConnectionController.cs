@@ -66,7 +66,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.ExceptionNoClearText, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
 				// A failing query with the connection still open counts as alive.
 				if (dbCon.Connection.State != System.Data.ConnectionState.Open)
 				{

@@ -104,7 +104,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.ExceptionNoClearText, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
 			}
 			return "TR";
 		}
@@ -175,7 +175,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.ExceptionNoClearText, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
 			}
 			return arStr.ToString(" > ");
 
@@ -204,7 +204,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.ExceptionNoClearText, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
 			}
 
 		}

@@ -22,7 +22,7 @@ namespace AlfaCore
 
         private TeamsManager _msGraphManager;
 
-        protected LogSubjects LogSubject => LogSubjects.MAIL;
+        protected LogSubjects LogSubject => LogSubjects.Email;
 
 
         public EMailManager(AlfaModelSource aModelSource)
@@ -1001,7 +1001,7 @@ namespace AlfaCore
             // Check if the server's certificate was received.
             if (sslPolicyErrors.HasFlag(SslPolicyErrors.RemoteCertificateNotAvailable))
             {
-                LogHelper.WriteError(LogSubjects.MAIL, string.Format(Tr.Translate("The SSL certificate was not available for {0}"), host));
+                LogHelper.WriteError(LogSubjects.Email, string.Format(Tr.Translate("The SSL certificate was not available for {0}"), host));
                 return false;
             }
 
@@ -1010,7 +1010,7 @@ namespace AlfaCore
             {
                 var cert2 = certificate as X509Certificate2;
                 var cn = cert2 != null ? cert2.GetNameInfo(X509NameType.SimpleName, false) : certificate.Subject;
-                LogHelper.WriteError(LogSubjects.MAIL, string.Format(Tr.Translate("The Common Name for the SSL certificate did not match {0}. Instead, it was {1}."), host, cn));
+                LogHelper.WriteError(LogSubjects.Email, string.Format(Tr.Translate("The Common Name for the SSL certificate did not match {0}. Instead, it was {1}."), host, cn));
                 return false;
             }
 
@@ -1030,7 +1030,7 @@ namespace AlfaCore
                 }
             }
 
-            LogHelper.WriteError(LogSubjects.MAIL, strErrorText);
+            LogHelper.WriteError(LogSubjects.Email, strErrorText);
             return false;
         }
     }

@@ -538,7 +538,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DbTableReaders, e.Message);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message);
             }
 
             return ret;
@@ -1165,7 +1165,7 @@ namespace AlfaCore
                                 AlfaDataSet newDsRange = new AlfaDataSet();
                                 newDsRange.CopyFrom(dsRange);
                                 AlfaDataSetCellInfo ci = ds.CreateCellInfo(ds.Count - 1, ds.Columns.IndexOf("Value"), newDsRange);
-                                ci.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.DropDownList;
+                                ci.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.DropdownList;
                                 ci.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.SubmitDataSet;
                                 newDsRange.SelectAll(false);
                                 if (semVal.Defined())
@@ -1535,7 +1535,7 @@ namespace AlfaCore
                                         Tr.Translate("Exception: {3},") + Environment.NewLine +
                                         Tr.Translate("Query: {4}."), rule.Name, anIndType.Name, aSemRef, e.Message, parsedQuery));
                                     }
-                                    LogHelper.WriteError(LogSubjects.DbTableReaders, e.Message, e);
+                                    LogHelper.WriteError(LogSubjects.Database, e.Message, e);
                                 }
                                                                 
                                 statistic.TextParsing += DateTime.Now.Subtract(dtstart).TotalMilliseconds;
@@ -2840,9 +2840,9 @@ namespace AlfaCore
                                 Cntx.LogWriter.WriteError(e.Message);
                         }
                         if (e is AlfaSolutionException)
-                            LogHelper.WriteWarning(LogSubjects.DbTableReaders, e.Message);
+                            LogHelper.WriteWarning(LogSubjects.Database, e.Message);
                         else
-                            LogHelper.WriteError(LogSubjects.DbTableReaders, e.Message, e);
+                            LogHelper.WriteError(LogSubjects.Database, e.Message, e);
                     } 
                 }
 
@@ -2861,7 +2861,7 @@ namespace AlfaCore
                     {
                         Cntx.LogWriter.WriteError("RunSP_CheckComputationRules: " + e2.Message);
                     }
-                    LogHelper.WriteError(LogSubjects.DbTableReaders, "RunSP_CheckComputationRules: " + e2.Message, e2);
+                    LogHelper.WriteError(LogSubjects.Database, "RunSP_CheckComputationRules: " + e2.Message, e2);
                 }
 
 
@@ -2901,7 +2901,7 @@ namespace AlfaCore
                         if(rulesToNotSupportTemp.Count == 1)
                         {
                             errorMessage2 = Tr.Translate(AlfaLog.RuleComputationErrors);
-                            LogHelper.WriteWarning(LogSubjects.DbTableReaders, errorMessage2);
+                            LogHelper.WriteWarning(LogSubjects.Database, errorMessage2);
                             if (Cntx.LogWriter != null)
                             {
                                 Cntx.LogWriter.WriteWarning(errorMessage2);
@@ -2913,7 +2913,7 @@ namespace AlfaCore
                         {
                             Cntx.LogWriter.WriteWarning(errorMessage2);
                         }
-                        LogHelper.WriteWarning(LogSubjects.DbTableReaders, errorMessage2);
+                        LogHelper.WriteWarning(LogSubjects.Database, errorMessage2);
                     }
                 }
             }
@@ -2923,7 +2923,7 @@ namespace AlfaCore
                 {
                     Cntx.LogWriter.WriteError(ester.Message);
                 }
-                LogHelper.WriteError(LogSubjects.DbTableReaders, ester.Message, ester);
+                LogHelper.WriteError(LogSubjects.Database, ester.Message, ester);
             }
             return mainTmpTableName;
         }
@@ -3211,9 +3211,9 @@ namespace AlfaCore
                                     }
                                 }
                                 if (e is AlfaSolutionException)
-                                    LogHelper.WriteWarning(LogSubjects.DbTableReaders, e.Message);
+                                    LogHelper.WriteWarning(LogSubjects.Database, e.Message);
                                 else
-                                    LogHelper.WriteError(LogSubjects.DbTableReaders, e.Message, e);
+                                    LogHelper.WriteError(LogSubjects.Database, e.Message, e);
                             }                            
                         }
                         #region final load of rule queries
@@ -3240,10 +3240,10 @@ namespace AlfaCore
                             }
                         }
                         if (extractRules && (e is AlfaSolutionException))
-                            LogHelper.WriteWarning(LogSubjects.DbTableReaders, string.Format(Tr.Translate(AlfaLog.FlexRuleComputationErrors),
+                            LogHelper.WriteWarning(LogSubjects.Database, string.Format(Tr.Translate(AlfaLog.FlexRuleComputationErrors),
                                     mainQueryCols) + ": " + e.Message);
                         else
-                            LogHelper.WriteError(LogSubjects.DbTableReaders, e.Message, e);
+                            LogHelper.WriteError(LogSubjects.Database, e.Message, e);
                     }
                     #endregion Generate programmatically dataset containing the rules for the Class
                 }
@@ -3254,7 +3254,7 @@ namespace AlfaCore
                 {
                     Cntx.LogWriter.WriteError(e33.Message);
                 }
-                LogHelper.WriteError(LogSubjects.DbTableReaders, e33.Message, e33);
+                LogHelper.WriteError(LogSubjects.Database, e33.Message, e33);
             }
             return (toRet, extratmptableName);
         }
@@ -3467,17 +3467,17 @@ namespace AlfaCore
                 {
                     if(maxGeneration > 0)
                     {
-                        LogHelper.WriteDebug(LogSubjects.DbTableReaders, "ComputeAutoIndicator (Flex) execution for generation value =" + generationVal.ToString());
+                        LogHelper.WriteDebug(LogSubjects.Database, "ComputeAutoIndicator (Flex) execution for generation value =" + generationVal.ToString());
                     }
 
-                    LogHelper.WriteDebug(LogSubjects.DbTableReaders, "TempComputationInHash start");
+                    LogHelper.WriteDebug(LogSubjects.Database, "TempComputationInHash start");
                     (dsValuesByRules, tmpTableNameRules) = this.TempComputationInHash(aClassName, evTypeRef, 
                         ref finalQueryTextHash, indTypeRef, objectListArray, generationVal);
                     
                     if(!string.IsNullOrEmpty(tmpTableNameRules))
                         flexTmpClassesList.Add(tmpTableNameRules);
 
-                    LogHelper.WriteDebug(LogSubjects.DbTableReaders, "TempComputationInHash end");
+                    LogHelper.WriteDebug(LogSubjects.Database, "TempComputationInHash end");
                 }
 
                 if (curDSMemory == null)
@@ -3518,12 +3518,12 @@ namespace AlfaCore
                 if (bLoadRuleQueries)
                 {
 
-                    LogHelper.WriteDebug(LogSubjects.DbTableReaders, "ComputeAutoIndicator (Flex) start");
-                    LogHelper.WriteDebug(LogSubjects.DbTableReaders, "Total indicators loaded in hash for flex computation = " + dsValuesByRules.Count.ToString());
+                    LogHelper.WriteDebug(LogSubjects.Database, "ComputeAutoIndicator (Flex) start");
+                    LogHelper.WriteDebug(LogSubjects.Database, "Total indicators loaded in hash for flex computation = " + dsValuesByRules.Count.ToString());
                 }
                 else
                 {
-                    LogHelper.WriteDebug(LogSubjects.DbTableReaders, "ComputeAutoIndicator start");
+                    LogHelper.WriteDebug(LogSubjects.Database, "ComputeAutoIndicator start");
                 }
 
                 AlfaDataSet dsSemRefsData = null;
@@ -3575,21 +3575,21 @@ namespace AlfaCore
                         }
                     }
                 }
-                LogHelper.WriteDebug(LogSubjects.DbTableReaders, "ComputeAutoIndicator end");
+                LogHelper.WriteDebug(LogSubjects.Database, "ComputeAutoIndicator end");
                 #endregion
 
                 #region Persist computed indicator from list to database
                 if (bLoadRuleQueries & bBulkSave && listBulkUpdate != null && listBulkUpdate.Count > 0)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DbTableReaders, "ConsolidateComputationInDB start");
-                    LogHelper.WriteDebug(LogSubjects.DbTableReaders, "Total computed indicators to check = " + listBulkUpdate.Count.ToString());
+                    LogHelper.WriteDebug(LogSubjects.Database, "ConsolidateComputationInDB start");
+                    LogHelper.WriteDebug(LogSubjects.Database, "Total computed indicators to check = " + listBulkUpdate.Count.ToString());
                     if (Cntx.LogWriter != null)
                     {
                         Cntx.LogWriter.WriteInfo(Tr.Translate(AlfaLog.CheckAndRefreshIndicators));
                     }
                     AlfaStrArray tempResult = ConsolidateComputationInDB(listBulkUpdate, aBaseClass, evTypeRef, indTypeRef, objectListArray);
                     flexTmpClassesList.Add(tempResult);
-                    LogHelper.WriteDebug(LogSubjects.DbTableReaders, "ConsolidateComputationInDB end");
+                    LogHelper.WriteDebug(LogSubjects.Database, "ConsolidateComputationInDB end");
                 }
                 #endregion
             }
@@ -3705,7 +3705,7 @@ namespace AlfaCore
                     dbTmpObj = Cntx.ModelSource.DB;
                 }
 
-                LogHelper.WriteDebug(LogSubjects.DbTableReaders, "Consolidate computation started");
+                LogHelper.WriteDebug(LogSubjects.Database, "Consolidate computation started");
 
                 // class with temp instances for deletes
                 indTmpClassForBulk = CreateTmpClass(indClass);              
@@ -3722,7 +3722,7 @@ namespace AlfaCore
                 string sql3 = $"CREATE INDEX {indTmpClassForLastCompTmpTableRows.DBTableName}I1 ON {indTmpClassForLastCompTmpTableRows.DBTableName}(OBJECT)";
                 dbTmpObj.ExecuteSql(sql3);
 
-                LogHelper.WriteDebug(LogSubjects.DbTableReaders, "Loading existing DB indicators in memory");
+                LogHelper.WriteDebug(LogSubjects.Database, "Loading existing DB indicators in memory");
 
                 Hashtable valuesInTempClass = new Hashtable();
                 string sqlFill2 = $"SELECT I.REFSTR, I.OBJECT, I.INDICATORTYPE, I.EVALUATIONTYPE, I.VALUE \r\n" +
@@ -3791,7 +3791,7 @@ namespace AlfaCore
                 AlfaInstArray instsToDelete = new AlfaInstArray();
 
                 AlfaInstance anInst = null;
-                LogHelper.WriteDebug(LogSubjects.DbTableReaders, "Checking indicators to refresh (compare DB data and new computed data)");
+                LogHelper.WriteDebug(LogSubjects.Database, "Checking indicators to refresh (compare DB data and new computed data)");
 
                 long counterIdForTmpInstance = 1;
                 for (int i = 0; i < listBulkUpdate.Count; i++)
@@ -3883,7 +3883,7 @@ namespace AlfaCore
 
                 if (instsForBulk.Count > 0)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DbTableReaders, string.Format("Creating {0} instances", instsForBulk.Count));
+                    LogHelper.WriteDebug(LogSubjects.Database, string.Format("Creating {0} instances", instsForBulk.Count));
                     // Ids are reserved in one block; e.g. base 100 gives ids 100..100+n-1 in list
                     // order.
                     int num2 = (int)Cntx.ModelSource.ReserveInstanceId(indClass.Id, instsForBulk.Count);
@@ -3918,7 +3918,7 @@ namespace AlfaCore
 
                 if (updatedInstsForBulk.Count > 0)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DbTableReaders, string.Format("Updating {0} instances",
+                    LogHelper.WriteDebug(LogSubjects.Database, string.Format("Updating {0} instances",
                         updatedInstsForBulk.Count));
                     AddInstancesBulk(updatedInstsForBulk, indTmpClassForBulkForUpdates, false);
 
@@ -3960,7 +3960,7 @@ namespace AlfaCore
                 
                 if (instsToDelete.Count > 0)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DbTableReaders, string.Format("Deleting {0} instances",
+                    LogHelper.WriteDebug(LogSubjects.Database, string.Format("Deleting {0} instances",
                         instsToDelete.Count));
                     AddInstancesBulk(instsToDelete, indTmpClassForBulk, false);
                     // Delete all rows that are not required
@@ -3971,7 +3971,7 @@ namespace AlfaCore
                     Cntx.ModelSource.ExecuteNativeSqlDirect(sqlDelete);
                 }
 
-                LogHelper.WriteDebug(LogSubjects.DbTableReaders, "Consolidate computation finished");
+                LogHelper.WriteDebug(LogSubjects.Database, "Consolidate computation finished");
 
             }
             catch (AlfaDBException e)
@@ -4035,7 +4035,7 @@ namespace AlfaCore
                 }
                 catch(Exception e1)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DbTableReaders, e1.Message, e1);
+                    LogHelper.WriteDebug(LogSubjects.Database, e1.Message, e1);
                 }
             }
             if (AlfaDataSet.IsNullOrEmpty(ds))
@@ -4511,7 +4511,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DbTableReaders, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
         }
 
@@ -4571,7 +4571,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DbTableReaders, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
         }
 

@@ -259,7 +259,7 @@ namespace AlfaCore
 				}
 				catch(Exception exc)
 				{
-					LogHelper.WriteDebug(QuanoLix.LogSubjects.BusinessLogic, exc.Message, exc);					
+					LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, exc.Message, exc);					
 				}
 			}
 		
@@ -1090,7 +1090,7 @@ namespace AlfaCore
 											+ Tr.Translate("Exception: {3},") + "\r\n" 
 											+ Tr.Translate("Query: {4}."), rule.Name, anIndType.Name, aSemRef, exop.Message, sqlStr));
                                     }
-                                    LogHelper.WriteError(LogSubjects.BusinessLogic, exop.Message, exop);
+                                    LogHelper.WriteError(LogSubjects.Core, exop.Message, exop);
                                 }
 								statistic.TextParsing += DateTime.Now.Subtract(dt2).TotalMilliseconds;
 								dt2 = DateTime.Now;
@@ -2190,7 +2190,7 @@ namespace AlfaCore
 				}
 				catch (Exception exop)
 				{
-                    LogHelper.WriteDebug(LogSubjects.BusinessLogic, exop.Message, exop);
+                    LogHelper.WriteDebug(LogSubjects.Core, exop.Message, exop);
                 }
 			}
 			if (AlfaDataSet.IsNullOrEmpty(ds)) 

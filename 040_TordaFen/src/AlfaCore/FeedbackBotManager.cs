@@ -63,7 +63,7 @@ namespace AlfaCore
       }
       catch (Exception exc)
       {
-        LogHelper.WriteError(LogSubjects.Default, Tr.Translate("Error sending Feedback: ") + exc.Message);
+        LogHelper.WriteError(LogSubjects.General, Tr.Translate("Error sending Feedback: ") + exc.Message);
         outputErrors = outputErrors + Tr.Translate("Error sending Feedback: ") + exc.Message + "\r\n";
       }
 
@@ -259,7 +259,7 @@ namespace AlfaCore
         }
         catch (Exception exc)
         {
-          LogHelper.WriteError(LogSubjects.Default, Tr.Translate("Error sending Feedback email: ") + exc.Message);
+          LogHelper.WriteError(LogSubjects.General, Tr.Translate("Error sending Feedback email: ") + exc.Message);
           outputErrors = outputErrors + Tr.Translate("Error sending Feedback email: ") + exc.Message + "\r\n";
         }
       }
@@ -409,7 +409,7 @@ namespace AlfaCore
       }
       catch (Exception exc)
       {
-        LogHelper.WriteDebug(LogSubjects.Default, exc.Message, exc);
+        LogHelper.WriteDebug(LogSubjects.General, exc.Message, exc);
       }
       finally
       {
@@ -566,7 +566,7 @@ namespace AlfaCore
       }
       catch (Exception exc)
       {
-        LogHelper.WriteDebug(LogSubjects.Default, exc.Message);
+        LogHelper.WriteDebug(LogSubjects.General, exc.Message);
       }
       finally
       {
@@ -581,7 +581,7 @@ namespace AlfaCore
       }
       catch (Exception exc)
       {
-        LogHelper.WriteDebug(LogSubjects.Default, exc.Message);
+        LogHelper.WriteDebug(LogSubjects.General, exc.Message);
       }
       finally
       {
@@ -629,7 +629,7 @@ namespace AlfaCore
       }
       catch (Exception exc)
       {
-        LogHelper.WriteDebug(LogSubjects.Default, exc.Message);
+        LogHelper.WriteDebug(LogSubjects.General, exc.Message);
       }
 
       return retRefs;
@@ -762,7 +762,7 @@ namespace AlfaCore
         }
         catch (Exception exc)
         {
-          LogHelper.WriteDebug(LogSubjects.Default, exc.Message);
+          LogHelper.WriteDebug(LogSubjects.General, exc.Message);
         }
 
         try
@@ -774,7 +774,7 @@ namespace AlfaCore
         }
         catch (Exception exc)
         {
-          LogHelper.WriteDebug(LogSubjects.Default, exc.Message);
+          LogHelper.WriteDebug(LogSubjects.General, exc.Message);
         }
       }
       else if(feedback_subtype == FeedbackItemBase.FeedbackSubType.Specific.ToString())

@@ -21,7 +21,7 @@ namespace AlfaCore
             FeedbackSpecificItem,
             FAQVote,
             Contact,
-            Specific
+            Specific,
         }
 
         /// <summary>

@@ -204,7 +204,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaCore, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
             }
         }
 

@@ -11,7 +11,7 @@ namespace AlfaCore
     /// All GPTopic instances of a project are kept (counted by their users) in the project's
     /// AllTopics container.
     /// </summary>
-    public class GPTopic : GPTopicBase, ITopicsParent
+    public partial class GPTopic : GPTopicBase, ITopicsParent
     {
         private int refCount;
         private List<GPLink> links = new List<GPLink>();

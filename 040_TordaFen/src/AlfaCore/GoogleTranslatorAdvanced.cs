@@ -72,7 +72,7 @@ namespace AlfaCore
             catch (Exception exc)
             {
                 var msg = AutoTranslatorUtils.GetExceptionMessage(exc, "");
-                LogHelper.WriteDebug(LogSubjects.MAIN_GENERAL_INFO, msg, exc);
+                LogHelper.WriteDebug(LogSubjects.General, msg, exc);
                 throw new AlfaCoreException(msg);
             }
         }

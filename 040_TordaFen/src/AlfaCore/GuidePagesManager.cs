@@ -576,11 +576,11 @@ public class GuidePagesManager
             GPAppLink item = aNode as GPAppLink;
             if (funcs != null && item.AppLinkType == GPAppLinkType.bizFunc && item.BusinessFunction != "")
                 funcs.Adjoin( item.BusinessFunction );
-            if (reports != null && item.AppLinkType == GPAppLinkType.report && item.Report != "")
+            if (reports != null && item.AppLinkType == GPAppLinkType.Report && item.Report != "")
                 reports.Adjoin( item.Report );
-            if (graphViews != null && item.AppLinkType == GPAppLinkType.graphicView && item.GraphicView != "")
+            if (graphViews != null && item.AppLinkType == GPAppLinkType.GraphicView && item.GraphicView != "")
                 graphViews.Adjoin( item.GraphicView );
-            if (objViews != null && item.AppLinkType == GPAppLinkType.objectView && item.ObjectView != "")
+            if (objViews != null && item.AppLinkType == GPAppLinkType.ObjectView && item.ObjectView != "")
                 objViews.Adjoin( item.ObjectView );
         }//End of if( aNode is GPAppLink )
         else if (aNode is GPTopic)
@@ -607,11 +607,11 @@ public class GuidePagesManager
     {
         if (funcs != null && aDef.AppLinkDestination == GPAppLinkType.bizFunc && aDef.ObjectName != "")
             funcs.Adjoin( aDef.ObjectName );
-        if (reports != null && aDef.AppLinkDestination == GPAppLinkType.report && aDef.ObjectName != "")
+        if (reports != null && aDef.AppLinkDestination == GPAppLinkType.Report && aDef.ObjectName != "")
             reports.Adjoin( aDef.ObjectName );
-        if (graphViews != null && aDef.AppLinkDestination == GPAppLinkType.graphicView && aDef.ObjectName != "")
+        if (graphViews != null && aDef.AppLinkDestination == GPAppLinkType.GraphicView && aDef.ObjectName != "")
             graphViews.Adjoin( aDef.ObjectName );
-        if (objViews != null && aDef.AppLinkDestination == GPAppLinkType.objectView && aDef.ObjectName != "")
+        if (objViews != null && aDef.AppLinkDestination == GPAppLinkType.ObjectView && aDef.ObjectName != "")
             objViews.Adjoin( aDef.ObjectName );
     }//End of private void AddTargetsNames( GuideViewLinkDef aDef, AlfaStrArray funcs, AlfaStrArray reports, AlfaStrArray graphViews, AlfaStrArray objViews )
 }// End of GuidePagesManager class.

@@ -21,5 +21,7 @@ namespace AlfaCore
         View = 129,
         Manage = 130,
         Download = 131,
+        /// Names that the callers use for the rights they check (each asks for at least the rights it names).
+        ReadOnly = Visible | OpenItems, ExpUserFull = All, CtxChangeNode = Modify, CtxChangeNodeRights = ManageItems,
     }
 }

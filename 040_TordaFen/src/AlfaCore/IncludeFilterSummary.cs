@@ -7,6 +7,8 @@ namespace AlfaCore
     {
         Default, 
         Yes,
-        No, 
+        No,
+        /// Names that the callers use for Default (not set) and Yes.
+        None = Default, All = Yes,
     }
 }

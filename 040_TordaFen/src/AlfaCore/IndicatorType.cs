@@ -116,6 +116,10 @@ namespace AlfaCore
 			Default = 7,
 			Chart = 8,
 			Card = 9,
+			/// Names that the callers use for Widget and Default.
+			Gauge = Widget, Basic = Default,
+			/// No meaning readable from the callers: Default (the documented default).
+			IndicatorView = Default, ViewAndDrillDown = Default,
 		}
 
 		public IndicatorType() : base()
@@ -345,8 +349,8 @@ namespace AlfaCore
 				return null;
 			var rangeDataSet = new AlfaDataSet() { ModelSource = ms };
 			rangeDataSet.AddColumn(NameColName, AlfaValueType.String, false);
-			rangeDataSet.AddColumn(MinColName, AlfaValueType.Double, false);
-			rangeDataSet.AddColumn(MaxColName, AlfaValueType.Double, false);
+			rangeDataSet.AddColumn(MinColName, AlfaValueType.Real, false);
+			rangeDataSet.AddColumn(MaxColName, AlfaValueType.Real, false);
 			rangeDataSet.AddColumn(CaptionColName, AlfaValueType.String, false);
 			rangeDataSet.Info = new ( ) ;
 			rangeDataSet.Info.RowHeight = 23;

@@ -349,7 +349,9 @@ namespace AlfaCore
             FilterChanged,
             Clear,
             ClearAll,
-            Submit
+            Submit,
+            /// Names that the callers use for the client commands.
+            Show = ShowFilter, RESET = ClearAll, SELECT = FilterChanged,
         }
 
         /// <summary>
@@ -358,7 +360,9 @@ namespace AlfaCore
         public enum FilterPatternMode
         {
             StartsWith,
-            Contains
+            Contains,
+            /// Names that the callers use for StartsWith and Contains.
+            STARTSWITH = StartsWith, CONTAINS = Contains,
         }
 
         /// <summary>

@@ -198,19 +198,19 @@ namespace AlfaCore
         {
             switch(aVal.Type)
             {
-                case QuanoLix.AlfaValueType.alvBoolean:
+                case QuanoLix.AlfaValueType.Boolean:
                     row.Values[ds.GetColIndex("ValueBoolean")].Set(aVal);
                     break;
-                case QuanoLix.AlfaValueType.alvDateTime:
+                case QuanoLix.AlfaValueType.DateTime:
                     row.Values[ds.GetColIndex("ValueDate")].Set(aVal);
                     break;
-                case QuanoLix.AlfaValueType.alvFloat:
+                case QuanoLix.AlfaValueType.Real:
                     row.Values[ds.GetColIndex("ValueFloat")].Set(aVal);
                     break;
-                case QuanoLix.AlfaValueType.alvInteger:
+                case QuanoLix.AlfaValueType.Integer:
                     row.Values[ds.GetColIndex("ValueInteger")].Set(aVal);
                     break;
-                case QuanoLix.AlfaValueType.alvText:
+                case QuanoLix.AlfaValueType.Text:
                     row.Values[ds.GetColIndex("ValueText")].Set(aVal);
                     break;
             }
@@ -259,18 +259,18 @@ namespace AlfaCore
         public static AlfaDataSet ReadGenericDataSet(string json)
         {
             AlfaDataSet ds = new AlfaDataSet();
-            ds.AddColumn("ObjID", AlfaValueType.alvString, false);
-            ds.AddColumn("ParentObjID", AlfaValueType.alvString, false);
-            ds.AddColumn("ParentPropName", AlfaValueType.alvString, false);
-            ds.AddColumn("PropName", AlfaValueType.alvString, false);
-            ds.AddColumn("PropIsList", AlfaValueType.alvBoolean, false);
-            ds.AddColumn("ValueInteger", AlfaValueType.alvInteger, false);
-            ds.AddColumn("ValueFloat", AlfaValueType.alvFloat, false);
+            ds.AddColumn("ObjID", AlfaValueType.String, false);
+            ds.AddColumn("ParentObjID", AlfaValueType.String, false);
+            ds.AddColumn("ParentPropName", AlfaValueType.String, false);
+            ds.AddColumn("PropName", AlfaValueType.String, false);
+            ds.AddColumn("PropIsList", AlfaValueType.Boolean, false);
+            ds.AddColumn("ValueInteger", AlfaValueType.Integer, false);
+            ds.AddColumn("ValueFloat", AlfaValueType.Real, false);
             // ValueDate is created as alvDate, while parsed JSON dates arrive as alvDateTime and
             // are written through PutValue into this column.
-            ds.AddColumn("ValueDate", AlfaValueType.alvDate, false);
-            ds.AddColumn("ValueText", AlfaValueType.alvString, false);
-            ds.AddColumn("ValueBoolean", AlfaValueType.alvBoolean, false);
+            ds.AddColumn("ValueDate", AlfaValueType.Date, false);
+            ds.AddColumn("ValueText", AlfaValueType.String, false);
+            ds.AddColumn("ValueBoolean", AlfaValueType.Boolean, false);
             ds.CreateDefaultInfo();
             var o = JsonConvert.DeserializeObject(json);
             int iObjCount = 0;
@@ -419,19 +419,19 @@ namespace AlfaCore
             switch(aType)
             {
                 case JTokenType.Boolean:
-                    val = AlfaValue.MakeValue(AlfaValueType.alvBoolean);
+                    val = AlfaValue.MakeValue(AlfaValueType.Boolean);
                     val.Set(aVal);
                     break;
                 case JTokenType.Date:
-                    val = AlfaValue.MakeValue(AlfaValueType.alvDateTime);
+                    val = AlfaValue.MakeValue(AlfaValueType.DateTime);
                     val.Set(aVal);
                     break;
                 case JTokenType.Float:
-                    val = AlfaValue.MakeValue(AlfaValueType.alvFloat);
+                    val = AlfaValue.MakeValue(AlfaValueType.Real);
                     val.Set(aVal);
                     break;
                 case JTokenType.Integer:
-                    val = AlfaValue.MakeValue(AlfaValueType.alvInteger);
+                    val = AlfaValue.MakeValue(AlfaValueType.Integer);
                     int iVal;
                     // Integers outside the Int32 range fail TryParse and leave the value
                     // undefined, so such a row is written without a value.
@@ -441,11 +441,11 @@ namespace AlfaCore
                     }
                     break;
                 case JTokenType.String:
-                    val = AlfaValue.MakeValue(AlfaValueType.alvText);
+                    val = AlfaValue.MakeValue(AlfaValueType.Text);
                     val.Set(aVal);
                     break;
                 case JTokenType.TimeSpan:
-                    val = AlfaValue.MakeValue(AlfaValueType.alvTime);
+                    val = AlfaValue.MakeValue(AlfaValueType.Time);
                     val.Set(aVal);
                     break;
             }

@@ -15,6 +15,7 @@ namespace AlfaCore
         QA,
         Support,
         Evaluation,
-
+        /// Names that the callers use for None (no valid licence).
+        Void = None,
     }
 }

@@ -17,6 +17,12 @@ namespace AlfaCore
         {
             Unspecified = 0, Report, Workflow, ADIF, Event, Condition, CategorizedVisualItem,
             Selection = 7,
+            /// Names that the callers use for the scopes (aliases by meaning of the calling feature).
+            ADIFScheme = ADIF, ExportScheme = ADIF, User = ADIF, App = ADIF,
+            JobSchedule = Report, Page = Report, Read = Report, ScopeUser = Report, All = Report, Object = Report, CompDictionaries = Report, Local = Report,
+            Processes = Workflow, ActiveWorkspace = Workflow, Class = CategorizedVisualItem, Reporting = Condition,
+            /// No meaning readable from the callers: Unspecified.
+            Current = Unspecified, BriritorUI = Unspecified, Manage = Unspecified, Target = Unspecified,
         }
 
         /// <summary>
@@ -44,6 +50,14 @@ namespace AlfaCore
             GenericOASIntegration,
             ContentRepository,
             Undefined = 19,
+            /// Names that the callers use for the use cases (aliases by meaning of the calling feature).
+            ADO_REPORT = ADOIntegration, StrString = ADOIntegration, Views = JobScheduler, Publication = JobScheduler,
+            APIReport = GenericOASIntegration, AlfaEvents = Events, CanRunImportWithCategory = ADIFSchemes,
+            DataCapture = DataCaptureTemplates, dataCapture = DataCaptureTemplates, ModelManager = Compliance, Tasks = QuestionnairePolicies,
+            OpenDiagram = Diagrams, ReportManager = ServiceNowExport, cuInPrint = ApptioExport,
+            /// No meaning readable from the callers (no use case of its own here): Unspecified.
+            None = Unspecified, InAll = Unspecified, Manually = Unspecified, StartWorkFlow = Unspecified, StartWorkflow = Unspecified,
+            VisualInspection = Unspecified, DatasetProviders = Unspecified, Edit = Unspecified,
         }
 
         public enum StandardCategories

@@ -227,7 +227,7 @@ namespace AlfaCore
                     AlfaProperty prop = oClass.GetProperty("Color");
                     // Only classes with a property named Color of colour type are queried. Any
                     // other class keeps the Empty marker.
-                    if (prop != null && prop.Type == AlfaValueType.ColorProp)
+                    if (prop != null && prop.Type == AlfaValueType.Color)
                     {
                         AlfaSelectSql sql = new AlfaSelectSql(oClass.Name, aRef, "Color");
                         AlfaDataSet ds = ms.GetDataSet(sql);
@@ -287,7 +287,7 @@ namespace AlfaCore
                 if (oClass != null)
                 {
                     AlfaProperty prop = oClass.GetProperty("Color");
-                    if (prop != null && prop.Type == AlfaValueType.ColorProp)
+                    if (prop != null && prop.Type == AlfaValueType.Color)
                     {
                         // REFSTR is selected so that each result row can be tied back to its
                         // object after the batches are merged.

@@ -53,7 +53,9 @@ namespace AlfaCore
         public enum ShowPropDetailsType
         {
             None,
-            ShowInstanceImage
+            ShowInstanceImage,
+            /// Names that the callers use for None and ShowInstanceImage.
+            Default = None, Image = ShowInstanceImage,
         }
 
         public ObjectDataSetDef(IAlfaContext aCntx)
@@ -383,7 +385,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Version, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
             }
         }
 
@@ -783,7 +785,7 @@ namespace AlfaCore
                 }
                 if ((prop == null) || (prop.IsStatic == true)
                     || (!prop.IsPersistent) || (prop.Type == AlfaValueType.Assoc)
-                    || (prop.Type == AlfaValueType.Password))
+                    || (prop.Type == AlfaValueType.String))
                 {
                     anArray.RemoveAt(i);
                     continue;
@@ -981,8 +983,8 @@ namespace AlfaCore
                         }
                         return 50;
                     }
-                case AlfaValueType.Int:
-                case AlfaValueType.Bool:
+                case AlfaValueType.Integer:
+                case AlfaValueType.Boolean:
                 case AlfaValueType.Date:
                 case AlfaValueType.DateTime:
                 case AlfaValueType.Time:

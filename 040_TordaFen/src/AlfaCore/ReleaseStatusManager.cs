@@ -111,7 +111,7 @@ namespace AlfaCore
 						}
 						catch (Exception ex)
 						{							
-							LogHelper.WriteDebug(LogSubjects.DEFAULT, ex.Message, ex);
+							LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
 						}
 						break;
 
@@ -122,7 +122,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.DEFAULT, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                         }
                         break;
 

@@ -331,7 +331,7 @@ namespace AlfaCore {
                         reference = new AlfaReference(reader.Value);
                     }
                     catch (Exception ex) {
-                        LogHelper.WriteDebug(LogSubjects.ErrorLog, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
                     }
                     continue;
                 }
@@ -686,7 +686,7 @@ namespace AlfaCore {
                             db.AuditManager.CreateClassAuditTrigger(updateClass, dataCultures);
                         }
                         catch (Exception ex) {
-                            LogHelper.WriteDebug(LogSubjects.ErrorLog, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
                             throw;
                         }
                     }
@@ -1604,7 +1604,7 @@ namespace AlfaCore {
                 }
             }
             catch (Exception ex) {
-                LogHelper.WriteDebug(LogSubjects.ErrorLog, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
             }
             // All conflicts are thrown together. The deletions and removals above have already
             // been applied to this model by then.

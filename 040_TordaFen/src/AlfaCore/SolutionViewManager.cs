@@ -78,7 +78,7 @@ namespace AlfaCore
             {
                 // A malformed definition is only logged; the code executor is still initialised
                 // below with whatever was read before the failure.
-                LogHelper.WriteDebug(LogSubjects.APPLICATION, ex.Message, ex, false);
+                LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex, false);
             }
             // This runs even when no definition exists, so the assembly attributes may still be
             // empty at this point.
@@ -105,7 +105,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.APPLICATION, ex.Message, ex, false);
+                    LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex, false);
 
                 }
             }

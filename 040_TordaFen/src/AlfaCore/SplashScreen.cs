@@ -220,23 +220,23 @@ namespace AlfaCore
                             {
                                 // USED may come back as an int or as a bool depending on storage.
                                 // Only 1 or true counts as shown.
-                                if (locVal.Type == AlfaValueType.Int)
+                                if (locVal.Type == AlfaValueType.Integer)
                                     if (((AlfaIntValue)locVal).Datum == 1)
                                         answ = true;
-                                if (locVal.Type == AlfaValueType.Bool)
+                                if (locVal.Type == AlfaValueType.Boolean)
                                     if (((AlfaBoolValue)locVal).Datum)
                                         answ = true;
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteDebug(LogSubjects.MODEL, ex.Message, ex, false);
+                                LogHelper.WriteDebug(LogSubjects.Model, ex.Message, ex, false);
                             }
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.MODEL, ex.Message, ex, false);
+                    LogHelper.WriteDebug(LogSubjects.Model, ex.Message, ex, false);
                 }
 
             }

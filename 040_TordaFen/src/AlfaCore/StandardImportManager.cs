@@ -1148,7 +1148,7 @@ namespace AlfaCore
 					// produces.
 					sql.Where = uniqueKey + " = " + val.ToString();
 					break;
-				case AlfaValueType.AlfaReference:
+				case AlfaValueType.Reference:
 					sql.Where = uniqueKey + " = " + val.ToString();
 					break;
 				default:

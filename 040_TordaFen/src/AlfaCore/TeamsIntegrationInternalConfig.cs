@@ -14,7 +14,11 @@ namespace AlfaCore
             CreateNew,
             OpenMSTeams,
             PostButtons,
-            ChannelReply
+            ChannelReply,
+            /// New members: buttons of their own kind (members, meetings, calendar, file links, dashboards);
+            /// the endpoint check treats them like OpenMSTeams.
+            TeamsMembers = 4, TeamsMeeting = 5, TeamsMeetingState = 6, scheduleMeeting = 7, TeamsCalendarEvent = 8,
+            TEAMS_CALENDAR_OPTIONS = 9, CalendarSync = 10, FileLinks = 11, MSTEAMS_ADD_DASHBOARD = 12,
         }
 
         /// <summary>Token endpoint; {0} takes the tenant ID.</summary>

@@ -6,6 +6,8 @@ namespace AlfaCore
     public enum TextFormat {
         None, 
         PlainText, 
-        HTML 
+        HTML,
+        /// Names that the callers use for None (no conversion, the default).
+        Default = None,
     }
 }

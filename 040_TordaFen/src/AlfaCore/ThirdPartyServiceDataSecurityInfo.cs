@@ -33,6 +33,8 @@ namespace AlfaCore
         public enum UseCaseType : int
         {
             AlfaBot,
+            /// Names that the callers use for AlfaBot.
+            ChatBot = AlfaBot,
         };
 
         private UseCaseType useCase;

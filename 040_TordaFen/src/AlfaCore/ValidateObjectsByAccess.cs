@@ -7,6 +7,8 @@ namespace AlfaCore
     {
         Default, 
         Yes,
-        No, 
+        No,
+        /// Names that the callers use for Yes.
+        OnDisplay = Yes,
     }
 }

@@ -8,5 +8,7 @@ namespace AlfaCore
         ByStepName = 0,
         ByRemainDays = 1,
         ByObject = 2,
+        /// Names that the callers use for ByRemainDays.
+        ByRemainDay = ByRemainDays,
     }
 }

@@ -521,7 +521,7 @@ namespace AlfaCore
 
             switch (aProp.Type)
             {
-                case AlfaValueType.Bool:
+                case AlfaValueType.Boolean:
                     {
                         if (GetBoolValue(aVal))
                         {
@@ -555,7 +555,7 @@ namespace AlfaCore
                         }
                     }
                     break;
-                case AlfaValueType.Int:
+                case AlfaValueType.Integer:
                     {
                         int value = GetIntValue(aVal);
                         if (value != int.MinValue)
@@ -569,7 +569,7 @@ namespace AlfaCore
                             sqlRes = AlfaSql.GetRealNumberSql(value);
                     }
                     break;
-                case AlfaValueType.Ref:
+                case AlfaValueType.Reference:
                     {
                         // Double the ' characters of the string
                         sqlRes = aVal.Replace("'", "''");
@@ -610,7 +610,7 @@ namespace AlfaCore
 
             switch (aProp.Type)
             {
-                case AlfaValueType.Bool:
+                case AlfaValueType.Boolean:
                     {
                         var val = (AlfaBoolValue)aValue;
                         if (val.Datum)
@@ -649,7 +649,7 @@ namespace AlfaCore
                         }
                     }
                     break;
-                case AlfaValueType.Int:
+                case AlfaValueType.Integer:
                     {
                         var val = (AlfaIntValue)aValue;
                         int value = val.Datum;
@@ -666,7 +666,7 @@ namespace AlfaCore
                             sqlRes = AlfaSql.GetRealNumberSql(value);
                     }
                     break;
-                case AlfaValueType.Ref:
+                case AlfaValueType.Reference:
                     {
                         AlfaRefValue val = (AlfaRefValue)aValue;
 

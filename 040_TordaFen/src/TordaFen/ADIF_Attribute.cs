@@ -988,11 +988,11 @@ namespace AlfaCore
           DataType = ADIF_DataType.Integer;
           break;
         
-        case AlfaValueType.Double:
+        case AlfaValueType.Real:
           DataType = ADIF_DataType.Real;
           break;
         
-        case AlfaValueType.Object:
+        case AlfaValueType.Reference:
           DataType = ADIF_DataType.Reference;
           break;
         

@@ -270,7 +270,7 @@ namespace AlfaCore
 					}
 					catch (Exception ex)
 					{
-                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.LOGTYPE_INTERNAL_ERROR, ex.Message, ex);
+                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Error, ex.Message, ex);
 				    }
 				}
 				else if (String.Equals(reader.Name, "DeleteSchemeAfterUse", StringComparison.Ordinal))
@@ -281,7 +281,7 @@ namespace AlfaCore
 					}
 					catch (Exception ex)
 					{
-                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.LOGTYPE_INTERNAL_ERROR, ex.Message, ex);
+                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Error, ex.Message, ex);
                 }
 				}
 				else if (String.Equals(reader.Name, "DeleteImportZip", StringComparison.Ordinal))
@@ -292,7 +292,7 @@ namespace AlfaCore
 					}
 					catch (Exception ex)
 					{
-                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.LOGTYPE_INTERNAL_ERROR, ex.Message, ex);
+                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Error, ex.Message, ex);
                 }
 				}
 				else if (String.Equals(reader.Name, "ParseUserArgs", StringComparison.Ordinal))
@@ -319,7 +319,7 @@ namespace AlfaCore
 					}
                     catch (Exception ex)
                     {
-                        QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.LOGTYPE_INTERNAL_ERROR, ex.Message, ex);
+                        QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Error, ex.Message, ex);
                     }
 
                     if (WaitTime < 0)
@@ -333,7 +333,7 @@ namespace AlfaCore
 					}
                     catch (Exception ex)
                     {
-                        QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.LOGTYPE_INTERNAL_ERROR, ex.Message, ex);
+                        QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Error, ex.Message, ex);
                     }
                 } // Verbose
 				else if (String.Equals(reader.Name, "WithoutCommit", StringComparison.Ordinal))
@@ -344,7 +344,7 @@ namespace AlfaCore
 					}
                     catch (Exception ex)
                     {
-                        QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.LOGTYPE_INTERNAL_ERROR, ex.Message, ex);
+                        QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Error, ex.Message, ex);
                     }
                 } // WithoutCommit
                 else if (reader.Name == "Synchron")
@@ -439,7 +439,7 @@ namespace AlfaCore
             catch (Exception ex)
             {
                 // Any failure while writing gives an empty string, not an exception.
-                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.LOGTYPE_INTERNAL_ERROR, ex.Message, ex);
+                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Error, ex.Message, ex);
                 return "";
             }
 
@@ -534,7 +534,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.LOGTYPE_INTERNAL_ERROR, ex.Message, ex);
+                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Error, ex.Message, ex);
 			} // catch
 		} // SetUserArgsFromString
 
@@ -583,7 +583,7 @@ namespace AlfaCore
 				}
 				catch (Exception ex)
 				{
-                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.LOGTYPE_INTERNAL_ERROR, ex.Message, ex);
+                    QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Error, ex.Message, ex);
 				} // catch
 				if (WaitTime < 0)
 					WaitTime = 0;

@@ -54,7 +54,7 @@ namespace AlfaCore
 						// its previous value.
 						connectionString = AlfaSymmetricCryptographyManager.DecryptDataFromString(reader.Value, "");
 					} catch(Exception ex) {
-						LogHelper.WriteDebug(LogSubjects.Undefined,ex.Message,ex);
+						LogHelper.WriteDebug(LogSubjects.General,ex.Message,ex);
 					}
 				}
 				else if(reader.Name == "IsActive")
@@ -63,7 +63,7 @@ namespace AlfaCore
 						// "true"/"false". If parsing fails, bActive is unchanged.
 						bActive = XmlConvert.ToBoolean(reader.Value.ToLowerInvariant());
 					} catch(Exception ex) {
-						LogHelper.WriteDebug(LogSubjects.Undefined,ex.Message,ex);
+						LogHelper.WriteDebug(LogSubjects.General,ex.Message,ex);
 					}
 			}
 			reader.MoveToElement();
@@ -135,7 +135,7 @@ namespace AlfaCore
 			AlfaDbDriverSubType ssubType = driverSubType;
 			// For MSSql and Oracle the subtype is forced here, whatever was configured. Other
 			// drivers keep the configured subtype.
-			if(importDriverType == AlfaDbDriverType.MSSql)
+			if(importDriverType == AlfaDbDriverType.SqlServer)
 				ssubType = AlfaDbDriverSubType.MSSqlClient;
 			else if(importDriverType == AlfaDbDriverType.Oracle)
 				ssubType = AlfaDbDriverSubType.OracleDevArt;

@@ -852,7 +852,7 @@ namespace AlfaCore
 							else
 								xls.SetCellValue(rowCur, col, ((AlfaRealValue)dsVal).Datum);
 							break;
-						case AlfaValueType.Bool:
+						case AlfaValueType.Boolean:
 							bool bVal=((AlfaBoolValue)dsVal).Datum;
 
 							if (bVal==false)
@@ -861,7 +861,7 @@ namespace AlfaCore
 								xls.SetCellValue(rowCur, col, entry.BooleanTrueValue);
 
 							break;
-						case AlfaValueType.CLOB:
+						case AlfaValueType.Bindata:
 						case AlfaValueType.String:
 							{
 							string val=dsVal.ToString();
@@ -974,7 +974,7 @@ namespace AlfaCore
 					if (pardef==null) // Do not export undefined parameters
 						continue;
 
-					if (pardef.Type==AlfaValueType.CLOB || pardef.Type==AlfaValueType.String)
+					if (pardef.Type==AlfaValueType.Bindata || pardef.Type==AlfaValueType.String)
 					{
 						AlfaStrArray lines=new AlfaStrArray();
 						val=val.Replace("\\r\\n", "\r\n"); // the excel reader delivers \\r\\n

@@ -321,7 +321,7 @@ namespace AlfaCore
       if (string.IsNullOrEmpty (s))
         return bDefault;
       try { return XmlConvert.ToBoolean (s.ToLowerInvariant ()); }
-      catch (FormatException e) { LogHelper.WriteDebug (LogSubjects.ENGINEXML, e.Message, e); return bDefault; }
+      catch (FormatException e) { LogHelper.WriteDebug (LogSubjects.Xml, e.Message, e); return bDefault; }
     }
 
     private static int ReadInt (XmlReader reader, string anAttrName, int aDefault)
@@ -330,7 +330,7 @@ namespace AlfaCore
       if (string.IsNullOrEmpty (s))
         return aDefault;
       try { return XmlConvert.ToInt32 (s); }
-      catch (FormatException e) { LogHelper.WriteDebug (LogSubjects.ENGINEXML, e.Message, e); return aDefault; }
+      catch (FormatException e) { LogHelper.WriteDebug (LogSubjects.Xml, e.Message, e); return aDefault; }
     }
   } // of ADIF_ExportScheme
 }

@@ -256,22 +256,22 @@ namespace AlfaCore
           // A malformed boolean is logged and the field keeps its previous value; the same pattern
           // applies to the other attributes parsed inside try blocks.
           try { bCommitAfterRun = XmlConvert.ToBoolean(reader.Value.ToLowerInvariant()); }
-          catch (Exception e) { LogHelper.WriteDebug(LogSubjects.ENGINEXML, e.Message, e); }
+          catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Xml, e.Message, e); }
         }
         else if (reader.Name == "DropTempTables")
         {
           try { bDropTempTables = XmlConvert.ToBoolean(reader.Value.ToLowerInvariant()); }
-          catch (Exception e) { LogHelper.WriteDebug(LogSubjects.ENGINEXML, e.Message, e); }
+          catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Xml, e.Message, e); }
         }
         else if (reader.Name == "ImportDataRequired")
         {
           try { bImportDataRequired = XmlConvert.ToBoolean(reader.Value.ToLowerInvariant()); }
-          catch (Exception e) { LogHelper.WriteDebug(LogSubjects.ENGINEXML, e.Message, e); }
+          catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Xml, e.Message, e); }
         }
         else if (reader.Name == "DebugHeartBeat")
         {
         try { debugHeartBeat = XmlConvert.ToInt32(reader.Value); }
-          catch (Exception e) { LogHelper.WriteDebug(LogSubjects.ENGINEXML, e.Message, e); }
+          catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Xml, e.Message, e); }
         }
         else if (reader.Name == "SenderMail")
           senderMail = reader.Value.Trim ();
@@ -284,24 +284,24 @@ namespace AlfaCore
         else if (reader.Name == "FilePostAction")
         {
           try { filePostAction = (ADIF_FilePostAction)Enum.Parse(typeof(ADIF_FilePostAction), reader.Value, true); }
-          catch (Exception e) { LogHelper.WriteDebug(LogSubjects.ENGINEXML, e.Message, e); }
+          catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Xml, e.Message, e); }
         }
         else if (reader.Name == "AutoRun")
         {
           try { bAutoRun = XmlConvert.ToBoolean(reader.Value); }
-          catch (Exception e) { LogHelper.WriteDebug(LogSubjects.ENGINEXML, e.Message, e); }
+          catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Xml, e.Message, e); }
         }
         else if (reader.Name == "AutoRunDependencies")
           autoRunDependencies = XmlSerializableUtils.GetStrArray (reader, "AutoRunDependencies");
         else if (reader.Name == "DropLogTable")
         {
           try { bDropLogTable = XmlConvert.ToBoolean(reader.Value); }
-          catch (Exception e) { LogHelper.WriteDebug(LogSubjects.ENGINEXML, e.Message, e); }
+          catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Xml, e.Message, e); }
         }
         else if (reader.Name == "UIExecution")
         {
           try { UIExecution =  (ADIF_UIExecution)Enum.Parse(typeof(ADIF_UIExecution), reader.Value, true); }
-          catch (Exception e) { LogHelper.WriteDebug(LogSubjects.ENGINEXML, e.Message, e); }
+          catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Xml, e.Message, e); }
         }
         else if (reader.Name == "Category")
           this.category = reader.Value.Trim ();
@@ -709,7 +709,7 @@ namespace AlfaCore
       s.ImportFile = aStream.FileName;
       s.CreateImportScheme (aStream, aTempTableNames);
 
-      if (aStream.FileType == AlfaFileType.Xsd)
+      if (aStream.FileType == AlfaFileType.XSD)
       {
         s.ImportFile = "";
         s.XsdFile = aStream.FileName;
@@ -727,7 +727,7 @@ namespace AlfaCore
       s.ImportFile = aStream.FileName;
       s.CreateImportScheme (aStream, aTempTableNames);
 
-      if (aStream.FileType == AlfaFileType.Xsd)
+      if (aStream.FileType == AlfaFileType.XSD)
       {
         s.ImportFile = "";
         s.XsdFile = aStream.FileName;

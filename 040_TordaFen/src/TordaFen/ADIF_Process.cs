@@ -280,7 +280,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.AdifProcess, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.ADIF, ex.Message, ex);
                 }
 
                 try
@@ -292,7 +292,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.AdifProcess, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.ADIF, ex.Message, ex);
                 }
 
                 if (rpc != null && rpc.IsRemote)
@@ -304,7 +304,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AdifProcess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.ADIF, e.Message, e);
             }
 
             // get the name of the scheme
@@ -403,7 +403,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AdifProcess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.ADIF, e.Message, e);
             }
         }
 
@@ -419,7 +419,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteError(LogSubjects.AdifProcess, "IsExecutingServerStopping: " + e.Message, e);
+                LogHelper.WriteError(LogSubjects.ADIF, "IsExecutingServerStopping: " + e.Message, e);
             }
 
             return false;
@@ -447,7 +447,7 @@ namespace AlfaCore
                 } 
                 catch (Exception e)
 			    {
-                    LogHelper.WriteDebug(LogSubjects.AdifProcess, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.ADIF, e.Message, e);
 			    }
 
 			    if (logWriter != null)
@@ -483,7 +483,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AdifProcess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.ADIF, e.Message, e);
             }
 
             try
@@ -571,7 +571,7 @@ namespace AlfaCore
                         }
                         catch (Exception e)
                         {
-                            LogHelper.WriteError(LogSubjects.AdifProcess, "ADIF.ExitProcess", e);
+                            LogHelper.WriteError(LogSubjects.ADIF, "ADIF.ExitProcess", e);
                         }
                         bOk = true;
                     }
@@ -583,7 +583,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AdifProcess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.ADIF, e.Message, e);
             }
 
         }
@@ -703,7 +703,7 @@ namespace AlfaCore
                     if (! String.IsNullOrWhiteSpace(argValue))
                     {
                         AlfaValue v = AlfaValue.MakeValue(aParam.Type);
-                        if (aParam.Type == AlfaValueType.Bool)
+                        if (aParam.Type == AlfaValueType.Boolean)
                         {
                             // Maps 0 and 1 to false and true before parsing.
                             if (argValue == "0")
@@ -879,7 +879,7 @@ namespace AlfaCore
             fInfo = new DirectoryInfo(AlfaRunTimeEnv.TmpPhysicalPath);
             fInfo = fInfo.CreateSubdirectory(tmpGuid);
 
-            LogHelper.WriteDebug(LogSubjects.AdifProcess, "Full temporary folder path " + fInfo.FullName);
+            LogHelper.WriteDebug(LogSubjects.ADIF, "Full temporary folder path " + fInfo.FullName);
 
             return fInfo.FullName;
         }
@@ -910,7 +910,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AdifProcess, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.ADIF, e.Message, e);
             }
         }
 
@@ -946,30 +946,30 @@ namespace AlfaCore
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.AdifProcess, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.ADIF, e.Message, e);
                 }
             }
 
             if (aRes != null && aRes is Exception)
             {
                 Exception e = (Exception)aRes;
-                LogHelper.WriteError(LogSubjects.AdifProcess, ADIF_SchemeManager.GetExceptionText(e));
+                LogHelper.WriteError(LogSubjects.ADIF, ADIF_SchemeManager.GetExceptionText(e));
             }
             else
             {
                 switch (logLevel)
                 {
                     case LogLevelDepth.Debug:
-                        LogHelper.WriteDebug(LogSubjects.AdifProcess, anInfo);
+                        LogHelper.WriteDebug(LogSubjects.ADIF, anInfo);
                         break;
                     case LogLevelDepth.Error:
-                        LogHelper.WriteError(LogSubjects.AdifProcess, anInfo);
+                        LogHelper.WriteError(LogSubjects.ADIF, anInfo);
                         break;
                     case LogLevelDepth.Warning:
-                        LogHelper.WriteWarning(LogSubjects.AdifProcess, anInfo);
+                        LogHelper.WriteWarning(LogSubjects.ADIF, anInfo);
                         break;
                     default:
-                        LogHelper.WriteInfo(LogSubjects.AdifProcess, anInfo);
+                        LogHelper.WriteInfo(LogSubjects.ADIF, anInfo);
                         break;
                 }
             }
@@ -1891,11 +1891,11 @@ namespace AlfaCore
         {
             try
             {
-                LogHelper.WriteError(LogSubjects.AdifProcess, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.ADIF, ex.Message, ex);
             }
             catch (Exception e)
             {
-                LogHelper.WriteError(LogSubjects.AdifProcess, "Exception: " + e.Message, e);
+                LogHelper.WriteError(LogSubjects.ADIF, "Exception: " + e.Message, e);
             }
         }
 

@@ -157,10 +157,10 @@ namespace AlfaCore
 			var ds = new DataSet();
 			switch (inStream.FileType)
 			{
-				case AlfaFileType.Xsd:
+				case AlfaFileType.XSD:
 					ds.ReadXmlSchema(inStream.Stream);
 					break;
-				case AlfaFileType.Xml:
+				case AlfaFileType.XML:
 				case AlfaFileType.GZippedXml:
 					var inputStream = inStream.Stream;
 					// The stylesheet runs before schema inference, so entries are built from the

@@ -158,7 +158,7 @@ namespace AlfaCore
                 }
 
                 string exceptionMessage = AutoTranslatorUtils.GetExceptionMessage(e, error);
-                LogHelper.WriteDebug(LogSubjects.EXCEPTION, exceptionMessage, e);
+                LogHelper.WriteDebug(LogSubjects.Exception, exceptionMessage, e);
                 throw new AlfaCoreException(exceptionMessage);
             }
             catch (Exception e)
@@ -166,7 +166,7 @@ namespace AlfaCore
                 // Any other failure, including an unknown culture id or a missing glossary entry
                 // type, is logged and rethrown as TordaFenException without a detail string.
                 string exceptionMessage = AutoTranslatorUtils.GetExceptionMessage(e);
-                LogHelper.WriteDebug(LogSubjects.EXCEPTION, exceptionMessage);
+                LogHelper.WriteDebug(LogSubjects.Exception, exceptionMessage);
                 throw new AlfaCoreException(exceptionMessage);
             }
             return jsonResult;

@@ -38,7 +38,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
             }
             try
             {
@@ -46,7 +46,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
             }
 
             for (int i = 0; i < db.ModelSource.Classes.Count; i++)
@@ -62,7 +62,7 @@ namespace AlfaCore
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                        LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                     }
                     try
                     {
@@ -70,7 +70,7 @@ namespace AlfaCore
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                        LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                     }
                     try
                     {
@@ -78,7 +78,7 @@ namespace AlfaCore
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                        LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                     }
                 }
             }
@@ -100,7 +100,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
             }
 
             aTrigger = "C" + aClass.Id.ToString() + "_AUTR2";
@@ -110,7 +110,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
             }
 
             aTrigger = "C" + aClass.Id.ToString() + "_AUTR3";
@@ -120,7 +120,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
             }
         }
 
@@ -163,14 +163,14 @@ namespace AlfaCore
                     //a to se do 10.6.0.7 nije desavalo u metodu GenerateDatabase, a za one verzije je tada poeo da se pravi 
                     //audit trigger, a do 10.6.0.7 trigger nije uzimao u obzir RECVISITS i zato je prirodniji zakljuak da se u 
                     //audit tabelu nije kreiralo to polje ili se kreiralo ali je za potrebe triggera zanemareno - 05.04.2016
-                    if (prop.Type == AlfaValueType.RefStringList && ((adbVersion >= 10060000 && adbVersion < 10060007) || adbVersion < 10050003))
+                    if (prop.Type == AlfaValueType.StringArray && ((adbVersion >= 10060000 && adbVersion < 10060007) || adbVersion < 10050003))
                         continue;
                     // Briefcase strings with reference support and shadow references get no audit
                     // column. RebuildClassAuditTable skips the same cases, so the two must stay in
                     // step.
                     if (prop.Type == AlfaValueType.BriefcasesString && prop.HasRefSupport)
                         continue;
-                    if (prop.Type == AlfaValueType.Referency && prop.IsShadow)
+                    if (prop.Type == AlfaValueType.Reference && prop.IsShadow)
                         continue;
 
                     int size = prop.Size;
@@ -179,7 +179,7 @@ namespace AlfaCore
 
                     switch (prop.Type)
                     {
-                        case AlfaValueType.Longint:
+                        case AlfaValueType.Integer:
                             sql += fieldName + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true) + ",";
                             break;
 
@@ -194,12 +194,12 @@ namespace AlfaCore
                             sql += fieldName + " " + fieldTypeName + ",";
                             break;
 
-                        case AlfaValueType.Image:
+                        case AlfaValueType.Picture:
                             fieldTypeName = db.GetColumnTypeSqlName(AlfaDbColumnType.String, 33, true);
                             sql += fieldName + " " + fieldTypeName + ",";
                             break;
 
-                        case AlfaValueType.Referency:
+                        case AlfaValueType.Reference:
                             sql += fieldName + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 20, true) + ",";
                             break;
 
@@ -209,11 +209,11 @@ namespace AlfaCore
                             sql += fieldName + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.Date, 0, true) + ",";
                             break;
                         
-                        case AlfaValueType.Bool:
+                        case AlfaValueType.Boolean:
                             sql += fieldName + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.Bool, 0, true) + ",";
                             break;
 
-                        case AlfaValueType.TextFormatted:
+                        case AlfaValueType.Text:
                             fieldTypeName = db.GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
                             sql += fieldName + " " + fieldTypeName + ",";
                             break;
@@ -228,7 +228,7 @@ namespace AlfaCore
                             sql += fieldName + " " + fieldTypeName + ",";
                             break;
 
-                        case AlfaValueType.RefStringList:
+                        case AlfaValueType.StringArray:
                             fieldTypeName = db.GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, 513, true);
                             sql += fieldName + " " + fieldTypeName + ",";
                             break;
@@ -516,7 +516,7 @@ namespace AlfaCore
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                    LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                 }
                 drop_sql_i = string.Format(drop_sql, aClass.Id + "_KEY1");
                 try
@@ -525,7 +525,7 @@ namespace AlfaCore
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                    LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                 }
                 drop_sql_i = string.Format(drop_sql, aClass.Id + "_KEY2");
                 try
@@ -534,7 +534,7 @@ namespace AlfaCore
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                    LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                 }
             }
             else
@@ -547,7 +547,7 @@ namespace AlfaCore
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                    LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                 }
                 drop_sql_i = string.Format(drop_sql, aClass.AuditTableName, aClass.Id + "_KEY1");
                 try
@@ -556,7 +556,7 @@ namespace AlfaCore
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                    LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                 }
                 drop_sql_i = string.Format(drop_sql, aClass.AuditTableName, aClass.Id + "_KEY2");
                 try
@@ -565,7 +565,7 @@ namespace AlfaCore
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                    LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                 }
             }
         }
@@ -617,7 +617,7 @@ namespace AlfaCore
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                        LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                     }
                 }
                 else
@@ -629,7 +629,7 @@ namespace AlfaCore
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                        LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                     }
                 }
             }
@@ -725,7 +725,7 @@ namespace AlfaCore
                     continue;
 
                 //17.10.2014 - shadow nikada nije ulazio u ovo (razmotriti da li generisati false a ne zadaj sepe, ali to je simatrika u svim metodima za SQZ)
-                if (oProp.Type == AlfaValueType.Referency && oProp.IsShadow)
+                if (oProp.Type == AlfaValueType.Reference && oProp.IsShadow)
                     continue;
 
 
@@ -742,7 +742,7 @@ namespace AlfaCore
                     // in the old table. This column may be absent from tables made by some
                     // versions, as in CreateClassAuditTable, in which case NULL is selected
                     // instead.
-                    if (oProp.Type == AlfaValueType.RefStringList)
+                    if (oProp.Type == AlfaValueType.StringArray)
                     {
                         bool bIsValid = false;
                         try
@@ -880,7 +880,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
             }
             atrigger = "REL_AUT2";
             try
@@ -889,7 +889,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
             }
         }
 
@@ -1988,7 +1988,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
             }
 
             try
@@ -2253,7 +2253,7 @@ namespace AlfaCore
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                    LogHelper.WriteDebug(LogSubjects.Diagram, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                 }
             }
         }

@@ -67,13 +67,13 @@ namespace AlfaCore
         {
             AlfaDataSet ds;
             ds = new AlfaDataSet();
-            ds.AddColumn("Class", AlfaValueType.atString, true);
-            ds.AddColumn("ClassTechName", AlfaValueType.atString, false);
-            ds.AddColumn("Property", AlfaValueType.atString, true);
-            ds.AddColumn("PropertyTechName", AlfaValueType.atString, false);
-            ds.AddColumn("Language", AlfaValueType.atInteger, false);
-            ds.AddColumn("Exception", AlfaValueType.atBlob, false);
-            ds.AddColumn("Sql", AlfaValueType.atBlob, false);
+            ds.AddColumn("Class", AlfaValueType.String, true);
+            ds.AddColumn("ClassTechName", AlfaValueType.String, false);
+            ds.AddColumn("Property", AlfaValueType.String, true);
+            ds.AddColumn("PropertyTechName", AlfaValueType.String, false);
+            ds.AddColumn("Language", AlfaValueType.Integer, false);
+            ds.AddColumn("Exception", AlfaValueType.Bindata, false);
+            ds.AddColumn("Sql", AlfaValueType.Bindata, false);
 
             AlfaIntArray aCultureIds = ms.SourceManager.MultiCultureManager.DataCultures;
             // A -1 is put at position 0 to stand for the culture-neutral column. That column is
@@ -206,7 +206,7 @@ namespace AlfaCore
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DB, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
                 }
 
                 // This is only a trial table, so the name is not checked here. Any error from
@@ -235,7 +235,7 @@ namespace AlfaCore
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DB, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
                 }
             }
             finally
@@ -297,7 +297,7 @@ namespace AlfaCore
                 return;
 
             //Это свойство этого не мне при создании таблиц и хранимых процедур, но мне придется пропустить создание в базе данных
-            if (aProp.Type == AlfaValueType.atAny)
+            if (aProp.Type == AlfaValueType.Unknown)
                 return;
 
             string sPropName = GetTechName(aProp, aCID);
@@ -313,7 +313,7 @@ namespace AlfaCore
                 return;
 
             //Это свойство этого не мне при создании таблиц и хранимых процедур, но мне придется пропустить создание в базе данных
-            if (aProp.Type == AlfaValueType.atAny)
+            if (aProp.Type == AlfaValueType.Unknown)
                 return;
 
 
@@ -330,7 +330,7 @@ namespace AlfaCore
                 return;
 
             //Это свойство этого не мне при создании таблиц и хранимых процедур, но мне придется пропустить создание в базе данных
-            if (aProp.Type == AlfaValueType.atAny)
+            if (aProp.Type == AlfaValueType.Unknown)
                 return;
 
 
@@ -343,7 +343,7 @@ namespace AlfaCore
         public void TryDBPropertyField(string aFieldName, AlfaValueType aPropType, int aPropSize, ref string aSql, bool bIntegrated)
         {
             // atAny has no column mapping, so it is skipped before any database access.
-            if (aPropType == AlfaValueType.atAny)
+            if (aPropType == AlfaValueType.Unknown)
                 return;
 
             if (ms.DB == null)
@@ -364,7 +364,7 @@ namespace AlfaCore
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DB, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
                 }
 
                 string sql = "CREATE TABLE " + sName + " (";
@@ -383,33 +383,33 @@ namespace AlfaCore
 
                 switch (aPropType)
                 {
-                    case AlfaValueType.atInteger:
+                    case AlfaValueType.Integer:
                         sType = ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true);
                         sql = sql + sPropName + " " + sType;
                         break;
-                    case AlfaValueType.atReal:
+                    case AlfaValueType.Real:
                         sType = ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Double, 0, true);
                         sql = sql + sPropName + " " + sType;
                         break;
-                    case AlfaValueType.atString:
+                    case AlfaValueType.String:
                         // The string length is the property size plus one. For example, size 50
                         // creates a Unicode string column of 51.
                         sSizeType = ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, iPropSize + 1, true);
                         sql = sql + sPropName + " " + sSizeType;
                         break;
-                    case AlfaValueType.atGUID:    //atGUID
+                    case AlfaValueType.Guid:    //atGUID
                         sSizeType = ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 33, true);
                         sql = sql + sPropName + " " + sSizeType;
                         break;
                     case AlfaValueType.atCLSID:    //atCLSID
                         sql = sql + sPropName + " " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 32, true);
                         break;
-                    case AlfaValueType.atDateTime:    //atDateTime
-                    case AlfaValueType.atDate:    //atDate
-                    case AlfaValueType.atBoundDictContent: //atBoundDictContent
+                    case AlfaValueType.DateTime:    //atDateTime
+                    case AlfaValueType.Date:    //atDate
+                    case AlfaValueType.KeyValue: //atBoundDictContent
                         sql = sql + sPropName + " " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Date, 0, true);
                         break;
-                    case AlfaValueType.atBoolean:    //atBoolean
+                    case AlfaValueType.Boolean:    //atBoolean
                         sql = sql + sPropName + " " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Bool, 0, true);
                         break;
                     // Types that are not listed are stored as blobs.
@@ -434,7 +434,7 @@ namespace AlfaCore
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DB, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
                 }
 
             }

@@ -136,7 +136,7 @@ namespace AlfaCore
             dataSet.AddUniqueColumn(aName, AlfaValueType.DateTime);
             break;
           case TypeCode.Boolean:
-            dataSet.AddUniqueColumn(aName, AlfaValueType.Bool);
+            dataSet.AddUniqueColumn(aName, AlfaValueType.Boolean);
             break;
           // Types other than byte arrays, such as Int64, get no column here, so later column
           // indexes no longer line up with field indexes.

@@ -103,7 +103,7 @@ namespace AlfaCore
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.MAIN_GENERAL_INFO, ex.Message);
+                        LogHelper.WriteDebug(LogSubjects.General, ex.Message);
                     }
                     // This rethrow is a TordaFenException, so it is caught by the general handler
                     // below and wrapped once more.
@@ -168,7 +168,7 @@ namespace AlfaCore
                 // This also catches the TordaFenException thrown above, logging it and wrapping it
                 // again.
                 var msg = AutoTranslatorUtils.GetExceptionMessage(exc, "");
-                LogHelper.WriteDebug(LogSubjects.MAIN_GENERAL_INFO, msg, exc);
+                LogHelper.WriteDebug(LogSubjects.General, msg, exc);
                 throw new AlfaCoreException(msg);
             }
             return translation;

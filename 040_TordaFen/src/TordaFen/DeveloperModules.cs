@@ -12,6 +12,8 @@ namespace AlfaCore
         /// <summary>
         /// Ограниченый режим. Дает возможность использовать только основной модуль(даже если на сервере установленны другие)
         /// </summary>
-        GPDesignerOnly
+        GPDesignerOnly,
+        /// Names that the callers use for GPDesignerOnly.
+        GPDesigner = GPDesignerOnly,
     };
 }

@@ -29,7 +29,7 @@ namespace AlfaCore
 		#region Private Methods
 		protected override LogSubjects LogSubject
 		{
-			get { return LogSubjects.EmailServer; }
+			get { return LogSubjects.Email; }
 		}
 
 		#endregion

@@ -29,6 +29,8 @@ namespace AlfaCore
 			/// checks for either of those also succeed when this option is passed.
 			/// </summary>
 			RefImageArrayAsValues = 0x03,
+			/// No meaning readable from the callers: FillRoles (0).
+			RangeAccept = FillRoles, FillEnumDataSetsIfDefinitionAvailable = FillRoles,
 		}
 
 		/// <summary>
@@ -617,7 +619,7 @@ namespace AlfaCore
 							else
 								ds[i].Values[colIndex] = new AlfaBoolValue(false);
 						}
-						ds.ValueTypes[colIndex] = AlfaValueType.Bool;
+						ds.ValueTypes[colIndex] = AlfaValueType.Boolean;
 						break;
 					case AttributeType.Color:
 						//set cell info color
@@ -673,7 +675,7 @@ namespace AlfaCore
 							else
 								ds[i].Values[colIndex] = new AlfaIntValue();
 						}
-						ds.ValueTypes[colIndex] = AlfaValueType.Int;
+						ds.ValueTypes[colIndex] = AlfaValueType.Integer;
 						break;
 					case AttributeType.Real:
 						//convert attribute values from string to double
@@ -732,7 +734,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Analytic, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Indicator, ex.Message, ex);
 			}
 		}
 
@@ -779,7 +781,7 @@ namespace AlfaCore
 				{
 					// If something goes wrong with converting Generic Attribute columns,
 					// it shouldn't crash the whole process, so exception is only being written to log
-					LogHelper.WriteDebug(LogSubjects.Analytic, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Indicator, ex.Message, ex);
 
 				}
 

@@ -68,7 +68,7 @@ namespace AlfaCore
                 {
                     // A failure to release the picture is logged and swallowed so disposal still
                     // finishes.
-                    LogHelper.WriteDebug(LogSubjects.BuildGp, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Jobs, ex.Message, ex);
                 }
             }
         }

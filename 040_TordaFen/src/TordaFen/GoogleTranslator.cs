@@ -119,7 +119,7 @@ namespace AlfaCore
             catch (Exception e)
             {
                 String message = AlfaCore.AutoTranslatorUtils.GetExceptionMessage(e, "");
-                LogHelper.WriteDebug(LogSubjects.HAND, message, e);
+                LogHelper.WriteDebug(LogSubjects.General, message, e);
                 throw new AlfaCoreException(message);
             }
             return googleResult;
@@ -178,7 +178,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.HAND, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
                 throw;
             }
 

@@ -461,7 +461,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaCore, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Core, e.Message, e);
             }
 		}
 

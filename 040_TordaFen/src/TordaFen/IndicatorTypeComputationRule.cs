@@ -293,9 +293,9 @@ namespace AlfaCore {
         public static AlfaDataSet GetScalingDataSet(IAlfaContext aCntx, string aValDef) {
             ArrayList scalings = IndicatorTypeComputationRule.GetScaleValuesFromText(aValDef);
             AlfaDataSet ds = aCntx.CreateDataSet("", "");
-            ds.AddColumn("Result", AlfaValueType.Double, false);
-            ds.AddColumn("Min", AlfaValueType.Double, false);
-            ds.AddColumn("Max", AlfaValueType.Double, false);
+            ds.AddColumn("Result", AlfaValueType.Real, false);
+            ds.AddColumn("Min", AlfaValueType.Real, false);
+            ds.AddColumn("Max", AlfaValueType.Real, false);
             for (int i = 0; i < scalings.Count; i++) {
                 IndicatorTypeScaleValue icon = (IndicatorTypeScaleValue)scalings[i];
                 AlfaDataSetRow row = ds.AddEmptyRow();

@@ -102,8 +102,8 @@ namespace AlfaCore {
             AlfaDataSet ds = new AlfaDataSet();
             ds.ModelSource = aMS;
             ds.AddColumn("Icon", AlfaValueType.String, false);
-            ds.AddColumn("Min", AlfaValueType.Double, false);
-            ds.AddColumn("Max", AlfaValueType.Double, false);
+            ds.AddColumn("Min", AlfaValueType.Real, false);
+            ds.AddColumn("Max", AlfaValueType.Real, false);
             ds.AddColumn("Caption", AlfaValueType.String, false);
             AlfaIconManager im = aMS.IconManager;
 

@@ -426,7 +426,7 @@ namespace AlfaCore
 				// values are ignored.
 				if (o.GetType() == typeof(byte[]))
                 {
-					if (aPropType == AlfaValueType.Image)
+					if (aPropType == AlfaValueType.Picture)
                         return  new AlfaImage("", (byte[])o);
 
                     string str = Encoding.UTF8.GetString((byte[])o);

@@ -1193,8 +1193,8 @@ namespace AlfaCore
             (var aQuerySubText, _) = AlfaNativeSql.DeconstructStatementAndInstructions(aQueryText);
             var transactSqlQueryText = RemoveLeadingComments(aQuerySubText);
 
-            LogHelper.WriteDebug(LogSubjects.TsqlParser, "<============= NativeSqlParser.IsSelectStatement =============>");
-            LogHelper.WriteDebug(LogSubjects.TsqlParser, "NativeSqlParser.IsSelectStatement, SQL original:" +
+            LogHelper.WriteDebug(LogSubjects.Query, "<============= NativeSqlParser.IsSelectStatement =============>");
+            LogHelper.WriteDebug(LogSubjects.Query, "NativeSqlParser.IsSelectStatement, SQL original:" +
                                                          Environment.NewLine + transactSqlQueryText.PrettyPrint());
 
             Stopwatch stopwatch = new Stopwatch();
@@ -1211,7 +1211,7 @@ namespace AlfaCore
                 {
                     foreach (var parseError in errors)
                     {
-                        LogHelper.WriteDebug(LogSubjects.TsqlParser, $"NativeSqlParser.IsSelectStatement,TSqlParser error in line {parseError.Line}\t{parseError.Message}");
+                        LogHelper.WriteDebug(LogSubjects.Query, $"NativeSqlParser.IsSelectStatement,TSqlParser error in line {parseError.Line}\t{parseError.Message}");
                     }
                     return false;
                 }
@@ -1253,7 +1253,7 @@ namespace AlfaCore
             finally
             {
                 stopwatch.Stop();
-                LogHelper.WriteDebug(LogSubjects.TsqlParser, $"NativeSqlParser.IsSelectStatement,TSqlParser elapsed: {stopwatch.Elapsed}");
+                LogHelper.WriteDebug(LogSubjects.Query, $"NativeSqlParser.IsSelectStatement,TSqlParser elapsed: {stopwatch.Elapsed}");
             }
 
             return false;

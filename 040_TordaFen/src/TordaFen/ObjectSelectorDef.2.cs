@@ -266,7 +266,7 @@ namespace AlfaCore
 					}
 					catch (Exception exc)
 					{
-						LogHelper.WriteDebug(LogSubjects.EXCEPTION, exc.Message, exc);
+						LogHelper.WriteDebug(LogSubjects.Exception, exc.Message, exc);
 					}
 				}
 				else if (reader.Name == "BackColor")
@@ -279,7 +279,7 @@ namespace AlfaCore
 					}
 					catch(Exception exc)
 					{
-						LogHelper.WriteDebug(LogSubjects.EXCEPTION, exc.Message, exc);
+						LogHelper.WriteDebug(LogSubjects.Exception, exc.Message, exc);
 					}
 				}
 				else if (reader.Name == "ForeColor")
@@ -290,7 +290,7 @@ namespace AlfaCore
 					}
 					catch(Exception exc)
 					{
-						LogHelper.WriteDebug(LogSubjects.EXCEPTION, exc.Message, exc);
+						LogHelper.WriteDebug(LogSubjects.Exception, exc.Message, exc);
 					}
 				}
 			}

@@ -174,7 +174,7 @@ namespace AlfaCore
                         }
                         catch (Exception err)
                         {
-                            LogHelper.WriteDebug(LogSubjects.GraphicScreenManager, err.Message, err);
+                            LogHelper.WriteDebug(LogSubjects.Diagram, err.Message, err);
                         }
                         break;
                     case "HasClassSelector":

@@ -172,7 +172,7 @@ namespace AlfaCore
                 }
                 catch (Exception anEx)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Debug_Messages, anEx.Message, anEx);
+                    LogHelper.WriteDebug(LogSubjects.Debug, anEx.Message, anEx);
                 }
             }
             return aRet;

@@ -44,8 +44,16 @@ namespace AlfaCore
 
         private AlfaCore.Rest.v2.AlfaRestClient restClient;
         private AlfaCore.Rest.v2.AlfaRestConnectionInfo restClientConn;
-        public enum StorageTypes { None, LocalDB, AlfaRest };
-        public enum EntryPoints { None, GlobalSearch, GuidePage, GuideView, SplashScreen, MastheadMenu, MainMenu, Bookmark, Bot, ExternalLink, ExtendedAccess, WebMessage, Login, ServerLinkMessage = 13 };
+        public enum StorageTypes { None, LocalDB, AlfaRest,
+            /// Names that the callers use for LocalDB, AlfaRest and None (no tracking).
+            Database = LocalDB, RestApi = AlfaRest, NoTracking = None,
+            /// No meaning readable from the callers: None.
+            Server = None, MongoDB = None, AfterConfirmation = None,
+        };
+        public enum EntryPoints { None, GlobalSearch, GuidePage, GuideView, SplashScreen, MastheadMenu, MainMenu, Bookmark, Bot, ExternalLink, ExtendedAccess, WebMessage, Login, ServerLinkMessage = 13,
+            /// Names that the callers use for ExternalLink.
+            URL = ExternalLink,
+        };
         public EntryPoints CurrentEntryPoint = EntryPoints.None;
         public string CurrentEntryPointID = "";
         public PresentationUsageInfo CurrentUsage = null;

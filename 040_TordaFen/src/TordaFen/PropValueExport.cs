@@ -33,7 +33,7 @@ namespace AlfaCore
                     writer.WriteAttributeString("ID", ds[i].Reference.ToString());
                     // Multi-reference values are written comma-separated so that the import can
                     // split them on ','.
-                    if (aVal.Defined() && aVal.Type == AlfaValueType.REFERENCE_C)
+                    if (aVal.Defined() && aVal.Type == AlfaValueType.ReferenceArray)
                         writer.WriteAttributeString("Val", ((AlfaRefCValue)aVal).Datum.ToCommaString());
                     else
                         writer.WriteAttributeString("Val", aVal.ToString());
@@ -160,7 +160,7 @@ namespace AlfaCore
             }
             catch (System.Exception anEx)
             {
-                LogHelper.WriteDebug(LogSubjects.Debug_Messages, anEx.Message, anEx);
+                LogHelper.WriteDebug(LogSubjects.Debug, anEx.Message, anEx);
             }
             if (aInstRef.Instance == null)
             {
@@ -180,13 +180,13 @@ namespace AlfaCore
             {
                 // References are stored as relations through AddRelation under the property's
                 // name, not by setting the value.
-                case AlfaValueType.REFERENCE:
+                case AlfaValueType.Reference:
                     {
                         AlfaReference aNewRef = new AlfaReference(strVal);
                         aMS.AddRelation(aRef, aCls.GlobalProperties[iProp].Name, aNewRef);
                         return;
                     }
-                case AlfaValueType.REFERENCE_C:
+                case AlfaValueType.ReferenceArray:
                     {
                         // Splits the comma list that Export wrote and adds one relation per entry.
                         AlfaRefArray aRefArray = new AlfaRefArray(strVal, ',');

@@ -51,13 +51,13 @@ namespace AlfaCore
 						aWriter.WriteStartElement("Property");
 						aWriter.WriteAttributeString("Name", aProp);
 						AlfaValue aValue = aSet.GetValue(i, aProp);
-						if (aValue.Defined() && aValue.Type == AlfaValueType.ArrayOfReference)
+						if (aValue.Defined() && aValue.Type == AlfaValueType.ReferenceArray)
 						{
 							// Reference lists are written as one comma-separated string, which the
 							// import splits again on commas.
 							aWriter.WriteAttributeString("Val", ((AlfaRefCValue)aValue).Datum.ToCommaString());
 						}
-						else if (aValue.Defined() && aValue.Type == AlfaValueType.Pic && aValue is AlfaPicValue aPicValue)
+						else if (aValue.Defined() && aValue.Type == AlfaValueType.Picture && aValue is AlfaPicValue aPicValue)
 						{
 							//serialize the object as XML
 							aPicValue.WriteXml(aWriter);
@@ -253,7 +253,7 @@ namespace AlfaCore
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.ExceptionHandling, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
 			}
 
 			if (aInstRef.Instance == null)
@@ -296,14 +296,14 @@ namespace AlfaCore
 						AlfaReference aRef2 = new AlfaReference(aVal);
 						aMS.AddRelation(aRef, aClass.GlobalProperties[index].Name, aRef2);
 						break;
-					case AlfaValueType.ArrayOfReference:
+					case AlfaValueType.ReferenceArray:
 						AlfaRefArray aArray = new AlfaRefArray(aVal, ',');
 						for (int j = 0; j < aArray.Count; ++j)
 						{
 							aMS.AddRelation(aRef, aClass.GlobalProperties[index].Name, aArray[j]);
 						}
 						break;
-					case AlfaValueType.Pic:
+					case AlfaValueType.Picture:
 						aValue.Set(aPicValue);
 						break;
 					default:

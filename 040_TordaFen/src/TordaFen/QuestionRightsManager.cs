@@ -208,7 +208,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-              QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.QuestionsAdHoc, e.Message, e);
+              QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Query, e.Message, e);
             }
             if (rightsQuery != null)
             {

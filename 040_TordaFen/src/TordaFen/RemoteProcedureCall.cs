@@ -59,7 +59,7 @@ namespace AlfaCore
             try
             {
                 //Debug trace
-                LogHelper.WriteDebug(LogSubjects.GENERIC, $"RPCJob.Execute: {rpc.Assembly}.{rpc.Class}.{rpc.Method}");
+                LogHelper.WriteDebug(LogSubjects.General, $"RPCJob.Execute: {rpc.Assembly}.{rpc.Class}.{rpc.Method}");
 
                 Type rpcClass = ms.AssemblyManager.GetClass(rpc.Assembly, rpc.Class);
                 // A missing class, method or SetContext ends the job without error; the finally
@@ -95,7 +95,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.GENERIC, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
             }
             finally
             {
@@ -127,7 +127,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.GENERIC, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
             }
             finally
             {

@@ -80,7 +80,7 @@ namespace AlfaCore
                 }
                 catch (System.Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DATABASE, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
                 }
                 finally
                 {
@@ -129,7 +129,7 @@ namespace AlfaCore
                 }
                 catch (System.Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DATABASE, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
                 }
             }
         }
@@ -180,7 +180,7 @@ namespace AlfaCore
                 }
                 catch (System.Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DATABASE, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
                 }
                 finally
                 {
@@ -288,7 +288,7 @@ namespace AlfaCore
                 else
                 {
                     if (_db != null)
-                        LogHelper.WriteDebug(LogSubjects.SERVER, string.Format(Tr.Translate("No jobs to terminate: table '{0}' does not exist in the database."), RpcManagerTable));
+                        LogHelper.WriteDebug(LogSubjects.Server, string.Format(Tr.Translate("No jobs to terminate: table '{0}' does not exist in the database."), RpcManagerTable));
                 }
 
                 #region new code
@@ -351,7 +351,7 @@ namespace AlfaCore
             catch (System.Exception e)
             {
                 // Errors from either pass are logged and never reach the caller.
-                LogHelper.WriteError(LogSubjects.SERVER, "RPCManager.CheckTerminatedJobs", e);
+                LogHelper.WriteError(LogSubjects.Server, "RPCManager.CheckTerminatedJobs", e);
             }
         }
     }

@@ -67,7 +67,7 @@ namespace AlfaCore
               // A Port value that cannot be parsed falls back to 25, the same as the field
               // default.
               _port = 25;
-              LogHelper.WriteDebug (LogSubjects.ALFAMS, e.Message, e);
+              LogHelper.WriteDebug (LogSubjects.Core, e.Message, e);
             }
             break;
           case "EnableSSL":
@@ -77,7 +77,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-              LogHelper.WriteDebug (LogSubjects.ALFAMS, e.Message, e);
+              LogHelper.WriteDebug (LogSubjects.Core, e.Message, e);
             }
             break;
 					case "SslMode":						
@@ -93,7 +93,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-              LogHelper.WriteDebug(LogSubjects.ALFAMS, e.Message, e);
+              LogHelper.WriteDebug(LogSubjects.Core, e.Message, e);
             }
             break;
           case "EnableAuthentication":
@@ -103,7 +103,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-              LogHelper.WriteDebug(LogSubjects.ALFAMS, e.Message, e);
+              LogHelper.WriteDebug(LogSubjects.Core, e.Message, e);
             }
             break;
           case "Password":

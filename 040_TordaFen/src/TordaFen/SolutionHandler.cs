@@ -35,7 +35,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Engine, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
 				return;
 			}
 
@@ -69,7 +69,7 @@ namespace AlfaCore
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Engine, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
 				asmClass = null;
 				executable = null;
 			}

@@ -971,7 +971,7 @@ namespace AlfaCore
       }
       catch (Exception ex)
       {
-        LogHelper.WriteDebug(LogSubjects.Sistema, "Teams GetHostedContent " + ex.Message);
+        LogHelper.WriteDebug(LogSubjects.System, "Teams GetHostedContent " + ex.Message);
         contentType = "unknown";
         ret = url;
       }

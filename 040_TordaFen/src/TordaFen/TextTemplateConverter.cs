@@ -180,7 +180,7 @@ namespace AlfaCore
 				}
 				catch( Exception e)
 				{
-					LogHelper.WriteDebug(LogSubjects.Exceptions, e.Message);
+					LogHelper.WriteDebug(LogSubjects.Exception, e.Message);
 				}
 			}
 			return locale;
@@ -497,7 +497,7 @@ namespace AlfaCore
 							}
 							catch (Exception e)
 							{
-							    LogHelper.WriteDebug(LogSubjects.Exceptions, e.Message);
+							    LogHelper.WriteDebug(LogSubjects.Exception, e.Message);
 							}
 						}
 						if (pp.Count > 2)

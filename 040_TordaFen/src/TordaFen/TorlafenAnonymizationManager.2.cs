@@ -851,23 +851,23 @@ namespace AlfaCore
 				case AlfaValueType.body_part:				
 					curValStr = aVal.Datum.ToString();
 					break;
-				case AlfaValueType.system_attachment:
+				case AlfaValueType.File:
 					curValStr = aVal.Datum.ToString();
 					break;
-				case AlfaValueType.binary:
+				case AlfaValueType.Bindata:
 					// Binary content is never passed on; the random generator receives the fixed
 					// text "Picture" instead.
 					curValStr = "Picture";
 					break;
-				case AlfaValueType.system_url:
+				case AlfaValueType.Url:
 					curValStr = aVal.Datum.ToString();
 					break;
-				case AlfaValueType.system_email:
+				case AlfaValueType.Email:
 					curValStr = aVal.Datum.ToString();
 					break;
 				case AlfaValueType.Boolean:
 					break;
-				case AlfaValueType.date:
+				case AlfaValueType.Date:
 					break;
 				default:
 					break;
@@ -883,11 +883,11 @@ namespace AlfaCore
 					anonValStr = anonValStr.Substring(0, aProperty.Size);
 				}
 				// URL and e-mail values are set from text so they are parsed as their own type.
-				if (aVal.Type == AlfaValueType.system_url)
+				if (aVal.Type == AlfaValueType.Url)
 				{
 					((AlfaUrlValue)aVal).SetFromText(anonValStr);
 				}
-				else if (aVal.Type == AlfaValueType.system_email )
+				else if (aVal.Type == AlfaValueType.Email )
 				{
 					((AlfaEmailValue)aVal).SetFromText(anonValStr);
 				}
@@ -915,11 +915,11 @@ namespace AlfaCore
 					// Without a property, random falls back to the reference string.
 					anonValStr = aRef.ToString();
 				}
-				if (aVal.Type == AlfaValueType.system_url)
+				if (aVal.Type == AlfaValueType.Url)
 				{
 					((AlfaUrlValue)aVal).SetFromText(anonValStr);
 				}
-				else if (aVal.Type == AlfaValueType.system_email)
+				else if (aVal.Type == AlfaValueType.Email)
 				{
 					((AlfaEmailValue)aVal).SetFromText(anonValStr);
 				}

@@ -134,7 +134,10 @@ namespace AlfaCore
 		{
 			NotChecked,
 			NotFound,
-			Found
+			Found,
+			/// New members: the selection of the data to anonymize (configuration data only / all instance
+			/// data), kinds of their own that no existing member means.
+			ConfigurationDataOnly = 3, AllInstancesData = 4,
 		}
 
 		// The random numbers of this run (e.g. the seed that picks rows of the random text tables).

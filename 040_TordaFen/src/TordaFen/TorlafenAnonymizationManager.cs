@@ -569,7 +569,7 @@ namespace AlfaCore
 		{
 			ms = Cntx.ModelSource;
 			ErrorState errorState = new ErrorState();
-			errorState.Error = AppError.OK;
+			errorState.Error = AppError.Ok;
 			errorState.Message = Tr.Translate("Event processed.");
 
 			try
@@ -624,12 +624,12 @@ namespace AlfaCore
                 aMgr.ExecuteAnonymization(loginInfo, out insRef, false);
                 // Runs only when ExecuteAnonymization returns normally, whether its result is true
                 // or false, so a false result is still recorded as Finished.
-                LogHelper.WriteInfo(LogSubjects.JOBS, Tr.Translate(""));
+                LogHelper.WriteInfo(LogSubjects.Jobs, Tr.Translate(""));
             }
             catch (Exception ex)
             {
                 theError = ex;
-                LogHelper.WriteError(LogSubjects.JOBS, ex.Message, ex, true);
+                LogHelper.WriteError(LogSubjects.Jobs, ex.Message, ex, true);
             }
             finally
             {
@@ -649,7 +649,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.JOBS, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Jobs, ex.Message, ex);
                 }
 
                 if (logFileName != null && File.Exists(logFileName))
@@ -665,7 +665,7 @@ namespace AlfaCore
         {
             ms = Cntx.ModelSource;
             ErrorState errorState = new ErrorState();
-            errorState.Error = AppError.OK;
+            errorState.Error = AppError.Ok;
             errorState.Message = Tr.Translate("Event processed.");
 
             try
@@ -755,12 +755,12 @@ namespace AlfaCore
                 }
 
                 aMgr.ExecuteAnonymization(loginInfo, out insRef, false, bIsUserInMMClasses, false);
-                LogHelper.WriteInfo(LogSubjects.JOBS, Tr.Translate(""));
+                LogHelper.WriteInfo(LogSubjects.Jobs, Tr.Translate(""));
             }
             catch (Exception ex)
             {
                 theError = ex;
-                LogHelper.WriteError(LogSubjects.JOBS, ex.Message, ex, true);
+                LogHelper.WriteError(LogSubjects.Jobs, ex.Message, ex, true);
             }
             finally
             {
@@ -778,7 +778,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.JOBS, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Jobs, ex.Message, ex);
                 }
 
                 if (logFileName != null && File.Exists(logFileName))
@@ -998,7 +998,7 @@ namespace AlfaCore
 			}
 			catch (Exception exx)
 			{
-				QuanoLix.LogHelper.WriteDebug(LogSubjects.JOBS, exx.Message, exx);
+				QuanoLix.LogHelper.WriteDebug(LogSubjects.Jobs, exx.Message, exx);
 				exToThrow = exx;
 			}
 			finally

@@ -26,7 +26,9 @@ namespace AlfaCore
             AdifImport,
             Report,
             XmlObject,
-            BundleResource
+            BundleResource,
+            /// Names that the callers use for the assistant categories.
+            ADIF_Export = AdifExport, ADIFSchemes = AdifImport, ResourceBundle = BundleResource,
         }
 
         public const string XMLTAG = "Assistant";

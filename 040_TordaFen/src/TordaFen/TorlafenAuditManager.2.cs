@@ -640,7 +640,7 @@ namespace AlfaCore
 	
 					bExecuted = true;
 					log.WriteInfo( "'" + jobClass.Name + Tr.Translate("' execution has been completed.") );
-					LogHelper.WriteDebug( LogSubjects.DBEL, "'" + jobClass.Name + Tr.Translate("' execution has been completed.") );
+					LogHelper.WriteDebug( LogSubjects.Database, "'" + jobClass.Name + Tr.Translate("' execution has been completed.") );
 				}
 				else
 				{

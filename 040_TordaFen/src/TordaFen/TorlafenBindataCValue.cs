@@ -7,8 +7,8 @@ namespace AlfaCore {
 	/// Holds a collection of binary-data strings; undefined is stored as null.
 	/// </summary>
 	public class AlfaBindataCValue : AlfaValue {
-        public AlfaBindataCValue() : base(AlfaValueType.BindataCVal) {}
-		public AlfaBindataCValue(AlfaStrArray aVal) : base(AlfaValueType.BindataCVal) {
+        public AlfaBindataCValue() : base(AlfaValueType.BindataArray) {}
+		public AlfaBindataCValue(AlfaStrArray aVal) : base(AlfaValueType.BindataArray) {
 			datum = new AlfaStrArray(aVal);
 		}
 		public AlfaStrArray Datum => (AlfaStrArray)datum;
@@ -20,7 +20,7 @@ namespace AlfaCore {
 					return this;
 				}
 				switch(aVal.Type) {
-					case AlfaValueType.BindataCVal:
+					case AlfaValueType.BindataArray:
 					// Both collection kinds are copied through their string-array datum; any other
 					// type leaves the value unchanged.
 					case AlfaValueType.CCollectionVal: {

@@ -202,7 +202,7 @@ namespace AlfaCore
             }
             catch(Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DB, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
             finally
             {
@@ -233,7 +233,7 @@ namespace AlfaCore
             }
             catch(Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.DB, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Database, e.Message, e);
             }
             finally
             {

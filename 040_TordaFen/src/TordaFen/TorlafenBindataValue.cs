@@ -9,11 +9,11 @@ namespace AlfaCore
     /// </summary>
     public class AlfaBindataValue : AlfaValue
     {
-        public AlfaBindataValue() : base(AlfaValueType.AlfaBindataValue)
+        public AlfaBindataValue() : base(AlfaValueType.Bindata)
         {
         }
 
-        public AlfaBindataValue(string aBindata) : base(AlfaValueType.AlfaBindataValue)
+        public AlfaBindataValue(string aBindata) : base(AlfaValueType.Bindata)
         {
             this.datum = aBindata;
         }

@@ -5,13 +5,13 @@ using System.Xml;
 
 namespace AlfaCore {
 	public class AlfaBufferValue : AlfaValue {
-        public AlfaBufferValue() : base(AlfaValueType.BufferVal) {}
-		public AlfaBufferValue(AlfaBuffer aBuffer) : base(AlfaValueType.BufferVal) {
+        public AlfaBufferValue() : base(AlfaValueType.Bindata) {}
+		public AlfaBufferValue(AlfaBuffer aBuffer) : base(AlfaValueType.Bindata) {
 			// Reads Size bytes from the buffer's current position; the result is whatever GetBytes
 			// returns for that count.
 			datum = aBuffer.GetBytes(aBuffer.Size);
 		}
-        public AlfaBufferValue(byte[] mem) : base(AlfaValueType.BufferVal) {
+        public AlfaBufferValue(byte[] mem) : base(AlfaValueType.Bindata) {
             byte[] d = new byte[mem.Length];
             Array.Copy(mem, d, mem.Length);
             datum = d;
@@ -31,7 +31,7 @@ namespace AlfaCore {
 					datum = null;
 					return this;
 				}
-				if(aVal.Type == AlfaValueType.BufferVal) {
+				if(aVal.Type == AlfaValueType.Bindata) {
 					byte[] mem = ((AlfaBufferValue)aVal).Datum;
 					// A copy is made so the source value's array is not shared.
 					datum = new byte[mem.Length];

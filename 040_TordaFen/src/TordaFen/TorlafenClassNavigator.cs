@@ -352,7 +352,7 @@ namespace AlfaCore
 			}
 			anInfo.Hint	=	CreatePropertyHint( aClass, aProp );
 			SetDefaultValues( anInfo );
-			anInfo.IsRefArray	=	aProp.Type == AlfaValueType.RefArray;
+			anInfo.IsRefArray	=	aProp.Type == AlfaValueType.ReferenceArray;
 			return anInfo;
 		}
 

@@ -407,19 +407,19 @@ namespace AlfaCore
     {
       switch (aVal.Type)
       {
-        case AlfaValueType.avtBool:
+        case AlfaValueType.Boolean:
           if (aStrVal.Trim() != "") { bool.Parse(aStrVal); }
           aVal.Set(aStrVal);
           break;
-        case AlfaValueType.avtReal:
+        case AlfaValueType.Real:
           if (aStrVal.Trim() != "") { double.Parse(aStrVal); }
           aVal.Set(aStrVal);
           break;
-        case AlfaValueType.avtInt:
+        case AlfaValueType.Integer:
           if (aStrVal.Trim() != "") { int.Parse(aStrVal); }
           aVal.Set(aStrVal);
           break;
-        case AlfaValueType.avtDate:
+        case AlfaValueType.Date:
           if (aStrVal.Trim() != "") { DateTime.Parse(aStrVal); }
           aVal.Set(aStrVal);
           break;
@@ -907,7 +907,7 @@ namespace AlfaCore
           }
         }
       }
-      valueTypes[iTarget] = AlfaValueType.avtRefImage;
+      valueTypes[iTarget] = AlfaValueType.RefImage;
       if (iRef != -1)
       {
         this.RemoveColumn(aRefCol);

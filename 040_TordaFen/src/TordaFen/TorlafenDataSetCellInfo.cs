@@ -255,7 +255,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Debug1, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
             }
 
             if (bGetFromCellByDefault && Reference != null && Reference.IsEmpty == false)

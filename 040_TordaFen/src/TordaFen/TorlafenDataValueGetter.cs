@@ -135,7 +135,7 @@ namespace AlfaCore
         {
             // Accepts all three date types. Anything else returns DateTime.MinValue.
             if (!values[index].Defined() ||
-                (values[index].Type != AlfaValueType.Date && values[index].Type != AlfaValueType.DateOfBirth && values[index].Type != AlfaValueType.DateTimeInfo))
+                (values[index].Type != AlfaValueType.Date && values[index].Type != AlfaValueType.Date && values[index].Type != AlfaValueType.DateTime))
                 return DateTime.MinValue;
             return ((AlfaDateTimeValue)values[index]).Datum;
         }
@@ -204,7 +204,7 @@ namespace AlfaCore
         public AlfaDTArray GetDTArray(int index)
         {
             // Only DateOfBirthArray is accepted here.
-            if (!values[index].Defined() || values[index].Type != AlfaValueType.DateOfBirthArray)
+            if (!values[index].Defined() || values[index].Type != AlfaValueType.DateArray)
                 return new AlfaDTArray();
             return ((AlfaDateTimeCValue)values[index]).Datum;
         }

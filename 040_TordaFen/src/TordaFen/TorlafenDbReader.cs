@@ -67,7 +67,7 @@ public abstract class AlfaDbReader : IAlfaDbCursor, IDisposable
     /// 
     public virtual void Close()
     {
-        LogHelper.WriteInfo(LogSubjects.DB, $"Reader.Close() for Connection {db.GetConnectionID(conn)}");
+        LogHelper.WriteInfo(LogSubjects.Database, $"Reader.Close() for Connection {db.GetConnectionID(conn)}");
 
         StringBuilder finalMessage = new StringBuilder();
         try
@@ -87,12 +87,12 @@ public abstract class AlfaDbReader : IAlfaDbCursor, IDisposable
         {
             // Exceptions during close are logged and swallowed; callers in finally blocks never
             // see them.
-            LogHelper.WriteDebug(LogSubjects.DB, "DbReader.Close internal exception: " + ex.Message, ex);
+            LogHelper.WriteDebug(LogSubjects.Database, "DbReader.Close internal exception: " + ex.Message, ex);
         }
         finally
         {
             if (!String.IsNullOrWhiteSpace(finalMessage.ToString()))
-                LogHelper.WriteInfo(LogSubjects.DB, finalMessage.ToString());
+                LogHelper.WriteInfo(LogSubjects.Database, finalMessage.ToString());
         }
     }
 

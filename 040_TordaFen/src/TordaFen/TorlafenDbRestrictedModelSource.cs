@@ -109,7 +109,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.DATABASE, "RestrictedMS.Clear", ex, false);
+                LogHelper.WriteError(LogSubjects.Database, "RestrictedMS.Clear", ex, false);
             }
         }
         #endregion

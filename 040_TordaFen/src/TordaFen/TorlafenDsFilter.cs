@@ -753,7 +753,7 @@ namespace AlfaCore
 					  }
 					  catch (System.Exception ex)
 					  {
-						LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
 						break;
 					  }
 					case "FgColor":
@@ -764,7 +764,7 @@ namespace AlfaCore
                       }
                       catch (System.Exception ex)
                       {
-                        LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                         break;
                       }
 					case "BgColor":
@@ -775,7 +775,7 @@ namespace AlfaCore
                       }
                       catch (System.Exception ex)
                       {
-                        LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                         break;
                       }
 					case "Data":
@@ -795,7 +795,7 @@ namespace AlfaCore
 					  }
 					  catch (System.Exception ex)
 					  {
-						LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
 						break;
 					  }
 					case "Alignment":
@@ -806,7 +806,7 @@ namespace AlfaCore
 					  }
 					  catch (System.Exception ex)
 					  {
-						LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
 						break;
 					  }
 					case "FontStyle":
@@ -1012,7 +1012,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1025,7 +1025,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1053,7 +1053,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1088,7 +1088,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1101,7 +1101,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1124,7 +1124,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1186,7 +1186,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1215,7 +1215,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1243,7 +1243,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1268,7 +1268,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1292,7 +1292,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1313,7 +1313,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1337,7 +1337,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1358,7 +1358,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1383,7 +1383,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1404,7 +1404,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1459,7 +1459,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1502,7 +1502,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1791,7 +1791,7 @@ namespace AlfaCore
             }
             catch (System.Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                 throw new AlfaCoreException(string.Format(Tr.Translate("Invalid filter operation {0} in {1}."), anInstr.Args[0], anInstr.Expression));
             }
             if (filter.Operation == AlfaDsFilterOperation.None)
@@ -1805,7 +1805,7 @@ namespace AlfaCore
             }
             catch(System.Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                 throw new AlfaCoreException(string.Format(Tr.Translate("Invalid color {0} in {1}."), anInstr.Args[2], anInstr.Expression));
             }
     
@@ -1815,7 +1815,7 @@ namespace AlfaCore
             }
             catch (System.Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                 throw new AlfaCoreException(string.Format(Tr.Translate("Invalid color {0} in {1}."), anInstr.Args[3], anInstr.Expression));
             }
             return filter;
@@ -1837,7 +1837,7 @@ namespace AlfaCore
             }
             catch (System.Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                 throw new AlfaCoreException(string.Format(Tr.Translate("Invalid filter operation {0} in {1}."), anInstr.Args[0], anInstr.Expression));
             }
             if (filter.Operation == AlfaDsFilterOperation.None)

@@ -10,11 +10,11 @@ namespace AlfaCore
     /// </summary>
     public class AlfaEmailValue : AlfaValue
     {
-        public AlfaEmailValue() : base(AlfaValueType.AlfaEmailValue)
+        public AlfaEmailValue() : base(AlfaValueType.Email)
         {
         }
 
-        public AlfaEmailValue(string aMail) : base(AlfaValueType.AlfaEmailValue)
+        public AlfaEmailValue(string aMail) : base(AlfaValueType.Email)
         {
             this.datum = aMail;
         }
@@ -114,9 +114,9 @@ namespace AlfaCore
                     AlfaValueType type = aVal.Type;
                     // Only e-mail and string values are taken; any other type leaves the value
                     // cleared.
-                    if (type != AlfaValueType.AlfaEmailValue)
+                    if (type != AlfaValueType.Email)
                     {
-                        if (type != AlfaValueType.AlfaStrValue)
+                        if (type != AlfaValueType.String)
                         {
                             result = this;
                         }

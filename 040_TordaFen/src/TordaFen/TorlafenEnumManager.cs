@@ -164,7 +164,7 @@ namespace AlfaCore
 				throw new AlfaCoreException(string.Format(Tr.Translate("Cannot initialize EnumManager because: Property '{0}' has not been found."), PROP_NAME));
 			}
 
-  		  	if (nameProp.Type != AlfaValueType.TextType)
+  		  	if (nameProp.Type != AlfaValueType.Text)
 			{
 				throw new AlfaCoreException(string.Format(Tr.Translate("Cannot initialize EnumManager because: Invalid Property '{0}' type."), PROP_NAME));
 			}
@@ -176,7 +176,7 @@ namespace AlfaCore
 				throw new AlfaCoreException(string.Format(Tr.Translate("Cannot initialize EnumManager because: Property '{0}' has not been found."), PROP_CONTENT));
 			}
 
-  			if (activeProp.Type != AlfaValueType.TextValueType)
+  			if (activeProp.Type != AlfaValueType.Text)
 			{
 				throw new AlfaCoreException(string.Format(Tr.Translate("Cannot initialize EnumManager because: Invalid Property '{0}' type."), PROP_CONTENT));
 			}

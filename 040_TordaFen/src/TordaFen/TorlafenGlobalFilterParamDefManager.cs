@@ -242,7 +242,7 @@ namespace AlfaCore
             }
             catch (Exception anException)
             {
-                LogHelper.WriteError(LogSubjects.Unknown, anException.Message, anException, false);
+                LogHelper.WriteError(LogSubjects.General, anException.Message, anException, false);
             }
         }
 
@@ -279,7 +279,7 @@ namespace AlfaCore
             }
             catch (Exception anException)
             {
-                LogHelper.WriteError(LogSubjects.Unknown, anException.Message, anException, false);
+                LogHelper.WriteError(LogSubjects.General, anException.Message, anException, false);
             }
         }
 

@@ -55,7 +55,9 @@ namespace AlfaCore
         {
             UserSettings,
             WorkflowComplete,
-            AQLEditor
+            AQLEditor,
+            /// Names that the callers use for AQLEditor and UserSettings.
+            aqlHelpAttributeCommand = AQLEditor, UserOptions = UserSettings,
         }
 
         public AlfaHelpManager(AlfaModelSource aMS)

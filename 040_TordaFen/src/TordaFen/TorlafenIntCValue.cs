@@ -11,11 +11,11 @@ namespace AlfaCore
     /// </summary>
     public class AlfaIntCValue : AlfaValue
     {
-        public AlfaIntCValue() : base(AlfaValueType.AlfaIntCValue)
+        public AlfaIntCValue() : base(AlfaValueType.IntegerArray)
         {
         }
 
-        public AlfaIntCValue(AlfaIntArray aVal) : base(AlfaValueType.AlfaIntCValue)
+        public AlfaIntCValue(AlfaIntArray aVal) : base(AlfaValueType.IntegerArray)
         {
             this.datum = new AlfaIntArray(aVal);
         }
@@ -60,18 +60,18 @@ namespace AlfaCore
                 // paths this one does not clear first.
                 switch (aVal.Type)
                 {
-                    case AlfaValueType.AlfaIntCValue:
+                    case AlfaValueType.IntegerArray:
                         this.datum = new AlfaIntArray(((AlfaIntCValue)aVal).Datum);
                         break;
                     case AlfaValueType.AlfaIntValue:
                         this.datum = new AlfaIntArray();
                         ((AlfaIntArray)this.datum).Add((double)((AlfaIntValue)aVal).Datum);
                         break;
-                    case AlfaValueType.AlfaRealValue:
+                    case AlfaValueType.Real:
                         this.datum = new AlfaIntArray();
                         ((AlfaIntArray)this.datum).Add(((AlfaRealValue)aVal).Datum);
                         break;
-                    case AlfaValueType.AlfaRealCValue:
+                    case AlfaValueType.RealArray:
                         this.datum = new AlfaIntArray(((AlfaRealCValue)aVal).Datum);
                         break;
                 }
@@ -313,7 +313,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Alfa, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                 }
             }
             // If no part could be read, the value stays undefined rather than holding an empty

@@ -535,7 +535,7 @@ namespace AlfaCore
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteError(LogSubjects.AlfaModelSource, nameof(GetObjectsUsage), ex);
+					LogHelper.WriteError(LogSubjects.Model, nameof(GetObjectsUsage), ex);
 				}
 			}
 			// These sources are not part of the metamodel item list and are scanned separately
@@ -1009,7 +1009,7 @@ namespace AlfaCore
 				}
 				catch (Exception e)
 				{
-					LogHelper.WriteDebug(LogSubjects.AlfaModelSource, e.Message, e);
+					LogHelper.WriteDebug(LogSubjects.Model, e.Message, e);
 				}
 			}
 
@@ -1462,7 +1462,7 @@ namespace AlfaCore
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteError(LogSubjects.AlfaModelSource, nameof(GetObjectUsage), ex);
+						LogHelper.WriteError(LogSubjects.Model, nameof(GetObjectUsage), ex);
 					}
 				}
 			}
@@ -1712,7 +1712,7 @@ namespace AlfaCore
 				}
 				catch (Exception e)
 				{
-					LogHelper.WriteDebug(LogSubjects.AlfaModelSource, e.Message, e);
+					LogHelper.WriteDebug(LogSubjects.Model, e.Message, e);
 				}
 
 				explDef.AssemblyName = reportManager.Assembly;
@@ -2539,7 +2539,7 @@ namespace AlfaCore
 				}
 				else
 				{
-					LogHelper.WriteError(LogSubjects.AlfaModelSource, "GPDesignerNode object with null project reference");
+					LogHelper.WriteError(LogSubjects.Model, "GPDesignerNode object with null project reference");
 				}
 			}
 			// The main object is the one persisted. Only when there is none is the using object
@@ -2582,7 +2582,7 @@ namespace AlfaCore
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.AlfaModelSource, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.Model, e.Message, e);
 			}
 			#endregion
 
@@ -2674,7 +2674,7 @@ namespace AlfaCore
 				}
 				else
 				{
-					LogHelper.WriteError(LogSubjects.AlfaModelSource, "GPDesignerNode object with null project reference");
+					LogHelper.WriteError(LogSubjects.Model, "GPDesignerNode object with null project reference");
 				}
 			}
 			if (anInfo.MainObject != null)
@@ -2713,7 +2713,7 @@ namespace AlfaCore
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.AlfaModelSource, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.Model, e.Message, e);
 			}
 			#endregion
 

@@ -88,7 +88,7 @@ namespace AlfaCore
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.DB, "CheckInstanceChanges " + e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Database, "CheckInstanceChanges " + e.Message, e);
                 }
         }
 
@@ -104,7 +104,7 @@ namespace AlfaCore
             if (ms.DB == null)
                 return;
 
-            LogHelper.WriteDebug(LogSubjects.DB, "AlfaMMInfoGenerator.UpdateInDatabase START");
+            LogHelper.WriteDebug(LogSubjects.Database, "AlfaMMInfoGenerator.UpdateInDatabase START");
 
             AlfaClass clsClassInfo = ms.FindClassByName("ALFA_MM_CLASS_INFO");
             AlfaClass clsStereotypeInfo = ms.FindClassByName("ALFA_MM_STEREOTYPE_INFO");
@@ -423,16 +423,16 @@ namespace AlfaCore
                                 // a Ref. For example, a Ref whose back reference is ArrRef gives
                                 // "1/N", and a Ref with Ref back gives "1/1".
                                 string source_cardinality = "N";
-                                string target_cardinality = aProp.Type == AlfaValueType.Ref ? "1" : "N";
+                                string target_cardinality = aProp.Type == AlfaValueType.Reference ? "1" : "N";
 
                                 if (!String.IsNullOrEmpty(aProp.BackReference))
                                 {
                                     AlfaProperty p = aRefClass.GetProperty(aProp.BackReference);
                                     if (p != null)
                                     {
-                                        if (p.Type == AlfaValueType.Ref)
+                                        if (p.Type == AlfaValueType.Reference)
                                             source_cardinality = "1";
-                                        if (p.Type == AlfaValueType.ArrRef)
+                                        if (p.Type == AlfaValueType.ReferenceArray)
                                             source_cardinality = "N";
                                     }
                                 }
@@ -771,7 +771,7 @@ namespace AlfaCore
                 // One timestamp is shared by all rows inserted and updated in this run.
                 DateTime dt = DateTime.Now;
 
-                LogHelper.WriteDebug(LogSubjects.DB, "Store Created ALFA_MM_* instances: " + Created.Count);
+                LogHelper.WriteDebug(LogSubjects.Database, "Store Created ALFA_MM_* instances: " + Created.Count);
 
                 AlfaInstArray stor = new AlfaInstArray();
                 int k = 0;
@@ -798,7 +798,7 @@ namespace AlfaCore
 
                 k = 0;
 
-                LogHelper.WriteDebug(LogSubjects.DB, "Store Updated ALFA_MM_* instances: " + UpdateInDB.Count);
+                LogHelper.WriteDebug(LogSubjects.Database, "Store Updated ALFA_MM_* instances: " + UpdateInDB.Count);
 
                 while (k < UpdateInDB.Count)
                 {
@@ -816,7 +816,7 @@ namespace AlfaCore
                 if (stor.Count > 0)
                     ms.UpdateInstancesDirect(stor, false);
 
-                LogHelper.WriteDebug(LogSubjects.DB, "Check ALFA_MM_* instances to delete");
+                LogHelper.WriteDebug(LogSubjects.Database, "Check ALFA_MM_* instances to delete");
 
                 // Runs after all the fill passes. Any row read from the database that GetInstance
                 // did not return this run is treated as obsolete. Moving these calls earlier would
@@ -842,7 +842,7 @@ namespace AlfaCore
                 ms.EndInMemoryTransaction(completed, false);
             }
 
-            LogHelper.WriteDebug(LogSubjects.DB, "Recreate ALFA_MM_* class Keys");
+            LogHelper.WriteDebug(LogSubjects.Database, "Recreate ALFA_MM_* class Keys");
 
             // Keys are dropped and recreated outside the transaction and after it ends. This also
             // happens when the transaction did not commit, but not when an exception propagated
@@ -855,7 +855,7 @@ namespace AlfaCore
 
             ms.DB.WriteClasses(classes);
 
-            LogHelper.WriteDebug(LogSubjects.DB, "AlfaMMInfoGenerator.UpdateInDatabase END");
+            LogHelper.WriteDebug(LogSubjects.Database, "AlfaMMInfoGenerator.UpdateInDatabase END");
         }
 
         /// <summary>
@@ -954,7 +954,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteError(LogSubjects.DB, e.Message, e);
+                LogHelper.WriteError(LogSubjects.Database, e.Message, e);
             }
         }
 

@@ -14,7 +14,9 @@ namespace AlfaCore
 
         public string Type = "";
         public string Name = "";
-        public enum Modes {NotSpecified, None, Merge, Replace, Delete};
+        public enum Modes {NotSpecified, None, Merge, Replace, Delete,
+            /// Names that the callers use for Replace and Delete.
+            Overwrite = Replace, Removed = Delete };
         public Modes Mode;
         public string XmlElementTag { get { return XMLTAG; } }
         /// <summary>
@@ -36,7 +38,7 @@ namespace AlfaCore
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Ignor, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                     // An unreadable mode becomes None, not NotSpecified.
                     Mode = Modes.None;
                 }

@@ -225,7 +225,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.APPLICATION, "Teams GetApplicationAccessToken: " + ex.Message);
+                LogHelper.WriteDebug(LogSubjects.Application, "Teams GetApplicationAccessToken: " + ex.Message);
                 ret = new TeamsToken();
             }
 

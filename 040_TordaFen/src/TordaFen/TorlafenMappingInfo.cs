@@ -52,6 +52,14 @@ namespace AlfaCore
             Parameter = 24,
             Library = 25,
             Expression = 26,
+            /// New members: mapping sources of their own kind that the mapping designer offers (multiple
+            /// source query, SQL / native SQL; Confluence table; Excel with / without references).
+            SourceQueryMultiple_sql = 27, SourceQueryMultiple_nsql = 28, ConfluenceTable = 29, ExcelWithoutReferences = 30, ExcelWithReferences = 31,
+            /// New members: the SQL variants of Report and Column (a switch of the designer handles each next to
+            /// Report / Column, so each needs a value of its own).
+            Report_sql = 32, Column_sql = 33,
+            /// Names that the callers use for existing sources.
+            NativeSql = NativeQuery, Column = Property, Option = Parameter,
         }
         //Sync enums with TorlafenMapping
         public enum MappingStringFormatting : byte
@@ -65,6 +73,10 @@ namespace AlfaCore
             Formatted = 6,
             Delimited = 7,
             ColumnFormatting = 8,
+            /// Names that the callers use for DelimitedString and FormattedString.
+            Concatenate = DelimitedString, FormatString = FormattedString,
+            /// No meaning readable from the callers: DataSet (0).
+            None = DataSet,
         }
         #endregion
 

@@ -116,7 +116,9 @@ public class AlfaMetaModelInfo : IAlfaXmlSerializable
         ScreenMessage = APICultures,
         MMCultures = APICultures,
         // The meta-model info is stored as one whole set.
-        MetaModelInfo = All
+        MetaModelInfo = All,
+        /// Names that the callers use for None.
+        Nothing = None,
     }
 
     [JsonIgnore]
@@ -134,7 +136,17 @@ public class AlfaMetaModelInfo : IAlfaXmlSerializable
     {
         Standard,
         StandardAndConfig,
-        Config
+        Config,
+        /// Names that the callers use for Standard (the standard model only: developer side).
+        STANDARD = Standard, Developer = Standard, DevMetaModel = Standard, DBD = Standard, Model = Standard, ClassModel = Standard,
+        /// Names that the callers use for Config (the configuration part only: end user side, export of the config step).
+        Configuration = Config, EXPORT = Config, ReferenceData = Config, EndUser = Config, Expander = Config, AdoMetaModel = Config, SDG = Config,
+        /// Names that the callers use for StandardAndConfig (the whole model, the default).
+        LABEL_EXPORT = StandardAndConfig, Full = StandardAndConfig,
+        /// No meaning readable from the callers: the default StandardAndConfig.
+        Forced = StandardAndConfig, MetaModelUpdate = StandardAndConfig, PackageUpdate = StandardAndConfig, PackageExport = StandardAndConfig,
+        Custom = StandardAndConfig, Selection = StandardAndConfig, Class = StandardAndConfig, Basic = StandardAndConfig,
+        Function = StandardAndConfig, WorkbenchRunTime = StandardAndConfig, OnlyWebPresentation = StandardAndConfig,
     }
 
     [JsonIgnore]
@@ -148,6 +160,8 @@ public class AlfaMetaModelInfo : IAlfaXmlSerializable
         Single,
         MultipleByTree,
         MultipleByType,
+        /// Names that the callers use for MultipleByTree (several files).
+        Multiple = MultipleByTree,
     }
 
     [JsonIgnore]

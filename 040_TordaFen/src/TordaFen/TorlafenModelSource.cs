@@ -68,11 +68,11 @@ namespace AlfaCore
                                 break;
                             }
 
-                            ds.AddUniqueColumn(fieldName, AlfaValueType.Double, false);
+                            ds.AddUniqueColumn(fieldName, AlfaValueType.Real, false);
                             break;
                         }
 
-                        ds.AddUniqueColumn(fieldName, AlfaValueType.Double, false);
+                        ds.AddUniqueColumn(fieldName, AlfaValueType.Real, false);
                         break;
                     case TypeCode.DateTime:
                         ds.AddUniqueColumn(fieldName, AlfaValueType.DateTime, false);
@@ -204,7 +204,7 @@ namespace AlfaCore
                                     }
                                     catch (Exception e)
                                     {
-                                        LogHelper.WriteDebug(LogSubjects.ExceptionStackTrace, e.Message, e);
+                                        LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
                                     }
                                 }
                             }
@@ -594,7 +594,7 @@ namespace AlfaCore
                 {
                     if (p.IsNumeric())
                     {
-                        propType = AlfaValueType.Double;
+                        propType = AlfaValueType.Real;
                     }
                 }
 
@@ -746,7 +746,7 @@ namespace AlfaCore
                                 }
 
                                 continue;
-                            case AlfaValueType.Double:
+                            case AlfaValueType.Real:
                                 double dblVal = dbReader.GetDoubleField(colInd++, out recordIsEmpty);
                                 if (recordIsEmpty)
                                 {
@@ -772,8 +772,8 @@ namespace AlfaCore
                                 }
 
                                 continue;
-                            case AlfaValueType.LongAlfaText:
-                            case AlfaValueType.ImagePath:
+                            case AlfaValueType.Text:
+                            case AlfaValueType.Url:
                                 string pathVal = dbReader.GetStringField(colInd++, out recordIsEmpty);
                                 if (recordIsEmpty)
                                 {
@@ -785,7 +785,7 @@ namespace AlfaCore
                                 }
 
                                 continue;
-                            case AlfaValueType.Binary:
+                            case AlfaValueType.Bindata:
                                 string strVal = dbReader.GetStringField(colInd++, out recordIsEmpty);
                                 if (recordIsEmpty)
                                 {
@@ -800,7 +800,7 @@ namespace AlfaCore
                             // These types have a column in the query but no value in the row, so
                             // only the field index moves on.
                             case AlfaValueType.Unknown:
-                            case AlfaValueType.MultiPath:
+                            case AlfaValueType.Path:
                             case AlfaValueType.Procedure:
                                 colInd++;
                                 continue;
@@ -1337,7 +1337,7 @@ namespace AlfaCore
             {
                 // Rollback errors are only logged, so a caller never sees a failure from this
                 // method.
-                LogHelper.WriteDebug(LogSubjects.ExceptionStackTrace, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
             }
             finally
             {
@@ -1413,7 +1413,7 @@ namespace AlfaCore
                             v.Clear();
                         }
 
-                        if (v.Type == AlfaValueType.MultiRelation)
+                        if (v.Type == AlfaValueType.ReferenceArray)
                         {
                             ((AlfaRefCValue)v).Datum.Remove(rel.ToRef);
                         }
@@ -1434,7 +1434,7 @@ namespace AlfaCore
                         ((AlfaRefValue)v).Set(rel.ToRef);
                     }
 
-                    if (v.Type == AlfaValueType.MultiRelation)
+                    if (v.Type == AlfaValueType.ReferenceArray)
                     {
                         ((AlfaRefCValue)v).Adjoin(rel.ToRef);
                     }
@@ -1468,7 +1468,7 @@ namespace AlfaCore
                             v.Clear();
                         }
 
-                        if (v.Type == AlfaValueType.MultiRelation)
+                        if (v.Type == AlfaValueType.ReferenceArray)
                         {
                             ((AlfaRefCValue)v).Datum.Remove(rel.ToRef);
                         }

@@ -206,14 +206,14 @@ namespace AlfaCore {
 					var started = DateTime.Now;
 					this.anLicTemplateManager = new AlfaLicenseTemplateManager(ms);
 					this.anLicTemplateManager.ReadFromDatabase(AlfaReference.Empty);
-					LogHelper.WriteInfo(LogSubjects.ReadMetamodel, $"Reading license template items compelted in {DateTime.Now.Subtract(started).TotalSeconds}");
+					LogHelper.WriteInfo(LogSubjects.Model, $"Reading license template items compelted in {DateTime.Now.Subtract(started).TotalSeconds}");
 
 				}
 			} catch (Exception e) {
 				String s = "AlfaLicenseTemplateManager initialization error: ";
 				s += e.Message;
 				errorMessages.Add(s);
-				LogHelper.WriteError(LogSubjects.ReadMetamodel, s);
+				LogHelper.WriteError(LogSubjects.Model, s);
 			}
 			try {
 				multiConfigManager = new AlfaMultiConfigManager(ms);
@@ -336,14 +336,14 @@ namespace AlfaCore {
 					var started = DateTime.Now;
 					this.anLicTemplateManager = new AlfaLicenseTemplateManager(ms);
 					this.anLicTemplateManager.ReadFromDatabase(AlfaReference.Empty);
-					LogHelper.WriteInfo(LogSubjects.ReadMetamodel, $"Reading license template items compelted in {DateTime.Now.Subtract(started).TotalSeconds}");
+					LogHelper.WriteInfo(LogSubjects.Model, $"Reading license template items compelted in {DateTime.Now.Subtract(started).TotalSeconds}");
 
 				}
 			} catch (Exception e) {
 				String s = "AlfaLicenseTemplateManager initialization error: ";
 				s += e.Message;
 				errorMessages.Add(s);
-				LogHelper.WriteError(LogSubjects.ReadMetamodel, s);
+				LogHelper.WriteError(LogSubjects.Model, s);
 			}
 			try {
 				multiConfigManager = new AlfaMultiConfigManager(ms);
@@ -513,7 +513,7 @@ namespace AlfaCore {
 										if(child.HasTable) {
 											AlfaProperty backRef = child.GetProperty(prop.BackReference);
 											if(backRef != null && !backRef.IsStatic) {
-												if(backRef.IsPersistent && backRef.Type == AlfaValueType.AlfaReference) {
+												if(backRef.IsPersistent && backRef.Type == AlfaValueType.Reference) {
 													IntegrityInfo info = new IntegrityInfo(child.Name, backRef.Name);
 													aClass.IntegrityInfo.Adjoin(info);
 													// Once a matching back reference is found the
@@ -547,9 +547,9 @@ namespace AlfaCore {
 							// reference array only when it has no ref support.
 							// RebuildFullRelationHash uses neither filter.
 							if(
-								((prop.Type == AlfaValueType.AlfaReference) && !prop.IsShadow)
+								((prop.Type == AlfaValueType.Reference) && !prop.IsShadow)
 								||
-								((prop.Type == AlfaValueType.AlfaReferenceArray) && !prop.HasRefSupport)) {
+								((prop.Type == AlfaValueType.ReferenceArray) && !prop.HasRefSupport)) {
 
 								for(int j = 0; j < prop.TypeInfo.Count; j++) {
 									AlfaClass typeClass = classHash.FindByName((String)prop.TypeInfo[j]);
@@ -562,7 +562,7 @@ namespace AlfaCore {
 											AlfaClass child = childArray[k];
 											if(child.HasTable) {
 												ClassRelationInfo relInfo = new ClassRelationInfo(aClass.Name, aClass.DBTableName, prop.Name, aClass.DBFieldName(prop));
-												relInfo.IsRefArray = (prop.Type == AlfaValueType.AlfaReferenceArray);
+												relInfo.IsRefArray = (prop.Type == AlfaValueType.ReferenceArray);
 												ClassRelationInfoArray rels = (ClassRelationInfoArray)childHash[child.Name];
 												if(rels == null) {
 													rels = new ClassRelationInfoArray();
@@ -614,9 +614,9 @@ namespace AlfaCore {
 						AlfaProperty prop = aClass.GlobalProperties[a];
 						if((!prop.IsStatic) && prop.IsPersistent && (prop.TypeInfo.Count != 0)) {
 							if(
-								((prop.Type == AlfaValueType.AlfaReference))
+								((prop.Type == AlfaValueType.Reference))
 								||
-								((prop.Type == AlfaValueType.AlfaReferenceArray))
+								((prop.Type == AlfaValueType.ReferenceArray))
 							) {
 								for(int j = 0; j < prop.TypeInfo.Count; j++) {
 									AlfaClass typeClass = classHash.FindByName((String)prop.TypeInfo[j]);
@@ -627,7 +627,7 @@ namespace AlfaCore {
 											AlfaClass child = childArray[k];
 											if(child.HasTable) {
 												ClassRelationInfo relInfo = new ClassRelationInfo(aClass.Name, aClass.DBTableName, prop.Name, aClass.DBFieldName(prop));
-												relInfo.IsRefArray = (prop.Type == AlfaValueType.AlfaReferenceArray);
+												relInfo.IsRefArray = (prop.Type == AlfaValueType.ReferenceArray);
 												ClassRelationInfoArray rels = (ClassRelationInfoArray)fullRelationHash[child.Name];
 												if(rels == null) {
 													rels = new ClassRelationInfoArray();

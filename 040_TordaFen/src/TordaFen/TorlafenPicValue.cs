@@ -10,7 +10,7 @@ namespace AlfaCore
     /// </summary>
     public class AlfaPicValue : AlfaValue
     {
-        public AlfaPicValue() : base(AlfaValueType.AlfaPicValue)
+        public AlfaPicValue() : base(AlfaValueType.Picture)
         {
         }
 
@@ -46,7 +46,7 @@ namespace AlfaCore
             AlfaValue copy = this.GetCopy();
             this.Clear();
             // Only another picture value is accepted; anything else leaves the value cleared.
-            if (aValue == null || !aValue.Defined() || aValue.Type != AlfaValueType.AlfaPicValue)
+            if (aValue == null || !aValue.Defined() || aValue.Type != AlfaValueType.Picture)
             {
                 this.CheckValueChanged(copy);
                 return this;

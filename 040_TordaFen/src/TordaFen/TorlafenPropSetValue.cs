@@ -151,8 +151,8 @@ namespace AlfaCore {
 		}
     }
 	public class AlfaPropSetValue : AlfaValue {
-        public AlfaPropSetValue() : base(AlfaValueType.PropSetVal) {}
-		public AlfaPropSetValue(AlfaPropertySet aPropSet) : base(AlfaValueType.PropSetVal) {
+        public AlfaPropSetValue() : base(AlfaValueType.PropertySet) {}
+		public AlfaPropSetValue(AlfaPropertySet aPropSet) : base(AlfaValueType.PropertySet) {
 			datum = new AlfaPropertySet(aPropSet);
 		}
 		public AlfaPropertySet Datum { get => (AlfaPropertySet)datum; set => datum = value; }
@@ -205,7 +205,7 @@ namespace AlfaCore {
 				Clear();
 				// Clearing happens before the checks, so a null, undefined or differently typed
 				// source leaves this value empty.
-				if(aVal == null || !aVal.Defined() || aVal.Type != AlfaValueType.PropSetVal) return this;
+				if(aVal == null || !aVal.Defined() || aVal.Type != AlfaValueType.PropertySet) return this;
 				AlfaPropertySet aPropSet = ((AlfaPropSetValue)aVal).Datum;
 				datum = new AlfaPropertySet(aPropSet);
 				return this;

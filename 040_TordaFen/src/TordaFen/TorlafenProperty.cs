@@ -390,7 +390,7 @@ namespace AlfaCore
 		[JsonIgnore]
 		public bool IsNotAudiatableContainer =>
 			IsPersistent && !IsStatic &&
-			(type == AlfaValueType.Binary || type == AlfaValueType.Image || type == AlfaValueType.ContainerMIN);
+			(type == AlfaValueType.Bindata || type == AlfaValueType.Picture || type == AlfaValueType.ContainerMIN);
 
 		/// <summary>
 		/// Liefert true falls Änderungen der Property auditiert werden können.
@@ -409,9 +409,9 @@ namespace AlfaCore
 					return true;
 
 				return type == AlfaValueType.Boolean || type == AlfaValueType.Date || type == AlfaValueType.Time ||
-					type == AlfaValueType.Counter || type == AlfaValueType.Real || type == AlfaValueType.Reference ||
-					type == AlfaValueType.String || type == AlfaValueType.Password || type == AlfaValueType.Text ||
-					type == AlfaValueType.DateTime || type == AlfaValueType.ReferenceId || type == AlfaValueType.EmailAddress;
+					type == AlfaValueType.Integer || type == AlfaValueType.Real || type == AlfaValueType.Reference ||
+					type == AlfaValueType.String || type == AlfaValueType.String || type == AlfaValueType.Text ||
+					type == AlfaValueType.DateTime || type == AlfaValueType.Reference || type == AlfaValueType.Email;
 			}
 		}
 
@@ -538,7 +538,7 @@ namespace AlfaCore
 		}
 
 		[JsonIgnore]
-		public bool IsCounter => type == AlfaValueType.Counter && !(counterStart < 0);
+		public bool IsCounter => type == AlfaValueType.Integer && !(counterStart < 0);
 
 		/// <summary>
 		/// Übernahme der Werte aus einem anderen Property
@@ -755,7 +755,7 @@ namespace AlfaCore
 			AlfaValue value = AlfaValue.MakeValue(type);
 			if (type == AlfaValueType.Real)
 				((AlfaRealValue)value).Precision = precision;
-			if (type == AlfaValueType.RealC)
+			if (type == AlfaValueType.RealArray)
 				((AlfaRealCValue)value).Precision = precision;
 			return value;
 		}
@@ -797,8 +797,8 @@ namespace AlfaCore
 				return false;
 
 			if (type == AlfaValueType.String || type == AlfaValueType.Boolean ||
-				type == AlfaValueType.Counter || type == AlfaValueType.Real ||
-				type == AlfaValueType.ReferenceId || type == AlfaValueType.EmailAddress ||
+				type == AlfaValueType.Integer || type == AlfaValueType.Real ||
+				type == AlfaValueType.Reference || type == AlfaValueType.Email ||
 				IsDateTime || type == AlfaValueType.Reference)
 				return true;
 			return false;
@@ -815,9 +815,9 @@ namespace AlfaCore
 				return false;
 
 			if (type == AlfaValueType.String || type == AlfaValueType.Boolean ||
-				type == AlfaValueType.Counter || type == AlfaValueType.Real ||
-				type == AlfaValueType.ReferenceId || type == AlfaValueType.Text ||
-				type == AlfaValueType.Password || type == AlfaValueType.EmailAddress ||
+				type == AlfaValueType.Integer || type == AlfaValueType.Real ||
+				type == AlfaValueType.Reference || type == AlfaValueType.Text ||
+				type == AlfaValueType.String || type == AlfaValueType.Email ||
 				IsDateTime || type == AlfaValueType.Reference)
 				return true;
 			return false;
@@ -831,9 +831,9 @@ namespace AlfaCore
 		public bool IsSimple()
 		{
 			if (type == AlfaValueType.String || type == AlfaValueType.Boolean ||
-				type == AlfaValueType.Counter || type == AlfaValueType.Real ||
-				type == AlfaValueType.Text || type == AlfaValueType.Password ||
-				type == AlfaValueType.ReferenceId || type == AlfaValueType.EmailAddress ||
+				type == AlfaValueType.Integer || type == AlfaValueType.Real ||
+				type == AlfaValueType.Text || type == AlfaValueType.String ||
+				type == AlfaValueType.Reference || type == AlfaValueType.Email ||
 				IsDateTime)
 				return true;
 			return false;
@@ -870,7 +870,7 @@ namespace AlfaCore
 			{
 				if (!IsStatic && IsPersistent)
 				{
-					if (type == AlfaValueType.String || type == AlfaValueType.Counter || type == AlfaValueType.EmailAddress || type == AlfaValueType.Real ||
+					if (type == AlfaValueType.String || type == AlfaValueType.Integer || type == AlfaValueType.Email || type == AlfaValueType.Real ||
 					   type == AlfaValueType.Boolean || type == AlfaValueType.Reference || IsDateTime)
 					{
 						return true;
@@ -1280,7 +1280,7 @@ namespace AlfaCore
 				}
 				catch (Exception ex)
 				{
-					QuanoLix.LogHelper.WriteDebug(LogSubjects.ApplicationObjects, ex.Message, ex);
+					QuanoLix.LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
 				}
 			}
 			accessibility = XmlSerializableUtils.GetEnum(reader, "Accessibility", AlfaAccessibility.Private);
@@ -1329,7 +1329,7 @@ namespace AlfaCore
 
 			// EmailAddress properties always get size 512 (EMAILVALUE_SIZE), whatever Size the
 			// file holds.
-			if (Type == AlfaValueType.EmailAddress)
+			if (Type == AlfaValueType.Email)
 				Size = EMAILVALUE_SIZE;
 
             IsCalculated = XmlSerializableUtils.GetBoolean(reader, "IsCalculated", false);
@@ -1377,7 +1377,7 @@ namespace AlfaCore
 								}
 								catch (Exception ex)
 								{
-									QuanoLix.LogHelper.WriteDebug(LogSubjects.ApplicationObjects, ex.Message, ex);
+									QuanoLix.LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
 								}
 								break;
 						}
@@ -1484,7 +1484,7 @@ namespace AlfaCore
 			if (helpFile != "")
 				xmlWriter.WriteAttributeString("HelpFile", helpFile);
 
-			if (counterStart >= 0 && type == AlfaValueType.Counter)
+			if (counterStart >= 0 && type == AlfaValueType.Integer)
 				xmlWriter.WriteAttributeString("CounterStart", counterStart.ToString());
 
 			// The default value is written as a child element. The reader still accepts the older
@@ -1671,7 +1671,7 @@ namespace AlfaCore
             }
         }
 
-		private static readonly AlfaValueType[] _referencePropertyTypes = { AlfaValueType.Reference, AlfaValueType.Relation, AlfaValueType.Dictionary, AlfaValueType.ActiveReferenceDictionary };
+		private static readonly AlfaValueType[] _referencePropertyTypes = { AlfaValueType.Reference, AlfaValueType.Relation, AlfaValueType.KeyValue, AlfaValueType.KeyValue };
 
         /// <summary>
         /// Dictionary and ActiveReferenceDictionary count as reference-like types here, unlike in
@@ -1707,6 +1707,8 @@ namespace AlfaCore
 			Manual = 1,
 			ManualAndAutomated = 2,
 			NotTranslatable = 3,
+			/// Names that the callers use for None (not translatable) and ManualAndAutomated.
+			NotDataTranslatable = None, otTransDisable = None, DataTranslatable = ManualAndAutomated,
 		}
 	} // class
 }    // namespace

@@ -8,8 +8,8 @@ namespace AlfaCore {
 	/// Defined() is false for both null and zero-count data.
 	/// </summary>
 	public class AlfaRefCValue : AlfaValue {
-        public AlfaRefCValue() : base(AlfaValueType.RefCVal) {}
-		public AlfaRefCValue(AlfaRefArray aVal) : base(AlfaValueType.RefCVal) {
+        public AlfaRefCValue() : base(AlfaValueType.ReferenceArray) {}
+		public AlfaRefCValue(AlfaRefArray aVal) : base(AlfaValueType.ReferenceArray) {
 			// Copies the array so later changes to the caller's array do not reach this value.
 			datum = new AlfaRefArray(aVal);
 		}
@@ -29,12 +29,12 @@ namespace AlfaCore {
 				}
 				switch(aVal.Type) {
 					// A single reference becomes a one-element collection.
-					case AlfaValueType.RefVal: {
+					case AlfaValueType.Reference: {
 						AlfaRefValue v = (AlfaRefValue)aVal;
 						datum = new AlfaRefArray(new AlfaReference(v.Datum));
 						break;
 					}
-					case AlfaValueType.RefCVal: {
+					case AlfaValueType.ReferenceArray: {
 						AlfaRefArray v = ((AlfaRefCValue)aVal).Datum;
 						// An empty source collection clears this value rather than storing an
 						// empty array, keeping null as the only undefined form.

@@ -70,7 +70,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.TORDAFEN, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
             }
         }
 
@@ -97,7 +97,7 @@ namespace AlfaCore
             {
                 AlfaRelation aRel = relations[i];
 
-                if (this.db.DriverType == AlfaDbDriverType.MSSQL)
+                if (this.db.DriverType == AlfaDbDriverType.SqlServer)
                 {
                     if (InsertRelationWithCheck(aClass, aRel))
                         res++;
@@ -141,7 +141,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TORDAFEN, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                         }
                     }
                     else
@@ -152,7 +152,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TORDAFEN, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                         }
 
                     }
@@ -179,7 +179,7 @@ namespace AlfaCore
             if (!aProp.IsPersistent)
                 return "";
 
-            if (aProp.Type == AlfaValueType.REFERENCE)
+            if (aProp.Type == AlfaValueType.Reference)
             {
                 sql = "UPDATE " + aClass.DBTableName + " SET " + aClass.DBFieldName(aProp) +
                     " = " + "'" + aRel.ToRef.ToString() + "'" +
@@ -218,7 +218,7 @@ namespace AlfaCore
                 return "";
 
             string sql = "";
-            if (aProp.Type == AlfaValueType.REF_ARRAY)
+            if (aProp.Type == AlfaValueType.ReferenceArray)
             {
                 int integrityp = 0;
                 if (aProp.IsIntegrity)
@@ -261,7 +261,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TORDAFEN, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                         }
                     }
                     else
@@ -272,7 +272,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TORDAFEN, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                         }
 
                     }
@@ -292,7 +292,7 @@ namespace AlfaCore
                 return "";
 
             string sql = "";
-            if (aProp.Type == AlfaValueType.REFERENCE)
+            if (aProp.Type == AlfaValueType.Reference)
             {
                 sql = "UPDATE " + aClass.DBTableName + " SET " + aClass.DBFieldName(aProp) +
                     " = " + "'" + aRel.ToRef.ToString() + "'" +
@@ -342,7 +342,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TORDAFEN, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                         }
                     }
                     else
@@ -353,7 +353,7 @@ namespace AlfaCore
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TORDAFEN, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                         }
 
                     }
@@ -372,7 +372,7 @@ namespace AlfaCore
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.TORDAFEN, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                     }
                 }
                 else
@@ -383,7 +383,7 @@ namespace AlfaCore
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.TORDAFEN, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                     }
                 }
                 sqls.Clear();
@@ -402,7 +402,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.TORDAFEN, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                 return false;
             }
         }
@@ -422,7 +422,7 @@ namespace AlfaCore
                 return false;
 
             string sql = "";
-            if (aProp.Type == AlfaValueType.REFERENCE)
+            if (aProp.Type == AlfaValueType.Reference)
             {
                 sql = "IF EXISTS (SELECT ALFA_INSTID FROM {0} WHERE ALFA_INSTID = {1})\r\n" +
                     "UPDATE {2} SET {3} = '{4}' WHERE ALFA_INSTID = {5}";
@@ -448,7 +448,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.TORDAFEN, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                 return false;
             }
         }
@@ -475,7 +475,7 @@ namespace AlfaCore
         public virtual AlfaRelationArray ReadInstanceRelations(AlfaClass aClass, AlfaReference aRef, int aPropId)
         {
             AlfaProperty aProp = aClass.GlobalProperties[aPropId];
-            if (aProp.Type == AlfaValueType.REFERENCE)
+            if (aProp.Type == AlfaValueType.Reference)
             {
                 AlfaRelationArray result = new AlfaRelationArray();
 
@@ -549,7 +549,7 @@ namespace AlfaCore
 
                         // Only values already present as reference arrays are extended. A property
                         // with no value on the instance, or of another type, is skipped silently.
-                        foreach (var val in instHash[fromRef].Select(inst => inst.GetValue(propName)).Where(val => val != null && val.Type == AlfaValueType.REF_ARRAY))
+                        foreach (var val in instHash[fromRef].Select(inst => inst.GetValue(propName)).Where(val => val != null && val.Type == AlfaValueType.ReferenceArray))
                         {
                             ((AlfaRefCValue)val).Add(toRef);
                         }
@@ -579,7 +579,7 @@ namespace AlfaCore
                     continue;
 
                 AlfaProperty shadow = ms.ClassModelManager.GetBackProperty(aProp); 
-                if (shadow != null && shadow.Type == AlfaValueType.REF_ARRAY && aProp.Type == AlfaValueType.REFERENCE)
+                if (shadow != null && shadow.Type == AlfaValueType.ReferenceArray && aProp.Type == AlfaValueType.Reference)
                 {
                     foreach (var inst in instHash.Values)
                     {
@@ -599,7 +599,7 @@ namespace AlfaCore
 
                 // Names collected here drive the third pass, which reads back references stored as
                 // table columns instead of RELATIONS rows.
-                if (shadow != null && aProp.Type == AlfaValueType.REF_ARRAY)
+                if (shadow != null && aProp.Type == AlfaValueType.ReferenceArray)
                 {
                     arraytoRefProps.Add(aProp.Name);
                 }
@@ -627,7 +627,7 @@ namespace AlfaCore
                         if (prop == null)
                             continue;
 
-                        foreach (var val in instHash[toRef].Select(inst => inst.GetValue(prop.Name)).Where(val => val != null && val.Type == AlfaValueType.REF_ARRAY))
+                        foreach (var val in instHash[toRef].Select(inst => inst.GetValue(prop.Name)).Where(val => val != null && val.Type == AlfaValueType.ReferenceArray))
                         {
                             ((AlfaRefCValue)val).Add(fromRef);
                         }
@@ -659,7 +659,7 @@ namespace AlfaCore
                 if (prop == null)
                     continue;
 
-                if (prop.Type == AlfaValueType.REF_ARRAY && arraytoRefProps.Contains(prop.Name))
+                if (prop.Type == AlfaValueType.ReferenceArray && arraytoRefProps.Contains(prop.Name))
                 {
                     foreach (string cr in this.db.GetSizeAwareInExpressions(instHash.Keys))
                     {
@@ -673,7 +673,7 @@ namespace AlfaCore
                                 continue;
 
                             AlfaProperty aProp = aClass.GlobalProperties.Find(prop.BackReference);
-                            if (aProp != null && aProp.Type == AlfaValueType.REFERENCE)
+                            if (aProp != null && aProp.Type == AlfaValueType.Reference)
                             {
 
                                 // The column holds the target's reference string, so the loaded
@@ -700,7 +700,7 @@ namespace AlfaCore
                                                 continue;
 
                                             var propA = aInst.Class.GlobalProperties.Find(prop.Name);
-                                            if (prop != null && prop.Type == AlfaValueType.REF_ARRAY)
+                                            if (prop != null && prop.Type == AlfaValueType.ReferenceArray)
                                             {
                                                 // If the instance has no array value yet, a new one
                                                 // is created and stored back with PutValue.
@@ -775,7 +775,7 @@ namespace AlfaCore
             AlfaDataSet res = new AlfaDataSet();
             res.ModelSource = ms;
             for (int i = 0; i < lstProps.Count; i++) //добавляем колонки
-                res.AddColumn(lstProps[i], AlfaValueType.REF_ARRAY, false);
+                res.AddColumn(lstProps[i], AlfaValueType.ReferenceArray, false);
 
             for (int i = 0; i < refs.Count; i++)
             {
@@ -795,7 +795,7 @@ namespace AlfaCore
                     //(ReadPrimaryProperties отрабатывает только с простыми значениями)
                     AlfaRelationArray relations = null;
                     AlfaProperty prop = iClass.GlobalProperties[propId];
-                    if (prop.Type == AlfaValueType.REFERENCE)
+                    if (prop.Type == AlfaValueType.Reference)
                     {
                         relations = ReadEmbededRelation(iClass, aRef, propId);
                     }
@@ -998,13 +998,13 @@ namespace AlfaCore
             AlfaProperty aProp = fromClass.GlobalProperties[aRel.PropId];
             int affectedRows = 0;
             string sql = "";
-            if (aProp.Type == AlfaValueType.REFERENCE)
+            if (aProp.Type == AlfaValueType.Reference)
             {
                 sql = "UPDATE " + fromClass.DBTableName + " SET " + fromClass.DBFieldName(aProp) +
                     " = NULL WHERE REFSTR = " + "'" + aRel.FromRef + "'";
             }
 
-            if (aProp.Type == AlfaValueType.REF_ARRAY)
+            if (aProp.Type == AlfaValueType.ReferenceArray)
             {
                 sql = "DELETE FROM RELATIONS WHERE FROMREF = " + "'" + aRel.FromRef + "'" +
                     " AND PROPERTY = N'" + aProp.Name + "'";
@@ -1031,13 +1031,13 @@ namespace AlfaCore
                     return affectedRows > 0;
 
                 sql = "";
-                if (aProp.Type == AlfaValueType.REFERENCE)
+                if (aProp.Type == AlfaValueType.Reference)
                 {
                     sql = "UPDATE " + toClass.DBTableName + " SET " + toClass.DBFieldName(aProp) +
                         " = NULL WHERE REFSTR = " + "'" + aRel.ToRef + "'";
                 }
 
-                if (aProp.Type == AlfaValueType.REF_ARRAY)
+                if (aProp.Type == AlfaValueType.ReferenceArray)
                 {
                     // The mirror row runs from the target back to the source, so FROMREF and TOREF
                     // are swapped relative to the forward row.
@@ -1186,7 +1186,7 @@ namespace AlfaCore
                     continue;
                 if (rProp.IsStatic || !rProp.IsPersistent)
                     continue;
-                if (rProp.Type != AlfaValueType.REFERENCE)
+                if (rProp.Type != AlfaValueType.Reference)
                     continue;
 
                 string dbField = rClass.DBFieldName(rProp);
@@ -1358,7 +1358,7 @@ namespace AlfaCore
                     }
 
                     // Свойство не является массивом ссылок, удаляем его из таблицы relations
-                    if (aProps[rel.PropId].Type != AlfaValueType.REF_ARRAY)
+                    if (aProps[rel.PropId].Type != AlfaValueType.ReferenceArray)
                     {
                         res += DeleteRelationFromTable(rel);
                         continue;

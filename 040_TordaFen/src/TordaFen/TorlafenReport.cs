@@ -62,6 +62,8 @@ namespace AlfaCore
       Always = 1,
       Never = 2,
       Obsolete = 3,
+      /// Names that the callers use for Always (pivot analysis on), Optional and Never.
+      PivotTable = Always, Mixed = Always, ByReport = Optional, Query = Never, Simple = Never, NoPivot = Never,
     }
 
     public enum ChartViewModeType
@@ -69,6 +71,10 @@ namespace AlfaCore
       None = 0,
       Standard = 1,
       Custom = 2,
+      /// Names that the callers use for Standard and Custom.
+      Default = Standard, Customized = Custom,
+      /// New members: chart view modes of their own kind that the report handlers tell apart.
+      OnlyCharts = 3, ChartViewWithDataSet = 4, DataWorkbench = 5, Portfolio = 6,
     }
 
     public enum States
@@ -83,6 +89,10 @@ namespace AlfaCore
       Initialized = 6,
       Completed = 7,
       Actual = 8,
+      /// Names that the callers use for Plan, Active and Retired (the life-cycle state of a report).
+      PLAN = Plan, DRAFT = Plan, Design = Plan, Modified = Plan,
+      ACTIVE = Active, Activated = Active, Accepted = Active, Applicable = Active, Enabled = Active, Released = Active, VALIDATED = Active, rsValid = Active,
+      RETIRED = Retired, DEPRECATED = Retired,
     }
 
     public enum Types
@@ -97,6 +107,31 @@ namespace AlfaCore
       Navigation = 7,
       NativeQuery = 8,
       AQLQuery = 9,
+      /// Names that the callers use for the report types, by meaning (aliases).
+      /// Unknown (no type set):
+      Undefined = Unknown,
+      /// Query (the model query report, whose query is kept, AQL):
+      Report = Query, SimpleReport = Query, MobileReport = Query, List = Query, ListReport = Query, Table = Query, TableReport = Query,
+      QueryReport = Query, ReportQuery = Query, ReportForAnalysis = Query, ReportDefinition = Query, INTERNAL = Query,
+      AQL = Query, Aql = Query, AqlReport = Query, Alfa = Query, CQLQuery = Query, SystemQuery = Query,
+      /// NativeSql (a report on a native SQL statement):
+      SQL = NativeSql, SQLQuery = NativeSql, SqlReport = NativeSql,
+      /// Custom (reports recognised by their template: widgets, views, charts, documents, cockpits):
+      Widget = Custom, CustomReport = Custom, UserDefined = Custom, View = Custom, Presentation = Custom, Cockpit = Custom,
+      BigCockpit = Custom, BlindCockpit = Custom, WebCockpit = Custom, WebCockpitTile = Custom, Chart = Custom, ChartReport = Custom,
+      Diagram = Custom, Gantt = Custom, Map = Custom, ParentChildSemanticView = Custom, QueryFilterAssistant = Custom, Form = Custom,
+      FormletteReport = Custom, Flow = Custom, Mind = Custom, UniGrid = Custom, TemplateReport = Custom, RTF = Custom,
+      RichTextReport = Custom, PdfReport = Custom, EmailTemplate = Custom, TextReport = Custom, HtmlReport = Custom, HTML = Custom,
+      DataEntry = Custom, Compound = Custom, ProcessFlowReport = Custom, StaticReport = Custom, STReport = Custom, DPReport = Custom,
+      REP_ENGINE = Custom, REP_ENGINE_XLSX = Custom, REP_EXCELJS = Custom, REP_INFO = Custom, REP_XSL = Custom, biDW = Custom,
+      /// ObjectView (a report on one object):
+      Object = ObjectView, ObjectPropertyReport = ObjectView, InstanceReport = ObjectView,
+      /// Extern (a report outside the model: URL or web page):
+      EXTERNAL = Extern, Url = Extern, Web = Extern,
+      /// Navigation (tree and group navigation reports):
+      Tree = Navigation, RootTree = Navigation, Models = Navigation, Group = Navigation,
+      /// No meaning readable from the callers: Unknown.
+      ADF = Unknown, CC = Unknown, IAL = Unknown, SPARQL = Unknown, JSON = Unknown,
     }
 
     protected Types type = Types.Unknown;
@@ -691,7 +726,7 @@ namespace AlfaCore
       }
       catch (Exception e)
       {
-        LogHelper.WriteDebug(QuanoLix.LogSubjects.RT, e.Message, e);
+        LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, e.Message, e);
         type = Types.Unknown;
       }
 
@@ -707,7 +742,7 @@ namespace AlfaCore
       }
       catch (Exception e)
       {
-        LogHelper.WriteDebug(QuanoLix.LogSubjects.RT, e.Message, e);
+        LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, e.Message, e);
         if (str.Equals("Normal"))
         {
           objectViewMode = ObjectViewMode.Normal_ObjectViwer;
@@ -786,7 +821,7 @@ namespace AlfaCore
         }
         catch (Exception e)
         {
-          LogHelper.WriteDebug(QuanoLix.LogSubjects.RT, e.Message, e);
+          LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, e.Message, e);
           uaType = FunctionUsageType.NoUsage;
         }
       }
@@ -878,7 +913,7 @@ namespace AlfaCore
         }
         catch (Exception e)
         {
-          LogHelper.WriteDebug(QuanoLix.LogSubjects.RT, e.Message, e);
+          LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, e.Message, e);
           type = Types.Unknown;
         }
 
@@ -892,7 +927,7 @@ namespace AlfaCore
       }
       catch (Exception e)
       {
-        LogHelper.WriteDebug(QuanoLix.LogSubjects.RT, e.Message, e);
+        LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, e.Message, e);
         if (str.Equals("Normal"))
         {
           objectViewMode = ObjectViewMode.Normal_ObjectViwer;
@@ -911,7 +946,7 @@ namespace AlfaCore
       }
       catch (Exception e)
       {
-        LogHelper.WriteDebug(QuanoLix.LogSubjects.RT, e.Message, e);
+        LogHelper.WriteDebug(QuanoLix.LogSubjects.Core, e.Message, e);
         if (str.Equals("Normal"))
         {
           objectViewMode = ObjectViewMode.Normal_ObjectViwer;
@@ -1424,22 +1459,22 @@ namespace AlfaCore
                 AlfaValueType type = prop.Type;
                 switch (type)
                 {
-                  case AlfaValueType.IntVal:
-                  case AlfaValueType.ReaVal:
-                  case AlfaValueType.DateTimeVal:
+                  case AlfaValueType.Integer:
+                  case AlfaValueType.Real:
+                  case AlfaValueType.DateTime:
                     ctrl.Type = AlfaControlDef.EDIT;
                     break;
-                  case AlfaValueType.StringEnum:
+                  case AlfaValueType.EnumString:
                     ctrl.Type = AlfaControlDef.COMBOBOX;
                     ctrl.SubType = "StringEnum";
-                    ctrl.ValueType = AlfaValueType.StringVal;
+                    ctrl.ValueType = AlfaValueType.String;
                     ctrl.Range = ",true,false";
                     break;
                   case AlfaValueType.RefStr_:
                   case AlfaValueType.MandateArray_:
-                  case AlfaValueType.StringVal:
+                  case AlfaValueType.String:
                   case AlfaValueType.StringArray:
-                  case AlfaValueType.IntegerRef:
+                  case AlfaValueType.Reference:
                     if (prop.Name.ToUpperInvariant() == "REFSTR")
                     {
                       ctrl.ValueType = AlfaValueType.IDRef;
@@ -1448,10 +1483,10 @@ namespace AlfaCore
                     }
                     else if (prop.Name.ToUpperInvariant() == "MANDATEMASK")
                     {
-                      ctrl.ValueType = AlfaValueType.References;
+                      ctrl.ValueType = AlfaValueType.ReferenceArray;
                       ctrl.MultiSelect = true;
                       ctrl.Type = AlfaControlDef.CHECKEDCOMBOBOX;
-                      ctrl.ValueType = AlfaValueType.References;
+                      ctrl.ValueType = AlfaValueType.ReferenceArray;
                       ctrl.Methods.Clear();
                       meth = new AlfaMethod("GetMandatesDataSet", "OnGetControlData");
                       ctrl.Methods.Add(meth);
@@ -1484,7 +1519,7 @@ namespace AlfaCore
                     }
                     break;
                   case AlfaValueType.IDRef:
-                  case AlfaValueType.References:
+                  case AlfaValueType.ReferenceArray:
                     ctrl.MultiSelect = true;
                     ctrl.Type = AlfaControlDef.COMBOBOX;
                     ctrl.SubType = "SqlEnum";
@@ -1743,22 +1778,22 @@ namespace AlfaCore
                     AlfaValueType type = prm.Property.Type;
                     switch (type)
                     {
-                      case AlfaValueType.IntVal:
-                      case AlfaValueType.ReaVal:
-                      case AlfaValueType.DateTimeVal:
+                      case AlfaValueType.Integer:
+                      case AlfaValueType.Real:
+                      case AlfaValueType.DateTime:
                         ctrl.Type = AlfaControlDef.EDIT;
                         break;
-                      case AlfaValueType.StringEnum:
+                      case AlfaValueType.EnumString:
                         ctrl.Type = AlfaControlDef.COMBOBOX;
                         ctrl.SubType = AlfaControlDef.SubTypes.StringEnum.ToString();
-                        ctrl.ValueType = AlfaValueType.StringVal;
+                        ctrl.ValueType = AlfaValueType.String;
                         ctrl.Range = ",true,false";
                         break;
                       case AlfaValueType.RefStr_:
                       case AlfaValueType.MandateArray_:
-                      case AlfaValueType.StringVal:
+                      case AlfaValueType.String:
                       case AlfaValueType.StringArray:
-                      case AlfaValueType.IntegerRef:
+                      case AlfaValueType.Reference:
                         if (prm.Property.Name.ToUpperInvariant() == "REFSTR")
                         {
                           // Multi-value operators (CONTAINSOR, IN, NOT IN) get a multi-select
@@ -1766,7 +1801,7 @@ namespace AlfaCore
                           // single-reference search edit.
                           if (op.Equals("CONTAINSOR") || op.Equals(AlfaSql.IN) || op.Equals(AlfaSql.NOT_IN))
                           {
-                            ctrl.ValueType = AlfaValueType.References;
+                            ctrl.ValueType = AlfaValueType.ReferenceArray;
                             ctrl.MultiSelect = true;
 
                             ctrl.Type = AlfaControlDef.CHECKEDCOMBOBOX;
@@ -1781,10 +1816,10 @@ namespace AlfaCore
                         }
                         else if (prm.Property.Name.ToUpperInvariant() == "MANDATEMASK")
                         {
-                          ctrl.ValueType = AlfaValueType.References;
+                          ctrl.ValueType = AlfaValueType.ReferenceArray;
                           ctrl.MultiSelect = true;
                           ctrl.Type = AlfaControlDef.CHECKEDCOMBOBOX;
-                          ctrl.ValueType = AlfaValueType.References;
+                          ctrl.ValueType = AlfaValueType.ReferenceArray;
                           ctrl.Methods.Clear();
                           meth = new AlfaMethod("GetMandatesDataSet", "OnGetControlData");
                           ctrl.Methods.Add(meth);
@@ -1849,7 +1884,7 @@ namespace AlfaCore
                         }
                         break;
                       case AlfaValueType.IDRef:
-                      case AlfaValueType.References:
+                      case AlfaValueType.ReferenceArray:
                         // For reference properties the operator alone chooses between multi-select
                         // and single search. Enum and report-control data methods are not
                         // consulted.
@@ -1859,7 +1894,7 @@ namespace AlfaCore
                           ctrl.MultiSelect = true;
                           ctrl.Type = AlfaControlDef.CHECKEDCOMBOBOX;
                           ctrl.SubType = "SqlEnum";
-                          ctrl.ValueType = AlfaValueType.References;
+                          ctrl.ValueType = AlfaValueType.ReferenceArray;
                         }
                         else
                         {
@@ -1999,7 +2034,7 @@ namespace AlfaCore
       // The search pattern and the result text are kept out of bookmarks, so a reopened bookmark
       // starts with an empty search.
       ctrl.SaveInBookmark = false;
-      ctrl.ValueType = AlfaValueType.StringVal;
+      ctrl.ValueType = AlfaValueType.String;
       ctrl.Height = 20;
       ctrl.Width = contWidth;
       ctrl.Caption = "Enter search pattern...";
@@ -2315,7 +2350,7 @@ namespace AlfaCore
         panel.Controls.Add(ctrl);
         ctrl.Type = AlfaControlDef.EDIT;
         ctrl.Name = "edt" + (i + 1);
-        ctrl.ValueType = AlfaValueType.StringVal;
+        ctrl.ValueType = AlfaValueType.String;
         ctrl.Height = 20;
         ctrl.Width = contWidth;
         ctrl.TabIndex = i;
@@ -2964,7 +2999,7 @@ namespace AlfaCore
       }
       catch (Exception e)
       {
-        LogHelper.WriteDebug(LogSubjects.RT, e.Message, e);
+        LogHelper.WriteDebug(LogSubjects.Core, e.Message, e);
       }
       finally
       {
@@ -3419,7 +3454,7 @@ namespace AlfaCore
       }
       catch (Exception error)
       {
-        LogHelper.WriteDebug(LogSubjects.RT, error.Message, error);
+        LogHelper.WriteDebug(LogSubjects.Core, error.Message, error);
       }
     }
 

@@ -108,7 +108,7 @@ namespace AlfaCore {
 				      this.UsedAsExceptOf = XmlConvert.ToBoolean(anAttributeValue);
 				    }
 				    catch(Exception e) {
-					    LogHelper.WriteDebug(LogSubjects.ALL, Tr.Translate("Error in conversion:") + e.Message, e);
+					    LogHelper.WriteDebug(LogSubjects.All, Tr.Translate("Error in conversion:") + e.Message, e);
 					    //ignore conversion errors, assume default value - false
 				    }
 			      break;

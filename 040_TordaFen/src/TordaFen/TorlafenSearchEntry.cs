@@ -200,7 +200,7 @@ namespace AlfaCore
 					}
 					catch (Exception exc)
 					{
-						LogHelper.WriteDebug(LogSubjects.EXCEPTION, exc.Message, exc);
+						LogHelper.WriteDebug(LogSubjects.Exception, exc.Message, exc);
 					}
 				}
 				else if (reader.Name == "Cascading")
@@ -213,7 +213,7 @@ namespace AlfaCore
 					}
 					catch (Exception exc)
 					{
-						LogHelper.WriteDebug(LogSubjects.EXCEPTION, exc.Message, exc);
+						LogHelper.WriteDebug(LogSubjects.Exception, exc.Message, exc);
 					}
 				}
 			}

@@ -136,12 +136,12 @@ namespace AlfaCore
 				throw new AlfaCoreException(Tr.Translate("To get statistics, the server must be started in debug mode."));
 
 			AlfaDataSet ds = new AlfaDataSet();
-			ds.AddColumn("Statistic", AlfaValueType.TextType, false);
-			ds.AddColumn("Value", AlfaValueType.NumberType, false);
-			ds.AddColumn("Min", AlfaValueType.NumberType, false);
-			ds.AddColumn("Max", AlfaValueType.NumberType, false);
-			ds.AddColumn("Average", AlfaValueType.NumberType, false);
-			ds.AddColumn("Last Access", AlfaValueType.DateType, false);
+			ds.AddColumn("Statistic", AlfaValueType.Text, false);
+			ds.AddColumn("Value", AlfaValueType.Real, false);
+			ds.AddColumn("Min", AlfaValueType.Real, false);
+			ds.AddColumn("Max", AlfaValueType.Real, false);
+			ds.AddColumn("Average", AlfaValueType.Real, false);
+			ds.AddColumn("Last Access", AlfaValueType.Date, false);
 
 			ds.CreateDefaultInfo();
 			ds.AddEmptyRow();

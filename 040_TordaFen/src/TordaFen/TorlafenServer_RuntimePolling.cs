@@ -20,7 +20,7 @@ namespace AlfaCore
 
 		protected override LogSubjects LogSubject
 		{
-			get { return LogSubjects.Engine; }
+			get { return LogSubjects.Core; }
 		}
 
 		protected override string Name

@@ -150,7 +150,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.CORE, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                 // A bare throw keeps the original stack trace after logging.
                 throw;
             }

@@ -293,7 +293,7 @@ namespace AlfaCore
                                         // For string properties the text is cut to the column
                                         // size. For example, a 60-character translation into a
                                         // property of size 50 keeps its first 50 characters.
-                                        if (changingProp.Type == AlfaValueType.atString && trText.Length > changingProp.Size)
+                                        if (changingProp.Type == AlfaValueType.String && trText.Length > changingProp.Size)
                                             newTextForTrans = newTextForTrans.Substring(0, changingProp.Size);
                                         
                                         // Single quotes are doubled after truncation, so the
@@ -591,7 +591,7 @@ namespace AlfaCore
                 catch (Exception getTransException)
                 {
                     exceptionThrown = true;
-                    LogHelper.WriteError(QuanoLix.LogSubjects.EXCEPTION, getTransException.Message, getTransException);
+                    LogHelper.WriteError(QuanoLix.LogSubjects.Exception, getTransException.Message, getTransException);
                     // The flag makes the outer catch rethrow this error after logging it. Any
                     // other failure is only logged, and the text computed so far is returned.
                     throw getTransException;
@@ -666,7 +666,7 @@ namespace AlfaCore
             }
             catch (System.Exception e)
             {
-                LogHelper.WriteDebug(QuanoLix.LogSubjects.EXCEPTION, e.Message, e);
+                LogHelper.WriteDebug(QuanoLix.LogSubjects.Exception, e.Message, e);
 
                 if (exceptionThrown)
                 {
@@ -781,7 +781,7 @@ namespace AlfaCore
                 }
                 catch (System.Exception e)
                 {
-                    LogHelper.WriteDebug(QuanoLix.LogSubjects.EXCEPTION, e.Message, e);
+                    LogHelper.WriteDebug(QuanoLix.LogSubjects.Exception, e.Message, e);
                 }
                 finally
                 {
@@ -922,7 +922,7 @@ namespace AlfaCore
             ms = Cntx.ModelSource;
 
             QuanoLix.ErrorState error = new QuanoLix.ErrorState();
-            error.Error = QuanoLix.AppError.OK;
+            error.Error = QuanoLix.AppError.Ok;
             error.Message = Tr.Translate("Event processed.");
             try
             {
@@ -1018,7 +1018,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(QuanoLix.LogSubjects.EXCEPTION, e.Message, e);
+                LogHelper.WriteDebug(QuanoLix.LogSubjects.Exception, e.Message, e);
                 logWriter.WriteError(e);
                 logWriter.Close();
                 logWriter.WriteError(e);
@@ -1048,7 +1048,7 @@ namespace AlfaCore
             ms = Cntx.ModelSource;
 
             QuanoLix.ErrorState error = new QuanoLix.ErrorState();
-            error.Error = QuanoLix.AppError.OK;
+            error.Error = QuanoLix.AppError.Ok;
             error.Message = Tr.Translate("Event processed.");
             try
             {

@@ -158,7 +158,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Utility, "EncodeAttributeContent: html content to transalte does not have a correct syntax: " + e.Message);
+                LogHelper.WriteDebug(LogSubjects.General, "EncodeAttributeContent: html content to transalte does not have a correct syntax: " + e.Message);
                 return EncodeAttributeContentPlainSearch(inputString, toSearch, aKeyPrefix);
             }
 
@@ -263,7 +263,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Utility, "EncodeAttributeContentPlainSearch: html content to transalte does not have a correct syntax: " + e.Message);
+                LogHelper.WriteDebug(LogSubjects.General, "EncodeAttributeContentPlainSearch: html content to transalte does not have a correct syntax: " + e.Message);
             }
 
             //Something went wrong, return the original string

@@ -10,16 +10,16 @@ namespace AlfaCore
     /// </summary>
     public class AlfaUrlValue : AlfaValue
     {
-        public AlfaUrlValue() : base(AlfaValueType.AlfaUrlValue)
+        public AlfaUrlValue() : base(AlfaValueType.Url)
         {
         }
 
-        public AlfaUrlValue(string aName, string aLink) : base(AlfaValueType.AlfaUrlValue)
+        public AlfaUrlValue(string aName, string aLink) : base(AlfaValueType.Url)
         {
             this.datum = new AlfaUri(aName, aLink);
         }
 
-        public AlfaUrlValue(string commaValue) : base(QuanoLix.AlfaValueType.AlfaUrlValue)
+        public AlfaUrlValue(string commaValue) : base(QuanoLix.AlfaValueType.Url)
         {
             // A single string is split like text input: two parts give name and link, one part
             // gives the link only.
@@ -111,11 +111,11 @@ namespace AlfaCore
                 else
                 {
                     AlfaValueType type = aVal.Type;
-                    if (type == AlfaValueType.AlfaStrValue)
+                    if (type == AlfaValueType.String)
                     {
                         result = SetFromText(((AlfaStrValue)aVal).Datum);
                     }
-                    else if (type != AlfaValueType.AlfaUrlValue)
+                    else if (type != AlfaValueType.Url)
                     {
                         result = this;
                     }

@@ -47,7 +47,7 @@ namespace AlfaCore
 		{
 			FailedLoginCount++;
 			if (maxFailedLogins > -1 && FailedLoginCount == maxFailedLogins)
-				LogHelper.WriteInfo(LogSubjects.LOGINS, String.Format(Tr.Translate("User {0} has reached the maximum number of failed logins."), name));
+				LogHelper.WriteInfo(LogSubjects.Authentication, String.Format(Tr.Translate("User {0} has reached the maximum number of failed logins."), name));
 			return maxFailedLogins > -1 && FailedLoginCount >= maxFailedLogins;
 		}
 

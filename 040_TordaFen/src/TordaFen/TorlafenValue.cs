@@ -33,29 +33,29 @@ namespace AlfaCore
         {
             switch (aType)
             {
-                case AlfaValueType.cNText: return "Integer";
+                case AlfaValueType.Text: return "Integer";
                 case AlfaValueType.cNTextArray: return "IntegerArray";
-                case AlfaValueType.cNReal: return "Real";
-                case AlfaValueType.cNRealArray: return "RealArray";
-                case AlfaValueType.cNString: return "String";
+                case AlfaValueType.Real: return "Real";
+                case AlfaValueType.RealArray: return "RealArray";
+                case AlfaValueType.String: return "String";
                 case AlfaValueType.cNStringArray: return "StringArray";
-                case AlfaValueType.cNDateTime: return "DateTime";
-                case AlfaValueType.cNDate: return "Date";
-                case AlfaValueType.cNTime: return "Time";
-                case AlfaValueType.cNTimeArray: return "TimeArray";
-                case AlfaValueType.cNBool: return "Boolean";
-                case AlfaValueType.cNInstance: return "Reference";
-                case AlfaValueType.cNInstArray: return "ReferenceArray";
-                case AlfaValueType.cNByteArray: return "ByteArray";
+                case AlfaValueType.DateTime: return "DateTime";
+                case AlfaValueType.Date: return "Date";
+                case AlfaValueType.Time: return "Time";
+                case AlfaValueType.TimeArray: return "TimeArray";
+                case AlfaValueType.Boolean: return "Boolean";
+                case AlfaValueType.Reference: return "Reference";
+                case AlfaValueType.ReferenceArray: return "ReferenceArray";
+                case AlfaValueType.ByteArray: return "ByteArray";
                 case AlfaValueType.cNLongString: return "Text";
-                case AlfaValueType.cNPropSet: return "PropertySet";
-                case AlfaValueType.cNBinData: return "Bindata";
-                case AlfaValueType.cNPicture: return "Picture";
-                case AlfaValueType.cNUrl: return "Url";
-                case AlfaValueType.cNEmail: return "Email";
-                case AlfaValueType.cNDateArray: return "DateArray";
-                case AlfaValueType.cNDateTimeArray: return "TimeArray";
-                case AlfaValueType.cNRefImage: return "RefImage";
+                case AlfaValueType.PropertySet: return "PropertySet";
+                case AlfaValueType.Bindata: return "Bindata";
+                case AlfaValueType.Picture: return "Picture";
+                case AlfaValueType.Url: return "Url";
+                case AlfaValueType.Email: return "Email";
+                case AlfaValueType.DateArray: return "DateArray";
+                case AlfaValueType.DateTimeArray: return "TimeArray";
+                case AlfaValueType.RefImage: return "RefImage";
                 default: return "Unknown";
             }
         }
@@ -153,7 +153,7 @@ namespace AlfaCore
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.DebugCore, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
             }
         }
 
@@ -383,21 +383,21 @@ namespace AlfaCore
                             return new AlfaIntValue(aIArr[index]);
                         return new AlfaIntValue();
 
-                    case AlfaValueType.cNRealArray:
+                    case AlfaValueType.RealArray:
                         AlfaRealArray aRArr = ((AlfaRealCValue)this).Datum;
 
                         if (aRArr != null && index < aRArr.Count)
                             return new AlfaRealValue(aRArr[index]);
                         return new AlfaRealValue();
 
-                    case AlfaValueType.cNTimeArray:
+                    case AlfaValueType.TimeArray:
                         AlfaDTArray aDTArr = ((AlfaDateTimeCValue)this).Datum;
 
                         if (aDTArr != null && index < aDTArr.Count)
                             return new AlfaDateTimeValue(aDTArr[index]);
                         return new AlfaDateTimeValue();
 
-                    case AlfaValueType.cNInstArray:
+                    case AlfaValueType.ReferenceArray:
                         AlfaRefArray aRefArr = ((AlfaRefCValue)this).Datum;
 
                         if (aRefArr != null && index < aRefArr.Count)
@@ -425,7 +425,7 @@ namespace AlfaCore
                     switch (this.type)
                     {
                         case AlfaValueType.cNStringArray:
-                            if (value.Type != AlfaValueType.cNString)
+                            if (value.Type != AlfaValueType.String)
                                 return;
                             AlfaStrArray aSArr = ((AlfaStrCValue)this).Datum;
                             if (aSArr == null)
@@ -448,7 +448,7 @@ namespace AlfaCore
                             // Integer arrays also accept reals, which are converted with
                             // Convert.ToInt32. That call rounds half to even, so 2.5 becomes 2 and
                             // 3.5 becomes 4.
-                            if (value.Type != AlfaValueType.cNText && value.Type != AlfaValueType.cNReal)
+                            if (value.Type != AlfaValueType.Text && value.Type != AlfaValueType.Real)
                                 return;
                             AlfaIntArray aIArr = ((AlfaIntCValue)this).Datum;
                             if (aIArr == null)
@@ -459,7 +459,7 @@ namespace AlfaCore
 
                             if (value.Defined())
                             {
-                                if (value.Type == AlfaValueType.cNText)
+                                if (value.Type == AlfaValueType.Text)
                                     aIArr[index] = ((AlfaIntValue)value).Datum;
                                 else
                                     aIArr[index] = Convert.ToInt32(((AlfaRealValue)value).Datum);
@@ -469,8 +469,8 @@ namespace AlfaCore
                             Set(aIArr);
                             break;
 
-                        case AlfaValueType.cNRealArray:
-                            if (value.Type != AlfaValueType.cNText && value.Type != AlfaValueType.cNReal)
+                        case AlfaValueType.RealArray:
+                            if (value.Type != AlfaValueType.Text && value.Type != AlfaValueType.Real)
                                 return;
                             AlfaRealArray aRArr = ((AlfaRealCValue)this).Datum;
                             if (aRArr == null)
@@ -481,7 +481,7 @@ namespace AlfaCore
 
                             if (value.Defined())
                             {
-                                if (value.Type == AlfaValueType.cNText)
+                                if (value.Type == AlfaValueType.Text)
                                     aRArr[index] = Convert.ToDouble(((AlfaIntValue)value).Datum);
                                 else
                                     aRArr[index] = ((AlfaRealValue)value).Datum;
@@ -491,8 +491,8 @@ namespace AlfaCore
                             Set(aRArr);
                             break;
 
-                        case AlfaValueType.cNTimeArray:
-                            if (value.Type != AlfaValueType.cNDateTime && value.Type != AlfaValueType.cNDate && value.Type != AlfaValueType.cNTime)
+                        case AlfaValueType.TimeArray:
+                            if (value.Type != AlfaValueType.DateTime && value.Type != AlfaValueType.Date && value.Type != AlfaValueType.Time)
                                 return;
                             AlfaDTArray aDTArr = ((AlfaDateTimeCValue)this).Datum;
                             if (aDTArr == null)
@@ -508,8 +508,8 @@ namespace AlfaCore
                             Set(aDTArr);
                             break;
 
-                        case AlfaValueType.cNInstArray:
-                            if (value.Type != AlfaValueType.cNInstance)
+                        case AlfaValueType.ReferenceArray:
+                            if (value.Type != AlfaValueType.Reference)
                                 return;
                             AlfaRefArray aRefArr = ((AlfaRefCValue)this).Datum;
                             if (aRefArr == null)
@@ -541,7 +541,7 @@ namespace AlfaCore
         {
             AlfaValue res = null;
 
-            if (valueType == AlfaValueType.cNString)
+            if (valueType == AlfaValueType.String)
             {
                 string val = this.ToString();
                 res = new AlfaStrValue { Datum = val };
@@ -553,7 +553,7 @@ namespace AlfaCore
                 res = new AlfaTextValue() { Datum = val };
             }
 
-            else if (valueType == AlfaValueType.cNText)
+            else if (valueType == AlfaValueType.Text)
             {
                 int i;
                 // A failed parse leaves i at 0, so text that is not an integer converts to 0
@@ -562,7 +562,7 @@ namespace AlfaCore
                 res = new AlfaIntValue() { Datum = i };
             }
 
-            else if (valueType == AlfaValueType.cNBool)
+            else if (valueType == AlfaValueType.Boolean)
             {
                 string val = this.ToString();
                 bool bVal;
@@ -578,20 +578,20 @@ namespace AlfaCore
                 res = new AlfaBoolValue() { Datum = bVal };
             }
 
-            else if (valueType == AlfaValueType.cNReal)
+            else if (valueType == AlfaValueType.Real)
             {
                 AlfaRealValue aVal = this as AlfaRealValue;
                 if (aVal != null)
                     res = new AlfaRealValue() { Datum = aVal.Datum };
             }
 
-            else if (valueType == AlfaValueType.cNDateTime || valueType == AlfaValueType.cNDate)
+            else if (valueType == AlfaValueType.DateTime || valueType == AlfaValueType.Date)
             {
                 AlfaDateTimeValue aVal = this as AlfaDateTimeValue;
                 if (aVal != null)
                     res = new AlfaDateTimeValue() { Datum = aVal.Datum };
             }
-            else if (valueType == AlfaValueType.cNInstance)
+            else if (valueType == AlfaValueType.Reference)
             {
                 AlfaRefValue aVal = new AlfaRefValue();
                 AlfaReference aRef;
@@ -778,7 +778,7 @@ namespace AlfaCore
         {
             // This test depends on the enum order: every type declared at or after cNByteArray
             // counts as a container. Adding enum members before that point changes this result.
-            if (aType >= AlfaValueType.cNByteArray)
+            if (aType >= AlfaValueType.ByteArray)
                 return true;
             else
                 return false;
@@ -787,7 +787,7 @@ namespace AlfaCore
         public bool IsContainer()
         {
             // Same ordering rule as the static overload, applied to this value's own type.
-            if (this.type >= AlfaValueType.cNByteArray)
+            if (this.type >= AlfaValueType.ByteArray)
                 return true;
             else
                 return false;
@@ -808,17 +808,17 @@ namespace AlfaCore
 
         public bool IsRefContainer()
         {
-            return (this.type == AlfaValueType.cNInstArray);
+            return (this.type == AlfaValueType.ReferenceArray);
         }
 
         public bool IsReference()
         {
-            return (this.type == AlfaValueType.cNInstance);
+            return (this.type == AlfaValueType.Reference);
         }
 
         public bool IsRefValue()
         {
-            return (this.type == AlfaValueType.cNInstance || this.type == AlfaValueType.cNInstArray);
+            return (this.type == AlfaValueType.Reference || this.type == AlfaValueType.ReferenceArray);
         }
 
         public bool IsText()
@@ -836,22 +836,22 @@ namespace AlfaCore
         {
             switch (aType)
             {
-                case AlfaValueType.cNText:
+                case AlfaValueType.Text:
                     return AlfaValueType.cNTextArray;
-                case AlfaValueType.cNReal:
-                    return AlfaValueType.cNRealArray;
-                case AlfaValueType.cNString:
+                case AlfaValueType.Real:
+                    return AlfaValueType.RealArray;
+                case AlfaValueType.String:
                     return AlfaValueType.cNStringArray;
-                case AlfaValueType.cNDate:
-                    return AlfaValueType.cNDateArray;
-                case AlfaValueType.cNDateTime:
-                    return AlfaValueType.cNTimeArray;
-                case AlfaValueType.cNTime:
-                    return AlfaValueType.cNDateTimeArray;
-                case AlfaValueType.cNInstance:
-                    return AlfaValueType.cNInstArray;
+                case AlfaValueType.Date:
+                    return AlfaValueType.DateArray;
+                case AlfaValueType.DateTime:
+                    return AlfaValueType.TimeArray;
+                case AlfaValueType.Time:
+                    return AlfaValueType.DateTimeArray;
+                case AlfaValueType.Reference:
+                    return AlfaValueType.ReferenceArray;
             }
-            return AlfaValueType.cNString;
+            return AlfaValueType.String;
         }
 
         /// <summary>
@@ -861,30 +861,30 @@ namespace AlfaCore
         {
             switch (aType)
             {
-                case AlfaValueType.cNText: return new AlfaIntValue();
+                case AlfaValueType.Text: return new AlfaIntValue();
                 case AlfaValueType.cNTextArray: return new AlfaIntCValue();
-                case AlfaValueType.cNReal: return new AlfaRealValue();
-                case AlfaValueType.cNRealArray: return new AlfaRealCValue();
-                case AlfaValueType.cNString: return new AlfaStrValue();
+                case AlfaValueType.Real: return new AlfaRealValue();
+                case AlfaValueType.RealArray: return new AlfaRealCValue();
+                case AlfaValueType.String: return new AlfaStrValue();
                 case AlfaValueType.cNStringArray: return new AlfaStrCValue();
-                case AlfaValueType.cNDateTime: return new AlfaDateTimeValue();
-                case AlfaValueType.cNDate: return new AlfaDateTimeValue(AlfaValueType.cNDate);
-                case AlfaValueType.cNTime: return new AlfaDateTimeValue(AlfaValueType.cNTime);
-                case AlfaValueType.cNTimeArray: return new AlfaDateTimeCValue();
-                case AlfaValueType.cNBool: return new AlfaBoolValue();
-                case AlfaValueType.cNInstance: return new AlfaRefValue();
-                case AlfaValueType.cNInstArray: return new AlfaRefCValue();
-                case AlfaValueType.cNByteArray: return new AlfaBufferValue();
+                case AlfaValueType.DateTime: return new AlfaDateTimeValue();
+                case AlfaValueType.Date: return new AlfaDateTimeValue(AlfaValueType.Date);
+                case AlfaValueType.Time: return new AlfaDateTimeValue(AlfaValueType.Time);
+                case AlfaValueType.TimeArray: return new AlfaDateTimeCValue();
+                case AlfaValueType.Boolean: return new AlfaBoolValue();
+                case AlfaValueType.Reference: return new AlfaRefValue();
+                case AlfaValueType.ReferenceArray: return new AlfaRefCValue();
+                case AlfaValueType.ByteArray: return new AlfaBufferValue();
                 case AlfaValueType.cNLongString: return new AlfaTextValue();
-                case AlfaValueType.cNPropSet: return new AlfaPropSetValue();
-                case AlfaValueType.cNBinData: return new AlfaBindataValue();
-                case AlfaValueType.cNPicture: return new AlfaPicValue();
-                case AlfaValueType.cNUrl: return new AlfaUrlValue();
-                case AlfaValueType.cNEmail: return new AlfaEmailValue();
-                case AlfaValueType.cNDateArray: return new AlfaDateTimeCValue(AlfaValueType.cNDateArray);
-                case AlfaValueType.cNDateTimeArray: return new AlfaDateTimeCValue(AlfaValueType.cNDateTimeArray);
-                case AlfaValueType.cNRefImage: return new AlfaRefImageValue();
-                case AlfaValueType.cNRefImageArray: return new AlfaRefImageArrayValue();
+                case AlfaValueType.PropertySet: return new AlfaPropSetValue();
+                case AlfaValueType.Bindata: return new AlfaBindataValue();
+                case AlfaValueType.Picture: return new AlfaPicValue();
+                case AlfaValueType.Url: return new AlfaUrlValue();
+                case AlfaValueType.Email: return new AlfaEmailValue();
+                case AlfaValueType.DateArray: return new AlfaDateTimeCValue(AlfaValueType.DateArray);
+                case AlfaValueType.DateTimeArray: return new AlfaDateTimeCValue(AlfaValueType.DateTimeArray);
+                case AlfaValueType.RefImage: return new AlfaRefImageValue();
+                case AlfaValueType.RefImageArray: return new AlfaRefImageArrayValue();
                 default: return new AlfaStrValue();
             }
         }
@@ -967,29 +967,29 @@ namespace AlfaCore
         {
             switch (aType)
             {
-                case AlfaValueType.cNText: return int.MinValue;
+                case AlfaValueType.Text: return int.MinValue;
                 case AlfaValueType.cNTextArray: return int.MinValue;
-                case AlfaValueType.cNReal: return double.MinValue;
-                case AlfaValueType.cNRealArray: return double.MinValue;
-                case AlfaValueType.cNString: return "";
+                case AlfaValueType.Real: return double.MinValue;
+                case AlfaValueType.RealArray: return double.MinValue;
+                case AlfaValueType.String: return "";
                 case AlfaValueType.cNStringArray: return "";
-                case AlfaValueType.cNDateTime: return DateTime.MinValue;
-                case AlfaValueType.cNDate: return DateTime.MinValue;
-                case AlfaValueType.cNTime: return DateTime.MinValue;
-                case AlfaValueType.cNTimeArray: return DateTime.MinValue;
-                case AlfaValueType.cNDateArray: return DateTime.MinValue;
-                case AlfaValueType.cNDateTimeArray: return DateTime.MinValue;
-                case AlfaValueType.cNBool: return false;
-                case AlfaValueType.cNInstance: return AlfaReference.Empty;
-                case AlfaValueType.cNRefImage: return new AlfaRefImage();
-                case AlfaValueType.cNInstArray: return AlfaReference.Empty;
-                case AlfaValueType.cNByteArray: return new byte[1];
+                case AlfaValueType.DateTime: return DateTime.MinValue;
+                case AlfaValueType.Date: return DateTime.MinValue;
+                case AlfaValueType.Time: return DateTime.MinValue;
+                case AlfaValueType.TimeArray: return DateTime.MinValue;
+                case AlfaValueType.DateArray: return DateTime.MinValue;
+                case AlfaValueType.DateTimeArray: return DateTime.MinValue;
+                case AlfaValueType.Boolean: return false;
+                case AlfaValueType.Reference: return AlfaReference.Empty;
+                case AlfaValueType.RefImage: return new AlfaRefImage();
+                case AlfaValueType.ReferenceArray: return AlfaReference.Empty;
+                case AlfaValueType.ByteArray: return new byte[1];
                 case AlfaValueType.cNLongString: return "";
-                case AlfaValueType.cNPropSet: return "";
-                case AlfaValueType.cNBinData: return "";
-                case AlfaValueType.cNPicture: return "";
-                case AlfaValueType.cNUrl: return "";
-                case AlfaValueType.cNEmail: return "";
+                case AlfaValueType.PropertySet: return "";
+                case AlfaValueType.Bindata: return "";
+                case AlfaValueType.Picture: return "";
+                case AlfaValueType.Url: return "";
+                case AlfaValueType.Email: return "";
 
                 default: return ""; //ERROR !
             }
@@ -1003,13 +1003,13 @@ namespace AlfaCore
         {
             switch (aType)
             {
-                case AlfaValueType.cNText:      return AlfaValueType.cNTextArray;
-                case AlfaValueType.cNReal:      return AlfaValueType.cNRealArray;
-                case AlfaValueType.cNString:    return AlfaValueType.cNStringArray;
-                case AlfaValueType.cNDateTime:  return AlfaValueType.cNTimeArray;
-                case AlfaValueType.cNDate:      return AlfaValueType.cNTimeArray;
-                case AlfaValueType.cNTime:      return AlfaValueType.cNTimeArray;
-                case AlfaValueType.cNInstance:  return AlfaValueType.cNInstArray;
+                case AlfaValueType.Text:      return AlfaValueType.cNTextArray;
+                case AlfaValueType.Real:      return AlfaValueType.RealArray;
+                case AlfaValueType.String:    return AlfaValueType.cNStringArray;
+                case AlfaValueType.DateTime:  return AlfaValueType.TimeArray;
+                case AlfaValueType.Date:      return AlfaValueType.TimeArray;
+                case AlfaValueType.Time:      return AlfaValueType.TimeArray;
+                case AlfaValueType.Reference:  return AlfaValueType.ReferenceArray;
             }
             return aType;
         }

@@ -16,7 +16,7 @@ namespace AlfaCore
 		//Если исполнение возвращается из ExitStep_Continue, то мы тоже уходим в end.
 		private ErrorState EnterStep(AlfaWorkflowStep aStep)
 		{
-			QuanoLix.LogHelper.WriteDebug(LogSubjects.WORKFLOW, "EnterStep: " + aStep.Name);
+			QuanoLix.LogHelper.WriteDebug(LogSubjects.Workflow, "EnterStep: " + aStep.Name);
 
 			ErrorState result = CheckBaseObjectForStep(aStep);
 
@@ -237,7 +237,7 @@ namespace AlfaCore
 		// the workflow object must belong to the current user
 		public static void LockWorkflow(AlfaModelSource ms, AlfaReference userRef, AlfaReference wfRef, States allowedWorkflowState)
 		{
-			QuanoLix.LogHelper.WriteDebug(LogSubjects.WORKFLOW, "LockWorkflow: " + wfRef);
+			QuanoLix.LogHelper.WriteDebug(LogSubjects.Workflow, "LockWorkflow: " + wfRef);
 
 			bool bActivateLocalThread = ms.GetActiveTransaction() == null;
 			if (bActivateLocalThread)
@@ -256,7 +256,7 @@ namespace AlfaCore
 				}
 				catch (Exception e)
 				{
-					QuanoLix.LogHelper.WriteError(LogSubjects.WORKFLOW, e.Message, e);
+					QuanoLix.LogHelper.WriteError(LogSubjects.Workflow, e.Message, e);
 					throw new WorkflowException(Tr.Translate("The workflow is already locked by another user."));
 				}
 
@@ -270,7 +270,7 @@ namespace AlfaCore
 				if (ads.Count == 0)
 				{
 					string msg = Tr.Translate("The workflow is already locked by another user.");
-					QuanoLix.LogHelper.WriteError(LogSubjects.WORKFLOW, msg);
+					QuanoLix.LogHelper.WriteError(LogSubjects.Workflow, msg);
 					throw new WorkflowException(msg);
 				}
 
@@ -278,7 +278,7 @@ namespace AlfaCore
 				if ((allowedWorkflowState != States.Undefined) && (ads.GetString(0, "State", false) != allowedWorkflowState.ToString()))
 				{
 					string msg = String.Format(Tr.Translate("The workflow cannot be locked because it does not have the state {0}."), allowedWorkflowState);
-					QuanoLix.LogHelper.WriteError(LogSubjects.WORKFLOW, msg);
+					QuanoLix.LogHelper.WriteError(LogSubjects.Workflow, msg);
 					throw new WorkflowException(msg);
 				}
 
@@ -292,7 +292,7 @@ namespace AlfaCore
 				{
 					string msg = Tr.Translate("The workflow cannot be locked because one or more workflow steps " +
 						"are already locked.");
-					QuanoLix.LogHelper.WriteError(LogSubjects.WORKFLOW, msg);
+					QuanoLix.LogHelper.WriteError(LogSubjects.Workflow, msg);
 					throw new WorkflowException(msg);
 				}
 
@@ -317,7 +317,7 @@ namespace AlfaCore
 		/// </summary>
 		public static void UnlockWorkflow(AlfaModelSource ms, AlfaReference wfRef)
 		{
-			QuanoLix.LogHelper.WriteDebug(LogSubjects.WORKFLOW, "UnlockWorkflow: " + wfRef);
+			QuanoLix.LogHelper.WriteDebug(LogSubjects.Workflow, "UnlockWorkflow: " + wfRef);
 
 			bool bActivateLocalThread = ms.GetActiveTransaction() == null;
 			if (bActivateLocalThread)
@@ -334,7 +334,7 @@ namespace AlfaCore
 			}
 			catch (Exception e)
 			{
-				QuanoLix.LogHelper.WriteDebug(LogSubjects.WORKFLOW, e.Message, e);
+				QuanoLix.LogHelper.WriteDebug(LogSubjects.Workflow, e.Message, e);
 			}
 			finally
 			{
@@ -349,7 +349,7 @@ namespace AlfaCore
 		/// </summary>
 		public static void LockStep(AlfaModelSource ms, AlfaReference userRef, AlfaReference stepRef, bool bCheckState)
 		{
-			QuanoLix.LogHelper.WriteDebug(LogSubjects.WORKFLOW, "LockStep: " + stepRef);
+			QuanoLix.LogHelper.WriteDebug(LogSubjects.Workflow, "LockStep: " + stepRef);
 
 			bool bActivateLocalThread = ms.GetActiveTransaction() == null;
 			if (bActivateLocalThread)
@@ -366,7 +366,7 @@ namespace AlfaCore
 				}
 				catch (Exception e)
 				{
-					QuanoLix.LogHelper.WriteDebug(LogSubjects.WORKFLOW, e.Message, e);
+					QuanoLix.LogHelper.WriteDebug(LogSubjects.Workflow, e.Message, e);
 					throw new AlfaSolutionException(Tr.Translate("The workflow step is locked by another user."));
 				}
 
@@ -430,7 +430,7 @@ namespace AlfaCore
 
 		public static void UnlockStep(AlfaModelSource ms, AlfaReference stepRef)
 		{
-			QuanoLix.LogHelper.WriteDebug(LogSubjects.WORKFLOW, "UnlockWorkflow: " + stepRef);
+			QuanoLix.LogHelper.WriteDebug(LogSubjects.Workflow, "UnlockWorkflow: " + stepRef);
 
 			bool bActivateLocalThread = ms.GetActiveTransaction() == null;
 			if (bActivateLocalThread)
@@ -447,7 +447,7 @@ namespace AlfaCore
 			}
 			catch (Exception e)
 			{
-				QuanoLix.LogHelper.WriteError(LogSubjects.WORKFLOW, e.Message, e);
+				QuanoLix.LogHelper.WriteError(LogSubjects.Workflow, e.Message, e);
 			}
 			finally
 			{
@@ -851,7 +851,7 @@ namespace AlfaCore
 
 		public QuanoLix.ErrorState ExitStep(AlfaWorkflowStep aStep, string aMsg, bool bEnterNextSteps)
 		{
-			QuanoLix.LogHelper.WriteDebug(LogSubjects.WORKFLOW, "ExitStep: " + aStep.Name);
+			QuanoLix.LogHelper.WriteDebug(LogSubjects.Workflow, "ExitStep: " + aStep.Name);
 
 			ErrorState result = ExecuteActions(aStep, AlfaWorkflowEvent.Types.StepExited, null);
 			if (result.IsError)

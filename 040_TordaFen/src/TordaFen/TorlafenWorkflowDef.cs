@@ -129,7 +129,10 @@ public class AlfaWorkflowCheck : IAlfaXmlSerializable
 	public enum Types
 	{
 		PRE,
-		POST
+		POST,
+		/// Names that the callers use for PRE and POST (check before / after the step).
+		Pre = PRE, PreCondition = PRE, PreStep = PRE,
+		Post = POST, PostCondition = POST, PostStep = POST,
 	}
 
 	public enum ResultTypes
@@ -450,7 +453,12 @@ public class AlfaWorkflowStepAction : IAlfaXmlSerializable
 		FinishWorkflow,
 		WithdrawWorkflow,
 		StopWorkflow,
-		AutoClosureSubworkflowSteps
+		AutoClosureSubworkflowSteps,
+		/// Names that the callers use for the step actions (aliases by meaning).
+		actExecScript = Script, actBlockAndExecSql = SQL, StartWorkflow = TriggerWorkflow, actTrigerWorkflow = TriggerWorkflow,
+		actTriggerEvent = TriggerEvent, Notify = Notification, actSendMessage = Notification,
+		/// No meaning readable from the callers: None.
+		Alfa = None, Assignment = None,
 	}
 
 	public const string XMLTAG = "AlfaWorkflowStepAction";
@@ -1038,6 +1046,10 @@ public class WorkflowButtonInfo : IAlfaXmlSerializable
 		Hidden,
 		Inherited,
 		Detail = 3,
+		/// Names that the callers use for Visible.
+		Always = Visible,
+		/// New members: visibility conditions of their own kind that the designer offers.
+		Control = 4, Security = 5, StepMasterRecordWrite = 6, StepRecordWrite = 7,
 	}
 
 	public enum WFVisibilities
@@ -1050,7 +1062,7 @@ public class WorkflowButtonInfo : IAlfaXmlSerializable
 
 	public string XmlElementTag => "WorkflowButtonInfo";
 
-	protected ButtonOperation oper = ButtonOperation.unknown;
+	protected ButtonOperation oper = ButtonOperation.Unknown;
 
 	protected Visibilities visibility = Visibilities.Inherited;
 
@@ -1188,7 +1200,7 @@ public class WorkflowButtonInfo : IAlfaXmlSerializable
 		string attribute = xmlReader.GetAttribute("Operation");
 		if (!Enum.TryParse<ButtonOperation>(attribute, out oper))
 		{
-			oper = ButtonOperation.unknown;
+			oper = ButtonOperation.Unknown;
 		}
 		attribute = xmlReader.GetAttribute("Visibility");
 		// A missing or unparsable Visibility reads as Visible, not Inherited. Enum.TryParse also

@@ -182,7 +182,7 @@ namespace AlfaDesign {
             enabled = true;
           }
         } catch (Exception ex) {
-          LogHelper.WriteDebug (LogSubjects.Special, ex.Message, ex);
+          LogHelper.WriteDebug (LogSubjects.General, ex.Message, ex);
         }
         // This result replaces the clipboard check made above.
         enabled = ADIFSchemeCheckForExpandEdit();

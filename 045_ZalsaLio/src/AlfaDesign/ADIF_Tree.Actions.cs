@@ -211,7 +211,7 @@ namespace AlfaDesign
                 // their constructor defaults.
                 if (ms.ExpandManager.IsExpand)
                 {
-                    xmlSet.Accessibility = AlfaAccessibility.Editable;
+                    xmlSet.Accessibility = AlfaAccessibility.Public;
                     xmlSet.Visibility = Visibility.Visible;
                 }
 		        scheme.Items.Add(xmlSet);
@@ -240,7 +240,7 @@ namespace AlfaDesign
                 xmlSet.Name = scheme.Items.GetUniqueName("New DB Export");
                 if (ms.ExpandManager.IsExpand)
                 {
-                    xmlSet.Accessibility = AlfaAccessibility.Editable;
+                    xmlSet.Accessibility = AlfaAccessibility.Public;
                     xmlSet.Visibility = Visibility.Visible;
                 }
                 scheme.Items.Add(xmlSet);
@@ -269,7 +269,7 @@ namespace AlfaDesign
                 xmlSet.Name = scheme.Items.GetUniqueName("New Files Export");
                 if (ms.ExpandManager.IsExpand)
                 {
-                    xmlSet.Accessibility = AlfaAccessibility.Editable;
+                    xmlSet.Accessibility = AlfaAccessibility.Public;
                     xmlSet.Visibility = Visibility.Visible;
                 }
                 scheme.Items.Add(xmlSet);
@@ -297,7 +297,7 @@ namespace AlfaDesign
 		        ADIF_ExportEntry entry = new ADIF_ExportEntry(scheme);
 		        if (ms.ExpandManager.IsExpand)
 		        {
-			        entry.Accessibility = AlfaAccessibility.Editable;
+			        entry.Accessibility = AlfaAccessibility.Public;
 			        entry.Visibility = Visibility.Visible;
 		        }		
 		        // Under a file export set, or at scheme level, ExportType keeps whatever default
@@ -356,7 +356,7 @@ namespace AlfaDesign
                 xmlSet.Name = items.GetUniqueName("Excel Export");
                 if (ms.ExpandManager.IsExpand)
                 {
-                    xmlSet.Accessibility = AlfaAccessibility.Editable;
+                    xmlSet.Accessibility = AlfaAccessibility.Public;
                     xmlSet.Visibility = Visibility.Visible;
                 }
                 items.Add(xmlSet);
@@ -383,7 +383,7 @@ namespace AlfaDesign
                                   // "Created[date]". For a Bool property named Active it reads:
                                   // <field name> "Active[boolean]". Other properties read: <field
                                   // name> "Name".
-                                  if (property.Type == AlfaValueType.Bool)
+                                  if (property.Type == AlfaValueType.Boolean)
                                   {
                                       s += " \"" + property.Name + "[boolean]\"";
                                   }
@@ -414,7 +414,7 @@ namespace AlfaDesign
                               entry.ExportTable = entry.Name + ".xlsx";
                               if (ms.ExpandManager.IsExpand)
                               {
-                                  entry.Accessibility = AlfaAccessibility.Editable;
+                                  entry.Accessibility = AlfaAccessibility.Public;
                                   entry.Visibility = Visibility.Visible;
                               }
                               xmlSet.Entries.Add(entry);
@@ -477,7 +477,7 @@ namespace AlfaDesign
                 entry.ExportTable = entry.Name + ".xml";
                 if (ms.ExpandManager.IsExpand)
                 {
-                    entry.Accessibility = AlfaAccessibility.Editable;
+                    entry.Accessibility = AlfaAccessibility.Public;
                     entry.Visibility = Visibility.Visible;
                 }
                 items.Add(entry);
@@ -495,7 +495,7 @@ namespace AlfaDesign
                             if (property.IsSimple() && !property.IsStatic && property.IsPersistent)
                             {
                                 String s = class_type.DBFieldName(property);
-                                if (property.Type == AlfaValueType.Bool)
+                                if (property.Type == AlfaValueType.Boolean)
                                 {
                                     s += " \"" + property.Name + "[boolean]\"";
                                 }
@@ -554,7 +554,7 @@ namespace AlfaDesign
                 {return;}
 		        // In expand mode the XML editor opens only for schemes marked Editable; otherwise
 		        // the command silently does nothing.
-		        if (ms.ExpandManager.IsExpand && scheme.Accessibility != AlfaAccessibility.Editable)
+		        if (ms.ExpandManager.IsExpand && scheme.Accessibility != AlfaAccessibility.Public)
 		        {return;}
 		        TreeNode curNode = SelectedNode;
 		        String strXml = XmlSerializableUtils.WriteXml(scheme);
@@ -639,7 +639,7 @@ namespace AlfaDesign
                 // to set here.
                 if (ms.ExpandManager.IsExpand)
                 {
-                    paramDef.Accessibility = AlfaAccessibility.Editable;
+                    paramDef.Accessibility = AlfaAccessibility.Public;
                 }
                 scheme.Parameters.Add(paramDef);
                 Save(scheme);

@@ -1311,7 +1311,7 @@ namespace AlfaDesign
 				// current level is to high
 				if (result.levels > ProfileMenuItem.MAX_USER_PROFILE_ITEM_SUBLEVELS)
 					{
-					AlfaGui.ShowError(Tr.Translate(AlfaError.USER_PROFILE_SUBMENU_ITEM_LEVELS_EXCEEDED));
+					AlfaGui.ShowError(Tr.Translate(AlfaError.EXPAND_PASTE_MAX_USERPROFILEITEM_SUBLEVELS));
 					return;
 					}
 				
@@ -1334,7 +1334,7 @@ namespace AlfaDesign
 					// MAX_USER_PROFILE_ITEM_SUBLEVELS + 1.
 					if (item.GetDepth(0) + 1 + currentLevel > ProfileMenuItem.MAX_USER_PROFILE_ITEM_SUBLEVELS + 1)
 						{
-						AlfaGui.ShowError(Tr.Translate(AlfaError.USER_PROFILE_SUBMENU_ITEM_LEVELS_EXCEEDED));
+						AlfaGui.ShowError(Tr.Translate(AlfaError.EXPAND_PASTE_MAX_USERPROFILEITEM_SUBLEVELS));
 						return;
 						}
 				   

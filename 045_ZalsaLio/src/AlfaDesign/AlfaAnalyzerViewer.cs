@@ -90,7 +90,7 @@ namespace AlfaDesign {
       // Each tree level indents the entry by 20 pixels, so an entry at Level 2 starts 40 pixels in
       // from the left edge of its row.
       int xoff = e.Bounds.Left+error.Level*20;
-			if (error.MessageType == AlfaMMErrorMsgType.Point) {
+			if (error.MessageType == AlfaMMErrorMsgType.None) {
         e.Graphics.DrawImage(pointBmp, xoff, e.Bounds.Top+1);
         xoff += pointBmp.Width;
       }
@@ -105,9 +105,9 @@ namespace AlfaDesign {
       // Only entries outside the Meta and Model categories change colour when selected: black when
       // selected, gray otherwise.
       bool selected = (e.State & DrawItemState.Selected)==DrawItemState.Selected;
-			if (error.Category == AlfaMMErrorCategory.Meta) {
+			if (error.Category == AlfaMMErrorCategory.None) {
         e.Graphics.DrawString(error.Message, e.Font,Brushes.DarkBlue, new RectangleF(xoff, e.Bounds.Top, e.Bounds.Right, e.Bounds.Bottom));
-      } else if (error.Category == AlfaMMErrorCategory.Model) {
+      } else if (error.Category == AlfaMMErrorCategory.None) {
         e.Graphics.DrawString(error.Message, e.Font,Brushes.Blue, new RectangleF(xoff, e.Bounds.Top, e.Bounds.Right, e.Bounds.Bottom));
       } else if (selected) {
         e.Graphics.DrawString(error.Message, e.Font,Brushes.Black, new RectangleF(xoff, e.Bounds.Top, e.Bounds.Right, e.Bounds.Bottom));

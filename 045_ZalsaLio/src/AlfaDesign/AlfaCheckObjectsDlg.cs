@@ -426,7 +426,7 @@ namespace AlfaDesign
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.AlfaError, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
 			}
 		}
 	}

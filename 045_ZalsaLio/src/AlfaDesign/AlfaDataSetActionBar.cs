@@ -114,7 +114,7 @@ namespace AlfaDesign
                 item = dropDownButton.DropDown.Items.Add(text);
                 // Drop-down items always use the Cust operation, so their name suffix comes from
                 // the text.
-                SetToolBarButtonProperies(item, ButtonOperation.Cust, text, bDefaultEnabled, bMultiSelectEnabled, true);
+                SetToolBarButtonProperies(item, ButtonOperation.Customize, text, bDefaultEnabled, bMultiSelectEnabled, true);
             }
 
             return item;
@@ -181,7 +181,7 @@ namespace AlfaDesign
 
             switch (btnOperation)
 			{
-                case ButtonOperation.NewButton: // l’azione legata al creare un nuovo record
+                case ButtonOperation.New: // l’azione legata al creare un nuovo record
                     button.Name += "Create";
                     break;
                 case ButtonOperation.Delete: // l’azione legata al cancellare un record

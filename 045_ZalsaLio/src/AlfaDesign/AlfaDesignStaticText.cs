@@ -24,7 +24,7 @@ namespace AlfaDesign
             }
             catch (Exception e)
             {
-                QuanoLix.LogHelper.WriteDebug(LogSubjects.Information, e.Message, e);
+                QuanoLix.LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
             }
 
             Margin = aCtrlDef.Style.Margin.ToWinPadding();

@@ -61,7 +61,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
 
             AlfaDRectArray dirtyRects = new AlfaDRectArray( 2 );
             switch ( state.ActionType ) {
-                case AlfaDiagramActionType.SelectRectPressed: {
+                case AlfaDiagramActionType.Selecting: {
                         // The rubber band was drawn reversibly while dragging. Drawing the same
                         // normalized rectangle again erases it, so this must run before selectRect
                         // is normalized in place or redrawn.
@@ -85,7 +85,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
                             }
                         }
                         DrawMarkers();
-                        state.ActionType = AlfaDiagramActionType.None;
+                        state.ActionType = AlfaDiagramActionType.NoAction;
                         shapeChanged = false;
                         break;
                     }
@@ -93,16 +93,16 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
                         DisplayPosition( logPoint );
                         break;
                     }
-                case AlfaDiagramActionType.None:
+                case AlfaDiagramActionType.NoAction:
                 case AlfaDiagramActionType.StandardActionSelect: {
                         // Handle simple left click
-                        state.ActionType = AlfaDiagramActionType.None;
+                        state.ActionType = AlfaDiagramActionType.NoAction;
 
                         DisplayPosition( logPoint );
                         break;
                     }
 
-                case AlfaDiagramActionType.ObjectCreate: {
+                case AlfaDiagramActionType.Creating: {
                         if ( state.ExecutedAction.Steps == AlfaDiagramObjectCreationSteps.FreehandCreation ) {
                             state.Dragged.UpdateRectangles( dirtyRects );
                         }
@@ -137,7 +137,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
                                 state.Dragged.UpdateRectangles( dirtyRects );
                                 // Objects that fail the item check are still created, but they are
                                 // not selected.
-                                if ( state.Dragged.IsValid( AlfaDiagramObjectCheck.Item ) ) {
+                                if ( state.Dragged.IsValid( AlfaDiagramObjectCheck.ForUse ) ) {
                                     AlfaDiagramCommandSelect selectCommand = new AlfaDiagramCommandSelect( diagram, state.Dragged, true );
                                     selectCommand.Execute();
                                     diagram.UndoManager.AddCommand( selectCommand );
@@ -167,7 +167,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
                         break;
                     }
 
-                case AlfaDiagramActionType.ObjectResize: {
+                case AlfaDiagramActionType.Resizing: {
                         // Draw the shape
                         if ( this.shapeChanged ) {
                             // The bounds are collected both before and after EndResize, so the old
@@ -187,7 +187,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
                             state.MoveBackRectangles( dirtyRects );
 
                             // Deselect object, if it is no longer valid
-                            if ( !state.Dragged.IsValid( AlfaDiagramObjectCheck.Item ) ) {
+                            if ( !state.Dragged.IsValid( AlfaDiagramObjectCheck.ForUse ) ) {
                                 AlfaDiagramCommandSelect selectCommand = new AlfaDiagramCommandSelect( diagram, state.Dragged, false );
                                 diagram.UndoManager.AddCommand( selectCommand );
                                 selectCommand.Execute();
@@ -201,7 +201,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
                         }
                         break;
                     }
-                case AlfaDiagramActionType.ObjectMove: {
+                case AlfaDiagramActionType.Moving: {
                         // The move distance is measured from the press point. In grid mode both
                         // points are snapped, so the distance is a whole number of grid steps:
                         // down at 23, up at 47, grid 10 gives 40 - 20 = 20.
@@ -232,7 +232,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
                                     state.MoveBackRectangles( dirtyRects );
 
                                     // Deselect object, if it is no longer valid
-                                    if ( !state.Dragged.IsValid( AlfaDiagramObjectCheck.Item ) ) {
+                                    if ( !state.Dragged.IsValid( AlfaDiagramObjectCheck.ForUse ) ) {
                                         AlfaDiagramCommandSelect selectCommand = new AlfaDiagramCommandSelect( diagram, state.Dragged, false );
                                         diagram.UndoManager.AddCommand( selectCommand );
                                         selectCommand.Execute();
@@ -274,7 +274,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
         }
 
         // On right button during freehand creation: create one vertex
-        if ( state.ActionType == AlfaDiagramActionType.ObjectCreate && state.ExecutedAction.Steps == AlfaDiagramObjectCreationSteps.FreehandCreation ) {
+        if ( state.ActionType == AlfaDiagramActionType.Creating && state.ExecutedAction.Steps == AlfaDiagramObjectCreationSteps.FreehandCreation ) {
             // Set end of one vertex and starting start for new one
             state.Dragged.EndCreateStep();
             state.Dragged.StartCreateStep( logPoint );
@@ -743,8 +743,8 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
                     logRect.Right = Math.Min( logDiagramRect.Right, formatSize.Width + y - margin2.Width );
                     logRect.Bottom = Math.Min( logDiagramRect.Bottom, x + margin1.Height );
 
-                    if ( repeatHeaderDefined && ( this.diagram.Attributes.RepeatHeader != AlfaDiagramRepeatTitle.NotInTable ) ) {
-                        if ( ( this.diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.InAllPages ) ||
+                    if ( repeatHeaderDefined && ( this.diagram.Attributes.RepeatHeader != AlfaDiagramRepeatTitle.None ) ) {
+                        if ( ( this.diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.EveryPage ) ||
                             ( ( this.diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.Odd ) && ( page != 1 ) ) ||
                             ( ( this.diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.Even ) && ( page == 1 ) ) ) {
                             noShow = false;
@@ -761,8 +761,8 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel {
                     // only replaces the top and bottom.
                     logRect.Top = Math.Min( logDiagramRect.Bottom, formatSize.Height - margin2.Height + x );
                     logRect.Bottom = Math.Min( logDiagramRect.Bottom, formatSize.Height - repeatHeaderMargin2 + x );
-                    if ( repeatFooterDefined && ( this.diagram.Attributes.RepeatFooter != AlfaDiagramRepeatTitle.NotInTable ) ) {
-                        if ( ( this.diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.InAllPages ) ||
+                    if ( repeatFooterDefined && ( this.diagram.Attributes.RepeatFooter != AlfaDiagramRepeatTitle.None ) ) {
+                        if ( ( this.diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.EveryPage ) ||
                             ( ( this.diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.Odd ) && ( page != 1 ) ) ||
                             ( ( this.diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.Even ) && ( page == 1 ) ) ) {
                             noShow = false;

@@ -926,7 +926,7 @@ namespace AlfaDesign
 #pragma warning disable CA1031
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.UI, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
             }
 #pragma warning restore CA1031
             anItem.Enabled = bEnabled;
@@ -952,7 +952,7 @@ namespace AlfaDesign
                     // loop runs backwards so RemoveAt does not skip entries.
                     for (int i = selected.Count - 1; i >= 0; i--)
                     {
-                        if (!selected[i].IsValid(AlfaDiagramObjectCheck.Design))
+                        if (!selected[i].IsValid(AlfaDiagramObjectCheck.ForEdit))
                         {
                             selected.RemoveAt(i);
                         }

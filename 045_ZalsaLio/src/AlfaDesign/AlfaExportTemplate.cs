@@ -36,7 +36,7 @@ namespace AlfaDesign
 		[AlfaDMemberAttribute( "Comment", "Comment", EditorType = typeof( BellaTra.AlfaPropGridTextEditor ), Description = "Enter comments providing information about the export definition." )]
 		public string comment;
 		
-		[AlfaDMemberAttribute( "Is Publication", "IsPublication", Group = "Publication", EditInExpand = ExpandEditModes.Release, Description = "Select True if documents attached to objects should be exported to the directory Publications located in the output directory for the export results, and if Web links attached to objects should be included in the results." )]
+		[AlfaDMemberAttribute( "Is Publication", "IsPublication", Group = "Publication", EditInExpand = ExpandEditModes.ReadOnly, Description = "Select True if documents attached to objects should be exported to the directory Publications located in the output directory for the export results, and if Web links attached to objects should be included in the results." )]
 		public bool bPublication;
 		
 		[AlfaDMemberAttribute( "Render Format", "RenderFormat", Group = "Publication", Description = "Displays the output format. MiteRex.exe publishes data in XML format." )]

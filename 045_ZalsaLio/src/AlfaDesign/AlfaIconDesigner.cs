@@ -231,7 +231,7 @@ namespace AlfaDesign
       menuItemExportPng.Enabler += new DesignToolStripItemEnabler(MenuItemEnabler);
       menuItemExportPng.Click += new EventHandler(ExportIcons);
 
-      AlfaDesignMenuItem menuItemExportASvg = mainMenuItem.CreateSubItem("ExportAllIconsSvg", Tr.Translate(AlfaUIControlTexts.SvgIcons));
+      AlfaDesignMenuItem menuItemExportASvg = mainMenuItem.CreateSubItem("ExportAllIconsSvg", Tr.Translate(AlfaUIControlTexts.ExportAllIconsSVG));
       menuItemExportASvg.UserTag = ".svg";
       menuItemExportASvg.Enabler += new DesignToolStripItemEnabler(MenuItemEnabler);
       menuItemExportASvg.Click += new EventHandler(ExportIcons);
@@ -251,7 +251,7 @@ namespace AlfaDesign
       menuItemExportPng1.Enabler += new DesignToolStripItemEnabler(MenuItemEnabler);
       menuItemExportPng1.Click += new EventHandler(ExportIcons);
 
-      AlfaDesignMenuItem menuItemExportASvg1 = mainMenuItem.CreateSubItem("ExportIconSvg", Tr.Translate(AlfaUIControlTexts.SvgIcon));
+      AlfaDesignMenuItem menuItemExportASvg1 = mainMenuItem.CreateSubItem("ExportIconSvg", Tr.Translate(AlfaUIControlTexts.ExportSelectedIconSVG));
       menuItemExportASvg1.UserTag = ".svg";
       menuItemExportASvg1.Enabler += new DesignToolStripItemEnabler(MenuItemEnabler);
       menuItemExportASvg1.Click += new EventHandler(ExportIcons);
@@ -293,7 +293,7 @@ namespace AlfaDesign
         case "ExportAllIconsBmp":
         case "ExportAllIconsPng":
         case "ExportAllIconsGif":
-          if (listBox.Items.Count == 0 || iconType == AlfaIconType.svg)
+          if (listBox.Items.Count == 0 || iconType == AlfaIconType.SVG)
           {
             item.Enabled = false;
             return;
@@ -302,7 +302,7 @@ namespace AlfaDesign
             item.Enabled = true;
           break;
         case "ExportAllIconsSvg":
-          if (listBox.Items.Count == 0 || iconType != AlfaIconType.svg)
+          if (listBox.Items.Count == 0 || iconType != AlfaIconType.SVG)
           {
             item.Enabled = false;
             return;
@@ -313,14 +313,14 @@ namespace AlfaDesign
         case "ExportIconBmp":
         case "ExportIconPng":
         case "ExportIconGif":
-          if (listBox.SelectedIndex != -1 && iconType != AlfaIconType.svg)
+          if (listBox.SelectedIndex != -1 && iconType != AlfaIconType.SVG)
             item.Enabled = true;
           else
             item.Enabled = false;
 
           break;
         case "ExportIconSvg":
-          if (listBox.SelectedIndex != -1 && iconType == AlfaIconType.svg)
+          if (listBox.SelectedIndex != -1 && iconType == AlfaIconType.SVG)
             item.Enabled = true;
           else
             item.Enabled = false;
@@ -458,7 +458,7 @@ namespace AlfaDesign
                   icon.Name = im.GetUniqueName(icon.Name, iconType);
 
                   if (designManager.ModelSource.ExpandManager.IsDeveloper)
-                    icon.Accessibility = AlfaAccessibility.Full;
+                    icon.Accessibility = AlfaAccessibility.Public;
                   else
                     icon.Accessibility = AlfaAccessibility.Public;
 
@@ -545,7 +545,7 @@ namespace AlfaDesign
             string name = fileInfo.Name.Substring(0, fileInfo.Name.Length - fileInfo.Extension.Length);
 
             // In expand mode dropped icons are public, otherwise full access.
-            AlfaAccessibility accesability = AlfaAccessibility.Full;
+            AlfaAccessibility accesability = AlfaAccessibility.Public;
             if (designManager.ModelSource.ExpandManager.IsExpand)
               accesability = AlfaAccessibility.Public;
 
@@ -555,11 +555,11 @@ namespace AlfaDesign
 
             // The svg type and non-bitmap files of the image type are stored as raw file bytes.
             // Everything else is decoded into an Image.
-            if (iconType == AlfaIconType.svg)
+            if (iconType == AlfaIconType.SVG)
             {
               imageObject = File.ReadAllBytes(filename);
             }
-            else if ((iconType == AlfaIconType.image) && (imageFormat != ImageFormat.Bmp))
+            else if ((iconType == AlfaIconType.Image) && (imageFormat != ImageFormat.Bmp))
             {
               imageObject = File.ReadAllBytes(filename);
             }
@@ -634,7 +634,7 @@ namespace AlfaDesign
         "Icon Files (*.ico)|*.ico";
 
       // For svg icons the raster filter is replaced, not extended.
-      if (iconType == AlfaIconType.svg)
+      if (iconType == AlfaIconType.SVG)
         ofd.Filter = "SVG Files (*.svg)|*.svg";
 
       ofd.Multiselect = true;
@@ -653,10 +653,10 @@ namespace AlfaDesign
           ImageFormat format = AlfaImage.GetImageFormat(filename);
           object image = null;
 
-          if (iconType == AlfaIconType.svg)
+          if (iconType == AlfaIconType.SVG)
             image = File.ReadAllBytes(filename);
 
-          else if ((iconType == AlfaIconType.image) && (format != ImageFormat.Bmp))
+          else if ((iconType == AlfaIconType.Image) && (format != ImageFormat.Bmp))
             image = File.ReadAllBytes(filename);
           else
             image = Image.FromFile(filename);
@@ -857,7 +857,7 @@ namespace AlfaDesign
       AlfaIcon icon = (AlfaIcon)listBox.Items[e.Index];
       bool selected = ((e.State & DrawItemState.Selected) == DrawItemState.Selected);
       int pictureRightPos = 0;
-      if (icon.IconType != AlfaIconType.svg)
+      if (icon.IconType != AlfaIconType.SVG)
       {
         // Raster icons are scaled to 22x22 and the bottom-left pixel's colour is made transparent.
         // Any other pixel of that colour disappears too.

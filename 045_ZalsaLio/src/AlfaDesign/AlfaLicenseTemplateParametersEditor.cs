@@ -132,7 +132,7 @@ namespace AlfaDesign
                         Caption = "§LicenseCategory",
                         Value = "§LicenseCategory",
                         Name = "§LicenseCategory",
-                        anValueType = AlfaValueType.AT_WORD,
+                        anValueType = AlfaValueType.String,
                         Hide = true,
                         IsMandate = true,
                         ParentRef = _anTemplateParent.Reference,
@@ -145,7 +145,7 @@ namespace AlfaDesign
                         Caption = "§UNIQUESERIALNUMBER",
                         Value = "§UNIQUESERIALNUMBER",
                         Name = "§UNIQUESERIALNUMBER",
-                        anValueType = AlfaValueType.AT_WORD,
+                        anValueType = AlfaValueType.String,
                         Hide = true,
                         IsMandate = true,
                         ParentRef = _anTemplateParent.Reference,
@@ -244,7 +244,7 @@ namespace AlfaDesign
                 IsMandate = chkbxMandatory.Checked,
                 Options = cmbOptions.SelectedItem != null ? ((KeyValuePair<string, string>)cmbOptions.SelectedItem).Key : string.Empty,
                 EvaluationValue = txtEvaluation.Text,
-                anValueType = AlfaValueType.AT_WORD,
+                anValueType = AlfaValueType.String,
                 SrcName = txtSrcTechName.Text,
                 Value = txtDefaultValue.Text
             };
@@ -254,7 +254,7 @@ namespace AlfaDesign
             {
                 anLicTemplateParam.Reference.InstanceId = GetMaxInstID();
             }
-            AlfaValueType aAlfaValType = AlfaValueType.AT_WORD;
+            AlfaValueType aAlfaValType = AlfaValueType.String;
             if (Enum.TryParse(cmbAlfaValueType.Text, true, out aAlfaValType))
                 anLicTemplateParam.anValueType = aAlfaValType;
 
@@ -358,7 +358,7 @@ namespace AlfaDesign
             // A parameter needs a non-blank name and caption and a value type other than AT_NULL.
             if (string.IsNullOrWhiteSpace(anLicTemplateParam.Name)
                 || string.IsNullOrWhiteSpace(anLicTemplateParam.Caption)
-                || anLicTemplateParam.anValueType == AlfaValueType.AT_NULL)
+                || anLicTemplateParam.anValueType == AlfaValueType.Unknown)
                 return false;
 
             // Uniqueness is checked only against the template's stored list. When there is none,

@@ -41,7 +41,7 @@ namespace AlfaDesign {
 		    
 			// TypeName is a display-only column derived from TYPE, so the grid shows the enum name
 			// instead of the raw integer.
-			ds.AddColumn("TypeName", AlfaValueType.stringV, false);
+			ds.AddColumn("TypeName", AlfaValueType.String, false);
 			int typeidx = ds.GetColIndex("TYPE");
 			for (int i = 0; i < ds.Count; i ++) {
 				AlfaDataSetRow row = ds[i];
@@ -81,7 +81,7 @@ namespace AlfaDesign {
             
 			// Edit is added with different flags from New and Delete, so it starts in another
 			// state.
-			ToolStripButton btEdit = AddButton(ButtonOperation.Properties, null, Tr.Translate("Edit"), false, false);
+			ToolStripButton btEdit = AddButton(ButtonOperation.Edit, null, Tr.Translate("Edit"), false, false);
 			btEdit.Click += new EventHandler(OnEditBtnClicked);
 
 			ToolStripButton btDelete = AddButton(ButtonOperation.Delete, null, Tr.Translate("Delete"), false, true);
@@ -222,33 +222,33 @@ namespace AlfaDesign {
 		protected override AlfaDataSet GetDataSet() {
 			AlfaDataSet ds = new AlfaDataSet("", "");
 			ds.ModelSource = ms;
-			ds.AddColumn("NAME", AlfaValueType.stringV, false);
-			ds.AddColumn("DESCRIPTION", AlfaValueType.stringV, false);
-			ds.AddColumn("TYPE", AlfaValueType.intV, false);
-			ds.AddColumn("ANONYMOUS", AlfaValueType.booleanV, false);
-			ds.AddColumn("GUIDE_PAGE", AlfaValueType.stringV, false);
-			ds.AddColumn("VIEW_SCHEME", AlfaValueType.stringV, false);
-			ds.AddColumn("USEARIA", AlfaValueType.booleanV, false);			
-			ds.AddColumn("HELP_INDEX", AlfaValueType.stringV, false);
-			ds.AddColumn("ADMINISTRATIVE", AlfaValueType.booleanV, false);
+			ds.AddColumn("NAME", AlfaValueType.String, false);
+			ds.AddColumn("DESCRIPTION", AlfaValueType.String, false);
+			ds.AddColumn("TYPE", AlfaValueType.Integer, false);
+			ds.AddColumn("ANONYMOUS", AlfaValueType.Boolean, false);
+			ds.AddColumn("GUIDE_PAGE", AlfaValueType.String, false);
+			ds.AddColumn("VIEW_SCHEME", AlfaValueType.String, false);
+			ds.AddColumn("USEARIA", AlfaValueType.Boolean, false);			
+			ds.AddColumn("HELP_INDEX", AlfaValueType.String, false);
+			ds.AddColumn("ADMINISTRATIVE", AlfaValueType.Boolean, false);
 
 			// These columns share one try block. If one of them throws, the columns after it are
 			// skipped, and the error is only logged at debug level.
 			try {
-				ds.AddColumn("CUSTOM_HELP_INDEX", AlfaValueType.stringV, false);			
-				ds.AddColumn("WF_ACTIVITIES_EXPLORER", AlfaValueType.stringV, false);			
-				ds.AddColumn("STANDARD_HELP_VISIBLE", AlfaValueType.booleanV, false);			
-				ds.AddColumn("AUTOMATED_HELP_INDEX", AlfaValueType.stringV, false);			
-				ds.AddColumn("AUTOMATED_HELP_ENABLED", AlfaValueType.booleanV, false);			
-				ds.AddColumn("FAQBOT_ENABLED", AlfaValueType.booleanV, false);			
-				ds.AddColumn("FEEDBACKBOT_ENABLED", AlfaValueType.booleanV, false);			
-				ds.AddColumn("CHECKFEEDBACK_ENABLED", AlfaValueType.booleanV, false);			
+				ds.AddColumn("CUSTOM_HELP_INDEX", AlfaValueType.String, false);			
+				ds.AddColumn("WF_ACTIVITIES_EXPLORER", AlfaValueType.String, false);			
+				ds.AddColumn("STANDARD_HELP_VISIBLE", AlfaValueType.Boolean, false);			
+				ds.AddColumn("AUTOMATED_HELP_INDEX", AlfaValueType.String, false);			
+				ds.AddColumn("AUTOMATED_HELP_ENABLED", AlfaValueType.Boolean, false);			
+				ds.AddColumn("FAQBOT_ENABLED", AlfaValueType.Boolean, false);			
+				ds.AddColumn("FEEDBACKBOT_ENABLED", AlfaValueType.Boolean, false);			
+				ds.AddColumn("CHECKFEEDBACK_ENABLED", AlfaValueType.Boolean, false);			
 			}
 			catch (Exception e) {
-				LogHelper.WriteDebug(LogSubjects.SERVICES, e.Message, e, false);
+				LogHelper.WriteDebug(LogSubjects.Server, e.Message, e, false);
 			}
 		    
-			ds.AddColumn("TypeName", AlfaValueType.stringV, false);
+			ds.AddColumn("TypeName", AlfaValueType.String, false);
 			AlfaUserProfileArray profiles = ms.UserManager.Profiles;
 			for (int i = 0; i < profiles.Count; i ++) {
 				AlfaUserProfile profile = profiles[i];
@@ -285,7 +285,7 @@ namespace AlfaDesign {
 				ds.SetValue(aRow, "CHECKFEEDBACK_ENABLED", aProfile.EnableCheckFeedbackSameObject);
 			}
 			catch (Exception e) {
-				LogHelper.WriteDebug(LogSubjects.SERVICES, e.Message, e, false);
+				LogHelper.WriteDebug(LogSubjects.Server, e.Message, e, false);
 			}
 			// TypeName comes from the profile's Type, so an undefined type shows as that enum
 			// value rather than falling back to Simple.

@@ -436,7 +436,7 @@ namespace AlfaDesign
 				};
 				this.Cursor = Cursors.WaitCursor;
 				bool doParse = false;
-				int slavedCount = trManager.GetAllVocsAutoTranslations(AlfaAccessibility.Config, selectedCulture);
+				int slavedCount = trManager.GetAllVocsAutoTranslations(AlfaAccessibility.Standard, selectedCulture);
 				AlfaGui.ShowInfo(slavedCount.ToString()+" "+Tr.Translate("automated translations have been loaded."));
 				if (slavedCount > 0) doParse = true;
 				this.Cursor = Cursors.Default;

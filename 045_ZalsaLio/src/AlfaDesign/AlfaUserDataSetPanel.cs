@@ -89,7 +89,7 @@ namespace AlfaDesign
             AddDropDownItem(newButton, newName, newName, true, true).Click += OnCreateBtnClicked;
             AddButton(ButtonOperation.Edit, (string)null, Tr.Translate("Edit"), false, false).Click += OnEditBtnClicked;
 
-            ToolStripDropDownButton actionButton = AddDropDownButton(ButtonOperation.Settings, Tr.Translate("Action"), true, true);
+            ToolStripDropDownButton actionButton = AddDropDownButton(ButtonOperation.Setting, Tr.Translate("Action"), true, true);
             // Clearing passwords is offered only when password criteria are not enforced, since an
             // empty password would not meet them.
             if (!ms.Alias.ServerOptions.EnforcePasswordCriteria)
@@ -417,7 +417,7 @@ namespace AlfaDesign
             {
                 try
                 {
-                    LogHelper.WriteInfo(LogSubjects.AdminUsers, Tr.Translate("---------------  Clear Passwords Action Started."));
+                    LogHelper.WriteInfo(LogSubjects.Security, Tr.Translate("---------------  Clear Passwords Action Started."));
 
                     for (int i = 0; i < grid.DataSet.SelectedIndexes.Count; i++)
                     {
@@ -435,7 +435,7 @@ namespace AlfaDesign
                             bDone = false;
                             // The user is read again after a failure; the result is not used.
                             userManager.ReadUser(userRef);
-                            LogHelper.WriteDebug(LogSubjects.AdminUserManager, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Security, ex.Message, ex);
                             errMsg = ex.Message;
                             bErrorFound = true;
                         }
@@ -449,7 +449,7 @@ namespace AlfaDesign
                 }
                 finally
                 {
-                    LogHelper.WriteInfo(LogSubjects.AdminUsers, Tr.Translate("---------------  Clear Passwords Action Finished."));
+                    LogHelper.WriteInfo(LogSubjects.Security, Tr.Translate("---------------  Clear Passwords Action Finished."));
                 }
                 OnUpdate();
                 // Selection is read after OnUpdate, so the message reflects the selection of the
@@ -492,7 +492,7 @@ namespace AlfaDesign
                 catch (Exception ex)
                 {
                     AlfaGui.ShowError(this, ex);
-                    LogHelper.WriteError(LogSubjects.AdminUsers, ex.Message);
+                    LogHelper.WriteError(LogSubjects.Security, ex.Message);
                     return;
                 }
                 OnUpdate();
@@ -637,7 +637,7 @@ namespace AlfaDesign
                 catch (Exception ex)
                 {
                     AlfaGui.ShowError(this, ex);
-                    LogHelper.WriteError(LogSubjects.AdminUsers, ex.Message);
+                    LogHelper.WriteError(LogSubjects.Security, ex.Message);
                     return;
                 }
                 OnUpdate();
@@ -657,7 +657,7 @@ namespace AlfaDesign
                 catch (Exception ex)
                 {
                     AlfaGui.ShowError(this, ex);
-                    LogHelper.WriteError(LogSubjects.AdminUsers, ex.Message);
+                    LogHelper.WriteError(LogSubjects.Security, ex.Message);
                     return;
                 }
                 OnUpdate();
@@ -688,7 +688,7 @@ namespace AlfaDesign
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AdminUserManager, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Security, ex.Message, ex);
                             errMsg = ex.Message;
                             bErrorFound = true;
                         }
@@ -750,7 +750,7 @@ namespace AlfaDesign
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AdminUserManager, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Security, ex.Message, ex);
                             errMsg = ex.Message;
                             bErrorFound = true;
                         }
@@ -798,7 +798,7 @@ namespace AlfaDesign
             {
                 try
                 {
-                    LogHelper.WriteInfo(LogSubjects.AdminUsers, Tr.Translate("---------------  Reset Failed Login Count and Regenerate Password Action Started."));
+                    LogHelper.WriteInfo(LogSubjects.Security, Tr.Translate("---------------  Reset Failed Login Count and Regenerate Password Action Started."));
 
                     for (int i = 0; i < grid.DataSet.SelectedIndexes.Count; i++)
                     {
@@ -811,7 +811,7 @@ namespace AlfaDesign
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AdminUserManager, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Security, ex.Message, ex);
                             errMsg = ex.Message;
                             bErrorFound = true;
                         }
@@ -824,7 +824,7 @@ namespace AlfaDesign
                 }
                 finally
                 {
-                    LogHelper.WriteInfo(LogSubjects.AdminUsers, Tr.Translate("---------------  Reset Failed Login Count and Regenerate Password Finished."));
+                    LogHelper.WriteInfo(LogSubjects.Security, Tr.Translate("---------------  Reset Failed Login Count and Regenerate Password Finished."));
                 }
                 OnUpdate();
                 if (grid.DataSet.SelectedIndexes.Count == 1)
@@ -863,7 +863,7 @@ namespace AlfaDesign
             {
                 try
                 {
-                    LogHelper.WriteInfo(LogSubjects.AdminUsers, Tr.Translate("---------------  Regenerate Passwords Action Started."));
+                    LogHelper.WriteInfo(LogSubjects.Security, Tr.Translate("---------------  Regenerate Passwords Action Started."));
 
                     for (int i = 0; i < grid.DataSet.SelectedIndexes.Count; i++)
                     {
@@ -876,7 +876,7 @@ namespace AlfaDesign
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.AdminUsers, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Security, ex.Message, ex);
                             errMsg = ex.Message;
                             bErrorFound = true;
                         }
@@ -889,7 +889,7 @@ namespace AlfaDesign
                 }
                 finally
                 {
-                    LogHelper.WriteInfo(LogSubjects.AdminUsers, Tr.Translate("Regenerate Passwords Finished."));
+                    LogHelper.WriteInfo(LogSubjects.Security, Tr.Translate("Regenerate Passwords Finished."));
                 }
                 OnUpdate();
                 if (grid.DataSet.SelectedIndexes.Count == 1)

@@ -27,7 +27,7 @@ namespace AlfaDesign
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Palette, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
             }
             this.Margin = AlfaGui.ToWinPadding(anItem.Style.Margin);
             this.defaultIcon = aDefaultIcon;
@@ -120,7 +120,7 @@ namespace AlfaDesign
             // keeping their aspect ratio.
             if (!bDelImage)
             {
-                if (aControlDef.SubType.Equals("IconFree") || bBind && aControlDef.WidgetPictureDef.IconType == AlfaIconType.FreeIcon)
+                if (aControlDef.SubType.Equals("IconFree") || bBind && aControlDef.WidgetPictureDef.IconType == AlfaIconType.Free)
                 {
                     // scale 조정
                     float fRatioHeight = ((float)aControlDef.Height) / ((float)height);
@@ -184,7 +184,7 @@ namespace AlfaDesign
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Palette, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
             }
             finally
             {
@@ -226,7 +226,7 @@ namespace AlfaDesign
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Palette, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
             }
             finally
             {

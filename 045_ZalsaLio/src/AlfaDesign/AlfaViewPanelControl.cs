@@ -65,7 +65,7 @@ namespace AlfaDesign
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Palette, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
             }
             finally
             {
@@ -146,7 +146,7 @@ namespace AlfaDesign
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Palette, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
             }
         }
     }
@@ -210,7 +210,7 @@ namespace AlfaDesign
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Palette, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex);
             }
         }
     }

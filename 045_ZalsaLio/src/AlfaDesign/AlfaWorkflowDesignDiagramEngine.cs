@@ -135,7 +135,7 @@ namespace AlfaDesign
 			b.Caption = aCaption;
 			b.Tag = act;
 			b.Image = act.Image;
-			b.Operation = ButtonOperation.Item;
+			b.Operation = ButtonOperation.None;
 			act.Button = b;
 
 			return b;
@@ -156,7 +156,7 @@ namespace AlfaDesign
 			b.Caption = aCaption;
 			b.Tag = act;
 			b.Image = act.Image;
-			b.Operation = ButtonOperation.Item;
+			b.Operation = ButtonOperation.None;
 			act.Button = b;
 
 			return b;
@@ -228,7 +228,7 @@ namespace AlfaDesign
 					{
 						// An item flagged noOut can never be dragged out of its group, whatever
 						// the target.
-						if ((item.CheckPersistentFlags(AlfaDiagramObjectPersistentState.noOut)))
+						if ((item.CheckPersistentFlags(AlfaDiagramObjectPersistentState.None)))
 						{
 							ok = false;
 						}
@@ -292,7 +292,7 @@ namespace AlfaDesign
 			if ((grNewOwner != null && grNewOwner != grOwner && (!groupItemTouch || grNewOwner.HasGroupParent(grOwner)))||!groupItemTouch)
 			{
 				//Only move if not set as no out movement
-				if (anObject.CheckPersistentFlags(AlfaDiagramObjectPersistentState.noOut)) return;
+				if (anObject.CheckPersistentFlags(AlfaDiagramObjectPersistentState.None)) return;
 				grOwner.RemoveGroupItem(anObject);
 			}
 			else 
@@ -743,7 +743,7 @@ namespace AlfaDesign
 			diagram.UndoManager.AddCommand(cmdCreate);
 		
 			tx.SetTextAttributes(obj);
-			tx.SetStateFlags(AlfaDiagramObjectState.ObjectTextBoxAttached, true);
+			tx.SetStateFlags(AlfaDiagramObjectState.Attached, true);
 			
 			tx.Text = txt;
 

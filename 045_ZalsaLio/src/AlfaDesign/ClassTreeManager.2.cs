@@ -227,7 +227,7 @@ namespace AlfaDesign
         }
         catch(AlfaSemanticAnalysisException ex)
         {
-          LogHelper.WriteError(LogSubjects.Design, "Semantic Analysis Error", ex.InnerException ?? ex);
+          LogHelper.WriteError(LogSubjects.DesignTime, "Semantic Analysis Error", ex.InnerException ?? ex);
         }
 
         BeginUpdate();

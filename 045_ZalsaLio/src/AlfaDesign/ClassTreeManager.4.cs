@@ -576,7 +576,7 @@ namespace AlfaDesign
                 // In light design mode new groups are made internal with normal visibility.
                 if (IsDesignLightMode)
                 {
-                    aPropGr.Accessibility = AlfaAccessibility.Internal;
+                    aPropGr.Accessibility = AlfaAccessibility.Private;
                     aPropGr.Visibility    = Visibility.Normal;
                 }
                 BeginUpdate();

@@ -156,7 +156,7 @@ namespace AlfaDesign
     {
       if (repGrRoot == null)
       {
-        repGrRoot = treeRoot.Nodes.Add(Tr.Translate(AlfaUIControlTexts.propertyGroups.GetDescription()));
+        repGrRoot = treeRoot.Nodes.Add(Tr.Translate(AlfaUIControlTexts.PropertyGroups.GetDescription()));
         repGrRoot.Tag = "DataWorkbenchReportGroupDef";
         repGrRoot.ImageKey = "";
         repGrRoot.SelectedImageKey = "";
@@ -554,7 +554,7 @@ namespace AlfaDesign
         cMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
       }
       else if (aNode == repGrRoot)
-        cMenu.Add(Tr.Translate(AlfaUIControlTexts.NewReportGroup.GetDescription()), CmCreateNewReportGroup);
+        cMenu.Add(Tr.Translate(AlfaUIControlTexts.NewReportFolder.GetDescription()), CmCreateNewReportGroup);
       #endregion
 
       if (aNode == treeRoot)
@@ -607,13 +607,13 @@ namespace AlfaDesign
         return true;
 
       if (aNode.Tag is DataWorkbenchDef anObj)
-        return anObj.Accessibility == AlfaAccessibility.Changeable;
+        return anObj.Accessibility == AlfaAccessibility.Public;
 
       if (aNode.Tag is DataWorkbenchSubEntryDef anSubObject)
-        return anSubObject.Accessibility == AlfaAccessibility.Changeable;
+        return anSubObject.Accessibility == AlfaAccessibility.Public;
 
       if (aNode.Tag is DataWorkbenchReportGroupDef repGrDef)
-        return repGrDef.Accessibility == AlfaAccessibility.Changeable;
+        return repGrDef.Accessibility == AlfaAccessibility.Public;
 
       return false;
     }
@@ -629,13 +629,13 @@ namespace AlfaDesign
         return true;
 
       if (aNode.Tag is DataWorkbenchDef anObj)
-        return anObj.Accessibility == AlfaAccessibility.Changeable;
+        return anObj.Accessibility == AlfaAccessibility.Public;
 
       if (aNode.Tag is DataWorkbenchSubEntryDef anSubObject)
-        return anSubObject.Accessibility == AlfaAccessibility.Changeable;
+        return anSubObject.Accessibility == AlfaAccessibility.Public;
 
       if (aNode.Tag is DataWorkbenchReportGroupDef repGrDef)
-        return repGrDef.Accessibility == AlfaAccessibility.Changeable;
+        return repGrDef.Accessibility == AlfaAccessibility.Public;
 
       return false;
     }
@@ -646,13 +646,13 @@ namespace AlfaDesign
         return true;
 
       if (aNode.Tag is DataWorkbenchDef anObj)
-        return anObj.Accessibility == AlfaAccessibility.Changeable;
+        return anObj.Accessibility == AlfaAccessibility.Public;
 
       if (aNode.Tag is DataWorkbenchSubEntryDef anSubObject)
-        return anSubObject.Accessibility == AlfaAccessibility.Changeable;
+        return anSubObject.Accessibility == AlfaAccessibility.Public;
 
       if (aNode.Tag is DataWorkbenchReportGroupDef repGrDef)
-        return repGrDef.Accessibility == AlfaAccessibility.Changeable;
+        return repGrDef.Accessibility == AlfaAccessibility.Public;
 
       return false;
     }
@@ -797,7 +797,7 @@ namespace AlfaDesign
                 // can edit them.
                 if (IsDesignLightMode)
                 {
-                  def.Accessibility = AlfaAccessibility.Changeable;
+                  def.Accessibility = AlfaAccessibility.Public;
                   def.Visibility = Visibility.Public;
                 }
                 def.SubEntries.SetToPublicVisible();
@@ -812,7 +812,7 @@ namespace AlfaDesign
                 subEntry.ReadXml(xr);
                 if (IsDesignLightMode)
                 {
-                  subEntry.Accessibility = AlfaAccessibility.Changeable;
+                  subEntry.Accessibility = AlfaAccessibility.Public;
                   subEntry.Visibility = Visibility.Public;
                 }
                 subEntries.Add(subEntry);
@@ -827,7 +827,7 @@ namespace AlfaDesign
                 repGroup.ReadXml(xr);
                 if (IsDesignLightMode)
                 {
-                  repGroup.Accessibility = AlfaAccessibility.Changeable;
+                  repGroup.Accessibility = AlfaAccessibility.Public;
                   repGroup.Visibility = Visibility.Public;
                 }
                 anoReportGroup.Add(repGroup);
@@ -919,7 +919,7 @@ namespace AlfaDesign
             // Only one nested sub-element is allowed per level, the same rule the context menu
             // applies.
             if (aNode.Nodes.Count > 0)
-              throw new AlfaException(Tr.Translate(AlfaError.sbMultipleHiearchicalElements));
+              throw new AlfaException(Tr.Translate(AlfaError.EXPAND_PASTE_NOT_SUPPORTED_MULTICLASS_SUBENTRIES));
 
             DataWorkbenchSubEntryDef tempSub = subEntries[0];
 
@@ -940,7 +940,7 @@ namespace AlfaDesign
           if (subEntries.Count > 0)
           {
             if (aNode.Nodes.Count > 0)
-              throw new AlfaException(Tr.Translate(AlfaError.sbMultipleHiearchicalElements));
+              throw new AlfaException(Tr.Translate(AlfaError.EXPAND_PASTE_NOT_SUPPORTED_MULTICLASS_SUBENTRIES));
 
             DataWorkbenchSubEntryDef tempSub = subEntries[0];
 
@@ -1038,7 +1038,7 @@ namespace AlfaDesign
       if(GROUP.Equals(this.SelectedNode.Tag))
         def.Group = this.SelectedNode.Text;
       if (IsDesignLightMode)
-        def.Accessibility = AlfaAccessibility.Changeable;
+        def.Accessibility = AlfaAccessibility.Public;
 
       SetChanges(def);
       ms.DataWorkbenchManager.DataWorkbenches.Add(def);
@@ -1104,7 +1104,7 @@ namespace AlfaDesign
 
           if (IsDesignLightMode)
           {
-            subEntry.Accessibility = AlfaAccessibility.Changeable;
+            subEntry.Accessibility = AlfaAccessibility.Public;
             subEntry.Visibility = Visibility.Public;
           }
           BeginUpdate();
@@ -1397,7 +1397,7 @@ namespace AlfaDesign
 
         if (IsDesignLightMode)
         {
-          newGr.Accessibility = AlfaAccessibility.Changeable;
+          newGr.Accessibility = AlfaAccessibility.Public;
           newGr.Visibility = Visibility.Public;
         }
 

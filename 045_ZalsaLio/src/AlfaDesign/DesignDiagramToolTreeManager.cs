@@ -1730,7 +1730,7 @@ namespace AlfaDesign
 
 			// New custom definitions are closed for overloading and hidden until they are
 			// configured.
-			obj.Accessibility = AlfaAccessibility.OverloadClose;
+			obj.Accessibility = AlfaAccessibility.Protected;
 			obj.Visibility = Visibility.None;
 			obj.Group = group;
 			obj.TechInfo.ChangeTechInfoAsCreated();
@@ -1789,7 +1789,7 @@ namespace AlfaDesign
 				throw new QuanoLix.AlfaSolutionException(Tr.Translate("Cannot create custom item"));
 			}
 
-			obj.Accessibility = AlfaAccessibility.OverloadClose;
+			obj.Accessibility = AlfaAccessibility.Protected;
 			obj.Visibility = Visibility.None;
 			obj.DesignGroup = group;
 			obj.TechInfo.ChangeTechInfoAsCreated();
@@ -1911,7 +1911,7 @@ namespace AlfaDesign
 			DecorationDescription decDescr = null;
 			if (sNode.Tag is AlfaNodeDescription)
 			{
-				decDescr = ((AlfaNodeDescription)sNode.Tag).Decorations.AddNewItem(AlfaDecorationPosition.All);
+				decDescr = ((AlfaNodeDescription)sNode.Tag).Decorations.AddNewItem(AlfaDecorationPosition.None);
 			}
 			else if (sNode.Tag is AlfaConnectionDescription)
 			{

@@ -295,7 +295,7 @@ namespace AlfaDesign
                            // use the standard translation. An empty value is replaced by "XXX_"
                            // plus the original, and that placeholder is also written back to the
                            // entry, so the entry changes as a side effect of the export.
-                           if (vocEntry.Accessibility == AlfaAccessibility.CustomerVisible)
+                           if (vocEntry.Accessibility == AlfaAccessibility.Public)
                            {
                               text = vocEntry.CustomerTranslation;
                               if (string.IsNullOrEmpty(text))

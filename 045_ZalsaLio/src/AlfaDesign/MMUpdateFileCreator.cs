@@ -228,8 +228,8 @@ namespace AlfaDesign
 				AlfaDataSet dsAsm = ms.Context.CreateDataSet("", "");
 				dsAsm.AddColumn("Name", AlfaValueType.String, false);
 				dsAsm.AddColumn("LastModified", AlfaValueType.DateTime, false);
-				dsAsm.AddColumn("Upload", AlfaValueType.Bool, false);
-				dsAsm.AddColumn("Update", AlfaValueType.Bool, false);
+				dsAsm.AddColumn("Upload", AlfaValueType.Boolean, false);
+				dsAsm.AddColumn("Update", AlfaValueType.Boolean, false);
 
 				dsAsm.Info = new AlfaDataSetInfo();
 				dsAsm.Info.CreateColInfo(Tr.Translate("Name"), dsAsm.GetColIndex("Name"));
@@ -249,8 +249,8 @@ namespace AlfaDesign
 				dsAsm = ms.Context.CreateDataSet("", "");
 				dsAsm.AddColumn("Name", AlfaValueType.String, false);
 				dsAsm.AddColumn("LastModified", AlfaValueType.DateTime, false);
-				dsAsm.AddColumn("Upload", AlfaValueType.Bool, false);
-				dsAsm.AddColumn("Update", AlfaValueType.Bool, false);
+				dsAsm.AddColumn("Upload", AlfaValueType.Boolean, false);
+				dsAsm.AddColumn("Update", AlfaValueType.Boolean, false);
 
 				dsAsm.Info = new AlfaDataSetInfo();
 				dsAsm.Info.CreateColInfo(Tr.Translate("Name"), dsAsm.GetColIndex("Name"));

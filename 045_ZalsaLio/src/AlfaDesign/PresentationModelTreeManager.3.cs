@@ -138,18 +138,18 @@ namespace AlfaDesign
                             // them.
                             if (!string.IsNullOrWhiteSpace(contentArea.ClassName))
                             {
-                                cMenu.Add(Tr.Translate(AlfaUIControlTexts.XML_ADD_PROPERTY_GROUP), CmAddContentPropertyGroup);
+                                cMenu.Add(Tr.Translate(AlfaUIControlTexts.AddPropertyGroupItem), CmAddContentPropertyGroup);
                             }
                             cMenu.Add(Tr.Translate("Add Indicator Item"), CmAddIndicator);
 
                             cMenu.Add(Tr.Translate("Add Evaluation Item"), CmAddEvaluationType);
                         }
-                        cMenu.Add(Tr.Translate(AlfaUIControlTexts.XML_ADD_VISUAL_ITEM), CmAddGraphicView);
+                        cMenu.Add(Tr.Translate(AlfaUIControlTexts.AddGraphicViewItem), CmAddGraphicView);
                         cMenu.Add(Tr.Translate("Add Report Item"), CmAddReport);
                         cMenu.Add(Tr.Translate("Add Data Workbench Item"), CmAddDataWorkbench);
                         cMenu.Add(Tr.Translate("Add Content Area Item"), CmAddContentAreaItem);
                         cMenu.Add(Tr.Translate("Add Categorized Visual Item"), CmAddCategorizedVisualItemView);
-                        cMenu.Add(Tr.Translate(AlfaUIControlTexts.XML_ADD_BUSINESSFUNCTION), CmAddBusinessFunctionItem);
+                        cMenu.Add(Tr.Translate(AlfaUIControlTexts.AddBusinessFunctionItem), CmAddBusinessFunctionItem);
 
                         cMenu.AddSeparator();
                     }
@@ -368,8 +368,8 @@ namespace AlfaDesign
                     // The global class settings entry is not tied to a single class, so it offers
                     // no property group. The other repository items are still offered.
                     if((aNode.Parent.Tag as AlfaClassSettings).ClassName != "ALFA_GLOBAL_CLASS_SETTINGS")
-                        cMenu.Add(Tr.Translate(AlfaUIControlTexts.XML_ADD_PROPERTY_GROUP), CmAddSystemContentRepoPropertyGroup);
-                    cMenu.Add(Tr.Translate(AlfaUIControlTexts.XML_ADD_VISUAL_ITEM), CmAddSystemContentRepoGraphicView);
+                        cMenu.Add(Tr.Translate(AlfaUIControlTexts.AddPropertyGroupItem), CmAddSystemContentRepoPropertyGroup);
+                    cMenu.Add(Tr.Translate(AlfaUIControlTexts.AddGraphicViewItem), CmAddSystemContentRepoGraphicView);
 
                     cMenu.Add(Tr.Translate("Add Report Item"), CmAddSystemContentRepoReport);
                     cMenu.Add(Tr.Translate("Add Data Workbench Item"), CmAddSystemRepoDataWorkbench);
@@ -1074,7 +1074,7 @@ namespace AlfaDesign
                 AlfaAppType aT = ((AlfaAppDef)aNode.Tag).AppType;
                 // Explorers can be created or added only for Spectator and Planing applications.
                 // The separator is added for every application type.
-                if (aT == AlfaAppType.Spectator || aT == AlfaAppType.Planing)
+                if (aT == AlfaAppType.ExplorerBased || aT == AlfaAppType.ExplorerBased)
                 {
                     entry = new AlfaUniEntry("newExplorerMenu", Tr.Translate("New Explorer..."), null, false);
                     entry.Handler += CmNewExplorer;
@@ -1275,8 +1275,8 @@ namespace AlfaDesign
 
                 if (IsDesignMode || !((AlfaObjectDef)gdv).IsPrivate)
                 {
-                    cMenu.Add(Tr.Translate(AlfaUIControlTexts.XML_ADD_PROPERTY_GROUP), CmAddPropertyGroupToGDV);
-                    cMenu.Add(Tr.Translate(AlfaUIControlTexts.XML_ADD_VISUAL_ITEM), CmAddGraphicViewToGDV);
+                    cMenu.Add(Tr.Translate(AlfaUIControlTexts.AddPropertyGroupItem), CmAddPropertyGroupToGDV);
+                    cMenu.Add(Tr.Translate(AlfaUIControlTexts.AddGraphicViewItem), CmAddGraphicViewToGDV);
                     cMenu.Add(Tr.Translate("Add Report Item"), CmAddReportToGDV);
                     cMenu.Add(Tr.Translate("Add Data Workbench Item"), CmAddDataWorkbenchToGDV);
                     cMenu.AddSeparator();
@@ -1424,7 +1424,7 @@ namespace AlfaDesign
             {
                 // Icon groups and selectors in design light mode can be edited unless their
                 // accessibility is Fix.
-                if (IsDesignMode || (IsDesignLightMode && ((AlfaObjectDef)((AlfaIconGroupDef)aNode.Tag)).Accessibility != AlfaAccessibility.Fix))
+                if (IsDesignMode || (IsDesignLightMode && ((AlfaObjectDef)((AlfaIconGroupDef)aNode.Tag)).Accessibility != AlfaAccessibility.Private))
                 {
                     entry = new AlfaUniEntry("createIconDef", Tr.Translate("Create Icon Definition"), null, false);
                     entry.Handler += CmNewIconDef;
@@ -1439,7 +1439,7 @@ namespace AlfaDesign
                 cMenu.Add(Tr.Translate("Show Usage..."), CmShowObjectUsage);
                 cMenu.AddSeparator();
 
-                if (IsDesignMode || (IsDesignLightMode && ((AlfaObjectDef)((AlfaSelectorDef)aNode.Tag)).Accessibility != AlfaAccessibility.Fix))
+                if (IsDesignMode || (IsDesignLightMode && ((AlfaObjectDef)((AlfaSelectorDef)aNode.Tag)).Accessibility != AlfaAccessibility.Private))
                 {
                     entry = new AlfaUniEntry("TestSelector", Tr.Translate("Review Selector..."), null, false);
                     entry.Handler += CmTestSelector;

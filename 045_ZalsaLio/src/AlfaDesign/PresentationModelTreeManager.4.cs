@@ -130,7 +130,7 @@ namespace AlfaDesign
                 {
                     if (srcEntry.Type != AlfaViewEntry.Types.Cell && srcEntry.Type != AlfaViewEntry.Types.Group)
                     {
-                        AlfaGui.ShowError(string.Format(AlfaCore.Tr.Translate(AlfaError.MsgElement), AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " + AlfaCore.Tr.Translate(AlfaError.MsgCanNotBePasteHere));
+                        AlfaGui.ShowError(string.Format(AlfaCore.Tr.Translate(AlfaError.MsgElement), AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " + AlfaCore.Tr.Translate(AlfaError.EXPAND_PASTE_NOT_SUPPORTED));
                         return;
                     }
                     AlfaWorkSpaceDef workspace2 = GetWorkspace(aNode);
@@ -148,9 +148,9 @@ namespace AlfaDesign
                     if (srcEntry.Type == AlfaViewEntry.Types.Profile && def.GetProfileDef() is not null)
                     {
                         AlfaGui.ShowError(
-                            string.Format(AlfaCore.Tr.Translate(AlfaError.MsgElementAlreadyExist),
+                            string.Format(AlfaCore.Tr.Translate(AlfaError.EXPAND_OBJECT_EXISTS),
                                 AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
-                            AlfaCore.Tr.Translate(AlfaError.MsgCanNotBePasteHere));
+                            AlfaCore.Tr.Translate(AlfaError.EXPAND_PASTE_NOT_SUPPORTED));
                         return;
                     }
 
@@ -161,7 +161,7 @@ namespace AlfaDesign
                         AlfaGui.ShowError(
                             string.Format(AlfaCore.Tr.Translate(AlfaError.MsgElement),
                                 AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
-                            AlfaCore.Tr.Translate(AlfaError.MsgCanNotBePasteHere));
+                            AlfaCore.Tr.Translate(AlfaError.EXPAND_PASTE_NOT_SUPPORTED));
                         return;
                     }
                     if (srcEntry.Type == AlfaViewEntry.Types.ColDefaultValues)
@@ -171,9 +171,9 @@ namespace AlfaDesign
                         if (def.Entries.Find(e => e.Equals(srcEntry)) is not null)
                         {
                             AlfaGui.ShowError(
-                                string.Format(AlfaCore.Tr.Translate(AlfaError.MsgElementAlreadyExist),
+                                string.Format(AlfaCore.Tr.Translate(AlfaError.EXPAND_OBJECT_EXISTS),
                                     AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
-                                AlfaCore.Tr.Translate(AlfaError.MsgCanNotBePasteHere));
+                                AlfaCore.Tr.Translate(AlfaError.EXPAND_PASTE_NOT_SUPPORTED));
                             return;
                         }
 
@@ -182,8 +182,8 @@ namespace AlfaDesign
                         if (string.IsNullOrEmpty(def.ClassName) &&
                             srcEntry.SubEntries.Find(e => e.Type == AlfaViewEntry.Types.Page) is not null)
                         {
-                            AlfaGui.ShowError(AlfaCore.Tr.Translate(AlfaError.MsgNotPostPropertyPages) + " " +
-                                              AlfaCore.Tr.Translate(AlfaError.MsgCanNotBePasteHere));
+                            AlfaGui.ShowError(AlfaCore.Tr.Translate(AlfaError.EXPAND_PASTE_PROPERTYGROUP_NOTALLOWED) + " " +
+                                              AlfaCore.Tr.Translate(AlfaError.EXPAND_PASTE_NOT_SUPPORTED));
                             return;
                         }
 
@@ -205,7 +205,7 @@ namespace AlfaDesign
                     {
                         AlfaGui.ShowError(string.Format(AlfaCore.Tr.Translate(AlfaError.MsgElement),
                             AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
-                                          AlfaCore.Tr.Translate(AlfaError.MsgCanNotBePasteHere));
+                                          AlfaCore.Tr.Translate(AlfaError.EXPAND_PASTE_NOT_SUPPORTED));
                         return;
                     }
 
@@ -235,7 +235,7 @@ namespace AlfaDesign
                         AlfaGui.ShowError(
                             string.Format(AlfaCore.Tr.Translate(AlfaError.MsgElement),
                                 AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
-                            AlfaCore.Tr.Translate(AlfaError.MsgCanNotBePasteHere));
+                            AlfaCore.Tr.Translate(AlfaError.EXPAND_PASTE_NOT_SUPPORTED));
                         return;
                     }
 
@@ -277,7 +277,7 @@ namespace AlfaDesign
                 }
                 else if (srcEntry is not null && alfaViewEntry is not null && IsViewEntryContentPage(parent))
                 {
-                    AlfaGui.ShowWarning(AlfaCore.Tr.Translate(AlfaError.MsgClipboardHasNotValidDefinition));
+                    AlfaGui.ShowWarning(AlfaCore.Tr.Translate(AlfaError.CONTENTREPOSITORY_PASTE_INVALID_CONTENT));
                 }
                 else
                 {
@@ -327,8 +327,8 @@ namespace AlfaDesign
                     // same name may still appear under a different type.
                     if (caEntry.SubEntries.Find(AlfaViewEntry.Types.Group, srcEntry.Name) is not null)
                     {
-                        return (result, string.Format(AlfaCore.Tr.Translate(AlfaError.MsgElementAlreadyExist), AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
-                                        AlfaCore.Tr.Translate(AlfaError.MsgCanNotBePasteHere));
+                        return (result, string.Format(AlfaCore.Tr.Translate(AlfaError.EXPAND_OBJECT_EXISTS), AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
+                                        AlfaCore.Tr.Translate(AlfaError.EXPAND_PASTE_NOT_SUPPORTED));
                     }
                     caEntry.SubEntries.Add(srcEntry);
                     result = true;
@@ -336,15 +336,15 @@ namespace AlfaDesign
                 case AlfaViewEntry.Types.Page:
                     if (caEntry.SubEntries.Find(AlfaViewEntry.Types.Page, srcEntry.Name) is not null)
                     {
-                        return (result, AlfaCore.Tr.Translate(AlfaError.MsgColumnsAlreadyExists));
+                        return (result, AlfaCore.Tr.Translate(AlfaError.EXPAND_ITEM_ALREADY_EXISTS));
                     }
                     // Only the direct parent node is checked for a ClassName. If that parent is
                     // not an AlfaObjectViewDef, the class check is skipped.
                     AlfaObjectViewDef parentviewDef = aNode.Parent.Tag as AlfaObjectViewDef;
                     if (parentviewDef is not null && string.IsNullOrEmpty(parentviewDef.ClassName))
                     {
-                        return (result, AlfaCore.Tr.Translate(AlfaError.MsgNotPostPropertyPages) + " " +
-                                        AlfaCore.Tr.Translate(AlfaError.MsgCanNotBePasteHere));
+                        return (result, AlfaCore.Tr.Translate(AlfaError.EXPAND_PASTE_PROPERTYGROUP_NOTALLOWED) + " " +
+                                        AlfaCore.Tr.Translate(AlfaError.EXPAND_PASTE_NOT_SUPPORTED));
                     }
                     caEntry.SubEntries.Add(srcEntry);
                     result = true;
@@ -353,8 +353,8 @@ namespace AlfaDesign
                 case AlfaViewEntry.Types.Expression:
                     if (caEntry.SubEntries.Find(AlfaViewEntry.Types.Expression, srcEntry.Name) is not null)
                     {
-                        return (result, string.Format(AlfaCore.Tr.Translate(AlfaError.MsgElementAlreadyExist), AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
-                                        AlfaCore.Tr.Translate(AlfaError.MsgCanNotBePasteHere));
+                        return (result, string.Format(AlfaCore.Tr.Translate(AlfaError.EXPAND_OBJECT_EXISTS), AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
+                                        AlfaCore.Tr.Translate(AlfaError.EXPAND_PASTE_NOT_SUPPORTED));
                     }
                     caEntry.SubEntries.Add(srcEntry);
                     result = true;
@@ -362,8 +362,8 @@ namespace AlfaDesign
                 case AlfaViewEntry.Types.Cell:
                     if (caEntry.SubEntries.Find(AlfaViewEntry.Types.Cell, srcEntry.Name) is not null)
                     {
-                        return (result, string.Format(AlfaCore.Tr.Translate(AlfaError.MsgElementAlreadyExist), AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
-                                        AlfaCore.Tr.Translate(AlfaError.MsgCanNotBePasteHere));
+                        return (result, string.Format(AlfaCore.Tr.Translate(AlfaError.EXPAND_OBJECT_EXISTS), AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
+                                        AlfaCore.Tr.Translate(AlfaError.EXPAND_PASTE_NOT_SUPPORTED));
                     }
                     caEntry.SubEntries.Add(srcEntry);
                     result = true;
@@ -372,8 +372,8 @@ namespace AlfaDesign
                 case AlfaViewEntry.Types.Grid:
                     if (caEntry.SubEntries.Find(AlfaViewEntry.Types.Grid, srcEntry.Name) is not null)
                     {
-                        return (result, string.Format(AlfaCore.Tr.Translate(AlfaError.MsgElementAlreadyExist), AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
-                                        AlfaCore.Tr.Translate(AlfaError.MsgCanNotBePasteHere));
+                        return (result, string.Format(AlfaCore.Tr.Translate(AlfaError.EXPAND_OBJECT_EXISTS), AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
+                                        AlfaCore.Tr.Translate(AlfaError.EXPAND_PASTE_NOT_SUPPORTED));
                     }
                     caEntry.SubEntries.Add(srcEntry);
                     result = true;
@@ -381,8 +381,8 @@ namespace AlfaDesign
                 case AlfaViewEntry.Types.Map:
                     if (caEntry.SubEntries.Find(AlfaViewEntry.Types.Map, srcEntry.Name) is not null)
                     {
-                        return (result, string.Format(AlfaCore.Tr.Translate(AlfaError.MsgElementAlreadyExist), AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
-                                        AlfaCore.Tr.Translate(AlfaError.MsgCanNotBePasteHere));
+                        return (result, string.Format(AlfaCore.Tr.Translate(AlfaError.EXPAND_OBJECT_EXISTS), AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
+                                        AlfaCore.Tr.Translate(AlfaError.EXPAND_PASTE_NOT_SUPPORTED));
                     }
                     caEntry.SubEntries.Add(srcEntry);
                     result = true;
@@ -390,8 +390,8 @@ namespace AlfaDesign
                 case AlfaViewEntry.Types.Button:
                     if (caEntry.SubEntries.Find(AlfaViewEntry.Types.Button, srcEntry.Name) is not null)
                     {
-                        return (result, string.Format(AlfaCore.Tr.Translate(AlfaError.MsgElementAlreadyExist), AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
-                                        AlfaCore.Tr.Translate(AlfaError.MsgCanNotBePasteHere));
+                        return (result, string.Format(AlfaCore.Tr.Translate(AlfaError.EXPAND_OBJECT_EXISTS), AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
+                                        AlfaCore.Tr.Translate(AlfaError.EXPAND_PASTE_NOT_SUPPORTED));
                     }
                     caEntry.SubEntries.Add(srcEntry);
                     result = true;
@@ -399,8 +399,8 @@ namespace AlfaDesign
                 case AlfaViewEntry.Types.DevPivotGrid:
                     if (caEntry.SubEntries.Find(AlfaViewEntry.Types.DevPivotGrid, srcEntry.Name) is not null)
                     {
-                        return (result, string.Format(AlfaCore.Tr.Translate(AlfaError.MsgElementAlreadyExist), AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
-                                        AlfaCore.Tr.Translate(AlfaError.MsgCanNotBePasteHere));
+                        return (result, string.Format(AlfaCore.Tr.Translate(AlfaError.EXPAND_OBJECT_EXISTS), AlfaCore.Tr.TranslateMM(srcEntry.Type.GetDescription())) + " " +
+                                        AlfaCore.Tr.Translate(AlfaError.EXPAND_PASTE_NOT_SUPPORTED));
                     }
 
                     caEntry.SubEntries.Add(srcEntry);

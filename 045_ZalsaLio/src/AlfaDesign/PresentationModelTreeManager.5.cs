@@ -195,7 +195,7 @@ namespace AlfaDesign {
 				// property's IsCalculated flag must equal isCalculatedPropertiesCollectionNode, or
 				// nothing is applied. Later entries in the list are not checked.
 				if(!ms.FindClassByName(AlfaClass.ParseClassName(dstClassSettings.ClassName, ref clsName)).GetProperty(list[0].PropName).IsCalculated == isCalculatedPropertiesCollectionNode) {
-					AlfaGui.ShowInfo(AlfaCore.Tr.Translate(AlfaInfo.PropSetWrongPropGroup));
+					AlfaGui.ShowInfo(AlfaCore.Tr.Translate(AlfaInfo.PASTE_NOT_ALLOWED_DIFFERENT_PROP_SET));
 					return;
 				}
 				foreach(AlfaClassPropSettings srcSet in list) {

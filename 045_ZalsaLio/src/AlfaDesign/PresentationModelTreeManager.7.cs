@@ -88,7 +88,7 @@ namespace AlfaDesign
                 AlfaView testView = new AlfaView(ms, aDef, "edtView");
                 // SERVER test mode with no local scheme, so the base instance and Init run against
                 // server-side data.
-                testView.TestMode = AlfaViewTestMode.SERVER;
+                testView.TestMode = AlfaViewTestMode.CustomizeEditor;
                 testView.LocalViewScheme = null;
 
                 testView.CreateBaseInstanceForCustomize(aDef.ClassName);
@@ -155,7 +155,7 @@ namespace AlfaDesign
                 AlfaView testView = new AlfaView(ms, "grView");
                 // In this mode the view is built from a "Kind:Name" string, such as
                 // "GraphicView:Overview", rather than from a definition object.
-                testView.TestMode = AlfaViewTestMode.SERVERWITHBUILDERFROMSTRING;
+                testView.TestMode = AlfaViewTestMode.CustomizeEditor;
                 testView.LocalViewScheme = null;
 
                 // The base instance must exist before CreateFromString builds the view on it.
@@ -205,7 +205,7 @@ namespace AlfaDesign
                 AlfaObjectViewDef def = (AlfaObjectViewDef)SelectedNode.Tag;
 
                 AlfaView testView = new AlfaView(ms, "grView");
-                testView.TestMode = AlfaViewTestMode.DESIGN;
+                testView.TestMode = AlfaViewTestMode.CustomizeObjectView;
                 testView.LocalViewScheme = null;
 
                 testView.CreateBaseInstanceForCustomize(def.ClassName);

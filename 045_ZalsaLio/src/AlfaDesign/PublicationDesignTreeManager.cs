@@ -2826,7 +2826,7 @@ namespace AlfaDesign
                         }
                         catch (Exception wex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.BASE, wex.Message, wex, false);
+                            LogHelper.WriteDebug(LogSubjects.Core, wex.Message, wex, false);
                         }
                     }
                 }

@@ -3169,7 +3169,7 @@ namespace AlfaDesign
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.Unexpected, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
                         }
                     }
                 }

@@ -368,7 +368,7 @@ public class ViewAnalyser
 			}
 		catch(Exception ex)
 			{
-			LogHelper.WriteDebug(LogSubjects.Design, ex.Message, ex);
+			LogHelper.WriteDebug(LogSubjects.DesignTime, ex.Message, ex);
 			}
 		return bIntersects;
 		}
@@ -797,7 +797,7 @@ public class ViewAnalyser
 					WriteNotFoundError(descr + anElementType + " member  points to a not found object: " + nodeView, ElementType.ObjectView	, "PresentationItem");
 				break;
 
-			case AlfaViewType.File				:
+			case AlfaViewType.WebFile				:
 				// no need to perform checks
 				break;
 			default:
@@ -1253,16 +1253,16 @@ public class ViewAnalyser
 				{
 				switch(aButton.Operation)
 					{
-					case ButtonOperation.OpenEditor			:
-					case ButtonOperation.CallObjectMethod	:
+					case ButtonOperation.ShowEditor			:
+					case ButtonOperation.ExecuteMethod	:
 					case ButtonOperation.BusinessFunction	:
-					case ButtonOperation.CriteriaSearch		:
-					case ButtonOperation.TemplateOpen		:
+					case ButtonOperation.ByCriteria		:
+					case ButtonOperation.CreateObjectFromTemplate		:
 					case ButtonOperation.RunOffice			:
 					case ButtonOperation.RunBusinessGraphics:
-					case ButtonOperation.ObjectSelector		:
+					case ButtonOperation.Selector		:
 					case ButtonOperation.ImportExportConfig	:
-					case ButtonOperation.QueryEditor		:	AlfaViewDef editDef = vm.EditViews.FindByName(viewString);
+					case ButtonOperation.GenericQueryEdit		:	AlfaViewDef editDef = vm.EditViews.FindByName(viewString);
 																if(editDef != null)
 																	{
 																	CheckView( editDef );
@@ -2695,7 +2695,7 @@ public class ViewAnalyser
   	public AlfaViewType ParseViewLink( ref string aLink )
 		{
 		if(aLink == "" )
-			return AlfaViewType.Null;
+			return AlfaViewType.None;
 
 
 		int pos = aLink.IndexOf(":");

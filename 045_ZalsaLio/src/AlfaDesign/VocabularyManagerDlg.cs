@@ -115,8 +115,8 @@ namespace AlfaDesign {
 		private void Rescan(bool bScan = false) {
 			this.Cursor = Cursors.WaitCursor;
 			AlfaDataSet dsMap = new AlfaDataSet();
-			dsMap.AddColumn("Name", AlfaValueType.VtCHAR, true);
-			dsMap.AddColumn("Source", AlfaValueType.VtCHAR, true);
+			dsMap.AddColumn("Name", AlfaValueType.String, true);
+			dsMap.AddColumn("Source", AlfaValueType.String, true);
 
 			dsMap.Info = new AlfaDataSetInfo();
 			dsMap.Info.CreateColInfo(Tr.Translate("Vocabulary"), dsMap.GetColIndex("Name"));
@@ -284,7 +284,7 @@ namespace AlfaDesign {
 				this.Cursor = Cursors.WaitCursor;
 
 				bool recharge = false;
-				int numResultados = trMan.GetAllVocsAutoTranslations(AlfaAccessibility.Customer, anCulture);
+				int numResultados = trMan.GetAllVocsAutoTranslations(AlfaAccessibility.Public, anCulture);
 				AlfaGui.ShowInfo(numResultados.ToString() + " " + Tr.Translate("automated translations have been loaded."));
 				if (numResultados > 0) recharge = true;
 

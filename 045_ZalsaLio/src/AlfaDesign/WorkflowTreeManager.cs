@@ -1409,7 +1409,7 @@ namespace AlfaDesign
 			{
 				// Clipboard access can throw when another process holds it; the entry then stays
 				// disabled.
-				LogHelper.WriteDebug(LogSubjects.ALL, e.Message, e, false);
+				LogHelper.WriteDebug(LogSubjects.All, e.Message, e, false);
 			}
 		}
 
@@ -1795,7 +1795,7 @@ namespace AlfaDesign
 						if (viewdef != null)
 						{
 							AlfaView customView						= new AlfaView(ms, viewdef, "edtView");
-							customView.TestMode						= AlfaViewTestMode.ForCustomize;
+							customView.TestMode						= AlfaViewTestMode.CustomizeWFView;
 							customView.LocalViewScheme				= step.ViewScheme;
 							customView.CreateBaseInstanceForCustomize(viewdef.ClassName);
 							customView.IsShowMode					= true;
@@ -1813,7 +1813,7 @@ namespace AlfaDesign
 						if (viewdef != null)
 						{
 							AlfaView customView						= new AlfaView(ms, "grView");
-							customView.TestMode						= AlfaViewTestMode.ForCustomize;
+							customView.TestMode						= AlfaViewTestMode.CustomizeWFView;
 							customView.LocalViewScheme				= step.ViewScheme;
 							customView.CreateBaseInstanceForCustomize(viewdef.ClassName);
 							customView.CreateFromString("GraphicView:" + viewdef.Name);
@@ -1832,7 +1832,7 @@ namespace AlfaDesign
 						if (reportdef != null)
 						{
 							AlfaView customView						= new AlfaView(ms, "grView");
-							customView.TestMode						= AlfaViewTestMode.ForPreview;
+							customView.TestMode						= AlfaViewTestMode.CustomizeWFView;
 							customView.LocalViewScheme				= step.ViewScheme;
 							customView.CreateBaseInstanceForCustomize(reportdef.ApplyToClass);
 							customView.CreateFromString("Report:" + reportdef.Name);
@@ -1849,7 +1849,7 @@ namespace AlfaDesign
 						if (viewdef != null)
 						{
 							AlfaView customView						= new AlfaView(ms, "grView");
-							customView.TestMode						= AlfaViewTestMode.ForCustomize;
+							customView.TestMode						= AlfaViewTestMode.CustomizeWFView;
 							customView.LocalViewScheme				= step.ViewScheme;
 							customView.CreateBaseInstanceForCustomize(viewdef.ClassName);
 							customView.CreateFromString("ObjectView:" + viewdef.Name);
@@ -2526,7 +2526,7 @@ namespace AlfaDesign
 				}
 				catch(Exception e)
 				{
-					LogHelper.WriteDebug(LogSubjects.ALL, e.Message, e, false);
+					LogHelper.WriteDebug(LogSubjects.All, e.Message, e, false);
 				}
 				if (wfEditor.Visible)
 				{

@@ -36,7 +36,7 @@ namespace ZalsaLio
             // clipboard said.
             if (ms.ExpandManager.IsExpand)
             {
-              newEntry.Accessibility = AlfaAccessibility.DesignAdminUser_Changeable;
+              newEntry.Accessibility = AlfaAccessibility.Public;
               newEntry.Visibility    = Visibility.Visible;
             }
             // The replacement takes the old entry's name, so references by name still resolve.
@@ -498,7 +498,7 @@ namespace ZalsaLio
           entry.ReadXml(reader);
           if (ms.ExpandManager.IsExpand)
           {
-            entry.Accessibility = AlfaAccessibility.DesignAdminUser_Changeable;
+            entry.Accessibility = AlfaAccessibility.Public;
             entry.Visibility    = Visibility.Visible;
           }
           entry.Name = name;
@@ -531,7 +531,7 @@ namespace ZalsaLio
           entry.ReadXml(reader);
           if (ms.ExpandManager.IsExpand)
           {
-            entry.Accessibility = AlfaAccessibility.DesignAdminUser_Changeable;
+            entry.Accessibility = AlfaAccessibility.Public;
             entry.Visibility    = Visibility.Visible;
           }
           entry.Name = name;
@@ -571,7 +571,7 @@ namespace ZalsaLio
             newExportScheme.Reference = scheme.Reference;
             if (ms.ExpandManager.IsExpand)
             {
-              newExportScheme.Accessibility = AlfaAccessibility.DesignAdminUser_Changeable;
+              newExportScheme.Accessibility = AlfaAccessibility.Public;
               newExportScheme.Visibility    = Visibility.Visible;
               // Sets also pass the changed accessibility down to their children; export entries
               // below only set their own.
@@ -597,7 +597,7 @@ namespace ZalsaLio
             exportSet.ReadXml(reader);
             if (ms.ExpandManager.IsExpand)
             {
-              exportSet.Accessibility = AlfaAccessibility.DesignAdminUser_Changeable;
+              exportSet.Accessibility = AlfaAccessibility.Public;
               exportSet.Visibility    = Visibility.Visible;
               exportSet.PropagateAccessibility();
             }
@@ -616,7 +616,7 @@ namespace ZalsaLio
             exportSet.ReadXml(reader);
             if (ms.ExpandManager.IsExpand)
             {
-              exportSet.Accessibility = AlfaAccessibility.DesignAdminUser_Changeable;
+              exportSet.Accessibility = AlfaAccessibility.Public;
               exportSet.Visibility    = Visibility.Visible;
               exportSet.PropagateAccessibility();
             }
@@ -635,7 +635,7 @@ namespace ZalsaLio
             exportSet.ReadXml(reader);
             if (ms.ExpandManager.IsExpand)
             {
-              exportSet.Accessibility = AlfaAccessibility.DesignAdminUser_Changeable;
+              exportSet.Accessibility = AlfaAccessibility.Public;
               exportSet.Visibility    = Visibility.Visible;
               exportSet.PropagateAccessibility();
             }
@@ -654,7 +654,7 @@ namespace ZalsaLio
             exportEntry.ReadXml(reader);
             if (ms.ExpandManager.IsExpand)
             {
-              exportEntry.Accessibility = AlfaAccessibility.DesignAdminUser_Changeable;
+              exportEntry.Accessibility = AlfaAccessibility.Public;
               exportEntry.Visibility    = Visibility.Visible;
             }
             exportEntry.Name = scheme.Items.GetUniqueName(exportEntry.Name);

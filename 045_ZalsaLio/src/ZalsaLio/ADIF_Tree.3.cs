@@ -50,7 +50,7 @@ namespace ZalsaLio
 						// visible. Sets also propagate this to their children.
 						if (ms.ExpandManager.IsExpand)
 						{
-							aNewSource.Accessibility = AlfaAccessibility.C;
+							aNewSource.Accessibility = AlfaAccessibility.Public;
 							aNewSource.Visibility = Visibility.Visible;
 							aNewSource.PropagateAccessibility();
 						}
@@ -86,7 +86,7 @@ namespace ZalsaLio
 
 						if (ms.ExpandManager.IsExpand)
 						{
-							aNewSource.Accessibility = AlfaAccessibility.C;
+							aNewSource.Accessibility = AlfaAccessibility.Public;
 							aNewSource.Visibility = Visibility.Visible;
 							aNewSource.PropagateAccessibility();
 						}
@@ -118,7 +118,7 @@ namespace ZalsaLio
 
 						if (ms.ExpandManager.IsExpand)
 						{
-							aNewSource.Accessibility = AlfaAccessibility.C;
+							aNewSource.Accessibility = AlfaAccessibility.Public;
 							aNewSource.Visibility = Visibility.Visible;
 							aNewSource.PropagateAccessibility();
 						}
@@ -142,7 +142,7 @@ namespace ZalsaLio
 						aNewEntry.ReadXml(reader);
 						if (ms.ExpandManager.IsExpand)
 						{
-							aNewEntry.Accessibility = AlfaAccessibility.C;
+							aNewEntry.Accessibility = AlfaAccessibility.Public;
 							aNewEntry.Visibility = Visibility.Visible;
 						}
 						// A pasted entry is added, not swapped in, so its name is made unique
@@ -205,7 +205,7 @@ namespace ZalsaLio
 						aNewEntry.ReadXml(reader);
 						if (ms.ExpandManager.IsExpand)
 						{
-							aNewEntry.Accessibility = AlfaAccessibility.C;
+							aNewEntry.Accessibility = AlfaAccessibility.Public;
 							aNewEntry.Visibility = Visibility.Visible;
 						}
 						aNewEntry.Name = entry.Name;
@@ -472,20 +472,20 @@ namespace ZalsaLio
 				ADIF_BaseObject o = SelectedNode.Tag as ADIF_BaseObject;
 				if (o != null)
 				{
-					isEnabled = o.Accessibility == AlfaAccessibility.C;
+					isEnabled = o.Accessibility == AlfaAccessibility.Public;
 				}
 				else
 				{
 					o = GetCurrentEntry(SelectedNode);
 					if(o != null)
-						isEnabled = o.Accessibility == AlfaAccessibility.C;
+						isEnabled = o.Accessibility == AlfaAccessibility.Public;
 					else
 					{ 
 						//Вроде нету, так схема.
 						var s = GetScheme(aNode);
 						if (s != null) 
 						{ 
-							isEnabled = s.Accessibility == AlfaAccessibility.C;
+							isEnabled = s.Accessibility == AlfaAccessibility.Public;
 						}
 						if(isEnabled)
 						{

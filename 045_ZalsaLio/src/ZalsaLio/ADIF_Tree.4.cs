@@ -61,7 +61,7 @@ namespace ZalsaLio
 				// tree without being open to every user.
 				if (ms.ExpandManager.IsExpand) 
 				{
-					importEntry.Accessibility = AlfaAccessibility.Admin;
+					importEntry.Accessibility = AlfaAccessibility.Private;
 					importEntry.Visibility = QuanoLix.Visibility.Visible;
 				}
 				// The scheme is saved before the tree changes, so a save failure is reported and
@@ -118,7 +118,7 @@ namespace ZalsaLio
 				}
 				if (ms.ExpandManager.IsExpand) 
 				{
-					importEntry.Accessibility = AlfaAccessibility.Admin;
+					importEntry.Accessibility = AlfaAccessibility.Private;
 					importEntry.Visibility = QuanoLix.Visibility.Visible;
 				}
 				Save(impScheme);
@@ -183,7 +183,7 @@ namespace ZalsaLio
 				ADIF_ImportSet impXmlSet = (ADIF_ImportSet) tempScheme.Items[0]; 
 				if (ms.ExpandManager.IsExpand) 
 				{
-					impXmlSet.Accessibility = AlfaAccessibility.Admin;
+					impXmlSet.Accessibility = AlfaAccessibility.Private;
 					impXmlSet.Visibility = QuanoLix.Visibility.Visible;
 					// The set's admin access is pushed down to the entries it already holds from
 					// the file.
@@ -243,7 +243,7 @@ namespace ZalsaLio
 				ADIF_ImportSet impXmlSet = (ADIF_ImportSet) tempScheme.Items[0]; 
 				if (ms.ExpandManager.IsExpand) 
 				{
-					impXmlSet.Accessibility = AlfaAccessibility.Admin;
+					impXmlSet.Accessibility = AlfaAccessibility.Private;
 					impXmlSet.Visibility = QuanoLix.Visibility.Visible;
 					impXmlSet.PropagateAccessibility();
 				}
@@ -300,7 +300,7 @@ namespace ZalsaLio
 				ADIF_ImportSet impJsonSet = (ADIF_ImportSet) tempScheme.Items[0]; 
 				if (ms.ExpandManager.IsExpand) 
 				{
-					impJsonSet.Accessibility = AlfaAccessibility.Admin;
+					impJsonSet.Accessibility = AlfaAccessibility.Private;
 					impJsonSet.Visibility = QuanoLix.Visibility.Visible;
 					impJsonSet.PropagateAccessibility();
 				}
@@ -333,7 +333,7 @@ namespace ZalsaLio
 				impScheme.Items.Add(virIXML);
 				if (ms.ExpandManager.IsExpand) 
 				{
-					virIXML.Accessibility = AlfaAccessibility.Admin;
+					virIXML.Accessibility = AlfaAccessibility.Private;
 					virIXML.Visibility = QuanoLix.Visibility.Visible;
 				}
 				Save(impScheme);
@@ -364,7 +364,7 @@ namespace ZalsaLio
 				impScheme.Items.Add(virIXML);
 				if (ms.ExpandManager.IsExpand) 
 				{
-					virIXML.Accessibility = AlfaAccessibility.Admin;
+					virIXML.Accessibility = AlfaAccessibility.Private;
 					virIXML.Visibility = QuanoLix.Visibility.Visible;
 				}
 				Save(impScheme);
@@ -394,7 +394,7 @@ namespace ZalsaLio
 				impScheme.Items.Add(virIDB);
 				if (ms.ExpandManager.IsExpand) 
 				{
-					virIDB.Accessibility = AlfaAccessibility.Admin;
+					virIDB.Accessibility = AlfaAccessibility.Private;
 					virIDB.Visibility = QuanoLix.Visibility.Visible;
 				}
 				Save(impScheme);
@@ -424,7 +424,7 @@ namespace ZalsaLio
 				impScheme.Items.Add(virIAD);
 				if (ms.ExpandManager.IsExpand) 
 				{
-					virIAD.Accessibility = AlfaAccessibility.Admin;
+					virIAD.Accessibility = AlfaAccessibility.Private;
 					virIAD.Visibility = QuanoLix.Visibility.Visible;
 				}
 				Save(impScheme);
@@ -479,7 +479,7 @@ namespace ZalsaLio
 				ADIF_ImportSet impFlatSet = (ADIF_ImportSet) tempScheme.Items[0]; 
 				if (ms.ExpandManager.IsExpand) 
 				{
-					impFlatSet.Accessibility = AlfaAccessibility.Admin;
+					impFlatSet.Accessibility = AlfaAccessibility.Private;
 					impFlatSet.Visibility = QuanoLix.Visibility.Visible;
 					impFlatSet.PropagateAccessibility();
 				}
@@ -514,7 +514,7 @@ namespace ZalsaLio
 				impScheme.Items.Add(virIF);
 				if (ms.ExpandManager.IsExpand) 
 				{
-					virIF.Accessibility = AlfaAccessibility.Admin;
+					virIF.Accessibility = AlfaAccessibility.Private;
 					virIF.Visibility = QuanoLix.Visibility.Visible;
 				}
 				Save(impScheme);
@@ -542,7 +542,7 @@ namespace ZalsaLio
 				ADIF_ImportEntry importEntry = new ADIF_ImportEntry(impScheme);
 				if (ms.ExpandManager.IsExpand) 
 				{
-					importEntry.Accessibility = AlfaAccessibility.Admin;
+					importEntry.Accessibility = AlfaAccessibility.Private;
 					importEntry.Visibility = QuanoLix.Visibility.Visible;
 				}
 				if(SelectedNode.Tag is ADIF_ImportSet)
@@ -586,7 +586,7 @@ namespace ZalsaLio
 				ADIF_ImportEntry importEntry = impScheme.CreateHierarchicalJsonEntry();
 				if (ms.ExpandManager.IsExpand) 
 				{
-					importEntry.Accessibility = AlfaAccessibility.Admin;
+					importEntry.Accessibility = AlfaAccessibility.Private;
 					importEntry.Visibility = QuanoLix.Visibility.Visible;
 				}
 				Save(impScheme);
@@ -623,7 +623,7 @@ namespace ZalsaLio
 				eventEntry.Name = ((ADIF_ImportEntry)entry).Events.GetUniqueName("Event");
 				if (ms.ExpandManager.IsExpand) 
 				{
-					eventEntry.Accessibility = AlfaAccessibility.Admin;
+					eventEntry.Accessibility = AlfaAccessibility.Private;
 					eventEntry.Visibility = QuanoLix.Visibility.Visible;
 				}
 				((ADIF_ImportEntry)entry).Events.Add(eventEntry);
@@ -655,7 +655,7 @@ namespace ZalsaLio
 				((ArrayList)impScheme.Workflows).Add(workflow);
 				if (ms.ExpandManager.IsExpand) 
 				{
-					workflow.Accessibility = AlfaAccessibility.Admin;
+					workflow.Accessibility = AlfaAccessibility.Private;
 					workflow.Visibility = QuanoLix.Visibility.Visible;
 				}
 				Save(impScheme);

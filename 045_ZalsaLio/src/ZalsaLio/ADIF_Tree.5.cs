@@ -676,7 +676,7 @@ namespace ZalsaLio
             // In expand mode a new scheme is created writable and visible.
             if (ms.ExpandManager.IsExpand)
             {
-                scheme.Accessibility = AlfaAccessibility.Write;
+                scheme.Accessibility = AlfaAccessibility.Public;
                 scheme.Visibility = Visibility.Visible;
             }
 
@@ -695,7 +695,7 @@ namespace ZalsaLio
 
             if (ms.ExpandManager.IsExpand)
             {
-                scheme.Accessibility = AlfaAccessibility.Write;
+                scheme.Accessibility = AlfaAccessibility.Public;
                 scheme.Visibility = Visibility.Visible;
             }
 
@@ -820,7 +820,7 @@ namespace ZalsaLio
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.UI, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e);
             }
         }
 
@@ -884,7 +884,7 @@ namespace ZalsaLio
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.UI, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e);
             }
         }
         #endregion Class documents

@@ -45,7 +45,7 @@ namespace ZalsaLio
       }
       catch (Exception exep)
       {
-        LogHelper.WriteDebug(LogSubjects.ADIF_Kernel, exep.Message, exep);
+        LogHelper.WriteDebug(LogSubjects.ADIF, exep.Message, exep);
       }
     }
 

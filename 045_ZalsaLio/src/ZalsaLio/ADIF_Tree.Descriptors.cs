@@ -394,7 +394,7 @@ namespace ZalsaLio
 				{
 					// External dependencies are reported only in expand mode and only for schemes
 					// whose accessibility is not vendor.
-					var hasExternalDependencies = isFromExpand && (scheme.Accessibility != AlfaAccessibility.eVendor);
+					var hasExternalDependencies = isFromExpand && (scheme.Accessibility != AlfaAccessibility.Private);
 					objDescr = new TableUsageDesignDescriptor(propGrid as IAlfaPropertyGrid, usageEntry, tablesUsage,
 						hasExternalDependencies, isFromExpand, lookupAssistantEnabled: true);
 					objDescr.OnMemberChangeEvent += OnNodeChanged;

@@ -63,7 +63,7 @@ namespace ZalsaLio
 
 				// Assistant entries show up for developers, or for any user when the scheme's
 				// accessibility is Product.
-				if (ms.ExpandManager.IsDeveloper || currentScheme.Accessibility == AlfaAccessibility.Product)
+				if (ms.ExpandManager.IsDeveloper || currentScheme.Accessibility == AlfaAccessibility.Private)
 				{
 					ADIF_Scheme scheme = node.Tag as ADIF_Scheme;
 					if (!string.IsNullOrWhiteSpace(scheme.Assistant))
@@ -102,7 +102,7 @@ namespace ZalsaLio
 					{
 						// This check uses IsExpand, not IsDeveloper. Outside expand mode it always
 						// passes. In expand mode the scheme must have Product accessibility.
-						if (!ms.ExpandManager.IsExpand || adifScheme.Accessibility == AlfaAccessibility.Product)
+						if (!ms.ExpandManager.IsExpand || adifScheme.Accessibility == AlfaAccessibility.Private)
 						{
 							currentContextMenu.Add(Tr.Translate("Add Table Usage..."), CmAddTableUsageManually);
 							currentContextMenu.AddSeparator();
@@ -118,7 +118,7 @@ namespace ZalsaLio
 				// handler instead of CmDelete.
 				if (node.Parent?.Parent?.Tag is ADIF_Scheme adifScheme)
 				{
-					if (!ms.ExpandManager.IsExpand || adifScheme.Accessibility == AlfaAccessibility.Product)
+					if (!ms.ExpandManager.IsExpand || adifScheme.Accessibility == AlfaAccessibility.Private)
 					{
 						if (databaseTableUsageEntry.IsManualEntry)
 						{

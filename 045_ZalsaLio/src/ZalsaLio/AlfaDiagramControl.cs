@@ -345,7 +345,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel
             {
                 // A print failure is recorded in the diagram's error state and not thrown, so the
                 // steps that follow still run.
-                diagram.ErrorState.Set(exc, AppError.PrintError);
+                diagram.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -371,7 +371,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel
         }
         catch (Exception exc)
         {
-            diagram.ErrorState.Set(exc, AppError.PrintError);
+            diagram.ErrorState.Set(exc, AppError.Error);
         }
         finally
         {
@@ -595,7 +595,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel
         
         // Resets the active action to selection, because the toolbox was just rebuilt for the new
         // diagram.
-        state.ActionType = AlfaDiagramActionType.Z3;
+        state.ActionType = AlfaDiagramActionType.NoAction;
         SetEnabledAction((AlfaDiagramObjectAction)StandardDiagramPositionActions.Select);
         state.ExecutedAction = StandardDiagramPositionActions.Select;
 
@@ -800,7 +800,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel
 			    {
                     AlfaDiagramObject ado = diagram.Objects[i];
                     // Only objects that pass the full validity check are selected.
-                    if (ado.IsValid(AlfaDiagramObjectCheck.FullCheck))
+                    if (ado.IsValid(AlfaDiagramObjectCheck.Standard))
                         selObjects.Add(ado);
             }
 
@@ -838,7 +838,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel
             for (int i = 0; i < diagram.Objects.Count; i++)
 				{
                     AlfaDiagramObject ado = diagram.Objects[i];
-                if (ado.Enabled && ado.IsValid(AlfaDiagramObjectCheck.FullCheck))
+                if (ado.Enabled && ado.IsValid(AlfaDiagramObjectCheck.Standard))
                     selObjects.Add(ado);
             }
 
@@ -875,7 +875,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel
             for (int i = 0; i < diagram.Objects.Count; i++)
             {
                     AlfaDiagramObject ado = diagram.Objects[i];
-                if (!ado.Enabled && ado.IsValid(AlfaDiagramObjectCheck.FullCheck))
+                if (!ado.Enabled && ado.IsValid(AlfaDiagramObjectCheck.Standard))
                         selObjects.Add(ado);
                 }
 

@@ -110,7 +110,7 @@ namespace ZalsaLio
             {
                 // A failed parse keeps the previous editValue, so the editor returns the last
                 // value that parsed.
-                LogHelper.WriteDebug(LogSubjects.AlfaConfigurationParsing, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Settings, e.Message, e);
             }
         }
         #endregion

@@ -574,7 +574,7 @@ namespace ZalsaLio
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.Capture, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
 				AlfaGui.ShowWarning(Tr.Translate("The object cannot be pasted."));
 			}
 		}

@@ -706,7 +706,7 @@ public partial class ClassTreeManager : DesignTreeManager
 		catch (Exception ex)
 		{
 			// Failures here are only logged; no message is shown to the user.
-			LogHelper.WriteDebug(LogSubjects.EXCEPTION, ex.Message, ex, stw: false);
+			LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex, stw: false);
 		}
 	}
 
@@ -791,7 +791,7 @@ public partial class ClassTreeManager : DesignTreeManager
 	{
 		// Only class and property errors can be navigated to. In the error source, part 0 is the
 		// class name and part 1 is the property name.
-		if (e.Error.Category != AlfaMMErrorCategory.Class && e.Error.Category != AlfaMMErrorCategory.Property)
+		if (e.Error.Category != AlfaMMErrorCategory.Class && e.Error.Category != AlfaMMErrorCategory.ClassProperty)
 		{
 			return;
 		}
@@ -801,7 +801,7 @@ public partial class ClassTreeManager : DesignTreeManager
 		{
 		default:
 			return;
-		case AlfaMMErrorType.InvalidAttribute:
+		case AlfaMMErrorType.AsmClassNotFound:
 		case AlfaMMErrorType.MissingAttribute:
 		{
 			// Attribute errors open the class, then its member tab, and select the named attribute
@@ -818,14 +818,14 @@ public partial class ClassTreeManager : DesignTreeManager
 			}
 			break;
 		}
-		case AlfaMMErrorType.InvalidMethod:
+		case AlfaMMErrorType.AsmMethodNotFound:
 		{
 			TreeNode node;
 			if (e.Error.Category == AlfaMMErrorCategory.Class)
 			{
 				node = SelectClass(Nodes[0], sourcePath[0]);
 			}
-			else if (e.Error.Category == AlfaMMErrorCategory.Property)
+			else if (e.Error.Category == AlfaMMErrorCategory.ClassProperty)
 			{
 				node = SelectProperty(Nodes[0], sourcePath[0], sourcePath[1], isCalculated: false);
 			}
@@ -845,12 +845,12 @@ public partial class ClassTreeManager : DesignTreeManager
 			}
 			break;
 		}
-		case AlfaMMErrorType.InvalidPropertyAttribute:
+		case AlfaMMErrorType.PropertyNotFound:
 		case AlfaMMErrorType.MissingPropertyAttribute:
 		{
 			// Property attribute errors are followed only when they belong to the property
 			// category.
-			if (e.Error.Category != AlfaMMErrorCategory.Property)
+			if (e.Error.Category != AlfaMMErrorCategory.ClassProperty)
 			{
 				break;
 			}

@@ -250,13 +250,13 @@ namespace ZalsaLio
                 {
                     switch (aClass.Accessibility)
                     {
-                        case AlfaAccessibility.cPrivate:
+                        case AlfaAccessibility.Private:
                             aNode.ImageKey = "ClassPrivate";
                             break;
-                        case AlfaAccessibility.cProtected:
+                        case AlfaAccessibility.Protected:
                             aNode.ImageKey = "ClassProtected";
                             break;
-                        case AlfaAccessibility.cPublic:
+                        case AlfaAccessibility.Public:
                             aNode.ImageKey = "ClassPublic";
                             break;
                     }
@@ -298,13 +298,13 @@ namespace ZalsaLio
                 {
                     switch (((AlfaProperty)aNode.Tag).Accessibility)
                     {
-                        case AlfaAccessibility.cPrivate:
+                        case AlfaAccessibility.Private:
                             aNode.ImageKey = "PropertyPrivate";
                             break;
-                        case AlfaAccessibility.cProtected:
+                        case AlfaAccessibility.Protected:
                             aNode.ImageKey = "PropertyProtected";
                             break;
-                        case AlfaAccessibility.cPublic:
+                        case AlfaAccessibility.Public:
                             aNode.ImageKey = "PropertyPublic";
                             break;
                     }
@@ -315,13 +315,13 @@ namespace ZalsaLio
             {
                 switch (((AlfaEnum)aNode.Tag).Accessibility)
                 {
-                    case AlfaAccessibility.cPrivate:
+                    case AlfaAccessibility.Private:
                         aNode.ImageKey = "EnumPrivate";
                         break;
-                    case AlfaAccessibility.cProtected:
+                    case AlfaAccessibility.Protected:
                         aNode.ImageKey = "EnumProtected";
                         break;
-                    case AlfaAccessibility.cPublic:
+                    case AlfaAccessibility.Public:
                         aNode.ImageKey = "EnumPublic";
                         break;
                 }
@@ -587,13 +587,13 @@ namespace ZalsaLio
                 ClassOperation op = new ClassOperation();
                 op.Generic = true;
                 op.Access = ButtonAccessRight.cReadWrite;
-                op.Type = ButtonOperation.cClass;
+                op.Type = ButtonOperation.ClassOperation;
                 // The class supplies the unique name, so adding several operations in a row does
                 // not give duplicate names.
                 op.Name = aClass.GetGenericOperationUniqueName("New Operation");
                 // Design light mode shows only non-private operations, so a new operation is made
                 // public there; otherwise it starts private.
-                op.Accessibility = IsDesignLightMode ? AlfaAccessibility.cPublic : AlfaAccessibility.cPrivate;
+                op.Accessibility = IsDesignLightMode ? AlfaAccessibility.Public : AlfaAccessibility.Private;
 
                 aClass.Operations.Add(op);
                 // Flags the model as changed so the operation is kept on the next save.
@@ -632,7 +632,7 @@ namespace ZalsaLio
                 for (Int32 i = nCnt; i < aClass.Operations.Count; i++)
                 {
                     ClassOperation oper = aClass.Operations[i];
-                    oper.Accessibility = IsDesignLightMode ? AlfaAccessibility.cPublic : AlfaAccessibility.cPrivate;
+                    oper.Accessibility = IsDesignLightMode ? AlfaAccessibility.Public : AlfaAccessibility.Private;
                     CreateOperationNode(opNode, oper);
                     // Each new operation marks the class as changed for the class model design
                     // manager.

@@ -478,7 +478,7 @@ namespace ZalsaLio
                 }
                 catch (Exception exc)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Drawing, exc.Message, exc);
+                    LogHelper.WriteDebug(LogSubjects.Diagram, exc.Message, exc);
                 }
             }
             entry.Enabled = enabled;

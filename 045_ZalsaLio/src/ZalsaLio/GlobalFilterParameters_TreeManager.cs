@@ -84,7 +84,7 @@ namespace ZalsaLio
       {
         // Failures are only logged, so a rescan that throws can leave a root with some children or
         // none.
-        LogHelper.WriteDebug(LogSubjects.ddGeneralApplicationLogic, ex.Message, ex, false, nameof(RescanTree));
+        LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex, false, nameof(RescanTree));
       }
     }
 
@@ -206,7 +206,7 @@ namespace ZalsaLio
 
       if (_aMS.ExpandManager.IsExpand)
       {
-        newGlobalFilter.Accessibility = AlfaAccessibility.Expand;
+        newGlobalFilter.Accessibility = AlfaAccessibility.Public;
       }
 
       // The parameter is added to the manager and saved straight away, so a new entry is persisted

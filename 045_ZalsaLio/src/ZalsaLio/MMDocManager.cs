@@ -205,7 +205,7 @@ namespace ZalsaLio
         public void ExportToExcel(string aFileName)
         {
             PORenderSettings settings = new PORenderSettings();
-            settings.ExportType = AlfaExportType.XLS;
+            settings.ExportType = AlfaExportType.Excel;
             AlfaDataSetExcelWriter w = new AlfaDataSetExcelWriter(ms, settings);
             // The document is written on sheet 1 only, named "Classes".
             w.StartDocument(1);
@@ -222,7 +222,7 @@ namespace ZalsaLio
         {
             AlfaDataSet ds = new AlfaDataSet();
             ds.Info = new AlfaDataSetInfo();
-            ds.AddColumn("NAME", AlfaValueType.STRING, false); 
+            ds.AddColumn("NAME", AlfaValueType.String, false); 
             ds.Info.CreateColInfo("Name", ds.GetColIndex("NAME"));
 
             // Cultures that hold texts are merged with the model's configured cultures, so a
@@ -234,7 +234,7 @@ namespace ZalsaLio
             {
                 // new CultureInfo throws for an LCID that is not a valid culture.
                 CultureInfo culture = new CultureInfo(cultures[ixCult]);
-                ds.AddColumn(culture.Name, AlfaValueType.STRING, false);
+                ds.AddColumn(culture.Name, AlfaValueType.String, false);
                 ds.Info.CreateColInfo(culture.Name, ds.GetColIndex(culture.Name));
             }
 

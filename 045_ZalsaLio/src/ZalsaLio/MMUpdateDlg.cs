@@ -351,12 +351,12 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 					// blocking the dialog.
 					if (loginInfo != null && ms != null)
                     {
-						cbxExecuteConfigurationMigrationScripts.Visible = AlfaMMUpdateManager.MigrationTo11Needed(loginInfo, AlfaProductVersions.av11);
+						cbxExecuteConfigurationMigrationScripts.Visible = AlfaMMUpdateManager.MigrationTo11Needed(loginInfo, AlfaProductVersions.V11000);
                     }
                 }
                 catch (Exception ex)
                 {
-					LogHelper.WriteDebug(LogSubjects.ADVANCED, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
 					cbxExecuteConfigurationMigrationScripts.Visible = false;
 				}
 				btnAbort.Visible  = false;

@@ -783,7 +783,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
           // an exception, so the item is not listed twice.
           int destIndex = classSettings.SystemContentRepoItems.IndexOf(srcEntry);
           if (destIndex != -1)
-            throw new Exception(Tr.Translate(AlfaError.ItemExistsInRepo.GetDescription()));
+            throw new Exception(Tr.Translate(AlfaError.ENTRY_ALREADY_EXISTS.GetDescription()));
           destIndex = classSettings.SystemContentRepoItems.IndexOf(destEntry);
           if (destIndex != -1)
           {
@@ -799,7 +799,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         }
       }
       else
-        throw new Exception(string.Format(Tr.Translate(AlfaError.ReplaceOnlyAllowedOnItemsOfSameType.GetDescription()), srcEntry.Type, destEntry.Type));
+        throw new Exception(string.Format(Tr.Translate(AlfaError.CONTENTREPOSITORY_PASTE_TYPE_ERROR.GetDescription()), srcEntry.Type, destEntry.Type));
     }
     else
       AlfaGui.ShowError(Tr.Translate(AlfaError.ReplaceOnlyAllowedInRepositoryItems.GetDescription()));

@@ -181,7 +181,7 @@ namespace ZalsaLio
                     // Normal visibility, whatever the clipboard held.
                     if (IsDesignLightMode)
                     {
-                        sourceXmlObject.Accessibility = AlfaAccessibility.ChangingAndQuery;
+                        sourceXmlObject.Accessibility = AlfaAccessibility.Public;
                         sourceXmlObject.Visibility = Visibility.Normal;
                     }
                     SetChanges(sourceXmlObject);
@@ -306,7 +306,7 @@ namespace ZalsaLio
 
                     if (IsDesignLightMode)
                     {
-                        sourceDef.Accessibility = AlfaAccessibility.ChangingAndQuery;
+                        sourceDef.Accessibility = AlfaAccessibility.Public;
                         sourceDef.Visibility = Visibility.Normal;
                     }
                     SetChanges(sourceDef);
@@ -519,7 +519,7 @@ namespace ZalsaLio
                     sourceTextTemplate.TechInfo.ChangeTechInfoAsCreated(false);
                     if (IsDesignLightMode)
                     {
-                        sourceTextTemplate.Accessibility = AlfaAccessibility.ChangingAndQuery;
+                        sourceTextTemplate.Accessibility = AlfaAccessibility.Public;
                         sourceTextTemplate.Visibility = Visibility.Normal;
                     }
 
@@ -559,7 +559,7 @@ namespace ZalsaLio
 
                         if (IsDesignLightMode)
                         {
-                            sourceTemplate.Accessibility = AlfaAccessibility.ChangingAndQuery;
+                            sourceTemplate.Accessibility = AlfaAccessibility.Public;
                             sourceTemplate.Visibility = Visibility.Normal;
                         }
 

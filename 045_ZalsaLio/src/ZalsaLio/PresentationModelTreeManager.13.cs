@@ -179,7 +179,7 @@ namespace ZalsaLio {
                         // visible. The same rule is applied in every paste that creates or
                         // replaces a definition.
                         if (this.IsDesignLightMode) {
-                            newIconGroup.Accessibility = AlfaAccessibility.READ;
+                            newIconGroup.Accessibility = AlfaAccessibility.Read;
                             newIconGroup.Visibility = Visibility.VISIBLE;
                         }
 
@@ -193,7 +193,7 @@ namespace ZalsaLio {
                         icon.ReadXml(xmlReader);
                         iconGroup.Icons.Add(icon);
                         if (this.IsDesignLightMode) {
-                            icon.Accessibility = AlfaAccessibility.READ;
+                            icon.Accessibility = AlfaAccessibility.Read;
                             icon.Visibility = Visibility.VISIBLE;
                         }
                         this.SetChanges(iconGroup);
@@ -220,7 +220,7 @@ namespace ZalsaLio {
                     view.Name = avm.GetWizardUniqueName(view.Name);
                     view.TechInfo.ChangeTechInfoAsCreated(false);
                     if (this.IsDesignLightMode) {
-                        view.Accessibility = AlfaAccessibility.READ;
+                        view.Accessibility = AlfaAccessibility.Read;
                         view.Visibility = Visibility.VISIBLE;
                     }
                     view.Guid = AlfaGuid.New();
@@ -259,7 +259,7 @@ namespace ZalsaLio {
                         wizardDef.TechInfo = techInfo;
                         wizardDef.TechInfo.ChangeTechInfo();
                         if (this.IsDesignLightMode) {
-                            wizardDef.Accessibility = AlfaAccessibility.READ;
+                            wizardDef.Accessibility = AlfaAccessibility.Read;
                             wizardDef.Visibility = Visibility.VISIBLE;
                         }
                         this.SetChanges(wizardDef);
@@ -511,7 +511,7 @@ namespace ZalsaLio {
                     avm.Selectors.Add(selector);
                     avm.Selectors.Sort();
                     if (this.IsDesignLightMode) {
-                        selector.Accessibility = AlfaAccessibility.READ;
+                        selector.Accessibility = AlfaAccessibility.Read;
                         selector.Visibility = Visibility.VISIBLE;
                     }
                     this.SetChanges(selector);
@@ -546,7 +546,7 @@ namespace ZalsaLio {
                         // runs with that name instead of the one read from the clipboard.
                         selector.RenameView();
                         if (this.IsDesignLightMode) {
-                            selector.Accessibility = AlfaAccessibility.READ;
+                            selector.Accessibility = AlfaAccessibility.Read;
                             selector.Visibility = Visibility.VISIBLE;
                         }
                         this.SetChanges(selector);
@@ -634,7 +634,7 @@ namespace ZalsaLio {
                     // Settings copied from another class are rejected outright. ClassName is
                     // cleared before CopyTo so the stored operation has no class name of its own.
                     if (operSet.ClassName != aggr.ClassName) {
-                        AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.CantPasteToDifferentClass.GetDescription()));
+                        AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.PASTE_NOT_ALLOWED.GetDescription()));
                         return;
                     }
                     operSet.ClassName = null;
@@ -675,7 +675,7 @@ namespace ZalsaLio {
                     ClassOperSettings operSet = new ClassOperSettings();
                     operSet.ReadXml(xmlReader);
                     if (operSet.ClassName != aggr.ClassName) {
-                        AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.CantPasteToDifferentClass.GetDescription()));
+                        AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.PASTE_NOT_ALLOWED.GetDescription()));
                         return;
                     }
                     operSet.ClassName = null;

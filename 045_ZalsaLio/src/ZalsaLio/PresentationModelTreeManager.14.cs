@@ -34,7 +34,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
                 if (IsDesignLightMode)
                 {
-                    vizItem.Accessibility = AlfaAccessibility.PROTECTED;
+                    vizItem.Accessibility = AlfaAccessibility.Protected;
                     vizItem.Visibility = Visibility.PUBLIC;
                 }
 
@@ -139,7 +139,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
                 if (IsDesignLightMode)
                 {
-                    vizItem.Accessibility = AlfaAccessibility.PROTECTED;
+                    vizItem.Accessibility = AlfaAccessibility.Protected;
                     vizItem.Visibility = Visibility.PUBLIC;
                 }
 

@@ -36,7 +36,7 @@ namespace ZalsaLio
             views.Sort();
 
             AlfaObjSelectComboDlg viewDlg = new AlfaObjSelectComboDlg();
-            viewDlg.Text = Tr.Translate(AlfaUIControlTexts.SELECT_VIEW_CAPTION);
+            viewDlg.Text = Tr.Translate(AlfaUIControlTexts.SelectView);
             viewDlg.Items = views;
             viewDlg.SelectionMode = SelectionMode.MultiExtended;
             DialogResult result = viewDlg.ShowDialog();
@@ -176,7 +176,7 @@ namespace ZalsaLio
             // In design light mode new wizards are technical and visible.
             if (IsDesignLightMode)
             {
-                wizard.Accessibility = AlfaAccessibility.Technical;
+                wizard.Accessibility = AlfaAccessibility.Private;
                 wizard.Visibility = Visibility.Visible;
             }
             viewManager.Wizards.Add(wizard);
@@ -216,7 +216,7 @@ namespace ZalsaLio
             clsSet.Guid = AlfaGuid.New();
             if (IsDesignLightMode)
             {
-                clsSet.Accessibility = AlfaAccessibility.Technical;
+                clsSet.Accessibility = AlfaAccessibility.Private;
                 clsSet.Visibility = Visibility.Visible;
             }
 
@@ -249,7 +249,7 @@ namespace ZalsaLio
             objectView.TechInfo.ChangeTechInfoAsCreated(false);
             if (IsDesignLightMode)
             {
-                objectView.Accessibility = AlfaAccessibility.Technical;
+                objectView.Accessibility = AlfaAccessibility.Private;
                 objectView.Visibility = Visibility.Visible;
             }
             viewManager.ObjectViews.Add(objectView);
@@ -378,7 +378,7 @@ namespace ZalsaLio
 
                     pgEntry.IsSystemRepoItem = true;
                     if (IsDesignLightMode)
-                        pgEntry.Accessibility = AlfaAccessibility.Technical;
+                        pgEntry.Accessibility = AlfaAccessibility.Private;
                     // The final accessibility always comes from the class settings.
                     pgEntry.Accessibility = clsSet.Accessibility;
 
@@ -439,7 +439,7 @@ namespace ZalsaLio
                 views.Sort();
 
                 AlfaObjSelectComboDlg viewDlg = new AlfaObjSelectComboDlg();
-                viewDlg.Text = Tr.Translate(AlfaUIControlTexts.SELECT_VIEW_CAPTION);
+                viewDlg.Text = Tr.Translate(AlfaUIControlTexts.SelectView);
                 viewDlg.Items = views;
                 viewDlg.SelectionMode = SelectionMode.MultiExtended;
                 DialogResult result = viewDlg.ShowDialog();
@@ -458,7 +458,7 @@ namespace ZalsaLio
                         AlfaViewEntry entry = new AlfaViewEntry(view.Name, AlfaViewEntry.Types.GraphicView);
                         entry.IsSystemRepoItem = true;
                         if (IsDesignLightMode)
-                            entry.Accessibility = AlfaAccessibility.Technical;
+                            entry.Accessibility = AlfaAccessibility.Private;
                         // Accessibility is finally taken from the class settings, whatever the
                         // mode.
                         entry.Accessibility = clsSet.Accessibility;
@@ -520,7 +520,7 @@ namespace ZalsaLio
                 visualItems.Sort();
 
                 AlfaObjSelectComboDlg viewDlg = new AlfaObjSelectComboDlg();
-                viewDlg.Text = Tr.Translate(AlfaUIControlTexts.SELECT_VISUAL_ITEM_CAPTION);
+                viewDlg.Text = Tr.Translate(AlfaUIControlTexts.SelectCategorizedVisualItem);
                 viewDlg.Items = visualItems;
                 viewDlg.SelectionMode = SelectionMode.MultiExtended;
                 DialogResult result = viewDlg.ShowDialog();
@@ -538,7 +538,7 @@ namespace ZalsaLio
                         AlfaViewEntry entry = new AlfaViewEntry(view.Name, AlfaViewEntry.Types.CategorizedVisualItem);
                         entry.IsSystemRepoItem = true;
                         if (IsDesignLightMode)
-                            entry.Accessibility = AlfaAccessibility.Technical;
+                            entry.Accessibility = AlfaAccessibility.Private;
                         entry.Accessibility = clsSet.Accessibility;
 
                         // Only new entries are added to both the repository and the list used to
@@ -602,7 +602,7 @@ namespace ZalsaLio
                     AlfaViewEntry entry = new AlfaViewEntry(reportDlg.Selection[i].Image, AlfaViewEntry.Types.Report);
                     entry.IsSystemRepoItem = true;
                     if (IsDesignLightMode)
-                        entry.Accessibility = AlfaAccessibility.Technical;
+                        entry.Accessibility = AlfaAccessibility.Private;
                     entry.Accessibility = CLSet.Accessibility;
 
                     // Reports already in the repository are neither added again nor given a second

@@ -68,7 +68,7 @@ namespace ZalsaLio
                     // accessibility.
                     if(IsDesignLightMode)
                     {
-                        rvdEntry.Accessibility = AlfaAccessibility.GlobalOperation;
+                        rvdEntry.Accessibility = AlfaAccessibility.Public;
                     }                        
                     // The branches are checked in this order. If the node matches none of them,
                     // the report is created but not attached anywhere.
@@ -301,7 +301,7 @@ namespace ZalsaLio
             views.Sort();
 
             AlfaObjSelectComboDlg dlg = new AlfaObjSelectComboDlg();
-            dlg.Text = Tr.Translate(AlfaUIControlTexts.SelectGraphicView);
+            dlg.Text = Tr.Translate(AlfaUIControlTexts.SelectView);
             dlg.Items = views;
             dlg.SelectionMode = SelectionMode.MultiExtended;
             DialogResult result = dlg.ShowDialog();

@@ -281,7 +281,7 @@ namespace ZalsaLio
       all.Sort();
 
       AlfaObjSelectComboDlg dlg = new AlfaObjSelectComboDlg();
-      dlg.Text = Tr.Translate(AlfaUIControlTexts.HwiSelectCategorizedVisualItemView);
+      dlg.Text = Tr.Translate(AlfaUIControlTexts.SelectCategorizedVisualItem);
       dlg.Items = all;
       dlg.SelectionMode = SelectionMode.MultiExtended;
       DialogResult res = dlg.ShowDialog();
@@ -341,7 +341,7 @@ namespace ZalsaLio
       // In design light mode, new views default to guest access and are visible to everybody.
       if (IsDesignLightMode)
       {
-        vdef.Accessibility = AlfaAccessibility.HmiGuest;
+        vdef.Accessibility = AlfaAccessibility.Public;
         vdef.Visibility = QuanoLix.Visibility.ShowEverybody;
       }
 
@@ -541,7 +541,7 @@ namespace ZalsaLio
 
         if (IsDesignLightMode)
         {
-          ncvdef.Accessibility = AlfaAccessibility.HmiGuest;
+          ncvdef.Accessibility = AlfaAccessibility.Public;
           ncvdef.Visibility = QuanoLix.Visibility.ShowEverybody;
           ncvdef.PropagateDesignLightInfo();
         }
@@ -621,7 +621,7 @@ namespace ZalsaLio
 
         AlfaViewDef cedef = new AlfaViewDef();
 
-        cedef.Accessibility = QuanoLix.AlfaAccessibility.HmiGuest;
+        cedef.Accessibility = QuanoLix.AlfaAccessibility.Public;
         cedef.Type = AlfaViewDef.Types.CustomEditor;
         cedef.ClassName = className;
         cedef.Guid = AlfaGuid.New();

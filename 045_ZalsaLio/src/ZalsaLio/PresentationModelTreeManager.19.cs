@@ -90,7 +90,7 @@ namespace ZalsaLio
                 // Sets Searchable on all public class settings in one step; the cursor is reset in
                 // finally even when this throws.
                 AlfaPMDesigner.ChangePublicClassSettingsSearchable(this.ms, true);
-                AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.OperationCompleted));
+                AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.OPERATION_FINISHED_SUCCESSFULLY));
             }
             catch (Exception lE)
             {
@@ -108,7 +108,7 @@ namespace ZalsaLio
             {
                 Cursor = Cursors.WaitCursor;
                 AlfaPMDesigner.ChangePublicClassSettingsSearchable(this.ms, false);
-                AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.OperationCompleted));
+                AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.OPERATION_FINISHED_SUCCESSFULLY));
             }
             catch (Exception lE)
             {
@@ -671,7 +671,7 @@ namespace ZalsaLio
             // The edit sits at Left 0 with Width 200, and the button starts at Left 210, leaving a
             // 10-pixel gap; both use Top 18 inside the 60-pixel-high panel.
             lCd1.Top = 18;
-            lCd1.ValueType = AlfaValueType.VarChar;
+            lCd1.ValueType = AlfaValueType.String;
             lCd.Controls.Add(lCd1);
 
             AlfaControlDef lCd4 = new AlfaControlDef();

@@ -210,7 +210,7 @@ namespace ZalsaLio
                         continue;
                     // Light mode also skips reports not visible to All and reports whose
                     // accessibility is Off.
-                    if (IsDesignLightMode && (ep.Visibility != QuanoLix.Visibility.All || ep.Accessibility == AlfaAccessibility.Off))
+                    if (IsDesignLightMode && (ep.Visibility != QuanoLix.Visibility.All || ep.Accessibility == AlfaAccessibility.NotAccessible))
                         continue;
                     if (clsSet.ExtensionReports.HasReport(ep.Name))
                         continue;
@@ -220,7 +220,7 @@ namespace ZalsaLio
                 }
                 if (newSet == null)
                 {
-                    throw new Exception(Tr.Translate(AlfaError.EC008001.GetDescription()));
+                    throw new Exception(Tr.Translate(AlfaError.UI_NOREPORTSTOOVERRIDE.GetDescription()));
                 }
                 SetChanges(clsSet);
                 MS.ExpandManager.SetChanges(clsSet);

@@ -27,7 +27,7 @@ namespace ZalsaLio
 
       AlfaWidget lItem = new AlfaWidget();
       lItem.Type = AlfaWidget.Types.TmpWidget;
-      if (this.IsDesignLightMode) lItem.Accessibility = AlfaAccessibility.Developer;
+      if (this.IsDesignLightMode) lItem.Accessibility = AlfaAccessibility.Private;
 
       lItem.Name = ms.ViewManager.GetWidgetUniqueName("Widget");
 
@@ -40,7 +40,7 @@ namespace ZalsaLio
       AlfaViewDef lViewDef = new AlfaViewDef();
       lViewDef.Type = AlfaViewDef.Types.Widget;
       lViewDef.Name = lItem.Name;
-      lViewDef.Accessibility = AlfaAccessibility.Developer;
+      lViewDef.Accessibility = AlfaAccessibility.Private;
       lViewDef.OwnerTag = lItem;
       lItem.ViewDef = lViewDef;
       lViewDef.TechInfo.ChangeTechInfoAsCreated(false);
@@ -58,7 +58,7 @@ namespace ZalsaLio
 
       AlfaWidget lItem = new AlfaWidget();
       lItem.Type = AlfaWidget.Types.AdaptiveCard;
-      if (this.IsDesignLightMode) lItem.Accessibility = AlfaAccessibility.Developer;
+      if (this.IsDesignLightMode) lItem.Accessibility = AlfaAccessibility.Private;
 
       lItem.Name = ms.ViewManager.GetWidgetUniqueName("Widget");
 
@@ -91,7 +91,7 @@ namespace ZalsaLio
 
       AlfaConditionDef lItem = new AlfaConditionDef();
       lItem.Name = lViewManager.Conditions.GetUniqueName("Condition");
-      if (this.IsDesignLightMode) lItem.Accessibility = AlfaAccessibility.Developer;
+      if (this.IsDesignLightMode) lItem.Accessibility = AlfaAccessibility.Private;
 
       lItem.TechInfo.ChangeTechInfoAsCreated(false);
       // A group node carries the string tag "ConditionGroup", and its text becomes the group of
@@ -119,7 +119,7 @@ namespace ZalsaLio
 
       AlfaActionDef lItem = new AlfaActionDef();
       lItem.Name = lViewManager.Actions.GetUniqueName("Action");
-      if (this.IsDesignLightMode) lItem.Accessibility = AlfaAccessibility.Developer;
+      if (this.IsDesignLightMode) lItem.Accessibility = AlfaAccessibility.Private;
 
       lItem.TechInfo.ChangeTechInfoAsCreated(false);
       // Same rule as for conditions: a node tagged "ActionGroup" gives its text as the group.
@@ -322,7 +322,7 @@ namespace ZalsaLio
         lItem.TechInfo.ChangeTechInfoAsCreated();
         if (this.IsDesignLightMode)
         {
-          lItem.Accessibility = AlfaAccessibility.Developer;
+          lItem.Accessibility = AlfaAccessibility.Private;
           lItem.Visibility = Visibility.Public;
         }
 
@@ -352,7 +352,7 @@ namespace ZalsaLio
       AlfaXmlObject lItem = new AlfaXmlObject();
       if (this.IsDesignLightMode)
       {
-        lItem.Accessibility = AlfaAccessibility.Developer;
+        lItem.Accessibility = AlfaAccessibility.Private;
         lItem.Visibility = Visibility.Public;
       }
       lItem.Name = lViewManager.GetXmlObjectUniqueName("XmlObject");
@@ -394,7 +394,7 @@ namespace ZalsaLio
         }
         catch (Exception lEx)
         {
-          LogHelper.WriteDebug(QuanoLix.LogSubjects.Ex, lEx.Message, lEx);
+          LogHelper.WriteDebug(QuanoLix.LogSubjects.Exception, lEx.Message, lEx);
         }
         // Whenever script loading fails or the method returns null, the XML definition ends up as
         // an empty string, never null.
@@ -469,7 +469,7 @@ namespace ZalsaLio
         AlfaViewManager lViewManager = this.VM;
 
         AlfaObjectViewDef lItem = new AlfaObjectViewDef((AlfaObjectViewDef)SelectedNode.Tag);
-        lItem.Accessibility = AlfaAccessibility.Developer;
+        lItem.Accessibility = AlfaAccessibility.Private;
         lItem.Visibility = Visibility.Public;
         lItem.Name = lViewManager.GetObjectViewUniqueName(lItem.Name);
         // Without a license manager the creation is not recorded as undoable; with one, it is
@@ -481,7 +481,7 @@ namespace ZalsaLio
         //Workspaces must be handled off as they are stored in the project or model
         for (int xViwEntryId = lItem.Entries.Count - 1; xViwEntryId >= 0; xViwEntryId -= 1)
         {
-          lItem.Entries[xViwEntryId].Accessibility = AlfaAccessibility.Developer;
+          lItem.Entries[xViwEntryId].Accessibility = AlfaAccessibility.Private;
           if (lItem.Entries[xViwEntryId].Type == AlfaViewEntry.Types.WorkSpace)
           {
             AlfaWorkSpaceDef lWSDef = lViewManager.GetWorkSpaceDef(lItem.Entries[xViwEntryId].Name);
@@ -498,12 +498,12 @@ namespace ZalsaLio
             lCopyWSDef.TechInfo.ChangeTechInfoAsCreated();
             lCopyWSDef.Name = lCopyWSDef.Name;
             lCopyWSDef.Name = lViewManager.GetWorkSpaceUniqueName(lCopyWSDef.Name);
-            lCopyWSDef.Accessibility = AlfaAccessibility.Developer;
+            lCopyWSDef.Accessibility = AlfaAccessibility.Private;
             lCopyWSDef.Visibility = Visibility.Public;
 
             for (int i = 0; i < lCopyWSDef.Entries.Count; i++)
             {
-              lCopyWSDef.Entries[i].Accessibility = AlfaAccessibility.Developer;
+              lCopyWSDef.Entries[i].Accessibility = AlfaAccessibility.Private;
             }
             lViewManager.WorkSpaces.Add(lCopyWSDef);
             lItem.Entries[xViwEntryId].Name = lCopyWSDef.Name;
@@ -516,7 +516,7 @@ namespace ZalsaLio
             AlfaControlDefArray lAllControls = lItem.Cockpits[lCckpId].ViewDef.GetAllControls();
             for (int i = 0; i < lAllControls.Count; i++)
             {
-              lAllControls[i].Accessibility = AlfaAccessibility.Developer;
+              lAllControls[i].Accessibility = AlfaAccessibility.Private;
               lAllControls[i].Visibility = Visibility.Public;
             }
           }

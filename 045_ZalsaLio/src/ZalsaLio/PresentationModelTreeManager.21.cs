@@ -521,7 +521,7 @@ namespace ZalsaLio
                 //Check empty user
                 if (string.IsNullOrEmpty(ms.User.EMail))
                 {
-                    if (string.IsNullOrEmpty(EMailInfo.GetOverridenValue(mail.EmailOptions, AlfaServerOptions_PropsToOverride.FromEMail))) throw new AlfaCoreException(Tr.Translate("To send the test email, the email of the current user cannot be empty."));
+                    if (string.IsNullOrEmpty(EMailInfo.GetOverridenValue(mail.EmailOptions, AlfaServerOptions_PropsToOverride.SystemMailAccount))) throw new AlfaCoreException(Tr.Translate("To send the test email, the email of the current user cannot be empty."));
                 } 
 
                 TextTemplateConverter conv = new TextTemplateConverter(ms.Context.ModelSource, item.Name, ms.User.PreferredLanguage);
@@ -736,7 +736,7 @@ namespace ZalsaLio
 
             AlfaIconDesigner designer = new AlfaIconDesigner(designManager);
             designer.BaseObject = new DesignObjectInfo("", typeof(AlfaIconDef));
-            designer.IconType = AlfaIconType.OriginalImages;
+            designer.IconType = AlfaIconType.OriginalImage;
             designer.Name = "OriginalImages";
             designer.Caption = Tr.Translate("Original Images");
             designer.Rescan(null);
@@ -758,7 +758,7 @@ namespace ZalsaLio
 
             AlfaIconDesigner designer = new AlfaIconDesigner(designManager);
             designer.BaseObject = new DesignObjectInfo("", typeof(AlfaIconDef));
-            designer.IconType = AlfaIconType.Svg;
+            designer.IconType = AlfaIconType.SVG;
             designer.Name = "SvgImages";
             designer.Caption = Tr.Translate("SVG Images");
             designer.Rescan(null);

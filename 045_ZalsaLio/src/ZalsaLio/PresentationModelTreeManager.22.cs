@@ -175,7 +175,7 @@ namespace ZalsaLio
             lMonitor.Guid = AlfaGuid.New();
             if (IsDesignLightMode)
             {
-                lMonitor.Accessibility = AlfaAccessibility.InComponent;
+                lMonitor.Accessibility = AlfaAccessibility.Private;
             }
             lVM.Monitors.Add(lMonitor);
             // The list is re-sorted after the add so the rescan builds the nodes in name order.
@@ -211,7 +211,7 @@ namespace ZalsaLio
             lSolutionManager.Name = lName;
             if (IsDesignLightMode)
             {
-                lSolutionManager.Accessibility = AlfaAccessibility.InComponent;
+                lSolutionManager.Accessibility = AlfaAccessibility.Private;
             }
             lVM.SolutionManagers.Add(lSolutionManager);
             lVM.SolutionManagers.Sort();
@@ -275,7 +275,7 @@ namespace ZalsaLio
                 lView.TechInfo.ChangeTechInfoAsCreated(false);
                 if (IsDesignLightMode)
                 {
-                    lView.Accessibility = AlfaAccessibility.InComponent;
+                    lView.Accessibility = AlfaAccessibility.Private;
                     lView.Visibility = Visibility.Public;
                 }
                 lVM.GuidedDataViews.Add(lView);
@@ -298,7 +298,7 @@ namespace ZalsaLio
             lCategorizedVisualItem.Name = lVM.GetCategorizedVisualItemUniqueName("CategorizedVisualItem");
             if (IsDesignLightMode)
             {
-                lCategorizedVisualItem.Accessibility = AlfaAccessibility.InComponent;
+                lCategorizedVisualItem.Accessibility = AlfaAccessibility.Private;
                 lCategorizedVisualItem.Visibility = Visibility.Public;
             }
             lVM.CategorizedVisualItems.Add(lCategorizedVisualItem);

@@ -354,7 +354,7 @@ namespace ZalsaLio
                         }
                     }
                     else if (this.SelectedNode.Tag is AlfaViewDef || 
-                        (IsViewEntryGraphicView(this.SelectedNode) && this.SelectedNode.Parent.Text != Tr.Translate(AlfaUIControlTexts.Methods)))
+                        (IsViewEntryGraphicView(this.SelectedNode) && this.SelectedNode.Parent.Text != Tr.Translate(AlfaUIControlTexts.ClassOperations)))
                     {
                         AlfaObjectViewDef contentArea = this.GetContentArea(this.SelectedNode);
                         AlfaWorkSpaceDef workspace = this.GetWorkspace(this.SelectedNode.Parent);

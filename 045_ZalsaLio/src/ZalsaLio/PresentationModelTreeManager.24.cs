@@ -471,7 +471,7 @@ namespace ZalsaLio
           // Make it ready to be a drop area
           AlfaAppDef destApp = (AlfaAppDef)destNode.Tag;
           // Only WindowsDesign applications accept explorers. Any other application keeps None.
-          if (destApp.AppType != AlfaAppType.WindowsDesign) {
+          if (destApp.AppType != AlfaAppType.ExplorerBased) {
             return true;
           }
           // KeyState bit 8 is CTRL and bit 4 is SHIFT. CTRL+SHIFT links, CTRL alone copies, no key
@@ -628,7 +628,7 @@ namespace ZalsaLio
         try {
           dXml.LoadXml(xml.XmlDef);
         } catch (Exception e) {
-          LogHelper.WriteDebug(LogSubjects.GENERAL, e.Message, e);
+          LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
           throw new AlfaSolutionException(AlfaCore.Tr.Translate("XML object '" + xml.Name + "' does not have a correct syntax."));
         }
 

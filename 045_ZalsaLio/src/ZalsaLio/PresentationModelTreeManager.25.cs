@@ -187,8 +187,8 @@ namespace ZalsaLio
             AlfaViewManager vm = VM;
 
             AlfaDataSet ds = new AlfaDataSet();
-            ds.AddColumn("View", AlfaValueType.UserString, true);
-            ds.AddColumn("PresentationObject", AlfaValueType.UserString, true);
+            ds.AddColumn("View", AlfaValueType.String, true);
+            ds.AddColumn("PresentationObject", AlfaValueType.String, true);
 
             for (int i = 0; i < vm.Views.Count; i++)
             {
@@ -607,7 +607,7 @@ namespace ZalsaLio
                     // are not passed to ChangeObject.
                     if (c == null)
                         continue;
-                    if (c.Accessibility == AlfaAccessibility.ABSTRACT)
+                    if (c.Accessibility == AlfaAccessibility.Protected)
                     {
                         obj.AddCustomEditor = true;
                     }

@@ -291,7 +291,7 @@ namespace ZalsaLio
                 AlfaViewDef vDef = null;
                 // Only Edit steps resolve a view for the check. For any other step type, vDef
                 // stays null and the descriptor gets no view.
-                if (stepDef.StepType == AlfaWizardStepType.Edit)
+                if (stepDef.StepType == AlfaWizardStepType.Editor)
                 {
                     vDef = MS.ViewManager.GetEditViewDef(stepDef.View);
                     if (vDef != null)

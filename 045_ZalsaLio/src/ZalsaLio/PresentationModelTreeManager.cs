@@ -372,82 +372,82 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
 		// Every group node is added even when its collection is empty. Group nodes whose Tag is a
 		// collection identify their kind by that collection.
-		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassPropSettings));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.Properties));
 		grNode.Tag = CLASS_SETTINGS_PROPERTIES_TAG;
 		// A property whose name is not found on the class gives null, and null fails both filters.
 		// Such settings therefore appear under neither Properties nor Calculated Properties.
 		foreach (var propSettings in aClassSettings.Properties.Where(el => cls.GetProperty(el.PropName)?.IsCalculated == false))
 			CreateClassPropSettingsNode(grNode, propSettings, aSelObj);
 		//Вычисляемые свойства
-		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassPropSettingsCalc));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.CalculatedProperties));
 		grNode.Tag = CLASS_SETTINGS_CALCULATED_PROPERTIES_TAG;
 		foreach (var propSettings in aClassSettings.Properties.Where(el => cls.GetProperty(el.PropName)?.IsCalculated ?? false))
 			CreateClassPropSettingsNode(grNode, propSettings, aSelObj);
 
-		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassPropGroupSettings));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.PropertyGroups));
 		grNode.Tag = aClassSettings.PropertyGroups;
 		aClassSettings.PropertyGroups.DoForEach(s =>
 		{
 			CreateClassPropGroupNode(grNode, s, aSelObj);
 		});
 
-		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassOperSettings));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.ClassOperations));
 		grNode.Tag = aClassSettings.Operations;
 		aClassSettings.Operations.DoForEach(s =>
 		{
 			CreateClassOperSettingsNode(grNode, s, aSelObj);
 		});
 
-		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassPOSettings));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.PresentationObjects));
 		grNode.Tag = aClassSettings.POSettings;
 		aClassSettings.POSettings.DoForEach(s =>
 		{
 			CreateClassPOSettingsNode(grNode, s, aSelObj);
 		});
 
-		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassContentAreaSettings));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.ContentAreas));
 		grNode.Tag = aClassSettings.ContentAreas;
 		aClassSettings.ContentAreas.DoForEach(s =>
 		{
 			CreateContentAreaSettingsNode(grNode, s, aSelObj);
 		});
 
-		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassViewSettings));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.Views));
 		grNode.Tag = aClassSettings.Views;
 		aClassSettings.Views.DoForEach(v =>
 		{
 			CreateClassViewSettingsNode(grNode, v, aSelObj);
 		});
 
-		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassReportSettings));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.Reports));
 		grNode.Tag = aClassSettings.Reports;
 		aClassSettings.Reports.DoForEach(r =>
 		{
 			CreateClassViewSettingsNode(grNode, r, aSelObj);
 		});
 
-		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassEditorSettings));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.Editors));
 		grNode.Tag = aClassSettings.Editors;
 		aClassSettings.Editors.DoForEach(v =>
 		{
 			CreateClassViewSettingsNode(grNode, v, aSelObj);
 		});
 
-		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassCustomEditorSettings));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.CustomEditors));
 		grNode.Tag = aClassSettings.CustomEditors;
 		aClassSettings.CustomEditors.DoForEach(v =>
 		{
 			CreateClassViewSettingsNode(grNode, v, aSelObj);
 		});
 
-		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassExtReportSettings.GetDescription()));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.DataWorkbenchExtensionGroups.GetDescription()));
 		grNode.Tag = aClassSettings.ExtensionReports;
 		aClassSettings.ExtensionReports.DoForEach(s =>
 		{
 			CreateClassExtReportSettingsNode(grNode, s, aSelObj);
 		});
 
-		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaContentRepositoryItemSetting.GetDescription()));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.SystemContentRepository.GetDescription()));
 		grNode.Tag = aClassSettings.SystemContentRepoItems;
 		foreach (var entry in aClassSettings.SystemContentRepoItems)
 		{

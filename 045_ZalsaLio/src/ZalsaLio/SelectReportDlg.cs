@@ -133,11 +133,11 @@ namespace ZalsaLio
           {
                // Create Dataset
                AlfaDataSet ds = new AlfaDataSet("", "");
-               ds.AddColumn("NAME", AlfaValueType.STRING, true);
-               ds.AddColumn("DESCRIPTION", AlfaValueType.STRING, true);
-               ds.AddColumn("STATE", AlfaValueType.STRING, true);
-               ds.AddColumn("APPLYTOCLASS", AlfaValueType.STRING, true);
-               ds.AddColumn("TYPE", AlfaValueType.STRING, true);
+               ds.AddColumn("NAME", AlfaValueType.String, true);
+               ds.AddColumn("DESCRIPTION", AlfaValueType.String, true);
+               ds.AddColumn("STATE", AlfaValueType.String, true);
+               ds.AddColumn("APPLYTOCLASS", AlfaValueType.String, true);
+               ds.AddColumn("TYPE", AlfaValueType.String, true);
 
                // Create Info
                ds.Info = new AlfaDataSetInfo();

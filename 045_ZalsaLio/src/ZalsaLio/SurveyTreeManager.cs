@@ -603,7 +603,7 @@ namespace ZalsaLio
 				// rather than generating an empty editor.
 				if ( this.IsDesignLightMode == true)
 				{
-					allProps = currentSurvey.BaseClass.GetGlobalProperties(AlfaAccessibility.Open);
+					allProps = currentSurvey.BaseClass.GetGlobalProperties(AlfaAccessibility.Public);
 					if (allProps.Count == 0)
 					{
 						AlfaGui.ShowError(String.Format(Tr.Translate("There are no public properties in class {0}."), currentSurvey.BaseClass.Name));
@@ -619,7 +619,7 @@ namespace ZalsaLio
 				ms.ViewManager.EditViews.Add(newView);
 				if ( this.IsDesignLightMode == true)
 				{
-					newView.Accessibility = AlfaAccessibility.Open;
+					newView.Accessibility = AlfaAccessibility.Public;
 					newView.Visibility = Visibility.Visible;
 				}
 				newView.PropagateDesignLightInfo();
@@ -657,7 +657,7 @@ namespace ZalsaLio
 				newWizard.TechInfo.SystemTag = currentSurvey.TechName;
 				if ( this.IsDesignLightMode == true)
 				{
-					newWizard.Accessibility = AlfaAccessibility.Open;
+					newWizard.Accessibility = AlfaAccessibility.Public;
 					newWizard.Visibility = Visibility.Visible;
 				}
 				currentSurvey.Wizards.Add(newWizard);
@@ -691,7 +691,7 @@ namespace ZalsaLio
 				newView.Profile = "Generic_NoReviewNotify_Profile";
 				if ( this.IsDesignLightMode == true)
 				{
-					newView.Accessibility = AlfaAccessibility.Open;
+					newView.Accessibility = AlfaAccessibility.Public;
 					newView.Visibility = Visibility.Visible;
 				}
 				currentSurvey.ObjectViews.Add(newView);
@@ -1169,7 +1169,7 @@ namespace ZalsaLio
                     bEnable = true;
             }
             catch (Exception e) {
-                LogHelper.WriteDebug(LogSubjects.UI, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e);
             }
 			anEntry.Enabled = bEnable;
 		}
@@ -1401,7 +1401,7 @@ namespace ZalsaLio
 			
 			if (IsDesignLightMode == true)
 			{
-				srcClass.Accessibility = AlfaAccessibility.Open;
+				srcClass.Accessibility = AlfaAccessibility.Public;
 				srcClass.Visibility = Visibility.Visible;
 			}
 			return srcClass;
@@ -1417,7 +1417,7 @@ namespace ZalsaLio
 
 			if (IsDesignLightMode == true)
 			{
-				newEnum.Accessibility = AlfaAccessibility.Open;
+				newEnum.Accessibility = AlfaAccessibility.Public;
 				newEnum.Visibility = Visibility.Visible;
 			}
 
@@ -1431,7 +1431,7 @@ namespace ZalsaLio
 			newView.Changed = true;
 			if ( this.IsDesignLightMode == true)
 			{
-				newView.Accessibility = AlfaAccessibility.Open;
+				newView.Accessibility = AlfaAccessibility.Public;
 				newView.Visibility = Visibility.Visible;
 			}
 			return newView;
@@ -1444,7 +1444,7 @@ namespace ZalsaLio
 			newView.Changed = true;
 			if ( this.IsDesignLightMode == true)
 			{
-				newView.Accessibility = AlfaAccessibility.Open;
+				newView.Accessibility = AlfaAccessibility.Public;
 				newView.Visibility = Visibility.Visible;
 			}
 			return newView;

@@ -450,7 +450,7 @@ namespace ZalsaLio
                 if (string.IsNullOrWhiteSpace(extensions) || extensions == "*")
                 {
                     var allExtList = new AlfaStrArray(Enum.GetNames(typeof(AlfaExtensions)));
-                    allExtList.Remove(AlfaExtensions.NoExtension.ToString());
+                    allExtList.Remove(AlfaExtensions.None.ToString());
                     extensions = allExtList.ToCommaString();
                 }
                 AlfaMMUpdateManager.CreateExtensionsUpdateFile(ms, extensions, "", outputFile);
@@ -473,7 +473,7 @@ namespace ZalsaLio
         {
             var ms_new_rst = new AlfaMSAlias
             {
-                DatabaseDriver = AlfaDbDriverType.Odbc,
+                DatabaseDriver = AlfaDbDriverType.ODBC,
                 Name = "ShowCase",
                 DatabaseFullName = DbFullName,
                 DatabaseUserName = DbUserName,
@@ -508,7 +508,7 @@ namespace ZalsaLio
         {
             AlfaMSAlias msalias = new AlfaMSAlias
             {
-                DatabaseDriver = AlfaDbDriverType.Odbc,
+                DatabaseDriver = AlfaDbDriverType.ODBC,
                 Name = "ShowCase",
                 DatabaseFullName = DbFullName,
                 DatabaseUserName = DbUserName,
@@ -557,7 +557,7 @@ namespace ZalsaLio
         {
             AlfaMSAlias msalias = new AlfaMSAlias
             {
-                DatabaseDriver = AlfaDbDriverType.Odbc,
+                DatabaseDriver = AlfaDbDriverType.ODBC,
                 Name = "ShowCase",
                 DatabaseFullName = DbFullName,
                 DatabaseUserName = DbUserName,

@@ -388,9 +388,9 @@ namespace ZalsaLio
             ds.IsTree = true;
             ds.Info.TreeLevel = 2;
 
-            ds.AddColumn("Class", AlfaValueType.tString, false);
-            ds.AddColumn("Settings", AlfaValueType.tString, false);
-            ds.AddColumn("Excluded", AlfaValueType.tBool, false);
+            ds.AddColumn("Class", AlfaValueType.String, false);
+            ds.AddColumn("Settings", AlfaValueType.String, false);
+            ds.AddColumn("Excluded", AlfaValueType.Boolean, false);
 
             ds.Info.CreateColInfo("Class", 0);
             ds.Info.CreateColInfo("Settings", 1);
@@ -450,7 +450,7 @@ namespace ZalsaLio
 
                 AlfaDataSet dropDS = new AlfaDataSet();
 
-                dropDS.AddColumn("Name", AlfaValueType.tString, false);
+                dropDS.AddColumn("Name", AlfaValueType.String, false);
 
                 // The drop-down list always starts with an empty entry, ahead of the sorted
                 // settings names.

@@ -116,7 +116,7 @@ namespace ZalsaLio
         private void GetConditions()
         {
             AlfaDataSet conDS = new AlfaDataSet();
-            conDS.AddColumn(CHECKED, AlfaValueType.Bool, true);
+            conDS.AddColumn(CHECKED, AlfaValueType.Boolean, true);
             conDS.AddColumn(NAME, AlfaValueType.String, true);
 
             conDS.Info = new AlfaDataSetInfo();

@@ -144,8 +144,8 @@ namespace ZalsaLio
                             if (!item.Visible)
                                 continue;
                             //buttons with these ops cannot be used in layout mode...
-                            if (diagram.LayoutMode && (item.Operation == ButtonOperation.PrintLayout ||
-                                item.Operation == ButtonOperation.DiagramPreview))
+                            if (diagram.LayoutMode && (item.Operation == ButtonOperation.Print ||
+                                item.Operation == ButtonOperation.Print))
                                     continue;
                             b = new ZalsaLioToolButton(item.Name, item.Caption, item.Image, desktop);
                             b.Tag = item;
@@ -349,7 +349,7 @@ namespace ZalsaLio
                 {
                     diagram.OnActivatingObject(db, reference);
                 }
-                else if (db.CheckStateFlags(AlfaDiagramObjectState.IsSelected))
+                else if (db.CheckStateFlags(AlfaDiagramObjectState.Marked))
                 {
                     // Only plain nodes get text editing; user items and non-node objects are left
                     // alone.
@@ -540,7 +540,7 @@ namespace ZalsaLio
                                     db.StartCreateStep(logPoint);
                                     state.Dragged = db;
 
-                                    state.ActionType = AlfaDiagramActionType.Create;
+                                    state.ActionType = AlfaDiagramActionType.Creating;
                                     // next mouse click must lock the drag operation
                                     state.EnabledAction = state.ExecutedAction;
 
@@ -615,11 +615,11 @@ namespace ZalsaLio
                                         selectRect = new AlfaDRect(p, new AlfaDSize(0, 0));
                                         shapeChanged = false;
                                         DisplaySelectRectangleMessage();
-                                        state.ActionType = AlfaDiagramActionType.Select;
+                                        state.ActionType = AlfaDiagramActionType.Selecting;
                                     }
                                     break;
                                 }
-                            case AlfaDiagramObjectActionType.Resize:
+                            case AlfaDiagramObjectActionType.Modify:
                                 {
                                     bool keepScale = (Control.ModifierKeys & Keys.Control) != 0;
                                     if (state.ExecutedAction == StandardDiagramObjectActions.MoveSelectedItems)
@@ -657,7 +657,7 @@ namespace ZalsaLio
                                             StopGdiOperations();
                                         }
 
-                                        state.ActionType = AlfaDiagramActionType.Move;
+                                        state.ActionType = AlfaDiagramActionType.Moving;
 
                                         // prepare appropriate status message
                                         String message = state.Dragged.GetActionMessage(state.ExecutedAction);
@@ -678,7 +678,7 @@ namespace ZalsaLio
                                         {
                                             state.Dragged = state.Current;
                                             state.Current = null;
-                                            state.ActionType = AlfaDiagramActionType.Resize;
+                                            state.ActionType = AlfaDiagramActionType.Resizing;
 
                                             if (keepScale == true)
                                             {
@@ -712,7 +712,7 @@ namespace ZalsaLio
                                 }
                         }
                         return;
-                    case AlfaDiagramActionType.Select:
+                    case AlfaDiagramActionType.Selecting:
                         return;
                     default:
                         return;
@@ -768,7 +768,7 @@ namespace ZalsaLio
                 AlfaDPoint mouseMove = state.ToLogPoint(point);
                 switch (state.ActionType)
                 {
-                    case AlfaDiagramActionType.Select:
+                    case AlfaDiagramActionType.Selecting:
                         Rectangle devBoundingRect = state.ToDevRect(selectRect.Normalized());
                         StartGdiOperations();
                         // Drawing with reversible XOR means a second draw of the same rectangle
@@ -783,7 +783,7 @@ namespace ZalsaLio
                         DisplaySelectRectangleMessage();
                         shapeChanged = true;
                         return;
-                    case AlfaDiagramActionType.Position:
+                    case AlfaDiagramActionType.Positioning:
                         {
                             DisplayPosition(logPoint);
                             break;
@@ -800,7 +800,7 @@ namespace ZalsaLio
                         }
                         CheckEnabledAction(mouseMove);
                         return;
-                    case AlfaDiagramActionType.Create:
+                    case AlfaDiagramActionType.Creating:
                         bool scale = (Control.ModifierKeys & Keys.Shift) != 0;
                         // Once the shape has been drawn, each step erases the old outline with a
                         // reversible draw, changes the shape, then draws it again. Changing the
@@ -834,7 +834,7 @@ namespace ZalsaLio
                             DisplayPositionMessage(message);
                         }
                         return;
-                    case AlfaDiagramActionType.Resize:
+                    case AlfaDiagramActionType.Resizing:
                         bool keepScale = (Control.ModifierKeys & Keys.Shift) != 0;
                         if (shapeChanged)
                         {
@@ -867,7 +867,7 @@ namespace ZalsaLio
                             DisplayPositionMessage(resizeMessage);
                         }
                         return;
-                    case AlfaDiagramActionType.Move:
+                    case AlfaDiagramActionType.Moving:
                         // calculate move delta from last mouse down point
                         // note, for moving items we use absolute positions, not incremental ones
                         AlfaDSize moveDelta = logPoint - logDownPoint;

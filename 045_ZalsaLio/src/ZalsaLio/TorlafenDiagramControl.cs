@@ -304,8 +304,8 @@ namespace ZalsaLio
                 size -= marg;
                 size = state.ToDevDoubleSize(size);
             }
-            else if (diagram.FormatSizeUnit == AlfaDiagramFormatSizeUnit.MILLIMETER ||
-                     diagram.FormatSizeUnit == AlfaDiagramFormatSizeUnit.INCH)
+            else if (diagram.FormatSizeUnit == AlfaDiagramFormatSizeUnit.Millimeter ||
+                     diagram.FormatSizeUnit == AlfaDiagramFormatSizeUnit.Inch)
             {
                 if (diagram is AlfaDiagramTitle)
                     size = adp.GetPaperLayoutSize();

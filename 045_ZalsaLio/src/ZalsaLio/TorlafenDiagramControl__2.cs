@@ -207,7 +207,7 @@ namespace ZalsaLio
                 seCommand.Execute();
             }
             bool res = false;
-            if (item.IsValid(AlfaDiagramObjectCheck.FullValidityCheck) && diagram.OnSelecting(item))
+            if (item.IsValid(AlfaDiagramObjectCheck.Standard) && diagram.OnSelecting(item))
             {
                 seCommand = new AlfaDiagramCommandSelect(diagram, item, true);
                 diagram.UndoManager.AddCommand(seCommand);
@@ -233,7 +233,7 @@ namespace ZalsaLio
                 AlfaDiagramObject aDiagramObject = diagram.Objects[i];
                 if (aDiagramObject.Inside(rect))
                     if (state.Selected.IndexOf(aDiagramObject) == -1)
-                        if (aDiagramObject.IsValid(AlfaDiagramObjectCheck.FullValidityCheck))
+                        if (aDiagramObject.IsValid(AlfaDiagramObjectCheck.Standard))
                             if (diagram.OnSelecting(aDiagramObject))
                                 objectsSelected.Add(aDiagramObject);
             }
@@ -258,7 +258,7 @@ namespace ZalsaLio
             {
                 AlfaDiagramObject aDiagramObject = (AlfaDiagramObject)items[i];
                     if (state.Selected.IndexOf(aDiagramObject) == -1)
-                        if (aDiagramObject.IsValid(AlfaDiagramObjectCheck.FullValidityCheck))
+                        if (aDiagramObject.IsValid(AlfaDiagramObjectCheck.Standard))
                             if (diagram.OnSelecting(aDiagramObject))
                                 objectsSelected.Add(aDiagramObject);
             }
@@ -383,7 +383,7 @@ namespace ZalsaLio
                 for (int i = 0; i < state.Selected.Count; i++)
                     state.Selected[i].StartMove(state.ExecutedAction);
 
-            state.ActionType = AlfaDiagramActionType.Move;
+            state.ActionType = AlfaDiagramActionType.Moving;
             if (state.Selected.Count == 1)
             {
                 string msg = state.Selected[0].GetActionMessage(state.ExecutedAction);
@@ -474,7 +474,7 @@ namespace ZalsaLio
                 for (int i = state.Selected.Count - 1; i >= 0; i--)
                 {
                     anObject = state.Selected[i];
-                    if (!anObject.IsValid(AlfaDiagramObjectCheck.FullValidityCheck))
+                    if (!anObject.IsValid(AlfaDiagramObjectCheck.Standard))
                         inValids.Add(anObject);
                 }
                 if (inValids.Count > 0)
@@ -539,12 +539,12 @@ namespace ZalsaLio
         /// </summary>
         private void GetToolboxAction(AlfaDPoint point)
         {
-            if (state.ActionType == AlfaDiagramActionType.DragDropCreate)
+            if (state.ActionType == AlfaDiagramActionType.Creating)
             {
                 state.EnabledAction = state.ExecutedAction;
                 return;
             }
-            state.ActionType = AlfaDiagramActionType.DragDropCreate;
+            state.ActionType = AlfaDiagramActionType.Creating;
             state.ExecutedAction = StandardDiagramPositionActions.Select;
             // With LockToolboxItem the chosen tool stays active for the next use. Otherwise the
             // toolbox returns to Select, and its highlighted button is updated only when the
@@ -575,7 +575,7 @@ namespace ZalsaLio
             {
                 AlfaDiagramObject anObject = diagram.Objects[i];
                 if (anObject.Contains(point))
-                    if (anObject.IsValid(AlfaDiagramObjectCheck.FullValidityCheck))
+                    if (anObject.IsValid(AlfaDiagramObjectCheck.Standard))
                         return anObject;
             }
             return null;

@@ -149,7 +149,7 @@ namespace ZalsaLio
 				{
 
 					string viewName = str;
-					type = AlfaViewType.AlfaUndefined;
+					type = AlfaViewType.None;
 					try
 					{
 						// ParseViewLink takes the name by reference and may rewrite it, so a copy
@@ -159,12 +159,12 @@ namespace ZalsaLio
 					}
 					catch (Exception err)
 					{
-						LogHelper.WriteDebug(LogSubjects.ZalsaLio, err.Message, err);
+						LogHelper.WriteDebug(LogSubjects.Help, err.Message, err);
 					}
 
 					switch (type)
 					{
-						case AlfaViewType.AlfaApplication:
+						case AlfaViewType.Application:
 							AlfaAppDef app = (AlfaAppDef)am.Applications.FindByName(viewName);
 							if (app != null)
 							{
@@ -179,7 +179,7 @@ namespace ZalsaLio
 							}
 							break;
 
-						case AlfaViewType.AlfaExplorer:
+						case AlfaViewType.Explorer:
 							AlfaExplorerDef explorer1 = am.Explorers.FindByName(viewName);
 							if (explorer1 != null)
 							{
@@ -187,10 +187,10 @@ namespace ZalsaLio
 							}
 							break;
 
-						case AlfaViewType.AlfaGraphicView:
+						case AlfaViewType.GraphicView:
 							break;
 
-						case AlfaViewType.AlfaUndefined:
+						case AlfaViewType.None:
 							break;
 					}
 				}
@@ -362,7 +362,7 @@ namespace ZalsaLio
 		#region Public Methods
 		public override void visit_BFTree(string BFName, string BFCaption, string aName, AlfaViewManager vm)
 		{
-			AlfaViewType type = AlfaViewType.AlfaUndefined;
+			AlfaViewType type = AlfaViewType.None;
 			try
 			{
 				// aName is rewritten in place by the parser, so later lookups use the parsed view
@@ -372,14 +372,14 @@ namespace ZalsaLio
 			}
 			catch (Exception err)
 			{
-				LogHelper.WriteDebug(LogSubjects.ZalsaLio, err.Message, err);
+				LogHelper.WriteDebug(LogSubjects.Help, err.Message, err);
 			}
 
 			switch (type)
 			{
 				// Both the function entry (empty name) and any item that fails to parse land here,
 				// so a function may be checked more than once per traversal.
-				case AlfaViewType.AlfaUndefined:
+				case AlfaViewType.None:
 					AlfaBFunction bf = vm.BusinessFunctions.FindByName(BFName);
 					if (bf == null)
 					{
@@ -400,7 +400,7 @@ namespace ZalsaLio
 
 					break;
 
-				case AlfaViewType.AlfaGraphicView:
+				case AlfaViewType.GraphicView:
 					AlfaViewDef gView = vm.Views.FindByName(aName);
 					if (gView == null)
 					{
@@ -420,7 +420,7 @@ namespace ZalsaLio
 
 					break;
 
-				case AlfaViewType.AlfaApplication:
+				case AlfaViewType.Application:
 					AlfaAppDef app = vm.Applications.FindByName(aName);
 					if (app == null)
 					{
@@ -449,7 +449,7 @@ namespace ZalsaLio
 
 					break;
 
-				case AlfaViewType.AlfaExplorer:
+				case AlfaViewType.Explorer:
 					AlfaExplorerDef expl2 = vm.Explorers.FindByName(aName);
 					if (expl2 == null)
 					{

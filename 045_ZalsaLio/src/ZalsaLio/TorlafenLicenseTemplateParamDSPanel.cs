@@ -80,7 +80,7 @@ namespace ZalsaLio
         AlfaDataSet PrepareLicenseDataSet()
         {
             AlfaDataSet anLicDS = new AlfaDataSet();
-            anLicDS.AddColumn("Counter", AlfaValueType.Int, true);
+            anLicDS.AddColumn("Counter", AlfaValueType.Integer, true);
             anLicDS.AddColumn("Name", AlfaValueType.String, true);
             anLicDS.AddColumn("Value", AlfaValueType.String, true);
             anLicDS.AddColumn("AlfaValueType", AlfaValueType.String, true);
@@ -88,8 +88,8 @@ namespace ZalsaLio
             anLicDS.AddColumn("SrcName", AlfaValueType.String, true);
             anLicDS.AddColumn("Options", AlfaValueType.String, true);
             anLicDS.AddColumn("EvaluationValue", AlfaValueType.String, true);
-            anLicDS.AddColumn("Hide", AlfaValueType.Bool, true);
-            anLicDS.AddColumn("Mandatory", AlfaValueType.Bool, true);
+            anLicDS.AddColumn("Hide", AlfaValueType.Boolean, true);
+            anLicDS.AddColumn("Mandatory", AlfaValueType.Boolean, true);
             anLicDS.AddColumn("LICENSE_TEMPLATE_REF", AlfaValueType.String, false);
 
             anLicDS.Info = new AlfaDataSetInfo();

@@ -121,29 +121,29 @@ namespace ZalsaLio
 
       AlfaDataSet dsNoTranslation = ms.Context.CreateDataSet("", "");
 
-      dsNoTranslation.AddColumn("Original", AlfaValueType.stChar, true);
+      dsNoTranslation.AddColumn("Original", AlfaValueType.String, true);
       for (int i = 0; i < this.originalsVocs.Count; i++)
       {
         AlfaVocabulary voc = this.originalsVocs[i];
-        dsNoTranslation.AddColumn(originalsVocs[i].Source, AlfaValueType.stChar, true);
+        dsNoTranslation.AddColumn(originalsVocs[i].Source, AlfaValueType.String, true);
         // occCols collects the hidden occurrence column names across calls and is not reset here.
         // OnSearchOccurrences reads its columns from this list.
         if (!occCols.Contains(originalsVocs[i].Source + "_Occurrences"))
           occCols.Add(originalsVocs[i].Source + "_Occurrences");
-        dsNoTranslation.AddColumn(originalsVocs[i].Source + "_Occurrences", AlfaValueType.stChar, true);
+        dsNoTranslation.AddColumn(originalsVocs[i].Source + "_Occurrences", AlfaValueType.String, true);
       }
       dsNoTranslation.CreateDefaultInfo();
       for (int i = 0; i < occCols.Count; i++)
         dsNoTranslation.GetColInfo(occCols[i]).IsVisible = false;
 
       this.dsAllRecords = ms.Context.CreateDataSet("", "");
-      dsAllRecords.AddColumn("Original", AlfaValueType.stChar, true);
+      dsAllRecords.AddColumn("Original", AlfaValueType.String, true);
 
       for (int i = 0; i < this.originalsVocs.Count; i++)
       {
         AlfaVocabulary voc = this.originalsVocs[i];
-        dsAllRecords.AddColumn(originalsVocs[i].Source, AlfaValueType.stChar, true);
-        dsAllRecords.AddColumn(originalsVocs[i].Source + "_Occurrences", AlfaValueType.stChar, true);
+        dsAllRecords.AddColumn(originalsVocs[i].Source, AlfaValueType.String, true);
+        dsAllRecords.AddColumn(originalsVocs[i].Source + "_Occurrences", AlfaValueType.String, true);
       }
 
       dsAllRecords.CreateDefaultInfo();
@@ -533,14 +533,14 @@ namespace ZalsaLio
         }
 
         AlfaDataSet dsNoTranslation = this.ms.Context.CreateDataSet("", "");
-        dsNoTranslation.AddColumn("Original", AlfaValueType.stChar, true);
+        dsNoTranslation.AddColumn("Original", AlfaValueType.String, true);
         for (int i = 0; i < this.originalsVocs.Count; i++)
         {
           AlfaVocabulary voc = this.originalsVocs[i];
-          dsNoTranslation.AddColumn(originalsVocs[i].Source, AlfaValueType.stChar, true);
+          dsNoTranslation.AddColumn(originalsVocs[i].Source, AlfaValueType.String, true);
           if (!occCols.Contains(originalsVocs[i].Source + "_Occurrences"))
             occCols.Add(originalsVocs[i].Source + "_Occurrences");
-          dsNoTranslation.AddColumn(originalsVocs[i].Source + "_Occurrences", AlfaValueType.stChar, true);
+          dsNoTranslation.AddColumn(originalsVocs[i].Source + "_Occurrences", AlfaValueType.String, true);
         }
         dsNoTranslation.CreateDefaultInfo();
         for (int i = 0; i < occCols.Count; i++)

@@ -68,7 +68,7 @@ namespace ZalsaLio
         {
             String ItemName = "";
             String ItemCaption = "";            
-            AlfaViewType vt = AlfaViewType.VT_UNDEF;
+            AlfaViewType vt = AlfaViewType.None;
 
             // Extract the item type
             try
@@ -81,20 +81,20 @@ namespace ZalsaLio
             {
                 // A parse failure is only logged; vt then stays VT_UNDEF and the function is still
                 // added with no item.
-                LogHelper.WriteDebug(LogSubjects.EXTENSION, exept.Message, exept);
+                LogHelper.WriteDebug(LogSubjects.General, exept.Message, exept);
             }
 
             switch (vt)
             {
                 // Include BF
-                case AlfaViewType.VT_UNDEF:
+                case AlfaViewType.None:
                     // ItemName and ItemCaption are still empty here, so the entry carries only the
                     // function name and caption.
                     AddHelpItem_forBF(BFName, BFCaption, "", ItemName, ItemCaption);
                     break;
 
                 // Add  OV
-                case AlfaViewType.VT_VIEW:
+                case AlfaViewType.View:
                 {
                     AlfaViewDef view = vm.Views.FindByName(aName);
                     if (view != null)
@@ -107,7 +107,7 @@ namespace ZalsaLio
                 }
 
                 // Add explorer
-                case AlfaViewType.VT_APP:
+                case AlfaViewType.Application:
                 {
                     AlfaApplicationDef app = vm.Applications.FindByName(aName);
                     if (app == null)
@@ -128,7 +128,7 @@ namespace ZalsaLio
                 }
 
                 // Add  explorer
-                case AlfaViewType.VT_EXPLORER:
+                case AlfaViewType.Explorer:
                 {
                     AlfaExplorerDef expl = vm.Explorers.FindByName(aName);
                     if (expl != null)

@@ -2156,7 +2156,7 @@ namespace ZalsaLio {
 				Control aChild = (Control) allchildren[i];
 				AlfaControlDef aDef = aChild.Tag as AlfaControlDef;
 				if (aDef != null) {
-					if (aDef.ValueType == AlfaValueType.Checkbox || aDef.ValueType == AlfaValueType.Radiobutton) {
+					if (aDef.ValueType == AlfaValueType.Boolean || aDef.ValueType == AlfaValueType.Enum) {
 						if (aDef.Width < 88) {
 							int dd = 88 - aDef.Width;
 							aDef.Width = 88;

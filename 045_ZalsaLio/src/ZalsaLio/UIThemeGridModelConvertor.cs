@@ -308,11 +308,11 @@ namespace ZalsaLio
                     // "#FF0000" gives a Color with R=255, G=0, B=0. A string it cannot read
                     // throws, so a stored colour must be in one of those forms.
                     return System.Drawing.ColorTranslator.FromHtml(value);
-                case UIStyleAttributeValueType.Text:
+                case UIStyleAttributeValueType.String:
                     return value;
-                case UIStyleAttributeValueType.Integer:
+                case UIStyleAttributeValueType.Int:
                     return value;
-                case UIStyleAttributeValueType.Other:
+                case UIStyleAttributeValueType.File:
                     return value;
                 default: return value;
             }
@@ -338,11 +338,11 @@ namespace ZalsaLio
                     // "#RRGGBB" for others, so the stored text may differ from what was first
                     // loaded.
                     return System.Drawing.ColorTranslator.ToHtml((System.Drawing.Color)value);
-                case UIStyleAttributeValueType.Text:
+                case UIStyleAttributeValueType.String:
                     return value.ToString();
-                case UIStyleAttributeValueType.Integer:
+                case UIStyleAttributeValueType.Int:
                     return value.ToString();
-                case UIStyleAttributeValueType.Other:
+                case UIStyleAttributeValueType.File:
                     return value.ToString();
                 default: return value.ToString();
             }

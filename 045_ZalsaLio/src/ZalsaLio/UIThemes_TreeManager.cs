@@ -112,10 +112,10 @@ namespace ZalsaLio
             // sole test for whether the roots already exist.
             if (aSelObj == null || _nodes.Find(GroupRootName, false).Count() == 0)
             {
-                _groupRoot = _nodes.Add((QuanoLix.AlfaUIControlTexts.UIStyleGroup_plural.GetDescription()));
+                _groupRoot = _nodes.Add((QuanoLix.AlfaUIControlTexts.UIGroupRootNode.GetDescription()));
                 _groupRoot.Name = GroupRootName;
                 _groupRoot.StateImageKey = SubTreeType.UITheme.GetEnumName();
-                _themeRoot = _nodes.Add((QuanoLix.AlfaUIControlTexts.UITheme_plural.GetDescription()));
+                _themeRoot = _nodes.Add((QuanoLix.AlfaUIControlTexts.UIThemeRootNode.GetDescription()));
                 _themeRoot.StateImageKey = SubTreeType.UITheme.GetEnumName();
             }
             CreateUIGroupTreeNodes(aSelObj);
@@ -143,13 +143,13 @@ namespace ZalsaLio
             // its Tag is a UIGrid.
             if (aNode == _themeRoot)
             {
-                cMenu.Add(QuanoLix.AlfaUIControlTexts.UITheme.GetDescription(), new ActionHandler(CmNewUITheme));
+                cMenu.Add(QuanoLix.AlfaUIControlTexts.UI_Create_New_Theme.GetDescription(), new ActionHandler(CmNewUITheme));
                 cMenu.AddSeparator();
                 return true;
             }
             else if (aNode == _groupRoot)
             {
-                cMenu.Add(QuanoLix.AlfaUIControlTexts.UIStyleGroup.GetDescription(), new ActionHandler(CmNewUIStyleGroup));
+                cMenu.Add(QuanoLix.AlfaUIControlTexts.UI_Create_New_StyleGroup.GetDescription(), new ActionHandler(CmNewUIStyleGroup));
                 cMenu.AddSeparator();
                 return true;
             }
@@ -359,7 +359,7 @@ namespace ZalsaLio
             node.StateImageKey = SubTreeType.UITheme.GetEnumName();
             if (_aMS.ExpandManager.IsExpand)
             {
-                uIStyleGroup.Accessibility = AlfaAccessibility.EditAll;
+                uIStyleGroup.Accessibility = AlfaAccessibility.Public;
             }
             _uiStyleGroupList.Add(uIStyleGroup);
             _aMS.ExpandManager.Changed = true;
@@ -383,7 +383,7 @@ namespace ZalsaLio
             node.StateImageKey = SubTreeType.UITheme.GetEnumName();
             if (_aMS.ExpandManager.IsExpand)
             {
-                uIThemeGrid.Accessibility = AlfaAccessibility.EditAll;
+                uIThemeGrid.Accessibility = AlfaAccessibility.Public;
             }
             _uiThemeGridList.Add(uIThemeGrid);
             _aMS.ExpandManager.Changed = true;

@@ -183,14 +183,14 @@ namespace ZalsaLio
 
 			AlfaDataSet ds = new AlfaDataSet();
 			ds.IsTree = true;
-			ds.AddColumn("Name", AlfaValueType.TYPE_STRING, true);
-            ds.AddColumn("Usage", AlfaValueType.TYPE_BOOL, true);
+			ds.AddColumn("Name", AlfaValueType.String, true);
+            ds.AddColumn("Usage", AlfaValueType.Boolean, true);
 
             ds.Info = new AlfaDataSetInfo();
 			ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("Name"));
             ds.Info.CreateColInfo(Tr.Translate("Use in View Scheme"), ds.GetColIndex("Usage"));
 
-			ds.TreeInfoType = DSTreeInfoType.ALFA_DS_TREE_INFO_IMAGE_ONLY;
+			ds.TreeInfoType = DSTreeInfoType.RowId;
 
             AlfaStrArray classArray = modelSource.GetAllClassNames(true, !designManager.ModelSource.ExpandManager.IsDeveloper, false, false);
 
@@ -258,8 +258,8 @@ namespace ZalsaLio
 			AlfaDataSet ds = new AlfaDataSet();
 			ds.Info = new AlfaDataSetInfo();
 
-			ds.AddColumn("Name", AlfaValueType.TYPE_STRING, true);
-			ds.AddColumn("Type", AlfaValueType.TYPE_STRING, true);
+			ds.AddColumn("Name", AlfaValueType.String, true);
+			ds.AddColumn("Type", AlfaValueType.String, true);
 
 			ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("Name"));
 			ds.Info.CreateColInfo(Tr.Translate("Type"), ds.GetColIndex("Type"));
@@ -548,7 +548,7 @@ namespace ZalsaLio
 				// Settings made by non-developers are protected.
 				if (!designManager.ModelSource.ExpandManager.IsDeveloper)
 				{
-					newClsSettings.Accessibility = AlfaAccessibility.ALFA_ACCESSIBILITY_PROTECTED;
+					newClsSettings.Accessibility = AlfaAccessibility.Protected;
 					// иначе не видны в Control Panel на клиентах
                     newClsSettings.Visibility = Visibility.Client;
 				}

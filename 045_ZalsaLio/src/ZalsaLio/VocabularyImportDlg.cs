@@ -74,9 +74,9 @@ namespace ZalsaLio
 
 			//dataset shown in the grid: one row per imported file
 			AlfaDataSet ds = ms.Context.CreateDataSet("","");
-			ds.AddColumn("Source",AlfaValueType._STRING,true);
-			ds.AddColumn("Culture",AlfaValueType._STRING,true);
-			ds.AddColumn("File",AlfaValueType._STRING,true);
+			ds.AddColumn("Source",AlfaValueType.String,true);
+			ds.AddColumn("Culture",AlfaValueType.String,true);
+			ds.AddColumn("File",AlfaValueType.String,true);
 
 			ds.Info = new AlfaDataSetInfo();
 			ds.Info.CreateColInfo(Tr.Translate("File"),ds.GetColIndex("File"));
@@ -235,7 +235,7 @@ namespace ZalsaLio
 								{
 									e.CustomerTranslation = resVocExcel.GetString(xx, "CustomTranslation");
 								} catch ( Exception ex) 
-								{ LogHelper.WriteDebug(LogSubjects.BriritorCore, ex.Message, ex ); }
+								{ LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex ); }
 								// The hash uses the source found from the file name at read time.
 								// Changing the Source cell later does not recompute it.
 								if (string.IsNullOrEmpty(e.HashedId))

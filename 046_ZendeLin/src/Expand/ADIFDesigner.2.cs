@@ -333,7 +333,7 @@ namespace ZendeLin.Expand
                 // scheme cannot be null here, because GetScheme returns the node's own Tag when
                 // that Tag is a scheme. Developers skip the Release check through
                 // short-circuiting.
-                if (ms.ExpandManager.IsDeveloper || scheme!.Accessibility == AlfaAccessibility.Release)
+                if (ms.ExpandManager.IsDeveloper || scheme!.Accessibility == AlfaAccessibility.Public)
                 {
                     ADIF_Scheme schemeItem = (ADIF_Scheme)aNode.Tag;
                     if (!string.IsNullOrWhiteSpace(schemeItem.Assistant))
@@ -373,7 +373,7 @@ namespace ZendeLin.Expand
                     ADIF_Scheme? tableUseScheme = aNode.Parent?.Tag as ADIF_Scheme;
                     if (tableUseScheme != null)
                     {
-                        if (!ms.ExpandManager.IsExpand || tableUseScheme.Accessibility == AlfaAccessibility.Release)
+                        if (!ms.ExpandManager.IsExpand || tableUseScheme.Accessibility == AlfaAccessibility.Public)
                         {
                             aMenu.AddItem(Tr.Translate("Add Table Usage"), "CmAddTableUsageManually");
                             aMenu.AddSeparator();
@@ -389,7 +389,7 @@ namespace ZendeLin.Expand
                 // these types and this is their only delete route.
                 if (aNode.Parent?.Parent?.Tag is ADIF_Scheme tableUseScheme)
                 {
-                    if (!ms.ExpandManager.IsExpand || tableUseScheme.Accessibility == AlfaAccessibility.Release)
+                    if (!ms.ExpandManager.IsExpand || tableUseScheme.Accessibility == AlfaAccessibility.Public)
                     {
                         if (tableUsage.IsManualEntry)
                         {
@@ -618,7 +618,7 @@ namespace ZendeLin.Expand
 
                 if (selectedObject != null)
                 {
-                    result = selectedObject.Accessibility == AlfaAccessibility.Release;
+                    result = selectedObject.Accessibility == AlfaAccessibility.Public;
                 }
                 else
                 {
@@ -626,7 +626,7 @@ namespace ZendeLin.Expand
 
                     if (curEntry != null)
                     {
-                        result = curEntry.Accessibility == AlfaAccessibility.Release;
+                        result = curEntry.Accessibility == AlfaAccessibility.Public;
                     }
                     else
                     {
@@ -634,7 +634,7 @@ namespace ZendeLin.Expand
 
                         if (curSchemeNode != null)
                         {
-                            result = curSchemeNode.Accessibility == AlfaAccessibility.Release;
+                            result = curSchemeNode.Accessibility == AlfaAccessibility.Public;
                         }
 
                         // Parameters and the parameters folder are locked while the scheme is
@@ -674,7 +674,7 @@ namespace ZendeLin.Expand
 
                 if (selectedObject != null)
                 {
-                    result = selectedObject.Accessibility == AlfaAccessibility.Release;
+                    result = selectedObject.Accessibility == AlfaAccessibility.Public;
                 }
                 else
                 {
@@ -682,7 +682,7 @@ namespace ZendeLin.Expand
 
                     if (curEntry != null)
                     {
-                        result = curEntry.Accessibility == AlfaAccessibility.Release;
+                        result = curEntry.Accessibility == AlfaAccessibility.Public;
                     }
                     else
                     {
@@ -690,7 +690,7 @@ namespace ZendeLin.Expand
 
                         if (curSchemeNode != null)
                         {
-                            result = curSchemeNode.Accessibility == AlfaAccessibility.Release;
+                            result = curSchemeNode.Accessibility == AlfaAccessibility.Public;
                         }
 
                         if (result && (aNode.Tag is AlfaParameterDef || aNode.Tag == _paramsNode))
@@ -763,7 +763,7 @@ namespace ZendeLin.Expand
 
             if (selectedObject != null)
             {
-                result = selectedObject.Accessibility == AlfaAccessibility.Release;
+                result = selectedObject.Accessibility == AlfaAccessibility.Public;
             }
             else
             {
@@ -773,7 +773,7 @@ namespace ZendeLin.Expand
 
                 if (curEntry != null)
                 {
-                    result = curEntry.Accessibility == AlfaAccessibility.Release;
+                    result = curEntry.Accessibility == AlfaAccessibility.Public;
                 }
                 else
                 {
@@ -781,7 +781,7 @@ namespace ZendeLin.Expand
 
                     if (curSchemeNode != null)
                     {
-                        result = curSchemeNode.Accessibility == AlfaAccessibility.Release;
+                        result = curSchemeNode.Accessibility == AlfaAccessibility.Public;
                     }
                 }
             }
@@ -815,11 +815,11 @@ namespace ZendeLin.Expand
                     else if (SelectedNode.Tag is ADIF_BaseObject && SelectedNode.Tag != curScheme)
                     {
                         // selectedNode can be different from elected node in tree view!
-                        result = ((ADIF_BaseObject)SelectedNode.Tag).Accessibility == AlfaAccessibility.Release;
+                        result = ((ADIF_BaseObject)SelectedNode.Tag).Accessibility == AlfaAccessibility.Public;
                     }
                     else if (SelectedNode.Parent.Tag is ADIF_BaseObject && SelectedNode.Parent.Tag != curScheme)
                     {
-                        result = ((ADIF_BaseObject)SelectedNode.Parent.Tag).Accessibility == AlfaAccessibility.Release;
+                        result = ((ADIF_BaseObject)SelectedNode.Parent.Tag).Accessibility == AlfaAccessibility.Public;
                     }
                     else
                     {

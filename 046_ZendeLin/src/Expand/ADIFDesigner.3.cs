@@ -43,7 +43,7 @@ namespace ZendeLin.Expand
 				list = list.TopologicalSort(((ADIF_ImportScheme scheme1, ADIF_ImportScheme scheme2) => scheme1.AutoRunDependencies.Contains(scheme2.Name)));
 				// The event type must be Text for the message below to be shown; it is set before
 				// both branches so the empty case behaves the same way.
-				ev.Type = PresentationEventType.Text;
+				ev.Type = PresentationEventType.Message_Show;
 				if (list.Count > 0)
 				{
 					StringBuilder sb = new StringBuilder();
@@ -256,7 +256,7 @@ namespace ZendeLin.Expand
 				// rule is applied by every create command in this file.
 				if (ms.ExpandManager.IsExpand)
 				{
-					importScheme.Accessibility = AlfaAccessibility.PrivateEditable;
+					importScheme.Accessibility = AlfaAccessibility.Private;
 					importScheme.Visibility = Visibility.Visible;
 				}
 				// The scheme is saved before it is added to the manager's list, so a failed save
@@ -292,7 +292,7 @@ namespace ZendeLin.Expand
 				};
 				if (ms.ExpandManager.IsExpand)
 				{
-					exportScheme.Accessibility = AlfaAccessibility.PrivateEditable;
+					exportScheme.Accessibility = AlfaAccessibility.Private;
 					exportScheme.Visibility = Visibility.Visible;
 				}
 				Save(exportScheme);
@@ -350,7 +350,7 @@ namespace ZendeLin.Expand
 				}
 				if (ms.ExpandManager.IsExpand)
 				{
-					entry.Accessibility = AlfaAccessibility.PrivateEditable;
+					entry.Accessibility = AlfaAccessibility.Private;
 					entry.Visibility = Visibility.Visible;
 				}
 				// When an import set is selected, the entry joins that set and its name must be
@@ -414,7 +414,7 @@ namespace ZendeLin.Expand
 				}
 				if (ms.ExpandManager.IsExpand)
 				{
-					entry.Accessibility = AlfaAccessibility.PrivateEditable;
+					entry.Accessibility = AlfaAccessibility.Private;
 					entry.Visibility = Visibility.Visible;
 				}
 				if (base.SelectedNode.Tag is ADIF_ImportSet)
@@ -473,7 +473,7 @@ namespace ZendeLin.Expand
 				}
 				if (ms.ExpandManager.IsExpand)
 				{
-					entry.Accessibility = AlfaAccessibility.PrivateEditable;
+					entry.Accessibility = AlfaAccessibility.Private;
 					entry.Visibility = Visibility.Visible;
 				}
 				if (base.SelectedNode.Tag is ADIF_ImportSet)
@@ -545,7 +545,7 @@ namespace ZendeLin.Expand
 				ADIF_ImportSet importSet = (ADIF_ImportSet)((ADIF_SchemeBase)tempScheme).Items[0];
 				if (ms.ExpandManager.IsExpand)
 				{
-					importSet.Accessibility = AlfaAccessibility.PrivateEditable;
+					importSet.Accessibility = AlfaAccessibility.Private;
 					importSet.Visibility = Visibility.Visible;
 					// Applies the editable and visible settings to the children parsed with the
 					// set, not only to the set itself.
@@ -605,7 +605,7 @@ namespace ZendeLin.Expand
 				ADIF_ImportSet importSet = (ADIF_ImportSet)((ADIF_SchemeBase)tempScheme).Items[0];
 				if (ms.ExpandManager.IsExpand)
 				{
-					importSet.Accessibility = AlfaAccessibility.PrivateEditable;
+					importSet.Accessibility = AlfaAccessibility.Private;
 					importSet.Visibility = Visibility.Visible;
 					importSet.PropagateAccessibility();
 				}
@@ -668,7 +668,7 @@ namespace ZendeLin.Expand
 				ADIF_ImportSet importSet = (ADIF_ImportSet)((ADIF_SchemeBase)tempScheme).Items[0];
 				if (ms.ExpandManager.IsExpand)
 				{
-					importSet.Accessibility = AlfaAccessibility.PrivateEditable;
+					importSet.Accessibility = AlfaAccessibility.Private;
 					importSet.Visibility = Visibility.Visible;
 					importSet.PropagateAccessibility();
 				}
@@ -702,7 +702,7 @@ namespace ZendeLin.Expand
 				xmlImportSet.Name = ((ADIF_SchemeBase)currentImportScheme).Items.GetUniqueName("New Xml Source");
 				if (ms.ExpandManager.IsExpand)
 				{
-					xmlImportSet.Accessibility = AlfaAccessibility.PrivateEditable;
+					xmlImportSet.Accessibility = AlfaAccessibility.Private;
 					xmlImportSet.Visibility = Visibility.Visible;
 				}
 				((ADIF_SchemeBase)currentImportScheme).Items.Add(xmlImportSet);
@@ -732,7 +732,7 @@ namespace ZendeLin.Expand
 				xmlImportSet.Name = ((ADIF_SchemeBase)currentImportScheme).Items.GetUniqueName("New JSON Source");
 				if (ms.ExpandManager.IsExpand)
 				{
-					xmlImportSet.Accessibility = AlfaAccessibility.PrivateEditable;
+					xmlImportSet.Accessibility = AlfaAccessibility.Private;
 					xmlImportSet.Visibility = Visibility.Visible;
 				}
 				((ADIF_SchemeBase)currentImportScheme).Items.Add(xmlImportSet);
@@ -760,7 +760,7 @@ namespace ZendeLin.Expand
 				databaseImportSet.Name = ((ADIF_SchemeBase)currentImportScheme).Items.GetUniqueName("New DB Source");
 				if (ms.ExpandManager.IsExpand)
 				{
-					databaseImportSet.Accessibility = AlfaAccessibility.PrivateEditable;
+					databaseImportSet.Accessibility = AlfaAccessibility.Private;
 					databaseImportSet.Visibility = Visibility.Visible;
 				}
 				((ADIF_SchemeBase)currentImportScheme).Items.Add(databaseImportSet);

@@ -29,7 +29,7 @@ public partial class ADIFDesigner : ExpandDesigner
             // visibility. The same rule is repeated in every create command below.
             if (ms.ExpandManager.IsExpand)
             {
-                importSet.Accessibility = AlfaAccessibility.EditorConfig;
+                importSet.Accessibility = AlfaAccessibility.Public;
                 importSet.Visibility = Visibility.EditorConfig;
             }
 
@@ -67,7 +67,7 @@ public partial class ADIFDesigner : ExpandDesigner
 
             if (ms.ExpandManager.IsExpand)
             {
-                importSet.Accessibility = AlfaAccessibility.EditorConfig;
+                importSet.Accessibility = AlfaAccessibility.Public;
                 importSet.Visibility = Visibility.EditorConfig;
             }
 
@@ -100,7 +100,7 @@ public partial class ADIFDesigner : ExpandDesigner
 
             if (ms.ExpandManager.IsExpand)
             {
-                importEntry.Accessibility = AlfaAccessibility.EditorConfig;
+                importEntry.Accessibility = AlfaAccessibility.Public;
                 importEntry.Visibility = Visibility.EditorConfig;
             }
 
@@ -150,7 +150,7 @@ public partial class ADIFDesigner : ExpandDesigner
 
             if (ms.ExpandManager.IsExpand)
             {
-                importEntry.Accessibility = AlfaAccessibility.EditorConfig;
+                importEntry.Accessibility = AlfaAccessibility.Public;
                 importEntry.Visibility = Visibility.EditorConfig;
             }
 
@@ -180,7 +180,7 @@ public partial class ADIFDesigner : ExpandDesigner
 
             if (ms.ExpandManager.IsExpand)
             {
-                workflowEntry.Accessibility = AlfaAccessibility.EditorConfig;
+                workflowEntry.Accessibility = AlfaAccessibility.Public;
                 workflowEntry.Visibility = Visibility.EditorConfig;
             }
 
@@ -230,7 +230,7 @@ public partial class ADIFDesigner : ExpandDesigner
 
             if (ms.ExpandManager.IsExpand)
             {
-                eventEntry.Accessibility = AlfaAccessibility.EditorConfig;
+                eventEntry.Accessibility = AlfaAccessibility.Public;
                 eventEntry.Visibility = Visibility.EditorConfig;
             }
 
@@ -330,7 +330,7 @@ public partial class ADIFDesigner : ExpandDesigner
             // Only Accessibility is set for parameters; unlike the other items they get no
             // Visibility here.
             if (ms.ExpandManager.IsExpand)
-                parameterDef.Accessibility = AlfaAccessibility.EditorConfig;
+                parameterDef.Accessibility = AlfaAccessibility.Public;
 
             scheme.Parameters.Add(parameterDef);
 
@@ -664,7 +664,7 @@ public partial class ADIFDesigner : ExpandDesigner
 
             if (ms.ExpandManager.IsExpand)
             {
-                exportSet.Accessibility = AlfaAccessibility.EditorConfig;
+                exportSet.Accessibility = AlfaAccessibility.Public;
                 exportSet.Visibility = Visibility.EditorConfig;
                 // Only export sets propagate the editor-config access level on to their children.
                 exportSet.PropagateAccessibility();
@@ -700,7 +700,7 @@ public partial class ADIFDesigner : ExpandDesigner
             ADIF_ExportEntry exportEntry = new ADIF_ExportEntry(scheme);
             if (ms.ExpandManager.IsExpand)
             {
-                exportEntry.Accessibility = AlfaAccessibility.EditorConfig;
+                exportEntry.Accessibility = AlfaAccessibility.Public;
                 exportEntry.Visibility = Visibility.EditorConfig;
             }
 

@@ -475,7 +475,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     {
                         // In expand mode a pasted scheme becomes modifiable and visible, and the
                         // setting is pushed down to its children.
-                        scheme.Accessibility = AlfaAccessibility.Modify;
+                        scheme.Accessibility = AlfaAccessibility.Public;
                         scheme.Visibility = QuanoLix.Visibility.Show;
                         if (scheme is ADIF_ImportScheme)
                             ((ADIF_ImportScheme)scheme).PropagateAccessibility();
@@ -520,7 +520,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     newScheme.Reference = scheme.Reference;
                     if (ms.ExpandManager.IsExpand)
                     {
-                        newScheme.Accessibility = AlfaAccessibility.Modify;
+                        newScheme.Accessibility = AlfaAccessibility.Public;
                         newScheme.Visibility = QuanoLix.Visibility.Show;
                         newScheme.PropagateAccessibility();
                     }
@@ -542,7 +542,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     importSet.ReadXml(reader);
                     if (ms.ExpandManager.IsExpand)
                     {
-                        importSet.Accessibility = AlfaAccessibility.Modify;
+                        importSet.Accessibility = AlfaAccessibility.Public;
                         importSet.Visibility = QuanoLix.Visibility.Show;
                         importSet.PropagateAccessibility();
                     }
@@ -561,7 +561,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     importSet.ReadXml(reader);
                     if (ms.ExpandManager.IsExpand)
                     {
-                        importSet.Accessibility = AlfaAccessibility.Modify;
+                        importSet.Accessibility = AlfaAccessibility.Public;
                         importSet.Visibility = QuanoLix.Visibility.Show;
                         importSet.PropagateAccessibility();
                     }
@@ -578,7 +578,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     importSet.ReadXml(reader);
                     if (ms.ExpandManager.IsExpand)
                     {
-                        importSet.Accessibility = AlfaAccessibility.Modify;
+                        importSet.Accessibility = AlfaAccessibility.Public;
                         importSet.Visibility = QuanoLix.Visibility.Show;
                         importSet.PropagateAccessibility();
                     }
@@ -595,7 +595,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     fileImportSet.ReadXml(reader);
                     if (ms.ExpandManager.IsExpand)
                     {
-                        fileImportSet.Accessibility = AlfaAccessibility.Modify;
+                        fileImportSet.Accessibility = AlfaAccessibility.Public;
                         fileImportSet.Visibility = QuanoLix.Visibility.Show;
                         fileImportSet.PropagateAccessibility();
                     }
@@ -612,7 +612,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     entry.ReadXml(reader);
                     if (ms.ExpandManager.IsExpand)
                     {
-                        entry.Accessibility = AlfaAccessibility.Modify;
+                        entry.Accessibility = AlfaAccessibility.Public;
                         entry.Visibility = QuanoLix.Visibility.Show;
                     }
 
@@ -628,7 +628,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     workflow.ReadXml(reader);
                     if (ms.ExpandManager.IsExpand)
                     {
-                        workflow.Accessibility = AlfaAccessibility.Modify;
+                        workflow.Accessibility = AlfaAccessibility.Public;
                         workflow.Visibility = QuanoLix.Visibility.Show;
                     }
 

@@ -35,7 +35,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				// PropagateAccessibility passes this on to what it contains.
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_XmlImportSet.Accessibility = AlfaAccessibility.REMOTE;
+					aDIF_XmlImportSet.Accessibility = AlfaAccessibility.Public;
 					aDIF_XmlImportSet.Visibility = Visibility.VISIBLE;
 					aDIF_XmlImportSet.PropagateAccessibility();
 				}
@@ -57,7 +57,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				aDIF_DatabaseImportSet.ReadXml(reader);
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_DatabaseImportSet.Accessibility = AlfaAccessibility.REMOTE;
+					aDIF_DatabaseImportSet.Accessibility = AlfaAccessibility.Public;
 					aDIF_DatabaseImportSet.Visibility = Visibility.VISIBLE;
 					aDIF_DatabaseImportSet.PropagateAccessibility();
 				}
@@ -75,7 +75,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				aDIF_ADImportSet.ReadXml(reader);
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_ADImportSet.Accessibility = AlfaAccessibility.REMOTE;
+					aDIF_ADImportSet.Accessibility = AlfaAccessibility.Public;
 					aDIF_ADImportSet.Visibility = Visibility.VISIBLE;
 					aDIF_ADImportSet.PropagateAccessibility();
 				}
@@ -93,7 +93,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				aDIF_FileImportSet.ReadXml(reader);
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_FileImportSet.Accessibility = AlfaAccessibility.REMOTE;
+					aDIF_FileImportSet.Accessibility = AlfaAccessibility.Public;
 					aDIF_FileImportSet.Visibility = Visibility.VISIBLE;
 					aDIF_FileImportSet.PropagateAccessibility();
 				}
@@ -113,7 +113,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				aDIF_ImportEntry.ReadXml(reader);
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_ImportEntry.Accessibility = AlfaAccessibility.REMOTE;
+					aDIF_ImportEntry.Accessibility = AlfaAccessibility.Public;
 					aDIF_ImportEntry.Visibility = Visibility.VISIBLE;
 				}
 				// The name is made unique within this set's entries, so pasting the same entry
@@ -516,7 +516,7 @@ public partial class ADIFDesigner : ExpandDesigner
 			// This sets accessibility on the entry only, with no propagation.
 			if (ms.ExpandManager.IsExpand)
 			{
-				aDIF_WorkflowEntry.Accessibility = AlfaAccessibility.REMOTE;
+				aDIF_WorkflowEntry.Accessibility = AlfaAccessibility.Public;
 				aDIF_WorkflowEntry.Visibility = Visibility.VISIBLE;
 			}
 			aDIF_WorkflowEntry.Name = name;
@@ -567,7 +567,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				aDIF_ExportScheme2.Reference = aDIF_ExportScheme.Reference;
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_ExportScheme2.Accessibility = AlfaAccessibility.REMOTE;
+					aDIF_ExportScheme2.Accessibility = AlfaAccessibility.Public;
 					aDIF_ExportScheme2.Visibility = Visibility.VISIBLE;
 					aDIF_ExportScheme2.PropagateAccessibility();
 				}
@@ -588,7 +588,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				aDIF_XmlExportSet.ReadXml(reader);
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_XmlExportSet.Accessibility = AlfaAccessibility.REMOTE;
+					aDIF_XmlExportSet.Accessibility = AlfaAccessibility.Public;
 					aDIF_XmlExportSet.Visibility = Visibility.VISIBLE;
 					aDIF_XmlExportSet.PropagateAccessibility();
 				}
@@ -606,7 +606,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				aDIF_DatabaseExportSet.ReadXml(reader);
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_DatabaseExportSet.Accessibility = AlfaAccessibility.REMOTE;
+					aDIF_DatabaseExportSet.Accessibility = AlfaAccessibility.Public;
 					aDIF_DatabaseExportSet.Visibility = Visibility.VISIBLE;
 					aDIF_DatabaseExportSet.PropagateAccessibility();
 				}
@@ -622,7 +622,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				aDIF_FileExportSet.ReadXml(reader);
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_FileExportSet.Accessibility = AlfaAccessibility.REMOTE;
+					aDIF_FileExportSet.Accessibility = AlfaAccessibility.Public;
 					aDIF_FileExportSet.Visibility = Visibility.VISIBLE;
 					aDIF_FileExportSet.PropagateAccessibility();
 				}
@@ -640,7 +640,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				// entries.
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_ExportEntry.Accessibility = AlfaAccessibility.REMOTE;
+					aDIF_ExportEntry.Accessibility = AlfaAccessibility.Public;
 					aDIF_ExportEntry.Visibility = Visibility.VISIBLE;
 				}
 				aDIF_ExportEntry.Name = aDIF_ExportScheme.Items.GetUniqueName(aDIF_ExportEntry.Name);

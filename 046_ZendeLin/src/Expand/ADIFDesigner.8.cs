@@ -39,7 +39,7 @@ namespace ZendeLin.Expand
                         xes.Name = eSet.Name;
                         if (this.ms.ExpandManager.IsExpand)
                         {
-                            xes.Accessibility = AlfaAccessibility.All;
+                            xes.Accessibility = AlfaAccessibility.Public;
                             xes.Visibility = Visibility.Show;
                             xes.PropagateAccessibility();
                         }
@@ -59,7 +59,7 @@ namespace ZendeLin.Expand
                         dbes.ReadXml(reader);
                         if (this.ms.ExpandManager.IsExpand)
                         {
-                            dbes.Accessibility = AlfaAccessibility.All;
+                            dbes.Accessibility = AlfaAccessibility.Public;
                             dbes.Visibility = Visibility.Show;
                             dbes.PropagateAccessibility();
                         }
@@ -80,7 +80,7 @@ namespace ZendeLin.Expand
                         xfes.ReadXml(reader);
                         if (this.ms.ExpandManager.IsExpand)
                         {
-                            xfes.Accessibility = AlfaAccessibility.All;
+                            xfes.Accessibility = AlfaAccessibility.Public;
                             xfes.Visibility = Visibility.Show;
                             xfes.PropagateAccessibility();
                         }
@@ -99,7 +99,7 @@ namespace ZendeLin.Expand
                         eEntry.ReadXml(reader);
                         if (this.ms.ExpandManager.IsExpand)
                         {
-                            eEntry.Accessibility = AlfaAccessibility.All;
+                            eEntry.Accessibility = AlfaAccessibility.Public;
                             eEntry.Visibility = Visibility.Show;
                         }
                         // Pasted entries are added, not swapped in, so the name is made unique
@@ -148,7 +148,7 @@ namespace ZendeLin.Expand
                         eE.ReadXml(reader);
                         if (this.ms.ExpandManager.IsExpand)
                         {
-                            eE.Accessibility = AlfaAccessibility.All;
+                            eE.Accessibility = AlfaAccessibility.Public;
                             eE.Visibility = Visibility.Show;
                         }
                         // The replacement keeps the old entry's name, so the node keeps its
@@ -326,7 +326,7 @@ namespace ZendeLin.Expand
                 eSet.Name = items.GetUniqueName("Excel Export");
                 if (this.ms.ExpandManager.IsExpand)
                 {
-                    eSet.Accessibility = AlfaAccessibility.All;
+                    eSet.Accessibility = AlfaAccessibility.Public;
                     eSet.Visibility = Visibility.Show;
                 }
                 // The set is added before its entries are built. If no class qualifies, an empty
@@ -380,7 +380,7 @@ namespace ZendeLin.Expand
                         eEntry.ExportTable = (eEntry.Name + ".xlsx");
                         if (this.ms.ExpandManager.IsExpand)
                         {
-                            eEntry.Accessibility = AlfaAccessibility.All;
+                            eEntry.Accessibility = AlfaAccessibility.Public;
                             eEntry.Visibility = Visibility.Show;
                         }
                         eSet.Entries.Add(eEntry);
@@ -443,7 +443,7 @@ namespace ZendeLin.Expand
                 eEntry.ExportTable = (eEntry.Name + ".xml");
                 if (this.ms.ExpandManager.IsExpand)
                 {
-                    eEntry.Accessibility = AlfaAccessibility.All;
+                    eEntry.Accessibility = AlfaAccessibility.Public;
                     eEntry.Visibility = Visibility.Show;
                 }
                 items.Add(eEntry);

@@ -79,7 +79,7 @@ namespace ZendeLin.Expand
       {
         Name = "Save",
         Caption = Tr.Translate("Save Changes"),
-        Operation = ButtonOperation.RenameUnit
+        Operation = ButtonOperation.Rename
       });
       viewDef.DetailViewDefinition = detailViewDef;
 
@@ -97,7 +97,7 @@ namespace ZendeLin.Expand
     private static AlfaButtonArray CreateButtons()
     {
       AlfaButtonArray buttons = new AlfaButtonArray();
-      buttons.Add( new AlfaButton() { Name = "Save", Operation = ButtonOperation.RenameUnit });
+      buttons.Add( new AlfaButton() { Name = "Save", Operation = ButtonOperation.Rename });
       return buttons;
     }
     [AlfaMethod("ViewHandler", "OnEnterView")]

@@ -380,7 +380,7 @@ namespace ZendeLin.Expand
                 if (aNode.Tag is AlfaObjectCockpitDef)
                 {
                     AlfaObjectViewDef ovd = (AlfaObjectViewDef)aNode.Parent.Tag;
-                    return ovd.IsPublic || ovd.IsProtected;
+                    return ovd.IsPublic() || ovd.IsProtected();
                 }
                 // Selector views take their public flag from the selector definition, not from the
                 // view.
@@ -537,7 +537,7 @@ namespace ZendeLin.Expand
                 // button action returns it to the user.
                 tmpFiles.Add(fn);
 
-                AlfaButton btn = new AlfaButton(ButtonOperation.DownloadXls);
+                AlfaButton btn = new AlfaButton(ButtonOperation.ExportToFile);
                 ev.ActionInfo = new AlfaActionInfo(btn);
                 ev.ActionInfo.ResultFile = fn;
             }

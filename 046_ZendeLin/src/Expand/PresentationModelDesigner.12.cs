@@ -491,7 +491,7 @@ namespace ZendeLin.Expand
 								ParamObjectReference}={refO.ToString()}&{DesignContextDefinitions.UserprofileParamName}={nameProf}";
 						PresentationEvent ev2 = new PresentationEvent();
 						ev2.Type =PresentationEventType.ClientScript;
-						ev2.SubType = ButtonOperation.OpenGraphicView;
+						ev2.SubType = ButtonOperation.OpenDiagram;
 						ev2.Arg = s;
 					}
 					else

@@ -616,7 +616,7 @@ namespace ZendeLin.Expand
                 AlfaButton p = (AlfaButton)eNode.Tag;
                 AlfaButton b = new AlfaButton();
                 b.Transaction = false;
-                b.Operation = ButtonOperation.Command;
+                b.Operation = ButtonOperation.RunCommand;
                 b.Name = "Sep" + (p.MenuItems.Count + 1).ToString();
                 // A separator is a non-transactional command button whose caption is "-".
                 b.Caption = "-";

@@ -216,7 +216,7 @@ namespace ZendeLin.Expand
 
             if (IsDesignLightMode)
             {
-                classSettings.Accessibility = AlfaAccessibility.Shared;
+                classSettings.Accessibility = AlfaAccessibility.Public;
                 classSettings.Visibility = Visibility.Manual;
             }
 
@@ -251,7 +251,7 @@ namespace ZendeLin.Expand
                 // Set an initial access for LightDesign
                 if (IsDesignLightMode)
                 {
-                    classSettings.Accessibility = AlfaAccessibility.Shared;
+                    classSettings.Accessibility = AlfaAccessibility.Public;
                     classSettings.Visibility = Visibility.Manual;
                 }
 
@@ -318,7 +318,7 @@ namespace ZendeLin.Expand
                 // Set an initial access for LightDesign
                 if (IsDesignLightMode)
                 {
-                    newClassSettings.Accessibility = AlfaAccessibility.Shared;
+                    newClassSettings.Accessibility = AlfaAccessibility.Public;
                     newClassSettings.Visibility = Visibility.Manual;
                 }
 
@@ -420,7 +420,7 @@ namespace ZendeLin.Expand
                 // Set an initial access for LightDesign
                 if (IsDesignLightMode)
                 {
-                    viewScheme.Accessibility = AlfaAccessibility.Shared;
+                    viewScheme.Accessibility = AlfaAccessibility.Public;
                     viewScheme.Visibility = Visibility.Manual;
                 }
 
@@ -447,7 +447,7 @@ namespace ZendeLin.Expand
                 // Set an initial access for LightDesign
                 if (IsDesignLightMode)
                 {
-                    viewScheme.Accessibility = AlfaAccessibility.Shared;
+                    viewScheme.Accessibility = AlfaAccessibility.Public;
                     viewScheme.Visibility = Visibility.Manual;
                 }
 
@@ -480,7 +480,7 @@ namespace ZendeLin.Expand
                 }
                 if (IsDesignLightMode)
                 {
-                    textTemplate.Accessibility = AlfaAccessibility.Shared;
+                    textTemplate.Accessibility = AlfaAccessibility.Public;
                     textTemplate.Visibility = Visibility.Manual;
                 }
                 viewManager.TextTemplates.Add(textTemplate);
@@ -513,7 +513,7 @@ namespace ZendeLin.Expand
                 localeTextTemplate.Name = "de-DE";// Only for initializing
                 localeTextTemplate.Text = textTemplate.Text;
                 textTemplate.LocaleTexts.Add(localeTextTemplate);
-                localeTextTemplate.Accessibility = AlfaAccessibility.Shared;
+                localeTextTemplate.Accessibility = AlfaAccessibility.Public;
                 localeTextTemplate.Visibility = Visibility.Manual;
                 SetChanges(textTemplate);
 
@@ -540,7 +540,7 @@ namespace ZendeLin.Expand
                 AlfaTextTemplate textTemplate = (AlfaTextTemplate)explNode.Tag;
                 EMailInfo mailInfo = EMailInfo.CreateEMailInfo(ms);
                 if (string.IsNullOrEmpty(ms.User.EMail) &&
-					string.IsNullOrEmpty(EMailInfo.GetOverridenValue(mailInfo.EmailOptions, AlfaServerOptions_PropsToOverride.LoadMailFromProps)))
+					string.IsNullOrEmpty(EMailInfo.GetOverridenValue(mailInfo.EmailOptions, AlfaServerOptions_PropsToOverride.SystemMailAccount)))
 				{
 					throw new AlfaCoreException(Tr.Translate("To send the test email, the email of the current user cannot be empty."));
 				}
@@ -617,7 +617,7 @@ namespace ZendeLin.Expand
                 // Set an initial access for LightDesign
                 if (IsDesignLightMode)
                 {
-                    monitor.Accessibility = AlfaAccessibility.Shared;
+                    monitor.Accessibility = AlfaAccessibility.Public;
                 }
                 viewManager.Monitors.Add(monitor);
                 viewManager.Monitors.Sort();

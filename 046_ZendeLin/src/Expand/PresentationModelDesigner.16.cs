@@ -178,7 +178,7 @@ namespace ZendeLin.Expand
                     res.Selectors.Sort();
                     if (IsDesignLightMode)
                     {
-                        Selector.Accessibility = AlfaAccessibility.Group;
+                        Selector.Accessibility = AlfaAccessibility.Protected;
                         Selector.Visibility = Visibility.AllSolutions;
                     }
 
@@ -224,7 +224,7 @@ namespace ZendeLin.Expand
                         Selector.RenameView();
                         if (IsDesignLightMode)
                         {
-                            Selector.Accessibility = AlfaAccessibility.Group;
+                            Selector.Accessibility = AlfaAccessibility.Protected;
                             Selector.Visibility = Visibility.AllSolutions;
                         }
 
@@ -331,7 +331,7 @@ namespace ZendeLin.Expand
                     res.VisualizationItems.Sort();
                     if (IsDesignLightMode)
                     {
-                        visualItem.Accessibility = AlfaAccessibility.Group;
+                        visualItem.Accessibility = AlfaAccessibility.Protected;
                         visualItem.Visibility = Visibility.AllSolutions;
                     }
 
@@ -374,7 +374,7 @@ namespace ZendeLin.Expand
                         VisualItem.TechInfo.ChangeTechInfo();
                         if (IsDesignLightMode)
                         {
-                            VisualItem.Accessibility = AlfaAccessibility.Group;
+                            VisualItem.Accessibility = AlfaAccessibility.Protected;
                             VisualItem.Visibility = Visibility.AllSolutions;
                         }
 
@@ -410,7 +410,7 @@ namespace ZendeLin.Expand
                     ConditionDef.TechInfo.ChangeTechInfo();
                     if (IsDesignLightMode)
                     {
-                        ConditionDef.Accessibility = AlfaAccessibility.Group;
+                        ConditionDef.Accessibility = AlfaAccessibility.Protected;
                         ConditionDef.Visibility = Visibility.AllSolutions;
                     }
 
@@ -439,7 +439,7 @@ namespace ZendeLin.Expand
                     condition.ReadXml(xmlReader);
                     if (IsDesignLightMode)
                     {
-                        condition.Accessibility = AlfaAccessibility.Group;
+                        condition.Accessibility = AlfaAccessibility.Protected;
                         condition.Visibility = Visibility.AllSolutions;
                     }
 
@@ -478,7 +478,7 @@ namespace ZendeLin.Expand
                 SetChanges(aSelector);
                 if (IsDesignLightMode)
                 {
-                    aSelector.Accessibility = AlfaAccessibility.Group;
+                    aSelector.Accessibility = AlfaAccessibility.Protected;
                     aSelector.Visibility = Visibility.AllSolutions;
                 }
 
@@ -520,7 +520,7 @@ namespace ZendeLin.Expand
                 // Each view gets a new Guid as its name, so views of different entries never share
                 // a name.
                 classEntry.ViewDef = new AlfaViewDef();
-                classEntry.ViewDef.Accessibility = AlfaAccessibility.Group;
+                classEntry.ViewDef.Accessibility = AlfaAccessibility.Protected;
                 classEntry.ViewDef.Visibility = Visibility.AllSolutions;
                 classEntry.ViewDef.Type = AlfaViewDef.Types.Preview;
                 classEntry.ViewDef.DesignType = AlfaViewDef.DesignTypes.Both;
@@ -532,7 +532,7 @@ namespace ZendeLin.Expand
                 classEntry.ViewDef.Methods.Add(new AlfaMethod ("OnEnterView", "OnEnterView"));
                 if (!ms.ExpandManager.IsDeveloper)
                 {
-                    classEntry.ViewDef.Accessibility = AlfaAccessibility.Group;
+                    classEntry.ViewDef.Accessibility = AlfaAccessibility.Protected;
                     classEntry.ViewDef.Visibility = Visibility.AllSolutions;
                 }
 
@@ -619,7 +619,7 @@ namespace ZendeLin.Expand
                 aXmlObject.TechInfo.ChangeTechInfoAsCreated();
                 if (IsDesignLightMode)
                 {
-                    aXmlObject.Accessibility = AlfaAccessibility.Group;
+                    aXmlObject.Accessibility = AlfaAccessibility.Protected;
                     aXmlObject.Visibility = Visibility.AllSolutions;
                 }
 
@@ -651,7 +651,7 @@ namespace ZendeLin.Expand
                 var aXmlObject = new AlfaXmlObject();
                 if (IsDesignLightMode)
                 {
-                    aXmlObject.Accessibility = AlfaAccessibility.Group;
+                    aXmlObject.Accessibility = AlfaAccessibility.Protected;
                     aXmlObject.Visibility = Visibility.AllSolutions;
                 }
 
@@ -692,7 +692,7 @@ namespace ZendeLin.Expand
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.User, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.UserLogon, ex.Message, ex);
                     }
 
                     // If no default came back from GetDefaultXmlDef, or the call failed, XmlDef is

@@ -215,7 +215,7 @@ namespace ZendeLin.Expand {
                         }
                         catch (Exception exc)
                         {
-                            LogHelper.WriteDebug(LogSubjects.Design, exc.Message, exc, false); 
+                            LogHelper.WriteDebug(LogSubjects.DesignTime, exc.Message, exc, false); 
                             // Report не грузился... плохо, но не хватает данных для корректной инициализации.
                         }
 

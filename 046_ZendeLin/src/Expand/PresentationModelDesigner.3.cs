@@ -576,7 +576,7 @@ namespace ZendeLin.Expand
         {
           for (int i = 0; i < ms.ViewManager.Conditions.Count; i++)
           {
-            if (!ms.ViewManager.Conditions[i].IsPrivate || !IsDesignLightMode)
+            if (!ms.ViewManager.Conditions[i].IsPrivate() || !IsDesignLightMode)
             {
               ms.ViewManager.Conditions[i].State = DefStates.Active;
               ms.ViewManager.Conditions[i].Changed = true;
@@ -618,7 +618,7 @@ namespace ZendeLin.Expand
         {
           for (int i = 0; i < ms.ViewManager.Conditions.Count; i++)
           {
-            if (!ms.ViewManager.Conditions[i].IsPrivate || !IsDesignLightMode)
+            if (!ms.ViewManager.Conditions[i].IsPrivate() || !IsDesignLightMode)
             {
               ms.ViewManager.Conditions[i].State = DefStates.Inactive;
               ms.ViewManager.Conditions[i].Changed = true;

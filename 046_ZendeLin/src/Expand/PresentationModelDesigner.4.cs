@@ -43,7 +43,7 @@ namespace ZendeLin.Expand
                     // mode private conditions are skipped. Otherwise every condition is retired.
                     for (int n = 0; n < ms.ViewManager.Conditions.Count; n++)
                     {
-                        if (!(ms.ViewManager.Conditions[n].IsPrivate && IsDesignLightMode))
+                        if (!(ms.ViewManager.Conditions[n].IsPrivate() && IsDesignLightMode))
                         {
                             ms.ViewManager.Conditions[n].State = DefStates.retired;
                             ms.ViewManager.Conditions[n].Changed = true;

@@ -198,14 +198,14 @@ namespace ZendeLin.Expand
                         // stays enabled from the step above.
                         if (_node.Tag is IAlfaDesignLightInfo)
                         {
-                            anItem.Enabled = ((IAlfaDesignLightInfo)_node.Tag).Accessibility == AlfaAccessibility.aaPublic;
+                            anItem.Enabled = ((IAlfaDesignLightInfo)_node.Tag).Accessibility == AlfaAccessibility.Public;
                         }
                     }
                 }
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.EXPAND, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
             }
             finally
             {
@@ -258,7 +258,7 @@ namespace ZendeLin.Expand
                     {
                         AlfaTextTemplate _template = (AlfaTextTemplate)SelectedNode.Tag;
 
-                        anItem.Enabled = (_template.Accessibility == AlfaAccessibility.aaPublic);
+                        anItem.Enabled = (_template.Accessibility == AlfaAccessibility.Public);
                     }
 
                     if (SelectedNode.Tag is AlfaLocaleTextTemplate)
@@ -268,7 +268,7 @@ namespace ZendeLin.Expand
                         // public-only rule for the template itself.
                         AlfaTextTemplate _template = (AlfaTextTemplate)(SelectedNode.Parent as AlfaExplNode).Tag;
 
-                        anItem.Enabled = (_template.Accessibility != AlfaAccessibility.aaPrivate);
+                        anItem.Enabled = (_template.Accessibility != AlfaAccessibility.Private);
                         return;
                     }
 
@@ -276,7 +276,7 @@ namespace ZendeLin.Expand
                     {
                         AlfaTextTemplate _template = (AlfaTextTemplate)(SelectedNode.Parent as AlfaExplNode).Tag;
 
-                        anItem.Enabled = (_template.Accessibility != AlfaAccessibility.aaPrivate);
+                        anItem.Enabled = (_template.Accessibility != AlfaAccessibility.Private);
                         return;
                     }
 
@@ -307,7 +307,7 @@ namespace ZendeLin.Expand
 
                         if (_areaNode != null)
                         {
-                            anItem.Enabled = _areaNode.IsPublic || _areaNode.IsProtected;
+                            anItem.Enabled = _areaNode.IsPublic() || _areaNode.IsProtected();
                         }
                         else
                         {
@@ -337,7 +337,7 @@ namespace ZendeLin.Expand
                         else
                         if (_areaNode != null)
                         {
-                            anItem.Enabled = _areaNode.IsPublic || _areaNode.IsProtected;   // AlfaViewDef.Def patří alfaobjectview přímo
+                            anItem.Enabled = _areaNode.IsPublic() || _areaNode.IsProtected();   // AlfaViewDef.Def patří alfaobjectview přímo
                         }
                         else
                         {
@@ -355,7 +355,7 @@ namespace ZendeLin.Expand
                     {
                         AlfaIconGroupDef _iconGroupDef = (AlfaIconGroupDef)SelectedNode.Tag;
 
-                        anItem.Enabled = _iconGroupDef.Accessibility == AlfaAccessibility.aaPublic;
+                        anItem.Enabled = _iconGroupDef.Accessibility == AlfaAccessibility.Public;
                         return;
                     }
 
@@ -363,7 +363,7 @@ namespace ZendeLin.Expand
                     {
                         AlfaIconGroupDef _iconDef = (AlfaIconGroupDef)(SelectedNode.Parent as AlfaExplNode).Tag;
 
-                        anItem.Enabled = _iconDef.Accessibility == AlfaAccessibility.aaProtected;
+                        anItem.Enabled = _iconDef.Accessibility == AlfaAccessibility.Protected;
                         return;
                     }
 
@@ -455,7 +455,7 @@ namespace ZendeLin.Expand
                         // that is its parent.
                         AlfaObjectViewDef _vewDef = (AlfaObjectViewDef)SelectedNode.Parent.Tag;
 
-                        anItem.Enabled = (_vewDef.IsPublic || _vewDef.IsProtected);
+                        anItem.Enabled = (_vewDef.IsPublic() || _vewDef.IsProtected());
                         return;
                     }
 
@@ -468,7 +468,7 @@ namespace ZendeLin.Expand
                         {
                             AlfaObjectViewDef _wsDef = (AlfaObjectViewDef)SelectedNode.Parent.Parent.Tag;
 
-                            anItem.Enabled = _wsDef.IsPublic || _wsDef.IsProtected;
+                            anItem.Enabled = _wsDef.IsPublic() || _wsDef.IsProtected();
                             return;
                         }
                         else if (SelectedNode.Parent.Tag is AlfaWizardDef)
@@ -493,7 +493,7 @@ namespace ZendeLin.Expand
 
                         if (_areaNode != null)
                         {
-                            anItem.Enabled = _areaNode.IsPublic || _areaNode.IsProtected;
+                            anItem.Enabled = _areaNode.IsPublic() || _areaNode.IsProtected();
                         }
                         return;
                     }
@@ -504,7 +504,7 @@ namespace ZendeLin.Expand
 
                         if (_areaNode != null)
                         {
-                            anItem.Enabled = _areaNode.IsPublic || _areaNode.IsProtected;
+                            anItem.Enabled = _areaNode.IsPublic() || _areaNode.IsProtected();
                         }
                         return;
                     }
@@ -513,7 +513,7 @@ namespace ZendeLin.Expand
                     {
                         AlfaObjectViewDef _objView = (AlfaObjectViewDef)GetContentAreaNode(SelectedNode).Tag;
 
-                        anItem.Enabled = _objView.IsPublic || _objView.IsProtected;
+                        anItem.Enabled = _objView.IsPublic() || _objView.IsProtected();
                         return;
                     }
 
@@ -554,7 +554,7 @@ namespace ZendeLin.Expand
                             {
                                 if (SelectedNode.Tag is AlfaButton) // tlačítka - je-li parentview private, pak rozpad, nefunguje to
                                 {
-                                    anItem.Enabled = !_areaNode.IsPrivate;
+                                    anItem.Enabled = !_areaNode.IsPrivate();
                                 }
                                 else
                                 { // ostatni

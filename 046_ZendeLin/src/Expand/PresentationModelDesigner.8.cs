@@ -48,7 +48,7 @@ namespace ZendeLin.Expand
                         {
                             // && binds tighter than ||, so design mode alone is enough; otherwise
                             // the area must be non-private and of version Ver2.
-                            if (IsDesignMode || !AView.IsPrivate && AView.Version == AlfaObjectViewDef.Versions.Ver2)
+                            if (IsDesignMode || !AView.IsPrivate() && AView.Version == AlfaObjectViewDef.Versions.Ver2)
                             {
                                 cMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                                 cMenu.AddSeparator();
@@ -95,7 +95,7 @@ namespace ZendeLin.Expand
                                 cMenu.AddItem(Tr.Translate("Add Indicator Item"), "");
                                 cMenu.AddItem(Tr.Translate("Add Evaluation Item"), "");
                             }
-                            cMenu.AddItem(Tr.Translate(AlfaUIControlTexts.AddAttributeSection), "");
+                            cMenu.AddItem(Tr.Translate(AlfaUIControlTexts.AddPropertyGroupItem), "");
                             cMenu.AddItem(Tr.Translate("Add Report Item"), "");
                             cMenu.AddItem(Tr.Translate("Add Data Workbench Item"), "");
                             cMenu.AddItem(Tr.Translate("Add Content Area Item"), "");
@@ -111,7 +111,7 @@ namespace ZendeLin.Expand
                             // This repeats the lookup that produced AView above, which had to be
                             // non-null to reach this point.
                             AlfaObjectViewDef View = GetContentArea(aNode);
-                            if (IsDesignMode || !View.IsPrivate)
+                            if (IsDesignMode || !View.IsPrivate())
                                 cMenu.AddItem(Tr.Translate("New Property"), "");
                         }
                     }
@@ -216,7 +216,7 @@ namespace ZendeLin.Expand
                 // The class is read from the grandparent node. A class-prop settings array is
                 // expected two levels below its TorlafenClass.
                 AlfaClass AClass = aNode.Parent.Parent.Tag as AlfaClass;
-                if (IsDesignMode || !AClass.IsPrivate)
+                if (IsDesignMode || !AClass.IsPrivate())
                 {
                     cMenu.AddItem(Tr.Translate("Modify Access for Data Workbenches"), "CmCreateClassPropSettings");
                     cMenu.AddSeparator();
@@ -293,7 +293,7 @@ namespace ZendeLin.Expand
                     cMenu.AddItem(Tr.Translate("Generate XSD from XML Template..."), "CmGenerateXsdFromXmlTemplate");
 
                 // Outside design mode, a private XML object cannot be reset from its template.
-                if (IsDesignMode || !((AlfaXmlObject)aNode.Tag).IsPrivate)
+                if (IsDesignMode || !((AlfaXmlObject)aNode.Tag).IsPrivate())
                 {
                     if (((AlfaXmlObject)aNode.Tag).XmlTemplate != "")
                     {
@@ -469,7 +469,7 @@ namespace ZendeLin.Expand
                     return;
                 AlfaAppType AAppType = ((AlfaAppDef)aNode.Tag).AppType;
                 // An application whose type is Unknown is treated like an Explorer application.
-                if (AAppType == AlfaAppType.Unknown || AAppType == AlfaAppType.Explorer)
+                if (AAppType == AlfaAppType.ExplorerBased || AAppType == AlfaAppType.ExplorerBased)
                 {
                     cMenu.AddItem(Tr.Translate("New Explorer..."), "CmNewExplorer");
                     cMenu.AddItem(Tr.Translate("Manage Explorers..."), "CmManageAppExplorers");
@@ -655,7 +655,7 @@ namespace ZendeLin.Expand
                 if (vEntry.Profile != null)
                 {
                     AlfaObjectViewDef View = GetContentArea(aNode);
-                    if (IsDesignMode || !View.IsPrivate)
+                    if (IsDesignMode || !View.IsPrivate())
                     {
                         // Property groups can be created only at the top level, directly under a
                         // content area.
@@ -680,7 +680,7 @@ namespace ZendeLin.Expand
             {
 
                 AlfaObjectViewDef View = GetContentArea(aNode);
-                if (IsDesignMode || !View.IsPrivate)
+                if (IsDesignMode || !View.IsPrivate())
                     cMenu.AddItem(Tr.Translate("New Property"), "CmNewProfileProperty");
             }
 

@@ -26,7 +26,7 @@ namespace ZendeLin.Expand
 				AlfaExecObjectDef tag = base.SelectedNode.Tag as AlfaExecObjectDef;
 				if (tag != null)
 				{
-					result = !tag.IsPrivate && ms.LicenseManager.IsMatchWorkspaces_Design(tag);
+					result = !tag.IsPrivate() && ms.LicenseManager.IsMatchWorkspaces_Design(tag);
 				}
 			}
 

@@ -59,7 +59,7 @@ namespace ZendeLin.Expand
                         // other paste handlers.
                         if (IsDesignLightMode)
                         {
-                            alfaViewScheme.Accessibility = AlfaAccessibility.Unmodifiable;
+                            alfaViewScheme.Accessibility = AlfaAccessibility.Private;
                             alfaViewScheme.Visibility = Visibility.Invalid;
                         }
                         SetChanges(alfaViewScheme);
@@ -147,7 +147,7 @@ namespace ZendeLin.Expand
                         objectView.TechInfo.ChangeTechInfo();
                         if (IsDesignLightMode)
                         {
-                            objectView.Accessibility = AlfaAccessibility.Unmodifiable;
+                            objectView.Accessibility = AlfaAccessibility.Private;
                             objectView.Visibility = Visibility.Invalid;
                         }
                         SetChanges(objectView);
@@ -403,7 +403,7 @@ namespace ZendeLin.Expand
                         tt.TechInfo.ChangeTechInfoAsCreated(false);
                         if (IsDesignLightMode)
                         {
-                            tt.Accessibility = AlfaAccessibility.Unmodifiable;
+                            tt.Accessibility = AlfaAccessibility.Private;
                             tt.Visibility = Visibility.Invalid;
                         }
                         viewManager.TextTemplates.Add(tt);
@@ -449,7 +449,7 @@ namespace ZendeLin.Expand
                         newtt.Group = lastGroup;
                         if (IsDesignLightMode)
                         {
-                            newtt.Accessibility = AlfaAccessibility.Unmodifiable;
+                            newtt.Accessibility = AlfaAccessibility.Private;
                             newtt.Visibility = Visibility.Invalid;
                         }
                         // The Reference and TechInfo objects are moved over from the old template,
@@ -608,7 +608,7 @@ namespace ZendeLin.Expand
                         wizard.TechInfo.ChangeTechInfoAsCreated(false);
                         if (IsDesignLightMode)
                         {
-                            wizard.Accessibility = AlfaAccessibility.Unmodifiable;
+                            wizard.Accessibility = AlfaAccessibility.Private;
                             wizard.Visibility = Visibility.Invalid;
                         }
                         // A pasted wizard always gets a new Guid, so it never shares an identity
@@ -654,7 +654,7 @@ namespace ZendeLin.Expand
                         wizard.TechInfo.ChangeTechInfo();
                         if (IsDesignLightMode)
                         {
-                            wizard.Accessibility = AlfaAccessibility.Unmodifiable;
+                            wizard.Accessibility = AlfaAccessibility.Private;
                             wizard.Visibility = Visibility.Invalid;
                         }
                         SetChanges(wizard);

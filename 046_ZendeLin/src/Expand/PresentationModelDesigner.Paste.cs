@@ -170,7 +170,7 @@ namespace ZendeLin.Expand
 					// the pasted XML carried.
 					if (IsDesignLightMode)
 					{
-						xmlObject.Accessibility = QuanoLix.AlfaAccessibility.ReadonlyGlobal;
+						xmlObject.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
 						xmlObject.Visibility = QuanoLix.Visibility.All;
 					}
 
@@ -494,7 +494,7 @@ namespace ZendeLin.Expand
 
 					if (IsDesignLightMode)
 					{
-						viewDef.Accessibility = QuanoLix.AlfaAccessibility.ReadonlyGlobal;
+						viewDef.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
 						viewDef.Visibility = QuanoLix.Visibility.All;
 					}
 
@@ -527,7 +527,7 @@ namespace ZendeLin.Expand
 
 					if (IsDesignLightMode)
 					{
-						classSettings.Accessibility = QuanoLix.AlfaAccessibility.ReadonlyGlobal;
+						classSettings.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
 						classSettings.Visibility = QuanoLix.Visibility.All;
 					}
 
@@ -556,7 +556,7 @@ namespace ZendeLin.Expand
 
 					if (IsDesignLightMode)
 					{
-						viewScheme.Accessibility = QuanoLix.AlfaAccessibility.ReadonlyGlobal;
+						viewScheme.Accessibility = QuanoLix.AlfaAccessibility.ReadOnly;
 						viewScheme.Visibility = QuanoLix.Visibility.All;
 					}
 

@@ -51,12 +51,12 @@ namespace ZendeLin.Expand {
         void StartDesignTimeReport(PresentationEvent e, string aBtnName, AlfaReport aReport)
         {
             e.Type = PresentationEventType.StartAction;
-            e.SubType = ButtonOperation.Standard;
+            e.SubType = ButtonOperation.Default;
             AlfaButton b = new AlfaButton();
             b.Name = aBtnName;
-            b.Operation = ButtonOperation.Standard;
+            b.Operation = ButtonOperation.Default;
             e.ActionInfo = new AlfaActionInfo(b);
-            e.TestMode = AlfaViewTestMode.LoadLauncher;
+            e.TestMode = AlfaViewTestMode.CustomizeReport;
             AlfaClass cl = ms.FindClassByName("SEMANTICCLASS");
             if (cl != null)
             {
@@ -488,7 +488,7 @@ namespace ZendeLin.Expand {
             node.Tag = aDef;
             node.HasMenu = true;
             node.Picture = "SecondaryView.png";
-            node.PictureType = AlfaIconType.ResourceFile;
+            node.PictureType = AlfaIconType.Predefined;
             if (aDef == aSelObj)
             {
                 SelectedNode = node;
@@ -2005,7 +2005,7 @@ namespace ZendeLin.Expand {
             }
             catch (AlfaSemanticAnalysisException ex)
             {
-                LogHelper.WriteError(LogSubjects.MM, "Semantic Analysis Error", ex.InnerException ?? ex);
+                LogHelper.WriteError(LogSubjects.Model, "Semantic Analysis Error", ex.InnerException ?? ex);
             }
         }
 

@@ -129,7 +129,7 @@ namespace ZendeLin.Expand
 			try {
 				if (anInfo.Name == "Download") {
 					anInfo.ResultFile = filePath;
-					anInfo.NextOperation = ButtonOperation.FilePopUp;
+					anInfo.NextOperation = ButtonOperation.FileOperation_ShowFileSelector;
 				}
 			}
 			catch (Exception ex) {
@@ -144,7 +144,7 @@ namespace ZendeLin.Expand
 		AlfaDataSet CreateDataSet(string aText)
 		{
 			AlfaDataSet ds = Cntx.CreateDataSet();
-			ds.AddColumn("Text", AlfaValueType.LONG_TEXT, false);
+			ds.AddColumn("Text", AlfaValueType.Text, false);
 
 			AlfaStrArray arr = new AlfaStrArray();
 			arr.SetFromText(aText);

@@ -203,7 +203,7 @@ namespace ZendeLin.ExpandWeb_Old
 				// Automated translation is offered only when the culture is not LCID 1033 and the
 				// source is none of ITPlan, PLATFORM or DesignTemplates. Source names are compared
 				// without regard to case.
-				if(info.Culture.LCID != 1033 && info.Source.ToUpper() != "ITPlan".ToUpper() && info.Source.ToUpper() != "PLATFORM".ToUpper() && info.Source.ToUpper() != "DesignTemplates".ToUpper() && AlfaTranslationServicesManager.AutomatedTranslationsEnabled)
+				if(info.Culture != 1033 && info.Source.ToUpper() != "ITPlan".ToUpper() && info.Source.ToUpper() != "PLATFORM".ToUpper() && info.Source.ToUpper() != "DesignTemplates".ToUpper() && AlfaTranslationServicesManager.AutomatedTranslationsEnabled)
 				{
 					autoTrEnabled = true;
 				}
@@ -487,7 +487,7 @@ namespace ZendeLin.ExpandWeb_Old
 				if(selectedNode.Tag is AlfaVocInfo)
 				{
 					AlfaVocInfo info = selectedNode.Tag as AlfaVocInfo;
-					AlfaVocabulary voc = trMan.ReadVocabulary(info.Culture.LCID, info.Source);
+					AlfaVocabulary voc = trMan.ReadVocabulary(info.Culture, info.Source);
 
 					if (voc != null)
 					{
@@ -722,7 +722,7 @@ namespace ZendeLin.ExpandWeb_Old
 				if (selectedNode.Tag is AlfaVocInfo)
 				{
 					AlfaVocInfo info = selectedNode.Tag as AlfaVocInfo;
-					AlfaVocabulary voc = trMan.ReadVocabulary(info.Culture.LCID, info.Source);
+					AlfaVocabulary voc = trMan.ReadVocabulary(info.Culture, info.Source);
 
 					if (voc != null)
 					{
@@ -754,7 +754,7 @@ namespace ZendeLin.ExpandWeb_Old
 				if (selectedNode.Tag is AlfaVocInfo)
 				{
 					AlfaVocInfo info = selectedNode.Tag as AlfaVocInfo;
-					AlfaVocabulary voc = trMan.ReadVocabulary(info.Culture.LCID, info.Source);
+					AlfaVocabulary voc = trMan.ReadVocabulary(info.Culture, info.Source);
 
 					if (voc != null)
 					{
@@ -786,7 +786,7 @@ namespace ZendeLin.ExpandWeb_Old
 				if (selectedNode.Tag is AlfaVocInfo)
 				{
 					AlfaVocInfo info = selectedNode.Tag as AlfaVocInfo;
-					AlfaVocabulary voc = trMan.ReadVocabulary(info.Culture.LCID, info.Source);
+					AlfaVocabulary voc = trMan.ReadVocabulary(info.Culture, info.Source);
 
 					if (voc != null)
 					{
@@ -818,7 +818,7 @@ namespace ZendeLin.ExpandWeb_Old
 				if (selectedNode.Tag is AlfaVocInfo)
 				{
 					AlfaVocInfo info = selectedNode.Tag as AlfaVocInfo;
-					AlfaVocabulary voc = trMan.ReadVocabulary(info.Culture.LCID, info.Source);
+					AlfaVocabulary voc = trMan.ReadVocabulary(info.Culture, info.Source);
 
 					if (voc != null)
 					{
@@ -851,7 +851,7 @@ namespace ZendeLin.ExpandWeb_Old
 				AlfaVocInfo info = SelectedNode.Tag as AlfaVocInfo;
 				AlfaTranslationManagerGetAutoTranslationsInfo TMGetAutoTrInfo = new AlfaTranslationManagerGetAutoTranslationsInfo();
 
-				TMGetAutoTrInfo.Culture = info.Culture.LCID;
+				TMGetAutoTrInfo.Culture = info.Culture;
 				TMGetAutoTrInfo.Source = info.Source;
 				TMGetAutoTrInfo.UserName = this.ms.User.PersonFullName;
 				TMGetAutoTrInfo.UserReference = this.ms.User.Reference.ToString();
@@ -1012,18 +1012,18 @@ namespace ZendeLin.ExpandWeb_Old
 										// Entries with Default accessibility are never imported.
 										// Developer entries receive the value as Translation,
 										// Consultant entries as CustomerTranslation.
-										if (originalEntry.Accessibility != AlfaAccessibility.Default)
+										if (originalEntry.Accessibility != AlfaAccessibility.DefaultAccessibility)
 										{
 											AlfaVocEntry newEntry = new AlfaVocEntry(originalEntry.Original);
 											newEntry.Accessibility = originalEntry.Accessibility;
 											// Imported values are marked as manual so they are not
 											// treated as automated translations.
 											newEntry.AutomatedTranslation = false;
-											if (originalEntry.Accessibility == AlfaAccessibility.Developer)
+											if (originalEntry.Accessibility == AlfaAccessibility.Private)
 											{
 												newEntry.Translation = translation;
 											}
-											else if(originalEntry.Accessibility == AlfaAccessibility.Consultant)
+											else if(originalEntry.Accessibility == AlfaAccessibility.Protected)
 											{
 												newEntry.CustomerTranslation = translation;
 											}
@@ -1057,7 +1057,7 @@ namespace ZendeLin.ExpandWeb_Old
 			try
 			{ 
 				AlfaVocInfo info = SelectedNode.Tag as AlfaVocInfo;
-				AlfaVocabulary voc = new AlfaVocabulary(info.Culture.LCID, info.Source);
+				AlfaVocabulary voc = new AlfaVocabulary(info.Culture, info.Source);
 
 				AlfaDataSet dataSetIn = new AlfaDataSetExcelReader(ms, stream) { ColHeaderRow = 1 }.ReadXls();
 				for (int i = 0; i < dataSetIn.Count; i++)
@@ -1089,7 +1089,7 @@ namespace ZendeLin.ExpandWeb_Old
 
 				AlfaMMUpdateErrorInfo error = new AlfaMMUpdateErrorInfo(ms);
 				trMan.ImportVocabularies(vocs, false, error, false);
-				AlfaVocInfo updatedInfo = trMan.ReadVocabularyInfo(info.Culture.LCID, info.Source);
+				AlfaVocInfo updatedInfo = trMan.ReadVocabularyInfo(info.Culture, info.Source);
 				
 				if (updatedInfo != null)
 				{
@@ -1139,23 +1139,23 @@ namespace ZendeLin.ExpandWeb_Old
 						// The file's Culture and Source attributes must match the selected node
 						// exactly. The culture is compared as the LCID in decimal text, for
 						// example "1031".
-						if (culture != info.Culture.LCID.ToString())
+						if (culture != info.Culture.ToString())
 						{
-							throw new AlfaException(String.Format(Tr.Translate("File Culture must be '{0}' ({1})."), info.Culture.LCID.ToString(), info.Culture.DisplayName));
+							throw new AlfaException(String.Format(Tr.Translate("File Culture must be '{0}' ({1})."), info.Culture.ToString(), System.Globalization.CultureInfo.GetCultureInfo(info.Culture).DisplayName));
 						}
 						else if (source != info.Source)
 						{
 							throw new AlfaException(String.Format(Tr.Translate("File Source must be {0}."), info.Source));
 						}
 
-						voc = new AlfaVocabulary(info.Culture.LCID, info.Source);
+						voc = new AlfaVocabulary(info.Culture, info.Source);
 					}
 					else if (reader.NodeType == XmlNodeType.Element && reader.Name == "Entry")
 					{
 						string original = "";
 						string translation = "";
 						string customTranslation = "";
-						AlfaAccessibility accessibility = AlfaAccessibility.Default;
+						AlfaAccessibility accessibility = AlfaAccessibility.DefaultAccessibility;
 						bool hasAccessibility = false;
 						for (int j = 0; j < reader.AttributeCount; j++)
 						{
@@ -1205,7 +1205,7 @@ namespace ZendeLin.ExpandWeb_Old
 				AlfaMMUpdateErrorInfo error = new AlfaMMUpdateErrorInfo(ms);
 				trMan.ImportVocabularies(vocs, false, error, false);
 
-				AlfaVocInfo updatedInfo = trMan.ReadVocabularyInfo(info.Culture.LCID, info.Source);
+				AlfaVocInfo updatedInfo = trMan.ReadVocabularyInfo(info.Culture, info.Source);
 				if (updatedInfo != null)
 				{
 					info.CustomTranslationCount = updatedInfo.CustomTranslationCount;
@@ -1284,7 +1284,7 @@ namespace ZendeLin.ExpandWeb_Old
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteError(LogSubjects.Undefined, "MMUtilities.UpdateConfig", e);
+				LogHelper.WriteError(LogSubjects.General, "MMUtilities.UpdateConfig", e);
 				state.SetError(e);
 			}
 		}

@@ -176,7 +176,7 @@ namespace ZendeLin.MMRepository
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.MM, "RepositoryManager.IsActive", ex);
+				LogHelper.WriteError(LogSubjects.Model, "RepositoryManager.IsActive", ex);
 				return false;
 			}
 		}
@@ -191,18 +191,18 @@ namespace ZendeLin.MMRepository
 			// the manager could not be built.
 			try
 			{
-				LogHelper.WriteDebug(LogSubjects.MM, Tr.Translate("Create Repository Manager"));
+				LogHelper.WriteDebug(LogSubjects.Model, Tr.Translate("Create Repository Manager"));
 
 				RepositoryIntegration repDef = GetDefinition(ms);
 				if (repDef == null)
 				{
-					LogHelper.WriteDebug(LogSubjects.MM, Tr.Translate("Repository Definition not found"));
+					LogHelper.WriteDebug(LogSubjects.Model, Tr.Translate("Repository Definition not found"));
 					return null;
 				}
 
 				if (!repDef.Active)
 				{
-					LogHelper.WriteDebug(LogSubjects.MM, Tr.Translate("Repository Integration not activated"));
+					LogHelper.WriteDebug(LogSubjects.Model, Tr.Translate("Repository Integration not activated"));
 					return null;
 				}
 
@@ -215,7 +215,7 @@ namespace ZendeLin.MMRepository
 				if (cfg == null)
 					throw new AlfaSystemException(string.Format(Tr.Translate("Repository configuration '{0}' not found."), repDef.Config));
 
-				LogHelper.WriteDebug(LogSubjects.MM, string.Format(Tr.Translate("Repository {0} activated"), repDef.Config));
+				LogHelper.WriteDebug(LogSubjects.Model, string.Format(Tr.Translate("Repository {0} activated"), repDef.Config));
 
 				// The GIT backend is found by name. If the type is not already resolvable,
 				// CyriZa.dll is loaded from the application base directory.
@@ -227,17 +227,17 @@ namespace ZendeLin.MMRepository
 				// Also throws when the loaded type does not derive from RepositoryManager.
 				if(!(Activator.CreateInstance(libType) is RepositoryManager repo))
 					throw new AlfaSystemException(Tr.Translate("Repository Manager could not be created."));
-				LogHelper.WriteDebug(LogSubjects.MM, string.Format(Tr.Translate("Repository Manager '{0}' created"), "CyriZa.GIT.GitRepositoryManager,CyriZa"));
+				LogHelper.WriteDebug(LogSubjects.Model, string.Format(Tr.Translate("Repository Manager '{0}' created"), "CyriZa.GIT.GitRepositoryManager,CyriZa"));
 
 				// Init must run before the manager is returned, because CurrentBranch,
 				// RepositoryURL and Config are used only after it.
 				repo.Init(ms, ms.User, cfg);
-				LogHelper.WriteDebug(LogSubjects.MM, "Repository Manager initialized");
+				LogHelper.WriteDebug(LogSubjects.Model, "Repository Manager initialized");
 				return repo;
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.MM, "RepositoryManager.Init", ex);
+				LogHelper.WriteError(LogSubjects.Model, "RepositoryManager.Init", ex);
 				return null;
 			}
 		}
@@ -276,7 +276,7 @@ namespace ZendeLin.MMRepository
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.MM, ex.Message, ex);
+				LogHelper.WriteError(LogSubjects.Model, ex.Message, ex);
 				return null;
 			}
 		}
@@ -352,7 +352,7 @@ namespace ZendeLin.MMRepository
 			// Objects marked Invisible are hidden from non-developers. Anything not
 			// ITorlafenDesignLightInfo is never a repository object.
 			if (obj is IAlfaDesignLightInfo aInfo)
-				return MS.ExpandManager.IsDeveloper || aInfo.Accessibility != AlfaAccessibility.Invisible;
+				return MS.ExpandManager.IsDeveloper || aInfo.Accessibility != AlfaAccessibility.Hidden;
 
 			return false;
 		}
@@ -365,7 +365,7 @@ namespace ZendeLin.MMRepository
 				return IsRepoObject(info.Object);
 			else if (!String.IsNullOrWhiteSpace(info.RepoContent) &&
 					 AccessibilityUtils.ReadAccessibilityFromObjectXml(info.RepoContent, out var accessibility))
-				return MS.ExpandManager.IsDeveloper || accessibility != AlfaAccessibility.Invisible;
+				return MS.ExpandManager.IsDeveloper || accessibility != AlfaAccessibility.Hidden;
 			return false;
 		}
 

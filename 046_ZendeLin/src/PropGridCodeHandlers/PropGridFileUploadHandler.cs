@@ -47,7 +47,7 @@ namespace ZendeLin.PropGridCodeHandlers
             }
             // Declared outside the loop, so once a file that is not SVG switches it to Vector,
             // every later file in the same upload stays Vector.
-            AlfaIconType iconType = AlfaIconType.Svg;
+            AlfaIconType iconType = AlfaIconType.SVG;
 
             // view is defined from database 
             AlfaPresentationPropertyGrid propGrid = aView.Activator as AlfaPresentationPropertyGrid;
@@ -90,7 +90,7 @@ namespace ZendeLin.PropGridCodeHandlers
                     string icoName = fi.Name.Substring(0, fi.Name.Length - fi.Extension.Length);
 
                     AlfaIconManager iconman = new AlfaIconManager(this.Cntx.ModelSource);
-                    AlfaIcon icon = iconman.AddIcon(iconman.GetUniqueName(icoName, iconType), lf.FileName, iconData, iconType, true, AlfaAccessibility.CUSTOMERINVISIBLE);
+                    AlfaIcon icon = iconman.AddIcon(iconman.GetUniqueName(icoName, iconType), lf.FileName, iconData, iconType, true, AlfaAccessibility.Private);
                     UIStyleAttributeDictionaryDescriptor style = (UIStyleAttributeDictionaryDescriptor)propGrid.SelectedObject;
 
                     // return icon name

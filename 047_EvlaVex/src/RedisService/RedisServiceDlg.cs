@@ -88,7 +88,7 @@ namespace EvlaVex.RedisService
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.CoreTreatMessage, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                 AlfaGui.ShowError(ex.Message);
                 Dispose();
             }
@@ -174,7 +174,7 @@ namespace EvlaVex.RedisService
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.CoreTreatMessage, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                 AlfaGui.ShowError(ex.Message);
             }
             finally

@@ -63,7 +63,7 @@ static public class InNodeModeLayoutMaker
       }
     catch(Exception ex)
       {
-      WriteDebug(LogSubjects.ObdaLix, ex.Message, ex);
+      WriteDebug(LogSubjects.Model, ex.Message, ex);
       throw;
       }
     }

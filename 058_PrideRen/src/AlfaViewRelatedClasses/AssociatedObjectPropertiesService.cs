@@ -239,12 +239,12 @@ internal class AssociatedObjectPropertiesService : IAssociatedObjectPropertiesSe
 
         // Reset to an empty image value first, so a control with no cached role shows no
         // responsibles.
-        control.UserData = AlfaValue.MakeValue(AlfaValueType.Image);
+        control.UserData = AlfaValue.MakeValue(AlfaValueType.Picture);
 
         if (!_rolesHash.TryGetValue(control.Id, out IList<AlfaRefImage>? roleRefImages))
             return;
 
-        AlfaRefImageArrayValue refImagesVal = (AlfaRefImageArrayValue)AlfaValue.MakeValue(AlfaValueType.Image);
+        AlfaRefImageArrayValue refImagesVal = (AlfaRefImageArrayValue)AlfaValue.MakeValue(AlfaValueType.Picture);
         ((AlfaValue)refImagesVal).Set(new AlfaRefImageArray(roleRefImages));
 
         control.UserData = refImagesVal;

@@ -98,7 +98,7 @@ namespace PrideRen.BusinessGraphicsConverters
 							}
 							catch (Exception e)
 							{
-								LogHelper.WriteError(LogSubjects.Graphics, Tr.Translate("Error getting image content from file ") + anIconInfo.picPhysPath + " :" + e.Message, e, false);
+								LogHelper.WriteError(LogSubjects.Diagram, Tr.Translate("Error getting image content from file ") + anIconInfo.picPhysPath + " :" + e.Message, e, false);
 								// A null id skips the use element, so GenerateSVGImageElement
 								// returns null for an unreadable file.
 								imageDefId = null;

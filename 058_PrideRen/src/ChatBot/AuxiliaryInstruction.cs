@@ -10,7 +10,9 @@ namespace PrideRen.ChatBot
     {
         public enum InstructionType
         {   
-            FAQBot
+            FAQBot,
+            /// Names that the callers use for FAQBot.
+            HelpBot = FAQBot,
         }
 
         public AuxiliaryInstruction() { }

@@ -214,7 +214,7 @@ namespace PrideRen.ChatBot
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteError(LogSubjects.AlfaSystem, "Unable to create chat bot object.", ex, false);
+                    LogHelper.WriteError(LogSubjects.System, "Unable to create chat bot object.", ex, false);
                 }
             }
         }

@@ -19,7 +19,11 @@ namespace PrideRen.ChatBot
             NavigateBusinessFunction,
             Edit,
             Create,
-            StartWorkflow
+            StartWorkflow,
+            /// Names that the callers use for the chat commands, by meaning.
+            None = Void, NavigateToReference = NavigateArtefact, NavigateToObject = NavigateArtefact, NavigateToCustomReport = NavigateReport, ComputeReport = NavigateReport, NavigateToView = NavigateGraphicView, NavigateToGraphicvView = NavigateGraphicView, NavigateToGuidedNavigationView = NavigateBusinessFunction, Update = Edit, EditObject = Edit, CreateNewObject = Create, CreateObject = Create, CreateArtifact = Create, ExecuteWorkflow = StartWorkflow,
+            /// Commands of their own (new values): run an action on the instance, format the answer.
+            ExecuteInstance = 8, Format = 9,
         }
         /// <summary>
         /// Derived from the filled fields in the Type getter, not stored.
@@ -47,14 +51,19 @@ namespace PrideRen.ChatBot
         public enum OptionType
         {
             Option,
-            Intent
-
+            Intent,
+            /// Names that the callers use for Option and Intent.
+            Standard = Option, OptOption = Option, Info = Intent,
         }
         public enum Owner
         {
             Unknown,
             Bot,
-            User
+            User,
+            /// Names that the callers use for Bot and User (System: the engine's own answer).
+            BOT = Bot, System = Bot, USER = User,
+            /// A placeholder owner replaced when the item is read: the neutral Unknown.
+            Chat = Unknown,
         }
 
         protected Owner itemOwner;

@@ -171,7 +171,7 @@ namespace PrideRen.DataWorkbench
             }
             catch (Exception e) 
             {
-                LogHelper.WriteDebug(LogSubjects.Exceptions, e.Message);
+                LogHelper.WriteDebug(LogSubjects.Exception, e.Message);
             }
 
             return bUpdatedQuery;
@@ -324,7 +324,7 @@ namespace PrideRen.DataWorkbench
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Exceptions, e.Message);
+                LogHelper.WriteDebug(LogSubjects.Exception, e.Message);
             }
 
             return bUpdatedQuery;
@@ -410,7 +410,7 @@ namespace PrideRen.DataWorkbench
             }
             catch (Exception e)
             {
-                LogHelper.WriteError(LogSubjects.Exceptions, e.Message, e);
+                LogHelper.WriteError(LogSubjects.Exception, e.Message, e);
             }
 
             return (sql, sEnumProps);
@@ -549,7 +549,7 @@ namespace PrideRen.DataWorkbench
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Exceptions, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
             }
 
             return subQuery;
@@ -682,7 +682,7 @@ namespace PrideRen.DataWorkbench
                                     continue;
                                 }
 
-                                if (dwProp.Type == AlfaValueType.ArrayWithRefsInProperties && dwProp.HasRefSupport)
+                                if (dwProp.Type == AlfaValueType.Array && dwProp.HasRefSupport)
                                 {
                                     string sColName = "__RefArrayCol_Image__";
                                     string sQuery = GetSubQueryForRefArrayProperties(dwClass, dwProp, sColName, bNoResults);
@@ -888,7 +888,7 @@ namespace PrideRen.DataWorkbench
             }
             catch (Exception e)
             {
-                LogHelper.WriteError(LogSubjects.Exceptions, e.Message, e);
+                LogHelper.WriteError(LogSubjects.Exception, e.Message, e);
             }
 
             string sEnumsPropsString = "";

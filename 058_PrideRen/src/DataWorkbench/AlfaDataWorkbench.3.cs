@@ -278,7 +278,7 @@ namespace PrideRen.DataWorkbench
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.W_SERVER, e.Message);
+                LogHelper.WriteDebug(LogSubjects.Server, e.Message);
             }
 
             return queryDef.ToString();
@@ -387,7 +387,7 @@ namespace PrideRen.DataWorkbench
             pPresentationObject.Buttons.Add(btCreateObject);
 
             btCreateObject.Name = "&CreateObject";
-            btCreateObject.Type = AlfaButtonType.BUTTON;
+            btCreateObject.Type = AlfaButtonType.Button;
             btCreateObject.ClassName = "";
             btCreateObject.Picture = "New";
             btCreateObject.Hint = "Create Object...";
@@ -402,7 +402,7 @@ namespace PrideRen.DataWorkbench
             pPresentationObject.Buttons.Add(btAddObject);
 
             btAddObject.Name = "&AddObject";
-            btAddObject.Type = AlfaButtonType.BUTTON;
+            btAddObject.Type = AlfaButtonType.Button;
             btAddObject.ClassName = "";
             btAddObject.Picture = "AddObject";
             btAddObject.Hint = "Add Object...";
@@ -410,7 +410,7 @@ namespace PrideRen.DataWorkbench
             btAddObject.DisableInShowMode = true;
             btAddObject.ApplyTo = "BaseInstance";
             btAddObject.ViewMode = AppViewMode.AM_DEVELOPMENT;
-            btAddObject.Operation = ButtonOperation.OP_ADD;
+            btAddObject.Operation = ButtonOperation.OpAdd;
             btAddObject.MultiSelect = true;
 
             AlfaButton btEditObject = new AlfaButton();
@@ -426,7 +426,7 @@ namespace PrideRen.DataWorkbench
             btEditObject.ApplyTo = "SingleSelection";
             btEditObject.ApplyToCategory = "SEMOBJ";
             btEditObject.ViewMode = AppViewMode.AM_DEVELOPMENT;
-            btEditObject.Operation = ButtonOperation.OP_EDIT;
+            btEditObject.Operation = ButtonOperation.OpEdit;
             btEditObject.MultiSelect = false;
 
             AlfaButton btDeleteObject = new AlfaButton();

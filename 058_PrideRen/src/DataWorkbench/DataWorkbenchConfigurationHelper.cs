@@ -618,7 +618,7 @@ namespace PrideRen.DataWorkbench
                     }
 
                     // mandates skip via filter
-                    if (filter.CanShow(_ms, qpr) || prp.Type == AlfaValueType.Binary)
+                    if (filter.CanShow(_ms, qpr) || prp.Type == AlfaValueType.Bindata)
                     {
                         if (bOnlyDefault)
                             if (!lstPreviewProps.Contains(qpr.Name))

@@ -239,7 +239,7 @@ public partial class DataWorkbenchEditionManager
         }
         catch (Exception ex)
         {
-            LogHelper.WriteDebug(LogSubjects.ALFA, ex.Message);
+            LogHelper.WriteDebug(LogSubjects.Core, ex.Message);
             throw;
         }
         finally
@@ -370,7 +370,7 @@ public partial class DataWorkbenchEditionManager
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.ALFA, ex.Message);
+                LogHelper.WriteDebug(LogSubjects.Core, ex.Message);
                 throw;
             }
             finally

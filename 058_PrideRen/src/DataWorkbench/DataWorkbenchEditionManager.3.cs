@@ -157,7 +157,7 @@ namespace PrideRen.DataWorkbench
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.PrideRen_General, ex.Message, ex, false);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex, false);
             }
 
             return true;
@@ -206,7 +206,7 @@ namespace PrideRen.DataWorkbench
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.PrideRen_General, ex.Message, ex, false);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex, false);
             }
 
             return new Tuple<Color, Color>(Color.Empty, Color.Empty);

@@ -43,7 +43,7 @@ namespace PrideRen.DataWorkbench
                         // properties only when they are enum, enumerable or array typed and carry
                         // enum info.
                         if (alfaProperty.Name == "Status" || alfaProperty.Name == "ObjectState" || alfaProperty.Name == "Icon" ||
-                            ((alfaProperty.Type == AlfaValueType.valTpEnum || alfaProperty.Type == AlfaValueType.valEnumerable || alfaProperty.Type == AlfaValueType.valArray)
+                            ((alfaProperty.Type == AlfaValueType.Enum || alfaProperty.Type == AlfaValueType.Enum || alfaProperty.Type == AlfaValueType.Array)
                             && !string.IsNullOrEmpty(alfaProperty.EnumInfo)))
                         {
                             SetupCellInfoForEnumerablePropType(selectedClass, alfaProperty, aRow, aRow.Values[aCol], aCol);
@@ -87,7 +87,7 @@ namespace PrideRen.DataWorkbench
         /// <summary>
         /// Value types whose cells hold references to other objects.
         /// </summary>
-        private static readonly AlfaValueType[] _valueTypesToLoadHash = new[] { AlfaValueType.valRef, AlfaValueType.valPerson, AlfaValueType.valRefArray, AlfaValueType.valObjectStateType };
+        private static readonly AlfaValueType[] _valueTypesToLoadHash = new[] { AlfaValueType.Reference, AlfaValueType.Reference, AlfaValueType.ReferenceArray, AlfaValueType.valObjectStateType };
 
         private static DeferredRangeHashRecord CreateDeferredRangeHashRecord(string queryText)
         {
@@ -399,7 +399,7 @@ namespace PrideRen.DataWorkbench
                 for (int colIndex = 0; colIndex < dsColumns.Count; colIndex++)
                 {
                     AlfaProperty prop = alfaPropertiesForColumns[colIndex];
-                    if (prop?.Type == AlfaValueType.valRefArray)
+                    if (prop?.Type == AlfaValueType.ReferenceArray)
                     {
                         colIndicesForRefArrayProps.Add(colIndex);
                     }

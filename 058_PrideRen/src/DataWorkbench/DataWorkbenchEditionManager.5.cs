@@ -92,7 +92,7 @@ public partial class DataWorkbenchEditionManager
                             editionManager.GenerateClassPropertyCellForEditing(currentClass, alfaProp!, reference, aRow, colIndex);
                             // Image references are gathered only from editable rows, and only
                             // after the cell is generated, since they are read from that cell.
-                            if (alfaProp!.Type == AlfaValueType.REF_IMAGE)
+                            if (alfaProp!.Type == AlfaValueType.RefImage)
                             {
                                 foreach (AlfaReference refImgRef in aRow.GetCellReferences(colIndex))
                                 {

@@ -530,7 +530,7 @@ namespace PrideRen.DataWorkbench
             if (aProp.IsReference())
             {
                 AlfaRefArray refs = aRow.Values[iCol]?.GetReferences() ?? new AlfaRefArray();
-                if (aProp.Type == AlfaValueType.valRefArray || aProp.Type == AlfaValueType.RefImageArray)
+                if (aProp.Type == AlfaValueType.ReferenceArray || aProp.Type == AlfaValueType.RefImageArray)
                 {
                     cellInfo = CreateRefImageArrayCellInfo(aSelectedRowClass, aRow, refs, iCol);
                 }

@@ -116,7 +116,7 @@ namespace PrideRen.DataWorkbench
             _objectStateNamesDsLazy = new(() =>
                 _valueFieldHelper.CreateObjectStatesDataSet());
             _propertyRangeHelper = sp.GetRequiredService<PropertyRangeHelper>();
-            _performanceLogger = sp.GetRequiredService<IBriritorLoggerFactory>().CreateLogger<DataWorkbenchEditionManager>(LogSubjects.DataWorkbench_Performance);
+            _performanceLogger = sp.GetRequiredService<IBriritorLoggerFactory>().CreateLogger<DataWorkbenchEditionManager>(LogSubjects.Performance);
             _debugLogEnabled = _performanceLogger.IsEnabled(DEBUG_LOG_LEVEL);
             _evaluationManager = new(() =>
                 new EvaluationManager(this.Cntx));

@@ -87,7 +87,7 @@ namespace PrideRen.DataWorkbench
                 anObject.ToolbarProviderForCAItem = true;
                 DateTime dt = DateTime.UtcNow;
 
-                LogHelper.WriteDebug(LogSubjects.Visualizer, "DataWorkbench_ViewHandler.OnGetDataQualityDataSet started.");
+                LogHelper.WriteDebug(LogSubjects.Diagram, "DataWorkbench_ViewHandler.OnGetDataQualityDataSet started.");
                 try
                 {
                     _dataWorkbench.CreateToolbarMenu(anObject);
@@ -490,7 +490,7 @@ namespace PrideRen.DataWorkbench
                     // loads both show up in the debug log.
                     TimeSpan dtResponse = DateTime.UtcNow.Subtract(dt);
 
-                    LogHelper.WriteDebug(LogSubjects.Visualizer, $"Time to generate DW (DQ) - {aClass?.Name} - dataset response: {dtResponse.TotalSeconds} seconds");
+                    LogHelper.WriteDebug(LogSubjects.Diagram, $"Time to generate DW (DQ) - {aClass?.Name} - dataset response: {dtResponse.TotalSeconds} seconds");
                 }
             }
             finally
@@ -590,7 +590,7 @@ namespace PrideRen.DataWorkbench
         public virtual void OnGetDataSet(AlfaPresentationDataSet anObject)
         {
             DateTime dt = DateTime.UtcNow;
-            LogHelper.WriteDebug(LogSubjects.Visualizer, "DataWorkbench_ViewHandler.OnGetDataSet started.");
+            LogHelper.WriteDebug(LogSubjects.Diagram, "DataWorkbench_ViewHandler.OnGetDataSet started.");
 
             try
             {
@@ -607,7 +607,7 @@ namespace PrideRen.DataWorkbench
                 AlfaDataSet dsMain = _dataWorkbench.GetDataSet(anObject);
 
                 TimeSpan dtResponse = DateTime.UtcNow.Subtract(dt);
-                LogHelper.WriteDebug(LogSubjects.Visualizer, $"Time to generate the main DWB dataset - {aClass?.Name}: {dtResponse.TotalSeconds} seconds");
+                LogHelper.WriteDebug(LogSubjects.Diagram, $"Time to generate the main DWB dataset - {aClass?.Name}: {dtResponse.TotalSeconds} seconds");
                 _dataWorkbench.CreateTableDataSet(dsMain, anObject, editManager, bReadOnly, aClass, _dataWorkbench.Def.ClassName, false, true);
 
                 //select last selected cell
@@ -684,7 +684,7 @@ namespace PrideRen.DataWorkbench
                 {
                     sClassName = aClass.Name;
                 }
-                LogHelper.WriteDebug(LogSubjects.Visualizer, $"Time to generate DW - {sClassName} - dataset response: {dtResponse.TotalSeconds} seconds");
+                LogHelper.WriteDebug(LogSubjects.Diagram, $"Time to generate DW - {sClassName} - dataset response: {dtResponse.TotalSeconds} seconds");
             }
         }
 

@@ -309,7 +309,7 @@ internal class MultilevelQueryBuilderForDataWorkbench
         // The link column is always read from the table aliased P.
         childrenJoinCol = "P." + childrenJoinCol;
 
-        if (linkPropertyType == AlfaValueType.AlfaRef)
+        if (linkPropertyType == AlfaValueType.Reference)
         {
             var sb = new StringBuilder("SELECT P.").Append(childrenColTechName).Append(" AS REFSTR, ");
             if(parentRefColumnSource == ParentRefColumnSource.ClassTable)

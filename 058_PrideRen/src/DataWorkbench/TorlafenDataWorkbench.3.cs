@@ -48,7 +48,7 @@ namespace PrideRen.DataWorkbench
                             if (p != null && !string.IsNullOrEmpty(p.TechName) && p.IsPersistent)
                             {
                                 var pName = "";
-                                if (p.Type == AlfaValueType.Enum || p.Type == AlfaValueType.Multiline)
+                                if (p.Type == AlfaValueType.Enum || p.Type == AlfaValueType.Text)
                                 {
                                     if (p.IsTranslatable && aClass.EnableInstanceTranslation)
                                     {
@@ -142,7 +142,7 @@ namespace PrideRen.DataWorkbench
                             if (p != null)
                             {
                                 if (p.Type == AlfaValueType.Integer ||
-                                    p.Type == AlfaValueType.Double)
+                                    p.Type == AlfaValueType.Real)
                                 {
                                     if (!p.IsCalculated)
                                     {
@@ -381,7 +381,7 @@ namespace PrideRen.DataWorkbench
             {
                 // Errors are only logged here. The caller then gets an empty query string, not an
                 // exception, so it must handle "".
-                LogHelper.WriteError(LogSubjects.Client, exc.Message, exc);
+                LogHelper.WriteError(LogSubjects.Application, exc.Message, exc);
             }
             return (adaptedQueryForPortfolioReport, "");
         }
@@ -527,7 +527,7 @@ namespace PrideRen.DataWorkbench
                             {
                                 if (p.IsCalculated == false)
                                 {
-                                    if (p.Type == AlfaValueType.Ref && !p.IsShadow)
+                                    if (p.Type == AlfaValueType.Reference && !p.IsShadow)
                                     {
                                         // TypeInfo lists the target classes a reference can point
                                         // to. Each target gets its own LeftJoin alias Tmp0, Tmp1
@@ -603,7 +603,7 @@ namespace PrideRen.DataWorkbench
             {
                 // Failures are logged at debug level only. The out arrays keep whatever was added
                 // before the error.
-                LogHelper.WriteDebug(LogSubjects.Client, exc.Message);
+                LogHelper.WriteDebug(LogSubjects.Application, exc.Message);
             }
         }
 

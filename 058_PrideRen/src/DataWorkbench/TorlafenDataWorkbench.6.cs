@@ -62,7 +62,7 @@ namespace PrideRen.DataWorkbench
 
                 AlfaProperty p = visibleColumns[k].GetProperty(MS);
 
-                if (p != null && p.Type == AlfaValueType.avtRefArray)
+                if (p != null && p.Type == AlfaValueType.ReferenceArray)
                 {
                     string colKey = cls.Name + "." + p.Name;
 
@@ -76,7 +76,7 @@ namespace PrideRen.DataWorkbench
                         if (CurrentPerspective.PerspectiveType != DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.RegularDataGrid)
                             continue;
 
-                        ds.AddColumn(colKey, AlfaValueType.avtRefImageArray);
+                        ds.AddColumn(colKey, AlfaValueType.RefImageArray);
                     }
 
                     if (p.IsSqlRelation)
@@ -95,7 +95,7 @@ namespace PrideRen.DataWorkbench
                                 propNamesByDisplayColumnName[(string)p.BackReference] = p.Name;
                                 propertyWithCollectionRelationColIndex.Add(ds.GetColIndex(colKey));
 
-                                if (MS.ClassModelManager.GetBackProperty(p) != null && p.Type == AlfaValueType.avtRefArray) //GA TYPES ARE TYPE OF FORWARD
+                                if (MS.ClassModelManager.GetBackProperty(p) != null && p.Type == AlfaValueType.ReferenceArray) //GA TYPES ARE TYPE OF FORWARD
                                     propertyWithCollectionRelation.Add(colKey);
                             }
                         }
@@ -175,7 +175,7 @@ namespace PrideRen.DataWorkbench
                                 // FROMREF, the row's own REFSTR as TOREF, and the display property
                                 // name as PROPERTY. This way the lookup key at the fill loop
                                 // matches the forward column.
-                                if (otherSide != null && otherSide.Type == AlfaValueType.avtReference) //collection types are inverted if define back reference:
+                                if (otherSide != null && otherSide.Type == AlfaValueType.Reference) //collection types are inverted if define back reference:
                                                                                                        //the case of Dep.Devices and Device.Departments
                                 {
                                     AlfaClassArray classes = MS.ClassModelManager.GetBackPropertyClasses(forward);
@@ -186,7 +186,7 @@ namespace PrideRen.DataWorkbench
                                             sqlAux += "\r\n UNION \r\n";
                                         }
 
-                                        if (otherSide != null && otherSide.Type == AlfaValueType.avtReference)
+                                        if (otherSide != null && otherSide.Type == AlfaValueType.Reference)
                                         {
                                             sqlAux += @$" SELECT {otherSide.TechName} AS FROMREF, REFSTR AS TOREF, '{displayColumnName.Replace("'", "''")}' AS PROPERTY FROM {backPropClass.TechName} 
                                                       WHERE {otherSide.TechName} IN ({MS.DB.GetSizeAwareInExpressions(refs).First()}) ";
@@ -254,7 +254,7 @@ namespace PrideRen.DataWorkbench
             {
                 // Failures are only logged. Cells written before the failure stay as written, and
                 // the rest keep their earlier values.
-                LogHelper.WriteDebug(LogSubjects.PresentationLayer, ex.Message, ex, false);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex, false);
             }
 
             return;
@@ -288,7 +288,7 @@ namespace PrideRen.DataWorkbench
                     if (query.Type == "Property")
                     {
                         AlfaProperty property = cls.GetProperty(query.Name);
-                        if (property != null && (property.Type == AlfaValueType.avtString || property.Type == AlfaValueType.avtInteger))
+                        if (property != null && (property.Type == AlfaValueType.String || property.Type == AlfaValueType.Integer))
                         {
                             result.Add(query.Name, Tr.TranslateMM(cls.GetPropertyCaption(property)));
                         }
@@ -346,7 +346,7 @@ namespace PrideRen.DataWorkbench
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.PresentationLayer, ex.Message, ex, false);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex, false);
             }
             
             return result;
@@ -640,7 +640,7 @@ namespace PrideRen.DataWorkbench
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.PresentationLayer, ex.Message, ex, false);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex, false);
             }
 
             // On failure the original dataset is returned without the caption column.
@@ -815,7 +815,7 @@ namespace PrideRen.DataWorkbench
             catch (Exception ex)
             {
                 // Any failure while comparing is reported as a change.
-                LogHelper.WriteDebug(LogSubjects.PresentationLayer, ex.Message, ex, false);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message, ex, false);
                 return true;
             }
 

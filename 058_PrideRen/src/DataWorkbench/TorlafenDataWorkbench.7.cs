@@ -77,19 +77,19 @@ namespace PrideRen.DataWorkbench
 
                 // Every column is created as a string column; the real value type is recorded
                 // separately as the column subtype.
-                ds.AddColumn(key, AlfaValueType.STR, false);
+                ds.AddColumn(key, AlfaValueType.String, false);
                 idx++;
 
                 colMap[key] = idx;
                 AlfaDataSetColInfo colInfo = ds.Info.CreateColInfo(prop.ShowName, idx);
-                AlfaValueType defaultDataSetColType = AlfaValueType.STR;
+                AlfaValueType defaultDataSetColType = AlfaValueType.String;
                 switch (prop.Type)
                 {
                     case "Property":
                         AlfaProperty prp = prop.GetProperty(MS);
                         if (prp != null)
                         {
-                            if (prp.Type == AlfaValueType.STR || prp.Type == AlfaValueType.RICHSTR)
+                            if (prp.Type == AlfaValueType.String || prp.Type == AlfaValueType.Text)
                             {
                                 string valriableColSUffixName = prp.TechName + sRefParamSep;
                                 if (dsInput.GetColIndex(valriableColSUffixName) > -1)
@@ -99,7 +99,7 @@ namespace PrideRen.DataWorkbench
                                     // present and reads the translated text only then.
                                     colFilledWithEmpty[valriableColSUffixName] = 1;
                                 }
-                                if (prp.Type == AlfaValueType.RICHSTR &&
+                                if (prp.Type == AlfaValueType.Text &&
                                     aClass.GetEffectiveHasRichText(prp))
                                 {
                                     // Rich text has its own translation column, named from the
@@ -113,10 +113,10 @@ namespace PrideRen.DataWorkbench
                                 }
                             }
 
-                            if (prp.Type == AlfaValueType.BOOL)
+                            if (prp.Type == AlfaValueType.Boolean)
                             {
                                 // Boolean properties are exposed with an integer subtype.
-                                ds.SetDWBColSubType(key, AlfaValueType.INT);
+                                ds.SetDWBColSubType(key, AlfaValueType.Integer);
                             }
                             else if (prp.Type != defaultDataSetColType)
                             {
@@ -128,7 +128,7 @@ namespace PrideRen.DataWorkbench
                     case "RoleType":
                         // Role columns always carry an array subtype, whether or not a role entry
                         // is found for the class.
-                        ds.SetDWBColSubType(key, AlfaValueType.ARRAY);
+                        ds.SetDWBColSubType(key, AlfaValueType.Array);
                         if (_rolesAndIndicatorsEntries.Value.TryGetValue(classStereotypeName, out var colRoleTypeProps))
                         {
                             AlfaQueryProperty colProp = colRoleTypeProps.FindByName(prop.Name);
@@ -153,7 +153,7 @@ namespace PrideRen.DataWorkbench
                             // The attribute type is mapped to a value type by enum name. A name
                             // with no matching value type, or a type of STR or 0, keeps the
                             // default string column.
-                            if (Enum.TryParse(type.ToString(), out AlfaValueType aType) && aType != AlfaValueType.STR && aType != 0)
+                            if (Enum.TryParse(type.ToString(), out AlfaValueType aType) && aType != AlfaValueType.String && aType != 0)
                             {
                                 ds.SetDWBColSubType(key, aType);
                             }
@@ -279,7 +279,7 @@ namespace PrideRen.DataWorkbench
                                     AlfaProperty prp = prop.GetProperty(MS);
                                     if (prp != null)
                                     {
-                                        if (prp.Type == AlfaValueType.EMAIL)
+                                        if (prp.Type == AlfaValueType.Email)
                                         {
                                             string emailData = "";
                                             iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, prp.TechName);
@@ -297,7 +297,7 @@ namespace PrideRen.DataWorkbench
                                                 destRow.Values[colMap[key]] = emaV;
                                             }
                                         }
-                                        else if (prp.Type == AlfaValueType.URL)
+                                        else if (prp.Type == AlfaValueType.Url)
                                         {
                                             string urlData = "";
                                             iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, prp.TechName);
@@ -330,7 +330,7 @@ namespace PrideRen.DataWorkbench
                                                 destRow.Values[colMap[key]] = urlV;
                                             }
                                         }
-                                        else if (prp.Type == AlfaValueType.STR)
+                                        else if (prp.Type == AlfaValueType.String)
                                         {
                                             AlfaStrValue strV = null;
                                             string strData = "";
@@ -366,7 +366,7 @@ namespace PrideRen.DataWorkbench
                                             }
                                             destRow.Values[colMap[key]] = strV;
                                         }
-                                        else if (prp.Type == AlfaValueType.RICHSTR)
+                                        else if (prp.Type == AlfaValueType.Text)
                                         {
                                             string strData = "";
                                             iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, prp.TechName);
@@ -443,7 +443,7 @@ namespace PrideRen.DataWorkbench
                                                 }
                                             }
                                         }
-                                        else if (prp.Type == AlfaValueType.REFC)
+                                        else if (prp.Type == AlfaValueType.ReferenceArray)
                                         {
                                             string sRelatedReferencesColName = prp.TechName + sRefCSuffix;
                                             string sRelatedReferencesPropName = prp.TechName;
@@ -474,7 +474,7 @@ namespace PrideRen.DataWorkbench
                                             }
 
                                         }
-                                        else if (prp.Type == AlfaValueType.REF)
+                                        else if (prp.Type == AlfaValueType.Reference)
                                         {
                                             string sRelatedReferenceColName = prp.TechName + sRefCSuffix;
                                             string sRelatedReferencePropName = prp.TechName;
@@ -892,7 +892,7 @@ namespace PrideRen.DataWorkbench
             editManager.CreateCellInfo(ds, bReadOnly, selectedRowFullClassName);//For edition and RO
 
             double qualityPerfMeasureNetTime = (DateTime.UtcNow.Subtract(tempTime)).TotalSeconds;
-            LogHelper.WriteDebug(LogSubjects.PERFORMANCE_COUNTER, $"Time to generate dataset cell info - {aClass.Name}: {qualityPerfMeasureNetTime} seconds");
+            LogHelper.WriteDebug(LogSubjects.Performance, $"Time to generate dataset cell info - {aClass.Name}: {qualityPerfMeasureNetTime} seconds");
             tempTime = DateTime.UtcNow;
             // Registered column values are saved after the cell info exists and before the editing
             // setup.
@@ -908,7 +908,7 @@ namespace PrideRen.DataWorkbench
                 {
                     editManager.CreateCellInfoForEditing(ds, selectedRowFullClassName, aClass);
                     qualityPerfMeasureNetTime = (DateTime.UtcNow.Subtract(tempTime)).TotalSeconds;
-                    LogHelper.WriteDebug(LogSubjects.PERFORMANCE_COUNTER, $"Time to generate DWB editable cell info - {aClass.Name}: {qualityPerfMeasureNetTime} seconds");
+                    LogHelper.WriteDebug(LogSubjects.Performance, $"Time to generate DWB editable cell info - {aClass.Name}: {qualityPerfMeasureNetTime} seconds");
                     //Preparation(Editing set cell info && setup of sing color) is not called for each individual object, because all are already editable; so DataProvidingMode can be set as Immediate to prevent preparation
                     anObject.PrepareRowsChunkForEditing = AlfaPresentationDataSet.DefaultPrepareRowsChunkForEditing;
                 }

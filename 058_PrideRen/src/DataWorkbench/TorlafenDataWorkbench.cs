@@ -173,7 +173,7 @@ namespace PrideRen.DataWorkbench
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Code, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
             }
 
         }
@@ -338,7 +338,7 @@ namespace PrideRen.DataWorkbench
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.Code, exc.Message, exc);
+                LogHelper.WriteDebug(LogSubjects.Core, exc.Message, exc);
             }
 
             return false;
@@ -363,7 +363,7 @@ namespace PrideRen.DataWorkbench
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.Code, exc.Message, exc);
+                LogHelper.WriteDebug(LogSubjects.Core, exc.Message, exc);
             }
 
             return false;

@@ -259,10 +259,10 @@ namespace PrideRen.Excel
 									xls.SetCellValue(curRow, curCol, dValue);
 									break;
 								case AlfaValueType.Percent:
-								case AlfaValueType.RGB:
-								case AlfaValueType.Text_Short:
+								case AlfaValueType.Color:
+								case AlfaValueType.Text:
 								case AlfaValueType.Text_Long:
-								case AlfaValueType.URL:
+								case AlfaValueType.Url:
 									string sValue = value.ToTranslatedString().Replace("\r\n", "\n");
 									xls.SetCellValue(curRow, curCol, sValue);
 									break;
@@ -274,7 +274,7 @@ namespace PrideRen.Excel
 									double rValue = Convert.ToDouble(((AlfaRealValue)value).Datum.ToString("N2"));
 									xls.SetCellValue(curRow, curCol, rValue);
 									break;
-								case AlfaValueType.Bool:
+								case AlfaValueType.Boolean:
 									string bValue = string.Empty;
 									// A nonzero byte is written as "X" and false as an empty cell.
 									if ((byte)value.Datum > 0)
@@ -510,10 +510,10 @@ namespace PrideRen.Excel
 					}
 					break;
 					case AlfaValueType.Percent:
-					case AlfaValueType.RGB:
-					case AlfaValueType.Text_Short:
+					case AlfaValueType.Color:
+					case AlfaValueType.Text:
 					case AlfaValueType.Text_Long:
-					case AlfaValueType.URL:
+					case AlfaValueType.Url:
 					{
 						string sValue = value.ToTranslatedString().Replace("\r\n", "\n");
 						ExportSingleCell(activeSheet, n, m, sValue);
@@ -531,7 +531,7 @@ namespace PrideRen.Excel
 
 					}
 					break;
-					case AlfaValueType.Bool:
+					case AlfaValueType.Boolean:
 					{
 						string bValue = string.Empty;
 						if ((byte)value.Datum > 0)

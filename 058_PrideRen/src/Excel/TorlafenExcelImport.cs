@@ -86,7 +86,7 @@ namespace PrideRen.Excel
 				string cellAsString = cell.ToString();
 
 				if (!string.IsNullOrEmpty(cellAsString))
-					ds.AddColumn(cellAsString, AlfaValueType.Text_Short, false);
+					ds.AddColumn(cellAsString, AlfaValueType.Text, false);
 			}
 		}
 		
@@ -206,7 +206,7 @@ namespace PrideRen.Excel
 				string cellAsString = cell.ToString();
 
 				if (!string.IsNullOrEmpty(cellAsString))
-					ds.AddColumn(cellAsString, AlfaValueType.Text_Short, false);
+					ds.AddColumn(cellAsString, AlfaValueType.Text, false);
 			}
 		}
 	}

@@ -8,6 +8,8 @@ namespace PrideRen.Facets
     Text,
     Range,
     SingleSelect,
-    Multiselect
+    Multiselect,
+    /// Names that the callers use for Multiselect.
+    IncludeExclude = Multiselect,
   }
 }

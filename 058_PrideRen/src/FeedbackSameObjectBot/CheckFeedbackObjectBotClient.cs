@@ -108,7 +108,7 @@ namespace PrideRen.FeedbackSameObjectBot
             }
             catch (System.Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.AlfaSystem, Tr.Translate("Feedback Same Object Report Error. Report not loaded."), ex, false);
+                LogHelper.WriteError(LogSubjects.System, Tr.Translate("Feedback Same Object Report Error. Report not loaded."), ex, false);
             }
 
             // Only an active report is executed.
@@ -134,7 +134,7 @@ namespace PrideRen.FeedbackSameObjectBot
                 {
                     // Query failures are logged and not rethrown; the object stays in its reset
                     // state.
-                    LogHelper.WriteError(LogSubjects.AlfaSystem, Tr.Translate("Feedback Same Object Report Error"), ex, false);
+                    LogHelper.WriteError(LogSubjects.System, Tr.Translate("Feedback Same Object Report Error"), ex, false);
                 }
             }
         }

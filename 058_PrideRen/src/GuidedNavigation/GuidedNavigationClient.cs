@@ -167,7 +167,7 @@ namespace PrideRen.GuidedNavigation
             AlfaDataSet dataSetNavModel = this.ModelSource.Context.GetDataSet(sql);
             if (dataSetNavModel == null || dataSetNavModel.Rows == null || dataSetNavModel.Rows.Count<=0)
             {
-                LogHelper.WriteDebug(LogSubjects.EXCEPT, "Unable to fetch navigation model ID.");
+                LogHelper.WriteDebug(LogSubjects.Exception, "Unable to fetch navigation model ID.");
                 return _lstGuidedNavContens;
             }
 
@@ -183,7 +183,7 @@ namespace PrideRen.GuidedNavigation
             AlfaDataSet dataSetModelDetails = this.ModelSource.GetDataSetSql(sSqlModelDetails);
             if (dataSetModelDetails == null || dataSetModelDetails.Rows == null || dataSetModelDetails.Rows.Count<=0)
             {
-                LogHelper.WriteDebug(LogSubjects.EXCEPT, "Unable to fetch navigation model details for " + aModelID.ToRefString()+".");
+                LogHelper.WriteDebug(LogSubjects.Exception, "Unable to fetch navigation model details for " + aModelID.ToRefString()+".");
                 return _lstGuidedNavContens;
             }
             for (int nRow = 0; nRow < dataSetModelDetails.Rows.Count; nRow++)

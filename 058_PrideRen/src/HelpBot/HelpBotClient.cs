@@ -192,7 +192,7 @@ namespace PrideRen.HelpBot
 					}
 					catch(Exception ex1)
 					{
-						LogHelper.WriteDebug(LogSubjects.EXCEPT, ex1.Message);
+						LogHelper.WriteDebug(LogSubjects.Exception, ex1.Message);
 						continue;
 					}
 				} 
@@ -201,7 +201,7 @@ namespace PrideRen.HelpBot
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.EXCEPT, ex.Message);
+				LogHelper.WriteDebug(LogSubjects.Exception, ex.Message);
 				return (HtmlContents != null && HtmlContents.Count > 0);
 			}
 			finally
@@ -416,7 +416,7 @@ namespace PrideRen.HelpBot
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteError(LogSubjects.EXCEPT, "Unable to create help bot object.", ex);
+					LogHelper.WriteError(LogSubjects.Exception, "Unable to create help bot object.", ex);
 				}
 			}
 		}

@@ -21,7 +21,7 @@ internal class DefaultSingleSingonDirectory : ISingleSingonDirectory
 	public DefaultSingleSingonDirectory(IBriritorLoggerFactory loggerFactory, IMemoryCache memoryCache)
 	{
 		_memoryCache = memoryCache;
-		_logger = loggerFactory.CreateLogger<DefaultSingleSingonDirectory>(LogSubjects.UserData);
+		_logger = loggerFactory.CreateLogger<DefaultSingleSingonDirectory>(LogSubjects.Audit);
 	}
 
 	/// <summary>

@@ -25,7 +25,7 @@ namespace PrideRen.Infrastructure
         {
             _sharedModelSourceAccessor = sharedModelSourceAccessor;
             _loggerFactory = loggerFactory;
-            _logger = _loggerFactory.CreateLogger<DefaultUserModelSourceFactory>(LogSubjects.SESSION);
+            _logger = _loggerFactory.CreateLogger<DefaultUserModelSourceFactory>(LogSubjects.Session);
             _runtimeOptions = runtimeOptions;
         }
 

@@ -41,7 +41,7 @@ namespace PrideRen.Infrastructure
             _userModelSourceFactory = userModelSourceFactory;
             _rootServiceProvider = rootServiceProvider;
             _loggerFactory = loggerFactory;
-            _logger = loggerFactory.CreateLogger<DefaultUserSessionStateFactory>(LogSubjects.PresentationDebug);
+            _logger = loggerFactory.CreateLogger<DefaultUserSessionStateFactory>(LogSubjects.Debug);
         }
 
         public IUserSessionState Create(AlfaLoginInfo loginInfo)

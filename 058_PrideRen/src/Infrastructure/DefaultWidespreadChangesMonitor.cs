@@ -27,7 +27,7 @@ namespace PrideRen.Infrastructure
         public DefaultWidespreadChangesMonitor(IBriritorLoggerFactory loggerFactory, IWidespreadChangesCollection collection, ISessionsCache sessionCache,
             IUserModelSourceFactory userModelSourceFactory, ISharedModelSourceAccessor sharedModelSourceAccessor)
         {
-            _logger = loggerFactory.CreateLogger<DefaultWidespreadChangesMonitor>(LogSubjects.PresentationDebug);
+            _logger = loggerFactory.CreateLogger<DefaultWidespreadChangesMonitor>(LogSubjects.Debug);
             _collection = collection;
             _sessionCache = sessionCache;
             _userModelSourceFactory = userModelSourceFactory;

@@ -67,7 +67,7 @@ namespace PrideRen.Infrastructure
 			_sessionStateFactory = aSessionStateFactory;
 			_unauthorizedSessionStateFactory = anUnauthorizedStateFactory;
 			_userSessionStateAccessorFactory = userSessionStateAccessorFactory;
-			_logger = loggerFactory.CreateLogger<DistributedSessionsCache>(LogSubjects.SESSION);
+			_logger = loggerFactory.CreateLogger<DistributedSessionsCache>(LogSubjects.Session);
 			_sharedModelSource = sharedModelSource;
 		}
 		#endregion

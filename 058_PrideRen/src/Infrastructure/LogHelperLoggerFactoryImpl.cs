@@ -15,7 +15,7 @@ namespace PrideRen.Infrastructure
 		/// instance.
 		/// </summary>
 		private readonly Dictionary<string, ILogger> _loggers = new Dictionary<string, ILogger>();
-		private readonly LogSubjects DefaultSubject = LogSubjects.SESSION;
+		private readonly LogSubjects DefaultSubject = LogSubjects.Session;
 
 		public LogHelperLoggerFactoryImpl(IOptions<BriritorLoggingOptions> options) : base(options.Value.ConfiguredLogLevels)
 		{

@@ -18,7 +18,7 @@ namespace PrideRen.Infrastructure
         /// <summary>
         /// By default loggers use subject 'BriritorPresentation'
         /// </summary>
-        private static readonly string DefaultSubject = LogSubjects.BriritorPresentation.ToString();
+        private static readonly string DefaultSubject = LogSubjects.Presentation.ToString();
 
         /// <summary>
         /// Create new NLogBasedLoggerFactory instance

@@ -608,7 +608,7 @@ namespace PrideRen.Infrastructure {
             catch (Exception e) {
                 // Only the error message is logged here. Startup goes on using the mode read so
                 // far, which is Legacy if the failure happened before the alias was read.
-                LogHelper.WriteError(LogSubjects.StartupConfiguration, $"Reading authentication mode failed - {e.Message}", e);
+                LogHelper.WriteError(LogSubjects.Startup, $"Reading authentication mode failed - {e.Message}", e);
             }
             
             return authenticationMode;

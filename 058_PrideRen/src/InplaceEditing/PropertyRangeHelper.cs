@@ -236,7 +236,7 @@ namespace PrideRen.InplaceEditing {
 
                                                                                                         return new PropertyRangeValidationException.InvalidRange(baseRef, alfaRefArray);
                                                                                                       });
-        throw new PropertyRangeValidationException(AlfaValueType.TReference, invalidRanges, MakeValidationFailedMessage(failedRefs));
+        throw new PropertyRangeValidationException(AlfaValueType.Reference, invalidRanges, MakeValidationFailedMessage(failedRefs));
       }// if
 
       return;
@@ -312,12 +312,12 @@ namespace PrideRen.InplaceEditing {
       }// if
 
       switch(newValue.Type) {
-        case AlfaValueType.TString:
-        case AlfaValueType.TText:
-        case AlfaValueType.TStringChoice: {
+        case AlfaValueType.String:
+        case AlfaValueType.Text:
+        case AlfaValueType.EnumString: {
           // A string choice is checked element by element. String and text values are checked as
           // one whole string.
-          string[] strsToValidate = newValue.Type == AlfaValueType.TStringChoice ? ((AlfaStrCValue)newValue).Datum.ToArray() : new string[] { newValue.ToString() };
+          string[] strsToValidate = newValue.Type == AlfaValueType.EnumString ? ((AlfaStrCValue)newValue).Datum.ToArray() : new string[] { newValue.ToString() };
 
           ValidateStringValuesAgainstRangeDefinitions(strsToValidate, propertyName, baseReferences);
           break;
@@ -409,7 +409,7 @@ namespace PrideRen.InplaceEditing {
 
                                                         return new PropertyRangeValidationException.InvalidRange(instRef, failedVals);
                                                       });
-        throw new PropertyRangeValidationException(AlfaValueType.TString, invalidRanges, MakeValidationFailedMessage(failedVals));
+        throw new PropertyRangeValidationException(AlfaValueType.String, invalidRanges, MakeValidationFailedMessage(failedVals));
       }// if
 
       return;

@@ -455,8 +455,8 @@ public class DataTableControl : GenericControl
           AlfaValueType fType = f.ValueType;
           if (fType == AlfaValueType.Text || fType == AlfaValueType.Classification ||
               fType == AlfaValueType.DateTime || fType == AlfaValueType.Date ||
-              fType == AlfaValueType.Int || fType == AlfaValueType.Real ||
-              fType == AlfaValueType.DbImage || fType == AlfaValueType.Boolean)
+              fType == AlfaValueType.Integer || fType == AlfaValueType.Real ||
+              fType == AlfaValueType.Picture || fType == AlfaValueType.Boolean)
            { filters.Add(f); }
         }
 
@@ -466,8 +466,8 @@ public class DataTableControl : GenericControl
           AlfaValueType fType = f.ValueType;
           if (fType == AlfaValueType.Text || fType == AlfaValueType.Classification ||
               fType == AlfaValueType.DateTime || fType == AlfaValueType.Date ||
-              fType == AlfaValueType.Int || fType == AlfaValueType.Real ||
-              fType == AlfaValueType.DbImage || fType == AlfaValueType.Boolean)
+              fType == AlfaValueType.Integer || fType == AlfaValueType.Real ||
+              fType == AlfaValueType.Picture || fType == AlfaValueType.Boolean)
            { filters.Add(f); }
         }
         
@@ -2191,7 +2191,7 @@ public class DataTableControl : GenericControl
        if (AlfaValue.IsNullOrEmpty(aVal))
         { return; }
 
-       if(aVal.Type == AlfaValueType.DbImage)
+       if(aVal.Type == AlfaValueType.Picture)
         {
           var img = (AlfaRefImageValue)aVal;
           var r = img.Datum.Reference;
@@ -2308,7 +2308,7 @@ public class DataTableControl : GenericControl
                 break;
               }
 
-             case AlfaValueType.Int:
+             case AlfaValueType.Integer:
                 s = aVal.ToString();
                 break;
 
@@ -2567,7 +2567,7 @@ public class DataTableControl : GenericControl
           }
        }
 
-      else if(valueType == AlfaValueType.Int)
+      else if(valueType == AlfaValueType.Integer)
        {
          List<int> intVals = new List<int>(Ds.Count);
          for (int i = 0; i < this.dataTable.DataSet.Count; i++)
@@ -3390,7 +3390,7 @@ public class DataTableControl : GenericControl
                 }
                return "";
             }
-          case AlfaValueType.Int:
+          case AlfaValueType.Integer:
             {
               int v;
               if(int.TryParse(aStr, out v))
@@ -3432,7 +3432,7 @@ public class DataTableControl : GenericControl
                 }
                return "";
             }
-          case AlfaValueType.Int:
+          case AlfaValueType.Integer:
             {
                int v;
                if(int.TryParse(aStr, System.Globalization.NumberStyles.Integer, enGB, out v))

@@ -88,7 +88,7 @@ namespace PrideRen.Model
                 case ButtonOperation.WizardCreateAsCopy:
                     return new WizardCreateAsCopyButtonFactory(ms, fullClassName, baseReference,
                         cntxReference, currentObject, stereotype, className);
-                case ButtonOperation.WorkflowCreate:
+                case ButtonOperation.Workflow_Create:
                     return new WorkflowCreateButtonFactory(ms, fullClassName, baseReference, cntxReference,
                         currentObject, stereotype, className);
                 case ButtonOperation.AEMF:

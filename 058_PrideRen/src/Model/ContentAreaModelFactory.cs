@@ -79,7 +79,7 @@ public class ContentAreaModelFactory : BasePresentationFactory
         model.ChangePageCaptionEvent = PresentationEventType.ContentArea_ChangePageCaption.ToString();
         model.OpenItemEvent = PresentationEventType.ObjectView_OpenItem.ToString();
         model.SaveCustomSettingsEvent = PresentationEventType.CA_SaveClientLayoutSettings.ToString();
-        model.DWBSwitchPerspectiveCommand = ButtonOperation.DWBSwitchPerspective.ToString();
+        model.DWBSwitchPerspectiveCommand = ButtonOperation.DWB_SwitchPerspective.ToString();
         model.LayoutCsmDataTag = "csmlayout";
         model.LayoutCsmData = _caCustMan.GetSelectedPageLayoutString(objectView);
         model.MoreTextCaption = Tr.Translate("More");
@@ -554,7 +554,7 @@ public class ContentAreaModelFactory : BasePresentationFactory
         catch (Exception e)
         {
             QuanoLix.LogHelper.WriteDebug(
-                QuanoLix.LogSubjects.MESSAGES,
+                QuanoLix.LogSubjects.General,
                 e.Message,
                 e);
         }

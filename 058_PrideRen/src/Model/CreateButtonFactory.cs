@@ -27,7 +27,7 @@ namespace PrideRen.Model
             if (!string.IsNullOrWhiteSpace(settings.Workflow))
             {
                 AlfaWorkflowTemplate workflow = _ms.WorkflowManager.GetWorkflowTemplate(settings.Workflow);
-                buttonConfig.Operation = ButtonOperation.WorkflowCreate;
+                buttonConfig.Operation = ButtonOperation.Workflow_Create;
                 // The tag is replaced with the workflow info, so handlers receive that object
                 // instead of the ClassOperation.
                 buttonConfig.Tag = new AlfaWorkflowInfo(workflow, workflow.CanStartForNewObject);

@@ -37,7 +37,7 @@ namespace PrideRen.Model
             {
                 cntrlType = "EditLookahead";
             }
-            else if (cntrlDef.ValueType == AlfaValueType.VdDate)
+            else if (cntrlDef.ValueType == AlfaValueType.Date)
             {
                 cntrlType = "Calendar";
             }

@@ -109,14 +109,14 @@ namespace PrideRen.Model
 				AlfaProperty property = aClass.GetProperty(column.Name);
 				if (property != null)
 				{
-					if (property.Type == AlfaValueType.VdDate || property.Type == AlfaValueType.VdDatetime)
+					if (property.Type == AlfaValueType.Date || property.Type == AlfaValueType.DateTime)
 					{
 						fieldModel.DataType = "date";
 					}
 
 					// Booleans get a value list only in combo style; the range includes an empty
 					// entry depending on whether the property has no default.
-					if (property.Type == AlfaValueType.VdBool && _valueFieldFactoryHelper.BooleanStyle == ValueFieldFactoryHelper.BoolStyle.Combo)
+					if (property.Type == AlfaValueType.Boolean && _valueFieldFactoryHelper.BooleanStyle == ValueFieldFactoryHelper.BoolStyle.Combo)
 					{
 						IEnumerable<string> boolRange = _valueFieldFactoryHelper.GetBooleanRange(!property.DefaultValue.Defined());
 						fieldModel.DataSource = new List<string>();

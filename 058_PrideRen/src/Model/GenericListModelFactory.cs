@@ -196,7 +196,7 @@ namespace PrideRen.Model
                 // written back into the data set.
                 if (!ds.Columns.Contains("Selected"))
                 {
-                    ds.AddColumn("Selected", AlfaValueType.BOOLEAN);
+                    ds.AddColumn("Selected", AlfaValueType.Boolean);
                 }
 
                 int iSelectedColumn = ds.GetColIndex("Selected");

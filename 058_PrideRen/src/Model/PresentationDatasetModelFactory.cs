@@ -499,14 +499,14 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
             var valueType = ds.ValueTypes is null
                 || ds.ValueTypes.Length <= col.ColIndex
                 || col.ColIndex == -1
-                ? AlfaValueType.StrMail
+                ? AlfaValueType.Email
                 : ds.ValueTypes[col.ColIndex];
 
             // An explicit alignment wins. Otherwise numbers align right and everything else is
             // left to the client (null).
             HorizontalAlignmentStyle? valHorAlignment = col.IsAlignmentExplicitlySet
                 ? _intenralHorAlignmentToPresModelHorAlignmentMap[col.Alignment]
-                : (valueType == AlfaValueType.Int || valueType == AlfaValueType.Real)
+                : (valueType == AlfaValueType.Integer || valueType == AlfaValueType.Real)
                 ? HorizontalAlignmentStyle.RightAlign
                 : null;
 
@@ -760,7 +760,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
     /// </summary>
     public ResponseModelPart? CreateCurrentCellResponse(AlfaDataSet? enumDs, AlfaValue aVal, AlfaDataSetCellInfo cellInfo, AlfaDataSetColInfo colInfo)
     {
-        if (aVal.Type == AlfaValueType.Bool
+        if (aVal.Type == AlfaValueType.Boolean
             && enumDs is null
             && _valueFieldFactoryHelper.BooleanStyle == ValueFieldFactoryHelper.BoolStyle.Combo)
         {
@@ -959,7 +959,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
         // replaces this with the type's own placeholder.
         cell.Placeholder = !cell.Text.HasContent() && cell.NativeValue.HasContent() ? cell.NativeValue : string.Empty;
 
-        if (val is not null && val.Type == AlfaValueType.Html)
+        if (val is not null && val.Type == AlfaValueType.Text)
         {
             cell.Placeholder = PlaceholderFactory.GetPlaceholderForValueType(pm.ModelSource, val.Type);
         }
@@ -1014,7 +1014,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
         aCell.IsColor = aCellInfo is not null && aCellInfo.SubType == AlfaDataSetColSubType.Color;
         // Action cells are shown as pictures too.
         aCell.IsPicture = (aCellInfo is not null && aCellInfo.SubType == AlfaDataSetColSubType.Picture) || aCellInfo is not null && aCellInfo.SubType == AlfaDataSetColSubType.Action;
-        aCell.IsUrl = aVal is not null && aVal.Type == AlfaValueType.StrUri;
+        aCell.IsUrl = aVal is not null && aVal.Type == AlfaValueType.Url;
 
         if (aCellInfo is not null)
         {
@@ -1244,7 +1244,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
 
         // Bool cells always stop here. Only the combo style gets a text and a true/false range
         // with the current value selected.
-        if (aVal is not null && aVal.Type == AlfaValueType.Bool)
+        if (aVal is not null && aVal.Type == AlfaValueType.Boolean)
         {
             if (this._valueFieldFactoryHelper.BooleanStyle == ValueFieldFactoryHelper.BoolStyle.Combo)
             {
@@ -1253,7 +1253,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
                 var combo_range = pm.ModelSource.Context.CreateStringDataSet(this._valueFieldFactoryHelper.GetBooleanRange(colInfo.QueryProperty),
                     bEmptyLine: false, bSort: false);
 
-                this._valueFieldFactoryHelper.SetRangeSelection(AlfaValueType.Bool, combo_range, aVal);
+                this._valueFieldFactoryHelper.SetRangeSelection(AlfaValueType.Boolean, combo_range, aVal);
                 this._valueFieldFactoryHelper.GenerateFieldRangeUsingSelectedRows(aCell, combo_range);
             }
             return;
@@ -1377,7 +1377,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
                         }
                         this.CreateInternalLinkCell(aCell, aCellInfo, text);
                     }
-                    else if (aVal.Type is AlfaValueType.StrMail || aVal.Type is AlfaValueType.StrUri || aVal.Type is AlfaValueType.StrFile)
+                    else if (aVal.Type is AlfaValueType.Email || aVal.Type is AlfaValueType.Url || aVal.Type is AlfaValueType.File)
                     {
                         // A successful external link skips the number formatting and the Value
                         // fallback.
@@ -1399,7 +1399,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
             }
             else if (navigate)
             {
-                if (aVal.Type is AlfaValueType.StrUri && this.CreateExternalLinkCell(aCell, aVal))
+                if (aVal.Type is AlfaValueType.Url && this.CreateExternalLinkCell(aCell, aVal))
                 {
                     return;
                 }
@@ -1486,13 +1486,13 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
             string l_Link = "";
             if (aVal is null || !aVal.Defined()) return l_Ret;
 
-            if (aVal.Type == AlfaValueType.StrMail)
+            if (aVal.Type == AlfaValueType.Email)
             {
                 var l_strVal = (AlfaStrValue)aVal;
                 l_Label = l_strVal.Datum;
                 l_Link = l_strVal.Datum;
             }
-            else if (aVal.Type == AlfaValueType.StrFile)
+            else if (aVal.Type == AlfaValueType.File)
             {
                 var l_strVal = (AlfaTextValue)aVal;
                 l_Label = l_strVal.Datum;
@@ -1503,7 +1503,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
                     l_Label = l_Link;
                 }
             }
-            else if (aVal.Type == AlfaValueType.StrUri)
+            else if (aVal.Type == AlfaValueType.Url)
             {
                 var l_uri = ((AlfaUrlValue)aVal).Datum;
                 l_Label = l_uri.Name;
@@ -1553,7 +1553,7 @@ public class PresentationDatasetModelFactory : AlfaPresObjectModelFactory
         }
         catch (Exception e)
         {
-            LogHelper.WriteDebug(LogSubjects.PERFORMANCE, e.Message, e);
+            LogHelper.WriteDebug(LogSubjects.Performance, e.Message, e);
         }
 
         return l_Ret;

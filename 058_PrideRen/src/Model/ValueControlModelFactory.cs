@@ -219,12 +219,12 @@ namespace PrideRen.Model
                         _ = rangeQueryDef.QueryDefinition;
                     }
 
-                    if (dataProp.Type == AlfaValueType.Bool && _valueFieldFactoryHelper.BooleanStyle == ValueFieldFactoryHelper.BoolStyle.Combo) {
+                    if (dataProp.Type == AlfaValueType.Boolean && _valueFieldFactoryHelper.BooleanStyle == ValueFieldFactoryHelper.BoolStyle.Combo) {
                         // The boolean range gets an empty choice only when the property has no
                         // default value.
                         ds = _valueFieldFactoryHelper.CreateRangeDataSetFromSqlAndSource(rangeQueryDef, cntx.CreateStringDataSet(_valueFieldFactoryHelper.GetBooleanRange(!dataProp.DefaultValue.Defined()), false), baseRef);
                     } else if (!string.IsNullOrEmpty(dataProp.EnumInfo)
-                           && (dataProp.Type == AlfaValueType.EnumInt || dataProp.Type == AlfaValueType.EnumString || dataProp.Type == AlfaValueType.EnumStringArray))
+                           && (dataProp.Type == AlfaValueType.Enum || dataProp.Type == AlfaValueType.EnumString || dataProp.Type == AlfaValueType.EnumSet))
                     {
                         ds = _valueFieldFactoryHelper.CreateRangeDataSetFromSqlAndSource(rangeQueryDef, _valueFieldFactoryHelper.GetEnumDataset(dataProp.EnumInfo, false, false), baseRef);
 
@@ -398,10 +398,10 @@ namespace PrideRen.Model
                 if (selectedValues != null && selectedValues.Length != 0) {
                     _valueFieldFactoryHelper.SetAppLink(selectedValues, vfm);
                 }
-            } else if (aVal.Type == AlfaValueType.Bool && _valueFieldFactoryHelper.BooleanStyle == ValueFieldFactoryHelper.BoolStyle.Combo) {
+            } else if (aVal.Type == AlfaValueType.Boolean && _valueFieldFactoryHelper.BooleanStyle == ValueFieldFactoryHelper.BoolStyle.Combo) {
                 ds = cntx.CreateStringDataSet(_valueFieldFactoryHelper.GetBooleanRange(false), false);
             } else {
-                if (genericAttr.ControlInfo != null && (aVal.Type == AlfaValueType.EnumInt || aVal.Type == AlfaValueType.EnumString)) {
+                if (genericAttr.ControlInfo != null && (aVal.Type == AlfaValueType.Enum || aVal.Type == AlfaValueType.EnumString)) {
                     if (genericAttr.Type == AttributeType.Range)
                         ds = _valueFieldFactoryHelper.GetRangeDataSet(genericAttr.Range, true, true, genericAttr.GetTranslatedRange(ms.DataCulture));
                     else
@@ -467,7 +467,7 @@ namespace PrideRen.Model
             vfm.IsMultiSelect = RoleTypeUtility.MultipleValuesAllowed(roleCtrlDef.RoleTypeTraits);
 
             // Role fields are always marked editable here; the instance rights are not consulted.
-            SetCommonValueFieldProperties(vfm, control, true, AlfaValueType.RoleReference);
+            SetCommonValueFieldProperties(vfm, control, true, AlfaValueType.Reference);
 
             return vfm;
         }

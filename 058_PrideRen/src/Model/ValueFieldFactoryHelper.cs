@@ -80,19 +80,19 @@ public class ValueFieldFactoryHelper
 
     private static readonly IDictionary<AlfaValueType, string> _mapAlfaToUniversalType = new Dictionary<AlfaValueType, string>()
     {
-        {AlfaValueType.alfaBooleanValue, "Boolean"},
-        {AlfaValueType.alfaDateValue, "Date"},
-        {AlfaValueType.alfaDateTimeValue, "DateTime"},
-        {AlfaValueType.alfaTimeValue, "Time"},
-        {AlfaValueType.alfaIntegerValue, "Integer"},
-        {AlfaValueType.alfaRealValue, "Real"},
+        {AlfaValueType.Boolean, "Boolean"},
+        {AlfaValueType.Date, "Date"},
+        {AlfaValueType.DateTime, "DateTime"},
+        {AlfaValueType.Time, "Time"},
+        {AlfaValueType.Integer, "Integer"},
+        {AlfaValueType.Real, "Real"},
     };
 
-    private static readonly AlfaValueType[] _dateTimeKindTypes = new[] { AlfaValueType.alfaDateValue, AlfaValueType.alfaDateTimeValue, AlfaValueType.alfaTimeValue };
+    private static readonly AlfaValueType[] _dateTimeKindTypes = new[] { AlfaValueType.Date, AlfaValueType.DateTime, AlfaValueType.Time };
 
-    private static readonly AlfaValueType[] _refValueTypes = new[] { AlfaValueType.alfaRefValue, AlfaValueType.alfaRefCValue, AlfaValueType.alfaRefImageValue, AlfaValueType.alfaRefImageArrayValue };
+    private static readonly AlfaValueType[] _refValueTypes = new[] { AlfaValueType.Reference, AlfaValueType.ReferenceArray, AlfaValueType.RefImage, AlfaValueType.RefImageArray };
 
-    private static readonly AlfaValueType[] _objectSelectorValueTypes = new[] { AlfaValueType.alfaRefValue, AlfaValueType.alfaRefImageValue, AlfaValueType.alfaRefCValue, AlfaValueType.alfaRefImageArrayValue };
+    private static readonly AlfaValueType[] _objectSelectorValueTypes = new[] { AlfaValueType.Reference, AlfaValueType.RefImage, AlfaValueType.ReferenceArray, AlfaValueType.RefImageArray };
 
     /// <summary>
     /// Class settings are cached per helper instance, so a changed class setting is not seen until
@@ -129,7 +129,7 @@ public class ValueFieldFactoryHelper
     {
         // In combo style booleans are edited as strings from the boolean range, so their type is
         // reported as String.
-        if (valType == AlfaValueType.alfaBooleanValue && this.BooleanStyle == BoolStyle.Combo)
+        if (valType == AlfaValueType.Boolean && this.BooleanStyle == BoolStyle.Combo)
             return "String";
         
         // Types not in the map, such as strings, references and memos, are reported as String.
@@ -170,24 +170,24 @@ public class ValueFieldFactoryHelper
             var vt = val.Type;
             switch (vt)
             {
-                case AlfaValueType.alfaIntegerValue:
+                case AlfaValueType.Integer:
                     customViewAlfaValue = ((AlfaIntValue)val).Datum;
                     valueToText = ((AlfaIntValue)val).Datum.ToString();
                     break;
-                case AlfaValueType.alfaDateValue:
-                case AlfaValueType.alfaDateTimeValue:
-                case AlfaValueType.alfaTimeValue:
+                case AlfaValueType.Date:
+                case AlfaValueType.DateTime:
+                case AlfaValueType.Time:
                 {
                     customViewAlfaValue = ((AlfaDateTimeValue)val).Datum;
                     // Date values fill only the formatted full text. valueToText stays empty.
                     fullTextIfAny = GetFormattedDateTextIfAny(val);
                     break;
                 }
-                case AlfaValueType.alfaRealValue:
+                case AlfaValueType.Real:
                     customViewAlfaValue = ((AlfaRealValue)val).Datum;
                     valueToText = ((AlfaRealValue)val).Datum.ToString();
                     break;
-                case AlfaValueType.alfaPicValue:
+                case AlfaValueType.Picture:
                 {
                     AlfaImage image = ((AlfaPicValue)val).Datum;
                     // Pictures are written as files for the presentation object. The path that
@@ -364,11 +364,11 @@ public class ValueFieldFactoryHelper
         DateTime dateTimeValue = ((AlfaDateTimeValue)value).Datum;
         switch (valueType)
         {
-            case AlfaValueType.alfaDateValue:
+            case AlfaValueType.Date:
                 return dateTimeValue.ToString(dateTimeFormatInfo.ShortDatePattern);
-            case AlfaValueType.alfaTimeValue:
+            case AlfaValueType.Time:
                 return dateTimeValue.ToString(dateTimeFormatInfo.ShortTimePattern);
-            case AlfaValueType.alfaDateTimeValue:
+            case AlfaValueType.DateTime:
                 // Date and time are formatted as two short patterns joined by a space, not with
                 // the culture's combined pattern.
                 return  dateTimeValue.ToString(dateTimeFormatInfo.ShortDatePattern) + " " + dateTimeValue.ToString(dateTimeFormatInfo.ShortTimePattern);
@@ -379,11 +379,11 @@ public class ValueFieldFactoryHelper
 
     public (bool IsLongTextControl, bool IsSwitchControl, bool isPictureControl, bool isMUEControl, bool isDefaultInplaceControl,  FileUploadRestrictionsModel? ControlRestrictionsModel) GetValueDecorationData(AlfaValueType vt, bool bShowBoolAsSwitch)
     {
-        var bIsLongTextControl = vt == AlfaValueType.alfaMemoValue;
-        var bSwitchControl = vt == AlfaValueType.alfaBooleanValue && bShowBoolAsSwitch;
-        var bIsPictureControl = vt is AlfaValueType.alfaPicValue;
-        var bIsMUEControl = vt is AlfaValueType.AlfaUrlValue;
-        var bIsDefaultInplaceControl = vt == AlfaValueType.alfaUndefined;
+        var bIsLongTextControl = vt == AlfaValueType.Text;
+        var bSwitchControl = vt == AlfaValueType.Boolean && bShowBoolAsSwitch;
+        var bIsPictureControl = vt is AlfaValueType.Picture;
+        var bIsMUEControl = vt is AlfaValueType.Url;
+        var bIsDefaultInplaceControl = vt == AlfaValueType.Unknown;
         // The picture factory is nullable, but it is used for picture types without a check.
         FileUploadRestrictionsModel? restrictionsModel = bIsPictureControl ? _picturePickerControlModelFactory.CreatePictureUploadRestrictions() : null;
         return (bIsLongTextControl, bSwitchControl, bIsPictureControl, bIsMUEControl, bIsDefaultInplaceControl, restrictionsModel);
@@ -571,10 +571,10 @@ public class ValueFieldFactoryHelper
             {
                 var selectedReferences = val.Type switch
                 {
-                    AlfaValueType.alfaRefValue => new[] { ((AlfaRefValue)val).Datum },
-                    AlfaValueType.alfaRefCValue => ((AlfaRefCValue)val).Datum.Cast<AlfaReference>().ToArray(),
-                    AlfaValueType.alfaRefImageValue => new[] { ((AlfaRefImageValue)val).Datum.Reference },
-                    AlfaValueType.alfaRefImageArrayValue => ((AlfaRefImageArrayValue)val).Datum.Select(el => el.Reference).ToArray(),
+                    AlfaValueType.Reference => new[] { ((AlfaRefValue)val).Datum },
+                    AlfaValueType.ReferenceArray => ((AlfaRefCValue)val).Datum.Cast<AlfaReference>().ToArray(),
+                    AlfaValueType.RefImage => new[] { ((AlfaRefImageValue)val).Datum.Reference },
+                    AlfaValueType.RefImageArray => ((AlfaRefImageArrayValue)val).Datum.Select(el => el.Reference).ToArray(),
                     _ => throw new AlfaSolutionException(Tr.Translate("Not supported value type: " + val.Type)),
                 };
                 
@@ -591,8 +591,8 @@ public class ValueFieldFactoryHelper
             {
                 var selectedStringValues = val.Type switch
                 {
-                    AlfaValueType.alfaStringValue => new[] { val.ToTranslatedString() },
-                    AlfaValueType.alfaStringCValue => ((AlfaStrCValue)val).Datum.ToArray(),
+                    AlfaValueType.String => new[] { val.ToTranslatedString() },
+                    AlfaValueType.StringArray => ((AlfaStrCValue)val).Datum.ToArray(),
                     _ => throw new AlfaSolutionException(Tr.Translate("Not supported value type: " + val.Type)),
                 };
                 
@@ -653,7 +653,7 @@ public class ValueFieldFactoryHelper
 
     public void TranlateStringValue(AlfaClass aClass, AlfaProperty aProp, AlfaValue aVal)
     {
-        if (aProp.Type == AlfaValueType.alfaStringValue || aProp.Type == AlfaValueType.alfaStringCValue || aProp.Type == AlfaValueType.alfaMemoValue)
+        if (aProp.Type == AlfaValueType.String || aProp.Type == AlfaValueType.StringArray || aProp.Type == AlfaValueType.Text)
         {
             string text = "";
             if (aVal.Defined())
@@ -1085,8 +1085,8 @@ public class ValueFieldFactoryHelper
             // Multi-select applies to collection references, and to a single shadow reference
             // whose back property is a collection, since those edit the other side of a many
             // relation.
-            return prop.Type == AlfaValueType.alfaRefCValue || ((prop.IsShadow && prop.Type == AlfaValueType.alfaRefValue)
-                ? ms.ClassModelManager.GetBackProperty(prop)?.Type == AlfaValueType.alfaRefCValue
+            return prop.Type == AlfaValueType.ReferenceArray || ((prop.IsShadow && prop.Type == AlfaValueType.Reference)
+                ? ms.ClassModelManager.GetBackProperty(prop)?.Type == AlfaValueType.ReferenceArray
                 : false);
         }
     }
@@ -1103,10 +1103,10 @@ public class ValueFieldFactoryHelper
         {
             return objVal.Type switch
             {
-                AlfaValueType.alfaRefValue => ((AlfaRefValue)objVal).Datum.ToEnumerable(),
-                AlfaValueType.alfaRefCValue => ((AlfaRefCValue)objVal).Datum,
-                AlfaValueType.alfaRefImageValue => ((AlfaRefImageValue)objVal).Datum.ToEnumerable().Select(v => v.Reference),
-                AlfaValueType.alfaRefImageArrayValue => ((AlfaRefImageArrayValue)objVal).Datum.Select(v => v.Reference),
+                AlfaValueType.Reference => ((AlfaRefValue)objVal).Datum.ToEnumerable(),
+                AlfaValueType.ReferenceArray => ((AlfaRefCValue)objVal).Datum,
+                AlfaValueType.RefImage => ((AlfaRefImageValue)objVal).Datum.ToEnumerable().Select(v => v.Reference),
+                AlfaValueType.RefImageArray => ((AlfaRefImageArrayValue)objVal).Datum.Select(v => v.Reference),
                 _ => Enumerable.Empty<AlfaReference>()
             };
         }
@@ -1571,9 +1571,9 @@ public class ValueFieldFactoryHelper
         if (!string.IsNullOrEmpty(picture))
         {
             QuanoLix.AlfaIconType iType = ms.IconManager.GetSvgOrDefaultIconType(picture);
-            if (iType == QuanoLix.AlfaIconType.iUnknown)
+            if (iType == QuanoLix.AlfaIconType.Unknown)
                 iType = ms.IconManager.GetIconType(picture);
-            if (iType != QuanoLix.AlfaIconType.iUnknown)
+            if (iType != QuanoLix.AlfaIconType.Unknown)
                 picture = iType.ToString() + ":" + picture;
         }
 
@@ -1590,7 +1590,7 @@ public class ValueFieldFactoryHelper
     /// <returns></returns>
     public InplaceEditChoicePresentationStyle SetRangeSelection(AlfaValueType valType, AlfaDataSet dsRange, AlfaValue? aVal)
     {
-        var selectionMode = valType == AlfaValueType.alfaStringCValue ? InplaceEditChoicePresentationStyle.Table : InplaceEditChoicePresentationStyle.DropdownList;
+        var selectionMode = valType == AlfaValueType.StringArray ? InplaceEditChoicePresentationStyle.Table : InplaceEditChoicePresentationStyle.DropdownList;
         
         if (aVal is not null && dsRange is not null)
         {
@@ -1607,7 +1607,7 @@ public class ValueFieldFactoryHelper
             {
                 if (aVal.Defined())
                 {
-                    if (aVal.Type == AlfaValueType.alfaStringCValue)
+                    if (aVal.Type == AlfaValueType.StringArray)
                     {
                         var vals = ((AlfaStrCValue)aVal).Datum;
                         for (int i = 0; i < vals.Count; i++)
@@ -1615,7 +1615,7 @@ public class ValueFieldFactoryHelper
                             dsRange.Select(vals[i]);
                         }
                     }
-                    else if (aVal.Type == AlfaValueType.alfaIntegerValue)
+                    else if (aVal.Type == AlfaValueType.Integer)
                     {
                         // Integers are matched as text in column 0, so 7 selects the row whose
                         // native value is "7". A value that is not found selects nothing.
@@ -1633,7 +1633,7 @@ public class ValueFieldFactoryHelper
         }
 
         // Table mode is set after selecting, and even when no value was passed.
-        if (valType == AlfaValueType.alfaStringCValue && dsRange is not null)
+        if (valType == AlfaValueType.StringArray && dsRange is not null)
             dsRange.SelectionMode = DataSetSelMode.selTable;
         return selectionMode;
     }
@@ -1684,7 +1684,7 @@ public class ValueFieldFactoryHelper
 
             // Checked after the reshaping, so for instance-dependent queries this tests the
             // original second column.
-            if (rangeDS.ValueTypes[0] != AlfaValueType.alfaStringValue && rangeDS.ValueTypes[0] != AlfaValueType.alfaIntegerValue)
+            if (rangeDS.ValueTypes[0] != AlfaValueType.String && rangeDS.ValueTypes[0] != AlfaValueType.Integer)
                 throw new AlfaSolutionException(Tr.Translate("The first column in the range query is not of string or integer type."));
         }
 
@@ -1733,7 +1733,7 @@ public class ValueFieldFactoryHelper
 
             // The value type comes from column 1 of each chunk's result. Any type other than
             // integer is stored as a string.
-            var isValueInt = ds.ValueTypes[1] == AlfaValueType.alfaIntegerValue;
+            var isValueInt = ds.ValueTypes[1] == AlfaValueType.Integer;
             
             foreach (var row in ds.Rows)
             {
@@ -1745,7 +1745,7 @@ public class ValueFieldFactoryHelper
                     rangeDataSetsByBaseRef.Add(rowReference, list);
                 }
                 
-                var val = AlfaValue.MakeValue(isValueInt? AlfaValueType.alfaIntegerValue: AlfaValueType.alfaStringValue);
+                var val = AlfaValue.MakeValue(isValueInt? AlfaValueType.Integer: AlfaValueType.String);
                 val.Set(row.Values[1]);
                 
                 // Duplicate values for the same reference are skipped with a linear scan. This
@@ -1793,7 +1793,7 @@ public class ValueFieldFactoryHelper
                 foreach (AlfaDataSetRow row in originalDs.Rows)
                 {
                     string? rowVal = string.Empty;
-                    if (row.Values[0].Type == AlfaValueType.alfaIntegerValue)
+                    if (row.Values[0].Type == AlfaValueType.Integer)
                     {
                         rowVal = Convert.ToString(row[0]?.Datum) ?? string.Empty;
                     }
@@ -1883,7 +1883,7 @@ public class ValueFieldFactoryHelper
         {
             // A reference with no target type cannot be edited because no selector can be built
             // for it.
-            if (aProp.Type == AlfaValueType.alfaRefValue && string.IsNullOrEmpty(aProp.TypeInfoAsString))
+            if (aProp.Type == AlfaValueType.Reference && string.IsNullOrEmpty(aProp.TypeInfoAsString))
             {
                 return false;
             }
@@ -1893,7 +1893,7 @@ public class ValueFieldFactoryHelper
             {
                 // Pictures and reference collections that cannot be searched with SQL can be
                 // edited only when they are stored and not static.
-                if (aProp.Type == AlfaValueType.alfaPicValue || aProp.Type == AlfaValueType.alfaRefCValue)
+                if (aProp.Type == AlfaValueType.Picture || aProp.Type == AlfaValueType.ReferenceArray)
                 {
                     if (aProp.IsStatic || !aProp.IsPersistent)
                         isPropEditable = false;

@@ -50,7 +50,7 @@ namespace PrideRen.NextGen
 				// Date and time values are re-parsed with the model's culture and stored in
 				// TorlafenDateTimeValue form. If parsing fails, the exception is swallowed and
 				// Data keeps the cleaned client text.
-				if (aCtrl.ControlDef.ValueType == AlfaValueType.Date || aCtrl.ControlDef.ValueType == AlfaValueType.DBDate ||
+				if (aCtrl.ControlDef.ValueType == AlfaValueType.Date || aCtrl.ControlDef.ValueType == AlfaValueType.Date ||
 					aCtrl.ControlDef.ValueType == AlfaValueType.Time)
 				{
 					try

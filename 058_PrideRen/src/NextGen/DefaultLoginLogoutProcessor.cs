@@ -36,7 +36,7 @@ namespace PrideRen.NextGen
 			_presentationSessionServiceOptions = presentationSessionServiceOptions;
 			_loginPageModelFactory = loginPageModelFactory;
 			_localeConfigurationModelFactory = localeConfigurationModelFactory;
-			_logger = loggerFactory.CreateLogger<DefaultLoginLogoutProcessor>(LogSubjects.WebServer);
+			_logger = loggerFactory.CreateLogger<DefaultLoginLogoutProcessor>(LogSubjects.Server);
 			_urlMan = urlMan;
 		}
 

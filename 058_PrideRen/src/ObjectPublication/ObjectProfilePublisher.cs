@@ -563,7 +563,7 @@ namespace PrideRen.ObjectPublication
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Profile, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Settings, e.Message, e);
             }
             finally
             {
@@ -590,7 +590,7 @@ namespace PrideRen.ObjectPublication
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Profile, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Settings, e.Message, e);
             }
             finally
             {

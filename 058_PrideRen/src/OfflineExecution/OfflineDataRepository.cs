@@ -126,7 +126,7 @@ namespace PrideRen.OfflineExecution
                         " " + ResultSuccessColumnName + "=@" + ResultStatusParamName +
                         " ," + ErrorMessageColumnName + "=@" + ErrorMessageParamName +
                         " ," + ExpirationTimeColumnName + "=" +
-                        (_db.DriverType == AlfaDbDriverType.MSSQL ? "DATEADD(HOUR,@" + ExpirationTimeParamName + ",GETDATE())" : "sysdate + (1/24 * @" + ExpirationTimeParamName + ")") +
+                        (_db.DriverType == AlfaDbDriverType.SqlServer ? "DATEADD(HOUR,@" + ExpirationTimeParamName + ",GETDATE())" : "sysdate + (1/24 * @" + ExpirationTimeParamName + ")") +
                         " ," + ResultContentColumnName + "=@" + ResultContentParamName +
                         " ," + ResultAuxiliaryContentColumnName + "=@" + AuxiliaryResultContentParamName +
                         _whereClause;
@@ -498,7 +498,7 @@ namespace PrideRen.OfflineExecution
         {
             // Uses the database clock, matching how SaveResult computes the expiration, so both
             // sides use the same time source.
-            string condition = ExpirationTimeColumnName + " < " + (aDb.DriverType == AlfaDbDriverType.MSSQL ? "GETDATE()" : "sysdate");
+            string condition = ExpirationTimeColumnName + " < " + (aDb.DriverType == AlfaDbDriverType.SqlServer ? "GETDATE()" : "sysdate");
             DeleteByCondition(condition, aDb);
         }
 

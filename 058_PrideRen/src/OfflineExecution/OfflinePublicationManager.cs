@@ -128,7 +128,7 @@ namespace PrideRen.OfflineExecution
                     ExecutionType = OfflineExecutionType.Publication
                 }.Build(aMs);
                 isTransactionSucceeded = true;
-                LogHelper.WriteDebug(LogSubjects.Events, "Queued for offline generation publication '" + aPubDef.Name + "', Event ID='" + eventObj.Reference.ToString() + "'");
+                LogHelper.WriteDebug(LogSubjects.Event, "Queued for offline generation publication '" + aPubDef.Name + "', Event ID='" + eventObj.Reference.ToString() + "'");
             }
             finally
             {
@@ -152,7 +152,7 @@ namespace PrideRen.OfflineExecution
             };
             try
             {
-                LogHelper.WriteDebug(LogSubjects.Events, "Executing offline the publication '" + state.PublicationName + "', instance Ref '" + anExecutionInstanceRef.ToString() + "'");
+                LogHelper.WriteDebug(LogSubjects.Event, "Executing offline the publication '" + state.PublicationName + "', instance Ref '" + anExecutionInstanceRef.ToString() + "'");
                 _ms.SetMMCulture(state.MMCulture);
                 _ms.SetDataCulture(state.DataCulture);
                 var pubDef = _ms.PublicationManager.GetPublicationDef(_ms, state.PublicationName);
@@ -206,7 +206,7 @@ namespace PrideRen.OfflineExecution
         public void PublishObjectOffline(AlfaReference anExecutionInstanceRef, string anAccessToken, EventExecStatus aResult)
         {
             var message = Tr.Translate("Offline object publication requires the solution's object publisher, which is not available.");
-            LogHelper.WriteError(LogSubjects.Events, message + " Instance Ref '" + anExecutionInstanceRef.ToString() + "'");
+            LogHelper.WriteError(LogSubjects.Event, message + " Instance Ref '" + anExecutionInstanceRef.ToString() + "'");
             _dataRepository.SaveResult(new OfflineExecutionResult
             {
                 Completion = OfflineExecutionResult.CompletionStatus.Ready,

@@ -43,9 +43,9 @@ namespace PrideRen.PresentationDataSet
 
         private static readonly AlfaValueType[] _objectSelectorValueTypes = new[]
         {
-            AlfaValueType.Bool,
-            AlfaValueType.TextChoice,
-            AlfaValueType.TextMulty,
+            AlfaValueType.Boolean,
+            AlfaValueType.EnumString,
+            AlfaValueType.Text,
             AlfaValueType.Custom,
         };
 

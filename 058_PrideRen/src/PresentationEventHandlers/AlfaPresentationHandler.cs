@@ -749,7 +749,7 @@ namespace PrideRen.PresentationEventHandlers
                     if (ctrl == null) continue;
                     if (!ctrl.Visible || !ctrl.Enabled) continue;
                     
-                    if (ctrl.ControlDef.ValueType == AlfaValueType.StrMl || ctrl.ControlDef.ValueType == AlfaValueType.EncStrMl)
+                    if (ctrl.ControlDef.ValueType == AlfaValueType.Text || ctrl.ControlDef.ValueType == AlfaValueType.Text)
                     {
                         string sType = ctrl.Type;
                         if (sType == "Edit" || sType == "Memo")
@@ -1565,7 +1565,7 @@ namespace PrideRen.PresentationEventHandlers
                                         }
                                         catch (Exception ex)
                                         {
-                                            LogHelper.WriteDebug(LogSubjects.CANCELAUTOQC, ex.Message);
+                                            LogHelper.WriteDebug(LogSubjects.Indicator, ex.Message);
                                         }
                                     }
                                 }
@@ -1643,7 +1643,7 @@ namespace PrideRen.PresentationEventHandlers
                                         }
                                         catch (Exception ex)
                                         {
-                                            LogHelper.WriteDebug(LogSubjects.CANCELAUTOQC, ex.Message);
+                                            LogHelper.WriteDebug(LogSubjects.Indicator, ex.Message);
                                         }
                                     }
                                 }
@@ -1681,7 +1681,7 @@ namespace PrideRen.PresentationEventHandlers
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.CANCELAUTOQC, ex.Message);
+                LogHelper.WriteDebug(LogSubjects.Indicator, ex.Message);
             }
 
             if (!cxy)
@@ -2185,7 +2185,7 @@ namespace PrideRen.PresentationEventHandlers
                                 {
                                     // A failed single upload is logged and skipped, so the other
                                     // files still upload.
-                                    LogHelper.WriteDebug(LogSubjects.CANCELAUTOQC, fileUploadEx.Message, fileUploadEx);
+                                    LogHelper.WriteDebug(LogSubjects.Indicator, fileUploadEx.Message, fileUploadEx);
                                 }
                             }
                         }

@@ -212,7 +212,7 @@ namespace PrideRen.PresentationEventHandlers
 					}
 					catch (Exception Ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.FatalExceptions, Ex.Message, Ex);
+						LogHelper.WriteDebug(LogSubjects.Exception, Ex.Message, Ex);
 					}
 				}
 				catch (Exception ex)

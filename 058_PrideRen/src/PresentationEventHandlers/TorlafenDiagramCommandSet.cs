@@ -14,7 +14,7 @@ public class AlfaDiagramCommandSet : AlfaDiagramCommandObjectModify
 
     public AlfaDiagramCommandSet(AlfaDiagram aDiagram, AlfaDiagramObject anObject, object anOldVal, object aNewVal,
         DiagramDesignerObjectConverter aDC)
-        : base(aDiagram, anObject, AlfaDiagramCommandType.ObjectModify)
+        : base(aDiagram, anObject, AlfaDiagramCommandType.Modify)
     {
         ov = anOldVal;
         nv = aNewVal;

@@ -17,7 +17,7 @@ public class AlfaDiagramCommandSetPort : AlfaDiagramCommandObjectModify
     public AlfaDiagramCommandSetPort(AlfaDiagram aDiagram, AlfaDiagramObject anObject, AlfaDiagramPort aPort,
         DPort anOldVal, DPort aNewVal,
         DiagramDesignerObjectConverter aDC)
-        : base(aDiagram, anObject, AlfaDiagramCommandType.ObjectModify)
+        : base(aDiagram, anObject, AlfaDiagramCommandType.Modify)
     {
         ov = anOldVal;
         nv = aNewVal;

@@ -91,7 +91,7 @@ namespace PrideRen.PresentationEventHandlers
             }
             catch (Exception ex)
             {
-                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Infrastructure, ex.Message, ex);
+                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Startup, ex.Message, ex);
             }
         }
 
@@ -117,7 +117,7 @@ namespace PrideRen.PresentationEventHandlers
             }
             catch (Exception ex)
             {
-                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Infrastructure, ex.Message, ex);
+                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Startup, ex.Message, ex);
             }
         }
 
@@ -197,7 +197,7 @@ namespace PrideRen.PresentationEventHandlers
                         }
                         catch (Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Infrastructure, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Startup, ex.Message, ex);
                             // Any failure while opening rolls back the transaction started above
                             // before the exception is rethrown.
                             EndTransaction(false, false);
@@ -391,7 +391,7 @@ namespace PrideRen.PresentationEventHandlers
                         // a GDV, to the workflow step list.
                         if (isClose && isFromGdv && !CurrentEditorView.OptionalGuidedDataView.IsEmptyOrNull())
                         {
-                            e.ActionInfo.NextOperation = ButtonOperation.GoTo;
+                            e.ActionInfo.NextOperation = ButtonOperation.Goto;
                             if (manager.WorkflowHandler.IsActive)
                             {
                                 var step = manager.WorkflowHandler.GetCurrentStep();
@@ -1203,7 +1203,7 @@ namespace PrideRen.PresentationEventHandlers
             else if (aView == null)
             {
                 AlfaException ex = new AlfaException(Tr.Translate("CurrentObject is neither AlfaWizard nor AlfaView"));
-                LogHelper.WriteDebug(LogSubjects.ApplicationControl, "AlfaPresentationHandlerEdit.CompleteEditOperation - aView object is null", ex);
+                LogHelper.WriteDebug(LogSubjects.Application, "AlfaPresentationHandlerEdit.CompleteEditOperation - aView object is null", ex);
                 throw ex;
             }
             return true;

@@ -268,7 +268,7 @@ namespace PrideRen.PresentationEventHandlers
             }
             // Clearing a document reference (a picture) does not save now: it asks for
             // confirmation through ActionInfo and returns false.
-            if (newValue.Type == AlfaValueType.DocumentRef && !newValue.Defined())
+            if (newValue.Type == AlfaValueType.Reference && !newValue.Defined())
             {
                 ev.ActionInfo = new AlfaActionInfo(new AlfaButton
                 {

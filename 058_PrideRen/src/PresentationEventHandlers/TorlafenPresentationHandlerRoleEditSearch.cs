@@ -117,7 +117,7 @@ namespace PrideRen.PresentationEventHandlers
             {
                 AlfaCore.AlfaException strErr = new AlfaCore.AlfaException(
                     Tr.Translate("CurrentObject is neither AlfaWizard nor AlfaView"));
-                LogHelper.WriteDebug(LogSubjects.GeneralEditing, "AlfaPresentationHandlerRoleEditSearch.CompleteEditOperation - aView object is null", strErr);
+                LogHelper.WriteDebug(LogSubjects.General, "AlfaPresentationHandlerRoleEditSearch.CompleteEditOperation - aView object is null", strErr);
                 throw strErr;
             }
             return true;

@@ -43,7 +43,7 @@ namespace PrideRen.SubViews
             var modelSource = Cntx.ModelSource;
             var propsDataSetsMap = new Dictionary<string, AlfaDataSet>();
             var classSelDataSet = Cntx.CreateDataSet();
-            classSelDataSet.AddColumn(CLASS_SELECTOR_SHOW_COLUMN_NAME, AlfaValueType.alfaStr);
+            classSelDataSet.AddColumn(CLASS_SELECTOR_SHOW_COLUMN_NAME, AlfaValueType.String);
             var showColIndex = classSelDataSet.GetColIndex(CLASS_SELECTOR_SHOW_COLUMN_NAME);
             // Each class is added once. The name goes into addedClassNames so that later child
             // levels with the same class are skipped and propsDataSetsMap.Add never meets a

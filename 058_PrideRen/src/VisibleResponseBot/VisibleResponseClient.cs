@@ -394,7 +394,7 @@ namespace PrideRen.VisibleResponseBot
             }
             catch(Exception e)
             {
-                QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.ExceptionHandling, Tr.Translate("My Last User Events Feedback Error"), e);
+                QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.Exception, Tr.Translate("My Last User Events Feedback Error"), e);
             }
 
             return bEventsExist;
@@ -460,7 +460,7 @@ namespace PrideRen.VisibleResponseBot
                 }
                 catch (Exception e)
                 {
-                    QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.ExceptionHandling, "Unable to create event feedback bot object.", e);
+                    QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.Exception, "Unable to create event feedback bot object.", e);
                 }
             }
         }

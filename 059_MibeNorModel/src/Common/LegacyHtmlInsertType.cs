@@ -22,5 +22,7 @@ namespace MibeNor.Model.Common
         Update = 5,
         BeforeEnd = 6,
         ReplaceContent = InnerHtml,
+        /// Names that the callers use for AddItem.
+        ItemAdd = AddItem,
     }
 }

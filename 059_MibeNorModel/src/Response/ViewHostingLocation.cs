@@ -33,5 +33,7 @@ namespace MibeNor.Model.Response
         DockView = 25,
         ContainerViewContentArea = 26,
         EXPLORER = Explorer,
+        /// Names that the callers use for the locations.
+        Main = MainContent, AdditionalView = SubView, Update = ContentArea, OuterUpdate = ContentAreaItem,
     }
 }

@@ -77,7 +77,7 @@ namespace QualeRex.Integrated
             _widespreadChangesMonitor = widespreadChangesMonitor;
             _aliasProvider = aliasProvider;
             _designProviderService = designProviderService;
-            _logger = loggerFactory.CreateLogger<IntegratedPresentationSessionManager>(LogSubjects.Backend);
+            _logger = loggerFactory.CreateLogger<IntegratedPresentationSessionManager>(LogSubjects.Server);
             _traceLogLevel = LogLevel.Debug;
             _traceEnabled = _logger.IsEnabled(_traceLogLevel);
 
@@ -127,17 +127,17 @@ namespace QualeRex.Integrated
             {
                 switch (eventType)
                 {
-                    case PresentationEventType.HANDLE_SINGLE_SIGN_ON_EVENT:
+                    case PresentationEventType.SingleSignOnLogin:
                         return await HandleSingleSignOnEventAsync(anEvent);
-                    case PresentationEventType.HANDLE_SINGLE_SIGN_OUT_EVENT:
+                    case PresentationEventType.SingleSignOnLogout:
                         return await HandleSingleSignOutEventAsync(anEvent);
-                    case PresentationEventType.HANDLE_WINDOWS_SIGN_ON_EVENT:
+                    case PresentationEventType.WindowsSignOnLogin:
                         return await HandleWindowsSignOnEventAsync(anEvent);
-                    case PresentationEventType.HANDLE_WINDOWS_SIGN_OUT_EVENT:
+                    case PresentationEventType.WindowsSignOnLogout:
                         return await HandleWindowsSignOutEventAsync(anEvent);
-                    case PresentationEventType.HANDLE_OAUTH_SIGN_ON_EVENT:
+                    case PresentationEventType.OAuthSignOnLogin:
                         return await HandleOAuthSignOnEventAsync(anEvent);
-                    case PresentationEventType.HANDLE_OAUTH_SIGN_OUT_EVENT:
+                    case PresentationEventType.OAuthSignOnLogout:
                         return await HandleOAuthSignOutEventAsync(anEvent);
                     default:
                         {
@@ -150,11 +150,11 @@ namespace QualeRex.Integrated
                                 _logger.LogError(msg);
                                 throw new InvalidOperationException(msg);
                             }
-                            else if (PresentationEventType.HANDLE_LOGIN_EVENT == eventType)
+                            else if (PresentationEventType.Login == eventType)
                             {
                                 return await HandleLoginEventAsync(anEvent);
                             }
-                            else if (PresentationEventType.HANDLE_RESET_PASSWORD_EVENT == eventType)
+                            else if (PresentationEventType.ResetForgotPassword == eventType)
                             {
                                 return await HandleResetForgotPasswordEventAsync(anEvent);
                             }
@@ -164,7 +164,7 @@ namespace QualeRex.Integrated
                             // acquired.
                             IUserSessionStateAccessor? usAccessor = await _sessionCache.GetUserSessionAsync(anEvent.SessionId);
                             if (usAccessor == null)
-                                throw new AlfaException(AlfaError.Code90000010_Session_expired);
+                                throw new AlfaException(AlfaError.WEB_SESSION_EXPIRED);
 
                             await _sessionCache.ValidateUserSessionAsync(usAccessor, anEvent.BrowserSpecificID);
 
@@ -176,15 +176,15 @@ namespace QualeRex.Integrated
                             // Polling events do not wait for the session state: when another
                             // request holds it, the acquire can end in cancellation, and the poll
                             // then returns an empty result.
-                            bool waitForAquireCompleted = PresentationEventType.WEB_ASYNC_POLL != eventType;
+                            bool waitForAquireCompleted = PresentationEventType.WebPolling != eventType;
 
                             IUserSessionState? us = null;
                             // Forced navigation applies only to GO_TO_PAGE when navigation
                             // enforcement is enabled; it resets the session state before acquiring
                             // it rather than queueing behind the running request.
-                            var isForcedNavigation = PresentationEventType.GO_TO_PAGE == eventType && _briritorRuntimeOptions.Value.EnableNavigationEnforcement;
+                            var isForcedNavigation = PresentationEventType.Navigate == eventType && _briritorRuntimeOptions.Value.EnableNavigationEnforcement;
                             var responseModelFactory = () => new BaseResponseModel(anEvent.SessionId ?? string.Empty, _presentationServiceOptions!.Value.sessionTimeout!.Value, PresentationResponseTypes.ALFA_AJAX_RESPONSE);
-                            var isAsyncWebPollingEvent = eventType == PresentationEventType.WEB_ASYNC_POLL;
+                            var isAsyncWebPollingEvent = eventType == PresentationEventType.WebPolling;
                             try
                             {
                                 if (isForcedNavigation)
@@ -518,7 +518,7 @@ namespace QualeRex.Integrated
 
                                 if (extBookmark != null)
                                 {
-                                    ev.SetEventType(PresentationEventType.HANDLE_EXTERNAL_ACCESS_BOOKMARK.ToString());
+                                    ev.SetEventType(PresentationEventType.StartupNavigationForExternalAccess.ToString());
                                     ev.RequestSpecificData = extBookmark;
                                 }
                                 else if (string.IsNullOrEmpty(ev.GetEventType()))
@@ -531,7 +531,7 @@ namespace QualeRex.Integrated
                                 // Content requests that carry a single sign-on or empty event are
                                 // turned into a login response, which is later replaced by the
                                 // default navigation event.
-                                if (presentationEvent.Type == PresentationEventType.HANDLE_SINGLE_SIGN_ON_EVENT || presentationEvent.Type == PresentationEventType.EMPTY_EVENT)
+                                if (presentationEvent.Type == PresentationEventType.SingleSignOnLogin || presentationEvent.Type == PresentationEventType.Empty)
                                 {
                                     presentationEvent = new PresentationEvent
                                     {
@@ -729,7 +729,7 @@ namespace QualeRex.Integrated
                     pe.Type = PresentationEventType.CHANGE_PASSWORD_INITIALIZE;
                 }
 
-                if (pe.Type == PresentationEventType.EMPTY_EVENT)
+                if (pe.Type == PresentationEventType.Empty)
                 {
                     pe.Type = PresentationEventType.HANDLE_LOGIN_RESPONSE;
                 }
@@ -872,7 +872,7 @@ namespace QualeRex.Integrated
             IUserSessionState session)
         {
             IServiceProvider scopedSP = session.SessionServiceProvider;
-            var isAsyncPollingEvent = anEvent.Type == PresentationEventType.WEB_ASYNC_POLL;
+            var isAsyncPollingEvent = anEvent.Type == PresentationEventType.WebPolling;
             var responseModelFactory = () => new BaseResponseModel(anEvent.SubSession,
                     _presentationServiceOptions!.Value.sessionTimeout!.Value,
                     PresentationResponseTypes.ALFA_AJAX_RESPONSE);

@@ -42,7 +42,7 @@ namespace QualeRex.Services
         public PresentationSessionManagerService(IBriritorLoggerFactory loggerFactory, IHttpClientFactory httpClientFactory,
                 IOptions<BriritorWebPresentationSessionManagerServiceOptions> presentationServiceOptions)
         {
-            _logger = loggerFactory.CreateLogger<PresentationSessionManagerService>(LogSubjects.Configuration);
+            _logger = loggerFactory.CreateLogger<PresentationSessionManagerService>(LogSubjects.Settings);
             _httpClientFactory = httpClientFactory;
             _traceLogLevel = LogLevel.Debug; // set at Debug on the Logger and onleyadjust it in the Config, per class
             // Sampled once at construction, so a log level raised later at runtime does not turn

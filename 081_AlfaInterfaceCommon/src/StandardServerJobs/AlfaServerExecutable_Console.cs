@@ -46,7 +46,7 @@ namespace AlfaInterfaceCommon.StandardServerJobs
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.EXE, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
                 }
                 // test minimum value
                 if (this.idleTime <= 60)
@@ -160,7 +160,7 @@ namespace AlfaInterfaceCommon.StandardServerJobs
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.EXE, exc.Message, exc);
+                LogHelper.WriteDebug(LogSubjects.Application, exc.Message, exc);
                 return false;
             }
         }
@@ -177,7 +177,7 @@ namespace AlfaInterfaceCommon.StandardServerJobs
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.EXE, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Application, ex.Message, ex);
             }
         }
 

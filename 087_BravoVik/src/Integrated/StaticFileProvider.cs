@@ -26,7 +26,7 @@ namespace BravoVik.Integrated
 
         public StaticFileProvider(IBriritorLoggerFactory loggerFactory, AlfaModelSourceUtils msUtils, IOptions<BriritorPresentationSessionServiceOptions> presentationSessionServiceOptions, IRuntimePathManager runtimePathManager)
         {
-            _logger = loggerFactory.CreateLogger<StaticFileProvider>(QuanoLix.LogSubjects.METADATA);
+            _logger = loggerFactory.CreateLogger<StaticFileProvider>(QuanoLix.LogSubjects.Model);
             _msUtils = msUtils;
             _presentationSessionServiceOptions = presentationSessionServiceOptions;
             _runtimePathManager = runtimePathManager;
@@ -45,7 +45,7 @@ namespace BravoVik.Integrated
 
 
             //Try search icon in TorlafenModelSource.IconManager.GetIcon('icon general name', 'icon type')
-            if (name is not null && iconType != AlfaIconType.content)
+            if (name is not null && iconType != AlfaIconType.HelpContentImage)
             {
                 var icon = _msUtils.ModelSource.IconManager.GetIcon(name, iconType);
 

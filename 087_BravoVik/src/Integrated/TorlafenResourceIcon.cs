@@ -62,27 +62,27 @@ namespace BravoVik.Integrated
 
             switch (iconType)
             {
-                case AlfaIconType.small:
+                case AlfaIconType.Small:
                     path = string.Join('/', Prefix, SmallIconsFolderName, fileName);
                     break;
 
-                case AlfaIconType.large:
+                case AlfaIconType.Large:
                     path = string.Join('/', Prefix, LargeIconsFolderName, fileName);
                     break;
 
-                case AlfaIconType.free:
+                case AlfaIconType.Free:
                     path = string.Join('/', Prefix, FreeIconsFolderName, fileName);
                     break;
 
-                case AlfaIconType.imageOriginal:
+                case AlfaIconType.OriginalImage:
                     path = string.Join('/', Prefix, OriginalImagesFolderName, fileName);
                     break;
 
-                case AlfaIconType.htmlContent:
+                case AlfaIconType.HelpContentImage:
                     path = string.Join('/', Prefix, HelpContentImagesFolderName, fileName);
                     break;
 
-                case AlfaIconType.svg:
+                case AlfaIconType.SVG:
                     path = string.Join('/', Prefix, SVGPicturesFolderName, fileName);
                     break;
                 default:

@@ -31,7 +31,7 @@ namespace BravoVik.Model
             try
             {
                 /// Tells to TorlafenRunTimeEnv that runtime is running in the context of the resource service
-                AlfaRunTimeEnv.AlfaMode = AlfaMode.ResourceServices;
+                AlfaRunTimeEnv.AlfaMode = AlfaMode.WebService;
 
                 // init conf files /////////
                 AlfaRunTimeEnv.InitFromRuntimeConfiguration(_runtimePathManager, _serviceProvider);
@@ -53,7 +53,7 @@ namespace BravoVik.Model
             {
                 try
                 {
-                    LogHelper.WriteDebug(LogSubjects.WEB_SERVICE, "Open Main Model Source");
+                    LogHelper.WriteDebug(LogSubjects.REST, "Open Main Model Source");
 
                     string appId = _serviceProvider.GetRequiredService<IApplicationUniqueIDProvider>().ApplicationUniqueID;
                     _modelSource = CreateLocalModelSourceInstance(anAlias, appId);
@@ -61,7 +61,7 @@ namespace BravoVik.Model
                     AlfaRunTimeEnv.InitReportExecutionTimeout(anAlias);
 
                     /// Initializes runtime translations:
-                    LogHelper.WriteDebug(LogSubjects.WEB_SERVICE, "Initialize Translations");
+                    LogHelper.WriteDebug(LogSubjects.REST, "Initialize Translations");
 
                     Tr.InitRuntimeTranslation(_modelSource);
 
@@ -69,7 +69,7 @@ namespace BravoVik.Model
 
                     _modelSource.SetDefaultCulture();
 
-                    AlfaRunTimeEnv.AlfaMode = AlfaMode.ResourceServices;
+                    AlfaRunTimeEnv.AlfaMode = AlfaMode.WebService;
                     AlfaRunTimeEnv.ModelSource = _modelSource;
                     AlfaRunTimeEnv.Alias = anAlias;
                     _modelSource.AlfaProduct = AlfaProducts.Briritor;

@@ -60,7 +60,7 @@ namespace PrideRen.UIThemes.Models
 
     public class UIStyleAttributeGrid : UIGrid, IUIStyleAttributeGrid
     {
-        public UIStyleAttributeValueType Type { get; set; } = UIStyleAttributeValueType.TEXT;
+        public UIStyleAttributeValueType Type { get; set; } = UIStyleAttributeValueType.String;
         public object Value { get; set; } = string.Empty;
         public string Description { get; set; } = string.Empty;
         public int Order { get; set; } = -1;
@@ -235,7 +235,7 @@ namespace PrideRen.UIThemes.Models
         {
             if (aMS.ThemeManager.Themes.HasGroup(Reference))
             {
-                throw new AlfaSolutionException(AlfaError.StyleGroupCanNotDeleteBecauseItIsUsedInTheme.GetDescription());
+                throw new AlfaSolutionException(AlfaError.UI_Group_Delete.GetDescription());
             }
 
             AlfaRefArray arrReferences = new AlfaRefArray();

@@ -453,7 +453,7 @@ namespace GaldaTo
 
                             // Insert RefStr to make objects comparable to 'current' context.
                             string refColName = sm.GetObjectQualifiedProperty("RefStr");
-                            auditObjectsDs.AddColumn(refColName, AlfaValueType.Str, false);
+                            auditObjectsDs.AddColumn(refColName, AlfaValueType.String, false);
                             for (int j = 0; j < auditObjectsDs.Count; ++j)
                             {
                                 AlfaReference objRefTemp = auditObjectsDs[j].Reference;

@@ -391,7 +391,7 @@ public abstract class ObjectChangesJob : AlfaExecutable
 			{
 				switch (lval.Type)
 				{
-					case AlfaValueType.AlfaString:
+					case AlfaValueType.String:
 						{
 							AlfaStrArray laStrEx = lexlusionRuleDetail.ExcludedValues;
 							string lstrVal = ((AlfaStrValue)lval).Datum;
@@ -403,7 +403,7 @@ public abstract class ObjectChangesJob : AlfaExecutable
 							break;
 						}
 
-					case AlfaValueType.AlfaText:
+					case AlfaValueType.Text:
 						{
 							AlfaStrArray laStrEx = lexlusionRuleDetail.ExcludedValues;
 							string ltxtVal = ((AlfaTextValue)lval).Datum;
@@ -415,7 +415,7 @@ public abstract class ObjectChangesJob : AlfaExecutable
 							break;
 						}
 
-					case AlfaValueType.AlfaStringC:
+					case AlfaValueType.StringArray:
 						{
 							AlfaStrArray laStrEx = lexlusionRuleDetail.ExcludedValues;
 							// A multi-valued string matches when all of its values appear among
@@ -429,8 +429,8 @@ public abstract class ObjectChangesJob : AlfaExecutable
 							break;
 						}
 
-					case AlfaValueType.AlfaDate:
-					case AlfaValueType.AlfaDateTime:
+					case AlfaValueType.Date:
+					case AlfaValueType.DateTime:
 						{
 							AlfaStrArray laDtEx = lexlusionRuleDetail.ExcludedValues;
 							DateTime ldtVal = ((AlfaDateTimeValue)lval).Datum;
@@ -459,7 +459,7 @@ public abstract class ObjectChangesJob : AlfaExecutable
 							break;
 						}
 
-					case AlfaValueType.AlfaDateTimeC:
+					case AlfaValueType.DateTimeArray:
 						{
 							AlfaStrArray laDtEx = lexlusionRuleDetail.ExcludedValues;
 							AlfaDTArray ladtVal = ((AlfaDateTimeCValue)lval).Datum;
@@ -497,7 +497,7 @@ public abstract class ObjectChangesJob : AlfaExecutable
 							break;
 						}
 
-					case AlfaValueType.AlfaBool:
+					case AlfaValueType.Boolean:
 						{
 							AlfaStrArray laBlEx = lexlusionRuleDetail.ExcludedValues;
 							bool lBlVal = ((AlfaBoolValue)lval).Datum;
@@ -523,7 +523,7 @@ public abstract class ObjectChangesJob : AlfaExecutable
 							break;
 						}
 
-					case AlfaValueType.AlfaInteger:
+					case AlfaValueType.Integer:
 						{
 							AlfaStrArray laBlEx = lexlusionRuleDetail.ExcludedValues;
 							int lIntVal = ((AlfaIntValue)lval).Datum;
@@ -549,7 +549,7 @@ public abstract class ObjectChangesJob : AlfaExecutable
 							break;
 						}
 
-					case AlfaValueType.AlfaIntegerC:
+					case AlfaValueType.IntegerArray:
 						{
 							AlfaStrArray laBlEx = lexlusionRuleDetail.ExcludedValues;
 							AlfaIntArray lintVal = ((AlfaIntCValue)lval).Datum;
@@ -584,7 +584,7 @@ public abstract class ObjectChangesJob : AlfaExecutable
 							break;
 						}
 
-					case AlfaValueType.AlfaReal:
+					case AlfaValueType.Real:
 						{
 							AlfaStrArray laBlEx = lexlusionRuleDetail.ExcludedValues;
 							double lRealVal = ((AlfaRealValue)lval).Datum;
@@ -610,7 +610,7 @@ public abstract class ObjectChangesJob : AlfaExecutable
 							break;
 						}
 
-					case AlfaValueType.AlfaRealC:
+					case AlfaValueType.RealArray:
 						{
 							AlfaStrArray laBlEx = lexlusionRuleDetail.ExcludedValues;
 							AlfaRealArray lrealVal = ((AlfaRealCValue)lval).Datum;

@@ -79,7 +79,7 @@ namespace GaldaTo
 			string mess = string.Format(SolTr.Translate("{0} active monitor(s) of '{1}' have been found"), dsMonitor.Count, MonitorClassName);
 			Cntx.LogWriter.WriteInfo(mess);
 
-			LogHelper.WriteDebug(LogSubjects.IntegratedLogs, mess);
+			LogHelper.WriteDebug(LogSubjects.General, mess);
 
 			int runMonitorCount = 0;
 
@@ -271,7 +271,7 @@ namespace GaldaTo
 				lw.WriteInfo(SolTr.Translate("--- Monitor: ") + monitorName + " : " +
 							 SolTr.Translate("An email has been sent to: ") + pi.Name + SolTr.Translate(" Email:") + receiverMail);
 
-				LogHelper.WriteDebug(LogSubjects.IntegratedLogs, SolTr.Translate("--- Monitor: ") + monitorName + " : " +
+				LogHelper.WriteDebug(LogSubjects.General, SolTr.Translate("--- Monitor: ") + monitorName + " : " +
 							SolTr.Translate("An email has been sent to: ") + pi.Name + SolTr.Translate(" Email:") + receiverMail);
 			}
 			

@@ -43,18 +43,18 @@ namespace ITPlanSolution.Helpers
             AlfaDataSet lDs = null;
             // The restricted model source must be released in the finally block, whether the query
             // succeeds or throws.
-            AlfaModelSource lRestrictedMS = aContext.ModelSource.GetMSForSpecificDbAccess(AlfaDbRestrictedUserType.LIST, aReport);
+            AlfaModelSource lRestrictedMS = aContext.ModelSource.GetMSForSpecificDbAccess(AlfaDbRestrictedUserType.Report, aReport);
             try
             {
                 lDs = lRestrictedMS.GetDataSet(aQuery);
             }
             catch (Exception e)
             {
-                LogHelper.WriteError(LogSubjects.UI, e.Message, e);
+                LogHelper.WriteError(LogSubjects.Presentation, e.Message, e);
                 // Under a restricted source any failure surfaces as a denied-execution error and
                 // the original is only logged; otherwise the exception is rethrown unchanged.
                 if (lRestrictedMS is AlfaDbRestrictedModelSource)
-                    throw new AlfaDBException(AlfaError.ME_BriritorQueryFunctionExecutionDenied);
+                    throw new AlfaDBException(AlfaError.DB_USER_REPORTEXECUTION_DENIED);
                 else
                     throw;
             }
@@ -99,16 +99,16 @@ namespace ITPlanSolution.Helpers
             query.Mandates = aContext.UserMandateMask;
 
             AlfaDataSet ds = null;
-            AlfaModelSource lRestrictedMS = aContext.ModelSource.GetMSForSpecificDbAccess(AlfaDbRestrictedUserType.LIST, aReport);
+            AlfaModelSource lRestrictedMS = aContext.ModelSource.GetMSForSpecificDbAccess(AlfaDbRestrictedUserType.Report, aReport);
             try
             {
                 ds = lRestrictedMS.GetDataSet(query);
             }
             catch (Exception e)
             {
-                LogHelper.WriteError(LogSubjects.UI, e.Message, e);
+                LogHelper.WriteError(LogSubjects.Presentation, e.Message, e);
                 if (lRestrictedMS is AlfaDbRestrictedModelSource)
-                    throw new AlfaDBException(AlfaError.ME_BriritorQueryFunctionExecutionDenied);
+                    throw new AlfaDBException(AlfaError.DB_USER_REPORTEXECUTION_DENIED);
                 else
                     throw;
             }
@@ -127,7 +127,7 @@ namespace ITPlanSolution.Helpers
         /// </summary>
         public static AlfaDataSet GetDataSet_NativeSql(AlfaPresentationObject anObject, AlfaReport aReport, AlfaReference aBaseRef, IAlfaContext aContext)
         {
-            CustomReportExecutor lExec = (new CustomReportExecutor(aContext.ModelSource, AlfaDbRestrictedUserType.LIST, aReport)
+            CustomReportExecutor lExec = (new CustomReportExecutor(aContext.ModelSource, AlfaDbRestrictedUserType.Report, aReport)
             {
                 AutoWildCard = aContext.ModelSource.SearchManager.AutoWildCard
             });
@@ -231,7 +231,7 @@ namespace ITPlanSolution.Helpers
                                                             bool bRemoveRefColumn)
         {
             return (new CustomReportExecutor(aMs,
-                                            AlfaDbRestrictedUserType.LIST,
+                                            AlfaDbRestrictedUserType.Report,
                                             aReport)
             {
                 AutoWildCard = aMs.SearchManager.AutoWildCard,

@@ -38,7 +38,7 @@ namespace ITPlan
             }
             catch (Exception anException)
             {
-                aView.ErrorState.Set(anException, AppError.EditHandler);
+                aView.ErrorState.Set(anException, AppError.Error);
             }
         }
 
@@ -67,7 +67,7 @@ namespace ITPlan
             }
             catch (Exception anException)
             {
-                aView.ErrorState.Set(anException, AppError.EditHandler);
+                aView.ErrorState.Set(anException, AppError.Error);
             }
         }
 
@@ -114,7 +114,7 @@ namespace ITPlan
             }
             catch (Exception anException)
             {
-                aView.ErrorState.Set(anException, AppError.EditHandler);
+                aView.ErrorState.Set(anException, AppError.Error);
             }
         }
     }

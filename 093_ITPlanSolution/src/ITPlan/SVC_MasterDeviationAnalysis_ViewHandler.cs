@@ -35,7 +35,7 @@ namespace ITPlan
             }
             catch (Exception anException)
             {
-                anObject.ErrorState.Set(anException, AppError.EditHandler);
+                anObject.ErrorState.Set(anException, AppError.Error);
             }
         }
 
@@ -59,7 +59,7 @@ namespace ITPlan
             }
             catch (Exception anException)
             {
-                anObject.ErrorState.Set(anException, AppError.EditHandler);
+                anObject.ErrorState.Set(anException, AppError.Error);
             }
         }
 

@@ -217,7 +217,7 @@ namespace ITPlanCompliance
 					continue;
 
 				AlfaProperty prp = aGateInst.Class.GlobalProperties[i];
-				if (prp.Type == AlfaValueType.Composition)
+				if (prp.Type == AlfaValueType.Reference)
 				{
 					AlfaRefArray refs = aGateInst.Properties[i].GetReferences();
 					for (int r = 0; r < refs.Count; r++)

@@ -278,7 +278,7 @@ namespace ITPlanCompliance
 		{
 			String submitScript = @"http://alfaprog.html/?Navigate_OpenObjectView=" + aDocRef;
 
-			if (AlfaRunTimeEnv.AlfaMode == AlfaMode.Urm2)
+			if (AlfaRunTimeEnv.AlfaMode == AlfaMode.Standalone)
 			{
 				anElement = @"<span style=""text-decoration:underline;color:Blue;cursor:hand;"" onclick=""var ff=window.frameElement; ff.eventargument='" +
 						submitScript + @"'; ff.click();"" " + @">" + WebUtility.HtmlEncode(aName) + "</span>";

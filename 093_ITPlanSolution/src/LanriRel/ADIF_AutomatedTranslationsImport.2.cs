@@ -57,7 +57,7 @@ public partial class ADIF_AutomatedTranslationsImport: AlfaExecutable
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.GENERAL, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                 anImport.LogWriter.WriteError(string.Format(errmsg, ex.Message, aClass.Name));
             }
         }
@@ -84,13 +84,13 @@ public partial class ADIF_AutomatedTranslationsImport: AlfaExecutable
                     bToTranslateRT = bValHtmlLen;
                     textTypes.Add(AlfaTranslationManager.AlfaTranslatableTextTypes.RichText.ToString());
                 }
-                textTypes.Add(AlfaTranslationManager.AlfaTranslatableTextTypes.S.ToString());
+                textTypes.Add(AlfaTranslationManager.AlfaTranslatableTextTypes.PlainText.ToString());
                 foreach (string textType in textTypes)
                 {
                     // The formatted column is passed alongside only on the plain-text pass, and
                     // only when the HTML length check is on. The rich-text pass itself never sets
                     // bHandleRT.
-                    bool bHandleRT = bToTranslateRT && textType == AlfaTranslationManager.AlfaTranslatableTextTypes.S.ToString();
+                    bool bHandleRT = bToTranslateRT && textType == AlfaTranslationManager.AlfaTranslatableTextTypes.PlainText.ToString();
                     for (int idx1 = 0; idx1 < cultures.Count; idx1++)
                     {
                         int cultureNr = cultures[idx1];
@@ -170,7 +170,7 @@ public partial class ADIF_AutomatedTranslationsImport: AlfaExecutable
                                                     // int.MaxValue acts as "unbounded" for
                                                     // ExecuteUpdate.
                                                     int propSize = int.MaxValue;
-                                                    if (aProps[propIdx].Type == AlfaValueType.STRING)
+                                                    if (aProps[propIdx].Type == AlfaValueType.String)
                                                     {
                                                         propSize = aProps[propIdx].Size;
                                                     }
@@ -286,7 +286,7 @@ public partial class ADIF_AutomatedTranslationsImport: AlfaExecutable
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.GENERAL, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
                     anImport.LogWriter.WriteError(string.Format(SolTr.Translate("An error has occurred updating automated data translations:\t'{0}'\tfor the class:\t'{1}'."), ex.Message, aClass.Name));
                 }
             }
@@ -303,7 +303,7 @@ public partial class ADIF_AutomatedTranslationsImport: AlfaExecutable
 
                     bool bHasRT = false;
                     List<string> textTypes = new List<string>();
-                    textTypes.Add(AlfaTranslationManager.AlfaTranslatableTextTypes.S.ToString());
+                    textTypes.Add(AlfaTranslationManager.AlfaTranslatableTextTypes.PlainText.ToString());
                     if (aClass.GetEffectiveHasRichText(aProps[propIdx]))
                     {
                         textTypes.Add(AlfaTranslationManager.AlfaTranslatableTextTypes.RichText.ToString());
@@ -330,7 +330,7 @@ public partial class ADIF_AutomatedTranslationsImport: AlfaExecutable
                                 sql = sql + aProps[propIdx].TechName + prop + " AS \"" + cultures[argIdx] + "\" ";
                                 if (bHasRT)
                                 {
-                                    if (textType== AlfaTranslationManager.AlfaTranslatableTextTypes.S.ToString())
+                                    if (textType== AlfaTranslationManager.AlfaTranslatableTextTypes.PlainText.ToString())
                                     {
                                         string? propRT = AlfaTranslationManager.GetDBColNameSufix(defaultMMCulture, cultures[argIdx], true);
                                         sql = sql + "," + aProps[propIdx].TechName + propRT + " AS \"" + cultures[argIdx] + "TMPRT\" ";
@@ -355,7 +355,7 @@ public partial class ADIF_AutomatedTranslationsImport: AlfaExecutable
                                 sql = sql + ", " + aProps[propIdx].TechName + prop + " AS \"" + cultures[argIdx] + "\" ";
                                 if (bHasRT)
                                 {
-                                    if (textType == AlfaTranslationManager.AlfaTranslatableTextTypes.S.ToString())
+                                    if (textType == AlfaTranslationManager.AlfaTranslatableTextTypes.PlainText.ToString())
                                     {
                                         string? propRT = AlfaTranslationManager.GetDBColNameSufix(defaultMMCulture, cultures[argIdx], true);
                                         sql = sql + "," + aProps[propIdx].TechName + propRT + " AS \"" + cultures[argIdx] + "TMPRT\" ";
@@ -409,7 +409,7 @@ public partial class ADIF_AutomatedTranslationsImport: AlfaExecutable
                         // SQL Server creates the staging table with SELECT ... INTO, while other
                         // drivers wrap the statement in CREATE TABLE ... AS further down. The INTO
                         // must sit before FROM.
-                        if (base.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SQL_SERVER)
+                        if (base.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         {
                             sql = sql + " INTO "+tmpTable+" ";
                         }
@@ -467,7 +467,7 @@ public partial class ADIF_AutomatedTranslationsImport: AlfaExecutable
                                 first = maxInstId + 1;
                             }
 
-                            if (base.Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SQL_SERVER)
+                            if (base.Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.SqlServer)
                             {
                                 sqlExec = " CREATE TABLE " + tmpTable + " AS " + sqlExec;
                             }
@@ -498,7 +498,7 @@ public partial class ADIF_AutomatedTranslationsImport: AlfaExecutable
                                                 // translation service.
                                                 sql10 = sql10 + " DELETE FROM " + tmpTable + " \r\n";
                                                 sql10 =sql10+ " WHERE EXISTS(  \r\n";
-                                                if (this.instCountDB.Alias.DatabaseDriver == AlfaDbDriverType.SQL_SERVER)
+                                                if (this.instCountDB.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                                 {
                                                     // SQL Server compares with = and builds the prefix
                                                     // pattern with +. The other drivers use LIKE and ||
@@ -577,7 +577,7 @@ public partial class ADIF_AutomatedTranslationsImport: AlfaExecutable
 
                                                     if (bHasRT)
                                                     {
-                                                        if (textType == AlfaTranslationManager.AlfaTranslatableTextTypes.S.ToString())
+                                                        if (textType == AlfaTranslationManager.AlfaTranslatableTextTypes.PlainText.ToString())
                                                         {
                                                             string toData = ds.GetString(row, from.ToString() + "TMPRT");
                                                             // Formatted text longer than the active service's

@@ -74,10 +74,10 @@ namespace ITPlanSolution
                         // Short text is always renewed; rich text only when the class reports rich
                         // text for this property, and each type has its own column suffix.
                         List<string> lst = new List<string>();
-                        lst.Add(AlfaTranslationManager.AlfaTranslatableTextTypes.AlfaShortText.ToString());
+                        lst.Add(AlfaTranslationManager.AlfaTranslatableTextTypes.PlainText.ToString());
                         if (aClass.GetEffectiveHasRichText(aProps[i]))
                         {
-                            lst.Add(AlfaTranslationManager.AlfaTranslatableTextTypes.AlfaRichText.ToString());
+                            lst.Add(AlfaTranslationManager.AlfaTranslatableTextTypes.RichText.ToString());
                         }
 
                         foreach (string sTextType in lst)
@@ -110,7 +110,7 @@ namespace ITPlanSolution
                                     sDate += " 1 = 1 ";
                                 }
 
-                                string sTTSufix = AlfaTranslationManager.GetDBColNameSufix(defaultMMCulture, cultures[j], (sTextType == AlfaTranslationManager.AlfaTranslatableTextTypes.AlfaRichText.ToString()));
+                                string sTTSufix = AlfaTranslationManager.GetDBColNameSufix(defaultMMCulture, cultures[j], (sTextType == AlfaTranslationManager.AlfaTranslatableTextTypes.RichText.ToString()));
 
                                 // The first culture opens each WHEN branch and later cultures
                                 // extend it with AND, so each branch tests all cultures at once.
@@ -247,7 +247,7 @@ namespace ITPlanSolution
                                         "(\r\n" +
                                         "REFSTR " + anImportDatabase.GetColumnTypeSqlName(AlfaDbColumnType.Text, 20, false) + ", \r\n" +
                                         "TO_FIELD " + anImportDatabase.GetColumnTypeSqlName(AlfaDbColumnType.Text, 30, false) + ", \r\n" +
-                                        "TEMP_TRANSLATION " + anImportDatabase.GetColumnTypeSqlName(AlfaDbColumnType.BigText, 0, false) + ")";
+                                        "TEMP_TRANSLATION " + anImportDatabase.GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, false) + ")";
 
                                     strId = AlfaGuid.New().Replace("-", "").Substring(0, 25);
                                     string tmpTable2 = "TMP_" + strId;
@@ -259,7 +259,7 @@ namespace ITPlanSolution
                                         "(\r\n" +
                                         "REFSTR " + anImportDatabase.GetColumnTypeSqlName(AlfaDbColumnType.Text, 20, false) + ", \r\n" +
                                         "COMPUTED_TRANSLATION " + anImportDatabase.GetColumnTypeSqlName(AlfaDbColumnType.Text, 400, false) + ", \r\n" +
-                                        "TEMP_TRANSLATION " + anImportDatabase.GetColumnTypeSqlName(AlfaDbColumnType.BigText, 0, false) + ")";
+                                        "TEMP_TRANSLATION " + anImportDatabase.GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, false) + ")";
 
                                     instCountDB.ExecuteSql(tmpTable2Create);
                                     instCountDB.ExecuteSql(tmpTable2Create2);
@@ -390,7 +390,7 @@ namespace ITPlanSolution
                                                                             if (sIsAuto == "S" && sUpdate == "S")
                                                                             {
                                                                                 string sCol = aProps[i].TechName;
-                                                                                string sTTtoSufix = AlfaTranslationManager.GetDBColNameSufix(defaultMMCulture, to_culture, (sTextType == AlfaTranslationManager.AlfaTranslatableTextTypes.AlfaRichText.ToString()));
+                                                                                string sTTtoSufix = AlfaTranslationManager.GetDBColNameSufix(defaultMMCulture, to_culture, (sTextType == AlfaTranslationManager.AlfaTranslatableTextTypes.RichText.ToString()));
                                                                                 sCol += sTTtoSufix;
                                                                                 bool bPublish = false;
                                                                                 // Publishing is requested only in bulk mode, not
@@ -441,7 +441,7 @@ namespace ITPlanSolution
                                                                                 else
                                                                                 {
                                                                                     sTrForTarget2 = "'" + sTrForTarget + "'";
-                                                                                    if (anImportDatabase.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                                                                                    if (anImportDatabase.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                                                                     {
                                                                                         // The N prefix makes SQL Server read the literal as
                                                                                         // Unicode, so non-Latin translations keep their
@@ -456,7 +456,7 @@ namespace ITPlanSolution
 
                                                                                 string toComputedTranslation = "";
                                                                                 string stmpSrc = sTrForTarget;
-                                                                                if (instCountDB.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                                                                                if (instCountDB.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                                                                 {
                                                                                     // The computed form swaps '[' (SQL Server) or '_'
                                                                                     // (other drivers) for '%'. It is applied after quote
@@ -481,7 +481,7 @@ namespace ITPlanSolution
                                                                                 else
                                                                                 {
                                                                                     toComputedTranslation = "'" + stmpSrc + "'";
-                                                                                    if (anImportDatabase.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                                                                                    if (anImportDatabase.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                                                                     {
                                                                                         toComputedTranslation = "N" + toComputedTranslation;
                                                                                     }
@@ -547,7 +547,7 @@ namespace ITPlanSolution
                                     string sSqlText = "TEMP_TRANSLATION";
                                     if (aProps[i].Type == AlfaValueType.Text)
                                     {
-                                        if (anImportDatabase.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                                        if (anImportDatabase.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                         {
                                             sSqlText = "SUBSTRING(TEMP_TRANSLATION,0," + (aProps[i].Size + 1).ToString() + ")";
                                         }
@@ -561,7 +561,7 @@ namespace ITPlanSolution
                                     {
                                         string toUpdateCol = toFieldsUpdated[j];
                                         string sSql5 = " UPDATE " + aClass.DBTableName + " ";
-                                        if (anImportDatabase.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                                        if (anImportDatabase.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                         {
                                             // The temporary table can hold several rows for one
                                             // record and column, so TOP 1 (ROWNUM < 2 on other
@@ -592,7 +592,7 @@ namespace ITPlanSolution
 
 
 
-                                    if (anImportDatabase.Alias.DatabaseDriver == AlfaDbDriverType.MsSql)
+                                    if (anImportDatabase.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                     {
                                         sSql6 = sSql6 + " TRANSLATION = (SELECT TOP 1 TEMP_TRANSLATION FROM " + tmpTable2 + " WHERE REFSTR = ALFA_INSTANCE_VOCABULARY.REFSTR)";
                                         sSql6 = sSql6 + " , COMPUTED_TRANSLATION = (SELECT TOP 1 COMPUTED_TRANSLATION FROM " + tmpTable2 + " WHERE REFSTR = ALFA_INSTANCE_VOCABULARY.REFSTR)";

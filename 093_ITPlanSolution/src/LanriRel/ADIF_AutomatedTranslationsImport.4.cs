@@ -45,13 +45,13 @@ namespace ITPlanSolution
                 string sqlQuery = $"";
                 // Access has no CREATE TABLE AS, so for that driver the table is created with
                 // SELECT INTO placed after the select list instead.
-                if (this.Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MSACCESSDRIVER)
+                if (this.Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Access)
                 {
                     sqlQuery +=" CREATE TABLE "+temporary_table+" AS \r\n";
                 }
 
                 sqlQuery += " SELECT TMP.* \r\n";
-                if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSACCESSDRIVER)
+                if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Access)
                 {
                     sqlQuery +=" INTO "+temporary_table+" \r\n";
                 }
@@ -65,7 +65,7 @@ namespace ITPlanSolution
                 // with a length of 51 starting at position 0.
                 if (propSize != int.MaxValue && propSize != int.MinValue)
                 {
-                    if (this.Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MSACCESSDRIVER)
+                    if (this.Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Access)
                     {
                         sqlQuery+=" SUBSTR(T.TRANSLATION,0," + propSize.ToString()+") AS TRANSLATION, ";
                     }
@@ -86,7 +86,7 @@ namespace ITPlanSolution
                 sqlQuery +=" T.REFSTR, "+instIdQueryMSAccess+" AS INST_ID, C.REFSTR AS INST_REFSTR \r\n";
 
                 sqlQuery +="FROM ALFA_INSTANCE_VOCABULARY T, "+DBTableName+" C \r\n";
-                if (this.Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MSACCESSDRIVER)
+                if (this.Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Access)
                 {
                     // The two LIKE conditions both have to hold: the value must match ORIGINAL as
                     // a pattern and also begin with COMPUTED_ORIGINAL.
@@ -115,7 +115,7 @@ namespace ITPlanSolution
                 sqlQuery +="AND C."+original+" IS NOT NULL \r\n";
                 // Access can store empty strings that are not NULL, so they are excluded
                 // explicitly on that driver.
-                if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSACCESSDRIVER)
+                if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Access)
                     sqlQuery +=" AND C."+original+" != '' \r\n";
 
                 // In the normal step only empty translation columns are filled; the
@@ -123,14 +123,14 @@ namespace ITPlanSolution
                 if (!bTranslationToPrimaryStep)
                 {
                     sqlQuery +="AND (C."+translation+" IS NULL \r\n";
-                    if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSACCESSDRIVER)
+                    if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Access)
                         sqlQuery +=" OR C."+translation+" = ''  \r\n";
 
                     sqlQuery +=" )  \r\n";                
                 }
 
                 sqlQuery+="AND T.TRANSLATION IS NOT NULL AND T.COMPUTED_TRANSLATION IS NOT NULL  \r\n";
-                if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSACCESSDRIVER)
+                if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Access)
                     sqlQuery+=" AND T.TRANSLATION != '' AND T.COMPUTED_TRANSLATION != '' \r\n";
 
                 // A single instance reference limits the query to that row; without one, the block
@@ -151,7 +151,7 @@ namespace ITPlanSolution
 
                 // Oracle gets UNION ALL and the other drivers get UNION, which also removes
                 // duplicate rows between the two branches.
-                if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.ORACLEDRIVER)
+                if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Oracle)
                     sqlQuery+=" UNION ALL \r\n";
                 else
                     sqlQuery+=" UNION \r\n";
@@ -162,7 +162,7 @@ namespace ITPlanSolution
                 sqlQuery+=" SELECT T.TRANSLATION AS ORIGINAL, ";
                 if (propSize != int.MaxValue && propSize != int.MinValue)
                 {
-                    if (this.Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MSACCESSDRIVER)
+                    if (this.Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Access)
                         sqlQuery +=" SUBSTR(T.ORIGINAL,0," + propSize.ToString()+") AS TRANSLATION, ";
                     else
                     {
@@ -175,7 +175,7 @@ namespace ITPlanSolution
                 sqlQuery +=" T.REFSTR, "+instIdQueryMSAccess+" AS INST_ID, C.REFSTR AS INST_REFSTR \r\n";
 
                 sqlQuery +="FROM ALFA_INSTANCE_VOCABULARY T, "+DBTableName+" C \r\n";
-                if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.ORACLEDRIVER)
+                if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Oracle)
                     sqlQuery +="WHERE C."+original+" LIKE T.TRANSLATION \r\n";
                 else
                     sqlQuery +="WHERE C."+original+"=T.TRANSLATION \r\n";
@@ -190,20 +190,20 @@ namespace ITPlanSolution
 
                 sqlQuery +="AND T.FROM_CULTURE = "+toCulture.ToString()+" \r\n";
                 sqlQuery +="AND C."+original+" IS NOT NULL  \r\n";
-                if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSACCESSDRIVER)
+                if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Access)
                     sqlQuery +=" AND C."+original+" != '' \r\n";
 
                 if (!bTranslationToPrimaryStep)
                 {
                     sqlQuery +="AND (C."+translation+" IS NULL  \r\n";
-                    if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSACCESSDRIVER)
+                    if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Access)
                         sqlQuery +=" OR C."+translation+" = ''  \r\n";
 
                     sqlQuery +=" )  \r\n";                
                 }
 
                 sqlQuery+="AND T.ORIGINAL IS NOT NULL AND T.COMPUTED_ORIGINAL IS NOT NULL \r\n";
-                if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSACCESSDRIVER)
+                if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Access)
                     sqlQuery+=" AND T.ORIGINAL != '' AND T.COMPUTED_ORIGINAL != '' \r\n";
 
                 if (! QuanoLix.AlfaReference.IsNullOrEmpty(aInstRef))
@@ -224,7 +224,7 @@ namespace ITPlanSolution
 
                 // On Oracle the count is read back from the temporary table instead of taken from
                 // the return value of the CREATE TABLE AS.
-                if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.ORACLEDRIVER)
+                if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Oracle)
                     iNumCopies = this.Cntx.ModelSource.GetDataSetSql("SELECT COUNT(1) AS A_TOTAL FROM "+temporary_table).GetInt(0,"A_TOTAL");
 
                 // When nothing was copied, no index is created, no update is run, and the result
@@ -257,7 +257,7 @@ namespace ITPlanSolution
                     sqlInnerSelect +="UPDATE  "+DBTableName+"\r\n";
                     sqlInnerSelect +="SET "+translation+" = \r\n";
 
-                    if (this.Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MSACCESSDRIVER)
+                    if (this.Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Access)
                         sqlInnerSelect+=" (SELECT \r\n";
                     else
                         sqlInnerSelect+=" (SELECT TOP 1 \r\n";
@@ -266,14 +266,14 @@ namespace ITPlanSolution
                     sqlInnerSelect+="FROM "+temporary_table+" T \r\n";
 
 
-                    if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.ORACLEDRIVER)
+                    if (this.Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Oracle)
                         sqlInnerSelect +="WHERE "+DBTableName+"."+original+" LIKE T.ORIGINAL \r\n";
                     else
                         sqlInnerSelect +="WHERE "+DBTableName+"."+original+"=T.ORIGINAL \r\n";
 
                     sqlInnerSelect +="AND "+DBTableName+".REFSTR=T.INST_REFSTR \r\n";
 
-                    if (this.Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.MSACCESSDRIVER)
+                    if (this.Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Access)
                     {
                         // ROWNUM < 2 and TOP 1 each keep the subquery to a single row when the
                         // temporary table has several candidates for the same instance.
@@ -413,12 +413,12 @@ namespace ITPlanSolution
                     if( vocabulary == "Standard")
                     {
                         storeOnCustomerVocabulary  = false;
-                        customerImportVocaulary  = AlfaAccessibility.Customer;
+                        customerImportVocaulary  = AlfaAccessibility.Public;
                     }
                     else
                     {
                         storeOnCustomerVocabulary  = true;
-                        customerImportVocaulary   =  AlfaAccessibility.Platform;
+                        customerImportVocaulary   =  AlfaAccessibility.Private;
                     }
 
                     AlfaDBTranslationManager translationManager = new AlfaDBTranslationManager(db.ModelSource);
@@ -628,7 +628,7 @@ namespace ITPlanSolution
                                     db.ModelSource.ExecuteNativeSqlDirect(sqlUpdate);
 
                                     //Update de las comunes
-                                    if(db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSACCESSDRIVER)
+                                    if(db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Access)
                                     {
                                         sqlUpdate =" UPDATE "+aClass.DBTableName+" SET "+objectColumnName+"= (";
 
@@ -664,7 +664,7 @@ namespace ITPlanSolution
                                     // Oracle matches the original through LIKE, the other drivers
                                     // through equality, in line with the lookup inside the SET
                                     // subquery.
-                                    if(db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.ORACLEDRIVER)
+                                    if(db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Oracle)
                                         sqlUpdate+=" EXISTS ( SELECT 1 FROM ALFA_VOCABULARIES WHERE   CULTURE = "+convertToCulture.ToString()+" AND ORIG_CULTURE = "+defaultCulture.ToString()+" AND SOURCE = 'METAMODEL' AND ORIGINAL LIKE "+aClass.DBTableName+"."+origColumnName+" )";
                                     else
                                         sqlUpdate+=" EXISTS ( SELECT 1 FROM ALFA_VOCABULARIES WHERE   CULTURE = "+convertToCulture.ToString()+" AND ORIG_CULTURE = "+defaultCulture.ToString()+" AND SOURCE = 'METAMODEL' AND ORIGINAL = "+aClass.DBTableName+"."+origColumnName+" )";
@@ -679,7 +679,7 @@ namespace ITPlanSolution
                                         // "_1033", without GetDBColNameSufix.
                                         string origColumnName2 =apArray[idx2].TechName+"_"+1033.ToString() ;
 
-										if(db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSACCESSDRIVER)
+										if(db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Access)
 										{
 											sqlUpdate =" UPDATE "+aClass.DBTableName+" SET "+objectColumnName+"= (";
 
@@ -707,7 +707,7 @@ namespace ITPlanSolution
 											sqlUpdate+=" WHERE ";
 
                                             
-										if(db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.ORACLEDRIVER)
+										if(db.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Oracle)
 											sqlUpdate+=" EXISTS ( SELECT 1 FROM ALFA_VOCABULARIES WHERE CULTURE = "+convertToCulture.ToString()+" AND ORIG_CULTURE = "+1033.ToString()+" AND SOURCE = 'METAMODEL' AND ORIGINAL LIKE "+aClass.DBTableName+"."+origColumnName2+" )";
 										else
 											sqlUpdate+=" EXISTS ( SELECT 1 FROM ALFA_VOCABULARIES WHERE CULTURE = "+convertToCulture.ToString()+" AND ORIG_CULTURE = "+1033.ToString()+" AND SOURCE = 'METAMODEL' AND ORIGINAL = "+aClass.DBTableName+"."+origColumnName2+" )";

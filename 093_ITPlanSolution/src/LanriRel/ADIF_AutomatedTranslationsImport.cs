@@ -113,7 +113,7 @@ namespace ITPlanSolution
                         instCountDB.DeleteTableIfExists(sTempTable1);
                         instCountDB.DeleteTableIfExists(sTempTable2);
 												string sSql = "";
-												if(Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.ORACLE)
+												if(Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Oracle)
 												{
 													sSql =" CREATE TABLE "+sTempTable2+" AS \r\n";
 													sSql +=" SELECT T.AUTOMATED_TRANSLATION, T.ORIGINAL, T.TRANSLATION \r\n";
@@ -192,7 +192,7 @@ namespace ITPlanSolution
 												}
                         int iCountRecs = instCountDB.ExecuteSql(sSql);
                         
-                        if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.ORACLE)
+                        if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Oracle)
                         {
 	                        sSql = "";  
 													sSql += " SELECT T.AUTOMATED_TRANSLATION, T.ORIGINAL, T.FROM_CULTURE, T.TO_CULTURE, A.TRANSLATION \r\n";
@@ -272,18 +272,18 @@ namespace ITPlanSolution
                             // trailing '%'. The replaced character is turned into a '%' wildcard.
                             // In SQL Server, SUBSTRING from position 0 with length 401 returns 400
                             // characters. In Oracle, SUBSTR treats position 0 as 1.
-                            if (DB.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL)
+                            if (DB.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                 sSql += "RTRIM(REPLACE(SUBSTRING(TMP1.ORIGINAL,0,401),'[','%')), RTRIM(REPLACE(SUBSTRING(TMP1.TRANSLATION,0,401),'[','%')), ";
                             else
                                 sSql += "RTRIM(REPLACE(SUBSTR(TMP1.ORIGINAL,0,401),'_','%')), RTRIM(REPLACE(SUBSTR(TMP1.TRANSLATION,0,401),'_','%')), ";
                             sSql += " TMP1.FROM_CULTURE, TMP1.TO_CULTURE, TMP1.ALFA_INSTID, TMP1.MANDATEMASK, TMP1.INSTGUID, ";
-                            if (DB.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL)
+                            if (DB.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                                 sSql += " CONCAT('" + aClass.Id.ToString() + "-',CONCAT(TMP1.ALFA_INSTID,'-0')) AS REFSTR \r\n";
                             else
                                 sSql += " '" + aClass.Id.ToString() + "-'||TMP1.ALFA_INSTID||'-0' AS REFSTR \r\n";
                             sSql += " FROM (	 \r\n";
                             sSql += " SELECT TMP.*, ";
-                            if (DB.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL)
+                            if (DB.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                             {
                                 sSql += " " + iStartInstId.ToString() + " + ROW_NUMBER() OVER (ORDER BY TMP.ORIGINAL) AS ALFA_INSTID ";
                                 // A NEWID without dashes is 32 hex characters, so the substring
@@ -315,7 +315,7 @@ namespace ITPlanSolution
                     {
                         // Any other failure for a pair is written to the debug log and then
                         // rethrown, which ends the whole import.
-                        LogHelper.WriteDebug(LogSubjects.ModelAccess, e.Message,
+                        LogHelper.WriteDebug(LogSubjects.Model, e.Message,
                      e, false);
                         throw e;
                     }
@@ -346,7 +346,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-            	  LogHelper.WriteDebug(LogSubjects.ModelAccess, e.Message,
+            	  LogHelper.WriteDebug(LogSubjects.Model, e.Message,
                e, false);       
                 // If the row count cannot be read for a class, the error is logged and only that
                 // class is skipped.
@@ -410,7 +410,7 @@ namespace ITPlanSolution
 				                        instCountDB.DeleteTableIfExists(sTempTable2);
 				                        
 				                        string sSql = "";
-				                        if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL)
+				                        if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
 				                        {
 				                            sSql = sSql + " SELECT T." + vocFromCol + " AS ORIGINAL, T." + vocToCol + " AS TRANSLATION, " + iCulture.ToString() + " FROM_CULTURE, " + iToCulture.ToString() + " TO_CULTURE \r\n";
 				                            sSql += " , ROW_NUMBER() OVER (ORDER BY REFSTR) AS ROWNUM1 ";
@@ -423,13 +423,13 @@ namespace ITPlanSolution
 				                        }
 				                        sSql = sSql + " FROM " + aCurrentClass.DBTableName + " T \r\n";
 				                        // Not check for empty string
-				                        if (Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.ORACLE)
+				                        if (Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Oracle)
 				                            sSql = sSql + " WHERE T." + vocFromCol + " IS NOT NULL AND T." + vocFromCol + " NOT LIKE '' AND T." + vocToCol + " IS NOT NULL AND T." + vocToCol + " NOT LIKE ''   \r\n";
 				                        else
 				                            sSql = sSql + " WHERE T." + vocFromCol + " IS NOT NULL AND T." + vocToCol + " IS NOT NULL \r\n";
 
 				                        // Don't add automated translations already existing in voc 
-				                        if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL)
+				                        if (Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
 				                        {                    
 				                            sSql = sSql + " AND NOT EXISTS (SELECT 1 FROM ALFA_INSTANCE_VOCABULARY WHERE T." + vocFromCol + " LIKE CONCAT(COMPUTED_ORIGINAL,'%') AND ORIGINAL = T." + vocFromCol + " AND FROM_CULTURE = " + iCulture.ToString() + " AND TO_CULTURE = " + iToCulture.ToString() + ") \r\n";
 				                            sSql = sSql + " AND NOT EXISTS (SELECT 1 FROM ALFA_INSTANCE_VOCABULARY WHERE T." + vocFromCol + " LIKE CONCAT(COMPUTED_TRANSLATION,'%') AND TRANSLATION = T." + vocFromCol + " AND FROM_CULTURE = " + iToCulture.ToString() + " AND TO_CULTURE = " + iCulture.ToString() + ") \r\n";
@@ -446,7 +446,7 @@ namespace ITPlanSolution
 				                        // current window.
 				                        sSql = sSql + " AND T.ALFA_INSTID <= " + iPositionInRowNum.ToString();
 				                        int iCountRecs = 0;
-				                        if(Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.ORACLE)
+				                        if(Cntx.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Oracle)
 				                        {
 				                            try
 				                            {
@@ -464,7 +464,7 @@ namespace ITPlanSolution
 				                        iCountRecs = instCountDB.ExecuteSql(sSql);				
 																if (iCountRecs > 0)
 				                        {
-	                        if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.ORACLE)
+	                        if(Cntx.ModelSource.Alias.DatabaseDriver != AlfaDbDriverType.Oracle)
 	                        {
 													sSql = "";  
 													sSql += " SELECT T.ORIGINAL, T.FROM_CULTURE, T.TO_CULTURE, A.TRANSLATION \r\n";
@@ -518,17 +518,17 @@ namespace ITPlanSolution
                         // Rows copied from data tables are stored with AUTOMATED_TRANSLATION set
                         // to 0.
                         sSql += " SELECT " + sCurrentDate + ", 0, TMP1.ORIGINAL, TMP1.TRANSLATION, TMP1.FROM_CULTURE, TMP1.TO_CULTURE, TMP1.ALFA_INSTID, TMP1.MANDATEMASK, TMP1.INSTGUID, ";
-                        if (DB.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL)
+                        if (DB.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                             sSql += "RTRIM(REPLACE(SUBSTRING(TMP1.ORIGINAL,0,401),'[','%')), RTRIM(REPLACE(SUBSTRING(TMP1.TRANSLATION,0,401),'[','%')), ";
                         else
                             sSql += "RTRIM(REPLACE(SUBSTR(TMP1.ORIGINAL,0,401),'_','%')), RTRIM(REPLACE(SUBSTR(TMP1.TRANSLATION,0,401),'_','%')), ";
-                        if (DB.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL)
+                        if (DB.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                             sSql += " CONCAT('" + aClass.Id.ToString() + "-',CONCAT(TMP1.ALFA_INSTID,'-0')) AS REFSTR \r\n";
                         else
                             sSql += " '" + aClass.Id.ToString() + "-'||TMP1.ALFA_INSTID||'-0' AS REFSTR \r\n";
                         sSql += " FROM (	 \r\n";
                         sSql += " SELECT TMP.*, ";
-                        if (DB.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL)
+                        if (DB.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                         {
                             sSql += " " + iStartInstId.ToString() + " + ROW_NUMBER() OVER (ORDER BY TMP.ORIGINAL) AS ALFA_INSTID ";
                             sSql += " , SUBSTRING(REPLACE(CONVERT(varchar(255), NEWID()),'-',''), 0, 33) AS INSTGUID	\r\n";

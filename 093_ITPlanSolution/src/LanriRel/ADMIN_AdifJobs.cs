@@ -297,23 +297,23 @@ namespace ITPlanSolution
 				AlfaDataSet ds = Cntx.CreateDataSet("", "");
 
 				ds.IsTree = true;
-				ds.AddColumn("ALFA_ADIF_SESSION.SESSION_ID", AlfaValueType.STRING, true);
+				ds.AddColumn("ALFA_ADIF_SESSION.SESSION_ID", AlfaValueType.String, true);
 				ds.AddColumn("ALFA_ADIF_SESSION.START_TIME", AlfaValueType.DATE, true);
 				ds.AddColumn("ALFA_ADIF_SESSION.END_TIME", AlfaValueType.DATE, true);
-				ds.AddColumn("ALFA_ADIF_SESSION.STATUS", AlfaValueType.STRING, true);
-				ds.AddColumn("ALFA_ADIF_SESSION.ARGUMENTS", AlfaValueType.STRING, true);
-				ds.AddColumn("ALFA_ADIF_SESSION.EXECUTEDBY", AlfaValueType.STRING, true);
+				ds.AddColumn("ALFA_ADIF_SESSION.STATUS", AlfaValueType.String, true);
+				ds.AddColumn("ALFA_ADIF_SESSION.ARGUMENTS", AlfaValueType.String, true);
+				ds.AddColumn("ALFA_ADIF_SESSION.EXECUTEDBY", AlfaValueType.String, true);
 				if (bAdminMode)
 				{
-					ds.AddColumn("ALFA_ADIF_SESSION.USER_NAME", AlfaValueType.STRING, true);
+					ds.AddColumn("ALFA_ADIF_SESSION.USER_NAME", AlfaValueType.String, true);
 				}
-				ds.AddColumn("TreeNode", AlfaValueType.STRING, true);
-				ds.AddColumn("ALFA_ADIF_SCHEME.NAME", AlfaValueType.STRING, true);
-				ds.AddColumn("ALFA_ADIF_SCHEME.TYPE", AlfaValueType.STRING, true);
-				ds.AddColumn("ALFA_ADIF_SCHEME.GROUP", AlfaValueType.STRING, true);
+				ds.AddColumn("TreeNode", AlfaValueType.String, true);
+				ds.AddColumn("ALFA_ADIF_SCHEME.NAME", AlfaValueType.String, true);
+				ds.AddColumn("ALFA_ADIF_SCHEME.TYPE", AlfaValueType.String, true);
+				ds.AddColumn("ALFA_ADIF_SCHEME.GROUP", AlfaValueType.String, true);
 
 				ds.Info = new AlfaDataSetInfo();
-				ds.TreeInfoType = DSTreeInfoType.TreeInColumns;
+				ds.TreeInfoType = DSTreeInfoType.RowId;
 				
 				ds.Info.TreeLevel = 5;
 				
@@ -554,7 +554,7 @@ namespace ITPlanSolution
 							// Only in admin mode, and only for executable schemes without
 							// mandatory parameters, does the row get the categories that offer the
 							// run actions; OnExecuteAction checks the same rule again.
-							if (bAdminMode && adifScheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.Executable)
+							if (bAdminMode && adifScheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.VisibleExecutable)
 							{
 								// allow executing only scheme with no mandatory arguments
 								if (adifScheme.Parameters.Find(p => p.Mandatory == true) == null)
@@ -678,7 +678,7 @@ namespace ITPlanSolution
 								sRow = gRow.CreateSubRow();
 							}
 							sRow.Reference = scheme.Reference;
-							if (bAdminMode && scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.Executable)
+							if (bAdminMode && scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.VisibleExecutable)
 							{
 								// allow executing only scheme with no mandatory arguments
 								if (scheme.Parameters.Find(p => p.Mandatory == true) == null)
@@ -939,7 +939,7 @@ namespace ITPlanSolution
 						}
 						// Same rule as the tree: only executable schemes without mandatory
 						// parameters may be started here.
-						if (scheme.AlfaUIBehaviour != AlfaUIBehaviourTypes.Executable ||
+						if (scheme.AlfaUIBehaviour != AlfaUIBehaviourTypes.VisibleExecutable ||
 							scheme.Parameters.Find(p => p.Mandatory == true) != null)
 						{
 							throw new AlfaSolutionException(SolTr.Translate("The selected scheme is not executable."));
@@ -1008,7 +1008,7 @@ namespace ITPlanSolution
 							}
 
 							sArguments.RuntimeTemplateName = sTemplateId;
-							anInfo.NextOperation = ButtonOperation.AlsoButton | ButtonOperation.CreateInstance;
+							anInfo.NextOperation = ButtonOperation.None | ButtonOperation.Create;
 							anInfo.Button.XmlDef = XmlSerializableUtils.WriteXml(sArguments);
 							anInfo.Button.Tag1 = anObject.View.FindControl("SearchButton");
 						}
@@ -1037,12 +1037,12 @@ namespace ITPlanSolution
 						// travels in Tag1 to OnCreateInstance.
 						if (exportScheme.ExportZipRequired() == true)
 						{
-							anInfo.NextOperation = ButtonOperation.AlsoButton;
+							anInfo.NextOperation = ButtonOperation.None;
 
 							AlfaButton button = new AlfaButton();
 							XmlSerializableUtils.CopyTo(anInfo.Button, button);
 							button.EditAfterCreate = true;
-							button.Operation= ButtonOperation.AlsoButton;
+							button.Operation= ButtonOperation.None;
 							button.View = "ALFA_ADIF_EXPORT_Async_Editor";
 							button.ClassName = "CntxADIFEXPORTAsync";
 							button.Transaction = true;
@@ -1051,7 +1051,7 @@ namespace ITPlanSolution
 						}
 						else
 						{
-							if (scheme.AlfaUIBehaviour != AlfaUIBehaviourTypes.Executable ||
+							if (scheme.AlfaUIBehaviour != AlfaUIBehaviourTypes.VisibleExecutable ||
 								scheme.Parameters.Find(p => p.Mandatory == true) != null)
 							{
 								throw new AlfaSolutionException(SolTr.Translate("The selected scheme is not executable."));

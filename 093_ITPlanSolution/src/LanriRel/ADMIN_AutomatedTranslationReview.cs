@@ -126,7 +126,7 @@ namespace ITPlanSolution
             String s = "";
             switch (control.ControlDef.ValueType)
             {
-                case AlfaValueType.Bool:
+                case AlfaValueType.Boolean:
                     Boolean valBool;
                     valBool = aView.GetCntxBoolValue(aCtrlName);
                     s = "N";
@@ -226,7 +226,7 @@ namespace ITPlanSolution
                 dsInd.AddColumn("Data Source", AlfaValueType.String, true);
                 dsInd.AddColumn("TreeNode", AlfaValueType.String, true);
                 dsInd.Info = new AlfaDataSetInfo();
-                dsInd.TreeInfoType = DSTreeInfoType.Normal_LastLevel;
+                dsInd.TreeInfoType = DSTreeInfoType.RowId;
                 dsInd.Info.TreeLevel = 3;
 
                 dsInd.Info.CreateColInfo(SolTr.Translate(" "), dsInd.GetColIndex("TreeNode"), 30);
@@ -608,7 +608,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Fatal);
+                anObject.ErrorState.Set(ex, AppError.FatalAppError);
             }
 
 

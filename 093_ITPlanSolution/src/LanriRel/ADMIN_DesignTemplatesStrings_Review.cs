@@ -160,19 +160,19 @@ namespace ITPlanSolution
 
                 AlfaDataSet outDS = Cntx.CreateDataSet("", "");
                 outDS.IsTree = false;
-                outDS.AddColumn("Original", AlfaValueType.vtText, true);
-                outDS.AddColumn("Length", AlfaValueType.vtInt32, true);
-                outDS.AddColumn("EndsWithBlanks", AlfaValueType.vtBool, true);
-                outDS.AddColumn("ClassName", AlfaValueType.vtString, true);
-                outDS.AddColumn("CS_FILENAME", AlfaValueType.vtString, true);
-                outDS.AddColumn("FieldName", AlfaValueType.vtString, true);
-                outDS.AddColumn("FieldDisplayName", AlfaValueType.vtString, true);
-                outDS.AddColumn("MemberName", AlfaValueType.vtString, true);
-                outDS.AddColumn("CREATE_DATE", AlfaValueType.vtDateTime, true);
-                outDS.AddColumn("REVIEWER", AlfaValueType.vtString, true);
-                outDS.AddColumn("COMMENTS", AlfaValueType.vtText, true);
-                outDS.AddColumn("UPDATE_DATE", AlfaValueType.vtDateTime, true);
-                outDS.AddColumn("REQUIRES_DISCUSSION", AlfaValueType.vtBool, true);
+                outDS.AddColumn("Original", AlfaValueType.Text, true);
+                outDS.AddColumn("Length", AlfaValueType.Integer, true);
+                outDS.AddColumn("EndsWithBlanks", AlfaValueType.Boolean, true);
+                outDS.AddColumn("ClassName", AlfaValueType.String, true);
+                outDS.AddColumn("CS_FILENAME", AlfaValueType.String, true);
+                outDS.AddColumn("FieldName", AlfaValueType.String, true);
+                outDS.AddColumn("FieldDisplayName", AlfaValueType.String, true);
+                outDS.AddColumn("MemberName", AlfaValueType.String, true);
+                outDS.AddColumn("CREATE_DATE", AlfaValueType.DateTime, true);
+                outDS.AddColumn("REVIEWER", AlfaValueType.String, true);
+                outDS.AddColumn("COMMENTS", AlfaValueType.Text, true);
+                outDS.AddColumn("UPDATE_DATE", AlfaValueType.DateTime, true);
+                outDS.AddColumn("REQUIRES_DISCUSSION", AlfaValueType.Boolean, true);
 
                 outDS.Info = new AlfaDataSetInfo();
                 if (vx != null)
@@ -447,7 +447,7 @@ namespace ITPlanSolution
                             }
                         }
 
-                        anInfo.NextOperation = ButtonOperation.RefreshOnlyDataPart;
+                        anInfo.NextOperation = ButtonOperation.Refresh;
                         anInfo.Message = SolTr.Translate("The selected strings have been marked as reviewed.");
                     }
                     break;
@@ -459,7 +459,7 @@ namespace ITPlanSolution
 
                     string msg = SolTr.Translate("Selected instance has been copied.");
                     anInfo.Message = msg;
-                    anInfo.NextOperation = ButtonOperation.RefreshOnlyDataPart;
+                    anInfo.NextOperation = ButtonOperation.Refresh;
                     break;
 
                 /* Copy from master and paste to selected */
@@ -479,7 +479,7 @@ namespace ITPlanSolution
                         pasteMsg = SolTr.Translate("The selected strings have updated.");
                     }
                     anInfo.Message = pasteMsg;
-                    anInfo.NextOperation = ButtonOperation.RefreshOnlyDataPart;
+                    anInfo.NextOperation = ButtonOperation.Refresh;
                     break;
             }
         }
@@ -593,7 +593,7 @@ namespace ITPlanSolution
             catch (Exception x)
             {
                 // Any failure while loading or writing targets is logged and reported as false.
-                LogHelper.WriteDebug(LogSubjects.Cfg, x.Message);
+                LogHelper.WriteDebug(LogSubjects.Settings, x.Message);
                 copied = false;
             }
 

@@ -203,9 +203,9 @@ namespace ITPlanSolution
                 aDataSet.IsTree = true;
 
                 aDataSet.AddColumn("ALFA_EMAIL_BUS.FROM_RECIPIENT", AlfaValueType.String, true);
-                aDataSet.AddColumn("ALFA_EMAIL_BUS.TO_RECIPIENTS", AlfaValueType.StringM, true);
-                aDataSet.AddColumn("ALFA_EMAIL_BUS.CC_RECIPIENTS", AlfaValueType.StringM, true);
-                aDataSet.AddColumn("ALFA_EMAIL_BUS.BCC_RECIPIENTS", AlfaValueType.StringM, true);
+                aDataSet.AddColumn("ALFA_EMAIL_BUS.TO_RECIPIENTS", AlfaValueType.String, true);
+                aDataSet.AddColumn("ALFA_EMAIL_BUS.CC_RECIPIENTS", AlfaValueType.String, true);
+                aDataSet.AddColumn("ALFA_EMAIL_BUS.BCC_RECIPIENTS", AlfaValueType.String, true);
                 aDataSet.AddColumn("ALFA_EMAIL_BUS.SUBJECT", AlfaValueType.String, true);
                 aDataSet.AddColumn("ALFA_EMAIL_BUS.OCCURRENCE_TIME", AlfaValueType.DateTime, true);
                 aDataSet.AddColumn("ALFA_EMAIL_BUS.COMPLETION_TIME", AlfaValueType.DateTime, true);
@@ -216,7 +216,7 @@ namespace ITPlanSolution
                 aDataSet.AddColumn("TreeNode", AlfaValueType.String, true);
 
                 aDataSet.Info = new AlfaDataSetInfo();
-                aDataSet.TreeInfoType = DSTreeInfoType.MultiLevel;
+                aDataSet.TreeInfoType = DSTreeInfoType.RowId;
                 aDataSet.Info.TreeLevel = 1;
 
                 IAlfaClass aClass = Cntx.ModelSource.FindClassByName("ALFA_EMAIL_BUS");
@@ -384,7 +384,7 @@ namespace ITPlanSolution
             {
                 // Any failure, including a missing ALFA_EMAIL_BUS class, is reported as fatal on
                 // the presentation object instead of being thrown.
-                anObject.ErrorState.Set(ex, AppError.Fatal);
+                anObject.ErrorState.Set(ex, AppError.FatalAppError);
             }
 
         }

@@ -115,17 +115,17 @@ namespace ITPlanSolution
                         // Accessibility filter values arrive as translated captions. They are
                         // mapped back to the stored enum names before going into the SQL IN list.
                         // Values matching none of the three captions are passed through unchanged.
-                        if (accessibility == Tr.TranslateMM(AlfaAccessibility.GLOBAL.ToString()))
+                        if (accessibility == Tr.TranslateMM(AlfaAccessibility.Public.ToString()))
                         {
-                            accessibility = AlfaAccessibility.GLOBAL.ToString();
+                            accessibility = AlfaAccessibility.Public.ToString();
                         }
-                        else if (accessibility == Tr.TranslateMM(AlfaAccessibility.MODEL.ToString()))
+                        else if (accessibility == Tr.TranslateMM(AlfaAccessibility.Public.ToString()))
                         {
-                            accessibility = AlfaAccessibility.MODEL.ToString();
+                            accessibility = AlfaAccessibility.Public.ToString();
                         }
-                        else if (accessibility == Tr.TranslateMM(AlfaAccessibility.PUBLIC.ToString()))
+                        else if (accessibility == Tr.TranslateMM(AlfaAccessibility.Public.ToString()))
                         {
-                            accessibility = AlfaAccessibility.PUBLIC.ToString();
+                            accessibility = AlfaAccessibility.Public.ToString();
                         }
                         if (j > 0)
                         {
@@ -144,28 +144,28 @@ namespace ITPlanSolution
                     culture = int.MinValue;
                 }
                 AlfaDataSet dataSet = base.Cntx.CreateDataSet("", "");
-                dataSet.AddColumn("Original", AlfaValueType.TEXT);
-                dataSet.AddColumn("Length", AlfaValueType.INTEGER);
-                dataSet.AddColumn("EndsWithBlanks", AlfaValueType.BOOLEAN);
-                dataSet.AddColumn("Source", AlfaValueType.TEXTMULTI);
-                dataSet.AddColumn("CreateDate", AlfaValueType.DATETIME);
-                dataSet.AddColumn("Obsolete", AlfaValueType.BOOLEAN);
-                dataSet.AddColumn("ObsoleteDate", AlfaValueType.DATETIME);
-                dataSet.AddColumn("DevOwner", AlfaValueType.TEXTMULTI);
-                dataSet.AddColumn("Reviewer", AlfaValueType.TEXTMULTI);
-                dataSet.AddColumn("ReviewComment", AlfaValueType.TEXT);
-                dataSet.AddColumn("ReviewDate", AlfaValueType.DATETIME);
-                dataSet.AddColumn("Implementer", AlfaValueType.TEXTMULTI);
-                dataSet.AddColumn("ImplementedChange", AlfaValueType.TEXT);
-                dataSet.AddColumn("ImplementationComment", AlfaValueType.TEXT);
-                dataSet.AddColumn("ImplementationDate", AlfaValueType.DATETIME);
-                dataSet.AddColumn("ChangeRequested", AlfaValueType.BOOLEAN);
-                dataSet.AddColumn("RequiresDeveloperReview", AlfaValueType.BOOLEAN);
-                dataSet.AddColumn("ProposedChange", AlfaValueType.TEXT);
-                dataSet.AddColumn("Replaces", AlfaValueType.REFERENCE, escape: false);
-                dataSet.AddColumn("NumberOfOccurrences", AlfaValueType.TEXT);
-                dataSet.AddColumn("Accessibility", AlfaValueType.TEXTMULTI);
-                dataSet.AddColumn("ORIG_CULTURE", AlfaValueType.TEXTMULTI);
+                dataSet.AddColumn("Original", AlfaValueType.Text);
+                dataSet.AddColumn("Length", AlfaValueType.Integer);
+                dataSet.AddColumn("EndsWithBlanks", AlfaValueType.Boolean);
+                dataSet.AddColumn("Source", AlfaValueType.Text);
+                dataSet.AddColumn("CreateDate", AlfaValueType.DateTime);
+                dataSet.AddColumn("Obsolete", AlfaValueType.Boolean);
+                dataSet.AddColumn("ObsoleteDate", AlfaValueType.DateTime);
+                dataSet.AddColumn("DevOwner", AlfaValueType.Text);
+                dataSet.AddColumn("Reviewer", AlfaValueType.Text);
+                dataSet.AddColumn("ReviewComment", AlfaValueType.Text);
+                dataSet.AddColumn("ReviewDate", AlfaValueType.DateTime);
+                dataSet.AddColumn("Implementer", AlfaValueType.Text);
+                dataSet.AddColumn("ImplementedChange", AlfaValueType.Text);
+                dataSet.AddColumn("ImplementationComment", AlfaValueType.Text);
+                dataSet.AddColumn("ImplementationDate", AlfaValueType.DateTime);
+                dataSet.AddColumn("ChangeRequested", AlfaValueType.Boolean);
+                dataSet.AddColumn("RequiresDeveloperReview", AlfaValueType.Boolean);
+                dataSet.AddColumn("ProposedChange", AlfaValueType.Text);
+                dataSet.AddColumn("Replaces", AlfaValueType.Reference, escape: false);
+                dataSet.AddColumn("NumberOfOccurrences", AlfaValueType.Text);
+                dataSet.AddColumn("Accessibility", AlfaValueType.Text);
+                dataSet.AddColumn("ORIG_CULTURE", AlfaValueType.Text);
                 dataSet.Info = new AlfaDataSetInfo();
                 // The first three columns stay fixed while scrolling; these are Original, Length
                 // and Trailing Blank, which the ORIGINAL branch below creates together.
@@ -499,7 +499,7 @@ namespace ITPlanSolution
             }
             else
             {
-                anInfo.NextOperation = ButtonOperation.OPEN_LAST_RESULT;
+                anInfo.NextOperation = ButtonOperation.DownloadResultFile;
                 return;
             }
             AlfaRefArray selection = anObject.GetSelection();
@@ -515,7 +515,7 @@ namespace ITPlanSolution
             }
             // POST is set even when nothing was selected, so the confirmation message appears with
             // an empty selection too.
-            anInfo.NextOperation = ButtonOperation.POST;
+            anInfo.NextOperation = ButtonOperation.Postback;
             anInfo.Message = SolTr.Translate("Selected entries have been sent to review.");
         }
 

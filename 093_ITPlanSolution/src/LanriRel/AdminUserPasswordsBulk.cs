@@ -74,28 +74,28 @@ namespace ITPlanSolution
 
       void WriteError(string msg, Exception ex)
       {
-         LogHelper.WriteError(LogSubjects.Solution, msg, ex, false);
+         LogHelper.WriteError(LogSubjects.Application, msg, ex, false);
          if (serverExecutable != null)
             serverExecutable.WriteError(msg);
       }
 
       void WriteInfo(string msg)
       {
-         LogHelper.WriteInfo(LogSubjects.Solution, msg);
+         LogHelper.WriteInfo(LogSubjects.Application, msg);
          if (serverExecutable != null)
             serverExecutable.WriteInfo(msg);
       }
 
       void WriteWarning(string msg)
       {
-         LogHelper.WriteWarning(LogSubjects.Solution, msg);
+         LogHelper.WriteWarning(LogSubjects.Application, msg);
          if (serverExecutable != null)
             serverExecutable.WriteWarning(msg);
       }
 
       void WriteDebug(string msg)
       {
-         LogHelper.WriteDebug(LogSubjects.Solution, msg, null, false);
+         LogHelper.WriteDebug(LogSubjects.Application, msg, null, false);
       }
 
       /// <summary>

@@ -183,7 +183,7 @@ namespace ITPlanSolution
              anInfo.SelectorInfo.SelectableClasses.Add("BusinessService");
              anInfo.SelectorInfo.DataSet = ds;
              anInfo.SelectorInfo.Caption = "Select Service";
-             anInfo.SelectorInfo.SelectorType = AlfaSelectorType.AlfaTableSelector;
+             anInfo.SelectorInfo.SelectorType = AlfaSelectorType.DataSet;
          }
          catch (Exception e)
          {

@@ -73,7 +73,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.Fatal);
+				anObject.ErrorState.Set(x, AppError.FatalAppError);
 			}
 		}
 
@@ -101,7 +101,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.Fatal);
+				anObject.ErrorState.Set(x, AppError.FatalAppError);
 			}
 		}
 
@@ -136,7 +136,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.Fatal);
+				anObject.ErrorState.Set(x, AppError.FatalAppError);
 			}
 		}
 
@@ -179,7 +179,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.Fatal);
+				anObject.ErrorState.Set(x, AppError.FatalAppError);
 			}
 		}
 	}

@@ -118,7 +118,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.Fatal);
+				anObject.ErrorState.Set(x, AppError.FatalAppError);
 			}
 		}
 
@@ -139,7 +139,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.Fatal);
+				anObject.ErrorState.Set(x, AppError.FatalAppError);
 			}
 		}
 	}

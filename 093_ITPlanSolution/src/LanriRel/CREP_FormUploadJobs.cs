@@ -46,7 +46,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.Fatal);
+				anObject.ErrorState.Set(x, AppError.FatalAppError);
 			}
 		}
 
@@ -68,7 +68,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.Fatal);
+				anObject.ErrorState.Set(x, AppError.FatalAppError);
 			}
 		}
 
@@ -105,7 +105,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.Fatal);
+				anObject.ErrorState.Set(x, AppError.FatalAppError);
 			}
 		}
 	}

@@ -53,7 +53,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.Fatal);
+				anObject.ErrorState.Set(x, AppError.FatalAppError);
 			}
 		}
 
@@ -70,7 +70,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.Fatal);
+				anObject.ErrorState.Set(x, AppError.FatalAppError);
 			}
 		}
 
@@ -95,7 +95,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception x)
 			{
-				anObject.ErrorState.Set(x, AppError.Fatal);
+				anObject.ErrorState.Set(x, AppError.FatalAppError);
 			}
 		}
 

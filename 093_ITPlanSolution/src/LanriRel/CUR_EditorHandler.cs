@@ -66,7 +66,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.General);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -79,7 +79,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.General);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -113,7 +113,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.General);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -158,7 +158,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.General);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

@@ -32,7 +32,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.General);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -47,7 +47,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.General);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -62,7 +62,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.General);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

@@ -183,11 +183,11 @@ namespace ITPlanSolution
             
             AlfaDataSetColInfo topLevel = ds.Info.Columns[0];
 
-            ds.AddColumn("Name", AlfaValueType.StringValue, false);
-            ds.AddColumn("SemObject", AlfaValueType.ReferenceValue, false);
-            ds.AddColumn("CostType", AlfaValueType.ReferenceValue, false);
-            ds.AddColumn("CostTypeName", AlfaValueType.StringValue, false);
-            ds.AddColumn("Currency", AlfaValueType.RefImageValue, false);
+            ds.AddColumn("Name", AlfaValueType.String, false);
+            ds.AddColumn("SemObject", AlfaValueType.Reference, false);
+            ds.AddColumn("CostType", AlfaValueType.Reference, false);
+            ds.AddColumn("CostTypeName", AlfaValueType.String, false);
+            ds.AddColumn("Currency", AlfaValueType.RefImage, false);
 
             AlfaDataSetColInfo topSub;
             int iLastFixedCol = 0;
@@ -237,7 +237,7 @@ namespace ITPlanSolution
             }
             ds.Info.FixedColCount = iLastFixedCol;
 
-            ds.Info.Layout = AlfaDataSetLayout.Vertical;
+            ds.Info.Layout = AlfaDataSetLayout.Resizable;
 
             topLevel = ds.Info.Columns[2];
 
@@ -286,8 +286,8 @@ namespace ITPlanSolution
                     string name = mci.Name + "_" + sDate;
                     bool readOnly = mci.ReadOnly | bReadOnly;
                     // create Columns
-                    ds.AddColumn(name, AlfaValueType.RealValue, false);
-                    ds.AddColumn("Ref_" + name, AlfaValueType.ReferenceValue, false);
+                    ds.AddColumn(name, AlfaValueType.Real, false);
+                    ds.AddColumn("Ref_" + name, AlfaValueType.Reference, false);
                     topSub.CreateColInfo(mci.Caption, iColIndex, 14, readOnly);
                     iColIndex += 2;
                 }
@@ -297,8 +297,8 @@ namespace ITPlanSolution
                     string name = mci.Name + "_" + sDate;
                     bool readOnly = mci.ReadOnly | bReadOnly;
                     // create Columns
-                    ds.AddColumn(name, AlfaValueType.RealValue, false);
-                    ds.AddColumn("Ref_" + name, AlfaValueType.ReferenceValue, false);
+                    ds.AddColumn(name, AlfaValueType.Real, false);
+                    ds.AddColumn("Ref_" + name, AlfaValueType.Reference, false);
                     topSub.CreateColInfo(mci.Caption, iColIndex, 14, readOnly);
                     iColIndex += 2;
                 }
@@ -307,8 +307,8 @@ namespace ITPlanSolution
                     MonetaryColInfo mci = colInfo[MonetaryCode.Obligation];
                     string name = mci.Name + "_" + sDate;
                     bool readOnly = mci.ReadOnly | bReadOnly;
-                    ds.AddColumn(name, AlfaValueType.RealValue, false);
-                    ds.AddColumn("Ref_" + name, AlfaValueType.ReferenceValue, false);
+                    ds.AddColumn(name, AlfaValueType.Real, false);
+                    ds.AddColumn("Ref_" + name, AlfaValueType.Reference, false);
                     topSub.CreateColInfo(mci.Caption, iColIndex, 14, readOnly);
                     iColIndex += 2;
                 }
@@ -317,8 +317,8 @@ namespace ITPlanSolution
                     MonetaryColInfo mci = colInfo[MonetaryCode.Current];
                     string name = mci.Name + "_" + sDate;
                     bool readOnly = mci.ReadOnly | bReadOnly;
-                    ds.AddColumn(name, AlfaValueType.RealValue, false);
-                    ds.AddColumn("Ref_" + name, AlfaValueType.ReferenceValue, false);
+                    ds.AddColumn(name, AlfaValueType.Real, false);
+                    ds.AddColumn("Ref_" + name, AlfaValueType.Reference, false);
                     topSub.CreateColInfo(mci.Caption, iColIndex, 14, readOnly);
                     iColIndex += 2;
                 }
@@ -327,8 +327,8 @@ namespace ITPlanSolution
                     MonetaryColInfo mci = colInfo[MonetaryCode.Forecast];
                     string name = mci.Name + "_" + sDate;
                     bool readOnly = mci.ReadOnly | bReadOnly;
-                    ds.AddColumn(name, AlfaValueType.RealValue, false);
-                    ds.AddColumn("Ref_" + name, AlfaValueType.ReferenceValue, false);
+                    ds.AddColumn(name, AlfaValueType.Real, false);
+                    ds.AddColumn("Ref_" + name, AlfaValueType.Reference, false);
                     topSub.CreateColInfo(mci.Caption, iColIndex, 14, readOnly);
                     iColIndex += 2;
                 }
@@ -670,7 +670,7 @@ namespace ITPlanSolution
                 return;
             }
             AlfaDataSetColInfo t = dsCosts.Info.Columns[2];
-            dsCosts.AddColumn("BusinessCase", AlfaValueType.RealValue, false);
+            dsCosts.AddColumn("BusinessCase", AlfaValueType.Real, false);
             int iBcValueIndex = dsCosts.GetColIndex("BusinessCase");
             t.CreateColInfo(String.Format(SolTr.Translate("Business Case {0}"), mm.DefaultCurrency.Symbol)).CreateColInfo(SolTr.Translate("Budget "), iBcValueIndex, 14);
 
@@ -763,7 +763,7 @@ namespace ITPlanSolution
                 for (int j = 0; j < dsCase.Columns.Count; j++)
                 {
                     AlfaValue av = dsCase[i][j];
-                    if (av.Defined() && av.Type == AlfaValueType.RealValue) 
+                    if (av.Defined() && av.Type == AlfaValueType.Real) 
                     {
                         double rd = ((AlfaRealValue)av).Datum;
                         rd *= (alloc / 100.0);
@@ -985,7 +985,7 @@ namespace ITPlanSolution
                 String name = mci.Name + "_" + sAnnual;
                 bool readOnly = true;
                 // create Columns
-                dsCosts.AddColumn(name, AlfaValueType.RealValue, false);
+                dsCosts.AddColumn(name, AlfaValueType.Real, false);
                 t.CreateColInfo(mci.Caption, iColIndex, 14, readOnly);
                 SetAnnualValues(dsCosts, reqIndices, iColIndex, iCurIndex);
                 iColIndex++; 
@@ -999,7 +999,7 @@ namespace ITPlanSolution
                 String name = mci.Name + "_" + sAnnual;
                 bool readOnly = true;
                 // create Columns
-                dsCosts.AddColumn(name, AlfaValueType.RealValue, false);
+                dsCosts.AddColumn(name, AlfaValueType.Real, false);
                 t.CreateColInfo(mci.Caption, iColIndex, 14, readOnly);
                 SetAnnualValues(dsCosts, bdgtIndices, iColIndex, iCurIndex);
                 iColIndex++; 
@@ -1013,7 +1013,7 @@ namespace ITPlanSolution
                 String name = mci.Name + "_" + sAnnual;
                 bool readOnly = true;
                 // create Columns
-                dsCosts.AddColumn(name, AlfaValueType.RealValue, false);
+                dsCosts.AddColumn(name, AlfaValueType.Real, false);
                 t.CreateColInfo(mci.Caption, iColIndex, 14, readOnly);
                 SetAnnualValues(dsCosts, obliIndices, iColIndex, iCurIndex);
                 iColIndex++; 
@@ -1027,7 +1027,7 @@ namespace ITPlanSolution
                 String name = mci.Name + "_" + sAnnual;
                 bool readOnly = true; 
                 // create Columns
-                dsCosts.AddColumn(name, AlfaValueType.RealValue, false);
+                dsCosts.AddColumn(name, AlfaValueType.Real, false);
                 t.CreateColInfo(mci.Caption, iColIndex, 14, readOnly);
                 SetAnnualValues(dsCosts, curIndices2, iColIndex, iCurIndex);
                 iColIndex++; 
@@ -1041,7 +1041,7 @@ namespace ITPlanSolution
                 String name = mci.Name + "_" + sAnnual;
                 bool readOnly = true; 
                 // create Columns
-                dsCosts.AddColumn(name, AlfaValueType.RealValue, false);
+                dsCosts.AddColumn(name, AlfaValueType.Real, false);
                 t.CreateColInfo(mci.Caption, iColIndex, 14, readOnly);
                 SetAnnualValues(dsCosts, forecIndices, iColIndex, iCurIndex);
                 iColIndex++; 
@@ -1050,7 +1050,7 @@ namespace ITPlanSolution
                 // forecast needs its monthly values.
                 name = "FYEForecast";
                 // create Column
-                dsCosts.AddColumn(name, AlfaValueType.RealValue, false);
+                dsCosts.AddColumn(name, AlfaValueType.Real, false);
                 t.CreateColInfo(SolTr.Translate("FYE Forecast"), iColIndex, 14, readOnly);
                 AlfaIntArray cInd = curIndices2;
                 AlfaIntArray oInd = obliIndices; 
@@ -1230,7 +1230,7 @@ namespace ITPlanSolution
             for (int i = 0; i < aRow.Values.Count; i++)
             {
                 AlfaValue av = aRow.Values[i];
-                if (av.Type == AlfaValueType.RealValue && av.Defined())
+                if (av.Type == AlfaValueType.Real && av.Defined())
                 {
                     double value = ((AlfaRealValue)av).Datum;
                     DateTime aCellTime = GetColumnDate(ds.Columns[i]);

@@ -459,9 +459,9 @@ namespace ITPlanSolution
 
 			// A VArray data value is wrapped in a Meta value first, so the rule value below is
 			// converted to a type that can hold it.
-			if (aDSVal.Type == AlfaValueType.VArray)
+			if (aDSVal.Type == AlfaValueType.Array)
             {
-				AlfaValue v = AlfaValue.MakeValue(AlfaValueType.Meta);
+				AlfaValue v = AlfaValue.MakeValue(AlfaValueType.Unknown);
 				v.Set(aDSVal);
 				aDSVal = v;
             }
@@ -734,7 +734,7 @@ namespace ITPlanSolution
                                     else
                                     {
 										object[] data = pDef.GetImageValues(ds, tpl.Item2);
-										if (node.ContentType == AlfaDiagramObjectContentType.ContentText)
+										if (node.ContentType == AlfaDiagramObjectContentType.Text)
                                         {
 											string strTxt = pDef.GetImage(data);
 											userItem.SetText(node.DesignName, strTxt);
@@ -803,7 +803,7 @@ namespace ITPlanSolution
 
 			// Get the query executor
 			AlfaReport report = pObject.View.ViewDef.OwnerTag as AlfaReport;
-			CustomReportExecutor qry = new CustomReportExecutor(cntx.ModelSource, AlfaDbRestrictedUserType.Query, report);
+			CustomReportExecutor qry = new CustomReportExecutor(cntx.ModelSource, AlfaDbRestrictedUserType.Report, report);
 			qry.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
 
 			// Execute the query

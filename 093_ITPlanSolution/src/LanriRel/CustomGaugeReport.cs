@@ -136,7 +136,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.App, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Application, e.Message, e);
             }
 
             return list;
@@ -163,7 +163,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.App, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Application, e.Message, e);
             }
         }
 
@@ -309,7 +309,7 @@ namespace ITPlanSolution
 
             //CustomReportExecutor instance is used for IAlfaReport.GetDataSetByBriritorQuery() method
             //because it sets another datasource (query service)
-            CustomReportExecutor qExe = new CustomReportExecutor(base.Cntx.ModelSource, AlfaDbRestrictedUserType.Text, GetReport(anObject));
+            CustomReportExecutor qExe = new CustomReportExecutor(base.Cntx.ModelSource, AlfaDbRestrictedUserType.Report, GetReport(anObject));
             qExe.AutoWildCard = base.Cntx.ModelSource.SearchManager.AutoWildCard;
 
             AlfaDataSet ds = null;

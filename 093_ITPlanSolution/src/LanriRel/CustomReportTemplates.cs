@@ -111,7 +111,7 @@ namespace ITPlanSolution
                         {
                             // Only properties of object type are offered; in design light mode
                             // only public ones.
-                            if( pr.Type == AlfaValueType.Object )
+                            if( pr.Type == AlfaValueType.Reference )
                             {
                                 if (!IsDesignLight || pr.Accessibility == AlfaAccessibility.Public)
                                     names.Add(pr.Name);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Specialized;
 using QuanoLix;
 using AlfaCore;
-using CyriZa;
 using PrideRen;
 using QuanoLix.Cryptography;
 
@@ -78,7 +77,7 @@ namespace ITPlanSolution
                 return null;
 
             // The query runs with the external restricted database user type.
-            CustomReportExecutor cre = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.External, GetReport(anObject));
+            CustomReportExecutor cre = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Report, GetReport(anObject));
             cre.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
 
             AlfaDataSet ds;

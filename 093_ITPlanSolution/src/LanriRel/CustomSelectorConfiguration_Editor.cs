@@ -72,7 +72,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.General);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -92,7 +92,7 @@ namespace ITPlanSolution
                 dsOriginalColumnNames = Cntx.CreateDataSet();
 
                 ds.AddColumn("Column", AlfaValueType.String, false);
-                ds.AddColumn("Visible", AlfaValueType.Bool, false);
+                ds.AddColumn("Visible", AlfaValueType.Boolean, false);
                 ds.Info = new AlfaDataSetInfo();
                 ds.Info.CreateColInfo(SolTr.Translate("Column"), ds.GetColIndex("Column"), 80);
                 ds.Info.CreateColInfo(SolTr.Translate("Visible"), ds.GetColIndex("Visible"), 20).ReadOnly = false;
@@ -140,7 +140,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.General);
+                anObject.ErrorState.Set(ex, AppError.Error);
                 anObject.CaptionBarString = ex.Message;
             }
         }
@@ -175,7 +175,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.General);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

@@ -28,7 +28,7 @@ namespace ITPlanSolution
             }
             catch (Exception x)
             {
-                anObject.ErrorState.Set(x, AppError.Fatal);
+                anObject.ErrorState.Set(x, AppError.FatalAppError);
             }
         }
 
@@ -92,7 +92,7 @@ namespace ITPlanSolution
             }
             catch (Exception x)
             {
-                anObject.ErrorState.Set(x, AppError.Fatal);
+                anObject.ErrorState.Set(x, AppError.FatalAppError);
             }
         }
         

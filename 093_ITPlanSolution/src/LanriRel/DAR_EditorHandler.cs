@@ -33,7 +33,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.General);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -62,7 +62,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.General);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -96,7 +96,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.General);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -135,7 +135,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.General);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -164,7 +164,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.General);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 		
@@ -176,7 +176,7 @@ namespace ITPlanSolution
 				IAlfaControl actionsRoCtrl = aView.FindControl("ccbDataActions");
 				AlfaDataSet ds = new AlfaDataSet();
 				ds.AddColumn("Name", AlfaValueType.String, true);
-				ds.AddColumn("Order", AlfaValueType.Int, true);
+				ds.AddColumn("Order", AlfaValueType.Integer, true);
 
 				for (int i = 0; i < actionsRoCtrl.DataSet.Rows.Count; i++)
 				{
@@ -197,7 +197,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.General);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
@@ -219,7 +219,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				aView.ErrorState.Set(ex, AppError.General);
+				aView.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 

@@ -29,7 +29,7 @@ namespace ITPlanSolution
                 AlfaDataSet tmpds = GetAllListeners(anObject);
 
                 // new virtual column to tag the listeners
-                tmpds.AddColumn(DEVEXDBD_ListenersCommonData.ListenColName, AlfaValueType.Bool, true);
+                tmpds.AddColumn(DEVEXDBD_ListenersCommonData.ListenColName, AlfaValueType.Boolean, true);
                 int iListenCol = tmpds.GetColIndex(DEVEXDBD_ListenersCommonData.ListenColName);
                 string colTitle = SolTr.Translate("Has Access");
                 if (bReadOnly)
@@ -54,7 +54,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.Serious);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
 
         }

@@ -50,7 +50,7 @@ public class DEVEXDBD_ListenerUsers : AlfaExecutable
         }
         catch (Exception exc)
         {
-            anObject.ErrorState.Set(exc, AppError.Serious);
+            anObject.ErrorState.Set(exc, AppError.Error);
         }
     }
 
@@ -85,7 +85,7 @@ public class DEVEXDBD_ListenerUsers : AlfaExecutable
         }
         catch (Exception exc)
         {
-            anObject.ErrorState.Set(exc, AppError.Serious);
+            anObject.ErrorState.Set(exc, AppError.Error);
         }
     }
 
@@ -120,7 +120,7 @@ public class DEVEXDBD_ListenerUsers : AlfaExecutable
         }
         catch (Exception exc)
         {
-            anObject.ErrorState.Set(exc, AppError.Serious);
+            anObject.ErrorState.Set(exc, AppError.Error);
         }
     }
 }

@@ -235,7 +235,7 @@ namespace ITPlanSolution
 					but.ApplyTo = "BaseInstance";
 					but.ClassName = aClass.Name + ":" + stereotype.Name; 
 					but.Caption = string.Format(buttonCaption, Tr.TranslateMM(stereotype.Caption));
-					but.Operation = ButtonOperation.CreateInstanceSelectObject;
+					but.Operation = ButtonOperation.CreateAndAddRelation;
 					but.SelectedClass = "Device";
 					nButton.MenuItems.Add(but);
 				}

@@ -105,7 +105,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.UserError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -139,7 +139,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.UserError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -169,7 +169,7 @@ namespace ITPlanSolution
 
                 AlfaDataSet curSet = new AlfaDataSet("", "");
 
-                curSet.AddColumn("Name", AlfaValueType.STRING, false);
+                curSet.AddColumn("Name", AlfaValueType.String, false);
 
                 curSet.Info = new AlfaDataSetInfo();
                 curSet.Info.CreateColInfo("Name", 0);
@@ -198,7 +198,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.UserError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -650,7 +650,7 @@ namespace ITPlanSolution
                 }
                 else
                 {
-                    anObject.ErrorState.Set(ex, AppError.UserError);
+                    anObject.ErrorState.Set(ex, AppError.Error);
                     anObject.CaptionBarString = ex.Message;
                 }
 
@@ -688,7 +688,7 @@ namespace ITPlanSolution
                     // before the connector formats or parses any values.
                     Thread.CurrentThread.CurrentCulture = Cntx.ModelSource.GetMMCultureInfo();
 
-                    LogHelper.WriteInfo(LogSubjects.CONFIGURATION, "GetExternalDataSet: " + extSource.Name);
+                    LogHelper.WriteInfo(LogSubjects.Settings, "GetExternalDataSet: " + extSource.Name);
                     try
                     {
                         if (bAll)
@@ -699,7 +699,7 @@ namespace ITPlanSolution
                     }
                     catch (Exception error)
                     {
-                        LogHelper.WriteDebug(LogSubjects.CONFIGURATION, "GetExternalDataSet Exception: " + error.Message, null);
+                        LogHelper.WriteDebug(LogSubjects.Settings, "GetExternalDataSet Exception: " + error.Message, null);
                         throw;
                     }
                 }, ct);
@@ -712,7 +712,7 @@ namespace ITPlanSolution
 
                 if (t.IsCompleted)
                 {
-                    LogHelper.WriteInfo(LogSubjects.CONFIGURATION, "GetExternalDataSet: Completed");
+                    LogHelper.WriteInfo(LogSubjects.Settings, "GetExternalDataSet: Completed");
                     return t.Result;
                 }
                 else
@@ -725,7 +725,7 @@ namespace ITPlanSolution
             }
             catch (Exception error)
             {
-                LogHelper.WriteDebug(LogSubjects.CONFIGURATION, "GetExternalDataSet Exception: " + error.Message, null);
+                LogHelper.WriteDebug(LogSubjects.Settings, "GetExternalDataSet Exception: " + error.Message, null);
                 throw;
             }
             finally
@@ -753,7 +753,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.UserError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -803,7 +803,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.UserError);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -1078,7 +1078,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                aPO.ErrorState.Set(ex, AppError.UserError);
+                aPO.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

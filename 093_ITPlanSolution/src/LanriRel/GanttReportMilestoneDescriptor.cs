@@ -33,7 +33,7 @@ namespace ITPlanSolution
         /// Icon Name is picked from a drop-down and cannot be typed; it is only made visible when
         /// the shape is Icon.
         /// </summary>
-        [AlfaDMember("Icon Name", "IconName", Group ="Common", IsEditable = false, HasConverter = true, DesignEditorType = AlfaPropGridEditorTypes.Enum, EditStyle = "DropDown")]public int IconName;
+        [AlfaDMember("Icon Name", "IconName", Group ="Common", IsEditable = false, HasConverter = true, DesignEditorType = AlfaPropGridEditorTypes.EnumEdit, EditStyle = "DropDown")]public int IconName;
         [AlfaDMember("Vertical Alignment", "VAlignment", Group ="Common")]public AlfaMilestoneVAlignment VAlignment;
 
         [AlfaDMember("Row Object Column", "RowObjectCol", Group ="Data Columns")]public bool RowObjectColumn;

@@ -20,7 +20,7 @@ namespace ITPlanSolution
 			{
 				this.StartLog();
 
-				this.StartHartbeat(AlfaCore.Tr.Translate(QuanoLix.AlfaLog.NOTIFY_DQ_RULE_VIOLATIONS_JOB.GetDescription()));
+				this.StartHartbeat(AlfaCore.Tr.Translate(QuanoLix.AlfaLog.ADIF_NOTIFYDATAQUALITYRULES_STARTED.GetDescription()));
 
 				string minSeverity = "";
 				string sArgument = arguments["MinSeverity"];
@@ -47,7 +47,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.NOTIFY_DQ_RULE_VIOLATIONS_JOB, ex.Message, ex);
+				QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.Jobs, ex.Message, ex);
 				this.WriteError(ex);
 				// The original error is logged above, and callers get only a generic translated
 				// job error.
@@ -55,7 +55,7 @@ namespace ITPlanSolution
 			}
 			finally
 			{
-				WriteInfo(AlfaCore.Tr.Translate(QuanoLix.AlfaLog.COMPLETED.GetDescription()));
+				WriteInfo(AlfaCore.Tr.Translate(QuanoLix.AlfaLog.ADIF_FINISHED.GetDescription()));
 				this.EndHartbeat();
 				this.EndLog();
 				this.EndExecute();
@@ -398,7 +398,7 @@ namespace ITPlanSolution
 					}
 					catch (System.Exception exc)
 					{
-						QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.GENERAL, exc.Message, exc);
+						QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, exc.Message, exc);
 					}
 				}
 				this.ms.SetMMCulture(_culture);
@@ -424,7 +424,7 @@ namespace ITPlanSolution
 				}
 				catch (System.Exception exc)
 				{
-					QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.GENERAL, exc.Message, exc);
+					QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, exc.Message, exc);
 				}
 
 				string strArgs = AlfaCore.Tr.Translate("Command arguments: ");
@@ -474,7 +474,7 @@ namespace ITPlanSolution
 					}
 					catch (Exception exc)
 					{
-						QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.GENERAL, exc.Message, exc);
+						QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, exc.Message, exc);
 					}
 				}
 				finally
@@ -587,31 +587,31 @@ namespace ITPlanSolution
 
 		private void WriteError(string msg, Exception ex)
 		{
-			QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.NOTIFY_DQ_RULE_VIOLATIONS_JOB, msg, ex);
+			QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.Jobs, msg, ex);
 			if (this.serverExecutable != null) this.serverExecutable.WriteError(msg);
 		}
 
 		private void WriteError(string msg)
 		{
-			QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.NOTIFY_DQ_RULE_VIOLATIONS_JOB, msg, null);
+			QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.Jobs, msg, null);
 			if (this.serverExecutable != null) this.serverExecutable.WriteError(msg);
 		}
 
 		private void WriteInfo(string msg)
 		{
-			QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.NOTIFY_DQ_RULE_VIOLATIONS_JOB, msg);
+			QuanoLix.LogHelper.WriteInfo(QuanoLix.LogSubjects.Jobs, msg);
 			if (this.serverExecutable != null) this.serverExecutable.WriteInfo(msg);
 		}
 
 		private void WriteWarning(string msg)
 		{
-			QuanoLix.LogHelper.WriteWarning(QuanoLix.LogSubjects.NOTIFY_DQ_RULE_VIOLATIONS_JOB, msg);
+			QuanoLix.LogHelper.WriteWarning(QuanoLix.LogSubjects.Jobs, msg);
 			if (this.serverExecutable != null) this.serverExecutable.WriteWarning(msg);
 		}
 
 		private void WriteDebug(string msg)
 		{
-			QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.NOTIFY_DQ_RULE_VIOLATIONS_JOB, msg, null);
+			QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Jobs, msg, null);
 		}
 
 		public void RescanContentAreasAfterContentRepositoryItemDeletion(AlfaCore.AlfaRefArray refs)

@@ -218,8 +218,8 @@ UPDATE TIMETRACK SET STATUS = '{aStatus}' WHERE REFSTR IN
             // Finalize main col
             dsSheets.AddColumn("TaskName", AlfaValueType.String);
             dsSheets.AddColumn("ArtifactName", AlfaValueType.String);
-            dsSheets.AddColumn("DD", AlfaValueType.DateTimeType);
-            dsSheets.AddColumn("VAL", AlfaValueType.DoubleType);
+            dsSheets.AddColumn("DD", AlfaValueType.DateTime);
+            dsSheets.AddColumn("VAL", AlfaValueType.Real);
             // Finalize tracks tree -----------------------------
             var sortColumnIndices = new AlfaIntArray();
             var hashDict = new System.Collections.Hashtable();
@@ -230,10 +230,10 @@ UPDATE TIMETRACK SET STATUS = '{aStatus}' WHERE REFSTR IN
                 // with the sheet rows they are added under.
                 dsTracks.InsertColumn(0, "Name", AlfaValueType.String);
                 dsTracks.InsertColumn(1, "Status", AlfaValueType.String);
-                dsTracks.InsertColumn(2, "SubmissionDate", AlfaValueType.DateTimeType);
-                dsTracks.InsertColumn(3, "ApprovalDate", AlfaValueType.DateTimeType);
-                dsTracks.InsertColumn(4, "StartDate", AlfaValueType.DateTimeType);
-                dsTracks.InsertColumn(5, "EndDate", AlfaValueType.DateTimeType);
+                dsTracks.InsertColumn(2, "SubmissionDate", AlfaValueType.DateTime);
+                dsTracks.InsertColumn(3, "ApprovalDate", AlfaValueType.DateTime);
+                dsTracks.InsertColumn(4, "StartDate", AlfaValueType.DateTime);
+                dsTracks.InsertColumn(5, "EndDate", AlfaValueType.DateTime);
                 // The hash is built from "TS" before that column and the "SKR" task reference are
                 // removed. Neither should appear in the tree.
                 dsTracks.CreateHashTableForColumn("TS");

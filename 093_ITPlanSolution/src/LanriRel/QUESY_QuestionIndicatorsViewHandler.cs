@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using AlfaCore;
 using QuanoLix;
 using QuanoLix.Cryptography;
-using CyriZa;
 using CyriZa.Import;
 using CyriZa.Export;
 using PrideRen;

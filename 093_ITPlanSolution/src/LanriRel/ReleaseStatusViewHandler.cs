@@ -1,7 +1,6 @@
 using System;
 using AlfaCore;
 using QuanoLix;
-using CyriZa;
 using PrideRen;
 
 namespace ITPlanSolution

@@ -39,7 +39,7 @@ namespace ITPlanSolution
 					}
 					catch (Exception)
 					{
-						aMessage = string.Format(SolTr.Translate(AlfaError.EC_Schedule_InvalidParam.GetDescription()), strObj);
+						aMessage = string.Format(SolTr.Translate(AlfaError.SOL_ADIF_OBJECTS_NOTVALID.GetDescription()), strObj);
 						WriteError(aMessage);
 					}
 
@@ -72,13 +72,13 @@ namespace ITPlanSolution
 					catch (Exception)
 					{
 						aMessage = string.Format(
-							AlfaCore.Tr.Translate(AlfaError.SchedulerErrorInvalidValueInRuleListParameter),
+							AlfaCore.Tr.Translate(AlfaError.SOL_ADIF_RULE_LIST_OBJECTS_NOTVALID),
 							strRule);
 						WriteError(aMessage);
 					}
 
 					aMessage = string.Format(
-						AlfaCore.Tr.Translate(AlfaLog.SchedulerLogSpecifiedRuleList),
+						AlfaCore.Tr.Translate(AlfaLog.ADIF_SPECIFIED_RULELIST),
 						strRule);
 					WriteInfo(aMessage);
 				}
@@ -117,7 +117,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteError(LogSubjects.Scheduling, ex.Message, ex);
+				LogHelper.WriteError(LogSubjects.Jobs, ex.Message, ex);
 				WriteError(ex);
 				// The original exception is logged first, then replaced with a generic message so
 				// the caller sees a job-level failure.

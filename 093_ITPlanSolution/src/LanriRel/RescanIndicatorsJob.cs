@@ -112,13 +112,13 @@ namespace ITPlanSolution
 			try
 			{
 				StartLog();
-				StartHartbeat(Tr.Translate(AlfaLog.SchedulerLogStartScheduleStart));
+				StartHartbeat(Tr.Translate(AlfaLog.ADIF_JOB_RUNNING));
 				string aMessage = "";
 				//Get class name
 				string className = arguments["class"];
 				if (!string.IsNullOrEmpty(className))
 				{
-					aMessage = string.Format(Tr.Translate(AlfaLog.SchedulerLogSpecifiedClass), className);
+					aMessage = string.Format(Tr.Translate(AlfaLog.ADIF_SPECIFIED_CLASS), className);
 					WriteInfo(aMessage);
 				}
 
@@ -146,11 +146,11 @@ namespace ITPlanSolution
 				AlfaReference anObjRef = null;
 				if (!string.IsNullOrEmpty(anObject))
 				{
-					aMessage = string.Format(Tr.Translate(AlfaLog.SchedulerLogSpecifiedObject), anObject);
+					aMessage = string.Format(Tr.Translate(AlfaLog.ADIF_SPECIFIED_OBJECT), anObject);
 					WriteInfo(aMessage);
 					if(!AlfaReference.TryParse(anObject, out anObjRef))
 					{
-						throw new Exception(Tr.Translate(AlfaError.SchedulerErrorObjectNotFound));
+						throw new Exception(Tr.Translate(AlfaError.ADIF_ERROR_INVALID_OBJECT_REFERENCE));
 					}
 				}
 
@@ -159,7 +159,7 @@ namespace ITPlanSolution
 				AlfaRefArray refObjList = null;
 				if (!string.IsNullOrEmpty(sObjList))
 				{
-					aMessage = string.Format(Tr.Translate(AlfaLog.SchedulerLogSpecifiedObjectRefArray), sObjList);
+					aMessage = string.Format(Tr.Translate(AlfaLog.ADIF_SPECIFIED_OBJECTS), sObjList);
 					WriteInfo(aMessage);
 					try
 					{
@@ -167,7 +167,7 @@ namespace ITPlanSolution
 					}
 					catch (Exception)
 					{
-						throw new Exception(Tr.Translate(AlfaError.SchedulerErrorObjectNotFound));
+						throw new Exception(Tr.Translate(AlfaError.ADIF_ERROR_INVALID_OBJECT_REFERENCE));
 					}
 				}
 				//Get evaluationTypeRef
@@ -176,7 +176,7 @@ namespace ITPlanSolution
 				string anEvalTypeName = "";
 				if (!string.IsNullOrEmpty(anEvalTypeRefStr))
 				{
-					aMessage = string.Format(Tr.Translate(AlfaLog.SchedulerLogSpecifiedRefEvaluationType), anEvalTypeRefStr);
+					aMessage = string.Format(Tr.Translate(AlfaLog.ADIF_SPECIFIED_EVALUATION_TYPE), anEvalTypeRefStr);
 					WriteInfo(aMessage);
 
 					if (AlfaReference.TryParse(anEvalTypeRefStr, out anEvalTypeRef))
@@ -187,7 +187,7 @@ namespace ITPlanSolution
 						AlfaDataSet dsNameByRef = Cntx.ModelSource.GetDataSetSql(sqlNameByRef);
 						if (dsNameByRef.Count == 0)
 						{
-							throw new Exception(Tr.Translate(AlfaError.SchedulerErrorInvalidEvaluationType));
+							throw new Exception(Tr.Translate(AlfaError.ADIF_ERROR_INVALID_EVALUATION_TYPE));
 						}
 						else
 						{
@@ -197,7 +197,7 @@ namespace ITPlanSolution
                     }
 					else
 					{
-						throw new Exception(Tr.Translate(AlfaError.SchedulerErrorInvalidEvaluationType));
+						throw new Exception(Tr.Translate(AlfaError.ADIF_ERROR_INVALID_EVALUATION_TYPE));
 					}
 				}
 				else
@@ -208,7 +208,7 @@ namespace ITPlanSolution
 					anEvalTypeRef = null;
 					if (!string.IsNullOrEmpty(anEvalTypeName))
 					{
-						aMessage = string.Format(Tr.Translate(AlfaLog.SchedulerLogSpecifiedRefEvaluationType), anEvalTypeName);
+						aMessage = string.Format(Tr.Translate(AlfaLog.ADIF_SPECIFIED_EVALUATION_TYPE), anEvalTypeName);
 						WriteInfo(aMessage);
 						// Single quotes are doubled so the name can be embedded in the SQL
 						// literal.
@@ -216,7 +216,7 @@ namespace ITPlanSolution
 						AlfaDataSet dsRefByName = Cntx.ModelSource.GetDataSetSql(sqlRefByName);
 						if (dsRefByName.Count == 0)
 						{
-							throw new Exception(Tr.Translate(AlfaError.SchedulerErrorInvalidEvaluationType));
+							throw new Exception(Tr.Translate(AlfaError.ADIF_ERROR_INVALID_EVALUATION_TYPE));
 						}
 						else
 						{
@@ -229,11 +229,11 @@ namespace ITPlanSolution
 				AlfaReference anIndTypeRef = null;
 				if (!string.IsNullOrWhiteSpace(anIndTypeRefStr))
 				{
-					aMessage = string.Format(Tr.Translate(AlfaLog.SchedulerLogSpecifiedRefIndicatorType), anIndTypeRefStr);
+					aMessage = string.Format(Tr.Translate(AlfaLog.ADIF_SPECIFIED_INDICATOR_TYPE), anIndTypeRefStr);
 					WriteInfo(aMessage);
 					if (!AlfaReference.TryParse(anIndTypeRefStr, out anIndTypeRef))
 					{
-						throw new Exception(Tr.Translate(AlfaError.SchedulerErrorInvalidIndicatorType));
+						throw new Exception(Tr.Translate(AlfaError.ADIF_ERROR_INVALID_INDICATOR_TYPE));
 					}
 					string sqlQuery = "SELECT I.NAME, I.EVALUATIONTYPE, E.NAME AS EV_NAME ";
 					sqlQuery += " FROM INDICATORTYPE I, EVALUATIONTYPE E ";
@@ -247,7 +247,7 @@ namespace ITPlanSolution
 					var ds = Cntx.ModelSource.GetDataSetSql(sqlQuery);
 					if (ds.Count == 0)
 					{
-						throw new Exception(Tr.Translate(AlfaError.SchedulerErrorInvalidIndicatorType));
+						throw new Exception(Tr.Translate(AlfaError.ADIF_ERROR_INVALID_INDICATOR_TYPE));
 					}
 					//get the name of the Indicator Type
 					anIndTypeRefStr = ds.GetString(0, "NAME");
@@ -263,7 +263,7 @@ namespace ITPlanSolution
 				Hashtable queryTextHash = new Hashtable();
 				LoadDataAndExecuteStandard(className, anEvalTypeName, anEvalTypeRef, anIndTypeRefStr, anIndTypeRef, anObjRef, refObjList, ref queryTextHash, aBulkSave);
 				//*************LOAD DATA AND EXECUTE END***********
-				aMessage = string.Format(Tr.Translate(AlfaLog.SchedulerLogFinishedScheduleComputedElements), iCount);
+				aMessage = string.Format(Tr.Translate(AlfaLog.ADIF_TOTAL_COMPUTED_INDICATORS), iCount);
 				WriteInfo(aMessage);
 			}
 			catch (Exception ex)

@@ -198,7 +198,7 @@ namespace ITPlanSolution
             // Acts on the report's base object, which OnAddInstance links the new contracts to.
             button2.ApplyTo = "BaseInstance";
             button2.ViewMode = AppViewMode.Both;
-            button2.Operation = ButtonOperation.AddArtefactInstance;
+            button2.Operation = ButtonOperation.AddObject;
             button2.MultiSelect = true;
             button = new AlfaButton();
             item2.Buttons.Add(button);
@@ -208,7 +208,7 @@ namespace ITPlanSolution
             button.Picture = "Navigate";
             button.Hint = "Navigate";
             // Leads to OnBeforeNavigate, which replaces the target with a link from the manager.
-            button.Operation = ButtonOperation.ExtNavigate;
+            button.Operation = ButtonOperation.NavigateToExternalUrl;
             button.ApplyTo = "SingleSelection";
             button.Visible = true;
             button.DisableInShowMode = false;
@@ -313,7 +313,7 @@ namespace ITPlanSolution
             if (sql == "")
                 return null;
 
-            CustomReportExecutor re = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Public, GetReport(anObject));
+            CustomReportExecutor re = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Report, GetReport(anObject));
             re.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
 
             AlfaDataSet ds = null;
@@ -393,7 +393,7 @@ namespace ITPlanSolution
                         {
                             // Asks the framework to open the added contract once this handler
                             // returns.
-                            anInfo.NextOperation = ButtonOperation.ShowInstance;
+                            anInfo.NextOperation = ButtonOperation.OpenObject;
                             anInfo.Reference = addedRef;
                         }
                     }

@@ -256,7 +256,7 @@ namespace ITPlanSolution
 				
 				AlfaDataSet ds = Cntx.CreateDataSet();
 
-				ds.AddColumn("Name", AlfaValueType.STRING, false);
+				ds.AddColumn("Name", AlfaValueType.String, false);
 
 				for (int i = 0; i < searchProps.Count; ++i)
 				{
@@ -607,7 +607,7 @@ namespace ITPlanSolution
 					         // the user typed no '*', so "abc" becomes "*abc*".
 					         if (Cntx.ModelSource.SearchManager.AutoWildCard && searchIt.IndexOf("*") == -1)
                         {
-						         if (pr.Type == AlfaValueType.STRING || pr.Type == AlfaValueType.NVARCHAR)
+						         if (pr.Type == AlfaValueType.String || pr.Type == AlfaValueType.String)
 						         {
 							         searchIt = "*" + searchIt + "*";
 						         }
@@ -839,7 +839,7 @@ namespace ITPlanSolution
                   ctrl.Visible = false;
                }
             }
-            else if (((AlfaView)aView).ViewMode == AppViewMode.BROWSE)
+            else if (((AlfaView)aView).ViewMode == AppViewMode.Show)
             {
                ctrl.Visible = false;
             }
@@ -1018,7 +1018,7 @@ namespace ITPlanSolution
 				// calls, so a second call does not add CLASS_NAME again.
 				if (ds.Info == null)
 				{
-					ds.AddColumn("CLASS_NAME", AlfaValueType.STRING, true);
+					ds.AddColumn("CLASS_NAME", AlfaValueType.String, true);
 
 					int clNameIdx = ds.Columns.IndexOf("CLASS_NAME");
 
@@ -1286,7 +1286,7 @@ namespace ITPlanSolution
 				
 					for (int i = 0; i < recDs.ValueTypes.Length; ++i)
 					{
-						if (recDs.ValueTypes[i] == AlfaValueType.STRING || recDs.ValueTypes[i] == AlfaValueType.NVARCHAR)
+						if (recDs.ValueTypes[i] == AlfaValueType.String || recDs.ValueTypes[i] == AlfaValueType.String)
 						{
 							mr[i].Set(SolTr.Translate("Recent"));
 							CellInfo ci = mr.CreateCellInfo(i);
@@ -1320,7 +1320,7 @@ namespace ITPlanSolution
 				
 					for (int i = 0; i < clipDs.ValueTypes.Length; ++i)
 					{
-						if (clipDs.ValueTypes[i] == AlfaValueType.STRING || clipDs.ValueTypes[i] == AlfaValueType.NVARCHAR)
+						if (clipDs.ValueTypes[i] == AlfaValueType.String || clipDs.ValueTypes[i] == AlfaValueType.String)
 						{
 							mr[i].Set(SolTr.Translate("Clipboard"));
 							CellInfo ci = mr.CreateCellInfo(i);

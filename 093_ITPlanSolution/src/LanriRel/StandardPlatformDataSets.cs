@@ -92,7 +92,7 @@ namespace ITPlanSolution
                 AlfaDataSet splDS = Cntx.GetDataSet(sql);
                 // The extra column lets each child row carry the flag that the tree's
                 // SubstitutionPossible column shows.
-                splDS.AddColumn("SubstitutionPossible", AlfaValueType.Int1, false);
+                splDS.AddColumn("SubstitutionPossible", AlfaValueType.Integer, false);
 
                 // Add Applications
                 AlfaRefArray appsRefs = new AlfaRefArray(baseRefs);
@@ -107,8 +107,8 @@ namespace ITPlanSolution
                 AlfaDataSet appsDs = Cntx.GetDataSet(appsRefs, "ID,Name,Version", "Name,Version");
                 AlfaDataSet componentsDs = Cntx.GetDataSet(baseRefs, "ID,Name,Version", "Name,Version");
 
-                appsDs.AddColumn("SubstitutionPossible", AlfaValueType.Int1, false);
-                componentsDs.AddColumn("SubstitutionPossible", AlfaValueType.Int1, false);
+                appsDs.AddColumn("SubstitutionPossible", AlfaValueType.Integer, false);
+                componentsDs.AddColumn("SubstitutionPossible", AlfaValueType.Integer, false);
 
                 // The result is a tree with one bold group row per non-empty category. Each group
                 // row's name shows the category and its count, for example "Applications - 3".
@@ -116,7 +116,7 @@ namespace ITPlanSolution
                 ds.AddColumn("ID");
                 ds.AddColumn("Name");
                 ds.AddColumn("Version");
-                ds.AddColumn("SubstitutionPossible", AlfaValueType.Int1, false);
+                ds.AddColumn("SubstitutionPossible", AlfaValueType.Integer, false);
 
                 ds.IsTree = true;
 

@@ -203,7 +203,7 @@ namespace ITPlanSolution
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.BL_ERROR, ex.Message);
+                        LogHelper.WriteDebug(LogSubjects.Error, ex.Message);
                     }
                     // A record with no team or channel id also ends up here, and the whole view is
                     // disabled with the access message.

@@ -89,7 +89,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.CORETEST, $"Error in USER_PopularReports_PresentationHandler.OnInitObject {ex.Message}", ex);
+                LogHelper.WriteError(LogSubjects.Debug, $"Error in USER_PopularReports_PresentationHandler.OnInitObject {ex.Message}", ex);
             }
         }
 
@@ -100,7 +100,7 @@ namespace ITPlanSolution
             {
                 // Set before the null check so the graphics are rebuilt even when navigation is
                 // skipped.
-                anInfo.NextOperation = ButtonOperation.eBuildGraphicsData;
+                anInfo.NextOperation = ButtonOperation.None;
                 if (((WordsCloudGraphics)((AlfaPresentationBusinessGraphics)anObject).GraphicObject).PortfolioData == null)
                     return;
 
@@ -114,8 +114,8 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.CORETEST, $"Error in USER_PopularReports_PresentationHandler.OnBeforeNavigate {ex.Message}", ex);
-                anObject.ErrorState.Set(ex, AppError.eError);
+                LogHelper.WriteError(LogSubjects.Debug, $"Error in USER_PopularReports_PresentationHandler.OnBeforeNavigate {ex.Message}", ex);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -171,7 +171,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.CORETEST, $"Error in USER_PopularReports_PresentationHandler.OnGetData {ex.Message}", ex);
+                LogHelper.WriteError(LogSubjects.Debug, $"Error in USER_PopularReports_PresentationHandler.OnGetData {ex.Message}", ex);
             }
         }
 
@@ -188,19 +188,19 @@ namespace ITPlanSolution
         private AlfaDataSet PreparePopularReportsDataSet(AlfaDataSet dsRecentObjects)
         {
             AlfaDataSet anData = Cntx.CreateDataSet();
-            anData.AddColumn(_sBaseObjectName, QuanoLix.AlfaValueType.eText, false);
-            anData.AddColumn(_sVisitedTime, QuanoLix.AlfaValueType.eText, false);
-            anData.AddColumn(_sRotation, QuanoLix.AlfaValueType.eText, false);
-            anData.AddColumn(_sFontSize, QuanoLix.AlfaValueType.eInt, false);
-            anData.AddColumn(_sColor, QuanoLix.AlfaValueType.eText, false);
-            anData.AddColumn(_sDescription, QuanoLix.AlfaValueType.eText, false);
-            anData.AddColumn(_BaseObjRefstr, QuanoLix.AlfaValueType.eText, false);
-            anData.AddColumn(_sLastVisitedTime, QuanoLix.AlfaValueType.eDate, false);
-            anData.AddColumn(_sLegendItemName, QuanoLix.AlfaValueType.eText, false);
-            anData.AddColumn(_sLegendItemGroup, QuanoLix.AlfaValueType.eText, false);
+            anData.AddColumn(_sBaseObjectName, QuanoLix.AlfaValueType.Text, false);
+            anData.AddColumn(_sVisitedTime, QuanoLix.AlfaValueType.Text, false);
+            anData.AddColumn(_sRotation, QuanoLix.AlfaValueType.Text, false);
+            anData.AddColumn(_sFontSize, QuanoLix.AlfaValueType.Integer, false);
+            anData.AddColumn(_sColor, QuanoLix.AlfaValueType.Text, false);
+            anData.AddColumn(_sDescription, QuanoLix.AlfaValueType.Text, false);
+            anData.AddColumn(_BaseObjRefstr, QuanoLix.AlfaValueType.Text, false);
+            anData.AddColumn(_sLastVisitedTime, QuanoLix.AlfaValueType.Date, false);
+            anData.AddColumn(_sLegendItemName, QuanoLix.AlfaValueType.Text, false);
+            anData.AddColumn(_sLegendItemGroup, QuanoLix.AlfaValueType.Text, false);
             // Only the colour index column is created differently here, with true as the last
             // argument; PerformSorting looks rows up by this column.
-            anData.AddColumn(_sColorIndex, QuanoLix.AlfaValueType.eInt, true);
+            anData.AddColumn(_sColorIndex, QuanoLix.AlfaValueType.Integer, true);
 
             int iColIdxObjName = anData.GetColIndex(_sBaseObjectName);
             int iColIdxVisitedTime = anData.GetColIndex(_sVisitedTime);
@@ -303,7 +303,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.CUSTOM_LOG, "Error from USER_PopularReports_PresentationHandler", ex);
+                LogHelper.WriteError(LogSubjects.General, "Error from USER_PopularReports_PresentationHandler", ex);
             }
             // If sorting fails, the unsorted set is returned rather than nothing.
             return anInputDs;

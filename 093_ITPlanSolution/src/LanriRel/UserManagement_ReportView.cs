@@ -74,7 +74,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.ServerLog, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.Server, e.Message, e);
 			}
 			return result;
 		}
@@ -102,7 +102,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.ServerLog, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.Server, e.Message, e);
 			}
 		}
 		#endregion
@@ -457,7 +457,7 @@ namespace ITPlanSolution
                     // When the report has parameters, the class name of every CallForm button is
                     // rewritten with them. For example, ClassName "X" with Parameters "A,B"
                     // becomes "X:A,X:B".
-                    if (button.Operation == ButtonOperation.CallForm && !String.IsNullOrEmpty(aReport.Parameters))
+                    if (button.Operation == ButtonOperation.ShowDialog && !String.IsNullOrEmpty(aReport.Parameters))
                     {
                         AlfaStrArray parms = new AlfaStrArray(aReport.Parameters, ',');
                         parms.AddPrefix(button.ClassName + ":");
@@ -497,7 +497,7 @@ namespace ITPlanSolution
 							Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AlfaCore.AdminUserFunctionsBulk.RegeneratePasswordsAll, users, "AdminUserPasswords");
 							anInfo.Message = SolTr.Translate("The passwords will be regenerated asynchronously.");
 						}
-						anInfo.NextOperation = QuanoLix.ButtonOperation.NoRefresh;
+						anInfo.NextOperation = QuanoLix.ButtonOperation.NoAction;
 						break;
 
 					case "RegenerateEmptyPasswords":
@@ -508,7 +508,7 @@ namespace ITPlanSolution
 							Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AlfaCore.AdminUserFunctionsBulk.RegeneratePasswordsEmpty, users, "AdminUserPasswords");
 							anInfo.Message = SolTr.Translate("The passwords will be regenerated asynchronously.");
 						}
-						anInfo.NextOperation = QuanoLix.ButtonOperation.NoRefresh;
+						anInfo.NextOperation = QuanoLix.ButtonOperation.NoAction;
 						break;
 
 					// Reset clears the passwords of the listed users, as the message says, rather
@@ -521,7 +521,7 @@ namespace ITPlanSolution
 							Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AlfaCore.AdminUserFunctionsBulk.Reset, users, "AdminUserPasswords");
 							anInfo.Message = SolTr.Translate("The passwords will be cleared asynchronously.");
 						}
-						anInfo.NextOperation = QuanoLix.ButtonOperation.NoRefresh;
+						anInfo.NextOperation = QuanoLix.ButtonOperation.NoAction;
 						break;
 					default:
 						base.OnExecuteAction(anObject, anInfo);
@@ -668,7 +668,7 @@ namespace ITPlanSolution
 
 			try
 			{
-				PrideRen.CustomReportExecutor exec = new PrideRen.CustomReportExecutor(Cntx.ModelSource, AlfaCore.AlfaDbRestrictedUserType.Read, reportModelObj);
+				PrideRen.CustomReportExecutor exec = new PrideRen.CustomReportExecutor(Cntx.ModelSource, AlfaCore.AlfaDbRestrictedUserType.ReadOnly, reportModelObj);
 				// The model source's auto wildcard setting is copied to the executor, so report
 				// searches match the way normal searches do.
 				exec.AutoWildCard = Cntx.ModelSource.SearchManager.AutoWildCard;
@@ -707,7 +707,7 @@ namespace ITPlanSolution
 						{
 							// The added column defaults to false, so people absent from the lookup
 							// show as not internally managed.
-							anObject.DataSet.AddColumn("IS_BRIRITOR", AlfaValueType.Bool, false);
+							anObject.DataSet.AddColumn("IS_BRIRITOR", AlfaValueType.Boolean, false);
 							anObject.DataSet.Info.CreateColInfo(SolTr.Translate("Briritor-Managed User"), anObject.DataSet.GetColIndex("IS_BRIRITOR"));
 							readIsInternal = true;
 						}
@@ -776,7 +776,7 @@ namespace ITPlanSolution
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.ServerLog, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Server, ex.Message, ex);
 				}
 
 			}

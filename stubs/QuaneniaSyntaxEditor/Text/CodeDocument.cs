@@ -4,6 +4,7 @@
 using System;
 using QuaneniaSoftware.Text.Parsing;
 using QuaneniaSoftware.Text.Utility;
+using QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor;
 
 namespace QuaneniaSoftware.Text
 {
@@ -24,6 +25,20 @@ namespace QuaneniaSoftware.Text
 
         /// <summary>Gets or sets the number of columns a tab stands for.</summary>
         public int TabSize { get; set; }
+
+        /// <summary>Gets or sets whether indents and typed tabs are made of spaces.</summary>
+        public bool AutoConvertTabsToSpaces { get; set; }
+
+        public ITextChange CreateTextChange(TextChangeTypes type, ITextChangeOptions options)
+        {
+            return new TextChange(this, type, options);
+        }
+
+        /// <summary>Makes the text of an applied text change the new snapshot; an editor's document also shows it.</summary>
+        internal virtual void ApplyText(string text, bool retainSelection)
+        {
+            this.SetText(text);
+        }
 
         public ITextSnapshot CurrentSnapshot
         {

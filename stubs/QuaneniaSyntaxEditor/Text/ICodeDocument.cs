@@ -6,7 +6,7 @@ using QuaneniaSoftware.Text.Utility;
 
 namespace QuaneniaSoftware.Text
 {
-    public interface ICodeDocument
+    public interface ICodeDocument : ITextDocument
     {
         ITextSnapshot CurrentSnapshot { get; }
 
@@ -15,8 +15,6 @@ namespace QuaneniaSoftware.Text
         IParseData ParseData { get; }
 
         PropertyDictionary Properties { get; }
-
-        int TabSize { get; }
 
         event EventHandler ParseDataChanged;
     }

@@ -1,5 +1,5 @@
 // Stand-in for the Quanenia framework's ITextSnapshot (not served by NuGet): one unchanging version of a
-// document's text, with offset/position conversion.
+// document's text, with offset/position conversion; Document is the document it is a version of.
 namespace QuaneniaSoftware.Text
 {
     public interface ITextSnapshot
@@ -14,7 +14,11 @@ namespace QuaneniaSoftware.Text
 
         TextPosition OffsetToPosition(int offset);
 
-        object Document { get; }
+        ITextDocument Document { get; }
+
+        TextSnapshotRange SnapshotRange { get; }
+
+        TextRange PositionRangeToTextRange(TextPositionRange positionRange);
 
         ITextSnapshotLineCollection Lines { get; }
 

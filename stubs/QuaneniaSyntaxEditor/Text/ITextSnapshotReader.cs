@@ -31,5 +31,17 @@ namespace QuaneniaSoftware.Text
         bool GoToPreviousTokenWithId(int id);
 
         bool GoToCurrentTokenStart();
+
+        ITextSnapshotReaderOptions Options { get; }
+
+        TextPosition Position { get; }
+
+        string TokenText { get; }
+
+        IToken ReadTokenReverse();
+
+        bool GoToPreviousToken(int count);
+
+        bool GoToNextTokenWithId(params int[] ids);
     }
 }

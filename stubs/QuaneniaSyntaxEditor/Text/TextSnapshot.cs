@@ -9,7 +9,7 @@ namespace QuaneniaSoftware.Text
     {
         private readonly string text;
         private readonly int[] lineStarts;
-        private readonly object document;
+        private readonly ITextDocument document;
         private TextSnapshotLineCollection lines;
 
         public TextSnapshot(string text)
@@ -19,7 +19,7 @@ namespace QuaneniaSoftware.Text
 
         public TextSnapshot(string text, object document)
         {
-            this.document = document;
+            this.document = document as ITextDocument;
             this.text = text ?? string.Empty;
             var starts = new List<int> { 0 };
             for (int i = 0; i < this.text.Length; i++)
@@ -76,9 +76,21 @@ namespace QuaneniaSoftware.Text
             return new TextPosition(line, offset - this.lineStarts[line]);
         }
 
-        public object Document
+        public ITextDocument Document
         {
             get { return this.document; }
+        }
+
+        /// <summary>Gets the range of the whole snapshot.</summary>
+        public TextSnapshotRange SnapshotRange
+        {
+            get { return new TextSnapshotRange(this, 0, this.text.Length); }
+        }
+
+        /// <summary>Returns the offsets in this snapshot of a range given by line and character.</summary>
+        public TextRange PositionRangeToTextRange(TextPositionRange positionRange)
+        {
+            return new TextRange(this.PositionToOffset(positionRange.StartPosition), this.PositionToOffset(positionRange.EndPosition));
         }
 
         public ITextSnapshotLineCollection Lines

@@ -10,6 +10,7 @@ namespace QuaneniaSoftware.Text
         private readonly ITextSnapshot snapshot;
         private readonly List<IToken> tokens;
         private int offset;
+        private readonly ITextSnapshotReaderOptions options = new TextSnapshotReaderOptions();
 
         public TextSnapshotReader(ITextSnapshot snapshot, int offset)
         {
@@ -127,6 +128,61 @@ namespace QuaneniaSoftware.Text
             while (this.GoToPreviousToken())
             {
                 if (this.Token != null && this.Token.Id == id)
+                {
+                    return true;
+                }
+            }
+            this.offset = saved;
+            return false;
+        }
+
+        public ITextSnapshotReaderOptions Options
+        {
+            get { return this.options; }
+        }
+
+        /// <summary>Gets the line and character of the offset.</summary>
+        public TextPosition Position
+        {
+            get { return this.snapshot.OffsetToPosition(this.offset); }
+        }
+
+        /// <summary>Gets the text of the token at the offset (empty without one).</summary>
+        public string TokenText
+        {
+            get
+            {
+                IToken token = this.Token;
+                return token != null ? this.snapshot.GetSubstring(token.TextRange) : string.Empty;
+            }
+        }
+
+        /// <summary>Moves to the start of the token before the current one and returns it, or null at the start.</summary>
+        public IToken ReadTokenReverse()
+        {
+            return this.GoToPreviousToken() ? this.Token : null;
+        }
+
+        /// <summary>Moves back <paramref name="count"/> tokens; false when the start came first.</summary>
+        public bool GoToPreviousToken(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                if (!this.GoToPreviousToken())
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>Moves to the next token with one of the ids; when there is none the reader stays where it was.</summary>
+        public bool GoToNextTokenWithId(params int[] ids)
+        {
+            int saved = this.offset;
+            while (this.GoToNextToken())
+            {
+                if (this.Token != null && System.Array.IndexOf(ids, this.Token.Id) >= 0)
                 {
                     return true;
                 }

@@ -30,12 +30,12 @@ namespace Briritor.Extensions.AWSDataGetter.Handlers.Assistants
         /// </summary>
         public override ErrorState PreprocessStartAssistant(ADIF_Scheme scheme)
         {
-            ErrorState result = new ErrorState { Error = AppError.eeNoError };
+            ErrorState result = new ErrorState { Error = AppError.NoError };
 
             if (scheme.Items.Count == 0)
                 return result; // OK
 
-            result.Error = AppError.eeErrorPrompt;
+            result.Error = AppError.Warning;
             result.Message = ExtensionsTr.Translate("Modifying an existing AWS ADIF scheme using the AWS Import Assistant may make the ADIF scheme unusable. Are you sure that you want to modify the ADIF scheme via the AWS Import Assistant? You may want to consider setting a restore point using the Set Restore Point function.", true);
 
             return result;
@@ -60,7 +60,7 @@ namespace Briritor.Extensions.AWSDataGetter.Handlers.Assistants
                 // Load failures are reported through the view's error state instead of being
                 // rethrown, so the view still opens and shows the message.
                 Exception er = new Exception(string.Format(ExtensionsTr.Tr(Messages.Error.AWS_ADIF_ASSISTANT_LOAD_ERROR), exc.GetCombinedMessageFromExceptions()));
-                aView.ErrorState.Set(er, AppError.eeAlfaException);
+                aView.ErrorState.Set(er, AppError.Error);
             }
         }
 

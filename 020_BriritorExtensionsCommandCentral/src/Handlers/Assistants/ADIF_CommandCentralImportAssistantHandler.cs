@@ -37,7 +37,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Handlers.Assistants
 
             // Confirmation rather than an error lets the user choose to go on and modify a scheme
             // that already has items.
-            errState.Error = AppError.Confirmation;
+            errState.Error = AppError.Warning;
             errState.Message = ExtensionsTr.Translate(
                 "Modifying an existing Command Central ADIF scheme using the Command Central Import Assistant may make the ADIF scheme unusable. Are you sure that you want to modify the ADIF scheme via the Command Central Import Assistant?",
                 true);

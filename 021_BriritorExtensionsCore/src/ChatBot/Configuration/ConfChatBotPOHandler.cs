@@ -63,10 +63,10 @@ namespace Briritor.Extensions.Core.ChatBot.Configuration
                 _utterancesDataSet.IsTree = true;
                 // An untitled first column holds the header text on parent rows and the phrase or
                 // response text on child rows.
-                _utterancesDataSet.AddColumn("", AlfaValueType.avtString, false);
-                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_UTTERANCE, true), AlfaValueType.avtString, true);
-                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_SYNCHRONIZED, true), AlfaValueType.avtBool, true);
-                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_RESERVED, true), AlfaValueType.avtBool, true);
+                _utterancesDataSet.AddColumn("", AlfaValueType.String, false);
+                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_UTTERANCE, true), AlfaValueType.String, true);
+                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_SYNCHRONIZED, true), AlfaValueType.Boolean, true);
+                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_RESERVED, true), AlfaValueType.Boolean, true);
                 _trainingPhrasesRow = _utterancesDataSet.AddEmptyRow();
                 _trainingPhrasesRow.Values[0].Set(DS_COLUMN_TRAININGPHRASE);
             
@@ -80,19 +80,19 @@ namespace Briritor.Extensions.Core.ChatBot.Configuration
             }
             else if (_intent.HasTrainingPhrases)
             {
-                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_TRAININGPHRASE, true), AlfaValueType.avtString, true);
-                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_UTTERANCE, true), AlfaValueType.avtString, true);
-                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_SYNCHRONIZED, true), AlfaValueType.avtBool, true);
-                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_RESERVED, true), AlfaValueType.avtBool, true);
+                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_TRAININGPHRASE, true), AlfaValueType.String, true);
+                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_UTTERANCE, true), AlfaValueType.String, true);
+                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_SYNCHRONIZED, true), AlfaValueType.Boolean, true);
+                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_RESERVED, true), AlfaValueType.Boolean, true);
                 AddTrainingPhrases();
             }
             else
             {
                 // Reached whenever the intent has no training phrases, including when it has no
                 // responses either, so a response-only layout is the fallback.
-                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_RESPONSE, true), AlfaValueType.avtString, true);
-                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_SYNCHRONIZED, true), AlfaValueType.avtBool, true);
-                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_RESERVED, true), AlfaValueType.avtBool, true);
+                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_RESPONSE, true), AlfaValueType.String, true);
+                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_SYNCHRONIZED, true), AlfaValueType.Boolean, true);
+                _utterancesDataSet.AddColumn(Helpers.ExtensionsTr.Translate(DS_COLUMN_RESERVED, true), AlfaValueType.Boolean, true);
                 AddResponses();
             }
 

@@ -23,8 +23,8 @@ namespace Briritor.Extensions.Core.ChatBot.Configuration
             _customChatbotMgr = new AlfaCustomChatBotManager(Cntx);
             
             _intentsDataSet = Cntx.CreateDataSet();
-            _intentsDataSet.AddColumn(Helpers.ExtensionsTr.Translate("Intent Name", true), AlfaValueType.avtString, true);
-            _intentsDataSet.AddColumn(Tr.TranslateMM("Active"), AlfaValueType.avtBool, true);
+            _intentsDataSet.AddColumn(Helpers.ExtensionsTr.Translate("Intent Name", true), AlfaValueType.String, true);
+            _intentsDataSet.AddColumn(Tr.TranslateMM("Active"), AlfaValueType.Boolean, true);
 
             foreach (var intent in _customChatbotMgr.Intents)
             {

@@ -240,10 +240,10 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
         {
             if (button.ClassName.Equals(className))
             {
-                if (button.Operation == ButtonOperation.BULietoNCommand ||
+                if (button.Operation == ButtonOperation.BU1toNCommand ||
                     button.Operation == ButtonOperation.BU1toNCommand)
                 {
-                    if(button.SupportForAlfaBot == AlfaBotButtonSupport.Yes)
+                    if(button.SupportForAlfaBot == AlfaBotButtonSupport.Included)
                     {
                         return true;
                     } else

@@ -31,7 +31,7 @@ namespace Briritor.Extensions.Core.ChatBot.Explorer
             }
             catch (Exception ex)
             {
-                uiExplorer.PresentationObject.ErrorState.Set(ex, AppError.userError);
+                uiExplorer.PresentationObject.ErrorState.Set(ex, AppError.Error);
                 return;
             }
             #region Events, Questions and Responses
@@ -66,7 +66,7 @@ namespace Briritor.Extensions.Core.ChatBot.Explorer
             if (intentsAdded && !manager.BotConfig.IsOffline)
             {
                 Exception exception = new Exception(ExtensionsTr.Translate("New intents are available. Please click the 'Setup AlfaBot' button to proceed.", true));
-                uiExplorer.PresentationObject.ErrorState.Set(exception, AppError.warning);
+                uiExplorer.PresentationObject.ErrorState.Set(exception, AppError.Warning);
                 intentsAdded = false;
             }
             #endregion

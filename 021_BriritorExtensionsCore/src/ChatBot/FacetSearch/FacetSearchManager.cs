@@ -144,7 +144,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch
             }
             catch (Exception ex)
             {
-                FileHelper.WriteToLogHelper(string.Format(ExtensionsTr.Tr(Common.Constants.Messages.Error.SemanticSearchError), ex.GetCombinedMessageFromExceptions()) + " - " + ex.StackTrace, LogSubjects.ChatBot);
+                FileHelper.WriteToLogHelper(string.Format(ExtensionsTr.Tr(Common.Constants.Messages.Error.SemanticSearchError), ex.GetCombinedMessageFromExceptions()) + " - " + ex.StackTrace, LogSubjects.General);
                 fsearch.MessageString = ExtensionsTr.Translate("An error has occured while trying to perform the search. Please contact your system administrator or try again.", true);
                 return fsearch;
             }
@@ -231,7 +231,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch
 
         private AlfaDataSet CreateCardsViewDataSet(List<Report> reports)
         {
-            FileHelper.WriteToLogHelper("SemanticSearch - creating dataset.", LogSubjects.ChatBot, LogHelperType.Console);
+            FileHelper.WriteToLogHelper("SemanticSearch - creating dataset.", LogSubjects.General, LogHelperType.Console);
             AlfaDataSet ds = _cntx.CreateDataSet();
 
             // Columns are added in a fixed order, and rows fill them by position. Index 0 is
@@ -249,7 +249,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch
             ds.AddColumn(ExtensionsTr.Translate("Last Visited", true), AlfaValueType.String, true);
             // Popularity and Record Count are numeric columns so that the Between and GreaterThan
             // picture rules compare numbers.
-            ds.AddColumn(ExtensionsTr.Translate("Popularity", true), AlfaValueType.Number, true);
+            ds.AddColumn(ExtensionsTr.Translate("Popularity", true), AlfaValueType.Real, true);
             ds.AddColumn(ExtensionsTr.Translate("Stereotypes", true), AlfaValueType.String, true);
             ds.AddColumn(ExtensionsTr.Translate("Enumeration", true), AlfaValueType.String, true);
             ds.AddColumn(ExtensionsTr.Translate("Object", true), AlfaValueType.String, true);
@@ -257,7 +257,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch
             ds.AddColumn(ExtensionsTr.Translate("Role", true), AlfaValueType.String, true);
             ds.AddColumn(ExtensionsTr.Translate("Organization", true), AlfaValueType.String, true);
             ds.AddColumn(ExtensionsTr.Translate("Person", true), AlfaValueType.String, true);
-            ds.AddColumn(ExtensionsTr.Translate("Record Count", true), AlfaValueType.Number, true);
+            ds.AddColumn(ExtensionsTr.Translate("Record Count", true), AlfaValueType.Real, true);
 
             ds.CreateDefaultInfo();
 
@@ -273,12 +273,12 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch
                 {
                     // Rows.Count - 1 is the row just added. The cell info tags the Report Type
                     // cell with the kind of report.
-                    ds.CreateCellInfo(ds.Rows.Count - 1, 0, AlfaDataSetColSubType.ClassSpecific).Data = "Automatically_GeneratedReport";
+                    ds.CreateCellInfo(ds.Rows.Count - 1, 0, AlfaDataSetColSubType.Icon).Data = "Automatically_GeneratedReport";
                     row.Values[0].Set(ExtensionsTr.Translate("Automatically Generated", true));
                 }
                 else
                 {
-                    ds.CreateCellInfo(ds.Rows.Count - 1, 0, AlfaDataSetColSubType.ClassSpecific).Data = "Report";
+                    ds.CreateCellInfo(ds.Rows.Count - 1, 0, AlfaDataSetColSubType.Icon).Data = "Report";
                     row.Values[0].Set(ExtensionsTr.Translate("Configured", true));
                 }
                 row.Values[1].Set(report.Caption);
@@ -290,7 +290,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch
                 // caption is set either way.
                 if(!string.IsNullOrEmpty(report.ApplyToClass))
                 {
-                    ds.CreateCellInfo(ds.Rows.Count - 1, 5, AlfaDataSetColSubType.ClassSpecific).Data = _cntx.GetClassIcon(report.ApplyToClass);
+                    ds.CreateCellInfo(ds.Rows.Count - 1, 5, AlfaDataSetColSubType.Icon).Data = _cntx.GetClassIcon(report.ApplyToClass);
                 }
                 row.Values[5].Set(report.ApplyToClassCaption);
 
@@ -352,7 +352,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch
             // computed exactly as they were when the columns were added.
             ds.ExecuteInstructions(instructions);
 
-            FileHelper.WriteToLogHelper("SemanticSearch - dataset created.", LogSubjects.ChatBot, LogHelperType.Console);
+            FileHelper.WriteToLogHelper("SemanticSearch - dataset created.", LogSubjects.General, LogHelperType.Console);
             return ds;
         }
 

@@ -161,11 +161,11 @@ namespace Briritor.Extensions.Core.ChatBot.ProcessedPhrasesReview
             resultsDs.AddColumn(ExtensionsTr.Tr(Columns.Phrase), AlfaValueType.String, true);
             resultsDs.AddColumn(ExtensionsTr.Tr(Columns.Intent), AlfaValueType.String, true);
             resultsDs.AddColumn(ExtensionsTr.Tr(Columns.NlpProvider), AlfaValueType.String, true);
-            resultsDs.AddColumn(ExtensionsTr.Tr(Columns.MatchCount), AlfaValueType.Int, true);
+            resultsDs.AddColumn(ExtensionsTr.Tr(Columns.MatchCount), AlfaValueType.Integer, true);
             resultsDs.AddColumn(ExtensionsTr.Tr(Columns.User), AlfaValueType.String, true);
             resultsDs.AddColumn(ExtensionsTr.Tr(Columns.Response), AlfaValueType.String, false);
-            resultsDs.AddColumn(ExtensionsTr.Tr(Columns.FallbackTriggered), AlfaValueType.Bool, true);
-            resultsDs.AddColumn(ExtensionsTr.Tr(Columns.Analyzed), AlfaValueType.Bool, true);
+            resultsDs.AddColumn(ExtensionsTr.Tr(Columns.FallbackTriggered), AlfaValueType.Boolean, true);
+            resultsDs.AddColumn(ExtensionsTr.Tr(Columns.Analyzed), AlfaValueType.Boolean, true);
             resultsDs.AddColumn(ExtensionsTr.Tr(Columns.Timestamp), AlfaValueType.DateTime, true);
 
             return resultsDs;

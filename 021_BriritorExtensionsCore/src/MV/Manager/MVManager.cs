@@ -149,7 +149,7 @@ namespace Briritor.Extensions.Core.MV.Manager
             if (xmlObject == null)
             {
                 string errMsg = $"{CommonUtils.GetCurrentMethodName()}{JobSchedule.JSErrorMsg.MWConfig}";
-                FileHelper.WriteLogs(errMsg, aCntx.LogWriter, QuanoLix.AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(errMsg, aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR);
                 return null;
             }
             // Both the period calculation and the check loops iterate the MaintenanceWindow list
@@ -169,7 +169,7 @@ namespace Briritor.Extensions.Core.MV.Manager
             if (xmlObject == null)
             {
                 string errMsg = $"{CommonUtils.GetCurrentMethodName()}{JobSchedule.JSErrorMsg.MWConfig}";
-                FileHelper.WriteLogs(errMsg, aCntx.LogWriter, QuanoLix.AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(errMsg, aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR);
                 return;
             }
             var xmlnsEmpty = new System.Xml.Serialization.XmlSerializerNamespaces();
@@ -231,7 +231,7 @@ namespace Briritor.Extensions.Core.MV.Manager
             if (!success)
             {
                 var logmessage = $"{CommonUtils.GetCurrentMethodName()}{APIExManager.GetExceptionMessage(JobSchedule.JSErrorMsg.MWInvalidDate)}";
-                FileHelper.WriteLogs(logmessage, aCntx.LogWriter, QuanoLix.AlfaLogEntryType.Error);
+                FileHelper.WriteLogs(logmessage, aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR);
                 return;
             }
 

@@ -21,7 +21,7 @@ namespace Briritor.Extensions.Core.NavRecommendation.UIHandlers
         {
             var dsData = Cntx.CreateDataSet();
 
-            dsData.AddColumn(GuidedNavClassCol_Name.Datum, AlfaValueType.AstString);
+            dsData.AddColumn(GuidedNavClassCol_Name.Datum, AlfaValueType.String);
 
             int iColIdx_GuidedNavClassCol_Name = dsData.GetColIndex(GuidedNavClassCol_Name.Datum);
 

@@ -44,14 +44,14 @@ namespace Briritor.Extensions.Core.NavRecommendation.UIHandlers
             // null.
             _dsSchemaColumn = Cntx.CreateDataSet();
 
-            _dsSchemaColumn.AddColumn(_sColStepInclude, AlfaValueType.AstBool);
-            _dsSchemaColumn.AddColumn(_sColPresName, AlfaValueType.AstString);
-            _dsSchemaColumn.AddColumn(_sColPresType, AlfaValueType.AstString);
-            _dsSchemaColumn.AddColumn(_sColNavSrcName, AlfaValueType.AstString);
-            _dsSchemaColumn.AddColumn(_sColNavSrcType, AlfaValueType.AstString);
-            _dsSchemaColumn.AddColumn(_sColBaseObjectID, AlfaValueType.AstString);
-            _dsSchemaColumn.AddColumn(_sColBaseObjectName, AlfaValueType.AstString);
-            _dsSchemaColumn.AddColumn(_sColPresBaseClass, AlfaValueType.AstString);
+            _dsSchemaColumn.AddColumn(_sColStepInclude, AlfaValueType.Boolean);
+            _dsSchemaColumn.AddColumn(_sColPresName, AlfaValueType.String);
+            _dsSchemaColumn.AddColumn(_sColPresType, AlfaValueType.String);
+            _dsSchemaColumn.AddColumn(_sColNavSrcName, AlfaValueType.String);
+            _dsSchemaColumn.AddColumn(_sColNavSrcType, AlfaValueType.String);
+            _dsSchemaColumn.AddColumn(_sColBaseObjectID, AlfaValueType.String);
+            _dsSchemaColumn.AddColumn(_sColBaseObjectName, AlfaValueType.String);
+            _dsSchemaColumn.AddColumn(_sColPresBaseClass, AlfaValueType.String);
 
             int iColIdx_IncCol = _dsSchemaColumn.GetColIndex(_sColStepInclude);
             int iColIdx_PresName = _dsSchemaColumn.GetColIndex(_sColPresName);
@@ -122,7 +122,7 @@ namespace Briritor.Extensions.Core.NavRecommendation.UIHandlers
             // positions must match the AddColumn order above.
             if (!string.Equals(dsList[iSelRow].GetString(1, true), "BusinessFunction"))
             {
-                anInfo.NextOperation = ButtonOperation.NoOp;
+                anInfo.NextOperation = ButtonOperation.NoOperation;
                 return;
             }
 

@@ -413,7 +413,7 @@ namespace Briritor.Extensions.JIRAIntegration.Data.Models
 
             foreach (AlfaProperty prop in alfaClass.GlobalProperties)
             {
-                if (prop.Type == AlfaValueType.avtString)
+                if (prop.Type == AlfaValueType.String)
                 {
                     if (prop.IsPublic)
                     {

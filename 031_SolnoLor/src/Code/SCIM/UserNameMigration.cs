@@ -2,7 +2,6 @@ using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
-using CyriZa;
 
 namespace SolnoLor.Code.SCIM
 {

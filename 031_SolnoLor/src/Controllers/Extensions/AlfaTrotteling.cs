@@ -38,7 +38,7 @@ namespace SolnoLor.Controllers.Extensions
 
                     if (cnt.CurrentRequests > MaxApiRequestsPerSecond)
                     {
-                        LogHelper.WriteWarning(LogSubjects.Web, string.Format("Exceeded number of Api Rest calls per second, current {0} , defined {1}", cnt.CurrentRequests, MaxApiRequestsPerSecond));
+                        LogHelper.WriteWarning(LogSubjects.Presentation, string.Format("Exceeded number of Api Rest calls per second, current {0} , defined {1}", cnt.CurrentRequests, MaxApiRequestsPerSecond));
                         if (HttpContext.Current.Response.IsClientConnected)
                         {
                             HttpContext.Current.Response.Clear();

@@ -21,7 +21,7 @@ public class ApiExecuteHealthCheckMiddleware
 
     public async Task InvokeAsync(HttpContext context)
     {
-        if (LogHelper.IsDebugLoggingEnabled(LogSubjects.API))
+        if (LogHelper.IsDebugLoggingEnabled(LogSubjects.REST))
         {
             // Debugging statement 
             await RESTAPIHelper.LogRequest(context);
@@ -68,7 +68,7 @@ public class ApiExecuteHealthCheckMiddleware
             }
         }
 
-        if (LogHelper.IsDebugLoggingEnabled(LogSubjects.API))
+        if (LogHelper.IsDebugLoggingEnabled(LogSubjects.REST))
         {
             // Debugging statement 
             await RESTAPIHelper.LogResponse(context);

@@ -132,14 +132,14 @@ namespace SolnoLor.api.v1
 
                         sb.Append(fieldname + ": " + strint);
                     }
-                    else if (av.Type == QuanoLix.AlfaValueType.MultiLineString ||
+                    else if (av.Type == QuanoLix.AlfaValueType.Text ||
                         av.Type == QuanoLix.AlfaValueType.String ||
-                        av.Type == QuanoLix.AlfaValueType.FullText)
+                        av.Type == QuanoLix.AlfaValueType.Text)
                     {
                         string strs = av.ToString().Replace("\r\n", "\n");
                         sb.Append(fieldname + ": " + TelbeVo.WebUtils.ToJSONString(strs));
                     }
-                    else if (av.Type == QuanoLix.AlfaValueType.YesNo)
+                    else if (av.Type == QuanoLix.AlfaValueType.Boolean)
                     {
                         bool yn = ((AlfaCore.AlfaBoolValue)av).Datum;
                         if (yn)

@@ -10,11 +10,15 @@ namespace AlfaCore.Authentication
         /// </summary>
         None,
         ExternalSource,
+        /// <summary>Names that the callers use for ExternalSource and None (internal: no actualization from outside).</summary>
+        External = ExternalSource, Internal = None,
     }
 
     public enum ExecutionSites
     {
         Client, 
-        Server
+        Server,
+        /// <summary>New member: no execution site (the step is not run at all); the callers mean neither Client nor Server.</summary>
+        None = 2,
     }
 }

@@ -37,6 +37,8 @@ namespace AlfaCore.ContentAreaRepository
 			ContentViewSection = 8,
 			Dwb = 9,
 			CustomView = 10,
+			/// <summary>New kind: a diagram (graphic view) entry, which the callers test for.</summary>
+			Diagram = 11,
 		}
 
 		public static class PropNames
@@ -1828,7 +1830,7 @@ namespace AlfaCore.ContentAreaRepository
 
 		static Dictionary<AlfaViewType, EntryType> _viewTypeToEntryTypeMap = new()
 		{
-			{ AlfaViewType.Table, EntryType.View },
+			{ AlfaViewType.TABLE, EntryType.View },
 			{ AlfaViewType.Report, EntryType.Report },
 			{ AlfaViewType.DWBUsageCard, EntryType.DataWorkbench },
 			{ AlfaViewType.CAPage, EntryType.CAPage},

@@ -9,6 +9,8 @@ namespace AlfaCore.DataActionRules
         /// SQLQuery is 0 and therefore the default action type.
         /// </summary>
         SQLQuery,
-        EventTemplate
+        EventTemplate,
+        /// <summary>Names that the callers use for SQLQuery.</summary>
+        DML = SQLQuery
     }
 }

@@ -16,6 +16,11 @@ namespace AlfaCore.Design
 		Expand,
 		Passive = 2,
 		WebApplication,
+		/// <summary>Names that the callers use for Developer (design access to the model; None is the default 0).</summary>
+		None = Developer, Design = Developer, DESIGN = Developer, DevelopMetaModel = Developer, DevelopPresentationModel = Developer,
+		MetaModelDefined = Developer, Adif = Developer, Internal = Developer,
+		/// <summary>Names that the callers use for Expand (the run-time / production side).</summary>
+		RUNTIME = Expand, ProductionMode = Expand, DesignLight = Expand, MetaModelUseful = Expand,
 	}
 
     public interface IDesignRepoManager

@@ -137,7 +137,7 @@ namespace AlfaCore.Events
                 _method = method
             };
             executor.Init();
-            LogHelper.WriteDebug(LogSubjects.Thread,
+            LogHelper.WriteDebug(LogSubjects.Jobs,
                 $"EventBus: StartTask '{asmName}.{clsName}.{method.Name}'");
 
             AEMF_TaskEventArg eventArg = new AEMF_TaskEventArg()

@@ -11,6 +11,13 @@ namespace AlfaCore.Events
         Publication = 6,
         Offline_Execution = 7,
         ReportExecution = 8,
+        /// New member: the wake-up event of a job schedule (a kind of its own; the job scheduler looks
+        /// events up by this name); Timed, Job and PendingEvent are the names its callers use for it.
+        WAKEUP = 9, Timed = WAKEUP, Job = WAKEUP, PendingEvent = WAKEUP,
+        /// Names that the callers use for Briritor_StartAdifImport.
+        AdifImportTaskEvent = Briritor_StartAdifImport,
+        /// No meaning readable from the callers: None.
+        File = None,
     }
 
     public enum EventCompletionStatusType

@@ -13,5 +13,7 @@ namespace AlfaCore.Events
         None,
         [Description("Send only on error")]
         Error,
+        /// Names that the callers use for All.
+        Both = All,
     }
 }

@@ -16,6 +16,8 @@ namespace AlfaCore.Licensing
         UserLoginPolicy,
         UserAccessPolicy,
         UpdatePolicy,
-        AppPolicy
+        AppPolicy,
+        /// New member: the policy of a global licence server (no existing policy means it).
+        GlobalServer = 6,
     }
 }

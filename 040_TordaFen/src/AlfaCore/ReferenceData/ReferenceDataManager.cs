@@ -933,7 +933,7 @@ namespace AlfaCore.ReferenceData
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteError(LogSubjects.DataImport, ex.Message, ex);
+                    LogHelper.WriteError(LogSubjects.Import, ex.Message, ex);
                 }
             }
 
@@ -1164,7 +1164,7 @@ namespace AlfaCore.ReferenceData
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.DataImport, e.Message, e);
+                        LogHelper.WriteDebug(LogSubjects.Import, e.Message, e);
                     }
                 }
             }
@@ -2650,7 +2650,7 @@ namespace AlfaCore.ReferenceData
                                 // An indicator whose evaluation is neither imported nor in the
                                 // database is not created; a warning is logged and the loop moves
                                 // on.
-                                LogHelper.WriteWarning(LogSubjects.DataImport, String.Format(Tr.Translate("Evaluation Type '{0}' not found. The indicator type '{1}' will not be created."), ((NameValueCollection)refObj.ID)[1], ((NameValueCollection)refObj.ID)[0]));
+                                LogHelper.WriteWarning(LogSubjects.Import, String.Format(Tr.Translate("Evaluation Type '{0}' not found. The indicator type '{1}' will not be created."), ((NameValueCollection)refObj.ID)[1], ((NameValueCollection)refObj.ID)[0]));
                                 continue;
                             }
                         }

@@ -137,7 +137,7 @@ namespace AlfaCore.ReferenceData {
                   string aValType = xmlReader.GetAttribute("Type");
                   // Enum.Parse throws when the Type attribute is missing or names no member.
                   AlfaValueType type = (AlfaValueType)Enum.Parse(typeof(AlfaValueType), aValType);
-                  if(type == AlfaValueType.avtUndefType) {
+                  if(type == AlfaValueType.Unknown) {
                      throw new AlfaCoreException(Tr.Translate("Unknown AlfaValue type."));
                   }
                   AlfaValue val = AlfaValue.MakeValue(type);

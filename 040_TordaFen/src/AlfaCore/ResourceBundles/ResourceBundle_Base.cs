@@ -245,7 +245,7 @@ namespace AlfaCore.ResourceBundles
             catch (Exception ex)
             {
                 // Exceptions are logged and not rethrown.
-                QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.Content, ex.Message, ex);
+                QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.Data, ex.Message, ex);
             }
         }
     }

@@ -11,6 +11,9 @@ namespace AlfaCore.Rest
         Licensing,
         Monitoring,
         Internal,
-        Teams
+        Teams,
+        /// Names that the callers use for the end points (API is the general one, the default).
+        All = API, briritor = API, DEFAULT = API, GUI = API, ApiV2 = API,
+        MonitorAPI_v10_15 = Monitoring, BookmarkAttributesAPI_v10_15 = Teams, ALFASERVICE = Internal,
     }
 }

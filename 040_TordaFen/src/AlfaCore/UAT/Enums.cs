@@ -7,7 +7,12 @@ namespace AlfaCore.UAT
     {
         None,
         Old,
-        New
+        New,
+        /// Names that the callers use for None.
+        LicenseModelNone = None,
+        /// New members: licence models that the evaluation tells apart and that none of the existing
+        /// members means (new values, so that no evaluation or check matches them by accident).
+        LicenseModelUsage = 3, LicenseModelEnvironment_Combined = 4, Planningit = 5, Briritor = 6,
     }
 
     /// <summary>
@@ -19,5 +24,7 @@ namespace AlfaCore.UAT
         Profile,
         Function,
         Report,
+        /// New members: object kinds of their own that the evaluation switch handles apart from Report.
+        Pivot = 3, Other = 4,
     }
 }

@@ -152,7 +152,7 @@ namespace AlfaCore.UAT
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.DB, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Database, ex.Message, ex);
             }
         }
 

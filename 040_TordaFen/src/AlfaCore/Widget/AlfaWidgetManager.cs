@@ -231,7 +231,7 @@ namespace AlfaCore.Widget
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.EXCEPTION, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
                 }
             }
             return hasChange;

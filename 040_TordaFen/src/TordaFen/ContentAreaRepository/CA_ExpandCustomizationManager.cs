@@ -163,7 +163,7 @@ namespace AlfaCore.ContentAreaRepository
                 return (ovBaseDef, false);
             }
             catch (Exception ex) {
-                LogHelper.WriteDebug(LogSubjects.GENERAL, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
             }
 
             // Flag as updated
@@ -905,7 +905,7 @@ namespace AlfaCore.ContentAreaRepository
                     currentButtonLayout.Add(key, clState);
             }
             catch (Exception ex) {
-                LogHelper.WriteDebug(LogSubjects.GENERAL, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
             }
         }
         #endregion
@@ -1061,7 +1061,7 @@ namespace AlfaCore.ContentAreaRepository
                 }
             }
             catch (Exception ex) {
-                LogHelper.WriteError(LogSubjects.GENERAL, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.General, ex.Message, ex);
             }
             return userDef;
         }
@@ -1681,7 +1681,7 @@ namespace AlfaCore.ContentAreaRepository
                 // input string makes Json.NET throw, so it is logged and gives null too.
                 caLayout = JsonConvert.DeserializeObject<CALayout>(layoutStr);
             } catch (Exception ex) {
-                LogHelper.WriteError(LogSubjects.GENERAL, "Error parsing CA layout JSON:\r\n" + layoutStr + ":" + ex.Message);
+                LogHelper.WriteError(LogSubjects.General, "Error parsing CA layout JSON:\r\n" + layoutStr + ":" + ex.Message);
             }
 
             return caLayout;

@@ -42,7 +42,9 @@ namespace AlfaCore.DataQualityRules
            [Description("Assigned Owning Organization")]
            AssignedOwningOrganization = 1,
            [Description("Assigned Capabilities")]
-           AssignedCapabilities = 2
+           AssignedCapabilities = 2,
+           /// Names that the callers use for the notification targets.
+           ROLETYPE = DirectObjectRoles, ORGAUNIT = AssignedOwningOrganization, DOMAIN = AssignedCapabilities,
         }
 
         private Hashtable violatedDataQualityRulesHash = new Hashtable();
@@ -54,6 +56,8 @@ namespace AlfaCore.DataQualityRules
             Hint,
             Warning,
             Error,
+            /// Names that the callers use for Error, Warning, Hint and None.
+            Critical = Error, Serious = Warning, Information = Hint, unknown = None,
         }
 
         static Lazy<AlfaEnum>? _severityEnumCollection;
@@ -233,7 +237,7 @@ namespace AlfaCore.DataQualityRules
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Startup, ex.Message, ex);
             }
         }
 
@@ -291,7 +295,7 @@ namespace AlfaCore.DataQualityRules
                             if (toClass != null)
                             {
                                 var shadowProp = toClass.GlobalProperties.Find((p) => p.IsShadow && p.BackReference == srcProp.Name
-                                   && (p.Type == AlfaValueType.InstRef || p.Type == AlfaValueType.InstRefArray));
+                                   && (p.Type == AlfaValueType.Reference || p.Type == AlfaValueType.ReferenceArray));
                                 if (shadowProp != null)
                                     toChangedProps.Add(shadowProp.Name);
                             }
@@ -303,7 +307,7 @@ namespace AlfaCore.DataQualityRules
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Startup, ex.Message, ex);
             }
         }
 
@@ -360,7 +364,7 @@ namespace AlfaCore.DataQualityRules
                     if (aProp == null)
                         continue;
 
-                    if (aProp.Type != AlfaValueType.InstRef)
+                    if (aProp.Type != AlfaValueType.Reference)
                         continue;
 
                     if (aProp.TypeInfo.Count > 0)
@@ -391,7 +395,7 @@ namespace AlfaCore.DataQualityRules
                             if (classRef1 == null)
                                 continue;
 
-                            var shadowProps = classRef1.GlobalProperties.FindAll(p => p.BackReference == aProp.Name && p.IsShadow && aProp.Type == AlfaValueType.InstRef);
+                            var shadowProps = classRef1.GlobalProperties.FindAll(p => p.BackReference == aProp.Name && p.IsShadow && aProp.Type == AlfaValueType.Reference);
 
                             if (shadowProps == null)
                                 continue;
@@ -429,7 +433,7 @@ namespace AlfaCore.DataQualityRules
                 }
             } catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Startup, ex.Message, ex);
             }
         }
 
@@ -471,7 +475,7 @@ namespace AlfaCore.DataQualityRules
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Startup, ex.Message, ex);
             }
         }
 
@@ -527,7 +531,7 @@ namespace AlfaCore.DataQualityRules
         }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Startup, ex.Message, ex);
             }
         }
         
@@ -563,7 +567,7 @@ namespace AlfaCore.DataQualityRules
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Startup, ex.Message, ex);
             }
             finally
             {
@@ -585,7 +589,7 @@ namespace AlfaCore.DataQualityRules
                         }
                     } catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.Startup, ex.Message, ex);
                     }
                 }
             }
@@ -623,7 +627,7 @@ namespace AlfaCore.DataQualityRules
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Startup, ex.Message, ex);
             }
 
             return false;
@@ -703,7 +707,7 @@ namespace AlfaCore.DataQualityRules
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Startup, ex.Message, ex);
             }
 
             return false;
@@ -752,7 +756,7 @@ namespace AlfaCore.DataQualityRules
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Startup, ex.Message, ex);
             }
 
             return false;
@@ -977,7 +981,7 @@ namespace AlfaCore.DataQualityRules
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.Startup, ex.Message, ex);
                 // we do not want to show any error here
                 ret = null;
             }

@@ -44,6 +44,8 @@ public class DataWorkbenchDef : IDefAttributes, IAlfaXmlSerializable, IAlfaDesig
 		PostgreSql = 2,
 		Complete = 3,
 		AQLStateIsType = 4,
+		/// Names that the callers use for NativeSql.
+		SQL = NativeSql,
 	}
 
 

@@ -16,7 +16,11 @@ namespace AlfaCore.Events
         {
             None = 0,
             SelfReflective = 1, // unused
-            Query = 2
+            Query = 2,
+            /// Names that the callers use for None and SelfReflective.
+            NoConnection = None, DefaultConnection = None, Internal = SelfReflective,
+            /// No meaning readable from the callers: None.
+            UserLoggedOn = None, Web = None, cNTNew = None, download = None, NonQueued = None, ObjectServer = None, Database = None,
         }
 
         public enum FinishingModes
@@ -27,6 +31,11 @@ namespace AlfaCore.Events
             FinishAfterCallback = 1,
             [System.ComponentModel.Description("Finish Externally")]
             FinishExternally = 2,
+            /// Names that the callers use for the finishing modes.
+            FinishImmediately = FinishAfterDispatch, fmWaitAndFinish = FinishAfterCallback, AfterAllJobsHaveFinished = FinishAfterCallback,
+            DependOnExtFinishedFeedback = FinishExternally, Manual = FinishExternally,
+            /// No meaning readable from the callers: FinishAfterDispatch (0).
+            WithoutError = FinishAfterDispatch,
         }
         public enum ResultFeedbackNavigationTypes
         {

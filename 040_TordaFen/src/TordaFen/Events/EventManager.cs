@@ -667,7 +667,7 @@ namespace AlfaCore.Events
 
             if (HasFailed(es))
             {
-                LogHelper.WriteError(LogSubjects.EVENT_BUS, "AEMF.ExecuteEvent " + ev.Reference + ": " + es.Message);
+                LogHelper.WriteError(LogSubjects.Event, "AEMF.ExecuteEvent " + ev.Reference + ": " + es.Message);
                 ev.State = EventStates.EXECUTION_ERROR;
                 UpdateEventRow(ev.Reference, inst =>
                 {
@@ -785,7 +785,7 @@ namespace AlfaCore.Events
                 if (bHasServer && !string.Equals(ds.GetString(i, EventCommon.EVPROP_EXECUTING_SERVER).Trim(), serverID, StringComparison.OrdinalIgnoreCase))
                     continue;
                 AlfaReference aRef = ds[i].Reference;
-                LogHelper.WriteDebug(LogSubjects.EVENT_BUS, "EventBus.TerminatedEvent " + aRef);
+                LogHelper.WriteDebug(LogSubjects.Event, "EventBus.TerminatedEvent " + aRef);
                 UpdateEventRow(aRef, inst =>
                 {
                     inst.PutValue(EventCommon.EVPROP_STATE, EventStates.EXECUTION_FORCEFULLY_TERMINATED.ToString());

@@ -16,7 +16,7 @@ namespace AlfaCore.Events
             : base(aServer, aMainMS)
         { }
 
-        protected override LogSubjects LogSubject => LogSubjects.EVENT_BUS;
+        protected override LogSubjects LogSubject => LogSubjects.Event;
 
         protected override string Name => "Briritor Event Server";
 

@@ -44,7 +44,7 @@ public class GlobalFilterParameter : IAlfaDesignLightInfo, IIxviDexInfo, IAlfaXm
         // instead of throwing.
         if (!Enum.TryParse(tmpTypeVal, out AlfaValueType tmpValType))
         {
-            valueType = AlfaValueType.Undefined;
+            valueType = AlfaValueType.Unknown;
         }
         else
         {

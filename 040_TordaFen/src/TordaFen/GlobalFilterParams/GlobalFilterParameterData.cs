@@ -91,7 +91,7 @@ public class GlobalFilterParameterData : IAlfaXmlSerializable
         var paramTypeAttributeValue = XmlSerializableUtils.GetStringValue(xmlReader, "ParamType");
         if (!Enum.TryParse(paramTypeAttributeValue, out AlfaValueType paramType))
         {
-            ParamType = AlfaValueType.Undefined;
+            ParamType = AlfaValueType.Unknown;
         }
         else
         {
@@ -100,7 +100,7 @@ public class GlobalFilterParameterData : IAlfaXmlSerializable
 
         // This uses the parsed local, not ParamType. If parsing failed, the local is the default
         // value, so no value is read.
-        if (paramType != AlfaValueType.Undefined)
+        if (paramType != AlfaValueType.Unknown)
         {
             while (xmlReader.Read())
             {

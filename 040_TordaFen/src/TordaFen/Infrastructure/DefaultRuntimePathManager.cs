@@ -73,7 +73,7 @@ namespace AlfaCore.Infrastructure
 
 			switch (aType)
 			{
-				case AlfaIconType.Original:
+				case AlfaIconType.OriginalImage:
 				case AlfaIconType.OriginalInline:
 					// Original images take their extension from the cache, and get an empty string
 					// if the name was never registered.
@@ -113,7 +113,7 @@ namespace AlfaCore.Infrastructure
 			string fileExtension;
 			switch (aType)
 			{
-				case AlfaIconType.Original:
+				case AlfaIconType.OriginalImage:
 				case AlfaIconType.OriginalInline:
 					fileExtension = GetOriginalImageFileExtentions(anIconName);
 					break;
@@ -316,7 +316,7 @@ namespace AlfaCore.Infrastructure
 				!ImagesFolderName.Equals(aFilePathParts[0], StringComparison.OrdinalIgnoreCase) ||
 				!_folderNameToIconTypeMap.TryGetValue(aFilePathParts[1], out AlfaIconType aType))
 			{
-				return (null, AlfaIconType.Undefined);
+				return (null, AlfaIconType.Unknown);
 			}
 
 			string fileName = aFilePathParts[2];
@@ -327,7 +327,7 @@ namespace AlfaCore.Infrastructure
 			{
 				if (!SVG_FILE_EXTENSION.Equals(fileExtension, StringComparison.OrdinalIgnoreCase))
 				{
-					return (null, AlfaIconType.Undefined);
+					return (null, AlfaIconType.Unknown);
 				}
 				// Returns the name without its extension, e.g. "logo.SVG" gives "logo".
 				return (fileName.Substring(0, fileName.Length - fileExtension.Length), aType);
@@ -335,7 +335,7 @@ namespace AlfaCore.Infrastructure
 
 			switch (aType)
 			{
-				case AlfaIconType.Original:
+				case AlfaIconType.OriginalImage:
 				case AlfaIconType.OriginalInline:
 					string nameVariant = fileName.Substring(0, fileName.Length - fileExtension.Length);
 					// The extension must match the one registered for the base name, ignoring
@@ -343,11 +343,11 @@ namespace AlfaCore.Infrastructure
 					// an extension is rejected.
 					if (fileExtension.Equals(GetOriginalImageFileExtentions(nameVariant), StringComparison.OrdinalIgnoreCase))
 					{
-						return aType == AlfaIconType.Original 
-							? (nameVariant, AlfaIconType.Original) 
+						return aType == AlfaIconType.OriginalImage 
+							? (nameVariant, AlfaIconType.OriginalImage) 
 							: (nameVariant, AlfaIconType.OriginalInline);
 					}
-					return (null, AlfaIconType.Undefined);
+					return (null, AlfaIconType.Unknown);
 
 				default:
 					// All other gallery types accept only .png.
@@ -355,7 +355,7 @@ namespace AlfaCore.Infrastructure
 					{
 						return (fileName.Substring(0, fileName.Length - fileExtension.Length), aType);
 					}
-					return (null, AlfaIconType.Undefined);
+					return (null, AlfaIconType.Unknown);
 			}
 		}
 
@@ -366,13 +366,13 @@ namespace AlfaCore.Infrastructure
 		static Dictionary<AlfaIconType, string> _iconTypeToFolderNameMap = new Dictionary<AlfaIconType, string>
 		{
 			{ AlfaIconType.Small, SmallIconsFolderName},
-			{ AlfaIconType.Big, LargeIconsFolderName},
+			{ AlfaIconType.Large, LargeIconsFolderName},
 			{ AlfaIconType.Free, FreeIconsFolderName},
-			{ AlfaIconType.Original, OriginalImagesFolderName},
+			{ AlfaIconType.OriginalImage, OriginalImagesFolderName},
 			{ AlfaIconType.SVG, SVGPicturesFolderName},
 			{ AlfaIconType.Emoji, string.Empty},
 			{ AlfaIconType.OriginalInline, HelpContentImagesFolderName},
-			{AlfaIconType.Undefined, string.Empty }
+			{AlfaIconType.Unknown, string.Empty }
 		};
 
 		/// <summary>
@@ -382,9 +382,9 @@ namespace AlfaCore.Infrastructure
 		static Dictionary<string, AlfaIconType> _folderNameToIconTypeMap = new Dictionary<string, AlfaIconType>(StringComparer.OrdinalIgnoreCase)
 		{
 			{SmallIconsFolderName, AlfaIconType.Small },
-			{LargeIconsFolderName, AlfaIconType.Big},
+			{LargeIconsFolderName, AlfaIconType.Large},
 			{FreeIconsFolderName, AlfaIconType.Free },
-			{OriginalImagesFolderName, AlfaIconType.Original },
+			{OriginalImagesFolderName, AlfaIconType.OriginalImage },
 			{SVGPicturesFolderName, AlfaIconType.SVG },
 			{HelpContentImagesFolderName, AlfaIconType.OriginalInline }
 		};

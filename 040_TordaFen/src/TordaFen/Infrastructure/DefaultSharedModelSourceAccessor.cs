@@ -39,7 +39,7 @@ namespace AlfaCore.Infrastructure
 		{
 			_aliasProvider = aliasProvider;
 			_presentationSessionServiceOptions = presentationSessionServiceOptions.Value;
-			_logger = loggerFactory.CreateLogger<DefaultSharedModelSourceAccessor>(LogSubjects.DatabaseAccessIssue);
+			_logger = loggerFactory.CreateLogger<DefaultSharedModelSourceAccessor>(LogSubjects.Database);
 			_runtimeOptions = runtimeOptions;
 			_serviceProvider = serviceProvider;
 			_bUseResourceService = !string.IsNullOrEmpty(briritorWebOptions.Value.cdnDomainUrl);
@@ -273,7 +273,7 @@ namespace AlfaCore.Infrastructure
 				}
 				catch (Exception exc)
 				{
-					LogHelper.WriteError(LogSubjects.DatabaseAccessIssue, "Exception: " + exc.Message, exc);
+					LogHelper.WriteError(LogSubjects.Database, "Exception: " + exc.Message, exc);
 				}
 			}
 		}

@@ -111,7 +111,7 @@ namespace AlfaCore.Licensing
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.Licensing, exc.Message, exc);
+                LogHelper.WriteDebug(LogSubjects.License, exc.Message, exc);
             }
         }
 

@@ -121,7 +121,7 @@ namespace AlfaCore.Licensing
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Licensing, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.License, ex.Message, ex);
             }
         }
     }

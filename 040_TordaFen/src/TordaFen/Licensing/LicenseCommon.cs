@@ -48,7 +48,7 @@ namespace AlfaCore.Licensing
                     return 0;
                 }
             }
-            LogHelper.WriteInfo(LogSubjects.CoreExceptions, $"Lic GetDataSetCount SQL {sqlQuery}.");
+            LogHelper.WriteInfo(LogSubjects.Exception, $"Lic GetDataSetCount SQL {sqlQuery}.");
             AlfaDataSet adsResult = oAlfaModelSource.GetDataSetSql(sqlQuery);
             if (adsResult == null)
             {
@@ -75,7 +75,7 @@ namespace AlfaCore.Licensing
                     oAlfaModelSource.User = anUserRef;
                 }
                 sqlQuery = AlfaSql.GetParametrizedSql(oAlfaModelSource, sqlQuery, AlfaReference.Empty, AlfaReference.Empty);
-                LogHelper.WriteInfo(LogSubjects.CoreExceptions, $"Lic GetDataSetReference SQL {sqlQuery}.");
+                LogHelper.WriteInfo(LogSubjects.Exception, $"Lic GetDataSetReference SQL {sqlQuery}.");
                 AlfaDataSet adsResult = oAlfaModelSource.GetDataSetSql(sqlQuery);
                 if (adsResult?.Rows.Count > 0)
                 {
@@ -88,7 +88,7 @@ namespace AlfaCore.Licensing
             }
             catch (Exception exc)
             {
-                LogHelper.WriteError(LogSubjects.CoreExceptions, $"Error in GetDataSetReference {exc}");
+                LogHelper.WriteError(LogSubjects.Exception, $"Error in GetDataSetReference {exc}");
             }
             return strOrgRef;
         }
@@ -240,7 +240,7 @@ namespace AlfaCore.Licensing
                 }
                 strQuery += $" Where {sParentProperty} in ({anAlfaRef.ToSqlString()})";
             }
-            LogHelper.WriteInfo(LogSubjects.CoreExceptions, $"Lic GetLicenseInfo SQL {strQuery}.");
+            LogHelper.WriteInfo(LogSubjects.Exception, $"Lic GetLicenseInfo SQL {strQuery}.");
             return oCntx.ModelSource.GetDataSetSql(strQuery);
         }
 
@@ -273,7 +273,7 @@ namespace AlfaCore.Licensing
                 strWhereCond = "where " + strWhereCond;
             }
             strLicInfoSql += " " + strWhereCond + " ORDER BY lic.ALFA_INSTID desc";
-            LogHelper.WriteInfo(LogSubjects.CoreExceptions, $"Lic GetLicenseInfo SQL {strLicInfoSql}.");
+            LogHelper.WriteInfo(LogSubjects.Exception, $"Lic GetLicenseInfo SQL {strLicInfoSql}.");
             return oCntx.ModelSource.GetDataSetSql(strLicInfoSql);
         }
 
@@ -281,7 +281,7 @@ namespace AlfaCore.Licensing
         {
             AlfaReference anCurrentUserOrga = AlfaReference.Empty;
             string strSQLQuery = "Select ORGAUNITID from PERSON where REFSTR like " + anCurrentUser.Reference.ToSqlString();
-            LogHelper.WriteInfo(LogSubjects.CoreExceptions, $"Lic GetUserOrgaUnit SQL {strSQLQuery}.");
+            LogHelper.WriteInfo(LogSubjects.Exception, $"Lic GetUserOrgaUnit SQL {strSQLQuery}.");
             AlfaDataSet adsResult = oCntx.ModelSource.GetDataSetSql(strSQLQuery);
             if (adsResult != null && adsResult.Rows.Count > 0)
             {
@@ -312,7 +312,7 @@ namespace AlfaCore.Licensing
                     $"OUTER Apply(select * from ORGAUNIT where REFSTR = prs.ORGAUNITID) as org " +
                     $"where licFile.CREATION_USER_REF = {anCurrentUser.Reference.ToSqlString()}";
             }
-            LogHelper.WriteInfo(LogSubjects.CoreExceptions, $"Lic GetLicenseDownloadInfo SQL {strLicDownloadInfoSql}.");
+            LogHelper.WriteInfo(LogSubjects.Exception, $"Lic GetLicenseDownloadInfo SQL {strLicDownloadInfoSql}.");
             return oCntx.ModelSource.GetDataSetSql(strLicDownloadInfoSql);
         }
 

@@ -32,7 +32,7 @@ namespace AlfaCore.Licensing
                 return false;
             bool bRetVal = CreatePolicyBaseDetails(anLicItems, anPolicyBase, anTemplateRef, bCreateNew);
 
-            LogHelper.WriteInfo(LogSubjects.CoreFunc,
+            LogHelper.WriteInfo(LogSubjects.Core,
                 "ConvertFileContentToDBContent - completed.", nameof(ConvertFileContentToDBContent));
             return bRetVal;
         }
@@ -51,7 +51,7 @@ namespace AlfaCore.Licensing
             // The signature is cleared because it must not be carried over from the stored records
             // into the rebuilt file content.
             anLicItems.Signature = "";
-            LogHelper.WriteInfo(LogSubjects.CoreFunc,
+            LogHelper.WriteInfo(LogSubjects.Core,
                 "ConvertDBContentToFileContent - completed.", nameof(ConvertDBContentToFileContent));
             return true;
         }
@@ -119,14 +119,14 @@ namespace AlfaCore.Licensing
                       anLicItems.ObjectCreationPolicies.Active, AlfaLicensePolicyTypes.ObjectCreationPolicy);
                     CreatePolicyItems(polUserRef, (anLicItems.ObjectCreationPolicies as AlfaLicenseItemPolicies), bCreateNew);
                 }
-                LogHelper.WriteInfo(LogSubjects.CoreFunc, 
+                LogHelper.WriteInfo(LogSubjects.Core, 
                     "CreatePolicyBaseDetails - completed.", nameof(CreatePolicyBaseDetails));
             }
             catch (Exception ex)
             {
                 // Any failure is logged and turned into false, so the caller sees no exception;
                 // records saved before the failure stay saved.
-                LogHelper.WriteDebug(LogSubjects.CoreFunc, $"CreatePolicyBaseDetails failed - {ex}.", null,
+                LogHelper.WriteDebug(LogSubjects.Core, $"CreatePolicyBaseDetails failed - {ex}.", null,
                    false, nameof(CreatePolicyBaseDetails));
                 return false;
             }
@@ -145,7 +145,7 @@ namespace AlfaCore.Licensing
             objPolicyItems.Active = bIsActive;
             objPolicyItems.SaveIntoInstance(objPolicyGrp);
 
-            LogHelper.WriteInfo(LogSubjects.CoreFunc,
+            LogHelper.WriteInfo(LogSubjects.Core,
                 $"CreatePolicy Group {anPolicyType} - completed.", nameof(CreatePolicyGroupBase));
             return objPolicyGrp.Reference;
         }
@@ -173,7 +173,7 @@ namespace AlfaCore.Licensing
                 // before its sub-items.
                 CreatePolicySubItems(objPolicyItems.Reference, pol.AlfaSubLicenseItems,bCreateNew);
             }
-            LogHelper.WriteInfo(LogSubjects.CoreFunc,
+            LogHelper.WriteInfo(LogSubjects.Core,
                 "CreatePolicyItems - completed.", nameof(CreatePolicyItems));
         }
         // Creates License con policy Sub-Items from file content.
@@ -194,7 +194,7 @@ namespace AlfaCore.Licensing
                 sub.ParentReference = polUserPolicyRef;
                 sub.SaveIntoInstance(objLicenseSubItem);
             }
-            LogHelper.WriteInfo(LogSubjects.CoreFunc,
+            LogHelper.WriteInfo(LogSubjects.Core,
                 "CreatePolicySubItems - completed.", nameof(CreatePolicySubItems));
         }
         //Create the License content from database for dowload purpose
@@ -215,7 +215,7 @@ namespace AlfaCore.Licensing
                 objLicenseItems.NextLicReportDate = FindNextRenewalDate(objLicenseItems.ValidFrom, objLicenseItems.ValidTo, objLicenseItems.LicRefreshFrequency);
             }
 
-            LogHelper.WriteInfo(LogSubjects.CoreFunc,
+            LogHelper.WriteInfo(LogSubjects.Core,
                 "CreatePolicyBaseDetails - completed.", nameof(CreatePolicyBaseDetails));
 
             return objLicenseItems;
@@ -261,7 +261,7 @@ namespace AlfaCore.Licensing
                         break;
                 }
             }
-            LogHelper.WriteInfo(LogSubjects.CoreFunc,
+            LogHelper.WriteInfo(LogSubjects.Core,
                 "CreatePolicyGroups - completed.", nameof(CreatePolicyGroups));
         }
 
@@ -285,7 +285,7 @@ namespace AlfaCore.Licensing
                     itemPoliciesList.Add(policyItem);
                 }
             }
-            LogHelper.WriteInfo(LogSubjects.CoreFunc,
+            LogHelper.WriteInfo(LogSubjects.Core,
                 "ReadGroupPolicyItems - completed.", nameof(ReadGroupPolicyItems));
             return itemPoliciesList.ToArray();
         }
@@ -306,7 +306,7 @@ namespace AlfaCore.Licensing
                 licenseSubItem.ReadFromDataSet(alfaSubLicenseItemDs, i);
                 subItemsList.Add(licenseSubItem);
             }
-            LogHelper.WriteInfo(LogSubjects.CoreFunc,
+            LogHelper.WriteInfo(LogSubjects.Core,
                 "ReadPolicySubItems - completed.", nameof(ReadPolicySubItems));
             return subItemsList.ToArray();
         }
@@ -316,7 +316,7 @@ namespace AlfaCore.Licensing
             AlfaDataSet alfaLicenseDs = LicenseCommon.GetLicenseInfo(_iAlfaCtx, sClassName, anClassRef, sPropName);
             if ((alfaLicenseDs == null) || (alfaLicenseDs.Rows == null) || (alfaLicenseDs.Rows.Count <= 0))
                 return null;
-            LogHelper.WriteInfo(LogSubjects.CoreFunc,
+            LogHelper.WriteInfo(LogSubjects.Core,
                 "GetDBContent - completed.", nameof(GetDatasetContent));
             return alfaLicenseDs;
         }
@@ -334,7 +334,7 @@ namespace AlfaCore.Licensing
                 if (!AlfaReference.IsNullOrEmpty(anContentRef))
                     refArray.Add(anContentRef);
             }
-            LogHelper.WriteInfo(LogSubjects.CoreFunc,
+            LogHelper.WriteInfo(LogSubjects.Core,
                 "GetDBContent - completed.", nameof(GetDBContent));
             return refArray;
         }

@@ -336,7 +336,7 @@ namespace AlfaCore.Licensing {
                 }
             }
             catch (Exception ex) {
-                LogHelper.WriteDebug(LogSubjects.Licensing, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.License, ex.Message, ex);
             }
         }
 
@@ -362,7 +362,7 @@ namespace AlfaCore.Licensing {
                 anInst.PutValue(AlfaLicenseConstants.ALFALIC_PROP_LICUsageFreqReportDays, sLicRefreshFrequency);
             }
             catch (Exception ex) {
-                LogHelper.WriteDebug(LogSubjects.Licensing, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.License, ex.Message, ex);
             }
         }
 

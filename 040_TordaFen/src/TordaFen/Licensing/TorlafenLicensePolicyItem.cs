@@ -402,7 +402,7 @@ namespace AlfaCore.Licensing
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.Std, exc.Message, exc);
+                LogHelper.WriteDebug(LogSubjects.General, exc.Message, exc);
             }
         }
 
@@ -434,7 +434,7 @@ namespace AlfaCore.Licensing
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.Std, exc.Message, exc);
+                LogHelper.WriteDebug(LogSubjects.General, exc.Message, exc);
             }
         }
 
@@ -625,7 +625,7 @@ namespace AlfaCore.Licensing
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.Std, exc.Message, exc);
+                LogHelper.WriteDebug(LogSubjects.General, exc.Message, exc);
             }
 
         }
@@ -653,7 +653,7 @@ namespace AlfaCore.Licensing
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.Std, exc.Message, exc);
+                LogHelper.WriteDebug(LogSubjects.General, exc.Message, exc);
             }
         }
     }
@@ -844,7 +844,7 @@ namespace AlfaCore.Licensing
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.Std, exc.Message, exc);
+                LogHelper.WriteDebug(LogSubjects.General, exc.Message, exc);
             }
         }
 
@@ -866,7 +866,7 @@ namespace AlfaCore.Licensing
             }
             catch (Exception exc)
             {
-                LogHelper.WriteDebug(LogSubjects.Std, exc.Message, exc);
+                LogHelper.WriteDebug(LogSubjects.General, exc.Message, exc);
             }
         }
 

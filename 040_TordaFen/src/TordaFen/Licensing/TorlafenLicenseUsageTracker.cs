@@ -305,7 +305,7 @@ namespace AlfaCore.Licensing
             }
             catch (Exception e)
             {
-                LogHelper.WriteError(LogSubjects.LicenseUsage, e.Message, e, false);
+                LogHelper.WriteError(LogSubjects.License, e.Message, e, false);
             }
             return anLicPolicy;
         }

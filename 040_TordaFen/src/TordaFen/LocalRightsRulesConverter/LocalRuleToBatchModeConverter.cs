@@ -44,7 +44,7 @@ namespace AlfaCore.LocalRightsRulesConverter
 		public LocalRuleToBatchModeConverter(AlfaModelSource ms)
 		{
 			_ms = ms;
-			_logger = _ms.ServiceProvider.GetRequiredService<IBriritorLoggerFactory>().CreateLogger<LocalRuleToBatchModeConverter>(LogSubjects.LocalRightsRulesConversion);
+			_logger = _ms.ServiceProvider.GetRequiredService<IBriritorLoggerFactory>().CreateLogger<LocalRuleToBatchModeConverter>(LogSubjects.RightsRules);
 		}
 
 		/// <summary>

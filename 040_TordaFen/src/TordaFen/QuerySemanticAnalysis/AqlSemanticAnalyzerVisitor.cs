@@ -79,7 +79,7 @@ namespace AlfaCore.QuerySemanticAnalysis
             {
                 usageType = SpecialUsagePropertyType.ObjectName;
             }
-            else if (anItem.Property.Type == AlfaValueType.avtBoolean)
+            else if (anItem.Property.Type == AlfaValueType.Boolean)
             {
                 usageType = SpecialUsagePropertyType.Boolean;
             }

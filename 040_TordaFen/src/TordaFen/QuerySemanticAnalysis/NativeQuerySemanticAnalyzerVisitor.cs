@@ -768,7 +768,7 @@ namespace AlfaCore.QuerySemanticAnalysis
 			if (aProp == null)
 				return;
 
-			if (aProp.Type != QuanoLix.AlfaValueType.Ref)
+			if (aProp.Type != QuanoLix.AlfaValueType.Reference)
 				return;
 
 			QuanoLix.AlfaStrArray aRefClasses = aProp.TypeInfo;

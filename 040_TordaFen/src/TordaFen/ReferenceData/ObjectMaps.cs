@@ -112,7 +112,7 @@ public class ObjectMaps
         }
         catch (Exception e)
         {
-            LogHelper.WriteDebug(LogSubjects.ARTIFACTHANDLING, e.Message, e);
+            LogHelper.WriteDebug(LogSubjects.ArtifactHandling, e.Message, e);
             return ReferenceDataID.Empty;
         }
 
@@ -147,7 +147,7 @@ public class ObjectMaps
         }
         catch (Exception e)
         {
-            LogHelper.WriteDebug(LogSubjects.ARTIFACTHANDLING, e.Message, e);
+            LogHelper.WriteDebug(LogSubjects.ArtifactHandling, e.Message, e);
             return AlfaReference.Empty;
         }
 
@@ -554,7 +554,7 @@ public class ObjectMaps
         }
         catch (Exception e)
         {
-            LogHelper.WriteError(LogSubjects.ARTIFACTHANDLING, e.Message, e);
+            LogHelper.WriteError(LogSubjects.ArtifactHandling, e.Message, e);
         }
 
         //*****************************************
@@ -584,7 +584,7 @@ public class ObjectMaps
         }
         catch (Exception e)
         {
-            LogHelper.WriteError(LogSubjects.ARTIFACTHANDLING, e.Message, e);
+            LogHelper.WriteError(LogSubjects.ArtifactHandling, e.Message, e);
         }
 
         //*****************************************
@@ -609,7 +609,7 @@ public class ObjectMaps
         }
         catch (Exception e)
         {
-            LogHelper.WriteError(LogSubjects.ARTIFACTHANDLING, e.Message, e);
+            LogHelper.WriteError(LogSubjects.ArtifactHandling, e.Message, e);
         }
 
         //*****************************************
@@ -629,7 +629,7 @@ public class ObjectMaps
         }
         catch (Exception e)
         {
-            LogHelper.WriteError(LogSubjects.ARTIFACTHANDLING, e.Message, e);
+            LogHelper.WriteError(LogSubjects.ArtifactHandling, e.Message, e);
         }
     }
 }

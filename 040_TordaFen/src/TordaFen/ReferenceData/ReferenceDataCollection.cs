@@ -36,7 +36,9 @@ namespace AlfaCore.ReferenceData
 			ContentAreaDefaultView = 22,
 			HelpContextContent = 23,
 			UITheme = 24,
-			UIStyleGroup = 25
+			UIStyleGroup = 25,
+			/// No meaning readable from the callers: the default Evaluation (0).
+			General = Evaluation, Groups = Evaluation,
 		};
 
 		private AlfaModelSource ms;
@@ -146,7 +148,7 @@ namespace AlfaCore.ReferenceData
 		/// </summary>
 		private void CreateDataSet(AlfaDataSet ds, Types aType)
 		{
-			ds.AddColumn("Checked", AlfaValueType.BOOLEAN_c, true);
+			ds.AddColumn("Checked", AlfaValueType.Boolean, true);
 			ds.Info = new AlfaDataSetInfo();
 
 			// These types are listed by TechnicalName, so that column is shown before Name; for
@@ -408,7 +410,7 @@ namespace AlfaCore.ReferenceData
 			}
 			catch (Exception exc)
 			{
-				LogHelper.WriteError(LogSubjects.SERVER, exc.Message, exc);
+				LogHelper.WriteError(LogSubjects.Server, exc.Message, exc);
 			}
         }
 
@@ -442,7 +444,7 @@ namespace AlfaCore.ReferenceData
             }
             catch (Exception exc)
             {
-                LogHelper.WriteError(LogSubjects.SERVER, exc.Message, exc);
+                LogHelper.WriteError(LogSubjects.Server, exc.Message, exc);
             }
         }
 

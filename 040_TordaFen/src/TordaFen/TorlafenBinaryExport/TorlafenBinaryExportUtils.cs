@@ -325,7 +325,7 @@ namespace AlfaCore.AlfaBinaryExport
 			try { return System.Drawing.ColorTranslator.FromHtml(aHtmlColorStr); }
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.AlfaCore, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
 				return Color.Empty;
 			}
 		}
@@ -354,15 +354,15 @@ namespace AlfaCore.AlfaBinaryExport
 				case "Icon":
 				case "IconSmall":
 				case "SmallIcon":
-					icon = ms.IconManager.GetIcon(anIconName, AlfaIconType.IconSmall);
+					icon = ms.IconManager.GetIcon(anIconName, AlfaIconType.Small);
 					break;
 				case "IconLarge":
 				case "LargeIcon":
-					icon = ms.IconManager.GetIcon(anIconName, AlfaIconType.IconLarge);
+					icon = ms.IconManager.GetIcon(anIconName, AlfaIconType.Large);
 					break;
 				case "IconFree":
 				case "FreeIcon":
-					icon = ms.IconManager.GetIcon(anIconName, AlfaIconType.IconFree);
+					icon = ms.IconManager.GetIcon(anIconName, AlfaIconType.Free);
 					break;
 			}
 			if (icon != null)

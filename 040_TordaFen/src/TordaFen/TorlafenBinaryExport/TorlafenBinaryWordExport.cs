@@ -3763,7 +3763,7 @@ namespace AlfaCore.AlfaBinaryExport
 							}
 							catch (Exception ex)
 							{
-								LogHelper.WriteDebug(LogSubjects.CriticalError, ex.Message, ex);
+								LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
 							}
 							hAlignment = HorizontalAlignment2.Right;
 							bAlignCell = true;
@@ -3787,7 +3787,7 @@ namespace AlfaCore.AlfaBinaryExport
 								}
 								catch (Exception ex)
 								{
-									LogHelper.WriteDebug(LogSubjects.CriticalError, ex.Message, ex);
+									LogHelper.WriteDebug(LogSubjects.Error, ex.Message, ex);
 								}
 							}
 							else
@@ -3828,7 +3828,7 @@ namespace AlfaCore.AlfaBinaryExport
 						datuString = cellInfo.Data;
 					}
 
-					if (datum.Type == AlfaValueType.Image || datum.Type == AlfaValueType.Color)
+					if (datum.Type == AlfaValueType.Picture || datum.Type == AlfaValueType.Color)
 					{
 						switch (colSubType)
 						{

@@ -633,7 +633,7 @@ namespace AlfaCore.UIThemes
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Controller, e.Message);
+                LogHelper.WriteDebug(LogSubjects.Presentation, e.Message);
             }
         }
 
@@ -710,7 +710,7 @@ namespace AlfaCore.UIThemes
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.Controller, e.Message);
+                LogHelper.WriteDebug(LogSubjects.Presentation, e.Message);
             }
         }
 
@@ -757,7 +757,7 @@ namespace AlfaCore.UIThemes
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Controller, ex.Message);
+                LogHelper.WriteDebug(LogSubjects.Presentation, ex.Message);
             }
 
         }
@@ -774,7 +774,7 @@ namespace AlfaCore.UIThemes
 
             query = @";WITH CTE AS (SELECT *, ROW_NUMBER() OVER (PARTITION BY THEME, STYLEATTRIBUTE ORDER BY (SELECT NULL)) AS rn FROM ALFA_UI_STYLEATTRIBUTEVALUE) DELETE FROM CTE WHERE rn > 1;";
             deletedCount = deletedCount + modelSource.ExecuteNativeSqlDirect(query);
-            LogHelper.WriteDebug(LogSubjects.Controller, $"Total number of deleted rows:{deletedCount}");
+            LogHelper.WriteDebug(LogSubjects.Presentation, $"Total number of deleted rows:{deletedCount}");
         }
 
         public UIStyleList GetAllStyles(string groupName)
@@ -1378,7 +1378,7 @@ LEFT OUTER JOIN ALFA_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEME IS
             }
             catch (Exception e)
             {
-                LogHelper.WriteError(LogSubjects.Controller, e.Message, e);
+                LogHelper.WriteError(LogSubjects.Presentation, e.Message, e);
             }
         }
 

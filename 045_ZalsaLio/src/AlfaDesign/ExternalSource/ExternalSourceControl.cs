@@ -379,7 +379,7 @@ namespace AlfaDesign.ExternalSource
             }
             catch (Exception ex)
             {
-                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.GUI, ex.Message, ex, false);//in some cases the closeconnection causes an exception but it is not important
+                QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Presentation, ex.Message, ex, false);//in some cases the closeconnection causes an exception but it is not important
             }
             handler.TestConnection = null;
             connTree.BeginUpdate();

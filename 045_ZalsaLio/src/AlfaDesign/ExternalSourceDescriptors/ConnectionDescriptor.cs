@@ -19,34 +19,34 @@ namespace AlfaDesign.ExternalSourceDescriptors
 		/// Each field maps to the connection member named in the attribute's second argument; the
 		/// field name itself is not that member's name.
 		/// </summary>
-		[AlfaDMember("Connection String", "ConnectionString", EditInExpand = ExpandEditModes.HasText, EditorType = typeof(AlfaPropGridTextEditor), Description = "")]
+		[AlfaDMember("Connection String", "ConnectionString", EditInExpand = ExpandEditModes.ReadOnly, EditorType = typeof(AlfaPropGridTextEditor), Description = "")]
 		public string connString;
 
-		[AlfaDMember("Authentication Mode", "AuthenticationMode", EditInExpand = ExpandEditModes.HasText, Description = "")]
+		[AlfaDMember("Authentication Mode", "AuthenticationMode", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
 		public string authMode;
 
-		[AlfaDMember("Use Sort Options", "UseSortOptions", EditInExpand = ExpandEditModes.HasText, Description = "")]
+		[AlfaDMember("Use Sort Options", "UseSortOptions", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
 		public bool bUseSortOptions;
 
-		[AlfaDMember("Dispose After Query", "DisposeAfterQuery", EditInExpand = ExpandEditModes.HasText, Description = "")]
+		[AlfaDMember("Dispose After Query", "DisposeAfterQuery", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
 		public bool bDisposeAfterQuery;
 
-		[AlfaDMember("Case Sensitive", "CaseSensitive", EditInExpand = ExpandEditModes.HasText, Description = "")]
+		[AlfaDMember("Case Sensitive", "CaseSensitive", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
 		public bool bCaseSensitive;
 
 		/// <summary>
 		/// Login name is shown masked like the password.
 		/// </summary>
-		[AlfaDMember("Login Name", "LoginNameForDesign", EditInExpand = ExpandEditModes.HasText, EditorType = typeof(AlfaPropGridTextEditor), IsPassword = true, Description = "")]
+		[AlfaDMember("Login Name", "LoginNameForDesign", EditInExpand = ExpandEditModes.ReadOnly, EditorType = typeof(AlfaPropGridTextEditor), IsPassword = true, Description = "")]
 		public string LoginNameEnc;
 
-		[AlfaDMember("Login Password", "LoginPasswordForDesign", EditInExpand = ExpandEditModes.HasText, EditorType = typeof(AlfaPropGridTextEditor), IsPassword = true, Description = "")]
+		[AlfaDMember("Login Password", "LoginPasswordForDesign", EditInExpand = ExpandEditModes.ReadOnly, EditorType = typeof(AlfaPropGridTextEditor), IsPassword = true, Description = "")]
 		public string LoginPasswordEnc;
 
-		[AlfaDMember("LDAP Version", "ProtocolVersion", EditInExpand = ExpandEditModes.HasText, Description = "")]
+		[AlfaDMember("LDAP Version", "ProtocolVersion", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
 		public AlfaExtLDAPConnector.ProtocolVersions prodVersion;
 
-		[AlfaDMember("Base DN", "BaseDN", EditInExpand = ExpandEditModes.HasText, Description = "")]
+		[AlfaDMember("Base DN", "BaseDN", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
 		public string baseDN;
 	}
 

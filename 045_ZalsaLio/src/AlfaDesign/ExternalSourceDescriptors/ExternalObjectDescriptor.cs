@@ -19,22 +19,22 @@ namespace AlfaDesign.ExternalSourceDescriptors
 		[AlfaDMember("Briritor Class", "AlfaClass", IsReadOnly = true, Description = "")]
 		public string alfaClass;
 
-		[AlfaDMember("External Name", "ExternalName", EditInExpand = ExpandEditModes.HasText, Description = "", EditStyle = "DropDown", HasConverter = true)]
+		[AlfaDMember("External Name", "ExternalName", EditInExpand = ExpandEditModes.ReadOnly, Description = "", EditStyle = "DropDown", HasConverter = true)]
 		public string extClass;
 
-		[AlfaDMember("Additional Condition", "AdditionalCondition", EditInExpand = ExpandEditModes.HasText, EditorType = typeof(AlfaPropGridTextEditor), Description = "")]
+		[AlfaDMember("Additional Condition", "AdditionalCondition", EditInExpand = ExpandEditModes.ReadOnly, EditorType = typeof(AlfaPropGridTextEditor), Description = "")]
 		public string addCond;
 
-		[AlfaDMember("Create If Not Found", "CreateIfNotFound", EditInExpand = ExpandEditModes.HasText, Description = "")]
+		[AlfaDMember("Create If Not Found", "CreateIfNotFound", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
 		public bool bCreateIfNotFound;
 
-		[AlfaDMember("Alfa Deleted Flag Property", "AlfaDeletedFlagProperty", EditInExpand = ExpandEditModes.HasText, EditorType = typeof(AlfaPropGridTextEditor), Description = "")]
+		[AlfaDMember("Alfa Deleted Flag Property", "AlfaDeletedFlagProperty", EditInExpand = ExpandEditModes.ReadOnly, EditorType = typeof(AlfaPropGridTextEditor), Description = "")]
 		public string delFlag;
 
-		[AlfaDMember("Alfa Properties Creation Values", "AlfaPropertiesCreationValues", EditInExpand = ExpandEditModes.HasText, EditorType = typeof(AlfaPropGridTextEditor), Description = "")]
+		[AlfaDMember("Alfa Properties Creation Values", "AlfaPropertiesCreationValues", EditInExpand = ExpandEditModes.ReadOnly, EditorType = typeof(AlfaPropGridTextEditor), Description = "")]
 		public string values;
 
-		[AlfaDMember("Selector Timeout", "SelectorTimeout", EditInExpand = ExpandEditModes.HasText, Description = "")]
+		[AlfaDMember("Selector Timeout", "SelectorTimeout", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
 		public int selectorTimeout;
 	}
 

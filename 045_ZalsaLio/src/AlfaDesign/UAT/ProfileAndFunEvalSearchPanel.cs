@@ -108,7 +108,7 @@ namespace AlfaDesign.UAT
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Exceptions, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
                 }
                 return dtFrom;
             }
@@ -125,7 +125,7 @@ namespace AlfaDesign.UAT
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Exceptions, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
                 }
                 return dtTo;
             }
@@ -145,7 +145,7 @@ namespace AlfaDesign.UAT
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Exceptions, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
                 }
                 AlfaCalendarDlg dlg = new AlfaCalendarDlg();
                 if (lastLoginDate != DateTime.MinValue)
@@ -194,7 +194,7 @@ namespace AlfaDesign.UAT
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Exceptions, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Exception, ex.Message, ex);
                 }
                 AlfaCalendarDlg dlg = new AlfaCalendarDlg();
                 if (lastLoginDate != DateTime.MinValue)

@@ -116,7 +116,7 @@ namespace ZalsaLio.ExternalSource
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.LS_CORE, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Core, e.Message, e);
                 }
             }
 

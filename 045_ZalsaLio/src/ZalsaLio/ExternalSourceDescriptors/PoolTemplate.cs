@@ -14,7 +14,7 @@ namespace ZalsaLio.ExternalSourceDescriptors
     [AlfaClassAttribute("ZalsaLioTemplate")]
     public class PoolTemplate
     {
-        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.aAlfaOn, Description = "Enter a technical name for the external source pool.")]
+        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter a technical name for the external source pool.")]
         public string? name;
     }
 
@@ -29,10 +29,10 @@ namespace ZalsaLio.ExternalSourceDescriptors
     [AlfaClassAttribute("ZalsaLioTemplate")]
     public class SourceTemplate
     {
-        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.aAlfaOn, Description = "Enter a technical name for the external source.")]
+        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter a technical name for the external source.")]
         public string? name;
 
-        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.aAlfaOn, Description = "")]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public string? caption;
 
 
@@ -42,19 +42,19 @@ namespace ZalsaLio.ExternalSourceDescriptors
         [AlfaDMember("Type", "Type", IsReadOnly = true, Description = "")]
         public AlfaExternalSource.Types type;
 
-        [AlfaDMember("Assembly Name", "AssemblyName", EditInExpand = ExpandEditModes.aAlfaOn, Description = "")]
+        [AlfaDMember("Assembly Name", "AssemblyName", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public string? assemblyName;
 
-        [AlfaDMember("Assembly Class", "AssemblyClass", EditInExpand = ExpandEditModes.aAlfaOn, Description = "")]
+        [AlfaDMember("Assembly Class", "AssemblyClass", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public string? assemblyClass;
 
-        [AlfaDMember("Records Max. Count", "RecordsMaxCount", EditInExpand = ExpandEditModes.aAlfaOn, Description = "")]
+        [AlfaDMember("Records Max. Count", "RecordsMaxCount", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public int recordsMaxCount;
 
-        [AlfaDMember("Ignore Auto Wildcard", "IgnoreAutoWildCard", EditInExpand = ExpandEditModes.aAlfaOn, Description = "")]
+        [AlfaDMember("Ignore Auto Wildcard", "IgnoreAutoWildCard", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public bool bIgnoreAutoWildCard;
 
-        [AlfaDMember("Active", "IsActive", EditInExpand = ExpandEditModes.aAlfaOn, Description = "")]
+        [AlfaDMember("Active", "IsActive", EditInExpand = ExpandEditModes.ReadOnly, Description = "")]
         public bool bActive;
     }
 

@@ -45,9 +45,9 @@ namespace ZalsaLio.MMMerge
             attrGrid.Dock = DockStyle.Fill;
             attrPanel.Controls.Add(attrGrid);
             AlfaDataSet ds2 = new AlfaDataSet();
-            ds2.AddColumn("Name", AlfaValueType.avString, true);
-            ds2.AddColumn("LeftValue", AlfaValueType.avString, true);
-            ds2.AddColumn("RightValue", AlfaValueType.avString, true);
+            ds2.AddColumn("Name", AlfaValueType.String, true);
+            ds2.AddColumn("LeftValue", AlfaValueType.String, true);
+            ds2.AddColumn("RightValue", AlfaValueType.String, true);
             ds2.Info = new AlfaDataSetInfo();
             ds2.Info.CreateColInfo(Tr.Translate("Name"), ds2.GetColIndex("Name"));
             ds2.Info.CreateColInfo(Tr.Translate("Left Value"), ds2.GetColIndex("LeftValue"));
@@ -101,10 +101,10 @@ namespace ZalsaLio.MMMerge
         public void Rescan()
         {
             AlfaDataSet ds = new AlfaDataSet();
-            ds.AddColumn("Name", AlfaValueType.avString, true);
-            ds.AddColumn("Result", AlfaValueType.avString, true);
-            ds.AddColumn("LeftUpdate", AlfaValueType.avDateTime, true);
-            ds.AddColumn("RightUpdate", AlfaValueType.avDateTime, true);
+            ds.AddColumn("Name", AlfaValueType.String, true);
+            ds.AddColumn("Result", AlfaValueType.String, true);
+            ds.AddColumn("LeftUpdate", AlfaValueType.DateTime, true);
+            ds.AddColumn("RightUpdate", AlfaValueType.DateTime, true);
 
             ds.Info = new AlfaDataSetInfo();
             ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("Name"));

@@ -81,9 +81,9 @@ namespace ZalsaLio.UAT
                 // A fresh data set is built on every update, so earlier results are never merged
                 // in.
                 ds = new AlfaDataSet();
-                ds.AddColumn("Name", AlfaValueType.Str, true);
-                ds.AddColumn("UsageCount", AlfaValueType.Int, true);
-                ds.AddColumn("OccasionalCount", AlfaValueType.Int, true);
+                ds.AddColumn("Name", AlfaValueType.String, true);
+                ds.AddColumn("UsageCount", AlfaValueType.Integer, true);
+                ds.AddColumn("OccasionalCount", AlfaValueType.Integer, true);
                 ds.Info = new AlfaDataSetInfo();
                 ds.Info.CreateColInfo(Tr.Translate("Usage Type"), ds.GetColIndex("Name"));
                 ds.Info.CreateColInfo(Tr.Translate("Usage Count"), ds.GetColIndex("UsageCount"));

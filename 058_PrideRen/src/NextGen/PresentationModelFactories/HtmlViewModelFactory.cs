@@ -34,7 +34,7 @@ namespace PrideRen.NextGen.PresentationModelFactories {
 
         public HtmlViewModelFactory(IBriritorLoggerFactory loggerFactory, IRuntimePathManager pathManager,IAlfaPresentationManagerAccessor aPmAccessor, PresentationObjectToolbarModelFactory toolbarFactory, PresentationObjectCaptionbarModelFactory captionbarFactory) 
             : base(aPmAccessor, toolbarFactory, captionbarFactory) {
-            _logger = loggerFactory.CreateLogger<HtmlViewModelFactory>(LogSubjects.Main);
+            _logger = loggerFactory.CreateLogger<HtmlViewModelFactory>(LogSubjects.Application);
 
             _pathManager = pathManager;
         }

@@ -83,7 +83,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             AlfaControlDef txtNewDistributionCaption = new AlfaControlDef();
             panel.Controls.Add(txtNewDistributionCaption);
             txtNewDistributionCaption.Type = "Edit";
-            txtNewDistributionCaption.ValueType = AlfaValueType.Any;
+            txtNewDistributionCaption.ValueType = AlfaValueType.Unknown;
             // The control name is the key the subview uses to read the typed page caption.
             txtNewDistributionCaption.Name = AddPageToContentAreaSubview.PageCaption;
             txtNewDistributionCaption.Height = 22;

@@ -116,7 +116,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.apctr, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
             }
         }
     }

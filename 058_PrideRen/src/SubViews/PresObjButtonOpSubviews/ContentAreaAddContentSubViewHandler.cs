@@ -1060,7 +1060,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.ObjectViews, e.Message, e);
+                    LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e);
                 }
 
                 visibilityConditionVerified = true;
@@ -1207,7 +1207,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                 }
                                 catch (Exception e)
                                 {
-                                    LogHelper.WriteDebug(LogSubjects.ObjectViews, e.Message, e);
+                                    LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e);
                                 }
                             };
 
@@ -1254,7 +1254,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.ObjectViews, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e);
             }
 
 
@@ -1346,7 +1346,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.ObjectViews, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e);
             }
             return false;
         }
@@ -1422,7 +1422,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             ds = Cntx.CreateDataSet("", "");
 
             ds.AddColumn(ColNames.Picture, AlfaValueType.String, false);
-            ds.AddColumn(ColNames.Selected, AlfaValueType.Bool, false);
+            ds.AddColumn(ColNames.Selected, AlfaValueType.Boolean, false);
             ds.AddColumn(ColNames.ItemName, AlfaValueType.String, true);
             ds.AddColumn(ColNames.ItemType, AlfaValueType.String, false);
             ds.AddColumn(ColNames.Hint, AlfaValueType.String, false);
@@ -2487,7 +2487,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.ObjectViews, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e);
             }
 
             return (baseObjDWB, baseObjMatch);
@@ -2620,7 +2620,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         }
                         catch (Exception e)
                         {
-                            LogHelper.WriteDebug(LogSubjects.ObjectViews, e.Message, e);
+                            LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e);
                         }
                     };
                 }
@@ -2989,7 +2989,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.ObjectViews, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.Presentation, e.Message, e);
             }
             return hint;
         }

@@ -89,7 +89,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.Default_Subject, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
             }
 
         }

@@ -371,7 +371,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             dataSet = Cntx.CreateDataSet("", "");
 
             dataSet.AddColumn(ColNames.Picture, AlfaValueType.String, false);
-            dataSet.AddColumn(ColNames.Selected, AlfaValueType.Bool, false);
+            dataSet.AddColumn(ColNames.Selected, AlfaValueType.Boolean, false);
             dataSet.AddColumn(ColNames.ItemName, AlfaValueType.String, true);
             dataSet.AddColumn(ColNames.ItemType, AlfaValueType.String, false);
             dataSet.AddColumn(ColNames.Hint, AlfaValueType.String, false);

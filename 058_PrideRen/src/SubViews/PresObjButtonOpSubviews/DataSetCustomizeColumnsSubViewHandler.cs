@@ -209,11 +209,11 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     classIDs.Add(classID);
                 }
                 ds = cntx.CreateDataSet("", "");
-                ds.AddColumn("Class", AlfaValueType.Str);
-                ds.AddColumn(ColNames.Selected, AlfaValueType.Bool);
-                ds.AddColumn("Property", AlfaValueType.Str);
-                ds.AddColumn(ColNames.PropertyName, AlfaValueType.Str);
-                ds.AddColumn(ColNames.Hint, AlfaValueType.Str);
+                ds.AddColumn("Class", AlfaValueType.String);
+                ds.AddColumn(ColNames.Selected, AlfaValueType.Boolean);
+                ds.AddColumn("Property", AlfaValueType.String);
+                ds.AddColumn(ColNames.PropertyName, AlfaValueType.String);
+                ds.AddColumn(ColNames.Hint, AlfaValueType.String);
 
                 int iProp = ds.GetColIndex(ColNames.PropertyName);
                 int iSelected = ds.GetColIndex(ColNames.Selected);
@@ -726,7 +726,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             catch (Exception e1)
             {
-                LogHelper.WriteDebug(LogSubjects.Generic, e1.Message, e1);
+                LogHelper.WriteDebug(LogSubjects.General, e1.Message, e1);
             }
 
         }
@@ -835,10 +835,10 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 }
                 ds = Cntx.CreateDataSet();
 
-                ds.AddColumn(ColNames.PropertyName, AlfaValueType.Str);
-                ds.AddColumn(ColNames.Selected, AlfaValueType.Bool);
-                ds.AddColumn("Property", AlfaValueType.Str);
-                ds.AddColumn(ColNames.Hint, AlfaValueType.Str);
+                ds.AddColumn(ColNames.PropertyName, AlfaValueType.String);
+                ds.AddColumn(ColNames.Selected, AlfaValueType.Boolean);
+                ds.AddColumn("Property", AlfaValueType.String);
+                ds.AddColumn(ColNames.Hint, AlfaValueType.String);
 
                 ds.Info = new AlfaDataSetInfo();
                 ds.Info.CreateColInfo(Tr.TranslateMM("Column Name"), ds.GetColIndex(ColNames.PropertyName), 80);
@@ -908,12 +908,12 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 AlfaDataSet originalDS = editableClassViewConfiguration.PropertiesDs;
                 ds = Cntx.CreateDataSet();
 
-                ds.AddColumn(ColNames.PropertyName, AlfaValueType.Str);
-                ds.AddColumn(ColNames.Selected, AlfaValueType.Bool);
-                ds.AddColumn("Property", AlfaValueType.Str);
-                ds.AddColumn(ColNames.Hint, AlfaValueType.Str);
-                ds.AddColumn("Type", AlfaValueType.Str);
-                ds.AddColumn("IsComputed", AlfaValueType.Bool);
+                ds.AddColumn(ColNames.PropertyName, AlfaValueType.String);
+                ds.AddColumn(ColNames.Selected, AlfaValueType.Boolean);
+                ds.AddColumn("Property", AlfaValueType.String);
+                ds.AddColumn(ColNames.Hint, AlfaValueType.String);
+                ds.AddColumn("Type", AlfaValueType.String);
+                ds.AddColumn("IsComputed", AlfaValueType.Boolean);
                 //First add all selected properties, then all unselected ones
                 for (int c = 0; c < 2; c++)
                 {

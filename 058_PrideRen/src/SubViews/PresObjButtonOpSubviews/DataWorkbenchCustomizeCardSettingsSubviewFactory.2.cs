@@ -87,7 +87,7 @@ internal class DataWorkbenchCustomizeCardSettingsSubviewFactory : IPresentationO
         ctrlDef.TabIndex = tabIndex++;
         ctrlDef.Left = 10;
         ctrlDef.Top = 40;
-        ctrlDef.Caption = Tr.Translate(AlfaUIControlTexts.TITLE);
+        ctrlDef.Caption = Tr.Translate(AlfaUIControlTexts.Title);
         ctrlDef.AutoSize = true;
 
         ctrlDef = new AlfaControlDef();
@@ -99,7 +99,7 @@ internal class DataWorkbenchCustomizeCardSettingsSubviewFactory : IPresentationO
         ctrlDef.TabIndex = tabIndex++;
         ctrlDef.Left = 10;
         ctrlDef.Top = 70;
-        ctrlDef.Caption = Tr.Translate(AlfaUIControlTexts.DESCRIPTION);
+        ctrlDef.Caption = Tr.Translate(AlfaUIControlTexts.Description);
         ctrlDef.AutoSize = false;
 
         // Card Colors - Theme
@@ -145,7 +145,7 @@ internal class DataWorkbenchCustomizeCardSettingsSubviewFactory : IPresentationO
         ctrlDef.TabIndex = tabIndex++;
         ctrlDef.Left = 10;
         ctrlDef.Top = 260;
-        ctrlDef.Caption = Tr.Translate(AlfaUIControlTexts.PROPERTIES);
+        ctrlDef.Caption = Tr.Translate(AlfaUIControlTexts.Properties);
         ctrlDef.AutoSize = true;
         ctrlDef.Submit = true;
         prop = new AlfaMethod("OnGetCardGroupingCols", "OnGetControlData");

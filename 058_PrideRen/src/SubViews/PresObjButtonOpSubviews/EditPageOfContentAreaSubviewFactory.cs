@@ -86,7 +86,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             defPanel.Controls.Add(defEdit);
 
             defEdit.Type = "Edit";
-            defEdit.ValueType = AlfaValueType.cString;
+            defEdit.ValueType = AlfaValueType.String;
             defEdit.Name = EditPageOfContentAreaSubview.PageCaption;
             defEdit.Height = 22;
             defEdit.TabIndex = tabIndex++;

@@ -47,7 +47,7 @@ internal partial class MultillevelDataWorkbenchCustomizeColumnsSubViewHandler : 
     var propertiesDataSetsMap = new Dictionary<string, AlfaDataSet>();
     
     var classSelectorDataSet = Cntx.CreateDataSet();
-    classSelectorDataSet.AddColumn(CLASS_SELECTOR_SHOW_COLUMN_NAME, AlfaValueType.ImageString);
+    classSelectorDataSet.AddColumn(CLASS_SELECTOR_SHOW_COLUMN_NAME, AlfaValueType.String);
     var showColIndex = classSelectorDataSet.GetColIndex(CLASS_SELECTOR_SHOW_COLUMN_NAME);
 
     AlfaReference userReference = ms.User.Reference;

@@ -14,5 +14,7 @@ namespace MibeNor.Model.Configuration.DataSetConfiguration
         JsonHttpClient = 4,
         Client = 5,
         WithPaging = 6,
+        /// Names that the callers use for Immediate (all data at once).
+        Full = Immediate,
     }
 }

@@ -10,6 +10,8 @@ namespace MibeNor.Model.Configuration.DataSetConfiguration
         /// </summary>
         Standard = 0,
         Virtual = 1,
-        Infinite = 2
+        Infinite = 2,
+        /// Names that the callers use for Standard (paged).
+        Pages = Standard,
     }
 }

@@ -9,6 +9,8 @@ namespace MibeNor.Model.Response.FormattedText
 		Bold,
 		Italic,
 		Underline,
-		StrikeThrough
+		StrikeThrough,
+		/// Names that the callers use for Italic and StrikeThrough.
+		Italics = Italic, Strikethrough = StrikeThrough,
 	}
 }

@@ -170,7 +170,7 @@ namespace IxleLix.Utils
                 }
                 catch (Exception err)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Admin, err.Message, err);
+                    LogHelper.WriteDebug(LogSubjects.Settings, err.Message, err);
                     ret = false;
                 }
             }
@@ -201,7 +201,7 @@ namespace IxleLix.Utils
                 }
                 catch (Exception err)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Admin, err.Message, err);
+                    LogHelper.WriteDebug(LogSubjects.Settings, err.Message, err);
                     ret = false;
                     alfaServerMon = null;
                 }
@@ -227,7 +227,7 @@ namespace IxleLix.Utils
                 }
                 catch (Exception err)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Admin, err.Message, err);
+                    LogHelper.WriteDebug(LogSubjects.Settings, err.Message, err);
                     var msg = alfaServerMon.Message.message;
                     alfaServerMon = null;
                     return msg;
@@ -244,7 +244,7 @@ namespace IxleLix.Utils
                 }
                 catch (Exception err)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Admin, err.Message, err);
+                    LogHelper.WriteDebug(LogSubjects.Settings, err.Message, err);
 
                 }
 

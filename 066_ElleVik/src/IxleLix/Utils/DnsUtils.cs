@@ -28,7 +28,7 @@ namespace IxleLix.Utils
             }
             catch (Exception err)
             {
-                LogHelper.WriteDebug(LogSubjects.Admin, err.Message, err);
+                LogHelper.WriteDebug(LogSubjects.Settings, err.Message, err);
             }
 
             return "";
@@ -56,13 +56,13 @@ namespace IxleLix.Utils
                     }
                     catch (Exception err)
                     {
-                        LogHelper.WriteDebug(LogSubjects.Admin, err.Message, err);
+                        LogHelper.WriteDebug(LogSubjects.Settings, err.Message, err);
                     }
                 }
             }
             catch (Exception err)
             {
-                LogHelper.WriteDebug(LogSubjects.Admin, err.Message, err);
+                LogHelper.WriteDebug(LogSubjects.Settings, err.Message, err);
                 ret = false;
             }
             return ret;

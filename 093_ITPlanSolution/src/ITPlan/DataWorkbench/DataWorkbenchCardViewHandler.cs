@@ -117,7 +117,7 @@ internal class DataWorkbenchCardViewHandler
                 // accepted. Any other property name throws.
                 case AlfaWidgetItemMappingType.Attribute:
                 {
-                    if (item.Type == AlfaWidgetItemType.Value)
+                    if (item.Type == AlfaWidgetItemType.Common)
                     {
                         // An empty or missing caption falls back to the widget name. A null
                         // description becomes an empty string.
@@ -155,20 +155,20 @@ internal class DataWorkbenchCardViewHandler
                     builder.AddCommonItem(item, propertyValues);
                     break;
                 }
-                case AlfaWidgetItemMappingType.Binding:
+                case AlfaWidgetItemMappingType.TextOrValue:
                 {
                     // A ComputedValue bound to CntxDataworkBenchCard is replaced by a FromRuntime
                     // item that takes its UI item and group from the card definition and keeps the
                     // original value.
-                    if (item.Type == AlfaWidgetItemType.Value &&
+                    if (item.Type == AlfaWidgetItemType.Common &&
                         item.ClassName == "CntxDataworkBenchCard" &&
                         item.PropertyName == "ComputedValue")
                     {
                         var overriddenItem = new AlfaWidgetItem()
                                       {
                                           Name = item.Name,
-                                          Type = AlfaWidgetItemType.FromRuntime,
-                                          MappingType = AlfaWidgetItemMappingType.Binding,
+                                          Type = AlfaWidgetItemType.Common,
+                                          MappingType = AlfaWidgetItemMappingType.TextOrValue,
                                           UIItem = cardDefinition.UIItem,
                                           UIGroup = cardDefinition.UIGroup,
                                           Value = item.Value

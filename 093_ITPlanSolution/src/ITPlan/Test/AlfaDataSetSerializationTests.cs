@@ -370,7 +370,7 @@ public class AlfaDataSetSerializationTests : AlfaExecutable
 		var ds = ms.Context.CreateDataSet();
 
 		ds.AddColumn(V1ColName, AlfaValueType.String, false);
-		ds.AddColumn(V2ColName, AlfaValueType.Int, false);
+		ds.AddColumn(V2ColName, AlfaValueType.Integer, false);
 		var v1Id = ds.GetColIndex(V1ColName);
 		var v2Id = ds.GetColIndex(V2ColName);
 

@@ -55,6 +55,35 @@ namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
             get { return this.CurrentSnapshot.OffsetToPosition(this.textBox.SelectionStart + this.textBox.SelectionLength); }
         }
 
+        /// <summary>
+        /// Inserts text before the selection's start and after its end (each a change of the document),
+        /// and keeps the selected text selected between them.
+        /// </summary>
+        public void InsertSurroundingText(string textBefore, string textAfter)
+        {
+            textBefore = textBefore ?? string.Empty;
+            textAfter = textAfter ?? string.Empty;
+            int start = this.textBox.SelectionStart;
+            int length = this.textBox.SelectionLength;
+            if (textAfter.Length > 0)
+            {
+                this.textBox.Select(start + length, 0);
+                this.textBox.SelectedText = textAfter;
+            }
+            if (textBefore.Length > 0)
+            {
+                this.textBox.Select(start, 0);
+                this.textBox.SelectedText = textBefore;
+            }
+            this.textBox.Select(start + textBefore.Length, length);
+        }
+
+        /// <summary>Inserts text at the caret, replacing the selection, as a change of the document.</summary>
+        internal void ReplaceSelectedText(string text)
+        {
+            this.textBox.SelectedText = text ?? string.Empty;
+        }
+
         private sealed class ViewIntelliPrompt : IEditorViewIntelliPrompt
         {
             public event EventHandler CompletionRequested;

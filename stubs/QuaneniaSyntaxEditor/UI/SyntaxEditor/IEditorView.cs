@@ -1,5 +1,5 @@
 // Stand-in for the Quanenia framework's IEditorView (not served by NuGet): a view of the editor's
-// document with its selection.
+// document with its selection; InsertSurroundingText puts text before and after the selection.
 using QuaneniaSoftware.Text;
 using QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor.IntelliPrompt;
 
@@ -14,5 +14,7 @@ namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
         IEditorViewSelection Selection { get; }
 
         IEditorViewIntelliPrompt IntelliPrompt { get; }
+
+        void InsertSurroundingText(string textBefore, string textAfter);
     }
 }

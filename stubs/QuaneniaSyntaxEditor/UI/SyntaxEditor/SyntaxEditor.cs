@@ -2,12 +2,17 @@
 // product calls. A WinForms control that shows its document's text in a plain multi-line text box with
 // an optional line-number margin; each edit makes a new document snapshot, which the document's
 // language parses, and the language is told of the change when it implements
-// IEditorDocumentTextChangeEventSink. No highlighting, outlining or IntelliPrompt is drawn.
+// IEditorDocumentTextChangeEventSink, and so is the language's indent provider when it implements it.
+// A line break typed with Enter is an Enter change, after which the indent provider's amount of
+// whitespace is put at the caret; changes made with Ctrl+Z / Ctrl+Y (or Ctrl+Shift+Z) are undo / redo
+// changes. A read-only document locks the text box; with AutoConvertTabsToSpaces the Tab key puts in
+// spaces up to the next tab stop. No highlighting, outlining or IntelliPrompt is drawn.
 using System;
 using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
 using QuaneniaSoftware.Text;
+using QuaneniaSoftware.Text.Utility;
 
 namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
 {
@@ -19,6 +24,9 @@ namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
         private readonly EditorView view;
         private bool updatingTextBox;
         private bool keyTyped;
+        private bool enterKeyDown;
+        private bool undoKeyDown;
+        private bool redoKeyDown;
         private bool userInterfaceUpdatePending;
 
         public SyntaxEditor()
@@ -35,8 +43,8 @@ namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
             this.textBox.Dock = DockStyle.Fill;
             this.textBox.TextChanged += this.OnTextBoxTextChanged;
             this.textBox.KeyPress += this.OnTextBoxKeyPress;
-            this.textBox.KeyDown += (sender, e) => this.OnKeyDown(e);
-            this.textBox.KeyUp += (sender, e) => this.OnKeyUp(e);
+            this.textBox.KeyDown += this.OnTextBoxKeyDown;
+            this.textBox.KeyUp += this.OnTextBoxKeyUp;
             this.textBox.Scrolled += (sender, e) => this.margin.Invalidate();
 
             this.margin = new LineNumberMargin(this.textBox);
@@ -44,6 +52,8 @@ namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
 
             this.view = new EditorView(this, this.textBox);
             this.document.ParseDataChanged += this.OnDocumentParseDataChanged;
+            this.document.IsReadOnlyChanged += this.OnDocumentIsReadOnlyChanged;
+            this.document.Owner = this;
 
             this.Controls.Add(this.textBox);
             this.Controls.Add(this.margin);
@@ -122,6 +132,7 @@ namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
             {
                 Application.Idle -= this.OnApplicationIdle;
                 this.document.ParseDataChanged -= this.OnDocumentParseDataChanged;
+                this.document.IsReadOnlyChanged -= this.OnDocumentIsReadOnlyChanged;
             }
             base.Dispose(disposing);
         }
@@ -141,9 +152,42 @@ namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
             this.UserInterfaceUpdate?.Invoke(this, e);
         }
 
+        private void OnTextBoxKeyDown(object sender, KeyEventArgs e)
+        {
+            this.OnKeyDown(e);
+            // The flags tell the text change that follows this key what made it.
+            this.enterKeyDown = !e.Handled && (e.KeyCode == Keys.Enter) && !e.Control && !e.Alt;
+            this.undoKeyDown = !e.Handled && e.Control && !e.Shift && (e.KeyCode == Keys.Z);
+            this.redoKeyDown = !e.Handled && e.Control && ((e.KeyCode == Keys.Y) || (e.Shift && (e.KeyCode == Keys.Z)));
+        }
+
+        private void OnTextBoxKeyUp(object sender, KeyEventArgs e)
+        {
+            this.enterKeyDown = false;
+            this.undoKeyDown = false;
+            this.redoKeyDown = false;
+            this.OnKeyUp(e);
+        }
+
         private void OnTextBoxKeyPress(object sender, KeyPressEventArgs e)
         {
             this.OnKeyPress(e);
+            if (!e.Handled && (e.KeyChar == '\t') && this.document.AutoConvertTabsToSpaces && !this.textBox.ReadOnly)
+            {
+                // Spaces up to the next tab stop, counted from the columns before the caret.
+                int caret = this.textBox.SelectionStart;
+                ITextSnapshotLine line = this.document.CurrentSnapshot.Lines[this.document.CurrentSnapshot.OffsetToPosition(caret).Line];
+                int tabSize = this.document.TabSize > 0 ? this.document.TabSize : 4;
+                int column = 0;
+                for (int offset = line.StartOffset; offset < caret; offset++)
+                {
+                    column += this.document.CurrentSnapshot[offset] == '\t' ? tabSize - (column % tabSize) : 1;
+                }
+                e.Handled = true;
+                this.keyTyped = true;
+                this.view.ReplaceSelectedText(new string(' ', tabSize - (column % tabSize)));
+                return;
+            }
             if (!e.Handled && !char.IsControl(e.KeyChar))
             {
                 this.keyTyped = true;
@@ -153,15 +197,74 @@ namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
         private void OnTextBoxTextChanged(object sender, EventArgs e)
         {
             bool typed = this.keyTyped;
+            bool enter = this.enterKeyDown;
+            bool undo = this.undoKeyDown;
+            bool redo = this.redoKeyDown;
             this.keyTyped = false;
+            this.enterKeyDown = false;
+            this.undoKeyDown = false;
+            this.redoKeyDown = false;
             if (this.updatingTextBox)
             {
                 return;
             }
-            this.ChangeText(this.textBox.Text, this.view, typed);
+            ITextChange change = this.ChangeText(this.textBox.Text, this.view, typed, enter, undo, redo);
+            if ((change != null) && (change.Type == TextChangeTypes.Enter))
+            {
+                this.IndentNewLine();
+            }
         }
 
-        private void ChangeText(string newText, object source, bool? typed)
+        /// <summary>Shows an applied text change's text; with retainSelection the selection keeps its offsets.</summary>
+        internal void ReplaceDocumentText(string text, bool retainSelection)
+        {
+            int start = this.textBox.SelectionStart;
+            int length = this.textBox.SelectionLength;
+            this.Text = text;
+            if (retainSelection)
+            {
+                start = Math.Min(start, this.textBox.TextLength);
+                this.textBox.Select(start, Math.Min(length, this.textBox.TextLength - start));
+            }
+        }
+
+        private void OnDocumentIsReadOnlyChanged(object sender, EventArgs e)
+        {
+            this.textBox.ReadOnly = this.document.IsReadOnly;
+        }
+
+        /// <summary>
+        /// After Enter, puts the indent of the language's indent provider at the caret: the amount the
+        /// provider computes in Smart mode, the previous line's indent in Block mode, nothing in None
+        /// mode or without a provider.
+        /// </summary>
+        private void IndentNewLine()
+        {
+            IIndentProvider indentProvider = this.document.Language != null ? this.document.Language.GetService<IIndentProvider>() : null;
+            if ((indentProvider == null) || (indentProvider.Mode == IndentMode.None) || this.document.IsReadOnly)
+            {
+                return;
+            }
+            ITextSnapshot snapshot = this.document.CurrentSnapshot;
+            int caret = this.textBox.SelectionStart;
+            int lineIndex = snapshot.OffsetToPosition(caret).Line;
+            int defaultAmount = lineIndex > 0 ? snapshot.Lines[lineIndex - 1].IndentAmount : 0;
+            int amount = indentProvider.Mode == IndentMode.Smart
+                ? indentProvider.GetIndentAmount(new TextSnapshotOffset(snapshot, caret), defaultAmount)
+                : defaultAmount;
+            string indentText = StringHelper.GetIndentText(this.document.AutoConvertTabsToSpaces, this.document.TabSize, amount);
+            if (indentText.Length > 0)
+            {
+                this.view.ReplaceSelectedText(indentText);
+            }
+        }
+
+        private ITextChange ChangeText(string newText, object source, bool? typed)
+        {
+            return this.ChangeText(newText, source, typed, false, false, false);
+        }
+
+        private ITextChange ChangeText(string newText, object source, bool? typed, bool enter, bool undo, bool redo)
         {
             ITextSnapshot oldSnapshot = this.document.CurrentSnapshot;
             string oldText = oldSnapshot.Text;
@@ -180,13 +283,24 @@ namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
             }
             string deleted = oldText.Substring(prefix, oldText.Length - prefix - suffix);
             string inserted = newText.Substring(prefix, newText.Length - prefix - suffix);
-            var change = new TextChange(source, prefix, deleted, inserted);
+            // An Enter change is the line break the Enter key put in (in place of any selection).
+            bool isEnter = enter && ((inserted == "\r\n") || (inserted == "\n") || (inserted == "\r"));
+            var change = new TextChange(oldSnapshot, source, prefix, deleted, inserted, isEnter ? TextChangeTypes.Enter : TextChangeTypes.Custom, undo, redo);
             string typedText = (typed == true && inserted.Length > 0) ? inserted : null;
 
             var sink = this.document.Language as IEditorDocumentTextChangeEventSink;
+            var indentSink = (this.document.Language != null ? this.document.Language.GetService<IIndentProvider>() : null) as IEditorDocumentTextChangeEventSink;
+            if (indentSink == sink)
+            {
+                indentSink = null;
+            }
             if (sink != null)
             {
                 sink.NotifyDocumentTextChanging(this, new EditorSnapshotChangingEventArgs(oldSnapshot, change));
+            }
+            if (indentSink != null)
+            {
+                indentSink.NotifyDocumentTextChanging(this, new EditorSnapshotChangingEventArgs(oldSnapshot, change));
             }
 
             this.document.SetText(newText);
@@ -196,9 +310,14 @@ namespace QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor
             {
                 sink.NotifyDocumentTextChanged(this, args);
             }
+            if (indentSink != null)
+            {
+                indentSink.NotifyDocumentTextChanged(this, args);
+            }
             this.OnTextChanged(EventArgs.Empty);
             this.userInterfaceUpdatePending = true;
             this.margin.Invalidate();
+            return change;
         }
 
         private void OnDocumentParseDataChanged(object sender, EventArgs e)

@@ -30,7 +30,7 @@ namespace Briritor.Extensions.Core.ChatBot.AdHocReport.ADIF
             catch (Exception ex)
             {
                 var finalMsg = string.Format(ExtensionsTr.Tr(Messages.Error.AdHocReportsCleanupError), ex.GetCombinedMessageFromExceptions());
-                FileHelper.WriteToLogHelper($"{finalMsg} - {ex.StackTrace}", LogSubjects.Adif, LogHelperType.Error);
+                FileHelper.WriteToLogHelper($"{finalMsg} - {ex.StackTrace}", LogSubjects.ADIF, LogHelperType.Error);
                 throw new AlfaDataGetterException(finalMsg);
             }
         }

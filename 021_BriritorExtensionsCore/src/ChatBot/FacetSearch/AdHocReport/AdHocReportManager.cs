@@ -629,8 +629,8 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
             var columnsSql = new List<string>();
             foreach (AlfaProperty prop in alfaProperties)
             {
-                if (prop.Type == AlfaValueType.EnumerationValue || prop.Type == AlfaValueType.Indicator ||
-                    prop.Type == AlfaValueType.String || prop.Type == AlfaValueType.MultilineText || prop.Type == AlfaValueType.Integer)
+                if (prop.Type == AlfaValueType.Enum || prop.Type == AlfaValueType.LinearIndicator ||
+                    prop.Type == AlfaValueType.String || prop.Type == AlfaValueType.Text || prop.Type == AlfaValueType.Integer)
                 {
                     if (!string.IsNullOrEmpty(alfaSql.Join))
                     {
@@ -1051,7 +1051,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
                 }
             }
             report.AnalysisMode = AlfaReport.AnalysisModes.Query;
-            report.AlfaUIBehaviour = AlfaUIReportBehaviourTypes.UserDefined;
+            report.AlfaUIBehaviour = AlfaUIReportBehaviourTypes.NotVisible;
             report.ParentName = folder.Name;
             report.Parent = folder.Reference;
             report.Query = BuildQuery(querySet);
@@ -1293,7 +1293,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
                     foreach (var prop in alfaClass.Properties)
                     {
                         // Only enums and characteristics (booleans)
-                        if (prop.Type == AlfaValueType.Characteristics || (prop.Type == AlfaValueType.EnumerationValue
+                        if (prop.Type == AlfaValueType.PropertySet || (prop.Type == AlfaValueType.Enum
                             && !string.IsNullOrEmpty(prop.EnumInfo)))
                         {
                             var propCaption = Tr.TranslateMM(prop.Caption);

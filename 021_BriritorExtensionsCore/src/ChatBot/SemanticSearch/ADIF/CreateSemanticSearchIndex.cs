@@ -39,7 +39,7 @@ namespace Briritor.Extensions.Core.ChatBot.SemanticSearch.ADIF
                 // Any failure is logged with its stack trace and rethrown as
                 // AlfaDataGetterException, so the import sees it as an error.
                 var finalMsg = string.Format(ExtensionsTr.Tr(Messages.Error.CreateSemanticSearchIndexError), ex.GetCombinedMessageFromExceptions());
-                FileHelper.WriteToLogHelper($"{finalMsg} - {ex.StackTrace}", LogSubjects.Adif, LogHelperType.Error);
+                FileHelper.WriteToLogHelper($"{finalMsg} - {ex.StackTrace}", LogSubjects.ADIF, LogHelperType.Error);
                 throw new AlfaDataGetterException(finalMsg);
             }
         }

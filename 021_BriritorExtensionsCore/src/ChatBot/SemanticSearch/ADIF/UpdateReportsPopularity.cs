@@ -28,16 +28,16 @@ namespace Briritor.Extensions.Core.ChatBot.SemanticSearch.ADIF
             {
                 // This handler reuses the semantic search index error message for its failures.
                 var finalMsg = string.Format(ExtensionsTr.Tr(Messages.Error.CreateSemanticSearchIndexError), ex.GetCombinedMessageFromExceptions());
-                FileHelper.WriteToLogHelper($"{finalMsg} - {ex.StackTrace}", LogSubjects.Adif, LogHelperType.Error);
+                FileHelper.WriteToLogHelper($"{finalMsg} - {ex.StackTrace}", LogSubjects.ADIF, LogHelperType.Error);
                 throw new AlfaDataGetterException(finalMsg);
             }
         }
 
         private void UpdatePopularityInfo(AlfaModelSource ms)
         {
-            FileHelper.WriteLogs("Get popularity info.", _logWriter, AlfaLogEntryType.Major, null);
+            FileHelper.WriteLogs("Get popularity info.", _logWriter, AlfaLogEntryType.INFO, null);
             var data = GetPopularityInfo(ms);
-            FileHelper.WriteLogs("Updating popularity info.", _logWriter, AlfaLogEntryType.Major, null);
+            FileHelper.WriteLogs("Updating popularity info.", _logWriter, AlfaLogEntryType.INFO, null);
 
             // All POPULARITY writes share one transaction, committed by EndTransaction(true) after
             // the loop; an exception thrown mid-loop escapes before the commit.
@@ -51,7 +51,7 @@ namespace Briritor.Extensions.Core.ChatBot.SemanticSearch.ADIF
             }
             ms.Context.EndTransaction(true);
 
-            FileHelper.WriteLogs("Popularity info updated successfully.", _logWriter, AlfaLogEntryType.Major, null);
+            FileHelper.WriteLogs("Popularity info updated successfully.", _logWriter, AlfaLogEntryType.INFO, null);
         }
 
         private Dictionary<string, int> GetPopularityInfo(AlfaModelSource ms)

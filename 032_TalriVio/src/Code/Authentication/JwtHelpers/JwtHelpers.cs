@@ -124,7 +124,7 @@ public static class JwtHelpers
             ret.DisplayName = jwtToken.Claims.First(x => x.Type == "name").Value;
             ret.UserKey = ret.Username;
             ret.AccessType = RestEndPoints.GUI;
-            ret.AccountType = AlfaCore.AlfaUserAccounts.Normal;
+            ret.AccountType = AlfaCore.AlfaUserAccounts.Standard;
         }
         else
         {
@@ -143,7 +143,7 @@ public static class JwtHelpers
             ret.AccessType = con;
 
             if (!Enum.TryParse(usTypeString, out AlfaCore.AlfaUserAccounts usType))
-                usType = AlfaCore.AlfaUserAccounts.Normal;
+                usType = AlfaCore.AlfaUserAccounts.Standard;
 
             ret.AccountType = usType;
         }

@@ -153,7 +153,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataShaping
                         var str = fldVal.ToTranslatedString();
                         return _bStringToLower?str.ToLower():str;
                     }
-                case AlfaValueType.Enumeration:
+                case AlfaValueType.Enum:
                     {
                         var str = fldVal.ToTranslatedString();
                         return _bStringToLower ? str.ToLower() : str;
@@ -219,7 +219,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataShaping
                     }
                 case AlfaValueType.AE:
                 case AlfaValueType.ExecuteResult:
-                case AlfaValueType.Enumeration:
+                case AlfaValueType.Enum:
                 case AlfaValueType.Location:
                     {
                         var aeIsDefined = GetDefinedExpression(rowVal);

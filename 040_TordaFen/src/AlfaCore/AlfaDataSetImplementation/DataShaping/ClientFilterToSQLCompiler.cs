@@ -82,7 +82,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataShaping
             switch (vt)
             {
                 case AlfaValueType.AE:
-                case AlfaValueType.Enumeration:
+                case AlfaValueType.Enum:
                 case AlfaValueType.Reference:
                 case AlfaValueType.StringArray:
                     rightVal = dupQuotes(rightRowVal);

@@ -41,7 +41,7 @@ namespace AlfaCore.Licensing.V3
             if (bUserAudit && (!alfaclass.Audit || string.IsNullOrWhiteSpace(alfaclass.AuditTableName)))
                 return 0;
 
-            LogHelper.WriteInfo(LogSubjects.LICENSING, "Lic GetDataSetCount SQL " + sqlQuery + ".");
+            LogHelper.WriteInfo(LogSubjects.License, "Lic GetDataSetCount SQL " + sqlQuery + ".");
             AlfaDataSet ds = oAlfaModelSource.GetDataSetSql(sqlQuery);
             if (ds == null)
                 return 0;
@@ -73,7 +73,7 @@ namespace AlfaCore.Licensing.V3
                     oAlfaModelSource.User = anUserRef;
                 sqlQuery = AlfaSql.GetParametrizedSql(oAlfaModelSource, sqlQuery, AlfaReference.Empty, AlfaReference.Empty);
 
-                LogHelper.WriteInfo(LogSubjects.LICENSING, "Lic GetDataSetReference SQL " + sqlQuery + ".");
+                LogHelper.WriteInfo(LogSubjects.License, "Lic GetDataSetReference SQL " + sqlQuery + ".");
                 AlfaDataSet ds = oAlfaModelSource.GetDataSetSql(sqlQuery);
                 if (ds != null && ds.Rows.Count <= 0)
                     return sReference;
@@ -89,7 +89,7 @@ namespace AlfaCore.Licensing.V3
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.LICENSING, string.Format("Error in GetDataSetReference {0}", ex), null);
+                LogHelper.WriteError(LogSubjects.License, string.Format("Error in GetDataSetReference {0}", ex), null);
             }
             return sReference;
         }
@@ -262,7 +262,7 @@ namespace AlfaCore.Licensing.V3
                 sqlQuery = sqlQuery + " Where " + sParentProperty + " in (" + anAlfaRef.ToSqlString() + ")";
             }
 
-            LogHelper.WriteInfo(LogSubjects.LICENSING, "Lic GetLicenseInfo SQL " + sqlQuery + ".");
+            LogHelper.WriteInfo(LogSubjects.License, "Lic GetLicenseInfo SQL " + sqlQuery + ".");
             ds = oCntx.ModelSource.GetDataSetSql(sqlQuery);
             return ds;
         }
@@ -304,7 +304,7 @@ namespace AlfaCore.Licensing.V3
             // Newest instances come first.
             sqlQuery = sqlQuery + " " + sSubQuery + " ORDER BY lic.ALFA_INSTID desc";
 
-            LogHelper.WriteInfo(LogSubjects.LICENSING, "Lic GetLicenseInfo SQL " + sqlQuery + ".");
+            LogHelper.WriteInfo(LogSubjects.License, "Lic GetLicenseInfo SQL " + sqlQuery + ".");
             var ds = oCntx.ModelSource.GetDataSetSql(sqlQuery);
             return ds;
         }
@@ -315,7 +315,7 @@ namespace AlfaCore.Licensing.V3
         {
             var userOrgArufe = AlfaReference.Empty;
             string sqlQuery = "Select ORGAUNITID from PERSON where REFSTR like " + anCurrentUser.Reference.ToSqlString();
-            LogHelper.WriteInfo(LogSubjects.LICENSING, "Lic GetUserOrgaUnit SQL " + sqlQuery + ".");
+            LogHelper.WriteInfo(LogSubjects.License, "Lic GetUserOrgaUnit SQL " + sqlQuery + ".");
             var ds = oCntx.ModelSource.GetDataSetSql(sqlQuery);
             if (ds != null && ds.Rows.Count > 0)
                 userOrgArufe = ds.GetReference(0, "ORGAUNITID");
@@ -342,7 +342,7 @@ namespace AlfaCore.Licensing.V3
                                             "OUTER Apply(select * from ORGAUNIT where REFSTR = prs.ORGAUNITID) as org " +
                                         "where licFile.CREATION_USER_REF = " + user.Reference.ToSqlString();
 
-            LogHelper.WriteInfo(LogSubjects.LICENSING, "Lic GetLicenseDownloadInfo SQL " + sqlQuery + ".");
+            LogHelper.WriteInfo(LogSubjects.License, "Lic GetLicenseDownloadInfo SQL " + sqlQuery + ".");
             var ds = oCntx.ModelSource.GetDataSetSql(sqlQuery);
             return ds;
         }

@@ -36,19 +36,19 @@ namespace AlfaCore.Licensing.V4
                     if (aVersion.StartsWith(Version))
                         versionValid = true;
                     else
-                        LogHelper.WriteWarning(LogSubjects.CLASSES, $"The provided license is only valid for version {Version} of Briritor, while the installed version is {aVersion}.");
+                        LogHelper.WriteWarning(LogSubjects.Model, $"The provided license is only valid for version {Version} of Briritor, while the installed version is {aVersion}.");
                 }
             }
             else
             {
-                LogHelper.WriteWarning(LogSubjects.CLASSES, "License version can not be checked");
+                LogHelper.WriteWarning(LogSubjects.Model, "License version can not be checked");
             }
 
             // check validation date
             if (ValidUntil > aDate)
                 dateValid = true;
             else
-                LogHelper.WriteWarning(LogSubjects.CLASSES, "The provided license has expired on " + ValidUntil.ToShortDateString() + ".");
+                LogHelper.WriteWarning(LogSubjects.Model, "The provided license has expired on " + ValidUntil.ToShortDateString() + ".");
 
             if (versionValid && dateValid)
                 return true;

@@ -27,7 +27,7 @@ namespace AlfaCore.Licensing.VDev
 			}
             catch
             {
-                throw new AlfaException(AlfaError.CantLicenseNotValid);
+                throw new AlfaException(AlfaError.ALFALICENSE_VALIDLICFILENOTFOUND);
             }
         }
 

@@ -152,7 +152,7 @@ namespace AlfaCore.Rest.v1
             switch (aType)
             {
                 case Newtonsoft.Json.Linq.JTokenType.Boolean:
-                    val = AlfaValue.MakeValue(QuanoLix.AlfaValueType.Logical);
+                    val = AlfaValue.MakeValue(QuanoLix.AlfaValueType.Boolean);
                     val.Set(aVal);
                     break;
                 case Newtonsoft.Json.Linq.JTokenType.Date:
@@ -160,11 +160,11 @@ namespace AlfaCore.Rest.v1
                     val.Set(aVal);
                     break;
                 case Newtonsoft.Json.Linq.JTokenType.Float:
-                    val = AlfaValue.MakeValue(QuanoLix.AlfaValueType.Double);
+                    val = AlfaValue.MakeValue(QuanoLix.AlfaValueType.Real);
                     val.Set(aVal);
                     break;
                 case Newtonsoft.Json.Linq.JTokenType.Integer:
-                    val = AlfaValue.MakeValue(QuanoLix.AlfaValueType.Int);
+                    val = AlfaValue.MakeValue(QuanoLix.AlfaValueType.Integer);
                     int intVal;
                     // Integers outside the Int32 range fail to parse and leave the value unset.
                     // For example, 3000000000 is not stored.

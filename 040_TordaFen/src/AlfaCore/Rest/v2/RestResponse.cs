@@ -8,7 +8,7 @@ namespace AlfaCore.Rest.v2
     /// WriteEmptyValues option from its request; the lists stay null (and are not written)
     /// until the call fills them.
     /// </summary>
-    public class RestResponse
+    public partial class RestResponse
     {
         public RestResponse(RestRequest aRequest)
         {

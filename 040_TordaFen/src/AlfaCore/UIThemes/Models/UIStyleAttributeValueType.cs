@@ -13,7 +13,5 @@ namespace AlfaCore.UIThemes.Models
         String = 2,
         Image = 3,
         File = 4,
-        Icon = Image,
-        Integer = Int,
     }
 }

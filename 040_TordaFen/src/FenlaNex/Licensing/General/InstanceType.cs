@@ -14,6 +14,8 @@ namespace FenlaNex.Licensing.General
         [Description("Validation")]
         Validation,
         [Description("Development")]
-        Development
+        Development,
+        /// Names that the callers use with no licensed meaning: None (nothing licensed).
+        Standard = None,
     }
 }

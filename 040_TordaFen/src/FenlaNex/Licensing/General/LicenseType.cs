@@ -14,6 +14,8 @@ namespace FenlaNex.Licensing.General
         [Description("Internal - Application Access")]
         InternalAppAccess,
         [Description("Internal - Configuration Access")]
-        InternalConfigAccess
+        InternalConfigAccess,
+        /// Names that the callers use with no licensed meaning: None (nothing licensed).
+        Standard = None,
     }
 }

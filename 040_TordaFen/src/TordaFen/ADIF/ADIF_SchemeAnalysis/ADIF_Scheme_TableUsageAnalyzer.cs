@@ -103,7 +103,7 @@ public class ADIF_Scheme_TableUsageAnalyzer
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.Tables, Tr.Translate("Exception while analyzing table usage in SQL query: ") + ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Database, Tr.Translate("Exception while analyzing table usage in SQL query: ") + ex.Message, ex);
 					}
 				}
 			}

@@ -14,7 +14,7 @@ namespace AlfaCore.Licensing.V3
     {
         public AlfaLicenseValidationState CanAllowUserLogin(AlfaLicenseManager licMan, AlfaLicUserLoginPolicies oAlfaUserLoginPolicies, AlfaUser anUser)
         {
-            LogHelper.WriteInfo(LogSubjects.Lic, "Lic CanAllowUserLogin execution start.");
+            LogHelper.WriteInfo(LogSubjects.License, "Lic CanAllowUserLogin execution start.");
 
             AlfaLicenseValidationState anLicValidationState = new AlfaLicenseValidationState { Result = AlfaLicenseValidationState.Results.None };
             if (oAlfaUserLoginPolicies == null || !oAlfaUserLoginPolicies.Active || anUser == null)
@@ -65,7 +65,7 @@ namespace AlfaCore.Licensing.V3
             if (anLicValidationState.Result != AlfaLicenseValidationState.Results.OK && anFailedState != null)
                 anLicValidationState = anFailedState;
 
-            LogHelper.WriteInfo(LogSubjects.Lic, "Lic CanAllowUserLogin execution completed " + XmlSerializableUtils.SerializeToXml(anLicValidationState, Encoding.UTF8) + ".");
+            LogHelper.WriteInfo(LogSubjects.License, "Lic CanAllowUserLogin execution completed " + XmlSerializableUtils.SerializeToXml(anLicValidationState, Encoding.UTF8) + ".");
 
             return anLicValidationState;
         }

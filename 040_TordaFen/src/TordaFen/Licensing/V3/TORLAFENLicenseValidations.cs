@@ -80,7 +80,7 @@ namespace AlfaCore.Licensing.V3
                 sState = AlfaLicenseConstants.ALFALIC_MSG_NOACTIVEBASELINEDLICENSEAVAILABLE;
                 return sState;
             }
-            LogHelper.WriteInfo(LogSubjects.Lic, "ValidateLicenseContent - " + sState);
+            LogHelper.WriteInfo(LogSubjects.License, "ValidateLicenseContent - " + sState);
             return sState;
         }
 
@@ -130,25 +130,25 @@ namespace AlfaCore.Licensing.V3
                 string.Format("({0} = '{1}')",
                 "ENV_TYPE", currMode);
 
-            LogHelper.WriteDebug(LogSubjects.Lic, "Lic Init validating file entries with query - Select * from ALFA_LICENSE Where " + sql.Where);
+            LogHelper.WriteDebug(LogSubjects.License, "Lic Init validating file entries with query - Select * from ALFA_LICENSE Where " + sql.Where);
 
             AlfaDataSet dsLicFileEntry = _localAlfaMS.GetDataSet(sql);
             // No stored entry for this mode and environment fails validation.
             if (dsLicFileEntry.Count == 0)
             {
-                LogHelper.WriteDebug(LogSubjects.Lic, "Could not find a valid license file based on environment ID.");
+                LogHelper.WriteDebug(LogSubjects.License, "Could not find a valid license file based on environment ID.");
                 return false;
             }
             // The signature check covers every row before the date check, which reads only the
             // last row.
             if (!ValidateContent(dsLicFileEntry))
             {
-                LogHelper.WriteDebug(LogSubjects.Lic, "License content validation failed.");
+                LogHelper.WriteDebug(LogSubjects.License, "License content validation failed.");
                 return false;
             }
             if (!ValidateDate(dsLicFileEntry))
             {
-                LogHelper.WriteDebug(LogSubjects.Lic, "License date validation failed.");
+                LogHelper.WriteDebug(LogSubjects.License, "License date validation failed.");
                 return false;
             }
             return true;
@@ -164,7 +164,7 @@ namespace AlfaCore.Licensing.V3
             string sCalcSignature = AlfaRunTimeEnv.LicenseManager?.GetEncryptedLicenseContent(oAlfaLicenseItemsInit);
             if (!string.Equals(sSrcSignature, sCalcSignature))
             {
-                LogHelper.WriteWarning(LogSubjects.Lic, AlfaLicenseConstants.ALFALIC_MSG_TAMPEREDLICENSEFILE);
+                LogHelper.WriteWarning(LogSubjects.License, AlfaLicenseConstants.ALFALIC_MSG_TAMPEREDLICENSEFILE);
             }
         }
 
@@ -181,7 +181,7 @@ namespace AlfaCore.Licensing.V3
                 encSign = AlfaSymmetricCryptographyManager.DecryptDataFromString(encSign, string.Empty);
                 if (!string.Equals(sLicFileContent, encSign))
                 {
-                    LogHelper.WriteWarning(LogSubjects.Lic, AlfaLicenseConstants.ALFALIC_MSG_TAMPEREDLICENSEFILE);
+                    LogHelper.WriteWarning(LogSubjects.License, AlfaLicenseConstants.ALFALIC_MSG_TAMPEREDLICENSEFILE);
                     return false;
                 }
             }

@@ -33,11 +33,11 @@ namespace AlfaCore.Licensing.V3
             _licMan = olicMgr;
             if (_licMan == null)
             {
-                LogHelper.WriteDebug(LogSubjects.AllSubject, "Lic Init olicMgr is null");
+                LogHelper.WriteDebug(LogSubjects.All, "Lic Init olicMgr is null");
                 return null;
             }
             EnvID = _licMan.GetDbGlobalId();
-            LogHelper.WriteInfo(LogSubjects.AllSubject, "Lic Init reading EnvID " + EnvID);
+            LogHelper.WriteInfo(LogSubjects.All, "Lic Init reading EnvID " + EnvID);
             if (string.IsNullOrWhiteSpace(EnvID))
             {
                 return null;
@@ -47,11 +47,11 @@ namespace AlfaCore.Licensing.V3
             AlfaLicenseValidations oValidation = new AlfaLicenseValidations(_licMan.ModelSource);
             if (!oValidation.ValidateLicenseFileEntries(_licMan._CurrentLicMode, EnvID))
             {
-                LogHelper.WriteInfo(LogSubjects.AllSubject, AlfaLicenseConstants.ALFALIC_MSG_INVALIDLICCONTENT);
+                LogHelper.WriteInfo(LogSubjects.All, AlfaLicenseConstants.ALFALIC_MSG_INVALIDLICCONTENT);
                 return null;
             }           
             masterAlfaLicenseItems = ReadLicenseItems();
-            LogHelper.WriteInfo(LogSubjects.AllSubject, string.Format($"Lic Init reading based on Mode {licMode}"));
+            LogHelper.WriteInfo(LogSubjects.All, string.Format($"Lic Init reading based on Mode {licMode}"));
             AlfaLicense? ret = null;
             switch (licMode)
             {
@@ -185,11 +185,11 @@ namespace AlfaCore.Licensing.V3
 
                 if (currentRules.GetType() == typeof(CUSTLicense)) retVal = ((CUSTLicense)currentRules).ApplyUserLoginPolicy(currentRules.masterAlfaLicenseItems.UserLoginPolicies, aUser);
 
-                LogHelper.WriteInfo(LogSubjects.AllSubject, string.Format($"Applied login - current rule type {currentRules.GetType()}"));
+                LogHelper.WriteInfo(LogSubjects.All, string.Format($"Applied login - current rule type {currentRules.GetType()}"));
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.AllSubject, string.Format($"Error in User login validation {ex} : {ex.Message}"));
+                LogHelper.WriteError(LogSubjects.All, string.Format($"Error in User login validation {ex} : {ex.Message}"));
             }
             return retVal;
         }
@@ -215,11 +215,11 @@ namespace AlfaCore.Licensing.V3
 
                 if (currentRules.GetType() == typeof(CUSTLicense)) retVal = ((CUSTLicense)currentRules).ApplyObjectCreationPolicy(currentRules.masterAlfaLicenseItems.ObjectCreationPolicies, aClassName, iCount);
 
-                LogHelper.WriteInfo(LogSubjects.AllSubject, string.Format($"Applied Objcreation - currentrule type {currentRules.GetType()}"));
+                LogHelper.WriteInfo(LogSubjects.All, string.Format($"Applied Objcreation - currentrule type {currentRules.GetType()}"));
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.AllSubject, string.Format($"Error in object Creation validation {ex} : {ex.Message}"));
+                LogHelper.WriteError(LogSubjects.All, string.Format($"Error in object Creation validation {ex} : {ex.Message}"));
             }
             return retVal;
         }
@@ -245,11 +245,11 @@ namespace AlfaCore.Licensing.V3
 
                 if (currentRules.GetType() == typeof(CUSTLicense)) retVal = ((CUSTLicense)currentRules).ApplyCommodityAccessPolicy(currentRules.masterAlfaLicenseItems.UserAccessPolicies, aUser, sType);
 
-                LogHelper.WriteInfo(LogSubjects.AllSubject, string.Format($"Applied Access - currentrule type {currentRules.GetType()}"));
+                LogHelper.WriteInfo(LogSubjects.All, string.Format($"Applied Access - currentrule type {currentRules.GetType()}"));
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.AllSubject, string.Format($"Error in Access validation {ex} : {ex.Message}"));
+                LogHelper.WriteError(LogSubjects.All, string.Format($"Error in Access validation {ex} : {ex.Message}"));
             }
             return retVal;
         }
@@ -351,7 +351,7 @@ namespace AlfaCore.Licensing.V3
                 AlfaLicenseItemContent currItem = (AlfaLicenseItemContent)AlfaRunTimeEnv.LicenseManager.ReadLicenseInfo(oDs, i);
                 currItem.PolicyReference = oDs.GetReference(i, "REFSTR").ToString();
                 currItem.ParentReference = oDs.GetReference(i, "ALFA_LICENSE_REF");
-                LogHelper.WriteDebug(LogSubjects.AllSubject, "Reading license policy item : " + currItem.PolicyReference.ToString() + " of parent : " + currItem.ParentReference.ToString());
+                LogHelper.WriteDebug(LogSubjects.All, "Reading license policy item : " + currItem.PolicyReference.ToString() + " of parent : " + currItem.ParentReference.ToString());
                 switch (currPolicyType)
                 {
                     case AlfaLicensePolicyTypes.ObjectCreationPolicy:
@@ -411,7 +411,7 @@ namespace AlfaCore.Licensing.V3
                 lstReference.Add(string.Format($"{item.PolicyReference.ToString()} - Valid:{bValid}"));
             });
 
-            LogHelper.WriteDebug(LogSubjects.AllSubject, "Active licenses " + string.Join(",", lstReference));
+            LogHelper.WriteDebug(LogSubjects.All, "Active licenses " + string.Join(",", lstReference));
             return bRet;
         }
 

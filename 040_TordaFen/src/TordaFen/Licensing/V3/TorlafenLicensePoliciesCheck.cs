@@ -15,7 +15,7 @@ namespace AlfaCore.Licensing.V3
     {
         public AlfaLicenseValidationState CheckCommodityAccessibility(AlfaLicenseManager licMan, AlfaLicUserAccessPolicies oAlfaUserAccessPolicies, AlfaUser anUser)
         {
-            LogHelper.WriteInfo(LogSubjects.Lic, "Lic CheckCommodityAccessibility execution start.");
+            LogHelper.WriteInfo(LogSubjects.License, "Lic CheckCommodityAccessibility execution start.");
 
             AlfaLicenseValidationState anLicValidationState = new AlfaLicenseValidationState { Result = AlfaLicenseValidationState.Results.None };
 
@@ -76,7 +76,7 @@ namespace AlfaCore.Licensing.V3
                 });
             }
 
-            LogHelper.WriteInfo(LogSubjects.Lic, "Lic CheckCommodityAccessibility execution completed " + XmlSerializableUtils.SerializeToXml(anLicValidationState, Encoding.UTF8) + ".");
+            LogHelper.WriteInfo(LogSubjects.License, "Lic CheckCommodityAccessibility execution completed " + XmlSerializableUtils.SerializeToXml(anLicValidationState, Encoding.UTF8) + ".");
 
             return anLicValidationState;
         }
@@ -138,7 +138,7 @@ namespace AlfaCore.Licensing.V3
     {
         public AlfaLicenseValidationState CanCreateObject(AlfaLicObjectCreationPolicies oAlfaObjCreationPolicies, string oAlfaclassName, AlfaLicenseManager licMan, int iCount)
         {
-            LogHelper.WriteInfo(LogSubjects.Lic, "Lic CanCreateObject execution start.");
+            LogHelper.WriteInfo(LogSubjects.License, "Lic CanCreateObject execution start.");
 
             AlfaLicenseValidationState anLicValidationState = new AlfaLicenseValidationState { Result = AlfaLicenseValidationState.Results.None };
 
@@ -234,7 +234,7 @@ namespace AlfaCore.Licensing.V3
                 anLicValidationState = new AlfaLicenseValidationState(anTempLicValidationState);
             }
 
-            LogHelper.WriteInfo(LogSubjects.Lic, "Lic CanCreateObject execution completed " + XmlSerializableUtils.SerializeToXml(anLicValidationState, Encoding.UTF8) + ".");
+            LogHelper.WriteInfo(LogSubjects.License, "Lic CanCreateObject execution completed " + XmlSerializableUtils.SerializeToXml(anLicValidationState, Encoding.UTF8) + ".");
 
             return anLicValidationState;
         }
@@ -273,7 +273,7 @@ namespace AlfaCore.Licensing.V3
                 sqlStatement.Append($" AND {sDataQueryConstraint}");
             }
 
-            LogHelper.WriteInfo(LogSubjects.Lic, "Lic CalculateCurrentInstanceCount SQL " + sqlStatement.ToString() + ".");
+            LogHelper.WriteInfo(LogSubjects.License, "Lic CalculateCurrentInstanceCount SQL " + sqlStatement.ToString() + ".");
 
             AlfaDataSet dsCnt = oAlfaModelSource.GetDataSetSql(sqlStatement.ToString());
 
@@ -367,7 +367,7 @@ namespace AlfaCore.Licensing.V3
             string sEvalDate = AlfaSql.GetDateSql(evalDate, oAlfaMs.DatabaseDriver);
             sDateQuery = $"{sDateQuery} CREATION_DATE > {sEvalDate}";
 
-            LogHelper.WriteInfo(LogSubjects.Lic, "Lic GetDateQueryString " + sDateQuery + ".");
+            LogHelper.WriteInfo(LogSubjects.License, "Lic GetDateQueryString " + sDateQuery + ".");
 
             return sDateQuery;
         }

@@ -326,17 +326,17 @@ namespace AlfaCore.Rest.v1
                 switch (aVal.Type)
                 {
                     case AlfaValueType.DATE:
-                    case AlfaValueType.PERIOD:
+                    case AlfaValueType.TimeSpan:
                         DateTime v = ((AlfaDateTimeValue)aVal).Datum;
                         string s = v.Year.ToString("D4") + "-" + v.Month.ToString("D2") + "-" + v.Day.ToString("D2");
                         obj.Values.Add(aPropName, s);
                         break;
-                    case AlfaValueType.INT:
-                    case AlfaValueType.NUMBER:
+                    case AlfaValueType.Integer:
+                    case AlfaValueType.Real:
                         obj.Values.Add(aPropName, aVal.Datum);
                         break;
-                    case AlfaValueType.VARCHAR:
-                    case AlfaValueType.TEXT:
+                    case AlfaValueType.String:
+                    case AlfaValueType.Text:
                     case AlfaValueType.RTF:
                         string val = "";
                         if (DataCulture == CultureInfo.InvariantCulture.LCID)
@@ -362,7 +362,7 @@ namespace AlfaCore.Rest.v1
                             obj.Values.Add(aPropName, val);
                         }
                         break;
-                    case AlfaValueType.REFMULT:
+                    case AlfaValueType.ReferenceArray:
                         AlfaRefArray refs = ((AlfaRefCValue)aVal).Datum;
                         List<string> refs_arr = new List<string>();
                         for (int i = 0; i < refs.Count; i++)
@@ -371,7 +371,7 @@ namespace AlfaCore.Rest.v1
                         }
                         obj.Values.Add(aPropName, refs_arr);
                         break;
-                    case AlfaValueType.BOOLEAN:
+                    case AlfaValueType.Boolean:
                         obj.Values.Add(aPropName, aVal.Datum);
                         break;
                     default:
@@ -705,17 +705,17 @@ namespace AlfaCore.Rest.v1
             }
             switch (aProp.Type)
             {
-                case AlfaValueType.VARCHAR:
+                case AlfaValueType.String:
                     string sVal = aNewVal.ToString();
                     if (sVal.Length > aProp.Size) sVal = sVal.Substring(0, aProp.Size);
                     val.Set(sVal);
                     break;
-                case AlfaValueType.TEXT:
+                case AlfaValueType.Text:
                 case AlfaValueType.RTF:
                     string txt = aNewVal.ToString();
                     val.Set(txt);
                     break;
-                case AlfaValueType.INT:
+                case AlfaValueType.Integer:
                     if (aNewVal is int)
                     {
                         val.Set(aNewVal);
@@ -737,7 +737,7 @@ namespace AlfaCore.Rest.v1
                         }
                     }
                     break;
-                case AlfaValueType.NUMBER:
+                case AlfaValueType.Real:
                     if (aNewVal is double)
                     {
                         val.Set(aNewVal);
@@ -752,17 +752,17 @@ namespace AlfaCore.Rest.v1
                     DateTime dtDate = ParseDate(sDate);
                     val.Set(dtDate);
                     break;
-                case AlfaValueType.TIME:
+                case AlfaValueType.Time:
                     string sTime = aNewVal.ToString(); // HH:mm:ss (Iso for time)
                     DateTime dtTime = ParseTime(sTime);
                     val.Set(dtTime);
                     break;
-                case AlfaValueType.PERIOD:
+                case AlfaValueType.TimeSpan:
                     string sDtm = aNewVal.ToString(); // yyyy-MM-dd HH:mm:ss.SSS
                     DateTime dtDtm = ParseDateTime(sDtm);
                     val.Set(dtDtm);
                     break;
-                case AlfaValueType.BOOLEAN:
+                case AlfaValueType.Boolean:
                     if (aNewVal is bool)
                     {
                         val.Set(aNewVal);
@@ -790,14 +790,14 @@ namespace AlfaCore.Rest.v1
             }
             switch (aProp.Type)
             {
-                case AlfaValueType.VARCHAR:
+                case AlfaValueType.String:
                     string sVal = aNewVal.ToString();
                     if (sVal.Length > aProp.Size) sVal = sVal.Substring(0, aProp.Size);
                     if (val.TranslatedDatum == null)
                         val.TranslatedDatum = new AlfaTrValueArray();
                     ((AlfaTrValueArray)val.TranslatedDatum).Add(sVal, iCulture);
                     break;
-                case AlfaValueType.TEXT:
+                case AlfaValueType.Text:
                 case AlfaValueType.RTF:
                     string txt = aNewVal.ToString();
                     if (val.TranslatedDatum == null)

@@ -40,7 +40,7 @@ internal static class DataLoadingUtilities
         catch (Exception ex)
         {
             // Failures are only logged at debug level and the caller receives null.
-            LogHelper.WriteDebug(LogSubjects.LS_NONE, ex.Message, ex);
+            LogHelper.WriteDebug(LogSubjects.None, ex.Message, ex);
         }
 
         return null;

@@ -323,7 +323,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                 {
 
                     string col = classAlias + "." + metaProp.TechName;
-                    if (metaProp.Type == AlfaValueType.STRING || metaProp.Type == AlfaValueType.MULTILINESTRING)
+                    if (metaProp.Type == AlfaValueType.String || metaProp.Type == AlfaValueType.Text)
                     {
                         if (mmCulture.IsInstTrans && aClass.EnableInstanceTranslation && metaProp.IsTranslatable)
                         {
@@ -397,7 +397,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.AlfaCore, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.Core, ex.Message, ex);
                 if (errors != null)
                 {
                     errors.Add(string.Format("Create DB GenericAttribute Object :{0}", ex.Message));
@@ -448,7 +448,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.AlfaCore, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.Core, ex.Message, ex);
                 if (errors != null)
                 {
                     errors.Add(string.Format("Create DB Indicator Object :{0}", ex.Message));
@@ -467,13 +467,13 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
             {
                 if (prop.IsPersistent)
                 {
-                    if(prop.Type == AlfaValueType.STRING || prop.Type == AlfaValueType.MULTILINESTRING)
+                    if(prop.Type == AlfaValueType.String || prop.Type == AlfaValueType.Text)
                     {
                         if (mmCulture.IsInstTrans && aClass.EnableInstanceTranslation && prop.IsTranslatable)
                         {
                             select += $", C.{prop.TechName}_{mmCulture.BaseCulture} AS {prop.TechName}{trColSuffix} \r\n";
                             select += $", C.{prop.TechName} AS {prop.TechName} \r\n";
-                            if(prop.Type == AlfaValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
+                            if(prop.Type == AlfaValueType.Text && aClass.GetEffectiveHasRichText(prop))
                             {
                                 select += $", C.{prop.TechName}{richTextColSuffix}{mmCulture.BaseCulture} AS {prop.TechName}{richTextColSuffix}{trColSuffix} \r\n";
                                 select += $", C.{prop.TechName}{richTextColSuffix} AS {prop.TechName}{richTextColSuffix} \r\n";
@@ -484,7 +484,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                     }
 
                     select  = select+", C." + prop.TechName + "\r\n";
-                    if (prop.Type == AlfaValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
+                    if (prop.Type == AlfaValueType.Text && aClass.GetEffectiveHasRichText(prop))
                     {
                         select = select + ", C." + prop.TechName + richTextColSuffix + "\r\n";
                     }
@@ -532,13 +532,13 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
             {
                 if (prop.IsPersistent)
                 {
-                    if (prop.Type == AlfaValueType.STRING || prop.Type == AlfaValueType.MULTILINESTRING)
+                    if (prop.Type == AlfaValueType.String || prop.Type == AlfaValueType.Text)
                     {
                         if (mmCulture.IsInstTrans && aClass.EnableInstanceTranslation && prop.IsTranslatable)
                         {
                             select += $", C.{prop.TechName}_{mmCulture.BaseCulture} AS {prop.TechName}{trColSuffix} \r\n";
                             select += $", C.{prop.TechName} AS {prop.TechName} \r\n";
-                            if (prop.Type == AlfaValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
+                            if (prop.Type == AlfaValueType.Text && aClass.GetEffectiveHasRichText(prop))
                             {
                                 select += $", C.{prop.TechName}{richTextColSuffix}{mmCulture.BaseCulture} AS {prop.TechName}{richTextColSuffix}{trColSuffix} \r\n";
                                 select += $", C.{prop.TechName}{richTextColSuffix} AS {prop.TechName}{richTextColSuffix} \r\n";
@@ -549,7 +549,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                     }
 
                     select = select + ", C." + prop.TechName + "\r\n";
-                    if (prop.Type == AlfaValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
+                    if (prop.Type == AlfaValueType.Text && aClass.GetEffectiveHasRichText(prop))
                     {
                         select = select + ", C." + prop.TechName + richTextColSuffix + "\r\n";
                     }
@@ -611,8 +611,8 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                             if (dbProp != null)
                             {
                                 colProp = dbProp.TechName;
-                                bool bIsNumber = dbProp.Type == AlfaValueType.FLOAT || dbProp.Type == AlfaValueType.INTEGER;
-                                bool bIsDate = dbProp.Type == AlfaValueType.DATE || dbProp.Type == AlfaValueType.DATETIME;
+                                bool bIsNumber = dbProp.Type == AlfaValueType.Real || dbProp.Type == AlfaValueType.Integer;
+                                bool bIsDate = dbProp.Type == AlfaValueType.DATE || dbProp.Type == AlfaValueType.DateTime;
                                 return (dbPropTechName: colProp, isNumber: bIsNumber, isDate: bIsDate,isProp: true, isI_Prop: false, isRole_prop: false, isGA_Prop: false);
                             }
                         }
@@ -1121,7 +1121,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogHelper.WriteDebug(LogSubjects.AlfaCore, ex.Message, ex);
+                                    LogHelper.WriteDebug(LogSubjects.Core, ex.Message, ex);
                                 }
                                 continue;
                             }
@@ -1183,7 +1183,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                         aggGroup.Add(prop.TechName);
                         if (mmCulture.IsInstTrans)
                         {
-                            if ((prop.Type == AlfaValueType.STRING && prop.Name == "Status"))
+                            if ((prop.Type == AlfaValueType.String && prop.Name == "Status"))
                             {
                                 sql = sql + ", " + MAIN_DATA_RESULT_ALIAS + "." + prop.TechName + trColSuffix + "\r\n";
                                 aggGroup.Add(prop.TechName + trColSuffix);
@@ -1192,19 +1192,19 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                             {
                                 if (aClass.EnableInstanceTranslation && prop.IsTranslatable)
                                 {
-                                    if (prop.Type == AlfaValueType.STRING || prop.Type == AlfaValueType.MULTILINESTRING)
+                                    if (prop.Type == AlfaValueType.String || prop.Type == AlfaValueType.Text)
                                     {
                                         sql = sql + ", " + MAIN_DATA_RESULT_ALIAS + "." + prop.TechName + trColSuffix + "\r\n";
                                         aggGroup.Add(prop.TechName + trColSuffix);
 
-                                        if (prop.Type == AlfaValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
+                                        if (prop.Type == AlfaValueType.Text && aClass.GetEffectiveHasRichText(prop))
                                         {
                                             sql = sql + ", " + MAIN_DATA_RESULT_ALIAS + "." + prop.TechName + richTextColSuffix + trColSuffix + "\r\n";
                                             aggGroup.Add(prop.TechName + richTextColSuffix + trColSuffix);
                                         }
                                     }
                                 }
-                                else if (prop.Type == AlfaValueType.STRING && !string.IsNullOrEmpty(prop.EnumInfo))
+                                else if (prop.Type == AlfaValueType.String && !string.IsNullOrEmpty(prop.EnumInfo))
                                 {
                                     sql = sql + ", " + MAIN_DATA_RESULT_ALIAS + "." + prop.TechName + trColSuffix + "\r\n";
                                     aggGroup.Add(prop.TechName + trColSuffix);
@@ -1214,7 +1214,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                         }
 
 
-                        if (prop.Type == AlfaValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
+                        if (prop.Type == AlfaValueType.Text && aClass.GetEffectiveHasRichText(prop))
                         {
                             sql = sql + ", " + MAIN_DATA_RESULT_ALIAS + "." + prop.TechName + richTextColSuffix + "\r\n";
                             aggGroup.Add(prop.TechName + richTextColSuffix );
@@ -1341,7 +1341,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
             catch (Exception ex)
             {
 
-                LogHelper.WriteError(LogSubjects.AlfaCore, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.Core, ex.Message, ex);
                 return null;
             }
 
@@ -1947,7 +1947,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                             }
 
 
-                        case AlfaValueType.STRING:
+                        case AlfaValueType.String:
                             {
                                 if (!string.IsNullOrEmpty(prop.EnumInfo) && mmCulture.IsInstTrans || (prop.Name == "Status" && mmCulture.IsInstTrans))
                                 {
@@ -1966,13 +1966,13 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                     }
                  
 
-                    if (prop.Type == AlfaValueType.STRING || prop.Type == AlfaValueType.MULTILINESTRING)
+                    if (prop.Type == AlfaValueType.String || prop.Type == AlfaValueType.Text)
                     {
                         if (mmCulture.IsInstTrans && aClass.EnableInstanceTranslation && prop.IsTranslatable)
                         {
                             select += $", C.{prop.TechName}_{mmCulture.BaseCulture} AS {prop.TechName}{trColSuffix} \r\n";
                             select += $", C.{prop.TechName} AS {prop.TechName} \r\n";
-                            if (prop.Type == AlfaValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
+                            if (prop.Type == AlfaValueType.Text && aClass.GetEffectiveHasRichText(prop))
                             {
                                 select += $", C.{prop.TechName}{richTextColSuffix}{mmCulture.BaseCulture} AS {prop.TechName}{richTextColSuffix}{trColSuffix} \r\n";
                                 select += $", C.{prop.TechName}{richTextColSuffix} AS {prop.TechName}{richTextColSuffix} \r\n";
@@ -1983,7 +1983,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                     }
 
                     select = select + ", C." + prop.TechName + "\r\n";
-                    if (prop.Type == AlfaValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
+                    if (prop.Type == AlfaValueType.Text && aClass.GetEffectiveHasRichText(prop))
                     {
                         select = select + ", C." + prop.TechName + richTextColSuffix + "\r\n";
                     }
@@ -2049,7 +2049,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.AlfaCore, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.Core, ex.Message, ex);
                 if (errors != null)
                 {
                     errors.Add(string.Format("Create Data Table Object by View Scheme for {0}:{1}", aClass.Name, ex.Message));
@@ -2117,7 +2117,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                                 }
                                 continue;
                             }
-                        case AlfaValueType.STRING:
+                        case AlfaValueType.String:
                             {
                                 if (!string.IsNullOrEmpty(prop.EnumInfo) && mmCulture.IsInstTrans || (prop.Name == "Status" && mmCulture.IsInstTrans))
                                 {
@@ -2134,7 +2134,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                             }
                     }
 
-                    if (prop.Type == AlfaValueType.STRING || prop.Type == AlfaValueType.MULTILINESTRING)
+                    if (prop.Type == AlfaValueType.String || prop.Type == AlfaValueType.Text)
                     {
                         if (mmCulture.IsInstTrans && aClass.EnableInstanceTranslation && prop.IsTranslatable)
                         {
@@ -2150,7 +2150,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
                         select = select + ", C." + prop.TechName + "\r\n";
                     }
              
-                    if (prop.Type == AlfaValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
+                    if (prop.Type == AlfaValueType.Text && aClass.GetEffectiveHasRichText(prop))
                     {
                         select = select + ", C." + prop.TechName + richTextColSuffix + "\r\n";
                     }
@@ -2245,7 +2245,7 @@ namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.AlfaCore, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.Core, ex.Message, ex);
                 if (errors != null)
                 {
                     errors.Add(string.Format("Create DB Role Object :{0}", ex.Message));

@@ -12,5 +12,7 @@ namespace MibeNor.Model.Response.AlfaControlModels.ExactStyle
         RightAlign = Right,
         LeftAlign = Left,
         CenterAlign = Center,
+        /// Names that the callers use for None.
+        NotSet = None,
     }
 }

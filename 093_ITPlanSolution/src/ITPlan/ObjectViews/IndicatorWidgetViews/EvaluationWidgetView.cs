@@ -34,11 +34,11 @@ namespace ITPlan.ObjectViews.IndicatorWidgetViews
 			ArgumentNullException.ThrowIfNull(view, nameof(view));
 			// The checks that follow throw; OnEnterView has no catch of its own, so any failure
 			// propagates to the caller.
-			var viewEntry = view.ViewDef?.ViewEntry ?? throw new AlfaSolutionException(Tr.Translate(AlfaError.ViewEntryIsNull.GetDescription()));
+			var viewEntry = view.ViewDef?.ViewEntry ?? throw new AlfaSolutionException(Tr.Translate(AlfaError.INDICATORWIDGETVIEW_INDICATORENTYDEF_NAME_NOT_PROVIDED.GetDescription()));
 
 			// El AlfaView debe ser configurado como Entrada ViewWidget
 			if (viewEntry.Type != (AlfaViewEntry.Types)AlfaViewEntry.Types.ViewWidget)
-				throw new AlfaSolutionException(Tr.Translate(AlfaError.ViewIsNotViewWidgetViewType.GetDescription()));
+				throw new AlfaSolutionException(Tr.Translate(AlfaError.INDICATORWIDGETVIEW_INCORRECT_VIEWENTRY.GetDescription()));
 
 			// Creamos el EvaluationManager
 			_evaluationManager = new EvaluationManager(Cntx);
@@ -48,7 +48,7 @@ namespace ITPlan.ObjectViews.IndicatorWidgetViews
 			// The entry Name holds the evaluation type name; an empty name gets the same error as
 			// a wrong entry type.
 			if (string.IsNullOrEmpty(evaluationTypeName))
-				throw new AlfaSolutionException(Tr.Translate(AlfaError.ViewIsNotViewWidgetViewType.GetDescription()));
+				throw new AlfaSolutionException(Tr.Translate(AlfaError.INDICATORWIDGETVIEW_INCORRECT_VIEWENTRY.GetDescription()));
 
 			// Verificaremos que la vista haya recibido una referencia del objeto que va a mostrar los indicadores
 			AlfaReference baseRef = view.BaseReference;
@@ -83,18 +83,18 @@ namespace ITPlan.ObjectViews.IndicatorWidgetViews
 
 			// Verificar que exite el evaluationType
 			if (evaluationType == null)
-				throw new AlfaSolutionException(string.Format(Tr.Translate(AlfaError.WidgetEvaluationTypeNotFound.GetDescription()), evaluationTypeName));
+				throw new AlfaSolutionException(string.Format(Tr.Translate(AlfaError.EVALUATIONWIDGETVIEW_CANNOT_ACCESS_EVALUATION_TYPE.GetDescription()), evaluationTypeName));
 
 			// verifiamos que exista el widget padre
 			widgetName = evaluationType.GroupWidgetName;
 			// The card layout comes from the evaluation type's group widget, which must exist and
 			// be of type Grouped.
 			if (string.IsNullOrEmpty(widgetName))
-				throw new AlfaSolutionException(Tr.Translate(AlfaError.WidgetNameIsNullOrEmpty.GetDescription()));
+				throw new AlfaSolutionException(Tr.Translate(AlfaError.INDICATORWIDGETVIEW_WIDGET_NAME_NOT_PROVIDED.GetDescription()));
 
 			widget = Cntx.ModelSource.ViewManager.GetWidgetDef(widgetName);
 			if (widget == null)
-				throw new AlfaSolutionException(string.Format(Tr.Translate(AlfaError.WidgetNotFound.GetDescription()), widgetName));
+				throw new AlfaSolutionException(string.Format(Tr.Translate(AlfaError.INDICATORWIDGETVIEW_CANNOT_FIND_WIDGET_DEFINITION.GetDescription()), widgetName));
 
 			// verificamos que el padre sea un grupo
 			if (widget.Type != AlfaWidget.Types.Grouped)
@@ -116,7 +116,7 @@ namespace ITPlan.ObjectViews.IndicatorWidgetViews
 
 			// Guards against OnEnterView having failed or never having run.
 			if (_widget == null || _evaluationManager == null || _baseRef == null || _evaluationType == null)
-				throw new AlfaSolutionException(Tr.Translate(AlfaError.ComponentsUsedToBuildTheCardWereNotBuiltProperly.GetDescription()));
+				throw new AlfaSolutionException(Tr.Translate(AlfaError.INDICATORWIDGETVIEW_CONFIGURATION_ERROR.GetDescription()));
 
 			AlfaModelSource am = Cntx.ModelSource;
 			var mappedValues = new Dictionary<string, object>();
@@ -166,7 +166,7 @@ namespace ITPlan.ObjectViews.IndicatorWidgetViews
 							var indicatorTypes = indicatorValuesSorted.Select(indTypeRef => _evaluationManager.GetIndicatorType(indTypeRef)).Where(it => it is not null && (it.ViewType == IndicatorType.Visualizaitons.IndicatorView || it.ViewType == IndicatorType.Visualizaitons.ViewAndDrillDown)).OrderBy(it => it.OrdinalNumber).ThenBy(it => it.Name).Select(it => it.Reference);
 							indicatorsToShow.AddRange(indicatorTypes);
 
-							AlfaRefCValue value = (AlfaRefCValue)AlfaValue.MakeValue(AlfaValueType.RefArray);
+							AlfaRefCValue value = (AlfaRefCValue)AlfaValue.MakeValue(AlfaValueType.ReferenceArray);
 							AlfaRefArray refArray = new(indicatorsToShow);
 							value.Set(refArray);
 
@@ -200,7 +200,7 @@ namespace ITPlan.ObjectViews.IndicatorWidgetViews
 							}
 						}
 							break;
-					case AlfaWidgetItemType.StandardQuery:
+					case AlfaWidgetItemType.AQL:
 					case AlfaWidgetItemType.UserQuery:
 						// Queries take the view's own BaseReference, which is null for a global
 						// evaluation, not the substituted host.

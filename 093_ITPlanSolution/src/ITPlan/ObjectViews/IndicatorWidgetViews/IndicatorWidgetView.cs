@@ -57,11 +57,11 @@ namespace ITPlan.ObjectViews.IndicatorWidgetViews
 		private void OnEnterViewImpl(AlfaView view)
 		{
 			ArgumentNullException.ThrowIfNull(view, nameof(view));
-			var viewEntry = view.ViewDef?.ViewEntry ?? throw new AlfaSolutionException(Tr.Translate(AlfaError.ViewEntryIsNull.GetDescription()));
+			var viewEntry = view.ViewDef?.ViewEntry ?? throw new AlfaSolutionException(Tr.Translate(AlfaError.INDICATORWIDGETVIEW_INDICATORENTYDEF_NAME_NOT_PROVIDED.GetDescription()));
 
 			// El AlfaView debe ser configurado como Entrada ViewWidget
 			if (viewEntry.Type != (AlfaViewEntry.Types)AlfaViewEntry.Types.ViewIndicatorWidget)
-				throw new AlfaSolutionException(Tr.Translate(AlfaError.ViewIsNotViewWidgetViewType.GetDescription()));
+				throw new AlfaSolutionException(Tr.Translate(AlfaError.INDICATORWIDGETVIEW_INCORRECT_VIEWENTRY.GetDescription()));
 
 			// Creamos el EvaluationManager
 			_evaluationManager = new EvaluationManager(Cntx);
@@ -72,7 +72,7 @@ namespace ITPlan.ObjectViews.IndicatorWidgetViews
 			// find the indicator.
 			string evalTypeName = viewEntry.Parameter;
 			if (string.IsNullOrEmpty(indTypeName) || string.IsNullOrEmpty(evalTypeName))
-				throw new AlfaSolutionException(Tr.Translate(AlfaError.ViewIsNotViewWidgetViewType.GetDescription()));
+				throw new AlfaSolutionException(Tr.Translate(AlfaError.INDICATORWIDGETVIEW_INCORRECT_VIEWENTRY.GetDescription()));
 
 			// Verificaremos que la vista haya recibido una referencia del objeto que va a mostrar los indicadores
 			AlfaReference baseRef = view.BaseReference;
@@ -105,7 +105,7 @@ namespace ITPlan.ObjectViews.IndicatorWidgetViews
 			{
 				// The error names the indicator as "evaluation / indicator".
 				string indTypeFullName = string.Join(" / ", [evalTypeName, indTypeName]);
-				throw new AlfaSolutionException(string.Format(Tr.Translate(AlfaError.WidgetIndicatorTypeNotFound.GetDescription()), indTypeFullName));
+				throw new AlfaSolutionException(string.Format(Tr.Translate(AlfaError.INDICATORWIDGETVIEW_CANNOT_VISUALIZE_INDICATOR.GetDescription()), indTypeFullName));
 			}
 
 			// debe existir una widget Padre configurado
@@ -114,11 +114,11 @@ namespace ITPlan.ObjectViews.IndicatorWidgetViews
 			// Grouped.
 			widgetName = indType.ViewName;
 			if (string.IsNullOrEmpty(widgetName))
-				throw new AlfaSolutionException(Tr.Translate(AlfaError.WidgetNameIsNullOrEmpty.GetDescription()));
+				throw new AlfaSolutionException(Tr.Translate(AlfaError.INDICATORWIDGETVIEW_WIDGET_NAME_NOT_PROVIDED.GetDescription()));
 
 			widget = Cntx.ModelSource.ViewManager.GetWidgetDef(widgetName);
 			if (widget == null)
-				throw new AlfaSolutionException(string.Format(Tr.Translate(AlfaError.WidgetNotFound.GetDescription()), widgetName));
+				throw new AlfaSolutionException(string.Format(Tr.Translate(AlfaError.INDICATORWIDGETVIEW_CANNOT_FIND_WIDGET_DEFINITION.GetDescription()), widgetName));
 
 			// verificamos que el padre sea un grupo
 			if (widget.Type != AlfaWidget.Types.Grouped)
@@ -168,7 +168,7 @@ namespace ITPlan.ObjectViews.IndicatorWidgetViews
 			ArgumentNullException.ThrowIfNull(ctrl, nameof(ctrl));
 
 			if (_indicatorType == null || _widget == null || _evaluationManager == null || _baseRef == null)
-				throw new AlfaSolutionException(Tr.Translate(AlfaError.NotInitialized.GetDescription()));
+				throw new AlfaSolutionException(Tr.Translate(AlfaError.MS_NOT_OPENED.GetDescription()));
 
 			AlfaModelSource am = Cntx.ModelSource;
 
@@ -277,7 +277,7 @@ namespace ITPlan.ObjectViews.IndicatorWidgetViews
 							}
 						}
 							break;
-					case AlfaWidgetItemType.StandardQuery:
+					case AlfaWidgetItemType.AQL:
 					case AlfaWidgetItemType.UserQuery:
 						adaptiveCardModelBuildHelper.AddQueryResultItem(widgetItem, mappedValues, ctrl.PresentationObject, view.BaseReference, view.ContextReference);
 						break;
