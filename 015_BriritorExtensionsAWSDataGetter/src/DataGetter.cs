@@ -380,7 +380,7 @@ namespace Briritor.Extensions.AWSDataGetter
                 {
                     Dictionary<string, object> parameters = new Dictionary<string, object>();
                     parameters.Add("loadBalancerNames", loadBalancerListPerRegion[region].ToList());
-                    DescribeTagsData tagsDataResponse = ExecuteServiceAction(Enumerations.AmazonServiceActions.DescribeClassicElbTags.ToString(), "EC2", parameters, dataConnection, proxy, region) as DescribeTagsData;
+                    Data.Models.ELB.DescribeTagsData tagsDataResponse = ExecuteServiceAction(Enumerations.AmazonServiceActions.DescribeClassicElbTags.ToString(), "EC2", parameters, dataConnection, proxy, region) as Data.Models.ELB.DescribeTagsData;
                     if (tagsDataResponse != null)
                     {
                         lock (lockobj)
@@ -450,7 +450,7 @@ namespace Briritor.Extensions.AWSDataGetter
                 {
                     Dictionary<string, object> parameters = new Dictionary<string, object>();
                     parameters.Add("loadBalancerArns", loadBalancerArnListPerRegion[region].ToList());
-                    DescribeTagsData tagsDataResponse = ExecuteServiceAction(Enumerations.AmazonServiceActions.DescribeApplicationElbTags.ToString(), "EC2", parameters, dataConnection, proxy, region) as DescribeTagsData;
+                    Data.Models.ELB.DescribeTagsData tagsDataResponse = ExecuteServiceAction(Enumerations.AmazonServiceActions.DescribeApplicationElbTags.ToString(), "EC2", parameters, dataConnection, proxy, region) as Data.Models.ELB.DescribeTagsData;
                     if (tagsDataResponse != null)
                     {
                         lock (lockobj)

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using Briritor.Extensions.Helpers;
-using Constants;
+using Messages = Briritor.Extensions.AWSDataGetter.Constants.Messages;
 
 namespace Briritor.Extensions.AWSDataGetter
 {

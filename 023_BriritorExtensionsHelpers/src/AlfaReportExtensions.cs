@@ -13,7 +13,7 @@ using AlfaCore.DatabaseTableUsageModel;
 
 namespace Briritor.Extensions.Helpers
 {
-    public class AlfaReportExtensions
+    public static class AlfaReportExtensions
     {
         /// <summary>
         /// This method will give the values of a report definition.

@@ -48,7 +48,7 @@ namespace Briritor.Extensions.JIRAIntegration
             _config.Validate(_execInstructions.DataConnection);
 
             _logWriter = anImport.LogWriter;
-            List<string> internalObjectRefs = JIRAContext.GetObjectsRefsFromInternalArgs(anImport.Arguments.InternalArgs);
+            List<string> internalObjectRefs = Common.JIRAContext.GetObjectsRefsFromInternalArgs(anImport.Arguments.InternalArgs);
 
             DataConnection dataConn = _config.GetDataConnectionByName(_execInstructions.DataConnection);
 

@@ -5,6 +5,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using QuanoLix;
 using AlfaCore;
+using Microsoft.Extensions.DependencyInjection;
 using PrideRen;
 using PrideRen.Expand;
 using PrideRen.Html;
@@ -394,7 +395,7 @@ namespace SolnoLor
                 "&_externalVars_=ClassNameForClassNavigator_del_" + className;
 
 			// The whole query string is encrypted; only the page name stays readable.
-			newURL = "./DesignTest.aspx" + AlfaUrlManager.EncryptUrlDataString(newURL);
+			newURL = "./DesignTest.aspx" + AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(newURL);
 
 			PresentationEvent ev4 = new PresentationEvent();
 			ev4.Type = PresentationEventType.ShowView_NavigateToUrl;
@@ -414,7 +415,7 @@ namespace SolnoLor
 				"&ContextArgs=" + contextArgs +
                 "&_externalVars_=ClassNameForClassNavigator_del_" + className;
 
-			newURL = "./DesignTest.aspx" + AlfaUrlManager.EncryptUrlDataString(newURL);
+			newURL = "./DesignTest.aspx" + AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(newURL);
 
 			PresentationEvent ev4 = new PresentationEvent();
 			ev4.Type = PresentationEventType.ShowView_NavigateToUrl;

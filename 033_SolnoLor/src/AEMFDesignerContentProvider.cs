@@ -10,10 +10,7 @@ using PrideRen;
 using PrideRen.Expand;
 using PrideRen.Html;
 using TelbeVo;
-using TelbeVo.JavaScript;
-using AlfaResources.Meta;
 using ZendeLin;
-using ZendeLin.Diagrams;
 
 
 namespace SolnoLor
@@ -38,7 +35,7 @@ namespace SolnoLor
         {
             PresentationManager.Clear();
             App.Reset();
-            if (LoginRequired()) return;
+            if (LoginRequired(null)) return;
 
             subSession.FirstAccess = false;
 

@@ -4,14 +4,12 @@ using System.IO;
 using System.Linq;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.ModelManager;
 using PrideRen;
 using PrideRen.Expand;
 using ZendeLin;
 using ObveVo;
 using SolnoLor.Common;
 using TelbeVo;
-using TelbeVo.Engines;
 
 namespace SolnoLor
 {

@@ -10,18 +10,8 @@ using QuanoLix;
 using Newtonsoft.Json;
 using AlfaCore;
 using PrideRen;
-using PrideRen.Bi;
-using PrideRen.OpenLM;
 using TelbeVo;
 using PrideRen.Html;
-using PrideRen.CollaborationDesktop;
-using PrideRen.Wizards;
-using SolnoLor.engines;
-using SolnoLor.imports;
-using SolnoLor.wizards;
-using SolnoLor.handlers;
-using SolnoLor.UserEncryptionSettings;
-using SolnoLor.SolutionModules.Licensing.Jira;
 using Microsoft.Identity.Client;
 
 namespace SolnoLor

@@ -2,6 +2,7 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using PrideRen;
 using AlfaCore;
+using Microsoft.Extensions.DependencyInjection;
 using TelbeVo;
 using DevExpress.Data;
 using System;
@@ -298,7 +299,7 @@ namespace SolnoLor
 				return;
 
 			ev.HtmlOperation = new AlfaHtmlOperation();
-			ev.HtmlOperation.Parse(aData);
+			ev.HtmlOperation.Parse(aData, App.ModelSource);
 			view.ObjectView.OpenItem(ev.HtmlOperation);
 			ViewPanel panel = new ViewPanel(this, view);
 			panel.TabIndex = view.RuntimeTabIndex;
@@ -402,7 +403,7 @@ namespace SolnoLor
 					// In full-query-string security mode the whole parameter string, including
 					// "?", is encrypted.
 					if (App.UrlSecurityMode == UrlSecurityMode.FullQueryString)
-						param = AlfaUrlManager.EncryptUrlDataString(param);
+						param = AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(param);
 					ev.Arg = "DD.aspx" + param;
 				}
 
@@ -414,7 +415,7 @@ namespace SolnoLor
 					AlfaReference diagramRef = opInfo.OpenInfo.DiagramRef;
 					string param = "?ref=" + diagramRef + ControlRenderingHelper.GetLinkProfileParam(this) + "&tab=1";
 					if (App.UrlSecurityMode == UrlSecurityMode.FullQueryString)
-						param = AlfaUrlManager.EncryptUrlDataString(param);
+						param = AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(param);
 					ev.Arg = "DD.aspx" + param;
 				}
 			}

@@ -5,6 +5,7 @@ using QuanoLix;
 using PrideRen;
 using TelbeVo;
 using AlfaCore;
+using Microsoft.Extensions.DependencyInjection;
 using ZendeLin;
 using System.Web.Security;
 using System.Collections.Generic;
@@ -590,7 +591,7 @@ namespace SolnoLor
         ev.SetEventTab(ev.XmlAttributes["keys"]);
         target = target + "&tab=" + ev.NewTab;
         if (subSession.Application.UrlSecurityMode == UrlSecurityMode.Protect)
-          target = AlfaUrlManager.EncryptUrlDataString(target);
+          target = AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(target);
         target = "Application.aspx" + target;
 
         ev.Arg = target;
@@ -640,7 +641,7 @@ namespace SolnoLor
 
         string url = "?" + targetType + (targetId == "null" ? "" : "=" + targetId) + "&View=" + target + ControlRenderingHelper.GetLinkProfileParam(this);
 
-        string unencryptedNavigation = "Application.aspx" + AlfaUrlManager.EncryptUrlDataString(url);
+        string unencryptedNavigation = "Application.aspx" + AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(url);
 
         string script = String.Format("document.location.href = \"{0}\"", unencryptedNavigation);
         ContentObject content = AddContentObject(null, null, script);

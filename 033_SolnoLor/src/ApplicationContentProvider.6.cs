@@ -1,5 +1,6 @@
 using QuanoLix;
 using AlfaCore;
+using Microsoft.Extensions.DependencyInjection;
 using TelbeVo;
 using PrideRen;
 using System.IO;
@@ -562,7 +563,7 @@ namespace SolnoLor
             {
                 XmlElement node = (XmlElement)ev.XmlDocument.GetElementsByTagName("bmk")[0];
                 int index = int.Parse(node.GetAttribute("index"));
-                AppBookMarkArray array = App.CreateBookmark_50(null, false);
+                AppBookMarkArray array = App.CreateBookmark(bGenerateDataOnlyInMemory: false);
                 AppBookMark bookmark = array[index];
                 AlfaDataSet folders = AppBookMarkManager.GetUserShortcutFolders(PresentationManager.ModelSource);
                 // Folder numbers from the client are 1-based. Zero means no folder, so "3" selects
@@ -692,7 +693,7 @@ namespace SolnoLor
             // In encrypted URL mode the query string must be encrypted before it is placed in the
             // navigation URL.
             if (subSession.Application.UrlSecurityMode == UrlSecurityMode.Encrypted)
-                url = AlfaUrlManager.EncryptUrlDataString(url);
+                url = AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(url);
 
             ev.Arg = "Application.aspx" + url;
             ev.Type = PresentationEventType.Action;

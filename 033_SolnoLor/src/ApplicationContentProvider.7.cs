@@ -210,7 +210,7 @@ namespace SolnoLor
                     {
                         try
                         {
-                            AppBookMarkArray bookmarks = App.CreateBookmark_50(null, true);
+                            AppBookMarkArray bookmarks = App.CreateBookmark(bGenerateDataOnlyInMemory: true);
                             List<AppBookmarkLink> links = App.CreateBookmarkLinks(bookmarks, true);
                             // The links and bookmarks lists are indexed in parallel, so they are
                             // expected to have the same order and count. Each non-null link
@@ -546,7 +546,7 @@ namespace SolnoLor
             if (this.PresentationManager.ModelSource.User == null)
                 throw new Exception(Tr.Translate("User not defined!"));
 
-            AppBookMarkArray bookmarks = App.CreateBookmark_50(null, false);
+            AppBookMarkArray bookmarks = App.CreateBookmark(bGenerateDataOnlyInMemory: false);
             // The form is not shown when nothing on the current page can be bookmarked.
             if (bookmarks.Count == 0)
                 throw new Exception(Tr.Translate("Cannot create bookmark."));

@@ -18,7 +18,7 @@ namespace SolnoLor
     {
         protected void MailExpressView(PresentationEvent ev)
         {
-            AppBookMarkArray bookmarks = App.CreateBookmark_50(null);
+            AppBookMarkArray bookmarks = App.CreateBookmark();
             List<AppBookmarkLink> linkList = App.CreateBookmarkLinks(bookmarks);
             if (linkList.Count == 0) throw new QuanoLix.AlfaSolutionException(Tr.Translate("The express view was not created."));
 
@@ -62,7 +62,7 @@ namespace SolnoLor
 
         protected void MailSuperUserAssistance(PresentationEvent ev)
         {
-            AppBookMarkArray bookmarks = App.CreateBookmark_50(null);
+            AppBookMarkArray bookmarks = App.CreateBookmark();
             List<AppBookmarkLink> linkList = App.CreateBookmarkLinks(bookmarks);
             if (linkList.Count == 0) throw new QuanoLix.AlfaSolutionException(Tr.Translate("The express view was not created."));
 

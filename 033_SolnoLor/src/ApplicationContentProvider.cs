@@ -3,15 +3,14 @@ using System.Collections.Specialized;
 using System.Globalization;
 using QuanoLix;
 using AlfaCore;
+using Microsoft.Extensions.DependencyInjection;
 using PrideRen;
 using TelbeVo;
 using PrideRen.Html;
 using System.Net;
-using PrideRen.Charts;
 using System.IO;
 using DevExpress.Web.ASPxPivotGrid;
 using DevExpress.XtraCharts.Web;
-using PrideRen.Schedule;
 using DevExpress.Web;
 using System.Drawing;
 using System.Collections.Generic;
@@ -71,7 +70,7 @@ namespace SolnoLor
         }
 
         AlfaHtmlOperation op = new AlfaHtmlOperation();
-        op.Parse (uri.Query);
+        op.Parse (uri.Query, App.ModelSource);
         IPresentationObject sender = null;
         if (!String.IsNullOrEmpty (op.SenderID)) sender = FindSenderByID (op.SenderID);
         if (sender == null) sender = App;
@@ -116,7 +115,7 @@ namespace SolnoLor
       aQuery = aQuery.Trim ();
       string url = aPrefix + aQuery;
 
-      if (!String.IsNullOrWhiteSpace(aQuery) && App.UrlSecurityMode == UrlSecurityMode.AES256) url = aPrefix + AlfaUrlManager.EncryptUrlDataString(aQuery);
+      if (!String.IsNullOrWhiteSpace(aQuery) && App.UrlSecurityMode == UrlSecurityMode.AES256) url = aPrefix + AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(aQuery);
 
       ControlRenderingHelper.AddReplaceUrlScriptScrip(this, url);
     }

@@ -10,6 +10,7 @@ using System.Security.Authentication;
 using PrideRen;
 using QuanoLix;
 using AlfaCore;
+using Microsoft.Extensions.DependencyInjection;
 
 using TelbeVo;
 
@@ -165,7 +166,7 @@ namespace SolnoLor
                 "&ContextArgs=" + contextArgs +
                 "&_externalVars_=ClassNameForClassNavigator_del_" + className;
 
-            strUrl = "./DesignTest.aspx" + AlfaCore.AlfaUrlManager.EncryptUrlDataString(strUrl);
+            strUrl = "./DesignTest.aspx" + AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(strUrl);
 
             ev.ActionInfo = new AlfaActionInfo();
             ev.Type = PresentationEventType.Action;
@@ -200,7 +201,7 @@ namespace SolnoLor
             if (extendedLogoutMsg == null) extendedLogoutMsg = "";
             string strMessageEncrypted = "&extendedLogoutMsg=" + extendedLogoutMsg;
 
-            ContentObject co = AddContentObject(null, null, "document.location.href = \"logout.aspx" + AlfaUrlManager.EncryptUrlDataString(extendeLogoutMessagePart + strMessageEncrypted + "&referrer=" + strReferrer + "&nc=" + DateTime.Now.Ticks.ToString(CultureInfo.InvariantCulture)) + "\";");
+            ContentObject co = AddContentObject(null, null, "document.location.href = \"logout.aspx" + AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(extendeLogoutMessagePart + strMessageEncrypted + "&referrer=" + strReferrer + "&nc=" + DateTime.Now.Ticks.ToString(CultureInfo.InvariantCulture)) + "\";");
             co.HideShield = false;
         }
 

@@ -3,7 +3,6 @@ using System;
 using TelbeVo;
 using PrideRen.Html;
 using AlfaCore;
-using TelbeVo.Constraints;
 using System.Globalization;
 using QuanoLix;
 

@@ -5,12 +5,10 @@ using System.Collections.Specialized;
 using System.Drawing;
 using QuanoLix;
 using AlfaCore;
+using Microsoft.Extensions.DependencyInjection;
 using PrideRen;
 using PrideRen.Html;
 using TelbeVo;
-using TelbeVo.ReportMan;
-using AlfaCore.Designer;
-using AlfaCore.Administration;
 
 
 namespace SolnoLor
@@ -3013,7 +3011,7 @@ namespace SolnoLor
 
 			// With URL encryption on, the whole query string including its leading "?" is
 			// encrypted as one value.
-			if(App.UrlSecurityMode==UrlSecurityMode.UseUrlEncryption) sRef = AlfaCore.AlfaUrlManager.EncryptUrlDataString(sRef);
+			if(App.UrlSecurityMode==UrlSecurityMode.UseUrlEncryption) sRef = AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(sRef);
             pev.Arg = "DD.aspx"+sRef;
 
 			return pev;

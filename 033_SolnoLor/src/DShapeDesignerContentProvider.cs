@@ -4,7 +4,6 @@ using ZendeLin;
 using TelbeVo;
 using PrideRen;
 using PrideRen.Html;
-using TelbeVo.Dashboards;
 
 namespace SolnoLor
 {

@@ -4,7 +4,6 @@ using System.Web.UI;
 
 using QuanoLix;
 using PrideRen;
-using ZalveDor.ADSAML;
 using AlfaCore;
 using SolnoLor.Common;
 using TelbeVo;

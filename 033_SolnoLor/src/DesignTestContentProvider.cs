@@ -102,7 +102,7 @@ namespace SolnoLor
 				// the message asking the designer to reopen the page.
 				if (!uri.Query.StartsWith(prefix))
 					throw new AlfaException(Tr.Translate("Close all Design Pages and try again to open Page from Expand"));
-				oper.Parse(uri.Query);
+				oper.Parse(uri.Query, App.ModelSource);
 			}
 			// An empty URL returns a fresh operation that was never parsed. Callers then compare
 			// its Type against DesignCustomizeApplication and fall through to the Design or stored
@@ -158,7 +158,7 @@ namespace SolnoLor
 				if (!uri.Query.StartsWith(prefix))
 					throw new AlfaException(Tr.Translate("Close all Design Pages and try again to open Page from Expand"));
 				AlfaHtmlOperation oper = new AlfaHtmlOperation();
-				oper.Parse(uri.Query);
+				oper.Parse(uri.Query, App.ModelSource);
 				// The user must be logged in before any model lookups below.
 				// ExpandManager.TestMode is set only for Design clients, so a Runtime application
 				// run keeps normal behaviour.
@@ -726,22 +726,22 @@ namespace SolnoLor
 						AlfaHtmlOperation oper = new AlfaHtmlOperation();
 						// A synthetic query is built so the editor path can be reused with the
 						// step's view as its target.
-						oper.Parse("?Design_CustomizeEditor=" + sTemplate.View);
+						oper.Parse("?Design_CustomizeEditor=" + sTemplate.View, App.ModelSource);
 						CustomizeEditor(oper, sTemplate.ViewScheme, AlfaViewTestMode.CustomizeWFView, sTemplate.CustomEditor);
 						break;
 					case AlfaWorkflowStepTemplate.Types.GraphicView:
 						AlfaHtmlOperation gOper = new AlfaHtmlOperation();
-						gOper.Parse("?Design_CustomizeGraphicView=" + sTemplate.View);
+						gOper.Parse("?Design_CustomizeGraphicView=" + sTemplate.View, App.ModelSource);
 						CustomizeGraphicView(gOper, sTemplate.ViewScheme,AlfaViewTestMode.CustomizeWFView);
 						break;
 					case AlfaWorkflowStepTemplate.Types.Report:
 						AlfaHtmlOperation rOper = new AlfaHtmlOperation();
-						rOper.Parse("?Design_CustomizeReport=" + sTemplate.View);
+						rOper.Parse("?Design_CustomizeReport=" + sTemplate.View, App.ModelSource);
 						CustomizeReport(rOper, sTemplate.ViewScheme, AlfaViewTestMode.CustomizeWFView);
 						break;
 					case AlfaWorkflowStepTemplate.Types.ObjectView:
 						AlfaHtmlOperation oOper = new AlfaHtmlOperation();
-						oOper.Parse("?Design_CustomizeObjectView=" + sTemplate.View);
+						oOper.Parse("?Design_CustomizeObjectView=" + sTemplate.View, App.ModelSource);
 						CustomizeObjectView(oOper, sTemplate.ViewScheme, AlfaViewTestMode.CustomizeWFView);
 						break;
 				}

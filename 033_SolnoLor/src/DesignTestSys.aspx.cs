@@ -21,7 +21,7 @@ namespace SolnoLor
             }
 
             AlfaHtmlOperation op = new AlfaHtmlOperation();
-            op.Parse(Request.Url.Query);
+            op.Parse(Request.Url.Query, AlfaWebApplication.MainMS);
 
             if (op.Type == AlfaAtom.AlfaDesignCommand)
             {

@@ -40,7 +40,7 @@ namespace SolnoLor
             IAlfaRequestContext requestContext = new AlfaWebRequestContext(Context);
             IAlfaSessionState sessionState = new AlfaWebSessionState(this.Session);
             ContentProvider contentProvider = new DevExpDashboardContentProvider(requestContext, sessionState);
-            contentProvider.InitFromRequestUrl();
+            ((DevExpDashboardContentProvider)contentProvider).InitFromRequestUrl();
             this._contentProvider = (DevExpDashboardContentProvider)contentProvider;
         }
 

@@ -1,7 +1,5 @@
 using QuanoLix;
-using QuanoLix.IdentityManagement;
 using QuanoLix.Logging;
-using QuanoLix.ModelSource;
 using QuanoLix.Utilities;
 using AlfaCore;
 using TelbeVo;

@@ -8,6 +8,7 @@ using System.Net;
 
 using QuanoLix;
 using AlfaCore;
+using Microsoft.Extensions.DependencyInjection;
 using PrideRen;
 using PrideRen.Expand;
 using PrideRen.Html;
@@ -165,7 +166,7 @@ namespace SolnoLor
 				if (lUri.Query.StartsWith(lToken))
 				{
 					AlfaHtmlOperation lOperation = new AlfaHtmlOperation();
-					lOperation.Parse(lUri.Query);
+					lOperation.Parse(lUri.Query, subSession.ModelSource);
 					LoginUserForDesignTest(lOperation);
 
 					subSession.ModelSource.ExpandManager.Modules = DeveloperModules.GPDesigner;
@@ -1394,7 +1395,7 @@ namespace SolnoLor
 
 				// The font family goes into the style attribute through the WriteLine format
 				// overload.
-				lWriter.WriteLine("<body onload=\"BodyOnLoad();\" style=\"font-family:'{0}';font-size:12px;\">", WebUtils.GetFontFamilyStyleString(GuiScheme, false));
+				lWriter.WriteLine("<body onload=\"BodyOnLoad();\" style=\"font-family:'{0}';font-size:12px;\">", GuiScheme.GetFontFamilyStyleString(false));
 
 				lWriter.Write(lControl.GetOuterHtml());
 
@@ -1493,7 +1494,7 @@ namespace SolnoLor
 			lPath += "&Locale=" + Thread.CurrentThread.CurrentCulture.Name;
 			lPath += "&ContextArgs=" + lContextArgs;
 
-			lPath = "./DesignTest.aspx" + AlfaUrlManager.EncryptUrlDataString(lPath);
+			lPath = "./DesignTest.aspx" + AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(lPath);
 
 			PresentationEvent lEvent = new PresentationEvent();
 			lEvent.Type = PresentationEventType.Action;
@@ -1513,7 +1514,7 @@ namespace SolnoLor
 			lPath += "&Locale=" + Thread.CurrentThread.CurrentCulture.Name;
 			lPath += "&ContextArgs=" + lContextArgs;
 
-			lPath = "./DesignTest.aspx" + AlfaUrlManager.EncryptUrlDataString(lPath);
+			lPath = "./DesignTest.aspx" + AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(lPath);
 
 			PresentationEvent lEvent = new PresentationEvent();
 			lEvent.Type = PresentationEventType.Action;
@@ -1755,7 +1756,7 @@ namespace SolnoLor
 			lPath += "&Locale=" + Thread.CurrentThread.CurrentCulture.Name;
 			lPath += "&ContextArgs=" + lContextArgs;
 
-			lPath = "./DesignTest.aspx" + AlfaUrlManager.EncryptUrlDataString(lPath);
+			lPath = "./DesignTest.aspx" + AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(lPath);
 
 			PresentationEvent lEvent = new PresentationEvent();
 			lEvent.Type = PresentationEventType.Action;
@@ -1830,7 +1831,7 @@ namespace SolnoLor
 			lPath += "&Locale=" + Thread.CurrentThread.CurrentCulture.Name;
 			lPath += "&ContextArgs=" + lContextArgs;
 
-			lPath = "./DesignTest.aspx" + AlfaUrlManager.EncryptUrlDataString(lPath);
+			lPath = "./DesignTest.aspx" + AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(lPath);
 
 			PresentationEvent lEvent = new PresentationEvent();
 			lEvent.Type = PresentationEventType.Action;

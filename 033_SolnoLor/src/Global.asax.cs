@@ -458,7 +458,7 @@ namespace SolnoLor
             LogHelper.WriteDebug(LogSubjects.Exception, "Session Error: " + logInfo, ex);
             // Logs the URL and referrer before redirecting, because the redirect ends the
             // response.
-            SystemError.RedirectToErrorPage(aResponse, ex);
+            SystemError.RedirectToErrorPage(aResponse, ex, true);
 		}
 
         public static string GetAadTokenForGraph(string[] scopes)

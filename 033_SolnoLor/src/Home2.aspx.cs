@@ -1,8 +1,6 @@
 using SolnoLor.Common;
 using AlfaCore;
-using TelbeVo.Site;
 using PrideRen;
-using PrideRen.Notifications;
 using System;
 using System.Web.UI;
 using System.Web.UI.WebControls;

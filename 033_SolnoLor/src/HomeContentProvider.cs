@@ -1,11 +1,10 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.AutomatedHelp;
+using static AlfaCore.AutomatedHelp;
 using AlfaCore.GPStartView;
 using TelbeVo;
 using PrideRen;
 using PrideRen.AlfaPresentationApp;
-using PrideRen.GuideView;
 using PrideRen.Html;
 using System;
 using System.Collections.Specialized;
@@ -67,7 +66,7 @@ namespace SolnoLor {
                         bRedirect = CheckNavigateToTeamsLogin(false);
                     }
                     else {
-                        NameValueCollection urlParams = WebUtils.GetUrlParams(this.context.UrlReferrer);
+                        NameValueCollection urlParams = WebUtils.GetUrlParams(this.context.UrlReferrer?.Query);
                         string code = urlParams["code"];
                         string state = urlParams["state"];
                         if (state == null) state = "";
@@ -122,7 +121,7 @@ namespace SolnoLor {
                 CreateObjectConstants.CheckReference(this.App.Globals);
                 PresentationManager.Clear();
                 this.App.Reset();
-                if (this.LoginRequired())
+                if (this.LoginRequired(null))
                     return;
 
                 bool bRedirect;

@@ -1,5 +1,4 @@
 using QuanoLix;
-using AlfaConnectionServices;
 using AlfaCore;
 using ZendeLin;
 using TelbeVo;
@@ -35,7 +34,7 @@ namespace SolnoLor
     {
       PresentationManager.Clear();
       App.Reset();
-      if (LoginRequired()) return;
+      if (LoginRequired(null)) return;
       // Set only after login succeeds, so an unauthenticated request still counts as a first
       // access.
       this.subSession.FirstAccess = false;

@@ -8,6 +8,7 @@ using PrideRen.Html;
 using TelbeVo;
 using QuanoLix;
 using AlfaCore;
+using Microsoft.Extensions.DependencyInjection;
 using ZendeLin;
 
 namespace SolnoLor
@@ -288,7 +289,7 @@ namespace SolnoLor
 
       // The whole query string, including the user name, locale and external variables, goes
       // through EncryptUrlDataString before it is appended to the page name.
-      string url = "./DesignTest.aspx" + AlfaUrlManager.EncryptUrlDataString(query);
+      string url = "./DesignTest.aspx" + AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(query);
 
 
       PresentationEvent ev = new PresentationEvent();

@@ -11,17 +11,7 @@ using PrideRen;
 using PrideRen.Expand;
 using PrideRen.Html;
 using TelbeVo;
-using TelbeVo.JavaScript;
-using TelbeVo.FileExplorer;
-using TelbeVo.UML;
-using AlfaResources.Meta;
 using ZendeLin;
-using ZendeLin.Diagrams;
-using PrideRen.Html.Server;
-using AlfaCore.Presentation;
-using AlfaCore.Expressions;
-using AlfaResources.Presentation;
-using AlfaCore.Security;
 
 
 namespace SolnoLor
@@ -51,7 +41,7 @@ namespace SolnoLor
 		{
 			PresentationManager.Clear();
 			App.Reset();
-			if (LoginRequired()) return;
+			if (LoginRequired(null)) return;
 
 			// Set only after login succeeds, so an unauthenticated request still counts as a first
 			// access.

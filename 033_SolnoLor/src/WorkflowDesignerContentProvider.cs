@@ -38,7 +38,7 @@ namespace SolnoLor
             // for login still leaves no objects from an earlier render.
             PresentationManager.Clear();
             App.Reset();
-            if (LoginRequired())
+            if (LoginRequired(null))
             {
                 return;
             }

@@ -1,6 +1,6 @@
 using QuanoLix;
-using AlfaConnectionServices;
 using AlfaCore;
+using Microsoft.Extensions.DependencyInjection;
 using ZendeLin;
 using TelbeVo;
 using PrideRen;
@@ -45,7 +45,7 @@ namespace SolnoLor
     {
       PresentationManager.Clear();
       App.Reset();
-      if (LoginRequired()) return;
+      if (LoginRequired(null)) return;
       this.subSession.FirstAccess = false;
       this.designer = ZendeLin.AlfaExpandDesktop.CreateReportDesigner(this.App);
       SetCurrentUserForTechInfo();
@@ -413,7 +413,7 @@ namespace SolnoLor
                       "&Locale=" + Thread.CurrentThread.CurrentCulture.Name + "&ContextArgs=" + requestTestGuid + "&_externalVars_=" + extValueString;
       // The query string is encrypted as a whole, so the report name, user and variables are not
       // sent in plain text.
-      url = "./DesignTest.aspx" + AlfaUrlManager.EncryptUrlDataString(url);
+      url = "./DesignTest.aspx" + AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().EncryptUrlDataString(url);
       PresentationEvent ev = new PresentationEvent();
       ev.Type = PresentationEventType.Action;
       ev.SubType = ButtonOperation.OpenUrl;

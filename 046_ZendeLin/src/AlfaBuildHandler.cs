@@ -816,13 +816,13 @@ public class AlfaBuildHandler
                 // Public classes are deleted outright. Non-public classes are kept, and only their
                 // own public properties are removed. Protected classes also have auditing,
                 // mandate, anonymization and translation flags switched off.
-                if (cls.IsPublic)
+                if (cls.IsPublic())
                 {
                     cmDesMan.DeleteClass(cls.Name);
                 }
                 else
                 {
-                    if (cls.IsProtected)
+                    if (cls.IsProtected())
                     {
                         cls.ShouldBeAnonymized = false;
                         cls.Audit = false;

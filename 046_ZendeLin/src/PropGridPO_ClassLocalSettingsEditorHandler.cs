@@ -157,7 +157,7 @@ namespace ZendeLin
                         // ParseClassName splits the stored name; only the returned class name is
                         // used to look up properties, and descrname is discarded.
                         string realClassName = AlfaClass.ParseClassName(cls.ClassName, ref descrname);
-                        AlfaPropArray allprops = Cntx.ModelSource.GetClassProperties(realClassName);
+                        AlfaPropertyArray allprops = Cntx.ModelSource.GetClassProperties(realClassName);
                         AlfaStrArray allpropnames = new AlfaStrArray();
                         foreach (AlfaProperty pr in allprops)
                         {

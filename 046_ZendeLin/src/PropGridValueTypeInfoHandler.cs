@@ -94,7 +94,7 @@ namespace ZendeLin
                                     for (int i = 0; i < classes.Count; i++)
                                     {
                                         AlfaClass cls = classes[i];
-                                        if (cls.IsPublic)
+                                        if (cls.IsPublic())
                                             sarr.Add(cls.Name);
                                     }
                                     break;

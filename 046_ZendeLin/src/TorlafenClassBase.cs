@@ -118,14 +118,14 @@ namespace ZendeLin
             {
                 // A private class loses its anonymization entries, matching EnableFields, which
                 // allows anonymization only for non-private classes.
-                if (pClass.IsPrivate)
+                if (pClass.IsPrivate())
                 {
                     pClass.PropertyAnonymization.Clear();
                 }
 
                 // Public classes never keep mandate settings; EnableFields then locks HasMandates
                 // in design mode.
-                if (pClass.IsPublic)
+                if (pClass.IsPublic())
                 {
                     pClass.HasMandates = false;
                     pClass.CanChangeMandates = false;

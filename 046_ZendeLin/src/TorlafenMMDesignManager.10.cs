@@ -5,7 +5,6 @@ using AlfaCore;
 using AlfaCore.ADIF;
 using AlfaCore.DataWorkbench;
 using AlfaCore.Events;
-using AlfaCore.MD3;
 using System;
 using System.ComponentModel;
 using Microsoft.CodeAnalysis;

@@ -61,7 +61,7 @@ namespace ZendeLin
                     changesInfo.State = AlfaMMObjectChangesInfo.States.Error;
                     changesInfo.Comment = String.Format(Tr.Translate("The standard class {0} does not exist."), viewDef.ClassName);
                 }
-                else if (classDef.IsPrivate)
+                else if (classDef.IsPrivate())
                 {
                     changesInfo.State = AlfaMMObjectChangesInfo.States.Error;
                     changesInfo.Comment = String.Format(Tr.Translate("The standard class {0} is private."), viewDef.ClassName);

@@ -161,7 +161,7 @@ namespace ZendeLin
                             // Alle oeffentlichen Attribute geschuetzter Klassen muessen aus dem
                             // Standard-MetaModell herausgefiltert werden. Diese besondere Logik gilt
                             // nur für das Standard-MetaModell.
-                            if (clone.IsProtected)
+                            if (clone.IsProtected())
                             {
                                 AlfaStrArray PublicPropNames = new AlfaStrArray();
 

@@ -170,7 +170,7 @@ namespace ZendeLin
 
                 if (stndClass == null)
                 {
-                    if (srcClass.IsPublic)
+                    if (srcClass.IsPublic())
                     {
                         AlfaStrArray parentNamesList = new AlfaStrArray(srcClass.ParentNames, ',');
                         if (parentNamesList.Count == 0)
@@ -200,7 +200,7 @@ namespace ZendeLin
                     {
                         // A new private class is skipped silently. A new protected one is refused
                         // and recorded as an error.
-                        if (srcClass.IsProtected)
+                        if (srcClass.IsProtected())
                         {
                             diffObj.State = AlfaMMObjectChangesInfo.States.Error;
                             diffObj.Comment = Tr.Translate("The protected class cannot be added from the configuration.");

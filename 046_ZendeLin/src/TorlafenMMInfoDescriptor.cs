@@ -11,7 +11,7 @@ namespace ZendeLin
     /// <summary>
     /// MetaModel Info Template
     /// </summary>
-    [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
+    [AlfaClass(AlfaClassAttribute.DesignTemplate)]
     public class AlfaMMUpdateInfoTemplate
     {
         [AlfaDMember("Name", "Name", Description = "Provide the name for the deployment.")]  // LOC:DESCRIPTION
@@ -40,7 +40,7 @@ namespace ZendeLin
     /// <summary>
     /// MetaModel Info Template
     /// </summary>
-    [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
+    [AlfaClass(AlfaClassAttribute.DesignTemplate)]
     public class AlfaMMInfoTemplate
     {
         [AlfaDMember("Save Icons", "ContainsIcons", Description = "")]  // LOC:PROPGRID, 
@@ -55,7 +55,7 @@ namespace ZendeLin
     /// <summary>
     /// MetaModel Info Template
     /// </summary>
-    [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
+    [AlfaClass(AlfaClassAttribute.DesignTemplate)]
     public class AlfaMMUpdateConfigInfoTemplate : AlfaMMUpdateInfoTemplate
     {
         [AlfaDMember("Meta-Model Update Config Content", "MetaModelConfigInfo",   // LOC:PROPGRID
@@ -76,7 +76,7 @@ namespace ZendeLin
     /// <summary>
     /// MetaModel Info Template
     /// </summary>
-    [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
+    [AlfaClass(AlfaClassAttribute.DesignTemplate)]
     public class AlfaMMConfigInfoTemplate : AlfaMMInfoTemplate
     {
         [AlfaDMember("Save Configuration", "ContainsClassAndPresentationModel", Description = "")]  // LOC:PROPGRID, 

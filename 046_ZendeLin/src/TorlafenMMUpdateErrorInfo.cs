@@ -22,7 +22,7 @@ namespace ZendeLin
         protected AlfaDataSet transDS;
         protected AlfaDataSet reportIssuesDS;
         protected List<AlfaDataSet> allDS;
-        protected AlfaCore.Design.DeveloperMode devMode = null;
+        protected AlfaCore.Design.DeveloperMode? devMode = null;
 
         public AlfaMMUpdateErrorInfo(AlfaModelSource aMS)
         {

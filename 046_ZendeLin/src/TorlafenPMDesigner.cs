@@ -621,7 +621,7 @@ namespace ZendeLin
                                 // Only public classes are offered for a new object view.
                                 for (int i = 0; i < ModelSource.Classes.Count; i++)
                                 {
-                                    if (ModelSource.Classes[i].IsPublic)
+                                    if (ModelSource.Classes[i].IsPublic())
                                     {
                                         viewsName.Add(ModelSource.Classes[i].Name);
                                     }
@@ -672,7 +672,7 @@ namespace ZendeLin
                                 for (int i = 0; i < ms.Classes.Count; i++)
                                 {
                                     AlfaClass tempClass = ms.Classes[i];
-                                    if (tempClass.IsPublic)
+                                    if (tempClass.IsPublic())
                                     {
                                         viewsName.Add(tempClass.Name);
                                     }

@@ -2,7 +2,6 @@ using System;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using static QuanoLix.AlfaParameterDefStructs;
 namespace ZendeLin
 {
 #pragma warning disable CS8618

@@ -7,7 +7,7 @@ namespace ZendeLin
     /// <summary>
     /// Vocabulary Info Template
     /// </summary>
-    [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
+    [AlfaClass(AlfaClassAttribute.DesignTemplate)]
     public class AlfaVocInfoTemplate
     {
         /// <summary>

@@ -14,7 +14,7 @@ using PrideRen;
 
 namespace ZendeLin
 {
-    [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
+    [AlfaClass(AlfaClassAttribute.DesignTemplate)]
     public class AlfaWidgetItemMappedPropertyTemplate
     {
         [AlfaDMember("Name", "Name", Group = "", IsEditable = false, IsReadOnly = true, EditInExpand = ExpandEditModes.ReadOnly)]  // LOC:PROPGRID
@@ -55,7 +55,7 @@ namespace ZendeLin
     /// <summary>
     /// Widget Item Template
     /// </summary>
-    [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
+    [AlfaClass(AlfaClassAttribute.DesignTemplate)]
     public class AlfaWidgetItemTemplate : AlfaWidgetItemMappedPropertyTemplate
     {
         [AlfaDMember("Class", "ClassName", Group = "", IsEditable = true, HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM

@@ -9,7 +9,7 @@ using PrideRen;
 
 namespace ZendeLin
 {
-    [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
+    [AlfaClass(AlfaClassAttribute.DesignTemplate)]
     public class AlfaWidgetTemplate
     {
         [AlfaDMember("Name", "Name", Group = "", IsEditable = true, EditInExpand = ExpandEditModes.ReadOnly)]  // LOC:PROPGRID

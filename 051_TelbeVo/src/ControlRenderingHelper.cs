@@ -431,7 +431,7 @@ namespace TelbeVo
                     // added after that, so it stays readable.
                     if (aContentProvider.App.UrlSecurityMode == UrlSecurityMode.Encrypted)
                     {
-                        link = AlfaUrlManager.EncryptUrlDataString(link);
+                        link = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<AlfaUrlManager>(AlfaRunTimeEnv.HostServiceProvider).EncryptUrlDataString(link);
                     }
                     link = aPrefix + link;
                 }
@@ -506,7 +506,7 @@ namespace TelbeVo
                     // parameters.
                     if (aContentProvider.App.UrlSecurityMode == UrlSecurityMode.Encrypted)
                     {
-                        link = AlfaUrlManager.EncryptUrlDataString(link);
+                        link = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<AlfaUrlManager>(AlfaRunTimeEnv.HostServiceProvider).EncryptUrlDataString(link);
                     }
                     link = aPrefix + link;
                 }

@@ -74,7 +74,7 @@ namespace TelbeVo
 					};
 			string data = string.Join("&", args);
 
-			string encryptedDataString = AlfaUrlManager.EncryptUrlDataString(data);
+			string encryptedDataString = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<AlfaUrlManager>(AlfaRunTimeEnv.HostServiceProvider).EncryptUrlDataString(data);
 			string result = "DevExpDashboard.aspx" + encryptedDataString;
 			return result;
 		}

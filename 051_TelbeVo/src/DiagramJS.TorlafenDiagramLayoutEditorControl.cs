@@ -122,7 +122,7 @@ namespace TelbeVo
 			string UrlSuffix = "?ref=" + aDiagramRef + ControlRenderingHelper.GetLinkProfileParam(aProvider) + "&tab=1";
 			//Encrypt Url
 			if (aProvider.App.UrlSecurityMode == UrlSecurityMode.Encryption)
-				UrlSuffix = AlfaUrlManager.EncryptUrlDataString(UrlSuffix);
+				UrlSuffix = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<AlfaUrlManager>(AlfaRunTimeEnv.HostServiceProvider).EncryptUrlDataString(UrlSuffix);
 
 			ev.Arg = DiagramLayoutEditorControl.ToolPageName + UrlSuffix;
 			ev.Type = PresentationEventType.PageOpen;

@@ -138,7 +138,7 @@ namespace TelbeVo
             string aLink = "";
             try
             {
-                AlfaCore.AppBookMarkArray bookMark = anOwner.App.CreateBookmark_50(null, false);
+                AlfaCore.AppBookMarkArray bookMark = anOwner.App.CreateBookmark(bGenerateDataOnlyInMemory: false);
                 List<AlfaCore.AppBookmarkLink> BookMarkLinks = anOwner.App.CreateBookmarkLinks(bookMark, false);
 
                 for (int i = 0; i < BookMarkLinks.Count; i++)

@@ -1123,7 +1123,7 @@ namespace TelbeVo
             // The text is HTML-encoded first. Spaces then become non-breaking, so the text does
             // not wrap.
             LiteralControl vLc1 = new LiteralControl(WebUtility.HtmlEncode(resText));
-            vLc1.Text = Utils.ReplaceBlanksWithHtmlNbsp(vLc1.Text);
+            vLc1.Text = QuanoLix.Utils.ReplaceBlanksWithHtmlNbsp(vLc1.Text);
             vAName.Controls.Add(vLc1);
             vAName.AddClass("gpprsrvbrks");
             vAName.SetTabIndexAttribute(tabIndex++);
@@ -1154,7 +1154,7 @@ namespace TelbeVo
                 vLinkStyle.AddToHtml(vSpanCount);
 
                 LiteralControl vLc2 = new LiteralControl(WebUtility.HtmlEncode(aLink.Value));
-                vLc2.Text = Utils.ReplaceBlanksWithHtmlNbsp(vLc2.Text);
+                vLc2.Text = QuanoLix.Utils.ReplaceBlanksWithHtmlNbsp(vLc2.Text);
                 vSpanCount.Controls.Add(vLc2);
                 vSpanCount.AddClass("gpprsrvbrks");
                 vVisText = resText + " " + aLink.Value;
@@ -1178,7 +1178,7 @@ namespace TelbeVo
                 vLink.Attributes["title"] = RemoveQuotesForTitle(proj.TranslateGP(aLink.Tooltip));
 
             LiteralControl vLc1 = new LiteralControl(WebUtility.HtmlEncode(proj.TranslateGP(aLink.Text)));
-            vLc1.Text = Utils.ReplaceBlanksWithHtmlNbsp(vLc1.Text);
+            vLc1.Text = QuanoLix.Utils.ReplaceBlanksWithHtmlNbsp(vLc1.Text);
             vLink.Controls.Add(vLc1);
             vLink.AddClass("gpprsrvbrks");
 
@@ -1207,7 +1207,7 @@ namespace TelbeVo
                 vLink.Attributes["title"] = RemoveQuotesForTitle(proj.TranslateGP(aLink.Tooltip));
 
             LiteralControl vLc1 = new LiteralControl(WebUtility.HtmlEncode(proj.TranslateGP(aLink.Text)));
-            vLc1.Text = Utils.ReplaceBlanksWithHtmlNbsp(vLc1.Text);
+            vLc1.Text = QuanoLix.Utils.ReplaceBlanksWithHtmlNbsp(vLc1.Text);
             vLink.Controls.Add(vLc1);
             vLink.AddClass("gpprsrvbrks");
 
@@ -1242,7 +1242,7 @@ namespace TelbeVo
             }
 
             LiteralControl vLc1 = new LiteralControl(WebUtility.HtmlEncode(proj.TranslateGP(aLink.Text)));
-            vLc1.Text = Utils.ReplaceBlanksWithHtmlNbsp(vLc1.Text);
+            vLc1.Text = QuanoLix.Utils.ReplaceBlanksWithHtmlNbsp(vLc1.Text);
             vLink.Controls.Add(vLc1);
             vLink.AddClass("gpprsrvbrks");
         }
@@ -1275,7 +1275,7 @@ namespace TelbeVo
             }
 
             LiteralControl vLc1 = new LiteralControl(WebUtility.HtmlEncode(proj.TranslateGP(aLink.Text)));
-            vLc1.Text = Utils.ReplaceBlanksWithHtmlNbsp(vLc1.Text);
+            vLc1.Text = QuanoLix.Utils.ReplaceBlanksWithHtmlNbsp(vLc1.Text);
             vLink.AddClass("gpprsrvbrks");
             vLink.Controls.Add(vLc1);
         }
@@ -1291,7 +1291,7 @@ namespace TelbeVo
             if (aLink.Tooltip != "")
                 vLink.Attributes["title"] = RemoveQuotesForTitle(proj.TranslateGP(aLink.Tooltip));
 
-            string resText = Utils.ReplaceBlanksWithHtmlNbsp(WebUtility.HtmlEncode(proj.TranslateGP(aLink.Text)));
+            string resText = QuanoLix.Utils.ReplaceBlanksWithHtmlNbsp(WebUtility.HtmlEncode(proj.TranslateGP(aLink.Text)));
             LiteralControl vLc1 = new LiteralControl(resText);
             vLink.Controls.Add(vLc1);
             vLink.AddClass("gpprsrvbrks");

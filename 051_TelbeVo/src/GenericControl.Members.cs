@@ -25,5 +25,13 @@ namespace TelbeVo
         {
             CreateContent(true);
         }
+
+        /// <summary>
+        /// Tag names for the GenericControl constructors and CreateControl.
+        /// </summary>
+        public static class Tags
+        {
+            public const string DIV = "div";
+        }
     }
 }

@@ -1,10 +1,9 @@
 using ObdaLix;
 using PrideRen;
-using PrideRen.WebFormsAdapters;
 using QuanoLix;
 using PrideRen.Html;
 using AlfaCore;
-using AlfaCore.AutomatedHelp;
+using static AlfaCore.AutomatedHelp;
 
 namespace TelbeVo
 {

@@ -78,7 +78,7 @@ namespace TelbeVo
 					{
 						if (view.PrimaryView.Parent != null)
 						{
-							AlfaWizard wiz = view.PrimaryView.Parent as AlfaWizard;
+							AlfaCore.AlfaWizard wiz = view.PrimaryView.Parent as AlfaCore.AlfaWizard;
 							if (wiz != null)
 							{
 								top = wiz.TopForSecView;

@@ -38,7 +38,7 @@ namespace  TelbeVo
     
         protected void AddEmbededScripts()
         {
-            if( !poHtml.HasValue || StringExtensions.IsEmptyOrNull( poHtml.OnGetValue )) return;
+            if( !poHtml.HasValue || QuanoLix.Utilities.StringExtensions.IsEmptyOrNull( poHtml.OnGetValue )) return;
             // The number is formatted under the switched culture, so the generated script text
             // does not depend on the server's culture.
             using (new TemporaryCultureSwitcher())
@@ -314,7 +314,7 @@ namespace  TelbeVo
             if (!source.StartsWith("DevExp.aspx", StringComparison.CurrentCultureIgnoreCase))
                 return;
             string parameters = "PresentationObjectId=" + this.ID + "&subsessionId=" + Owner.SubSessionUid;
-            parameters = AlfaUrlManager.EncryptUrlDataString(parameters);
+            parameters = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<AlfaUrlManager>(AlfaRunTimeEnv.HostServiceProvider).EncryptUrlDataString(parameters);
             anIframe.SetAttribute("src", "DevExp.aspx" + parameters);
             string script = "(function(){}());";
             // The added script object has HideShield turned off.

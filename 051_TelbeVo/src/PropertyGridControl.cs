@@ -428,7 +428,7 @@ namespace TelbeVo
 			// treated differently here.
 			if(!(anEditor is PropGridFilePickerControl))
 				anEditor.AddClass("pg_edited");
-			anEditor.AddClass(this.FocusMarkerClass);
+			anEditor.AddClass(FocusMarkerClass);
 			anEditor.ID = pd.Id;
 			anEditor.TabIndex = this.tabIndex++; //go ahead with the tab index
 			anEditor.Style["padding"] = "0px";
@@ -458,7 +458,7 @@ namespace TelbeVo
 			{
                 case "System.Boolean":
 					WebCheckBox cBool = new WebCheckBox(owner);
-					cBool.AddClass(this.FocusMarkerClass);
+					cBool.AddClass(FocusMarkerClass);
 					cBool.TabIndex = this.tabIndex++; //go ahead with the tab index
 					cBool.ID = pd.Id + "_check";
 
@@ -476,7 +476,7 @@ namespace TelbeVo
 					break;
 				default:
                     td.ID = pd.Id + "cell";
-					td.AddClass(this.FocusMarkerClass);
+					td.AddClass(FocusMarkerClass);
 					td.TabIndex = this.tabIndex++; //go ahead with the tab index
 					if (aValue != null)
 					{

@@ -4,7 +4,6 @@ using PrideRen.Html;
 using System.Web.UI.WebControls;
 using System.Globalization;
 using QuanoLix;
-using QuanoLix.Attr;
 using QuanoLix.Utilities;
 
 namespace TelbeVo {
@@ -99,7 +98,7 @@ namespace TelbeVo {
                 l2.Controls.Add(wb);
                 wb.AddClass("bso");
                 wb.ID = this.ID + "_bso";
-                wb.Caption = Tr.Translate("Select All");
+                wb.Caption = AlfaCore.Tr.Translate("Select All");
                 wb.Attributes["onclick"] = this.JsVarName + ".SelectAll()";
                 wb.CreateContent(false);
 
@@ -107,7 +106,7 @@ namespace TelbeVo {
                 l2.Controls.Add(wb);
                 wb.AddClass("buso");
                 wb.ID = this.ID + "_buso";
-                wb.Caption = Tr.Translate("Unselect All");
+                wb.Caption = AlfaCore.Tr.Translate("Unselect All");
                 wb.Attributes["onclick"] = this.JsVarName + ".UnselectAll()";
                 wb.CreateContent(false);
             }
@@ -117,7 +116,7 @@ namespace TelbeVo {
             cbx = new WebCheckBox(this.owner);
             l2.Controls.Add(cbx);
             cbx.ID = this.ID + "_chk";
-            cbx.Caption = Tr.Translate("Sort");
+            cbx.Caption = AlfaCore.Tr.Translate("Sort");
             cbx.CreateContent(true);
 
 

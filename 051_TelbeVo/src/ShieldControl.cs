@@ -83,7 +83,7 @@ namespace TelbeVo
 		public static void AddScriptForClientSessionStorage(IContentProvider anOwner)
 		{
 			string strStyle = "z-index:" + (25000).ToString(CultureInfo.InstalledUICulture) +
-				";font-family:" + WebUtils.GetFontFamilyStyleString(anOwner.GuiScheme, AlfaRunTimeEnv.ModelSource.Alias.ServerOptions.AllowRuntimeFonts) +
+				";font-family:" + anOwner.GuiScheme.GetFontFamilyStyleString(AlfaRunTimeEnv.ModelSource.Alias.ServerOptions.AllowRuntimeFonts) +
 				";color:" + ColorTranslator.ToHtml(anOwner.GuiScheme.AppFontColor);
 
 			string shieldText = Tr.Translate("Send/Receive data...");

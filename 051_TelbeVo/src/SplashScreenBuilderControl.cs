@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Drawing;
 using AlfaCore;
 using QuanoLix;
-using AlfaGraph;
 using PrideRen;
 using PrideRen.Html;
 

@@ -1087,7 +1087,7 @@ namespace TelbeVo
                     }
                 case PresentationEventType.replyOnTeamsWithSnapshot:
                 {
-                    AppBookMarkArray bookmarks = contProvider.App.CreateBookmark_50();
+                    AppBookMarkArray bookmarks = contProvider.App.CreateBookmark();
                     List<AppBookmarkLink> list = contProvider.App.CreateBookmarkLinks(bookmarks, false);
                     if (list.Count == 0)
                         throw new AlfaSolutionException(Tr.Translate("The express view was not created."));

@@ -2480,7 +2480,7 @@ namespace TelbeVo {
 				// string.
 				if (aDef.Arguments != "") opLink += "&" + GPAppLink.GetParametersString(aDef.Arguments);
 
-				opLink = AlfaUrlManager.EncryptUrlDataString(opLink);
+				opLink = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<AlfaUrlManager>(AlfaRunTimeEnv.HostServiceProvider).EncryptUrlDataString(opLink);
 			}
 
 			return opLink;

@@ -15,7 +15,7 @@ namespace PrideRen;
 /// AlfaLinechartGraphic: it assigns theme colours to series that have none and produces a
 /// FusionCharts multi-series column definition.
 /// </summary>
-public class AlfaBarchartGraphics : AlfaFusionChartsBusinessGraphicBase
+public partial class AlfaBarchartGraphics : AlfaFusionChartsBusinessGraphicBase
 {
     private AlfaBarchartData barchartData = new AlfaBarchartData();
 

@@ -5,7 +5,7 @@ namespace PrideRen
     /// <summary>
     /// The selected items of a presentation object, in selection order.
     /// </summary>
-    public class POSelectionArray : List<POSelection>
+    public partial class POSelectionArray : List<POSelection>
     {
     }
 }

@@ -17,7 +17,7 @@ using PrideRen.Html;
 using static PrideRen.OutlineControl;
 namespace PrideRen
 {
-    public class AlfaPOLegendItem : AlfaPOLegendBase
+    public partial class AlfaPOLegendItem : AlfaPOLegendBase
     {
         private AlfaPOLegendItemType type;
         private AlfaMilestoneShape shape;

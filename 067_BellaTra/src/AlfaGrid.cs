@@ -296,7 +296,7 @@ namespace BellaTra {
 				// WM_GETDLGCODE. Answering 1 (DLGC_WANTARROWS) tells the dialog manager to pass
 				// arrow keys to the grid instead of using them to move focus between controls.
 				case 0x0087:
-					m.Result = Int32.Parse("1");
+					m.Result = (IntPtr)Int32.Parse("1");
 					return;
 					
 				// The editor is closed through a message rather than a direct call, so EndEdit

@@ -194,11 +194,11 @@ namespace BellaTra
             {
                 if (md3.MemberAttribute.EditStyle == "DropDown")
                 {
-                    wfs.DropDownControl(ed);
+                    wfs.DropDownControl((Control)ed);
                 }
                 else
                 {
-                    DialogResult dr = wfs.ShowDialog(ed);
+                    DialogResult dr = wfs.ShowDialog((Form)ed);
 
                     // Hat sich der Wert des Arrays geändert??
                     try
@@ -253,7 +253,7 @@ namespace BellaTra
 
             if (pd is AlfaMethodDescriptor)
             {
-                wfs.DropDownControl(ed);
+                wfs.DropDownControl((Control)ed);
             }
 
             // Rückgabe

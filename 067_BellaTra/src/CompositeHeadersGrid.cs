@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using QuanoLix;
-using Alfa.ExcelObjects;
-using MibeNor.WinApps.Controls;
 using System.Diagnostics.Contracts;
-using Alfa.Rest.Ui;
 
 namespace BellaTra
 {

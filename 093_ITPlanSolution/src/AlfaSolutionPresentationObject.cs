@@ -3,7 +3,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using PrideRen.SubViews.PresObjButtonOpSubviews;
-using PO_Configurator_EditorHandler;
+using static ITPlanSolution.PO_Configurator_EditorHandler;
 
 namespace ITPlanSolution;
 
@@ -42,7 +42,7 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
         {
             // Column configuration is offered only for configurable objects running in MVC web
             // mode with a current view scheme.
-            this.bAllowConfig = anObject.IsConfigurable && ((this.viewScheme != null) && (this.Cntx.ModelSource.PresentationApp != null) && ((AlfaPresentationApp)this.Cntx.ModelSource.PresentationApp).WebAppMode == AlfaWebAppMode.View);
+            this.bAllowConfig = anObject.ObjectDef.IsConfigurable && ((this.viewScheme != null) && (this.Cntx.ModelSource.PresentationApp != null) && ((AlfaPresentationApp)this.Cntx.ModelSource.PresentationApp).WebAppMode == AlfaWebAppMode.View);
         }
 
         // Stops early when neither button can be added, which skips the button scans below.
@@ -120,7 +120,7 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
             {
                 // Either the plain Configure button or the StructureColumns button is added, never
                 // both.
-                if (!DataSetCustomizeColumnsSubView.ShowStructureButton)
+                if (!PrideRen.SubViews.PresObjButtonOpSubviews.DataSetCustomizeColumnsSubView.ShowStructureButton)
                 {
                     AlfaButton confBtn = new AlfaButton();
                     confBtn.Name = "Configure";
@@ -200,7 +200,7 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
                     {
                         // vx is set by ReadDefinition, so configuring before data has been read
                         // fails with this message.
-                        if (!anObject.IsConfigurable || (this.vx == null))
+                        if (!anObject.ObjectDef.IsConfigurable || (this.vx == null))
                         {
                             throw new AlfaSolutionException(SolTr.Translate("The object cannot be configured."));
                         }
@@ -219,7 +219,7 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
                     }
                 case "StructureColumns":
                     {
-                        if (!anObject.IsConfigurable || (this.vx == null))
+                        if (!anObject.ObjectDef.IsConfigurable || (this.vx == null))
                         {
                             throw new AlfaSolutionException(SolTr.Translate("The object cannot be configured."));
                         }
@@ -235,7 +235,7 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
                     }
                 case "DsReorderCols":
                     {
-                        if (anObject.IsConfigurable && (this.vx != null))
+                        if (anObject.ObjectDef.IsConfigurable && (this.vx != null))
                         {
                             // Uses separate global values, so a column reorder does not change the
                             // object's own Globals.
@@ -267,7 +267,7 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
         {
             if (anInfo.Name == "Configure")
             {
-                if (!anObject.IsConfigurable)
+                if (!anObject.ObjectDef.IsConfigurable)
                 {
                     throw new AlfaSolutionException(SolTr.Translate("The object cannot be configured."));
                 }

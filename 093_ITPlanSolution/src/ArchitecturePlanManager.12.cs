@@ -31,12 +31,12 @@ namespace ITPlanSolution
             int devClassId = aCntx.GetClassId("SolutionDevice");
             int platformClassId = aCntx.GetClassId("SolutionStandardPlatform");
 
-            AlfaRefArray appRefs = refs.GetArrayIfClass(appClassId);
-            AlfaRefArray compRefs = refs.GetArrayIfClass(compClassId);
-            AlfaRefArray periRefs = refs.GetArrayIfClass(periClassId);
-            AlfaRefArray devRefs = refs.GetArrayIfClass(devClassId);
-            AlfaRefArray platformRefs = refs.GetArrayIfClass(platformClassId);
-            AlfaRefArray flowRefs = refs.GetArrayIfClass(flowClassId);
+            AlfaRefArray appRefs = refs.GetArrayIfClass(appClassId, true);
+            AlfaRefArray compRefs = refs.GetArrayIfClass(compClassId, true);
+            AlfaRefArray periRefs = refs.GetArrayIfClass(periClassId, true);
+            AlfaRefArray devRefs = refs.GetArrayIfClass(devClassId, true);
+            AlfaRefArray platformRefs = refs.GetArrayIfClass(platformClassId, true);
+            AlfaRefArray flowRefs = refs.GetArrayIfClass(flowClassId, true);
 
             AlfaDataSet dataSet = aCntx.GetDataSet(flowRefs, "Name,Version,FromOwner,ToOwner,Deleted,Updating", "");
             for (int i = 0; i < dataSet.Count; i++)
@@ -518,7 +518,7 @@ namespace ITPlanSolution
             if (!baseRef.IsEmpty)
 	        {
 		        AlfaDataSet relDataSet = GetTransactionalSolutionFlows(aCntx, aSolRef, appRef); 
-                TransferSolutionFlows(aCntx, relDataSet, appRef, baseRef);
+                TransferSolutionFlows(aCntx, relDataSet, appRef, baseRef, null);
 	        }
 
 	        AlfaSql sql = new("SolutionBusinessSupport", "");
@@ -546,7 +546,7 @@ namespace ITPlanSolution
             if (!baseRef.IsEmpty)
             {
                 AlfaDataSet relDataSet = GetTransactionalSolutionFlows(aCntx, aSolRef, appRef);
-                TransferSolutionFlows(aCntx, relDataSet, appRef, baseRef);
+                TransferSolutionFlows(aCntx, relDataSet, appRef, baseRef, null);
             }
             aCntx.DeleteInstance(appRef);
         }

@@ -6,11 +6,6 @@ using AlfaCore;
 using ObdaLix;
 using ZendeLin;
 using PrideRen;
-using static QuanoLix.AlfaStrConst;
-using static QuanoLix.AlfaMessages;
-using static AlfaCore.AlfaModelMetadata;
-using static AlfaCore.AlfaSimpleExpression;
-using static AlfaCore.AlfaSpecificExpression;
 
 namespace ITPlanSolution
 {
@@ -142,7 +137,7 @@ namespace ITPlanSolution
             // (1) COPY ALL PLATFORM ELEMENTS
             
             // Create Artifact Manager
-            ZendeLin.AlfaArtifactManager artMgmt = SolutionFactory.CreateArtifactManager(aCntx);
+            var artMgmt = SolutionFactory.CreateArtifactManager(aCntx);
 
             // copy the platform elements
             AlfaRefArray invRefTable = null;
@@ -261,7 +256,7 @@ namespace ITPlanSolution
         // Transforming the peripheral into the ---updating--- peripheral
         public static void CreateUpdatingSolutionPeripheral(IAlfaContext aCntx, AlfaReference aSolRef, AlfaReference objRef, AlfaReference solObjRef)
         {
-            ZendeLin.AlfaArtifactManager artMgmt = SolutionFactory.CreateArtifactManager(aCntx);
+            var artMgmt = SolutionFactory.CreateArtifactManager(aCntx);
             // Artifact properties come first; the attribute lists after it add ShortName and the
             // state and date fields, then the object is flagged Updating and linked to the
             // solution and its inventory base.
@@ -276,7 +271,7 @@ namespace ITPlanSolution
         // Transforming the device into the ---updating--- device
         public static void CreateUpdatingSolutionDevice(IAlfaContext aCntx, AlfaReference aSolRef, AlfaReference objRef, AlfaReference solObjRef)
         {
-            ZendeLin.AlfaArtifactManager artMgmt = SolutionFactory.CreateArtifactManager(aCntx);
+            var artMgmt = SolutionFactory.CreateArtifactManager(aCntx);
             artMgmt.CopyArtifactProperties(objRef, solObjRef, true);
             // Devices copy the hardware fields as well, so a new device attribute has to be added
             // to this list and to CreateNewInventoryDevice to survive both directions.
@@ -291,7 +286,7 @@ namespace ITPlanSolution
         // Transforming the standard platform into the ---updating--- standard platform
         public static void CreateUpdatingSolutionStandardPlatform(IAlfaContext aCntx, AlfaReference aSolRef, AlfaReference objRef, AlfaReference solObjRef)
         {
-            ZendeLin.AlfaArtifactManager artMgmt = SolutionFactory.CreateArtifactManager(aCntx);
+            var artMgmt = SolutionFactory.CreateArtifactManager(aCntx);
             artMgmt.CopyArtifactProperties(objRef, solObjRef, true);
             aCntx.CopyInstance(objRef, solObjRef, "ShortName,ICTObject,Domain,Stereotype");
             aCntx.CopyInstance(objRef, solObjRef, "Technologies,SBB,PlatformTemplate,Catalog,Category,VendorProducts");
@@ -528,7 +523,7 @@ namespace ITPlanSolution
 
             // copy common properties from solution to inventory
 
-            ZendeLin.AlfaArtifactManager artMgmt = SolutionFactory.CreateArtifactManager(aCntx);
+            var artMgmt = SolutionFactory.CreateArtifactManager(aCntx);
             artMgmt.CopyArtifactProperties(aSolInst, aInvInst, true);
             aCntx.PutValue(aInvInst, "Status", invStaName);
 
@@ -567,7 +562,7 @@ namespace ITPlanSolution
 
             // copy common properties from solution to inventory
 
-            ZendeLin.AlfaArtifactManager artMgmt = SolutionFactory.CreateArtifactManager(aCntx);
+            var artMgmt = SolutionFactory.CreateArtifactManager(aCntx);
             artMgmt.CopyArtifactProperties(aSolInst, aInvInst, true);
             aCntx.PutValue(aInvInst, "Status", invStaName);
 
@@ -617,7 +612,7 @@ namespace ITPlanSolution
 
             // copy common properties from solution to inventory
 
-            ZendeLin.AlfaArtifactManager artMgmt = SolutionFactory.CreateArtifactManager(aCntx);
+            var artMgmt = SolutionFactory.CreateArtifactManager(aCntx);
             artMgmt.CopyArtifactProperties(aSolInst, aInvInst, true);
             aCntx.PutValue(aInvInst, "Status", invStaName);
 

@@ -50,7 +50,7 @@ namespace ITPlanSolution
 
 			sol.PutValue("InstanceXml", xml);
 
-			ISolutionFactory fa = SolutionFactory.CreateArtifactManager(aCntx);
+			var fa = SolutionFactory.CreateArtifactManager(aCntx);
 			fa.CopyArtifactProperties(sol, inv, true);
 
 			ms.CopyInstance(sol, inv, "Version,ShortName,StartDate,EndDate");
@@ -429,7 +429,7 @@ namespace ITPlanSolution
 
 			sol.PutValue("InstanceXml", xml);
 
-			ISolutionFactory fa = SolutionFactory.CreateArtifactManager(aCntx);
+			var fa = SolutionFactory.CreateArtifactManager(aCntx);
 			fa.CopyArtifactProperties(sol, inv, true);
 
 			ms.CopyInstance(sol, inv, "Version,ShortName,StartDate,EndDate");
@@ -481,7 +481,7 @@ namespace ITPlanSolution
 
 			sol.PutValue("InstanceXml", xml);
 
-			ISolutionFactory fa = SolutionFactory.CreateArtifactManager(aCntx);
+			var fa = SolutionFactory.CreateArtifactManager(aCntx);
 			fa.CopyArtifactProperties(sol, inv, true);
 
 			ms.CopyInstance(sol, inv, "Version,ShortName,StartDate,EndDate");

@@ -773,7 +773,7 @@ namespace ITPlanSolution
         private void AddToList(AlfaDataSet ds, List<AlfaRefImage> aList)
         {
             int col = -1;
-            if (!StringExtensions.IsEmptyOrNull(reportDef.ImageColumn))
+            if (!QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(reportDef.ImageColumn))
             {
                 col = ds.GetColIndex(reportDef.ImageColumn);
             }

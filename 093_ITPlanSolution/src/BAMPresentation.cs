@@ -421,7 +421,7 @@ namespace ITPlanSolution
 			// is opened instead; an exception is thrown when the class defines none.
 			string className = Cntx.GetClassName(anInfo.Reference);
 			string link = Cntx.ModelSource.Solution.GetClassNavigationViewLink(className);
-			if (StringExtensions.IsEmptyOrNull(link))
+			if (QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(link))
 				throw new AlfaSolutionException(SolTr.Translate("The object view has not been defined for the class:") + " " + className);
 
 			anInfo.NextOperation = ButtonOperation.OpenObject;

@@ -268,16 +268,16 @@ namespace ITPlanSolution
       private ScatterChartItemDataProvider(BusinessChartReportDef aReportDef, AlfaDataSet aDataSet)
       {
         _ds = aDataSet;
-        xColIndex = StringExtensions.HasContent(aReportDef.XColumns) ? _ds.GetColIndex(aReportDef.XColumns) : -1;
-        yColIndex = StringExtensions.HasContent(aReportDef.YColumn) ? _ds.GetColIndex(aReportDef.YColumn) : -1;
+        xColIndex = QuanoLix.Utilities.StringExtensions.HasContent(aReportDef.XColumns) ? _ds.GetColIndex(aReportDef.XColumns) : -1;
+        yColIndex = QuanoLix.Utilities.StringExtensions.HasContent(aReportDef.YColumn) ? _ds.GetColIndex(aReportDef.YColumn) : -1;
         // The literal "Row Reference" selects the row's own reference instead of a column. That is
         // why it is excluded from the column lookup.
         bRefFromRowRef = "Row Reference".Equals(aReportDef.RefColumn);
         refColIndex = bRefFromRowRef || aReportDef.RefColumn.IsEmptyOrNull() ? -1 : _ds.GetColIndex(aReportDef.RefColumn);
-        seriesColIndex = StringExtensions.HasContent(aReportDef.SerieColumns) ? _ds.GetColIndex(aReportDef.SerieColumns) : -1;
-        viewColIndex = StringExtensions.HasContent(aReportDef.ViewColumn) ? _ds.GetColIndex(aReportDef.ViewColumn) : -1;
-        seriesColorColIndex = StringExtensions.HasContent(aReportDef.ColorColumn) ? _ds.GetColIndex(aReportDef.ColorColumn) : -1;
-        showSeriesRegrLineColIndex = StringExtensions.HasContent(aReportDef.ScatterChartSeriesShowRegressionLineColumn) ? _ds.GetColIndex(aReportDef.ScatterChartSeriesShowRegressionLineColumn) : -1;
+        seriesColIndex = QuanoLix.Utilities.StringExtensions.HasContent(aReportDef.SerieColumns) ? _ds.GetColIndex(aReportDef.SerieColumns) : -1;
+        viewColIndex = QuanoLix.Utilities.StringExtensions.HasContent(aReportDef.ViewColumn) ? _ds.GetColIndex(aReportDef.ViewColumn) : -1;
+        seriesColorColIndex = QuanoLix.Utilities.StringExtensions.HasContent(aReportDef.ColorColumn) ? _ds.GetColIndex(aReportDef.ColorColumn) : -1;
+        showSeriesRegrLineColIndex = QuanoLix.Utilities.StringExtensions.HasContent(aReportDef.ScatterChartSeriesShowRegressionLineColumn) ? _ds.GetColIndex(aReportDef.ScatterChartSeriesShowRegressionLineColumn) : -1;
       }
 
       private string GetSeriesName(AlfaDataSetRow aRow)
@@ -1534,9 +1534,9 @@ namespace ITPlanSolution
         if (AlfaDataSet.IsNullOrEmpty(dsCat))
           return;
 
-        var xValueColumnIdx = StringExtensions.HasContent(reportDef.ScatterChartXValueColumn) ?  dsCat.GetColIndex(reportDef.ScatterChartXValueColumn) : -1;
-        var xLabelColumnIdx = StringExtensions.HasContent(reportDef.ScatterChartXLabelColumn) ? dsCat.GetColIndex(reportDef.ScatterChartXLabelColumn) : -1;
-        var xShowVertLineColumnIdx = StringExtensions.HasContent(reportDef.ScatterChartXShowVerticalLineColumn) ?  dsCat.GetColIndex(reportDef.ScatterChartXShowVerticalLineColumn) : -1;
+        var xValueColumnIdx = QuanoLix.Utilities.StringExtensions.HasContent(reportDef.ScatterChartXValueColumn) ?  dsCat.GetColIndex(reportDef.ScatterChartXValueColumn) : -1;
+        var xLabelColumnIdx = QuanoLix.Utilities.StringExtensions.HasContent(reportDef.ScatterChartXLabelColumn) ? dsCat.GetColIndex(reportDef.ScatterChartXLabelColumn) : -1;
+        var xShowVertLineColumnIdx = QuanoLix.Utilities.StringExtensions.HasContent(reportDef.ScatterChartXShowVerticalLineColumn) ?  dsCat.GetColIndex(reportDef.ScatterChartXShowVerticalLineColumn) : -1;
 
         if (xValueColumnIdx < 0 || xLabelColumnIdx < 0)
           return;

@@ -1,7 +1,6 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Tools;
 
 namespace ITPlanSolution {
 	public class BusinessSupportManager {
@@ -26,7 +25,7 @@ namespace ITPlanSolution {
 		public static void Copy(IAlfaContext aCntx, AlfaInstance fromInst, AlfaInstance toInst, bool bCopyResponsibilities ) {
 			AlfaModelSource ms = ((AlfaContext)aCntx).ModelSource;
 
-			IArtifactManager artifactManager = SolutionFactory.CreateArtifactManager(aCntx);
+			ArtifactManager artifactManager = SolutionFactory.CreateArtifactManager(aCntx);
 			artifactManager.CopyArtifactProperties(fromInst, toInst, bCopyResponsibilities);
 
 			ms.CopyInstance(fromInst, toInst, "XObject,YObject,Relevance,ObjectState,Aspects");
@@ -453,7 +452,7 @@ namespace ITPlanSolution {
 			bool bRet = false;
 			try {
 				aBSProcessInst = CreateBusinessSupport(aCntx, sBSClassName, anObjRef, aPrcs, anOrgaRef);
-				IArtifactManager artifactManager = SolutionFactory.CreateArtifactManager(aCntx);
+				ArtifactManager artifactManager = SolutionFactory.CreateArtifactManager(aCntx);
 				artifactManager.CopyArtifactProperties(aBSInst, aBSProcessInst, false);
 
 				// Each class copies its own field set. Strategic records carry no dates, object
@@ -519,7 +518,7 @@ namespace ITPlanSolution {
 			bool bRet = false;
 			try {
 				aBSProcessInst = CreateBusinessSupport(aCntx, sBSClassName, anObjRef, aPrcs, anOrga);
-				IArtifactManager artifactManager = SolutionFactory.CreateArtifactManager(aCntx);
+				ArtifactManager artifactManager = SolutionFactory.CreateArtifactManager(aCntx);
 				artifactManager.CopyArtifactProperties(aBSInst, aBSProcessInst, false);
 
 				if (sBSClassName.Equals("StrategicBusinessSupport")) {
@@ -628,7 +627,7 @@ namespace ITPlanSolution {
 			aBSInst.PutValue("ObjectState", aState);
 
 			ITMap map = new ITMap(aCntx);
-			IArtifactManager artifactManager = SolutionFactory.CreateArtifactManager(aCntx);
+			ArtifactManager artifactManager = SolutionFactory.CreateArtifactManager(aCntx);
 			artifactManager.CopyArtifactProperties(aSBSInst, aBSInst, map.MapDef.CopyResponsibilities);
 			CopyLifecycle(aCntx, aSBSInst, aBSInst );
 			CopyBusinessServices(aCntx, aSBSInst, aBSInst);

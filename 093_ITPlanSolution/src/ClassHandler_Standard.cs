@@ -55,7 +55,7 @@ namespace ITPlanSolution
         /// <param name="clsOper">Class Operation 物件。</param>
         /// <param name="aClass">類別 aClass 不為 null，當物件參考為空的時候，也可使用此實作</param>
         /// <returns>Sample: return (AlfaViewType.Runtime, Cntx.ModelSource.GetThirdKey(aClass.Name, "_Create")), or (AlfaViewType.TextMessage, "Hello!") </returns>
-        public virtual (QuanoLix.AlfaViewType type, string data) GetClassOperationView(ClassOperation clsOper, AlfaClass aClass)
+        public virtual (QuanoLix.AlfaViewType viewType, string viewName) GetClassOperationView(ClassOperation clsOper, AlfaClass aClass)
         {
             return (AlfaViewType.ScriptRuntime, string.Empty);
         }
@@ -77,7 +77,7 @@ namespace ITPlanSolution
             AlfaRefArray selection = startInfo.Selection; //the selected row, empty if none    
 
             // Without a RelationClass no relation work is done.
-            if (StringExtensions.IsEmptyOrNull(aClassOperation.RelationClass))
+            if (QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(aClassOperation.RelationClass))
                 return;
 
             // Clear: a selected row of the relation class drops the relation it holds through
@@ -145,8 +145,8 @@ namespace ITPlanSolution
                 }
                 else if (startInfo.Base.IsEmpty == false && aClassOperation.ObjectBasedMode == ClassOperObjectBasedModes.ifExists)
                 {
-                    string sourceClass = AlfaClass.ParseClassName(aClassOperation.SourceClass).cName;
-                    string targetClass = AlfaClass.ParseClassName(aClassOperation.TargetClass).cName;
+                    string sourceClass = AlfaClass.ParseClassName(aClassOperation.SourceClass).ClassName;
+                    string targetClass = AlfaClass.ParseClassName(aClassOperation.TargetClass).ClassName;
                     var selectedClass = string.IsNullOrWhiteSpace(sourceClass) ? targetClass : sourceClass;
                     if (selectedClass == Cntx.GetClassName(startInfo.Base))
                     {
@@ -175,7 +175,7 @@ namespace ITPlanSolution
         /// </summary>
         /// <param name="startInfo">使用者所選定的物件實例。</param>
         /// <returns>若需以確認訊息窗來取得使用者確認，則回傳真值以及確認訊息。若不需確認，則回傳 false 及空字串 (string.Empty)，可用於操作初始情境：如驗證物件。</returns>
-        public virtual (bool needToConfirm, string confirmMessage) EvaluateClassOperationConfirmMessage(ClassOperationStartInfo startInfo)
+        public virtual (bool withConfirm, string messageText) EvaluateClassOperationConfirmMessage(ClassOperationStartInfo startInfo)
         {
             return (false, string.Empty);
         }

@@ -39,7 +39,7 @@ namespace ITPlanSolution
     {
       AlfaStrArray translatableStrings = new AlfaStrArray();
       AlfaControlDef graphicControlDef = ContactManagement_ReportView.GetGraphicControlDef(aReport.ViewDef);
-      if (graphicControlDef == null || StringExtensions.IsEmptyOrNull(graphicControlDef.XmlDef))
+      if (graphicControlDef == null || QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(graphicControlDef.XmlDef))
         return translatableStrings;
       ContactManagementReportDef managementReportDef = new ContactManagementReportDef();
       managementReportDef.ReadXml(graphicControlDef.XmlDef);
@@ -73,7 +73,7 @@ namespace ITPlanSolution
       if (!(((QueryInfo) aQueryInfoObj).Owner is AlfaReport owner))
         return;
       AlfaControlDef graphicControlDef = ContactManagement_ReportView.GetGraphicControlDef(owner.ViewDef);
-      if (graphicControlDef == null || StringExtensions.IsEmptyOrNull(graphicControlDef.XmlDef))
+      if (graphicControlDef == null || QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(graphicControlDef.XmlDef))
         return;
       ContactManagementReportDef managementReportDef = new ContactManagementReportDef();
       managementReportDef.ReadXml(graphicControlDef.XmlDef);

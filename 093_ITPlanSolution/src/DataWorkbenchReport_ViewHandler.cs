@@ -943,7 +943,7 @@ namespace ITPlanSolution
 
                 // The query runs when the report has no ApplyToClass, or when an artifact is
                 // available.
-                if (StringExtensions.IsEmptyOrNull(report.ApplyToClass) || !AlfaReference.IsNullOrEmpty(artifactRef))
+                if (QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(report.ApplyToClass) || !AlfaReference.IsNullOrEmpty(artifactRef))
                 {
                     CustomizeForTestMode(anObject);
 

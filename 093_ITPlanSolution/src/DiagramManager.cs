@@ -49,7 +49,7 @@ namespace ITPlanSolution
                 AlfaDiagramObject diagObj = refDiag.Objects[i];
                 // Emptied object references make each diagram object be stored as a new row.
                 // Modified forces it to be written.
-                diagObj.Reference = AlfaReference.Empty;
+                diagObj.ObjRef = AlfaReference.Empty;
                 diagObj.Modified = true;
                 
                 // A change legend item must not stay bound to the source diagram's legend object,
@@ -117,7 +117,7 @@ namespace ITPlanSolution
             for(int i = 0; i < refDiag.Objects.Count; i++)
             {
                 AlfaDiagramObject diagObj = refDiag.Objects[i];
-                diagObj.Reference = AlfaReference.Empty;
+                diagObj.ObjRef = AlfaReference.Empty;
                 diagObj.Modified = true;
                 
                 if(diagObj is AlfaDiagramUserItem && (diagObj as AlfaDiagramUserItem).ItemSource == "SystemItems:ChangeLegend")

@@ -821,7 +821,7 @@ namespace ITPlanSolution
 				Cntx.ModelSource.ReleaseLock(lockName);
 			};
 			AlfaSearchManager sm = Cntx.ModelSource.SearchManager;
-			AlfaSearchGroup sg = sm.GetSearchGroup(GlossarySearchGroup);
+			SearchGroup sg = sm.GetSearchGroup(GlossarySearchGroup);
 			// By this point the glossary items are already committed. A missing search group
 			// leaves them in place without an index, and the message says so.
 			if (sg == null)

@@ -160,7 +160,7 @@ namespace ITPlanSolution
 			// addressable by state reference.
 			aDSet.SetRowReferenceFromColumn("BSREF");
 			aDSet.RemoveColumn("BSREF");
-			ConsolidateRowAspects(aCntx, aDSet);
+			ConsolidateRowAspects(aCntx, aDSet, null);
 			aDSet.AddColumn("ObjectName", AlfaValueType.String);
 			aDSet.AddColumn("ObjectIcon", AlfaValueType.String);
 			AlfaRefArray refs = aDSet.GetColumnRefArray("Object");

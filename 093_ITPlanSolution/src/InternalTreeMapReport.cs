@@ -295,7 +295,7 @@ namespace ITPlanSolution
             // The size legend group is added only for rectangular tree maps that have size text
             // configured.
             if (reportDef.IsRectangularTreeMap &&
-                !StringExtensions.IsEmptyOrNull(reportDef.SizeLegendText))
+                !QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(reportDef.SizeLegendText))
             {
                 var group = legend.CreateGroup(
                     SolTr.Translate("Size"));

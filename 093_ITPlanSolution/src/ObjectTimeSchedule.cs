@@ -164,7 +164,7 @@ namespace ITPlanSolution
                     case "DeleteSchedule":
                         // Deleting a schedule requires DELETE rights on the owning instance; the
                         // check happens before any rows are removed.
-                        if ((this.Cntx.RightsManager.GetInstanceRights(anInfo.Reference) & QuanoLix.AlfaRights.DELETE) == 0)
+                        if ((this.Cntx.RightsManager.GetInstanceRights(anInfo.Reference) & AccessRights.Delete) == 0)
                         {
                             throw new QuanoLix.AlfaSolutionException(SolTr.Translate("You do not have the access permissions required to edit the selected object."));
                         }

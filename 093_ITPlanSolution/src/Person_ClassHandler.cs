@@ -70,7 +70,7 @@ namespace ITPlanSolution
         /// Asks for confirmation only for AnonymizeUser, and only when anonymization will also
         /// change meta-model objects; every other case returns no message.
         /// </summary>
-        public override (bool displayConfirmationMessage, string confirmationMessage) EvaluateClassOperationConfirmMessage(ClassOperationStartInfo startInfo)
+        public override (bool withConfirm, string messageText) EvaluateClassOperationConfirmMessage(ClassOperationStartInfo startInfo)
         {
             if (startInfo.Operation.Name == CLSOPER_ANONYMIZEUSER)
             {

@@ -13,7 +13,7 @@ using System.Threading;
 
 namespace ITPlanSolution
 {
-    public class ReferenceDataManager : AlfaRestClient
+    public partial class ReferenceDataManager : AlfaRestClient
     {
         // members
         IAlfaContext cntx;

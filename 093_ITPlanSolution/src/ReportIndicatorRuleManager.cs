@@ -322,9 +322,9 @@ namespace ITPlanSolution
         private void GetRuleIconsOrPictures(ReportIndicatorRule aRule,AlfaDataSet ds,AlfaPOLegend aLegend)
         {
             bool isIcon = aRule.Type == ReportIndicatorRule.RuleType.IconQuery;
-            if (StringExtensions.IsEmptyOrNull(aRule.ObjectColumn) || 
-                (isIcon && StringExtensions.IsEmptyOrNull(aRule.IconColumn)) || 
-                (!isIcon && StringExtensions.IsEmptyOrNull(aRule.PictureColumn)))
+            if (QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(aRule.ObjectColumn) || 
+                (isIcon && QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(aRule.IconColumn)) || 
+                (!isIcon && QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(aRule.PictureColumn)))
                 return;
 
             // A PictureFactory is created only for picture rules and is disposed in finally, even

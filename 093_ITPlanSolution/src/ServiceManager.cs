@@ -10,9 +10,7 @@ using FlexCel.Core;
 using System.Xml;
 using System.Text;
 using System.Collections;
-using Syncfusion.OfficeChart;
 using Syncfusion.XlsIO;
-using Syncfusion.Drawing;
 
 namespace ITPlanSolution
 {
@@ -461,7 +459,7 @@ namespace ITPlanSolution
 						// when that name is non-empty. For example, "Server" with "Web" gives
 						// "Server:Web", and "Server" with no name gives "Server".
 						string key = substereo.ClassName;
-						if (!StringExtensions.IsEmptyOrNull(substereo.Name))
+						if (!QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(substereo.Name))
 						{
 							key = key + ":" + substereo.Name;
 						}

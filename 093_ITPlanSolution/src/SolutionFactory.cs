@@ -8,7 +8,7 @@ namespace ITPlanSolution
     ///<summary>
     /// Use this class to instantiate your custom function managers.
     ///</summary>
-    public class SolutionFactory
+    public partial class SolutionFactory
     {
         public static string DefaultSolutionAssembly = "ITPlan";
 

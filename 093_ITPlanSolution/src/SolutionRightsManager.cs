@@ -245,7 +245,7 @@ namespace ITPlanSolution
                     AlfaRefArray aRefs = new AlfaRefArray(kvpair.Value);
 
                     // Use multiple temporary tables
-                    sb = Cntx.ModelSource.DB.GetTemporaryTableQuery(TempTableName, aRefs);
+                    sb = Cntx.ModelSource.DB.GetTemporaryTableQuery(aRefs).Item2;
 
                     AlfaPersonProxyArray aAssignmentTypeGroups = aRightsManager.Proxies.Get(AlfaPersonProxy.Categories.RightsManagement, aObjectClass, true);
                     if (aAssignmentTypeGroups.Count > 0) {
@@ -256,7 +256,7 @@ namespace ITPlanSolution
                         var refsTempTable = TempTableName + "_" + aObjectClass;
                         //create another temporary table for users
 
-                        sb.AppendLine($"{Cntx.ModelSource.DB.GetTemporaryTableQuery(refsTempTable, aAssignmentTypePersons)}");
+                        sb.AppendLine($"{Cntx.ModelSource.DB.GetTemporaryTableQuery(aAssignmentTypePersons, refsTempTable.Substring(1)).Item2}");
                         sb.AppendLine(
                             " SELECT ASSIGNMENT.REFSTR, ASSIGNMENT.BELONGSTO" +
                            " FROM ASSIGNMENT " +

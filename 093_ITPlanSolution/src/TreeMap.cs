@@ -380,7 +380,7 @@ namespace ITPlanSolution
                 throw new AlfaSolutionException(SolTr.Translate("The limit of subordinate levels in the hierarchy has been reached."));
             
             int pictureColIndex = -1;
-            if (StringExtensions.HasContent(reportDef.PictureColumn))
+            if (QuanoLix.Utilities.StringExtensions.HasContent(reportDef.PictureColumn))
                 pictureColIndex = ds.GetColIndex(reportDef.PictureColumn);
             int[] ignoreColumns = { pictureColIndex };
 
@@ -509,7 +509,7 @@ namespace ITPlanSolution
 			int i = aStartPos;
 
 			int pictureColIndex = -1;
-			if (StringExtensions.HasContent(reportDef.PictureColumn))
+			if (QuanoLix.Utilities.StringExtensions.HasContent(reportDef.PictureColumn))
 				pictureColIndex = ds.GetColIndex(reportDef.PictureColumn);
 			int[] ignoreColumns = {pictureColIndex};
 
@@ -597,7 +597,7 @@ namespace ITPlanSolution
 
 			int i = aStartPos;
 			int pictureColIndex = -1;
-			if (StringExtensions.HasContent(reportDef.PictureColumn))
+			if (QuanoLix.Utilities.StringExtensions.HasContent(reportDef.PictureColumn))
 				pictureColIndex = ds.GetColIndex(reportDef.PictureColumn);
 
 			while (i < ds.Count)

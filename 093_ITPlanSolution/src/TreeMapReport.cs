@@ -865,10 +865,10 @@ namespace ITPlanSolution
             TreeMapReportDef def = new TreeMapReportDef();
             def.ReadXml(diagramControlDef.XmlDef);
 
-            if (def.IsRectangularTreeMap && !StringExtensions.IsEmptyOrNull(def.SizeLegendText))
+            if (def.IsRectangularTreeMap && !QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(def.SizeLegendText))
                 res.Add(def.SizeLegendText);
             // Color rule names come before size rule names, and empty names are left out.
-            var namesToTranslate = def.ColorRules.Cast<INameable>().Concat(def.SizeRules.Cast<INameable>()).Select(no => no.Name).Where(n => !StringExtensions.IsEmptyOrNull(n)).ToList();
+            var namesToTranslate = def.ColorRules.Cast<INameable>().Concat(def.SizeRules.Cast<INameable>()).Select(no => no.Name).Where(n => !QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(n)).ToList();
             foreach (var n in namesToTranslate)
                 res.Add(n);
             try
@@ -1232,7 +1232,7 @@ namespace ITPlanSolution
 
             // Adds a size legend entry only for rectangular layouts that have a size legend text,
             // because those layouts encode value as area.
-            if (reportDef.IsRectangularTreeMap && !StringExtensions.IsEmptyOrNull(reportDef.SizeLegendText))
+            if (reportDef.IsRectangularTreeMap && !QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(reportDef.SizeLegendText))
             {
                 var group = legend.CreateGroup(SolTr.Translate("Size"));
                 group.CreateRectangle(Tr.TranslateMM(reportDef.SizeLegendText)).DrawBorder = true;

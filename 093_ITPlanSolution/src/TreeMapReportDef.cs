@@ -958,7 +958,7 @@ protected bool bShowIndicator = true;
         writer.WriteAttributeString("VIEWCOL", viewColumn);
       if (tooltipColumn != "") 
         writer.WriteAttributeString("TOOLTIPCOL", tooltipColumn);
-      if (StringExtensions.HasContent(PictureColumn)) { 
+      if (QuanoLix.Utilities.StringExtensions.HasContent(PictureColumn)) { 
           writer.WriteAttributeString(nameof(PictureColumn), PictureColumn);
       }
 

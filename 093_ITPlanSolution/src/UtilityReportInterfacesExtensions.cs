@@ -16,7 +16,7 @@ namespace ITPlanSolution
 		internal static void AddQuery(this QueryInfoObject aQueryInfoObj, string aQuery, string aQueryName = null)
 		{
 			string query = (aQuery ?? string.Empty).Trim();
-			if (StringExtensions.HasContent(query))
+			if (QuanoLix.Utilities.StringExtensions.HasContent(query))
 			{
 				aQueryInfoObj.AddChildInfo(new QueryInfo
 				{
@@ -42,7 +42,7 @@ namespace ITPlanSolution
 			string queryText = (aQueryText ?? string.Empty).Trim();
 			string instructions = (anInstructions ?? string.Empty).Trim();
 
-			if (StringExtensions.IsEmptyOrNull(instructions))
+			if (QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(instructions))
 				return queryText;
 
 			if (!AlfaSqlParser.IsAQL(queryText))

@@ -10,7 +10,6 @@ using System.IO;
 using System.Xml;
 using Briritor.Extensions.Helpers;
 using System.Globalization;
-using Briritor.Extensions.AWSDataGetter.Extensions;
 using Briritor.Extensions.AWS.Exceptions;
 
 namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
@@ -95,7 +94,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                     using var response = ListTagsForResource(clusterARN);
                     // attributeIndex and nodeListName set where the tags go under the matching
                     // CacheCluster element in the saved response.
-                    AddTagsToResponse(response, entityElementName: "CacheCluster", entityIdElementName: "CacheClusterId", entityId: clusterId, nodeListName: "TagList", attributeIndex: 2, tagValuesTitle: "Tags");
+                    AddTagsToResponse(response, "CacheCluster", "CacheClusterId", clusterId, "TagList", 2, "Tags");
                 }
                 catch (AWSElastiCacheListTagsForResourceException ex)
                 {

@@ -6,7 +6,6 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
     using System.Xml;
 
     using QuanoLix;
-    using PrideRen.Utils;
 
     using Briritor.Extensions.AWSDataGetter.Data;
     using Briritor.Extensions.AWSDataGetter.Unmarshallers.RDS;
@@ -94,7 +93,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 while (request.Marker != null);
 
                 // The count covers every page collected in this region, not just the last one.
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), helper.DBInstances.Count, "RDS Instances", Region), LogWriter, AlfaLogEntryType.INFO);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(AWSDataGetter.Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), helper.DBInstances.Count, "RDS Instances", Region), LogWriter, AlfaLogEntryType.INFO);
 
                 return helper;
             }
@@ -132,7 +131,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 }
                 catch (AWSDBInstanceNotFoundException awsEx)
                 {
-                    FileHelper.WriteLogs(string.Format(CultureInfo.InvariantCulture, ExtensionsTr.Tr(Constants.Messages.Error.AWS_RDS_TAGS_ERROR), arn, Region, awsEx.Message), LogWriter, AlfaLogEntryType.WARNING);
+                    FileHelper.WriteLogs(string.Format(CultureInfo.InvariantCulture, ExtensionsTr.Tr(AWSDataGetter.Constants.Messages.Error.AWS_RDS_TAGS_ERROR), arn, Region, awsEx.Message), LogWriter, AlfaLogEntryType.WARNING);
                 }
             }
         }

@@ -3,7 +3,6 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
     using System;
 
     using QuanoLix;
-    using PrideRen.Utils;
 
     using Briritor.Extensions.AWSDataGetter.Data;
     using Briritor.Extensions.AWSDataGetter.Unmarshallers.Redshift;
@@ -87,7 +86,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 while (request.Marker != null);
 
                 // Logs the total number of clusters found in this region across all pages.
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), helper.Clusters.Count, "Redshift Clusters", Region), LogWriter, AlfaLogEntryType.INFO);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(AWSDataGetter.Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), helper.Clusters.Count, "Redshift Clusters", Region), LogWriter, AlfaLogEntryType.INFO);
 
                 return helper;
             }

@@ -4,7 +4,6 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
     using System.Collections.Generic;
 
     using QuanoLix;
-    using PrideRen.Utils;
 
     using Briritor.Extensions.AWSDataGetter.Data;
     using Briritor.Extensions.AWSDataGetter.Unmarshallers.Route53;
@@ -94,7 +93,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 while (request.Marker != null);
 
                 // Hosted zones are global, so this message has no region argument.
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS), helper.HostedZones.Count, "Route53 Hosted Zones"), LogWriter, AlfaLogEntryType.INFO);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(AWSDataGetter.Constants.Messages.Info.AWS_IMPORT_SUCCESS), helper.HostedZones.Count, "Route53 Hosted Zones"), LogWriter, AlfaLogEntryType.INFO);
 
                 return helper;
             }
@@ -155,7 +154,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 while (request.Marker != null || !string.IsNullOrEmpty(request.NextRecordName));
 
                 // Logs the total number of record sets collected for this zone over all pages.
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS), helper.ResourceRecordSets.Count, "Route53 Hosted Zones"), LogWriter, AlfaLogEntryType.INFO);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(AWSDataGetter.Constants.Messages.Info.AWS_IMPORT_SUCCESS), helper.ResourceRecordSets.Count, "Route53 Hosted Zones"), LogWriter, AlfaLogEntryType.INFO);
 
                 return helper;
             }

@@ -2,7 +2,6 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
 {
     using System.Collections.Generic;
 
-    using PrideRen.Utils;
 
     using Briritor.Extensions.AWSDataGetter.Data;
     using Briritor.Extensions.AWSDataGetter.Unmarshallers.S3;

@@ -4,7 +4,6 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
     using System.Collections.Generic;
 
     using QuanoLix;
-    using PrideRen.Utils;
 
     using Briritor.Extensions.AWSDataGetter.Data;
     using Briritor.Extensions.AWSDataGetter.Unmarshallers.SES;
@@ -93,7 +92,7 @@ namespace Briritor.Extensions.AWSDataGetter.DataGetterClients
                 while (request.NextToken != null);
 
                 // Logs the number of identities collected in this region over all pages.
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), helper.Identities.Count, "SES Identities", Region), LogWriter, AlfaLogEntryType.INFO);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(AWSDataGetter.Constants.Messages.Info.AWS_IMPORT_SUCCESS_FOR_REGION), helper.Identities.Count, "SES Identities", Region), LogWriter, AlfaLogEntryType.INFO);
 
                 return helper;
             }

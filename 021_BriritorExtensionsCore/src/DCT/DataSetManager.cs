@@ -167,35 +167,35 @@ namespace Briritor.Extensions.Core.DCT
            // For indicator types, the Name header combines two translated labels, for example
            // "Evaluation Type Name: Indicator Type Name".
            pPropertyDs.GetColInfo("Name").ShowName = ExtensionsTr.Tr(ExtensionsTr.Translate("Evaluation Type Name", false)) + ": " + ExtensionsTr.Tr(ExtensionsTr.Translate("Indicator Type Name", false));
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.Property).IsVisible = false;
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.ReplaceOnDataLoad).IsVisible = false;
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.PropertyDetails).IsVisible = false;
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.AllowAdhocCreation).IsVisible = false;
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.ReferenceClassFilter).IsVisible = false;
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.ReferenceClassFilterType).IsVisible = false;
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.ReferenceClassStereotype).IsVisible = false;
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.PropertyType).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.Property.Index).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.ReplaceOnDataLoad.Index).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.PropertyDetails.Index).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.AllowAdhocCreation.Index).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.ReferenceClassFilter.Index).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.ReferenceClassFilterType.Index).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.ReferenceClassStereotype.Index).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.PropertyType.Index).IsVisible = false;
            break;
          case "pRoleType":
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.Property).IsVisible = false;
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.PropertyType).IsVisible = false;
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.ReferenceClassFilterType).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.Property.Index).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.PropertyType.Index).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.ReferenceClassFilterType.Index).IsVisible = false;
            // Role types keep ReplaceOnDataLoad editable while PropertyDetails is made read-only.
            lReplaceOnLoadDesc.ReadOnly = false; //due to 20824 will not be disable this property for role type
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.PropertyDetails).ReadOnly = true;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.PropertyDetails.Index).ReadOnly = true;
            break;
          case "pLifeCycle":
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.ReplaceOnDataLoad).IsVisible = false;
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.AllowAdhocCreation).IsVisible = false;
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.PropertyDetails).IsVisible = false;
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.ReferenceClassFilter).IsVisible = false;
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.ReferenceClassFilterType).IsVisible = false;
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.ReferenceClassStereotype).IsVisible = false;
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.PropertyType).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.ReplaceOnDataLoad.Index).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.AllowAdhocCreation.Index).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.PropertyDetails.Index).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.ReferenceClassFilter.Index).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.ReferenceClassFilterType.Index).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.ReferenceClassStereotype.Index).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.PropertyType.Index).IsVisible = false;
            break;
          case "pCostClassProperties":
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.ReplaceOnDataLoad).IsVisible = false;
-           pPropertyDs.Info.GetColInfo((int)DCTPropertyDataSetColumn.AllowAdhocCreation).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.ReplaceOnDataLoad.Index).IsVisible = false;
+           pPropertyDs.Info.GetColInfo(DCTPropertyDataSetColumn.AllowAdhocCreation.Index).IsVisible = false;
            break;
          case "pGenericAttr":
            // This case looks up columns by name rather than by enum cast, so it does not depend on
@@ -229,9 +229,9 @@ namespace Briritor.Extensions.Core.DCT
       pHelpDS.Info = new AlfaDataSetInfo();
       // Here the enum values serve as column indexes, so DCTHelpDataSetColumn must follow the
       // column order PropertyName, Description, Mandatory.
-      pHelpDS.Info.CreateColInfo(ExtensionsTr.Tr(DCTHelpDataSetColumn.PropertyName.Header, pCulture.LCID), (int)DCTHelpDataSetColumn.PropertyName);
-      pHelpDS.Info.CreateColInfo(ExtensionsTr.Tr(DCTHelpDataSetColumn.Description.Header, pCulture.LCID), (int)DCTHelpDataSetColumn.Description);
-      pHelpDS.Info.CreateColInfo(ExtensionsTr.Tr(DCTHelpDataSetColumn.Mandatory.Header, pCulture.LCID), (int)DCTHelpDataSetColumn.Mandatory);
+      pHelpDS.Info.CreateColInfo(ExtensionsTr.Tr(DCTHelpDataSetColumn.PropertyName.Header, pCulture.LCID), DCTHelpDataSetColumn.PropertyName.Index);
+      pHelpDS.Info.CreateColInfo(ExtensionsTr.Tr(DCTHelpDataSetColumn.Description.Header, pCulture.LCID), DCTHelpDataSetColumn.Description.Index);
+      pHelpDS.Info.CreateColInfo(ExtensionsTr.Tr(DCTHelpDataSetColumn.Mandatory.Header, pCulture.LCID), DCTHelpDataSetColumn.Mandatory.Index);
       // The data set name identifies this table, for example when it is written to a template.
       pHelpDS.Name = "Help";
       return pHelpDS;

@@ -16,12 +16,10 @@ using Microsoft.Owin.Security;
 
 using SolnoLor.Code;
 using PrideRen.Html;
-using AlfaCore.AutomatedHelp;
+using static AlfaCore.AutomatedHelp;
 using System.Web.UI.HtmlControls;
 using System.Security.Policy;
-using AlfaCore.ImportExport;
 using System.IO;
-using TelbeVo.EmailSender;
 using System.Web.UI.WebControls;
 
 namespace SolnoLor.Common
@@ -773,7 +771,7 @@ namespace SolnoLor.Common
 			{
 				try
 				{
-					AppBookMarkArray arBms = App.CreateBookmark_50();
+					AppBookMarkArray arBms = App.CreateBookmark();
 					var arLinks = App.CreateBookmarkLinks(arBms);
 					for (int i = 0; i < arLinks.Count; i++)
 					{
@@ -1060,7 +1058,7 @@ namespace SolnoLor.Common
 
 			// Font and color on #mainbody are marked !important, so that scheme colors win over
 			// static stylesheets.
-			String strCss = Environment.NewLine + "#mainbody { color:" + ColorTranslator.ToHtml(GuiScheme.AppFontColor) + " !important;font-family:" + WebUtils.GetFontFamilyStyleString(GuiScheme, AlfaRunTimeEnv.ModelSource.Alias.ServerOptions.AllowRuntimeFonts) + " !important;}" + Environment.NewLine;
+			String strCss = Environment.NewLine + "#mainbody { color:" + ColorTranslator.ToHtml(GuiScheme.AppFontColor) + " !important;font-family:" + GuiScheme.GetFontFamilyStyleString(AlfaRunTimeEnv.ModelSource.Alias.ServerOptions.AllowRuntimeFonts) + " !important;}" + Environment.NewLine;
 			if (bIsRTL)
 			{
 				strCss += Environment.NewLine + "::-webkit-input-placeholder { direction: rtl; }" + Environment.NewLine;
@@ -1483,7 +1481,7 @@ namespace SolnoLor.Common
 
 
 			strCss += Environment.NewLine + ".dx-theme-generic-typography, .dx-theme-generic-typography input, .dx-theme-generic-typography textarea, .dx-widget, .dx-widget input, .dx-widget textarea, .dx-field, .dx-field input, .dx-field textarea, .dx-overlay-wrapper, .dx-overlay-wrapper input, .dx-overlay-wrapper textarea, .dx-menu-base, .dx-menu-base input, .dx-menu-base textarea, .dx-datagrid-column-chooser input, .dx-datagrid-column-chooser textarea, .dx-treelist-column-chooser, .dx-treelist-column-chooser input, .dx-treelist-column-chooser textarea, .dx-pivotgrid .dx-ie .dx-pivotgrid-fields-area input, .dx-pivotgrid .dx-ie .dx-pivotgrid-fields-area, .dx-pivotgrid .dx-ie .dx-pivotgrid-fields-area textarea" + Environment.NewLine +
-				"{ font-family: " + WebUtils.GetFontFamilyStyleString(GuiScheme, AlfaRunTimeEnv.ModelSource.Alias.ServerOptions.AllowRuntimeFonts)+ "; }";
+				"{ font-family: " + GuiScheme.GetFontFamilyStyleString(AlfaRunTimeEnv.ModelSource.Alias.ServerOptions.AllowRuntimeFonts)+ "; }";
 			
 			strCss += Environment.NewLine + ".dx-htmleditor.dx-htmleditor-outlined"+" {" +Environment.NewLine+
 				"border-radius: 0px;" + Environment.NewLine +"}"+ Environment.NewLine;

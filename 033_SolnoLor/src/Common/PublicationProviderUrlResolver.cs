@@ -62,7 +62,7 @@ namespace SolnoLor.Common
       }
     }
 
-    public (string physicalFilePath, string contentType) GetPhysicalFileDownloadProps(string anUrl)
+    public (string physicalFilePath, string aliasFileName) GetPhysicalFileDownloadProps(string anUrl)
     {
       var uri = new Uri(anUrl);
       var relPath = uri.AbsolutePath;

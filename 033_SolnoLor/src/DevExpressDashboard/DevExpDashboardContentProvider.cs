@@ -74,7 +74,7 @@ namespace SolnoLor.DevExpressDashboard
         /// </summary>
         public void InitFromRequestUrl()
         {
-            NameValueCollection ps = WebUtils.GetUrlParams(context.Url);
+            NameValueCollection ps = WebUtils.GetUrlParams(context.Url.Query);
             string ss = ps["ss"];
             _presentationObjectId = ps["po"];
             InitSubsessionInternal(ss, 0, null, null);

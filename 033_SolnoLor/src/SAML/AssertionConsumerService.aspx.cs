@@ -70,7 +70,7 @@ namespace SolnoLor.SAML
             {
                 LogHelper.WriteError(LogSubjects.SSO, "AssertionConsumerService, User Session ID : " + sessionIdSAML + ", SAML Exception " + exInner.Message, exInner);
                 AlfaException exTmp = new AlfaException(ErrorCode.SolutionError, Tr.Translate("Error in communication with SSO system, see log for detailed message"));
-                SystemError.RedirectToErrorPage(Response, exTmp);
+                SystemError.RedirectToErrorPage(Response, exTmp, true);
                 return;
             }
             catch (System.Threading.ThreadAbortException exAbort)
@@ -82,7 +82,7 @@ namespace SolnoLor.SAML
             {
                 LogHelper.WriteError(LogSubjects.SSO, "AssertionConsumerService, User Session ID : " + sessionIdSAML + ", " + exOuter.Message, exOuter);
                 AlfaException exTmp = new AlfaException(ErrorCode.SolutionError, Tr.Translate("General Error in communication with SSO system, see log for detailed message"));
-                SystemError.RedirectToErrorPage(Response, exTmp);
+                SystemError.RedirectToErrorPage(Response, exTmp, true);
                 return;
             }
             if (!string.IsNullOrWhiteSpace(sUserName))
@@ -174,7 +174,7 @@ namespace SolnoLor.SAML
             {
                 LogHelper.WriteError(LogSubjects.SSO, "SSO, User Session ID : " + sessionIdSAML + ", UserName is empty");
                 AlfaException exTmp = new AlfaLoginException(ErrorCode.LoginError, Tr.Translate("SSO UserName is empty."), "");
-                SystemError.RedirectToErrorPage(Response, exTmp);
+                SystemError.RedirectToErrorPage(Response, exTmp, true);
             }
         }
     }

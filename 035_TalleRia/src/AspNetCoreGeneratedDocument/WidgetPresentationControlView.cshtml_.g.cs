@@ -132,7 +132,6 @@ using MibeNor.Model.Response.AlfaControlModels;
 #nullable disable
 #nullable restore
 #line 10 "TalleRia\Views\ControlViews\_ViewImports.cshtml"
-using TalleRia.Helpers;
 
 #line default
 #line hidden
@@ -146,7 +145,6 @@ using TalleRia.Support;
 #nullable disable
 #nullable restore
 #line 12 "TalleRia\Views\ControlViews\_ViewImports.cshtml"
-using TalleRia.TextLocalization;
 
 #line default
 #line hidden
@@ -222,14 +220,12 @@ using MibeNor.Model.Response.AlfaControlModels;
 #nullable disable
 #nullable restore
 #line 23 "TalleRia\Views\ControlViews\_ViewImports.cshtml"
-using MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.DataGrid;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 24 "TalleRia\Views\ControlViews\_ViewImports.cshtml"
-using TalleRia.ControlViewModelConverters;
 
 #line default
 #line hidden
@@ -277,7 +273,7 @@ using Microsoft.Extensions.Primitives;
     }
 
     string styleString = exactCotnrolStyleConverter.CreateStyleString(lModel.Style);
-    string positionStyleString = ccHelper.CreateStyleString(lModel.Rectangle);
+    string positionStyleString = ccHelper.CreateStyleString(lModel.Rectangle, new());
     compositionState.SetNewMode((ElementsPositioningTypes)"absolute");
     string markerSizeStr = lModel.MarkerSize.ToString(System.Globalization.CultureInfo.InvariantCulture);
     string markerColor = lModel.MarkerColor;

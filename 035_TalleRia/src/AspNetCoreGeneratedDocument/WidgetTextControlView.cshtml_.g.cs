@@ -125,7 +125,6 @@ using MibeNor.Model.Response.AlfaControlModels;
 #nullable disable
 #nullable restore
 #line 10 "TalleRia\Views\ControlViews\_ViewImports.cshtml"
-using TalleRia.Helpers;
 
 #line default
 #line hidden
@@ -139,7 +138,6 @@ using TalleRia.Support;
 #nullable disable
 #nullable restore
 #line 12 "TalleRia\Views\ControlViews\_ViewImports.cshtml"
-using TalleRia.TextLocalization;
 
 #line default
 #line hidden
@@ -215,14 +213,12 @@ using MibeNor.Model.Response.AlfaControlModels;
 #nullable disable
 #nullable restore
 #line 23 "TalleRia\Views\ControlViews\_ViewImports.cshtml"
-using MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.DataGrid;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 24 "TalleRia\Views\ControlViews\_ViewImports.cshtml"
-using TalleRia.ControlViewModelConverters;
 
 #line default
 #line hidden
@@ -270,7 +266,7 @@ using Microsoft.Extensions.Primitives;
     }
 
     string styleString = exactCotnrolStyleConverter.CreateStyleString(lModel.Style, true);
-    string positionStyleString = ccHelper.CreateStyleString(lModel.Rectangle);
+    string positionStyleString = ccHelper.CreateStyleString(lModel.Rectangle, new());
     string? mainDivClass = lModel.IsInteractive ? "widget_active" : null;
     string? mainDivTooltip = lModel.IsInteractive ? lModel.Tooltip : null;
 

@@ -45,7 +45,6 @@ using TalleRia.Support;
 #nullable disable
 #nullable restore
 #line 5 "TalleRia\ControlViews\WordsCloudGraphicsView.cshtml"
-using TalleRia.Helpers;
 
 #line default
 #line hidden
@@ -119,7 +118,6 @@ using MibeNor.Model.Response.AlfaControlModels;
 #nullable disable
 #nullable restore
 #line 10 "TalleRia\Views\ControlViews\_ViewImports.cshtml"
-using TalleRia.Helpers;
 
 #line default
 #line hidden
@@ -133,7 +131,6 @@ using TalleRia.Support;
 #nullable disable
 #nullable restore
 #line 12 "TalleRia\Views\ControlViews\_ViewImports.cshtml"
-using TalleRia.TextLocalization;
 
 #line default
 #line hidden
@@ -209,14 +206,12 @@ using MibeNor.Model.Response.AlfaControlModels;
 #nullable disable
 #nullable restore
 #line 23 "TalleRia\Views\ControlViews\_ViewImports.cshtml"
-using MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.DataGrid;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 24 "TalleRia\Views\ControlViews\_ViewImports.cshtml"
-using TalleRia.ControlViewModelConverters;
 
 #line default
 #line hidden

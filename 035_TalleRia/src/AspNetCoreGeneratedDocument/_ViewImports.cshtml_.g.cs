@@ -70,7 +70,6 @@ using MibeNor.Model.Response.AlfaControlModels;
 #nullable disable
 #nullable restore
 #line 10 "TalleRia\Views\ControlViews\_ViewImports.cshtml"
-using TalleRia.Helpers;
 
 #line default
 #line hidden
@@ -84,7 +83,6 @@ using TalleRia.Support;
 #nullable disable
 #nullable restore
 #line 12 "TalleRia\Views\ControlViews\_ViewImports.cshtml"
-using TalleRia.TextLocalization;
 
 #line default
 #line hidden
@@ -160,14 +158,12 @@ using MibeNor.Model.Response.AlfaControlModels;
 #nullable disable
 #nullable restore
 #line 23 "TalleRia\Views\ControlViews\_ViewImports.cshtml"
-using MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.DataGrid;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
 #line 24 "TalleRia\Views\ControlViews\_ViewImports.cshtml"
-using TalleRia.ControlViewModelConverters;
 
 #line default
 #line hidden

@@ -41,7 +41,7 @@ namespace TalleRia.PresentationResponseConverters
             // Render the breadcrumb view and add it to the HTML
             // ---------------------------------------------------------------
 
-            var breadcrumbHtml = await _viewRenderer.RenderAsync("~/ControlViews/BreadcrumbView.cshtml", bc, isPartial: true);
+            var breadcrumbHtml = await _viewRenderer.RenderAsync("~/ControlViews/BreadcrumbView.cshtml", bc, partial: true);
 
             // The markup goes inside breadcrumb_div, and this id must match ContainerId below.
             var htmlBlock = new AlfaHtmlBlockClientModel

@@ -90,7 +90,7 @@ namespace TalleRia.PresentationResponseConverters
             };
             // This runs after Items is filled, so the common properties are applied to the
             // finished toolbar model.
-            this.SetCommonProps(result, presModel);
+            AlfaViewControlResponseCommonConverter.SetCommonProps(result, presModel);
 
             yield return result;
         }

@@ -64,7 +64,7 @@ namespace TalleRia.PresentationResponseConverters
                 },
                 Visible = true
             };
-            this.SetCommonProps(result, dqFindings);
+            AlfaViewControlResponseCommonConverter.SetCommonProps(result, dqFindings);
             yield return result;
         }
     }

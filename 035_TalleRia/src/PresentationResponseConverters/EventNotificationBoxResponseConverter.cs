@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TalleRia.AlfaComponentSystem.Configuration;
 using TalleRia.Models;
 using TalleRia.Models.ClientContentModels;
 using TalleRia.PresentationResponseConverters;

@@ -66,7 +66,7 @@ public class ExplorerTreeConverter :
                             ActiveStateEnabled = false,
                             Text = treeToolbarModel.ExpandAllText,
                             StylingMode = DevExtreme.AspNet.Mvc.ButtonStylingMode.Text,
-                            ElementAttr = new () { { "class", "explorer-button-expand-all" }, },
+                            ElementAttr = new Dictionary<string, string>() { { "class", "explorer-button-expand-all" }, },
                             ServerSidePresentationEventTypeName = treeModel.ExpandAllNodesPresentationEventType,
                         }
                     },
@@ -79,7 +79,7 @@ public class ExplorerTreeConverter :
                             ActiveStateEnabled = false,
                             Text = treeToolbarModel.CollapseAllText,
                             StylingMode = DevExtreme.AspNet.Mvc.ButtonStylingMode.Text,
-                            ElementAttr = new () { { "class", "explorer-button-collapse-all" }, },
+                            ElementAttr = new Dictionary<string, string>() { { "class", "explorer-button-collapse-all" }, },
                             ServerSidePresentationEventTypeName = treeModel.CollapseAllNodesPresentationEventType,
                         }
                     },
@@ -141,7 +141,7 @@ public class ExplorerTreeConverter :
                 ContainerId = treeToolbarModel.SearchToolID,
                 SearchToolbar = new ToolbarClientModel
                 {
-                    ElementAttr = new () { { "class", "explorer-search-bar" }, },
+                    ElementAttr = new Dictionary<string, string>() { { "class", "explorer-search-bar" }, },
                     Items =
                     [
                         new ToolbarItemTextInputClientModel

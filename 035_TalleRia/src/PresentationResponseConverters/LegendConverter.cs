@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using TalleRia.Models.ClientContentModels;
-using TalleRia.Models.ClientContentModels.StackContentModels;
 using MibeNor.Model.Response;
 
 namespace TalleRia.PresentationResponseConverters

@@ -64,7 +64,7 @@ public class MastHeadTextInputAutoCompleteResponseConverter : IModelElementConve
                 },
                 Key = "key"
             },
-            ElementAttr = new()
+            ElementAttr = new Dictionary<string, string>()
             {
                 { "id", mhTextIAC.Id },
                 { "data-id", mhTextIAC.CustomId },
@@ -101,7 +101,7 @@ public class MastHeadTextInputAutoCompleteResponseConverter : IModelElementConve
                     Visible = ctrl.Invisible ? false : null,
                     StylingMode = DevExtreme.AspNet.Mvc.ButtonStylingMode.Text,
                     Params = mhTextIAC.Params,
-                    ElementAttr = new()
+                    ElementAttr = new Dictionary<string, string>()
                     {
                         { "id", ctrl.Id }
                     }

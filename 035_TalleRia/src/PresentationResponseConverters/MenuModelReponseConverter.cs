@@ -54,7 +54,7 @@ namespace TalleRia.PresentationResponseConverters
                 Orientation = "horizontal",
                 Items = menuModel.Items != null ? await GetMenusWithSubMenusAsync(menuModel.Items).ToArrayAsync() : null,
                 Id = menuModel.Id,
-                ElementAttr = menuModel.Items !=null && menuModel.Items.Any()? new() { { "data-id", menuModel.Items[0]?.CustomId  } } : null,
+                ElementAttr = menuModel.Items !=null && menuModel.Items.Any()? new Dictionary<string, string>() { { "data-id", menuModel.Items[0]?.CustomId  } } : null,
             };
             // The items are already awaited above, so this only wraps the finished model; an empty
             // item list gives an empty array, a null list gives null Items and no data-id

@@ -145,10 +145,10 @@ namespace TalleRia.PresentationResponseConverters
                     if (ptb != null) ptb.Title=bgm.ChartModel?.Export?.FileName;
                     break;
                 case MibeNor.Model.Response.AlfaControlModels.Dataset.PresentationDatasetModel dsm:
-                    pocm=await _datasetConverter.Convert(dsm).FirstAsync();
+                    pocm=(PresentationObjectClientModelBase)await _datasetConverter.Convert(dsm).FirstAsync();
                     break;
                 case MibeNor.Model.Response.AlfaControlModels.Diagram.PresentationDiagramModel dm:
-                    pocm=await _diagramConverter.Convert(dm).FirstAsync();
+                    pocm=(PresentationObjectClientModelBase)await _diagramConverter.Convert(dm).FirstAsync();
                     break;
                 case MibeNor.Model.Response.AlfaControlModels.Matrix.PresentationMatrixModel mm:
                     pocm = MatrixModelConverter.Convert(mm);
@@ -156,16 +156,16 @@ namespace TalleRia.PresentationResponseConverters
                 case MibeNor.Model.Response.PresentationExplorerModel em:
                     // Resolved per call from the service provider rather than injected, since this
                     // converter depends on other converters through direct injection.
-                    pocm= await _serviceProvider.GetRequiredService<IPresentationModelToClientModelConverter<MibeNor.Model.Response.PresentationExplorerModel>>().Convert(em).FirstAsync();
+                    pocm= (PresentationObjectClientModelBase)await _serviceProvider.GetRequiredService<IPresentationModelToClientModelConverter<MibeNor.Model.Response.PresentationExplorerModel>>().Convert(em).FirstAsync();
                     break;
                 case MibeNor.Model.Response.AlfaControlModels.PropertyGrid.PropertyGridModel pgm:
-                    pocm = await _propertyGridConverter.Convert(pgm).FirstAsync();
+                    pocm = (PresentationObjectClientModelBase)await _propertyGridConverter.Convert(pgm).FirstAsync();
                     break;
                 case MibeNor.Model.Response.PortfolioGraphicsModel portm:
-                    pocm = await _portfolioConverter.Convert(portm).FirstAsync();
+                    pocm = (PresentationObjectClientModelBase)await _portfolioConverter.Convert(portm).FirstAsync();
                     break;
                 case MibeNor.Model.Response.WordsCloudGraphicsModel wordscloudm:
-                    pocm = await _wordscloudConverter.Convert(wordscloudm).FirstAsync();
+                    pocm = (PresentationObjectClientModelBase)await _wordscloudConverter.Convert(wordscloudm).FirstAsync();
                     if (ptb != null)
                     {
                         // Overwrites any title the toolbar converter set; a missing ControlData
@@ -189,10 +189,10 @@ namespace TalleRia.PresentationResponseConverters
                     break;
                 case MibeNor.Model.Response.AlfaControlModels.TreeDiagram.PresentationTreeDiagramModel ptm:
                     // Resolved from the service provider at call time like the explorer converter.
-                    pocm = await _serviceProvider.GetRequiredService<PresentationTreeDiagramModelConverter>().Convert(ptm).FirstAsync();
+                    pocm = (PresentationObjectClientModelBase)await _serviceProvider.GetRequiredService<PresentationTreeDiagramModelConverter>().Convert(ptm).FirstAsync();
                     break;
                 case MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.Widget.AdaptiveCardWidgetControlModel awm:
-                    pocm = await _adaptiveCardConverter.Convert(awm).FirstAsync();
+                    pocm = (PresentationObjectClientModelBase)await _adaptiveCardConverter.Convert(awm).FirstAsync();
                     if (ptb != null)
                     {
                         // Title and graphics type of the card replace whatever the toolbar
@@ -205,7 +205,7 @@ namespace TalleRia.PresentationResponseConverters
                     pocm = _htmlViewConverter.Convert(hvm);
                     break;
                 case DevExpDashboardModel dbm:
-                    pocm = await _dashboardConverter.Convert(dbm).FirstAsync();
+                    pocm = (PresentationObjectClientModelBase)await _dashboardConverter.Convert(dbm).FirstAsync();
                     break;
                 case LegacyDataTableModel ldm:
                     pocm=_legacyDataTableModelConverter.Convert(ldm);

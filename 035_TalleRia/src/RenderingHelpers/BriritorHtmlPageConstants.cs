@@ -1,5 +1,4 @@
 using TalleRia.Models;
-using TalleRia.Models.ClientContentModels.ClientEvents;
 using Microsoft.AspNetCore.Html;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ViewFeatures;

@@ -3,7 +3,6 @@ using MibeNor.Model.Request;
 using MibeNor.Model.Response;
 using MibeNor.Model.Response.FormattedText;
 using TalleRia.Models;
-using TalleRia.Models.ClientContentModels.Support;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,7 +31,7 @@ namespace TalleRia.Support
         /// </summary>
         public string GetPositioningStyle()
         {
-            if (_compositionState.PositioningMode == ElementsPositioningTypes.absolute) return $"position:absolute";
+            if (_compositionState.PositioningMode == ElementsPositioningTypes.Absolute) return $"position:absolute";
             return $"position:relative;"; //default
         }
 
@@ -85,7 +84,7 @@ namespace TalleRia.Support
             string width() => rect.Width < 0 ? string.Empty : "width:" + toCssStr(rect.Width);
             string height() => rect.Height < 0 ? string.Empty : "height:" + toCssStr(rect.Height);
 
-            if (_compositionState.PositioningMode == ElementsPositioningTypes.absolute)
+            if (_compositionState.PositioningMode == ElementsPositioningTypes.Absolute)
             {
                 List<string> css = new (5) { "position:absolute" };
 

@@ -24,7 +24,7 @@ namespace TalleRia.Support
     /// <summary>
     /// The default mode is absolute.
     /// </summary>
-    public ElementsPositioningTypes PositioningMode { get; set; } = ElementsPositioningTypes.absolute;
+    public ElementsPositioningTypes PositioningMode { get; set; } = ElementsPositioningTypes.Absolute;
 
     public ViewCompositionState(MediaInfoAccessor mediaInfoAccessor)
     {

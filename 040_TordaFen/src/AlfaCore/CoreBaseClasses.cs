@@ -57,7 +57,7 @@ namespace AlfaCore
         AlfaRightsManager RightsManager { get; }
         AlfaReleaseStatusManager ReleaseStatusManager { get; }
         AlfaCustomUnitManager CustomUnitManager { get; }
-        IAlfaLogWriter LogWriter { get; }
+        IAlfaLogWriter LogWriter { get; set; }
 
         AlfaModelSource ModelSource { get; }
 

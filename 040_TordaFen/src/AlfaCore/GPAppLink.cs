@@ -9,7 +9,7 @@ namespace AlfaCore
     /// A link into the application: it opens a business function, a report, a graphic, object or
     /// workbench view (on a base object), chosen by AppLinkType.
     /// </summary>
-    public class GPAppLink : GPTopicLink
+    public partial class GPAppLink : GPTopicLink
     {
         private GPAppLinkType appLinkType = GPAppLinkType.BusinessFunction;
         private string businessFunction = "";

@@ -8,7 +8,7 @@ namespace AlfaCore
     /// A link to a web address outside the application. A relative url is resolved against the
     /// address of the application.
     /// </summary>
-    public class GPExternalLink : GPTopicLink
+    public partial class GPExternalLink : GPTopicLink
     {
         private string url = "";
         private bool bRelative;

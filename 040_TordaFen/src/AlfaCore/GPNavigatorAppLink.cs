@@ -3,7 +3,7 @@ namespace AlfaCore
     /// <summary>
     /// An application link placed directly in a guide page navigator (beside the navigator items).
     /// </summary>
-    public class GPNavigatorAppLink : GPAppLink
+    public partial class GPNavigatorAppLink : GPAppLink
     {
         public GPNavigatorAppLink(GPProject aProject) : base(aProject)
         {

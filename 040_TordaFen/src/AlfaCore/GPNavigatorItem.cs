@@ -8,7 +8,7 @@ namespace AlfaCore
     /// shown when it is selected. The topics themselves live in the project's AllTopics
     /// container; the item only refers to them (and counts as one of their users).
     /// </summary>
-    public class GPNavigatorItem : GPLink, ITopicsParent
+    public partial class GPNavigatorItem : GPLink, ITopicsParent
     {
         private const string TopicRefXmlTagName = "topicRef";
 

@@ -4,7 +4,7 @@ namespace AlfaCore
     /// An application link shown in the personal info topic of a guide pages project (the user's
     /// personal page).
     /// </summary>
-    public class GPPersonalInfoLink : GPAppLink
+    public partial class GPPersonalInfoLink : GPAppLink
     {
         public GPPersonalInfoLink(GPProject aProject) : base(aProject)
         {

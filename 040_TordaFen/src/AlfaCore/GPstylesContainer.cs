@@ -5,7 +5,7 @@ namespace AlfaCore
     /// <summary>
     /// The styles of a guide pages project.
     /// </summary>
-    public class GPstylesContainer
+    public partial class GPstylesContainer
     {
         private readonly GPProject project;
         private readonly GPStyleArray styles = new GPStyleArray();

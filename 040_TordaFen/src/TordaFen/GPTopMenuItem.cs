@@ -9,7 +9,7 @@ namespace AlfaCore
 	/// A top menu entry. A top-level item belongs to a menu and has no parent. A sub-item has a
 	/// parent and no menu. Menus are only two levels deep: sub-items cannot have children.
 	/// </summary>
-	public class GPTopMenuItem : GPLink
+	public partial class GPTopMenuItem : GPLink
 	{
 		private GPTopMenuItem parent;
 		private GPTopMenu menu;

@@ -17,7 +17,7 @@ namespace AlfaCore
 	/// ordering all use only the name, so two users with the same name but different references
 	/// count as equal and collide in sets and dictionaries.
 	/// </summary>
-	public class AlfaUser: IComparable
+	public partial class AlfaUser: IComparable
 	{
 		private bool             bSysAdmin;
 		private bool             bMandateMaster;

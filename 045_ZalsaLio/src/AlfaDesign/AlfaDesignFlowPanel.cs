@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 
-using PrideRen.Controls;
 using PrideRen;
 
 namespace AlfaDesign

@@ -27,7 +27,7 @@ namespace AlfaDesign
                 QuanoLix.LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
             }
 
-            Margin = aCtrlDef.Style.Margin.ToWinPadding();
+            Margin = AlfaGui.ToWinPadding(aCtrlDef.Style.Margin);
         }
     }
 }

@@ -92,7 +92,7 @@ namespace AlfaDesign
 		protected override void AddActionBarButtons()
 		{
 			ToolStripDropDownButton newBtn = AddDropDownButton(ButtonOperation.New, Tr.Translate("New"), true, true);
-			ToolStripMenuItem newUser = AddDropDownItem(newBtn, Tr.Translate("Create System User..."), Tr.Translate("Create System User..."), true, true);
+			ToolStripMenuItem newUser = (ToolStripMenuItem)AddDropDownItem(newBtn, Tr.Translate("Create System User..."), Tr.Translate("Create System User..."), true, true);
 			newUser.Click += new EventHandler(this.OnCreateBtnClicked);
 
 			// Edit starts out disabled; OnEditBtnClicked reads SelectedIndexes[0] and needs at

@@ -10,12 +10,10 @@ using ConfigurationManager = System.Configuration.ConfigurationManager;
 
 using QuanoLix;
 using AlfaCore;
-using AlfaControls;
 using PrideRen;
 using BellaTra;
 using ZendeLin;
 using AlfaWin;
-using AlfaWin.UIThemes;
 
   public class AlfaStaticText : AlfaViewPanelControl{
 

@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 
 using QuanoLix;
-using QuanoLix.Gui;
 
 using PrideRen;
 
@@ -21,7 +20,7 @@ namespace AlfaDesign
         /// Workflow diagrams get their own control, kept fitted to the panel's width so the diagram
         /// follows resizing.
         /// </summary>
-        protected override PrideRen.AlfaDiagramControl CreateDiagramControl(AlfaDiagram aDiagram)
+        protected override AlfaDiagramControl CreateDiagramControl(AlfaDiagram aDiagram)
         {
             return new AlfaWorkflowDiagramControl(aDiagram, this.diagramRTE)
             {

@@ -13,7 +13,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
 
-using ADIF.Debugger;
 
 namespace AlfaDesign
 {

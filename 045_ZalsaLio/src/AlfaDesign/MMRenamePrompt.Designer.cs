@@ -1,8 +1,6 @@
 using System.Windows.Forms;
-using AlfaCore.Verification;
 using AlfaCore;
 using ZendeLin;
-using static ADIF_Debugger.AlfaDesignDiag;
 using BellaTra;
 
 namespace AlfaDesign

@@ -3,17 +3,9 @@
 using AlfaCore;
 
 using QuanoLix;
-using QuanoLix.ADAPT;
-using QuanoLix.ADM;
-using QuanoLix.ADMDescriptors;
-using QuanoLix.AlfaUnits;
-using QuanoLix.ControlSpecificDescription;
-using QuanoLix.OLC;
-using QuanoLix.OpResultControlling;
 using QuanoLix.Widgets;
 
 using BellaTra;
-using QuanoLix.SupportXml;
 using AlfaWin;
 using PrideRen;
 
@@ -29,7 +21,6 @@ using System.Threading;
 using System.Windows.Forms;
 using ADIF_Debugger;
 using Microsoft.VisualBasic.FileIO;
-using QuanoLix.Account;
 
 #endregion
 

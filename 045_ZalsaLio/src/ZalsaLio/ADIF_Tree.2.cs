@@ -6,9 +6,9 @@ using QuanoLix.Cryptography;
 using AlfaCore;
 using BellaTra;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
-  public partial class ADIF_Tree : ZalsaLioExplorer
+  public partial class ADIF_Tree : AlfaDesignExplorer
   {
     /// <summary>
     /// Pasting onto an import entry: an ImportEntry element replaces it after confirmation;

@@ -3,22 +3,18 @@ using System.Data;
 using System.Windows.Forms;
 using System.Xml;
 
-using ADIFFlow;
 using AlfaCore;
-using PrideRen.Pdm;
 using Microsoft.Data.SqlClient;
 
 using PrideRen;
-using PrideRen.Dialogs;
 using BellaTra;
 using QuanoLix;
 using ms = AlfaCore.ModelSource;
-using ADIF_ComTools.Properties;
 using System.Collections.Generic;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
-	public partial class ADIF_Tree : ZalsaLioExplorer 
+	public partial class ADIF_Tree : AlfaDesignExplorer 
 	{
 
 		//===========================================================================

@@ -15,9 +15,9 @@ using System.Xml;
 using Microsoft.Data.SqlClient;
 using System.Xml.Linq;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
-	public partial class ADIF_Tree : ZalsaLioExplorer
+	public partial class ADIF_Tree : AlfaDesignExplorer
 	{
 		//**********************************************
 		//                 Edit Scheme

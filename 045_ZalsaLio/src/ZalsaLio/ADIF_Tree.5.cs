@@ -19,9 +19,9 @@ using FlexCel.Core;
 using FlexCel.XlsAdapter;
 using ADIF_Debugger;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
-    public partial class ADIF_Tree : ZalsaLioExplorer
+    public partial class ADIF_Tree : AlfaDesignExplorer
     {
         #region ADIF import/export
 

@@ -5,7 +5,7 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.Design;
 using BellaTra;
-using ZalsaLioExpl;
+using AlfaDesignExpl;
 using ZendeLin;
 using AlfaWin;
 using AlfaCore.UIThemes;
@@ -21,9 +21,9 @@ using AlfaCore.IntegratedBusinessProcess;
 using AlfaCore.Application_Memory;
 using AlfaCore.Localization;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
-  public partial class ADIF_Tree : ZalsaLioExplorer
+  public partial class ADIF_Tree : AlfaDesignExplorer
   {
     public enum ImportFileType
     {
@@ -129,7 +129,7 @@ namespace ZalsaLio
 
   public class ADIF_DesignTreeManager : DesignTreeManager, IDisposable
   {
-    public ADIF_DesignTreeManager(AlfaModelSource aMS, ZalsaLioExplorer aTree) : base (aMS, aTree)
+    public ADIF_DesignTreeManager(AlfaModelSource aMS, AlfaDesignExplorer aTree) : base (aMS, aTree)
     {
     }
 

@@ -2,15 +2,15 @@ using System.Windows.Forms;
 using AlfaCore;
 using PrideRen;
 using ZendeLin;
-using ZalsaLio;
+using AlfaDesign;
 using QuanoLix;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	/// <summary>
 	/// Summary description for ADIF_Tree.
 	/// </summary>
-	public partial class ADIF_Tree : ZalsaLioExplorer
+	public partial class ADIF_Tree : AlfaDesignExplorer
 	{
 		/// <summary>
 		/// This recurses once per nesting level of sub-commands, so the sub-command structure must
@@ -222,7 +222,7 @@ namespace ZalsaLio
 			{
 				ADIF_ICommandContainer commandContainer = this.GetCurrentCommandContainer(aNode);
 				ADIF_SqlCommand  command = (ADIF_SqlCommand)aNode.Tag;
-				objDescr = new ADIF_SqlCommandDescriptor(propGrid as IAlfaPropertyGrid, command, commandContainer as IZalsaLioLightInfo);
+				objDescr = new ADIF_SqlCommandDescriptor(propGrid as IAlfaPropertyGrid, command, commandContainer as IAlfaDesignLightInfo);
 				propGrid.SelectedObject = objDescr;
 				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
@@ -267,7 +267,7 @@ namespace ZalsaLio
 			{
 				ADIF_ICommandContainer commandContainer = this.GetCurrentCommandContainer(aNode);
 				ADIF_CommandGroup  command = (ADIF_CommandGroup)aNode.Tag;
-				objDescr = new ADIF_CommandGroupDescriptor(propGrid as IAlfaPropertyGrid, command, commandContainer as IZalsaLioLightInfo);
+				objDescr = new ADIF_CommandGroupDescriptor(propGrid as IAlfaPropertyGrid, command, commandContainer as IAlfaDesignLightInfo);
 				propGrid.SelectedObject = objDescr;
 				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;

@@ -7,9 +7,9 @@ using PrideRen;
 using AlfaWin;
 using ZendeLin;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
-	public partial class ADIF_Tree : ZalsaLioExplorer
+	public partial class ADIF_Tree : AlfaDesignExplorer
 	{
 		private void DropAttributeNode(System.Windows.Forms.TreeNode aSrcNode, System.Windows.Forms.TreeNode aDestNode,
 																		System.Windows.Forms.DragEventArgs e)

@@ -9,9 +9,9 @@ using PrideRen;
 using System.Linq;
 using AlfaWin;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
-    public partial class ADIF_Tree: ZalsaLioExplorer
+    public partial class ADIF_Tree: AlfaDesignExplorer
     {
         public void OnNodeChanged(object sender, AlfaDEventArgs e)
         {

@@ -10,9 +10,9 @@ using BellaTra;
 using AlfaWin;
 using FlexCel.XlsAdapter;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
-	public partial class ADIF_Tree : ZalsaLioExplorer
+	public partial class ADIF_Tree : AlfaDesignExplorer
 	{
 		/// <summary>
 		/// Builds and shows a context menu that fits the kind of node under a right click. Other

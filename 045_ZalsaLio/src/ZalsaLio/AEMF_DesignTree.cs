@@ -1,4 +1,4 @@
-namespace ZalsaLio;
+namespace AlfaDesign;
 
 using QuanoLix;
 using QuanoLix.Utilities;
@@ -11,12 +11,12 @@ using System.Windows.Forms;
 using BellaTra;
 
 /// <summary>Design Tree - a panel listing the objects defined in the solution structure</summary>
-public class AEMF_DesignTree: ZalsaLioExplorer
+public class AEMF_DesignTree: AlfaDesignExplorer
 {
 	private System.ComponentModel.IContainer components;
 
 	/// <summary>TreeView constructor</summary>
-	public AEMF_DesignTree(BellaTra.ZalsaLioManager aDesignManager) : base(aDesignManager)
+	public AEMF_DesignTree(BellaTra.AlfaDesignManager aDesignManager) : base(aDesignManager)
 	{
 		//Additional form initializations
 		{

@@ -15,9 +15,9 @@ using System.Security.Permissions;
 using AlfaMainModels;
 
 using NetDraw = System.Drawing;
-using ZalsaLio.AlfaMainModels;
+using AlfaDesign.AlfaMainModels;
 
-namespace ZalsaLio;
+namespace AlfaDesign;
 
 public partial class AlfaDiagramControl : Panel, IPresentationPanel
 {
@@ -164,10 +164,10 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel
     /// </summary>
     protected void CmSetImage(object sender, EventArgs args)
     {
-        if (((ZalsaLioMenuItem)sender).Tag == null || !(((ZalsaLioMenuItem)sender).Tag is AlfaDiagramBitmap))
+        if (((AlfaDesignMenuItem)sender).Tag == null || !(((AlfaDesignMenuItem)sender).Tag is AlfaDiagramBitmap))
             return;
 
-        AlfaDiagramBitmap bitmapItem = (AlfaDiagramBitmap)((ZalsaLioMenuItem)sender).Tag;
+        AlfaDiagramBitmap bitmapItem = (AlfaDiagramBitmap)((AlfaDesignMenuItem)sender).Tag;
         // The ImagePath value is read before the image changes and again after, so the undo
         // command holds both the old and the new path.
         AlfaDiagramPropertyInfo info = new AlfaDiagramPropertyInfo(bitmapItem, "ImagePath");
@@ -312,7 +312,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel
     }
     protected void CeViewPropertiesView(ToolStripItem anItem)
     {
-        ((ZalsaLioMenuItem)anItem).Checked = diagramRTE.DesignManager.PropertyGrid.Visible;
+        ((AlfaDesignMenuItem)anItem).Checked = diagramRTE.DesignManager.PropertyGrid.Visible;
     }
 
     protected void CmPrint(object sender, EventArgs ev)

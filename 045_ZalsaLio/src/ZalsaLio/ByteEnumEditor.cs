@@ -7,7 +7,7 @@ using BellaTra;
 using ZendeLin;
 using QuanoLix;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// Drop-down property editor that shows one checkbox per flag value and rebuilds the value on

@@ -8,13 +8,13 @@ using System.IO;
 using System.Text.RegularExpressions;
 using AlfaCore;
 using QuanoLix;
-using ZalsaLio;
+using AlfaDesign;
 using PrideRen;
 using BellaTra;
 using AlfaWin;
 
 #endregion
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	public partial class ClassTreeManager : DesignTreeManager
 	{
@@ -412,13 +412,13 @@ namespace ZalsaLio
 			}
 			if (IsDesignMode == true)
 			{
-				entry.Enabled = node.Tag is IZalsaLioLightInfo || PROPERTIES.Equals(node.Tag) || KEYGROUP.Equals(node.Tag) || node.Tag is AlfaApiCulture || node.Tag is AlfaMMCulture || node.Tag is AlfaEnumItem;
+				entry.Enabled = node.Tag is IAlfaDesignLightInfo || PROPERTIES.Equals(node.Tag) || KEYGROUP.Equals(node.Tag) || node.Tag is AlfaApiCulture || node.Tag is AlfaMMCulture || node.Tag is AlfaEnumItem;
 			}
 			else if (IsDesignLightMode == true)
 			{
-				if (node.Tag is IZalsaLioLightInfo)
+				if (node.Tag is IAlfaDesignLightInfo)
 				{
-					entry.Enabled = ((IZalsaLioLightInfo)node.Tag).Accessibility == AlfaAccessibility.Private;
+					entry.Enabled = ((IAlfaDesignLightInfo)node.Tag).Accessibility == AlfaAccessibility.Private;
 				}
 				else if (PROPERTIES.Equals(node.Tag))
 				{
@@ -477,11 +477,11 @@ namespace ZalsaLio
 			}
 			if (IsDesignMode == true)
 			{
-				entry.Enabled = node.Tag is IZalsaLioLightInfo || PROPERTIES.Equals(node.Tag) || KEYGROUP.Equals(node.Tag);
+				entry.Enabled = node.Tag is IAlfaDesignLightInfo || PROPERTIES.Equals(node.Tag) || KEYGROUP.Equals(node.Tag);
 			}
-			else if (IsDesignLightMode == true && node.Tag is IZalsaLioLightInfo)
+			else if (IsDesignLightMode == true && node.Tag is IAlfaDesignLightInfo)
 			{
-				entry.Enabled = ((IZalsaLioLightInfo)node.Tag).Accessibility == AlfaAccessibility.Private;
+				entry.Enabled = ((IAlfaDesignLightInfo)node.Tag).Accessibility == AlfaAccessibility.Private;
 			}
 		}
 
@@ -514,7 +514,7 @@ namespace ZalsaLio
 				// requires IZalsaLioLightInfo.
 				entry.Enabled = node.Tag is IAlfaXmlSerializable || PROPERTIES.Equals(node.Tag) || KEYGROUP.Equals(node.Tag);
 			}
-			else if (node.Tag is IZalsaLioLightInfo)
+			else if (node.Tag is IAlfaDesignLightInfo)
 			{
 				entry.Enabled = true;
 			}
@@ -555,10 +555,10 @@ namespace ZalsaLio
 					}
 					else if (IsDesignLightMode == true)
 					{
-						if (node.Tag is IZalsaLioLightInfo)
+						if (node.Tag is IAlfaDesignLightInfo)
 						{
 							// In light mode only non-public items accept a paste.
-							entry.Enabled = ((IZalsaLioLightInfo)node.Tag).Accessibility != AlfaAccessibility.Public;
+							entry.Enabled = ((IAlfaDesignLightInfo)node.Tag).Accessibility != AlfaAccessibility.Public;
 						}
 						else if (PROPERTIES.Equals(node.Tag) || KEYGROUP.Equals(node.Tag))
 						{

@@ -9,7 +9,7 @@ using AlfaCore;
 using ZendeLin;
 using BellaTra;
 
-namespace ZalsaLio;
+namespace AlfaDesign;
 
 /// <include file='Help\ZalsaLioDoc.xml' path='doc/class/member[@name="T:ZalsaLio.ClassTreeNodeManager"]/*' />
 public partial class ClassTreeManager : DesignTreeManager {

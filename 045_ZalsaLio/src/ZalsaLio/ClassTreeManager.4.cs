@@ -4,13 +4,13 @@ using System.IO;
 using System.Windows.Forms;
 using QuanoLix;
 using AlfaCore;
-using ZalsaLio.MMUpdate;
+using AlfaDesign.MMUpdate;
 using ZendeLin;
 using PrideRen;
 using BellaTra;
 using AlfaWin;
 
-namespace ZalsaLio;
+namespace AlfaDesign;
 
 public partial class ClassTreeManager : DesignTreeManager
 {

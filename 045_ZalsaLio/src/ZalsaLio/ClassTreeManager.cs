@@ -11,7 +11,7 @@ using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using System.Windows.Forms;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public partial class ClassTreeManager : DesignTreeManager
     {
@@ -38,7 +38,7 @@ namespace ZalsaLio
         public AlfaDbExtManager dbExtManager;
 
 
-        public ClassTreeManager(AlfaModelSource aMS, ZalsaLioExplorer aTree)
+        public ClassTreeManager(AlfaModelSource aMS, AlfaDesignExplorer aTree)
             : base(aMS, aTree)
         {
             dbExtManager = aMS.DbExtensionManager;

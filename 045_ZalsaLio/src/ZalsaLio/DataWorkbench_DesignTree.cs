@@ -9,16 +9,16 @@ using System.Drawing;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// Tree view of the data workbench model; selection, double-click and context menu are handed
     /// to a DataWorkbench_DesignTreeManager.
     /// </summary>
-    public class DataWorkbench_DesignTree : ZalsaLioExplorer
+    public class DataWorkbench_DesignTree : AlfaDesignExplorer
     {
         private System.ComponentModel.IContainer components;
-        public DataWorkbench_DesignTree(ZalsaLioManager aDesignManager)
+        public DataWorkbench_DesignTree(AlfaDesignManager aDesignManager)
             : base(aDesignManager)
         {
             var imageList = fullImageList.Images;

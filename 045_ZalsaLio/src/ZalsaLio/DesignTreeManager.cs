@@ -21,7 +21,7 @@ using PrideRen;
 using ZendeLin.Designer.Helpers;
 using ZendeLin.MMRepository;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	public class DesignTreeManager
     {
@@ -29,8 +29,8 @@ namespace ZalsaLio
         protected const string GROUP = "Group";
 
         // attributes...
-        protected ZalsaLioManager designManager;
-        protected ZalsaLioExplorer tree;
+        protected AlfaDesignManager designManager;
+        protected AlfaDesignExplorer tree;
         protected AlfaModelSource ms;
         protected AlfaStrArray errors = new AlfaStrArray();
         protected IAlfaPropertyGrid propGrid;
@@ -39,7 +39,7 @@ namespace ZalsaLio
 
         private RepositoryManager _repoManager = null;
 
-        public DesignTreeManager(AlfaModelSource aMS, ZalsaLioExplorer aTree)
+        public DesignTreeManager(AlfaModelSource aMS, AlfaDesignExplorer aTree)
         {
             this.ms = aMS;
             tree = aTree;
@@ -325,7 +325,7 @@ namespace ZalsaLio
 
         public void CreateAssistantMenu(BellaTra.AlfaContextMenu cMenu, TreeNode aNode)
         {
-			IZalsaLioLightInfo callerAnn = aNode.Tag as IZalsaLioLightInfo;
+			IAlfaDesignLightInfo callerAnn = aNode.Tag as IAlfaDesignLightInfo;
             if (callerAnn == null)
                 return;
 
@@ -379,7 +379,7 @@ namespace ZalsaLio
                 grNode.Nodes.Add("Custom").Tag = cfg;
             }
 
-            ILicenseManager licMan = ms.LicenseManager;
+            AlfaLicenseManager licMan = ms.LicenseManager;
             for (int i = 0; i < aDef.TechInfo.Workspaces.Count; i++)
             {
                 if(ms.LicenseManager.IsMatchWorkspaces(aDef))
@@ -593,18 +593,18 @@ namespace ZalsaLio
             return false;
         }
 
-        public ZalsaLioExplorer FindDesignExplorer(string aTreeName)
+        public AlfaDesignExplorer FindDesignExplorer(string aTreeName)
         {
-            ZalsaLioTreeContainer container = FindTreeContainer();
+            AlfaDesignTreeContainer container = FindTreeContainer();
             if (container == null)
                 return null;
 
             for (int i = 0; i < container.Items.Count; i++)
             {
                 object item = container.Items[i];
-                if (item is ZalsaLioExplorer)
+                if (item is AlfaDesignExplorer)
                 {
-                    ZalsaLioExplorer designer = (ZalsaLioExplorer)item;
+                    AlfaDesignExplorer designer = (AlfaDesignExplorer)item;
                     if (designer.Name == aTreeName)
                         return designer;
                 }
@@ -616,7 +616,7 @@ namespace ZalsaLio
         /// A tree container that is already known is preferred. Otherwise the parent chain of the
         /// control is walked.
         /// </summary>
-        private ZalsaLioTreeContainer FindTreeContainer()
+        private AlfaDesignTreeContainer FindTreeContainer()
         {
             if (tree != null && tree.TreeContainer != null)
                 return tree.TreeContainer;
@@ -624,9 +624,9 @@ namespace ZalsaLio
 			Control aControl = this.tree;
 			while (aControl != null)
 			{
-				if (aControl is ZalsaLioTreeContainer)
+				if (aControl is AlfaDesignTreeContainer)
 				{
-					return (ZalsaLioTreeContainer)aControl;
+					return (AlfaDesignTreeContainer)aControl;
 				}
 				aControl = aControl.Parent;
 			}

@@ -17,7 +17,7 @@ using ObdaLix;
 using BellaTra; 
 using PrideRen;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// Dialog for editing the diagram layout definitions of a solution. All edits go to the

@@ -4,7 +4,7 @@ using BellaTra;
 using PrideRen.UIThemes;
 using ZendeLin.PropGridDescriptors.UIThemes;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	/// <summary>
 	/// Hosts the editor for one external source, docked to fill the panel.
@@ -12,7 +12,7 @@ namespace ZalsaLio
 	public class ExternalSourceDesinger : System.Windows.Forms.UserControl, IDesignWindow
 	{
 		protected AlfaModelSource ms;
-		protected ZalsaLioManager designManager;
+		protected AlfaDesignManager designManager;
 
 		protected AlfaExternalSource extSrc;
 		protected DesignObjectInfo baseObject;
@@ -20,7 +20,7 @@ namespace ZalsaLio
 		private System.ComponentModel.IContainer components;
 		private ExternalSource.ExternalSourceControl extSrcControl;
 
-		public ExternalSourceDesinger(ZalsaLioManager aDesignManager, AlfaExternalSource anExtSrc)
+		public ExternalSourceDesinger(AlfaDesignManager aDesignManager, AlfaExternalSource anExtSrc)
 		{
 			// This call is required by the Windows.Forms Designer.
 			InitializeComponent();
@@ -86,7 +86,7 @@ namespace ZalsaLio
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.extSrcControl = new ZalsaLio.ExternalSource.ExternalSourceControl();
+			this.extSrcControl = new AlfaDesign.ExternalSource.ExternalSourceControl();
 			this.SuspendLayout();
 			// 
 			// extSrcControl

@@ -12,7 +12,7 @@ using ZendeLin;
 using PrideRen;
 using BellaTra;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
   /// <summary>
   /// Tree section for shared filter parameters: the root node's Tag is a GlobalFilterParameters and
@@ -39,7 +39,7 @@ namespace ZalsaLio
 
     private string _newGlobalFilterParam = "GlobalFilterParameter";
 
-    public GlobalFilterParameters_TreeManager(AlfaModelSource aMS, ZalsaLioExplorer aTree)
+    public GlobalFilterParameters_TreeManager(AlfaModelSource aMS, AlfaDesignExplorer aTree)
       : base(aMS, aTree)
     {
       _Nodes = this.Nodes;

@@ -6,7 +6,7 @@ using QuanoLix;
 using AlfaCore;
 using BellaTra;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// Admin panel listing scheduled jobs, with an action to export the selected job's log.
@@ -44,7 +44,7 @@ namespace ZalsaLio
 
         protected override void AddActionBarButtons()
         {
-            AlfaButton btn = AddButton(ButtonOperation.Export, Tr.Translate("Export Log"), false, false);
+            ToolStripButton btn = AddButton(ButtonOperation.Export, Tr.Translate("Export Log"), false, false);
             btn.Click += OnExportLog;
         }
 

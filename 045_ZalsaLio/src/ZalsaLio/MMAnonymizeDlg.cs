@@ -8,7 +8,7 @@ using BellaTra;
 using AlfaCore;
 using AlfaWin;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// Summary description for MMAnonymizeDlg.

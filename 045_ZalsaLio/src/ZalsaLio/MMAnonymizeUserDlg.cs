@@ -10,7 +10,7 @@ using QuanoLix;
 using BellaTra;
 using AlfaWin;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// Dialog that anonymizes the data of selected users.

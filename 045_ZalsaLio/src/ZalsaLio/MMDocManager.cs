@@ -5,7 +5,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// Holds documentation texts per culture and moves them between the in-memory tables, the

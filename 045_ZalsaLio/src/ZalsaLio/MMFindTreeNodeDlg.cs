@@ -8,7 +8,7 @@ using AlfaCore;
 using QuanoLix;
 using BellaTra;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// Find dialog that can limit matches to classes, properties or enumerations by the node's Tag

@@ -1,4 +1,4 @@
-namespace ZalsaLio;
+namespace AlfaDesign;
 
 using System;
 using System.IO;
@@ -113,7 +113,7 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 							
 			private void InitializeComponent()
 			{
-				ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ZalsaLio.MMUpdateDlg));
+				ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaDesign.MMUpdateDlg));
 				this.btnOk = new System.Windows.Forms.Button();
 				this.fileChooserCaption = new System.Windows.Forms.Label();
 				this.updateFileTextBox = new System.Windows.Forms.TextBox();

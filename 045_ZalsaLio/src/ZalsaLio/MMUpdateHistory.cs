@@ -10,7 +10,7 @@ using AlfaCore;
 using ZendeLin;
 using PrideRen;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// Design window that lists the rows of TORLAFEN_MMUPDATE_HISTORY and offers summary, log,
@@ -29,7 +29,7 @@ namespace ZalsaLio
         /// <summary>
 		/// The design manager
 		/// </summary>
-		protected ZalsaLioManager designManager;
+		protected AlfaDesignManager designManager;
 
         protected DesignObjectInfo baseObject = null;
 
@@ -57,7 +57,7 @@ namespace ZalsaLio
         /// <summary>
         /// Constructor.
         /// </summary>
-        public MMUpdateHistory(ZalsaLioManager aDesignManager)
+        public MMUpdateHistory(AlfaDesignManager aDesignManager)
         {
             this.designManager = aDesignManager;
             this.ms = this.designManager.ModelSource;

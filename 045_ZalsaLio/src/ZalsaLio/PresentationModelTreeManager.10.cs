@@ -7,7 +7,7 @@ using QuanoLix.Widgets;
 using AlfaCore;
 using BellaTra;
 
-namespace ZalsaLio;
+namespace AlfaDesign;
 
 /// <summary>Application model tree manager.</summary>
 public partial class PresentationModelTreeManager : DesignTreeManager

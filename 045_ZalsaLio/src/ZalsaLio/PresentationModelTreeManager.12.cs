@@ -1,22 +1,14 @@
 using QuanoLix;
-using QuanoLix.VisualItems;
 using QuanoLix.Widgets;
 using AlfaCore;
-using AlfaCore.PropGridDescriptors;
-using ZalsaLio.PropGridCustomClasses;
 using ZendeLin.PropGridDescriptors;
-using ZalsaLioUser.CSharpScripts;
 using PrideRen;
 using BellaTra;
-using BellaTra.IO;
-using BellaTra.Windows.Forms;
 using AlfaWin;
-using AlfaWin.Infragistics;
-using AlfaWin.VisualItems;
 using System.Windows.Forms;
 using System.Xml;
 
-namespace ZalsaLio;
+namespace AlfaDesign;
 
 public partial class PresentationModelTreeManager : DesignTreeManager
 {

@@ -7,7 +7,7 @@ using AlfaCore;
 using ZendeLin;
 using BellaTra;
 
-namespace ZalsaLio {
+namespace AlfaDesign {
     public partial class PresentationModelTreeManager : DesignTreeManager {
         /// <summary>
         /// Pastes into an object cockpit node. A cockpit element replaces the cockpit in place, a

@@ -8,7 +8,7 @@ using AlfaCore;
 using BellaTra;
 using ZendeLin;
 
-namespace ZalsaLio;
+namespace AlfaDesign;
 
 public partial class PresentationModelTreeManager : DesignTreeManager
 {
@@ -70,13 +70,13 @@ public partial class PresentationModelTreeManager : DesignTreeManager
                 // check if it belongs by the class
                 if (definition.ClassName != currentClassSettings.ClassName)
                 {
-                    AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.ZalsaLioTree_WarningInfoheritanceClass.GetDescription()));
+                    AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.AlfaDesignTree_WarningInfoheritanceClass.GetDescription()));
                     return;
                 }
 
                 if (definition.Type == AlfaViewEntry.Types.CDFUSER)
                 {
-                    AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.ZalsaLioTree_WarningInfoheritanceCDF.GetDescription()));
+                    AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.AlfaDesignTree_WarningInfoheritanceCDF.GetDescription()));
                     return;
                 }
 

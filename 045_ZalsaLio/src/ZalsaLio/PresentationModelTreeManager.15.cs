@@ -14,7 +14,7 @@ using AlfaWin;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	public partial class PresentationModelTreeManager : DesignTreeManager
 	{

@@ -7,7 +7,7 @@ using BellaTra;
 using AlfaCore.DataWorkbench;
 using System.Text.RegularExpressions;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public partial class PresentationModelTreeManager : DesignTreeManager
     {

@@ -8,8 +8,6 @@ using System.Windows.Forms;
 using QuanoLix;
 using BellaTra;
 using AlfaCore;
-using AlfaCore.UICommands;
-using AlfaCore.Win;
 using AlfaWin;
 using PrideRen;
 using AlfaCore.DataWorkbench;
@@ -17,10 +15,8 @@ using AlfaCore.ContentAreaRepository;
 
 using ZendeLin;
 using ADIF_Debugger;
-using AlfaCore.Win.UCView;
-using AlfaWin.Win.Core;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public partial class PresentationModelTreeManager : DesignTreeManager
     {

@@ -9,7 +9,7 @@ using PrideRen;
 using BellaTra;
 using PrideRen.UIThemes;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
   using NamedEvaluationType = NamedTObject<EvaluationType>;
   using NamedIndicatorType = NamedTObject<IndicatorType>;

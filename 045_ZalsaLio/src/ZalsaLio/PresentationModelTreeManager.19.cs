@@ -14,7 +14,7 @@ using System.Collections.Generic;
 using AlfaCore.Design.DevExpress;
 using QuanoLix.Cryptography;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	public partial class PresentationModelTreeManager : DesignTreeManager
 	{

@@ -9,7 +9,7 @@ using System.Collections;
 using ZendeLin;
 using System.ComponentModel.Design;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public partial class PresentationModelTreeManager : DesignTreeManager
     {

@@ -16,7 +16,7 @@ using PrideRen;
 
 using static ZendeLin.ZendeLinRunTimeEnv;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
   public partial class PresentationModelTreeManager : DesignTreeManager
   {

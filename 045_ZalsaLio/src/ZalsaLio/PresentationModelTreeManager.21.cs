@@ -3,7 +3,6 @@ using QuanoLix;
 using AlfaCore;
 using BellaTra;
 using ZendeLin;
-using ZendeLin.Helpers;
 using System.Windows.Forms;
 using System.Xml;
 using ObdaLix;
@@ -13,7 +12,7 @@ using FlexCel.Core;
 using System.Runtime.CompilerServices;
 using System.ComponentModel.Design.Serialization;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public partial class PresentationModelTreeManager : DesignTreeManager
     {

@@ -14,7 +14,7 @@ using AlfaWin.Controls.Layout.FlowPanel;
 using AlfaWin.SmartUX.Core;
 
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 
     public partial class PresentationModelTreeManager : DesignTreeManager

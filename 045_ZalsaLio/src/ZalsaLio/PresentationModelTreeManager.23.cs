@@ -8,20 +8,10 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public partial class PresentationModelTreeManager : DesignTreeManager
     {
-        private TreeNode styleRoot;
-        #region Fbs
-
-        public AlfaViewManager VM
-        {
-            get { return (AlfaViewManager)VManagerBase; }
-        }
-
-        #endregion
-
         /// <summary>
         /// Merges every XML view definition named in files, or found in a named folder, into the
         /// current view manager. The tree is rescanned and marked changed only when at least one
@@ -228,11 +218,11 @@ namespace ZalsaLio
                             bool flag = true;
                             entry.Enabled = flag;
                         }
-                        else if (selectedNode.Tag is IZalsaLioLightInfo)
+                        else if (selectedNode.Tag is IAlfaDesignLightInfo)
                         {
                             // For nodes carrying light info, paste is allowed only into items
                             // marked Private.
-                            entry.Enabled = ((IZalsaLioLightInfo)selectedNode.Tag).Accessibility == AlfaAccessibility.Private;
+                            entry.Enabled = ((IAlfaDesignLightInfo)selectedNode.Tag).Accessibility == AlfaAccessibility.Private;
                         }
                     }
                 }

@@ -25,13 +25,13 @@ using FlexCel.Mime;
 using Microsoft.Extensions.DependencyInjection;
 using MessageBox = System.Windows.Forms.MessageBox;
 using File = System.IO.File;
-using ZalsaLio.MMDesigners.DataSourceModelDesigners;
-using ZalsaLio.MMDesigners.QueryDesigners;
-using ZalsaLio.MMDesigners.UIThemeDesigners;
+using AlfaDesign.MMDesigners.DataSourceModelDesigners;
+using AlfaDesign.MMDesigners.QueryDesigners;
+using AlfaDesign.MMDesigners.UIThemeDesigners;
 #endregion
 
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
   /// <summary>
   /// Manager for PresentationModel (MS=MasterSolution).

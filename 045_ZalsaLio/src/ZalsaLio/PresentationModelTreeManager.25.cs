@@ -10,7 +10,7 @@ using AlfaCore;
 using PrideRen;
 using ZendeLin;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	public partial class PresentationModelTreeManager : DesignTreeManager
 	{

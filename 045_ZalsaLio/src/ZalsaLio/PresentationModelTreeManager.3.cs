@@ -6,10 +6,9 @@ using System.Windows.Forms;
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;
-using ZendeLin.IDEditors;
 using BellaTra;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public partial class PresentationModelTreeManager : DesignTreeManager
     {

@@ -6,7 +6,7 @@ using AlfaCore;
 using AlfaWin.Objects;
 using ZendeLin;
 using ZendeLin.PropGridDescriptors;
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public partial class PresentationModelTreeManager : DesignTreeManager
     {

@@ -3,7 +3,7 @@ using AlfaCore;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public partial class PresentationModelTreeManager : DesignTreeManager
     {

@@ -5,7 +5,7 @@ using ObdaLix;
 using PrideRen;
 using BellaTra;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public partial class PresentationModelTreeManager : DesignTreeManager
     {

@@ -19,7 +19,7 @@ using BellaTra;
 using Microsoft.Extensions.DependencyInjection;
 using static A3Phase;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public partial class PresentationModelTreeManager : DesignTreeManager
     {

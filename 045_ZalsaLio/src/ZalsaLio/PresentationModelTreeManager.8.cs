@@ -4,10 +4,9 @@ using System.Windows.Forms;
 using QuanoLix;
 using QuanoLix.Widgets;
 using AlfaCore;
-using ZendeLin.LibraryHandler;
 using BellaTra;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public partial class PresentationModelTreeManager : DesignTreeManager
     {

@@ -9,7 +9,7 @@ using QuanoLix.Widgets;
 using AlfaCore;
 using BellaTra;
 
-namespace ZalsaLio;
+namespace AlfaDesign;
 #nullable disable
 public partial class PresentationModelTreeManager : DesignTreeManager {
 

@@ -3,12 +3,10 @@ using System.Windows.Forms;
 
 using QuanoLix;
 
-using ZalsaLio.Common;
-using ZalsaLio.Common.PropsWindows;
 
 using AlfaCore;
 
-namespace ZalsaLio;
+namespace AlfaDesign;
 
 public partial class PresentationModelTreeManager : DesignTreeManager
 {

@@ -4,11 +4,11 @@ using QuanoLix;
 using QuanoLix.PropGridDescriptors;
 using AlfaCore;
 using AlfaCore.ContentAreaRepository;
-using ZalsaLio.Properties;
+using AlfaDesign.Properties;
 using PrideRen;
 using BellaTra;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public partial class PresentationModelTreeManager : DesignTreeManager
     {

@@ -7,7 +7,7 @@ using QuanoLix;
 using AlfaCore;
 using ZendeLin;
 
-namespace ZalsaLio {
+namespace AlfaDesign {
   /// <summary>
   /// Defines a class to display the query analyzer within the design environment.
   /// </summary>
@@ -17,7 +17,7 @@ namespace ZalsaLio {
 
     private ImageList imageList;
     private Panel workPanel;
-    private ZalsaLioManager designManager;
+    private AlfaDesignManager designManager;
     private AlfaObjectArray items = new AlfaObjectArray();
     private QueryInfoCheck queryInfoCheck;
     private Label label2;
@@ -37,7 +37,7 @@ namespace ZalsaLio {
     private CheckBox cbxIncludeAql;
     private AlfaModelSource ms;
     private AlfaViewManager vm;
-    private ZalsaLioTreeContainer treeContainer;
+    private AlfaDesignTreeContainer treeContainer;
     protected DesignObjectInfo baseObject;
     private System.ComponentModel.IContainer components;    
 
@@ -58,7 +58,7 @@ namespace ZalsaLio {
     /// </summary>
     /// <param name="aManager">The design manager which controls the query analyzer view</param>
     /// <param name="aTreeContainer">The tree container</param>
-    public QueryAnalyzerView(ZalsaLioManager aManager, ZalsaLioTreeContainer aTreeContainer) {
+    public QueryAnalyzerView(AlfaDesignManager aManager, AlfaDesignTreeContainer aTreeContainer) {
       Init();
       designManager = aManager;
       treeContainer = aTreeContainer;

@@ -1,7 +1,7 @@
 using AlfaCore;
-namespace ZalsaLio
+namespace AlfaDesign
 {
-    using ZalsaLio;
+    using AlfaDesign;
     using BellaTra;
     using System;
     using System.ComponentModel;

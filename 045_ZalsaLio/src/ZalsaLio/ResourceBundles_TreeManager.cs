@@ -6,13 +6,12 @@ using ADIF_Debugger;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.ResourceBundles;
-using AlfaCore.HTMLReader;
 using ZendeLin;
 using PrideRen;
 using BellaTra;
 using System.IO;
 
-namespace ZalsaLio;
+namespace AlfaDesign;
 public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
 {
     public SubTreeType SubTreeType
@@ -32,7 +31,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
 
     #region ISubTree Members
 
-    public ResourceBundles_TreeManager(AlfaModelSource aMS, ZalsaLioExplorer aTree) : base(aMS, aTree)
+    public ResourceBundles_TreeManager(AlfaModelSource aMS, AlfaDesignExplorer aTree) : base(aMS, aTree)
     {
         _Nodes = this.Nodes;
         _aMS = aMS;

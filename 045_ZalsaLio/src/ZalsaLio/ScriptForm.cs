@@ -9,7 +9,7 @@ using ZendeLin;
 using PrideRen;
 using BellaTra;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// Dialog that edits a C# script, keeps a list of assembly paths and runs the script against

@@ -8,7 +8,7 @@ using PrideRen;
 using PrideRen.UIThemes;
 using BellaTra;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
      /// <summary>
      /// Lists the model's reports, filtered by applicable class, report type, a name pattern and a

@@ -16,13 +16,13 @@ using ZendeLin;
 
 #endregion
 
-namespace ZalsaLio {
+namespace AlfaDesign {
     /// <summary>
     /// The base descriptor is handed this type by its assembly-qualified name
-    /// "ZalsaLio.StandardImportTemplate,ZalsaLio", so renaming or moving it needs that string
+    /// "AlfaDesign.StandardImportTemplate,ZalsaLio", so renaming or moving it needs that string
     /// updated too.
     /// </summary>
-    [AlfaCore.AlfaClass( "ZalsaLioTemplate" )]
+    [AlfaCore.AlfaClass( "AlfaDesignTemplate" )]
     public class StandardImportTemplate {
         [AlfaDMember( "Name", "Name", Description = "Displays the name of the standard import interface." )]
         public string name;
@@ -50,7 +50,7 @@ namespace ZalsaLio {
     public class StandardImportDescriptor : AlfaObjDescriptor {
         //-----------------------------------------------------------------------------------------------------
         public StandardImportDescriptor( IAlfaPropertyGrid aGrid, StdImportDef aDef )
-            : base( aGrid, aDef, "Briritor Report Folder", "ZalsaLio.StandardImportTemplate,ZalsaLio" ) {
+            : base( aGrid, aDef, "Briritor Report Folder", "AlfaDesign.StandardImportTemplate,ZalsaLio" ) {
             // In light design mode every member descriptor is disabled, so the grid shows all
             // template properties read-only; entries that are not TorlafenMemberDescriptor are
             // skipped by the type check.

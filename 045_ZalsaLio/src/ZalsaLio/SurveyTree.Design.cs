@@ -7,7 +7,7 @@ using System.Collections;
 using System.Data;
 using System;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     internal static class SemanticAnalyzerNodesHelper
     {
@@ -131,14 +131,14 @@ namespace ZalsaLio
     }
 
 
-    public class SurveyTree : ZalsaLioExplorer
+    public class SurveyTree : AlfaDesignExplorer
     {
         /// <summary> 
         /// Required designer variable.
         /// </summary>
         private System.ComponentModel.IContainer components;
 
-        public SurveyTree(BellaTra.ZalsaLioManager/*!*/ aMngr, bool bAllowPublications)
+        public SurveyTree(BellaTra.AlfaDesignManager/*!*/ aMngr, bool bAllowPublications)
             : base(aMngr)
         {
             InitializeComponent();

@@ -9,7 +9,7 @@ using PrideRen;
 using BellaTra;
 using AlfaCore;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	public class SurveyTreeManager : DesignTreeManager
 	{
@@ -26,7 +26,7 @@ namespace ZalsaLio
 		/// Child managers build and handle the nodes for their own object types inside each survey
 		/// node; they are marked as non-root so they do not own the tree.
 		/// </summary>
-		public SurveyTreeManager(AlfaModelSource aMS, ZalsaLioExplorer aTree, bool bAllowPublications)	: base(aMS, aTree)
+		public SurveyTreeManager(AlfaModelSource aMS, AlfaDesignExplorer aTree, bool bAllowPublications)	: base(aMS, aTree)
 		{
 			surMan = new SurveyManager(aMS);
 			ctm = new ClassTreeManager(aMS, aTree);

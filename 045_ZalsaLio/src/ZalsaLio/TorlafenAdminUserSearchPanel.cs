@@ -7,9 +7,9 @@ using QuanoLix;
 using AlfaCore;
 using BellaTra;
 
-using static ZalsaLio.AlfaUserDataSetPanel;
+using static AlfaDesign.AlfaUserDataSetPanel;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
   public class AlfaAdminUserSearchPanel : AlfaDecorPanel30
   {

@@ -1,4 +1,4 @@
-namespace ZalsaLio
+namespace AlfaDesign
 {
     using System;
     using System.IO;
@@ -1120,7 +1120,7 @@ namespace ZalsaLio
                 {
                     foreach (ADIF_Scheme e in schemes)
                     {
-                        if (ZalsaLioLightInfoUtiliies.IsPublic(e))
+                        if (AlfaDesignLightInfoUtiliies.IsPublic(e))
                             ADIF_SchemeManager.DeleteScheme(ms, e.Reference, false);
                     }
 

@@ -4,9 +4,9 @@ using PrideRen;
 using System.ComponentModel;
 using System.Drawing.Design;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
-    [AlfaClass("ZalsaLioTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class AlfaClassCstmDTemplate
     {
         [AlfaDMember("Name", "Name", IsReadOnly = true)]
@@ -25,7 +25,7 @@ namespace ZalsaLio
         string aStereotype = "";
 
         public AlfaClassCstmDDescriptor(IAlfaPropertyGrid aGrid, AlfaClassCstm aCstm)
-            : base(aGrid, aCstm, "Class Customization", "ZalsaLio.AlfaClassCstmDTemplate,ZalsaLio")
+            : base(aGrid, aCstm, "Class Customization", "AlfaDesign.AlfaClassCstmDTemplate,ZalsaLio")
         {
             // ParseClassName splits the customization's name into a class name and, through the
             // ref argument, a stereotype; both later filter the offered settings.

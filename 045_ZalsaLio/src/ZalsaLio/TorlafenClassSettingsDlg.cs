@@ -9,7 +9,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// Editor dialog for a view scheme's per-class settings. Descriptor and Property must be set

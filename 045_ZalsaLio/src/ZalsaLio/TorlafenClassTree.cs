@@ -9,20 +9,20 @@ using AlfaCore.ClassModelDefs;
 using ZendeLin.ClassTreeManager;
 using ZendeLin.RuntimeEnvironmentManager;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// TorlafenClassTree - Occurrence of the ZalsaLioExplorer for Model Manager functions
     /// </summary>
     /// 
-    public class AlfaClassTree : ZalsaLioExplorer
+    public class AlfaClassTree : AlfaDesignExplorer
     {
         #region ctor
         //Visual elements
         private IContainer components;
         private ImageList menuImageList;
 
-        public AlfaClassTree(ZalsaLioManager aDesignManager) : base(aDesignManager)
+        public AlfaClassTree(AlfaDesignManager aDesignManager) : base(aDesignManager)
         {
             InitializeComponent();
             // These run after InitializeComponent and so override the designer's values, for

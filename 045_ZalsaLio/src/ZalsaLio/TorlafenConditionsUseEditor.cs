@@ -12,7 +12,7 @@ using AlfaCore;
 using PrideRen;
 using BellaTra;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public class AlfaConditionsUseEditor : Form, AlfaIDEditor
     {

@@ -10,7 +10,7 @@ using PrideRen;
 using ZendeLin;
 using BellaTra;
 
-namespace ZalsaLio {
+namespace AlfaDesign {
     /// <summary>
     /// Modal dialog that lets a designer choose a control's source: a business function, a
     /// configured report, a page view or a data workbench. The chosen source is returned through

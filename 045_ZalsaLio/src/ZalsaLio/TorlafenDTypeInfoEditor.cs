@@ -8,7 +8,7 @@ using QuanoLix;
 using AlfaCore;
 using BellaTra;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// Dialog that edits a list of class names. On OK the edit value becomes a new TorlafenStrArray
@@ -327,7 +327,7 @@ namespace ZalsaLio
             this.cmbClasses.Items.Clear();
             AlfaModelSource ms = AlfaRunTimeEnv.ModelSource;
             for (int i = 0; i < ms.Classes.Count; i++) {
-                if (ms.Classes[i].IsPublic) {
+                if (ms.Classes[i].IsPublic()) {
                     this.cmbClasses.Items.Add(ms.Classes[i].Name);
                 }
             }

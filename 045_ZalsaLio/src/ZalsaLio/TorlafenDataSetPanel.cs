@@ -9,7 +9,7 @@ using PrideRen;
 
 using BellaTra;
 
-namespace ZalsaLio;
+namespace AlfaDesign;
 public class AlfaDataSetPanel : UserControl
 {
     protected AlfaDataSet ds;

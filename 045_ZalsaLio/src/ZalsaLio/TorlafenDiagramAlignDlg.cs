@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using AlfaCore;
 using AlfaWin;
 
-namespace ZalsaLio;
+namespace AlfaDesign;
 
 /// <summary>
 /// Modal picker that writes the chosen horizontal and vertical alignment into the options object it

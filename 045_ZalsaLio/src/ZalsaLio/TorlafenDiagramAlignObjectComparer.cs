@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Collections;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     class AlfaDiagramAlignObjectComparer : IComparer
     {

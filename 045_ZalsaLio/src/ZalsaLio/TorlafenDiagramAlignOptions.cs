@@ -1,4 +1,4 @@
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public class AlfaDiagramAlignOptions
     {

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	/// <summary>
 	/// Summary description for TorlafenDiagramAlignSizeDlg.

@@ -8,7 +8,7 @@ using AlfaWin;
 using PrideRen;
 using Microsoft.Win32;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public partial class AlfaDiagramControl : Panel, IPresentationPanel
     {
@@ -92,11 +92,11 @@ namespace ZalsaLio
         {
             Object desktop = this.Parent;
             System.Windows.Forms.ToolStrip ts = new ToolStrip();
-            ZalsaLioToolButton b;
+            AlfaDesignToolButton b;
             AlfaDiagramObjectImageAction objectImageAction;
 
             objectImageAction = StandardDiagramPositionActions.Select;
-            b = new ZalsaLioToolButton(objectImageAction.Name, AlfaCore.Tr.Translate(objectImageAction.DisplayName), objectImageAction.Image, desktop);
+            b = new AlfaDesignToolButton(objectImageAction.Name, AlfaCore.Tr.Translate(objectImageAction.DisplayName), objectImageAction.Image, desktop);
             b.Tag = objectImageAction;
             b.Click += new EventHandler(this.OnToolboxItemSelected);
             b.Enabler += new DesignToolStripItemEnabler(this.OnToolboxItemEnabler);
@@ -118,7 +118,7 @@ namespace ZalsaLio
                     if (objectImageAction != null)
                     {
 
-                        b = new ZalsaLioToolButton(objectImageAction.Name, AlfaCore.Tr.Translate(objectImageAction.DisplayName),
+                        b = new AlfaDesignToolButton(objectImageAction.Name, AlfaCore.Tr.Translate(objectImageAction.DisplayName),
                             objectImageAction.Image, desktop);
                         b.Tag = objectImageAction;
                         b.Click += new EventHandler(this.OnToolboxItemSelected);
@@ -147,7 +147,7 @@ namespace ZalsaLio
                             if (diagram.LayoutMode && (item.Operation == ButtonOperation.Print ||
                                 item.Operation == ButtonOperation.Print))
                                     continue;
-                            b = new ZalsaLioToolButton(item.Name, item.Caption, item.Image, desktop);
+                            b = new AlfaDesignToolButton(item.Name, item.Caption, item.Image, desktop);
                             b.Tag = item;
                             b.Click += new EventHandler(this.OnToolboxItemSelected);
                             b.Enabler += new DesignToolStripItemEnabler(this.OnToolboxItemEnabler);
@@ -223,7 +223,7 @@ namespace ZalsaLio
 
         private void OnToolboxItemSelected(Object sender, EventArgs e)
         {
-            BellaTra.ZalsaLioToolButton button = (ZalsaLioToolButton)sender;
+            BellaTra.AlfaDesignToolButton button = (AlfaDesignToolButton)sender;
             SetToolboxAction(button);
         }
 

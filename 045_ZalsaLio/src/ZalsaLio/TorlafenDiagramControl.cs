@@ -1,4 +1,4 @@
-namespace ZalsaLio
+namespace AlfaDesign
 {
     using System;
     using System.Collections;
@@ -751,7 +751,7 @@ namespace ZalsaLio
         {
             object form = this.Parent;
 
-            ZalsaLioMenuTemplate template = new ZalsaLioMenuTemplate();
+            AlfaDesignMenuTemplate template = new AlfaDesignMenuTemplate();
             template.ButtonTypes = DesignButtonType.Database | DesignButtonType.Edit | DesignButtonType.Dialogs | DesignButtonType.Diagram | DesignButtonType.View;
             // The Zoom button group from the template is included only outside design mode.
             if (mainDiagram.DesignMode == false)
@@ -760,13 +760,13 @@ namespace ZalsaLio
             ToolStrip toolStrip = template.GetToolStrip();
 
             int i;
-            ZalsaLioToolButton button;
+            AlfaDesignToolButton button;
 
             // Every template item is assumed to be a ZalsaLioToolButton; any other item type makes
             // this cast throw.
             for (i = 0; i < toolStrip.Items.Count; i++)
             {
-                button = (ZalsaLioToolButton)toolStrip.Items[i];
+                button = (AlfaDesignToolButton)toolStrip.Items[i];
                 // The parent form is the key the design manager later uses to remove this toolbar.
                 button.DesignWindow = form;
                 button.Enabler +=
@@ -777,19 +777,19 @@ namespace ZalsaLio
 
             System.Windows.Forms.ImageList.ImageCollection imageList = this.diagramToolbarImagelist.Images;
 
-            ZalsaLioToolButton parentItem = null;
+            AlfaDesignToolButton parentItem = null;
 
-            parentItem = new ZalsaLioToolButton("ZoomIn", Tr.Translate("Zoom In"), imageList[zoomIn], form);
+            parentItem = new AlfaDesignToolButton("ZoomIn", Tr.Translate("Zoom In"), imageList[zoomIn], form);
             parentItem.Click +=
                 new System.EventHandler(CmViewZoomIn);
             toolStrip.Items.Add(parentItem);
 
-            parentItem = new ZalsaLioToolButton("ZoomOut", Tr.Translate("Zoom Out"), imageList[zoomOut], form);
+            parentItem = new AlfaDesignToolButton("ZoomOut", Tr.Translate("Zoom Out"), imageList[zoomOut], form);
             parentItem.Click +=
                 new System.EventHandler(CmViewZoomOut);
             toolStrip.Items.Add(parentItem);
 
-            parentItem = new ZalsaLioToolButton("FitToWindow", Tr.Translate("Fit to Window"), imageList[fitToWindow], form);
+            parentItem = new AlfaDesignToolButton("FitToWindow", Tr.Translate("Fit to Window"), imageList[fitToWindow], form);
             parentItem.Click +=
                 new System.EventHandler(CmViewFitToWindow);
             toolStrip.Items.Add(parentItem);
@@ -811,7 +811,7 @@ namespace ZalsaLio
 
             System.Windows.Forms.ImageList.ImageCollection imageList = this.diagramToolbarImagelist.Images;
 
-            ZalsaLioMenuTemplate template = new ZalsaLioMenuTemplate();
+            AlfaDesignMenuTemplate template = new AlfaDesignMenuTemplate();
             template.ButtonTypes = 
                 DesignButtonType.Diagram | DesignButtonType.Edit |
                 DesignButtonType.Dialogs | DesignButtonType.Database | DesignButtonType.View |
@@ -822,16 +822,16 @@ namespace ZalsaLio
             // exist outside design mode.
             this.mainMenu = menuStrip;
 
-            ZalsaLioMenuItem parentItem = null;
+            AlfaDesignMenuItem parentItem = null;
 
             for (int i = 0; i < menuStrip.Items.Count; i++)
             {
-                parentItem = (ZalsaLioMenuItem)menuStrip.Items[i];
+                parentItem = (AlfaDesignMenuItem)menuStrip.Items[i];
                 parentItem.DesignWindow = form;
 
                 for (int j = 0; j < parentItem.DropDownItems.Count; j++)
                 {
-                    ZalsaLioMenuItem subItem = (ZalsaLioMenuItem)parentItem.DropDownItems[j];
+                    AlfaDesignMenuItem subItem = (AlfaDesignMenuItem)parentItem.DropDownItems[j];
                     subItem.Enabler +=
                         new DesignToolStripItemEnabler(StandardMenuItemEnabler);
                     subItem.Click +=
@@ -842,12 +842,12 @@ namespace ZalsaLio
             int index = menuStrip.Items.IndexOfKey("fileMenuItem");
             if (index != -1)
             {
-                ZalsaLioMenuItem oldItem = (ZalsaLioMenuItem)menuStrip.Items[index];
+                AlfaDesignMenuItem oldItem = (AlfaDesignMenuItem)menuStrip.Items[index];
                 // The File menu is always removed. In design mode nothing replaces it.
                 menuStrip.Items.RemoveAt(index);
                 if (mainDiagram.DesignMode == false)
                 {
-                    parentItem = new ZalsaLioMenuItem("Diagram", Tr.Translate("Diagram"), form);
+                    parentItem = new AlfaDesignMenuItem("Diagram", Tr.Translate("Diagram"), form);
                     menuStrip.Items.Insert(0, parentItem);
 
                     // The existing Save, Print and Preview items are moved from the old File menu,
@@ -857,7 +857,7 @@ namespace ZalsaLio
                         parentItem.DropDownItems.Add(oldItem.DropDownItems[index]);
 
                     // Save As
-                    ZalsaLioMenuItem subItem = parentItem.CreateSubItem("SaveAs", Tr.Translate("Save As") + "...");
+                    AlfaDesignMenuItem subItem = parentItem.CreateSubItem("SaveAs", Tr.Translate("Save As") + "...");
                     subItem.Click += new System.EventHandler(CmSaveAs);
                     subItem.Enabled = true;
 
@@ -888,22 +888,22 @@ namespace ZalsaLio
             index = menuStrip.Items.IndexOfKey("editMenuItem");
             if (index != -1)
             {
-                parentItem = (ZalsaLioMenuItem)menuStrip.Items[index];
+                parentItem = (AlfaDesignMenuItem)menuStrip.Items[index];
                 parentItem.CreateSeparator();
 
                 // Copy as Graphics
-                ZalsaLioMenuItem subItem = parentItem.CreateSubItem("CopyAsGraphics", Tr.Translate("Copy as Graphics"));
+                AlfaDesignMenuItem subItem = parentItem.CreateSubItem("CopyAsGraphics", Tr.Translate("Copy as Graphics"));
                 subItem.Click += new System.EventHandler(CmCopyAsGraphics);
                 subItem.Enabler += new DesignToolStripItemEnabler(CeCopyAsGraphics);
             }
 
-            parentItem = new ZalsaLioMenuItem("ViewDiagram", Tr.Translate("View"), form);
+            parentItem = new AlfaDesignMenuItem("ViewDiagram", Tr.Translate("View"), form);
             menuStrip.Items.Add(parentItem);
 
             if (mainDiagram.DesignMode == false)
             {
                 // Properties Window
-                ZalsaLioMenuItem subItem = parentItem.CreateSubItem("PropertiesWindow", Tr.Translate("Properties Window"));
+                AlfaDesignMenuItem subItem = parentItem.CreateSubItem("PropertiesWindow", Tr.Translate("Properties Window"));
                 subItem.Click += new System.EventHandler(CmViewPropertiesView);
                 subItem.Enabler += new DesignToolStripItemEnabler(CeViewPropertiesView);
 
@@ -938,10 +938,10 @@ namespace ZalsaLio
                 new System.EventHandler(CmViewZoom);
 
             // Format Menu
-            parentItem = new ZalsaLioMenuItem("Format", Tr.Translate("Format"), form);
+            parentItem = new AlfaDesignMenuItem("Format", Tr.Translate("Format"), form);
             menuStrip.Items.Add(parentItem);
 
-            ZalsaLioMenuItem item = parentItem.CreateSubItem("Align", Tr.Translate("Align") + "...");
+            AlfaDesignMenuItem item = parentItem.CreateSubItem("Align", Tr.Translate("Align") + "...");
             item.Click += new System.EventHandler(CmFormatAlign);
             item.Enabler += new DesignToolStripItemEnabler(CeFormatAlign);
 
@@ -950,10 +950,10 @@ namespace ZalsaLio
             item.Enabler += new DesignToolStripItemEnabler(CeFormatSize);
 
             // Action Menu
-            ZalsaLioMenuItem actionItem = new ZalsaLioMenuItem("Action", Tr.Translate("Action"), form);
+            AlfaDesignMenuItem actionItem = new AlfaDesignMenuItem("Action", Tr.Translate("Action"), form);
             menuStrip.Items.Add(actionItem);
 
-            ZalsaLioMenuItem item2 = actionItem.CreateSubItem("Rescan", Tr.Translate("Rescan"));
+            AlfaDesignMenuItem item2 = actionItem.CreateSubItem("Rescan", Tr.Translate("Rescan"));
             item2.Click += new System.EventHandler(CmDiagramRescan);
             item2.Enabled = true;
 

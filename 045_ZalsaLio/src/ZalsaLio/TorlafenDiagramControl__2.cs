@@ -8,7 +8,7 @@ using PrideRen;
 using Support = BellaTra;
 using Core = AlfaCore;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// A panel containing a diagram of the objects
@@ -496,7 +496,7 @@ namespace ZalsaLio
                 }
         }
 
-        private void SetToolboxAction(Support.ZalsaLioToolButton aBtn)
+        private void SetToolboxAction(Support.AlfaDesignToolButton aBtn)
         {
             // Buttons without a Tag carry no tool and are ignored.
             if (aBtn.Tag != null)
@@ -597,28 +597,28 @@ namespace ZalsaLio
         protected virtual void FillDiagramPopupMenu(System.Windows.Forms.ContextMenuStrip cMenu)
         {
 
-            Support.ZalsaLioMenuItem mitem = null;
+            Support.AlfaDesignMenuItem mitem = null;
 
             object uiThemePanel = this.Parent;
-            mitem = new Support.ZalsaLioMenuItem("DiagramWorkPlace", Core.Tr.Translate("Diagram Work Place"), uiThemePanel);
+            mitem = new Support.AlfaDesignMenuItem("DiagramWorkPlace", Core.Tr.Translate("Diagram Work Place"), uiThemePanel);
             cMenu.Items.Add(mitem);
-            cMenu.Items.Add(new Support.ZalsaLioMenuSeparator());
+            cMenu.Items.Add(new Support.AlfaDesignMenuSeparator());
 
-            mitem = new Support.ZalsaLioMenuItem("Rescan", Core.Tr.Translate("Rescan"), uiThemePanel);
+            mitem = new Support.AlfaDesignMenuItem("Rescan", Core.Tr.Translate("Rescan"), uiThemePanel);
             mitem.Click += new System.EventHandler(CmDiagramRescan);
             mitem.Enabled = true;
             cMenu.Items.Add(mitem);
 
-            mitem = new Support.ZalsaLioMenuItem("SaveAs", Core.Tr.Translate("Save As") + "...", uiThemePanel);
+            mitem = new Support.AlfaDesignMenuItem("SaveAs", Core.Tr.Translate("Save As") + "...", uiThemePanel);
             mitem.Click += new System.EventHandler(CmSaveAs);
             mitem.Enabled = true;
             cMenu.Items.Add(mitem);
 
-            mitem = new Support.ZalsaLioMenuItem("SelectAll", Core.Tr.Translate("Select All"), uiThemePanel);
+            mitem = new Support.AlfaDesignMenuItem("SelectAll", Core.Tr.Translate("Select All"), uiThemePanel);
             mitem.Click += new System.EventHandler(CmSelectAll);
             cMenu.Items.Add(mitem);
 
-            mitem = new Support.ZalsaLioMenuItem("StandardReorder", Core.Tr.Translate("Standard Reorder"), uiThemePanel);
+            mitem = new Support.AlfaDesignMenuItem("StandardReorder", Core.Tr.Translate("Standard Reorder"), uiThemePanel);
             mitem.Click += new System.EventHandler(CmStandardReorder);
             mitem.Enabled = true;
             cMenu.Items.Add(mitem);
@@ -626,29 +626,29 @@ namespace ZalsaLio
             // View settings are offered only for the main diagram and only outside design mode.
             if (!mainDiagram.DesignMode && diagram == mainDiagram)
             {
-                cMenu.Items.Add(new Support.ZalsaLioMenuSeparator());
-                mitem = new Support.ZalsaLioMenuItem("SetViewSettings", Core.Tr.Translate("Set View Settings") + "...", uiThemePanel);
+                cMenu.Items.Add(new Support.AlfaDesignMenuSeparator());
+                mitem = new Support.AlfaDesignMenuItem("SetViewSettings", Core.Tr.Translate("Set View Settings") + "...", uiThemePanel);
                 mitem.Click += new System.EventHandler(CmSetViewSettings);
                 cMenu.Items.Add(mitem);
             }
-            cMenu.Items.Add(new Support.ZalsaLioMenuSeparator());
+            cMenu.Items.Add(new Support.AlfaDesignMenuSeparator());
 
             // Header and footer deletion is not offered inside a title diagram. Each item is
             // enabled only when that part exists.
             if (!mainDiagram.DesignMode && !(diagram is AlfaDiagramTitle))
             {
-                mitem = new Support.ZalsaLioMenuItem("DeleteHeader", Core.Tr.Translate("Delete the diagram header") + "...", uiThemePanel);
+                mitem = new Support.AlfaDesignMenuItem("DeleteHeader", Core.Tr.Translate("Delete the diagram header") + "...", uiThemePanel);
                 mitem.Click += new System.EventHandler(CmDeleteHeader);
                 mitem.Enabled = diagram.Header != null;
                 cMenu.Items.Add(mitem);
 
-                mitem = new Support.ZalsaLioMenuItem("DeleteFooter", Core.Tr.Translate("Delete the diagram footer") + "...", uiThemePanel);
+                mitem = new Support.AlfaDesignMenuItem("DeleteFooter", Core.Tr.Translate("Delete the diagram footer") + "...", uiThemePanel);
                 mitem.Click += new System.EventHandler(CmDeleteFooter);
                 mitem.Enabled = diagram.Footer != null;
                 cMenu.Items.Add(mitem);
             }
 
-            mitem = new Support.ZalsaLioMenuItem("DeleteGraphics", Core.Tr.Translate("Delete Selected (Graphics)") + "... Ctrl-G", uiThemePanel);
+            mitem = new Support.AlfaDesignMenuItem("DeleteGraphics", Core.Tr.Translate("Delete Selected (Graphics)") + "... Ctrl-G", uiThemePanel);
             mitem.Click += new System.EventHandler(CmDeleteSelectedGraphics);
             mitem.Enabled = state.Selected.Count > 0;
             cMenu.Items.Add(mitem);

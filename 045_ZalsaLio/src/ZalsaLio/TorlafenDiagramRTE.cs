@@ -10,7 +10,7 @@ using AlfaCore;
 using BellaTra;
 using PrideRen;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	/// <summary>
 	/// Holds the per-user diagram options and print document for a design manager, and attaches
@@ -20,9 +20,9 @@ namespace ZalsaLio
 	{
 		private AlfaDiagramOptions options;
 		private PrintDocument printDoc;
-		private ZalsaLioManager designManager;
+		private AlfaDesignManager designManager;
 
-		public AlfaDiagramRTE(ZalsaLioManager aMngr)
+		public AlfaDiagramRTE(AlfaDesignManager aMngr)
 		{
 			designManager = aMngr;
 			// Options are read once here; later changes to the user's stored options are not seen
@@ -30,7 +30,7 @@ namespace ZalsaLio
 			options = AlfaDiagramManager.GetUserDiagramOptions(aMngr.ModelSource);
 		}
 
-		public ZalsaLioManager DesignManager
+		public AlfaDesignManager DesignManager
 		{
 			get { return designManager; }
 			set { designManager = value; }

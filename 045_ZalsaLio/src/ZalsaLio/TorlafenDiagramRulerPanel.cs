@@ -5,7 +5,7 @@ using System.Drawing.Drawing2D;
 using QuanoLix;
 using AlfaCore;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	/// <summary>
 	/// Ruler drawn beside the diagram control, with a numbered major tick every "size" logical

@@ -8,7 +8,7 @@ using QuanoLix;
 using AlfaCore;
 using BellaTra;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// Dialog that picks a diagram source. On OK the edit value becomes a source string built from

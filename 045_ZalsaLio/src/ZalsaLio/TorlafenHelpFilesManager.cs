@@ -4,7 +4,7 @@ using System.IO;
 using QuanoLix;
 using AlfaCore;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	#region Visitor Pattern for TorlafenHelpFilesManager
 

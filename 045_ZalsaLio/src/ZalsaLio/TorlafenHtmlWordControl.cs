@@ -5,7 +5,7 @@ using QuanoLix;
 using AlfaCore;
 using BellaTra;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// Web browser designed for HTML preview of Word files. 

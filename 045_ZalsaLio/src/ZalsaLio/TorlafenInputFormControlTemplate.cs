@@ -3,12 +3,12 @@ using BellaTra;
 using AlfaCore;
 using QuanoLix;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	/// <summary>
 	/// Represents the class definition for TorlafenInputFormControl.
 	/// </summary>
-	[AlfaClass("ZalsaLioTemplate")]
+	[AlfaClass("AlfaDesignTemplate")]
 	public class AlfaInputFormControlTemplate
 	{
     /// <summary>

@@ -4,12 +4,12 @@ using BellaTra;
 using AlfaCore;
 using QuanoLix;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	/// <summary>
 	/// Represents the class definition for TorlafenInputFormDef.
 	/// </summary>
-	[AlfaClass("ZalsaLioTemplate")]
+	[AlfaClass("AlfaDesignTemplate")]
 	public class AlfaInputFormDefTemplate
 	{
 		/// <summary>

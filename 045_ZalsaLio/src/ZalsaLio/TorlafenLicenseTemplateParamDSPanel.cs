@@ -1,18 +1,16 @@
 using QuanoLix;
-using QuanoLixUI;
 using AlfaCore;
 using AlfaCore.Licensing;
 using AlfaWin;
-using AlfaWin.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
-using ZalsaLio;
+using AlfaDesign;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public class AlfaLicenseTemplateParamDSPanel : AlfaDataSetPanel
     {

@@ -3,7 +3,7 @@ using System.Xml;
 using System.Globalization;
 using QuanoLix;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// Describes one documented element (type, name, culture) and serialises it as attributes of a

@@ -5,7 +5,7 @@ using QuanoLix;
 using BellaTra;
 using AlfaCore;
 
-namespace ZalsaLio {
+namespace AlfaDesign {
 	/// <summary>
 	/// Lists mandates read from the model database and writes create, edit and delete straight back
 	/// to it, rebuilding the grid after each change.

@@ -1,4 +1,4 @@
-namespace ZalsaLio;
+namespace AlfaDesign;
 
 using QuanoLix;
 using AlfaCore;
@@ -10,14 +10,14 @@ using System.Windows.Forms;
 /// Tree panel for report definitions; selection and focus push the chosen node to the property grid
 /// through dtm, and right-click builds a context menu for the node under the cursor.
 /// </summary>
-public class AlfaReportDesignTree : ZalsaLioExplorer
+public class AlfaReportDesignTree : AlfaDesignExplorer
 {
 	/// <summary> 
 	/// Required designer variable.
 	/// </summary>
 	private System.ComponentModel.IContainer? components;
 
-	public AlfaReportDesignTree( ZalsaLioManager aDesignManager,bool bAllowPublications) : base(aDesignManager)
+	public AlfaReportDesignTree( AlfaDesignManager aDesignManager,bool bAllowPublications) : base(aDesignManager)
 	{
 		InitializeComponent();
 		Cursor = Cursors.Default;

@@ -6,7 +6,7 @@ using QuanoLix;
 using BellaTra;
 using PrideRen;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	public class AlfaSliderControl : System.Windows.Forms.UserControl
 	{

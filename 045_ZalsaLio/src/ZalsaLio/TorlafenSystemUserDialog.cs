@@ -10,7 +10,7 @@ using AlfaCore.Rest;
 
 using BellaTra;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	public class AlfaSystemUserDialog : Form
 	{

@@ -5,7 +5,7 @@ using AlfaCore;
 using QuanoLix;
 using BellaTra;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	public class AlfaSystemUserSearchPanel : AlfaDecorPanel30
 	{

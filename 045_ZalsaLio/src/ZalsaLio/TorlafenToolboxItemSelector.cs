@@ -7,7 +7,7 @@ using QuanoLix;
 using BellaTra;
 using AlfaCore;
 using PrideRen;
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	/// <summary>
 	/// Tree dialog that turns a chosen toolbox diagram into a group/diagram source string.

@@ -1,4 +1,4 @@
-namespace ZalsaLio
+namespace AlfaDesign
 {
   using System;
   using System.Windows.Forms;

@@ -11,7 +11,7 @@ using BellaTra;
 
 
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	/// <summary>
 	/// Exports the checked vocabularies of a translation compilation in the chosen format to a

@@ -1,10 +1,10 @@
 using System;
 using System.Xml;
 using QuanoLix;
-using ZalsaLio;
+using AlfaDesign;
 using AlfaCore;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// Visitor that collects help entries in two XML documents, one for business functions and one
@@ -109,7 +109,7 @@ namespace ZalsaLio
                 // Add explorer
                 case AlfaViewType.Application:
                 {
-                    AlfaApplicationDef app = vm.Applications.FindByName(aName);
+                    AlfaAppDef app = vm.Applications.FindByName(aName);
                     if (app == null)
                         break;
                     // Explorer names the lookup does not find are skipped, so an application can

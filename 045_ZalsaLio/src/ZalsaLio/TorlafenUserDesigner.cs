@@ -5,16 +5,16 @@ using AlfaCore;
 using BellaTra;
 using QuanoLix;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public class AlfaUserDesigner : System.Windows.Forms.UserControl, IDesignWindow
     {
-        protected ZalsaLioManager designManager;
+        protected AlfaDesignManager designManager;
         protected AlfaUserDataSetPanel desPanel;
         protected DesignObjectInfo baseObject;
         private System.ComponentModel.IContainer components;
 
-        public AlfaUserDesigner(ZalsaLioManager aDesignManager, System.Windows.Forms.Form mainForm)
+        public AlfaUserDesigner(AlfaDesignManager aDesignManager, System.Windows.Forms.Form mainForm)
         {
             InitializeComponent();
 

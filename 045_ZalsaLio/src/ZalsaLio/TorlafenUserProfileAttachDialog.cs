@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 using QuanoLix;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
   using AlfaCore;
   using BellaTra;

@@ -5,7 +5,7 @@ using BellaTra;
 
 using System.IO;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// To be useable on another Computer

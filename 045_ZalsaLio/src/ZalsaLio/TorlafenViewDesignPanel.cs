@@ -23,7 +23,7 @@ using ZendeLin.PropGridDescriptors.UIThemes;
 using FlexCel.XlsAdapter;
 using FlexCel.Core;
 
-namespace ZalsaLio {
+namespace AlfaDesign {
 	#region TorlafenViewDesignPanel
 	/// <summary>
 	/// Summary description for TorlafenViewDesignPanel.
@@ -69,7 +69,7 @@ namespace ZalsaLio {
 				}
 
 				Control control = operation.Control;
-				ZalsaLioTableLayoutPanel tableLayout = (ZalsaLioTableLayoutPanel)control.Parent;
+				AlfaDesignTableLayoutPanel tableLayout = (AlfaDesignTableLayoutPanel)control.Parent;
 
 				aPoint = PointToScreen(aPoint);
 				Point cpPoint = controlPanel.PointToClient(aPoint);
@@ -102,7 +102,7 @@ namespace ZalsaLio {
 				}
 			}
 			catch (Exception e) {
-				LogHelper.WriteDebug(AlfaGlobalSubjects.ZalsaLio, e.Message, e);
+				LogHelper.WriteDebug(AlfaGlobalSubjects.AlfaDesign, e.Message, e);
 			}
 			finally {
 				// Runs on every path, including the early returns, so the move state and the
@@ -188,7 +188,7 @@ namespace ZalsaLio {
 				Control parent = FindParentControlFromPoint(mid, childControls);
 				// Free-positioned controls are never dropped into a table cell this way, so they
 				// go to the root panel.
-				if (parent is ZalsaLioTableLayoutPanel) {
+				if (parent is AlfaDesignTableLayoutPanel) {
 					parent = this.controlPanel;
 				}
 
@@ -283,8 +283,8 @@ namespace ZalsaLio {
 				ctrlDef.Name = GetNewControlName(operation.ControlType);
 				ctrlDef.Caption = ctrlDef.Name;
 
-				if (parent is ZalsaLioTableLayoutPanel) {
-					ZalsaLioTableLayoutPanel tblLayout = (ZalsaLioTableLayoutPanel)parent;
+				if (parent is AlfaDesignTableLayoutPanel) {
+					AlfaDesignTableLayoutPanel tblLayout = (AlfaDesignTableLayoutPanel)parent;
 					Point pt = PointToScreen(aPoint);
 					pt = tblLayout.PointToClient(pt);
 					pt = tblLayout.GetRowColumnFromPoint(pt);
@@ -538,7 +538,7 @@ namespace ZalsaLio {
 					break;
 
 				case "ValueControl":
-					InitValueControl(ctrlDef, parent is ZalsaLioTableLayoutPanel);
+					InitValueControl(ctrlDef, parent is AlfaDesignTableLayoutPanel);
 					break;
 
 				// Control types not listed here are silently ignored.
@@ -551,7 +551,7 @@ namespace ZalsaLio {
 					Point relative = PointToScreen(aPoint);
 					// Table children are added to the definition, and the table is rebuilt to
 					// create them. The early return skips the free-position code below.
-					if (parent is ZalsaLioTableLayoutPanel) {
+					if (parent is AlfaDesignTableLayoutPanel) {
 						SelectControl(null);
 						((AlfaControlDef)parent.Tag).Controls.Add(ctrlDef);
 						parent = RescanTableLayoutPanel(parent);
@@ -718,7 +718,7 @@ namespace ZalsaLio {
 
 				// Table parents are collected here because their children are reached later
 				// through the rebuilt panel.
-				if (child.Parent is ZalsaLioTableLayoutPanel && tableContainers.IndexOfObject(child.Parent) == -1) {
+				if (child.Parent is AlfaDesignTableLayoutPanel && tableContainers.IndexOfObject(child.Parent) == -1) {
 					tableContainers.Add(child.Parent);
 				}
 			}
@@ -927,7 +927,7 @@ namespace ZalsaLio {
 					return (AlfaControlDef)curCtrl.Tag;
 				}
 				catch (Exception e) {
-					LogHelper.WriteDebug(AlfaGlobalSubjects.ZalsaLio, e.Message, e);
+					LogHelper.WriteDebug(AlfaGlobalSubjects.AlfaDesign, e.Message, e);
 				}
 
 				return null;
@@ -992,7 +992,7 @@ namespace ZalsaLio {
 					Control c = selection[i] as Control;
 					// Time pickers get a frame without grab handles because they cannot be
 					// resized.
-					bool bGrabHandles = !( c is ZalsaLioTimePicker);
+					bool bGrabHandles = !( c is AlfaDesignTimePicker);
 					DrawSelectedItem(e.Graphics, c, bGrabHandles);
 				}
 			}
@@ -1097,7 +1097,7 @@ namespace ZalsaLio {
 					Point pt = PointToScreen(aPoint);
 					Control ctrl = FindControlAtPoint(controlPanel, pt);
 					if (ctrl != null && IsAlfaControl(ctrl) && !(ctrl is AlfaPage30) && !(ctrl is AlfaTabControl30)) {
-						if (ctrl.Parent is ZalsaLioTableLayoutPanel) {
+						if (ctrl.Parent is AlfaDesignTableLayoutPanel) {
 							// A click inside the 30-pixel square at a table's top-left corner sets
 							// the tab index of the table itself rather than of the cell.
 							Point pti = new Point(ctrl.Parent.Left, ctrl.Parent.Top);
@@ -1292,7 +1292,7 @@ namespace ZalsaLio {
 
 						Size toMove = new Size(aPoint.X - this.operation.StartPosition.X, aPoint.Y - this.operation.StartPosition.Y);
 						// A single table child is moved cell by cell instead of by offset.
-						if (selection.Count == 1 && ((Control)selection[0]).Parent is ZalsaLioTableLayoutPanel) {
+						if (selection.Count == 1 && ((Control)selection[0]).Parent is AlfaDesignTableLayoutPanel) {
 							MoveTableLayoutChild(aPoint);
 							return;
 						}
@@ -1466,7 +1466,7 @@ namespace ZalsaLio {
 				return;
 			}
 
-			ZalsaLioMenuTemplate menuTemplate = new ZalsaLioMenuTemplate();
+			AlfaDesignMenuTemplate menuTemplate = new AlfaDesignMenuTemplate();
 			// only copy, cut and paste tool bar buttons
 			menuTemplate.ButtonTypes = DesignButtonType.Debug | DesignButtonType.Common | DesignButtonType.Copy;
 			menuTemplate.ButtonTypes = menuTemplate.ButtonTypes & ~DesignButtonType.BreakPoints;
@@ -1474,7 +1474,7 @@ namespace ZalsaLio {
 
 			ToolStrip toolBar = menuTemplate.GetToolStrip();
 			for (int i = 0; i < toolBar.Items.Count; i++) {
-				ZalsaLioToolButton aButton = (ZalsaLioToolButton)toolBar.Items[i];
+				AlfaDesignToolButton aButton = (AlfaDesignToolButton)toolBar.Items[i];
 				aButton.DesignWindow = this.viewDesigner;
 				aButton.Enabler += MenuItemEnabler;
 				aButton.Click += MenuItemExecutor;
@@ -1488,7 +1488,7 @@ namespace ZalsaLio {
 		}
 
 		internal void SetMenu() {
-			ZalsaLioMenuTemplate menuTemplate = new ZalsaLioMenuTemplate();
+			AlfaDesignMenuTemplate menuTemplate = new AlfaDesignMenuTemplate();
 			if (viewDesigner.DesignManager.ModelSource.ExpandManager.IsExpand && !this.AllowInDesignLight()) {
 				menuTemplate.ButtonTypes = DesignButtonType.None;
 				return;
@@ -1499,22 +1499,22 @@ namespace ZalsaLio {
 			menuTemplate.ButtonTypes = menuTemplate.ButtonTypes & ~DesignButtonType.Release;
 
 			MenuStrip menu = menuTemplate.GetMenuStrip();
-			ZalsaLioMenuItem item = null;
+			AlfaDesignMenuItem item = null;
 			for (int i = 0; i < menu.Items.Count; i++) {
-				item = (ZalsaLioMenuItem)menu.Items[i];
+				item = (AlfaDesignMenuItem)menu.Items[i];
 				item.DesignWindow = viewDesigner;
 				for (int j = 0; j < item.DropDownItems.Count; j++) {
-					ZalsaLioMenuItem it = (ZalsaLioMenuItem)item.DropDownItems[j];
+					AlfaDesignMenuItem it = (AlfaDesignMenuItem)item.DropDownItems[j];
 					it.DesignWindow = viewDesigner;
 					it.Enabler += MenuItemEnabler;
 					it.Click += MenuItemExecutor;
 				}
 			}
 
-			item = new ZalsaLioMenuItem("FormatViewDesigner", Tr.Translate("Format"), viewDesigner);
+			item = new AlfaDesignMenuItem("FormatViewDesigner", Tr.Translate("Format"), viewDesigner);
 			menu.Items.Add(item);
 
-			ZalsaLioMenuItem subItem;
+			AlfaDesignMenuItem subItem;
 			subItem = item.CreateSubItem("AlignLeft", Tr.Translate("Align Left"));
 			subItem.Enabler += ActionAlignEnable;
 			subItem.Click += ActionAlignLeft;
@@ -1697,7 +1697,7 @@ namespace ZalsaLio {
 				anItem.Enabled = data.GetDataPresent(DataFormats.UnicodeText);
 			}
 			catch (Exception e) {
-				LogHelper.WriteDebug(AlfaGlobalSubjects.ZalsaLio, e.Message, e);
+				LogHelper.WriteDebug(AlfaGlobalSubjects.AlfaDesign, e.Message, e);
 			}
 		}
 
@@ -2496,7 +2496,7 @@ namespace ZalsaLio {
 			Control cSel = null;
 			for (int i = 0; i < aParent.Controls.Count; i++) {
 				Control child = aParent.Controls[i];
-				if (child is ZalsaLioAttachedLabel) {
+				if (child is AlfaDesignAttachedLabel) {
 					continue;
 				}
 
@@ -2982,7 +2982,7 @@ namespace ZalsaLio {
 			Point p = this.PointToClient(aControl.Parent.PointToScreen(aControl.Location));
 			RectangleF r = new RectangleF(p, size);
 			// In a table the label is placed at the cell's right edge, using the control's width.
-			if (aControl.Parent is ZalsaLioTableLayoutPanel) {
+			if (aControl.Parent is AlfaDesignTableLayoutPanel) {
 				r.X = aControl.Width - r.Width;
 			}
 
@@ -3000,7 +3000,7 @@ namespace ZalsaLio {
 		}
 
 		internal bool IsAttachedLabel(Control aControl) {
-			return aControl is ZalsaLioAttachedLabel;
+			return aControl is AlfaDesignAttachedLabel;
 		}
 
 		protected bool IsSelected(Control ctrl) {
@@ -3021,7 +3021,7 @@ namespace ZalsaLio {
 				return false;
 			}
 
-			return _vertResizableControlTypeNames.Contains(ctrlDef.Type) || aControl is ZalsaLioCustomControlBase || aControl is AlfaViewLegendControl;
+			return _vertResizableControlTypeNames.Contains(ctrlDef.Type) || aControl is AlfaDesignCustomControlBase || aControl is AlfaViewLegendControl;
 		}
 
 		protected bool CanSizeHor(Control aControl) {
@@ -3046,11 +3046,11 @@ namespace ZalsaLio {
 			pt.X += toMove.Width + aControl.Width / 2;
 			pt.Y += toMove.Height + aControl.Height / 2;
 			Control c = FindControlAtPoint(controlPanel, pt);
-			if (c != null && GetFirstParentContainer(c) is ZalsaLioTableLayoutPanel) {
+			if (c != null && GetFirstParentContainer(c) is AlfaDesignTableLayoutPanel) {
 				return false;
 			}
 
-			if (aControl.Parent is ZalsaLioTableLayoutPanel && IsAlfaControl(aControl)) {
+			if (aControl.Parent is AlfaDesignTableLayoutPanel && IsAlfaControl(aControl)) {
 				return true;
 			}
 
@@ -3067,7 +3067,7 @@ namespace ZalsaLio {
 			}
 
 			// A table child moves only as the sole selection, because it moves by cell.
-			if (aControl.Parent is ZalsaLioTableLayoutPanel) {
+			if (aControl.Parent is AlfaDesignTableLayoutPanel) {
 				if (selection.Count == 1) {
 					return true;
 				}
@@ -3097,8 +3097,8 @@ namespace ZalsaLio {
 		}
 
 		protected bool CanHaveCaptionControl(Control aControl) {
-			return !(aControl is ZalsaLioPanelControl) && !(aControl is ZalsaLioTableLayoutPanel) && !(aControl is ZalsaLioGroupBox) &&
-					!(aControl is CheckBox) && !(aControl is GroupBox) && !(aControl is Button) && !(aControl is AlfaPage30) && !(aControl is ZalsaLioStaticText);
+			return !(aControl is AlfaDesignPanelControl) && !(aControl is AlfaDesignTableLayoutPanel) && !(aControl is AlfaDesignGroupBox) &&
+					!(aControl is CheckBox) && !(aControl is GroupBox) && !(aControl is Button) && !(aControl is AlfaPage30) && !(aControl is AlfaDesignStaticText);
 		}
 
 		internal bool PointInTabSpace(Point aPoint) {
@@ -3177,7 +3177,7 @@ namespace ZalsaLio {
 
 			bool r = false;
 			if (aControl.Dock == DockStyle.None) {
-				r = !(aControl is ZalsaLioTimePicker);
+				r = !(aControl is AlfaDesignTimePicker);
 			}
 			else if (aControl.Dock == DockStyle.Left && op == ViewDesignOperation.SizeE || aControl.Dock == DockStyle.Right && op == ViewDesignOperation.SizeW || aControl.Dock == DockStyle.Bottom && op == ViewDesignOperation.SizeN || aControl.Dock == DockStyle.Top && op == ViewDesignOperation.SizeS) {
 				r = true;
@@ -3405,7 +3405,7 @@ namespace ZalsaLio {
 
 			// A table's size goes through its definition, and the nested tables are resized from
 			// their definitions.
-			if (aCtrl is ZalsaLioTableLayoutPanel) {
+			if (aCtrl is AlfaDesignTableLayoutPanel) {
 				ctrlDef.Width = aNewWidth;
 				ctrlDef.Height = aNewHeight;
 				ResizeTableLayoutPanel(aCtrl);
@@ -3415,7 +3415,7 @@ namespace ZalsaLio {
 			}
 			else {
 				aCtrl.Width = Math.Max(4, aNewWidth);
-				if (aCtrl is ZalsaLioStaticText) {
+				if (aCtrl is AlfaDesignStaticText) {
 					ctrlDef.Height = aCtrl.Height = AlfaTableLayoutDesign.MeasureItem(ctrlDef, aCtrl.Width).Height;
 				}
 			}
@@ -3747,7 +3747,7 @@ namespace ZalsaLio {
 					break;
 
 				case "TimePicker":
-					if (!(aCtrl is ZalsaLioTimePicker)) {
+					if (!(aCtrl is AlfaDesignTimePicker)) {
 						return false;
 					}
 
@@ -3789,16 +3789,16 @@ namespace ZalsaLio {
 				(aCtrl as ListBox).Items.Add(aControlDef.Name);
 			}
 
-			if (aCtrl is ZalsaLioStaticText || aCtrl is ZalsaLioGroupBox || aCtrl is CheckBox || aCtrl is Button || aCtrl is GroupBox) {
+			if (aCtrl is AlfaDesignStaticText || aCtrl is AlfaDesignGroupBox || aCtrl is CheckBox || aCtrl is Button || aCtrl is GroupBox) {
 				aCtrl.Text = aControlDef.Caption;
 			}
 
-			if (aCtrl is ZalsaLioPresentationControl) {
+			if (aCtrl is AlfaDesignPresentationControl) {
 				if (aControlDef.Source != "") {
-					((ZalsaLioPresentationControl)aCtrl).Title = "Presentation\r\n\"" + aControlDef.Source + "\"";
+					((AlfaDesignPresentationControl)aCtrl).Title = "Presentation\r\n\"" + aControlDef.Source + "\"";
 				}
 				else {
-					((ZalsaLioPresentationControl)aCtrl).Title = "Presentation";
+					((AlfaDesignPresentationControl)aCtrl).Title = "Presentation";
 				}
 			}
 
@@ -3822,12 +3822,12 @@ namespace ZalsaLio {
 				}
 			}
 
-			if (aCtrl is ZalsaLioStaticText) {
+			if (aCtrl is AlfaDesignStaticText) {
 				aCtrl.Height = AlfaTableLayoutDesign.MeasureItem(aControlDef, aControlDef.Width).Height;
 				aControlDef.Height = aCtrl.Height;
 			}
 
-			if (aCtrl is AlfaViewLegendControl || aCtrl is ZalsaLioStaticText) {
+			if (aCtrl is AlfaViewLegendControl || aCtrl is AlfaDesignStaticText) {
 				aCtrl.Invalidate();
 			}
 
@@ -3837,7 +3837,7 @@ namespace ZalsaLio {
 					aCtrl.ForeColor = aControlDef.FgColor;
 				}
 				catch (Exception e) {
-					LogHelper.WriteDebug(AlfaGlobalSubjects.ZalsaLio, e.Message, e);
+					LogHelper.WriteDebug(AlfaGlobalSubjects.AlfaDesign, e.Message, e);
 				}
 			}
 
@@ -3847,7 +3847,7 @@ namespace ZalsaLio {
 			if (aControlDef.IsTableLayoutPanel) {
 				RescanTableLayoutPanel(aCtrl);
 			}
-			else if (aCtrl.Parent is ZalsaLioTableLayoutPanel) {
+			else if (aCtrl.Parent is AlfaDesignTableLayoutPanel) {
 				this.RescanControlInTablePanel(aCtrl, aControlDef);
 				aCtrl.Width = aControlDef.Width;
 				aCtrl.Height = aControlDef.Height;
@@ -3875,7 +3875,7 @@ namespace ZalsaLio {
 		}
 
 		private void RescanControlMandatoryFlag(Control aCtrl, AlfaControlDef aControlDef) {
-			if (aCtrl.Parent is ZalsaLioTableLayoutPanel) {
+			if (aCtrl.Parent is AlfaDesignTableLayoutPanel) {
 				return;
 			}
 
@@ -3902,7 +3902,7 @@ namespace ZalsaLio {
 
 		private void RescanControlInTablePanel(Control aCtrl, AlfaControlDef aControlDef) {
 			try {
-				ZalsaLioTableLayoutPanel tableCtrl = (ZalsaLioTableLayoutPanel)aCtrl.Parent;
+				AlfaDesignTableLayoutPanel tableCtrl = (AlfaDesignTableLayoutPanel)aCtrl.Parent;
 				AlfaControlDef tableCtrlDef = (AlfaControlDef)(tableCtrl).Tag;
 				//new display scroll framework support
 				Point location = tableCtrl.Parent.AutoScrollOffset;
@@ -3915,7 +3915,7 @@ namespace ZalsaLio {
 				tableCtrl.Parent.AutoScrollOffset = location;
 			}
 			catch (Exception e) {
-				LogHelper.WriteDebug(AlfaGlobalSubjects.ZalsaLio, e.Message, e);
+				LogHelper.WriteDebug(AlfaGlobalSubjects.AlfaDesign, e.Message, e);
 			}
 		}
 
@@ -3925,24 +3925,24 @@ namespace ZalsaLio {
 		/// the returned control. Selection and the current operation are cleared. Returns null if
 		/// the rebuild throws.
 		/// </summary>
-		private ZalsaLioTableLayoutPanel RescanTableLayoutPanel(Control aCtrl) {
+		private AlfaDesignTableLayoutPanel RescanTableLayoutPanel(Control aCtrl) {
 			try {
 				AlfaControlDef aControlDef = (AlfaControlDef)aCtrl.Tag;
 				this.operation.Reset();
 				Control aParent = aCtrl.Parent;
-				ZalsaLioTableLayoutPanel tableCtrl = (ZalsaLioTableLayoutPanel)aCtrl;
+				AlfaDesignTableLayoutPanel tableCtrl = (AlfaDesignTableLayoutPanel)aCtrl;
 				this.selection.Clear();
 				aParent.SuspendLayout();
 				int index = aParent.Controls.GetChildIndex(tableCtrl);
 				tableCtrl.Visible = false;
 				aParent.Controls.Remove(tableCtrl);
-				tableCtrl = (ZalsaLioTableLayoutPanel)controlPanel.CreateControl(aParent, aControlDef);
+				tableCtrl = (AlfaDesignTableLayoutPanel)controlPanel.CreateControl(aParent, aControlDef);
 				aParent.Controls.SetChildIndex(tableCtrl, index);
 				aParent.ResumeLayout();
 				return tableCtrl;
 			}
 			catch (Exception e) {
-				LogHelper.WriteDebug(AlfaGlobalSubjects.ZalsaLio, e.Message, e);
+				LogHelper.WriteDebug(AlfaGlobalSubjects.AlfaDesign, e.Message, e);
 			}
 
 			return null;
@@ -3954,14 +3954,14 @@ namespace ZalsaLio {
 			tableLayoutDesign.Init();
 			aCtrl.Width = aControlDef.Width;
 			aCtrl.Height = aControlDef.Height;
-			((ZalsaLioTableLayoutPanel)aCtrl).SetProperties(tableLayoutDesign);
+			((AlfaDesignTableLayoutPanel)aCtrl).SetProperties(tableLayoutDesign);
 			for (int i = 0; i < aCtrl.Controls.Count; i++) {
 				ResizeTableLayoutPanelRecursive(aCtrl.Controls[i]);
 			}
 		}
 
 		private void ResizeTableLayoutPanelRecursive(Control aCtrl) {
-			if (aCtrl is ZalsaLioTableLayoutPanel) {
+			if (aCtrl is AlfaDesignTableLayoutPanel) {
 				this.ResizeTableLayoutPanel(aCtrl);
 				return;
 			}
@@ -4051,7 +4051,7 @@ namespace ZalsaLio {
 				}
 			}
 			catch (Exception e) {
-				LogHelper.WriteDebug(AlfaGlobalSubjects.ZalsaLio, e.Message, e);
+				LogHelper.WriteDebug(AlfaGlobalSubjects.AlfaDesign, e.Message, e);
 			}
 		}
 
@@ -4138,16 +4138,16 @@ namespace ZalsaLio {
 			}
 
 			Control view = info.Control;
-			if (view.Parent is ZalsaLioTableLayoutPanel) {
+			if (view.Parent is AlfaDesignTableLayoutPanel) {
 				view = view.Parent;
 			}
 
-			if (!(view is ZalsaLioTableLayoutPanel)) {
+			if (!(view is AlfaDesignTableLayoutPanel)) {
 				return;
 			}
 
 			Point p = view.PointToClient(info.Location);
-			ZalsaLioTableLayoutPanel tableView = (ZalsaLioTableLayoutPanel)view;
+			AlfaDesignTableLayoutPanel tableView = (AlfaDesignTableLayoutPanel)view;
 			p = tableView.GetRowColumnFromPoint(p);
 			AlfaGui.ShowInfo(string.Format("Row: {0}, Column: {1}", p.Y, p.X));
 			AlfaControlDef viewDef = (AlfaControlDef)view.Tag;
@@ -4200,7 +4200,7 @@ namespace ZalsaLio {
 			AlfaControlDef aControlDef = (AlfaControlDef)anEntry.Tag;
 			// this should cause the design window to be changed wih that info!
 			if (this.viewDesigner.DesignGoToDefEvent != null) {
-				ZalsaLioViewEventArgs args = new ZalsaLioViewEventArgs(this.viewDesigner.ViewDef, aControlDef);
+				AlfaDesignViewEventArgs args = new AlfaDesignViewEventArgs(this.viewDesigner.ViewDef, aControlDef);
 				this.viewDesigner.DesignGoToDefEvent(this, args);
 			}
 		}
@@ -4309,7 +4309,7 @@ namespace ZalsaLio {
 		protected void ResumeLayout(Control aControl) {
 			// Composite controls and tables lay out themselves. Other controls need their parent's
 			// layout.
-			if (aControl is AlfaEditSearchControl || aControl is AlfaRoleEditSearchControl || aControl is AlfaCheckedComboBox || aControl is AlfaFileSelectorControl || aControl is AlfaUriControl || aControl is ZalsaLioTableLayoutPanel) {
+			if (aControl is AlfaEditSearchControl || aControl is AlfaRoleEditSearchControl || aControl is AlfaCheckedComboBox || aControl is AlfaFileSelectorControl || aControl is AlfaUriControl || aControl is AlfaDesignTableLayoutPanel) {
 				aControl.ResumeLayout(true);
 			}
 			else {
@@ -4435,7 +4435,7 @@ namespace ZalsaLio {
 		// Esta rotina tem que mover o label para não estragar a visualizacão
 		internal void SetChildIndex(Control aControl, Control aParent, int index) {
 			// Table layout panels position children by cell, so z-order changes there are skipped.
-			if (aParent.Controls.Count == 0 || index < 0 || index >= aParent.Controls.Count || aParent is ZalsaLioTableLayoutPanel) {
+			if (aParent.Controls.Count == 0 || index < 0 || index >= aParent.Controls.Count || aParent is AlfaDesignTableLayoutPanel) {
 				return;
 			}
 
@@ -4587,11 +4587,11 @@ namespace ZalsaLio {
 							parent = aControlInfo.Control;
 							Point p = parent.PointToClient(aControlInfo.Location);
 							ctrlDefs.Offset(p.X, p.Y);
-							if (parent is ZalsaLioTableLayoutPanel) {
+							if (parent is AlfaDesignTableLayoutPanel) {
 								// A table cell holds only one control, so all definitions but the
 								// first are dropped.
 								ctrlDefs.RemoveAllButFirst();
-								ZalsaLioTableLayoutPanel parentTableLayoutPanel = (ZalsaLioTableLayoutPanel)parent;
+								AlfaDesignTableLayoutPanel parentTableLayoutPanel = (AlfaDesignTableLayoutPanel)parent;
 								AlfaControlDef parentControlDef = (AlfaControlDef)parentTableLayoutPanel.Tag;
 								Point cell = parentTableLayoutPanel.GetRowColumnFromPoint(p);
 								if (ctrlDefs.Count > 0) {
@@ -4612,7 +4612,7 @@ namespace ZalsaLio {
 							AlfaControlDef ctrlDef = ctrlDefs[i];
 							// The table is rebuilt from its definitions, which already contain the
 							// pasted control.
-							if (parent is ZalsaLioTableLayoutPanel) {
+							if (parent is AlfaDesignTableLayoutPanel) {
 								parent = RescanTableLayoutPanel(parent);
 								Control ctrl = FindControlFromDef(parent, ctrlDef);
 								if (ctrl != null) {

@@ -11,7 +11,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
   public class AlfaViewDesigner : Panel, BellaTra.IDesignWindow
   {
@@ -20,21 +20,21 @@ namespace ZalsaLio
     private AlfaCore.AlfaModelSource ms;
     private QuanoLix.AlfaViewDef viewDef;
     private ArrayList backgroundImages = new ArrayList();
-    private BellaTra.ZalsaLioManager designManager;
+    private BellaTra.AlfaDesignManager designManager;
     private AlfaViewDesignPanel designPanel;
     private AlfaViewDesignControlPanel controlPanel;
     
     private System.Windows.Forms.ImageList imageListToolBox;
     private System.ComponentModel.IContainer components;
 
-    public event ZalsaLioViewHandler DesignViewEvent;
-    public ZalsaLioViewHandler DesignGoToDefEvent;
+    public event AlfaDesignViewHandler DesignViewEvent;
+    public AlfaDesignViewHandler DesignGoToDefEvent;
     
     private int gridSize = 2;
     
     protected AlfaCore.DesignObjectInfo baseObject;
     
-    public AlfaViewDesigner(BellaTra.ZalsaLioManager aDesignManager, QuanoLix.AlfaViewDef aViewDef)
+    public AlfaViewDesigner(BellaTra.AlfaDesignManager aDesignManager, QuanoLix.AlfaViewDef aViewDef)
     {
       this.ms = aDesignManager.ModelSource;
       this.viewDef = aViewDef;
@@ -205,7 +205,7 @@ namespace ZalsaLio
     private void InitializeComponent()
     {
       this.components = new System.ComponentModel.Container();
-      System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ZalsaLio.AlfaViewDesigner));
+      System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaDesign.AlfaViewDesigner));
       this.imageListToolBox = new System.Windows.Forms.ImageList(this.components);
       this.SuspendLayout();
       // 
@@ -260,7 +260,7 @@ namespace ZalsaLio
       }
     }
     
-    internal ZalsaLioManager DesignManager
+    internal AlfaDesignManager DesignManager
     {
       get
       {
@@ -414,47 +414,47 @@ namespace ZalsaLio
 
     private void CreateCockpitDefToolbar(ToolStrip ts, ImageList.ImageCollection imgl)
     {
-      ZalsaLioToolButton aTool;
+      AlfaDesignToolButton aTool;
 			           
       // The lookup by key works only because index 32 was given the key "FlowPanel.bmp" in
       // InitializeComponent. ImageCollection returns null for an unknown key, so if that key is
       // renamed the button loses its image without any error.
-      aTool = new ZalsaLioToolButton("FlowPanel", Tr.Translate("Flow Panel"), imgl["FlowPanel.bmp"], this);
+      aTool = new AlfaDesignToolButton("FlowPanel", Tr.Translate("Flow Panel"), imgl["FlowPanel.bmp"], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
       // Numeric indexes point at positions in the image stream loaded in InitializeComponent. Most
       // of the first 25 images have empty keys and can only be reached by index, so reordering
       // that stream changes the icons here.
-      aTool = new ZalsaLioToolButton("TableLayoutPanel", Tr.Translate("Table Layout Panel"), imgl[28], this);
+      aTool = new AlfaDesignToolButton("TableLayoutPanel", Tr.Translate("Table Layout Panel"), imgl[28], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("Panel", Tr.Translate("Panel"), imgl[7], this);
+      aTool = new AlfaDesignToolButton("Panel", Tr.Translate("Panel"), imgl[7], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("StaticText", Tr.Translate("Static Text"), imgl[2], this);
+      aTool = new AlfaDesignToolButton("StaticText", Tr.Translate("Static Text"), imgl[2], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 			
-      aTool = new ZalsaLioToolButton("ValueControl", Tr.Translate("Value Control"), imgl[29], this);
+      aTool = new AlfaDesignToolButton("ValueControl", Tr.Translate("Value Control"), imgl[29], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("Icon", Tr.Translate("Icon"), imgl[30], this);
+      aTool = new AlfaDesignToolButton("Icon", Tr.Translate("Icon"), imgl[30], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("Presentation", Tr.Translate("Presentation Object"), imgl[13], this);
+      aTool = new AlfaDesignToolButton("Presentation", Tr.Translate("Presentation Object"), imgl[13], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("Html", Tr.Translate("HTML Content"), imgl[17], this);
+      aTool = new AlfaDesignToolButton("Html", Tr.Translate("HTML Content"), imgl[17], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("GroupBox", Tr.Translate("Group Box"), imgl[10], this);
+      aTool = new AlfaDesignToolButton("GroupBox", Tr.Translate("Group Box"), imgl[10], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
@@ -462,104 +462,104 @@ namespace ZalsaLio
       // gets it.
       if ((this.ms.ExpandManager.IsDeveloper) || (ViewDef.Type != AlfaViewDef.Types.Puzzle)) 
       {
-        aTool = new ZalsaLioToolButton("Button", Tr.Translate("Button"), imgl[3], this);
+        aTool = new AlfaDesignToolButton("Button", Tr.Translate("Button"), imgl[3], this);
         aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
         ts.Items.Add(aTool);
       }
 
-      aTool = new ZalsaLioToolButton("Edit", Tr.Translate("Edit Field"), imgl[4], this);
+      aTool = new AlfaDesignToolButton("Edit", Tr.Translate("Edit Field"), imgl[4], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("CheckBox", Tr.Translate("Check Box"), imgl[6], this);
+      aTool = new AlfaDesignToolButton("CheckBox", Tr.Translate("Check Box"), imgl[6], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("CheckedListBox", Tr.Translate("Checked List Box"), imgl[8], this);
+      aTool = new AlfaDesignToolButton("CheckedListBox", Tr.Translate("Checked List Box"), imgl[8], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("CheckedComboBox", Tr.Translate("Checked Combo Box"), imgl[24], this);
+      aTool = new AlfaDesignToolButton("CheckedComboBox", Tr.Translate("Checked Combo Box"), imgl[24], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("ComboBox", Tr.Translate("Combo Box"), imgl[9], this);
+      aTool = new AlfaDesignToolButton("ComboBox", Tr.Translate("Combo Box"), imgl[9], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("RadioButtonGroup", Tr.Translate("Radio Button Group"), imgl[31], this);
+      aTool = new AlfaDesignToolButton("RadioButtonGroup", Tr.Translate("Radio Button Group"), imgl[31], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("EditSearch", Tr.Translate("Edit Search Field"), imgl[22], this);
+      aTool = new AlfaDesignToolButton("EditSearch", Tr.Translate("Edit Search Field"), imgl[22], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 			
-      aTool = new ZalsaLioToolButton("Slider", Tr.Translate("Slider"), imgl[21], this);
+      aTool = new AlfaDesignToolButton("Slider", Tr.Translate("Slider"), imgl[21], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
     }
 
     private void CreateGenericDefToolbar(ToolStrip ts, ImageList.ImageCollection imgl)
     {
-      ZalsaLioToolButton aTool;
+      AlfaDesignToolButton aTool;
 			           
-      aTool = new ZalsaLioToolButton("FlowPanel", Tr.Translate("Flow Panel"), imgl["FlowPanel.bmp"], this);
+      aTool = new AlfaDesignToolButton("FlowPanel", Tr.Translate("Flow Panel"), imgl["FlowPanel.bmp"], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("TableLayoutPanel", Tr.Translate("Table Layout Panel"), imgl[28], this);
+      aTool = new AlfaDesignToolButton("TableLayoutPanel", Tr.Translate("Table Layout Panel"), imgl[28], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("Panel", Tr.Translate("Panel"), imgl[7], this);
+      aTool = new AlfaDesignToolButton("Panel", Tr.Translate("Panel"), imgl[7], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("StaticText", Tr.Translate("Static Text"), imgl[2], this);
+      aTool = new AlfaDesignToolButton("StaticText", Tr.Translate("Static Text"), imgl[2], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 			
       if ((this.ms.ExpandManager.IsDeveloper) || (ViewDef.Type != AlfaViewDef.Types.Puzzle)) 
       {
-        aTool = new ZalsaLioToolButton("Button", Tr.Translate("Button"), imgl[3], this);
+        aTool = new AlfaDesignToolButton("Button", Tr.Translate("Button"), imgl[3], this);
         aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
         ts.Items.Add(aTool);
       }
             
-      aTool = new ZalsaLioToolButton("Edit", Tr.Translate("Edit Field"), imgl[4], this);
+      aTool = new AlfaDesignToolButton("Edit", Tr.Translate("Edit Field"), imgl[4], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("Memo", Tr.Translate("Memo"), imgl[5], this);
+      aTool = new AlfaDesignToolButton("Memo", Tr.Translate("Memo"), imgl[5], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("CheckBox", Tr.Translate("Check Box"), imgl[6], this);
+      aTool = new AlfaDesignToolButton("CheckBox", Tr.Translate("Check Box"), imgl[6], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("ListBox", Tr.Translate("List Box"), imgl[8], this);
+      aTool = new AlfaDesignToolButton("ListBox", Tr.Translate("List Box"), imgl[8], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("CheckedListBox", Tr.Translate("Checked List Box"), imgl[8], this);
+      aTool = new AlfaDesignToolButton("CheckedListBox", Tr.Translate("Checked List Box"), imgl[8], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
       
-      aTool = new ZalsaLioToolButton("CheckedComboBox", Tr.Translate("Checked Combo Box"), imgl[24], this);
+      aTool = new AlfaDesignToolButton("CheckedComboBox", Tr.Translate("Checked Combo Box"), imgl[24], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
       
-      aTool = new ZalsaLioToolButton("ComboBox", Tr.Translate("Combo Box"), imgl[9], this);
+      aTool = new AlfaDesignToolButton("ComboBox", Tr.Translate("Combo Box"), imgl[9], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
       
-      aTool = new ZalsaLioToolButton("RadioButtonGroup", Tr.Translate("Radio Button Group"), imgl[31], this);
+      aTool = new AlfaDesignToolButton("RadioButtonGroup", Tr.Translate("Radio Button Group"), imgl[31], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("EditSearch", Tr.Translate("Edit Search Field"), imgl[22], this);
+      aTool = new AlfaDesignToolButton("EditSearch", Tr.Translate("Edit Search Field"), imgl[22], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
@@ -567,114 +567,114 @@ namespace ZalsaLio
       // difference to that.
       if ((this.ViewDef.Type == AlfaViewDef.Types.Puzzle) || (this.ViewDef.Type == AlfaViewDef.Types.Data))
       {
-        aTool = new ZalsaLioToolButton("RoleEditSearch", Tr.Translate("Role Edit Search Field"), imgl[34], this);
+        aTool = new AlfaDesignToolButton("RoleEditSearch", Tr.Translate("Role Edit Search Field"), imgl[34], this);
         aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
         ts.Items.Add(aTool);
       }
 
-      aTool = new ZalsaLioToolButton("TimePicker", Tr.Translate("Time Picker"), imgl[33], this);
+      aTool = new AlfaDesignToolButton("TimePicker", Tr.Translate("Time Picker"), imgl[33], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
       // These tools appear only for users with developer rights, whatever the view type.
       if (this.ms.ExpandManager.IsDeveloper)
       {
-        aTool = new ZalsaLioToolButton("CharacterControl", Tr.Translate("Character Control"), imgl[23], this);
+        aTool = new AlfaDesignToolButton("CharacterControl", Tr.Translate("Character Control"), imgl[23], this);
         aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
         ts.Items.Add(aTool);
 
-        aTool = new ZalsaLioToolButton("FileSelector", Tr.Translate("File Selector"), imgl[22], this);
+        aTool = new AlfaDesignToolButton("FileSelector", Tr.Translate("File Selector"), imgl[22], this);
         aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
         ts.Items.Add(aTool);
 
-        aTool = new ZalsaLioToolButton("UrlEditor", Tr.Translate("URL Editor"), imgl[27], this);
+        aTool = new AlfaDesignToolButton("UrlEditor", Tr.Translate("URL Editor"), imgl[27], this);
         aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
         ts.Items.Add(aTool);
       }
 
-      aTool = new ZalsaLioToolButton("Picture", Tr.Translate("Picture"), imgl[30], this);
+      aTool = new AlfaDesignToolButton("Picture", Tr.Translate("Picture"), imgl[30], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("Icon", Tr.Translate("Icon"), imgl[30], this);
+      aTool = new AlfaDesignToolButton("Icon", Tr.Translate("Icon"), imgl[30], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 			
       if (this.ms.ExpandManager.IsDeveloper)
       {
-        aTool = new ZalsaLioToolButton("ReorderControl", Tr.Translate("Reorder Control"), imgl[8], this);
+        aTool = new AlfaDesignToolButton("ReorderControl", Tr.Translate("Reorder Control"), imgl[8], this);
         aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
         ts.Items.Add(aTool);
 
-        aTool = new ZalsaLioToolButton("CheckedReorderControl", Tr.Translate("Checked Reorder Control"), imgl[8], this);
+        aTool = new AlfaDesignToolButton("CheckedReorderControl", Tr.Translate("Checked Reorder Control"), imgl[8], this);
         aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
         ts.Items.Add(aTool);
       }
 			
-      aTool = new ZalsaLioToolButton("ValueControl", Tr.Translate("Value Control"), imgl[29], this);
+      aTool = new AlfaDesignToolButton("ValueControl", Tr.Translate("Value Control"), imgl[29], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("GroupBox", Tr.Translate("Group Box"), imgl[10], this);
+      aTool = new AlfaDesignToolButton("GroupBox", Tr.Translate("Group Box"), imgl[10], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("Html", Tr.Translate("HTML Content"), imgl[17], this);
+      aTool = new AlfaDesignToolButton("Html", Tr.Translate("HTML Content"), imgl[17], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("Presentation", Tr.Translate("Presentation Object"), imgl[13], this);
+      aTool = new AlfaDesignToolButton("Presentation", Tr.Translate("Presentation Object"), imgl[13], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 			
       if (this.ms.ExpandManager.IsDeveloper)
       {
-        aTool = new ZalsaLioToolButton("LifecycleEditor", Tr.Translate("Lifecycle Editor"), imgl[25], this);
+        aTool = new AlfaDesignToolButton("LifecycleEditor", Tr.Translate("Lifecycle Editor"), imgl[25], this);
         aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
         ts.Items.Add(aTool);
 
-        aTool = new ZalsaLioToolButton("SimpleTab", Tr.Translate("Simple Tab"), imgl[26], this);
+        aTool = new AlfaDesignToolButton("SimpleTab", Tr.Translate("Simple Tab"), imgl[26], this);
         aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
         ts.Items.Add(aTool);
       }
       
-      aTool = new ZalsaLioToolButton("Page", Tr.Translate("Page"), imgl[18], this);
+      aTool = new AlfaDesignToolButton("Page", Tr.Translate("Page"), imgl[18], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
       if (this.ms.ExpandManager.IsDeveloper)
       {
-        aTool = new ZalsaLioToolButton("ColorLegend", Tr.Translate("Color Legend"), imgl[19], this);
+        aTool = new AlfaDesignToolButton("ColorLegend", Tr.Translate("Color Legend"), imgl[19], this);
         aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
         ts.Items.Add(aTool);
       }
 			
-      aTool = new ZalsaLioToolButton("Slider", Tr.Translate("Slider"), imgl[21], this);
+      aTool = new AlfaDesignToolButton("Slider", Tr.Translate("Slider"), imgl[21], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
     }
 
     private void CreateWidgetDefToolbar(ToolStrip ts, ImageList.ImageCollection imgl)
     {
-      ZalsaLioToolButton aTool;
+      AlfaDesignToolButton aTool;
 			           
-      aTool = new ZalsaLioToolButton("FlowPanel", Tr.Translate("Flow Panel"), imgl["FlowPanel.bmp"], this);
+      aTool = new AlfaDesignToolButton("FlowPanel", Tr.Translate("Flow Panel"), imgl["FlowPanel.bmp"], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("TableLayoutPanel", Tr.Translate("Table Layout Panel"), imgl[28], this);
+      aTool = new AlfaDesignToolButton("TableLayoutPanel", Tr.Translate("Table Layout Panel"), imgl[28], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("Panel", Tr.Translate("Panel"), imgl[7], this);
+      aTool = new AlfaDesignToolButton("Panel", Tr.Translate("Panel"), imgl[7], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 
-      aTool = new ZalsaLioToolButton("WidgetText", Tr.Translate("Widget Text"), imgl[2], this);
+      aTool = new AlfaDesignToolButton("WidgetText", Tr.Translate("Widget Text"), imgl[2], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 			
-      aTool = new ZalsaLioToolButton("WidgetPicture", Tr.Translate("Widget Picture"), imgl[30], this);
+      aTool = new AlfaDesignToolButton("WidgetPicture", Tr.Translate("Widget Picture"), imgl[30], this);
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
     }
@@ -786,7 +786,7 @@ namespace ZalsaLio
     {
       if (this.DesignViewEvent != null)
       {
-        ZalsaLioViewEventArgs e = new ZalsaLioViewEventArgs(viewDef, aControlDef); 
+        AlfaDesignViewEventArgs e = new AlfaDesignViewEventArgs(viewDef, aControlDef); 
         e.IsChanged = bChanged;
         this.DesignViewEvent(this, e);
       }

@@ -4,9 +4,9 @@ using AlfaCore;
 using System;
 using System.Drawing.Design;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
-    [AlfaClass("ZalsaLioTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class AlfaViewSchemeItemDTemplate
     {
         [AlfaDMember("Name", "Name", IsReadOnly = true)]
@@ -27,7 +27,7 @@ namespace ZalsaLio
         /// must update it.
         /// </summary>
         public AlfaViewSchemeItemDDescriptor(IAlfaPropertyGrid aGrid, AlfaViewSchemeItem anItem)
-            : base(aGrid, anItem, "Object Customization", "ZalsaLio.AlfaViewSchemeItemDTemplate,ZalsaLio")
+            : base(aGrid, anItem, "Object Customization", "AlfaDesign.AlfaViewSchemeItemDTemplate,ZalsaLio")
         {
         }
     }

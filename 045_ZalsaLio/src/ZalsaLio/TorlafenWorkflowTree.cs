@@ -3,11 +3,11 @@ using System.Windows.Forms;
 using System.Drawing;
 using BellaTra;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
-	public class AlfaWorkflowTree : ZalsaLioExplorer
+	public class AlfaWorkflowTree : AlfaDesignExplorer
 	{
-		public AlfaWorkflowTree( ZalsaLioManager aMngr ) : base ( aMngr )
+		public AlfaWorkflowTree( AlfaDesignManager aMngr ) : base ( aMngr )
 		{
 			//
 			// Required for Windows Form Designer support

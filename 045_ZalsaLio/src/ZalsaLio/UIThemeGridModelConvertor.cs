@@ -8,7 +8,7 @@ using PrideRen.UIThemes.Models;
 
 #endregion
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// Maps theme and style model objects to grid rows and back. The Get methods read from the

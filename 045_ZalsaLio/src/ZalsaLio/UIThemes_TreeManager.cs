@@ -13,7 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     public class UIThemes_TreeManager : DesignTreeManager, ISubTree
     {
@@ -29,11 +29,11 @@ namespace ZalsaLio
         private const string GroupRootName = "RootUIG";
         List<ActionHandler> _contectMenuList = new List<ActionHandler>();
         TreeNode _selectedNode;
-        public SubTreeType SubTreeType => ZalsaLio.SubTreeType.UITheme;
+        public SubTreeType SubTreeType => AlfaDesign.SubTreeType.UITheme;
 
         private ContextMenuBuilder _contextMenuBuilder;
 
-        public UIThemes_TreeManager(AlfaCore.AlfaModelSource aMS, ZalsaLioExplorer aTree) : base(aMS, aTree)
+        public UIThemes_TreeManager(AlfaCore.AlfaModelSource aMS, AlfaDesignExplorer aTree) : base(aMS, aTree)
         {
             _nodes = Nodes;
             _aMS = aMS;

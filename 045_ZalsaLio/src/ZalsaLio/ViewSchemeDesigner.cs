@@ -9,7 +9,7 @@ using QuanoLix;
 using BellaTra;
 using ZendeLin;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	/// <summary>
 	/// Editor for one view scheme. The upper grid is a tree of class rows, each tagged with a
@@ -19,7 +19,7 @@ namespace ZalsaLio
 	public class ViewSchemeDesigner : System.Windows.Forms.UserControl, IDesignWindow
 	{
 		//-------
-		private ZalsaLioManager designManager;
+		private AlfaDesignManager designManager;
 		AlfaViewScheme viewScheme;
 
 		AlfaGrid classGrid;
@@ -41,9 +41,9 @@ namespace ZalsaLio
         private System.Windows.Forms.ToolStripButton toolStripButton1;
         private System.Windows.Forms.Panel objGridPanel;
         private System.Windows.Forms.ToolStripButton toolStripButton4;
-        private ZalsaLioToolButton btnCreateClsSet;
-        private ZalsaLioToolButton btnDeleteClsSet;
-        private ZalsaLioToolButton btnDeleteCstm;
+        private AlfaDesignToolButton btnCreateClsSet;
+        private AlfaDesignToolButton btnDeleteClsSet;
+        private AlfaDesignToolButton btnDeleteCstm;
 		//-------
 
 		enum Modes
@@ -57,7 +57,7 @@ namespace ZalsaLio
 		}
 
 		//---------
-		public ViewSchemeDesigner(ZalsaLioManager aDesignManager, AlfaViewScheme vs)
+		public ViewSchemeDesigner(AlfaDesignManager aDesignManager, AlfaViewScheme vs)
 		{
 			InitializeComponent();
 
@@ -102,15 +102,15 @@ namespace ZalsaLio
             for (int i = 0; i < toolStripClsSet.Items.Count; i++)
             {
                 ToolStripItem item = toolStripClsSet.Items[i];
-                if (item is ZalsaLioToolButton)
-                    ((ZalsaLioToolButton)item).EnableButton();
+                if (item is AlfaDesignToolButton)
+                    ((AlfaDesignToolButton)item).EnableButton();
             }
 
             for (int i = 0; i < toolStripCstm.Items.Count; i++)
             {
                 ToolStripItem item = toolStripCstm.Items[i];
-                if (item is ZalsaLioToolButton)
-                    ((ZalsaLioToolButton)item).EnableButton();
+                if (item is AlfaDesignToolButton)
+                    ((AlfaDesignToolButton)item).EnableButton();
             }
 		}
 
@@ -816,14 +816,14 @@ namespace ZalsaLio
             this.classGridPanel = new System.Windows.Forms.Panel();
             this.toolStripClsSet = new System.Windows.Forms.ToolStrip();
             this.toolStripButton2 = new System.Windows.Forms.ToolStripButton();
-            this.btnCreateClsSet = new BellaTra.ZalsaLioToolButton();
-            this.btnDeleteClsSet = new BellaTra.ZalsaLioToolButton();
+            this.btnCreateClsSet = new BellaTra.AlfaDesignToolButton();
+            this.btnDeleteClsSet = new BellaTra.AlfaDesignToolButton();
             this.toolStripButton4 = new System.Windows.Forms.ToolStripButton();
             this.groupBox1 = new System.Windows.Forms.GroupBox();
             this.objGridPanel = new System.Windows.Forms.Panel();
             this.toolStripCstm = new System.Windows.Forms.ToolStrip();
             this.toolStripButton1 = new System.Windows.Forms.ToolStripButton();
-            this.btnDeleteCstm = new BellaTra.ZalsaLioToolButton();
+            this.btnDeleteCstm = new BellaTra.AlfaDesignToolButton();
             this.treeImageList = new System.Windows.Forms.ImageList(this.components);
             this.mainPanel.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.splitContainer1)).BeginInit();

@@ -12,7 +12,7 @@ using BellaTra;
 using PrideRen;
 using ZendeLin;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	/// <summary>
 	/// Lets users pick vocabulary files into a grid, one row per file or per vocabulary, then
@@ -53,8 +53,8 @@ namespace ZalsaLio
 		private ToolStrip toolStrip1;
 		private ToolStripButton btnAddVoc;
 		private ToolStripButton btnRemoveVoc;
-		private ZalsaLioToolButton btnAddVocInternal;
-		private ZalsaLioMenuSeparator sepDesignMenuSeparator1;
+		private AlfaDesignToolButton btnAddVocInternal;
+		private AlfaDesignMenuSeparator sepDesignMenuSeparator1;
 
         public VocabularyImportDlg(AlfaVocCompilation originCompls, bool bUniqueIds)
 		{
@@ -544,8 +544,8 @@ namespace ZalsaLio
 			this.OkBtn = new System.Windows.Forms.Button();
 			this.gridPanel = new System.Windows.Forms.Panel();
 			this.toolStrip1 = new System.Windows.Forms.ToolStrip();
-			this.btnAddVocInternal = new BellaTra.ZalsaLioToolButton();
-			this.sepDesignMenuSeparator1 = new BellaTra.ZalsaLioMenuSeparator();
+			this.btnAddVocInternal = new BellaTra.AlfaDesignToolButton();
+			this.sepDesignMenuSeparator1 = new BellaTra.AlfaDesignMenuSeparator();
 			this.btnAddVoc = new System.Windows.Forms.ToolStripButton();
 			this.btnRemoveVoc = new System.Windows.Forms.ToolStripButton();
 			this.panel2.SuspendLayout();

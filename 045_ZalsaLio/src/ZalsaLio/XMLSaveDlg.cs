@@ -6,10 +6,9 @@ using QuanoLix;
 using AlfaCore;
 using System.IO;
 using ZendeLin;
-using QuanoLix.Resources;
 using BellaTra;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
     /// <summary>
     /// Dialog that collects the target and the parts to include, then saves the model source as XML

@@ -1,4 +1,4 @@
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	using QuanoLix;
 	using System;
@@ -14,7 +14,7 @@ namespace ZalsaLio
 	/// <summary>
 	/// Summary description for ZalsaLioDiagramControl.
 	/// </summary>
-	public class ZalsaLioDiagramControl : AlfaDiagramControl
+	public class AlfaDesignDiagramControl : AlfaDiagramControl
 	{
 		/// <summary>
 		/// The diagram group
@@ -26,7 +26,7 @@ namespace ZalsaLio
 		/// </summary>
 		/// <param name="aDiagram">A diagram.</param>
 		/// <param name="aDiagramRTE">A diagram RTE.</param>
-		public ZalsaLioDiagramControl(AlfaDiagram aDiagram, AlfaDiagramRTE aDiagramRTE) : base(aDiagram, aDiagramRTE)
+		public AlfaDesignDiagramControl(AlfaDiagram aDiagram, AlfaDiagramRTE aDiagramRTE) : base(aDiagram, aDiagramRTE)
 		{
 			// Activating the undo manager as soon as the control exists means edits made through
 			// this control can be undone.
@@ -67,18 +67,18 @@ namespace ZalsaLio
 		{
 			base.FillDiagramPopupMenu(cMenu);
 
-			ZalsaLioMenuItem amItem = null;
+			AlfaDesignMenuItem amItem = null;
 			object parent = this.Parent;
 
-			cMenu.Items.Add(new ZalsaLioMenuSeparator());
+			cMenu.Items.Add(new AlfaDesignMenuSeparator());
 			// Both items are disabled when the diagram has no objects, so the dialogs never open
 			// on an empty list.
-			amItem = new ZalsaLioMenuItem("cmSelectObjs", Tr.Translate("Select Objects") + "...", parent);
+			amItem = new AlfaDesignMenuItem("cmSelectObjs", Tr.Translate("Select Objects") + "...", parent);
 			amItem.Click += new EventHandler(CmSelectObjects);
 			amItem.Enabled = diagram.Objects.Count > 0;
 			cMenu.Items.Add(amItem);
 
-			amItem = new ZalsaLioMenuItem("cmReorderObjs", Tr.Translate("Reorder Objects") + "...", parent);
+			amItem = new AlfaDesignMenuItem("cmReorderObjs", Tr.Translate("Reorder Objects") + "...", parent);
 			amItem.Click += new EventHandler(CmReorderObjects);
 			amItem.Enabled = diagram.Objects.Count > 0;
 			cMenu.Items.Add(amItem);
@@ -97,11 +97,11 @@ namespace ZalsaLio
 				// descriptor named by the object itself.
 				if(anObject.GetType() == typeof(AlfaDiagramLine))
 				{
-					return new ZalsaLioDiagramLineDescriptor(propertyGrid, anObject as AlfaDiagramObject);
+					return new AlfaDesignDiagramLineDescriptor(propertyGrid, anObject as AlfaDiagramObject);
 				}
 				else if (anObject.GetType() == typeof(AlfaDiagramPool))
 				{
-					return new ZalsaLioDiagramPoolWindowsDescriptor(propertyGrid, anObject as AlfaDiagramObject);
+					return new AlfaDesignDiagramPoolWindowsDescriptor(propertyGrid, anObject as AlfaDiagramObject);
 				}
 				else
 				{
@@ -132,7 +132,7 @@ namespace ZalsaLio
 			{
 				// The diagram itself gets a descriptor that also receives the diagram group, so
 				// the group must be set before the grid is filled.
-				return new ZalsaLioDiagramInEditorDescriptor(propertyGrid, (AlfaDiagram)anObject, diagramGroup);
+				return new AlfaDesignDiagramInEditorDescriptor(propertyGrid, (AlfaDiagram)anObject, diagramGroup);
 			}
 			return null;
 		}

@@ -1,4 +1,4 @@
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	using QuanoLix;
 	using System.Windows.Forms;
@@ -7,7 +7,7 @@ namespace ZalsaLio
 	/// <summary>
 	/// Summary description for ZalsaLioDiagramPanel.
 	/// </summary>
-	public class ZalsaLioDiagramPanel : AlfaDiagramControlPanel
+	public class AlfaDesignDiagramPanel : AlfaDiagramControlPanel
 	{
 		/// <summary>
 		/// The diagram group
@@ -19,7 +19,7 @@ namespace ZalsaLio
 		/// </summary>
 		/// <param name="aDiagram">A diagram.</param>
 		/// <param name="aDiagramRTE">A diagram RTE.</param>
-		public ZalsaLioDiagramPanel(AlfaDiagram aDiagram, AlfaDiagramRTE aDiagramRTE) : base(aDiagram, aDiagramRTE)
+		public AlfaDesignDiagramPanel(AlfaDiagram aDiagram, AlfaDiagramRTE aDiagramRTE) : base(aDiagram, aDiagramRTE)
 		{
 		}
 
@@ -31,7 +31,7 @@ namespace ZalsaLio
 		protected override AlfaDiagramControl CreateDiagramControl(AlfaDiagram aDiagram)
 		{
 			// The panel's current group is passed on when the control is created.
-			return new ZalsaLioDiagramControl(aDiagram, diagramRTE){DiagramGroup = diagramGroup};
+			return new AlfaDesignDiagramControl(aDiagram, diagramRTE){DiagramGroup = diagramGroup};
 		}
 
 		/// <summary>
@@ -46,7 +46,7 @@ namespace ZalsaLio
 				// A group set after the control exists is forwarded to it, keeping panel and
 				// control in step.
 				if (diagramControl != null)
-					((ZalsaLioDiagramControl)(object)diagramControl).DiagramGroup = diagramGroup;
+					((AlfaDesignDiagramControl)(object)diagramControl).DiagramGroup = diagramGroup;
 			}
 		}
 	}

@@ -1,4 +1,4 @@
-namespace ZalsaLio
+namespace AlfaDesign
 {
 	using System;
 	using System.Drawing;
@@ -13,7 +13,7 @@ namespace ZalsaLio
 	/// <summary>
 	/// The tree view for classifiers.
 	/// </summary>
-	public class ZalsaLioDiagramToolTree : ZalsaLioExplorer
+	public class AlfaDesignDiagramToolTree : AlfaDesignExplorer
 	{
 		private Cursor explorerCursor;
 
@@ -22,7 +22,7 @@ namespace ZalsaLio
 		/// </summary>
 		/// <param name="aDesignManager">A design manager.</param>
 		/// <param name="aDiagramRTE">A diagram RTE.</param>
-		public ZalsaLioDiagramToolTree(ZalsaLioManager aDesignManager, AlfaDiagramRTE aDiagramRTE) : base(aDesignManager)
+		public AlfaDesignDiagramToolTree(AlfaDesignManager aDesignManager, AlfaDiagramRTE aDiagramRTE) : base(aDesignManager)
 		{
 			InitializeComponent();
 
@@ -58,7 +58,7 @@ namespace ZalsaLio
 
 		private void InitializeComponent()
 		{
-			System.ComponentModel.ComponentResourceManager resources = new ComponentResourceManager(typeof(ZalsaLioDiagramToolTree));
+			System.ComponentModel.ComponentResourceManager resources = new ComponentResourceManager(typeof(AlfaDesignDiagramToolTree));
 						
             this.SuspendLayout();
 

@@ -10,12 +10,12 @@ using System.Collections.Generic;
 using BellaTra;
 using ZendeLin;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
-	public abstract class ZalsaLioExplorer : TreeView, INavigateTreeNode
+	public abstract class AlfaDesignExplorer : TreeView, INavigateTreeNode
 	{
 		// Attributes
-		protected ZalsaLioManager	designManager;
+		protected AlfaDesignManager	designManager;
 		protected AlfaModelSource	ms;
 		protected AlfaPropertyGrid	propGrid;
 
@@ -26,14 +26,14 @@ namespace ZalsaLio
 		/// </summary>
 		private System.ComponentModel.IContainer components;
 		protected DesignTreeManager dtm;
-		protected ZalsaLioTreeContainer treeContainer;
+		protected AlfaDesignTreeContainer treeContainer;
 		protected AlfaStrArray      errors = new AlfaStrArray();
 		protected AlfaContextMenu   currentContextMenu ;
 		protected bool              AllowRereadFromDb;
 		public string               Caption = "";
 
 		// Contructors
-		public ZalsaLioExplorer(ZalsaLioManager aMngr)
+		public AlfaDesignExplorer(AlfaDesignManager aMngr)
 		{
 			designManager	= aMngr;
 			ms				= aMngr.ModelSource;
@@ -85,7 +85,7 @@ namespace ZalsaLio
 		private void InitializeComponent()
 		{
 			this.components = new System.ComponentModel.Container();
-			System.ComponentModel.ComponentResourceManager r = new ComponentResourceManager(typeof(ZalsaLioExplorer));
+			System.ComponentModel.ComponentResourceManager r = new ComponentResourceManager(typeof(AlfaDesignExplorer));
 			this.fullImageList = new System.Windows.Forms.ImageList(this.components);
 			this.SuspendLayout();
 			// 
@@ -366,7 +366,7 @@ namespace ZalsaLio
 		}
 
 
-		public ZalsaLioTreeContainer TreeContainer
+		public AlfaDesignTreeContainer TreeContainer
 		{
 			get
 			{
@@ -390,7 +390,7 @@ namespace ZalsaLio
 			}
 		}
 
-		public ZalsaLioManager DesignManager
+		public AlfaDesignManager DesignManager
 		{
 			get
 			{

@@ -8,19 +8,19 @@ using PrideRen;
 
 using BellaTra;
 
-namespace ZalsaLio;
+namespace AlfaDesign;
 /// <summary>
 /// Layout base for the designer that supplies ZalsaLioPropertiesView as its properties view.
 /// </summary>
-public class ZalsaLioLayoutBase : ObdaLixBase
+public class AlfaDesignLayoutBase : ObdaLixBase
 {
-    public ZalsaLioLayoutBase(AlfaModelSource aMS) : base(aMS)
+    public AlfaDesignLayoutBase(AlfaModelSource aMS) : base(aMS)
     { }
-    public ZalsaLioLayoutBase(AlfaModelSource aMS, AlfaMenuToolbar aMenuToolbar, AlfaStatusBar aStatusBar)
+    public AlfaDesignLayoutBase(AlfaModelSource aMS, AlfaMenuToolbar aMenuToolbar, AlfaStatusBar aStatusBar)
         : base(aMS, aMenuToolbar, aStatusBar)
     {
     }
-    public ZalsaLioLayoutBase(AlfaModelSource aMS, AlfaMenuToolbar aMenuToolbar, AlfaStatusBar aStatusBar, bool bToolsLeft)
+    public AlfaDesignLayoutBase(AlfaModelSource aMS, AlfaMenuToolbar aMenuToolbar, AlfaStatusBar aStatusBar, bool bToolsLeft)
         : base(aMS, aMenuToolbar, aStatusBar, bToolsLeft)
     {
     }
@@ -31,7 +31,7 @@ public class ZalsaLioLayoutBase : ObdaLixBase
     /// <summary>
     /// Called by the base layout to build its properties view, bound to the same model source.
     /// </summary>
-    protected override AlfaPropertiesView CreatePropertiesView() => new ZalsaLioPropertiesView(ms);
+    protected override AlfaPropertiesView CreatePropertiesView() => new AlfaDesignPropertiesView(ms);
 
     /// <summary>
     /// Empty hooks for derived layouts to override.

@@ -5,14 +5,14 @@ using BellaTra;
 using QuanoLix;
 using AlfaCore;
 
-namespace ZalsaLio {
+namespace AlfaDesign {
 	/// <summary>
 	/// Design-time variant: edits the in-memory mandate list of the user manager instead of the
 	/// database, marks the model changed and raises Changed.
 	/// </summary>
-	public class ZalsaLioMandatesDataSetPanel : AlfaMandatesDataSetPanel {
+	public class AlfaDesignMandatesDataSetPanel : AlfaMandatesDataSetPanel {
 
-		public ZalsaLioMandatesDataSetPanel(AlfaModelSource ms , bool bShowActionBar)
+		public AlfaDesignMandatesDataSetPanel(AlfaModelSource ms , bool bShowActionBar)
 			: base(ms, bShowActionBar) {
 		}
 

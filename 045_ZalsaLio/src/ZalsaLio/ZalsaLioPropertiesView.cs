@@ -6,11 +6,11 @@ using PrideRen;
 
 using BellaTra;
 
-namespace ZalsaLio;
+namespace AlfaDesign;
 /// <summary>
 /// Properties view whose grid is a plain TorlafenPropertyGrid on the view's model source.
 /// </summary>
-public class ZalsaLioPropertiesView(AlfaModelSource aMS) : AlfaPropertiesView(aMS)
+public class AlfaDesignPropertiesView(AlfaModelSource aMS) : AlfaPropertiesView(aMS)
 {
     protected override AlfaPropertyGrid CreatePropertyGrid() => new AlfaPropertyGrid(ms);
 }

@@ -12,9 +12,9 @@ using AlfaWin;
 using ZendeLin;
 using System.Drawing.Drawing2D;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
-    public class ZalsaLioTreeContainer : UserControl
+    public class AlfaDesignTreeContainer : UserControl
     {
         private IContainer components;
 
@@ -30,7 +30,7 @@ namespace ZalsaLio
 
         private int offset = 10;
 
-        public ZalsaLioTreeContainer()
+        public AlfaDesignTreeContainer()
         {
             InitializeComponent();
             DoubleBuffered = true;
@@ -166,7 +166,7 @@ namespace ZalsaLio
             for (int i = 0; i < Items.Count; i++)
             {
                 int len = itemWidths[i];
-                ZalsaLioExplorer item = Items[i] as ZalsaLioExplorer;
+                AlfaDesignExplorer item = Items[i] as AlfaDesignExplorer;
 
                 // Only ZalsaLioExplorer pages are drawn, and only they advance dx.
                 if (item != null)
@@ -433,7 +433,7 @@ namespace ZalsaLio
 
             for (int i = 0; i < Items.Count; i++)
             {
-                ZalsaLioExplorer tree = Items[i] as ZalsaLioExplorer;
+                AlfaDesignExplorer tree = Items[i] as AlfaDesignExplorer;
                 if (tree != null)
                 {
                     ToolStripMenuItem mi = new ToolStripMenuItem();

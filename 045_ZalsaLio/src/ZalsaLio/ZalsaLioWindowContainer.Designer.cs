@@ -2,9 +2,9 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
-    partial class ZalsaLioWindowContainer
+    partial class AlfaDesignWindowContainer
     {
         /// <summary>
         /// Required designer variable.
@@ -31,7 +31,7 @@ namespace ZalsaLio
 		/// </summary>
 		private void InitializeComponent()
 		{
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(ZalsaLioWindowContainer));
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(AlfaDesignWindowContainer));
             this.topPanel = new System.Windows.Forms.Panel();
             this.tabPanel = new System.Windows.Forms.Panel();
             this.toolPanel = new System.Windows.Forms.Panel();

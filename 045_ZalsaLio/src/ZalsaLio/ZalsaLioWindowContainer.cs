@@ -9,9 +9,9 @@ using AlfaCore;
 using BellaTra;
 using QuanoLix;
 
-namespace ZalsaLio
+namespace AlfaDesign
 {
-	public partial class ZalsaLioWindowContainer : System.Windows.Forms.UserControl
+	public partial class AlfaDesignWindowContainer : System.Windows.Forms.UserControl
     {
 		private System.Windows.Forms.Panel topPanel;
 		private System.Windows.Forms.Panel workPanel;
@@ -21,11 +21,11 @@ namespace ZalsaLio
 		private System.Windows.Forms.ToolStripDropDownButton sbDocuments;
 		private System.Windows.Forms.ToolStripButton sbClose;
 
-		protected ZalsaLioManager designManager;
+		protected AlfaDesignManager designManager;
 		protected AlfaIntArray itemWidths = new AlfaIntArray();
 		protected int offset = 10;
 
-		public ZalsaLioWindowContainer()
+		public AlfaDesignWindowContainer()
 		{
 			InitializeComponent();
 			this.DoubleBuffered = true;
@@ -52,7 +52,7 @@ namespace ZalsaLio
 				return aCtrl.Name;
 		}
 		
-		public ZalsaLioManager DesignManager
+		public AlfaDesignManager DesignManager
 		{
 			get{return designManager;}
 			set
@@ -60,33 +60,33 @@ namespace ZalsaLio
 				// Unsubscribes from the old manager so it stops calling into this control.
 				if(designManager != null)
 				{
-					designManager.EventHandler -= new ZalsaLioEventHandler(OnHadleDesignEvents);
+					designManager.EventHandler -= new AlfaDesignEventHandler(OnHadleDesignEvents);
 				}
 
 				designManager = value;
 
 				if(designManager != null)
 				{
-					designManager.EventHandler += new ZalsaLioEventHandler(OnHadleDesignEvents);
+					designManager.EventHandler += new AlfaDesignEventHandler(OnHadleDesignEvents);
 				}
 			}
 		}
 		
-		protected void OnHadleDesignEvents(ZalsaLioEvent e)
+		protected void OnHadleDesignEvents(AlfaDesignEvent e)
 		{
 			switch(e.Type)
 			{
-				case ZalsaLioEventType.Standart:
+				case AlfaDesignEventType.Standart:
 					Control aCtrl = (Control)e.Argument;
 					itemWidths.Clear();
 					FillDocumentMenu();
 					this.Refresh();
 					break;
-				case ZalsaLioEventType.ActivateChild:
+				case AlfaDesignEventType.ActivateChild:
 					Control bCtrl = (Control)e.Argument;
 					SelectPage(bCtrl);
 					break;
-				case ZalsaLioEventType.RefreshTabular:
+				case AlfaDesignEventType.RefreshTabular:
 					Rescan();						
 					break;
 			}

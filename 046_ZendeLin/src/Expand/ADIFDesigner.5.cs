@@ -1,7 +1,6 @@
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.ADIF;
-using AlfaCore.ADIF_RuleAnalysis;
 using static AlfaCore.AlfaAssistant;
 using AlfaCore.DatabaseTableUsageModel;
 using PrideRen;

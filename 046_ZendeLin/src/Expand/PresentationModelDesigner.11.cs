@@ -368,7 +368,7 @@ namespace ZendeLin.Expand
 
             for (int i = 0; i < aView.Entries.Count; ++i)
             {
-              AlfaObjectCockpitViewEntry entry = aView.Entries[i];
+              AlfaViewEntry entry = aView.Entries[i];
               // Only View entries of the cockpit pull in their graphic view definitions. Other
               // entry types are written only as part of the cockpit itself.
               if(entry.Type == AlfaViewEntry.Types.View)

@@ -7,7 +7,7 @@ using PrideRen;
 using ITPlanSolution;
 using Briritor.Extensions.Helpers;
 using A = PrideRen;
-using Briritor.Extensions.Constants;
+using Messages = Briritor.Extensions.AWSDataGetter.Constants.Messages;
 
 namespace Briritor.Extensions.AWSDataGetter.Handlers.Assistants
 {

@@ -1,6 +1,5 @@
 using Briritor.Extensions.AWSDataGetter.Data.Models;
 using Briritor.Extensions.AWSDataGetter.Data.Models.EC2;
-using Briritor.Extensions.AWSDataGetter.Data.Request;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,5 +1,4 @@
 using Briritor.Extensions.AWSDataGetter.Data.Models;
-using Briritor.Extensions.AWSDataGetter.Data.Request;
 using Briritor.Extensions.AWSDataGetter.Data.Models.EC2;
 using System;
 using System.Collections.Generic;

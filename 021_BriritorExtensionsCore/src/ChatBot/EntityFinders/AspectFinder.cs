@@ -304,7 +304,7 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
             {
                 foreach(var bizFunc in bizFuncs)
                 {
-                    if (Utilities.IsBusinessFunctionAllowed(MS, bizFunc))
+                    if (PrideRen.ChatBot.ChatItemBase.IsBusinessFunctionAccessible(MS, bizFunc))
                     {
                         return true;
                     }

@@ -37,7 +37,7 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
             {
                 // The raw caption is matched, but the returned Caption is the translated one.
                 if(bf.Caption.ToLower().Contains(_bfCaption.ToLower())
-                    && Utilities.IsBusinessFunctionAllowed(MS, bf.Name))
+                    && PrideRen.ChatBot.ChatItemBase.IsBusinessFunctionAccessible(MS, bf.Name))
                 {
                     var bfObj = new BusinessFunction()
                     {
@@ -69,7 +69,7 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
             var scoredBfs = new List<FuzzyMatch<BusinessFunction>>();
             foreach (AlfaBFunction bf in MS.ViewManager.BusinessFunctions)
             {
-                if (Utilities.IsBusinessFunctionAllowed(MS, bf.Name))
+                if (PrideRen.ChatBot.ChatItemBase.IsBusinessFunctionAccessible(MS, bf.Name))
                 {
                     // The caption is lowercased before translation, so the text compared is the
                     // translation of the lowercased caption.

@@ -184,7 +184,7 @@ namespace Briritor.Extensions.Core.ChatBot.Parameters
 
         public override bool IsInteractionAllowed()
         {
-            ClassSettings settings = Utilities.GetClassSettings(MS, SelectedClassOrStereotype.ClassName, SelectedClassOrStereotype.StereotypeName);
+            var settings = AlfaClassUtils.GetClassSettings(MS, SelectedClassOrStereotype.ClassName, SelectedClassOrStereotype.StereotypeName);
             return false;
         }
     }
@@ -201,7 +201,7 @@ namespace Briritor.Extensions.Core.ChatBot.Parameters
 
         public override bool IsInteractionAllowed()
         {
-            ClassSettings settings = Utilities.GetClassSettings(MS, SelectedClassOrStereotype.ClassName, SelectedClassOrStereotype.StereotypeName);
+            var settings = AlfaClassUtils.GetClassSettings(MS, SelectedClassOrStereotype.ClassName, SelectedClassOrStereotype.StereotypeName);
             return false;
         }
     }
@@ -238,7 +238,7 @@ namespace Briritor.Extensions.Core.ChatBot.Parameters
 
         public override bool IsInteractionAllowed()
         {
-            ClassSettings settings = Utilities.GetClassSettings(MS, SelectedClassOrStereotype.ClassName, SelectedClassOrStereotype.StereotypeName);
+            var settings = AlfaClassUtils.GetClassSettings(MS, SelectedClassOrStereotype.ClassName, SelectedClassOrStereotype.StereotypeName);
             return false;
         }
     }

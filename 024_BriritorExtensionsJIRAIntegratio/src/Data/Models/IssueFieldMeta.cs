@@ -5,7 +5,7 @@ namespace Briritor.Extensions.JIRAIntegration.Data.Models
     /// <summary>
     /// The description of one field in the create, edit or transition meta of an issue.
     /// </summary>
-    public class IssueFieldMeta
+    public partial class IssueFieldMeta
     {
         public string FieldId { get; set; }
 

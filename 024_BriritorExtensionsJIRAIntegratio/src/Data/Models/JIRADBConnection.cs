@@ -50,5 +50,10 @@ namespace Briritor.Extensions.JIRAIntegration.Data.Models
         public string ComponentIDClassProperty { get; set; } = string.Empty;
         public string ComponentNameClassProperty { get; set; } = string.Empty;
         public string SyncComponentNameClassProperty { get; set; } = string.Empty;
+
+        /// <summary>
+        /// Event templates registered for an object when it is synchronized with the tracker data.
+        /// </summary>
+        public AlfaStrArray SyncEventTemplates { get; set; } = new AlfaStrArray();
     }
 }

@@ -106,7 +106,7 @@ namespace SolnoLor.api.v1
 
                 for (int j = 0; j < ds.Columns.Count; j++)
                 {
-                    string fieldname = TelbeVo.WebUtils.ToJSONString(ds.Columns[j].ToLowerInvariant());
+                    string fieldname = JsonUtils.ToJSONString(ds.Columns[j].ToLowerInvariant());
                     AlfaCore.AlfaValue av = ds[i][j];
 
                     if (!av.Defined())
@@ -137,7 +137,7 @@ namespace SolnoLor.api.v1
                         av.Type == QuanoLix.AlfaValueType.Text)
                     {
                         string strs = av.ToString().Replace("\r\n", "\n");
-                        sb.Append(fieldname + ": " + TelbeVo.WebUtils.ToJSONString(strs));
+                        sb.Append(fieldname + ": " + JsonUtils.ToJSONString(strs));
                     }
                     else if (av.Type == QuanoLix.AlfaValueType.Boolean)
                     {
@@ -150,7 +150,7 @@ namespace SolnoLor.api.v1
                     else
                     {
                         // Convert to JSON string
-                        sb.Append(fieldname + ": " + TelbeVo.WebUtils.ToJSONString(av.ToString()));
+                        sb.Append(fieldname + ": " + JsonUtils.ToJSONString(av.ToString()));
                     }
                 }
                 sb.Append("}");

@@ -405,7 +405,7 @@ namespace TalleRia.PresentationResponseConverters.PresentationObjectsModelsConve
 						HideEvent = "mouseleave",
 						Position = "top",
 						Width = "168px",
-						WrapperAttr = new () {{ "id", item.TooltipWrapperId }}
+						WrapperAttr = new Dictionary<string, string>() {{ "id", item.TooltipWrapperId }}
 					};
 				}
 
@@ -830,8 +830,8 @@ namespace TalleRia.PresentationResponseConverters.PresentationObjectsModelsConve
 				var editing = poModel.IsEditable ? new DxTreeListEditingOptionsClientModel
 				{
 					AllowUpdating = true,
-					Mode = DxTreeListDataMode.cell,
-					RefreshMode = DxTreeListDataRefreshMode.repaint,
+					Mode = DxTreeListEditingOptionsClientModel.EditModes.Cell,
+					RefreshMode = DxTreeListEditingOptionsClientModel.RefreshModes.Repaint,
 				} : null;
 
 
@@ -891,7 +891,7 @@ namespace TalleRia.PresentationResponseConverters.PresentationObjectsModelsConve
 
 				var sortingMode = new DxTreeListSortingClientModel
 				{
-					Mode = poModel.IsSortable ? null : DxTreeListSortingMode.none,
+					Mode = poModel.IsSortable ? null : DxTreeListSortingClientModel.SortingModeType.None,
 				};
 
 				if (poModel.NavigateIcon != null)
@@ -997,7 +997,7 @@ namespace TalleRia.PresentationResponseConverters.PresentationObjectsModelsConve
 						StateStoring = new DxTreeListUserSettingsStorageClientModel()
 						{
 							Enabled = poModel.StateStoringEnabled,
-							Type = DxTreeListUserSettingsStorageType.custom,
+							Type = DxTreeListUserSettingsStorageClientModel.Type_Custom,
 							SavingTimeout = 1000,
 						},
 						Editing = editing,
@@ -1016,7 +1016,7 @@ namespace TalleRia.PresentationResponseConverters.PresentationObjectsModelsConve
 							Recursive = false,
 							AllowSelectAll = poModel.SelectionMode == _selectionModesMap[DataSetSelectionModes.Multiple.ToString()],
 						},
-						ElementAttr = new(){{"class", dsCssClass}},
+						ElementAttr = new Dictionary<string, string>(){{"class", dsCssClass}},
 						Sorting = sortingMode,
 						RootValue = poModel.RootLevelParentRowID,
 						AllowColumnResizing = true,

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using AlfaCore;
 
-namespace ZalsaLio.ExternalSource;
+namespace AlfaDesign.ExternalSource;
 
 internal class ColumnDescriptionCollection : DictionaryBase
 {

@@ -5,7 +5,7 @@ using System.DirectoryServices;
 using System.DirectoryServices.Protocols;
 using System.Windows.Forms;
 
-namespace ZalsaLio.ExternalSource
+namespace AlfaDesign.ExternalSource
 {
     /// <summary>
     /// Base for the designer helpers that browse one external source as a tree and turn selected

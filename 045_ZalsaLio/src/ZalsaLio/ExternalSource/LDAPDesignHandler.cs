@@ -7,7 +7,7 @@ using System.DirectoryServices.Protocols;
 using System.Text;
 using System.Windows.Forms;
 
-namespace ZalsaLio.ExternalSource
+namespace AlfaDesign.ExternalSource
 {
     /// <summary>
     /// Browses an LDAP directory. Protocol v2 uses DirectoryEntry objects as node tags; v3 uses

@@ -6,7 +6,7 @@ using System.Data;
 using System.Text;
 using System.Windows.Forms;
 
-namespace ZalsaLio.ExternalSource
+namespace AlfaDesign.ExternalSource
 {
     /// <summary>
     /// Browses an Oracle schema through the connector's database: the root node is the connection,

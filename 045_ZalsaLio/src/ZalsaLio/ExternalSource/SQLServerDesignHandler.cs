@@ -7,7 +7,7 @@ using System.Data;
 using System.Text;
 using System.Windows.Forms;
 
-namespace ZalsaLio.ExternalSource
+namespace AlfaDesign.ExternalSource
 {
     /// <summary>
     /// Browses a SQL Server database through schema collections on the connector's open

@@ -5,13 +5,13 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-namespace ZalsaLio.ExternalSourceDescriptors
+namespace AlfaDesign.ExternalSourceDescriptors
 {
     /// <summary>
     /// Property-grid template for a source pool. The descriptor refers to it by its
     /// assembly-qualified name string, so renaming or moving the class breaks that link.
     /// </summary>
-    [AlfaClassAttribute("ZalsaLioTemplate")]
+    [AlfaClassAttribute("AlfaDesignTemplate")]
     public class PoolTemplate
     {
         [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter a technical name for the external source pool.")]
@@ -21,12 +21,12 @@ namespace ZalsaLio.ExternalSourceDescriptors
     public class PoolDescriptor : AlfaObjDescriptor
     {
         public PoolDescriptor(IAlfaPropertyGrid aGrid, AlfaExternalSourcePool anObj)
-            : base(aGrid, anObj, "External Source Pool", "ZalsaLio.ExternalSourceDescriptors.PoolTemplate,ZalsaLio", true, null)
+            : base(aGrid, anObj, "External Source Pool", "AlfaDesign.ExternalSourceDescriptors.PoolTemplate,ZalsaLio", true, null)
         {
         }
     }
 
-    [AlfaClassAttribute("ZalsaLioTemplate")]
+    [AlfaClassAttribute("AlfaDesignTemplate")]
     public class SourceTemplate
     {
         [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.ReadOnly, Description = "Enter a technical name for the external source.")]
@@ -65,7 +65,7 @@ namespace ZalsaLio.ExternalSourceDescriptors
     public class SourceDescriptor : AlfaObjDescriptor
     {
         public SourceDescriptor(IAlfaPropertyGrid aGrid, AlfaExternalSource anObj)
-            : base(aGrid, anObj, "External Source", "ZalsaLio.ExternalSourceDescriptors.SourceTemplate,ZalsaLio", true, null)
+            : base(aGrid, anObj, "External Source", "AlfaDesign.ExternalSourceDescriptors.SourceTemplate,ZalsaLio", true, null)
         {
         }
     }

@@ -6,7 +6,7 @@ using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace ZalsaLio.MMMerge
+namespace AlfaDesign.MMMerge
 {
     /// <summary>
     /// Compares one object type between a left and a right list, matching objects by name.

@@ -9,7 +9,7 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
     
-namespace ZalsaLio.UAT
+namespace AlfaDesign.UAT
 {
     public class ProfileAndFunEvaluation : AlfaDataSetPanel
     {

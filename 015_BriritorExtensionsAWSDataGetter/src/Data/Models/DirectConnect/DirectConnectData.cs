@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Serialization;
 using Briritor.Extensions.AWSDataGetter.Factories;
-using Briritor.Extensions.AWSDataGetter.Settings;
 
 namespace Briritor.Extensions.AWSDataGetter.Data.Models.DirectConnect
 {

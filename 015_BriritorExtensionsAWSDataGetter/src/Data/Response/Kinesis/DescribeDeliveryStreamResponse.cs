@@ -5,7 +5,7 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Response.Kinesis
     /// <summary>
     /// Unmarshalled reply of a delivery stream description call.
     /// </summary>
-    public class DescribeDeliveryStreamResponse
+    public class DescribeDeliveryStreamResponse : DataGetterResponse
     {
         public DeliveryStreamDescription DeliveryStreamDescription { get; set; }
     }

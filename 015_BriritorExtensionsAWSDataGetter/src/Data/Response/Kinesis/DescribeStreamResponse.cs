@@ -5,7 +5,7 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Response.Kinesis
     /// <summary>
     /// Unmarshalled reply of a data stream description call.
     /// </summary>
-    public class DescribeStreamResponse
+    public class DescribeStreamResponse : DataGetterResponse
     {
         public StreamDescription StreamDescription { get; set; }
     }

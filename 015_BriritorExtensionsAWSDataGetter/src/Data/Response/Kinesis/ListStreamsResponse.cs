@@ -5,7 +5,7 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Response.Kinesis
     /// <summary>
     /// One page of data stream names; HasMoreStreams says whether a further page follows.
     /// </summary>
-    public class ListStreamsResponse
+    public class ListStreamsResponse : DataGetterResponse
     {
         public List<string> StreamNames { get; } = new List<string>();
 

@@ -6,7 +6,7 @@ namespace Briritor.Extensions.AWSDataGetter.Data.Response.Kinesis
     /// <summary>
     /// One page of the tags of a data stream; HasMoreTags says whether a further page follows.
     /// </summary>
-    public class ListTagsForStreamResponse
+    public class ListTagsForStreamResponse : DataGetterResponse
     {
         public List<Tag> Tags { get; } = new List<Tag>();
 

@@ -236,7 +236,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
             foreach (AdHocReportClassEntity classEntity in allEntities.ClassEntities)
             {
                 List<QuerySet> querySets = new List<QuerySet>();
-                var classSettings = Utilities.GetClassSettings(_cntx.ModelSource, classEntity.Name, string.Empty);
+                var classSettings = AlfaClassUtils.GetClassSettings(_cntx.ModelSource, classEntity.Name, string.Empty);
                 if (classSettings == null)
                     continue;
 
@@ -274,7 +274,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
                 // sets above already cover that class.
                 if (allEntities.ClassEntities.Find(x => x.Name.Equals(stereotypeEntity.ClassName)) == null)
                 {
-                    var stereotypeSettings = Utilities.GetClassSettings(_cntx.ModelSource, stereotypeEntity.ClassName, stereotypeEntity.Name);
+                    var stereotypeSettings = AlfaClassUtils.GetClassSettings(_cntx.ModelSource, stereotypeEntity.ClassName, stereotypeEntity.Name);
                     if (stereotypeSettings == null)
                         continue;
 
@@ -406,7 +406,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
 
         private bool HasExcludedProperty(KeyValuePair<string, AlfaCore.AlfaReportClassPropertiesUsageInfo.ReportClassUsageInfo> semanticAnalysisItem)
         {
-            var excludedProperties = Utilities.GetClassSettings(_cntx.ModelSource, semanticAnalysisItem.Value.ClassName, string.Empty).GetExcludedProperties();
+            var excludedProperties = AlfaClassUtils.GetClassSettings(_cntx.ModelSource, semanticAnalysisItem.Value.ClassName, string.Empty).GetExcludedProperties();
             foreach (var excludedProp in excludedProperties)
             {
                 if (semanticAnalysisItem.Value.PropertiesInfo.ContainsKey(excludedProp))
@@ -431,7 +431,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
                 }
                 // A set is kept only when it has a filter and its base class has settings. Without
                 // settings, later caption and show-property lookups have nothing to read.
-                if (querySet.Conditions.Count > 0 && Utilities.GetClassSettings(_cntx.ModelSource, querySet.ClassName, string.Empty) != null)
+                if (querySet.Conditions.Count > 0 && AlfaClassUtils.GetClassSettings(_cntx.ModelSource, querySet.ClassName, string.Empty) != null)
                 {
                     querSets.Add(querySet);
                 }
@@ -686,7 +686,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
 
         private string GetShowProperties(string className, string stereotype)
         {
-            var classSettings = Utilities.GetClassSettings(_cntx.ModelSource, className, stereotype);
+            var classSettings = AlfaClassUtils.GetClassSettings(_cntx.ModelSource, className, stereotype);
             // This is a substring test. If the image properties already appear inside the preview
             // list, they are not prepended a second time.
             if (classSettings.PreviewProperties.Contains(classSettings.ImageProperties))

@@ -14,6 +14,6 @@ namespace TalleRia.Models.ClientContentModels.DxToolbar
         /// <summary>
         /// Client sided DxAutocomplete.
         /// </summary>
-        public DxAutoCompleteClientModel Options { get; set; }
+        public DxAutocomplete.DxAutoCompleteClientModel Options { get; set; }
     }
 }

@@ -1,4 +1,3 @@
-using TalleRia.Services;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
 

@@ -1,0 +1,7 @@
+namespace TalleRia.Models.ClientContentModels.DxTreeList
+{
+    public class DxTreeListColumnFixingClientModel
+    {
+        public bool? Enabled { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TalleRia.Models.ClientContentModels.DxTreeList
+{
+    public class DxTreeListColumnHeaderFilterClientModel
+    {
+        public DxTreeListColumnHeaderFilterSearchClientModel Search { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace TalleRia.Models.ClientContentModels.DxTreeList
+{
+    public class DxTreeListHeaderFilterClientModel : DxTreeListFeatureVisibilityClientModel
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace TalleRia.Models.ClientContentModels.DxTreeList
+{
+    public class DxTreeListPagerClientModel
+    {
+        public bool? Visible { get; set; }
+    }
+}

@@ -1,0 +1,26 @@
+namespace QuanoLix
+{
+	public partial class AlfaDiagram
+	{
+		private AlfaReference treeNodeReference = AlfaReference.Empty;
+		private AlfaDiagramObjectArray deletedObjects = new AlfaDiagramObjectArray ();
+
+		/// <summary>
+		/// The tree node under which the diagram is stored; an empty reference makes the next
+		/// save store the diagram under a new node (a copy).
+		/// </summary>
+		public AlfaReference TreeNodeReference
+		{
+			get { return treeNodeReference; }
+			set { treeNodeReference = value ?? AlfaReference.Empty; }
+		}
+		/// <summary>
+		/// The stored objects taken out of the diagram since it was loaded, whose rows the next
+		/// save deletes; a copy clears it so that the source's rows stay.
+		/// </summary>
+		public AlfaDiagramObjectArray DeletedObjects
+		{
+			get { return deletedObjects; }
+		}
+	}
+}

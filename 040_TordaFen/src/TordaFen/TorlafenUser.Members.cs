@@ -1,0 +1,11 @@
+namespace AlfaCore
+{
+	public partial class AlfaUser
+	{
+		/// <summary>
+		/// The Skype id of the user (the "SkypeId" attribute of the Person class); empty when the
+		/// user has none. Not read from nor written to the Person instance here.
+		/// </summary>
+		public string SkypeId { get; set; } = "";
+	}
+}

@@ -1,0 +1,29 @@
+namespace PrideRen
+{
+	public partial class AlfaView
+	{
+		/// <summary>
+		/// True when the view's controls are stacked one below the other: the view is hosted in a
+		/// sub view with stacked layout, or its top-level control is a panel with StackedLayout set.
+		/// </summary>
+		public bool IsStackedLayout()
+		{
+			if (IsHostingSubViewStackLayout(this))
+				return true;
+			return controls.Count > 0 && PanelDef.IsStackedLayoutFlagSet(controls[0].ControlDef);
+		}
+
+		/// <summary>
+		/// Closes the collaboration panel shown beside the view (see CreateCollaborationPO); does
+		/// nothing when none is open.
+		/// </summary>
+		public void DeleteCollaborationPO()
+		{
+			if (clbrPO != null)
+			{
+				clbrPO.Dispose();
+				clbrPO = null;
+			}
+		}
+	}
+}
