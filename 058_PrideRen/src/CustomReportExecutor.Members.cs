@@ -14,5 +14,24 @@ namespace PrideRen
         {
             get { return dbRestrMS ?? ms; }
         }
+
+        /// <summary>
+        /// Whether search values without a wildcard get one appended; callers copy the model
+        /// source's search setting into it before running a report query.
+        /// </summary>
+        public bool AutoWildCard
+        {
+            get { return bAutoWildCard; }
+            set { bAutoWildCard = value; }
+        }
+
+        /// <summary>
+        /// Runs a query given as text: parsed as the report manager parses report queries, then run
+        /// like a parsed query.
+        /// </summary>
+        public AlfaDataSet GetDataSetByBriritorQuery(string aQuery, System.TimeSpan? aTimeout = null)
+        {
+            return GetDataSetByBriritorQuery(AlfaReportManager.CreateAlfaSqlQuery(ms.Context, aQuery), aTimeout);
+        }
     }
 }
