@@ -1,4 +1,3 @@
-using QuanoLix.ObjectRelationalMap.Transactions;
 
 namespace BradaNex
 {

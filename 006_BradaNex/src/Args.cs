@@ -1,10 +1,6 @@
 using AlfaCore;
-using AlfaCore.Config;
-using AlfaCore.Const;
 using ZendeLin;
-using ZendeLin.Const;
 using PrideRen;
-using PrideRen.Services;
 
 namespace BradaNex
 {

@@ -9,13 +9,8 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.ArchiveRestore;
 using AlfaCore.Design;
-using AlfaCore.DynamicContent;
 using AlfaCore.Events;
 using AlfaCore.Infrastructure;
-using AlfaCore.Objects;
-using AlfaCore.Objects.AlfaReports;
-using AlfaCore.Objects.GuidePages;
-using AlfaCore.Security;
 using ZendeLin;
 using AlfaCore.DatabaseTableUsageModel;
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 
-using BradaNex.Workflow;
 
 using QuanoLix;
 
@@ -12,7 +11,6 @@ using AlfaCore;
 using AlfaCore.ArchiveRestore;
 using AlfaCore.Authentication;
 using AlfaCore.Design;
-using AlfaCore.Execution;
 using AlfaCore.Infrastructure;
 using AlfaCore.Licensing.V5;
 using AlfaCore.Rest;

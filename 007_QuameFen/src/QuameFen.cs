@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
 using AlfaInterfaceCommon;
+using Microsoft.Extensions.DependencyInjection;
+using PrideRen.Infrastructure;
+using System.Reflection;
 
 namespace QuameFen
 {
@@ -11,13 +14,20 @@ namespace QuameFen
 		[STAThread]
 		static int Main(string[] args)
 		{
-			BatchExecutionManager client = new BatchExecutionManager();
-			return client.ExecuteMain(args);
+			using (IServiceScope scope = PresentationServicesBuilder.CreateStandaloneWindowsAppScope<BatchExecutionManager>(Assembly.GetExecutingAssembly().GetName().Name))
+			{
+				BatchExecutionManager client = scope.ServiceProvider.GetRequiredService<BatchExecutionManager>();
+				return client.ExecuteMain(args);
+			}
 		}
 	}
 
 	class BatchExecutionManager : AlfaInterface
 	{
+		public BatchExecutionManager(IServiceProvider serviceProvider) : base(serviceProvider)
+		{
+		}
+
 		/// <summary>
 		/// Initializes the object.
 		/// </summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using AlfaInterfaceCommon;
 using ZendeLin;
 using QuanoLix;
-using QuanoLix.InterProcessCommunication;
 using System.Collections.Specialized;
 using System.IO;
 using System.Reflection;
@@ -27,6 +26,10 @@ namespace AlfaDeleteConsole
         protected string assemblyMethodType = "OnExecuteScript";
 
         protected bool bDebug = false;
+
+        public DeleteConsoleManager(IServiceProvider serviceProvider) : base(serviceProvider)
+        {
+        }
 
         public override void Init()
         {

@@ -2,8 +2,10 @@ using AlfaInterfaceCommon;
 using ZendeLin;
 using System.ServiceProcess;
 using QuanoLix;
-using QuanoLix.InterProcessCommunication;
 using AlfaCore;
+using Microsoft.Extensions.DependencyInjection;
+using PrideRen.Infrastructure;
+using System.Reflection;
 
 namespace AlfaDeleteConsole
 {
@@ -11,9 +13,12 @@ namespace AlfaDeleteConsole
     {
         static int Main(string[] args)
         {
-            DeleteConsoleManager manager = new DeleteConsoleManager();
-            // ExecuteMain's result becomes the process exit code.
-            return manager.ExecuteMain(args);
+            using (IServiceScope scope = PresentationServicesBuilder.CreateStandaloneWindowsAppScope<DeleteConsoleManager>(Assembly.GetExecutingAssembly().GetName().Name))
+            {
+                DeleteConsoleManager manager = scope.ServiceProvider.GetRequiredService<DeleteConsoleManager>();
+                // ExecuteMain's result becomes the process exit code.
+                return manager.ExecuteMain(args);
+            }
         }
     }
 }

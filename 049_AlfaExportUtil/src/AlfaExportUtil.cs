@@ -7,6 +7,9 @@ using AlfaInterfaceCommon;
 
 using QuanoLix;
 using AlfaCore;
+using Microsoft.Extensions.DependencyInjection;
+using PrideRen.Infrastructure;
+using System.Reflection;
 
 namespace AlfaExportUtil
 {
@@ -106,7 +109,7 @@ namespace AlfaExportUtil
 		}				
 		#endregion
 
-		public AlfaExportUtilManager()
+		public AlfaExportUtilManager(IServiceProvider serviceProvider) : base(serviceProvider)
 		{
 		}
 
@@ -669,8 +672,11 @@ namespace AlfaExportUtil
 		[STAThread]
 		static int Main(string[] args)
 		{
-			AlfaExportUtilManager aMgr = new AlfaExportUtilManager();
-			return aMgr.ExecuteMain(args);
+			using (IServiceScope scope = PresentationServicesBuilder.CreateStandaloneWindowsAppScope<AlfaExportUtilManager>(Assembly.GetExecutingAssembly().GetName().Name))
+			{
+				AlfaExportUtilManager aMgr = scope.ServiceProvider.GetRequiredService<AlfaExportUtilManager>();
+				return aMgr.ExecuteMain(args);
+			}
 		}
 	}
 }

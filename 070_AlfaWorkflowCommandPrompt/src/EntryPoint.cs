@@ -1,3 +1,7 @@
+using Microsoft.Extensions.DependencyInjection;
+using PrideRen.Infrastructure;
+using System.Reflection;
+
 namespace AlfaWorkflowCommandPrompt
 {
     class EntryPoint
@@ -7,8 +11,11 @@ namespace AlfaWorkflowCommandPrompt
         /// </summary>
         static int Main(string[] args)
         {
-            WorkflowCommandPromptManager manager = new WorkflowCommandPromptManager();
-            return manager.ExecuteMain(args);
+            using (IServiceScope scope = PresentationServicesBuilder.CreateStandaloneWindowsAppScope<WorkflowCommandPromptManager>(Assembly.GetExecutingAssembly().GetName().Name))
+            {
+                WorkflowCommandPromptManager manager = scope.ServiceProvider.GetRequiredService<WorkflowCommandPromptManager>();
+                return manager.ExecuteMain(args);
+            }
         }
     }
 }

@@ -19,7 +19,7 @@ namespace AlfaWorkflowCommandPrompt
         private const string DELETEFINISHED = "DeleteFinished";
         private const string RESCANRESPONSIBILITY = "RescanResponsibility";
 
-        public WorkflowCommandPromptManager()
+        public WorkflowCommandPromptManager(IServiceProvider serviceProvider) : base(serviceProvider)
         {
         }
 

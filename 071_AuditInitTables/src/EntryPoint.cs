@@ -3,7 +3,9 @@ using System;
 using QuanoLix;
 using AlfaInterfaceCommon;
 using AlfaCore;
-using AlfaCore.Actions;
+using Microsoft.Extensions.DependencyInjection;
+using PrideRen.Infrastructure;
+using System.Reflection;
 
 namespace AuditInitTables
 {
@@ -13,9 +15,12 @@ namespace AuditInitTables
 		[STAThread]
 		static int Main(string[] args)
 		{
-			AuditManager job = new AuditManager();
+			using (IServiceScope scope = PresentationServicesBuilder.CreateStandaloneWindowsAppScope<AuditManager>(Assembly.GetExecutingAssembly().GetName().Name))
+			{
+				AuditManager job = scope.ServiceProvider.GetRequiredService<AuditManager>();
 
-			return job.ExecuteMain(args);
+				return job.ExecuteMain(args);
+			}
 		}
 	}
 
@@ -29,7 +34,7 @@ namespace AuditInitTables
 		/// <summary>
 		/// Constructor
 		/// </summary>
-		public AuditManager()
+		public AuditManager(IServiceProvider serviceProvider) : base(serviceProvider)
 		{
 			
 		}

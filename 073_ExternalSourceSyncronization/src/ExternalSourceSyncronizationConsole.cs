@@ -2,10 +2,8 @@ using System;
 using System.Collections.Specialized;
 
 using AlfaInterfaceCommon;
-using AlfaCore.Setup;
 using AlfaCore;
 using QuanoLix;
-using AlfaCore.StandardServerProcesses;
 using AlfaCore.Events;
 
 namespace ExternalSourceSyncronization
@@ -16,6 +14,10 @@ namespace ExternalSourceSyncronization
     /// </summary>
     public class ExternalSourceSyncronizationConsole : AlfaInterfaceCommon.StandardServerJobs.AlfaServerExecutable_Console
     {
+        public ExternalSourceSyncronizationConsole(IServiceProvider serviceProvider) : base(serviceProvider)
+        {
+        }
+
         public override int ExecuteMain(string[] args)
         {
             // Argument case is kept as typed, so pool and source names reach the job unchanged.
@@ -63,7 +65,7 @@ namespace ExternalSourceSyncronization
             {
                 // The exit code starts at 0 and is set to 1 only when the job throws, so the
                 // caller sees failure without the exception escaping.
-                this.rpc = new RemoteProcedureCall("ITPlan", "ITPlanSolution.ExternalSourceSyncronizationJob", "Execute", this.GetUserCommandLineArguments());
+                this.rpc = new RemoteProcedureCall("ITPlan", "ITPlanSolution.ExternalSourceSyncronizationJob", "Execute", this.GetUserCommandLineArguments(), false);
                 this.rpc.ExitCode = 0;
 
                 try

@@ -11,7 +11,7 @@ using System.Xml;
 
 namespace AlfaInterfaceCommon
 {
-    public abstract class AlfaInterface
+    public abstract partial class AlfaInterface
     {
         private int currentCulture = 1033;
         private CultureInfo oldCI = System.Threading.Thread.CurrentThread.CurrentCulture;
@@ -445,7 +445,7 @@ namespace AlfaInterfaceCommon
             // Initialize the interface Model Source
             this.ms = new AlfaModelSource(true)
             {
-                AlfaProduct = AlfaProducts.Briritor,
+                AlfaProduct = AlfaProducts.BatchJob,
                 Context =
                 {
                     LogWriter = logWriter
@@ -520,13 +520,13 @@ namespace AlfaInterfaceCommon
             }
 
             // Open the execution context
-            ms.AlfaProduct = AlfaProducts.Briritor;
+            ms.AlfaProduct = AlfaProducts.BatchJob;
             ms.ServiceProvider = serviceProvider;
             AlfaRunTimeEnv.AlfaMode = AlfaMode.Service;// The use of BATCH mode instead of NORMAL was introduced to skip the license checking of the AlfaUserLicense.xml               
             ms.Start(alfaLogin, true, true, false);
             AlfaRunTimeEnv.InitFenlaNex(ms);
             AlfaRunTimeEnv.CreateTmpDir();
-            ms.CreateExpandManager(DeveloperMode.NotDeveloper);
+            ms.CreateExpandManager(DeveloperMode.Expand);
             this.connectedAlias = msA;
 
             this.SetCurrentCulture();

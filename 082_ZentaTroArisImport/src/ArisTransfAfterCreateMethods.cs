@@ -42,7 +42,7 @@ public class ArisTransfAfterCreateMethods
 
       if (strList.Count < 2) dummyOrgaUnitName = trnsf.ArisFile;
 
-      strList = new AlfaStrArray(strList.ItemAt(strList.Count - 1), new[] { '.' });
+      strList = new AlfaStrArray(strList[strList.Count - 1], new[] { '.' });
 
       if (strList.Count == 0) dummyOrgaUnitName = trnsf.ArisFile;
 

@@ -166,7 +166,7 @@ namespace ZentaTro.ArisImport
 
 				for (int i = 0; i < ArisClasses.Count; i++)
 				{
-					ArisClassDef acd = ArisClasses[i];
+					ArisClassDef acd = (ArisClassDef)ArisClasses[i];
 					// SetImportPropNames must run before ReadArisObjects, which parses objects
 					// against these class definitions.
 					acd.SetImportPropNames();
@@ -531,7 +531,7 @@ namespace ZentaTro.ArisImport
 			Log("Readed objects :");
 			for (int i = 0; i < ArisClasses.Count; ++i)
 			{
-				ArisClassDef cd = ArisClasses[i];
+				ArisClassDef cd = (ArisClassDef)ArisClasses[i];
 				Log($"{cd.objectsCount} {cd.alfaName} ({cd.arisName})");
 			}
 		}
@@ -815,11 +815,11 @@ namespace ZentaTro.ArisImport
 							// The string "ID" properties are looked up by exact, case-sensitive
 							// name; only when they exist does the query filter on them and the new
 							// connection get them filled.
-							if (conClass.PropertiesNames.IndexOf(arisAttrDef.conFromProp + "ID", StringComparison.Ordinal) != -1)
+							if (conClass.GetGlobalPropertiesNames().IndexOf(arisAttrDef.conFromProp + "ID") != -1)
 								bConHasFromStr = true;
-							if (conClass.PropertiesNames.IndexOf(arisAttrDef.conToProp + "ID", StringComparison.Ordinal) != -1)
+							if (conClass.GetGlobalPropertiesNames().IndexOf(arisAttrDef.conToProp + "ID") != -1)
 								bConHasToStr = true;
-							if (conClass.PropertiesNames.IndexOf(arisAttrDef.conTypeProp + "ID", StringComparison.Ordinal) != -1)
+							if (conClass.GetGlobalPropertiesNames().IndexOf(arisAttrDef.conTypeProp + "ID") != -1)
 								bConHasTypeStr = true;
 
 							// Create connection Types
@@ -1176,7 +1176,7 @@ namespace ZentaTro.ArisImport
 				Log("Created/Updated objects :");
 				for (int i = 0; i < ArisClasses.Count; ++i)
 				{
-					ArisClassDef cd = ArisClasses[i];
+					ArisClassDef cd = (ArisClassDef)ArisClasses[i];
 					Log($"{cd.createdObjectsCount} {cd.alfaName} ({cd.arisName}) created objects");
 					Log($"{cd.updatedObjectsCount} {cd.alfaName} ({cd.arisName}) updated objects");
 				}

@@ -5,6 +5,9 @@ namespace FullTextSearchUtil
     using AlfaCore;
 	using QuanoLix;
     using AlfaCore.Events;
+    using Microsoft.Extensions.DependencyInjection;
+    using PrideRen.Infrastructure;
+    using System.Reflection;
 
     internal class EntryPoint
     {
@@ -13,8 +16,11 @@ namespace FullTextSearchUtil
         /// </summary>
         static int Main(string[] args)
         {
-            AlfaInterface alfaInterface = new FullTextSearchUtil_Console();
-            return alfaInterface.ExecuteMain(args);
+            using (IServiceScope scope = PresentationServicesBuilder.CreateStandaloneWindowsAppScope<FullTextSearchUtil_Console>(Assembly.GetExecutingAssembly().GetName().Name))
+            {
+                AlfaInterface alfaInterface = scope.ServiceProvider.GetRequiredService<FullTextSearchUtil_Console>();
+                return alfaInterface.ExecuteMain(args);
+            }
         }
     }
 }

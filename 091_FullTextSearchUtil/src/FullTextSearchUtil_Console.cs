@@ -3,10 +3,15 @@ namespace FullTextSearchUtil
     using System;
     using System.Collections.Generic;
     using AlfaCore;
+    using AlfaCore.Events;
     using AlfaInterfaceCommon.StandardServerJobs;
 
     public class FullTextSearchUtil_Console : AlfaServerExecutable_Console
     {
+        public FullTextSearchUtil_Console(IServiceProvider serviceProvider) : base(serviceProvider)
+        {
+        }
+
         public override int ExecuteMain(string[] args)
         {
             // Keeps argument values in their given case, so search group names and language codes
@@ -86,7 +91,7 @@ namespace FullTextSearchUtil
 
             // The user arguments are forwarded unchanged to the same job name whether it runs
             // remotely or locally.
-            rpc = new RemoteProcedureCall("ITPlan", "ITPlanSolution.FullTextSearchUtil", "Execute", GetUserCommandLineArguments());
+            rpc = new RemoteProcedureCall("ITPlan", "ITPlanSolution.FullTextSearchUtil", "Execute", GetUserCommandLineArguments(), false);
             // Starts as success; only an exception from the job switches it to 1.
             rpc.ExitCode = 0;
 

@@ -1,5 +1,8 @@
 using AlfaInterfaceCommon;
 using System;
+using Microsoft.Extensions.DependencyInjection;
+using PrideRen.Infrastructure;
+using System.Reflection;
 
 namespace aPFConcole {
 	/// <summary>
@@ -7,10 +10,15 @@ namespace aPFConcole {
 	/// exit code.
 	/// </summary>
 	class EntryPoint : AlfaInterface {
+		public EntryPoint(IServiceProvider serviceProvider) : base(serviceProvider) {
+		}
+
 
         static Int32 Main(string[] args) {
-			PublicationConsole exe = new PublicationConsole();
-			return exe.ExecuteMain(args);
+			using (IServiceScope scope = PresentationServicesBuilder.CreateStandaloneWindowsAppScope<PublicationConsole>(Assembly.GetExecutingAssembly().GetName().Name)) {
+				PublicationConsole exe = scope.ServiceProvider.GetRequiredService<PublicationConsole>();
+				return exe.ExecuteMain(args);
+			}
 		}
 	}
 }

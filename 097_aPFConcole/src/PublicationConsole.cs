@@ -10,6 +10,10 @@ namespace aPFConcole
 {
 	public class PublicationConsole : AlfaInterface
     {
+        public PublicationConsole(IServiceProvider serviceProvider) : base(serviceProvider)
+        {
+        }
+
 		/// <summary>
 		/// Argument keys are kept in their given case, so lookups below must match the exact
 		/// spelling used on the command line.

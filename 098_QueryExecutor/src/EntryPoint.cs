@@ -1,3 +1,7 @@
+using Microsoft.Extensions.DependencyInjection;
+using PrideRen.Infrastructure;
+using System.Reflection;
+
 namespace QueryExecutor
 {
     class EntryPoint
@@ -8,9 +12,12 @@ namespace QueryExecutor
         /// </summary>
         static int Main(string[] args)
         {
-            QueryExecutor theInterface = new QueryExecutor();
-            int nExitCode = theInterface.ExecuteMain(args);
-            return nExitCode;
+            using (IServiceScope scope = PresentationServicesBuilder.CreateStandaloneWindowsAppScope<QueryExecutor>(Assembly.GetExecutingAssembly().GetName().Name))
+            {
+                QueryExecutor theInterface = scope.ServiceProvider.GetRequiredService<QueryExecutor>();
+                int nExitCode = theInterface.ExecuteMain(args);
+                return nExitCode;
+            }
         }
    }
 }

@@ -9,7 +9,7 @@ namespace QueryExecutor
 {
     public class QueryExecutor : AlfaInterface
     {
-        public QueryExecutor():base()
+        public QueryExecutor(IServiceProvider serviceProvider) : base(serviceProvider)
         {
         }
         public override void Init()

@@ -5,16 +5,26 @@ using AlfaCore.Events;
 using AlfaInterfaceCommon;
 using AlfaInterfaceCommon.StandardServerJobs;
 using RescanColorRules;
+using Microsoft.Extensions.DependencyInjection;
+using PrideRen.Infrastructure;
+using System.Reflection;
 
 
 namespace RescanColorRules
 {
     class EntryPoint : AlfaInterface
     {
+        public EntryPoint(IServiceProvider serviceProvider) : base(serviceProvider)
+        {
+        }
+
         static int Main(string[] args)
         {
-            RescanColorRules_Console appExe = new RescanColorRules_Console();
-            return appExe.ExecuteMain(args);
+            using (IServiceScope scope = PresentationServicesBuilder.CreateStandaloneWindowsAppScope<RescanColorRules_Console>(Assembly.GetExecutingAssembly().GetName().Name))
+            {
+                RescanColorRules_Console appExe = scope.ServiceProvider.GetRequiredService<RescanColorRules_Console>();
+                return appExe.ExecuteMain(args);
+            }
         }
     }
 
@@ -23,6 +33,10 @@ namespace RescanColorRules
     /// </summary>
     public class RescanColorRules_Console : AlfaServerExecutable_Console
     {
+        public RescanColorRules_Console(IServiceProvider serviceProvider) : base(serviceProvider)
+        {
+        }
+
         public override int ExecuteMain(string[] args)
         {
             bArgsToLower = false; // Because table and step names are always case sensitive.
@@ -75,7 +89,7 @@ namespace RescanColorRules
             string cls = "ITPlanSolution.RescanColorRulesJob";
             string mtd = "Execute";
             string packedArgs = GetUserCommandLineArguments();
-            rpc = new RemoteProcedureCall(ns, cls, mtd, packedArgs);
+            rpc = new RemoteProcedureCall(ns, cls, mtd, packedArgs, false);
 
             // The exit code starts at 0 and is only set to 1 by the catch below, so a run that
             // throws nothing returns 0.

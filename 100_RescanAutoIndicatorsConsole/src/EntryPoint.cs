@@ -1,6 +1,9 @@
 using System;
 using AlfaInterfaceCommon;
 using AlfaInterfaceCommon.StandardServerJobs;
+using Microsoft.Extensions.DependencyInjection;
+using PrideRen.Infrastructure;
+using System.Reflection;
 
 namespace RescanAutoIndicatorsConsole
 {
@@ -9,14 +12,25 @@ namespace RescanAutoIndicatorsConsole
 	/// </summary>
 	class EntryPoint : AlfaInterface
 	{
+      public EntryPoint(IServiceProvider serviceProvider) : base(serviceProvider)
+      {
+      }
+
       static int Main(string[] args)
       {
-         RescanAutoIndicatorsConsole com = new RescanAutoIndicatorsConsole();
-         return com.ExecuteMain(args);
+         using (IServiceScope scope = PresentationServicesBuilder.CreateStandaloneWindowsAppScope<RescanAutoIndicatorsConsole>(Assembly.GetExecutingAssembly().GetName().Name))
+         {
+             RescanAutoIndicatorsConsole com = scope.ServiceProvider.GetRequiredService<RescanAutoIndicatorsConsole>();
+             return com.ExecuteMain(args);
+         }
       }
 	}
 
    public class RescanAutoIndicatorsConsole : AlfaServerExecutable_Console {
+      public RescanAutoIndicatorsConsole(IServiceProvider serviceProvider) : base(serviceProvider)
+      {
+      }
+
       
       public override int ExecuteMain(string[] args)
       {

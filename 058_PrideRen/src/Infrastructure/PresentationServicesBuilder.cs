@@ -574,7 +574,7 @@ namespace PrideRen.Infrastructure {
         /// <summary>
         /// Shorthand for CreateStandaloneAppScope with T as the scoped type.
         /// </summary>
-        public static IServiceScope CreateStandaloneWindowsAppScope<T>(string appName, Action<HostBuilderContext, IServiceCollection>? specificConfig) where T : class {
+        public static IServiceScope CreateStandaloneWindowsAppScope<T>(string appName, Action<HostBuilderContext, IServiceCollection>? specificConfig = null) where T : class {
             return CreateStandaloneAppScope(appName, specificConfig, typeof(T));
         }
 

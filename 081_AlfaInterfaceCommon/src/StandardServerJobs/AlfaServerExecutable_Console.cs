@@ -16,7 +16,7 @@ namespace AlfaInterfaceCommon.StandardServerJobs
     /// <summary>
     /// Generic console interface for Briritor application server jobs.
     /// </summary>
-    public abstract class AlfaServerExecutable_Console : AlfaInterface
+    public abstract partial class AlfaServerExecutable_Console : AlfaInterface
     {
         #region Members
 
