@@ -2,7 +2,8 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
-using InstallShield.Interop.Msi;
+using InstallShield.Interop;
+using static InstallShield.Interop.Msi;
 
 namespace Briritor.Install.Admin.BriritorConfigForms
 {
@@ -12,13 +13,13 @@ namespace Briritor.Install.Admin.BriritorConfigForms
 
         private readonly string _installationPath;
         private readonly string _sourcePath;
-        private readonly Install _install;
+        private readonly Msi.Install _install;
 
         #endregion
 
         #region Constructor
 
-        public CopyFilesForm(Install install, string installationPath, string sourcePath)
+        public CopyFilesForm(Msi.Install install, string installationPath, string sourcePath)
         {
             _install = install;
             _installationPath = installationPath;

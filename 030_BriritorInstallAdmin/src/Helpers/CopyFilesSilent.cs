@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using InstallShield.Interop;
 using static InstallShield.Interop.Msi;
 
 namespace Briritor.Install.Admin.Helpers
@@ -8,9 +9,9 @@ namespace Briritor.Install.Admin.Helpers
     {
         private readonly string _installationPath;
         private readonly string _sourcePath;
-        private readonly Install _install;
+        private readonly Msi.Install _install;
 
-        public CopyFilesSilent(Install install, string installationPath, string sourcePath)
+        public CopyFilesSilent(Msi.Install install, string installationPath, string sourcePath)
         {
             _install = install;
             _installationPath = installationPath;

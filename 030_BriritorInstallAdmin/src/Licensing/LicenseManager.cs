@@ -1,4 +1,5 @@
 using Briritor.Install.Admin.Licensing.v5;
+using FenlaNex.Licensing.General;
 using System;
 using System.Globalization;
 using System.Text.Json;

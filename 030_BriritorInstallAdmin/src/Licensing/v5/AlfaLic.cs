@@ -1,4 +1,5 @@
 using System.Text.Json.Serialization;
+using FenlaNex.Licensing.General;
 
 namespace Briritor.Install.Admin.Licensing.v5
 {
