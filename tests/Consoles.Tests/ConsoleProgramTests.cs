@@ -56,6 +56,22 @@ namespace Consoles.Tests
         }
 
         [Fact]
+        public void ValbeDor_UpdatesAndListsTheVariablesOfAnAliasFile()
+        {
+            using ConsoleRun run = new ConsoleRun();
+            string aliasFile = Path.Combine(run.Folder, "vars.xml");
+            File.WriteAllText(aliasFile, "<ServerVars><ServerVar Name=\"dbport\" Value=\"5432\" /><ServerVar Name=\"dbhost\" Value=\"localhost\" /></ServerVars>");
+
+            run.Main("ValbeDor", "-update", aliasFile, "-dbport", "5433");
+            // The file is written back with each variable encrypted.
+            Assert.DoesNotContain("5433", File.ReadAllText(aliasFile));
+
+            run.Main("ValbeDor", "-list", aliasFile);
+            Assert.Contains("Variable name: dbhost\tVariable Value:localhost", run.Output);
+            Assert.Contains("Variable name: dbport\tVariable Value:5433", run.Output);
+        }
+
+        [Fact]
         public void AlfaWorkflowCommandPrompt_StopsAtUnknownAlias()
         {
             using ConsoleRun run = new ConsoleRun();

@@ -42,7 +42,8 @@ namespace Consoles.Tests
                 Console.SetOut(output);
                 Console.SetIn(new StringReader(Environment.NewLine));
                 object result = main.Invoke(null, new object[] { args });
-                return (int)result;
+                // Programs whose Main returns nothing count as exit code 0.
+                return result is int exitCode ? exitCode : 0;
             }
             finally
             {
