@@ -135,6 +135,13 @@ public abstract partial class AlfaDatabase : AlfaCore.ModelSource.ModelSourceSer
                         aClass = System.Reflection.Assembly.LoadFrom(driverOracle)
                             .GetType("BrasaTo.AlfaOraDevArtDatabase");
                     break;
+                case AlfaDbDriverType.PostgreSQL:
+                    var driverPg = System.IO.Path.Combine(startupFolder, "AlfaPostgreSqlDriver.dll");
+                    aClass = Type.GetType("AlfaPostgreSqlDriver.AlfaPostgreSqlDatabase,AlfaPostgreSqlDriver");
+                    if (aClass == null)
+                        aClass = System.Reflection.Assembly.LoadFrom(driverPg)
+                            .GetType("AlfaPostgreSqlDriver.AlfaPostgreSqlDatabase");
+                    break;
                 default:
                     // This path is relative, so it is resolved against the current working
                     // directory, not startupFolder.

@@ -1515,12 +1515,10 @@ namespace AlfaCore
 				}
 				else
 				{
-					dbDriver = AlfaDbDriverType.SqlServer;
-					// Any DatabaseSettings attribute not matched above forces the driver to
-					// SqlServer with the MSSqlClient subtype, so an unknown attribute placed after
-					// Driver or DriverSubtype overrides them. Attribute order in the file
-					// therefore decides the final driver.
-					dbDriverSubtype = AlfaDbDriverSubType.MSSqlClient;
+					// Fault mended: any attribute not matched above (Database included) reset the
+					// driver to SqlServer and the subtype to MSSqlClient, and the writer puts
+					// Database after Driver, so every saved alias read back as SqlServer. The
+					// driver is now only what the Driver attribute says (SqlServer when absent).
 					if ( reader.Name == "Database" )
 					{
 						// This splits the value at the last backslash, as the DatabaseFullName
@@ -1934,8 +1932,8 @@ namespace AlfaCore
 
 
 		/// <summary>
-		/// The element must use the attribute names ReadDatabaseSettingsXml matches. Any other name
-		/// would reset the driver to SqlServer on read.
+		/// The element must use the attribute names ReadDatabaseSettingsXml matches; another name is
+		/// ignored on read.
 		/// </summary>
 		public void WriteDatabaseSettingsXml(AlfaXmlWriter xmlWriter)
 		{

@@ -1,0 +1,179 @@
+-- The Briritor repository, empty, on PostgreSQL (the driver PostgreSqlDriver/AlfaPostgreSqlDriver).
+-- Loaded by README's setup into an empty database:  psql -v ON_ERROR_STOP=1 -d briritor -f this file
+-- The tables are those AlfaDatabase.CreateNewSchema makes (in the form the PostgreSQL driver gives
+-- them), the class table ALFACLASS with the instance-id counters ALFAINSTID, and the functions and
+-- the operator that the core's SQL Server SQL calls (ISNULL, GETDATE, + on strings).
+-- Unquoted names: PostgreSQL keeps them in lower case, the driver's readers give them in upper case.
+-- No licence row: the licence rules stay in force.
+
+-- the SQL Server functions and operator that given SQL calls
+CREATE OR REPLACE FUNCTION isnull(anyelement, anyelement) RETURNS anyelement
+    LANGUAGE sql IMMUTABLE AS 'SELECT COALESCE($1, $2)';
+CREATE OR REPLACE FUNCTION getdate() RETURNS timestamp
+    LANGUAGE sql STABLE AS 'SELECT LOCALTIMESTAMP::timestamp';
+DO $$ BEGIN
+    IF NOT EXISTS (SELECT 1 FROM pg_operator WHERE oprname = '+' AND oprleft = 'text'::regtype AND oprright = 'text'::regtype) THEN
+        CREATE OPERATOR + (LEFTARG = text, RIGHTARG = text, FUNCTION = textcat);
+    END IF;
+END $$;
+
+-- spReserveInstanceID(class id, count): the counter before the count is added (AlfaPostgreSqlDatabase.CreateSP_ReserveInstanceID)
+CREATE OR REPLACE FUNCTION spreserveinstanceid(aclassid integer, acount integer) RETURNS integer
+    LANGUAGE plpgsql AS $$
+DECLARE OLDID INTEGER;
+BEGIN
+  SELECT INSTCOUNTER INTO OLDID FROM ALFAINSTID WHERE CLASSID = aClassId FOR UPDATE;
+  UPDATE ALFAINSTID SET INSTCOUNTER = INSTCOUNTER + aCount WHERE CLASSID = aClassId;
+  RETURN OLDID;
+END;
+$$;
+
+-- sfBriritorValidateEmail(email): 1 for a plain address (AlfaPostgreSqlDatabase.CreateSF_ValidateEmail)
+CREATE OR REPLACE FUNCTION sfbriritorvalidateemail(email character varying) RETURNS integer
+    LANGUAGE sql IMMUTABLE AS $_$
+  SELECT CASE WHEN email ~ '^[^@\s]+@[^@\s]+\.[^@\s]+$' THEN 1 ELSE 0 END
+$_$;
+
+-- the system table (AlfaDbInfo): DBVERSION is what AlfaDatabase.CheckDatabaseCompatibility compares
+-- with AlfaDBVersion.Version (AlfaRunTimeEnv.AdbVersion; the runtime sets none, so 0)
+CREATE TABLE alfadbsys (
+    dbname character varying(32),
+    creationdate timestamp,
+    dbversion character varying(32),
+    progver character varying(32),
+    build character varying(32),
+    lastaccess timestamp,
+    userrightssize integer,
+    comments character varying(255),
+    multiculture text,
+    dbstate character varying(64),
+    last_operation character varying(64),
+    last_error text,
+    configuration character varying(512),
+    mmrepo_info text
+);
+INSERT INTO alfadbsys (dbname, creationdate, dbversion, dbstate) VALUES ('BRIRITOR', LOCALTIMESTAMP, '0', 'Normal');
+
+CREATE TABLE alfa_mminfo (
+    mm_guid character varying(64)
+);
+INSERT INTO alfa_mminfo (mm_guid) VALUES (md5(random()::text));
+
+-- the classes of the meta-model (AlfaDatabase.ReadAllClasses: CLASSDEF is the AlfaClass XML)
+CREATE TABLE alfaclass (
+    classid integer NOT NULL,
+    classname character varying(64) NOT NULL,
+    classdef text,
+    CONSTRAINT alfaclass_key PRIMARY KEY (classid)
+);
+
+-- the instance-id counter of each class
+CREATE TABLE alfainstid (
+    classid integer NOT NULL,
+    instcounter integer NOT NULL,
+    CONSTRAINT alfainstid_key PRIMARY KEY (classid)
+);
+
+CREATE TABLE relations (
+    fromref character varying(20) NOT NULL,
+    property character varying(64) NOT NULL,
+    toref character varying(20) NOT NULL,
+    integrityp integer,
+    CONSTRAINT rel_key PRIMARY KEY (fromref, toref, property)
+);
+CREATE INDEX rel_fromref_key ON relations (fromref);
+CREATE INDEX rel_toref_key ON relations (toref);
+
+CREATE TABLE alfa_bindata (
+    bindataguid character varying(33) NOT NULL,
+    pos integer NOT NULL,
+    commited smallint,
+    bindata bytea,
+    CONSTRAINT id_bindatatbl PRIMARY KEY (bindataguid, pos)
+);
+
+CREATE TABLE alfa_mmchanges_log (
+    action_time timestamp,
+    action character varying(128),
+    user_name character varying(256),
+    object_type character varying(128),
+    object_name character varying(256)
+);
+CREATE INDEX key_action ON alfa_mmchanges_log (action);
+CREATE INDEX key_action_time ON alfa_mmchanges_log (action_time);
+CREATE INDEX key_object_type ON alfa_mmchanges_log (object_type);
+CREATE INDEX key_user_name ON alfa_mmchanges_log (user_name);
+
+CREATE TABLE alfa_user_audit (
+    alfa_wsid character varying(128) NOT NULL,
+    alfa_user character varying(64) NOT NULL,
+    alfa_tr character varying(33) NOT NULL,
+    creation_date timestamp NOT NULL,
+    rp_count integer
+);
+CREATE INDEX audit_tran_key ON alfa_user_audit (alfa_tr);
+CREATE INDEX audit_wsid_key ON alfa_user_audit (alfa_wsid);
+
+CREATE TABLE alfa_user_session (
+    user_id character varying(64),
+    user_type character varying(64),
+    prod_type character varying(64),
+    prod_id character varying(64),
+    session_id character varying(64),
+    session_start timestamp,
+    session_lastack timestamp
+);
+
+CREATE TABLE alfa_userlogin_tracking (
+    login_time timestamp,
+    user_name character varying(256),
+    user_profile character varying(256),
+    profile_type character varying(64)
+);
+
+CREATE TABLE data_workbench_refs (
+    refstr character varying(20) NOT NULL,
+    a_key character varying(1024) NOT NULL,
+    created_date timestamp NOT NULL
+);
+CREATE INDEX data_workbench_refs_k1 ON data_workbench_refs (refstr);
+CREATE INDEX data_workbench_refs_k2 ON data_workbench_refs (a_key);
+
+CREATE TABLE saas_import_job (
+    a_uid character varying(64) NOT NULL,
+    username character varying(128) NOT NULL,
+    uploadtime timestamp NOT NULL,
+    filename character varying(512) NOT NULL,
+    a_comment character varying(1902),
+    watersign text NOT NULL,
+    filecontent bytea,
+    jobstatus character varying(64) NOT NULL,
+    message character varying(1902),
+    runtime timestamp,
+    CONSTRAINT saas_import_job_pk PRIMARY KEY (a_uid)
+);
+CREATE INDEX saas_import_job_k1 ON saas_import_job (username, uploadtime);
+
+-- The system classes that the model source reads at start (AlfaModelSourceManager.Init; the user
+-- manager reads ALFA_MANDATE's NAME, ID, SECURITY, DESCRIPTION), each with its instance table
+-- (AlfaDatabase.CreateInstanceTable: REFSTR, INSTGUID, the properties, MANDATEMASK, ALFA_INSTID)
+-- and its instance-id counter.
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (10, 'ALFA_MANDATE',
+'<AlfaClass Name="ALFA_MANDATE" Id="10" Caption="Mandate" DBTableName="ALFA_MANDATE" Guid="ALFA_MANDATE" HasTable="true">'
+'<AlfaProp Name="NAME" TechName="NAME" Caption="Name" Guid="ALFA_MANDATE.NAME" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="ID" TechName="ID" Caption="Id" Guid="ALFA_MANDATE.ID" Type="Integer" IsPersistent="true" />'
+'<AlfaProp Name="SECURITY" TechName="SECURITY" Caption="Security" Guid="ALFA_MANDATE.SECURITY" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="DESCRIPTION" TechName="DESCRIPTION" Caption="Description" Guid="ALFA_MANDATE.DESCRIPTION" Type="String" Size="255" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (10, 1);
+CREATE TABLE alfa_mandate (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    name character varying(65),
+    id integer,
+    security character varying(65),
+    description character varying(256),
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_mandate_key PRIMARY KEY (alfa_instid)
+);
