@@ -652,7 +652,7 @@ namespace AlfaServer
                 return;
             }
 
-            AlfaLoginDlg loginDlg = new AlfaLoginDlg(_loginInfo, DeveloperMode.Server);
+            AlfaLoginDlg loginDlg = new AlfaLoginDlg(_loginInfo, DeveloperMode.Passive);
             loginDlg.ShowForgotPasswordLabel = false;
             loginDlg.ShowRemoteAlias = false;
             loginDlg.ShowDialog(this);

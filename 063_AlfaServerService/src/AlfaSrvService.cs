@@ -96,6 +96,9 @@ namespace AlfaServerService
         static void Main()
         {
             ServiceBase[] ServicesToRun;
+            // The services of the core (logging options, model source services) come from the
+            // host that the server window (062) builds the same way; it lives while the service runs.
+            using var serviceScope = PrideRen.Infrastructure.PresentationServicesBuilder.CreateStandaloneAppScope(typeof(AlfaSService).Assembly.GetName().Name, null, null);
 
             AlfaSService srv = new AlfaSService();
             srv.AutoLog = true;
@@ -212,7 +215,7 @@ namespace AlfaServerService
                     this.loginInfo = AlfaCore.AlfaLoginInfo.CreateSysAdminLoginInfo(alias);
                     // Logging is set up from the chosen alias before the server is created, so
                     // start messages reach that log.
-                    AlfaRunTimeEnv.InitBriritorLogging(this.loginInfo.Alias,false);
+                    AlfaRunTimeEnv.InitBriritorLogging(this.loginInfo.Alias);
 
                     AlfaServer.RunMode = AlfaServerRunMode.Service;
                 }
@@ -221,12 +224,12 @@ namespace AlfaServerService
                 // follows the normal path and drops the server reference.
                 bSystemRestart = false;
 
-                this.server = new AlfaServer();
+                this.server = new AlfaServer(AlfaRunTimeEnv.HostServiceProvider);
                 this.server.Start(this.loginInfo);
                 string msg = "Briritor Server started:";
                 msg += "\r\nServer: " + this.loginInfo.Alias.Name;
-                msg += "\r\nDatabase: " + this.loginInfo.Alias.Server;
-                msg += "\r\nPort: " + this.loginInfo.Alias.Port.ToString();
+                msg += "\r\nDatabase: " + this.loginInfo.Alias.DatabaseHost;
+                msg += "\r\nPort: " + this.loginInfo.Alias.DatabasePort.ToString();
                 msg += "\r\nBase Dir: " + AppDomain.CurrentDomain.BaseDirectory;
                 LogHelper.WriteInfo(LogSubjects.System, msg);
                 
@@ -246,7 +249,7 @@ namespace AlfaServerService
             }
             catch( Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.System,"Briritor Server Exception\r\n"+AlfaServer.GetExceptionText(ex));
+                LogHelper.WriteError(LogSubjects.System,"Briritor Server Exception\r\n"+AlfaServer.GetExceptionText(ex, false));
                 
                 // Everything created so far is torn down, and then the exception is rethrown so
                 // the start is reported as failed.

@@ -1,4 +1,5 @@
 using QuanoLix;
+using QuanoLix.Cryptography;
 using AlfaCore;
 using IxleLix.Utils;
 using ElleVik.Configuration;
