@@ -8,7 +8,7 @@ using PrideRen;
 using PrideRen.DesignSupport;
 using PrideRen.Helpers;
 using PrideRen.Infrastructure;
-using PrideRen.NextGen.ModelFactories;
+using PrideRen.NextGen;
 using PrideRen.NextGen.PresentationModelFactories;
 using MibeNor;
 using MibeNor.Factories;

@@ -107,8 +107,9 @@ namespace QualeRex.Services
                 if (httpResponseMessage.IsSuccessStatusCode)
                 {
                     // generateKnownExceptionAsIs is passed so that known exception types in the
-                    // payload come back as they are.
-                    T presentationSessionManagerResponse = JsonUtils.DeserializeObject<T>(await httpResponseMessage.Content.ReadAsStringAsync(), generateKnownExceptionAsIs: true);
+                    // payload come back as they are. (The parameter is JsonUtils' bObjectTypesIncluded:
+                    // the request goes out with its object types, and so does the answer.)
+                    T presentationSessionManagerResponse = JsonUtils.DeserializeObject<T>(await httpResponseMessage.Content.ReadAsStringAsync(), bObjectTypesIncluded: true);
                     return presentationSessionManagerResponse;
                 }
 

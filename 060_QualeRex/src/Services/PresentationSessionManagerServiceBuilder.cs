@@ -133,7 +133,7 @@ namespace QualeRex.Services
                     string processName = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Name ?? "unknown";
                     string internalLogFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, $"{processName}-internal-nlog.txt");
                     LogManager.Setup().SetupInternalLogger(intLogBuillder =>
-                        intLogBuillder.SetMinimumLogLevel(NLog.LogLevel.Warn).LogToFile(internalLogFilePath).LogToConsole(enable: true));
+                        intLogBuillder.SetMinimumLogLevel(NLog.LogLevel.Warn).LogToFile(internalLogFilePath).LogToConsole(true));
                 }
 
                 // An "NLog" configuration section takes precedence over alias and file settings.

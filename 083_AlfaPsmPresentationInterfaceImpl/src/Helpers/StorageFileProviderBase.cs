@@ -9,7 +9,7 @@ namespace AlfaPsmPresentationInterfaceImpl.Helpers
     {
         public IDirectoryContents GetDirectoryContents(string subpath)
         {
-            return new NullDirectoryContents();
+            return new NotFoundDirectoryContents();
         }
 
         protected string CorrectAlfFileNameExtension(string filePath)

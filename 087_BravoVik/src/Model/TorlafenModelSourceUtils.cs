@@ -72,7 +72,7 @@ namespace BravoVik.Model
                     AlfaRunTimeEnv.AlfaMode = AlfaMode.WebService;
                     AlfaRunTimeEnv.ModelSource = _modelSource;
                     AlfaRunTimeEnv.Alias = anAlias;
-                    _modelSource.AlfaProduct = AlfaProducts.Briritor;
+                    _modelSource.AlfaProduct = AlfaProducts.WebApplication;
                     AlfaTranslationServicesManager.InitTranslationServicesConfig(_modelSource);
 
                     CloseMainDb();

@@ -1,7 +1,6 @@
 using AlfaCore;
 using AlfaCore.UIThemes;
 using AlfaCore.UIThemes.Models;
-using PrideRen.UIControl;
 using System.Text.Json.Serialization;
 using System.Windows.Forms;
 

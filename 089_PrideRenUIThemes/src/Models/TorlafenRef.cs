@@ -6,7 +6,6 @@ using QuanoLix.Dev;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.UIThemes.Models;
-using AlfaCore.Dev;
 
 namespace PrideRen.UIThemes.Models
 {
