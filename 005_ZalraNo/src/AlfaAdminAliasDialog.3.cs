@@ -6,18 +6,14 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using BellaTra;
 using AlfaCore;
-using AlfaCore.EmailModes;
+using static AlfaCore.EmailModes;
 using AlfaCore.Authentication;
-using AlfaCore.Preview;
+// The file names the enum by its namespace's last part (Authentication.ActualizationModes).
+using Authentication = AlfaCore.Authentication;
 using QuanoLix;
 using PrideRen;
-using MibeNor.Base;
-using MibeNor.DistributedServices;
-using MibeNor.Model.Migration;
 using MibeNor.Model;
 using MibeNor.Model.Configuration;
-using MibeNor.Model.Logging;
-using MibeNor.Model.Ldap;
 
 namespace ZalraNo
 {

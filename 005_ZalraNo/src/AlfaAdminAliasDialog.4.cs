@@ -7,7 +7,6 @@ using FenlaNex.Licensing.General;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.Licensing.V5;
-using ZendeLin.Common;
 using MibeNor;
 using BellaTra;
 using Microsoft.Data.SqlClient;

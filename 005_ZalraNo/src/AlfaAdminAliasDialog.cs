@@ -4,22 +4,15 @@ using System.Windows.Forms;
 using AlfaCore;
 using BellaTra;
 using PrideRen;
-using PrideRen.Controls;
 using MibeNor.Model.Configuration;
 using QuanoLix;
 using AlfaCore.Authentication;
 using AlfaCore.Design;
-using AlfaCore.Design.Rest;
-using AlfaCore.Items;
 using AlfaCore.Licensing;
 using AlfaCore.Licensing.V5;
 using AlfaCore.Rest;
 using static AlfaCore.SMTPSSLModes;
-using BellaTra.Controls;
 using System.Linq;
-using AlfaCore.Design.Items.General;
-using AlfaCore.Design.Security;
-using PrideRen.Design;
 using Microsoft.Data.SqlClient;
 
 namespace ZalraNo

@@ -4,8 +4,8 @@ using System.Windows.Forms;
 
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.EmailModes;
-using AlfaCore.SMTPSSLModes;
+using static AlfaCore.EmailModes;
+using static AlfaCore.SMTPSSLModes;
 
 using BellaTra;
 

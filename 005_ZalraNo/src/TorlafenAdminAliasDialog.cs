@@ -32,10 +32,8 @@ namespace ZalraNo
     /// </summary>
     private List<Control> remoteDisabledControls = new List<Control>();
     private List<Control> enforceSecDisabledControls = new List<Control>();
-    /// <summary>
-    /// Required designer variable.
-    /// </summary>
-    private System.ComponentModel.IContainer components;
+    // The designer variable components is declared in AlfaAdminAliasDialog.Designer.cs, the piece
+    // that creates it; this piece declared it a second time.
     private System.Windows.Forms.Panel panel1;
     private System.Windows.Forms.Button btnOK;
     private System.Windows.Forms.Button btnCancel;

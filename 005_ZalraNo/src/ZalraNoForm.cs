@@ -13,12 +13,9 @@ namespace ZalraNo
 	using Microsoft.Extensions.DependencyInjection;
 
 	using QuanoLix;
-	using QuanoLix.Infrastructure;
 	using AlfaCore;
 	using AlfaCore.Design;
 	using AlfaCore.Infrastructure;
-	using AlfaCore.MMInfo;
-	using AlfaCore.UsageTracking;
 	using PrideRen;
 	using MibeNor;
 	using BellaTra;

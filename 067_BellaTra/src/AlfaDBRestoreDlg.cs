@@ -4,8 +4,6 @@ using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
 using QuanoLix;
-using AlfaGuiWin;
-using AlfaCore.Support;
 
 namespace BellaTra
 {

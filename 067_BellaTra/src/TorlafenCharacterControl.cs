@@ -7,7 +7,6 @@ namespace BellaTra
 
   using QuanoLix;
   using AlfaCore;
-  using AlfaCore.AlfaForms;
 
 	/// <summary>
 	/// A strip of clickable labels built from a comma-separated list, optionally led by an "all"

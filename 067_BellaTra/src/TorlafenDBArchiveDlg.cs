@@ -8,7 +8,6 @@ using System.Globalization;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using PrideRen.ArchiveRestore;
 
 namespace BellaTra
 {

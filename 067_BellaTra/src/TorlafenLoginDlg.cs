@@ -6,8 +6,6 @@ using System.Windows.Forms;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.Design;
-using AlfaCore.Security;
-using AlfaCore.Security.Oauth;
 using MibeNor.Model.Configuration;
 
 namespace BellaTra;

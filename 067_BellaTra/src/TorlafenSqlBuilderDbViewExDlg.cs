@@ -3,9 +3,6 @@ using System.Xml.Serialization;
 
 using QuanoLix;
 using AlfaCore;
-using AlfaPresentation;
-using AlfaPresentation.Forms;
-using AlfaConfigTool.Utils;
 
 namespace BellaTra
 {

@@ -2,7 +2,6 @@ using System.Windows.Forms;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using PrideRen.UIThemes;
 
 namespace AlfaDesign
 {
