@@ -102,7 +102,7 @@ namespace BellaTra
 			if(DialogResult == DialogResult.OK && grid.DataSet != null)
 			{
 				int i;
-				AlfaDataRow r;
+				AlfaDataSetRow r;
 				for (i = 0; i < grid.DataSet.Count; i++)
 				{
 					r = grid.DataSet[i];

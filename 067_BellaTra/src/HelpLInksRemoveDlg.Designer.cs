@@ -1,3 +1,4 @@
+using System.Windows.Forms;
 namespace BellaTra
 #pragma warning disable CS1591
 

@@ -323,7 +323,7 @@ namespace BellaTra
 			AllowColResize = true;
 			AllowRowResize = true;
 			BackColor = SystemColors.Window;
-			System.Windows.Forms.BorderStyle = System.Windows.Forms.BorderStyle.None;
+			BorderStyle = System.Windows.Forms.BorderStyle.None;
 			ColCount = 0;
 			ColHeaderType = GridHeaderType.Flat;
 			ColHighlighting = GridHighlighting.None;
@@ -541,7 +541,7 @@ namespace BellaTra
 							SetColWidth(firstCol + j, Math.Max(64, col.Length));
 							break;
 						case AlfaValueType.Boolean:
-						case AlfaValueType.String:
+						// (case AlfaValueType.String stood here a second time; String is handled above)
 						case AlfaValueType.Unknown:
 						case AlfaValueType.MonthYear:
 						case AlfaValueType.Real:

@@ -16,6 +16,10 @@ namespace AlfaCore.Design
 		Expand,
 		Passive = 2,
 		WebApplication,
+		/// <summary>New members: no developer mode (the login dialog of a run-time client keeps the saved user
+		/// and shows its login options), and the administrator's mode (005 logs in and creates its Expand
+		/// manager with it).</summary>
+		OFF, BriritorSQLMode,
 		/// <summary>Names that the callers use for Developer (design access to the model; None is the default 0).</summary>
 		None = Developer, Design = Developer, DESIGN = Developer, DevelopMetaModel = Developer, DevelopPresentationModel = Developer,
 		MetaModelDefined = Developer, Adif = Developer, Internal = Developer,
