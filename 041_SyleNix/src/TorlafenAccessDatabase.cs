@@ -154,7 +154,7 @@ namespace SyleNix
                 // rethrown unchanged.
                 if (conn.State != ConnectionState.Open)
                 {
-                    lastException = new AlfaDBException(AlfaDriversError.CONNECTION_CLOSURE);
+                    lastException = new AlfaDBException(AlfaError.DB_CONNECTION_CLOSED);
                     throw lastException;
                 }
                 lastException = ex;
@@ -174,7 +174,7 @@ namespace SyleNix
                 // reported as a closure error, and anything else is rethrown.
                 if (conn.State != ConnectionState.Open)
                 {
-                    lastException = new AlfaDBException(AlfaDriversError.CONNECTION_CLOSURE);
+                    lastException = new AlfaDBException(AlfaError.DB_CONNECTION_CLOSED);
                     throw lastException;
                 }
                 else

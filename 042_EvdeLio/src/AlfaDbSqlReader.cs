@@ -62,7 +62,7 @@ namespace EvdeLio
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.Query, "DbReader.Close internal exception: " + ex.Message, exception: ex);
+				LogHelper.WriteDebug(LogSubjects.Query, "DbReader.Close internal exception: " + ex.Message, error: ex);
 			}
 			finally
 			{

@@ -586,7 +586,7 @@ namespace EvdeLio
 						sType = GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
 						sSql += sDBFieldName + " " + sType + ",";
 						break;
-					case AlfaValueType.String:
+					case AlfaValueType.Text:
 						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, 513, true) + ",";
 						break;
 					case AlfaValueType.SingleRelation:
@@ -596,7 +596,7 @@ namespace EvdeLio
 
 					case AlfaValueType.Blob:
 					case AlfaValueType.File:
-					case AlfaValueType.Picture:
+					case AlfaValueType.RefImage:
 					case AlfaValueType.Picture:
 					case AlfaValueType.Memo:
 					case AlfaValueType.RichText:

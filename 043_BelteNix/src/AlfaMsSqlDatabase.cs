@@ -18,8 +18,6 @@ namespace BelteNix
 
 	using AlfaCore;
 	using AlfaCore.DB;
-	using AlfaCore.DML;
-	using AlfaCore.RDL;
 	using AlfaCore.SystemDiagnostic;
 
 	/// <summary>

@@ -61,7 +61,7 @@ namespace BraraVio
     /// Because ODBC markers are positional, parameters must be bound in the order the markers
     /// appear.
     /// </summary>
-    protected override string GetUpdateStatement()
+    protected override string GetUpdateStatement(AlfaReference aRef = null)
     {
       string sqlStatement = "UPDATE " + tableName + " SET ";
 

@@ -353,6 +353,7 @@ namespace AlfaCore
 			bAudit = XmlSerializableUtils.GetBoolValue(reader, "Audit");
 			bHasMandates = XmlSerializableUtils.GetBoolValue(reader, "HasMandates");
 			EnableInstanceTranslation = XmlSerializableUtils.GetBoolValue(reader, "EnableInstanceTranslation");
+			AutoRefIntegrity = XmlSerializableUtils.GetBoolValue(reader, "AutoRefIntegrity");
 			IsInstanceAutoTranslatable = XmlSerializableUtils.GetBoolValue(reader, "IsInstanceAutoTranslatable");
 			ShouldBeAnonymized = XmlSerializableUtils.GetBoolValue(reader, "ShouldBeAnonymized");
 			StatutoryLanguage = XmlSerializableUtils.GetNullableBoolValue(reader, "StatutoryLanguage");
@@ -452,6 +453,8 @@ namespace AlfaCore
 			XmlSerializableUtils.WriteBoolean(xmlWriter, "Audit", bAudit);
 			XmlSerializableUtils.WriteBoolean(xmlWriter, "HasMandates", bHasMandates);
 			XmlSerializableUtils.WriteBoolean(xmlWriter, "EnableInstanceTranslation", EnableInstanceTranslation);
+			if (AutoRefIntegrity)
+				XmlSerializableUtils.WriteBoolean(xmlWriter, "AutoRefIntegrity", AutoRefIntegrity);
 			XmlSerializableUtils.WriteBoolean(xmlWriter, "IsInstanceAutoTranslatable", IsInstanceAutoTranslatable);
 			XmlSerializableUtils.WriteBoolean(xmlWriter, "ShouldBeAnonymized", ShouldBeAnonymized);
 			if (StatutoryLanguage != null)

@@ -171,6 +171,12 @@ namespace AlfaCore
 
 		public bool EnableInstanceTranslation { get; set; }
 
+		/// <summary>
+		/// Apply Base Integrity: the drivers' delete triggers also delete the relations (RELATIONS
+		/// rows) from and to a deleted instance of the class.
+		/// </summary>
+		public bool AutoRefIntegrity { get; set; }
+
 		public bool IsInstanceAutoTranslatable { get; set; }
 
 		public bool ShouldBeAnonymized { get; set; }

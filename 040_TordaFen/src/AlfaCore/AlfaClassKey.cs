@@ -119,6 +119,39 @@ namespace AlfaCore
 			set { sysComments = value ?? ""; }
 		}
 
+		/// <summary>
+		/// Whether the key's index sorts descending; the drivers write DESC (else ASC) after every
+		/// column of the index.
+		/// </summary>
+		public bool Descending { get; set; }
+
+		/// <summary>
+		/// Whether the property can be a column of a key's index: a single value whose column the
+		/// drivers create with an indexable type (numbers, dates, booleans, references, strings and
+		/// short texts). Arrays, money and short-date texts, memos and binary values are stored as
+		/// long text or blob columns, which an index cannot take.
+		/// </summary>
+		public static bool IsKeyPropertyValid(AlfaProperty aProperty)
+		{
+			if (aProperty == null)
+				return false;
+			switch (aProperty.Type)
+			{
+				case AlfaValueType.Boolean:
+				case AlfaValueType.Date:
+				case AlfaValueType.DateTime:
+				case AlfaValueType.Time:
+				case AlfaValueType.Integer:
+				case AlfaValueType.Real:
+				case AlfaValueType.Reference:
+				case AlfaValueType.String:
+				case AlfaValueType.Text:
+					return true;
+				default:
+					return false;
+			}
+		}
+
 		public override string ToString()
 		{
 			return name;

@@ -744,7 +744,7 @@ namespace AlfaCore
 			return false;
 		}
 
-		public virtual ValueTuple<string, DatabaseCaseSensitive> GetDatabaseCollation()
+		public virtual (string collationName, DatabaseCaseSensitive caseSensitive) GetDatabaseCollation()
 		{
 			return ("", DatabaseCaseSensitive.Unknown);
 		}
@@ -1080,7 +1080,7 @@ namespace AlfaCore
         /// <summary>
         /// Returns the SQL type equivalent of the current AlfaDbColumn column.
         /// </summary>
-        public string GetColumnTypeSqlName(AlfaDbColumn aCln)
+        public virtual string GetColumnTypeSqlName(AlfaDbColumn aCln)
 		{
 			return GetColumnTypeSqlName(aCln.DbType, aCln.Size, aCln.AllowNulls);
 		}

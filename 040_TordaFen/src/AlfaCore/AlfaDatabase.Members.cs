@@ -371,6 +371,24 @@ namespace AlfaCore
       CreateClassCursor(aClass).DeleteInstances(refs);
     }
 
+    /// <summary>
+    /// Inserts the relations from one instance in one statement (the multi-row INSERT of the relation
+    /// manager); a driver whose SQL has another form (Oracle's INSERT ALL) overrides it.
+    /// </summary>
+    public virtual void InsertRelationsBulk(AlfaReference fromRef, AlfaRelationArray toAddBulk)
+    {
+      CreateRelationManager().InsertRelationsBulk(fromRef, toAddBulk);
+    }
+
+    /// <summary>
+    /// Creates the licensing procedure spInsertAlfaUserLoginDetailAU, which writes user-login rows of a
+    /// licence policy for a date range (042 and 057 write it in their SQL); a driver without one
+    /// creates nothing, as 041 and 050 do.
+    /// </summary>
+    public virtual void CreateSP_Licensing()
+    {
+    }
+
     /// <summary>Inserts the relations; returns how many were inserted.</summary>
     public virtual int InsertRelations(AlfaRelationArray relations)
     {

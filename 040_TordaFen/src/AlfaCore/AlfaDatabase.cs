@@ -114,8 +114,11 @@ namespace AlfaCore
 
     #region Abstract Methods
 
+    // The drivers (041, 042, 043, 050, 056, 057) were written against several versions of this base:
+    // a member that not every driver overrides is virtual, and a driver without it answers
+    // NotSupportedException, the form the drivers themselves give for an operation they lack.
     public abstract void PrepareDatabaseForBriritorOperations();
-    public abstract int ExecuteArray(IDbCommand cmd, int aCount);
+    public virtual int ExecuteArray(IDbCommand cmd, int aCount) { throw new NotSupportedException(); }
     public abstract string GetConnectionDbUser(IDbConnection connection);
     public abstract DBAuditManager CreateAuditManager();
     public abstract void SetDataFormat();
@@ -125,7 +128,7 @@ namespace AlfaCore
     public abstract void SetRestrictedMode();
     public abstract void SetDBLock();
     public abstract void ReleaseDBLock(string newGuid);
-    public abstract void UpdateMetamodelID(string newGuid);
+    public virtual void UpdateMetamodelID(string newGuid) { throw new NotSupportedException(); }
     public abstract void ReleaseRestrictedMode();
     public abstract void WriteUserLoginTracking(string anUsername, string aProfile, string aProfileType);
     protected abstract void InitConnectionSettings();
@@ -148,12 +151,12 @@ namespace AlfaCore
     protected abstract IDbCommand CreateCommandObject();
     protected abstract IDbCommand CreateCommandObject(IDbConnection dbConnection);
     public abstract string GetColumnTypeSqlName(AlfaDbColumnType aType, int aLength, bool bAllowNulls);
-    public abstract string ConvertColumnTypeToSqlDataTypeName(AlfaDbColumnType aType, int aLength);
+    public virtual string ConvertColumnTypeToSqlDataTypeName(AlfaDbColumnType aType, int aLength) { throw new NotSupportedException(); }
     public abstract void AddKey(AlfaClass aClass, AlfaClassKey aKey);
     public abstract void DeleteKey(AlfaClass aClass, AlfaClassKey aKey);
-    public abstract string GetAllViewNamesSql();
+    public virtual string GetAllViewNamesSql() { throw new NotSupportedException(); }
     public abstract string GetInvalidEmailValidation(string dbColName);
-    public abstract int DeleteView(string aView);
+    public virtual int DeleteView(string aView) { throw new NotSupportedException(); }
     public abstract AlfaDbCursor CreateCursor();
     public abstract AlfaDbReader CreateReader();
     public abstract AlfaDbWriter CreateWriter(DbWriteOperation anOperation);

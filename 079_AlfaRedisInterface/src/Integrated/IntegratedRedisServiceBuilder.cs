@@ -1,5 +1,5 @@
 using AlfaCore;
-using FenriDor.Providers.Redis;
+using AlfaCore.Providers.Redis;
 using AlfaRedisInterface.Configuration;
 using AlfaRedisInterface.Health;
 using Microsoft.Extensions.Configuration;
