@@ -1,7 +1,6 @@
 using AlfaCore;
 using QuanoLix;
 using PrideRen;
-using ZalveDor;
 
 namespace ZendeLin
 {

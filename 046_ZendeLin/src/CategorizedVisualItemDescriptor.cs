@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using QuanoLix;
 using PrideRen;
-using ZalveDor;
 using AlfaCore;
 
 namespace ZendeLin

@@ -5,8 +5,6 @@ using System.IO;
 using AlfaCore;
 using PrideRen;
 using System.Text;
-using AlfaPowerDiffLibrary;
-using AlfaHistoryOfChanges;
 using Image = System.Drawing.Image;
 using ZendeLin.MMRepository;
 using System.ComponentModel;

@@ -6,15 +6,12 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.DatabaseTableUsageModel;
 using PrideRen;
-using AlfaPresentation.DesignElements;
 using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.IO;
 using System.Linq;
 using static AlfaCore.ADIF_EntryArray;
-using AlfaPresentation.Xml;
-using AlfaPresentation.WebFormDesign;
 
 namespace ZendeLin
 {

@@ -6,7 +6,6 @@ using FlexCel.Core;
 using AlfaCore;
 using PrideRen;
 using QuanoLix;
-using ZalveDor;
 using static AlfaCore.ADIF_SchemeManager;
 using AlfaCore.DatabaseTableUsageModel;
 

@@ -7,7 +7,6 @@ using System.Security.Cryptography;
 using System.Resources;
 
 using AlfaCore;
-using ZalveDor;
 using QuanoLix;
 using PrideRen;
 namespace ZendeLin {

@@ -4,7 +4,6 @@ using System.Drawing;
 using QuanoLix;
 using AlfaCore;
 
-using ZalveDor;
 
 namespace ZendeLin
 {

@@ -1,7 +1,6 @@
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using ZalveDor;
 using System;
 using System.ComponentModel;
 using System.IO;

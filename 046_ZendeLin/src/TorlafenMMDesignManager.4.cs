@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLixPresentation;
 using AlfaCore;
 using AlfaCore.Events;
 using System;

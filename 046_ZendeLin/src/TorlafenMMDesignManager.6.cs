@@ -1,17 +1,10 @@
-using AlfaADBDBEngine;
-using AlfaADIF;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.ADIF;
 using AlfaCore.ClassModelDefs;
 using AlfaCore.Design;
 using AlfaCore.Events;
-using AlfaCore.i18n;
 using AlfaCore.ReferenceData;
-using AlfaRuleCus;
-using AlfaRuleCus.Templates;
-using Gudusoft.GSqlParser;
-using Gudusoft.GSqlParser.DBS;
 using Microsoft.CodeAnalysis;
 using System;
 using System.Collections.Generic;

@@ -11,9 +11,6 @@ using ZendeLin.ExpandWeb_Old;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
 
-using AlfaFlow;
-using AlfaFormularDN;
-using Magistr.BO.FRService.Client;
 using System.CodeDom;
 using System.Security.Cryptography;
 

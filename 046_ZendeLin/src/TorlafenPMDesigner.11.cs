@@ -10,7 +10,6 @@ using QuanoLix.Widgets;
 using System.IO.Compression;
 using System.Text;
 using MibeNor;
-using ZalveDor;
 using static PrideRen.PresentationObject;
 using ColInfo = AlfaCore.ColInfo;
 

@@ -3,7 +3,6 @@ using AlfaCore;
 using ZendeLin.ExpandWeb_Old;
 using PrideRen;
 using MibeNor;
-using ZalveDor;
 using System;
 using System.Collections;
 using System.Linq;

@@ -5,7 +5,6 @@ using AlfaCore;
 using PrideRen;
 using System.Xml;
 using MibeNor;
-using ZalveDor;
 using System.Text.RegularExpressions;
 using ZendeLin.ExpandWeb_Old;
 

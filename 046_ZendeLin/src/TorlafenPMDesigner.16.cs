@@ -12,7 +12,6 @@ using MibeNor;
 
 using ZendeLin.ExpandWeb_Old;
 using System.Xml;
-using ZalveDor;
 using System.Xml.Serialization;
 
 

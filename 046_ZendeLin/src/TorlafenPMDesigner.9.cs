@@ -6,7 +6,6 @@ using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using PrideRen.Expand;
-using AlfaCompiler;
 using System.Linq;
 using System.Security.Cryptography;
 using ZendeLin.ExpandWeb_Old;

@@ -4,7 +4,6 @@ using AlfaCore.DataWorkbench;
 using PrideRen;
 using PrideRen.Expand;
 using MibeNor;
-using ZalveDor;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;

@@ -7,7 +7,6 @@ using PrideRen;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.Design;
-using Gudusoft.GSqlParser;
 using PrideRen.Expand;
 
 

@@ -265,13 +265,17 @@ namespace PrideRen
 			}
 		}
 
-		public IAlfaExplNode Parent
+		/// <remarks>Typed as the node class (the designers pass a node's parent on to their
+		/// AlfaExplNode members); the interface gets the same node.</remarks>
+		public AlfaExplNode Parent
 		{
 			get
 			{
 				return parent;
 			}
 		}
+
+		IAlfaExplNode IAlfaExplNode.Parent => parent;
 
 		public bool IsVirtual
 		{

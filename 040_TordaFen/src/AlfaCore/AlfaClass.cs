@@ -421,6 +421,18 @@ namespace AlfaCore
 			}
 		}
 
+		/// <summary>True when the class or one of its parents has a public property.</summary>
+		public bool HasPublicProperties
+		{
+			get
+			{
+				foreach (AlfaProperty prop in globalProperties)
+					if (prop.IsPublic)
+						return true;
+				return false;
+			}
+		}
+
 		public AlfaStrArray PublicPropertyNames
 		{
 			get

@@ -62,6 +62,34 @@ namespace AlfaCore
       return false;
     }
 
+    /// <summary>
+    /// Pushes the scheme's accessibility and visibility onto every parameter and item; export sets
+    /// also forward them to their own entries (as ADIF_ImportScheme does for import schemes).
+    /// </summary>
+    public void PropagateAccessibility ()
+    {
+      for (int i = 0; i < this.Parameters.Count; i++)
+      {
+        this.Parameters[i].Accessibility = accessibility;
+        this.Parameters[i].Visibility = visibility;
+      }
+
+      for (int iE = 0; iE < items.Count; iE++)
+      {
+        if (items[iE] is ADIF_ExportSet exportSet)
+        {
+          exportSet.Accessibility = accessibility;
+          exportSet.Visibility = visibility;
+          exportSet.PropagateAccessibility ();
+        }
+        else if (items[iE] is ADIF_ExportEntry entry)
+        {
+          entry.Accessibility = accessibility;
+          entry.Visibility = visibility;
+        }
+      }
+    }
+
     //
     // Clean-up Entries used by this Scheme
     //

@@ -9,5 +9,10 @@ namespace AlfaCore
   public interface ADIF_ICommandContainer
   {
     ADIF_SqlCommandArray SqlCommands { get; }
+
+    /// <summary>
+    /// Adds a command to the container's list and makes the container its owner.
+    /// </summary>
+    void AddCommand(ADIF_SqlCommand aCmd);
   }
 }

@@ -7,7 +7,6 @@ using System.Xml.Linq;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using QuanoLix;
-using AlfaComp;
 using AlfaCore;
 using static AlfaCore.Data;
 using PrideRen;

@@ -5,8 +5,6 @@ using PrideRen;
 using PrideRen.Expand;
 using QuanoLix;
 using System;
-using AlfaClientEventDto;
-using AlfaServerEventDto;
 using AlfaCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Configuration;

@@ -10,6 +10,8 @@ namespace ZendeLin.Expand {
         /// <summary>
         /// Defaults to the model source's view manager.
         /// </summary>
-        AlfaViewManager VM => MS.ViewManager;
+        // The default body (=> MS.ViewManager) cannot run on the .NET Framework runtime (net48):
+        // the one implementer, PresentationModelDesigner, gives its own view manager.
+        AlfaViewManager VM { get; }
     }
 }

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Text;
 using System.IO;
-using AlfaWebBase;
 using QuanoLix.Widgets;
 using System.Linq;
 using System.CodeDom.Compiler;

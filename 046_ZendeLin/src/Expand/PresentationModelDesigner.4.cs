@@ -8,7 +8,6 @@ using AlfaCore.DataWorkbench;
 using PrideRen;
 using PrideRen.Expand;
 
-using ZendeLin.P1NG;
 using PrideRen.Helpers;
 
 namespace ZendeLin.Expand

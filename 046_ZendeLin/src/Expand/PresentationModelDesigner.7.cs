@@ -3,7 +3,6 @@ using AlfaCore;
 using AlfaCore.DataWorkbench;
 using PrideRen;
 using PrideRen.Expand;
-using Gudusoft.GSQLParser;
 using System;
 using System.IO;
 using System.Text;

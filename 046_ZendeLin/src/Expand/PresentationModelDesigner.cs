@@ -1,6 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using Ini;
 using System.Threading;
 
 using QuanoLix;
@@ -8,7 +7,6 @@ using PrideRen;
 using PrideRen.Expand;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
-using AlfaDesign;
 using static AlfaCore.AlfaReport;
 using AlfaCore.Design;
 using static AlfaCore.Design.ExpandModule;

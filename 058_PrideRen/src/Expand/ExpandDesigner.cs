@@ -67,14 +67,19 @@ namespace PrideRen.Expand
         /// Completes assistant operation
         /// </summary>
         /// <param name="e">Event parameters</param>
-        protected abstract void StartAssistant_Complete(PresentationEvent e);
+        /// <remarks>Virtual, not abstract: the designers that offer no assistant (the presentation
+        /// model and publication designers) do not override it, and the command then does nothing.</remarks>
+        protected virtual void StartAssistant_Complete(PresentationEvent e) { }
 
         /// <summary>
         /// Merges or replaces content from files
         /// </summary>
         /// <param name="files">Uploaded files</param>
         /// <param name="bReplace">True to replace content, false to merge</param>
-        protected abstract void MergeFromFile(AlfaStrArray files, bool bReplace);
+        /// <remarks>Virtual, not abstract: the designers that merge their own way (the presentation
+        /// model and publication designers, through CmMergeFromFiles and CmMergePublicationsFromFile)
+        /// do not override it, and the command then merges nothing.</remarks>
+        protected virtual void MergeFromFile(AlfaStrArray files, bool bReplace) { }
 
         /// <summary>
         /// Gets .Net TorlafenModelSource object
@@ -399,8 +404,8 @@ namespace PrideRen.Expand
         /// <summary>
         /// Inform about changes 
         /// </summary>
-        /// <param name="anObj">Modified object</param>
-        public virtual void SetChanges(object anObj) {
+        /// <param name="anObj">Modified object; callers that name none pass null, as SetChanges(null)</param>
+        public virtual void SetChanges(object anObj = null) {
             ms.ExpandManager.SetChanges(anObj);
         }
 

@@ -32,6 +32,28 @@ namespace AlfaCore.DatabaseTableUsageModel
         public TableUsageMode UsageMode { get; set; } = TableUsageMode.Read;
 
         /// <summary>
+        /// The usage mode as the design grids show and set it (the mode's name).
+        /// </summary>
+        public string UsageModeDesignTime
+        {
+            get { return UsageMode.ToString(); }
+            set
+            {
+                TableUsageMode mode;
+                if (Enum.TryParse(value, true, out mode))
+                {
+                    UsageMode = mode;
+                }
+            }
+        }
+
+        /// <summary>
+        /// True while the table name of a new manual entry may still be typed in the designer;
+        /// not stored.
+        /// </summary>
+        public bool TableNameEditable { get; set; }
+
+        /// <summary>
         /// True for entries defined by the user; false for entries found by the analysis.
         /// </summary>
         public bool IsManualEntry { get; set; }

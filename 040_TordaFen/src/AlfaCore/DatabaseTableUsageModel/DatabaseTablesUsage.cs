@@ -107,6 +107,14 @@ namespace AlfaCore.DatabaseTableUsageModel
         }
 
         /// <summary>
+        /// Removes one entry; false when it is not in the list.
+        /// </summary>
+        public bool RemoveEntry(DatabaseTableUsageEntry anEntry)
+        {
+            return entries.Remove(anEntry);
+        }
+
+        /// <summary>
         /// Removes the entries found by the analysis; the manual entries stay.
         /// </summary>
         public void RemoveAutomaticEntries()
