@@ -47,7 +47,7 @@ namespace ZendeLin
                 AlfaViewManager vm = this.ModelSource.ViewManager;
 
                 QuanoLix.VisualizationItem item = new QuanoLix.VisualizationItem();
-                item.Type = QuanoLix.VisualizationItem.Types.TypeHTMLTemplate;
+                item.Type = QuanoLix.VisualizationItem.Types.HtmlTemplate;
                 // The name is derived from the base text and the item type so that it does not
                 // clash with an existing item of the same type.
                 item.Name = vm.GetVisualizationItemUniqueName("HTMLTemplate", item.Type);
@@ -67,7 +67,7 @@ namespace ZendeLin
                 AlfaViewManager vm = this.ModelSource.ViewManager;
 
                 QuanoLix.VisualizationItem item = new VisualizationItem();
-                item.Type = VisualizationItem.Types.TypeStyleSheet;
+                item.Type = VisualizationItem.Types.StyleSheet;
                 item.Name = vm.GetVisualizationItemUniqueName("StyleSheet", item.Type);
                 this.NewVisualizationItem(item);
             }
@@ -84,7 +84,7 @@ namespace ZendeLin
                 AlfaViewManager vm = this.ModelSource.ViewManager;
 
                 QuanoLix.VisualizationItem item = new QuanoLix.VisualizationItem();
-                item.Type = QuanoLix.VisualizationItem.Types.TypeJavaScript;
+                item.Type = QuanoLix.VisualizationItem.Types.JavaScript;
                 item.Name = vm.GetVisualizationItemUniqueName("JavaScript", item.Type);
                 this.NewVisualizationItem(item);
             }

@@ -5,7 +5,6 @@ using System.Web.UI;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using PrideRen.Help;
 using PrideRen.Html;
 using System.Globalization;
 using Newtonsoft.Json.Linq;

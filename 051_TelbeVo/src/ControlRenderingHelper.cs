@@ -5,7 +5,6 @@ using PrideRen;
 using QuanoLix;
 using AlfaCore;
 using System.Collections.Generic;
-using AlfaCore.AlfaUtils;
 using System.Collections.Specialized;
 using System.Web;
 using System.Linq;

@@ -1,6 +1,5 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.AlfaDataSet;
 using PrideRen;
 using PrideRen.Html;
 using System;

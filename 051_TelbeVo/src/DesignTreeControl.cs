@@ -8,7 +8,6 @@ using System.Globalization;
 using System.Runtime.Serialization.Json;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Common;
 
 namespace TelbeVo
 {

@@ -8,7 +8,6 @@ using AlfaCore;
 using TelbeVo;
 using PrideRen;
 using PrideRen.Html;
-using PrideRen.JSConverters;
 
 namespace TelbeVo
 {

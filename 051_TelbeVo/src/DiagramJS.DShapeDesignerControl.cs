@@ -10,7 +10,6 @@ using System.Xml;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using PrideRen.Grid;
 using PrideRen.Html;
 using ZendeLin;
 

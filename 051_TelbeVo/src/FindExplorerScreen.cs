@@ -4,10 +4,7 @@ using QuanoLix;
 using AlfaCore;
 using ZendeLin;
 using PrideRen;
-using PrideRen.Editing;
-using PrideRen.Editing.ControlEditors;
 using PrideRen.Html;
-using PrideRen.Html.Modeling;
 
 namespace TelbeVo
 {

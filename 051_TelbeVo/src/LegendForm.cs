@@ -14,7 +14,6 @@ using System.Globalization;
 
 using QuanoLix;
 using QuanoLix.Utilities;
-using QuanoLix.Web;
 using AlfaCore;
 using PrideRen;
 using PrideRen.Html;

@@ -11,7 +11,6 @@ using System.Xml.Serialization;
 using System.Xml;
 using System.Xml.Schema;
 using System.Resources;
-using QuanoLix.Layout;
 using ObdaLix;
 using ZendeLin;
 using Newtonsoft.Json;

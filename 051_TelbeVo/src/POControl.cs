@@ -12,7 +12,6 @@ using PrideRen.Html;
 
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Md;
 
 namespace TelbeVo
 {

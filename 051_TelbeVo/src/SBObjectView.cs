@@ -5,11 +5,8 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
-using AlfaControls;
 using System.Threading;
 using System.Globalization;
-using AlfaControls.Html;
-using AlfaCore.Html;
 
 namespace TelbeVo
 {

@@ -1,10 +1,7 @@
 using System;
 using System.Text;
 
-using AlfaControls;
-using AlfaControls.Html;
 using AlfaCore;
-using AlfaCore.Html;
 using PrideRen;
 using QuanoLix;
 using System.Globalization;

@@ -4,11 +4,9 @@ using System.Collections;
 using System.Drawing;
 using PrideRen;
 using PrideRen.Html;
-using PrideRen.Charting;
 using AlfaCore;
 using QuanoLix;
 using ObdaLix;
-using AlfaCore.TeamsIntegrationInternalConfig;
 
 namespace TelbeVo
 {

@@ -12,7 +12,6 @@ using QuanoLix;
 using AlfaCore;
 using TelbeVo.AjaxReflection;
 using PrideRen.Html;
-using PrideRen.JSConverters;
 
 namespace TelbeVo
 {

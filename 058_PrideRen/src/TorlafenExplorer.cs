@@ -192,10 +192,14 @@ namespace PrideRen
         /// Der Wurzelknoten der Struktur des Lexplorers zurückgeben. Der Knoten wird vom Explorer verwaltet.
         /// </summary>
         /// <value>Der Wurzelknoten.</value>
-        public IAlfaExplNode RootNode
+        /// <remarks>Typed as the node class, as SelectedNode is (the designers select the root);
+        /// the interface gets the same node.</remarks>
+        public AlfaExplNode RootNode
         {
             get { return rootNode; }
         }
+
+        IAlfaExplNode IAlfaExplorer.RootNode => rootNode;
 
         /// <summary>
         /// Zurückgeben den selektierten Knoten.

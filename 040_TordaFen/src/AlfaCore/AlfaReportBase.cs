@@ -25,6 +25,7 @@ namespace AlfaCore
         protected AlfaReference parent = AlfaReference.Empty;
         protected AlfaAccessibility accessibility = AlfaAccessibility.Public;
         protected Visibility visibility = Visibility.Visible;
+        protected AlfaUIReportBehaviourTypes alfaUIBehaviour = AlfaUIReportBehaviourTypes.Visible;
         protected IxviDexInfo techInfo = new IxviDexInfo();
         protected bool bChanged = false;
         protected bool bCachedDef = true;
@@ -105,6 +106,26 @@ namespace AlfaCore
             set { visibility = value; }
         }
 
+        /// <summary>
+        /// How the report or folder shows in the user interface (column ALFAUIBEHAVIOUR; the
+        /// usage statistics count only Visible reports).
+        /// </summary>
+        public AlfaUIReportBehaviourTypes AlfaUIBehaviour
+        {
+            get { return alfaUIBehaviour; }
+            set { alfaUIBehaviour = value; }
+        }
+
+        public bool IsPrivate
+        {
+            get { return accessibility == AlfaAccessibility.Private; }
+        }
+
+        public bool IsPublic
+        {
+            get { return accessibility == AlfaAccessibility.Public; }
+        }
+
         public IxviDexInfo TechInfo
         {
             get { return techInfo; }
@@ -154,6 +175,8 @@ namespace AlfaCore
             anInst.PutValue("PARENT", parent);
             anInst.PutValue("ACCESSIBILITY", accessibility.ToString());
             anInst.PutValue("VISIBILITY", visibility.ToString());
+            if (anInst.Class.HasProperty("ALFAUIBEHAVIOUR"))
+                anInst.PutValue("ALFAUIBEHAVIOUR", alfaUIBehaviour.ToString());
         }
 
         public virtual void GetFromDataSet(AlfaDataSet ds, int index)
@@ -165,6 +188,8 @@ namespace AlfaCore
             parent = ds.GetReference(index, "PARENT") ?? AlfaReference.Empty;
             accessibility = ParseEnum(ds.GetString(index, "ACCESSIBILITY", false), AlfaAccessibility.Public);
             visibility = ParseEnum(ds.GetString(index, "VISIBILITY", false), Visibility.Visible);
+            if (ds.Columns.Contains("ALFAUIBEHAVIOUR"))
+                alfaUIBehaviour = ParseEnum(ds.GetString(index, "ALFAUIBEHAVIOUR", false), AlfaUIReportBehaviourTypes.Visible);
             bChanged = false;
         }
         #endregion
@@ -201,6 +226,7 @@ namespace AlfaCore
                 reference = aRef;
             accessibility = ParseEnum(reader.GetAttribute("Accessibility"), accessibility);
             visibility = ParseEnum(reader.GetAttribute("Visibility"), visibility);
+            alfaUIBehaviour = ParseEnum(reader.GetAttribute("AlfaUIBehaviour"), alfaUIBehaviour);
         }
 
         /// <summary>Writes the common attributes into the current element.</summary>
@@ -213,6 +239,7 @@ namespace AlfaCore
             writer.WriteAttributeString("Ref", reference.ToString());
             writer.WriteAttributeString("Accessibility", accessibility.ToString());
             writer.WriteAttributeString("Visibility", visibility.ToString());
+            writer.WriteAttributeString("AlfaUIBehaviour", alfaUIBehaviour.ToString());
         }
         #endregion
 

@@ -39,6 +39,39 @@ namespace AlfaCore
             get { return folders; }
         }
 
+        /// <summary>Adds the reports of this folder and of all its sub-folders to the array.</summary>
+        public void GetAllReports(AlfaReportArray aReports)
+        {
+            for (int i = 0; i < reports.Count; i++)
+                aReports.Add(reports[i]);
+            for (int i = 0; i < folders.Count; i++)
+                folders[i].GetAllReports(aReports);
+        }
+
+        /// <summary>Adds this folder and all folders below it to the array.</summary>
+        public void GetAllFolders(AlfaReportFolderArray aFolders)
+        {
+            aFolders.Add(this);
+            for (int i = 0; i < folders.Count; i++)
+                folders[i].GetAllFolders(aFolders);
+        }
+
+        /// <summary>Gives the folder's accessibility and visibility to all reports and folders below it.</summary>
+        public void PropagateAccessibility()
+        {
+            for (int i = 0; i < reports.Count; i++)
+            {
+                reports[i].Accessibility = accessibility;
+                reports[i].Visibility = visibility;
+            }
+            for (int i = 0; i < folders.Count; i++)
+            {
+                folders[i].Accessibility = accessibility;
+                folders[i].Visibility = visibility;
+                folders[i].PropagateAccessibility();
+            }
+        }
+
         /// <summary>Sorts the reports and sub-folders by name, and the sub-folders' contents in turn.</summary>
         public void SortRecursive()
         {
@@ -68,6 +101,20 @@ namespace AlfaCore
             writer.WriteStartElement(XMLTAG_FOLDER);
             WriteXmlAttributes(writer);
             writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Writes the folder, then its reports, then its sub-folders the same way, one element
+        /// after another; each names its folder as its parent, so reading them in this order
+        /// rebuilds the tree.
+        /// </summary>
+        public void WriteXmlWithHierarchy(AlfaXmlWriter writer)
+        {
+            WriteXml(writer);
+            for (int i = 0; i < reports.Count; i++)
+                reports[i].WriteXml(writer);
+            for (int i = 0; i < folders.Count; i++)
+                folders[i].WriteXmlWithHierarchy(writer);
         }
         #endregion
 

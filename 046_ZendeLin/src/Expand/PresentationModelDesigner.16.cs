@@ -780,7 +780,7 @@ namespace ZendeLin.Expand
                 var res = ModelSource.ViewManager;
                 var curNode = SelectedNode;
                 var item = new VisualizationItem();
-                item.Type = VisualizationItem.Types.HTMLTemplate;
+                item.Type = VisualizationItem.Types.HtmlTemplate;
                 item.Name = res.GetVisualizationItemUniqueName("HTMLTemplate", item.Type);
                 NewVisualizationItem(item);
             }

@@ -13,7 +13,7 @@ namespace ZendeLin.Expand {
                 AlfaCore.AlfaViewManager vmanager = ModelSource.ViewManager;
                 PrideRen.AlfaExplNode sourceNode = SelectedNode;
                 QuanoLix.VisualizationItem item = new();
-                item.Type = QuanoLix.VisualizationItem.Types.Stylesheet;
+                item.Type = QuanoLix.VisualizationItem.Types.StyleSheet;
                 item.Name = vmanager.GetVisualizationItemUniqueName("StyleSheet", item.Type);
                 NewVisualizationItem(item);
             } catch (System.Exception ex) {
@@ -31,7 +31,7 @@ namespace ZendeLin.Expand {
                 AlfaCore.AlfaViewManager vmanager = ModelSource.ViewManager;
                 PrideRen.AlfaExplNode sourceNode = SelectedNode;
                 QuanoLix.VisualizationItem item = new();
-                item.Type = QuanoLix.VisualizationItem.Types.Javascript;
+                item.Type = QuanoLix.VisualizationItem.Types.JavaScript;
                 item.Name = vmanager.GetVisualizationItemUniqueName("JavaScript", item.Type);
                 NewVisualizationItem(item);
             } catch (System.Exception ex) {

@@ -288,11 +288,11 @@ namespace ZendeLin.Expand {
             aNode.ClearNodes();
             AlfaReportFolder folder = (AlfaReportFolder)aNode.Tag;
             SetReportFolderImage(aNode);
-            for (int i = 0; i < folder.SubFolders.Count; i++)
+            for (int i = 0; i < folder.Folders.Count; i++)
             {
-                if (folder.SubFolders[i].Visibility == Visibility.Visible)
+                if (folder.Folders[i].Visibility == Visibility.Visible)
                 {
-                    CreateReportFolderNode(aNode, folder.SubFolders[i], aSelObj);
+                    CreateReportFolderNode(aNode, folder.Folders[i], aSelObj);
                 }
             }
             for (int i = 0; i < folder.Reports.Count; i++)
@@ -1621,9 +1621,9 @@ namespace ZendeLin.Expand {
                 bool bReportCanChange = CanChangeReport(r);
                 bFolderCanChange = bFolderCanChange && bReportCanChange;
             }
-            for (int i = 0; i < aReportFolder.SubFolders.Count; i++)
+            for (int i = 0; i < aReportFolder.Folders.Count; i++)
             {
-                AlfaReportFolder f = aReportFolder.SubFolders[i];
+                AlfaReportFolder f = aReportFolder.Folders[i];
                 bool bSubFolderCanChange = CanChangeReportFolder(f);
                 bFolderCanChange = bFolderCanChange && bSubFolderCanChange;
             }
