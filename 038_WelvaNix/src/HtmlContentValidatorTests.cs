@@ -40,7 +40,7 @@ namespace WelvaNix
       try
       {
         // A null second argument means no view manager is given, so the default whitelist applies.
-        validatedContent = HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null);
+        validatedContent = HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null).Html;
       }
       catch (Exception ex)
       {
@@ -61,7 +61,7 @@ namespace WelvaNix
       string validatedContent = null;
       try
       {
-        validatedContent = HtmlContentValidator.ValidateRichTextHtmlFragment(plainTextContent, null);
+        validatedContent = HtmlContentValidator.ValidateRichTextHtmlFragment(plainTextContent, null).Html;
       }
       catch (Exception ex)
       {
@@ -79,7 +79,7 @@ namespace WelvaNix
       string validatedContent = null;
       try
       {
-        validatedContent = HtmlContentValidator.ValidateRichTextHtmlFragment(plainTextContent, null);
+        validatedContent = HtmlContentValidator.ValidateRichTextHtmlFragment(plainTextContent, null).Html;
       }
       catch (Exception ex)
       {
@@ -120,7 +120,7 @@ namespace WelvaNix
       string validatedContent = null;
       try
       {
-        validatedContent = HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null);
+        validatedContent = HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null).Html;
       }
       catch (Exception ex)
       {
@@ -145,7 +145,7 @@ namespace WelvaNix
       string validatedContent = null;
       try
       {
-        validatedContent = HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null);
+        validatedContent = HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null).Html;
       }
       catch (Exception ex)
       {
@@ -184,7 +184,7 @@ namespace WelvaNix
       string validatedContent = null;
       try
       {
-        validatedContent = HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null);
+        validatedContent = HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null).Html;
       }
       catch (Exception ex)
       {
@@ -204,7 +204,7 @@ namespace WelvaNix
       string validatedContent = null;
       try
       {
-        validatedContent = HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null);
+        validatedContent = HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null).Html;
       }
       catch (Exception ex)
       {

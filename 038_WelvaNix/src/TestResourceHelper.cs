@@ -45,7 +45,7 @@ namespace WelvaNix
 
       var loginInfo = AlfaLoginInfo.CreateSysAdminLoginInfo(msAlias);
 
-      ms.Start(loginInfo, true, true, false, "");
+      ms.Start(loginInfo, true, true, false);
 
       return ms;
     }

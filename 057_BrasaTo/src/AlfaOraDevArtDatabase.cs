@@ -578,7 +578,7 @@ namespace BrasaTo
         /// </summary>
         public override void SetDBLock()
         {
-            if ((int) this.UsageMode != (int) DBUsageMode.Restricted)
+            if ((int) this.UsageMode != (int) UsageModes.AsAdmin)
                 throw new AlfaDBException(AlfaError.DB_LOCK_INVALID_USAGEMODE);
 
             AlfaMSAlias LMSAlias = this.alias.Clone();
@@ -1485,7 +1485,7 @@ namespace BrasaTo
                     case AlfaValueType.Text:
                     case AlfaValueType.Memo:
                     case AlfaValueType.Blob:
-                    case AlfaValueType.Text:
+                    case AlfaValueType.HTMLText:
                     case AlfaValueType.RichText:
                         return $"TO_NCLOB({oldFieldName})";
                 }

@@ -15,6 +15,12 @@ namespace AlfaCore
 		public const string GUIDEPAGES_VOC_SOURCE = "GUIDEPAGES";
 
 		/// <summary>
+		/// The model source of the full user this one works for: a restricted source (AlfaDbRestrictedModelSource,
+		/// which connects as a restricted database user) gives the source that started it; any other its own.
+		/// </summary>
+		public virtual AlfaModelSource MainSource => this;
+
+		/// <summary>
 		/// Writes the instances straight to the database in a database transaction of its own (none
 		/// when one is open already), without updating their relations unless asked.
 		/// </summary>

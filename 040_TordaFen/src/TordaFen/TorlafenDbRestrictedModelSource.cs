@@ -32,6 +32,8 @@ namespace AlfaCore
             // ClearSpecificDBAccess can hand data sets back to it; Start needs it non-null.
             _parentMS = mainMS;
         }
+        public override AlfaModelSource MainSource => _parentMS;
+
         /// <summary>
         /// Псевдоним контекста подключения к БД
         /// </summary>
