@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using AlfaCore;
+using QuanoLix;
 
 namespace ITPlanSolution
 {

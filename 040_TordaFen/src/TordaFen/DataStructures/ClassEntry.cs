@@ -36,6 +36,15 @@ namespace AlfaCore.DataStructures
             showProps = new AlfaStrArray(aShowProps, ',');
         }
 
+        /// <summary>
+        /// An entry whose instances hang under the instance that aParentProp names.
+        /// </summary>
+        public ClassEntry(string aClassName, string aParentProp)
+        {
+            className = AlfaClass.ParseClassName(aClassName, ref stereotype);
+            parentProp = aParentProp;
+        }
+
         public ClassEntry(string aClassName, string aParentProp, string aChildProps, string aShowProps)
         {
             className = AlfaClass.ParseClassName(aClassName, ref stereotype);
