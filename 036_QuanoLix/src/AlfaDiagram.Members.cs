@@ -16,6 +16,11 @@ namespace QuanoLix
 		/// diagrams that are not custom items.
 		/// </summary>
 		public string BaseItem { get; set; } = "";
+		/// <summary>
+		/// The source ("Group:Item") of the toolbox item that stands for the class in legends;
+		/// empty when the class's own toolbox item does.
+		/// </summary>
+		public string AssociatedItem { get; set; } = "";
 		//--------------------------------------------------------------------
 		/// <summary>
 		/// The topmost node of the diagram that contains point (objects drawn later lie above
@@ -173,6 +178,8 @@ namespace QuanoLix
 				xmlWriter.WriteAttributeString (XmlConstants.ToolboxDiagram, XmlConvert.ToString (IsToolbox));
 			if (!string.IsNullOrEmpty (BaseItem))
 				xmlWriter.WriteAttributeString ("BaseItem", BaseItem);
+			if (!string.IsNullOrEmpty (AssociatedItem))
+				xmlWriter.WriteAttributeString ("AssociatedItem", AssociatedItem);
 			if (!string.IsNullOrEmpty (Icon))
 				xmlWriter.WriteAttributeString ("Icon", Icon);
 			if (!string.IsNullOrEmpty (BorderItem))
@@ -212,6 +219,8 @@ namespace QuanoLix
 			if (s != null) DiagramDefName = s;
 			s = xmlReader.GetAttribute ("BaseItem");
 			if (s != null) BaseItem = s;
+			s = xmlReader.GetAttribute ("AssociatedItem");
+			if (s != null) AssociatedItem = s;
 			s = xmlReader.GetAttribute (XmlConstants.ObjRef);
 			if (s != null) Reference = new AlfaReference (s);
 			s = xmlReader.GetAttribute ("Version");

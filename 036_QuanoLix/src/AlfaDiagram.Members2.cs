@@ -22,5 +22,13 @@ namespace QuanoLix
 		{
 			get { return deletedObjects; }
 		}
+
+		/// <summary>
+		/// The page formats of Formats without the custom format.
+		/// </summary>
+		public static AlfaDiagramFormatArray StandardFormats
+		{
+			get { return Formats.StandardFormats; }
+		}
 	}
 }

@@ -211,9 +211,11 @@ namespace QuanoLix
 		/// <summary>
 		/// The reference that stands for this object when references between objects are stored
 		/// and resolved again (AlfaDiagramObjectRefCrossRefInfo, AlfaDiagram.FindReferenceObject):
-		/// the reference of its semantic object, empty without a shape.
+		/// the reference of its semantic object, empty without a shape; once set (a diagram copy
+		/// sets it empty), the value set.
 		/// </summary>
-		public AlfaReference Reference { get { return shape != null ? ObjRef : AlfaReference.Empty; } }
+		public AlfaReference Reference { get { return reference ?? (shape != null ? ObjRef : AlfaReference.Empty); } set { reference = value; } }
+		private AlfaReference reference;
 		public string ToolTip { get { return shape.ToolTip; } set { shape.ToolTip = value; } }
 		public bool Visible
 		{

@@ -32,5 +32,14 @@ namespace QuanoLix
             }
             return buf.ToString(0, aLength);
         }
+
+        /// <summary>
+        /// Would give the serial number of a new licence. Issuing licences is not part of this
+        /// build: the call is refused.
+        /// </summary>
+        public static string NewLicenseSerial()
+        {
+            throw new NotSupportedException("Licence serial numbers cannot be issued here.");
+        }
     }
 }

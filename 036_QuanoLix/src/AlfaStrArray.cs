@@ -115,6 +115,18 @@ namespace QuanoLix
         }
 
         /// <summary>
+        /// Removes the leading and trailing white space of every item.
+        /// </summary>
+        public void Trim()
+        {
+            for (int i = 0; i < Count; i++)
+            {
+                if (this[i] != null)
+                    this[i] = this[i].Trim();
+            }
+        }
+
+        /// <summary>
         /// Index of the first item equal to aValue (see CaseInsensitive), or -1.
         /// </summary>
         public new int IndexOf(string aValue)

@@ -129,6 +129,11 @@ namespace PrideRen
         public bool UseFiscalYearCalendarInGantt { get; set; }
 
         /// <summary>
+        /// The solution option GanttTodayScroll: the diagram opens scrolled to today.
+        /// </summary>
+        public bool ComputeTodayScroll { get; set; }
+
+        /// <summary>
         /// Added to a calendar date to get the date in the fiscal calendar (its year and quarter).
         /// </summary>
         public TimeSpan FiscalYearDateOffset { get; set; } = TimeSpan.Zero;

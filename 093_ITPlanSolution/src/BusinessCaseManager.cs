@@ -358,7 +358,7 @@ namespace ITPlanSolution
             if (bReadOnly == false)
             {
                 ci.ReadOnly = bReadOnly;
-                ci.Range = cman.CreateSymbolsDataSet();
+                ci.Range = cman.CreateSymbolsDataSet(null);
             }
 
             ci = ds.Info.Columns[2];

@@ -410,7 +410,7 @@ namespace ITPlanSolution
             int num = 0;
             // Find on the stereotype is dereferenced directly, so an unknown stereotype name
             // throws here.
-            bool allowAssociatedObjects = invManager.Stereotypes.Find(aStereotype, aRecurseChilds: true).GetBoolProperty("AllowAssociatedObjects");
+            bool allowAssociatedObjects = invManager.Stereotypes.Find(aStereotype, bRecursive: true).GetBoolProperty("AllowAssociatedObjects");
             AlfaDataSet domainObjectsDataSet = invManager.GetDomainObjectsDataSet(invDomain, UseCaseTypes.Application.ToString(), allowAssociatedObjects);
             num += domainObjectsDataSet.Count;
             domainObjectsDataSet = invManager.GetDomainObjectsDataSet(invDomain, UseCaseTypes.BusinessFunction.ToString(), allowAssociatedObjects);

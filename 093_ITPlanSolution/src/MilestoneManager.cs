@@ -5,7 +5,6 @@ using System.Xml;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using PrideRen.AlfaPresentationGanttDiagram;
 using System.Drawing;
 
 namespace ITPlanSolution

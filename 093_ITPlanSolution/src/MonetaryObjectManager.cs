@@ -139,7 +139,7 @@ namespace ITPlanSolution {
         }
 
         AlfaDataSet CreateBudgetStyleDataSet(bool bCompact) {
-            double funit = mm.MonetaryUnit;
+            string funit = mm.MonetaryUnit;
 
             AlfaDataSet ds = cntx.CreateDataSet("", "");
             ds.Info = new AlfaDataSetInfo();

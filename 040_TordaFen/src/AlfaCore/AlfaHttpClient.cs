@@ -120,6 +120,24 @@ namespace AlfaCore
         }
 
         /// <summary>
+        /// Calls anUrl with aVerb and no body and gives the answer's text; an error status throws.
+        /// </summary>
+        public string MakeRequest(string anUrl, AlfaHttpVerb aVerb)
+        {
+            using (HttpClient client = CreateClient(true))
+            using (HttpRequestMessage request = BuildRequest(anUrl, aVerb.ToString(), null, null, null, null))
+            {
+                SetHeaders(request, "", "", default(KeyValuePair<string, string>), "", DEFAULT_USERAGENT, "");
+                using (HttpResponseMessage response = client.SendAsync(request).ConfigureAwait(false).GetAwaiter().GetResult())
+                {
+                    string text = response.Content.ReadAsStringAsync().ConfigureAwait(false).GetAwaiter().GetResult();
+                    CheckStatus(response, text);
+                    return text;
+                }
+            }
+        }
+
+        /// <summary>
         /// Calls anUrl and gives a text answer (text, JSON, XML) as string and any other answer
         /// (files, images) as byte[]. aService is sent as Referer when given.
         /// </summary>

@@ -541,6 +541,14 @@ public class AlfaDataSetInfo
         return aColInfo;
     }
 
+    /// <summary>
+    /// A header column bound to no data column (index -1), which holds the columns created on it.
+    /// </summary>
+    public AlfaDataSetColInfo CreateColInfo(string aShowName)
+    {
+        return CreateColInfo(aShowName, -1);
+    }
+
     public AlfaDataSetColInfo CreateColInfo(string aShowName, int aColNumber)
     {
         AlfaDataSetColInfo colInfo = new AlfaDataSetColInfo(aShowName, aColNumber);

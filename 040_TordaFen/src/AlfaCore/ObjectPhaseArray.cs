@@ -21,5 +21,18 @@ namespace AlfaCore
         {
             return (this as ArrayList).Add(aPhase);
         }
+
+        /// <summary>
+        /// The phase named aName; null when there is none.
+        /// </summary>
+        public ObjectPhase Find(string aName)
+        {
+            for (int i = 0; i < Count; i++)
+            {
+                if (this[i].Name == aName)
+                    return this[i];
+            }
+            return null;
+        }
     }
 }
