@@ -127,7 +127,7 @@ namespace ITPlanSolution
 			// notifies Warning and Information findings.
 			if (string.IsNullOrEmpty(minSeverity))
 			{
-				minSeverity = ms.GetEnumName(DataQualityRulesManager.DataQualityRuleSeverity.Warning);
+				minSeverity = DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Warning);
 			}
 
 			string sMessage = Tr.Translate(AlfaLog.ADIF_NOTIFYDATAQUALITYRULES_STARTED.GetDescription());
@@ -213,28 +213,28 @@ namespace ITPlanSolution
 
 					AlfaStrArray saSeveritiesToNotify = new AlfaStrArray();
 
-					saSeveritiesToNotify.Add(ms.GetEnumName(DataQualityRulesManager.DataQualityRuleSeverity.Critical));
-					saSeveritiesToNotify.Add(ms.GetEnumName(DataQualityRulesManager.DataQualityRuleSeverity.Serious));
-					saSeveritiesToNotify.Add(ms.GetEnumName(DataQualityRulesManager.DataQualityRuleSeverity.Warning));
-					saSeveritiesToNotify.Add(ms.GetEnumName(DataQualityRulesManager.DataQualityRuleSeverity.Information));
+					saSeveritiesToNotify.Add(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Critical));
+					saSeveritiesToNotify.Add(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Serious));
+					saSeveritiesToNotify.Add(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Warning));
+					saSeveritiesToNotify.Add(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Information));
 
 					// The list starts with all four severities, and entries are removed based on
 					// the threshold. With Serious, Critical is dropped. With Warning, Serious and
 					// Critical are dropped. With Information, only Information remains.
 					if (thresholdSeverity == DataQualityRulesManager.DataQualityRuleSeverity.Serious)
 					{
-						saSeveritiesToNotify.Remove(ms.GetEnumName(DataQualityRulesManager.DataQualityRuleSeverity.Critical));
+						saSeveritiesToNotify.Remove(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Critical));
 					}
 					else if (thresholdSeverity == DataQualityRulesManager.DataQualityRuleSeverity.Warning)
 					{
-						saSeveritiesToNotify.Remove(ms.GetEnumName(DataQualityRulesManager.DataQualityRuleSeverity.Serious));
-						saSeveritiesToNotify.Remove(ms.GetEnumName(DataQualityRulesManager.DataQualityRuleSeverity.Critical));
+						saSeveritiesToNotify.Remove(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Serious));
+						saSeveritiesToNotify.Remove(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Critical));
 					}
 					else if (thresholdSeverity == DataQualityRulesManager.DataQualityRuleSeverity.Information)
 					{
-						saSeveritiesToNotify.Remove(ms.GetEnumName(DataQualityRulesManager.DataQualityRuleSeverity.Warning));
-						saSeveritiesToNotify.Remove(ms.GetEnumName(DataQualityRulesManager.DataQualityRuleSeverity.Serious));
-						saSeveritiesToNotify.Remove(ms.GetEnumName(DataQualityRulesManager.DataQualityRuleSeverity.Critical));
+						saSeveritiesToNotify.Remove(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Warning));
+						saSeveritiesToNotify.Remove(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Serious));
+						saSeveritiesToNotify.Remove(DataQualityRulesManager.GetEnumName(ms, DataQualityRulesManager.DataQualityRuleSeverity.Critical));
 					}
 
 					// We create a new table with all findings
@@ -812,8 +812,8 @@ namespace ITPlanSolution
 				{
 					string sql = " INSERT INTO " + EMailManager.EMAIL_CLASS_NAME + " (REFSTR, INSTGUID, STATE,OCCURRENCE_TIME,MANDATEMASK,ALFA_INSTID ";
 					sql = sql + ",SUBJECT,BODY,IS_HTML,TO_RECIPIENTS,CC_RECIPIENTS,BCC_RECIPIENTS,FROM_RECIPIENT,EMAIL_OPTIONS) ";
-					sql = sql + $" SELECT REFSTR, INSTGUID, 'PENDING',{Cntx.ModelSource.Alias.DatabaseDriver.GetDbDateTime()},1,ALFA_INSTID,"
-						+ $" SUBJECT,BODY,IS_HTML,TO_RECIPIENTS,CC_RECIPIENTS,BCC_RECIPIENTS,FROM_RECIPIENT,N'{lastOverridenSettings.GetSqlString()}'"
+					sql = sql + $" SELECT REFSTR, INSTGUID, 'PENDING',{AlfaSql.GetDbDateTime(Cntx.ModelSource.Alias.DatabaseDriver)},1,ALFA_INSTID,"
+						+ $" SUBJECT,BODY,IS_HTML,TO_RECIPIENTS,CC_RECIPIENTS,BCC_RECIPIENTS,FROM_RECIPIENT,N'{AlfaSql.GetSqlString(lastOverridenSettings)}'"
 						+ $" FROM {TMP_ALFA_EMAIL_BUS} WHERE A_CHUNK = {i}";
 
 					Cntx.ModelSource.DB.ExecuteSql(sql);
@@ -875,7 +875,7 @@ namespace ITPlanSolution
 					string internalSql = $" INSERT INTO {TMP_ALFA_EMAIL_BUS}  (REFSTR, INSTGUID, ALFA_INSTID ";
 					internalSql = internalSql + ",SUBJECT,BODY,IS_HTML,TO_RECIPIENTS,CC_RECIPIENTS,BCC_RECIPIENTS,FROM_RECIPIENT,A_CHUNK) VALUES ";
 					internalSql = internalSql + $@"('{tmpAlfaInstid}','{AlfaGuid.New()}',{tablePK}";
-					internalSql = internalSql + $@",'{aEmail.Subject.GetSqlString()}',N'{mailBody.GetSqlString()}',{IsHtmlInt},'{toAccount.GetSqlString()}',{ccSql},{bccSql},'{fromAccount.GetSqlString()}'";
+					internalSql = internalSql + $@",'{AlfaSql.GetSqlString(aEmail.Subject)}',N'{AlfaSql.GetSqlString(mailBody)}',{IsHtmlInt},'{AlfaSql.GetSqlString(toAccount)}',{ccSql},{bccSql},'{AlfaSql.GetSqlString(fromAccount)}'";
 					// A_CHUNK is set to the current chunk number, not to the mail index.
 					// UpdateFromTmpTables later selects rows by this value.
 					internalSql = internalSql + $@",{totalchunks})";

@@ -685,7 +685,7 @@ namespace ITPlanSolution
 							// For CAT entries the content area layout is adapted to the removed
 							// sub-entry, so the layout does not keep a slot for an item that no
 							// longer exists.
-							if (viewDef.Entries[ii].Type == AlfaViewEntry.Types.CAT)
+							if (viewDef.Entries[ii].Type == AlfaViewEntry.Types.Page)
 							{
 								AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.AdaptCaLayout(viewDef, viewDef.Entries[ii], sub, false);
 							}
@@ -696,14 +696,14 @@ namespace ITPlanSolution
 					// UserDefinedLayout is used only when that column is empty.
 					if (!String.IsNullOrEmpty(layout))
 					{
-						QuanoLix.CALayout layoutDef = Newtonsoft.Json.JsonConvert.DeserializeObject<QuanoLix.CALayout>(layout);
+						PrideRen.CALayout layoutDef = Newtonsoft.Json.JsonConvert.DeserializeObject<PrideRen.CALayout>(layout);
 						AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.RegenerateLayout(viewDef, layoutDef);
 					}
 					else
 					{
 						if (!String.IsNullOrEmpty(viewDef.UserDefinedLayout))
 						{
-							QuanoLix.CALayout layoutDef = Newtonsoft.Json.JsonConvert.DeserializeObject<QuanoLix.CALayout>(viewDef.UserDefinedLayout);
+							PrideRen.CALayout layoutDef = Newtonsoft.Json.JsonConvert.DeserializeObject<PrideRen.CALayout>(viewDef.UserDefinedLayout);
 							AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.RegenerateLayout(viewDef, layoutDef);
 						}
 					}
@@ -753,7 +753,7 @@ namespace ITPlanSolution
 							if (sub.Type.ToString() != viewType) continue;
 
 							viewDef.Entries[ii].SubEntries.RemoveAt(j);
-							if (viewDef.Entries[ii].Type == AlfaViewEntry.Types.CAT)
+							if (viewDef.Entries[ii].Type == AlfaViewEntry.Types.Page)
 							{
 								AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.AdaptCaLayout(viewDef, viewDef.Entries[ii], sub, false);
 							}
@@ -762,7 +762,7 @@ namespace ITPlanSolution
 
 					if (!String.IsNullOrEmpty(viewDef.UserDefinedLayout))
 					{
-						QuanoLix.CALayout layoutDef = Newtonsoft.Json.JsonConvert.DeserializeObject<QuanoLix.CALayout>(viewDef.UserDefinedLayout);
+						PrideRen.CALayout layoutDef = Newtonsoft.Json.JsonConvert.DeserializeObject<PrideRen.CALayout>(viewDef.UserDefinedLayout);
 						AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.RegenerateLayout(viewDef, layoutDef);
 					}
 

@@ -379,7 +379,7 @@ namespace ITPlanSolution
 					}
 					if (aStereotype != "")
 					{
-						Stereotype aStereo = classInstance.Stereotypes.Find(aStereotype);
+						AlfaStereotype aStereo = classInstance.Stereotypes.Find(aStereotype);
 						if(aStereo == null)
 						{
 							string aStr = string.Format(
@@ -554,7 +554,7 @@ namespace ITPlanSolution
 				}
 				if (aStereotype != "")
 				{
-					Stereotype aStereo = classInstance.Stereotypes.Find(aStereotype);
+					AlfaStereotype aStereo = classInstance.Stereotypes.Find(aStereotype);
 					if (aStereo == null)
 					{
 						string aStr = string.Format(
