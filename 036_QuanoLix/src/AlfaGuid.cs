@@ -9,12 +9,13 @@ namespace QuanoLix
     public static class AlfaGuid
     {
         /// <summary>
-        /// Returns a new GUID in its standard form: 36 characters, lower-case hex digits in groups
-        /// of 8-4-4-4-12 separated by dashes.
+        /// Returns a new GUID as 32 lower-case hex digits without dashes, the form the repository's
+        /// GUID columns hold (INSTGUID and the others are 33 characters wide, the given SQL fills
+        /// them with NEWID() less its dashes).
         /// </summary>
         public static string New()
         {
-            return Guid.NewGuid().ToString("D");
+            return Guid.NewGuid().ToString("N");
         }
 
         /// <summary>

@@ -45,13 +45,10 @@ namespace QuanoLix
         Reference2 = 149,
         Timestamp = 139,
         Decimal = 132,
-        cNTextArray = 144,
-        cNStringArray = 150,
         IDRef = 141,
         Blob = 98,
         SingleRelation = 123,
         DATE_ONLY = 117,
-        cNLongString = 83,
 
         Long = 93,
 

@@ -676,13 +676,14 @@ namespace AlfaCore
 
 		#region Instances
 
-		/// <summary>A new instance of this class with the default values of all global properties.</summary>
+		/// <summary>A new instance of this class with a new GUID and the default values of all global properties.</summary>
 		public AlfaInstance CreateInstance(long anId)
 		{
 			AlfaInstance inst = new AlfaInstance();
 			inst.Class = this;
 			inst.Id = checked((int)anId);
 			inst.ClassId = id;
+			inst.CreateGuid();
 			foreach (AlfaProperty prop in globalProperties)
 				inst.Properties.Add(prop.CopyDefaultValue());
 			return inst;

@@ -33,12 +33,12 @@ namespace AlfaCore
         {
             switch (aType)
             {
-                case AlfaValueType.Text: return "Integer";
-                case AlfaValueType.cNTextArray: return "IntegerArray";
+                case AlfaValueType.Integer: return "Integer";
+                case AlfaValueType.IntegerArray: return "IntegerArray";
                 case AlfaValueType.Real: return "Real";
                 case AlfaValueType.RealArray: return "RealArray";
                 case AlfaValueType.String: return "String";
-                case AlfaValueType.cNStringArray: return "StringArray";
+                case AlfaValueType.StringArray: return "StringArray";
                 case AlfaValueType.DateTime: return "DateTime";
                 case AlfaValueType.Date: return "Date";
                 case AlfaValueType.Time: return "Time";
@@ -47,7 +47,7 @@ namespace AlfaCore
                 case AlfaValueType.Reference: return "Reference";
                 case AlfaValueType.ReferenceArray: return "ReferenceArray";
                 case AlfaValueType.ByteArray: return "ByteArray";
-                case AlfaValueType.cNLongString: return "Text";
+                case AlfaValueType.Text: return "Text";
                 case AlfaValueType.PropertySet: return "PropertySet";
                 case AlfaValueType.Bindata: return "Bindata";
                 case AlfaValueType.Picture: return "Picture";
@@ -370,14 +370,14 @@ namespace AlfaCore
 
                 switch (this.type)
                 {
-                    case AlfaValueType.cNStringArray:
+                    case AlfaValueType.StringArray:
                         AlfaStrArray aSArr = ((AlfaStrCValue)this).Datum;
 
                         if (aSArr != null && index < aSArr.Count)
                             return new AlfaStrValue(aSArr[index]);
                         return new AlfaStrValue();
 
-                    case AlfaValueType.cNTextArray:
+                    case AlfaValueType.IntegerArray:
                         AlfaIntArray aIArr = ((AlfaIntCValue)this).Datum;
                         if (aIArr != null && index < aIArr.Count)
                             return new AlfaIntValue(aIArr[index]);
@@ -424,7 +424,7 @@ namespace AlfaCore
                 else
                     switch (this.type)
                     {
-                        case AlfaValueType.cNStringArray:
+                        case AlfaValueType.StringArray:
                             if (value.Type != AlfaValueType.String)
                                 return;
                             AlfaStrArray aSArr = ((AlfaStrCValue)this).Datum;
@@ -444,11 +444,11 @@ namespace AlfaCore
                             Set(aSArr);
                             break;
 
-                        case AlfaValueType.cNTextArray:
+                        case AlfaValueType.IntegerArray:
                             // Integer arrays also accept reals, which are converted with
                             // Convert.ToInt32. That call rounds half to even, so 2.5 becomes 2 and
                             // 3.5 becomes 4.
-                            if (value.Type != AlfaValueType.Text && value.Type != AlfaValueType.Real)
+                            if (value.Type != AlfaValueType.Integer && value.Type != AlfaValueType.Real)
                                 return;
                             AlfaIntArray aIArr = ((AlfaIntCValue)this).Datum;
                             if (aIArr == null)
@@ -459,7 +459,7 @@ namespace AlfaCore
 
                             if (value.Defined())
                             {
-                                if (value.Type == AlfaValueType.Text)
+                                if (value.Type == AlfaValueType.Integer)
                                     aIArr[index] = ((AlfaIntValue)value).Datum;
                                 else
                                     aIArr[index] = Convert.ToInt32(((AlfaRealValue)value).Datum);
@@ -470,7 +470,7 @@ namespace AlfaCore
                             break;
 
                         case AlfaValueType.RealArray:
-                            if (value.Type != AlfaValueType.Text && value.Type != AlfaValueType.Real)
+                            if (value.Type != AlfaValueType.Integer && value.Type != AlfaValueType.Real)
                                 return;
                             AlfaRealArray aRArr = ((AlfaRealCValue)this).Datum;
                             if (aRArr == null)
@@ -481,7 +481,7 @@ namespace AlfaCore
 
                             if (value.Defined())
                             {
-                                if (value.Type == AlfaValueType.Text)
+                                if (value.Type == AlfaValueType.Integer)
                                     aRArr[index] = Convert.ToDouble(((AlfaIntValue)value).Datum);
                                 else
                                     aRArr[index] = ((AlfaRealValue)value).Datum;
@@ -547,13 +547,13 @@ namespace AlfaCore
                 res = new AlfaStrValue { Datum = val };
             }
 
-            else if (valueType == AlfaValueType.cNLongString)
+            else if (valueType == AlfaValueType.Text)
             {
                 string val = this.ToString();
                 res = new AlfaTextValue() { Datum = val };
             }
 
-            else if (valueType == AlfaValueType.Text)
+            else if (valueType == AlfaValueType.Integer)
             {
                 int i;
                 // A failed parse leaves i at 0, so text that is not an integer converts to 0
@@ -823,7 +823,7 @@ namespace AlfaCore
 
         public bool IsText()
         {
-            if (this.type == AlfaValueType.cNLongString)
+            if (this.type == AlfaValueType.Text)
                 return true;
             else
                 return false;
@@ -836,12 +836,12 @@ namespace AlfaCore
         {
             switch (aType)
             {
-                case AlfaValueType.Text:
-                    return AlfaValueType.cNTextArray;
+                case AlfaValueType.Integer:
+                    return AlfaValueType.IntegerArray;
                 case AlfaValueType.Real:
                     return AlfaValueType.RealArray;
                 case AlfaValueType.String:
-                    return AlfaValueType.cNStringArray;
+                    return AlfaValueType.StringArray;
                 case AlfaValueType.Date:
                     return AlfaValueType.DateArray;
                 case AlfaValueType.DateTime:
@@ -861,12 +861,12 @@ namespace AlfaCore
         {
             switch (aType)
             {
-                case AlfaValueType.Text: return new AlfaIntValue();
-                case AlfaValueType.cNTextArray: return new AlfaIntCValue();
+                case AlfaValueType.Integer: return new AlfaIntValue();
+                case AlfaValueType.IntegerArray: return new AlfaIntCValue();
                 case AlfaValueType.Real: return new AlfaRealValue();
                 case AlfaValueType.RealArray: return new AlfaRealCValue();
                 case AlfaValueType.String: return new AlfaStrValue();
-                case AlfaValueType.cNStringArray: return new AlfaStrCValue();
+                case AlfaValueType.StringArray: return new AlfaStrCValue();
                 case AlfaValueType.DateTime: return new AlfaDateTimeValue();
                 case AlfaValueType.Date: return new AlfaDateTimeValue(AlfaValueType.Date);
                 case AlfaValueType.Time: return new AlfaDateTimeValue(AlfaValueType.Time);
@@ -875,7 +875,7 @@ namespace AlfaCore
                 case AlfaValueType.Reference: return new AlfaRefValue();
                 case AlfaValueType.ReferenceArray: return new AlfaRefCValue();
                 case AlfaValueType.ByteArray: return new AlfaBufferValue();
-                case AlfaValueType.cNLongString: return new AlfaTextValue();
+                case AlfaValueType.Text: return new AlfaTextValue();
                 case AlfaValueType.PropertySet: return new AlfaPropSetValue();
                 case AlfaValueType.Bindata: return new AlfaBindataValue();
                 case AlfaValueType.Picture: return new AlfaPicValue();
@@ -967,12 +967,12 @@ namespace AlfaCore
         {
             switch (aType)
             {
-                case AlfaValueType.Text: return int.MinValue;
-                case AlfaValueType.cNTextArray: return int.MinValue;
+                case AlfaValueType.Integer: return int.MinValue;
+                case AlfaValueType.IntegerArray: return int.MinValue;
                 case AlfaValueType.Real: return double.MinValue;
                 case AlfaValueType.RealArray: return double.MinValue;
                 case AlfaValueType.String: return "";
-                case AlfaValueType.cNStringArray: return "";
+                case AlfaValueType.StringArray: return "";
                 case AlfaValueType.DateTime: return DateTime.MinValue;
                 case AlfaValueType.Date: return DateTime.MinValue;
                 case AlfaValueType.Time: return DateTime.MinValue;
@@ -984,7 +984,7 @@ namespace AlfaCore
                 case AlfaValueType.RefImage: return new AlfaRefImage();
                 case AlfaValueType.ReferenceArray: return AlfaReference.Empty;
                 case AlfaValueType.ByteArray: return new byte[1];
-                case AlfaValueType.cNLongString: return "";
+                case AlfaValueType.Text: return "";
                 case AlfaValueType.PropertySet: return "";
                 case AlfaValueType.Bindata: return "";
                 case AlfaValueType.Picture: return "";
@@ -1003,9 +1003,9 @@ namespace AlfaCore
         {
             switch (aType)
             {
-                case AlfaValueType.Text:      return AlfaValueType.cNTextArray;
+                case AlfaValueType.Integer:      return AlfaValueType.IntegerArray;
                 case AlfaValueType.Real:      return AlfaValueType.RealArray;
-                case AlfaValueType.String:    return AlfaValueType.cNStringArray;
+                case AlfaValueType.String:    return AlfaValueType.StringArray;
                 case AlfaValueType.DateTime:  return AlfaValueType.TimeArray;
                 case AlfaValueType.Date:      return AlfaValueType.TimeArray;
                 case AlfaValueType.Time:      return AlfaValueType.TimeArray;
