@@ -16,5 +16,20 @@ namespace AlfaCore
 			for (int i = 0; i < Count; i++)
 				aWriter.Write(XmlSerializableUtils.WriteXml(this[i]));
 		}
+
+		/// <summary>
+		/// Reads what PutIntoStream wrote: the count, then each class from its XML definition; the
+		/// classes are added to this list in the stored order.
+		/// </summary>
+		public void GetFromStream(BinaryReader aReader)
+		{
+			int count = aReader.ReadInt32();
+			for (int i = 0; i < count; i++)
+			{
+				AlfaClass aClass = new AlfaClass();
+				aClass.ReadXml(AlfaClass.XMLTAG, aReader.ReadString());
+				Add(aClass);
+			}
+		}
 	}
 }

@@ -87,6 +87,8 @@ namespace AlfaCore
         alfa4Presentation = 11,
         Builder = 12,
         AlfaWEB = 13,
+        /// <summary>The product whose database archives record a case-insensitive collation (the archive manager).</summary>
+        Core,
     }
 
     /// <summary>

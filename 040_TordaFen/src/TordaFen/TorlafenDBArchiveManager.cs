@@ -143,7 +143,7 @@ namespace AlfaCore
                 DatabaseCaseSensitive dbCaseSensitive = db.GetDatabaseCollation().Item2;
                 // Core product archives always record case-insensitive collation, whatever the
                 // database reports.
-                if (ms.AlfaProduct == Alfa.AlfaProductKind.Core)
+                if (ms.AlfaProduct == AlfaProducts.Core)
                     dbCaseSensitive = DatabaseCaseSensitive.Insensitive;
 
                 writer.Write(dbCaseSensitive.ToString());

@@ -252,6 +252,35 @@ namespace AlfaCore.UAT
         }
 
         /// <summary>
+        /// Reads what ArchiveTable wrote (the number of entries, then the entries) and writes the
+        /// entries into the UAT table, created first when the database lacks it. False when the hook
+        /// asks to stop.
+        /// </summary>
+        public bool RestoreTable(BinaryReader aReader, ProgressHook aHook)
+        {
+            string title = Tr.Translate("Restore User Activity...");
+            if (aHook != null && !aHook(new ProgressStatus(title, 0)))
+                return false;
+            int count = aReader.ReadInt32();
+            List<Entry> entries = new List<Entry>(count);
+            for (int i = 0; i < count; i++)
+            {
+                Entry e = new Entry();
+                e.ReadFromStream(aReader);
+                entries.Add(e);
+            }
+            if (entries.Count > 0)
+            {
+                if (!TableExists())
+                    CreateTable();
+                lock (queueLock)
+                    queue.AddRange(entries);
+                Flush();
+            }
+            return aHook == null || aHook(new ProgressStatus(title, 100));
+        }
+
+        /// <summary>
         /// Merges monthly files (a FileHeader, then for every day that has entries, at the day's
         /// offset, the number of entries and the entries) into one such file. Entries with the same
         /// key are kept once; all must belong to the month of the first file.
