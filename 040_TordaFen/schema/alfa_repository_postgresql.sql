@@ -35,7 +35,8 @@ CREATE OR REPLACE FUNCTION sfbriritorvalidateemail(email character varying) RETU
 $_$;
 
 -- the system table (AlfaDbInfo): DBVERSION is what AlfaDatabase.CheckDatabaseCompatibility compares
--- with AlfaDBVersion.Version (AlfaRunTimeEnv.AdbVersion; the runtime sets none, so 0)
+-- with AlfaDBVersion.Version (AlfaRunTimeEnv.AdbVersion); DBSTATE is DatabaseStates.Normal as the
+-- runtime writes it (the member Active), the state in which users may open the database
 CREATE TABLE alfadbsys (
     dbname character varying(32),
     creationdate timestamp,
@@ -52,7 +53,7 @@ CREATE TABLE alfadbsys (
     configuration character varying(512),
     mmrepo_info text
 );
-INSERT INTO alfadbsys (dbname, creationdate, dbversion, dbstate) VALUES ('BRIRITOR', LOCALTIMESTAMP, '0', 'Normal');
+INSERT INTO alfadbsys (dbname, creationdate, dbversion, dbstate) VALUES ('BRIRITOR', LOCALTIMESTAMP, '11092001', 'Active');
 
 CREATE TABLE alfa_mminfo (
     mm_guid character varying(64)

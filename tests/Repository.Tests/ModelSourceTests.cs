@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using AlfaCore;
+using AlfaCore.ArchiveRestore;
+using AlfaCore.Design;
 using AlfaCore.Infrastructure;
 using QuanoLix;
 using Microsoft.Extensions.Configuration;
@@ -89,6 +93,85 @@ namespace Repository.Tests
 			{
 				ms.Clear();
 			}
+		}
+
+		/// <summary>
+		/// The jobs db_archive and db_restore of 006 (DatabaseAdmin, EntryPoint): the repository is
+		/// archived through its model source, and the archive restores into the empty repository
+		/// beside it (the same alias, database name + "_restore") through a database object opened
+		/// as 006 opens it; the restored repository then holds the same mandates.
+		/// </summary>
+		[Fact]
+		public void ArchiveOfTheRepositoryRestoresIntoAnEmptyDatabaseWithTheSameRows()
+		{
+			string file = Path.Combine(Path.GetTempPath(), "Repository.Tests_" + Guid.NewGuid().ToString("N") + ".adb");
+			List<string> archivedRows;
+			AlfaModelSource ms = OpenModelSource();
+			try
+			{
+				ms.StartInMemoryTransaction();
+				AlfaInstance mandate = ms.CreateInstance("ALFA_MANDATE");
+				mandate.PutValue("NAME", "Archived mandate " + Guid.NewGuid().ToString("N"));
+				mandate.PutValue("ID", 7);
+				Assert.True(ms.EndInMemoryTransaction(true).Executed, "the insert was not committed");
+				archivedRows = ReadMandates(ms);
+
+				// as 006's db_archive sets it without its Include... arguments
+				AlfaDBArchiveManager archive = new AlfaDBArchiveManager(ms.DB) { UserSettings = false, InternalDocuments = false, Audit = false, SqueezeAudit = false };
+				Assert.True(archive.Run(file), "the archive was not written");
+
+				ms.StartInMemoryTransaction();
+				ms.DeleteInstance(mandate.Reference);
+				ms.EndInMemoryTransaction(true);
+			}
+			finally
+			{
+				ms.Clear();
+			}
+
+			AlfaMSAlias target = ReadShippedAlias().Clone();
+			target.DatabaseName += "_restore";
+			AlfaModelSource restoreMs = new AlfaModelSource(true) { AlfaProduct = AlfaProducts.BatchJob, ServiceProvider = CreateServices() };
+			AlfaDatabase db = AlfaDatabase.CreateDatabaseObject(target, "");
+			try
+			{
+				db.IsDatabaseCompatibilityCheckRequired = false;
+				db.IsDatabaseLockCheckRequired = false;
+				restoreMs.DB = db;
+				db.ModelSource = restoreMs;
+				db.OpenBriritorConnection(true);
+				db.BeforeRestoreDatabase();
+				ManagerBase restore = new AlfaDBRestoreManager(db, DeveloperMode.Expand) { Audit = false, SqueezeAudit = false, IgnoreCaseSensitivity = false };
+				Assert.True(restore.Run(file), "the archive was not restored");
+			}
+			finally
+			{
+				db.Close();
+				File.Delete(file);
+			}
+
+			AlfaModelSource restored = new AlfaModelSource(true) { AlfaProduct = AlfaProducts.BatchJob, ServiceProvider = CreateServices() };
+			restored.Alias = target;
+			restored.Start(AlfaLoginInfo.CreateSysAdminLoginInfo(target), true, true, false);
+			try
+			{
+				Assert.Equal(archivedRows, ReadMandates(restored));
+			}
+			finally
+			{
+				restored.Clear();
+			}
+		}
+
+		/// <summary>Reference and values of every mandate, in text order.</summary>
+		private static List<string> ReadMandates(AlfaModelSource ms)
+		{
+			AlfaDataSet ds = ms.GetDataSet(new AlfaSql("ALFA_MANDATE", "NAME,ID,DESCRIPTION", "NAME"));
+			List<string> rows = new List<string>();
+			for (int i = 0; i < ds.Count; i++)
+				rows.Add(ds[i].Reference + " " + ds.GetString(i, "NAME") + " " + ds.GetInt(i, "ID") + " " + ds.GetString(i, "DESCRIPTION"));
+			rows.Sort(StringComparer.Ordinal);
+			return rows;
 		}
 
 		private static int FindRow(AlfaDataSet ds, string aName)

@@ -104,7 +104,7 @@ namespace AlfaCore
 			}
 
 			db.DbInfo.GetFromStream(aReader);
-			aReader.ReadString(); // the program version (AlfaRunTimeEnv.Version) of the archive
+			aReader.ReadInt32(); // the program version (AlfaRunTimeEnv.Version) of the archive
 
 			s = Tr.Translate("Restore Classes...");
 			if (!ReportProgress(0, s))
