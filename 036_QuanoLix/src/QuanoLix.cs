@@ -326,8 +326,6 @@ namespace QuanoLix
         Locked,
         Error,
         Empty = 3,
-        /// Names that the callers use for the existing states.
-        Restricted = Locked, Accessible = Active, Normal = Active,
         /// New members: kinds of their own that the callers name and no existing member holds.
         StandBy = 4,
     }

@@ -35,8 +35,8 @@ CREATE OR REPLACE FUNCTION sfbriritorvalidateemail(email character varying) RETU
 $_$;
 
 -- the system table (AlfaDbInfo): DBVERSION is what AlfaDatabase.CheckDatabaseCompatibility compares
--- with AlfaDBVersion.Version (AlfaRunTimeEnv.AdbVersion); DBSTATE is DatabaseStates.Normal as the
--- runtime writes it (the member Active), the state in which users may open the database
+-- with AlfaDBVersion.Version (AlfaRunTimeEnv.AdbVersion); DBSTATE is DatabaseStates.Active, the state in
+-- which users may open the database
 CREATE TABLE alfadbsys (
     dbname character varying(32),
     creationdate timestamp,
@@ -178,3 +178,45 @@ CREATE TABLE alfa_mandate (
     alfa_instid integer NOT NULL,
     CONSTRAINT alfa_mandate_key PRIMARY KEY (alfa_instid)
 );
+
+-- The system classes that the console jobs' start reads (AlfaInterface.OpenMS: CreateExpandManager reads
+-- the publications, AlfaPublicationManager: REFSTR, NAME, COMMENTS, XMLDEF; the ADIF schemes,
+-- ADIF_SchemeManager: NAME, XMLDEF, TYPE, DESCRIPTION), each with its instance table and counter.
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (20, 'ALFA_PUBLICATION_DEF',
+'<AlfaClass Name="ALFA_PUBLICATION_DEF" Id="20" Caption="ALFA_PUBLICATION_DEF" DBTableName="ALFA_PUBLICATION_DEF" Guid="ALFA_PUBLICATION_DEF" HasTable="true">'
+'<AlfaProp Name="NAME" TechName="NAME" Caption="NAME" Guid="ALFA_PUBLICATION_DEF.NAME" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="COMMENTS" TechName="COMMENTS" Caption="COMMENTS" Guid="ALFA_PUBLICATION_DEF.COMMENTS" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="XMLDEF" TechName="XMLDEF" Caption="XMLDEF" Guid="ALFA_PUBLICATION_DEF.XMLDEF" Type="Text" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (20, 1);
+CREATE TABLE alfa_publication_def (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    name character varying(256),
+    comments text,
+    xmldef text,
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_publication_def_key PRIMARY KEY (alfa_instid)
+);
+
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (21, 'ALFA_ADIF_SCHEME',
+'<AlfaClass Name="ALFA_ADIF_SCHEME" Id="21" Caption="ALFA_ADIF_SCHEME" DBTableName="ALFA_ADIF_SCHEME" Guid="ALFA_ADIF_SCHEME" HasTable="true">'
+'<AlfaProp Name="NAME" TechName="NAME" Caption="NAME" Guid="ALFA_ADIF_SCHEME.NAME" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="XMLDEF" TechName="XMLDEF" Caption="XMLDEF" Guid="ALFA_ADIF_SCHEME.XMLDEF" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="TYPE" TechName="TYPE" Caption="TYPE" Guid="ALFA_ADIF_SCHEME.TYPE" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="DESCRIPTION" TechName="DESCRIPTION" Caption="DESCRIPTION" Guid="ALFA_ADIF_SCHEME.DESCRIPTION" Type="Text" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (21, 1);
+CREATE TABLE alfa_adif_scheme (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    name character varying(256),
+    xmldef text,
+    type character varying(65),
+    description text,
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_adif_scheme_key PRIMARY KEY (alfa_instid)
+);
+

@@ -1277,7 +1277,7 @@ namespace EvdeLio
 				else
 				{
 					// In read-only mode accessibility comes from the state stored in ALFADBSYS.
-					sSql = string.Format("IF EXISTS(SELECT DBNAME FROM ALFADBSYS where DBSTATE = '{0}')\r\n\t\t\t\t\t\t\tSELECT MM_GUID FROM ALFA_MMINFO", DatabaseStates.Accessible);
+					sSql = string.Format("IF EXISTS(SELECT DBNAME FROM ALFADBSYS where DBSTATE = '{0}')\r\n\t\t\t\t\t\t\tSELECT MM_GUID FROM ALFA_MMINFO", DatabaseStates.Active);
 				}
 				cmd = CreateCommandObject(sSql);
 				using (new DbCommandCancellationSource(cmd, this))
@@ -1367,7 +1367,7 @@ namespace EvdeLio
 					// ReadOnly access
 					if(IsTableInDatabase("ALFADBSYS"))
 					{
-						sSql = String.Format("IF EXISTS (SELECT DBSTATE FROM ALFADBSYS WHERE DBSTATE = '{0}')\r\n\t\t\t\t\t\t\t\t\tBEGIN\r\n\t\t\t\t\t\t\t\t\tUPDATE ALFADBSYS SET DBSTATE = '{1}'\r\n\t\t\t\t\t\t\t\t\tSELECT 1 RES;\r\n\t\t\t\t\t\t\t\t\tEND", DatabaseStates.Accessible, DatabaseStates.Restricted);
+						sSql = String.Format("IF EXISTS (SELECT DBSTATE FROM ALFADBSYS WHERE DBSTATE = '{0}')\r\n\t\t\t\t\t\t\t\t\tBEGIN\r\n\t\t\t\t\t\t\t\t\tUPDATE ALFADBSYS SET DBSTATE = '{1}'\r\n\t\t\t\t\t\t\t\t\tSELECT 1 RES;\r\n\t\t\t\t\t\t\t\t\tEND", DatabaseStates.Active, DatabaseStates.Locked);
 						cmd = CreateCommandObject(sSql);
 						using (new DbCommandCancellationSource(cmd, this))
 						{
@@ -1382,7 +1382,7 @@ namespace EvdeLio
 						}	
 					}
 				}
-				dbInfo.State = DatabaseStates.Restricted;
+				dbInfo.State = DatabaseStates.Locked;
 				_bRestrictedMode = true;
 			}
 			catch(Exception e)
@@ -1432,10 +1432,10 @@ namespace EvdeLio
                 }
                 else
                 {
-                    sSql = string.Format("UPDATE ALFADBSYS SET DBSTATE = '{0}' WHERE DBSTATE = '{1}'", DatabaseStates.Accessible, DatabaseStates.Restricted);
+                    sSql = string.Format("UPDATE ALFADBSYS SET DBSTATE = '{0}' WHERE DBSTATE = '{1}'", DatabaseStates.Active, DatabaseStates.Locked);
                 }
                 ExecuteSql(sSql);
-                dbInfo.State = DatabaseStates.Accessible;
+                dbInfo.State = DatabaseStates.Active;
                 _bRestrictedMode = false;
             }
             catch (Exception ex)

@@ -1531,7 +1531,7 @@ namespace BelteNix
 				else
 				{
 					// Briritor users can work with database if dbstate is ok
-					sqlText = $"IF EXISTS(SELECT DBNAME FROM ALFADBSYS where DBSTATE = '{DatabaseStates.Normal}')\r\n" +
+					sqlText = $"IF EXISTS(SELECT DBNAME FROM ALFADBSYS where DBSTATE = '{DatabaseStates.Active}')\r\n" +
 										"							SELECT MM_GUID FROM ALFA_MMINFO";
 				}
 
@@ -1613,9 +1613,9 @@ namespace BelteNix
 				else if (IsTableInDatabase("ALFADBSYS"))
 				{
 					// Briritor users can work with database if dbstate is 'SQL_NORMAL'
-					sqlText = $"IF EXISTS (SELECT DBSTATE FROM ALFADBSYS WHERE DBSTATE = '{DatabaseStates.Normal}')\r\n" +
+					sqlText = $"IF EXISTS (SELECT DBSTATE FROM ALFADBSYS WHERE DBSTATE = '{DatabaseStates.Active}')\r\n" +
 										"\t\t\t\t\t\t\t\t\tBEGIN\r\n" +
-										$"\t\t\t\t\t\t\t\t\tUPDATE ALFADBSYS SET DBSTATE = '{DatabaseStates.Restricted}'\r\n" +
+										$"\t\t\t\t\t\t\t\t\tUPDATE ALFADBSYS SET DBSTATE = '{DatabaseStates.Locked}'\r\n" +
 										"\t\t\t\t\t\t\t\t\tSELECT 1 RES;\r\n" +
 										"\t\t\t\t\t\t\t\t\tEND";
 
@@ -1626,7 +1626,7 @@ namespace BelteNix
 						throw new AlfaDBException(AlfaError.DB_LOCKED);
 				}
 
-				dbInfo.State = DatabaseStates.Restricted;
+				dbInfo.State = DatabaseStates.Locked;
 			}
 			catch (Exception exception)
 			{
@@ -1714,11 +1714,11 @@ namespace BelteNix
 				else
 				{
 					// Release restricted mode
-					sqlText = $"UPDATE ALFADBSYS SET DBSTATE = '{DatabaseStates.Normal}' WHERE DBSTATE = '{DatabaseStates.Restricted}'";
+					sqlText = $"UPDATE ALFADBSYS SET DBSTATE = '{DatabaseStates.Active}' WHERE DBSTATE = '{DatabaseStates.Locked}'";
 				}
 
 				ExecuteSql(sqlText);
-				dbInfo.State = DatabaseStates.Normal;
+				dbInfo.State = DatabaseStates.Active;
 			}
 			catch (Exception exception)
 			{

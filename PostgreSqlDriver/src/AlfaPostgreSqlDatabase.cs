@@ -101,7 +101,7 @@ namespace AlfaPostgreSqlDriver
 		}
 
 		/// <summary>
-		/// Briritor users can work with the database when its state (ALFADBSYS.DBSTATE) is Normal;
+		/// Briritor users can work with the database when its state (ALFADBSYS.DBSTATE) is Active;
 		/// the metamodel id is read from ALFA_MMINFO.
 		/// </summary>
 		public override void CheckDatabaseAccess()
@@ -111,7 +111,7 @@ namespace AlfaPostgreSqlDriver
 			try
 			{
 				sqlCmd = CreateCommandObject("SELECT MM_GUID FROM ALFA_MMINFO WHERE EXISTS (SELECT DBNAME FROM ALFADBSYS WHERE DBSTATE = @DBSTATE)");
-				AddParameter(sqlCmd, "@DBSTATE", DatabaseStates.Normal.ToString());
+				AddParameter(sqlCmd, "@DBSTATE", DatabaseStates.Active.ToString());
 				rdr = ExecuteReader(sqlCmd, CommandBehavior.SequentialAccess);
 				if (rdr.Read())
 					mmGuid = rdr.GetString(0);
@@ -139,7 +139,7 @@ namespace AlfaPostgreSqlDriver
 		}
 
 		/// <summary>
-		/// Restriction is the DBSTATE value in ALFADBSYS: Normal becomes Restricted.
+		/// Restriction is the DBSTATE value in ALFADBSYS: Active becomes Locked.
 		/// </summary>
 		public override void SetRestrictedMode()
 		{
@@ -150,9 +150,9 @@ namespace AlfaPostgreSqlDriver
 			{
 				if (IsTableInDatabase("ALFADBSYS"))
 				{
-					ExecuteSql($"UPDATE ALFADBSYS SET DBSTATE = '{DatabaseStates.Restricted}' WHERE DBSTATE = '{DatabaseStates.Normal}'");
+					ExecuteSql($"UPDATE ALFADBSYS SET DBSTATE = '{DatabaseStates.Locked}' WHERE DBSTATE = '{DatabaseStates.Active}'");
 				}
-				dbInfo.State = DatabaseStates.Restricted;
+				dbInfo.State = DatabaseStates.Locked;
 			}
 			catch (Exception exception)
 			{
@@ -199,8 +199,8 @@ namespace AlfaPostgreSqlDriver
 		{
 			try
 			{
-				ExecuteSql($"UPDATE ALFADBSYS SET DBSTATE = '{DatabaseStates.Normal}' WHERE DBSTATE = '{DatabaseStates.Restricted}'");
-				dbInfo.State = DatabaseStates.Normal;
+				ExecuteSql($"UPDATE ALFADBSYS SET DBSTATE = '{DatabaseStates.Active}' WHERE DBSTATE = '{DatabaseStates.Locked}'");
+				dbInfo.State = DatabaseStates.Active;
 			}
 			catch (Exception exception)
 			{

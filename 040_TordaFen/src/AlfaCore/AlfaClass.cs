@@ -496,7 +496,11 @@ namespace AlfaCore
 			propertyHash = hash;
 		}
 
-		/// <summary>A global property by name (case-insensitive); null when the class has none.</summary>
+		/// <summary>
+		/// A global property by name (case-insensitive), else the property of the intrinsic column of
+		/// that name (REFSTR, ALFA_INSTID, ...: queries select them, pickers list REFSTR first); null
+		/// when the class has neither.
+		/// </summary>
 		public AlfaProperty GetProperty(string aPropName)
 		{
 			if (aPropName == null)
@@ -504,7 +508,7 @@ namespace AlfaCore
 			if (propertyHash == null || propertyHash.Count != globalProperties.Count)
 				CreatePropertyHash();
 			AlfaProperty prop;
-			return propertyHash.TryGetValue(aPropName, out prop) ? prop : null;
+			return propertyHash.TryGetValue(aPropName, out prop) ? prop : GetClassIntrinsicProperty(aPropName);
 		}
 
 		public AlfaProperty GetProperty(int anIndex)
