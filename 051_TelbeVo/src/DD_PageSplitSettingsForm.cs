@@ -43,7 +43,7 @@ namespace TelbeVo
       SetControlPosition(chkbox, left, top);
       chkbox.Caption = Tr.Translate("View Page Split");
       chkbox.Attributes["tabindex"] = "0";
-      chkbox.Checked = diagram.Attributes.ViewPageSplit;
+      chkbox.Checked = diagram.Attributes.ViewPrintLayout;
       chkbox.Style["display"] = "inline-block";
       chkbox.Style["width"] = "135px";
       chkbox.CreateContent();
@@ -109,11 +109,11 @@ namespace TelbeVo
       left = 10;
       top = 125;
       PageFormatInfo info = new PageFormatInfo();
-      info.Landscape = diagram.Attributes.PageLandscape;
+      info.Landscape = diagram.Attributes.Landscape;
       info.Width = diagram.Attributes.PageWidth;
       info.Height = diagram.Attributes.PageHeight;
       info.SizeUnit = diagram.Attributes.PageSizeUnit;
-      info.Format = diagram.Attributes.PageFormat;
+      info.Format = diagram.Attributes.Format;
       // An empty page format means no page settings were stored, so the diagram's own format, size
       // and unit are used instead.
       if (info.Format == "")

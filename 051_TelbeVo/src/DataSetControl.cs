@@ -169,7 +169,7 @@ namespace TelbeVo
                 DockedControlsArry arry1 = new DockedControlsArry(owner);
                 DockedControlsArry arry2 = new DockedControlsArry(owner);
 
-                AlfaPresentationDataSet.UserColWidths userColWidths = null;
+                UserColWidths userColWidths = null;
                 try
                 {
                     userColWidths = poDataSet.GetSavedUserColWidth();
@@ -536,7 +536,7 @@ namespace TelbeVo
             CreateHeaderRow(Tabel, topParents, Ds.Info.ShowRowNumbers, Ds.IsTree, prevLevel);
         }
 
-        private void CreateRowHeaderTable(GenericControl aParent, AlfaPresentationDataSet.UserColWidths aUserColWidths)
+        private void CreateRowHeaderTable(GenericControl aParent, UserColWidths aUserColWidths)
         {
             GenericControl Tabel = aParent.CreateControl("table");
             Tabel.ClassName = "ds_rowheader_table";
@@ -742,7 +742,7 @@ namespace TelbeVo
             }
         }
 
-        private void CreateContentTable(GenericControl aParent, AlfaPresentationDataSet.UserColWidths aUserColWidths, bool bFilteredEmpty = false)
+        private void CreateContentTable(GenericControl aParent, UserColWidths aUserColWidths, bool bFilteredEmpty = false)
         {
             colWidths.Clear();
             GenericControl Tabel = aParent.CreateControl("table");

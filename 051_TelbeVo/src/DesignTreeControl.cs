@@ -4,6 +4,8 @@ using System.Linq;
 
 using PrideRen;
 using PrideRen.Html;
+using PrideRen.Expand;
+using WebDesignerMenu = PrideRen.Expand.WebDesignerMenu;
 using System.Globalization;
 using System.Runtime.Serialization.Json;
 using QuanoLix;

@@ -8,6 +8,7 @@ using AlfaCore;
 using TelbeVo;
 using PrideRen;
 using PrideRen.Html;
+using PrideRen.Expand;
 
 namespace TelbeVo
 {

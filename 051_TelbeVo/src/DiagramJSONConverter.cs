@@ -271,9 +271,9 @@ namespace TelbeVo
 
         public void RenderPageSplitAttributes(PageSplitAttributesJS jsa, AlfaDiagram aDiagram)
         {
-            jsa.viewPageSplit = aDiagram.Attributes.ViewPageSplit;
-            jsa.format = aDiagram.Attributes.PageFormat;
-            jsa.landscape = aDiagram.Attributes.PageLandscape;
+            jsa.viewPageSplit = aDiagram.Attributes.ViewPrintLayout;
+            jsa.format = aDiagram.Attributes.Format;
+            jsa.landscape = aDiagram.Attributes.Landscape;
             jsa.sizeUnit = (int)aDiagram.Attributes.PageSizeUnit;
             jsa.width = aDiagram.Attributes.PageWidth;
             jsa.height = aDiagram.Attributes.PageHeight;
@@ -1055,9 +1055,9 @@ namespace TelbeVo
 
         public void UpdatePageSplitAttributes(PageSplitAttributesJS jsa, AlfaDiagram aDiagram)
         {
-            aDiagram.Attributes.ViewPageSplit = jsa.viewPageSplit;
-            aDiagram.Attributes.PageFormat = jsa.format;
-            aDiagram.Attributes.PageLandscape = jsa.landscape;
+            aDiagram.Attributes.ViewPrintLayout = jsa.viewPageSplit;
+            aDiagram.Attributes.Format = jsa.format;
+            aDiagram.Attributes.Landscape = jsa.landscape;
             aDiagram.Attributes.PageSizeUnit = (AlfaDiagramFormatSizeUnit)jsa.sizeUnit;
             aDiagram.Attributes.PageWidth = jsa.width;
             aDiagram.Attributes.PageHeight = jsa.height;

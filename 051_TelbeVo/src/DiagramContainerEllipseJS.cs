@@ -1,0 +1,7 @@
+namespace TelbeVo {
+	public class DiagramContainerEllipseJS : DiagramContainerNodeJS {
+		public DiagramContainerEllipseJS() {
+			type = "el";
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace TelbeVo {
+	public class DiagramContainerPolygonJS : DiagramContainerLineJS {
+		public DiagramContainerPolygonJS() {
+			type = "poly";
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace TelbeVo {
+	public class DiagramEllipseJS : DiagramNodeJS {
+		public DiagramEllipseJS() {
+			type = "el";
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace TelbeVo {
+	public class DiagramPolygonJS : DiagramLineJS {
+		public DiagramPolygonJS() {
+			type = "poly";
+		}
+	}
+}
