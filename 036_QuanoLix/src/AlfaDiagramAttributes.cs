@@ -45,6 +45,21 @@ namespace QuanoLix
 		}
 
 		/// <summary>
+		/// The size unit of the page that the page split shows (the print page Format and Landscape).
+		/// </summary>
+		public AlfaDiagramFormatSizeUnit PageSizeUnit { get; set; } = AlfaDiagramFormatSizeUnit.Millimeter;
+
+		/// <summary>
+		/// The width of the page that the page split shows, in PageSizeUnit.
+		/// </summary>
+		public double PageWidth { get; set; }
+
+		/// <summary>
+		/// The height of the page that the page split shows, in PageSizeUnit.
+		/// </summary>
+		public double PageHeight { get; set; }
+
+		/// <summary>
 		/// Copies every option and the smoothing length from anAttributes, which must not be null.
 		/// </summary>
 		public void Set(AlfaDiagramAttributes anAttributes)
@@ -52,6 +67,9 @@ namespace QuanoLix
 			base.Set(anAttributes);
 			smoothingLength = anAttributes.smoothingLength;
 			bBringToFrontSelected = anAttributes.bBringToFrontSelected;
+			PageSizeUnit = anAttributes.PageSizeUnit;
+			PageWidth = anAttributes.PageWidth;
+			PageHeight = anAttributes.PageHeight;
 		}
 	}
 }

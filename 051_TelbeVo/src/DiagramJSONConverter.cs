@@ -366,13 +366,13 @@ namespace TelbeVo
             CreateContainerPlaceholders(jsd);
 
             obj = aDiagram.CreateObjectTemplate("Rectangle");
-            obj.Box = new AlfaDRect(new AlfaDPoint(0, 0), new AlfaDSize(40, 20));
+            ((AlfaDiagramNodeBase)obj).Box = new AlfaDRect(new AlfaDPoint(0, 0), new AlfaDSize(40, 20));
             djs = CreateDiagramObjectJS(obj);
             djs.id = "DEF_" + obj.ObjectNameShort;
             jsd.templates.Add(djs);
 
             obj = aDiagram.CreateObjectTemplate("Text Box");
-            obj.Box = new AlfaDRect(new AlfaDPoint(0, 0), new AlfaDSize(40, 20));
+            ((AlfaDiagramTextBox)obj).Box = new AlfaDRect(new AlfaDPoint(0, 0), new AlfaDSize(40, 20));
             djs = CreateDiagramObjectJS(obj);
             djs.id = "DEF_" + obj.ObjectNameShort;
             jsd.templates.Add(djs);
@@ -675,7 +675,8 @@ namespace TelbeVo
             else if (anObj is AlfaDiagramTextBox)
             {
                 AlfaDiagramTextBox tbox = (AlfaDiagramTextBox)anObj;
-                tbox.ShapeText = tbox.OriginalContent;
+                // The box's Text is its content and its shape text at once (AlfaDiagramTextBox keeps
+                // no separate original content), so nothing is copied here.
                 DiagramTextBoxJS tjs = (DiagramTextBoxJS)jso;
 
                 string att_id;

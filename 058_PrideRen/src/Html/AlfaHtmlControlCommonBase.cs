@@ -6,7 +6,7 @@ namespace PrideRen.Html
     /// Common base of the server-side HTML controls (HtmlGenericControl, LiteralControl): an
     /// optional ID, the parent control, the child controls and the rendering to a TextWriter.
     /// </summary>
-    public abstract class AlfaHtmlControlCommonBase
+    public abstract partial class AlfaHtmlControlCommonBase
     {
         private string id;
         private AlfaHtmlControlCollection controls;

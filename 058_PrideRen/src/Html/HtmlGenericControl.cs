@@ -187,6 +187,14 @@ namespace PrideRen.Html
             }
             aWriter.Write('>');
             RenderChildren(aWriter);
+            RenderEndTag(aWriter);
+        }
+
+        /// <summary>
+        /// Writes the end tag "&lt;/tag&gt;".
+        /// </summary>
+        protected virtual void RenderEndTag(TextWriter aWriter)
+        {
             aWriter.Write("</");
             aWriter.Write(tagName);
             aWriter.Write('>');
