@@ -51,6 +51,28 @@ namespace QuanoLix
         public RectangleF Bounds { get; set; }
 
         /// <summary>
+        /// The element draws an outline: it has a stroke other than "none".
+        /// </summary>
+        public bool HasBorder
+        {
+            get { return HasPaint("stroke"); }
+        }
+
+        /// <summary>
+        /// The element fills its inside: it has a fill other than "none".
+        /// </summary>
+        public bool HasInternals
+        {
+            get { return HasPaint("fill"); }
+        }
+
+        private bool HasPaint(string anAttribute)
+        {
+            string value = attributes[anAttribute];
+            return !string.IsNullOrEmpty(value) && !string.Equals(value.Trim(), "none", System.StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
         /// Sets the attribute, replacing a value it had.
         /// </summary>
         public void AddAttribute(string aName, string aValue)

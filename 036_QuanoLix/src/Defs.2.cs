@@ -687,6 +687,13 @@ public class GuideViewLinkDef
         MSTeamsMeetings,
         Workflows,
         AppLink = 10,
+        /// A topic of the guide page, and the personal-info links of the topic's contact (e-mail,
+        /// chat, call, the topic's own link): the web view panel opens each in a case of its own.
+        Topic = 11,
+        PersInfoEmail = 12,
+        PersInfoChatContact = 13,
+        PersInfoCallContact = 14,
+        PersInfoTopicLink = 15,
     }
 
     public GuideViewLinkDef(AlfaControlDef anOwner)
@@ -794,6 +801,10 @@ public class GuideViewLinkDef
                 case Type.Assignments:
                 case Type.Collaborations:
                 case Type.MSTeamsMeetings:
+                case Type.PersInfoEmail:
+                case Type.PersInfoChatContact:
+                case Type.PersInfoCallContact:
+                case Type.PersInfoTopicLink:
                     // These kinds need no target and are never empty.
                     bRet = false;
                     break;
@@ -805,8 +816,12 @@ public class GuideViewLinkDef
     [JsonIgnore]
     public bool IsPersInfoLink
     {
-        // True exactly for the four kinds that IsEmpty never reports as empty.
-        get { return linkType == Type.Assignments ||
+        // True exactly for the kinds that IsEmpty never reports as empty.
+        get { return linkType == Type.PersInfoEmail ||
+                    linkType == Type.PersInfoChatContact ||
+                    linkType == Type.PersInfoCallContact ||
+                    linkType == Type.PersInfoTopicLink ||
+                    linkType == Type.Assignments ||
                     linkType == Type.Workflows ||
                     linkType == Type.MSTeamsMeetings ||
                     linkType == Type.Collaborations;

@@ -691,6 +691,9 @@ namespace QuanoLix
         /// New kinds of their own: the start views of a project (the designer lists them apart), and the
         /// solution and role destinations that the web view panel handles in cases of their own.
         StartView = 14, Solution = 15, Role = 16,
+        /// A role as it is represented in a graphic view (the web view panel opens it with the role's
+        /// view, in the case of the role).
+        RepresentedRole = 17,
     }
 
     /// <summary>
@@ -1706,7 +1709,9 @@ namespace QuanoLix
         Ok = OK,
         NoYesCancel = YesNoCancel,
         /// Names that the callers use for the existing button sets.
-        Default = OK, boOK = OK, AlfaOK = OK, QuestionYesNo = YesNo, YES_NO = YesNo, YesDefault = YesNo,
+        Default = OK, boOK = OK, AlfaOK = OK, QuestionYesNo = YesNo, YES_NO = YesNo,
+        /// One OK button that answers "yes" (the web message form shows it apart from YesNo).
+        YesDefault = 13,
         NoDefault = NoYes,
     }
 

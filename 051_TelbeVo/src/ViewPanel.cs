@@ -529,7 +529,7 @@ namespace TelbeVo {
 			// Customization not allowed within wizard steps.
 			if (view.WizardStep != null && view.TestMode != AlfaViewTestMode.CustomizeWizard) return null;
 			if (view.WorkflowStep != null && view.TestMode != AlfaViewTestMode.CustomizeWFView) return null;
-			if (view.ViewDef != null && view.ViewDef.Type == AlfaViewDef.Types.Report) return null;
+			if (view.ViewDef != null && view.ViewDef.Type == AlfaViewDef.Types.ReportView) return null;
 			if (view.LocalViewScheme != null && view.LocalViewScheme.OwnerTag is AlfaWorkflowStepTemplate && view.TestMode != AlfaViewTestMode.CustomizeWFView) return null;
 			if (view.RenderForWebExport != WebExportRenderingOptions.None) return null;
 			// No need to customize subviews.
@@ -2093,7 +2093,7 @@ namespace TelbeVo {
 								if (rawHTML == "null") rawHTML = "";
 								if (rawHTML.HasContent()) {
                                     try {
-										rawHTML = HtmlContentValidator.ValidateRichTextHtmlFragment(rawHTML, aView.ModelSource.ViewManager);
+										rawHTML = HtmlContentValidator.ValidateRichTextHtmlFragment(rawHTML, aView.ModelSource.ViewManager).Html;
 
 									}
 									catch (AlfaHtmlValidationException ex) {
@@ -2418,7 +2418,7 @@ namespace TelbeVo {
 					aCtrl.Attributes["onclick"] = "window.guidePage.CreateObjectClicked('" + aControl.ControlDef.Name + "')";
 					aCtrl.Attributes["onkeydown"] = "window.guidePage.CreateObjectKeyDown(event, '" + aControl.ControlDef.Name + "')";
 					break;
-				case GuideViewLinkDef.Type.StartWorkflow:
+				case GuideViewLinkDef.Type.StartNewWorkflow:
 					aCtrl.Attributes["onclick"] = "window.guidePage.StartWorkflowClicked('" + aControl.ControlDef.Name + "')";
 					aCtrl.Attributes["onkeydown"] = "window.guidePage.StartWorkflowKeyDown(event, '" + aControl.ControlDef.Name + "')";
 					break;
@@ -2469,7 +2469,7 @@ namespace TelbeVo {
 						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.SolutionQueryParam) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 					case GPAppLinkType.Role:
-					case GPAppLinkType.Role:
+					case GPAppLinkType.RepresentedRole:
 						opLink = AlfaHtmlOperation.GetNavigationParamPrefix(PresentationEventType.OpenRole_NoUrlParsing) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 					case GPAppLinkType.ObjectGraphicView:

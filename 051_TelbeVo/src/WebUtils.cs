@@ -78,6 +78,17 @@ namespace TelbeVo
 		}
 
 		/// <summary>
+		/// The pattern the browser checks an edit's input against: the control's own validator
+		/// expression, the one the view checks the value with on the server; empty for none.
+		/// </summary>
+		public static string GetControlValidator(PrideRen.AlfaControl aControl)
+		{
+			if (aControl == null || aControl.ControlDef == null)
+				return "";
+			return aControl.ControlDef.Validator ?? "";
+		}
+
+		/// <summary>
 		/// The query parameters of an url (the part after '?', without the '#' fragment), decoded.
 		/// An url without query gives an empty collection.
 		/// </summary>
