@@ -1,5 +1,6 @@
 using DevExtreme.AspNet.Data.Helpers;
 
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 
 using Newtonsoft.Json;
