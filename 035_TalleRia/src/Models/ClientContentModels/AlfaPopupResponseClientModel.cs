@@ -7,6 +7,6 @@ namespace TalleRia.Models.ClientContentModels
             /// </summary>
             public string ScriptType => "generic-popup";
 
-            public DxDialogClientModel Options { get; set; }
+            public DxPopupClientModel Options { get; set; }
         }
 }
