@@ -1,11 +1,11 @@
 using MibeNor.Model.Response;
 using TalleRia.Models.ClientContentModels;
 using TalleRia.Models.ClientContentModels.SelectorControls;
+using TalleRia.Models.ClientContentModels.SimpleControlModels;
 using System.Collections.Generic;
 using System;
 using Microsoft.Extensions.DependencyInjection;
 using TalleRia.PresentationResponseConverters.SimpleControlConverters;
-using TalleRia.Models.ClientContentModels.PresentationControls;
 using MibeNor.Model.Response.AlfaControlModels;
 using System.Runtime.CompilerServices;
 using System.Linq;
@@ -128,7 +128,7 @@ public class ControlModelConverter(
         }
         else if (control is DatePickerControlModel datePicker)
         {
-            DatePickerControlClientModel simpleControl = TalleRia.PresentationResponseConverters.SimpleControlConverters.DatePickerConverter.Convert(datePicker);
+            AlfaDatePickerControlClientModel simpleControl = TalleRia.PresentationResponseConverters.SimpleControlConverters.DatePickerConverter.Convert(datePicker);
 
             yield return simpleControl;
         }
@@ -185,13 +185,13 @@ public class ControlModelConverter(
         }
         else if (control is StaticTextModel staticText)
         {
-            StaticTextClientModel convertedControl = TalleRia.PresentationResponseConverters.SimpleControlConverters.StaticTextConverter.Convert(staticText);
+            AlfaStaticTextControlClientModel convertedControl = TalleRia.PresentationResponseConverters.SimpleControlConverters.StaticTextConverter.Convert(staticText);
 
             yield return convertedControl;
         }
         else if (control is TextInputControlModel textInput)
         {
-            TextInputClientModel convertedControl = TalleRia.PresentationResponseConverters.SimpleControlConverters.TextInputConverter.Convert(textInput);
+            AlfaTextInputControlClientModel convertedControl = TalleRia.PresentationResponseConverters.SimpleControlConverters.TextInputConverter.Convert(textInput);
 
             yield return convertedControl;
         }

@@ -65,7 +65,7 @@ namespace TalleRia.PresentationResponseConverters
             
             // The two ids derive from the control id, so a control "v1" yields "v1_clearAll" and
             // "v1_ddBox"; ids stay unique on the page only while control ids are unique.
-            await _valueFieldConverterHelper.FillValueClientModel(valueModel, valueFieldClientModel, aIcon: aModel.UploadFileIcon, valueModel.UploadRestrictions, aModel.Id,
+            await _valueFieldConverterHelper.FillValueClientModel(valueModel, valueFieldClientModel, uploadFileIcon: aModel.UploadFileIcon, valueModel.UploadRestrictions, aModel.Id,
                 aModel.EditSearchServerEventName, aModel.Id + "_clearAll",aModel.Id + "_ddBox", aModel.Placeholder, aModel.Texts, valueModel.IsTextArea == true, valueModel.IsPicture == true,
                 valueModel.IsSwitch == true, valueModel.IsUrl == true, aModel.CheckedIconPath, valueModel?.DataType, false);
 
