@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
-using TalleRia.Extensions;
 using TalleRia.Factories;
 using TalleRia.Models.ClientContentModels;
-using TalleRia.Models.ClientContentModels.DxList;
 using TalleRia.Models.ClientContentModels.DxToolbar;
 using TalleRia.Support;
 using DevExtreme.AspNet.Mvc;
-using DevExtreme.AspNet.Mvc.Factories;
 using MibeNor.Model.Response.AlfaControlModels.ControlToolbar;
 using MibeNor.Model.Response.EventNotifications;
 

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using TalleRia.Models.ClientContentModels;
-using TalleRia.Models.ClientContentModels.StackContentModels;
 using TalleRia.Models.ClientContentModels.SimpleControlModels;
 using TalleRia.PresentationResponseConverters.SimpleControlConverters;
 using MibeNor.Model.Response;
-using TalleRia.Constants;
 using MibeNor.Model.Response.AlfaControlModels.Toast;
 
 namespace TalleRia.PresentationResponseConverters
