@@ -159,7 +159,7 @@ public class ContentAreaResponseConverter : IPresentationModelToClientModelConve
 		// -1 leaves ItemTemplate null.
 		if (selectedIndex != null && selectedIndex.Value >= 0 && selectedIndex.Value < pages.Count)
 		{
-			itemTemplate = await _viewRender.RenderAsync("ContentAreaPageView", pages[(int)selectedIndex], preserveWhitespace: true);
+			itemTemplate = await _viewRender.RenderAsync("ContentAreaPageView", pages[(int)selectedIndex], partial: true);
 		}
 
 		AlfaContentAreaClientModel clientModel = new AlfaContentAreaClientModel()
@@ -332,7 +332,7 @@ public class ContentAreaResponseConverter : IPresentationModelToClientModelConve
 			// plain caption text.
 			if (pages[i].IsNewExpandItem)
 			{
-				toolbarBtn.Options.Template = await _viewRender.RenderAsync("ContentAreaPageTabTemplateView", pages[i], preserveWhitespace: true);
+				toolbarBtn.Options.Template = await _viewRender.RenderAsync("ContentAreaPageTabTemplateView", pages[i], partial: true);
 			}
 
 			if (selectedIndex != null && i == selectedIndex.Value)

@@ -14,6 +14,7 @@ using TalleRia.Support;
 using MibeNor.Model.Request;
 using TalleRia.Models;
 using TalleRia.Models.ClientContentModels;
+using ClientContentModels = TalleRia.Models.ClientContentModels;
 
 namespace TalleRia.PresentationResponseConverters
 {
@@ -54,7 +55,7 @@ namespace TalleRia.PresentationResponseConverters
         /// </summary>
         public async IAsyncEnumerable<ClientContentModels.AlfaControlClientModelBase> Convert(DiagramDesignerDialogModel presModel)
         {
-            var contentHtml = await this._viewRenderer.RenderAsync("~/ControlViews/DiagramDesignerDialogView.cshtml", presModel, pure: true);
+            var contentHtml = await this._viewRenderer.RenderAsync("~/ControlViews/DiagramDesignerDialogView.cshtml", presModel, partial: true);
 
             // A null button list gives an empty toolbar array rather than null. Each button id is
             // its result with the prefix "_dd_", so two buttons that share a result get the same
@@ -156,7 +157,7 @@ namespace TalleRia.PresentationResponseConverters
                 // the resolved URLs, and converting the same model twice would resolve them again.
                 itemModel.ImageRelPath=this._iconUrlProvider.GetIconSourceUrl(itemModel.ImageRelPath);
                 itemModel.CreateSign=itemModel.CreateSign != null ? this._iconUrlProvider.GetIconSourceUrl(itemModel.CreateSign) : null;
-                var itemTemplate = await this._viewRenderer.RenderAsync(itemViewName, itemModel, pure: true);
+                var itemTemplate = await this._viewRenderer.RenderAsync(itemViewName, itemModel, partial: true);
 
 
                 listItems.Add(new DiagramDesignerToolboxItemClientModel()

@@ -6,10 +6,5 @@ namespace TalleRia.Models.ClientContentModels
         /// Actions offered on this notification entry.
         /// </summary>
         public IList<DxEventNotificationItemAction> Actions { get; set; }
-
-        /// <summary>
-        /// The entry's rendered HTML.
-        /// </summary>
-        public string Template { get; set; }
     }
 }

@@ -14,5 +14,10 @@ namespace TalleRia.Models.ClientContentModels
         public string Icon { get; set; }
 
         public bool? Selected { get; set; }
+
+        /// <summary>
+        /// The item's rendered HTML, shown in place of Value.
+        /// </summary>
+        public string Template { get; set; }
     }
 }
