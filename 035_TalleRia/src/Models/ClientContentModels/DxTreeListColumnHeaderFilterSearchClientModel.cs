@@ -6,6 +6,6 @@ namespace TalleRia.Models.ClientContentModels
         /// Null leaves the widget default in place.
         /// </summary>
         public bool? Enabled { get; set; }
-        public string? Mode {  get; set; }
+        public DxTreeList.DxTreeListHeaderFilterSearchMode? Mode {  get; set; }
     }
 }

@@ -20,10 +20,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.AspNetCore.StaticFiles;
-using TalleRia.Models.GraphModels.DevExGantt;
-using TalleRia.Models.GraphModels.CommonGraphModels;
-using TalleRia.Models.GraphModels.DevExGantt.DxGanttGraph;
-using TalleRia.Models.GraphModels.DevExGantt.DxScheduler;
 using DevExtreme.AspNet.Mvc;
 using TalleRia.Models.ClientContentModels.DxCommon;
 using TalleRia.Models.PresentationObjectsClientModels;
@@ -368,11 +364,11 @@ namespace TalleRia.PresentationResponseConverters.PresentationObjectsModelsConve
 				    item,
 				    poModel.UploadFileIcon,
 				    column.UploadRestrictions,
-				    controlID: poModel.Id,
-				    onChangeEventName: poModel.EditSearchServerEventName,
+				    searchSenderId: poModel.Id,
+				    searchServerEventName: poModel.EditSearchServerEventName,
 				    clearAllId: "clearAll_" + row.RowId + "_" + cell.ColumnID ,
-				    eventsSenderId: poModel.Id + "_" + row.RowId + "_" + cell.ColumnID,
-				    editBoxPlaceholder: item.Placeholder, // If it is defined, it will be overwritten, if not - it will be loaded from Model.Texts
+				    ddBoxId: poModel.Id + "_" + row.RowId + "_" + cell.ColumnID,
+				    valuePlaceholer: item.Placeholder, // If it is defined, it will be overwritten, if not - it will be loaded from Model.Texts
 				    poModel.Texts,
 				    column.IsTextArea == true,
 				    column.IsPicture == true,
@@ -424,7 +420,7 @@ namespace TalleRia.PresentationResponseConverters.PresentationObjectsModelsConve
 					item.CellTemplate = await this.parent._viewRenderer.RenderAsync(
 						parent._valueFieldConverterHelper.GetViewPath(GenericCellTemplateView),
 						new CellRenderingModel(poModel: poModel, cell: cell),
-						ignoreIsPartial: true);
+						partial: true);
 					if (cell.RefUrls != null && cell.RefUrls.Length > 0)
 						item.IsNavigationItem = true;
 				}
@@ -446,7 +442,7 @@ namespace TalleRia.PresentationResponseConverters.PresentationObjectsModelsConve
 						item.CellTemplate = await this.parent._viewRenderer.RenderAsync(
 							parent._valueFieldConverterHelper.GetViewPath(GenericCellTemplateView),
 							new CellRenderingModel(poModel: poModel, cell: cell),
-							ignoreIsPartial: true);
+							partial: true);
 					}
 				}
 
@@ -508,7 +504,7 @@ namespace TalleRia.PresentationResponseConverters.PresentationObjectsModelsConve
 						CellTemplate = await this.parent._viewRenderer.RenderAsync(
 							parent._valueFieldConverterHelper.GetViewPath(DataSetImageView),
 							imageCell,
-							ignoreIsPartial: true),
+							partial: true),
 						IsEditable = false,
 						Value      = string.IsNullOrWhiteSpace(row.RefImageString) ? null : row.RefImageString,
 					};
@@ -654,7 +650,7 @@ namespace TalleRia.PresentationResponseConverters.PresentationObjectsModelsConve
 					this.levelHeadTemplate = await parent._viewRenderer.RenderAsync(
 						parent._valueFieldConverterHelper.GetViewPath(DatasetLevelsCellContent),
 						poModel,
-						ignoreIsPartial: true
+						partial: true
 					);
 
 					columns.Add(new DxTreeListColumnClientModel
@@ -1047,12 +1043,12 @@ namespace TalleRia.PresentationResponseConverters.PresentationObjectsModelsConve
 					DropDownEditIconTemplate = await this.parent._viewRenderer.RenderAsync(
 						parent._valueFieldConverterHelper.GetViewPath(DDEditIconTemplateView),
 						poModel,
-						ignoreIsPartial: true),
+						partial: true),
 
 					SelectorEditIconTemplate = await this.parent._viewRenderer.RenderAsync(
 						parent._valueFieldConverterHelper.GetViewPath(SelectorEditTemplateView),
 						poModel,
-						ignoreIsPartial: true),
+						partial: true),
 					DropBoxGetEditDataServerEventName = poModel.DropBoxGetEditDataServerEventName,
 					MultipleSelectionJoinSeparator = poModel.MultipleSelectionJoinSeparator,
 					DropBoxItemIdToIndexOffset = IndexToItemIdOffset,
