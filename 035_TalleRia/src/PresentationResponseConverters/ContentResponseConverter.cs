@@ -27,9 +27,7 @@ using Microsoft.AspNetCore.Mvc.Infrastructure;
 using Microsoft.AspNetCore.Mvc.Routing;
 using Newtonsoft.Json.Linq;
 using MibeNor.Model.Response.Masthead;
-using TalleRia.Controllers;
 using MibeNor.Model.Response.EventNotifications;
-using MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.AlfaCalendar;
 using MibeNor.Model.Response.ContentArea;
 using Microsoft.Extensions.Configuration;
 
@@ -219,7 +217,7 @@ namespace TalleRia.PresentationResponseConverters
                     // Only the action name is passed, so the controller in the generated URL comes
                     // from the route values of the current request. The client is sent to that URL
                     // in the same window instead of receiving rendered logout markup.
-                    string logoutAction = _urlHelper.Action(nameof(AccountController.Logout));
+                    string logoutAction = _urlHelper.Action("Logout");
                     AlfaNavigateUrlClientModel navigateToLogoutPageURL = new AlfaNavigateUrlClientModel() { Href = logoutAction, NavigateTo = "same-window" };
                     var logoutResponse = _baseResponseConverter.Create(aResponse);
                     logoutResponse.AddNavigation(navigateToLogoutPageURL);
@@ -570,7 +568,7 @@ namespace TalleRia.PresentationResponseConverters
                         var aVM = _baseResponseConverter.Create(respModel);
                         // The design view is rendered from a fixed full path, and it replaces the
                         // content of page_root like a login or landing page.
-                        var mainView = await _viewRender.RenderAsync<AlfaDesignViewModel>("~/Views/Shared/AlfaDesignView.cshtml", model: (AlfaDesignViewModel)responsePart, isMainView: true);
+                        var mainView = await _viewRender.RenderAsync<AlfaDesignViewModel>("~/Views/Shared/AlfaDesignView.cshtml", model: (AlfaDesignViewModel)responsePart, partial: false);
                        
                         AlfaHtmlBlockClientModel mainViewHtmlBlock = new AlfaHtmlBlockClientModel() { inserttype = "inner", sourceid = "page_root", content = mainView };
                         respClientModel.AddHtml(mainViewHtmlBlock);
