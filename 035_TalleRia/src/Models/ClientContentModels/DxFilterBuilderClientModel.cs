@@ -3,7 +3,8 @@ using System.Collections.Generic;
 namespace TalleRia.Models.ClientContentModels
 {
     /// <summary>
-    /// Model for the DevExtreme filter builder.
+    /// Model for the DevExtreme filter builder: the fields a filter can be made of and the filter
+    /// itself.
     /// </summary>
     public class DxFilterBuilderClientModel
     {
@@ -11,5 +12,9 @@ namespace TalleRia.Models.ClientContentModels
         /// Extra HTML attributes for the element.
         /// </summary>
         public Dictionary<string, string> ElementAttr { get; set; }
+
+        public IList<DxFilterBuilderFieldClientModel> Fields { get; set; }
+
+        public System.Collections.IList Value { get; set; }
     }
 }
