@@ -13,7 +13,6 @@ using Microsoft.Extensions.FileProviders;
 using ZalvaLix.Support;
 using Microsoft.AspNetCore.StaticFiles;
 using MibeNor.ResourceProviders;
-using ZalvaLix.Exceptions;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.Rewrite;
 using Microsoft.Extensions.Options;
