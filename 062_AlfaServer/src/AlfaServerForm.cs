@@ -1060,7 +1060,10 @@ namespace AlfaServer
             SplashScreen.Image = AlfaEmbeddedResources.GetEmbeddedResourceAsImage(assembly,
                 "AlfaServer.Resources.BriritorServer.png");
             this.SuspendLayout();
-            this.Controls.Add(SplashScreen);
+            // The splash covers the tabs, in front of them; added to the window itself it stood
+            // behind the tool strip container (or, under Mono, over the menu as well).
+            this._toolStripContainer1.ContentPanel.Controls.Add(SplashScreen);
+            SplashScreen.BringToFront();
             this.ResumeLayout(true);
         }
 

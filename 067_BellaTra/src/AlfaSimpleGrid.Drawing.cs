@@ -35,6 +35,9 @@ namespace BellaTra
 			if (bAll)
 				clipRect = ClientRectangle;
 
+			if (bDrawGridFirst)
+				DrawGridLines(graph, clipRect);
+
 			GridSegment vSeg = new GridSegment(0, 0);
 			VisibleElementsIterator vIt = new VisibleElementsIterator(vertDim);
 			int vOff;
@@ -58,7 +61,8 @@ namespace BellaTra
 				}
 			}
 
-			DrawGridLines(graph, clipRect);
+			if (!bDrawGridFirst)
+				DrawGridLines(graph, clipRect);
 
 			for (int i = 0; i < mergedRegions.Count; i++)
 			{
@@ -95,8 +99,15 @@ namespace BellaTra
 				c = vertDim.HighlightingColor;
 			if (horDim.Highlighting != GridHighlighting.None && (cell.Col % 2 == (horDim.Highlighting == GridHighlighting.Even ? 0 : 1)))
 				c = horDim.HighlightingColor;
-			if (IsRowSelected(cell.Row) || horDim.IsSelected(cell.Col))
+			bool bSelected = IsRowSelected(cell.Row) || horDim.IsSelected(cell.Col);
+			if (bSelected)
 				c = selBgColor;
+			if (cell == focusCell)
+			{
+				Color fc = bSelected ? focusCellSelColor : focusCellColor;
+				if (!fc.IsEmpty)
+					c = fc;
+			}
 			if (c != BackColor)
 				using (SolidBrush b = new SolidBrush(c))
 					graph.FillRectangle(b, cellRect);
@@ -232,6 +243,8 @@ namespace BellaTra
 		}
 		private Rectangle ClipToCell(GridCell cell, Rectangle rc)
 		{
+			if (!bClipCells)
+				return rc;
 			Rectangle crc = GetCellRect(cell);
 			return crc.IsEmpty ? rc : Rectangle.Intersect(rc, crc);
 		}

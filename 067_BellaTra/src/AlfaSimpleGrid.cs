@@ -25,6 +25,10 @@ namespace BellaTra
 		protected Color textColor = SystemColors.WindowText;
 		protected Color selBgColor = SystemColors.Highlight;
 		protected Color selForeColor = SystemColors.HighlightText;
+		protected Color focusCellColor = Color.Empty;
+		protected Color focusCellSelColor = Color.Empty;
+		protected bool bClipCells = true;
+		protected bool bDrawGridFirst = false;
 		protected int updateCount;
 		protected int dragStart;
 		protected int resizedEl = -1;
@@ -93,6 +97,11 @@ namespace BellaTra
 			get { return horDim.FocusInFrozen; }
 			set { horDim.FocusInFrozen = value; }
 		}
+		public bool FocusInFrozenRows
+		{
+			get { return vertDim.FocusInFrozen; }
+			set { vertDim.FocusInFrozen = value; }
+		}
 		public int DefColWidth
 		{
 			get { return horDim.DefLength; }
@@ -157,6 +166,29 @@ namespace BellaTra
 		{
 			get { return selForeColor; }
 			set { selForeColor = value; }
+		}
+		// background of the focus cell, and of the focus cell in a selected row; Empty: none
+		public Color FocusCellColor
+		{
+			get { return focusCellColor; }
+			set { focusCellColor = value; }
+		}
+		public Color FocusCellSelColor
+		{
+			get { return focusCellSelColor; }
+			set { focusCellSelColor = value; }
+		}
+		// whether the text of a cell is cut at the cell's border
+		public bool ClipCells
+		{
+			get { return bClipCells; }
+			set { bClipCells = value; }
+		}
+		// whether the grid lines are drawn before (under) the cells instead of over them
+		public bool DrawGridFirst
+		{
+			get { return bDrawGridFirst; }
+			set { bDrawGridFirst = value; }
 		}
 		public GridHeaderType ColHeaderType
 		{

@@ -3126,7 +3126,7 @@ namespace BellaTra
                 allClasses.Sort();
 			}
 
-            AlfaObjSelectComboExDlg dlg = new AlfaObjSelectComboExDlg();
+            AlfaObjSelectComboDlg dlg = new AlfaObjSelectComboDlg();
             dlg.Text = AlfaCore.Tr.Translate("Select Class");
             dlg.Items = allClasses;
             DialogResult res = dlg.ShowDialog();
