@@ -144,7 +144,7 @@ namespace ZalraNo {
             this.connectBtn.StringAlignment=System.Drawing.StringAlignment.Center;
             this.connectBtn.TabIndex=2;
             this.connectBtn.Text="OK";
-            this.connectBtn.Type=BellaTra.AlfaButtonControlType.NormalType;
+            this.connectBtn.Type=BellaTra.AlfaButtonControlType.Simple;
             this.connectBtn.UserData=null;
             this.connectBtn.UseVisualStyleBackColor=false;
             this.connectBtn.Click+=new System.EventHandler(this.OnConnectBtnClick);
@@ -168,7 +168,7 @@ namespace ZalraNo {
             this.cancelBtn.StringAlignment=System.Drawing.StringAlignment.Center;
             this.cancelBtn.TabIndex=3;
             this.cancelBtn.Text="Cancel";
-            this.cancelBtn.Type=BellaTra.AlfaButtonControlType.NormalType;
+            this.cancelBtn.Type=BellaTra.AlfaButtonControlType.Simple;
             this.cancelBtn.UserData=null;
             this.cancelBtn.UseVisualStyleBackColor=false;
             // 
