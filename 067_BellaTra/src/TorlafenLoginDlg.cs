@@ -363,8 +363,9 @@ public class AlfaLoginDlg : Form
 		}
 		else
 		{
-			// Relies on CompleteBeforeShow having filled the list and selected the first alias.
-			AlfaMSAlias tmpAlias = mng.Aliases[alias.SelectedIndex];
+			// CompleteBeforeShow selected the first alias; with none there is no selection and the
+			// warning below follows.
+			AlfaMSAlias tmpAlias = alias.SelectedIndex >= 0 ? mng.Aliases[alias.SelectedIndex] : null;
 			if (tmpAlias == null || !tmpAlias.ServerOptions.EnableForgotPass)
 			{
 				this.lblForgotPass.Visible = false;
