@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using BellaTra;
@@ -6,24 +7,26 @@ using Xunit;
 namespace DesktopParts.Tests
 {
     /// <summary>
-    /// 067: every window with a grid builds an AlfaGrid, whose InitializeComponent reads its three
-    /// image lists from the part's resources and names their images by index.
+    /// 067: every window with a grid builds an AlfaGrid or an AlfaDataSetBrowserGrid, whose
+    /// InitializeComponent reads its image lists from the part's resources and names or draws
+    /// their images by index.
     /// </summary>
     public class GridResourcesTests
     {
         [Theory]
-        [InlineData("imageList.ImageStream", 10)]
-        [InlineData("sortImageList.ImageStream", 2)]
-        [InlineData("headerImages.ImageStream", 2)]
-        public void TheGridsImageListsLoadWithTheImagesTheDesignerNames(string key, int named)
+        [InlineData(typeof(AlfaGrid), "imageList.ImageStream", 10)]
+        [InlineData(typeof(AlfaGrid), "sortImageList.ImageStream", 2)]
+        [InlineData(typeof(AlfaGrid), "headerImages.ImageStream", 2)]
+        [InlineData(typeof(AlfaDataSetBrowserGrid), "imageList.ImageStream", 4)]
+        public void TheGridsImageListsLoadWithTheImagesTheGridUses(Type grid, string key, int used)
         {
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(AlfaGrid));
+            ComponentResourceManager resources = new ComponentResourceManager(grid);
             ImageList list = new ImageList();
 
             list.ImageStream = (ImageListStreamer)resources.GetObject(key);
 
-            Assert.True(list.Images.Count >= named, key + " holds " + list.Images.Count + " images");
-            list.Images.SetKeyName(named - 1, "last");
+            Assert.True(list.Images.Count >= used, key + " holds " + list.Images.Count + " images");
+            list.Images.SetKeyName(used - 1, "last");
         }
     }
 }
