@@ -2,7 +2,6 @@ using System.Text;
 using QuanoLix;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Primitives;
-using static QuanoLix.LogSubjects;
 
 namespace TalriVio;
 
@@ -22,7 +21,7 @@ public class RESTAPIHelper
         requestHeaderss.Remove("Authorization");
         foreach (var header in requestHeaderss)
             info.AppendLine($"{header.Key}:{header.Value}");
-        LogHelper.WriteDebug(RESTAPI, info.ToString());
+        LogHelper.WriteDebug(LogSubjects.REST, info.ToString());
         // All work above is synchronous; this await only satisfies the async Task signature.
         await Task.CompletedTask;
     }
@@ -35,7 +34,7 @@ public class RESTAPIHelper
         foreach (var header in context.Response.Headers)
             info.AppendLine($"{header.Key}:{header.Value}");
         info.AppendLine($"Status:{context.Response.StatusCode}");
-        LogHelper.WriteDebug(RESTAPI, info.ToString());
+        LogHelper.WriteDebug(LogSubjects.REST, info.ToString());
         await Task.CompletedTask;
     }
 }

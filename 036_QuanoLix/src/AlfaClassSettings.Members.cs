@@ -179,6 +179,7 @@ namespace QuanoLix
 			Searchable = aSource.Searchable;
 			HideEditButtonInGDVConfig = aSource.HideEditButtonInGDVConfig;
 			AllowWriteByRestApi = aSource.AllowWriteByRestApi;
+			AllowReadByRestApi = aSource.AllowReadByRestApi;
 
 			NewObjectButtonView = aSource.NewObjectButtonView;
 			SuppressProfile = aSource.SuppressProfile;

@@ -79,6 +79,7 @@ namespace QuanoLix
 		public bool Searchable { get; set; } = true;
 		public bool HideEditButtonInGDVConfig { get; set; }
 		public bool AllowWriteByRestApi { get; set; }
+		public bool AllowReadByRestApi { get; set; }
 
 		public IxviDexInfo TechInfo
 		{

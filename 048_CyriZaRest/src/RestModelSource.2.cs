@@ -1,36 +1,15 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.ModelInterface;
 using PrideRen;
 using AlfaCore.Rest;
 using Newtonsoft.Json.Linq;
 using String = System.String;
-using AlfaCore.DataSource;
 using System.IO;
 using System;
 using System.Reflection;
-using QuanoLix.Tools;
-using AlfaCore.Contract;
-using AlfaCore.Temporalization;
 using AlfaCore.Rest.v2;
-using Alfa.CloudApi.CleanArchitecture.UseCases.InstantViewReConstruction;
-using QuanoLix.RelationalDataConsistency;
 using MibeNor;
-using MibeNor.DTOs;
-using MibeNor.ViewModels;
-using AlfaCore.ModelInterface.Inbox;
-using AlfaFoundation.Settings;
-using AlfaFoundation.Util;
-using PrideRen.DataSource;
-using PrideRen.ModelInterface;
-using MibeNor.Converter;
-using MibeNor.Events;
-using MibeNor.ViewModels.Views;
-using MibeNor.ViewModels.ToolbarModel.TemporalToolbar.DialogModels;
-using AlfaCore.ModelInterface.Common;
-using PrideRen.io;
 using System.Windows;
-using PrideRen.Security;
 
 namespace CyriZa.Rest
 {

@@ -256,7 +256,7 @@ namespace TalriVio.Code
                 _workingAlfaModelSource.UserManager.ModelSource.AlfaProduct = AlfaProducts.ProductManagerZenviRex;
             }
 
-            AlfaRunTimeEnv.LicenseManager.LoginUser(alfaUser);
+            AlfaRunTimeEnv.LicenseManager.LoginUser(_workingAlfaModelSource, alfaUser);
         }
 
         protected virtual void Dispose(bool disposing)

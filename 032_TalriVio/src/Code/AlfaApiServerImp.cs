@@ -3,22 +3,16 @@ using System;
 using System.Text.Json;
 using System.Threading.Tasks;
 using AlfaCore;
-using AlfaCore.Auth;
 using PrideRen;
 using QuanoLix;
 using TalriVio;
-using AlfaCore.Evaluation;
-using AlfaCore.Misc;
 using Microsoft.Extensions.Logging;
-using AlfaCore.SolutionOptions;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Primitives;
 using AlfaCore.Extensions;
-using ITPlanSolution.aspitplan;
 using System.Timers;
 
 using Timer = System.Timers.Timer;
-using ITPlanSolution.Extensions;
 using MibeNor.Model.Configuration;
 using AlfaCore.DataWorkbench;
 using AlfaCore.DataQualityRules;
@@ -179,7 +173,7 @@ namespace TalriVio.Code
                     _mainMs.ViewManager.EnumerateObjects();
 
                     bool withAppProperties = true;
-                    _productInfo = _mainMs.EnvOptions.ProductInfo.GetProductFullVersionText(_mainMs, withAppProperties);
+                    _productInfo = _mainMs.EnvOptions.ProductInfo.GetProductFullVersionText(_mainMs, withAppProperties, true);
 
                     _mainMs.EventManager.CheckTerminatedEvents();
                     if (anAlias.LogConfig.IsEnabled(LogSubjects.MonitoringEvents))
@@ -188,7 +182,7 @@ namespace TalriVio.Code
                         {
                             // Failure to register the cyclic monitoring event is only logged and
                             // does not stop start-up.
-                            _mainMs.EventManager.RegisterEvent("MonitoringEventCyclic", AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty, null, "", new DateTime(), 0, false, Events.EventTriggerTypes.Cyclic);
+                            _mainMs.EventManager.RegisterEvent("MonitoringEventCyclic", AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty, null, "", new DateTime(), 0, false, AlfaCore.Events.EventTriggerTypes.Cyclic);
                         }
                         catch (Exception ex)
                         {
@@ -200,7 +194,7 @@ namespace TalriVio.Code
                     // callers may see ready while those steps are still in progress.
                     SetReadyState(true);
                    
-                    _mainMs.AlfaProduct = AlfaProducts.BRIRITOR; // for Init AlfaLicenceManager
+                    _mainMs.AlfaProduct = AlfaProducts.REST_API; // for Init AlfaLicenceManager
                     LogHelper.WriteDebug(LogSubjects.Performance, "Initialize FenlaNex");
                     SolutionOptionsManager.Reset();
                     GenericAttributeClassConfigurationManager.Reset();
@@ -258,9 +252,9 @@ namespace TalriVio.Code
             db.IsDatabaseCompatibilityCheckRequired = true;
             db.IsDatabaseLockCheckRequired = true;
 
-            db.OpenBriritorConnection(forceUpgrade: false);
+            db.OpenBriritorConnection(false);
 
-            var ms = new AlfaModelSource(sessionMS: true) { Alias = anAlias, CheckProductVersion = CheckProductVersion, ServiceProvider = _serviceProvider };
+            var ms = new AlfaModelSource(true) { Alias = anAlias, CheckProductVersion = CheckProductVersion, ServiceProvider = _serviceProvider };
             ms.Start(db, true);
             ms.MandateManager.Init();
             return ms;
@@ -294,7 +288,7 @@ namespace TalriVio.Code
                     ms = CreateLocalModelSource(anAlias);
                     Tr.InitRuntimeTranslation(ms);
                     Tr.InitDesignTemplatesRuntimeTranslation(ms);
-                    _mainMs.AlfaProduct = AlfaProducts.BRIRITOR; // for Init AlfaLicenceManage
+                    _mainMs.AlfaProduct = AlfaProducts.REST_API; // for Init AlfaLicenceManage
                     AlfaRunTimeEnv.InitFenlaNex(ms);
                     ms.SetDefaultCulture();
                     AlfaRunTimeEnv.ModelSource = ms;

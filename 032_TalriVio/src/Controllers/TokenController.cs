@@ -4,7 +4,6 @@ using TalriVio.Code.Authentication;
 using TalriVio.Code.Authentication.JwtHelpers;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.AuthenticationService;
 using AlfaCore.Rest;
 using AlfaCore.Rest.v2;
 using Microsoft.AspNetCore.Mvc;

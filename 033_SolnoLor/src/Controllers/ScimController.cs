@@ -9,6 +9,7 @@ using System.Web;
 using System.Web.Http;
 using SolnoLor.Code;
 using SolnoLor.Code.SCIM;
+using TalriVio.Models.Scim;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.Rest;

@@ -35,6 +35,22 @@ namespace AlfaCore
     public string DebugImportZipFile { get; set; } = "";
 
     /// <summary>
+    /// A REST import of a scheme that loads import data must bring its source with the call: the
+    /// import file it names, files uploaded with it, or the folder the call unpacked them into.
+    /// </summary>
+    public static void CheckRequestSourceContent(AlfaCore.Rest.v2.RestAdifImportRequest aRequest, IAlfaContext aCntx, string anImportDir)
+    {
+      ADIF_ImportScheme scheme = ADIF_SchemeManager.ReadScheme(aCntx, aRequest.Scheme) as ADIF_ImportScheme;
+      if (scheme == null || !scheme.ImportDataRequired)
+        return;
+      if (!string.IsNullOrWhiteSpace(aRequest.ImportFileName) || aRequest.UploadFiles.Count > 0)
+        return;
+      if (!string.IsNullOrWhiteSpace(anImportDir) && Directory.Exists(anImportDir))
+        return;
+      throw new AlfaSystemException(string.Format(Tr.Translate("The ADIF scheme {0} imports data, but the service call names no import file."), aRequest.Scheme));
+    }
+
+    /// <summary>
     /// A process-wide increasing number, used to make names unique (e.g. temp table indexes).
     /// </summary>
     public static int GetNextKeyCounter()

@@ -87,6 +87,10 @@ namespace AlfaCore
         alfa4Presentation = 11,
         Builder = 12,
         AlfaWEB = 13,
+        /// <summary>
+        /// The product manager (ZenviRex) calling the SCIM end points of the web API.
+        /// </summary>
+        ProductManagerZenviRex = 14,
     }
 
     /// <summary>

@@ -167,6 +167,44 @@ namespace AlfaCore
         }
 
         /// <summary>
+        /// Reads the usage entries of every report whose owner is the user, the profile or one of
+        /// the user's groups: what the REST API checks before it runs a report for that user.
+        /// </summary>
+        public static AlfaReportUsageArray ReadUsageForUser(IAlfaContext context, AlfaReference aUserRef, AlfaReference aProfileRef, AlfaRefArray aUserGroups)
+        {
+            AlfaReportUsageArray result = new AlfaReportUsageArray();
+            AlfaModelSource aMS = context.ModelSource;
+            if (aMS == null || aMS.FindClassByName(AlfaReportUsage.CLASS_REPORTUSAGE) == null)
+                return result;
+
+            var owners = new System.Collections.Generic.List<string>();
+            if (!AlfaReference.IsNullOrEmpty(aUserRef))
+                owners.Add("(OWNER CONTAINS " + aUserRef.ToSqlString() + ")");
+            if (!AlfaReference.IsNullOrEmpty(aProfileRef))
+                owners.Add("(OWNER CONTAINS " + aProfileRef.ToSqlString() + ")");
+            for (int i = 0; aUserGroups != null && i < aUserGroups.Count; i++)
+                owners.Add("(OWNER CONTAINS " + aUserGroups[i].ToSqlString() + ")");
+            if (owners.Count == 0)
+                return result;
+
+            AlfaSql sql = new AlfaSql(AlfaReportUsage.CLASS_REPORTUSAGE, "OWNER,REPORT,TYPE");
+            sql.Where = string.Join(" OR ", owners);
+            AlfaDataSet ds = aMS.GetDataSet(sql);
+            for (int i = 0; i < ds.Count; i++)
+            {
+                AlfaReportUsage usage = new AlfaReportUsage();
+                usage.Reference = ds[i].Reference;
+                usage.Owner = ds.GetReference(i, "OWNER") ?? AlfaReference.Empty;
+                usage.Report = ds.GetReference(i, "REPORT") ?? AlfaReference.Empty;
+                AlfaReportUsage.Types aType;
+                if (Enum.TryParse(ds.GetString(i, "TYPE", false), true, out aType))
+                    usage.Type = aType;
+                result.Add(usage);
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Reads the reports that take part in the DataWorkbench: those whose DataWorkbench
         /// accessibility is configured (access granted or denied).
         /// </summary>

@@ -46,6 +46,7 @@ namespace AlfaCore
         protected bool bAutoDelete = false;
         protected bool bAutoStart = false;
         protected bool bManualStart = true;
+        protected bool bApplicableForApi;
         protected string baseObjectsSql = "";
         protected string sourceObjectsSql = "";
         protected string captionForNew = "";
@@ -245,6 +246,15 @@ namespace AlfaCore
         {
             get { return bManualStart; }
             set { bManualStart = value; }
+        }
+
+        /// <summary>
+        /// The workflow may be started through the REST API (the designer's "Applicable for REST API").
+        /// </summary>
+        public bool ApplicableForApi
+        {
+            get { return bApplicableForApi; }
+            set { bApplicableForApi = value; }
         }
 
         public string BaseObjectsSql
@@ -585,6 +595,7 @@ namespace AlfaCore
                     case "AutoDelete": bAutoDelete = XmlConvert.ToBoolean(val); break;
                     case "AutomaticalStart": bAutoStart = XmlConvert.ToBoolean(val); break;
                     case "ManualStart": bManualStart = XmlConvert.ToBoolean(val); break;
+                    case "ApplicableForApi": bApplicableForApi = XmlConvert.ToBoolean(val); break;
                     case "BaseObjectsSql": baseObjectsSql = val; break;
                     case "SourceObjectsSql": sourceObjectsSql = val; break;
                     case "CaptionForNewObject": captionForNew = val; break;
@@ -671,6 +682,7 @@ namespace AlfaCore
             writer.WriteAttributeString("AutoDelete", XmlConvert.ToString(bAutoDelete));
             writer.WriteAttributeString("AutomaticalStart", XmlConvert.ToString(bAutoStart));
             writer.WriteAttributeString("ManualStart", XmlConvert.ToString(bManualStart));
+            writer.WriteAttributeString("ApplicableForApi", XmlConvert.ToString(bApplicableForApi));
             writer.WriteAttributeString("BaseObjectsSql", baseObjectsSql);
             writer.WriteAttributeString("SourceObjectsSql", sourceObjectsSql);
             writer.WriteAttributeString("CaptionForNewObject", captionForNew);

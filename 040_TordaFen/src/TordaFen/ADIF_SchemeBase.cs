@@ -101,6 +101,9 @@ namespace AlfaCore
 
     public bool ApplicableForApi { get; set; }
 
+    /// <summary>Estimated execution time in minutes (the designer's "Estimated Execution Time"), told to REST callers.</summary>
+    public int EstimatedExecutionTime { get; set; }
+
     public TaskPriorityLevel Priority { get; set; } = TaskPriorityLevel.AveragePriority;
 
     public bool ExclusiveDbAccess { get; set; }
@@ -150,6 +153,8 @@ namespace AlfaCore
       writer.WriteAttributeString ("Accessibility", accessibility.ToString ());
       writer.WriteAttributeString ("Visibility", visibility.ToString ());
       writer.WriteAttributeString ("ApplicableForApi", XmlConvert.ToString (ApplicableForApi));
+      if (EstimatedExecutionTime != 0)
+        writer.WriteAttributeString ("EstimatedExecutionTime", XmlConvert.ToString (EstimatedExecutionTime));
       writer.WriteAttributeString ("Priority", Priority.ToString ());
       writer.WriteAttributeString ("ExclusiveDbAccess", XmlConvert.ToString (ExclusiveDbAccess));
       if (!string.IsNullOrEmpty (ExecutionInstructions))
@@ -172,6 +177,8 @@ namespace AlfaCore
       if (!Enum.TryParse<Visibility> (reader.GetAttribute ("Visibility"), true, out visibility))
         visibility = Visibility.All;
       ApplicableForApi = ReadBool (reader, "ApplicableForApi", false);
+      int estimated;
+      EstimatedExecutionTime = int.TryParse (reader.GetAttribute ("EstimatedExecutionTime"), out estimated) ? estimated : 0;
       TaskPriorityLevel priority;
       Priority = Enum.TryParse<TaskPriorityLevel> (reader.GetAttribute ("Priority"), true, out priority)
                    ? priority : TaskPriorityLevel.AveragePriority;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
+using TalriVio.Models.Scim;
 
 namespace SolnoLor.Code.SCIM
 {

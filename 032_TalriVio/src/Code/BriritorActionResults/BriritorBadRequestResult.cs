@@ -17,7 +17,7 @@ public class BriritorBadRequestResult : IActionResult
         var response = context.HttpContext.Response;
         response.ContentType = "application/json";
         response.StatusCode = 400;
-        var bodyJson = AlfaJsonUtils.SerializeObject(_messageObject, indent:false, camelCaseNames:false);
+        var bodyJson = AlfaJsonUtils.SerializeObject(_messageObject, false, false);
         var resBodyBytes = System.Text.Encoding.UTF8.GetBytes(bodyJson);
         await response.Body.WriteAsync(resBodyBytes, 0, resBodyBytes.Length).ConfigureAwait(false);
     }

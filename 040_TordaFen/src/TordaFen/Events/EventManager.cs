@@ -750,6 +750,26 @@ namespace AlfaCore.Events
         }
 
         /// <summary>
+        /// Ends an event whose task reported back (the REST event callback): its state, callback
+        /// state and messages as the status says, and its completion time.
+        /// </summary>
+        public void FinishEvent(Event ev, EventExecStatus status)
+        {
+            if (ev == null || status == null)
+                return;
+            ev.State = status.State;
+            UpdateEventRow(ev.Reference, inst =>
+            {
+                inst.PutValue(EventCommon.EVPROP_STATE, status.State.ToString());
+                inst.PutValue(EventCommon.EVPROP_CALLBACKSTATE, status.CallbackState.ToString());
+                inst.PutValue(EventCommon.EVPROP_CALLBACKMESSAGE, status.CallbackMessage ?? "");
+                if (!string.IsNullOrEmpty(status.Message))
+                    inst.PutValue(EventCommon.EVPROP_MESSAGE, status.Message);
+                inst.PutValue(EventCommon.EVPROP_COMPLETIONTIME, DateTime.Now);
+            });
+        }
+
+        /// <summary>
         /// Writes the event's state after solving and marks it as dealt with, so that it is not
         /// offered to the solver again. A non-empty message replaces the stored one; a solved event
         /// gets its completion time.

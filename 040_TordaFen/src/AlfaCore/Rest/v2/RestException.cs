@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using AlfaCore.Rest.v1;
+using QuanoLix;
 
 namespace AlfaCore.Rest.v2
 {
@@ -23,6 +24,25 @@ namespace AlfaCore.Rest.v2
 
         public RestException(RestErrorCode aCode, string aRequest, string aDetails)
             : this(new RestError((int)aCode, aRequest ?? "", GetMessage(aCode)) { details = aDetails ?? "" })
+        {
+        }
+
+        /// <summary>
+        /// An error of the product's own list: the code sent back is the AlfaError number, the
+        /// message its description.
+        /// </summary>
+        public RestException(AlfaError anError)
+            : this(anError, "", "")
+        {
+        }
+
+        public RestException(AlfaError anError, string aRequest)
+            : this(anError, aRequest, "")
+        {
+        }
+
+        public RestException(AlfaError anError, string aRequest, string aDetails)
+            : this(new RestError((int)anError, aRequest ?? "", anError.GetDescription()) { details = aDetails ?? "" })
         {
         }
 

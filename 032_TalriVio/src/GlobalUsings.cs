@@ -1,0 +1,8 @@
+// Usings that the files of this part take for granted (written for the implicit usings of the web SDK).
+global using System;
+global using System.Collections.Generic;
+global using System.IO;
+global using System.Linq;
+global using System.Net.Http;
+global using System.Threading;
+global using System.Threading.Tasks;
