@@ -1,14 +1,3 @@
-using Briritor.SCIM;
-using Briritor.SCIM.Connecting;
-using Briritor.SCIM.Service.Code.Config;
-using Briritor.SCIM.Service.Code.Db;
-using Briritor.SCIM.Service.Code.Db.Dto;
-using Briritor.SCIM.Sync;
-using Microsoft.Extensions.DependencyInjection;
-using NLog;
-using Quartz;
-using Quartz.Impl.Matchers;
-
 namespace Briritor.SCIM.Service.Code.HostedServices.ScimSynchronisationService
 {
     /// <summary>
