@@ -1,4 +1,3 @@
-using Briritor.Extensions.Helpers.Classes;
 using Newtonsoft.Json;
 using System;
 

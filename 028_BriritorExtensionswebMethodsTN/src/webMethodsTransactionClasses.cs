@@ -1,4 +1,3 @@
-using Briritor.Extensions.Helpers.Classes;
 using System.Collections.Generic;
 #pragma warning disable IDE1006 // Naming Styles
 

@@ -1,7 +1,6 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Cool;
 using ITPlanSolution;
 
 namespace Briritor.CustomCode.IXVIVAN;

@@ -2,7 +2,6 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.Extensions;
 using Briritor.Extensions.Helpers;
-using Briritor.Extensions.Helpers.Utilities;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -109,6 +109,9 @@ namespace AlfaCore
 
     public string Assistant { get; set; } = "";
 
+    /// <summary>How the scheme shows in the user interface (job lists, assistants).</summary>
+    public AlfaUIBehaviourTypes AlfaUIBehaviour { get; set; } = AlfaUIBehaviourTypes.Default;
+
     public DefaultEditorType AssistantEditorType
     {
       get { return DefaultEditorType.RichText; }
@@ -156,6 +159,7 @@ namespace AlfaCore
         writer.WriteAttributeString ("ExecutionInstructions", ExecutionInstructions);
       if (!string.IsNullOrEmpty (Assistant))
         writer.WriteAttributeString ("Assistant", Assistant);
+      writer.WriteAttributeString ("AlfaUIBehaviour", AlfaUIBehaviour.ToString ());
     }
 
     /// <summary>
@@ -178,6 +182,9 @@ namespace AlfaCore
       ExclusiveDbAccess = ReadBool (reader, "ExclusiveDbAccess", false);
       ExecutionInstructions = reader.GetAttribute ("ExecutionInstructions") ?? "";
       Assistant = reader.GetAttribute ("Assistant") ?? "";
+      AlfaUIBehaviourTypes uiBehaviour;
+      AlfaUIBehaviour = Enum.TryParse<AlfaUIBehaviourTypes> (reader.GetAttribute ("AlfaUIBehaviour"), true, out uiBehaviour)
+                          ? uiBehaviour : AlfaUIBehaviourTypes.Default;
     }
 
     private static bool ReadBool (XmlReader reader, string anAttrName, bool bDefault)
