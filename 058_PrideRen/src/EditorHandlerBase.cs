@@ -10,7 +10,7 @@ namespace PrideRen
 	{
 		protected List<string> lstDisplayMessages = new List<string>();
 
-		protected void ShowProcessingMessage(string aControl, string aMessage, IAlfaView aView, MessageType msgType)
+		protected void ShowProcessingMessage(string aControl, string aMessage, IAlfaView aView, MessageType msgType = MessageType.Warning)
 		{
 			AlfaControl oControl = (AlfaControl)aView.FindControl(aControl);
 			if (oControl == null)

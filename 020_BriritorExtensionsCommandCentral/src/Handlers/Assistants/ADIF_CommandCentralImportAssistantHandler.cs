@@ -97,7 +97,7 @@ namespace Briritor.Extensions.CommandCentralDataImport.Handlers.Assistants
             // collected in unsetVars and passed on to ImportConfig.
             var xmlObject = CommonUtils.GetXmlObject(Cntx, CommandCentralConfig);
             var unsetVars = new List<string>();
-            var config = Cntx.ModelSource.ApplyServerVarsToXmlObject(xmlObject, unsetVars);
+            var config = AlfaUtils.ApplyServerVarsToXmlObject(Cntx.ModelSource, xmlObject, unsetVars);
             return new ImportConfig(config, unsetVars);
         }
 
