@@ -1,0 +1,8 @@
+namespace Briritor.Extensions.CumulocityDataGetter.Model
+{
+    public class JGroup
+    {
+        public string id { get; set; }
+        public string name { get; set; }
+    }
+}

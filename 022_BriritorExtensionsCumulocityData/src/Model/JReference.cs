@@ -1,0 +1,7 @@
+namespace Briritor.Extensions.CumulocityDataGetter.Model
+{
+    public class JReference
+    {
+        public JManagedObject managedObject { get; set; }
+    }
+}
