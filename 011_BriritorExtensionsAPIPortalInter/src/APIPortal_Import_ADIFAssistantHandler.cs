@@ -84,7 +84,7 @@ namespace Briritor.Extensions.APIPortalInterface
                 _translators = _connectionName + "." + _lsDataConNames;
 
                 var config = APIPortalConfig.GetConfig(Cntx, _translators);
-                var _selectedDataConNames = _lsDataConNames.Split(",");
+                var _selectedDataConNames = _lsDataConNames.Split(',');
                 // Collects the import types of the selected data connections; template entries are
                 // kept only when their ExecutionInstructions match one of these types.
                 string[] _selectedValidationTrans = config.CurrentDataConnection.DataImport.DataConnectivityInfo.DataConnection.Where(dc => _selectedDataConNames.Contains(dc.Name))?.SelectMany(dc => dc.Import).ToList().Select(lsImp => lsImp.Type).ToArray();

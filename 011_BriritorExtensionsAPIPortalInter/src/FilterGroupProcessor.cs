@@ -23,7 +23,7 @@ namespace Briritor.Extensions.APIPortalInterface
             {
                 SearchContext oSrcCntx = new SearchContext();
                 oSrcCntx.Condition = oFilterGrp.Condition;
-                oSrcCntx.Scope = new();
+                oSrcCntx.Scope = new List<SearchField>();
                 var iFilters = new List<string> { item };
                 if (item.Contains("&"))
                 {

@@ -118,13 +118,13 @@ namespace Briritor.Extensions.APIPortalInterface
                                     // matching none of the four checks leaves MethodType unset. An
                                     // empty endpoint list throws here.
                                     if (opm.endPointList[0].type.Equals("SOAP11", StringComparison.OrdinalIgnoreCase))
-                                        opMethod.MethodType = SOAPOperationType.SOAP11.ToString();
+                                        opMethod.MethodType = SOAPOperationType.SOAP.ToString();
                                     if (opm.endPointList[0].type.Equals("SOAP12", StringComparison.OrdinalIgnoreCase))
                                         opMethod.MethodType = SOAPOperationType.SOAP12.ToString();
                                     if (opm.endPointList[0].type.Equals("POST", StringComparison.OrdinalIgnoreCase))
-                                        opMethod.MethodType = SOAPOperationType.POST.ToString();
+                                        opMethod.MethodType = SOAPOperationType.HTTPPOST.ToString();
                                     if (opm.endPointList[0].type.Equals("GET", StringComparison.OrdinalIgnoreCase))
-                                        opMethod.MethodType = SOAPOperationType.GET.ToString();
+                                        opMethod.MethodType = SOAPOperationType.HTTPGET.ToString();
                                     operationMethod.Add(opMethod);
 
                                     // Only the first SOAP message is read for input and output
@@ -204,16 +204,16 @@ namespace Briritor.Extensions.APIPortalInterface
                                     callMethodCounter++;
                                     // An HTTP method outside the five checked leaves MethodType
                                     // unset, and the fallback name then begins with an empty type.
-                                    if (op.httpMethod.Equals(RESTHTTPMethod.Get.ToString(), StringComparison.OrdinalIgnoreCase))
-                                        opMethod.MethodType = RESTHTTPMethod.Get.ToString();
-                                    else if (op.httpMethod.Equals(RESTHTTPMethod.Patch.ToString(), StringComparison.OrdinalIgnoreCase))
-                                        opMethod.MethodType = RESTHTTPMethod.Patch.ToString();
-                                    else if (op.httpMethod.Equals(RESTHTTPMethod.Delete.ToString(), StringComparison.OrdinalIgnoreCase))
-                                        opMethod.MethodType = RESTHTTPMethod.Delete.ToString();
-                                    else if (op.httpMethod.Equals(RESTHTTPMethod.Post.ToString(), StringComparison.OrdinalIgnoreCase))
-                                        opMethod.MethodType = RESTHTTPMethod.Post.ToString();
-                                    else if (op.httpMethod.Equals(RESTHTTPMethod.Put.ToString(), StringComparison.OrdinalIgnoreCase))
-                                        opMethod.MethodType = RESTHTTPMethod.Put.ToString();
+                                    if (op.httpMethod.Equals(RESTHTTPMethod.GET.ToString(), StringComparison.OrdinalIgnoreCase))
+                                        opMethod.MethodType = RESTHTTPMethod.GET.ToString();
+                                    else if (op.httpMethod.Equals(RESTHTTPMethod.PATCH.ToString(), StringComparison.OrdinalIgnoreCase))
+                                        opMethod.MethodType = RESTHTTPMethod.PATCH.ToString();
+                                    else if (op.httpMethod.Equals(RESTHTTPMethod.DELETE.ToString(), StringComparison.OrdinalIgnoreCase))
+                                        opMethod.MethodType = RESTHTTPMethod.DELETE.ToString();
+                                    else if (op.httpMethod.Equals(RESTHTTPMethod.POST.ToString(), StringComparison.OrdinalIgnoreCase))
+                                        opMethod.MethodType = RESTHTTPMethod.POST.ToString();
+                                    else if (op.httpMethod.Equals(RESTHTTPMethod.PUT.ToString(), StringComparison.OrdinalIgnoreCase))
+                                        opMethod.MethodType = RESTHTTPMethod.PUT.ToString();
 
 
                                     if (op.parameters != null)
