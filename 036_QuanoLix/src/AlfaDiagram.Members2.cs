@@ -1,7 +1,15 @@
 namespace QuanoLix
 {
-	public partial class AlfaDiagram
+	public partial class AlfaDiagram : IAlfaDesignLightInfo, IIxviDexInfo
 	{
+		/// <summary>
+		/// The diagram's accessibility for the meta-model merges (tag removal, workspaces): a
+		/// diagram users draw is public unless set otherwise.
+		/// </summary>
+		public AlfaAccessibility Accessibility { get; set; } = AlfaAccessibility.Public;
+
+		public Visibility Visibility { get; set; } = Visibility.Visible;
+
 		private AlfaReference treeNodeReference = AlfaReference.Empty;
 		private AlfaDiagramObjectArray deletedObjects = new AlfaDiagramObjectArray ();
 

@@ -2,7 +2,11 @@ using System;
 
 namespace QuanoLix
 {
-	public abstract partial class AlfaObjectDef
+	/// <summary>
+	/// A definition is a design-light object: its accessibility and visibility decide what the
+	/// designers and the meta-model merges may do with it.
+	/// </summary>
+	public abstract partial class AlfaObjectDef : IAlfaDesignLightInfo
 	{
 		/// <summary>
 		/// True when the definition is private: the design-light designer shows it locked.
@@ -10,6 +14,12 @@ namespace QuanoLix
 		public bool IsPrivate
 		{
 			get { return accessibility == AlfaAccessibility.Private; }
+		}
+
+		/// <summary>True when the definition is protected: a configuration may change it but not replace it.</summary>
+		public bool IsProtected
+		{
+			get { return accessibility == AlfaAccessibility.Protected; }
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Xml;
 
@@ -515,7 +516,7 @@ namespace ZendeLin
             // Remove objects
             if (updateInfo != null)
             {
-                AlfaMMUpdateObjectInfo[] objs = updateInfo.GetInfos();
+                AlfaMMUpdateObjectInfo[] objs = updateInfo.GetInfos().ToArray();
                 foreach (AlfaMMUpdateObjectInfo info in objs)
                 {
                     AlfaObjectDef def = null;

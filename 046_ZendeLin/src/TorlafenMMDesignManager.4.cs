@@ -4,7 +4,6 @@ using AlfaCore.Events;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static QuanoLix.AlfaDbConstants;
 
 namespace ZendeLin
 {
@@ -126,7 +125,7 @@ namespace ZendeLin
             if (updateInfo != null)
             {
                 //evaluare obiectele sterse in stand
-                AlfaMMUpdateObjectInfoArray metaObjectListAr = updateInfo.GetInfos("EventTemplate");
+                IEnumerable<AlfaMMUpdateObjectInfo> metaObjectListAr = updateInfo.GetInfos("EventTemplate");
                 foreach (AlfaMMUpdateObjectInfo objInfo in metaObjectListAr)
                 {
                     // Objects that the update info marks as Removed are deleted here. A system
@@ -242,7 +241,7 @@ namespace ZendeLin
             //evaluare obiectele sterse in stand
             if (objectInfoArray != null)
             {
-                AlfaMMUpdateObjectInfoArray metaObjectListAr = objectInfoArray.GetInfos("ADIFScheme");
+                IEnumerable<AlfaMMUpdateObjectInfo> metaObjectListAr = objectInfoArray.GetInfos("ADIFScheme");
                 foreach (AlfaMMUpdateObjectInfo objInfo in metaObjectListAr)
                 {
                     if (objInfo.Mode == AlfaMMUpdateObjectInfo.Modes.Removed)
@@ -335,7 +334,7 @@ namespace ZendeLin
             AlfaInstArray addedInsts = new AlfaInstArray();
 
             string queryText = "SELECT COUNT(1) TOTAL FROM ALFA_VOCABULARIES WHERE SOURCE = 'EXTENSIONS'";
-            AlfaModelDataSet dscAlfaVoc = ms.GetDataSetSql(queryText);
+            AlfaDataSet dscAlfaVoc = ms.GetDataSetSql(queryText);
             // SOURCE = 'EXTENSIONS' rows in TORLAFEN_VOCABULARIES act as the marker that this
             // migration already ran, so it only inserts when none exist; a partial earlier run
             // that wrote any such row prevents a rerun.

@@ -796,8 +796,6 @@ namespace ZendeLin
                     ContainsReports = true,
                     ContainsPublications = true,
                     ContainsWorkflows = true,
-                    ContainsEventTemplates = true,
-                    ContainsDbExtensions = true,
                     ContainsAPICultures = true,
                     ContainsReferenceData = true,
                     ContainsVocabularies = true

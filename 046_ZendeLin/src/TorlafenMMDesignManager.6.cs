@@ -131,7 +131,7 @@ namespace ZendeLin
                 if (anUpdateInfo.RemoveTags.Count > 0)
                 {
                     tracer.ReportBegin(30, string.Format(Tr.Translate("Removing Objects by Tags..."), anUpdateInfo.RemoveTags.ToCommaString()));
-                    RemoveByTags(null, anUpdateInfo.RemoveTags);
+                    RemoveByTags(null, anUpdateInfo.RemoveTags, true);
                 }
 
                 // When configuration is kept, it is snapshotted before the standard model is
@@ -328,7 +328,7 @@ namespace ZendeLin
                 if (anUpdateInfo.MetaModelInfo.ContainsEventTemplates)
                 {
                     tracer.ReportBegin(80, Tr.Translate("Merging Event Templates..."));
-                    MergeAEMFEventTemplates(newStndMM.EventManager.EventTemplates);
+                    MergeAEMFEventTemplates(newStndMM.EventManager.EventTemplates, true, true);
                     ms.EventManager.SaveIntoDatabase();
                     // Publication event templates that remain after the merge are not removed.
                     // Each one is reported as a warning.
@@ -387,10 +387,10 @@ namespace ZendeLin
                     if (newStndMM.ADIFSchemes != null && newStndMM.ADIFSchemes.Count > 0)
                     {
                         tracer.ReportBegin(90, Tr.Translate("Merging ADIF Schemes..."));
-                        ADIF_SchemeManager.MergeSchemesInDatabase(this.ms, newStndMM.ADIFSchemes); // try to merge the new schemes in the database
+                        ADIF_SchemeManager.MergeSchemesInDatabase(this.ms, newStndMM.ADIFSchemes, true); // try to merge the new schemes in the database
                         if (originalConfigMetaModel != null)
                         {
-                            MergeConfigADIFSchemes(originalConfigMetaModel.ADIFSchemes); // try to merge the config schemes in the database
+                            MergeConfigADIFSchemes(originalConfigMetaModel.ADIFSchemes, true); // try to merge the config schemes in the database
                         }
                         tracer.ReportEnd(95);
                     }

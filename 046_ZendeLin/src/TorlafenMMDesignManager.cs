@@ -59,7 +59,7 @@ namespace ZendeLin
             {
                 StackTrace s = new StackTrace();
 
-                throw new AlfaModelSourceException(AlfaModelSourceErrors.AMSNotInitialized, $"ms is null, StackTrace : {s}");
+                throw new AlfaModelSourceException(AlfaError.MS_NOT_OPENED, $"ms is null, StackTrace : {s}");
             }
             ms = aMS;
             // The class model manager is taken from the source's expand manager; all class edits
@@ -816,7 +816,7 @@ namespace ZendeLin
                         }
                         else
                         {
-                            XmlSerializableUtils.CopyTo(stndDefConfigSet.Configurations[stndDefConfigSet.ActiveID], diffObj.LeftObject);
+                            XmlSerializableUtils.CopyTo(stndDefConfigSet.Configurations[stndDefConfigSet.ActiveID], (IAlfaXmlSerializable)diffObj.LeftObject);
                             ((IIxviDexInfo)diffObj.LeftObject).TechInfo.Workspaces = workspaces;
                         }
                         // The Reference is read before the copy and written back afterwards so it

@@ -31,7 +31,7 @@ namespace ZendeLin
                 StackTrace st = new StackTrace();
                 // A null model source is rejected here so that AddTrNotFoundOriginal can rely on
                 // ms being set.
-                throw new AlfaModelSourceException(AlfaModelSourceException.MS_IS_NULL, $"ms is null, StackTrace : {st}");
+                throw new AlfaModelSourceException(AlfaError.MS_NOT_OPENED, $"ms is null, StackTrace : {st}");
             }
             ms = aMS;
 
@@ -181,7 +181,7 @@ namespace ZendeLin
             if (ms == null)
             {
                 StackTrace st = new StackTrace();
-                throw new AlfaModelSourceException(AlfaModelSourceException.MS_IS_NULL, $"ms is null, StackTrace : {st}");
+                throw new AlfaModelSourceException(AlfaError.MS_NOT_OPENED, $"ms is null, StackTrace : {st}");
             }
             // Developers see every missing original; other users only see non-standard entries or
             // standard entries that have a customer translation.

@@ -14,6 +14,12 @@ namespace AlfaCore
         /// <summary>
         /// The API culture named aName (case-insensitive), or null.
         /// </summary>
+        /// <summary>True when the array holds a culture of that name.</summary>
+        public bool Contains(string aName)
+        {
+            return Find(aName) != null;
+        }
+
         public AlfaApiCulture Find(string aName)
         {
             for (int i = 0; i < Count; i++)

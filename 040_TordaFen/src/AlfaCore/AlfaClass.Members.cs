@@ -12,7 +12,7 @@ namespace AlfaCore
 	public partial class AlfaClass : IAlfaMethodContainer, IDefAttributes
 	{
 		private ClassOperations operations = new ClassOperations();
-		private List<AlfaClassKey> keys = new List<AlfaClassKey>();
+		private AlfaClassKeyArray keys = new AlfaClassKeyArray();
 		private AlfaStrArray capabilities = new AlfaStrArray();
 		private AlfaReference reference = AlfaReference.Empty;
 		private AlfaAuditKeyArray auditKeys = new AlfaAuditKeyArray();
@@ -55,10 +55,10 @@ namespace AlfaCore
 		}
 
 		/// <summary>The keys (unique or indexed property lists) of the class.</summary>
-		public List<AlfaClassKey> Keys
+		public AlfaClassKeyArray Keys
 		{
 			get { return keys; }
-			set { keys = value ?? new List<AlfaClassKey>(); }
+			set { keys = value ?? new AlfaClassKeyArray(); }
 		}
 
 		/// <summary>The names of the capabilities assigned to the class.</summary>
@@ -356,6 +356,7 @@ namespace AlfaCore
 			AutoRefIntegrity = XmlSerializableUtils.GetBoolValue(reader, "AutoRefIntegrity");
 			IsInstanceAutoTranslatable = XmlSerializableUtils.GetBoolValue(reader, "IsInstanceAutoTranslatable");
 			ShouldBeAnonymized = XmlSerializableUtils.GetBoolValue(reader, "ShouldBeAnonymized");
+			CanChangeStereotypes = XmlSerializableUtils.GetBoolValue(reader, "CanChangeStereotypes");
 			StatutoryLanguage = XmlSerializableUtils.GetNullableBoolValue(reader, "StatutoryLanguage");
 			AlfaAccessibility accessibility;
 			if (XmlSerializableUtils.GetAccessibilityValue(reader, out accessibility))
@@ -457,6 +458,8 @@ namespace AlfaCore
 				XmlSerializableUtils.WriteBoolean(xmlWriter, "AutoRefIntegrity", AutoRefIntegrity);
 			XmlSerializableUtils.WriteBoolean(xmlWriter, "IsInstanceAutoTranslatable", IsInstanceAutoTranslatable);
 			XmlSerializableUtils.WriteBoolean(xmlWriter, "ShouldBeAnonymized", ShouldBeAnonymized);
+			if (CanChangeStereotypes)
+				XmlSerializableUtils.WriteBoolean(xmlWriter, "CanChangeStereotypes", CanChangeStereotypes);
 			if (StatutoryLanguage != null)
 				xmlWriter.WriteAttributeString("StatutoryLanguage", XmlConvert.ToString(StatutoryLanguage.Value));
 			xmlWriter.WriteAttributeString("Accessibility", Accessibility.ToString());

@@ -344,6 +344,7 @@ namespace AlfaCore
 		public AlfaStereotypeArray Stereotypes
 		{
 			get { return stereotypes; }
+			set { stereotypes = value ?? new AlfaStereotypeArray(); }
 		}
 
 		public bool HasStereotypes

@@ -25,6 +25,63 @@ namespace AlfaCore
 		{
 		}
 
+		/// <summary>A copy of another key.</summary>
+		public AlfaClassKey(AlfaClassKey aKey)
+		{
+			Set(aKey);
+		}
+
+		/// <summary>Takes all settings of another key.</summary>
+		public void Set(AlfaClassKey aKey)
+		{
+			name = aKey.name;
+			techName = aKey.techName;
+			properties = aKey.properties;
+			unique = aKey.unique;
+			allowNulls = aKey.allowNulls;
+			accessibility = aKey.accessibility;
+			visibility = aKey.visibility;
+			isCaseIns = aKey.isCaseIns;
+			isActivated = aKey.isActivated;
+			sysComments = aKey.sysComments;
+			Descending = aKey.Descending;
+		}
+
+		public bool IsPublic
+		{
+			get { return accessibility == AlfaAccessibility.Public; }
+		}
+
+		public bool IsProtected
+		{
+			get { return accessibility == AlfaAccessibility.Protected; }
+		}
+
+		public bool IsPrivate
+		{
+			get { return accessibility == AlfaAccessibility.Private; }
+		}
+
+		/// <summary>
+		/// True when both keys give the same index in the database: the same columns in the same
+		/// order (case ignored), both unique or not, and the same sort direction.
+		/// </summary>
+		public static bool KeysAreEqualInDatabase(AlfaClassKey aKey1, AlfaClassKey aKey2)
+		{
+			if (aKey1.Unique != aKey2.Unique || aKey1.Descending != aKey2.Descending)
+				return false;
+			AlfaStrArray content1 = aKey1.Content;
+			AlfaStrArray content2 = aKey2.Content;
+			if (content1.Count != content2.Count)
+				return false;
+			for (int i = 0; i < content1.Count; i++)
+			{
+				if (!string.Equals(content1[i].Trim(), content2[i].Trim(), StringComparison.OrdinalIgnoreCase))
+					return false;
+			}
+			return true;
+		}
+
 		public string Name
 		{
 			get { return name; }

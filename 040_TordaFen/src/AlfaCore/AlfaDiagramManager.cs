@@ -13,7 +13,7 @@ namespace AlfaCore
     /// items derived from base items) of a model source: reads them from the database or from
     /// memory, saves them back, and serves the diagrams with model values, texts and images.
     /// </summary>
-    public class AlfaDiagramManager : IAlfaDiagramManager
+    public partial class AlfaDiagramManager : IAlfaDiagramManager
     {
         /// <summary>Meta-model class that stores diagram groups, item templates and definitions.</summary>
         public const string DIAGRAM_CLASS = "ALFA_DIAGRAMDEF";
@@ -339,6 +339,7 @@ namespace AlfaCore
             bool bCommit = false;
             try
             {
+                DeleteRemovedRows();
                 for (int g = 0; g < groups.Count; g++)
                 {
                     AlfaDiagramGroup group = groups[g];

@@ -92,6 +92,53 @@ namespace AlfaCore
         /// </summary>
         public int ConcurrentUserLimit { get; set; } = -1;
 
+        /// <summary>Name of the solution (the product name of the meta-model).</summary>
+        public string Name
+        {
+            get { return productInfo.Name ?? ""; }
+            set { productInfo.Name = value ?? ""; }
+        }
+
+        /// <summary>The solution's logo and icon images (image file content), set by the standard meta-model.</summary>
+        public byte[] SolutionLogo { get; set; }
+
+        public byte[] SolutionIcon { get; set; }
+
+        /// <summary>The logo image a configuration (customer) adds to the solution.</summary>
+        public byte[] CustomerLogo { get; set; }
+
+        /// <summary>Removes the solution logo, the solution icon and the customer's logo, as the flags say.</summary>
+        public void ClearImages(bool bSolutionLogo, bool bSolutionIcon, bool bCustomerLogo)
+        {
+            if (bSolutionLogo)
+                SolutionLogo = null;
+            if (bSolutionIcon)
+                SolutionIcon = null;
+            if (bCustomerLogo)
+                CustomerLogo = null;
+        }
+
+        /// <summary>Takes the product info (name, version, SQL standard...) of the standard meta-model's options.</summary>
+        public void UpdateProductInfo(AlfaEnvOptions anOptions)
+        {
+            productInfo.UpdateInfo(anOptions.productInfo);
+        }
+
+        /// <summary>Takes the customer part of the product info (configuration name and version when asked) of a configuration's options.</summary>
+        public void UpdateCustomerProductInfo(AlfaEnvOptions anOptions, bool bIncludeConfigurationNameAndVersion)
+        {
+            productInfo.UpdateCustomerInfo(anOptions.productInfo, bIncludeConfigurationNameAndVersion);
+        }
+
+        /// <summary>
+        /// True when a configuration written for the other options' SQL standard may be taken: it
+        /// uses the common standard or the same one as this meta-model.
+        /// </summary>
+        public bool CheckSqlStandards(AlfaEnvOptions aConfigOptions)
+        {
+            return aConfigOptions.SqlStandard == SqlStandards.Common || aConfigOptions.SqlStandard == SqlStandard;
+        }
+
         public void Clear()
         {
             productInfo.Clear();
@@ -102,6 +149,7 @@ namespace AlfaCore
             HelpFile = "";
             assemblies.Clear();
             ConcurrentUserLimit = -1;
+            ClearImages(true, true, true);
         }
 
         #region Database
@@ -189,6 +237,15 @@ namespace AlfaCore
                     case "ConcurrentUserLimit":
                         ConcurrentUserLimit = XmlConvert.ToInt32(reader.Value);
                         break;
+                    case "SolutionLogo":
+                        SolutionLogo = Convert.FromBase64String(reader.Value);
+                        break;
+                    case "SolutionIcon":
+                        SolutionIcon = Convert.FromBase64String(reader.Value);
+                        break;
+                    case "CustomerLogo":
+                        CustomerLogo = Convert.FromBase64String(reader.Value);
+                        break;
                 }
             }
             reader.MoveToElement();
@@ -211,6 +268,12 @@ namespace AlfaCore
             xmlWriter.WriteAttributeString("HelpFile", HelpFile);
             xmlWriter.WriteAttributeString("Assemblies", string.Join(";", assemblies));
             xmlWriter.WriteAttributeString("ConcurrentUserLimit", XmlConvert.ToString(ConcurrentUserLimit));
+            if (SolutionLogo != null)
+                xmlWriter.WriteAttributeString("SolutionLogo", Convert.ToBase64String(SolutionLogo));
+            if (SolutionIcon != null)
+                xmlWriter.WriteAttributeString("SolutionIcon", Convert.ToBase64String(SolutionIcon));
+            if (CustomerLogo != null)
+                xmlWriter.WriteAttributeString("CustomerLogo", Convert.ToBase64String(CustomerLogo));
             productInfo.WriteXml(xmlWriter);
             xmlWriter.WriteEndElement();
         }

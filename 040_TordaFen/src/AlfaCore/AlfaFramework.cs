@@ -87,6 +87,7 @@ namespace AlfaCore
         alfa4Presentation = 11,
         Builder = 12,
         AlfaWEB = 13,
+        Workbench = 14,
     }
 
     /// <summary>

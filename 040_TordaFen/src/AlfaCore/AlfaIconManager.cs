@@ -15,7 +15,7 @@ namespace AlfaCore
 	/// them as instances of the ALFA_ICON class: NAME, ICONTYPE (the numeric icon type) and
 	/// CONTENT (the icon's XML with the picture in base64).
 	/// </summary>
-	public class AlfaIconManager
+	public partial class AlfaIconManager
 	{
 		public const string ICON_CLASS = "ALFA_ICON";
 		public const string PROP_NAME = "NAME";

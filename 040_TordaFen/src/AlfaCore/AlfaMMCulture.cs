@@ -169,6 +169,25 @@ namespace AlfaCore
         }
 
         /// <summary>
+        /// Name of the user interface culture (ConfigCulture) in the language of the user
+        /// interface. An unknown LCID gives the number.
+        /// </summary>
+        public string ConfigCultureDisplayName
+        {
+            get
+            {
+                try
+                {
+                    return CultureInfo.GetCultureInfo(configCulture).DisplayName;
+                }
+                catch (ArgumentException)
+                {
+                    return configCulture.ToString(CultureInfo.InvariantCulture);
+                }
+            }
+        }
+
+        /// <summary>
         /// Name in the culture's own language, for example "Deutsch (Deutschland)". An unknown
         /// LCID gives the number.
         /// </summary>

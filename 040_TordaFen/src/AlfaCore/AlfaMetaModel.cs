@@ -15,7 +15,7 @@ namespace AlfaCore {
     /// and its managers; ADIF schemes, reference data and the vocabularies are held here, because
     /// the model source keeps them only in the database.
     /// </summary>
-    public class AlfaMetaModel {
+    public partial class AlfaMetaModel {
 
         public const string XMLTAG = "BriritorMetaModel";
 
@@ -243,6 +243,11 @@ namespace AlfaCore {
             if (anInfo.ContainsDataWorkbenches) {
                 WriteObjects(xmlWriter, this.ms.DataWorkbenchManager.DataWorkbenches);
             }
+            if (anInfo.ContainsLicTemplates) {
+                this.anLicTemplateMgr.WriteXml(xmlWriter);
+            }
+            WriteObjects(xmlWriter, this.assemblies);
+            WriteObjects(xmlWriter, this.updateObjectInfos.GetInfos());
         }
 
         /// <summary>
@@ -357,6 +362,21 @@ namespace AlfaCore {
                     return null;
                 case AlfaDesignTemplateOriginals.XMLTAG:
                     this.designTemplateOriginals.ReadXml(reader);
+                    return null;
+                case AlfaMetaModelAssemblyInfo.XMLTAG: {
+                    AlfaMetaModelAssemblyInfo anAssembly = new AlfaMetaModelAssemblyInfo();
+                    anAssembly.ReadXml(reader);
+                    this.assemblies.Add(anAssembly);
+                    return null;
+                }
+                case AlfaMMUpdateObjectInfo.XMLTAG: {
+                    AlfaMMUpdateObjectInfo anUpdateInfo = new AlfaMMUpdateObjectInfo();
+                    anUpdateInfo.ReadXml(reader);
+                    this.updateObjectInfos.Add(anUpdateInfo);
+                    return null;
+                }
+                case LicenseTemplatesXmlTag:
+                    this.anLicTemplateMgr.ReadXml(reader);
                     return null;
                 case DataWorkbenchDef.XMLTAG: {
                     DataWorkbenchDef aWorkbench = new DataWorkbenchDef();

@@ -55,6 +55,16 @@ namespace AlfaCore
 		/// Takes over name, caption, accessibility and visibility of another group; the reference
 		/// (the stored instance) and the technical info stay those of this group.
 		/// </summary>
+		public AlfaPropertyGroup()
+		{
+		}
+
+		/// <summary>A copy of another group.</summary>
+		public AlfaPropertyGroup(AlfaPropertyGroup aSource)
+		{
+			Set(aSource);
+		}
+
 		public void Set(AlfaPropertyGroup aSource)
 		{
 			if (aSource == null)

@@ -1,4 +1,5 @@
 using System;
+using System.Xml;
 using QuanoLix;
 
 namespace AlfaCore
@@ -8,8 +9,10 @@ namespace AlfaCore
 	/// groups the property is shown in and its access right in the user interface. A null access
 	/// right leaves the property's own in force.
 	/// </summary>
-	public class AlfaPropertyLocalSettings
+	public class AlfaPropertyLocalSettings : IAlfaDesignLightInfo, IAlfaXmlSerializable
 	{
+		public const string XMLTAG = "AlfaPropertyLocalSettings";
+
 		public AlfaPropertyLocalSettings()
 		{
 		}
@@ -22,9 +25,63 @@ namespace AlfaCore
 		/// <summary>The name of the property the settings are for.</summary>
 		public string Name { get; set; } = "";
 
+		/// <summary>The name of the class whose scope the settings are for.</summary>
+		public string ClassName { get; set; } = "";
+
 		public AlfaStrArray Group { get; set; } = new AlfaStrArray();
 
 		public PropAccessRight? AccessRight { get; set; }
+
+		public AlfaAccessibility Accessibility { get; set; } = AlfaAccessibility.Public;
+
+		public Visibility Visibility { get; set; } = default(Visibility);
+
+		public string XmlElementTag
+		{
+			get { return XMLTAG; }
+		}
+
+		/// <summary>
+		/// Takes the settings (groups, access right, accessibility, visibility) of another entry for
+		/// the same property; name and class stay.
+		/// </summary>
+		public void ReplaceSettingsFrom(AlfaPropertyLocalSettings aSource)
+		{
+			Group = new AlfaStrArray();
+			for (int i = 0; i < aSource.Group.Count; i++)
+				Group.Add(aSource.Group[i]);
+			AccessRight = aSource.AccessRight;
+			Accessibility = aSource.Accessibility;
+			Visibility = aSource.Visibility;
+		}
+
+		public void ReadXml(XmlReader reader)
+		{
+			Name = reader.GetAttribute("Name") ?? "";
+			ClassName = reader.GetAttribute("ClassName") ?? "";
+			Group = new AlfaStrArray(reader.GetAttribute("Group") ?? "", ',');
+			string s = reader.GetAttribute("AccessRight");
+			AccessRight = string.IsNullOrEmpty(s) ? (PropAccessRight?)null : (PropAccessRight)Enum.Parse(typeof(PropAccessRight), s);
+			s = reader.GetAttribute("Accessibility");
+			if (!string.IsNullOrEmpty(s))
+				Accessibility = (AlfaAccessibility)Enum.Parse(typeof(AlfaAccessibility), s);
+			s = reader.GetAttribute("Visibility");
+			if (!string.IsNullOrEmpty(s))
+				Visibility = (Visibility)Enum.Parse(typeof(Visibility), s);
+		}
+
+		public void WriteXml(AlfaXmlWriter xmlWriter)
+		{
+			xmlWriter.WriteStartElement(XMLTAG);
+			xmlWriter.WriteAttributeString("Name", Name);
+			xmlWriter.WriteAttributeString("ClassName", ClassName);
+			xmlWriter.WriteAttributeString("Group", Group.ToCommaString());
+			if (AccessRight.HasValue)
+				xmlWriter.WriteAttributeString("AccessRight", AccessRight.Value.ToString());
+			xmlWriter.WriteAttributeString("Accessibility", Accessibility.ToString());
+			xmlWriter.WriteAttributeString("Visibility", Visibility.ToString());
+			xmlWriter.WriteEndElement();
+		}
 
 		public override string ToString()
 		{

@@ -8,7 +8,7 @@ namespace AlfaCore
     /// Common part of the report definitions (reports and report folders): identity, texts,
     /// position in the report tree, accessibility and technical info.
     /// </summary>
-    public abstract class AlfaReportBase : IAlfaXmlSerializable, IDefAttributes, IIxviDexInfo
+    public abstract class AlfaReportBase : IAlfaXmlSerializable, IDefAttributes, IIxviDexInfo, IAlfaDesignLightInfo
     {
         /// <summary>Meta-model class that holds the reports.</summary>
         public const string REPORT_CLASS = "ALFA_REPORT";

@@ -9,7 +9,7 @@ namespace AlfaCore
 	/// A user profile (instance of ALFA_USERPROFILE): the view scheme, guide page, GUI scheme and
 	/// navigation menu a user works with, and the help and bot options that go with them.
 	/// </summary>
-	public class AlfaUserProfile : IDefAttributes, IComparable<AlfaUserProfile>, IComparable
+	public class AlfaUserProfile : IDefAttributes, IIxviDexInfo, IComparable<AlfaUserProfile>, IComparable
 	{
 		/// <summary>Meta-model class holding the profiles.</summary>
 		public const string AlfaClass = "ALFA_USERPROFILE";
@@ -326,6 +326,9 @@ namespace AlfaCore
 			return sw.ToString();
 		}
 
+		/// <summary>The technical info of the profile (tags, workspaces...).</summary>
+		public IxviDexInfo TechInfo { get; private set; } = new IxviDexInfo(true, true);
+
 		#region IAlfaXmlSerializable
 		public void ReadXml(XmlReader xmlReader)
 		{
@@ -350,6 +353,7 @@ namespace AlfaCore
 			Anonymous = xmlReader.GetAttribute("Anonymous") == "true";
 			UseAria = xmlReader.GetAttribute("UseAria") == "true";
 			menu.Clear();
+			TechInfo = new IxviDexInfo(true, true);
 			if (xmlReader.IsEmptyElement)
 				return;
 			while (xmlReader.Read())
@@ -360,6 +364,8 @@ namespace AlfaCore
 					continue;
 				if (xmlReader.Name == "Menu")
 					menu.ReadXml(xmlReader);
+				else if (xmlReader.Name == IxviDexInfo.XMLTAG)
+					TechInfo.ReadXml(xmlReader);
 				else if (xmlReader.Name == "AllowedGuideView")
 				{
 					allowedGuideViews.Add(xmlReader.GetAttribute("Name") ?? "");
@@ -405,6 +411,7 @@ namespace AlfaCore
 				xmlWriter.WriteEndElement();
 			}
 			menu.WriteXml(xmlWriter);
+			TechInfo.WriteXml(xmlWriter);
 			xmlWriter.WriteEndElement();
 		}
 		#endregion

@@ -117,5 +117,17 @@ namespace AlfaCore
             if (DesignTemplateStrings != null)
                 DesignTemplateStrings.WriteXml(writer);
         }
+    
+        /// <summary>
+        /// A compilation of the same culture with the configuration's part of each vocabulary
+        /// (see AlfaVocabulary.GetConfigVocabulary).
+        /// </summary>
+        public AlfaVocCompilation GetConfigCompilation()
+        {
+            AlfaVocCompilation comp = new AlfaVocCompilation(Culture);
+            foreach (AlfaVocabulary voc in vocs.Values)
+                comp.AddVocabulary(voc.GetConfigVocabulary());
+            return comp;
+        }
     }
 }

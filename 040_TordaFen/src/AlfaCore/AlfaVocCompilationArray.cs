@@ -32,5 +32,22 @@ namespace AlfaCore
             }
             return ret;
         }
+    
+        /// <summary>
+        /// Adds an empty vocabulary of the culture and source, in the culture's compilation (which
+        /// is added when missing), and returns it.
+        /// </summary>
+        public AlfaVocabulary AddVocabulary(int aCulture, string aSource)
+        {
+            AlfaVocCompilation comp = GetCompilation(aCulture);
+            if (comp == null)
+            {
+                comp = new AlfaVocCompilation(aCulture);
+                Add(comp);
+            }
+            AlfaVocabulary voc = new AlfaVocabulary(aCulture, aSource);
+            comp.AddVocabulary(voc);
+            return voc;
+        }
     }
 }

@@ -374,5 +374,41 @@ namespace AlfaCore
         {
             return Source + " (" + Culture.ToString(CultureInfo.InvariantCulture) + ")";
         }
+    
+        /// <summary>
+        /// A vocabulary of the same culture and source with the standard entries only: those that
+        /// are not the configuration's own (private) strings.
+        /// </summary>
+        public AlfaVocabulary GetStandardVocabulary()
+        {
+            return CopyEntries(e => e.Accessibility != AlfaAccessibility.Private);
+        }
+
+        /// <summary>
+        /// A vocabulary of the same culture and source with the configuration's own (private)
+        /// entries only.
+        /// </summary>
+        public AlfaVocabulary GetConfigVocabulary()
+        {
+            return CopyEntries(e => e.Accessibility == AlfaAccessibility.Private);
+        }
+
+        private AlfaVocabulary CopyEntries(Func<AlfaVocEntry, bool> aFilter)
+        {
+            AlfaVocabulary voc = new AlfaVocabulary(Culture, Source);
+            foreach (AlfaVocEntry entry in entries.Values)
+            {
+                if (aFilter(entry))
+                    voc.Entries.Add(entry);
+            }
+            return voc;
+        }
+
+        /// <summary>Removes the customer's translations of all entries.</summary>
+        public void ClearCustomTranslation()
+        {
+            foreach (AlfaVocEntry entry in entries.Values)
+                entry.CustomerTranslation = string.Empty;
+        }
     }
 }

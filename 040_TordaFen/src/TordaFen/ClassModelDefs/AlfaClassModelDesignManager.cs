@@ -12,7 +12,7 @@ namespace AlfaCore.ClassModelDefs
     /// enums were changed or deleted since the model source was attached (or last saved), compares
     /// class definitions, renames tables and columns in place, and saves the class model.
     /// </summary>
-    public class AlfaClassModelDesignManager
+    public partial class AlfaClassModelDesignManager
     {
         private AlfaModelSource modelSource;
 

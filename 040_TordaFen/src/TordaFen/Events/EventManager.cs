@@ -11,7 +11,7 @@ namespace AlfaCore.Events
     /// The event bus of a model source: holds the event templates of the meta-model (stored in
     /// ALFA_EVENT_TEMPLATE) and reads, registers and updates the events queued in ALFA_EVENT_BUS.
     /// </summary>
-    public class EventManager
+    public partial class EventManager
     {
         public const string CLASS_TEMPLATE_NAME = "ALFA_EVENT_TEMPLATE";
         public const string PROP_NAME = "NAME";
