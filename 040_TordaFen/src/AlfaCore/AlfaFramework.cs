@@ -92,7 +92,8 @@ namespace AlfaCore
         /// </summary>
         ProductManagerZenviRex = 14,
         /// <summary>The product whose database archives record a case-insensitive collation (the archive manager).</summary>
-        Core,
+        Core = 15,
+        Workbench = 16,
     }
 
     /// <summary>
