@@ -1,0 +1,66 @@
+using System;
+using System.Reflection;
+using System.Xml;
+using AlfaCore;
+using PrideRen;
+using QuanoLix;
+using Xunit;
+
+namespace ITPlanSolution.Tests
+{
+    /// <summary>
+    /// The engine finds the solution's handlers by name: the assembly "ITPlan" (ITPlan.dll beside
+    /// the program), the class by its full name, the method by its [AlfaMethod] type or, for the
+    /// server jobs, by its name; a model source without a repository gives the context.
+    /// </summary>
+    public class SolutionHandlerLookupTests
+    {
+        private static AlfaModelSource CreateModelSource()
+        {
+            AlfaRunTimeEnv.InitAssemblyManager();
+            return new AlfaModelSource(true);
+        }
+
+        /// <summary>
+        /// 099 and 100 run their jobs as 081's ExecuteJobLocal does: class and method by name,
+        /// a new instance, its context set through SetContext.
+        /// </summary>
+        [Theory]
+        [InlineData("ITPlanSolution.RescanColorRulesJob")]
+        [InlineData("ITPlanSolution.RescanIndicatorsJob")]
+        public void TheConsolesFindTheirJobByName(string aClass)
+        {
+            AlfaModelSource ms = CreateModelSource();
+
+            Type jobType = ms.AssemblyManager.GetClass("ITPlan", aClass);
+
+            Assert.NotNull(jobType);
+            Assert.NotNull(jobType.GetMethod("Execute"));
+            object job = jobType.InvokeMember("", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.CreateInstance, null, null, null);
+            MethodInfo setContext = job.GetType().GetMethod("SetContext", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            setContext.Invoke(job, new object[] { ms.Context });
+        }
+
+        /// <summary>
+        /// A solution manager's default definition, asked for through the code handler that
+        /// collects the methods of a handler type: the ValueManager element its Init reads.
+        /// </summary>
+        [Fact]
+        public void ASolutionManagerGivesItsDefaultDefinitionThroughTheCodeHandler()
+        {
+            AlfaModelSource ms = CreateModelSource();
+            AlfaCodeHandler_AutoMethods handler = new AlfaCodeHandler_AutoMethods("SolutionManagerHandler", "OnGetDefaultXmlDef")
+            {
+                AssemblyName = "ITPlan",
+                AssemblyClass = "ITPlanSolution.ValueManager"
+            };
+            handler.InitCodeExecutor(ms.AssemblyManager);
+
+            string xmlDef = handler.Execute<string>(ms.Context, "OnGetDefaultXmlDef", new object[0]);
+
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(xmlDef);
+            Assert.Equal("ValueManager", doc.DocumentElement.Name);
+        }
+    }
+}
