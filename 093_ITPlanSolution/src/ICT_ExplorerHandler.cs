@@ -55,7 +55,7 @@ namespace ITPlanSolution
       if (cntxCls is null)
         return false;
 
-      AlfaInstance cntxInst = cntxCls.CreateInstance();
+      AlfaInstance cntxInst = cntxCls.CreateInstance(0);
       Cntx.ModelSource.ContextInstanceManager.GetSettings(cntxInst);
       return Cntx.GetBoolValue(cntxInst, "MyObjectsFlag");
     }

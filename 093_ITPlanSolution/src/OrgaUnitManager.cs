@@ -226,7 +226,7 @@ namespace ITPlanSolution
 		private static void CopyOrganizationInternal(IAlfaContext aCntx, AlfaInstArray srcInstances, AlfaInstArray targetInstances,  AlfaInstance aSrcInst, AlfaInstance aTargetInst, bool bCopyStructure, string aPropsToCopy)
 		{
 			// Artefakte
-			AlfaArtifactManager artifactMgr = SolutionFactory.CreateArtifactManager(aCntx);
+			ArtifactManager artifactMgr = SolutionFactory.CreateArtifactManager(aCntx);
 			// Artifacts are copied before properties and relations, and for every unit of the
 			// copied tree, not only the root.
 			artifactMgr.CopyArtifactProperties(aSrcInst, aTargetInst, true);

@@ -124,6 +124,15 @@ namespace AlfaCore
         /// </summary>
         public string MakeRequest(string anUrl, AlfaHttpVerb aVerb)
         {
+            return MakeRequest(anUrl, aVerb, new HttpStatusCode[0]);
+        }
+
+        /// <summary>
+        /// As MakeRequest(anUrl, aVerb); an error status listed in anAcceptedStatuses gives its
+        /// answer's text instead of throwing.
+        /// </summary>
+        public string MakeRequest(string anUrl, AlfaHttpVerb aVerb, HttpStatusCode[] anAcceptedStatuses)
+        {
             using (HttpClient client = CreateClient(true))
             using (HttpRequestMessage request = BuildRequest(anUrl, aVerb.ToString(), null, null, null, null))
             {
@@ -131,7 +140,8 @@ namespace AlfaCore
                 using (HttpResponseMessage response = client.SendAsync(request).ConfigureAwait(false).GetAwaiter().GetResult())
                 {
                     string text = response.Content.ReadAsStringAsync().ConfigureAwait(false).GetAwaiter().GetResult();
-                    CheckStatus(response, text);
+                    if (anAcceptedStatuses == null || Array.IndexOf(anAcceptedStatuses, response.StatusCode) < 0)
+                        CheckStatus(response, text);
                     return text;
                 }
             }

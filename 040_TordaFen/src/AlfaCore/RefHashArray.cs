@@ -52,6 +52,19 @@ namespace AlfaCore
 			get { return refArray; }
 		}
 
+		/// <summary>
+		/// Takes aRef out of the set; returns true when it was held.
+		/// </summary>
+		public bool RemoveReference(AlfaReference aRef)
+		{
+			if (aRef == null || !hash.Remove(aRef))
+			{
+				return false;
+			}
+			refArray.Remove(aRef);
+			return true;
+		}
+
 		public bool Contains(AlfaReference aRef)
 		{
 			if (aRef == null)

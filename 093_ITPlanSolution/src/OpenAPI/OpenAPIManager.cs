@@ -56,7 +56,8 @@ namespace ITPlanSolution.OpenAPI
 
             // Only the stereotype from the class name is used. It decides the service stereotype
             // and selects the mapping entries in TechServiceManager and ServiceResourceMapping.
-            AlfaClass.ParseClassName(anInfo.ClassName, out string stereotype);
+            string stereotype = "";
+            AlfaClass.ParseClassName(anInfo.ClassName, ref stereotype);
 
             //first we look for JSON file
             string yamlFile = anInfo.ResultFiles[0];
