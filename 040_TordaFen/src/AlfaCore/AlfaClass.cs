@@ -451,6 +451,22 @@ namespace AlfaCore
 			}
 		}
 
+		/// <summary>
+		/// The names of the public and protected properties that hold a value of their own (no
+		/// reference or relation), as an object selector searches them.
+		/// </summary>
+		public AlfaStrArray PublicProtectedScalarPropertyNames
+		{
+			get
+			{
+				AlfaStrArray res = new AlfaStrArray();
+				foreach (AlfaProperty prop in globalProperties)
+					if ((prop.IsPublic || prop.IsProtected) && !prop.IsReference())
+						res.Add(prop.Name);
+				return res;
+			}
+		}
+
 		public void AddProperty(AlfaProperty aProp)
 		{
 			properties.Add(aProp);

@@ -1289,7 +1289,7 @@ namespace ITPlanSolution
 						if (recDs.ValueTypes[i] == AlfaValueType.String || recDs.ValueTypes[i] == AlfaValueType.String)
 						{
 							mr[i].Set(SolTr.Translate("Recent"));
-							CellInfo ci = mr.CreateCellInfo(i);
+							AlfaDataSetCellInfo ci = mr.CreateCellInfo(i);
 						
 							// The label cell spans from the first string column to the end. With
 							// five columns and the first string at index 1, the span is 4.
@@ -1323,7 +1323,7 @@ namespace ITPlanSolution
 						if (clipDs.ValueTypes[i] == AlfaValueType.String || clipDs.ValueTypes[i] == AlfaValueType.String)
 						{
 							mr[i].Set(SolTr.Translate("Clipboard"));
-							CellInfo ci = mr.CreateCellInfo(i);
+							AlfaDataSetCellInfo ci = mr.CreateCellInfo(i);
 						
 							ci.ColSpan = clipDs.ValueTypes.Length - i;
 							break;
