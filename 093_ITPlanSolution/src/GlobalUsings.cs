@@ -9,3 +9,5 @@ global using System.Collections.Generic;
 global using QuanoLix;
 global using AlfaCore;
 global using PrideRen;
+// and the string tests they call as extension methods (IsEmptyOrNull).
+global using QuanoLix.Utilities;
