@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using StandardValuesCollection = System.ComponentModel.TypeConverter.StandardValuesCollection;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;

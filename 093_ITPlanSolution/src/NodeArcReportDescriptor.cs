@@ -1,5 +1,6 @@
 using System.Collections;
 using System.ComponentModel;
+using StandardValuesCollection = System.ComponentModel.TypeConverter.StandardValuesCollection;
 using System.Drawing.Drawing2D;
 using System.Globalization;
 using QuanoLix;

@@ -2,6 +2,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using System.ComponentModel;
+using StandardValuesCollection = System.ComponentModel.TypeConverter.StandardValuesCollection;
 using System.Drawing.Design;
 
 namespace ITPlanSolution;
