@@ -1009,8 +1009,27 @@ namespace QuanoLix
 		}
 		//--------------------------------------------------------------------
 		/// <summary>
-		/// A new object of the standard type aName placed at aRect and added to the diagram; null
-		/// for an unknown name.
+		/// A new object of the standard type aName added to the diagram at its default position;
+		/// null for an unknown name.
+		/// </summary>
+		public AlfaDiagramObject CreateObject (string aName)
+		{
+			AlfaDiagramObject obj = NewObjectOfName (aName, false);
+			if (obj == null)
+			{
+				return null;
+			}
+			PrepareNewObject (obj, -1);
+			obj.Initialized = true;
+			obj.PostCreate ();
+			objects.Add (obj);
+			RegisterObject (obj);
+			Modified = true;
+			return obj;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// As CreateObject(aName), placed at aRect.
 		/// </summary>
 		public AlfaDiagramObject CreateObject (string aName, AlfaDRect aRect)
 		{

@@ -102,6 +102,14 @@ public partial class AlfaRefArray : IAlfaArray
         return (AlfaReference[])ToArray(typeof(AlfaReference));
     }
 
+    /// <summary>
+    /// Removes the references of class aClassId (RemoveIfClass(aClassId, true)).
+    /// </summary>
+    public void RemoveIfClass(int aClassId)
+    {
+        RemoveIfClass(aClassId, true);
+    }
+
     private static AlfaReference ToReference(object obj)
     {
         if (obj is AlfaReference aRef)
