@@ -99,12 +99,13 @@ namespace Repository.Tests
 		/// The jobs db_archive and db_restore of 006 (DatabaseAdmin, EntryPoint): the repository is
 		/// archived through its model source, and the archive restores into the empty repository
 		/// beside it (the same alias, database name + "_restore") through a database object opened
-		/// as 006 opens it; the restored repository then holds the same mandates.
+		/// as 006 opens it; the restored repository then holds the same mandates. The archive is a
+		/// compressed one (.adbz), so the compression on both sides is on the way.
 		/// </summary>
 		[Fact]
 		public void ArchiveOfTheRepositoryRestoresIntoAnEmptyDatabaseWithTheSameRows()
 		{
-			string file = Path.Combine(Path.GetTempPath(), "Repository.Tests_" + Guid.NewGuid().ToString("N") + ".adb");
+			string file = Path.Combine(Path.GetTempPath(), "Repository.Tests_" + Guid.NewGuid().ToString("N") + ".adbz");
 			List<string> archivedRows;
 			AlfaModelSource ms = OpenModelSource();
 			try
