@@ -216,10 +216,13 @@ namespace AlfaCore
 			set { dbTableName = value; }
 		}
 
-		/// <summary>The audit table of the class; the table name with "_AUDIT" when none is set.</summary>
+		/// <summary>
+		/// The audit table of the class; when none is set, the table name with the audit suffix
+		/// (DBAuditManager.AuditTableSuffix, the table the audit archive and restore use).
+		/// </summary>
 		public string AuditTableName
 		{
-			get { return string.IsNullOrEmpty(auditTableName) ? DBTableName + "_AUDIT" : auditTableName; }
+			get { return string.IsNullOrEmpty(auditTableName) ? DBTableName + DBAuditManager.AuditTableSuffix : auditTableName; }
 			set { auditTableName = value; }
 		}
 
