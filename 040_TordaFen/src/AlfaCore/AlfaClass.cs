@@ -347,6 +347,7 @@ namespace AlfaCore
 		public AlfaStereotypeArray Stereotypes
 		{
 			get { return stereotypes; }
+			set { stereotypes = value ?? new AlfaStereotypeArray(); }
 		}
 
 		public bool HasStereotypes

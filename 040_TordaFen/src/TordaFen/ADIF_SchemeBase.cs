@@ -101,6 +101,9 @@ namespace AlfaCore
 
     public bool ApplicableForApi { get; set; }
 
+    /// <summary>Estimated execution time in minutes (the designer's "Estimated Execution Time"), told to REST callers.</summary>
+    public int EstimatedExecutionTime { get; set; }
+
     public TaskPriorityLevel Priority { get; set; } = TaskPriorityLevel.AveragePriority;
 
     public bool ExclusiveDbAccess { get; set; }
@@ -108,6 +111,9 @@ namespace AlfaCore
     public string ExecutionInstructions { get; set; } = "";
 
     public string Assistant { get; set; } = "";
+
+    /// <summary>How the scheme shows in the user interface (job lists, assistants).</summary>
+    public AlfaUIBehaviourTypes AlfaUIBehaviour { get; set; } = AlfaUIBehaviourTypes.Default;
 
     public DefaultEditorType AssistantEditorType
     {
@@ -150,12 +156,15 @@ namespace AlfaCore
       writer.WriteAttributeString ("Accessibility", accessibility.ToString ());
       writer.WriteAttributeString ("Visibility", visibility.ToString ());
       writer.WriteAttributeString ("ApplicableForApi", XmlConvert.ToString (ApplicableForApi));
+      if (EstimatedExecutionTime != 0)
+        writer.WriteAttributeString ("EstimatedExecutionTime", XmlConvert.ToString (EstimatedExecutionTime));
       writer.WriteAttributeString ("Priority", Priority.ToString ());
       writer.WriteAttributeString ("ExclusiveDbAccess", XmlConvert.ToString (ExclusiveDbAccess));
       if (!string.IsNullOrEmpty (ExecutionInstructions))
         writer.WriteAttributeString ("ExecutionInstructions", ExecutionInstructions);
       if (!string.IsNullOrEmpty (Assistant))
         writer.WriteAttributeString ("Assistant", Assistant);
+      writer.WriteAttributeString ("AlfaUIBehaviour", AlfaUIBehaviour.ToString ());
     }
 
     /// <summary>
@@ -172,12 +181,17 @@ namespace AlfaCore
       if (!Enum.TryParse<Visibility> (reader.GetAttribute ("Visibility"), true, out visibility))
         visibility = Visibility.All;
       ApplicableForApi = ReadBool (reader, "ApplicableForApi", false);
+      int estimated;
+      EstimatedExecutionTime = int.TryParse (reader.GetAttribute ("EstimatedExecutionTime"), out estimated) ? estimated : 0;
       TaskPriorityLevel priority;
       Priority = Enum.TryParse<TaskPriorityLevel> (reader.GetAttribute ("Priority"), true, out priority)
                    ? priority : TaskPriorityLevel.AveragePriority;
       ExclusiveDbAccess = ReadBool (reader, "ExclusiveDbAccess", false);
       ExecutionInstructions = reader.GetAttribute ("ExecutionInstructions") ?? "";
       Assistant = reader.GetAttribute ("Assistant") ?? "";
+      AlfaUIBehaviourTypes uiBehaviour;
+      AlfaUIBehaviour = Enum.TryParse<AlfaUIBehaviourTypes> (reader.GetAttribute ("AlfaUIBehaviour"), true, out uiBehaviour)
+                          ? uiBehaviour : AlfaUIBehaviourTypes.Default;
     }
 
     private static bool ReadBool (XmlReader reader, string anAttrName, bool bDefault)
