@@ -274,9 +274,20 @@ namespace AlfaPostgreSqlDriver
 		{
 		}
 
+		/// <summary>
+		/// The instance-id function and the SQL Server functions and operator that the core's SQL
+		/// calls (ISNULL, GETDATE, + on text), as the repository schema script creates them.
+		/// </summary>
 		public override void CreateDriverSpecificObjects()
 		{
 			CreateSP_ReserveInstanceID();
+			ExecuteSql("CREATE OR REPLACE FUNCTION isnull(anyelement, anyelement) RETURNS anyelement LANGUAGE sql IMMUTABLE AS 'SELECT COALESCE($1, $2)'");
+			ExecuteSql("CREATE OR REPLACE FUNCTION getdate() RETURNS timestamp LANGUAGE sql STABLE AS 'SELECT LOCALTIMESTAMP::timestamp'");
+			ExecuteSql("DO $$ BEGIN\n" +
+			           "  IF NOT EXISTS (SELECT 1 FROM pg_operator WHERE oprname = '+' AND oprleft = 'text'::regtype AND oprright = 'text'::regtype) THEN\n" +
+			           "    CREATE OPERATOR + (LEFTARG = text, RIGHTARG = text, FUNCTION = textcat);\n" +
+			           "  END IF;\n" +
+			           "END $$");
 		}
 
 		/// <summary>

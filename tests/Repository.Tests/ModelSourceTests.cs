@@ -97,8 +97,8 @@ namespace Repository.Tests
 
 		/// <summary>
 		/// The jobs db_archive and db_restore of 006 (DatabaseAdmin, EntryPoint): the repository is
-		/// archived through its model source, and the archive restores into the empty repository
-		/// beside it (the same alias, database name + "_restore") through a database object opened
+		/// archived through its model source, and the archive restores into an empty database beside
+		/// it (the same alias, database name + "_restore", made anew) through a database object opened
 		/// as 006 opens it; the restored repository then holds the same mandates. The archive is a
 		/// compressed one (.adbz), so the compression on both sides is on the way.
 		/// </summary>
@@ -107,6 +107,8 @@ namespace Repository.Tests
 		{
 			string file = Path.Combine(Path.GetTempPath(), "Repository.Tests_" + Guid.NewGuid().ToString("N") + ".adbz");
 			List<string> archivedRows;
+			AlfaMSAlias target = ReadShippedAlias().Clone();
+			target.DatabaseName += "_restore";
 			AlfaModelSource ms = OpenModelSource();
 			try
 			{
@@ -124,15 +126,16 @@ namespace Repository.Tests
 				ms.StartInMemoryTransaction();
 				ms.DeleteInstance(mandate.Reference);
 				ms.EndInMemoryTransaction(true);
+
+				ms.DB.ExecuteSql("DROP DATABASE IF EXISTS " + target.DatabaseName + " WITH (FORCE)");
+				ms.DB.ExecuteSql("CREATE DATABASE " + target.DatabaseName);
 			}
 			finally
 			{
 				ms.Clear();
 			}
 
-			AlfaMSAlias target = ReadShippedAlias().Clone();
-			target.DatabaseName += "_restore";
-			AlfaModelSource restoreMs = new AlfaModelSource(true) { AlfaProduct = AlfaProducts.BatchJob, ServiceProvider = CreateServices() };
+			AlfaModelSource restoreMs = new AlfaModelSource(true) { CheckDbCompatibility = false, CheckProductVersion = false, AlfaProduct = AlfaProducts.BatchJob, ServiceProvider = CreateServices() };
 			AlfaDatabase db = AlfaDatabase.CreateDatabaseObject(target, "");
 			try
 			{

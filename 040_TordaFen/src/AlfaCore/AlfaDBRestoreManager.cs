@@ -9,9 +9,9 @@ namespace AlfaCore
 	/// Restores a database archive written by AlfaDBArchiveManager into the manager's database: the
 	/// sections are read in the order the archive manager writes them (system information, classes,
 	/// the instances of each class, relations, documents, user settings, old audit, vocabularies,
-	/// user activity, audit). The classes of the archive replace their rows and instance tables; the
-	/// relations and documents replace those of the database. The archive is read in the layout of
-	/// its own ADB version.
+	/// user activity, audit). An empty database gets the tables of a new model base first. The classes
+	/// of the archive replace their rows and instance tables; the relations and documents replace
+	/// those of the database. The archive is read in the layout of its own ADB version.
 	/// </summary>
 	public class AlfaDBRestoreManager : ArchiveRestore.ManagerBase
 	{
@@ -109,6 +109,13 @@ namespace AlfaCore
 			s = Tr.Translate("Restore Classes...");
 			if (!ReportProgress(0, s))
 				return false;
+			if (!db.IsTableInDatabase("ALFACLASS"))
+			{
+				// an empty database gets the tables of a new model base first
+				AlfaDbCreationSchema schema = new AlfaDbCreationSchema();
+				schema.InitDefaultSchema();
+				db.CreateNewSchema(schema);
+			}
 			AlfaClassArray classes = new AlfaClassArray();
 			classes.GetFromStream(aReader);
 			RestoreClasses(classes);

@@ -21,11 +21,31 @@ namespace AlfaCore
 
 		/// <summary>
 		/// Fills the schema with the tables every new model base needs beside the ones that
-		/// CreateNewSchema creates itself: the binary data table.
+		/// CreateNewSchema creates itself: the class table (ALFACLASS: id, name and the definition
+		/// AlfaDatabase.ReadAllClasses reads), the instance-id counters (ALFAINSTID) and the binary
+		/// data table.
 		/// </summary>
 		public void InitDefaultSchema()
 		{
 			tables.Clear();
+
+			AlfaDbTable classTable = new AlfaDbTable("ALFACLASS");
+			classTable.AddColumn(new AlfaDbColumn("CLASSID", AlfaDbColumnType.Integer, 0, false));
+			classTable.AddColumn(new AlfaDbColumn("CLASSNAME", AlfaDbColumnType.String, 64, false));
+			classTable.AddColumn(new AlfaDbColumn(AlfaDatabase.ClassDefColumnName, AlfaDbColumnType.Text));
+			AlfaDbIndex classKey = new AlfaDbIndex("ALFACLASS_KEY", AlfaDbIndexType.Primary, false, false);
+			classKey.AddColumn("CLASSID", 1);
+			classTable.AddIndex(classKey);
+			AddTable(classTable);
+
+			AlfaDbTable idTable = new AlfaDbTable("ALFAINSTID");
+			idTable.AddColumn(new AlfaDbColumn("CLASSID", AlfaDbColumnType.Integer, 0, false));
+			idTable.AddColumn(new AlfaDbColumn("INSTCOUNTER", AlfaDbColumnType.Integer, 0, false));
+			AlfaDbIndex idKey = new AlfaDbIndex("ALFAINSTID_KEY", AlfaDbIndexType.Primary, false, false);
+			idKey.AddColumn("CLASSID", 1);
+			idTable.AddIndex(idKey);
+			AddTable(idTable);
+
 			AddTable(AlfaBindataManager.CreateDbTable());
 		}
 
