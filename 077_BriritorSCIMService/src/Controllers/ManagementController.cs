@@ -1,11 +1,11 @@
 using Briritor.SCIM.Service.Code.Helpers;
-using Briritor.SCIM.Service.Code.Helpers.Configuration;
 using Briritor.SCIM.Service.Code.HostedServices.ScimSynchronisationService;
 using Briritor.SCIM.Service.Data;
 using Briritor.SCIM.Service.Data.Identity;
 using Briritor.SCIM.Service.Models.Management;
-using Briritor.SCIM.Service.Models.ModalDialog;
 using Briritor.SCIM.Service.Models.SCIM;
+using SolnoLor.Code.SCIM;
+using TalriVio.Models.Scim;
 using DevExtreme.AspNet.Data;
 using DevExtreme.AspNet.Mvc;
 using Microsoft.AspNetCore.Authorization;
@@ -28,7 +28,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
-using static Briritor.SCIM.Service.Code.HostedServices.ScimSynchronisationService.Briritor;
 
 namespace Briritor.SCIM.Service.Controllers
 {
@@ -563,7 +562,7 @@ namespace Briritor.SCIM.Service.Controllers
                                 _writableLocations.Update(action =>
                                 {
                                     action["Active"].Enabled = modelResponse.Active.Enabled;
-                                    action["Active"].Type = Enum.TryParse(modelResponse.Active.Type, out PropertyType typeP) ? typeP : PropertyType.true_false;
+                                    action["Active"].Type = Enum.TryParse(modelResponse.Active.Type, out PropertyType typeP) ? typeP : PropertyType.Boolean;
                                     action["Active"].BriritorColumn = modelResponse.Active.BriritorColumn;
 
                                     action["DisplayName"].Enabled = modelResponse.DisplayName.Enabled;
@@ -579,7 +578,7 @@ namespace Briritor.SCIM.Service.Controllers
                                     action["Title"].BriritorColumn = modelResponse.Title.BriritorColumn;
 
                                     action["Manager"].Enabled = modelResponse.Manager.Enabled;
-                                    action["Manager"].Type = Enum.TryParse(modelResponse.Manager.Type, out PropertyType typeM) ? typeM : PropertyType.medialtreff_direct;
+                                    action["Manager"].Type = Enum.TryParse(modelResponse.Manager.Type, out PropertyType typeM) ? typeM : PropertyType.Reference;
                                     action["Manager"].BriritorColumn = modelResponse.Manager.BriritorColumn;
                                     action["Manager"].CompareTo = modelResponse.Manager.CompareTo;
                                     action["Manager"].ReplaceWithValue = modelResponse.Manager.ReplaceWithValue;

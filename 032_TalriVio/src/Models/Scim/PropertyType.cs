@@ -10,5 +10,9 @@ public enum PropertyType
     String,
     Boolean,
     DateTime,
-    Reference
+    Reference,
+    /// <summary>
+    /// The SCIM service's value for a property whose type name it cannot read: not mapped.
+    /// </summary>
+    NoMapping
 }
