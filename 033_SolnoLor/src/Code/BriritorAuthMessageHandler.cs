@@ -1,6 +1,5 @@
 namespace SolnoLor.Code
 {
-  using SolnoLor.Code.JWT;
   using QuanoLix;
   using System.Net.Http;
   using System.Net.Http.Headers;
