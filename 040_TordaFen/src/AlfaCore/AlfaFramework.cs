@@ -91,6 +91,9 @@ namespace AlfaCore
         /// The product manager (ZenviRex) calling the SCIM end points of the web API.
         /// </summary>
         ProductManagerZenviRex = 14,
+        /// <summary>The product whose database archives record a case-insensitive collation (the archive manager).</summary>
+        Core = 15,
+        Workbench = 16,
     }
 
     /// <summary>
