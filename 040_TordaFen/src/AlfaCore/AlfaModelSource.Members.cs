@@ -21,6 +21,19 @@ namespace AlfaCore
 		public virtual AlfaModelSource MainSource => this;
 
 		/// <summary>
+		/// Starts on an attached database as Start(aDb, bInitStaticEnv) does; with bInitRTLicense the
+		/// runtime licence is initialised for this source first, as the login overload does it.
+		/// </summary>
+		public void Start(AlfaDatabase aDb, bool bInitStaticEnv, bool bInitRTLicense)
+		{
+			if (bInitRTLicense)
+			{
+				AlfaRunTimeEnv.InitFenlaNex(this);
+			}
+			Start(aDb, bInitStaticEnv);
+		}
+
+		/// <summary>
 		/// Writes the instances straight to the database in a database transaction of its own (none
 		/// when one is open already), without updating their relations unless asked.
 		/// </summary>

@@ -1028,6 +1028,9 @@ namespace AlfaCore {
             get {
                 return bReadAssebliesFromDB;
             }
+            set {
+                bReadAssebliesFromDB = value;
+            }
         }
 
         /// <summary>
