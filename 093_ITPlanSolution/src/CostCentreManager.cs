@@ -165,11 +165,11 @@ namespace ITPlanSolution
 			bool bSynchNeeded = false;
 			for (int i = 0; i < dsCCA.Count; i++)
 			{
-				double allocation = dsCCA.GetReal(i, SolDef.Allocation);
+				double rowAllocation = dsCCA.GetReal(i, SolDef.Allocation);
 				double dbAllocation = dsCCA.GetReal(i, SolDef.DBAllocation);
 
 				// Exact comparison: any difference in one row causes every row to be rewritten.
-				if (allocation != dbAllocation)
+				if (rowAllocation != dbAllocation)
 				{
 					bSynchNeeded = true;
 					break;
