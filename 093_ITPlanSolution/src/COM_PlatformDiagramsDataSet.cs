@@ -65,7 +65,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Severities.Error);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -118,7 +118,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Severities.Error);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
   }

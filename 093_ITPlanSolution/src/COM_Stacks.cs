@@ -26,7 +26,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Severities.Error);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
   }

@@ -53,7 +53,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Severities.Error);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 

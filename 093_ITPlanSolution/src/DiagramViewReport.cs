@@ -198,7 +198,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.ErrorTypes.Error);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -221,7 +221,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.ErrorTypes.Error);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -245,7 +245,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.ErrorTypes.Error);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -300,7 +300,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.ErrorTypes.Error);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -358,7 +358,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.ErrorTypes.Error);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
     
@@ -388,7 +388,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                aView.ErrorState.Set(exc, AppError.ErrorTypes.Error);
+                aView.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -548,7 +548,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.ErrorTypes.Error);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -571,7 +571,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.ErrorTypes.Error);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 
@@ -592,7 +592,7 @@ namespace ITPlanSolution
             }
             catch (Exception exc)
             {
-                anObject.ErrorState.Set(exc, AppError.ErrorTypes.Error);
+                anObject.ErrorState.Set(exc, AppError.Error);
             }
         }
 

@@ -50,7 +50,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Level.Error);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}	// OnGetFromObjects
 
@@ -87,7 +87,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Level.Error);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}	// OnGetToObjects
 
