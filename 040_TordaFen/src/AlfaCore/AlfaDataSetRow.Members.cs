@@ -668,12 +668,6 @@ namespace AlfaCore
             ForEachChild(r => r.JoinUrlLink(aMS, iUrlCol, iTextCol));
         }
 
-        /// <summary>The colour written in cell iCol (see GetCellColor); Empty when there is none or it cannot be read.</summary>
-        public Color GetColorValueSafe(int iCol)
-        {
-            return GetCellColor(iCol);
-        }
-
         /// <summary>A colour written in a cell ("#RRGGBB", a colour name or an ARGB number); Empty when there is none.</summary>
         Color GetCellColor(int iCol)
         {

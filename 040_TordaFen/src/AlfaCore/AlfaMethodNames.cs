@@ -8,15 +8,5 @@ namespace AlfaCore
 	{
 		public const string GetExplorerNodes = "GetExplorerNodes";
 		public const string OnGetSubNodes = "OnGetSubNodes";
-
-		/// <summary>Method types of a presentation object's handler (written as literals by the other handlers).</summary>
-		public const string ON_ADD_INSTANCE = "OnAddInstance";
-		public const string ON_BEFOREEDIT = "OnBeforeEdit";
-		public const string ON_BEFORENAVIGATE = "OnBeforeNavigate";
-		public const string ON_CREATE_INSTANCE = "OnCreateInstance";
-		public const string ON_DELETE_INSTANCE = "OnDeleteInstance";
-		public const string ON_DUPLICATE_INSTANCE = "OnDuplicateInstance";
-		public const string ON_EXECUTE_ACTION = "OnExecuteAction";
-		public const string ON_GET_DATA = "OnGetData";
 	}
 }
