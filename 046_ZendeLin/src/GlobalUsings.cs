@@ -31,3 +31,6 @@ global using AlfaBinaryExport = AlfaCore.AlfaBinaryExport;
 // The ADIF designer names the core's table-usage model the same way
 // (DatabaseTableUsageModel.DatabaseTablesUsage, DatabaseTableUsageModel.DatabaseTableUsageEntry).
 global using DatabaseTableUsageModel = AlfaCore.DatabaseTableUsageModel;
+// The class descriptors name the core's class-model design namespace by its last part
+// (ClassModelDefs.AlfaClassModelDesignManager), as the core's own files in namespace AlfaCore do.
+global using ClassModelDefs = AlfaCore.ClassModelDefs;

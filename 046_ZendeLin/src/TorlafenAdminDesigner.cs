@@ -484,15 +484,15 @@ namespace ZendeLin
             return null;
         }
 
-        protected override PrideRen.WebDesignerMenu GetTreeNodeMenu(PrideRen.AlfaExplNode aNode)
+        protected override WebDesignerMenu GetTreeNodeMenu(PrideRen.AlfaExplNode aNode)
         {
-            PrideRen.WebDesignerMenu menu = new PrideRen.WebDesignerMenu();
+            WebDesignerMenu menu = new WebDesignerMenu();
             this.FillContextMenu(menu, aNode);
             state.Menu = menu;
             return menu;
         }
 
-        public void FillContextMenu(PrideRen.WebDesignerMenu aMenu, PrideRen.AlfaExplNode aNode)
+        public void FillContextMenu(WebDesignerMenu aMenu, PrideRen.AlfaExplNode aNode)
         {
             if (aNode == null) return;
             PrideRen.Expand.WebDesignerMenuItem item = null;
@@ -641,7 +641,7 @@ namespace ZendeLin
             aMenu.CreateNavigationMenu();
         }
 
-        void AddEditMenu(PrideRen.WebDesignerMenu aMenu)
+        void AddEditMenu(WebDesignerMenu aMenu)
         {
             PrideRen.Expand.WebDesignerMenuItem item = aMenu.CreateCutItem();
             this.CeCut(item);

@@ -60,9 +60,9 @@ namespace ZendeLin
     /// </summary>
     /// <param name="aNode">tree node</param>
     /// <returns>menu</returns>
-    protected override PrideRen.WebDesignerMenu GetTreeNodeMenu(AlfaExplNode aNode)
+    protected override WebDesignerMenu GetTreeNodeMenu(AlfaExplNode aNode)
     {
-      PrideRen.WebDesignerMenu menu = new PrideRen.WebDesignerMenu();
+      WebDesignerMenu menu = new WebDesignerMenu();
       FillContextMenu(menu, aNode);
       // The built menu is also kept in state.Menu.
       state.Menu = menu;
@@ -77,7 +77,7 @@ namespace ZendeLin
     /// </summary>
     /// <param name="aMenu">menu to be filled</param>
     /// <param name="aNode">selected node</param>
-    public void FillContextMenu(PrideRen.WebDesignerMenu aMenu, AlfaExplNode aNode)
+    public void FillContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
     {
       // With no node the menu stays empty and no navigation menu is added.
       if (aNode == null)
@@ -93,7 +93,7 @@ namespace ZendeLin
     /// </summary>
     /// <param name="aMenu">menu to be filled</param>
     /// <param name="aNode">selected node</param>
-    private void FillObjectContextMenu(PrideRen.WebDesignerMenu aMenu, AlfaExplNode aNode)
+    private void FillObjectContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
     {
       // The Tag test comes first because the root is recognised by its tag. Other nodes are
       // matched by reference to the fields set in RescanTree.
