@@ -180,7 +180,7 @@ namespace ZendeLin
 		private AlfaDataSet CreateDataSet(string aText)
 		{
 			AlfaDataSet ds = Cntx.CreateDataSet();
-			ds.AddColumn("Text", AlfaValueType.String, mandatoryFlag: false);
+			ds.AddColumn("Text", AlfaValueType.String, false);
 
 			AlfaStrArray lines = new AlfaStrArray();
 			lines.SetFromText(aText);

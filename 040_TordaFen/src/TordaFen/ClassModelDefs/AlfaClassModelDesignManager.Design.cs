@@ -218,6 +218,24 @@ namespace AlfaCore.ClassModelDefs
             ClassChanged = true;
         }
 
+        /// <summary>Throws an <see cref="AlfaException"/> when the name is empty or another enum has it.</summary>
+        public void CheckEnumName(string aName)
+        {
+            if (string.IsNullOrWhiteSpace(aName))
+                throw new AlfaException(Tr.Translate("An enumeration needs a name."));
+            if (modelSource.EnumManager.FindEnum(aName) != null)
+                throw new AlfaException(string.Format(Tr.Translate("The enum name {0} is already used."), aName));
+        }
+
+        /// <summary>Throws an <see cref="AlfaException"/> when the name is empty or another property group has it.</summary>
+        public void CheckPropGroupName(string aName)
+        {
+            if (string.IsNullOrWhiteSpace(aName))
+                throw new AlfaException(Tr.Translate("A property group needs a name."));
+            if (modelSource.ClassModelManager.PropertyGroupExists(aName))
+                throw new AlfaException(string.Format(Tr.Translate("The property group name {0} is already used."), aName));
+        }
+
         /// <summary>Adds the enum to the model source (its name must be new).</summary>
         public void AddEnum(AlfaEnum anEnum)
         {
