@@ -31,5 +31,18 @@ namespace QuanoLix
 		{
 			return Find(d => d != null && d.Reference.Equals(aRef));
 		}
+	
+		/// <summary>The groups the decision trees are filed under, each once, sorted (empty groups left out).</summary>
+		public AlfaStrArray GetGroups()
+		{
+			AlfaStrArray groups = new AlfaStrArray();
+			foreach (DecisionTreeDef def in this)
+			{
+				if (!string.IsNullOrEmpty(def.Group) && !groups.Contains(def.Group))
+					groups.Add(def.Group);
+			}
+			groups.Sort();
+			return groups;
+		}
 	}
 }

@@ -121,5 +121,11 @@ namespace QuanoLix
 				branches[i].WriteXml(xmlWriter);
 			xmlWriter.WriteEndElement();
 		}
+	
+		/// <summary>The branch of that name leaving the node; null when there is none.</summary>
+		public DecisionTreeBranchDef FindBranch(string aName)
+		{
+			return branches.Find(b => b.Name == aName);
+		}
 	}
 }

@@ -37,6 +37,18 @@ namespace AlfaCore
 			}
 		}
 
+		/// <summary>The names of the class's properties (own and inherited) that are shown in the property group.</summary>
+		public AlfaStrArray GetPropertiesByGroup(string aGroupName)
+		{
+			AlfaStrArray res = new AlfaStrArray();
+			foreach (AlfaProperty prop in globalProperties)
+			{
+				if (prop.Group.Exists(g => string.Equals(g, aGroupName, StringComparison.OrdinalIgnoreCase)))
+					res.Add(prop.Name);
+			}
+			return res;
+		}
+
 		/// <summary>
 		/// The most columns a table may have in the database of the model source: SQL Server 1024,
 		/// Oracle 1000, PostgreSQL 1600; 1024 for the others and without a database.
