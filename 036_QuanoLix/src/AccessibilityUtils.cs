@@ -28,6 +28,36 @@ namespace QuanoLix
         }
 
         /// <summary>
+        /// Reads the Accessibility attribute of the root element of an object's XML form. False
+        /// when the text is no XML or its root element has no valid Accessibility attribute.
+        /// </summary>
+        public static bool ReadAccessibilityFromObjectXml(string anXml, out AlfaAccessibility anAccessibility)
+        {
+            anAccessibility = default(AlfaAccessibility);
+            try
+            {
+                System.Xml.XmlReaderSettings settings = new System.Xml.XmlReaderSettings { XmlResolver = null, DtdProcessing = System.Xml.DtdProcessing.Prohibit };
+                using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(new System.IO.StringReader(anXml), settings))
+                {
+                    reader.MoveToContent();
+                    string text = reader.GetAttribute("Accessibility");
+                    if (string.IsNullOrWhiteSpace(text))
+                        return false;
+                    anAccessibility = Parse(text);
+                    return true;
+                }
+            }
+            catch (System.Xml.XmlException)
+            {
+                return false;
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
         /// The wider of the two accessibilities, that is the one with the greater value.
         /// </summary>
         public static AlfaAccessibility Max(AlfaAccessibility a, AlfaAccessibility b)

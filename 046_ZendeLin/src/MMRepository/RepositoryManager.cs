@@ -560,7 +560,7 @@ namespace ZendeLin.MMRepository
 			// On success the lock is recorded locally before any reread. Any other lock status
 			// throws with the backend message.
 			var sLock = Lock(info);
-			if (sLock.Status == RepositoryObjectLock.LockError.No)
+			if (sLock.Status == RepositoryObjectLock.Statuses.OwnLock)
 			{
 				LocalLocks.Add(info.ID, sLock);
 				if (bRereadFromRepository)
