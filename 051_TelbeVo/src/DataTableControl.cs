@@ -2384,7 +2384,7 @@ namespace TelbeVo
                 if (aField.ContentFilter.Items.Count != 0)
                 {
                     string srcStr = AlfaDataTable.GetValueAsString(dataTable.DataSet[dtIndex][aField.DSColIndex], enGB);
-                    if(aField.ContentFilter.Operation == AlfaFilterOperation.In)
+                    if(aField.ContentFilter.Operation == AlfaDsFilterOperation.In)
                     {
                         if (aField.ContentFilter.Items.Contains(srcStr))
                             itmCheck.Attributes["checked"] = "checked";
@@ -2938,9 +2938,9 @@ namespace TelbeVo
                     }
                 }
                 if (contentType == "black")
-                    fldTag.ContentFilter.Operation = AlfaFilterOperation.NotIn;
+                    fldTag.ContentFilter.Operation = AlfaDsFilterOperation.NotIn;
                 else
-                    fldTag.ContentFilter.Operation = AlfaFilterOperation.In;
+                    fldTag.ContentFilter.Operation = AlfaDsFilterOperation.In;
             }
 
             XmlNodeList items = ev.XmlDocument.GetElementsByTagName("item");
@@ -2950,7 +2950,7 @@ namespace TelbeVo
                 XmlNode itNode = items[i];
                 DTFilterItem fIt = new DTFilterItem();
                 fIt.ItemType = (DTFilterItemType)Enum.Parse(typeof(DTFilterItemType), itNode.Attributes["item-type"].Value, true);
-                fIt.Operation = (AlfaFilterOperation)Enum.Parse(typeof(AlfaFilterOperation), itNode.Attributes["operation"].Value, true);
+                fIt.Operation = (AlfaDsFilterOperation)Enum.Parse(typeof(AlfaDsFilterOperation), itNode.Attributes["operation"].Value, true);
                 fIt.Arg1 = itNode.Attributes["arg1"].Value;
                 if (fIt.Arg1 == null)
                     fIt.Arg1 = "";

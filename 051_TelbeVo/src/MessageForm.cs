@@ -255,7 +255,7 @@ namespace TelbeVo
                 AlfaReference subRef = msg.Subject as AlfaReference;
                 AlfaModelSource modelSource = owner.App.ModelSource;
                 AlfaClass subjClass = modelSource.FindClassById(subRef.ClassId);
-                string subjObjView = modelSource.Solution.GetClassObjectView(subjClass.Name);
+                string subjObjView = modelSource.Solution.GetClassContentArea(subjClass.Name);
                 // Without an object view configured for the class, no link is rendered.
                 if (!String.IsNullOrEmpty(subjObjView))
                 {

@@ -1532,13 +1532,13 @@ namespace TelbeVo
                     lineSvgAttrs["y1"] = (labelY + lineDownOffset).ToString();
                     lineSvgAttrs["x2"] = realxItem.ToString();
                     lineSvgAttrs["y2"] = realyItem.ToString();
-                    if (string.IsNullOrEmpty(portfolioItemList[i].LabelConnectionColor))
+                    if (portfolioItemList[i].LabelConnectionColor == null)
                     {
                         ((HtmlGenericControl)lineSvg).Attributes["stroke"] = "#333333";
                     }
                     else
                     {
-                        ((HtmlGenericControl)lineSvg).Attributes["stroke"] = portfolioItemList[i].LabelConnectionColor;
+                        ((HtmlGenericControl)lineSvg).Attributes["stroke"] = AlfaColorTranslator.ToHtml(portfolioItemList[i].LabelConnectionColor.Value);
                     }
                     lineSvgAttrs["stroke-width"] = "1";
                     // The mask id is set again below through maskHashAttrs; both use "hole" + i,
@@ -1556,22 +1556,22 @@ namespace TelbeVo
                     ((HtmlGenericControl)boundsRect).Attributes["y"] = (yPosition - boundingRect.Height).ToString();
                     ((HtmlGenericControl)boundsRect).Attributes["width"] = boundingRect.Width.ToString();
                     ((HtmlGenericControl)boundsRect).Attributes["height"] = (boundingRect.Height + lineDownOffset).ToString();
-                    if (string.IsNullOrEmpty(portfolioItemList[i].LabelBorderColor))
+                    if (portfolioItemList[i].LabelBorderColor == null)
                     {
                         ((HtmlGenericControl)boundsRect).Attributes["stroke"] = "#333333";
                     }
                     else
                     {
-                        ((HtmlGenericControl)boundsRect).Attributes["stroke"] = portfolioItemList[i].LabelBorderColor;
+                        ((HtmlGenericControl)boundsRect).Attributes["stroke"] = AlfaColorTranslator.ToHtml(portfolioItemList[i].LabelBorderColor.Value);
                     }
                     ((HtmlGenericControl)boundsRect).Attributes["stroke-width"] = "1";
-                    if (string.IsNullOrEmpty(portfolioItemList[i].LabelBackgroundColor))
+                    if (portfolioItemList[i].LabelBackgroundColor == null)
                     {
                         ((HtmlGenericControl)boundsRect).Attributes["fill"] = "none";
                     }
                     else
                     {
-                        ((HtmlGenericControl)boundsRect).Attributes["fill"] = portfolioItemList[i].LabelBackgroundColor;
+                        ((HtmlGenericControl)boundsRect).Attributes["fill"] = AlfaColorTranslator.ToHtml(portfolioItemList[i].LabelBackgroundColor.Value);
                     }
 
                     //Label
@@ -1605,13 +1605,13 @@ namespace TelbeVo
                     // This assignment runs after the quadrant-specific ones, so the text y always
                     // ends up as yPosition. The values set just above do not reach the output.
                     txt_attrs["y"] = sTranslateY.ToString();
-                    if (string.IsNullOrEmpty(portfolioItemList[i].LabelForeColor))
+                    if (portfolioItemList[i].LabelForeColor == null)
                     {
                         txt_attrs["fill"] = "#333333";
                     }
                     else
                     {
-                        txt_attrs["fill"] = portfolioItemList[i].LabelForeColor;
+                        txt_attrs["fill"] = AlfaColorTranslator.ToHtml(portfolioItemList[i].LabelForeColor.Value);
                     }
 
                     if (portfolioItemList[i].LabelHeight == "S")

@@ -1537,7 +1537,7 @@ namespace PrideRen
             ds.JoinColumns(aNameCol + "," + aStereotypeCol, aNameCol, " ");
         }
 
-        public static string CreateAppLink(AlfaModelSource ms, GPAppLinkType appLinkTYpe, string aViewName, AlfaReference aRef, string aText, bool bNewTab)
+        public static string CreateAppLink(AlfaModelSource ms, GPAppLinkType appLinkTYpe, string aViewName, AlfaReference aRef, string aText, bool bNewTab = false)
         {
             GPAppLink appLink = new GPAppLink(new GPProject() { SecMode = UrlSecurityMode.Visible });
             if (appLinkTYpe == GPAppLinkType.GraphicView)
