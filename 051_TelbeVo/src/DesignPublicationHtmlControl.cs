@@ -38,7 +38,7 @@ namespace TelbeVo
 
 			// The constructor parameter is the publication type, so this cast only succeeds when
 			// the passed object is also a TorlafenPresentationDesignTree; otherwise it throws.
-			treeWidth = ((AlfaPresentationDesignTree)anObj).TreeWidth;
+			treeWidth = ((AlfaPresentationDesignTree)anObj).ExplorerWidth;
 		}
 
 		public string JsVarName
@@ -116,7 +116,7 @@ namespace TelbeVo
 			DockedControlsArry dks = new DockedControlsArry(owner);
 
 			dks.AddFillControl(viewWrapper, false, true);
-			dks.AddDockedControl(gridControl, QuanoLix.VSPanelDocking.Right, gridWidth, "");
+			dks.AddDockedControl(gridControl, VSPanelDocking.Right, gridWidth, "");
 
 			DockingSupport.DockControls(this, dks);
 

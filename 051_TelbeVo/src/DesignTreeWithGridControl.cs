@@ -15,7 +15,7 @@ namespace TelbeVo
 		{
 			AddClass("dsgn_tree_w_grd");
 
-			treeWidth = ((AlfaPresentationDesignTree)anObj).TreeWidth;
+			treeWidth = ((AlfaPresentationDesignTree)anObj).ExplorerWidth;
 		}
 
 		/// <summary>

@@ -5,6 +5,7 @@ using QuanoLix;
 
 using PrideRen;
 using PrideRen.Html;
+using QuanoLix.Utilities;
 using System.Web;
 using AlfaCore;
 

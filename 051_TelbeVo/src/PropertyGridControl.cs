@@ -692,13 +692,13 @@ namespace TelbeVo
 			{
 				propDescriptors = new List<AlfaObjPropDescriptor>(anObjDescr.Members.Count);
 				for(int i = 0; i < anObjDescr.Members.Count; i++)
-					propDescriptors.Add(anObjDescr.Members[i]);
+					propDescriptors.Add((AlfaObjPropDescriptor)anObjDescr.Members[i]);
 			}
 			else
 			{
 				propDescriptors = new List<AlfaObjPropDescriptor>(anObjDescr.Methods.Count);
 				for (int i = 0; i < anObjDescr.Methods.Count; i++)
-					propDescriptors.Add(anObjDescr.Methods[i]);
+					propDescriptors.Add((AlfaObjPropDescriptor)anObjDescr.Methods[i]);
 			}
 			
 			// The list is sorted here, so every view sees properties in display-name order. Inside

@@ -54,7 +54,7 @@ namespace TelbeVo
                     parent = this.CreateToolBars();
                     parent.Style["overflow"] = "auto";
                     if (this.viewMode != QuanoLix.ObjectViewMode.Print)
-                        this.ClientKeyNavHelper.EnableKeyNavigation(parent, string.Empty,
+                        ClientKeyNavHelper.EnableKeyNavigation(parent, string.Empty,
                             AlfaCore.Tr.Translate("Words Cloud Presentation"));
                     }
 

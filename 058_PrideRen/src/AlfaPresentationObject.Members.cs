@@ -1115,6 +1115,14 @@ namespace PrideRen
         }
 
         /// <summary>
+        /// The export button of the object's toolbar, or null while none has been created.
+        /// </summary>
+        public AlfaButton ExportButton
+        {
+            get { return expBtn; }
+        }
+
+        /// <summary>
         /// Takes the export button off the toolbar, for objects that cannot be exported.
         /// </summary>
         protected void RemoveExportButton()

@@ -111,14 +111,6 @@ namespace PrideRen
 		}
 
 		/// <summary>
-		/// The export button of the view's toolbar, or null while none has been created.
-		/// </summary>
-		public AlfaButton ExportButton
-		{
-			get { return expBtn; }
-		}
-
-		/// <summary>
 		/// The collaboration panel shown beside the view, or null when none is open.
 		/// </summary>
 		public AlfaCollaborationDesktop CollaborationPO
