@@ -8,5 +8,12 @@ namespace QuanoLix
 	/// </summary>
 	public class AlfaIconArray : List<AlfaIcon>
 	{
+		/// <summary>
+		/// The icon of the name given, null when the list holds none.
+		/// </summary>
+		public AlfaIcon FindByName(string aName)
+		{
+			return Find(icon => icon.Name == aName);
+		}
 	}
 }

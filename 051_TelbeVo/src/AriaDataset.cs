@@ -241,7 +241,7 @@ namespace TelbeVo
                     // ColIndex -1 has no backing data column, so no sort hints are added for it.
                     if (coli.ColIndex !=-1)
                     {
-                        string colName = ((AlfaStrCollection)Ds.Columns)[coli.ColIndex];
+                        string colName = ((AlfaStrArray)Ds.Columns)[coli.ColIndex];
                         if (Ds.SortColumns.IndexOf(colName) != -1)
                             s = s
                                  + ". " + Tr.Translate("Sortable. Press Ctrl+S key to sort.");

@@ -411,7 +411,7 @@ public class DiagramControl : POControl
 			HtmlGenericControl svgGroup = svgControl.CreateControl("g");
 			svgGroup.Attributes["data-highlighter"] = "1";
 			
-			if (StringExtensions.HasContent(opacity))
+			if (QuanoLix.Utilities.StringExtensions.HasContent(opacity))
 			{
 				svgGroup.Attributes["opacity"] = opacity;
 			}

@@ -427,18 +427,18 @@ namespace TelbeVo
          // Returns null when there is no control, no presentation object or an empty filter
          // summary.
          GenericControl imgFilter = null;
-         if (aCtrl != null && aCtrl.PresentationObject != null && QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(aCtrl.PresentationObject.CockpitImbeddedViewFilterSummary.Summary) == false)
+         if (aCtrl != null && aCtrl.PresentationObject != null && QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(aCtrl.PresentationObject.CockpitEmbeddedViewFilterSummary.Summary) == false)
          {
             GenericControl imgControl = aWrapper.CreateControl("img");
             // A Plus sign shows the active-filter icon; any other sign shows the missing-value
             // icon.
-            string icon = aCtrl.PresentationObject.CockpitImbeddedViewFilterSummary.Sign == PrideRen.AlfaPresentationObject.CockpitEmbeddedFilteSummaryDef.FilterSign.Plus ? "FilterActive" : "FilterValueMissing";
+            string icon = aCtrl.PresentationObject.CockpitEmbeddedViewFilterSummary.Sign == PrideRen.AlfaPresentationObject.CockpitEmbeddedFilteSummaryDef.FilterSign.Plus ? "FilterActive" : "FilterValueMissing";
             imgControl.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(icon, AlfaIconType.Small);
             imgControl.AddClass("torlafen_fright");
             imgControl.AddClass("fp_filter_img");
             imgControl.Attributes["cont_id"] = aContId;
             imgControl.Attributes["po_id"] = aCtrl.Id;
-            imgControl.Tooltip = aCtrl.PresentationObject.CockpitImbeddedViewFilterSummary.Summary;
+            imgControl.Tooltip = aCtrl.PresentationObject.CockpitEmbeddedViewFilterSummary.Summary;
             imgFilter = imgControl;
          }
          return imgFilter;
@@ -454,7 +454,7 @@ namespace TelbeVo
          // Group boxes get the icon as their first child so it renders ahead of the caption and
          // content div; every other wrapper gets it appended after the caption.
          if (aWrapper is FloatingGroupBoxBase)
-            aWrapper.Controls.AddAt(0, imgExpand);
+            aWrapper.Controls.Insert(0, imgExpand);
          else
             aWrapper.Controls.Add(imgExpand);
          imgExpand.Attributes["src"] = GetPresWrapperToggleExpandIcon(bExpanded);

@@ -326,7 +326,7 @@ namespace TelbeVo
             double endOffset = 0.0;
             GenericControl defsControl = svgContainer.CreateControl("defs");
             string startMarkerName = null;
-            if (arcDescr.StartCap.Style != AlfaPOConnectorMarkerStyle.None)
+            if (arcDescr.StartCap.Style != AlfaLinkArrowStyle.None)
             {
                 startMarkerName = "m_start" + nextMarkedId;
                 // AddMarkerDefinition returns the marker length in units of line width, so
@@ -336,7 +336,7 @@ namespace TelbeVo
             }
 
             string endMarkerName = null;
-            if (arcDescr.EndCap.Style != AlfaPOConnectorMarkerStyle.None)
+            if (arcDescr.EndCap.Style != AlfaLinkArrowStyle.None)
             {
                 endMarkerName = "m_end" + nextMarkedId;
                 endOffset = SvgMarkers.AddMarkerDefinition(defsControl, arcDescr.EndCap.Style, false, endMarkerName, arcDescr.Color) * defaultLineThickness;
@@ -382,11 +382,11 @@ namespace TelbeVo
 
             // Marker references are added only when a marker definition was written above; a
             // reference to an undefined id would point at nothing.
-            if (!StringExtensions.IsEmptyOrNull(startMarkerName))
+            if (!QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(startMarkerName))
             {
                 lineControl.Attributes["marker-start"] = "url(#" + startMarkerName + ")";
             }
-            if (!StringExtensions.IsEmptyOrNull(endMarkerName))
+            if (!QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(endMarkerName))
             {
                 lineControl.Attributes["marker-end"] = "url(#" + endMarkerName + ")";
             }

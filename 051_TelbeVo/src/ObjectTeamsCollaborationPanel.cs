@@ -249,7 +249,7 @@ namespace TelbeVo
       {
         // With line-separation captions the skin colour moves from the header background to a
         // thick leading border.
-        Style[owner.BorderLeftStyleProperty()] = "Solid 4px " + ColorTranslator.ToHtml(skin.CaptionBackColor) + " !important";
+        Style[PageDirectionSupport.BorderLeftStyleProperty(owner)] = "Solid 4px " + ColorTranslator.ToHtml(skin.CaptionBackColor) + " !important";
         panelHeader.Style["background-color"] = "transparent !important";
         panelHeader.Style["border-bottom"] = "none !important";
       }

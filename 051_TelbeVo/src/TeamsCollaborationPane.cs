@@ -592,7 +592,7 @@ namespace TelbeVo
 
 			if (poCollObj.IsCollaborationOpen())
 			{
-				bool bReplyEnabled = poCollObj.MSTeamsManager.EnableMSTeamsButton(TeamsButtonTypes.ChannelReply);
+				bool bReplyEnabled = poCollObj.MSTeamsManager.EnableMSTeamsButton(TeamsIntegrationInternalConfig.TeamsButtonTypes.ChannelReply);
 				if (bReplyEnabled)
 				{
 					divFeedPane.AddClass("smaller");
@@ -715,7 +715,7 @@ namespace TelbeVo
 				AddPostItemReplies(tbodyy, aPO, msg, bCreateSnapshot);
 				if (aPO.IsCollaborationOpen())
 				{
-					bool bReplyEnabled = aPO.MSTeamsManager.EnableMSTeamsButton(TeamsButtonTypes.ChannelReply);
+					bool bReplyEnabled = aPO.MSTeamsManager.EnableMSTeamsButton(TeamsIntegrationInternalConfig.TeamsButtonTypes.ChannelReply);
 					if (bReplyEnabled)
 						aReplyPane = AddPostItemReplyInput(tbodyy, msg.Id, aPO);
 				}

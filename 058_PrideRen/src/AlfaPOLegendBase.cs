@@ -171,7 +171,7 @@ namespace PrideRen
         /// The src of an icon of the model: a PNG data URI, or an empty string when the legend
         /// has no model source or the icon has no image.
         /// </summary>
-        protected string GetIconFileName(string anIconName, AlfaIconType anIconType)
+        public string GetIconFileName(string anIconName, AlfaIconType anIconType)
         {
             AlfaPOLegend legend = GetLegend();
             AlfaModelSource ms = legend != null ? legend.ModelSource : null;

@@ -80,6 +80,17 @@ namespace AlfaCore
 			}
 		}
 
+		/// <summary>
+		/// Where the client last placed the window of a secondary view of the wizard's steps (top
+		/// and left, in pixels); the next secondary view window opens there.
+		/// </summary>
+		public int TopForSecView { get; set; }
+
+		/// <summary>
+		/// See TopForSecView.
+		/// </summary>
+		public int LeftForSecView { get; set; }
+
 		public string Name
 		{
 			get { return wizardDef != null ? wizardDef.Name : ""; }
