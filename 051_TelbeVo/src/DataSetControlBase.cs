@@ -300,7 +300,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
             bool bShowPager = poDataSet.HasLegend ||
                               (poDataSet.Control != null && poDataSet.Control.ControlDef.CanPrint) ||
                               (poDataSet.Pager.PageCount > 1);
-            if(poDataSet.RenderForWebExport != AlfaCore.ExportMode.NoExport)
+            if(poDataSet.RenderForWebExport != PrideRen.WebExportRenderingOptions.None)
                 bShowPager = false;
 
             if (bShowPager)

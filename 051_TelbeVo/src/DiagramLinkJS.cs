@@ -16,5 +16,10 @@ namespace TelbeVo {
 		public DiagramLinkJS() {
 			type = "link";
 		}
+
+		[Newtonsoft.Json.JsonIgnore]
+		public override bool IsLink {
+			get { return true; }
+		}
 	}
 }
