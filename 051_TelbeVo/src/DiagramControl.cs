@@ -1160,7 +1160,7 @@ public class DiagramControl : POControl
 			if (pDiag == null)
 				yield break;
 			
-			IAlfaDiagramObject o = pDiag.FindObject(poRef);
+			IAlfaDiagramObject o = pDiag.FindReferenceObject(poRef);
 			if (o == null)
 				yield break;
 

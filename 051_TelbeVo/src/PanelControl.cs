@@ -174,7 +174,7 @@ namespace TelbeVo {
                         mainControl.Controls.Add(gControl);
                         if (c.Type == "GVPicture" || c.Type == "Panel")
                             gControl.Style["float"] = c.ControlDef.FloatStyle.ToString().ToLowerInvariant();
-                        if (c.Type == "GVText" && c.ControlDef.Clear != QuanoLix.ActiveXWidgets.GVText.ContentClearTypes.None) {
+                        if (c.Type == "GVText" && c.ControlDef.Clear != AlfaControlDef.FloatClear.None) {
                             gControl.Style["clear"] = c.ControlDef.Clear.ToString().ToLowerInvariant();
                             // A text with a clear setting becomes a div so that CSS clear takes
                             // effect on a block element.
