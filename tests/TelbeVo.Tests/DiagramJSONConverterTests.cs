@@ -44,5 +44,34 @@ namespace TelbeVo.Tests
 			Assert.Equal("B", node.Text);
 			Assert.True(node.Modified);
 		}
+
+		/// <summary>
+		/// The page split the browser draws is the page less its margins, in pixels (4 per mm); a
+		/// page whose margins leave no area keeps the last printable size.
+		/// </summary>
+		[Fact]
+		public void PageSplitAreaIsThePageLessItsMargins()
+		{
+			RuntimePaths.Init();
+			DiagramJSONConverter converter = new DiagramJSONConverter(new AlfaDiagram());
+			PageSplitAttributesJS page = new PageSplitAttributesJS();
+			page.sizeUnit = (int)AlfaDiagramFormatSizeUnit.Millimeter;
+			page.width = 210;
+			page.height = 297;
+			page.mLeft = 10;
+			page.mRight = 10;
+			page.mTop = 20;
+			page.mBottom = 20;
+
+			converter.SetPageSplitDevValues(page);
+			Assert.Equal(760, page.px_width);
+			Assert.Equal(1028, page.px_height);
+
+			page.mLeft = 150;
+			page.mRight = 60;
+			converter.SetPageSplitDevValues(page);
+			Assert.Equal(760, page.px_width);
+			Assert.Equal(1028, page.px_height);
+		}
 	}
 }
