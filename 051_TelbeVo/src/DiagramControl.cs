@@ -411,7 +411,7 @@ public class DiagramControl : POControl
 			HtmlGenericControl svgGroup = svgControl.CreateControl("g");
 			svgGroup.Attributes["data-highlighter"] = "1";
 			
-			if (StringExtensions.HasContent(opacity))
+			if (QuanoLix.Utilities.StringExtensions.HasContent(opacity))
 			{
 				svgGroup.Attributes["opacity"] = opacity;
 			}
@@ -1160,7 +1160,7 @@ public class DiagramControl : POControl
 			if (pDiag == null)
 				yield break;
 			
-			IAlfaDiagramObject o = pDiag.FindObject(poRef);
+			IAlfaDiagramObject o = pDiag.FindReferenceObject(poRef);
 			if (o == null)
 				yield break;
 
