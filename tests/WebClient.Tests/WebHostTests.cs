@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using MibeNor.Model.Response;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using TalleRia.Models.ClientContentModels;
+using TalleRia.PresentationResponseConverters;
+using Xunit;
+
+namespace WebClient.Tests
+{
+    /// <summary>
+    /// 034's host as Program builds it (settings from its appsettings.json), without a repository:
+    /// the alias named in the environment is in no alias file.
+    /// </summary>
+    public class WebHostTests : IClassFixture<WebHostTests.NoRepositoryHost>
+    {
+        public class NoRepositoryHost : WebApplicationFactory<ZalvaLix.Program>
+        {
+            public NoRepositoryHost()
+            {
+                // Read by Program before the host is built, so they are given as environment settings.
+                Environment.SetEnvironmentVariable("BriritorPresentationSessionServiceConfig__alias", "NOSUCHALIAS");
+                Environment.SetEnvironmentVariable("BriritorPresentationSessionServiceConfig__msfile", Path.Combine(Path.GetTempPath(), "no-such-briritorms.xml"));
+            }
+
+            // As the program runs by default (not Development, whose build-time check of every
+            // registration 058's AutoSuggestSearchList does not pass).
+            protected override void ConfigureWebHost(Microsoft.AspNetCore.Hosting.IWebHostBuilder builder) => builder.UseEnvironment("Production");
+        }
+
+        private readonly NoRepositoryHost _host;
+
+        public WebHostTests(NoRepositoryHost host) => _host = host;
+
+        [Fact]
+        public async Task Start_page_and_the_static_content_it_loads_are_served()
+        {
+            var client = _host.CreateClient();
+            var page = await client.GetStringAsync("/");
+
+            Assert.Contains("/js/briritor.js", page);
+            Assert.Contains("/Briritor/StartupScript", page);
+            Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/js/briritor.js")).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/css/briritor.css")).StatusCode);
+        }
+
+        [Fact]
+        public async Task Content_request_without_a_model_source_answers_the_error_page_naming_it()
+        {
+            var client = _host.CreateClient();
+            var page = await client.GetStringAsync("/");
+            var token = Regex.Match(page, "request-verification-token\" content=\"([^\"]+)\"").Groups[1].Value;
+
+            var request = new HttpRequestMessage(HttpMethod.Post, "/Briritor/CreateContent")
+            {
+                Content = new StringContent("{\"url\":\"http://localhost/\"}", Encoding.UTF8, "application/json")
+            };
+            request.Headers.Add("RequestVerificationToken", token);
+            var response = await client.SendAsync(request);
+
+            Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+            var errorPage = await response.Content.ReadAsStringAsync();
+            Assert.Contains("briritor-error-message", errorPage);
+            Assert.Contains("NOSUCHALIAS", errorPage);
+        }
+
+        [Fact]
+        public async Task Login_page_model_becomes_its_client_controls()
+        {
+            using var scope = _host.Services.CreateScope();
+            var converter = scope.ServiceProvider.GetRequiredService<IPresentationModelToClientModelConverter<LoginPageModel>>();
+            var login = new LoginPageModel
+            {
+                EncryptionData = "key",
+                UserName = new TextInputControlModel { Id = "user", Data = "admin" },
+                Password = new TextInputControlModel { Id = "password" },
+                LoginButton = new ButtonModel { Id = "login", Caption = "Log in" }
+            };
+
+            var page = Assert.IsType<AlfaLoginPageClientModel>(Assert.Single(await converter.Convert(login).ToListAsync()));
+
+            Assert.Equal("login", page.Type);
+            Assert.Equal("key", page.eData);
+            Assert.Equal(new[] { "user", "password", "login" }, page.controls.Select(c => c.ContainerId));
+            Assert.Equal("Button", page.controls[2].Type);
+        }
+    }
+}
