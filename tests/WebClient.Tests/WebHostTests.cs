@@ -74,6 +74,15 @@ namespace WebClient.Tests
         }
 
         [Fact]
+        public void The_control_views_of_the_web_client_are_found_by_their_paths()
+        {
+            var viewEngine = _host.Services.GetRequiredService<Microsoft.AspNetCore.Mvc.Razor.IRazorViewEngine>();
+
+            Assert.True(viewEngine.GetView(null, "~/ControlViews/HtmlInputControlView.cshtml", false).Success);
+            Assert.True(viewEngine.GetView(null, "~/Views/Shared/Error.cshtml", true).Success);
+        }
+
+        [Fact]
         public async Task Login_page_model_becomes_its_client_controls()
         {
             using var scope = _host.Services.CreateScope();
