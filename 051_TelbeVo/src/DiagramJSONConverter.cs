@@ -271,9 +271,9 @@ namespace TelbeVo
 
         public void RenderPageSplitAttributes(PageSplitAttributesJS jsa, AlfaDiagram aDiagram)
         {
-            jsa.viewPageSplit = aDiagram.Attributes.ViewPageSplit;
-            jsa.format = aDiagram.Attributes.PageFormat;
-            jsa.landscape = aDiagram.Attributes.PageLandscape;
+            jsa.viewPageSplit = aDiagram.Attributes.ViewPrintLayout;
+            jsa.format = aDiagram.Attributes.Format;
+            jsa.landscape = aDiagram.Attributes.Landscape;
             jsa.sizeUnit = (int)aDiagram.Attributes.PageSizeUnit;
             jsa.width = aDiagram.Attributes.PageWidth;
             jsa.height = aDiagram.Attributes.PageHeight;
@@ -366,13 +366,13 @@ namespace TelbeVo
             CreateContainerPlaceholders(jsd);
 
             obj = aDiagram.CreateObjectTemplate("Rectangle");
-            obj.Box = new AlfaDRect(new AlfaDPoint(0, 0), new AlfaDSize(40, 20));
+            ((AlfaDiagramNodeBase)obj).Box = new AlfaDRect(new AlfaDPoint(0, 0), new AlfaDSize(40, 20));
             djs = CreateDiagramObjectJS(obj);
             djs.id = "DEF_" + obj.ObjectNameShort;
             jsd.templates.Add(djs);
 
             obj = aDiagram.CreateObjectTemplate("Text Box");
-            obj.Box = new AlfaDRect(new AlfaDPoint(0, 0), new AlfaDSize(40, 20));
+            ((AlfaDiagramTextBox)obj).Box = new AlfaDRect(new AlfaDPoint(0, 0), new AlfaDSize(40, 20));
             djs = CreateDiagramObjectJS(obj);
             djs.id = "DEF_" + obj.ObjectNameShort;
             jsd.templates.Add(djs);
@@ -675,7 +675,8 @@ namespace TelbeVo
             else if (anObj is AlfaDiagramTextBox)
             {
                 AlfaDiagramTextBox tbox = (AlfaDiagramTextBox)anObj;
-                tbox.ShapeText = tbox.OriginalContent;
+                // The box's Text is its content and its shape text at once (AlfaDiagramTextBox keeps
+                // no separate original content), so nothing is copied here.
                 DiagramTextBoxJS tjs = (DiagramTextBoxJS)jso;
 
                 string att_id;
@@ -1055,9 +1056,9 @@ namespace TelbeVo
 
         public void UpdatePageSplitAttributes(PageSplitAttributesJS jsa, AlfaDiagram aDiagram)
         {
-            aDiagram.Attributes.ViewPageSplit = jsa.viewPageSplit;
-            aDiagram.Attributes.PageFormat = jsa.format;
-            aDiagram.Attributes.PageLandscape = jsa.landscape;
+            aDiagram.Attributes.ViewPrintLayout = jsa.viewPageSplit;
+            aDiagram.Attributes.Format = jsa.format;
+            aDiagram.Attributes.Landscape = jsa.landscape;
             aDiagram.Attributes.PageSizeUnit = (AlfaDiagramFormatSizeUnit)jsa.sizeUnit;
             aDiagram.Attributes.PageWidth = jsa.width;
             aDiagram.Attributes.PageHeight = jsa.height;

@@ -11,7 +11,7 @@ namespace AlfaCore.Events
     /// The event bus of a model source: holds the event templates of the meta-model (stored in
     /// ALFA_EVENT_TEMPLATE) and reads, registers and updates the events queued in ALFA_EVENT_BUS.
     /// </summary>
-    public class EventManager
+    public partial class EventManager
     {
         public const string CLASS_TEMPLATE_NAME = "ALFA_EVENT_TEMPLATE";
         public const string PROP_NAME = "NAME";
@@ -747,6 +747,26 @@ namespace AlfaCore.Events
 
             ev.State = failedState;
             UpdateSolvedState(ev, es?.Message ?? "", !HasFailed(es));
+        }
+
+        /// <summary>
+        /// Ends an event whose task reported back (the REST event callback): its state, callback
+        /// state and messages as the status says, and its completion time.
+        /// </summary>
+        public void FinishEvent(Event ev, EventExecStatus status)
+        {
+            if (ev == null || status == null)
+                return;
+            ev.State = status.State;
+            UpdateEventRow(ev.Reference, inst =>
+            {
+                inst.PutValue(EventCommon.EVPROP_STATE, status.State.ToString());
+                inst.PutValue(EventCommon.EVPROP_CALLBACKSTATE, status.CallbackState.ToString());
+                inst.PutValue(EventCommon.EVPROP_CALLBACKMESSAGE, status.CallbackMessage ?? "");
+                if (!string.IsNullOrEmpty(status.Message))
+                    inst.PutValue(EventCommon.EVPROP_MESSAGE, status.Message);
+                inst.PutValue(EventCommon.EVPROP_COMPLETIONTIME, DateTime.Now);
+            });
         }
 
         /// <summary>
