@@ -80,6 +80,7 @@ namespace WebClient.Tests
 
             Assert.True(viewEngine.GetView(null, "~/ControlViews/HtmlInputControlView.cshtml", false).Success);
             Assert.True(viewEngine.GetView(null, "~/Views/Shared/Error.cshtml", true).Success);
+            Assert.True(viewEngine.GetView(null, "~/Views/Shared/Login.cshtml", false).Success);
         }
 
         [Fact]
