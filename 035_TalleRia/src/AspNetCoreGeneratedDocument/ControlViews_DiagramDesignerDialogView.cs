@@ -31,7 +31,6 @@ namespace AspNetCoreGeneratedDocument
 
     #nullable disable
     #nullable restore
-    using BellaTra;
 
     #nullable disable
     #nullable restore
@@ -51,7 +50,6 @@ namespace AspNetCoreGeneratedDocument
 
     #nullable disable
     #nullable restore
-    using TalleRia.Views.Control;
 
     #nullable disable
     #nullable restore

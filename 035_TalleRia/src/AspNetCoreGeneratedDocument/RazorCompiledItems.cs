@@ -7,3 +7,4 @@
 [assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.ControlViews_WidgetTextControlView), @"mvc.1.0.view", @"/ControlViews/WidgetTextControlView.cshtml")]
 [assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.ControlViews_WordsCloudGraphicsView), @"mvc.1.0.view", @"/ControlViews/WordsCloudGraphicsView.cshtml")]
 [assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_Shared__Layout), @"mvc.1.0.view", @"/Views/Shared/_Layout.cshtml")]
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.ControlViews_DiagramDesignerDialogView), @"mvc.1.0.view", @"/ControlViews/DiagramDesignerDialogView.cshtml")]
