@@ -8,7 +8,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using MibeNor.Model.Response;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using TalleRia.Models.ClientContentModels;
@@ -19,7 +18,8 @@ namespace WebClient.Tests
 {
     /// <summary>
     /// 034's host as Program builds it (settings from its appsettings.json), without a repository:
-    /// the alias named in the environment is in no alias file.
+    /// the alias named in the environment is in no alias file. The factory's Development
+    /// environment checks every registration when the host is built.
     /// </summary>
     public class WebHostTests : IClassFixture<WebHostTests.NoRepositoryHost>
     {
@@ -31,10 +31,6 @@ namespace WebClient.Tests
                 Environment.SetEnvironmentVariable("BriritorPresentationSessionServiceConfig__alias", "NOSUCHALIAS");
                 Environment.SetEnvironmentVariable("BriritorPresentationSessionServiceConfig__msfile", Path.Combine(Path.GetTempPath(), "no-such-briritorms.xml"));
             }
-
-            // As the program runs by default (not Development, whose build-time check of every
-            // registration 058's AutoSuggestSearchList does not pass).
-            protected override void ConfigureWebHost(Microsoft.AspNetCore.Hosting.IWebHostBuilder builder) => builder.UseEnvironment("Production");
         }
 
         private readonly NoRepositoryHost _host;
