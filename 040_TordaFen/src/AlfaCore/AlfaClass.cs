@@ -344,6 +344,7 @@ namespace AlfaCore
 		public AlfaStereotypeArray Stereotypes
 		{
 			get { return stereotypes; }
+			set { stereotypes = value ?? new AlfaStereotypeArray(); }
 		}
 
 		public bool HasStereotypes
@@ -496,7 +497,11 @@ namespace AlfaCore
 			propertyHash = hash;
 		}
 
-		/// <summary>A global property by name (case-insensitive); null when the class has none.</summary>
+		/// <summary>
+		/// A global property by name (case-insensitive), else the property of the intrinsic column of
+		/// that name (REFSTR, ALFA_INSTID, ...: queries select them, pickers list REFSTR first); null
+		/// when the class has neither.
+		/// </summary>
 		public AlfaProperty GetProperty(string aPropName)
 		{
 			if (aPropName == null)
@@ -504,7 +509,7 @@ namespace AlfaCore
 			if (propertyHash == null || propertyHash.Count != globalProperties.Count)
 				CreatePropertyHash();
 			AlfaProperty prop;
-			return propertyHash.TryGetValue(aPropName, out prop) ? prop : null;
+			return propertyHash.TryGetValue(aPropName, out prop) ? prop : GetClassIntrinsicProperty(aPropName);
 		}
 
 		public AlfaProperty GetProperty(int anIndex)
@@ -676,13 +681,14 @@ namespace AlfaCore
 
 		#region Instances
 
-		/// <summary>A new instance of this class with the default values of all global properties.</summary>
+		/// <summary>A new instance of this class with a new GUID and the default values of all global properties.</summary>
 		public AlfaInstance CreateInstance(long anId)
 		{
 			AlfaInstance inst = new AlfaInstance();
 			inst.Class = this;
 			inst.Id = checked((int)anId);
 			inst.ClassId = id;
+			inst.CreateGuid();
 			foreach (AlfaProperty prop in globalProperties)
 				inst.Properties.Add(prop.CopyDefaultValue());
 			return inst;
