@@ -380,6 +380,43 @@ namespace BellaTra
 
 			worker.RunWorkerAsync();
 		}
+		/// <summary>
+		/// Runs on the UI thread when the restore has ended: the buttons come back, and the result
+		/// is reported as the archive dialog reports its own.
+		/// </summary>
+		private void RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		{
+			timer.Stop();
+			timer.Dispose();
+			timer = null;
+
+			worker.Dispose();
+			worker = null;
+
+			btnOk.Visible = true;
+			btnCancel.Visible = true;
+			btnAbort.Visible = false;
+			chooseFileBtn.Enabled = true;
+
+			TimeSpan span = DateTime.Now.Subtract(startTime);
+			string sWork = String.Format("{0:D2}:{1:D2}:{2:D2}", span.Hours, span.Minutes, span.Seconds);
+
+			if (!bSuccess)
+			{
+				if (errorException != null)
+				{
+					Exception ex = new Exception(AlfaCore.Tr.Translate("Exception has been thrown by Backup/Restore manager:") + "\r\n" + errorException.Message, errorException);
+					AlfaGui.ShowError(this, ex);
+				}
+				AlfaGui.ShowWarning(AlfaCore.Tr.Translate("The restore process was stopped.") + "\r\n" + AlfaCore.Tr.Translate("You will have to restore a database archive before you can proceed using this database with the Briritor application."));
+			}
+			else
+			{
+				AlfaGui.ShowInfo(string.Format(AlfaCore.Tr.Translate("The restore process is complete. Elapsed time {0}."), sWork));
+			}
+			Close();
+		}
+
 		private void OnTimerTick(object sender, EventArgs args)
 		{
 			TimeSpan span = DateTime.Now.Subtract(startTime);

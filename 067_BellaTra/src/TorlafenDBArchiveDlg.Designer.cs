@@ -1,3 +1,5 @@
+using QuanoLix;
+
 namespace BellaTra
 {
 	partial class AlfaDBArchiveDlg
