@@ -120,6 +120,34 @@ namespace AlfaCore
         }
 
         /// <summary>
+        /// Calls anUrl with aVerb and no body and gives the answer's text; an error status throws.
+        /// </summary>
+        public string MakeRequest(string anUrl, AlfaHttpVerb aVerb)
+        {
+            return MakeRequest(anUrl, aVerb, new HttpStatusCode[0]);
+        }
+
+        /// <summary>
+        /// As MakeRequest(anUrl, aVerb); an error status listed in anAcceptedStatuses gives its
+        /// answer's text instead of throwing.
+        /// </summary>
+        public string MakeRequest(string anUrl, AlfaHttpVerb aVerb, HttpStatusCode[] anAcceptedStatuses)
+        {
+            using (HttpClient client = CreateClient(true))
+            using (HttpRequestMessage request = BuildRequest(anUrl, aVerb.ToString(), null, null, null, null))
+            {
+                SetHeaders(request, "", "", default(KeyValuePair<string, string>), "", DEFAULT_USERAGENT, "");
+                using (HttpResponseMessage response = client.SendAsync(request).ConfigureAwait(false).GetAwaiter().GetResult())
+                {
+                    string text = response.Content.ReadAsStringAsync().ConfigureAwait(false).GetAwaiter().GetResult();
+                    if (anAcceptedStatuses == null || Array.IndexOf(anAcceptedStatuses, response.StatusCode) < 0)
+                        CheckStatus(response, text);
+                    return text;
+                }
+            }
+        }
+
+        /// <summary>
         /// Calls anUrl and gives a text answer (text, JSON, XML) as string and any other answer
         /// (files, images) as byte[]. aService is sent as Referer when given.
         /// </summary>
