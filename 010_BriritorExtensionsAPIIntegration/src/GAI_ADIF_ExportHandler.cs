@@ -35,7 +35,7 @@ namespace Briritor.Extensions.APIIntegration
             {
                 error = String.Format(APIIntegrationErrorMsg.NoActiveDBCon, _exeInfo.DatabaseConnection);
                 error = CommonUtils.GetCurrentMethodName() + error.GetExceptionMessage(Cntx);
-                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.ExitWithError);
+                error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.Error);
                 return;
             }
 
@@ -75,7 +75,7 @@ namespace Briritor.Extensions.APIIntegration
                 {
                     error = String.Format(APIIntegrationErrorMsg.NoActiveDBCon, _exeInfo.DatabaseConnection);
                     error = CommonUtils.GetCurrentMethodName() + error.GetExceptionMessage(Cntx);
-                    error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.ExitWithError);
+                    error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.Error);
                     return;
                 }
 
@@ -96,14 +96,14 @@ namespace Briritor.Extensions.APIIntegration
                 if (error1 != null && error1.HasError)
                 {
                     string message = string.Format(Extensions.Helpers.ExtensionsTr.Tr(APIIntegrationErrorMsg.HttpErrorDetails), error1.HttpError?.Message);
-                    message.GetExceptionMessage(Cntx).WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.ExitWithError);
+                    message.GetExceptionMessage(Cntx).WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.Error);
                     return;
                 }
 
                 if (response != null && response.HasError)
                 {
                     string message = string.Format(Extensions.Helpers.ExtensionsTr.Tr(APIIntegrationErrorMsg.HttpErrorDetails), response.ErrorMessage);
-                    message.GetExceptionMessage(Cntx).WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.ExitWithError);
+                    message.GetExceptionMessage(Cntx).WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.Error);
                     return;
                 }
 

@@ -271,7 +271,7 @@ public partial class RestApiManager
                     // is still read.
                     if (error)
                     {
-                        RestApiUtilityManager.WriteToLogHelper(responseInfo, LogSubjects.REST, LogHelperType.File, true);
+                        RestApiUtilityManager.WriteToLogHelper(responseInfo, LogSubjects.REST, LogHelperType.Info, true);
                         break;
                     }
 
@@ -1545,7 +1545,7 @@ public partial class RestApiManager
         List<string> reqParams = responseInfo.Path.Trim('/').RemoveString("{", "}").Split(new[] { "/" }, StringSplitOptions.RemoveEmptyEntries).ToList();
         string requestUrl = responseInfo.RequestUrl.Trim('/');
 
-        FileHelper.WriteToLogHelper(response.RequestMessage.RequestUri.AbsoluteUri, LogSubjects.General, LogHelperType.DebugFile);
+        FileHelper.WriteToLogHelper(response.RequestMessage.RequestUri.AbsoluteUri, LogSubjects.General, LogHelperType.Debug);
 
         List<string> reqParamValues = requestUrl.Split(new[] { "/" }, StringSplitOptions.RemoveEmptyEntries).ToList();
         
@@ -1553,8 +1553,8 @@ public partial class RestApiManager
         // The body is read synchronously; the request body is read only for the log.
         var json = response.Content.ReadAsStringAsync().Result;
         var reqBody = response.RequestMessage.Content?.ReadAsStringAsync()?.Result;
-        FileHelper.WriteToLogHelper("Response Content:" + json, LogSubjects.General, LogHelperType.File);
-        FileHelper.WriteToLogHelper("Request Content:" + reqBody, LogSubjects.General, LogHelperType.File);
+        FileHelper.WriteToLogHelper("Response Content:" + json, LogSubjects.General, LogHelperType.Info);
+        FileHelper.WriteToLogHelper("Request Content:" + reqBody, LogSubjects.General, LogHelperType.Info);
         if (string.IsNullOrWhiteSpace(json))
         {
             return aOPDataTable;
@@ -2859,7 +2859,7 @@ public partial class RestApiManager
             apiResponseInfo.HasError = apiResponseInfo.HasExternalError = true;
             apiResponseInfo.Responses.Add(responseInfo);
             error = true;
-            RestApiUtilityManager.WriteToLogHelper(responseInfo, LogSubjects.REST, LogHelperType.File, true);
+            RestApiUtilityManager.WriteToLogHelper(responseInfo, LogSubjects.REST, LogHelperType.Info, true);
             return error;
         }
 
@@ -2870,7 +2870,7 @@ public partial class RestApiManager
             apiResponseInfo.HasError = apiResponseInfo.HasExternalError = true;
             apiResponseInfo.Responses.Add(responseInfo);
             error = true;
-            RestApiUtilityManager.WriteToLogHelper(responseInfo, LogSubjects.REST, LogHelperType.File, true);
+            RestApiUtilityManager.WriteToLogHelper(responseInfo, LogSubjects.REST, LogHelperType.Info, true);
             return error;
         }
         if(importResource == null)

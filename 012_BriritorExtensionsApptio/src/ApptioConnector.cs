@@ -865,7 +865,7 @@ namespace Briritor.Extensions.Apptio
                 anResponse.Responses.ForEach(item =>
                 {
                     sErrorMsg += item.Response.ReasonPhrase;
-                    item.Response.Content.ReadAsStringAsync().Result.WriteToLogHelper(LogSubjects.General, LogHelperType.Trace, false);
+                    item.Response.Content.ReadAsStringAsync().Result.WriteToLogHelper(LogSubjects.General, LogHelperType.Debug, false);
                 });
                 return sErrorMsg;
             }
@@ -1236,7 +1236,7 @@ namespace Briritor.Extensions.Apptio
             }
 
             var dExectutionTime = DateTime.UtcNow.Subtract(dExecutionStart);
-            $"Time taken to digest column type {dExectutionTime.TotalSeconds}".WriteToLogHelper(LogSubjects.General, LogHelperType.Trace);
+            $"Time taken to digest column type {dExectutionTime.TotalSeconds}".WriteToLogHelper(LogSubjects.General, LogHelperType.Debug);
 
             if (dataTypeIdentifiers.Count > 0)
             {

@@ -61,7 +61,7 @@ namespace Briritor.Extensions.Apptio
             {
                 string sMessage = anEx.GetExceptionMessage();
                 anResponse.ErrorResponse = sMessage;
-                Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper(anEx.GetCombinedMessageFromAllExceptions(), LogSubjects.REST, LogHelperType.Exception);
+                Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper(anEx.GetCombinedMessageFromAllExceptions(), LogSubjects.REST, LogHelperType.Error);
             }
 
             // An empty list, whether from filtering or from an error, replaces any earlier error
@@ -84,7 +84,7 @@ namespace Briritor.Extensions.Apptio
             string sError = InitializeForElementCall(oTableProcessParam); //Set base values for import client in Properties O
             if (!string.IsNullOrWhiteSpace(sError))
             {
-                Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper(sError, LogSubjects.REST, LogHelperType.Failure);
+                Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper(sError, LogSubjects.REST, LogHelperType.Error);
                 return null;
             }
 
@@ -144,7 +144,7 @@ namespace Briritor.Extensions.Apptio
             string sError = InitializeForElementCall(oTableProcessParam); //Set base values for import client in Properties O
             if (!string.IsNullOrWhiteSpace(sError))
             {
-                Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper(sError, LogSubjects.REST, LogHelperType.Failure);
+                Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper(sError, LogSubjects.REST, LogHelperType.Error);
                 return null;
             }
             List<ImportEntry> anUsedImportEntries = new List<ImportEntry>();
@@ -191,7 +191,7 @@ namespace Briritor.Extensions.Apptio
             string sError = InitializeForElementCall(oTableProcessParam); //Set base values for import client in Properties O
             if (!string.IsNullOrWhiteSpace(sError))
             {
-                Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper(sError, LogSubjects.REST, LogHelperType.Failure);
+                Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper(sError, LogSubjects.REST, LogHelperType.Error);
                 return null;
             }
             
@@ -510,14 +510,14 @@ namespace Briritor.Extensions.Apptio
             // The raw body is read again, because ProcessReportResponse parses the records
             // straight from the JSON rather than from the mapped tables.
             string sJsonResponse = anResponse.Responses[0].Response.Content.ReadAsStringAsync().Result;
-            Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper(sJsonResponse, LogSubjects.REST, LogHelperType.APIResponse);
+            Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper(sJsonResponse, LogSubjects.REST, LogHelperType.Info);
             List<ElementProcessingParamsInternal> anLstMatchProperites = GetReportActualColumns(anResponse);
 
             // Without column positions the records cannot be mapped, so the response is returned
             // unchanged.
             if (anLstMatchProperites.Count <= 0)
             {
-                Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper("Empty match properties.", LogSubjects.REST, LogHelperType.APIResponse);
+                Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper("Empty match properties.", LogSubjects.REST, LogHelperType.Info);
                 return anResponse;
             }
 
@@ -525,7 +525,7 @@ namespace Briritor.Extensions.Apptio
 
             if (lstEachRowContent.Count <= 0)
             {
-                Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper("Empty row contents.", LogSubjects.REST, LogHelperType.APIResponse);
+                Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper("Empty row contents.", LogSubjects.REST, LogHelperType.Info);
                 return anResponse;
             }
 
@@ -558,7 +558,7 @@ namespace Briritor.Extensions.Apptio
             // then stays as the generic import produced it.
             if (lstAvailableTimeColmns.Count <= 0)
             {
-                Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper("There are no available time columns", LogSubjects.REST, LogHelperType.APIResponse);
+                Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper("There are no available time columns", LogSubjects.REST, LogHelperType.Info);
                 return anResponse;
             }
 
@@ -619,7 +619,7 @@ namespace Briritor.Extensions.Apptio
             // Ranges of 100 rows. Each worker fills its own clone of the table, because DataTable
             // is not safe for concurrent writes. Only the shared list is locked.
             var rangePartitioner = Partitioner.Create(0, iTotalRows, 100);
-            Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper("ReportConnector - ReadDataFromResponse started", LogSubjects.REST, LogHelperType.APIResponse);
+            Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper("ReportConnector - ReadDataFromResponse started", LogSubjects.REST, LogHelperType.Info);
             List<DataTable> lstdtTempTable = new List<DataTable>();
             Parallel.ForEach(rangePartitioner, new ParallelOptions { MaxDegreeOfParallelism = GetImportThreadCount() }, (aRange , loopState) =>
             {
@@ -658,7 +658,7 @@ namespace Briritor.Extensions.Apptio
                 foreach (DataRow r in tbl.Rows)
                     anNewTable.ImportRow(r);
             });
-            Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper("ReportConnector - ReadDataFromResponse completed", LogSubjects.REST, LogHelperType.APIResponse);
+            Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper("ReportConnector - ReadDataFromResponse completed", LogSubjects.REST, LogHelperType.Info);
             return anNewTable;
         }
 

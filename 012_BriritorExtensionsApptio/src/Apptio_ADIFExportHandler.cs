@@ -37,7 +37,7 @@ namespace Briritor.Extensions.Apptio
             if (!XmlSerializableUtils.ReadXml(anReport, anReport.XmlElementTag, sSelAlfaReport))
             {
                 // Processing continues after this failure with the empty report instance.
-                FileHelper.WriteToLogHelper("Error in reading Alfareport from execution instruction", LogSubjects.None, LogHelperType.File);
+                FileHelper.WriteToLogHelper("Error in reading Alfareport from execution instruction", LogSubjects.None, LogHelperType.Info);
             }
             // Get AlfaReport user arguments
             NameValueCollection aUserArgs = GetReportUserArguments(anExecInfo.NetChangeParameter, anEntry);
@@ -258,7 +258,7 @@ namespace Briritor.Extensions.Apptio
             ApptioProjectSettings apptioProjectSettings = apptio.GetProjectSettings(anExecInfo.anApptioTable.dbConRef, out string sGetSettingsRes);
             if (!string.IsNullOrWhiteSpace(sGetSettingsRes))
             {
-                FileHelper.WriteToLogHelper("Unable to read project settings. " + sGetSettingsRes, LogSubjects.None, LogHelperType.Console);
+                FileHelper.WriteToLogHelper("Unable to read project settings. " + sGetSettingsRes, LogSubjects.None, LogHelperType.Info);
                 return sTimeBucket;
             }
             if (apptioProjectSettings.AvailableTimePeriods == null || apptioProjectSettings.AvailableTimePeriods.Count <= 0)

@@ -106,7 +106,7 @@ namespace Briritor.Extensions.Apptio
             {
                 string msg = string.Format(ApptioCommon.msgTableVersionInfoReadInfo.Tr(), _anApptioTableCurrentInfo.Name);
                 ShowProcessingMessage(ApptioCommon._processingMessageCtrlName, msg, anObject.View, MessageType.Error);
-                FileHelper.WriteToLogHelper(msg, LogSubjects.REST, LogHelperType.File);
+                FileHelper.WriteToLogHelper(msg, LogSubjects.REST, LogHelperType.Info);
                 return;
             }
             var apptioTableRequestParam = new ApptioElementProcessingParams()
@@ -520,7 +520,7 @@ namespace Briritor.Extensions.Apptio
             var projectSettings = _anApptioTableCon.GetProjectSettings(_anSelDBCon, out string errorMsg);
             if(projectSettings == null || !string.IsNullOrWhiteSpace(errorMsg))
             {
-                FileHelper.WriteToLogHelper(errorMsg, LogSubjects.REST, LogHelperType.File);
+                FileHelper.WriteToLogHelper(errorMsg, LogSubjects.REST, LogHelperType.Info);
                 return false;
             }
             var apptioTableRequestParam = new ApptioElementProcessingParams()
@@ -534,7 +534,7 @@ namespace Briritor.Extensions.Apptio
             var tableVersionDetail = _anApptioTableCon.GetTableVersionDetail(apptioTableRequestParam);
             if (!string.IsNullOrWhiteSpace(tableVersionDetail.ErrorResponse))
             {
-                FileHelper.WriteToLogHelper($"{ApptioCommon.msgTableVersionInfoReadError.Tr()} - {apptioTableRequestParam.ElementName} - {tableVersionDetail.ErrorResponse}", LogSubjects.REST, LogHelperType.File);
+                FileHelper.WriteToLogHelper($"{ApptioCommon.msgTableVersionInfoReadError.Tr()} - {apptioTableRequestParam.ElementName} - {tableVersionDetail.ErrorResponse}", LogSubjects.REST, LogHelperType.Info);
                 return false;
             }
             if(tableVersionDetail.LstVersionedPeriod.Count > 0)

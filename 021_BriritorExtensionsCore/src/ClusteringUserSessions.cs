@@ -551,9 +551,9 @@ namespace Briritor.Extensions.Core
         /// <param name="clsPrediction">Prediction to log.</param>
         private void PrintClusteringMetrics(string name, ClusteringPrediction clsPrediction)
         {
-            FileHelper.WriteToLogHelper("Prediction for " + name + " input flow ", LogSubjects.Session, LogHelperType.General);
-            FileHelper.WriteToLogHelper($"Selected Cluster: {clsPrediction.SelectedClusterId}", LogSubjects.Session, LogHelperType.General);
-            FileHelper.WriteToLogHelper($"Distance:  {clsPrediction.Distance}", LogSubjects.Session, LogHelperType.General);
+            FileHelper.WriteToLogHelper("Prediction for " + name + " input flow ", LogSubjects.Session, LogHelperType.Info);
+            FileHelper.WriteToLogHelper($"Selected Cluster: {clsPrediction.SelectedClusterId}", LogSubjects.Session, LogHelperType.Info);
+            FileHelper.WriteToLogHelper($"Distance:  {clsPrediction.Distance}", LogSubjects.Session, LogHelperType.Info);
         }
 
         private void PrintMetrics(ClusteringMetrics metrics, int iCluster)
@@ -571,7 +571,7 @@ namespace Briritor.Extensions.Core
 
             if (anOpDs == null || anOpDs.Rows.Count <= 0)
             {
-                FileHelper.WriteToLogHelper($"No records found for model {sModelReference} with cluster ID {predicition.SelectedClusterId} in {ALFA_RECOMFLOW_NAVMODELREF}. ", LogSubjects.Session, LogHelperType.General);
+                FileHelper.WriteToLogHelper($"No records found for model {sModelReference} with cluster ID {predicition.SelectedClusterId} in {ALFA_RECOMFLOW_NAVMODELREF}. ", LogSubjects.Session, LogHelperType.Info);
 
                 return null;
             }
@@ -615,7 +615,7 @@ namespace Briritor.Extensions.Core
             });
 
 
-            FileHelper.WriteToLogHelper($"No of records found for model {sModelReference} with cluster ID {predicition.SelectedClusterId} - {lstRecommendations.Count} count. ", LogSubjects.Session, LogHelperType.General);
+            FileHelper.WriteToLogHelper($"No of records found for model {sModelReference} with cluster ID {predicition.SelectedClusterId} - {lstRecommendations.Count} count. ", LogSubjects.Session, LogHelperType.Info);
 
             lstRecommendations.RemoveAll(oCos => oCos.dConsineVal == 0);
 

@@ -232,7 +232,7 @@ namespace Briritor.Extensions.Core
         err.ErrorType = AppError.Error;
         err.Msg = ExtensionsTr.Tr(DCTErrorMsg.NoValidRecords);
         status.ErrorMsg = err;
-        FileHelper.WriteToLogHelper(e.Message, LogSubjects.Application, LogHelperType.File);
+        FileHelper.WriteToLogHelper(e.Message, LogSubjects.Application, LogHelperType.Info);
         return status;
       }
 
@@ -430,7 +430,7 @@ namespace Briritor.Extensions.Core
           catch (Exception ex)
           {
               var msg = ExceptionExtensions.GetExceptionMessage(string.Format(ExtensionsTr.Tr(DCTErrorMsg.SqlError), Cntx.GetCurrentUser().Reference, templateName, ex.Message));
-              FileHelper.WriteToADIFAndLogHelper(msg, Cntx.LogWriter, AlfaLogEntryType.WARNING, LogSubjects.Application, LogHelperType.File);
+              FileHelper.WriteToADIFAndLogHelper(msg, Cntx.LogWriter, AlfaLogEntryType.WARNING, LogSubjects.Application, LogHelperType.Info);
               ErrorMsg err = new ErrorMsg();
             err.HasError = true;
             err.ErrorType = AppError.Error;
@@ -704,7 +704,7 @@ namespace Briritor.Extensions.Core
         err.ErrorType = AppError.Error;
         err.Msg = ExtensionsTr.Tr(DCTErrorMsg.NoValidRecords);
         response.ErrorMsg = err;
-        FileHelper.WriteToLogHelper(e.Message, LogSubjects.Application, LogHelperType.File);
+        FileHelper.WriteToLogHelper(e.Message, LogSubjects.Application, LogHelperType.Info);
         return response;
       }
       if (excelInfo.dsExport == null)

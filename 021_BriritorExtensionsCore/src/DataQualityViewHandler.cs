@@ -308,7 +308,7 @@ namespace Briritor.Extensions.Core
             {
                 // The full exception chain goes to the log, while the user sees only a generic
                 // translated message.
-                FileHelper.WriteToLogHelper(ex.GetCombinedMessageFromExceptions(), LogSubjects.General, LogHelperType.Help);
+                FileHelper.WriteToLogHelper(ex.GetCombinedMessageFromExceptions(), LogSubjects.General, LogHelperType.Info);
                 aView.ErrorState.SetError(ExtensionsTr.Translate(
                         "An error has occurred while attempting to execute the data quality clustering job. Please try again later or contact your system administrator."));
             }

@@ -244,7 +244,9 @@ namespace Briritor.Extensions.Helpers
             Existing,
             ExisitingRemoved,
             Changed,
-            ExternalChanged
+            ExternalChanged,
+            /// <summary>A field that has no counterpart any more (shown read-only, not selectable).</summary>
+            Invalid
         }
 
         /// <summary>

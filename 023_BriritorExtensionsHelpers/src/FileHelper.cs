@@ -123,13 +123,13 @@ namespace Briritor.Extensions.Helpers
         /// Same as WriteLogs but lets the caller choose the LogHelper subject and level, defaulting
         /// to Import and Info.
         /// </summary>
-        public static void WriteToADIFAndLogHelper(string strMessage, IAlfaLogWriter logWriter = null, AlfaLogEntryType eEntryType = AlfaLogEntryType.ERROR, LogSubjects ologSub = LogSubjects.Import, LogHelperType logHelptype = LogHelperType.Info)
+        public static void WriteToADIFAndLogHelper(this string strMessage, IAlfaLogWriter logWriter = null, AlfaLogEntryType eEntryType = AlfaLogEntryType.ERROR, LogSubjects ologSub = LogSubjects.Import, LogHelperType logHelptype = LogHelperType.Info)
         {
             logWriter?.Write(eEntryType, strMessage);
             WriteToLogHelper(strMessage, ologSub, logHelptype);
         }
 
-        public static void WriteToLogHelper(string strMessage, LogSubjects ologSub = LogSubjects.All, LogHelperType logHelptype = LogHelperType.Info)
+        public static void WriteToLogHelper(this string strMessage, LogSubjects ologSub = LogSubjects.All, LogHelperType logHelptype = LogHelperType.Info)
         {
             switch (logHelptype)
             {

@@ -59,7 +59,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             {
                 string strStructureUpdateErrorMsg = string.Format(ExtensionsTr.Translate("The structure of the ServiceNow report does not match the design time assumptions. The integration scheme {0} cannot be executed. Please review and adjust the ADIF scheme.", true), CurrentEntry.Name);
                 FileHelper.WriteLogs(strStructureUpdateErrorMsg, anImport.LogWriter, AlfaLogEntryType.ERROR, null);
-                FileHelper.WriteToLogHelper(strStructureUpdateErrorMsg, LogSubjects.REST, LogHelperType.Normal);
+                FileHelper.WriteToLogHelper(strStructureUpdateErrorMsg, LogSubjects.REST, LogHelperType.Info);
                 throw new AlfaDataGetterException(strStructureUpdateErrorMsg);
             }
 

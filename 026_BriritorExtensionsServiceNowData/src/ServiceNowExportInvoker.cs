@@ -97,7 +97,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 {
                     var sStructureUpdates = string.Format(ExtensionsTr.Translate("The structure of the ServiceNow report does not match the design time assumptions. The integration scheme {0} cannot be executed. Please review and adjust the ADIF scheme.", true), anEntry.Name);
                     FileHelper.WriteLogs(sStructureUpdates, _oLogWriter, ADIF_LogEntryTypeAlias.ERROR);
-                    FileHelper.WriteToLogHelper(sStructureUpdates, LogSubjects.General, LogHelperType.ERROR);
+                    FileHelper.WriteToLogHelper(sStructureUpdates, LogSubjects.General, LogHelperType.Error);
                     throw new AlfaDataGetterException(sStructureUpdates);
                 }
 
@@ -129,7 +129,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 });
 
                 //Iterate the list and push the Response to DB
-                FileHelper.WriteToLogHelper($"{_lstSnowResDetail.Count} is available to write into ALFA_ADIF_SESSION_DETAIL", LogSubjects.General, LogHelperType.INFO);
+                FileHelper.WriteToLogHelper($"{_lstSnowResDetail.Count} is available to write into ALFA_ADIF_SESSION_DETAIL", LogSubjects.General, LogHelperType.Info);
                 PushReqResToDB();
             }
             catch (Exception ex)
@@ -264,7 +264,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                     string sTempRes = AlfaCore.Tr.Translate("Response status, shows {0}");
                     sResponse = $"Httpclient response failed in PrepareSOAPPOST(...) with {responseMessage.ReasonPhrase} {sResponse} - PageID {sPageSetID}";
                     FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(sTempRes), responseMessage.ReasonPhrase), _oLogWriter, ADIF_LogEntryTypeAlias.WARNING);
-                    FileHelper.WriteToLogHelper(sResponse, LogSubjects.General, LogHelperType.WARN);
+                    FileHelper.WriteToLogHelper(sResponse, LogSubjects.General, LogHelperType.Warning);
                     PubReqResToObj(sSoapTemplate, sResponse, sPageSetID, sNodeName);
                 }
             }
@@ -464,7 +464,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
 
             sMessage += sStatus;
             FileHelper.WriteLogs(sMessage, _oLogWriter, ADIF_LogEntryTypeAlias.RUN_LOG);
-            FileHelper.WriteToLogHelper(sMessage, LogSubjects.General, LogHelperType.INFO);
+            FileHelper.WriteToLogHelper(sMessage, LogSubjects.General, LogHelperType.Info);
         }
 
 
@@ -494,7 +494,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 // details are stored.
                 if (oAlfaDataSet.Count <= 0)
                 {
-                    FileHelper.WriteToLogHelper("Could not read belongsto info for session " + _sADIFSessionID + " from ALFA_ADIF_SESSION", LogSubjects.General, LogHelperType.ERROR);
+                    FileHelper.WriteToLogHelper("Could not read belongsto info for session " + _sADIFSessionID + " from ALFA_ADIF_SESSION", LogSubjects.General, LogHelperType.Error);
                     return;
                 }
 
@@ -517,7 +517,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             }
             catch (Exception ex)
             {
-                FileHelper.WriteToLogHelper(ex.GetCombinedMessageFromAllExceptions(), LogSubjects.General, LogHelperType.ERROR);
+                FileHelper.WriteToLogHelper(ex.GetCombinedMessageFromAllExceptions(), LogSubjects.General, LogHelperType.Error);
             }
         }
 
@@ -721,7 +721,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             string oathErr = oSnowClient.GetServiceNowOathToken();
             if (!string.IsNullOrWhiteSpace(oathErr))
             {
-                FileHelper.WriteToLogHelper("CheckStructureUpdates not performed, due to OAuth Error "+oathErr, LogSubjects.General, LogHelperType.WARN);
+                FileHelper.WriteToLogHelper("CheckStructureUpdates not performed, due to OAuth Error "+oathErr, LogSubjects.General, LogHelperType.Warning);
                 return bRet;
             }
 

@@ -366,7 +366,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             }
             // lSNOWRecordCount stays -1 unless set elsewhere, so the log may show -1 as the
             // available count.
-            FileHelper.WriteToLogHelper(string.Format(ExtensionsTr.Translate("Number of records {0} {1} - Available : {2} & Received : {3}", true), new object[] { DatabaseViewItem.ID, oDataConnection.DataConnectionName, lSNOWRecordCount, oDataConnection.MaxRecordCount }), LogSubjects.Debug | LogSubjects.REST, LogHelperType.Information);
+            FileHelper.WriteToLogHelper(string.Format(ExtensionsTr.Translate("Number of records {0} {1} - Available : {2} & Received : {3}", true), new object[] { DatabaseViewItem.ID, oDataConnection.DataConnectionName, lSNOWRecordCount, oDataConnection.MaxRecordCount }), LogSubjects.Debug | LogSubjects.REST, LogHelperType.Info);
             string sFileContent = MakeDatabaseViewCall(DatabaseViewItem.ID, oDataConnection.MaxRecordCount, oDataConnection.Timeout, false);
 
 
@@ -409,7 +409,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 else
                 {
                     string sHttpResponseError = restResponse.Content.ReadAsStringAsync().Result + " Reason : " + restResponse.ReasonPhrase;
-                    FileHelper.WriteToLogHelper(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWCLIENTERROR_HTTPRESPONSEMSG), sHttpResponseError), LogSubjects.Debug | LogSubjects.REST, LogHelperType.Information);
+                    FileHelper.WriteToLogHelper(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWCLIENTERROR_HTTPRESPONSEMSG), sHttpResponseError), LogSubjects.Debug | LogSubjects.REST, LogHelperType.Info);
                 }
             }
             catch (Exception e)
@@ -453,7 +453,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 else
                 {
                     string sHttpResponseError = restResponse.Content.ReadAsStringAsync().Result + " Reason : " + restResponse.ReasonPhrase;
-                    FileHelper.WriteToLogHelper(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWCLIENTERROR_HTTPRESPONSEMSG), sHttpResponseError), LogSubjects.Debug | LogSubjects.REST, LogHelperType.Information);
+                    FileHelper.WriteToLogHelper(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWCLIENTERROR_HTTPRESPONSEMSG), sHttpResponseError), LogSubjects.Debug | LogSubjects.REST, LogHelperType.Info);
                 }
             }
             catch (Exception e)

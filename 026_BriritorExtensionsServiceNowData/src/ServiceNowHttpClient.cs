@@ -193,7 +193,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 Method = HttpMethod.Get,
                 RequestUri = new Uri(this._anSvcAccessInfo.service + sPath + anQueryPramUrl)
             };
-            FileHelper.WriteToLogHelper(req.RequestUri.ToString(), LogSubjects.REST, LogHelperType.File);
+            FileHelper.WriteToLogHelper(req.RequestUri.ToString(), LogSubjects.REST, LogHelperType.Info);
             if (!bAppJson)
             {
                 req.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/xml"));
@@ -229,7 +229,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 RequestUri = new Uri(anQueryPramUrl)
             };
 
-            FileHelper.WriteToLogHelper(req.RequestUri.ToString(), LogSubjects.REST, LogHelperType.File);
+            FileHelper.WriteToLogHelper(req.RequestUri.ToString(), LogSubjects.REST, LogHelperType.Info);
 
             HttpContent content = new StringContent(soapEnvelope, oEncoding);
             req.Headers.Add("SOAPAction", $"http://www.service-now.com/{sSnowServiceName}/insertMultiple");

@@ -158,7 +158,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 difference = DateTime.UtcNow.Subtract(startDateTime);
                 string logMesssage = string.Format(ExtensionsTr.Translate("Time to execute connection {0}: {1} seconds."), dataConName, difference.TotalSeconds);
                 FileHelper.WriteLogs(logMesssage, _LogWriter, AlfaLogEntryType.INFO);
-                logMesssage.WriteToLogHelper(LogSubjects.REST, LogHelperType.Communication);
+                logMesssage.WriteToLogHelper(LogSubjects.REST, LogHelperType.Info);
             }
             catch (Exception ex)
             {

@@ -104,9 +104,9 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                     _sErrorMessage = BriritorServiceNowConstants.SNOWCLIENTERROR_CERTIFICATERROR;
                     FileHelper.WriteLogs(_sErrorMessage, this._LogWriter, AlfaLogEntryType.INFO);
                 }
-                ("Response from SNOW Server error : " + ex.GetCombinedMessageFromAllExceptions()).WriteToLogHelper(LogSubjects.REST, LogHelperType.Communication);
+                ("Response from SNOW Server error : " + ex.GetCombinedMessageFromAllExceptions()).WriteToLogHelper(LogSubjects.REST, LogHelperType.Info);
             }
-            ("Response from SNOW Server : " + sFilePath).WriteToLogHelper(LogSubjects.REST, LogHelperType.Communication);
+            ("Response from SNOW Server : " + sFilePath).WriteToLogHelper(LogSubjects.REST, LogHelperType.Info);
             return sFilePath;
         }
         #region Schema Methods
@@ -144,9 +144,9 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                     _sErrorMessage = BriritorServiceNowConstants.SNOWCLIENTERROR_CERTIFICATERROR;
                     FileHelper.WriteLogs(_sErrorMessage, this._LogWriter, AlfaLogEntryType.INFO);
                 }
-                ("Response from SNOW Server error : " + ex.GetCombinedMessageFromAllExceptions()).WriteToLogHelper(LogSubjects.REST, LogHelperType.Communication);
+                ("Response from SNOW Server error : " + ex.GetCombinedMessageFromAllExceptions()).WriteToLogHelper(LogSubjects.REST, LogHelperType.Info);
             }
-            ("Response from SNOW Server : " + sFilePath).WriteToLogHelper(LogSubjects.REST, LogHelperType.Communication);
+            ("Response from SNOW Server : " + sFilePath).WriteToLogHelper(LogSubjects.REST, LogHelperType.Info);
             return sFilePath;
         }
         #endregion

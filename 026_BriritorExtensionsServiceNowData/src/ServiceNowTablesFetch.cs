@@ -398,7 +398,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                     sErrorMessage = string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWCLIENTERROR_HTTPRESPONSEMSG), sXML);
                     sErrorMessage += " Reason : " + oResponse.ReasonPhrase;
 
-                    FileHelper.WriteToLogHelper(sErrorMessage, LogSubjects.REST, LogHelperType.Informational);
+                    FileHelper.WriteToLogHelper(sErrorMessage, LogSubjects.REST, LogHelperType.Info);
                 }
             }
             catch (Exception ex)
@@ -633,7 +633,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 {
                     sErrorMessage = oHttpResponse.Content.ReadAsStringAsync().Result + " Reason : " + oHttpResponse.ReasonPhrase;
 
-                    FileHelper.WriteToLogHelper(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWCLIENTERROR_HTTPRESPONSEMSG), sErrorMessage), LogSubjects.REST, LogHelperType.Informational);
+                    FileHelper.WriteToLogHelper(string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWCLIENTERROR_HTTPRESPONSEMSG), sErrorMessage), LogSubjects.REST, LogHelperType.Info);
                 }
             }
             catch (Exception ex)
@@ -693,7 +693,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                     sErrorMessage = string.Format(ExtensionsTr.Tr(BriritorServiceNowConstants.SNOWCLIENTERROR_HTTPRESPONSEMSG), GetNodeFromXML(sXML, "error"));
                     sErrorMessage += " Reasons : " + oHttpResponse.ReasonPhrase;
 
-                    FileHelper.WriteToLogHelper(sErrorMessage, LogSubjects.REST, LogHelperType.Informational);
+                    FileHelper.WriteToLogHelper(sErrorMessage, LogSubjects.REST, LogHelperType.Info);
                 }
             }
             catch (Exception ex)

@@ -1282,7 +1282,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 rDataRow.Values[_iColIndexSize].Set(item.ColSize);
                 rDataRow.IsSelectable = false;
                 rDataRow.IsReadOnly = true;
-                string sReqIcon = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.Available);
+                string sReqIcon = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.Existing);
                 dsSchemaColumn.CreateCellInfo(++iRowIdx, _iColIndexName, AlfaDataSetColSubType.None).Data = sReqIcon;
             });
 
@@ -1291,20 +1291,20 @@ namespace Briritor.Extensions.ServiceNowDataGetter
 
         private string GetRequiredIconText(ServiceNowSchemeInfo oExistingSnowDetails, string sColValue)
         {
-            string sReqIcon = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.Required);
+            string sReqIcon = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.none);
             bool bAvailable = false;
             oExistingSnowDetails.ColDetails.ForEach(item =>
             {
                 if (string.Equals(item.ColName, sColValue, StringComparison.OrdinalIgnoreCase))
                 {
-                    sReqIcon = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.DynamicallyAdded);
+                    sReqIcon = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.Added);
                     bAvailable = true;
                 }
             });
 
             if (!bAvailable)
             {
-                sReqIcon = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.Obsolete);
+                sReqIcon = AlfaUtils.GetRequiredIcon(AlfaUtils.FieldStatus.ExisitingRemoved);
             }
 
             return sReqIcon;

@@ -839,7 +839,7 @@ namespace Briritor.Extensions.Core.DCT
                 if (aProp == null)
                 {
                     string sErrMsg = string.Format(Briritor.Extensions.Helpers.ExtensionsTr.Tr(DCTErrorMsg.InvalidProperty), property.Name);
-                    Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper(Briritor.Extensions.Helpers.CommonUtils.GetCurrentMethodName() + Briritor.Extensions.Helpers.APIExManager.GetExceptionMessage(sErrMsg, AlfaExtensions.CORE), LogSubjects.General, LogHelperType.Fatal);
+                    Briritor.Extensions.Helpers.FileHelper.WriteToLogHelper(Briritor.Extensions.Helpers.CommonUtils.GetCurrentMethodName() + Briritor.Extensions.Helpers.APIExManager.GetExceptionMessage(sErrMsg, AlfaExtensions.CORE), LogSubjects.General, LogHelperType.Error);
                     continue;
                 }
                 foreach (AlfaDataSetRow row in lsRows)

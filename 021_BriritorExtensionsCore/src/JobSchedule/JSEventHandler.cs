@@ -48,7 +48,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             foreach (AlfaReference job in jobs)
             {
                 JSManager.RegisterImmediateWakeUpEvent(Cntx, job);
-                FileHelper.WriteToLogHelper(APIExManager.GetExceptionMessage(string.Format(JSErrorMsg.iWakeUpRegistered, job), AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Information);
+                FileHelper.WriteToLogHelper(APIExManager.GetExceptionMessage(string.Format(JSErrorMsg.iWakeUpRegistered, job), AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Info);
             }
             error.Error = AppError.Ok;
             return error;
@@ -62,7 +62,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         [AlfaMethod("EvenCodeHandler", "OnExecute")]
         public ErrorState OnExecute(AEMF_TaskEventArg arg)
         {
-            FileHelper.WriteToLogHelper(JSErrorMsg.WakeUpStart.GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Information);
+            FileHelper.WriteToLogHelper(JSErrorMsg.WakeUpStart.GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Info);
             ErrorState error = new ErrorState();
             try
             {
@@ -78,7 +78,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     Int32.TryParse(val, out valueToShift);
                     JSUtility.ShiftExecutionTime(Cntx, valueToShift);
                     error.Error = AppError.Ok;
-                    FileHelper.WriteToLogHelper("Execution time shifted successfully.".GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Information);
+                    FileHelper.WriteToLogHelper("Execution time shifted successfully.".GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Info);
                     return error;
                 }
                 var jsReference = arg.Event.BaseObject;
@@ -123,7 +123,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                         JSUtility.UpdateNextRunTime(Cntx, jsReference, true);
                         var wakeEvent = JSManager.RegisterWakeUpEvent(Cntx, jsReference, null);
                         error.Message = string.Format(JSErrorMsg.MWSkipped, arg.Event.Reference, wakeEvent);
-                        FileHelper.WriteToLogHelper(error.Message.GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.FileLogOnly);
+                        FileHelper.WriteToLogHelper(error.Message.GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Info);
                         error.Error = AppError.Ok;
                         return error;
                     }
@@ -136,7 +136,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     JSManager.RegisterWakeUpEvent(Cntx, jsReference, null);
                     error.Error = AppError.Ok;
                     error.Message = string.Format(JSErrorMsg.MWDefined, delayRunTime);
-                    FileHelper.WriteToLogHelper(string.Format(JSErrorMsg.MWDefinedREF, arg.Event.Reference, delayRunTime).GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.FileLogOnly);
+                    FileHelper.WriteToLogHelper(string.Format(JSErrorMsg.MWDefinedREF, arg.Event.Reference, delayRunTime).GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Info);
                     return error;
                 }
                 // Only timed events need a valid user profile. Events that are not timed skip this
@@ -156,7 +156,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 RegisterNextWakeupEvent(arg, error);
                 JSManager.RegisterJSEvent(Cntx, jsReference, arg.Event);
                 error.Error = AppError.Ok;
-                FileHelper.WriteToLogHelper(JSErrorMsg.WakeUpEnd.GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Information);
+                FileHelper.WriteToLogHelper(JSErrorMsg.WakeUpEnd.GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Info);
             }
             catch (Exception ex)
             {
@@ -176,7 +176,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             Int32.TryParse(val, out valueToShift);
             JSUtility.ShiftExecutionTime(Cntx, valueToShift);
             error.Error = AppError.Ok;
-            FileHelper.WriteToLogHelper("Execution time shifted successfully.".GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Information);
+            FileHelper.WriteToLogHelper("Execution time shifted successfully.".GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, LogHelperType.Info);
             return error;
         }
 
@@ -274,7 +274,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             if (executeNow)
             {
                 errorState.Error = AppError.Ok;
-                FileHelper.WriteToLogHelper(JSErrorMsg.ExecuteNow.Tr().GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, Helpers.LogHelperType.Information);
+                FileHelper.WriteToLogHelper(JSErrorMsg.ExecuteNow.Tr().GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.Internal, Helpers.LogHelperType.Info);
                 return;
             }
             var jobSchedule = JSUtility.GetJobSchedule(Cntx, jsReference);

@@ -1216,13 +1216,13 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 // WsFieldName is compared between the stored entry and the baseline to find fields
                 // that still exist.
                 AttributeMapping? attrMapping = dstExecutionInstruction.EntrylstAttributes?.EntryAttributesDetail?.Find(item => string.Equals(item.WSFieldName, iExisting.WSFieldName, StringComparison.OrdinalIgnoreCase));
-                iExisting.oAttributeStatus.WsFieldName = attrMapping == null ? AlfaUtils.FieldStatus.Invalid : AlfaUtils.FieldStatus.Exists;
+                iExisting.oAttributeStatus.WsFieldName = attrMapping == null ? AlfaUtils.FieldStatus.Invalid : AlfaUtils.FieldStatus.Existing;
                 BriritorClassPropertyDetail? AlfaPropDispFormat = lstNewAlfaClassProp?.Find(item => string.Equals(iExisting.BriritorClassName, item.ClassName, StringComparison.OrdinalIgnoreCase) && string.Equals(iExisting.BriritorPropertyName, item.PropertyName, StringComparison.OrdinalIgnoreCase));
                 // No mapping at all is None. A mapping to a property the current report no longer
                 // offers is Invalid.
                 if (string.IsNullOrWhiteSpace(iExisting.BriritorClassName) && string.IsNullOrWhiteSpace(iExisting.BriritorPropertyName))
                 {
-                    iExisting.oAttributeStatus.BriritorField = AlfaUtils.FieldStatus.None;
+                    iExisting.oAttributeStatus.BriritorField = AlfaUtils.FieldStatus.none;
                 }
                 else if (AlfaPropDispFormat == null)
                 {
@@ -1230,7 +1230,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 }
                 else
                 {
-                    iExisting.oAttributeStatus.BriritorField = AlfaUtils.FieldStatus.Exists;
+                    iExisting.oAttributeStatus.BriritorField = AlfaUtils.FieldStatus.Existing;
                 }
                 if (attrMapping != null)
                 {
@@ -1238,13 +1238,13 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                     // equal, and Updated otherwise.
                     bool bStatus;
                     bStatus = Extensions.Helpers.CommonExtensions.CompareList(attrMapping.WSFieldTargetColumnName!, iExisting.WSFieldTargetColumnName!);
-                    iExisting.oAttributeStatus.WsFieldTargetColumn = bStatus ? AlfaUtils.FieldStatus.None : AlfaUtils.FieldStatus.Updated;
+                    iExisting.oAttributeStatus.WsFieldTargetColumn = bStatus ? AlfaUtils.FieldStatus.none : AlfaUtils.FieldStatus.Changed;
                     bStatus = Extensions.Helpers.CommonExtensions.CompareList(attrMapping.WSFieldInternalType!, iExisting.WSFieldInternalType!);
-                    iExisting.oAttributeStatus.WsFieldInternalType = bStatus ? AlfaUtils.FieldStatus.None : AlfaUtils.FieldStatus.Updated;
+                    iExisting.oAttributeStatus.WsFieldInternalType = bStatus ? AlfaUtils.FieldStatus.none : AlfaUtils.FieldStatus.Changed;
                     bStatus = Extensions.Helpers.CommonExtensions.CompareList(attrMapping.WSFieldTargetTableName!, iExisting.WSFieldTargetTableName!);
-                    iExisting.oAttributeStatus.WsFieldTargetTable = bStatus ? AlfaUtils.FieldStatus.None : AlfaUtils.FieldStatus.Updated;
+                    iExisting.oAttributeStatus.WsFieldTargetTable = bStatus ? AlfaUtils.FieldStatus.none : AlfaUtils.FieldStatus.Changed;
                     bStatus = Extensions.Helpers.CommonExtensions.CompareList(attrMapping.WSFieldTransformMapName!, iExisting.WSFieldTransformMapName!);
-                    iExisting.oAttributeStatus.WsFieldTransformMap = bStatus ? AlfaUtils.FieldStatus.None : AlfaUtils.FieldStatus.Updated;
+                    iExisting.oAttributeStatus.WsFieldTransformMap = bStatus ? AlfaUtils.FieldStatus.none : AlfaUtils.FieldStatus.Changed;
                 }
                 lstAttributes.Add(iExisting);
             });
@@ -1267,7 +1267,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 if (dstExecutionInstruction.EntrylstAttributes?.EntryAttributesDetail?.Find(item => string.Equals(item.WSFieldName, iNew.WSFieldName, StringComparison.OrdinalIgnoreCase)) == null)
                 {
                     iNew.oAttributeStatus ??= new AttributeStatus();
-                    iNew.oAttributeStatus.WsFieldName = AlfaUtils.FieldStatus.New;
+                    iNew.oAttributeStatus.WsFieldName = AlfaUtils.FieldStatus.Added;
                 }
             });
             return lstAttributes;

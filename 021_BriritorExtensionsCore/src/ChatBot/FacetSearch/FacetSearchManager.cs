@@ -231,7 +231,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch
 
         private AlfaDataSet CreateCardsViewDataSet(List<Report> reports)
         {
-            FileHelper.WriteToLogHelper("SemanticSearch - creating dataset.", LogSubjects.General, LogHelperType.Console);
+            FileHelper.WriteToLogHelper("SemanticSearch - creating dataset.", LogSubjects.General, LogHelperType.Info);
             AlfaDataSet ds = _cntx.CreateDataSet();
 
             // Columns are added in a fixed order, and rows fill them by position. Index 0 is
@@ -352,7 +352,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch
             // computed exactly as they were when the columns were added.
             ds.ExecuteInstructions(instructions);
 
-            FileHelper.WriteToLogHelper("SemanticSearch - dataset created.", LogSubjects.General, LogHelperType.Console);
+            FileHelper.WriteToLogHelper("SemanticSearch - dataset created.", LogSubjects.General, LogHelperType.Info);
             return ds;
         }
 
