@@ -32,9 +32,9 @@ namespace Extensions.Tests
             Extensions.Extensions.Add(new AlfaExtension { Name = aName, Assembly = anAssembly.GetName().Name });
         }
 
-        public void AddXmlObject(string aName, string anXmlDef)
+        public void AddXmlObject(string aName, string anXmlDef, string anXsd = "")
         {
-            MS.ViewManager.XmlObjects.Add(new AlfaXmlObject { Name = aName, XmlDef = anXmlDef });
+            MS.ViewManager.XmlObjects.Add(new AlfaXmlObject { Name = aName, XmlDef = anXmlDef, XmlXsd = anXsd });
         }
 
         /// <summary>
