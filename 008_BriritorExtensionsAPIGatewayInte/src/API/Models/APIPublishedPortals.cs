@@ -1,6 +1,4 @@
 using Briritor.Extensions.Helpers;
-using ES = ALFA.Services.ExceptionStore;
-using ExceptionManager = ALFA.Utils.ExceptionManager;
 using Newtonsoft.Json;
 
 namespace Briritor.Extensions.APIGatewayInterface.API.Models

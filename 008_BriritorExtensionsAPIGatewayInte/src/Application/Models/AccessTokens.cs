@@ -1,5 +1,3 @@
-using ES = ALFA.Services.ExceptionStore;
-using ExceptionManager = ALFA.Utils.ExceptionManager;
 using Newtonsoft.Json;
 
 namespace Briritor.Extensions.APIGatewayInterface.Application.Models
