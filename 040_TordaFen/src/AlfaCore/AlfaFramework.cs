@@ -87,6 +87,13 @@ namespace AlfaCore
         alfa4Presentation = 11,
         Builder = 12,
         AlfaWEB = 13,
+        /// <summary>
+        /// The product manager (ZenviRex) calling the SCIM end points of the web API.
+        /// </summary>
+        ProductManagerZenviRex = 14,
+        /// <summary>The product whose database archives record a case-insensitive collation (the archive manager).</summary>
+        Core = 15,
+        Workbench = 16,
     }
 
     /// <summary>
