@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 
 using QuanoLix;
-using QuanoLix.Utils;
+using static QuanoLix.Utils;
 using AlfaCore;
 using PrideRen;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Briritor.Extensions.Core.ChatBot.Common.Extensions;
 using Briritor.Extensions.Core.ChatBot.NLP;
 using QuanoLix;
 using AlfaCore;
