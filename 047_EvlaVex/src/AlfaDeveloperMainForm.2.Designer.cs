@@ -4,21 +4,8 @@ namespace EvlaVex {
   using System.Drawing;
   using System.Windows.Forms;
   using QuanoLix;
-  using QuanoLixGui;
   using AlfaCore;
-  using AlfaMetaCore;
-  using AlfaMetaView;
-  using AlfaPresentationCommon;
-  using AlfaPresentationCommonRuntime;
-  using AlfaPresentationMeta;
-  using AlfaPresentationMetaRuntime;
-  using AlfaPresentationUI;
-  using AlfaPresentationUIRuntime;
-  using AlfaRepository;
-  using AlfaRepositoryMeta;
-  using AlfaRepositoryORM;
   using BellaTra;
-  using BellaTra.UI;
 
   partial class AlfaDeveloperMainForm {
     private void InitializeComponentPart4() {

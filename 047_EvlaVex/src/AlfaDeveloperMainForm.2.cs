@@ -16,10 +16,7 @@ using ZendeLin;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.Design;
-using AlfaCore.Expand;
 using AlfaCore.ModelSource.ModelSourceServices;
-using AlfaCore.UserManageServices;
-using AlfaCore.WorkspaceMessageServices.AlfaWorkspaceMessages;
 using PrideRen;
 using EvlaVex.ParserTests;
 

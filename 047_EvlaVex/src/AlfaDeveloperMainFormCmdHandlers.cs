@@ -13,12 +13,10 @@ using AlfaCore;
 using ZendeLin;
 using BellaTra;
 using QuanoLix;
-using AlfaCore.ImportExport;
 using AlfaDesign;
 using PrideRen;
 using PrideRen.Excel;
 using AlfaWin;
-using PrideRen.WinUtils;
 
 namespace EvlaVex
 {

@@ -12,12 +12,10 @@ using BellaTra;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.Design;
-using AlfaCore.Mail.Design;
 using AlfaRest;
 using AlfaWin;
 using AlfaDesign;
 using ZendeLin;
-using AlfaCore.Win;
 
 namespace EvlaVex
 {

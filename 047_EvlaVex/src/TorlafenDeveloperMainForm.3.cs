@@ -15,17 +15,11 @@ using Microsoft.Extensions.Logging;
 
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Search;
-using AlfaCore.Sql;
 using AlfaCore.Design;
 using PrideRen;
 using BellaTra;
 using AlfaDesign;
-using AlfaDesign.Wizards;
-using AlfaDesign.PerformanceTest;
 using ZendeLin;
-using AlfaDesign.AttributeKeeper;
-using AlfaDesign.CodeGen;
 
 namespace EvlaVex
 {

@@ -4,23 +4,17 @@ using System.Data;
 using System.Globalization;
 using System.Windows.Forms;
 
-using AlfaCore.DataAdapters;
-using AlfaCore.Adapters;
 using AlfaCore;
-using PrideRen.Widgets;
 using PrideRen;
 using BellaTra;
 using AlfaDesign;
 using ZendeLin;
 using QuanoLix;
 using System.Collections;
-using QuanoLix.Licensing;
-using QuanoLix.Workflow;
 using AlfaCore.Design;
 using System.IO;
 using System.Linq;
 using ZentaTro;
-using FenriDor.Entities;
 
 namespace EvlaVex
 {

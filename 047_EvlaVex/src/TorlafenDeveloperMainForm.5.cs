@@ -15,15 +15,8 @@ using AlfaCore;
 using AlfaDesign;
 using BellaTra;
 
-using AlfaCore.MultiConfigs;
-using AlfaCore.Entities;
-using AlfaCore.Diagnostics;
-using AlfaCore.UserManagement;
-using AlfaCore.MetaModels;
-using AlfaCore.ADIF.Schemes;
 using AlfaCore.Events;
 
-using AlfaRest.Helper;
 using Microsoft.Extensions.DependencyInjection;
 using StackExchange.Redis.Extensions.Core.Configuration;
 

@@ -3,37 +3,18 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Collections.Generic;
-using Alfa.Server;
 using QuanoLix;
 using AlfaCore;
-using EvlaVex.DataSyncPanel;
 using AlfaDesign;
-using AlfaDesign.Interfaces;
-using AlfaDesign.Util;
 using ZendeLin;
 using FenriDor;
 using PrideRen;
-using PrideRen.Common;
-using PrideRen.General;
-using PrideRen.General.Messaging;
-using PrideRen.NetSend;
-using PrideRen.Print;
-using PrideRen.Properties;
-using PrideRen.Sound;
 using BellaTra;
-using BellaTra.AI.Core;
-using BellaTra.REST;
 using AlfaWin;
-using CoreInstanceAccess;
-using CoreMetaModelAccess;
-using DesignMetaModelAccess;
-using ExcelDomain;
 using Excel = Microsoft.Office.Interop.Excel;
 using Microsoft.Win32;
 using DiffMatchPatch;
-using Alfa.Lib.Redis;
 using Microsoft.Extensions.Options;
-using Briritor.Lite.Server;
 
 
 #pragma warning disable CS8767

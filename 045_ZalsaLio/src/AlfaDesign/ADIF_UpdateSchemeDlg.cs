@@ -6,7 +6,6 @@ using AlfaCore;
 using BellaTra;
 using BellaTra.SpecialControls;
 using System.IO;
-using PrideRen.UIInterfaces;
 
 namespace AlfaDesign
 {

@@ -16,7 +16,6 @@ using PrideRen.UIThemes;
 using QuanoLix.Cryptography;
 using System.DirectoryServices;
 using System.DirectoryServices.Protocols;
-using ZendeLin.AlfaDesignInfoTreeObjects;
  
   
 /// <summary>

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using QuanoLix;
-using QuanoLix.Gui;
 using BellaTra;
 using AlfaCore;
 using AlfaDesign;

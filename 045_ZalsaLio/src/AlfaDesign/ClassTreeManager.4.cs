@@ -7,7 +7,6 @@ using System.Xml;
 using BellaTra;
 using QuanoLix;
 using AlfaCore;
-using ZendeLin.ApiCulturesManager;
 
 namespace AlfaDesign
 {

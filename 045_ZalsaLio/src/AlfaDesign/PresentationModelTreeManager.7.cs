@@ -15,9 +15,6 @@ using AlfaCore;
 using ZendeLin;
 using ZendeLin.PropGridDescriptors.UIThemes;
 using AlfaWin;
-using PrideRen.UIThemes.Themes;
-using BellaTra.StandardDesigners.Presentation;
-using PrideRen.Desktop;
 
 namespace AlfaDesign
 {

@@ -15,7 +15,6 @@ using BellaTra;
 using PrideRen;
 using ZendeLin;
 using QuanoLix.Cryptography;
-using BellaTra.Controls;
 using AlfaCore.AlfaBinaryExport;
 using PrideRen.PowerPoint;
 using Gui = BellaTra.AlfaGui;

@@ -5,21 +5,10 @@ using QuanoLix;
 using AlfaCore;
 using AlfaCore.Design;
 using BellaTra;
-using AlfaDesignExpl;
 using ZendeLin;
 using AlfaWin;
 using AlfaCore.UIThemes;
-using ZendeLin.UIThemes;
-using AlfaCore.ADIFThemesModel;
-using AlfaCore.AFS;
-using ZendeLin.Application_Services;
-using AlfaCore.ADIF_DataInterface;
-using AlfaCore.ADIF_DebugInterface;
-using AlfaCore.ADIF_DebugInterface_Structures;
 using AlfaCore.DatabaseTableUsageModel;
-using AlfaCore.IntegratedBusinessProcess;
-using AlfaCore.Application_Memory;
-using AlfaCore.Localization;
 
 namespace AlfaDesign
 {

@@ -5,17 +5,12 @@ using ZendeLin.PropGridDescriptors.UIThemes;
 using AlfaCore;
 using PrideRen;
 using System.Drawing;
-using AlfaMenuib.AlfaDiagram;
 using System.Windows.Forms;
-using AlfaRepository;
-using ADIF.Debugger;
 using FlexCel.Core;
 using System.Drawing.Printing;
 using System.Security.Permissions;
-using AlfaMainModels;
 
 using NetDraw = System.Drawing;
-using AlfaDesign.AlfaMainModels;
 
 namespace AlfaDesign;
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Windows.Forms;
 using QuanoLix;
 using AlfaCore;
-using AlfaDesign.MMUpdate;
 using ZendeLin;
 using PrideRen;
 using BellaTra;

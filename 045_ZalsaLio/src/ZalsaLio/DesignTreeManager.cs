@@ -15,10 +15,8 @@ using AlfaCore;
 using AlfaCore.Design;
 using AlfaCore.Licensing;
 using BellaTra;
-using BellaTra.Producer;
 using AlfaCore.ClassModelDefs;
 using PrideRen;
-using ZendeLin.Designer.Helpers;
 using ZendeLin.MMRepository;
 
 namespace AlfaDesign

@@ -5,13 +5,11 @@ using System.Windows.Forms;
 
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.AlfaCE.Common;
 using AlfaCore.Design;
 using ADIF_Debugger;
 using ZendeLin;
 using BellaTra;
 using System.Collections.Generic;
-using AlfaCore.Design.DevExpress;
 using QuanoLix.Cryptography;
 
 namespace AlfaDesign

@@ -7,11 +7,7 @@ using AlfaCore;
 using System.Text;
 using ZendeLin;
 using PrideRen;
-using BellaTra.InstanceConfiguration;
 using AlfaWin;
-using AlfaWin.Controls.Edit.ComboEdit;
-using AlfaWin.Controls.Layout.FlowPanel;
-using AlfaWin.SmartUX.Core;
 
 
 namespace AlfaDesign

@@ -20,14 +20,9 @@ using QuanoLix;
 using AlfaCore;
 using ZendeLin;
 using BellaTra;
-using FileDialogLib;
-using FlexCel.Mime;
 using Microsoft.Extensions.DependencyInjection;
 using MessageBox = System.Windows.Forms.MessageBox;
 using File = System.IO.File;
-using AlfaDesign.MMDesigners.DataSourceModelDesigners;
-using AlfaDesign.MMDesigners.QueryDesigners;
-using AlfaDesign.MMDesigners.UIThemeDesigners;
 #endregion
 
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using QuanoLix;
 using AlfaCore;
-using AlfaWin.Objects;
 using ZendeLin;
 using ZendeLin.PropGridDescriptors;
 namespace AlfaDesign

@@ -1,10 +1,8 @@
 using System;
 using System.Windows.Forms;
 using QuanoLix;
-using QuanoLix.PropGridDescriptors;
 using AlfaCore;
 using AlfaCore.ContentAreaRepository;
-using AlfaDesign.Properties;
 using PrideRen;
 using BellaTra;
 

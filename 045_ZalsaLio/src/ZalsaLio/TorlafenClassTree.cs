@@ -2,12 +2,9 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
-using PrideRen.AlfaWindows;
 using BellaTra;
 using AlfaCore;
 using AlfaCore.ClassModelDefs;
-using ZendeLin.ClassTreeManager;
-using ZendeLin.RuntimeEnvironmentManager;
 
 namespace AlfaDesign
 {
