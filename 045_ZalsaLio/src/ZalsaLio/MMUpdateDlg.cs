@@ -153,14 +153,14 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 				this.fileChooserCaption.Size = new System.Drawing.Size(456, 24);
 				this.fileChooserCaption.TabIndex = 13;
 				this.fileChooserCaption.Text = "Enter the path of the file required to update the Briritor meta-model:";
-				this.updateFileTextBox.Anchor = (AnchorStyles)(AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right);
+				this.updateFileTextBox.Anchor = (System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right);
 				this.updateFileTextBox.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 				this.updateFileTextBox.Location = new System.Drawing.Point(16, 83);
 				this.updateFileTextBox.Name = "updateFileTextBox";
 				this.updateFileTextBox.ReadOnly = true;
 				this.updateFileTextBox.Size = new System.Drawing.Size(454, 20);
 				this.updateFileTextBox.TabIndex = 14;
-				this.btnCancel.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Right);
+				this.btnCancel.Anchor = (System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right);
 				this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 				this.btnCancel.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 				this.btnCancel.Location = new System.Drawing.Point(406, 428);
@@ -187,7 +187,7 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 				this.dbImage.Size = new System.Drawing.Size(16, 16);
 				this.dbImage.TabIndex = 20;
 				this.dbImage.TabStop = false;
-				this.progressBar.Anchor = (AnchorStyles)(AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right);
+				this.progressBar.Anchor = (System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right);
 				this.progressBar.Location = new System.Drawing.Point(13, 390);
 				this.progressBar.Name = "progressBar";
 				this.progressBar.Size = new System.Drawing.Size(500, 24);
@@ -210,7 +210,7 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 				this.nameTextBox.ReadOnly = true;
 				this.nameTextBox.Size = new System.Drawing.Size(492, 20);
 				this.nameTextBox.TabIndex = 52;
-				this.descrTextBox.Anchor = (AnchorStyles)(AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right);
+				this.descrTextBox.Anchor = (System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right);
 				this.descrTextBox.BackColor = System.Drawing.Color.White;
 				this.descrTextBox.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 				this.descrTextBox.Location = new System.Drawing.Point(16, 217);

@@ -69,9 +69,9 @@ namespace AlfaDesign
 			txtApiPassword.Text = user.GetPlainPassword().Item2;
 			cbxApiAccess.Checked = user.HasApiAccess;
 
-			foreach(NamedTObject<RestEndPointMethods> entry in EnumExtensions.GetEnumValueWithDescription<RestEndPointMethods> (includeNone: true, useIntegralOrder: true))
+			foreach(NamedTObject<RestEndPointMethods> entry in EnumExtensions.GetEnumValueWithDescription<RestEndPointMethods> (true, false))
 			{
-				// Skips the zero-valued entry that includeNone adds.
+				// Skips the zero-valued entry (no access).
 				if ((ulong)entry.Object > 0)
 				{
 					apiOptions.Items.Add(entry, user.UserPermissions.HasRestAccess(entry.Object));
