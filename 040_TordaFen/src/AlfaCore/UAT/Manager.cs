@@ -30,6 +30,29 @@ namespace AlfaCore.UAT
         }
 
         /// <summary>
+        /// A usage tracking file may be stored gzip-compressed: such a file is decompressed into a
+        /// temporary file, whose path goes into aDecompressedFile, and true is returned. A plain file
+        /// gives false and is read as it is.
+        /// </summary>
+        public static bool GetDecompressedFile(string aFileName, ref string aDecompressedFile)
+        {
+            using (FileStream source = File.OpenRead(aFileName))
+            {
+                if (source.ReadByte() != 0x1f || source.ReadByte() != 0x8b)
+                    return false;
+                source.Position = 0;
+                string tempFile = Path.GetTempFileName();
+                using (System.IO.Compression.GZipStream unzip = new System.IO.Compression.GZipStream(source, System.IO.Compression.CompressionMode.Decompress))
+                using (FileStream target = File.Create(tempFile))
+                {
+                    unzip.CopyTo(target);
+                }
+                aDecompressedFile = tempFile;
+                return true;
+            }
+        }
+
+        /// <summary>
         /// True while a happy flow navigation is recorded (between two ToggleRecording calls).
         /// </summary>
         public bool HappyFlowRecording { get; private set; }
