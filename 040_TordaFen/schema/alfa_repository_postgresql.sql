@@ -220,3 +220,27 @@ CREATE TABLE alfa_adif_scheme (
     CONSTRAINT alfa_adif_scheme_key PRIMARY KEY (alfa_instid)
 );
 
+
+-- The view definition class (AlfaViewManager.VIEW_CLASS: NAME, TYPE, CONTENT) with the meta-model's
+-- environment options, its "EnvOptions" row (AlfaEnvOptions.ReadFromDatabase: the AlfaEnvOptions XML in
+-- CONTENT): the product version of the meta-model, which the model source's start compares with the
+-- running system's (AlfaProductVersion.Version 11.9.2).
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (22, 'ALFA_GUIDEF',
+'<AlfaClass Name="ALFA_GUIDEF" Id="22" Caption="ALFA_GUIDEF" DBTableName="ALFA_GUIDEF" Guid="ALFA_GUIDEF" HasTable="true">'
+'<AlfaProp Name="NAME" TechName="NAME" Caption="NAME" Guid="ALFA_GUIDEF.NAME" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="TYPE" TechName="TYPE" Caption="TYPE" Guid="ALFA_GUIDEF.TYPE" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="CONTENT" TechName="CONTENT" Caption="CONTENT" Guid="ALFA_GUIDEF.CONTENT" Type="Text" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (22, 2);
+CREATE TABLE alfa_guidef (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    name character varying(256),
+    type character varying(65),
+    content text,
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_guidef_key PRIMARY KEY (alfa_instid)
+);
+INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VALUES ('22-1-0', md5(random()::text), 'EnvOptions', 'EnvOptions',
+'<AlfaEnvOptions><AlfaProductInfo><AlfaProductVersion Major="11" Minor="9" Build="2" /></AlfaProductInfo></AlfaEnvOptions>', 1);

@@ -576,11 +576,11 @@ namespace AlfaCore
                         currentItem.Operator = " " + currentToken.Value + " ";
                         break;
                     case SqlTokenType.EqualSign:
-                    case SqlTokenType.GreatThan:
-                    case SqlTokenType.LessThan:
-                    case SqlTokenType.NotEquals:
-                    case SqlTokenType.LessEquals:
-                    case SqlTokenType.GreatEquals:
+                    case SqlTokenType.MoreSign:
+                    case SqlTokenType.LessSign:
+                    case SqlTokenType.NotEqualSign:
+                    case SqlTokenType.LessEqualSign:
+                    case SqlTokenType.MoreEqualSign:
                         currentItem.Operator = currentToken.Value;
                         break;
                     default:
@@ -839,7 +839,7 @@ namespace AlfaCore
             switch (currentToken.Type)
             {
                 case SqlTokenType.EqualSign:
-                case SqlTokenType.NotEquals:
+                case SqlTokenType.NotEqualSign:
                     currentItem.Operator = currentToken.Value;
                     if (!NextToken())
                         throw new AlfaSqlParserException(AlfaError.E_PARSERUNEXPECTEDEOF);
@@ -880,10 +880,10 @@ namespace AlfaCore
                         }
                     }
                     break;
-                case SqlTokenType.GreatThan:
-                case SqlTokenType.LessThan:
-                case SqlTokenType.LessEquals:
-                case SqlTokenType.GreatEquals:
+                case SqlTokenType.MoreSign:
+                case SqlTokenType.LessSign:
+                case SqlTokenType.LessEqualSign:
+                case SqlTokenType.MoreEqualSign:
                     currentItem.Operator = currentToken.Value;
                     if (!NextToken())
                         throw new AlfaSqlParserException(AlfaError.E_PARSERUNEXPECTEDEOF);

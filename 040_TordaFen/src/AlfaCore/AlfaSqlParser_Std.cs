@@ -1028,8 +1028,8 @@ namespace AlfaCore
             // other values are quoted.
             switch (this.currentToken.Type)
             {
-                case SqlTokenType.Equ:
-                case SqlTokenType.NotEqual:
+                case SqlTokenType.EqualSign:
+                case SqlTokenType.NotEqualSign:
                 {
                     string linOper = this.currentToken.Value;
                     if (!this.NextToken())
@@ -1078,10 +1078,10 @@ namespace AlfaCore
                     return;
                 }
 
-                case SqlTokenType.Less:
-                case SqlTokenType.LessEqu:
-                case SqlTokenType.Greater:
-                case SqlTokenType.GreaterEqu:
+                case SqlTokenType.LessSign:
+                case SqlTokenType.LessEqualSign:
+                case SqlTokenType.MoreSign:
+                case SqlTokenType.MoreEqualSign:
                 {
                     string linOper = this.currentToken.Value;
                     if (!this.NextToken())
