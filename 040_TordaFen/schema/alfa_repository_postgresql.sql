@@ -244,3 +244,32 @@ CREATE TABLE alfa_guidef (
 );
 INSERT INTO alfa_guidef (refstr, instguid, name, type, content, alfa_instid) VALUES ('22-1-0', md5(random()::text), 'EnvOptions', 'EnvOptions',
 '<AlfaEnvOptions><AlfaProductInfo><AlfaProductVersion Major="11" Minor="9" Build="2" /></AlfaProductInfo></AlfaEnvOptions>', 1);
+
+-- The user class (AlfaUser.AlfaClass "Person") with the properties a named login reads
+-- (AlfaUserManager.CheckUser/ReadUser: USER_NAME; AlfaUser.ReadFromInstance: TECH_NAME, TYPE, BatchAccess;
+-- CheckPassword: PASSWORD), and one user for the console jobs: BATCH, a named user with batch access
+-- (AlfaInterface.Init asks HasBatchAccess) and no password set (CheckPassword takes an empty password
+-- against an empty stored one): set one (-alfaLoginPassword then) or remove the row where the repository
+-- is shared. No system administrator, no licence.
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (23, 'Person',
+'<AlfaClass Name="Person" Id="23" Caption="Person" DBTableName="PERSON" Guid="Person" HasTable="true">'
+'<AlfaProp Name="USER_NAME" TechName="USER_NAME" Caption="USER_NAME" Guid="Person.USER_NAME" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="TECH_NAME" TechName="TECH_NAME" Caption="TECH_NAME" Guid="Person.TECH_NAME" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="TYPE" TechName="TYPE" Caption="TYPE" Guid="Person.TYPE" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="BatchAccess" TechName="BATCHACCESS" Caption="BatchAccess" Guid="Person.BatchAccess" Type="Boolean" IsPersistent="true" />'
+'<AlfaProp Name="PASSWORD" TechName="PASSWORD" Caption="PASSWORD" Guid="Person.PASSWORD" Type="String" Size="255" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (23, 2);
+CREATE TABLE person (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    user_name character varying(65),
+    tech_name character varying(65),
+    type character varying(65),
+    batchaccess smallint,
+    password character varying(256),
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT person_key PRIMARY KEY (alfa_instid)
+);
+INSERT INTO person (refstr, instguid, user_name, tech_name, type, batchaccess, alfa_instid) VALUES ('23-1-0', md5(random()::text), 'BATCH', 'BATCH', 'NamedUser', 1, 1);
