@@ -8,7 +8,6 @@ using AlfaCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static QuanoLix.AlfaProgLib;
 using static Briritor.Extensions.Core.ChatBot.Common.Utilities;
 
 namespace Briritor.Extensions.Core.ChatBot.Parameters
