@@ -216,10 +216,13 @@ namespace AlfaCore
 			set { dbTableName = value; }
 		}
 
-		/// <summary>The audit table of the class; the table name with "_AUDIT" when none is set.</summary>
+		/// <summary>
+		/// The audit table of the class; when none is set, the table name with the audit suffix
+		/// (DBAuditManager.AuditTableSuffix, the table the audit archive and restore use).
+		/// </summary>
 		public string AuditTableName
 		{
-			get { return string.IsNullOrEmpty(auditTableName) ? DBTableName + "_AUDIT" : auditTableName; }
+			get { return string.IsNullOrEmpty(auditTableName) ? DBTableName + DBAuditManager.AuditTableSuffix : auditTableName; }
 			set { auditTableName = value; }
 		}
 
@@ -447,6 +450,22 @@ namespace AlfaCore
 				AlfaStrArray res = new AlfaStrArray();
 				foreach (AlfaProperty prop in PublicProperties)
 					res.Add(prop.Name);
+				return res;
+			}
+		}
+
+		/// <summary>
+		/// The names of the public and protected properties that hold a value of their own (no
+		/// reference or relation), as an object selector searches them.
+		/// </summary>
+		public AlfaStrArray PublicProtectedScalarPropertyNames
+		{
+			get
+			{
+				AlfaStrArray res = new AlfaStrArray();
+				foreach (AlfaProperty prop in globalProperties)
+					if ((prop.IsPublic || prop.IsProtected) && !prop.IsReference())
+						res.Add(prop.Name);
 				return res;
 			}
 		}
