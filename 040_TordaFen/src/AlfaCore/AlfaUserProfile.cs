@@ -64,8 +64,11 @@ namespace AlfaCore
 			allowedGuideViews.AddRange(aSource.allowedGuideViews);
 			Workflow = aSource.Workflow;
 			UseAria = aSource.UseAria;
+			SelfAdmin = aSource.SelfAdmin;
 			HelpIndex = aSource.HelpIndex;
 			CustomHelpIndex = aSource.CustomHelpIndex;
+			WfActivitiesExplorer = aSource.WfActivitiesExplorer;
+			StandardHelpVisible = aSource.StandardHelpVisible;
 			EnableCheckFeedbackSameObject = aSource.EnableCheckFeedbackSameObject;
 			EnableCIHideButton = aSource.EnableCIHideButton;
 			EnableCIMove = aSource.EnableCIMove;
@@ -100,8 +103,14 @@ namespace AlfaCore
 		public AlfaStrArray AllowedGuideViews { get { return allowedGuideViews; } set { allowedGuideViews = value ?? new AlfaStrArray(); } }
 		public string Workflow { get; set; } = "";
 		public bool UseAria { get; set; }
+		/// <summary>Whether the users of the profile administer their own data (SELFADMIN).</summary>
+		public bool SelfAdmin { get; set; }
 		public string HelpIndex { get; set; } = "";
 		public string CustomHelpIndex { get; set; } = "";
+		/// <summary>The explorer that the profile's workflow activity links open.</summary>
+		public string WfActivitiesExplorer { get; set; } = "";
+		/// <summary>Whether the link to the standard online help is shown.</summary>
+		public bool StandardHelpVisible { get; set; } = true;
 		public string AutomatedHelpIndex { get; set; } = "";
 		public bool AutomatedHelpEnabled { get; set; }
 		public bool HelpBotEnabled { get; set; }
@@ -180,6 +189,7 @@ namespace AlfaCore
 			"ANONYMOUS", "USEARIA", "HELP_INDEX", "APPLICABLE_TYPE", "GUI_SCHEME", "ALLOWED_GUIDE_VIEWS", "IS_EXPAND",
 			"WORKFLOW", "CUSTOM_HELP_INDEX", "CHECKFEEDBACK_ENABLED", "ENABLE_CI_HIDE_BUTTON", "ENABLE_CI_MOVE",
 			"ENABLE_PAGE_ADD_CONTENT", "ENABLE_CREATED_PAGES", "AUTOMATED_HELP_INDEX", "AUTOMATED_HELP_ENABLED", "FAQBOT_ENABLED", "FEEDBACKBOT_ENABLED", "USER_ACTIVITY_TYPE",
+			"WF_ACTIVITIES_EXPLORER", "STANDARD_HELP_VISIBLE", "SELFADMIN",
 		};
 
 		public void ReadFromDataSet(AlfaDataSet ds, int iRow)
@@ -194,6 +204,7 @@ namespace AlfaCore
 			ReadMenuXml(ds.GetString(iRow, "MENU"));
 			if (ds.Columns.Contains("ANONYMOUS")) Anonymous = ds.GetBool(iRow, "ANONYMOUS");
 			if (ds.Columns.Contains("USEARIA")) UseAria = ds.GetBool(iRow, "USEARIA");
+			if (ds.Columns.Contains("SELFADMIN")) SelfAdmin = ds.GetBool(iRow, "SELFADMIN");
 			if (ds.Columns.Contains("HELP_INDEX")) HelpIndex = ds.GetString(iRow, "HELP_INDEX");
 			if (ds.Columns.Contains("APPLICABLE_TYPE")) ApplicableType = ParseApplicableType(ds.GetString(iRow, "APPLICABLE_TYPE"));
 			if (ds.Columns.Contains("GUI_SCHEME")) GuiSchemeName = ds.GetString(iRow, "GUI_SCHEME");
@@ -201,6 +212,8 @@ namespace AlfaCore
 			if (ds.Columns.Contains("IS_EXPAND")) IsExpand = ds.GetBool(iRow, "IS_EXPAND");
 			if (ds.Columns.Contains("WORKFLOW")) Workflow = ds.GetString(iRow, "WORKFLOW");
 			if (ds.Columns.Contains("CUSTOM_HELP_INDEX")) CustomHelpIndex = ds.GetString(iRow, "CUSTOM_HELP_INDEX");
+			if (ds.Columns.Contains("WF_ACTIVITIES_EXPLORER")) WfActivitiesExplorer = ds.GetString(iRow, "WF_ACTIVITIES_EXPLORER");
+			if (ds.Columns.Contains("STANDARD_HELP_VISIBLE")) StandardHelpVisible = ds.GetBool(iRow, "STANDARD_HELP_VISIBLE");
 			if (ds.Columns.Contains("CHECKFEEDBACK_ENABLED")) EnableCheckFeedbackSameObject = ds.GetBool(iRow, "CHECKFEEDBACK_ENABLED");
 			if (ds.Columns.Contains("ENABLE_CI_HIDE_BUTTON")) EnableCIHideButton = ds.GetBool(iRow, "ENABLE_CI_HIDE_BUTTON");
 			if (ds.Columns.Contains("ENABLE_CI_MOVE")) EnableCIMove = ds.GetBool(iRow, "ENABLE_CI_MOVE");
@@ -229,6 +242,7 @@ namespace AlfaCore
 			Func<string, bool> has = p => cls == null || cls.HasProperty(p);
 			if (has("ANONYMOUS")) Anonymous = cx.GetBoolValue(anInst, "ANONYMOUS");
 			if (has("USEARIA")) UseAria = cx.GetBoolValue(anInst, "USEARIA");
+			if (has("SELFADMIN")) SelfAdmin = cx.GetBoolValue(anInst, "SELFADMIN");
 			if (has("HELP_INDEX")) HelpIndex = cx.GetStrValue(anInst, "HELP_INDEX");
 			if (has("APPLICABLE_TYPE")) ApplicableType = ParseApplicableType(cx.GetStrValue(anInst, "APPLICABLE_TYPE"));
 			if (has("GUI_SCHEME"))
@@ -240,6 +254,8 @@ namespace AlfaCore
 			if (has("IS_EXPAND")) IsExpand = cx.GetBoolValue(anInst, "IS_EXPAND");
 			if (has("WORKFLOW")) Workflow = cx.GetStrValue(anInst, "WORKFLOW");
 			if (has("CUSTOM_HELP_INDEX")) CustomHelpIndex = cx.GetStrValue(anInst, "CUSTOM_HELP_INDEX");
+			if (has("WF_ACTIVITIES_EXPLORER")) WfActivitiesExplorer = cx.GetStrValue(anInst, "WF_ACTIVITIES_EXPLORER");
+			if (has("STANDARD_HELP_VISIBLE")) StandardHelpVisible = cx.GetBoolValue(anInst, "STANDARD_HELP_VISIBLE");
 			if (has("CHECKFEEDBACK_ENABLED")) EnableCheckFeedbackSameObject = cx.GetBoolValue(anInst, "CHECKFEEDBACK_ENABLED");
 			if (has("ENABLE_CI_HIDE_BUTTON")) EnableCIHideButton = cx.GetBoolValue(anInst, "ENABLE_CI_HIDE_BUTTON");
 			if (has("ENABLE_CI_MOVE")) EnableCIMove = cx.GetBoolValue(anInst, "ENABLE_CI_MOVE");
@@ -269,6 +285,7 @@ namespace AlfaCore
 			anInst.PutValue("MENU", GetMenuXmlString());
 			if (has("ANONYMOUS")) anInst.PutValue("ANONYMOUS", Anonymous);
 			if (has("USEARIA")) anInst.PutValue("USEARIA", UseAria);
+			if (has("SELFADMIN")) anInst.PutValue("SELFADMIN", SelfAdmin);
 			if (has("HELP_INDEX")) anInst.PutValue("HELP_INDEX", HelpIndex ?? "");
 			if (has("APPLICABLE_TYPE")) anInst.PutValue("APPLICABLE_TYPE", ApplicableType.ToString());
 			if (has("GUI_SCHEME")) anInst.PutValue("GUI_SCHEME", GuiSchemeName ?? "");
@@ -276,6 +293,8 @@ namespace AlfaCore
 			if (has("IS_EXPAND")) anInst.PutValue("IS_EXPAND", IsExpand);
 			if (has("WORKFLOW")) anInst.PutValue("WORKFLOW", Workflow ?? "");
 			if (has("CUSTOM_HELP_INDEX")) anInst.PutValue("CUSTOM_HELP_INDEX", CustomHelpIndex ?? "");
+			if (has("WF_ACTIVITIES_EXPLORER")) anInst.PutValue("WF_ACTIVITIES_EXPLORER", WfActivitiesExplorer ?? "");
+			if (has("STANDARD_HELP_VISIBLE")) anInst.PutValue("STANDARD_HELP_VISIBLE", StandardHelpVisible);
 			if (has("CHECKFEEDBACK_ENABLED")) anInst.PutValue("CHECKFEEDBACK_ENABLED", EnableCheckFeedbackSameObject);
 			if (has("ENABLE_CI_HIDE_BUTTON")) anInst.PutValue("ENABLE_CI_HIDE_BUTTON", EnableCIHideButton);
 			if (has("ENABLE_CI_MOVE")) anInst.PutValue("ENABLE_CI_MOVE", EnableCIMove);
@@ -289,6 +308,12 @@ namespace AlfaCore
 #pragma warning restore CS0618 // Type or member is obsolete
 			reference = new AlfaReference(anInst.Reference);
 			Changed = false;
+		}
+
+		/// <summary>The shown (translated) name of an ApplicableTypes member name.</summary>
+		public static string GetApplicableTypeTranslation(string aTypeName)
+		{
+			return Tr.Translate(aTypeName);
 		}
 
 		private static ApplicableTypes ParseApplicableType(string s)

@@ -1,6 +1,9 @@
 #region using directives
 
+using System;
 using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
 
 using QuanoLix;
 using AlfaCore;

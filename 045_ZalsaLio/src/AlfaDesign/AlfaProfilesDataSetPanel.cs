@@ -76,7 +76,7 @@ namespace AlfaDesign {
 
 		protected override void AddActionBarButtons() {
 			ToolStripDropDownButton btNew = AddDropDownButton(ButtonOperation.New, Tr.Translate("New"), true, true);
-			ToolStripDropDownItem itemNewDefault = AddDropDownItem(btNew, Tr.Translate("Create User Profile..."), true, true);
+			ToolStripDropDownItem itemNewDefault = (ToolStripDropDownItem)AddDropDownItem(btNew, Tr.Translate("Create User Profile..."), true, true);
 			itemNewDefault.Click += new EventHandler(OnCreateBtnClicked);
             
 			// Edit is added with different flags from New and Delete, so it starts in another
