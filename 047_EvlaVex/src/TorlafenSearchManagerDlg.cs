@@ -297,7 +297,7 @@ namespace EvlaVex
 			// 
 			// groupBox1
 			// 
-			this.groupBox1.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			this.groupBox1.Anchor = (System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right);
 			this.groupBox1.Controls.Add(this.browser);
 			this.groupBox1.Controls.Add(this.btnNext);
 			this.groupBox1.Controls.Add(this.btnPrevious);
@@ -314,7 +314,7 @@ namespace EvlaVex
 			// 
 			// browser
 			// 
-			this.browser.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			this.browser.Anchor = (System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right);
 			this.browser.Location = new System.Drawing.Point(6, 97);
 			this.browser.MinimumSize = new Size(20, 20);
 			this.browser.Name = "browser";
@@ -323,7 +323,7 @@ namespace EvlaVex
 			// 
 			// btnNext
 			// 
-			this.btnNext.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Right);
+			this.btnNext.Anchor = (System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right);
 			this.btnNext.Enabled = false;
 			this.btnNext.Location = new System.Drawing.Point(614, 57);
 			this.btnNext.Name = "btnNext";
@@ -335,7 +335,7 @@ namespace EvlaVex
 			// 
 			// btnPrevious
 			// 
-			this.btnPrevious.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Right);
+			this.btnPrevious.Anchor = (System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right);
 			this.btnPrevious.Enabled = false;
 			this.btnPrevious.Location = new System.Drawing.Point(564, 57);
 			this.btnPrevious.Name = "btnPrevious";
@@ -347,9 +347,9 @@ namespace EvlaVex
 			// 
 			// labResult
 			// 
-			this.labResult.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
+			this.labResult.Anchor = (System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right);
 			this.labResult.BackColor = Color.WhiteSmoke;
-			this.labResult.BorderStyle = BorderStyle.FixedSingle;
+			this.labResult.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.labResult.ForeColor = Color.DarkRed;
 			this.labResult.Location = new System.Drawing.Point(101, 57);
 			this.labResult.Name = "labResult";
@@ -359,7 +359,7 @@ namespace EvlaVex
 			// 
 			// btnSearch
 			// 
-			this.btnSearch.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Right);
+			this.btnSearch.Anchor = (System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right);
 			this.btnSearch.Location = new System.Drawing.Point(564, 28);
 			this.btnSearch.Name = "btnSearch";
 			this.btnSearch.Size = new System.Drawing.Size(75, 23);
@@ -370,8 +370,8 @@ namespace EvlaVex
 			// 
 			// edtPattern
 			// 
-			this.edtPattern.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
-			this.edtPattern.BorderStyle = BorderStyle.FixedSingle;
+			this.edtPattern.Anchor = (System.Windows.Forms.AnchorStyles)(System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right);
+			this.edtPattern.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.edtPattern.Location = new System.Drawing.Point(101, 31);
 			this.edtPattern.Name = "edtPattern";
 			this.edtPattern.Size = new System.Drawing.Size(457, 20);
