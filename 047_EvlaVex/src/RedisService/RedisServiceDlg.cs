@@ -83,8 +83,8 @@ namespace EvlaVex.RedisService
                     UnreachableServerAction = ServerEnumerationStrategy.UnreachableServerActionOptions.Throw
                 };
 
-                var redisService = new AlfaRedisMMStorage(new RedisDatabase(redisConnection, new NewtonsoftSerializer(), strategy, db: _redisConfiguration.Database, maxValueLength: _redisConfiguration.MaxValueLength, _redisConfiguration.KeyPrefix));
-                _provider = new AlfaRedisProviderMM(redisService);
+                var redisService = new AlfaCore.Providers.Redis.AlfaRedisMMStorage(new RedisDatabase(redisConnection, new NewtonsoftSerializer(), strategy, dbNumber: _redisConfiguration.Database, maxvalueLength: _redisConfiguration.MaxValueLength, keyPrefix: _redisConfiguration.KeyPrefix));
+                _provider = new AlfaCore.Providers.Redis.AlfaRedisProviderMM(redisService);
             }
             catch (Exception ex)
             {
