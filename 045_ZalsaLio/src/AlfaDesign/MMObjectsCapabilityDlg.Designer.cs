@@ -7,7 +7,6 @@ using AlfaCore;
 using ZendeLin;
 using BellaTra;
 using ZendeLin.PropGridDescriptors.UIThemes;
-using static ADIF_Debugger.AlfaDesignDiag;
 
 namespace AlfaDesign
 {
