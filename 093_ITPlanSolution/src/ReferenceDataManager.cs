@@ -6,7 +6,7 @@ using QuanoLix;
 using AlfaCore.Rest.v2;
 using AlfaCore.Rest.v1;
 using CyriZa.Rest;
-using AlfaCore.impl;
+using RestModelSource = CyriZa.Rest.RestModelSource;
 using System.Globalization;
 using System.Linq;
 using System.Threading;

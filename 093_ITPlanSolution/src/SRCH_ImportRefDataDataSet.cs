@@ -11,7 +11,7 @@ using System.Drawing;
 
 namespace ITPlanSolution
 {
-    [AlfaClass(nameof(PresentationObjectHandler))]
+    [AlfaClass("PresentationObjectHandler")]
     public class SRCH_ImportRefDataDataSet : AlfaExecutable
     {
         #region emptyLines
@@ -113,7 +113,7 @@ namespace ITPlanSolution
             return val.Trim();
         }
 
-        [AlfaMethod(nameof(ViewHandler), nameof(OnExecuteAction))]
+        [AlfaMethod("ViewHandler", nameof(OnExecuteAction))]
         public virtual void OnExecuteAction(AlfaPresentationDataSet anObject,
             AlfaActionInfo anInfo)
         {
@@ -166,14 +166,14 @@ namespace ITPlanSolution
         }
 
        
-        [AlfaMethod(nameof(ViewHandler), nameof(OnGetPresentationData))]
+        [AlfaMethod("ViewHandler", "OnGetPresentationData")]
         public virtual void OnGetRefereceData(AlfaPresentationDataSet aPO)
         {
             string step = "";
             try
             {
                 AlfaView view = aPO.View;
-                string ctxRef = view.ContextReference;
+                AlfaReference ctxRef = view.ContextReference;
 
                 CreateLegend(ref aPO);
 

@@ -61,6 +61,15 @@ namespace AlfaCore
         public string RawType { get; set; } = "";
 
         /// <summary>
+        /// Sets the stored type and the type it names before the first colon.
+        /// </summary>
+        public void SetType(string aRawType)
+        {
+            RawType = aRawType ?? "";
+            Type = GenericAttributeManager.ParseType(RawType);
+        }
+
+        /// <summary>
         /// The allowed values of a list attribute, one per line.
         /// </summary>
         public string Range { get; set; } = "";

@@ -214,7 +214,7 @@ namespace AlfaCore
         /// The type named before the first colon of the stored type (by name, without case, or by
         /// number); String when it is empty or unknown.
         /// </summary>
-        private static AttributeType ParseType(string rawType)
+        internal static AttributeType ParseType(string rawType)
         {
             string name = rawType ?? "";
             int colon = name.IndexOf(':');

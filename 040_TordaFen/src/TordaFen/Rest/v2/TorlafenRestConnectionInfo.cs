@@ -15,6 +15,11 @@ namespace AlfaCore.Rest.v2
 		public string UserName			= "";
         public string UserPassword		= "";
 		public string Profile			= "";
+
+		/// <summary>Objects asked for in one request, the most objects a search reads, and whether empty values are sent.</summary>
+		public int DataPortion			= 100;
+		public int SearchLimit			= 300;
+		public bool EmptyValues;
         
         // Extended Data
         public List<AlfaRestImplementedClass> ImplementedToClasses = new List<AlfaRestImplementedClass>();
@@ -30,6 +35,12 @@ namespace AlfaCore.Rest.v2
             this.UserName       = XmlSerializableUtils.GetStringValue(xmlReader, "user");
             this.UserPassword   = XmlSerializableUtils.GetStringValue(xmlReader, "psw");
             this.Profile        = XmlSerializableUtils.GetStringValue(xmlReader, "profile");
+            int iVal;
+            if (XmlSerializableUtils.GetIntValue(xmlReader, "data_portion", out iVal) && iVal > 0)
+                this.DataPortion = iVal;
+            if (XmlSerializableUtils.GetIntValue(xmlReader, "search_limit", out iVal) && iVal > 0)
+                this.SearchLimit = iVal;
+            this.EmptyValues    = XmlSerializableUtils.GetBoolValue(xmlReader, "empty_values");
         }
 
         /// <summary>
@@ -42,6 +53,9 @@ namespace AlfaCore.Rest.v2
             xmlWriter.WriteAttributeString("user", this.UserName);
             xmlWriter.WriteAttributeString("psw", this.UserPassword);
             xmlWriter.WriteAttributeString("profile", this.Profile);
+            xmlWriter.WriteAttributeString("data_portion", this.DataPortion.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            xmlWriter.WriteAttributeString("search_limit", this.SearchLimit.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            xmlWriter.WriteAttributeString("empty_values", System.Xml.XmlConvert.ToString(this.EmptyValues));
         }
 
         protected override void ReadXmlElements(System.Xml.XmlReader xmlReader)
