@@ -782,7 +782,10 @@ namespace QuanoLix
 				errorState.Clear ();
 			try
 			{
-				ExecuteRescanMethod ();
+				if (!SuppressRescan)
+				{
+					ExecuteRescanMethod ();
+				}
 				for (int i = 0; i < objects.Count; i++)
 				{
 					objects [i].Rescan ();

@@ -7,6 +7,32 @@ namespace PrideRen
     public partial class AlfaMatrix
     {
         /// <summary>
+        /// The cell (aRow, aCol); null outside the grid.
+        /// </summary>
+        public AlfaMatrixCell this[int aRow, int aCol]
+        {
+            get { return GetCell(aRow, aCol); }
+        }
+
+        /// <summary>
+        /// The selected cell, or the cell in which the selected item starts; null without a
+        /// selection.
+        /// </summary>
+        public AlfaMatrixCell CurrentCell
+        {
+            get { return selectedItem != null ? GetCell(selectedItem.StartRow, selectedItem.StartCol) : selectedCell; }
+        }
+
+        /// <summary>
+        /// The item at anIndex in the cell (aRow, aCol); null when there is none.
+        /// </summary>
+        public AlfaMatrixItem GetItem(int aRow, int aCol, int anIndex)
+        {
+            AlfaMatrixCell cell = GetCell(aRow, aCol);
+            return cell == null ? null : cell.GetItemByIndex(anIndex);
+        }
+
+        /// <summary>
         /// Creates an item showing the reference and image in the cell (aRow, aCol) and returns
         /// it; null when the cell lies outside the grid.
         /// </summary>

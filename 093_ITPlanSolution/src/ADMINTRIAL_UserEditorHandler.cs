@@ -39,7 +39,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Severity.Error);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -98,7 +98,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Severity.Error);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 		#endregion
@@ -131,7 +131,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Severity.Error);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -180,7 +180,7 @@ namespace ITPlanSolution
 					e = checkError;
 				}
 
-				aView.ErrorState.Set(e, AppError.Severity.Error);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 		#endregion

@@ -3,7 +3,6 @@ using System;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.Events;
-using AlfaCore.Interfaces;
 
 namespace ITPlanSolution
 {

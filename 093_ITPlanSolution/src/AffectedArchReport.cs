@@ -1,6 +1,4 @@
-using PresentationInterface;
 using ITPlanSolution;
-using Presentation;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Reflection;
 
 using AlfaCore;
 using QuanoLix;
-using QuanoLix.AlfaDRepository;
 using ObdaLix;
 using PrideRen;
 
@@ -278,7 +277,7 @@ namespace ITPlanSolution
 			{
 			    // While undo is active, removal goes through RemoveItemsCascade; otherwise the
 			    // items are deleted directly.
-			    if(aDiagram.UndoManager.IsActive())
+			    if(aDiagram.UndoManager.IsActive)
                     aDiagram.RemoveItemsCascade(deleteItems);
                 else
 			        aDiagram.DeleteItems(deleteItems);

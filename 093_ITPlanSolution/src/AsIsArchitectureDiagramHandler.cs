@@ -67,7 +67,7 @@ namespace ITPlanSolution
             }
             // With undo active, the cascading removal is used; otherwise the items are deleted
             // directly.
-            if (aDiagram.UndoManager.IsActive())
+            if (aDiagram.UndoManager.IsActive)
                 aDiagram.RemoveItemsCascade(aForRemoval);
             else
                 aDiagram.DeleteItems(aForRemoval);

@@ -1,7 +1,6 @@
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.UIThemes;
-using PrideRen.AlfaBarchartGraphics;
 using System;
 using System.Collections.Generic;
 using System.Linq;

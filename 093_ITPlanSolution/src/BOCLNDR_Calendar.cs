@@ -2,10 +2,8 @@ using System;
 using System.Drawing;
 using System.Text;
 using System.Xml.Serialization;
-using ALNetLib.ExtendLib;
 
 using QuanoLix;
-using QuanoLix.FileStorage;
 using AlfaCore;
 using PrideRen;
 using MibeNor;

@@ -11,12 +11,12 @@ namespace ITPlanSolution
 	/// Lists every profile with its opt-out state for the business question that is the view's base
 	/// object.
 	/// </summary>
-	[AlfaClass (_parentClassName = "PresentationObjectHandler")]
+	[AlfaClass ("PresentationObjectHandler")]
 	 public class BQ_UserProfileOptOuts: CONF_BusinessQuestionsOptOut
 	{
 		public BQ_UserProfileOptOuts (): base() {}
 
-		[AlfaMethod (_className = "PresentationObjectHandler" , _name = "OnGetData")]
+		[AlfaMethod ("PresentationObjectHandler", "OnGetData")]
 		public override void OnGetData (AlfaPresentationDataSet anObject)	
 		{
 			try {
@@ -80,7 +80,7 @@ namespace ITPlanSolution
 		/// Tag decides eligibility: revoke only rows with an opt-out, opt out only rows without
 		/// one, so repeats are skipped.
 		/// </summary>
-		[AlfaMethod (_className = "PresentationObjectHandler" , _name = "OnExecuteAction")]
+		[AlfaMethod ("PresentationObjectHandler", "OnExecuteAction")]
 		public override void OnExecuteAction(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)	
 		{
         	try {

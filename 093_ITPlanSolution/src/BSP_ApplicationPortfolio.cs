@@ -7,7 +7,7 @@ using ObdaLix;
 
 namespace ITPlanSolution
 {
-	[AlfaClass (_parentClassName = "PresentationObjectHandler")]
+	[AlfaClass ("PresentationObjectHandler")]
 	public class BSP_ApplicationPortfolio : GroupObjectsPortfolioSvg
 	{
 		public BSP_ApplicationPortfolio () : base () { }

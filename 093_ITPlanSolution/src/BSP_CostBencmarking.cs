@@ -1,4 +1,3 @@
-using Syncfusion.XlsIO.Parser.Biff_Records;
 using System;
 using AlfaCore;  
 using QuanoLix;  
@@ -15,10 +14,10 @@ namespace ITPlanSolution
 	/// Spreads an object's yearly support costs, converted to the context currency, over each
 	/// evaluation indicator value.
 	/// </summary>
-	[AlfaClass (_parentClassName="PresentationObjectHandler")]
+	[AlfaClass ("PresentationObjectHandler")]
 	 public class BSP_CostBencmarking : AlfaExecutable
 	{
-		[AlfaMethod (_className="PresentationObjectHandler" , _name="OnGetData")]
+		[AlfaMethod ("PresentationObjectHandler", "OnGetData")]
 		public void OnGetData (AlfaPresentationDataSet anObject)	
 		{
 			try {

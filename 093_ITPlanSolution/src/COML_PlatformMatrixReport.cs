@@ -4,7 +4,6 @@ using PrideRen;
 using AlfaCore;
 using Syncfusion.XlsIO;
 using System.Drawing;
-using AlfaTemplateManagement;
 using System.ComponentModel;
 
 namespace ITPlanSolution

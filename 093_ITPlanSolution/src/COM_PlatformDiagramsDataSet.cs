@@ -1,7 +1,6 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using AlfaPresentation;
 using PrideRen;
 using MibeNor;
 
@@ -52,7 +51,7 @@ namespace ITPlanSolution
         }
         // With undo active, the removal cascades to dependent items; otherwise the items are
         // deleted directly.
-        if (srcDiagram.UndoManager.IsActive())
+        if (srcDiagram.UndoManager.IsActive)
           srcDiagram.RemoveItemsCascade(deleteObjs);
         else srcDiagram.DeleteItems(deleteObjs);
 

@@ -1,7 +1,6 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using AlfaPresentation;
 using PrideRen;
 using MibeNor;
 

@@ -1,6 +1,5 @@
 using System;
 using AlfaCore;
-using AlfaCore.AlfaSchema;
 using QuanoLix;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,6 @@ using System.Text;
 using AlfaCore;
 using QuanoLix;
 
-using PivotTableManager;
 
 namespace ITPlanSolution
 {

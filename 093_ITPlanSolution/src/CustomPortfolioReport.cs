@@ -3,8 +3,6 @@ using QuanoLix.Utilities;
 using AlfaCore;
 using AlfaCore.UIThemes;
 using PrideRen;
-using Briritor_Extensions.ReportingTools;
-using DXV.CrossPlatform.File;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -204,7 +202,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Severity.Error);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 

@@ -4,8 +4,6 @@ using QuanoLix;
 using AlfaCore;
 using ZendeLin;
 using PrideRen;
-using PrideRen.Graphics.Svg;
-using PrideRen.WordsCloudGraphics;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -4,7 +4,6 @@ using System;
 using vx = QuanoLix.QuanoLixVx;
 using QuanoLix;
 using AlfaCore;
-using PrideRen.Web;
 using PrideRen;
 
 #endregion

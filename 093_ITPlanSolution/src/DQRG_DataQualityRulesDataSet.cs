@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using vx = QuanoLix.QuanoLixVx;
 using QuanoLix;
 using AlfaCore;
-using PrideRen.Web;
 using PrideRen;
 
 #endregion

@@ -5,7 +5,6 @@ using System.Text;
 using vx = QuanoLix.QuanoLixVx;
 using QuanoLix;
 using AlfaCore;
-using PrideRen.Web;
 using PrideRen;
 
 #endregion

@@ -5,7 +5,6 @@ using System.Web;
 
 using QuanoLix;
 using AlfaCore;
-using PrideRen.Web;
 using PrideRen;
 
 #endregion

@@ -8,7 +8,6 @@ using System.Drawing;
 
 using QuanoLix;
 using AlfaCore;
-using PrideRen.Web;
 using PrideRen;
 
 

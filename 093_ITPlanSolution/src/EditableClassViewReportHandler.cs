@@ -1,13 +1,7 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using QuanoLix.XpressView;
-using QuanoLix.XpressView.QueryParser.Structure;
-using QuanoLix.XpressView.Structure;
 using AlfaCore;
-using AlfaDesignInterface;
-using CyriZa.BpmEngine;
 using PrideRen;
-using PrideRen.Query;
 using PrideRen.SubViews;
 using System;
 using System.Collections;
@@ -15,7 +9,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using ITPlanSolution.Helpers;
-using AlfaDesignInterface.ObdaLix;
 using QuanoLix.Cryptography;
 
 

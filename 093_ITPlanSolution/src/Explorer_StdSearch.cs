@@ -5,7 +5,6 @@ using AlfaCore;
 
 using PrideRen;
 
-using ITPlanCore;
 
 namespace ITPlanSolution
 {

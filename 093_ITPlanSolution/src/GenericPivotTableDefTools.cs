@@ -8,7 +8,6 @@ using ZendeLin;
 using PrideRen;
 using MibeNor;
 
-using PivotTableManager;
 using ITPlanSolution;
 
 namespace ITPlanSolution

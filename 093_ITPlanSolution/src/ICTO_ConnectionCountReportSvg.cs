@@ -1,5 +1,4 @@
 using System;
-using AlfaAdapter;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;

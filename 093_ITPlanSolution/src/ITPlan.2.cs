@@ -59,7 +59,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Severity.Error);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -122,7 +122,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Severity.Error);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 		#endregion
@@ -178,7 +178,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Severity.Error);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -240,7 +240,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Severity.Error);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 		#endregion
@@ -313,7 +313,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.Severity.Error);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -349,7 +349,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Severity.Error);
+        aView.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -413,7 +413,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.Severity.Error);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -518,7 +518,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        aView.ErrorState.Set(e, AppError.Severity.Error);
+        aView.ErrorState.Set(e, AppError.Error);
       }
     }
     #endregion

@@ -41,7 +41,7 @@ namespace ITPlanSolution
 			viewDef.Name = "Report_View";
 			viewDef.Caption = Tr.TranslateMM(aReport.Caption);
 			viewDef.SaveContext = true;
-			viewDef.Type = AlfaViewDef.Types.Classic;
+			viewDef.Type = AlfaViewDef.Types.Standard;
 			viewDef.DesignType = AlfaViewDef.DesignTypes.Neutral;
 			viewDef.Accessibility = AlfaAccessibility.Public;
 			viewDef.AssemblyName = "ITPlan";
@@ -1345,7 +1345,7 @@ namespace ITPlanSolution
 				AlfaButton newBtn = anObject.FindButtonByName("&New");
 				if (newBtn == null)
 				{
-					newBtn = anObject.RootButton.CreateChildButton(ButtonType.Action);
+					newBtn = anObject.RootButton.CreateChildButton();
 					newBtn.Name = "&New";
 					newBtn.Caption = Tr.TranslateMM("New");
 				}

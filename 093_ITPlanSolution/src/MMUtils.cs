@@ -6,8 +6,6 @@ using QuanoLix;
 using AlfaCore; 
 
 using ZendeLin;
-using ZendeLin.Fr1;
-using AlfaCore.SQLMetaData;
 
 
 namespace ITPlanSolution

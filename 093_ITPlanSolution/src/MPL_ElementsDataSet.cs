@@ -5,7 +5,6 @@ using AlfaCore;
 using PrideRen;
 using QuanoLix;
 using ObdaLix;
-using AlfaSolution.Report;
 
 namespace ITPlanSolution
 {

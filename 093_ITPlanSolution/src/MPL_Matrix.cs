@@ -7,7 +7,6 @@ using AlfaCore;
 using PrideRen;
 using QuanoLix;
 using ObdaLix;
-using AlfaSolution.Report;
 
 namespace ITPlanSolution
 {

@@ -5,7 +5,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Xml;
 using QuanoLix;
-using QuanoLix.AlfaVib;
 using QuanoLix.Utilities;
 using AlfaCore;
 using PrideRen;

@@ -1,10 +1,7 @@
 using System;
-using AlfaObjects;
 using PrideRen;
 using MibeNor;
-using AlfaModelEnums;
 using AlfaCore;
-using AlfaModel;
 using QuanoLix;
 using ITPlan;
 
@@ -211,7 +208,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AlfaErrorType.ErrOfObjectActionExecute);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

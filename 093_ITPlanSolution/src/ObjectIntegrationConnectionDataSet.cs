@@ -28,7 +28,7 @@ namespace ITPlanSolution
             {
                 // The error is stored on the presentation object rather than propagated, so the
                 // grid can report it.
-                anObject.ErrorState.Set(ex, AlfaErrorType.ErrOfObjectActionExecute);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -43,7 +43,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AlfaErrorType.ErrOfObjectActionExecute);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -57,7 +57,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AlfaErrorType.ErrOfObjectActionExecute);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

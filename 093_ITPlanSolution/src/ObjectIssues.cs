@@ -1,7 +1,6 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using AlfaObjects;
 using PrideRen;
 using MibeNor;
 
@@ -75,7 +74,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AlfaErrorType.ErrOfObjectActionExecute);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -94,7 +93,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AlfaErrorType.ErrOfObjectActionExecute);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     } // end of ObjectIssues class

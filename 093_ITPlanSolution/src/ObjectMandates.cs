@@ -54,7 +54,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AlfaErrorType.ErrOfObjectActionExecute);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -111,7 +111,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AlfaErrorType.ErrOfObjectActionExecute);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
     }

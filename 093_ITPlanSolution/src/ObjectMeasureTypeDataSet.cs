@@ -1,6 +1,5 @@
 using System;
 using AlfaCore;
-using AlfaObjects;
 using PrideRen;
 using MibeNor;
 using QuanoLix;
@@ -136,7 +135,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AlfaErrorType.ErrOfObjectActionExecute);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 

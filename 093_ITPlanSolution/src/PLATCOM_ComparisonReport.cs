@@ -5,7 +5,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using ZendeLin;
-using AlfaSolution.Report;
 
 namespace ITPlanSolution
 {

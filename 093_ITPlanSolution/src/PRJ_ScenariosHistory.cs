@@ -2,7 +2,6 @@ using System;
 using System.CodeDom;
 
 using QuanoLix;
-using QuanoLix.Xml;
 
 using AlfaCore;
 using ZendeLin;

@@ -3,7 +3,6 @@ using System.Text;
 using System.CodeDom;
 
 using QuanoLix;
-using QuanoLix.Xml;
 
 using AlfaCore;
 using PrideRen;

@@ -3,7 +3,6 @@ using System.Collections;
 using AlfaCore;
 using QuanoLix;
 using PrideRen;
-using AlfaCore.Attributes;
 
 namespace ITPlanSolution
 {

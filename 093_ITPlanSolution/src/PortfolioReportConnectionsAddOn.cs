@@ -5,7 +5,6 @@ using System.Drawing.Drawing2D;
 
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.ServerOOP;
 using PrideRen;
 using PrideRen.Utilities;
 

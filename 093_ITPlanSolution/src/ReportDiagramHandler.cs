@@ -288,7 +288,7 @@ namespace ITPlanSolution
             {
                 // When undo is active, the cascading removal is used; otherwise the items are
                 // deleted directly.
-                if (aDiagram.UndoManager.IsActive())
+                if (aDiagram.UndoManager.IsActive)
                     aDiagram.RemoveItemsCascade(nullSize);
                 else
                     aDiagram.DeleteItems(nullSize);

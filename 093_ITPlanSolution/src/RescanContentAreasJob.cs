@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.RepositoryItemModel;
-using AlfaCore.UserRepositoryModel;
-using AlfaCore.FileModel;
 using AlfaCore.Events;
 using System.Data;
 

@@ -1,24 +1,15 @@
 using System;
 
 using Excel = Microsoft.Office.Interop.Excel;
-using Microsoft.Office.Interop.Excel;
 
 using AlfaCore;
 using QuanoLix;
 using ObdaLix;
-using AlfaWord;
-using AlfaExcel;
-using AlfaPowerPoint;
-using QuanoLix.ClientServerInfo;
 using PrideRen;
 using MibeNor;
-using AlfaServerCore;
-using AlfaLinq;
 
 using Lucene.Net;
 using QuanoLix.Cryptography;
-using AlfaCore.SchemaCheck;
-using AlfaCore.DataCheck;
 
 using System.Linq;
 using System.Dynamic;
@@ -209,7 +200,7 @@ namespace ITPlanSolution
                     AlfaDiagram diagram = (AlfaDiagram)aManager;
                     // With undo active, a cascading removal is used, so links attached to the
                     // removed nodes go with them. Otherwise the items are deleted outright.
-                    if (diagram.UndoManager.IsActive())
+                    if (diagram.UndoManager.IsActive)
                     {
                         diagram.RemoveItemsCascade(arrToDelete);
                     }

@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.AlfaEng;
 using AlfaCore;
 using PrideRen;
 using MibeNor;

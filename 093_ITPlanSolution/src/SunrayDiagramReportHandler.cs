@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
-using ITPlanSolution.UtilityReportInterfaces;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;

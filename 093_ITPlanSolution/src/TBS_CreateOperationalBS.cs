@@ -3,7 +3,6 @@ using System;
 using AlfaCore;
 using QuanoLix;
 using PrideRen;
-using MasterPlanSolution;
 
 namespace ITPlanSolution
 {

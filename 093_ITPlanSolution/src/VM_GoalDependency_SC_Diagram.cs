@@ -7,7 +7,6 @@ using QuanoLix.Cryptography;
 using PrideRen;
 using ZendeLin;
 using ITPlanSolution;
-using ITPlanSolution.Objectives.Dialogs;
 using System.Collections;
 using System.Drawing;
 namespace ITPlanSolution

@@ -1,4 +1,3 @@
-using QuanoLix.FileIO;
 using AlfaCore;
 using System;
 

@@ -5,7 +5,6 @@ using PrideRen;
 using MibeNor;
 using ZendeLin;
 using ObdaLix;
-using static ZendeLin.AlfaModelSource;
 using static PrideRen.AlfaPresentationObject;
 using QuanoLix.Cryptography;
 using FlexCel.Core;

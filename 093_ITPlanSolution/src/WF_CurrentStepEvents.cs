@@ -64,7 +64,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception ex)
 			{
-				anObject.ErrorState.Set(ex, AppError.ErrorTypes.DataEventHandling);
+				anObject.ErrorState.Set(ex, AppError.Error);
 			}
 		}
 	}

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
-using AlfaClient;
 using QuanoLix;
 using AlfaCore;
-using AlfaPortal;
 using PrideRen;
 
 namespace ITPlanSolution

@@ -10,7 +10,7 @@ namespace AlfaCore
         /// <summary>
         /// Context of executable
         /// </summary>
-        private IAlfaContext cntx;
+        protected IAlfaContext cntx;
 
         /// <summary>
         /// Default constructor

@@ -1024,7 +1024,7 @@ namespace AlfaCore
             }
         }
 
-        public virtual AlfaDataSet CreateIndicatorDataSet(AlfaReference aSemRef, bool bReadOnly, Func<IndicatorType, bool> indicatorsFilter)
+        public virtual AlfaDataSet CreateIndicatorDataSet(AlfaReference aSemRef, bool bReadOnly, Func<IndicatorType, bool> indicatorsFilter = null)
         {
             AlfaDataSet dsIndicators = GetObjectIndicatorsDataSet(aSemRef);
             return CreateIndicatorDataSet(aSemRef, dsIndicators, bReadOnly, indicatorsFilter);

@@ -24,6 +24,10 @@ namespace AlfaCore
             ms = aMS;
         }
 
+        public GenericAttributeManager(IAlfaContext aCntx) : this(aCntx.ModelSource)
+        {
+        }
+
         /// <summary>
         /// The attributes owned by ownerRef, sorted by name. With a group, only those of that
         /// property group (compared without case); an empty or null group gives all of them.

@@ -19,6 +19,9 @@ namespace AlfaCore
 
         private bool bAllowAdvancedMode;
 
+        public AlfaClassAttribute()
+        {
+        }
         public AlfaClassAttribute(string aType)
         {
             type = aType;
@@ -42,6 +45,13 @@ namespace AlfaCore
             }
         }
 
+        /// <summary>The class type, for the named-argument form [AlfaClass(ClassName = ...)].</summary>
+        public string ClassName
+        {
+            get { return type; }
+            set { type = value ?? ""; }
+        }
+
         public bool AllowAdvancedMode
         {
             get
@@ -59,6 +69,9 @@ namespace AlfaCore
     {
         private string classType = "";
         private string type = "";
+        public AlfaMethodAttribute()
+        {
+        }
         public AlfaMethodAttribute(string aClassType, string aType)
         {
             classType = aClassType;
@@ -78,6 +91,20 @@ namespace AlfaCore
             {
                 return type;
             }
+        }
+
+        /// <summary>
+        /// The class and method types, for the named-argument form [AlfaMethod(ClassName = ..., MethodName = ...)].
+        /// </summary>
+        public string ClassName
+        {
+            get { return classType; }
+            set { classType = value ?? ""; }
+        }
+        public string MethodName
+        {
+            get { return type; }
+            set { type = value ?? ""; }
         }
     }
 

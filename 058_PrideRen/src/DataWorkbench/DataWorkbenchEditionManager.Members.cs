@@ -151,7 +151,7 @@ namespace PrideRen.DataWorkbench
         /// Fills the hash of full class names ("Class:Stereotype") of the given objects, so that
         /// building their cells does not look each one up again.
         /// </summary>
-        internal void LoadClassFullnameHash(IEnumerable<AlfaReference> aRefs)
+        public void LoadClassFullnameHash(IEnumerable<AlfaReference> aRefs)
         {
             if (aRefs == null)
             {
@@ -664,6 +664,19 @@ namespace PrideRen.DataWorkbench
             }
             RegisterColumnHeadersRange(rangeDs, iCol);
             return new PropertyRangeCreationResult(PropertyRangeCreationReturnType.RangeCreated, hashKey, rangeDs, rqDef?.QueryDefinition);
+        }
+
+        /// <summary>
+        /// The object with its image text from the hash filled by LoadImagePropertiesHash; null
+        /// when the hash holds no text for it.
+        /// </summary>
+        public AlfaRefImage GetRefImageValueFromHash(AlfaReference aRef)
+        {
+            if (AlfaReference.IsNullOrEmpty(aRef) || !_imagePropertiesHash.TryGetValue(aRef, out string image))
+            {
+                return null;
+            }
+            return new AlfaRefImage(aRef, image);
         }
 
         /// <summary>

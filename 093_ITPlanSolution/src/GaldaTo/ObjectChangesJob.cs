@@ -2,7 +2,6 @@ namespace GaldaTo;
 
 using QuanoLix;
 using AlfaCore;
-using PelleTroSolution;
 using System;
 using System.Collections;
 using System.Data;

@@ -1,6 +1,5 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Command;
 using PrideRen;
 using System;
 

@@ -5,13 +5,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Common;
 using AlfaCore.Events;
 using PrideRen;
-using AlfaPresentation.UI.Layout;
-using AlfaPresentation.UI;
-using AlfaCore.Core;
-using AlfaCore.Services;
 using QuanoLix.Cryptography;
 
 namespace ITPlanSolution

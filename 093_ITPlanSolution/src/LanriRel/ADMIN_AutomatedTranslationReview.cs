@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.AlfaKernel;
 using AlfaCore;
 using PrideRen;
 using System;

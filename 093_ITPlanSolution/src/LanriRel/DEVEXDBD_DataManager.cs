@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using QuanoLix;
-using QuanoLix.Collections;
 using QuanoLix.Utilities;
 using AlfaCore;
 

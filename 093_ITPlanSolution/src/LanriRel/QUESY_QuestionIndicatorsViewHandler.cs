@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using AlfaCore;
 using QuanoLix;
 using QuanoLix.Cryptography;
-using CyriZa.Import;
-using CyriZa.Export;
 using PrideRen;
 using System.IO;
 using System.Xml;

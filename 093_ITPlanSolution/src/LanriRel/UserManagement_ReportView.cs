@@ -1,9 +1,7 @@
 using QuanoLix;
-using QuanoLix.CommandLine;
 using AlfaCore;
 using PrideRen;
 using QuanoLix.Utilities;
-using QuanoLix.Xml;
 using System;
 using System.Collections.Generic;
 using System.Data;

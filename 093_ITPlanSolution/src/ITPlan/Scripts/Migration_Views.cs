@@ -1,8 +1,6 @@
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;
-using AlfaMetadata;
-using ITPlan.Scripts.AlfaMetadata;
 using System;
 
 namespace ITPlan.Scripts

@@ -1,7 +1,5 @@
 using AlfaCore;
 using AlfaCore.Events;
-using AlfaCore.Search;
-using AlfaCore.TypeMetaModel;
 using ZendeLin;
 
 namespace ITPlan.TEST_Handlers

@@ -1,6 +1,5 @@
 using AlfaCore;
 using ZendeLin;
-using ITPlan.Scripts.AlfaMetadata;
 using System;
 using System.Linq;
 
