@@ -36,6 +36,22 @@ namespace QuanoLix
 		}
 		//--------------------------------------------------------------------
 		/// <summary>
+		/// The first link that stands for an object of the class aClassId, or null.
+		/// </summary>
+		public AlfaDiagramLink FindByObjClassId (int aClassId)
+		{
+			for (int i = 0; i < Count; i++)
+			{
+				AlfaDiagramLink link = this [i];
+				if (link != null && link.ObjRef != null && link.ObjRef.ClassId == aClassId)
+				{
+					return link;
+				}
+			}
+			return null;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
 		/// The enumerator is typed for IAlfaDiagramNode.Inputs/Outputs and throws once the list's
 		/// Count changes.
 		/// </summary>

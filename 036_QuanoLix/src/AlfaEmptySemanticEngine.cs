@@ -35,6 +35,8 @@ namespace QuanoLix
 		public AlfaCodeExecutor CodeExecutor { get { return codeExecutor; } set { codeExecutor = value; } }
 		public string AssemblyClass { get { return assemblyClass; } set { assemblyClass = value; } }
 		public string AssemblyName { get { return assemblyName; } set { assemblyName = value; } }
+		/// <summary>The context the solution's diagram handlers build for the diagram and share through the engine.</summary>
+		public object SemanticContext { get; set; }
 
 		/// <summary>The object (editor, designer) that shows the diagram.</summary>
 		public virtual object PresentationObject

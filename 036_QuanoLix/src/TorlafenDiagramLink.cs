@@ -13,6 +13,14 @@ namespace QuanoLix
         protected AlfaConnectionDescription conDef;
         protected LinkDecorationArray     decorations;
         protected AlfaDiagramLinkShape        opShape;
+
+        /// <summary>
+        /// The objects grouped under the link (removed with it); null when it has none.
+        /// </summary>
+        public AlfaDiagramObjectArray DependentObjects
+        {
+            get { return group.Count > 0 ? group : null; }
+        }
         public static string Name {
             get { return ("Link"); }
         }

@@ -917,7 +917,7 @@ namespace ITPlanSolution
 
 			foreach (AlfaDiagramUserItem diagItm in items)
 			{
-				diagItm.SetIcon("EventIcon", resource);
+				diagItm.SetIcon("EventIcon", resource, false);
 			}
 		}
 		#endregion //BusinessFunctionTriggerEvent
@@ -942,7 +942,7 @@ namespace ITPlanSolution
 				resource = "BFGateway_" + aTypeName;
 			foreach (AlfaDiagramUserItem diagItm in items)
 			{
-				diagItm.SetIcon("GatewayIcon", resource);
+				diagItm.SetIcon("GatewayIcon", resource, false);
 			}
 		}
 

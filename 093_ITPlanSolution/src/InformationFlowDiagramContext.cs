@@ -18,7 +18,7 @@ namespace ITPlanSolution
 	public class InformationFlowDiagramContext
 	{
 		IAlfaContext cntx;
-		AlfaCore.UserItemPropDefArray linkProperties;
+		PrideRen.UserItemPropDefArray linkProperties;
 		
 		/// <summary>
 		/// Keys and values are the same state name and it works as a set. Add throws on a state
@@ -188,20 +188,20 @@ namespace ITPlanSolution
 		/// </summary>
 		void CreateLinkPropDefs(AlfaStrArray linkProps)
 		{
-			AlfaCore.UserItemPropDefArray defs = new AlfaCore.UserItemPropDefArray();
+			PrideRen.UserItemPropDefArray defs = new PrideRen.UserItemPropDefArray();
 			
 			foreach (string def in linkProps)
 			{
-				AlfaCore.UserItemPropDef propDef = null;
+				PrideRen.UserItemPropDef propDef = null;
 				AlfaStrArray nameSseg = new AlfaStrArray(def, ':');
 				if (nameSseg.Count == 1)
-					propDef = new AlfaCore.UserItemPropDef(null, null, nameSseg[0]);
+					propDef = new PrideRen.UserItemPropDef(null, null, nameSseg[0]);
 				
 				if (nameSseg.Count == 2)
 				{
 					AlfaCore.AlfaClass clas = cntx.FindClassByName(nameSseg[0]);
 					if (clas != null)
-						propDef = new AlfaCore.UserItemPropDef(clas, null, nameSseg[1]);
+						propDef = new PrideRen.UserItemPropDef(clas, null, nameSseg[1]);
 				}
 				
 				if (propDef != null)
@@ -622,7 +622,7 @@ namespace ITPlanSolution
 			if (aLink.Visible && linkProperties != null && bDSFound == true)
 			{
 				AlfaCore.AlfaClass clas = cntx.FindClassById(aLink.ObjRef.ClassId);
-				AlfaCore.UserItemPropDefArray filtDefs = linkProperties.GetFilteredList(clas);
+				PrideRen.UserItemPropDefArray filtDefs = linkProperties.GetFilteredList(clas);
 				linkText = filtDefs.GetImage(ds, rowIndex);
 			}
 		}
@@ -782,10 +782,10 @@ namespace ITPlanSolution
 						propDef.ObjectProperty = "";
 					else
 					{
-						AlfaCore.UserItemPropDefArray aliasDefs = linkProperties.GetFilteredList(clas);
+						PrideRen.UserItemPropDefArray aliasDefs = linkProperties.GetFilteredList(clas);
 						AlfaStrArray showProps = new AlfaStrArray();
 						
-						foreach (AlfaCore.UserItemPropDef def in aliasDefs)
+						foreach (PrideRen.UserItemPropDef def in aliasDefs)
 						{
 							showProps.Adjoin(def.ShowString);
 						}

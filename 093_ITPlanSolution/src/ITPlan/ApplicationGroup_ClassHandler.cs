@@ -6,7 +6,7 @@ using System;
 
 namespace ITPlan
 {
-    [AlfaClass(AlfaClassConst.ClassHandler)]
+    [AlfaClass("ClassHandler")]
     public class ApplicationGroup_ClassHandler : ClassHandler_Standard
     {
         Lazy<ApplicationManager> _lazyAppManager;

@@ -5,10 +5,10 @@ using System;
 
 namespace ITPlan
 {
-    [AlfaClass(AlfaClassConst.ViewHandler)]
+    [AlfaClass("ViewHandler")]
     public class COMSR_ServicesExt_ViewHandler : AlfaExecutable
     {
-        [AlfaMethod(AlfaClassConst.ViewHandler, AlfaViewHandlerConst.OnGetControlData)]
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
         public virtual void OnGetSearchProperties(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
@@ -41,7 +41,7 @@ namespace ITPlan
             }
         }
 
-        [AlfaMethod(AlfaClassConst.ViewHandler, AlfaViewHandlerConst.OnGetControlData)]
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
         public virtual void OnGetOrgas(AlfaView aView, IAlfaControl aCtrl)
         {
             try
@@ -70,7 +70,7 @@ namespace ITPlan
             }
         }
 
-        [AlfaMethod(AlfaClassConst.ViewHandler, AlfaViewHandlerConst.OnGetControlData)]
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
         public virtual void OnGetConns(IAlfaView aView, IAlfaControl aCtrl)
         {
             try

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace ITPlan
 {
-    [AlfaClass(AlfaClassConst.ViewHandler)]
+    [AlfaClass("ViewHandler")]
     public class SVC_MasterDeviationAnalysis_ViewHandler : AlfaExecutable
     {
         /// <summary>
@@ -16,7 +16,7 @@ namespace ITPlan
         /// </summary>
         protected ServiceRegistryManager srManager;
 
-        [AlfaMethod(AlfaClassConst.ViewHandler, AlfaViewHandlerConst.OnGetPresentationData)]
+        [AlfaMethod("ViewHandler", "OnGetPresentationData")]
         public void OnGetData(AlfaPresentationDataSet anObject)
         {
             try
@@ -39,7 +39,7 @@ namespace ITPlan
             }
         }
 
-        [AlfaMethod(AlfaClassConst.ViewHandler, AlfaViewHandlerConst.OnExecuteAction)]
+        [AlfaMethod("ViewHandler", "OnExecuteAction")]
         public void OnExecuteAction(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             try

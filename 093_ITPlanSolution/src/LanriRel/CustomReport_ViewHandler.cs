@@ -10,14 +10,14 @@ namespace ITPlanSolution
     /// <summary>
     /// SQL report view handler that runs the report against the object the view was opened on.
     /// </summary>
-    [AlfaClass(AlfaOwnerType.ViewHandler)]
+    [AlfaClass("ViewHandler")]
     public class CustomReport_ViewHandler : SqlReport_ViewHandler
     {
         public CustomReport_ViewHandler() : base()
         {
         }
 
-        [AlfaMethod(AlfaOwnerType.ViewHandler, "OnEnterView")]
+        [AlfaMethod("ViewHandler", "OnEnterView")]
         public override void OnEnterView(IAlfaView aView)
         {
             try

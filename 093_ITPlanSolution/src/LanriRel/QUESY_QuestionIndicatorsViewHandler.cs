@@ -16,7 +16,7 @@ namespace ITPlanSolution
 	/// in the view context under its own key: "Questionary", "QuestionSet", "Question",
 	/// "IsCompleted" and "Class".
 	/// </summary>
-	[AlfaClass(AlfaOwnerType.ViewHandler)]
+	[AlfaClass("ViewHandler")]
 	public class QUESY_QuestionIndicatorsViewHandler : AlfaExecutable
 	{
 		
@@ -31,7 +31,7 @@ namespace ITPlanSolution
       	{
         }
 
-        [AlfaMethod(AlfaOwnerType.ViewHandler, "OnEnterView")]
+        [AlfaMethod("ViewHandler", "OnEnterView")]
 		public void OnEnterView(IAlfaView aView)
 		{
 			try
@@ -80,7 +80,7 @@ namespace ITPlanSolution
 			}
 		}
 
-		[AlfaMethod(AlfaOwnerType.ViewHandler, "OnGetControlData")]
+		[AlfaMethod("ViewHandler", "OnGetControlData")]
 		public void OnGetQuestionSet(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			/**
@@ -164,7 +164,7 @@ namespace ITPlanSolution
 			}
 		}
 
-      	[AlfaMethod(AlfaOwnerType.ViewHandler, "OnGetControlData")]
+      	[AlfaMethod("ViewHandler", "OnGetControlData")]
 		public void OnGetQuestionaries(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			/**
@@ -218,7 +218,7 @@ namespace ITPlanSolution
 			}
 		}
 		
-		[AlfaMethod(AlfaOwnerType.ViewHandler, "OnGetControlData")]
+		[AlfaMethod("ViewHandler", "OnGetControlData")]
 		public void OnGetQuestionCompleted(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			
@@ -277,7 +277,7 @@ namespace ITPlanSolution
 			}
 		}
 		
-		[AlfaMethod(AlfaOwnerType.ViewHandler, "OnGetControlData")]
+		[AlfaMethod("ViewHandler", "OnGetControlData")]
 		public void OnGetQuestion(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			
@@ -530,7 +530,7 @@ namespace ITPlanSolution
 			return result;
 		}
 
-      	[AlfaMethod(AlfaOwnerType.ViewHandler, "OnGetControlData")]
+      	[AlfaMethod("ViewHandler", "OnGetControlData")]
 		public void OnGetClass(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			
@@ -699,7 +699,7 @@ namespace ITPlanSolution
 		}
 
 
-		[AlfaMethod(AlfaOwnerType.ViewHandler, "OnButtonClick")]
+		[AlfaMethod("ViewHandler", "OnButtonClick")]
 		public void OnButtonClick(AlfaView aView, AlfaControl aCtrl)
 		{
 			

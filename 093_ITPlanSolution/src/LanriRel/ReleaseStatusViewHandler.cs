@@ -9,14 +9,14 @@ namespace ITPlanSolution
     /// Fills single-select and multi-select combos with the release statuses of the class named in
     /// the control's parameters.
     /// </summary>
-    [AlfaClass(AlfaOwnerType.ViewHandler)]
+    [AlfaClass("ViewHandler")]
     public class ReleaseStatusViewHandler : AlfaExecutable
     {
         public ReleaseStatusViewHandler()
         {
         }
 
-        [AlfaMethod(AlfaOwnerType.ViewHandler, "OnGetControlData")]
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
         public virtual void OnGetStatusSet(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
@@ -64,7 +64,7 @@ namespace ITPlanSolution
             }
         }
 
-        [AlfaMethod(AlfaOwnerType.ViewHandler, "OnGetControlData")]
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
         public virtual void OnGetStatusesMultiSet(IAlfaView aView, IAlfaControl aCtrl)
         {
             try

@@ -4,10 +4,10 @@ using ZendeLin;
 
 namespace ITPlan.TEST_Handlers
 {
-    [AlfaClass(AlfaClassConst.ScriptHandler)]
+    [AlfaClass("ScriptHandler")]
 	public class TestEvents : AlfaExecutable
 	{
-        [AlfaMethod(AlfaClassConst.ScriptHandler, AlfaScriptHandlerMethodConst.OnExecuteDesignScript)] 
+        [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")] 
         public void RescanIndicators(AlfaMMDesignHelper aHelper)
 		{
 			// Runs as a design script. It builds a download import template for rescanning

@@ -113,7 +113,7 @@ public class DevExpressLayoutData
         var chartTypeColIndex = customisedSeriesDs.GetColIndex("ChartTypeIndex");
         var customisedSeries = customisedSeriesDs.Rows.Enumerate()
             .Where(r => (r.GetInt(chartTypeColIndex) != ChartTypeIndex))
-            .ToDictionary(r=> r.GetString(nameColIndex, trimmed: true), r => r.GetInt(chartTypeColIndex));
+            .ToDictionary(r=> r.GetString(nameColIndex).Trim(), r => r.GetInt(chartTypeColIndex));
 
         return customisedSeries.Count == 0 ? null : AlfaJsonUtility.Serialize(customisedSeries);
     }
