@@ -1,7 +1,9 @@
 using System;
 using System.Reflection;
 using System.Xml;
+using System.Collections.Generic;
 using AlfaCore;
+using AlfaCore.Events;
 using PrideRen;
 using QuanoLix;
 using Xunit;
@@ -61,6 +63,28 @@ namespace ITPlanSolution.Tests
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(xmlDef);
             Assert.Equal("ValueManager", doc.DocumentElement.Name);
+        }
+
+        /// <summary>
+        /// An event handler run as the event bus runs a task's OnExecute stage (EventCodeExecutor:
+        /// assembly, class and method by name): the SQL executor refuses parameters without the
+        /// query it runs, and a task without parameters is processed with nothing to run.
+        /// </summary>
+        [Fact]
+        public void TheEventBusRunsTheSqlExecutorHandlerOnTheTaskParameters()
+        {
+            AlfaModelSource ms = CreateModelSource();
+            EventManager manager = new EventManager(ms);
+            AlfaMethod onExecute = new AlfaMethod("OnExecute", EventCodeExecutor.ONEXECUTE);
+
+            ErrorState noQuery = EventCodeExecutor.RunMethod(manager, "ITPlan", "ITPlanSolution.SqlExecutor_EventScriptHandler",
+                new Dictionary<string, string> { { "@Table", "X" } }, onExecute);
+            ErrorState nothingToRun = EventCodeExecutor.RunMethod(manager, "ITPlan", "ITPlanSolution.SqlExecutor_EventScriptHandler",
+                new Dictionary<string, string>(), onExecute);
+
+            Assert.Contains("@Query", noQuery.Message);
+            Assert.NotEqual(AppError.Ok, noQuery.Error);
+            Assert.Equal(AppError.Ok, nothingToRun.Error);
         }
     }
 }
