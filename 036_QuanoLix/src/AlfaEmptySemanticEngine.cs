@@ -37,6 +37,8 @@ namespace QuanoLix
 		public string AssemblyName { get { return assemblyName; } set { assemblyName = value; } }
 		/// <summary>The context the solution's diagram handlers build for the diagram and share through the engine.</summary>
 		public object SemanticContext { get; set; }
+		/// <summary>The designer offers to generate the diagram's default objects (set by the solution's diagram handlers).</summary>
+		public bool GenerateDefObjectsEnabled { get; set; }
 
 		/// <summary>The object (editor, designer) that shows the diagram.</summary>
 		public virtual object PresentationObject

@@ -43,6 +43,9 @@ namespace PrideRen
         /// <summary>The property names of the definition, in order.</summary>
         public AlfaStrArray Properties { get { return properties; } }
 
+        /// <summary>The property names of the definition, separated by commas.</summary>
+        public string ShowString { get { return properties.ToCommaString(); } }
+
         /// <summary>Date and time values are shown in the short date and time format of the current culture.</summary>
         public bool ShortDateTimeFormat { get; set; }
 

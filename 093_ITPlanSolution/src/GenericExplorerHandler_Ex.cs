@@ -52,7 +52,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anExplorer.ErrorState.Set(ex, AppError.AppError);
+                anExplorer.ErrorState.Set(ex, AppError.Error);
             }
         }
 

@@ -1,7 +1,7 @@
 using System;
 using PrideRen;
 using QuanoLix;
-using AlfaCore;using SBIPreImplem;
+using AlfaCore;
 
 namespace ITPlanSolution
 {

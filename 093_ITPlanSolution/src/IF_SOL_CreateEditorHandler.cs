@@ -40,7 +40,7 @@ namespace ITPlanSolution
 
         AlfaDataSet asIsDs = Cntx.GetDataSet(refs, "Name,Version", "");
         if (asIsDs == null)
-          asIsDs = Cntx.CreateDataSet("Name,Version");
+          asIsDs = Cntx.CreateDataSet("Name,Version", "");
         // The Deleted flag is added so that as-is rows and solution rows share a column layout for
         // AddDataSet. It is dropped again after the comments are built.
         asIsDs.AddColumn("Deleted", AlfaValueType.Boolean, false); // store delete flag for later comment generation

@@ -65,7 +65,7 @@ namespace ITPlanSolution
                     }
                 }
                 lDs.Info = new AlfaDataSetInfo();
-                lDs.Info.CreateColInfo(this.SolTr.Translate("Associated Elements"), lDs.GetColIndex("Name"));
+                lDs.Info.CreateColInfo(SolTr.Translate("Associated Elements"), lDs.GetColIndex("Name"));
                 (anObject as PageableDataSetBasedPO).DataSet = lDs;
 
             }

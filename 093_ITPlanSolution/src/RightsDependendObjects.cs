@@ -348,7 +348,7 @@ public class RightsDependendObjects : AlfaExecutable
                         objRefs.RemoveEmpty();
                         if (objRefs.Count==0)
                            break;
-                        AlfaInstance currentUser = Cntx.GetCurrentUser();
+                        AlfaUser currentUser = Cntx.GetCurrentUser();
                         for (int i = 0; i < objRefs.Count; i++)
                             ResponsibilitiesManager.AddDebutyToObject(Cntx,instRef,objRefs[i],cUser); 
                          break;
@@ -363,7 +363,7 @@ public class RightsDependendObjects : AlfaExecutable
                         objRefs.RemoveEmpty();
                         if (objRefs.Count==0)
                            break;
-                        AlfaInstance currentUser = Cntx.GetCurrentUser();
+                        AlfaUser currentUser = Cntx.GetCurrentUser();
                         for (int i = 0; i < objRefs.Count; i++)
                             ResponsibilitiesManager.AddDebutyToObject(Cntx,instRef,objRefs[i],cUser); 
                          break;

@@ -195,6 +195,13 @@ public partial class AlfaDataSet : IDisposable
     }
 
     //--------------------------------------------------------------
+    /// <summary>The row's reference with its column values joined by a blank.</summary>
+    public AlfaRefImage GetRefImage(int index)
+    {
+        return GetRefImage(index, " ");
+    }
+
+    //--------------------------------------------------------------
     public AlfaRefImage GetRefImage(int index, string aSep)
     {
         //---------------------------------------------------------------

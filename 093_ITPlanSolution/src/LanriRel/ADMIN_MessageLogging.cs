@@ -219,7 +219,7 @@ namespace ITPlanSolution
                 aDataSet.TreeInfoType = DSTreeInfoType.RowId;
                 aDataSet.Info.TreeLevel = 1;
 
-                IAlfaClass aClass = Cntx.ModelSource.FindClassByName("ALFA_EMAIL_BUS");
+                AlfaClass aClass = Cntx.ModelSource.FindClassByName("ALFA_EMAIL_BUS");
                 aDataSet.Info.CreateColInfo(SolTr.Translate(" "), aDataSet.GetColIndex      ("TreeNode"));
                 aDataSet.Info.CreateColInfo(Tr.TranslateMM(aClass.GetPropertyCaption("FROM_RECIPIENT", true)), aDataSet.GetColIndex("ALFA_EMAIL_BUS.FROM_RECIPIENT"));
                 aDataSet.Info.CreateColInfo(Tr.TranslateMM(aClass.GetPropertyCaption("TO_RECIPIENTS", true)), aDataSet.GetColIndex("ALFA_EMAIL_BUS.TO_RECIPIENTS"));

@@ -61,7 +61,7 @@ namespace ITPlanSolution
                 AlfaDataSet sourceServiceDs = BusinessServiceManager.GetObjectProvidedServices(Cntx, anObject.BaseReference);
                 AlfaDataSet targetServiceDs = BusinessServiceManager.GetObjectProvidedServices(Cntx, targetReference);
 
-                AlfaDataSet ds = Cntx.CreateDataSet("");
+                AlfaDataSet ds = Cntx.CreateDataSet("", "");
                 ds.AddColumn(className, AlfaValueType.String);
                 ds.AddColumn("Category", AlfaValueType.String);
                 ds.AddColumn("Objects", AlfaValueType.String);

@@ -92,7 +92,7 @@ namespace ITPlanSolution
                 AlfaDataSet aDataSet = Cntx.GetDataSet(productRefs, "Name", "Name");
 
                 // Prepare result data set
-                AlfaDataSet ds = Cntx.CreateDataSet("");
+                AlfaDataSet ds = Cntx.CreateDataSet("", "");
                 ds.AddColumn("Product", AlfaValueType.String, true);
                 ds.AddColumn("Services", AlfaValueType.String, true);
                 ds.AddColumn("Application", AlfaValueType.String, true);
