@@ -66,6 +66,27 @@ namespace ITPlanSolution.Tests
         }
 
         /// <summary>
+        /// A custom report handler asked for by its method type through the code handler that
+        /// collects the methods of a handler type: it writes its result into the call object.
+        /// </summary>
+        [Fact]
+        public void ACustomReportHandlerWritesItsResultIntoTheCallObject()
+        {
+            AlfaModelSource ms = CreateModelSource();
+            AlfaCodeHandler_AutoMethods handler = new AlfaCodeHandler_AutoMethods("CustomReportHandler", "CreateCustomReport")
+            {
+                AssemblyName = "ITPlan",
+                AssemblyClass = "ITPlanSolution.CustomReportExample"
+            };
+            handler.InitCodeExecutor(ms.AssemblyManager);
+            AlfaRPCObject call = new AlfaRPCObject("ITPlan", "ITPlanSolution.CustomReportExample", "CreateCustomReport");
+
+            handler.Execute(ms.Context, "CreateCustomReport", new object[] { call });
+
+            Assert.Equal("Job is done!", call.Result);
+        }
+
+        /// <summary>
         /// An event handler run as the event bus runs a task's OnExecute stage (EventCodeExecutor:
         /// assembly, class and method by name): the SQL executor refuses parameters without the
         /// query it runs, and a task without parameters is processed with nothing to run.
