@@ -29,6 +29,15 @@ public partial class AlfaBarchartGraphics
     /// <summary>The caption of the category axis.</summary>
     public string XAxisName { get; set; } = "";
 
+    /// <summary>The caption of the value axis.</summary>
+    public string YAxisName { get; set; } = "";
+
+    /// <summary>Each bar shows the running total of its series up to its label.</summary>
+    public bool CumulativeValues { get; set; }
+
+    /// <summary>The number format of the values shown on the bars (e.g. "#0"); empty: as they are.</summary>
+    public string ValueTagFormat { get; set; } = "";
+
     /// <summary>The placement of the bars of several series at one label.</summary>
     public BarSeriesPlacementType BarSeriesPlacement { get; set; } = BarSeriesPlacementType.Beside;
 }

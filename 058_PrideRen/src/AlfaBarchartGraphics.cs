@@ -176,6 +176,10 @@ public partial class AlfaBarchartGraphics : AlfaFusionChartsBusinessGraphicBase
             chart["showLegend"] = BoolToIntStr(ShowLegend);
             chart["caption"] = header;
         }
+        if (!string.IsNullOrEmpty(XAxisName))
+            chart["xAxisName"] = SanitizeStringForJson(XAxisName);
+        if (!string.IsNullOrEmpty(YAxisName))
+            chart["yAxisName"] = SanitizeStringForJson(YAxisName);
 
         var categories = new JArray();
         for (int labelIndex = 0; labelIndex < barchartData.Labels.Count; labelIndex++)
@@ -186,10 +190,15 @@ public partial class AlfaBarchartGraphics : AlfaFusionChartsBusinessGraphicBase
         {
             AlfaBarchartSerie serie = barchartData.Series[serieIndex];
             var data = new JArray();
+            double total = 0;
             for (int itemIndex = 0; itemIndex < serie.Items.Count; itemIndex++)
             {
                 AlfaBarchartItem item = serie.Items[itemIndex];
-                var entry = new JObject { { "value", item.Value.ToString("G", CultureInfo.InvariantCulture) } };
+                total += item.Value;
+                double value = CumulativeValues ? total : item.Value;
+                var entry = new JObject { { "value", value.ToString("G", CultureInfo.InvariantCulture) } };
+                if (!string.IsNullOrEmpty(ValueTagFormat))
+                    entry["displayValue"] = value.ToString(ValueTagFormat, CultureInfo.CurrentCulture);
                 if (item.Color != Color.Empty)
                     entry["color"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(item.Color);
                 if (EnableNavigation)

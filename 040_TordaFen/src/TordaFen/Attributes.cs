@@ -67,6 +67,9 @@ namespace AlfaCore
     [AttributeUsage(AttributeTargets.All)]
     public class AlfaMethodAttribute : Attribute
     {
+        /// <summary>The method type of a view handler that fills the view's presentation data.</summary>
+        public const string OnGetPresentationData = "OnGetPresentationData";
+
         private string classType = "";
         private string type = "";
         public AlfaMethodAttribute()
