@@ -256,7 +256,7 @@ namespace ITPlanSolution
                     xmlObject.XmlDef = selectorDef;
 
                     objControl.Suggestor = null;
-                    objControl.Init(aView);
+                    objControl.Init((AlfaView)aView);
 
                     // With no class chosen, the picker is disabled, because the XML then contains
                     // no Class entries.

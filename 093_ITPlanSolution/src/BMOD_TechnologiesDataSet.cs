@@ -111,7 +111,7 @@ namespace ITPlanSolution
 				firstRow.RowInfo = rowInfo;
 				firstRow.AddRows( ds.Rows );
 				ds.Rows.Clear();
-				ds.AddRow( firstRow );
+				ds.AddRow( firstRow, false );
 			}
 			return ds;
 		}			

@@ -42,7 +42,7 @@ namespace ITPlanSolution
 
 				string monetaryCodeId = Cntx.GetStrValue( anObject.ContextReference, "CostColumn");
 				AlfaRefArray costTypeRefs = Cntx.GetRefArrayValue( anObject.ContextReference, "CostTypes");
-				AlfaStringArray costTypeNames = Cntx.GetDataSet( costTypeRefs, "Name", "").GetColumnStrArray("Name", false);
+				AlfaStrArray costTypeNames = Cntx.GetDataSet( costTypeRefs, "Name", "").GetColumnStrArray("Name", false);
 
 				AlfaDataSet ds = Cntx.CreateDataSet("", "");
 				ds.AddColumn("Evaluation", AlfaValueType.String, false);			

@@ -42,7 +42,7 @@ namespace ITPlanSolution
         base.OnInitObject(anObject);
         baseInst = Cntx.GetInstance(anObject.BaseReference);
 
-        IAlfaClass cls = baseInst.Class;
+        AlfaClass cls = baseInst.Class;
 
         // Reuse Button
         AlfaButton reuseButton = anObject.FindButtonByName("ReuseService");

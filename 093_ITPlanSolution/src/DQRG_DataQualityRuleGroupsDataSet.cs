@@ -1,7 +1,6 @@
 #region
 
 using System;
-using vx = QuanoLix.QuanoLixVx;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;

@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using vx = QuanoLix.QuanoLixVx;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;

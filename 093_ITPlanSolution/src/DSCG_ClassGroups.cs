@@ -2,7 +2,6 @@
 
 using System;
 using System.Text;
-using vx = QuanoLix.QuanoLixVx;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;

@@ -6,7 +6,6 @@ using System.Web;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using vx = QuanoLix.QuanoLixVx;
 
 #endregion
 

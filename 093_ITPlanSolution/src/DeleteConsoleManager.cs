@@ -228,7 +228,7 @@ namespace ITPlanSolution
 										ms.DeleteInstance(ref1);
 
 										// Only this log line leaves out the reference.
-										string src				= results.GetRefImage(i1, " ");
+										string src				= results.GetRefImage(i1, " ").Image;
 										if (logWriter.IsVerboseMode)
 											LogInfo(" deletes person " + src);
 

@@ -2,7 +2,6 @@ using System;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using Color = PrideRen.Color;
 
 namespace ITPlanSolution
 {

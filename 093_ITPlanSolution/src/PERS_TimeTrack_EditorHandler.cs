@@ -74,7 +74,7 @@ namespace ITPlanSolution
 					if (projRef.IsEmpty)
 						projRef = Cntx.GetRefValue(taskRef, AttributeName.Requestor);
 					// if requestor is ResourcePlan, get Project from Resource Plan
-					if (!projRef.IsEmpty && Cntx.GetClassName(projRef) == ClassName.ResourcePlan)
+					if (!projRef.IsEmpty && Cntx.GetClassName(projRef) == "ResourcePlan")
 						projRef = Cntx.GetRefValue(projRef, AttributeName.Project);
 					if (!projRef.IsEmpty)
 					{

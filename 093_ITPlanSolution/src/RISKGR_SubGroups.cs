@@ -27,7 +27,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set((object)e, AppError.Exception);
+                anObject.ErrorState.Set(e, AppError.Exception);
             }
         }
     }

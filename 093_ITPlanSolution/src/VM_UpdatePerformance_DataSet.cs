@@ -186,7 +186,7 @@ namespace ITPlanSolution
             int iClassId = Cntx.GetClassId("GoalIndicator");
 
             // ggf. Leistungen der darunter liegenden Orgaeinheiten ebenfalls berücksichtigen
-            QuanoLix.AlfaRefArray goals = ValueManager30.GetAllOrgaUnitGoals(Cntx, orgaUnit, true, iYear, iYear);
+            AlfaRefArray goals = ValueManager30.GetAllOrgaUnitGoals(Cntx, orgaUnit, true, iYear, iYear);
             // Keeps only goals whose EvaluationPeriodicity matches the selected one.
             AlfaDataSetRowArray results = Cntx.GetDataSet(goals, "EvaluationPeriodicity", "").FindRowsByValue(0, new AlfaStrValue(selTakt.ToString()));
 

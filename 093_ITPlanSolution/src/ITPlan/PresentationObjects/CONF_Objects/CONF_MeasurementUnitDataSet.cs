@@ -32,7 +32,7 @@ namespace ITPlan.PresentationObjects.CONF_Objects
 			{
 				// Failures are recorded on the presentation object rather than thrown. In that
 				// case DataSet is never assigned.
-				anObject.ErrorState.Set(e, AppError.ErrorType.Other);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 	}
