@@ -61,7 +61,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				QuanoLix.LogHelper.WriteDebug(ex);
+				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Exception, ex.Message, ex);
 			}
 
 			return arr;
@@ -92,7 +92,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception ex)
 			{
-				QuanoLix.LogHelper.WriteDebug(ex);
+				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Exception, ex.Message, ex);
 			}
 		}
 

@@ -141,7 +141,7 @@ namespace ITPlanSolution
                     // global is cleared so it is used once.
                     if (ds.Count > row && ds.Columns.Count > col)
                     {
-                        ds.SelectCell(row, col);
+                        ds.SelectCell(row, col, true);
                     }
                 }
                 anObject.View.Globals["last-selected-cell"] = null;
@@ -341,7 +341,7 @@ namespace ITPlanSolution
                 {
                     if (ds[i].IsSelected)
                     {
-                        ds.SelectCell(i, colIndex);
+                        ds.SelectCell(i, colIndex, true);
                         break;
                     }
                 }

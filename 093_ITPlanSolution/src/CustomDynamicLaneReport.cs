@@ -40,7 +40,7 @@ namespace ITPlanSolution
             AlfaControlDef graphicControlDef = GetGraphicControlDef(aReport.ViewDef);
             // With no diagram control or an empty definition, an empty list is returned rather
             // than null.
-            if (graphicControlDef == null || StringExtensions.IsEmptyOrNull(graphicControlDef.XmlDef))
+            if (graphicControlDef == null || QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(graphicControlDef.XmlDef))
                 return ret;
             DynamicLaneReportDef tmpReportDef = new DynamicLaneReportDef();
             tmpReportDef.ReadXml(graphicControlDef.XmlDef);
@@ -81,7 +81,7 @@ namespace ITPlanSolution
                 return;
 
             AlfaControlDef graphicControlDef = GetGraphicControlDef(report.ViewDef);
-            if (graphicControlDef == null || StringExtensions.IsEmptyOrNull(graphicControlDef.XmlDef))
+            if (graphicControlDef == null || QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(graphicControlDef.XmlDef))
                 return;
 
             DynamicLaneReportDef tmpReportDef = new DynamicLaneReportDef();

@@ -329,7 +329,7 @@ namespace ITPlanSolution
 
                     // create item for every structureItem
 
-                    AlfaDiagramUserItem item = aDiagram.CreateUserItem(structureItem.Reference, "", structureItem.Rect);
+                    AlfaDiagramUserItem item = aDiagram.CreateUserItem(structureItem.Reference, "", structureItem.Rect, false, -1);
                     // The shadow is switched on only. When itemShadow is false, the item keeps
                     // whatever the diagram gave it.
                     if (itemShadow)
@@ -425,7 +425,7 @@ namespace ITPlanSolution
         /// </summary>
         private AlfaDiagramLine CreateLine(AlfaDiagram aDiagram)
         {
-            AlfaDiagramLine line = (AlfaDiagramLine)aDiagram.CreateObjectByName("Line");
+            AlfaDiagramLine line = (AlfaDiagramLine)aDiagram.CreateObjectByName("Line", -1);
             aDiagram.Objects.Add(line);
             aDiagram.SetOwner(line);
 

@@ -768,7 +768,7 @@ namespace ITPlanSolution
 					ds.CollapseAllRows();
 					ds.ExpandRow(i);
 					ds.ClearSelect();
-					ds.SelectCell(i,0);
+					ds.SelectCell(i,0, true);
 					return;
 				}
 
@@ -801,7 +801,7 @@ namespace ITPlanSolution
 							if ( i2 == 0 )
 							{
 								// Select the last row
-								ds.SelectCell( iRow2, 0 );
+								ds.SelectCell( iRow2, 0 , true);
 							}
 						}
 						return;

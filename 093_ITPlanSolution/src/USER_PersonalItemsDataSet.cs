@@ -417,7 +417,7 @@ namespace ITPlanSolution
                         if (selRefs.Count == 0)
                             return;
 
-                        AlfaReference userR = base.Cntx.GetCurrentUser();
+                        AlfaReference userR = base.Cntx.GetCurrentUser().Reference;
                         for (int i = 0; i < selRefs.Count; i++)
                         {
                             // The deputy is recorded for the shown person.
@@ -431,7 +431,7 @@ namespace ITPlanSolution
                         if (refsAll.Count == 0)
                             return;
 
-                        AlfaReference userR2 = base.Cntx.GetCurrentUser();
+                        AlfaReference userR2 = base.Cntx.GetCurrentUser().Reference;
                         for (int i = 0; i < refsAll.Count; i++)
                         {
                             // Here the deputy is recorded for the logged-in model user, not for

@@ -67,8 +67,10 @@ namespace AlfaCore
     [AttributeUsage(AttributeTargets.All)]
     public class AlfaMethodAttribute : Attribute
     {
-        /// <summary>The method type of a view handler that fills the view's presentation data.</summary>
+        /// <summary>Method types of a view handler (filling the view's data, a control's data, a button).</summary>
         public const string OnGetPresentationData = "OnGetPresentationData";
+        public const string OnGetControlData = "OnGetControlData";
+        public const string OnButtonClick = "OnButtonClick";
 
         private string classType = "";
         private string type = "";

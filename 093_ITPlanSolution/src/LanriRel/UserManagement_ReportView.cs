@@ -630,7 +630,7 @@ namespace ITPlanSolution
 
 			DiagramViewManager.CreateSaveSilverlightButton(anObject);
 
-			AlfaCore.AlfaReference baseRef = anObject.View.GetCntxRefValue(AlfaCore.AlfaReport.BASEARTIFACTSELECTOR);
+			QuanoLix.AlfaReference baseRef = anObject.View.GetCntxRefValue(AlfaCore.AlfaReport.BASEARTIFACTSELECTOR);
 
 			this.report = (AlfaCore.AlfaReport)anObject.View.ViewDef.OwnerTag;
 
