@@ -28,7 +28,7 @@ namespace QuanoLix
 		/// Writes an edge rectangle (Left, Top, Right, Bottom) as "Left,Top,Right,Bottom", the form
 		/// that ParseEdgeRectangle reads back.
 		/// </summary>
-		public static string ConvertToXmlString(Rectangle anEdgeRect)
+		public static string ConvertToXmlString(this Rectangle anEdgeRect)
 		{
 			return XmlConvert.ToString(anEdgeRect.Left) + EdgeSeparator
 				+ XmlConvert.ToString(anEdgeRect.Top) + EdgeSeparator

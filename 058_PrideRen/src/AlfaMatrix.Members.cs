@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using QuanoLix;
 using AlfaCore;
 
@@ -6,6 +7,10 @@ namespace PrideRen
 {
     public partial class AlfaMatrix
     {
+        /// <summary>The margins (left, top, right, bottom) around an item's right icon and its indicator bar; none by default.</summary>
+        public static readonly Rectangle DefaultRightIconMargins = Rectangle.Empty;
+        public static readonly Rectangle DefaultIndicatorBarMargins = Rectangle.Empty;
+
         /// <summary>
         /// The cell (aRow, aCol); null outside the grid.
         /// </summary>

@@ -40,6 +40,15 @@ namespace AlfaCore
 			return Find(p => p != null && string.Equals(p.TechName, aTechName, StringComparison.OrdinalIgnoreCase));
 		}
 
+		/// <summary>The print names of the properties, in their order.</summary>
+		public AlfaStrArray GetPrintNames()
+		{
+			AlfaStrArray names = new AlfaStrArray();
+			foreach (AlfaProperty prop in this)
+				names.Add(prop.PrintName);
+			return names;
+		}
+
 		/// <summary>
 		/// The names of the database views of the calculated properties of this list: each such
 		/// view is named after the property's tech name (see AlfaClass.GetCalculatedPropertyQuery),
