@@ -230,6 +230,8 @@ namespace QuanoLix
 		/// <summary>Kept in bEnabled as well as in the shape, so a shape built anew takes the state over.</summary>
 		public bool Enabled { get { return bEnabled; } set { bEnabled = value; ((IAlfaDiagramObject)shape).Enabled = value; } }
 		public string NavigationUrl { get { return navigationUrl; } set { navigationUrl = value; } }
+		/// <summary>The category of the object the element stands for (set by the solution's reports).</summary>
+		public string Category { get; set; } = "";
 		public int MaxTextLines { get { return maxTextLines; } set { maxTextLines = value; } }
 		public bool Submit { get { return bSubmit; } set { bSubmit = value; } }
 		public virtual bool Contains(AlfaDPoint point) { return shape.Contains(point, true); }
@@ -307,6 +309,14 @@ namespace QuanoLix
 		/// <summary>Rows and columns of a table layout; -1 when not set.</summary>
 		public int GroupRows { get { return groupRows; } set { groupRows = value; } }
 		public int GroupColumns { get { return groupColumns; } set { groupColumns = value; } }
+		/// <summary>Puts the object into the group of anOwner (out of any other group); null takes it out.</summary>
+		public void SetGroupOwner(AlfaDiagramObject anOwner)
+		{
+			if (anOwner != null)
+				anOwner.AddGroupItem(this);
+			else if (groupOwner != null)
+				groupOwner.RemoveGroupItem(this);
+		}
 		public virtual void AddGroupItem(AlfaDiagramObject anObj)
 		{
 			if (anObj == null || anObj == this)

@@ -242,7 +242,7 @@ namespace PrideRen
 
             colWidths = new int[cols];
             for (int col = 0; col < cols; col++)
-            {   colWidths[col] = Scale(DefaultColumnWidth, factor);
+            {   colWidths[col] = Scale(ItemWidth > 0 ? ItemWidth : DefaultColumnWidth, factor);
             }
 
             rowHeights = new int[rows];
@@ -255,7 +255,7 @@ namespace PrideRen
                     AlfaMatrixItemArray items = cells[row, col].Items;
                     int itemsHeight = padding;
                     for (int i = 0; i < items.Count; i++)
-                    {   itemsHeight += ItemHeight(items[i], factor) + padding;
+                    {   itemsHeight += GetItemHeight(items[i], factor) + padding;
                     }
                     height = Math.Max(height, itemsHeight);
                 }
@@ -290,7 +290,7 @@ namespace PrideRen
                         // An item spanning several columns reaches to the right edge of its last one.
                         int lastCol = Math.Min(cols - 1, item.EndCol);
                         int spanWidth = Sum(colWidths, col, lastCol + 1);
-                        int itemHeight = ItemHeight(item, factor);
+                        int itemHeight = GetItemHeight(item, factor);
                         item.ItemRect = new Rectangle(cellX + padding, itemY, Math.Max(0, spanWidth - 2 * padding), itemHeight);
                         item.Index = i;
                         itemY += itemHeight + padding;
@@ -328,10 +328,10 @@ namespace PrideRen
             return Math.Max(1, (int)Math.Round(aValue * aFactor));
         }
 
-        private static int ItemHeight(AlfaMatrixItem anItem, float aFactor)
+        private int GetItemHeight(AlfaMatrixItem anItem, float aFactor)
         {
             double multiplier = anItem.HeightMultiplier > 0 ? anItem.HeightMultiplier : 1.0;
-            return Math.Max(1, (int)Math.Round(DefaultItemHeight * multiplier * aFactor));
+            return Math.Max(1, (int)Math.Round((ItemHeight > 0 ? ItemHeight : DefaultItemHeight) * multiplier * aFactor));
         }
 
         private static int Sum(int[] aValues, int aFrom, int aTo)

@@ -33,6 +33,9 @@ namespace PrideRen
 
         public AlfaPOLegendGroupArray Groups { get { return groups; } }
 
+        /// <summary>A note the report gives the legend (e.g. what an item's height stands for).</summary>
+        public string NoteText { get; set; } = "";
+
         /// <summary>
         /// True when no group holds an item.
         /// </summary>

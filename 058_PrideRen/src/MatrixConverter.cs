@@ -241,6 +241,31 @@ namespace PrideRen
                     }
                 }
             }
+            if (!bHeader)
+            {   DrawConnections(g);
+            }
+        }
+
+        /// <summary>
+        /// Draws each connection of the matrix as a line from the centre of its first item to the
+        /// centre of its second, in its colour, width and dash style.
+        /// </summary>
+        private void DrawConnections(Graphics g)
+        {
+            foreach (AlfaConnectionItem connection in matrix.ConnectionItems)
+            {
+                if (connection.FromItem == null || connection.ToItem == null)
+                {   continue;
+                }
+                Rectangle from = connection.FromItem.ItemRect;
+                Rectangle to = connection.ToItem.ItemRect;
+                Color color = connection.BackColor.IsEmpty ? GetGridColor(false) : connection.BackColor;
+                using (Pen p = new Pen(color, Math.Max(1, connection.LineWidth)))
+                {
+                    p.DashStyle = connection.DashStyle;
+                    g.DrawLine(p, from.X + from.Width / 2, from.Y + from.Height / 2, to.X + to.Width / 2, to.Y + to.Height / 2);
+                }
+            }
         }
 
         private void DrawCell(Graphics g, AlfaMatrixCell aCell, bool bHeader, Pen aGridPen)
@@ -270,7 +295,7 @@ namespace PrideRen
             }
             if (anItem.HasBorder)
             {
-                Color border = !anItem.BorderColor.IsEmpty ? anItem.BorderColor : GetGridColor(bHeader);
+                Color border = !anItem.BorderColor.IsEmpty ? anItem.BorderColor : (!matrix.ItemBorderColor.IsEmpty ? matrix.ItemBorderColor : GetGridColor(bHeader));
                 using (Pen p = new Pen(border))
                 {   g.DrawRectangle(p, rect.X, rect.Y, rect.Width - 1, rect.Height - 1);
                 }
@@ -290,7 +315,9 @@ namespace PrideRen
                     sf.Alignment = anItem.CaptionAlignment;
                     sf.LineAlignment = StringAlignment.Center;
                     sf.Trimming = StringTrimming.EllipsisCharacter;
-                    RectangleF textRect = new RectangleF(rect.X + 2, rect.Y, Math.Max(0, rect.Width - 4), rect.Height);
+                    Rectangle inset = matrix.ItemInsetMargins;
+                    RectangleF textRect = new RectangleF(rect.X + 2 + inset.Left, rect.Y + inset.Top,
+                        Math.Max(0, rect.Width - 4 - inset.Left - inset.Right), Math.Max(0, rect.Height - inset.Top - inset.Bottom));
                     g.DrawString(text, aFont, b, textRect, sf);
                 }
             }
@@ -344,11 +371,20 @@ namespace PrideRen
 
         private Color BackColor
         {
-            get { return UseTheme && !ThemeColors.Window.IsEmpty ? ThemeColors.Window : DefaultBackColor; }
+            get
+            {
+                if (!matrix.BColor.IsEmpty)
+                {   return matrix.BColor;
+                }
+                return UseTheme && !ThemeColors.Window.IsEmpty ? ThemeColors.Window : DefaultBackColor;
+            }
         }
 
         private Color GetGridColor(bool bHeader)
         {
+            if (!matrix.GridColor.IsEmpty)
+            {   return matrix.GridColor;
+            }
             if (UseTheme)
             {
                 Color c = bHeader ? ThemeColors.ActiveBorder : ThemeColors.WindowFrame;

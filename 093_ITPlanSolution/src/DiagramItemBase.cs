@@ -637,7 +637,7 @@ public class DiagramItemBase : IRefStereotypable, IReferencable, IIndicatorValue
 		}
 		else
 		{
-			alfaDiagramNodeShape.Image = ((AlfaDiagramObject)anUserItem).Owner.GetIconImage(anIndicatorInfo.IndicatorName, bCreateTemp: false);
+			alfaDiagramNodeShape.Image = ((AlfaDiagramObject)anUserItem).Owner.GetIconImage(anIndicatorInfo.IndicatorName, false);
 		}
 		((AlfaDiagramObjectShape)alfaDiagramNodeShape).ObjRef = ((AlfaDiagramObject)anUserItem).ObjRef;
 		if (anIndicatorInfo.Area != null)

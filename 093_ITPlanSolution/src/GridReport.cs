@@ -1423,7 +1423,7 @@ namespace ITPlanSolution
 			}
 			userItem = aDiagram.CreateNode(anItem.Reference, itemTemplateName, itemAlfaRect, false);
 
-            anItem.RenderToDiagramItem(userItem, anItem.BaseDef.ShowClassIcon, anItem.BaseDef.ShowIndicator, anItem.HeightMultiplier, anItem.ItemDef.ShowMultipleIndicators, IndicatorFillPolicy.IndicatorPriority);
+            anItem.RenderToDiagramItem(userItem, anItem.BaseDef.ShowClassIcon, anItem.BaseDef.ShowIndicator, anItem.HeightMultiplier, anItem.ItemDef.ShowMultipleIndicators, IndicatorFillPolicy.ByIndex);
 		    return userItem;
 		}
 

@@ -1803,9 +1803,9 @@ namespace ITPlanSolution
             AlfaDiagramUserItem item = aDiagram.CreateNode(anItem.Reference, sourceNode, itemRect, false);
             anItem.RenderToDiagramItem(
                 item,
-                renderCategories: true,
-                renderIndicators: true,
-                heightMul: anItem.HeightMultiplier,
+                bShowClassIcon: true,
+                bShowIndicator: true,
+                heightMulti: anItem.HeightMultiplier,
                 showIndicatorsStrip: anItem.ShowIndicatorsStrip,
 				fillPolicy: this.reportDef!.FillPolicy);
 		}
@@ -1856,7 +1856,7 @@ namespace ITPlanSolution
             }
             // The query is first bound to the row and column parameters. When there is no
             // presentation object it is bound a second time to the base and context references.
-            sqlStr = AlfaSql.GetParametrizedSql(this.Cntx.ModelSource, sqlStr, new AlfaRefArray() { AlfaReference.Empty }, AlfaReference.Empty, sqlParams, useQueryProtection: false);
+            sqlStr = AlfaSql.GetParametrizedSql(this.Cntx.ModelSource, sqlStr, new AlfaRefArray() { AlfaReference.Empty }, AlfaReference.Empty, sqlParams, bCheckNumericParam: false);
 
             AlfaReport? localReport = null;
             if (this.pObject != null)
