@@ -9,6 +9,12 @@ namespace PrideRen
 {
     public partial class AlfaPOLegendGroup
     {
+        /// <summary>A rectangle in aBackColor with the caption, followed by the text; the border as the group's.</summary>
+        public AlfaPOLegendItem CreateRectangleWithCaption(string aCaption, string aText, Color aBackColor)
+        {
+            return CreateRectangleWithCaption(aCaption, aText, aBackColor, Color.Empty);
+        }
+
         /// <summary>
         /// A rectangle with the caption, in aBackColor with an aBorderColor border, followed by
         /// the text; sized to its caption.
