@@ -41,7 +41,7 @@ namespace ITPlanSolution
 
                     for(int i=0;i<dataSet.Count;i++)
                     {
-                        string className = dataSet.GetString(i, nameof(ClassConfig.ClassName));
+                        string className = dataSet.GetString(i, "ClassName");
 
                         // Configurations whose class is missing from the model are skipped.
                         if (Cntx.ModelSource.FindClassByName(className) == null)
@@ -49,7 +49,7 @@ namespace ITPlanSolution
                             continue;
                         }
 
-                        AlfaRefImage refImage = new AlfaRefImage(dataSet[i].Reference, dataSet.GetString(i, nameof(ClassConfig.ShowName)));
+                        AlfaRefImage refImage = new AlfaRefImage(dataSet[i].Reference, dataSet.GetString(i, "ShowName"));
                         aNode.CreateNode(refImage, dataSet[i].Stereotype).CanHaveNodes = false;
                     }
                 }

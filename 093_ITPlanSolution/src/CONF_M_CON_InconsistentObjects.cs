@@ -19,7 +19,7 @@ namespace ITPlanSolution
                 // Cleared first so that an empty query or a failure leaves no stale data on
                 // screen.
                 anObject.DataSet = null;
-                var inlineQuery = Cntx.GetStrValue(anObject.BaseReference, nameof(INCL_InvalidatedByOption.InlineQuery));
+                var inlineQuery = Cntx.GetStrValue(anObject.BaseReference, "InlineQuery");
                 // An empty query string means there is nothing to run; the screen shows no data
                 // set.
                 if (inlineQuery != "")

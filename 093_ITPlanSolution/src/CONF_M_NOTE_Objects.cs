@@ -18,12 +18,12 @@ namespace ITPlanSolution
             try
             {
                 anObject.DataSet = null;
-                var inlineQuery = Cntx.GetStrValue(anObject.BaseReference, nameof(NOTE_ModelNotes.InlineQuery));
+                var inlineQuery = Cntx.GetStrValue(anObject.BaseReference, "InlineQuery");
                 if (inlineQuery != "")
                 {                  
                     var queryParams = new AlfaNameValueCollection();
 
-                    var lastExecution = Cntx.GetDateTimeValue(anObject.BaseReference, nameof(NOTE_ModelNotes.LastExecution));
+                    var lastExecution = Cntx.GetDateTimeValue(anObject.BaseReference, "LastExecution");
                     // The minimum value stands for a last execution that was never stored; the
                     // current time is used instead.
                     if(lastExecution == DateTime.MinValue) //default null assignment
