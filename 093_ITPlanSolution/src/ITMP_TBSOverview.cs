@@ -163,7 +163,7 @@ namespace ITPlanSolution
                     if (((PageableDataSetBasedPO)anObject).DataSet == null) return;
                     if (((PageableDataSetBasedPO)anObject).DataSet.Selection.Count == 0)
                     {
-                        throw new AlfaSolutionException(QuanoLix.SolTr.Translate("No business supports have been selected."));
+                        throw new AlfaSolutionException(SolTr.Translate("No business supports have been selected."));
                     }
                     anObject.Globals["BSP_References"] = ((PageableDataSetBasedPO)anObject).DataSet.Selection;
 

@@ -54,7 +54,7 @@ namespace ITPlanSolution
                     var srcInstance = Cntx.GetInstance(aSrcRef);
                     if(srcInstance == null)
                     {
-                        throw new AlfaSolutionException(QuanoLix.SolTr.Translate("The object cannot be found."));
+                        throw new AlfaSolutionException(SolTr.Translate("The object cannot be found."));
                     }
                     // Policy content is copied before the base class completes the duplicate;
                     // other actions do nothing here.

@@ -16,7 +16,7 @@ namespace GaldaTo
 		public void Start(AlfaReference aBatchJobRef, string[] args)
 		{
 
-			AlfaLogWriter lw = Cntx.LogWriter;
+			AlfaLogWriter lw = (AlfaLogWriter)Cntx.LogWriter;
 			
 			// Do not edit code before the SEMI-Colon! ALFA:s7wrhcUoiEC32cm+ccVl5Q
 
