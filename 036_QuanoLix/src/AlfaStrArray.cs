@@ -296,15 +296,20 @@ namespace QuanoLix
 
         /// <summary>
         /// Removes the later occurrences of repeated values; the first one of each stays in
-        /// its place.
+        /// its place. True when a value was repeated.
         /// </summary>
-        public void RemoveDuplications()
+        public bool RemoveDuplications()
         {
+            bool bRemoved = false;
             for (int i = Count - 1; i > 0; i--)
             {
                 if (IndexOf(this[i]) < i)
+                {
                     RemoveAt(i);
+                    bRemoved = true;
+                }
             }
+            return bRemoved;
         }
 
         /// <summary>

@@ -503,7 +503,7 @@ namespace ITPlanSolution
 
                 int iClass = Cntx.GetClassId(cName);
 
-                SolutionOptionsManager som = SolutionOptionsManager.GetOptions(Cntx);
+                SolutionOptions som = SolutionOptionsManager.GetOptions(Cntx);
 
                 AlfaSql sql;
                 AlfaDataSet src, set;

@@ -92,7 +92,7 @@ namespace ITPlanSolution
                             fromOwner,
                             toOwner
                         };
-                        AlfaDataSet retEndDatesDs = Cntx.GetTransactionalDataSet(refs, "EndDate");
+                        AlfaDataSet retEndDatesDs = Cntx.GetTransactionalDataSet(refs, "EndDate", "");
                         // Any count other than two means one of the owners could not be read.
                         if (retEndDatesDs.Count != 2)
                         {
