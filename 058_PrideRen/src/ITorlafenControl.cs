@@ -32,5 +32,10 @@ namespace PrideRen
 		object Tag {get; set;}
 		AlfaControlDef ControlDef { get;}
 		string XmlDef { get;}
+		/// <summary>The presentation object the control shows, its sub type, the caller's data on it, and emptying its data.</summary>
+		AlfaPresentationObject PresentationObject { get; set; }
+		string SubType { get; set; }
+		object UserData { get; set; }
+		void ClearData();
 	}
 }

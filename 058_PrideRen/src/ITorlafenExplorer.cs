@@ -17,6 +17,8 @@ namespace PrideRen
 		ErrorState ErrorState { get; }
 		string Parameters { get; }
 		AlfaGlobalVars Globals { get; }
+		/// <summary>The presentation object that shows the explorer.</summary>
+		AlfaPresentationObject PresentationObject { get; set; }
 
 		/// <summary>
 		/// Each CreateMenuItem method gets the menu item passed in and returns a menu item, one

@@ -10,6 +10,9 @@ namespace PrideRen
 	/// </summary>
 	public interface IAlfaView
 	{
+		/// <summary>Every control of the view, nested ones included.</summary>
+		AlfaControlArray GetAllControls();
+
 		IPresentationObject Activator { get; }
 
 		IAlfaControl FindControl(string aCtrlName);
