@@ -4,18 +4,9 @@ namespace AlfaCore
 	/// Names of the model methods that a custom explorer is given (the name and type that
 	/// AlfaPresentationApp writes as literals for the same explorer method).
 	/// </summary>
-	public static class AlfaMethodNames
+	public static partial class AlfaMethodNames
 	{
 		public const string GetExplorerNodes = "GetExplorerNodes";
 		public const string OnGetSubNodes = "OnGetSubNodes";
-		// the method types the engine dispatches to a presentation-object handler
-		public const string ON_GET_DATA = "OnGetData";
-		public const string ON_ADD_INSTANCE = "OnAddInstance";
-		public const string ON_CREATE_INSTANCE = "OnCreateInstance";
-		public const string ON_DELETE_INSTANCE = "OnDeleteInstance";
-		public const string ON_DUPLICATE_INSTANCE = "OnDuplicateInstance";
-		public const string ON_EXECUTE_ACTION = "OnExecuteAction";
-		public const string ON_BEFOREEDIT = "OnBeforeEdit";
-		public const string ON_BEFORENAVIGATE = "OnBeforeNavigate";
 	}
 }
