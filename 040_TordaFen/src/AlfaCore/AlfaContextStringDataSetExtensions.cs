@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace AlfaCore
 {
     /// <summary>
-    /// The one-argument form of CreateStringDataSet that AlfaContext offers, for callers that hold
+    /// The one- and two-argument forms of CreateStringDataSet that AlfaContext offers, for callers that hold
     /// the context as IAlfaContext (handlers' Cntx).
     /// </summary>
     public static class AlfaContextStringDataSetExtensions
