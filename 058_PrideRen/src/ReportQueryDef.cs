@@ -9,7 +9,7 @@ namespace PrideRen
     /// with a Name attribute and the query text as CDATA. Inferred from CardsViewReportDef, which
     /// reads it when it meets a "Query" element, and from the designers, which copy its Name.
     /// </summary>
-    public class ReportQueryDef : IReportQuery, IAlfaXmlSerializable
+    public class ReportQueryDef : IReportQuery, IAlfaXmlSerializable, INameable
     {
         public const string XMLTAG = "Query";
 
