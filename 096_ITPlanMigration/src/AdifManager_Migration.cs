@@ -1,6 +1,5 @@
 using QuanoLix;
 using System.Linq;
-using QuanoLix.ADIF;
 using AlfaCore;
 using AlfaCore.ADIF;
 using AlfaCore.ADIF.ADIF_SchemeAnalysis;

@@ -4,7 +4,6 @@ using QuanoLix;
 using QuanoLix.Cryptography;
 using AlfaCore;
 using AlfaCore.Events;
-using AlfaCore.Security;
 using ZendeLin;
 
 namespace ITPlanMigration

@@ -1,11 +1,6 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Base;
-using AlfaCore.Data;
-using AlfaRDF;
-using AlfaReport;
-using AlfaUIDef;
-using AlfaWorkflowDef;
+using static AlfaCore.Data;
 using System;
 using System.Collections.Generic;
 using System.IO;

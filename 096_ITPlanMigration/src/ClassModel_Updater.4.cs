@@ -1,6 +1,5 @@
 using System;
 using AlfaCore;
-using AlfaMetaModel;
 using System.Collections.Generic;
 using System.Globalization;
 using QuanoLix;
@@ -9,11 +8,6 @@ using System.Text.RegularExpressions;
 using AlfaCore.ClassModelDefs;
 using ZendeLin;
 using MibeNor;
-using USN.Verification;
-using AlfaCore.AlfaReportDefs;
-using AlfaScriptHandler;
-using AlfaDataControl;
-using AlfaUIToolkit;
 using System.Text;
 using System.Reflection;
 using ITPlanSolution;

@@ -4,20 +4,13 @@ using System.Linq;
 using AlfaCore;
 using QuanoLix;
 using PrideRen;
-using QuanoLix.AlfaEnums;
 using ZendeLin;
-using ZendeLin.Classes;
-using PrideRen.Classes;
-using QuanoLix.Classes;
 using QuanoLix.Cryptography;
 using Microsoft.Extensions.DependencyInjection;
 using System.Data.Common;
 using System.Text;
-using ZendeLin.Update.Handlers.Portal;
-using PrideRen.Configs;
 using AlfaCore.Exceptions;
 using Newtonsoft.Json;
-using AlfaCore.Configs;
 
 namespace ITPlanMigration
 {

@@ -7,20 +7,16 @@ using QuanoLix.Cryptography;
 using AlfaCore;
 using ZendeLin;
 
-using AlfaLegacyProperty=AlfaCore.AlfaLegacyProperty;
 using AlfaPropertyArray=AlfaCore.AlfaPropertyArray;
 using AlfaClassArray=AlfaCore.AlfaClassArray;
-using AlfaListIndexArray=AlfaCore.AlfaListIndexArray;
 using AlfaExecutable=AlfaCore.AlfaExecutable;
 using System.IO;
 using System.Xml;
-using QuanoLix.Communication;
 using MibeNor;
 using System.Text.RegularExpressions;
 
 namespace ITPlanMigration
 {
-[AlfaClassAttribute("ScriptHandler")]
 public partial class ClassModel_Updater: AlfaCore.AlfaExecutable
 {
 

@@ -212,7 +212,7 @@ public class ExportDocumentSizeManager_Migration : AlfaCore.AlfaExecutable {
 </xs:schema>";
 
   [AlfaCore.AlfaMethod("ScriptHandler", @"OnExecuteDesignScript")]
-  public void UpgradePageSizeDefinitions(AlfaCore.AlfaMMDesignHelper aHelper) {
+  public void UpgradePageSizeDefinitions(ZendeLin.AlfaMMDesignHelper aHelper) {
     var mdlSrc = Cntx.ModelSource;
     var vwMgr = mdlSrc.ViewManager;
     var tracer = aHelper.DesignManager.Tracer.LogWriter;

@@ -11,7 +11,6 @@ using System.Collections;
 using System.Data;
 using System.Security.Cryptography;
 using System.Text;
-using Context = MibeNor.Context;
 namespace ITPlanMigration
 {
     [AlfaClass("ScriptHandler")]

@@ -6,7 +6,6 @@ using PrideRen;
 using MibeNor;
 using ITPlan;
 using System.Security.Cryptography;
-using Context = MibeNor.Context;
 
 namespace ITPlanMigration
 {

@@ -2,7 +2,7 @@ using System;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.ADIF;
-using AlfaCore.Data;
+using static AlfaCore.Data;
 using AlfaCore.DataWorkbench;
 using AlfaCore.Events;
 using AlfaCore.GlobalFilterParams;

@@ -1,17 +1,12 @@
 using System;
 using System.Data;
-using Alfa;
 using AlfaCore;
 using ITPlanSolution;
 using System.Linq;
-using Alfa.Pus.Utils;
 using QuanoLix.TextFormatting;
-using Alfa.Dsstudio.DesignClasses;
 using QuanoLix;
 using ZendeLin;
 using Newtonsoft.Json;
-using Alfa.Pus;
-using Alfa.Pus.RQEngine;
 using System.Text;
 
 namespace ITPlanMigration

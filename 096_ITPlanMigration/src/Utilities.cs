@@ -2,9 +2,6 @@ using System;
 using QuanoLix;
 using QuanoLix.Cryptography;
 using AlfaCore;
-using AlfaCore.Demo;
-using AlfaCore.Rules;
-using AlfaCore.Workflows;
 using ZendeLin;
 using PrideRen;
 

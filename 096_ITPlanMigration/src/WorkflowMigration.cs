@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaCore.Workflows;
-using AlfaCore.Rules;
 using ZendeLin;
 using PrideRen;
 using QuanoLix.Cryptography;
-using AlfaCore.Demo;
 
 namespace ITPlanMigration
 {
