@@ -1,15 +1,9 @@
 #nullable enable
 using QuanoLix;
-using QuanoLix.Data;
-using QuanoLix.Security;
 using AlfaCore;
 using PrideRen;
+using static System.ComponentModel.TypeConverter;
 using ITPlanSolution;
-using MibeNor.Authorization;
-using AlfaCore.Model;
-using AlfaCore.ModelBuilder;
-using AlfaCore.Queries;
-using AlfaCore.Rules;
 
 namespace ITPlanSolution;
 

@@ -147,7 +147,7 @@ namespace ITPlanSolution
 	/// Describes how the label settings appear in the property grid. Each member is bound by name
 	/// to the matching PortfolioReportLabelDef property.
 	/// </summary>
-	[AlfaClass(DefinitionType.DesignTemplate)]
+	[AlfaClass(AlfaClassAttribute.DesignTemplate)]
 	public class PortfolioLabelTemplate
 	{
 		#region Constants
@@ -259,7 +259,7 @@ namespace ITPlanSolution
 		/// <summary>
 		/// Gets or sets icon source if <see cref="ItemShapeType"/> equals to <see cref="PortfolioItemShapeType.IconFromQuery"/>.
 		/// </summary>
-		public PortfolioItemIconSource ItemIconSource { get; set; } = PortfolioItemIconSource.ObjectIcon;
+		public PortfolioItemIconSource ItemIconSource { get; set; } = PortfolioItemIconSource.Object;
 		#endregion
 		#region Public overrides
 
@@ -274,7 +274,7 @@ namespace ITPlanSolution
 					// FixedShape; otherwise the translated label is followed by the column name.
 					return ItemShapeSource == PortfolioItemShapeSource.ReportDefinition ? FixedItemShape.ToString() : SolTr.Translate("Shape from Query") + ": " + ItemShapeNameColumn;
 				case PortfolioItemShapeType.IconFromQuery:
-					return ItemIconSource == PortfolioItemIconSource.ObjectIcon ? "Object Icon" : SolTr.Translate("Icon Name from Query") + ": " + ItemIconNameColumn;
+					return ItemIconSource == PortfolioItemIconSource.Object ? "Object Icon" : SolTr.Translate("Icon Name from Query") + ": " + ItemIconNameColumn;
 				default:
 					return base.ToString();
 			}
@@ -358,7 +358,7 @@ namespace ITPlanSolution
 	/// Grid layout for PortfolioShapeSourceDef. Member names must match the def's property names,
 	/// since they are bound by nameof on the template's own fields.
 	/// </summary>
-	[AlfaClass(DefinitionType.DesignTemplate)]
+	[AlfaClass(AlfaClassAttribute.DesignTemplate)]
 	public class PortfolioShapeSourceDesignTemplate
 	{
 		#region Constants

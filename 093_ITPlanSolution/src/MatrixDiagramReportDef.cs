@@ -5,11 +5,9 @@ using System.IO.Compression;
 using System.Linq;
 using System.Xml;
 using QuanoLix;
-using QuanoLix.AlfaVib;
 using QuanoLix.Utilities;
 using AlfaCore;
 using PrideRen;
-using Util = QuanoLix.AlfaUtil;
 
 namespace ITPlanSolution
 {
@@ -678,8 +676,8 @@ namespace ITPlanSolution
             writer.WriteAttributeString("RowRefIndex", XmlConvert.ToString(rowRefIndex));
             // Written as "width, height", for example "2, 2", which is the form ParseSize reads.
             writer.WriteAttributeString("ItemSpacing", XmlConvert.ToString(itemSpacing.Width) + ", " + XmlConvert.ToString(itemSpacing.Height));
-            writer.WriteAttributeString("ItemPadding", itemPadding.ConvertToXmlString());
-            writer.WriteAttributeString("Margin", margin.ConvertToXmlString());
+            writer.WriteAttributeString("ItemPadding", AlfaXMLUtils.ConvertToXmlString(itemPadding));
+            writer.WriteAttributeString("Margin", AlfaXMLUtils.ConvertToXmlString(margin));
             if (backColor != Color.Empty)
                 writer.WriteAttributeString("BackColor", AlfaColorTranslator.ToHtml(backColor));
             if (gridColor != Color.Empty)
@@ -698,9 +696,9 @@ namespace ITPlanSolution
             writer.WriteAttributeString("CellElementHeightCaption", CellElementHeightCaption);
             writer.WriteAttributeString("SpanColumnHeaders", XmlConvert.ToString(bSpanColumnHeaders));
             writer.WriteAttributeString("JoinAdjacentTwinItems", XmlConvert.ToString(JoinAdjacentTwinItems));
-            writer.WriteAttributeString("InsetMargins", InsetMargins.ConvertToXmlString());
-            writer.WriteAttributeString("RightIconMargins", RightIconMargins.ConvertToXmlString());
-            writer.WriteAttributeString("IndicatorBarMargins", IndicatorBarMargins.ConvertToXmlString());
+            writer.WriteAttributeString("InsetMargins", AlfaXMLUtils.ConvertToXmlString(InsetMargins));
+            writer.WriteAttributeString("RightIconMargins", AlfaXMLUtils.ConvertToXmlString(RightIconMargins));
+            writer.WriteAttributeString("IndicatorBarMargins", AlfaXMLUtils.ConvertToXmlString(IndicatorBarMargins));
         }
 
         /// <summary>
