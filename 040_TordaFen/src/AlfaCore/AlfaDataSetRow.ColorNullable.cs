@@ -1,0 +1,17 @@
+using System.Drawing;
+
+namespace AlfaCore
+{
+    public partial class AlfaDataSetRow
+    {
+        /// <summary>
+        /// The colour written in cell iCol, or null when the cell holds none (the portfolio labels
+        /// then keep no colour of their own for that part).
+        /// </summary>
+        public Color? GetColorNullable(int iCol)
+        {
+            Color color = GetCellColor(iCol);
+            return color.IsEmpty ? (Color?)null : color;
+        }
+    }
+}
