@@ -33,7 +33,7 @@ namespace ITPlanMigration
             // Saving is skipped when no scheme's table usage changed.
             if (updatedSchemes.Count > 0)
             {
-                ADIF_SchemeManager.SaveIntoDatabase(ms, updatedSchemes);
+                ADIF_SchemeManager.SaveIntoDatabase(ms, updatedSchemes, true);
             }
                         
             // Event templates are reloaded so the loop works on the stored state before copying
@@ -72,7 +72,7 @@ namespace ITPlanMigration
                     currentScheme.Changed = true;
                 }
             }
-            ADIF_SchemeManager.SaveIntoDatabase(Cntx.ModelSource, schemeArray);
+            ADIF_SchemeManager.SaveIntoDatabase(Cntx.ModelSource, schemeArray, true);
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace ITPlanMigration
                     }
                 }
             }
-            ADIF_SchemeManager.SaveIntoDatabase(Cntx.ModelSource, schemeArray);
+            ADIF_SchemeManager.SaveIntoDatabase(Cntx.ModelSource, schemeArray, true);
         }
     }
 }

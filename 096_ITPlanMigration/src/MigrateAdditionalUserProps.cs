@@ -1,3 +1,4 @@
+using System;
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;

@@ -40,7 +40,7 @@ namespace ITPlanMigration
       for (int i = 0; i < aHelper.MS.Classes.Count; i++)
       {
         AlfaClass cls = aHelper.MS.Classes[i];
-        if (cls.IsProtected)
+        if (cls.IsProtected())
         {
           for (int j = 0; j < cls.Properties.Count; j++)
           {
