@@ -105,7 +105,7 @@ namespace ITPlanMigration
                 // Failures are only logged, never rethrown, so the remaining upgrade steps still
                 // run. A failure part way through can leave some duplicates deleted and others
                 // not.
-                LogHelper.WriteDebug(LogSubjects.General, e.Message, e, showWarningBox: false);
+                LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
             }
             finally
             {

@@ -122,7 +122,7 @@ namespace ITPlanMigration
 			catch (Exception e)
 			{
 
-				LogHelper.WriteDebug(LogHelper.DebugScript, "IncreaseObjectUserSettingsObjectNameColumn " + e.Message);
+				LogHelper.WriteDebug(LogSubjects.Debug, "IncreaseObjectUserSettingsObjectNameColumn " + e.Message);
 			}
 		}
 
@@ -373,7 +373,7 @@ WHERE T1.ALFA_INSTID = U1.ALFA_INSTID";
 			catch (Exception e)
 			{
 
-				LogHelper.WriteDebug(LogHelper.DebugScript, "UpdateDataWorkbenchUsage " + e.Message);
+				LogHelper.WriteDebug(LogSubjects.Debug, "UpdateDataWorkbenchUsage " + e.Message);
 			}
 		}
 
@@ -407,7 +407,7 @@ WHERE T1.ALFA_INSTID = U1.ALFA_INSTID";
 			catch (Exception e)
 			{
 
-				LogHelper.WriteDebug(LogHelper.DebugScript, "UpdateSurveyObjectProfileToDefault " + e.Message);
+				LogHelper.WriteDebug(LogSubjects.Debug, "UpdateSurveyObjectProfileToDefault " + e.Message);
 			}
 		}
 		[AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]

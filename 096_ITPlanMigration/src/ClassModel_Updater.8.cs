@@ -253,7 +253,7 @@ if (tmpControls != null)
         for (int k = 0; k < tmpControls.Count; k = k + 1)
           {
 // Writes the control index for each control visited.
-LogHelper.WriteInfo(AlfaLogSubject.Messages, k.ToString());
+LogHelper.WriteInfo(LogSubjects.General, k.ToString());
           AlfaControlDef aControl = tmpControls[k] as AlfaControlDef;
           // The name is compared exactly, so variants with other spacing or case stay unchanged.
           if (!String.IsNullOrEmpty(aControl?.Source) && (aControl.Source == "Capture Data"))
@@ -270,7 +270,7 @@ LogHelper.WriteInfo(AlfaLogSubject.Messages, k.ToString());
 }
 catch (Exception eBF)
 {
-LogHelper.WriteError(AlfaLogSubject.Messages, eBF.Message, eBF, false);
+LogHelper.WriteError(LogSubjects.General, eBF.Message, eBF, false);
 }
     }
 
@@ -422,7 +422,7 @@ foreach (AlfaCore.GPProject aProject in tmpAllStartpages)
   }
 catch (Exception Ex)
   {
-  LogHelper.WriteError(AlfaLogSubject.Messages, Ex.Message, Ex, true);
+  LogHelper.WriteError(LogSubjects.General, Ex.Message, Ex, true);
   throw;
   }
 }

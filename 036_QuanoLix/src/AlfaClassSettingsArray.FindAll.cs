@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuanoLix
+{
+	public partial class AlfaClassSettingsArray
+	{
+		/// <summary>All class settings, in list order, that the predicate accepts (an empty list when none does).</summary>
+		public List<AlfaClassSettings> FindAll(Predicate<AlfaClassSettings> match)
+		{
+			List<AlfaClassSettings> result = new List<AlfaClassSettings>();
+			for (int i = 0; i < Count; i++)
+			{
+				if (this[i] is AlfaClassSettings settings && match(settings))
+					result.Add(settings);
+			}
+			return result;
+		}
+	}
+}

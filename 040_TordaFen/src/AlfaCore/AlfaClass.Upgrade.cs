@@ -1,0 +1,22 @@
+namespace AlfaCore
+{
+	public partial class AlfaClass
+	{
+		/// <summary>Whether the content of the class's instance table may be deleted (set by the upgrade for the artifact classes).</summary>
+		public bool AllowDeleteClassTableContent { get; set; }
+
+		/// <summary>Whether the content of the class's audit table may be deleted.</summary>
+		public bool AllowDeleteAuditTableContent { get; set; }
+
+		/// <summary>True when the class itself declares the property, false when it only inherits it.</summary>
+		public bool IsOwnProperty(string aPropName)
+		{
+			for (int i = 0; i < Properties.Count; i++)
+			{
+				if (Properties[i].Name == aPropName)
+					return true;
+			}
+			return false;
+		}
+	}
+}
