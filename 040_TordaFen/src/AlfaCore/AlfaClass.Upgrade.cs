@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace AlfaCore
 {
 	public partial class AlfaClass
@@ -7,6 +9,12 @@ namespace AlfaCore
 
 		/// <summary>Whether the content of the class's audit table may be deleted.</summary>
 		public bool AllowDeleteAuditTableContent { get; set; }
+
+		/// <summary>The class's own calculated properties, in declaration order.</summary>
+		public List<AlfaProperty> CalculatedProperties
+		{
+			get { return Properties.FindAll(p => p.IsCalculated); }
+		}
 
 		/// <summary>True when the class itself declares the property, false when it only inherits it.</summary>
 		public bool IsOwnProperty(string aPropName)

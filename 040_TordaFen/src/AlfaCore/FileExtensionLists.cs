@@ -66,6 +66,19 @@ namespace AlfaCore
 			}
 		}
 
+		/// <summary>
+		/// Adds the extension to BlackList unless the list names it already; true when it was added
+		/// (the stored definition then needs writing).
+		/// </summary>
+		public bool AddToBlackList(string anExt)
+		{
+			string ext = NormalizeExtension(anExt);
+			if (ext.Length == 0 || Contains(BlackList, ext))
+				return false;
+			BlackList = string.IsNullOrWhiteSpace(BlackList) ? ext : BlackList.TrimEnd(';', ',', ' ') + ";" + ext;
+			return true;
+		}
+
 		private static bool Contains(string aList, string anExt)
 		{
 			if (string.IsNullOrWhiteSpace(aList))
