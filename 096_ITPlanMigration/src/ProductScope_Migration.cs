@@ -23,7 +23,7 @@ namespace ITPlanMigration
 
             // A class is marked changed if either the class itself or any of its properties was
             // rewritten. Properties of private classes are skipped.
-            ms.Classes.ForEach(aClass =>{
+            ms.Classes.ForEach<AlfaClass>(aClass =>{
                  if(RenameWorkspace_1170(aClass)) {
                     ms.ExpandManager.ClassModelManager.SetClassChanged(aClass);
                 }
@@ -84,7 +84,7 @@ namespace ITPlanMigration
                     anObj.Changed = true;
                 }
             });
-            w.ClassSettingsArray.ForEach(anObj => {
+            w.ClassSettingsArray.ForEach<AlfaClassSettings>(anObj => {
                 if (RenameWorkspace_1170(anObj)) {
                     anObj.Changed = true;
                 }
@@ -234,7 +234,7 @@ namespace ITPlanMigration
             });
             ms.DataWorkbenchManager.SaveIntoDatabase();
 
-            ms.WorkflowManager.DesignTimeTemplates.ForEach(anObj => {
+            ms.WorkflowManager.DesignTimeTemplates.ForEach<AlfaWorkflowTemplate>(anObj => {
                 if (RenameWorkspace_1170(anObj)) {
                     anObj.Changed = true;
                 }
@@ -256,7 +256,7 @@ namespace ITPlanMigration
                     anObj.Changed = true;
                 }
             });
-            ms.DiagramManager.CustomItems.ForEach(anObj => {
+            ms.DiagramManager.CustomItems.ForEach<AlfaDiagram>(anObj => {
                 if (RenameWorkspace_1170(anObj)) {
                     anObj.Changed = true;
                 }
