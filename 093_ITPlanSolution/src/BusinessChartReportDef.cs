@@ -5,14 +5,13 @@ using System.Xml;
 using QuanoLix;
 using PrideRen;
 using QuanoLix.Utilities;
-using PrideRen.AlfaBarchartGraphics;
-using PrideRen.AlfaCombinationchartGraphics;
-using PrideRen.AlfaCombinationchartBusinessGraphic;
+using static PrideRen.AlfaBarchartGraphics;
+using static PrideRen.AlfaCombinationchartBusinessGraphic;
 using AlfaCore;
 using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
-using PrideRen.AlfaCombinationchartSerie;
+using static PrideRen.AlfaCombinationchartSerie;
 
 namespace ITPlanSolution
 {
