@@ -13,5 +13,11 @@ namespace AlfaCore
             Color color = GetCellColor(iCol);
             return color.IsEmpty ? (Color?)null : color;
         }
+
+        /// <summary>The colour written in cell iCol; Color.Empty when the cell holds none or no colour can be read from it.</summary>
+        public Color GetColorValueSafe(int iCol)
+        {
+            return GetCellColor(iCol);
+        }
     }
 }
