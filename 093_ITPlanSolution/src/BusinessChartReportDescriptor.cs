@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using QuanoLix;
 using PrideRen;
+using static System.ComponentModel.TypeConverter;
 
 namespace ITPlanSolution
 {

@@ -11,6 +11,7 @@ using System.Collections;
 using System.ComponentModel;
 
 using PrideRen;
+using static System.ComponentModel.TypeConverter;
 
 namespace ITPlanSolution
 {

@@ -752,7 +752,7 @@ namespace ITPlanDesign
             this.btnCancel.StringAlignment = System.Drawing.StringAlignment.Center;
             this.btnCancel.TabIndex = 10;
             this.btnCancel.Text = "Cancel";
-            this.btnCancel.Type = BellaTra.AlfaButtonControlType.NORMAL;
+            this.btnCancel.Type = BellaTra.AlfaButtonControlType.Simple;
             this.btnCancel.UserData = null;
             this.btnCancel.UseVisualStyleBackColor = false;
             // 
@@ -777,7 +777,7 @@ namespace ITPlanDesign
             this.btnOk.StringAlignment = System.Drawing.StringAlignment.Center;
             this.btnOk.TabIndex = 9;
             this.btnOk.Text = "OK";
-            this.btnOk.Type = BellaTra.AlfaButtonControlType.NORMAL;
+            this.btnOk.Type = BellaTra.AlfaButtonControlType.Simple;
             this.btnOk.UserData = null;
             this.btnOk.UseVisualStyleBackColor = false;
             // 

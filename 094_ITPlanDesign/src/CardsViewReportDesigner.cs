@@ -781,7 +781,7 @@ namespace ITPlanDesign
 			this.btnCancel.StringAlignment = System.Drawing.StringAlignment.Center;
 			this.btnCancel.TabIndex = 10;
 			this.btnCancel.Text = "Cancel";
-			this.btnCancel.Type = BellaTra.AlfaButtonControlType.Standard;
+			this.btnCancel.Type = BellaTra.AlfaButtonControlType.Simple;
 			this.btnCancel.UseVisualStyleBackColor = false;
 			this.btnCancel.UserData = null;
 			// 
@@ -806,7 +806,7 @@ namespace ITPlanDesign
 			this.btnOk.StringAlignment = System.Drawing.StringAlignment.Center;
 			this.btnOk.TabIndex = 9;
 			this.btnOk.Text = "OK";
-			this.btnOk.Type = BellaTra.AlfaButtonControlType.Standard;
+			this.btnOk.Type = BellaTra.AlfaButtonControlType.Simple;
 			this.btnOk.UseVisualStyleBackColor = false;
 			this.btnOk.UserData = null;
 			// 

@@ -78,7 +78,7 @@ partial class ContactManagement_ReportDesigner
 			btnCancel.StringAlignment = System.Drawing.StringAlignment.Center;
 			btnCancel.TabIndex = 10;
 			btnCancel.Text = "Cancel";
-			btnCancel.Type = BellaTra.AlfaButtonControlType.Ordinary;
+			btnCancel.Type = BellaTra.AlfaButtonControlType.Simple;
 			btnCancel.UserData = null;
 			btnCancel.UseVisualStyleBackColor = false;
 			// 
@@ -103,7 +103,7 @@ partial class ContactManagement_ReportDesigner
 			btnOk.StringAlignment = System.Drawing.StringAlignment.Center;
 			btnOk.TabIndex = 9;
 			btnOk.Text = "OK";
-			btnOk.Type = BellaTra.AlfaButtonControlType.Ordinary;
+			btnOk.Type = BellaTra.AlfaButtonControlType.Simple;
 			btnOk.UserData = null;
 			btnOk.UseVisualStyleBackColor = false;
 			// 

@@ -2217,7 +2217,7 @@ namespace ITPlanDesign
 			btnCancel.StringAlignment = System.Drawing.StringAlignment.Center;
 			btnCancel.TabIndex = 10;
 			btnCancel.Text = "Cancel";
-			btnCancel.Type = AlfaButtonControlType.Standard;
+			btnCancel.Type = AlfaButtonControlType.Simple;
 			btnCancel.UserData = null;
 			btnCancel.UseVisualStyleBackColor = false;
 			// 
@@ -2242,7 +2242,7 @@ namespace ITPlanDesign
 			btnOk.StringAlignment = System.Drawing.StringAlignment.Center;
 			btnOk.TabIndex = 9;
 			btnOk.Text = "OK";
-			btnOk.Type = AlfaButtonControlType.Standard;
+			btnOk.Type = AlfaButtonControlType.Simple;
 			btnOk.UserData = null;
 			btnOk.UseVisualStyleBackColor = false;
 			// 

@@ -668,7 +668,7 @@ public TreeNodeCollection Nodes {
 			this.btnCancel.StringAlignment = System.Drawing.StringAlignment.Center;
 			this.btnCancel.TabIndex = 10;
 			this.btnCancel.Text = "Cancel";
-			this.btnCancel.Type = BellaTra.AlfaButtonControlType.TextButton;
+			this.btnCancel.Type = BellaTra.AlfaButtonControlType.Simple;
 			this.btnCancel.UserData = null;
 			this.btnCancel.UseVisualStyleBackColor = false;
 			// 
@@ -693,7 +693,7 @@ public TreeNodeCollection Nodes {
 			this.btnOk.StringAlignment = System.Drawing.StringAlignment.Center;
 			this.btnOk.TabIndex = 9;
 			this.btnOk.Text = "OK";
-			this.btnOk.Type = BellaTra.AlfaButtonControlType.TextButton;
+			this.btnOk.Type = BellaTra.AlfaButtonControlType.Simple;
 			this.btnOk.UserData = null;
 			this.btnOk.UseVisualStyleBackColor = false;
 			// 

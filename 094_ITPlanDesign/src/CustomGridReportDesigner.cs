@@ -2762,7 +2762,7 @@ public class CustomGridReportDesigner : ReportDesignerBase
 		this.btnCancel.StringAlignment = System.Drawing.StringAlignment.Center;
 		this.btnCancel.TabIndex = 10;
 		this.btnCancel.Text = "Cancel";
-		this.btnCancel.Type = BellaTra.AlfaButtonControlType.Normal;
+		this.btnCancel.Type = BellaTra.AlfaButtonControlType.Simple;
 		this.btnCancel.UserData = null;
 		this.btnCancel.UseVisualStyleBackColor = false;
 		// 
@@ -2787,7 +2787,7 @@ public class CustomGridReportDesigner : ReportDesignerBase
 		this.btnOk.StringAlignment = System.Drawing.StringAlignment.Center;
 		this.btnOk.TabIndex = 9;
 		this.btnOk.Text = "OK";
-		this.btnOk.Type = BellaTra.AlfaButtonControlType.Normal;
+		this.btnOk.Type = BellaTra.AlfaButtonControlType.Simple;
 		this.btnOk.UserData = null;
 		this.btnOk.UseVisualStyleBackColor = false;
 		// 

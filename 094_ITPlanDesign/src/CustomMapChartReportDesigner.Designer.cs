@@ -179,7 +179,7 @@ namespace ITPlanDesign {
             this.btnCancel.StringAlignment = System.Drawing.StringAlignment.Center;
             this.btnCancel.TabIndex = 10;
             this.btnCancel.Text = "Cancel";
-            this.btnCancel.Type = BellaTra.AlfaButtonControlType.Local;
+            this.btnCancel.Type = BellaTra.AlfaButtonControlType.Simple;
             this.btnCancel.UserData = null;
             this.btnCancel.UseVisualStyleBackColor = false;
             // 
@@ -204,7 +204,7 @@ namespace ITPlanDesign {
             this.btnOk.StringAlignment = System.Drawing.StringAlignment.Center;
             this.btnOk.TabIndex = 9;
             this.btnOk.Text = "OK";
-            this.btnOk.Type = BellaTra.AlfaButtonControlType.Local;
+            this.btnOk.Type = BellaTra.AlfaButtonControlType.Simple;
             this.btnOk.UserData = null;
             this.btnOk.UseVisualStyleBackColor = false;
             // 
@@ -228,7 +228,7 @@ namespace ITPlanDesign {
             this.btnEntities.StringAlignment = System.Drawing.StringAlignment.Center;
             this.btnEntities.TabIndex = 9;
             this.btnEntities.Text = "View Map Elements";
-            this.btnEntities.Type = BellaTra.AlfaButtonControlType.Local;
+            this.btnEntities.Type = BellaTra.AlfaButtonControlType.Simple;
             this.btnEntities.UserData = null;
             this.btnEntities.UseVisualStyleBackColor = false;
             this.btnEntities.Click += new System.EventHandler(this.OnEntitiesClick);

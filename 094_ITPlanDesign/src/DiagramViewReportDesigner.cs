@@ -1758,7 +1758,7 @@ namespace ITPlanDesign
 			this.btnCancel.StringAlignment = System.Drawing.StringAlignment.Center;
 			this.btnCancel.TabIndex = 10;
 			this.btnCancel.Text = "Cancel";
-			this.btnCancel.Type = BellaTra.AlfaButtonControlType.Normal;
+			this.btnCancel.Type = BellaTra.AlfaButtonControlType.Simple;
 			this.btnCancel.UserData = null;
 			this.btnCancel.UseVisualStyleBackColor = false;
 			// 
@@ -1783,7 +1783,7 @@ namespace ITPlanDesign
 			this.btnOk.StringAlignment = System.Drawing.StringAlignment.Center;
 			this.btnOk.TabIndex = 9;
 			this.btnOk.Text = "OK";
-			this.btnOk.Type = BellaTra.AlfaButtonControlType.Normal;
+			this.btnOk.Type = BellaTra.AlfaButtonControlType.Simple;
 			this.btnOk.UserData = null;
 			this.btnOk.UseVisualStyleBackColor = false;
 			// 

@@ -1755,7 +1755,7 @@ namespace ITPlanDesign
 			this.btnCancel.StringAlignment = System.Drawing.StringAlignment.Center;
 			this.btnCancel.TabIndex = 10;
 			this.btnCancel.Text = "Cancel";
-			this.btnCancel.Type = BellaTra.AlfaButtonControlType.Regular;
+			this.btnCancel.Type = BellaTra.AlfaButtonControlType.Simple;
 			this.btnCancel.UserData = null;
 			this.btnCancel.UseVisualStyleBackColor = false;
 			// 
@@ -1780,7 +1780,7 @@ namespace ITPlanDesign
 			this.btnOk.StringAlignment = System.Drawing.StringAlignment.Center;
 			this.btnOk.TabIndex = 9;
 			this.btnOk.Text = "OK";
-			this.btnOk.Type = BellaTra.AlfaButtonControlType.Regular;
+			this.btnOk.Type = BellaTra.AlfaButtonControlType.Simple;
 			this.btnOk.UserData = null;
 			this.btnOk.UseVisualStyleBackColor = false;
 			// 

@@ -821,7 +821,7 @@ namespace ITPlanDesign {
             this.btnCancel.StringAlignment = System.Drawing.StringAlignment.Center;
             this.btnCancel.TabIndex = 10;
             this.btnCancel.Text = "Cancel";
-            this.btnCancel.Type = BellaTra.AlfaButtonControlType.Default;
+            this.btnCancel.Type = BellaTra.AlfaButtonControlType.Simple;
             this.btnCancel.UserData = null;
             this.btnCancel.UseVisualStyleBackColor = false;
             // 
@@ -846,7 +846,7 @@ namespace ITPlanDesign {
             this.btnOk.StringAlignment = System.Drawing.StringAlignment.Center;
             this.btnOk.TabIndex = 9;
             this.btnOk.Text = "OK";
-            this.btnOk.Type = BellaTra.AlfaButtonControlType.Default;
+            this.btnOk.Type = BellaTra.AlfaButtonControlType.Simple;
             this.btnOk.UserData = null;
             this.btnOk.UseVisualStyleBackColor = false;
             // 

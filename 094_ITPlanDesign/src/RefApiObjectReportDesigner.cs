@@ -666,7 +666,7 @@ namespace ITPlanDesign {
       this.btnCancel.StringAlignment = System.Drawing.StringAlignment.Far;
       this.btnCancel.TabIndex = 10;
       this.btnCancel.Text = "Cancel";
-      this.btnCancel.Type = BellaTra.AlfaButtonControlType.Action;
+      this.btnCancel.Type = BellaTra.AlfaButtonControlType.Simple;
       this.btnCancel.UserData = null;
       this.btnCancel.UseVisualStyleBackColor = false;
       // 
@@ -691,7 +691,7 @@ namespace ITPlanDesign {
       this.btnOk.StringAlignment = System.Drawing.StringAlignment.Far;
       this.btnOk.TabIndex = 9;
       this.btnOk.Text = "OK";
-      this.btnOk.Type = BellaTra.AlfaButtonControlType.Action;
+      this.btnOk.Type = BellaTra.AlfaButtonControlType.Simple;
       this.btnOk.UserData = null;
       this.btnOk.UseVisualStyleBackColor = false;
       // 

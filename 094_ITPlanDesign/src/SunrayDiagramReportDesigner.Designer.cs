@@ -175,7 +175,7 @@ namespace ITPlanDesign
 			this.btnCancel.StringAlignment = StringAlignment.Center;
 			this.btnCancel.TabIndex = 10;
 			this.btnCancel.Text = "Cancel";
-			this.btnCancel.Type = AlfaButtonControlType.Text;
+			this.btnCancel.Type = AlfaButtonControlType.Simple;
 			this.btnCancel.UserData = null;
 			this.btnCancel.UseVisualStyleBackColor = false;
 			// 
@@ -200,7 +200,7 @@ namespace ITPlanDesign
 			this.btnOk.StringAlignment = StringAlignment.Center;
 			this.btnOk.TabIndex = 9;
 			this.btnOk.Text = "OK";
-			this.btnOk.Type = AlfaButtonControlType.Text;
+			this.btnOk.Type = AlfaButtonControlType.Simple;
 			this.btnOk.UserData = null;
 			this.btnOk.UseVisualStyleBackColor = false;
 

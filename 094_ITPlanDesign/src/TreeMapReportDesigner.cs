@@ -2047,7 +2047,7 @@ namespace ITPlanDesign
             this.btnCancel.StringAlignment = System.Drawing.StringAlignment.Center;
             this.btnCancel.TabIndex = 10;
             this.btnCancel.Text = "Cancel";
-            this.btnCancel.Type = BellaTra.AlfaButtonControlType.Text;
+            this.btnCancel.Type = BellaTra.AlfaButtonControlType.Simple;
             this.btnCancel.UserData = null;
             this.btnCancel.UseVisualStyleBackColor = false;
             // 
@@ -2072,7 +2072,7 @@ namespace ITPlanDesign
             this.btnOk.StringAlignment = System.Drawing.StringAlignment.Center;
             this.btnOk.TabIndex = 9;
             this.btnOk.Text = "OK";
-            this.btnOk.Type = BellaTra.AlfaButtonControlType.Text;
+            this.btnOk.Type = BellaTra.AlfaButtonControlType.Simple;
             this.btnOk.UserData = null;
             this.btnOk.UseVisualStyleBackColor = false;
             // 
