@@ -8,6 +8,7 @@ using System.ComponentModel.Design;
 using System.Data;
 using System.Reflection.Emit;
 using System.Runtime.ExceptionServices;
+using static System.ComponentModel.TypeConverter;
 namespace ITPlanSolution
 {
     #region Diagram View Report Template
