@@ -574,6 +574,12 @@ namespace PrideRen
 			}
             return null;
 		}
+		/// <summary>Whether the Name member is shown in the grid (the designers hide it where names are fixed per node).</summary>
+		public bool NameVisible
+		{
+			get { AlfaMemberDescriptor md = FindMember("Name"); return md != null && md.Visible; }
+			set { AlfaMemberDescriptor md = FindMember("Name"); if (md != null) md.Visible = value; }
+		}
 		public AlfaMethodDescriptor FindMethodById(string anId)
 		{
 			for(int i=0;i<p_methods.Count;i++)

@@ -680,6 +680,16 @@ namespace PrideRen
 			}
 		}
 
+		/// <summary>The definition as the XML text that ReadXml(string) reads back (the control's XmlDef).</summary>
+		public string WriteXml()
+		{
+			StringWriter text = new StringWriter();
+			AlfaXmlWriter writer = new AlfaXmlWriter(text);
+			WriteXml(writer);
+			writer.Flush();
+			return text.ToString();
+		}
+
 		/// <summary>
 		/// Column attributes and the name are written only when they are set, so reading the output
 		/// back leaves the unset ones empty and GetColumnName falls back to its defaults. Colours

@@ -154,7 +154,7 @@ namespace ITPlanDesign
 			// btnCancel
 			// 
 			this.btnCancel.Active = false;
-			this.btnCancel.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
+			this.btnCancel.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
 			this.btnCancel.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(222)))), ((int)(((byte)(222)))), ((int)(((byte)(222)))));
 			this.btnCancel.Cursor = System.Windows.Forms.Cursors.Hand;
 			this.btnCancel.DialogResult = DialogResult.Cancel;
@@ -180,7 +180,7 @@ namespace ITPlanDesign
 			// btnOk
 			// 
 			this.btnOk.Active = false;
-			this.btnOk.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
+			this.btnOk.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
 			this.btnOk.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(222)))), ((int)(((byte)(222)))), ((int)(((byte)(222)))));
 			this.btnOk.Cursor = System.Windows.Forms.Cursors.Hand;
 			this.btnOk.DialogResult = DialogResult.OK;

@@ -2199,7 +2199,7 @@ namespace ITPlanDesign
 			// btnCancel
 			// 
 			btnCancel.Active = false;
-			btnCancel.Anchor = ( (AnchorStyles)( ( AnchorStyles.Bottom | AnchorStyles.Right ) ) );
+			btnCancel.Anchor = ( (System.Windows.Forms.AnchorStyles)( ( System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right ) ) );
 			btnCancel.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(222)))), ((int)(((byte)(222)))), ((int)(((byte)(222)))));
 			btnCancel.Cursor = System.Windows.Forms.Cursors.Hand;
 			btnCancel.DialogResult = DialogResult.Cancel;
@@ -2224,7 +2224,7 @@ namespace ITPlanDesign
 			// btnOk
 			// 
 			btnOk.Active = false;
-			btnOk.Anchor = ( (AnchorStyles)( ( AnchorStyles.Bottom | AnchorStyles.Right ) ) );
+			btnOk.Anchor = ( (System.Windows.Forms.AnchorStyles)( ( System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right ) ) );
 			btnOk.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(222)))), ((int)(((byte)(222)))), ((int)(((byte)(222)))));
 			btnOk.Cursor = System.Windows.Forms.Cursors.Hand;
 			btnOk.DialogResult = DialogResult.OK;

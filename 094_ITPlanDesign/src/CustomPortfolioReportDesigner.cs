@@ -194,7 +194,7 @@ namespace ITPlanDesign
 			// btnCancel
 			// 
 			btnCancel.Active = false;
-			btnCancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+			btnCancel.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
 			btnCancel.BackColor = Color.FromArgb(222, 222, 222);
 			btnCancel.Cursor = Cursors.Hand;
 			btnCancel.DialogResult = DialogResult.Cancel;
@@ -219,7 +219,7 @@ namespace ITPlanDesign
 			// btnOk
 			// 
 			btnOk.Active = false;
-			btnOk.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+			btnOk.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
 			btnOk.BackColor = Color.FromArgb(222, 222, 222);
 			btnOk.Cursor = Cursors.Hand;
 			btnOk.DialogResult = DialogResult.OK;

@@ -157,7 +157,7 @@ namespace ITPlanDesign
 			// btnCancel
 			// 
 			this.btnCancel.Active = false;
-			this.btnCancel.Anchor = ((AnchorStyles)((AnchorStyles.Bottom | AnchorStyles.Right)));
+			this.btnCancel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
 			this.btnCancel.BackColor = Color.FromArgb(((int)(((byte)(222)))), ((int)(((byte)(222)))), ((int)(((byte)(222)))));
 			this.btnCancel.Cursor = Cursors.Hand;
 			this.btnCancel.DialogResult = DialogResult.Cancel;
@@ -182,7 +182,7 @@ namespace ITPlanDesign
 			// btnOk
 			// 
 			this.btnOk.Active = false;
-			this.btnOk.Anchor = ((AnchorStyles)((AnchorStyles.Bottom | AnchorStyles.Right)));
+			this.btnOk.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
 			this.btnOk.BackColor = Color.FromArgb(((int)(((byte)(222)))), ((int)(((byte)(222)))), ((int)(((byte)(222)))));
 			this.btnOk.Cursor = Cursors.Hand;
 			this.btnOk.DialogResult = DialogResult.OK;

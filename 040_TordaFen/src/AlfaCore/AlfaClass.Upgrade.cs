@@ -16,6 +16,12 @@ namespace AlfaCore
 			get { return Properties.FindAll(p => p.IsCalculated); }
 		}
 
+		/// <summary>The names of the class's own properties, comma-separated, in declaration order.</summary>
+		public string PropertiesNames
+		{
+			get { return string.Join(",", Properties.ConvertAll(p => p.Name)); }
+		}
+
 		/// <summary>True when the class itself declares the property, false when it only inherits it.</summary>
 		public bool IsOwnProperty(string aPropName)
 		{
