@@ -275,7 +275,7 @@ namespace ITPlanSolution
         /// </summary>
         public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
-            AlfaModel m = AlfaRunTimeEnv.ModelSource;
+            AlfaModelSource m = AlfaRunTimeEnv.ModelSource;
             if (md.Name == "ShapeTemplate")
             {
                 AlfaStrArray shapes = new AlfaStrArray();
@@ -352,7 +352,7 @@ namespace ITPlanSolution
         }
         public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
-            AlfaModel m = AlfaRunTimeEnv.ModelSource;
+            AlfaModelSource m = AlfaRunTimeEnv.ModelSource;
             if (md.Name == "ShapeTemplate")
             {
                 AlfaStrArray shapes = new AlfaStrArray();

@@ -38,7 +38,7 @@ namespace ITPlanSolution {
         }
 
         public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md) {
-            AlfaModel mdl=AlfaRunTimeEnv.ModelSource;
+            AlfaModelSource mdl=AlfaRunTimeEnv.ModelSource;
 
             if (md.Name=="TypeDesign") {
                 // These names must match GaugeChartType members, because TypeDesign parses the
