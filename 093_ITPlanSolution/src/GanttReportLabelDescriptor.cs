@@ -2,6 +2,7 @@
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
+using static System.ComponentModel.TypeConverter;
 using ITPlanSolution;
 
 namespace ITPlanSolution;

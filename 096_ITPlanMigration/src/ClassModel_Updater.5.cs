@@ -4,20 +4,13 @@ using System.Linq;
 using AlfaCore;
 using QuanoLix;
 using PrideRen;
-using QuanoLix.AlfaEnums;
 using ZendeLin;
-using ZendeLin.Classes;
-using PrideRen.Classes;
-using QuanoLix.Classes;
 using QuanoLix.Cryptography;
 using Microsoft.Extensions.DependencyInjection;
 using System.Data.Common;
 using System.Text;
-using ZendeLin.Update.Handlers.Portal;
-using PrideRen.Configs;
 using AlfaCore.Exceptions;
 using Newtonsoft.Json;
-using AlfaCore.Configs;
 
 namespace ITPlanMigration
 {
@@ -129,7 +122,7 @@ namespace ITPlanMigration
 			catch (Exception e)
 			{
 
-				LogHelper.WriteDebug(LogHelper.DebugScript, "IncreaseObjectUserSettingsObjectNameColumn " + e.Message);
+				LogHelper.WriteDebug(LogSubjects.Debug, "IncreaseObjectUserSettingsObjectNameColumn " + e.Message);
 			}
 		}
 
@@ -380,7 +373,7 @@ WHERE T1.ALFA_INSTID = U1.ALFA_INSTID";
 			catch (Exception e)
 			{
 
-				LogHelper.WriteDebug(LogHelper.DebugScript, "UpdateDataWorkbenchUsage " + e.Message);
+				LogHelper.WriteDebug(LogSubjects.Debug, "UpdateDataWorkbenchUsage " + e.Message);
 			}
 		}
 
@@ -414,7 +407,7 @@ WHERE T1.ALFA_INSTID = U1.ALFA_INSTID";
 			catch (Exception e)
 			{
 
-				LogHelper.WriteDebug(LogHelper.DebugScript, "UpdateSurveyObjectProfileToDefault " + e.Message);
+				LogHelper.WriteDebug(LogSubjects.Debug, "UpdateSurveyObjectProfileToDefault " + e.Message);
 			}
 		}
 		[AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]
