@@ -17,11 +17,24 @@ namespace QuanoLix
 		private string nodeView = "";
 		private bool bExpandable = true;
 		private string updateViews = "";
+		private string type = "";
 		private AlfaViewEntryArray entries = new AlfaViewEntryArray();
 		private AlfaMethodArray methods = new AlfaMethodArray();
 
 		public AlfaExplNodeDef()
 		{
+		}
+
+		public AlfaExplNodeDef(string aClassName)
+		{
+			ClassName = aClassName;
+		}
+
+		/// <summary>The node type under its class ("" for none); the designer shows it as "Class/Type".</summary>
+		public string Type
+		{
+			get { return type; }
+			set { type = value ?? ""; }
 		}
 
 		/// <summary>The explorer the node definition belongs to; set by the explorer reading it.</summary>
@@ -108,6 +121,8 @@ namespace QuanoLix
 				reader.MoveToAttribute(i);
 				if (reader.Name == "ClassName")
 					className = reader.Value;
+				else if (reader.Name == "Type")
+					type = reader.Value;
 				else if (reader.Name == "NodeView")
 					nodeView = reader.Value;
 				else if (reader.Name == "UpdateViews")
@@ -147,6 +162,8 @@ namespace QuanoLix
 		{
 			xmlWriter.WriteStartElement(XMLTAG);
 			xmlWriter.WriteAttributeString("ClassName", className);
+			if (type != "")
+				xmlWriter.WriteAttributeString("Type", type);
 			xmlWriter.WriteAttributeString("NodeView", nodeView);
 			xmlWriter.WriteAttributeString("UpdateViews", updateViews);
 			xmlWriter.WriteAttributeString("IsExpandable", XmlConvert.ToString(bExpandable));

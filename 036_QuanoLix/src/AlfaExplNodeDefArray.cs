@@ -23,5 +23,13 @@ namespace QuanoLix
 		{
 			return Find(d => d != null && string.Equals(d.ClassName, aClassName, StringComparison.InvariantCultureIgnoreCase));
 		}
+
+		/// <summary>
+		/// The node definition of the given class (ignoring case) and node type; null when there is none.
+		/// </summary>
+		public AlfaExplNodeDef FindByClassAndType(string aClassName, string aType)
+		{
+			return Find(d => d != null && string.Equals(d.ClassName, aClassName, StringComparison.InvariantCultureIgnoreCase) && d.Type == (aType ?? ""));
+		}
 	}
 }

@@ -78,6 +78,17 @@ namespace QuanoLix
 		Apps = 56,
 		WorkSpace = Workspace,
 		TabSsheet = 57,
+            // the content-repository and workspace entries that the presentation-model designer
+            // lists and edits apart from the others
+            [Description("Workspace Tab")] WorkSpaceTab = 58,
+            [Description("Script")] BshScript = 59,
+            [Description("Composite")] Composite = 60,
+            [Description("Object Reference")] ObjectReference = 61,
+            [Description("Schedule")] Schedule = 62,
+            [Description("Custom View")] CustomView = 63,
+            [Description("Operation")] Operation = 64,
+            [Description("Panel Group")] PanelGroup = 65,
+            [Description("View Container")] ViewContainer = 66,
         }
 
         public enum ContentAreaItemWebStatusTypes

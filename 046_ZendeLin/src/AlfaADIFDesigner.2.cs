@@ -38,7 +38,7 @@ namespace ZendeLin
                 ADIF_ImportSet set = (ADIF_ImportSet)tmpScheme.Items[0];
                 if (this.ms.ExpandManager.IsExpand)
                 {
-                    set.Accessibility = QuanoLix.AlfaAccessibility.Writable;
+                    set.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
                     set.Visibility = QuanoLix.Visibility.Editable;
                     // In expand mode the writable and editable flags are pushed down to the
                     // children the parser created, not just the set itself.
@@ -78,7 +78,7 @@ namespace ZendeLin
                 ADIF_ImportSet set = (ADIF_ImportSet)fileScheme.Items[0];
                 if (this.ms.ExpandManager.IsExpand)
                 {
-                    set.Accessibility = QuanoLix.AlfaAccessibility.Writable;
+                    set.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
                     set.Visibility = QuanoLix.Visibility.Editable;
                     set.PropagateAccessibility();
                 }
@@ -113,7 +113,7 @@ namespace ZendeLin
                 set.Name = scheme.Items.GetUniqueName("New Xml Source");
                 if (this.ms.ExpandManager.IsExpand)
                 {
-                    set.Accessibility = QuanoLix.AlfaAccessibility.Writable;
+                    set.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
                     set.Visibility = QuanoLix.Visibility.Editable;
                 }
                 scheme.Items.Add(set);
@@ -142,7 +142,7 @@ namespace ZendeLin
                 set.Name = scheme.Items.GetUniqueName("New JSON Source");
                 if (this.ms.ExpandManager.IsExpand)
                 {
-                    set.Accessibility = QuanoLix.AlfaAccessibility.Writable;
+                    set.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
                     set.Visibility = QuanoLix.Visibility.Editable;
                 }
                 scheme.Items.Add(set);
@@ -167,7 +167,7 @@ namespace ZendeLin
                 set.Name = scheme.Items.GetUniqueName("New DB Source");
                 if (this.ms.ExpandManager.IsExpand)
                 {
-                    set.Accessibility = QuanoLix.AlfaAccessibility.Writable;
+                    set.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
                     set.Visibility = QuanoLix.Visibility.Editable;
                 }
                 scheme.Items.Add(set);
@@ -194,7 +194,7 @@ namespace ZendeLin
                 set.Name = scheme.Items.GetUniqueName("New LDAP Import Set");
                 if (this.ms.ExpandManager.IsExpand)
                 {
-                    set.Accessibility = QuanoLix.AlfaAccessibility.Writable;
+                    set.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
                     set.Visibility = QuanoLix.Visibility.Editable;
                 }
                 scheme.Items.Add(set);
@@ -219,7 +219,7 @@ namespace ZendeLin
                 set.Name = scheme.Items.GetUniqueName("NewFileSource");
                 if (this.ms.ExpandManager.IsExpand)
                 {
-                    set.Accessibility = QuanoLix.AlfaAccessibility.Writable;
+                    set.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
                     set.Visibility = QuanoLix.Visibility.Editable;
                 }
                 scheme.Items.Add(set);
@@ -248,7 +248,7 @@ namespace ZendeLin
                 AlfaCore.ADIF_ImportEntry entry = new ADIF_ImportEntry(scheme);
                 if (this.ms.ExpandManager.IsExpand)
                 {
-                    entry.Accessibility = QuanoLix.AlfaAccessibility.Writable;
+                    entry.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
                     entry.Visibility = QuanoLix.Visibility.Editable;
                 }
                 if (this.SelectedNode.Tag is AlfaCore.ADIF_ImportSet)
@@ -285,7 +285,7 @@ namespace ZendeLin
                 ADIF_ImportEntry entry = scheme.CreateHierarchicalJsonEntry();
                 if (this.ms.ExpandManager.IsExpand)
                 {
-                    entry.Accessibility = QuanoLix.AlfaAccessibility.Writable;
+                    entry.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
                     entry.Visibility = QuanoLix.Visibility.Editable;
                 }
                 Save(scheme);
@@ -308,7 +308,7 @@ namespace ZendeLin
                 AlfaCore.ADIF_WorkflowEntry entry = new ADIF_WorkflowEntry(scheme);
                 if (this.ms.ExpandManager.IsExpand)
                 {
-                    entry.Accessibility = QuanoLix.AlfaAccessibility.Writable;
+                    entry.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
                     entry.Visibility = QuanoLix.Visibility.Editable;
                 }
                 entry.Name = scheme.Workflows.GetUniqueName("Workflow");                
@@ -345,7 +345,7 @@ namespace ZendeLin
                 AlfaCore.ADIF_EventEntry evEntry = new ADIF_EventEntry((ADIF_ImportEntry)entry);
                 if (this.ms.ExpandManager.IsExpand)
                 {
-                    evEntry.Accessibility = QuanoLix.AlfaAccessibility.Writable;
+                    evEntry.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
                     evEntry.Visibility = QuanoLix.Visibility.Editable;
                 }
                 evEntry.Name = ((AlfaCore.ADIF_ImportEntry)entry).Events.GetUniqueName("Event");
@@ -413,7 +413,7 @@ namespace ZendeLin
                 // Parameters get only the accessibility flag in expand mode, not a visibility
                 // flag.
                 if (this.ms.ExpandManager.IsExpand)
-                    newParam.Accessibility = QuanoLix.AlfaAccessibility.Writable;
+                    newParam.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
 
                 scheme.Parameters.Add(newParam);
                 Save(scheme);
@@ -648,7 +648,7 @@ namespace ZendeLin
                 set.Name = scheme.Items.GetUniqueName("New DB Export");
                 if (this.ms.ExpandManager.IsExpand)
                 {
-                    set.Accessibility = QuanoLix.AlfaAccessibility.Writable;
+                    set.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
                     set.Visibility = QuanoLix.Visibility.Editable;
                     set.PropagateAccessibility();
                 }
@@ -678,7 +678,7 @@ namespace ZendeLin
                 AlfaCore.ADIF_ExportEntry entry = new ADIF_ExportEntry(scheme);
                 if (this.ms.ExpandManager.IsExpand)
                 {
-                    entry.Accessibility = QuanoLix.AlfaAccessibility.Writable;
+                    entry.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
                     entry.Visibility = QuanoLix.Visibility.Editable;
                 }
                 if (this.SelectedNode.Tag is AlfaCore.ADIF_DatabaseExportSet)
@@ -738,7 +738,7 @@ namespace ZendeLin
                 set.Name = arr.GetUniqueName("Excel Export");
                 if (this.ms.ExpandManager.IsExpand)
                 {
-                    set.Accessibility = QuanoLix.AlfaAccessibility.Writable;
+                    set.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
                     set.Visibility = QuanoLix.Visibility.Editable;
                 }
                 arr.Add(set);
@@ -788,7 +788,7 @@ namespace ZendeLin
                         entry.ExportTable = entry.Name + ".xlsx";
                         if (this.ms.ExpandManager.IsExpand)
                         {
-                            entry.Accessibility = QuanoLix.AlfaAccessibility.Writable;
+                            entry.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
                             entry.Visibility = QuanoLix.Visibility.Editable;
                         }
                         set.Entries.Add(entry);

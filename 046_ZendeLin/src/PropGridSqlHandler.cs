@@ -120,7 +120,7 @@ namespace ZendeLin
             }
             catch (Exception e)
             { 
-                aView.ErrorState.Set(e, AppError.Severity.Error);
+                aView.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -195,7 +195,7 @@ namespace ZendeLin
                 }
                 catch (Exception e)
                 { 
-                    aView.ErrorState.Set(e, AppError.Severity.Error);
+                    aView.ErrorState.Set(e, AppError.Error);
                 }
             }
         }

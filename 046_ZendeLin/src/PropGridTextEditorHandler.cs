@@ -63,7 +63,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             { 
-                aView.ErrorState.Set(ex, AppError.Severity.Error);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
         [AlfaMethod("EditorHandler", "OnGetControlData")]
@@ -85,7 +85,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Severity.Error);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -146,7 +146,7 @@ namespace ZendeLin
                     }
                     catch(Exception ex)
                     { 
-                        aView.ErrorState.Set(ex, AppError.Severity.Error); 
+                        aView.ErrorState.Set(ex, AppError.Error); 
                     }
                 }
             }

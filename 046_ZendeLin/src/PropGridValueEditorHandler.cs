@@ -88,7 +88,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             { 
-                aView.ErrorState.Set(ex, AppError.Severity.Error);
+                aView.ErrorState.Set(ex, AppError.Error);
             }             
         }
         [AlfaMethod("EditorHandler", "OnGetControlData")]
@@ -144,7 +144,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Severity.Error);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -174,7 +174,7 @@ namespace ZendeLin
                 }
                 catch (Exception ex)
                 { 
-                    aView.ErrorState.Set(ex, AppError.Severity.Error);
+                    aView.ErrorState.Set(ex, AppError.Error);
                 }
             }
         }

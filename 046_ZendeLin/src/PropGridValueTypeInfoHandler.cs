@@ -38,7 +38,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Severity.Error); 
+                aView.ErrorState.Set(ex, AppError.Error); 
             }
         }
         [AlfaMethod("EditorHandler", "OnGetControlData")]
@@ -140,7 +140,7 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                aView.ErrorState.Set(ex, AppError.Severity.Error);
+                aView.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -166,7 +166,7 @@ namespace ZendeLin
                 }
                 catch (Exception ex)
                 {
-                    aView.ErrorState.Set(ex, AppError.Severity.Error);
+                    aView.ErrorState.Set(ex, AppError.Error);
                 }
             }
         }

@@ -781,7 +781,7 @@ namespace ZendeLin
                                 // this is pushed down to its parts.
                                 if (ms.ExpandManager.IsExpand)
                                 {
-                                    o.Accessibility = AlfaAccessibility.Writable;
+                                    o.Accessibility = AlfaAccessibility.ReadWrite;
                                     o.Visibility = Visibility.Public;
                                     if (o is ADIF_ImportScheme)
                                         ((ADIF_ImportScheme)o).PropagateAccessibility();

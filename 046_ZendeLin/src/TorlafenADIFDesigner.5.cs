@@ -278,7 +278,7 @@ namespace ZendeLin
 							// SQL command that runs OnActivate on the set itself, whatever the XML
 							// said.
 							sqlCommand.Type = "OnActivate";
-							sqlCommand.ApplyTo = ADIF_SqlCommandObject.Self;
+							sqlCommand.ApplyTo = ADIF_SqlCommandObject.local;
 							sqlCommand.CommandType = ADIF_SqlCommandType.Sql;
 							importSet.AddCommand(sqlCommand);
 							Save(scheme);

@@ -345,7 +345,7 @@ namespace ZendeLin {
               command.ReadXml(reader);
               command.Name = exportSet.SqlCommands.GetUniqueName(command.Name);
               command.Type = "OnActivate";
-              command.ApplyTo = ADIF_SqlCommandObject.Table;
+              command.ApplyTo = ADIF_SqlCommandObject.external;
               command.CommandType = ADIF_SqlCommandType.Assignment;
               exportSet.AddCommand(command);
               Save(aScheme);

@@ -137,7 +137,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				aDIF_SqlCommand.ReadXml(reader);
 				aDIF_SqlCommand.Name = iSet.SqlCommands.GetUniqueName(aDIF_SqlCommand.Name);
 				aDIF_SqlCommand.Type = "OnActivate";
-				aDIF_SqlCommand.ApplyTo = ADIF_SqlCommandObject.EntryOutput;
+				aDIF_SqlCommand.ApplyTo = ADIF_SqlCommandObject.external;
 				aDIF_SqlCommand.CommandType = ADIF_SqlCommandType.UNKNOWN;
 				iSet.AddCommand(aDIF_SqlCommand);
 				Save(currentImportScheme);

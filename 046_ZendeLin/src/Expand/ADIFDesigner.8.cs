@@ -119,7 +119,7 @@ namespace ZendeLin.Expand
                         // Whatever the pasted XML held, a pasted command always becomes an SQL
                         // command of type "OnActivate" applied to the source.
                         command.Type = "OnActivate";
-                        command.ApplyTo = ADIF_SqlCommandObject.Source;
+                        command.ApplyTo = ADIF_SqlCommandObject.external;
                         command.CommandType = ADIF_SqlCommandType.Sql;
                         eSet.AddCommand(command);
                         this.Save(expScheme);

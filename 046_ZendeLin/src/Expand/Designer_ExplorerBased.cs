@@ -51,7 +51,7 @@ namespace ZendeLin.Expand
       viewDef.Comment = "";
       viewDef.Accessibility = AlfaAccessibility.ReadOnly;
       viewDef.SaveContext = true;
-      viewDef.Type = AlfaViewDef.Types.Registrator;
+      viewDef.Type = AlfaViewDef.Types.GraphicView;
       viewDef.DesignType = AlfaViewDef.DesignTypes.System_Admin;
       viewDef.AssemblyName = "ZendeLin";
       // Must match this class's full name and the "OnEnterView" method below, because the view
@@ -72,7 +72,7 @@ namespace ZendeLin.Expand
         CanCreateBookmark = true,
         HasCaptionBar = false,
         SaveContext = true,
-        Type = AlfaViewDef.Types.Registrator,
+        Type = AlfaViewDef.Types.GraphicView,
         DesignType = AlfaViewDef.DesignTypes.System_Admin
       };
       detailViewDef.Buttons.Add(new AlfaButton()

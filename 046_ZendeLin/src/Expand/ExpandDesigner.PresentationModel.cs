@@ -107,10 +107,10 @@ namespace ZendeLin.Expand
                     switch (GetGraphicView(node).Type)
                     {
                         case AlfaViewDef.Types.Editor:
-                        case AlfaViewDef.Types.Compound:
+                        case AlfaViewDef.Types.CustomEditor:
                             CmDeleteEditorView();
                             break;
-                        case AlfaViewDef.Types.Object:
+                        case AlfaViewDef.Types.Widget:
                             CmDeleteViewEntry(node);
                             break;
                         case AlfaViewDef.Types.Graphic:

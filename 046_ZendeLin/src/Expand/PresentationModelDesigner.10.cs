@@ -152,7 +152,7 @@ namespace ZendeLin.Expand
             viewManager.Views.Remove(gv);
             viewManager.RemoveObject(gv);
             SetChanges(null);
-            AlfaViewEntry ve = new AlfaViewEntry(gv.Name, AlfaViewEntry.Types.Graphic);
+            AlfaViewEntry ve = new AlfaViewEntry(gv.Name, AlfaViewEntry.Types.GraphicView);
             viewManager.DeleteObjectByViewEntry(ve);
             // Unlike workspace deletion these roots are not null-checked and must exist when a
             // graphic view is deleted.
@@ -312,7 +312,7 @@ namespace ZendeLin.Expand
                 AlfaObjectViewDef ovd = node.Tag as AlfaObjectViewDef;
                 // GetUniqueName derives a page name from "Page" that is unique among this view's
                 // content pages.
-                AlfaViewEntry page = ovd.Entries.AddPage(ovd.Entries.GetUniqueName(AlfaViewEntry.Types.ContentPage, "Page"));
+                AlfaViewEntry page = ovd.Entries.AddPage(ovd.Entries.GetUniqueName(AlfaViewEntry.Types.Page, "Page"));
                 CreateViewEntryNode(node, page, page);
                 SetChanges(ovd);
 

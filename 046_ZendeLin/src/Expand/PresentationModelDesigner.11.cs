@@ -55,7 +55,7 @@ namespace ZendeLin.Expand
           // This must come after the plain AlfaViewDef test, so that a graphic editor view gets
           // "_Editor" rather than "_View". Among the type tests, the last one that matches sets
           // the suffix.
-          if (nodeObj is AlfaViewDef && ((AlfaViewDef)nodeObj).Type == AlfaViewDef.Types.GraphicEditor) objExt = "_Editor";
+          if (nodeObj is AlfaViewDef && ((AlfaViewDef)nodeObj).Type == AlfaViewDef.Types.InstanceEditor) objExt = "_Editor";
           if (nodeObj is AlfaTextTemplate) objExt = "_TextTemplate";
           if (nodeObj is AlfaStateMonitorDef) objExt = "_MonitorTemplate";
           if (nodeObj is AlfaIconGroupDef) objExt = "_IconGroupDef";

@@ -719,7 +719,7 @@ namespace ZendeLin.Expand
 
 					AlfaViewEntry entry = new AlfaViewEntry();
 					entry.Name = "Attribute Section";
-					entry.Type = AlfaViewEntry.Types.AttributesSection;
+					entry.Type = AlfaViewEntry.Types.Profile;
 					entry.Profile = new ObjectProfileDef();
 
 					// The attribute section is inserted at index 0, so it is always the first

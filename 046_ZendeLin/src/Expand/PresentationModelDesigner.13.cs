@@ -83,7 +83,7 @@ namespace ZendeLin.Expand
         {
             AlfaViewManager vm = ModelSource.ViewManager;
             AlfaViewDef v = new AlfaViewDef();
-            v.Type = AlfaViewDef.Types.Component;
+            v.Type = AlfaViewDef.Types.InstanceEditor;
             v.ClassName = aClassName;
             // The unique name is derived from the class name, so a class "Order" asks for
             // "OrderDialog". The view manager decides the final name if that one is taken.

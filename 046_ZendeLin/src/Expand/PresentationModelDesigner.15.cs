@@ -288,7 +288,7 @@ namespace ZendeLin.Expand
                 AlfaObjectViewDef objView = (AlfaObjectViewDef) aNode.Tag;
                 // A content area may have only one attribute section. A second one is rejected
                 // once a profile definition exists.
-                if (srcEntry.Type == AlfaViewEntry.Types.AttributeSection
+                if (srcEntry.Type == AlfaViewEntry.Types.Profile
                     && objView.GetProfileDef() != null)
                     throw new AlfaSolutionException(string.Format(
                         Tr.Translate("{0} has already been defined"), srcEntry.Type));
@@ -458,14 +458,14 @@ namespace ZendeLin.Expand
                         
                         // Wrapping the profile means the one-attribute-section rule in
                         // PasteViewEntry applies to it too.
-                        AlfaViewEntry viewEntry = new AlfaViewEntry("Attribute Section", AlfaViewEntry.Types.AttributeSection);
+                        AlfaViewEntry viewEntry = new AlfaViewEntry("Attribute Section", AlfaViewEntry.Types.Profile);
                         viewEntry.Profile = profile;
                         PasteViewEntry(ev, viewEntry, aNode);
                         return;
                     }
                     else if (xmlReader.Name == "ProfileGroupDef")
                     {
-                        if (contentAreaEntry.Type != AlfaViewEntry.Types.AttributeSection)
+                        if (contentAreaEntry.Type != AlfaViewEntry.Types.Profile)
                             throw new AlfaSolutionException(string.Format(Tr.Translate("Cannot paste {0} here."), "Profile Group"));
 
                         if (contentAreaEntry.Profile == null)
@@ -484,7 +484,7 @@ namespace ZendeLin.Expand
                     }
                     else if (xmlReader.Name == "ProfilePropDef")
                     {
-                        if (contentAreaEntry.Type != AlfaViewEntry.Types.AttributeSection)
+                        if (contentAreaEntry.Type != AlfaViewEntry.Types.Profile)
                             throw new AlfaSolutionException(string.Format(Tr.Translate("Cannot paste {0} here."), "Profile Property"));
 
                         if (contentAreaEntry.Profile == null)

@@ -522,7 +522,7 @@ namespace ZendeLin.Expand
                 classEntry.ViewDef = new AlfaViewDef();
                 classEntry.ViewDef.Accessibility = AlfaAccessibility.Protected;
                 classEntry.ViewDef.Visibility = Visibility.AllSolutions;
-                classEntry.ViewDef.Type = AlfaViewDef.Types.Preview;
+                classEntry.ViewDef.Type = AlfaViewDef.Types.GraphicView;
                 classEntry.ViewDef.DesignType = AlfaViewDef.DesignTypes.Both;
                 classEntry.ViewDef.Name = AlfaGuid.New();
                 classEntry.ViewDef.OwnerTag = selector;

@@ -247,7 +247,7 @@ namespace ZendeLin.Expand {
                         }
                         break; 
                     }
-                case AlfaViewEntry.Types.ObjectProfile:
+                case AlfaViewEntry.Types.Profile:
                     {
                         if (aViewEntry.Profile != null)
                         {

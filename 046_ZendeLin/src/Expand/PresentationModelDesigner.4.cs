@@ -787,7 +787,7 @@ namespace ZendeLin.Expand
             else if (aNode.Tag is AlfaViewEntry)
             {
                 AlfaViewEntry vEntry = (AlfaViewEntry)aNode.Tag;
-                if (anObj is AlfaViewDef && vEntry.Type == AlfaViewEntry.Types.GRAPHICVIEW && vEntry.Name.Equals(((AlfaViewDef)anObj).Name))
+                if (anObj is AlfaViewDef && vEntry.Type == AlfaViewEntry.Types.GraphicView && vEntry.Name.Equals(((AlfaViewDef)anObj).Name))
                 {
                     return aNode;
                 }
@@ -795,7 +795,7 @@ namespace ZendeLin.Expand
             else if (aNode.Tag is AlfaViewEntry && anObj is AlfaViewDef)
             {
                 AlfaViewEntry vEntry = (AlfaViewEntry)aNode.Tag;
-                if (vEntry.Type == AlfaViewEntry.Types.GRAPHICVIEW && vEntry.Name.Equals(((AlfaViewDef)anObj).Name))
+                if (vEntry.Type == AlfaViewEntry.Types.GraphicView && vEntry.Name.Equals(((AlfaViewDef)anObj).Name))
                 {
                     return aNode;
                 }

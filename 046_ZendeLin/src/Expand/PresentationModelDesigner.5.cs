@@ -81,8 +81,8 @@ namespace ZendeLin.Expand
                 switch (entry.Type)
                 {
                     case AlfaViewEntry.Types.WorkSpaceTab:
-                    case AlfaViewEntry.Types.ProgrammViewDef:
-                    case AlfaViewEntry.Types.GraphicViewDef:
+                    case AlfaViewEntry.Types.Program:
+                    case AlfaViewEntry.Types.GraphicView:
                     case AlfaViewEntry.Types.BshScript:
                     case AlfaViewEntry.Types.Composite:
                     case AlfaViewEntry.Types.ObjectReference:
@@ -147,14 +147,14 @@ namespace ZendeLin.Expand
                         entryProfile.ViewEntry = entry;
                         descriptor = new ObjectProfileDescriptor(Grid, entryProfile, viewArea);
                         break;
-                    case AlfaViewEntry.Types.ProgrammViewDef:
+                    case AlfaViewEntry.Types.Program:
                         // The flag is true only in light design mode for a SpieceClassic view
                         // area.
                         descriptor = new AlfaViewEntryDescriptor(Grid, entry, viewArea,
                             (IsDesignLightMode && viewArea.Version == AlfaObjectViewDef.Versions.SpieceClassic), parentEntry);
                         break;
 
-                    case AlfaViewEntry.Types.GraphicViewDef:
+                    case AlfaViewEntry.Types.GraphicView:
                         descriptor = new AlfaViewEntryDescriptor(Grid, entry, viewArea,
                             (IsDesignLightMode && viewArea.Version == AlfaObjectViewDef.Versions.SpieceClassic), parentEntry);
                         break;

@@ -155,7 +155,7 @@ namespace ZendeLin.Expand
                 aNode.Text = sOldName;
                 switch (tempView.Type)
                 {
-                    case AlfaViewDef.Types.EDIT:
+                    case AlfaViewDef.Types.InstanceEditor:
                         // Without the root manager there are no edit-view roots to rebuild; the
                         // refresh goes up two levels instead. This assumes state.Node still holds
                         // aNode and has a parent and grandparent.
@@ -182,7 +182,7 @@ namespace ZendeLin.Expand
                         state.Node = editViewRoot;
                         if (SelectedNode != null) SelectedNode.EnsureVisible();
                         break;
-                    case AlfaViewDef.Types.CUSTOM_EDITOR:
+                    case AlfaViewDef.Types.CustomEditor:
                         // This works the same as the EDIT case but uses the custom-editor list and
                         // root.
                         if (!bIsRootManager)

@@ -555,7 +555,7 @@ namespace ZendeLin.Expand
                 bool isSelectorChild = aNode.Parent.Tag is AlfaSelectorClassEntry;
                 if (AView != null)
                 {
-                    if (AView.Type == AlfaViewDef.Types.EditDialog || AView.Type == AlfaViewDef.Types.TaskDialog)
+                    if (AView.Type == AlfaViewDef.Types.InstanceEditor || AView.Type == AlfaViewDef.Types.CustomEditor)
                     {
                         if (IsDesignMode || AView.IsPublic)
                         {
@@ -576,7 +576,7 @@ namespace ZendeLin.Expand
                             cMenu.AddItem(Tr.Translate("Design Editor"), "CmEditView");
                             // Edit dialogs use the standard review and configure commands. Task
                             // dialogs use the custom-editor review command instead.
-                            if (AView.Type == AlfaViewDef.Types.EditDialog)
+                            if (AView.Type == AlfaViewDef.Types.InstanceEditor)
                             {
                                 cMenu.AddItem(Tr.Translate("Review Editor..."), "CmTestEditor");
                                 cMenu.AddItem(Tr.Translate("Configure Editor..."), "CmCustomizeEditor");
@@ -591,7 +591,7 @@ namespace ZendeLin.Expand
                         }
                     }
                         else
-                            if (AView.Type == AlfaViewDef.Types.ListPresentation )
+                            if (AView.Type == AlfaViewDef.Types.Widget )
                         { 
                         if (IsDesignMode || AView.IsPublic)
                         {
@@ -610,13 +610,13 @@ namespace ZendeLin.Expand
                             cMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                             cMenu.AddSeparator();
                             cMenu.AddItem(Tr.Translate("Design View"), "CmEditView");
-                            if (AView.Type != AlfaViewDef.Types.ListPresentation)
+                            if (AView.Type != AlfaViewDef.Types.Widget)
                                 cMenu.AddItem(Tr.Translate("New Presentation Object..."), "CmNewPresentationObject");
-                            if (AView.Type == AlfaViewDef.Types.GraphicalObjectView)
+                            if (AView.Type == AlfaViewDef.Types.GraphicView)
                                 cMenu.AddItem(Tr.Translate("Add Secondary View"), "CmAddSecondaryView");
                         }
                         cMenu.AddSeparator();
-                        if (AView.Type != AlfaViewDef.Types.ListPresentation)
+                        if (AView.Type != AlfaViewDef.Types.Widget)
                         cMenu.AddItem(Tr.Translate("Specify Caption and Description..."), "CmSpecifyCaptionAndDescriptionOfView");
                         cMenu.AddSeparator();
                     }
@@ -631,7 +631,7 @@ namespace ZendeLin.Expand
 
                         // The copy-as item depends only on the dialog being non-public, not on the
                         // design mode.
-                        if (AView.Type == AlfaViewDef.Types.EditDialog && !AView.IsPublic)
+                        if (AView.Type == AlfaViewDef.Types.InstanceEditor && !AView.IsPublic)
                         {
                             cMenu.AddItem(Tr.Translate("New Edit Dialog as Copy..."), "CmNewEditViewAsCopy");
                             cMenu.AddSeparator();

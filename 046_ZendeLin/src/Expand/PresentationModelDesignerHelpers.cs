@@ -208,7 +208,7 @@ namespace ZendeLin.Expand
 
 			switch (aViewEntry.Type)
 			{
-				case AlfaViewEntry.Types.WorkSpaceView:
+				case AlfaViewEntry.Types.Workspace:
 					{
 						AlfaWorkSpaceDef wsDef = designer.VM.GetWorkSpaceDef(aViewEntry.Name);
 						if (wsDef != null)
@@ -227,7 +227,7 @@ namespace ZendeLin.Expand
 						viewEntryNode.Tag = aViewEntry;
 						break;
 					}
-				case AlfaViewEntry.Types.ProfileView:
+				case AlfaViewEntry.Types.Profile:
 					{
 						if (aViewEntry.Profile != null)
 						{
@@ -258,7 +258,7 @@ namespace ZendeLin.Expand
 						}
 						break;
 					}
-				case AlfaViewEntry.Types.ContextObjectViewName:
+				case AlfaViewEntry.Types.ObjectView:
 					{
 						viewEntryNode = designer.CreateSubNode(aParentNode, aViewEntry.Name, aViewEntry.Name, aViewEntry, "");
 						if (designer.VM.GetObjectViewDef(aViewEntry.Name) == null) { error = true; }
@@ -280,7 +280,7 @@ namespace ZendeLin.Expand
 						}
 						break;
 					}
-				case AlfaViewEntry.Types.ReportView:
+				case AlfaViewEntry.Types.Report:
 					{
 						viewEntryNode = designer.CreateSubNode(aParentNode, aViewEntry.Name, aViewEntry.Name, aViewEntry, "");
 						AlfaReport report = null;

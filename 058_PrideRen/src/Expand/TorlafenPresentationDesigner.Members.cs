@@ -19,10 +19,19 @@ namespace PrideRen.Expand
         /// </summary>
         public void CreateEditEvent(PresentationEvent ev, string aBtnName, string anEditorName)
         {
+            CreateEditEvent(ev, aBtnName, anEditorName, true);
+        }
+
+        /// <summary>
+        /// Opens the editor anEditorName like CreateEditEvent(ev, aBtnName, anEditorName), in a
+        /// transaction only when bOpenTransaction is set.
+        /// </summary>
+        public void CreateEditEvent(PresentationEvent ev, string aBtnName, string anEditorName, bool bOpenTransaction)
+        {
             ev.PendingEvent = new PresentationEvent(ev);
             ev.Stop = true;
             PresentationEvent editEvent = ev.PendingEvent;
-            AlfaPresentationObject.CreateEditEvent(ms, editEvent, aBtnName, anEditorName, true);
+            AlfaPresentationObject.CreateEditEvent(ms, editEvent, aBtnName, anEditorName, bOpenTransaction);
             tmpInstance = null;
             AlfaViewDef viewDef = ms.ViewManager.GetEditViewDef(anEditorName);
             AlfaClass editClass = viewDef != null ? ms.FindClassByName(viewDef.ClassName) : null;
