@@ -22,6 +22,10 @@ namespace QuanoLix
 
 		public string Caption { get; set; } = "";
 
+		/// <summary>The diagram's help file and index (the web designer's help button opens them); "" when none.</summary>
+		public string HelpFile { get; set; } = "";
+		public string HelpIndex { get; set; } = "";
+
 		/// <summary>Set when only a change of an existing definition is stored (not a whole new one).</summary>
 		public bool ChangeOnly { get; set; }
 
@@ -109,6 +113,8 @@ namespace QuanoLix
 		{
 			Name = xmlReader.GetAttribute("Name") ?? "";
 			Caption = xmlReader.GetAttribute("Caption") ?? "";
+			HelpFile = xmlReader.GetAttribute("HelpFile") ?? "";
+			HelpIndex = xmlReader.GetAttribute("HelpIndex") ?? "";
 			string str = xmlReader.GetAttribute("Accessibility");
 			AlfaAccessibility acc;
 			if (!string.IsNullOrEmpty(str) && Enum.TryParse(str, true, out acc))
@@ -168,6 +174,10 @@ namespace QuanoLix
 			xmlWriter.WriteAttributeString("Name", Name);
 			if (!string.IsNullOrEmpty(Caption))
 				xmlWriter.WriteAttributeString("Caption", Caption);
+			if (!string.IsNullOrEmpty(HelpFile))
+				xmlWriter.WriteAttributeString("HelpFile", HelpFile);
+			if (!string.IsNullOrEmpty(HelpIndex))
+				xmlWriter.WriteAttributeString("HelpIndex", HelpIndex);
 			xmlWriter.WriteAttributeString("Accessibility", Accessibility.ToString());
 			xmlWriter.WriteAttributeString("NameDependency", NameDependency.ToString());
 			if (ChangeOnly)

@@ -75,14 +75,14 @@ namespace QuanoLix
 				if (aDef == null)
 					return;
 				Size = aDef.Size;
-				Margin = aDef.Margin;
+				Indent = aDef.Indent;
 				Color = aDef.Color;
 			}
 
-			/// <summary>Edge length in logical units.</summary>
-			public double Size { get; set; } = 4.0;
+			/// <summary>Width and height in logical units.</summary>
+			public AlfaDSize Size { get; set; } = new AlfaDSize(4.0, 4.0);
 			/// <summary>Distance from the node's top right corner in logical units.</summary>
-			public double Margin { get; set; } = 1.0;
+			public double Indent { get; set; } = 1.0;
 			public Color Color { get; set; } = Color.SteelBlue;
 		}
 
@@ -124,6 +124,8 @@ namespace QuanoLix
 
 		/// <summary>True when the diagram is shown read-only (show mode) instead of being edited.</summary>
 		public bool ShowMode { get; set; }
+		/// <summary>Whether the model source's culture reads right to left (the web diagram sets it from the session).</summary>
+		public bool RightToLeftCulture { get; set; }
 
 		/// <summary>Shadow offset in logical units.</summary>
 		public int ShadowSize
@@ -403,9 +405,9 @@ namespace QuanoLix
 		public Rectangle GetNavigationElementRectangle(AlfaDRect aBox, bool aCircle)
 		{
 			NavigationElementDef def = NavigationElement;
-			if (aBox.Width < def.Size + 2 * def.Margin || aBox.Height < def.Size + 2 * def.Margin)
+			if (aBox.Width < def.Size.Width + 2 * def.Indent || aBox.Height < def.Size.Height + 2 * def.Indent)
 				return Rectangle.Empty;
-			AlfaDRect logRect = new AlfaDRect(aBox.Right - def.Margin - def.Size, aBox.Top + def.Margin, def.Size, def.Size);
+			AlfaDRect logRect = new AlfaDRect(aBox.Right - def.Indent - def.Size.Width, aBox.Top + def.Indent, def.Size.Width, def.Size.Height);
 			Rectangle rc = ToDevRect(logRect);
 			if (aCircle)
 			{

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using System.Drawing;
 
@@ -76,9 +77,23 @@ namespace QuanoLix
             Shape = anArea.Shape;
             coords = (int[])anArea.coords.Clone();
             SvgControl = anArea.SvgControl;
+            Interactive = anArea.Interactive;
+            AssociatedAreas = anArea.AssociatedAreas;
         }
 
         public object SystemTag { get; set; }
+
+        /// <summary>
+        /// True for an area the web diagram draws as a hit area on its connectors layer instead of an
+        /// image-map area.
+        /// </summary>
+        public bool Interactive { get; set; }
+
+        /// <summary>
+        /// Areas of the objects associated with this one (the web diagram names their object ids);
+        /// null when there are none.
+        /// </summary>
+        public List<AlfaItemActiveArea> AssociatedAreas { get; set; }
 
         /// <summary>
         /// Comma-separated categories of the area; "" when none.

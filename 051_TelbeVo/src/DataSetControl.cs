@@ -89,7 +89,7 @@ namespace TelbeVo
 
                     PrideRen.DataWorkbench.AlfaDataWorkbench wb = PrideRen.DataWorkbench.AlfaDataWorkbench.GetWorkbench(poDataSet.View);
                     if (wb != null)
-                        poDataSet.ModelSource.DataWorkbenchManager.ClearFilteredDataset(wb.Def.Name);
+                        poDataSet.ModelSource.RuntimeDataWorkbenchManager.ClearFilteredDataset(wb.Def.Name);
                 }
                 catch
                 {
@@ -1605,7 +1605,7 @@ namespace TelbeVo
                     anEvent.EventMessage = new EventMessage(aPO.ErrorState.Message, MessageType.Error, MessageBoxButtons.boOK);
                     if (aPO.LatestUpdateInfo != null && aPO.LatestUpdateInfo.Count > 0)
                     {
-                        AlfaPresentationDataSet.CellUpdateInfo updateInfo = aPO.LatestUpdateInfo.ElementAt(0);
+                        CellUpdateInfo updateInfo = aPO.LatestUpdateInfo.ElementAt(0);
                         // After the error box is closed, focus returns to the first updated cell
                         // so that its editor can pick up the change.
                         anEvent.XmlAttributes["msg_form_close_focus"] = GetEditableCellId(aPO, updateInfo.Row.RowID, updateInfo.CellInfo.Col);
@@ -1644,7 +1644,7 @@ namespace TelbeVo
             XmlElement cellNode = vals[0] as XmlElement;
             if (cellNode == null)
                 return;
-            AlfaPresentationDataSet.CellUpdateInfo cui = aPO.GetCellUpdateInfo(cellNode);
+            CellUpdateInfo cui = aPO.GetCellUpdateInfo(cellNode);
             if (cui == null || !cui.IsChanged)
                 return;
             cui.Apply();

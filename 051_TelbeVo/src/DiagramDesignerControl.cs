@@ -124,7 +124,7 @@ public class DiagramDesignerControl : GenericControl
     
     // This id is emitted as a script variable name, so it has to be a valid identifier in the page
     // script.
-    string sDiagramId = ((DiagramBaseEngine)diagram.Engine).PresentationObject.Id;
+    string sDiagramId = ((AlfaPresentationObject)((DiagramBaseEngine)diagram.Engine).PresentationObject).Id;
     
     // Doubled braces in string.Format produce literal braces, so this emits "var <id> = {};".
     sScript = string.Format("var {0} = {{}};", sDiagramId);

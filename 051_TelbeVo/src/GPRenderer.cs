@@ -436,7 +436,7 @@ namespace TelbeVo
             vMainDiv.Attributes["onmouseout"] = "window.guidePage.NavItemToggleHighlight('" + vMainDiv.ID + "',false, 'item')";
             // The first operand is true only when grid drawing in expansion is off and the item is
             // nested (Level > 0). Such items lose their top border.
-            bool bFirstMainItem = !(project.DrawGridInExpantion || aNavItem.Level <= 0) || ((GPStartPage)page).Navigator.Items.IndexOf(this) == 0;
+            bool bFirstMainItem = !(project.DrawGridInExpantion || aNavItem.Level <= 0) || ((GPStartPage)page).Navigator.Items.IndexOf(aNavItem) == 0;
             if (bFirstMainItem) vMainDiv.Style["border-top"] = "0";
 
             GenericControl vNavItemTable = (GenericControl)vMainDiv.CreateControl("table");
@@ -552,7 +552,7 @@ namespace TelbeVo
 
             vMainDiv.Attributes["role"] = "link";
 
-            bool bFirstMainItem = !(project.DrawGridInExpantion || aNavAppLink.Level <= 0) || ((GPStartPage)page).Navigator.Items.IndexOf(this) == 0;
+            bool bFirstMainItem = !(project.DrawGridInExpantion || aNavAppLink.Level <= 0) || ((GPStartPage)page).Navigator.Items.IndexOf(aNavAppLink) == 0;
             if (bFirstMainItem) vMainDiv.Style["border-top"] = "0";
 
             GenericControl vNavItemTable = (GenericControl)vMainDiv.CreateControl("table");

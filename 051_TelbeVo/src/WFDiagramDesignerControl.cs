@@ -228,7 +228,7 @@ public class WFDiagramDesignerControl: POControl
       // With no diagram there is no engine to ask for buttons, so the toolbox is left empty.
       if (diagram == null)
         return;
-      GenericControl header = aLeft.CreateHeader(Tr.Translate("Toolbox items"), "ddc-tb_close");
+      aLeft.CreateHeader(Tr.Translate("Toolbox items"), "ddc-tb_close");
 
       GenericControl tbox = aLeft.CreateItemContainer();
       tbox.ID = "dd_tbox";

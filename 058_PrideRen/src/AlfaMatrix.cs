@@ -39,7 +39,6 @@ namespace PrideRen
         private AlfaMatrixCell[,] cells = new AlfaMatrixCell[0, 0];
         private int fixedRowCount = 1;
         private int fixedColCount = 1;
-        private readonly Zoom zoom = new Zoom();
         private int xScroll;
         private int yScroll;
         private int fixedWidth;
@@ -133,11 +132,6 @@ namespace PrideRen
         #endregion
 
         #region Zoom and scroll
-        public Zoom Zoom
-        {
-            get { return zoom; }
-        }
-
         public override void SetZoomFactor(float aZoomFactor)
         {
             base.SetZoomFactor(aZoomFactor);

@@ -548,6 +548,14 @@ namespace PrideRen
 			return true;
 		}
 
+        /// <summary>
+        /// True when the diagram is shown read-only (see CheckShowMode).
+        /// </summary>
+        public bool IsShowMode
+        {
+            get { return bShowMode; }
+        }
+
         public void CheckShowMode()
         {
             // Show mode is switched on when the base instance cannot be edited, and it is never

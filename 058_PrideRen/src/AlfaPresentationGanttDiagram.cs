@@ -48,7 +48,6 @@ namespace PrideRen
 
         private AlfaGanttDiagram ganttDiagram;
         private AlfaDataSet dataSet;
-        private readonly Zoom zoom = new Zoom();
         private int xScroll;
         private int yScroll;
         private bool bLayoutCreated;
@@ -337,11 +336,6 @@ namespace PrideRen
         #endregion
 
         #region Zoom and scroll
-        public Zoom Zoom
-        {
-            get { return zoom; }
-        }
-
         public override void SetZoomFactor(float aZoomFactor)
         {
             base.SetZoomFactor(aZoomFactor);

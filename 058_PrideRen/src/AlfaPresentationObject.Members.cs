@@ -1012,6 +1012,15 @@ namespace PrideRen
         protected Zoom zoom = new Zoom();
 
         /// <summary>
+        /// The zoom of the object (the diagrams, matrix, Gantt and business graphics zoom it; the web
+        /// controls read its Factor on any presentation object).
+        /// </summary>
+        public Zoom Zoom
+        {
+            get { return zoom; }
+        }
+
+        /// <summary>
         /// Runs the OnSelectionCommited script of the object once its selection has been set; the
         /// script gets the object as its only parameter. A blocked call or a missing script does
         /// nothing; a script failure is kept in the error state.

@@ -75,6 +75,31 @@ namespace PrideRen
         }
 
         /// <summary>
+        /// True when the selector (the search field that picks the base object) is shown above the
+        /// right view, i.e. while the selector is visible.
+        /// </summary>
+        public bool HasSelectorPanel()
+        {
+            return bVisible;
+        }
+
+        /// <summary>
+        /// The selected base object with its display text, for the selector's search field; empty
+        /// while none is selected.
+        /// </summary>
+        public AlfaRefImage BaseRefImage
+        {
+            get
+            {
+                if (BaseReference.IsEmpty)
+                {
+                    return new AlfaRefImage();
+                }
+                return new AlfaRefImage(BaseReference, rightView != null ? rightView.CreateBaseRefImage(BaseReference) : "");
+            }
+        }
+
+        /// <summary>
         /// Takes the selected object as base reference and rebuilds the right view for it; an
         /// empty reference leaves the right view empty.
         /// </summary>

@@ -215,7 +215,11 @@ namespace AlfaCore
       }
     }
 
-    public void WriteToDB(string anUser, string anObjName, string anObjType, string anObjConf)
+    /// <summary>
+    /// With bInsertOnly false (as in the recent-objects table), the row of the same user, name and
+    /// type is deleted first; true only inserts.
+    /// </summary>
+    public void WriteToDB(string anUser, string anObjName, string anObjType, string anObjConf, bool bInsertOnly = false)
     {
       // Empty name or type is ignored, matching the non-empty key columns.
       if (anObjName == "" || anObjType == "")
@@ -241,11 +245,14 @@ namespace AlfaCore
       bool transactionSuccessful = false;
       try
       {
-        string strSql = "DELETE FROM " + dbTableName;
-        strSql = strSql + " WHERE USERNAME like '" + anUser.Replace("'", "''") + 
-          "' AND OBJECTNAME like '" + anObjName.Replace("'", "''") +
-          "' AND OBJECTTYPE like '" + anObjType.Replace("'", "''") + "'";
-        ms.DB.ExecuteSql(strSql);
+        if (!bInsertOnly)
+        {
+          string strSql = "DELETE FROM " + dbTableName;
+          strSql = strSql + " WHERE USERNAME like '" + anUser.Replace("'", "''") + 
+            "' AND OBJECTNAME like '" + anObjName.Replace("'", "''") +
+            "' AND OBJECTTYPE like '" + anObjType.Replace("'", "''") + "'";
+          ms.DB.ExecuteSql(strSql);
+        }
 
         writer = ms.DB.CreateWriter(DbWriteOperation.Insert);
         writer.Open(dbTableName);

@@ -24,6 +24,15 @@ namespace AlfaCore
         }
 
         /// <summary>
+        /// Width of the border in pixels.
+        /// </summary>
+        public int Width
+        {
+            get { return width; }
+            set { width = value; }
+        }
+
+        /// <summary>
         /// The CSS property of the edge: "borderLeft" gives "border-left"; with bRtl set, left and
         /// right swap sides.
         /// </summary>

@@ -12,6 +12,7 @@ namespace AlfaCore
     {
         private string url = "";
         private bool bRelative;
+        private string tooltip = "";
 
         public GPExternalLink(GPProject aProject) : base(aProject)
         {
@@ -45,11 +46,18 @@ namespace AlfaCore
             set { bRelative = value; }
         }
 
+        public string Tooltip
+        {
+            get { return tooltip; }
+            set { tooltip = value ?? ""; }
+        }
+
         protected override void WriteStartElement(AlfaXmlWriter xmlWriter)
         {
             base.WriteStartElement(xmlWriter);
             xmlWriter.WriteAttributeString("url", url);
             xmlWriter.WriteAttributeString("relative", bRelative.ToString());
+            xmlWriter.WriteAttributeString("tooltip", tooltip);
         }
 
         protected override void ReadXmlAttributes(XmlTextReader xmlReader)
@@ -58,6 +66,7 @@ namespace AlfaCore
             url = GetXmlAttributeString(xmlReader, "url");
             bool aRelative;
             bRelative = Boolean.TryParse(GetXmlAttributeString(xmlReader, "relative"), out aRelative) && aRelative;
+            tooltip = GetXmlAttributeString(xmlReader, "tooltip");
         }
 
         public override void ReadXmlContents(XmlTextReader xmlReader)

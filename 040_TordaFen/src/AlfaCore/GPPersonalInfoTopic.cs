@@ -32,6 +32,15 @@ namespace AlfaCore
             return "PersonalInfo";
         }
 
+        /// <summary>
+        /// Texts of the personal-info links (assignments, Teams meetings, workflows, collaborations)
+        /// that replace the standard ones; "{count}" stands for the counter. "" keeps the standard text.
+        /// </summary>
+        public string CustomStringAssignments { get; set; } = "";
+        public string CustomStringMSTeamMeeting { get; set; } = "";
+        public string CustomStringWorkflows { get; set; } = "";
+        public string CustomStringCollaborations { get; set; } = "";
+
         public List<GPPersonalInfoLink> Links
         {
             get { return links; }
@@ -53,6 +62,15 @@ namespace AlfaCore
 
     #region Xml methods
 
+        protected override void WriteStartElement(AlfaXmlWriter xmlWriter)
+        {
+            base.WriteStartElement(xmlWriter);
+            xmlWriter.WriteAttributeString("customStringAssignments", CustomStringAssignments);
+            xmlWriter.WriteAttributeString("customStringMSTeamMeeting", CustomStringMSTeamMeeting);
+            xmlWriter.WriteAttributeString("customStringWorkflows", CustomStringWorkflows);
+            xmlWriter.WriteAttributeString("customStringCollaborations", CustomStringCollaborations);
+        }
+
         protected override void WriteXmlContent(AlfaXmlWriter xmlWriter)
         {
             base.WriteXmlContent(xmlWriter);
@@ -64,6 +82,10 @@ namespace AlfaCore
         {
             base.ReadXmlAttributes(xmlReader);
             ReadBaseTopicXmlAttributes(xmlReader);
+            CustomStringAssignments = GetXmlAttributeString(xmlReader, "customStringAssignments");
+            CustomStringMSTeamMeeting = GetXmlAttributeString(xmlReader, "customStringMSTeamMeeting");
+            CustomStringWorkflows = GetXmlAttributeString(xmlReader, "customStringWorkflows");
+            CustomStringCollaborations = GetXmlAttributeString(xmlReader, "customStringCollaborations");
         }
 
         public override void ReadXmlContents(XmlTextReader xmlReader)

@@ -56,5 +56,26 @@ namespace AlfaCore
         /// </summary>
         public string NavItemLeafSrc { get; set; } = "";
         public string NavItemLeafAlt { get; set; } = "";
+
+        /// <summary>
+        /// Horizontal alignment of the topics' headers and vertical alignment of their pictures.
+        /// </summary>
+        public GPAlign TopicHeaderAlign { get; set; }
+        public GPValign TopicPictureAlign { get; set; }
+
+        /// <summary>
+        /// Whether the contents of the topic cells are centred.
+        /// </summary>
+        public bool CenterTopicCellContent { get; set; }
+
+        /// <summary>
+        /// Whether a click on a navigator item's text (not only on its bullet) expands it.
+        /// </summary>
+        public bool ClickOnTextExpand { get; set; }
+
+        /// <summary>
+        /// Picture shown on a start page that has no sections.
+        /// </summary>
+        public string SolutionSplashScreenImg { get; set; } = "";
     }
 }

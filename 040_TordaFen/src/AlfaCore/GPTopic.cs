@@ -21,6 +21,9 @@ namespace AlfaCore
         private string report = "";
         private string graphicView = "";
         private string arguments = "";
+        private bool bStackLinksLayout;
+        private int columnWidth;
+        private int inclObjHeight = 300;
 
         public GPTopic(GPProject aProject) : base(aProject)
         {
@@ -114,6 +117,42 @@ namespace AlfaCore
             set { arguments = value ?? ""; }
         }
 
+        /// <summary>
+        /// Whether the links are stacked one per line (otherwise they run on in one line).
+        /// </summary>
+        public bool StackLinksLayout
+        {
+            get { return bStackLinksLayout; }
+            set { bStackLinksLayout = value; }
+        }
+
+        /// <summary>
+        /// Relative width of the topic's column among its sibling sub-topics.
+        /// </summary>
+        public int ColumnWidth
+        {
+            get { return columnWidth; }
+            set { columnWidth = value; }
+        }
+
+        /// <summary>
+        /// Height in pixels of the included object's area.
+        /// </summary>
+        public int InclObjHeight
+        {
+            get { return inclObjHeight; }
+            set { inclObjHeight = value; }
+        }
+
+        /// <summary>
+        /// Element id of the container in which the topic's included object is rendered (the guide
+        /// page renders the container, the application puts the view into it).
+        /// </summary>
+        public static string GetViewContaitnerId(GPTopic aTopic)
+        {
+            return "gpViewCont_" + aTopic.Id;
+        }
+
         public bool HasIncludedObject
         {
             get { return GetIncludedObjectString() != ""; }
@@ -205,6 +244,9 @@ namespace AlfaCore
             xmlWriter.WriteAttributeString("report", report);
             xmlWriter.WriteAttributeString("graphicView", graphicView);
             xmlWriter.WriteAttributeString("arguments", arguments);
+            xmlWriter.WriteAttributeString("stackLinksLayout", bStackLinksLayout.ToString());
+            xmlWriter.WriteAttributeString("columnWidth", columnWidth.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            xmlWriter.WriteAttributeString("inclObjHeight", inclObjHeight.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         protected override void WriteXmlContent(AlfaXmlWriter xmlWriter)
@@ -231,6 +273,13 @@ namespace AlfaCore
             report = GetXmlAttributeString(xmlReader, "report");
             graphicView = GetXmlAttributeString(xmlReader, "graphicView");
             arguments = GetXmlAttributeString(xmlReader, "arguments");
+            bool bStack;
+            bStackLinksLayout = Boolean.TryParse(GetXmlAttributeString(xmlReader, "stackLinksLayout"), out bStack) && bStack;
+            int aValue;
+            if (Int32.TryParse(GetXmlAttributeString(xmlReader, "columnWidth"), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out aValue))
+                columnWidth = aValue;
+            if (Int32.TryParse(GetXmlAttributeString(xmlReader, "inclObjHeight"), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out aValue))
+                inclObjHeight = aValue;
         }
 
         public override void ReadXmlContents(XmlTextReader xmlReader)

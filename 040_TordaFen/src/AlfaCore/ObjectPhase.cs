@@ -58,6 +58,9 @@ namespace AlfaCore
             end = aPhase.end;
             reference = aPhase.reference;
             isActive = aPhase.isActive;
+            IsActivePeriodStart = aPhase.IsActivePeriodStart;
+            IsActivePeriodEnd = aPhase.IsActivePeriodEnd;
+            Selected = aPhase.Selected;
         }
 
         /// <summary>
@@ -153,6 +156,18 @@ namespace AlfaCore
             get { return this.isActive; }
             set { this.isActive = value; }
         }
+
+        /// <summary>
+        /// True for the phase where the object's active period starts or ends (the lifecycle editor
+        /// marks them; the retire handler stops at the period's end).
+        /// </summary>
+        public bool IsActivePeriodStart { get; set; }
+        public bool IsActivePeriodEnd { get; set; }
+
+        /// <summary>
+        /// True for the phase selected in the lifecycle editor.
+        /// </summary>
+        public bool Selected { get; set; }
 
         /// <summary>
         /// Reads the phase from the attributes of the current element and leaves the reader on
