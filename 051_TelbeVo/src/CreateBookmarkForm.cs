@@ -409,7 +409,7 @@ namespace TelbeVo
                 if(shortCutClass != null)
                 {
                     AlfaProperty pr = shortCutClass.GetProperty(property);
-            	    if(pr != null && pr.DataTranslation != AlfaDataTranslationType.Nontranslatable) 
+            	    if(pr != null && pr.DataTranslation != AlfaProperty.DataTranslatableOption.None) 
             	    {
             		    glb =  aParent.CreateControl("img");
             		    glb.ID = property + "_glb";

@@ -284,7 +284,7 @@ namespace TelbeVo
 
             // The statutory language warning applies only to views in editor mode; for other modes
             // no placeholder is created at all.
-            if (aView.ViewMode != ViewMode.Editor)
+            if (aView.ViewMode != AppViewMode.Edit)
                 return null;
 
             // Check whether programmatic name exists
@@ -594,7 +594,7 @@ namespace TelbeVo
                 }
                 catch { }
 
-                htmlToDisplay = WebUtils.ParseHtml(htmlToDisplay, owner.IsApplicationDebugMode);
+                htmlToDisplay = HtmlContentValidator.ParseHtmlAndGetBody(htmlToDisplay);
             }
 
             return htmlToDisplay;

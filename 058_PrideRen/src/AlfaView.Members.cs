@@ -169,7 +169,7 @@ namespace PrideRen
 		/// Takes over the model source's current data culture as the culture the view shows its
 		/// data in. Without a model source the view shows the invariant culture.
 		/// </summary>
-		protected void RefreshDataLanguage()
+		public void RefreshDataLanguage()
 		{
 			SetDataCulture(ms != null ? ms.DataCulture : AlfaMultiCultureManager.Invariant);
 		}

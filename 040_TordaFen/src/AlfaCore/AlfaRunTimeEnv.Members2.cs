@@ -25,5 +25,11 @@ namespace AlfaCore
 				return Path.Combine(TmpPhysicalPath, "Download");
 			}
 		}
+
+		/// <summary>
+		/// Whether the web pages load the Skype SDK scripts (the web application sets it at its start
+		/// from the model source's Skype settings).
+		/// </summary>
+		public static bool UseSkypeSDK { get; set; }
 	}
 }

@@ -172,9 +172,13 @@ namespace AlfaCore
 			get { return curStepIndex >= 0 && curStepIndex < buttons.Count ? buttons[curStepIndex] : null; }
 		}
 
-		public AlfaButtonArray GetStepNames()
+		/// <summary>The captions (and caption colours) of the enabled steps, in step order.</summary>
+		public List<StepData> GetStepNames()
 		{
-			return buttons;
+			List<StepData> result = new List<StepData>();
+			for (int i = 0; i < steps.Count; i++)
+				result.Add(new StepData { Caption = steps[i].Caption, CaptionColor = steps[i].CaptionColor });
+			return result;
 		}
 
 		public int GetCurrentStepIndex()

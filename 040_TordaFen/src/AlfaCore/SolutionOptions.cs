@@ -178,6 +178,12 @@ namespace AlfaCore
         public bool SearchOnlyCurrentUserStrings = true;
 
         /// <summary>
+        /// True, if data entered in a secondary data language may be translated to the primary
+        /// language (the web editors then offer the data culture for capturing).
+        /// </summary>
+        public bool EnableTranslationToPrimaryLanguage = false;
+
+        /// <summary>
         /// Name of cloud expression parameter containing the current culture
         /// </summary>
         public string AutomatedAssistantParameterName
@@ -420,6 +426,11 @@ namespace AlfaCore
 
                     case "CheckReleaseStatus":
                         try { CheckReleaseStatus = System.Xml.XmlConvert.ToBoolean(reader.Value); }
+                        catch {  }
+                        break;
+
+                    case "EnableTranslationToPrimaryLanguage":
+                        try { EnableTranslationToPrimaryLanguage = System.Xml.XmlConvert.ToBoolean(reader.Value); }
                         catch {  }
                         break;
 
