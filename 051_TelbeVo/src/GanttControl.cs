@@ -441,7 +441,7 @@ namespace TelbeVo
             tbl.Style["top"] = "0px";
             tbl.AddClass(AdjustHeightPresObjClassName);
 
-			GanttDiagramRowArray rows = poGantt.GanttDiagram.Rows;
+			AlfaGanttDiagramRowArray rows = poGantt.GanttDiagram.Rows;
 			// In tree style the body columns mirror the header. In flat style the columns come
 			// from ColumnsWidth, and a single milestone row gets just one caption-width column.
 			if (GanttStyle != AlfaGanttStyle.StackedFlowGantt)
@@ -573,7 +573,7 @@ namespace TelbeVo
                 {
                     AlfaDataSetCellInfo ci = new AlfaDataSetCellInfo();
                     ci.HeightRestriction = aRow.Rectangle.Height - 5;
-                    ci.IconFilter = new AlfaFilter("headerIcon");
+                    ci.IconFilter = new AlfaDsFilter("headerIcon");
                     ci.SubType = AlfaDataSetColSubType.Icon;
                     ci.Data = aRow.Picture;
 

@@ -20,7 +20,7 @@ namespace PrideRen
     /// computes the rectangles of rows, items and connections at the current zoom and scroll; the
     /// converters draw from them.
     /// </summary>
-    public class AlfaPresentationGanttDiagram : AlfaPresentationObject
+    public partial class AlfaPresentationGanttDiagram : AlfaPresentationObject
     {
         /// <summary>
         /// How an export cuts the scrollable content into pages of whole cells. Every slice shows
