@@ -57,12 +57,6 @@ namespace PrideRen
         public bool SvgRender { get; set; }
 
         /// <summary>
-        /// A note shown below the groups (a report sets it, e.g. what a cell element's height means);
-        /// null when none.
-        /// </summary>
-        public string NoteText { get; set; }
-
-        /// <summary>
         /// Render info used for the SVG of presentation-object items.
         /// </summary>
         public NodeImageRenderInfo ImageRenderInfo { get; set; }
