@@ -739,7 +739,7 @@ namespace AlfaDesign
 				string objRef  = objType + " " + objName;
 
 				AlfaMMAnalyzer mma = new AlfaMMAnalyzer(ms);
-				List<AlfaObjectRef> usage = mma.GetObjectUsage(aDef);
+				AlfaDataSet usage = mma.GetObjectUsage(aDef);
 				// Either way the user must confirm. The wording only changes with whether any
 				// references were found.
 				if (usage.Count > 0)

@@ -76,17 +76,17 @@ namespace AlfaDesign
 		{
 			switch(e.Type)
 			{
-				case AlfaDesignEventType.Standart:
+				case AlfaDesignEventType.DocumentChanged:
 					Control aCtrl = (Control)e.Argument;
 					itemWidths.Clear();
 					FillDocumentMenu();
 					this.Refresh();
 					break;
-				case AlfaDesignEventType.ActivateChild:
+				case AlfaDesignEventType.SelectDocument:
 					Control bCtrl = (Control)e.Argument;
 					SelectPage(bCtrl);
 					break;
-				case AlfaDesignEventType.RefreshTabular:
+				case AlfaDesignEventType.RescanDocuments:
 					Rescan();						
 					break;
 			}
