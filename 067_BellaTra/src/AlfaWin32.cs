@@ -37,6 +37,12 @@ namespace AlfaWin
 		/// </summary>
 		[DllImport("kernel32.dll")]
 		public static extern bool SetProcessWorkingSetSize(IntPtr process, int minimumWorkingSetSize, int maximumWorkingSetSize);
+
+		/// <summary>
+		/// Opens a file or URL with the program the shell links to it ("open"); values above 32 mean success.
+		/// </summary>
+		[DllImport("shell32.dll", CharSet = CharSet.Auto)]
+		public static extern int ShellExecute(int hwnd, string lpOperation, string lpFile, string lpParameters, string lpDirectory, int nShowCmd);
 		#endregion
 	}
 }
