@@ -1,3 +1,5 @@
+using System;
+using System.Windows.Forms;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;

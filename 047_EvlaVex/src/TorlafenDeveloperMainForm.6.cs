@@ -11,7 +11,6 @@ using FenriDor;
 using PrideRen;
 using BellaTra;
 using AlfaWin;
-using Excel = Microsoft.Office.Interop.Excel;
 using Microsoft.Win32;
 using DiffMatchPatch;
 using Microsoft.Extensions.Options;

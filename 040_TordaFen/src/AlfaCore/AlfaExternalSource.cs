@@ -115,6 +115,11 @@ namespace AlfaCore
             get { return objects; }
         }
 
+        /// <summary>
+        /// Set by the designers when the source was edited and not yet saved (not written to XML).
+        /// </summary>
+        public bool Changed { get; set; }
+
         public override bool Equals(object obj)
         {
             if (obj is string)

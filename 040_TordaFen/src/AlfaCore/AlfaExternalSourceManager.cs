@@ -77,6 +77,20 @@ namespace AlfaCore
         }
 
         /// <summary>
+        /// A connector for the source: the LDAP connector for an LDAP source, the database
+        /// connector for the others, bound to the source and the model source.
+        /// </summary>
+        public AlfaExternalSourceConnector CreateConnectorObject(AlfaExternalSource aSource, AlfaModelSource aMS)
+        {
+            AlfaExternalSourceConnector connector = aSource.Type == AlfaExternalSource.Types.LDAP
+                ? new AlfaExtLDAPConnector()
+                : (AlfaExternalSourceConnector)new AlfaExtDBConnector();
+            connector.ModelSource = aMS;
+            connector.Source = aSource;
+            return connector;
+        }
+
+        /// <summary>
         /// Rereads the definition from the model; the old pools and sources are dropped first.
         /// </summary>
         public void Init()

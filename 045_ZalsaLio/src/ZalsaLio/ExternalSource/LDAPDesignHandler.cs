@@ -99,7 +99,7 @@ namespace AlfaDesign.ExternalSource
                 // connector's special-character replacement before it is sent.
                 string filter = _connector.GetExternalObjectSearchFilter(string.Empty);
                 filter = _connector.ReplaceSpecialCharacters(filter);
-                SearchRequest request = new SearchRequest(root, filter, SearchScope.Subtree, attrNames);
+                SearchRequest request = new SearchRequest(root, filter, System.DirectoryServices.Protocols.SearchScope.Subtree, attrNames);
                 SearchResponse? response = conn.LdapConn.SendRequest(request) as SearchResponse;
                 foreach (SearchResultEntry entry in response.Entries)
                 {
