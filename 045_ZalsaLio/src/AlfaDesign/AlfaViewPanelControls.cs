@@ -70,11 +70,11 @@ using AlfaWin;
 
      #region "Handlers"
      private void OnEnter(object sender, EventArgs e) {
-       BorderStyle = BorderStyle.FixedSingle;
+       BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
      }
 
      private void OnLeave(object sender, EventArgs e) {
-       BorderStyle = BorderStyle.None;
+       BorderStyle = System.Windows.Forms.BorderStyle.None;
      }
 
      #endregion "Handlers"
@@ -184,7 +184,7 @@ using AlfaWin;
       // The anchor marker is drawn 4 pixels in from the right edge and centred vertically; it is
       // skipped when its resource failed to load.
       if (subType.Equals("Anchor") && bmpNavigate != null) {
-        Point pos = new Point(this.Width - bmpNavigate.Width - 4, (this.Height - bmpNavigate.Height) / 2);
+        System.Drawing.Point pos = new System.Drawing.Point(this.Width - bmpNavigate.Width - 4, (this.Height - bmpNavigate.Height) / 2);
         e.Graphics.DrawImage(bmpNavigate, pos);
       }
 
