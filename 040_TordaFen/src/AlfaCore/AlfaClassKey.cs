@@ -25,6 +25,12 @@ namespace AlfaCore
 		{
 		}
 
+		/// <summary>A new key of that name, without properties.</summary>
+		public AlfaClassKey(string aName)
+		{
+			Name = aName;
+		}
+
 		/// <summary>A copy of another key.</summary>
 		public AlfaClassKey(AlfaClassKey aKey)
 		{
@@ -70,6 +76,21 @@ namespace AlfaCore
 		{
 			if (aKey1.Unique != aKey2.Unique || aKey1.Descending != aKey2.Descending)
 				return false;
+			AlfaStrArray content1 = aKey1.Content;
+			AlfaStrArray content2 = aKey2.Content;
+			if (content1.Count != content2.Count)
+				return false;
+			for (int i = 0; i < content1.Count; i++)
+			{
+				if (!string.Equals(content1[i].Trim(), content2[i].Trim(), StringComparison.OrdinalIgnoreCase))
+					return false;
+			}
+			return true;
+		}
+
+		/// <summary>True when both keys list the same properties in the same order (case ignored).</summary>
+		public static bool KeysPropertiesAreEqual(AlfaClassKey aKey1, AlfaClassKey aKey2)
+		{
 			AlfaStrArray content1 = aKey1.Content;
 			AlfaStrArray content2 = aKey2.Content;
 			if (content1.Count != content2.Count)

@@ -13,5 +13,11 @@ namespace AlfaCore
 		{
 			return Find(k => string.Equals(k.Name, aName, StringComparison.OrdinalIgnoreCase));
 		}
+
+		/// <summary>Removes that key (the same object).</summary>
+		public void RemoveObject(AlfaClassKey aKey)
+		{
+			Remove(aKey);
+		}
 	}
 }
