@@ -220,7 +220,7 @@ namespace AlfaDesign
 
                     // Hidden object check
                     if (hiddenEntries.Find(e => 
-                         e.Name == report.Name && e.Type == AlfaViewEntry.Types.REPORT) != null)
+                         e.Name == report.Name && e.Type == AlfaViewEntry.Types.Report) != null)
                     {
                          // A hidden entry hides a report only if the names match and the entry
                          // type is REPORT.
