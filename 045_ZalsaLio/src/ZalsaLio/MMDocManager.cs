@@ -227,7 +227,7 @@ namespace AlfaDesign
 
             // Cultures that hold texts are merged with the model's configured cultures, so a
             // configured culture gets a column even with no texts.
-            AlfaIntArray cultures = new AlfaIntArray(_docsByCulture.Keys);
+            AlfaIntArray cultures = new AlfaIntArray(System.Linq.Enumerable.Cast<int>(_docsByCulture.Keys));
             cultures.Adjoin(ms.MultiCultureManager.CultureLCIDs);
 
             for (int ixCult = 0; ixCult < cultures.Count; ixCult++)
