@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Reflection;
 using AlfaCore;
 using AlfaDesign.ExternalSource;
 using BellaTra;
@@ -8,7 +10,8 @@ namespace DesktopParts.Tests
 {
     /// <summary>
     /// 045/067: the design property grid opens a member's text editor by the name it looks up
-    /// (AlfaPropGridEditorTypes.TextEditor), and the external-source editor gets the design handler
+    /// (AlfaPropGridEditorTypes.TextEditor), 045's descriptors find their templates by the
+    /// assembly-qualified names they hand on, and the external-source editor gets the design handler
     /// and connector its source's type asks for.
     /// </summary>
     public class DesignerEditorTests
@@ -22,6 +25,17 @@ namespace DesktopParts.Tests
             Assert.NotNull(editorType);
             Assert.True(typeof(AlfaIDEditor).IsAssignableFrom(editorType));
             Assert.NotNull(editorType.GetConstructor(new[] { typeof(AlfaModelSource) }));
+        }
+
+        [Fact]
+        public void AConnectionDescriptorFindsItsTemplateByTheNameItHandsOn()
+        {
+            // ConnectionDescriptor's base call names its template "...ConnectionTemplate,AlfaDesign".
+            FieldInfo[] members = QuanoLix.AlfaPropGridCodeManager.GetTemplateMembers(
+                "AlfaDesign.ExternalSourceDescriptors.ConnectionTemplate,AlfaDesign");
+
+            Assert.NotNull(members);
+            Assert.Contains("connString", members.Select(m => m.Name));
         }
 
         [Fact]

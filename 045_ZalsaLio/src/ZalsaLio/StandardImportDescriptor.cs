@@ -19,7 +19,7 @@ using ZendeLin;
 namespace AlfaDesign {
     /// <summary>
     /// The base descriptor is handed this type by its assembly-qualified name
-    /// "AlfaDesign.StandardImportTemplate,ZalsaLio", so renaming or moving it needs that string
+    /// "AlfaDesign.StandardImportTemplate,AlfaDesign", so renaming or moving it needs that string
     /// updated too.
     /// </summary>
     [AlfaCore.AlfaClass( "AlfaDesignTemplate" )]
@@ -50,7 +50,7 @@ namespace AlfaDesign {
     public class StandardImportDescriptor : AlfaObjDescriptor {
         //-----------------------------------------------------------------------------------------------------
         public StandardImportDescriptor( IAlfaPropertyGrid aGrid, StdImportDef aDef )
-            : base( aGrid, aDef, "Briritor Report Folder", "AlfaDesign.StandardImportTemplate,ZalsaLio" ) {
+            : base( aGrid, aDef, "Briritor Report Folder", "AlfaDesign.StandardImportTemplate,AlfaDesign" ) {
             // In light design mode every member descriptor is disabled, so the grid shows all
             // template properties read-only; entries that are not TorlafenMemberDescriptor are
             // skipped by the type check.

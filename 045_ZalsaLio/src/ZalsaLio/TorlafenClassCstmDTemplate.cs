@@ -25,7 +25,7 @@ namespace AlfaDesign
         string aStereotype = "";
 
         public AlfaClassCstmDDescriptor(IAlfaPropertyGrid aGrid, AlfaClassCstm aCstm)
-            : base(aGrid, aCstm, "Class Customization", "AlfaDesign.AlfaClassCstmDTemplate,ZalsaLio")
+            : base(aGrid, aCstm, "Class Customization", "AlfaDesign.AlfaClassCstmDTemplate,AlfaDesign")
         {
             // ParseClassName splits the customization's name into a class name and, through the
             // ref argument, a stereotype; both later filter the offered settings.

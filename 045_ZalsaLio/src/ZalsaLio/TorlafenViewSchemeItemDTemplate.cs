@@ -27,7 +27,7 @@ namespace AlfaDesign
         /// must update it.
         /// </summary>
         public AlfaViewSchemeItemDDescriptor(IAlfaPropertyGrid aGrid, AlfaViewSchemeItem anItem)
-            : base(aGrid, anItem, "Object Customization", "AlfaDesign.AlfaViewSchemeItemDTemplate,ZalsaLio")
+            : base(aGrid, anItem, "Object Customization", "AlfaDesign.AlfaViewSchemeItemDTemplate,AlfaDesign")
         {
         }
     }

@@ -21,7 +21,7 @@ namespace AlfaDesign.ExternalSourceDescriptors
     public class PoolDescriptor : AlfaObjDescriptor
     {
         public PoolDescriptor(IAlfaPropertyGrid aGrid, AlfaExternalSourcePool anObj)
-            : base(aGrid, anObj, "External Source Pool", "AlfaDesign.ExternalSourceDescriptors.PoolTemplate,ZalsaLio", true, null)
+            : base(aGrid, anObj, "External Source Pool", "AlfaDesign.ExternalSourceDescriptors.PoolTemplate,AlfaDesign", true, null)
         {
         }
     }
@@ -65,7 +65,7 @@ namespace AlfaDesign.ExternalSourceDescriptors
     public class SourceDescriptor : AlfaObjDescriptor
     {
         public SourceDescriptor(IAlfaPropertyGrid aGrid, AlfaExternalSource anObj)
-            : base(aGrid, anObj, "External Source", "AlfaDesign.ExternalSourceDescriptors.SourceTemplate,ZalsaLio", true, null)
+            : base(aGrid, anObj, "External Source", "AlfaDesign.ExternalSourceDescriptors.SourceTemplate,AlfaDesign", true, null)
         {
         }
     }
