@@ -1,7 +1,6 @@
 using System.Web.Http;
 using SolnoLor.Code;
 using SolnoLor.Code.JWT;
-using SolnoLor.Code.OpenIDConnect;
 
 namespace SolnoLor
 {

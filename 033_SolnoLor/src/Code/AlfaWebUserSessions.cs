@@ -2,11 +2,9 @@ namespace SolnoLor.Code
 {
   using System.Web.SessionState;
 
-  using SolnoLor.Security.Saml2;
   using QuanoLix;
   using ZendeLin;
   using System.Collections.Concurrent;
-  using ZalveDor.OpenIdConnect;
   using System.Collections.Generic;
 
   /// <summary>

@@ -271,7 +271,7 @@ namespace SolnoLor.Code
     /// Returns true only when at least one credential field was present and has been masked in
     /// place.
     /// </summary>
-    private bool EncryptRestAdifRequest(RestAdifRequest aRequest)
+    private bool EncryptRestAdifRequest(RestAdifRequestBase aRequest)
     {
       if (aRequest != null)
       {

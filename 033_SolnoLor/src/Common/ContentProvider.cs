@@ -454,15 +454,15 @@ namespace SolnoLor.Common
 
 		public void GetEditControlsForClass(AlfaClass aClass) => subSession.GetEditControlsForClass(this, aClass);
 
-		public AlfaCore.AlfaDataSet.InplaceColumnFilterSet GetFiltersFromSubSession(String aPresentationObjectFiltersKey)
+		public AlfaCore.InplaceColumnFilterSet GetFiltersFromSubSession(String aPresentationObjectFiltersKey)
 		{
-			AlfaCore.AlfaDataSet.InplaceColumnFilterSet cf = null;
+			AlfaCore.InplaceColumnFilterSet cf = null;
 			if (subSession.ContainsKey(aPresentationObjectFiltersKey))
-				cf = (AlfaCore.AlfaDataSet.InplaceColumnFilterSet)subSession[aPresentationObjectFiltersKey];
+				cf = (AlfaCore.InplaceColumnFilterSet)subSession[aPresentationObjectFiltersKey];
 			return cf;
 		}
 
-		public void SaveFiltersToSubSession(AlfaCore.AlfaDataSet.InplaceColumnFilterSet aFilterSet, String aPresentationObjectFiltersKey)
+		public void SaveFiltersToSubSession(AlfaCore.InplaceColumnFilterSet aFilterSet, String aPresentationObjectFiltersKey)
 		{
 			subSession[aPresentationObjectFiltersKey] = aFilterSet;
 		}
@@ -511,7 +511,7 @@ namespace SolnoLor.Common
 			AddContentObject("", null, "SetPageLanguage(\"" + Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName + "\")");
 		}
 		public string AntiXSS_HtmlEncode(string aSource) => Microsoft.Security.Application.Encoder.HtmlEncode(aSource);
-		public bool IsSysMenuLogoImageBriritorPrinoTro(AlfaGuiScheme aScheme) => AlfaWebApplication.IsSysMenuLogoImageBriritorPrinoTro(aScheme);
+		public bool IsSysMenuLogoImageBriritorBySAG(AlfaGuiScheme aScheme) => AlfaWebApplication.IsSysMenuLogoImageBriritorBySAG(aScheme);
 		public string GetSysMenuLogo(AlfaGuiScheme aScheme) => AlfaWebApplication.GetSysMenuLogo(aScheme);
 		public virtual void RefreshExplorer(AlfaPresentationExplorer poExpl, PresentationEvent ev, bool bSelectRoot)
 		{
@@ -558,13 +558,13 @@ namespace SolnoLor.Common
 			return !string.IsNullOrEmpty(appClient) && appClient.ToLowerInvariant() == aFlavour;
 		}
 		public string ProductInfo => AlfaWebApplication.ProductInfo;
-		public EncryptedLoginData RecreateEncryptedLoginData()
+		public TelbeVo.EncryptedLoginData RecreateEncryptedLoginData()
 		{
-			EncryptedLoginData data = new EncryptedLoginData();
+			TelbeVo.EncryptedLoginData data = new TelbeVo.EncryptedLoginData();
 			subSession.Settings["lgnencrdt"] = data;
 			return data;
 		}
-		public EncryptedLoginData GetEncryptedLoginDataFromSession() => (EncryptedLoginData)subSession.Settings["lgnencrdt"];
+		public TelbeVo.EncryptedLoginData GetEncryptedLoginDataFromSession() => (TelbeVo.EncryptedLoginData)subSession.Settings["lgnencrdt"];
 		public void SetDefaultBrowserCulture() => ResponseHelper.SetDefaultBrowserCulture(context);
 		public string EasyIn => AlfaWebApplication.EasyIn;
 		private void SetTextDirection()

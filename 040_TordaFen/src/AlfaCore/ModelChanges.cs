@@ -1,0 +1,11 @@
+namespace AlfaCore
+{
+    /// <summary>
+    /// The changes of a design session that the expand manager holds and that the web client
+    /// parks in the sub-session (SubSession.ModelChanges) while a save or an error reloads the
+    /// session, to hand them back afterwards.
+    /// </summary>
+    public class ModelChanges
+    {
+    }
+}
