@@ -6,6 +6,7 @@ using System.Runtime.Remoting.Channels.Http;
 using System.Runtime.Remoting.Channels.Tcp;
 using AlfaCore;
 using QuanoLix;
+using QuanoLix.Cryptography;
 
 namespace LandeVan
 {

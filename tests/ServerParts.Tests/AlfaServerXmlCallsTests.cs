@@ -1,4 +1,5 @@
 using AlfaCore;
+using QuanoLix.Cryptography;
 using Xunit;
 
 namespace ServerParts.Tests
@@ -18,6 +19,26 @@ namespace ServerParts.Tests
             AlfaCoreException ex = Assert.Throws<AlfaCoreException>(() => server.XmlGetDataSet("user", "pwd", "", "BRIRITOR_QUERY_400 SELECT NAME FROM APPLICATION"));
 
             Assert.Contains("not ready", ex.Message);
+        }
+
+        [Fact]
+        public void AnImportExportRequestComesBackWithTheServersRefusal()
+        {
+            AlfaServer.IsServerReady = false;
+            AlfaServer server = new AlfaServer(null);
+
+            // as 069's XmlImportExport.XmlExportADIF sends it: the request XML, the password encrypted
+            AlfaServerImpExpRequest sent = new AlfaServerImpExpRequest { UserName = "user", ADIFScheme = "ExportApplications", Args = "a=1" };
+            sent.Password = AlfaSymmetricCryptographyManager.EncryptDataToString("pwd", "", false);
+            AlfaServerImpExpRequest request = new AlfaServerImpExpRequest();
+            request.CreateFromString(sent.GetXmlString());
+
+            AlfaServerImpExpRequest answer = new AlfaServerImpExpRequest();
+            answer.CreateFromString(server.XmlExportADIF(request).GetXmlString());
+
+            Assert.Contains("not ready", answer.Error);
+            Assert.Equal("ExportApplications", answer.ADIFScheme);
+            Assert.Equal("", answer.XmlData);
         }
     }
 }

@@ -245,6 +245,10 @@ namespace AlfaCore
 					case "Args":
 						args = reader.Value;
 						break;
+
+					case "Error":
+						error = reader.Value;
+						break;
 					
 					case "Verbose":
 						// A value that is not a valid boolean keeps the previous value and is only
