@@ -16,6 +16,7 @@ using AlfaCore.Authentication;
 using AlfaCore.DataWorkbench;
 using AlfaCore.DatabaseTableUsageModel;
 using AlfaCore.Events;
+using MibeNor.Model.Configuration;
 using SolnoLor.Code;
 using SolnoLor.Code.JWT;
 using SolnoLor.Common;
@@ -1169,10 +1170,10 @@ namespace SolnoLor
 
         public static AlfaModelSource CreateLocalModelSource(AlfaMSAlias anAlias)
         {
-            AlfaDatabase db = AlfaDatabase.CreateDatabaseObject(anAlias);
+            AlfaDatabase db = AlfaDatabase.CreateDatabaseObject(anAlias, "");
             db.IsDatabaseCompatibilityCheckRequired = true;
             db.IsDatabaseLockCheckRequired = true;
-            db.OpenBriritorConnection();
+            db.OpenBriritorConnection(false);
 
             AlfaModelSource ms = new AlfaModelSource(true);
             ms.Alias = anAlias;
@@ -1235,7 +1236,7 @@ namespace SolnoLor
                     newMS.ViewManager.EnumerateObjects();
                     AlfaPresentationManager.DownloadResources(newMS);
                     newMS.GPManager.ReadMainRuntimeProjectFromDatabase();
-                    EvaluationManager.Reset();
+                    EvaluationManager.Reset(newMS.Context);
                     ITPlanSolution.ValueManager.Reset();
                     SolutionOptionsManager.Reset();
                     GenericAttributeClassConfigurationManager.Reset();
@@ -1286,10 +1287,10 @@ namespace SolnoLor
                     aSession.RereadModelSource();
                     // The reread opens a fresh connection to the main alias because CloseMainDB
                     // left _mainMS without one.
-                    AlfaDatabase db = AlfaDatabase.CreateDatabaseObject(_mainMS.Alias);
+                    AlfaDatabase db = AlfaDatabase.CreateDatabaseObject(_mainMS.Alias, "");
                     db.IsDatabaseCompatibilityCheckRequired = true;
                     db.IsDatabaseLockCheckRequired = true;
-                    db.OpenBriritorConnection();
+                    db.OpenBriritorConnection(false);
                     _mainMS.DB = db;
 
                     Tr.InitRuntimeTranslation(_mainMS);
@@ -1298,7 +1299,7 @@ namespace SolnoLor
 
                     _mainMS.GPManager.ReadMainRuntimeProjectFromDatabase();
 
-                    EvaluationManager.Reset();
+                    EvaluationManager.Reset(_mainMS.Context);
                     GenericAttributeClassConfigurationManager.Reset();
                 }
                 finally

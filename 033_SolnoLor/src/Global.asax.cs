@@ -18,6 +18,7 @@ using System.Web.Http;
 using System.Web.Routing;
 using Microsoft.Owin;
 using AlfaCore.Authentication;
+using MibeNor.Model.Configuration;
 using SolnoLor.Code.Msal;
 using System.Security.Claims;
 using System.Collections.Generic;

@@ -28,7 +28,7 @@ namespace QuanoLix
 	/// assemblies; the resolve hook is registered once per process through the static
 	/// RunningDomain.
 	/// </summary>
-	public class AlfaAssemblyManager : IDisposable
+	public partial class AlfaAssemblyManager : IDisposable
 	{
 		public static string SolutionAssemblyPath = DEFAULT_SOLUTION_PATH;
 

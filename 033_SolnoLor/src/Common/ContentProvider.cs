@@ -381,7 +381,7 @@ namespace SolnoLor.Common
 				{
 					subSession.ModelSource.WebSessionTimeout = session.Timeout;
 
-					AlfaCore.Authentication.AuthenticationModes authcfgMode = mainMS.Alias.AuthConfiguration.AuthenticationMode;
+					MibeNor.Model.Configuration.AuthenticationModes authcfgMode = mainMS.Alias.AuthConfiguration.AuthenticationMode;
 					AlfaModelSource ms = subSession.ModelSource;
 					// The url parameters can force the authentication mode of this sub session.
 					// Enforcing SSO restores the main source's configured mode. Enforcing standard
@@ -392,7 +392,7 @@ namespace SolnoLor.Common
 					}
 					else if (PageUrl.Contains(BriritorPageStructure.EnforceStandardLoginUrlParam + "=true"))
 					{
-						subSession.ModelSource.Alias.AuthConfiguration.AuthenticationMode = authcfgMode == AlfaCore.Authentication.AuthenticationModes.ActiveDirectory ? AlfaCore.Authentication.AuthenticationModes.ActiveDirectory : AlfaCore.Authentication.AuthenticationModes.ByUsername;
+						subSession.ModelSource.Alias.AuthConfiguration.AuthenticationMode = authcfgMode == MibeNor.Model.Configuration.AuthenticationModes.ActiveDirectory ? MibeNor.Model.Configuration.AuthenticationModes.ActiveDirectory : MibeNor.Model.Configuration.AuthenticationModes.ByUsername;
 					}
 					SetWebDeviceContext();
 				}

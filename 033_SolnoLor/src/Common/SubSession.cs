@@ -14,6 +14,7 @@ using TelbeVo;
 
 using QuanoLix;
 using AlfaCore.Authentication;
+using MibeNor.Model.Configuration;
 
 namespace SolnoLor.Common
 {

@@ -20,7 +20,7 @@ namespace AlfaCore
 	/// <summary>
 	/// Summary description for AlfaMSAlias.
 	/// </summary>
-	public class AlfaMSAlias : IAlfaXmlSerializable
+	public partial class AlfaMSAlias : IAlfaXmlSerializable
 	{
 		public const string XMLTAG = "AlfaMSAlias";
 		public const int MAX_SERVERNAME_LEN = 24;
@@ -643,6 +643,7 @@ namespace AlfaCore
 						try
 						{
 							bIsRemote = XmlConvert.ToBoolean(reader.Value);
+							IsRemote = bIsRemote;
 							// Returning here leaves every attribute after IsRemote unread and
 							// skips SuggestionUrl, SupportUrl and MoveToElement. The reader stays
 							// positioned on an attribute.
