@@ -258,7 +258,7 @@ namespace SolnoLor
             if (_pageRoot != null)
             {
                 writer.WriteLine("<!DOCTYPE html>");
-                _pageRoot.RenderControl(writer);
+                _pageRoot.RenderHtml(writer);
             }
             else
                 base.Render(writer);

@@ -144,7 +144,7 @@ namespace SolnoLor.Code
                 }
                 else
                 {
-                    ex = ExceptionHelper.GetInnerException(ex);
+                    ex = AlfaExceptionHelper.GetInnerException(ex);
                     var response = new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError);
                     var error = new RestErrorResult()
                     {

@@ -12,15 +12,18 @@ namespace AlfaCore
 	{
 		/// <summary>
 		/// Writes the error to the log under a new id, which it puts into the error state; an error
-		/// state that has an id already keeps it.
+		/// state that has an id already keeps it. Returns the text written (null without an error
+		/// state).
 		/// </summary>
-		public static void LogError(ErrorState anErrorState)
+		public static string LogError(ErrorState anErrorState)
 		{
 			if (anErrorState == null)
-				return;
+				return null;
 			if (string.IsNullOrEmpty(anErrorState.Guid))
 				anErrorState.Guid = Guid.NewGuid().ToString();
-			LogHelper.WriteError(LogSubjects.Presentation, "Error " + anErrorState.Guid + ": " + anErrorState.Message, anErrorState.Exception);
+			string message = "Error " + anErrorState.Guid + ": " + anErrorState.Message;
+			LogHelper.WriteError(LogSubjects.Presentation, message, anErrorState.Exception);
+			return message;
 		}
 
 		/// <summary>

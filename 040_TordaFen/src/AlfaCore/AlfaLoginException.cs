@@ -9,7 +9,7 @@ namespace AlfaCore;
 /// the user-management failures (AlfaExceptions); an empty message takes the code's description.
 /// </summary>
 [Serializable]
-public class AlfaLoginException : AlfaException
+public partial class AlfaLoginException : AlfaException
 {
     #region Constructors
 
