@@ -68,7 +68,7 @@ namespace PrideRen
             set { this.nextEvent = value; }
         }
 
-        protected PresentationEvent PendingEvent { get; set; }
+        public PresentationEvent PendingEvent { get; set; }
 
         public AlfaPresentationManager(AlfaModelSource aMS, IPresentationObject anObj, AlfaCore.Infrastructure.IRuntimePathManager pathManager, MibeNor.Factories.IBriritorLoggerFactory loggerFactory) : base()
         {

@@ -602,7 +602,7 @@ namespace SolnoLor.Common
 				{
 					if (avObj.Parent != null)
 					{
-						PrideRen.AlfaWizard AWParentObj = avObj.Parent as PrideRen.AlfaWizard;
+						AlfaCore.AlfaWizard AWParentObj = avObj.Parent as AlfaCore.AlfaWizard;
 						if (AWParentObj != null)
 						{
 							if (top != int.MinValue
@@ -654,10 +654,10 @@ namespace SolnoLor.Common
 				AlfaView avObj = poObj as AlfaView;
 				if (avObj != null && avObj.SecondaryViews.Count > 0)
 				{
-					PrideRen.AlfaWizard AWParentObj = null;
+					AlfaCore.AlfaWizard AWParentObj = null;
 					if (avObj.Parent != null)
 					{
-						AWParentObj = avObj.Parent as PrideRen.AlfaWizard;
+						AWParentObj = avObj.Parent as AlfaCore.AlfaWizard;
 						if (AWParentObj != null)
 						{
 							if (top != int.MinValue
@@ -704,7 +704,7 @@ namespace SolnoLor.Common
 					bool parentIsWizard = false;
 					if (view.Parent != null)
 					{
-						if (view.Parent is PrideRen.AlfaWizard)
+						if (view.Parent is AlfaCore.AlfaWizard)
 						{
 							parentIsWizard = true;
 						}
@@ -724,7 +724,7 @@ namespace SolnoLor.Common
 					}
 					else if (parentIsWizard)
 					{
-						PrideRen.AlfaWizard wiz = (PrideRen.AlfaWizard)view.Parent;
+						AlfaCore.AlfaWizard wiz = (AlfaCore.AlfaWizard)view.Parent;
 						string wizName = wiz.Name;
 						if (!(wiz.Name).Contains("Wizard:"))
 							wizName = "Wizard:" + wizName;
@@ -754,9 +754,9 @@ namespace SolnoLor.Common
 					}
 					currentViewCaption = currentView.Caption;
 				}
-				else if (currentView.Parent != null && currentView.Parent is PrideRen.AlfaWizard)
+				else if (currentView.Parent != null && currentView.Parent is AlfaCore.AlfaWizard)
 				{
-					PrideRen.AlfaWizard AWParentObj = (PrideRen.AlfaWizard)currentView.Parent;
+					AlfaCore.AlfaWizard AWParentObj = (AlfaCore.AlfaWizard)currentView.Parent;
 					string wizName = AWParentObj.Name;
 					if (!(AWParentObj.Name).Contains("Wizard:"))
 						wizName = "Wizard:" + wizName;

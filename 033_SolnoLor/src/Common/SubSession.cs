@@ -14,6 +14,7 @@ using TelbeVo;
 
 using QuanoLix;
 using AlfaCore.Authentication;
+using AlfaCore.Design;
 using MibeNor.Model.Configuration;
 
 namespace SolnoLor.Common
@@ -341,7 +342,7 @@ namespace SolnoLor.Common
                 if (AlfaRunTimeEnv.License.HasDeveloper)
                     currMs.CreateExpandManager(DeveloperMode.Design);
                 else
-                    currMs.CreateExpandManager(DeveloperMode.Test);
+                    currMs.CreateExpandManager(DeveloperMode.Expand);
             }
 
             ms = currMs;
@@ -371,7 +372,7 @@ namespace SolnoLor.Common
             int currCID = 127;
             if (ms != null)
                 currCID = ms.MMCulture;
-            var devMode = DeveloperMode.Test;
+            var devMode = DeveloperMode.Expand;
             if (ms != null && ms.ExpandManager != null)
                 devMode = ms.ExpandManager.Mode;
             if (ms != null)
