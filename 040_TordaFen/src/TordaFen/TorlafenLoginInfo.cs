@@ -49,6 +49,15 @@ namespace AlfaCore
         {
         }
         /// <summary>
+        /// The principal of a single sign-on (the claims of the identity provider); null for a login
+        /// by name and password.
+        /// </summary>
+        public ClaimsPrincipal Principal
+        {
+            get => principal;
+            set => principal = value;
+        }
+        /// <summary>
         /// The copy constructor does not carry over bSubSession, loginIp, Mandate, IsDeveloper,
         /// IsExpand, Tag, ms, UpdateUserLoginDetail or bUpdateLicenceTables; those take their
         /// defaults in the copy and so in serialized output.

@@ -8,6 +8,7 @@ namespace Microsoft.Owin.Security
     internal sealed class AuthenticationManager : IAuthenticationManager
     {
         private const string ChallengeKey = "security.Challenge";
+        private const string UserKey = "server.User";
 
         private readonly IOwinContext _context;
 
@@ -18,6 +19,12 @@ namespace Microsoft.Owin.Security
 
         public AuthenticationResponseChallenge AuthenticationResponseChallenge =>
             _context.Environment.TryGetValue(ChallengeKey, out object value) ? value as AuthenticationResponseChallenge : null;
+
+        public System.Security.Claims.ClaimsPrincipal User
+        {
+            get => _context.Environment.TryGetValue(UserKey, out object value) ? value as System.Security.Claims.ClaimsPrincipal : null;
+            set => _context.Environment[UserKey] = value;
+        }
 
         public void Challenge(AuthenticationProperties properties, params string[] authenticationTypes)
         {

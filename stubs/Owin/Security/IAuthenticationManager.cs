@@ -6,6 +6,9 @@ namespace Microsoft.Owin.Security
     {
         AuthenticationResponseChallenge AuthenticationResponseChallenge { get; }
 
+        /// <summary>The signed-in user of the request (null: nobody signed in).</summary>
+        System.Security.Claims.ClaimsPrincipal User { get; set; }
+
         void Challenge(AuthenticationProperties properties, params string[] authenticationTypes);
     }
 }
