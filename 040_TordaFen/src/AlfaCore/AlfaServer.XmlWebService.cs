@@ -10,12 +10,13 @@ namespace AlfaCore
 
     /// <summary>
     /// The XML calls of the server that the web services of 069_LandeVan hand on (query, hand
-    /// shake, and the ADIF and code import/export of XmlImportExport). Each call works in a model source of its own, made from the server's main source
-    /// the way the batch server makes one for a job (AlfaBatchJobExecutor): the database connection
-    /// is opened with the caller's user name and password (CreateDBConnectionForWebService, so the
-    /// database checks the credentials), the source is started as a batch source, and a profile
-    /// name, when one is given, becomes the user's current profile. The source is closed again at
-    /// the end of the call.
+    /// shake, and the ADIF and code import/export of XmlImportExport). Each call works in a model
+    /// source of its own, made from the server's main source the way the batch server makes one
+    /// for a job (AlfaBatchJobExecutor): the database connection is opened with the caller's user
+    /// name and password (CreateDBConnectionForWebService, so the database checks the
+    /// credentials), the source is started as a batch source, and a profile name, when one is
+    /// given, becomes the user's current profile. The source is closed again at the end of the
+    /// call.
     /// </summary>
     public partial class AlfaServer
     {
