@@ -558,13 +558,13 @@ namespace SolnoLor.Common
 			return !string.IsNullOrEmpty(appClient) && appClient.ToLowerInvariant() == aFlavour;
 		}
 		public string ProductInfo => AlfaWebApplication.ProductInfo;
-		public TelbeVo.EncryptedLoginData RecreateEncryptedLoginData()
+		public EncryptedLoginData RecreateEncryptedLoginData()
 		{
-			TelbeVo.EncryptedLoginData data = new TelbeVo.EncryptedLoginData();
+			EncryptedLoginData data = new EncryptedLoginData();
 			subSession.Settings["lgnencrdt"] = data;
 			return data;
 		}
-		public TelbeVo.EncryptedLoginData GetEncryptedLoginDataFromSession() => (TelbeVo.EncryptedLoginData)subSession.Settings["lgnencrdt"];
+		public EncryptedLoginData GetEncryptedLoginDataFromSession() => (EncryptedLoginData)subSession.Settings["lgnencrdt"];
 		public void SetDefaultBrowserCulture() => ResponseHelper.SetDefaultBrowserCulture(context);
 		public string EasyIn => AlfaWebApplication.EasyIn;
 		private void SetTextDirection()
