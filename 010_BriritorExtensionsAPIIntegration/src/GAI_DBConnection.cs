@@ -21,7 +21,7 @@ public class GAI_DBConnection : ArtifactEditorHandler
     /// </summary>
     private GAICntx? _gaiCntx;
 
-    [AlfaMethod(MethodType.EditorHandler, MethodId.OnEnterView)]
+    [AlfaMethod(AlfaClasses.EditorHandler, AlfaMethodNames.OnEnterView)]
     public override void OnEnterView(IAlfaView aView)
     {
         base.OnEnterView(aView);
@@ -35,7 +35,7 @@ public class GAI_DBConnection : ArtifactEditorHandler
         FillOAuth(aView);
     }
 
-    [AlfaMethod(MethodType.EditorHandler, MethodId.OnGetControlData)]
+    [AlfaMethod(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetControlData)]
     public virtual void OnGetXmlConnections(IAlfaView aView, IAlfaControl aCtrl)
     {
         try
@@ -64,7 +64,7 @@ public class GAI_DBConnection : ArtifactEditorHandler
         }
     }
 
-    [AlfaMethod(MethodType.EditorHandler, MethodId.OnGetControlData)]
+    [AlfaMethod(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetControlData)]
     public virtual void GetOASResourceBundle(IAlfaView aView, IAlfaControl aCtrl)
     {
         var resBundle = Cntx.GetRefValue(aView.BaseReference, nameof(OASResourceBundleSet));
@@ -82,7 +82,7 @@ public class GAI_DBConnection : ArtifactEditorHandler
         aCtrl.DataSet = ds;
     }
 
-    [AlfaMethod(MethodType.EditorHandler, MethodId.OnGetControlData)]
+    [AlfaMethod(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetControlData)]
     public virtual void GetResourceBundleItems(IAlfaView aView, IAlfaControl aCtrl)
     {
         var resBundle = Cntx.GetRefValue(aView.BaseReference, nameof(OASResourceBundleSet));
@@ -108,7 +108,7 @@ public class GAI_DBConnection : ArtifactEditorHandler
         aCtrl.DataSet = ds;
     }
 
-    [AlfaMethod(MethodType.EditorHandler, MethodId.OnButtonClick)]
+    [AlfaMethod(AlfaClasses.EditorHandler, AlfaMethodNames.OnButtonClick)]
     public virtual void OnGetToken(IAlfaView aView, IAlfaControl aCtrl)
     {
         if (_gaiCntx == null)
@@ -157,7 +157,7 @@ public class GAI_DBConnection : ArtifactEditorHandler
         aView.SetControlValue("mResult", APIIntegrationErrorMsg.TokenRequest.Tr());
     }
 
-    [AlfaMethod(MethodType.EditorHandler, MethodId.OnButtonClick)]
+    [AlfaMethod(AlfaClasses.EditorHandler, AlfaMethodNames.OnButtonClick)]
     public virtual void OnRefreshToken(IAlfaView aView, IAlfaControl aCtrl)
     {
         if (_gaiCntx == null)
@@ -186,7 +186,7 @@ public class GAI_DBConnection : ArtifactEditorHandler
         aView.SetControlValue("mResult", APIIntegrationErrorMsg.TokenRefresh.Tr());
     }
 
-    [AlfaMethod(MethodType.EditorHandler, MethodId.OnButtonClick)]
+    [AlfaMethod(AlfaClasses.EditorHandler, AlfaMethodNames.OnButtonClick)]
     public virtual void OnConnectionChange(IAlfaView aView, IAlfaControl aCtrl)
     {
         // Reloads the context for the newly picked connection before the OAuth controls are

@@ -21,7 +21,7 @@ public class IntegrationConnectionDetails_Editor : AlfaExecutable
     /// </summary>
     private GenericAttribute attribute = new GenericAttribute();
 
-    [AlfaMethod(MethodType.EditorHandler, MethodId.OnEnterView)]
+    [AlfaMethod(AlfaClasses.EditorHandler, AlfaMethodNames.OnEnterView)]
     public void OnEnterView(IAlfaView aView)
     {
         try
@@ -41,7 +41,7 @@ public class IntegrationConnectionDetails_Editor : AlfaExecutable
         }
     }
 
-    [AlfaMethod(MethodType.EditorHandler, MethodId.OnGetControlData)]
+    [AlfaMethod(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetControlData)]
     public void OnGetTypes(IAlfaView aView, IAlfaControl aCtrl)
     {
         try
@@ -65,7 +65,7 @@ public class IntegrationConnectionDetails_Editor : AlfaExecutable
         }
     }
 
-    [AlfaMethod(MethodType.EditorHandler, MethodId.OnGetControlData)]
+    [AlfaMethod(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetControlData)]
     public void OnGetGroups(IAlfaView aView, IAlfaControl aCtrl)
     {
         try
@@ -81,7 +81,7 @@ public class IntegrationConnectionDetails_Editor : AlfaExecutable
         }
     }
 
-    [AlfaMethod(MethodType.EditorHandler, MethodId.OnGetPresentationData)]
+    [AlfaMethod(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetPresentationData)]
     public void OnGetPropertyGrid(AlfaPresentationPropertyGrid anObject)
     {
         try
@@ -115,7 +115,7 @@ public class IntegrationConnectionDetails_Editor : AlfaExecutable
             anObject.CaptionBarException = exc;
         }
     }
-    [AlfaMethod(MethodType.EditorHandler, MethodId.OnExitView)]
+    [AlfaMethod(AlfaClasses.EditorHandler, AlfaMethodNames.OnExitView)]
     public void OnExitView(IAlfaView aView, bool bRes)
     {
         try

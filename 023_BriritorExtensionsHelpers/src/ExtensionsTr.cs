@@ -6,14 +6,15 @@ namespace Briritor.Extensions.Helpers
 	{
 		/// <summary>
 		/// Translates against the "ITPlan" solution; when translate is false it returns sSource
-		/// unchanged.
+		/// unchanged. With bChangeCapitalResultToTitleCase a result written all in capitals is
+		/// given in title case (each word capitalised).
 		/// </summary>
-		public static string Translate(this string sSource, bool translate = true)
+		public static string Translate(this string sSource, bool translate = true, bool bChangeCapitalResultToTitleCase = false)
 		{
-			if (translate)
-				return AlfaCore.Tr.TranslateSolution("ITPlan", sSource);
-			else
-				return sSource;
+			string sResult = translate ? AlfaCore.Tr.TranslateSolution("ITPlan", sSource) : sSource;
+			if (bChangeCapitalResultToTitleCase && !string.IsNullOrEmpty(sResult) && sResult == sResult.ToUpper() && sResult != sResult.ToLower())
+				sResult = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ToTitleCase(sResult.ToLower());
+			return sResult;
 		}
 
 		/// <summary>

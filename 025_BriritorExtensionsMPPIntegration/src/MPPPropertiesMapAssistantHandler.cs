@@ -13,7 +13,7 @@ using ITPlanSolution;
 
 namespace Briritor.Extensions.MPPIntegration
 {
-    [AlfaClassAttribute(CmdHandlerType.EditorHandler)]
+    [AlfaClassAttribute(AlfaClasses.EditorHandler)]
     public class MppPropertiesMapAssistantHandler : ADIF_AssistantHandlerBase
     {
         #region [Local Variables]
@@ -49,7 +49,7 @@ namespace Briritor.Extensions.MPPIntegration
         /// built, since they preselect from it. _bOnInit is set last, so the stereotype grid is
         /// built once on its next data request, and only if loading got this far.
         /// </summary>
-        [AlfaMethodAttribute(CmdHandlerType.EditorHandler, CmdHandlerAction.OnEnterView)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnEnterView)]
         public override void OnEnterView(IAlfaView aView)
         {
             try
@@ -96,7 +96,7 @@ namespace Briritor.Extensions.MPPIntegration
         /// Hands each grid its dataset by control parameter, ignoring case. Unknown parameters
         /// leave the dataset unchanged.
         /// </summary>
-        [AlfaMethodAttribute(CmdHandlerType.EditorHandler, CmdHandlerAction.OnGetPresentationData)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetPresentationData)]
         public void GetClassMappings(AlfaPresentationDataSet anObject)
         {
             switch (anObject.ControlParameters.ToUpper())
@@ -127,7 +127,7 @@ namespace Briritor.Extensions.MPPIntegration
         /// An unknown stored pattern falls back to index 0, and that native value is written back
         /// so that the saved value always matches the selection.
         /// </summary>
-        [AlfaMethodAttribute(CmdHandlerType.EditorHandler, CmdHandlerAction.OnGetControlData)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetControlData)]
         public void GetMatchPatterns(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
@@ -165,7 +165,7 @@ namespace Briritor.Extensions.MPPIntegration
         /// equals the control's parameter. The stored value may be a single string or an array, and
         /// both are preselected.
         /// </summary>
-        [AlfaMethodAttribute(CmdHandlerType.EditorHandler, CmdHandlerAction.OnGetControlData)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetControlData)]
         public void GetMatchProperties(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
@@ -226,7 +226,7 @@ namespace Briritor.Extensions.MPPIntegration
         /// used as a culture ID, and shows the three-letter Windows language name before the native
         /// name. Only cultures marked IsInstTrans are offered.
         /// </summary>
-        [AlfaMethodAttribute(CmdHandlerType.EditorHandler, CmdHandlerAction.OnGetControlData)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetControlData)]
         public void GetDataMatchLanguage(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
@@ -265,7 +265,7 @@ namespace Briritor.Extensions.MPPIntegration
         /// Preselects the stored currency. If none is stored or it is not found, the row flagged
         /// EBC is used, and with neither a selection of -1 is passed on.
         /// </summary>
-        [AlfaMethodAttribute(CmdHandlerType.EditorHandler, CmdHandlerAction.OnGetControlData)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetControlData)]
         public void GetAlfaCurrency(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
@@ -308,7 +308,7 @@ namespace Briritor.Extensions.MPPIntegration
         /// missing from the list takes the first entry, and that entry is written back. An empty
         /// status set clears the value.
         /// </summary>
-        [AlfaMethodAttribute(CmdHandlerType.EditorHandler, CmdHandlerAction.OnGetControlData)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetControlData)]
         public void GetReleaseStatus(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
@@ -357,7 +357,7 @@ namespace Briritor.Extensions.MPPIntegration
         /// true. Later requests get the same dataset back, so choices made during the session are
         /// not rebuilt. ReadUserSelections and validation read from this same instance.
         /// </summary>
-        [AlfaMethodAttribute(CmdHandlerType.EditorHandler, CmdHandlerAction.OnGetPresentationData)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetPresentationData)]
         public void GetStereotypeStatus(AlfaPresentationDataSet anObject)
         {
             try
@@ -403,7 +403,7 @@ namespace Briritor.Extensions.MPPIntegration
         /// anInfo.Argument is the new stereotype name. The cell updates for the rows below are
         /// handed back to the framework through anInfo.Tag.
         /// </summary>
-        [AlfaMethodAttribute(CmdHandlerType.EditorHandler, CmdHandlerAction.OnMasterPropertyValueChanged)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnMasterPropertyValueChanged)]
         public void PrtStererotypeUpdate(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             if (anObject is not AlfaPresentationDataSet oPrtDataSet)
@@ -420,7 +420,7 @@ namespace Briritor.Extensions.MPPIntegration
         /// When no custom field is stored, "Text27" is used, and it is written back even if the
         /// plan offers no such field.
         /// </summary>
-        [AlfaMethodAttribute(CmdHandlerType.EditorHandler, CmdHandlerAction.OnGetControlData)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetControlData)]
         public void GetMppCustomField(IAlfaView aView, IAlfaControl aCtrl)
         {
             MppProjectHelper oMppHelper = new MppProjectHelper();
@@ -445,7 +445,7 @@ namespace Briritor.Extensions.MPPIntegration
         /// ValidateTemplateFile rejects names already in the template folder and no longer falls
         /// back to the saved template.
         /// </summary>
-        [AlfaMethodAttribute(CmdHandlerType.EditorHandler, CmdHandlerAction.OnButtonClick)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnButtonClick)]
         public virtual void FileControlEdit(IAlfaView view, IAlfaControl aCtrl)
         {
             _bUserChangedTemplateFile = true;
@@ -463,7 +463,7 @@ namespace Briritor.Extensions.MPPIntegration
         /// this session's uploads. The saved template is selected by reference, and row 0 is used
         /// when it is missing.
         /// </summary>
-        [AlfaMethodAttribute(CmdHandlerType.EditorHandler, CmdHandlerAction.OnGetControlData)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetControlData)]
         public void GetMPPTemplatFiles(IAlfaView aView, IAlfaControl aCtrl)
         {
             AlfaDocMan docManNP = new AlfaDocMan(Cntx.ModelSource);
@@ -504,7 +504,7 @@ namespace Briritor.Extensions.MPPIntegration
         /// is then rebuilt from the grids and written as XML to Definition, together with the
         /// current resource match options. Assigning to bRes only changes the local copy.
         /// </summary>
-        [AlfaMethodAttribute(CmdHandlerType.EditorHandler, CmdHandlerAction.OnExitView)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnExitView)]
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
             try
@@ -1046,7 +1046,7 @@ namespace Briritor.Extensions.MPPIntegration
             {
                 ShowProcessingMessage(MPPIntegrationConstants.MPP_MESSAGECONTROL,
                     string.Format(ExtensionsTr.Tr(MPPIntegrationTransConstants.FileExtensionsNotWhiteListed), sResult), aView,
-                    messageType: MessageType.Warning);
+                    msgType: MessageType.Warning);
             }
         }
 

@@ -214,14 +214,14 @@ namespace Briritor.Extensions.MPPIntegration
                     // The synthetic reference is copied so the preview row points back to its list
                     // row.
                     oNewRow.Reference = aPo.DataSet.Rows[intDsRowIndex].Reference;
-                    oNewRow.Values[0].Set(aPo.DataSet.Rows[intDsRowIndex].GetString(0, bDisplay: true));
-                    oNewRow.Values[1].Set(aPo.DataSet.Rows[intDsRowIndex].GetString(1, bDisplay: true));
-                    oNewRow.Values[2].Set(aPo.DataSet.Rows[intDsRowIndex].GetString(2, bDisplay: true));
-                    oNewRow.Values[3].Set(aPo.DataSet.Rows[intDsRowIndex].GetString(3, bDisplay: true));
-                    oNewRow.Values[4].Set(aPo.DataSet.Rows[intDsRowIndex].GetString(4, bDisplay: true));
-                    oNewRow.Values[5].Set(aPo.DataSet.Rows[intDsRowIndex].GetString(5, bDisplay: true));
-                    oNewRow.Values[6].Set(aPo.DataSet.Rows[intDsRowIndex].GetString(6, bDisplay: true));
-                    oNewRow.Values[7].Set(aPo.DataSet.Rows[intDsRowIndex].GetString(7, bDisplay: true));
+                    oNewRow.Values[0].Set(aPo.DataSet.Rows[intDsRowIndex].GetString(0, bGetTranslated: true));
+                    oNewRow.Values[1].Set(aPo.DataSet.Rows[intDsRowIndex].GetString(1, bGetTranslated: true));
+                    oNewRow.Values[2].Set(aPo.DataSet.Rows[intDsRowIndex].GetString(2, bGetTranslated: true));
+                    oNewRow.Values[3].Set(aPo.DataSet.Rows[intDsRowIndex].GetString(3, bGetTranslated: true));
+                    oNewRow.Values[4].Set(aPo.DataSet.Rows[intDsRowIndex].GetString(4, bGetTranslated: true));
+                    oNewRow.Values[5].Set(aPo.DataSet.Rows[intDsRowIndex].GetString(5, bGetTranslated: true));
+                    oNewRow.Values[6].Set(aPo.DataSet.Rows[intDsRowIndex].GetString(6, bGetTranslated: true));
+                    oNewRow.Values[7].Set(aPo.DataSet.Rows[intDsRowIndex].GetString(7, bGetTranslated: true));
                     anInfo.DataSet = oDataSet;
                 }
             }

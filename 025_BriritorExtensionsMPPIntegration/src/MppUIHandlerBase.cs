@@ -237,7 +237,7 @@ namespace Briritor.Extensions.MPPIntegration
             {
                 // In wizard mode the launching application is read from the wizard's current
                 // function. Otherwise it comes from the view's activator directly.
-                sApplicationName = ((AlfaWizard)((AlfaPresentationObject)aView).Activator)?.PresentationManager.CurrentHandler.CurrentFunction.Name;
+                sApplicationName = ((AlfaWizard)((AlfaPresentationObject)aView).Activator)?.Manager.CurrentHandler.CurrentFunction.Name;
             }
             else
             {
@@ -322,7 +322,7 @@ namespace Briritor.Extensions.MPPIntegration
         /// Throws AlfaDataGetterException, after writing to the log, when the methodology has no
         /// mapping details. Callers must therefore validate the methodology name first.
         /// </summary>
-        internal AlfaMPPMatches GetUserSelectedDetails(IAlfaView aView, String sMethodology, bool bIgnoreAlfaRef)
+        internal AlfaMPPMatches GetUserSelectedDetails(IAlfaView aView, String sMethodology, bool bIgnoreAlfaRef = false)
         {
             //Initialize the metholodogy helper for importing the mpp file methodology details
             BriritorMPPMethodologyHelper oMPPMapping = new BriritorMPPMethodologyHelper();
@@ -648,7 +648,7 @@ namespace Briritor.Extensions.MPPIntegration
         /// Each missing caption is prefixed with a line break, so the result can be appended
         /// directly below the header message.
         /// </summary>
-        private String ValidateUserInput(IAlfaView aView, String sMethodology)
+        internal String ValidateUserInput(IAlfaView aView, String sMethodology)
         {
             string sNotAvailable = string.Empty;
 

@@ -2,11 +2,24 @@ namespace AlfaCore
 {
 	/// <summary>
 	/// Names of the model methods that a custom explorer is given (the name and type that
-	/// AlfaPresentationApp writes as literals for the same explorer method).
+	/// AlfaPresentationApp writes as literals for the same explorer method), and the method types
+	/// that [AlfaMethod] gives beside the handler kind (AlfaClasses), by which the engine calls a
+	/// handler's method.
 	/// </summary>
 	public static class AlfaMethodNames
 	{
 		public const string GetExplorerNodes = "GetExplorerNodes";
 		public const string OnGetSubNodes = "OnGetSubNodes";
+
+		public const string OnAddInstance = "OnAddInstance";
+		public const string OnButtonClick = "OnButtonClick";
+		public const string OnDetachInstance = "OnDetachInstance";
+		public const string OnEnterView = "OnEnterView";
+		public const string OnExecuteAction = "OnExecuteAction";
+		public const string OnExitView = "OnExitView";
+		public const string OnGetControlData = "OnGetControlData";
+		public const string OnGetData = "OnGetData";
+		public const string OnGetPresentationData = "OnGetPresentationData";
+		public const string OnMasterPropertyValueChanged = "OnMasterPropertyValueChanged";
 	}
 }

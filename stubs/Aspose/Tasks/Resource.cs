@@ -61,11 +61,16 @@ namespace Aspose.Tasks
 
         public ResourceAssignment Add(Task task, Resource resource)
         {
+            return Add(task, resource, 1.0);
+        }
+
+        public ResourceAssignment Add(Task task, Resource resource, double units)
+        {
             var a = new ResourceAssignment();
             a.Set(Asn.Uid, assignments.Count + 1);
             a.Set(Asn.Task, task);
             a.Set(Asn.Resource, resource);
-            a.Set(Asn.Units, 1.0);
+            a.Set(Asn.Units, units);
             assignments.Add(a);
             return a;
         }
