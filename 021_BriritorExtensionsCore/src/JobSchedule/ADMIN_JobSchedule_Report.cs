@@ -21,12 +21,12 @@ namespace Briritor.Extensions.Core.JobSchedule {
 	/// View handler for the job schedule report; filters, cached result set and selected log
 	/// reference live in fields and persist between calls on the same instance.
 	/// </summary>
-	[AlfaClass(Name = AlfaBuilder.VH)]
+	[AlfaClass(AlfaClasses.ViewHandler)]
 	public class ADMIN_JobSchedule_Report : AlfaExecutable {
 
 		#region Class methods.
 
-		[AlfaMethod(Name = AlfaBuilder.VH_OnEnterView)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnEnterView)]
 		public void OnEnterView(IAlfaView aView)
 		{
 			//if person is admin, just give option to select person, otherwise hide.
@@ -34,7 +34,7 @@ namespace Briritor.Extensions.Core.JobSchedule {
 				((AlfaControl)aView.FindControl("edtPerson")).Visible = false;
 		}
 
-		[AlfaMethod(Name = AlfaBuilder.VH_OnGetPresentationData)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnGetPresentationData)]
 		public void OnGetData(AlfaPresentationDataSet anObject)
 		{
 			ViewFilters vf = new ViewFilters();
@@ -115,13 +115,13 @@ namespace Briritor.Extensions.Core.JobSchedule {
 				jobSchedules = anObject.DataSet.Tag as List<JobScheduleInfo>;
 		}
 
-		[AlfaMethod(Name = AlfaBuilder.VH_OnExecuteAction)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnExecuteAction)]
 		public void OnExecuteAction(AlfaPresentationObject anObject, PrideRen.AlfaActionInfo anInfo)
 		{
 			((AlfaControl)anObject.View.FindControl("pJSDetails")).PresentationObject.SetBaseReference(anInfo.Reference);
 		}
 
-		[AlfaMethod(Name = AlfaBuilder.VH_OnExecuteAction)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnExecuteAction)]
 		public void OnExecuteBusinessGraphicAction(AlfaPresentationObject anObject, PrideRen.AlfaActionInfo anInfo)
 		{
 			switch(anInfo.Name) {
@@ -139,26 +139,26 @@ namespace Briritor.Extensions.Core.JobSchedule {
 				}
 		}
 
-		[AlfaMethod(Name = AlfaBuilder.VH_OnGetControlData)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnGetControlData)]
 		public void OnGetSteretypes(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			aCtrl.DataSet = AlfaDataSetExtensions.GetStereotypeDateSet(Cntx, "ALFA_JOB_SCHEDULE", true);
 		}
 
-		[AlfaMethod(Name = AlfaBuilder.VH_OnGetControlData)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnGetControlData)]
 		public void OnGetEventStates(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			aCtrl.DataSet = JSUtility.GetEventStateDataSet();
 		}
 
-		[AlfaMethod(Name = AlfaBuilder.VH_OnGetControlData)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnGetControlData)]
 		public void OnGetTimeFilter(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			var ds = AlfaDataSetExtensions.CreateEnumDataSet(TimeFilter.Values, false, true);
 			aCtrl.DataSet = ds;
 		}
 
-		[AlfaMethod(Name = AlfaBuilder.VH_OnButtonClick)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnButtonClick)]
 		public void OnTimeFilterClick(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			//dynamically hide or show custom date controls.
@@ -175,7 +175,7 @@ namespace Briritor.Extensions.Core.JobSchedule {
 				}
 		}
 
-		[AlfaMethod(Name = AlfaBuilder.VH_OnButtonClick)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnButtonClick)]
 		public void OnUpdateClick(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			//on clicking the update button get fresh list,
@@ -183,14 +183,14 @@ namespace Briritor.Extensions.Core.JobSchedule {
 			dsJobSchedules = null;
 		}
 
-		[AlfaMethod(Name = AlfaBuilder.VH_OnGetControlData)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnGetControlData)]
 		public virtual void OnGetServerTime(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			var serverTime = JSUtility.GetDBServerTime(Cntx);
 			aCtrl.Data = JSConstantsTr.ServerTimeInView.Tr() + " " + serverTime;
 		}
 
-		[AlfaMethod(Name = AlfaBuilder.VH_OnGetPresentationData)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnGetPresentationData)]
 		public void OnGetBusinessGraphic(AlfaPresentationBusinessGraphics anObject)
 		{
 			//get execution history for the selected job 
@@ -209,7 +209,7 @@ namespace Briritor.Extensions.Core.JobSchedule {
 
 		}
 
-		[AlfaMethod(Name = AlfaBuilder.VH_OnGetControlData)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnGetControlData)]
 		public void OnGetLog(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			if(AlfaReference.IsNullOrEmpty(evRef)) {
@@ -222,7 +222,7 @@ namespace Briritor.Extensions.Core.JobSchedule {
 			evRef = AlfaReference.Empty;
 		}
 
-		[AlfaMethod(Name = AlfaBuilder.VH_OnGetPresentationData)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnGetPresentationData)]
 		public void OnGetBusinessGraphic1(AlfaPresentationBusinessGraphics anObject)
 		{
 			try {

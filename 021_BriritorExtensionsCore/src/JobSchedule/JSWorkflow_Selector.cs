@@ -7,15 +7,8 @@ using ITPlanSolution;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaDataLib.ADIF;
 using PrideRen;
-using PrideRen.Components;
-using PrideRen.Dialogs;
-using PrideRen.Graph;
 using PrideRen.Utilities;
-using ITPlanConstants;
-using ITPlanSolution.Controls;
-using ITPlanSolution.Utilities;
 
 namespace Briritor.Extensions.Core.JobSchedule
 {

@@ -8,10 +8,10 @@ namespace Briritor.Extensions.Core.JobSchedule {
 	/// <summary>
 	/// Execution graph for the job schedule the view is based on.
 	/// </summary>
-	[AlfaClass(Name = AlfaBuilder.VH)]
+	[AlfaClass(AlfaClasses.ViewHandler)]
 	public class JobExecutionStatistics : AlfaExecutable {
 		#region Class methods.
-		[AlfaMethod(Name = AlfaBuilder.VH_OnGetPresentationData)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnGetPresentationData)]
 		public void OnGetData(AlfaPresentationBusinessGraphics anObject)
 		{
 			//the view is based on the job schedule itself.

@@ -15,10 +15,10 @@ namespace Briritor.Extensions.Core.JobSchedule {
     /// <summary>
     /// View handler drawing a week grid: row 0 is headers, rows are hours, columns are days.
     /// </summary>
-    [AlfaClass(Name=AlfaBuilder.VH)]
+    [AlfaClass(AlfaClasses.ViewHandler)]
 	public class JobScheduleCalendar:AlfaExecutable {
 		#region Class methods.
-		[AlfaMethod(Name=AlfaBuilder.VH_OnGetPresentationData)] 
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnGetPresentationData)] 
 		public void OnGetCalendarData(AlfaMatrix anObject)
 		{
 			List<JobScheduleInfo> jobSchedules = new List<JobScheduleInfo>();

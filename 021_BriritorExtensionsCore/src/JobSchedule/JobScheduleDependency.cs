@@ -24,7 +24,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         /// stored attribute.
         /// </summary>
         private AlfaDataSet ds;
-        [AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethods.OnGetData)]
+        [AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.OnGetData)]
         public void OnGetData(AlfaPresentationDataSet anObject)
         {
             // Filled once from the "Dependency" attribute, so later calls keep the rows that were
@@ -44,7 +44,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             anObject.DataSet = ds;
         }
 
-        [AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethods.OnAddInstance)]
+        [AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.OnAddInstance)]
         public void OnAddInstance(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             // A dependency already in the list is not added again. This depends on OnGetData
@@ -59,7 +59,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             row.Values[1].Set(this.Cntx.GetStrValue(anObject.CurrentActionInfo.Reference, "Stereotype"));
         }
 
-        [AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethods.OnDetachInstance)]
+        [AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.OnDetachInstance)]
         public void OnDetachInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             // Both the dataset and the view's selection are cleared, so no selected row points at

@@ -8,10 +8,10 @@ namespace Briritor.Extensions.Core.JobSchedule {
 	/// <summary>
 	/// Execution graph for the job schedule owning the event the view is based on.
 	/// </summary>
-	[AlfaClass(Name = AlfaBuilder.VH)]
+	[AlfaClass(AlfaClasses.ViewHandler)]
 	public class JobScheduleEvents : AlfaExecutable {
 		#region Class methods.
-		[AlfaMethod(Name = AlfaBuilder.VH_OnGetPresentationData)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnGetPresentationData)]
 		public void OnGetData(AlfaPresentationBusinessGraphics anObject)
 		{
 			//get the session.
@@ -26,7 +26,7 @@ namespace Briritor.Extensions.Core.JobSchedule {
 				anObject.GraphicObject = (AlfaSvgChartBusinessGraphics)graph;
 				}
 			}
-		[AlfaMethod(Name = AlfaBuilder.VH_OnExecuteAction)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnExecuteAction)]
 		public void OnExecuteAction(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
 		{
 			switch(anInfo.Name) {

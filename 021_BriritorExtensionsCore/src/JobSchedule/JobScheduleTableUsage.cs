@@ -21,12 +21,12 @@ namespace Briritor.Extensions.Core.JobSchedule {
 	/// <summary>
 	/// Lists database tables used by a job schedule, plus those of its ADIF scheme.
 	/// </summary>
-	[AlfaClass(Name = AlfaBuilder.PO)]
+	[AlfaClass(AlfaClasses.PresentationObjectHandler)]
 	public class JobScheduleTableUsage : AlfaExecutable {
 
 		#region Class methods.
 
-		[AlfaMethod(Name = AlfaBuilder.PO_OnGetData)]
+		[AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.OnGetData)]
 		public void OnGetData(AlfaPresentationDataSet anObject)
 		{
 			// A full rebuild happens on first load or when no new references arrive; otherwise

@@ -15,10 +15,10 @@ namespace Briritor.Extensions.Core.JobSchedule {
 	/// <summary>
 	/// Lists the jobs started when this job completes; rows carry Name and Stereotype.
 	/// </summary>
-	[AlfaClass(Name = AlfaBuilder.PO)]
+	[AlfaClass(AlfaClasses.PresentationObjectHandler)]
 	public class OnCompletionJobs : AlfaExecutable {
 
-		[AlfaMethod(Name = AlfaBuilder.PO_OnGetData)]
+		[AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.OnGetData)]
 		public void OnGetData(AlfaPresentationDataSet anObject)
 		{
 			// Built once from the stored list; later adds and detaches change only the cached set.
@@ -37,7 +37,7 @@ namespace Briritor.Extensions.Core.JobSchedule {
 			anObject.DataSet = ds;
 		}
 
-		[AlfaMethod(Name = AlfaBuilder.PO_OnAddInstance)]
+		[AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.OnAddInstance)]
 		public void OnAddInstance(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
 		{
 			// Duplicates are ignored, so each job appears once.
@@ -52,7 +52,7 @@ namespace Briritor.Extensions.Core.JobSchedule {
 			dsRow.Values[1].Set(Cntx.GetStrValue(anObject.CurrentActionInfo.Reference, "Stereotype"));
 		}
 
-		[AlfaMethod(Name = AlfaBuilder.PO_OnDetachInstance)]
+		[AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.OnDetachInstance)]
 		public void OnDetachInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
 		{
 			ds.RemoveRow(anInfo.Reference);
