@@ -309,5 +309,62 @@ namespace Briritor.Extensions.Helpers
             ds.Info.CreateColInfo("Last Update Date".Translate(true).Tr(), ds.GetColIndex(sClassName + ".LAST_UPDATE"));
             return ds;
         }
-    }
+    
+        /// <summary>
+        /// The stereotype of the object aRef; className gets its class name ("" stereotype for an
+        /// object without one).
+        /// </summary>
+        public static string GetObjectClassAndStereotype(IAlfaContext aCntx, AlfaReference aRef, out string className)
+        {
+            string stereotype = "";
+            className = AlfaClass.ParseClassName(aCntx.GetClassAndStereotypeName(aRef), ref stereotype);
+            return stereotype;
+        }
+
+        /// <summary>
+        /// A one-column data set ("Name") of the dictionary's keys, each shown by its value (the
+        /// caption), so that the selection gives the key back (GetSelectedNonTranslatedValueFromDataSet).
+        /// </summary>
+        public static AlfaDataSet CreateDataSetFromDictionary(IDictionary<string, string> aValues)
+        {
+            AlfaDataSet ds = new AlfaDataSet();
+            ds.AddColumn("Name", AlfaValueType.String);
+            foreach (KeyValuePair<string, string> item in aValues)
+            {
+                AlfaDataSetRow row = ds.AddEmptyRow();
+                row[0].Set(item.Key);
+                row[0].TranslatedDatum = item.Value;
+            }
+            return ds;
+        }
+
+        /// <summary>
+        /// The value (not its caption) of the first column of the first selected row; "" when the
+        /// data set is missing or nothing is selected.
+        /// </summary>
+        public static string GetSelectedNonTranslatedValueFromDataSet(AlfaDataSet aDataSet)
+        {
+            if (aDataSet == null || aDataSet.SelectedIndexes.Count == 0)
+                return "";
+            return aDataSet.Rows[aDataSet.SelectedIndexes[0]].GetString(0);
+        }
+
+        /// <summary>
+        /// Runs the report's query (Briritor query or native SQL) as the report's restricted
+        /// database user; a timeout in milliseconds above 0 limits the query's run.
+        /// </summary>
+        public static AlfaDataSet GetReportDataSet(IAlfaContext aCntx, AlfaReport aReport, int iTimeout = 0)
+        {
+            GeneralQueryExecutor executor = new GeneralQueryExecutor(aCntx.ModelSource, AlfaDbRestrictedUserType.Report, aReport);
+            return executor.ExecuteQuery(aReport.Query, "", AlfaReference.Empty, AlfaReference.Empty, null, iTimeout > 0 ? TimeSpan.FromMilliseconds(iTimeout) : (TimeSpan?)null);
+        }
+
+        /// <summary>
+        /// GetReportDataSet of the report named aReportName.
+        /// </summary>
+        public static AlfaDataSet GetReportDataSet(IAlfaContext aCntx, string aReportName, int iTimeout = 0)
+        {
+            return GetReportDataSet(aCntx, aCntx.ModelSource.ReportManager.GetReport(aReportName), iTimeout);
+        }
+}
 }

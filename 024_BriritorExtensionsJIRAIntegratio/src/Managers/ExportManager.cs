@@ -184,7 +184,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
             _primaryBriritorReport = execInstructions.PrimaryBriritorReportExportInfo.Report;
 
             // The primary report is run once per export. Its rows drive which issues exist.
-            _primaryReportDataSet = Common.AlfaUtils.GetReportDataSet(_cntx, _primaryBriritorReport);
+            _primaryReportDataSet = AlfaUtils.GetReportDataSet(_cntx, _primaryBriritorReport);
 
             FileHelper.WriteLogs("Create export issues start", LogWriter, AlfaLogEntryType.Information);
 
@@ -551,7 +551,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
             // the remarks above for which rows match.
             foreach (BriritorReportExportInfo briritorReportExportInfo in _execInstructions.SecondaryBriritorReportsExportInfo)
             {
-                AlfaDataSet dataSet = Common.AlfaUtils.GetReportDataSet(_cntx, briritorReportExportInfo.Report);
+                AlfaDataSet dataSet = AlfaUtils.GetReportDataSet(_cntx, briritorReportExportInfo.Report);
 
                 ExportMappingTable mappingTable = briritorReportExportInfo.MappingTable;
 
@@ -1018,7 +1018,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
                         // The id or the key is stored, depending on the identifier type configured
                         // for the Issue data type.
-                        issue.ExternalIdToSave = (dataTypeIdentifierForIssue == DataTypeIdentifierType.id) ? createdIssue.Id : createdIssue.Key;
+                        issue.ExternalIdToSave = (dataTypeIdentifierForIssue == DataTypeIdentifierType.ID) ? createdIssue.Id : createdIssue.Key;
 
                         FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.IssueCreatedSuccessfully), createdIssue.Key, issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.ConnectionName), LogWriter, AlfaLogEntryType.Information);
                     }
@@ -1393,7 +1393,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
                 // the enumeration order of ExportIssues matching the order in which the issues
                 // were sent in the bulk request. Removal is deferred to the second loop so that
                 // these positions stay valid while all errors are read.
-                KeyValuePair<string, ExportIssue> keyValuePair = bulkIssue.ExportIssues.ElementAt(bulkIssueError.ElementNumber.Value);
+                KeyValuePair<string, ExportIssue> keyValuePair = bulkIssue.ExportIssues.ElementAt(bulkIssueError.FailedElementNumber.Value);
 
                 ExportIssue issue = keyValuePair.Value;
 
@@ -1434,7 +1434,7 @@ namespace Briritor.Extensions.JIRAIntegration.Managers
 
                 issue.IssueIdOrKey = bulkCreatedIssue.Id;
 
-                issue.ExternalIdToSave = (dataTypeIdentifierForIssue == DataTypeIdentifierType.id) ? bulkCreatedIssue.Id : bulkCreatedIssue.Key;
+                issue.ExternalIdToSave = (dataTypeIdentifierForIssue == DataTypeIdentifierType.ID) ? bulkCreatedIssue.Id : bulkCreatedIssue.Key;
 
                  FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(Constants.Messages.Info.IssueCreatedSuccessfully), bulkCreatedIssue.Key, issue.AlfaObjectClassCaption, issue.AlfaObjectRefStr, issue.ConnectionName), LogWriter, AlfaLogEntryType.Information);
             }

@@ -837,7 +837,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             var report = _currentEntryExecutionInstructions.PrimaryBriritorReportExportInfo.Report;
             // The report is executed with the limit of 60000 shown here to obtain column types for
             // matching.
-            var reportDataSet = Common.AlfaUtils.GetReportDataSet(Cntx, report, 60000);
+            var reportDataSet = AlfaUtils.GetReportDataSet(Cntx, report, 60000);
             var reportPropDisplayOption = _currentEntryExecutionInstructions.PrimaryBriritorReportExportInfo.ReportDisplayOption;
 
             for (var rowIndex = 0; rowIndex < _currentEntryExecutionInstructions.PrimaryBriritorReportExportInfo.MappingTable.Rows.Count; rowIndex++)
@@ -1296,7 +1296,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             // The report is executed with the limit of 60000 shown here to obtain column types.
             // SQL reports need these types, because their columns are matched by the type of the
             // result set.
-            var reportDataSet = Common.AlfaUtils.GetReportDataSet(Cntx, secondaryReportExportInfo.Report, 60000);
+            var reportDataSet = AlfaUtils.GetReportDataSet(Cntx, secondaryReportExportInfo.Report, 60000);
 
             foreach (var currentData in secondaryReportExportInfo.MappingTable.Rows)
             {

@@ -306,26 +306,26 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
 
         private void CreateProjectComponentsTableStructure(AlfaDataSet ds)
         {
-            ds.AddColumn(title: Helpers.ExtensionsTr.Translate("Component Name", true), AlfaValueType.String, false);
-            ds.AddColumn(title: Helpers.ExtensionsTr.Translate("Version ID", true), AlfaValueType.String, false);
-            ds.AddColumn(title: Helpers.ExtensionsTr.Translate("Version Name", true), AlfaValueType.String, false);
-            ds.AddColumn(title: Helpers.ExtensionsTr.Translate("Project Name", true), AlfaValueType.String, false);
-            ds.AddColumn(title: Helpers.ExtensionsTr.Translate("Project Key", true), AlfaValueType.String, true);
-            ds.AddColumn(title: Helpers.ExtensionsTr.Translate("Project Type", true), AlfaValueType.String, false);
-            ds.AddColumn(title: Helpers.ExtensionsTr.Translate("Project Category", true), AlfaValueType.String, false);
-            ds.AddColumn(title: Helpers.ExtensionsTr.Translate("Mapped Briritor Object", true), AlfaValueType.String, false);
+            ds.AddColumn(Helpers.ExtensionsTr.Translate("Component Name", true), AlfaValueType.String, false);
+            ds.AddColumn(Helpers.ExtensionsTr.Translate("Version ID", true), AlfaValueType.String, false);
+            ds.AddColumn(Helpers.ExtensionsTr.Translate("Version Name", true), AlfaValueType.String, false);
+            ds.AddColumn(Helpers.ExtensionsTr.Translate("Project Name", true), AlfaValueType.String, false);
+            ds.AddColumn(Helpers.ExtensionsTr.Translate("Project Key", true), AlfaValueType.String, true);
+            ds.AddColumn(Helpers.ExtensionsTr.Translate("Project Type", true), AlfaValueType.String, false);
+            ds.AddColumn(Helpers.ExtensionsTr.Translate("Project Category", true), AlfaValueType.String, false);
+            ds.AddColumn(Helpers.ExtensionsTr.Translate("Mapped Briritor Object", true), AlfaValueType.String, false);
 
             ds.Info = new AlfaDataSetInfo();
-            ds.Info.CreateColInfo(title: Helpers.ExtensionsTr.Translate("Component Name", true), 0);
+            ds.Info.CreateColInfo(Helpers.ExtensionsTr.Translate("Component Name", true), 0);
             // Version ID is hidden but stays in the row because
             // SaveJIRAProjectComponentInfoInClass reads it back.
-            ds.Info.CreateColInfo(title: Helpers.ExtensionsTr.Translate("Version ID", true), 1).IsVisible = false;
-            ds.Info.CreateColInfo(title: Helpers.ExtensionsTr.Translate("Version Name", true), 2);
-            ds.Info.CreateColInfo(title: Helpers.ExtensionsTr.Translate("Project Name", true), 3);
-            ds.Info.CreateColInfo(title: Helpers.ExtensionsTr.Translate("Project Key", true), 4);
-            ds.Info.CreateColInfo(title: Helpers.ExtensionsTr.Translate("Project Type", true), 5);
-            ds.Info.CreateColInfo(title: Helpers.ExtensionsTr.Translate("Project Category", true), 6);
-            ds.Info.CreateColInfo(title: Helpers.ExtensionsTr.Translate("Mapped Briritor Object", true), 7);
+            ds.Info.CreateColInfo(Helpers.ExtensionsTr.Translate("Version ID", true), 1).IsVisible = false;
+            ds.Info.CreateColInfo(Helpers.ExtensionsTr.Translate("Version Name", true), 2);
+            ds.Info.CreateColInfo(Helpers.ExtensionsTr.Translate("Project Name", true), 3);
+            ds.Info.CreateColInfo(Helpers.ExtensionsTr.Translate("Project Key", true), 4);
+            ds.Info.CreateColInfo(Helpers.ExtensionsTr.Translate("Project Type", true), 5);
+            ds.Info.CreateColInfo(Helpers.ExtensionsTr.Translate("Project Category", true), 6);
+            ds.Info.CreateColInfo(Helpers.ExtensionsTr.Translate("Mapped Briritor Object", true), 7);
         }
 
         private void LoadProjectComponentsInTable(AlfaDataSet ds)
@@ -367,7 +367,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                         row.Tag = component;
                         // The count grows with each added row, so every row gets a distinct
                         // negative reference, such as -1, -2, -3, used by FindRowByReference.
-                        row.Reference = new AlfaReference(classID: 999, intID: -ds.Count);
+                        row.Reference = new AlfaReference(999, -ds.Count);
 
                         //Component Name
                         row.Values[COMPONENT_NAME_COLUMN_INDEX].Set(component.Name);
@@ -392,7 +392,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                         {
                             // Rows.Count - 1 is the row just added; the cell in the mapped-object
                             // column is set to show an icon.
-                            var cellInfo = ds.CreateCellInfo(rowNumber: ds.Rows.Count - 1, 7, AlfaDataSetColSubType.Icon);
+                            var cellInfo = ds.CreateCellInfo(ds.Rows.Count - 1, 7, AlfaDataSetColSubType.Icon);
                             cellInfo.Data = GetInstanceIcon(intConnUsageReference);
 
                             var imageData = AlfaView.GetBaseRefImage(Cntx.ModelSource, intConnUsageReference, localComponentClassSettings.FormatString, "");

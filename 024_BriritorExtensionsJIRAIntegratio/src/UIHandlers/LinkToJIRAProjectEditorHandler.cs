@@ -129,7 +129,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
         {
             try
             {
-                string selectedConnectionName = view.GetControlDataSet("cmbIntConnection").GetSelectedNonTranslatedValueFromDataSet();
+                string selectedConnectionName = AlfaUtils.GetSelectedNonTranslatedValueFromDataSet(view.GetControlDataSet("cmbIntConnection"));
                 SetSelectedIntegrationConnection(selectedConnectionName);
                 // Switching connection reloads project data from the new connection; failures are
                 // reported on the view's error state instead of being thrown.
@@ -158,7 +158,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 { nameof(Project.Key),"Project Key" },
                 { nameof(Project.Type),"Project Type"}
             };
-            ctrl.DataSet = options.CreateDataSetFromDictionary();
+            ctrl.DataSet = AlfaUtils.CreateDataSetFromDictionary(options);
         }
 
         [AlfaMethod("ViewHandler", "OnButtonClick")]
@@ -177,7 +177,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
             // Wildcard characters only pick the operation and are stripped from the value; the
             // text is lowercased, so "*Core%" gives the value "core".
             string searchText = searchPattern.Replace("*", "").Replace("%", "").ToLowerInvariant();
-            string selectedPropertyColumnName = view.GetControlDataSet("cmbSearchOptions").GetSelectedNonTranslatedValueFromDataSet();
+            string selectedPropertyColumnName = AlfaUtils.GetSelectedNonTranslatedValueFromDataSet(view.GetControlDataSet("cmbSearchOptions"));
 
             // No search property selected leaves the previous search results unchanged.
             if (string.IsNullOrEmpty(selectedPropertyColumnName))
@@ -273,7 +273,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 if (integrationConnectionUsageDict.TryGetValue(key, out ictRef))
                 {
                     ds.CreateCellInfo(ds.Rows.Count - 1, ALFA_OBJECT_COLUMN_INDEX, AlfaDataSetColSubType.Image).Data = GetInstanceIcon(ictRef);
-                    string objName = AlfaView.GetBaseRefImage(Cntx.ModelSource, ictRef, settings.FormatString);
+                    string objName = AlfaView.GetBaseRefImage(Cntx.ModelSource, ictRef, settings.FormatString, "");
                     row.Values[ALFA_OBJECT_COLUMN_INDEX].Set(objName);
                 }
             }
