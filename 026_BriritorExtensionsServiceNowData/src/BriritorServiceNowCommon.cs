@@ -631,8 +631,8 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 oGroup.CreateIcon(@"Info", AlfaIconType.Image, ExtensionsTr.Tr("Conflicting data type definition between ServiceNow and Briritor."));
                 oGroup.CreateIcon(@"ItemChangedByBriritor", AlfaIconType.Image, ExtensionsTr.Tr("Object changed in Briritor."));
                 oGroup.CreateIcon(@"ItemChangedExternal", AlfaIconType.Image, ExtensionsTr.Tr("Object changed in ServiceNow."));
-                oGroup.CreateRectangleWithCaption(ExtensionsTr.Tr("Coalesce"), @"*C", false);
-                oGroup.CreateRectangleWithCaption(ExtensionsTr.Tr("DisplayValue"), @"*D", false);
+                oGroup.CreateRectangleWithCaption(ExtensionsTr.Tr("Coalesce"), @"*C");
+                oGroup.CreateRectangleWithCaption(ExtensionsTr.Tr("DisplayValue"), @"*D");
             }
         }
 
