@@ -588,7 +588,7 @@ namespace Briritor.Extensions.APIPortalInterface
 
 		private void UpdateIntegrationConnectionUsage(AlfaReference usageRef, string externalID)
 		{
-			AlfaInstanceForUpdate usInnst = Cntx.GetInstanceForUpdate(usageRef);
+			AlfaInstance usInnst = Cntx.GetInstanceForUpdate(usageRef);
 			usInnst.PutValue("ExternalID", externalID);
 		}
 
@@ -1169,7 +1169,7 @@ namespace Briritor.Extensions.APIPortalInterface
 	        {
 		        if (!AlfaReference.IsNullOrEmpty(api.AlfaRef))
 		        {
-			        AlfaInstanceForUpdate serInstance = Cntx.GetInstanceForUpdate(api.AlfaRef);
+			        AlfaInstance serInstance = Cntx.GetInstanceForUpdate(api.AlfaRef);
 			        // The owner component is stored per service because GetBusinessDataRef looks
 			        // up business data under it.
 			        this.ComponentReference = Cntx.GetRefValue(serInstance, "Owner");
@@ -1271,7 +1271,7 @@ namespace Briritor.Extensions.APIPortalInterface
 
 			        if (opBody != null)
 			        {
-				        AlfaInstanceForUpdate opInst = Cntx.GetInstanceForUpdate(opBody.REFSTR);
+				        AlfaInstance opInst = Cntx.GetInstanceForUpdate(opBody.REFSTR);
 				        opInst.PutValue("Description", apiOperation.Description);
 				        opInst.PutValue("ResourcePath", apiOperation.Path);
 
@@ -1312,7 +1312,7 @@ namespace Briritor.Extensions.APIPortalInterface
 
 				        if (opBody != null)
 				        {
-					        AlfaInstanceForUpdate opInst = Cntx.GetInstanceForUpdate(opBody.REFSTR);
+					        AlfaInstance opInst = Cntx.GetInstanceForUpdate(opBody.REFSTR);
 					        opInst.PutValue("Description", apiOperation.Description);
 
 					        List<AlfaOperationMethod> existMethods = APIExManager.GetAlfaOpeartionMethods(Cntx, opInst.Reference);
@@ -1378,7 +1378,7 @@ namespace Briritor.Extensions.APIPortalInterface
 
 		        if (method != null)
 		        {
-			        AlfaInstanceForUpdate methodInst = Cntx.GetInstanceForUpdate(method.REFSTR);
+			        AlfaInstance methodInst = Cntx.GetInstanceForUpdate(method.REFSTR);
 			        methodInst.PutValue("Description", apiOperationMethod.Description);
 			        // An empty binding name keeps the stored binding.
 			        if (!string.IsNullOrWhiteSpace(apiOperationMethod.BindingName))
@@ -1400,7 +1400,7 @@ namespace Briritor.Extensions.APIPortalInterface
 
 					        if (existParam != null)
 					        {
-						        AlfaInstanceForUpdate mtdParamInst = Cntx.GetInstanceForUpdate(existParam.REFSTR);
+						        AlfaInstance mtdParamInst = Cntx.GetInstanceForUpdate(existParam.REFSTR);
 						        mtdParamInst.PutValue("Description", apiOperationMethodParameter.Description);
 						        mtdParamInst.PutValue("Mandatory", apiOperationMethodParameter.Mandatory);
 						        mtdParamInst.PutValue("DataType", apiOperationMethodParameter.BriritorDataType);
