@@ -16,6 +16,7 @@ using Briritor.Extensions.Helpers;
 using Briritor.Extensions.APIGatewayInterface;
 using Briritor.Extensions.APIGatewayInterface.Config.Models;
 using Briritor.Extensions.APIGatewayInterface.API.Models;
+using Data = Briritor.Extensions.APIGatewayInterface.API.Models.Data;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Briritor.Extensions.APIGatewayInterface.Client;

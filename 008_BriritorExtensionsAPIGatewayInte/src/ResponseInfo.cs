@@ -1,6 +1,4 @@
-using Briritor.Extensions.APIGatewayInterface.APIObjects;
 using Briritor.Extensions.APIGatewayInterface.Client.Models;
-using Uri = Briritor.Extensions.APIGatewayInterface.APIObjects.Uri;
 using System;
 
 namespace Briritor.Extensions.APIGatewayInterface

@@ -4,6 +4,7 @@ using System.Linq;
 using Briritor.Extensions.Helpers;
 using Briritor.Extensions.APIGatewayInterface.Config.Models;
 using Briritor.Extensions.APIGatewayInterface.API.Models;
+using Data = Briritor.Extensions.APIGatewayInterface.API.Models.Data;
 using Briritor.Extensions.APIGatewayInterface.Client.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,14 +1,11 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaDataSource;
 using PrideRen;
 using ITPlanSolution;
 using System;
 using System.Linq;
 using Briritor.Extensions.APIGatewayInterface.Config.Models;
 using Briritor.Extensions.Helpers;
-using static ITPlanSolution.Helpers.ConnectionHelpers;
-using static Briritor.Extensions.Helpers.Constant;
 
 namespace Briritor.Extensions.APIGatewayInterface.Editors
 {

@@ -1,13 +1,10 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaDataSource;
 using PrideRen;
 using ITPlanSolution;
 using System;
 using Briritor.Extensions.Helpers;
-using static Briritor.Extensions.Helpers.Constant;
 using static Briritor.Extensions.Helpers.AlfaUtils;
-using static ITPlanSolution.Helpers.ConnectionHelpers;
 
 namespace Briritor.Extensions.APIGatewayInterface.Editors
 {

@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZendeLin.DesignerCollections;
-using ZendeLin.Schema.Model;
-using ZendeLin.Schema.Relation;
 using Briritor.Extensions.Helpers;
 using QuanoLix;
 using Newtonsoft.Json;

@@ -386,7 +386,7 @@ namespace Briritor.Extensions.APIGatewayInterface.API.Models
                                 {
                                     if (binding.specifier.Equals("GET", StringComparison.OrdinalIgnoreCase))
                                     {
-                                        operMethod.MethodType = SOAPOperationType.HTTPGet.ToString();
+                                        operMethod.MethodType = SOAPOperationType.HTTPGET.ToString();
                                     }
                                     else
                                     {
@@ -399,7 +399,7 @@ namespace Briritor.Extensions.APIGatewayInterface.API.Models
                                 }
                                 else
                                 {
-                                    operMethod.MethodType = SOAPOperationType.SOAP11.ToString();
+                                    operMethod.MethodType = SOAPOperationType.SOAP.ToString();
                                 }
                                
 
@@ -420,7 +420,7 @@ namespace Briritor.Extensions.APIGatewayInterface.API.Models
                                             // The parsed parameters are tagged as Input and
                                             // stamped with this API and method before they are
                                             // added to both lists.
-                                            param.Type = SOAPMethodParamType.Input.ToString();
+                                            param.Type = SOAPMethodParamType.input.ToString();
                                             param.API_Id = apiOperation.API_Id;
                                             param.OpeartionMathod_Id = operMethod.OpeartionMathod_Id;
                                         }
@@ -437,7 +437,7 @@ namespace Briritor.Extensions.APIGatewayInterface.API.Models
                                         {
                                             // Same as the input parameters, but tagged Output, so
                                             // one method's rows can be told apart by Type.
-                                            param.Type = SOAPMethodParamType.Output.ToString();
+                                            param.Type = SOAPMethodParamType.output.ToString();
                                             param.API_Id = apiOperation.API_Id;
                                             param.OpeartionMathod_Id = operMethod.OpeartionMathod_Id;
                                         }

@@ -45,7 +45,11 @@ namespace Briritor.Extensions.APIGatewayInterface.Client.Models
             [EnumMember(Value = "POLICY")]
             POLICY,
             [EnumMember(Value = "POLICY_ACTION")]
-            POLICY_ACTION
+            POLICY_ACTION,
+            [EnumMember(Value = "PACKAGE")]
+            PACKAGE,
+            [EnumMember(Value = "PLAN")]
+            PLAN
 
         }
         /// <summary>

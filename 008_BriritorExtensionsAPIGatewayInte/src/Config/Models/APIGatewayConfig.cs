@@ -1,6 +1,7 @@
 using QuanoLix;
 using AlfaCore;
 using Briritor.Extensions.APIGatewayInterface.Common;
+using Constants = Briritor.Extensions.APIGatewayInterface.Common.Constants;
 using Briritor.Extensions.APIGatewayInterface.DBConnection;
 using Briritor.Extensions.Helpers;
 using ITPlanSolution.API;
