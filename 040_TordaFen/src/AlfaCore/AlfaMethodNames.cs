@@ -2,7 +2,9 @@ namespace AlfaCore
 {
 	/// <summary>
 	/// Names of the model methods that a custom explorer is given (the name and type that
-	/// AlfaPresentationApp writes as literals for the same explorer method).
+	/// AlfaPresentationApp writes as literals for the same explorer method), and the method types
+	/// that [AlfaMethod] gives beside the handler kind (AlfaClasses), by which the engine calls a
+	/// handler's method.
 	/// </summary>
 	public static class AlfaMethodNames
 	{
@@ -17,5 +19,17 @@ namespace AlfaCore
 		public const string ON_EXECUTE_ACTION = "OnExecuteAction";
 		public const string ON_BEFOREEDIT = "OnBeforeEdit";
 		public const string ON_BEFORENAVIGATE = "OnBeforeNavigate";
+
+
+		public const string OnAddInstance = "OnAddInstance";
+		public const string OnButtonClick = "OnButtonClick";
+		public const string OnDetachInstance = "OnDetachInstance";
+		public const string OnEnterView = "OnEnterView";
+		public const string OnExecuteAction = "OnExecuteAction";
+		public const string OnExitView = "OnExitView";
+		public const string OnGetControlData = "OnGetControlData";
+		public const string OnGetData = "OnGetData";
+		public const string OnGetPresentationData = "OnGetPresentationData";
+		public const string OnMasterPropertyValueChanged = "OnMasterPropertyValueChanged";
 	}
 }
