@@ -1,5 +1,8 @@
 using MiteRex;
 using System;
+using System.Reflection;
+using Microsoft.Extensions.DependencyInjection;
+using PrideRen.Infrastructure;
 
 namespace MiteRex {
     /// <summary>
@@ -9,8 +12,10 @@ namespace MiteRex {
 
         [STAThread]
         static int Main(string[] args) {
-            ExpImpManager mgr = new ExpImpManager();
-            return mgr.ExecuteMain(args);
+            using (IServiceScope scope = PresentationServicesBuilder.CreateStandaloneWindowsAppScope<ExpImpManager>(Assembly.GetExecutingAssembly().GetName().Name)) {
+                ExpImpManager mgr = scope.ServiceProvider.GetRequiredService<ExpImpManager>();
+                return mgr.ExecuteMain(args);
+            }
         }
     }
 }

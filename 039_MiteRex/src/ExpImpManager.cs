@@ -9,6 +9,9 @@ using PrideRen;
 namespace MiteRex {
     class ExpImpManager : AlfaInterface {
 
+        public ExpImpManager(IServiceProvider serviceProvider) : base(serviceProvider) {
+        }
+
         public override bool ParseCommandLineArguments(string[] args) {
 
             if (!base.ParseCommandLineArguments(args))
@@ -71,8 +74,8 @@ namespace MiteRex {
             arguments.MandatoryArguments.Remove("msalias");
 
             arguments.DeleteHelpArgument("logverbose");
-            arguments.DeleteHelpArgument("torlafenLoginName");
-            arguments.DeleteHelpArgument("torlafenLoginPassword");
+            arguments.DeleteHelpArgument("alfaLoginName");
+            arguments.DeleteHelpArgument("alfaLoginPassword");
 
         }
 

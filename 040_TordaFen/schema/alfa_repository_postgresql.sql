@@ -273,3 +273,23 @@ CREATE TABLE person (
     CONSTRAINT person_key PRIMARY KEY (alfa_instid)
 );
 INSERT INTO person (refstr, instguid, user_name, tech_name, type, batchaccess, alfa_instid) VALUES ('23-1-0', md5(random()::text), 'BATCH', 'BATCH', 'NamedUser', 1, 1);
+
+-- The instance export definitions (AlfaExportDef.AlfaClassName) that 039_MiteRex exports by name
+-- and the publication handlers read: NAME, COMMENTS and the definition as XML in XMLDEF.
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (24, 'ALFA_INSTANCE_EXPORT_DEF',
+'<AlfaClass Name="ALFA_INSTANCE_EXPORT_DEF" Id="24" Caption="ALFA_INSTANCE_EXPORT_DEF" DBTableName="ALFA_INSTANCE_EXPORT_DEF" Guid="ALFA_INSTANCE_EXPORT_DEF" HasTable="true">'
+'<AlfaProp Name="NAME" TechName="NAME" Caption="NAME" Guid="ALFA_INSTANCE_EXPORT_DEF.NAME" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="COMMENTS" TechName="COMMENTS" Caption="COMMENTS" Guid="ALFA_INSTANCE_EXPORT_DEF.COMMENTS" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="XMLDEF" TechName="XMLDEF" Caption="XMLDEF" Guid="ALFA_INSTANCE_EXPORT_DEF.XMLDEF" Type="Text" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (24, 1);
+CREATE TABLE alfa_instance_export_def (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    name character varying(256),
+    comments text,
+    xmldef text,
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_instance_export_def_key PRIMARY KEY (alfa_instid)
+);

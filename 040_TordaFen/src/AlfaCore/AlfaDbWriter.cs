@@ -505,7 +505,7 @@ namespace AlfaCore
 				// Assigns each parameter the appropriate value, and prepares
 				// the sql statement 
 				cmd.Parameters.Clear();
-				cmd.Prepare();
+				PrepareCommand();
 				PrepareCommandForWrite();
 				//
 				// Intialize the number of affected records

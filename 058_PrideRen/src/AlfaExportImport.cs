@@ -1,0 +1,212 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Xml;
+using QuanoLix;
+using AlfaCore;
+
+namespace PrideRen
+{
+	/// <summary>
+	/// Instance export and import: an export writes the instances an export definition collects,
+	/// with the properties its class entries name, to an XML file that starts with the export
+	/// header; an import reads such a file back into the model source, as the header's import type
+	/// says. The publication handlers derive from it and write their own XML.
+	/// </summary>
+	public class AlfaExportImport
+	{
+		public const string XMLTAG="AlfaXMLExport";
+		public const string FILETYPE="AlfaInstanceExport";
+
+		protected AlfaModelSource ms;
+		protected PORenderSettings renderSettings=new PORenderSettings();
+		protected string publicationFile="";
+
+		public AlfaExportImport(AlfaModelSource aMS)
+		{
+			ms=aMS;
+		}
+
+		/// <summary>
+		/// Writes the instances of the definition's header to its output file.
+		/// </summary>
+		public virtual void ExportToFile(AlfaExportDef anExportDef)
+		{
+			AlfaExportHeader header=anExportDef.Header;
+			if (string.IsNullOrEmpty(header.OutputFile))
+				throw new AlfaCoreException(Tr.Translate("The output file is not defined."));
+			FileStream fs=null;
+			try
+			{
+				fs=new FileInfo(header.OutputFile).Create();
+				AlfaXmlWriter wr=new AlfaXmlWriter(fs,Encoding.UTF8);
+				wr.Formatting=Formatting.Indented;
+				wr.WriteStartElement(XMLTAG);
+				ExportFileType(wr);
+				header.WriteXml(wr);
+				AlfaRefArray refs=header.InstancesToExport;
+				for (int i=0; i<refs.Count; i++)
+				{
+					// References that no longer resolve to an instance are skipped.
+					AlfaInstance inst=ms.GetInstance(refs[i]);
+					if (inst==null) continue;
+					AlfaExportClassDef classDef=anExportDef.FindClassDef(inst.Class.Name);
+					if (classDef==null || classDef.Class==null)
+					{
+						classDef=new AlfaExportClassDef();
+						classDef.ClassName=inst.Class.Name;
+						classDef.Rescan(ms);
+					}
+					inst.WriteXml(wr,classDef.GetPropertiesToWrite(),true);
+				}
+				wr.WriteEndElement();
+				wr.Flush();
+			}
+			finally
+			{
+				if (fs!=null) fs.Close();
+			}
+		}
+
+		/// <summary>
+		/// Marks the root element with the kind of file it is.
+		/// </summary>
+		protected void ExportFileType(AlfaXmlWriter wr)
+		{
+			wr.WriteAttributeString("FileType",FILETYPE);
+		}
+
+		/// <summary>
+		/// Reads the header of an export file; a file that is no instance export is refused.
+		/// </summary>
+		public static AlfaExportHeader ReadHeaderFromFile(string aFileName)
+		{
+			XmlTextReader reader=CreateReader(aFileName);
+			try
+			{
+				bool bRoot=false;
+				while (reader.Read())
+				{
+					if (reader.NodeType!=XmlNodeType.Element) continue;
+					if (!bRoot)
+					{
+						if (reader.Name!=XMLTAG || reader.GetAttribute("FileType")!=FILETYPE) break;
+						bRoot=true;
+						continue;
+					}
+					if (reader.Name!=AlfaExportHeader.XMLTAG) break;
+					AlfaExportHeader header=new AlfaExportHeader();
+					header.ReadXml(reader);
+					return header;
+				}
+			}
+			finally
+			{
+				reader.Close();
+			}
+			throw new AlfaCoreException(string.Format(Tr.Translate("The file {0} is not an instance export file."),aFileName));
+		}
+
+		/// <summary>
+		/// Takes the instances of an export file into the model source in one transaction. An
+		/// instance is known by its GUID: eSubstitute writes the file's values over those of the
+		/// instance with the same GUID, eMerge fills only its empty values, eNew always creates a
+		/// new instance. An instance the repository does not hold yet is created with the file's
+		/// GUID.
+		/// </summary>
+		public void ImportInstancesFromFile(AlfaExportHeader aHeader, string aFileName)
+		{
+			AlfaInstanceGuidManager guidManager=new AlfaInstanceGuidManager(ms);
+			XmlTextReader reader=CreateReader(aFileName);
+			ms.StartInMemoryTransaction(true);
+			bool bDone=false;
+			try
+			{
+				while (reader.Read())
+				{
+					if (reader.NodeType==XmlNodeType.Element && reader.Name=="AlfaInstance")
+						ImportInstance(reader,aHeader.InstImportType,guidManager);
+				}
+				bDone=true;
+			}
+			finally
+			{
+				reader.Close();
+				ms.EndInMemoryTransaction(bDone,false);
+			}
+		}
+
+		private void ImportInstance(XmlReader reader, AlfaInstImportType anImportType, AlfaInstanceGuidManager aGuidManager)
+		{
+			string className=reader.GetAttribute("ClassName");
+			string guid=reader.GetAttribute("Guid") ?? "";
+			AlfaClass aClass=ms.FindClassByName(className);
+			if (aClass==null) throw new AlfaCoreException(string.Format(Tr.Translate("Cannot find the class {0}"),className));
+
+			AlfaInstance inst=null;
+			bool bExisting=false;
+			if (anImportType!=AlfaInstImportType.eNew && guid!="")
+			{
+				AlfaReference existingRef=aGuidManager.GetReferenceByGuid(aClass,guid);
+				if (!existingRef.IsEmpty)
+				{
+					AlfaInstRef iRef=new AlfaInstRef(existingRef);
+					ms.GetInstanceForUpdate(iRef);
+					inst=iRef.Instance;
+					bExisting=inst!=null;
+				}
+			}
+			if (inst==null)
+			{
+				inst=ms.CreateInstance(aClass);
+				if (anImportType!=AlfaInstImportType.eNew && guid!="")
+					inst.Guid=guid;
+			}
+			bool bFillEmptyOnly=bExisting && anImportType==AlfaInstImportType.eMerge;
+
+			if (reader.IsEmptyElement) return;
+			while (reader.Read())
+			{
+				if (reader.NodeType==XmlNodeType.EndElement && reader.Name=="AlfaInstance") return;
+				if (reader.NodeType!=XmlNodeType.Element || reader.Name!="AlfaPropertyValue") continue;
+				string propName=reader.GetAttribute("Name");
+				string typeName=reader.GetAttribute("Type");
+				if (string.IsNullOrEmpty(typeName))
+					throw new AlfaCoreException(Tr.Translate("Unknown AlfaValue type."));
+				AlfaValue val=AlfaValue.MakeValue((AlfaValueType)Enum.Parse(typeof(AlfaValueType),typeName));
+				val.ReadXmlDatum(reader);
+				reader.MoveToElement();
+				// Values of properties the class does not hold are read and dropped.
+				AlfaValue oVal=inst.GetValue(propName);
+				if (oVal==null) continue;
+				if (bFillEmptyOnly && oVal.Defined()) continue;
+				oVal.Set(val);
+				oVal.SetChanged();
+			}
+		}
+
+		private static XmlTextReader CreateReader(string aFileName)
+		{
+			XmlTextReader reader=new XmlTextReader(aFileName);
+			reader.DtdProcessing=DtdProcessing.Prohibit;
+			reader.XmlResolver=null;
+			return reader;
+		}
+
+		/// <summary>
+		/// A new folder of its own under the temporary folder, for the files of one export.
+		/// </summary>
+		public static string CreateTmpExportDir()
+		{
+			string dir=Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath,AlfaGuid.New());
+			Directory.CreateDirectory(dir);
+			return dir;
+		}
+
+		public static void DeleteTmpExportDir(string aDir)
+		{
+			if (!string.IsNullOrEmpty(aDir) && Directory.Exists(aDir))
+				Directory.Delete(aDir,true);
+		}
+	}
+}
