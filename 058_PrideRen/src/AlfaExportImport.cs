@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Text;
 using System.Xml;
+using System.Xml.Xsl;
 using QuanoLix;
 using AlfaCore;
 
@@ -183,6 +185,91 @@ namespace PrideRen
 				oVal.Set(val);
 				oVal.SetChanged();
 			}
+		}
+
+		/// <summary>
+		/// Writes the given properties of an instance (paths such as Owner.Name too), one
+		/// Property element each with the property's caption and its value as text.
+		/// </summary>
+		protected void PublishInstance(AlfaXmlWriter wr, AlfaInstance anInst, AlfaStrArray aProps)
+		{
+			AlfaRefArray refs=new AlfaRefArray();
+			refs.Add(anInst.Reference);
+			AlfaDataSet ds=ms.GetDataSet(refs,aProps.ToCommaString());
+			if (ds.Count==0) return;
+			for (int i=0; i<aProps.Count; i++)
+			{
+				wr.WriteStartElement("Property");
+				wr.WriteAttributeString("Name",aProps[i]);
+				wr.WriteString(ds.GetString(0,aProps[i]));
+				wr.WriteEndElement();
+			}
+		}
+
+		/// <summary>
+		/// Writes a data set under a caption, as the data set writes itself.
+		/// </summary>
+		protected void PublishDataSet(AlfaXmlWriter wr, AlfaDataSet aDataSet, string aCaption)
+		{
+			wr.WriteStartElement("Table");
+			wr.WriteAttributeString("Caption",aCaption);
+			aDataSet.WriteXml(wr);
+			wr.WriteEndElement();
+		}
+
+		/// <summary>
+		/// A temporary instance of a context class, for the views a publication renders.
+		/// </summary>
+		protected AlfaInstance CreateContextInstance(string aClassName)
+		{
+			AlfaClass aClass=ms.FindClassByName(aClassName);
+			if (aClass==null) throw new AlfaCoreException(string.Format(Tr.Translate("Cannot find the class {0}"),aClassName));
+			return ms.CreateTmpInstance(aClass);
+		}
+
+		/// <summary>
+		/// Turns the written publication file into a Word XML document with the definition's XSL
+		/// file from the document explorer (SYSTEM\XSL); the document stands beside the
+		/// publication file. Without an XSL file nothing is converted.
+		/// </summary>
+		protected void ConvertXml2WordXml(AlfaExportDef anExportDef)
+		{
+			if (anExportDef.XslFile=="") return;
+			string dir=Path.GetDirectoryName(publicationFile);
+			string xslFile=Path.Combine(dir,anExportDef.XslFile);
+			ms.DocManager.DownloadDocument(AlfaDocMan.RootFolder+@"\SYSTEM\XSL\"+anExportDef.XslFile,xslFile);
+			XslCompiledTransform xslt=new XslCompiledTransform();
+			xslt.Load(xslFile);
+			xslt.Transform(publicationFile,Path.Combine(dir,Path.GetFileNameWithoutExtension(publicationFile)+".doc.xml"));
+			File.Delete(xslFile);
+		}
+
+		/// <summary>
+		/// Packs the files of the publication's folder into a zip of that name in the same folder;
+		/// returns the zip's full name.
+		/// </summary>
+		public string CreatePublicationZip(AlfaExportDef anExportDef, string aZipFileName)
+		{
+			string dir=Path.GetDirectoryName(anExportDef.Header.OutputFile);
+			string zipFile=Path.Combine(dir,aZipFileName);
+			using (ZipArchive zip=ZipFile.Open(zipFile,ZipArchiveMode.Create))
+			{
+				foreach (string file in Directory.GetFiles(dir))
+				{
+					if (file==zipFile) continue;
+					zip.CreateEntryFromFile(file,Path.GetFileName(file));
+				}
+			}
+			return zipFile;
+		}
+
+		/// <summary>
+		/// The document folder that holds the user's publications.
+		/// </summary>
+		public AlfaReference GetUserPublicationFolder()
+		{
+			using (AlfaPublicationGenerator generator=new AlfaPublicationGenerator(ms))
+				return generator.GetUserPublicationFolder();
 		}
 
 		private static XmlTextReader CreateReader(string aFileName)
