@@ -549,7 +549,7 @@ namespace BradaNex
             // The database's stored assemblies are copied to isolated storage and the two named
             // assemblies are loaded before the filtered meta model is built. CleanIsolatedStorage
             // in the finally block removes the copies whether or not creation succeeds.
-            ms.CreateExpandManager(DeveloperMode.Library);
+            ms.CreateExpandManager(DeveloperMode.Developer);
             string mmUpdateName = arguments.ResultArguments["MmUpdateName"];
             string mmUpdateDescription = arguments.ResultArguments["MmUpdateDescription"];
             string mmUpdateOutputFile = arguments.ResultArguments["MmUpdateOutputFile"];
@@ -615,7 +615,7 @@ namespace BradaNex
         {
             try
             {
-                ms.CreateExpandManager(DeveloperMode.Forced);
+                ms.CreateExpandManager(DeveloperMode.Developer);
                 string mmUpdateName = arguments.ResultArguments["MmUpdateName"];
                 string mmUpdateDescription = arguments.ResultArguments["MmUpdateDescription"];
                 string mmUpdateOutputFile = arguments.ResultArguments["MmUpdateOutputFile"];
@@ -724,7 +724,7 @@ namespace BradaNex
                 // so it may keep running after this method returns.
                 Task task = System.Threading.Tasks.Task.Factory.StartNew(() =>
                 {
-                    ev = ms.EventManager.RegisterEvent("MonitoringEventSingle");
+                    ev = ms.EventManager.RegisterEvent("MonitoringEventSingle", AlfaReference.Empty);
                 }, token);
 
                 //wait the timeout for the task to complete
@@ -782,7 +782,7 @@ namespace BradaNex
             LogHelper.WriteInfo(LogSubjects.Application, Tr.Translate("Trigger cyclic monitoring event."));
             // Unlike the single event, registration here is waited on synchronously with no
             // timeout. The message depends only on the template's ExecuteImmediately flag.
-            ms.EventManager.RegisterEvent("MonitoringEventCyclic");
+            ms.EventManager.RegisterEvent("MonitoringEventCyclic", AlfaReference.Empty);
             if (eventTemplate.ExecuteImmediately)
             {
                 LogHelper.WriteInfo(LogSubjects.Application, Tr.Translate("Cyclic monitoring event was successfully executed."));

@@ -5,6 +5,13 @@ namespace AlfaCore
 {
 	public partial class AlfaClassArray
 	{
+		/// <summary>Calls the action for each class, in order.</summary>
+		public void ForEach(System.Action<AlfaClass> action)
+		{
+			for (int i = 0; i < Count; i++)
+				action(this[i]);
+		}
+
 		/// <summary>
 		/// Writes the classes into a database archive stream: the count, then each class's XML
 		/// definition (its WriteXml), in list order. Inferred from the archive manager, which writes

@@ -111,18 +111,27 @@ namespace AlfaCore
         /// </summary>
         private static GPProject ReadFromDb(AlfaModelSource ms, string aImgDir)
         {
+            GPProject prj = new GPProject();
+            return prj.GetFromDb(ms, aImgDir) ? prj : null;
+        }
+
+        /// <summary>
+        /// Reads the current project from the database into this one, its pictures going into
+        /// aImgDir; false when no project is stored.
+        /// </summary>
+        public bool GetFromDb(AlfaModelSource ms, string aImgDir)
+        {
             string sXml = GetProjectXml(GetProjectInstance(ms));
             if (sXml == null)
-                return null;
-            GPProject prj = new GPProject();
+                return false;
             Directory.CreateDirectory(aImgDir);
             GetImagesFromResource(aImgDir);
-            prj.WriteImagesToDisk = true;
-            prj.ProjectImgDir = aImgDir;
+            WriteImagesToDisk = true;
+            ProjectImgDir = aImgDir;
             using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(sXml)))
-                prj.ReadXml(stream);
-            prj.IsLoaded = true;
-            return prj;
+                ReadXml(stream);
+            IsLoaded = true;
+            return true;
         }
 
         /// <summary>

@@ -1006,9 +1006,16 @@ namespace AlfaCore
             return ExecuteNativeSqlDirect(aNativeSql, true);
         }
 
-        public int ExecuteNativeSqlDirect(string aNativeSql, bool bOpenTransaction)
+        /// <summary>
+        /// With asLogString the statement is written to the database log before it runs.
+        /// </summary>
+        public int ExecuteNativeSqlDirect(string aNativeSql, bool bOpenTransaction = true, bool asLogString = false)
         {
             int result = 0;
+            if (asLogString)
+            {
+                LogHelper.WriteInfo(LogSubjects.Database, aNativeSql);
+            }
             // If a database transaction is already open, it is reused and no new one is started,
             // so the outer owner decides whether to commit.
             if (DB.Transaction != null)
