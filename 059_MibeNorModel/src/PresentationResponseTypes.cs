@@ -9,11 +9,6 @@ namespace MibeNor.Model
         Nothing = 2,
         GuiUpdate = 3,
         Logout = 5,
-        Error = 6,
-        UpdateData = 7,
-        SimplePage = 8,
-        ShellPage = 9,
-        /// Names that the callers use for GuiUpdate and SimplePage.
-        ALFA_AJAX_RESPONSE = GuiUpdate, Content = SimplePage,
+        Error = 6
     }
 }

@@ -172,7 +172,7 @@ namespace TalleRia.PresentationResponseConverters
             {
                 case PresentationResponseTypes.Login:
                     return new JsonResult(await CreateLoginContentResponseAsync(aResponse));
-                case PresentationResponseTypes.Content:
+                case PresentationResponseTypes.GuiUpdate:
                     return new JsonResult(await CreateContentResponseAsync(aResponse));
                 case PresentationResponseTypes.Logout:
                     // First throws if the response has no LogoutResultModel part, so a Logout
@@ -199,7 +199,7 @@ namespace TalleRia.PresentationResponseConverters
 
             switch (aResponse.ResponseType)
             {
-                case PresentationResponseTypes.Content:
+                case PresentationResponseTypes.GuiUpdate:
                     var responseModel = await CreateContentResponseAsync(aResponse);
                     // The callback runs after every part has been converted but before the model
                     // is wrapped. It can still add to or change the model, and what it leaves

@@ -251,23 +251,23 @@ namespace PrideRen.NextGen
 		/// </summary>
 		public async Task<BaseResponseModel> LogoutUserAsync(IUserSessionState userSession, string sBrowserSessionID)
 		{
-			BaseResponseModel resp = new BaseResponseModel(string.Empty, _presentationSessionServiceOptions.Value.sessionTimeout.Value, PresentationResponseTypes.SimplePage);
+			BaseResponseModel resp = new BaseResponseModel(string.Empty, _presentationSessionServiceOptions.Value.sessionTimeout.Value, PresentationResponseTypes.Logout);
 
 			switch (_presentationSessionServiceOptions.Value.authenticationModes)
 			{
 				//SAML SSO logout
 				case AuthenticationModes.SamlSSO:
-					resp = new BaseResponseModel(userSession.SessionID, _presentationSessionServiceOptions.Value.sessionTimeout.Value, PresentationResponseTypes.UpdateData);
+					resp = new BaseResponseModel(userSession.SessionID, _presentationSessionServiceOptions.Value.sessionTimeout.Value, PresentationResponseTypes.GuiUpdate);
 					resp.Parts.Add(NavigateUrlModelFactory.Create(null, NavigationTargetOptions.SameWindow, "/SAML/InitSLO", NavigateUrlModel.NavigationUrlNature.Href));
 					break;
 				// WinForms SSO logout
 				case AuthenticationModes.WinFormsSSO:
-					resp = new BaseResponseModel(userSession.SessionID, _presentationSessionServiceOptions.Value.sessionTimeout.Value, PresentationResponseTypes.UpdateData);
+					resp = new BaseResponseModel(userSession.SessionID, _presentationSessionServiceOptions.Value.sessionTimeout.Value, PresentationResponseTypes.GuiUpdate);
 					resp.Parts.Add(NavigateUrlModelFactory.Create(null, NavigationTargetOptions.SameWindow, "/SAML/InitWinSLO", NavigateUrlModel.NavigationUrlNature.Href));
 					break;
 				// OAuth SSO Logout
 				case AuthenticationModes.OAuthSSO:
-					resp = new BaseResponseModel(userSession.SessionID, _presentationSessionServiceOptions.Value.sessionTimeout.Value, PresentationResponseTypes.UpdateData);
+					resp = new BaseResponseModel(userSession.SessionID, _presentationSessionServiceOptions.Value.sessionTimeout.Value, PresentationResponseTypes.GuiUpdate);
 					resp.Parts.Add(NavigateUrlModelFactory.Create(null, NavigationTargetOptions.SameWindow, "/SAML/InitOAuthSLO", NavigateUrlModel.NavigationUrlNature.Href));
 					break;
 				//Native logout
@@ -300,7 +300,7 @@ namespace PrideRen.NextGen
 			}
 
 			var sharedModel = await _sharedModelSourceAccessor.GetSharedModelSourceAsync(false);
-			var response = new BaseResponseModel(string.Empty, _presentationSessionServiceOptions.Value.sessionTimeout.Value, PresentationResponseTypes.SimplePage);
+			var response = new BaseResponseModel(string.Empty, _presentationSessionServiceOptions.Value.sessionTimeout.Value, PresentationResponseTypes.Logout);
 			response.Parts.Add(LogoutResultModelFactory.Create(sharedModel.ModelSource));
 
 			return response;
@@ -921,7 +921,7 @@ namespace PrideRen.NextGen
 
 		private async Task<BaseResponseModel> CreateLoginResponseAsync(IUnauthorizedSessionState aPreliminarySession, string errorMessage = null, bool Info = false)
 		{
-			var response = new BaseResponseModel(aPreliminarySession.SessionID, _presentationSessionServiceOptions.Value.sessionTimeout.Value, PresentationResponseTypes.ShellPage);
+			var response = new BaseResponseModel(aPreliminarySession.SessionID, _presentationSessionServiceOptions.Value.sessionTimeout.Value, PresentationResponseTypes.Login);
 			var sharedModelSource = await _sharedModelSourceAccessor.GetSharedModelSourceAsync(false);
 			sharedModelSource.ModelSource.SetDefaultCulture();
 			response.ServerLocale = _localeConfigurationModelFactory.Create();
@@ -953,7 +953,7 @@ namespace PrideRen.NextGen
 
 		private BaseResponseModel CreateSSOLoginResponseAsync(AuthenticationModes anAuthMode, string returnUrl, string sessionID)
 		{
-			var response = new BaseResponseModel(sessionID, _presentationSessionServiceOptions.Value.sessionTimeout.Value, PresentationResponseTypes.UpdateData);
+			var response = new BaseResponseModel(sessionID, _presentationSessionServiceOptions.Value.sessionTimeout.Value, PresentationResponseTypes.GuiUpdate);
 			string sourceUrl;
 			HostString hostString;
 			PathString pathString;

@@ -183,7 +183,7 @@ namespace QualeRex.Integrated
                             // enforcement is enabled; it resets the session state before acquiring
                             // it rather than queueing behind the running request.
                             var isForcedNavigation = PresentationEventType.Navigate == eventType && _briritorRuntimeOptions.Value.EnableNavigationEnforcement;
-                            var responseModelFactory = () => new BaseResponseModel(anEvent.SessionId ?? string.Empty, _presentationServiceOptions!.Value.sessionTimeout!.Value, PresentationResponseTypes.ALFA_AJAX_RESPONSE);
+                            var responseModelFactory = () => new BaseResponseModel(anEvent.SessionId ?? string.Empty, _presentationServiceOptions!.Value.sessionTimeout!.Value, PresentationResponseTypes.GuiUpdate);
                             var isAsyncWebPollingEvent = eventType == PresentationEventType.WebPolling;
                             try
                             {
@@ -602,7 +602,7 @@ namespace QualeRex.Integrated
             BaseResponseModel result = new BaseResponseModel(
                     anEvent.SessionId ?? string.Empty,
                     _presentationServiceOptions.Value.sessionTimeout.Value,
-                    PresentationResponseTypes.ALFA_AJAX_RESPONSE);
+                    PresentationResponseTypes.GuiUpdate);
             result.Parts.Add(CancelRequestResponseModel.Default);
             return result;
         }
@@ -630,7 +630,7 @@ namespace QualeRex.Integrated
             BaseResponseModel responseModel = new BaseResponseModel(
                anEvent.SessionId ?? string.Empty,
                _presentationServiceOptions.Value.sessionTimeout.Value,
-               PresentationResponseTypes.ALFA_AJAX_RESPONSE);
+               PresentationResponseTypes.GuiUpdate);
             responseModel.Parts.Add(WallpaperResponseModelFactory.Create());
             // Task.FromResult only satisfies the async signature; the response is already complete
             // at this point.
@@ -669,7 +669,7 @@ namespace QualeRex.Integrated
             var bm = new BaseResponseModel(
                     anEvent.SubSession,
                     _presentationServiceOptions.Value.sessionTimeout.Value,
-                    PresentationResponseTypes.ALFA_AJAX_RESPONSE)
+                    PresentationResponseTypes.GuiUpdate)
             {
                 ServerViewSkinVersion = aSkinViewVersion ?? string.Empty
             };
@@ -875,7 +875,7 @@ namespace QualeRex.Integrated
             var isAsyncPollingEvent = anEvent.Type == PresentationEventType.WebPolling;
             var responseModelFactory = () => new BaseResponseModel(anEvent.SubSession,
                     _presentationServiceOptions!.Value.sessionTimeout!.Value,
-                    PresentationResponseTypes.ALFA_AJAX_RESPONSE);
+                    PresentationResponseTypes.GuiUpdate);
             try
             {
                 // A login response is replaced by the default navigation event, while the
@@ -958,7 +958,7 @@ namespace QualeRex.Integrated
             var bm = new BaseResponseModel(
                 anEvent.SubSession,
                 _presentationServiceOptions!.Value.sessionTimeout!.Value,
-                PresentationResponseTypes.ALFA_AJAX_RESPONSE);
+                PresentationResponseTypes.GuiUpdate);
 
             bm.Parts.Add(factory.Create(_new.ToEnumerable(), PresentationEventType.EXCEPTION_HANDLED_LOG, null, true));
 
