@@ -19,8 +19,6 @@ namespace AlfaCore
 		public const string ON_EXECUTE_ACTION = "OnExecuteAction";
 		public const string ON_BEFOREEDIT = "OnBeforeEdit";
 		public const string ON_BEFORENAVIGATE = "OnBeforeNavigate";
-
-
 		public const string OnAddInstance = "OnAddInstance";
 		public const string OnButtonClick = "OnButtonClick";
 		public const string OnDetachInstance = "OnDetachInstance";
