@@ -4,6 +4,7 @@ using QuanoLix;
 using AlfaCore;
 using ZendeLin;
 using PrideRen;
+using static PrideRen.WordsCloudGraphics;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

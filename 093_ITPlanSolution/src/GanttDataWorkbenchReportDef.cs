@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
+using static System.ComponentModel.TypeConverter;
 using System.Reflection;
 using System.Drawing;
 using System.Globalization;
@@ -18,7 +19,6 @@ using System.Reflection.Metadata;
 using System.Security.Claims;
 using System.Data.Common;
 using System.Reflection.Emit;
-using SolTr = ITPlanSolution.ITPlanEngTranslations.Instance;
 
 namespace ITPlanSolution
 {
