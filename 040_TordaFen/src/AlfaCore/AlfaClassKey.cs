@@ -103,21 +103,6 @@ namespace AlfaCore
 			return true;
 		}
 
-		/// <summary>True when both keys list the same properties in the same order (case ignored).</summary>
-		public static bool KeysPropertiesAreEqual(AlfaClassKey aKey1, AlfaClassKey aKey2)
-		{
-			AlfaStrArray content1 = aKey1.Content;
-			AlfaStrArray content2 = aKey2.Content;
-			if (content1.Count != content2.Count)
-				return false;
-			for (int i = 0; i < content1.Count; i++)
-			{
-				if (!string.Equals(content1[i].Trim(), content2[i].Trim(), StringComparison.OrdinalIgnoreCase))
-					return false;
-			}
-			return true;
-		}
-
 		public string Name
 		{
 			get { return name; }

@@ -183,20 +183,6 @@ namespace AlfaCore
         }
 
         /// <summary>
-        /// A connector for the source: the LDAP connector for an LDAP source, the database
-        /// connector for the others.
-        /// </summary>
-        public AlfaExternalSourceConnector CreateConnectorObject(AlfaExternalSource aSource, AlfaModelSource aModelSource)
-        {
-            AlfaExternalSourceConnector connector = aSource.Type == AlfaExternalSource.Types.LDAP
-                ? new AlfaExtLDAPConnector()
-                : (AlfaExternalSourceConnector)new AlfaExtDBConnector();
-            connector.ModelSource = aModelSource;
-            connector.Source = aSource;
-            return connector;
-        }
-
-        /// <summary>
         /// The connection of the source that was opened last, or null when none is known.
         /// </summary>
         public static AlfaExternalSourceConnection GetLastSucceedConnection(string aSourceID)
