@@ -88,6 +88,14 @@ namespace QuanoLix
 		}
 
 		public override AlfaDSize GetDefaultSize() { return new AlfaDSize(40, 20); }
+		/// <summary>Sizes the box to aContent in its text attributes, with a unit of margin on each side and below.</summary>
+		public void SetBoxSize(string aContent)
+		{
+			AlfaDSize textSize = BoxShape.GetTextSize(BoxShape.TextAttr, aContent);
+			textSize.Width += 2;
+			textSize.Height++;
+			BoxShape.SetBoxSize(textSize);
+		}
 
 		public override void SetPosition(AlfaDRect rect, bool bMoveAttachment)
 		{

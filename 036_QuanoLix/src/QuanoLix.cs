@@ -735,6 +735,7 @@ namespace QuanoLix
 		Center,
 		None = 3,
 		Auto = 4,
+		Justify = 5,
 		center = Center,
 		/// Names that the callers use for the existing alignments.
 		Middle = Center, CENTER = Center, HCenter = Center, AlignCenter = Center, HLeft = Left, AlignLeft = Left,

@@ -28,6 +28,16 @@ namespace PrideRen
             EndCap = new AlfaLinkArrow((AlfaLinkArrowStyle)(int)aLine.EndLineArrowStyle, AlfaLinkArrowSize.Middle);
         }
 
+        /// <summary>Takes the look of a diagram link: its pen (width, colour, dash style) and its arrows.</summary>
+        public AlfaPOLegendArcItemDescr(AlfaDiagramLink aLink)
+        {
+            Width = aLink.PenAttr.Width;
+            Color = aLink.PenAttr.Color;
+            DashStyle = aLink.PenAttr.Style;
+            StartCap = aLink.StartArrow;
+            EndCap = aLink.EndArrow;
+        }
+
         public float Width { get; set; } = 1;
 
         public Color Color { get; set; } = Color.Black;

@@ -36,5 +36,16 @@ namespace PrideRen
             item.RectangleSize = aSize;
             return item;
         }
+
+        /// <summary>
+        /// A sample of the diagram link (width, colour, dash style, arrows), followed by the text,
+        /// as CreateArcImage draws a connector line.
+        /// </summary>
+        public AlfaPOLegendItem CreateArcImage(AlfaDiagramLink aLink, string aText, Color aForeColor, Color aBackColor, Color aBorderColor)
+        {
+            AlfaPOLegendItem item = CreateArcImage(new AlfaSvgConnectorLineDef(), aText, aForeColor, aBackColor, aBorderColor);
+            item.ArcItemDescr = new AlfaPOLegendArcItemDescr(aLink);
+            return item;
+        }
     }
 }
