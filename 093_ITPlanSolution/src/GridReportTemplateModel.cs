@@ -8,6 +8,8 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
 using ZendeLin;
+using System.IO;
+using static PrideRen.AlfaPresentationDiagram;
 using PrideRen;
 using Color = System.Drawing.Color;
 using Point = System.Drawing.Point;
