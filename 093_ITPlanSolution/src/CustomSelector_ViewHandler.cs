@@ -76,7 +76,7 @@ namespace ITPlanSolution
 				// The configuration button is added only when the view is bound to the base report
 				// handler class.
 				if (aView.ViewDef.AssemblyClass.Equals("ITPlanSolution.SqlReport_ViewHandler"))
-					CreateConfigButton(aView);
+					CreateConfigButton((AlfaView)aView);
 
 				// Get the visible columns
 				string visibleColumnString = aView.GetCntxStrValue(":VISIBLE_COLUMNS");

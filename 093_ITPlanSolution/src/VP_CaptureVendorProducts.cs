@@ -336,7 +336,7 @@ namespace ITPlanSolution
             try
             {
                 // Add relation for all selected instances
-                AlfaRefArray selection = anObject.DataSet.Selection;
+                AlfaRefArray selection = ((AlfaPresentationDataSet)anObject).DataSet.Selection;
                 // Every selected row receives the same category, anInfo.Reference. With an empty
                 // selection nothing changes.
                 for (int i = 0; i < selection.Count; i++)
