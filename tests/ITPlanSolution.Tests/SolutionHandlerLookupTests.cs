@@ -87,6 +87,31 @@ namespace ITPlanSolution.Tests
         }
 
         /// <summary>
+        /// The OpenAPI import button's handler, found by its method type through the code handler
+        /// that collects a handler type's methods: an uploaded file that is no JSON description is
+        /// refused, and the refusal stands in the presentation object's error state.
+        /// </summary>
+        [Fact]
+        public void TheOpenApiImportRefusesAnUploadThatIsNoJsonFile()
+        {
+            AlfaModelSource ms = CreateModelSource();
+            AlfaCodeHandler_AutoMethods handler = new AlfaCodeHandler_AutoMethods("ButtonCodeHandler", "OnCreateInstance")
+            {
+                AssemblyName = "ITPlan",
+                AssemblyClass = "ITPlanSolution.OpenAPICodeHandler"
+            };
+            handler.InitCodeExecutor(ms.AssemblyManager);
+            AlfaPresentationDataSet catalogue = new AlfaPresentationDataSet();
+            AlfaActionInfo info = new AlfaActionInfo();
+            info.ResultFiles.Add("services.yaml");
+
+            handler.Execute(ms.Context, "OnCreateInstance", new object[] { catalogue, info });
+
+            Assert.Contains("JSON", catalogue.ErrorState.Message);
+            Assert.Equal(AppError.Error, catalogue.ErrorState.Error);
+        }
+
+        /// <summary>
         /// An event handler run as the event bus runs a task's OnExecute stage (EventCodeExecutor:
         /// assembly, class and method by name): the SQL executor refuses parameters without the
         /// query it runs, and a task without parameters is processed with nothing to run.
