@@ -9,6 +9,14 @@ namespace PrideRen
 {
     public partial class AlfaPOLegendGroup
     {
+        /// <summary>A rectangle with the caption, followed by the text, with or without its border.</summary>
+        public AlfaPOLegendItem CreateRectangleWithCaption(string aCaption, string aText, bool bDrawBorder)
+        {
+            AlfaPOLegendItem item = CreateRectangleWithCaption(aCaption, aText);
+            item.DrawBorder = bDrawBorder;
+            return item;
+        }
+
         /// <summary>A rectangle in aBackColor with the caption, followed by the text; the border as the group's.</summary>
         public AlfaPOLegendItem CreateRectangleWithCaption(string aCaption, string aText, Color aBackColor)
         {

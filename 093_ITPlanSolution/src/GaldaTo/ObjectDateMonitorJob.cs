@@ -127,7 +127,7 @@ namespace GaldaTo
 			AlfaDataSet ds = stmdi.DataSet;
 			// dsRow gathers the rows of one monitored object at a time and is cleared after each
 			// object.
-			AlfaDataSet dsRow = ds.CreateEmptyCopy();
+			AlfaDataSet dsRow = ds.CreateEmptyCopy(false);
 
 			string objectImages = sm.ObjectImageProps.ToCommaString();
 			string contextImages = sm.ContextImageProps.ToCommaString();
