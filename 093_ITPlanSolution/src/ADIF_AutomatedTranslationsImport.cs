@@ -6,7 +6,10 @@ using System.Linq;
 using System.IO;
 using QuanoLix;
 using AlfaCore;
+using AlfaCore.Cntx;
+using AlfaCore.ElementSupport;
 using AlfaCore.DatabaseTableUsageModel;
+using AlfaCore.ViewSupport;
 using AlfaCore.Events;
 using PrideRen;
 

@@ -1,4 +1,5 @@
 using QuanoLix;
+using QuanoLix.AlfaPortability;
 using AlfaCore;
 using AlfaCore.Rest.v1;
 using System;

@@ -8,6 +8,8 @@ using ZendeLin;
 using PrideRen;
 using MibeNor;
 using ObdaLix;
+using ObdaLix.Web;
+using ObdaLix.Win;
 
 namespace ITPlanSolution
 {

@@ -3,6 +3,7 @@ using System;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.Events;
+using AlfaCore.Interfaces;
 
 namespace ITPlanSolution
 {

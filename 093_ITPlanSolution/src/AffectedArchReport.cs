@@ -1,4 +1,6 @@
+using PresentationInterface;
 using ITPlanSolution;
+using Presentation;
 using System;
 using System.Collections;
 using System.Collections.Generic;

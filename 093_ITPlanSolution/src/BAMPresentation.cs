@@ -4,6 +4,7 @@ using System.Drawing;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
+using AlfaCore.Serialization;
 using PrideRen;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

@@ -8,10 +8,16 @@ using System.Collections.Concurrent;
 using AlfaCore;
 using QuanoLix;
 using MibeNor;
+using AlfaPresentationWeb;
+using AlfaPresentationPrint;
+using AlfaDocumentGeneratorEngine;
+using Microsoft.AspNetCore.Components;
 using System.Security.Principal;
 using System.Net.Mail;
 using Newtonsoft.Json.Linq;
 using Microsoft.AspNetCore.Http;
+using PrideRen.WorkflowApi;
+using Microsoft.AspNetCore.Components.Routing;
 
 namespace ITPlanSolution
 {

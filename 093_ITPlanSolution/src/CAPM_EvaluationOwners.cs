@@ -1,4 +1,6 @@
 using System;
+using Alfa.Client;
+using Alfa.Server;
 using System.Drawing;
 
 namespace ITPlanSolution

@@ -1,5 +1,6 @@
 using System;
 using AlfaCore;
+using AlfaCore.AlfaSchema;
 using QuanoLix;
 using System.Collections.Generic;
 using System.Linq;

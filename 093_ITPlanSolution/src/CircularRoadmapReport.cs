@@ -1,5 +1,7 @@
 using QuanoLix;
 using AlfaCore;
+using AlfaCore.Translate;
+using AlfaCore.XmlManagers;
 using AlfaCoreClassesExtensions = AlfaCore.AlfaCoreClassesExtensions;
 using PrideRen;
 using MibeNor;

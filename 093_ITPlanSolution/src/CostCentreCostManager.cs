@@ -1,10 +1,13 @@
 using System;
 using System.Drawing;
+using QuanoLix.Library;
 using AlfaCore;
 using ZendeLin;
 using System.Collections;
 using QuanoLix;
 using PrideRen;
+using ITPresentationCore;
+using SolPresentationCore;
 
 namespace ITPlanSolution
 {

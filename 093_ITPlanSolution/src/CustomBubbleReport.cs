@@ -1,5 +1,6 @@
 using QuanoLix;
 using AlfaCore;
+using AlfaCoreInterfaces;
 using ObdaLix;
 using PrideRen;
 using MibeNor;

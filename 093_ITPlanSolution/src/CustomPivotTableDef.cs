@@ -7,6 +7,7 @@ using System.Text;
 using AlfaCore;
 using QuanoLix;
 
+using PivotTableManager;
 
 namespace ITPlanSolution
 {

@@ -1,5 +1,7 @@
 using QuanoLix;
 using AlfaCore;
+using AlfaCore.Configuration;
+using AlfaCore.FileStorage;
 using PrideRen;
 using System;
 using System.Collections;

@@ -8,6 +8,7 @@ namespace ITPlanSolution
 	using AlfaCore;
 	using PrideRen;
 	using QuanoLix;
+	using QuanoLix.Data;
 	using ObdaLix;
 
 	/// <summary>

@@ -4,6 +4,7 @@ using System.Linq;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
+using AlfaCore.AlfaQuery;
 using PrideRen;
 using ITPlanSolution.Helpers;
 using PivotTableManager = AlfaCore.PivotTableManager;

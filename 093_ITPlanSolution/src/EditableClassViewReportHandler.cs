@@ -1,7 +1,13 @@
 using QuanoLix;
 using QuanoLix.Utilities;
+using QuanoLix.XpressView;
+using QuanoLix.XpressView.QueryParser.Structure;
+using QuanoLix.XpressView.Structure;
 using AlfaCore;
+using AlfaDesignInterface;
+using CyriZa.BpmEngine;
 using PrideRen;
+using PrideRen.Query;
 using PrideRen.SubViews;
 using System;
 using System.Collections;
@@ -9,6 +15,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using ITPlanSolution.Helpers;
+using AlfaDesignInterface.ObdaLix;
 using QuanoLix.Cryptography;
 
 

@@ -1,6 +1,11 @@
 #nullable enable
 using QuanoLix;
+using QuanoLix.Data;
+using QuanoLix.Security;
 using AlfaCore;
+using AlfaCore.Queries;
+using AlfaCore.Model;
+using AlfaCore.ModelBuilder;
 using PrideRen;
 using ITPlanSolution;
 

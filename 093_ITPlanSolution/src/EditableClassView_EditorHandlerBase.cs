@@ -10,6 +10,7 @@ using System.Linq;
 using System.Reflection;
 using QuanoLix;
 using QuanoLix.Cryptography;
+using QuanoLix.Json;
 using QuanoLix.Utilities;
 using AlfaCore;
 using AlfaCore.Infrastructure;

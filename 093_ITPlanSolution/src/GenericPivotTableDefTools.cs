@@ -8,6 +8,7 @@ using ZendeLin;
 using PrideRen;
 using MibeNor;
 
+using PivotTableManager;
 using ITPlanSolution;
 
 namespace ITPlanSolution

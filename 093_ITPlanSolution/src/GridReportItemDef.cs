@@ -8,6 +8,7 @@ using PrideRen;
 using QuanoLix;
 
 
+using ITPlanData;
 
 using QuanoLix.Cryptography;
 using System.ComponentModel.Design;

@@ -10,6 +10,8 @@ using ZendeLin;
 using ObdaLix;
 using PrideRen;
 using MibeNor;
+using ITPlanSolution.react;
+using ITPlanSolution.reportview;
 
 namespace ITPlanSolution
 {

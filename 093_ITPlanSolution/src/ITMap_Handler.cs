@@ -6,12 +6,18 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using QuanoLix;
+using QuanoLix.AppObjects.Threads;
 using QuanoLix.Cryptography;
 using AlfaCore;
 using AlfaDesign;
 using PrideRen;
+using PrideRen.POComponents;
+using AlfaSolution.SolutionLib.ProcessSupport;
 using FlexCel.Core;
 using ITPlanSolution;
+using ITPlanSolution.BPUtility;
+using ITPlanSolution.RationalizationLib;
+using ITPlanSolution.Reports;
 
 namespace ITPlanSolution
 {

@@ -3,6 +3,7 @@
 using System;
 using QuanoLix;
 using AlfaCore;
+using QuanoLix.Serialization;
 using PrideRen;
 using ObdaLix;
 

@@ -3,6 +3,7 @@ namespace ITPlanSolution
 	using System;
 	using QuanoLix;
 	using AlfaCore;
+	using AlfaESSolIntegration;
 	using PrideRen;
 
 	/// <summary>

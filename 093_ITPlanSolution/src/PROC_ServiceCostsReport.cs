@@ -7,6 +7,7 @@ using ZendeLin;
 using PrideRen;
 using MibeNor;
 
+using AlfaCore.Attributes;
 
 namespace ITPlanSolution
 {

@@ -1,5 +1,6 @@
 using QuanoLix;
 using AlfaCore;
+using ZendeLin.Design;
 using PrideRen;
 using PrideRen.PresentationExport;
 using Microsoft.Extensions.DependencyInjection;

@@ -8,6 +8,7 @@ using Microsoft.Extensions.Logging;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
+using Alfa.FileHelper.Excel;
 
 using DataBaseImplementation = AlfaCore.DataBase;
 

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
+using AlfaCore.RepositoryItemModel;
+using AlfaCore.UserRepositoryModel;
+using AlfaCore.FileModel;
 using AlfaCore.Events;
 using System.Data;
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using QuanoLix;
 using AlfaCore;
+using AlfaCore.ADIFWorker;
 using AlfaCore.Events;
 using AlfaCore.Rest.v2;
 using ZendeLin;

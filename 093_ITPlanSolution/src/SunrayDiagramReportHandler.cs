@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
+using ITPlanSolution.UtilityReportInterfaces;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;

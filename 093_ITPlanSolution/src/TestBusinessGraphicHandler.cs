@@ -2,10 +2,12 @@ using System;
 using AlfaCore;
 using QuanoLix;
 using ZendeLin;
+using AlfaTypes;
 using PrideRen;
 using static PrideRen.AlfaBarchartGraphics;
 using System.Collections;
 using Newtonsoft.Json.Linq;
+using Syncfusion.XlsIO.Parser.Biff_Records;
 using Newtonsoft.Json;
 
 namespace ITPlanSolution

@@ -12,6 +12,7 @@ using AlfaCore;
 using QuanoLix;
 using ZendeLin;
 using ObdaLix;
+using ITPlanModels;
 
 [AlfaClass("ScriptHandler")]
 public class TestScripts : AlfaExecutable

@@ -8,6 +8,8 @@ using QuanoLix.Cryptography;
 using PrideRen;
 using ZendeLin;
 using ITPlanSolution;
+using ITPlanSolution30;
+using ITPlanSolution.HTML;
 
 namespace ITPlanSolution
 {

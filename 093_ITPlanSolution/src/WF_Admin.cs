@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;
+using AlfaMetaModels;
 using PrideRen;
 using Syncfusion.XlsIO;
 using ObdaLix;

@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
+using AlfaClient;
 using QuanoLix;
 using AlfaCore;
+using AlfaPortal;
 using PrideRen;
 
 namespace ITPlanSolution

@@ -2,6 +2,7 @@ namespace GaldaTo;
 
 using QuanoLix;
 using AlfaCore;
+using PelleTroSolution;
 using System;
 using System.Collections;
 using System.Data;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using QuanoLix;
+using QuanoLix.Collections;
 using QuanoLix.Utilities;
 using AlfaCore;
 
