@@ -64,7 +64,7 @@ namespace ITPlanSolution
 				// Legend that explains the colour of calculated indicators.
 				AlfaPOLegendGroup lg = anObject.CreateLegend(110).CreateGroup();
 				anObject.Legend.VisibleSize = new Size(0,40);
-				AlfaPOLegendRectangle rect = lg.CreateRectangle(SolTr.Translate("Calculated Indicators"), Color.Bisque,  Color.RosyBrown);
+				AlfaPOLegendItem rect = lg.CreateRectangle(SolTr.Translate("Calculated Indicators"), Color.Bisque,  Color.RosyBrown);
 				rect.RectangleSize = new Size(40,18);
 			}	
 			catch( Exception e )

@@ -125,7 +125,7 @@ namespace ITPlanSolution
             if (aLegend == null)
                 aLegend = anObject.CreateLegend();
             AlfaPOLegendGroup aGroup = aLegend.CreateGroup(CommonUtil.GetClassTrCaption(Cntx, "Feature"));
-            AlfaPOLegendRectangle rect = aGroup.CreateRectangleWithCaption(CommonUtil.GetPropTrCaption(Cntx, "Feature", "EstimatedCompletionDate"),
+            AlfaPOLegendItem rect = aGroup.CreateRectangleWithCaption(CommonUtil.GetPropTrCaption(Cntx, "Feature", "EstimatedCompletionDate"),
                 "", estimatedColor, estimatedColor, AlfaMilestoneShape.Diamond);
             rect.RectangleSize = new Size(16, 16);
             rect = aGroup.CreateRectangleWithCaption(CommonUtil.GetPropTrCaption(Cntx, "Feature", "TargetCompletionDate"),

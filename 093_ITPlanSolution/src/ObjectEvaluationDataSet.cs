@@ -184,7 +184,7 @@ namespace ITPlanSolution
                 AlfaPOLegendGroup group = anObject.CreateLegend(110).CreateGroup();
 
                 anObject.Legend.VisibleSize = new Size(0, 40);
-                AlfaPOLegendRectangle r = group.CreateRectangle(SolTr.Translate("Calculated Indicators"), Color.Bisque, Color.RosyBrown);
+                AlfaPOLegendItem r = group.CreateRectangle(SolTr.Translate("Calculated Indicators"), Color.Bisque, Color.RosyBrown);
                 r.RectangleSize = new Size(40, 18);
             }
             catch (Exception ex)

@@ -69,7 +69,7 @@ namespace ITPlanSolution
 				{
 					AlfaPOLegendGroup legGroup = anObject.CreateLegend(110).CreateGroup();
 					anObject.Legend.VisibleSize = new Size(0, 40);
-					AlfaPOLegendRectangle r = legGroup.CreateRectangle(SolTr.Translate("Calculated Indicators"), Color.Bisque, Color.RosyBrown);
+					AlfaPOLegendItem r = legGroup.CreateRectangle(SolTr.Translate("Calculated Indicators"), Color.Bisque, Color.RosyBrown);
 					r.RectangleSize = new Size(40, 18);
 				}
 			}
