@@ -111,6 +111,11 @@ public class AlfaDataSetColInfo : DsInfoBase
     /// Each CreateColInfo overload appends the new column as the last child of this one and sets
     /// its parent link; ColIndex values are not checked for duplicates.
     /// </summary>
+    public AlfaDataSetColInfo CreateColInfo(string aShowName)
+    {
+        return CreateColInfo(aShowName, -1);
+    }
+
     public AlfaDataSetColInfo CreateColInfo(string aShowName, int aColNumber)
     {
         AlfaDataSetColInfo info = new AlfaDataSetColInfo(aShowName, aColNumber);
