@@ -12,6 +12,8 @@ namespace PrideRen
 	{
 		/// <summary>Every control of the view, nested ones included.</summary>
 		AlfaControlArray GetAllControls();
+		/// <summary>The presentation object that holds the view.</summary>
+		IPresentationObject Parent { get; }
 
 		IPresentationObject Activator { get; }
 
