@@ -26,6 +26,12 @@ namespace AlfaCore
                 base.Add(row);
         }
 
+        /// <summary>Sorts the rows with a typed comparer.</summary>
+        public void Sort(IComparer<AlfaDataSetRow> aComparer)
+        {
+            base.Sort((IComparer)Comparer<AlfaDataSetRow>.Create(aComparer.Compare));
+        }
+
         public new AlfaDataSetRow this[int index]
         {
             get { return (AlfaDataSetRow)base[index]; }
