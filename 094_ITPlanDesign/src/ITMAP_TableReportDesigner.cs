@@ -7,10 +7,7 @@ using AlfaCore;
 using ZendeLin;
 using PrideRen;
 using System.Drawing;
-using AEXML;
 using System.Windows.Forms;
-using PrideRen.Util.GraphicControls;
-using PrideRen.Util.TextControls;
 
 namespace ITPlanDesign
 {
