@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
+using System.IO;
 using System.Text;
 using System.Web;
 using System.Xml;
@@ -9,6 +10,7 @@ using QuanoLix.Utilities;
 using AlfaCore;
 using ZendeLin;
 using PrideRen;
+using static PrideRen.AlfaPresentationDiagram;
 using Color = System.Drawing.Color;
 using Point = System.Drawing.Point;
 using PointF = System.Drawing.PointF;
