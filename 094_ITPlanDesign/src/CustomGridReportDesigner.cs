@@ -524,7 +524,7 @@ public class CustomGridReportDesigner : ReportDesignerBase
 	{
 		aNode.Nodes.Clear();
 		SetNodeProperties(aNode, anObj);
-		if(anObj.DesignType == GridReportItemDef.ItemDesignType.DefaultAttributes)
+		if(anObj.DesignType == GridReportItemDef.ItemDesignType.DefAttributes)
 		{
 			return;
 		}
@@ -774,7 +774,7 @@ public class CustomGridReportDesigner : ReportDesignerBase
 				{
                     // Default attributes items use a separate descriptor class from ordinary
                     // items.
-                    if(itemInfo.DesignType == GridReportItemDef.ItemDesignType.DefaultAttributes)
+                    if(itemInfo.DesignType == GridReportItemDef.ItemDesignType.DefAttributes)
                     {
                         ad = new GridReportDefaultItemDescriptor(propGrid, itemInfo);
                         propGrid.SelectedObject = ad;
@@ -1081,7 +1081,7 @@ public class CustomGridReportDesigner : ReportDesignerBase
 		if(srcNode.Tag is GridReportItemDef)
 		{
             GridReportItemDef item = (GridReportItemDef)srcNode.Tag;
-            if(item.DesignType == GridReportItemDef.ItemDesignType.DefaultAttributes)
+            if(item.DesignType == GridReportItemDef.ItemDesignType.DefAttributes)
             {
                 if(IsDefAttrNode(node) ||
                     node.Tag is GridReportDef)
@@ -1094,7 +1094,7 @@ public class CustomGridReportDesigner : ReportDesignerBase
             else
             {
                 if(node.Tag is GridReportCellDef ||
-                    (node.Tag is GridReportItemDef && ((GridReportItemDef)node.Tag).DesignType != GridReportItemDef.ItemDesignType.DefaultAttributes))
+                    (node.Tag is GridReportItemDef && ((GridReportItemDef)node.Tag).DesignType != GridReportItemDef.ItemDesignType.DefAttributes))
                 {
 				    e.Effect = (e.KeyState & 8) > 0 ? DragDropEffects.Copy : DragDropEffects.Move;
                 }
@@ -1535,7 +1535,7 @@ public class CustomGridReportDesigner : ReportDesignerBase
 		GridReportItemDef srcNode = (GridReportItemDef)aSrcNode.Tag;
 		GridReportItemDef destNode = null;
 
-        if(srcNode.DesignType == GridReportItemDef.ItemDesignType.DefaultAttributes)
+        if(srcNode.DesignType == GridReportItemDef.ItemDesignType.DefAttributes)
         {
             if(e.Effect == DragDropEffects.Move)
             {
@@ -1547,7 +1547,7 @@ public class CustomGridReportDesigner : ReportDesignerBase
             // The copy keeps the DefaultAttributes design type and goes into the report's
             // ItemInfos. Its name is not made unique.
             XmlSerializableUtils.Copy(srcNode, "GridReportItemDef", destNode);
-            destNode.DesignType = GridReportItemDef.ItemDesignType.DefaultAttributes;
+            destNode.DesignType = GridReportItemDef.ItemDesignType.DefAttributes;
 
             report.ItemInfos.Add(destNode);
 
@@ -1892,7 +1892,7 @@ public class CustomGridReportDesigner : ReportDesignerBase
 				item.ReadXml(reader);
 				item.Name = "";
 
-				item.DesignType = GridReportItemDef.ItemDesignType.DefaultAttributes;
+				item.DesignType = GridReportItemDef.ItemDesignType.DefAttributes;
 				item.Items.Clear();
 				item.Queries.Clear();
 				report.ItemInfos.Add(item);
@@ -1932,7 +1932,7 @@ public class CustomGridReportDesigner : ReportDesignerBase
                 item.ReadXml(reader);
                 item.Name = "";
 
-                item.DesignType = GridReportItemDef.ItemDesignType.DefaultAttributes;
+                item.DesignType = GridReportItemDef.ItemDesignType.DefAttributes;
                 item.Items.Clear();
                 item.Queries.Clear();
                 report.ItemInfos.Add(item);
@@ -2066,7 +2066,7 @@ public class CustomGridReportDesigner : ReportDesignerBase
                 // the same list: ItemInfos for default attributes items, the parent's Items
                 // otherwise.
                 newItem.DesignType = item.DesignType;
-                if(item.DesignType == GridReportItemDef.ItemDesignType.DefaultAttributes)
+                if(item.DesignType == GridReportItemDef.ItemDesignType.DefAttributes)
                 {
                     newItem.Items.Clear();
                     newItem.Queries.Clear();
@@ -2094,7 +2094,7 @@ public class CustomGridReportDesigner : ReportDesignerBase
 
 			// Queries are accepted only on ordinary items. On a default attributes item a Query
 			// element is passed over, and the warning follows if nothing else matches.
-			if(reader.Name == "Query" && item.DesignType != GridReportItemDef.ItemDesignType.DefaultAttributes)
+			if(reader.Name == "Query" && item.DesignType != GridReportItemDef.ItemDesignType.DefAttributes)
 			{
 				ReportQueryDef query = new ReportQueryDef();
 				query.ReadXml(reader);
@@ -2419,7 +2419,7 @@ public class CustomGridReportDesigner : ReportDesignerBase
 
 			GridReportItemDef item = new GridReportItemDef();
             // No name is set for a default attributes item.
-            item.DesignType = GridReportItemDef.ItemDesignType.DefaultAttributes;
+            item.DesignType = GridReportItemDef.ItemDesignType.DefAttributes;
 
 			report.ItemInfos.Add(item);
 

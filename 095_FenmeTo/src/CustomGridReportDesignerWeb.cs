@@ -503,7 +503,7 @@ namespace FenmeTo
 			SetNodeProperties(aNode, anObj);
 
 			// default attribute items have no queries or nested items
-			if (anObj.DesignType == GridReportItemDef.ItemDesignType.ItemReportObject)
+			if (anObj.DesignType == GridReportItemDef.ItemDesignType.Item)
 				return;
 
 			// queries
@@ -679,7 +679,7 @@ namespace FenmeTo
 			if (gridItem != null)
 			{
 				// if it's a default item - do not show query table
-				if (gridItem.DesignType == GridReportItemDef.ItemDesignType.ItemReportObject)
+				if (gridItem.DesignType == GridReportItemDef.ItemDesignType.Item)
 					objDesc = new GridReportDefaultItemDescriptor(dTree.Grid, gridItem);
 				else
 					objDesc = new GridReportItemDescriptor(dTree.Grid, gridItem);
@@ -832,7 +832,7 @@ namespace FenmeTo
 						// created by CmAddNewDefItem, and are stripped of nested items and
 						// queries.
 						itemDef.Name = "";
-						itemDef.DesignType = GridReportItemDef.ItemDesignType.ItemReportObject;
+						itemDef.DesignType = GridReportItemDef.ItemDesignType.Item;
 						itemDef.Items.Clear();
 						itemDef.Queries.Clear();
 
@@ -862,7 +862,7 @@ namespace FenmeTo
 						itemDef.ReadXml(reader);
 
 						itemDef.Name = "";
-						itemDef.DesignType = GridReportItemDef.ItemDesignType.ItemReportObject;
+						itemDef.DesignType = GridReportItemDef.ItemDesignType.Item;
 						itemDef.Items.Clear();
 						itemDef.Queries.Clear();
 
@@ -956,7 +956,7 @@ namespace FenmeTo
 						itemDef.DesignType = anObj.DesignType;
 
 						// If its a default item
-						if (anObj.DesignType == GridReportItemDef.ItemDesignType.ItemReportObject)
+						if (anObj.DesignType == GridReportItemDef.ItemDesignType.Item)
 						{
 							itemDef.Items.Clear();
 							itemDef.Queries.Clear();
@@ -979,7 +979,7 @@ namespace FenmeTo
 						BuildItemNode(aNode, itemDef, itemDef);
 						break;
 					}
-					else if (reader.Name == "Query" && anObj.DesignType != GridReportItemDef.ItemDesignType.ItemReportObject)	// not inserted in default objects
+					else if (reader.Name == "Query" && anObj.DesignType != GridReportItemDef.ItemDesignType.Item)	// not inserted in default objects
 					{
 						ReportQueryDef queryDef = new ReportQueryDef();
 						queryDef.ReadXml(reader);
@@ -1172,7 +1172,7 @@ namespace FenmeTo
 			// Marking the item as ItemReportObject is what makes it a default attribute item:
 			// BuildItemNode then skips its queries and nested items, and the property grid uses
 			// the descriptor without the query table.
-			itemDef.DesignType = GridReportItemDef.ItemDesignType.ItemReportObject;
+			itemDef.DesignType = GridReportItemDef.ItemDesignType.Item;
 
 			report.ItemInfos.Add(itemDef);
 
