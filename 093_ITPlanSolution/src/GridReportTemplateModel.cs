@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
-using System.IO;
 using System.Text;
 using System.Web;
 using System.Xml;
@@ -9,8 +8,9 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
 using ZendeLin;
-using PrideRen;
+using System.IO;
 using static PrideRen.AlfaPresentationDiagram;
+using PrideRen;
 using Color = System.Drawing.Color;
 using Point = System.Drawing.Point;
 using PointF = System.Drawing.PointF;
