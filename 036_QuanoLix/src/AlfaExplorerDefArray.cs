@@ -16,6 +16,12 @@ namespace QuanoLix
 		{
 		}
 
+		/// <summary>Sorts the explorers by name, ignoring case.</summary>
+		public void SortByName()
+		{
+			Sort((a, b) => string.Compare(a.Name, b.Name, StringComparison.InvariantCultureIgnoreCase));
+		}
+
 		/// <summary>
 		/// The first element whose name matches, ignoring case; null when there is none.
 		/// </summary>

@@ -116,6 +116,7 @@ namespace QuanoLix
     public IxviDexInfo TechInfo
     {
       get { return techInfo; }
+      set { techInfo = value; }
     }
 
     /// <summary>View entries of a cockpit from before 7.0.</summary>

@@ -89,6 +89,22 @@ namespace QuanoLix
             [Description("Operation")] Operation = 64,
             [Description("Panel Group")] PanelGroup = 65,
             [Description("View Container")] ViewContainer = 66,
+            // the content-area controls whose settings the view-entry descriptor shows apart
+            [Description("Button")] Button = 67,
+            [Description("Label")] Label = 68,
+            [Description("Memo")] Memo = 69,
+            [Description("Image")] Image = 70,
+            [Description("Replicator")] Replicator = 71,
+            [Description("Image Slider")] ImageSlider = 72,
+            [Description("Line")] Line = 73,
+            [Description("Code Editor")] CodeMirror = 74,
+            [Description("Double List")] JsDoubleList = 75,
+            [Description("Script Button")] JsButton = 76,
+            [Description("Control Library")] ControlLibrary = 77,
+            [Description("Numeric Up-Down")] NumericUpDown = 78,
+            [Description("Panel")] Panel = 79,
+            [Description("Rich Text Box")] RichTextbox = 80,
+            [Description("Slider")] Slider = 81,
         }
 
         public enum ContentAreaItemWebStatusTypes

@@ -85,6 +85,7 @@ namespace QuanoLix
 		public IxviDexInfo TechInfo
 		{
 			get { return techInfo; }
+			set { techInfo = value; }
 		}
 
 		#endregion

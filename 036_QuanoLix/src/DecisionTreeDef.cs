@@ -92,10 +92,16 @@ namespace QuanoLix
 			get { return nodes; }
 		}
 
-		/// <summary>The first node of the tree; null for an empty tree.</summary>
+		/// <summary>The first node of the tree; null for an empty tree. Setting null empties the tree.</summary>
 		public DecisionTreeNodeDef RootNode
 		{
 			get { return nodes.Count > 0 ? nodes[0] : null; }
+			set
+			{
+				if (value == null) nodes.Clear();
+				else if (nodes.Count > 0) nodes[0] = value;
+				else nodes.Add(value);
+			}
 		}
 
 		public IxviDexInfo TechInfo

@@ -98,15 +98,15 @@ namespace ZendeLin
             SetMemberVisible("TargetContentArea", false);
             SetMemberVisible("TargetContentPage", false);
 
-            SetMemberVisible("Name", !(anEntry.Type == AlfaViewEntry.Types.ContentAreaGroup));
-            SetMemberVisible("PropertyGroup_Design", anEntry.Type == AlfaViewEntry.Types.ContentAreaGroup);
+            SetMemberVisible("Name", !(anEntry.Type == AlfaViewEntry.Types.Group));
+            SetMemberVisible("PropertyGroup_Design", anEntry.Type == AlfaViewEntry.Types.Group);
             SetMemberVisible("Caption", anEntry.Type == AlfaViewEntry.Types.ContentArea ||
                 anEntry.Type == AlfaViewEntry.Types.Button ||
                 anEntry.Type == AlfaViewEntry.Types.Label ||
                 anEntry.Type == AlfaViewEntry.Types.Memo ||
                 anEntry.Type == AlfaViewEntry.Types.Replicator ||
                 anEntry.Type == AlfaViewEntry.Types.Image ||
-                anEntry.Type == AlfaViewEntry.Types.ContentAreaGroup ||
+                anEntry.Type == AlfaViewEntry.Types.Group ||
                 anEntry.Type == AlfaViewEntry.Types.JsButton);
 
             SetMemberVisible("AllowMoveContentPageItems", anEntry.Type == AlfaViewEntry.Types.ContentArea || 
@@ -115,7 +115,7 @@ namespace ZendeLin
             SetMemberVisible("Width", (anEntry.Type == AlfaViewEntry.Types.Button || 
                                        anEntry.Type == AlfaViewEntry.Types.Image || 
                                        anEntry.Type == AlfaViewEntry.Types.Label || 
-                                       anEntry.Type == AlfaViewEntry.Types.ContentAreaGroup || 
+                                       anEntry.Type == AlfaViewEntry.Types.Group || 
                                        anEntry.Type == AlfaViewEntry.Types.Memo || 
                                        anEntry.Type == AlfaViewEntry.Types.NumericUpDown ||
                                        anEntry.Type == AlfaViewEntry.Types.Panel || 
@@ -126,7 +126,7 @@ namespace ZendeLin
 
             SetMemberVisible("Height", anEntry.Type == AlfaViewEntry.Types.Button ||
                                        anEntry.Type == AlfaViewEntry.Types.Image ||
-                                       anEntry.Type == AlfaViewEntry.Types.ContentAreaGroup ||
+                                       anEntry.Type == AlfaViewEntry.Types.Group ||
                                        anEntry.Type == AlfaViewEntry.Types.Memo ||
                                        anEntry.Type == AlfaViewEntry.Types.NumericUpDown ||
                                        anEntry.Type == AlfaViewEntry.Types.RichTextbox ||
@@ -135,7 +135,7 @@ namespace ZendeLin
             SetMemberVisible("Description", anEntry.Type == AlfaViewEntry.Types.ContentArea);
             SetMemberVisible("Buttons", anEntry.Type == AlfaViewEntry.Types.ContentArea);
             SetMemberVisible("SubEntries", anEntry.Type == AlfaViewEntry.Types.ContentArea);
-            SetMemberVisible("AddedGrpProperties", anEntry.Type == AlfaViewEntry.Types.ContentAreaGroup);
+            SetMemberVisible("AddedGrpProperties", anEntry.Type == AlfaViewEntry.Types.Group);
 
             SetMemberVisible("Parameter", anEntry.Type == AlfaViewEntry.Types.Replicator);
 
@@ -145,7 +145,7 @@ namespace ZendeLin
             bool bName = !(anEntry.Type == AlfaViewEntry.Types.Replicator || anEntry.Type == AlfaViewEntry.Types.Slider ||
                 anEntry.Type == AlfaViewEntry.Types.Image || anEntry.Type == AlfaViewEntry.Types.Memo ||
                 anEntry.Type == AlfaViewEntry.Types.Label || anEntry.Type == AlfaViewEntry.Types.NumericUpDown ||
-                anEntry.Type == AlfaViewEntry.Types.ContentAreaGroup || anEntry.Type == AlfaViewEntry.Types.RichTextbox ||
+                anEntry.Type == AlfaViewEntry.Types.Group || anEntry.Type == AlfaViewEntry.Types.RichTextbox ||
                 anEntry.Type == AlfaViewEntry.Types.JsButton);
             SetMemberVisible("Name", bName);
             SetMemberVisible("NameReadOnlyDescriptor", !bName);			

@@ -75,17 +75,17 @@ namespace ZendeLin
 		void EnableFields()
 		{
 			AlfaGuiScheme.EditorRenderingOptioins owner = baseObject as AlfaGuiScheme.EditorRenderingOptioins;
-			SetMemberVisible("StackType", owner.RenderingStyle == AlfaGuiScheme.EditorRenderingOptioins.Style.STACKED);
-			SetMemberVisible("PreserveLayoutInGroupBoxes", owner.RenderingStyle == AlfaGuiScheme.EditorRenderingOptioins.Style.STACKED);
-			SetMemberVisible("ShowHintInLine", owner.RenderingStyle == AlfaGuiScheme.EditorRenderingOptioins.Style.STACKED);
+			SetMemberVisible("StackType", owner.RenderingStyle == AlfaGuiScheme.EditorRenderingOptioins.Style.Stack);
+			SetMemberVisible("PreserveLayoutInGroupBoxes", owner.RenderingStyle == AlfaGuiScheme.EditorRenderingOptioins.Style.Stack);
+			SetMemberVisible("ShowHintInLine", owner.RenderingStyle == AlfaGuiScheme.EditorRenderingOptioins.Style.Stack);
 			// The hint icon matters only in stacked layout when hints are not in-line and no
 			// override flag is present.
-			SetMemberVisible("ControlHintIcon", owner.RenderingStyle == AlfaGuiScheme.EditorRenderingOptioins.Style.STACKED && !owner.ShowHintInLine && !owner.HasOverrideFlag);
+			SetMemberVisible("ControlHintIcon", owner.RenderingStyle == AlfaGuiScheme.EditorRenderingOptioins.Style.Stack && !owner.ShowHintInLine && !owner.HasOverrideFlag);
 			SetMemberVisible("OverrideGuiScheme", owner.HasOverrideFlag);
 			// The caption column width applies only to stacked layout of the NICE kind.
-			SetMemberVisible("CaptionColWidth", owner.RenderingStyle == AlfaGuiScheme.EditorRenderingOptioins.Style.STACKED && owner.StackType == AlfaGuiScheme.EditorRenderingOptioins.Stack.NICE);
-			SetMemberVisible("CollapsableGroupboxFrameColor", owner.RenderingStyle == AlfaGuiScheme.EditorRenderingOptioins.Style.STACKED);
-			SetMemberVisible("CollapsableGroupboxCaptionFontColor", owner.RenderingStyle == AlfaGuiScheme.EditorRenderingOptioins.Style.STACKED);
+			SetMemberVisible("CaptionColWidth", owner.RenderingStyle == AlfaGuiScheme.EditorRenderingOptioins.Style.Stack && owner.StackType == AlfaGuiScheme.EditorRenderingOptioins.Stack.TwoColumns);
+			SetMemberVisible("CollapsableGroupboxFrameColor", owner.RenderingStyle == AlfaGuiScheme.EditorRenderingOptioins.Style.Stack);
+			SetMemberVisible("CollapsableGroupboxCaptionFontColor", owner.RenderingStyle == AlfaGuiScheme.EditorRenderingOptioins.Style.Stack);
 		}
 
 		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)

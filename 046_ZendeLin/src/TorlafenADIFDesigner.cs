@@ -365,19 +365,19 @@ namespace ZendeLin
 				// entry, then from the owning scheme; the first object found decides.
 				ADIF_BaseObject obj = SelectedNode.Tag as ADIF_BaseObject;
 				if (obj != null)
-					bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.Set;
+					bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.ReadWrite;
 				else
 				{
 					obj = GetCurrentEntry(aNode);
 					if (obj != null)
 					{
-						bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.Set;
+						bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.ReadWrite;
 					}
 					else
 					{
 						obj = GetScheme(aNode);
 						if (obj != null)
-							bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.Set;
+							bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.ReadWrite;
 						
 						// Parameter nodes of a scheme with an Assistant set cannot be deleted even
 						// when the scheme grants Set access.
@@ -399,19 +399,19 @@ namespace ZendeLin
 			{
 				ADIF_BaseObject obj = SelectedNode.Tag as ADIF_BaseObject;
 				if (obj != null)
-					bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.Set;
+					bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.ReadWrite;
 				else
 				{
 					obj = GetCurrentEntry(aNode);
 					if (obj != null)
 					{
-						bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.Set;
+						bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.ReadWrite;
 					}
 					else
 					{
 						obj = GetScheme(aNode);
 						if (obj != null)
-							bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.Set;
+							bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.ReadWrite;
 						
 						if (bEnabled && (aNode.Tag is AlfaParameterDef || aNode.Tag == _paramsNode))
 							bEnabled = String.IsNullOrWhiteSpace(((ADIF_Scheme)obj).Assistant);
@@ -446,7 +446,7 @@ namespace ZendeLin
 			{
 				ADIF_BaseObject obj = SelectedNode.Tag as ADIF_BaseObject;
 				if (obj != null)
-					bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.Set;
+					bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.ReadWrite;
 				else
 				{
 					// The entry is looked up from the selected node here, while the scheme below
@@ -454,13 +454,13 @@ namespace ZendeLin
 					obj = GetCurrentEntry(SelectedNode);
 					if (obj != null)
 					{
-						bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.Set;
+						bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.ReadWrite;
 					}
 					else
 					{
 						obj = GetScheme(aNode);
 						if (obj != null)
-							bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.Set;
+							bEnabled = obj.Accessibility == QuanoLix.AlfaAccessibility.ReadWrite;
 					}
 				}
 			}
@@ -489,9 +489,9 @@ namespace ZendeLin
 						// itself, needs Set access; the scheme alone only needs access other than
 						// None.
 						if (SelectedNode.Tag is ADIF_BaseObject && SelectedNode.Tag != scheme)
-							canChange = (SelectedNode.Tag as ADIF_BaseObject).Accessibility == QuanoLix.AlfaAccessibility.Set;
+							canChange = (SelectedNode.Tag as ADIF_BaseObject).Accessibility == QuanoLix.AlfaAccessibility.ReadWrite;
 						else if (SelectedNode.Parent.Tag is ADIF_BaseObject && SelectedNode.Parent.Tag != scheme)
-							canChange = (SelectedNode.Parent.Tag as ADIF_BaseObject).Accessibility == QuanoLix.AlfaAccessibility.Set;
+							canChange = (SelectedNode.Parent.Tag as ADIF_BaseObject).Accessibility == QuanoLix.AlfaAccessibility.ReadWrite;
 						else
 							canChange = scheme.Accessibility != QuanoLix.AlfaAccessibility.None;
 					}

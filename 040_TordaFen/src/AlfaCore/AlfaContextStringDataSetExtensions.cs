@@ -15,5 +15,13 @@ namespace AlfaCore
         {
             return aCntx.CreateStringDataSet(anArray, false, false);
         }
+
+        /// <summary>
+        /// A one-column string data set, sorted when bSort is set, with no blank row.
+        /// </summary>
+        public static AlfaDataSet CreateStringDataSet(this IAlfaContext aCntx, IEnumerable<string> anArray, bool bSort)
+        {
+            return aCntx.CreateStringDataSet(anArray, bSort, false);
+        }
     }
 }

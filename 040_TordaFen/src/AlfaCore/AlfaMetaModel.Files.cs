@@ -39,7 +39,35 @@ namespace AlfaCore {
         public GPProject GuidePageProject { get; set; }
 
         /// <summary>The names of the guide pages of that project that the meta model carries.</summary>
-        public AlfaStrArray GuidePages { get; } = new AlfaStrArray();
+        public AlfaStrArray GuidePages { get; set; } = new AlfaStrArray();
+
+        /// <summary>The names of the guide views (guide-page data sets) that the meta model carries.</summary>
+        public AlfaStrArray GuideViews { get; set; } = new AlfaStrArray();
+
+        /// <summary>Reads a meta model from a stream (e.g. an uploaded file), DTDs refused.</summary>
+        public void ReadXml(System.IO.Stream aStream) {
+            XmlReaderSettings settings = new XmlReaderSettings { XmlResolver = null, DtdProcessing = DtdProcessing.Prohibit };
+            using (XmlReader reader = XmlReader.Create(aStream, settings)) {
+                ReadXml(reader);
+            }
+        }
+
+        /// <summary>
+        /// Checks an uploaded XML stream before it is read: a document with a DTD is refused (the
+        /// XmlException of the prohibited DTD). Returns a stream positioned at its start that
+        /// holds the same content.
+        /// </summary>
+        public static System.IO.Stream CheckXmlDtdProcessing(System.IO.Stream aStream) {
+            System.IO.MemoryStream copy = new System.IO.MemoryStream();
+            aStream.CopyTo(copy);
+            copy.Position = 0;
+            XmlReaderSettings settings = new XmlReaderSettings { XmlResolver = null, DtdProcessing = DtdProcessing.Prohibit, CloseInput = false };
+            using (XmlReader reader = XmlReader.Create(copy, settings)) {
+                while (reader.Read()) { }
+            }
+            copy.Position = 0;
+            return copy;
+        }
 
         /// <summary>Reads a meta-model file written by WriteXml(string, AlfaMetaModelInfo).</summary>
         public void ReadXml(string aFileName) {

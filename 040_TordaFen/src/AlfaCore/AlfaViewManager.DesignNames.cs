@@ -23,6 +23,7 @@ namespace AlfaCore
 		public string GetViewSchemeUniqueName(string aName) { return GetUniqueName(this.viewSchemes, aName); }
 		public string GetSelectorUniqueName(string aName) { return GetUniqueName(this.selectors, aName); }
 		public string GetWidgetUniqueName(string aName) { return GetUniqueName(this.widgets, aName); }
+		public string GetBusinessFunctionUniqueName(string aName) { return GetUniqueName(this.businessFunctions, aName); }
 		public string GetVisualizationItemUniqueName(string aName) { return GetUniqueName(this.visualizationItems, aName); }
 
 		/// <summary>

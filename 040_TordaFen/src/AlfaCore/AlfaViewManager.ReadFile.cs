@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using QuanoLix;
 
 namespace AlfaCore
 {
@@ -11,6 +12,16 @@ namespace AlfaCore
 			XmlReaderSettings settings = new XmlReaderSettings { XmlResolver = null, DtdProcessing = DtdProcessing.Prohibit };
 			using (XmlReader reader = XmlReader.Create(aFileName, settings))
 				ReadXml(reader);
+		}
+
+		/// <summary>Writes the presentation model to a file that ReadXml(string) reads.</summary>
+		public void WriteXml(string aFileName)
+		{
+			using (AlfaXmlWriter writer = new AlfaXmlWriter(aFileName, System.Text.Encoding.UTF8))
+			{
+				writer.Formatting = Formatting.Indented;
+				WriteXml(writer);
+			}
 		}
 	}
 }

@@ -17,6 +17,13 @@ namespace AlfaCore
         {
         }
 
+        /// <summary>
+        /// Set by the guide-page designer when the topic is selected: true when it stands directly
+        /// under its project (where its fields are designed), false where it is only referenced.
+        /// Not stored.
+        /// </summary>
+        public bool InDesignMode { get; set; }
+
         public override GPDesignerNodeType Type
         {
             get { return GPDesignerNodeType.PersTopic; }
