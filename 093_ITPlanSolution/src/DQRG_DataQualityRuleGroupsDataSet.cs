@@ -1,10 +1,8 @@
 #region
 
 using System;
-using vx = QuanoLix.QuanoLixVx;
 using QuanoLix;
 using AlfaCore;
-using PrideRen.Web;
 using PrideRen;
 
 #endregion

@@ -2,10 +2,8 @@
 
 using System;
 using System.Text;
-using vx = QuanoLix.QuanoLixVx;
 using QuanoLix;
 using AlfaCore;
-using PrideRen.Web;
 using PrideRen;
 
 #endregion

@@ -5,9 +5,7 @@ using System.Web;
 
 using QuanoLix;
 using AlfaCore;
-using PrideRen.Web;
 using PrideRen;
-using vx = QuanoLix.QuanoLixVx;
 
 #endregion
 

@@ -1,9 +1,7 @@
 using System;
-using AlfaAdapter;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using Color = PrideRen.Color;
 
 namespace ITPlanSolution
 {

@@ -154,7 +154,7 @@ namespace ITPlanDesign
 			// btnCancel
 			// 
 			this.btnCancel.Active = false;
-			this.btnCancel.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
+			this.btnCancel.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
 			this.btnCancel.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(222)))), ((int)(((byte)(222)))), ((int)(((byte)(222)))));
 			this.btnCancel.Cursor = System.Windows.Forms.Cursors.Hand;
 			this.btnCancel.DialogResult = DialogResult.Cancel;
@@ -172,7 +172,7 @@ namespace ITPlanDesign
 			this.btnCancel.StringAlignment = System.Drawing.StringAlignment.Center;
 			this.btnCancel.TabIndex = 10;
 			this.btnCancel.Text = "Cancel";
-			this.btnCancel.Type = BellaTra.AlfaButtonControlType.Wide;
+			this.btnCancel.Type = BellaTra.AlfaButtonControlType.Simple;
 			this.btnCancel.UserData = null;
 			this.btnCancel.UseVisualStyleBackColor = false;
 
@@ -180,7 +180,7 @@ namespace ITPlanDesign
 			// btnOk
 			// 
 			this.btnOk.Active = false;
-			this.btnOk.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
+			this.btnOk.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
 			this.btnOk.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(222)))), ((int)(((byte)(222)))), ((int)(((byte)(222)))));
 			this.btnOk.Cursor = System.Windows.Forms.Cursors.Hand;
 			this.btnOk.DialogResult = DialogResult.OK;
@@ -198,7 +198,7 @@ namespace ITPlanDesign
 			this.btnOk.StringAlignment = System.Drawing.StringAlignment.Center;
 			this.btnOk.TabIndex = 9;
 			this.btnOk.Text = "OK";
-			this.btnOk.Type = BellaTra.AlfaButtonControlType.Wide;
+			this.btnOk.Type = BellaTra.AlfaButtonControlType.Simple;
 			this.btnOk.UserData = null;
 			this.btnOk.UseVisualStyleBackColor = false;
 

@@ -2199,7 +2199,7 @@ namespace ITPlanDesign
 			// btnCancel
 			// 
 			btnCancel.Active = false;
-			btnCancel.Anchor = ( (AnchorStyles)( ( AnchorStyles.Bottom | AnchorStyles.Right ) ) );
+			btnCancel.Anchor = ( (System.Windows.Forms.AnchorStyles)( ( System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right ) ) );
 			btnCancel.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(222)))), ((int)(((byte)(222)))), ((int)(((byte)(222)))));
 			btnCancel.Cursor = System.Windows.Forms.Cursors.Hand;
 			btnCancel.DialogResult = DialogResult.Cancel;
@@ -2217,14 +2217,14 @@ namespace ITPlanDesign
 			btnCancel.StringAlignment = System.Drawing.StringAlignment.Center;
 			btnCancel.TabIndex = 10;
 			btnCancel.Text = "Cancel";
-			btnCancel.Type = AlfaButtonControlType.Standard;
+			btnCancel.Type = AlfaButtonControlType.Simple;
 			btnCancel.UserData = null;
 			btnCancel.UseVisualStyleBackColor = false;
 			// 
 			// btnOk
 			// 
 			btnOk.Active = false;
-			btnOk.Anchor = ( (AnchorStyles)( ( AnchorStyles.Bottom | AnchorStyles.Right ) ) );
+			btnOk.Anchor = ( (System.Windows.Forms.AnchorStyles)( ( System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right ) ) );
 			btnOk.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(222)))), ((int)(((byte)(222)))), ((int)(((byte)(222)))));
 			btnOk.Cursor = System.Windows.Forms.Cursors.Hand;
 			btnOk.DialogResult = DialogResult.OK;
@@ -2242,7 +2242,7 @@ namespace ITPlanDesign
 			btnOk.StringAlignment = System.Drawing.StringAlignment.Center;
 			btnOk.TabIndex = 9;
 			btnOk.Text = "OK";
-			btnOk.Type = AlfaButtonControlType.Standard;
+			btnOk.Type = AlfaButtonControlType.Simple;
 			btnOk.UserData = null;
 			btnOk.UseVisualStyleBackColor = false;
 			// 

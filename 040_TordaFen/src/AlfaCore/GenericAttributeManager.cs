@@ -24,6 +24,10 @@ namespace AlfaCore
             ms = aMS;
         }
 
+        public GenericAttributeManager(IAlfaContext aCntx) : this(aCntx.ModelSource)
+        {
+        }
+
         /// <summary>
         /// The attributes owned by ownerRef, sorted by name. With a group, only those of that
         /// property group (compared without case); an empty or null group gives all of them.
@@ -214,7 +218,7 @@ namespace AlfaCore
         /// The type named before the first colon of the stored type (by name, without case, or by
         /// number); String when it is empty or unknown.
         /// </summary>
-        private static AttributeType ParseType(string rawType)
+        internal static AttributeType ParseType(string rawType)
         {
             string name = rawType ?? "";
             int colon = name.IndexOf(':');

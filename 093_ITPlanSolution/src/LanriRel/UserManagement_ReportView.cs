@@ -1,9 +1,7 @@
 using QuanoLix;
-using QuanoLix.CommandLine;
 using AlfaCore;
 using PrideRen;
 using QuanoLix.Utilities;
-using QuanoLix.Xml;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -632,7 +630,7 @@ namespace ITPlanSolution
 
 			DiagramViewManager.CreateSaveSilverlightButton(anObject);
 
-			AlfaCore.AlfaReference baseRef = anObject.View.GetCntxRefValue(AlfaCore.AlfaReport.BASEARTIFACTSELECTOR);
+			QuanoLix.AlfaReference baseRef = anObject.View.GetCntxRefValue(AlfaCore.AlfaReport.BASEARTIFACTSELECTOR);
 
 			this.report = (AlfaCore.AlfaReport)anObject.View.ViewDef.OwnerTag;
 

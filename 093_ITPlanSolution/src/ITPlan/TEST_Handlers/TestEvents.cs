@@ -1,15 +1,13 @@
 using AlfaCore;
 using AlfaCore.Events;
-using AlfaCore.Search;
-using AlfaCore.TypeMetaModel;
 using ZendeLin;
 
 namespace ITPlan.TEST_Handlers
 {
-    [AlfaClass(AlfaClassConst.ScriptHandler)]
+    [AlfaClass("ScriptHandler")]
 	public class TestEvents : AlfaExecutable
 	{
-        [AlfaMethod(AlfaClassConst.ScriptHandler, AlfaScriptHandlerMethodConst.OnExecuteDesignScript)] 
+        [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")] 
         public void RescanIndicators(AlfaMMDesignHelper aHelper)
 		{
 			// Runs as a design script. It builds a download import template for rescanning

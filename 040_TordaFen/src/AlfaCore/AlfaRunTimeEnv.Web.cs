@@ -1,0 +1,18 @@
+using QuanoLix;
+
+namespace AlfaCore
+{
+	public partial class AlfaRunTimeEnv
+	{
+		/// <summary>
+		/// Makes the given manager (the main model source's) the runtime's assembly manager.
+		/// </summary>
+		public static void SetAssemblyManager(AlfaAssemblyManager anAssemblyManager)
+		{
+			lock (LockObject)
+			{
+				_asmManager = anAssemblyManager;
+			}
+		}
+	}
+}
