@@ -30,6 +30,7 @@ namespace AlfaCore
         protected string comment = "";
         protected string techComment = "";
         protected string category = "";
+        protected string group = "";
         protected States state = States.Plan;
         protected AlfaReference reference = AlfaReference.Empty;
         protected AlfaReference owner = AlfaReference.Empty;
@@ -145,6 +146,19 @@ namespace AlfaCore
         {
             get { return category; }
             set { category = value ?? ""; }
+        }
+
+        /// <summary>The group the workflow designer lists the template under ("" for none).</summary>
+        public string Group
+        {
+            get { return group; }
+            set { group = value ?? ""; }
+        }
+
+        /// <summary>True when the template is retired (State Retired).</summary>
+        public bool IsRetired
+        {
+            get { return state == States.Retired; }
         }
 
         public States State
@@ -585,6 +599,7 @@ namespace AlfaCore
                     case "Comment": comment = val; break;
                     case "TechComment": techComment = val; break;
                     case "Category": category = val; break;
+                    case "Group": group = val; break;
                     case "State": state = ParseEnum(val, state); break;
                     case "Accessibility": accessibility = ParseEnum(val, accessibility); break;
                     case "Visibility": visibility = ParseEnum(val, visibility); break;
@@ -672,6 +687,8 @@ namespace AlfaCore
             writer.WriteAttributeString("Comment", comment);
             writer.WriteAttributeString("TechComment", techComment);
             writer.WriteAttributeString("Category", category);
+            if (group != "")
+                writer.WriteAttributeString("Group", group);
             writer.WriteAttributeString("State", state.ToString());
             writer.WriteAttributeString("Accessibility", accessibility.ToString());
             writer.WriteAttributeString("Visibility", visibility.ToString());

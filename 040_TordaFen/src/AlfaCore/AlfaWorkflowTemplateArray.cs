@@ -58,6 +58,35 @@ namespace AlfaCore
         }
 
         /// <summary>
+        /// A template name not used in the array: the name itself when free, else name_1, name_2 ...
+        /// </summary>
+        public string GetWorkflowTemplateUniqueName(string aName)
+        {
+            if (FindByName(aName) == null)
+                return aName;
+            int counter = 1;
+            while (FindByName(aName + "_" + counter.ToString(System.Globalization.CultureInfo.InvariantCulture)) != null)
+                counter++;
+            return aName + "_" + counter.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The distinct non-empty groups of the templates, sorted.
+        /// </summary>
+        public AlfaStrArray GetWorkflowTemplateGroups()
+        {
+            AlfaStrArray groups = new AlfaStrArray();
+            for (int i = 0; i < Count; i++)
+            {
+                string group = this[i].Group;
+                if (!string.IsNullOrEmpty(group) && !groups.Contains(group))
+                    groups.Add(group);
+            }
+            groups.Sort();
+            return groups;
+        }
+
+        /// <summary>
         /// Returns the first template with the given reference, or null.
         /// </summary>
         public AlfaWorkflowTemplate FindByReference(AlfaReference aRef)

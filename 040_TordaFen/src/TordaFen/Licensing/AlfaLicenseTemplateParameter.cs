@@ -52,6 +52,12 @@ namespace AlfaCore.Licensing
         public bool Hide { get; set; }
         [XmlAttribute("Mandatory")]
         public bool Mandatory { get; set; }
+        /// <summary>
+        /// A hidden parameter the template adds for itself (the licence category and the unique
+        /// serial number placeholders); the designers leave it out of their lists.
+        /// </summary>
+        [XmlAttribute("BackParam")]
+        public bool bBackParam { get; set; }
 
         /// <summary>
         /// The columns to read from ALFA_LICTEMPLATE_PARAMETERS; an empty string when the model
