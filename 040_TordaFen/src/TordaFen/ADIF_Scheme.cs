@@ -11,7 +11,7 @@ namespace AlfaCore
 {
   // --- class -------------------------------------------------------------
 
-  public abstract class ADIF_Scheme: ADIF_SchemeBase, ADIF_IMethodContainer, IAssistantOwner
+  public abstract partial class ADIF_Scheme: ADIF_SchemeBase, ADIF_IMethodContainer, IAssistantOwner
   {
     protected string assemblyName = "";
     protected string assemblyClass = "";
