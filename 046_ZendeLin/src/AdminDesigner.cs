@@ -108,7 +108,7 @@ namespace ZendeLin
       Explorer.rootNode.HasMenu = true;
       // Profile and mandate folders need the user management module, and also depend on the
       // designer type. Business function folders need their own module.
-      if (ModelSource.ExpandManager.HasExpandModule(Types.UserManagement) == true)
+      if (ModelSource.ExpandManager.HasExpandModule(Types.AdminDesigner) == true)
       {
         if (DesignerType == Designers.Admin || DesignerType == Designers.Users)
         {
@@ -131,7 +131,7 @@ namespace ZendeLin
         }
       }
 
-      if (ModelSource.ExpandManager.HasExpandModule(Types.BusinessFunctions) == true)
+      if (ModelSource.ExpandManager.HasExpandModule(Types.FunctionDesinger) == true)
       {
         bfRoot = Explorer.rootNode.CreateNode(Tr.Translate("Standard Business Functions")) as AlfaExplNode;
         bfRoot.Tag = "BusinessFunctions";
