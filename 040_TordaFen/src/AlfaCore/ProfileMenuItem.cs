@@ -119,7 +119,7 @@ namespace AlfaCore
 					yield return it;
 		}
 
-		internal void WriteXml(AlfaXmlWriter w)
+		public void WriteXml(AlfaXmlWriter w)
 		{
 			w.WriteStartElement("Item");
 			w.WriteAttributeString("Type", Type.ToString());
@@ -138,7 +138,7 @@ namespace AlfaCore
 		}
 
 		/// <summary>Reads the item whose start element the reader stands on, children included.</summary>
-		internal void ReadXml(XmlReader r)
+		public void ReadXml(XmlReader r)
 		{
 			Types t;
 			if (Enum.TryParse(r.GetAttribute("Type"), true, out t))
