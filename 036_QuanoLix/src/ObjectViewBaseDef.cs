@@ -10,7 +10,7 @@ namespace QuanoLix
 	/// configuration is older than its original, and the propagation state of the rendered
 	/// definition.
 	/// </summary>
-	public abstract class ObjectViewBaseDef : AlfaObjectDef
+	public abstract partial class ObjectViewBaseDef : AlfaObjectDef
 	{
 		protected string className = "";
 		protected bool bCustomizable = true;

@@ -34,3 +34,5 @@ global using DatabaseTableUsageModel = AlfaCore.DatabaseTableUsageModel;
 // The class descriptors name the core's class-model design namespace by its last part
 // (ClassModelDefs.AlfaClassModelDesignManager), as the core's own files in namespace AlfaCore do.
 global using ClassModelDefs = AlfaCore.ClassModelDefs;
+// The view-entry descriptor names the content-area customization manager by the namespace's last part too.
+global using ContentAreaRepository = AlfaCore.ContentAreaRepository;

@@ -38,6 +38,16 @@ namespace AlfaCore
 		}
 
 		/// <summary>The names of the class's properties (own and inherited) that are shown in the property group.</summary>
+		/// <summary>The property groups the class's properties name, in property order (a name
+		/// may repeat).</summary>
+		public AlfaStrArray GetPropertyGroups()
+		{
+			AlfaStrArray res = new AlfaStrArray();
+			foreach (AlfaProperty prop in globalProperties)
+				res.AddRange(prop.Group);
+			return res;
+		}
+
 		public AlfaStrArray GetPropertiesByGroup(string aGroupName)
 		{
 			AlfaStrArray res = new AlfaStrArray();
