@@ -31,6 +31,31 @@ namespace QuanoLix
         }
 
         /// <summary>
+        /// The entries a collection editor offers for reordering: those the designers show (hidden
+        /// entries get no designer node), in their order.
+        /// </summary>
+        public AlfaViewEntryArray GetForReorder()
+        {
+            return new AlfaViewEntryArray(FindAll(e => e.Visibility != Visibility.Hidden));
+        }
+
+        /// <summary>
+        /// Puts the entries of aReordered, in their new order, into the places those entries held;
+        /// the entries that were not offered for reordering keep their places.
+        /// </summary>
+        public void SetFromReorder(AlfaViewEntryArray aReordered)
+        {
+            List<int> places = new List<int>();
+            for (int i = 0; i < Count; i++)
+            {
+                if (aReordered.Contains(this[i]))
+                    places.Add(i);
+            }
+            for (int k = 0; k < places.Count && k < aReordered.Count; k++)
+                this[places[k]] = aReordered[k];
+        }
+
+        /// <summary>
         /// Appends each entry that is not in the array yet (by type and name).
         /// </summary>
         public void Adjoin(IEnumerable<AlfaViewEntry> anEntries)

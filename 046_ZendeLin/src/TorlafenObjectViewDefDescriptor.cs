@@ -286,7 +286,7 @@ namespace ZendeLin
                 return new StandardValuesCollection(na);
             }
             else if (md.Name == "Profile")
-                return new StandardValuesCollection(vm.GetPresentationObjectsByGroup("ObjectProfiles"));
+                return new StandardValuesCollection(vm.GetXmlObjectsByGroup("ObjectProfiles"));
             else if (md.Name == "ClassName")
             {
                 AlfaStrArray na = grid.ModelSource.GetAllClassNames(false, IsDesignLight, true, false);
