@@ -266,7 +266,7 @@ namespace TelbeVo
             contentDiv.Style["position"] = "absolute";
             contentDiv.Style["top"] = "0px";
             contentDiv.Style["height"] = fixedHeight.ToString() + "px";
-            contentDiv.AddClass(PresentationObject.AdjustHeightPresObjClassName);
+            contentDiv.AddClass(POControl.AdjustHeightPresObjClassName);
             // An empty matrix still returns the positioned div so docking keeps its place.
             if (matrixSize == Size.Empty)
                 return contentDiv;
@@ -452,7 +452,7 @@ namespace TelbeVo
                     string guid = AlfaGuid.New();
                     image.Attributes["src"] = SaveBitmap(bmp, guid);
                     image.Style["user-select"] = "none";
-                    image.AddClass(PresentationObject.AdjustHeightPresObjClassName);
+                    image.AddClass(POControl.AdjustHeightPresObjClassName);
                 }
                 top += subSize;
             }
