@@ -13,10 +13,10 @@ using Briritor.Extensions.ARISAPICommunication;
 
 namespace Briritor.Extensions.ARISDataGetter
 {
-    [AlfaClass(ScriptHandler.ADIF_ImportHandler)]
+    [AlfaClass("ADIF_ImportHandler")]
     public class ARISAPIConfigInvoker : AlfaExecutable
     {
-        [AlfaMethod(ScriptHandler.ADIF_ImportHandler, (int)ADIF_ImportHandler.OnGetImportData)]
+        [AlfaMethod("ADIF_ImportHandler", "OnGetImportData")]
         public void ImportARISData(ADIF_Import anImport, ADIF_XmlImportSet anImportSet, string aDir)
         {
             var startTime = DateTime.UtcNow;

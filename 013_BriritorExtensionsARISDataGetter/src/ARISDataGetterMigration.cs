@@ -11,15 +11,15 @@ using Briritor.Extensions.Helpers;
 
 namespace Briritor.Extensions.ARISDataGetter
 {
-    [AlfaClass(ScriptHandler.ScriptHandler, (int)ScriptHandler.Migration)]
+    [AlfaClass("ScriptHandler", "Migration")]
     public class ARISDataGetterMigration : AlfaMigrationHandler
     {
-        [AlfaMethod(ScriptHandler.ScriptHandler, (int)ScriptHandler.OnExecuteDesignScript)]
+        [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]
         public override void ExecuteMigrationBeforeUpdateMM(AlfaMMDesignHelper aHelper)
         {
         }
 
-        [AlfaMethod(ScriptHandler.ScriptHandler, (int)ScriptHandler.OnExecuteDesignScript)]
+        [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]
         public override void ExecuteMigrationAfterUpdateMM(AlfaMMDesignHelper aHelper)
         {
             aHelper.DesignManager.Tracer.WriteLogInfo("Start ExecuteMigrationAfterUpdateMM - ARISDataGetterMigration");
