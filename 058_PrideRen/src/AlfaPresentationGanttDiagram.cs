@@ -20,7 +20,7 @@ namespace PrideRen
     /// computes the rectangles of rows, items and connections at the current zoom and scroll; the
     /// converters draw from them.
     /// </summary>
-    public class AlfaPresentationGanttDiagram : AlfaPresentationObject
+    public partial class AlfaPresentationGanttDiagram : AlfaPresentationObject
     {
         /// <summary>
         /// How an export cuts the scrollable content into pages of whole cells. Every slice shows
@@ -48,7 +48,6 @@ namespace PrideRen
 
         private AlfaGanttDiagram ganttDiagram;
         private AlfaDataSet dataSet;
-        private readonly Zoom zoom = new Zoom();
         private int xScroll;
         private int yScroll;
         private bool bLayoutCreated;
@@ -337,11 +336,6 @@ namespace PrideRen
         #endregion
 
         #region Zoom and scroll
-        public Zoom Zoom
-        {
-            get { return zoom; }
-        }
-
         public override void SetZoomFactor(float aZoomFactor)
         {
             base.SetZoomFactor(aZoomFactor);

@@ -157,7 +157,7 @@ namespace ITPlanDesign
 			// btnCancel
 			// 
 			this.btnCancel.Active = false;
-			this.btnCancel.Anchor = ((AnchorStyles)((AnchorStyles.Bottom | AnchorStyles.Right)));
+			this.btnCancel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
 			this.btnCancel.BackColor = Color.FromArgb(((int)(((byte)(222)))), ((int)(((byte)(222)))), ((int)(((byte)(222)))));
 			this.btnCancel.Cursor = Cursors.Hand;
 			this.btnCancel.DialogResult = DialogResult.Cancel;
@@ -175,14 +175,14 @@ namespace ITPlanDesign
 			this.btnCancel.StringAlignment = StringAlignment.Center;
 			this.btnCancel.TabIndex = 10;
 			this.btnCancel.Text = "Cancel";
-			this.btnCancel.Type = AlfaButtonControlType.Text;
+			this.btnCancel.Type = AlfaButtonControlType.Simple;
 			this.btnCancel.UserData = null;
 			this.btnCancel.UseVisualStyleBackColor = false;
 			// 
 			// btnOk
 			// 
 			this.btnOk.Active = false;
-			this.btnOk.Anchor = ((AnchorStyles)((AnchorStyles.Bottom | AnchorStyles.Right)));
+			this.btnOk.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
 			this.btnOk.BackColor = Color.FromArgb(((int)(((byte)(222)))), ((int)(((byte)(222)))), ((int)(((byte)(222)))));
 			this.btnOk.Cursor = Cursors.Hand;
 			this.btnOk.DialogResult = DialogResult.OK;
@@ -200,7 +200,7 @@ namespace ITPlanDesign
 			this.btnOk.StringAlignment = StringAlignment.Center;
 			this.btnOk.TabIndex = 9;
 			this.btnOk.Text = "OK";
-			this.btnOk.Type = AlfaButtonControlType.Text;
+			this.btnOk.Type = AlfaButtonControlType.Simple;
 			this.btnOk.UserData = null;
 			this.btnOk.UseVisualStyleBackColor = false;
 

@@ -381,7 +381,7 @@ namespace SolnoLor.Common
 				{
 					subSession.ModelSource.WebSessionTimeout = session.Timeout;
 
-					AlfaCore.Authentication.AuthenticationModes authcfgMode = mainMS.Alias.AuthConfiguration.AuthenticationMode;
+					MibeNor.Model.Configuration.AuthenticationModes authcfgMode = mainMS.Alias.AuthConfiguration.AuthenticationMode;
 					AlfaModelSource ms = subSession.ModelSource;
 					// The url parameters can force the authentication mode of this sub session.
 					// Enforcing SSO restores the main source's configured mode. Enforcing standard
@@ -392,7 +392,7 @@ namespace SolnoLor.Common
 					}
 					else if (PageUrl.Contains(BriritorPageStructure.EnforceStandardLoginUrlParam + "=true"))
 					{
-						subSession.ModelSource.Alias.AuthConfiguration.AuthenticationMode = authcfgMode == AlfaCore.Authentication.AuthenticationModes.ActiveDirectory ? AlfaCore.Authentication.AuthenticationModes.ActiveDirectory : AlfaCore.Authentication.AuthenticationModes.ByUsername;
+						subSession.ModelSource.Alias.AuthConfiguration.AuthenticationMode = authcfgMode == MibeNor.Model.Configuration.AuthenticationModes.ActiveDirectory ? MibeNor.Model.Configuration.AuthenticationModes.ActiveDirectory : MibeNor.Model.Configuration.AuthenticationModes.ByUsername;
 					}
 					SetWebDeviceContext();
 				}
@@ -454,15 +454,15 @@ namespace SolnoLor.Common
 
 		public void GetEditControlsForClass(AlfaClass aClass) => subSession.GetEditControlsForClass(this, aClass);
 
-		public AlfaCore.AlfaDataSet.InplaceColumnFilterSet GetFiltersFromSubSession(String aPresentationObjectFiltersKey)
+		public AlfaCore.InplaceColumnFilterSet GetFiltersFromSubSession(String aPresentationObjectFiltersKey)
 		{
-			AlfaCore.AlfaDataSet.InplaceColumnFilterSet cf = null;
+			AlfaCore.InplaceColumnFilterSet cf = null;
 			if (subSession.ContainsKey(aPresentationObjectFiltersKey))
-				cf = (AlfaCore.AlfaDataSet.InplaceColumnFilterSet)subSession[aPresentationObjectFiltersKey];
+				cf = (AlfaCore.InplaceColumnFilterSet)subSession[aPresentationObjectFiltersKey];
 			return cf;
 		}
 
-		public void SaveFiltersToSubSession(AlfaCore.AlfaDataSet.InplaceColumnFilterSet aFilterSet, String aPresentationObjectFiltersKey)
+		public void SaveFiltersToSubSession(AlfaCore.InplaceColumnFilterSet aFilterSet, String aPresentationObjectFiltersKey)
 		{
 			subSession[aPresentationObjectFiltersKey] = aFilterSet;
 		}
@@ -511,7 +511,7 @@ namespace SolnoLor.Common
 			AddContentObject("", null, "SetPageLanguage(\"" + Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName + "\")");
 		}
 		public string AntiXSS_HtmlEncode(string aSource) => Microsoft.Security.Application.Encoder.HtmlEncode(aSource);
-		public bool IsSysMenuLogoImageBriritorPrinoTro(AlfaGuiScheme aScheme) => AlfaWebApplication.IsSysMenuLogoImageBriritorPrinoTro(aScheme);
+		public bool IsSysMenuLogoImageBriritorBySAG(AlfaGuiScheme aScheme) => AlfaWebApplication.IsSysMenuLogoImageBriritorBySAG(aScheme);
 		public string GetSysMenuLogo(AlfaGuiScheme aScheme) => AlfaWebApplication.GetSysMenuLogo(aScheme);
 		public virtual void RefreshExplorer(AlfaPresentationExplorer poExpl, PresentationEvent ev, bool bSelectRoot)
 		{
@@ -602,7 +602,7 @@ namespace SolnoLor.Common
 				{
 					if (avObj.Parent != null)
 					{
-						PrideRen.AlfaWizard AWParentObj = avObj.Parent as PrideRen.AlfaWizard;
+						AlfaCore.AlfaWizard AWParentObj = avObj.Parent as AlfaCore.AlfaWizard;
 						if (AWParentObj != null)
 						{
 							if (top != int.MinValue
@@ -654,10 +654,10 @@ namespace SolnoLor.Common
 				AlfaView avObj = poObj as AlfaView;
 				if (avObj != null && avObj.SecondaryViews.Count > 0)
 				{
-					PrideRen.AlfaWizard AWParentObj = null;
+					AlfaCore.AlfaWizard AWParentObj = null;
 					if (avObj.Parent != null)
 					{
-						AWParentObj = avObj.Parent as PrideRen.AlfaWizard;
+						AWParentObj = avObj.Parent as AlfaCore.AlfaWizard;
 						if (AWParentObj != null)
 						{
 							if (top != int.MinValue
@@ -704,7 +704,7 @@ namespace SolnoLor.Common
 					bool parentIsWizard = false;
 					if (view.Parent != null)
 					{
-						if (view.Parent is PrideRen.AlfaWizard)
+						if (view.Parent is AlfaCore.AlfaWizard)
 						{
 							parentIsWizard = true;
 						}
@@ -724,7 +724,7 @@ namespace SolnoLor.Common
 					}
 					else if (parentIsWizard)
 					{
-						PrideRen.AlfaWizard wiz = (PrideRen.AlfaWizard)view.Parent;
+						AlfaCore.AlfaWizard wiz = (AlfaCore.AlfaWizard)view.Parent;
 						string wizName = wiz.Name;
 						if (!(wiz.Name).Contains("Wizard:"))
 							wizName = "Wizard:" + wizName;
@@ -754,9 +754,9 @@ namespace SolnoLor.Common
 					}
 					currentViewCaption = currentView.Caption;
 				}
-				else if (currentView.Parent != null && currentView.Parent is PrideRen.AlfaWizard)
+				else if (currentView.Parent != null && currentView.Parent is AlfaCore.AlfaWizard)
 				{
-					PrideRen.AlfaWizard AWParentObj = (PrideRen.AlfaWizard)currentView.Parent;
+					AlfaCore.AlfaWizard AWParentObj = (AlfaCore.AlfaWizard)currentView.Parent;
 					string wizName = AWParentObj.Name;
 					if (!(AWParentObj.Name).Contains("Wizard:"))
 						wizName = "Wizard:" + wizName;

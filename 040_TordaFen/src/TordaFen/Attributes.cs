@@ -19,6 +19,9 @@ namespace AlfaCore
 
         private bool bAllowAdvancedMode;
 
+        public AlfaClassAttribute()
+        {
+        }
         public AlfaClassAttribute(string aType)
         {
             type = aType;
@@ -42,6 +45,13 @@ namespace AlfaCore
             }
         }
 
+        /// <summary>The class type, for the named-argument form [AlfaClass(ClassName = ...)].</summary>
+        public string ClassName
+        {
+            get { return type; }
+            set { type = value ?? ""; }
+        }
+
         public bool AllowAdvancedMode
         {
             get
@@ -57,8 +67,16 @@ namespace AlfaCore
     [AttributeUsage(AttributeTargets.All)]
     public class AlfaMethodAttribute : Attribute
     {
+        /// <summary>Method types of a view handler (filling the view's data, a control's data, a button).</summary>
+        public const string OnGetPresentationData = "OnGetPresentationData";
+        public const string OnGetControlData = "OnGetControlData";
+        public const string OnButtonClick = "OnButtonClick";
+
         private string classType = "";
         private string type = "";
+        public AlfaMethodAttribute()
+        {
+        }
         public AlfaMethodAttribute(string aClassType, string aType)
         {
             classType = aClassType;
@@ -78,6 +96,20 @@ namespace AlfaCore
             {
                 return type;
             }
+        }
+
+        /// <summary>
+        /// The class and method types, for the named-argument form [AlfaMethod(ClassName = ..., MethodName = ...)].
+        /// </summary>
+        public string ClassName
+        {
+            get { return classType; }
+            set { classType = value ?? ""; }
+        }
+        public string MethodName
+        {
+            get { return type; }
+            set { type = value ?? ""; }
         }
     }
 

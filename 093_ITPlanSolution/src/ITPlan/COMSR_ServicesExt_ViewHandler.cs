@@ -1,15 +1,14 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Command;
 using PrideRen;
 using System;
 
 namespace ITPlan
 {
-    [AlfaClass(AlfaClassConst.ViewHandler)]
+    [AlfaClass("ViewHandler")]
     public class COMSR_ServicesExt_ViewHandler : AlfaExecutable
     {
-        [AlfaMethod(AlfaClassConst.ViewHandler, AlfaViewHandlerConst.OnGetControlData)]
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
         public virtual void OnGetSearchProperties(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
@@ -42,7 +41,7 @@ namespace ITPlan
             }
         }
 
-        [AlfaMethod(AlfaClassConst.ViewHandler, AlfaViewHandlerConst.OnGetControlData)]
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
         public virtual void OnGetOrgas(AlfaView aView, IAlfaControl aCtrl)
         {
             try
@@ -71,7 +70,7 @@ namespace ITPlan
             }
         }
 
-        [AlfaMethod(AlfaClassConst.ViewHandler, AlfaViewHandlerConst.OnGetControlData)]
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
         public virtual void OnGetConns(IAlfaView aView, IAlfaControl aCtrl)
         {
             try

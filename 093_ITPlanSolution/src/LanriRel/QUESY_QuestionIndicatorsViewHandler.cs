@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using AlfaCore;
 using QuanoLix;
 using QuanoLix.Cryptography;
-using CyriZa.Import;
-using CyriZa.Export;
 using PrideRen;
 using System.IO;
 using System.Xml;
@@ -18,7 +16,7 @@ namespace ITPlanSolution
 	/// in the view context under its own key: "Questionary", "QuestionSet", "Question",
 	/// "IsCompleted" and "Class".
 	/// </summary>
-	[AlfaClass(AlfaOwnerType.ViewHandler)]
+	[AlfaClass("ViewHandler")]
 	public class QUESY_QuestionIndicatorsViewHandler : AlfaExecutable
 	{
 		
@@ -33,7 +31,7 @@ namespace ITPlanSolution
       	{
         }
 
-        [AlfaMethod(AlfaOwnerType.ViewHandler, "OnEnterView")]
+        [AlfaMethod("ViewHandler", "OnEnterView")]
 		public void OnEnterView(IAlfaView aView)
 		{
 			try
@@ -82,7 +80,7 @@ namespace ITPlanSolution
 			}
 		}
 
-		[AlfaMethod(AlfaOwnerType.ViewHandler, "OnGetControlData")]
+		[AlfaMethod("ViewHandler", "OnGetControlData")]
 		public void OnGetQuestionSet(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			/**
@@ -166,7 +164,7 @@ namespace ITPlanSolution
 			}
 		}
 
-      	[AlfaMethod(AlfaOwnerType.ViewHandler, "OnGetControlData")]
+      	[AlfaMethod("ViewHandler", "OnGetControlData")]
 		public void OnGetQuestionaries(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			/**
@@ -220,7 +218,7 @@ namespace ITPlanSolution
 			}
 		}
 		
-		[AlfaMethod(AlfaOwnerType.ViewHandler, "OnGetControlData")]
+		[AlfaMethod("ViewHandler", "OnGetControlData")]
 		public void OnGetQuestionCompleted(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			
@@ -279,7 +277,7 @@ namespace ITPlanSolution
 			}
 		}
 		
-		[AlfaMethod(AlfaOwnerType.ViewHandler, "OnGetControlData")]
+		[AlfaMethod("ViewHandler", "OnGetControlData")]
 		public void OnGetQuestion(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			
@@ -532,7 +530,7 @@ namespace ITPlanSolution
 			return result;
 		}
 
-      	[AlfaMethod(AlfaOwnerType.ViewHandler, "OnGetControlData")]
+      	[AlfaMethod("ViewHandler", "OnGetControlData")]
 		public void OnGetClass(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			
@@ -701,7 +699,7 @@ namespace ITPlanSolution
 		}
 
 
-		[AlfaMethod(AlfaOwnerType.ViewHandler, "OnButtonClick")]
+		[AlfaMethod("ViewHandler", "OnButtonClick")]
 		public void OnButtonClick(AlfaView aView, AlfaControl aCtrl)
 		{
 			
