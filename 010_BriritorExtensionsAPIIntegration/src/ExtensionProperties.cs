@@ -8,15 +8,15 @@ namespace Briritor.Extensions.APIIntegration
     /// </summary>
     public class ExtensionProperties
     {
-        public static readonly string ResourceCap = Translate("Resource Name");
-        public static readonly string PaginationCap = Translate("Pagination");
-        public static readonly string PageSizeCap = Translate("Page Size");
-        public static readonly string PageStartCap = Translate("Page Start");
-        public static readonly string PageLinkCap = Translate("Page Link");
-        public static readonly string PageTokenCap = Translate("Page Token");
-        public static readonly string DomainPrefixCap = Translate("Domain Prefix");
-        public static readonly string CaptionCap = Translate("Caption");
-        public static readonly string VisibleCap = Translate("Visible");
+        public static readonly string ResourceCap = "Resource Name".Translate();
+        public static readonly string PaginationCap = "Pagination".Translate();
+        public static readonly string PageSizeCap = "Page Size".Translate();
+        public static readonly string PageStartCap = "Page Start".Translate();
+        public static readonly string PageLinkCap = "Page Link".Translate();
+        public static readonly string PageTokenCap = "Page Token".Translate();
+        public static readonly string DomainPrefixCap = "Domain Prefix".Translate();
+        public static readonly string CaptionCap = "Caption".Translate();
+        public static readonly string VisibleCap = "Visible".Translate();
 
         public const string Resource = "x-resource";
         public const string Operation = "x-operation";

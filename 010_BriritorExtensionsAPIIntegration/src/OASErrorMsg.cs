@@ -7,7 +7,7 @@ namespace Briritor.Extensions.APIIntegration
     /// </summary>
     public class OASErrorMsg
     {
-        public static readonly string InvalidResourceName = Translate("Define valid resource name.");
-        public static readonly string InvalidOperationId = Translate("Define valid operation id.");
+        public static readonly string InvalidResourceName = "Define valid resource name.".Translate();
+        public static readonly string InvalidOperationId = "Define valid operation id.".Translate();
     }
 }

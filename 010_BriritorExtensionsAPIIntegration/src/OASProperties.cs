@@ -8,9 +8,9 @@ namespace Briritor.Extensions.APIIntegration
     /// </summary>
     public class OASProperties
     {
-        public static readonly string OperationIdCap = Translate("Operation Id");
-        public static readonly string ParametersCap = Translate("Parameters");
-        public static readonly string PathCap = Translate("Path");
+        public static readonly string OperationIdCap = "Operation Id".Translate();
+        public static readonly string ParametersCap = "Parameters".Translate();
+        public static readonly string PathCap = "Path".Translate();
 
         public const string OperationId = "operationId";
         public const string Parameters = "Parameters";

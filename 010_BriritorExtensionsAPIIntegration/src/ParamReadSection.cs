@@ -9,9 +9,9 @@ namespace Briritor.Extensions.APIIntegration
     /// </summary>
     public class ParamReadSection
     {
-        public static readonly string ResponseCAP = Translate("Response");
-        public static readonly string HeaderCAP = Translate("Header");
-        public static readonly string RequestCAP = Translate("Request");
+        public static readonly string ResponseCAP = "Response".Translate();
+        public static readonly string HeaderCAP = "Header".Translate();
+        public static readonly string RequestCAP = "Request".Translate();
 
         public const string Response = "Response";
         public const string Header = "Header";
