@@ -361,8 +361,8 @@ namespace BradaNex
                         if (argumentToTest.Equals("class_name", StringComparison.InvariantCultureIgnoreCase)
                             || argumentToTest.Equals("msalias", StringComparison.InvariantCultureIgnoreCase)
                             || argumentToTest.Equals("report_name", StringComparison.InvariantCultureIgnoreCase)
-                            || argumentToTest.Equals("torlafenLoginName", StringComparison.InvariantCultureIgnoreCase)
-                            || argumentToTest.Equals("torlafenLoginPassword", StringComparison.InvariantCultureIgnoreCase)
+                            || argumentToTest.Equals("alfaLoginName", StringComparison.InvariantCultureIgnoreCase)
+                            || argumentToTest.Equals("alfaLoginPassword", StringComparison.InvariantCultureIgnoreCase)
                            )
                         {
                             continue;

@@ -608,7 +608,7 @@ namespace AlfaCore
 				{
 					// For logging only, the value of this key is masked, whatever the case of the
 					// key. The stored value is not changed.
-					if (String.Equals(key, "torlafenLoginPassword", StringComparison.OrdinalIgnoreCase))
+					if (String.Equals(key, "alfaLoginPassword", StringComparison.OrdinalIgnoreCase))
 					{
 						value = "***";
 					}

@@ -941,7 +941,7 @@ namespace AlfaCore
 				string val=aParams[keys[i]];
 
 				if (string.IsNullOrEmpty(val)
-					|| keys[i].Equals("torlafenLoginPassword", StringComparison.InvariantCultureIgnoreCase))
+					|| keys[i].Equals("alfaLoginPassword", StringComparison.InvariantCultureIgnoreCase))
 					continue;
 
 				string text=keys[i]+"="+val;

@@ -39,7 +39,7 @@ namespace AlfaCore
         /// Console switches. ValidateArgumentsAndGetDefaultValues leaves these keys unprefixed and
         /// never checks them as scheme parameters.
         /// </summary>
-        internal static List<string> ConsoleParams = new List<string>() { "msalias", "torlafenLoginName", "torlafenLoginPassword",
+        internal static List<string> ConsoleParams = new List<string>() { "msalias", "alfaLoginName", "alfaLoginPassword",
             "logfile", "logverbose", "nologappend", "logpath", "logclear", "scheme", "schemefile", "heartbeat", "sendermail", "recipientmail",
             "waittime", "exportfile", "unzip", "importdir", "importfile" };
 
