@@ -1,3 +1,5 @@
+using System.IO;
+using System.Xml;
 using AlfaCore;
 using QuanoLix.Cryptography;
 using Xunit;
@@ -39,6 +41,18 @@ namespace ServerParts.Tests
             Assert.Contains("not ready", answer.Error);
             Assert.Equal("ExportApplications", answer.ADIFScheme);
             Assert.Equal("", answer.XmlData);
+        }
+
+        [Fact]
+        public void AnUpdateInstanceThatNamesNeitherClassNorQueryIsRefused()
+        {
+            // as XmlUpdateData hands the caller's XML on to the engine's data update
+            AlfaDataUpdate update = new AlfaDataUpdate(new AlfaModelSource(true));
+            update.Init();
+
+            AlfaCoreException ex = Assert.Throws<AlfaCoreException>(() => update.ReadXml(new XmlTextReader(new StringReader("<AlfaDataUpdate><UpdateInstance Guid=\"G1\"/></AlfaDataUpdate>"))));
+
+            Assert.Contains("class or a query", ex.Message);
         }
     }
 }

@@ -257,6 +257,28 @@ namespace AlfaCore
         }
 
         /// <summary>
+        /// Takes the update XML into the repository as AlfaDataUpdate reads it (CreateInstance,
+        /// UpdateInstance, DeleteInstance, CreateRelation, DeleteRelation) in one transaction;
+        /// returns its result, the counts of instances and relations changed, as XML.
+        /// </summary>
+        public string XmlUpdateData(string aUserName, string aPassword, string aProfileName, string anXml)
+        {
+            AlfaModelSource ms = OpenWebServiceSource(aUserName, aPassword, aProfileName);
+            try
+            {
+                AlfaDataUpdate update = new AlfaDataUpdate(ms);
+                update.Init();
+                update.ReadXml(new XmlTextReader(new StringReader(anXml)) { XmlResolver = null });
+                ms.ExecuteTransaction(update.GetTransaction());
+                return update.GetResult();
+            }
+            finally
+            {
+                CloseWebServiceSource(ms);
+            }
+        }
+
+        /// <summary>
         /// Runs the ADIF export scheme the request names (ADIF_Export, as the ADIF console and the
         /// REST API run it) with the request's Verbose and WithoutCommit and its Args as the
         /// scheme's user arguments (name=value, comma-separated). The XML files of the export
