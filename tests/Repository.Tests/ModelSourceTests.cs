@@ -10,6 +10,9 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
+// the tests share one repository: an archive must not see another test's rows come and go
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Repository.Tests
 {
 	/// <summary>
