@@ -36,7 +36,7 @@ namespace ZendeLin
         public ClassContentItemSettingsDescriptor(IAlfaPropertyGrid aGrid, AlfaClassSettings clsSet, ClassContentAreaSettings caSet, ClassContentItemSettings ciSet)
             : base(aGrid, ciSet, "Content Item Configuration", "ZendeLin.ClassContentItemSettingsTemplate,ZendeLin", false, clsSet)
 		{
-            ClassContentItemSettingsDesignData dd = ((ClassContentItemSettings)BaseObject).DesignData();
+            ClassContentItemSettingsDesignData dd = ((ClassContentItemSettings)BaseObject).DesignTimeData as ClassContentItemSettingsDesignData;
             SetMemberVisible("Properties", dd != null);
         }
         
@@ -49,7 +49,7 @@ namespace ZendeLin
         {
             ClassContentItemSettings ciSet = (ClassContentItemSettings)BaseObject;
 
-            if (pd.Name == "Properties" && ciSet.DesignData() != null)
+            if (pd.Name == "Properties" && ciSet.DesignTimeData is ClassContentItemSettingsDesignData)
             {
                 List<string> propNames = CollectGroupProperties();
                 List<string> res = ciSet.Properties.Select(p => p.Name).ToList();
@@ -107,7 +107,7 @@ namespace ZendeLin
         private List<string> CollectGroupProperties()
         {
             ClassContentItemSettings ciSet = (ClassContentItemSettings)BaseObject;
-            ClassContentItemSettingsDesignData dd = ciSet.DesignData();
+            ClassContentItemSettingsDesignData dd = ciSet.DesignTimeData as ClassContentItemSettingsDesignData;
             var groupProperties = ms.Solution.GetGroupProperties(dd.Class, dd.ClassSettings, ciSet.GroupViewEntry);
             return groupProperties.Select(p => p.Name).ToList();
         }

@@ -104,7 +104,7 @@ namespace ZendeLin
                 colInfo.ReadOnly = false;
                 // Ending the edit on change commits the checkbox at once, so the parameter grid's
                 // read-only state reflects the new check state on its next rebuild.
-                colInfo.ValueChangeBehaviour = AlfaCore.AlfaDataSetInfo.ValueChangeAction.EndEdit;
+                colInfo.ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.PostEdit;
                 AlfaDataSetColInfo colInfoName = ds.Info.CreateColInfo(Tr.Translate(NAME), ds.GetColIndex(NAME));
                 for (int i = 0; i < conds.Count; i++)
                 {
@@ -230,7 +230,7 @@ namespace ZendeLin
                                         r.Values[ds.GetColIndex(PARAM_REF)].Set(attr.ParameterRef);
                                     }
 
-                                    r.CreateCellInfo(ds.GetColIndex(PARAM_VALUE), !use).ValueChangeBehaviour = AlfaCore.AlfaDataSetInfo.ValueChangeAction.EndEdit;
+                                    r.CreateCellInfo(ds.GetColIndex(PARAM_VALUE), !use).ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.PostEdit;
 
                                     if (refNamesDS != null)
                                     {
@@ -287,7 +287,7 @@ namespace ZendeLin
                                         r.Values[ds.GetColIndex(PARAM_REF)].Set(attr.ParameterRef);
                                     }
 
-                                    r.CreateCellInfo(ds.GetColIndex(PARAM_VALUE), !use).ValueChangeBehaviour = AlfaCore.AlfaDataSetInfo.ValueChangeAction.EndEdit;
+                                    r.CreateCellInfo(ds.GetColIndex(PARAM_VALUE), !use).ValueChangeBehaviour = AlfaCore.DsInfoBase.ValueChangeAction.PostEdit;
 
                                     if (refNamesDS != null)
                                     {

@@ -275,7 +275,7 @@ namespace ZendeLin
             case AlfaViewDef.Types.Editor:
               s = Tr.Translate("Editor") + ": " + view.Name;
               break;
-            case AlfaViewDef.Types.ContentView:
+            case AlfaViewDef.Types.CustomEditor:
               s = Tr.Translate("Custom Editor") + ": " + view.Name;
               break;
             case AlfaViewDef.Types.Widget:
@@ -641,7 +641,7 @@ namespace ZendeLin
         case "Panel": result = true; break;
         case "StaticText": result = !isGuideView; break;
         // Non-developers cannot add buttons to custom editor (ContentView) views.
-        case "Button": result = isDeveloper || (designView != null && designView.ViewDef.Type != AlfaViewDef.Types.ContentView); break;
+        case "Button": result = isDeveloper || (designView != null && designView.ViewDef.Type != AlfaViewDef.Types.CustomEditor); break;
         case "Edit": result = true; break;
         case "Memo": result = !inCockpitOrGuideView; break;
         case "CheckBox": result = true; break;
@@ -652,7 +652,7 @@ namespace ZendeLin
         case "RadioButtonGroup": result = true; break;
         case "EditSearch": result = true; break;
         case "RoleEditSearch": result =
-          (designView.ViewDef.Type == AlfaViewDef.Types.ContentView)
+          (designView.ViewDef.Type == AlfaViewDef.Types.CustomEditor)
           || (designView.ViewDef.Type == AlfaViewDef.Types.Editor); break;
         case "TimePicker": result = !inCockpitOrGuideView; break;
         case "CharacterControl": result = !inCockpitOrGuideView && isDeveloper; break;

@@ -10,7 +10,7 @@ namespace AlfaCore.Licensing
     /// Stored in ALFA_LICENSE_TEMPLATE and in the XML object "AlfaLicenseTemplates".
     /// </summary>
     [Serializable]
-    public class AlfaLicenseTemplate
+    public partial class AlfaLicenseTemplate
     {
         public AlfaLicenseTemplate()
         {
