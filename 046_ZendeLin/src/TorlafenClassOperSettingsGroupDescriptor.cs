@@ -330,7 +330,7 @@ public class ClassButtonSettingsDescriptor : AlfaObjDescriptor
             if (aClass != null && aClass.Operations.Count > 0 && pd.Name == "POSettings")
             {
                 ArrayList attrs = new();
-                foreach (ClassPOSettings attr in aClass.POSettings)
+                foreach (ClassPOSettings attr in clsSet.POSettings)
                     attrs.Add(attr);
                 return attrs;
             }
