@@ -8,7 +8,7 @@ namespace QuanoLix
 	/// toolbox buttons and custom actions, its queries, the diagrams connected to it, how a diagram
 	/// of this type is named, plus caption and technical info.
 	/// </summary>
-	public class AlfaDiagramDescription : AlfaObjectDef, IIxviDexInfo, IAlfaXmlSerializable, IAlfaMethodContainer
+	public partial class AlfaDiagramDescription : AlfaObjectDef, IIxviDexInfo, IAlfaXmlSerializable, IAlfaMethodContainer
 	{
 		public const string XMLTAG = "AlfaDiagramDescription";
 

@@ -11,7 +11,7 @@ namespace AlfaCore
     /// the objects its queries return; a group of type "Object" indexes, per object of its base
     /// class, the objects its queries return for that object (the base reference).
     /// </summary>
-    public class SearchGroup : AlfaCodeHandler
+    public partial class SearchGroup : AlfaCodeHandler
     {
         public const string XMLTAG = "SearchGroup";
 
