@@ -195,7 +195,7 @@ namespace ZendeLin
           break;
           case ButtonOperation.RunWorkflow:
           {
-            foreach (var wf in ms.WorkflowManager.DesignTimeTemplates)
+            foreach (AlfaWorkflowTemplate wf in ms.WorkflowManager.DesignTimeTemplates)
             {
               arr.Add (wf.Name);
             }
@@ -248,15 +248,15 @@ namespace ZendeLin
         AlfaStrArray arr = new AlfaStrArray();
         // Only the class part of each defined context, source and target class is kept. Duplicates
         // are removed, so the same class set twice appears once.
-        if (StringExtensions.IsDefined (classOper.ContextClass))
+        if (QuanoLix.Utilities.StringExtensions.IsDefined (classOper.ContextClass))
         {
           arr.Add (AlfaClass.ParseClassName (classOper.ContextClass).Item1);
         }
-        if (StringExtensions.IsDefined (classOper.SourceClass))
+        if (QuanoLix.Utilities.StringExtensions.IsDefined (classOper.SourceClass))
         {
           arr.Add (AlfaClass.ParseClassName (classOper.SourceClass).Item1);
         }
-        if (StringExtensions.IsDefined (classOper.TargetClass))
+        if (QuanoLix.Utilities.StringExtensions.IsDefined (classOper.TargetClass))
         {
           arr.Add (AlfaClass.ParseClassName (classOper.TargetClass).Item1);
         }
