@@ -21,6 +21,7 @@ namespace QuanoLix
 		private bool standardHelpVisible = true;
 		private string formatStr = "";
 		private string formatSql = "";
+		private string group = "";
 		private AlfaViewEntryArray entries = new AlfaViewEntryArray();
 
 		public GuidedDataViewDef()
@@ -37,6 +38,13 @@ namespace QuanoLix
 		{
 			get { return caption; }
 			set { caption = value ?? ""; }
+		}
+
+		/// <summary>The designer group the view is listed under; "" for none.</summary>
+		public string Group
+		{
+			get { return group; }
+			set { group = value ?? ""; }
 		}
 
 		/// <summary>The class whose instances the view shows; "" for any class.</summary>
@@ -136,6 +144,8 @@ namespace QuanoLix
 					formatStr = reader.Value;
 				else if (reader.Name == "FormatSql")
 					formatSql = reader.Value;
+				else if (reader.Name == "Group")
+					group = reader.Value;
 				else if (reader.Name == "Accessibility")
 					accessibility = AccessibilityUtils.Parse(reader.Value);
 			}
@@ -177,6 +187,8 @@ namespace QuanoLix
 			xmlWriter.WriteAttributeString("StandardHelpVisible", standardHelpVisible.ToString());
 			xmlWriter.WriteAttributeString("FormatString", formatStr);
 			xmlWriter.WriteAttributeString("FormatSql", formatSql);
+			if (group != "")
+				xmlWriter.WriteAttributeString("Group", group);
 			xmlWriter.WriteAttributeString("Accessibility", accessibility.ToString());
 			techInfo.WriteXml(xmlWriter);
 			for (int i = 0; i < entries.Count; i++)

@@ -63,6 +63,7 @@ namespace AlfaCore
 		public AlfaStrArray GetTextTemplatesGroups() { return GetGroups(this.textTemplates.Cast<AlfaTextTemplate>(), d => d.Group); }
 		public AlfaStrArray GetWizardGroups() { return GetGroups(this.wizards, d => d.Group); }
 		public AlfaStrArray GetXmlObjectsGroups() { return GetGroups(this.xmlObjects, d => d.Group); }
+		public AlfaStrArray GetGuidedDataViewGroups() { return GetGroups(this.guidedDataViews, d => d.Group); }
 		public AlfaStrArray GetMonitorGroups() { return GetGroups(this.monitors.Cast<AlfaStateMonitorDef>(), d => d.Group); }
 
 		#endregion
