@@ -5,7 +5,7 @@ namespace QuanoLix
 	/// <summary>
 	/// Numeric helpers of the diagram geometry and the equation solvers.
 	/// </summary>
-	public static class AlfaMath
+	public static partial class AlfaMath
 	{
 		/// <summary>Tolerance of the coordinate comparisons (rounding of computed points).</summary>
 		private const double Tolerance = 1e-9;

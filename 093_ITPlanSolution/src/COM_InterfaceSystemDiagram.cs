@@ -114,7 +114,7 @@ namespace ITPlanSolution
 			// nor drawn.
 			if (ds.Count > this.maxLinkCount)
 			{
-				((List<AlfaDataSetRow>)ds.Rows).RemoveRange(this.maxLinkCount, ds.Count - this.maxLinkCount);
+				ds.Rows.RemoveRange(this.maxLinkCount, ds.Count - this.maxLinkCount);
 				this.bShowThresholdWarning = true;
 			}
 

@@ -24,7 +24,7 @@ namespace ITPlanSolution
 
         AlfaInstance target = anInfo.Instance;
         // The template is copied first; its skill requests are then cloned separately.
-        Cntx.ModelSource.CopyInstance(source, target);
+        Cntx.ModelSource.CopyInstance(source, target, "");
 
         AlfaSql sql = new AlfaSql("SkillRequest");
         // The search is a text match on the template reference.

@@ -219,7 +219,7 @@ namespace ITPlanSolution
                 {
                     // Takes every row with the master's ID except the master itself; IDs that have
                     // no master chosen are never merged.
-                    var curFilteredItems = ((List<AlfaDataSetRow>)anUpdatedDs.Rows).FindAll(r => r.GetString(_idxColITPId, true) == mstItems.Key && !r.Reference.Equals(mstItems.Value)).Select(item => item.Reference);
+                    var curFilteredItems = anUpdatedDs.Rows.Where(r => r.GetString(_idxColITPId, true) == mstItems.Key && !r.Reference.Equals(mstItems.Value)).Select(item => item.Reference);
                     // Skips an ID that has no other rows, so no empty entry reaches the delete.
                     if (curFilteredItems == null || !curFilteredItems.Any()) return;
                     //Remove excluded items

@@ -122,7 +122,7 @@ namespace ITPlanSolution
 						AlfaSql asql1 = new AlfaSql("PlatformTier", propNames, colNames);
 						AlfaDataSet dataSet1 = Cntx.GetDataSet(asql1);
 						// Tiers and layers are shown as "Position. Name" and are leaves (false).
-						ExplorerManager.CreateNodes(aNode, dataSet1, colNames, false, ". ");
+						ExplorerManager.CreateNodes(aNode, dataSet1, colNames, false, ". ", "");
 						break;
 
 					case("CntxPlatformLayer"):
@@ -131,7 +131,7 @@ namespace ITPlanSolution
 
 						AlfaSql asql2 = new AlfaSql("PlatformLayer", propNames2, colNames2);
 						AlfaDataSet dataSet2 = Cntx.GetDataSet(asql2) ;
-						ExplorerManager.CreateNodes(aNode, dataSet2, colNames2, false, ". ");
+						ExplorerManager.CreateNodes(aNode, dataSet2, colNames2, false, ". ", "");
 						break;
 
 					case("CntxPlatformTemplate"):

@@ -25,7 +25,7 @@ namespace ITPlanSolution
         {
             try
             {
-                AlfaDataSet sch = PrioScheme.CreateSchemeDataSet(Cntx, aView.BaseReference);
+                AlfaDataSet sch = PrioScheme.CreateSchemeDataSet(Cntx, aView.BaseReference, false);
                 aCtrl.DataSet = sch;
             }
             catch (System.Exception e)

@@ -4,7 +4,7 @@ namespace AlfaCore
 	/// The letters of the alphabet strips (the character control that filters lists by first
 	/// letter).
 	/// </summary>
-	public static class AlphabetUtility
+	public static partial class AlphabetUtility
 	{
 		/// <summary>
 		/// The letters A to Z, separated by commas ("A,B,...,Z").
