@@ -109,7 +109,7 @@ namespace ITPlanSolution
             {
                 AlfaReference tmpFolderRef = GetUserPublicationFolder(ms);
                 DocNodeInfo newDocInfo = new DocNodeInfo(DocNodeType.Doc, tmpFolderRef);
-                exportedFileRef = ms.DocManager.UploadDocument(newDocInfo, fileName, null).Reference;
+                exportedFileRef = ms.DocManager.UploadDocument(newDocInfo, fileName).Reference;
                 bDone = true;
             }
             finally

@@ -408,9 +408,9 @@ namespace ITPlanSolution
 
                 // Attributes whose data type name does not parse as a TorlafenValueType get no
                 // column and no index, and they are left out of the query mapping.
-                if (Enum.TryParse( typeof( AlfaValueType ), anAttrib.DataType.ToString(), out object? objValType ) && objValType != null)
+                if (Enum.TryParse( anAttrib.DataType.ToString(), out AlfaValueType objValType ))
                 {
-                    anValTyp = (AlfaValueType) objValType;
+                    anValTyp = objValType;
 
                     // The property name is used as the caption when set, else the raw column name.
                     string sVisibleColName = (string.IsNullOrWhiteSpace(anAttrib.PropertyName )) ? anAttrib.Column : anAttrib.PropertyName;

@@ -657,8 +657,8 @@ namespace ITPlanSolution
 				// The rule query is resolved against the placeholder reference rather than a real
 				// object, so the check can run without a selected base object.
 				var ret = evalMng.GetFinalComputationRuleQueryText(query, dummyBaseRef);
-				bool bOk = ret.ok;
-				finalQueryText = ret.finalQueryText;
+				bool bOk = ret.success;
+				finalQueryText = ret.query;
 				if (!bOk)
 				{
 					sbErrors.AppendLine(string.Format(Tr.Translate(AlfaError.EFAppGeneral), ""));

@@ -269,7 +269,7 @@ namespace ITPlanSolution
                 AlfaStrArray internalNames = new();
                 AlfaStrArray externalNames = new();
 
-                foreach (var vType in Enum.GetValues<IndicatorType.Visualizaitons>())
+                foreach (IndicatorType.Visualizaitons vType in Enum.GetValues(typeof(IndicatorType.Visualizaitons)))
                 {
                     internalNames.Add(vType.ToString());
                     externalNames.Add(Tr.Translate(vType.GetDescription()));

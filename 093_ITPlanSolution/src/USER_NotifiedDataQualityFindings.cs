@@ -587,9 +587,9 @@ namespace ITPlanSolution
                                             // type leaves the hint as plain text.
                                             string[] parts = resolutionView.Split(":");
                                             if (parts.Length > 1 && 
-                                                Enum.TryParse(typeof(AlfaViewType), parts[0], out object aParsedValue))
+                                                Enum.TryParse(parts[0], out AlfaViewType viewType))
                                             {
-                                                if (aParsedValue is AlfaViewType viewType && viewType != AlfaViewType.None)
+                                                if (viewType != AlfaViewType.None)
                                                 {
                                                     AlfaDataSetCellInfo acol = ds[ds.Count - 1].GetCellInfo(ds.GetColIndex("RESOLUTION_HINT"));
                                                     if (acol == null)

@@ -25,7 +25,7 @@ namespace ITPlanSolution
                 valueStream = new ValueStream(Cntx, valSeqRef);
                 // The step sequence built here is kept and also handed to the view as a copy, so
                 // the view and this handler each hold their own rows.
-                AlfaDataSet ds = valueStream.CreateStepSequence(null);
+                AlfaDataSet ds = valueStream.CreateStepSequence();
                 this.dsOrg = ds;
 
             }

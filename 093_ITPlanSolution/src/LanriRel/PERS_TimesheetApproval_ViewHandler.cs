@@ -258,7 +258,7 @@ UPDATE TIMETRACK SET STATUS = '{aStatus}' WHERE REFSTR IN
                         ds.AddRow(child);
                     }
                     // Children are sorted by date, then task, then artifact.
-                    ds.Rows.Sort(sortColumnIndices);
+                    ds.Rows.Sort(sortColumnIndices, false);
                 }
             }
             // Finalize presentation object
