@@ -332,7 +332,7 @@ public class ENTRLS_TimeSchedule : ObjectsTimeSchedule {
         AlfaDataSet allRown = null;
         AlfaDataSet rown = null;
         AlfaSql sql = null;
-        var setRels = relObjs.GetArrayIfClass(Cntx.GetClassId("Application"));
+        var setRels = relObjs.GetArrayIfClass(Cntx.GetClassId("Application"), true);
         if (setRels.Count > 0) {
             sql = new AlfaSelectSql("Application", setRels, "Name,Version,StartDate,EndDate");
             rown = Cntx.GetDataSet(sql);
@@ -346,7 +346,7 @@ public class ENTRLS_TimeSchedule : ObjectsTimeSchedule {
             }
         }
 
-        setRels = relObjs.GetArrayIfClass(Cntx.GetClassId("Component"));
+        setRels = relObjs.GetArrayIfClass(Cntx.GetClassId("Component"), true);
         if (setRels.Count > 0) {
             sql = new AlfaSelectSql("Component", setRels, "Name,Version,StartDate,EndDate");
             rown = Cntx.GetDataSet(sql);
@@ -358,7 +358,7 @@ public class ENTRLS_TimeSchedule : ObjectsTimeSchedule {
             }
         }
 
-        setRels = relObjs.GetArrayIfClass(Cntx.GetClassId("StandardPlatform"));
+        setRels = relObjs.GetArrayIfClass(Cntx.GetClassId("StandardPlatform"), true);
         if (setRels.Count > 0) {
             sql = new AlfaSelectSql("StandardPlatform", setRels, "Name,Version,StartDate,EndDate");
             rown = Cntx.GetDataSet(sql);

@@ -135,9 +135,9 @@ namespace ITPlanSolution
 				
 				AlfaDataSet dsClasses = Cntx.CreateDataSet("", "");
 				dsClasses.IsTree = true;
-				dsClasses.AddColumn("Name", (byte)9, true);
-				dsClasses.AddColumn("ID", (byte)9, true);
-				dsClasses.AddColumn("Status", (byte)9, true);
+				dsClasses.AddColumn("Name", AlfaValueType.String, true);
+				dsClasses.AddColumn("ID", AlfaValueType.String, true);
+				dsClasses.AddColumn("Status", AlfaValueType.String, true);
 				
 				// Loops over all requested types, including those skipped above, so each still
 				// gets a header row, possibly with no children.

@@ -68,7 +68,7 @@ namespace ITPlanSolution
                         // so sub-products are listed too.
                         productRefs = Cntx.GetRefArrayValue(anObject.BaseReference, "Products");
                         AlfaDataTree anOrgProductsTree = new AlfaDataTree();
-                        anOrgProductsTree.AddClassEntry("MarketProduct", "ConsistsOf");
+                        anOrgProductsTree.AddClassEntry("MarketProduct", "ConsistsOf", "");
                         Cntx.GetDataTree(productRefs, anOrgProductsTree);
                         productRefs = anOrgProductsTree.GetAllNodes().GetReferences();
                         break;
@@ -78,13 +78,13 @@ namespace ITPlanSolution
                         productRefs = Cntx.GetAllObjectsRecursive(anObject.BaseReference, "ConsistsOf");
                         productRefs = Cntx.GetDataSet(productRefs, "Objects", "").GetColumnRefArray("Objects");
                         AlfaDataTree aPgProductsTree = new AlfaDataTree();
-                        aPgProductsTree.AddClassEntry("MarketProduct", "ConsistsOf");
+                        aPgProductsTree.AddClassEntry("MarketProduct", "ConsistsOf", "");
                         Cntx.GetDataTree(productRefs, aPgProductsTree);
                         productRefs = aPgProductsTree.GetAllNodes().GetReferences();
                         break;
                     case "MarketProduct":
                         AlfaDataTree aProductTree = new AlfaDataTree();
-                        aProductTree.AddClassEntry("MarketProduct", "ConsistsOf");
+                        aProductTree.AddClassEntry("MarketProduct", "ConsistsOf", "");
                         Cntx.GetDataTree(anObject.BaseReference, aProductTree);
                         productRefs = aProductTree.GetAllNodes().GetReferences();
                         break;
