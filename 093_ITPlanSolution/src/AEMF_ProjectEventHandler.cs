@@ -3,7 +3,6 @@ using System;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.Events;
-using AlfaCore.Interfaces;
 
 namespace ITPlanSolution
 {
@@ -20,7 +19,7 @@ namespace ITPlanSolution
       try
       {
         AlfaModelSource s = Cntx.ModelSource;
-        IDataBase db = Cntx.ModelSource.DB;
+        AlfaDatabase db = Cntx.ModelSource.DB;
 
         string sval = "";
         AlfaReference aprjref = AlfaReference.Empty;

@@ -8,9 +8,7 @@ using Microsoft.Extensions.Logging;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using Alfa.FileHelper.Excel;
 
-using DataBaseImplementation = AlfaCore.DataBase;
 
 namespace ITPlanSolution
 {
@@ -955,7 +953,7 @@ namespace ITPlanSolution
                     }
                 } // Koniec petli po DS FILTER DS /// Questionary
                 resDS.SetTreeColumns("TreeNode");
-                resDS.ExpandAllRows(true);
+                resDS.ExpandAllRows();
                 if (bAdminMode)
                 {
                     anObject.NewReferences.Clear();

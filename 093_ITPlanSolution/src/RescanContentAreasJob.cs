@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.RepositoryItemModel;
-using AlfaCore.UserRepositoryModel;
-using AlfaCore.FileModel;
 using AlfaCore.Events;
 using System.Data;
 
@@ -30,7 +27,7 @@ namespace ITPlanSolution
 
                 String sqlStr = "SELECT REFSTR FROM ALFA_VIEW_CONFIG \r\n" + 
                                 " WHERE PARENT_REP_ITEM IN (" + deletedObjects.ToSqlInClauseString() + ") ";
-                DataSet ds = ms.GetDataSetSql(sqlStr);
+                AlfaDataSet ds = ms.GetDataSetSql(sqlStr);
                 AlfaRefArray repView = ds.GetColumnRefArray("REFSTR");
 
                 // No views are configured under the deleted items, so nothing would be rescanned
