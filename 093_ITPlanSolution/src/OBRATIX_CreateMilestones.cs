@@ -190,7 +190,7 @@ namespace ITPlanSolution
                     if (dt < prev)
                     {
                         // highlight error
-                        AlfaCellInfo cellInfo = dsStones.CreateCellInfo(i, col, Color.Black, Color.LightCoral);
+                        AlfaDataSetCellInfo cellInfo = dsStones.CreateCellInfo(i, col, Color.Black, Color.LightCoral);
                         cellInfo.ReadOnly = false;
                     }
 

@@ -186,7 +186,7 @@ namespace ITPlanSolution
 				// apply datasetinfo
 				resultDS.Info = new AlfaDataSetInfo();
 				// Column positions 0 to 4 must follow the AddColumn order above.
-				AlfaColInfo colInfo = resultDS.Info.CreateColInfo(SolTr.Translate("Tier"), 0);
+				AlfaDataSetColInfo colInfo = resultDS.Info.CreateColInfo(SolTr.Translate("Tier"), 0);
 				colInfo.Height = 3;
 				resultDS.Info.CreateColInfo(SolTr.Translate("Layer"), 1);
 				resultDS.Info.CreateColInfo(thisCaption, 2);
