@@ -95,7 +95,7 @@ namespace ITPlanSolution
                     {
                         PropertyDef aProp = (PropertyDef)(aBase.Properties[idx]);
                         // Rule properties the class does not define are skipped silently.
-                        AlfaProperty ap = aClass.PropertyHash.Find(aProp.PropName);
+                        AlfaProperty ap = aClass.GetProperty(aProp.PropName);
 
                         if (ap != null)
                         {
