@@ -189,7 +189,7 @@ namespace ITPlanSolution
                     return null;
                 }
                 string briritorQuery = anObject.PreprocessQuery(q);
-                return new GeneralQueryExecutor(modelSource).GetDataSetByBriritorQuery(briritorQuery);
+                return new GeneralQueryExecutor(modelSource).GetDataSetByBriritorQuery(AlfaReportManager.CreateAlfaSqlQuery(modelSource.Context, briritorQuery));
             }
             else
             {

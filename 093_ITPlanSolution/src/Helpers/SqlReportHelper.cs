@@ -85,7 +85,7 @@ namespace ITPlanSolution.Helpers
 
             if (query.SearchRoot != null)
             {
-                AlfaCore.AlfaSearchEntry aSEntny = query.SearchRoot;
+                AlfaCore.AlfaSqlItem aSEntny = query.SearchRoot;
                 // bIgnoreCase true turns case matching off; GetReportDataSet always passes false,
                 // so matching is case sensitive.
                 aSEntny.SetMatchCase(!bIgnoreCase);
