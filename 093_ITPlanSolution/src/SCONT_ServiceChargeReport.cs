@@ -71,13 +71,13 @@ namespace ITPlanSolution {
                         totalUsage += usage;
                     }
                 }
-                int resRow = outDS.AddEmptyRow(orgaUnitRef);
+                AlfaDataSetRow resRow = outDS.AddEmptyRow(orgaUnitRef);
                 string orgaUnit = orgDS.GetString(i, "Name");
                 // The OrgaUnit column is declared as a reference, but it receives the display
                 // name, while the row itself carries the reference.
-                outDS[resRow][outDS.Columns.IndexOf("OrgaUnit")].Set(orgaUnit);
-                outDS[resRow][outDS.Columns.IndexOf("Usage")].Set(totalUsage);
-                outDS[resRow][outDS.Columns.IndexOf("TotalPrice")].Set(fTotalPrice);
+                resRow[outDS.Columns.IndexOf("OrgaUnit")].Set(orgaUnit);
+                resRow[outDS.Columns.IndexOf("Usage")].Set(totalUsage);
+                resRow[outDS.Columns.IndexOf("TotalPrice")].Set(fTotalPrice);
             }
 
             string sTotalPrice = SolTr.Translate("Total Price") + " (" + sCurrency + ")";

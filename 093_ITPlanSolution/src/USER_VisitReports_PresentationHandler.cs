@@ -233,7 +233,7 @@ namespace ITPlanSolution
                     dtClassSettings.Add(sObjectSteroType, objSetting);
                     dtClassIcon.Add(sObjectSteroType, Cntx.GetClassIcon(sObjectSteroType));
                 }
-                var objImg = AlfaView.GetBaseRefImage(Cntx.ModelSource, objRef, dtClassSettings[sObjectSteroType]?.FormatString);
+                var objImg = AlfaView.GetBaseRefImage(Cntx.ModelSource, objRef, dtClassSettings[sObjectSteroType]?.FormatString, "");
 
                 // Objects with no display text are skipped; this can happen, for example, when
                 // they no longer resolve.
