@@ -55,14 +55,14 @@ namespace ITPlanSolution
 						// Groups rows by contract so that level 0 rows are contracts and their
 						// child rows are the joined items. A LEFTJOIN keeps contracts that have no
 						// items.
-						ds.GroupByEx("Contract.Name", "ContractItem.REFSTR", "Contract");
+						ds.GroupByEx("Contract.Name", "ContractItem.REFSTR", "Contract", 0);
 						break;
 					case "Contract":
 						sql = new AlfaSql("Contract", "Contract.Name,Contract.StartDate,Contract.EndDate,Contract.Status,ContractItem.REFSTR,ContractItem.Name,ContractItem.StartDate,ContractItem.EndDate,ContractItem.Status", "Contract.Name,ContractItem.Name");
 						sql.Join = "LEFTJOIN ContractItem ON ContractItem.Contract = Contract.REFSTR";
 						sql.Where = "Contract.REFSTR = '" + anObject.BaseReference.ToRefString() + "'";
 						ds = Cntx.GetDataSet(sql);
-						ds.GroupByEx("Contract.Name", "ContractItem.REFSTR", "Contract");
+						ds.GroupByEx("Contract.Name", "ContractItem.REFSTR", "Contract", 0);
 						break;
 					case "ContractItem":
 						sql = new AlfaSql("ContractItem", "ContractItem.REFSTR,ContractItem.Name,ContractItem.StartDate,ContractItem.EndDate,ContractItem.Status", "ContractItem.Name");

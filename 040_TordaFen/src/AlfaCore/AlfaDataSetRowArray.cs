@@ -11,7 +11,7 @@ namespace AlfaCore
     /// working, and typed enumeration is offered on top of it.
     /// </summary>
     [Serializable]
-    public class AlfaDataSetRowArray : AlfaObjectArray, IEnumerable<AlfaDataSetRow>
+    public partial class AlfaDataSetRowArray : AlfaObjectArray, IEnumerable<AlfaDataSetRow>
     {
         public AlfaDataSetRowArray() : base() { }
 
