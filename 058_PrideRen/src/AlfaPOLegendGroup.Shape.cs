@@ -1,0 +1,17 @@
+using System.Drawing;
+
+namespace PrideRen
+{
+    public partial class AlfaPOLegendGroup
+    {
+        /// <summary>
+        /// As the four-argument form, drawn as the given milestone shape instead of a rectangle.
+        /// </summary>
+        public AlfaPOLegendItem CreateRectangleWithCaption(string aCaption, string aText, Color aBackColor, Color aBorderColor, AlfaMilestoneShape aShape)
+        {
+            AlfaPOLegendItem item = CreateRectangleWithCaption(aCaption, aText, aBackColor, aBorderColor);
+            item.Shape = aShape;
+            return item;
+        }
+    }
+}
