@@ -9,7 +9,7 @@ namespace AlfaCore
 	/// A user profile (instance of ALFA_USERPROFILE): the view scheme, guide page, GUI scheme and
 	/// navigation menu a user works with, and the help and bot options that go with them.
 	/// </summary>
-	public class AlfaUserProfile : IDefAttributes, IIxviDexInfo, IComparable<AlfaUserProfile>, IComparable
+	public partial class AlfaUserProfile : IDefAttributes, IIxviDexInfo, IComparable<AlfaUserProfile>, IComparable
 	{
 		/// <summary>Meta-model class holding the profiles.</summary>
 		public const string AlfaClass = "ALFA_USERPROFILE";

@@ -9,7 +9,7 @@ namespace AlfaCore
 	/// The navigation menu of a user profile: its top-level items and the classes offered in
 	/// the "New" menu (entries "CLASSNAME" or "CLASSNAME:STEREOTYPE").
 	/// </summary>
-	public class ProfileMenu
+	public partial class ProfileMenu
 	{
 		private readonly ProfileMenuItemArray items = new ProfileMenuItemArray();
 		private readonly AlfaStrArray newMenuClasses = new AlfaStrArray();
@@ -121,7 +121,7 @@ namespace AlfaCore
 					return;
 				if (r.NodeType != XmlNodeType.Element)
 					continue;
-				if (r.Name == "Item")
+				if (r.Name == "MenuItem")
 				{
 					ProfileMenuItem it = new ProfileMenuItem();
 					it.ReadXml(r);

@@ -9,7 +9,7 @@ namespace AlfaCore
 	/// One entry of a user profile menu: an item opening a target, a group, a separator or
 	/// a placeholder (bookmarks, continue) that is filled at runtime. Items nest through Items.
 	/// </summary>
-	public class ProfileMenuItem : IIxviDexInfo
+	public partial class ProfileMenuItem : IIxviDexInfo
 	{
 		/// <summary>Kinds of profile menu entries.</summary>
 		public enum Types
@@ -58,7 +58,7 @@ namespace AlfaCore
 		public ProfileMenuItemArray Items { get { return items; } }
 
 		/// <summary>Creates an item with the given caption and type and appends it to Items.</summary>
-		public ProfileMenuItem CreateSubItem(string aCaption, Types aType)
+		public ProfileMenuItem CreateSubItem(string aCaption, Types aType = Types.Item)
 		{
 			ProfileMenuItem item = new ProfileMenuItem();
 			item.Caption = aCaption ?? "";
@@ -121,7 +121,7 @@ namespace AlfaCore
 
 		public void WriteXml(AlfaXmlWriter w)
 		{
-			w.WriteStartElement("Item");
+			w.WriteStartElement("MenuItem");
 			w.WriteAttributeString("Type", Type.ToString());
 			w.WriteAttributeString("Caption", Caption ?? "");
 			w.WriteAttributeString("Icon", Icon ?? "");
@@ -162,7 +162,7 @@ namespace AlfaCore
 					return;
 				if (r.NodeType != XmlNodeType.Element)
 					continue;
-				if (r.Name == "Item")
+				if (r.Name == "MenuItem")
 				{
 					ProfileMenuItem child = new ProfileMenuItem();
 					child.ReadXml(r);

@@ -1,0 +1,17 @@
+namespace AlfaCore
+{
+	public partial class ProfileMenu
+	{
+		/// <summary>
+		/// Gives the menu the default items: the bookmarks and the continue entries, both filled at
+		/// runtime. aReplace drops the present items first.
+		/// </summary>
+		public void CreateDefaultMenu(bool aReplace)
+		{
+			if (aReplace)
+				items.Clear();
+			items.Add(new ProfileMenuItem { Type = ProfileMenuItem.Types.Bookmarks, Caption = "Bookmarks" });
+			items.Add(new ProfileMenuItem { Type = ProfileMenuItem.Types.Continue, Caption = "Continue" });
+		}
+	}
+}
