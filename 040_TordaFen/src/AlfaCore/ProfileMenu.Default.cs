@@ -13,5 +13,13 @@ namespace AlfaCore
 			items.Add(new ProfileMenuItem { Type = ProfileMenuItem.Types.Bookmarks, Caption = "Bookmarks" });
 			items.Add(new ProfileMenuItem { Type = ProfileMenuItem.Types.Continue, Caption = "Continue" });
 		}
+
+		/// <summary>Appends a bookmarks (favorites) item, filled at runtime with the user's bookmarks.</summary>
+		public ProfileMenuItem CreateFavoritesItem()
+		{
+			ProfileMenuItem item = new ProfileMenuItem { Type = ProfileMenuItem.Types.Bookmarks, Caption = "Bookmarks" };
+			items.Add(item);
+			return item;
+		}
 	}
 }
