@@ -14,7 +14,7 @@ namespace PrideRen
     /// Legend of a presentation object: groups of items stacked vertically, drawn as an image or
     /// rendered as an HTML table.
     /// </summary>
-    public class AlfaPOLegend : AlfaPOLegendBase
+    public partial class AlfaPOLegend : AlfaPOLegendBase
     {
         private readonly AlfaPresentationObject presObject;
         private readonly AlfaPOLegendGroupArray groups = new AlfaPOLegendGroupArray();
@@ -186,6 +186,7 @@ namespace PrideRen
             {
                 group.CreateHtmlControls(table);
             }
+            ApplyVisibleSize(table);
             return table;
         }
 

@@ -34,9 +34,9 @@ namespace ITPlanSolution
 				string apprStat = Cntx.ReleaseStatusManager.GetApprovedStatus("ComplianceControlSetInstance");
 				string retStatSet = Cntx.ReleaseStatusManager.GetRetiredStatusSet("ComplianceControlSetInstance");
 
-				POLegend leg = anObject.CreateLegend();
+				AlfaPOLegend leg = anObject.CreateLegend();
 				string classCaption = CommonUtil.GetClassTrCaption(Cntx, "ComplianceControlSetInstance");
-				POLegendGroup grp = leg.CreateGroup(classCaption + " " + SolTr.Translate("Status"));
+				AlfaPOLegendGroup grp = leg.CreateGroup(classCaption + " " + SolTr.Translate("Status"));
 
 				string legStr = string.Format(SolTr.Translate("Policies of {0} may be adjusted."), classCaption);
 				grp.CreateRectangle(Tr.TranslateMM(actStat) + ": " + legStr, System.Drawing.Color.White).DrawBorder = true;

@@ -12,7 +12,7 @@ namespace AlfaCore
     /// source: reads them from the database or from xml, saves them back, keeps the report tree
     /// and resolves reports by name or reference at runtime.
     /// </summary>
-    public class AlfaReportManager : IReportDesignManager, IReportRuntimeManager
+    public partial class AlfaReportManager : IReportDesignManager, IReportRuntimeManager
     {
         /// <summary>Meta-model class of the report folders.</summary>
         public const string REPORTFOLDER_CLASS = "ALFA_REPORTFOLDER";

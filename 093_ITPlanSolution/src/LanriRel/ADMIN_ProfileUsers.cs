@@ -128,7 +128,7 @@ namespace ITPlanSolution
                 AlfaReportArray reports = AlfaReportManager.ReadReports(this.Cntx);
                 // Reports with no stored usage for this profile are shown as Auto ("User
                 // Decides").
-                AlfaReportUsageArray usageArray = AlfaReportManager.ReadUsageByOwner(this.Cntx, anObject.BaseReference);
+                AlfaReportUsageArray usageArray = AlfaReportManager.ReadUsageForUser(this.Cntx, null, anObject.BaseReference, null);
 
                 AlfaDataSet ds = this.Cntx.CreateDataSet("", "");
                 ds.AddColumn("Name", AlfaValueType.String, true);
