@@ -89,18 +89,7 @@ namespace AlfaCore
 		/// </summary>
 		public static bool KeysAreEqualInDatabase(AlfaClassKey aKey1, AlfaClassKey aKey2)
 		{
-			if (aKey1.Unique != aKey2.Unique || aKey1.Descending != aKey2.Descending)
-				return false;
-			AlfaStrArray content1 = aKey1.Content;
-			AlfaStrArray content2 = aKey2.Content;
-			if (content1.Count != content2.Count)
-				return false;
-			for (int i = 0; i < content1.Count; i++)
-			{
-				if (!string.Equals(content1[i].Trim(), content2[i].Trim(), StringComparison.OrdinalIgnoreCase))
-					return false;
-			}
-			return true;
+			return aKey1.Unique == aKey2.Unique && aKey1.Descending == aKey2.Descending && KeysPropertiesAreEqual(aKey1, aKey2);
 		}
 
 		public string Name
