@@ -115,13 +115,13 @@ namespace Briritor.Extensions.Core.JobSchedule {
 				jobSchedules = anObject.DataSet.Tag as List<JobScheduleInfo>;
 		}
 
-		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnExecuteAction)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.ON_EXECUTE_ACTION)]
 		public void OnExecuteAction(AlfaPresentationObject anObject, PrideRen.AlfaActionInfo anInfo)
 		{
 			((AlfaControl)anObject.View.FindControl("pJSDetails")).PresentationObject.SetBaseReference(anInfo.Reference);
 		}
 
-		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnExecuteAction)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.ON_EXECUTE_ACTION)]
 		public void OnExecuteBusinessGraphicAction(AlfaPresentationObject anObject, PrideRen.AlfaActionInfo anInfo)
 		{
 			switch(anInfo.Name) {

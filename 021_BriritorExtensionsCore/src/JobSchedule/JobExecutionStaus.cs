@@ -25,7 +25,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         /// </summary>
         private AlfaDataSet dsJobSchedules;
 
-        [AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.OnGetData)]
+        [AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.ON_GET_DATA)]
         public void OnGetData(AlfaPresentationDataSet anObject)
         {
             if(dsJobSchedules == null)
@@ -40,7 +40,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             anObject.DataSet = dsJobSchedules;
         }
 
-        [AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.OnExecuteAction)]
+        [AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.ON_EXECUTE_ACTION)]
         public void OnExecuteAction(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             // Only the "ShowLog" action is handled here. Any other action name is ignored.

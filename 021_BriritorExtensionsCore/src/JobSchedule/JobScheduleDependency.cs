@@ -24,7 +24,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         /// stored attribute.
         /// </summary>
         private AlfaDataSet ds;
-        [AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.OnGetData)]
+        [AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.ON_GET_DATA)]
         public void OnGetData(AlfaPresentationDataSet anObject)
         {
             // Filled once from the "Dependency" attribute, so later calls keep the rows that were
@@ -44,7 +44,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             anObject.DataSet = ds;
         }
 
-        [AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.OnAddInstance)]
+        [AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.ON_ADD_INSTANCE)]
         public void OnAddInstance(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             // A dependency already in the list is not added again. This depends on OnGetData

@@ -26,7 +26,7 @@ namespace Briritor.Extensions.Core.JobSchedule {
 				anObject.GraphicObject = (AlfaSvgChartBusinessGraphics)graph;
 				}
 			}
-		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnExecuteAction)]
+		[AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.ON_EXECUTE_ACTION)]
 		public void OnExecuteAction(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
 		{
 			switch(anInfo.Name) {

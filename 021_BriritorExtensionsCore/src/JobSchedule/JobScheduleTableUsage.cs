@@ -26,7 +26,7 @@ namespace Briritor.Extensions.Core.JobSchedule {
 
 		#region Class methods.
 
-		[AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.OnGetData)]
+		[AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.ON_GET_DATA)]
 		public void OnGetData(AlfaPresentationDataSet anObject)
 		{
 			// A full rebuild happens on first load or when no new references arrive; otherwise

@@ -18,7 +18,7 @@ namespace Briritor.Extensions.Core.JobSchedule {
 	[AlfaClass(AlfaClasses.PresentationObjectHandler)]
 	public class OnCompletionJobs : AlfaExecutable {
 
-		[AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.OnGetData)]
+		[AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.ON_GET_DATA)]
 		public void OnGetData(AlfaPresentationDataSet anObject)
 		{
 			// Built once from the stored list; later adds and detaches change only the cached set.
@@ -37,7 +37,7 @@ namespace Briritor.Extensions.Core.JobSchedule {
 			anObject.DataSet = ds;
 		}
 
-		[AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.OnAddInstance)]
+		[AlfaMethod(AlfaClasses.PresentationObjectHandler, AlfaMethodNames.ON_ADD_INSTANCE)]
 		public void OnAddInstance(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
 		{
 			// Duplicates are ignored, so each job appears once.

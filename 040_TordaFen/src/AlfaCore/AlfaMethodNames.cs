@@ -19,14 +19,11 @@ namespace AlfaCore
 		public const string ON_EXECUTE_ACTION = "OnExecuteAction";
 		public const string ON_BEFOREEDIT = "OnBeforeEdit";
 		public const string ON_BEFORENAVIGATE = "OnBeforeNavigate";
-		public const string OnAddInstance = "OnAddInstance";
 		public const string OnButtonClick = "OnButtonClick";
 		public const string OnDetachInstance = "OnDetachInstance";
 		public const string OnEnterView = "OnEnterView";
-		public const string OnExecuteAction = "OnExecuteAction";
 		public const string OnExitView = "OnExitView";
 		public const string OnGetControlData = "OnGetControlData";
-		public const string OnGetData = "OnGetData";
 		public const string OnGetPresentationData = "OnGetPresentationData";
 		public const string OnMasterPropertyValueChanged = "OnMasterPropertyValueChanged";
 	}
