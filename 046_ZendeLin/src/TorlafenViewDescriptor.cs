@@ -96,7 +96,7 @@ namespace ZendeLin
 			// show it again, so every other type keeps it hidden.
 			SetMemberVisible("KeepTraditionalLayout", false);
 
-			if(aView.Type == AlfaViewDef.Types.Report)
+			if(aView.Type == AlfaViewDef.Types.ReportView)
 				{
 				SetMemberVisible("AutomatedHelpIndex", false);
 				}
@@ -222,7 +222,7 @@ namespace ZendeLin
 				nDef = grid.ModelSource.ViewManager.EditViews.FindByName(aName);
 			else if(aDef.Type == AlfaViewDef.Types.CustomEditor)
 				nDef = grid.ModelSource.ViewManager.CustomEditors.FindByName(aName);
-			else if(aDef.Type == AlfaViewDef.Types.Report)
+			else if(aDef.Type == AlfaViewDef.Types.ReportView)
 				{
 				// Report names are not checked for duplicates here. If no widget already has the
 				// new name, dependent reports are repointed from the old name held in Data to the

@@ -56,6 +56,16 @@ namespace AlfaCore
                 folders[i].GetAllFolders(aFolders);
         }
 
+        /// <summary>Marks this folder and every report and folder below it as changed, so that the next save stores them all.</summary>
+        public void SetChangedRecursive()
+        {
+            Changed = true;
+            for (int i = 0; i < reports.Count; i++)
+                reports[i].Changed = true;
+            for (int i = 0; i < folders.Count; i++)
+                folders[i].SetChangedRecursive();
+        }
+
         /// <summary>Gives the folder's accessibility and visibility to all reports and folders below it.</summary>
         public void PropagateAccessibility()
         {

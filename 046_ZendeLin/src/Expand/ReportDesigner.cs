@@ -2454,7 +2454,7 @@ namespace ZendeLin.Expand {
         /// </summary>
         protected override void MergeFromFile(AlfaStrArray files, bool bReplace)
         {
-            AlfaViewsManager viewMan = ms.ViewManager;
+            AlfaViewManager viewMan = ms.ViewManager;
             int nbFiles = 0;
             for (int i = 0; i < files.Count; i++)
             {
