@@ -18,6 +18,8 @@ namespace QuanoLix
 		}
 
 		public string PropName { get; set; } = "";
+		/// <summary>The class of the class settings that hold this property setting.</summary>
+		public string ClassName { get; set; } = "";
 		public string Caption { get; set; } = "";
 		public string Hint { get; set; } = "";
 		public PropAccessRight AccessRight { get; set; } = PropAccessRight.None;

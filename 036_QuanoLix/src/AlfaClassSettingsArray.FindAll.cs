@@ -16,5 +16,18 @@ namespace QuanoLix
 			}
 			return result;
 		}
+
+		/// <summary>The names of the classes that have class settings, each once, in list order.</summary>
+		public AlfaStrArray GetAllClasses()
+		{
+			AlfaStrArray classes = new AlfaStrArray();
+			for (int i = 0; i < Count; i++)
+			{
+				string className = this[i].ClassName;
+				if (!string.IsNullOrEmpty(className) && classes.IndexOf(className) == -1)
+					classes.Add(className);
+			}
+			return classes;
+		}
 	}
 }

@@ -18,6 +18,8 @@ namespace QuanoLix
 		private bool bExpandable = true;
 		private string updateViews = "";
 		private string type = "";
+		private string previewProperties = "";
+		private string childProperties = "";
 		private AlfaViewEntryArray entries = new AlfaViewEntryArray();
 		private AlfaMethodArray methods = new AlfaMethodArray();
 
@@ -35,6 +37,20 @@ namespace QuanoLix
 		{
 			get { return type; }
 			set { type = value ?? ""; }
+		}
+
+		/// <summary>The properties (comma list) the preview of a node shows; "" for none.</summary>
+		public string PreviewProperties
+		{
+			get { return previewProperties; }
+			set { previewProperties = value ?? ""; }
+		}
+
+		/// <summary>The properties (comma list) shown for the node's children; "" for none.</summary>
+		public string ChildProperties
+		{
+			get { return childProperties; }
+			set { childProperties = value ?? ""; }
 		}
 
 		/// <summary>The explorer the node definition belongs to; set by the explorer reading it.</summary>
@@ -125,6 +141,10 @@ namespace QuanoLix
 					type = reader.Value;
 				else if (reader.Name == "NodeView")
 					nodeView = reader.Value;
+				else if (reader.Name == "PreviewProperties")
+					previewProperties = reader.Value;
+				else if (reader.Name == "ChildProperties")
+					childProperties = reader.Value;
 				else if (reader.Name == "UpdateViews")
 					updateViews = reader.Value;
 				else if (reader.Name == "IsExpandable")
@@ -166,6 +186,10 @@ namespace QuanoLix
 				xmlWriter.WriteAttributeString("Type", type);
 			xmlWriter.WriteAttributeString("NodeView", nodeView);
 			xmlWriter.WriteAttributeString("UpdateViews", updateViews);
+			if (previewProperties != "")
+				xmlWriter.WriteAttributeString("PreviewProperties", previewProperties);
+			if (childProperties != "")
+				xmlWriter.WriteAttributeString("ChildProperties", childProperties);
 			xmlWriter.WriteAttributeString("IsExpandable", XmlConvert.ToString(bExpandable));
 			for (int i = 0; i < entries.Count; i++)
 				entries[i].WriteXml(xmlWriter);

@@ -30,6 +30,34 @@ namespace QuanoLix
                 Add(anEntry);
         }
 
+        /// <summary>True when an entry of the given type and name is in the array.</summary>
+        public bool Contains(AlfaViewEntry.Types aType, string aName)
+        {
+            return IndexOf(aType, aName) != -1;
+        }
+
+        /// <summary>Removes the first entry of the given type and name; false when there is none.</summary>
+        public bool Remove(AlfaViewEntry.Types aType, string aName)
+        {
+            int index = IndexOf(aType, aName);
+            if (index == -1)
+                return false;
+            RemoveAt(index);
+            return true;
+        }
+
+        /// <summary>
+        /// The prefix followed by the first number from 1 that no entry of the given type has as
+        /// its name ("Page1", "Page2" ...).
+        /// </summary>
+        public string GetUniqueName(AlfaViewEntry.Types aType, string aPrefix)
+        {
+            int i = 1;
+            while (Contains(aType, aPrefix + i))
+                i++;
+            return aPrefix + i;
+        }
+
         /// <summary>
         /// The entries a collection editor offers for reordering: those the designers show (hidden
         /// entries get no designer node), in their order.

@@ -88,6 +88,9 @@ namespace QuanoLix
 			set { techInfo = value; }
 		}
 
+		/// <summary>The view entry the designer shows this workspace under (not stored).</summary>
+		public AlfaViewEntry ViewEntry { get; set; }
+
 		#endregion
 
 		public override void ReadXml(XmlReader reader)

@@ -47,5 +47,20 @@ namespace QuanoLix
                 throw new ArgumentException(string.Format("The name '{0}' must not contain one of the characters {1}.", aName, chars.ToCommaString()));
             }
         }
+
+        /// <summary>
+        /// True when no object of the list other than aSelf (the object being renamed) has the
+        /// name aName.
+        /// </summary>
+        public static bool CheckNameUniqueness(string aName, IDefAttributes aSelf, System.Collections.IEnumerable aList)
+        {
+            foreach (object item in aList)
+            {
+                IDefAttributes def = item as IDefAttributes;
+                if (def != null && !ReferenceEquals(def, aSelf) && def.Name == aName)
+                    return false;
+            }
+            return true;
+        }
     }
 }

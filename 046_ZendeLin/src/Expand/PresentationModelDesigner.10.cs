@@ -510,7 +510,7 @@ namespace ZendeLin.Expand
 
                 for (int i = 0; i < names.Count; i++)
                 {
-                    AlfaDataRow row = ds.AddEmptyRow();
+                    AlfaDataSetRow row = ds.AddEmptyRow();
                     // Only the Native column is filled; Translation stays empty for the translator
                     // to fill in.
                     row[0].Set(names[i]);

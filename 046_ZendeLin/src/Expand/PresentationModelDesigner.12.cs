@@ -125,7 +125,7 @@ namespace ZendeLin.Expand
 								if ( IsDesignLightMode)
 								{
 									//Generate unique name
-									def = new AlfaWorkSpaceDef(def.Name);
+									def = new AlfaWorkSpaceDef(def);
 									def.Name = def.Name;
 									def.Name = vm.GetWorkSpaceUniqueName(def.Name);
 									def.Accessibility = AlfaAccessibility.Public;

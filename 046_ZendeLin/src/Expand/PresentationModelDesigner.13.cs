@@ -155,7 +155,7 @@ namespace ZendeLin.Expand
                 // already present. With Name1 and Name2 taken, the new rule gets Name3.
                 int ind = 1;
                 r.Name = "Name" + ind.ToString();
-                while (v.ControlVisibilityRules.Contains(r.Name))
+                while (v.ControlVisibilityRules.FindByName(r.Name) != null)
                     r.Name = "Name" + (++ind).ToString();
                 v.ControlVisibilityRules.Add(r);
                 SetChanges(v);
@@ -496,7 +496,7 @@ namespace ZendeLin.Expand
             try
             {
                 eNode = SelectedNode;                
-                AlfaSource ms = ModelSource;
+                AlfaModelSource ms = ModelSource;
                 AlfaPresentationDef p = (AlfaPresentationDef)eNode.Tag;
                 string s = ModelSource.Context.GetStrValue(tmpInstance, "String");
                 // Item names must be unique within the presentation object. A duplicate is

@@ -666,7 +666,7 @@ namespace ZendeLin.Expand
         private void CmWizardStepHeaderXmlEdit(PresentationEvent ev)
         {
             state.Clear();
-            AlfaApp ws = ms;
+            AlfaModelSource ws = ms;
             try
             {
                 string text = ws.Context.GetStrValue(tmpInstance, "Text");

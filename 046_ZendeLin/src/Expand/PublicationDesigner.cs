@@ -68,7 +68,7 @@ namespace ZendeLin.Expand
         public void PreprocessEvent(PresentationEvent e)
         {
 
-            if (e.Type == PresentationEvent.EventType.etHelpStart)
+            if (e.Type == PresentationEventType.ShowHelp)
             {
                 return;
             }
