@@ -86,7 +86,7 @@ namespace ZendeLin
     /// </summary>
     public override void PreprocessEvent(PresentationEvent e)
     {
-      if (e.Type == EventType.EtAction)
+      if (e.Type == PresentationEventType.Explorer_MenuCmd)
       {
         String cmdName = e.XmlAttributes["cmd"];
         if (string.IsNullOrEmpty(cmdName)) return;

@@ -36,3 +36,5 @@ global using DatabaseTableUsageModel = AlfaCore.DatabaseTableUsageModel;
 global using ClassModelDefs = AlfaCore.ClassModelDefs;
 // The view-entry descriptor names the content-area customization manager by the namespace's last part too.
 global using ContentAreaRepository = AlfaCore.ContentAreaRepository;
+// The Expand desktop lists the modules the core hands it (AlfaCore.Design.ExpandManager.GetExpandModules).
+global using AlfaExpandModule = AlfaCore.Design.AlfaExpandModule;

@@ -37,7 +37,7 @@ namespace ZendeLin
             state.Clear();
             AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
 
-            if (e.Type == PrideRen.EventType.Request)
+            if (e.Type == PrideRen.PresentationEventType.Explorer_MenuCmd)
             {
                 String cmd = e.XmlAttributes["cmd"];
                 if (String.IsNullOrEmpty(cmd)) return;
@@ -128,7 +128,7 @@ namespace ZendeLin
             explorer.rootNode.HasMenu = true;
 
             // user profiles
-            if (this.ModelSource.ExpandManager.HasExpandModule(AlfaCore.AlfaExpandModule.Types.Users, true))
+            if (this.ModelSource.ExpandManager.HasExpandModule(AlfaCore.Design.ExpandModule.Types.AdminDesigner, true))
             {
                 this.profileRoot = explorer.rootNode.CreateNode(AlfaCore.Tr.Translate("User Profiles")) as PrideRen.AlfaExplNode;
                 profileRoot.Tag = "Profiles";
@@ -145,7 +145,7 @@ namespace ZendeLin
             }
 
             // business functions
-            if (this.ModelSource.ExpandManager.HasExpandModule(AlfaCore.AlfaExpandModule.Types.BusinessFunctions, true))
+            if (this.ModelSource.ExpandManager.HasExpandModule(AlfaCore.Design.ExpandModule.Types.FunctionDesinger, true))
             {
                 this.bfRoot = explorer.rootNode.CreateNode(AlfaCore.Tr.Translate("Standard Business Functions")) as PrideRen.AlfaExplNode;
                 this.bfRoot.Tag = "BusinessFunctions";

@@ -16,7 +16,7 @@ namespace AlfaCore.Design
     ///          Briritor::ClassModelDefs::AxIO (input/output interface status), and also
     ///          other kinds of objects, e.g. design information about templates and outputs.
     /// </summary>
-    public class ExpandManager
+    public partial class ExpandManager
     {
         /// <summary>
         /// Backing list for MetaModelTags; it is exposed without a setter, so callers change it in
