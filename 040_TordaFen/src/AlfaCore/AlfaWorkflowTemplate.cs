@@ -583,6 +583,7 @@ namespace AlfaCore
         {
             stepTemplates.Clear();
             methods.Clear();
+            checks.Clear();
             dynamicCode = null;
             profiles = new AlfaStrArray();
             userGroups = new AlfaStrArray();
@@ -647,6 +648,12 @@ namespace AlfaCore
                             AlfaWorkflowStepTemplate step = new AlfaWorkflowStepTemplate(this);
                             step.ReadXml(reader);
                             stepTemplates.Add(step);
+                        }
+                        else if (reader.Name == "AlfaWorkflowCheck")
+                        {
+                            AlfaWorkflowCheck check = new AlfaWorkflowCheck();
+                            check.ReadXml(reader);
+                            checks.Add(check);
                         }
                         else if (reader.Name == AlfaMethod.XMLTAG)
                         {
@@ -726,6 +733,10 @@ namespace AlfaCore
             for (int i = 0; i < methods.Count; i++)
             {
                 methods[i].WriteXml(writer);
+            }
+            for (int i = 0; i < checks.Count; i++)
+            {
+                checks[i].WriteXml(writer);
             }
             for (int i = 0; i < stepTemplates.Count; i++)
             {
