@@ -143,17 +143,17 @@ namespace ZendeLin
         [AlfaDMemberAttribute("Base Context Class", "ContextClass", ShowInExpand = true,
         HasConverter=true, EditInExpand = ExpandEditModes.Always,
                         Description = "Define a context class if the button shall only be displayed in a view with a base class that is the same as the context class.")]
-        public ClassOperSources cntxClass = null;
+        public ClassOperSources cntxClass;
 
         [AlfaDMemberAttribute("Source Class", "SourceClass", ShowInExpand = true,
         HasConverter=true, EditInExpand = ExpandEditModes.Always,
                         Description = "If the button opens an editor, selector, or navigation target,  specify the object class for which the editor, selector, or view opens.")]
-        public ClassOperSources srcClass = null;
+        public ClassOperSources srcClass;
 
         [AlfaDMemberAttribute("Target Class", "TargetClass", ShowInExpand = true,
         HasConverter=true, EditInExpand = ExpandEditModes.Always,
                         Description = "If the button creates or deletes an object, specify the object class that is created or deleted.")]
-        public ClassOperSources trgClass = null;
+        public ClassOperSources trgClass;
 
         [AlfaDMemberAttribute("Relation Class", "RelationClass",
                         ShowInExpand = true, HasConverter = true, EditInExpand = ExpandEditModes.Always,

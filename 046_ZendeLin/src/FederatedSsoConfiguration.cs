@@ -138,7 +138,7 @@ namespace ZendeLin
                 SelfSignedCertPath
             );
 
-            ssoConfiguration.SaveWebSpCertificate(_spCertificateFilePath);
+            ssoConfiguration.SaveSpCertificate(_spCertificateFilePath);
 
             // The URL is tried first; the uploaded file is only used when no URL is given.
             if (!String.IsNullOrWhiteSpace(_providerUrl))
@@ -154,7 +154,7 @@ namespace ZendeLin
 
             // Instructions are only set when every step above succeeded; any exception leaves the
             // previous value.
-            _instructions = ssoConfiguration.GenerateConfigurationInstructions();
+            _instructions = ssoConfiguration.GenerateConfigurationInstructionsV2();
 
         }
 

@@ -125,7 +125,7 @@ namespace ZendeLin
 				SelectNode(aNode);
 				// The state node is cleared after selection here, unlike PrepareTreeUpdate, which
 				// sets it to the start node.
-				dTree.State.Node = null;
+				dTree.State_OLD.Node = null;
 			}
 			catch (Exception e)
 			{
@@ -194,10 +194,10 @@ namespace ZendeLin
 				return;
 
 			dTree.SelectedNode = aNode;
-			dTree.State.Node = aNode;
+			dTree.State_OLD.Node = aNode;
 			SetPropertyGridObject(aNode);
 			// Marks the grid as changed so the new selected object is picked up.
-			dTree.State.GridChanged = true;
+			dTree.State_OLD.GridChanged = true;
 		}
 		
 		protected void PrepareTreeUpdate(AlfaExplNode aStartNode, object anObj)
@@ -207,7 +207,7 @@ namespace ZendeLin
 			{
 				this.SelectNode(needNode);
 				needNode.EnsureVisible();
-				dTree.State.Node = aStartNode;
+				dTree.State_OLD.Node = aStartNode;
 			}
 			else
 				this.SelectNode(aStartNode);
