@@ -8,6 +8,18 @@ namespace QuanoLix
 	/// </summary>
 	public class AlfaViewDefArray : List<AlfaViewDef>
 	{
+		/// <summary>The definitions of this array that anOther does not hold, in this array's order.</summary>
+		public AlfaViewDefArray Difference(AlfaViewDefArray anOther)
+		{
+			AlfaViewDefArray res = new AlfaViewDefArray();
+			foreach (AlfaViewDef def in this)
+			{
+				if (anOther == null || !anOther.Contains(def))
+					res.Add(def);
+			}
+			return res;
+		}
+
 		public AlfaViewDefArray() : base(4)
 		{
 		}

@@ -105,6 +105,9 @@ namespace QuanoLix
             [Description("Panel")] Panel = 79,
             [Description("Rich Text Box")] RichTextbox = 80,
             [Description("Slider")] Slider = 81,
+            // the entries the presentation-model designer's paste and descriptor tell apart
+            [Description("Class")] Class = 82,
+            [Description("Selector")] Selector = 83,
         }
 
         public enum ContentAreaItemWebStatusTypes

@@ -9,6 +9,18 @@ namespace QuanoLix
 	/// </summary>
 	public class AlfaWorkSpaceDefArray : List<AlfaWorkSpaceDef>
 	{
+		/// <summary>The definitions of this array that anOther does not hold, in this array's order.</summary>
+		public AlfaWorkSpaceDefArray Difference(AlfaWorkSpaceDefArray anOther)
+		{
+			AlfaWorkSpaceDefArray res = new AlfaWorkSpaceDefArray();
+			foreach (AlfaWorkSpaceDef def in this)
+			{
+				if (anOther == null || !anOther.Contains(def))
+					res.Add(def);
+			}
+			return res;
+		}
+
 		public AlfaWorkSpaceDefArray()
 		{
 		}

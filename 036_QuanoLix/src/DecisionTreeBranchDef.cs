@@ -22,6 +22,12 @@ namespace QuanoLix
 		{
 		}
 
+		/// <summary>The accessibility of the decision tree the designer shows this under (not stored).</summary>
+		public AlfaAccessibility Accessibility { get; set; } = AlfaAccessibility.Public;
+
+		/// <summary>The visibility of the decision tree the designer shows this under (not stored).</summary>
+		public Visibility Visibility { get; set; } = Visibility.Browsable;
+
 		public string Name
 		{
 			get { return name; }

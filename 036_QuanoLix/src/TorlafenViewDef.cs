@@ -91,6 +91,10 @@ namespace QuanoLix
 			EntryForm = 29,
 			DATA = 30,
 			Custom = 31,
+			// the views the presentation-model designer's menus tell apart
+			GOCView = 32,
+			Info = 33,
+			Cockpit = 34,
 			normal = Normal,
 		}
 

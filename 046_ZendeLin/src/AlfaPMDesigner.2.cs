@@ -267,7 +267,7 @@ namespace ZendeLin
             if (IsViewEntryWorkspace(aNode))
             {
                 // A workspace accepts only workspace and graphic view entries.
-                if (srcEntry.Type != AlfaViewEntry.Types.Ws && srcEntry.Type != AlfaViewEntry.Types.GraphicView)
+                if (srcEntry.Type != AlfaViewEntry.Types.Workspace && srcEntry.Type != AlfaViewEntry.Types.GraphicView)
                     throw new AlfaSolutionException(string.Format("Cannot paste {0} here.".Translate(), srcEntry.Type)); ;
 
                 AlfaWorkSpaceDef workSpace = GetWorkspace(aNode);
@@ -282,7 +282,7 @@ namespace ZendeLin
                 AlfaObjectViewDef workSpace = (AlfaObjectViewDef)aNode.Tag;
 
                 // An object view can hold only one user profile entry.
-                if (srcEntry.Type == AlfaViewEntry.Types.UserProfile && workSpace.GetProfileDef() != null)
+                if (srcEntry.Type == AlfaViewEntry.Types.Profile && workSpace.GetProfileDef() != null)
                     throw new AlfaSolutionException(string.Format("{0} has already been defined".Translate(), srcEntry.Type)); ;
 
                 workSpace.Entries.Add(srcEntry);
@@ -331,7 +331,7 @@ namespace ZendeLin
                     newRule.ReadXml(xmlReader);
                     // Copy is called with curRule as the target, so the existing rule object stays
                     // in the view. The name is restored afterwards in case the copy overwrote it.
-                    newRule.Copy("VisibilityRule", curRule);
+                    XmlSerializableUtils.Copy(newRule, "VisibilityRule", curRule);
                     curRule.Name = name;
                     SetChanges(viewDef);
                     SelectNode(aNode);
@@ -408,7 +408,7 @@ namespace ZendeLin
 
                         // Only workspace-type views can be placed in a workspace. The check runs
                         // before anything is added.
-                        if (newViewDef.Type != AlfaViewDef.Types.WorkSpace)
+                        if (newViewDef.Type != AlfaViewDef.Types.GraphicView)
                             throw new AlfaSolutionException(string.Format("Cannot paste a view of type {0}".Translate(), newViewDef.Type)); ;
 
                         // Assign unique name
@@ -468,7 +468,7 @@ namespace ZendeLin
                         // A pasted object profile is wrapped in a new user profile entry, so it
                         // follows the same add or replace rules as a pasted entry.
                         var newViewEntryDef = new AlfaViewEntry("Attribute Section",
-                            AlfaViewEntry.Types.UserProfile);
+                            AlfaViewEntry.Types.Profile);
                         newViewEntryDef.Profile = newProfile;
                         PasteViewEntry(ev, newViewEntryDef, aNode);
                         return;
@@ -477,7 +477,7 @@ namespace ZendeLin
                     {
                         // Groups and properties can only go into a user profile entry that already
                         // has a profile.
-                        if (viewEntry.Type != AlfaViewEntry.Types.UserProfile)
+                        if (viewEntry.Type != AlfaViewEntry.Types.Profile)
                             throw new AlfaSolutionException(string.Format("Cannot paste {0} here.".Translate(), "Profile Group"));
 
                         if (viewEntry.Profile == null)
@@ -493,7 +493,7 @@ namespace ZendeLin
                     }
                     else if (xmlReader.Name == "ProfilePropDef")
                     {
-                        if (viewEntry.Type != AlfaViewEntry.Types.UserProfile)
+                        if (viewEntry.Type != AlfaViewEntry.Types.Profile)
                             throw new AlfaSolutionException(string.Format("Cannot paste {0} here.".Translate(), "Profile Property"));
 
                         if (viewEntry.Profile == null)

@@ -159,7 +159,7 @@ namespace ZendeLin
             }
             else
             {
-                createCount = editorManager.GenerateHTFEditors(AlfaViewDef.Types.CustomEdit, null, this.IsDesignLightMode);
+                createCount = editorManager.GenerateHTFEditors(AlfaViewDef.Types.CustomEditor, null, this.IsDesignLightMode);
 
                 if (createCount > 0)
                 {

@@ -108,7 +108,7 @@ namespace ZendeLin
 						}
 						if (base.IsDesignLightMode)
 						{
-							ws = new AlfaWorkSpaceDef(ws.Name);
+							ws = new AlfaWorkSpaceDef(ws);
 							ws.Name = ws.Name;
 							ws.Name = viewManager.GetWorkSpaceUniqueName(ws.Name);
 							ws.Accessibility = AlfaAccessibility.Public;

@@ -24,7 +24,7 @@ namespace ZendeLin
 			// ParseClassName splits the class name from its stereotype and returns the class part.
 			// An empty stereotype means a plain class, and the unique name is then built from the
 			// class name alone; otherwise the base is "Class_Stereo".
-			aClassName = AlfaClass.ParseClassName(aClassName, out clsStereo);
+			aClassName = AlfaClass.ParseClassName(aClassName, ref clsStereo);
 			AlfaClassSettings classSettings = new AlfaClassSettings();
 			classSettings.ClassName = aClassName;
 			classSettings.Stereotype = clsStereo;
@@ -118,7 +118,7 @@ namespace ZendeLin
 					return;
 				}
 				string clsStereo = "";
-				clsName = AlfaClass.ParseClassName(clsName, out clsStereo);
+				clsName = AlfaClass.ParseClassName(clsName, ref clsStereo);
 
 				AlfaClassSettings classSettings = new AlfaClassSettings(settings);
 				classSettings.IsDefault = false;

@@ -4,14 +4,11 @@ using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using ConstDef = QuanoLix.ConstDef;
 using System.IO;
 using QuanoLix.Widgets;
 using System.IO.Compression;
 using System.Text;
 using MibeNor;
-using static PrideRen.PresentationObject;
-using ColInfo = AlfaCore.ColInfo;
 
 namespace ZendeLin
 {
@@ -54,7 +51,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 // the same name from the view manager.
                 if (ov.IsPublic)
                     {
-                    if (entry.Type == AlfaViewEntry.Types.AlfaWebApp)
+                    if (entry.Type == AlfaViewEntry.Types.Workspace)
                         {
                         AlfaWorkSpaceDef wsDef = vm.GetWorkSpaceDef(entry.Name);
                         if (wsDef != null)
@@ -104,7 +101,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
         // Any view entry referencing the deleted workspace is removed from the model and from each
         // tree root that exists.
-        AlfaViewEntry vEntry = new AlfaViewEntry(workspace.Name, AlfaViewEntry.Types.AlfaWebApp );
+        AlfaViewEntry vEntry = new AlfaViewEntry(workspace.Name, AlfaViewEntry.Types.Workspace );
         vm.DeleteObjectByViewEntry(vEntry);
 
         if (explorersRoot != null)
@@ -555,7 +552,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         xw.WriteStartDocument();
         xw.WriteStartElement("BriritorViewModel");
         for (int i = 0; i < changedObjects.Count; i++) 
-            changedObjects[ i ].WriteXml(xw);
+            ((IAlfaXmlSerializable)changedObjects[ i ]).WriteXml(xw);
         xw.WriteEndElement();
         xw.WriteEndDocument();
         }

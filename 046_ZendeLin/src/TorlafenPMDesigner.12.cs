@@ -6,9 +6,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 
-using AlfaConstants = AlfaCore.AlfaConstants;
-using AlfaDataExchange = AlfaCore.AlfaDataExchange;
-using AlfaSqlUtility = AlfaCore.AlfaSqlUtility;
 
 namespace ZendeLin
 {
@@ -83,7 +80,7 @@ namespace ZendeLin
         // The path is recorded and handed back before anything is written, so it is listed even
         // when writing fails.
         TmpFiles.Add(strText);
-        ev.Result = (object) strText;
+        ev.Result = strText;
 
         AlfaXmlWriter xmlWriter1 = null;
         // Branch order matters: the first match decides the export, and the string-tag and
@@ -692,7 +689,7 @@ namespace ZendeLin
         // The node keeps a back-reference to its explorer, and this is set before the node is
         // added.
         alfaExplNodeDef.Explorer = tag;
-        tag.Nodes.Add((object) alfaExplNodeDef);
+        tag.Nodes.Add(alfaExplNodeDef);
         SetChanges(tag);
         // The whole application tree is rescanned, because the same explorer may appear under
         // several applications.

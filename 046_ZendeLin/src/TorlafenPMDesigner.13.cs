@@ -32,7 +32,7 @@ namespace ZendeLin
 
                 // Tries Name1, Name2, … and keeps the first name the view's rules don't already
                 // hold. If Name1 and Name2 are taken, the rule becomes Name3.
-                while (viewDef.ControlVisibilityRules.Contains(rule.Name)) 
+                while (viewDef.ControlVisibilityRules.FindByName(rule.Name) != null) 
                     rule.Name = "Name" + (++i).ToString();
 
                 viewDef.ControlVisibilityRules.Add(rule);
@@ -245,7 +245,7 @@ namespace ZendeLin
                 if (node.Tag is IAlfaXmlSerializable)
                 {
                     string attach = GetObjectXml((IAlfaXmlSerializable)node.Tag);
-                    ExpandManager.Clipboard = attach;
+                    ms.ExpandManager.Clipboard = attach;
                 }
             }
             catch (Exception e)
@@ -267,7 +267,7 @@ namespace ZendeLin
                     return;
 
                 string attach = GetObjectXml(view);
-                ExpandManager.Clipboard = attach;
+                ms.ExpandManager.Clipboard = attach;
             }
             catch (Exception e)
             {
@@ -284,7 +284,7 @@ namespace ZendeLin
 
                 AlfaWorkSpaceDef workspace = GetWorkspace(node);
                 string attach = GetObjectXml(workspace);
-                ExpandManager.Clipboard = attach;
+                ms.ExpandManager.Clipboard = attach;
             }
             catch (Exception e)
             {
@@ -303,7 +303,7 @@ namespace ZendeLin
                 if (ul.Profile != null)
                 {
                     string attach = GetObjectXml(ul.Profile);
-                    ExpandManager.Clipboard = attach;
+                    ms.ExpandManager.Clipboard = attach;
                 }
             }
             catch (Exception e)

@@ -18,7 +18,7 @@ namespace ZendeLin
             var v = this.ms.ViewManager;
             this.explorer.rootNode = new AlfaExplNode();
             this.root = this.explorer.rootNode.CreateNode(Tr.Translate("Application Environment")) as AlfaExplNode;
-            this.root.Tag = v.AppEnv;
+            this.root.Tag = v.GetEnvironmentDef();
             this.root.Picture = GROUP;
             this.root.IsExpanded = true;
             this.root.HasMenu = true;

@@ -695,7 +695,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 var entryString = aNode.Parent.Tag as AlfaViewEntry;
                 // Only a parent entry of type Division is passed on as the parent. Entries under
                 // any other kind of node get a null parent.
-                if (entryString is { Type: AlfaViewEntry.Types.Division })
+                if (entryString is { Type: AlfaViewEntry.Types.Group })
                 {
                     parentEntry = entryString;
                 }
@@ -735,7 +735,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                             new AlfaViewDescriptor(grid, viewDef, true);
                     }
                     break;
-                case AlfaViewEntry.Types.ObjectProfile:
+                case AlfaViewEntry.Types.Profile:
                     ObjectProfileDef? profileDef = entry.Profile;
                     if (profileDef != null)
                     {

@@ -441,7 +441,7 @@ namespace ZendeLin {
             {
               // Edit dialogs and GOC views share one layout. Only edit dialogs get the configure
               // item, and each type has its own review command.
-              if (vd.Type == AlfaViewDef.Types.EditDialog || vd.Type == AlfaViewDef.Types.GOCView)
+              if (vd.Type == AlfaViewDef.Types.InstanceEditor || vd.Type == AlfaViewDef.Types.GOCView)
               {
                 if (IsDesignMode || vd.IsPublic)
                 {
@@ -460,7 +460,7 @@ namespace ZendeLin {
                 if (IsDesignMode || vd.IsPublic)
                 {
                   aMenu.AddItem(Tr.Translate("Design Editor"), "CmEditView");
-                  if (vd.Type == AlfaViewDef.Types.EditDialog)
+                  if (vd.Type == AlfaViewDef.Types.InstanceEditor)
                   {
                     aMenu.AddItem(Tr.Translate("Review Editor..."), "CmTestEditor");
                     aMenu.AddItem(Tr.Translate("Configure Editor..."), "CmCustomizeEditor");
@@ -524,7 +524,7 @@ namespace ZendeLin {
 
                 // Creating an edit dialog as a copy is offered only for non-public edit dialogs,
                 // and only when creating as copy is enabled.
-                if (vd.Type == AlfaViewDef.Types.EditDialog && !vd.IsPublic && bEnableCreateAsCopy)
+                if (vd.Type == AlfaViewDef.Types.InstanceEditor && !vd.IsPublic && bEnableCreateAsCopy)
                 {
                   aMenu.AddItem(Tr.Translate("New Edit Dialog as Copy..."), "CmNewEditViewAsCopy");
                   aMenu.AddSeparator();

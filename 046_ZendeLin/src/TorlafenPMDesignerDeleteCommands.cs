@@ -94,10 +94,10 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  {
           case AlfaViewDef.Types.View:
             CmDeleteEditorView();
             break;
-          case AlfaViewDef.Types.Object:
+          case AlfaViewDef.Types.Widget:
             CmDeleteViewEntry(node);
             break;
-          case AlfaViewDef.Types.Workspace:
+          case AlfaViewDef.Types.GraphicView:
             CmDeleteGraphicView();
             break;
         }
