@@ -157,6 +157,7 @@ namespace QuanoLix
 			IsDefault = aSource.IsDefault;
 			IsExlcuded = aSource.IsExlcuded;
 			ObjectView = aSource.ObjectView;
+			ExcludedViews = aSource.ExcludedViews;
 			EditView = aSource.EditView;
 			GraphicView = aSource.GraphicView;
 			GuidedDataView = aSource.GuidedDataView;

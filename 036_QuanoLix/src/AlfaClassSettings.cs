@@ -47,6 +47,8 @@ namespace QuanoLix
 		}
 
 		public string ObjectView { get; set; } = "";
+		/// <summary>The workspace entries of the object view that the class does not show (comma-separated).</summary>
+		public string ExcludedViews { get; set; } = "";
 		public string EditView { get; set; } = "";
 		public string GraphicView { get; set; } = "";
 		public string GuidedDataView { get; set; } = "";

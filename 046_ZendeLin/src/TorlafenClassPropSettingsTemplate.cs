@@ -400,7 +400,7 @@ namespace ZendeLin
         {
             //get the whole tree of class names
             return ms.FindPropertyByName(this.propSet.ClassName, this.propSet.PropName).TypeInfo
-                .SelectMany(clsName => ms.GetAllSubClassesNames(clsName, explicitly: true))
+                .SelectMany(clsName => ms.GetAllSubClassesNames(clsName, true))
                 .Distinct()
                 .Order();
         }

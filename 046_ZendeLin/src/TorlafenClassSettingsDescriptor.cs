@@ -12,7 +12,7 @@ using Microsoft.Extensions.Configuration;
 
 namespace ZendeLin
 {
-  public class AlfaClassSettingsDescriptor : AlfaObjDescriptor
+  public partial class AlfaClassSettingsDescriptor : AlfaObjDescriptor
   {
     AlfaViewManager vm;
 
@@ -541,7 +541,7 @@ namespace ZendeLin
       else if (md.Name == "Workflow")
       {
         var templates = new AlfaWorkflowTemplateArray();
-        templates.AddRange(ms.WorkflowManager.DesignTimeTemplates.Where(w => w.ManualStart));
+        templates.AddRange(ms.WorkflowManager.DesignTimeTemplates.Cast<AlfaWorkflowTemplate>().Where(w => w.ManualStart).ToList());
         // Only workflow templates that can be started manually and that belong to this class and
         // stereotype are offered. If none match, the list holds only the empty entry.
         AlfaStrArray res = new AlfaStrArray(templates.FindByClassName(obj.ClassNameAndStereotype)?.GetAllNames());

@@ -11,9 +11,22 @@ namespace AlfaCore
 		public bool AllowDeleteAuditTableContent { get; set; }
 
 		/// <summary>The class's own calculated properties, in declaration order.</summary>
-		public List<AlfaProperty> CalculatedProperties
+		public AlfaPropertyArray CalculatedProperties
 		{
-			get { return Properties.FindAll(p => p.IsCalculated); }
+			get { return PropertiesWhere(p => p.IsCalculated); }
+		}
+
+		/// <summary>The class's own stored (not calculated) properties, in declaration order.</summary>
+		public AlfaPropertyArray MaterialProperties
+		{
+			get { return PropertiesWhere(p => !p.IsCalculated); }
+		}
+
+		private AlfaPropertyArray PropertiesWhere(System.Predicate<AlfaProperty> aMatch)
+		{
+			AlfaPropertyArray res = new AlfaPropertyArray();
+			res.AddRange(Properties.FindAll(aMatch));
+			return res;
 		}
 
 		/// <summary>The names of the class's own properties, comma-separated, in declaration order.</summary>

@@ -36,6 +36,9 @@ namespace AlfaCore
 
 		public Visibility Visibility { get; set; } = default(Visibility);
 
+		/// <summary>Whether the property may be enabled for data capture templates; kept in the XML when false.</summary>
+		public bool CanEnableDataCaptureTemplates { get; set; } = true;
+
 		public string XmlElementTag
 		{
 			get { return XMLTAG; }
@@ -53,6 +56,7 @@ namespace AlfaCore
 			AccessRight = aSource.AccessRight;
 			Accessibility = aSource.Accessibility;
 			Visibility = aSource.Visibility;
+			CanEnableDataCaptureTemplates = aSource.CanEnableDataCaptureTemplates;
 		}
 
 		public void ReadXml(XmlReader reader)
@@ -68,6 +72,8 @@ namespace AlfaCore
 			s = reader.GetAttribute("Visibility");
 			if (!string.IsNullOrEmpty(s))
 				Visibility = (Visibility)Enum.Parse(typeof(Visibility), s);
+			s = reader.GetAttribute("CanEnableDataCaptureTemplates");
+			CanEnableDataCaptureTemplates = string.IsNullOrEmpty(s) || XmlConvert.ToBoolean(s);
 		}
 
 		public void WriteXml(AlfaXmlWriter xmlWriter)
@@ -80,6 +86,8 @@ namespace AlfaCore
 				xmlWriter.WriteAttributeString("AccessRight", AccessRight.Value.ToString());
 			xmlWriter.WriteAttributeString("Accessibility", Accessibility.ToString());
 			xmlWriter.WriteAttributeString("Visibility", Visibility.ToString());
+			if (!CanEnableDataCaptureTemplates)
+				xmlWriter.WriteAttributeString("CanEnableDataCaptureTemplates", XmlConvert.ToString(false));
 			xmlWriter.WriteEndElement();
 		}
 

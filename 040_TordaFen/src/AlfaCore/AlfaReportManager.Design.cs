@@ -40,5 +40,19 @@ namespace AlfaCore
             string className = string.Join(".", parts, 1, parts.Length - 2);
             return (parts[0], className, parts[parts.Length - 1]);
         }
+
+        /// <summary>
+        /// The names of the reports a class's chart view may show beside it (the class settings'
+        /// SupplementaryReports): the reports of the model source, sorted.
+        /// </summary>
+        public static AlfaStrArray GetAllChartViewsSupplementaryReportNames(AlfaModelSource aMs)
+        {
+            AlfaStrArray names = new AlfaStrArray();
+            AlfaReportArray reports = aMs.ReportManager.Reports;
+            for (int i = 0; i < reports.Count; i++)
+                names.Add(reports[i].Name);
+            names.Sort();
+            return names;
+        }
     }
 }

@@ -45,6 +45,30 @@ namespace AlfaCore
         }
 
         /// <summary>
+        /// The templates started for the class ("Class" or "Class:Stereotype", their start base
+        /// class); empty when there are none.
+        /// </summary>
+        public AlfaWorkflowTemplateArray FindByClassName(string aClassName)
+        {
+            AlfaWorkflowTemplateArray res = new AlfaWorkflowTemplateArray();
+            for (int i = 0; i < Count; i++)
+            {
+                if (this[i].StartBaseClass == aClassName)
+                    res.Add(this[i]);
+            }
+            return res;
+        }
+
+        /// <summary>The names of the templates, in list order.</summary>
+        public AlfaStrArray GetAllNames()
+        {
+            AlfaStrArray names = new AlfaStrArray();
+            for (int i = 0; i < Count; i++)
+                names.Add(this[i].Name);
+            return names;
+        }
+
+        /// <summary>
         /// Returns the first template whose name matches exactly, or null.
         /// </summary>
         public AlfaWorkflowTemplate FindByName(string aName)

@@ -1,0 +1,106 @@
+using System;
+using QuanoLix;
+
+namespace AlfaCore.ClassModelDefs
+{
+	/// <summary>
+	/// The checks the property descriptor makes before a property's name, technical name or
+	/// caption changes, and the property lists its back-reference choice offers.
+	/// </summary>
+	public partial class AlfaClassModelDesignManager
+	{
+		/// <summary>Throws when the name is no valid meta-model name or the class already has a property of that name.</summary>
+		public void CheckPropertyName(AlfaClass aClass, string aName)
+		{
+			MMDesignUtils.CheckName(aName, false);
+			if (aClass.GetProperty(aName) != null)
+				throw new ArgumentException(string.Format(Tr.Translate("The class {0} already has a property {1}."), aClass.Name, aName), Tr.Translate("Name"));
+		}
+
+		/// <summary>Throws when a class derived from aClass already has a property of that name (a public property reaches them all).</summary>
+		public void CheckPublicPropertyInHierarchy(AlfaClass aClass, string aName)
+		{
+			AlfaStrArray subClasses = ModelSource.GetAllSubClassesNames(aClass.Name);
+			for (int i = 0; i < subClasses.Count; i++)
+			{
+				if (subClasses[i] == aClass.Name)
+					continue;
+				AlfaClass sub = ModelSource.FindClassByName(subClasses[i]);
+				if (sub != null && sub.GetProperty(aName) != null)
+					throw new ArgumentException(string.Format(Tr.Translate("The derived class {0} already has a property {1}."), sub.Name, aName), Tr.Translate("Name"));
+			}
+		}
+
+		/// <summary>Throws when another property of the class already has the technical name (column), compared without case.</summary>
+		public void CheckPropertyTechName(AlfaClass aClass, string aPropName, string aTechName)
+		{
+			if (string.IsNullOrEmpty(aTechName))
+				return;
+			AlfaProperty other = aClass.GetPropertyByTechName(aTechName);
+			if (other != null && other.Name != aPropName)
+				throw new ArgumentException(string.Format(Tr.Translate("The property {0} of the class {1} already has the technical name {2}."), other.Name, aClass.Name, aTechName), Tr.Translate("Technical Name"));
+		}
+
+		/// <summary>Throws when another property of the class already shows the caption.</summary>
+		public void CheckPropertyCaption(AlfaClass aClass, string aCaption, string aPropName)
+		{
+			if (string.IsNullOrEmpty(aCaption))
+				return;
+			AlfaPropertyArray props = aClass.GlobalProperties;
+			for (int i = 0; i < props.Count; i++)
+			{
+				if (props[i].Name != aPropName && props[i].Caption == aCaption)
+					throw new ArgumentException(string.Format(Tr.Translate("The property {0} of the class {1} already has the caption {2}."), props[i].Name, aClass.Name, aCaption), Tr.Translate("Caption"));
+			}
+		}
+
+		/// <summary>
+		/// Adds to aResult the properties of the class aFromClass that refer to the class aToClass
+		/// (their type names it), shadow properties when bShadow, the others otherwise.
+		/// </summary>
+		public void GetReferencePropertiesToClass(string aFromClass, string aToClass, AlfaStrArray aResult, bool bShadow)
+		{
+			AlfaClass from = ModelSource.FindClassByName(aFromClass);
+			if (from == null)
+				return;
+			AlfaPropertyArray props = from.GlobalProperties;
+			for (int i = 0; i < props.Count; i++)
+			{
+				if (props[i].IsShadow == bShadow && props[i].TypeInfo.IndexOf(aToClass) >= 0 && aResult.IndexOf(props[i].Name) < 0)
+					aResult.Add(props[i].Name);
+			}
+		}
+
+		/// <summary>
+		/// Adds to aResult the names of the properties all the classes have (with the inherited ones
+		/// when bGlobal, their own ones otherwise).
+		/// </summary>
+		public void GetCommonProperties(AlfaStrArray aClassNames, AlfaStrArray aResult, bool bGlobal)
+		{
+			AlfaStrArray common = null;
+			for (int i = 0; i < aClassNames.Count; i++)
+			{
+				AlfaClass cls = ModelSource.FindClassByName(aClassNames[i]);
+				AlfaStrArray names = new AlfaStrArray();
+				if (cls != null)
+				{
+					AlfaPropertyArray props = bGlobal ? cls.GlobalProperties : cls.Properties;
+					for (int j = 0; j < props.Count; j++)
+						names.Add(props[j].Name);
+				}
+				if (common == null)
+					common = names;
+				else
+				{
+					for (int j = common.Count - 1; j >= 0; j--)
+					{
+						if (names.IndexOf(common[j]) < 0)
+							common.RemoveAt(j);
+					}
+				}
+			}
+			if (common != null)
+				aResult.Adjoin(common);
+		}
+	}
+}
