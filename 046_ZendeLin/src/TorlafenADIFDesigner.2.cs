@@ -11,7 +11,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.IO;
 using System.Linq;
-using static AlfaCore.ADIF_EntryArray;
 
 namespace ZendeLin
 {

@@ -1204,7 +1204,7 @@ namespace ZendeLin {
 
                 // A fresh template of the prototype's event type is created first, so Copy fills
                 // an object of the matching concrete class.
-                AEMF_EventTemplate anObj = EventManager.CreateTemplate(proto.EventType);
+                AEMF_EventTemplate anObj = EventManager.CreateTemplate(proto.XmlElementTag);
                 XmlSerializableUtils.Copy(proto, proto.XmlElementTag, anObj);
 
                 AlfaExplNode aNode = SelectedNode;
@@ -1377,7 +1377,7 @@ namespace ZendeLin {
                 GeneralQueryExecutor gqe = new GeneralQueryExecutor(ms, AlfaDbRestrictedUserType.CurrentUser, null);
                 // The report query runs as the current user, and each result row becomes a generic
                 // JSON object.
-                DataSet dsObjs = gqe.ExecuteQuery(report.Query, "");
+                AlfaDataSet dsObjs = gqe.ExecuteQuery(report.Query, "", AlfaReference.Empty, AlfaReference.Empty);
                 List<JsonGenericObject> joList = JsonGenericUtils.WriteGenericDataSet(dsObjs);
 
                 joList.ForEach(item => {
