@@ -95,6 +95,10 @@ namespace QuanoLix
 			GOCView = 32,
 			Info = 33,
 			Cockpit = 34,
+			// the views the customize-view handler tells apart: a view of blocks (its presentation
+			// objects are customized one by one) and a wizard view
+			BLOCK = 35,
+			WIZARD = 36,
 			normal = Normal,
 		}
 
