@@ -35,11 +35,14 @@ namespace ZendeLin
 			get { return State == States.Error; }
 		}
 
-		/// <summary>The type of the compared object (left, else right).</summary>
+		/// <summary>The type of the compared object: the one set by the comparison, else that of the left (else right) object.</summary>
 		public Type ObjectType
 		{
-			get { object obj = LeftObject ?? RightObject; return obj != null ? obj.GetType() : null; }
+			get { object obj = LeftObject ?? RightObject; return objectType ?? (obj != null ? obj.GetType() : null); }
+			set { objectType = value; }
 		}
+
+		private Type objectType;
 
 		/// <summary>The changes of the object's members (items, locale texts...).</summary>
 		public ArrayList DiffMembers

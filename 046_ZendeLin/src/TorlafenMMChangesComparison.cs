@@ -135,7 +135,7 @@ namespace ZendeLin
                             {
                                 // The objects already matched by identity. This deeper XML-level
                                 // comparison separates Identical from Different.
-                                if (XmlSerializableUtils.Equals(diff.LeftObject, diff.RightObject, true))
+                                if (XmlSerializableUtils.Equals((IAlfaXmlSerializable)diff.LeftObject, (IAlfaXmlSerializable)diff.RightObject, true))
                                 {
                                     diff.State = AlfaMMObjectChangesInfo.States.Identical;
                                 }
