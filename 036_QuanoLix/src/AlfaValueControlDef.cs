@@ -43,6 +43,30 @@ namespace QuanoLix
             ShowTeamsMeetings = aSource.ShowTeamsMeetings;
         }
 
+        /// <summary>Puts every setting back to that of a new definition (a control that shows no value).</summary>
+        public void Clear()
+        {
+            AlfaValueControlDef empty = new AlfaValueControlDef();
+            PropName = empty.PropName;
+            ShowProps = empty.ShowProps;
+            SortProps = empty.SortProps;
+            FormatString = empty.FormatString;
+            Sql = empty.Sql;
+            IndicatorType = empty.IndicatorType;
+            Picture = empty.Picture;
+            Message = empty.Message;
+            WebLink = empty.WebLink;
+            Filters = empty.Filters;
+            DisplayStyle = empty.DisplayStyle;
+            CheckResultType = empty.CheckResultType;
+            TranslateMM = empty.TranslateMM;
+            ShowAssignments = empty.ShowAssignments;
+            ShowWorkflows = empty.ShowWorkflows;
+            ShowWizardValidations = empty.ShowWizardValidations;
+            ShowCollaborations = empty.ShowCollaborations;
+            ShowTeamsMeetings = empty.ShowTeamsMeetings;
+        }
+
         public string XmlElementTag
         {
             get { return XMLTAG; }

@@ -12,6 +12,15 @@ namespace QuanoLix
 		{
 		}
 
+		/// <summary>The names of the rules, in order.</summary>
+		public AlfaStrArray GetNames()
+		{
+			AlfaStrArray names = new AlfaStrArray();
+			for (int i = 0; i < Count; i++)
+				names.Add(this[i].Name);
+			return names;
+		}
+
 		/// <summary>
 		/// The first rule named aName, or null.
 		/// </summary>

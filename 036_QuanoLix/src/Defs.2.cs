@@ -694,6 +694,18 @@ public class GuideViewLinkDef
         PersInfoChatContact = 13,
         PersInfoCallContact = 14,
         PersInfoTopicLink = 15,
+        /// The link kinds the guide-view link descriptor offers and shows apart (an object's details,
+        /// a work item, an e-mail or web address, a file, a document, and for text elements the
+        /// Conjugate, OPM, TOGAF and reference links).
+        ObjectDetails = 16,
+        WorkItem = 17,
+        Email = 18,
+        File = 19,
+        Document = 20,
+        Conjugate = 21,
+        OPM = 22,
+        TOGAF = 23,
+        Reference = 24,
     }
 
     public GuideViewLinkDef(AlfaControlDef anOwner)

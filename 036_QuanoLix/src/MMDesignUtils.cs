@@ -49,6 +49,24 @@ namespace QuanoLix
         }
 
         /// <summary>
+        /// As CheckName, where the wrong characters are checked only when bCheckChars is set and a
+        /// length below 1 (int.MinValue: the names of interface controls) sets no length limit.
+        /// </summary>
+        public static void CheckName(string aName, bool bAllowEmpty, bool bCheckChars, int aMaxLength)
+        {
+            if (string.IsNullOrWhiteSpace(aName))
+            {
+                if (bAllowEmpty)
+                    return;
+                throw new ArgumentException("The name must not be empty.");
+            }
+            if (aMaxLength > 0 && aName.Length > aMaxLength)
+                throw new ArgumentException(string.Format("The name '{0}' is longer than {1} characters.", aName, aMaxLength));
+            if (bCheckChars)
+                CheckName(aName, bAllowEmpty, int.MaxValue);
+        }
+
+        /// <summary>
         /// True when no object of the list other than aSelf (the object being renamed) has the
         /// name aName.
         /// </summary>

@@ -43,7 +43,7 @@ namespace ZendeLin
 			// The code class type labels every member and method of the template. Popup editors
 			// use "EditorHandler" and all other view types use "ViewHandler".
 			string sCodeClassType = "ViewHandler";
-			if( viewDef.Type == AlfaViewDef.Types.PopupEditor )
+			if( viewDef.Type == AlfaViewDef.Types.InstanceEditor )
             {
 				sCodeClassType = "EditorHandler";
             }
@@ -612,7 +612,7 @@ namespace ZendeLin
                         {
                             // Look-ahead typing is offered only for character Edit controls
                             // outside popup dialogs and popup editors.
-                            if (viewDef.Type == AlfaViewDef.Types.PopupDialog || viewDef.Type == AlfaViewDef.Types.PopupEditor )
+                            if (viewDef.Type == AlfaViewDef.Types.PopUp || viewDef.Type == AlfaViewDef.Types.InstanceEditor )
                             {
                                 // No look ahead typing for Popup Dialogs and Popup Editors( see US 42157 )
                                 SetMemberVisible("EnableLookAheadTyping", false);

@@ -57,21 +57,21 @@ namespace ZendeLin
 			if( md.Name == "LinkTypeStr" )
 			{
 				AlfaStrArray linkTypes = new AlfaStrArray();
-				linkTypes.Add( GuideViewLinkDef.Type.Application );
-				linkTypes.Add( GuideViewLinkDef.Type.ObjectDetails );
-				linkTypes.Add( GuideViewLinkDef.Type.WorkItem );
-				linkTypes.Add( GuideViewLinkDef.Type.Email );
-				linkTypes.Add( GuideViewLinkDef.Type.File );
-				linkTypes.Add( GuideViewLinkDef.Type.Document );
+				linkTypes.Add( GuideViewLinkDef.Type.Application.ToString() );
+				linkTypes.Add( GuideViewLinkDef.Type.ObjectDetails.ToString() );
+				linkTypes.Add( GuideViewLinkDef.Type.WorkItem.ToString() );
+				linkTypes.Add( GuideViewLinkDef.Type.Email.ToString() );
+				linkTypes.Add( GuideViewLinkDef.Type.File.ToString() );
+				linkTypes.Add( GuideViewLinkDef.Type.Document.ToString() );
 
 				// The extra link kinds are offered only when the owning element is of type
 				// "GVText". Other owners get just the six base types.
 				if( linkDef.Owner.Type == "GVText" )
 				{
-					linkTypes.Add( GuideViewLinkDef.Type.Conjugate );
-					linkTypes.Add( GuideViewLinkDef.Type.OPM ); 
-					linkTypes.Add( GuideViewLinkDef.Type.TOGAF ); 
-					linkTypes.Add( GuideViewLinkDef.Type.Reference ); 
+					linkTypes.Add( GuideViewLinkDef.Type.Conjugate.ToString() );
+					linkTypes.Add( GuideViewLinkDef.Type.OPM.ToString() ); 
+					linkTypes.Add( GuideViewLinkDef.Type.TOGAF.ToString() ); 
+					linkTypes.Add( GuideViewLinkDef.Type.Reference.ToString() ); 
 				}
 
 				strCol = new StandardValuesCollection( linkTypes );
