@@ -66,7 +66,7 @@ namespace ZendeLin.PropGridCodeHandlers
 
             foreach (UploadedFile lf in lfUploadFiles)
             {
-                AlfaImageFormat format = AlfaImage.GetImageFormat(lf.FileName);
+                System.Drawing.Imaging.ImageFormat format = AlfaImage.ParseImageFormat(Path.GetExtension(lf.FileName));
 
                 object iconData = null;
 
