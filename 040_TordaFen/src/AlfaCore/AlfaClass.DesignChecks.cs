@@ -25,6 +25,18 @@ namespace AlfaCore
 		/// <summary>Whether a configuration may change the class's stereotypes.</summary>
 		public bool CanChangeStereotypes { get; set; }
 
+		/// <summary>Whether a configuration may change the class's HasMandates (cleared for good when mandates are turned off).</summary>
+		public bool CanChangeMandates { get; set; }
+
+		/// <summary>Whether a configuration may change EnableForDataCaptureTemplates (cleared for good when it is turned off).</summary>
+		public bool CanChangeDataCaptureBehavior { get; set; }
+
+		/// <summary>Whether the class's objects may be captured in data capture templates.</summary>
+		public bool EnableForDataCaptureTemplates { get; set; }
+
+		/// <summary>The use cases the class is essential for (comma-separated).</summary>
+		public string EssentialForUseCases { get; set; } = "";
+
 		/// <summary>True when the class or one of its parents has a protected property.</summary>
 		public bool HasProtectedProperties
 		{

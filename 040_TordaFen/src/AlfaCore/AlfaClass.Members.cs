@@ -357,6 +357,10 @@ namespace AlfaCore
 			IsInstanceAutoTranslatable = XmlSerializableUtils.GetBoolValue(reader, "IsInstanceAutoTranslatable");
 			ShouldBeAnonymized = XmlSerializableUtils.GetBoolValue(reader, "ShouldBeAnonymized");
 			CanChangeStereotypes = XmlSerializableUtils.GetBoolValue(reader, "CanChangeStereotypes");
+			CanChangeMandates = XmlSerializableUtils.GetBoolValue(reader, "CanChangeMandates");
+			CanChangeDataCaptureBehavior = XmlSerializableUtils.GetBoolValue(reader, "CanChangeDataCaptureBehavior");
+			EnableForDataCaptureTemplates = XmlSerializableUtils.GetBoolValue(reader, "EnableForDataCaptureTemplates");
+			EssentialForUseCases = reader.GetAttribute("EssentialForUseCases") ?? "";
 			StatutoryLanguage = XmlSerializableUtils.GetNullableBoolValue(reader, "StatutoryLanguage");
 			AlfaAccessibility accessibility;
 			if (XmlSerializableUtils.GetAccessibilityValue(reader, out accessibility))
@@ -460,6 +464,14 @@ namespace AlfaCore
 			XmlSerializableUtils.WriteBoolean(xmlWriter, "ShouldBeAnonymized", ShouldBeAnonymized);
 			if (CanChangeStereotypes)
 				XmlSerializableUtils.WriteBoolean(xmlWriter, "CanChangeStereotypes", CanChangeStereotypes);
+			if (CanChangeMandates)
+				XmlSerializableUtils.WriteBoolean(xmlWriter, "CanChangeMandates", CanChangeMandates);
+			if (CanChangeDataCaptureBehavior)
+				XmlSerializableUtils.WriteBoolean(xmlWriter, "CanChangeDataCaptureBehavior", CanChangeDataCaptureBehavior);
+			if (EnableForDataCaptureTemplates)
+				XmlSerializableUtils.WriteBoolean(xmlWriter, "EnableForDataCaptureTemplates", EnableForDataCaptureTemplates);
+			if (EssentialForUseCases != "")
+				xmlWriter.WriteAttributeString("EssentialForUseCases", EssentialForUseCases);
 			if (StatutoryLanguage != null)
 				xmlWriter.WriteAttributeString("StatutoryLanguage", XmlConvert.ToString(StatutoryLanguage.Value));
 			xmlWriter.WriteAttributeString("Accessibility", Accessibility.ToString());

@@ -765,6 +765,10 @@ namespace AlfaCore
 			bHasTable = aClass.bHasTable;
 			bAudit = aClass.bAudit;
 			bHasMandates = aClass.bHasMandates;
+			CanChangeMandates = aClass.CanChangeMandates;
+			CanChangeDataCaptureBehavior = aClass.CanChangeDataCaptureBehavior;
+			EnableForDataCaptureTemplates = aClass.EnableForDataCaptureTemplates;
+			EssentialForUseCases = aClass.EssentialForUseCases;
 			EnableInstanceTranslation = aClass.EnableInstanceTranslation;
 			IsInstanceAutoTranslatable = aClass.IsInstanceAutoTranslatable;
 			ShouldBeAnonymized = aClass.ShouldBeAnonymized;

@@ -102,5 +102,33 @@ namespace AlfaCore.ClassModelDefs
 			if (common != null)
 				aResult.Adjoin(common);
 		}
+
+		/// <summary>Throws when the name is no valid meta-model name or another class already has it.</summary>
+		public void CheckClassName(string aName, AlfaClass aClass)
+		{
+			MMDesignUtils.CheckName(aName, false);
+			AlfaClass other = ModelSource.FindClassByName(aName);
+			if (other != null && other != aClass)
+				throw new ArgumentException(string.Format(Tr.Translate("A class {0} already exists."), aName), Tr.Translate("Name"));
+		}
+
+		/// <summary>Throws when the table name is no valid name or a class already stores its objects in that table (compared without case).</summary>
+		public void CheckClassTechName(string aTableName)
+		{
+			MMDesignUtils.CheckName(aTableName, false);
+			AlfaClassArray classes = ModelSource.Classes;
+			for (int i = 0; i < classes.Count; i++)
+			{
+				if (string.Equals(classes[i].DBTableName, aTableName, StringComparison.OrdinalIgnoreCase))
+					throw new ArgumentException(string.Format(Tr.Translate("The class {0} already uses the table {1}."), classes[i].Name, aTableName), Tr.Translate("Table Name"));
+			}
+		}
+
+		/// <summary>Throws when the caption is empty.</summary>
+		public void CheckClassCaption(string aCaption)
+		{
+			if (string.IsNullOrWhiteSpace(aCaption))
+				throw new ArgumentException(Tr.Translate("The caption must not be empty."), Tr.Translate("Caption"));
+		}
 	}
 }
