@@ -4,8 +4,8 @@ using QuanoLix;
 namespace AlfaCore.ClassModelDefs
 {
 	/// <summary>
-	/// The checks the property descriptor makes before a property's name, technical name or
-	/// caption changes, and the property lists its back-reference choice offers.
+	/// The checks the property and class descriptors make before a name or caption changes (the
+	/// technical-name check stands in AlfaClassModelDesignManager.CheckTechNames.cs), and the property lists its back-reference choice offers.
 	/// </summary>
 	public partial class AlfaClassModelDesignManager
 	{
@@ -29,16 +29,6 @@ namespace AlfaCore.ClassModelDefs
 				if (sub != null && sub.GetProperty(aName) != null)
 					throw new ArgumentException(string.Format(Tr.Translate("The derived class {0} already has a property {1}."), sub.Name, aName), Tr.Translate("Name"));
 			}
-		}
-
-		/// <summary>Throws when another property of the class already has the technical name (column), compared without case.</summary>
-		public void CheckPropertyTechName(AlfaClass aClass, string aPropName, string aTechName)
-		{
-			if (string.IsNullOrEmpty(aTechName))
-				return;
-			AlfaProperty other = aClass.GetPropertyByTechName(aTechName);
-			if (other != null && other.Name != aPropName)
-				throw new ArgumentException(string.Format(Tr.Translate("The property {0} of the class {1} already has the technical name {2}."), other.Name, aClass.Name, aTechName), Tr.Translate("Technical Name"));
 		}
 
 		/// <summary>Throws when another property of the class already shows the caption.</summary>
