@@ -1488,6 +1488,8 @@ namespace QuanoLix
 		DropdownList = 7,
 		ComoboboxAndSelectorDialog = 8,
 		Auto = 9,
+		/// <summary>New kind: the choices as radio buttons (the classic dataset control keeps it apart from the lists).</summary>
+		RadioButtons = 10,
 	}
 	/// <summary>
 	/// Bits up to Show (0x4000) have the same values and names as in DiagramItemOperations. Message

@@ -13,7 +13,7 @@ namespace ZendeLin
 	/// Designer for a single toolbox diagram shape: loads the shape, hosts a property grid for it,
 	/// and records every grid edit as an undoable command on the shape's undo manager.
 	/// </summary>
-	public class AlfaDShapeDesigner : AlfaPresentationDesigner, IPresentationDiagramDesigner
+	public class AlfaDShapeDesigner : WebDesignerBase, IPresentationDiagramDesigner
 	{
 		private const string ModuleName = "DShapeDesigner";
 		

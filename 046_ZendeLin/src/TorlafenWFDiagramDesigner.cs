@@ -14,7 +14,7 @@ namespace ZendeLin
 	/// Designer that shows a workflow template as an editable diagram, with a property grid as its
 	/// only child object.
 	/// </summary>
-	public class AlfaWFDiagramDesigner : AlfaPresentationDesigner, IPresentationDiagramDesigner
+	public class AlfaWFDiagramDesigner : WebDesignerBase, IPresentationDiagramDesigner
 	{
 		private const string ModuleName = "WFDIagramDesigner";
 

@@ -12,7 +12,7 @@ using System.Xml.Serialization;
 
 namespace ZendeLin
 {
-  public class AlfaWebViewDesigner : AlfaPresentationDesigner
+  public class AlfaWebViewDesigner : WebDesignerBase
   {
     #region Members
 

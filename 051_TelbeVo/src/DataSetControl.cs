@@ -1675,7 +1675,7 @@ namespace TelbeVo
                     continue;
                 }
                 AlfaDataSetCellInfo cinf = row.GetCellInfo(u.ColIndex);
-                if (cinf == null || cinf.ChoicePresentationStyle == AlfaDataSetChoicePresentationStyle.ChoiceRadioButtons)
+                if (cinf == null || cinf.ChoicePresentationStyle == InplaceEditChoicePresentationStyle.RadioButtons)
                 {
                     continue;
                 }
@@ -1711,7 +1711,7 @@ namespace TelbeVo
 
                 AlfaValue curVal = row[u.ColIndex];
                 AlfaPresentationDataSet.SetValueFromRange(curVal, cmbRange, selected,
-                    cinf.ChoicePresentationStyle == AlfaDataSetChoicePresentationStyle.ChoiceList);
+                    cinf.ChoicePresentationStyle == InplaceEditChoicePresentationStyle.MultiselectFixedList);
 
                 Combobox csm = new Combobox(anOwner);
                 csm.ID = DataSetControlBase.MakeCellId(aPO, row, cinf);

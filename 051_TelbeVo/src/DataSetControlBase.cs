@@ -419,8 +419,8 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
 
         (string valueChangedVal, string submitVal) = GetJSHooksNamesForInplaceControls(presObj);
 
-        if (aCellInfo.ChoicePresentationStyle == AlfaCore.AlfaDataSetChoicePresentationStyle.ChoicePopupWindow ||
-            aCellInfo.ChoicePresentationStyle == AlfaCore.AlfaDataSetChoicePresentationStyle.ChoicePopupHierarchical)
+        if (aCellInfo.ChoicePresentationStyle == QuanoLix.InplaceEditChoicePresentationStyle.TypeAhead ||
+            aCellInfo.ChoicePresentationStyle == QuanoLix.InplaceEditChoicePresentationStyle.TypeAheadWithSelector)
         {
             // TabIndex++ passes the current value and advances the counter; the editor's final
             // index is then copied back to the field.
@@ -435,7 +435,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
             list.DsControl       = true;
             string[] aMultipleChoiceVals = null;
 
-            if (aCellInfo.ChoicePresentationStyle == AlfaCore.AlfaDataSetChoicePresentationStyle.ChoiceMultipleSelect)
+            if (aCellInfo.ChoicePresentationStyle == QuanoLix.InplaceEditChoicePresentationStyle.MultiselectFixedList)
             {
                 list.MultiSelect = true;
                 if (aVal.Defined() && aVal.Type == QuanoLix.AlfaValueType.TextFormattedOriginal)                 
@@ -763,8 +763,8 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
     {
         (string valueChangedVal, string submitVal) = GetJSHooksNamesForInplaceControls(presObj);
 
-        // In hierarchical popups the dropdown button is hidden.
-        bool hideDropdownButton = aCellInfo.ChoicePresentationStyle == AlfaCore.AlfaDataSetChoicePresentationStyle.ChoicePopupHierarchical;
+        // A type-ahead field with a selector (the hierarchical popup) hides its dropdown button.
+        bool hideDropdownButton = aCellInfo.ChoicePresentationStyle == QuanoLix.InplaceEditChoicePresentationStyle.TypeAheadWithSelector;
 
         var edit = new EditSearch(anOwner, presObj.View.Id, presObj.Control.Id, hideDropdownButton, true);
         edit.DsControl = true;

@@ -16,6 +16,8 @@ namespace TelbeVo
   {
     protected int treeWidth = 500;
     protected WebDesignerBase designer = null;
+    // A design tree shows its explorer and property grid like a designer (designer stays null).
+    AlfaPresentationDesignTree designTree = null;
     /// <summary>
     /// The JavaScript variable name is the designer id plus "_app", the same pattern as
     /// WFDiagramDesignerControl.GetJsVarName.
@@ -30,12 +32,28 @@ namespace TelbeVo
       ClassName = "po jsobj";
     }
 
+    /// <summary>
+    /// A design tree (explorer and property grid without a designer) laid out the same way; its tree
+    /// id follows the designer's pattern (id + "_tree").
+    /// </summary>
+    public DesignerControlBase(IContentProvider anOwner, AlfaPresentationDesignTree anObj)
+      : base(anOwner, anObj)
+    {
+      designTree = anObj;
+      Style["overflow"] = "auto";
+      ID = anObj.Id;
+      varName = anObj.Id + "_app";
+      ClassName = "po jsobj";
+    }
+
     protected abstract void AddEmbededScripts();
 
     public override void CreateContent(bool bInsertScript)
     {
-      DesignTreeControl tree = new DesignTreeControl(owner, designer.Explorer, designer.Id);
-      tree.ID = designer.ExplorerId;
+      AlfaExplorer explorer = designer != null ? designer.Explorer : designTree.Explorer;
+      AlfaPresentationPropertyGrid grid = designer != null ? designer.Grid : designTree.Grid;
+      DesignTreeControl tree = new DesignTreeControl(owner, explorer, presObj.Id);
+      tree.ID = designer != null ? designer.ExplorerId : designTree.Id + "_tree";
       tree.Style["position"] = "absolute";
       tree.Style["top"] = "0px";
       tree.Style["bottom"] = "0px";
@@ -44,9 +62,9 @@ namespace TelbeVo
       // exist.
       tree.CreateContent(true);
 
-      PropertyGridControl grd = new PropertyGridControl(owner, designer.Grid);
+      PropertyGridControl grd = new PropertyGridControl(owner, grid);
       this.Controls.Add(grd);
-      grd.ID = designer.Grid.Id;
+      grd.ID = grid.Id;
       grd.Style["position"] = "absolute";
       grd.Style["top"] = "0px";
       grd.Style["bottom"] = "0px";

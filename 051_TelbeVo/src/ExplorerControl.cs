@@ -27,8 +27,8 @@ namespace TelbeVo
 			ClassName = "explorer jsobj po";
 			Attributes["selection_mode"] = "single";
 			// Selection mode and selectable classes are only read from the view's selector info
-			// outside WebAppMode.A; otherwise the mode stays "single".
-			if (owner.App.WebAppMode != AlfaWebAppMode.A)
+			// outside the client web app mode (Browser); there the mode stays "single", as in DataSetControlBase.
+			if (owner.App.WebAppMode != AlfaWebAppMode.Browser)
 			{
 				if (anObj.View != null && anObj.View.SelectorInfo != null)
 				{

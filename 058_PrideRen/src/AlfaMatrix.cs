@@ -431,12 +431,13 @@ namespace PrideRen
         }
 
         /// <summary>
-        /// Selects the item or cell with the given id; an unknown id clears the selection.
+        /// Selects the item, cell or indicator area with the given id; an unknown id clears the selection.
         /// </summary>
         public void SetSelection(int anId)
         {
             selectedItem = FindItemByID(anId);
             selectedCell = selectedItem == null ? FindCellByID(anId) : null;
+            selectedArea = selectedItem == null && selectedCell == null ? FindAreaByID(anId) : null;
         }
 
         /// <summary>

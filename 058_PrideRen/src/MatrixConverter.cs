@@ -12,7 +12,7 @@ namespace PrideRen
     /// matrix's current scroll position, so exports scroll the matrix slice by slice and render
     /// each slice. For the web client, GetWebImage renders one pane of the matrix on its own.
     /// </summary>
-    public class MatrixConverter : ImageConverterBase, IDisposable
+    public partial class MatrixConverter : ImageConverterBase, IDisposable
     {
         /// <summary>Id prefixes of the panes the web client shows (followed by the object id).</summary>
         public const string FixedCellsPanePrefix = "lt_";

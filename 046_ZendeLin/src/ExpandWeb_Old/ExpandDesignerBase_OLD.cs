@@ -9,7 +9,7 @@ using QuanoLix;
 
 namespace ZendeLin.ExpandWeb_Old
 {
-	public abstract class ExpandDesignerBase_OLD : AlfaPresentationDesigner
+	public abstract class ExpandDesignerBase_OLD : WebDesignerBase
 	{
 		private const string ModuleName = @"Expand";
 
