@@ -73,9 +73,36 @@ namespace PrideRen
             }
         }
 
-        private AlfaItemActiveArea FindAreaByID(int anId)
+        private AlfaConnectionItem currentConnection;
+
+        /// <summary>
+        /// The selected connection (the web client selects one by the id of its end points); null
+        /// when anything else or nothing is selected.
+        /// </summary>
+        public AlfaConnectionItem CurrentConnection
         {
-            return objDict.TryGetValue(anId, out object obj) ? obj as AlfaItemActiveArea : null;
+            get { return currentConnection; }
+        }
+
+        /// <summary>The connections get their ids after the cells and items.</summary>
+        private void SetConnectionIDs(ref int anId)
+        {
+            foreach (AlfaConnectionItem connection in ConnectionItems)
+            {
+                connection.ID = anId++;
+                objDict[connection.ID] = connection;
+            }
+        }
+
+        /// <summary>Selects the indicator area or connection of anId; -1 selects neither.</summary>
+        private void SelectAreaOrConnection(int anId)
+        {
+            object obj = null;
+            if (anId >= 0)
+            {   objDict.TryGetValue(anId, out obj);
+            }
+            selectedArea = obj as AlfaItemActiveArea;
+            currentConnection = obj as AlfaConnectionItem;
         }
     }
 }

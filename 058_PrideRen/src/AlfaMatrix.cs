@@ -299,7 +299,7 @@ namespace PrideRen
         }
 
         /// <summary>
-        /// Ids run row by row: a cell, then its items (and their indicator areas).
+        /// Ids run row by row: a cell, then its items (and their indicator areas); the connections last.
         /// </summary>
         private void SetIDs()
         {
@@ -315,6 +315,7 @@ namespace PrideRen
                     cell.SetItemsID(ref id, viewMode, objDict);
                 }
             }
+            SetConnectionIDs(ref id);
         }
 
         private static int Scale(int aValue, float aFactor)
@@ -431,13 +432,14 @@ namespace PrideRen
         }
 
         /// <summary>
-        /// Selects the item, cell or indicator area with the given id; an unknown id clears the selection.
+        /// Selects the item, cell, indicator area or connection with the given id; an unknown id clears
+        /// the selection.
         /// </summary>
         public void SetSelection(int anId)
         {
             selectedItem = FindItemByID(anId);
             selectedCell = selectedItem == null ? FindCellByID(anId) : null;
-            selectedArea = selectedItem == null && selectedCell == null ? FindAreaByID(anId) : null;
+            SelectAreaOrConnection(selectedItem == null && selectedCell == null ? anId : -1);
         }
 
         /// <summary>
