@@ -38,7 +38,7 @@ namespace ITPlanSolution
 				Caption = Tr.TranslateMM(aReport.Caption),
 				SaveContext = true,
 
-				Type = AlfaViewDef.Types.External,
+				Type = AlfaViewDef.Types.Standard,
 				DesignType = AlfaViewDef.DesignTypes.Managed,
 				Accessibility = AlfaAccessibility.Locked,
 				

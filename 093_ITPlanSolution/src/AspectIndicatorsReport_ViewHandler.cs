@@ -38,7 +38,7 @@ namespace ITPlanSolution
             viewDef.Name = "Report_View";
             viewDef.Caption = Tr.TranslateMM(aReport.Caption);
             viewDef.SaveContext = true;
-            viewDef.Type = AlfaViewDef.Types.FormsViewDef;
+            viewDef.Type = AlfaViewDef.Types.Standard;
             viewDef.DesignType = AlfaViewDef.DesignTypes.DesignTypeForm;
             viewDef.Accessibility = AlfaAccessibility.Public;
             viewDef.ObjectViewMode = ObjectViewMode.ObjectView;

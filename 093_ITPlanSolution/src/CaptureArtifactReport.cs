@@ -1,6 +1,5 @@
 using System;
 using AlfaCore;
-using AlfaCore.AlfaSchema;
 using QuanoLix;
 using System.Collections.Generic;
 using System.Linq;
@@ -513,7 +512,7 @@ namespace ITPlanSolution
 						{
 						    ReportDef = _editableReportDef,
                             PropertiesDs = _editableReportDef.CreatePropsDataSet(Cntx.ModelSource, _editableReportDef.ClassName, EditableClassViewReportDef.PropDataSetFillMode.SelectedOnly),
-                            ConfigurationManager = new EditableClassView_UserConfigurationManager(Cntx, Report.Name),
+                            ConfigurationManager = new EditableClassView_UserConfigurationManager(Cntx, wj.Name),
 						    NumberOfFrozenColumns = _editableReportDef.NumberOfFrozenColumns
 						};
 						anObject.Globals[nameof(EditableClassView_ConfigurationData)] = configData;
@@ -594,7 +593,7 @@ namespace ITPlanSolution
             // shown in the editor, is not view only and has no defined custom enum provider.
             bool hasBulkEditable(EditableClassViewReportDef.EditableFieldType t) => _editableReportDef.OrderedFields.Any(k => k.FieldType == t && k.IsShownInEditor && !k.IsViewOnly && (k.CustomEnumProvider == null || !k.CustomEnumProvider.IsDefined()));
 
-            _reportDef = ReadReportDef(Report.ViewDef);
+            _reportDef = ReadReportDef(wj.ViewDef);
             if (_reportDef == null)
             {
                 return;

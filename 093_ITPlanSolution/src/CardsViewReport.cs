@@ -121,7 +121,7 @@ namespace ITPlanSolution
             viewDef.Name="Report_View";
             viewDef.Caption=Tr.TranslateMM( aReport.Caption );
             viewDef.SaveContext=true;
-            viewDef.Type=AlfaViewDef.Types.InputAndView;
+            viewDef.Type=AlfaViewDef.Types.Standard;
             viewDef.DesignType=AlfaViewDef.DesignTypes.Form;
             viewDef.Accessibility=AlfaAccessibility.Public;
             viewDef.AssemblyName="ITPlan";

@@ -165,8 +165,8 @@ namespace ITPlanSolution
 			costConf = mm.GetIncomeTypes("Project");
 			costConf.SortByName();
 			colInfo = MonetaryColInfoArray.GetDefault();
-			colInfo[MonetaryCode.Actual].Visible = false;
-			colInfo[MonetaryCode.Contract].Visible = false;
+			colInfo[MonetaryCode.Request].Visible = false;
+			colInfo[MonetaryCode.Obligation].Visible = false;
 			colInfo[MonetaryCode.Forecast].Visible = false;
 			monetaryCode = MonetaryCode.Current | MonetaryCode.Budget;
 		}

@@ -130,7 +130,7 @@ namespace ITPlanSolution
 				Name = "Report_View",
 				Caption = Tr.TranslateMM(aReport.Caption),
 				SaveContext = true,
-				Type = AlfaViewDef.Types.Internal,
+				Type = AlfaViewDef.Types.Standard,
 				DesignType = AlfaViewDef.DesignTypes.View,
 				Accessibility = AlfaAccessibility.Public,
 				ObjectViewMode = ObjectViewMode.Workspace,

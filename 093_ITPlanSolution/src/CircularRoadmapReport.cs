@@ -119,7 +119,7 @@ namespace ITPlanSolution
 			vDef.Name = "Report_View";
 			vDef.Caption = Tr.TranslateMM(aReport.Caption);
 			vDef.SaveContext = true;
-			vDef.Type = AlfaViewDef.Types.StructureView;
+			vDef.Type = AlfaViewDef.Types.Standard;
 			vDef.DesignType = AlfaViewDef.DesignTypes.ModulePlugInView;
 			vDef.Accessibility = AlfaAccessibility.Public;
 			vDef.ObjectViewMode = ObjectViewMode.ObjectView;

@@ -175,7 +175,7 @@ namespace ITPlanSolution
 			viewDef.Name              = "Report_View";
 			viewDef.Caption           = Tr.TranslateMM( aReport.Caption);
 			viewDef.SaveContext       = true;
-			viewDef.Type              = AlfaViewDef.Types.Static;
+			viewDef.Type              = AlfaViewDef.Types.Standard;
 			viewDef.DesignType        = AlfaViewDef.DesignTypes.TitledPage;
 			viewDef.Accessibility     = AlfaAccessibility.Public;
 			

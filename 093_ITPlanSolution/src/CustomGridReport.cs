@@ -33,7 +33,7 @@ namespace ITPlanSolution
 			view.Name = "Report_View";
 			view.Caption = aReport.Caption.TranslateMM();
 			view.SaveContext = true;
-			view.Type = AlfaViewDef.Types.Browser;
+			view.Type = AlfaViewDef.Types.Standard;
 			view.DesignType = AlfaViewDef.DesignTypes.Default;
 
 			view.Accessibility = AlfaAccessibility.Public;

@@ -62,7 +62,7 @@ namespace ITPlanSolution
             viewDef.Name = "Report_View";
             viewDef.Caption = Tr.TranslateMM(aReport.Caption);
             viewDef.SaveContext = true;
-            viewDef.Type = AlfaViewDef.Types.Master;
+            viewDef.Type = AlfaViewDef.Types.Standard;
             viewDef.DesignType = AlfaViewDef.DesignTypes.Designer;
             viewDef.Accessibility = AlfaAccessibility.Protected;
 

@@ -124,7 +124,7 @@ namespace ITPlanSolution
             aView.Name = "Report_View";
             aView.Caption = Tr.TranslateMM(aReport.Caption);
             aView.SaveContext = true;
-            aView.Type = AlfaViewDef.Types.Layout;
+            aView.Type = AlfaViewDef.Types.Standard;
             aView.DesignType = AlfaViewDef.DesignTypes.Full;
             aView.Accessibility = AlfaAccessibility.ReadWrite;
             aView.Height = 600;

@@ -7,7 +7,7 @@ using System.Text;
 using AlfaCore;
 using QuanoLix;
 
-using PivotTableManager;
+using static ITPlanSolution.PivotTableManager;
 
 namespace ITPlanSolution
 {

@@ -67,7 +67,7 @@ namespace ITPlanSolution
             view.Name = "Report_View";
             view.Caption = Tr.TranslateMM(aReport.Caption);
             view.SaveContext = true;
-            view.Type = AlfaViewDef.Types.Report;
+            view.Type = AlfaViewDef.Types.Standard;
             view.DesignType = AlfaViewDef.DesignTypes.Multiple_Instances;
             view.Accessibility = AlfaAccessibility.Private;
             aReport.ViewDef = view;

@@ -198,7 +198,7 @@ namespace ITPlanSolution
             vDef.Name = "Report_View";
             vDef.Caption = Tr.TranslateMM(aReport.Caption);
             vDef.SaveContext = true;
-            vDef.Type = AlfaViewDef.Types.Client;
+            vDef.Type = AlfaViewDef.Types.Standard;
             vDef.DesignType = AlfaViewDef.DesignTypes.Manual;
             vDef.Accessibility = AlfaAccessibility.Read;
 

@@ -1,13 +1,7 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using QuanoLix.XpressView;
-using QuanoLix.XpressView.QueryParser.Structure;
-using QuanoLix.XpressView.Structure;
 using AlfaCore;
-using AlfaDesignInterface;
-using CyriZa.BpmEngine;
 using PrideRen;
-using PrideRen.Query;
 using PrideRen.SubViews;
 using System;
 using System.Collections;
@@ -15,7 +9,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using ITPlanSolution.Helpers;
-using AlfaDesignInterface.ObdaLix;
 using QuanoLix.Cryptography;
 
 
@@ -127,7 +120,7 @@ namespace ITPlanSolution
 									  Caption = aReport.Caption.TranslateMM(),
 									  Width = 800,
 									  Height = 600,
-									  Type = AlfaViewDef.Types.Local,
+									  Type = AlfaViewDef.Types.Standard,
 									  DesignType = AlfaViewDef.DesignTypes.Undefined,
 									  Name = "EditableClass_View",
 									  ObjectViewMode = ObjectViewMode.Normal,
@@ -200,7 +193,7 @@ namespace ITPlanSolution
 
 			// Either the Configure button or the Structure button is added, never both. Only the
 			// Structure variant registers OnExecuteAction, whose errors are caught in the handler.
-			if (!PresObjButtonOpSubviews.DataSetCustomizeColumnsSubView.ShowStructureButton)
+			if (!PrideRen.SubViews.PresObjButtonOpSubviews.DataSetCustomizeColumnsSubView.ShowStructureButton)
 			{
 				AlfaButton buttonConfigure = new AlfaButton
 											 {
@@ -276,7 +269,7 @@ namespace ITPlanSolution
 			viewDef.PresentationObjects.Add(presentationDef);
 
 			//Default defitnion:
-			graphControlDef.XmlDef = EditableClassViewReportDef.CreateDefaultReportDef().WriteXml();
+			graphControlDef.XmlDef = EditableClassViewReportDef.CreateDefaultReportDef().WriteXmlContent();
 
 			aReport.ViewDef = viewDef;
 			// Both the parsed ViewDef and its XML form are stored on the report, so they must be
@@ -446,7 +439,7 @@ namespace ITPlanSolution
 			var selectedQueryProperties = propertiesDataSet.Rows.Enumerate().Where((r, rowIndex) => aReportDef.IsSelectedRow(propertiesDataSet, rowIndex)).Select(r => r.Tag).Cast<AlfaQueryProperty>().ToArray();
 			var alfaClass = alfaMs.FindClassByName(aReportDef.ClassName);
 			foreach (var tagText in selectedQueryProperties.Where(qp => qp.Type == "Property"))
-				tagText.ShowName = CommonUtil.GetPropTrCaption(alfaClass.Context, alfaClass, tagText.Name);
+				tagText.ShowName = CommonUtil.GetPropTrCaption(aCntx, alfaClass, tagText.Name);
 
 			var sql = new AlfaSql(aReportDef.ClassName);
 			sql.SetVersion5();
@@ -472,7 +465,7 @@ namespace ITPlanSolution
 				// replaced with a "process already accessing database" error; any other source
 				// rethrows the original exception.
 				if (tmpMs is AlfaDbRestrictedModelSource)
-					throw new AlfaDBException(Alfa4DError.err4dProcessAlreadyAccessingDataBase);
+					throw new AlfaDBException(AlfaError.DB_LOCKED_INTERMITTENTLY);
 				else
 					throw;
 			}
@@ -669,7 +662,7 @@ namespace ITPlanSolution
 			// Every handled edit shares one temporary instance, created on first use and kept for
 			// the life of the handler. Standard full-edit buttons return before this and use their
 			// own instance.
-			anInfo.Instance = dummyEditInstance ?? (dummyEditInstance = Cntx.CreateTmpInstance());
+			anInfo.Instance = dummyEditInstance ?? (dummyEditInstance = Cntx.CreateTmpInstance(reportDef.ClassName));
 		}
 
 		[AlfaMethod("ViewHandler", "OnAfterEdit")]
@@ -780,7 +773,7 @@ namespace ITPlanSolution
 			// keeping the stored definition the same as the in-memory one.
 			if (modified)
 			{
-				var xmlDef1 = reportDef.WriteXml();
+				var xmlDef1 = reportDef.WriteXmlContent();
 				var rootControlDef1 = GetRootControlDef(report.ViewDef.Controls);
 				rootControlDef1.XmlDef = xmlDef1;
 			}

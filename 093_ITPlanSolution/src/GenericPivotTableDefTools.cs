@@ -8,7 +8,7 @@ using ZendeLin;
 using PrideRen;
 using MibeNor;
 
-using PivotTableManager;
+using static ITPlanSolution.PivotTableManager;
 using ITPlanSolution;
 
 namespace ITPlanSolution

@@ -113,7 +113,7 @@ namespace ITPlanSolution
             view.Name = "Report_" + aReport.InstanceId;
             view.Caption = aReport.Caption;
             view.SaveContext = true;
-            view.Type = AlfaViewDef.Types.Standalone;
+            view.Type = AlfaViewDef.Types.Standard;
             view.DesignType = AlfaViewDef.DesignTypes.Assembly;
             view.Accessibility = AlfaAccessibility.Public;
             view.AssemblyName = "ITPlan";

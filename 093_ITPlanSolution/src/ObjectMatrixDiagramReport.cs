@@ -33,7 +33,7 @@ namespace ITPlanSolution
             viewDef.Caption = Tr.TranslateMM(aReport.Caption);
             viewDef.SaveContext = true;
 
-            viewDef.Type = QuanoLix.AlfaViewDef.Types.AlfaView;
+            viewDef.Type = QuanoLix.AlfaViewDef.Types.Standard;
             viewDef.DesignType = QuanoLix.AlfaViewDef.DesignTypes.Standard;
             viewDef.Accessibility = AlfaAccessibility.NotAccessible;
 

@@ -110,7 +110,7 @@ namespace ITPlanSolution
 				Name = "Report_View",
 				Caption = aReport.Caption.TranslateMM(),
 				SaveContext = true,
-				Type = AlfaViewDef.Types.Main,
+				Type = AlfaViewDef.Types.Standard,
 				DesignType = AlfaViewDef.DesignTypes.Custom,
 				Accessibility = AlfaAccessibility.Read,
 				ObjectViewMode = ObjectViewMode.Workspace,

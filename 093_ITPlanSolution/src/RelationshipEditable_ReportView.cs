@@ -35,7 +35,7 @@ namespace ITPlanSolution
             oViewDef.Name = "Report_" + aReport.InstanceId;
             oViewDef.Caption = aReport.Caption;
             oViewDef.SaveContext = true;
-            oViewDef.Type = AlfaViewDef.Types.Main;
+            oViewDef.Type = AlfaViewDef.Types.Standard;
             oViewDef.DesignType = AlfaViewDef.DesignTypes.ReportBased;
             oViewDef.Accessibility = AlfaAccessibility.Private;
             oViewDef.AssemblyName = typeof(RelationshipEditable_ReportView).Assembly.GetName().Name;

@@ -6,9 +6,7 @@ using System.Text;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaDateTime;
 using PrideRen;
-using ATNPresentationCore;
 using ITPlanSolution.Helpers;
 using Newtonsoft.Json.Linq;
 using static AlfaCore.AlfaReport;
@@ -124,7 +122,7 @@ namespace ITPlanSolution
 		protected virtual void CreateConfigButton(AlfaView aView)
 		{
 			// When the structure button is used the configure button is never made.
-			if (SubViews.PresObjButtonOpSubviews.DataSetCustomizeColumnsSubView.ShowStructureButton)
+			if (PrideRen.SubViews.PresObjButtonOpSubviews.DataSetCustomizeColumnsSubView.ShowStructureButton)
 			{
 				CreateStructureButton(aView);
 				return;
@@ -366,7 +364,7 @@ namespace ITPlanSolution
 				if ((prop == null) || (prop.EnumInfo == ""))
 					return;
 
-				AlfaDataSet ds = Cntx.CreateEnumDataSet(prop.EnumInfo);
+				AlfaDataSet ds = Cntx.CreateEnumDataSet(prop.EnumInfo, false, false);
 				// Only the first row with an empty first column is removed; the combo box gets one
 				// blank row at the top afterwards.
 				for (int i = 0; i < ds.Count; i++)

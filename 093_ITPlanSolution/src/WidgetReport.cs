@@ -55,7 +55,7 @@ namespace ITPlanSolution
                 Caption = string.Empty,
                 Width = 50,
                 Height = 50,
-                Type = AlfaViewDef.Types.Presentation,
+                Type = AlfaViewDef.Types.Standard,
                 DesignType = AlfaViewDef.DesignTypes.Presentation,
                 Name = "Widget_View",
                 ObjectViewMode = ObjectViewMode.Maximized,

@@ -109,7 +109,7 @@ namespace ITPlanSolution
             item.Name = "Report_View";
             item.Caption = Tr.TranslateMM(aReport.Caption);
             item.SaveContext = true;
-            item.Type = AlfaViewDef.Types.OwnWindow;
+            item.Type = AlfaViewDef.Types.Standard;
             item.DesignType = AlfaViewDef.DesignTypes.Master;
             item.Accessibility = AlfaAccessibility.Public;
             item.AssemblyName = "";
