@@ -78,7 +78,7 @@ namespace PrideRen
         }
 
         /// <summary>
-        /// Measures the groups, stacks them top to bottom and places them. Returns the size of the
+        /// Measures the groups, stacks them top to bottom (side by side when Layout is Horizontal) and places them. Returns the size of the
         /// whole legend; an empty legend gives Size.Empty.
         /// </summary>
         public Size ComputeLayout(Graphics graph)
@@ -91,12 +91,26 @@ namespace PrideRen
             }
             int w = 0;
             int cy = padding;
+            int cx = padding;
+            int h = 0;
             foreach (AlfaPOLegendGroup group in groups)
             {
                 Size groupSize = group.ComputeLayout(graph);
+                if (Layout == AlfaPOLegendLayoutType.Horizontal)
+                {
+                    group.SetLocation(cx, padding);
+                    cx += groupSize.Width;
+                    h = Math.Max(h, groupSize.Height);
+                    continue;
+                }
                 group.SetLocation(padding, cy);
                 cy += groupSize.Height;
                 w = Math.Max(w, groupSize.Width);
+            }
+            if (Layout == AlfaPOLegendLayoutType.Horizontal)
+            {
+                w = cx - padding;
+                cy = padding + h;
             }
             width = w + 2 * padding;
             height = cy + padding;

@@ -1,13 +1,10 @@
 using System;
 using System.Drawing;
-using QuanoLix.Library;
 using AlfaCore;
 using ZendeLin;
 using System.Collections;
 using QuanoLix;
 using PrideRen;
-using ITPresentationCore;
-using SolPresentationCore;
 
 namespace ITPlanSolution
 {
@@ -542,7 +539,7 @@ namespace ITPlanSolution
 				{
 					// No stored values exist for this key, so every slot is -1 and each allocation
 					// item gets a new value row instead of an update.
-					laobj = new AlfaIntArray(-1, CCARefs.Count);
+					laobj = new AlfaIntArray(System.Linq.Enumerable.Repeat(-1, CCARefs.Count));
 				}
 				// Slot i of laobj belongs to CCARefs.RefArray[i]; this index match is what
 				// ReadCCAValues sets up, so the order of CCARefs must not change between the two
@@ -631,7 +628,7 @@ namespace ITPlanSolution
 				{
 					// One slot per entry of ccaRefs, -1 meaning no stored value yet; with 3 items
 					// and a value only for the second, the array is -1, 7, -1.
-					laobj = new AlfaIntArray(-1, ccaRefs.Count);
+					laobj = new AlfaIntArray(System.Linq.Enumerable.Repeat(-1, ccaRefs.Count));
 					lhtDataHash.Add(lsKey, laobj);
 				}
 				laobj[liRefIndex] = i;

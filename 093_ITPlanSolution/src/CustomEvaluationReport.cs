@@ -234,7 +234,7 @@ namespace ITPlanSolution
 			EvaluationReportDef repDef = new EvaluationReportDef();
 			repDef.ComputeAllIndicators = false;
 
-			dsCtrlDef.XmlDef = repDef.WriteXml();
+			dsCtrlDef.XmlDef = repDef.WriteXmlContent();
 
 			//Создание отображения
 
@@ -330,7 +330,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				aView.ErrorState.Set(e, AppError.ErrorLevelType.HARD_ERROR);
+				aView.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -542,7 +542,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.ErrorLevelType.HARD_ERROR);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 
@@ -591,7 +591,7 @@ namespace ITPlanSolution
 			}
 			catch (Exception e)
 			{
-				anObject.ErrorState.Set(e, AppError.ErrorLevelType.HARD_ERROR);
+				anObject.ErrorState.Set(e, AppError.Error);
 			}
 		}
 

@@ -168,9 +168,9 @@ namespace ITPlanSolution
 
             // create dataset info
             itemDefSet.Info = new AlfaDataSetInfo();
-            itemDefSet.Info.CreateColInfo(SolTr.Translate("Name"), itemDefSet.GetColIndex("Name"), StringLengthEnum.Medium).IsTreeColumn = true;
-            itemDefSet.Info.CreateColInfo(SolTr.Translate("Value"), itemDefSet.GetColIndex("Value"), StringLengthEnum.Medium).IsTreeColumn = false;
-            itemDefSet.Info.CreateColInfo(SolTr.Translate("Comments"), itemDefSet.GetColIndex("Comments"), StringLengthEnum.Medium, bReadOnly).IsTreeColumn = false;
+            itemDefSet.Info.CreateColInfo(SolTr.Translate("Name"), itemDefSet.GetColIndex("Name"), 20).IsTreeColumn = true;
+            itemDefSet.Info.CreateColInfo(SolTr.Translate("Value"), itemDefSet.GetColIndex("Value"), 20).IsTreeColumn = false;
+            itemDefSet.Info.CreateColInfo(SolTr.Translate("Comments"), itemDefSet.GetColIndex("Comments"), 20, bReadOnly).IsTreeColumn = false;
 
             itemDefSet.ExpandAllRows();
 

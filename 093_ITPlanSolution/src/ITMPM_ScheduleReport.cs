@@ -10,8 +10,6 @@ using ZendeLin;
 using ObdaLix;
 using PrideRen;
 using MibeNor;
-using ITPlanSolution.react;
-using ITPlanSolution.reportview;
 
 namespace ITPlanSolution
 {

@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace ITPlanSolution
 {
-    [AlfaClassAttribute(alfaClassType.PresentationObjectHandler)]
+    [AlfaClassAttribute("PresentationObjectHandler")]
     public class ObjectEvaluationDataSet : AlfaExecutable
     {
         /// <summary>
@@ -33,7 +33,7 @@ namespace ITPlanSolution
 
         /// Metodo richiamato in fase di inizializzazione oggetto per le operazioni necessarie
         /// Usare per istruzioni semplici, non per operazioni complesse o lunghe
-        [AlfaMethodAttribute(alfaClassType.PresentationObjectHandler, alfaOperationType.OnInitObject)]
+        [AlfaMethodAttribute("PresentationObjectHandler", "OnInitObject")]
         public virtual void OnInitObject(AlfaPresentationObject anObject)
         {
             // The base reference is captured here because later handlers build and edit indicators
@@ -120,7 +120,7 @@ namespace ITPlanSolution
 
         /// Metodo usato per ottenere i dati associati all'oggetto da visualizzare
         /// Può restituire un oggetto o un dataset
-        [AlfaMethodAttribute(alfaClassType.PresentationObjectHandler, alfaOperationType.OnGetData)]
+        [AlfaMethodAttribute("PresentationObjectHandler", "OnGetData")]
         public virtual void OnGetData(AlfaPresentationDataSet anObject)
         {
             try
@@ -149,7 +149,7 @@ namespace ITPlanSolution
                 }
 
                 // Profile filtering is skipped when the rescan only refreshes indicator names.
-                if (anObject.RescanMode != PORescanMode.IndicatorsNames)
+                if (anObject.View.RescanMode != PORescanMode.IndicatorsNames)
                 {
                     evMgr.FilterIndicatorDataSetByUserProfiles(anObject.DataSet);
                 }
@@ -196,7 +196,7 @@ namespace ITPlanSolution
         /// Do actions
         /// anInfo.Name identifica la azione in base all'attributo Target della riga dell'analisi funzionale sorgente
         /// se sono presenti dei parametri sono disponibili nella proprietà anInfo.Parameters
-        [AlfaMethodAttribute(alfaClassType.PresentationObjectHandler, alfaOperationType.OnExecuteAction)]
+        [AlfaMethodAttribute("PresentationObjectHandler", "OnExecuteAction")]
         public void OnExecuteAction(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
@@ -244,7 +244,7 @@ namespace ITPlanSolution
 
         /// Evento eseguito appena prima di un inserimento, modifica o cancellazione nella modalità edit dell'oggetto
         /// anInfo.Name identifica il tipo di operazione
-        [AlfaMethodAttribute(alfaClassType.PresentationObjectHandler, alfaOperationType.OnBeforeEdit)]
+        [AlfaMethodAttribute("PresentationObjectHandler", "OnBeforeEdit")]
         public void OnBeforeEdit(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             try
@@ -331,7 +331,7 @@ namespace ITPlanSolution
 
         /// Evento eseguito appena prima del passaggio in modalità edit dell'oggetto
         /// Utile per impostare i riferimenti dell'oggetto da passare al pannello navigato
-        [AlfaMethodAttribute(alfaClassType.PresentationObjectHandler, alfaOperationType.OnBeforeNavigate)]
+        [AlfaMethodAttribute("PresentationObjectHandler", "OnBeforeNavigate")]
         public void OnBeforeNavigate(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             try
@@ -372,7 +372,7 @@ namespace ITPlanSolution
         }
 
         /// Evento chiamato quando viene cambiato il valore di una proprietà dal trigger "Key Changed"
-        [AlfaMethodAttribute(alfaClassType.PresentationObjectHandler, alfaOperationType.OnMasterPropertyValueChanged)]
+        [AlfaMethodAttribute("PresentationObjectHandler", "OnMasterPropertyValueChanged")]
         public void OnInlineValueEdit(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             var ds = (anObject as PageableDataSetBasedPO)?.DataSet;

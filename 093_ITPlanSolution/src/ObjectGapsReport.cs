@@ -5,7 +5,7 @@ using System;
 
 namespace ITPlanSolution
 {
-    [AlfaClassAttribute(alfaClassType.PresentationObjectHandler)]
+    [AlfaClassAttribute("PresentationObjectHandler")]
     public class ObjectGapsReport : AlfaExecutable
     {
         public ObjectGapsReport()
@@ -15,7 +15,7 @@ namespace ITPlanSolution
 
         /// Metodo usato per ottenere i dati associati all'oggetto da visualizzare
         /// Può restituire un oggetto o un dataset
-        [AlfaMethodAttribute(alfaClassType.PresentationObjectHandler, alfaOperationType.OnGetData)]
+        [AlfaMethodAttribute("PresentationObjectHandler", "OnGetData")]
         public void OnGetData(AlfaPresentationDataSet anObject)
         {
             try

@@ -6,7 +6,7 @@ using System.Drawing;
 
 namespace ITPlanSolution
 {
-    [AlfaClassAttribute(alfaClassType.PresentationObjectHandler)]
+    [AlfaClassAttribute("PresentationObjectHandler")]
     public class ObjectGenericAttributes : ObjectRelationDataSet
     {
         private ClassConfigurationManager? ccm;
@@ -21,7 +21,7 @@ namespace ITPlanSolution
 
         /// Metodo usato per ottenere i dati associati all'oggetto da visualizzare
         /// Può restituire un oggetto o un dataset
-        [AlfaMethodAttribute(alfaClassType.PresentationObjectHandler, alfaOperationType.OnGetData)]
+        [AlfaMethodAttribute("PresentationObjectHandler", "OnGetData")]
         public override void OnGetData(AlfaPresentationDataSet anObject)
         {
             try
@@ -121,7 +121,7 @@ namespace ITPlanSolution
         }
 
         /// Evento eseguito al termine dell'inserimento di nuove istanze
-        [AlfaMethodAttribute(alfaClassType.PresentationObjectHandler, alfaOperationType.OnAddInstance)]
+        [AlfaMethodAttribute("PresentationObjectHandler", "OnAddInstance")]
         public override void OnAddInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
@@ -182,7 +182,7 @@ namespace ITPlanSolution
         /// Metodo per eseguire azioni
         /// anInfo.Name identifica la azione in base all'attributo Target della riga dell'analisi funzionale sorgente
         /// se sono presenti dei parametri sono disponibili nella proprietà anInfo.Parameters
-        [AlfaMethodAttribute(alfaClassType.PresentationObjectHandler, alfaOperationType.OnExecuteAction)]
+        [AlfaMethodAttribute("PresentationObjectHandler", "OnExecuteAction")]
         public override void OnExecuteAction(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try

@@ -40,22 +40,22 @@ public class GridReportCell : GridReportItemBase
   }
 
   /// <summary>
-  /// Only CollapseNodes, ExpandNodes and NodeToLeafs count as tree layouts; NodesToLeaf does not,
+  /// Only TreeHorizontal, TreeVertical and TreeExplorer count as tree layouts; Cluster does not,
   /// and any unlisted layout value also gives false.
   /// </summary>
   public bool IsTreeLayout()
   {
     switch (CellDef.LayoutType)
     {
-      case CellLayoutType.CollapseNodes: 
-      case CellLayoutType.ExpandNodes: 
-      case CellLayoutType.NodeToLeafs: 
+      case CellLayoutType.TreeHorizontal: 
+      case CellLayoutType.TreeVertical: 
+      case CellLayoutType.TreeExplorer: 
         return true;
 
-      case CellLayoutType.FirstVisibleNode: 
-      case CellLayoutType.MaxHiddenMinVisibleNode: 
-      case CellLayoutType.MaxVisibleMinHiddenNode: 
-      case CellLayoutType.NodesToLeaf: 
+      case CellLayoutType.Horizontal: 
+      case CellLayoutType.Vertical: 
+      case CellLayoutType.Square: 
+      case CellLayoutType.Cluster: 
             return false;
       }
     return false;

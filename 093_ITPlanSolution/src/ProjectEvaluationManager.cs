@@ -54,8 +54,8 @@ public class ProjectEvaluationManager: EvaluationManager
         // every row until a matching stored record fills them.
         ds.AddColumn("TargetValue", AlfaValueType.Real, false);
         ds.AddColumn("CurrentValue", AlfaValueType.Real, false);
-        ds.Info.CreateColInfo(SolTr.Translate("Target Value"), ds.GetColIndex("TargetValue"), DataSetColType.DSCT_INST_WIDTH, bReadOnly);
-        ds.Info.CreateColInfo(SolTr.Translate("Current Value"), ds.GetColIndex("CurrentValue"), DataSetColType.DSCT_INST_WIDTH, bReadOnly);
+        ds.Info.CreateColInfo(SolTr.Translate("Target Value"), ds.GetColIndex("TargetValue"), 10, bReadOnly);
+        ds.Info.CreateColInfo(SolTr.Translate("Current Value"), ds.GetColIndex("CurrentValue"), 10, bReadOnly);
 
         for (int i = 0; i < ds.Count; i++)
         {
@@ -162,7 +162,7 @@ public class ProjectEvaluationManager: EvaluationManager
     public  void AddPictureColumn(AlfaDataSet ds, string aValueColName)
     {
         ds.AddColumn("Icon", AlfaValueType.Picture, false);
-        ds.Info.CreateColInfo(SolTr.Translate("Icon"), ds.GetColIndex("Icon"), DataSetColType.DSCT_INST_PICTURE).SubType = AlfaDataSetColSubType.PictureOnly;
+        ds.Info.CreateColInfo(SolTr.Translate("Icon"), ds.GetColIndex("Icon"), 4).SubType = AlfaDataSetColSubType.PictureOnly;
         for (int i = 0; i < ds.Count; i++)
         {
             double val = ds.GetReal(i, aValueColName);

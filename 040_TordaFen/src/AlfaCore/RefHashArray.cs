@@ -10,7 +10,7 @@ namespace AlfaCore
 	/// references in insertion order.
 	/// </summary>
 	[Serializable]
-	public class RefHashArray
+	public partial class RefHashArray
 	{
 		private readonly HashSet<AlfaReference> hash = new HashSet<AlfaReference>();
 		private readonly AlfaRefArray refArray = new AlfaRefArray();
