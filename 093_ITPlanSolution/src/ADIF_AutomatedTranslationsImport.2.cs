@@ -29,7 +29,7 @@ namespace ITPlanSolution
                 return;
 
             AlfaCore.AlfaDatabase db = this.instCountDB;
-            AlfaCore.AlfaModel model = Cntx.ModelSource;
+            AlfaModelSource model = Cntx.ModelSource;
             string nameOfTableMaster = "TMP_" + sufTable;
             string indName = "IND_" + sufTable;
 

@@ -1,6 +1,4 @@
 using System;
-using Alfa.Client;
-using Alfa.Server;
 using System.Drawing;
 
 namespace ITPlanSolution

@@ -1,6 +1,5 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCoreInterfaces;
 using ObdaLix;
 using PrideRen;
 using MibeNor;
@@ -294,7 +293,7 @@ namespace ITPlanSolution
           // One column per unique entry, so each group is laid out as a single row of entries.
           group.ColumnCount = uniqueItems.Count();
           foreach (var item in uniqueItems)
-            group.CreateShape(AlfaMilestoneShape.Circle, item.LegendText, item.BubbleColor);
+            group.CreateRectangle(item.LegendText, item.BubbleColor).Shape = AlfaMilestoneShape.Circle;
         }
       }
 

@@ -264,7 +264,7 @@ namespace ITPlanSolution
             QuestionnaireEvaluationReportDef reportDef = new QuestionnaireEvaluationReportDef();
             // New reports start with the compute-all action hidden.
             reportDef.ComputeAllScores = false;
-            gControl.XmlDef = reportDef.WriteXml();
+            gControl.XmlDef = reportDef.WriteXmlContent();
 
             AlfaPresentationDef poDef = new AlfaPresentationDef();
             poDef.AllowWizardOverload = false;
@@ -2376,7 +2376,7 @@ namespace ITPlanSolution
                                 {
                                     // Properties with enum info become choice lists: array
                                     // properties use a check list, plain strings a combo.
-                                    AlfaDataSet enumDS = Cntx.CreateEnumDataSet(p.EnumInfo, true);
+                                    AlfaDataSet enumDS = Cntx.CreateEnumDataSet(p.EnumInfo, true, false);
                                     cell.Range = enumDS;
                                     //CP-2334
                                     if (p.Type == AlfaValueType.StringArray)

@@ -257,12 +257,12 @@ namespace ITPlanSolution
         private AlfaDataSet GetMixableChartTypesDataSet()
         {
             AlfaDataSet sourceDs = _chartTypesDataSet;
-            AlfaDataSet dataSet = sourceDs.CreateEmptyCopy();
+            AlfaDataSet dataSet = sourceDs.CreateEmptyCopy(true);
 
             // Keeps the name order of _chartTypesDataSet.
             var rowsCopies = sourceDs.Rows.Enumerate()
                 .Where(sourceRow => _mixableChartTypes.Contains(sourceRow.GetString(0)))
-                .Select(sourceRow => sourceRow.CreateCopy());
+                .Select(sourceRow => sourceRow.CreateCopy(true));
 
             foreach (AlfaDataSetRow rowCopy in rowsCopies)
             {

@@ -37,7 +37,7 @@ namespace ITPlanSolution
 				ClearGanttHashes();
 				ReadGanttContext( anObject );
 				SetGanttButtonState( anObject );
-				SolutionCommonUtil.CreateDefaultGanttDiagram( this.Cntx, (AlfaPresentationObject)anObject, "", map.TimeStep, AlfaGanttStyle.DetailedGantt );
+				SolutionCommonUtil.CreateDefaultGanttDiagram( this.Cntx, anObject, "", map.TimeStep, AlfaGanttStyle.DetailedGantt );
 
 				AlfaStrArray arrangementLevels = GetArrangementLevels( map.Arrangement );
 				string level1 = arrangementLevels[0];

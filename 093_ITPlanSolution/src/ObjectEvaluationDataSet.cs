@@ -405,7 +405,7 @@ namespace ITPlanSolution
             var commit = false;
             try
             {
-                evMgr.UpdateEvaluation(baseReference, ds);
+                evMgr.UpdateEvaluation(baseReference, ds, true);
                 commit = true;
             }
             finally

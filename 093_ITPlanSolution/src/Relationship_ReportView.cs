@@ -5,7 +5,6 @@ using System.Drawing;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaCore.Data;
 using PrideRen;
 using ObdaLix;
 using ZendeLin;
