@@ -132,5 +132,31 @@ namespace ITPlanSolution.Tests
             Assert.NotEqual(AppError.Ok, noQuery.Error);
             Assert.Equal(AppError.Ok, nothingToRun.Error);
         }
+
+        /// <summary>
+        /// A data-table report's view, built by its handler found by name as the engine finds a
+        /// template's handler: the data-table control is bound to PO1; for a capture template the
+        /// view is handed to the capture handler, and a model without the template's predefined
+        /// presentation object refuses the view.
+        /// </summary>
+        [Fact]
+        public void ADataTableReportBuildsItsViewAndACaptureTemplateNeedsItsPresentationObject()
+        {
+            AlfaModelSource ms = CreateModelSource();
+            Type handlerType = ms.AssemblyManager.GetClass("ITPlan", "ITPlanSolution.DataTableReport");
+            MethodInfo createView = handlerType.GetMethod("CreateView", BindingFlags.Public | BindingFlags.Static);
+            AlfaReport report = new AlfaReport("Applications");
+            AlfaReport capture = new AlfaReport("Capture") { Template = "CaptureApplications" };
+
+            createView.Invoke(null, new object[] { ms, report });
+            TargetInvocationException refused = Assert.Throws<TargetInvocationException>(() => createView.Invoke(null, new object[] { ms, capture }));
+
+            AlfaControlDef table = report.ViewDef.Controls.FindByName("DataSet");
+            Assert.Equal("DataTable", table.SubType);
+            Assert.Equal("PO1", table.Source);
+            Assert.Equal("PO1", report.ViewDef.PresentationObjects[0].Name);
+            Assert.Equal("ITPlanSolution.CaptureApplicationsReport", capture.ViewDef.AssemblyClass);
+            Assert.Contains("APP_UserApplications", refused.InnerException.Message);
+        }
     }
 }
