@@ -110,7 +110,7 @@ namespace ITPlanSolution
                 }
                 // A class that is not in the solution entries still gets a minimal entry, so that
                 // the eval map can be built from the class name alone.
-                AlfaClassEntry subjectClass  = solT.Entries.Find(selClass);
+                AlfaClassEntry subjectClass  = vx.Entries.Find(selClass);
                 if (subjectClass == null)
                 {
                     subjectClass = new AlfaClassEntry();
@@ -141,7 +141,7 @@ namespace ITPlanSolution
                         return;
                     }
                     dataSet.IsTree = true;
-                    AlfaStrArray indItems = new AlfaStrArray(solT.GetClassShowProps("ComplianceIndicator"));
+                    AlfaStrArray indItems = new AlfaStrArray(vx.GetClassShowProps("ComplianceIndicator"));
                     indItems.Add("SemanticValue");
                     indItems.Add("Value");
                     indItems.Add("Comments");
@@ -154,17 +154,17 @@ namespace ITPlanSolution
                         // class-qualified name.
                         indItems[i] = "ComplianceIndicator." + indItems[i];
                         dataSet.AddColumn(indItems[i], AlfaValueType.String, true);
-                        string alias = solT.GetClassPropertyAlias("ComplianceIndicator", propName);
+                        string alias = vx.GetClassPropertyAlias("ComplianceIndicator", propName);
                         dataSet.Info.CreateColInfo(Tr.Translate(alias), dataSet.GetColIndex(indItems[i]));
                     }
 
-                    AlfaStrArray sortIndItems = new AlfaStrArray(solT.GetClassSortProps("ComplianceIndicator"));
+                    AlfaStrArray sortIndItems = new AlfaStrArray(vx.GetClassSortProps("ComplianceIndicator"));
                     sortIndItems.Adjoin("SemanticValue");
                     for (int i = 0; i < sortIndItems.Count; i++)
                     {
                         sortIndItems[i] = "ComplianceIndicator." + sortIndItems[i];
                     }
-                    AlfaStrArray showProps = new AlfaStrArray(solT.GetClassShowProps("ComplianceControl"));
+                    AlfaStrArray showProps = new AlfaStrArray(vx.GetClassShowProps("ComplianceControl"));
                     showProps.Add("ID");
                     showProps.Add("Name");
                     showProps.RemoveDuplications();
@@ -173,10 +173,10 @@ namespace ITPlanSolution
                         string propName = showProps[i];
                         showProps[i] = "ComplianceControl." + showProps[i];
                         dataSet.AddColumn(showProps[i], AlfaValueType.String, true);
-                        string alias = solT.GetClassPropertyAlias("ComplianceControl", propName);
+                        string alias = vx.GetClassPropertyAlias("ComplianceControl", propName);
                         dataSet.Info.CreateColInfo(Tr.Translate(alias), dataSet.GetColIndex(showProps[i]));
                     }
-                    AlfaStrArray sortProps = new AlfaStrArray(solT.GetClassSortProps("ComplianceControl"));
+                    AlfaStrArray sortProps = new AlfaStrArray(vx.GetClassSortProps("ComplianceControl"));
                     sortProps.Add("Name");
                     sortProps.RemoveDuplications();
                     for (int i = 0; i < sortProps.Count; i++)
@@ -235,12 +235,12 @@ namespace ITPlanSolution
                         anObject.CaptionBarString = SolTr.Translate("No objects have been found.");
                         return;
                     }
-                    AlfaStrArray showProps = new AlfaStrArray(solT.GetClassShowProps("ComplianceControl"));
+                    AlfaStrArray showProps = new AlfaStrArray(vx.GetClassShowProps("ComplianceControl"));
                     showProps.Add("LevelID");
                     showProps.Add("ID");
                     showProps.Add("Name");
                     showProps.RemoveDuplications();
-                    AlfaStrArray sortProps = new AlfaStrArray(solT.GetClassSortProps("ComplianceControl"));
+                    AlfaStrArray sortProps = new AlfaStrArray(vx.GetClassSortProps("ComplianceControl"));
                     sortProps.Add("LevelIDNum");
                     sortProps.Add("Name");
                     sortProps.Add("LevelID");
@@ -256,12 +256,12 @@ namespace ITPlanSolution
                     for (int i = 0; i < showProps.Count; i++)
                     {
                         string propName = showProps[i];
-                        string alias = solT.GetClassPropertyAlias("ComplianceControl", propName);
+                        string alias = vx.GetClassPropertyAlias("ComplianceControl", propName);
                         dataSet.Info.CreateColInfo(Tr.Translate(alias), dataSet.GetColIndex(showProps[i]));
                     }
                     dataSet.AddColumn("Complete", AlfaValueType.String, true);
                     dataSet.Info.CreateColInfo(Tr.Translate("Complete"), dataSet.GetColIndex("Complete"));
-                    AlfaStrArray indItems = new AlfaStrArray(solT.GetClassShowProps("ComplianceIndicator"));
+                    AlfaStrArray indItems = new AlfaStrArray(vx.GetClassShowProps("ComplianceIndicator"));
                     indItems.Add("SemanticValue");
                     indItems.Add("Value");
                     indItems.Add("Comments");
@@ -270,12 +270,12 @@ namespace ITPlanSolution
                     {
                         string propName = indItems[i];
                         dataSet.AddColumn(indItems[i], AlfaValueType.String, true);
-                        string alias = solT.GetClassPropertyAlias("ComplianceIndicator", propName);
+                        string alias = vx.GetClassPropertyAlias("ComplianceIndicator", propName);
                         dataSet.Info.CreateColInfo(Tr.Translate(alias), dataSet.GetColIndex(indItems[i]));
                     }
-                    AlfaStrArray sortIndItems = new AlfaStrArray(solT.GetClassSortProps("ComplianceIndicator"));
+                    AlfaStrArray sortIndItems = new AlfaStrArray(vx.GetClassSortProps("ComplianceIndicator"));
                     sortIndItems.Adjoin("SemanticValue");
-                    AlfaStrArray showObjProps = new AlfaStrArray(solT.GetClassShowProps(selClass));
+                    AlfaStrArray showObjProps = new AlfaStrArray(vx.GetClassShowProps(selClass));
                     showObjProps.Add("ID");
                     showObjProps.Add("Name");
                     showObjProps.RemoveDuplications();
@@ -283,7 +283,7 @@ namespace ITPlanSolution
                     {
                         string objPropName = showObjProps[i];
                         dataSet.AddColumn(selClass + "." + showObjProps[i], AlfaValueType.String, true);
-                        string alias = solT.GetClassPropertyAlias(selClass, objPropName);
+                        string alias = vx.GetClassPropertyAlias(selClass, objPropName);
                         dataSet.Info.CreateColInfo(Tr.Translate(alias), dataSet.GetColIndex(selClass + "." + showObjProps[i]));
                     }
                     numberOfResults = dataSet.Count;
@@ -373,7 +373,7 @@ namespace ITPlanSolution
                 ((PageableDataSetBasedPO)anObject).DataSet = dataSet;
                 if (dataSet?.Info != null)
                 {
-                    dataSet.Info.FixedColCount = solT.NumberOfFixedColumns;
+                    dataSet.Info.FixedColCount = vx.NumberOfFixedColumns;
                 }
                 if (((PageableDataSetBasedPO)anObject).DataSet != null)
                 {

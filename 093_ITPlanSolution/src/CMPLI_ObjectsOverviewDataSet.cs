@@ -115,7 +115,7 @@ namespace ITPlanSolution
                     ComplianceCInstance controlInst = csInst.ControlInstances.FindByReference(anObject.BaseReference);
                     searchFilter.Controls = cmplMan.GetControlSubControls(controlInst.Control, true);
                 }
-                AlfaClassEntry subjectClass = solT.Entries.Find(selClass);
+                AlfaClassEntry subjectClass = vx.Entries.Find(selClass);
                 if (subjectClass == null)
                 {
                     subjectClass = new AlfaClassEntry();
@@ -130,7 +130,7 @@ namespace ITPlanSolution
                 if (((PageableDataSetBasedPO)anObject).DataSet != null)
                 {
                     if(((PageableDataSetBasedPO)anObject).DataSet.Info != null) {
-                        ((PageableDataSetBasedPO)anObject).DataSet.Info.FixedColCount = solT.NumberOfFixedColumns;
+                        ((PageableDataSetBasedPO)anObject).DataSet.Info.FixedColCount = vx.NumberOfFixedColumns;
                     }
                     anObject.CaptionBarString = string.Format(SolTr.Translate("{0} object(s) have been found."), ((PageableDataSetBasedPO)anObject).DataSet.Count.ToString());
                 }

@@ -49,7 +49,7 @@ namespace ITPlanSolution
 
                 // Column list comes from the configured show properties; when none are configured
                 // Name and Version are used, so the Name/Version join further down can apply.
-                AlfaStrArray arrNames = new AlfaStrArray(SolVX.GetClassShowProps("Component"), ',');
+                AlfaStrArray arrNames = new AlfaStrArray(vx.GetClassShowProps("Component"), ',');
                 if (arrNames.Count == 0)
                 {
                     arrNames = new AlfaStrArray("Name,Version", ",");
@@ -58,7 +58,7 @@ namespace ITPlanSolution
                 // class owns each column.
                 arrNames.AddPrefix("Component.");
 
-                AlfaStrArray arrCCENames = new AlfaStrArray(SolVX.GetClassShowProps("ComponentCatalogElement"), ',');
+                AlfaStrArray arrCCENames = new AlfaStrArray(vx.GetClassShowProps("ComponentCatalogElement"), ',');
                 if (arrCCENames.Count == 0)
                 {
                     arrCCENames = new AlfaStrArray("StartDate,EndDate", ",");
@@ -121,7 +121,7 @@ namespace ITPlanSolution
                     ds.JoinColumns("Component.Name,Component.Version", "Component.Name", " v.");
                 }
                 ds.Info = new AlfaDataSetInfo();
-                ds.Info.FixedColCount = SolVX.NumberOfFixedColumns;
+                ds.Info.FixedColCount = vx.NumberOfFixedColumns;
                 for (int i = 0; i < ds.Columns.Count; i++)
                 {
                     // Splits a column such as "Component.Name" into the class prefix [0] and the

@@ -48,7 +48,7 @@ namespace ITPlanSolution
 
                 // Without configured show properties only the name is listed; ICT objects carry no
                 // version here.
-                AlfaStrArray arrNames = new AlfaStrArray(SolVX.GetClassShowProps("ICTObject"), ',');
+                AlfaStrArray arrNames = new AlfaStrArray(vx.GetClassShowProps("ICTObject"), ',');
                 if (arrNames.Count == 0)
                 {
                     arrNames = new AlfaStrArray("Name", ",");
@@ -57,7 +57,7 @@ namespace ITPlanSolution
                 // property.
                 arrNames.AddPrefix("ICTObject.");
 
-                AlfaStrArray arrIOCENames = new AlfaStrArray(SolVX.GetClassShowProps("ICTObjectCatalogElement"), ',');
+                AlfaStrArray arrIOCENames = new AlfaStrArray(vx.GetClassShowProps("ICTObjectCatalogElement"), ',');
                 if (arrIOCENames.Count == 0)
                 {
                     arrIOCENames = new AlfaStrArray("StartDate,EndDate", ",");
@@ -112,7 +112,7 @@ namespace ITPlanSolution
 
                 AlfaDataSet ds = Cntx.ModelSource.GetDataSet(sql);
                 ds.Info = new AlfaDataSetInfo();
-                ds.Info.FixedColCount = SolVX.NumberOfFixedColumns;
+                ds.Info.FixedColCount = vx.NumberOfFixedColumns;
                 for (int i = 0; i < ds.Columns.Count; i++)
                 {
                     // Splits "ICTObject.Name" into the class prefix [0] and the property [1].

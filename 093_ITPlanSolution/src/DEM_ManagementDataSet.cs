@@ -99,7 +99,7 @@ namespace ITPlanSolution
                 // bShowOnlyMyObs from the context on every call.
                 ReadDefinition(anObject);
                 UpdateButtons(anObject);
-                var ed = edefs.Entries.Find("Demand");
+                var ed = vx.Entries.Find("Demand");
 
                 // A definition without a Demand entry leaves anObject.DataSet unchanged rather
                 // than clearing it.
@@ -308,7 +308,7 @@ namespace ITPlanSolution
 
                 //  Adding information to dataset 
                 newDataSet.Info = new AlfaDataSetInfo();
-                newDataSet.Info.FixedColCount = edefs.NumberOfFixedColumns;
+                newDataSet.Info.FixedColCount = vx.NumberOfFixedColumns;
                 //  Creating column information
                 for (int i = 0; i < newDataSet.Columns.Count; i++)
                 {

@@ -334,7 +334,7 @@ public class DOM_DomainObjects : ObjectRelationDataSet
 				case "CreateVersion":
 					// Each class check is independent. A class other than these three performs no
 					// action, and no domain relation is added for it.
-					if (anInfo.Instance.Class.Name.Equals(CommonClassNames.CLS_NAME_APPLICATION))
+					if (anInfo.Instance.Class.Name.Equals("Application"))
 					{
 						ApplicationManager mngr_ = new ApplicationManager(Cntx);
 						mngr_.CreateNewVersion(aSrcRef, anInfo.Reference);
@@ -344,14 +344,14 @@ public class DOM_DomainObjects : ObjectRelationDataSet
 						Cntx.AddRelation(anInfo.Reference, "Domain", anObject.BaseReference);
 					}
 
-					if (anInfo.Instance.Class.Name.Equals(CommonClassNames.CLS_NAME_COMPONENT))
+					if (anInfo.Instance.Class.Name.Equals("Component"))
 					{
 						ComponentManager mngr_ = new ComponentManager(Cntx);
 						mngr_.CreateNewVersion(aSrcRef, anInfo.Reference);
 						Cntx.AddRelation(anInfo.Reference, "Domain", anObject.BaseReference);
 					}
 
-					if (anInfo.Instance.Class.Name.Equals(CommonClassNames.CLS_NAME_STANDARD_PLATFORM))
+					if (anInfo.Instance.Class.Name.Equals("StandardPlatform"))
 					{
 						StandardPlatformManager.CreateNewVersion(Cntx, aSrcRef, anInfo.Reference);
 						Cntx.AddRelation(anInfo.Reference, "Domain", anObject.BaseReference);
@@ -359,7 +359,7 @@ public class DOM_DomainObjects : ObjectRelationDataSet
 					break;
 
 				case "CreateVariant":
-					if (anInfo.Instance.Class.Name.Equals(CommonClassNames.CLS_NAME_APPLICATION))
+					if (anInfo.Instance.Class.Name.Equals("Application"))
 					{
 						ApplicationManager mngr_ = new ApplicationManager(Cntx);
 						// " Var" is passed as the suffix used for the variant.
@@ -387,21 +387,21 @@ public class DOM_DomainObjects : ObjectRelationDataSet
 					break;
 
 				case "CreateNewVersionPredecessor":
-					if (anInfo.Instance.Class.Name.Equals(CommonClassNames.CLS_NAME_APPLICATION))
+					if (anInfo.Instance.Class.Name.Equals("Application"))
 					{
 						ApplicationManager mngr_ = new ApplicationManager(Cntx);
 						mngr_.CreateNewInterimVersion(aSrcRef, anInfo.Reference, true);
 						Cntx.AddRelation(anInfo.Reference, "Domain", anObject.BaseReference);
 					}
 
-					if (anInfo.Instance.Class.Name.Equals(CommonClassNames.CLS_NAME_COMPONENT))
+					if (anInfo.Instance.Class.Name.Equals("Component"))
 					{
 						ComponentManager mngr_ = new ComponentManager(Cntx);
 						mngr_.CreateNewInterimVersion(aSrcRef, anInfo.Reference, true);
 						Cntx.AddRelation(anInfo.Reference, "Domain", anObject.BaseReference);
 					}
 
-					if (anInfo.Instance.Class.Name.Equals(CommonClassNames.CLS_NAME_STANDARD_PLATFORM))
+					if (anInfo.Instance.Class.Name.Equals("StandardPlatform"))
 					{
 						StandardPlatformManager mngr_ = new StandardPlatformManager(Cntx);
 						mngr_.CreateNewInterimVersion(aSrcRef, anInfo.Reference, true);
@@ -410,21 +410,21 @@ public class DOM_DomainObjects : ObjectRelationDataSet
 					break;
 
 				case "CreateNewVersionSuccessor":
-					if (anInfo.Instance.Class.Name.Equals(CommonClassNames.CLS_NAME_APPLICATION))
+					if (anInfo.Instance.Class.Name.Equals("Application"))
 					{
 						ApplicationManager mngr_ = new ApplicationManager(Cntx);
 						mngr_.CreateNewInterimVersion(aSrcRef, anInfo.Reference, false);
 						Cntx.AddRelation(anInfo.Reference, "Domain", anObject.BaseReference);
 					}
 
-					if (anInfo.Instance.Class.Name.Equals(CommonClassNames.CLS_NAME_COMPONENT))
+					if (anInfo.Instance.Class.Name.Equals("Component"))
 					{
 						ComponentManager mngr_ = new ComponentManager(Cntx);
 						mngr_.CreateNewInterimVersion(aSrcRef, anInfo.Reference, false);
 						Cntx.AddRelation(anInfo.Reference, "Domain", anObject.BaseReference);
 					}
 
-					if (anInfo.Instance.Class.Name.Equals(CommonClassNames.CLS_NAME_STANDARD_PLATFORM))
+					if (anInfo.Instance.Class.Name.Equals("StandardPlatform"))
 					{
 						StandardPlatformManager mngr_ = new StandardPlatformManager(Cntx);
 						mngr_.CreateNewInterimVersion(aSrcRef, anInfo.Reference, false);
@@ -570,25 +570,25 @@ public class DOM_DomainObjects : ObjectRelationDataSet
 						AlfaInstance newInstance = null;
 						switch (originalArtifact.Class.Name)
 						{
-							case CommonClassNames.CLS_NAME_APPLICATION:
-								newInstance = Cntx.CreateInstance(CommonClassNames.CLS_NAME_APPLICATION);
+							case "Application":
+								newInstance = Cntx.CreateInstance("Application");
 								ApplicationManager mngr_appl = new ApplicationManager(Cntx);
 								mngr_appl.CreateApplicationAsCopy(originalArtifact, newInstance);
 								break;
 
-							case CommonClassNames.CLS_NAME_COMPONENT:
-								newInstance = Cntx.CreateInstance(CommonClassNames.CLS_NAME_COMPONENT);
+							case "Component":
+								newInstance = Cntx.CreateInstance("Component");
 								ComponentManager mngr_com = new ComponentManager(Cntx);
 								mngr_com.CreateComponentAsCopy(originalArtifact, newInstance);
 								break;
 
-							case CommonClassNames.CLS_NAME_STANDARD_PLATFORM:
-								newInstance = Cntx.CreateInstance(CommonClassNames.CLS_NAME_STANDARD_PLATFORM);
+							case "StandardPlatform":
+								newInstance = Cntx.CreateInstance("StandardPlatform");
 								StandardPlatformManager.CreatePlatformAsCopy(Cntx, originalArtifact, newInstance);
 								break;
 
-							case CommonClassNames.CLS_NAME_ICT_OBJECT:
-								newInstance = Cntx.CreateInstance(CommonClassNames.CLS_NAME_ICT_OBJECT);
+							case "ICTObject":
+								newInstance = Cntx.CreateInstance("ICTObject");
 								ICTObjectManager.CreateICTObjectAsCopy(Cntx, originalArtifact, newInstance);
 								break;
 						}
@@ -603,10 +603,10 @@ public class DOM_DomainObjects : ObjectRelationDataSet
 						anInfo.Instance = newInstance;
 						// The copy gets a "Copy of" name, version "1", an empty short name and the
 						// viewed domain, whatever values it took from the source.
-						newInstance.PutValue(CommonAttributeNames.ATTR_NAME_NAME, "Copy of " + Cntx.GetStrValue(originalArtifact, CommonAttributeNames.ATTR_NAME_NAME));
-						newInstance.PutValue(CommonAttributeNames.ATTR_NAME_VERSION, "1");
-						newInstance.PutValue(CommonAttributeNames.ATTR_NAME_SHORT_NAME, "");
-						newInstance.PutValue(CommonAttributeNames.ATTR_NAME_DOMAIN, anObject.BaseReference);
+						newInstance.PutValue("Name", "Copy of " + Cntx.GetStrValue(originalArtifact, "Name"));
+						newInstance.PutValue("Version", "1");
+						newInstance.PutValue("ShortName", "");
+						newInstance.PutValue("Domain", anObject.BaseReference);
 					}
 					break;
 
@@ -619,7 +619,7 @@ public class DOM_DomainObjects : ObjectRelationDataSet
 						sql.Where = cls_name + ".Domain CONTAINS '" + anObject.BaseReference + "'";
 						AlfaDataSet priDs = Cntx.GetDataSet(sql);
 
-						AlfaRefArray assocObjs = mngr.GetAssociatedObjectsByClass(anObject.BaseReference, CommonClassNames.CLS_NAME_APPLICATION);
+						AlfaRefArray assocObjs = mngr.GetAssociatedObjectsByClass(anObject.BaseReference, "Application");
 						AlfaInstRefArray instances = new AlfaInstRefArray(anInfo.RefBlock);
 						Cntx.ModelSource.GetInstances(instances);
 						instances.RemoveNullInstances();

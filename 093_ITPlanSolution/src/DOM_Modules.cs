@@ -26,8 +26,8 @@ namespace ITPlanSolution
                 // The base class reads the presentation definition before the query; the column
                 // list and sort order come from the FunctionalModule class settings.
                 ReadDefinition(anObject);
-                string aProps = App.GetClassShowProps("FunctionalModule");
-                string aSortProps = App.GetClassSortProps("FunctionalModule");
+                string aProps = vx.GetClassShowProps("FunctionalModule");
+                string aSortProps = vx.GetClassSortProps("FunctionalModule");
                 AlfaSql asql = new AlfaSql("FunctionalModule", aProps, aSortProps);
                 // The base reference is spliced into the condition text as is, so a quote inside
                 // it ends the string literal.

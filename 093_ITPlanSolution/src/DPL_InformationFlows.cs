@@ -40,11 +40,11 @@ namespace ITPlanSolution
 				// elements of the base deployment.
 				dm.CreateDeploymentDictionary(baseDeployment);
 
-				AlfaStrArray attrs = new AlfaStrArray(ShowProps.GetClassShowProps("InformationFlow"), ',');
+				AlfaStrArray attrs = new AlfaStrArray(vx.GetClassShowProps("InformationFlow"), ',');
 				AlfaDataSet ds = dm.GetInformationFlowDataSet(baseArtifact, baseDeployment, attrs);
 				if (ds != null && ds.Info != null)
 				{
-					ds.Info.FixedColCount = ShowProps.NumberOfFixedColumns;
+					ds.Info.FixedColCount = vx.NumberOfFixedColumns;
 					// Row numbers appear only when the view is hosted in a content page.
 					ds.Info.ShowRowNumbers = anObject.View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.ContentPageHost;
 				}

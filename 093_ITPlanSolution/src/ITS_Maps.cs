@@ -171,11 +171,11 @@ namespace ITPlanSolution
 
                             switch (parentClassName)
                             {
-                                case MetaClass.ITStrategy:
+                                case "ITStrategy":
                                     Cntx.AddRelation(anInfo.Reference, MetaAtt.ITStrategyMap.ITStrategy, anObject.BaseReference);
                                     break;
 
-                                case MetaClass.ITStrategyMapFolder:
+                                case "ITStrategyMapFolder":
                                     Cntx.AddRelation(anInfo.Reference, MetaAtt.ITStrategyMap.Folder, anObject.BaseReference);
                                     AlfaInstance folder = Cntx.GetInstance(anObject.BaseReference);
                                     Cntx.AddRelation(anInfo.Reference, MetaAtt.ITStrategyMap.ITStrategy, Cntx.GetRefValue(folder, MetaAtt.ITStrategyMapFolder.ITStrategy));
@@ -189,12 +189,12 @@ namespace ITPlanSolution
                             AlfaRefArray publishedRefs = new AlfaRefArray();
                             // when the Strategy map is created from a value node, the objects of the value node
                             // are taken over as X and Y objects
-                            if (Cntx.GetClassName(aFromRef) == MetaClass.ValueNode)
+                            if (Cntx.GetClassName(aFromRef) == "ValueNode")
                             {
                                 // One row per architecture object of the value node; each object
                                 // fills at most one of the four left-joined columns and the rest
                                 // stay empty.
-                                AlfaSql sqlLEP = new AlfaSql(MetaClass.ValueNode, "OrgaUnit.RefStr," +
+                                AlfaSql sqlLEP = new AlfaSql("ValueNode", "OrgaUnit.RefStr," +
                                                                                   "BusinessProcess.RefStr," +
                                                                                   "MarketProduct.RefStr," +
                                                                                   "Domain.RefStr",
@@ -229,10 +229,10 @@ namespace ITPlanSolution
                             // Class ids are looked up once outside the loop; each reference is
                             // sorted by class: processes and domains become X objects,
                             // organisation units and market products become Y objects.
-                            int classIdBP = Cntx.GetClassId(MetaClass.BusinessProcess);
-                            int classIdDM = Cntx.GetClassId(MetaClass.Domain);
-                            int classIdOU = Cntx.GetClassId(MetaClass.OrgaUnit);
-                            int classIdMP = Cntx.GetClassId(MetaClass.MarketProduct);
+                            int classIdBP = Cntx.GetClassId("BusinessProcess");
+                            int classIdDM = Cntx.GetClassId("Domain");
+                            int classIdOU = Cntx.GetClassId("OrgaUnit");
+                            int classIdMP = Cntx.GetClassId("MarketProduct");
                             // When the source is not a value node the list stays empty and no X or
                             // Y objects are added.
                             for (int i = 0; i < publishedRefs.Count; i++)
@@ -241,23 +241,23 @@ namespace ITPlanSolution
                                 {
                                     // Each object is written to both the plain relation and its
                                     // Refs counterpart, and the two are kept in step.
-                                    Cntx.AddRelation(anInfo.Reference, MetaRel.ITStrategyMap.XObjects1, publishedRefs[i]);
-                                    Cntx.AddRelation(anInfo.Reference, MetaRel.ITStrategyMap.XObjects1Refs, publishedRefs[i]);
+                                    Cntx.AddRelation(anInfo.Reference, "XObjects1", publishedRefs[i]);
+                                    Cntx.AddRelation(anInfo.Reference, "XObjects1Refs", publishedRefs[i]);
                                 }
                                 if (publishedRefs[i].ClassId == classIdDM)
                                 {
-                                    Cntx.AddRelation(anInfo.Reference, MetaRel.ITStrategyMap.XObjects2, publishedRefs[i]);
-                                    Cntx.AddRelation(anInfo.Reference, MetaRel.ITStrategyMap.XObjects2Refs, publishedRefs[i]);
+                                    Cntx.AddRelation(anInfo.Reference, "XObjects2", publishedRefs[i]);
+                                    Cntx.AddRelation(anInfo.Reference, "XObjects2Refs", publishedRefs[i]);
                                 }
                                 if (publishedRefs[i].ClassId == classIdOU)
                                 {
-                                    Cntx.AddRelation(anInfo.Reference, MetaRel.ITStrategyMap.YObjects1, publishedRefs[i]);
-                                    Cntx.AddRelation(anInfo.Reference, MetaRel.ITStrategyMap.YObjects1Refs, publishedRefs[i]);
+                                    Cntx.AddRelation(anInfo.Reference, "YObjects1", publishedRefs[i]);
+                                    Cntx.AddRelation(anInfo.Reference, "YObjects1Refs", publishedRefs[i]);
                                 }
                                 if (publishedRefs[i].ClassId == classIdMP)
                                 {
-                                    Cntx.AddRelation(anInfo.Reference, MetaRel.ITStrategyMap.YObjects2, publishedRefs[i]);
-                                    Cntx.AddRelation(anInfo.Reference, MetaRel.ITStrategyMap.YObjects2Refs, publishedRefs[i]);
+                                    Cntx.AddRelation(anInfo.Reference, "YObjects2", publishedRefs[i]);
+                                    Cntx.AddRelation(anInfo.Reference, "YObjects2Refs", publishedRefs[i]);
                                 }
                             }
                         }
@@ -282,11 +282,11 @@ namespace ITPlanSolution
 
                         switch (parentClassName1)
                         {
-                            case MetaClass.ITStrategy:
+                            case "ITStrategy":
                                 Cntx.AddRelation(targetInstanceRef, MetaAtt.ITStrategyMap.ITStrategy, anObject.BaseReference);
                                 break;
 
-                            case MetaClass.ITStrategyMapFolder:
+                            case "ITStrategyMapFolder":
                                 AlfaReference itStrategyRef = Cntx.GetRefValue(anObject.BaseReference, MetaAtt.ITStrategyMapFolder.ITStrategy);
                                 Cntx.AddRelation(targetInstanceRef, MetaAtt.ITStrategyMap.ITStrategy, itStrategyRef);
                                 Cntx.AddRelation(anInfo.Reference, MetaAtt.ITStrategyMap.Folder, anObject.BaseReference);
@@ -315,12 +315,12 @@ namespace ITPlanSolution
 
                 switch (className)
                 {
-                    case MetaClass.ITStrategy:
+                    case "ITStrategy":
                         // A map always belongs to a strategy, so detaching it from the strategy is
                         // refused; only deletion removes it there.
                         throw new AlfaSolutionException(SolTr.Translate("The IT strategy map can only be deleted from the IT strategy. It cannot be detached from the IT strategy."));
 
-                    case MetaClass.ITStrategyMapFolder:
+                    case "ITStrategyMapFolder":
                         // Detaching from a folder only takes the map out of the folder; its
                         // strategy link is kept, so it reappears in the strategy's list.
                         Cntx.RemoveRelation(anInfo.Reference, MetaAtt.ITStrategyMap.Folder, anObject.BaseReference);
@@ -345,7 +345,7 @@ namespace ITPlanSolution
                 if (anInfo.Name == "CreateFromVM")
                 {
                     // get only the value nodes with the right stereotype
-                    AlfaStrArray stereotypes = SolutionFactory.CreateValueManager(Cntx).GetStereotypes4MappingClass(MetaClass.ITStrategyMap);
+                    AlfaStrArray stereotypes = SolutionFactory.CreateValueManager(Cntx).GetStereotypes4MappingClass("ITStrategyMap");
                     string stereoSql = "";
                     // With no mapped stereotype only value nodes without a stereotype can be
                     // chosen, rather than all of them.
@@ -366,7 +366,7 @@ namespace ITPlanSolution
                         stereoSql = "(OR " + stereoSql + ")";
                     }
 
-                    anInfo.SelectorInfo.AddClassSql(MetaClass.ValueNode, stereoSql);
+                    anInfo.SelectorInfo.AddClassSql("ValueNode", stereoSql);
                 }
                 else
                 {
@@ -383,7 +383,7 @@ namespace ITPlanSolution
 
                     anInfo.SelectorInfo.MultiSelect = true;
                     anInfo.SelectorInfo.Caption = "Select Strategy Map";
-                    anInfo.SelectorInfo.AddClassSql(MetaClass.ITStrategyMap, MetaAtt.ITStrategyMap.ITStrategy + " Contains '" + parentITStrategy + "'");
+                    anInfo.SelectorInfo.AddClassSql("ITStrategyMap", MetaAtt.ITStrategyMap.ITStrategy + " Contains '" + parentITStrategy + "'");
                 }
             }
             catch (Exception exception)

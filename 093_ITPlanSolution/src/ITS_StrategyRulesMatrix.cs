@@ -28,7 +28,7 @@ namespace ITPlanSolution
             try
             {
                 AlfaReference biRef = anObject.BaseReference;
-                AlfaSql sqlRules = new AlfaSql(MetaClass.ITStrategyRule, MetaAtt.ITStrategyRule.Name + "," +
+                AlfaSql sqlRules = new AlfaSql("ITStrategyRule", MetaAtt.ITStrategyRule.Name + "," +
                     MetaAtt.ITStrategyRule.SourceObjects + "," + MetaAtt.ITStrategyRule.TargetObjects, MetaDef.ITStrategyRule.Name);
                 sqlRules.Where = MetaAtt.ITStrategyRule.ITStrategy + " Contains '" + biRef + "'";
                 dsRules = Cntx.GetDataSet(sqlRules);
@@ -63,7 +63,7 @@ namespace ITPlanSolution
                         int row = ds.Rows.IndexOf(ra[j]);
                         // Objects that did not come back from the name query are skipped instead
                         // of drawn without a name.
-                        if (row != Constants.UnknownIndex)
+                        if (row != -1)
                         {
                             ri = ds.GetRefImage(row);
                             anObject.CreateItem(i + 1, 1, ri).CanDrag = true;
@@ -80,7 +80,7 @@ namespace ITPlanSolution
                             anObject.CaptionBarString = string.Format(SolTr.Translate("The rule {0} is in conflict with other rules."), dsRules.GetString(i, MetaAtt.ITStrategyRule.Name));
                         }
                         int row = ds.Rows.IndexOf(ra[j]);
-                        if (row != Constants.UnknownIndex)
+                        if (row != -1)
                         {
                             ri = ds.GetRefImage(row);
                             anObject.CreateItem(i + 1, 2, ri).CanDrag = true;

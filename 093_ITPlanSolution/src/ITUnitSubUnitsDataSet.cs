@@ -21,7 +21,7 @@ namespace ITPlanSolution
             try
             {
                 // Only direct sub-units are listed, not the whole hierarchy below the unit.
-                AlfaRefArray ra = Cntx.GetRefArrayValue(anObject.BaseReference, MetaRel.ITUnit.ConsistsOf);
+                AlfaRefArray ra = Cntx.GetRefArrayValue(anObject.BaseReference, "ConsistsOf");
                 AlfaDataSet ds = Cntx.GetDataSet(ra, MetaAtt.ITUnit.Name + "," + MetaAtt.ITUnit.Description, MetaDef.ITUnit.Name);
                 ds.Info = new AlfaDataSetInfo();
                 // Column captions are set by position: 0 is the name and 1 the description.

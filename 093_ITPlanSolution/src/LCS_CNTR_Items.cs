@@ -22,7 +22,7 @@ namespace ITPlanSolution
             try
             {
                 this.ReadDefinition(anObject);
-                AlfaStrArray columns = new AlfaStrArray(vx.GetClassShowProps(MetaClass.ContractItem), ',');
+                AlfaStrArray columns = new AlfaStrArray(vx.GetClassShowProps("ContractItem"), ',');
                 // Currency is removed as a property column and shown as the currency symbol next
                 // to the cost columns.
                 columns.Remove(MetaDef.ContractItem.Currency);
@@ -37,10 +37,10 @@ namespace ITPlanSolution
                 // The prefix is added after the index was taken; the inserted column already
                 // carries its class name.
                 columns.AddPrefix("ContractItem.");
-                if (costIndex != Constants.UnknownIndex)
+                if (costIndex != -1)
                     columns.Insert(costIndex + 1, "Currency.Symbol");
 
-                AlfaSql sql = new AlfaSql(MetaClass.ContractItem, columns.ToCommaString(), columns.ToCommaString());
+                AlfaSql sql = new AlfaSql("ContractItem", columns.ToCommaString(), columns.ToCommaString());
                 sql.Join = "LEFTJOIN Currency ON Currency.REFSTR = ContractItem.Currency";
                 sql.Where = String.Format("ContractItem.Contract = '{0}'", anObject.BaseReference);
 
@@ -59,7 +59,7 @@ namespace ITPlanSolution
                             AlfaProperty prop = cls.GetProperty(columns[1]);
                             if (prop != null)
                             {
-                                if (cls.Name == MetaClass.Currency)
+                                if (cls.Name == "Currency")
                                     ds.Info.CreateColInfo(Tr.TranslateMM(cls.Caption), ii);
                                 else
                                     ds.Info.CreateColInfo(Cntx.GetPropertyCaption(cls, prop), ii);
@@ -97,7 +97,7 @@ namespace ITPlanSolution
                                    MetaAtt.ContractItem.StartDate + "," + MetaAtt.ContractItem.EndDate);
 
                 //create the contract deliverable
-                AlfaInstance newDeliverable = Cntx.CreateInstance(MetaClass.ContractDeliverable);
+                AlfaInstance newDeliverable = Cntx.CreateInstance("ContractDeliverable");
                 // A deliverable links the new item to the architecture element it was duplicated
                 // from, taking that element's name.
                 Cntx.CopyInstance(ictObj, newDeliverable.Reference, MetaAtt.ContractDeliverable.Name);

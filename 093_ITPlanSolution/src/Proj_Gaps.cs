@@ -9,7 +9,7 @@ namespace ITPlanSolution
 {
     #region Class CostBencmarking
 
-    [AlfaClass(PresentationObjectHandler.ClassName)]
+    [AlfaClass("PresentationObjectHandler")]
     public class PROC_CostBencmarking : AlfaExecutable
     {
         protected MonetaryManagerDef mmDef;
@@ -21,7 +21,7 @@ namespace ITPlanSolution
         private AlfaReference indicatorType = AlfaReference.Empty;
         private int supportLevel = 3;
 
-        [AlfaMethod(PresentationObjectHandler.ClassName, PresentationObjectHandler.OnGetData)]
+        [AlfaMethod("PresentationObjectHandler", "OnGetData")]
         public void OnGetData(AlfaPresentationDataSet anObject)
         {
             try
@@ -239,7 +239,7 @@ namespace ITPlanSolution
                 return ds;
 
             AlfaClass asClass = Cntx.ModelSource.FindClassByName("Application");
-            AlfaSql sql = new AlfaSql(BusinessSupport.ClassName, "BusinessSupport.Object,BusinessProcess.LevelIDNum,BusinessProcess.LevelID,BusinessProcess.Name,BusinessProcess.RefStr" +
+            AlfaSql sql = new AlfaSql("BusinessSupport", "BusinessSupport.Object,BusinessProcess.LevelIDNum,BusinessProcess.LevelID,BusinessProcess.Name,BusinessProcess.RefStr" +
                                                                  ",Application.Name,Application.Version,Application.RefStr" +
                                                                  ",OrgaUnit.Name,OrgaUnit.RefStr",
                 "BusinessProcess.LevelIDNum,OrgaUnit.Name,Application.Name,Application.Version");
@@ -287,7 +287,7 @@ namespace ITPlanSolution
             string sqlStr = "Object,StartDate,EndDate";
             if (mmDef.BusinessSupportServiceCosts)
                 sqlStr += ",BusinessServices";
-            sql = new AlfaSql(BusinessSupport.ClassName, sqlStr, "");
+            sql = new AlfaSql("BusinessSupport", sqlStr, "");
             string strWhere = "(AND Object ContainsOR " + refs.ToSqlString() +
                               " StartDate <= '" + Cntx.GetDateSqlString(mmDef.GetYearEnd(iEnd)) + "'" +
                               " EndDate >= '" + Cntx.GetDateSqlString(mmDef.GetYearStart(iStart)) + "')";
@@ -297,7 +297,7 @@ namespace ITPlanSolution
             AlfaDataSet dsAppServices = null;
             if (mmDef.BusinessSupportServiceCosts)
             {
-                sql = new AlfaSql(BusinessService.ClassName, "Name,Object,CostCoverage", "");
+                sql = new AlfaSql("BusinessService", "Name,Object,CostCoverage", "");
                 sql.Where = "Object ContainsOR " + refs.ToSqlString();
 
                 dsAppServices = Cntx.GetDataSet(sql);
@@ -402,7 +402,7 @@ namespace ITPlanSolution
     /// <summary>
     /// Procedure ProcessGap class.
     /// </summary>
-    [AlfaClass(PresentationObjectHandler.ClassName)]
+    [AlfaClass("PresentationObjectHandler")]
     public class PROC_Gaps : ObjectRelationDataSet
     {
         BusinessProcessModelDef modelDef;
@@ -411,7 +411,7 @@ namespace ITPlanSolution
         string prjStereotype = "";
         #region OnGetData
 
-        [AlfaMethod(PresentationObjectHandler.ClassName, PresentationObjectHandler.OnGetData)]
+        [AlfaMethod("PresentationObjectHandler", "OnGetData")]
         public override void OnGetData(AlfaPresentationDataSet anObject)
         {
             try
@@ -440,20 +440,20 @@ namespace ITPlanSolution
 
                 demMngr.UpdateCreateButton(anObject, "CreateDemand");
 
-                string gapProps = vx.GetClassShowProps(ProcessGap.ClassName);
+                string gapProps = vx.GetClassShowProps("ProcessGap");
                 if (gapProps == "")
-                    gapProps = ProcessGap.A_name + "," + ProcessGap.A_description;
+                    gapProps = "Name" + "," + "Description";
 
-                string demProps = vx.GetClassShowProps(Demand.ClassName);
+                string demProps = vx.GetClassShowProps("Demand");
                 if (demProps == "")
-                    demProps = Demand.A_name + "," + Demand.A_description;
+                    demProps = "Name" + "," + "Description";
 
                 // The service column is needed to link gaps to demands. It is removed again before
                 // display.
                 gapProps += ",Service";
 
-                AlfaSql sql = new AlfaSql(ProcessGap.ClassName, gapProps, gapProps);
-                sql.Where = string.Format("{0} = '{1}'", ProcessGap.A_process, anObject.BaseReference);
+                AlfaSql sql = new AlfaSql("ProcessGap", gapProps, gapProps);
+                sql.Where = string.Format("{0} = '{1}'", "Process", anObject.BaseReference);
 
                 sql.AutoDSInfo = true;
 
@@ -462,7 +462,7 @@ namespace ITPlanSolution
                 if (AlfaDataSet.IsNullOrEmpty(ds))
                     return;
 
-                AlfaRefArray servRefs = ds.GetColumnRefArray(ProcessGap.A_service);
+                AlfaRefArray servRefs = ds.GetColumnRefArray("Service");
                 // Finds demands tied to any gap's service through DEMAND_ARCH. One demand can
                 // belong to several services and so appear under several gaps.
                 string dsql = 
@@ -495,7 +495,7 @@ INNER JOIN DEMAND_ARCH ON DEMAND_ARCH.DEMAND = DEM.REFSTR AND {0}";
                     }
 
                     demProps += ",AssignedToProject";
-                    sql = new AlfaSql(Demand.ClassName, demProps, demProps);
+                    sql = new AlfaSql("Demand", demProps, demProps);
                     sql.Where = AlfaSql.GetAQLStatement_IN("REFSTR", servRefs);
                     sql.AutoDSInfo = true;
                     demandDS = Cntx.GetDataSet(sql);
@@ -536,8 +536,8 @@ INNER JOIN DEMAND_ARCH ON DEMAND_ARCH.DEMAND = DEM.REFSTR AND {0}";
                         // exist side by side.
                         if (ds.Columns.IndexOf(dCol) != -1)
                         {
-                            dCol = Demand.ClassName + "." + dCol;
-                            demColInfo.ShowName = Tr.Translate(Demand.ClassName) + " " + demColInfo.ShowName;
+                            dCol = "Demand" + "." + dCol;
+                            demColInfo.ShowName = Tr.Translate("Demand") + " " + demColInfo.ShowName;
                         }
 
                         ds.AddColumn(dCol, demandDS.ValueTypes[i]);
@@ -547,7 +547,7 @@ INNER JOIN DEMAND_ARCH ON DEMAND_ARCH.DEMAND = DEM.REFSTR AND {0}";
 
                     for (int i = 0; i < ds.Count; i++)
                     {
-                        AlfaReference servRef = ds.GetReference(i, ProcessGap.A_service);
+                        AlfaReference servRef = ds.GetReference(i, "Service");
                         AlfaRefArray demRefs = t_dHash[servRef] as AlfaRefArray;
                         if (demRefs == null)
                             continue;
@@ -575,7 +575,7 @@ INNER JOIN DEMAND_ARCH ON DEMAND_ARCH.DEMAND = DEM.REFSTR AND {0}";
                         }
                     }
                 }
-                ds.RemoveColumn(ProcessGap.A_service);
+                ds.RemoveColumn("Service");
 
                 ds.IsTree = true;
                 // Two levels: gaps with their demands as child rows.
@@ -594,7 +594,7 @@ INNER JOIN DEMAND_ARCH ON DEMAND_ARCH.DEMAND = DEM.REFSTR AND {0}";
 
         #region OnDuplicateInstance
 
-        [AlfaMethod(PresentationObjectHandler.ClassName, PresentationObjectHandler.OnDuplicateInstance)]
+        [AlfaMethod("PresentationObjectHandler", "OnDuplicateInstance")]
         public override void OnDuplicateInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo, AlfaReference aSrcRef)
         {
             try
@@ -610,13 +610,13 @@ INNER JOIN DEMAND_ARCH ON DEMAND_ARCH.DEMAND = DEM.REFSTR AND {0}";
                             // Links the newly created demand to the source gap's service. That
                             // link is what makes the demand show under the gap.
                             AlfaInstance sibj = Cntx.CreateInstance("DemandArch");
-                            sibj.PutValue("Object", Cntx.GetRefValue(inst, ProcessGap.A_service));
+                            sibj.PutValue("Object", Cntx.GetRefValue(inst, "Service"));
                             sibj.PutValue("Demand", anInfo.Reference);
                         }
                         break;
                     case "CreateProject":
                         {
-                            AlfaInstance prj = Cntx.CreateInstance(Project.ClassName);
+                            AlfaInstance prj = Cntx.CreateInstance("Project");
                             prj.SetStereotypeAndID(prjStereotype);
 
                             // aSrcRef is the selected demand. It is assigned to the newly created
@@ -636,7 +636,7 @@ INNER JOIN DEMAND_ARCH ON DEMAND_ARCH.DEMAND = DEM.REFSTR AND {0}";
 
         #region OnAddInstance
 
-        [AlfaMethod(PresentationObjectHandler.ClassName, PresentationObjectHandler.OnAddInstance)]
+        [AlfaMethod("PresentationObjectHandler", "OnAddInstance")]
         public override void OnAddInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             if (anInfo.Name == "AddToProject")
@@ -653,7 +653,7 @@ INNER JOIN DEMAND_ARCH ON DEMAND_ARCH.DEMAND = DEM.REFSTR AND {0}";
 
         #region OnGetSelector
 
-        [AlfaMethod(PresentationObjectHandler.ClassName, PresentationObjectHandler.OnGetSelector)]
+        [AlfaMethod("PresentationObjectHandler", "OnGetSelector")]
         public override void OnGetSelector(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
@@ -663,7 +663,7 @@ INNER JOIN DEMAND_ARCH ON DEMAND_ARCH.DEMAND = DEM.REFSTR AND {0}";
                     // Offers only projects with the default demand project stereotype read in
                     // OnGetData.
                     string where = "Stereotype = '" + prjStereotype + "'";
-                    anInfo.SelectorInfo.AddClassSql(Project.ClassName, where);
+                    anInfo.SelectorInfo.AddClassSql("Project", where);
                 }
             }
             catch (Exception exc)
@@ -676,7 +676,7 @@ INNER JOIN DEMAND_ARCH ON DEMAND_ARCH.DEMAND = DEM.REFSTR AND {0}";
 
         #region OnExecuteAction
 
-        [AlfaMethod(PresentationObjectHandler.ClassName, PresentationObjectHandler.OnExecuteAction)]
+        [AlfaMethod("PresentationObjectHandler", "OnExecuteAction")]
         public override void OnExecuteAction(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
@@ -713,9 +713,9 @@ INNER JOIN DEMAND_ARCH ON DEMAND_ARCH.DEMAND = DEM.REFSTR AND {0}";
                         if (func == null)
                             continue;
 
-                        AlfaInstance gap = Cntx.CreateInstance(ProcessGap.ClassName);
-                        gap.PutValue(ProcessGap.A_process, anObject.BaseReference);
-                        gap.PutValue(ProcessGap.A_service, servRef);
+                        AlfaInstance gap = Cntx.CreateInstance("ProcessGap");
+                        gap.PutValue("Process", anObject.BaseReference);
+                        gap.PutValue("Service", servRef);
                         gap.PutValue("Name", func.GetValue("Name"));
                     }
                 }

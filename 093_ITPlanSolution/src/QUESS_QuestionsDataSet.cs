@@ -270,17 +270,17 @@ namespace ITPlanSolution
 
                 EnableButtons(anObject);
 
-				String lStrClsQesPropsForShow		= vx.GetClassShowProps(ClassName.Question);
-				String lStrClsQesPropsForSort		= vx.GetClassSortProps(ClassName.Question);
+				String lStrClsQesPropsForShow		= vx.GetClassShowProps("Question");
+				String lStrClsQesPropsForSort		= vx.GetClassSortProps("Question");
 				
-				String lStrClsQesSetPropsForShow	= vx.GetClassShowProps(ClassName.QuestionSet);
-				String lStrClsQesSetPropsForSort	= vx.GetClassSortProps(ClassName.QuestionSet);
+				String lStrClsQesSetPropsForShow	= vx.GetClassShowProps("QuestionSet");
+				String lStrClsQesSetPropsForSort	= vx.GetClassSortProps("QuestionSet");
 				
-				String lStrClsAnsSetPropsForShow	= vx.GetClassShowProps(ClassName.AnswerSet);
-				String lStrClsAnsSetPropsForSort	= vx.GetClassSortProps(ClassName.AnswerSet);
+				String lStrClsAnsSetPropsForShow	= vx.GetClassShowProps("AnswerSet");
+				String lStrClsAnsSetPropsForSort	= vx.GetClassSortProps("AnswerSet");
 				
-				String lStrClsAnsPropsForShow		= vx.GetClassShowProps(ClassName.Answer);
-				String lStrClsAnsPropsForSort		= vx.GetClassSortProps(ClassName.Answer);
+				String lStrClsAnsPropsForShow		= vx.GetClassShowProps("Answer");
+				String lStrClsAnsPropsForSort		= vx.GetClassSortProps("Answer");
 
 				String			lStrShowSql			= "";
 				String[]	lStrArray			= null;
@@ -374,7 +374,7 @@ namespace ITPlanSolution
                     }
 				}
 
-				AlfaSql lSql = new AlfaSql(ClassName.Question, lStrShowSql, lStrSortSql);
+				AlfaSql lSql = new AlfaSql("Question", lStrShowSql, lStrSortSql);
 				// Left joins keep questions that have no set, answer set or default answer.
 				lSql.Join = "LeftJoin QuestionSet ON QuestionSet.RefStr = Question.QuestionSet \r\n";
 				lSql.Join += "LeftJoin AnswerSet ON Question.Range = AnswerSet.RefStr \r\n";

@@ -29,10 +29,10 @@ namespace ITPlanSolution
             {
                 ReadDefinition(anObject);
 
-                string lStrClsPropsForShow = vx.GetClassShowProps(ClassName.Questionary);
-                string lStrClsPropsForSort = vx.GetClassSortProps(ClassName.Questionary);
-                string lStrQesPlcPropsForShow = vx.GetClassShowProps(ClassName.QuestionPolicy);
-                string lStrQesPlcPropsForSort = vx.GetClassSortProps(ClassName.QuestionPolicy);
+                string lStrClsPropsForShow = vx.GetClassShowProps("Questionary");
+                string lStrClsPropsForSort = vx.GetClassSortProps("Questionary");
+                string lStrQesPlcPropsForShow = vx.GetClassShowProps("QuestionPolicy");
+                string lStrQesPlcPropsForSort = vx.GetClassSortProps("QuestionPolicy");
                 string lStrShowSql = "";
                 string[] lStrArray = null;
 
@@ -64,7 +64,7 @@ namespace ITPlanSolution
                 lStrShowSql = lStrShowSql.Replace("Questionary.", "");
                 lStrSortSql = lStrSortSql.Replace("Questionary.", "");
 
-                AlfaSql lSql = new AlfaSql(ClassName.Questionary, lStrShowSql, lStrSortSql);
+                AlfaSql lSql = new AlfaSql("Questionary", lStrShowSql, lStrSortSql);
                 lSql.AutoDSInfo = true;
                 AlfaDataSet lDataSetView = Cntx.GetDataSet(lSql);
 
@@ -75,14 +75,14 @@ namespace ITPlanSolution
 
                 if (!string.IsNullOrEmpty(lStrQesPlcPropsForShow))
                 {
-                    AlfaClass lClsPlc = Cntx.FindClassByName(ClassName.QuestionPolicy);
+                    AlfaClass lClsPlc = Cntx.FindClassByName("QuestionPolicy");
                     lStrArray = lStrQesPlcPropsForShow.Split(',');
                     for (int i = 0; i < lStrArray.Length; i++)
                     {
                         // One multi-value column is added per configured policy property. It is
                         // sortable when the name appears in the policy sort string, which is a
                         // plain substring check.
-                        lDataSetView.AddColumn(ClassName.QuestionPolicy + "." + lStrArray[i], AlfaValueType.Unknown, lStrQesPlcPropsForSort.Contains(lStrArray[i]));   //add calculated property
+                        lDataSetView.AddColumn("QuestionPolicy" + "." + lStrArray[i], AlfaValueType.Unknown, lStrQesPlcPropsForSort.Contains(lStrArray[i]));   //add calculated property
                         string lStrClsCaption = lClsPlc.Caption;
                         if (string.IsNullOrEmpty(lStrClsCaption))
                             lStrClsCaption = lClsPlc.Name;
@@ -91,7 +91,7 @@ namespace ITPlanSolution
                         lStrPropCaption = Tr.TranslateMM(lStrPropCaption);
                         // The caption is the policy class caption (or its name), then the property
                         // caption, both translated.
-                        lDataSetView.Info.CreateColInfo(lStrClsCaption + " " + lStrPropCaption, lDataSetView.GetColIndex(ClassName.QuestionPolicy + "." + lStrArray[i]));
+                        lDataSetView.Info.CreateColInfo(lStrClsCaption + " " + lStrPropCaption, lDataSetView.GetColIndex("QuestionPolicy" + "." + lStrArray[i]));
                     }
                     //calculate values
                     for (int i = 0; i < lDataSetView.Count; i++)
@@ -100,7 +100,7 @@ namespace ITPlanSolution
                         if (!AlfaReference.IsNullOrEmpty(lQuestionnnairesRef))
                         {
                             AlfaRefArray lRefArray = Cntx.GetRefArrayValue(lQuestionnnairesRef, "Policy");
-                            AlfaSql lSql1 = new AlfaSql(ClassName.QuestionPolicy, lStrQesPlcPropsForShow, lStrQesPlcPropsForSort);
+                            AlfaSql lSql1 = new AlfaSql("QuestionPolicy", lStrQesPlcPropsForShow, lStrQesPlcPropsForSort);
                             lSql.Join = "LeftJoin Questionary ON Questionary.Policy = QuestionPolicy.RefStr";
                             lSql.Where = "Questionary.RefStr = '" + lQuestionnnairesRef + "'";
                             lSql1.AutoDSInfo = true;

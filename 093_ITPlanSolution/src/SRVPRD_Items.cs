@@ -38,7 +38,7 @@ namespace ITPlanSolution
                 // view settings.
                 this.ReadDefinition(anObject);
 
-                AlfaStrArray props = new AlfaStrArray(vx.GetClassShowProps(SolutionDef.ServiceItemName), ',');
+                AlfaStrArray props = new AlfaStrArray(vx.GetClassShowProps("ServiceItem"), ',');
                 AlfaDataSet dataSet = mngr.GetProductItemsDataSet(anObject.BaseReference, props);
                 // With no rows the view's previous dataset is left in place.
                 if (AlfaDataSet.IsNullOrEmpty(dataSet))
@@ -50,7 +50,7 @@ namespace ITPlanSolution
                 dataSet.Info = new AlfaDataSetInfo();
                 dataSet.Info.FixedColCount = vx.NumberOfFixedColumns;
 
-                AlfaClass cl = Cntx.FindClassByName(SolutionDef.ServiceItemName);
+                AlfaClass cl = Cntx.FindClassByName("ServiceItem");
                 for (int i = 0; i < props.Count; i++)
                 {
                     AlfaProperty pr = cl.GetProperty(props[i]);
@@ -87,8 +87,8 @@ namespace ITPlanSolution
                 {
                     // The new item is owned by the base product and points at the selected
                     // provider object.
-                    anInfo.Instance.PutValue(SolutionDef.PropName_Owner, anObject.BaseReference);
-                    anInfo.Instance.PutValue(SolutionDef.PropName_Object, aSrcRef);
+                    anInfo.Instance.PutValue("Owner", anObject.BaseReference);
+                    anInfo.Instance.PutValue("Object", aSrcRef);
 
                     AlfaInstance inst = Cntx.GetInstance(aSrcRef);
                     if (inst != null)
@@ -114,7 +114,7 @@ namespace ITPlanSolution
                         if (!stereotype.ClassName.Equals(inst.Class.Name))
                             throw new AlfaSolutionException(errMsg);
 
-                        string strStereotype = Cntx.GetStrValue(aSrcRef, SolutionDef.PropName_Stereotype);
+                        string strStereotype = Cntx.GetStrValue(aSrcRef, "Stereotype");
                         if (!String.IsNullOrEmpty(stereotype.Name) && !stereotype.Name.Equals(strStereotype))
                             throw new AlfaSolutionException(errMsg);
 
@@ -131,14 +131,14 @@ namespace ITPlanSolution
 
                         // A provider "Mail" with version "2.1" gives an item named "Mail v. 2.1";
                         // the version is left out when empty or not defined.
-                        string strNewName = Cntx.GetStrValue(inst, SolutionDef.PropName_Name);
-                        if (inst.Class.HasProperty(SolutionDef.PropName_Version))
+                        string strNewName = Cntx.GetStrValue(inst, "PropName_");
+                        if (inst.Class.HasProperty("Version"))
                         {
-                            string strVer = Cntx.GetStrValue(inst, SolutionDef.PropName_Version);
+                            string strVer = Cntx.GetStrValue(inst, "Version");
                             if (!String.IsNullOrEmpty(strVer))
                                 strNewName += " " + SolTr.Translate("v.") + " " + strVer;
                         }
-                        anInfo.Instance.PutValue(SolutionDef.PropName_Name, strNewName);
+                        anInfo.Instance.PutValue("PropName_", strNewName);
 
                     }
                 }
@@ -165,7 +165,7 @@ namespace ITPlanSolution
             if (newButton == null)
                 return;
 
-            string strStereotype = Cntx.GetStrValue(baseInst, SolutionDef.PropName_Stereotype);
+            string strStereotype = Cntx.GetStrValue(baseInst, "Stereotype");
             if (string.IsNullOrEmpty(strStereotype))
                 return;
 
@@ -192,7 +192,7 @@ namespace ITPlanSolution
                     key += ":" + substereotype.Name;
                 }
 
-                addButton.ClassName = SolutionDef.ServiceItemName;
+                addButton.ClassName = "ServiceItem";
                 addButton.Parameters = "CreateNewItem";
                 addButton.Caption = string.Format(
                     SolTr.Translate("Add {0}"),

@@ -33,7 +33,7 @@ namespace ITPlanSolution
         {
             try
             {
-                string timeStep = Cntx.GetStrValue(anObject.ContextReference, SolutionDef.PropName_TimeStep);
+                string timeStep = Cntx.GetStrValue(anObject.ContextReference, "TimeStep");
 
                 // The context has to be read before the button states are set and before sorting
                 // and milestones, because those use the flags it loads.
@@ -81,9 +81,9 @@ namespace ITPlanSolution
             AlfaDataSet ds = null;
             switch (createClass.Name)
             {
-                case SolutionDef.OrgaUnitName:
+                case "OrgaUnit":
                 {
-                    AlfaRefArray left = Cntx.GetAllObjectsRecursiveBack(anObject.BaseReference, SolutionDef.RelName_BelongsTo);
+                    AlfaRefArray left = Cntx.GetAllObjectsRecursiveBack(anObject.BaseReference, "BelongsTo");
                     // The units are collected back along BelongsTo, so products of subordinate
                     // units are included.
                     string strProdSQL = String.Format("SELECT REFSTR,NAME,VERSION,STARTDATE,ENDDATE,OBJECTSTATE,STEREOTYPE FROM SERVICEPRODUCT WHERE {0}", AlfaSql.GetSQLStatement_IN("PROVIDER", left));
@@ -92,7 +92,7 @@ namespace ITPlanSolution
                 }
                 case "ServiceProductGroup":
                 {
-                    AlfaRefArray prodGroups = Cntx.GetAllObjectsRecursiveBack(anObject.BaseReference, SolutionDef.RelName_BelongsTo);
+                    AlfaRefArray prodGroups = Cntx.GetAllObjectsRecursiveBack(anObject.BaseReference, "BelongsTo");
                     // Retrieve service product references from current product group or product groups in hierarchy
                     string strRelProduct = String.Format("SELECT TOREF FROM RELATIONS WHERE ({0}) AND PROPERTY = N'ServiceProducts'", AlfaSql.GetSQLStatement_IN("FROMREF", prodGroups));
                     AlfaRefArray products = Cntx.ModelSource.GetDataSetSql(strRelProduct).GetColumnRefArray("TOREF");
@@ -108,7 +108,7 @@ namespace ITPlanSolution
                         ds = Cntx.ModelSource.GetDataSetSql(strProdSQL);
                    break;
                 }
-                case SolutionDef.ServiceProductName:
+                case "ServiceProduct":
                 {
                     // Single quotes are doubled so the reference can be placed inside a SQL string
                     // literal.
@@ -144,7 +144,7 @@ namespace ITPlanSolution
             // Create Product Manager to load items subset
             ServiceProductManager localMngr = new ServiceProductManager(Cntx);
             // Find service product class to resolve stereotype indexes
-            AlfaClass productClass = Cntx.FindClassByName(SolutionDef.ServiceProductName);
+            AlfaClass productClass = Cntx.FindClassByName("ServiceProduct");
             // Each product gets its own row, with its items as child rows; GetLifeCycleDef is
             // called for its side effect of filling the legend cache.
             for (int i = 0; i < ds.Count; i++)
@@ -224,7 +224,7 @@ namespace ITPlanSolution
                 ObjectLifeCycleManagerHelper.FillGanttRow(Cntx, holderRow, objRef, start, finish, hashPhase, true);
 
                 string strClass = Cntx.GetClassName(objRef);
-                if (!strClass.Equals(SolutionDef.ServiceProductName))
+                if (!strClass.Equals("ServiceProduct"))
                     continue;
 
                 if (!aStack.Contains(objRef))
@@ -251,7 +251,7 @@ namespace ITPlanSolution
                         if ((Cntx.RightsManager.GetInstanceRights(anInfo.Reference) & AccessRights.Change) == 0)
                             throw new AlfaSolutionException(SolTr.Translate("You do not have the access permissions required to edit the selected object."));
 
-                        AlfaDeleteSql sqlCmd = new AlfaDeleteSql(SolutionDef.TimeStatusName);
+                        AlfaDeleteSql sqlCmd = new AlfaDeleteSql("TimeStatus");
                         // Deletes every time-status record owned by the selected object.
                         sqlCmd.Where = string.Format("Owner = '{0}'", Convert.ToString(anInfo.Reference).Replace("'", "''"));
                         Cntx.ModelSource.ExecuteCommandSql(sqlCmd);
@@ -267,10 +267,10 @@ namespace ITPlanSolution
                     case "ShowEnterpriseMilestones":
                         // Reads the stored flag and writes its inverse, then refreshes the context
                         // so the next OnGetData picks up the new state.
-                        this.bShowEnterpriseMilestones = Cntx.GetBoolValue(anObject.ContextReference, SolutionDef.PropName_ShowEnterpriseMilestones);
+                        this.bShowEnterpriseMilestones = Cntx.GetBoolValue(anObject.ContextReference, "ShowEnterpriseMilestones");
                         Cntx.PutValue(
                             anObject.ContextReference, 
-                            SolutionDef.PropName_ShowEnterpriseMilestones, 
+                            "ShowEnterpriseMilestones", 
                             !this.bShowEnterpriseMilestones);
                         anObject.View.UpdateContextInstance();
                         break;
@@ -294,8 +294,8 @@ namespace ITPlanSolution
             // are dropped.
             objectColors = new ObjectClassColors(Cntx);
 
-            bSortByDate = Cntx.GetBoolValue(anObject.ContextReference, SolutionDef.PropName_SortByDate);
-            bShowEnterpriseMilestones = Cntx.GetBoolValue(anObject.ContextReference, SolutionDef.PropName_ShowEnterpriseMilestones);
+            bSortByDate = Cntx.GetBoolValue(anObject.ContextReference, "SortByDate");
+            bShowEnterpriseMilestones = Cntx.GetBoolValue(anObject.ContextReference, "ShowEnterpriseMilestones");
         }
 
         protected virtual void SetGanttButtonState(AlfaPresentationObject anObject)
