@@ -2,7 +2,7 @@ namespace GaldaTo;
 
 using QuanoLix;
 using AlfaCore;
-using PelleTroSolution;
+using ITPlanSolution;
 using System;
 using System.Collections;
 using System.Data;

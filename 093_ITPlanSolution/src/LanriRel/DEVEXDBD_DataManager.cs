@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using QuanoLix;
-using QuanoLix.Collections;
 using QuanoLix.Utilities;
 using AlfaCore;
 
@@ -87,7 +86,7 @@ namespace ITPlanSolution
             {
                 return $"(AND {excludeResponsibleUserClause()}"
                     + (UserGroupNodes.Keys.Any() 
-                        ? $"{classPrefix}ResponsibleUserGroups NOT CONTAINSOR { UserGroupNodes.Keys.ToSqlString() } " 
+                        ? $"{classPrefix}ResponsibleUserGroups NOT CONTAINSOR { new AlfaRefArray(UserGroupNodes.Keys).ToSqlString() } " 
                         : " ") + 
                     $"{classPrefix}Listeners CONTAINS {aRef.ToSqlString()})";
             }
@@ -97,7 +96,7 @@ namespace ITPlanSolution
                 OwnDashboardsCtxClassName => $"{classPrefix}ResponsibleUser = {personRef.ToSqlString()}",
                 JointlyManagedDashboardsCtxClassName => 
                     UserGroupNodes.Keys.Any() 
-                        ? $"(AND {excludeResponsibleUserClause()}{classPrefix}ResponsibleUserGroups CONTAINSOR { UserGroupNodes.Keys.ToSqlString() })" 
+                        ? $"(AND {excludeResponsibleUserClause()}{classPrefix}ResponsibleUserGroups CONTAINSOR { new AlfaRefArray(UserGroupNodes.Keys).ToSqlString() })" 
                         : $"{classPrefix}REFSTR = 'impossible reference value'",
                 SharedDashboardsByUserCtxClassName => composeSharedDashboard(personRef),
                 SharedDashboardsByProfileCtxClassName => composeSharedDashboard(_cntx.GetCurrentUserProfile()),
@@ -131,7 +130,7 @@ namespace ITPlanSolution
             _userGroupNodes = set.Rows.Enumerate()
                 .GroupBy(r => r.Reference)
                 .Select(g => g.First())
-                .ToDictionary(r => r.Reference, r => new UserGroupNode(r.GetRefImage(nameColIndices)));
+                .ToDictionary(r => r.Reference, r => new UserGroupNode(r.GetRefImage(nameColIndices, " ", false)));
 
             int belongsToColumnIndex = set.GetColIndex("BelongsTo");
             // create parent-child relationship for each relevant user group user belongs to

@@ -116,7 +116,7 @@ namespace ITPlanSolution
             item.AssemblyClass = "";
             // Routes the view's methods to this class. The string must match this class's
             // namespace and name, or the handler attributes below are never found.
-            item.AssemblyName = "PelleTro";
+            item.AssemblyName = "ITPlan";
             item.AssemblyClass = "ITPlanSolution.SAPContractsReport";
             AlfaMethod method = new AlfaMethod("OnEnterView", "OnEnterView");
             item.Methods.Add(method);
