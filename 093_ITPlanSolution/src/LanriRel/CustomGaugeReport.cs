@@ -39,7 +39,7 @@ namespace ITPlanSolution
         public static void CreateView(AlfaModelSource ms, AlfaReport aReport)
         {
             var def = new AlfaViewDef();
-            string xml = SolutionCommonUtil.ReadResourceAsString("PelleTro.CustomReportHandlers.Resources.CustomGaugeReport_View.xml");
+            string xml = SolutionCommonUtil.ReadResourceAsString("ITPlan.CustomReportHandlers.Resources.CustomGaugeReport_View.xml");
             // Without the embedded view resource no view is created and the report is left
             // unchanged.
             if (xml == "") return;
