@@ -114,7 +114,7 @@ namespace ITPlanSolution
 			for (int i = 0; i < ms.Classes.Count; i++)
 			{
 				AlfaClass acl = ms.Classes[i];
-				if (acl.IsPublic && acl.HasTable)
+				if (acl.IsPublic() && acl.HasTable)
 				{
 					importClasses.Adjoin(acl.Name);
 				}
@@ -1515,7 +1515,7 @@ namespace ITPlanSolution
 						}
 						// The stereotype must match one of the Project class's stereotypes by its
 						// string form. Type is then always set to "Project".
-						AlfaInstance ps = this.ms.FindClassByName("Project").Stereotypes.Find(av.ToString());
+						AlfaStereotype ps = this.ms.FindClassByName("Project").Stereotypes.Find(av.ToString());
 						if (ps == null)
 						{
 							errors.Add(String.Format(SolTr.Translate("The project stereotype {0} does not match any of the existing project stereotypes in the database."), av.ToString()));

@@ -301,7 +301,7 @@ namespace ITPlanSolution
                     SolTr.Translate("Size"));
 
                 var shape = group.CreateRectangle(
-                    Tr.TranslateMM(reportDef.SizeLegendText));
+                    Tr.TranslateMM(reportDef.SizeLegendText), System.Drawing.Color.Transparent);
                 shape.DrawBorder = true;
             }
         }

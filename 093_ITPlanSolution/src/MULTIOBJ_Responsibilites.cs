@@ -44,7 +44,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Category.Application);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -114,7 +114,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Category.Application);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
         
@@ -158,7 +158,7 @@ namespace ITPlanSolution
             }
             catch (Exception ex)
             {
-                anObject.ErrorState.Set(ex, AppError.Category.Application);
+                anObject.ErrorState.Set(ex, AppError.Error);
             }
         }
 
@@ -169,7 +169,7 @@ namespace ITPlanSolution
             // Person columns come from the view entry's ShowProps, or else Name, FirstName and
             // USER_NAME. REFSTR is appended and all get the "Person." prefix.
             AlfaStrArray propNames = new AlfaStrArray("Name,FirstName,USER_NAME", ',');
-            AlfaClassEntry ae = ViewManager.Entries.Find("Person");
+            AlfaClassEntry ae = vx.Entries.Find("Person");
             if (ae != null)
             {
                 propNames = new AlfaStrArray(ae.ShowProps, ',');
@@ -178,7 +178,7 @@ namespace ITPlanSolution
             propNames.AddPrefix("Person.");
 
             AlfaStrArray orgUnitPropNames = new AlfaStrArray("Name,ShortName", ',');
-            ae = ViewManager.Entries.Find("OrgaUnit");
+            ae = vx.Entries.Find("OrgaUnit");
             if (ae != null)
             {
                 orgUnitPropNames = new AlfaStrArray(ae.ShowProps, ',');
@@ -291,7 +291,7 @@ namespace ITPlanSolution
             }
 
             resultDs.Info = new AlfaDataSetInfo();
-            resultDs.Info.FixedColCount = ViewManager.NumberOfFixedColumns;
+            resultDs.Info.FixedColCount = vx.NumberOfFixedColumns;
             for(int i=0;i<resultDs.Columns.Count;i++)
             {
                 if(resultDs.Columns[i] == "Object.Name")

@@ -44,7 +44,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.SEVERITY.HIGH);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -214,7 +214,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.SEVERITY.HIGH);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -465,7 +465,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.SEVERITY.HIGH);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -513,7 +513,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.SEVERITY.HIGH);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -546,7 +546,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.SEVERITY.HIGH);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -584,7 +584,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.SEVERITY.HIGH);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
 
@@ -662,7 +662,7 @@ namespace ITPlanSolution
       }
       catch (Exception e)
       {
-        anObject.ErrorState.Set(e, AppError.SEVERITY.HIGH);
+        anObject.ErrorState.Set(e, AppError.Error);
       }
     }
   }

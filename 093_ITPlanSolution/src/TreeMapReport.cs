@@ -1235,7 +1235,7 @@ namespace ITPlanSolution
             if (reportDef.IsRectangularTreeMap && !QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(reportDef.SizeLegendText))
             {
                 var group = legend.CreateGroup(SolTr.Translate("Size"));
-                group.CreateRectangle(Tr.TranslateMM(reportDef.SizeLegendText)).DrawBorder = true;
+                group.CreateRectangle(Tr.TranslateMM(reportDef.SizeLegendText), Color.Transparent).DrawBorder = true;
             }
         }
     }

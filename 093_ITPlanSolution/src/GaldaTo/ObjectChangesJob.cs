@@ -395,7 +395,7 @@ public abstract class ObjectChangesJob : AlfaExecutable
 						{
 							AlfaStrArray laStrEx = lexlusionRuleDetail.ExcludedValues;
 							string lstrVal = ((AlfaStrValue)lval).Datum;
-							if (laStrEx.IndexOf((object)lstrVal) != -1)
+							if (laStrEx.IndexOf(lstrVal) != -1)
 							{
 								return true;
 							}
@@ -407,7 +407,7 @@ public abstract class ObjectChangesJob : AlfaExecutable
 						{
 							AlfaStrArray laStrEx = lexlusionRuleDetail.ExcludedValues;
 							string ltxtVal = ((AlfaTextValue)lval).Datum;
-							if (laStrEx.IndexOf((object)ltxtVal) != -1)
+							if (laStrEx.IndexOf(ltxtVal) != -1)
 							{
 								return true;
 							}
