@@ -6,18 +6,12 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using QuanoLix;
-using QuanoLix.AppObjects.Threads;
 using QuanoLix.Cryptography;
 using AlfaCore;
 using AlfaDesign;
 using PrideRen;
-using PrideRen.POComponents;
-using AlfaSolution.SolutionLib.ProcessSupport;
 using FlexCel.Core;
 using ITPlanSolution;
-using ITPlanSolution.BPUtility;
-using ITPlanSolution.RationalizationLib;
-using ITPlanSolution.Reports;
 
 namespace ITPlanSolution
 {
@@ -721,29 +715,29 @@ namespace ITPlanSolution
         {
             if (map == null)
             {
-                anObject.EnableAllButtons(enable: false);
+                anObject.EnableAllButtons(false);
                 return;
             }
             // In notepad mode all buttons are not enabled again here, so whatever state they had
             // stays.
             if (!map.ShowNotepad)
             {
-                anObject.EnableAllButtons(enable: true);
+                anObject.EnableAllButtons(true);
             }
             bool bXMove = map.IsXObjectMoveable();
             bool bYMove = map.IsYObjectMoveable();
             if (!bXMove && !bYMove)
             {
-                anObject.EnableButton("AxisesQuickEdit", enable: false);
+                anObject.EnableButton("AxisesQuickEdit", false);
             }
             // Business support buttons need at least one object on each axis, because a support
             // always sits in an X/Y cell.
             if (map.XObjects == null || map.XObjects.Count == 0 || map.YObjects == null || map.YObjects.Count == 0)
             {
-                anObject.EnableButton("&ICTObject", enable: false);
-                anObject.EnableButton("&ICTObjectVirtual", enable: false);
-                anObject.EnableButton("&Application", enable: false);
-                anObject.EnableButton("&BusinessSupport", enable: false);
+                anObject.EnableButton("&ICTObject", false);
+                anObject.EnableButton("&ICTObjectVirtual", false);
+                anObject.EnableButton("&Application", false);
+                anObject.EnableButton("&BusinessSupport", false);
             }
             AlfaButton button = anObject.FindButtonByName("GenerateXml");
             // GenerateXml is hidden when there is no expand manager or when it is in expand mode.
@@ -1015,9 +1009,9 @@ namespace ITPlanSolution
                 // on line 2. E.g. "A,B,C,D,E" gives "A,B,C" and "D,E".
                 if (sa.Count > 3)
                 {
-                    val = sa.SubArray(0, 3).ToCommaString();
+                    val = new AlfaStrArray(sa.GetRange(0, 3)).ToCommaString();
                     anItem.AddAttribute(new MatrixAttribute(val, 1));
-                    val = sa.SubArray(3).ToCommaString();
+                    val = new AlfaStrArray(sa.GetRange(3, sa.Count - 3)).ToCommaString();
                     anItem.AddAttribute(new MatrixAttribute(val, 2));
                 }
                 else
@@ -1081,7 +1075,7 @@ namespace ITPlanSolution
             {
                 string name = statedef.Name;
                 string txt = ObjectStateManager.GetStateAbbreviation(Cntx, name);
-                MatrixLegendItem matrixLegendItem = group.CreateRectangleWithCaption(statedef.NameTr, txt, Color.White, Color.Black, AlfaMilestoneShape.Rectangle);
+                AlfaPOLegendItem matrixLegendItem = group.CreateRectangleWithCaption(statedef.NameTr, txt, Color.White, Color.Black, AlfaMilestoneShape.Rectangle);
                 matrixLegendItem.Hint = statedef.Hint;
             }
             statedef = ObjectStateManager.GetActiveStateDef(Cntx);
@@ -1089,7 +1083,7 @@ namespace ITPlanSolution
             {
                 string name2 = statedef.Name;
                 string txt2 = ObjectStateManager.GetStateAbbreviation(Cntx, name2);
-                MatrixLegendItem matrixLegendItem = group.CreateRectangleWithCaption(statedef.NameTr, txt2, Color.White, Color.Black, AlfaMilestoneShape.Rectangle);
+                AlfaPOLegendItem matrixLegendItem = group.CreateRectangleWithCaption(statedef.NameTr, txt2, Color.White, Color.Black, AlfaMilestoneShape.Rectangle);
                 matrixLegendItem.Hint = statedef.Hint;
             }
             statedef = ObjectStateManager.GetRetiredStateDef(Cntx);
@@ -1559,9 +1553,9 @@ namespace ITPlanSolution
             int cYid = yObjDs.Columns.IndexOf("YObject");
             for (int i2 = 0; i2 < yObjDs.Count; i2++)
             {
-                AlfaReference objRef = yObjDs.GetReference(i2, col3);
-                AlfaReference XObjRef = yObjDs.GetReference(i2, cXid);
-                AlfaReference YObjRef = yObjDs.GetReference(i2, cYid);
+                AlfaReference objRef = yObjDs[i2].GetReference(col3);
+                AlfaReference XObjRef = yObjDs[i2].GetReference(cXid);
+                AlfaReference YObjRef = yObjDs[i2].GetReference(cYid);
                 string BSClassName = Cntx.GetClassName(objRef);
                 string stereoType = yObjDs.GetString(i2, "ObjectStereotype", false);
                 string imgName = yObjDs.GetString(i2, "ObjectIcon", false);

@@ -38,7 +38,7 @@ namespace ITPlanSolution
 				domainRefHash.Clear();
 				stepDomDict.Clear();
 
-				var stepsDataSet = valueStream.CreateStepSequence(null);
+				var stepsDataSet = valueStream.CreateStepSequence();
 				var stepRefArray = stepsDataSet.GetRowsReferences();
 				stepRefHash.Adjoin(stepRefArray);
 
