@@ -6,10 +6,7 @@ using System.Linq;
 using System.IO;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Cntx;
-using AlfaCore.ElementSupport;
 using AlfaCore.DatabaseTableUsageModel;
-using AlfaCore.ViewSupport;
 using AlfaCore.Events;
 using PrideRen;
 

@@ -216,7 +216,7 @@ namespace ITPlanSolution
                             // still exists. Otherwise it moves to viewing the created object
                             // without a rescan.
                             if (!bRes && (anInfo.Operation != ButtonOperation.Modify ||
-                                AlfaDataSet.IsNullOrEmpty(Cntx.GetDataSet (new AlfaSelectSql( Cntx.GetClassName(refVal) ,refVal)))))
+                                AlfaDataSet.IsNullOrEmpty(Cntx.GetDataSet (new AlfaSelectSql( Cntx.GetClassName(refVal) ,refVal, "")))))
                                 return;
                             anInfo.NextOperation = ButtonOperation.View;
                             anInfo.View = "";

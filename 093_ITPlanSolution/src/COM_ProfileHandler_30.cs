@@ -102,7 +102,7 @@ namespace ITPlanSolution
                 {
                     AlfaReference refVal = anInfo.Reference;
                     if (!bRes && ( anInfo.Operation != ButtonOperation.Modify || 
-                        AlfaDataSet.IsNullOrEmpty(Cntx.GetDataSet (new AlfaSelectSql( Cntx.GetClassName(refVal) ,refVal)))))
+                        AlfaDataSet.IsNullOrEmpty(Cntx.GetDataSet (new AlfaSelectSql( Cntx.GetClassName(refVal) ,refVal, "")))))
                             return;
                     anInfo.NextOperation = ButtonOperation.View;
                     anInfo.View = "";

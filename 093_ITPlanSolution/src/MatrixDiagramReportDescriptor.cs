@@ -64,7 +64,7 @@ namespace ITPlanSolution
 
     public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
     {
-      AlfaModel modelSource = AlfaRunTimeEnv.ModelSource;
+      AlfaModelSource modelSource = AlfaRunTimeEnv.ModelSource;
 
       if (md.Name == "RenderType")
       {

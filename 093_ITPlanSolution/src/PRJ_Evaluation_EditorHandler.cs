@@ -41,7 +41,7 @@ namespace ITPlanSolution
         anObject.DataSet = null;
 
         ProjectEvaluationManager EvalMgr = new ProjectEvaluationManager(Cntx);
-        AlfaDataSet dsEval = EvalMgr.CreateIndicatorDataSet(anObject.BaseReference, false);
+        AlfaDataSet dsEval = EvalMgr.CreateIndicatorDataSet(anObject.BaseReference, false, null);
         if (dsEval == null)
           return;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
-using ITPlanSolution.UtilityReportInterfaces;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
@@ -894,7 +893,7 @@ namespace ITPlanSolution
                     // once. A lookup result, even null, is cached too.
                     if (!_iconsHash.TryGetValue(tempIconName,out var diIconInfo))
                     {
-                        diIconInfo = _ms.GetIconInfoByIconName(tempIconName);
+                        diIconInfo = _ms.GetIconInfoByIconName(tempIconName, AlfaIconType.Unknown);
                         _iconsHash.Add(tempIconName, diIconInfo);
                     }
                     item.ItemIcon = diIconInfo;

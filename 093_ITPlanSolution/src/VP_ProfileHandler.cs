@@ -51,11 +51,11 @@ namespace ITPlanSolution
 						{
 							// Path runs from the outermost node down to the object itself, so the
 							// parent of the category comes first.
-							path = ExplorerPathHelper.GetRefPath(new AlfaReference[] { cpRef, psRef, anObject.BaseReference });
+							path = ExplorerPathHelper.GetRefPath(System.Linq.Enumerable.Select(new AlfaReference[] { cpRef, psRef, anObject.BaseReference }, r => r.ToRefString()));
 						}
 						else
 						{
-							path = ExplorerPathHelper.GetRefPath(new AlfaReference[] { psRef, anObject.BaseReference });
+							path = ExplorerPathHelper.GetRefPath(System.Linq.Enumerable.Select(new AlfaReference[] { psRef, anObject.BaseReference }, r => r.ToRefString()));
 						}
 						AlfaPresentationExplorer exp = anObject.View.Explorer as AlfaPresentationExplorer;
 						if (exp != null)
