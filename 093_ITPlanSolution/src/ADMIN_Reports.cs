@@ -13,6 +13,7 @@ using System.Diagnostics;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.DependencyInjection;
 using QuanoLix.Logging;
+using MibeNor.Factories;
 
 namespace ITPlanSolution
 {
@@ -541,7 +542,7 @@ namespace ITPlanSolution
 
               for (int i = 0; i < aSelection.Count; i++)
               {
-                AlfaReportFolder aFolder = Cntx.ModelSource.ReportManager.GetReportFolder(aSelection[i]);
+                AlfaReportFolder aFolder = Cntx.ModelSource.ReportManager.ReportFolders.Find(aSelection[i]);
                 // Selected entries that give no folder, such as reports in the selection, are
                 // skipped.
                 if (aFolder != null)

@@ -42,7 +42,7 @@ namespace ITPlanSolution
 				// uniqueness on creation, so renaming is not handled here.
 				if (!Cntx.IsInstanceNew(aView.BaseReference))
 				{
-					folder = Cntx.ModelSource.ReportManager.GetReportFolder(aView.BaseReference);
+					folder = Cntx.ModelSource.ReportManager.ReportFolders.Find(aView.BaseReference);
                     if (folder != null)
                     {
                         this.initialUIBehavior = folder.AlfaUIBehaviour;
@@ -174,7 +174,7 @@ namespace ITPlanSolution
                 bool translationOfInstance = aClass != null && aClass.EnableInstanceTranslation && aClass.HasAutoTranslatableProperties &&
                                              aClass.Visibility != Visibility.HIDDEN &&
                                              aClass.Accessibility !=
-                                             AlfaReferenceFieldsType.Default; // Must not be hidden or protected
+                                             AlfaAccessibility.Protected; // Must not be hidden or protected
                 if (translationOfInstance && !AlfaTranslationServicesManager.AutomatedTranslationsEnabled) // If automated translation services are disabled, instance translation is forbidden
                     translationOfInstance = false;
 
