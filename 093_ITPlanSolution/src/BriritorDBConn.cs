@@ -168,7 +168,7 @@ namespace ITPlanSolution
                     }
                 }
 
-                AlfaDataSet resClasses = Cntx.CreateStringDataSet(lstClasses, sortByValue: true);
+                AlfaDataSet resClasses = Cntx.CreateStringDataSet(lstClasses, true, false);
                 AlfaStrArray selectedClasses = Cntx.GetStrArrayValue(aView.BaseReference, "AllowedClasses");
 
                 AlfaControl? cmb = aView.FindControl("cmbConnection") as AlfaControl;
@@ -217,7 +217,7 @@ namespace ITPlanSolution
                     {
                         var newRow = cmbClasses.DataSet[i].CreateCopy(true);
                         newRow.IsSelected = false;
-                        selectedClasses.AddRow(newRow);
+                        selectedClasses.AddRow(newRow, false);
                     }
                 }
                 aCtrl.DataSet = selectedClasses;

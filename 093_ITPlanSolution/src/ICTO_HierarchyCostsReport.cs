@@ -134,7 +134,7 @@ namespace ITPlanSolution
 				{
 					MonetaryType mt1 = mitp.RootTypes[i];
 					dr = ds.AddEmptyRow();
-					drRoot = mo.CreateRowStructureWithValueHash (mt1, ds, dr, rfZero, hash);
+					mo.CreateRowStructureWithValueHash (mt1, ds, dr, rfZero, hash);
 				}
 				
 
@@ -159,7 +159,7 @@ namespace ITPlanSolution
 					{
 						MonetaryType mt1 = mitp.RootTypes[j];
 						dr = ds.AddEmptyRow();
-						drRoot = mo.CreateRowStructureWithValueHash (mt1, ds, dr, rfElm, hash);
+						mo.CreateRowStructureWithValueHash (mt1, ds, dr, rfElm, hash);
 					}
 
 					AlfaRefArray arr;

@@ -192,7 +192,7 @@ namespace ITPlanSolution
             {
                 AlfaReference aRef = aDataSet[i].Reference;
                 // For example skill columns "Java" and "Senior" give the text "Java Senior".
-                string aImage = aDataSet[i].GetImage(aCols, " ", true);
+                string aImage = aDataSet[i].GetRefImage(new AlfaIntArray(aCols), " ", true).Image;
                 AlfaStrArray aLine;
                 if (!retVal.TryGetValue(aRef, out aLine))
                 {

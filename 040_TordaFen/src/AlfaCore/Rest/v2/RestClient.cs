@@ -13,7 +13,7 @@ namespace AlfaCore.Rest.v2
     /// it carries. GetToken signs in, MakeRequest and MakeRequestForData send a call described by
     /// a RestClientMethodInfo.
     /// </summary>
-    public abstract class RestClient : IAlfaXmlSerializable
+    public abstract partial class RestClient : IAlfaXmlSerializable
     {
         protected RestClient()
         {
