@@ -43,7 +43,7 @@ namespace ITPlanSolution
                 // Save runs first. The info message is set only when Save returns without
                 // throwing.
                 Save(aView);
-                ((AlfaView)aView).InfoMessage = SolTr.Translate("The content has been saved.");
+                ((AlfaView)aView).ErrorState.SetInfo(SolTr.Translate("The content has been saved."));
             }
             catch (Exception anEx)
             {

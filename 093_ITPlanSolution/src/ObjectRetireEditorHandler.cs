@@ -203,7 +203,7 @@ namespace ITPlanSolution
                     }
                 }
             }
-            aContainer.SetPhaseEnd(periodEndPhase, anAppEndDate);
+            periodEndPhase.End = anAppEndDate;
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ public class TestScriptHandler : AlfaExecutable
         string evt_template = TestEventHandler.WAKEUP_EVENT_TEMPLATE;
         // Local time, ten seconds after registration, is passed as the scheduled start.
         DateTime time = DateTime.Now.AddSeconds(10);
-        IDictionary<string,string> data = new Dictionary<string,string>();
+        Dictionary<string,string> data = new Dictionary<string,string>();
 
         // Empty content string; the time argument defers execution to the wake-up template.
         Cntx.ModelSource.EventManager.RegisterEvent(evt_template, AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty, data, "", time);
