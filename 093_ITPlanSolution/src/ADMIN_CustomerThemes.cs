@@ -30,7 +30,7 @@ namespace ITPlanSolution
         AlfaClass cls = Cntx.ModelSource.FindClassByName("ALFA_UI_THEME");
         for (int aCol = 0; aCol < list.Columns.Count; ++aCol)
         {
-          AlfaClassProperty prop = cls.GlobalProperties.Find(list.Columns[aCol]);
+          AlfaProperty prop = cls.GlobalProperties.Find(list.Columns[aCol]);
           list.Info.CreateColInfo(Tr.TranslateMM(cls.GetPropertyCaption(list.Columns[aCol])), aCol);
         }
 
@@ -49,7 +49,7 @@ namespace ITPlanSolution
         int act = list.GetColIndex("ISACTIVE");
         // The activate and deactivate buttons toggle on whether any built-in theme is active, so
         // exactly one of them is enabled.
-        if (list.Rows.FindAll(r => !r.CanNavigate).Any(r => r.GetBool(act)))
+        if (list.Rows.Enumerate().Where(r => !r.CanNavigate).Any(r => r.GetBool(act)))
         {
           anObject.Buttons.FindByName("DeactivateNonCustomerThemes").Enabled = true;
           anObject.Buttons.FindByName("ActivateNonCustomerThemes").Enabled = false;

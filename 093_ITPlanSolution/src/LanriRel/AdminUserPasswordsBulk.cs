@@ -486,7 +486,7 @@ namespace ITPlanSolution
             else
                 sql += " WHERE ";
 
-            sql += $" NOT EXISTS (SELECT 1 FROM {AlfaUserManager.CLASS_USERLOGIN_DETAIL} WHERE A_USER = PERSON.REFSTR) AND IS_BRIRITOR = 1 AND A_TYPE != {(int)AlfaUserType.AUT_NOACCESS} ";
+            sql += $" NOT EXISTS (SELECT 1 FROM {AlfaUserManager.CLASS_USERLOGIN_DETAIL} WHERE A_USER = PERSON.REFSTR) AND IS_BRIRITOR = 1 AND A_TYPE != {(int)UserType.NoAccess} ";
 
             AlfaDataSet noDetailsCount = Cntx.ModelSource.GetDataSetSql(sql);
             int noDetailsExistingCount = noDetailsCount.GetInt(0, "TOTAL");
@@ -591,7 +591,7 @@ namespace ITPlanSolution
                      }
 
                      // The No access users cannot activate th account
-                     if (aType == (int)AlfaUserType.AUT_NOACCESS)
+                     if (aType == (int)UserType.NoAccess)
                      {
                         sMessage = "[" + aUserRef.ToString() + "]: " + SolTr.Translate("Password cannot be regenerated for 'NoAccess' users.");
                         WriteWarning(sMessage);
