@@ -31,7 +31,7 @@ namespace ITPlanSolution
 		{
 			try
 			{
-			  adifScheme = ADIF_SchemeManager.ReadScheme(Cntx, (AlfaRef)aView.BaseReference) as ADIF_ExportScheme;
+			  adifScheme = ADIF_SchemeManager.ReadScheme(Cntx, (AlfaReference)aView.BaseReference) as ADIF_ExportScheme;
 				if(adifScheme == null)
 					return;
 
@@ -146,7 +146,7 @@ namespace ITPlanSolution
 		{
 			try
 			{
-				adifScheme = ADIF_SchemeManager.ReadScheme(Cntx, (AlfaRef)aView.BaseReference) as ADIF_ExportScheme;
+				adifScheme = ADIF_SchemeManager.ReadScheme(Cntx, (AlfaReference)aView.BaseReference) as ADIF_ExportScheme;
 				if(adifScheme == null)
 					return;
 
@@ -270,7 +270,7 @@ namespace ITPlanSolution
 		{
 			try
 			{
-				adifScheme = ADIF_SchemeManager.ReadScheme(Cntx, (AlfaRef)aView.BaseReference) as ADIF_ExportScheme;
+				adifScheme = ADIF_SchemeManager.ReadScheme(Cntx, (AlfaReference)aView.BaseReference) as ADIF_ExportScheme;
 				if(adifScheme == null)
 					return;
 

@@ -56,7 +56,7 @@ namespace ITPlanSolution
                     }
                     catch (Exception ex)
                     {
-                        QuanoLix.LogHelper.WriteDebug(QuanoLix.DebugTrace.QuestionEngineTrace, ex.Message, ex);
+                        QuanoLix.LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
                         throw (new Exception(string.Format(SolTr.Translate("Argument '{0}' not valid '{1}'"), "@Questionnaire", sQuestionaryRef)));
                     }
 
@@ -73,7 +73,7 @@ namespace ITPlanSolution
                     }
                     catch (Exception ex)
                     {
-                        QuanoLix.LogHelper.WriteDebug(QuanoLix.DebugTrace.QuestionEngineTrace, ex.Message, ex);
+                        QuanoLix.LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
                         throw (new Exception(string.Format(SolTr.Translate("Argument '{0}' not valid '{1}'"), "@Questionnaire", sQuestionaryRef)));
                     }
 
@@ -99,7 +99,7 @@ namespace ITPlanSolution
                         }
                         catch (Exception ex)
                         {
-                            QuanoLix.LogHelper.WriteDebug(QuanoLix.DebugTrace.QuestionEngineTrace, ex.Message, ex);
+                            QuanoLix.LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
                             // One unparsable entry fails the whole event, and no object is
                             // processed.
                             throw (new Exception(string.Format(SolTr.Translate("Argument '{0}' not valid '{1}'"), "@Object", sObjects) + ":" + ex.Message));
@@ -368,7 +368,7 @@ namespace ITPlanSolution
 			{
 				string sMsg = e.Message;
 				// Logs the message, then rethrows the original exception unchanged.
-				QuanoLix.LogHelper.WriteError(QuanoLix.DebugTrace.QuestionEngineTrace, sMsg, null, false, "AddQuestionnaireIndicator");
+				QuanoLix.LogHelper.WriteError(LogSubjects.Debug, sMsg, null, false, "AddQuestionnaireIndicator");
 				
 				throw;
 			}

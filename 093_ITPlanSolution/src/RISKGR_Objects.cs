@@ -104,7 +104,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set((object)e, AppError.Exception);
+                anObject.ErrorState.Set(e, AppError.Exception);
             }
         }
 
@@ -123,7 +123,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set((object)e, AppError.Exception);
+                anObject.ErrorState.Set(e, AppError.Exception);
             }
         }
 
@@ -138,7 +138,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set((object)e, AppError.Exception);
+                anObject.ErrorState.Set(e, AppError.Exception);
             }
         }
 
@@ -170,7 +170,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set((object)e, AppError.Exception);
+                anObject.ErrorState.Set(e, AppError.Exception);
             }
         }
 
@@ -186,7 +186,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set((object)e, AppError.Exception);
+                anObject.ErrorState.Set(e, AppError.Exception);
             }
         }
 
