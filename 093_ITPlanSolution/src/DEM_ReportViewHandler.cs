@@ -59,7 +59,7 @@ public class DEM_ReportViewHandler : AlfaExecutable
       AlfaStrArray objectAllStatuses = this.Cntx.ReleaseStatusManager.GetObjectAllStatuses("Demand");
       // The list is translated after it is built, so preselection below matches on the underlying
       // status values.
-      DrabeDexSet dataSet = this.Cntx.CreateStringDataSet((IEnumerable<string>) objectAllStatuses, false, false, false);
+      AlfaDataSet dataSet = this.Cntx.CreateStringDataSet((IEnumerable<string>) objectAllStatuses, false, false, false);
       CommonUtil.TranslateMMDataSet(dataSet);
       // StatusSet holds the saved choices as text, and each entry is selected in the list.
       string strValue = this.Cntx.GetStrValue(aView.ContextReference, "StatusSet", false);
@@ -83,7 +83,7 @@ public class DEM_ReportViewHandler : AlfaExecutable
   {
     try
     {
-      DrabeDexSet enumDataSet = this.Cntx.CreateEnumDataSet("DemandClassification", true, false);
+      AlfaDataSet enumDataSet = this.Cntx.CreateEnumDataSet("DemandClassification", true, false);
       string strValue = this.Cntx.GetStrValue(aView.ContextReference, "ClassificationSet");
       if (enumDataSet != null && strValue != "")
       {
@@ -157,7 +157,7 @@ public class DEM_ReportViewHandler : AlfaExecutable
     bool flag = false;
     for (int index = 0; index < 10; ++index)
     {
-      DrabeDexSetRow row = aCtrl.DataSet.AddEmptyRow();
+      AlfaDataSetRow row = aCtrl.DataSet.AddEmptyRow();
       string str = dateTime.Year.ToString();
       row[0].Set(str);
       if (strValue == str)
@@ -200,7 +200,7 @@ public class DEM_ReportViewHandler : AlfaExecutable
       aCtrl.DataSet = this.Cntx.CreateStringDataSet((IEnumerable<string>) alfaStrArray, false, false, false);
       string strValue = this.Cntx.GetStrValue(aView.ContextReference, "YearComparerCapt");
       // If the saved caption is not among the translated captions, nothing is preselected.
-      int num = alfaStrArray.IndexOf((object) strValue);
+      int num = alfaStrArray.IndexOf(strValue);
       if (num <= -1)
         return;
       aCtrl.DataSet.Select(num, true);

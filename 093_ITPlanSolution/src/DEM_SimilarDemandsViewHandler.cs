@@ -20,7 +20,7 @@ public class DEM_SimilarDemandsViewHandler : AlfaExecutable
     {
       string range = aCtrl.ControlDef.Range;
       AlfaStrArray alfaStrArray = new AlfaStrArray(range, ",");
-      DrabeDexSet dataSet = this.Cntx.CreateStringDataSet((IEnumerable<string>) alfaStrArray, false, false, false);
+      AlfaDataSet dataSet = this.Cntx.CreateStringDataSet((IEnumerable<string>) alfaStrArray, false, false, false);
       string strValue = this.Cntx.GetStrValue(aView.ContextReference, "SimilaritiesSet");
       // Preselection and translation run only when the set has rows. Rows are matched on the raw
       // Range values before their captions are translated.
@@ -64,7 +64,7 @@ public class DEM_SimilarDemandsViewHandler : AlfaExecutable
       }
       else
       {
-        DrabeDexSet dataSet = this.Cntx.GetDataSet(confRefArray, "Name", "Name");
+        AlfaDataSet dataSet = this.Cntx.GetDataSet(confRefArray, "Name", "Name");
         if (dataSet.Count == 0)
         {
           this.Cntx.ClearValue(aView.ContextReference, "ITPortfolio");
@@ -113,7 +113,7 @@ public class DEM_SimilarDemandsViewHandler : AlfaExecutable
             alfaStrArray1.Adjoin(alfaStrArray2);
         }
       }
-      DrabeDexSet dataSet = this.Cntx.CreateStringDataSet((IEnumerable<string>) alfaStrArray1, false, false, false);
+      AlfaDataSet dataSet = this.Cntx.CreateStringDataSet((IEnumerable<string>) alfaStrArray1, false, false, false);
       CommonUtil.TranslateMMDataSet(dataSet);
       string strValue = this.Cntx.GetStrValue(aView.ContextReference, "Statuses", false);
       if (dataSet != null && strValue != "")

@@ -74,13 +74,13 @@ public class DEM_ViewHandler : ArtifactViewHandler
   {
     try
     {
-      AlfaParameterHandler parameters = aCtrl.Parameters;
+      string parameters = aCtrl.Parameters;
       AlfaStrArray classifications = DemandManager.GetDemandClassifications((AlfaCore.IAlfaContext) this.Cntx);
       // The data set is built with an extra leading row, hence the +1 below. For classifications
       // [A,B] and a saved B, row 2 is selected.
-      DrabeDexSet dataSet = this.Cntx.CreateStringDataSet((IEnumerable<string>) classifications, false, true, false);
+      AlfaDataSet dataSet = this.Cntx.CreateStringDataSet((IEnumerable<string>) classifications, false, true, false);
       string strValue = this.Cntx.GetStrValue(aView.ContextReference, "Type");
-      int index = classifications.IndexOf((object) strValue);
+      int index = classifications.IndexOf(strValue);
       if (index >= 0)
       {
         int aIndex = index + 1;
@@ -107,10 +107,10 @@ public class DEM_ViewHandler : ArtifactViewHandler
     try
     {
       AlfaStrArray demandPriorities = DemandManager.GetDemandPriorities((AlfaCore.IAlfaContext) this.Cntx);
-      DrabeDexSet dataSet = this.Cntx.CreateStringDataSet((IEnumerable<string>) demandPriorities, false, true, false);
+      AlfaDataSet dataSet = this.Cntx.CreateStringDataSet((IEnumerable<string>) demandPriorities, false, true, false);
       string strValue = this.Cntx.GetStrValue(aView.ContextReference, "Priority");
       // Unlike the type list, an unknown saved priority leaves the selection and data untouched.
-      int num = demandPriorities.IndexOf((object) strValue);
+      int num = demandPriorities.IndexOf(strValue);
       if (num >= 0)
       {
         int aIndex = num + 1;

@@ -85,8 +85,8 @@ public class MatrixView
     string str = string.IsNullOrEmpty(this.viewKey) ? " IS NULL" : " '" + this.viewKey.Replace("'", "''") + "'";
     AlfaSql aAlfaSql = new AlfaSql("MatrixView", "", "");
     aAlfaSql.Where = "(AND Owner = " + this.ownerRef.ToSqlString() + " ViewKey = " + str + ")";
-    DrabeDexSet dataSet = this.Cntx.GetDataSet(aAlfaSql);
-    if (DrabeDexSet.IsNullOrEmpty(dataSet))
+    AlfaDataSet dataSet = this.Cntx.GetDataSet(aAlfaSql);
+    if (AlfaDataSet.IsNullOrEmpty(dataSet))
       return;
     // Only the first match is used when several views share owner and key.
     this.reference = dataSet[0].Reference;
@@ -165,12 +165,12 @@ public class MatrixView
     return viewInstance;
   }
 
-  public int SelectHiddenXStrings(DrabeDexSet ds, string aColumn)
+  public int SelectHiddenXStrings(AlfaDataSet ds, string aColumn)
   {
     return this.SelectHiddenStrings(ds, aColumn, this.hiddenXStrings);
   }
 
-  public int SelectHiddenYStrings(DrabeDexSet ds, string aColumn)
+  public int SelectHiddenYStrings(AlfaDataSet ds, string aColumn)
   {
     return this.SelectHiddenStrings(ds, aColumn, this.hiddenYStrings);
   }
@@ -180,9 +180,9 @@ public class MatrixView
   /// rows are unselected first, so earlier selections don't linger. Returns 0 without touching the
   /// rows if the set is empty or the column is missing.
   /// </summary>
-  private int SelectHiddenStrings(DrabeDexSet ds, string aColumn, AlfaStrArray hiddenStrings)
+  private int SelectHiddenStrings(AlfaDataSet ds, string aColumn, AlfaStrArray hiddenStrings)
   {
-    if (DrabeDexSet.IsNullOrEmpty(ds))
+    if (AlfaDataSet.IsNullOrEmpty(ds))
       return 0;
     int colIndex = ds.GetColIndex(aColumn);
     if (colIndex < 0)
@@ -201,12 +201,12 @@ public class MatrixView
     return strings;
   }
 
-  public int SelectHiddenXRefs(DrabeDexSet ds, string aColumn)
+  public int SelectHiddenXRefs(AlfaDataSet ds, string aColumn)
   {
     return this.SelectHiddenRefs(ds, aColumn, this.hiddenXRefs);
   }
 
-  public int SelectHiddenYRefs(DrabeDexSet ds, string aColumn)
+  public int SelectHiddenYRefs(AlfaDataSet ds, string aColumn)
   {
     return this.SelectHiddenRefs(ds, aColumn, this.hiddenYRefs);
   }
@@ -215,9 +215,9 @@ public class MatrixView
   /// An empty column name matches on the row's own reference instead of a column value. A named
   /// column that is missing returns 0.
   /// </summary>
-  private int SelectHiddenRefs(DrabeDexSet ds, string aColumn, AlfaRefArray hiddenRefs)
+  private int SelectHiddenRefs(AlfaDataSet ds, string aColumn, AlfaRefArray hiddenRefs)
   {
-    if (DrabeDexSet.IsNullOrEmpty(ds))
+    if (AlfaDataSet.IsNullOrEmpty(ds))
       return 0;
     int index1 = -1;
     if (!string.IsNullOrEmpty(aColumn))
@@ -248,12 +248,12 @@ public class MatrixView
     return refs;
   }
 
-  public int SetHiddenXStrings(DrabeDexSet ds, string aColumn)
+  public int SetHiddenXStrings(AlfaDataSet ds, string aColumn)
   {
     return this.SetHiddenStrings(ds, aColumn, this.hiddenXStrings);
   }
 
-  public int SetHiddenYStrings(DrabeDexSet ds, string aColumn)
+  public int SetHiddenYStrings(AlfaDataSet ds, string aColumn)
   {
     return this.SetHiddenStrings(ds, aColumn, this.hiddenYStrings);
   }
@@ -263,10 +263,10 @@ public class MatrixView
   /// empty set or a missing column leaves nothing hidden. Adjoin skips duplicates, but the returned
   /// count still includes them.
   /// </summary>
-  private int SetHiddenStrings(DrabeDexSet ds, string aColumn, AlfaStrArray hiddenStrings)
+  private int SetHiddenStrings(AlfaDataSet ds, string aColumn, AlfaStrArray hiddenStrings)
   {
     hiddenStrings.Clear();
-    if (DrabeDexSet.IsNullOrEmpty(ds))
+    if (AlfaDataSet.IsNullOrEmpty(ds))
       return 0;
     int colIndex = ds.GetColIndex(aColumn);
     if (colIndex < 0)
@@ -284,12 +284,12 @@ public class MatrixView
     return strings;
   }
 
-  public int SetHiddenXRefs(DrabeDexSet ds, string aColumn)
+  public int SetHiddenXRefs(AlfaDataSet ds, string aColumn)
   {
     return this.SetHiddenRefs(ds, aColumn, this.hiddenXRefs);
   }
 
-  public int SetHiddenYRefs(DrabeDexSet ds, string aColumn)
+  public int SetHiddenYRefs(AlfaDataSet ds, string aColumn)
   {
     return this.SetHiddenRefs(ds, aColumn, this.hiddenYRefs);
   }
@@ -298,10 +298,10 @@ public class MatrixView
   /// Same as SetHiddenStrings, but for references. An empty column name uses the row's own
   /// reference.
   /// </summary>
-  private int SetHiddenRefs(DrabeDexSet ds, string aColumn, AlfaRefArray hiddenRefs)
+  private int SetHiddenRefs(AlfaDataSet ds, string aColumn, AlfaRefArray hiddenRefs)
   {
     hiddenRefs.Clear();
-    if (DrabeDexSet.IsNullOrEmpty(ds))
+    if (AlfaDataSet.IsNullOrEmpty(ds))
       return 0;
     int index1 = -1;
     if (!string.IsNullOrEmpty(aColumn))
