@@ -11,7 +11,7 @@ namespace ITPlanSolution
     /// Handler for a dashboard word cloud of the user's most viewed reports, sized by rank and
     /// coloured by how recently each was last opened.
     /// </summary>
-    [AlfaClass(COREALFACLASSES.ALFA_PRESENTATIONOBJECTHANDLER)]
+    [AlfaClass("PresentationObjectHandler")]
     public class USER_PopularReports_PresentationHandler : ObjectRelationDataSet
     {
         /// <summary>
@@ -52,7 +52,7 @@ namespace ITPlanSolution
         private int _iPeriodDays = -1;
         private List<string> _lstIgnoreClass = new List<string>();
 
-        [AlfaMethod(COREALFACLASSES.ALFA_PRESENTATIONOBJECTHANDLER, "OnInitObject")] // !!
+        [AlfaMethod("PresentationObjectHandler", "OnInitObject")] // !!
         public override void OnInitObject(AlfaPresentationObject anObject)
         {
             try
@@ -93,7 +93,7 @@ namespace ITPlanSolution
             }
         }
 
-        [AlfaMethod(COREALFACLASSES.ALFA_PRESENTATIONOBJECTHANDLER, "OnBeforeNavigate")] // !!
+        [AlfaMethod("PresentationObjectHandler", "OnBeforeNavigate")] // !!
         public virtual void OnBeforeNavigate(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
@@ -119,7 +119,7 @@ namespace ITPlanSolution
             }
         }
 
-        [AlfaMethod(COREALFACLASSES.ALFA_PRESENTATIONOBJECTHANDLER, "OnGetPresentationData")] // !!
+        [AlfaMethod("PresentationObjectHandler", "OnGetPresentationData")] // !!
         public void OnGetData(AlfaPresentationBusinessGraphics anObject)
         {
             try
@@ -290,7 +290,7 @@ namespace ITPlanSolution
                     AlfaDataSetRowArray arSubset = anInputDs.FindRowsByValue(_sColorIndex, colorIdx);
                     // Rows with the same colour are ordered by name; across colours, more recent
                     // buckets come first.
-                    arSubset.Sort(new AlfaIntArray { iColIdxObjName });   // sorting on Object Name where color index is same
+                    arSubset.Sort(new AlfaIntArray { iColIdxObjName }, false);   // sorting on Object Name where color index is same
                     if (arSubset != null && arSubset.Count > 0)
                     {
                         foreach (AlfaDataSetRow row in arSubset)

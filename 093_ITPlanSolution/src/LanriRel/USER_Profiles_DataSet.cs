@@ -9,7 +9,7 @@ namespace ITPlanSolution
     /// Handler for the dataset listing a user's profiles. Adding and removing rows attaches or
     /// detaches a profile on the user who is the base object.
     /// </summary>
-    [AlfaClass(COREALFACLASSES.ALFA_PRESENTATIONOBJECTHANDLER)] // !!
+    [AlfaClass("PresentationObjectHandler")] // !!
     public class USER_Profiles_DataSet : ObjectRelationDataSet
 	{
 		#region c'tor
@@ -22,7 +22,7 @@ namespace ITPlanSolution
 
 		#region event handlers
 
-        [AlfaMethod(COREALFACLASSES.ALFA_PRESENTATIONOBJECTHANDLER, "OnGetData")]   // !!
+        [AlfaMethod("PresentationObjectHandler", "OnGetData")]   // !!
         public override void OnGetData(AlfaPresentationDataSet anObject)
 		{
 			base.OnGetData( anObject );
@@ -37,7 +37,7 @@ namespace ITPlanSolution
         /// <param name="anInfo">The AlfaActionInfo
         /// object with information about the user action causing 
         /// this event.</param>
-        [AlfaMethod(COREALFACLASSES.ALFA_PRESENTATIONOBJECTHANDLER, "OnAddInstance")]   // !!
+        [AlfaMethod("PresentationObjectHandler", "OnAddInstance")]   // !!
         public override void OnAddInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
@@ -71,7 +71,7 @@ namespace ITPlanSolution
         /// <param name="anInfo">The AlfaActionInfo
         /// object with information about the user action causing 
         /// this event.</param>
-        [AlfaMethod(COREALFACLASSES.ALFA_PRESENTATIONOBJECTHANDLER, "OnDetachInstance")]    // !!
+        [AlfaMethod("PresentationObjectHandler", "OnDetachInstance")]    // !!
         public override void OnDetachInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
