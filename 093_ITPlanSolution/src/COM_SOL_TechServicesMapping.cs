@@ -364,7 +364,7 @@ namespace ITPlanSolution
 
                 string busServ = allBS.GetString(ind, "BusinessService.Name");
 
-                AlfaInstance row = ds.AddEmptyRow();
+                AlfaDataSetRow row = ds.AddEmptyRow();
                 row.Reference = busServRefs[i];
                 ds.PutValue(ds.Count - 1, "BusinessServiceRef", busServRefs[i]);
                 ds.PutValue(ds.Count - 1, "BusinessService", busServ);

@@ -109,7 +109,7 @@ namespace ITPlanSolution
 			AlfaDataSetColInfo parentInfo = GetParentColInfo(dsResult);
 			dsResult.AddColumn(aColumnName, AlfaValueType.Real, false);
 			int iColIndex = dsResult.GetColIndex(aColumnName);
-			parentInfo.CreateColInfo(aCaption, iColIndex, (byte)SolutionColumnWidth.Money);
+			parentInfo.CreateColInfo(aCaption, iColIndex, 10);
 			for (int i = 0; i < dsSkills.Count; i++)
 			{
 				String strTypeRef = dsSkills.GetReference(i, "CostType").ToString();
@@ -194,8 +194,8 @@ namespace ITPlanSolution
 			ds.AddColumn("Sum", AlfaValueType.Real, false);
 			ds.AddColumn("Diff", AlfaValueType.Real, false);
 			AlfaDataSetColInfo parentInfo = GetParentColInfo(ds);
-			parentInfo.CreateColInfo(SolTr.Translate("Sum"), ds.GetColIndex("Sum"), (byte)SolutionColumnWidth.Money);
-			parentInfo.CreateColInfo(SolTr.Translate("Diff."), ds.GetColIndex("Diff"), (byte)SolutionColumnWidth.Money);
+			parentInfo.CreateColInfo(SolTr.Translate("Sum"), ds.GetColIndex("Sum"), 10);
+			parentInfo.CreateColInfo(SolTr.Translate("Diff."), ds.GetColIndex("Diff"), 10);
 			for (int i = 0; i < ds.Count; i++)
 			{
 				double dPlan = ds[i].GetReal(1);
