@@ -1,6 +1,4 @@
-using PresentationInterface;
 using ITPlanSolution;
-using Presentation;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -211,7 +209,7 @@ SHOW
                         icon = this.Cntx.ModelSource.Solution.GetClassPic(stereotype);
                     row[columnInfo.IconColumn].Set(icon);
                     var backColor = this.Cntx.ModelSource.Solution.GetClassBackgroundColor(stereotype);
-                    row[columnInfo.ColorColumn].Set(backColor.ToHtml());
+                    row[columnInfo.ColorColumn].Set(ColorTranslator.ToHtml(backColor));
                 }
             }
             // Sorting by the display image orders cell items alphabetically within each cell.
@@ -604,7 +602,7 @@ SHOW
                     var iconIndex = outDS.GetColIndex("Icon");
                     for (int i = 0; i < outDS.Count; i++)
                     {
-                        string img = outDS[i].GetImage(colIndexes);
+                        string img = outDS[i].GetRefImage(new AlfaIntArray(colIndexes), " ", false).Image;
                         AlfaRefImageEx refImgEx = new AlfaRefImageEx(outDS[i].Reference, img);
                         refImgEx.Stereotype = "";
                         // A stereotype index outside the class's stereotype list is treated as no

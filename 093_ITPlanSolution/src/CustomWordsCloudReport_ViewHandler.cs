@@ -1,15 +1,10 @@
 using System;
 using System.Linq;
 using QuanoLix;
-using QuanoLix.AppearanceWPF;
 using QuanoLix.Utilities;
-using QuanoLix.Utilities.FileProvider;
 using AlfaCore;
 using PrideRen;
-using PrideRen.Cache;
-using PrideRen.Legend;
 using MibeNor;
-using Common.AlfaCore.ReportQueryDefConstants;
 
 namespace ITPlanSolution
 {

@@ -1,12 +1,8 @@
 using AlfaCore;
 using AlfaCore.DataWorkbench;
-using AlfaCore.Report;
-using AlfaCore.ReportDef;
 using QuanoLix;
-using QuanoLix.AdaptiveCardTemplate;
 using PrideRen;
 using PrideRen.DataWorkbench;
-using PrideRen.DataWorkbench.UI;
 using MibeNor;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;
-using AlfaMetaModels;
 using PrideRen;
 using Syncfusion.XlsIO;
 using ObdaLix;
@@ -122,7 +121,7 @@ namespace ITPlanSolution
 				AlfaDataSet dataset = Cntx.CreateDataSet("", "");
 				dataset.IsTree = true;
 				dataset.Info = new AlfaDataSetInfo();
-				dataset.Info.FixedColCount = SolutionBasics.NumberOfFixedColumns;
+				dataset.Info.FixedColCount = vx.NumberOfFixedColumns;
 				// The tree has three levels: the two group rows, then templates or workflows, then
 				// open steps under each workflow.
 				dataset.Info.TreeLevel = 3;
@@ -137,12 +136,12 @@ namespace ITPlanSolution
 				dataset.AddColumn("CurrentStep.Start", AlfaValueType.DateTime, true);
 				dataset.AddColumn("LockedBy", AlfaValueType.String, true);
 
-				AlfaStrArray showProps = new AlfaStrArray(SolutionBasics.GetClassShowProps("Workflow"), ',');
+				AlfaStrArray showProps = new AlfaStrArray(vx.GetClassShowProps("Workflow"), ',');
 				
 				for (int i = 0; i < showProps.Count; i++)
 				{
 					string propName = showProps[i];
-					string propAlias = SolutionBasics.GetClassPropertyAlias("Workflow", propName);
+					string propAlias = vx.GetClassPropertyAlias("Workflow", propName);
 					dataset.Info.CreateColInfo(SolTr.Translate(propAlias), dataset.GetColIndex(propName), 100);
 				} // i
 				dataset.Info.CreateColInfo(SolTr.Translate("Workflow"), dataset.GetColIndex("Caption"), 100);

@@ -1,11 +1,8 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using AlfaClient.EnterpriseInterface;
 using QuanoLix;
 using AlfaCore;
-using AlfaPortal;
-using AlfaPortal.Widgets;
 using ZendeLin;
 using PrideRen;
 

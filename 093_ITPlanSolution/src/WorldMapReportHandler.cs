@@ -1,9 +1,7 @@
 using System;
 using System.Drawing;
-using AlfaClient;
 using QuanoLix;
 using AlfaCore;
-using AlfaPortal;
 using PrideRen;
 
 namespace ITPlanSolution
@@ -17,7 +15,7 @@ namespace ITPlanSolution
         /// </summary>
         bool bInitialized = false;
 
-        [AlfaMethod("ViewHandler", AlfaMethodOption.OnGetPresentationData)]
+        [AlfaMethod("ViewHandler", "OnGetPresentationData")]
         public virtual void OnGetMapData(AlfaPictureMap anObject)
         {
             try
