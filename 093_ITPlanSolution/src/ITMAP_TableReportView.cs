@@ -78,9 +78,9 @@ namespace ITPlanSolution
             try
             {
                 String strQuery = this.CombineQueryTextAndInstructions(reportDef.HorzQuery, reportDef.HorzQueryInstructions);
-                this.AddQuery(aQueryInfoObj, strQuery, string.Format(SolTr.Translate("'{0}' - Horizontal Query Instructions"), ctrl.Name));
+                aQueryInfoObj.AddQuery(strQuery, string.Format(SolTr.Translate("'{0}' - Horizontal Query Instructions"), ctrl.Name));
                 strQuery = this.CombineQueryTextAndInstructions(reportDef.VertQuery, reportDef.VertQueryInstructions);
-                this.AddQuery(aQueryInfoObj, strQuery, string.Format(SolTr.Translate("'{0}' - Vertical Query Instructions"), ctrl.Name));
+                aQueryInfoObj.AddQuery(strQuery, string.Format(SolTr.Translate("'{0}' - Vertical Query Instructions"), ctrl.Name));
             }
             catch (System.Exception ex)
             {
@@ -335,10 +335,10 @@ namespace ITPlanSolution
                     mapDef = ITMapDef.CreateMapDef(Cntx);
 
                 baseArtifact = anObject.View.GetCntxRefValue(AlfaReport.BASEARTIFACTSELECTOR);
-                report = (AlfaReport)anObject.View.ViewDef.OwnerTag;
+                wj = (AlfaReport)anObject.View.ViewDef.OwnerTag;
                 // A report tied to an artifact class needs a base artifact before it shows
                 // anything.
-                if (!string.IsNullOrEmpty(report.ApplyToClass) && baseArtifact.IsEmpty)
+                if (!string.IsNullOrEmpty(wj.ApplyToClass) && baseArtifact.IsEmpty)
                     return;
 
                 anObject.CaptionBarString = "";
