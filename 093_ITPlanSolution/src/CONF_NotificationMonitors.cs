@@ -46,12 +46,12 @@ namespace ITPlanSolution
                 // The system monitor is set up first; the defaults below are then written onto the
                 // same reference.
                 MonitorManager.CreateSystemMonitor(Cntx, anInfo.Reference);
-                Cntx.PutValue(anInfo.Reference, nameof(NotificationMonitor.StartDate), DateTime.Today);
+                Cntx.PutValue(anInfo.Reference, "StartDate", DateTime.Today);
                 // Defaults to one year from today, e.g. a monitor created on 10 March runs until
                 // 10 March of the next year.
-                Cntx.PutValue(anInfo.Reference, nameof(NotificationMonitor.EndDate), DateTime.Today.AddYears(1));
-                Cntx.PutValue(anInfo.Reference, nameof(NotificationMonitor.Frequency), SolDv.Weekly);
-                Cntx.PutValue(anInfo.Reference, nameof(NotificationMonitor.LastExecution), DateTime.Now);
+                Cntx.PutValue(anInfo.Reference, "EndDate", DateTime.Today.AddYears(1));
+                Cntx.PutValue(anInfo.Reference, "Frequency", "Weekly");
+                Cntx.PutValue(anInfo.Reference, "LastExecution", DateTime.Now);
             }
             catch(Exception ex)
             {
