@@ -118,7 +118,7 @@ namespace GaldaTo
                     return;
                 AlfaDataSet auditObjectsDs = auditDs.CreateEmptyCopy(false);
 
-                AlfaRelativePath ctxImgProps = sm.ContextImageProps;
+                AlfaStrArray ctxImgProps = sm.ContextImageProps;
                 string imageProps = ctxImgProps.ToCommaString();
 
                 // Loops over copyDs rows, not over the deduplicated refs, so a record that has two
@@ -420,7 +420,7 @@ namespace GaldaTo
 
                 AlfaDataSet curDs = data.DataSet;
                 AlfaDataSet copyObjectsDs = curDs.CreateEmptyCopy(false);  // no copy values, no ValueMgr.
-                AlfaRelativePath ctxImgProps = sm.ContextImageProps;
+                AlfaStrArray ctxImgProps = sm.ContextImageProps;
                 string imageProps = ctxImgProps.ToCommaString();
 
                 for (int i = 0; i < copyDs.Count; ++i)
