@@ -48,7 +48,7 @@ namespace ITPlanSolution
 
                 // Anonymous users are refused before any change, and the exception's message
                 // reaches the user through the catch below.
-                if (Cntx.GetIntValue(userRef, CoreFields.TYPE) == (int)UserTypes.eAnonymous)
+                if (Cntx.GetIntValue(userRef, "TYPE") == (int)UserType.Anonymous)
                     throw new AlfaSolutionException(SolTr.Translate("User profiles cannot be assigned to an anonymous user. You must change the user to a named user in order to assign user profiles."));
 
                 AlfaUserManager usrMgr = new AlfaUserManager(Cntx.ModelSource);
