@@ -20,7 +20,7 @@ namespace ITPlanSolution
         {
             try
             {
-                AlfaMSTeamsConfig teamsconfig = AlfaMSTeamsConfigurationManager.GetMSTeamsConfig(Cntx.ModelSource);
+                AlfaMSTeamsSharedConfiguration teamsconfig = AlfaMSTeamsConfigurationManager.GetMSTeamsConfig(Cntx.ModelSource);
                 // When Teams collaboration is on, the view stays readable but editing and creating
                 // are turned off in OnGetData.
                 if (teamsconfig.TeamsCollaborationEnabled)

@@ -35,7 +35,7 @@ namespace ITPlanSolution
 				if (ds.Count > 0)
 					status = ds.GetString(0, "Status", false);
 
-				ReleaseStatusDef statusDef = Cntx.ReleaseStatusManager.GetReleaseStatusDef("ComplianceControlSetInstance");
+				AlfaReleaseStatusDef statusDef = Cntx.ReleaseStatusManager.GetReleaseStatusDef("ComplianceControlSetInstance");
 
 				// The editable set is a comma-separated list of statuses, and membership is an
 				// exact string match.

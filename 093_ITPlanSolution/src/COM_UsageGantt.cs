@@ -105,7 +105,7 @@ namespace ITPlanSolution
 				{
 					string clsName = sac [i];
 					int clsId = Cntx.GetClassId (clsName);
-					LifeCycleDef lcDef = GetLifeCycleDef (clsId);
+					ObjectLifeCycle lcDef = GetLifeCycleDef (clsId);
 				}
 				
 																						// Create GanttDiagramRow for the base item
