@@ -176,6 +176,7 @@ namespace QuanoLix
 			BackColor = aSource.BackColor;
 			ForeColor = aSource.ForeColor;
 			ConsiderInRecentObjects = aSource.ConsiderInRecentObjects;
+			ConsiderInNewObjects = aSource.ConsiderInNewObjects;
 			Searchable = aSource.Searchable;
 			HideEditButtonInGDVConfig = aSource.HideEditButtonInGDVConfig;
 			AllowWriteByRestApi = aSource.AllowWriteByRestApi;

@@ -106,7 +106,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anObject.ErrorState.Set(e, AppError.Category.Application);
+                anObject.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -150,8 +150,8 @@ namespace ITPlanSolution
 
                 string profile = "";
                 var x = base.Cntx.ModelSource.Solution.GetClassNavigationView(aClassNames[i]);
-                AlfaViewType viewType = x.viewType;
-                string view = x.viewName;
+                AlfaViewType viewType = x.Item1;
+                string view = x.Item2;
                 // Chart and Table views need an object view definition, whose profile becomes the
                 // preview. If the definition is missing, the class gets no item.
                 if (viewType == AlfaViewType.GraphicView || viewType == AlfaViewType.TABLE)
