@@ -177,6 +177,7 @@ namespace QuanoLix
 			BackColor = aSource.BackColor;
 			ForeColor = aSource.ForeColor;
 			ConsiderInRecentObjects = aSource.ConsiderInRecentObjects;
+			ConsiderInNewObjects = aSource.ConsiderInNewObjects;
 			Searchable = aSource.Searchable;
 			HideEditButtonInGDVConfig = aSource.HideEditButtonInGDVConfig;
 			AllowWriteByRestApi = aSource.AllowWriteByRestApi;

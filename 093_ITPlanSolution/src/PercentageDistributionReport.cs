@@ -2,7 +2,6 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
 using PrideRen;
-using Syncfusion.XlsIO.Implementation.PivotAnalysis;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -110,7 +109,7 @@ namespace ITPlanSolution
 				Name = "Report_View",
 				Caption = aReport.Caption.TranslateMM(),
 				SaveContext = true,
-				Type = AlfaViewDef.Types.Main,
+				Type = AlfaViewDef.Types.Standard,
 				DesignType = AlfaViewDef.DesignTypes.Custom,
 				Accessibility = AlfaAccessibility.Read,
 				ObjectViewMode = ObjectViewMode.Workspace,

@@ -707,7 +707,7 @@ namespace ITPlanSolution
             views.Name = "Report_View";
             views.Caption = Tr.TranslateMM(aReport.Caption);
             views.SaveContext = true;
-            views.Type = AlfaViewDef.Types.Full;
+            views.Type = AlfaViewDef.Types.Standard;
             views.DesignType = AlfaViewDef.DesignTypes.Multiple;
             views.Accessibility = AlfaAccessibility.Public;
             views.AssemblyName = "ITPlan";
@@ -1235,7 +1235,7 @@ namespace ITPlanSolution
             if (reportDef.IsRectangularTreeMap && !QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(reportDef.SizeLegendText))
             {
                 var group = legend.CreateGroup(SolTr.Translate("Size"));
-                group.CreateRectangle(Tr.TranslateMM(reportDef.SizeLegendText)).DrawBorder = true;
+                group.CreateRectangle(Tr.TranslateMM(reportDef.SizeLegendText), Color.Transparent).DrawBorder = true;
             }
         }
     }

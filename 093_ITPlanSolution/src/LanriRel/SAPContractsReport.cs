@@ -109,14 +109,14 @@ namespace ITPlanSolution
             item.Name = "Report_View";
             item.Caption = Tr.TranslateMM(aReport.Caption);
             item.SaveContext = true;
-            item.Type = AlfaViewDef.Types.OwnWindow;
+            item.Type = AlfaViewDef.Types.Standard;
             item.DesignType = AlfaViewDef.DesignTypes.Master;
             item.Accessibility = AlfaAccessibility.Public;
             item.AssemblyName = "";
             item.AssemblyClass = "";
             // Routes the view's methods to this class. The string must match this class's
             // namespace and name, or the handler attributes below are never found.
-            item.AssemblyName = "PelleTro";
+            item.AssemblyName = "ITPlan";
             item.AssemblyClass = "ITPlanSolution.SAPContractsReport";
             AlfaMethod method = new AlfaMethod("OnEnterView", "OnEnterView");
             item.Methods.Add(method);
