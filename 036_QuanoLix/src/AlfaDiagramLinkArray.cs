@@ -52,6 +52,29 @@ namespace QuanoLix
 		}
 		//--------------------------------------------------------------------
 		/// <summary>
+		/// Moves the links that stand for objects of the class of the first link into pool (which
+		/// is cleared first); returns that class id, 0 when the array is empty.
+		/// </summary>
+		public int ExtractObjectsByClass (AlfaDiagramLinkArray pool)
+		{
+			if (Count == 0)
+			{
+				return 0;
+			}
+			int classId = this [0].ObjRef.ClassId;
+			pool.Clear ();
+			for (int i = Count - 1; i >= 0; i--)
+			{
+				if (classId == this [i].ObjRef.ClassId)
+				{
+					pool.Add (this [i]);
+					RemoveAt (i);
+				}
+			}
+			return classId;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
 		/// The enumerator is typed for IAlfaDiagramNode.Inputs/Outputs and throws once the list's
 		/// Count changes.
 		/// </summary>

@@ -11,7 +11,7 @@ using Newtonsoft.Json;
 
 namespace QuanoLix
 {
-	public class AlfaDiagramNodeBase : AlfaDiagramObject, IAlfaDiagramNodeBase
+	public partial class AlfaDiagramNodeBase : AlfaDiagramObject, IAlfaDiagramNodeBase
 	{
 		protected AlfaDRect opBox = AlfaDRect.Empty;
 		protected AlfaDPoint mp = AlfaDPoint.Empty;

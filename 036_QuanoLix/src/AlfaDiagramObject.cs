@@ -204,6 +204,12 @@ namespace QuanoLix
 		public PenAttributes PenAttr { get { return shape.PenAttr; } }
 		public TextAttributes TextAttr { get { return shape.TextAttr; } }
 		public Color BackColor { get { return shape.BackColor; } set { shape.BackColor = value; } }
+		/// <summary>Fills the object with aColor, over the colour its template gives.</summary>
+		public void EnforceBackColor(Color aColor)
+		{
+			BackColor = aColor;
+			Modified = true;
+		}
 		/// <summary>The shape's own opacity, 0 (transparent) to 1 (opaque).</summary>
 		public double Opacity { get { return shape.Opacity; } set { shape.Opacity = value; } }
 		public virtual AlfaReference ObjRef { get { return shape.ObjRef; } set { shape.ObjRef = value; } }

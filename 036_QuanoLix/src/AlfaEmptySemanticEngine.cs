@@ -155,6 +155,21 @@ namespace QuanoLix
 		{
 		}
 
+		/// <summary>Applies the decorations of every link of the diagram (none here).</summary>
+		public virtual void UpdateConnectionDecorations()
+		{
+		}
+
+		/// <summary>Sets the decorations that the node definitions declare on the nodes (none here).</summary>
+		public virtual void UpdateNodeDecorations()
+		{
+		}
+
+		/// <summary>Checks the user items of a loaded diagram against their node definitions (none here).</summary>
+		public virtual void CheckDiagramUserItems()
+		{
+		}
+
 		public virtual AlfaDiagramObjectImage GetNodeImage(AlfaReference aRef)
 		{
 			return null;

@@ -21,6 +21,13 @@ namespace QuanoLix
         {
             get { return group.Count > 0 ? group : null; }
         }
+        /// <summary>
+        /// Makes anObject depend on the link (a group item of the link, removed with it).
+        /// </summary>
+        public void AddDependentObject(AlfaDiagramObject anObject)
+        {
+            AddGroupItem(anObject);
+        }
         public static string Name {
             get { return ("Link"); }
         }

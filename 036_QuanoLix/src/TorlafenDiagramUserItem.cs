@@ -629,13 +629,6 @@ public class AlfaDiagramUserItem : AlfaDiagramRectObj
         ItemData[aName] = anObj;
     }
 
-    /// <summary>Fills the item with aColor, over the colour its template gives.</summary>
-    public void EnforceBackColor(Color aColor)
-    {
-        BackColor = aColor;
-        Modified = true;
-    }
-
     public bool SetIcon(string aName, string aIconName, bool bLarge)
     {
         var node = ContainerShape.FindNodeBase(aName);

@@ -61,7 +61,7 @@ namespace PrideRen
         /// <summary>
         /// Applies the decorations of every link that has its connection definition.
         /// </summary>
-        public void UpdateConnectionDecorations()
+        public override void UpdateConnectionDecorations()
         {
             for (int i = 0; i < diagram.Objects.Count; i++)
             {

@@ -60,7 +60,7 @@ namespace PrideRen
         /// Sets the decorations that the node definitions declare on every semantic node: each
         /// decoration shows the image of its property of the node's instance at its position.
         /// </summary>
-        public void UpdateNodeDecorations()
+        public override void UpdateNodeDecorations()
         {
             for (int i = 0; i < diagram.Objects.Count; i++)
             {

@@ -9,7 +9,8 @@ namespace PrideRen
     /// One element of a diagram user item (a node of its toolbox diagram) bound to properties of
     /// the item's class: the property definition names one property or several, separated by
     /// commas ("Start" or "Owner,State"). The values are read from a data set row that holds those
-    /// columns, and the element shows them as text, or as an image file name for visual elements.
+    /// columns (as the data set's values), and the element shows them as text, as an image file
+    /// name for visual elements, or as the icon of an icon element.
     /// </summary>
     public class UserItemPropDef
     {
@@ -29,6 +30,12 @@ namespace PrideRen
                 if (prop.Length > 0)
                     properties.Adjoin(prop);
             }
+        }
+
+        /// <summary>An element bound to no class: the values come from a query's data set.</summary>
+        public UserItemPropDef(AlfaDiagramNodeBase anItem, string aPropertyDef)
+            : this(null, anItem, aPropertyDef)
+        {
         }
 
         /// <summary>The class whose instances the item shows.</summary>
@@ -65,16 +72,59 @@ namespace PrideRen
         /// </summary>
         public object[] GetImageValues(AlfaDataSet aSet, int aRow)
         {
+            if (aSet == null || aRow < 0 || aRow >= aSet.Count)
+                return new object[properties.Count];
+            return GetImageValues(aSet, aSet[aRow]);
+        }
+
+        /// <summary>The values of the properties in aRow, a row of aSet (see the other overload).</summary>
+        public object[] GetImageValues(AlfaDataSet aSet, AlfaDataSetRow aRow)
+        {
             object[] values = new object[properties.Count];
             for (int i = 0; i < properties.Count; i++)
             {
-                if (aSet != null && aSet.HasColumn(properties[i]))
-                {
-                    AlfaValue val = aSet.GetValue(aRow, properties[i]);
-                    values[i] = val != null ? val.Datum : null;
-                }
+                int col = aSet != null && aRow != null ? aSet.Columns.IndexOf(properties[i]) : -1;
+                if (col != -1)
+                    values[i] = aRow[col];
             }
             return values;
+        }
+
+        /// <summary>True when the element is an icon: its values name the icon it shows.</summary>
+        public bool IsIconItem()
+        {
+            return item is AlfaDiagramIcon;
+        }
+
+        /// <summary>The icon name the values of the row aRow of aSet give ("" when none is set).</summary>
+        public string GetIconValue(AlfaDataSet aSet, int aRow)
+        {
+            return GetImage(GetImageValues(aSet, aRow));
+        }
+
+        /// <summary>The icon name the values of aRow, a row of aSet, give ("" when none is set).</summary>
+        public string GetIconValue(AlfaDataSet aSet, AlfaDataSetRow aRow)
+        {
+            return GetImage(GetImageValues(aSet, aRow));
+        }
+
+        /// <summary>The first reference the values hold (the object an active element navigates to), or null.</summary>
+        public AlfaReference GetImageReference(object[] values)
+        {
+            if (values == null)
+                return null;
+            for (int i = 0; i < values.Length; i++)
+            {
+                AlfaReference aRef = values[i] as AlfaReference;
+                if (values[i] is AlfaValue)
+                {
+                    AlfaRefArray refs = ((AlfaValue)values[i]).GetReferences();
+                    aRef = refs != null && refs.Count > 0 ? refs[0] : null;
+                }
+                if (aRef != null && !aRef.IsEmpty)
+                    return aRef;
+            }
+            return null;
         }
 
         /// <summary>True when any value is set: not null, not an empty text, not false, not an empty reference.</summary>
@@ -110,6 +160,8 @@ namespace PrideRen
 
         private static bool IsValueDefined(object aValue)
         {
+            if (aValue is AlfaValue)
+                aValue = ((AlfaValue)aValue).Defined() ? ((AlfaValue)aValue).Datum : null;
             if (aValue == null || aValue is DBNull)
                 return false;
             if (aValue is string)
@@ -125,6 +177,13 @@ namespace PrideRen
 
         private string FormatValue(object aValue)
         {
+            if (aValue is AlfaValue)
+            {
+                AlfaValue val = (AlfaValue)aValue;
+                if (!(val.Datum is DateTime))
+                    return val.ToString();
+                aValue = val.Datum;
+            }
             if (aValue is DateTime)
             {
                 DateTime dt = (DateTime)aValue;

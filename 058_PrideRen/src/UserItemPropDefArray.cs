@@ -1,12 +1,13 @@
-using System.Collections.Generic;
+using System.Collections;
 using QuanoLix;
 
 namespace PrideRen
 {
     /// <summary>
-    /// The property-bound elements of a diagram user item, in the order they are filled.
+    /// The property-bound elements of a diagram user item, in the order they are filled: a typed
+    /// ArrayList, as the diagram engine's other arrays.
     /// </summary>
-    public class UserItemPropDefArray : List<UserItemPropDef>
+    public class UserItemPropDefArray : ArrayList
     {
         public UserItemPropDefArray()
         {
@@ -15,6 +16,12 @@ namespace PrideRen
         public UserItemPropDefArray(int capacity)
             : base(capacity)
         {
+        }
+
+        public new UserItemPropDef this[int index]
+        {
+            get { return (UserItemPropDef)base[index]; }
+            set { base[index] = value; }
         }
 
         /// <summary>Adds the properties of every element to aProps, each once.</summary>

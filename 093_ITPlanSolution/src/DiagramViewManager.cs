@@ -120,7 +120,7 @@ namespace ITPlanSolution
          // Handle RescanOnLoad and UndoTracedRescan
          if (!diag.Attributes.RescanOnLoad)
          {
-            if (diag.UndoManager.CanUndo())
+            if (diag.UndoManager.CanUndo)
             {
                string sMessage = SolTr.Translate("The diagram does not represent current information. Automated updating has been disabled by the designer of the diagram.");
                anObject.CaptionBarString = sMessage;
@@ -837,7 +837,7 @@ namespace ITPlanSolution
                legendItem.Box = rectRule;
 
                aDiagram.AddNewObject(legendItem);
-					legendItem.GenInfo = FillIndicatorTypeView(aDiagram, iType, legendItem.Shape);
+					legendItem.GenInfo = FillIndicatorTypeView(aDiagram, iType, (AlfaDiagramContainerShape)legendItem.Shape);
 
                lObjects.Add(legendItem);
                xPos += legendItem.Box.Width + gapSize;
@@ -859,7 +859,7 @@ namespace ITPlanSolution
                legendItem.Box = rectRule;
 
                aDiagram.AddNewObject(legendItem);
-					legendItem.GenInfo = FillPropertyIconView(aDiagram, cGroup, legendItem.Shape);
+					legendItem.GenInfo = FillPropertyIconView(aDiagram, cGroup, (AlfaDiagramContainerShape)legendItem.Shape);
 
                lObjects.Add(legendItem);
                xPos += legendItem.Box.Width + gapSize;
@@ -879,7 +879,7 @@ namespace ITPlanSolution
                legendItem.Box = rectRule;
 
                aDiagram.AddNewObject(legendItem);
-               legendItem.GenInfo = FillColorMapItem(aDiagram, aDiagramView.UsedColors, legendItem.Shape);
+               legendItem.GenInfo = FillColorMapItem(aDiagram, aDiagramView.UsedColors, (AlfaDiagramContainerShape)legendItem.Shape);
 
                lObjects.Add(legendItem);
                xPos += legendItem.Box.Width + gapSize;
@@ -1155,7 +1155,7 @@ namespace ITPlanSolution
 					iTypeIcon.BackColor = Color.Transparent;
 					iTypeIcon.PenAttr.Color = Color.LightGray;
 			      iTypeIcon.TextAttr.VerAlign = VerAlignment.taMiddle;
-					iTypeIcon.Image = aDiagram.GetIconImage(iconVal);
+					iTypeIcon.Image = aDiagram.GetIconImage(iconVal, false);
 
 				   rectRuleCaption.Y = yPos;
                IAlfaDiagramNode iTypeTxt = (IAlfaDiagramNode)aShape.CreateObject("Node", rectRuleCaption);
@@ -1223,7 +1223,7 @@ namespace ITPlanSolution
 				iTypeIcon.BackColor = Color.Transparent;
 				iTypeIcon.PenAttr.Color = Color.LightGray;
 			   iTypeIcon.TextAttr.VerAlign = VerAlignment.taMiddle;
-				iTypeIcon.Image = aDiagram.GetIconImage(configVal);
+				iTypeIcon.Image = aDiagram.GetIconImage(configVal, false);
 
 				rectRuleCaption.Y = yPos;
             IAlfaDiagramNode iTypeTxt = (IAlfaDiagramNode)aShape.CreateObject("Node", rectRuleCaption);

@@ -7,7 +7,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 
-using SolTr = ITPlanSolution.SolutionTranslations;
+using SolTr = ITPlanSolution.SolTr;
 
 namespace ITPlanSolution
 {

@@ -1,0 +1,156 @@
+using System.Collections;
+
+namespace QuanoLix
+{
+	public partial class AlfaDiagram
+	{
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// A new diagram of the diagram class aClassName of the diagram manager aManager, read from
+		/// and saved to aModelSource.
+		/// </summary>
+		public AlfaDiagram (string aClassName, IAlfaDiagramManager aManager, object aModelSource) : this (aManager, aModelSource)
+		{
+			ClassName = aClassName;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Gives a new diagram the user's default diagram options (grid, margins, format,
+		/// orientation, rescan on load ...).
+		/// </summary>
+		public void SetDefaultValues (AlfaDiagramOptions anOptions)
+		{
+			if (anOptions == null)
+			{
+				return;
+			}
+			if (Attributes == null)
+			{
+				Attributes = new AlfaDiagramAttributes ();
+			}
+			((AlfaDiagramOptions) Attributes).Set (anOptions);
+			Landscape = anOptions.Landscape;
+			if (!string.IsNullOrEmpty (anOptions.Format))
+			{
+				SetFormat (anOptions.Format);
+			}
+		}
+		//--------------------------------------------------------------------
+		/// <summary>Adds nodes for the objects aRefs from startPoint on, through the diagram's engine.</summary>
+		public void AddNodes (ArrayList aRefs, AlfaDPoint startPoint, bool bSkipDuplicated)
+		{
+			if (Engine != null)
+			{
+				Engine.AddNodes (aRefs, startPoint, bSkipDuplicated);
+			}
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Puts an object created for this diagram (CreateUserItem, CreateObjectByName) at the end
+		/// of its object list and registers it in IdHash.
+		/// </summary>
+		public void AddNewObject (AlfaDiagramObject anObject)
+		{
+			InsertObject (anObject, objects.Count);
+		}
+		//--------------------------------------------------------------------
+		/// <summary>A user item of the source anImage (null: the standard item), not yet in the object list.</summary>
+		public AlfaDiagramUserItem CreateUserItem (AlfaDiagramObjectImage anImage)
+		{
+			return CreateUserItem (anImage != null ? anImage.ItemSource : "", -1);
+		}
+		//--------------------------------------------------------------------
+		/// <summary>A user item of the item anItemName of the toolbox group aGroupName (both empty: the standard item), not yet in the object list.</summary>
+		public AlfaDiagramUserItem CreateUserItem (string aGroupName, string anItemName)
+		{
+			return CreateUserItem (new AlfaDiagramObjectImage (aGroupName, anItemName));
+		}
+		//--------------------------------------------------------------------
+		/// <summary>The node (node, icon, text node) with the design name aName, or null.</summary>
+		public IAlfaDiagramNodeBase FindNodeBase (string aName)
+		{
+			foreach (object item in objects)
+			{
+				AlfaDiagramNodeBase node = item as AlfaDiagramNodeBase;
+				if (node != null && node.DesignName == aName)
+				{
+					return node;
+				}
+			}
+			return null;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The nodes of this template whose content is calculated for each item: bound to a value
+		/// through their content control info, or of a content type other than plain text.
+		/// </summary>
+		public AlfaDiagramObjectArray GetCalculatedNodes ()
+		{
+			AlfaDiagramObjectArray nodes = new AlfaDiagramObjectArray ();
+			foreach (object item in objects)
+			{
+				AlfaDiagramNodeBase node = item as AlfaDiagramNodeBase;
+				if (node != null && (node.ContentControlInfo != "" || node.ContentType != AlfaDiagramObjectContentType.PlainText))
+				{
+					nodes.Add (node);
+				}
+			}
+			return nodes;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>The nodes of this template that show a value of a query (filled by the report that shows the items).</summary>
+		public AlfaDiagramObjectArray GetQueryValueNodes ()
+		{
+			return GetNodesOfContentType (AlfaDiagramObjectContentType.QueryValue);
+		}
+		//--------------------------------------------------------------------
+		/// <summary>The nodes of this template whose value the diagram's handler sets.</summary>
+		public AlfaDiagramObjectArray GetHandlerValueNodes ()
+		{
+			return GetNodesOfContentType (AlfaDiagramObjectContentType.HandlerValue);
+		}
+		//--------------------------------------------------------------------
+		private AlfaDiagramObjectArray GetNodesOfContentType (AlfaDiagramObjectContentType aType)
+		{
+			AlfaDiagramObjectArray nodes = new AlfaDiagramObjectArray ();
+			foreach (object item in objects)
+			{
+				AlfaDiagramNodeBase node = item as AlfaDiagramNodeBase;
+				if (node != null && node.ContentType == aType)
+				{
+					nodes.Add (node);
+				}
+			}
+			return nodes;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>The icon of this template that shows the icon of the item's object, or null.</summary>
+		public AlfaDiagramIcon GetObjectIconItem ()
+		{
+			foreach (object item in objects)
+			{
+				AlfaDiagramIcon icon = item as AlfaDiagramIcon;
+				if (icon != null && icon.IconType == DiagramIconType.Object)
+				{
+					return icon;
+				}
+			}
+			return null;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>The links that stand for an object of the model.</summary>
+		public AlfaDiagramLinkArray GetSemanticLinks ()
+		{
+			AlfaDiagramLinkArray ret = new AlfaDiagramLinkArray ();
+			foreach (object item in objects)
+			{
+				AlfaDiagramLink link = item as AlfaDiagramLink;
+				if (link != null && link.IsSemantic)
+				{
+					ret.Add (link);
+				}
+			}
+			return ret;
+		}
+	}
+}
