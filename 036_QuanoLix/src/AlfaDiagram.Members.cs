@@ -188,6 +188,8 @@ namespace QuanoLix
 				xmlWriter.WriteAttributeString ("ShowWithBaseItem", XmlConvert.ToString (ShowWithBaseItem));
 			if (KeepOriginalShapeRendering)
 				xmlWriter.WriteAttributeString ("KeepOriginalShapeRendering", XmlConvert.ToString (KeepOriginalShapeRendering));
+			if (AdjustableSize)
+				xmlWriter.WriteAttributeString (XmlConstants.AdjustableSize, XmlConvert.ToString (AdjustableSize));
 			if (CheckUserItemImage)
 				xmlWriter.WriteAttributeString ("CheckUserItemImage", XmlConvert.ToString (CheckUserItemImage));
 			if (CheckUserLinkImage)
@@ -250,6 +252,8 @@ namespace QuanoLix
 			if (s != null) ShowWithBaseItem = XmlConvert.ToBoolean (s);
 			s = xmlReader.GetAttribute ("KeepOriginalShapeRendering");
 			if (s != null) KeepOriginalShapeRendering = XmlConvert.ToBoolean (s);
+			s = xmlReader.GetAttribute (XmlConstants.AdjustableSize);
+			if (s != null) AdjustableSize = XmlConvert.ToBoolean (s);
 			s = xmlReader.GetAttribute ("CheckUserItemImage");
 			if (s != null) CheckUserItemImage = XmlConvert.ToBoolean (s);
 			s = xmlReader.GetAttribute ("CheckUserLinkImage");

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Drawing;
 
 namespace QuanoLix
 {
@@ -13,6 +14,9 @@ namespace QuanoLix
 		{
 			ClassName = aClassName;
 		}
+		//--------------------------------------------------------------------
+		/// <summary>The diagram's size follows its content (set by handlers that build the diagram).</summary>
+		public bool AdjustableSize { get; set; }
 		//--------------------------------------------------------------------
 		/// <summary>
 		/// Gives a new diagram the user's default diagram options (grid, margins, format,
@@ -33,6 +37,52 @@ namespace QuanoLix
 			if (!string.IsNullOrEmpty (anOptions.Format))
 			{
 				SetFormat (anOptions.Format);
+			}
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Gives a diagram that no view shows (one built or changed by a handler) a draw state of
+		/// its own: at the origin, in the diagram's units, render type and smoothing.
+		/// </summary>
+		public void CreateDefaultDrawState (AlfaGuiScheme aGuiScheme)
+		{
+			AlfaDiagramDrawState state = new AlfaDiagramDrawState (null, null, aGuiScheme);
+			state.DefWinOrigin = new Point (0, 0);
+			state.DesignRenderType = DesignRenderType;
+			state.SetInitialState (PixelUnits);
+			if (Attributes != null)
+			{
+				state.SmoothingLength = Attributes.SmoothingLength;
+			}
+			State = state;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>Sets the default page format, in the diagram's orientation.</summary>
+		public void SetDefaultFormat ()
+		{
+			SetFormat (AlfaDiagramFormat.DefaultFormatName);
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The name of the diagram manager's group that holds this diagram (a toolbox item, a
+		/// template); "" for a diagram of no group.
+		/// </summary>
+		public string DiagramGroupName
+		{
+			get
+			{
+				if (DiagramManager == null || DiagramManager.Groups == null)
+				{
+					return "";
+				}
+				foreach (AlfaDiagramGroup group in DiagramManager.Groups)
+				{
+					if (group.Diagrams != null && group.Diagrams.Contains (this))
+					{
+						return group.Name;
+					}
+				}
+				return "";
 			}
 		}
 		//--------------------------------------------------------------------
@@ -136,6 +186,21 @@ namespace QuanoLix
 				}
 			}
 			return null;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>The nodes (not links) that stand for an object of the model.</summary>
+		public AlfaDiagramObjectArray GetSemanticNodes ()
+		{
+			AlfaDiagramObjectArray ret = new AlfaDiagramObjectArray ();
+			foreach (object item in objects)
+			{
+				AlfaDiagramObject obj = item as AlfaDiagramObject;
+				if (obj != null && obj.IsSemanticNode)
+				{
+					ret.Add (obj);
+				}
+			}
+			return ret;
 		}
 		//--------------------------------------------------------------------
 		/// <summary>The links that stand for an object of the model.</summary>

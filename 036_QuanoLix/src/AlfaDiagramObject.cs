@@ -80,6 +80,8 @@ namespace QuanoLix
 		/// <summary>Number given by ClipboardEnumerate; -1 when not numbered.</summary>
 		public int ClipNumber { get { return clipNumber; } set { clipNumber = value; } }
 		public object SystemTag { get { return systemTag; } set { systemTag = value; } }
+		/// <summary>Data a handler keeps with the object while it builds the diagram (not saved).</summary>
+		public object Tag { get; set; }
 		public object Tag2 { get { return tag2; } set { tag2 = value; } }
 		public object GenInfo { get { return genInfo; } set { genInfo = value; } }
 		/// <summary>Id of the stereotype of the element's class that the diagram manager set on it; -1 when none is set.</summary>
@@ -260,6 +262,8 @@ namespace QuanoLix
 		}
 		public bool Initialized { get { return CheckStateFlags(AlfaDiagramObjectState.Initialized); } set { SetStateFlags(AlfaDiagramObjectState.Initialized, value); } }
 		public bool IsLink { get { return CheckStateFlags(AlfaDiagramObjectState.Link); } }
+		/// <summary>True for a decoration of another object (its Decoration state flag).</summary>
+		public bool IsDecoration { get { return CheckStateFlags(AlfaDiagramObjectState.Decoration); } }
 		public bool Modified { get { return CheckStateFlags(AlfaDiagramObjectState.Modified); } set { SetStateFlags(AlfaDiagramObjectState.Modified, value); } }
 		public bool IsSemantic { get { return CheckStateFlags(AlfaDiagramObjectState.Semantic); } }
 		public bool IsSemanticNode { get { return IsSemantic && !IsLink; } }

@@ -626,7 +626,7 @@ namespace ITPlanSolution
               conSourceId = defConSource;
             }
             AlfaDiagramLink diagLink = aDiagram.CreateConnection(fromNode, toNode, con[i].conRef, conSourceId, false);
-            ifdContext.CheckLinkAndDecoration(aDiagram, diagLink);
+            ifdContext.CheckLinkAndDecoration(aDiagram, diagLink, false);
             nLinks++;
             if (nLinks > maxLinkCount)
             {
@@ -1176,7 +1176,7 @@ namespace ITPlanSolution
             conSourceId = defConSource;
           }
           AlfaDiagramLink diagLink = aDiagram.CreateConnection(fromNode, toNode, linkRef, conSourceId, false);
-          ifdContext.CheckLinkAndDecoration(aDiagram, diagLink);
+          ifdContext.CheckLinkAndDecoration(aDiagram, diagLink, false);
         }
       }
     }
@@ -1306,7 +1306,7 @@ namespace ITPlanSolution
       AlfaDiagramLink diagLink = aDiagram.CreateConnection(fromItem, toItem, cons[0], conSourceId, false);
       // Tag2 carries the number of flows merged into this one link.
       diagLink.Tag2 = cons.Count;
-      ifdContext.CheckLinkAndDecoration(aDiagram, diagLink);
+      ifdContext.CheckLinkAndDecoration(aDiagram, diagLink, false);
     }
   }  
 }

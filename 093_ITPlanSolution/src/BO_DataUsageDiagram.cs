@@ -211,7 +211,7 @@ namespace ITPlanSolution
 				if(fromNode != null && toNode != null)
 				{
 					AlfaDiagramLink aLink = aDiagram.CreateConnection(fromNode,toNode,conData.conRef,conSource);
-                    ifdContext.CheckLinkAndDecoration(aDiagram,aLink);
+                    ifdContext.CheckLinkAndDecoration(aDiagram,aLink,false);
 					// UpdateCRUDNode reads the connection data back from each input link's Tag, so
 					// it must be set before the colouring loop below.
 					aLink.Tag = conData;
@@ -523,9 +523,9 @@ namespace ITPlanSolution
 			dsIFlow = Cntx.GetDataSet(sql);
 			// Flows beyond maxLinkCount are dropped and a warning is flagged; which flows stay
 			// depends on the row order.
-			if(dsIFlow.Count > InformationFlowDiagram.maxLinkCount)
+			if(dsIFlow.Count > maxLinkCount)
 			{
-				dsIFlow.Rows.RemoveRange(InformationFlowDiagram.maxLinkCount,dsIFlow.Count - InformationFlowDiagram.maxLinkCount);
+				dsIFlow.Rows.RemoveRange(maxLinkCount,dsIFlow.Count - maxLinkCount);
 				bShowThresholdWarning = true;
 			}
 			// Flow ends and their owners are added so that applications without own usage rows
@@ -538,9 +538,9 @@ namespace ITPlanSolution
 			appRefs.RemoveIfClass(Cntx.GetClassId("Application"),false);
 			appRefs.RemoveDuplications();
 			dsApp = Cntx.GetDataSet(appRefs,"Name,Version","");
-			if(dsApp.Count > InformationFlowDiagram.maxNodeCount)
+			if(dsApp.Count > maxNodeCount)
 			{
-				dsApp.Rows.RemoveRange(InformationFlowDiagram.maxNodeCount,dsApp.Count - InformationFlowDiagram.maxNodeCount);
+				dsApp.Rows.RemoveRange(maxNodeCount,dsApp.Count - maxNodeCount);
 				bShowThresholdWarning = true;
 			}
 			

@@ -107,7 +107,7 @@ namespace ITPlanSolution
 				deploymentItems.GroupRows = -1;
 				deploymentItems.Modified = true;
 				// Actualize the group after setting the group properties
-				newDiagram.Engine.ActualizeGroup(deploymentItems);
+				((DiagramBaseEngine)newDiagram.Engine).ActualizeGroup(deploymentItems);
 				newDiagram.Dirty = true;
 				// We need to rescan here to create alaways SVG of the right size
 				// This will allso alow us to get right the diagram size later

@@ -165,7 +165,7 @@
               }
 
               // remove empty rows
-              anObject.GanttDiagram.AdjustLayout();
+              AlfaGanttDiagramHelper.AdjustLayout(anObject.GanttDiagram);
 
               // if the period is shorter than 140 days, select a period of 12 months
               if((anObject.GanttDiagram.End - anObject.GanttDiagram.Begin).Days < 140)

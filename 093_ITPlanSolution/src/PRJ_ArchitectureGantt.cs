@@ -84,7 +84,7 @@ namespace ITPlanSolution
 				// so Begin and End reflect the loaded items.
 				anObject.RunTimeSettings.Clear();
 				anObject.GanttDiagram.ExpandAllRows();
-				anObject.GanttDiagram.AdjustLayout();
+				AlfaGanttDiagramHelper.AdjustLayout(anObject.GanttDiagram);
 
 				TimeSpan ts = anObject.GanttDiagram.End.Subtract(anObject.GanttDiagram.Begin);
 				// A span shorter than 10 days would make the timeline too narrow, so the end is

@@ -313,7 +313,7 @@ namespace ITPlanSolution
                 }
             }
             // Deletes after the loop so the object list is not changed while it is enumerated.
-            aDiagram.DeleteObjects(deleteList);
+            aDiagram.DeleteItems(deleteList);
         }
     }
 }

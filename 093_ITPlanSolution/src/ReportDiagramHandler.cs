@@ -462,7 +462,7 @@ namespace ITPlanSolution
         {
             AlfaReference baseRef = GetBaseRef(aDiagram);
 
-            DiagramEngineActionExecutor theExecutor = new DiagramEngineActionExecutor(aDiagram.Engine);
+            DiagramEngineActionExecutor theExecutor = new DiagramEngineActionExecutor((DiagramBaseEngine)aDiagram.Engine);
             theExecutor.InitGenNet(anOptions);
             // The class of the object the net is generated from decides the extra filtering. It is
             // looked up by class id, and its Name is read without a null check.

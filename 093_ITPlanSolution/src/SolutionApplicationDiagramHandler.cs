@@ -1,6 +1,5 @@
 using System;
 
-using Excel = Microsoft.Office.Interop.Excel;
 
 using AlfaCore;
 using QuanoLix;

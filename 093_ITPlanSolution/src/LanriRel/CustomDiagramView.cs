@@ -547,7 +547,7 @@ namespace ITPlanSolution
 			// something.
 			if (!aDiagram.Attributes.RescanOnLoad)
 			{
-				if (aDiagram.UndoManager.CanUndo())
+				if (aDiagram.UndoManager.CanUndo)
 				{
 					string cmt = SolTr.Translate("The diagram does not represent current information. Automated updating has been disabled by the designer of the diagram.");
 					pObject.CaptionBarString = cmt;

@@ -259,7 +259,7 @@ namespace ITPlanSolution
          AlfaDataSet ds = this.ms.GetDataSet(sql);
          if (AlfaDataSet.IsNullOrEmpty(ds)) return;
 
-         AlfaDataTreeNode firstTree = rescanNodeData.FirstTree;
+         AlfaDataTree firstTree = rescanNodeData.FirstTree;
 
          const string PropertyNameForDeploymentBack = "BackPropertyBased Deployment";
          // 根据DeploymentElements添加相应的DataTreeNode
