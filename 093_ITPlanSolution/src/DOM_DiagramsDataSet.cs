@@ -1,7 +1,5 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Configuration;
-using AlfaCore.FileStorage;
 using PrideRen;
 using System;
 using System.Collections;

@@ -8,7 +8,6 @@ namespace ITPlanSolution
 	using AlfaCore;
 	using PrideRen;
 	using QuanoLix;
-	using QuanoLix.Data;
 	using ObdaLix;
 
 	/// <summary>

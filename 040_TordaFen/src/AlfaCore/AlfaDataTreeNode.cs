@@ -350,5 +350,22 @@ namespace AlfaCore
 			}
 			return strImg;
 		}
+		/// <summary>The node's defined values as text, joined by aSep (as AlfaDataNetNode.GetImage).</summary>
+		public string GetImage(string aSep)
+		{
+			string strImg = "";
+			int count = 0;
+			for (int i = 0; i < values.Count; i++)
+			{
+				if (values[i] != null && values[i].Defined())
+				{
+					if (count > 0)
+						strImg += aSep;
+					strImg += values[i].ToString();
+					count++;
+				}
+			}
+			return strImg;
+		}
 	}
 }

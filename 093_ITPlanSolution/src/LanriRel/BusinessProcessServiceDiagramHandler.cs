@@ -275,8 +275,8 @@ namespace ITPlanSolution
          // object, only one row comes back and the name stays unchanged.
          if (ds.Count == 2)
          {
-            AlfaRow r1 = ds[0];
-            AlfaRow r2 = ds[1];
+            AlfaDataSetRow r1 = ds[0];
+            AlfaDataSetRow r2 = ds[1];
             // For example, "Start -> Approve". An end with an empty name falls back to its
             // translated class caption.
             string name = GetName(ds, 0) + " -> " + GetName(ds, 1);
