@@ -8,6 +8,9 @@ namespace QuanoLix
 	/// </summary>
 	public class AlfaDRectArray : ArrayList
 	{
+		public AlfaDRectArray ()
+		{
+		}
 		public AlfaDRectArray (int capacity) : base (capacity)
 		{
 		}

@@ -15,6 +15,29 @@ namespace QuanoLix
 			ClassName = aClassName;
 		}
 		//--------------------------------------------------------------------
+		/// <summary>True once the diagram has been disposed (a diagram kept for reuse is checked first).</summary>
+		public bool Disposed { get; private set; }
+		//--------------------------------------------------------------------
+		/// <summary>The page width of the custom format, in FormatSizeUnit; setting it switches to the custom format.</summary>
+		public int CustomWidth
+		{
+			get { return width; }
+			set { CustomFormatSize = new Size (value, height); }
+		}
+		//--------------------------------------------------------------------
+		/// <summary>The page height of the custom format, in FormatSizeUnit; setting it switches to the custom format.</summary>
+		public int CustomHeight
+		{
+			get { return height; }
+			set { CustomFormatSize = new Size (width, value); }
+		}
+		//--------------------------------------------------------------------
+		/// <summary>The node with the design name aName, or null (see FindNodeBase).</summary>
+		public IAlfaDiagramNodeBase FindNode (string aName)
+		{
+			return FindNodeBase (aName);
+		}
+		//--------------------------------------------------------------------
 		/// <summary>The diagram's size follows its content (set by handlers that build the diagram).</summary>
 		public bool AdjustableSize { get; set; }
 		//--------------------------------------------------------------------

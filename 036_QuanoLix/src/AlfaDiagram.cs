@@ -904,6 +904,7 @@ namespace QuanoLix
 		/// </summary>
 		public void Dispose ()
 		{
+			Disposed = true;
 			undoManager.Clear ();
 			DisposeCodeExecutor ();
 			foreach (object item in objects)

@@ -133,10 +133,16 @@ namespace QuanoLix
 			return anItem != null && anItem.UserNode ? anItemAction : aLinkAction;
 		}
 
+		/// <summary>
+		/// The node and connection definitions switched off for this diagram (a diagram handler
+		/// adds them, e.g. on rescan): no object of them is created or drawn.
+		/// </summary>
+		public List<IAlfaDiagramObjectDescription> DisabledDefs { get; } = new List<IAlfaDiagramObjectDescription>();
+
 		/// <summary>True when the definition of a node or connection is switched off for this diagram.</summary>
 		protected internal virtual bool IsDisabledDef(IAlfaDiagramObjectDescription aDef)
 		{
-			return aDef == null;
+			return aDef == null || DisabledDefs.Contains(aDef);
 		}
 
 		#endregion

@@ -4,7 +4,6 @@ using System.Drawing;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaCore.Serialization;
 using PrideRen;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -516,7 +515,7 @@ namespace ITPlanSolution
 		/// </summary>
 		public AlfaDiagram CreateContextDiagram(AlfaDiagram aCurrDiagram, AlfaReference aContextSemRef, AlfaReference aDiagramRef)
 		{
-			AlfaDiagramObject ctxNode = (AlfaDiagramObject)aCurrDiagram.FindObject(aContextSemRef);
+			AlfaDiagramObject ctxNode = (AlfaDiagramObject)aCurrDiagram.FindReferenceObject(aContextSemRef);
 
 			if (ctxNode == null)
 				return null;
