@@ -15,6 +15,40 @@ namespace QuanoLix
 			ClassName = aClassName;
 		}
 		//--------------------------------------------------------------------
+		/// <summary>The diagram's state flags (toolbox, template, loading, design mode ...).</summary>
+		public AlfaDiagramState StateFlags { get; set; }
+		//--------------------------------------------------------------------
+		/// <summary>Sets (aValue true) or clears the flags aFlags.</summary>
+		public void SetStateFlags (AlfaDiagramState aFlags, bool aValue)
+		{
+			if (aValue)
+			{
+				StateFlags |= aFlags;
+			}
+			else
+			{
+				StateFlags &= ~aFlags;
+			}
+		}
+		//--------------------------------------------------------------------
+		/// <summary>True when all the flags aFlags are set.</summary>
+		public bool CheckStateFlags (AlfaDiagramState aFlags)
+		{
+			return (StateFlags & aFlags) == aFlags;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>Every change of the diagram is reported as a modification (set by the designers that edit it).</summary>
+		public bool AlwaysNotifyModified { get; set; }
+		//--------------------------------------------------------------------
+		/// <summary>Turns the page from portrait to landscape or back: the orientation flips and width and height swap.</summary>
+		public void TogglePortraitLandscape ()
+		{
+			Landscape = !Landscape;
+			int w = width;
+			width = height;
+			height = w;
+		}
+		//--------------------------------------------------------------------
 		/// <summary>True once the diagram has been disposed (a diagram kept for reuse is checked first).</summary>
 		public bool Disposed { get; private set; }
 		//--------------------------------------------------------------------

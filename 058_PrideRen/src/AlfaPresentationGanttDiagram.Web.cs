@@ -15,10 +15,14 @@ namespace PrideRen
             get { return ganttDiagram != null ? ganttDiagram.CaptionWidth : 0; }
         }
 
-        /// <summary>Height of one row at the current zoom.</summary>
+        /// <summary>
+        /// Height of one row at the current zoom; setting it gives the unzoomed row height the next
+        /// layout uses (DefaultCellHeight until a handler sets one).
+        /// </summary>
         public int RowHeight
         {
             get { return realCellSize.Height; }
+            set { cellHeight = Math.Max(1, value); }
         }
 
         /// <summary>

@@ -53,6 +53,7 @@ namespace PrideRen
         private bool bLayoutCreated;
 
         private Size realCellSize = new Size(20, DefaultCellHeight);
+        private int cellHeight = DefaultCellHeight;
         private Size realSize = Size.Empty;
         private int fixedWidth;
         private int fixedHeight;
@@ -603,7 +604,7 @@ namespace PrideRen
             endColumns = dataSet != null ? dataSet.Info.GetEndColumns() : null;
 
             int unitWidth = ganttDiagram != null ? ganttDiagram.GetPixelsInUnit() : 20;
-            realCellSize = new Size(Math.Max(1, GetZoomedValue(unitWidth)), Math.Max(1, GetZoomedValue(DefaultCellHeight)));
+            realCellSize = new Size(Math.Max(1, GetZoomedValue(unitWidth)), Math.Max(1, GetZoomedValue(cellHeight)));
 
             // Time grid: the start of every unit from the first one to the one after the last.
             AlfaGanttDateTime first = null, last = null;
