@@ -485,6 +485,11 @@ namespace QuanoLix
 		}
 		public virtual void MoveAttachedTextBox(AlfaDiagramTextBox tb, int tiePosRange, bool bAddCommand = true) { }
 		public virtual void SetTextBoxTiePosition(AlfaDiagramTextBox tb, int tiePosRange, bool bAddCommand) { }
+		/// <summary>Moves every attached text box to its tie position (all tie positions).</summary>
+		public void MoveTextBoxes()
+		{
+			MoveTextBoxes(-1);
+		}
 		/// <summary>Moves every attached text box along with this object; tiePosRange -1 stands for all tie positions.</summary>
 		protected void MoveTextBoxes(int tiePosRange)
 		{

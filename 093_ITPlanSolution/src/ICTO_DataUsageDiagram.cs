@@ -255,7 +255,7 @@ namespace ITPlanSolution
 				AlfaDiagramUserItem node = CreateDiagramNode(aDiagram, item.Reference, itemSource, rect);
 				node.Stereotype = item.Stereotype;
 				nodeList.Add(node);
-				item.RenderToDiagramItem(node);
+				item.RenderToDiagramItem(node, true, false);
 			}
 			int lc = 0; // Link count
 			// Create links between items
@@ -488,7 +488,7 @@ namespace ITPlanSolution
 			while(dEnum.MoveNext()) {
 				AlfaReference aRef = (AlfaReference)dEnum.Key;
 				string name = (string)dEnum.Value;
-				AlfaDataRow row = retVal.AddEmptyRow(aRef);
+				AlfaDataSetRow row = retVal.AddEmptyRow(aRef);
 				row[0].Set(name);
 			}
 			retVal.SortColumns.Add("Name");
