@@ -5,15 +5,6 @@ namespace AlfaCore
 {
     public partial class AlfaDiagramManager
     {
-        /// <summary>The diagram definitions of the model by their names.</summary>
-        public Dictionary<string, AlfaDiagramDescription> GetDescriptionDictionary()
-        {
-            Dictionary<string, AlfaDiagramDescription> result = new Dictionary<string, AlfaDiagramDescription>();
-            for (int i = 0; i < diagramDefs.Count; i++)
-                result[diagramDefs[i].Name] = diagramDefs[i];
-            return result;
-        }
-
         /// <summary>
         /// A new diagram that createInfo describes (its class, name, definition and base object),
         /// with the user's default options; not saved (SaveRuntimeDiagram, CreateNewDiagramReference

@@ -182,33 +182,5 @@ namespace AlfaCore
 			}
 			return false;
 		}
-
-		/// <summary>
-		/// The position of aRef among the references in insertion order; -1 when it is not held.
-		/// </summary>
-		public int GetRefIndex(AlfaReference aRef)
-		{
-			if (!Contains(aRef))
-			{
-				return -1;
-			}
-			return refArray.IndexOf(aRef);
-		}
-
-		/// <summary>
-		/// Keeps only the references that anArray also holds, in this set's order; a null anArray
-		/// empties the set.
-		/// </summary>
-		public void IntersectWith(AlfaRefArray anArray)
-		{
-			RefHashArray other = new RefHashArray(anArray);
-			for (int i = refArray.Count - 1; i >= 0; i--)
-			{
-				if (!other.Contains(refArray[i]))
-				{
-					RemoveReference(refArray[i]);
-				}
-			}
-		}
 	}
 }
