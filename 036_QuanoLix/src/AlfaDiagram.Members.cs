@@ -1200,10 +1200,13 @@ namespace QuanoLix
 			return CreateUserItem (AlfaReference.Empty, aSource, new AlfaDRect (aPoint, new AlfaDSize (0, 0)), false, -1);
 		}
 		//--------------------------------------------------------------------
-		/// <summary>A node for the object aRef drawn with the source aSource at aRect (see CreateUserItem).</summary>
-		public AlfaDiagramUserItem CreateNode (AlfaReference aRef, string aSource, AlfaDRect aRect, bool bMaximize)
+		/// <summary>
+		/// A node for the object aRef drawn with the source aSource, fitted into aRect (see
+		/// CreateUserItem); the callers name the flag bQuite, as CreateConnection's, and it changes nothing.
+		/// </summary>
+		public AlfaDiagramUserItem CreateNode (AlfaReference aRef, string aSource, AlfaDRect aRect, bool bQuite)
 		{
-			return CreateUserItem (aRef, aSource, aRect, bMaximize, -1);
+			return CreateUserItem (aRef, aSource, aRect, false, -1);
 		}
 		//--------------------------------------------------------------------
 		/// <summary>

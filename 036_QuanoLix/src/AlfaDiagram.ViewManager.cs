@@ -19,9 +19,9 @@ namespace QuanoLix
 		public AlfaDiagramState StateFlags { get; set; }
 		//--------------------------------------------------------------------
 		/// <summary>Sets (aValue true) or clears the flags aFlags.</summary>
-		public void SetStateFlags (AlfaDiagramState aFlags, bool aValue)
+		public void SetStateFlags (AlfaDiagramState aFlags, bool bSet)
 		{
-			if (aValue)
+			if (bSet)
 			{
 				StateFlags |= aFlags;
 			}

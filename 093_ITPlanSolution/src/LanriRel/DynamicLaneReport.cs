@@ -411,7 +411,7 @@ namespace ITPlanSolution
                         linkBadge.BackColor = reportDef.CaptionBackColor;
                         // Link gap boxes are marked StaticLink so they act as background and are
                         // not treated as link ends.
-                        linkBadge.SetStateFlags(AlfaDiagramObjectState.Link, bSet: true);
+                        linkBadge.SetStateFlags(AlfaDiagramObjectState.Link, true);
                         linkBadge.SetGroupOwner(grpBox);
                     }
                 }
@@ -423,7 +423,7 @@ namespace ITPlanSolution
                 laneBox.PenAttr.Color = lane.BorderColor;
                 laneBox.PenAttr.Width = lane.BorderWidth;
                 laneBox.PenAttr.Style = lane.BorderStyle;
-                laneBox.SetStateFlags(AlfaDiagramObjectState.Link, bSet: true);
+                laneBox.SetStateFlags(AlfaDiagramObjectState.Link, true);
                 laneBox.SetGroupOwner(grpBox);
 
                 if (hasLink)
@@ -434,7 +434,7 @@ namespace ITPlanSolution
                     linkBox.PenAttr.Color = lane.BorderColor;
                     linkBox.PenAttr.Width = lane.BorderWidth;
                     linkBox.PenAttr.Style = lane.BorderStyle;
-                    linkBox.SetStateFlags(AlfaDiagramObjectState.Link, bSet: true);
+                    linkBox.SetStateFlags(AlfaDiagramObjectState.Link, true);
                     linkBox.SetGroupOwner(grpBox);
                 }
 
