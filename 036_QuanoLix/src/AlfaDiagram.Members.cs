@@ -188,6 +188,8 @@ namespace QuanoLix
 				xmlWriter.WriteAttributeString ("ShowWithBaseItem", XmlConvert.ToString (ShowWithBaseItem));
 			if (KeepOriginalShapeRendering)
 				xmlWriter.WriteAttributeString ("KeepOriginalShapeRendering", XmlConvert.ToString (KeepOriginalShapeRendering));
+			if (!string.IsNullOrEmpty (DesignGroup))
+				xmlWriter.WriteAttributeString ("DesignGroup", DesignGroup);
 			if (AdjustableSize)
 				xmlWriter.WriteAttributeString (XmlConstants.AdjustableSize, XmlConvert.ToString (AdjustableSize));
 			if (CheckUserItemImage)
@@ -252,6 +254,8 @@ namespace QuanoLix
 			if (s != null) ShowWithBaseItem = XmlConvert.ToBoolean (s);
 			s = xmlReader.GetAttribute ("KeepOriginalShapeRendering");
 			if (s != null) KeepOriginalShapeRendering = XmlConvert.ToBoolean (s);
+			s = xmlReader.GetAttribute ("DesignGroup");
+			if (s != null) DesignGroup = s;
 			s = xmlReader.GetAttribute (XmlConstants.AdjustableSize);
 			if (s != null) AdjustableSize = XmlConvert.ToBoolean (s);
 			s = xmlReader.GetAttribute ("CheckUserItemImage");

@@ -71,6 +71,10 @@ namespace QuanoLix
 		{
 			return FindNodeBase (aName);
 		}
+		private string diagramGroupName = "";
+		//--------------------------------------------------------------------
+		/// <summary>The design folder of a custom item in the designer's toolbox tree ("" for none; saved with the diagram).</summary>
+		public string DesignGroup { get; set; } = "";
 		//--------------------------------------------------------------------
 		/// <summary>The diagram's size follows its content (set by handlers that build the diagram).</summary>
 		public bool AdjustableSize { get; set; }
@@ -122,12 +126,18 @@ namespace QuanoLix
 		//--------------------------------------------------------------------
 		/// <summary>
 		/// The name of the diagram manager's group that holds this diagram (a toolbox item, a
-		/// template); "" for a diagram of no group.
+		/// template): as set when the diagram was put into a group, else the group of the manager
+		/// that holds it; "" for a diagram of no group.
 		/// </summary>
 		public string DiagramGroupName
 		{
+			set { diagramGroupName = value ?? ""; }
 			get
 			{
+				if (!string.IsNullOrEmpty (diagramGroupName))
+				{
+					return diagramGroupName;
+				}
 				if (DiagramManager == null || DiagramManager.Groups == null)
 				{
 					return "";

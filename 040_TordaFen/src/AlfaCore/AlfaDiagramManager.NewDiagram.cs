@@ -21,5 +21,30 @@ namespace AlfaCore
             diagram.SetDefaultValues(GetUserDiagramOptions(src));
             return diagram;
         }
+
+        /// <summary>
+        /// The custom items by their design group ("" for those of none): in design mode all of
+        /// them, else those that are not hidden.
+        /// </summary>
+        public Dictionary<string, AlfaDiagramArray> GetCustomItemsGroupDictionary(bool bDesignMode)
+        {
+            Dictionary<string, AlfaDiagramArray> result = new Dictionary<string, AlfaDiagramArray>();
+            AlfaDiagramArray items = CustomItems;
+            for (int i = 0; i < items.Count; i++)
+            {
+                AlfaDiagram item = items[i];
+                if (item == null || (!bDesignMode && item.Visibility == Visibility.Hidden))
+                    continue;
+                string key = item.DesignGroup ?? "";
+                AlfaDiagramArray group;
+                if (!result.TryGetValue(key, out group))
+                {
+                    group = new AlfaDiagramArray();
+                    result[key] = group;
+                }
+                group.Add(item);
+            }
+            return result;
+        }
     }
 }
