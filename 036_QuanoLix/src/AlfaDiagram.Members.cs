@@ -188,6 +188,8 @@ namespace QuanoLix
 				xmlWriter.WriteAttributeString ("ShowWithBaseItem", XmlConvert.ToString (ShowWithBaseItem));
 			if (KeepOriginalShapeRendering)
 				xmlWriter.WriteAttributeString ("KeepOriginalShapeRendering", XmlConvert.ToString (KeepOriginalShapeRendering));
+			if (!string.IsNullOrEmpty (Guid))
+				xmlWriter.WriteAttributeString ("Guid", Guid);
 			if (!string.IsNullOrEmpty (DesignGroup))
 				xmlWriter.WriteAttributeString ("DesignGroup", DesignGroup);
 			if (AdjustableSize)
@@ -254,6 +256,8 @@ namespace QuanoLix
 			if (s != null) ShowWithBaseItem = XmlConvert.ToBoolean (s);
 			s = xmlReader.GetAttribute ("KeepOriginalShapeRendering");
 			if (s != null) KeepOriginalShapeRendering = XmlConvert.ToBoolean (s);
+			s = xmlReader.GetAttribute ("Guid");
+			if (s != null) Guid = s;
 			s = xmlReader.GetAttribute ("DesignGroup");
 			if (s != null) DesignGroup = s;
 			s = xmlReader.GetAttribute (XmlConstants.AdjustableSize);

@@ -73,6 +73,9 @@ namespace QuanoLix
 		}
 		private string diagramGroupName = "";
 		//--------------------------------------------------------------------
+		/// <summary>The diagram's identifier as its XML carries it (an export matches diagrams to their owners by it; "" for none).</summary>
+		public string Guid { get; set; } = "";
+		//--------------------------------------------------------------------
 		/// <summary>The design folder of a custom item in the designer's toolbox tree ("" for none; saved with the diagram).</summary>
 		public string DesignGroup { get; set; } = "";
 		//--------------------------------------------------------------------
