@@ -115,6 +115,8 @@ namespace QuanoLix
 			Caption = xmlReader.GetAttribute("Caption") ?? "";
 			HelpFile = xmlReader.GetAttribute("HelpFile") ?? "";
 			HelpIndex = xmlReader.GetAttribute("HelpIndex") ?? "";
+			AssemblyName = xmlReader.GetAttribute("AssemblyName") ?? "";
+			AssemblyClass = xmlReader.GetAttribute("AssemblyClass") ?? "";
 			string str = xmlReader.GetAttribute("Accessibility");
 			AlfaAccessibility acc;
 			if (!string.IsNullOrEmpty(str) && Enum.TryParse(str, true, out acc))
@@ -153,6 +155,11 @@ namespace QuanoLix
 								cd.ReadXml(xmlReader);
 								Connections.Add(cd);
 								break;
+							case AlfaMethod.XMLTAG:
+								AlfaMethod method = new AlfaMethod();
+								method.ReadXml(xmlReader);
+								Methods.Add(method);
+								break;
 							case "ToolboxItemDescription":
 								AlfaToolboxItemDescription td = new AlfaToolboxItemDescription();
 								td.ReadXml(xmlReader);
@@ -180,6 +187,10 @@ namespace QuanoLix
 				xmlWriter.WriteAttributeString("HelpIndex", HelpIndex);
 			xmlWriter.WriteAttributeString("Accessibility", Accessibility.ToString());
 			xmlWriter.WriteAttributeString("NameDependency", NameDependency.ToString());
+			if (!string.IsNullOrEmpty(AssemblyName))
+				xmlWriter.WriteAttributeString("AssemblyName", AssemblyName);
+			if (!string.IsNullOrEmpty(AssemblyClass))
+				xmlWriter.WriteAttributeString("AssemblyClass", AssemblyClass);
 			if (ChangeOnly)
 				xmlWriter.WriteAttributeString("ChangeOnly", "true");
 			if (CustomActions.Count > 0)
@@ -193,6 +204,8 @@ namespace QuanoLix
 				ToolboxItems[i].WriteXml(xmlWriter);
 			if (ConnectedDiagrams.Count > 0)
 				ConnectedDiagrams.WriteXml(xmlWriter);
+			for (int i = 0; i < Methods.Count; i++)
+				Methods[i].WriteXml(xmlWriter);
 			xmlWriter.WriteEndElement();
 		}
 	}

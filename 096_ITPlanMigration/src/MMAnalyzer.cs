@@ -693,12 +693,12 @@ namespace ITPlanMigration {
         Hashtable nameHashTable = CreateNameObjectHash(newAllContainers);
 
         // The PRJ_CostsEditor index lookups have no effect on the result.
-        int i = oldVm.EditViews.IndexOf("PRJ_CostsEditor");
+        int i = oldVm.EditViews.IndexOf(oldVm.EditViews.FindByName("PRJ_CostsEditor"));
         if (i == 0) {
           i++;
         }
 
-        i = newVm.EditViews.IndexOf("PRJ_CostsEditor");
+        i = newVm.EditViews.IndexOf(newVm.EditViews.FindByName("PRJ_CostsEditor"));
         if (i == 0) {
           i++;
         }

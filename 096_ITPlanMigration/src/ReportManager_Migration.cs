@@ -503,9 +503,9 @@ namespace ITPlanMigration
             aHelper.MS.Context.StartTransaction();
             try
             {
-                // forceSave writes every report inside one transaction; a failure leaves bok
-                // false.
-                oReportManager.SaveIntoDatabase(forceSave: true);
+                // Every report was marked changed above, so the save writes all of them inside one
+                // transaction; a failure leaves bok false.
+                oReportManager.SaveIntoDatabase();
                 bok = true;
             }
             finally

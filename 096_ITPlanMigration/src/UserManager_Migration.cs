@@ -611,7 +611,7 @@ namespace ITPlanMigration
                 // it.
                 if (profile.MenuItems == null || profile.MenuItems.Count == 0)
                 {
-                    profile.MenuItems = new ProfileMenuItemArray(Array.Empty<ProfileMenuItem>());
+                    profile.MenuItems.Clear();
                 }
                 {
                     bool addDefaultGuidePage = true;
@@ -636,12 +636,12 @@ namespace ITPlanMigration
             Cntx.ModelSource.UserManager.ReadFromDatabase();
             // Only a profile named exactly "Admin" gets the admin menus; if none exists nothing is
             // changed or saved.
-            var profile = Cntx.ModelSource.UserManager.Profiles.FindByName<AlfaUserProfile>("Admin");
+            var profile = Cntx.ModelSource.UserManager.Profiles.Find("Admin");
             if (profile != null)
             {
                 if (profile.MenuItems == null || profile.MenuItems.Count == 0)
                 {
-                    profile.MenuItems = new ProfileMenuItemArray(Array.Empty<ProfileMenuItem>());
+                    profile.MenuItems.Clear();
                 }
                 {
                     profile.Menu.CreateDefaultAdminMenus();

@@ -412,6 +412,12 @@ namespace AlfaCore
 					method.ReadXml(reader);
 					methods.Add(method);
 				}
+				else if (reader.Name == "PropertyAutomatedTranslation")
+				{
+					PropertyAutoTrInfo autoTrInfo = new PropertyAutoTrInfo();
+					autoTrInfo.ReadXml(reader);
+					PropertyAutomatedTranslation.Add(autoTrInfo);
+				}
 			}
 		}
 
@@ -475,6 +481,8 @@ namespace AlfaCore
 				prop.WriteXml(xmlWriter);
 			foreach (AlfaMethod method in methods)
 				method.WriteXml(xmlWriter);
+			foreach (PropertyAutoTrInfo autoTrInfo in PropertyAutomatedTranslation)
+				autoTrInfo.WriteXml(xmlWriter);
 			xmlWriter.WriteEndElement();
 		}
 

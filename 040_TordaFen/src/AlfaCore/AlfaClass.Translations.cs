@@ -4,6 +4,24 @@ namespace AlfaCore
 {
 	public partial class AlfaClass
 	{
+		private PropertyAutoTrInfoArray propertyAutomatedTranslation = new PropertyAutoTrInfoArray();
+
+		/// <summary>The class's automated translation rules: per property, whether its values are translated automatically.</summary>
+		public PropertyAutoTrInfoArray PropertyAutomatedTranslation
+		{
+			get { return propertyAutomatedTranslation; }
+			set { propertyAutomatedTranslation = value ?? new PropertyAutoTrInfoArray(); }
+		}
+
+		/// <summary>
+		/// The properties an automated translation rule can be kept for: the translatable ones (own and
+		/// inherited); the rules list (PropertyAutoTrInfoArray.UpdateArray) is brought in line with them.
+		/// </summary>
+		public AlfaPropertyArray InitAutoTrProperties()
+		{
+			return GetTranslatableProperties();
+		}
+
 		/// <summary>The properties of the class (own and inherited) whose values are translated.</summary>
 		public AlfaPropertyArray GetTranslatableProperties()
 		{

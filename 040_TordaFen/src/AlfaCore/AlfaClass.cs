@@ -767,6 +767,8 @@ namespace AlfaCore
 			bHasMandates = aClass.bHasMandates;
 			EnableInstanceTranslation = aClass.EnableInstanceTranslation;
 			IsInstanceAutoTranslatable = aClass.IsInstanceAutoTranslatable;
+			PropertyAutomatedTranslation = new PropertyAutoTrInfoArray();
+			PropertyAutomatedTranslation.AddRange(aClass.PropertyAutomatedTranslation);
 			ShouldBeAnonymized = aClass.ShouldBeAnonymized;
 			StatutoryLanguage = aClass.StatutoryLanguage;
 			Accessibility = aClass.Accessibility;

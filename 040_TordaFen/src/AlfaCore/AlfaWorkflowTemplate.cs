@@ -629,6 +629,7 @@ namespace AlfaCore
                     case "NotificationEMail": notificationEMail = val; break;
                     case "NotificationType": notificationType = ParseEnum(val, notificationType); break;
                     case "PreviewPropertyGroup": PreviewPropertyGroup = new AlfaStrArray(val, ','); break;
+                    case "DiagramXml": DiagramXml = val; break;
                 }
             }
 
@@ -717,6 +718,8 @@ namespace AlfaCore
             writer.WriteAttributeString("NotificationSubject", notificationSubject);
             writer.WriteAttributeString("NotificationEMail", notificationEMail);
             writer.WriteAttributeString("NotificationType", notificationType.ToString());
+            if (DiagramXml != "")
+                writer.WriteAttributeString("DiagramXml", DiagramXml);
             if (PreviewPropertyGroup.Count > 0)
                 writer.WriteAttributeString("PreviewPropertyGroup", PreviewPropertyGroup.ToString(","));
 
