@@ -15,5 +15,164 @@ namespace ITPlanMigration
         /// (the panel is named prefix + the presentation's name).
         /// </summary>
         private const string DataSetPanelNamePrefix = "DataSetPanel_";
+
+        /// <summary>The property group that holds the customer's own (public) properties from 11.0 on.</summary>
+        private const string AdditionalDetailsPropertyGroup = "Additional Details";
+
+        /// <summary>
+        /// The own properties of the blockout calendar item class that still stand public become
+        /// protected, like the other properties the product ships.
+        /// </summary>
+        [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]
+        public void UpdateBlockoutCalendarItemProtectedPropsAttributes(AlfaMMDesignHelper aHelper)
+        {
+            AlfaClass cls = Cntx.ModelSource.FindClassByName("BlockoutCalendarItem");
+            if (cls == null)
+                return;
+            foreach (AlfaProperty prop in cls.Properties)
+            {
+                if (prop.Accessibility == AlfaAccessibility.Public)
+                {
+                    prop.Accessibility = AlfaAccessibility.Protected;
+                    aHelper.MMManager.SetClassChanged(cls);
+                    aHelper.MMManager.ClassChanged = true;
+                }
+            }
+            if (aHelper.MMManager.ClassChanged)
+                aHelper.MMManager.SaveIntoDatabase();
+        }
+
+        /// <summary>
+        /// Logs every class operation that a class holds more than once under the same name; the
+        /// operations themselves are left as they are.
+        /// </summary>
+        [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]
+        public void CheckDuplicateClassOperation(AlfaMMDesignHelper aHelper)
+        {
+            foreach (AlfaClass cls in Cntx.ModelSource.Classes)
+            {
+                HashSet<string> names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                foreach (ClassOperation oper in cls.Operations)
+                {
+                    if (!names.Add(oper.Name))
+                        aHelper.DesignManager.Tracer.WriteLogError(string.Format("Class '{0}' holds the class operation '{1}' more than once.", cls.Name, oper.Name));
+                }
+            }
+        }
+
+        /// <summary>
+        /// A Stereotype property whose default value names no stereotype of its class loses that
+        /// default.
+        /// </summary>
+        [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]
+        public void ClearInvalidStereotypeDefaultValue(AlfaMMDesignHelper aHelper)
+        {
+            foreach (AlfaClass cls in Cntx.ModelSource.Classes)
+            {
+                AlfaProperty prop = cls.Properties.Find(p => p.Name == "Stereotype");
+                if (prop == null || AlfaValue.IsNullOrEmpty(prop.DefaultValue))
+                    continue;
+                if (cls.Stereotypes.Find(prop.DefaultValue.ToString()) == null)
+                {
+                    prop.DefaultValue = null;
+                    aHelper.MMManager.SetClassChanged(cls);
+                    aHelper.MMManager.ClassChanged = true;
+                }
+            }
+            if (aHelper.MMManager.ClassChanged)
+                aHelper.MMManager.SaveIntoDatabase();
+        }
+
+        /// <summary>
+        /// The own properties of the report class get 'Access in User Interface' ReadAccess.
+        /// </summary>
+        [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]
+        public void AdaptReportProperties49871(AlfaMMDesignHelper aHelper)
+        {
+            AlfaClass cls = Cntx.ModelSource.FindClassByName(AlfaReportBase.REPORT_CLASS);
+            if (cls == null)
+                return;
+            foreach (AlfaProperty prop in cls.Properties)
+            {
+                if (prop.AccessRight != PropAccessRight.ReadAccess)
+                {
+                    prop.AccessRight = PropAccessRight.ReadAccess;
+                    aHelper.MMManager.SetClassChanged(cls);
+                    aHelper.MMManager.ClassChanged = true;
+                }
+            }
+            if (aHelper.MMManager.ClassChanged)
+                aHelper.MMManager.SaveIntoDatabase();
+        }
+
+        /// <summary>
+        /// Every custom property (a public property a class declares itself) gets 'Access in User
+        /// Interface' WriteAccess.
+        /// </summary>
+        [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]
+        public void SetAccessInUserInterfacteWriteAccessForAllCustomProperties(AlfaMMDesignHelper aHelper)
+        {
+            foreach (AlfaClass cls in Cntx.ModelSource.Classes)
+            {
+                foreach (AlfaProperty prop in cls.Properties)
+                {
+                    if (prop.IsPublic && prop.AccessRight != PropAccessRight.WriteAccess)
+                    {
+                        prop.AccessRight = PropAccessRight.WriteAccess;
+                        aHelper.MMManager.SetClassChanged(cls);
+                        aHelper.MMManager.ClassChanged = true;
+                    }
+                }
+            }
+            if (aHelper.MMManager.ClassChanged)
+                aHelper.MMManager.SaveIntoDatabase();
+        }
+
+        /// <summary>
+        /// Every custom property (a public property a class declares itself) joins the 'Additional
+        /// Details' property group.
+        /// </summary>
+        [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]
+        public void IncludeCustomPropertiesInAdditionalDetailsPropertyGroup(AlfaMMDesignHelper aHelper)
+        {
+            foreach (AlfaClass cls in Cntx.ModelSource.Classes)
+            {
+                foreach (AlfaProperty prop in cls.Properties)
+                {
+                    if (prop.IsPublic && !prop.Group.Contains(AdditionalDetailsPropertyGroup))
+                    {
+                        prop.Group.Add(AdditionalDetailsPropertyGroup);
+                        aHelper.MMManager.SetClassChanged(cls);
+                        aHelper.MMManager.ClassChanged = true;
+                    }
+                }
+            }
+            if (aHelper.MMManager.ClassChanged)
+                aHelper.MMManager.SaveIntoDatabase();
+        }
+
+        /// <summary>
+        /// A class setting that lists a system content repository item more than once (by name)
+        /// keeps the first entry only.
+        /// </summary>
+        [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]
+        public void DeleteDuplicatedSystemContentRepoItemsFromClassSettings(AlfaMMDesignHelper aHelper)
+        {
+            AlfaViewManager vm = Cntx.ModelSource.ViewManager;
+            bool changed = false;
+            foreach (AlfaClassSettings settings in vm.ClassSettingsArray)
+            {
+                HashSet<string> names = new HashSet<string>();
+                int before = settings.SystemContentRepoItems.Count;
+                settings.SystemContentRepoItems.RemoveAll(item => !names.Add(item.Name));
+                if (settings.SystemContentRepoItems.Count != before)
+                {
+                    vm.ChangeObject(settings);
+                    changed = true;
+                }
+            }
+            if (changed)
+                vm.SaveIntoDatabase();
+        }
     }
 }

@@ -55,7 +55,7 @@ namespace ITPlanMigration
 
                 // Projects from version 10010 onward skip this block, so highlighted link styles
                 // are only rewritten on older installations.
-                if (EntryPoint.CustomProdVersion < 10010)
+                if ((int)EntryPoint.CustomProdVersion < 10010)
                 {
                     Cntx.ModelSource.GPManager.ReadDesigProjects();
                     UpdateHighlightedLinksStyle(Cntx.ModelSource.GPManager.MainDesignTimeProject);

@@ -1008,35 +1008,35 @@ namespace ITPlanMigration
                             // Each kind of item is migrated only when the customer product version
                             // is below its threshold (11072, 11071 or 11080), so data already in
                             // the newer form is not migrated twice.
-                            if (EntryPoint.CustomProdVersion < 11072)
+                            if ((int)EntryPoint.CustomProdVersion < 11072)
                             {
                                 MigratePresentationConfig(vm, vs, vsClassSettings, vsGlobalSettings, poCstm);
                             }
                         }
                         else if (vsItem is AlfaObjectViewCstm ovCstm)
                         {
-                            if (EntryPoint.CustomProdVersion < 11071)
+                            if ((int)EntryPoint.CustomProdVersion < 11071)
                             {
                                 MigrateObjectViewConfig(vm, vs, vsClassSettings, vsGlobalSettings, ovCstm);
                             }
                         }
                         else if (vsItem is AlfaReportCstm repoCstm)
                         {
-                            if (EntryPoint.CustomProdVersion < 11080)
+                            if ((int)EntryPoint.CustomProdVersion < 11080)
                             {
                                 MigrateReportConfig(vm, vs, vsClassSettings, vsGlobalSettings, repoCstm);
                             }
                         }
                         else if (vsItem is AlfaViewCstm viewCstm)
                         {
-                            if (EntryPoint.CustomProdVersion < 11080)
+                            if ((int)EntryPoint.CustomProdVersion < 11080)
                             {
                                 MigrateViewConfig(vm, vs, vsClassSettings, vsGlobalSettings, viewCstm);
                             }
                         }
                         else if (vsItem is AlfaWorkspaceCstm wsCstm)
                         {
-                            if (EntryPoint.CustomProdVersion < 11080)
+                            if ((int)EntryPoint.CustomProdVersion < 11080)
                             {
                                 MigrateWorkspaceConfig(vm, vs, vsClassSettings, vsGlobalSettings, wsCstm);
                             }
@@ -1665,7 +1665,7 @@ namespace ITPlanMigration
                     // Below version 11072 a private, hidden copy "<original>_<scheme>" is made and
                     // linked to the scheme. From 11072 on, the original settings are changed
                     // directly.
-                    if (EntryPoint.CustomProdVersion < 11072)
+                    if ((int)EntryPoint.CustomProdVersion < 11072)
                     {
                         //no vs-clasdef must be already there, because upgrade modifies both
                         string name = originalClsSet.Name + "_" + vs.Name;

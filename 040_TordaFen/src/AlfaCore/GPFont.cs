@@ -22,6 +22,13 @@ namespace AlfaCore
         private bool bUnderline;
         private Color color = Color.Black;
 
+        public int Size { get { return size; } set { size = value; } }
+        public GPFontSizeUnit SizeUnit { get { return sizeUnit; } set { sizeUnit = value; } }
+        public bool Bold { get { return bBold; } set { bBold = value; } }
+        public bool Italic { get { return bItalic; } set { bItalic = value; } }
+        public bool Underline { get { return bUnderline; } set { bUnderline = value; } }
+        public Color Color { get { return color; } set { color = value; } }
+
         public string GetCssContents()
         {
             string sReturn = "";
