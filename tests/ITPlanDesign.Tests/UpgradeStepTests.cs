@@ -47,5 +47,34 @@ namespace ITPlanDesign.Tests
             Assert.True(application.Keys[0].IsProtected);
             Assert.True(own.Keys[0].IsPublic);
         }
+
+        [Fact]
+        public void TheStereotypeDefaultStepClearsOnlyADefaultThatNamesNoStereotypeOfTheClass()
+        {
+            AlfaRunTimeEnv.InitAssemblyManager();
+            AlfaModelSource ms = new InMemoryModelSource();
+            AlfaClass application = new AlfaClass("Application", 1001);
+            application.Stereotypes.Add(new AlfaStereotype { Name = "Standard" });
+            AlfaProperty valid = new AlfaProperty("Stereotype", AlfaValueType.String, false) { DefaultValue = AlfaValue.MakeValue("Standard") };
+            application.AddProperty(valid);
+            AlfaClass device = new AlfaClass("Device", 1002);
+            device.Stereotypes.Add(new AlfaStereotype { Name = "Server" });
+            AlfaProperty stale = new AlfaProperty("Stereotype", AlfaValueType.String, false) { DefaultValue = AlfaValue.MakeValue("Standard") };
+            device.AddProperty(stale);
+            ms.Classes.Add(application);
+            ms.Classes.Add(device);
+
+            AlfaScriptCodeHandler handler = new AlfaScriptCodeHandler
+            {
+                AssemblyName = "ITPlanMigration",
+                AssemblyClass = "ITPlanMigration.ClassModel_Updater"
+            };
+            handler.LoadMethods();
+            handler.InitCodeExecutor(ms.AssemblyManager);
+            handler.ExecuteDesignScript(new AlfaMMDesignManager(ms), null, "ClearInvalidStereotypeDefaultValue");
+
+            Assert.Equal("Standard", valid.DefaultValue.ToString());
+            Assert.True(AlfaValue.IsNullOrEmpty(stale.DefaultValue));
+        }
     }
 }
