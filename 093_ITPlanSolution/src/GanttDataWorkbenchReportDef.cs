@@ -345,7 +345,7 @@ namespace ITPlanSolution
             {
                 for (int i = 0; i < DataSetPropertiesDesigner?.Count; i++)
                 {
-                    if (_dw.GetFirstVisibleProperty(DataSetPropertiesDesigner[i]) is AlfaQueryProperty prop)
+                    if (_dw.GetFirstVisibleProperty(DataSetPropertiesDesigner[i], null) is AlfaQueryProperty prop)
                     {
                         columns.Add(prop);
                     }
@@ -353,17 +353,17 @@ namespace ITPlanSolution
 
                 // This avoids adding the date column twice when it was already picked as a display
                 // attribute.
-                if (!string.IsNullOrEmpty(StartDateProperty) && _dw.GetFirstVisibleProperty(columns, StartDateProperty) == null)
+                if (!string.IsNullOrEmpty(StartDateProperty) && _dw.GetFirstVisibleProperty(columns, StartDateProperty, null) == null)
                 {
-                    if (_dw.GetFirstVisibleProperty(StartDateProperty) is AlfaQueryProperty prop)
+                    if (_dw.GetFirstVisibleProperty(StartDateProperty, null) is AlfaQueryProperty prop)
                     {
                         columns.Add(prop);
                     }
                 }
 
-                if (!string.IsNullOrEmpty(EndDateProperty) && _dw.GetFirstVisibleProperty(columns, EndDateProperty) == null)
+                if (!string.IsNullOrEmpty(EndDateProperty) && _dw.GetFirstVisibleProperty(columns, EndDateProperty, null) == null)
                 {
-                    if (_dw.GetFirstVisibleProperty(EndDateProperty) is AlfaQueryProperty prop)
+                    if (_dw.GetFirstVisibleProperty(EndDateProperty, null) is AlfaQueryProperty prop)
                     {
                         columns.Add(prop);
                     }

@@ -1,8 +1,6 @@
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using IT_Portfolio.ReportControl;
-using IT_Portfolio.ReportCross;
 using System;
 using System.Drawing;
 using System.Xml;
