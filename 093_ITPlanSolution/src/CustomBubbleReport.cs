@@ -1,6 +1,5 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCoreInterfaces;
 using ObdaLix;
 using PrideRen;
 using MibeNor;

@@ -2,7 +2,6 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
 using PrideRen;
-using Syncfusion.XlsIO.Implementation.PivotAnalysis;
 using System;
 using System.Collections;
 using System.Collections.Generic;
