@@ -45,6 +45,14 @@ namespace ITPlanSolution
       [Description("Sunburst Chart")]
       SunburstDiagram = 14,
       [Description("Scatter Chart")]
-      ScatterChart = 15
+      ScatterChart = 15,
+      [Description("Stacked Bar Chart")]
+      StackedBar = 16,
+      [Description("Stacked Bar Chart (Vertical)")]
+      StackedBarVertical = 17,
+      [Description("XY Chart")]
+      XY = 18,
+      [Description("Shaded Scatter Chart")]
+      ShadedScatter = 19
    }
 }

@@ -330,7 +330,7 @@ namespace ITPlanDesign
             // SetControlsStateByChartType.
             this.sumColumns = eligibleColumns.GetCollection(BusinessChartReportDef.EligibleColumnsCollections.CollectionType.Sum);
 
-            initComboItems(this.cbxlSerieCols.Items, this.reportDef.SerieColumns.Split('|'), eligibleColumns.GetCollection(BusinessChartReportDef.EligibleColumnsCollections.CollectionType.Serie));
+            initComboItems(this.cbxlSerieCols.Items, this.reportDef.SerieColumns.Split('|'), eligibleColumns.GetCollection(BusinessChartReportDef.EligibleColumnsCollections.CollectionType.Series));
             initComboItems(this.cbxlXCols.Items, this.reportDef.XColumns.Split('|'), eligibleColumns.GetCollection(BusinessChartReportDef.EligibleColumnsCollections.CollectionType.X));
 
             // Cleared before the new descriptor is assigned so the grid lets go of the previous
@@ -586,13 +586,13 @@ namespace ITPlanDesign
             this.propGrid.SelectedObject = null;
             switch (aType)
             {
-                case BusinessChartReportType.MultilevelPieChart:
+                case BusinessChartReportType.MultiLevelPieChart:
                     {
                         MultilevelPiechartDescriptor obj = new MultilevelPiechartDescriptor(this.propGrid, this.reportDef);
                         this.propGrid.SelectedObject = obj;
                         break;
                     }
-                case BusinessChartReportType.WaterfallChart:
+                case BusinessChartReportType.WaterFallChart:
                     {
                         var obj = new WaterfallchartDescriptor(this.propGrid, this.reportDef, this.sumColumns);
                         this.propGrid.SelectedObject = obj;
@@ -605,30 +605,30 @@ namespace ITPlanDesign
                         this.propGrid.SelectedObject = obj;
                         break;
                     }
-                case BusinessChartReportType.Area:
-                case BusinessChartReportType.Bar:
-                case BusinessChartReportType.Line:
-                case BusinessChartReportType.Scatter:
+                case BusinessChartReportType.AreaChart:
+                case BusinessChartReportType.BarChart:
+                case BusinessChartReportType.LineChart:
+                case BusinessChartReportType.ScatterChart:
                 case BusinessChartReportType.XY:
                     {
                         var obj = new AxesAndPlotAppearanceDescriptor(this.propGrid, this.reportDef);
                         this.propGrid.SelectedObject = obj;
                         break;
                     }
-                case BusinessChartReportType.Pie:
-                case BusinessChartReportType.Doughnut:
+                case BusinessChartReportType.PieChart:
+                case BusinessChartReportType.DoughnutChart:
                     {
                         var obj = new PieChartDescriptor(this.propGrid, this.reportDef);
                         this.propGrid.SelectedObject = obj;
                         break;
                     }
-                case BusinessChartReportType.Combination:
+                case BusinessChartReportType.CombinationChart:
                     {
                         var obj = new CombinationChartPropsDescriptor(this.propGrid, this.reportDef);
                         this.propGrid.SelectedObject = obj;
                         break;
                     }
-                case BusinessChartReportType.SunBurst:
+                case BusinessChartReportType.SunburstDiagram:
                     {
                         var obj = new SunburstChartDescriptor(this.propGrid, this.reportDef);
                         this.propGrid.SelectedObject = obj;
