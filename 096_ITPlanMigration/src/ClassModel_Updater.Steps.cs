@@ -174,5 +174,28 @@ namespace ITPlanMigration
             if (changed)
                 vm.SaveIntoDatabase();
         }
+
+        /// <summary>
+        /// The rights manager definition (XML object "RightsManager") that hands single objects to the
+        /// solution's rights manager (OnGetObjectRights) gets the batch method OnGetMultipleObjectsRights
+        /// beside it, which the rights manager calls for many objects at once.
+        /// </summary>
+        [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]
+        public void IncludeOnGetMultipleObjectsRightsInRightsManager(AlfaMMDesignHelper aHelper)
+        {
+            AlfaViewManager vm = Cntx.ModelSource.ViewManager;
+            AlfaXmlObject xmlObject = vm.GetXmlObjectDef("RightsManager");
+            if (xmlObject == null || string.IsNullOrEmpty(xmlObject.XmlDef))
+                return;
+            AlfaRightsManagerDef def = new AlfaRightsManagerDef();
+            if (!XmlSerializableUtils.ReadXml(def, AlfaRightsManagerDef.XMLTAG, xmlObject.XmlDef))
+                return;
+            if (def.Methods.FindByType("OnGetObjectRights") == null || def.Methods.FindByType("OnGetMultipleObjectsRights") != null)
+                return;
+            def.Methods.Add(new AlfaMethod("OnGetMultipleObjectsRights", "OnGetMultipleObjectsRights"));
+            xmlObject.XmlDef = XmlSerializableUtils.WriteXml(def);
+            vm.ChangeObject(xmlObject);
+            vm.SaveIntoDatabase();
+        }
     }
 }
