@@ -11,6 +11,16 @@ namespace Briritor.Extensions.Windows
     public class DCTStatusViewReportQueryDescriptor : ReportQueryBaseDescriptor
     {
         private readonly DCTStatusViewReportDef _reportDef;
+
+        /// <summary>
+        /// The grid edits a query object holding the definition's query; a changed query is written
+        /// back to the definition (ChangeMember).
+        /// </summary>
+        public DCTStatusViewReportQueryDescriptor(DCTStatusViewReportDef reportDef, IAlfaPropertyGrid aGrid)
+            : base(aGrid, new ReportQueryDef { Query = reportDef.Query })
+        {
+            _reportDef = reportDef;
+        }
         public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             bool b = base.ChangeMember(md, aVal);
