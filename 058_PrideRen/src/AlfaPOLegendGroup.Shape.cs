@@ -13,5 +13,11 @@ namespace PrideRen
             item.Shape = aShape;
             return item;
         }
+
+        /// <summary>A legend entry drawn as the given milestone shape in the given colour, followed by the text.</summary>
+        public AlfaPOLegendItem CreateShape(AlfaMilestoneShape aShape, string aText, Color aColor)
+        {
+            return CreateRectangleWithCaption("", aText, aColor, aColor, aShape);
+        }
     }
 }
