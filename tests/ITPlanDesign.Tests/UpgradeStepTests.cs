@@ -49,6 +49,31 @@ namespace ITPlanDesign.Tests
         }
 
         [Fact]
+        public void TheNameTranslationStepKeepsTheNameOfTheListedClassesOutOfAutomatedTranslation()
+        {
+            AlfaRunTimeEnv.InitAssemblyManager();
+            AlfaModelSource ms = new InMemoryModelSource();
+            AlfaClass application = new AlfaClass("Application", 1001);
+            application.AddProperty(new AlfaProperty("Name", AlfaValueType.String, false));
+            application.CreateGlobalProperties();
+            application.PropertyAutomatedTranslation.Add(new PropertyAutoTrInfo { PropName = "Name", AutoTranslate = true });
+            ms.Classes.Add(application);
+
+            AlfaScriptCodeHandler handler = new AlfaScriptCodeHandler
+            {
+                AssemblyName = "ITPlanMigration",
+                AssemblyClass = "ITPlanMigration.ClassModel_Updater"
+            };
+            handler.LoadMethods();
+            handler.InitCodeExecutor(ms.AssemblyManager);
+            handler.ExecuteDesignScript(new AlfaMMDesignManager(ms), null, "UpdateNameAutomatedTranslations");
+
+            PropertyAutoTrInfo rule = Assert.Single(application.PropertyAutomatedTranslation);
+            Assert.Equal("Name", rule.PropName);
+            Assert.False(rule.AutoTranslate);
+        }
+
+        [Fact]
         public void TheStereotypeDefaultStepClearsOnlyADefaultThatNamesNoStereotypeOfTheClass()
         {
             AlfaRunTimeEnv.InitAssemblyManager();
