@@ -771,6 +771,8 @@ namespace AlfaCore
 			EssentialForUseCases = aClass.EssentialForUseCases;
 			EnableInstanceTranslation = aClass.EnableInstanceTranslation;
 			IsInstanceAutoTranslatable = aClass.IsInstanceAutoTranslatable;
+			PropertyAutomatedTranslation = new PropertyAutoTrInfoArray();
+			PropertyAutomatedTranslation.AddRange(aClass.PropertyAutomatedTranslation);
 			ShouldBeAnonymized = aClass.ShouldBeAnonymized;
 			StatutoryLanguage = aClass.StatutoryLanguage;
 			Accessibility = aClass.Accessibility;
