@@ -152,9 +152,9 @@ namespace ZendeLin
             // always handled here and never falls through to the base.
             if (menuItem != null && pd.Name == "Target")
             {
-                object des;
-                if (menuItem.TargetType == AlfaViewType.DesignerView && StringExtensions.IsDefined(menuItem.Target) && 
-                    Enum.TryParse(typeof(Designers), menuItem.Target, out des))
+                Designers des;
+                if (menuItem.TargetType == AlfaViewType.DesignerView && QuanoLix.Utilities.StringExtensions.IsDefined(menuItem.Target) && 
+                    Enum.TryParse(menuItem.Target, out des))
                 {
                     displayVal = ((Designers)des).GetDescription();
                 }

@@ -11,7 +11,7 @@ namespace AlfaCore
     /// "EnvOptions" row of the view definition class (ALFA_GUIDEF), whose CONTENT holds the
     /// options as XML.
     /// </summary>
-    public class AlfaEnvOptions : IAlfaXmlSerializable
+    public partial class AlfaEnvOptions : IAlfaXmlSerializable
     {
         public const string XMLTAG = "AlfaEnvOptions";
 

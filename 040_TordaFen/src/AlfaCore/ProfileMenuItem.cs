@@ -127,6 +127,8 @@ namespace AlfaCore
 			w.WriteAttributeString("Icon", Icon ?? "");
 			w.WriteAttributeString("Target", Target ?? "");
 			w.WriteAttributeString("TargetType", TargetType.ToString());
+			if (!string.IsNullOrEmpty(Arguments))
+				w.WriteAttributeString("Arguments", Arguments);
 			if (TargetReference != null && !TargetReference.IsEmpty)
 				w.WriteAttributeString("TargetReference", TargetReference.ToString());
 			w.WriteAttributeString("Expanded", XmlConvert.ToString(Expanded));
@@ -149,6 +151,7 @@ namespace AlfaCore
 			AlfaViewType vt;
 			if (Enum.TryParse(r.GetAttribute("TargetType"), true, out vt))
 				TargetType = vt;
+			Arguments = r.GetAttribute("Arguments") ?? "";
 			string sRef = r.GetAttribute("TargetReference");
 			if (!string.IsNullOrEmpty(sRef))
 				TargetReference = new AlfaReference(sRef);

@@ -672,17 +672,17 @@ namespace AlfaDesign
 				return;
 				
 			currentContextMenu = new BellaTra.AlfaContextMenu();
-			BellaTra.AlfaUniEntry end = new BellaTra.AlfaUniEntry ("-","-",null);
+			BellaTra.AlfaUniEntry end = new BellaTra.AlfaUniEntry ("-","-", null, false);
 			BellaTra.AlfaUniEntry entry;
 
 			// Environment and assembly nodes show their own menu and return before the common
 			// trailing entries.
 			if (n.Tag is AlfaEnvOptions  &&  ms.ExpandManager.IsDeveloper)
 				{
-				entry = new BellaTra.AlfaUniEntry ("uploadDbAssembly", AlfaCore.Tr.Translate ("Upload Assemblies to Database..."), null);
+				entry = new BellaTra.AlfaUniEntry ("uploadDbAssembly", AlfaCore.Tr.Translate ("Upload Assemblies to Database..."), null, false);
 				entry.Handler = new BellaTra.ActionHandler (CmUploadDbAssemblies);
 				currentContextMenu.AddEntry (entry);
-				entry = new BellaTra.AlfaUniEntry ("upgradeProductBuild", AlfaCore.Tr.Translate ("Upgrade Product Build"), null);
+				entry = new BellaTra.AlfaUniEntry ("upgradeProductBuild", AlfaCore.Tr.Translate ("Upgrade Product Build"), null, false);
 				entry.Handler = new BellaTra.ActionHandler (CmUpgradeProductBuild);
 				currentContextMenu.AddEntry (entry);
 				currentContextMenu.AddSeparator ();
@@ -697,10 +697,10 @@ namespace AlfaDesign
 			if (n.Tag is AlfaReference)
 				{
 				currentContextMenu = new BellaTra.AlfaContextMenu();
-				entry = new BellaTra.AlfaUniEntry ("deleteDbAssembly", AlfaCore.Tr.Translate ("Delete Assembly from Database"), null);
+				entry = new BellaTra.AlfaUniEntry ("deleteDbAssembly", AlfaCore.Tr.Translate ("Delete Assembly from Database"), null, false);
 				entry.Handler = new BellaTra.ActionHandler (CmDeleteDbAssembly);
 				currentContextMenu.AddEntry (entry);
-				entry = new BellaTra.AlfaUniEntry ("saveDbAssembly", AlfaCore.Tr.Translate ("Save Assembly As..."), null);
+				entry = new BellaTra.AlfaUniEntry ("saveDbAssembly", AlfaCore.Tr.Translate ("Save Assembly As..."), null, false);
 				entry.Handler = new BellaTra.ActionHandler (CmSaveDbAssembly);
 				currentContextMenu.AddEntry (entry);
 
@@ -713,13 +713,13 @@ namespace AlfaDesign
 			if (n.Tag is AlfaScriptCodeHandler)
 				{
 				currentContextMenu = new BellaTra.AlfaContextMenu();
-				entry = new BellaTra.AlfaUniEntry ("execScript", AlfaCore.Tr.Translate ("Execute Script"), null);
+				entry = new BellaTra.AlfaUniEntry ("execScript", AlfaCore.Tr.Translate ("Execute Script"), null, false);
 				entry.Handler = new BellaTra.ActionHandler (CmExecuteScript);
 				currentContextMenu.AddEntry (entry);
-				entry = new BellaTra.AlfaUniEntry ("execDesignScript", AlfaCore.Tr.Translate ("Execute Design Script"), null);
+				entry = new BellaTra.AlfaUniEntry ("execDesignScript", AlfaCore.Tr.Translate ("Execute Design Script"), null, false);
 				entry.Handler = new BellaTra.ActionHandler (CmExecuteDesignScript);
 				currentContextMenu.AddEntry (entry);
-				entry = new BellaTra.AlfaUniEntry ("reloadScriptAssembly", AlfaCore.Tr.Translate ("Reload Script Assembly"), null);
+				entry = new BellaTra.AlfaUniEntry ("reloadScriptAssembly", AlfaCore.Tr.Translate ("Reload Script Assembly"), null, false);
 				entry.Handler = new BellaTra.ActionHandler (CmReloadScriptAssembly);
 				currentContextMenu.AddEntry (entry);
 
@@ -731,29 +731,29 @@ namespace AlfaDesign
 				
 			if (n.Tag is AlfaAdminTree.TagType  &&  n.Tag.Equals (AlfaAdminTree.TagType.UserRoot))
 				{
-				entry = new BellaTra.AlfaUniEntry ("showAllUsers", AlfaCore.Tr.Translate ("Show all Users..."), null);
+				entry = new BellaTra.AlfaUniEntry ("showAllUsers", AlfaCore.Tr.Translate ("Show all Users..."), null, false);
 				entry.Handler += new BellaTra.ActionHandler( CmOpenUserDesigner );
 				currentContextMenu.AddEntry (entry);
 				}
 
 			if (n.Tag is AlfaAdminTree.TagType  &&  n.Tag.Equals (AlfaAdminTree.TagType.SystemUserRoot))
 				{
-				entry = new BellaTra.AlfaUniEntry ("showAllUsers", AlfaCore.Tr.Translate ("Show All System Users..."), null);
+				entry = new BellaTra.AlfaUniEntry ("showAllUsers", AlfaCore.Tr.Translate ("Show All System Users..."), null, false);
 				entry.Handler += new BellaTra.ActionHandler (CmOpenSystemUserDesigner);
 				currentContextMenu.AddEntry (entry);
 				}
 
 			if (n.Tag is AlfaAdminTree.TagType  &&  n.Tag.Equals (AlfaAdminTree.TagType.MandateRoot))
 				{
-				entry = new BellaTra.AlfaUniEntry ("createMandate", AlfaCore.Tr.Translate ("New Mandate"), null);
+				entry = new BellaTra.AlfaUniEntry ("createMandate", AlfaCore.Tr.Translate ("New Mandate"), null, false);
 				entry.Handler += new BellaTra.ActionHandler (CmCreateMandate);
 				currentContextMenu.AddEntry (entry);
-				entry = new BellaTra.AlfaUniEntry ("showAllMandates", AlfaCore.Tr.Translate ("Show all Mandates..."), null);
+				entry = new BellaTra.AlfaUniEntry ("showAllMandates", AlfaCore.Tr.Translate ("Show all Mandates..."), null, false);
 				entry.Handler += new BellaTra.ActionHandler (CmOpenMandateDesigner);				
 				currentContextMenu.AddEntry (entry);
 
 				currentContextMenu.AddSeparator();
-				entry = new AlfaUniEntry ("reloadProfilesMandates", Tr.Translate ("Reload User Profiles and Mandates"), null);
+				entry = new AlfaUniEntry ("reloadProfilesMandates", Tr.Translate ("Reload User Profiles and Mandates"), null, false);
 				entry.Handler += new ActionHandler (CmReloadProfilesMandates);
 				currentContextMenu.AddEntry (entry);
 				}
@@ -768,15 +768,15 @@ namespace AlfaDesign
 
 			if (n.Tag is AlfaAdminTree.TagType  &&  n.Tag.Equals (AlfaAdminTree.TagType.ProfileRoot))
 				{
-				entry = new BellaTra.AlfaUniEntry ("createProfile", AlfaCore.Tr.Translate ("New User Profile"), null);
+				entry = new BellaTra.AlfaUniEntry ("createProfile", AlfaCore.Tr.Translate ("New User Profile"), null, false);
 				entry.Handler += new BellaTra.ActionHandler (CmCreateProfile);
 				currentContextMenu.AddEntry (entry);
-				entry = new BellaTra.AlfaUniEntry ("showAllProfiles", AlfaCore.Tr.Translate ("Show all User Profiles..."), null);
+				entry = new BellaTra.AlfaUniEntry ("showAllProfiles", AlfaCore.Tr.Translate ("Show all User Profiles..."), null, false);
 				entry.Handler += new BellaTra.ActionHandler (CmOpenProfileDesigner);				
 				currentContextMenu.AddEntry (entry);
 
 				currentContextMenu.AddSeparator();
-				entry = new AlfaUniEntry ("reloadProfilesMandates", Tr.Translate ("Reload User Profiles and Mandates"), null);
+				entry = new AlfaUniEntry ("reloadProfilesMandates", Tr.Translate ("Reload User Profiles and Mandates"), null, false);
 				entry.Handler += new ActionHandler (CmReloadProfilesMandates);
 				currentContextMenu.AddEntry (entry);
 
@@ -792,13 +792,13 @@ namespace AlfaDesign
 				{
 				if (ms.ExpandManager != null)
 					{
-					entry = new AlfaUniEntry ("runApp", Tr.Translate ("Run Application with Selected User Profile"), null);
+					entry = new AlfaUniEntry ("runApp", Tr.Translate ("Run Application with Selected User Profile"), null, false);
 					entry.Handler += new ActionHandler (CmRunApplication);
 					// Running or configuring needs saved data, so these entries are disabled while
 					// changes are pending.
 					entry.Enabled = !ms.ExpandManager.Changed;
 					currentContextMenu.AddEntry (entry);
-					entry = new AlfaUniEntry ("cstmApp", Tr.Translate ("Configure User Profile"), null);
+					entry = new AlfaUniEntry ("cstmApp", Tr.Translate ("Configure User Profile"), null, false);
                     entry.Handler += new ActionHandler(CmCustomizeApplication);
 					entry.Enabled = !ms.ExpandManager.Changed;
 					currentContextMenu.AddEntry (entry);
