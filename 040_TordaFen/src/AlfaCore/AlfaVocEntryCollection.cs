@@ -7,7 +7,7 @@ namespace AlfaCore
     /// The entries of one vocabulary, keyed by their original text. Adding an entry whose original
     /// is already present replaces the stored one.
     /// </summary>
-    public class AlfaVocEntryCollection : Dictionary<string, AlfaVocEntry>
+    public partial class AlfaVocEntryCollection : Dictionary<string, AlfaVocEntry>
     {
         private readonly AlfaVocabulary owner;
 

@@ -14,7 +14,7 @@ namespace AlfaCore
     /// in one culture. The invariant culture holds the originals; any other culture holds the
     /// translations of those originals.
     /// </summary>
-    public class AlfaVocabulary
+    public partial class AlfaVocabulary
     {
         public const string XMLTAG = "AlfaVocabulary";
 

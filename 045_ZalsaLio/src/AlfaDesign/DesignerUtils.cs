@@ -71,7 +71,7 @@ namespace AlfaDesign
                     AlfaMMUpdateErrorInfo emptyErInfo = new AlfaMMUpdateErrorInfo(aMS);
                     // The error info is only passed in to satisfy the call; nothing reads it
                     // afterwards.
-                    exportVoc.UpdateTranslations(false, originVoc, curVoc, true, true, emptyErInfo);
+                    exportVoc.UpdateTranslations(false, originVoc, curVoc, true, true, emptyErInfo, false, false);
                 }
 
                 switch (format)
@@ -263,7 +263,7 @@ namespace AlfaDesign
                   exportVoc.AddOriginals(originVoc);
                   // this is only needed to provide the interface
                   AlfaMMUpdateErrorInfo emptyErInfo = new AlfaMMUpdateErrorInfo(aMS);
-                  exportVoc.UpdateTranslations(false, originVoc, curVoc, true, true, emptyErInfo, true);
+                  exportVoc.UpdateTranslations(false, originVoc, curVoc, true, true, emptyErInfo, true, false);
                }
 
                AlfaStrArray allOriginals = new AlfaStrArray();

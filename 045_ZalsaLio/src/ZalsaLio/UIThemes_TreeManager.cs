@@ -182,7 +182,7 @@ namespace AlfaDesign
 
                 switch (menu.CommandType)
                 {
-                    case ThemeContextMenuCommandType.MenuItem:
+                    case ThemeContextMenuCommandType.Command:
                         // Commands are bound by matching menu.Command against the method names
                         // registered in _contectMenuList. A name with no registered handler is
                         // skipped without error, so renaming a Cm method removes it from every
