@@ -2083,7 +2083,7 @@ namespace AlfaDesign
                     var temp = designManager.Documents[a];
                     if (temp == this.htmlControl)
                     {
-                        designManager.RemoveDocument(temp);
+                        designManager.RemoveDocument((Control)temp);
                     }
                 }
             }

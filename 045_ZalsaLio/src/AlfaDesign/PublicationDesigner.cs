@@ -627,7 +627,7 @@ namespace AlfaDesign
                         {
                             // The Mappings folder exists only when the old template name was set,
                             // so nothing is removed when going from no template to one.
-                            if (oldTmpName.IsFilled() == true)
+                            if (QuanoLix.Utilities.StringExtensions.IsDefined(oldTmpName) == true)
                             {
                                 TreeNode remNode = GetMappingsNode(this.SelectedNode);
                                 if (remNode != null)
