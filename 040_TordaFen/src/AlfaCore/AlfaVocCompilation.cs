@@ -10,7 +10,7 @@ namespace AlfaCore
     /// All vocabularies of one culture, one per source (source names ignore case). The invariant
     /// culture compilation holds the originals and may carry the design template strings.
     /// </summary>
-    public class AlfaVocCompilation
+    public partial class AlfaVocCompilation
     {
         public const string METAMODEL_SOURCE = "METAMODEL";
         public const string GUIDEPAGES_SOURCE = "GUIDEPAGES";

@@ -8,6 +8,19 @@ namespace AlfaCore
     public partial class AlfaVocabulary
     {
         /// <summary>
+        /// Copies the standard translation of every entry into its customer translation (an
+        /// imported file loaded as the customer's own translations).
+        /// </summary>
+        public void CopyToCustomTranslation()
+        {
+            foreach (AlfaVocEntry entry in entries.Values)
+            {
+                if (!string.IsNullOrEmpty(entry.trans))
+                    entry.custom = entry.trans;
+            }
+        }
+
+        /// <summary>
         /// Rebuilds each entry's technical infos from the infos recorded with its source contexts
         /// (kept as comma-separated names), so an export can tell where a text is used.
         /// </summary>
@@ -82,6 +95,22 @@ namespace AlfaCore
                 voc.WriteXml(writer);
                 writer.WriteEndDocument();
             }
+        }
+    }
+
+    public partial class AlfaVocCompilation
+    {
+        /// <summary>
+        /// A compilation of the same culture with the standard entries of each vocabulary only
+        /// (AlfaVocabulary.GetStandardVocabulary), the design template strings kept.
+        /// </summary>
+        public AlfaVocCompilation GetStandardCompilation()
+        {
+            AlfaVocCompilation comp = new AlfaVocCompilation(Culture);
+            comp.DesignTemplateStrings = DesignTemplateStrings;
+            foreach (AlfaVocabulary voc in GetAllVocabularies())
+                comp.AddVocabulary(voc.GetStandardVocabulary());
+            return comp;
         }
     }
 

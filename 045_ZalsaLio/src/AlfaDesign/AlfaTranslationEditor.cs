@@ -196,7 +196,7 @@ namespace AlfaDesign
 		/// </summary>
 		private void SetTranslations(AlfaMMCulture mmCul)
 		{
-			AlfaVocCompilation trans = translations.FindByCulture(mmCul.BaseCulture);
+			AlfaVocCompilation trans = translations.GetCompilation(mmCul.BaseCulture);
 			if (trans == null)
 			{
 				trans = new AlfaVocCompilation(mmCul.BaseCulture);
