@@ -28,5 +28,16 @@ namespace DesktopParts.Tests
             Assert.True(list.Images.Count >= used, key + " holds " + list.Images.Count + " images");
             list.Images.SetKeyName(used - 1, "last");
         }
+
+        [Fact]
+        public void TheStandardMenuEntriesGetTheirPicturesFromTheToolbarResources()
+        {
+            // Every designer's context menu adds these (AlfaContextMenu.CreateCutItem ... CreateDeleteItem).
+            foreach (AlfaUniEntry entry in new[] { AlfaMenuManager.CreateCutEntry(), AlfaMenuManager.CreateCopyEntry(),
+                AlfaMenuManager.CreatePasteEntry(), AlfaMenuManager.CreateDeleteEntry(), AlfaMenuManager.CreateSaveEntry() })
+            {
+                Assert.NotNull(entry.Image);
+            }
+        }
     }
 }

@@ -126,6 +126,9 @@ namespace AlfaCore
             get { return accessibility == AlfaAccessibility.Public; }
         }
 
+        /// <summary>The designers' technical comment on the report or folder (kept in its XML).</summary>
+        public string TechComment { get; set; } = "";
+
         public IxviDexInfo TechInfo
         {
             get { return techInfo; }
@@ -227,6 +230,7 @@ namespace AlfaCore
             accessibility = ParseEnum(reader.GetAttribute("Accessibility"), accessibility);
             visibility = ParseEnum(reader.GetAttribute("Visibility"), visibility);
             alfaUIBehaviour = ParseEnum(reader.GetAttribute("AlfaUIBehaviour"), alfaUIBehaviour);
+            TechComment = reader.GetAttribute("TechComment") ?? TechComment;
         }
 
         /// <summary>Writes the common attributes into the current element.</summary>
@@ -240,6 +244,8 @@ namespace AlfaCore
             writer.WriteAttributeString("Accessibility", accessibility.ToString());
             writer.WriteAttributeString("Visibility", visibility.ToString());
             writer.WriteAttributeString("AlfaUIBehaviour", alfaUIBehaviour.ToString());
+            if (!string.IsNullOrEmpty(TechComment))
+                writer.WriteAttributeString("TechComment", TechComment);
         }
         #endregion
 

@@ -224,9 +224,17 @@ namespace AlfaDesign
           kind = "Publication";
         else
           kind = "External";
-        string key = "Event_" + kind + "_" + t.State.ToString().ToLower();
-        if (t.Accessibility == AlfaAccessibility.Private || t.Accessibility == AlfaAccessibility.Protected)
-          key += "_" + t.Accessibility.ToString().ToLower();
+        // The list holds pictures for the plan, active and retired states (named here, as the
+        // states' ToString() may give another name of the same value); a template in any other
+        // state shows its kind only.
+        string key = "Event_" + kind;
+        string state = t.State == DefStates.Plan ? "plan" : t.State == DefStates.Active ? "active" : t.State == DefStates.Retired ? "retired" : null;
+        if (state != null)
+        {
+          key += "_" + state;
+          if (t.Accessibility == AlfaAccessibility.Private || t.Accessibility == AlfaAccessibility.Protected)
+            key += "_" + t.Accessibility.ToString().ToLower();
+        }
         aNode.ImageKey = key;
         aNode.SelectedImageKey = key;
         SetRepositoryNodeImage(aNode);

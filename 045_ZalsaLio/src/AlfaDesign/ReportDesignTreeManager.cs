@@ -194,7 +194,24 @@ namespace AlfaDesign
 
     private static string GetPublicationStateNodeImageKey(AlfaReport.States aState)
     {
-      return "PublicationDef" + aState.ToString();
+      return "PublicationDef" + GetStateImageName(aState);
+    }
+
+    /// <summary>
+    /// The state as the image list names it ("Plan", "Active", "Retired"); named by a switch, as
+    /// the states' ToString() may give another name of the same value.
+    /// </summary>
+    private static string GetStateImageName(AlfaReport.States aState)
+    {
+      switch (aState)
+      {
+        case AlfaReport.States.Active:
+          return "Active";
+        case AlfaReport.States.Retired:
+          return "Retired";
+        default:
+          return "Plan";
+      }
     }
 
     /// <summary>
@@ -204,7 +221,7 @@ namespace AlfaDesign
     private void SetNodeImage(TreeNode aNode)
     {
       if (aNode.Tag is AlfaReport rep)
-        aNode.ImageKey = "Report" + rep.State.ToString() + "_" + rep.Accessibility.ToString().ToLower();
+        aNode.ImageKey = "Report" + GetStateImageName(rep.State) + "_" + rep.Accessibility.ToString().ToLower();
       else if (aNode.Tag is AlfaReportFolder folder)
         aNode.ImageKey = folder.Accessibility == AlfaAccessibility.Public ? "ReportFolder" : "ReportFolder_" + folder.Accessibility.ToString().ToLower();
       else
