@@ -147,6 +147,7 @@ namespace AlfaCore
             SolutionHandlerAssembly = "";
             SolutionHandlerClass = "";
             HelpFile = "";
+            HelpIndexFile = Source = NameSpace = AssemblyPath = "";
             assemblies.Clear();
             ConcurrentUserLimit = -1;
             ClearImages(true, true, true);
@@ -231,6 +232,18 @@ namespace AlfaCore
                     case "HelpFile":
                         HelpFile = reader.Value;
                         break;
+                    case "HelpIndexFile":
+                        HelpIndexFile = reader.Value;
+                        break;
+                    case "Source":
+                        Source = reader.Value;
+                        break;
+                    case "NameSpace":
+                        NameSpace = reader.Value;
+                        break;
+                    case "AssemblyPath":
+                        AssemblyPath = reader.Value;
+                        break;
                     case "Assemblies":
                         assemblies = new AlfaStrArray(reader.Value, ';');
                         break;
@@ -266,6 +279,10 @@ namespace AlfaCore
             xmlWriter.WriteAttributeString("SolutionHandlerAssembly", SolutionHandlerAssembly);
             xmlWriter.WriteAttributeString("SolutionHandlerClass", SolutionHandlerClass);
             xmlWriter.WriteAttributeString("HelpFile", HelpFile);
+            xmlWriter.WriteAttributeString("HelpIndexFile", HelpIndexFile);
+            xmlWriter.WriteAttributeString("Source", Source);
+            xmlWriter.WriteAttributeString("NameSpace", NameSpace);
+            xmlWriter.WriteAttributeString("AssemblyPath", AssemblyPath);
             xmlWriter.WriteAttributeString("Assemblies", string.Join(";", assemblies));
             xmlWriter.WriteAttributeString("ConcurrentUserLimit", XmlConvert.ToString(ConcurrentUserLimit));
             if (SolutionLogo != null)
