@@ -46,6 +46,7 @@ namespace AlfaCore
         public string ProductVersion
         {
             get { return productInfo.Version.ToString(); }
+            set { productInfo.Version.Set(value ?? ""); }
         }
 
         public string ConfigName
