@@ -3135,7 +3135,7 @@ public class ViewAnalyser
 		{
 		string				className			= "";
 		string				elementName			= "";
-		ElementType			type				= ElementType.NotDefined;
+		ElementType			type				= ElementType.Unknown;
 		bool				used				= false;
 		// ===========================================================================
 		public ClassElementInfo(string aClassName, string anElementName, string aType, bool bUsed)
