@@ -6,22 +6,18 @@ using AlfaCore;
 using QuanoLix;
 using System.IO;
 using PrideRen;
-using SVGAccumulator;
 using ZendeLin;
 using FenmeTo;
 using ITPlanSolution;
 using Briritor.Extensions.Helpers;
 using QuanoLix.Utilities;
 using System.Xml.Serialization;
-using PrideRen.business;
 using System.Collections.Specialized;
 using System.Configuration;
 using System.Globalization;
 using Microsoft.ML.Data;
 using Microsoft.ML.Transforms;
 using Microsoft.ML;
-using AlfaCore.Utilities;
-using Briritor.Extensions.Helpers.Data;
 
 namespace Briritor.Extensions.Core
 {

@@ -2,7 +2,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using Briritor.Extensions.Helpers;
-using ITPlan.Web.ViewModel;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,7 +9,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
-using static PrideRen.AlfaRelObjectView;
 
 namespace Briritor.Extensions.Core
 {

@@ -173,7 +173,7 @@ namespace Briritor.Extensions.Core
       {
         FileHelper.WriteLogs(
           CommonUtils.GetCurrentMethodName() +
-          APIExManager.GetExceptionMessage(ExtensionsTr.Tr(DCTErrorMsg.EnableDCT)), aCntx.LogWriter, AlfaLogEntryType.ERROR);
+          APIExManager.GetExceptionMessage(ExtensionsTr.Tr(DCTErrorMsg.EnableDCT), AlfaExtensions.CORE), aCntx.LogWriter, AlfaLogEntryType.ERROR);
         string label = aCntx.GetStrValue(dct, "Class");
         err.HasError = true;
         err.ErrorType = AppError.Error;
@@ -188,7 +188,7 @@ namespace Briritor.Extensions.Core
         {
           FileHelper.WriteLogs(
             CommonUtils.GetCurrentMethodName() +
-            APIExManager.GetExceptionMessage(ExtensionsTr.Tr(DCTErrorMsg.EnableAsync)), aCntx.LogWriter, AlfaLogEntryType.ERROR);
+            APIExManager.GetExceptionMessage(ExtensionsTr.Tr(DCTErrorMsg.EnableAsync), AlfaExtensions.CORE), aCntx.LogWriter, AlfaLogEntryType.ERROR);
           err.HasError = true;
           err.ErrorType = AppError.Error;
           err.Msg = ExtensionsTr.Tr(DCTErrorMsg.EnableAsync);
@@ -411,7 +411,7 @@ namespace Briritor.Extensions.Core
       {
         string errorMsgCustomerDetailed = e.Message;
         FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() +
-                  APIExManager.GetExceptionMessage(errorMsgCustomerDetailed), Cntx.LogWriter, AlfaLogEntryType.WARNING);
+                  APIExManager.GetExceptionMessage(errorMsgCustomerDetailed, AlfaExtensions.CORE), Cntx.LogWriter, AlfaLogEntryType.WARNING);
         ErrorMsg err = new ErrorMsg();
         err.HasError = true;
         err.ErrorType = AppError.Error;
@@ -461,7 +461,7 @@ namespace Briritor.Extensions.Core
         {
           string errMsg = err.Msg;
           FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() +
-                   APIExManager.GetExceptionMessage(errMsg), Cntx.LogWriter, AlfaLogEntryType.ERROR);
+                   APIExManager.GetExceptionMessage(errMsg, AlfaExtensions.CORE), Cntx.LogWriter, AlfaLogEntryType.ERROR);
           err.HasError = true;
           err.ErrorType = AppError.Warning;
           err.Msg = ExtensionsTr.Tr(DCTErrorMsg.NoValidRecords);
@@ -477,7 +477,7 @@ namespace Briritor.Extensions.Core
         {
           string errMsg = err.Msg;
           FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() +
-                   APIExManager.GetExceptionMessage(errMsg), Cntx.LogWriter, AlfaLogEntryType.ERROR);
+                   APIExManager.GetExceptionMessage(errMsg, AlfaExtensions.CORE), Cntx.LogWriter, AlfaLogEntryType.ERROR);
           err.HasError = true;
           err.ErrorType = AppError.Warning;
           err.Msg = ExtensionsTr.Tr(DCTErrorMsg.NoOperationDefined);
@@ -494,7 +494,7 @@ namespace Briritor.Extensions.Core
         {
           string errMsg = err.Msg;
           FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() +
-                   APIExManager.GetExceptionMessage(errMsg), Cntx.LogWriter, AlfaLogEntryType.WARNING);
+                   APIExManager.GetExceptionMessage(errMsg, AlfaExtensions.CORE), Cntx.LogWriter, AlfaLogEntryType.WARNING);
           status.ErrorMsg = err;
           return status;
         }
@@ -569,7 +569,7 @@ namespace Briritor.Extensions.Core
       {
         string errMsg = e.Message;
         FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() +
-                 APIExManager.GetExceptionMessage(errMsg), Cntx.LogWriter, AlfaLogEntryType.WARNING);
+                 APIExManager.GetExceptionMessage(errMsg, AlfaExtensions.CORE), Cntx.LogWriter, AlfaLogEntryType.WARNING);
         ErrorMsg err = new ErrorMsg();
         err.HasError = true;
         err.ErrorType = AppError.Error;

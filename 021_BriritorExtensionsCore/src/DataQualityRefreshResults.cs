@@ -6,7 +6,6 @@ using System.IO;
 using System.Security.Cryptography;
 using QuanoLix;
 using AlfaCore;
-using ITPlanLib;
 
 
 using Briritor.Extensions.Helpers;

@@ -5,12 +5,10 @@ using Briritor.Extensions.Core.DCT;
 using Briritor.Extensions.Core.JobSchedule;
 using Briritor.Extensions.Helpers;
 using ITPlan;
-using ITPlan.Serializer;
 using System;
 using System.Linq;
 using System.Xml.Serialization;
 using Briritor.Extensions.Core.ChatBot;
-using Briritor.Extensions.Core.DevIntelligence;
 
 namespace Briritor.Extensions.Core
 {

@@ -41,7 +41,7 @@ namespace Briritor.Extensions.Helpers
 		/// caption (or native value) is translated for display. An item with an empty native value
 		/// counts as the empty line, so no extra one is inserted.
 		/// </summary>
-		public static AlfaDataSet CreateEnumDataSet(AlfaEnum anEnum, bool bSort, bool bEmptyLine)
+		public static AlfaDataSet CreateEnumDataSet(this AlfaEnum anEnum, bool bSort, bool bEmptyLine)
 		{
 			AlfaDataSet ds = new AlfaDataSet();
 			ds.AddColumn("Name", AlfaValueType.String, bSort);
@@ -321,7 +321,7 @@ namespace Briritor.Extensions.Helpers
 		/// Native text is kept as stored value and the model translation as display value. The
 		/// empty row, when asked for, comes first and a null list yields just that row.
 		/// </summary>
-		public static AlfaDataSet GetStringDataSetWithMMTr(AlfaStrArray values, bool emptyLine = true)
+		public static AlfaDataSet GetStringDataSetWithMMTr(this AlfaStrArray values, bool emptyLine = true)
 		{
 			AlfaDataSet ds = new AlfaDataSet();
 			ds.AddColumn("Name", AlfaValueType.String, false);
@@ -387,7 +387,7 @@ namespace Briritor.Extensions.Helpers
 		/// Each row carries the dictionary key as its reference, so a selection maps back to its
 		/// object.
 		/// </summary>
-		public static AlfaDataSet GetStringDataSet(Dictionary<AlfaReference, string> refValues, bool emptyLine = true)
+		public static AlfaDataSet GetStringDataSet(this Dictionary<AlfaReference, string> refValues, bool emptyLine = true)
 		{
 			AlfaStrArray strings = new AlfaStrArray();
 			strings.Add("Name");
@@ -440,7 +440,7 @@ namespace Briritor.Extensions.Helpers
 		/// </summary>
 		/// <param name="values">Values to convert to DataSet</param>
 		/// <returns></returns>
-		public static AlfaDataSet GetStringDataSet(AlfaStrArray values, bool emptyLine = true)
+		public static AlfaDataSet GetStringDataSet(this AlfaStrArray values, bool emptyLine = true)
 		{
 			AlfaStrArray strings = new AlfaStrArray();
 			strings.Add("Name");
@@ -580,7 +580,7 @@ namespace Briritor.Extensions.Helpers
         /// <param name="reports">The values to convert to AlfaDataSet</param>
         /// <param name="addEmptyRow">If need empty row should be added as a first row</param>
         /// <returns></returns>
-        public static AlfaDataSet GetReportDataSet(ExReportArray reports, bool addEmptyRow = true)
+        public static AlfaDataSet GetReportDataSet(this ExReportArray reports, bool addEmptyRow = true)
         {
             var existColumns = new AlfaStrArray();
             existColumns.Add("Name");

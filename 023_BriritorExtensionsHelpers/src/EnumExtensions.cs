@@ -44,7 +44,7 @@ namespace Briritor.Extensions.Helpers
 			return default(TEnum);
 		}
 
-		public static List<string> SelectListFor(Type enumType)
+		public static List<string> SelectListFor(this Type enumType)
 		{
 			if (enumType.IsEnum)
 			{

@@ -173,7 +173,7 @@ namespace Briritor.Extensions.Helpers
             else
                 return HasInnerExceptionOfType(ex.InnerException, exceptionType);
         }
-		public static string GetExceptionMessage(string msg, AlfaCore.AlfaExtensions ext)
+		public static string GetExceptionMessage(this string msg, AlfaCore.AlfaExtensions ext)
 		{
 			string msg1 = "Extension.";
 
@@ -210,7 +210,7 @@ namespace Briritor.Extensions.Helpers
 
 			return msg1;
 		}
-		public static string GetExceptionMessage(Exception ex, AlfaCore.AlfaExtensions ext)
+		public static string GetExceptionMessage(this Exception ex, AlfaCore.AlfaExtensions ext)
 		{
 			string msg1 = string.Empty;
 			msg1 = GetCombinedMessageFromAllExceptions(ex);

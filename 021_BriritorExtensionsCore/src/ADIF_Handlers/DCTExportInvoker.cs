@@ -88,7 +88,7 @@ namespace Briritor.Extensions.Core.ADIF_Handlers
             {
                 // Failures are logged rather than rethrown, so the export run carries on and the
                 // caller gets no error.
-                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
+                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.CORE), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
             }
             finally
             {

@@ -104,7 +104,7 @@ namespace Briritor.Extensions.Core.ADIF_Handlers
                 // logged after it.
                 if (result.ErrorMsg != null)
                 {
-                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(result.ErrorMsg.Msg), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
+                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(result.ErrorMsg.Msg, AlfaExtensions.CORE), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
                 }
                 FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("*** Total Records: {0};\r\nProcessed Records: {1};\r\nDiscarded Records: {2};"),
                     result.TotalRecords,
@@ -113,7 +113,7 @@ namespace Briritor.Extensions.Core.ADIF_Handlers
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
+                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.CORE), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
             }
             finally
             {
@@ -125,7 +125,7 @@ namespace Briritor.Extensions.Core.ADIF_Handlers
                 }
                 catch (Exception ex)
                 {
-                    FileHelper.WriteToADIFAndLogHelper(string.Format(ExtensionsTr.Tr(DCTErrorMsg.SqlError), this.Cntx.GetCurrentUser().Reference,dctName ,ex.Message).GetExceptionMessage(), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
+                    FileHelper.WriteToADIFAndLogHelper(string.Format(ExtensionsTr.Tr(DCTErrorMsg.SqlError), this.Cntx.GetCurrentUser().Reference,dctName ,ex.Message).GetExceptionMessage(AlfaExtensions.CORE), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
                 }
 
             }

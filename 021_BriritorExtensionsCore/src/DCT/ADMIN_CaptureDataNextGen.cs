@@ -199,7 +199,7 @@ namespace Briritor.Extensions.Core.DCT
       if (!alfaClass.EnableForDataCaptureTemplates)
       {
         string message = string.Format(ExtensionsTr.Tr((Enum) DCTErrorMsg.EnableDCT), (object) alfaClass.Name);
-        FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(message), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
+        FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(message, AlfaExtensions.CORE), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
         anObject.ErrorState.Set((Exception) new Exception(message), AppError.Error);
       }
       else

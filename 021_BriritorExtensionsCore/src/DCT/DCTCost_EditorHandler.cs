@@ -6,10 +6,8 @@ using AlfaCore;
 using QuanoLix;
 using ZendeLin;
 using PrideRen;
-using AlfaMetaObjectModel;
 using ITPlanSolution;
 using Briritor.Extensions.Helpers;
-using static Briritor.Extensions.Core.DCT.DCTRegisterModel;
 
 namespace Briritor.Extensions.Core.DCT
 {

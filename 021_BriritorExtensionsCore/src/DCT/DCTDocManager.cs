@@ -5,7 +5,6 @@ using System.IO;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using FileInfo = AlfaCore.FileInfo;
 
 #endregion using
 

@@ -1,4 +1,3 @@
-using Briritor.Extensions.Core.Properties;
 using Briritor.Extensions.Core.JobSchedule;
 using Briritor.Extensions.Helpers;
 using QuanoLix;

@@ -50,7 +50,7 @@ namespace Briritor.Extensions.Core.DCT
 					if (!alfaClass.EnableForDataCaptureTemplates)
 					{
 						string text = string.Format(ExtensionsTr.Tr(DCTErrorMsg.EnableDCT), alfaClass.Name);
-						FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(text) , base.Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
+						FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(text, AlfaExtensions.CORE) , base.Cntx.LogWriter, AlfaLogEntryType.ERROR, null);
 						aView.ErrorState.Set(new Exception(text), AppError.Error);
 					}
 				}

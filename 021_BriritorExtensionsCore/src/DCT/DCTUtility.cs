@@ -984,7 +984,7 @@ namespace Briritor.Extensions.Core.DCT
                 }
                 catch (Exception e)
                 {
-                    var exceptionMsg = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(e);
+                    var exceptionMsg = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(e, AlfaExtensions.CORE);
                     FileHelper.WriteLogs(exceptionMsg, Cntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR);
                 }
             }

@@ -10,7 +10,6 @@ using System.Reflection;
 using Briritor.Extensions.Helpers;
 using FlexCel.Core;
 using FlexCel.XlsAdapter;
-using Briritor.Extensions.Core.WOPolicyGov2;
 using ITPlanDesign;
 
 namespace Briritor.Extensions.Core.DCT

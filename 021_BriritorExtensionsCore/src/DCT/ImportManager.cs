@@ -3,9 +3,6 @@ using Briritor.Extensions.Helpers;
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.DataQualityRules;
-using AlfaCore.Framework;
-using AlfaCore.Framework.ObjectConfiguration;
-using AlfaCore.Model;
 using PrideRen;
 using FlexCel.Core;
 using ITPlan;
@@ -15,11 +12,9 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
-using System.IO.Enumeration;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
-using static AlfaCore.Framework.TimeStatistics;
 
 namespace Briritor.Extensions.Core.DCT
 {
@@ -831,7 +826,7 @@ namespace Briritor.Extensions.Core.DCT
                     aCntx.ModelSource.MemTransaction.DeleteInstance(ai);
                     row.Values[isValidIndex].Set(false);
                     row.Values[isErrorMsgIndex].Set(ex.Message);
-                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
+                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.CORE), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                     continue;
                 }
             }
@@ -861,7 +856,7 @@ namespace Briritor.Extensions.Core.DCT
                     aCntx.ModelSource.MemTransaction.DeleteInstance(ai);
                     row.Values[isValidIndex].Set(false);
                     row.Values[isErrorMsgIndex].Set(ex.Message);
-                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
+                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.CORE), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
 
@@ -2282,7 +2277,7 @@ namespace Briritor.Extensions.Core.DCT
                 {
                     row.Values[isValidIndex].Set(false);
                     row.Values[isErrorMsgIndex].Set(ex.Message);
-                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
+                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.CORE), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                     continue;
                 }
             }
@@ -3230,7 +3225,7 @@ namespace Briritor.Extensions.Core.DCT
                     aCntx.ModelSource.MemTransaction.DeleteInstance(ai);
                     row.Values[isValidIndex].Set(false);
                     row.Values[isErrorMsgIndex].Set(ex.Message);
-                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
+                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.CORE), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
             excelInfo.StatusDetails.Add(statusDetails);
@@ -3383,7 +3378,7 @@ namespace Briritor.Extensions.Core.DCT
                     aCntx.ModelSource.MemTransaction.DeleteInstance(ai);
                     row.Values[isValidIndex].Set(false);
                     row.Values[isErrorMsgIndex].Set(ex.Message);
-                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
+                    FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.CORE), aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR, null);
                 }
             }
             excelInfo.StatusDetails.Add(statusDetails);

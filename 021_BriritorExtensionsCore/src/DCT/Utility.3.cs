@@ -21,24 +21,16 @@ using ITPlan;
 using FenmeTo;
 using Microsoft.ML.Data;
 using static Briritor.Extensions.Helpers.AlfaDataSetExtensions;
-using static Briritor.Extensions.Helpers.AlfaExtensions;
 using static Briritor.Extensions.Helpers.CommonExtensions;
-using static Briritor.Extensions.Helpers.CommonValues;
-using static Briritor.Extensions.Helpers.ExtensionsConstants;
 using static Briritor.Extensions.Helpers.ExtensionsTr;
-using static Briritor.Extensions.Helpers.GenericAttributeExtension;
-using static Briritor.Extensions.Helpers.MRUtility;
-using static Briritor.Extensions.Helpers.WorkflowManagerHelpers;
 using static DCT.DCTConstants;
 using static DCT.DCTConstantsTr;
 #endregion import it namespaces
 
 #region import 3p namespaces
 
-using CSDL2Model;
 using static DCT.DCTExtension;
 using static DCT.DCTUtility;
-using FPTree;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Microsoft.ML;
@@ -359,7 +351,7 @@ public partial class Utility
 
                     if (dcti == null)
                     {
-                        FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage($"Selected indicator '{dctd.Name}' doesn't exist"), cntx.LogWriter);
+                        FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage($"Selected indicator '{dctd.Name}' doesn't exist", AlfaExtensions.CORE), cntx.LogWriter);
                         // Lowering the index cancels the increment at the end of the loop, so the
                         // next column takes the index this missing indicator would have used.
                         iCol--;

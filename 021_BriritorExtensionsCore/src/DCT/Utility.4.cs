@@ -1,11 +1,6 @@
-using Briritor.Extensions.Core.Service.Constants;
-using Briritor.Extensions.Core.Service.Models.DataBinding;
-using Briritor.Extensions.Core.Service.Models.DCT;
 using Briritor.Extensions.Helpers;
-using Briritor.Extensions.Core.Service.Models.CommandFramework.Core;
 using QuanoLix;
 using AlfaCore;
-using AlfaExcelHelpers;
 using PrideRen;
 using System;
 using System.Collections.Generic;

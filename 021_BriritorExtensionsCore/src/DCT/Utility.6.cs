@@ -5,10 +5,7 @@ namespace Briritor.Extensions.Core.DCT
 	using System.Globalization;
 	using System.Linq;
 	using ITPlanSolution;
-	using Briritor.UltilityToolKits;
 	using Briritor.Extensions.Helpers;
-	using Briritor.Extensions.Helpers.PredictionValidation;
-	using Briritor.Extensions.Core.DCT.Common;
 	using QuanoLix;
 	using AlfaCore;
 

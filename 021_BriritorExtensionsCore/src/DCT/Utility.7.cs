@@ -292,7 +292,7 @@ namespace Briritor.Extensions.Core.DCT
                 if (aClass == null)
                 {
                     string msg = String.Format(DCTErrorMsg.InvalidTypeInfo, property, tr);
-                    msg = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(msg);
+                    msg = CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(msg, AlfaExtensions.CORE);
                     FileHelper.WriteLogs(msg, aCntx.LogWriter, AlfaLogEntryType.WARNING);
                     continue;
                 }

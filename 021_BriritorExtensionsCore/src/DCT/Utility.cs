@@ -419,7 +419,7 @@ namespace Briritor.Extensions.Core.DCT
             catch (Exception ex)
             {
                 FileHelper.WriteLogs(
-                    CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), dctCntx.Cntx?.LogWriter);
+                    CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.CORE), dctCntx.Cntx?.LogWriter);
             }
 
             return fileName;

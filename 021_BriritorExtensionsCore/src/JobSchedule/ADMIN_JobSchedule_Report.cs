@@ -9,7 +9,6 @@ namespace Briritor.Extensions.Core.JobSchedule {
 	using QuanoLix;
 	using AlfaCore;
 	using AlfaCore.Events;
-	using AlfaCore.Wakeup;
 
 	using PrideRen;
 

@@ -1,7 +1,6 @@
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
-using Briritor.Extensions.Core.UIDataProvider;
 using Briritor.Extensions.Helpers;
 using System;
 using System.Linq;

@@ -262,9 +262,9 @@ namespace Briritor.Extensions.Core.JobSchedule
             JSUtility.ValidateInput(Cntx, aView);
 
             var arguments = new List<SchemeParameter>();
-            string className = cbClass.DataSet.GetSelectedValue();
-            string evaluationType = cbEvaluationType.DataSet.GetSelectedValue();
-            string indicatorType = cbIndicatorType.DataSet.GetSelectedValue();
+            string className = cbClass.DataSet.GetSelectedValue(0);
+            string evaluationType = cbEvaluationType.DataSet.GetSelectedValue(0);
+            string indicatorType = cbIndicatorType.DataSet.GetSelectedValue(0);
             string report = string.Empty;
 
             //In JobSchedule Task, Single selection is configured in Component Settings

@@ -93,8 +93,8 @@ namespace Briritor.Extensions.Core.JobSchedule
 
             List<SchemeParameter> schemeParams = new List<SchemeParameter>();
 
-            string schemeName = cbScheme.DataSet.GetSelectedValue();
-            string selectedLevel = ctrlLevel.DataSet.GetSelectedValue();
+            string schemeName = cbScheme.DataSet.GetSelectedValue(0);
+            string selectedLevel = ctrlLevel.DataSet.GetSelectedValue(0);
             string noOfDays = ctrlDays.Data;
             // Validation runs before the parameters are built, but its result is not checked here,
             // so saving continues anyway.

@@ -2,9 +2,7 @@ using System;
 using Briritor.Extensions.Helpers;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaCore.Reports;
 using ZendeLin;
-using ZendeLin.Editors;
 using ZendeLin.Expand;
 using PrideRen;
 

@@ -10,6 +10,16 @@ namespace Briritor.Extensions.Core.JobSchedule
     public class JSAdministrationViewReportQueryDescriptor : ReportQueryBaseDescriptor
     {
         private readonly JSAdministrationViewReportDef _reportDef;
+
+        /// <summary>
+        /// The grid edits a query object holding the definition's query; a changed query is written
+        /// back to the definition (ChangeMember).
+        /// </summary>
+        public JSAdministrationViewReportQueryDescriptor(JSAdministrationViewReportDef reportDef, IAlfaPropertyGrid aGrid)
+            : base(aGrid, new ReportQueryDef { Query = reportDef.CntxData.Query })
+        {
+            _reportDef = reportDef;
+        }
         public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             bool bRet = base.ChangeMember(md, aVal);

@@ -390,7 +390,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             AlfaDataSet ds = new AlfaDataSet();
             ds.AddColumn("Name", AlfaValueType.String, false);
 
-            AlfaDataRow dr = ds.AddEmptyRow();
+            AlfaDataSetRow dr = ds.AddEmptyRow();
             dr[0].Set(AUTO);
             dr[0].TranslatedDatum = ExtensionsTr.Tr(AUTOTr);
 

@@ -6,27 +6,14 @@ using Briritor.Extensions.Core.JobSchedule;
 using Briritor.Extensions.Helpers;
 
 using QuanoLix;
-using QuanoLix.Enums;
-using QuanoLix.Forms;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaCore.Auth.Security;
-using AlfaCore.Reports;
-using AlfaCore.Utilities;
-using AlfaDataLib.ADIF;
-using AlfaEEI;
 using PrideRen;
-using PrideRen.Components;
-using PrideRen.Dialogs;
 using PrideRen.Utilities;
-using ITPlanConstants;
 using ITPlanSolution;
-using ITPlanSolution.Controls;
-using ITPlanSolution.Utilities;
 using IOPath = System.IO.Path;
 using System.Security;
 
-using PrideRen.Graph;
 
 namespace Briritor.Extensions.Core.JobSchedule
 {
@@ -114,7 +101,7 @@ namespace Briritor.Extensions.Core.JobSchedule
 
             var user = Cntx.GetRefValue(aView.BaseReference, "ExecutingUser");
             var notificationDataSet = aView.GetControlDataSet("cbNotificationType");
-            var notification = notificationDataSet?.GetSelectedValue();
+            var notification = notificationDataSet?.GetSelectedValue(0);
             Cntx.PutValue(aView.BaseReference, "Notification", notification);
             
             // When no executing user was chosen, the current user and that user's current profile
@@ -288,17 +275,17 @@ namespace Briritor.Extensions.Core.JobSchedule
         public virtual void OnGetNotificationType(IAlfaView aView, IAlfaControl aCtrl)
         {
             string notification = Cntx.GetStrValue(aView.BaseReference, "Notification");
-            AlfaDataSet notificationTypeDataSet = Events.NotificationType.None.CreateEnumDataSet(true, false);
+            AlfaDataSet notificationTypeDataSet = AlfaCore.Events.NotificationType.None.CreateEnumDataSet(true, false);
             // With no stored notification, existing jobs default to None and new jobs to Both.
             if (string.IsNullOrWhiteSpace(notification))
             {
                 if (!Cntx.IsInstanceNew(aView.BaseReference))
                 {
-                    notificationTypeDataSet.Select(Events.NotificationType.None.ToString(), true);
+                    notificationTypeDataSet.Select(AlfaCore.Events.NotificationType.None.ToString(), true);
                 }
                 else
                 {
-                    notificationTypeDataSet.Select(Events.NotificationType.Both.ToString(), true);
+                    notificationTypeDataSet.Select(AlfaCore.Events.NotificationType.Both.ToString(), true);
                 }
             }
             else

@@ -1684,7 +1684,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             }
             AlfaClass eventClass = aCntx.FindClassByName("ALFA_EVENT_BUS");
             AlfaSql eventQuery = new AlfaSql("ALFA_EVENT_BUS", eventClass.GetGlobalPropertiesNames().ToCommaString());
-            string refStr = $"'{string.Join("','", baseObjects.ToArray())}'";
+            string refStr = $"'{string.Join<AlfaReference>("','", baseObjects.ToArray())}'";
             // All base objects go into one IN list, so one query serves every wake-up.
             eventQuery.Where = $"BASE_OBJECT IN ({refStr})";
 
@@ -1704,7 +1704,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 return new AlfaDataSet();
             }
-            string baseObjectsRefStr = $"'{string.Join("','", baseObjects.ToArray())}'";
+            string baseObjectsRefStr = $"'{string.Join<AlfaReference>("','", baseObjects.ToArray())}'";
             // Two levels: returns events whose base object is an event of one of the given
             // objects, limited to the given state.
             string sql = $"SELECT * FROM ALFA_EVENT_BUS WHERE BASE_OBJECT " +
@@ -1868,7 +1868,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         {
             List<DCTIndicatorType> indicatorTypes = new List<DCTIndicatorType>();
             // Each reference is quoted into an SQL IN list.
-            string refStr = $"'{String.Join("','", refEvaluations.ToArray())}'";
+            string refStr = $"'{String.Join<AlfaReference>("','", refEvaluations.ToArray())}'";
             AlfaSql evaluationQuery = new AlfaSql("IndicatorType", "Name,Range,EvaluationType", "Name");
             evaluationQuery.Where = $"EvaluationType IN ({refStr})";
 

@@ -25,24 +25,24 @@ public class JSDataSetManager
         AlfaDataSet.IsTree = true;
         // The third argument true is passed only to some columns; keep it in step with the other
         // layouts when adding columns.
-        AlfaDataSet.AddColumn(ADMIN_Job_ScheduleDataSetColumn.JSType.ColumnName, AlfaValueType.Text, true);
-        AlfaDataSet.AddColumn(ADMIN_Job_ScheduleDataSetColumn.JSName.ColumnName, AlfaValueType.Text, true);
-        AlfaDataSet.AddColumn(ADMIN_Job_ScheduleDataSetColumn.Stereotype.ColumnName, AlfaValueType.Text);
-        AlfaDataSet.AddColumn(ADMIN_Job_ScheduleDataSetColumn.Scheme.ColumnName, AlfaValueType.Text);
-        AlfaDataSet.AddColumn(ADMIN_Job_ScheduleDataSetColumn.NextRunTime.ColumnName, AlfaValueType.DateTime, true);
-        AlfaDataSet.AddColumn(ADMIN_Job_ScheduleDataSetColumn.State.ColumnName, AlfaValueType.Text);
-        AlfaDataSet.AddColumn(ADMIN_Job_ScheduleDataSetColumn.OccurenceTime.ColumnName, AlfaValueType.DateTime);
-        AlfaDataSet.AddColumn(ADMIN_Job_ScheduleDataSetColumn.ExecutionTime.ColumnName, AlfaValueType.DateTime);
-        AlfaDataSet.AddColumn(ADMIN_Job_ScheduleDataSetColumn.CompletionTime.ColumnName, AlfaValueType.DateTime);
+        AlfaDataSet.AddColumn(ADMIN_Job_ScheduleDataSetColumn.JSType.Name, AlfaValueType.Text, true);
+        AlfaDataSet.AddColumn(ADMIN_Job_ScheduleDataSetColumn.JSName.Name, AlfaValueType.Text, true);
+        AlfaDataSet.AddColumn(ADMIN_Job_ScheduleDataSetColumn.Stereotype.Name, AlfaValueType.Text);
+        AlfaDataSet.AddColumn(ADMIN_Job_ScheduleDataSetColumn.Scheme.Name, AlfaValueType.Text);
+        AlfaDataSet.AddColumn(ADMIN_Job_ScheduleDataSetColumn.NextRunTime.Name, AlfaValueType.DateTime, true);
+        AlfaDataSet.AddColumn(ADMIN_Job_ScheduleDataSetColumn.State.Name, AlfaValueType.Text);
+        AlfaDataSet.AddColumn(ADMIN_Job_ScheduleDataSetColumn.OccurenceTime.Name, AlfaValueType.DateTime);
+        AlfaDataSet.AddColumn(ADMIN_Job_ScheduleDataSetColumn.ExecutionTime.Name, AlfaValueType.DateTime);
+        AlfaDataSet.AddColumn(ADMIN_Job_ScheduleDataSetColumn.CompletionTime.Name, AlfaValueType.DateTime);
         AlfaDataSet.Info = new AlfaDataSetInfo();
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_Job_ScheduleDataSetColumn.JSType.Header), (int)ADMIN_Job_ScheduleDataSetColumn.JSType.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_Job_ScheduleDataSetColumn.JSName.Header), (int)ADMIN_Job_ScheduleDataSetColumn.JSName.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_Job_ScheduleDataSetColumn.Stereotype.Header), (int)ADMIN_Job_ScheduleDataSetColumn.Stereotype.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_Job_ScheduleDataSetColumn.NextRunTime.Header), (int)ADMIN_Job_ScheduleDataSetColumn.NextRunTime.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_Job_ScheduleDataSetColumn.State.Header), (int)ADMIN_Job_ScheduleDataSetColumn.State.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_Job_ScheduleDataSetColumn.OccurenceTime.Header), (int)ADMIN_Job_ScheduleDataSetColumn.OccurenceTime.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_Job_ScheduleDataSetColumn.ExecutionTime.Header), (int)ADMIN_Job_ScheduleDataSetColumn.ExecutionTime.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_Job_ScheduleDataSetColumn.CompletionTime.Header), (int)ADMIN_Job_ScheduleDataSetColumn.CompletionTime.ColumnIndex);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_Job_ScheduleDataSetColumn.JSType.Header), (int)ADMIN_Job_ScheduleDataSetColumn.JSType.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_Job_ScheduleDataSetColumn.JSName.Header), (int)ADMIN_Job_ScheduleDataSetColumn.JSName.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_Job_ScheduleDataSetColumn.Stereotype.Header), (int)ADMIN_Job_ScheduleDataSetColumn.Stereotype.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_Job_ScheduleDataSetColumn.NextRunTime.Header), (int)ADMIN_Job_ScheduleDataSetColumn.NextRunTime.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_Job_ScheduleDataSetColumn.State.Header), (int)ADMIN_Job_ScheduleDataSetColumn.State.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_Job_ScheduleDataSetColumn.OccurenceTime.Header), (int)ADMIN_Job_ScheduleDataSetColumn.OccurenceTime.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_Job_ScheduleDataSetColumn.ExecutionTime.Header), (int)ADMIN_Job_ScheduleDataSetColumn.ExecutionTime.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_Job_ScheduleDataSetColumn.CompletionTime.Header), (int)ADMIN_Job_ScheduleDataSetColumn.CompletionTime.Index);
         // The tree depth must cover the deepest grouping that the code filling these rows
         // produces.
         AlfaDataSet.Info.TreeLevel = 6;
@@ -60,19 +60,19 @@ public class JSDataSetManager
     public static AlfaDataSet CreateAdminJSPresentationDataSet(IAlfaContext aCntx)
     {
         AlfaDataSet AlfaDataSet = aCntx.CreateDataSet();
-        AlfaDataSet.AddColumn(AdministratorJSDataSetColumn.JSName.ColumnName, AlfaValueType.Text, true);
-        AlfaDataSet.AddColumn(AdministratorJSDataSetColumn.Stereotype.ColumnName, AlfaValueType.Text, true);
-        AlfaDataSet.AddColumn(AdministratorJSDataSetColumn.ExecutionTime.ColumnName, AlfaValueType.DateTime, true);
-        AlfaDataSet.AddColumn(AdministratorJSDataSetColumn.State.ColumnName, AlfaValueType.Text, true);
-        AlfaDataSet.AddColumn(AdministratorJSDataSetColumn.CompletionTime.ColumnName, AlfaValueType.DateTime, true);
-        AlfaDataSet.AddColumn(AdministratorJSDataSetColumn.NextRunTime.ColumnName, AlfaValueType.DateTime, true);
+        AlfaDataSet.AddColumn(AdministratorJSDataSetColumn.JSName.Name, AlfaValueType.Text, true);
+        AlfaDataSet.AddColumn(AdministratorJSDataSetColumn.Stereotype.Name, AlfaValueType.Text, true);
+        AlfaDataSet.AddColumn(AdministratorJSDataSetColumn.ExecutionTime.Name, AlfaValueType.DateTime, true);
+        AlfaDataSet.AddColumn(AdministratorJSDataSetColumn.State.Name, AlfaValueType.Text, true);
+        AlfaDataSet.AddColumn(AdministratorJSDataSetColumn.CompletionTime.Name, AlfaValueType.DateTime, true);
+        AlfaDataSet.AddColumn(AdministratorJSDataSetColumn.NextRunTime.Name, AlfaValueType.DateTime, true);
         AlfaDataSet.Info = new AlfaDataSetInfo();
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(AdministratorJSDataSetColumn.JSName.Header), (int)AdministratorJSDataSetColumn.JSName.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(AdministratorJSDataSetColumn.Stereotype.Header), (int)AdministratorJSDataSetColumn.Stereotype.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(AdministratorJSDataSetColumn.ExecutionTime.Header), (int)AdministratorJSDataSetColumn.ExecutionTime.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(AdministratorJSDataSetColumn.State.Header), (int)AdministratorJSDataSetColumn.State.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(AdministratorJSDataSetColumn.CompletionTime.Header), (int)AdministratorJSDataSetColumn.CompletionTime.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(AdministratorJSDataSetColumn.NextRunTime.Header), (int)AdministratorJSDataSetColumn.NextRunTime.ColumnIndex);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(AdministratorJSDataSetColumn.JSName.Header), (int)AdministratorJSDataSetColumn.JSName.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(AdministratorJSDataSetColumn.Stereotype.Header), (int)AdministratorJSDataSetColumn.Stereotype.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(AdministratorJSDataSetColumn.ExecutionTime.Header), (int)AdministratorJSDataSetColumn.ExecutionTime.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(AdministratorJSDataSetColumn.State.Header), (int)AdministratorJSDataSetColumn.State.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(AdministratorJSDataSetColumn.CompletionTime.Header), (int)AdministratorJSDataSetColumn.CompletionTime.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(AdministratorJSDataSetColumn.NextRunTime.Header), (int)AdministratorJSDataSetColumn.NextRunTime.Index);
         return AlfaDataSet;
     }
 
@@ -109,19 +109,19 @@ public class JSDataSetManager
     public static AlfaDataSet CreateJSReportPresentationDataSet(IAlfaContext aCntx)
     {
         AlfaDataSet AlfaDataSet = aCntx.CreateDataSet();
-        AlfaDataSet.AddColumn(ADMIN_JS_Report_DataSetColumn.JSName.ColumnName, AlfaValueType.Text, true);
-        AlfaDataSet.AddColumn(ADMIN_JS_Report_DataSetColumn.Stereotype.ColumnName, AlfaValueType.Text);
-        AlfaDataSet.AddColumn(ADMIN_JS_Report_DataSetColumn.Success.ColumnName, AlfaValueType.Text);
-        AlfaDataSet.AddColumn(ADMIN_JS_Report_DataSetColumn.Failed.ColumnName, AlfaValueType.Text);
-        AlfaDataSet.AddColumn(ADMIN_JS_Report_DataSetColumn.NoRun.ColumnName, AlfaValueType.Text);
-        AlfaDataSet.AddColumn(ADMIN_JS_Report_DataSetColumn.AvgExecutionTime.ColumnName, AlfaValueType.TimeSpan);
+        AlfaDataSet.AddColumn(ADMIN_JS_Report_DataSetColumn.JSName.Name, AlfaValueType.Text, true);
+        AlfaDataSet.AddColumn(ADMIN_JS_Report_DataSetColumn.Stereotype.Name, AlfaValueType.Text);
+        AlfaDataSet.AddColumn(ADMIN_JS_Report_DataSetColumn.Success.Name, AlfaValueType.Text);
+        AlfaDataSet.AddColumn(ADMIN_JS_Report_DataSetColumn.Failed.Name, AlfaValueType.Text);
+        AlfaDataSet.AddColumn(ADMIN_JS_Report_DataSetColumn.NoRun.Name, AlfaValueType.Text);
+        AlfaDataSet.AddColumn(ADMIN_JS_Report_DataSetColumn.AvgExecutionTime.Name, AlfaValueType.TimeSpan);
         AlfaDataSet.Info = new AlfaDataSetInfo();
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_JS_Report_DataSetColumn.JSName.Header), (int)ADMIN_JS_Report_DataSetColumn.JSName.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_JS_Report_DataSetColumn.Stereotype.Header), (int)ADMIN_JS_Report_DataSetColumn.Stereotype.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_JS_Report_DataSetColumn.Success.Header), (int)ADMIN_JS_Report_DataSetColumn.Success.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_JS_Report_DataSetColumn.Failed.Header), (int)ADMIN_JS_Report_DataSetColumn.Failed.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_JS_Report_DataSetColumn.NoRun.Header), (int)ADMIN_JS_Report_DataSetColumn.NoRun.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_JS_Report_DataSetColumn.AvgExecutionTime.Header), (int)ADMIN_JS_Report_DataSetColumn.AvgExecutionTime.ColumnIndex);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_JS_Report_DataSetColumn.JSName.Header), (int)ADMIN_JS_Report_DataSetColumn.JSName.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_JS_Report_DataSetColumn.Stereotype.Header), (int)ADMIN_JS_Report_DataSetColumn.Stereotype.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_JS_Report_DataSetColumn.Success.Header), (int)ADMIN_JS_Report_DataSetColumn.Success.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_JS_Report_DataSetColumn.Failed.Header), (int)ADMIN_JS_Report_DataSetColumn.Failed.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_JS_Report_DataSetColumn.NoRun.Header), (int)ADMIN_JS_Report_DataSetColumn.NoRun.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADMIN_JS_Report_DataSetColumn.AvgExecutionTime.Header), (int)ADMIN_JS_Report_DataSetColumn.AvgExecutionTime.Index);
 
         return AlfaDataSet;
     }
@@ -135,15 +135,15 @@ public class JSDataSetManager
     {
         AlfaDataSet AlfaDataSet = aCntx.CreateDataSet();
         AlfaDataSet.IsTree = true;
-        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterName.ColumnName, AlfaValueType.Text, true);
-        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterType.ColumnName, AlfaValueType.Text, true);
-        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterDefaultValue.ColumnName, AlfaValueType.Text, true);
-        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterValue.ColumnName, AlfaValueType.Text, true);
+        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterName.Name, AlfaValueType.Text, true);
+        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterType.Name, AlfaValueType.Text, true);
+        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterDefaultValue.Name, AlfaValueType.Text, true);
+        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterValue.Name, AlfaValueType.Text, true);
         AlfaDataSet.Info = new AlfaDataSetInfo();
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterName.Header), (int)ADIFImportDataSetColumn.ParameterName.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterType.Header), (int)ADIFImportDataSetColumn.ParameterType.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterDefaultValue.Header), (int)ADIFImportDataSetColumn.ParameterDefaultValue.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterValue.Header), (int)ADIFImportDataSetColumn.ParameterValue.ColumnIndex);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterName.Header), (int)ADIFImportDataSetColumn.ParameterName.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterType.Header), (int)ADIFImportDataSetColumn.ParameterType.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterDefaultValue.Header), (int)ADIFImportDataSetColumn.ParameterDefaultValue.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterValue.Header), (int)ADIFImportDataSetColumn.ParameterValue.Index);
         AlfaDataSet.Info.TreeLevel = 2;
         return AlfaDataSet;
     }
@@ -154,38 +154,38 @@ public class JSDataSetManager
     public static AlfaDataSet CreateIndicatorPresentationDataSet(IAlfaContext aCntx)
     {
         AlfaDataSet AlfaDataSet = aCntx.CreateDataSet();
-        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterName.ColumnName, AlfaValueType.Text, true);
-        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterType.ColumnName, AlfaValueType.Text, true);
-        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterDefaultValue.ColumnName, AlfaValueType.Text, true);
-        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterValue.ColumnName, AlfaValueType.Text, true);
+        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterName.Name, AlfaValueType.Text, true);
+        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterType.Name, AlfaValueType.Text, true);
+        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterDefaultValue.Name, AlfaValueType.Text, true);
+        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterValue.Name, AlfaValueType.Text, true);
         AlfaDataSet.Info = new AlfaDataSetInfo();
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterName.Header), (int)ADIFImportDataSetColumn.ParameterName.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterType.Header), (int)ADIFImportDataSetColumn.ParameterType.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterDefaultValue.Header), (int)ADIFImportDataSetColumn.ParameterDefaultValue.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterValue.Header), (int)ADIFImportDataSetColumn.ParameterValue.ColumnIndex);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterName.Header), (int)ADIFImportDataSetColumn.ParameterName.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterType.Header), (int)ADIFImportDataSetColumn.ParameterType.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterDefaultValue.Header), (int)ADIFImportDataSetColumn.ParameterDefaultValue.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterValue.Header), (int)ADIFImportDataSetColumn.ParameterValue.Index);
 
         return AlfaDataSet;
     }
 
     /// <summary>
     /// Scheme parameter layout with a Boolean Mandatory column placed third, so it relies on
-    /// ADIFImportDataSetColumn.Mandatory.ColumnIndex being 2 and the later indices being shifted to
+    /// ADIFImportDataSetColumn.Mandatory.Index being 2 and the later indices being shifted to
     /// fit.
     /// </summary>
     public static AlfaDataSet CreateADIFImportSchemeParameterPresentationDataSet(IAlfaContext aCntx)
     {
         AlfaDataSet AlfaDataSet = aCntx.CreateDataSet();
-        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterName.ColumnName, AlfaValueType.Text, true);
-        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterType.ColumnName, AlfaValueType.Text, true);
-        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.Mandatory.ColumnName, AlfaValueType.Boolean, true);
-        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterDefaultValue.ColumnName, AlfaValueType.Text, true);
-        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterValue.ColumnName, AlfaValueType.Text, true);
+        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterName.Name, AlfaValueType.Text, true);
+        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterType.Name, AlfaValueType.Text, true);
+        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.Mandatory.Name, AlfaValueType.Boolean, true);
+        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterDefaultValue.Name, AlfaValueType.Text, true);
+        AlfaDataSet.AddColumn(ADIFImportDataSetColumn.ParameterValue.Name, AlfaValueType.Text, true);
         AlfaDataSet.Info = new AlfaDataSetInfo();
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterName.Header), (int)ADIFImportDataSetColumn.ParameterName.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterType.Header), (int)ADIFImportDataSetColumn.ParameterType.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.Mandatory.Header), (int)ADIFImportDataSetColumn.Mandatory.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterDefaultValue.Header), (int)ADIFImportDataSetColumn.ParameterDefaultValue.ColumnIndex);
-        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterValue.Header), (int)ADIFImportDataSetColumn.ParameterValue.ColumnIndex);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterName.Header), (int)ADIFImportDataSetColumn.ParameterName.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterType.Header), (int)ADIFImportDataSetColumn.ParameterType.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.Mandatory.Header), (int)ADIFImportDataSetColumn.Mandatory.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterDefaultValue.Header), (int)ADIFImportDataSetColumn.ParameterDefaultValue.Index);
+        AlfaDataSet.Info.CreateColInfo(ExtensionsTr.Tr(ADIFImportDataSetColumn.ParameterValue.Header), (int)ADIFImportDataSetColumn.ParameterValue.Index);
         return AlfaDataSet;
     }
 
@@ -197,11 +197,11 @@ public class JSDataSetManager
     {
         AlfaDataSet idocDataSet = new AlfaDataSet();
         idocDataSet.IsTree = true;
-        idocDataSet.AddColumn(IdocDataSetColumn.IType.ColumnName, AlfaValueType.Text, false);
-        idocDataSet.AddColumn(IdocDataSetColumn.IName.ColumnName, AlfaValueType.Text);
+        idocDataSet.AddColumn(IdocDataSetColumn.IType.Name, AlfaValueType.Text, false);
+        idocDataSet.AddColumn(IdocDataSetColumn.IName.Name, AlfaValueType.Text);
         idocDataSet.Info = new AlfaDataSetInfo();
-        idocDataSet.Info.CreateColInfo(ExtensionsTr.Tr(IdocDataSetColumn.IType.Header), (int)IdocDataSetColumn.IType.ColumnIndex);
-        idocDataSet.Info.CreateColInfo(ExtensionsTr.Tr(IdocDataSetColumn.IName.Header), (int)IdocDataSetColumn.IName.ColumnIndex);
+        idocDataSet.Info.CreateColInfo(ExtensionsTr.Tr(IdocDataSetColumn.IType.Header), (int)IdocDataSetColumn.IType.Index);
+        idocDataSet.Info.CreateColInfo(ExtensionsTr.Tr(IdocDataSetColumn.IName.Header), (int)IdocDataSetColumn.IName.Index);
         idocDataSet.SelectionMode = DataSetSelMode.SingleWithoutCheckboxes;
         return idocDataSet;
     }
@@ -212,11 +212,11 @@ public class JSDataSetManager
     public static AlfaDataSet CreateJobDependencyDataSet(IAlfaContext aCntx)
     {
         AlfaDataSet jobDependencyDataSet = new AlfaDataSet();
-        jobDependencyDataSet.AddColumn(JobDependencyParamsColumn.JobScheduleName.ColumnName, AlfaValueType.Text);
-        jobDependencyDataSet.AddColumn(JobDependencyParamsColumn.Stereotype.ColumnName, AlfaValueType.Text);
+        jobDependencyDataSet.AddColumn(JobDependencyParamsColumn.JobScheduleName.Name, AlfaValueType.Text);
+        jobDependencyDataSet.AddColumn(JobDependencyParamsColumn.Stereotype.Name, AlfaValueType.Text);
         jobDependencyDataSet.Info = new AlfaDataSetInfo();
-        jobDependencyDataSet.Info.CreateColInfo(ExtensionsTr.Tr(JobDependencyParamsColumn.JobScheduleName.Header), (int)JobDependencyParamsColumn.JobScheduleName.ColumnIndex);
-        jobDependencyDataSet.Info.CreateColInfo(ExtensionsTr.Tr(JobDependencyParamsColumn.Stereotype.Header), (int)JobDependencyParamsColumn.Stereotype.ColumnIndex);
+        jobDependencyDataSet.Info.CreateColInfo(ExtensionsTr.Tr(JobDependencyParamsColumn.JobScheduleName.Header), (int)JobDependencyParamsColumn.JobScheduleName.Index);
+        jobDependencyDataSet.Info.CreateColInfo(ExtensionsTr.Tr(JobDependencyParamsColumn.Stereotype.Header), (int)JobDependencyParamsColumn.Stereotype.Index);
         jobDependencyDataSet.SelectionMode = DataSetSelMode.Multiple;
         return jobDependencyDataSet;
     }
@@ -228,15 +228,15 @@ public class JSDataSetManager
     public static AlfaDataSet CreateIndicatorConfigDataSet(IAlfaContext aCntx)
     {
         AlfaDataSet indicatorConfigDataSet = new AlfaDataSet();
-        indicatorConfigDataSet.AddColumn(IndicatorConfigDataSetColumn.ClassName.ColumnName, AlfaValueType.Text);
-        indicatorConfigDataSet.AddColumn(IndicatorConfigDataSetColumn.EvaluationType.ColumnName, AlfaValueType.Text);
-        indicatorConfigDataSet.AddColumn(IndicatorConfigDataSetColumn.Indicator.ColumnName, AlfaValueType.Text);
-        indicatorConfigDataSet.AddColumn(IndicatorConfigDataSetColumn.Report.ColumnName, AlfaValueType.Text);
+        indicatorConfigDataSet.AddColumn(IndicatorConfigDataSetColumn.ClassName.Name, AlfaValueType.Text);
+        indicatorConfigDataSet.AddColumn(IndicatorConfigDataSetColumn.EvaluationType.Name, AlfaValueType.Text);
+        indicatorConfigDataSet.AddColumn(IndicatorConfigDataSetColumn.Indicator.Name, AlfaValueType.Text);
+        indicatorConfigDataSet.AddColumn(IndicatorConfigDataSetColumn.Report.Name, AlfaValueType.Text);
         indicatorConfigDataSet.Info = new AlfaDataSetInfo();
-        indicatorConfigDataSet.Info.CreateColInfo(ExtensionsTr.Tr(IndicatorConfigDataSetColumn.ClassName.Header), (int)IndicatorConfigDataSetColumn.ClassName.ColumnIndex);
-        indicatorConfigDataSet.Info.CreateColInfo(ExtensionsTr.Tr(IndicatorConfigDataSetColumn.EvaluationType.Header), (int)IndicatorConfigDataSetColumn.EvaluationType.ColumnIndex);
-        indicatorConfigDataSet.Info.CreateColInfo(ExtensionsTr.Tr(IndicatorConfigDataSetColumn.Indicator.Header), (int)IndicatorConfigDataSetColumn.Indicator.ColumnIndex);
-        indicatorConfigDataSet.Info.CreateColInfo(ExtensionsTr.Tr(IndicatorConfigDataSetColumn.Report.Header), (int)IndicatorConfigDataSetColumn.Report.ColumnIndex);
+        indicatorConfigDataSet.Info.CreateColInfo(ExtensionsTr.Tr(IndicatorConfigDataSetColumn.ClassName.Header), (int)IndicatorConfigDataSetColumn.ClassName.Index);
+        indicatorConfigDataSet.Info.CreateColInfo(ExtensionsTr.Tr(IndicatorConfigDataSetColumn.EvaluationType.Header), (int)IndicatorConfigDataSetColumn.EvaluationType.Index);
+        indicatorConfigDataSet.Info.CreateColInfo(ExtensionsTr.Tr(IndicatorConfigDataSetColumn.Indicator.Header), (int)IndicatorConfigDataSetColumn.Indicator.Index);
+        indicatorConfigDataSet.Info.CreateColInfo(ExtensionsTr.Tr(IndicatorConfigDataSetColumn.Report.Header), (int)IndicatorConfigDataSetColumn.Report.Index);
         indicatorConfigDataSet.SelectionMode = DataSetSelMode.SingleWithoutCheckboxes;
         return indicatorConfigDataSet;
     }
@@ -247,13 +247,13 @@ public class JSDataSetManager
     public static AlfaDataSet CreateWorkflowConfigDataSet(IAlfaContext aCntx)
     {
         AlfaDataSet workflowConfigDataSet = new AlfaDataSet();
-        workflowConfigDataSet.AddColumn(WorkflowConfigDataSetColumn.WorkflowName.ColumnName, AlfaValueType.Text);
-        workflowConfigDataSet.AddColumn(WorkflowConfigDataSetColumn.BatchJobType.ColumnName, AlfaValueType.Text);
-        workflowConfigDataSet.AddColumn(WorkflowConfigDataSetColumn.RescanMode.ColumnName, AlfaValueType.Text);
+        workflowConfigDataSet.AddColumn(WorkflowConfigDataSetColumn.WorkflowName.Name, AlfaValueType.Text);
+        workflowConfigDataSet.AddColumn(WorkflowConfigDataSetColumn.BatchJobType.Name, AlfaValueType.Text);
+        workflowConfigDataSet.AddColumn(WorkflowConfigDataSetColumn.RescanMode.Name, AlfaValueType.Text);
         workflowConfigDataSet.Info = new AlfaDataSetInfo();
-        workflowConfigDataSet.Info.CreateColInfo(ExtensionsTr.Tr(WorkflowConfigDataSetColumn.WorkflowName.Header), (int)WorkflowConfigDataSetColumn.WorkflowName.ColumnIndex);
-        workflowConfigDataSet.Info.CreateColInfo(ExtensionsTr.Tr(WorkflowConfigDataSetColumn.BatchJobType.Header), (int)WorkflowConfigDataSetColumn.BatchJobType.ColumnIndex);
-        workflowConfigDataSet.Info.CreateColInfo(ExtensionsTr.Tr(WorkflowConfigDataSetColumn.RescanMode.Header), (int)WorkflowConfigDataSetColumn.RescanMode.ColumnIndex);
+        workflowConfigDataSet.Info.CreateColInfo(ExtensionsTr.Tr(WorkflowConfigDataSetColumn.WorkflowName.Header), (int)WorkflowConfigDataSetColumn.WorkflowName.Index);
+        workflowConfigDataSet.Info.CreateColInfo(ExtensionsTr.Tr(WorkflowConfigDataSetColumn.BatchJobType.Header), (int)WorkflowConfigDataSetColumn.BatchJobType.Index);
+        workflowConfigDataSet.Info.CreateColInfo(ExtensionsTr.Tr(WorkflowConfigDataSetColumn.RescanMode.Header), (int)WorkflowConfigDataSetColumn.RescanMode.Index);
         workflowConfigDataSet.SelectionMode = DataSetSelMode.Multiple;
         return workflowConfigDataSet;
     }

@@ -6,7 +6,6 @@ using AlfaCore;
 using QuanoLix;
 using QuanoLix.Utilities;
 using Briritor.Extensions.Helpers;
-using Briritor.Extensions.API.Utils;
 using System.Data;
 
 namespace Briritor.Extensions.Core.JobSchedule

@@ -50,7 +50,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             }
             // The arguments are read before the null-template check, so GetJobScheduleUserArgs
             // runs even when no event ends up registered.
-            EventTemplate eventTemplate = JSUtility.GetEventTemplates(aCntx, jobSchedule);
+            var eventTemplate = JSUtility.GetEventTemplates(aCntx, jobSchedule);
             Dictionary<string, string> args = JSUtility.GetJobScheduleUserArgs(aCntx, jobSchedule);
             // With no matching template nothing is registered and the method returns silently.
             if (eventTemplate == null) return;

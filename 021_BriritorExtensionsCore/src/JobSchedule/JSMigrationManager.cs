@@ -1,8 +1,6 @@
 using QuanoLix;
 using AlfaCore;
 using ZendeLin;
-using AlfaMM;
-using Briritor.Extensions.API.Utils;
 using Briritor.Extensions.Helpers;
 using System;
 using System.Linq;

@@ -180,7 +180,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             if (nextRun == DateTime.MinValue)
             {
                 var errorMsg = string.Format(ExtensionsTr.Tr(JSErrorMsg.MaxOccurence), refJobSchedule);
-                errorMsg = CommonUtils.GetCurrentMethodName() + errorMsg.GetExceptionMessage();
+                errorMsg = CommonUtils.GetCurrentMethodName() + errorMsg.GetExceptionMessage(AlfaExtensions.CORE);
 
                 FileHelper.WriteToLogHelper(errorMsg, LogSubjects.WebApplication, LogHelperType.Error);
 
@@ -193,7 +193,7 @@ namespace Briritor.Extensions.Core.JobSchedule
 
             if (nextRun < dbTime)
             {
-                FileHelper.WriteToLogHelper((CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ExtensionsTr.Tr(JSErrorMsg.InvalidSchedule))).GetExceptionMessage(), LogSubjects.WebApplication, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper((CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ExtensionsTr.Tr(JSErrorMsg.InvalidSchedule), AlfaExtensions.CORE)).GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.WebApplication, LogHelperType.Debug);
                 return nextRun;
             }
 
@@ -228,13 +228,13 @@ namespace Briritor.Extensions.Core.JobSchedule
             if (nextRun == DateTime.MinValue)
             {
                 var errorMsg = string.Format(ExtensionsTr.Tr(JSErrorMsg.MaxOccurence), galdaTochedule.REFSTR);
-                errorMsg = CommonUtils.GetCurrentMethodName() + errorMsg.GetExceptionMessage();
+                errorMsg = CommonUtils.GetCurrentMethodName() + errorMsg.GetExceptionMessage(AlfaExtensions.CORE);
                 FileHelper.WriteToLogHelper(errorMsg, LogSubjects.WebApplication, LogHelperType.Error);
                 return nextRun;
             }
             if (nextRun < dbTime)
             {
-                FileHelper.WriteToLogHelper((CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ExtensionsTr.Tr(JSErrorMsg.InvalidSchedule))).GetExceptionMessage(), LogSubjects.WebApplication, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper((CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ExtensionsTr.Tr(JSErrorMsg.InvalidSchedule), AlfaExtensions.CORE)).GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.WebApplication, LogHelperType.Debug);
                 return nextRun;
             }
             aInst.PutValue("NextRunTime", nextRun);
@@ -332,7 +332,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 //Error logging
                 var errorMsg = string.Format(ExtensionsTr.Tr(JSErrorMsg.MaxOccurence), galdaTochedule.REFSTR);
-                errorMsg = CommonUtils.GetCurrentMethodName() + errorMsg.GetExceptionMessage();
+                errorMsg = CommonUtils.GetCurrentMethodName() + errorMsg.GetExceptionMessage(AlfaExtensions.CORE);
 
                 FileHelper.WriteToLogHelper(errorMsg, LogSubjects.WebApplication, LogHelperType.Error);
             }
@@ -1513,7 +1513,7 @@ namespace Briritor.Extensions.Core.JobSchedule
 
         public static List<string> GetDataCaptureSupportedClasses(IAlfaContext aCntx)
         {
-            var supportedClasses = aCntx.ModelSource.Classes.ToArray().Select(s => s).ToList();
+            var supportedClasses = aCntx.ModelSource.Classes.Select(s => s).ToList();
 
             supportedClasses.RemoveAll(s => !s.EnableForDataCaptureTemplates);
 
@@ -1797,7 +1797,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 nameArray.Add(pub.Name);
                 captionArray.Add(pub.Caption);
             }
-            return aCntx.CreateStringDataSet(nameArray, captionArray, true);
+            return aCntx.CreateStringDataSet(nameArray, captionArray, true, false);
         }
 
 
@@ -2461,7 +2461,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             if (nextRun == DateTime.MinValue)
             {
                 var errorMsg = string.Format(ExtensionsTr.Tr(JSErrorMsg.MaxOccurence), jobRef);
-                errorMsg = CommonUtils.GetCurrentMethodName() + errorMsg.GetExceptionMessage();
+                errorMsg = CommonUtils.GetCurrentMethodName() + errorMsg.GetExceptionMessage(AlfaExtensions.CORE);
 
                 FileHelper.WriteToLogHelper(errorMsg, LogSubjects.WebApplication, LogHelperType.Error);
 
@@ -2477,7 +2477,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             }
             else
             {
-                FileHelper.WriteToLogHelper(CommonUtils.GetCurrentMethodName() + ExtensionsTr.Tr(JSErrorMsg.InvalidSchedule).GetExceptionMessage(), LogSubjects.WebApplication, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper(CommonUtils.GetCurrentMethodName() + ExtensionsTr.Tr(JSErrorMsg.InvalidSchedule).GetExceptionMessage(AlfaExtensions.CORE), LogSubjects.WebApplication, LogHelperType.Debug);
             }
         }
 
@@ -2698,7 +2698,7 @@ namespace Briritor.Extensions.Core.JobSchedule
         /// <param name="msg"></param>
         public static void LogErrors(IAlfaContext cntx, string msg, AlfaLogEntryType logType = AlfaLogEntryType.Debug)
         {
-            msg = APIExManager.GetExceptionMessage(msg);
+            msg = APIExManager.GetExceptionMessage(msg, AlfaExtensions.CORE);
             FileHelper.WriteLogs(msg, cntx.LogWriter, logType);
         }
 
@@ -2775,7 +2775,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     foreach (AlfaDataSetRow lr in dsLockedJobs.Rows)
                     {
                         JSUtility.CancelAllSchedule(Cntx, lr.Reference);
-                        FileHelper.WriteLogs(APIExManager.GetExceptionMessage(string.Format(JSErrorMsg.CancelledJob, lr.Reference)), Cntx.LogWriter, AlfaLogEntryType.Debug);
+                        FileHelper.WriteLogs(APIExManager.GetExceptionMessage(string.Format(JSErrorMsg.CancelledJob, lr.Reference), AlfaExtensions.CORE), Cntx.LogWriter, AlfaLogEntryType.Debug);
                         JSUtility.UpdateNextRunTime(Cntx, lr.Reference, false);
                         JSManager.RegisterWakeUpEvent(Cntx, lr.Reference);
                     }
@@ -2806,7 +2806,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             AlfaReference selecteDocLocation = null;
             if (dsIdoc != null)
             {
-                idocs = dsIdoc.Rows.FindAll(r => r.IsSelected);
+                idocs = dsIdoc.Rows.Where(r => r.IsSelected).ToList();
                 if (idocs != null && idocs.Count > 1)
                 {
                     foreach (var id in idocs)

@@ -3,13 +3,8 @@ using System;
 using PrideRen;
 using AlfaCore;
 using QuanoLix;
-using AlfaDataLib;
-using PrideRen.Components;
-using PrideRen.Dialogs;
 using Briritor.Extensions.Helpers;
 using ITPlanSolution;
-using ITPlanSolution.Utilities.Script;
-using ITPlanSolution.Controls;
 
 namespace Briritor.Extensions.Core.JobSchedule
 {

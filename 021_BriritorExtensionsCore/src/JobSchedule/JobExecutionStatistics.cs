@@ -22,7 +22,7 @@ namespace Briritor.Extensions.Core.JobSchedule {
 			// 30 is passed as the limit on the history loaded; only the first info is drawn.
 			var jobInfos = JSDBQuery.GetJobScheduleInfo(Cntx, new AlfaRefArray(refJS), 30);
 			if(jobInfos.Count > 0) {
-				var graph = JSUtility.GetEventExecutionGraph(Cntx, jobInfos[0]);
+				var graph = JSUtility.GetEventExecutionGraph(Cntx, jobInfos[0], refJS);
 				anObject.GraphicObject = (AlfaSvgChartBusinessGraphics)graph;
 				}
 			}

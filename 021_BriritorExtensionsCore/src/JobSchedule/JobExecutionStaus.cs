@@ -1,11 +1,8 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.DLG;
 using AlfaCore.Events;
 using PrideRen;
 using Briritor.Extensions.Helpers;
-using Briritor.Extensions.API.Utils;
-using Briritor.Extensions.API;
 using System.Data;
 
 namespace Briritor.Extensions.Core.JobSchedule

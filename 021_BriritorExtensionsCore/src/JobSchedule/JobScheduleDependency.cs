@@ -2,10 +2,7 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using AlfaCore.Events;
-using PrideRen.AppFrames.Tabs;
 using Briritor.Extensions.Helpers;
-using Briritor.Extensions.API.Utils;
-using Briritor.Extensions.API;
 using System.Data;
 
 namespace Briritor.Extensions.Core.JobSchedule

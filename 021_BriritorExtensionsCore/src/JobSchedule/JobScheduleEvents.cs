@@ -22,7 +22,7 @@ namespace Briritor.Extensions.Core.JobSchedule {
 			// The event reference is passed too, so the info is built around that event.
 			var jobInfo = JSDBQuery.GetJobScheduleInfo(Cntx, refJS, anObject.View.BaseReference);
 			if(jobInfo != null) {
-				var graph = JSUtility.GetEventExecutionGraph(Cntx, jobInfo);
+				var graph = JSUtility.GetEventExecutionGraph(Cntx, jobInfo, refJS);
 				anObject.GraphicObject = (AlfaSvgChartBusinessGraphics)graph;
 				}
 			}

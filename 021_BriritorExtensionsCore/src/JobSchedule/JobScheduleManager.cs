@@ -1,15 +1,11 @@
 using QuanoLix;
 using QuanoLix.Utilities;
+using QuanoLix.TextFormatting;
 using AlfaCore;
-using AlfaCore.AlfaPolicies;
-using AlfaCore.DLG;
 using AlfaCore.Events;
 using PrideRen;
-using Briritor.Extensions.Core.Environment;
-using Briritor.Extensions.Core.FileManagerV2;
 using Briritor.Extensions.Core.MV.Manager;
 using Briritor.Extensions.Core.MW.Models;
-using Briritor.Extensions.Core.Utils;
 using Briritor.Extensions.Helpers;
 using System;
 using System.Collections.Generic;
@@ -72,7 +68,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.CORE), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
             }
         }
 
@@ -106,7 +102,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
+                FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(ex, AlfaExtensions.CORE), Cntx.LogWriter, AlfaLogEntryType.Debug, null);
             }
         }
         /// <summary>

@@ -6,11 +6,9 @@ namespace Briritor.Extensions.Core.JobSchedule {
 	using QuanoLix;
 	using AlfaCore;
 	using AlfaCore.Events;
-	using AlfaCore.Wakeup;
 	using PrideRen;
 
 	using Briritor.Extensions.Core;
-	using AlfaCore.Events.Jobs;
 	using Briritor.Extensions.Helpers;
 	using ZendeLin;
 	using System.Xml.Linq;

@@ -1,9 +1,7 @@
 using QuanoLix;
 using AlfaCore;
 using AlfaCore.Events;
-using Briritor.Extensions.Core.UIDataProvider;
 using Briritor.Extensions.Helpers;
-using Briritor.Extensions.WebConnector;
 using ZendeLin;
 using System.IO;
 

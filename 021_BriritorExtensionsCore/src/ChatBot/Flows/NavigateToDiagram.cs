@@ -2,7 +2,6 @@ using System;
 using Briritor.Extensions.Core;
 using Briritor.Extensions.Core.ChatBot.Common.Models;
 using Briritor.Extensions.Core.ChatBot.Common;
-using Briritor.Extensions.Core.ChatBot.Api.NLP.Models.Recognizer;
 using Briritor.Extensions.Core.ChatBot.Parameters;
 using Briritor.Extensions.Helpers;
 using Briritor.Extensions.Core.ChatBot.Flows.ParameterFlows;

@@ -1,14 +1,10 @@
 using Briritor.Extensions.Core;
 using AlfaCore;
-using AlfaCore.Types;
 using Briritor.Extensions.Core.ChatBot.Common.Models;
 using Briritor.Extensions.Core.ChatBot.Common;
-using Briritor.Extensions.Core.ChatBot.Api.NLP.Models.Recognizer;
 using Briritor.Extensions.Core.ChatBot.Parameters;
 using Briritor.Extensions.Helpers;
 using Briritor.Extensions.Core.ChatBot.Flows.ParameterFlows;
-using Briritor.Extensions.Core.ChatBot.Flows.PromptFlows.JsonModels;
-using Briritor.Extensions.Core.ChatBot.Flows.PromptFlows;
 
 namespace Briritor.Extensions.Core.ChatBot.Flows
 {

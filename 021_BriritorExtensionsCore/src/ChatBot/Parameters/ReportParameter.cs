@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using static QuanoLix.AlfaProgLib;
 using Briritor.Extensions.Core.ChatBot.EntityFinders;
 
 namespace Briritor.Extensions.Core.ChatBot.Parameters

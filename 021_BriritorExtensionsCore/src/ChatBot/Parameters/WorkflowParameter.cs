@@ -5,7 +5,6 @@ using AlfaCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static QuanoLix.AlfaProgLib;
 using Briritor.Extensions.Core.ChatBot.EntityFinders;
 using FlexCel.Core;
 

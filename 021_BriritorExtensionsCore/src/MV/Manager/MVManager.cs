@@ -128,7 +128,7 @@ namespace Briritor.Extensions.Core.MV.Manager
         /// <returns></returns>
         public static string ReadMaintenanceWindowXML(AlfaCore.IAlfaContext aCntx)
         {
-            var xmlObject = aCntx.GetXmlObject(MWConstants.MaintenanceWindowConfig);
+            var xmlObject = CommonUtils.GetXmlObject(aCntx, MWConstants.MaintenanceWindowConfig);
             if (xmlObject == null)
             {
                 // A missing configuration gives an empty string here, while ReadMaintenanceWindows
@@ -145,7 +145,7 @@ namespace Briritor.Extensions.Core.MV.Manager
         /// <returns></returns>
         public static MW.Models.MaintenanceWindows ReadMaintenanceWindows(AlfaCore.IAlfaContext aCntx)
         {
-            var xmlObject = aCntx.GetXmlObject(MWConstants.MaintenanceWindowConfig);
+            var xmlObject = CommonUtils.GetXmlObject(aCntx, MWConstants.MaintenanceWindowConfig);
             if (xmlObject == null)
             {
                 string errMsg = $"{CommonUtils.GetCurrentMethodName()}{JobSchedule.JSErrorMsg.MWConfig}";
@@ -164,7 +164,7 @@ namespace Briritor.Extensions.Core.MV.Manager
         /// <param name="mw">The maintenance windows model object</param>
         public static void WriteMaintenanceWindows(AlfaCore.IAlfaContext aCntx, MaintenanceWindows mw)
         {
-            var xmlObject = aCntx.GetXmlObject(MWConstants.MaintenanceWindowConfig);
+            var xmlObject = CommonUtils.GetXmlObject(aCntx, MWConstants.MaintenanceWindowConfig);
 
             if (xmlObject == null)
             {
@@ -178,7 +178,7 @@ namespace Briritor.Extensions.Core.MV.Manager
             xmlnsEmpty.Add("", "");
             xmlObject.XmlDef = mw.XmlSerialize(null, xmlnsEmpty, false);
             xmlObject.Changed = true;
-            aCntx.SaveXmlObjectToDB(xmlObject, false);
+            aCntx.ModelSource.ViewManager.SaveIntoDatabase(xmlObject);
         }
 
         /// <summary>
@@ -230,7 +230,7 @@ namespace Briritor.Extensions.Core.MV.Manager
 
             if (!success)
             {
-                var logmessage = $"{CommonUtils.GetCurrentMethodName()}{APIExManager.GetExceptionMessage(JobSchedule.JSErrorMsg.MWInvalidDate)}";
+                var logmessage = $"{CommonUtils.GetCurrentMethodName()}{APIExManager.GetExceptionMessage(JobSchedule.JSErrorMsg.MWInvalidDate, AlfaCore.AlfaExtensions.CORE)}";
                 FileHelper.WriteLogs(logmessage, aCntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR);
                 return;
             }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Utils;
 using Briritor.Extensions.Core.ChatBot.Common;
 using Briritor.Extensions.Core.ChatBot.Common.Models;
 using Briritor.Extensions.Helpers;

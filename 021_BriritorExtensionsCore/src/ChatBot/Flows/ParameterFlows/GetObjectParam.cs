@@ -1,11 +1,7 @@
 using AlfaCore;
-using Briritor.Api;
 using Briritor.Extensions.Core.ChatBot.Common;
 using Briritor.Extensions.Core.ChatBot.Common.Models;
-using Briritor.Extensions.Core.ChatBot.ExceptionTypes;
-using Briritor.Extensions.Core.ChatBot.Handlers;
 using Briritor.Extensions.Helpers;
-using BusinessObjects;
 using System.Collections.Generic;
 using System.Linq;
 
