@@ -20,7 +20,7 @@ namespace Briritor.Extensions.APIIntegration
         [AlfaMethod("ADIF_ExportHandler", "OnProcess")]
         public void Export(ADIF_Export export, ADIF_ExportEntry entry)
         {
-            var error = APIIntegrationErrorMsg.ExportStarted.GetExceptionMessage(Cntx);
+            var error = APIIntegrationErrorMsg.ExportStarted.GetExceptionMessage(AlfaExtensions.GAI);
             error.WriteToADIFAndLogHelper(export.LogWriter,  AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
 
             // Resource bundles are reloaded from the database on every run, so the execution
@@ -34,7 +34,7 @@ namespace Briritor.Extensions.APIIntegration
             if (_exeInfo.DBConReference == null || _exeInfo.DBConReference.IsEmpty)
             {
                 error = String.Format(APIIntegrationErrorMsg.NoActiveDBCon, _exeInfo.DatabaseConnection);
-                error = CommonUtils.GetCurrentMethodName() + error.GetExceptionMessage(Cntx);
+                error = CommonUtils.GetCurrentMethodName() + error.GetExceptionMessage(AlfaExtensions.GAI);
                 error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.Error);
                 return;
             }
@@ -74,7 +74,7 @@ namespace Briritor.Extensions.APIIntegration
                 if (_gaiCntx.ActiveDBConn == null)
                 {
                     error = String.Format(APIIntegrationErrorMsg.NoActiveDBCon, _exeInfo.DatabaseConnection);
-                    error = CommonUtils.GetCurrentMethodName() + error.GetExceptionMessage(Cntx);
+                    error = CommonUtils.GetCurrentMethodName() + error.GetExceptionMessage(AlfaExtensions.GAI);
                     error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.Error);
                     return;
                 }
@@ -95,33 +95,33 @@ namespace Briritor.Extensions.APIIntegration
 
                 if (error1 != null && error1.HasError)
                 {
-                    string message = string.Format(Extensions.Helpers.ExtensionsTr.Tr(APIIntegrationErrorMsg.HttpErrorDetails), error1.HttpError?.Message);
-                    message.GetExceptionMessage(Cntx).WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.Error);
+                    string message = string.Format(Briritor.Extensions.Helpers.ExtensionsTr.Tr(APIIntegrationErrorMsg.HttpErrorDetails), error1.HttpError?.Message);
+                    message.GetExceptionMessage(AlfaExtensions.GAI).WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.Error);
                     return;
                 }
 
                 if (response != null && response.HasError)
                 {
-                    string message = string.Format(Extensions.Helpers.ExtensionsTr.Tr(APIIntegrationErrorMsg.HttpErrorDetails), response.ErrorMessage);
-                    message.GetExceptionMessage(Cntx).WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.Error);
+                    string message = string.Format(Briritor.Extensions.Helpers.ExtensionsTr.Tr(APIIntegrationErrorMsg.HttpErrorDetails), response.ErrorMessage);
+                    message.GetExceptionMessage(AlfaExtensions.GAI).WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.Error);
                     return;
                 }
 
-                error = APIIntegrationErrorMsg.ExportCompleted.GetExceptionMessage(Cntx);
+                error = APIIntegrationErrorMsg.ExportCompleted.GetExceptionMessage(AlfaExtensions.GAI);
                 error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
 
                 // Created, updated and deleted counts are logged for every resource that succeeds,
                 // even when no response mapping follows.
                 error = String.Format(APIIntegrationErrorMsg.CreatedObjects, response.PostCount);
-                error = error.GetExceptionMessage(Cntx);
+                error = error.GetExceptionMessage(AlfaExtensions.GAI);
                 error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
 
                 error = String.Format(APIIntegrationErrorMsg.UpdatedObjects, response.PatchCount);
-                error = error.GetExceptionMessage(Cntx);
+                error = error.GetExceptionMessage(AlfaExtensions.GAI);
                 error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
 
                 error = String.Format(APIIntegrationErrorMsg.DeletedObjects, response.DeleteCount);
-                error = error.GetExceptionMessage(Cntx);
+                error = error.GetExceptionMessage(AlfaExtensions.GAI);
                 error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
 
                 var hasResponseMapping = gaiResource.ResponseMappings != null && gaiResource.ResponseMappings.Count > 0;
@@ -130,7 +130,7 @@ namespace Briritor.Extensions.APIIntegration
                 // list are not processed.
                 if (!hasResponseMapping)
                 {
-                    error = APIIntegrationErrorMsg.NoResponseMap.GetExceptionMessage(Cntx);
+                    error = APIIntegrationErrorMsg.NoResponseMap.GetExceptionMessage(AlfaExtensions.GAI);
                     error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
                     return;
                 }
@@ -140,10 +140,10 @@ namespace Briritor.Extensions.APIIntegration
                 var rows = RestApiUtilityManager.SynExport(_gaiCntx, response?.Data);
 
                 error = String.Format(APIIntegrationErrorMsg.ProcessedObjects, rows);
-                error = error.GetExceptionMessage(Cntx);
+                error = error.GetExceptionMessage(AlfaExtensions.GAI);
                 error.WriteToADIFAndLogHelper(export.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
 
-                error = APIIntegrationErrorMsg.SyncCompleted.GetExceptionMessage(Cntx);
+                error = APIIntegrationErrorMsg.SyncCompleted.GetExceptionMessage(AlfaExtensions.GAI);
                 error.WriteToADIFAndLogHelper(export.LogWriter,  AlfaLogEntryType.INFO, LogSubjects.ADIF, LogHelperType.Info);
             }
         }

@@ -24,7 +24,7 @@ namespace Briritor.Extensions.APIIntegration
         [AlfaMethod("ADIF_ImportHandler", "OnGetImportData")]
         public void OnImportData(ADIF_Import anImport, ADIF_XmlImportSet anImportEntry, string aDir)
         {
-            var error = APIIntegrationErrorMsg.ImportStarted.GetExceptionMessage(Cntx);
+            var error = APIIntegrationErrorMsg.ImportStarted.GetExceptionMessage(AlfaExtensions.GAI);
             error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
 
             Cntx.ModelSource.ResourceBundleManager.ReadFromDatabase();
@@ -34,7 +34,7 @@ namespace Briritor.Extensions.APIIntegration
             if (_exeInfo.DBConReference == null || _exeInfo.DBConReference.IsEmpty)
             {
                 error = String.Format(APIIntegrationErrorMsg.NoActiveDBCon, _exeInfo.DatabaseConnection);
-                error = CommonUtils.GetCurrentMethodName() + error.GetExceptionMessage(Cntx);
+                error = CommonUtils.GetCurrentMethodName() + error.GetExceptionMessage(AlfaExtensions.GAI);
                 error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.Error);
                 return;
             }
@@ -54,7 +54,7 @@ namespace Briritor.Extensions.APIIntegration
             if (_gaiCntx.AlfaOAS == null)
             {
                 error = String.Format(APIIntegrationErrorMsg.NoResourceBundle, _exeInfo.DatabaseConnection);
-                error = CommonUtils.GetCurrentMethodName() + error.GetExceptionMessage(Cntx);
+                error = CommonUtils.GetCurrentMethodName() + error.GetExceptionMessage(AlfaExtensions.GAI);
                 error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.Error);
                 return;
             }
@@ -73,7 +73,7 @@ namespace Briritor.Extensions.APIIntegration
                 if (_gaiCntx.ActiveDBConn == null)
                 {
                     error = String.Format(APIIntegrationErrorMsg.NoActiveDBCon, _exeInfo.DatabaseConnection);
-                    error = CommonUtils.GetCurrentMethodName() + error.GetExceptionMessage(Cntx);
+                    error = CommonUtils.GetCurrentMethodName() + error.GetExceptionMessage(AlfaExtensions.GAI);
                     error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.Error);
                     return;
                 }
@@ -93,19 +93,19 @@ namespace Briritor.Extensions.APIIntegration
 
                 if (error1 != null && error1.HasError)
                 {
-                    string message = string.Format(Extensions.Helpers.ExtensionsTr.Tr(APIIntegrationErrorMsg.HttpErrorDetails), error1.HttpError?.Message);
-                    message.GetExceptionMessage(Cntx).WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.Error);
+                    string message = string.Format(Briritor.Extensions.Helpers.ExtensionsTr.Tr(APIIntegrationErrorMsg.HttpErrorDetails), error1.HttpError?.Message);
+                    message.GetExceptionMessage(AlfaExtensions.GAI).WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.Error);
                     return;
                 }
 
                 if (response != null && response.HasError)
                 {
-                    string message = string.Format(Extensions.Helpers.ExtensionsTr.Tr(APIIntegrationErrorMsg.HttpErrorDetails), response.ErrorMessage);
-                    message.GetExceptionMessage(Cntx).WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.Error);
+                    string message = string.Format(Briritor.Extensions.Helpers.ExtensionsTr.Tr(APIIntegrationErrorMsg.HttpErrorDetails), response.ErrorMessage);
+                    message.GetExceptionMessage(AlfaExtensions.GAI).WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.ADIF, LogHelperType.Error);
                     return;
                 }
 
-                error = APIIntegrationErrorMsg.ImportCompleted.GetExceptionMessage(Cntx);
+                error = APIIntegrationErrorMsg.ImportCompleted.GetExceptionMessage(AlfaExtensions.GAI);
                 error.WriteToADIFAndLogHelper(anImport.LogWriter, AlfaLogEntryType.Debug, LogSubjects.ADIF, LogHelperType.Info);
 
                 // aDir is joined by plain concatenation, so it needs its own trailing separator.

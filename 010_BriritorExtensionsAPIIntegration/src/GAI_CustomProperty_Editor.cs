@@ -49,7 +49,7 @@ namespace Briritor.Extensions.APIIntegration
         public virtual void GetDataType(IAlfaView aView, IAlfaControl aCtrl)
         {
             AlfaDataSet ds = AlfaDataSetExtensions.CreateEnumDataSet(ADIF_DataType.ADIF_DataType_Unknown,
-                        addNothing: false, addCaption: true);
+                        bSort: false, bEmptyLine: false);
 
             aCtrl.DataSet = ds;
         }
@@ -74,7 +74,7 @@ namespace Briritor.Extensions.APIIntegration
 
             _gaiCntx = session as GAICntx;
 
-            ResponseMapping cntx = _gaiCntx.ResponseMapCntx;
+            GAIResponseMapCntx cntx = _gaiCntx.ResponseMapCntx;
         }
     }
 }

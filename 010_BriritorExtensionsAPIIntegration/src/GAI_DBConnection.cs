@@ -122,7 +122,7 @@ public class GAI_DBConnection : ArtifactEditorHandler
         {
             case true:
                 {
-                    var code = aView.GetControlValue("eAuthCode", suppressDataError: true);
+                    var code = aView.GetControlValue("eAuthCode");
                     // Assigned before the blank check, so a blank entry still overwrites the
                     // previous code on the connection.
                     _gaiCntx.ActiveDBConn.XMLConnection.Auth.AuthCode = code;
@@ -136,7 +136,7 @@ public class GAI_DBConnection : ArtifactEditorHandler
                 }
             case false when _gaiCntx is { ActiveDBConn.XMLConnection.Auth.Flow: OAuth2Flow.ClientCredentials }:
                 {
-                    var code = aView.GetControlValue("eAuthCode", suppressDataError: true);
+                    var code = aView.GetControlValue("eAuthCode");
                     _gaiCntx.ActiveDBConn.XMLConnection.Auth.AuthCode = code;
                     break;
                 }
@@ -216,9 +216,9 @@ public class GAI_DBConnection : ArtifactEditorHandler
         }
 
         EnableOAuth(aView, auth.Flow, true);
-        stClientId.Data = auth.ClientId.Mask();
+        stClientId.Data = auth.ClientId.Mask(2, 2, 4);
         var token = Cntx.GetStrValue(aView.BaseReference, "OAuth2Token");
-        stAccessToken.Data = token.Mask();
+        stAccessToken.Data = token.Mask(2, 2, 4);
     }
 
     /// <summary>

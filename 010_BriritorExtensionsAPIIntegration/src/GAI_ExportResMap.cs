@@ -193,7 +193,7 @@ namespace Briritor.Extensions.APIIntegration
 
                 if (matchedRow != null)
                 {
-                    AlfaCellInfo cell = matchedRow.GetCellInfo(colClassProperty);
+                    AlfaDataSetCellInfo cell = matchedRow.GetCellInfo(colClassProperty);
 
                     // The selection in the cell's range and the cell value are both set so the
                     // dropdown and the stored value agree.
@@ -283,7 +283,7 @@ namespace Briritor.Extensions.APIIntegration
                 }
             }
 
-            data = this.APICntx.Temp;
+            data = (ResMapData)this.APICntx.Temp;
 
             if (String.IsNullOrWhiteSpace(data.SelectedClass))
             {

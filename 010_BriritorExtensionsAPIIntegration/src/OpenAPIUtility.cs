@@ -44,7 +44,7 @@ namespace Briritor.Extensions.APIIntegration
          keyIndex = dsReturn.GetColIndex("Key");
          mandatoryIndex = dsReturn.GetColIndex("Mandatory");
          AlfaDataSet dsEnums = AlfaDataSetExtensions.CreateEnumDataSet(gaiCntx.Cntx, PageType.None, true, true);
-         dsBool = AlfaDataSetExtensions.GetBoolDataSet(gaiCntx.Cntx, CaseStyles.LowerCase, false, true);
+         dsBool = AlfaDataSetExtensions.GetBoolDataSet(gaiCntx.Cntx, CaseStyles.AllSmall, false, true);
          foreach (var item in gaiCntx.AlfaOAS.Paths.Where(p => p.Key.Equals(pathValue)).ToList())
          {
             var key = item.Key;
@@ -387,7 +387,7 @@ namespace Briritor.Extensions.APIIntegration
             gaiCntx.Cntx = aCntx;
             gaiCntx.Config = OpenAPIUtility.GetConfig(aCntx);
          }
-         gaiCntx.ReportCategory = Briritor.Extensions.APIIntegration.ReportCategory.APIIntegration;
+         gaiCntx.ReportCategory = MMUseCaseManager.UseCases.GenericOASIntegration;
          // Connections and the OpenAPI document are loaded only when a connection reference is
          // given. Otherwise the context is returned with what it already had.
          if (!AlfaReference.IsNullOrEmpty(dbRef))
@@ -944,7 +944,7 @@ namespace Briritor.Extensions.APIIntegration
       {
          var retMessage = new GenErrorMsg();
          // Documents below OpenAPI 3.0 are always rejected as critical.
-         if (result.SpecificationVersion < OpenApiSpecVersion.OpenApi3_0)
+         if (result.SpecificationVersion < Microsoft.OpenApi.OpenApiSpecVersion.OpenApi3_0)
          {
             retMessage.ErrorType = GenErrorType.Critical;
             retMessage.Msg = APIIntegrationErrorMsg.InvalidVersion.Tr();

@@ -1542,7 +1542,7 @@ public partial class RestApiManager
         // URL are split on "/" and matched by index. For example, template
         // "/orgs/{org}/users/{id}" gives [orgs, org, users, id], and URL "orgs/a1/users/7" gives
         // [orgs, a1, users, 7]. A property with Path "id" then gets "7".
-        List<string> reqParams = responseInfo.Path.Trim('/').RemoveString("{", "}").Split(new[] { "/" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+        List<string> reqParams = responseInfo.Path.Trim('/').RemoveString(new[] { "{", "}" }).Split(new[] { "/" }, StringSplitOptions.RemoveEmptyEntries).ToList();
         string requestUrl = responseInfo.RequestUrl.Trim('/');
 
         FileHelper.WriteToLogHelper(response.RequestMessage.RequestUri.AbsoluteUri, LogSubjects.General, LogHelperType.Debug);

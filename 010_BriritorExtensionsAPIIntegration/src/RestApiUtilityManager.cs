@@ -383,7 +383,7 @@ namespace Briritor.Extensions.APIIntegration
             // components. An inline schema keeps its own type.
             if (schemaRef != null)
             {
-                schemaInfo.Type = PrimitiveType.Object;
+                schemaInfo.Type = OpenAPISchemaType.Object;
                 schemaInfo.SchemaRef = schemaRef;
                 schemaInfo.HasSchema = true;
             }
@@ -496,7 +496,7 @@ namespace Briritor.Extensions.APIIntegration
             refReports = refReports.Distinct().ToList();
             foreach (var refReport in refReports)
             {
-                AlfaDataSet dSet = gaiCntx.Cntx.GetReportValueDataSet(refReport, gaiCntx.EventBaseObject, exResource.ReportMappingInputData?.ReportArgs, dsNameType: DSNameType.Reference);
+                AlfaDataSet dSet = gaiCntx.Cntx.GetReportValueDataSet(refReport, gaiCntx.EventBaseObject, exResource.ReportMappingInputData?.ReportArgs, dsNameType: DSNameType.ReportReference);
                 // The name is the reference string, because FillReportData and GenerateRequestBody
                 // find these datasets by name.
                 dSet.Name = refReport.ToString();
@@ -630,13 +630,13 @@ namespace Briritor.Extensions.APIIntegration
                 // returns that entry.
                 var OperInfo = operationInfoList.FirstOrDefault(p => p.Method == method);
                 row.Values[methodIndex].Set(OperInfo.Method);
-                if (OperInfo.SchemaType.Equals(PrimitiveType.Array))
+                if (OperInfo.SchemaType.Equals(OpenAPISchemaType.Array))
                 {
                     // Deep clone so that every row gets its own body. Filling the shared template
                     // would leak values from one row into the next.
                     oasRequestBody = OperInfo.Body.DeepClone();
                 }
-                else if (OperInfo.SchemaType.Equals(PrimitiveType.Object))
+                else if (OperInfo.SchemaType.Equals(OpenAPISchemaType.Object))
                 {
                     oasRequestBody = OperInfo.Body.DeepClone();
                 }
@@ -674,7 +674,7 @@ namespace Briritor.Extensions.APIIntegration
         /// <param name="exResource"></param>
         public static void MapParamToReportColumn(AlfaDataSet dsFilters, GAIResource exResource)
         {
-            GAIReportMappingInputData reportMapping = exResource.ReportMappingInputData;
+            ReportMapping reportMapping = exResource.ReportMappingInputData;
             if (reportMapping == null)
                 return;
             // Does nothing when no report mapping is configured.
@@ -977,15 +977,15 @@ namespace Briritor.Extensions.APIIntegration
         {
             switch (oasParameterType)
             {
-                case PrimitiveType.String:
+                case OpenAPISchemaType.String:
                     return AlfaValueType.String;
-                case PrimitiveType.Number:
+                case OpenAPISchemaType.Number:
                     // OAS number maps to Numeric and OAS integer maps to Number. Any other type is
                     // handled as String.
                     return AlfaValueType.Numeric;//soem UI issue exists with AlfaValueType.Number
-                case PrimitiveType.Boolean:
+                case OpenAPISchemaType.Bool:
                     return AlfaValueType.Boolean;
-                case PrimitiveType.Integer:
+                case OpenAPISchemaType.Integer:
                     return AlfaValueType.Real;//for backward compatibility Integer and Number with be AlfaValueType.Number
                 default:
                     break;
@@ -1101,13 +1101,13 @@ namespace Briritor.Extensions.APIIntegration
         {
             switch (oasParameterType)
             {
-                case PrimitiveType.String:
+                case OpenAPISchemaType.String:
                     return ADIF_DataType.String;
-                case PrimitiveType.Number:
+                case OpenAPISchemaType.Number:
                     return ADIF_DataType.Number;
-                case PrimitiveType.Boolean:
+                case OpenAPISchemaType.Bool:
                     return ADIF_DataType.Boolean;
-                case PrimitiveType.Integer:
+                case OpenAPISchemaType.Integer:
                     return ADIF_DataType.Integer;
                 default:
                     break;
@@ -1162,7 +1162,7 @@ namespace Briritor.Extensions.APIIntegration
         public static AlfaDataSet GetAPIReports(IAlfaContext aCntx, MMUseCaseManager.UseCases apiReportCategory)
         {  
             AlfaStrArray categories = MMUseCaseManager.GetCategories(aCntx.ModelSource, apiReportCategory, MMUseCaseManager.Scopes.Page);
-            return aCntx.GetReportDataSet(categories); 
+            return AlfaReportExtensions.GetReports(aCntx, categories).GetReportDataSet(); 
         }
 
         /// <summary>
@@ -1251,7 +1251,7 @@ namespace Briritor.Extensions.APIIntegration
             {
                 // Non-array mappings set leaf values. Array mappings either add items or replicate
                 // template elements.
-                if (!cMap.ParameterType.Equals(PrimitiveType.Array))
+                if (!cMap.ParameterType.Equals(OpenAPISchemaType.Array))
                 {
                     if (!string.IsNullOrWhiteSpace(cMap.ReportColumn))
                     {
@@ -1333,7 +1333,7 @@ namespace Briritor.Extensions.APIIntegration
                                 var jArray = foundProperties.First() as JArray;
                                 if (jArray != null)
                                 {
-                                    foreach (var column in dsFilter.GetAllColData(cMap.ReportColumn))
+                                    foreach (AlfaValue column in dsFilter.GetAllColData(cMap.ReportColumn))
                                     {
                                         jArray.Add(column.Datum);
                                     }
@@ -1385,7 +1385,7 @@ namespace Briritor.Extensions.APIIntegration
                             pathLevels = keyPath.Split(new string[] { "[*]" }, StringSplitOptions.RemoveEmptyEntries).Count();
                             if (pathLevels > 1)
                             {
-                                foreach (var id in allPrimaryRowIds)
+                                foreach (AlfaValue id in allPrimaryRowIds)
                                 {
                                     // Puts an AID filter on the last array level only, so only the
                                     // elements that belong to this primary id are counted. For
@@ -1412,7 +1412,7 @@ namespace Briritor.Extensions.APIIntegration
                                 var allSecondaryPrimaryRowIds = sDsFilter.GetAllColData(cMap.SecondaryReportColumn);
                                 //Remove duplicated entities
                                 List<string> alreadyInserted = new List<string>();
-                                foreach (var id in allSecondaryPrimaryRowIds)
+                                foreach (AlfaValue id in allSecondaryPrimaryRowIds)
                                 {
                                     keyPath = cMap.ParameterPath.ReplaceNthOccurance("*", $"?(@.AID=='{id.Datum}')", pathLevels - 1);
                                     var foundProperties = output.SelectTokens(keyPath);
@@ -1478,7 +1478,7 @@ namespace Briritor.Extensions.APIIntegration
                                     if (temp != null)
                                     {
                                         bool IsAdded = false;
-                                        foreach (var id in allPrimaryRowIds)
+                                        foreach (AlfaValue id in allPrimaryRowIds)
                                         {
                                             var dsFilterRows = sDsFilter.FindRowsByValue(sDsFilter.GetColIndex(cMap.SecondaryReportColumn), id);
                                             if (dsFilterRows != null && dsFilterRows.Count != 0)
@@ -1534,7 +1534,7 @@ namespace Briritor.Extensions.APIIntegration
             foreach (var row in rows)
             {
                 var parameterType = row.GetString(ExportReportMappingDataSetColumn.ParameterType.Index);
-                if (parameterType.Equals(PrimitiveType.Array))
+                if (parameterType.Equals(OpenAPISchemaType.Array))
                 {
                     row.RemoveCellInfo(ExportReportMappingDataSetColumn.PrimaryReportColumn.Index);
                     row.CreateCellInfo(ExportReportMappingDataSetColumn.PrimaryReportColumn.Index, dsReportColumns).ReadOnly = true;
@@ -1562,7 +1562,7 @@ namespace Briritor.Extensions.APIIntegration
                             // none is set.
                             childRow.Values[ExportReportMappingDataSetColumn.PrimaryReport.Index].Set(secondaryReport);
                             parameterType = childRow.GetString(ExportReportMappingDataSetColumn.ParameterType.Index);
-                            if (parameterType.Equals(PrimitiveType.Array))
+                            if (parameterType.Equals(OpenAPISchemaType.Array))
                             {
                                 childRow.Values[ExportReportMappingDataSetColumn.PrimaryReport.Index].Set(report?.Reference?.ToString());
                             }
@@ -1572,7 +1572,7 @@ namespace Briritor.Extensions.APIIntegration
                 }
                 // Object rows only recurse. Every other row, including arrays, gets a new report
                 // column choice list.
-                if (parameterType.Equals(PrimitiveType.Object))
+                if (parameterType.Equals(OpenAPISchemaType.Object))
                 {
                     if (row.Rows != null && row.Rows.Count > 0)
                     {
@@ -2189,7 +2189,7 @@ namespace Briritor.Extensions.APIIntegration
             if (responseInfo.HasError)
             {
                 string msg = responseInfo.GetFirstErrorMessage();
-                msg = CommonUtils.GetCurrentMethodName()+msg.GetExceptionMessage();
+                msg = CommonUtils.GetCurrentMethodName()+msg.GetExceptionMessage(AlfaExtensions.GAI);
                 FileHelper.WriteLogs(msg, aCntx.LogWriter, AlfaLogEntryType.ERROR);
                 return;
             }
@@ -2360,7 +2360,7 @@ namespace Briritor.Extensions.APIIntegration
             var count = 0;
             if (ds == null)
             {
-                FileHelper.WriteToLogHelper(ExtensionsTr.Tr(APIIntegrationErrorMsg.NoResponse).GetExceptionMessage(), LogSubjects.Data, LogHelperType.Debug);
+                FileHelper.WriteToLogHelper(ExtensionsTr.Tr(APIIntegrationErrorMsg.NoResponse).GetExceptionMessage(AlfaExtensions.GAI), LogSubjects.Data, LogHelperType.Debug);
                 return count;
             }
             GAIResource exResource = gaiCntx.ActiveResource;
@@ -2387,7 +2387,7 @@ namespace Briritor.Extensions.APIIntegration
                         var instUpdate = gaiCntx.Cntx.GetInstanceForUpdate(objRef);
                         if (instUpdate == null)
                         {
-                            FileHelper.WriteToADIFAndLogHelper(string.Format(ExtensionsTr.Tr(APIIntegrationErrorMsg.InvalidReference), objRef).GetExceptionMessage(), gaiCntx.Cntx.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.Data, LogHelperType.Error);
+                            FileHelper.WriteToADIFAndLogHelper(string.Format(ExtensionsTr.Tr(APIIntegrationErrorMsg.InvalidReference), objRef).GetExceptionMessage(AlfaExtensions.GAI), gaiCntx.Cntx.LogWriter, AlfaLogEntryType.ERROR, LogSubjects.Data, LogHelperType.Error);
                         }
                         else
                         {
@@ -2473,13 +2473,13 @@ namespace Briritor.Extensions.APIIntegration
                 // A success response without content is treated as JSON.
                 if (operation.Responses[successResponseCode].Content.Count == 0)
                 {
-                    return APIIntegrationConstants.ApplicationJson;
+                    return RestContentTypes.ApplicationJson;
                 }
                 // Prefers exactly application/json, then any type containing "json", then the
                 // first type listed.
-                if (operation.Responses[successResponseCode].Content.Keys.Contains(APIIntegrationConstants.ApplicationJson))
+                if (operation.Responses[successResponseCode].Content.Keys.Contains(RestContentTypes.ApplicationJson))
                 {
-                    return APIIntegrationConstants.ApplicationJson;
+                    return RestContentTypes.ApplicationJson;
                 }
                  content = operation.Responses[successResponseCode].Content.Keys.FirstOrDefault(k => k.Contains("json"));
                 if (!string.IsNullOrWhiteSpace(content))
@@ -2517,9 +2517,9 @@ namespace Briritor.Extensions.APIIntegration
                     return result;
                 }
                 // Only an application/json schema is returned. Other media types give null.
-                if (operation.Responses[successResponseCode].Content.Keys.Contains(APIIntegrationConstants.ApplicationJson))
+                if (operation.Responses[successResponseCode].Content.Keys.Contains(RestContentTypes.ApplicationJson))
                 {
-                    result = operation.Responses[successResponseCode].Content[APIIntegrationConstants.ApplicationJson].Schema;
+                    result = operation.Responses[successResponseCode].Content[RestContentTypes.ApplicationJson].Schema;
                 }
             }
             return result;
@@ -2537,9 +2537,9 @@ namespace Briritor.Extensions.APIIntegration
                 return null;
             // Same preference as for responses: application/json, then any json type, then the
             // first one.
-            if (operation.RequestBody.Content.Keys.Contains(APIIntegrationConstants.ApplicationJson))
+            if (operation.RequestBody.Content.Keys.Contains(RestContentTypes.ApplicationJson))
             {
-                return APIIntegrationConstants.ApplicationJson;
+                return RestContentTypes.ApplicationJson;
             }
             content = operation.RequestBody.Content.Keys.FirstOrDefault(k => k.Contains("json"));
             if (!string.IsNullOrWhiteSpace(content))
@@ -2576,7 +2576,7 @@ namespace Briritor.Extensions.APIIntegration
                     strShemaParameterName = "." + strShemaParameterName;
                 switch (shemaParameterType)
                 {
-                    case PrimitiveType.Object:
+                    case OpenAPISchemaType.Object:
                         // Object rows only group child properties and take no simple class
                         // property.
                         row.CreateCellInfo(ExportMappingDataSetColumn.ClassProperty.Index, true);
@@ -2585,7 +2585,7 @@ namespace Briritor.Extensions.APIIntegration
                         else
                             strPath = row.Parent.GetString(ExportMappingDataSetColumn.Path.Index) + strShemaParameterName;
                         break;
-                    case PrimitiveType.Array:
+                    case OpenAPISchemaType.Array:
                         if (row.Parent == null)
                             strPath = strPath + strShemaParameterName + "[*]";
                         else
@@ -2626,13 +2626,13 @@ namespace Briritor.Extensions.APIIntegration
 
                 switch (shemaParameterType)
                 {
-                    case PrimitiveType.Object:
+                    case OpenAPISchemaType.Object:
                         if (row.Parent == null)
                             strPath = strPath + "." + strShemaParameterName;
                         else
                             strPath = row.Parent.GetString(ExportReportMappingDataSetColumn.Path.Index) + "." + strShemaParameterName;
                         break;
-                    case PrimitiveType.Array:
+                    case OpenAPISchemaType.Array:
                         if (row.Parent == null)
                             strPath = strPath + "." + strShemaParameterName + "[*]";
                         else
@@ -2742,7 +2742,7 @@ namespace Briritor.Extensions.APIIntegration
                 // the rest. For example, 250 rows give batches of 100, 100 and 50. An empty
                 // dataset still yields one empty batch, because the do-while always runs once.
                 MaxCount = StartIndex + MaxCount > ds.Count ? ds.Count - StartIndex : 100;
-                var splitDataset = ds.CreateEmptyCopy();
+                var splitDataset = ds.CreateEmptyCopy(true);
                 // GetRange takes MaxCount rows from StartIndex, so MaxCount must never run past
                 // ds.Count. The clamp above keeps it within range.
                 splitDataset.Rows.AddRange(ds.Rows.GetRange(StartIndex, MaxCount));

@@ -17,12 +17,12 @@ namespace Briritor.Extensions.Apptio
     /// Shows the assistant's entry list and marks entries for deletion. It shares the List instance
     /// stored in the activator globals.
     /// </summary>
-    [AlfaClass(ClassType = "PresentationObjectHandler")]
+    [AlfaClass("PresentationObjectHandler")]
     public class ApptioExportEntriesPO_Handler : AlfaExecutable
     {
         #region Event Handlers
 
-        [AlfaMethod(ClassType = "PresentationObjectHandler", Method = "OnGetData")]
+        [AlfaMethod("PresentationObjectHandler", "OnGetData")]
         public void GetExportEntries(AlfaPresentationDataSet presentationObject)
         {
             AlfaDataSet dsImportEntries = new AlfaDataSet();
@@ -71,7 +71,7 @@ namespace Briritor.Extensions.Apptio
         /// Only btnDelete is handled. It marks matching entries as Delete and leaves them in the
         /// list, so the scheme item is deactivated when the assistant exits.
         /// </summary>
-        [AlfaMethod(ClassType = "PresentationObjectHandler", Method = "OnExecuteAction")]
+        [AlfaMethod("PresentationObjectHandler", "OnExecuteAction")]
         public void OnExecuteAction(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             if (!string.Equals(anInfo.Name, "btnDelete", StringComparison.OrdinalIgnoreCase))

@@ -16,6 +16,7 @@ using AlfaCore;
 using PrideRen;
 using Briritor.Extensions.Helpers;
 using Briritor.Extensions.APIIntegration;
+using RestParameter = Briritor.Extensions.APIIntegration.RestParameter;
 
 using Microsoft.OpenApi.Models;
 using Microsoft.OpenApi;

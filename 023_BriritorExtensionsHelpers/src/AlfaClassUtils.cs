@@ -14,14 +14,14 @@ namespace Briritor.Extensions.Helpers
    /// <summary>
    /// Common helper methods
    /// </summary>
-   public class AlfaClassUtils
+   public static class AlfaClassUtils
    {
 
       /// <summary>
       /// Returns the class's properties without REFERENCE, BLOB and REFSTRING values, after the
       /// editable filter, so LIST, DATE, number and time types and the "ID" property are gone too.
       /// </summary>
-      public static List<AlfaProperty> GetBriritorPrimitiveProperties(IAlfaContext aCntx, string className)
+      public static List<AlfaProperty> GetBriritorPrimitiveProperties(this IAlfaContext aCntx, string className)
       {
          var oPropArray = GetBriritorProperties(aCntx, className);
          oPropArray.RemoveAll(s => s.Type == AlfaValueType.Reference);

@@ -222,7 +222,7 @@ namespace Briritor.Extensions.Helpers
 		/// Builds a two-row true/false list in the requested letter case; any style not listed
 		/// falls back to PascalCase.
 		/// </summary>
-		public static AlfaDataSet GetBoolDataSet(IAlfaContext aCntx, CaseStyles style, bool bSort = false, bool bEmptyLine = false)
+		public static AlfaDataSet GetBoolDataSet(this IAlfaContext aCntx, CaseStyles style, bool bSort = false, bool bEmptyLine = false)
 		{
 			AlfaStrArray boolStr = new AlfaStrArray();
 			switch (style)
@@ -239,6 +239,10 @@ namespace Briritor.Extensions.Helpers
 				case CaseStyles.PascalCase:
 					boolStr.Add("True");
 					boolStr.Add("False");
+					break;
+				case CaseStyles.YesNo:
+					boolStr.Add("Yes");
+					boolStr.Add("No");
 					break;
 				default: // PascalCase
 					boolStr.Add("True");
@@ -282,7 +286,7 @@ namespace Briritor.Extensions.Helpers
 		/// copy of the dataset so the same lookup can recurse. Returns null when no row in the tree
 		/// matches.
 		/// </summary>
-		public static AlfaDataSetRow FindRowInTree(AlfaDataSet ds, string columnName, string value)
+		public static AlfaDataSetRow FindRowInTree(this AlfaDataSet ds, string columnName, string value)
 		{
 			var row = ds.FindRowByValue(columnName, value);
 			if (row != null)
@@ -509,7 +513,7 @@ namespace Briritor.Extensions.Helpers
 		/// </summary>
 		/// <param name="aCntx"></param>
 		/// <param name="ds"></param>
-		public static void CreateDummyInstanceRowReference(IAlfaContext aCntx, AlfaDataSet ds, string className = null)
+		public static void CreateDummyInstanceRowReference(this IAlfaContext aCntx, AlfaDataSet ds, string className = null)
 		{
 			if (className == null)
 				className = "CntxDummy";

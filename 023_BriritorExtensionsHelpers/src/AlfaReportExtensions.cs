@@ -229,7 +229,7 @@ namespace Briritor.Extensions.Helpers
         /// </summary>
         /// <param name="baseScheme">The base scheme.</param>
         /// <param name="userArgs">The user arguments.</param>
-        public static NameValueCollection GetReportArgs(ADIF_Scheme baseScheme, NameValueCollection userArgs)
+        public static NameValueCollection GetReportArgs(this ADIF_Scheme baseScheme, NameValueCollection userArgs)
         {
             NameValueCollection lstArg = new NameValueCollection();
             // Keys with no matching scheme parameter are dropped, and the name match is

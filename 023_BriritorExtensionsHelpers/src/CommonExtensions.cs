@@ -113,6 +113,28 @@ namespace Briritor.Extensions.Helpers
         }
 
         /// <summary>
+        /// The texts that stand between the start and end markers, in order: "a/{id}/{name}" with
+        /// "{" and "}" gives "id", "name".
+        /// </summary>
+        public static List<string> ExtractFromString(this string value, string start, string end)
+        {
+            List<string> result = new List<string>();
+            int from = 0;
+            while (value != null)
+            {
+                int i = value.IndexOf(start, from, StringComparison.Ordinal);
+                if (i < 0)
+                    break;
+                int j = value.IndexOf(end, i + start.Length, StringComparison.Ordinal);
+                if (j < 0)
+                    break;
+                result.Add(value.Substring(i + start.Length, j - i - start.Length));
+                from = j + end.Length;
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Cuts value to maxLength. A key then overwrites the tail, so the length stays maxLength.
         /// Example: "ApplicationServers", 10, "_1" gives "Applicatio", then "Applicat_1".
         /// </summary>

@@ -90,5 +90,16 @@ namespace Briritor.Extensions.Helpers
 			return true;
 		}
 
+		/// <summary>
+		/// Adds the value under the key unless the dictionary holds the key already (the TryAdd of
+		/// newer frameworks for any IDictionary).
+		/// </summary>
+		public static bool TryAdd<TKey, TValue>(this IDictionary<TKey, TValue> dic, TKey key, TValue value)
+		{
+			if (dic.ContainsKey(key)) return false;
+			dic.Add(key, value);
+			return true;
+		}
+
 	}
 }

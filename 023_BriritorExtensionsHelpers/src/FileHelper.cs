@@ -336,7 +336,7 @@ namespace Briritor.Extensions.Helpers
             return true;
         }
 
-        public static StreamContent GetFileStreamContent(string sFileName)
+        public static StreamContent GetFileStreamContent(this string sFileName)
         {
             try
             {

@@ -159,6 +159,55 @@ namespace Briritor.Extensions.Helpers
             }
         }
 
+        /// <summary>
+        /// Removes the properties of the names given from the token, at every depth.
+        /// </summary>
+        public static void RemoveFields(this JToken token, params string[] fields)
+        {
+            IEnumerable<JToken> tokens = token is JContainer container ? container.DescendantsAndSelf() : new[] { token };
+            foreach (JProperty property in tokens.OfType<JObject>().SelectMany(o => o.Properties()).Where(p => fields.Contains(p.Name)).ToList())
+            {
+                property.Remove();
+            }
+        }
+
+        /// <summary>
+        /// A copy of the token without null values and without the objects and arrays that are
+        /// empty or become empty once their null and empty children are gone.
+        /// </summary>
+        public static JToken RemoveEmptyChildren(this JToken token)
+        {
+            if (token.Type == JTokenType.Object)
+            {
+                JObject copy = new JObject();
+                foreach (JProperty property in token.Children<JProperty>())
+                {
+                    JToken child = property.Value.RemoveEmptyChildren();
+                    if (!IsEmpty(child))
+                        copy.Add(property.Name, child);
+                }
+                return copy;
+            }
+            if (token.Type == JTokenType.Array)
+            {
+                JArray copy = new JArray();
+                foreach (JToken item in token.Children())
+                {
+                    JToken child = item.RemoveEmptyChildren();
+                    if (!IsEmpty(child))
+                        copy.Add(child);
+                }
+                return copy;
+            }
+            return token;
+        }
+
+        private static bool IsEmpty(JToken token)
+        {
+            return token == null || token.Type == JTokenType.Null || token.Type == JTokenType.Undefined
+                || (token.Type == JTokenType.Object && !token.HasValues) || (token.Type == JTokenType.Array && !token.HasValues);
+        }
+
         #endregion Methods
     }
 }

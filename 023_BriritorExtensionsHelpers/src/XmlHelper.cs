@@ -73,6 +73,28 @@ namespace Briritor.Extensions.Helpers
         }
 
         /// <summary>
+        /// Serializes the object as its type T, under the root element name given (the type's own
+        /// when null), indented; namespaces, when given, replace the default xsi/xsd declarations.
+        /// </summary>
+        public static string XmlSerialize<T>(this T anObject, string sRootName, XmlSerializerNamespaces namespaces = null)
+        {
+            if (anObject == null)
+            {
+                return null;
+            }
+
+            var serializer = sRootName == null ? new XmlSerializer(typeof(T)) : new XmlSerializer(typeof(T), new XmlRootAttribute(sRootName));
+            using (var stringWriter = new StringWriter())
+            {
+                using (XmlWriter writer = XmlWriter.Create(stringWriter, new XmlWriterSettings { Indent = true }))
+                {
+                    serializer.Serialize(writer, anObject, namespaces);
+                }
+                return stringWriter.ToString();
+            }
+        }
+
+        /// <summary>
         /// Serializes the object with XmlSerializer into the given file, replacing it. The
         /// settings, when given, are used for the writer (for example to switch off character
         /// checking).

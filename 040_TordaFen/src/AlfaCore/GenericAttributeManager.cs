@@ -12,7 +12,7 @@ namespace AlfaCore
     /// with details after a colon, e.g. "Select:EnumName"), Range (one allowed value per line),
     /// PropertyGroup, Value (database form) and Base (the attribute it was copied from).
     /// </summary>
-    public class GenericAttributeManager
+    public partial class GenericAttributeManager
     {
         public const string AlfaClassName = "GenericAttribute";
         public const string ClassConfigurationClassName = "ClassConfiguration";
