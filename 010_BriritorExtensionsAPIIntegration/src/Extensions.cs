@@ -10,7 +10,7 @@ namespace Briritor.Extensions.APIIntegration
     /// <summary>
     /// Holds a list of extensions for the OpenApi Document being imported for API Integration
     /// </summary>
-    public static class Extensions
+    public static partial class Extensions
     {
         /// <summary>
         /// Gets a list of TableIDs from the 'x-resource' extensions of this openapi doc

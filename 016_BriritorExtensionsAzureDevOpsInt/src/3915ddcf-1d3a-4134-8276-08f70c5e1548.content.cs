@@ -48,7 +48,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 
             // The operation id is taken from the GET operation of the chosen resource and stored
             // with it.
-            OpenApiOperation operation = RestApiUtilityManager.GetOperationByMethod(APICntx.OAS, selectedResorce, RestMethod.Get);
+            OpenApiOperation operation = RestApiUtilityManager.GetOperationByMethod(APICntx.OAS, selectedResorce, RestMethod.GET);
             apiRessource.IsChanged = true;
             // The input type text is converted to the APIInputType enum once. The branches below
             // compare against that enum.
@@ -193,7 +193,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             OpenApiDocument FilterDoc = APICntx.OAS;
             APIResponseProcess APIResponse = APICntx.RPXml;
             AlfaControl cbSelectedResources = (AlfaControl)aView.FindControl("cbSelectedResources");
-            var resourceName = cbSelectedResources.DataSet.GetSelectedValue();
+            var resourceName = cbSelectedResources.DataSet.GetSelectedValue(0);
             if (string.IsNullOrWhiteSpace(resourceName))
             {
                 return;
@@ -223,7 +223,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             APIResponseProcess APIResponse = APICntx.RPXml;
             OpenApiDocument FilterDoc = APICntx.OAS;
             AlfaControl cbSelectedResources = (AlfaControl)aView.FindControl("cbSelectedResources");
-            var resourceName = cbSelectedResources.DataSet.GetSelectedValue();
+            var resourceName = cbSelectedResources.DataSet.GetSelectedValue(0);
             if (string.IsNullOrWhiteSpace(resourceName))
             {
                 return;

@@ -15,6 +15,7 @@ using Newtonsoft.Json;
 using Microsoft.OpenApi;
 using Microsoft.OpenApi.Extensions;
 using Briritor.Extensions.APIIntegration;
+using RestParameter = Briritor.Extensions.APIIntegration.RestParameter;
 
 namespace Briritor.Extensions.AzureDevOpsInterface
 {
@@ -73,7 +74,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 
 
             APIFileInfo file = new APIFileInfo();
-            file.FileType = APIFileType.openapi;
+            file.FileType = APIFileType.AlfaTextTemplate;
             file.OASFileName = adoCntx.ActiveDBConn.XMLConnection.FileOAS;
             file.RPFileName = adoCntx.ActiveDBConn.XMLConnection.FileResponseProcessXML;
 
@@ -91,7 +92,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 
                 ado.CustomValues.ParameterList.Add(param);
 
-                if (dbAuth.Type == AlfaSecuritySchemeType.oauth2)
+                if (dbAuth.Type == AlfaSecuritySchemeType.OAuth2)
                 {
                     isOAuth = true;
 
@@ -197,7 +198,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             execInfo.APIExecInfo.ResourceList = new List<APIResource>();
 
             // Paging is off, so the whole project list comes back from a single request.
-            APIResource importResource = new APIResource() { Name = "Project", Paging = false, APIInputType = APIInputType.simple };
+            APIResource importResource = new APIResource() { Name = "Project", Paging = false, APIInputType = APIInputType.Simple };
             execInfo.APIExecInfo.ResourceList.Add(importResource);
 
             var simpleInptus = new List<Simple>();

@@ -6,6 +6,7 @@ using Microsoft.OpenApi.Models;
 using QuanoLix;
 using AlfaCore;
 using Briritor.Extensions.APIIntegration;
+using RestParameter = Briritor.Extensions.APIIntegration.RestParameter;
 using Briritor.Extensions.Helpers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -27,7 +28,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
         [AlfaMethod("ADIF_ExportHandler", "OnProcess")]
         public void Export(ADIF_Export export, ADIF_ExportEntry entry)
         {
-            var message = ADOErrorMsg.ExportStarted.GetExceptionMessage();
+            var message = ADOErrorMsg.ExportStarted.GetExceptionMessage(AlfaExtensions.ADO);
             FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.INFO);
 
             ADOExecutionInfo adoExecInfo = JsonUtils.DeserializeObject<ADOExecutionInfo>(export.BaseScheme.ExecutionInstructions, false);
@@ -59,13 +60,13 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 if (adoCntx.ActiveDBConn == null)
                 {
                     message = String.Format(ADOErrorMsg.NoActiveDBCon, adoExecInfo.DatabaseConnection);
-                    message = CommonUtils.GetCurrentMethodName() + message.GetExceptionMessage();
+                    message = CommonUtils.GetCurrentMethodName() + message.GetExceptionMessage(AlfaExtensions.ADO);
                     FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
                     return;
                 }
 
                 APIFileInfo info = new APIFileInfo();
-                info.FileType = APIFileType.OpenApi;
+                info.FileType = APIFileType.AlfaTextTemplate;
                 info.OASFileName = adoCntx.ActiveDBConn.XMLConnection.FileOAS;
                 info.RPFileName = adoCntx.ActiveDBConn.XMLConnection.FileResponseProcessXML;
 
@@ -89,18 +90,18 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 if (reportError != null && reportError.HasError)
                 {
                     FileHelper.WriteToADIFAndLogHelper(
-                        string.Format(ExtensionsTr.Tr(ADOErrorMsg.HttpErrorDetails), reportError.HttpError?.Message).GetExceptionMessage(), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
+                        string.Format(ExtensionsTr.Tr(ADOErrorMsg.HttpErrorDetails), reportError.HttpError?.Message).GetExceptionMessage(AlfaExtensions.ADO), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
                     return;
                 }
 
-                message = ADOErrorMsg.ExportCompleted.GetExceptionMessage();
+                message = ADOErrorMsg.ExportCompleted.GetExceptionMessage(AlfaExtensions.ADO);
                 FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.Information);
 
                 // Returning here also stops every remaining resource, not just the sync of this
                 // one.
                 if (exportResource.ResponseMappings == null || exportResource.ResponseMappings.Count == 0)
                 {
-                    message = ADOErrorMsg.NoResponseMap.GetExceptionMessage();
+                    message = ADOErrorMsg.NoResponseMap.GetExceptionMessage(AlfaExtensions.ADO);
                     FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.Information);
                     return;
                 }
@@ -108,15 +109,15 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 // responseInfo stays null when a resource has neither report nor class mapping, so
                 // this line needs one of them set.
                 message = String.Format(ADOErrorMsg.CreatedObjects, responseInfo.PostCount);
-                message = message.GetExceptionMessage();
+                message = message.GetExceptionMessage(AlfaExtensions.ADO);
                 FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.Information);
 
 
                 message = String.Format(ADOErrorMsg.UpdatedObjects, responseInfo.PatchCount);
-                message = message.GetExceptionMessage();
+                message = message.GetExceptionMessage(AlfaExtensions.ADO);
                 FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.Information);
 
-                message = ADOErrorMsg.SyncStarted.GetExceptionMessage();
+                message = ADOErrorMsg.SyncStarted.GetExceptionMessage(AlfaExtensions.ADO);
                 FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.INFO);
 
                 int processed = 0;
@@ -132,10 +133,10 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 }
 
                 message = String.Format(ADOErrorMsg.ProcessedObjects, processed);
-                message = message.GetExceptionMessage();
+                message = message.GetExceptionMessage(AlfaExtensions.ADO);
                 FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.Information);
 
-                message = ADOErrorMsg.SyncCompleted.GetExceptionMessage();
+                message = ADOErrorMsg.SyncCompleted.GetExceptionMessage(AlfaExtensions.ADO);
                 FileHelper.WriteToADIFAndLogHelper(message, this.Cntx.LogWriter, AlfaLogEntryType.INFO);
             }
         }
@@ -213,7 +214,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 RestParameter authParam = Utility.GetAuthParams(security);
                 manager.CustomValues.ParameterList.Add(authParam);
 
-                if (security.Type == AlfaSecuritySchemeType.OAUTH)
+                if (security.Type == AlfaSecuritySchemeType.OAuth2)
                 {
                     isOAuth = true;
                     if (Utility.IsOAuthTokenExpired(security))
@@ -357,7 +358,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 RestParameter authParam = Utility.GetAuthParams(security);
                 manager.CustomValues.ParameterList.Add(authParam);
 
-                if (security.Type == AlfaSecuritySchemeType.OAUTH)
+                if (security.Type == AlfaSecuritySchemeType.OAuth2)
                 {
                     isOAuth = true;
                     if (Utility.IsOAuthTokenExpired(security))

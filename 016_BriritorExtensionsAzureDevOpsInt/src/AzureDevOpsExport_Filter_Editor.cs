@@ -482,7 +482,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             {
                 aCtrl.DataSet = RestApiUtilityManager.GetAPIReports(Cntx, APICntx.ReportCategory);
                 APIResource res = APICntx.APIExecInfo.ResourceList.FirstOrDefault(r => r.IsSelected);
-                if (res != null && res.APIInputType == APIInputType.Report)
+                if (res != null && res.APIInputType == APIInputType.Complex)
                 {
                     aCtrl.DataSet.Select(res.ComplexInputData?.Report, true);
                 }

@@ -160,7 +160,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             var accessTokenControl = (AlfaControl)aView.FindControl("stAccessToken");
             var authentication = config.GetAuthentication(selectedConnection);
 
-            if(authentication.Type != AlfaSecuritySchemeType.oauth2)
+            if(authentication.Type != AlfaSecuritySchemeType.OAuth2)
             {
                 EnableOAuth(aView,aView.BaseReference, false);
                 return;
@@ -168,10 +168,10 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 
             EnableOAuth(aView, aView.BaseReference, true);
             // Client id and access token are only shown masked.
-            clientIdControl.Data = authentication.ClientId.Mask();
+            clientIdControl.Data = authentication.ClientId.Mask(2, 2, 4);
 
             var accessToken = Cntx.GetStrValue(aView.BaseReference, ADODBConnection.pOAuth2Token);
-            accessTokenControl.Data = accessToken.Mask();
+            accessTokenControl.Data = accessToken.Mask(2, 2, 4);
 
         }
 

@@ -238,7 +238,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 throw new Exception("Invalid session");
             }
 
-            data = APICntx.Temp;
+            data = (ResMapData)APICntx.Temp;
             // With no class chosen yet the grid stays null until OnClassChange builds it.
             if (string.IsNullOrWhiteSpace(data.SelectedClass))
             {

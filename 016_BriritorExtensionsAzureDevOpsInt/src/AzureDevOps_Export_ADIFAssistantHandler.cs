@@ -58,7 +58,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 return;
             }
 
-            OpenAPIUtility.GetExportScheme(scheme!, "ADOExport", "Briritor.Extensions.AzureDevOpsInterface", "Briritor.Extensions.AzureDevOpsInterface.ADO_ADIF_ExportHandler");
+            OpenAPIUtility.GetExportScheme((ADIF_ExportScheme)scheme!, "ADOExport", "Briritor.Extensions.AzureDevOpsInterface", "Briritor.Extensions.AzureDevOpsInterface.ADO_ADIF_ExportHandler");
             var name = Cntx.GetStrValue(aView.BaseReference, "Name");
 
             // Both null-forgiving calls assume a connection row is selected; with none selected

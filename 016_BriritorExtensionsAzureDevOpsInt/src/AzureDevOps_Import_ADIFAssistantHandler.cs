@@ -58,7 +58,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
 			ADIF_ImportScheme y3Scheme = (ADIF_ImportScheme)this.scheme;
 			// The import set is obtained before its name and file are assigned, so the scheme is
 			// updated through the same object that is then passed on.
-			ADIF_XmlImportSet importSet =(ADIF_XmlImportSet) OpenAPIUtility.GetImportSchemeSet(this.APICntx, y3Scheme);
+			ADIF_XmlImportSet importSet =(ADIF_XmlImportSet) OpenAPIUtility.GetImportSchemeSet(this.APICntx, y3Scheme, null);
 			importSet.Name = name;
 			importSet.ImportFile = "REST_IMPORT.JSON";
 			Utility.GetImportScheme(y3Scheme, importSet);

@@ -61,9 +61,9 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                 }
 
                 APIFileInfo fileInfo = new APIFileInfo();
-                fileInfo.FileType = APIFileType.File;
+                fileInfo.FileType = APIFileType.AlfaTextTemplate;
                 //Get OAS info
-                if (con.IntegrationType == IntegrationType.DevOps_Services)
+                if (con.IntegrationType == IntegrationType.AzureDevOpsServices)
                 {
                     fileInfo.OASFileName = "AzureDevOpsServicesOAS";
                     con.FileOAS = "AzureDevOpsServicesOAS";
@@ -71,7 +71,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
                     con.OAS = RestApiUtilityManager.GetOpenApiDocument(aCntx, fileInfo);
                     con.RPXml = RestApiUtilityManager.GetResponseProcessXML(aCntx, "AzureDevOpsServicesRPConfig");
                 }
-                else if (con.IntegrationType == IntegrationType.DevOps_Server)
+                else if (con.IntegrationType == IntegrationType.AzureDevOpsServer)
                 {
                     fileInfo.OASFileName = "AzureDevOpsServerOAS";
                     con.FileOAS = "AzureDevOpsServerOAS";
@@ -198,13 +198,13 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             RestParameter authParam = null;
             switch (authInfo.Type)
             {
-                case AlfaSecuritySchemeType.Basic:
+                case AlfaSecuritySchemeType.Http:
                     authParam = RestApiClient.GetBasicAuthParam(authInfo.UserName, authInfo.Password);
                     break;
                 case AlfaSecuritySchemeType.OAuth2:
                     // OAuth2 sends a bearer parameter only for the access code flow; other flows
                     // and other types return null.
-                    if (authInfo.Flow == OAuth2Flow.accessCode)
+                    if (authInfo.Flow == OAuth2Flow.AuthorizationCode)
                     {
                         authParam = RestApiClient.GetOAuth2Param(authInfo.AccessToken);
                     }
@@ -228,7 +228,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             }
 
             RestApiManager restMgr = new RestApiManager(aCntx, dbCon.XMLConnection.ActiveProxyInfo);
-            if (authInfo.Type == AlfaSecuritySchemeType.OAuth2 && authInfo.Flow == OAuth2Flow.accessCode)
+            if (authInfo.Type == AlfaSecuritySchemeType.OAuth2 && authInfo.Flow == OAuth2Flow.AuthorizationCode)
             {
                 responseInfo = restMgr.GetOAuth2Token(aCntx, authInfo);
             }
@@ -298,7 +298,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             }
 
             RestApiManager restMgr = new RestApiManager(aCntx, dbCon.XMLConnection.ActiveProxyInfo);
-            if (authInfo.Type == AlfaSecuritySchemeType.OAuth2 && authInfo.Flow == OAuth2Flow.accessCode)
+            if (authInfo.Type == AlfaSecuritySchemeType.OAuth2 && authInfo.Flow == OAuth2Flow.AuthorizationCode)
             {
                 responseInfo = restMgr.RefreshOAuth2Token(aCntx, authInfo);
             }
@@ -361,7 +361,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             if (responseInfo.HasError)
             {
                 string message = responseInfo.GetFirstErrorMessage();
-                message = CommonUtils.GetCurrentMethodName() + message.GetExceptionMessage();
+                message = CommonUtils.GetCurrentMethodName() + message.GetExceptionMessage(AlfaExtensions.ADO);
                 FileHelper.WriteLogs(message, aCntx.LogWriter, AlfaLogEntryType.WARNING);
                 return;
             }
@@ -577,7 +577,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             {
                 AlfaDataSetRow row = dsMapping.AddEmptyRow();
                 row.Values[ADOExportReportMappingDSColumn.ParameterName.Index].Set(parameter.Name);
-                AlfaStrValue caption = parameter.GetParameterCaption();
+                AlfaStrValue caption = RestApiUtilityManager.GetParameterCaption(parameter);
                 row.Values[ADOExportReportMappingDSColumn.ParameterCaption.Index].Set(caption);
                 row.Values[ADOExportReportMappingDSColumn.ParameterType.Index].Set(parameter.Type.ToString());
                 row.Values[3].Set(parameter.Mandatory);
@@ -603,7 +603,7 @@ namespace Briritor.Extensions.AzureDevOpsInterface
             foreach (OpenApiParameter parameter in parameters)
             {
                 AlfaDataSetRow row = dsMapping.AddEmptyRow();
-                AlfaStrValue caption = parameter.GetAlfaParameterCaption();
+                AlfaStrValue caption = RestApiUtilityManager.GetAlfaParameterCaption(parameter);
                 row.Values[ADOExportReportMappingDSColumn.ParameterName.Index].Set(caption);
                 row.Values[ADOExportReportMappingDSColumn.ParameterType.Index].Set(parameter.Schema.Type);
                

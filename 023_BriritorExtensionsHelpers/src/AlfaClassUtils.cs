@@ -33,7 +33,7 @@ namespace Briritor.Extensions.Helpers
       /// <summary>
       /// Filters like GetBriritorPrimitiveProperties but returns the result as an AlfaPropertyArray.
       /// </summary>
-      public static AlfaPropertyArray GetAlfaPrimitiveProperties(IAlfaContext aCntx, string className)
+      public static AlfaPropertyArray GetAlfaPrimitiveProperties(this IAlfaContext aCntx, string className)
       {
          var oPropArray = GetBriritorProperties(aCntx, className);
          oPropArray.RemoveAll(s => s.Type == AlfaValueType.Reference);

@@ -716,7 +716,7 @@ namespace Briritor.Extensions.Helpers
 		/// Depth is the highest row Level in the tree, 0 for an empty dataset; set also stores it
 		/// in Info.TreeLevel.
 		/// </summary>
-		public static int FindDataSetDepth(AlfaDataSet ds, bool set = false)
+		public static int FindDataSetDepth(this AlfaDataSet ds, bool set = false)
 		{
 			int depth = 0;			
 			if (ds.Rows != null && ds.Rows.Count > 0)
