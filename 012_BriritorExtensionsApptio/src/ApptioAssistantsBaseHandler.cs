@@ -154,7 +154,7 @@ namespace Briritor.Extensions.Apptio
             });
 
             // An empty first entry is added so no table is preselected.
-            return Cntx.CreateStringDataSet(anStrArray, bAddEmpty: true, bAssumeSorted: true, bXlatDatum: false);
+            return Cntx.CreateStringDataSet(anStrArray, bSort: false, bEmptyLine: true, bTranslate: false);
         }
 
         private AlfaDataSet GetReportDataSet(IAlfaView aView)

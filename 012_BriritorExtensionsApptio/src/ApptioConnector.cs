@@ -2,6 +2,7 @@ using QuanoLix;
 using AlfaCore;
 using Briritor.Extensions.APIIntegration;
 using Briritor.Extensions.Helpers;
+using RestParameter = Briritor.Extensions.APIIntegration.RestParameter;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -1021,7 +1022,7 @@ namespace Briritor.Extensions.Apptio
             _objConfigHandler = new ApptioConfigHandler(_anCntx, sSelectedDataTransMapName);
             var apiFileInfo = new APIFileInfo
             {
-                FileType = APIFileType.Alfa,
+                FileType = APIFileType.AlfaTextTemplate,
                 OASFileName = "ApptioOAS",
                 RPFileName = "ApptioResConfig"
             };
@@ -1539,7 +1540,7 @@ namespace Briritor.Extensions.Apptio
                 uploadIds
             };
 
-            dtFileUploads.Value.GetFileNameDetails(out string sFileNameWithExt, out string sFileNameOnly, out string sExtention);
+            dtFileUploads.Value.GetFileNameDetails(out string sFileNameWithExt, out string sExtention, out string sFileNameOnly);
             UploadTargetMapping anData = new UploadTargetMapping()
             {
                 host = objServiceUrl.Host,
@@ -1587,7 +1588,7 @@ namespace Briritor.Extensions.Apptio
             }
             var sAppName = _anCntx.ModelSource.GetValue(anRefSelectedDbCon, ApptioConstants.ApptioDBCon_Property_ApplicationName.Datum).Datum.ToString();
             var sEnvId = _anCntx.ModelSource.GetValue(anRefSelectedDbCon, ApptioConstants.ApptioDBCon_Property_EnvironmentID.Datum).Datum.ToString();
-            var sProjectSettings = GetProjectSettings(sEnvId, sAppName).SerializeToXml(Encoding.UTF8);
+            var sProjectSettings = XmlSerializableUtils.SerializeToXml(GetProjectSettings(sEnvId, sAppName), Encoding.UTF8);
             // The settings XML and the refreshed timestamp are written in one in-memory
             // transaction, and that transaction is always ended, even when an exception is thrown.
             _anCntx.ModelSource.StartInMemoryTransaction(true);

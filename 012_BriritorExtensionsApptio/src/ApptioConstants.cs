@@ -177,6 +177,10 @@ namespace Briritor.Extensions.Apptio
     /// </summary>
     public static class ApptioCommon
     {
+        /// <summary>
+        /// The views' processing-message control, which the entry handlers show their messages in.
+        /// </summary>
+        public const string _processingMessageCtrlName = "htmProcessingMessage";
         // Messages - General
         public static string msgInvalidXMLObject = "The XML object '{0}' cannot be found.".Translate();
         /// <summary>

@@ -54,8 +54,8 @@ namespace Briritor.Extensions.Apptio
             ShowProcessingMessage(CtrId_htmProcessingMessage, string.Empty, aView, MessageType.None);
             ApptioConfigHandler aHandler = new ApptioConfigHandler(Cntx);
             AlfaStrArray anDataTransferMappings = aHandler.GetDataTransferMappings();
-            AlfaDataSet draMapsDs = Cntx.CreateStringDataSet(anDataTransferMappings, bAddEmpty: false,
-                       bAssumeSorted: true, bXlatDatum: false);
+            AlfaDataSet draMapsDs = Cntx.CreateStringDataSet(anDataTransferMappings, bEmptyLine: false,
+                       bSort: false, bTranslate: false);
             PreselectOptions(aView, draMapsDs, ApptioConstants.ApptioDBCon_Property_DataTransferName.Datum);
             aCtrl.DataSet = draMapsDs;
         }
@@ -94,8 +94,8 @@ namespace Briritor.Extensions.Apptio
             // later lookup fails.
             _ApptioEnvID = anEnvDetails.EnvID;
             _ApptioEvnIDName = anEnvDetails.EnvName;
-            AlfaDataSet anApplicationsDS = Cntx.CreateStringDataSet(anEnvDetails.AvailableApplications, bAddEmpty: false,
-                       bAssumeSorted: true, bXlatDatum: false);
+            AlfaDataSet anApplicationsDS = Cntx.CreateStringDataSet(anEnvDetails.AvailableApplications, bEmptyLine: false,
+                       bSort: false, bTranslate: false);
 
             PreselectOptions(aView, anApplicationsDS, ApptioConstants.ApptioDBCon_Property_ApplicationName.Datum);
             aCtrl.DataSet = anApplicationsDS;
@@ -134,8 +134,8 @@ namespace Briritor.Extensions.Apptio
             // ran, it is empty.
             ApptioApplicationBranches anAppBranches = _anApptioTableCon.GetApplicationBranches(_ApptioEnvID, sSelApp);
 
-            AlfaDataSet anAppBranchesDS = Cntx.CreateStringDataSet(anAppBranches.AvailableBranches, bAddEmpty: false,
-                   bAssumeSorted: true, bXlatDatum: false);
+            AlfaDataSet anAppBranchesDS = Cntx.CreateStringDataSet(anAppBranches.AvailableBranches, bEmptyLine: false,
+                   bSort: false, bTranslate: false);
 
             PreselectOptions(aView, anAppBranchesDS, ApptioConstants.ApptioDBCon_Property_AppBranches.Datum);
             aCtrl.DataSet = anAppBranchesDS;

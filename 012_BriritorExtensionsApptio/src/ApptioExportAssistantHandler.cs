@@ -244,7 +244,7 @@ namespace Briritor.Extensions.Apptio
                     }
                     else
                     {
-                        entryToOperate = new ADIF_ExportEntry(scheme)
+                        entryToOperate = new ADIF_ExportEntry((ADIF_ExportScheme)scheme)
                         {
                             ExportType = ADIF_ExportType.Custom,
                             Name = iEntryInfo.sEntryName,

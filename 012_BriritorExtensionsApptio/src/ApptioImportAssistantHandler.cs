@@ -233,7 +233,7 @@ namespace Briritor.Extensions.Apptio
                 };
                 var anImportMethod = new QuanoLix.AlfaMethod { Name = "ImportApptioTableData", Type = "OnGetImportData" };
                 anTableDataSet.Methods.Add(anImportMethod);
-                scheme.Items = new ADIF_IBaseArray();
+                scheme.Items.Clear();
                 scheme.Items.Add(anTableDataSet);
             }
 
@@ -254,7 +254,7 @@ namespace Briritor.Extensions.Apptio
                     {
                         if (aDataEntry != null)
                         {
-                            ((ADIF_ImportSet)((ADIF_XmlImportSet)scheme.Items[i]).Entries).Remove(aDataEntry);
+                            ((ADIF_XmlImportSet)scheme.Items[i]).Entries.Remove(aDataEntry);
                         }
                         continue;
                     }
@@ -308,7 +308,7 @@ namespace Briritor.Extensions.Apptio
                         aDataEntry.ExecutionInstructions = XmlSerializableUtils.SerializeToXml(anExecutionInfo, System.Text.Encoding.UTF8);
 
                         if (!bNewEntry)
-                            ((ADIF_ImportSet)((ADIF_XmlImportSet)scheme.Items[i]).Entries).Add(aDataEntry);
+                            ((ADIF_XmlImportSet)scheme.Items[i]).Entries.Add(aDataEntry);
                     }
                 }
             });

@@ -183,7 +183,7 @@ namespace Briritor.Extensions.Apptio
             // Populate JSON for upload dates
             foreach (KeyValuePair<string, DataTable> dtRow in dtFiles)
             {
-                FileExport<DataSet> comRequest = new FileExport<DataSet>(new DataSet { Tables = { dtRow.Value } });
+                DataContainer<DataSet> comRequest = new DataContainer<DataSet>(new DataSet { Tables = { dtRow.Value } });
                 // Create filename
                 string sFileName = string.Format(sFileNameBase, iIndex);
                 // Append dictionary list

@@ -163,7 +163,7 @@ namespace Briritor.Extensions.Apptio
                             ImportEntries = lstImportEntry,
                             SReadPeriod = sTimeFrame.SReadPeriod,
                             SReadPeriod_To = sTimeFrame.SReadPeriod_To,
-                            ReadSection = (anExecInfo.anApptioTable.IsReport) ? ApptioElementReadSet.ReportData : ApptioElementReadSet.TableData,
+                            ReadSection = (anExecInfo.anApptioTable.IsReport) ? ApptioElementReadSet.ReportComponents : ApptioElementReadSet.TableData,
                             ComponentID = anExecInfo.anApptioTable.Id,
                             sViewPath = anExecInfo.anApptioTable.Path,
                             bIsTable = !anExecInfo.anApptioTable.IsReport,

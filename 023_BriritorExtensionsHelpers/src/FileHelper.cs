@@ -165,7 +165,7 @@ namespace Briritor.Extensions.Helpers
         /// Logs an arbitrary object by serializing it first; a null data argument throws on the
         /// serialize call, and checkLevel is not used.
         /// </summary>
-        public static void WriteToLogHelper(object data, LogSubjects ologSub = LogSubjects.All, LogHelperType logHelptype = LogHelperType.Info, bool checkLevel = false)
+        public static void WriteToLogHelper(this object data, LogSubjects ologSub = LogSubjects.All, LogHelperType logHelptype = LogHelperType.Info, bool checkLevel = false)
         {
             string strMessage = JsonUtils.SerializeObject(data);
             switch (logHelptype)
@@ -275,7 +275,7 @@ namespace Briritor.Extensions.Helpers
             return theResultList;
         }
 
-        public static void GetFileNameDetails(string sFilePath, out string sFileName, out string sFileExt, out string sFileNameWithoutExt)
+        public static void GetFileNameDetails(this string sFilePath, out string sFileName, out string sFileExt, out string sFileNameWithoutExt)
         {
             FileInfo fi = new(sFilePath);
             sFileName = fi.Name;
@@ -313,7 +313,7 @@ namespace Briritor.Extensions.Helpers
         /// Returns false with size -1 and an empty hash on any failure. The hash is lowercase hex
         /// with no dashes, 32 characters for MD5.
         /// </summary>
-        public static bool GetFileHashDetail(string sFilePath, out long iFileSize, out string sFileMd5Hash)
+        public static bool GetFileHashDetail(this string sFilePath, out long iFileSize, out string sFileMd5Hash)
         {
             iFileSize = -1;
             sFileMd5Hash = string.Empty;

@@ -27,7 +27,7 @@ namespace Briritor.Extensions.Helpers
         /// Returns the object as indented JSON. Members whose value is null are left out, so an
         /// optional member that was never set is not sent at all.
         /// </summary>
-        public static string SerializeObject(object anObj)
+        public static string SerializeObject(this object anObj)
         {
             return JsonUtils.SerializeObject(anObj);
         }

@@ -6,7 +6,7 @@ using System.Drawing;
 
 namespace PrideRen
 {
-	public class EditorHandlerBase : AlfaExecutable
+	public partial class EditorHandlerBase : AlfaExecutable
 	{
 		protected List<string> lstDisplayMessages = new List<string>();
 

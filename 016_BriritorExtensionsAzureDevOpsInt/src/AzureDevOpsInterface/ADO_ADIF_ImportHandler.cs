@@ -13,7 +13,7 @@ namespace AzureDevOpsInterface {
     [AlfaMethod("ADIF_ImportHandler", "OnGetImportData")]
     public void OnImportData(ADIF_Import anImport, ADIF_XmlImportSet anImportEntry, string aDir) {
       string sql = anImport.BaseScheme.ExecutionInstructions;
-      DataSnapshot<DataSet> snapshot = new DataSnapshot<DataSet>(ADOManager.ImportData(Cntx, sql, anImport).Data);
+      DataContainer<DataSet> snapshot = new DataContainer<DataSet>(ADOManager.ImportData(Cntx, sql, anImport).Data);
       // aDir is joined to the file name by plain concatenation, so it must already end with a path
       // separator or the file lands beside the directory.
       string f = aDir + anImportEntry.ImportFile;
