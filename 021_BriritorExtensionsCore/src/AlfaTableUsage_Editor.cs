@@ -27,7 +27,7 @@ namespace Briritor.Extensions.Core
         [AlfaMethod("EditorHandler", "OnGetControlData")]
         public void OnGetTable(IAlfaView aView, IAlfaControl aCtrl)
         {
-            List<string> classNames = AlfaClassUtils.GetAllAlfaClassNames(Cntx);
+            var classNames = AlfaClassUtils.GetAllAlfaClassNames(Cntx);
             AlfaDataSet ds = classNames.GetStringDataSet();
             aCtrl.DataSet = ds;
         }

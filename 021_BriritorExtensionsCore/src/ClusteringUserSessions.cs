@@ -315,7 +315,7 @@ namespace Briritor.Extensions.Core
 
             if (String.IsNullOrWhiteSpace(sModelRef))
             {
-                _cntx.ModelSource.EndInMemoryTransaction(isSuccess: false, showUIMsg: false);
+                _cntx.ModelSource.EndInMemoryTransaction(false);
                 return;
             }
 
@@ -325,7 +325,7 @@ namespace Briritor.Extensions.Core
             FileHelper.WriteLogs($"Model {sModelRef} - predicted for {iClusters} clusters", _cntx.LogWriter, QuanoLix.AlfaLogEntryType.Debug);
 
 
-            _cntx.ModelSource.EndInMemoryTransaction(isSuccess: true, showUIMsg: false);
+            _cntx.ModelSource.EndInMemoryTransaction(true);
         }
 
         public List<CosineCluster> GetModelPrediction(string sModelReference, PresentationUsageData anCurrentPresData)

@@ -57,7 +57,7 @@ namespace Briritor.Extensions.Core
         /// Rebuilds the model stream from its portions in PORTION order. The stream is left
         /// positioned at its end, so callers must seek back to the start before reading.
         /// </summary>
-        public (Stream, AlfaStrArray) ReadModelDetailsFromDB(String sReference)
+        public (Stream stream, AlfaStrArray anarrPresentationNodes) ReadModelDetailsFromDB(String sReference)
         {
             Stream oStream = new MemoryStream();
 

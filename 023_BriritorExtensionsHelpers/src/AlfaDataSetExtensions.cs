@@ -180,7 +180,7 @@ namespace Briritor.Extensions.Helpers
 		/// Stores each integer key as the native value and the mapped text as the display value;
 		/// bSort and bEmptyLine are not used and the list is always sorted with no empty line.
 		/// </summary>
-		public static AlfaDataSet CreateIntegerEnumDataSet(IAlfaContext aCntx, Enum anEnum, bool bSort, bool bEmptyLine)
+		public static AlfaDataSet CreateIntegerEnumDataSet(this IAlfaContext aCntx, Enum anEnum, bool bSort, bool bEmptyLine)
 		{
 			var values = anEnum.MapEnumToDictionary();
 			AlfaStrArray keys = new AlfaStrArray();
@@ -345,7 +345,7 @@ namespace Briritor.Extensions.Helpers
 			return ds;
 		}
 
-		public static AlfaDataSet GetStringDataSet<T>(IEnumerable<T> values, bool emptyLine = true, bool sort = false)
+		public static AlfaDataSet GetStringDataSet<T>(this IEnumerable<T> values, bool emptyLine = true, bool sort = false)
 		{
 			AlfaDataSet ds = new AlfaDataSet();
 			ds.AddColumn("Name", AlfaValueType.String, false);
@@ -414,7 +414,7 @@ namespace Briritor.Extensions.Helpers
 		/// <summary>
 		/// Creates DataSet with Stereotype names
 		/// </summary>
-		public static AlfaDataSet GetStereotypeDateSet(IAlfaContext aCntx, string clasName, bool emptyLine = true)
+		public static AlfaDataSet GetStereotypeDateSet(this IAlfaContext aCntx, string clasName, bool emptyLine = true)
 		{
 			// Values are stereotype names with translated captions; an unknown class or one
 			// without stereotypes gives only the optional empty row.

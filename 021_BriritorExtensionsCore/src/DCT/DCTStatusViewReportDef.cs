@@ -106,11 +106,11 @@ namespace Briritor.Extensions.Core.DCT
             var info = ds.Info = new AlfaDataSetInfo();
             var propExportedColCaption = Tr.TranslateMM("Exclude");
 
-            info.CreateColInfo(Tr.TranslateMM("Property"), ds.Columns.IndexOf(PropNameCol), ColWidth: 40);
-            info.CreateColInfo(Tr.TranslateMM(PropTypeCol), ds.Columns.IndexOf(PropTypeCol), ColWidth: 10);
+            info.CreateColInfo(Tr.TranslateMM("Property"), ds.Columns.IndexOf(PropNameCol), aWidth: 40);
+            info.CreateColInfo(Tr.TranslateMM(PropTypeCol), ds.Columns.IndexOf(PropTypeCol), aWidth: 10);
             // The Selected column is captioned "Exclude" and is not editable in the grid; it
             // changes through SelectAllProps and UnselectAllProps.
-            info.CreateColInfo(propExportedColCaption, ds.Columns.IndexOf(PropSelectedCol), ColWidth: 7, bEditable: false);
+            info.CreateColInfo(propExportedColCaption, ds.Columns.IndexOf(PropSelectedCol), aWidth: 7, bReadOnly: true);
             ds.SetDefaultSortColumns();
             info.ShowRowNumbers = false;
             // Both branches end the same way, so the state of OrderedFields does not change the

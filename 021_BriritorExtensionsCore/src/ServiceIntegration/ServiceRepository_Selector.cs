@@ -38,7 +38,7 @@ namespace Briritor.Extensions.Core.ServiceIntegration
                 return;
             }
 
-            ErrorState error = ServiceRegistryManager.GetServicesFromSR(anObject);
+            ErrorState error = ServiceRegistryManager.GetServicesFromSR(anObject, null, null, null);
 
             if (error != null)
             {

@@ -27,7 +27,7 @@ namespace Briritor.Extensions.Core.NavRecommendation.UIHandlers
 
             dsData.Info = new AlfaDataSetInfo();
             // Only the name column is shown. DESCRIPTION is queried but not placed in the list.
-            dsData.Info.CreateColInfo(GuidedNavClassCol_Name.TranslatedDatum, iColIdx_GuidedNavClassCol_Name, 153, false);
+            dsData.Info.CreateColInfo(GuidedNavClassCol_Name.TranslatedDatum.ToString(), iColIdx_GuidedNavClassCol_Name, 153, false);
 
             AlfaDataSet dsRows = GetNavHappyRows();
             // On an empty or failed query, DataSet is never assigned, so the view keeps whatever
