@@ -98,7 +98,7 @@ namespace Briritor.Extensions.MPPIntegration
                 {
                     oDataConArray.Add(item.Name);
                 });
-                aCtrl.DataSet = Cntx.CreateStringDataSet(oDataConArray, bEmptyEnabled: true, bAlfaRefEnabled: true);
+                aCtrl.DataSet = Cntx.CreateStringDataSet(oDataConArray, bSort: false, bEmptyLine: true);
             }
             catch (Exception ex)
             {
