@@ -40,6 +40,7 @@ namespace Briritor.Extensions.Core.JobSchedule.RecurrenceGenerator
         {
             switch (_day)
             {
+                case MonthlySpecificDatePartTwo.NotSet:
                 case MonthlySpecificDatePartTwo.Day:
                     return true;
                 case MonthlySpecificDatePartTwo.Weekday:
