@@ -10,16 +10,6 @@ namespace Briritor.Extensions.Core
     {
         private readonly Briritor.Extensions.Core.DCT.DCTStatusViewReportDef _reportDef;
 
-        /// <summary>
-        /// The grid edits a query object holding the definition's query; a changed query is written
-        /// back to the definition (ChangeMember).
-        /// </summary>
-        public DCTStatusViewReportQueryDescriptor(Briritor.Extensions.Core.DCT.DCTStatusViewReportDef reportDef, IAlfaPropertyGrid aGrid)
-            : base(aGrid, new ReportQueryDef { Query = reportDef.Query })
-        {
-            _reportDef = reportDef;
-        }
-
         public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             bool result = base.ChangeMember(md, aVal);

@@ -106,11 +106,11 @@ namespace Briritor.Extensions.Core.DCT
             var info = ds.Info = new AlfaDataSetInfo();
             var propExportedColCaption = Tr.TranslateMM("Exclude");
 
-            info.CreateColInfo(Tr.TranslateMM("Property"), ds.Columns.IndexOf(PropNameCol), aWidth: 40);
-            info.CreateColInfo(Tr.TranslateMM(PropTypeCol), ds.Columns.IndexOf(PropTypeCol), aWidth: 10);
+            info.CreateColInfo(Tr.TranslateMM("Property"), ds.Columns.IndexOf(PropNameCol), 40);
+            info.CreateColInfo(Tr.TranslateMM(PropTypeCol), ds.Columns.IndexOf(PropTypeCol), 10);
             // The Selected column is captioned "Exclude" and is not editable in the grid; it
             // changes through SelectAllProps and UnselectAllProps.
-            info.CreateColInfo(propExportedColCaption, ds.Columns.IndexOf(PropSelectedCol), aWidth: 7, bReadOnly: true);
+            info.CreateColInfo(propExportedColCaption, ds.Columns.IndexOf(PropSelectedCol), 7, true);
             ds.SetDefaultSortColumns();
             info.ShowRowNumbers = false;
             // Both branches end the same way, so the state of OrderedFields does not change the
