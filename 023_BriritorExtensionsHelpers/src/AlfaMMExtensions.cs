@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace Briritor.Extensions.Helpers
 {
-    public class AlfaMMExtensions
+    public static class AlfaMMExtensions
     {
         /// <summary>
         /// Creates the display name from CultureInfo object
@@ -24,7 +24,7 @@ namespace Briritor.Extensions.Helpers
         /// </summary>
         /// <param name="aCntx">IAlfaContext</param>
         /// <returns></returns>
-        public static AlfaStrArray GetAllCultureUIDisplayNames(IAlfaContext aCntx)
+        public static AlfaStrArray GetAllCultureUIDisplayNames(this IAlfaContext aCntx)
         {
                 return new AlfaStrArray(AlfaUtils.GetAllLanguages(aCntx.ModelSource).Select(s => s.ThreeLetterWindowsLanguageName + " " + s.NativeName).ToArray());
         }
@@ -62,7 +62,7 @@ namespace Briritor.Extensions.Helpers
         /// <param name="aCntx"></param>
         /// <param name="UIDisplayName">Display names</param>
         /// <returns></returns>
-        public static System.Globalization.CultureInfo GetCultureInfo(IAlfaContext aCntx, string UIDisplayName)
+        public static System.Globalization.CultureInfo GetCultureInfo(this IAlfaContext aCntx, string UIDisplayName)
         {
             return AlfaUtils.GetAllLanguages(aCntx.ModelSource).FirstOrDefault(
                 s => UIDisplayName.Equals(s.ThreeLetterWindowsLanguageName + " " + s.NativeName)

@@ -49,7 +49,7 @@ namespace Briritor.Extensions.Helpers
 			return arYears;
 		}
 
-		public static DateTime GetDBTime(IAlfaContext aCntx) {
+		public static DateTime GetDBTime(this IAlfaContext aCntx) {
 			// The below function call will return DateTime type equivalent to Db NOW() default fuction.
 			return AlfaSql.GetCurrentDbDateTime_AsDateTime(aCntx.ModelSource);
 		}
