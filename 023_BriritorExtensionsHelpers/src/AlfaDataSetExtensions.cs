@@ -41,7 +41,7 @@ namespace Briritor.Extensions.Helpers
 		/// caption (or native value) is translated for display. An item with an empty native value
 		/// counts as the empty line, so no extra one is inserted.
 		/// </summary>
-		public static AlfaDataSet CreateEnumDataSet(AlfaEnum anEnum, bool bSort, bool bEmptyLine)
+		public static AlfaDataSet CreateEnumDataSet(this AlfaEnum anEnum, bool bSort, bool bEmptyLine)
 		{
 			AlfaDataSet ds = new AlfaDataSet();
 			ds.AddColumn("Name", AlfaValueType.String, bSort);
@@ -180,7 +180,7 @@ namespace Briritor.Extensions.Helpers
 		/// Stores each integer key as the native value and the mapped text as the display value;
 		/// bSort and bEmptyLine are not used and the list is always sorted with no empty line.
 		/// </summary>
-		public static AlfaDataSet CreateIntegerEnumDataSet(IAlfaContext aCntx, Enum anEnum, bool bSort, bool bEmptyLine)
+		public static AlfaDataSet CreateIntegerEnumDataSet(this IAlfaContext aCntx, Enum anEnum, bool bSort, bool bEmptyLine)
 		{
 			var values = anEnum.MapEnumToDictionary();
 			AlfaStrArray keys = new AlfaStrArray();
@@ -222,7 +222,7 @@ namespace Briritor.Extensions.Helpers
 		/// Builds a two-row true/false list in the requested letter case; any style not listed
 		/// falls back to PascalCase.
 		/// </summary>
-		public static AlfaDataSet GetBoolDataSet(IAlfaContext aCntx, CaseStyles style, bool bSort = false, bool bEmptyLine = false)
+		public static AlfaDataSet GetBoolDataSet(this IAlfaContext aCntx, CaseStyles style, bool bSort = false, bool bEmptyLine = false)
 		{
 			AlfaStrArray boolStr = new AlfaStrArray();
 			switch (style)
@@ -239,6 +239,10 @@ namespace Briritor.Extensions.Helpers
 				case CaseStyles.PascalCase:
 					boolStr.Add("True");
 					boolStr.Add("False");
+					break;
+				case CaseStyles.YesNo:
+					boolStr.Add("Yes");
+					boolStr.Add("No");
 					break;
 				default: // PascalCase
 					boolStr.Add("True");
@@ -282,7 +286,7 @@ namespace Briritor.Extensions.Helpers
 		/// copy of the dataset so the same lookup can recurse. Returns null when no row in the tree
 		/// matches.
 		/// </summary>
-		public static AlfaDataSetRow FindRowInTree(AlfaDataSet ds, string columnName, string value)
+		public static AlfaDataSetRow FindRowInTree(this AlfaDataSet ds, string columnName, string value)
 		{
 			var row = ds.FindRowByValue(columnName, value);
 			if (row != null)
@@ -321,7 +325,7 @@ namespace Briritor.Extensions.Helpers
 		/// Native text is kept as stored value and the model translation as display value. The
 		/// empty row, when asked for, comes first and a null list yields just that row.
 		/// </summary>
-		public static AlfaDataSet GetStringDataSetWithMMTr(AlfaStrArray values, bool emptyLine = true)
+		public static AlfaDataSet GetStringDataSetWithMMTr(this AlfaStrArray values, bool emptyLine = true)
 		{
 			AlfaDataSet ds = new AlfaDataSet();
 			ds.AddColumn("Name", AlfaValueType.String, false);
@@ -341,7 +345,7 @@ namespace Briritor.Extensions.Helpers
 			return ds;
 		}
 
-		public static AlfaDataSet GetStringDataSet<T>(IEnumerable<T> values, bool emptyLine = true, bool sort = false)
+		public static AlfaDataSet GetStringDataSet<T>(this IEnumerable<T> values, bool emptyLine = true, bool sort = false)
 		{
 			AlfaDataSet ds = new AlfaDataSet();
 			ds.AddColumn("Name", AlfaValueType.String, false);
@@ -387,7 +391,7 @@ namespace Briritor.Extensions.Helpers
 		/// Each row carries the dictionary key as its reference, so a selection maps back to its
 		/// object.
 		/// </summary>
-		public static AlfaDataSet GetStringDataSet(Dictionary<AlfaReference, string> refValues, bool emptyLine = true)
+		public static AlfaDataSet GetStringDataSet(this Dictionary<AlfaReference, string> refValues, bool emptyLine = true)
 		{
 			AlfaStrArray strings = new AlfaStrArray();
 			strings.Add("Name");
@@ -410,7 +414,7 @@ namespace Briritor.Extensions.Helpers
 		/// <summary>
 		/// Creates DataSet with Stereotype names
 		/// </summary>
-		public static AlfaDataSet GetStereotypeDateSet(IAlfaContext aCntx, string clasName, bool emptyLine = true)
+		public static AlfaDataSet GetStereotypeDateSet(this IAlfaContext aCntx, string clasName, bool emptyLine = true)
 		{
 			// Values are stereotype names with translated captions; an unknown class or one
 			// without stereotypes gives only the optional empty row.
@@ -440,7 +444,7 @@ namespace Briritor.Extensions.Helpers
 		/// </summary>
 		/// <param name="values">Values to convert to DataSet</param>
 		/// <returns></returns>
-		public static AlfaDataSet GetStringDataSet(AlfaStrArray values, bool emptyLine = true)
+		public static AlfaDataSet GetStringDataSet(this AlfaStrArray values, bool emptyLine = true)
 		{
 			AlfaStrArray strings = new AlfaStrArray();
 			strings.Add("Name");
@@ -509,7 +513,7 @@ namespace Briritor.Extensions.Helpers
 		/// </summary>
 		/// <param name="aCntx"></param>
 		/// <param name="ds"></param>
-		public static void CreateDummyInstanceRowReference(IAlfaContext aCntx, AlfaDataSet ds, string className = null)
+		public static void CreateDummyInstanceRowReference(this IAlfaContext aCntx, AlfaDataSet ds, string className = null)
 		{
 			if (className == null)
 				className = "CntxDummy";
@@ -580,7 +584,7 @@ namespace Briritor.Extensions.Helpers
         /// <param name="reports">The values to convert to AlfaDataSet</param>
         /// <param name="addEmptyRow">If need empty row should be added as a first row</param>
         /// <returns></returns>
-        public static AlfaDataSet GetReportDataSet(ExReportArray reports, bool addEmptyRow = true)
+        public static AlfaDataSet GetReportDataSet(this ExReportArray reports, bool addEmptyRow = true)
         {
             var existColumns = new AlfaStrArray();
             existColumns.Add("Name");
@@ -712,7 +716,7 @@ namespace Briritor.Extensions.Helpers
 		/// Depth is the highest row Level in the tree, 0 for an empty dataset; set also stores it
 		/// in Info.TreeLevel.
 		/// </summary>
-		public static int FindDataSetDepth(AlfaDataSet ds, bool set = false)
+		public static int FindDataSetDepth(this AlfaDataSet ds, bool set = false)
 		{
 			int depth = 0;			
 			if (ds.Rows != null && ds.Rows.Count > 0)
