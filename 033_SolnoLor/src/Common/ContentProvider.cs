@@ -1909,12 +1909,12 @@ namespace SolnoLor.Common
 
 			try
 			{
-				AlfaCore.WidspreadChanges.WidespreadChangesCollection.RemoveOldEntries(Session.Timeout);
+				AlfaCore.Infrastructure.WidspreadChanges.WidespreadChangesCollection.RemoveOldEntries(Session.Timeout);
 
 				if (ModelSource.User == null)
 					return;
 
-				var arChanges = AlfaCore.WidspreadChanges.WidespreadChangesCollection.FindWidespreadChangesBySessionId(session.SessionID);
+				var arChanges = AlfaCore.Infrastructure.WidspreadChanges.WidespreadChangesCollection.FindWidespreadChangesBySessionId(session.SessionID);
 				if (null != arChanges && arChanges.Count > 0)  //check for widespread changes by this subsession
 				{
 					iWcCount = arChanges.Count;
@@ -1949,23 +1949,23 @@ namespace SolnoLor.Common
 										continue;
 									}
 									var userName = ss.ModelSource.User.Name;
-									var listPassChanges = arChanges.FindAll( p => { var wp = p as AlfaCore.WidspreadChanges.WidespreadChangePassword; return (wp != null && wp.UserName == userName); });
+									var listPassChanges = arChanges.FindAll( p => { var wp = p as AlfaCore.Infrastructure.WidspreadChanges.WidespreadChangeUserPassword; return (wp != null && wp.UserName == userName); });
 									if (listPassChanges != null && listPassChanges.Count > 0)
 									{
 										for (int i = 0; i < listPassChanges.Count; i++)
 										{
-											var wcp = listPassChanges[i] as AlfaCore.WidspreadChanges.WidespreadChangePassword;
+											var wcp = listPassChanges[i] as AlfaCore.Infrastructure.WidspreadChanges.WidespreadChangeUserPassword;
 
 											ss.LogoutUser(true);
 											arSubSessionsToDispose.Add(ss);
 										}
 									}
-									var listProfileChanges = arChanges.FindAll( p => { var wp = p as AlfaCore.WidspreadChanges.WidespreadChangeUserProfile; return ( wp != null && (wp.UserName == userName || AlfaReference.IsNullOrEmpty(wp.UserRef)));});
+									var listProfileChanges = arChanges.FindAll( p => { var wp = p as AlfaCore.Infrastructure.WidspreadChanges.WidespreadChangeUserProfile; return ( wp != null && (wp.UserName == userName || AlfaReference.IsNullOrEmpty(wp.UserRef)));});
 									if (listProfileChanges != null && listProfileChanges.Count > 0)
 									{
 										for (int i = 0; i < listProfileChanges.Count; i++)
 										{
-											var wc = listProfileChanges[i] as AlfaCore.WidspreadChanges.WidespreadChangeUserProfile;
+											var wc = listProfileChanges[i] as AlfaCore.Infrastructure.WidspreadChanges.WidespreadChangeUserProfile;
 											if (ss.LoginInfo.ProfileRefs.Contains(wc.ProfileRef))
 											{
 												// Sub sessions that match the current user and web
@@ -2023,7 +2023,7 @@ namespace SolnoLor.Common
 
 			//Remove widespread changes for this session
 			if (iWcCount > 0)
-				AlfaCore.WidspreadChanges.WidespreadChangesCollection.RemoveFromWidespreadChangesBySessionId(session.SessionID);						
+				AlfaCore.Infrastructure.WidspreadChanges.WidespreadChangesCollection.RemoveFromWidespreadChangesBySessionId(session.SessionID);						
 		}
 
 		/// <summary>
@@ -2365,7 +2365,7 @@ namespace SolnoLor.Common
 		}
 
 		public static WebXmlObject CreateErrorObject(Exception ex, ContentProvider aCP)
-			=> WebXmlObject.CreateErrorObject(ex,aCP,aCP.SubSession?.LastSuccessUrl);
+			=> WebXmlObject.CreateErrorObject(ex,aCP,aCP?.SubSession?.LastSuccessUrl);
 
 		public string CreateErrorUrlForJSRedirect(Exception ex, string lastUrl = "")
 			=> SystemError.CreateErrorUrlForJSRedirect(ex, lastUrl);

@@ -477,7 +477,7 @@ namespace SolnoLor.Common
             }
             profileId = "";
 
-            if (app.ResetPasswordUser(anInfo, userName))
+            if (app.ResetPasswordUser(userName).isPasswordReset)
             {
                 return true;
             }
@@ -510,7 +510,7 @@ namespace SolnoLor.Common
             loginInfo.IsVisitor = false;
             loginInfo.IsCheckPassword = true;
             ModelSource.User.Name = "";
-            ModelSource.User.CurrentProfile = null;
+            ModelSource.User.SetCurrentProfile(null, ModelSource);
 
             session.Remove("external_access");
 

@@ -7,6 +7,12 @@ namespace AlfaCore
         private AlfaCore.Licensing.LoginLicencePolicyHandler _loginHandler;
 
         /// <summary>
+        /// The login policy handler of the current rules (the one LoginUser checks logins with);
+        /// null until a login has been checked against rules.
+        /// </summary>
+        public AlfaCore.Licensing.LoginLicencePolicyHandler LoginHandler => _loginHandler;
+
+        /// <summary>
         /// Fills anUser.LicenseValidationState with the login check of the current rules, through
         /// one LoginLicencePolicyHandler per rules (so logins are checked one at a time); inferred
         /// from the login callers in TorlafenPresentationApp, which refuse a Declined state.

@@ -32,6 +32,7 @@ namespace AlfaCore
 		/// </summary>
 		public virtual void Clear()
 		{
+			this.Cleared = true;
 			if (this.IsDatabaseAttached)
 			{
 				this.DB.Close();
@@ -545,6 +546,15 @@ namespace AlfaCore
 		/// </summary>
 		public void Start(AlfaLoginInfo anInfo, bool bReadMetaModel = true, bool bInitStaticEnv = true, bool bInitRTLicense = false)
 		{
+			Start(anInfo, bReadMetaModel, bInitStaticEnv, bInitRTLicense, this.ServiceProvider.GetRequiredService<IApplicationUniqueIDProvider>().ApplicationUniqueID);
+		}
+
+		/// <summary>
+		/// As above, on the connection pool named by connectionPoolIdentity (blank: the default pool),
+		/// for hosts that give the pool themselves instead of an application ID service.
+		/// </summary>
+		public void Start(AlfaLoginInfo anInfo, bool bReadMetaModel, bool bInitStaticEnv, bool bInitRTLicense, string connectionPoolIdentity)
+		{
 			this.bInitStaticEnv = bInitStaticEnv;
 			anInfo.ModelSource = this;
 			this.loginInfo = anInfo;
@@ -562,8 +572,7 @@ namespace AlfaCore
 			LogHelper.WriteDebug(LogSubjects.Startup, "ModelSource.Start " + anInfo.Alias.Name, null, false, "Start", "C:\\a\\1\\s\\Core\\AlfaCore\\ModelSource\\AlfaModelSource.cs", 1820);
 			this.instanceMutex = new Mutex(false);
 			this.lockMutex = new Mutex(false);
-			string applicationUniqueID = this.ServiceProvider.GetRequiredService<IApplicationUniqueIDProvider>().ApplicationUniqueID;
-			this.DB = this.CreateDbConnection(applicationUniqueID);
+			this.DB = this.CreateDbConnection(connectionPoolIdentity);
 			this.DB.UsageInfo = "InUse";
 			this.DB.UserName = anInfo.Username;
 			if (bReadMetaModel)
@@ -874,6 +883,7 @@ namespace AlfaCore
 					this.userActivityTracking.RegisterProfile(aUser.CurrentProfile, aUser, DateTime.Today);
 				}
 				anInfo.Profiles.Set(aUser.ExecutableProfiles.GetNames());
+				anInfo.ProfileRefs = new AlfaRefArray(aUser.ExecutableProfiles.Select(p => p.Reference).ToArray());
 			}
 			// Expand sessions keep their own last-used culture apart from normal logins. A stored
 			// culture is used only if it is not invariant and is still defined in the meta-model;

@@ -21,6 +21,11 @@ namespace AlfaCore
 		public virtual AlfaModelSource MainSource => this;
 
 		/// <summary>
+		/// True once Clear has run: the source has let its database and managers go.
+		/// </summary>
+		public bool Cleared { get; private set; }
+
+		/// <summary>
 		/// Starts on an attached database as Start(aDb, bInitStaticEnv) does; with bInitRTLicense the
 		/// runtime licence is initialised for this source first, as the login overload does it.
 		/// </summary>

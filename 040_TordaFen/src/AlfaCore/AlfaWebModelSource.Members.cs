@@ -24,10 +24,20 @@ namespace AlfaCore
     public AlfaWebModelSource(AlfaModelSource aWebMainSource)
       : base(aWebMainSource)
     {
+      webMainSource = aWebMainSource;
       _logger = Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance;
       _databaseConsistencyChecked = false;
       _isDeferredDbInitialisation = false;
       _traceLogLevel = Microsoft.Extensions.Logging.LogLevel.Debug;
     }
+
+    private AlfaModelSource webMainSource;
+
+    /// <summary>
+    /// The main source this one is layered over: the shared model source of the accessor, or the
+    /// source given to the constructor (or to ChangeMainWebSource) where there is no accessor.
+    /// </summary>
+    public AlfaModelSource WebMainSource
+      => _sharedModelSourceAccessor != null ? _sharedModelSourceAccessor.GetSharedModelSource(false).ModelSource : webMainSource;
   }
 }

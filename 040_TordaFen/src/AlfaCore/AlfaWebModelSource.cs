@@ -59,6 +59,7 @@ namespace AlfaCore
 
     public void ChangeMainWebSource(AlfaModelSource aNewSource)
     {
+      webMainSource = aNewSource;
       // Switching the source manager first lets the managers cleared and reread below pick up the
       // new shared source.
       _sharedSourceManager = aNewSource.SourceManager;

@@ -17,5 +17,16 @@ namespace AlfaCore
             }
             return new GPStyle(this, aName, aName);
         }
+
+        /// <summary>
+        /// The style sheet of the project: each style's CSS (GPStyle.GetCssString), in order.
+        /// </summary>
+        public string GetCssString(bool bRtl)
+        {
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            for (int i = 0; i < styles.Count; i++)
+                sb.Append(styles[i].GetCssString(bRtl));
+            return sb.ToString();
+        }
     }
 }

@@ -74,6 +74,7 @@ namespace AlfaCore
             // this instance's own array.
             alias = anInfo.alias;
             profiles.Set(anInfo.profiles);
+            ProfileRefs = new AlfaRefArray(anInfo.ProfileRefs);
             profile = anInfo.profile;
             bVisitor = anInfo.bVisitor;
             checkCredentParam = anInfo.checkCredentParam;
@@ -222,6 +223,11 @@ namespace AlfaCore
             get { return profiles; }
             set { profiles = value; }
         }
+        /// <summary>
+        /// The references of the profiles in Profiles, set with them at the login of a named user.
+        /// </summary>
+        [JsonIgnore]
+        public AlfaRefArray ProfileRefs { get; set; } = new AlfaRefArray();
         public String Profile
         {
             get { return profile; }
