@@ -1,10 +1,10 @@
 using QuanoLix;
 using AlfaCore;
 using static AlfaCore.AutomatedHelp;
-using AlfaCore.GPStartView;
+using static AlfaCore.GPStartView;
 using TelbeVo;
 using PrideRen;
-using PrideRen.AlfaPresentationApp;
+using static PrideRen.AlfaPresentationApp;
 using PrideRen.Html;
 using System;
 using System.Collections.Specialized;

@@ -113,6 +113,36 @@ public partial class AlfaPresentationApp
   }
 
   /// <summary>
+  /// Shows the help bot button of the main slide-in toolbar when an initialised help bot that is
+  /// not the extended FAQ bot can be shown (the content provider's CheckHelpBot rule), else hides it.
+  /// </summary>
+  public void ShowHideHelpBot()
+  {
+    this.MainSlideIn.ShowHideHelpBotButton(this.helpBot != null && this.helpBot.IsInitialized && !this.helpBot.ExtendedFAQBot && this.helpBot.CanShowHelpBot());
+  }
+
+  public void ShowHideFeedbackBot()
+  {
+    this.MainSlideIn.ShowHideFeedbackBotButton(this.feedbackBot != null && this.feedbackBot.IsInitialized);
+  }
+
+  /// <summary>
+  /// Starts a new chat bot session (after a culture change); nothing when no chat bot client exists.
+  /// </summary>
+  public void ResetChatBot()
+  {
+    this.chatBot?.Reset();
+  }
+
+  /// <summary>
+  /// Shows or hides the guided navigation record tool by the recording state (after it was toggled).
+  /// </summary>
+  public void ShowGuidedNavRecordTool()
+  {
+    this.MainSlideIn.AddGuidedNavRecordTool();
+  }
+
+  /// <summary>
   /// Shows the broadcast message button of the main slide-in toolbar while a message waits for
   /// the user, else hides it.
   /// </summary>

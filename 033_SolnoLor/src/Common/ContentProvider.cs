@@ -2197,7 +2197,7 @@ namespace SolnoLor.Common
 		{
 			AddContentObject(HtmlPage.BodyId, aRoot, "");
 
-			if(bAddSlideIn && GuiScheme.SlideInMode != MainSlideInToolbar.SlideInMode.None)
+			if(bAddSlideIn && GuiScheme.SlideInMode != SlideInToolbarMode.NotShown)
 				MainSlideInToolbarControl.Create(this);
 		}
 

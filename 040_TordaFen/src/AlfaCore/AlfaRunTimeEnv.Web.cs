@@ -14,5 +14,10 @@ namespace AlfaCore
 				_asmManager = anAssemblyManager;
 			}
 		}
+
+		/// <summary>
+		/// The last known Skype presence of each user, kept as the Teams presence is (same cache rules).
+		/// </summary>
+		public static TeamsUserStatusCache SkypeUserCache = new TeamsUserStatusCache();
 	}
 }
