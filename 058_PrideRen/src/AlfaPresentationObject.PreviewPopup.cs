@@ -15,5 +15,20 @@ namespace PrideRen
         {
             get { return contextInstance; }
         }
+
+        /// <summary>
+        /// The preview data set of an item: the one the handler's OnGetPreviewDataSet puts into the
+        /// action info, else the solution's preview of the item's instance (null without one).
+        /// </summary>
+        public virtual AlfaCore.AlfaDataSet GetPreviewDataSet(QuanoLix.AlfaReference aRef)
+        {
+            AlfaActionInfo info = new AlfaActionInfo();
+            info.Reference = aRef;
+            ExecuteActionEvent("OnGetPreviewDataSet", info);
+            if (info.DataSet != null)
+                return info.DataSet;
+            AlfaCore.AlfaInstance inst = ms.GetActualInstance(aRef);
+            return inst == null ? null : ms.Solution.GetPreviewDataSet(inst);
+        }
     }
 }

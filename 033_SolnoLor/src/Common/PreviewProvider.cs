@@ -184,6 +184,34 @@ namespace SolnoLor.Common
             }
         }
 
+        /// <summary>
+        /// The preview of an instance: a line per column of the preview data set's first row
+        /// (caption and value, focusable for screen readers), then the sender's buttons.
+        /// </summary>
+        private void CreatePreviewXml(IPresentationObject aSender, AlfaInstance anInst, AlfaDataSet aPreview)
+        {
+            GenericControl itemContent = new GenericControl(this, "div");
+            itemContent.Style["width"] = "100%";
+            int tabIndex = 1;
+            for (int i = 0; i < aPreview.Columns.Count; i++)
+            {
+                string caption = Tr.TranslateMM(aPreview.Columns[i]);
+                string value = aPreview.GetString(0, aPreview.Columns[i], true);
+                GenericControl line = itemContent.CreateControl("div");
+                line.Style["padding"] = "4px 4px 4px 8px";
+                GenericControl label = line.CreateControl("span");
+                label.Style["font-weight"] = "bold";
+                label.InnerText = caption + ": ";
+                GenericControl text = line.CreateControl("span");
+                text.InnerText = value;
+                MakeFocusable(line, caption + " " + value, ref tabIndex);
+            }
+            itemContent.Controls.Add(GenericControl.CreateClearDiv());
+
+            AddContentObject("navigator_content", itemContent, "");
+            CreateButtons(aSender, anInst);
+        }
+
         private void CreateBusinessGraphicPreview(AlfaReference aRef)
         {
             // This assumes the request sender is a business graphics presentation object whose
@@ -213,7 +241,7 @@ namespace SolnoLor.Common
 
             // jsobject is optional client state. Malformed JSON is ignored, and the preview is
             // still built from the reference.
-            if (!StringExtensions.IsEmptyOrNull(jsObject))
+            if (!QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(jsObject))
             {
                 Dictionary<String, Object> jsObj = null;
                 try

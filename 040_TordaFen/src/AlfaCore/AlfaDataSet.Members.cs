@@ -6,6 +6,12 @@ namespace AlfaCore
 	public partial class AlfaDataSet : IDisposable
 	{
 		/// <summary>
+		/// Whether a selected row of this data set gets a preview (the web client's preview pane);
+		/// true unless a handler turns it off.
+		/// </summary>
+		public bool CreatePreviewDataSet { get; set; } = true;
+
+		/// <summary>
 		/// Appends a column of strings that is not a sort column; every row gets an empty string
 		/// value in it.
 		/// </summary>
