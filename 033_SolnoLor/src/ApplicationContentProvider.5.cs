@@ -583,7 +583,7 @@ namespace SolnoLor
       else if (!string.IsNullOrEmpty(arg))
       {
 
-        string target = AlfaUrlManager.DecryptUrlDataString(arg);
+        string target = AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<AlfaUrlManager>().DecryptUrlDataString(arg);
         // decrypt first, then add tab and encrypt again
 
 

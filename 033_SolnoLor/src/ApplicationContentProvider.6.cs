@@ -155,7 +155,7 @@ namespace SolnoLor
                     // ChangeUserProfile fills ev.LicenseState. A null state, OK or Info lets the
                     // profile switch go ahead; Warning and other results show the license dialog
                     // instead.
-                    App.ChangeUserProfile(pf, ev);
+                    App.ChangeUserProfile(pf);
                     
                     if (ev.LicenseState == null || ev.LicenseState.Result == AlfaLicenseValidationState.Results.OK
                             || (ev.LicenseState.Result == AlfaLicenseValidationState.Results.Info))

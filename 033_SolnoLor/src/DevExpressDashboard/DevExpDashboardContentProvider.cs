@@ -1,5 +1,6 @@
 using QuanoLix;
 using QuanoLix.Utilities;
+using QuanoLix.Cryptography;
 using TelbeVo;
 using PrideRen;
 using SolnoLor.Common;
