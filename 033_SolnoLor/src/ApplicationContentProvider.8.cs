@@ -314,7 +314,7 @@ namespace SolnoLor
 
         protected MessageForm CreateMessageFormFromEvent(PresentationEvent ev)
         {
-            if (ev.SubType == PresentationEventType.ClientMessage)
+            if (ev.Type == PresentationEventType.ClientMessage)
             {
                 string msg= ev.XmlAttributes["message"];
                 if (String.IsNullOrEmpty(msg)) msg = Tr.Translate("Empty client message.");

@@ -86,7 +86,7 @@ namespace SolnoLor
 
                         string path = ds.GetString(0, "PATH");
                         string name = ds.GetString(0, "NAME");
-                        string fileID = QuanoLix.Base36Utility.CreateBase36Guid() + System.IO.Path.GetExtension(name);
+                        string fileID = QuanoLix.Cryptography.Base36Utility.CreateBase36Guid() + System.IO.Path.GetExtension(name);
                         string physCachedFileName = AlfaCore.AlfaRunTimeEnv.GetTmpPhysFileName(fileID);
                         AlfaDocMan docMan = new AlfaDocMan(App.ModelSource);
                         docMan.DownloadDocument(path, physCachedFileName);
