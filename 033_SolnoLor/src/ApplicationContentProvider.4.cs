@@ -726,7 +726,7 @@ namespace SolnoLor
 			else
 			{
 				AlfaCore.AlfaClass c = ms.FindClassById(ev.ActionInfo.Reference.ClassId);
-				oViewName = ms.Solution.GetClassObjectView(c.Name);
+				oViewName = ms.Solution.GetClassContentArea(c.Name);
 			}
 			if (string.IsNullOrEmpty(oViewName))
 				throw new AlfaSolutionException(Tr.Translate("Object view not defined."));
