@@ -25,5 +25,17 @@ namespace PrideRen
 				clbrPO = null;
 			}
 		}
+
+		/// <summary>
+		/// Makes the page of the given id the current page of the tab control that holds it and
+		/// returns the page; null when the view has no control of that id.
+		/// </summary>
+		public AlfaControl SelectPage(string aPageId)
+		{
+			AlfaControl page = System.Linq.Enumerable.FirstOrDefault(TraverseControls(), c => c.Id == aPageId);
+			if (page != null && page.Parent is AlfaControl tabControl)
+				tabControl.CurrentPageId = aPageId;
+			return page;
+		}
 	}
 }
