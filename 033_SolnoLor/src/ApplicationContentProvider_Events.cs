@@ -286,7 +286,7 @@ namespace SolnoLor
                 case PresentationEventType.CheckPublication:
                     ev.Arg = ev.IsResultPositive;
                     AlfaView ap = (AlfaView)(object)ev.CurrentObject;
-                    ((AlfaPresentationObject)ap).TranslateToPrimary_Current = ev.IsResultPositive;
+                    ap.TranslateToPrimary_Current = ev.IsResultPositive;
                     ev.XmlDocument = ap.XmlDocumentTrToPrimary;
                     ViewPanel.PutControlValues(ap, ev);
                     ap.XmlDocumentTrToPrimary = null;
@@ -310,7 +310,7 @@ namespace SolnoLor
                     }
 
                     bool bCurValidated = (bool)ev.Arg;
-                    ((AlfaPresentationObject)vw).TranslateToPrimary_Current = bCurValidated;
+                    vw.TranslateToPrimary_Current = bCurValidated;
                     ev.XmlDocument = vw.XmlDocumentTrToPrimary;
                     ViewPanel.PutControlValues(vw, ev);
                     vw.XmlDocumentTrToPrimary = null;
@@ -319,7 +319,7 @@ namespace SolnoLor
                 case PresentationEventType.Wizard_Forward:
                     ev.Arg = ev.IsResultPositive;
                     AlfaWizard aWizard = (AlfaWizard)(object)ev.CurrentObject;
-                    ((AlfaPresentationObject)aWizard.CurrentView).TranslateToPrimary_Current = ev.IsResultPositive;
+                    aWizard.CurrentView.TranslateToPrimary_Current = ev.IsResultPositive;
                     ev.XmlDocument = aWizard.CurrentView.XmlDocumentTrToPrimary;
                     ViewPanel.PutControlValues(aWizard.CurrentView, ev);
                     aWizard.CurrentView.XmlDocumentTrToPrimary = null;

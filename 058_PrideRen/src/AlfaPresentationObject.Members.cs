@@ -1442,6 +1442,8 @@ namespace PrideRen
         /// </summary>
         protected bool bHandleAfterEditEvent;
 
+        public bool HandleAfterEditEvent => bHandleAfterEditEvent;
+
         #region Content-area item buttons
         /// <summary>
         /// The presentation object whose toolbar stands for this one when this one has none
