@@ -7,8 +7,11 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
 using PrideRen;
+using PrideRen.PresentationEventHandlers;
 using TelbeVo;
 using SolnoLor.Common;
+using PrideRen.PresentationExport;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace SolnoLor
 {
@@ -50,7 +53,7 @@ namespace SolnoLor
                     return;
                 }
 
-                AlfaPresentationExport po = AlfaPresentationExport.GetPresentationExportObject(sender);
+                AlfaPresentationExport po = AlfaRunTimeEnv.HostServiceProvider.GetRequiredService<PresentationExportObjectFactory>().GetPresentationExportObject(sender);
                 if (po != null)
                 {
                     if (!MobileApp)

@@ -8,6 +8,7 @@ using System.Globalization;
 using System.Security.Authentication;
 
 using PrideRen;
+using PrideRen.PresentationEventHandlers;
 using QuanoLix;
 using AlfaCore;
 using Microsoft.Extensions.DependencyInjection;

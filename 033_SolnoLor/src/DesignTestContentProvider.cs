@@ -672,7 +672,7 @@ namespace SolnoLor
 				if (selDef == null)
 					throw new Exception(string.Format(Tr.Translate("Selector '{0}' has not been found."), anOper.Target));
 
-				AlfaViewDef viewDef = AlfaSelectorDef.CreateDefaultSelectroViewDef();
+				AlfaViewDef viewDef = AlfaSelectorDef.CreateDefaultSelectorViewDef();
 				viewDef.Name = AlfaGuid.New();
 				// The view name is a new GUID for each test, so repeated selector tests do not
 				// collide.

@@ -37,5 +37,15 @@ namespace PrideRen
 				tabControl.CurrentPageId = aPageId;
 			return page;
 		}
+
+		/// <summary>
+		/// The presentation object of the first control of the given sub type (e.g.
+		/// "ObjectProfile"), in traversal order; null when there is none.
+		/// </summary>
+		public AlfaPresentationObject GetFirstPresentationObject(string aSubType)
+		{
+			AlfaControl control = System.Linq.Enumerable.FirstOrDefault(TraverseControls(), c => c.PresentationObject != null && c.SubType == aSubType);
+			return control?.PresentationObject;
+		}
 	}
 }
