@@ -8,6 +8,11 @@ namespace PrideRen
         public bool ShowPreviewPopup { get; set; }
 
         /// <summary>
+        /// Large data the web client reads in chunks through its big-data request; null when none.
+        /// </summary>
+        public WebBigData WebBigData { get; set; }
+
+        /// <summary>
         /// The instance that holds the object's context variables (CreateContextInstance); null
         /// when its class has none.
         /// </summary>
