@@ -36,7 +36,7 @@ namespace SolnoLor.Controllers {
             try {
                 if (AlfaWebApplication.MainMS.Alias.TeamsWebhookNoAuth == false) {
                     LogHelper.WriteDebug(LogSubjects.REST, "outgoingwebhook access denied");
-                    throw new RestException(999, "", Tr.Translate("No access to the outgoing webhook REST API endpoint."));
+                    throw new RestException((AlfaCore.Rest.v1.RestErrorCode)999, "", Tr.Translate("No access to the outgoing webhook REST API endpoint."));
                 }
 
                 var msgContent = await Request.Content.ReadAsStringAsync();
@@ -48,7 +48,7 @@ namespace SolnoLor.Controllers {
             }
             catch (Exception ex) {
                 LogHelper.WriteError(LogSubjects.REST, ex.Message, ex);
-                throw new RestException(900, "", ex.Message);
+                throw new RestException((AlfaCore.Rest.v1.RestErrorCode)900, "", ex.Message);
             }
 
             return sampleCustomBotResponseActivity;
@@ -70,7 +70,7 @@ namespace SolnoLor.Controllers {
             try {
                 var authResponse = TeamsAuthProvider.Validate(Request.Headers.Authorization, msgContent, id);
                 if (!authResponse.AuthSuccessful) {
-                    throw new RestException(999, "", authResponse.ErrorMessage);
+                    throw new RestException((AlfaCore.Rest.v1.RestErrorCode)999, "", authResponse.ErrorMessage);
                 }
 
                 var sampleCustomBotResponseActivity = await GetOutgoingWebhookResponseActivity(msgContent, delay);
@@ -82,7 +82,7 @@ namespace SolnoLor.Controllers {
             }
             catch (Exception ex) {
                 LogHelper.WriteError(LogSubjects.REST, ex.Message, ex);
-                throw new RestException(900, "", ex.Message);
+                throw new RestException((AlfaCore.Rest.v1.RestErrorCode)900, "", ex.Message);
             }
         }
         #endregion Public-API Anonymous
@@ -90,7 +90,7 @@ namespace SolnoLor.Controllers {
         #region Private Helper methods
         private async Task<Activity> GetOutgoingWebhookResponseActivity(string messageContent, int delay) {
             if (string.IsNullOrEmpty(messageContent)) {
-                throw new RestException(941, "", Tr.Translate("Empty message bodies are not supported."));
+                throw new RestException((AlfaCore.Rest.v1.RestErrorCode)941, "", Tr.Translate("Empty message bodies are not supported."));
             }
 
             //wait the requested number of seconds before answering
@@ -207,7 +207,7 @@ namespace SolnoLor.Controllers {
                         match = match.NextMatch();
                     }
 
-                    AppBookMark bookmark = WebUtils.GetExternalBookMark(link);
+                    AppBookMark bookmark = PrideRen.Helpers.BookmarksHelper.TryCreatingExternalBookmarkFromUrl(link, AlfaWebApplication.Alias);
                     if (bookmark != null && bookmark.IsVisitor() && !string.IsNullOrEmpty(bookmark.Guid) ) {
                         try {
                             LogHelper.WriteDebug(LogSubjects.REST, "Creating Visitor MS for Teams user " + incomingActivity.From.Id);
@@ -217,7 +217,7 @@ namespace SolnoLor.Controllers {
                         catch (Exception ex) {
                             LogHelper.WriteError(LogSubjects.REST, "TeamsController.GetResponseActivity - " + ex.Message, ex);
                             errMsg = Tr.Translate("Access denied");
-                            throw new RestException(999, "", errMsg);
+                            throw new RestException((AlfaCore.Rest.v1.RestErrorCode)999, "", errMsg);
                         }
 
                         //Get the bookmark attributes and bookmark snapshot
