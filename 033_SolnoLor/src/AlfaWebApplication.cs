@@ -23,6 +23,9 @@ using SolnoLor.Common;
 using TelbeVo;
 using TelbeVo.AjaxReflection;
 using PrideRen;
+using PrideRen.Infrastructure;
+using AlfaCore.Infrastructure.WidspreadChanges;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace SolnoLor
 {
@@ -56,6 +59,7 @@ namespace SolnoLor
         /// Includes the complete information.
         /// </summary>
         private static AlfaModelSource _mainMS = null;
+        private static IServiceScope _serviceScope = null;
 
         /// <summary>
         /// Returns the single "main" model source that is used to read the master data of the processed database.
@@ -541,6 +545,11 @@ namespace SolnoLor
                 }
                 // Logging is initialised from the alias before the master alias lookup, so later
                 // errors go to the alias log configuration.
+                // The runtime's services, as the other net48 programs take them; the classic content
+                // providers read the widespread changes from their own store, so it is the one the
+                // user manager adds to.
+                _serviceScope = PresentationServicesBuilder.CreateStandaloneAppScope("SolnoLor",
+                    (context, services) => services.AddSingleton<IWidespreadChangesCollection, WidespreadChangesCollection>(), null);
                 AlfaRunTimeEnv.InitBriritorLogging(_alias);
                 if (!string.IsNullOrWhiteSpace(_alias.MasterAlias))
                 {
@@ -1175,7 +1184,7 @@ namespace SolnoLor
             db.IsDatabaseLockCheckRequired = true;
             db.OpenBriritorConnection(false);
 
-            AlfaModelSource ms = new AlfaModelSource(true);
+            AlfaModelSource ms = new AlfaModelSource(true) { ServiceProvider = AlfaRunTimeEnv.HostServiceProvider };
             ms.Alias = anAlias;
             // Server and master aliases are cloned so each model source gets its own copy.
             if (ServerAlias != null)

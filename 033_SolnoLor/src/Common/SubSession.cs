@@ -301,7 +301,7 @@ namespace SolnoLor.Common
                     break;
                 case AppClientType.WebExpand:
                     if (!bDesignTest && !AlfaWebApplication.CanCreateNewExpandSubSession()) throw new AlfaCore.AlfaException(AlfaError.WEB_WEB_EXPAND_SESSION_LIMIT, Tr.Translate("Web Expand sessions limit has been exhausted."));
-                    currMs = new AlfaModelSource(true);
+                    currMs = new AlfaModelSource(true) { ServiceProvider = mainMs.ServiceProvider };
                     currMs.AlfaProduct = AlfaProducts.ExpandWeb;
                     break;
                 case AppClientType.WebStateless:
