@@ -8,6 +8,7 @@ using System.Globalization;
 using System.Security.Authentication;
 
 using PrideRen;
+using PrideRen.PresentationEventHandlers;
 using QuanoLix;
 using AlfaCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -86,7 +87,7 @@ namespace SolnoLor
 
                         string path = ds.GetString(0, "PATH");
                         string name = ds.GetString(0, "NAME");
-                        string fileID = QuanoLix.Base36Utility.CreateBase36Guid() + System.IO.Path.GetExtension(name);
+                        string fileID = QuanoLix.Cryptography.Base36Utility.CreateBase36Guid() + System.IO.Path.GetExtension(name);
                         string physCachedFileName = AlfaCore.AlfaRunTimeEnv.GetTmpPhysFileName(fileID);
                         AlfaDocMan docMan = new AlfaDocMan(App.ModelSource);
                         docMan.DownloadDocument(path, physCachedFileName);
@@ -286,7 +287,7 @@ namespace SolnoLor
                 case PresentationEventType.CheckPublication:
                     ev.Arg = ev.IsResultPositive;
                     AlfaView ap = (AlfaView)(object)ev.CurrentObject;
-                    ((AlfaPresentationObject)ap).TranslateToPrimary_Current = ev.IsResultPositive;
+                    ap.TranslateToPrimary_Current = ev.IsResultPositive;
                     ev.XmlDocument = ap.XmlDocumentTrToPrimary;
                     ViewPanel.PutControlValues(ap, ev);
                     ap.XmlDocumentTrToPrimary = null;
@@ -310,7 +311,7 @@ namespace SolnoLor
                     }
 
                     bool bCurValidated = (bool)ev.Arg;
-                    ((AlfaPresentationObject)vw).TranslateToPrimary_Current = bCurValidated;
+                    vw.TranslateToPrimary_Current = bCurValidated;
                     ev.XmlDocument = vw.XmlDocumentTrToPrimary;
                     ViewPanel.PutControlValues(vw, ev);
                     vw.XmlDocumentTrToPrimary = null;
@@ -319,7 +320,7 @@ namespace SolnoLor
                 case PresentationEventType.Wizard_Forward:
                     ev.Arg = ev.IsResultPositive;
                     AlfaWizard aWizard = (AlfaWizard)(object)ev.CurrentObject;
-                    ((AlfaPresentationObject)aWizard.CurrentView).TranslateToPrimary_Current = ev.IsResultPositive;
+                    aWizard.CurrentView.TranslateToPrimary_Current = ev.IsResultPositive;
                     ev.XmlDocument = aWizard.CurrentView.XmlDocumentTrToPrimary;
                     ViewPanel.PutControlValues(aWizard.CurrentView, ev);
                     aWizard.CurrentView.XmlDocumentTrToPrimary = null;

@@ -25,5 +25,27 @@ namespace PrideRen
 				clbrPO = null;
 			}
 		}
+
+		/// <summary>
+		/// Makes the page of the given id the current page of the tab control that holds it and
+		/// returns the page; null when the view has no control of that id.
+		/// </summary>
+		public AlfaControl SelectPage(string aPageId)
+		{
+			AlfaControl page = System.Linq.Enumerable.FirstOrDefault(TraverseControls(), c => c.Id == aPageId);
+			if (page != null && page.Parent is AlfaControl tabControl)
+				tabControl.CurrentPageId = aPageId;
+			return page;
+		}
+
+		/// <summary>
+		/// The presentation object of the first control of the given sub type (e.g.
+		/// "ObjectProfile"), in traversal order; null when there is none.
+		/// </summary>
+		public AlfaPresentationObject GetFirstPresentationObject(string aSubType)
+		{
+			AlfaControl control = System.Linq.Enumerable.FirstOrDefault(TraverseControls(), c => c.PresentationObject != null && c.SubType == aSubType);
+			return control?.PresentationObject;
+		}
 	}
 }

@@ -301,7 +301,7 @@ namespace SolnoLor.Common
                     break;
                 case AppClientType.WebExpand:
                     if (!bDesignTest && !AlfaWebApplication.CanCreateNewExpandSubSession()) throw new AlfaCore.AlfaException(AlfaError.WEB_WEB_EXPAND_SESSION_LIMIT, Tr.Translate("Web Expand sessions limit has been exhausted."));
-                    currMs = new AlfaModelSource(true);
+                    currMs = new AlfaModelSource(true) { ServiceProvider = mainMs.ServiceProvider };
                     currMs.AlfaProduct = AlfaProducts.ExpandWeb;
                     break;
                 case AppClientType.WebStateless:
@@ -477,7 +477,7 @@ namespace SolnoLor.Common
             }
             profileId = "";
 
-            if (app.ResetPasswordUser(anInfo, userName))
+            if (app.ResetPasswordUser(userName).isPasswordReset)
             {
                 return true;
             }
@@ -510,7 +510,7 @@ namespace SolnoLor.Common
             loginInfo.IsVisitor = false;
             loginInfo.IsCheckPassword = true;
             ModelSource.User.Name = "";
-            ModelSource.User.CurrentProfile = null;
+            ModelSource.User.SetCurrentProfile(null, ModelSource);
 
             session.Remove("external_access");
 
