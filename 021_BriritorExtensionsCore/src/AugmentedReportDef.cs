@@ -120,10 +120,10 @@ namespace Briritor.Extensions.Core
       // Only four columns get column info. Caption is visible, while SoftExclude and
       // OriginalCaption stay as data only.
       AlfaDataSetInfo info = ds.Info = new AlfaDataSetInfo();
-      info.CreateColInfo(ExtensionsTr.Translate("Feature", true), ds.Columns.IndexOf((object) PropNameCol), 20, true);
-      info.CreateColInfo(ExtensionsTr.Translate(PropTypeCol, true), ds.Columns.IndexOf((object) PropTypeCol), 10, true);
-      info.CreateColInfo(ExtensionsTr.Translate(PropFactorAnalysis, true), ds.Columns.IndexOf((object) PropFactorAnalysis), 7, false);
-      info.CreateColInfo(ExtensionsTr.Translate(PropNameColCap, true), ds.Columns.IndexOf((object) PropNameColCap), 20, false);
+      info.CreateColInfo(ExtensionsTr.Translate("Feature", true), ds.Columns.IndexOf(PropNameCol), 20, true);
+      info.CreateColInfo(ExtensionsTr.Translate(PropTypeCol, true), ds.Columns.IndexOf(PropTypeCol), 10, true);
+      info.CreateColInfo(ExtensionsTr.Translate(PropFactorAnalysis, true), ds.Columns.IndexOf(PropFactorAnalysis), 7, false);
+      info.CreateColInfo(ExtensionsTr.Translate(PropNameColCap, true), ds.Columns.IndexOf(PropNameColCap), 20, false);
       ds.SetDefaultSortColumns();
       FileHelper.WriteLogs("CreatePropsDataSet - Count " + ds.Columns.Count.ToString() + "," + ds.Rows.Count.ToString(), this.LogWriter, AlfaLogEntryType.Debug);
       return ds;
@@ -149,15 +149,15 @@ namespace Briritor.Extensions.Core
           Reference = aProp.Reference
         };
         aDs[row].Tag = (object) aQueryProp;
-        aDs.PutValue(row, "Property", (object) aProp.Name, false);
+        aDs.PutValue(row, "Property", aProp.Name);
         string name = Enum.GetName(typeof (AlfaValueType), (object) aProp.Type);
-        aDs.PutValue(row, "Type", (object) name, false);
-        aDs.PutValue(row, "Exclude", (object) false, false);
+        aDs.PutValue(row, "Type", name);
+        aDs.PutValue(row, "Exclude", false);
         // Caption starts as a copy of OriginalCaption, so the saved layout can hold both the
         // user's edited caption and the model caption.
-        aDs.PutValue(row, "Caption", (object) aProp.Caption, false);
-        aDs.PutValue(row, "OriginalCaption", (object) aProp.Caption, false);
-        aDs.PutValue(row, "SoftExclude", (object) false, false);
+        aDs.PutValue(row, "Caption", aProp.Caption);
+        aDs.PutValue(row, "OriginalCaption", aProp.Caption);
+        aDs.PutValue(row, "SoftExclude", false);
       }
       FileHelper.WriteLogs("AddClassPropertiesToPropsDataSet - Count " + aDs.Count.ToString(), this.LogWriter, AlfaLogEntryType.Debug);
     }
@@ -182,14 +182,14 @@ namespace Briritor.Extensions.Core
       {
         aDs.AddEmptyRow();
         int row = aDs.Count - 1;
-        aDs.PutValue(row, "Property", (object) aQueryProp.Name, false);
-        aDs.PutValue(row, "Type", (object) aQueryProp.Type, false);
-        aDs.PutValue(row, "Exclude", (object) false, false);
+        aDs.PutValue(row, "Property", aQueryProp.Name);
+        aDs.PutValue(row, "Type", aQueryProp.Type);
+        aDs.PutValue(row, "Exclude", false);
         // When there is no ShowName, the raw name becomes the caption. Caption and OriginalCaption
         // start out equal, and only Caption is expected to be edited.
-        aDs.PutValue(row, "Caption", !aQueryProp.ShowName.HasContent() ? (object) aQueryProp.Name : (object) aQueryProp.ShowName, false);
-        aDs.PutValue(row, "OriginalCaption", !aQueryProp.ShowName.HasContent() ? (object) aQueryProp.Name : (object) aQueryProp.ShowName, false);
-        aDs.PutValue(row, "SoftExclude", (object) false, false);
+        aDs.PutValue(row, "Caption", !aQueryProp.ShowName.HasContent() ? aQueryProp.Name : aQueryProp.ShowName);
+        aDs.PutValue(row, "OriginalCaption", !aQueryProp.ShowName.HasContent() ? aQueryProp.Name : aQueryProp.ShowName);
+        aDs.PutValue(row, "SoftExclude", false);
         aDs[row].Tag = (object) aQueryProp;
       }
       FileHelper.WriteLogs("AddRoleTypesAndIndicatorsToPropDataSet - Count " + aDs.Count.ToString(), this.LogWriter, AlfaLogEntryType.Debug);
@@ -305,11 +305,11 @@ namespace Briritor.Extensions.Core
         this.aRXMLDef.ObjectViewCaption = this.ObjectViewCaption;
         this.aRXMLDef.ObjectViewDesc = this.ObjectViewDesc;
         this.aRXMLDef.topRecords = this.topRecords;
-        int columnIndex2 = aPropDataSet.Columns.IndexOf((object) PropTypeCol);
-        int columnIndex3 = aPropDataSet.Columns.IndexOf((object) PropFactorAnalysis);
-        int columnIndex4 = aPropDataSet.Columns.IndexOf((object) PropSoftExclude);
-        int columnIndex5 = aPropDataSet.Columns.IndexOf((object) PropNameColCap);
-        int columnIndex6 = aPropDataSet.Columns.IndexOf((object) PropNameOrigColCap);
+        int columnIndex2 = aPropDataSet.Columns.IndexOf(PropTypeCol);
+        int columnIndex3 = aPropDataSet.Columns.IndexOf(PropFactorAnalysis);
+        int columnIndex4 = aPropDataSet.Columns.IndexOf(PropSoftExclude);
+        int columnIndex5 = aPropDataSet.Columns.IndexOf(PropNameColCap);
+        int columnIndex6 = aPropDataSet.Columns.IndexOf(PropNameOrigColCap);
         List<AugmentedReportsFieldDef> augmentedReportsFieldDefList = new List<AugmentedReportsFieldDef>();
         AugmentedReportsFields augmentedReportsFields = new AugmentedReportsFields();
         foreach (AlfaDataSetRow row in aPropDataSet.Rows)
@@ -372,12 +372,12 @@ namespace Briritor.Extensions.Core
           return;
         ds.AddEmptyRow();
         int rowIndex = ds.Count - 1;
-        ds.PutValue(rowIndex, "Property", (object) row.Name, false);
-        ds.PutValue(rowIndex, "Type", (object) row.DisplayFieldType, false);
-        ds.PutValue(rowIndex, "Exclude", (object) row.IsExcludedInFactorAnalysis, false);
-        ds.PutValue(rowIndex, "SoftExclude", (object) row.IsSoftExcludedInFactorAnalysis, false);
-        ds.PutValue(rowIndex, "Caption", (object) row.EditableCaption, false);
-        ds.PutValue(rowIndex, "OriginalCaption", (object) row.Caption, false);
+        ds.PutValue(rowIndex, "Property", row.Name);
+        ds.PutValue(rowIndex, "Type", row.DisplayFieldType);
+        ds.PutValue(rowIndex, "Exclude", row.IsExcludedInFactorAnalysis);
+        ds.PutValue(rowIndex, "SoftExclude", row.IsSoftExcludedInFactorAnalysis);
+        ds.PutValue(rowIndex, "Caption", row.EditableCaption);
+        ds.PutValue(rowIndex, "OriginalCaption", row.Caption);
         AlfaQueryProperty alfaQueryProperty = new AlfaQueryProperty()
         {
           ClassName = aPropDataSet.ClassName,
@@ -391,10 +391,10 @@ namespace Briritor.Extensions.Core
       // The column info matches the one in CreatePropsDataSet, so a loaded table shows the same
       // four visible columns. SoftExclude and OriginalCaption get no column info.
       AlfaDataSetInfo info = ds.Info = new AlfaDataSetInfo();
-      info.CreateColInfo(ExtensionsTr.Translate("Feature", true), ds.Columns.IndexOf((object) PropNameCol), 20, true);
-      info.CreateColInfo(ExtensionsTr.Translate(PropTypeCol, true), ds.Columns.IndexOf((object) PropTypeCol), 10, true);
-      info.CreateColInfo(ExtensionsTr.Translate(PropFactorAnalysis, true), ds.Columns.IndexOf((object) PropFactorAnalysis), 7, false);
-      info.CreateColInfo(ExtensionsTr.Translate(PropNameColCap, true), ds.Columns.IndexOf((object) PropNameColCap), 20, false);
+      info.CreateColInfo(ExtensionsTr.Translate("Feature", true), ds.Columns.IndexOf(PropNameCol), 20, true);
+      info.CreateColInfo(ExtensionsTr.Translate(PropTypeCol, true), ds.Columns.IndexOf(PropTypeCol), 10, true);
+      info.CreateColInfo(ExtensionsTr.Translate(PropFactorAnalysis, true), ds.Columns.IndexOf(PropFactorAnalysis), 7, false);
+      info.CreateColInfo(ExtensionsTr.Translate(PropNameColCap, true), ds.Columns.IndexOf(PropNameColCap), 20, false);
       ds.SetDefaultSortColumns();
       FileHelper.WriteLogs("LoadFromConfig - Completed " + analysisType.ToString(), this.LogWriter, AlfaLogEntryType.Debug);
       return (AlfaDataSet) ds;

@@ -119,7 +119,7 @@ namespace Briritor.Extensions.Core
         public string EditableCaption { get; set; }
     }
     [AlfaClass("EditorHandler")]
-    public class AugmentedReportWebDesigner : AlfaExecutable
+    public partial class AugmentedReportWebDesigner : AlfaExecutable
     {
         protected ReportDesigner reportDesigner;
         protected AlfaPresentationDesignTree dTree;

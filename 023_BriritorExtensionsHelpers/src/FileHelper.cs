@@ -197,7 +197,7 @@ namespace Briritor.Extensions.Helpers
             }
         }
 
-        public static Stream GetStreamFromString(string sInput)
+        public static Stream GetStreamFromString(this string sInput)
         {
             // convert string to stream
             MemoryStream sStream = new();

@@ -202,7 +202,7 @@ namespace Briritor.Extensions.Core.JobSchedule {
 			// jobInfo is null when the selected reference is not in the cached list, e.g. after
 			// the cache was rebuilt.
 			var jobInfo = jobSchedules.FirstOrDefault(s => s.JSReference.Equals(refJob));
-			var graph = JSUtility.GetEventExecutionGraph(Cntx, jobInfo);
+			var graph = JSUtility.GetEventExecutionGraph(Cntx, jobInfo, refJob);
 
 			anObject.GraphicObject = (AlfaSvgChartBusinessGraphics)graph;
 

@@ -1,5 +1,6 @@
 using System;
 using Briritor.Extensions.Helpers;
+using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
 using ZendeLin;
