@@ -192,7 +192,7 @@ namespace Briritor.Extensions.Core
                 Width = 1500,
                 Height = 2000,
                 Name = "AugmentedAIReports_View",
-                Type = AlfaViewDef.Types.Classical,
+                Type = AlfaViewDef.Types.GraphicView,
                 DesignType = AlfaViewDef.DesignTypes.List_,
                 ObjectViewMode = ObjectViewMode.Show,
                 AssemblyClass = typeof(ARTemplateViewHandler).FullName,
@@ -1571,14 +1571,14 @@ namespace Briritor.Extensions.Core
         #region Dataset Utils Functions
         private AlfaDataSet GetDataSet(PrideRen.IAlfaView aView, PrideRen.AlfaPresentationBusinessGraphics anObject, AlfaDataSet propertiesDataSet)
         {
-            ((SqlReport_ViewHandler)this).artifactRef = aView.GetCntxRefValue(AlfaReport.BASEARTIFACTSELECTOR);
+            this.artifactRef = aView.GetCntxRefValue(AlfaReport.BASEARTIFACTSELECTOR);
             PrideRen.IAlfaView aView2 = aView;
             AlfaDataSet dataSet2 = null;
             AlfaDataSet dataSet3 = new AlfaDataSet();
             AlfaRefArray rowsReferences;
             // The report query only selects objects. Its row references then drive a class query
             // that loads the configured properties.
-            using (AlfaDataSet dataSet = GetReportDataSet(((SqlReport_ViewHandler)this).report, anObject, reportDefxml.Query, true, ((SqlReport_ViewHandler)this).artifactRef, AlfaReference.Empty, Cntx))
+            using (AlfaDataSet dataSet = GetReportDataSet(this.wj, anObject, reportDefxml.Query, true, this.artifactRef, AlfaReference.Empty, Cntx))
             {
                 FileHelper.WriteLogs("GetDataSet - seedDs Count " + (dataSet != null ? dataSet.Count : 0).ToString(), Cntx.LogWriter, AlfaLogEntryType.INFO);
                 if (AlfaCore.AlfaDataSet.IsNullOrEmpty(dataSet))
