@@ -127,6 +127,19 @@ public partial class AlfaPresentationApp
   }
 
   /// <summary>
+  /// Runs the same-object feedback check for the current view (its name and caption, as the
+  /// content provider's GetCurrentViewForFeedbackCheck gives them) where both feedback bots are
+  /// initialised, and shows the check's slide-in button while it has data, else hides it.
+  /// </summary>
+  public void ShowHideFeedbackSameObjectBot(string aViewName, string aViewCaption)
+  {
+    if (this.checkFeedbackObjectBot != null && this.checkFeedbackObjectBot.IsInitialized
+        && this.feedbackBot != null && this.feedbackBot.IsInitialized)
+      this.checkFeedbackObjectBot.CanShowBot(aViewName, aViewCaption);
+    this.MainSlideIn.ShowHideFeedbackObjectBotButton(this.checkFeedbackObjectBot);
+  }
+
+  /// <summary>
   /// Starts a new chat bot session (after a culture change); nothing when no chat bot client exists.
   /// </summary>
   public void ResetChatBot()
