@@ -10,7 +10,7 @@ namespace PrideRen.PowerPoint
     /// <summary>
     /// The designers' access to the PowerPoint templates of publications.
     /// </summary>
-    public class AsposeSlideManager
+    public partial class AsposeSlideManager
     {
         public AsposeSlideManager()
         {
