@@ -39,6 +39,9 @@ namespace QuanoLix
 			set { type = value ?? ""; }
 		}
 
+		/// <summary>The edit view a node's object is edited in; "" for none.</summary>
+		public string EditView { get; set; } = "";
+
 		/// <summary>The properties (comma list) the preview of a node shows; "" for none.</summary>
 		public string PreviewProperties
 		{
@@ -143,6 +146,8 @@ namespace QuanoLix
 					nodeView = reader.Value;
 				else if (reader.Name == "PreviewProperties")
 					previewProperties = reader.Value;
+				else if (reader.Name == "EditView")
+					EditView = reader.Value;
 				else if (reader.Name == "ChildProperties")
 					childProperties = reader.Value;
 				else if (reader.Name == "UpdateViews")
@@ -188,6 +193,8 @@ namespace QuanoLix
 			xmlWriter.WriteAttributeString("UpdateViews", updateViews);
 			if (previewProperties != "")
 				xmlWriter.WriteAttributeString("PreviewProperties", previewProperties);
+			if (!string.IsNullOrEmpty(EditView))
+				xmlWriter.WriteAttributeString("EditView", EditView);
 			if (childProperties != "")
 				xmlWriter.WriteAttributeString("ChildProperties", childProperties);
 			xmlWriter.WriteAttributeString("IsExpandable", XmlConvert.ToString(bExpandable));

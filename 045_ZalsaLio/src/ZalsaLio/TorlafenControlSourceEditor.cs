@@ -263,14 +263,14 @@ namespace AlfaDesign {
                         AlfaObjectViewDef liov = vm.ObjectViews[i];
                         for(int j = 0;j < liov.Entries.Count;j++) {
                             AlfaViewEntry entry = liov.Entries[j];
-                            if(entry.Type == AlfaViewEntry.Types.PageView) {
+                            if(entry.Type == AlfaViewEntry.Types.Page) {
                                 vds.Adjoin(entry.Name);
                             } 
                             if(entry.Type == AlfaViewEntry.Types.WorkSpace) {
                                 AlfaWorkSpaceDef wsd = vm.GetWorkSpaceDef(entry.Name);
                                 if(wsd != null) {
                                     for(int k = 0;k < wsd.Entries.Count;k++) {
-                                        if(wsd.Entries[k].Type == AlfaViewEntry.Types.PageView) {
+                                        if(wsd.Entries[k].Type == AlfaViewEntry.Types.Page) {
                                             vds.Adjoin(wsd.Entries[k].Name);
                                         }
                                     }
