@@ -4,7 +4,6 @@ using System.Linq;
 using QuanoLix;
 
 using MibeNor;
-using System.Windows.Forms;
 using PrideRen;
 
 using ZendeLin.ExpandWeb_Old;
