@@ -153,7 +153,7 @@ namespace ZendeLin
                         // adding originals and translations from origin compiled files
                         exportedVoc.AddOriginals(origVoc);
                         AlfaMMUpdateErrorInfo errInfo = new(aMS);
-                        _ = exportedVoc.UpdateTranslations(false, origVoc, loadedVoc, true, true, errInfo, true);
+                        _ = exportedVoc.UpdateTranslations(false, origVoc, loadedVoc, true, true, errInfo, true, false);
                     }
 
                     AlfaStrArray voc_Originals = new();
@@ -290,7 +290,7 @@ namespace ZendeLin
                         // adding originals and translations from origin compiled files
                         vocOrigin.AddOriginals(origVoc);
                         AlfaMMUpdateErrorInfo errInfo = new(aMS);
-                        _ = vocOrigin.UpdateTranslations(false, origVoc, vocToExport, true, true, errInfo);
+                        _ = vocOrigin.UpdateTranslations(false, origVoc, vocToExport, true, true, errInfo, false, false);
                     }
 
 
@@ -532,7 +532,7 @@ namespace ZendeLin
                         // adding originals and translations from origin compiled files
                         toExport.AddOriginals(origVoc);
                         AlfaMMUpdateErrorInfo errInfo = new(aMS);
-                        _ = toExport.UpdateTranslations(false, origVoc, vocToExport, true, true, errInfo);
+                        _ = toExport.UpdateTranslations(false, origVoc, vocToExport, true, true, errInfo, false, false);
                     }
 
 
@@ -768,7 +768,7 @@ namespace ZendeLin
                         // adding originals and translations from origin compiled files
                         exportedVoc.AddOriginals(origVoc);
                         AlfaMMUpdateErrorInfo errInfo = new(aMS);
-                        _ = exportedVoc.UpdateTranslations(false, origVoc, loadedVoc, true, true, errInfo, true);
+                        _ = exportedVoc.UpdateTranslations(false, origVoc, loadedVoc, true, true, errInfo, true, false);
                     }
 
                     AlfaStrArray voc_Originals = new();
