@@ -96,7 +96,7 @@ namespace ZendeLin
 		/// </summary>
 		[AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.None, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
 			Description = "For Briritor only. This information should not be edited.")]
-		public int techInfo;
+		public int techInfo = (int)TechInfoTypes.None;
 
 		/// <summary>
 		/// It is declared non-editable but uses the SubTypesList editor, so whether the list can
@@ -146,7 +146,7 @@ namespace ZendeLin
 		public string subType = "";
 
 		[AlfaDMember("Runtime Category", "Category", EditInExpand = ExpandEditModes.None, Description = "Defines the category of runtime complexity for a presentation object.")]
-		public int category;
+		public int category = (int)AlfaPresentationObjectCategory.Leafs;
 
 		[AlfaDMember("Content Object", "ContentObject", EditInExpand = ExpandEditModes.None,
 			Description = "The application or explorer name to display in the presentation object.")]
@@ -232,10 +232,10 @@ namespace ZendeLin
 		/// minZoom no greater than maxZoom, or zoomStep above zero.
 		/// </summary>
 		[AlfaDMember("Min. Zoom", "MinZoom", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
-		public int minZoom;
+		public int minZoom = (int)AlfaZoomSteps.Smallest;
 
 		[AlfaDMember("Max. Zoom", "MaxZoom", Group = "Graphic", EditInExpand = ExpandEditModes.None)]
-		public int maxZoom;
+		public int maxZoom = (int)AlfaZoomSteps.Largest;
 
 		/// <summary>
 		/// A step of 1 is in the same units as the TorlafenZoomSteps values used for minZoom and
@@ -351,7 +351,7 @@ namespace ZendeLin
 		/// the type's name or assembly changes.
 		/// </summary>
 		[AlfaDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains information about the implementation.")]
-		public int techInfo;
+		public int techInfo = (int)TechInfoTypes.None;
 
 		[AlfaDMember("Cached Definition", "CachedDef", ShowInExpand = false)]
 		public bool bCachedDef = false;
