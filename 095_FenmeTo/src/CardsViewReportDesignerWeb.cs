@@ -170,7 +170,7 @@ namespace FenmeTo
 			{
 				dTree = aTree;
 				errors.Clear();
-				((dTree.Explorer.RootNode as AlfaExplNode).ClearNodes());
+				(dTree.Explorer.RootNode as AlfaExplNode).ClearNodes();
 
 				// The root node is rebuilt from scratch on each rescan, so node references held
 				// from an earlier scan no longer belong to the tree.

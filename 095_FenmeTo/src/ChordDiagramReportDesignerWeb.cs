@@ -83,7 +83,7 @@ namespace FenmeTo
 			{
 				dTree = aTree;
 				errors.Clear();
-				((dTree.Explorer.RootNode as AlfaExplNode).ClearNodes());
+				(dTree.Explorer.RootNode as AlfaExplNode).ClearNodes();
 
 				reportRoot = dTree.Explorer.RootNode.CreateNode("") as AlfaExplNode;
 				reportRoot.Tag = report;

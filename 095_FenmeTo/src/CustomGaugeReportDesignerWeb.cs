@@ -7,8 +7,6 @@ using System.Xml.Serialization;
 using AlfaCore;
 using System.Linq;
 using ITPlanSolution;
-using static ZendeLin.DManager;
-using static AlfaCore.AlfaConstants;
 
 namespace FenmeTo
 {

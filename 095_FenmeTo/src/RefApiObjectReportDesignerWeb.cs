@@ -6,6 +6,7 @@ using AlfaCore;
 using ZendeLin;
 using PrideRen;
 using PrideRen.Expand;
+using ITPlanSolution;
 
 namespace FenmeTo
 {
@@ -89,7 +90,7 @@ namespace FenmeTo
 
 			WebDesignerMenuItem item = null;
 
-			aMenu.AddItem(PelleTroSolution.SolTr.Translate("Clipboard") + "...", "CmClipboard");
+			aMenu.AddItem(ITPlanSolution.SolTr.Translate("Clipboard") + "...", "CmClipboard");
 
 			aMenu.AddSeparator();
 			item = aMenu.CreateCopyItem();
@@ -144,7 +145,7 @@ namespace FenmeTo
 
 		string GetQueryNodeText(ReportQueryDef anObj)
 		{
-			return PelleTroSolution.SolTr.Translate("Report Query");
+			return ITPlanSolution.SolTr.Translate("Report Query");
 		}
 
 		private void BuildReportNode(AlfaExplNode aNode, RefApiObjectReportDef anObj, object aSelObj)
