@@ -8,16 +8,10 @@ using System.Collections.Concurrent;
 using AlfaCore;
 using QuanoLix;
 using MibeNor;
-using AlfaPresentationWeb;
-using AlfaPresentationPrint;
-using AlfaDocumentGeneratorEngine;
-using Microsoft.AspNetCore.Components;
 using System.Security.Principal;
 using System.Net.Mail;
 using Newtonsoft.Json.Linq;
 using Microsoft.AspNetCore.Http;
-using PrideRen.WorkflowApi;
-using Microsoft.AspNetCore.Components.Routing;
 
 namespace ITPlanSolution
 {
@@ -427,7 +421,7 @@ namespace ITPlanSolution
 
             if (prop.Type == "GenericAttribute")
             {
-                Tuple<AlfaCore.DataWorkbench.GenericAttributeDataWorkbench, List<string>> dwGATuple = dw.GetFirstGenericAttributeFromAvailable(prop.GenericAttributeName);
+                Tuple<AlfaCore.DataWorkbench.GenericAttributeDataWorkbench, List<string>> dwGATuple = dw.GetFirstGenericAttributeFromAvailable(((AlfaDataWorkbencConfigProperty)prop).GenericAttributeName);
                 if (dwGATuple.Item1 != null && dwGATuple.Item2 != null)
                 {
                     AlfaCore.DataWorkbench.GenericAttributeDataWorkbench ga = dwGATuple.Item1;

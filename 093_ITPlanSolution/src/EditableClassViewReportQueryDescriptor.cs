@@ -1,11 +1,6 @@
 #nullable enable
 using QuanoLix;
-using QuanoLix.Data;
-using QuanoLix.Security;
 using AlfaCore;
-using AlfaCore.Queries;
-using AlfaCore.Model;
-using AlfaCore.ModelBuilder;
 using PrideRen;
 using ITPlanSolution;
 
@@ -35,7 +30,7 @@ public class EditableClassViewReportQueryDescriptor : ReportQueryBaseDescriptor
     if (changed)
     {
       // All three editors carry the same query text, so any of them may change it.
-      if (md.Name == nameof(Query) || md.Name == nameof(NativeSqlEditor) || md.Name == nameof(AQLEditor))
+      if (md.Name == "Query" || md.Name == "NativeSqlEditor" || md.Name == "AQLEditor")
       {
         var newQueryDef = (string)aVal!;
         // Comparing first keeps IsQueryChangedDesignTime false when the new text equals the
