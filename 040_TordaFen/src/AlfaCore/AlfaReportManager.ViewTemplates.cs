@@ -8,7 +8,7 @@ namespace AlfaCore
     {
         /// <summary>
         /// Builds the report's view with the create-view method of its template: the template's
-        /// CreateViewMethod names it as "assembly.namespace.class.method", a static method taking
+        /// CreateViewMethod names it as "assembly.namespace.class.method" (DecodeCreateViewMethodName), a static method taking
         /// (model source, report). An empty template name or a template without that method leaves
         /// the report as it is; an assembly, class or method that cannot be found throws.
         /// </summary>
@@ -20,13 +20,7 @@ namespace AlfaCore
             string method = Templates.FindByName(templateName)?.CreateViewMethod;
             if (string.IsNullOrEmpty(method))
                 return;
-            int lastDot = method.LastIndexOf('.');
-            int firstDot = method.IndexOf('.');
-            if (firstDot <= 0 || lastDot <= firstDot)
-                throw new AlfaSolutionException(string.Format(Tr.Translate("Cannot find the method {0}"), method));
-            string assemblyName = method.Substring(0, firstDot);
-            string className = method.Substring(firstDot + 1, lastDot - firstDot - 1);
-            string methodName = method.Substring(lastDot + 1);
+            var (assemblyName, className, methodName) = DecodeCreateViewMethodName(method);
             Assembly assembly = ms.AssemblyManager.GetAssembly(assemblyName);
             if (assembly == null)
                 throw new AlfaSolutionException(string.Format(Tr.Translate("Cannot find the assembly {0}"), assemblyName));
