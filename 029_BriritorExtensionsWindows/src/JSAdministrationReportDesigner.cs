@@ -75,7 +75,7 @@ public class JSAdministrationReportDesigner : Form
             throw new AlfaSolutionException(
                 ExtensionsTr.Translate("You must first create a view for the report.", true));
 
-        if (aReport.ViewDef!.Controls.GetRootControlDef() == null)
+        if (CommonUtils.GetRootControlDef(aReport.ViewDef!.Controls) == null)
             throw new AlfaSolutionException(ExtensionsTr.Translate(
                 "The report root control was not found. The report definition is corrupted.", true));
 
@@ -97,7 +97,7 @@ public class JSAdministrationReportDesigner : Form
         var viewDef = report!.ViewDef ?? report.CreateCustomReportView(ms);
 
         if (viewDef != null)
-            rootControlDef = viewDef.Controls.GetRootControlDef();
+            rootControlDef = CommonUtils.GetRootControlDef(viewDef.Controls);
 
         // With no stored XML, the empty default definition is kept.
         if (rootControlDef != null && !rootControlDef.XmlDef.IsEmptyOrNull())
