@@ -14,7 +14,7 @@ namespace PrideRen.OfflineExecution
     /// Queues publications for offline generation, generates them from the offline execution
     /// event, and serves the results and presentation object images of the generation.
     /// </summary>
-    public class OfflinePublicationManager
+    public partial class OfflinePublicationManager
     {
         private AlfaModelSource _ms;
         private OfflineDataRepository _dataRepository;
