@@ -164,7 +164,7 @@ namespace ITPlanSolution
                     // project; the demand's own deputies stay as they are.
                     sql.Where = "Object = '" + demInst.Reference?.ToString() + "'";
                     AlfaDataSet dsDeputies = Cntx.GetDataSet(sql);
-                    if (!dsDeputies.IsNullOrEmpty())
+                    if (!AlfaDataSet.IsNullOrEmpty(dsDeputies))
                     {
                         AlfaInstRefArray instances = new AlfaInstRefArray(dsDeputies.GetRowsReferences());
                         Cntx.ModelSource.GetInstances(instances);
@@ -473,7 +473,7 @@ namespace ITPlanSolution
         /// </summary>
         private void CopyRoles(AlfaInstance aPrjInst)
         {
-            if (dsRoles.IsNullOrEmpty())
+            if (AlfaDataSet.IsNullOrEmpty(dsRoles))
                 return;
             for (int i = 0; i < dsRoles.Count; i++)
             {
@@ -504,7 +504,7 @@ namespace ITPlanSolution
             if (aPrDataSet == null)
                 return;
             AlfaDataSet dataSet = aPrDataSet.DataSet;
-            if (dataSet.IsNullOrEmpty())
+            if (AlfaDataSet.IsNullOrEmpty(dataSet))
                 return;
             for (int i = 0; i < dataSet.Count; i++)
             {
@@ -541,7 +541,7 @@ namespace ITPlanSolution
         /// </summary>
         private void CopyArchitectureElements(AlfaInstance aPrjInst)
         {
-            if (dsArch.IsNullOrEmpty())
+            if (AlfaDataSet.IsNullOrEmpty(dsArch))
                 return;
             for (int i = 0; i < dsArch.Count; i++)
             {
@@ -562,7 +562,7 @@ namespace ITPlanSolution
 
         private void CopyIndicators(AlfaInstance aPrjInst)
         {
-            if (dsInd.IsNullOrEmpty())
+            if (AlfaDataSet.IsNullOrEmpty(dsInd))
                 return;
             for (int i = 0; i < dsInd.Count; i++)
             {
@@ -587,7 +587,7 @@ namespace ITPlanSolution
         /// </summary>
         private void CopyValueNodes(AlfaInstance aPrjInst)
         {
-            if (dsVNodes.IsNullOrEmpty())
+            if (AlfaDataSet.IsNullOrEmpty(dsVNodes))
                 return;
             for (int i = 0; i < dsVNodes.Count; i++)
             {

@@ -275,7 +275,7 @@ namespace ITPlanSolution
 
                 // The substitution column is shown only when there is a previous version. The data
                 // column always exists so row code can write to it.
-                if (!refPreviousVersion.IsNullOrEmpty())
+                if (!AlfaReference.IsNullOrEmpty(refPreviousVersion))
                 {
                 	ds.Info.CreateColInfo(SolTr.Translate("Substitutes Question"), ds.GetColIndex("SubstitutedQuestionName"));
                 }
@@ -301,7 +301,7 @@ namespace ITPlanSolution
                     
                     // A row becomes substitutable only if it is new compared with the previous
                     // version and there is at least one dropped question to map it to.
-                    if (!questIndicators.Contains(r_q) && !refPreviousVersion.IsNullOrEmpty() && substitutedQuestions.Count > 0)
+                    if (!questIndicators.Contains(r_q) && !AlfaReference.IsNullOrEmpty(refPreviousVersion) && substitutedQuestions.Count > 0)
                     {
                     	individual.Category = "substituted";
                     	string sqname = "";
@@ -397,7 +397,7 @@ namespace ITPlanSolution
 								cell_q_substituted.ReadOnly = true;
 							} // end else
 						} // end else
-                    } // end if(!indicators.Contains(r_q) && !refPreviousVersion.IsNullOrEmpty() && substitutedQuestions.Count > 0)
+                    } // end if(!indicators.Contains(r_q) && !AlfaReference.IsNullOrEmpty(refPreviousVersion) && substitutedQuestions.Count > 0)
                 } // end for
             }
             catch (Exception) 
@@ -932,7 +932,7 @@ namespace ITPlanSolution
                         }
                         catch (Exception e) 
                         {
-                        	LogHelper.WriteDebug(e, false);
+                        	LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
                         	
                         	// The original failure is logged, and the message is shown to the user
                         	// with a translated prefix.
@@ -1036,7 +1036,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-            	LogHelper.WriteDebug(e, false);
+            	LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
 				throw new Exception(SolTr.Translate("Cannot create questionnaire: ") + e.Message);
             }
 

@@ -54,12 +54,12 @@ namespace ITPlanSolution
 				
 				// Label columns are added after the query, so they start empty and rows without an
 				// object or indicator keep blank labels.
-				dsRisks.AddColumn("ClassName", (byte)9, false);
-				dsRisks.AddColumn("ObjectStr", (byte)9, false);
-				dsRisks.AddColumn("DamageStr", (byte)9, false);
-				dsRisks.AddColumn("ProbabilityStr", (byte)9, false);
-				dsRisks.AddColumn("DamageMStr", (byte)9, false);
-				dsRisks.AddColumn("ProbabilityMStr", (byte)9, false);
+				dsRisks.AddColumn("ClassName", AlfaValueType.String, false);
+				dsRisks.AddColumn("ObjectStr", AlfaValueType.String, false);
+				dsRisks.AddColumn("DamageStr", AlfaValueType.String, false);
+				dsRisks.AddColumn("ProbabilityStr", AlfaValueType.String, false);
+				dsRisks.AddColumn("DamageMStr", AlfaValueType.String, false);
+				dsRisks.AddColumn("ProbabilityMStr", AlfaValueType.String, false);
 				
 				for(int i = 0; i < dsRisks.Count; i++)
 				{
