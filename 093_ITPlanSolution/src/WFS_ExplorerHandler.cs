@@ -260,7 +260,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anExplorer.ErrorState.Set(e, QuanoLix.AppError.Types.Error);
+                anExplorer.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
         }
 
@@ -669,7 +669,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                anExplorer.ErrorState.Set(e, QuanoLix.AppError.Types.Error);
+                anExplorer.ErrorState.Set(e, QuanoLix.AppError.Error);
             }
             return retNode;
         }
