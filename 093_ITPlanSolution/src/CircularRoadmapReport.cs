@@ -1,7 +1,5 @@
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Translate;
-using AlfaCore.XmlManagers;
 using AlfaCoreClassesExtensions = AlfaCore.AlfaCoreClassesExtensions;
 using PrideRen;
 using MibeNor;
@@ -72,7 +70,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception e)
 			{
-				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, e.Message, exception: e);
+				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, e.Message, e);
 			}
 
 			return strs;
@@ -102,7 +100,7 @@ namespace ITPlanSolution
 			}
 			catch (System.Exception e)
 			{
-				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, e.Message, exception: e);
+				QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.General, e.Message, e);
 			}
 		}
 
@@ -497,7 +495,7 @@ namespace ITPlanSolution
 				// A shape fixed in the definition wins over any shape name from the query. A shape
 				// name that does not parse as an AlfaMilestoneShape leaves the default shape.
 				if (shapeSourceDef.ItemShapeType == PortfolioItemShapeType.Shape &&
-				    shapeSourceDef.ItemShapeSource == PortfolioItemShapeSource.Definition)
+				    shapeSourceDef.ItemShapeSource == PortfolioItemShapeSource.ReportDefinition)
 				{
 					bShape = shapeSourceDef.FixedItemShape;
 				}
@@ -558,7 +556,7 @@ namespace ITPlanSolution
 					// Icons from the definition are looked up after the loop in one batch for all
 					// references. Icons named by the query are looked up per row, and each
 					// distinct name is fetched only once through iconInfoCache.
-					if (shapeSourceDef.ItemIconSource == PortfolioItemIconSource.Definition)
+					if (shapeSourceDef.ItemIconSource == PortfolioItemIconSource.Object)
 					{
 						// Several rows can share a reference, so each reference keeps a list and
 						// every item gets the same icon later.
