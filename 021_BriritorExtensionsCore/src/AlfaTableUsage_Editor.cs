@@ -27,7 +27,7 @@ namespace Briritor.Extensions.Core
         [AlfaMethod("EditorHandler", "OnGetControlData")]
         public void OnGetTable(IAlfaView aView, IAlfaControl aCtrl)
         {
-            List<string> classNames = AlfaClassUtils.GetAllAlfaClassNames(Cntx);
+            var classNames = AlfaClassUtils.GetAllAlfaClassNames(Cntx);
             AlfaDataSet ds = classNames.GetStringDataSet();
             aCtrl.DataSet = ds;
         }
@@ -38,7 +38,7 @@ namespace Briritor.Extensions.Core
         [AlfaMethod("EditorHandler", "OnGetControlData")]
         public void OnGetUsageMode(IAlfaView aView, IAlfaControl aCtrl)
         {
-            AlfaDataSet ds = Cntx.CreateIntegerEnumDataSet(DatabaseTableUsageModel.DatabaseTableUsageEntry.TableUsageMode.APPLICATION_ASSOCIATED, true, false);
+            AlfaDataSet ds = Cntx.CreateIntegerEnumDataSet(AlfaCore.DatabaseTableUsageModel.DatabaseTableUsageEntry.TableUsageMode.APPLICATION_ASSOCIATED, true, false);
             ds.Rows.RemoveAt(0);
             aCtrl.DataSet = ds; 
         }

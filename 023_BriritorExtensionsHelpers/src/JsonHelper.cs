@@ -27,7 +27,7 @@ namespace Briritor.Extensions.Helpers
         /// Returns the object as indented JSON. Members whose value is null are left out, so an
         /// optional member that was never set is not sent at all.
         /// </summary>
-        public static string SerializeObject(object anObj)
+        public static string SerializeObject(this object anObj)
         {
             return JsonUtils.SerializeObject(anObj);
         }
@@ -157,6 +157,55 @@ namespace Briritor.Extensions.Helpers
                 default:
                     return token.ToString(Formatting.None);
             }
+        }
+
+        /// <summary>
+        /// Removes the properties of the names given from the token, at every depth.
+        /// </summary>
+        public static void RemoveFields(this JToken token, params string[] fields)
+        {
+            IEnumerable<JToken> tokens = token is JContainer container ? container.DescendantsAndSelf() : new[] { token };
+            foreach (JProperty property in tokens.OfType<JObject>().SelectMany(o => o.Properties()).Where(p => fields.Contains(p.Name)).ToList())
+            {
+                property.Remove();
+            }
+        }
+
+        /// <summary>
+        /// A copy of the token without null values and without the objects and arrays that are
+        /// empty or become empty once their null and empty children are gone.
+        /// </summary>
+        public static JToken RemoveEmptyChildren(this JToken token)
+        {
+            if (token.Type == JTokenType.Object)
+            {
+                JObject copy = new JObject();
+                foreach (JProperty property in token.Children<JProperty>())
+                {
+                    JToken child = property.Value.RemoveEmptyChildren();
+                    if (!IsEmpty(child))
+                        copy.Add(property.Name, child);
+                }
+                return copy;
+            }
+            if (token.Type == JTokenType.Array)
+            {
+                JArray copy = new JArray();
+                foreach (JToken item in token.Children())
+                {
+                    JToken child = item.RemoveEmptyChildren();
+                    if (!IsEmpty(child))
+                        copy.Add(child);
+                }
+                return copy;
+            }
+            return token;
+        }
+
+        private static bool IsEmpty(JToken token)
+        {
+            return token == null || token.Type == JTokenType.Null || token.Type == JTokenType.Undefined
+                || (token.Type == JTokenType.Object && !token.HasValues) || (token.Type == JTokenType.Array && !token.HasValues);
         }
 
         #endregion Methods

@@ -188,6 +188,12 @@ namespace QuanoLix
 				xmlWriter.WriteAttributeString ("ShowWithBaseItem", XmlConvert.ToString (ShowWithBaseItem));
 			if (KeepOriginalShapeRendering)
 				xmlWriter.WriteAttributeString ("KeepOriginalShapeRendering", XmlConvert.ToString (KeepOriginalShapeRendering));
+			if (!string.IsNullOrEmpty (Guid))
+				xmlWriter.WriteAttributeString ("Guid", Guid);
+			if (!string.IsNullOrEmpty (DesignGroup))
+				xmlWriter.WriteAttributeString ("DesignGroup", DesignGroup);
+			if (AdjustableSize)
+				xmlWriter.WriteAttributeString (XmlConstants.AdjustableSize, XmlConvert.ToString (AdjustableSize));
 			if (CheckUserItemImage)
 				xmlWriter.WriteAttributeString ("CheckUserItemImage", XmlConvert.ToString (CheckUserItemImage));
 			if (CheckUserLinkImage)
@@ -250,6 +256,12 @@ namespace QuanoLix
 			if (s != null) ShowWithBaseItem = XmlConvert.ToBoolean (s);
 			s = xmlReader.GetAttribute ("KeepOriginalShapeRendering");
 			if (s != null) KeepOriginalShapeRendering = XmlConvert.ToBoolean (s);
+			s = xmlReader.GetAttribute ("Guid");
+			if (s != null) Guid = s;
+			s = xmlReader.GetAttribute ("DesignGroup");
+			if (s != null) DesignGroup = s;
+			s = xmlReader.GetAttribute (XmlConstants.AdjustableSize);
+			if (s != null) AdjustableSize = XmlConvert.ToBoolean (s);
 			s = xmlReader.GetAttribute ("CheckUserItemImage");
 			if (s != null) CheckUserItemImage = XmlConvert.ToBoolean (s);
 			s = xmlReader.GetAttribute ("CheckUserLinkImage");
@@ -1196,10 +1208,13 @@ namespace QuanoLix
 			return CreateUserItem (AlfaReference.Empty, aSource, new AlfaDRect (aPoint, new AlfaDSize (0, 0)), false, -1);
 		}
 		//--------------------------------------------------------------------
-		/// <summary>A node for the object aRef drawn with the source aSource at aRect (see CreateUserItem).</summary>
-		public AlfaDiagramUserItem CreateNode (AlfaReference aRef, string aSource, AlfaDRect aRect, bool bMaximize)
+		/// <summary>
+		/// A node for the object aRef drawn with the source aSource, fitted into aRect (see
+		/// CreateUserItem); the callers name the flag bQuite, as CreateConnection's, and it changes nothing.
+		/// </summary>
+		public AlfaDiagramUserItem CreateNode (AlfaReference aRef, string aSource, AlfaDRect aRect, bool bQuite)
 		{
-			return CreateUserItem (aRef, aSource, aRect, bMaximize, -1);
+			return CreateUserItem (aRef, aSource, aRect, false, -1);
 		}
 		//--------------------------------------------------------------------
 		/// <summary>

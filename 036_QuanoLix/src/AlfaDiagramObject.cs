@@ -80,6 +80,8 @@ namespace QuanoLix
 		/// <summary>Number given by ClipboardEnumerate; -1 when not numbered.</summary>
 		public int ClipNumber { get { return clipNumber; } set { clipNumber = value; } }
 		public object SystemTag { get { return systemTag; } set { systemTag = value; } }
+		/// <summary>Data a handler keeps with the object while it builds the diagram (not saved).</summary>
+		public object Tag { get; set; }
 		public object Tag2 { get { return tag2; } set { tag2 = value; } }
 		public object GenInfo { get { return genInfo; } set { genInfo = value; } }
 		/// <summary>Id of the stereotype of the element's class that the diagram manager set on it; -1 when none is set.</summary>
@@ -204,6 +206,12 @@ namespace QuanoLix
 		public PenAttributes PenAttr { get { return shape.PenAttr; } }
 		public TextAttributes TextAttr { get { return shape.TextAttr; } }
 		public Color BackColor { get { return shape.BackColor; } set { shape.BackColor = value; } }
+		/// <summary>Fills the object with aColor, over the colour its template gives.</summary>
+		public void EnforceBackColor(Color aColor)
+		{
+			BackColor = aColor;
+			Modified = true;
+		}
 		/// <summary>The shape's own opacity, 0 (transparent) to 1 (opaque).</summary>
 		public double Opacity { get { return shape.Opacity; } set { shape.Opacity = value; } }
 		public virtual AlfaReference ObjRef { get { return shape.ObjRef; } set { shape.ObjRef = value; } }
@@ -254,6 +262,8 @@ namespace QuanoLix
 		}
 		public bool Initialized { get { return CheckStateFlags(AlfaDiagramObjectState.Initialized); } set { SetStateFlags(AlfaDiagramObjectState.Initialized, value); } }
 		public bool IsLink { get { return CheckStateFlags(AlfaDiagramObjectState.Link); } }
+		/// <summary>True for a decoration of another object (its Decoration state flag).</summary>
+		public bool IsDecoration { get { return CheckStateFlags(AlfaDiagramObjectState.Decoration); } }
 		public bool Modified { get { return CheckStateFlags(AlfaDiagramObjectState.Modified); } set { SetStateFlags(AlfaDiagramObjectState.Modified, value); } }
 		public bool IsSemantic { get { return CheckStateFlags(AlfaDiagramObjectState.Semantic); } }
 		public bool IsSemanticNode { get { return IsSemantic && !IsLink; } }
@@ -475,6 +485,11 @@ namespace QuanoLix
 		}
 		public virtual void MoveAttachedTextBox(AlfaDiagramTextBox tb, int tiePosRange, bool bAddCommand = true) { }
 		public virtual void SetTextBoxTiePosition(AlfaDiagramTextBox tb, int tiePosRange, bool bAddCommand) { }
+		/// <summary>Moves every attached text box to its tie position (all tie positions).</summary>
+		public void MoveTextBoxes()
+		{
+			MoveTextBoxes(-1);
+		}
 		/// <summary>Moves every attached text box along with this object; tiePosRange -1 stands for all tie positions.</summary>
 		protected void MoveTextBoxes(int tiePosRange)
 		{

@@ -133,10 +133,16 @@ namespace QuanoLix
 			return anItem != null && anItem.UserNode ? anItemAction : aLinkAction;
 		}
 
+		/// <summary>
+		/// The node and connection definitions switched off for this diagram (a diagram handler
+		/// adds them, e.g. on rescan): no object of them is created or drawn.
+		/// </summary>
+		public List<IAlfaDiagramObjectDescription> DisabledDefs { get; } = new List<IAlfaDiagramObjectDescription>();
+
 		/// <summary>True when the definition of a node or connection is switched off for this diagram.</summary>
 		protected internal virtual bool IsDisabledDef(IAlfaDiagramObjectDescription aDef)
 		{
-			return aDef == null;
+			return aDef == null || DisabledDefs.Contains(aDef);
 		}
 
 		#endregion
@@ -152,6 +158,21 @@ namespace QuanoLix
 		}
 
 		public virtual void UpdateConnectionDecorations(AlfaConnectionDescription con, AlfaDiagramLink link)
+		{
+		}
+
+		/// <summary>Applies the decorations of every link of the diagram (none here).</summary>
+		public virtual void UpdateConnectionDecorations()
+		{
+		}
+
+		/// <summary>Sets the decorations that the node definitions declare on the nodes (none here).</summary>
+		public virtual void UpdateNodeDecorations()
+		{
+		}
+
+		/// <summary>Checks the user items of a loaded diagram against their node definitions (none here).</summary>
+		public virtual void CheckDiagramUserItems()
 		{
 		}
 

@@ -47,5 +47,38 @@ namespace QuanoLix
                 throw new ArgumentException(string.Format("The name '{0}' must not contain one of the characters {1}.", aName, chars.ToCommaString()));
             }
         }
+
+        /// <summary>
+        /// As CheckName, where the wrong characters are checked only when bCheckChars is set and a
+        /// length below 1 (int.MinValue: the names of interface controls) sets no length limit.
+        /// </summary>
+        public static void CheckName(string aName, bool bAllowEmpty, bool bCheckChars, int aMaxLength)
+        {
+            if (string.IsNullOrWhiteSpace(aName))
+            {
+                if (bAllowEmpty)
+                    return;
+                throw new ArgumentException("The name must not be empty.");
+            }
+            if (aMaxLength > 0 && aName.Length > aMaxLength)
+                throw new ArgumentException(string.Format("The name '{0}' is longer than {1} characters.", aName, aMaxLength));
+            if (bCheckChars)
+                CheckName(aName, bAllowEmpty, int.MaxValue);
+        }
+
+        /// <summary>
+        /// True when no object of the list other than aSelf (the object being renamed) has the
+        /// name aName.
+        /// </summary>
+        public static bool CheckNameUniqueness(string aName, IDefAttributes aSelf, System.Collections.IEnumerable aList)
+        {
+            foreach (object item in aList)
+            {
+                IDefAttributes def = item as IDefAttributes;
+                if (def != null && !ReferenceEquals(def, aSelf) && def.Name == aName)
+                    return false;
+            }
+            return true;
+        }
     }
 }

@@ -91,6 +91,14 @@ namespace QuanoLix
 			EntryForm = 29,
 			DATA = 30,
 			Custom = 31,
+			// the views the presentation-model designer's menus tell apart
+			GOCView = 32,
+			Info = 33,
+			Cockpit = 34,
+			// the views the customize-view handler tells apart: a view of blocks (its presentation
+			// objects are customized one by one) and a wizard view
+			BLOCK = 35,
+			WIZARD = 36,
 			normal = Normal,
 		}
 

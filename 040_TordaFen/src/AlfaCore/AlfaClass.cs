@@ -765,8 +765,14 @@ namespace AlfaCore
 			bHasTable = aClass.bHasTable;
 			bAudit = aClass.bAudit;
 			bHasMandates = aClass.bHasMandates;
+			CanChangeMandates = aClass.CanChangeMandates;
+			CanChangeDataCaptureBehavior = aClass.CanChangeDataCaptureBehavior;
+			EnableForDataCaptureTemplates = aClass.EnableForDataCaptureTemplates;
+			EssentialForUseCases = aClass.EssentialForUseCases;
 			EnableInstanceTranslation = aClass.EnableInstanceTranslation;
 			IsInstanceAutoTranslatable = aClass.IsInstanceAutoTranslatable;
+			PropertyAutomatedTranslation = new PropertyAutoTrInfoArray();
+			PropertyAutomatedTranslation.AddRange(aClass.PropertyAutomatedTranslation);
 			ShouldBeAnonymized = aClass.ShouldBeAnonymized;
 			StatutoryLanguage = aClass.StatutoryLanguage;
 			Accessibility = aClass.Accessibility;

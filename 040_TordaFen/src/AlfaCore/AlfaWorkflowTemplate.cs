@@ -583,6 +583,7 @@ namespace AlfaCore
         {
             stepTemplates.Clear();
             methods.Clear();
+            checks.Clear();
             dynamicCode = null;
             profiles = new AlfaStrArray();
             userGroups = new AlfaStrArray();
@@ -629,6 +630,7 @@ namespace AlfaCore
                     case "NotificationEMail": notificationEMail = val; break;
                     case "NotificationType": notificationType = ParseEnum(val, notificationType); break;
                     case "PreviewPropertyGroup": PreviewPropertyGroup = new AlfaStrArray(val, ','); break;
+                    case "DiagramXml": DiagramXml = val; break;
                 }
             }
 
@@ -647,6 +649,12 @@ namespace AlfaCore
                             AlfaWorkflowStepTemplate step = new AlfaWorkflowStepTemplate(this);
                             step.ReadXml(reader);
                             stepTemplates.Add(step);
+                        }
+                        else if (reader.Name == "AlfaWorkflowCheck")
+                        {
+                            AlfaWorkflowCheck check = new AlfaWorkflowCheck();
+                            check.ReadXml(reader);
+                            checks.Add(check);
                         }
                         else if (reader.Name == AlfaMethod.XMLTAG)
                         {
@@ -717,6 +725,8 @@ namespace AlfaCore
             writer.WriteAttributeString("NotificationSubject", notificationSubject);
             writer.WriteAttributeString("NotificationEMail", notificationEMail);
             writer.WriteAttributeString("NotificationType", notificationType.ToString());
+            if (DiagramXml != "")
+                writer.WriteAttributeString("DiagramXml", DiagramXml);
             if (PreviewPropertyGroup.Count > 0)
                 writer.WriteAttributeString("PreviewPropertyGroup", PreviewPropertyGroup.ToString(","));
 
@@ -726,6 +736,10 @@ namespace AlfaCore
             for (int i = 0; i < methods.Count; i++)
             {
                 methods[i].WriteXml(writer);
+            }
+            for (int i = 0; i < checks.Count; i++)
+            {
+                checks[i].WriteXml(writer);
             }
             for (int i = 0; i < stepTemplates.Count; i++)
             {
