@@ -162,7 +162,7 @@ namespace ITPlanSolution
 				dsIndicators.AddEmptyRow();
 
 				evMngr.ComputeIndicators = true;
-				AlfaDataSet		dsIndValues = evMngr.CreateIndicatorDataSet(aPrjNode.Reference, true);
+				AlfaDataSet		dsIndValues = evMngr.CreateIndicatorDataSet(aPrjNode.Reference, true, null);
 
 				// Links the Gantt row to its indicator row; rows are appended in the same order
 				// the Gantt rows are created.

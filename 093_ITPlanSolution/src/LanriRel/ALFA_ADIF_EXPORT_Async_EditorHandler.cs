@@ -200,7 +200,7 @@ namespace ITPlanSolution
                     _oExportEvent.Priority = oAdifScheme.Priority;
                     _oExportEvent.ExclusiveDbAccess = oAdifScheme.ExclusiveDbAccess;
                 }
-                Cntx.ModelSource.EventManager.RegisterEvent(_oExportEvent);
+                Cntx.ModelSource.EventManager.RegisterEvent(new EventRegisterInfo(_oExportEvent));
             }
         }
     }
