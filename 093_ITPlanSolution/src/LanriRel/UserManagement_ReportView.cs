@@ -470,7 +470,7 @@ namespace ITPlanSolution
 	    {
 		    // The data is loaded first so that InitPresentationObject sees the filled data set.
 		    OnGetSimpleDataSet(anObject);
-		    InitPresentationObject(Cntx, anObject);
+		    InitPresentationObject(Cntx, anObject, classNames);
 	    }
 
 	    [AlfaMethod("ViewHandler", "OnExecuteAction")]
