@@ -248,7 +248,7 @@ namespace ITPlanSolution
                 // An empty query leaves the object's data set unchanged.
                 if (string.IsNullOrEmpty(Query) == false)
                 {
-                    AlfaDataSet ds = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Report, GetReport(anObject)).ExecuteQuery(anObject, Query, "", baseArtifact);
+                    AlfaDataSet ds = new CustomReportExecutor(Cntx.ModelSource, AlfaDbRestrictedUserType.Report, GetReport(anObject)).ExecuteQuery(anObject, Query, "", baseArtifact, AlfaReference.Empty);
                     if (reportDef.ShowClassIcon)
                     {
                         FillIconInformation(ds);
