@@ -4,12 +4,8 @@ using AlfaCore;
 using QuanoLix;
 using System.Drawing;
 using ObdaLix ;
-using QuanoLix.Xml;
-using CyriZa.Diagram ;
 using PrideRen;
-using QuanoLix.Workflow;
 using System.Drawing.Imaging;
-using PrideRen.Diagram;
 
 namespace ITPlanSolution  
 {
