@@ -195,7 +195,7 @@ namespace AlfaCore
             }
         }
 
-        sealed class RowValueComparer : IComparer
+        internal sealed class RowValueComparer : IComparer
         {
             readonly AlfaIntArray indexes;
             readonly bool bDescending;
