@@ -129,7 +129,7 @@ namespace ITPlanSolution
             {
                 // If reading or writing the definition fails, it is only logged. vx may then hold
                 // a partly read definition or still be null.
-                LogHelper.WriteDebug(LogSubject, e.Message, null, false);
+                LogHelper.WriteDebug(LogSubjects.General, e.Message, null, false);
             }
         }
 
@@ -208,7 +208,7 @@ namespace ITPlanSolution
                         // CATEGORY and DocType, plus any translatable custom link properties, are
                         // stored translated. Every other column is stored as read.
                         if (translatableMMCols.Contains(col))
-                            mainDataSet.PutValue(pos, col, Tr.TranslateMM(val.Datum));
+                            mainDataSet.PutValue(pos, col, Tr.TranslateMM(Convert.ToString(val.Datum)));
                         else
                             mainDataSet.PutValue(pos, col, val);
                         // DISPLAY_NAME replaces NAME, and LAST_UPDATE fills CHANGE_DATE. This lets

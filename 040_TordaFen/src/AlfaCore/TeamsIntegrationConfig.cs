@@ -7,7 +7,7 @@ namespace AlfaCore
     /// Graph calls, the app registrations (of which the first active one is used) and the limits
     /// and icons of the collaboration pane.
     /// </summary>
-    public class TeamsIntegrationConfig
+    public partial class TeamsIntegrationConfig
     {
         public bool IsActive { get; set; } = false;
 

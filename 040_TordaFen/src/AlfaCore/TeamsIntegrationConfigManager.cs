@@ -51,6 +51,7 @@ namespace AlfaCore
                 config.ReactionsConfigured = reader.GetAttribute("ReactionsConfigured") ?? config.ReactionsConfigured;
                 config.RefreshIconName = reader.GetAttribute("RefreshIconName") ?? config.RefreshIconName;
                 config.ReplyIconName = reader.GetAttribute("ReplyIconName") ?? config.ReplyIconName;
+                config.AllowedClasses = reader.GetAttribute("AllowedClasses") ?? config.AllowedClasses;
 
                 while (reader.Read())
                 {
