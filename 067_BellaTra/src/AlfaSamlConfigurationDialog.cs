@@ -657,7 +657,7 @@ public partial class AlfaSamlConfigurationDialog : Form
             {
                 _alfaWebApp += "/";
             }
-            var sSOConfigManager = new SSOConfigurationManager(_webPath, _alfaWebApp);
+            var sSOConfigManager = new SSOConfigurationManager(_alfaWebApp, _webPath);
             // The SP certificate is copied only in file mode. In the store modes txtSPCStoreValue
             // is passed on as the lookup value.
             if (_storeTypeSPCCert == CertificateStoreType.CertificateFile)
