@@ -13,9 +13,8 @@ namespace AlfaCore
 			get
 			{
 				AlfaStrArray res = new AlfaStrArray();
-				foreach (AlfaProperty prop in PublicProperties)
-					if ((int)prop.Type < 100)
-						res.Add(prop.Name);
+				foreach (AlfaProperty prop in PublicScalarProperties)
+					res.Add(prop.Name);
 				return res;
 			}
 		}
