@@ -30,8 +30,8 @@ namespace Briritor.Extensions.CentraSiteInterface
       }
       catch (Exception ex)
       {
-        (ExtensionsTr.Translate("*** Exception while updating CentraSite assets: ", true) +
-          ex.GetCombinedMessageFromAllExceptions()).WriteLogs(Cntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR);
+        FileHelper.WriteLogs(ExtensionsTr.Translate("*** Exception while updating CentraSite assets: ", true) +
+          ex.GetCombinedMessageFromAllExceptions(), Cntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR);
       }
     }
     
@@ -80,12 +80,12 @@ namespace Briritor.Extensions.CentraSiteInterface
         string resStr = string.Format(ExtensionsTr.Translate("*** Number of synchronized users: {0};\r\nNumber of users created in Briritor: {1};\r\nNumber of users created in CentraSite: {2};", true),
           synUserCount, createdUserInBriritorCount, createdUserInCentraSiteCount);
 
-        resStr.WriteLogs(Cntx.LogWriter, QuanoLix.AlfaLogEntryType.INFO);
+        FileHelper.WriteLogs(resStr, Cntx.LogWriter, QuanoLix.AlfaLogEntryType.INFO);
       }
       catch (Exception ex)
       {
-        (ExtensionsTr.Translate("*** Exception on user synchronization: ", true) +
-          ex.GetCombinedMessageFromAllExceptions()).WriteLogs(Cntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR);
+        FileHelper.WriteLogs(ExtensionsTr.Translate("*** Exception on user synchronization: ", true) +
+          ex.GetCombinedMessageFromAllExceptions(), Cntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR);
       }
     }
 
@@ -119,12 +119,12 @@ namespace Briritor.Extensions.CentraSiteInterface
             ExtensionsTr.Translate("*** Number of synchronized organizations: {0};\r\nNumber of organizations created in Briritor: {1};", true),
           synOrgCount, createdOrgInBriritorCount);
 
-        resStr.WriteLogs(Cntx.LogWriter, QuanoLix.AlfaLogEntryType.INFO);
+        FileHelper.WriteLogs(resStr, Cntx.LogWriter, QuanoLix.AlfaLogEntryType.INFO);
       }
       catch (Exception ex)
       {
-        (ExtensionsTr.Translate("*** Exception on organization synchronization: ", true) +
-          ex.GetCombinedMessageFromAllExceptions()).WriteLogs(Cntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR);
+        FileHelper.WriteLogs(ExtensionsTr.Translate("*** Exception on organization synchronization: ", true) +
+          ex.GetCombinedMessageFromAllExceptions(), Cntx.LogWriter, QuanoLix.AlfaLogEntryType.ERROR);
       }
     }
   }
