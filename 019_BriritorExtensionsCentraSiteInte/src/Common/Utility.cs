@@ -298,18 +298,25 @@ namespace Briritor.Extensions.CentraSiteInterface.Common
         public static AlfaReference FindReferenceByGuid(string sGuid, string className, IAlfaContext aCntx)
         {
             AlfaSql sql = new AlfaSql(className, "Name");
-            sql.Where = "(AND INSTGUID='" + (sGuid ?? "").Replace("'", "''") + "')";
+            sql.Where = "(AND INSTGUID = @GUID)";
+            sql.SetParam("@GUID", ToSqlValue(sGuid));
             AlfaDataSet ds = aCntx.GetDataSet(sql);
             return ds.Count > 0 ? ds[0].Reference : null;
         }
 
         public static AlfaReference GetServiceOrgaOwner(AlfaReference servRef, CentraSiteConfig csConfig, IAlfaContext aCntx)
         {
-            return GetRefValue(aCntx, servRef, AlfaService.ResponsibleOrganization);
+            string sProperty = csConfig?.aConnection?.OrganizationDefinition;
+            return GetRefValue(aCntx, servRef, string.IsNullOrWhiteSpace(sProperty) ? AlfaService.ResponsibleOrganization : sProperty);
         }
 
         public static AlfaReference GetServicePersonOwner(AlfaReference servRef, CentraSiteConfig csConfig, IAlfaContext aCntx)
         {
+            string sProperty = csConfig?.aConnection?.OwnerDefinition;
+            if (!string.IsNullOrWhiteSpace(sProperty))
+            {
+                return GetRefValue(aCntx, servRef, sProperty);
+            }
             AlfaReference orgRef = GetServiceOrgaOwner(servRef, csConfig, aCntx);
             return orgRef == null ? null : GetRefValue(aCntx, orgRef, "Responsible");
         }
@@ -317,7 +324,8 @@ namespace Briritor.Extensions.CentraSiteInterface.Common
         public static AlfaReference GetPersonOrgaOwner(string orgId, IAlfaContext aCntx)
         {
             AlfaSql sql = new AlfaSql(AlfaCSConstants.OrgClassName, "Name");
-            sql.Where = "(AND ID='" + orgId.Replace("'", "''") + "')";
+            sql.Where = "(AND ID = @ID)";
+            sql.SetParam("@ID", ToSqlValue(orgId));
             AlfaDataSet ds = aCntx.GetDataSet(sql);
             return ds.Count > 0 ? ds[0].Reference : null;
         }
@@ -387,11 +395,13 @@ namespace Briritor.Extensions.CentraSiteInterface.Common
             List<string> conds = new List<string>();
             if (!string.IsNullOrWhiteSpace(stereotype))
             {
-                conds.Add("Stereotype='" + stereotype.Replace("'", "''") + "'");
+                conds.Add("Stereotype = @STEREOTYPE");
+                sql.SetParam("@STEREOTYPE", ToSqlValue(stereotype));
             }
             if (!string.IsNullOrWhiteSpace(parentOrg))
             {
-                conds.Add(AlfaOrganization.BelongsTo + "='" + parentOrg.Replace("'", "''") + "'");
+                conds.Add(AlfaOrganization.BelongsTo + " = @PARENT");
+                sql.SetParam("@PARENT", ToSqlValue(parentOrg));
             }
             if (conds.Count > 0)
             {
@@ -422,14 +432,19 @@ namespace Briritor.Extensions.CentraSiteInterface.Common
         public static AlfaDataSet GetAlfaUserWithOrgSvcRIDInfo(IAlfaContext aCntx, string connectionName, int maxCount, string filterProperty, List<string> filterValues)
         {
             AlfaSql sql = new AlfaSql(AlfaCSConstants.PersonClassName, "*");
-            string values = string.Join(",", filterValues.Select(v => "'" + v.Trim().Replace("'", "''") + "'"));
-            sql.Where = "(AND " + filterProperty + " in (" + values + "))";
+            sql.Where = "(AND " + filterProperty + " IN (@VALUES))";
+            sql.SetParam("@VALUES", string.Join(",", filterValues.Select(v => ToSqlValue(v.Trim()))));
             AlfaDataSet ds = WithRefStr(aCntx.GetDataSet(sql));
             while (maxCount > 0 && ds.Count > maxCount)
             {
                 ds.Rows.RemoveAt(ds.Count - 1);
             }
             return ds;
+        }
+
+        private static string ToSqlValue(string value)
+        {
+            return "'" + (value ?? string.Empty).Replace("'", "''") + "'";
         }
 
         private static AlfaDataSet WithRefStr(AlfaDataSet ds)
