@@ -87,7 +87,8 @@ namespace Briritor.Extensions.CentraSiteInterface.Common
                 {
                     break;
                 }
-                JArray page = JToken.Parse(response.Content.ReadAsStringAsync().Result) as JArray;
+                string body = response.Content.ReadAsStringAsync().Result;
+                JArray page = string.IsNullOrWhiteSpace(body) ? null : JToken.Parse(body) as JArray;
                 if (page == null || page.Count < csClient.pageSize)
                 {
                     break;
