@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+
+namespace Briritor.Extensions.ApigeeInterface
+{
+    /// <summary>
+    /// A company as the import writes it.
+    /// </summary>
+    public class ApigeeCompany
+    {
+        public string CreatedBy { get; set; }
+        public string CreationDate { get; set; }
+        public string LastModifiedDate { get; set; }
+        public string LastModifiedBy { get; set; }
+        public string DisplayName { get; set; }
+        public string Name { get; set; }
+        public string Organization { get; set; }
+        public string Status { get; set; }
+    }
+}

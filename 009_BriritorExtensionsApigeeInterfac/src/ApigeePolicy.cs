@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+
+namespace Briritor.Extensions.ApigeeInterface
+{
+    /// <summary>
+    /// A policy of an API proxy revision.
+    /// </summary>
+    public class ApigeePolicy
+    {
+        public string ApiName { get; set; }
+        public string Revision { get; set; }
+        public string PolicyName { get; set; }
+        public string PolicyType { get; set; }
+        public string PolicyDisplayName { get; set; }
+        public bool Async { get; set; }
+        public bool Enabled { get; set; }
+        public bool ContinueOnError { get; set; }
+    }
+}

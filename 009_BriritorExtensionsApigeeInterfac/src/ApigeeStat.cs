@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+namespace Briritor.Extensions.ApigeeInterface
+{
+    /// <summary>
+    /// One statistics value: a metric of a dimension in an environment at a time.
+    /// </summary>
+    public class ApigeeStat
+    {
+        public string Name { get; set; }
+        public string Dimension { get; set; }
+        public string Environment { get; set; }
+        public string Metric { get; set; }
+        public string Timestamp { get; set; }
+        public string Value { get; set; }
+    }
+}
