@@ -1,11 +1,12 @@
-using System.Collections.Generic;
+using Briritor.Extensions.Helpers;
 
 namespace Briritor.Extensions.ApigeeInterface
 {
     /// <summary>
     /// A developer app as the import writes it.
+    /// The connection it was read through is set on the ConnectionInfo members.
     /// </summary>
-    public class ApigeeApp
+    public class ApigeeApp : ConnectionInfo
     {
         public string AppFamily { get; set; }
         public string AppId { get; set; }

@@ -1,11 +1,12 @@
-using System.Collections.Generic;
+using Briritor.Extensions.Helpers;
 
 namespace Briritor.Extensions.ApigeeInterface
 {
     /// <summary>
     /// A developer as the import writes it.
+    /// The connection it was read through is set on the ConnectionInfo members.
     /// </summary>
-    public class ApigeeDeveloper
+    public class ApigeeDeveloper : ConnectionInfo
     {
         public string CreatedBy { get; set; }
         public string CreationDate { get; set; }

@@ -1,11 +1,12 @@
-using System.Collections.Generic;
+using Briritor.Extensions.Helpers;
 
 namespace Briritor.Extensions.ApigeeInterface
 {
     /// <summary>
     /// A custom attribute of a developer.
+    /// The connection it was read through is set on the ConnectionInfo members.
     /// </summary>
-    public class ApigeeDeveloperAttribute
+    public class ApigeeDeveloperAttribute : ConnectionInfo
     {
         public string DeveloperId { get; set; }
         public string AttributeName { get; set; }

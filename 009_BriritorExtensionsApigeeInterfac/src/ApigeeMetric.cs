@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using QuanoLix;
 
 namespace Briritor.Extensions.ApigeeInterface

@@ -1,11 +1,12 @@
-using System.Collections.Generic;
+using Briritor.Extensions.Helpers;
 
 namespace Briritor.Extensions.ApigeeInterface
 {
     /// <summary>
     /// A policy of an API proxy revision.
+    /// The connection it was read through is set on the ConnectionInfo members.
     /// </summary>
-    public class ApigeePolicy
+    public class ApigeePolicy : ConnectionInfo
     {
         public string ApiName { get; set; }
         public string Revision { get; set; }

@@ -1,11 +1,12 @@
-using System.Collections.Generic;
+using Briritor.Extensions.Helpers;
 
 namespace Briritor.Extensions.ApigeeInterface
 {
     /// <summary>
     /// An API product as the import writes it.
+    /// The connection it was read through is set on the ConnectionInfo members.
     /// </summary>
-    public class ApigeeProduct
+    public class ApigeeProduct : ConnectionInfo
     {
         public string ApprovalType { get; set; }
         public string CreatedBy { get; set; }
