@@ -1,0 +1,15 @@
+using Briritor.Extensions.Helpers;
+
+namespace Briritor.Extensions.ApigeeInterface
+{
+    /// <summary>
+    /// A custom attribute of a developer.
+    /// The connection it was read through is set on the ConnectionInfo members.
+    /// </summary>
+    public class ApigeeDeveloperAttribute : ConnectionInfo
+    {
+        public string DeveloperId { get; set; }
+        public string AttributeName { get; set; }
+        public string AttributeValue { get; set; }
+    }
+}
