@@ -20,7 +20,7 @@ namespace Briritor.Extensions.ApigeeInterface
             // import's log and runs in this import's context.
             extensionManager.extLogWriter = anImport.LogWriter;
             extensionManager.SetContext(anImport.Cntx);
-            extensionManager.UpdateAllServiceDetailsFromSR();
+            extensionManager.UpdateAllServiceDetailsFromSR(null);
         }
     }
 }

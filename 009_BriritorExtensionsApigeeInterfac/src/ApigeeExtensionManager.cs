@@ -8,6 +8,7 @@ using ITPlanSolution.API;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Briritor.Extensions.Helpers;
+using AlfaCore.Net;
 using ITPlanSolution.OpenAPI;
 using System.Net.NetworkInformation;
 using QuanoLix;
@@ -822,7 +823,7 @@ namespace Briritor.Extensions.ApigeeInterface
 
                         RestParameter reqBody = new RestParameter();
                         reqBody.Name = "body";
-                        reqBody.Type = RestParameterType.REQUEST_BODY;
+                        reqBody.Type = RestParameterType.RequestBody;
                         reqBody.Value = json;
                         reqBody.ContentType = "application/json";
                         resty.Parameters.Add(reqBody);
@@ -852,7 +853,7 @@ namespace Briritor.Extensions.ApigeeInterface
                         resty.RemoveParameter("body");
                         RestParameter reqBody2 = new RestParameter();
                         reqBody2.Name = "body";
-                        reqBody2.Type = RestParameterType.REQUEST_BODY;
+                        reqBody2.Type = RestParameterType.RequestBody;
                         reqBody2.Value = json;
                         reqBody2.ContentType = "application/json";
                         resty.Parameters.Add(reqBody2);
@@ -1089,7 +1090,7 @@ namespace Briritor.Extensions.ApigeeInterface
 
                                 if (anObject == null)
                                 {
-                                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("*** Total number of technical services synchronized: {0}", true), updSvcTotal), extLogWriter, AlfaLogEntryTypeEx.Information, null);
+                                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("*** Total number of technical services synchronized: {0}", true), updSvcTotal), extLogWriter, AlfaLogEntryType.Information, null);
                                 }
 
                                 // Only the count from the last connection processed is checked
@@ -1111,7 +1112,7 @@ namespace Briritor.Extensions.ApigeeInterface
                 error = new ErrorState();
                 error.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.APIGEE);
                 error.Error = AppError.Critical;
-                FileHelper.WriteLogs(error.Message, extLogWriter, AlfaLogEntryTypeEx.Error, null);
+                FileHelper.WriteLogs(error.Message, extLogWriter, AlfaLogEntryType.ERROR, null);
             }
 
             return error;
@@ -1251,7 +1252,7 @@ namespace Briritor.Extensions.ApigeeInterface
                 error = new ErrorState();
                 error.Message = APIExManager.GetExceptionMessage(e, AlfaExtensions.APIGEE);
                 error.Error = AppError.Critical;
-                FileHelper.WriteLogs(error.Message, extLogWriter, AlfaLogEntryTypeEx.Error, null);
+                FileHelper.WriteLogs(error.Message, extLogWriter, AlfaLogEntryType.ERROR, null);
                 throw new AlfaSolutionException(error.Message);
             }
             return error;
@@ -1263,7 +1264,7 @@ namespace Briritor.Extensions.ApigeeInterface
         /// </summary>
         private ProxyInfo GetRevisionInfo(ApigeeContext apigeeContext, RepositoryConnection apigeeCon, string apiName)
         {
-            string consume = apigeeCon.apigeeDataConnection;
+            ApigeeDataConnection consume = apigeeCon.apigeeDataConnection;
             string repositoryType = apigeeCon.AssetTypeMappings?.AssetTypeMapping[0].RepositoryAssetType;
 
             AlfaReference dbConnRef = new AlfaReference(apigeeCon.databaseConnection);
@@ -1305,7 +1306,7 @@ namespace Briritor.Extensions.ApigeeInterface
         /// </summary>
         private string CreateNextRevision(ApigeeContext apigeeContext, RepositoryConnection apigeeCon, string apiName)
         {
-            string consume = apigeeCon.apigeeDataConnection;
+            ApigeeDataConnection consume = apigeeCon.apigeeDataConnection;
 
             AlfaReference dbConnRef = new AlfaReference(apigeeCon.databaseConnection);
 
@@ -1321,7 +1322,7 @@ namespace Briritor.Extensions.ApigeeInterface
 
             RestParameter reqBody = new RestParameter();
             reqBody.Name = "body";
-            reqBody.Type = RestParameterType.REQUEST_BODY;
+            reqBody.Type = RestParameterType.RequestBody;
             reqBody.Value = "{}";
             reqBody.ContentType = "application/json";
             resty.Parameters.Add(reqBody);

@@ -4,6 +4,7 @@ using System.Linq;
 using QuanoLix;
 using AlfaCore;
 using Briritor.Extensions.Helpers;
+using AlfaCore.Net;
 using System.Net.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -154,7 +155,7 @@ namespace Briritor.Extensions.ApigeeInterface
                         //// select query parameters
                         RestParameter lsSelectPar = new RestParameter();
                         lsSelectPar.Name = "select";
-                        lsSelectPar.Type = RestParameterType.QueryParameter;
+                        lsSelectPar.Type = RestParameterType.QueryString;
 
                         // Each function is paired with each metric, e.g. functions sum, avg and
                         // metrics message_count give "sum(message_count),avg(message_count)".
@@ -178,7 +179,7 @@ namespace Briritor.Extensions.ApigeeInterface
                         {
                             RestParameter lsTu = new RestParameter();
                             lsTu.Name = "timeUnit";
-                            lsTu.Type = RestParameterType.QueryParameter;
+                            lsTu.Type = RestParameterType.QueryString;
                             lsTu.Value =lda.TimeUnit;
                             lsHttpClient.Parameters.Add(lsTu);
 
@@ -187,7 +188,7 @@ namespace Briritor.Extensions.ApigeeInterface
                         //// timeRange query parameters
                         RestParameter lsTr = new RestParameter();
                         lsTr.Name = "timeRange";
-                        lsTr.Type = RestParameterType.QueryParameter;
+                        lsTr.Type = RestParameterType.QueryString;
                         // The range runs from TransactionHistoryPeriod days back to one day ahead
                         // of now, both in invariant "g" format; a period of 7 on the 10th spans
                         // the 3rd to the 11th.
@@ -208,13 +209,13 @@ namespace Briritor.Extensions.ApigeeInterface
                             //// offset query parameters
                             RestParameter lsosp = new RestParameter();
                             lsosp.Name = "offset";
-                            lsosp.Type = RestParameterType.QueryParameter;
+                            lsosp.Type = RestParameterType.QueryString;
                             lsosp.Value = offset;
                             lsHttpClient.Parameters.Add(lsosp);
 
                             RestParameter lslp = new RestParameter();
                             lslp.Name = "limit";
-                            lslp.Type = RestParameterType.QueryParameter;
+                            lslp.Type = RestParameterType.QueryString;
                             lslp.Value = pagesize;
                             lsHttpClient.Parameters.Add(lslp);
 

@@ -3,7 +3,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using Briritor.Extensions.Helpers;
-using static ITPlanSolution.EditorHelper;
 using System.Data;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -100,14 +99,14 @@ namespace Briritor.Extensions.ApigeeInterface
                 // the value persists after the data set is rebuilt.
                 if (!string.IsNullOrWhiteSpace(selConnectionName))
                 {
-                    AlfaDataSet oDataSet = Cntx.CreateStringDataSet(_oDataConNameArray, bSorted: true, bEmpty: false, bOpcode: false);
+                    AlfaDataSet oDataSet = Cntx.CreateStringDataSet(_oDataConNameArray, bSort: true, bEmptyLine: false, bTranslate: false);
                     oDataSet.Select(selConnectionName, true);
                     Cntx.PutValue(aView.BaseReference, "Connection", selConnectionName);
                     aCtrl.DataSet = oDataSet;
                 }
                 else
                 {
-                    AlfaDataSet oDataSet = Cntx.CreateStringDataSet(_oDataConNameArray, bSorted: true, bEmpty: false, bOpcode: false);
+                    AlfaDataSet oDataSet = Cntx.CreateStringDataSet(_oDataConNameArray, bSort: true, bEmptyLine: false, bTranslate: false);
                     aCtrl.DataSet = oDataSet;
                 }
 
@@ -375,7 +374,7 @@ namespace Briritor.Extensions.ApigeeInterface
                 
                 if (_environments != null && _environments.Count > 0)
                 {
-                    AlfaDataSet oDataSet = Cntx.CreateStringDataSet(new AlfaStrArray(_environments), bSorted: true, bEmpty: false, bOpcode: false);
+                    AlfaDataSet oDataSet = Cntx.CreateStringDataSet(new AlfaStrArray(_environments), bSort: true, bEmptyLine: false, bTranslate: false);
                     var recordedEnv = Cntx.GetStrArrayValue(aView.BaseReference, "Environment");
                     if (recordedEnv != null && recordedEnv.Count > 0)
                     {
@@ -436,7 +435,7 @@ namespace Briritor.Extensions.ApigeeInterface
 
                 if (functionList != null && functionList.Count > 0)
                 {
-                    AlfaDataSet oDataSet = Cntx.CreateStringDataSet(new AlfaStrArray(functionList), bSorted: true, bEmpty: false, bOpcode: false);
+                    AlfaDataSet oDataSet = Cntx.CreateStringDataSet(new AlfaStrArray(functionList), bSort: true, bEmptyLine: false, bTranslate: false);
                     var recordedFun = Cntx.GetStrArrayValue(aView.BaseReference, "Functions");
                     if (recordedFun != null && recordedFun.Count > 0)
                     {
@@ -500,7 +499,7 @@ namespace Briritor.Extensions.ApigeeInterface
 
                 AlfaStrArray _oDataSetInitList = new AlfaStrArray(strList); 
 
-                AlfaDataSet oDataSet = Cntx.CreateStringDataSet(_oDataSetInitList, bSorted: true, bEmpty: false, bOpcode: false);
+                AlfaDataSet oDataSet = Cntx.CreateStringDataSet(_oDataSetInitList, bSort: true, bEmptyLine: false, bTranslate: false);
                 // This holds the name of the data connection being edited, not an environment.
                 string selEnv = Cntx.GetStrValue(aView.BaseReference, "EditDataConnection"); // the current string
                 if (!string.IsNullOrWhiteSpace(selEnv))
@@ -737,7 +736,7 @@ namespace Briritor.Extensions.ApigeeInterface
                         // The loop iterates over a snapshot, because entries are removed from the
                         // same collection inside it. Entries whose names also exist in the
                         // template are dropped, so that the template's version replaces them.
-                        foreach (var item in importSet.Entries.ToArray())
+                        foreach (ADIF_ImportEntry item in importSet.Entries.ToArray())
                         {
                             if (importSetTmp.Entries.FindByName(item.Name) != null)
                             {
@@ -850,9 +849,9 @@ namespace Briritor.Extensions.ApigeeInterface
             // The message list is cleared before each panel, so that each one shows only this
             // error.
             lstDisplayMessages.Clear();
-            ShowProcessingMessage("htmProcessingMessage", ExtensionsTr.Translate("Error while creating the Apigee import entries: ") + exp.GetCombinedMessageFromAllExceptions(), aView, type: MessageType.mt_Error);
+            ShowProcessingMessage("htmProcessingMessage", ExtensionsTr.Translate("Error while creating the Apigee import entries: ") + exp.GetCombinedMessageFromAllExceptions(), aView, msgType: MessageType.mt_Error);
             lstDisplayMessages.Clear();
-            ShowProcessingMessage("htmProcessingMessage2", ExtensionsTr.Translate("Error while creating the Apigee import entries: ") + exp.GetCombinedMessageFromAllExceptions(), aView, type: MessageType.mt_Error);
+            ShowProcessingMessage("htmProcessingMessage2", ExtensionsTr.Translate("Error while creating the Apigee import entries: ") + exp.GetCombinedMessageFromAllExceptions(), aView, msgType: MessageType.mt_Error);
         }
 
         private void ClearErrorMsg(IAlfaView aView)
@@ -875,7 +874,7 @@ namespace Briritor.Extensions.ApigeeInterface
             if (bStart)
                 Cntx.StartTransaction();
             else
-                Cntx.EndTransaction(commit: true);
+                Cntx.EndTransaction(bCommit: true);
         }
 
     }

@@ -1,4 +1,5 @@
 using Briritor.Extensions.Helpers;
+using AlfaCore.Net;
 using Briritor.Extensions.Helpers.Models;
 using QuanoLix;
 using Newtonsoft.Json;
@@ -36,7 +37,7 @@ namespace Briritor.Extensions.ApigeeInterface
             HttpResponseMessage response = alfaRestClient.GetSync();
             if (!response.IsSuccessStatusCode)
             {
-                throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response));
+                throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaCore.AlfaExtensions.APIGEE));
             }
             return JsonConvert.DeserializeObject<List<string>>(response.Content.ReadAsStringAsync().Result);
         }
@@ -69,7 +70,7 @@ namespace Briritor.Extensions.ApigeeInterface
                     HttpResponseMessage response = alfaRestClient.GetSync();
                     if (!response.IsSuccessStatusCode)
                     {
-                        throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response));
+                        throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaCore.AlfaExtensions.APIGEE));
                     }
                     Analytics analytics = JsonConvert.DeserializeObject<Analytics>(response.Content.ReadAsStringAsync().Result);
                     foreach (SchemaDimension dimension in analytics.dimensions)
@@ -116,7 +117,7 @@ namespace Briritor.Extensions.ApigeeInterface
                 List<string> currentAppIds = JsonConvert.DeserializeObject<List<string>>(response.Content.ReadAsStringAsync().Result);
                 if (!response.IsSuccessStatusCode)
                 {
-                    throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response));
+                    throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaCore.AlfaExtensions.APIGEE));
                 }
                 appIds.UnionWith(currentAppIds);
                 // A short page is taken as the last one. With exactly 1000 ids in total, one more
@@ -199,7 +200,7 @@ namespace Briritor.Extensions.ApigeeInterface
         {
             ManagementAPIApps apps = new ManagementAPIApps();
             var downloads = urls.Select(x => alfaRestClient.GetAsync(x)).ToList();
-            foreach (var bucket in downloads.Interleaved())
+            foreach (var bucket in CommonUtils.Interleaved(downloads))
             {
                 // Each bucket is a task of a task, so it is awaited twice to reach the response.
                 var result = await await bucket.ConfigureAwait(false);
@@ -247,7 +248,7 @@ namespace Briritor.Extensions.ApigeeInterface
                 List<string> currentProductNames = JsonConvert.DeserializeObject<List<string>>(response.Content.ReadAsStringAsync().Result);
                 if (!response.IsSuccessStatusCode)
                 {
-                    throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response));
+                    throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaCore.AlfaExtensions.APIGEE));
                 }
                 productNames.UnionWith(currentProductNames);
                 // A page with fewer than 1000 names ends the loop.
@@ -323,7 +324,7 @@ namespace Briritor.Extensions.ApigeeInterface
         {
             ManagementAPIsProduct products = new ManagementAPIsProduct();
             var downloads = urls.Select(x => alfaRestClient.GetAsync(x)).ToList();
-            foreach (var bucket in downloads.Interleaved())
+            foreach (var bucket in CommonUtils.Interleaved(downloads))
             {
                 var result = await await bucket.ConfigureAwait(false);
                 ManagementAPIsProduct productObject = JsonConvert.DeserializeObject<ManagementAPIsProduct>(await result.Content.ReadAsStringAsync());
@@ -341,7 +342,7 @@ namespace Briritor.Extensions.ApigeeInterface
         {
             List<ProxyInfo> proxyRevisionInfos = new List<ProxyInfo>();
             var downloads = apiUrls.Select(x => alfaRestClient.GetAsync(x)).ToList();
-            foreach (var bucket in downloads.Interleaved())
+            foreach (var bucket in CommonUtils.Interleaved(downloads))
             {
                 var result = await await bucket.ConfigureAwait(false);
                 ProxyInfo proxyRevisionInfo = JsonConvert.DeserializeObject<ProxyInfo>(await result.Content.ReadAsStringAsync());
@@ -360,7 +361,7 @@ namespace Briritor.Extensions.ApigeeInterface
         {
             List<APIProxy> proxyInfos = new List<APIProxy>();
             var downloads = revisionUrls.Select(x => alfaRestClient.GetAsync(x)).ToList();
-            foreach (var bucket in downloads.Interleaved())
+            foreach (var bucket in CommonUtils.Interleaved(downloads))
             {
                 var result = await await bucket.ConfigureAwait(false);
                 APIProxy proxyInfo = JsonConvert.DeserializeObject<APIProxy>(await result.Content.ReadAsStringAsync());
@@ -383,7 +384,7 @@ namespace Briritor.Extensions.ApigeeInterface
                 ID = x.Id,
                 response = await alfaRestClient.GetAsync(x.Url).ConfigureAwait(false)
             }).ToList();
-            foreach (var bucket in downloads.Interleaved())
+            foreach (var bucket in CommonUtils.Interleaved(downloads))
             {
                 var result = await await bucket.ConfigureAwait(false);
                 var proxyApiInfo = JsonConvert.DeserializeObject<ProxyEndpoint>(await result.response.Content.ReadAsStringAsync());
@@ -408,7 +409,7 @@ namespace Briritor.Extensions.ApigeeInterface
                 // Null when the connection has no mappings. Only the first mapping's asset type is
                 // used.
                 string apigeeAssetType = apigeeCon.AssetTypeMappings?.AssetTypeMapping[0].RepositoryAssetType;
-                IADI connectionInstance = apigeeContext.aCntx.GetInstance(new AlfaReference(apigeeCon.databaseConnection));
+                AlfaCore.AlfaInstance connectionInstance = apigeeContext.aCntx.GetInstance(new AlfaReference(apigeeCon.databaseConnection));
                 string organization = connectionInstance.GetStrValue("Organization").ToString();
                 // The shared context is switched to this connection before anything else. The
                 // mapping and deployment calls below read the connection and organization from the
@@ -426,7 +427,7 @@ namespace Briritor.Extensions.ApigeeInterface
                 HttpResponseMessage response = alfaRestClient.GetSync();
                 if (!response.IsSuccessStatusCode)
                 {
-                    throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response));
+                    throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaCore.AlfaExtensions.APIGEE));
                 }
 
                 List<string> proxyNames = JsonConvert.DeserializeObject<List<string>>(response.Content.ReadAsStringAsync().Result);
@@ -518,7 +519,7 @@ namespace Briritor.Extensions.ApigeeInterface
             Data data = new Data();
             ApigeeDataConnection apigeeDataConnection = apigeeCon.apigeeDataConnection;
             string apigeeAssetType = apigeeCon.AssetTypeMappings?.AssetTypeMapping[0].RepositoryAssetType;
-            IADI connectionInstance = apigeeContext.aCntx.GetInstance(new AlfaReference(apigeeCon.databaseConnection));
+            AlfaCore.AlfaInstance connectionInstance = apigeeContext.aCntx.GetInstance(new AlfaReference(apigeeCon.databaseConnection));
             string organization = connectionInstance.GetStrValue("Organization").ToString();
             // Sets the shared context to this connection, for the same reason as the
             // multi-connection overload.
@@ -655,7 +656,7 @@ namespace Briritor.Extensions.ApigeeInterface
             HttpResponseMessage response = alfaRestClient.GetSync();
             if (!response.IsSuccessStatusCode)
             {
-                throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response));
+                throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaCore.AlfaExtensions.APIGEE));
             }
 
             APIProxyDeployments apiProxyDeployment = JsonConvert.DeserializeObject<APIProxyDeployments>(response.Content.ReadAsStringAsync().Result);
@@ -723,7 +724,7 @@ namespace Briritor.Extensions.ApigeeInterface
             {
                 Data subData = new Data();
                 ApigeeDataConnection apigeeDataConnection = baseCon.apigeeDataConnection;
-                IADI connectionInstance = apigeeContext.aCntx.GetInstance(new AlfaReference(baseCon.databaseConnection));
+                AlfaCore.AlfaInstance connectionInstance = apigeeContext.aCntx.GetInstance(new AlfaReference(baseCon.databaseConnection));
                 string organization = connectionInstance.GetStrValue("Organization").ToString();
                 // Sets the context to this connection first, because
                 // GetApiRevisionsFromDeployments reads the connection and organization from it.
@@ -750,7 +751,7 @@ namespace Briritor.Extensions.ApigeeInterface
                         HttpResponseMessage responseMessage = alfaRestClient.GetAsync(policyUrl).Result;
                         if (!responseMessage.IsSuccessStatusCode)
                         {
-                            throw new AlfaSolutionException(APIExManager.GetExceptionMessage(responseMessage));
+                            throw new AlfaSolutionException(APIExManager.GetExceptionMessage(responseMessage, AlfaCore.AlfaExtensions.APIGEE));
                         }
                         List<string> policiesNames = JsonConvert.DeserializeObject<List<string>>(responseMessage.Content.ReadAsStringAsync().Result);
                         foreach (var policyName in policiesNames)
@@ -759,7 +760,7 @@ namespace Briritor.Extensions.ApigeeInterface
                             HttpResponseMessage policyResponse = alfaRestClient.GetAsync(nameUrl).Result;
                             if (!policyResponse.IsSuccessStatusCode)
                             {
-                                throw new AlfaSolutionException(APIExManager.GetExceptionMessage(policyResponse));
+                                throw new AlfaSolutionException(APIExManager.GetExceptionMessage(policyResponse, AlfaCore.AlfaExtensions.APIGEE));
                             }
                             var policy = JsonConvert.DeserializeObject<ManagementAPIsPolicy>(policyResponse.Content.ReadAsStringAsync().Result);
                             ApigeePolicy apigeePolicy = new ApigeePolicy();
@@ -813,7 +814,7 @@ namespace Briritor.Extensions.ApigeeInterface
 
                 if (!response.IsSuccessStatusCode)
                 {
-                    throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response));
+                    throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaCore.AlfaExtensions.APIGEE));
                 }
 
                 ManagementAPIsCompany company = JsonConvert.DeserializeObject<ManagementAPIsCompany>(response.Content.ReadAsStringAsync().Result);
@@ -898,7 +899,7 @@ namespace Briritor.Extensions.ApigeeInterface
 
                     if (!response.IsSuccessStatusCode)
                     {
-                        throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response));
+                        throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaCore.AlfaExtensions.APIGEE));
                     }
 
                     companyApp.App.AddRange(admanApp.App);
@@ -939,7 +940,7 @@ namespace Briritor.Extensions.ApigeeInterface
 
                 if (!response.IsSuccessStatusCode)
                 {
-                    throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response));
+                    throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaCore.AlfaExtensions.APIGEE));
                 }
 
                 ManagementAPIsCompanyDeveloper company = JsonConvert.DeserializeObject<ManagementAPIsCompanyDeveloper>(response.Content.ReadAsStringAsync().Result);
@@ -984,7 +985,7 @@ namespace Briritor.Extensions.ApigeeInterface
 
                 if (!response.IsSuccessStatusCode)
                 {
-                    throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response));
+                    throw new AlfaSolutionException(APIExManager.GetExceptionMessage(response, AlfaCore.AlfaExtensions.APIGEE));
                 }
 
                 developers.Developer.AddRange(developer.Developer);

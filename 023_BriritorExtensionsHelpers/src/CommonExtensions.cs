@@ -135,6 +135,23 @@ namespace Briritor.Extensions.Helpers
         }
 
         /// <summary>
+        /// The texts that stand between pairs of the given character: "a \"b\" c \"d\"" with '"'
+        /// gives "b", "d".
+        /// </summary>
+        public static List<string> ExtractString(this string value, char delimiter)
+        {
+            return value.ExtractFromString(delimiter.ToString(), delimiter.ToString());
+        }
+
+        /// <summary>
+        /// A Unix time in milliseconds, as UTC text in the given format.
+        /// </summary>
+        public static string UnixTimeToString(this long value, string format)
+        {
+            return DateTimeOffset.FromUnixTimeMilliseconds(value).UtcDateTime.ToString(format);
+        }
+
+        /// <summary>
         /// Cuts value to maxLength. A key then overwrites the tail, so the length stays maxLength.
         /// Example: "ApplicationServers", 10, "_1" gives "Applicatio", then "Applicat_1".
         /// </summary>

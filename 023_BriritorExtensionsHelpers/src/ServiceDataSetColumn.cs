@@ -1,4 +1,4 @@
-namespace Briritor.Extensions.CentraSiteInterface.Common
+namespace Briritor.Extensions.Helpers
 {
     /// <summary>
     /// Columns of the service registry's data set (ServiceDataSet) beyond the ones it builds itself.
@@ -11,6 +11,14 @@ namespace Briritor.Extensions.CentraSiteInterface.Common
             /// The Column Header, translated where it is shown
             /// </summary>
             public const string Header = "Organization";
+        }
+
+        public static class Environment
+        {
+            /// <summary>
+            /// The Column Header, translated where it is shown
+            /// </summary>
+            public const string Header = "Environment";
         }
     }
 }
