@@ -11,8 +11,10 @@ namespace Briritor.Extensions.Helpers
     public static class ServiceDataSet
     {
         /// <summary>
-        /// The service columns (registry key, name, stereotype, version, description) followed by
-        /// the connection columns of <see cref="AddColumns"/>.
+        /// The service columns (registry key, name, stereotype, version, description, and the
+        /// registry's own: Briritor stereotype, GUID, revision, creation and update dates as the
+        /// registry writes them, status, organization and its key, namespace, owner, environment)
+        /// followed by the connection columns of <see cref="AddColumns"/>.
         /// </summary>
         public static void ConstructDataSet(IAlfaContext aCntx, AlfaDataSet ds)
         {
@@ -22,6 +24,17 @@ namespace Briritor.Extensions.Helpers
             ds.AddColumn("Stereotype", AlfaValueType.String);
             ds.AddColumn("Version", AlfaValueType.String);
             ds.AddColumn("Description", AlfaValueType.Text);
+            ds.AddColumn("aStereotype", AlfaValueType.String);
+            ds.AddColumn("Guid", AlfaValueType.String);
+            ds.AddColumn("Revision", AlfaValueType.String);
+            ds.AddColumn("CREATION_DATE", AlfaValueType.String);
+            ds.AddColumn("LAST_UPDATE", AlfaValueType.String);
+            ds.AddColumn("Status", AlfaValueType.String);
+            ds.AddColumn("Organization", AlfaValueType.String);
+            ds.AddColumn("OrganizationKey", AlfaValueType.String);
+            ds.AddColumn("Namespace", AlfaValueType.String);
+            ds.AddColumn("Owner", AlfaValueType.String);
+            ds.AddColumn("Environment", AlfaValueType.String);
             ds.Info.CreateColInfo(aCntx.GetPropertyCaption("Service", "Name"), ds.GetColIndex("Name"));
             ds.Info.CreateColInfo(aCntx.GetPropertyCaption("Service", "Stereotype"), ds.GetColIndex("Stereotype"));
             ds.Info.CreateColInfo(aCntx.GetPropertyCaption("Service", "Version"), ds.GetColIndex("Version"));
