@@ -49,7 +49,7 @@ namespace ZendeLin
 			this.bHasCollapseButton = true;
 			// The theme item names must be loaded before EnableMembers and the UIItem_DesignTime
 			// dropdown read them.
-			item.InitializeDesignTime(ms.ThemeManager.GetOrderedUIItemsQualifiedNames((UIStyleGroup gr) => true));
+			item.InitializeDesignTime(UIThemeUtility.GetOrderedUIItemsQualifiedNames(ms.ThemeManager, (UIStyleGroup gr) => true));
 			EnableMembers();
 		}
 

@@ -10,7 +10,7 @@ namespace QuanoLix.Widgets
     /// the variable stands in the card markup. AlfaWidgetItem extends it with the class and its
     /// own mapped properties.
     /// </summary>
-    public class AlfaWidgetItemMappedProperty : IAlfaXmlSerializable
+    public partial class AlfaWidgetItemMappedProperty : IAlfaXmlSerializable
     {
         public const string XMLTAG = "AlfaWidgetItemMappedProperty";
 
