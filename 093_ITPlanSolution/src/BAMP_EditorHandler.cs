@@ -196,7 +196,7 @@ namespace ITPlanSolution
 							case "XObjects":
 							case "YObjects":
                                 // Reference rows get the "RefItem" category after edit.
-                                am.SetRowCategory(dsData.Rows[row], "RefItem");
+                                am.SetRowCategory(dsData.Rows[row].Rows, "RefItem");
                                 break;
                         }
 

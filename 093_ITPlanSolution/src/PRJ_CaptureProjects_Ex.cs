@@ -544,7 +544,7 @@ namespace ITPlanSolution
                     case "ExportSelectedProjectAsMPP":
                         if(anObject.Activator != null)
                         {
-                            string mppFile = (string)anObject.Activator.Globals[nameof(PRJ_CaptureProjects_MS_Project.CreatedMPPFile)];
+                            string mppFile = (string)anObject.Activator.Globals["CreatedMPPFile"];
                             if(!string.IsNullOrWhiteSpace(mppFile))
                             {
                                 System.IO.FileInfo fi = new System.IO.FileInfo(mppFile);

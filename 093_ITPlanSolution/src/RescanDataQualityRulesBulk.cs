@@ -186,6 +186,16 @@ namespace ITPlanSolution
             bIsSqlServer = ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer;
         }
 
+        public RescanDataQualityRulesBulk(AlfaServerExecutable aServerExecutable, string anObjects, string aClassName) : this(aServerExecutable.Cntx)
+        {
+            serverExecutable = aServerExecutable;
+            _className = aClassName;
+            _multiArtifactStr = anObjects ?? "";
+            // A list of several objects filters by _artifacts; one object (or text that is no list) goes to _artifactStr.
+            try { _artifacts = string.IsNullOrEmpty(anObjects) ? null : new AlfaRefArray(anObjects); } catch (Exception) { _artifacts = null; }
+            if (_artifacts == null || _artifacts.Count <= 1) { _artifacts = null; _artifactStr = anObjects ?? ""; }
+        }
+
         private void WriteError(string msg, Exception ex)
         {
             LogHelper.WriteError(LogSubjects.Model, msg, ex);
@@ -1012,7 +1022,7 @@ namespace ITPlanSolution
                                 {
                                     try
                                     {
-                                        AlfaModelSource.ExecuteNativeSqlDirect(instCountDB, sqlList);
+                                        AlfaModelSource.ExecuteNativeSqlDirect(instCountDB, sqlList, true);
                                     }
                                     finally
                                     {
@@ -1054,7 +1064,7 @@ namespace ITPlanSolution
                         {
                             try
                             {
-                                AlfaModelSource.ExecuteNativeSqlDirect(instCountDB, sqlList);
+                                AlfaModelSource.ExecuteNativeSqlDirect(instCountDB, sqlList, true);
                             }
                             finally
                             {
@@ -2008,7 +2018,7 @@ namespace ITPlanSolution
                             {
                                 try
                                 {
-                                    AlfaModelSource.ExecuteNativeSqlDirect(instCountDB, sqlList);
+                                    AlfaModelSource.ExecuteNativeSqlDirect(instCountDB, sqlList, true);
                                 }
                                 finally
                                 {
@@ -2020,7 +2030,7 @@ namespace ITPlanSolution
                     }
                     if (iTotal > 0)
                     {
-                        AlfaModelSource.ExecuteNativeSqlDirect(instCountDB, sqlList);
+                        AlfaModelSource.ExecuteNativeSqlDirect(instCountDB, sqlList, true);
                     }
                 }
                 else
@@ -2746,7 +2756,7 @@ namespace ITPlanSolution
                             {
                                 try
                                 {
-                                    AlfaModelSource.ExecuteNativeSqlDirect(instCountDB, sqlDeltaUpdate);
+                                    AlfaModelSource.ExecuteNativeSqlDirect(instCountDB, sqlDeltaUpdate, true);
                                 }
                                 finally
                                 {
@@ -2761,7 +2771,7 @@ namespace ITPlanSolution
                 {
                     try
                     {
-                        AlfaModelSource.ExecuteNativeSqlDirect(instCountDB, sqlDeltaUpdate);
+                        AlfaModelSource.ExecuteNativeSqlDirect(instCountDB, sqlDeltaUpdate, true);
                     }
                     finally
                     {
@@ -3009,7 +3019,7 @@ namespace ITPlanSolution
                         {
                             // Subclasses are added whatever they contain. Only new ids are
                             // appended.
-                            if ((aSubClassNames?.Count <= 0 || aSubClassNames.Contains(childClass.Id)) && !lstClasses.Contains(childClass.Id))
+                            if ((aSubClassNames?.Count <= 0 || aSubClassNames.Contains(childClass.Name)) && !lstClasses.Contains(childClass.Id))
                             {
                                 lstClasses.Add(childClass.Id);
                             }

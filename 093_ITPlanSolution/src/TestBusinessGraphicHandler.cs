@@ -2,12 +2,10 @@ using System;
 using AlfaCore;
 using QuanoLix;
 using ZendeLin;
-using AlfaTypes;
 using PrideRen;
 using static PrideRen.AlfaBarchartGraphics;
 using System.Collections;
 using Newtonsoft.Json.Linq;
-using Syncfusion.XlsIO.Parser.Biff_Records;
 using Newtonsoft.Json;
 
 namespace ITPlanSolution
@@ -76,7 +74,7 @@ namespace ITPlanSolution
             // chart and not the shared style.
             TextAttributes ta = (TextAttributes)bmap.Style.ValueTagsTextAttributes.Clone();
             bmap.Style.ValueTagsTextAttributes = ta;
-            Hashtable colorMap = bmap.GetColorMap();
+            ObjectColorMap colorMap = bmap.GetColorMap();
             bmap.BarchartData.Series.Add(serie1);
 
             return bmap;

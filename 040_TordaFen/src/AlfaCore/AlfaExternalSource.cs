@@ -8,7 +8,7 @@ namespace AlfaCore
     ///   An external source (LDAP directory or database) with the connections that reach it and
     ///   the mappings of its objects to Alfa classes. Sources are compared by name.
     /// </summary>
-    public class AlfaExternalSource : IAlfaXmlSerializable, IComparable
+    public partial class AlfaExternalSource : IAlfaXmlSerializable, IComparable
     {
         /// <summary>
         /// Kind of the source; it selects the connector.
@@ -166,6 +166,7 @@ namespace AlfaCore
             writer.WriteAttributeString("Type", type.ToString());
             writer.WriteAttributeString("DBSubType", dbSubType.ToString());
             writer.WriteAttributeString("RecordsMaxCount", XmlConvert.ToString(recordsMaxCount));
+            writer.WriteAttributeString("IgnoreAutoWildCard", XmlConvert.ToString(IgnoreAutoWildCard));
 
             for (int i = 0; i < connections.Count; i++)
             {
@@ -205,6 +206,9 @@ namespace AlfaCore
                         break;
                     case "RecordsMaxCount":
                         recordsMaxCount = XmlConvert.ToInt32(reader.Value);
+                        break;
+                    case "IgnoreAutoWildCard":
+                        IgnoreAutoWildCard = XmlConvert.ToBoolean(reader.Value);
                         break;
                 }
             }
@@ -258,7 +262,7 @@ namespace AlfaCore
         }
     }
 
-    public class AlfaExternalSourceArray : AlfaObjectArray
+    public partial class AlfaExternalSourceArray : AlfaObjectArray
     {
         public AlfaExternalSourceArray() : base(2) { }
 
