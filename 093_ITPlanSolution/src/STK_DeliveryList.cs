@@ -81,13 +81,13 @@ namespace ITPlanSolution
 				AlfaDataSet relDateData = Cntx.GetDataSet(componentArray, "StartDate,EndDate", "");
 				
 				AlfaDataSet result = Cntx.CreateDataSet("", "");
-				result.AddColumn("Status", Types.STRING, false);
-				result.AddColumn("Category", Types.STRING, false);
-				result.AddColumn("Item", Types.STRING, true);
-				result.AddColumn("Release", Types.STRING, false);
-				result.AddColumn("StartDate", Types.TIME, false);
-				result.AddColumn("EndDate", Types.TIME, false);
-				result.AddColumn("Comments", Types.TEXT, false);
+				result.AddColumn("Status", AlfaValueType.String, false);
+				result.AddColumn("Category", AlfaValueType.String, false);
+				result.AddColumn("Item", AlfaValueType.String, true);
+				result.AddColumn("Release", AlfaValueType.String, false);
+				result.AddColumn("StartDate", AlfaValueType.Time, false);
+				result.AddColumn("EndDate", AlfaValueType.Time, false);
+				result.AddColumn("Comments", AlfaValueType.Text, false);
 
 				AlfaDataSetRow newRow = null;
 				for (int i = 0; i < componentDS.Count; i++)
