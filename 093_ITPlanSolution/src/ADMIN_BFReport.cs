@@ -41,14 +41,14 @@ namespace ITPlanSolution
                 AlfaDataSet dsProf = Cntx.GetDataSet(fSql);
 
                 ds = this.Cntx.CreateDataSet("", "");
-                ds.AddColumn("funs", TypeFactory.C_STRING, false);
-                ds.AddColumn("profiles", TypeFactory.C_REFARRAY, false);
-                ds.AddColumn("3m_named", TypeFactory.C_INT, false);
-                ds.AddColumn("3m_anonym", TypeFactory.C_INT, false);
-                ds.AddColumn("6m_named", TypeFactory.C_INT, false);
-                ds.AddColumn("6m_anonym", TypeFactory.C_INT, false);
-                ds.AddColumn("12m_named", TypeFactory.C_INT, false);
-                ds.AddColumn("12m_anonym", TypeFactory.C_INT, false);
+                ds.AddColumn("funs", AlfaValueType.String, false);
+                ds.AddColumn("profiles", AlfaValueType.ReferenceArray, false);
+                ds.AddColumn("3m_named", AlfaValueType.Integer, false);
+                ds.AddColumn("3m_anonym", AlfaValueType.Integer, false);
+                ds.AddColumn("6m_named", AlfaValueType.Integer, false);
+                ds.AddColumn("6m_anonym", AlfaValueType.Integer, false);
+                ds.AddColumn("12m_named", AlfaValueType.Integer, false);
+                ds.AddColumn("12m_anonym", AlfaValueType.Integer, false);
 
                 // These indexes are stored in fields so that AdjoinProfile and the totals row can
                 // address the count columns without looking them up again.
