@@ -74,13 +74,13 @@ namespace ITPlanSolution
                 lDataSet.Info = new AlfaDataSetInfo();
                 // The group name takes width 50 and each right 10; the REFSTR and RIGHTS_MASK
                 // columns get no column info.
-                lDataSet.Info.CreateColInfo(this.SolTr.Translate("User Group"), lDataSet.GetColIndex("UserGroup.Name"), 50);
-                lDataSet.Info.CreateColInfo(this.SolTr.Translate("Visible"), lDataSet.GetColIndex("Visible"), 10);
-                lDataSet.Info.CreateColInfo(this.SolTr.Translate("List Items"), lDataSet.GetColIndex("ListItems"), 10);
-                lDataSet.Info.CreateColInfo(this.SolTr.Translate("Modify"), lDataSet.GetColIndex("Modify"), 10);
-                lDataSet.Info.CreateColInfo(this.SolTr.Translate("Manage Items"), lDataSet.GetColIndex("ManageItems"), 10);
-                lDataSet.Info.CreateColInfo(this.SolTr.Translate("Open Items"), lDataSet.GetColIndex("OpenItems"), 10);
-                lDataSet.Info.CreateColInfo(this.SolTr.Translate("Edit Items"), lDataSet.GetColIndex("EditItems"), 10);
+                lDataSet.Info.CreateColInfo(SolTr.Translate("User Group"), lDataSet.GetColIndex("UserGroup.Name"), 50);
+                lDataSet.Info.CreateColInfo(SolTr.Translate("Visible"), lDataSet.GetColIndex("Visible"), 10);
+                lDataSet.Info.CreateColInfo(SolTr.Translate("List Items"), lDataSet.GetColIndex("ListItems"), 10);
+                lDataSet.Info.CreateColInfo(SolTr.Translate("Modify"), lDataSet.GetColIndex("Modify"), 10);
+                lDataSet.Info.CreateColInfo(SolTr.Translate("Manage Items"), lDataSet.GetColIndex("ManageItems"), 10);
+                lDataSet.Info.CreateColInfo(SolTr.Translate("Open Items"), lDataSet.GetColIndex("OpenItems"), 10);
+                lDataSet.Info.CreateColInfo(SolTr.Translate("Edit Items"), lDataSet.GetColIndex("EditItems"), 10);
 
                 (anObject as PageableDataSetBasedPO).DataSet = lDataSet;
             }
@@ -102,7 +102,7 @@ namespace ITPlanSolution
                     // Each user group may hold only one rights record per folder, so a group
                     // already listed in the grid is rejected with a translated message.
                     if ((anObject as PageableDataSetBasedPO).DataSet != null && ((ArrayList)(anObject as PageableDataSetBasedPO).DataSet.GetColumnRefArray("UserGroup.REFSTR")).Contains(aSrcRef))
-                        throw new AlfaSolutionException(this.SolTr.Translate("Access permissions have already been defined for the selected user group."));
+                        throw new AlfaSolutionException(SolTr.Translate("Access permissions have already been defined for the selected user group."));
 
                     // The new rights record is bound to this folder and to the group picked as
                     // source.

@@ -7,7 +7,7 @@ using MibeNor;
 
 namespace ITPlanSolution
 {
-	[AlfaClass(CoreClassType.PresentationObjectHandler)]
+	[AlfaClass("PresentationObjectHandler")]
 	public class SPL_SOL_ElementsDataSet : ObjectRelationDataSet
 	{
 		protected Int32 maxLevel;
@@ -22,7 +22,7 @@ namespace ITPlanSolution
 
 		/******************* EVENT HANDLERS *******************/
 	
-		[AlfaMethod(CoreClassType.PresentationObjectHandler, CoreMethods.OnGetData)]
+		[AlfaMethod("PresentationObjectHandler", "OnGetData")]
 		public override void OnGetData(AlfaPresentationDataSet anObject)
 		{
 			try
@@ -166,7 +166,7 @@ namespace ITPlanSolution
 		// This implies that PreClassList (defined as returnable by SolutionBase class for search) has no meaning here.
 		// So we do not even need to call OnGetPreClassList.
 
-		[AlfaMethod(CoreClassType.PresentationObjectHandler, CoreMethods.OnAddInstance)]
+		[AlfaMethod("PresentationObjectHandler", "OnAddInstance")]
 		public override void OnAddInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
 		{
 			try
@@ -235,7 +235,7 @@ namespace ITPlanSolution
 			}
 		}
 	
-		[AlfaMethod(CoreClassType.PresentationObjectHandler, CoreMethods.OnDetachInstance)]
+		[AlfaMethod("PresentationObjectHandler", "OnDetachInstance")]
 		public override void OnDetachInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
 		{
 			try
@@ -253,7 +253,7 @@ namespace ITPlanSolution
 			}
 		}
 
-		[AlfaMethod(CoreClassType.PresentationObjectHandler, CoreMethods.OnDeleteInstance)]
+		[AlfaMethod("PresentationObjectHandler", "OnDeleteInstance")]
 		public override void OnDeleteInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
 		{
 			try
@@ -275,7 +275,7 @@ namespace ITPlanSolution
 		/// In fact, direct editing is not allowed since this DS embeds two object types:
 		/// Platform-SolutionPlatform and SolutionPlatformElement.
 		/// </summary>
-		[AlfaMethod(CoreClassType.PresentationObjectHandler, CoreMethods.OnBeforeEdit)]
+		[AlfaMethod("PresentationObjectHandler", "OnBeforeEdit")]
 		public void OnBeforeEdit(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
 		{
 			try
@@ -300,7 +300,7 @@ namespace ITPlanSolution
 		/// Before retrieving the requested object.
 		/// If the "Platform" column is clicked it is assumed the user wanted to navigate to the related standard platform component. 
 		/// </summary>
-		[AlfaMethod(CoreClassType.PresentationObjectHandler, CoreMethods.OnBeforeNavigate)]
+		[AlfaMethod("PresentationObjectHandler", "OnBeforeNavigate")]
 		public void OnBeforeNavigate(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
 		{
 			try
@@ -323,7 +323,7 @@ namespace ITPlanSolution
 		/// <summary>
 		/// Before trying to add new element this method is called.
 		/// </summary>
-		[AlfaMethod(CoreClassType.PresentationObjectHandler, CoreMethods.OnGetSelector)]
+		[AlfaMethod("PresentationObjectHandler", "OnGetSelector")]
 		public override void OnGetSelector(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
 		{
 			try
