@@ -138,8 +138,8 @@ namespace ITPlanSolution
 					}
 				}
 
-				layerDS = platformView.Layers;
-				tierDS = platformView.Tiers;
+				AlfaDataSet layerDS = platformView.Layers;
+				AlfaDataSet tierDS = platformView.Tiers;
 
 				layerRefs = layerDS.GetRowsReferences();
 				tierRefs = tierDS.GetRowsReferences();
