@@ -200,7 +200,7 @@ namespace ITPlanSolution
 			goalRow.Values[8].Set(goalDS.GetDate(iRow, "EndDate"));
 			AlfaDataSetRow evalRow = evalDS.FindRowByValue(0, new AlfaRefValue(goalDS[iRow].Reference));
 			if (evalRow == null) return;
-			string color;
+			System.Drawing.Color color;
 			string trafficLight = evalRow.GetString(1, true);
 			goalRow.Values[6].Set(trafficLight);
 			color =ValueManager30.GetColor(trafficLight);
@@ -400,7 +400,7 @@ namespace ITPlanSolution
 					{
 						string trafficLight = evals.GetString(i, "CurrentLight");
 						int iCol = iTime+1;
-						string color =ValueManager30.GetColor(trafficLight);
+						System.Drawing.Color color =ValueManager30.GetColor(trafficLight);
 						((DsInfoBase)ds.CreateCellInfo(rowIndex, iCol, true)).BgColor = color;
 					}
 				}
@@ -541,7 +541,7 @@ namespace ITPlanSolution
 					if (evalRow != null)
 					{
 						string trafficLight = evalRow.GetString(1, true);
-						string color =ValueManager30.GetColor(trafficLight);
+						System.Drawing.Color color =ValueManager30.GetColor(trafficLight);
 						((DsInfoBase)ds.CreateCellInfo(r, 2, true)).BgColor = color;
 						trafficLight = evalRow.GetString(2, true);
 						color =ValueManager30.GetColor(trafficLight);
