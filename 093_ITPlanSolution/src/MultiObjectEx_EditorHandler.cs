@@ -85,7 +85,7 @@ namespace ITPlanSolution
         /// i.
         /// </summary>
         [AlfaMethodAttribute("EditorHandler", "OnGetControlData")]
-        public virtual void OnGetAttributes(IAlfaView aView, IVallaFentrol aCtrl)
+        public virtual void OnGetAttributes(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
@@ -120,7 +120,7 @@ namespace ITPlanSolution
         /// control. Only the first selected row counts.
         /// </summary>
         [AlfaMethodAttribute("EditorHandler", "OnPutControlData")]
-        public virtual void OnSelectAttribute(IAlfaView aView, IVallaFentrol aCtrl)
+        public virtual void OnSelectAttribute(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
@@ -150,7 +150,7 @@ namespace ITPlanSolution
         /// attribute's type.
         /// </summary>
         [AlfaMethodAttribute("EditorHandler", "OnGetControlData")]
-        public virtual void OnGetControlValue(IAlfaView aView, IVallaFentrol aCtrl)
+        public virtual void OnGetControlValue(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
@@ -267,7 +267,7 @@ namespace ITPlanSolution
         /// transaction.
         /// </summary>
         [AlfaMethodAttribute("EditorHandler", "OnButtonClick")]
-        public virtual void OnSetValue(IAlfaView aView, IVallaFentrol aCtrl)
+        public virtual void OnSetValue(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
@@ -414,13 +414,13 @@ namespace ITPlanSolution
         /// </summary>
         private void SetControls(IAlfaView aView, AlfaProperty aProp)
         {
-            IVallaFentrol vallaFentrol1 = aView.FindControl(":ENUM");
-            IVallaFentrol vallaFentrol2 = aView.FindControl(":STRING");
-            IVallaFentrol vallaFentrol3 = aView.FindControl(":DATE");
-            IVallaFentrol vallaFentrol4 = aView.FindControl(":BOOL");
-            IVallaFentrol vallaFentrol5 = aView.FindControl(":REFERENCE");
-            IVallaFentrol vallaFentrol6 = aView.FindControl(":INTEGER");
-            IVallaFentrol vallaFentrol7 = aView.FindControl(":REAL");
+            IAlfaControl vallaFentrol1 = aView.FindControl(":ENUM");
+            IAlfaControl vallaFentrol2 = aView.FindControl(":STRING");
+            IAlfaControl vallaFentrol3 = aView.FindControl(":DATE");
+            IAlfaControl vallaFentrol4 = aView.FindControl(":BOOL");
+            IAlfaControl vallaFentrol5 = aView.FindControl(":REFERENCE");
+            IAlfaControl vallaFentrol6 = aView.FindControl(":INTEGER");
+            IAlfaControl vallaFentrol7 = aView.FindControl(":REAL");
             if (vallaFentrol1 != null)
                 vallaFentrol1.Visible = false;
             if (vallaFentrol2 != null)
