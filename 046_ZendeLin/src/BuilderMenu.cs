@@ -391,7 +391,7 @@ namespace ZendeLin
       }
       public override System.Collections.IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList attrArray)
       {
-         ArrayList ret = null;
+         System.Collections.IList ret = null;
          if (pd.Name == "Items")
          {
             // The collection editor edits the live Items list.
@@ -409,7 +409,7 @@ namespace ZendeLin
             GPTopMenuItemArray res = new GPTopMenuItemArray();
             for (int i = 0; i < resArray.Count; i++)
             {
-               res.Add(resArray[i]);
+               res.Add((GPTopMenuItem)resArray[i]);
 
             }
             ret = res;
@@ -427,7 +427,7 @@ namespace ZendeLin
       }
       public override System.Collections.IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList attrArray)
       {
-         ArrayList ret = null;
+         System.Collections.IList ret = null;
          if (pd.Name == "Items")
          {
             ret = ((GPTopMenu)BaseObject).Items;
@@ -442,7 +442,7 @@ namespace ZendeLin
             GPTopMenuItemArray res = new GPTopMenuItemArray();
             for (int i = 0; i < resArray.Count; i++)
             {
-               res.Add(resArray[i]);
+               res.Add((GPTopMenuItem)resArray[i]);
 
             }
             ret = res;
@@ -622,7 +622,7 @@ namespace ZendeLin
       }
       public override System.Collections.IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList attrArray)
       {
-         ArrayList ret = null;
+         System.Collections.IList ret = null;
          if (pd.Name == "Links")
          {
              ret = ((GPTopic)BaseObject).Links;
@@ -642,7 +642,7 @@ namespace ZendeLin
             GPLinkArray res = new GPLinkArray();
             for (int i = 0; i < resArray.Count; i++)
             {
-               res.Add(resArray[i]);
+               res.Add((GPLink)resArray[i]);
 
             }
             ret = res;
@@ -652,7 +652,7 @@ namespace ZendeLin
             GPTopicArray res = new GPTopicArray();
             for (int i = 0; i < resArray.Count; i++)
             {
-               res.Add(resArray[i]);
+               res.Add((GPTopicBase)resArray[i]);
 
             }
             ret = res;

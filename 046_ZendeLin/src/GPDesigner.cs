@@ -846,17 +846,17 @@ namespace ZendeLin
 
 			switch (desNode.Type)
 			{
-				case GPDesignerNodeType.GPtopLevel:
+				case GPDesignerNodeType.Project:
 					menu.AddItem(Tr.Translate("Add Guide Page"), "OnAddPage");
 					menu.AddItem(Tr.Translate("Add Guide View"), "OnAddGuideView");
 					break;
 
-				case GPDesignerNodeType.PageNode:
+				case GPDesignerNodeType.StartPage:
 					if ((project.StartPages.Count + project.StartViews.Count) > 1)
 						menu.AddItem(Tr.Translate("Remove..."), "OnRemoveNode");
 					break;
 
-				case GPDesignerNodeType.GuideViewNode:
+				case GPDesignerNodeType.GuideView:
 					if (desNode is GPStartView)
 						menu.AddItem(Tr.Translate("Design View..."), "CmDesignGuideView");
 					if ((project.StartPages.Count + project.StartViews.Count) > 1)
@@ -920,7 +920,7 @@ namespace ZendeLin
 					menu.AddItem(Tr.Translate("Remove..."), "OnRemoveNode");
 					break;
 
-				case GPDesignerNodeType.PersonalInfoTopic:
+				case GPDesignerNodeType.PersTopic:
 					menu.AddItem(Tr.Translate("Remove..."), "OnRemoveNode");
 					break;
 
@@ -933,9 +933,9 @@ namespace ZendeLin
 					break;
 			}
 
-			if (desNode.Type != GPDesignerNodeType.PersonalInfoTopic)
+			if (desNode.Type != GPDesignerNodeType.PersTopic)
 			{
-				if (desNode.Type != GPDesignerNodeType.GPtopLevel) menu.AddItem(Tr.Translate("Copy"), "OnCopyToClipboard");
+				if (desNode.Type != GPDesignerNodeType.Project) menu.AddItem(Tr.Translate("Copy"), "OnCopyToClipboard");
 
 				if (!string.IsNullOrEmpty(ms.ExpandManager.Clipboard))
 					menu.AddItem(Tr.Translate("Paste"), "OnPasteFromClipboard");
@@ -957,13 +957,13 @@ namespace ZendeLin
 
 			switch (desNode.Type)
 			{
-				case GPDesignerNodeType.PageNode:
+				case GPDesignerNodeType.StartPage:
 					if (project.StartPages.Count > 1) hasMenu = true;
 					break;
 				case GPDesignerNodeType.TopMenuItem:
 				case GPDesignerNodeType.TopMenu:
 				case GPDesignerNodeType.Topic:
-				case GPDesignerNodeType.PersonalInfoTopic:
+				case GPDesignerNodeType.PersTopic:
 				case GPDesignerNodeType.AppLink:
 				case GPDesignerNodeType.IDocLink:
 				case GPDesignerNodeType.InternalLink:
@@ -972,15 +972,15 @@ namespace ZendeLin
 				case GPDesignerNodeType.NavigatorItem:
 				case GPDesignerNodeType.NavigatorAppLink:
 				case GPDesignerNodeType.Navigator:
-				case GPDesignerNodeType.GPtopLevel:
-				case GPDesignerNodeType.GuideViewNode:
+				case GPDesignerNodeType.Project:
+				case GPDesignerNodeType.GuideView:
 					hasMenu = true;
 					break;
 			}
 
-			if (desNode.Type != GPDesignerNodeType.PersonalInfoTopic)
+			if (desNode.Type != GPDesignerNodeType.PersTopic)
 			{
-				if (desNode.Type != GPDesignerNodeType.GPtopLevel) hasMenu = true;
+				if (desNode.Type != GPDesignerNodeType.Project) hasMenu = true;
 
 				if (!string.IsNullOrEmpty(ms.ExpandManager.Clipboard)) hasMenu = true;
 			}
@@ -1316,13 +1316,13 @@ namespace ZendeLin
 
 			selTreeNode.Text = destNode.DisplayName;
 
-			if (destNode.Type != GPDesignerNodeType.GPtopLevel &&
+			if (destNode.Type != GPDesignerNodeType.Project &&
 				selTreeNode.HasSubNodes)
 				selTreeNode.Nodes.Clear();
 
 			switch (destNode.Type)
 			{
-				case GPDesignerNodeType.GPtopLevel:
+				case GPDesignerNodeType.Project:
 				{
 					if (trgNode is GPStartPage)
 					{
@@ -1341,13 +1341,13 @@ namespace ZendeLin
 					break;
 				}
 
-				case GPDesignerNodeType.PageNode:
+				case GPDesignerNodeType.StartPage:
 				{
 					RebuildPageNode(selTreeNode);
 					break;
 				}
 
-				case GPDesignerNodeType.GuideViewNode:
+				case GPDesignerNodeType.GuideView:
 				{
 					RebuildGuideViewNode(selTreeNode);
 					break;
@@ -1384,7 +1384,7 @@ namespace ZendeLin
 					break;
 				}
 			
-				case GPDesignerNodeType.StylesContainer:
+				case GPDesignerNodeType.Styles:
 				{
 					BuildStyleNodes(selTreeNode);
 					break;
@@ -1418,7 +1418,7 @@ namespace ZendeLin
 				if (startNode != null) RescanTopicTreeNodes(startNode, resp);
 			}
 			else if (destNode.Type == GPDesignerNodeType.Navigator ||
-					destNode.Type == GPDesignerNodeType.PageNode)
+					destNode.Type == GPDesignerNodeType.StartPage)
 			{
 				RescanTopicTreeNodes(null, resp);
 			}
@@ -2479,7 +2479,7 @@ namespace ZendeLin
 					AlfaExplNode node = toCheck[0];
 					toCheck.RemoveAt(0);
 
-					if (node.IsExpanded) exNodes.Add(node.Tag);
+					if (node.IsExpanded) exNodes.Add((GPDesignerNode)node.Tag);
 					
 					if (node.HasSubNodes)
 					{
@@ -2509,7 +2509,7 @@ namespace ZendeLin
 					AlfaExplNode node = toCheck[0];
 					toCheck.RemoveAt(0);
 
-					if (desNodesToExpand.IndexOf(node.Tag) >= 0) node.IsExpanded = true;
+					if (desNodesToExpand.IndexOf(node.Tag as GPDesignerNode) >= 0) node.IsExpanded = true;
 					
 					if (node.HasSubNodes)
 					{

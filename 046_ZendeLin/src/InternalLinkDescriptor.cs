@@ -55,7 +55,7 @@ namespace ZendeLin
             {
                 // Passing null excludes no item, so every navigator item name on the current start
                 // page is offered.
-                ArrayList result = ((GPStartPage)this.project.CurrentPage).Navigator.GetAllItemsNames(null);
+                AlfaStrArray result = ((GPStartPage)this.project.CurrentPage).Navigator.GetAllItemsNames(null);
                 TypeConverter.StandardValuesCollection values = new TypeConverter.StandardValuesCollection(result);
                 return values;
             }

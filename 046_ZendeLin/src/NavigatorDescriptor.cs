@@ -23,7 +23,7 @@ namespace ZendeLin
         /// </summary>
         public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
-            ArrayList arr = null;
+            IList arr = null;
             if (pd.Name == "Items")
             {
                 arr = ((GPNavigator)this.BaseObject).Items;
@@ -42,7 +42,7 @@ namespace ZendeLin
                 arr = new GPNavigatorItemArray();
                 for (int i = 0; i < resArray.Count; i++)
                 {
-                    ((ArrayList)arr).Add(resArray[i]);
+                    arr.Add((GPDesignerNode)resArray[i]);
                 }
             }
             return arr;

@@ -38,7 +38,7 @@ namespace ZendeLin
         /// </summary>
         public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
-            ArrayList arr = null;
+            IList arr = null;
             if (pd.Name == "Items")
             {
                 arr = ((GPNavigatorItem)this.BaseObject).Items;
@@ -64,7 +64,7 @@ namespace ZendeLin
                 result = arr;
                 for(int i = 0; i < resArray.Count; i++)
                 {
-                    ((ArrayList)arr).Add(resArray[i]);
+                    arr.Add((GPDesignerNode)resArray[i]);
                 }
             }
             if (pd.Name == "Topics")
@@ -73,7 +73,7 @@ namespace ZendeLin
                 result = arr;
                 for (int i = 0; i < resArray.Count; i++)
                 {
-                    ((ArrayList)arr).Add(resArray[i]);
+                    arr.Add((GPTopicBase)resArray[i]);
                 }
             }
             return result;

@@ -639,11 +639,8 @@ namespace AlfaCore
         StartPage,
         GuideView,
         Search,
-        /// <summary>Names that the callers use for the node types of the guided-portal designer (Project is the top level).</summary>
-        GPtopLevel = Project, PersonalInfoTopic = PersTopic, GuideViewNode = GuideView,
-        GuideAppLink = AppLink, GuideExternalLink = ExternalLink, StylesContainer = Styles,
-        /// <summary>New kind: a guide page, which the callers keep apart from Topic in one switch.</summary>
-        PageNode = 25,
+        /// <summary>Names that the callers use for the node types of the guided-portal designer.</summary>
+        GuideAppLink = AppLink, GuideExternalLink = ExternalLink,
     }
 
     public enum GPElementSizeUnit

@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.IO;
 using System.Xml;
 using QuanoLix;
 
@@ -13,6 +15,8 @@ namespace AlfaCore
     {
         protected GPProject project;
         protected string id = AlfaGuid.New();
+        protected DateTime createdTime = DateTime.Now;
+        protected DateTime modifiedTime = DateTime.Now;
 
         public GPDesignerNode(GPProject aProject)
         {
@@ -31,6 +35,40 @@ namespace AlfaCore
         public GPProject Project
         {
             get { return project; }
+        }
+
+        /// <summary>
+        /// When the node was created (shown in the designer's property grid, kept in the xml).
+        /// </summary>
+        public string CreatedDate
+        {
+            get { return createdTime.ToString("d", CultureInfo.CurrentCulture); }
+        }
+
+        public string CreatedTime
+        {
+            get { return createdTime.ToString("T", CultureInfo.CurrentCulture); }
+        }
+
+        /// <summary>
+        /// When the node's settings were last changed in the designer.
+        /// </summary>
+        public string LastModifiedDate
+        {
+            get { return modifiedTime.ToString("d", CultureInfo.CurrentCulture); }
+        }
+
+        public string LastModifiedTime
+        {
+            get { return modifiedTime.ToString("T", CultureInfo.CurrentCulture); }
+        }
+
+        /// <summary>
+        /// Stamps the node as changed now (the designer calls it after each edit or paste).
+        /// </summary>
+        public void SetModifiedTime()
+        {
+            modifiedTime = DateTime.Now;
         }
 
         /// <summary>
@@ -75,6 +113,80 @@ namespace AlfaCore
             project = aNewProject;
         }
 
+    #region Clipboard
+
+        /// <summary>
+        /// The node as the designer copies it: its xml element with everything below it.
+        /// </summary>
+        public string GetClipboardString()
+        {
+            StringWriter sw = new StringWriter(CultureInfo.InvariantCulture);
+            AlfaXmlWriter xmlWriter = new AlfaXmlWriter(sw);
+            WriteXml(xmlWriter);
+            xmlWriter.Flush();
+            return sw.ToString();
+        }
+
+        /// <summary>
+        /// Pastes a node copied with GetClipboardString onto this node: a node of a type that this
+        /// node holds is added as a new child; otherwise a node of the same type takes over the
+        /// copied settings (and keeps its own id). Returns the node that received the copy.
+        /// </summary>
+        public virtual GPDesignerNode SetFromClipboardString(string aString)
+        {
+            XmlTextReader xmlReader = new XmlTextReader(new StringReader(aString ?? ""));
+            xmlReader.WhitespaceHandling = WhitespaceHandling.None;
+            xmlReader.DtdProcessing = DtdProcessing.Prohibit;
+            GPDesignerNodeType type = GPDesignerNodeType.Unknown;
+            try
+            {
+                if (xmlReader.MoveToContent() == XmlNodeType.Element)
+                    type = GetNodeTypeFromString(xmlReader.Name);
+            }
+            catch (XmlException ex)
+            {
+                LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
+            }
+
+            GPDesignerNode target = null;
+            if (type != GPDesignerNodeType.Unknown)
+            {
+                target = CreatePastedChild(type);
+                if (target == null && type == Type)
+                    target = this;
+            }
+            if (target == null)
+                throw new AlfaSolutionException(Tr.Translate("The content of the clipboard cannot be pasted here."));
+
+            IGPCustomPasteNode pasteNode = target as IGPCustomPasteNode;
+            if (pasteNode != null)
+                pasteNode.Pasting = true;
+            string ownId = target.id;
+            try
+            {
+                target.ReadXml(xmlReader);
+            }
+            finally
+            {
+                if (pasteNode != null)
+                    pasteNode.Pasting = false;
+            }
+            target.id = ownId;
+            target.SetModifiedTime();
+            return target;
+        }
+
+        /// <summary>
+        /// Creates (and attaches) the child that a pasted node of the given type becomes; null
+        /// where this node holds no such child.
+        /// </summary>
+        protected virtual GPDesignerNode CreatePastedChild(GPDesignerNodeType aType)
+        {
+            return null;
+        }
+
+    #endregion
+
     #region Xml methods
 
         public void WriteXml(AlfaXmlWriter xmlWriter)
@@ -88,6 +200,8 @@ namespace AlfaCore
         {
             xmlWriter.WriteStartElement(XmlElementName);
             xmlWriter.WriteAttributeString("id", id);
+            xmlWriter.WriteAttributeString("created", createdTime.ToString("o", CultureInfo.InvariantCulture));
+            xmlWriter.WriteAttributeString("modified", modifiedTime.ToString("o", CultureInfo.InvariantCulture));
         }
 
         protected virtual void WriteXmlContent(AlfaXmlWriter xmlWriter)
@@ -138,6 +252,11 @@ namespace AlfaCore
             string anId = GetXmlAttributeString(xmlReader, "id");
             if (anId != "")
                 id = anId;
+            DateTime aTime;
+            if (DateTime.TryParse(GetXmlAttributeString(xmlReader, "created"), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out aTime))
+                createdTime = aTime;
+            if (DateTime.TryParse(GetXmlAttributeString(xmlReader, "modified"), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out aTime))
+                modifiedTime = aTime;
         }
 
         /// <summary>

@@ -85,6 +85,72 @@ namespace AlfaCore
             return link;
         }
 
+        /// <summary>
+        /// All entries of the navigator, depth first: the items, their sub-entries and the
+        /// application links.
+        /// </summary>
+        public GPNavigatorItemArray GetAllItems()
+        {
+            GPNavigatorItemArray all = new GPNavigatorItemArray();
+            CollectItems(items, all);
+            return all;
+        }
+
+        private static void CollectItems(GPNavigatorItemArray anItems, GPNavigatorItemArray aResult)
+        {
+            for (int i = 0; i < anItems.Count; i++)
+            {
+                aResult.Add(anItems[i]);
+                GPNavigatorItem item = anItems[i] as GPNavigatorItem;
+                if (item != null)
+                    CollectItems(item.Items, aResult);
+            }
+        }
+
+        /// <summary>
+        /// The texts of all navigator items (not the application links) except anExcept, which
+        /// may be null.
+        /// </summary>
+        public AlfaStrArray GetAllItemsNames(GPNavigatorItem anExcept)
+        {
+            AlfaStrArray names = new AlfaStrArray();
+            GPNavigatorItemArray all = GetAllItems();
+            for (int i = 0; i < all.Count; i++)
+            {
+                GPNavigatorItem item = all[i] as GPNavigatorItem;
+                if (item != null && item != anExcept)
+                    names.Add(item.Text);
+            }
+            return names;
+        }
+
+        /// <summary>
+        /// The first navigator item (depth first) whose text is aText, or null.
+        /// </summary>
+        public GPNavigatorItem FindItemByText(string aText)
+        {
+            GPNavigatorItemArray all = GetAllItems();
+            for (int i = 0; i < all.Count; i++)
+            {
+                GPNavigatorItem item = all[i] as GPNavigatorItem;
+                if (item != null && item.Text == aText)
+                    return item;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// A navigator item or application link pasted onto the navigator becomes a new top-level entry.
+        /// </summary>
+        protected override GPDesignerNode CreatePastedChild(GPDesignerNodeType aType)
+        {
+            if (aType == GPDesignerNodeType.NavigatorItem)
+                return AddItem();
+            if (aType == GPDesignerNodeType.NavigatorAppLink)
+                return AddAppLink();
+            return null;
+        }
+
         public void ClearItems()
         {
             for (int i = items.Count - 1; i >= 0; i--)

@@ -58,6 +58,45 @@ namespace AlfaCore
             return item;
         }
 
+        /// <summary>
+        /// Adds a new application link among the sub-items.
+        /// </summary>
+        public GPNavigatorAppLink AddAppLink()
+        {
+            GPNavigatorAppLink link = new GPNavigatorAppLink(project);
+            items.Add(link);
+            return link;
+        }
+
+        /// <summary>
+        /// Shows the project's personal info topic (a project has one) in this item.
+        /// </summary>
+        public GPPersonalInfoTopic AddPersonalTopic()
+        {
+            GPPersonalInfoTopic topic = project.PersonalInfoTopic;
+            if (topics.IndexOf(topic) < 0)
+                topics.Add(topic);
+            return topic;
+        }
+
+        /// <summary>
+        /// A navigator item or application link pasted onto the item becomes its new sub-entry,
+        /// a pasted topic a new topic of the item.
+        /// </summary>
+        protected override GPDesignerNode CreatePastedChild(GPDesignerNodeType aType)
+        {
+            switch (aType)
+            {
+                case GPDesignerNodeType.NavigatorItem:
+                    return AddItem();
+                case GPDesignerNodeType.NavigatorAppLink:
+                    return AddAppLink();
+                case GPDesignerNodeType.Topic:
+                    return AddTopic();
+            }
+            return null;
+        }
+
     #region ITopicsParent
 
         /// <summary>
@@ -138,6 +177,8 @@ namespace AlfaCore
                         GPTopic topic = (project != null && project.AllTopics != null && topicId != "") ? project.AllTopics[topicId] : null;
                         if (topic != null)
                             AddTopic(topic);
+                        else if (project != null && topicId != "" && topicId == project.PersonalInfoTopic.Id)
+                            AddPersonalTopic();
                         SkipXmlElement(xmlReader);
                         continue;
                     }
@@ -146,6 +187,8 @@ namespace AlfaCore
                         GPNavigatorItem item = AddItem();
                         item.ReadXml(xmlReader);
                     }
+                    else if (GetNodeTypeFromString(xmlReader.Name) == GPDesignerNodeType.NavigatorAppLink)
+                        AddAppLink().ReadXml(xmlReader);
                     else
                         SkipXmlElement(xmlReader);
                 }

@@ -10,7 +10,7 @@ namespace AlfaCore
     /// A guide pages project: its start pages, start views and topics. It is stored as one xml
     /// document (element "Project") and edited in the guide pages designer.
     /// </summary>
-    public partial class GPProject : IDefAttributes, IComparable, IDisposable
+    public partial class GPProject : GPDesignerNode, IDefAttributes, IComparable, IDisposable
     {
         private string name = "";
         private AlfaReference reference = AlfaReference.Empty;
@@ -22,16 +22,29 @@ namespace AlfaCore
         private GPTopicsContainer allTopics;
         private GPStartPageArray startPages = new GPStartPageArray();
         private GPStartViewArray startViews = new GPStartViewArray();
-        private GPStartPage currentPage;
+        private GPStartPageBase currentPage;
+        private bool bShowPreviewInDesign = true;
 
         private bool bWriteOnlyTopMenu;
         private bool bWriteImagesToDisk;
         private string projectImgDir = "";
         private readonly string designDirectoryName = "GP_" + AlfaGuid.New();
 
-        public GPProject()
+        public GPProject() : base(null)
         {
+            // The project is the top node of its own tree.
+            project = this;
             allTopics = new GPTopicsContainer(this);
+        }
+
+        public override GPDesignerNodeType Type
+        {
+            get { return GPDesignerNodeType.Project; }
+        }
+
+        public override string DisplayName
+        {
+            get { return name; }
         }
 
         public string Name
@@ -101,12 +114,21 @@ namespace AlfaCore
         }
 
         /// <summary>
-        /// The page being read or edited.
+        /// The page or guide view being read or edited.
         /// </summary>
-        public GPStartPage CurrentPage
+        public GPStartPageBase CurrentPage
         {
             get { return currentPage; }
             set { currentPage = value; }
+        }
+
+        /// <summary>
+        /// When set, the designer renders the preview of the selected page or guide view.
+        /// </summary>
+        public bool ShowPreviewInDesign
+        {
+            get { return bShowPreviewInDesign; }
+            set { bShowPreviewInDesign = value; }
         }
 
         /// <summary>
@@ -184,6 +206,38 @@ namespace AlfaCore
         }
 
         /// <summary>
+        /// Adds a new (empty) start page to the project; it registers itself in StartPages.
+        /// </summary>
+        public GPStartPage AddPage()
+        {
+            GPStartPage page = new GPStartPage(this);
+            bChanged = true;
+            return page;
+        }
+
+        /// <summary>
+        /// Adds a new guide view to the project; it registers itself in StartViews.
+        /// </summary>
+        public GPStartView AddGuideView()
+        {
+            GPStartView view = new GPStartView(this);
+            bChanged = true;
+            return view;
+        }
+
+        /// <summary>
+        /// A page or guide view pasted onto the project is added as a new one.
+        /// </summary>
+        protected override GPDesignerNode CreatePastedChild(GPDesignerNodeType aType)
+        {
+            if (aType == GPDesignerNodeType.StartPage)
+                return AddPage();
+            if (aType == GPDesignerNodeType.GuideView)
+                return AddGuideView();
+            return null;
+        }
+
+        /// <summary>
         /// Removes the pages and topics and deletes the temporary design folder.
         /// </summary>
         public void Dispose()
@@ -231,23 +285,25 @@ namespace AlfaCore
             get { return GPDesignerNodeType.Project.ToString(); }
         }
 
-        /// <summary>
-        /// Writes the project: first the topics (pages refer to them), then pages and views.
-        /// </summary>
-        public void WriteXml(AlfaXmlWriter xmlWriter)
+        protected override void WriteStartElement(AlfaXmlWriter xmlWriter)
         {
-            xmlWriter.WriteStartElement(XmlElementTag);
+            base.WriteStartElement(xmlWriter);
             xmlWriter.WriteAttributeString("name", name);
             xmlWriter.WriteAttributeString("secMode", secMode.ToString());
+            xmlWriter.WriteAttributeString("showPreviewInDesign", bShowPreviewInDesign.ToString());
+        }
 
+        /// <summary>
+        /// Writes the project's contents: first the topics (pages refer to them), then pages and views.
+        /// </summary>
+        protected override void WriteXmlContent(AlfaXmlWriter xmlWriter)
+        {
             allTopics.WriteXml(xmlWriter);
             PersonalInfoTopic.WriteXml(xmlWriter);
             for (int i = 0; i < startPages.Count; i++)
                 startPages[i].WriteXml(xmlWriter);
             for (int i = 0; i < startViews.Count; i++)
                 startViews[i].WriteXml(xmlWriter);
-
-            xmlWriter.WriteEndElement();
         }
 
         /// <summary>
@@ -292,6 +348,9 @@ namespace AlfaCore
                 UrlSecurityMode mode;
                 if (Enum.TryParse<UrlSecurityMode>(xmlReader.GetAttribute("secMode") ?? "", true, out mode))
                     secMode = mode;
+                bool bPreview;
+                if (Boolean.TryParse(xmlReader.GetAttribute("showPreviewInDesign") ?? "", out bPreview))
+                    bShowPreviewInDesign = bPreview;
                 if (xmlReader.IsEmptyElement)
                 {
                     bChanged = false;

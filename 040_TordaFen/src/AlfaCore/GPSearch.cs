@@ -1,21 +1,22 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using QuanoLix;
 
 namespace AlfaCore
 {
     /// <summary>
-    /// The search field of a guide page or view: its placeholder text and tooltip, and the report
-    /// (with its arguments) that runs the search.
+    /// The search field of a guide page or view: an application link (the business function,
+    /// report or view that runs the search, with its arguments) with its placeholder text,
+    /// tooltip and auto-fill settings.
     /// </summary>
-    public class GPSearch : GPDesignerNode
+    public class GPSearch : GPAppLink
     {
         private GPStartPageBase page;
-        private string text = "";
-        private string tooltip = "";
-        private string report = "";
-        private string arguments = "";
         private bool bUseLookAhead;
+        private bool bVisible = true;
+        private string lookAheadColumsStr = "";
 
         public GPSearch(GPStartPageBase aPage) : base(aPage.Project)
         {
@@ -41,42 +42,6 @@ namespace AlfaCore
         }
 
         /// <summary>
-        /// The placeholder text of the field.
-        /// </summary>
-        public string Text
-        {
-            get { return text; }
-            set { text = value ?? ""; }
-        }
-
-        /// <summary>
-        /// The tooltip of the field; the text is shown when it is empty.
-        /// </summary>
-        public string Tooltip
-        {
-            get { return tooltip; }
-            set { tooltip = value ?? ""; }
-        }
-
-        /// <summary>
-        /// The name of the report that runs the search.
-        /// </summary>
-        public string Report
-        {
-            get { return report; }
-            set { report = value ?? ""; }
-        }
-
-        /// <summary>
-        /// The arguments of the search report.
-        /// </summary>
-        public string Arguments
-        {
-            get { return arguments; }
-            set { arguments = value ?? ""; }
-        }
-
-        /// <summary>
         /// When set, results are proposed while the user types.
         /// </summary>
         public bool UseLookAhead
@@ -85,33 +50,75 @@ namespace AlfaCore
             set { bUseLookAhead = value; }
         }
 
+        /// <summary>
+        /// Whether the page shows the search field.
+        /// </summary>
+        public bool Visible
+        {
+            get { return bVisible; }
+            set { bVisible = value; }
+        }
+
+        /// <summary>
+        /// The zero-based columns of the search result shown in the auto-fill drop-down, comma
+        /// separated; empty for the whole row.
+        /// </summary>
+        public string LookAheadColumsStr
+        {
+            get { return lookAheadColumsStr; }
+            set { lookAheadColumsStr = value ?? ""; }
+        }
+
+        /// <summary>
+        /// The auto-fill columns as numbers (empty for the whole row).
+        /// </summary>
+        public List<int> GetLookAheaadColumns()
+        {
+            List<int> columns = new List<int>();
+            CheckLookAheadColumnsString(lookAheadColumsStr, columns);
+            return columns;
+        }
+
+        /// <summary>
+        /// True when aString is empty or a comma-separated list of non-negative integers; the
+        /// numbers are added to aColumns when it is not null.
+        /// </summary>
+        public static bool CheckLookAheadColumnsString(string aString, List<int> aColumns)
+        {
+            if (string.IsNullOrWhiteSpace(aString))
+                return true;
+            List<int> parsed = new List<int>();
+            foreach (string part in aString.Split(','))
+            {
+                int column;
+                if (!Int32.TryParse(part.Trim(), NumberStyles.None, CultureInfo.InvariantCulture, out column))
+                    return false;
+                parsed.Add(column);
+            }
+            if (aColumns != null)
+                aColumns.AddRange(parsed);
+            return true;
+        }
+
     #region Xml methods
 
         protected override void WriteStartElement(AlfaXmlWriter xmlWriter)
         {
             base.WriteStartElement(xmlWriter);
-            xmlWriter.WriteAttributeString("text", text);
-            xmlWriter.WriteAttributeString("tooltip", tooltip);
-            xmlWriter.WriteAttributeString("report", report);
-            xmlWriter.WriteAttributeString("arguments", arguments);
+            xmlWriter.WriteAttributeString("tooltip", Tooltip);
             xmlWriter.WriteAttributeString("useLookAhead", bUseLookAhead.ToString());
+            xmlWriter.WriteAttributeString("visible", bVisible.ToString());
+            xmlWriter.WriteAttributeString("lookAheadColumns", lookAheadColumsStr);
         }
 
         protected override void ReadXmlAttributes(XmlTextReader xmlReader)
         {
             base.ReadXmlAttributes(xmlReader);
-            text = GetXmlAttributeString(xmlReader, "text");
-            tooltip = GetXmlAttributeString(xmlReader, "tooltip");
-            report = GetXmlAttributeString(xmlReader, "report");
-            arguments = GetXmlAttributeString(xmlReader, "arguments");
+            Tooltip = GetXmlAttributeString(xmlReader, "tooltip");
             bool aFlag;
             bUseLookAhead = Boolean.TryParse(GetXmlAttributeString(xmlReader, "useLookAhead"), out aFlag) && aFlag;
-        }
-
-        public override void ReadXmlContents(XmlTextReader xmlReader)
-        {
-            // The search field has no child elements: skip to its end tag.
-            SkipXmlElement(xmlReader);
+            bVisible = !Boolean.TryParse(GetXmlAttributeString(xmlReader, "visible"), out aFlag) || aFlag;
+            lookAheadColumsStr = GetXmlAttributeString(xmlReader, "lookAheadColumns");
         }
 
     #endregion

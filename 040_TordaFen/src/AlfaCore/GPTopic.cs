@@ -11,14 +11,15 @@ namespace AlfaCore
     /// All GPTopic instances of a project are kept (counted by their users) in the project's
     /// AllTopics container.
     /// </summary>
-    public partial class GPTopic : GPTopicBase, ITopicsParent
+    public partial class GPTopic : GPTopicBase, ITopicsParent, IGPCustomPasteNode
     {
         private int refCount;
-        private List<GPLink> links = new List<GPLink>();
+        private GPLinkArray links = new GPLinkArray();
         private GPTopicArray topics = new GPTopicArray();
 
         private GPIncludedObjectType inclObjType = GPIncludedObjectType.Report;
         private string report = "";
+        private string reportRef = "";
         private string graphicView = "";
         private string arguments = "";
         private bool bStackLinksLayout;
@@ -74,7 +75,7 @@ namespace AlfaCore
             set { refCount = value; }
         }
 
-        public List<GPLink> Links
+        public GPLinkArray Links
         {
             get { return links; }
         }
@@ -97,6 +98,24 @@ namespace AlfaCore
         {
             get { return report; }
             set { report = value ?? ""; }
+        }
+
+        /// <summary>
+        /// The stored report instance of Report, as reference string ("" when not looked up).
+        /// </summary>
+        public string ReportRef
+        {
+            get { return reportRef; }
+            set { reportRef = value ?? ""; }
+        }
+
+        /// <summary>
+        /// Set while the topic takes over a pasted copy: it then keeps its own (unique) name.
+        /// </summary>
+        public bool Pasting
+        {
+            get { return bPasting; }
+            set { bPasting = value; }
         }
 
         /// <summary>
@@ -242,6 +261,7 @@ namespace AlfaCore
             xmlWriter.WriteAttributeString("name", name);
             xmlWriter.WriteAttributeString("inclObjType", inclObjType.ToString());
             xmlWriter.WriteAttributeString("report", report);
+            xmlWriter.WriteAttributeString("reportRef", reportRef);
             xmlWriter.WriteAttributeString("graphicView", graphicView);
             xmlWriter.WriteAttributeString("arguments", arguments);
             xmlWriter.WriteAttributeString("stackLinksLayout", bStackLinksLayout.ToString());
@@ -266,11 +286,13 @@ namespace AlfaCore
         {
             base.ReadXmlAttributes(xmlReader);
             ReadBaseTopicXmlAttributes(xmlReader);
-            name = GetXmlAttributeString(xmlReader, "name");
+            if (!bPasting)
+                name = GetXmlAttributeString(xmlReader, "name");
             GPIncludedObjectType type;
             if (Enum.TryParse<GPIncludedObjectType>(GetXmlAttributeString(xmlReader, "inclObjType"), true, out type))
                 inclObjType = type;
             report = GetXmlAttributeString(xmlReader, "report");
+            reportRef = GetXmlAttributeString(xmlReader, "reportRef");
             graphicView = GetXmlAttributeString(xmlReader, "graphicView");
             arguments = GetXmlAttributeString(xmlReader, "arguments");
             bool bStack;
@@ -303,6 +325,18 @@ namespace AlfaCore
                             GPAppLink appLink = new GPAppLink(project);
                             appLink.ReadXml(xmlReader);
                             links.Add(appLink);
+                            break;
+                        case GPDesignerNodeType.InternalLink:
+                            AddInternalLink().ReadXml(xmlReader);
+                            break;
+                        case GPDesignerNodeType.ExternalLink:
+                            AddExternalLink().ReadXml(xmlReader);
+                            break;
+                        case GPDesignerNodeType.HelpLink:
+                            AddHelpLink().ReadXml(xmlReader);
+                            break;
+                        case GPDesignerNodeType.IDocLink:
+                            AddIDocLink().ReadXml(xmlReader);
                             break;
                         case GPDesignerNodeType.Topic:
                             string subId = GetXmlAttributeString(xmlReader, "id");

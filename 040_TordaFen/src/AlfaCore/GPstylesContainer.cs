@@ -1,23 +1,37 @@
 using System;
+using QuanoLix;
 
 namespace AlfaCore
 {
     /// <summary>
     /// The styles of a guide pages project.
     /// </summary>
-    public partial class GPstylesContainer
+    public partial class GPstylesContainer : GPDesignerNode
     {
-        private readonly GPProject project;
         private readonly GPStyleArray styles = new GPStyleArray();
 
-        public GPstylesContainer(GPProject aProject)
+        public GPstylesContainer(GPProject aProject) : base(aProject)
         {
-            project = aProject;
         }
 
-        public GPProject Project
+        public override GPDesignerNodeType Type
         {
-            get { return project; }
+            get { return GPDesignerNodeType.Styles; }
+        }
+
+        public override string DisplayName
+        {
+            get { return Tr.Translate("Styles"); }
+        }
+
+        public int Count
+        {
+            get { return styles.Count; }
+        }
+
+        public GPStyle this[int index]
+        {
+            get { return styles[index]; }
         }
 
         /// <summary>

@@ -122,6 +122,14 @@ namespace AlfaCore
 		}
 
 		/// <summary>
+		/// A menu item pasted onto the menu becomes a new top-level item.
+		/// </summary>
+		protected override GPDesignerNode CreatePastedChild(GPDesignerNodeType aType)
+		{
+			return aType == GPDesignerNodeType.TopMenuItem ? AddItem("") : null;
+		}
+
+		/// <summary>
 		/// Items made here get the menu as owner and no parent, so they count as top-level.
 		/// </summary>
 		public GPTopMenuItem AddItem(string aCaption)

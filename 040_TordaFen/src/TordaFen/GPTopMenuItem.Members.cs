@@ -12,5 +12,13 @@ namespace AlfaCore
 			get { return tooltip; }
 			set { tooltip = value ?? ""; }
 		}
+
+		/// <summary>
+		/// A menu item pasted onto a top-level item becomes its new sub-item (sub-items hold none).
+		/// </summary>
+		protected override GPDesignerNode CreatePastedChild(GPDesignerNodeType aType)
+		{
+			return (aType == GPDesignerNodeType.TopMenuItem && TopLevel) ? AddItem("") : null;
+		}
 	}
 }
