@@ -291,6 +291,7 @@ namespace AlfaCore
             xmlWriter.WriteAttributeString("name", name);
             xmlWriter.WriteAttributeString("secMode", secMode.ToString());
             xmlWriter.WriteAttributeString("showPreviewInDesign", bShowPreviewInDesign.ToString());
+            WriteSettingsXml(xmlWriter);
         }
 
         /// <summary>
@@ -351,6 +352,7 @@ namespace AlfaCore
                 bool bPreview;
                 if (Boolean.TryParse(xmlReader.GetAttribute("showPreviewInDesign") ?? "", out bPreview))
                     bShowPreviewInDesign = bPreview;
+                ReadSettingsXml(xmlReader);
                 if (xmlReader.IsEmptyElement)
                 {
                     bChanged = false;
