@@ -207,15 +207,15 @@ namespace TelbeVo
                     vOwnerTd.SetTabIndexAttribute(-1);
                 switch (topMenuItem.Link.Type)
                 {
-                    case GPDesignerNodeType.GuideAppLink:
+                    case GPDesignerNodeType.AppLink:
                         GPAppLink vLink = (GPAppLink)topMenuItem.Link;
-                        if (vLink.Type == GPDesignerNodeType.GuideAppLink)
+                        if (vLink.Type == GPDesignerNodeType.AppLink)
                         {
                             if (!bWritingDesign)
                                 vOwnerTd.Attributes["appnav"] = AlfaPresentationManager.GetGPLinkAttributeValue(vLink, true);
                         }
                         break;
-                    case GPDesignerNodeType.GuideExternalLink:
+                    case GPDesignerNodeType.ExternalLink:
                         if (!bWritingDesign)
                         {
                             GPExternalLink vExLink = (GPExternalLink)topMenuItem.Link;
@@ -1297,7 +1297,7 @@ namespace TelbeVo
             vLink.AddClass("gpprsrvbrks");
 
             // Only GuideAppLink links are wired. Other app link types render as plain text.
-            if (aLink.Type == GPDesignerNodeType.GuideAppLink)
+            if (aLink.Type == GPDesignerNodeType.AppLink)
             {
                 if (!bWritingDesign)
                 {

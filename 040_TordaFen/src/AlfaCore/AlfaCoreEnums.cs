@@ -638,9 +638,7 @@ namespace AlfaCore
         TopicsContainer,
         StartPage,
         GuideView,
-        Search,
-        /// <summary>Names that the callers use for the node types of the guided-portal designer.</summary>
-        GuideAppLink = AppLink, GuideExternalLink = ExternalLink,
+        Search
     }
 
     public enum GPElementSizeUnit
