@@ -58,5 +58,6 @@ namespace QuanoLix
         AlfaAccessibility_Protected = 35,
         ACCESS_LOCAL = 36,
         ACCESS_GLOBAL = 37,
+        Unspecified = 38,
     }
 }

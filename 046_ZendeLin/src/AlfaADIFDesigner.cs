@@ -60,7 +60,7 @@ namespace ZendeLin
             // State is cleared for every event, not just edit events, before base handling runs.
             state.Clear();
 
-            if (e.Type == PresentationEvent.Types.EDITEVENT)
+            if (e.Type == PresentationEventType.Explorer_MenuCmd)
             {
                 string cmd = e.XmlAttributes["cmd"];
                 if (string.IsNullOrEmpty(cmd))
@@ -358,7 +358,7 @@ namespace ZendeLin
 		{
             aNode.Tag = aSemObj;
             aNode.Text = aSemObj.ToString();
-            aNode.Picture = DesignerUtils.GetAdifExplNodePicture(aNode.Tag);
+            aNode.Picture = ExpandUtils.GetAdifExplNodePicture(aNode.Tag);
             SetRepositoryNodeImage(aNode);
 		}
 

@@ -3,7 +3,6 @@ namespace ZendeLin
     using System;
     using System.IO;
     using System.Text;
-    using System.Windows.Forms;
     using System.Xml;
 
     using QuanoLix;

@@ -29,7 +29,7 @@ namespace AlfaCore
 		/// own icons held so far go first; an icon of the same name and type is replaced when it is
 		/// public or <paramref name="bSystem"/> is set.
 		/// </summary>
-		public void MergeContent(AlfaIconManager aManager, bool bRemoveConfig, bool bSystem)
+		public void MergeContent(AlfaIconManager aManager, bool bRemoveConfig, bool bSystem = false)
 		{
 			if (bRemoveConfig)
 				RemoveConfiguration();
@@ -40,6 +40,20 @@ namespace AlfaCore
 				if (old == null || bSystem || old.IsPublic)
 					AddIcon(icons[i]);
 			}
+		}
+
+		/// <summary>True when the manager holds no icon of any type.</summary>
+		public bool IsEmpty()
+		{
+			lock (tablesLock)
+			{
+				foreach (IconHashtable table in tables.Values)
+				{
+					if (table.Count > 0)
+						return false;
+				}
+			}
+			return true;
 		}
 
 		/// <summary>Removes the configuration's own (private) icons.</summary>

@@ -23,6 +23,7 @@ namespace AlfaCore {
         /// <summary>The solution assemblies the meta model carries.</summary>
         public AlfaMetaModelAssemblyInfoArray Assemblies {
             get { return this.assemblies; }
+            set { this.assemblies = value; }
         }
 
         /// <summary>What an update does with single objects (merge, replace, delete...), by type and name.</summary>

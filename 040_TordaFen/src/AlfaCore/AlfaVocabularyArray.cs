@@ -7,5 +7,13 @@ namespace AlfaCore
     /// </summary>
     public class AlfaVocabularyArray : List<AlfaVocabulary>
     {
+        /// <summary>
+        /// The first vocabulary of the given source (ITPlan, METAMODEL, GUIDEPAGES ...); null when
+        /// the list holds none.
+        /// </summary>
+        public AlfaVocabulary FindBySource(string aSource)
+        {
+            return Find(voc => voc != null && voc.Source == aSource);
+        }
     }
 }

@@ -10,32 +10,28 @@ namespace AlfaCore
   /// <summary>
   /// Common part of the ADIF schemes: name, items, parameters, design and technical info, and
   /// how a scheme is kept as an instance of the ADIF scheme class (NAME, TYPE, DESCRIPTION,
-  /// MMVERSION and the whole definition as XML in XMLDEF).
+  /// MMVERSION and the whole definition as XML in XMLDEF). Name, accessibility, visibility,
+  /// execution instructions, assistant and UI behaviour are those of every ADIF object
+  /// (ADIF_BaseObject).
   /// </summary>
-  public abstract class ADIF_SchemeBase: ADIF_IBase, IExecutionObject
+  public abstract class ADIF_SchemeBase: ADIF_BaseObject, IExecutionObject
   {
-    protected string name = "";
     protected string description = "";
     protected string group = "";
     protected string mmVersion = "";
     protected ADIF_IBaseArray items = new ADIF_IBaseArray ();
     protected AlfaParameterDefArray parameters = new AlfaParameterDefArray ();
-    protected AlfaAccessibility accessibility = AlfaAccessibility.ReadOnly;
-    protected Visibility visibility = Visibility.All;
     protected IxviDexInfo techInfo = new IxviDexInfo (true, true);
     protected AlfaReference reference = AlfaReference.Empty;
     protected bool bChanged = false;
 
     protected ADIF_SchemeBase ()
-    { }
+    {
+      accessibility = AlfaAccessibility.ReadOnly;
+      visibility = Visibility.All;
+    }
 
     // --- properties ------------------------------------------------------
-
-    public string Name
-    {
-      get { return name; }
-      set { name = value ?? ""; }
-    }
 
     public string Description
     {
@@ -64,18 +60,6 @@ namespace AlfaCore
     public AlfaParameterDefArray Parameters
     {
       get { return parameters; }
-    }
-
-    public AlfaAccessibility Accessibility
-    {
-      get { return accessibility; }
-      set { accessibility = value; }
-    }
-
-    public Visibility Visibility
-    {
-      get { return visibility; }
-      set { visibility = value; }
     }
 
     public IxviDexInfo TechInfo
@@ -108,23 +92,6 @@ namespace AlfaCore
 
     public bool ExclusiveDbAccess { get; set; }
 
-    public string ExecutionInstructions { get; set; } = "";
-
-    public string Assistant { get; set; } = "";
-
-    /// <summary>How the scheme shows in the user interface (job lists, assistants).</summary>
-    public AlfaUIBehaviourTypes AlfaUIBehaviour { get; set; } = AlfaUIBehaviourTypes.Default;
-
-    public DefaultEditorType AssistantEditorType
-    {
-      get { return DefaultEditorType.RichText; }
-    }
-
-    public bool AssistantTransactionRequired
-    {
-      get { return true; }
-    }
-
     /// <summary>Tag of the scheme's root element (also its type name for ADIF_Scheme.CreateScheme).</summary>
     public abstract string OBJXMLTAG { get; }
 
@@ -143,43 +110,32 @@ namespace AlfaCore
     public abstract void WriteXml (AlfaXmlWriter writer);
 
     /// <summary>
-    /// Writes the attributes common to all schemes; ReadXmlAttributes reads them under the same
-    /// names.
+    /// Writes the attributes common to all schemes, after those of every ADIF object;
+    /// ReadXmlAttributes reads them under the same names.
     /// </summary>
-    protected virtual void WriteXmlAttributes (AlfaXmlWriter writer)
+    protected override void WriteXmlAttributes (AlfaXmlWriter writer)
     {
-      writer.WriteAttributeString ("Name", name);
+      base.WriteXmlAttributes (writer);
       if (!string.IsNullOrEmpty (description))
         writer.WriteAttributeString ("Description", description);
       if (!string.IsNullOrEmpty (group))
         writer.WriteAttributeString ("Group", group);
-      writer.WriteAttributeString ("Accessibility", accessibility.ToString ());
-      writer.WriteAttributeString ("Visibility", visibility.ToString ());
       writer.WriteAttributeString ("ApplicableForApi", XmlConvert.ToString (ApplicableForApi));
       if (EstimatedExecutionTime != 0)
         writer.WriteAttributeString ("EstimatedExecutionTime", XmlConvert.ToString (EstimatedExecutionTime));
       writer.WriteAttributeString ("Priority", Priority.ToString ());
       writer.WriteAttributeString ("ExclusiveDbAccess", XmlConvert.ToString (ExclusiveDbAccess));
-      if (!string.IsNullOrEmpty (ExecutionInstructions))
-        writer.WriteAttributeString ("ExecutionInstructions", ExecutionInstructions);
-      if (!string.IsNullOrEmpty (Assistant))
-        writer.WriteAttributeString ("Assistant", Assistant);
-      writer.WriteAttributeString ("AlfaUIBehaviour", AlfaUIBehaviour.ToString ());
     }
 
     /// <summary>
     /// Reads the attributes common to all schemes from the current element; missing or unparsable
     /// values fall back to the defaults.
     /// </summary>
-    protected virtual void ReadXmlAttributes (XmlReader reader)
+    protected override void ReadXmlAttributes (XmlReader reader)
     {
-      name = reader.GetAttribute ("Name") ?? "";
+      base.ReadXmlAttributes (reader);
       description = reader.GetAttribute ("Description") ?? "";
       group = reader.GetAttribute ("Group") ?? "";
-      if (!Enum.TryParse<AlfaAccessibility> (reader.GetAttribute ("Accessibility"), true, out accessibility))
-        accessibility = AlfaAccessibility.ReadOnly;
-      if (!Enum.TryParse<Visibility> (reader.GetAttribute ("Visibility"), true, out visibility))
-        visibility = Visibility.All;
       ApplicableForApi = ReadBool (reader, "ApplicableForApi", false);
       int estimated;
       EstimatedExecutionTime = int.TryParse (reader.GetAttribute ("EstimatedExecutionTime"), out estimated) ? estimated : 0;
@@ -187,11 +143,6 @@ namespace AlfaCore
       Priority = Enum.TryParse<TaskPriorityLevel> (reader.GetAttribute ("Priority"), true, out priority)
                    ? priority : TaskPriorityLevel.AveragePriority;
       ExclusiveDbAccess = ReadBool (reader, "ExclusiveDbAccess", false);
-      ExecutionInstructions = reader.GetAttribute ("ExecutionInstructions") ?? "";
-      Assistant = reader.GetAttribute ("Assistant") ?? "";
-      AlfaUIBehaviourTypes uiBehaviour;
-      AlfaUIBehaviour = Enum.TryParse<AlfaUIBehaviourTypes> (reader.GetAttribute ("AlfaUIBehaviour"), true, out uiBehaviour)
-                          ? uiBehaviour : AlfaUIBehaviourTypes.Default;
     }
 
     private static bool ReadBool (XmlReader reader, string anAttrName, bool bDefault)
@@ -255,11 +206,6 @@ namespace AlfaCore
       if (other == null)
         return 1;
       return string.Compare (name, other.name, StringComparison.OrdinalIgnoreCase);
-    }
-
-    public override string ToString ()
-    {
-      return name;
     }
   }
 }
