@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -22,6 +25,8 @@ namespace AlfaCore
     {
         private const string TokenUrl = "https://oauth2.googleapis.com/token";
         private const string Scope = "https://www.googleapis.com/auth/cloud-translation";
+        /// <summary>Media upload of the Cloud Storage JSON API: bucket, object name.</summary>
+        private const string BucketUploadUrl = "https://storage.googleapis.com/upload/storage/v1/b/{0}/o?uploadType=media&name={1}";
 
         private readonly AlfaTranslationServiceInfo service;
 
@@ -117,6 +122,74 @@ namespace AlfaCore
             };
             string resJSON = AlfaTranslationServicesHttpClient.MakeRequest(proxy ?? service.Proxy, reqInfo, string.Empty, service.Timeout);
             return JObject.Parse(resJSON)["access_token"].Value<string>();
+        }
+
+        /// <summary>
+        /// Uploads the file of every glossary configuration of the service that is marked for
+        /// upload to the configuration's bucket, where the glossaries are created from. One line
+        /// per configuration.
+        /// </summary>
+        public string UploadGlossaryFilesToBucket(AlfaModelSource ms)
+        {
+            List<string> lines = new List<string>();
+            foreach (AlfaGlossaryCategoryInfo info in service.GlossaryConfigList)
+            {
+                if (info.Upload)
+                    lines.Add(UploadFileToBucket(ms, info.IDOCFolder, info.UploadFileName, info.BucketName));
+            }
+            return string.Join("\r\n", lines);
+        }
+
+        /// <summary>
+        /// Uploads the training file of every AutoML model configuration of the service that is
+        /// marked for upload to the configuration's bucket, where the models are trained from.
+        /// One line per configuration.
+        /// </summary>
+        public string UploadAutoMLFilesToBucket(AlfaModelSource ms)
+        {
+            List<string> lines = new List<string>();
+            foreach (AlfaAutoMLInfo info in service.AutoMLConfigList)
+            {
+                if (info.Upload)
+                    lines.Add(UploadFileToBucket(ms, info.IDOCFolder, info.UploadFileName, info.BucketName));
+            }
+            return string.Join("\r\n", lines);
+        }
+
+        /// <summary>
+        /// Puts the document aFileName of the IDOC folder anIDocFolder into the Cloud Storage
+        /// bucket aBucketName under the same name (the JSON API's media upload, authorized by the
+        /// service account's access token), replacing an object of that name.
+        /// </summary>
+        private string UploadFileToBucket(AlfaModelSource ms, string anIDocFolder, string aFileName, string aBucketName)
+        {
+            if (string.IsNullOrEmpty(anIDocFolder) || string.IsNullOrEmpty(aFileName) || string.IsNullOrEmpty(aBucketName))
+                return string.Format(Tr.Translate("Upload of '{0}' skipped: document folder, file name or bucket is not configured."), aFileName);
+
+            string path = anIDocFolder.EndsWith("\\") ? anIDocFolder + aFileName : anIDocFolder + "\\" + aFileName;
+            DocNodeInfo doc = ms.DocManager.FindDocumentByPath(path);
+            if (doc == null)
+                return string.Format(Tr.Translate("Internal document does not exist: {0}"), path);
+
+            byte[] content;
+            using (MemoryStream stream = new MemoryStream())
+            {
+                ms.DocManager.DownloadDocument(doc, stream);
+                content = stream.ToArray();
+            }
+
+            GoogleCloudTokenProvider tokenProvider = new GoogleCloudTokenProvider(service.AccountId, service.CertFileName, service.CertSecret, service.Proxy);
+            GoogleAccessToken token = tokenProvider.GetNewAccessToken(service.Timeout);
+
+            string url = string.Format(BucketUploadUrl, Uri.EscapeDataString(aBucketName), Uri.EscapeDataString(aFileName));
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, url);
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token.Token);
+            request.Content = new ByteArrayContent(content);
+            request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+            AlfaHttpClient client = new AlfaHttpClient(service.Proxy, "");
+            client.MakeRequest(request).GetAwaiter().GetResult();
+
+            return string.Format(Tr.Translate("File '{0}' uploaded to bucket '{1}'."), aFileName, aBucketName);
         }
 
         private static string Base64Url(byte[] data)
