@@ -182,12 +182,14 @@ namespace AlfaCore
             GoogleAccessToken token = tokenProvider.GetNewAccessToken(service.Timeout);
 
             string url = string.Format(BucketUploadUrl, Uri.EscapeDataString(aBucketName), Uri.EscapeDataString(aFileName));
-            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, url);
-            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token.Token);
-            request.Content = new ByteArrayContent(content);
-            request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
-            AlfaHttpClient client = new AlfaHttpClient(service.Proxy, "");
-            client.MakeRequest(request).GetAwaiter().GetResult();
+            using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, url))
+            {
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token.Token);
+                request.Content = new ByteArrayContent(content);
+                request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+                AlfaHttpClient client = new AlfaHttpClient(service.Proxy, "");
+                client.MakeRequest(request).GetAwaiter().GetResult();
+            }
 
             return string.Format(Tr.Translate("File '{0}' uploaded to bucket '{1}'."), aFileName, aBucketName);
         }
