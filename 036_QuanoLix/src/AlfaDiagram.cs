@@ -154,7 +154,25 @@ namespace QuanoLix
 
 		//--------------------------------------------------------------------
 		#region Flags
-		public bool Modified { get; set; }
+		/// <summary>
+		/// The state flag Modified. Setting it reports the change to ModifiedEvent when it was not
+		/// modified before, or on every change when AlwaysNotifyModified is set.
+		/// </summary>
+		public bool Modified
+		{
+			get { return CheckStateFlags (AlfaDiagramState.Modified); }
+			set
+			{
+				bool bWasModified = CheckStateFlags (AlfaDiagramState.Modified);
+				SetStateFlags (AlfaDiagramState.Modified, value);
+				if (value && (!bWasModified || AlwaysNotifyModified) && ModifiedEvent != null)
+				{
+					ModifiedEvent (this, new AlfaDiagramOperationEventArgs ("Modified"));
+				}
+			}
+		}
+		/// <summary>Raised when the diagram becomes modified (see Modified).</summary>
+		public event AlfaDiagramOperationEventHandler ModifiedEvent;
 		/// <summary>
 		/// The drawing has to be recalculated (set after a change that Rescan picks up).
 		/// </summary>
@@ -165,7 +183,17 @@ namespace QuanoLix
 		public bool TrackUserItemProperties { get; set; }
 		/// <summary>Whether items drawn from this diagram as a toolbox template may be resized.</summary>
 		public bool ResizableItem { get; set; } = true;
-		public bool IsToolbox { get; set; }
+		/// <summary>The state flag Toolbox: the diagram is an item template of the toolbox.</summary>
+		public bool IsToolbox
+		{
+			get { return CheckStateFlags (AlfaDiagramState.Toolbox); }
+			set { SetStateFlags (AlfaDiagramState.Toolbox, value); }
+		}
+		/// <summary>The state flag Template: the diagram was created from a template.</summary>
+		public bool IsTemplate
+		{
+			get { return CheckStateFlags (AlfaDiagramState.Template); }
+		}
 		public bool UserNode { get; set; }
 		public bool UserLink { get; set; }
 		public bool VisibleBackgroundShape { get; set; } = true;

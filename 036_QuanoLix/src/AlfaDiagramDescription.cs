@@ -8,7 +8,7 @@ namespace QuanoLix
 	/// toolbox buttons and custom actions, its queries, the diagrams connected to it, how a diagram
 	/// of this type is named, plus caption and technical info.
 	/// </summary>
-	public partial class AlfaDiagramDescription : AlfaObjectDef, IIxviDexInfo, IAlfaXmlSerializable, IAlfaMethodContainer
+	public partial class AlfaDiagramDescription : AlfaObjectDef, IIxviDexInfo, IAlfaXmlSerializable, IAlfaMethodContainer, IComparable
 	{
 		public const string XMLTAG = "AlfaDiagramDescription";
 
@@ -26,6 +26,18 @@ namespace QuanoLix
 		public string HelpFile { get; set; } = "";
 		public string HelpIndex { get; set; } = "";
 
+		/// <summary>The design folder of the definition in the designer's tree ("" for none; saved with the definition).</summary>
+		public string Group { get; set; } = "";
+
+		/// <summary>The definition's identifier as its XML carries it ("" for none); a pasted definition keeps the one it replaces.</summary>
+		public string Guid { get; set; } = "";
+
+		/// <summary>The name shown for the definition: its caption, else its name.</summary>
+		public string ShowName
+		{
+			get { return ToString(); }
+		}
+
 		/// <summary>Set when only a change of an existing definition is stored (not a whole new one).</summary>
 		public bool ChangeOnly { get; set; }
 
@@ -42,12 +54,12 @@ namespace QuanoLix
 		/// <summary>Standard toolbox buttons of the diagram.</summary>
 		public AlfaButtonDescriptionArray Buttons { get; set; } = new AlfaButtonDescriptionArray();
 		/// <summary>Toolbox buttons built from shape templates.</summary>
-		public AlfaButtonDescriptionArray CustomButtons { get; set; } = new AlfaButtonDescriptionArray();
+		public CustomButtonDescriptionArray CustomButtons { get; set; } = new CustomButtonDescriptionArray();
 		/// <summary>Toolbox groups of the diagram (group name and item names).</summary>
 		public AlfaToolboxItemDescriptionArray ToolboxItems { get; set; } = new AlfaToolboxItemDescriptionArray();
 		/// <summary>Names of the designer's custom actions offered on this diagram.</summary>
 		public AlfaStrArray CustomActions { get; set; } = new AlfaStrArray();
-		public System.Collections.Generic.List<AlfaDiagramQueryDescription> Queries { get; set; } = new System.Collections.Generic.List<AlfaDiagramQueryDescription>();
+		public AlfaDiagramQueryDescriptionArray Queries { get; set; } = new AlfaDiagramQueryDescriptionArray();
 		public ConnectedDiagramDescriptionArray ConnectedDiagrams { get; set; } = new ConnectedDiagramDescriptionArray();
 		public AlfaMethodArray Methods { get; set; } = new AlfaMethodArray();
 
@@ -109,12 +121,23 @@ namespace QuanoLix
 			return string.IsNullOrEmpty(Caption) ? Name : Caption;
 		}
 
+		/// <summary>Definitions sort by the name they show (case-insensitive), as the designer lists them.</summary>
+		public int CompareTo(object obj)
+		{
+			AlfaDiagramDescription other = obj as AlfaDiagramDescription;
+			if (other == null)
+				return 1;
+			return string.Compare(ShowName, other.ShowName, StringComparison.OrdinalIgnoreCase);
+		}
+
 		public void ReadXml(XmlReader xmlReader)
 		{
 			Name = xmlReader.GetAttribute("Name") ?? "";
 			Caption = xmlReader.GetAttribute("Caption") ?? "";
 			HelpFile = xmlReader.GetAttribute("HelpFile") ?? "";
 			HelpIndex = xmlReader.GetAttribute("HelpIndex") ?? "";
+			Group = xmlReader.GetAttribute("Group") ?? "";
+			Guid = xmlReader.GetAttribute("Guid") ?? "";
 			AssemblyName = xmlReader.GetAttribute("AssemblyName") ?? "";
 			AssemblyClass = xmlReader.GetAttribute("AssemblyClass") ?? "";
 			string str = xmlReader.GetAttribute("Accessibility");
@@ -144,6 +167,15 @@ namespace QuanoLix
 								break;
 							case ConnectedDiagramDescriptionArray.XMLTAG:
 								ConnectedDiagrams.ReadXml(xmlReader);
+								break;
+							case XmlConstants.ButtonDescriptionArray:
+								Buttons.ReadXml(xmlReader);
+								break;
+							case CustomButtonDescriptionArray.XMLTAG:
+								CustomButtons.ReadXml(xmlReader);
+								break;
+							case XmlConstants.QueryDescriptionArray:
+								Queries.ReadXml(xmlReader);
 								break;
 							case "NodeDescription":
 								AlfaNodeDescription nd = new AlfaNodeDescription();
@@ -185,6 +217,10 @@ namespace QuanoLix
 				xmlWriter.WriteAttributeString("HelpFile", HelpFile);
 			if (!string.IsNullOrEmpty(HelpIndex))
 				xmlWriter.WriteAttributeString("HelpIndex", HelpIndex);
+			if (!string.IsNullOrEmpty(Group))
+				xmlWriter.WriteAttributeString("Group", Group);
+			if (!string.IsNullOrEmpty(Guid))
+				xmlWriter.WriteAttributeString("Guid", Guid);
 			xmlWriter.WriteAttributeString("Accessibility", Accessibility.ToString());
 			xmlWriter.WriteAttributeString("NameDependency", NameDependency.ToString());
 			if (!string.IsNullOrEmpty(AssemblyName))
@@ -204,6 +240,12 @@ namespace QuanoLix
 				ToolboxItems[i].WriteXml(xmlWriter);
 			if (ConnectedDiagrams.Count > 0)
 				ConnectedDiagrams.WriteXml(xmlWriter);
+			if (Buttons.Count > 0)
+				Buttons.WriteXml(xmlWriter);
+			if (CustomButtons.Count > 0)
+				CustomButtons.WriteXml(xmlWriter);
+			if (Queries.Count > 0)
+				Queries.WriteXml(xmlWriter);
 			for (int i = 0; i < Methods.Count; i++)
 				Methods[i].WriteXml(xmlWriter);
 			xmlWriter.WriteEndElement();

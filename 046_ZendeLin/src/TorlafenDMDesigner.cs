@@ -4513,12 +4513,6 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
         AlfaDataSet dset = CreateShapesDataSet(aCntx);
 
-        if (bWithCustomItemTree)
-        {
-            // The custom item dictionaries are built before any lookup by GetCustomItems below.
-            dm.CreateToolboxItemDictionaries();
-        }
-        
         foreach (AlfaDiagramGroup dg in dm.Groups)
         {
             // add templates (Or toolbox items) from the group that are available for the user
@@ -4616,11 +4610,6 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
         AlfaDataSet dset = CreateShapesDataSet(aCntx);
 
-        if (bWithCustomItemTree)
-        {
-            dm.CreateToolboxItemDictionaries();
-        }
-
         // add standard designable items - root items and empty custom item
         Dictionary<string, string> standardItems = AlfaDiagramObjectProvider.GetDesignableStandardItems();
         // Dictionary.Add throws if the provider already returned one of these keys.
@@ -4694,7 +4683,7 @@ public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     public static AlfaDataSet CreateCombinedStandardButtonsDataSet(IAlfaContext aCntx, bool bWithCustomItemTree = false)
     {
         AlfaDiagramManager dm = aCntx.ModelSource.DiagramManager;
-        AlfaStrArray nstLst = aCntx.ModelSource.DiagramManager.ObjectProvider.GetObjectNames();
+        AlfaStrArray nstLst = aCntx.ModelSource.DiagramManager.ObjectProvider.GetObjectNames(false, false);
         // The user item and user link types never appear as basic shapes.
         nstLst.Remove(AlfaDiagramUserItem.Name);
         nstLst.Remove(AlfaDiagramUserLink.Name);

@@ -21,6 +21,26 @@ namespace PrideRen
         }
 
         /// <summary>
+        /// The standard objects whose shape a custom item can be designed from (the basic shapes;
+        /// polygon goes with line and circle with ellipse), each under its own name as key and
+        /// value. A new dictionary on each call: the callers add the empty custom shape and the
+        /// generic link to it.
+        /// </summary>
+        public static System.Collections.Generic.Dictionary<string, string> GetDesignableStandardItems()
+        {
+            string[] names =
+            {
+                StandardDiagramObjects.Rectangle, StandardDiagramObjects.Rhomb, StandardDiagramObjects.Triangle,
+                StandardDiagramObjects.ArrowRectangle, StandardDiagramObjects.DoubleArrowRectangle,
+                StandardDiagramObjects.Ellipse, StandardDiagramObjects.Line
+            };
+            System.Collections.Generic.Dictionary<string, string> result = new System.Collections.Generic.Dictionary<string, string>();
+            foreach (string name in names)
+                result.Add(name, name);
+            return result;
+        }
+
+        /// <summary>
         /// The translated caption of a standard object: its translated name ("" for no name).
         /// </summary>
         public static string GetTranslatedCaption(string aName)
