@@ -9,7 +9,7 @@ namespace ZendeLin
     /// Web designer of the class model: the explorer lists the model's classes, the property grid
     /// shows the selected one. The expand desktop creates it in its "ClassDesigner" view.
     /// </summary>
-    public class AlfaClassDesigner : WebDesignerBase
+    public partial class AlfaClassDesigner : WebDesignerBase
     {
         public const string ModuleName = "ClassDesigner";
 

@@ -145,10 +145,10 @@ namespace ZendeLin
                             AlfaViewDef view = viewManager.Views.FindByName(viewNamesArray[i]);
                             if (view != null)
                             {
-                                AlfaViewEntry entry = ws.Entries.Find(AlfaViewEntry.Types.GraphView, view.Name);
+                                AlfaViewEntry entry = ws.Entries.Find(AlfaViewEntry.Types.GraphicView, view.Name);
                                 if (entry == null)
                                 {
-                                    entry = new AlfaViewEntry(view.Name, AlfaViewEntry.Types.GraphView);
+                                    entry = new AlfaViewEntry(view.Name, AlfaViewEntry.Types.GraphicView);
                                     // A new entry takes the accessibility of the container it is
                                     // added to.
                                     entry.Accessibility = ws.Accessibility;
@@ -177,10 +177,10 @@ namespace ZendeLin
                             AlfaViewDef view = viewManager.Views.FindByName(viewNamesArray[i]);
                             if (view != null)
                             {
-                                AlfaViewEntry entry = ov.Entries.Find(AlfaViewEntry.Types.GraphView, view.Name);
+                                AlfaViewEntry entry = ov.Entries.Find(AlfaViewEntry.Types.GraphicView, view.Name);
                                 if (entry == null)
                                 {
-                                    entry = new AlfaViewEntry(view.Name, AlfaViewEntry.Types.GraphView);
+                                    entry = new AlfaViewEntry(view.Name, AlfaViewEntry.Types.GraphicView);
                                     entry.Accessibility = ov.Accessibility;
                                     viewEntries.Add(entry);
                                 }
@@ -381,7 +381,7 @@ namespace ZendeLin
         /// </summary>
         public override void PreprocessEvent(PresentationEvent e)
         {
-            if (e.Type == PresentationEvent.Types.Operation)
+            if (e.Type == PresentationEventType.MenuEvent)
             {
                 string cmd = e.XmlAttributes["cmd"];
                 if (string.IsNullOrEmpty(cmd))

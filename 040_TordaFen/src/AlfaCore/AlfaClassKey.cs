@@ -51,7 +51,11 @@ namespace AlfaCore
 			isActivated = aKey.isActivated;
 			sysComments = aKey.sysComments;
 			Descending = aKey.Descending;
+			TechInfo = new IxviDexInfo(aKey.TechInfo);
 		}
+
+		/// <summary>The key's technical info (e.g. the system tag of the survey that created it).</summary>
+		public IxviDexInfo TechInfo { get; set; } = new IxviDexInfo();
 
 		public bool IsPublic
 		{
