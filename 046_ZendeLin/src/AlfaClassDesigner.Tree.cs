@@ -314,7 +314,10 @@ namespace ZendeLin
                     writer.WriteEndElement();
                     writer.WriteEndDocument();
                     writer.Flush();
-                    ms.ExpandManager.Clipboard = Encoding.UTF8.GetString(output.ToArray());
+                    // Read back through a reader, which takes the byte order mark off.
+                    output.Position = 0;
+                    using (StreamReader reader = new StreamReader(output, Encoding.UTF8))
+                        ms.ExpandManager.Clipboard = reader.ReadToEnd();
                 }
             }
             catch (Exception exc)
