@@ -72,21 +72,21 @@ namespace Briritor.Extensions.Core.ChatBot
             SearchGroup aSearchGroup = this.Cntx.ModelSource.SearchManager.GetSearchGroup(this.BotConfig.ReportSearchGroup);
             if (aSearchGroup == null)
             {
-                FileHelper.WriteToLogHelper("The search group " + this.BotConfig.ReportSearchGroup + " does not exist.", 1L);
+                FileHelper.WriteToLogHelper("The search group " + this.BotConfig.ReportSearchGroup + " does not exist.", LogSubjects.System);
             }
             else
             {
                 AlfaCore.AlfaSearchEntry searchEntryByClassName = aSearchGroup.GetSearchEntryByClassName("ALFA_REPORT");
                 if (searchEntryByClassName == null)
                 {
-                    FileHelper.WriteToLogHelper("The search group " + this.BotConfig.ReportSearchGroup + " does not have any entry for the class ALFA_REPORT.", 1L);
+                    FileHelper.WriteToLogHelper("The search group " + this.BotConfig.ReportSearchGroup + " does not have any entry for the class ALFA_REPORT.", LogSubjects.System);
                 }
                 else
                 {
                     AlfaProperty property = this.Cntx.FindClassByName("ALFA_REPORT").GetProperty("BUSINESS_COMMENT");
                     if (!searchEntryByClassName.ExportProps.Contains(property.TechName))
                     {
-                        FileHelper.WriteToLogHelper((string)$"The search group {this.BotConfig.ReportSearchGroup} needs to include {property.TechName} property in the 'ExportProps' attribute.", 1L);
+                        FileHelper.WriteToLogHelper((string)$"The search group {this.BotConfig.ReportSearchGroup} needs to include {property.TechName} property in the 'ExportProps' attribute.", LogSubjects.System);
                     }
                     else
                     {

@@ -71,7 +71,7 @@ namespace Briritor.Extensions.Core.ChatBot
                 intentResponse.Intent = option.Intent;
                 // The response is marked Selected so ProcessIntent keeps the current conversation
                 // and does not open a new one.
-                intentResponse.Parameters = new Parameters { SelectedIndex = reqContext.Request.SelectedIndex };
+                intentResponse.Parameters = new Common.Models.Parameters { SelectedIndex = reqContext.Request.SelectedIndex };
                 intentResponse.IntentType = IntentType.Selected;
             }
 

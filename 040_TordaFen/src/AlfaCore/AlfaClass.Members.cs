@@ -371,6 +371,7 @@ namespace AlfaCore
 			AnalysisIntentMode mode;
 			if (Enum.TryParse(reader.GetAttribute("AnalysisIntentMode"), out mode))
 				AnalysisIntentMode = mode;
+			Alias = reader.GetAttribute("Alias") ?? "";
 			AlfaStrArray capabilityNames = new AlfaStrArray();
 			if (XmlSerializableUtils.GetStrArrayValue(reader, "Capabilities", capabilityNames, ','))
 				capabilities = capabilityNames;
@@ -483,6 +484,8 @@ namespace AlfaCore
 			xmlWriter.WriteAttributeString("Accessibility", Accessibility.ToString());
 			xmlWriter.WriteAttributeString("Visibility", Visibility.ToString());
 			xmlWriter.WriteAttributeString("AnalysisIntentMode", AnalysisIntentMode.ToString());
+			if (!string.IsNullOrEmpty(Alias))
+				xmlWriter.WriteAttributeString("Alias", Alias);
 			if (capabilities.Count > 0)
 				xmlWriter.WriteAttributeString("Capabilities", capabilities.ToCommaString());
 

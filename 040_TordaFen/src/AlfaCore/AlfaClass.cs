@@ -189,6 +189,12 @@ namespace AlfaCore
 
 		public AnalysisIntentMode AnalysisIntentMode { get; set; }
 
+		/// <summary>
+		/// Other names of the class, comma-separated (the designer's "Alias"); the chat bot's
+		/// analysis intent also recognises the class by them.
+		/// </summary>
+		public string Alias { get; set; } = "";
+
 		/// <summary>The lowest (negative) id handed to an instance that is not stored yet.</summary>
 		public long MinId { get; set; }
 
@@ -531,6 +537,24 @@ namespace AlfaCore
 			return propertyHash.TryGetValue(aPropName, out prop) ? prop : GetClassIntrinsicProperty(aPropName);
 		}
 
+		/// <summary>
+		/// The properties named in the comma-separated list, in the list's order, each once;
+		/// names the class does not have are left out.
+		/// </summary>
+		public AlfaPropertyArray GetPropertyArrayByNames(string aPropNames)
+		{
+			AlfaPropertyArray props = new AlfaPropertyArray();
+			if (string.IsNullOrEmpty(aPropNames))
+				return props;
+			foreach (string name in aPropNames.Split(','))
+			{
+				AlfaProperty prop = GetProperty(name.Trim());
+				if (prop != null && !props.Contains(prop))
+					props.Add(prop);
+			}
+			return props;
+		}
+
 		public AlfaProperty GetProperty(int anIndex)
 		{
 			return anIndex >= 0 && anIndex < globalProperties.Count ? globalProperties[anIndex] : null;
@@ -778,6 +802,7 @@ namespace AlfaCore
 			Accessibility = aClass.Accessibility;
 			Visibility = aClass.Visibility;
 			AnalysisIntentMode = aClass.AnalysisIntentMode;
+			Alias = aClass.Alias;
 			techInfo = new IxviDexInfo(aClass.techInfo);
 			stereotypes.Set(aClass.stereotypes);
 			properties.Clear();

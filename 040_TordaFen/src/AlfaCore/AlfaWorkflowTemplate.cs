@@ -48,6 +48,8 @@ namespace AlfaCore
         protected bool bAutoStart = false;
         protected bool bManualStart = true;
         protected bool bApplicableForApi;
+        protected bool bAllowAlfaBotForNew;
+        protected bool bAllowAlfaBotForExisting;
         protected string baseObjectsSql = "";
         protected string sourceObjectsSql = "";
         protected string captionForNew = "";
@@ -269,6 +271,26 @@ namespace AlfaCore
         {
             get { return bApplicableForApi; }
             set { bApplicableForApi = value; }
+        }
+
+        /// <summary>
+        /// The chat bot may start the workflow for a new object (the designer's "Allow AlfaBot to
+        /// Create New Workflows for New Objects").
+        /// </summary>
+        public bool AllowAlfaBotForNew
+        {
+            get { return bAllowAlfaBotForNew; }
+            set { bAllowAlfaBotForNew = value; }
+        }
+
+        /// <summary>
+        /// The chat bot may start the workflow for an existing object (the designer's "Allow
+        /// AlfaBot to Create New Workflows for Existing Objects").
+        /// </summary>
+        public bool AllowAlfaBotForExisting
+        {
+            get { return bAllowAlfaBotForExisting; }
+            set { bAllowAlfaBotForExisting = value; }
         }
 
         public string BaseObjectsSql
@@ -612,6 +634,8 @@ namespace AlfaCore
                     case "AutomaticalStart": bAutoStart = XmlConvert.ToBoolean(val); break;
                     case "ManualStart": bManualStart = XmlConvert.ToBoolean(val); break;
                     case "ApplicableForApi": bApplicableForApi = XmlConvert.ToBoolean(val); break;
+                    case "AllowAlfaBotForNew": bAllowAlfaBotForNew = XmlConvert.ToBoolean(val); break;
+                    case "AllowAlfaBotForExisting": bAllowAlfaBotForExisting = XmlConvert.ToBoolean(val); break;
                     case "BaseObjectsSql": baseObjectsSql = val; break;
                     case "SourceObjectsSql": sourceObjectsSql = val; break;
                     case "CaptionForNewObject": captionForNew = val; break;
@@ -708,6 +732,8 @@ namespace AlfaCore
             writer.WriteAttributeString("AutomaticalStart", XmlConvert.ToString(bAutoStart));
             writer.WriteAttributeString("ManualStart", XmlConvert.ToString(bManualStart));
             writer.WriteAttributeString("ApplicableForApi", XmlConvert.ToString(bApplicableForApi));
+            writer.WriteAttributeString("AllowAlfaBotForNew", XmlConvert.ToString(bAllowAlfaBotForNew));
+            writer.WriteAttributeString("AllowAlfaBotForExisting", XmlConvert.ToString(bAllowAlfaBotForExisting));
             writer.WriteAttributeString("BaseObjectsSql", baseObjectsSql);
             writer.WriteAttributeString("SourceObjectsSql", sourceObjectsSql);
             writer.WriteAttributeString("CaptionForNewObject", captionForNew);

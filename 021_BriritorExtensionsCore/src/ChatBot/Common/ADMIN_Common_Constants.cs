@@ -101,6 +101,8 @@ namespace Briritor.Extensions.Core.ChatBot.Common
         BaseObjectName,
         WorkflowName,
         IntentSelection,
-        FacetValue
+        FacetValue,
+        ObjClassComposition,
+        ObjClassCompositionCancel
     }
 }

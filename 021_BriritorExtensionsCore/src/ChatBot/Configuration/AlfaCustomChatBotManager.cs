@@ -768,7 +768,7 @@ namespace Briritor.Extensions.Core.ChatBot.Configuration
             foreach (ConfigTrainingPhrase trainingPhrase in trainingPhrases)
             {
                 // Do not write other' TrainingPhrase items.
-                if (trainingPhrase.Type == ChatBotManagerType.Other) { continue; }
+                if (trainingPhrase.Type == ChatBotManagerType.Private) { continue; }
                 writer.WriteStartElement("Phrase");
                 writer.WriteAttributeString("Synchronized", trainingPhrase.Synchronized.ToString().ToLower());
                 writer.WriteString(trainingPhrase.Text);
@@ -783,7 +783,7 @@ namespace Briritor.Extensions.Core.ChatBot.Configuration
             foreach (ConfigResponse response in responses)
             {
                 // Do not write other' Response items.
-                if (response.Type == ChatBotManagerType.Other) { continue; }
+                if (response.Type == ChatBotManagerType.Private) { continue; }
                 writer.WriteStartElement("Response");
                 writer.WriteAttributeString("Synchronized", response.Synchronized.ToString().ToLower());
                 writer.WriteString(response.Text);

@@ -23,10 +23,10 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
         protected List<Aspect> GetAspectsForViewEntry(AlfaViewScheme viewScheme, AlfaClassSettings cs, string stereotype, AlfaViewEntry viewEntry)
         {
             List<Aspect> returnValue = new List<Aspect>();
-            if (viewEntry.Type == AlfaViewEntry.Types.Vgr)
+            if (viewEntry.Type == AlfaViewEntry.Types.GraphicView)
             {
                 AlfaViewDef alfaViewDef = MS.ViewManager.GetGraphicViewDef(viewEntry.Name);
-                var alfaViewCstm = viewScheme.GetViewCustomization(viewEntry.Name, AlfaViewDef.Types.Vgr, true);
+                var alfaViewCstm = viewScheme.GetViewCustomization(viewEntry.Name, AlfaViewDef.Types.GraphicView, true);
                 if (alfaViewCstm != null)
                 {
                     var aspect = Aspect.CreateGraphicViewAspect(alfaViewDef.Name, alfaViewCstm.Caption, alfaViewDef.Reference, cs.ClassName, stereotype);
@@ -35,7 +35,7 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
                 // A customization can be keyed by view name plus class and stereotype, which lets
                 // one view carry a different caption for a particular class.
                 var viewNameAndClass = viewEntry.Name + ":" + cs.ClassNameAndStereotype;
-                var alfaViewCstmClassName = viewScheme.GetViewCustomization(viewNameAndClass, AlfaViewDef.Types.Vgr, true);
+                var alfaViewCstmClassName = viewScheme.GetViewCustomization(viewNameAndClass, AlfaViewDef.Types.GraphicView, true);
                 if (alfaViewCstmClassName != null)
                 {
                     var aspect = Aspect.CreateGraphicViewAspect(alfaViewDef.Name, alfaViewCstmClassName.Caption, alfaViewDef.Reference, cs.ClassName, stereotype);
@@ -47,7 +47,7 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
                     returnValue.Add(aspect);
                 }
             }
-            else if (viewEntry.Type == AlfaViewEntry.Types.Rpt)
+            else if (viewEntry.Type == AlfaViewEntry.Types.Report)
             {
                 var name = viewEntry.Name;
                 var report = MS.ReportManager.GetReport(name);
@@ -69,10 +69,10 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
         protected List<Aspect> GetAspectsForViewEntry(AlfaViewScheme viewScheme, AlfaViewEntry viewEntry)
         {
             List<Aspect> returnValue = new List<Aspect>();
-            if (viewEntry.Type == AlfaViewEntry.Types.Vgr)
+            if (viewEntry.Type == AlfaViewEntry.Types.GraphicView)
             {
                 AlfaViewDef alfaViewDef = MS.ViewManager.GetGraphicViewDef(viewEntry.Name);
-                var alfaViewCstm = viewScheme.GetViewCustomization(viewEntry.Name, AlfaViewDef.Types.Vgr, true);
+                var alfaViewCstm = viewScheme.GetViewCustomization(viewEntry.Name, AlfaViewDef.Types.GraphicView, true);
                 if (alfaViewCstm != null)
                 {
                     var aspect = Aspect.CreateGraphicViewAspect(alfaViewDef.Name, alfaViewCstm.Caption, alfaViewDef.Reference, String.Empty, String.Empty);
@@ -84,7 +84,7 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
                     returnValue.Add(aspect);
                 }
             }
-            else if (viewEntry.Type == AlfaViewEntry.Types.Rpt)
+            else if (viewEntry.Type == AlfaViewEntry.Types.Report)
             {
                 var name = viewEntry.Name;
                 var report = MS.ReportManager.GetReport(name);
@@ -186,7 +186,7 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
             }
             foreach (AlfaViewEntry entry in objectView.Entries)
             {
-                if (entry.Type == AlfaViewEntry.Types.Wrk)
+                if (entry.Type == AlfaViewEntry.Types.Workspace)
                 {
                     var worksSpace = MS.ViewManager.WorkSpaces.FindByName(entry.Name);
                     // The result of the workspace lookup is used without a null check. Entries
@@ -268,7 +268,7 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
                     {
                         foreach (AlfaViewEntry entry in node.Entries)
                         {
-                            if (entry.Type == AlfaViewEntry.Types.Wrk)
+                            if (entry.Type == AlfaViewEntry.Types.Workspace)
                             {
                                 var worksSpace = MS.ViewManager.WorkSpaces.FindByName(entry.Name);
                                 foreach (AlfaViewEntry workSpaceEntry in worksSpace.Entries)

@@ -35,7 +35,7 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
                 };
                 // Only the class name "ReportDiagram" maps to Report. Every other class maps to
                 // Web.
-                diagramObj.Type = (diagramObj.DiagClassName.Equals("ReportDiagram") ? DiagramType.Report : DiagramType.Web);
+                diagramObj.Type = (diagramObj.DiagClassName.Equals("ReportDiagram") ? DiagramType.Custom : DiagramType.Standard);
                 diagramObjs.Add(diagramObj);
             }
             return diagramObjs;
@@ -122,7 +122,7 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
                 DiagClassName = row.Values[DiagramFinder.DIAGRAM_CLASSNAME].ToString(),
                 MasterObjRef = new AlfaReference(row.Values[DiagramFinder.MASTER_OBJECT].ToString()),
             };
-            diagramObj.Type = (diagramObj.DiagClassName.Equals("ReportDiagram") ? DiagramType.Report : DiagramType.Web);
+            diagramObj.Type = (diagramObj.DiagClassName.Equals("ReportDiagram") ? DiagramType.Custom : DiagramType.Standard);
             return diagramObj;
 
         }

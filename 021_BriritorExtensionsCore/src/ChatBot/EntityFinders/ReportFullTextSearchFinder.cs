@@ -38,7 +38,7 @@ namespace Briritor.Extensions.Core.ChatBot.EntityFinders
             // nothing to match against.
             if (!alfaSearchEntry.ExportProps.Contains(alfaProperty.TechName)) return reportList; //Not found in business comment field
 
-            AlfaReference indexDir = MS.SearchManager.GetIndexDir(MS, reportSearchGroup.Name, AlfaReference.Empty);
+            string indexDir = MS.SearchManager.GetIndexDir(MS, reportSearchGroup.Name, AlfaReference.Empty);
             return reportList;
         }
     }

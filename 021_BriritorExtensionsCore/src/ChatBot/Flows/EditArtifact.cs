@@ -100,7 +100,6 @@ public class EditArtifact : Flow
                 AspectFound();
                 FindObject();
                 break;
-            case AspectParamState.MultipleChoice:
             case AspectParamState.MultipleFound:
                 _getAspectParam.ProcessState();
                 break;

@@ -102,7 +102,6 @@ public class NavigateToArtifact : Flow
                 AspectFound();
                 FindObject();
                 break;
-            case AspectParamState.MultipleChoice:
             case AspectParamState.MultipleFound:
                 _getAspectParam.ProcessState();
                 break;

@@ -76,7 +76,7 @@ namespace Briritor.Extensions.Core.ChatBot.Flows
                     return;
             }
 
-            if (Context.Params.ClassParam.State == ClassParamState.NoMatchesFound)
+            if (Context.Params.ClassParam.State == ClassParamState.NotFound)
             {
                 // When no class matches but a workflow name was given, the workflow is searched by
                 // name alone instead of asking for a class.

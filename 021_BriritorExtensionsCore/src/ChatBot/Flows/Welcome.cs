@@ -35,43 +35,43 @@ namespace Briritor.Extensions.Core.ChatBot.Flows
                         // IntentOptions accumulates on the shared context, so the enum names
                         // stored here must match what later turns compare against.
                         Context.IntentOptions.Add(Intent.NavigateToReport.ToString());
-                        selectionOptions.Add(new SelectionOption(ExtensionsTr.Translate("Navigate to Report", translateRepoText:true), Intent.NavigateToReport));
+                        selectionOptions.Add(new SelectionOption(ExtensionsTr.Translate("Navigate to Report", translate: true), Intent.NavigateToReport));
                         break;
                     case "NavigateToArtifact":
                         if (!configIntent.IsActive)
                             continue;
                         Context.IntentOptions.Add(Intent.NavigateToArtifact.ToString());
-                        selectionOptions.Add(new SelectionOption(ExtensionsTr.Translate("Navigate to Object", translateRepoText: true), Intent.NavigateToArtifact));
+                        selectionOptions.Add(new SelectionOption(ExtensionsTr.Translate("Navigate to Object", translate: true), Intent.NavigateToArtifact));
                         break;
                     case "NavigateToDiagram":
                         if (!configIntent.IsActive)
                             continue;
                         Context.IntentOptions.Add(Intent.NavigateToDiagram.ToString());
-                        selectionOptions.Add(new SelectionOption(ExtensionsTr.Translate("Navigate to Diagram", translateRepoText: true), Intent.NavigateToDiagram));
+                        selectionOptions.Add(new SelectionOption(ExtensionsTr.Translate("Navigate to Diagram", translate: true), Intent.NavigateToDiagram));
                         break;
                     case "EditArtifact":
                         if (!configIntent.IsActive)
                             continue;
                         Context.IntentOptions.Add(Intent.EditArtifact.ToString());
-                        selectionOptions.Add(new SelectionOption(ExtensionsTr.Translate("Edit Artifact", translateRepoText: true), Intent.EditArtifact));
+                        selectionOptions.Add(new SelectionOption(ExtensionsTr.Translate("Edit Artifact", translate: true), Intent.EditArtifact));
                         break;
                     case "CreateArtifact":
                         if (!configIntent.IsActive)
                             continue;
                         Context.IntentOptions.Add(Intent.CreateArtifact.ToString());
-                        selectionOptions.Add(new SelectionOption(ExtensionsTr.Translate("Create Artifact", translateRepoText: true), Intent.CreateArtifact));
+                        selectionOptions.Add(new SelectionOption(ExtensionsTr.Translate("Create Artifact", translate: true), Intent.CreateArtifact));
                         break;
                     case "StartWorkflow":
                         if (!configIntent.IsActive)
                             continue;
                         Context.IntentOptions.Add(Intent.StartWorkflow.ToString());
-                        selectionOptions.Add(new SelectionOption(ExtensionsTr.Translate("Start Workflow", translateRepoText: true), Intent.StartWorkflow));
+                        selectionOptions.Add(new SelectionOption(ExtensionsTr.Translate("Start Workflow", translate: true), Intent.StartWorkflow));
                         break;
                     case "Analyze":
                         if (!configIntent.IsActive)
                             continue;
                         Context.IntentOptions.Add(Intent.Analyze.ToString());
-                        selectionOptions.Add(new SelectionOption(ExtensionsTr.Translate("Analyze", translateRepoText: true), Intent.Analyze));
+                        selectionOptions.Add(new SelectionOption(ExtensionsTr.Translate("Analyze", translate: true), Intent.Analyze));
                         break;
                 }
                     

@@ -366,7 +366,7 @@ namespace Briritor.Extensions.Core.ChatBot.IntentDetectors
 
             // For the LuisBotFramework provider the query text is split as it is, without
             // lowercasing. Other providers prefer the spell-checked text, lowercased.
-            if (intentResponse.NlpProvider == NlpProvider.LuisBotFramework)
+            if (intentResponse.NlpProvider == NlpProvider.Azure)
             {
                 textToBeSanitized = intentResponse.QueryText;
             }

@@ -38,6 +38,14 @@ namespace Briritor.Extensions.Core.ChatBot.Parameters
         }
 
         /// <summary>
+        /// An aspect is found by its caption only, exactly or by similarity.
+        /// </summary>
+        public override void FindByKeywords(List<string> keywords)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        /// <summary>
         /// Maps the number of Options to a state: 0 gives NotFound, 1 gives Found and selects it,
         /// more gives MultipleFound with SelectedAspect left unchanged.
         /// </summary>

@@ -50,5 +50,13 @@ namespace Briritor.Extensions.Core.ChatBot.Parameters
 
             ProcessResults();
         }
+
+        /// <summary>
+        /// An aspect to edit is found by its exact caption only.
+        /// </summary>
+        public override void FindFuzzy(string caption)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

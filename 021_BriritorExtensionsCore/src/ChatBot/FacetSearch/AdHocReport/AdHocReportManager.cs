@@ -1018,7 +1018,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
         {
             AlfaReportManager manager = new AlfaReportManager(_cntx.ModelSource);
             // New ad-hoc reports always go into this fixed folder.
-            AlfaReportFolder folder = manager.GetFolder("Analysis Intent Ad-Hoc Reports");
+            AlfaReportFolder folder = manager.ReportFolders.Find("Analysis Intent Ad-Hoc Reports");
 
             // add new report
             string reportName = reportCaption.Replace(" ", "").Replace("-", "");

@@ -60,11 +60,11 @@ namespace Briritor.Extensions.Core.ChatBot.NLP.Dialogflow.Auth
             // Unix seconds, UTC.
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
-            long expiry = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            long expiry = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds();
 
             return format.Replace("{account_id}", _accountId)
                 .Replace("99999", now.ToString())
-                .Replace("12345", now.ToString());
+                .Replace("12345", expiry.ToString());
         }
 
         private string Base64UrlEncode(string input)

@@ -81,8 +81,15 @@ namespace Briritor.Extensions.Core.ChatBot.Speech.Azure.Common
             Locale = model.Locale,
             Status = AzureSpeechOperationStatus.NotStarted
          };
-         using (HttpResponseMessage response = Send(new CreateEndpointRequest(_host, _subscriptionKey, model.Id, endpoint)))
-            endpoint.Id = GetCreatedId(response);
+         try
+         {
+            using (HttpResponseMessage response = Send(new CreateEndpointRequest(_host, _subscriptionKey, model.Id, endpoint)))
+               endpoint.Id = GetCreatedId(response);
+         }
+         catch (HttpRequestException ex) when (ex.Message.IndexOf("quota", StringComparison.OrdinalIgnoreCase) >= 0)
+         {
+            throw new EndpointQuotaViolationException(ex.Message, ex);
+         }
          return endpoint;
       }
 
