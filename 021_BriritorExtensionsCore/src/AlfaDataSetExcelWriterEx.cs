@@ -881,7 +881,7 @@ namespace Briritor.Extensions.Core
                                 format.Hidden = false;
                                 format.Locked = true;
                                 xls1.SetCellValue(CurRow, firstColumn + j + 1,
-                                                  ((AlfaDateValue) value).Datum,
+                                                  ((AlfaDateTimeValue) value).Datum,
                                                   FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
                                 break;
                             case AlfaValueType.VtDateTime:
@@ -894,7 +894,7 @@ namespace Briritor.Extensions.Core
                                 format.Hidden = false;
                                 format.Locked = true;
                                 xls1.SetCellValue(CurRow, firstColumn + j + 1,
-                                                  ((AlfaDateValue) value).Datum,
+                                                  ((AlfaDateTimeValue) value).Datum,
                                                   FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
                                 break;
                             case AlfaValueType.TimeSpan:
@@ -905,7 +905,7 @@ namespace Briritor.Extensions.Core
                                 format.Hidden = false;
                                 format.Locked = true;
                                 xls1.SetCellValue(CurRow, firstColumn + j + 1,
-                                                  ((AlfaTimeSpanValue) value).Datum,
+                                                  value.Datum,
                                                   FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
                                 break;
                             case AlfaValueType.Picture:
