@@ -180,7 +180,7 @@ namespace Briritor.Extensions.Windows
                 {
                     config = (AugmentedReportsXMLDef)ser.Deserialize(stream);
                 }
-                var dataset = reportDef.LoadFromConfig(config,AugmentedReportDef.AnalysisType.correlation);
+                var dataset = reportDef.LoadFromConfig(config,AugmentedReportDef.AnalysisType.None);
                 InidLayoutGridControl(dataset);
                 reportDef.Query = config.Query;
                 reportDef.ClassName = config.ClassName;
