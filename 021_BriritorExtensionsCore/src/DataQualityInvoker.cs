@@ -104,7 +104,7 @@ namespace Briritor.Extensions.Core
             var filePath = AlfaRunTimeEnv.TmpPhysicalPath + FileName + ".csv";
             var firstLine = File.ReadAllLines(filePath).Select(a => a.Split(',')).ToList()[0].Count()-1 ;
             IDataView fullData = mlContext.Data.LoadFromTextFile(filePath,columns: new[]
-            { new TextLoader.Column("ClassID",DataKind.String,0), new TextLoader.Column("Features", DataKind.String, new[] { new TextLoader.Range(1, firstLine) })}, hasHeader:true);
+            { new TextLoader.Column("ClassID",DataKind.String,0), new TextLoader.Column("Features", DataKind.String, new[] { new TextLoader.Range(1, firstLine) })}, separatorChar: ',', hasHeader:true);
             int minvalue = 0;
             int maxvalue = 0;
             bool maxFound = false;
@@ -335,7 +335,7 @@ namespace Briritor.Extensions.Core
                 {
                     // Commits even when an exception was thrown, so recommendations written before
                     // the failure are kept.
-                    Cntx.EndTransaction(doCommit: true);
+                    Cntx.EndTransaction(true);
                 }
             }
             catch (Exception ex)
@@ -353,7 +353,7 @@ namespace Briritor.Extensions.Core
         {
             return mlContext.Transforms.Categorical.OneHotEncoding("OneHotFeatures", "Features", Microsoft.ML.Transforms.OneHotEncodingEstimator.OutputKind.Bag, 1000000).Append(
         mlContext.Transforms.Concatenate("FeaturesOut", "OneHotFeatures")).Append(
-        mlContext.Clustering.Trainers.KMeans("FeaturesOut", clustersCount: ClustersCount)).Fit(fullData);
+        mlContext.Clustering.Trainers.KMeans("FeaturesOut", numberOfClusters: ClustersCount)).Fit(fullData);
 
         }
         public void CloudChart(AlfaDataSet OutputDataset)
@@ -445,7 +445,7 @@ namespace Briritor.Extensions.Core
                 }
                 finally
                 {
-                    Cntx.EndTransaction(doCommit: true);
+                    Cntx.EndTransaction(true);
                 }
 
             }
@@ -483,7 +483,7 @@ namespace Briritor.Extensions.Core
                 AlfaSql Sql = new AlfaSql("ALFA_CLUSTERING", "REFSTR");
                 // The group references are joined as 'a','b'. An empty array gives CLUSTER IN
                 // (''), which matches no rows.
-                var AlfaRefString = string.Join("','", groupRef.ToArray());
+                var AlfaRefString = string.Join<AlfaReference>("','", groupRef.ToArray());
                 Sql.Where = "CLUSTER IN ('" + AlfaRefString + "')";
                 var ds = Cntx.GetDataSet(Sql);
                 var refArray1 = ds.GetRowsReferences();
@@ -499,7 +499,7 @@ namespace Briritor.Extensions.Core
             }
             finally
             {
-                Cntx.EndTransaction(doCommit: true);
+                Cntx.EndTransaction(true);
             }
 
         }
@@ -534,7 +534,7 @@ namespace Briritor.Extensions.Core
             }
             finally
             {
-                Cntx.ModelSource.EndInMemoryTransaction(doCommit: true);
+                Cntx.ModelSource.EndInMemoryTransaction(true);
             }
             AlfaReference group = new AlfaReference();
             group.Set(ParentGroupRef);
@@ -582,7 +582,7 @@ namespace Briritor.Extensions.Core
             }
             finally
             {
-                Cntx.ModelSource.EndInMemoryTransaction(doCommit: true);
+                Cntx.ModelSource.EndInMemoryTransaction(true);
             }
             try
             {
@@ -596,7 +596,7 @@ namespace Briritor.Extensions.Core
             }
             finally
             {
-                Cntx.EndTransaction(doCommit: true);
+                Cntx.EndTransaction(true);
             }
             AlfaReference generatorRef = new AlfaReference(ReportID);
             // One random id is shared by all records of this run, so they can be grouped
@@ -665,7 +665,7 @@ namespace Briritor.Extensions.Core
             }
             finally
             {
-                Cntx.EndTransaction(doCommit: true);
+                Cntx.EndTransaction(true);
             }
             return alfaInstArray;
         }
@@ -779,7 +779,7 @@ namespace Briritor.Extensions.Core
                 {
                     if (ClusterReportResultString[i][columnClusterId].Datum.ToString() == id.ToString())
                     {
-                        subDS.AddRow(ClusterReportResultString.Rows[i], doCopyContent: false);
+                        subDS.AddRow(ClusterReportResultString.Rows[i], false);
                     }
                 }
                 // A ClusterSize of 0 means the default minimum of 10 rows per cluster.

@@ -173,7 +173,7 @@ namespace Briritor.Extensions.Core
                 alfaSql1.Where = dataQualityParameters.ReportRefColumn + " IN ('" + EscapeSqlValue(reportReference) + "')";
                 // Expects at least one group row for the report; indexing [0] throws when there is
                 // none.
-                string val1 = Cntx.GetDataSet((AlfaSqlBase)alfaSql1)[0][0].Datum.ToString();
+                string val1 = Cntx.GetDataSet(alfaSql1)[0][0].Datum.ToString();
                 AlfaPropertyArray properties = Cntx.FindClassByName(ClassGroupName).Properties;
                 string str1 = "";
                 // When a class has both properties, BELONGSTO takes precedence over PARENT because
@@ -187,7 +187,7 @@ namespace Briritor.Extensions.Core
                 }
                 AlfaSql alfaSql2 = new AlfaSql(ClassGroupName, "REFSTR");
                 alfaSql2.Where = str1 + " IN ('" + EscapeSqlValue(val1) + "')";
-                AlfaDataSet dataSet = Cntx.GetDataSet((AlfaSqlBase)alfaSql2);
+                AlfaDataSet dataSet = Cntx.GetDataSet(alfaSql2);
                 List<string> stringList = new List<string>();
                 foreach (AlfaDataSetRow row in dataSet.Rows)
                     stringList.Add(EscapeSqlValue(row[0].Datum.ToString()));
@@ -195,7 +195,7 @@ namespace Briritor.Extensions.Core
                     "CLUSTER_OBJECT, CLUSTER_NUMBER, CLUSTER");
                  string str6 = string.Join("','", stringList);
                  alfaSql5.Where = "CLUSTER IN ('" + str6 + "')";
-                AlfaDataSet Clusterset = Cntx.GetDataSet((AlfaSqlBase)alfaSql5);
+                AlfaDataSet Clusterset = Cntx.GetDataSet(alfaSql5);
                 ClusterClassandNumber = new Dictionary<string, int>();
                 ClassGroupMap = new Dictionary<string, string>();
                 foreach (AlfaDataSetRow row in Clusterset.Rows)
@@ -222,7 +222,7 @@ namespace Briritor.Extensions.Core
                                      " ALFA_CLUSTERING_RECOMMENDATION.Status IS NULL) " + "ALFA_CLUSTERING_RECOMMENDATION.OBJECT IN ('" +
                                      EscapeSqlValue(Refstring) + "'))";
                 }
-                ClusteringDS = Cntx.GetDataSet((AlfaSqlBase)alfaSql6);
+                ClusteringDS = Cntx.GetDataSet(alfaSql6);
                 ClassClusterMapping = new Dictionary<string, int>();
                 ClassGroupMap = new Dictionary<string, string>();
                 var RecommendationDetails = new List<DataQualityRecommendation>();

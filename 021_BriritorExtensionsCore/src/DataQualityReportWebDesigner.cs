@@ -32,7 +32,7 @@ namespace Briritor.Extensions.Core
         private AlfaDataSet layoutDs;
         private AlfaDataSet sortByDs;
         private AlfaViewDef viewDef;
-        private EditableClassViewReportDef reportDefEditable = new EditableClassViewReportDef();
+        private PrideRen.EditableClassViewReportDef reportDefEditable = new PrideRen.EditableClassViewReportDef();
         private EditableClassViewOptionsDesignerHandler _optionsDesignerHandler;
         private const string ErrorsVarName = "txtErrors";
         private const string ErrorsControlName = "txtErrorsCtrl";
@@ -685,7 +685,7 @@ namespace Briritor.Extensions.Core
 
                     reportDef.ReportRef = aView.BaseInstance.GetStrValue(ReportRef).Datum.ToString();
 
-                    EditableClassViewReportDef editableClassViewReportDef = reportDefEditable;
+                    PrideRen.EditableClassViewReportDef editableClassViewReportDef = reportDefEditable;
 
                     // Nothing is written unless every check above passed. Any exception lands in
                     // the view's error state instead of propagating.
@@ -1254,6 +1254,17 @@ namespace Briritor.Extensions.Core
         private class ReportQueryDescriptor : ReportQueryBaseDescriptor
         {
             private DataQualityReportWebDesigner _parent;
+
+            /// <summary>
+            /// The grid edits a query object holding the designer's report query; a changed query
+            /// is written back to the designer's definition (ChangeMember).
+            /// </summary>
+            public ReportQueryDescriptor(DataQualityReportWebDesigner parent, IAlfaPropertyGrid aGrid)
+                : base(aGrid, new ReportQueryDef { Query = parent.reportDef?.Query })
+            {
+                _parent = parent;
+            }
+
             public override bool ChangeMember(AlfaMemberDescriptor md, Object aVal)
             {
                 DataQualityReportWebDesigner _editor = _parent as DataQualityReportWebDesigner;

@@ -127,7 +127,7 @@ namespace Briritor.Extensions.Core
             {
                 // Any failure while loading leaves the view in a fatal error state rather than
                 // half initialised.
-                aView.ErrorState.Set(e, AppErrorTypes.FATAL_ERROR);
+                aView.ErrorState.Set(e, AppError.FatalAppError);
                 return;
             }
         }
@@ -167,7 +167,7 @@ namespace Briritor.Extensions.Core
                 Width = 1500,
                 Height = 2000,
                 ObjectViewMode = ObjectViewMode.ContentArea,
-                Type = AlfaViewDef.Types.Page,
+                Type = AlfaViewDef.Types.Standard,
                 DesignType = AlfaViewDef.DesignTypes.Normal,
                 AssemblyClass = typeof(DataQualityViewHandler).FullName,
                 AssemblyName = typeof(DataQualityViewHandler).Assembly.GetName().Name,

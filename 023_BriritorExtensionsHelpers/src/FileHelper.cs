@@ -112,7 +112,7 @@ namespace Briritor.Extensions.Helpers
         /// The exception argument is never written; only the message reaches the log writer and
         /// LogHelper at Info level.
         /// </summary>
-        public static void WriteLogs(string strMessage, IAlfaLogWriter logWriter = null, AlfaLogEntryType eEntryType = AlfaLogEntryType.ERROR, Exception exp = null)
+        public static void WriteLogs(this string strMessage, IAlfaLogWriter logWriter = null, AlfaLogEntryType eEntryType = AlfaLogEntryType.ERROR, Exception exp = null)
         {
             // The context log writer is optional; LogHelper is always written to.
             logWriter?.Write(eEntryType, strMessage);
