@@ -314,7 +314,7 @@ namespace Briritor.Extensions.Core
         throw new Exception(string.Format(ExtensionsTr.Tr(DCTErrorMsg.EnableDCT), dataCaptureTemplate.Class));
       }
 
-      ErrorMsg err = DataValidation.ValidateDCTEnable(aCntx, dataCaptureTemplate);
+      DCTEnableErrorMsg err = DataValidation.ValidateDCTEnable(aCntx, dataCaptureTemplate);
       if (err.Columns.Count > 0)
       {
         // This removes columns from the loaded template object before the runtime template is
@@ -604,7 +604,7 @@ namespace Briritor.Extensions.Core
       {
                 // The runtime template reference travels in the event's user args. Without it an
                 // empty result is returned.
-                if (!((RestAdifRequest)AlfaEventUtils.GetImportEventUserArgs(ev)).UserArgs.TryGetValue("@RDCTReference", out var input))
+                if (!((RestAdifRequestBase)AlfaEventUtils.GetImportEventUserArgs(ev)).UserArgs.TryGetValue("@RDCTReference", out var input))
                 {
                     return resultInfo;
                 }

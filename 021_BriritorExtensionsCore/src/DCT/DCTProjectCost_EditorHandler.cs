@@ -19,7 +19,7 @@ namespace Briritor.Extensions.Core.DCT
     /// type controls and the async export folder in step with the values on the base reference.
     /// </summary>
     [AlfaClass("EditorHandler")]
-    public class DCTProjectCost_EditorHandler : DCTArtifactEditorHandler
+    public partial class DCTProjectCost_EditorHandler : DCTArtifactEditorHandler
     {
         #region Overrides
 
@@ -407,7 +407,7 @@ namespace Briritor.Extensions.Core.DCT
                 return;
             }
             var BudgetCntx = GetBudgetCntx(aView);
-            BudgetUtilityModel BudgetInfo = DCTUtility.GetBudgetInfo(Cntx, BudgetCntx, aView.BaseReference);
+            Budget BudgetInfo = DCTUtility.GetBudgetInfo(Cntx, BudgetCntx, aView.BaseReference);
             var ds = BudgetInfo.Buckets.GetStringDataSet(false, true);
             var val = Cntx.GetIntValue(aView.BaseReference, Props.FiscalYear);
             aCtrl.DataSet = ds;

@@ -1447,7 +1447,7 @@ namespace Briritor.Extensions.Core.DCT
             // After an edit, validation runs and the details it reports as failing are deleted.
             if (isEdit)
             {
-                ErrorMsg errorMsg = DataValidation.ValidateDCTEnable(aCntx, exDCT);
+                DCTEnableErrorMsg errorMsg = DataValidation.ValidateDCTEnable(aCntx, exDCT);
                 if (errorMsg == null || !errorMsg.HasError)
                 {
                     return;

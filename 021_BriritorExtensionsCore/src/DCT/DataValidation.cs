@@ -2058,9 +2058,9 @@ namespace Briritor.Extensions.Core.DCT
         /// life-cycle status, enum or generic attribute that exists for the class or stereotype.
         /// Each missing item is collected and reported together.
         /// </summary>
-        public static ErrorMsg ValidateDCTEnable(IAlfaContext aCntx, DataCaptureTemplate exDCT)
+        public static DCTEnableErrorMsg ValidateDCTEnable(IAlfaContext aCntx, DataCaptureTemplate exDCT)
         {
-            ErrorMsg errorMsg = new ErrorMsg();
+            DCTEnableErrorMsg errorMsg = new DCTEnableErrorMsg();
 
             AlfaCore.EvaluationManager eManager = new AlfaCore.EvaluationManager(aCntx);
             ObjectLifeCycle lifeCycle = ObjectLifeCycleManager.GetClassLifeCycle(aCntx, exDCT.Class);

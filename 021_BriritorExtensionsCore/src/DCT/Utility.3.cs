@@ -149,10 +149,10 @@ public partial class Utility
                     // A drop-down is attached only when the property has range values. Otherwise
                     // the column accepts free text.
                     var propRef = GetPropertyRangeValues(dctCntx, alfaProperty);
-                    if (!IsNullOrEmpty(propRef))
+                    if (!propRef.IsNullOrEmpty())
                     {
                         col.Range = GetStringDataSet(propRef, fillRelatedCol: true);
-                        col.Range.Name = GetExcelRangeName(dctd.Name);
+                        col.Range.Name = dctd.Name.GetExcelRangeName();
                     }
 
                     // Each supported language adds a column right after the base column. For
@@ -202,7 +202,7 @@ public partial class Utility
 
                     AddDCTDRow(dsDCTD, dctd.RefStr, dctd.Name, dctd.Caption);
                     col2.Range = GetBoolDataSet();
-                    col2.Range.Name = GetExcelRangeName(dctd.Name);
+                    col2.Range.Name = dctd.Name.GetExcelRangeName();
                     break;
 
                 case SupportedPropertyType.Integer:
@@ -263,7 +263,7 @@ public partial class Utility
 
                         var dsTemp1 = DCTDBQuery.GetImagePropertyDataSet(dsTemp);
                         col1Ref.Range = dsTemp1;
-                        col1Ref.Range.Name = GetExcelRangeName(dctd.Name);
+                        col1Ref.Range.Name = dctd.Name.GetExcelRangeName();
                         // Values typed outside the list are rejected only when ad hoc creation is
                         // not allowed. Otherwise new reference values may be entered.
                         col1Ref.Range.ThrowValueException = dctd.AllowAdhocCreation == false;
@@ -295,7 +295,7 @@ public partial class Utility
                     refArrayDS.ds.Name = dctd.RefStr;
                     excelDataSetArray.Add(refArrayDS);
 
-                    if (!IsNullOrEmpty(sa))
+                    if (!sa.IsNullOrEmpty())
                     {
                         // Values are sorted only when no class filter is set, so a filtered list
                         // keeps the order it was returned in.
@@ -304,7 +304,7 @@ public partial class Utility
                             sa.Sort();
                         }
                         col2Ref.Range = GetStringDataSet(sa, fillRelatedCol: true);
-                        col2Ref.Range.Name = GetExcelRangeName(dctd.Name);
+                        col2Ref.Range.Name = dctd.Name.GetExcelRangeName();
                         col2Ref.Range.ThrowValueException = dctd.AllowAdhocCreation == false;
                     }
                     AddDCTDRow(dsDCTD, dctd.RefStr, dctd.Name, dctd.Caption);
@@ -332,14 +332,14 @@ public partial class Utility
                     roleDSRef.ds.Name = dctd.RefStr;
                     excelDataSetArray.Add(roleDSRef);
 
-                    if (!IsNullOrEmpty(saRole))
+                    if (!saRole.IsNullOrEmpty())
                     {
                         if (AlfaReference.IsNullOrEmpty(dctd.ReferenceClassFilter))
                         {
                             saRole.Sort();
                         }
                         col3Ref.Range = GetStringDataSet(saRole, fillRelatedCol: true);
-                        col3Ref.Range.Name = GetExcelRangeName(dctd.Name);
+                        col3Ref.Range.Name = dctd.Name.GetExcelRangeName();
                     }
                     AddDCTDRow(dsDCTD, dctd.RefStr, dctd.Name, dctd.Caption);
                     break;
@@ -362,10 +362,10 @@ public partial class Utility
                     var col4 = ds1.Info.CreateColInfo(dctd.Caption, iCol);
 
                     // An indicator gets a drop-down only when it defines a range of values.
-                    if (dcti.RangeArray != null && !IsNullOrEmpty(dcti.RangeArray))
+                    if (dcti.RangeArray != null && !dcti.RangeArray.IsNullOrEmpty())
                     {
                         col4.Range = dcti.RangeDataSet;
-                        col4.Range.Name = GetExcelRangeName(dctd.Name);
+                        col4.Range.Name = dctd.Name.GetExcelRangeName();
                     }
                     AddDCTDRow(dsDCTD, dctd.RefStr, dctd.Name, dctd.Caption);
                     break;
@@ -413,7 +413,7 @@ public partial class Utility
                     if (attribute1.ControlInfo != null && attribute1.ControlInfo is AlfaDataSet)
                     {
                         col2.Range = (attribute1.ControlInfo as AlfaDataSet);
-                        col2.Range.Name = GetExcelRangeName(dctd.Name);
+                        col2.Range.Name = dctd.Name.GetExcelRangeName();
                     }
                 }
 
@@ -616,10 +616,10 @@ public partial class Utility
 
                     // Here the reference array values are not sorted, unlike in
                     // FillExcelBasicDataNew.
-                    if (!IsNullOrEmpty(sa))
+                    if (!sa.IsNullOrEmpty())
                     {
                         col2Ref.Range = GetStringDataSet(sa, fillRelatedCol: true);
-                        col2Ref.Range.Name = GetExcelRangeName(dctd.Name);
+                        col2Ref.Range.Name = dctd.Name.GetExcelRangeName();
                         col2Ref.Range.ThrowValueException = dctd.AllowAdhocCreation == false;
                     }
                     break;

@@ -599,7 +599,7 @@ namespace Briritor.Extensions.Core.DCT
                                 dr.Values[colIndex].Set(roleValue);
                                 break;
                             case SupportedPropertyType.Indicator:
-                                AlfaIndicatorArray indArray = DBQuery.GetIndicatorValues(aCntx, r);
+                                List<AlfaIndicator> indArray = DBQuery.GetIndicatorValues(aCntx, r);
                                 foreach (AlfaIndicator indicator in indArray)
                                 {
                                     // Indicator values are matched to columns by unique key;

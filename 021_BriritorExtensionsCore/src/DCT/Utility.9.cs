@@ -62,7 +62,7 @@ namespace Briritor.Extensions.Core.DCT
                 // Type filtering runs before the stereotype filter, and either can empty the
                 // array, in which case the report row produces no sheet row.
                 FilterDataByTypeInfo(aCntx, refArray, rtTemplate);
-                FilterDataByValue(aCntx, refArray, BriritorConstants.PROPTYPE_STEREOTYPE, rtTemplate.ClassStereotype);
+                FilterDataByValue(aCntx, refArray, DCTConstants.PropertyStereotype, rtTemplate.ClassStereotype);
                 if (refArray.Count == 0)
                 {
                     continue;
@@ -411,7 +411,7 @@ namespace Briritor.Extensions.Core.DCT
             RuntimeDataCaptureTemplate rtTemplate = dctCntx.rtDCT;
             var alfaClass = aCntx.FindClassByName(rtTemplate.Class);
             AlfaStrArray alfaProps = new AlfaStrArray();
-            if (alfaProperty.Name.Equals(BriritorConstants.PROPTYPE_STEREOTYPE))
+            if (alfaProperty.Name.Equals(DCTConstants.PropertyStereotype))
             {
                 if (alfaClass.Stereotypes.Count > 0)
                 {
@@ -425,7 +425,7 @@ namespace Briritor.Extensions.Core.DCT
                     }
                 }
             }
-            else if (alfaProperty.Name.Equals(BriritorConstants.PROPTYPE_STATUS))
+            else if (alfaProperty.Name.Equals(DCTConstants.PropertyStatus))
             {
                 var classNameWithStereotype = alfaClass.Name;
                 if (!string.IsNullOrWhiteSpace(rtTemplate.ClassStereotype))
@@ -436,7 +436,7 @@ namespace Briritor.Extensions.Core.DCT
                 }
                 alfaProps = aCntx.ReleaseStatusManager.GetObjectStatusSet(classNameWithStereotype);
             }
-            else if (alfaProperty.Name.Equals(BriritorConstants.PROPTYPE_OBJECTSTATE))
+            else if (alfaProperty.Name.Equals(DCTConstants.PropertyState))
             {
                 alfaProps = AlfaCore.ObjectStateManager.GetStateNames(aCntx);
             }
@@ -524,10 +524,10 @@ namespace Briritor.Extensions.Core.DCT
                     {
                         // The artifact entry is replaced by the concrete classes named in the
                         // stereotype setting.
-                        if (refClasses.Contains(BriritorConstants.CLASS_ARTIFACT))
+                        if (refClasses.Contains(DCTConstants.ArtifactClass))
                         {
                             //remove artifact
-                            refClasses.Remove(BriritorConstants.CLASS_ARTIFACT);
+                            refClasses.Remove(DCTConstants.ArtifactClass);
                             var classStereo = DataCaptureTemplateDetails.ParseReferenceClassStereotype(dctDetails.ReferenceClassStereotype);
                             foreach (var item in classStereo)
                             {
@@ -583,7 +583,7 @@ namespace Briritor.Extensions.Core.DCT
                                 }
                             }
                         }
-                        if (dctDetails.ReferenceClassFilterType.Equals(BriritorConstants.RTD_Reference_Types_Stereotype) || !dctDetails.ReferenceClassStereotype.IsNullOrEmpty())
+                        if (dctDetails.ReferenceClassFilterType.Equals(DCTReferenceFilterType.Stereotype.ToString()) || !dctDetails.ReferenceClassStereotype.IsNullOrEmpty())
                         {
                             if (validClassStereotypes.Count > 0)
                             {
@@ -593,7 +593,7 @@ namespace Briritor.Extensions.Core.DCT
                                     if (!AlfaReference.IsNullOrEmpty(tempRef))
                                     {
                                         var hasClassStereotypes = validClassStereotypes.FirstOrDefault(s => s.ClassId == tempRef.ClassId);
-                                        var classStereo = aCntx.GetStrValue(tempRef, BriritorConstants.PROPTYPE_STEREOTYPE, false);
+                                        var classStereo = aCntx.GetStrValue(tempRef, DCTConstants.PropertyStereotype, false);
                                         // A referenced object is removed only when its class is
                                         // not allowed; if the class has no allowed stereotypes or
                                         // the object has no stereotype, it is kept.
@@ -615,7 +615,7 @@ namespace Briritor.Extensions.Core.DCT
                                 }
                             }
                         }
-                        else if (dctDetails.ReferenceClassFilterType.Equals(BriritorConstants.RTD_Reference_Types_Report))
+                        else if (dctDetails.ReferenceClassFilterType.Equals(DCTReferenceFilterType.Report.ToString()))
                         {
                             // Report filtering keeps only referenced objects that the filter
                             // report returns.
@@ -656,7 +656,7 @@ namespace Briritor.Extensions.Core.DCT
                 AlfaReference tempRef = typeRefs[i];
                 if (!AlfaReference.IsNullOrEmpty(tempRef))
                 {
-                    var classStereo = aCntx.GetStrValue(tempRef, BriritorConstants.PROPTYPE_STEREOTYPE, false);
+                    var classStereo = aCntx.GetStrValue(tempRef, DCTConstants.PropertyStereotype, false);
                     if (!dctDetails.ReferenceClassStereotype.Contains(classStereo))
                     {
                         typeRefs.RemoveAt(i);
