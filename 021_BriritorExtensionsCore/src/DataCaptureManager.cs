@@ -272,7 +272,7 @@ namespace Briritor.Extensions.Core
         // For async imports the export sheet is saved to a temp file for the event, and the file
         // is deleted once the event is created. The event must therefore keep its own copy of the
         // file.
-        excelInfo.xls.ActiveSheetByName = DCTConstants.EXPORT;
+        excelInfo.xls.ActiveSheetByName = DCTExcelSheetConstants.DCTSheetName;
         excelInfo.xls.Save(tempworkingFileName);
         DCTUtility.CreateDCTImportEvent(aCntx, excelInfo.DCTReference, excelInfo.RTTReference, tempworkingFileName);
         File.Delete(tempworkingFileName);
@@ -342,23 +342,23 @@ namespace Briritor.Extensions.Core
       ctx.rtDCT = rtdct;
       // The runtime template reference is stored as a sheet comment, so an import can find the
       // runtime template that produced the workbook.
-      sheetComments.Add(DCTConstants.ALFA_RUNTIME_DCT, rdctRef.RDCT.ToString());
+      sheetComments.Add(DCTExcelSheetConstants.RuntimeTemplateReference, rdctRef.RDCT.ToString());
       ExcelDataSetArray ds = null;
 
       // Class, Cost and ProjectCost templates have their own data-set builders, with Cost and
       // ProjectCost sharing one. Any other stereotype is treated as a reference template.
-      if (dataCaptureTemplate.Stereotype.Equals(DCTConstants.STEREOTYPE_Class))
+      if (dataCaptureTemplate.Stereotype.Equals(DCTStereotype.Class))
       {
         ds = Utility.CreateExcelDataSet(ctx);
         PathOfExcelTemp = Utility.CreateXlxsInThread(ctx, ds, sheetComments);
       }
-      else if (dataCaptureTemplate.Stereotype.Equals(DCTConstants.STEREOTYPE_Cost))
+      else if (dataCaptureTemplate.Stereotype.Equals(DCTStereotype.Cost))
       {
         ds = Utility.CreateBudgetExcelDataSet(ctx);
         PathOfExcelTemp = Utility.CreateXlxsInThread(ctx, ds, sheetComments);
 
       }
-      else if (dataCaptureTemplate.Stereotype.Equals(DCTConstants.STEREOTYPE_PROJECTCost))
+      else if (dataCaptureTemplate.Stereotype.Equals(DCTStereotype.ProjectCost))
       {
         ds = Utility.CreateBudgetExcelDataSet(ctx);
         PathOfExcelTemp = Utility.CreateXlxsInThread(ctx, ds, sheetComments);
@@ -510,20 +510,20 @@ namespace Briritor.Extensions.Core
         var filePath = AlfaRunTimeEnv.TmpPhysicalPath + @"\" + originalFileName + ".xlsx";
         // The copy is saved before the rows are processed, so the uploaded import file holds the
         // user's input and not the status columns written later.
-        excelInfo.xls.ActiveSheetByName = DCTConstants.EXPORT;
+        excelInfo.xls.ActiveSheetByName = DCTExcelSheetConstants.DCTSheetName;
         excelInfo.xls.Save(filePath);
 
-        if (stereotype.Equals(DCTConstants.STEREOTYPE_Class))
+        if (stereotype.Equals(DCTStereotype.Class))
         {
           Utility.ProcessClassImportData(Cntx, excelInfo);
           DataValidation.UpdateStatusInExcel(Cntx, excelInfo.xls, excelInfo.dsExport, scope);
         }
-        else if (stereotype.Equals(DCTConstants.STEREOTYPE_Cost))
+        else if (stereotype.Equals(DCTStereotype.Cost))
         {
           Utility.ProcessCostImportData(Cntx, excelInfo);
           DataValidation.UpdateStatusInExcel(Cntx, excelInfo.xls, excelInfo.dsExport, scope);
         }
-        else if (stereotype.Equals(DCTConstants.STEREOTYPE_PROJECTCost))
+        else if (stereotype.Equals(DCTStereotype.ProjectCost))
         {
           Utility.ProcessCostImportData(Cntx, excelInfo);
           DataValidation.UpdateStatusInExcel(Cntx, excelInfo.xls, excelInfo.dsExport, scope);
@@ -535,7 +535,7 @@ namespace Briritor.Extensions.Core
         }
         // UpdateStatusInExcel can leave another sheet active, so the export sheet is selected
         // again before saving.
-        excelInfo.xls.ActiveSheetByName = DCTConstants.EXPORT;
+        excelInfo.xls.ActiveSheetByName = DCTExcelSheetConstants.DCTSheetName;
 
         //Upload the status excel
         string tempworkingStatusPath = AlfaRunTimeEnv.TmpPhysicalPath + @"\Export" + AlfaGuid.New() + ".xlsx";
@@ -778,12 +778,12 @@ namespace Briritor.Extensions.Core
 
       string stereotype = Cntx.GetStrValue(excelInfo.DCTReference, "Stereotype");
 
-      if (stereotype.Equals(DCTConstants.STEREOTYPE_Class))
+      if (stereotype.Equals(DCTStereotype.Class))
       {
         Utility.ValidateClassImportData(Cntx, excelInfo);
         DataValidation.UpdateValidationStatusInExcel(Cntx, excelInfo.xls, excelInfo.dsExport);
       }
-      excelInfo.xls.ActiveSheetByName = DCTConstants.EXPORT;
+      excelInfo.xls.ActiveSheetByName = DCTExcelSheetConstants.DCTSheetName;
 
       excelInfo.xls.Save(filePathValidation);
       response.path = filePathValidation;

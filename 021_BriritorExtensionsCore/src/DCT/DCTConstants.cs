@@ -372,6 +372,7 @@ namespace Briritor.Extensions.Core.DCT
         public const string cbExportMonetaryCodeId = "cbExportMonetaryCodeId";
         public const string cbCostType = "cbCostType";
         public const string cbFiscalYear = "cbFiscalYear";
+        public const string PresentationIdoc = "PresentationIdoc";
     }
 
     /// <summary>
@@ -427,6 +428,20 @@ namespace Briritor.Extensions.Core.DCT
     /// </summary>
     public static class BudgetValue
     {
+        /// <summary>
+        /// The name of the class.
+        /// </summary>
+        public const string Name = "BudgetValue";
+
+        /// <summary>
+        /// The values the template's monetary type takes for the class: the cost type class its
+        /// MonetaryType references.
+        /// </summary>
+        public static class Enums
+        {
+            public const string CostType = "CostType";
+        }
+
         /// <summary>
         /// Represents the value constant
         /// </summary>
@@ -497,6 +512,20 @@ namespace Briritor.Extensions.Core.DCT
     /// </summary>
     public static class CashoutValue
     {
+        /// <summary>
+        /// The name of the class.
+        /// </summary>
+        public const string Name = "CashoutValue";
+
+        /// <summary>
+        /// The values the template's monetary type takes for the class: the cost type class its
+        /// MonetaryType references.
+        /// </summary>
+        public static class Enums
+        {
+            public const string CostType = "CostType";
+        }
+
         /// <summary>
         /// Represents the value constant.
         /// </summary>

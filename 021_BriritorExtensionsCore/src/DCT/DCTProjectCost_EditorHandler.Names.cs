@@ -30,38 +30,11 @@ namespace Briritor.Extensions.Core.DCT
             public const string Currency = "Currency";
         }
 
-        /// <summary>The controls of the project cost template editor.</summary>
-        private static class Cntrls
-        {
-            public const string cbClass = "cbClass";
-            public const string cbClassFilter = "cbClassFilter";
-            public const string PresentationIdoc = "PresentationIdoc";
-            public const string cbCostType = "cbCostType";
-            public const string cbFiscalYear = "cbFiscalYear";
-            public const string cbMonetaryCodeId = "cbMonetaryCodeId";
-            public const string cbExportMonetaryCodeId = "cbExportMonetaryCodeId";
-        }
-
         /// <summary>The keys of the report parameter dialog's globals.</summary>
         private static class Pres
         {
             public const string ReportRef = "ReportRef";
             public const string ReportParameters = "ReportParameters";
-        }
-
-        /// <summary>The reference filter types a template column stores (DCTReferenceFilterType's names).</summary>
-        private static class AlfaJS
-        {
-            public const string Stereotype = nameof(DCTReferenceFilterType.Stereotype);
-            public const string Report = nameof(DCTReferenceFilterType.Report);
-        }
-
-        /// <summary>The project cost definition types the template's ProjectCostType holds.</summary>
-        private static class ProjectCostDefinitionType
-        {
-            public const string BusinessCase = "BusinessCase";
-            public const string CostAccrual = "CostAccrual";
-            public const string CashoutPlanning = "CashoutPlanning";
         }
     }
 }

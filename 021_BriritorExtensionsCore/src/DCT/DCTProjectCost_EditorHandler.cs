@@ -30,7 +30,7 @@ namespace Briritor.Extensions.Core.DCT
             {
                 throw new Exception(string.Format(DCTErrorMsg.EnableDCT, BudgetValue.Name));
             }
-            ValidateDCTEnable(ProjectCostDefinitionType.BusinessCase);
+            ValidateDCTEnable(ProjectCostDefType.BusinessCase);
 
             base.OnEnterView(aView);
 
@@ -70,7 +70,7 @@ namespace Briritor.Extensions.Core.DCT
                     }
                 }
                 // The class cannot be changed once a template is being edited.
-                aView.FindControl(Cntrls.cbClass).Enabled = false;
+                aView.FindControl(DCTControlNames.cbClass).Enabled = false;
             }
 
             // The model's primary language is stored up front. The language control and the
@@ -99,10 +99,10 @@ namespace Briritor.Extensions.Core.DCT
 
             AlfaDataSet propDS = aView.GetControlDataSet("pCostClassProperties");
 
-            string filterClsName = aView.GetControlDataSet(Cntrls.cbClassFilter).GetSelectedValue();
+            string filterClsName = aView.GetControlDataSet(DCTControlNames.cbClassFilter).GetSelectedValue();
 
             var async = Cntx.GetBoolValue(aView.BaseReference, Props.Async);
-            var idocPresentationObj = (AlfaPresentationDataSet)((AlfaControl)aView.FindControl(Cntrls.PresentationIdoc)).PresentationObject;
+            var idocPresentationObj = (AlfaPresentationDataSet)((AlfaControl)aView.FindControl(DCTControlNames.PresentationIdoc)).PresentationObject;
             // The folder check applies only when async export is on and the folder tree has been
             // loaded. Otherwise the stored location is left as it is.
             if (async && idocPresentationObj.DataSet != null)
@@ -236,7 +236,7 @@ namespace Briritor.Extensions.Core.DCT
         [AlfaMethod("EditorHandler", "OnGetControlData")]
         public virtual void OnGetMonetaryType(IAlfaView aView, IAlfaControl aCtrl)
         {
-            var budgetClass = Cntx.ModelSource.FindClassByName(BudgetValue.Name).GetProperty(BudgetValue.Props.MonetaryType);
+            var budgetClass = Cntx.ModelSource.FindClassByName(BudgetValue.Name).GetProperty(BudgetValue.MonetaryType);
             AlfaStrArray captions = new AlfaStrArray();
             // If the monetary type property has no type info, no captions are built.
             if (budgetClass.TypeInfo != null)
@@ -397,7 +397,7 @@ namespace Briritor.Extensions.Core.DCT
             var type = Cntx.GetStrValue(aView.BaseReference, Props.ProjectCostType);
             // Fiscal years apply only to cashout planning and need a project report, because the
             // buckets come from that report's budget info.
-            if (string.IsNullOrWhiteSpace(type) || !type.Equals(ProjectCostDefinitionType.CashoutPlanning))
+            if (string.IsNullOrWhiteSpace(type) || !type.Equals(ProjectCostDefType.CashoutPlanning))
             {
                 return;
             }
@@ -573,7 +573,7 @@ namespace Briritor.Extensions.Core.DCT
             var type = aCtrl.Data;
             // For cashout planning, missing enablement is shown as a warning, not an error, so the
             // user can still switch types. The class then follows the chosen cost type.
-            if (type.Equals(ProjectCostDefinitionType.CashoutPlanning))
+            if (type.Equals(ProjectCostDefType.CashoutPlanning))
             {
                 if (!Utility.GetDataCaptureSupportedClasses(Cntx).Contains(CashoutValue.Name))
                 {
@@ -582,7 +582,7 @@ namespace Briritor.Extensions.Core.DCT
                 }
                 try
                 {
-                    ValidateDCTEnable(ProjectCostDefinitionType.CashoutPlanning);
+                    ValidateDCTEnable(ProjectCostDefType.CashoutPlanning);
                 }
                 catch (Exception ex)
                 {
@@ -653,15 +653,15 @@ namespace Briritor.Extensions.Core.DCT
 
             switch (BudgetCntx.ProjectCostDefType)
             {
-                case ProjectCostDefinitionType.BusinessCase:
+                case ProjectCostDefType.BusinessCase:
                     // Only business case lets the user choose the monetary type. The other two
                     // cost types use a fixed cost type from their class.
                     BudgetCntx.MonetaryType = Cntx.GetStrValue(anObject.BaseReference, Props.MonetaryType);
                     break;
-                case ProjectCostDefinitionType.CostAccrual:
+                case ProjectCostDefType.CostAccrual:
                     BudgetCntx.MonetaryType = BudgetValue.Enums.CostType;
                     break;
-                case ProjectCostDefinitionType.CashoutPlanning:
+                case ProjectCostDefType.CashoutPlanning:
                     BudgetCntx.MonetaryType = CashoutValue.Enums.CostType;
                     // Cashout planning needs a fiscal year of 1 or more, so the grid stays empty
                     // until one is chosen.
@@ -769,10 +769,10 @@ namespace Briritor.Extensions.Core.DCT
 
                             // For stereotype filtering, column 9 gets the stereotype choices and
                             // column 8 an empty list. Saved stereotypes are joined one per line.
-                            if (dataCaptureTemplateDetail.ReferenceClassFilterType == AlfaJS.Stereotype)
+                            if (dataCaptureTemplateDetail.ReferenceClassFilterType == ClassFilterType.Stereotype)
                             {
-                                row.Values[7].Set(AlfaJS.Stereotype);
-                                cell.Range.Select(AlfaJS.Stereotype, true);
+                                row.Values[7].Set(ClassFilterType.Stereotype);
+                                cell.Range.Select(ClassFilterType.Stereotype, true);
 
                                 AlfaStrArray strs = Utility.GetAllRefPropertyStereotypes(Cntx, clsProp);
                                 AlfaDataSetCellInfo typeInfo = row.GetCellInfo(9);
@@ -788,10 +788,10 @@ namespace Briritor.Extensions.Core.DCT
                                     row.Values[9].Set(vals);
                                 }
                             }
-                            else if (dataCaptureTemplateDetail.ReferenceClassFilterType == AlfaJS.Report)
+                            else if (dataCaptureTemplateDetail.ReferenceClassFilterType == ClassFilterType.Report)
                             {
-                                row.Values[7].Set(AlfaJS.Report);
-                                cell?.Range.Select(AlfaJS.Report, true);
+                                row.Values[7].Set(ClassFilterType.Report);
+                                cell?.Range.Select(ClassFilterType.Report, true);
 
                                 var dctReportDS = DCTUtility.GetDCTReportDataSet(Cntx, ref this.dctReportArray);
                                 AlfaDataSetCellInfo typeInfo = row.GetCellInfo(8);
@@ -848,15 +848,15 @@ namespace Briritor.Extensions.Core.DCT
             {
                 return;
             }
-            AlfaControl monetaryCodeIdExportCntrl = (AlfaControl)aView.FindControl(Cntrls.cbExportMonetaryCodeId);
-            AlfaControl monetaryCodeIdCntrl = (AlfaControl)aView.FindControl(Cntrls.cbMonetaryCodeId);
-            AlfaControl costTypeConrl = (AlfaControl)aView.FindControl(Cntrls.cbCostType);
-            AlfaControl fiscalYearCntrl = (AlfaControl)aView.FindControl(Cntrls.cbFiscalYear);
+            AlfaControl monetaryCodeIdExportCntrl = (AlfaControl)aView.FindControl(DCTControlNames.cbExportMonetaryCodeId);
+            AlfaControl monetaryCodeIdCntrl = (AlfaControl)aView.FindControl(DCTControlNames.cbMonetaryCodeId);
+            AlfaControl costTypeConrl = (AlfaControl)aView.FindControl(DCTControlNames.cbCostType);
+            AlfaControl fiscalYearCntrl = (AlfaControl)aView.FindControl(DCTControlNames.cbFiscalYear);
             // Business case shows the cost type. The other two types show the monetary codes, and
             // cashout planning also shows the fiscal year.
             switch (type)
             {
-                case ProjectCostDefinitionType.BusinessCase:
+                case ProjectCostDefType.BusinessCase:
                     {
                         monetaryCodeIdExportCntrl.Visible = false;
                         monetaryCodeIdCntrl.Visible = false;
@@ -864,7 +864,7 @@ namespace Briritor.Extensions.Core.DCT
                         fiscalYearCntrl.Visible = false;
                         break;
                     }
-                case ProjectCostDefinitionType.CostAccrual:
+                case ProjectCostDefType.CostAccrual:
                     {
                         monetaryCodeIdExportCntrl.Visible = true;
                         monetaryCodeIdCntrl.Visible = true;
@@ -872,7 +872,7 @@ namespace Briritor.Extensions.Core.DCT
                         fiscalYearCntrl.Visible = false;
                         break;
                     }
-                case ProjectCostDefinitionType.CashoutPlanning:
+                case ProjectCostDefType.CashoutPlanning:
                     {
                         monetaryCodeIdExportCntrl.Visible = true;
                         monetaryCodeIdCntrl.Visible = true;
@@ -906,7 +906,7 @@ namespace Briritor.Extensions.Core.DCT
             List<string> dctProps = null;
             AlfaPropertyArray classProps = null;
             var className = BudgetValue.Name;
-            if (ProjectCostDefinitionType.CashoutPlanning.Equals(projectCostDefType))
+            if (ProjectCostDefType.CashoutPlanning.Equals(projectCostDefType))
             {
                 dctProps = CashoutValue.GetDCTProperties();
                 classProps = Cntx.FindClassByName(CashoutValue.Name).Properties;

@@ -144,7 +144,7 @@ namespace Briritor.Extensions.Core.DCT
                                 // For class-stereotype templates only the first array value is
                                 // written into the row itself; the loop breaks before any copies
                                 // are made.
-                                if (rtTemplate.Stereotype.Equals(DCTConstants.RTD_Stereotype_Class))
+                                if (rtTemplate.Stereotype.Equals(DCTStereotype.Class))
                                 {
                                     newRow.Values[col].Set(arryValue);
                                     break;
@@ -156,7 +156,7 @@ namespace Briritor.Extensions.Core.DCT
                                 tempDataSetRow.Values[col].Set(arryValue);
                                 dsExcel.AddRow(tempDataSetRow);
                             }
-                            if (rtTemplate.Stereotype.Equals(DCTConstants.RTD_Stereotype_Reference))
+                            if (rtTemplate.Stereotype.Equals(DCTStereotype.Reference))
                             {
                                 // Reference-stereotype templates keep only the per-value copies:
                                 // the original row is tagged with a placeholder reference and then
@@ -215,7 +215,7 @@ namespace Briritor.Extensions.Core.DCT
                 }
                 // Only business-case templates fill the project column; this assumes the sheet has
                 // a Project column, otherwise the index is -1.
-                if (rtTemplate.ProjectCostType == DCTConstants.ProjectType_BusinessCase)
+                if (rtTemplate.ProjectCostType == ProjectCostDefType.BusinessCase)
                 {
                     // The project comes from the report's own Project column, not from the
                     // reference list.
