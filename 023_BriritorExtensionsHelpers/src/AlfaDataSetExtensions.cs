@@ -85,7 +85,7 @@ namespace Briritor.Extensions.Helpers
 		/// Same as the model enum list but translates into the given culture; throws when the enum
 		/// name is unknown.
 		/// </summary>
-		public static AlfaDataSet CreateTranslatedEnumDataSet(IAlfaContext aCntx, string anEnumName, int culture, bool bSort, bool bEmptyLine)
+		public static AlfaDataSet CreateTranslatedEnumDataSet(this IAlfaContext aCntx, string anEnumName, int culture, bool bSort, bool bEmptyLine)
         {
 			var anEnum = aCntx.ModelSource.EnumManager.FindEnum(anEnumName);
 			if (anEnum == null)
@@ -136,7 +136,7 @@ namespace Briritor.Extensions.Helpers
 		/// Linear search over column 0 by native text; returns null when no row matches. Equals
 		/// throws if a row's string is null.
 		/// </summary>
-		public static string GetTranslatedValue(AlfaDataSet ds, string nativeValue)
+		public static string GetTranslatedValue(this AlfaDataSet ds, string nativeValue)
 		{
 			foreach(AlfaDataSetRow row in ds.Rows)			
 				if (row.GetString(0, false).Equals(nativeValue))
@@ -149,7 +149,7 @@ namespace Briritor.Extensions.Helpers
 		/// Reverse of GetTranslatedValue: matches on translated text and returns the native one, or
 		/// null. With duplicate translations the first row wins.
 		/// </summary>
-		public static string GetNativeValue(AlfaDataSet ds, string trValue)
+		public static string GetNativeValue(this AlfaDataSet ds, string trValue)
 		{
 			foreach (AlfaDataSetRow row in ds.Rows)
 				if (row.GetString(0, true).Equals(trValue))
@@ -527,13 +527,13 @@ namespace Briritor.Extensions.Helpers
         /// <param name="aCntx"></param>
         /// <param name="ds"></param>
 		/// <param name="className">Default is CntxDummy</param>
-        public static void CreatePveDummyInstanceRowReference(IAlfaContext aCntx, AlfaDataSet ds, string className = null)
+        public static void CreatePveDummyInstanceRowReference(this IAlfaContext aCntx, AlfaDataSet ds, string className = null)
         {
             if (className == null)
                 className = "CntxDummy";
             SetPtvInstanceRowRef(aCntx, className, ds.Rows);
         }
-        public static void CreatePveDummyInstanceRowReference(IAlfaContext aCntx, AlfaDataSetRowArray rows, string className = null)
+        public static void CreatePveDummyInstanceRowReference(this IAlfaContext aCntx, AlfaDataSetRowArray rows, string className = null)
         {
             if (className == null)
                 className = "CntxDummy";
@@ -763,7 +763,7 @@ namespace Briritor.Extensions.Helpers
 		/// <param name="refList"></param>
 		/// <param name="properties"></param>
 		/// <returns></returns>
-		public static AlfaDataSet GetDataSetFromReferences(IAlfaContext aCntx, AlfaRefArray refList, AlfaStrArray properties = null)
+		public static AlfaDataSet GetDataSetFromReferences(this IAlfaContext aCntx, AlfaRefArray refList, AlfaStrArray properties = null)
 		{
 			// All references are assumed to share the class of the first one; an empty or null
 			// list returns null.
@@ -800,7 +800,7 @@ namespace Briritor.Extensions.Helpers
 		/// <param name="aCntx"></param>
 		/// <param name="className"></param>
 		/// <returns></returns>
-		public static AlfaDataSet GetActiveTransactionDS(IAlfaContext aCntx, string className)
+		public static AlfaDataSet GetActiveTransactionDS(this IAlfaContext aCntx, string className)
 		{
 			AlfaDataSet ds = new AlfaDataSet();
 			AlfaClass cls = aCntx.FindClassByName(className);

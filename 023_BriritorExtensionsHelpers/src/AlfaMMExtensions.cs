@@ -14,7 +14,7 @@ namespace Briritor.Extensions.Helpers
         /// </summary>
         /// <param name="cultureInfo"></param>
         /// <returns></returns>
-        public static string GetCultureInfoUIDisplayName(System.Globalization.CultureInfo cultureInfo)
+        public static string GetCultureInfoUIDisplayName(this System.Globalization.CultureInfo cultureInfo)
         {
                 return cultureInfo.ThreeLetterWindowsLanguageName + " " + cultureInfo.NativeName;
         }
@@ -35,7 +35,7 @@ namespace Briritor.Extensions.Helpers
         /// <param name="aCntx">IAlfaContext</param>
         /// <param name="UIDisplayName">Display name of the language from Languages model project</param>
         /// <returns></returns>
-        public static string GetCultureInfoName(IAlfaContext aCntx, string UIDisplayName)
+        public static string GetCultureInfoName(this IAlfaContext aCntx, string UIDisplayName)
         {
             return AlfaUtils.GetAllLanguages(aCntx.ModelSource).FirstOrDefault(
                 s => UIDisplayName.Equals(s.ThreeLetterWindowsLanguageName + " " + s.NativeName)
@@ -89,7 +89,7 @@ namespace Briritor.Extensions.Helpers
         /// <param name="aCntx">IAlfaContext to get the provided languages of the model</param>
         /// <param name="name">CultureInfo.Name</param>
         /// <returns></returns>
-        public static string GetCultureInfoUIDisplayName(IAlfaContext aCntx, string name)
+        public static string GetCultureInfoUIDisplayName(this IAlfaContext aCntx, string name)
         {
             if (string.IsNullOrWhiteSpace(name))
                 return null;

@@ -22,7 +22,7 @@ namespace Briritor.Extensions.Helpers
         /// <param name="aCntx">IAlfaContext current context</param>
         /// <param name="reportRef">reference of a report</param>
         /// <returns>AlfaRefArray</returns>
-        public static AlfaRefArray GetReportRefData(IAlfaContext aCntx, AlfaReference reportRef)
+        public static AlfaRefArray GetReportRefData(this IAlfaContext aCntx, AlfaReference reportRef)
         {
             AlfaRefArray arAlfaRef = new AlfaRefArray();
 
@@ -47,7 +47,7 @@ namespace Briritor.Extensions.Helpers
         /// Get all the applicable reports from the categories specified in the method parameter.
         /// </summary>
         /// <param name="additionalProperties">Additional report property names to include in the ExReport object.</param>
-        public static ExReportArray GetReports(IAlfaContext aCntx, AlfaStrArray categories, List<string> additionalProperties = null)
+        public static ExReportArray GetReports(this IAlfaContext aCntx, AlfaStrArray categories, List<string> additionalProperties = null)
         {
             ExReportArray reports = new ExReportArray();
             // Each category is quoted and its single quotes doubled, so "a'b" becomes 'a''b'

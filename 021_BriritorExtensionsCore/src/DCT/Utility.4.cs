@@ -274,7 +274,7 @@ namespace Briritor.Extensions.Core.DCT
             RDCTPropertyInfoList pInfo = ParseAlfaPropertyInfo(dataCaptureTemplate.RuntimeDataCaptureTemplateDetails);
             List<AlfaProperty> properties = GetBriritorProperties(aCntx, dataCaptureTemplate.Class);
             List<DCTIndicatorType> listIndicatorsDefinitions = GetIndicators(aCntx, dataCaptureTemplate.Class, dataCaptureTemplate.ClassStereotype);
-            var objLCycle = aCntx.GetClassLifeCycle(dataCaptureTemplate.Class);
+            var objLCycle = ObjectLifeCycleManager.GetClassLifeCycle(aCntx, dataCaptureTemplate.Class);
             // Reference templates get an extra first row describing the template itself, and that
             // row is always marked mandatory.
             if (dataCaptureTemplate.Stereotype.Equals("Reference"))
@@ -692,7 +692,7 @@ namespace Briritor.Extensions.Core.DCT
         {
             if (string.IsNullOrWhiteSpace(cultureName) || !AlfaUtils.DoesCultureExist(cultureName))
             {
-                return aCntx.ModelSource.GetPrimaryLanguage();
+                return AlfaUtils.GetPrimaryLanguage(aCntx.ModelSource);
             }
             return CultureInfo.GetCultureInfo(cultureName);
         }
