@@ -46,6 +46,14 @@ namespace Briritor.Extensions.Core
             _renderSettings = aRenderSettings;
         }
 
+        /// <summary>
+        /// A writer with the render settings of an Excel export with filters (as the data capture
+        /// sheets are written).
+        /// </summary>
+        public AlfaDataSetExcelWriterEx(AlfaModelSource aMs) : this(aMs, new PORenderSettings { ExportType = AlfaExportType.ExcelFilter })
+        {
+        }
+
         public void Initialize()
         {
             if (_serviceGraphics == null)

@@ -660,7 +660,7 @@ namespace Briritor.Extensions.Helpers
 		/// The cast throws on a datum of another type, including undefined values, unlike
 		/// ColumnValues which skips them.
 		/// </summary>
-		public static List<T> GetAllColData<T>(AlfaDataSet ds, int colIndx)
+		public static List<T> GetAllColData<T>(this AlfaDataSet ds, int colIndx)
 		{
 			List<T> vals = new List<T>();
 			foreach (AlfaDataSetRow row in ds.Rows)

@@ -362,7 +362,7 @@ namespace Briritor.Extensions.Core.DCT
                     AlfaDataSetRow row = ds.AddEmptyRow();
                     row.Reference = dst[i].Reference;
                     row.Values[0].Set(dst[i].Reference.ToString());
-                    string imagestr = dst.GetCombinedString(i, imageprops);
+                    string imagestr = dst.GetCombinedString(i, imageprops, " ");
                     row.Values[1].Set(imagestr);
                     row.Tag = imageprops;
 
@@ -404,7 +404,7 @@ namespace Briritor.Extensions.Core.DCT
         {
             List<DCTIndicatorType> iType = new List<DCTIndicatorType>();
 
-            string refs = "'" + string.Join("','", refEvaluations.ToArray()) + "'";
+            string refs = "'" + string.Join<AlfaReference>("','", refEvaluations.ToArray()) + "'";
 
             AlfaSql sqlm = new AlfaSql("IndicatorType", "Name,Range,EvaluationType,HideNumbers", "Name");
             sqlm.Where = "EvaluationType IN (" + refs + ")";
@@ -479,12 +479,12 @@ namespace Briritor.Extensions.Core.DCT
             AlfaDataSetRowArray rows = ds.FindRowsByValue("Role.Object", refObject);
             if (rows.Count == 0)
                 return refArray;
-            AlfaDataSet rsN = ds.CreateEmptyCopy();
+            AlfaDataSet rsN = ds.CreateEmptyCopy(false);
             rsN.Rows.AddRange(rows);
             AlfaDataSetRowArray rowsN = rsN.FindRowsByValue("RoleType.Name", role);
             if (rowsN.Count == 0)
                 return refArray;
-            AlfaDataSet rsNN = ds.CreateEmptyCopy();
+            AlfaDataSet rsNN = ds.CreateEmptyCopy(false);
             rsNN.Rows.AddRange(rowsN);
 
             if (string.IsNullOrWhiteSpace(stereotype))
@@ -494,7 +494,7 @@ namespace Briritor.Extensions.Core.DCT
             else
             {
                 AlfaDataSetRowArray rowsNNN = rsNN.FindRowsByValue("Person.Stereotype", stereotype);
-                AlfaDataSet rsNNN = ds.CreateEmptyCopy();
+                AlfaDataSet rsNNN = ds.CreateEmptyCopy(false);
                 rsNNN.Rows.AddRange(rowsNNN);
                 refArray = rsNNN.GetColumnRefArray("Person.REFSTR");
             }
@@ -508,12 +508,12 @@ namespace Briritor.Extensions.Core.DCT
             AlfaDataSetRowArray rows = ds.FindRowsByValue("Role.Object", refObject);
             if (rows.Count == 0)
                 return refArray;
-            AlfaDataSet rsN = ds.CreateEmptyCopy();
+            AlfaDataSet rsN = ds.CreateEmptyCopy(false);
             rsN.Rows.AddRange(rows);
             AlfaDataSetRowArray rowsN = rsN.FindRowsByValue("RoleType.Name", role);
             if (rowsN.Count == 0)
                 return refArray;
-            AlfaDataSet rsNN = ds.CreateEmptyCopy();
+            AlfaDataSet rsNN = ds.CreateEmptyCopy(false);
             rsNN.Rows.AddRange(rowsN);
 
             if (string.IsNullOrWhiteSpace(stereotype))
@@ -529,7 +529,7 @@ namespace Briritor.Extensions.Core.DCT
             else
             {
                 AlfaDataSetRowArray rowsNNN = rsNN.FindRowsByValue("Person.Stereotype", stereotype);
-                AlfaDataSet rsNNN = ds.CreateEmptyCopy();
+                AlfaDataSet rsNNN = ds.CreateEmptyCopy(false);
                 rsNNN.Rows.AddRange(rowsNNN);
                 foreach (AlfaDataSetRow row in rsNNN.Rows)
                 {
@@ -576,12 +576,12 @@ namespace Briritor.Extensions.Core.DCT
             AlfaDataSetRowArray rows = ds.FindRowsByValue("Role.Object", refObject);
             if (rows.Count == 0)
                 return refArray;
-            AlfaDataSet rsN = ds.CreateEmptyCopy();
+            AlfaDataSet rsN = ds.CreateEmptyCopy(false);
             rsN.Rows.AddRange(rows);
             AlfaDataSetRowArray rowsN = rsN.FindRowsByValue("RoleType.Name", roleType);
             if (rowsN.Count == 0)
                 return refArray;
-            AlfaDataSet rsNN = ds.CreateEmptyCopy();
+            AlfaDataSet rsNN = ds.CreateEmptyCopy(false);
             rsNN.Rows.AddRange(rowsN);
 
             if (string.IsNullOrWhiteSpace(stereotype))
@@ -591,7 +591,7 @@ namespace Briritor.Extensions.Core.DCT
             else
             {
                 AlfaDataSetRowArray rowsNNN = rsNN.FindRowsByValue("OrgaUnit.Stereotype", stereotype);
-                AlfaDataSet rsNNN = ds.CreateEmptyCopy();
+                AlfaDataSet rsNNN = ds.CreateEmptyCopy(false);
                 rsNNN.Rows.AddRange(rowsNNN);
                 refArray = rsNNN.GetColumnRefArray("OrgaUnit.REFSTR");
             }
@@ -606,12 +606,12 @@ namespace Briritor.Extensions.Core.DCT
             AlfaDataSetRowArray rows = ds.FindRowsByValue("Role.Object", refObject);
             if (rows.Count == 0)
                 return refOrgaRoles;
-            AlfaDataSet rsN = ds.CreateEmptyCopy();
+            AlfaDataSet rsN = ds.CreateEmptyCopy(false);
             rsN.Rows.AddRange(rows);
             AlfaDataSetRowArray rowsN = rsN.FindRowsByValue("RoleType.Name", roleType);
             if (rowsN.Count == 0)
                 return refOrgaRoles;
-            AlfaDataSet rsNN = ds.CreateEmptyCopy();
+            AlfaDataSet rsNN = ds.CreateEmptyCopy(false);
             rsNN.Rows.AddRange(rowsN);
             if (string.IsNullOrWhiteSpace(stereotype))
             {
@@ -626,7 +626,7 @@ namespace Briritor.Extensions.Core.DCT
             else
             {
                 AlfaDataSetRowArray rowsNNN = rsNN.FindRowsByValue("OrgaUnit.Stereotype", stereotype);
-                AlfaDataSet rsNNN = ds.CreateEmptyCopy();
+                AlfaDataSet rsNNN = ds.CreateEmptyCopy(false);
                 rsNNN.Rows.AddRange(rowsNNN);
                 foreach (AlfaDataSetRow row in rsNNN.Rows)
                 {
@@ -734,7 +734,7 @@ namespace Briritor.Extensions.Core.DCT
 
             AlfaClass argClass = aCntx.FindClassByName("ALFA_DCT_STATUS");
 
-            string refs = "'" + string.Join("','", dctRefrences.ToArray()) + "'";
+            string refs = "'" + string.Join<AlfaReference>("','", dctRefrences.ToArray()) + "'";
 
             AlfaSql sqlm = new AlfaSql("ALFA_DCT_STATUS", argClass.GetGlobalPropertiesNames().ToCommaString(), "CREATION_DATE");
 

@@ -130,7 +130,7 @@ namespace Briritor.Extensions.Core.DCT
             Dictionary<string, List<string>> reportDict = new Dictionary<string, List<string>>();
             reportDict.Add(aClass, new List<string>() { "REFSTR" });
 
-            AlfaDataSet dsClassFilter = DCTUtility.GetDCTUIReportDataSet(Cntx, dctReportArray, reportDict);
+            AlfaDataSet dsClassFilter = DCTUtility.GetDCTUIReportDataSet(Cntx, dctReportArray, reportDict, Condition.None);
             aCtrl.DataSet = dsClassFilter;
 
             AlfaReference val = Cntx.GetRefValue(aView.BaseReference, "ClassFilter");
@@ -168,7 +168,7 @@ namespace Briritor.Extensions.Core.DCT
             Dictionary<string, List<string>> reportDict = new Dictionary<string, List<string>>();
             reportDict.Add(aClass, new List<string>() { "REFSTR" });
 
-            AlfaDataSet dsSampleReport = DCTUtility.GetDCTUIReportDataSet(Cntx, dctReportArray, reportDict);
+            AlfaDataSet dsSampleReport = DCTUtility.GetDCTUIReportDataSet(Cntx, dctReportArray, reportDict, Condition.None);
             AlfaReference val = Cntx.GetRefValue(aView.BaseReference, "SampleRecord");
             aCtrl.DataSet = dsSampleReport;
             if (AlfaReference.IsNullOrEmpty(val))

@@ -99,7 +99,7 @@ namespace Briritor.Extensions.Core.DCT
 
             AlfaDataSet propDS = aView.GetControlDataSet("pCostClassProperties");
 
-            string filterClsName = aView.GetControlDataSet(DCTControlNames.cbClassFilter).GetSelectedValue();
+            string filterClsName = aView.GetControlDataSet(DCTControlNames.cbClassFilter).GetSelectedValue(0);
 
             var async = Cntx.GetBoolValue(aView.BaseReference, Props.Async);
             var idocPresentationObj = (AlfaPresentationDataSet)((AlfaControl)aView.FindControl(DCTControlNames.PresentationIdoc)).PresentationObject;
@@ -251,7 +251,7 @@ namespace Briritor.Extensions.Core.DCT
                     captions.Add(res);
                 }
             }
-            var ds = Cntx.CreateStringDataSet(budgetClass.TypeInfo, captions);
+            var ds = Cntx.CreateStringDataSet(budgetClass.TypeInfo, captions, false, false);
             var type = Cntx.GetStrValue(aView.BaseReference, Props.MonetaryType);
             ds.Select(type, true);
             aCtrl.DataSet = ds;
@@ -288,7 +288,7 @@ namespace Briritor.Extensions.Core.DCT
         public virtual void OnGetCurrency(IAlfaView aView, IAlfaControl aCtrl)
         {
             CurrencyManager manager = new CurrencyManager(Cntx);
-            AlfaDataSet symbolDataSet = manager.CreateSymbolsDataSet();
+            AlfaDataSet symbolDataSet = manager.CreateSymbolsDataSet(AlfaReference.Empty);
             var val = Cntx.GetRefArrayValue(aView.BaseReference, Props.Currency);
             // An empty stored currency array keeps the dataset's own default selection.
             if (val.Count > 0)
@@ -359,7 +359,7 @@ namespace Briritor.Extensions.Core.DCT
         public void OnGetOperations(IAlfaView aView, IAlfaControl aCtrl)
         {
             var ops = Cntx.GetStrArrayValue(aView.BaseReference, Props.Operations);
-            var ds = Cntx.CreateEnumDataSet("DCTOperations");
+            var ds = Cntx.CreateEnumDataSet("DCTOperations", false, false);
 
             // The Delete operation is not offered. Its row reference is replaced before removal,
             // so RemoveRow acts on that row alone.
@@ -819,7 +819,7 @@ namespace Briritor.Extensions.Core.DCT
 
                             // Comma-separated property details are shown one per line in column 6.
                             string props = dataCaptureTemplateDetail.PropertyDetails.
-                                Split(',', StringSplitOptions.None).BuildString("\r\n");
+                                Split(new[] { ',' }, StringSplitOptions.None).BuildString("\r\n");
                             row.Values[6].Set(props);
                             continue;
                         }

@@ -620,7 +620,7 @@ namespace Briritor.Extensions.Core.DCT
 
         public static AlfaStrArray GetDataCaptureReportCategories(IAlfaContext aCntx)
         {
-            return MMUseCaseManager.GetCategories(aCntx.ModelSource, MMUseCaseManager.UseCases.DataCapture);
+            return MMUseCaseManager.GetCategories(aCntx.ModelSource, MMUseCaseManager.UseCases.DataCapture, MMUseCaseManager.Scopes.Report);
         }
 
         public static ExReportArray GetDCTReportArray(IAlfaContext aCntx)
@@ -1017,7 +1017,7 @@ namespace Briritor.Extensions.Core.DCT
                 values.Add(mCode.Name);
                 trValues.Add(AlfaCore.Tr.TranslateMM(mCode.MonetaryCode.ToString()));
             }
-            return aCntx.CreateStringDataSet(values, trValues);
+            return aCntx.CreateStringDataSet(values, trValues, false, false);
         }
 
         /// <summary>

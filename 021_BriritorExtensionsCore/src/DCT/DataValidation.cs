@@ -978,11 +978,11 @@ namespace Briritor.Extensions.Core.DCT
                     // are the translated captions.
                     if (eEnum != null && eEnum.ExtractForTranslation)
                     {
-                        dsAlfaEnum = Utility.CreateEnumDataSet(dctCntx.Cntx, ap.EnumInfo, dctCntx.pCultureInfo.LCID, true);
+                        dsAlfaEnum = Utility.CreateEnumDataSet(dctCntx.Cntx, ap.EnumInfo, dctCntx.pCultureInfo.LCID, true, false);
                     }
                     else if (eEnum != null)
                     {
-                        dsAlfaEnum = dctCntx.Cntx.CreateEnumDataSet(ap.EnumInfo, true);
+                        dsAlfaEnum = dctCntx.Cntx.CreateEnumDataSet(ap.EnumInfo, true, false);
                     }
 
                     if (isStatusAvailable)
@@ -1868,7 +1868,7 @@ namespace Briritor.Extensions.Core.DCT
 
             // The status columns are written before any rows are removed, so RowID still matches
             // the sheet row when the removal loop starts.
-            writer.AppendXlsRows(ref xls, dsExport, dsExport.Rows, dsExIsValidIndex, 2);
+            writer.AppendXlsRows(ref xls, dsExport, dsExport.Rows, dsExIsValidIndex, 2, false);
             bool isValid = false, isInvalid = false;
             if (string.IsNullOrWhiteSpace(statusReportScope))
             {
@@ -1925,7 +1925,7 @@ namespace Briritor.Extensions.Core.DCT
             lsColinfos.AddRange(dsExport.Info.Columns);
             writer.AppendColumnHeaders(xls, lsColinfos);
             int isValidIndex = dsExport.Info.Columns[0].ColIndex + 1;
-            writer.AppendXlsRows(ref xls, dsExport, dsExport.Rows, isValidIndex, 2);
+            writer.AppendXlsRows(ref xls, dsExport, dsExport.Rows, isValidIndex, 2, false);
         }
 
 

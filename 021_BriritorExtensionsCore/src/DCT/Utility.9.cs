@@ -452,11 +452,11 @@ namespace Briritor.Extensions.Core.DCT
                 // stored values.
                 if (alfaEnum.ExtractForTranslation)
                 {
-                    enumDS = CreateEnumDataSet(aCntx, alfaProperty.EnumInfo, dctCntx.pCultureInfo.LCID);
+                    enumDS = CreateEnumDataSet(aCntx, alfaProperty.EnumInfo, dctCntx.pCultureInfo.LCID, false, false);
                 }
                 else
                 {
-                    enumDS = aCntx.CreateEnumDataSet(alfaProperty.EnumInfo);
+                    enumDS = aCntx.CreateEnumDataSet(alfaProperty.EnumInfo, false, false);
                 }               
                 var enumColumn = enumDS.GetColumnStrArray(0, false);
                 alfaProps.AddRange(enumColumn);

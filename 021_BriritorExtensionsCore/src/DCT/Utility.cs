@@ -431,7 +431,7 @@ namespace Briritor.Extensions.Core.DCT
            
             var aPORenderSettings = new PORenderSettings {ExportType = AlfaExportType.ExcelFilter};
             var aExcelWriter = new AlfaDataSetExcelWriterEx(AlfaRunTimeEnv.ModelSource, aPORenderSettings) {DataValidation = true};
-            aExcelWriter.WriteDataSet(fileName, excelDataSetArray);
+            aExcelWriter.WriteDataSet(fileName, excelDataSetArray, new Dictionary<string, string>());
             return fileName;
         }
         #endregion
