@@ -53,7 +53,7 @@ namespace Briritor.Extensions.Core
             if (aViewDef == null) return null;
             AlfaControlDef rootCtrlDef = CommonUtils.GetRootControlDef(aViewDef.Controls);
             DCTStatusViewReportDef reportDef = new DCTStatusViewReportDef();
-            if (rootCtrlDef != null && rootCtrlDef.XmlDef.HasContent()) {
+            if (rootCtrlDef != null && !string.IsNullOrEmpty(rootCtrlDef.XmlDef)) {
                 reportDef = XmlHelper.XmlDeserialize<DCTStatusViewReportDef>(rootCtrlDef.XmlDef);
             }
             return reportDef;

@@ -5,6 +5,7 @@ using Briritor.Extensions.Helpers;
 using QuanoLix;
 using AlfaCore;
 using QuanoLix.Utilities;
+using QuanoLix.TextFormatting;
 using AlfaCore.Rest.v2;
 using AlfaCore.Events;
 using System.Collections.Generic;

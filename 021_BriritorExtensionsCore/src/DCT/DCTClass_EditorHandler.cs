@@ -1098,9 +1098,7 @@ namespace Briritor.Extensions.Core.DCT
                     case SupportedPropertyType.Boolean:
                     case SupportedPropertyType.Date:
                     case SupportedPropertyType.DateTime:
-                    case SupportedPropertyType.Duration:
                     case SupportedPropertyType.Integer:
-                    case SupportedPropertyType.Long:
                     case SupportedPropertyType.Real:
                     case SupportedPropertyType.String:
                     case SupportedPropertyType.Text:

@@ -19,6 +19,9 @@ namespace Briritor.Extensions.Core.DCT
         /// <summary>The runtime template with its details (sheets and columns).</summary>
         public RuntimeDataCaptureTemplate rtDCT { get; set; }
 
+        /// <summary>The runtime template object created for the sheet (ALFA_RUNTIME_DCT).</summary>
+        public AlfaReference RTDCTRef { get; set; }
+
         /// <summary>The template settings as edited (class, stereotype, language, options).</summary>
         public DataCaptureTemplate DataCaptureTemplate { get; set; }
 

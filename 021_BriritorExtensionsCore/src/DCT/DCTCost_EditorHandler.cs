@@ -716,9 +716,7 @@ namespace Briritor.Extensions.Core.DCT
 					case SupportedPropertyType.Boolean:
 					case SupportedPropertyType.Date:
 					case SupportedPropertyType.DateTime:
-					case SupportedPropertyType.Duration:
 					case SupportedPropertyType.Integer:
-					case SupportedPropertyType.RichText:
 					case SupportedPropertyType.Real:
 					case SupportedPropertyType.String:
 					case SupportedPropertyType.Text:

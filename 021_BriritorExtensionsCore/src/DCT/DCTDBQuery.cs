@@ -18,7 +18,7 @@ namespace Briritor.Extensions.Core.DCT
     /// Static helpers that build SQL text over the runtime DCT, DCT status, budget value and
     /// cash-out value tables and run it through the model source.
     /// </summary>
-    public class DCTDBQuery
+    public partial class DCTDBQuery
     {
         /// <summary>
         /// Get latest RDCT from ALFA_RUNTIME_DCT

@@ -335,7 +335,7 @@ namespace Briritor.Extensions.Core.DCT
             // The stored template's language wins in edit mode. New templates get the model's
             // primary language.
             string initValue = isEdit ? exDCT.PrimaryLanguage : cultureInfo.Name;
-            string initDisplayValue = isEdit ? Cntx.GetCultureInfoUIDisplayName(exDCT.PrimaryLanguage) : GetCultureInfoUIDisplayName(cultureInfo);
+            string initDisplayValue = isEdit ? Cntx.GetCultureInfoUIDisplayName(exDCT.PrimaryLanguage) : cultureInfo.GetCultureInfoUIDisplayName();
 
             AlfaDataSet ds = Cntx.CreateStringDataSet(Cntx.GetAllCultureUIDisplayNames(), true, true);
 
@@ -744,9 +744,7 @@ namespace Briritor.Extensions.Core.DCT
                     case SupportedPropertyType.Boolean:
                     case SupportedPropertyType.Date:
                     case SupportedPropertyType.DateTime:
-                    case SupportedPropertyType.Decimal:
                     case SupportedPropertyType.Integer:
-                    case SupportedPropertyType.Level:
                     case SupportedPropertyType.Real:
                     case SupportedPropertyType.String:
                     case SupportedPropertyType.Text:

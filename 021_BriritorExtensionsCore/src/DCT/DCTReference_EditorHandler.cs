@@ -341,7 +341,7 @@ namespace Briritor.Extensions.Core.DCT
 		public virtual void OnGetPrimaryLanguage(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			string data = aCtrl.Data;
-			CultureInfo primaryLanguage = base.Cntx.ModelSource.GetPrimaryLanguage();
+			CultureInfo primaryLanguage = AlfaUtils.GetPrimaryLanguage(base.Cntx.ModelSource);
 			string value = this.isEdit ? base.Cntx.GetCultureInfoUIDisplayName(this.exDCT.PrimaryLanguage) : primaryLanguage.GetCultureInfoUIDisplayName();
 			AlfaDataSet dataSet = base.Cntx.CreateStringDataSet(base.Cntx.GetAllCultureUIDisplayNames(), true, true, false);
 			// A value already typed or chosen in the control wins; the stored or model primary

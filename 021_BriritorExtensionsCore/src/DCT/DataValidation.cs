@@ -2094,12 +2094,6 @@ namespace Briritor.Extensions.Core.DCT
                 AlfaProperty aProperty = (from s in lsAlfaProperties where s.Name.Equals(rtDCTD.Property) select s).FirstOrDefault();
                 switch (rtDCTD.PropertyType)
                 {
-                    case SupportedPropertyType.Body:
-                        break;
-                    case SupportedPropertyType.BLOB:
-                        break;
-                    case SupportedPropertyType.Assembly:
-                        break;
                     case SupportedPropertyType.PropertySet:
                         break;
                     case SupportedPropertyType.Boolean:

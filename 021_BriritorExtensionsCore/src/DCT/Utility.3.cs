@@ -159,7 +159,7 @@ public partial class Utility
                     // example, with the base column at 2 and two languages, the language columns
                     // go to 3 and 4, and the increment at the end of the loop puts the next
                     // property at 5.
-                    if (IsSupportDataTranslation(alfaProperty, class1))
+                    if (alfaProperty.IsSupportDataTranslation(class1))
                     {
                         foreach (var lang in rt.SuportedLanguages)
                         {
@@ -347,7 +347,7 @@ public partial class Utility
                 case SupportedPropertyType.Indicator:
                     // Indicators are matched by their unique key against the column name, not by
                     // caption.
-                    var dcti = dctiList.FirstOrDefault(s => GetUniqueKey(s).Equals(dctd.Name));
+                    var dcti = dctiList.FirstOrDefault(s => s.GetUniqueKey().Equals(dctd.Name));
 
                     if (dcti == null)
                     {
@@ -378,16 +378,6 @@ public partial class Utility
                     break;
 
                 // Localization, range and property set types add no column of their own here.
-                case SupportedPropertyType.Localization:
-                case SupportedPropertyType.LocalizationArray:
-                    break;
-
-                case SupportedPropertyType.IntegerRange:
-                    break;
-
-                case SupportedPropertyType.RealRange:
-                    break;
-
                 case SupportedPropertyType.PropertySet:
                     break;
             }

@@ -25,7 +25,7 @@ namespace Briritor.Extensions.Core.DCT
             var aCntx = dctCntx.Cntx;
             var rtDCT = dctCntx.rtDCT;
             var datasetList = new ExcelDataSetArray();
-            var metadataDataSet = aCntx.CreateDCTDDataSet();
+            var metadataDataSet = DataSetManager.CreateDCTDDataSet(aCntx);
             var lang = GetPrimaryLanguageCulture(aCntx, rtDCT.PrimaryLanguage);
             AlfaCore.AlfaDataSetColInfo categoryInfo;
             // The Currency detail is flagged DontFill before the basic fill runs, so
@@ -270,7 +270,7 @@ namespace Briritor.Extensions.Core.DCT
         {
             var lang = GetPrimaryLanguageCulture(aCntx, dataCaptureTemplate.PrimaryLanguage);
 
-            var dataSetHelp = aCntx.CreateHelpDataSet(lang);
+            var dataSetHelp = DataSetManager.CreateHelpDataSet(aCntx, lang);
             RDCTPropertyInfoList pInfo = ParseAlfaPropertyInfo(dataCaptureTemplate.RuntimeDataCaptureTemplateDetails);
             List<AlfaProperty> properties = GetBriritorProperties(aCntx, dataCaptureTemplate.Class);
             List<DCTIndicatorType> listIndicatorsDefinitions = GetIndicators(aCntx, dataCaptureTemplate.Class, dataCaptureTemplate.ClassStereotype);
