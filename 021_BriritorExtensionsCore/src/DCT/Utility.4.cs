@@ -356,7 +356,7 @@ namespace Briritor.Extensions.Core.DCT
                             }
                             rowNew.Values[0].Set(dataCaptureTemplateDetail.Caption);
                             rowNew.Values[1].Set(strValue);
-                            rowNew.Values[2].Set<bool>(dataCaptureTemplateDetail.Mandatory);
+                            rowNew.Values[2].Set(dataCaptureTemplateDetail.Mandatory);
                             break;
                         }
 
@@ -392,7 +392,7 @@ namespace Briritor.Extensions.Core.DCT
                             }
                             rowNew.Values[0].Set(dataCaptureTemplateDetail.Caption);
                             rowNew.Values[1].Set(strValue);
-                            rowNew.Values[2].Set<bool>(dataCaptureTemplateDetail.Mandatory);
+                            rowNew.Values[2].Set(dataCaptureTemplateDetail.Mandatory);
                             break;
                         }
                     //Date, DateTime, Real, Time, Email Property
@@ -414,7 +414,7 @@ namespace Briritor.Extensions.Core.DCT
                             }
                             rowNew.Values[0].Set(dataCaptureTemplateDetail.Caption);
                             rowNew.Values[1].Set(strValue);
-                            rowNew.Values[2].Set<bool>(dataCaptureTemplateDetail.Mandatory);
+                            rowNew.Values[2].Set(dataCaptureTemplateDetail.Mandatory);
                             break;
                         }
                     //Reference Property
@@ -450,7 +450,7 @@ namespace Briritor.Extensions.Core.DCT
                             }
                             rowNew.Values[0].Set(dataCaptureTemplateDetail.Caption);
                             rowNew.Values[1].Set(strValue);
-                            rowNew.Values[2].Set<bool>(dataCaptureTemplateDetail.Mandatory);
+                            rowNew.Values[2].Set(dataCaptureTemplateDetail.Mandatory);
                             break;
                         }
                     //ReferenceArray Property
@@ -484,7 +484,7 @@ namespace Briritor.Extensions.Core.DCT
                             }
                             rowNew.Values[0].Set(dataCaptureTemplateDetail.Caption);
                             rowNew.Values[1].Set(strValue);
-                            rowNew.Values[2].Set<bool>(dataCaptureTemplateDetail.Mandatory);
+                            rowNew.Values[2].Set(dataCaptureTemplateDetail.Mandatory);
                             break;
                         }
                     case SupportedPropertyType.Role:
@@ -503,7 +503,7 @@ namespace Briritor.Extensions.Core.DCT
                             }
                             rowNew.Values[0].Set(dataCaptureTemplateDetail.Caption);
                             rowNew.Values[1].Set(strValue);
-                            rowNew.Values[2].Set<bool>(dataCaptureTemplateDetail.Mandatory);
+                            rowNew.Values[2].Set(dataCaptureTemplateDetail.Mandatory);
                             break;
                         }
                     //Indicator Property
@@ -528,7 +528,7 @@ namespace Briritor.Extensions.Core.DCT
                             }
                             rowNew.Values[0].Set(dataCaptureTemplateDetail.Caption);
                             rowNew.Values[1].Set(strValue);
-                            rowNew.Values[2].Set<bool>(dataCaptureTemplateDetail.Mandatory);
+                            rowNew.Values[2].Set(dataCaptureTemplateDetail.Mandatory);
                             break;
                         }
                     case SupportedPropertyType.TimeStatus:
@@ -550,7 +550,7 @@ namespace Briritor.Extensions.Core.DCT
                             }
                             rowNew.Values[0].Set(dataCaptureTemplateDetail.Caption);
                             rowNew.Values[1].Set(strValue);
-                            rowNew.Values[2].Set<bool>(dataCaptureTemplateDetail.Mandatory);
+                            rowNew.Values[2].Set(dataCaptureTemplateDetail.Mandatory);
                             break;
                         }
                     default:
@@ -567,7 +567,7 @@ namespace Briritor.Extensions.Core.DCT
                             }
                             rowNew.Values[0].Set(dataCaptureTemplateDetail.Caption);
                             rowNew.Values[1].Set(strValue);
-                            rowNew.Values[2].Set<bool>(dataCaptureTemplateDetail.Mandatory);
+                            rowNew.Values[2].Set(dataCaptureTemplateDetail.Mandatory);
                             break;
                         }
                 }

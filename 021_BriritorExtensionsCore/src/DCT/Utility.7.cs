@@ -390,7 +390,7 @@ namespace Briritor.Extensions.Core.DCT
                             newRow.Values[(int)DCTColumnNo.CAPTION].Set(caption);
                             newRow.CreateCellInfo((int)DCTColumnNo.REFERENCE, false);
                             newRow.Values[(int)DCTColumnNo.REFERENCE].Set(true);
-                            dsPropertyDetails.AddRow(newRow);
+                            dsPropertyDetails.AddRow(newRow, false);
 
                             // add the valid values as the DSReport
                             string className = newRow.GetString((int)DCTColumnNo.DEFAULT_TYPE);
@@ -423,7 +423,7 @@ namespace Briritor.Extensions.Core.DCT
                                     newRow.Values[9].Set(stereotypeName);
                                     newRow.CreateCellInfo((int)DCTColumnNo.REFERENCE, false);
                                     newRow.Values[(int)DCTColumnNo.REFERENCE].Set(true);
-                                    dsPropertyDetails.AddRow(newRow);
+                                    dsPropertyDetails.AddRow(newRow, false);
 
                                     // add the valid values as the DSReport
                                     string className = newRow.GetString((int)DCTColumnNo.DEFAULT_TYPE);

@@ -154,7 +154,7 @@ namespace Briritor.Extensions.Core.DCT
                                 // empty in the copies.
                                 var tempDataSetRow = newRow.CreateCopy(true);
                                 tempDataSetRow.Values[col].Set(arryValue);
-                                dsExcel.AddRow(tempDataSetRow);
+                                dsExcel.AddRow(tempDataSetRow, false);
                             }
                             if (rtTemplate.Stereotype.Equals(DCTStereotype.Reference))
                             {
