@@ -430,7 +430,7 @@ namespace Briritor.Extensions.Core
           }
           catch (Exception ex)
           {
-              var msg = ExceptionExtensions.GetExceptionMessage(string.Format(ExtensionsTr.Tr(DCTErrorMsg.SqlError), Cntx.GetCurrentUser().Reference, templateName, ex.Message));
+              var msg = string.Format(ExtensionsTr.Tr(DCTErrorMsg.SqlError), Cntx.GetCurrentUser().Reference, templateName, ex.Message);
               FileHelper.WriteToADIFAndLogHelper(msg, Cntx.LogWriter, AlfaLogEntryType.WARNING, LogSubjects.Application, LogHelperType.Info);
               ErrorMsg err = new ErrorMsg();
             err.HasError = true;

@@ -87,7 +87,7 @@ namespace Briritor.Extensions.Core.DCT
           // asynchronous support is enabled.
           if (!DCTUtility.IsSupportedAsync(this.Cntx))
           {
-            anObject.ErrorState.Set((Exception) new Exception(ExtensionsTr.Tr((Enum) DCTErrorMsg.EnableAsync)), AppError.Error);
+            anObject.ErrorState.Set((Exception) new Exception(ExtensionsTr.Tr(DCTErrorMsg.EnableAsync)), AppError.Error);
             break;
           }
           ADIF_Scheme scheme = ADIF_SchemeManager.ReadScheme(this.Cntx, "DCTImport");
@@ -198,7 +198,7 @@ namespace Briritor.Extensions.Core.DCT
       // class name.
       if (!alfaClass.EnableForDataCaptureTemplates)
       {
-        string message = string.Format(ExtensionsTr.Tr((Enum) DCTErrorMsg.EnableDCT), (object) alfaClass.Name);
+        string message = string.Format(ExtensionsTr.Tr(DCTErrorMsg.EnableDCT), (object) alfaClass.Name);
         FileHelper.WriteLogs(CommonUtils.GetCurrentMethodName() + APIExManager.GetExceptionMessage(message, AlfaExtensions.CORE), this.Cntx.LogWriter, AlfaLogEntryType.ERROR);
         anObject.ErrorState.Set((Exception) new Exception(message), AppError.Error);
       }

@@ -68,7 +68,7 @@ public partial class Utility
         ds1.Name = "Export";
         ds1.AddColumn(ColHeaderOperation, AlfaValueType.@String, false);
         ds1.Info = new AlfaDataSetInfo();
-        var col1 = ds1.Info.CreateColInfo(Tr(ColHeaderOperation, pci.LCID), 0);
+        var col1 = ds1.Info.CreateColInfo(ColHeaderOperation.Tr(pci.LCID), 0);
 
         var enum1 = GetEnum(cntx, "DCTOperations", pci.LCID);
         col1.Range = enum1.GetTranslatedDataSet(rt.Operations);
@@ -526,7 +526,7 @@ public partial class Utility
         ds1.Name = "Export";
         ds1.AddColumn(ColHeaderOperation, AlfaValueType.@String, false);
         ds1.Info = new AlfaDataSetInfo();
-        var col1 = ds1.Info.CreateColInfo(Tr(ColHeaderOperation, pci.LCID), 0);
+        var col1 = ds1.Info.CreateColInfo(ColHeaderOperation.Tr(pci.LCID), 0);
 
         var enum1 = GetEnum(cntx, "DCTOperations", pci.LCID);
         col1.Range = enum1.GetTranslatedDataSet(rt.Operations);

@@ -235,7 +235,7 @@ namespace Briritor.Extensions.Core.DCT
                 // Every reference left after filtering is treated as a budget entry, including the
                 // first one, which also supplied the object properties; a later entry for the same
                 // column overwrites the earlier value.
-                foreach (var budgetInst in refArray)
+                foreach (AlfaReference budgetInst in refArray)
                 {
                     var budgetYearCol = -1;
                     int budgetYear = 0;

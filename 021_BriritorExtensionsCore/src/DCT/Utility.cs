@@ -32,7 +32,7 @@ namespace Briritor.Extensions.Core.DCT
         {
             // Only classes enabled for data capture templates that match the solution's workspaces
             // are listed, by name.
-            return aCntx.ModelSource.Classes.ToArray().Select(s =>s
+            return aCntx.ModelSource.Classes.ToArray().Select(s =>(AlfaClass)s
                                                            ).Where(s => s.EnableForDataCaptureTemplates &&
                                                                         aCntx.ModelSource.Solution.IsMatchWorkspaces(s)).Select(s => s.Name).ToList();
         }
@@ -59,7 +59,7 @@ namespace Briritor.Extensions.Core.DCT
                     string.Join(",", invalidEnumProperties.Select(s => s.Caption)));
             }
 
-            var dsReferenceFilterType = DCTUtility.GetEnumDCTReferenceFilterType(dctCntx.Cntx);
+            var dsReferenceFilterType = DCTUtility.GetEnumDCTReferenceFilterType(dctCntx.Cntx, null);
 
             foreach (var alfaProperty in validProperties)
             {
@@ -147,7 +147,7 @@ namespace Briritor.Extensions.Core.DCT
                 var typeString = new Dictionary<string, List<string>>();
                 typeString.Add(dctReportType, new List<string> { "REFSTR" });
 
-                    oARow.CreateCellInfo(8, DCTUtility.GetDCTReportDataSet(dctCntx.DCTReportArray, typeString));
+                    oARow.CreateCellInfo(8, DCTUtility.GetDCTReportDataSet(dctCntx.DCTReportArray, typeString, Condition.None));
                
             }
         }
@@ -160,7 +160,7 @@ namespace Briritor.Extensions.Core.DCT
             if (string.IsNullOrWhiteSpace(dctCntx.DataCaptureTemplate.Class))
                 return propertyDataSet;
 
-            var dsReferenceFilterType = DCTUtility.GetEnumDCTReferenceFilterType(dctCntx.Cntx);
+            var dsReferenceFilterType = DCTUtility.GetEnumDCTReferenceFilterType(dctCntx.Cntx, null);
             var alfaProperties = DCTUtility.GetCustomAlfaPropForBudget(dctCntx.Cntx, budgetCntx);
 
 
