@@ -57,7 +57,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 // message is logged.
                 if (arSets == null || arSets.Rows.Count <= 0)
                 {
-                    FileHelper.WriteLogs(ExtensionsTr.Translate("No records are available to export.", true), anExportSet.LogWriter, ADIF_LogEntryTypeAlias.RUN_MSG);
+                    FileHelper.WriteLogs(ExtensionsTr.Translate("No records are available to export.", true), anExportSet.LogWriter, AlfaLogEntryType.INFO);
                     return;
                 }
 
@@ -96,7 +96,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 if (CheckStructureUpdates(oSNOWExecInstruct, oSnowClient))
                 {
                     var sStructureUpdates = string.Format(ExtensionsTr.Translate("The structure of the ServiceNow report does not match the design time assumptions. The integration scheme {0} cannot be executed. Please review and adjust the ADIF scheme.", true), anEntry.Name);
-                    FileHelper.WriteLogs(sStructureUpdates, _oLogWriter, ADIF_LogEntryTypeAlias.ERROR);
+                    FileHelper.WriteLogs(sStructureUpdates, _oLogWriter, AlfaLogEntryType.ERROR);
                     FileHelper.WriteToLogHelper(sStructureUpdates, LogSubjects.General, LogHelperType.Error);
                     throw new AlfaDataGetterException(sStructureUpdates);
                 }
@@ -137,11 +137,11 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 // Every error is logged to the run log and rethrown as AlfaDataGetterException,
                 // which includes the combined inner messages.
                 string sCombinedMessage = ex.GetCombinedMessageFromAllExceptions();
-                FileHelper.WriteLogs(sCombinedMessage, anExportSet?.LogWriter, ADIF_LogEntryTypeAlias.ERROR);
+                FileHelper.WriteLogs(sCombinedMessage, anExportSet?.LogWriter, AlfaLogEntryType.ERROR);
                 throw new AlfaDataGetterException(ExtensionsTr.Translate("Execution stopped ", true) + sCombinedMessage);
             }
             TimeSpan tsElapsed = DateTime.UtcNow.Subtract(dtStart);
-            FileHelper.WriteLogs($"{strMsgSummary} executed in {tsElapsed.TotalSeconds} seconds.", _oLogWriter, ADIF_LogEntryTypeAlias.RUN_MSG);
+            FileHelper.WriteLogs($"{strMsgSummary} executed in {tsElapsed.TotalSeconds} seconds.", _oLogWriter, AlfaLogEntryType.INFO);
         }
 
         private void ValidateColumns(AlfaDataSet oRecordDataSet, Dictionary<string, string> dtColumnDetails)
@@ -159,7 +159,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 // A missing column is only logged. CreateRecord then omits that field from every
                 // record.
                 if (oRecordDataSet.GetColIndex(item.Value) < 0)
-                    FileHelper.WriteLogs("Column " + item.Value + " could not be found, in report response.", _oLogWriter, ADIF_LogEntryTypeAlias.RUN_MSG);
+                    FileHelper.WriteLogs("Column " + item.Value + " could not be found, in report response.", _oLogWriter, AlfaLogEntryType.INFO);
             }
         }
 
@@ -245,7 +245,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 // The URL takes the form "<service>/<web service id>.do?SOAP".
                 var httpWebUrl = _oConfigDetails.ServiceAccessDetails.service + "/" + sSNOWServiceName + ".do?SOAP";
                 httpWebUrl = GetValidURL(httpWebUrl);
-                FileHelper.WriteLogs(httpWebUrl, _oLogWriter, ADIF_LogEntryTypeAlias.RUN_MSG);
+                FileHelper.WriteLogs(httpWebUrl, _oLogWriter, AlfaLogEntryType.INFO);
 
                 FileHelper.WriteStringToFile(sSoapTemplate, filename + "_req.xml");
 
@@ -263,18 +263,18 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 {
                     string sTempRes = AlfaCore.Tr.Translate("Response status, shows {0}");
                     sResponse = $"Httpclient response failed in PrepareSOAPPOST(...) with {responseMessage.ReasonPhrase} {sResponse} - PageID {sPageSetID}";
-                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(sTempRes), responseMessage.ReasonPhrase), _oLogWriter, ADIF_LogEntryTypeAlias.WARNING);
+                    FileHelper.WriteLogs(string.Format(ExtensionsTr.Tr(sTempRes), responseMessage.ReasonPhrase), _oLogWriter, AlfaLogEntryType.WARNING);
                     FileHelper.WriteToLogHelper(sResponse, LogSubjects.General, LogHelperType.Warning);
                     PubReqResToObj(sSoapTemplate, sResponse, sPageSetID, sNodeName);
                 }
             }
             catch (HttpRequestException hrex)
             {
-                FileHelper.WriteLogs(hrex.GetCombinedMessageFromAllExceptions(), _oLogWriter, ADIF_LogEntryTypeAlias.ERROR);
+                FileHelper.WriteLogs(hrex.GetCombinedMessageFromAllExceptions(), _oLogWriter, AlfaLogEntryType.ERROR);
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), _oLogWriter, ADIF_LogEntryTypeAlias.ERROR);
+                FileHelper.WriteLogs(ex.GetCombinedMessageFromAllExceptions(), _oLogWriter, AlfaLogEntryType.ERROR);
             }
         }
 
@@ -317,7 +317,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             }
             catch (Exception ex)
             {
-                FileHelper.WriteLogs("Error on executing report : " + ex.GetCombinedMessageFromAllExceptions(), _oLogWriter, ADIF_LogEntryTypeAlias.ERROR);
+                FileHelper.WriteLogs("Error on executing report : " + ex.GetCombinedMessageFromAllExceptions(), _oLogWriter, AlfaLogEntryType.ERROR);
             }
             return oRecordDataSet;
         }
@@ -346,7 +346,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
 
             if (lstMissedParams.Count > 0)
             {
-                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Missing parameters : {0}", true), string.Join(",", lstMissedParams)), _oLogWriter, ADIF_LogEntryTypeAlias.RUN_MSG);
+                FileHelper.WriteLogs(string.Format(ExtensionsTr.Translate("Missing parameters : {0}", true), string.Join(",", lstMissedParams)), _oLogWriter, AlfaLogEntryType.INFO);
                 blnValid = false;
             }
             return blnValid;
@@ -463,7 +463,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
                 sStatus = ExtensionsTr.Translate("No records processed", true);
 
             sMessage += sStatus;
-            FileHelper.WriteLogs(sMessage, _oLogWriter, ADIF_LogEntryTypeAlias.RUN_LOG);
+            FileHelper.WriteLogs(sMessage, _oLogWriter, AlfaLogEntryType.INFO);
             FileHelper.WriteToLogHelper(sMessage, LogSubjects.General, LogHelperType.Info);
         }
 
@@ -479,7 +479,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter
             try
             {
                 // Runs after all pages finish, so the list is no longer being written to.
-                AlfaInstArray arReqRes = Cntx.CreateInstancesDirect("ALFA_ADIF_SESSION_DETAIL", _lstSnowResDetail.Count);
+                AlfaInstArray arReqRes = ((AlfaContext)Cntx).CreateInstancesDirect("ALFA_ADIF_SESSION_DETAIL", _lstSnowResDetail.Count);
                 int iCounter = 0;
 
                 AlfaSql oAlfaSql = new AlfaSql("ALFA_ADIF_SESSION", "", "");

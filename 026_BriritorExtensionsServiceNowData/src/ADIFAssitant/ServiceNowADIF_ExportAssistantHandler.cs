@@ -1415,7 +1415,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
             // Parameters are replaced rather than merged. After several entries are created, the
             // scheme only holds the parameters of the last report processed, minus its net-change
             // parameter.
-            scheme!.Parameters = [];
+            scheme!.Parameters.Clear();
             var anQueryParams = anSelectedAlfaReport?.GetQueryParamerterInfos(Cntx!.ModelSource!);
             if (anQueryParams == null || anQueryParams.Count <= 0)
             {

@@ -39,6 +39,12 @@ namespace AlfaCore
 		/// <summary>Whether the property may be enabled for data capture templates; kept in the XML when false.</summary>
 		public bool CanEnableDataCaptureTemplates { get; set; } = true;
 
+		/// <summary>
+		/// Whether the class enables the property for data capture templates; null leaves the
+		/// property's own setting in force.
+		/// </summary>
+		public bool? EnableForDataCaptureTemplates { get; set; }
+
 		public string XmlElementTag
 		{
 			get { return XMLTAG; }
@@ -57,6 +63,7 @@ namespace AlfaCore
 			Accessibility = aSource.Accessibility;
 			Visibility = aSource.Visibility;
 			CanEnableDataCaptureTemplates = aSource.CanEnableDataCaptureTemplates;
+			EnableForDataCaptureTemplates = aSource.EnableForDataCaptureTemplates;
 		}
 
 		public void ReadXml(XmlReader reader)
@@ -74,6 +81,8 @@ namespace AlfaCore
 				Visibility = (Visibility)Enum.Parse(typeof(Visibility), s);
 			s = reader.GetAttribute("CanEnableDataCaptureTemplates");
 			CanEnableDataCaptureTemplates = string.IsNullOrEmpty(s) || XmlConvert.ToBoolean(s);
+			s = reader.GetAttribute("EnableForDataCaptureTemplates");
+			EnableForDataCaptureTemplates = string.IsNullOrEmpty(s) ? (bool?)null : XmlConvert.ToBoolean(s);
 		}
 
 		public void WriteXml(AlfaXmlWriter xmlWriter)
@@ -88,6 +97,8 @@ namespace AlfaCore
 			xmlWriter.WriteAttributeString("Visibility", Visibility.ToString());
 			if (!CanEnableDataCaptureTemplates)
 				xmlWriter.WriteAttributeString("CanEnableDataCaptureTemplates", XmlConvert.ToString(false));
+			if (EnableForDataCaptureTemplates.HasValue)
+				xmlWriter.WriteAttributeString("EnableForDataCaptureTemplates", XmlConvert.ToString(EnableForDataCaptureTemplates.Value));
 			xmlWriter.WriteEndElement();
 		}
 
