@@ -46,6 +46,14 @@ namespace Briritor.Extensions.Core
             _renderSettings = aRenderSettings;
         }
 
+        /// <summary>
+        /// A writer with the render settings of an Excel export with filters (as the data capture
+        /// sheets are written).
+        /// </summary>
+        public AlfaDataSetExcelWriterEx(AlfaModelSource aMs) : this(aMs, new PORenderSettings { ExportType = AlfaExportType.ExcelFilter })
+        {
+        }
+
         public void Initialize()
         {
             if (_serviceGraphics == null)
@@ -881,7 +889,7 @@ namespace Briritor.Extensions.Core
                                 format.Hidden = false;
                                 format.Locked = true;
                                 xls1.SetCellValue(CurRow, firstColumn + j + 1,
-                                                  ((AlfaDateValue) value).Datum,
+                                                  ((AlfaDateTimeValue) value).Datum,
                                                   FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
                                 break;
                             case AlfaValueType.VtDateTime:
@@ -894,7 +902,7 @@ namespace Briritor.Extensions.Core
                                 format.Hidden = false;
                                 format.Locked = true;
                                 xls1.SetCellValue(CurRow, firstColumn + j + 1,
-                                                  ((AlfaDateValue) value).Datum,
+                                                  ((AlfaDateTimeValue) value).Datum,
                                                   FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
                                 break;
                             case AlfaValueType.TimeSpan:
@@ -905,7 +913,7 @@ namespace Briritor.Extensions.Core
                                 format.Hidden = false;
                                 format.Locked = true;
                                 xls1.SetCellValue(CurRow, firstColumn + j + 1,
-                                                  ((AlfaTimeSpanValue) value).Datum,
+                                                  value.Datum,
                                                   FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
                                 break;
                             case AlfaValueType.Picture:
