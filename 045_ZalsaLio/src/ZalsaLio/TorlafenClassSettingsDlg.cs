@@ -355,7 +355,7 @@ namespace AlfaDesign
                 case ClassGroup.Protected:
                     for (int k = 0; k < ms.Classes.Count; k++)
                     {
-                        if (ms.Classes[k].IsProtected)
+                        if (ms.Classes[k].IsProtected())
                         {
                             names.Add(ms.Classes[k].Name);
                             for (int m = 0; m < ms.Classes[k].Stereotypes.Count; m++)
@@ -368,7 +368,7 @@ namespace AlfaDesign
                 case ClassGroup.Public:
                     for (int k = 0; k < ms.Classes.Count; k++)
                     {
-                        if (ms.Classes[k].IsPublic)
+                        if (ms.Classes[k].IsPublic())
                         {
                             names.Add(ms.Classes[k].Name);
                             for (int m = 0; m < ms.Classes[k].Stereotypes.Count; m++)
@@ -416,7 +416,7 @@ namespace AlfaDesign
                 if (cstm != null)
                 {
                     settings = ms.ViewManager.GetClassSettings(cstm);
-                    isExcluded = cstm.IsExcluded;
+                    isExcluded = cstm.IsExcluded_1015;
                 }
 
                 // Filters
