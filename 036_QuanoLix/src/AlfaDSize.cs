@@ -43,6 +43,15 @@ namespace QuanoLix
         }
 
         /// <summary>
+        /// Rounds width and height to whole numbers (halves away from zero).
+        /// </summary>
+        public void Round()
+        {
+            width = Math.Round(width, MidpointRounding.AwayFromZero);
+            height = Math.Round(height, MidpointRounding.AwayFromZero);
+        }
+
+        /// <summary>
         /// Rounds width and height to 8 decimals (halves away from zero).
         /// </summary>
         public void Round8()
@@ -95,6 +104,11 @@ namespace QuanoLix
         public static bool operator !=(AlfaDSize aSize1, AlfaDSize aSize2)
         {
             return !aSize1.Equals(aSize2);
+        }
+
+        public static AlfaDSize operator +(AlfaDSize aSize1, AlfaDSize aSize2)
+        {
+            return new AlfaDSize(aSize1.width + aSize2.width, aSize1.height + aSize2.height);
         }
 
         public static AlfaDSize operator -(AlfaDSize aSize1, AlfaDSize aSize2)

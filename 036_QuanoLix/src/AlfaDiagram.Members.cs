@@ -1563,5 +1563,25 @@ namespace QuanoLix
 			}
 		}
 		#endregion
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Puts each of anObjects at the rectangle of the same index in aRects (moved with its
+		/// attachments). updateRects, when given, gets the rectangles each object occupied before
+		/// and after, the area to redraw.
+		/// </summary>
+		public void PlaceItems (AlfaDiagramObjectArray anObjects, AlfaDRectArray aRects, AlfaDRectArray updateRects)
+		{
+			for (int i = 0; i < anObjects.Count; i++)
+			{
+				AlfaDiagramObject obj = anObjects [i];
+				obj.UpdateRectangles (updateRects);
+				obj.SetPosition ((AlfaDRect) aRects [i], true);
+				obj.UpdateRectangles (updateRects);
+			}
+			if (anObjects.Count > 0)
+			{
+				Modified = true;
+			}
+		}
 	}
 }
