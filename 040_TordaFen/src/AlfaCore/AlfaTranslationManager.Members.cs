@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Text.RegularExpressions;
 using QuanoLix;
 
@@ -251,6 +254,138 @@ namespace AlfaCore
 					" AND PROP_NAME = '" + EscapeSqlLiteral(propName) + "'";
 				ms.ExecuteNativeSqlDirect(strSql);
 			}
+		}
+
+		/// <summary>
+		/// The translations of a file that VocabularyUtils.ExportWithUniqueIds wrote and a
+		/// translator filled in ("AlfaVoc_&lt;content&gt;_&lt;culture&gt;.properties" or .xlsx, each
+		/// text under the HashedId of its original): one vocabulary per source of anOriginals that
+		/// holds an original the file lists, with that original translated by the file's text (the
+		/// customer translation for a public original, the standard one else, as the export reads
+		/// them). A text the export left as "XXX_" plus the original is no translation. A .bin file
+		/// holds whole vocabularies (a count, then each vocabulary), which are taken as they are.
+		/// </summary>
+		/// <param name="aFile">The file.</param>
+		/// <param name="anOriginals">The originals whose ids the file names.</param>
+		/// <param name="aCulture">The culture the file name ends with; int.MinValue when it names none.</param>
+		/// <param name="aFileData">The sheet of a spreadsheet file, already read (columns ID and Text); null for the other files.</param>
+		public AlfaVocabularyArray GenerateVocabularyArrayFromFile(FileInfo aFile, AlfaVocCompilation anOriginals, out int aCulture, AlfaDataSet aFileData)
+		{
+			aCulture = int.MinValue;
+			AlfaVocabularyArray result = new AlfaVocabularyArray();
+
+			if (aFile.Extension.ToUpperInvariant() == ".BIN")
+			{
+				using (BinaryReader reader = new BinaryReader(aFile.OpenRead()))
+				{
+					int count = reader.ReadInt32();
+					for (int i = 0; i < count; i++)
+					{
+						AlfaVocabulary voc = new AlfaVocabulary();
+						voc.GetFromStream(reader);
+						result.Add(voc);
+					}
+				}
+				if (result.Count > 0)
+					aCulture = result[0].Culture;
+				return result;
+			}
+
+			string name = Path.GetFileNameWithoutExtension(aFile.Name);
+			int pos = name.LastIndexOf('_');
+			int culture;
+			if (pos >= 0 && int.TryParse(name.Substring(pos + 1), NumberStyles.Integer, CultureInfo.InvariantCulture, out culture))
+				aCulture = culture;
+
+			Dictionary<string, string> texts = new Dictionary<string, string>(StringComparer.Ordinal);
+			if (aFileData != null)
+			{
+				for (int i = 0; i < aFileData.Count; i++)
+				{
+					string id = aFileData.GetString(i, "ID");
+					if (!string.IsNullOrEmpty(id))
+						texts[id.Trim()] = aFileData.GetString(i, "Text");
+				}
+			}
+			else
+			{
+				foreach (DictionaryEntry entry in PropertiesUtility.LoadProperties(aFile.FullName))
+					texts[((string)entry.Key).Trim()] = (string)entry.Value;
+			}
+
+			AlfaVocabularyArray originals = anOriginals.GetAllVocabularies();
+			for (int i = 0; i < originals.Count; i++)
+			{
+				AlfaVocabulary voc = new AlfaVocabulary(aCulture, originals[i].Source);
+				foreach (AlfaVocEntry orig in originals[i].Entries.Values)
+				{
+					string text;
+					if (string.IsNullOrEmpty(orig.HashedId) || !texts.TryGetValue(orig.HashedId, out text)
+						|| string.IsNullOrEmpty(text) || text == "XXX_" + orig.Original)
+						continue;
+					AlfaVocEntry entry = new AlfaVocEntry(orig.Original);
+					entry.HashedId = orig.HashedId;
+					if (orig.Accessibility == AlfaAccessibility.Public)
+						entry.CustomerTranslation = text;
+					else
+						entry.Translation = text;
+					voc.Entries.Add(entry);
+				}
+				if (voc.Entries.Count > 0)
+					result.Add(voc);
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Puts the vocabularies read from one file into the culture that the import names by its
+		/// display name ("Original" for the originals), and gives one update history row per
+		/// translation: the file, the time and how many standard and custom translations it brings.
+		/// </summary>
+		/// <exception cref="AlfaSystemException">The name is no culture of the model.</exception>
+		public AlfaVocabularyArray SetVocArrayCultureAndHistory(AlfaVocabularyArray aVocs, string aCultureName, string aFileName, out AlfaVocUpdateHistoryInfoArray aHistory)
+		{
+			int culture = int.MinValue;
+			if (aCultureName == "Original")
+				culture = AlfaMultiCultureManager.Invariant;
+			else
+			{
+				AlfaMMCultureArray cultures = ms.MultiCultureManager.MMCultures;
+				for (int i = 0; i < cultures.Count; i++)
+				{
+					if (cultures[i].DisplayName == aCultureName)
+					{
+						culture = cultures[i].BaseCulture;
+						break;
+					}
+				}
+			}
+			if (culture == int.MinValue)
+				throw new AlfaSystemException(string.Format(Tr.Translate("The culture of the file {0} is not defined."), aFileName));
+
+			aHistory = new AlfaVocUpdateHistoryInfoArray();
+			DateTime now = DateTime.Now;
+			for (int i = 0; i < aVocs.Count; i++)
+			{
+				AlfaVocabulary voc = aVocs[i];
+				voc.Culture = culture;
+				if (culture == AlfaMultiCultureManager.Invariant)
+					continue;
+				AlfaVocUpdateHistoryInfo info = new AlfaVocUpdateHistoryInfo();
+				info.Culture = culture;
+				info.Source = voc.Source;
+				info.UpdateFile = aFileName;
+				info.UpdateTime = now;
+				foreach (AlfaVocEntry entry in voc.Entries.Values)
+				{
+					if (!string.IsNullOrEmpty(entry.trans))
+						info.StandardTransCount++;
+					if (!string.IsNullOrEmpty(entry.custom))
+						info.CustomTransCount++;
+				}
+				aHistory.Add(info);
+			}
+			return aVocs;
 		}
 	}
 }
