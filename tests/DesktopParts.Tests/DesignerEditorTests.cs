@@ -28,6 +28,17 @@ namespace DesktopParts.Tests
         }
 
         [Fact]
+        public void TheGridFindsTheLicenceTemplateParameterEditorByItsName()
+        {
+            // AlfaPropGrid.EditValue: LicenseTemplateParameterEditor names "AlfaDesign.AlfaLicenseTemplateParametersEditor,AlfaDesign".
+            Type editorType = Type.GetType("AlfaDesign.AlfaLicenseTemplateParametersEditor,AlfaDesign");
+
+            Assert.NotNull(editorType);
+            Assert.True(typeof(AlfaIDEditor).IsAssignableFrom(editorType));
+            Assert.NotNull(editorType.GetConstructor(new[] { typeof(AlfaModelSource) }));
+        }
+
+        [Fact]
         public void AConnectionDescriptorFindsItsTemplateByTheNameItHandsOn()
         {
             // ConnectionDescriptor's base call names its template "...ConnectionTemplate,AlfaDesign".

@@ -706,7 +706,7 @@ namespace AlfaDesign
             alfaBtnAddUpdate.StringAlignment = StringAlignment.Center;
             alfaBtnAddUpdate.TabIndex = 12;
             alfaBtnAddUpdate.Text = "Add/Update";
-            alfaBtnAddUpdate.Type = AlfaButtonControlType.Normal;
+            alfaBtnAddUpdate.Type = AlfaButtonControlType.Simple;
             alfaBtnAddUpdate.UserData = null;
             alfaBtnAddUpdate.UseVisualStyleBackColor = false;
             alfaBtnAddUpdate.Click += new EventHandler(AlfaBtnAddUpdate_Click);
@@ -731,7 +731,7 @@ namespace AlfaDesign
             alfaBtnOk.StringAlignment = StringAlignment.Center;
             alfaBtnOk.TabIndex = 13;
             alfaBtnOk.Text = "OK";
-            alfaBtnOk.Type = AlfaButtonControlType.Normal;
+            alfaBtnOk.Type = AlfaButtonControlType.Simple;
             alfaBtnOk.UserData = null;
             alfaBtnOk.UseVisualStyleBackColor = false;
             // 
@@ -804,7 +804,7 @@ namespace AlfaDesign
             btnClear.StringAlignment = StringAlignment.Center;
             btnClear.TabIndex = 19;
             btnClear.Text = "Clear";
-            btnClear.Type = AlfaButtonControlType.Normal;
+            btnClear.Type = AlfaButtonControlType.Simple;
             btnClear.UserData = null;
             btnClear.UseVisualStyleBackColor = false;
             btnClear.Click += new EventHandler(BtnClear_Click);

@@ -19,6 +19,43 @@ namespace AlfaCore.Licensing
         }
 
         /// <summary>
+        /// A copy of aSource (see Copy).
+        /// </summary>
+        public AlfaLicenseTemplateParameter(AlfaLicenseTemplateParameter aSource)
+            : this()
+        {
+            Copy(aSource);
+        }
+
+        /// <summary>
+        /// Takes every value of aSource, its reference and its template's reference included.
+        /// </summary>
+        public void Copy(AlfaLicenseTemplateParameter aSource)
+        {
+            Reference = aSource.Reference;
+            ParentRef = aSource.ParentRef;
+            Name = aSource.Name;
+            Value = aSource.Value;
+            anValueType = aSource.anValueType;
+            Caption = aSource.Caption;
+            SrcName = aSource.SrcName;
+            Options = aSource.Options;
+            EvaluationValue = aSource.EvaluationValue;
+            Hide = aSource.Hide;
+            IsMandate = aSource.IsMandate;
+            bBackParam = aSource.bBackParam;
+        }
+
+        /// <summary>
+        /// Clears the parameter to a new, empty one: no reference (instance id 0 marks a new
+        /// entry), empty texts, a string value, neither hidden nor mandatory.
+        /// </summary>
+        public void CreateEmpty()
+        {
+            Copy(new AlfaLicenseTemplateParameter());
+        }
+
+        /// <summary>
         /// The reference of the parameter record.
         /// </summary>
         [XmlIgnore]
@@ -35,7 +72,7 @@ namespace AlfaCore.Licensing
         [XmlAttribute("Value")]
         public string Value { get; set; } = string.Empty;
         [XmlAttribute("AlfaValueType")]
-        public string AlfaValueType { get; set; } = string.Empty;
+        public AlfaValueType anValueType { get; set; } = AlfaValueType.String;
         [XmlAttribute("Caption")]
         public string Caption { get; set; } = string.Empty;
         [XmlAttribute("SrcName")]
@@ -51,7 +88,7 @@ namespace AlfaCore.Licensing
         [XmlAttribute("Hide")]
         public bool Hide { get; set; }
         [XmlAttribute("Mandatory")]
-        public bool Mandatory { get; set; }
+        public bool IsMandate { get; set; }
         /// <summary>
         /// A hidden parameter the template adds for itself (the licence category and the unique
         /// serial number placeholders); the designers leave it out of their lists.
@@ -95,7 +132,11 @@ namespace AlfaCore.Licensing
             if (ds.HasColumn(AlfaLicenseConstants.ALFALIC_PROP_ParameterValue))
                 Value = ds.GetString(index, AlfaLicenseConstants.ALFALIC_PROP_ParameterValue);
             if (ds.HasColumn(AlfaLicenseConstants.ALFALIC_PROP_ParameterAlfaValueType))
-                AlfaValueType = ds.GetString(index, AlfaLicenseConstants.ALFALIC_PROP_ParameterAlfaValueType);
+            {
+                AlfaValueType valueType;
+                if (Enum.TryParse(ds.GetString(index, AlfaLicenseConstants.ALFALIC_PROP_ParameterAlfaValueType), true, out valueType))
+                    anValueType = valueType;
+            }
             if (ds.HasColumn(AlfaLicenseConstants.ALFALIC_PROP_ParameterCaption))
                 Caption = ds.GetString(index, AlfaLicenseConstants.ALFALIC_PROP_ParameterCaption);
             if (ds.HasColumn(AlfaLicenseConstants.ALFALIC_PROP_ParameterSrcName))
@@ -107,7 +148,7 @@ namespace AlfaCore.Licensing
             if (ds.HasColumn(AlfaLicenseConstants.ALFALIC_PROP_ParameterHide))
                 Hide = ds.GetBool(index, AlfaLicenseConstants.ALFALIC_PROP_ParameterHide);
             if (ds.HasColumn(AlfaLicenseConstants.ALFALIC_PROP_ParameterMandatory))
-                Mandatory = ds.GetBool(index, AlfaLicenseConstants.ALFALIC_PROP_ParameterMandatory);
+                IsMandate = ds.GetBool(index, AlfaLicenseConstants.ALFALIC_PROP_ParameterMandatory);
         }
 
         public void SaveIntoInstance(AlfaInstance anInst)
@@ -118,13 +159,13 @@ namespace AlfaCore.Licensing
                 anInst.PutValue("Name", Name);
                 anInst.PutValue(AlfaLicenseConstants.ALFALIC_PROP_LICENSE_TEMPLATE_REF, ParentRef);
                 anInst.PutValue(AlfaLicenseConstants.ALFALIC_PROP_ParameterValue, Value);
-                anInst.PutValue(AlfaLicenseConstants.ALFALIC_PROP_ParameterAlfaValueType, AlfaValueType);
+                anInst.PutValue(AlfaLicenseConstants.ALFALIC_PROP_ParameterAlfaValueType, anValueType.ToString());
                 anInst.PutValue(AlfaLicenseConstants.ALFALIC_PROP_ParameterCaption, Caption);
                 anInst.PutValue(AlfaLicenseConstants.ALFALIC_PROP_ParameterSrcName, SrcName);
                 anInst.PutValue(AlfaLicenseConstants.ALFALIC_PROP_ParameterOptions, Options);
                 anInst.PutValue(AlfaLicenseConstants.ALFALIC_PROP_ParameterEvaluationValue, EvaluationValue);
                 anInst.PutValue(AlfaLicenseConstants.ALFALIC_PROP_ParameterHide, Hide);
-                anInst.PutValue(AlfaLicenseConstants.ALFALIC_PROP_ParameterMandatory, Mandatory);
+                anInst.PutValue(AlfaLicenseConstants.ALFALIC_PROP_ParameterMandatory, IsMandate);
             }
             catch (Exception ex)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml.Serialization;
 using QuanoLix;
 
@@ -37,6 +38,16 @@ namespace AlfaCore.Licensing
                 lstParams[i].ReadFromDataSet(ds, i);
             }
             ParameterList = lstParams;
+        }
+
+        /// <summary>
+        /// Takes the parameters with the reference of aParameter out of the list.
+        /// </summary>
+        public void RemoveParameter(AlfaLicenseTemplateParameter aParameter)
+        {
+            if (ParameterList == null)
+                return;
+            ParameterList = ParameterList.Where(p => p == null || !p.Reference.Equals(aParameter.Reference)).ToArray();
         }
 
         /// <summary>
