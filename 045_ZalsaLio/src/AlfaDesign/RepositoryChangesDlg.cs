@@ -162,7 +162,7 @@ namespace AlfaDesign
               // changeSet is assigned inside the task that the progress dialog runs. SetChanges
               // reads it only after ShowDialog returns. If the scan throws, the error is shown and
               // the grid is rebuilt from the change set as it stood before.
-              repositoryProgress.Init((Func<Task>) (() => Task.Run((Action) (() => this.changeSet = this.repoManager.FindLocalChanges((ICollection<IDefAttributes>) localObjects, bLockedOnly)))), Tr.Translate("Find Local Changes"));
+              repositoryProgress.Init((Func<Task>) (() => Task.Run((Action) (() => this.changeSet = this.repoManager.FindLocalChanges(localObjects, bLockedOnly)))), Tr.Translate("Find Local Changes"));
               int num3 = (int) repositoryProgress.ShowDialog((IWin32Window) this);
             }
             catch (Exception ex)
@@ -213,7 +213,7 @@ namespace AlfaDesign
         try
         {
           repositoryProgress = new RepositoryProgress(this.repoManager);
-          repositoryProgress.Init((Func<Task>) (() => Task.Run((Action) (() => this.changeSet = this.repoManager.FindRemoteChanges((ICollection<IDefAttributes>) localObjects)))), Tr.Translate("Find Remote Changes"));
+          repositoryProgress.Init((Func<Task>) (() => Task.Run((Action) (() => this.changeSet = this.repoManager.FindRemoteChanges(localObjects)))), Tr.Translate("Find Remote Changes"));
           int num = (int) repositoryProgress.ShowDialog((IWin32Window) this);
         }
         catch (Exception ex)
@@ -350,7 +350,7 @@ namespace AlfaDesign
             {
               // New objects (Create) need no lock. Any other changed row must be checked out for
               // edit; otherwise check-in stops with an error before the comment prompt.
-              if (!this.repoManager.IsCheckedOutForEdit(tag) && tag.Operation != RepositoryObjectOperations.Create)
+              if (!this.repoManager.IsCheckedOutForEdit(tag) && tag.Operation != RepositoryObjectOperations.DB_CREATED)
                 throw new AlfaSystemException(string.Format(Tr.Translate("Object {0} is not checked out for Edit."), (object) tag.TechName));
               tag.CheckIn = true;
             }
