@@ -879,6 +879,23 @@ namespace QuanoLix
 			return (AlfaDiagramObject) Activator.CreateInstance (type);
 		}
 		//--------------------------------------------------------------------
+		/// <summary>
+		/// A new object of the standard type aName (its object name, or with bShortName its short
+		/// name), owned by no diagram; null for an unknown name.
+		/// </summary>
+		public static AlfaDiagramObject NewObject (string aName, bool bShortName)
+		{
+			return NewObjectOfName (aName, bShortName);
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The standard diagram object types by their object names.
+		/// </summary>
+		public static IReadOnlyDictionary<string, Type> StandardObjectTypes
+		{
+			get { return ObjectNames; }
+		}
+		//--------------------------------------------------------------------
 		private static Dictionary<string, Type> objectNames;
 		private static Dictionary<string, Type> objectShortNames;
 		private static readonly object objectNamesLock = new object ();

@@ -4,11 +4,13 @@ using AlfaCore;
 namespace PrideRen
 {
     /// <summary>
-    /// Display texts of the standard diagram objects, as the toolbox buttons show them. The names
-    /// are those of StandardDiagramObjects ("Line", "Ellipse", "Generic Link" ...), optionally
-    /// qualified by a toolbox group ("SystemItems:Line").
+    /// The diagram object types a diagram manager creates its objects from (the standard types of
+    /// the diagram engine: each answers an object name and a short name, and the creatable ones
+    /// declare their create action), and the display texts of the standard diagram objects, as the
+    /// toolbox buttons show them. The names are those of StandardDiagramObjects ("Line",
+    /// "Ellipse", "Generic Link" ...), optionally qualified by a toolbox group ("SystemItems:Line").
     /// </summary>
-    public static class AlfaDiagramObjectProvider
+    public class AlfaDiagramObjectProvider : IAlfaDiagramObjectProvider
     {
         /// <summary>
         /// The object name without its toolbox group qualifier: "SystemItems:Line" gives "Line".
@@ -36,6 +38,107 @@ namespace PrideRen
         public static string GetTranslatedHint(string aName)
         {
             return string.Empty;
+        }
+
+        /// <summary>
+        /// A new object of the standard type named aName ("Ellipse"); null for an unknown name.
+        /// </summary>
+        public AlfaDiagramObject CreateObjectByName(string name)
+        {
+            return AlfaDiagram.NewObject(name, false);
+        }
+
+        /// <summary>
+        /// A new object of the standard type with the short name aShortName ("E"); null for an
+        /// unknown one.
+        /// </summary>
+        public AlfaDiagramObject CreateObjectByShortName(string aShortName)
+        {
+            return AlfaDiagram.NewObject(aShortName, true);
+        }
+
+        /// <summary>
+        /// A new object of the standard type whose full type name is typeName
+        /// ("QuanoLix.AlfaDiagramEllipse"); null for an unknown one.
+        /// </summary>
+        public AlfaDiagramObject CreateObjectByTypeName(string typeName)
+        {
+            return CreateObjectOfType(t => t.FullName == typeName);
+        }
+
+        /// <summary>
+        /// A new object of the standard type whose class is named alfaClassName
+        /// ("AlfaDiagramEllipse"); null for an unknown one.
+        /// </summary>
+        public AlfaDiagramObject CreateObjectByAlfaClassName(string alfaClassName)
+        {
+            return CreateObjectOfType(t => t.Name == alfaClassName);
+        }
+
+        private static AlfaDiagramObject CreateObjectOfType(System.Func<System.Type, bool> aMatch)
+        {
+            foreach (System.Type type in AlfaDiagram.StandardObjectTypes.Values)
+            {
+                if (aMatch(type))
+                    return (AlfaDiagramObject)System.Activator.CreateInstance(type);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Adds the create action of each creatable standard type (its static CreateAction; the
+        /// action is named as the object, "User Item", "User Link" among them); new action objects
+        /// on each call. A null array is created.
+        /// </summary>
+        public void GetObjectCreateActions(ref AlfaDiagramObjectActionArray actions)
+        {
+            if (actions == null)
+                actions = new AlfaDiagramObjectActionArray();
+            foreach (System.Type type in AlfaDiagram.StandardObjectTypes.Values)
+            {
+                AlfaDiagramObjectCreateAction action = GetCreateAction(type);
+                if (action != null)
+                    actions.Add(action);
+            }
+        }
+
+        /// <summary>
+        /// The object names of the standard types: with bAll every type, else only those that
+        /// can be created (that declare a create action); types marked obsolete only with
+        /// bIncludeObsolete.
+        /// </summary>
+        public AlfaStrArray GetObjectNames(bool bAll, bool bIncludeObsolete)
+        {
+            AlfaStrArray names = new AlfaStrArray();
+            foreach (System.Collections.Generic.KeyValuePair<string, System.Type> entry in AlfaDiagram.StandardObjectTypes)
+            {
+                if (!bIncludeObsolete && entry.Value.IsDefined(typeof(System.ObsoleteAttribute), false))
+                    continue;
+                if (!bAll && GetCreateAction(entry.Value) == null)
+                    continue;
+                names.Add(entry.Key);
+            }
+            return names;
+        }
+
+        /// <summary>
+        /// The create action aType declares itself (a type that only inherits its base's action
+        /// is created through the base).
+        /// </summary>
+        private static AlfaDiagramObjectCreateAction GetCreateAction(System.Type aType)
+        {
+            System.Reflection.PropertyInfo prop = aType.GetProperty("CreateAction",
+                System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.DeclaredOnly);
+            if (prop == null || !typeof(AlfaDiagramObjectCreateAction).IsAssignableFrom(prop.PropertyType))
+                return null;
+            return (AlfaDiagramObjectCreateAction)prop.GetValue(null, null);
+        }
+
+        /// <summary>
+        /// The provider holds nothing: the actions and objects it hands out belong to the caller.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }

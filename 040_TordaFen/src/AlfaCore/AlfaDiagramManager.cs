@@ -83,8 +83,8 @@ namespace AlfaCore
             get { return ms; }
         }
 
-        /// <summary>Creates the diagram objects by name; set by the host that provides them.</summary>
-        public IAlfaDiagramObjectProvider ObjectProvider { get; set; }
+        /// <summary>Creates the diagram objects by name: the standard types of the diagram engine, unless the host sets another provider.</summary>
+        public IAlfaDiagramObjectProvider ObjectProvider { get; set; } = new PrideRen.AlfaDiagramObjectProvider();
 
         public AlfaDiagramGroupArray Groups
         {
