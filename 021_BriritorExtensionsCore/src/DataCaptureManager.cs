@@ -5,6 +5,7 @@ using Briritor.Extensions.Helpers;
 using QuanoLix;
 using AlfaCore;
 using QuanoLix.Utilities;
+using QuanoLix.TextFormatting;
 using AlfaCore.Rest.v2;
 using AlfaCore.Events;
 using System.Collections.Generic;
@@ -272,7 +273,7 @@ namespace Briritor.Extensions.Core
         // For async imports the export sheet is saved to a temp file for the event, and the file
         // is deleted once the event is created. The event must therefore keep its own copy of the
         // file.
-        excelInfo.xls.ActiveSheetByName = DCTConstants.EXPORT;
+        excelInfo.xls.ActiveSheetByName = DCTExcelSheetConstants.DCTSheetName;
         excelInfo.xls.Save(tempworkingFileName);
         DCTUtility.CreateDCTImportEvent(aCntx, excelInfo.DCTReference, excelInfo.RTTReference, tempworkingFileName);
         File.Delete(tempworkingFileName);
@@ -314,7 +315,7 @@ namespace Briritor.Extensions.Core
         throw new Exception(string.Format(ExtensionsTr.Tr(DCTErrorMsg.EnableDCT), dataCaptureTemplate.Class));
       }
 
-      ErrorMsg err = DataValidation.ValidateDCTEnable(aCntx, dataCaptureTemplate);
+      DCTEnableErrorMsg err = DataValidation.ValidateDCTEnable(aCntx, dataCaptureTemplate);
       if (err.Columns.Count > 0)
       {
         // This removes columns from the loaded template object before the runtime template is
@@ -342,23 +343,23 @@ namespace Briritor.Extensions.Core
       ctx.rtDCT = rtdct;
       // The runtime template reference is stored as a sheet comment, so an import can find the
       // runtime template that produced the workbook.
-      sheetComments.Add(DCTConstants.ALFA_RUNTIME_DCT, rdctRef.RDCT.ToString());
+      sheetComments.Add(DCTExcelSheetConstants.RuntimeTemplateReference, rdctRef.RDCT.ToString());
       ExcelDataSetArray ds = null;
 
       // Class, Cost and ProjectCost templates have their own data-set builders, with Cost and
       // ProjectCost sharing one. Any other stereotype is treated as a reference template.
-      if (dataCaptureTemplate.Stereotype.Equals(DCTConstants.STEREOTYPE_Class))
+      if (dataCaptureTemplate.Stereotype.Equals(DCTStereotype.Class))
       {
         ds = Utility.CreateExcelDataSet(ctx);
         PathOfExcelTemp = Utility.CreateXlxsInThread(ctx, ds, sheetComments);
       }
-      else if (dataCaptureTemplate.Stereotype.Equals(DCTConstants.STEREOTYPE_Cost))
+      else if (dataCaptureTemplate.Stereotype.Equals(DCTStereotype.Cost))
       {
         ds = Utility.CreateBudgetExcelDataSet(ctx);
         PathOfExcelTemp = Utility.CreateXlxsInThread(ctx, ds, sheetComments);
 
       }
-      else if (dataCaptureTemplate.Stereotype.Equals(DCTConstants.STEREOTYPE_PROJECTCost))
+      else if (dataCaptureTemplate.Stereotype.Equals(DCTStereotype.ProjectCost))
       {
         ds = Utility.CreateBudgetExcelDataSet(ctx);
         PathOfExcelTemp = Utility.CreateXlxsInThread(ctx, ds, sheetComments);
@@ -429,7 +430,7 @@ namespace Briritor.Extensions.Core
           }
           catch (Exception ex)
           {
-              var msg = ExceptionExtensions.GetExceptionMessage(string.Format(ExtensionsTr.Tr(DCTErrorMsg.SqlError), Cntx.GetCurrentUser().Reference, templateName, ex.Message));
+              var msg = string.Format(ExtensionsTr.Tr(DCTErrorMsg.SqlError), Cntx.GetCurrentUser().Reference, templateName, ex.Message);
               FileHelper.WriteToADIFAndLogHelper(msg, Cntx.LogWriter, AlfaLogEntryType.WARNING, LogSubjects.Application, LogHelperType.Info);
               ErrorMsg err = new ErrorMsg();
             err.HasError = true;
@@ -510,20 +511,20 @@ namespace Briritor.Extensions.Core
         var filePath = AlfaRunTimeEnv.TmpPhysicalPath + @"\" + originalFileName + ".xlsx";
         // The copy is saved before the rows are processed, so the uploaded import file holds the
         // user's input and not the status columns written later.
-        excelInfo.xls.ActiveSheetByName = DCTConstants.EXPORT;
+        excelInfo.xls.ActiveSheetByName = DCTExcelSheetConstants.DCTSheetName;
         excelInfo.xls.Save(filePath);
 
-        if (stereotype.Equals(DCTConstants.STEREOTYPE_Class))
+        if (stereotype.Equals(DCTStereotype.Class))
         {
           Utility.ProcessClassImportData(Cntx, excelInfo);
           DataValidation.UpdateStatusInExcel(Cntx, excelInfo.xls, excelInfo.dsExport, scope);
         }
-        else if (stereotype.Equals(DCTConstants.STEREOTYPE_Cost))
+        else if (stereotype.Equals(DCTStereotype.Cost))
         {
           Utility.ProcessCostImportData(Cntx, excelInfo);
           DataValidation.UpdateStatusInExcel(Cntx, excelInfo.xls, excelInfo.dsExport, scope);
         }
-        else if (stereotype.Equals(DCTConstants.STEREOTYPE_PROJECTCost))
+        else if (stereotype.Equals(DCTStereotype.ProjectCost))
         {
           Utility.ProcessCostImportData(Cntx, excelInfo);
           DataValidation.UpdateStatusInExcel(Cntx, excelInfo.xls, excelInfo.dsExport, scope);
@@ -535,7 +536,7 @@ namespace Briritor.Extensions.Core
         }
         // UpdateStatusInExcel can leave another sheet active, so the export sheet is selected
         // again before saving.
-        excelInfo.xls.ActiveSheetByName = DCTConstants.EXPORT;
+        excelInfo.xls.ActiveSheetByName = DCTExcelSheetConstants.DCTSheetName;
 
         //Upload the status excel
         string tempworkingStatusPath = AlfaRunTimeEnv.TmpPhysicalPath + @"\Export" + AlfaGuid.New() + ".xlsx";
@@ -604,7 +605,7 @@ namespace Briritor.Extensions.Core
       {
                 // The runtime template reference travels in the event's user args. Without it an
                 // empty result is returned.
-                if (!((RestAdifRequest)AlfaEventUtils.GetImportEventUserArgs(ev)).UserArgs.TryGetValue("@RDCTReference", out var input))
+                if (!((RestAdifRequestBase)AlfaEventUtils.GetImportEventUserArgs(ev)).UserArgs.TryGetValue("@RDCTReference", out var input))
                 {
                     return resultInfo;
                 }
@@ -778,12 +779,12 @@ namespace Briritor.Extensions.Core
 
       string stereotype = Cntx.GetStrValue(excelInfo.DCTReference, "Stereotype");
 
-      if (stereotype.Equals(DCTConstants.STEREOTYPE_Class))
+      if (stereotype.Equals(DCTStereotype.Class))
       {
         Utility.ValidateClassImportData(Cntx, excelInfo);
         DataValidation.UpdateValidationStatusInExcel(Cntx, excelInfo.xls, excelInfo.dsExport);
       }
-      excelInfo.xls.ActiveSheetByName = DCTConstants.EXPORT;
+      excelInfo.xls.ActiveSheetByName = DCTExcelSheetConstants.DCTSheetName;
 
       excelInfo.xls.Save(filePathValidation);
       response.path = filePathValidation;
