@@ -119,7 +119,7 @@ namespace ITPlanSolution
                     AlfaGanttDiagramRow row;
                     if (Items.TryGetValue(reference, out row))
                     {
-                        AlfaClassLifeCycleDef lcycleDef = GetLifeCycleDef(reference.ClassId);
+                        ObjectLifeCycle lcycleDef = GetLifeCycleDef(reference.ClassId);
                         if (lcycleDef != null)
                         {
                             try
@@ -660,8 +660,8 @@ namespace ITPlanSolution
                         {
                             // An exception here is swallowed, so the chart still draws without
                             // edit propagation info.
-                            _workbench.EditManager.CreateCellInfo(ds);
-                            _workbench.EditManager.CreateCellInfoForEditing(ds, "");
+                            _workbench.EditManager.CreateCellInfo(ds, false, "");
+                            _workbench.EditManager.CreateCellInfoForEditing(ds, "", _workbench.GetClass());
                         }
                         catch (Exception e)
                         {
