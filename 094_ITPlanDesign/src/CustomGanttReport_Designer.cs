@@ -729,22 +729,22 @@ namespace ITPlanDesign
 			if( node.Tag is GanttReportDef )
 			{
 				// menu process entry
-				entry = new AlfaUniEntry( "addNewtem",   SolTr.Translate( "Add New Item" ), null ); 
+				entry = new AlfaUniEntry( "addNewtem",   SolTr.Translate( "Add New Item" ), null, false ); 
 				entry.Handler += new ActionHandler( CmAddNewItem );
 				currentContextMenu.Entries.Add( entry );
 				// menu process entry
-				entry = new AlfaUniEntry( "addNewConnection",   SolTr.Translate( "Add New Connection" ), null ); 
+				entry = new AlfaUniEntry( "addNewConnection",   SolTr.Translate( "Add New Connection" ), null, false ); 
 				entry.Handler += new ActionHandler( CmAddNewConnection );
 				currentContextMenu.Entries.Add( entry );
 				// menu process entry
-				entry = new AlfaUniEntry( "addNewColorRule",   SolTr.Translate( "Add New Color Rule" ), null ); 
+				entry = new AlfaUniEntry( "addNewColorRule",   SolTr.Translate( "Add New Color Rule" ), null, false ); 
 				entry.Handler += new ActionHandler( CmAddNewColorRule );
 				currentContextMenu.Entries.Add( entry );
 
 				// The query entry appears only while the report has none.
 				if( report.ConnectionQuery == null )
 				{
-					entry = new AlfaUniEntry( "addConnectionQuery",   SolTr.Translate( "Add Connections Query" ), null ); 
+					entry = new AlfaUniEntry( "addConnectionQuery",   SolTr.Translate( "Add Connections Query" ), null, false ); 
 					entry.Handler += new ActionHandler( CmAddConnectionsQuery );
 					currentContextMenu.Entries.Add( entry );
 				}
@@ -754,11 +754,11 @@ namespace ITPlanDesign
 			else if( node.Tag is GanttReportItem )
 			{
 				// menu process entry
-				entry = new AlfaUniEntry( "addNewItem",   SolTr.Translate( "Add New Item" ), null ); 
+				entry = new AlfaUniEntry( "addNewItem",   SolTr.Translate( "Add New Item" ), null, false ); 
 				entry.Handler += new ActionHandler( CmAddNewItem );
 				currentContextMenu.Entries.Add( entry );
 				// menu process entry
-				entry = new AlfaUniEntry( "addNewMilestone",   SolTr.Translate( "Add New Milestone" ), null ); 
+				entry = new AlfaUniEntry( "addNewMilestone",   SolTr.Translate( "Add New Milestone" ), null, false ); 
 				entry.Handler += new ActionHandler( CmAddNewMilestone );
 				currentContextMenu.Entries.Add( entry );
 				currentContextMenu.Entries.Add( AlfaMenuManager.CreateSeparatorEntry() );
