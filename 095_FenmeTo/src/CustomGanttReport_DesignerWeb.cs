@@ -54,7 +54,7 @@ namespace FenmeTo
                     TimePeriodicity calendarStep = SolutionCommonUtil.GanttCalendarStepZoomEventStringToCalendarStep(calendarUnit);
                     // An event string that maps to no periodicity leaves both the stored
                     // definition and the diagram unchanged.
-                    if(calendarStep == TimePeriodicity.none)
+                    if(calendarStep == TimePeriodicity.None)
                         return false;
 
                     // The step is compared as a string because CalendarStep is stored as the
