@@ -46,7 +46,7 @@ namespace ITPlanSolution
 				AssemblyClass = $"{typeof(AffectedArchReport_ViewHandler).FullName}"
 			};
             
-			av.Methods.Add(new AlfaMethod { Name = "OnEnterView", HandlerMethodName = "OnEnterView" });
+			av.Methods.Add(new AlfaMethod { Name = "OnEnterView", Type = "OnEnterView" });
             
             var apanel = new AlfaControlDef {
 				Name = "ParametersPanel",
@@ -70,7 +70,7 @@ namespace ITPlanSolution
 				Top = 20,
 				TabIndex = 0
 			};
-			ac.Methods.Add(new AlfaMethod { Name = "OnClickSubmit", HandlerMethodName = "OnButtonClick" });
+			ac.Methods.Add(new AlfaMethod { Name = "OnClickSubmit", Type = "OnButtonClick" });
 			apanel.Controls.Add(ac);
 
             ac = new AlfaControlDef {
@@ -81,16 +81,16 @@ namespace ITPlanSolution
 			};
 			av.Controls.Add(ac);
 
-            ac.Methods.Add(new AlfaMethod { Name = "OnGetData", HandlerMethodName = "OnGetPresentationData" });
-			ac.Methods.Add(new AlfaMethod { Name = "OnExecuteAction", HandlerMethodName = "OnExecuteAction" });
-			ac.Methods.Add(new AlfaMethod { Name = "OnCanDropItem", HandlerMethodName = "OnCanDropItem" });
-			ac.Methods.Add(new AlfaMethod { Name = "OnMoveItem", HandlerMethodName = "OnMoveItem" });
-			ac.Methods.Add(new AlfaMethod { Name = "OnAddInstance", HandlerMethodName = "OnAddInstance" });
-			ac.Methods.Add(new AlfaMethod { Name = "OnDetachInstance", HandlerMethodName = "OnDetachInstance" });
-			ac.Methods.Add(new AlfaMethod { Name = "OnBeforeEdit", HandlerMethodName = "OnBeforeEdit" });
-			ac.Methods.Add(new AlfaMethod { Name = "OnBeforeNavigate", HandlerMethodName = "OnBeforeNavigate" });
-			ac.Methods.Add(new AlfaMethod { Name = "OnGetSelector", HandlerMethodName = "OnGetSelector" });
-			ac.Methods.Add(new AlfaMethod { Name = "OnDeleteInstance", HandlerMethodName = "OnDeleteInstance" });
+            ac.Methods.Add(new AlfaMethod { Name = "OnGetData", Type = "OnGetPresentationData" });
+			ac.Methods.Add(new AlfaMethod { Name = "OnExecuteAction", Type = "OnExecuteAction" });
+			ac.Methods.Add(new AlfaMethod { Name = "OnCanDropItem", Type = "OnCanDropItem" });
+			ac.Methods.Add(new AlfaMethod { Name = "OnMoveItem", Type = "OnMoveItem" });
+			ac.Methods.Add(new AlfaMethod { Name = "OnAddInstance", Type = "OnAddInstance" });
+			ac.Methods.Add(new AlfaMethod { Name = "OnDetachInstance", Type = "OnDetachInstance" });
+			ac.Methods.Add(new AlfaMethod { Name = "OnBeforeEdit", Type = "OnBeforeEdit" });
+			ac.Methods.Add(new AlfaMethod { Name = "OnBeforeNavigate", Type = "OnBeforeNavigate" });
+			ac.Methods.Add(new AlfaMethod { Name = "OnGetSelector", Type = "OnGetSelector" });
+			ac.Methods.Add(new AlfaMethod { Name = "OnDeleteInstance", Type = "OnDeleteInstance" });
 
             var apo = new AlfaPresentationDef {
 				Name = "PO1",
