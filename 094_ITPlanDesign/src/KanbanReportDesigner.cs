@@ -311,7 +311,7 @@ namespace ITPlanDesign
 			aNode.Nodes.Clear();
 			SetNodeProperties(aNode, anObj);
 
-      if (anObj.Type != KanbanReportDef.ReportType.ByRegistro)
+      if (anObj.Type != KanbanReportDef.ReportType.Simple)
       {
         foreach (KanbanReportDef.ClassEntry ce in anObj.Entries)
         {
@@ -756,7 +756,7 @@ namespace ITPlanDesign
 			{
         // Same condition as in BuildReportNode: class entries exist only for report types other
         // than ByRegistro.
-        if ((aNode.Tag as KanbanReportDef).Type != KanbanReportDef.ReportType.ByRegistro)
+        if ((aNode.Tag as KanbanReportDef).Type != KanbanReportDef.ReportType.Simple)
         {
           #region Add New Class Entry
           miNew = new AlfaUniEntry("addNewClassEntry", SolTr.Translate("Add New Class Entry"), null, false);

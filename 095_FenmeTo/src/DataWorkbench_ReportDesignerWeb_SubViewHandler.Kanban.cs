@@ -77,7 +77,7 @@ namespace FenmeTo
 
             // A fresh report definition is created on every entry. The selections shown by the
             // handlers below come from this object, not from currentPerspective.
-            report = new KanbanReportDataWorkbenchDef(Cntx.ModelSource, workbench);
+            report = new KanbanReportDataWorkbenchDef(Cntx.ModelSource, workbench, false);
         }
         [AlfaMethod("EditorHandler", "OnGetControlData")]
         public void OnGetRowDefinition(IAlfaView aView, IAlfaControl aCtrl)

@@ -77,7 +77,7 @@ namespace FenmeTo
                 {
                     // The control's subtype is overwritten with the report's RenderType, so a
                     // render type change made in the designer is saved too.
-                    controlDef.XmlDef = report.WriteXml();
+                    controlDef.XmlDef = XmlSerializableUtils.WriteXml(report);
                     controlDef.SubType = report.RenderType;
                     reportDesigner.SetChanges(alfaReport);
                 }
@@ -99,7 +99,7 @@ namespace FenmeTo
             // because they are structural nodes and the groups are rebuilt from report lists.
             if (aNode.Tag is KanbanReportDef)
             {
-                if ((aNode.Tag as KanbanReportDef).Type != KanbanReportDef.ReportType.Percent)
+                if ((aNode.Tag as KanbanReportDef).Type != KanbanReportDef.ReportType.Simple)
                 {
                     aMenu.AddItem(SolTr.Translate("Add New Class Entry"), "CmAddNewClassEntry");
                 }
@@ -276,7 +276,7 @@ namespace FenmeTo
 
             // Percent reports show no class entries. The same condition hides the Add New Class
             // Entry menu item.
-            if (anObj.Type != KanbanReportDef.ReportType.Percent)
+            if (anObj.Type != KanbanReportDef.ReportType.Simple)
             {
                 foreach (KanbanReportDef.ClassEntry classEntry in anObj.Entries)
                 {
