@@ -999,7 +999,7 @@ namespace ITPlanSolution
 						ClassOperation newOper = dataClass.Operations.Find(ButtonOperation.New);
 						if (newOper != null)
 						{
-							ClassOperationSettings settings = this.Cntx.ModelSource.Solution.GetClassOperationSettings(this._workbench.Def.ClassName, newOper.Name);
+							ClassOperSettings settings = this.Cntx.ModelSource.Solution.GetClassOperationSettings(this._workbench.Def.ClassName, newOper.Name);
 							// When the class's own New operation has no access right, no generated
 							// New button is added either.
 							if (settings.AccessRight == ButtonAccessRight.None)
@@ -2058,7 +2058,7 @@ namespace ITPlanSolution
 				var variableQry = this.Cntx.ModelSource.DB.GetInExpressionForAlfaReferenceList(refs);
 				var variablesNvc = new System.Collections.Specialized.NameValueCollection();
 				AlfaCore.ExtendedDataSetHelper.SetNonConvertableInExpressionParameter(variablesNvc, variableQry);
-				qry.SetParameters(variablesNvc);
+				qry.SetParameters(variablesNvc, false);
 
 				ds = this._workbench.MS.GetDataSet(qry);
 				this._workbench.GetRefArrayProps(ds, alias);
