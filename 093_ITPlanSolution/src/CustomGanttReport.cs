@@ -1047,11 +1047,13 @@ namespace ITPlanSolution
         /// <summary>
         /// The legend: the lifecycle phases of the classes shown, the connections, the custom
         /// milestones placed, the applied colour filters, the project and the enterprise
-        /// milestones. Null when there is nothing to show.
+        /// milestones. None (null) when there is nothing to show.
         /// </summary>
         protected virtual AlfaPOLegend CreateGanttLegend(AlfaPresentationObject anObject)
         {
-            AlfaPOLegend aLegend = anObject.CreateLegend();
+            // The legend is created with its first group.
+            AlfaPOLegend aLegend = null;
+            Func<AlfaPOLegend> legend = () => aLegend ??= anObject.CreateLegend();
 
             Hashtable shownCycles = new Hashtable();
             foreach (DictionaryEntry entry in statusColorHash)
@@ -1069,7 +1071,7 @@ namespace ITPlanSolution
             foreach (DictionaryEntry entry in shownCycles)
             {
                 ObjectLifeCycle cycle = (ObjectLifeCycle)entry.Key;
-                AlfaPOLegendGroup g = aLegend.CreateGroup(((AlfaStrArray)entry.Value).ToString(", ") + " " + SolTr.Translate("Lifecycle"));
+                AlfaPOLegendGroup g = legend().CreateGroup(((AlfaStrArray)entry.Value).ToString(", ") + " " + SolTr.Translate("Lifecycle"));
                 g.Layout = AlfaPOLegendLayoutType.Vertical;
                 g.ColumnCount = 6;
                 for (int k = 0; k < cycle.Phases.Count; k++)
@@ -1091,7 +1093,7 @@ namespace ITPlanSolution
                     string groupName = string.IsNullOrEmpty(con.LegendGroupName) ? SolTr.Translate("Connections") : Tr.TranslateMM(con.LegendGroupName);
                     if (!groups.TryGetValue(groupName, out AlfaPOLegendGroup g))
                     {
-                        g = aLegend.CreateGroup(groupName);
+                        g = legend().CreateGroup(groupName);
                         g.Layout = AlfaPOLegendLayoutType.Vertical;
                         g.ColumnCount = 6;
                         groups.Add(groupName, g);
@@ -1114,7 +1116,7 @@ namespace ITPlanSolution
                         shown[ms.LegendText] = ms;
                         if (g == null)
                         {
-                            g = aLegend.CreateGroup(SolTr.Translate("Milestones"));
+                            g = legend().CreateGroup(SolTr.Translate("Milestones"));
                             g.Layout = AlfaPOLegendLayoutType.Vertical;
                             g.ColumnCount = 6;
                         }
@@ -1135,7 +1137,7 @@ namespace ITPlanSolution
                         continue;
                     if (g == null)
                     {
-                        g = aLegend.CreateGroup(SolTr.Translate("Color scheme"));
+                        g = legend().CreateGroup(SolTr.Translate("Color scheme"));
                         g.Layout = AlfaPOLegendLayoutType.Vertical;
                         g.ColumnCount = 6;
                     }
@@ -1143,8 +1145,10 @@ namespace ITPlanSolution
                 }
             }
 
-            MilestoneManager.CreateProjectMilestoneLegendGroups(aLegend, msTemplates, ahmsTemplates);
-            MilestoneManager.CreateGanttMilestoneLegendGroup(aLegend, milestoneIcons);
+            if (msTemplates.Count > 0 || ahmsTemplates.Count > 0)
+                MilestoneManager.CreateProjectMilestoneLegendGroups(legend(), msTemplates, ahmsTemplates);
+            if (milestoneIcons.Count > 0)
+                MilestoneManager.CreateGanttMilestoneLegendGroup(legend(), milestoneIcons);
             return aLegend;
         }
     }
