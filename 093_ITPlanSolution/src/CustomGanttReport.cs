@@ -230,6 +230,7 @@ namespace ITPlanSolution
 
                 EnableButtons(anObject);
                 anObject.GanttDiagram = null;
+                anObject.DataSet = null;
                 SolutionCommonUtil.CreateDefaultGanttDiagram(Cntx, anObject, Tr.TranslateMM(reportDef.Caption), calendarStep, reportDef.GanttStyle);
                 anObject.GanttDiagram.CaptionWidth = reportDef.CaptionWidth;
                 FillGantt(anObject, baseRef);
@@ -237,7 +238,7 @@ namespace ITPlanSolution
                 if (anObject.DataSet != null && reportDef.MaxDataSetWidth > -1)
                     anObject.ChangeDataSetWidth(reportDef.MaxDataSetWidth);
 
-                ApplyColorRules(anObject, baseRef);
+                ApplyColorRules(anObject);
                 CreateCustomMilestones(anObject);
                 AdjustDiagramBeginEnd(anObject);
 
@@ -983,7 +984,7 @@ namespace ITPlanSolution
         /// <summary>
         /// Colours rows, bars and connections by the colour rules of the definition.
         /// </summary>
-        protected void ApplyColorRules(AlfaPresentationGanttDiagram anObject, AlfaReference aBaseRef)
+        protected void ApplyColorRules(AlfaPresentationGanttDiagram anObject)
         {
             if (anObject.GanttDiagram == null || reportDef.ColorRules.Count == 0)
                 return;
