@@ -6,8 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using QuanoLix;
-using QuanoLix.Collections;
-using QuanoLix.WebQueryEvaluator;
 using AlfaCore;
 using FlexCel.Core;
 using FlexCel.XlsAdapter;

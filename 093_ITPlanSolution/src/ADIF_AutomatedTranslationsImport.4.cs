@@ -15,7 +15,7 @@ namespace ITPlanSolution
     {
         #region UpdateAllInstancesTranslations
 
-        [AlfaMethod(AlfaCoreLibClasses.ADIF_ImportHandler, AlfaCoreLibMethods.OnProcess)]
+        [AlfaMethod(AlfaClasses.ADIF_ImportHandler, AlfaMethodNames.OnProcess)]
         public void UpdateAllInstancesTranslations(ADIF_Import anImport, ADIF_ImportEntry anEntry)
         {
 

@@ -5,7 +5,6 @@ using AlfaCore;
 using PrideRen;
 using Lucene.Net.Analysis;
 using ZendeLin;
-using ZendeLin.Generation;
 using Syncfusion.XlsIO;
 using System.Collections.Concurrent;
 using QuanoLix.Cryptography;

@@ -1,5 +1,4 @@
 using QuanoLix;
-using QuanoLix.AlfaPortability;
 using AlfaCore;
 using AlfaCore.Rest.v1;
 using System;

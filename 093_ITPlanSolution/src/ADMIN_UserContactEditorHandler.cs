@@ -8,8 +8,6 @@ using ZendeLin;
 using PrideRen;
 using MibeNor;
 using ObdaLix;
-using ObdaLix.Web;
-using ObdaLix.Win;
 
 namespace ITPlanSolution
 {

@@ -5,18 +5,12 @@ using System.Text;
 using System.Globalization;
 
 using AlfaCore;
-using AlfaCore.Config;
-using AlfaCore.Engines;
-using AlfaCore.Engines.Mql;
 using AlfaCore.Design;
 using AlfaCore.Rest;
-using AlfaCore.Design.Processes;
-using AlfaCore.Layout;
 using AlfaCore.Infrastructure.WidspreadChanges;
 using PrideRen;
 
 using QuanoLix;
-using QuanoLix.Fixup;
 using Microsoft.Extensions.DependencyInjection;
 
 using MMRepository = ZendeLin.MMRepository;

@@ -1,6 +1,5 @@
 #nullable disable
 using QuanoLix;
-using QuanoLix.DataAccess.SQL;
 using QuanoLix.Utilities;
 using AlfaCore;
 using AlfaCore.DataWorkbench;
@@ -14,7 +13,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Xml.Linq;
-using static QuanoLix.Settings;
 using static AlfaCore.AlfaContext;
 using static PrideRen.DataWorkbench.AlfaDataWorkbench;
 

@@ -1,31 +1,13 @@
 using QuanoLix;
-using QuanoLix.AlfaSerialization;
-using QuanoLix.Archive;
-using QuanoLix.Configuration;
 using QuanoLix.Cryptography;
-using QuanoLix.Outlook;
 using QuanoLix.Utilities;
-using QuanoLix.Utilities.ZipUtils;
-using QuanoLix.Validation;
-using QuanoLix.Visitors;
 using AlfaCore;
-using AlfaCore.DDNames;
-using AlfaCore.Languages;
-using AlfaCore.Maintenance;
-using AlfaCore.Utilities;
-using AlfaCore.WFA.Reports;
-using ObdaLix.Configuration;
 using PrideRen;
-using PrideRen.Visitors;
 using System;
 using System.Data.Common;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Microsoft.Extensions.DependencyInjection;
-using AlfaCore.WFA;
-using QuanoLix.ApplicationClientInvocation;
-using AlfaCore.Dispatchers;
-using AlfaCore.Layouts;
 
 namespace ITPlanSolution
 {

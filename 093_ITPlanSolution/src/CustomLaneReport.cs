@@ -4,25 +4,13 @@ using System.Xml;
 using System.Drawing;
 using System.IO;
 using QuanoLix;
-using QuanoLix.Exec;
 using AlfaCore;
-using AlfaCore.Ambiance;
-using AlfaCore.Loading.Utilities;
-using AlfaCore.Metamodel.Utilities;
-using AlfaCore.Presentation.Actions.SaveLoad;
-using AlfaCore.Presentation.Diagram;
-using AlfaCore.Query;
-using AlfaCore.Reports;
-using ZendeLin.PropertiesEditors;
 using PrideRen;
-using PrideRen.Reports;
-using QuanoLix.Lucene;
 using System.Collections.Generic;
 using System.Linq;
 using PrideRen.Utilities;
 using MibeNor;
 using Newtonsoft.Json.Linq;
-using ITPlanSolution.Store;
 
 
 namespace ITPlanSolution

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Xml;
 using QuanoLix;
 using AlfaCore;
-using QuanoLix.Extensions;
 using QuanoLix.Utilities;
 using PrideRen;
 

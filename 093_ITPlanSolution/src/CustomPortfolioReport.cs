@@ -143,7 +143,7 @@ namespace ITPlanSolution
             return aViewDef.TraverseControlDefs().FirstOrDefault(c => c.Type == "Presentation" && c.SubType == "BusinessGraphics");
         }
 
-        [AlfaMethod(AlfaClasses.ViewHandler, AlfaMethods.OnGetPresentationData)]
+        [AlfaMethod(AlfaClasses.ViewHandler, AlfaMethodNames.OnGetPresentationData)]
         public virtual void OnGetReportData(AlfaPresentationBusinessGraphics anObject)
         {
             try

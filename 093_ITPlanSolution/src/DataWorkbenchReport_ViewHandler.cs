@@ -4,10 +4,9 @@ using System.Linq;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaCore.AlfaQuery;
 using PrideRen;
 using ITPlanSolution.Helpers;
-using PivotTableManager = AlfaCore.PivotTableManager;
+using PivotTableManager = ITPlanSolution.PivotTableManager;
 using AlfaCore.Exceptions;
 
 namespace ITPlanSolution

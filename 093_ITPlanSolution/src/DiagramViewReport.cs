@@ -1,9 +1,7 @@
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaCore.Facades;
 using PrideRen;
-using PrideRen.DiagramControl;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -10,7 +10,6 @@ using System.Linq;
 using System.Reflection;
 using QuanoLix;
 using QuanoLix.Cryptography;
-using QuanoLix.Json;
 using QuanoLix.Utilities;
 using AlfaCore;
 using AlfaCore.Infrastructure;

@@ -6,7 +6,6 @@ using AlfaCore.DataWorkbench;
 
 using PrideRen;
 using MibeNor;
-using PrideRen.Listeners; 
 
 namespace ITPlanSolution {
     //////////////@Handler.Code$1.Begin(cs) - DO NOT EDIT THIS LINE!

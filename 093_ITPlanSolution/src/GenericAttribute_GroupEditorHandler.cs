@@ -4,7 +4,6 @@ using QuanoLix;
 using AlfaCore;
 using PrideRen;
 using MibeNor;
-using PrideRen.Listeners; 
 
 namespace ITPlanSolution {
     //////////////@Handler.Code$1.Begin(cs) - DO NOT EDIT THIS LINE!

@@ -8,7 +8,6 @@ using PrideRen;
 using QuanoLix;
 
 
-using ITPlanData;
 
 using QuanoLix.Cryptography;
 using System.ComponentModel.Design;

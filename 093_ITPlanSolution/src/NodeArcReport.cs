@@ -12,16 +12,10 @@ using System.Xml;
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaHelpers;
 using ObdaLix;
-using ObdaLix.LayoutBase;
 using PrideRen;
-using ITPlanSolution.CustomReportHandlers.Helpers;
-using ITPlanSolution.CustomReportHandlers.Helpers.Map;
 using ITPlanSolution.Helpers;
-using ITPlanSolution.Layouters;
 using Newtonsoft.Json;
-using ITPlanSolution.CustomReportHandlers.ChartReport;
 using BusOrientation = ObdaLix.ConnectorsBusRoutingLayout.BusOrientation;
 
 namespace ITPlanSolution

@@ -3,7 +3,6 @@
 using System;
 using QuanoLix;
 using AlfaCore;
-using QuanoLix.Serialization;
 using PrideRen;
 using ObdaLix;
 

@@ -3,7 +3,6 @@ namespace ITPlanSolution
 	using System;
 	using QuanoLix;
 	using AlfaCore;
-	using AlfaESSolIntegration;
 	using PrideRen;
 
 	/// <summary>

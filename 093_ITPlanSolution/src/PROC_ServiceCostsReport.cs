@@ -7,7 +7,6 @@ using ZendeLin;
 using PrideRen;
 using MibeNor;
 
-using AlfaCore.Attributes;
 
 namespace ITPlanSolution
 {

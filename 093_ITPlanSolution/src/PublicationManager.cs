@@ -1,6 +1,5 @@
 using QuanoLix;
 using AlfaCore;
-using ZendeLin.Design;
 using PrideRen;
 using PrideRen.PresentationExport;
 using Microsoft.Extensions.DependencyInjection;

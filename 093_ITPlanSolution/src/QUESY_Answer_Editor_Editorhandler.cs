@@ -30,7 +30,7 @@ namespace ITPlanSolution
         Hashtable hashObjectName = new Hashtable();
         bool bOnExitFailed = false;
 
-        [AlfaMethodAttribute(AlfaEventRegisterType.EditorHandler, AlfaEventMethodType.OnEnterView)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnEnterView)]
         public override void OnEnterView(IAlfaView aView)
         {
             base.OnEnterView(aView);
@@ -152,7 +152,7 @@ namespace ITPlanSolution
             }
         }
 
-        [AlfaMethodAttribute(AlfaEventRegisterType.EditorHandler, AlfaEventMethodType.OnGetControlData)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetControlData)]
         public void OnGetQuestionary(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
@@ -198,7 +198,7 @@ namespace ITPlanSolution
                 aView.ErrorState.Set(ex, AppError.None);
             }
         }
-        [AlfaMethodAttribute(AlfaEventRegisterType.EditorHandler, AlfaEventMethodType.OnGetControlData)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetControlData)]
         public void OnGetQuestionSet(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
@@ -285,7 +285,7 @@ namespace ITPlanSolution
             return ret;
         }
 
-        [AlfaMethodAttribute(AlfaEventRegisterType.ViewHandler, AlfaEventMethodType.OnMasterPropertyValueChanged)]
+        [AlfaMethodAttribute(AlfaClasses.ViewHandler, AlfaMethodNames.OnMasterPropertyValueChanged)]
         public void OnMasterPropertyValueChanged(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             // The first master change after a failed OnExitView only clears the flag and forces a
@@ -304,7 +304,7 @@ namespace ITPlanSolution
             }
         }
 
-        [AlfaMethodAttribute(AlfaEventRegisterType.ViewHandler, AlfaEventMethodType.OnExecuteAction)]
+        [AlfaMethodAttribute(AlfaClasses.ViewHandler, AlfaMethodNames.ON_EXECUTE_ACTION)]
         public void OnExecuteAction(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
@@ -895,7 +895,7 @@ namespace ITPlanSolution
             }
         }
 
-        [AlfaMethodAttribute(AlfaEventRegisterType.EditorHandler, AlfaEventMethodType.OnGetPresentationData)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetPresentationData)]
         public void OnGetQuestions(AlfaPresentationDataSet anObject)
         {
             try
@@ -1733,7 +1733,7 @@ namespace ITPlanSolution
             }
         }
 
-        [AlfaMethodAttribute(AlfaEventRegisterType.EditorHandler, AlfaEventMethodType.OnGetControlData)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnGetControlData)]
         public void OnGetLastMessage(IAlfaView aView, IAlfaControl aCntrl)
         {
             try
@@ -1746,7 +1746,7 @@ namespace ITPlanSolution
             }
         }
 
-        [AlfaMethodAttribute(AlfaEventRegisterType.EditorHandler, AlfaEventMethodType.OnExitView)]
+        [AlfaMethodAttribute(AlfaClasses.EditorHandler, AlfaMethodNames.OnExitView)]
         public override void OnExitView(IAlfaView aView, bool bRes)
         {
             // Nothing is saved when the view is left without confirmation.

@@ -12,7 +12,6 @@ using AlfaCore;
 using QuanoLix;
 using ZendeLin;
 using ObdaLix;
-using ITPlanModels;
 
 [AlfaClass("ScriptHandler")]
 public class TestScripts : AlfaExecutable

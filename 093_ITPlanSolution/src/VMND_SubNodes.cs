@@ -8,8 +8,6 @@ using QuanoLix.Cryptography;
 using PrideRen;
 using ZendeLin;
 using ITPlanSolution;
-using ITPlanSolution30;
-using ITPlanSolution.HTML;
 
 namespace ITPlanSolution
 {

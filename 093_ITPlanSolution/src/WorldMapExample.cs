@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
-using AlfaClient;
 using QuanoLix;
 using AlfaCore;
-using AlfaPortal;
 using PrideRen;
 
 namespace ITPlanSolution
@@ -11,7 +9,7 @@ namespace ITPlanSolution
     [AlfaClass("ViewHandler")]
     public class WorldMapExample : WorldMapReportHandler
     {
-        [AlfaMethod("ViewHandler", AlfaMethodOption.OnGetPresentationData)]
+        [AlfaMethod("ViewHandler", AlfaMethodNames.OnGetPresentationData)]
         public virtual void OnGetMasterTable(AlfaPresentationDataSet anObject)
         {
             try
@@ -43,7 +41,7 @@ namespace ITPlanSolution
             }
         }
 
-        [AlfaMethod("ViewHandler", AlfaMethodOption.OnGetPresentationData)]
+        [AlfaMethod("ViewHandler", AlfaMethodNames.OnGetPresentationData)]
         public virtual void OnGetSlaveBG1(AlfaPresentationBusinessGraphics anObject)
         {
             try
@@ -152,7 +150,7 @@ namespace ITPlanSolution
             }
         }
 
-        [AlfaMethod("ViewHandler", AlfaMethodOption.OnGetPresentationData)]
+        [AlfaMethod("ViewHandler", AlfaMethodNames.OnGetPresentationData)]
         public virtual void OnGetSlaveBG2(AlfaPresentationBusinessGraphics anObject)
         {
             try

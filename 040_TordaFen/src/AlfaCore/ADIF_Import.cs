@@ -134,7 +134,7 @@ namespace AlfaCore
             CreateTempDatabaseTable(entries[i]);
           }
 
-          UploadData();
+          UploadData(tempDir);
 
           bool bCommit = false;
           db.StartTransaction();
@@ -300,9 +300,10 @@ namespace AlfaCore
     }
 
     /// <summary>
-    /// Stages every active set and file entry of the scheme in its temp tables.
+    /// Stages every active set and file entry of the scheme in its temp tables, the files from
+    /// the given import directory.
     /// </summary>
-    protected void UploadData()
+    protected virtual void UploadData(string anImportDir)
     {
       AlfaModelSource ms = Cntx.ModelSource;
       NameValueCollection sqlParams = GetSqlParams();
@@ -313,7 +314,7 @@ namespace AlfaCore
           continue;
 
         if (item is ADIF_XmlImportSet)
-          ((ADIF_XmlImportSet)item).UploadFile(ms, tempDir, sqlParams);
+          ((ADIF_XmlImportSet)item).UploadFile(ms, anImportDir, sqlParams);
         else if (item is ADIF_DatabaseImportSet)
           ((ADIF_DatabaseImportSet)item).UploadTables(ms);
         else if (item is ADIF_ADImportSet)
@@ -324,11 +325,11 @@ namespace AlfaCore
           for (int j = 0; j < setEntries.Count; j++)
           {
             if (setEntries[j].IsRuntimeActive)
-              UploadEntry(setEntries[j], sqlParams);
+              UploadEntry(anImportDir, setEntries[j], sqlParams);
           }
         }
         else if (item is ADIF_ImportEntry && ((ADIF_ImportEntry)item).IsRuntimeActive)
-          UploadEntry((ADIF_ImportEntry)item, sqlParams);
+          UploadEntry(anImportDir, (ADIF_ImportEntry)item, sqlParams);
       }
     }
 
@@ -336,7 +337,16 @@ namespace AlfaCore
     /// Stages the file(s) of an entry with the connector of its sub type, then indexes the temp
     /// table.
     /// </summary>
-    protected void UploadEntry(ADIF_ImportEntry anEntry, NameValueCollection aParams)
+    protected void UploadDataFromFile(string anImportDir, ADIF_ImportEntry anEntry)
+    {
+      UploadEntry(anImportDir, anEntry, GetSqlParams());
+    }
+
+    /// <summary>
+    /// Stages the file(s) of an entry from the given directory with the connector of its sub type,
+    /// then indexes the temp table.
+    /// </summary>
+    protected void UploadEntry(string anImportDir, ADIF_ImportEntry anEntry, NameValueCollection aParams)
     {
       IAdifConnector connector;
       switch (anEntry.SubType)
@@ -352,7 +362,7 @@ namespace AlfaCore
           break;
       }
 
-      int count = connector.UploadFile(tempDir, anEntry, anEntry.ImportTable, aParams);
+      int count = connector.UploadFile(anImportDir, anEntry, anEntry.ImportTable, aParams);
       DebugProcess(anEntry, string.Format(Tr.Translate("{0} records of {1} have been loaded into {2}."), count, anEntry.ImportTable, anEntry.TempDBTable), null, LogLevelDepth.Standard);
       CreateTableIndexes(anEntry);
     }
@@ -361,7 +371,7 @@ namespace AlfaCore
     /// OnStart methods and commands, then OnComplete commands and methods of one entry; only
     /// the commands on the local database run here.
     /// </summary>
-    public void ProcessEntry(ADIF_ImportEntry anEntry)
+    protected internal virtual void ProcessEntry(ADIF_ImportEntry anEntry)
     {
       ExecuteMethods(anEntry, "OnStart");
 

@@ -19,6 +19,7 @@ namespace AlfaCore
 		public const string SkillRequest = "SkillRequest";
 		public const string Task = "Task";
 
+		public const string ADIF_ImportHandler = "ADIF_ImportHandler";
 		public const string EditorHandler = "EditorHandler";
 		public const string PresentationObjectHandler = "PresentationObjectHandler";
 		public const string SolutionManagerHandler = "SolutionManagerHandler";

@@ -25,6 +25,7 @@ namespace AlfaCore
 		public const string OnExitView = "OnExitView";
 		public const string OnGetControlData = "OnGetControlData";
 		public const string OnGetPresentationData = "OnGetPresentationData";
+		public const string OnProcess = "OnProcess";
 		public const string OnMasterPropertyValueChanged = "OnMasterPropertyValueChanged";
 	}
 }

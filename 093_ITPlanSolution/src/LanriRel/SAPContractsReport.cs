@@ -3,7 +3,6 @@ namespace ITPlanSolution
     using QuanoLix;
     using QuanoLix.Utilities;
     using AlfaCore;
-    using AlfaCore.ApiBase;
     using PrideRen;
     using ZendeLin;
     using Newtonsoft.Json;
@@ -12,7 +11,6 @@ namespace ITPlanSolution
     using System.Data;
     using System.Linq;
     using System.Web;
-    using QuanoLix.SysTools;
 
     /// <summary>
     /// View handler for a report listing contracts linked to a base object. It builds its view

@@ -6,7 +6,6 @@ using QuanoLix;
 using QuanoLix.Widgets;
 using AlfaCore;
 using AlfaCore.Adaptivecards;
-using AlfaCore.Design.Views;
 using AlfaCore.Infrastructure;
 using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen;

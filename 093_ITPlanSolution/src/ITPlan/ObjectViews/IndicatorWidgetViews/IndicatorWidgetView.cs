@@ -6,7 +6,6 @@ using QuanoLix.Widgets;
 using AlfaCore;
 using AlfaCore.Adaptivecards;
 using AlfaCore.DataWorkbench;
-using AlfaCore.Design.Views;
 using AlfaCore.Infrastructure;
 using AlfaCore.ModelSource.ModelSourceServices;
 using AlfaCore.UIThemes.Models;
