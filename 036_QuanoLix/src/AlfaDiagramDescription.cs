@@ -22,6 +22,9 @@ namespace QuanoLix
 
 		public string Caption { get; set; } = "";
 
+		/// <summary>The template files a diagram of this type may start from, comma-separated (Visio diagrams); "" when none.</summary>
+		public string Templates { get; set; } = "";
+
 		/// <summary>The diagram's help file and index (the web designer's help button opens them); "" when none.</summary>
 		public string HelpFile { get; set; } = "";
 		public string HelpIndex { get; set; } = "";
@@ -115,6 +118,7 @@ namespace QuanoLix
 			Caption = xmlReader.GetAttribute("Caption") ?? "";
 			HelpFile = xmlReader.GetAttribute("HelpFile") ?? "";
 			HelpIndex = xmlReader.GetAttribute("HelpIndex") ?? "";
+			Templates = xmlReader.GetAttribute("Templates") ?? "";
 			AssemblyName = xmlReader.GetAttribute("AssemblyName") ?? "";
 			AssemblyClass = xmlReader.GetAttribute("AssemblyClass") ?? "";
 			string str = xmlReader.GetAttribute("Accessibility");
@@ -185,6 +189,8 @@ namespace QuanoLix
 				xmlWriter.WriteAttributeString("HelpFile", HelpFile);
 			if (!string.IsNullOrEmpty(HelpIndex))
 				xmlWriter.WriteAttributeString("HelpIndex", HelpIndex);
+			if (!string.IsNullOrEmpty(Templates))
+				xmlWriter.WriteAttributeString("Templates", Templates);
 			xmlWriter.WriteAttributeString("Accessibility", Accessibility.ToString());
 			xmlWriter.WriteAttributeString("NameDependency", NameDependency.ToString());
 			if (!string.IsNullOrEmpty(AssemblyName))

@@ -24,6 +24,13 @@ namespace QuanoLix
         {
         }
 
+        /// <summary>An array of aCount elements, each set to aValue.</summary>
+        public AlfaRealArray(double aValue, Int32 aCount) : base(aCount)
+        {
+            for (int i = 0; i < aCount; i++)
+                Add(aValue);
+        }
+
         public AlfaRealArray(AlfaRealArray anArray) : base(anArray.Count)
         {
             Set(anArray);

@@ -23,7 +23,7 @@ namespace QuanoLix
         /// <param name="aName">Name to check.</param>
         /// <param name="bAllowEmpty">Whether an empty name is accepted.</param>
         /// <param name="aMaxLength">Largest number of characters (the size of the name column).</param>
-        public static void CheckName(string aName, bool bAllowEmpty, int aMaxLength = 128)
+        public static void CheckName(string aName, bool bAllowEmpty = false, int aMaxLength = 128)
         {
             if (string.IsNullOrWhiteSpace(aName))
             {

@@ -19,6 +19,7 @@ namespace PrideRen
         public AlfaCore.AlfaInstance ContextInstance
         {
             get { return contextInstance; }
+            set { contextInstance = value; }
         }
 
         /// <summary>

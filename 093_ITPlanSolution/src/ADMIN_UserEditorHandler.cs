@@ -323,7 +323,7 @@ namespace ITPlanSolution
             string sEmail = Cntx.GetStrValue(aView.BaseReference, "Email");
             string sName = Cntx.GetStrValue(aView.BaseReference, "Name");
             string sFirstName = Cntx.GetStrValue(aView.BaseReference, "FirstName");
-            string sPasswordText = QuanoLix.AlfaTokenGenerator.GetSecretKey(sUser_ID + "_" + sEmail + "_" + sName + "_" + sFirstName);
+            string sPasswordText = AlfaTokenGenerator.GetSecretKey(sUser_ID + "_" + sEmail + "_" + sName + "_" + sFirstName);
             Cntx.PutValue(aView.BaseReference, "USER_HASH", sPasswordText);
         }
 
@@ -585,7 +585,7 @@ namespace ITPlanSolution
                 {
                     for (int i = 0; i < _userProfiles.Count; i++)
                     {
-                        if (!profileRefs.Contains(_userProfiles[i]) && Cntx.ModelSource.AlfaProduct == AlfaProducts.A3 && Cntx.ModelSource.User != null)
+                        if (!profileRefs.Contains(_userProfiles[i]) && Cntx.ModelSource.AlfaProduct == AlfaProducts.WebApplication && Cntx.ModelSource.User != null)
                         {
                             IWidespreadChangesCollection wideSpreadChanges = Cntx.ModelSource.ServiceProvider.GetService<IWidespreadChangesCollection>();
                             WidespreadChangeUserProfile widespreadChange = new WidespreadChangeUserProfile(Cntx.ModelSource.WebSessionID, _userProfiles[i], userName, user.Reference);

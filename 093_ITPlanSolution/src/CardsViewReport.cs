@@ -305,7 +305,7 @@ namespace ITPlanSolution
             {
 
                 AlfaDataSetColInfo colInfo = ds.Info.Columns[i];
-                PictureDef pd=reportDef.GetPictureDefByColName( ds.Columns[colInfo.ColIndex] );
+                CardsViewReportDef.CardViewPictureDef pd=reportDef.GetPictureDefByColName( ds.Columns[colInfo.ColIndex] );
                 if (pd != null)
                     colInfo.SubType= AlfaDataSetColSubType.Picture;
             }

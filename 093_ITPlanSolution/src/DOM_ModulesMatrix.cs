@@ -61,7 +61,7 @@ namespace ITPlanSolution
                 anObject.MatrixSize = new Size(aModuleDataSet.Count + 1, 2);
 
                 string asProcName = aDomainDataSet.GetString(0, "Name");
-                PrideRen.AlfaPresentationItem anItem =
+                PrideRen.AlfaMatrixItem anItem =
                     anObject.CreateItem(0, 0, new AlfaRefImage(anObject.BaseReference, asProcName));
                 // Takes the first domain row, so an unknown base reference throws here and ends up
                 // in the error state.

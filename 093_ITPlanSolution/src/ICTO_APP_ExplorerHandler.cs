@@ -103,7 +103,7 @@ namespace ITPlanSolution
 							{
 								// The name text is built from the show-property columns only,
 								// joined by a space.
-								AlfaRefImage ri = ((IAlfaCollectionValue)locDS[ix]).GetRefImage(cols, " ", true);
+								AlfaRefImage ri = locDS[ix].GetRefImage(cols, " ", true);
 								IAlfaExplNode nd = aNode.CreateNode(ri, locDS[ix].Stereotype);
 								nd.CanHaveNodes = true;
 

@@ -32,7 +32,7 @@ namespace ITPlanSolution
         // ContextRef seems to contain always a reference to the current model if not defined otherwise in model builder
         anObject.CaptionBarString = "";
 
-        AlfaModelLayerHandler pr = Cntx.ModelSource;
+        AlfaModelSource pr = Cntx.ModelSource;
         AlfaClass project = pr.FindClassByName("Project");
 
         AlfaStrArray statusList = AlfaStrArray.FromText(Cntx.GetStrValue(anObject.ContextReference, "ProjectStatuses"));

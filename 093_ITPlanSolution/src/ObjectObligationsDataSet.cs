@@ -84,7 +84,7 @@ namespace ITPlanSolution
                 if (!string.IsNullOrEmpty(workflowName))
                 {
                     anInfo.NextOperation = ButtonOperation.Workflow;
-                    AlfaWorkflowSurvey ws = AlfaWorkflowManager.ReadFromDatabase(Cntx.ModelSource, workflowName);
+                    AlfaWorkflowTemplate ws = AlfaWorkflowManager.ReadFromDatabase(Cntx.ModelSource, workflowName);
                     AlfaWorkflowInfo wInfo = new AlfaWorkflowInfo(ws, true);
                     wInfo.System = false;
                     wInfo.Internal = false;

@@ -44,7 +44,7 @@ namespace ITPlanSolution
 					MonetaryManager monMgr = new MonetaryManager( base.Cntx );
 					AlfaReference defCurr = base.Cntx.GetRefValue( anObject.ContextReference, "Currency" );
 					monMgr.SetDefaultCurrency( defCurr );
-					AlfaCurrencyInfo currencyInfo = monMgr.DefaultCurrency;
+					Currency currencyInfo = monMgr.DefaultCurrency;
 	
 					anObject.SetButtonCheckState( "ShowServiceApplication", bShowServiceApplication );
 	

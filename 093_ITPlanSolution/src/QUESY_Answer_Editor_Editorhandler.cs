@@ -386,7 +386,7 @@ namespace ITPlanSolution
                         string s = "";
                         if (newValue != null && newValue.Defined())
                         {
-                            s = newValue.Datum;
+                            s = newValue.Datum.ToString();
                         }
                         // For example "Yes\r\nNo" selects both "Yes" and "No"; an empty string
                         // yields one empty part and so selects the empty entry.
@@ -560,7 +560,7 @@ namespace ITPlanSolution
                 string s = "";
                 if (newValue != null && newValue.Defined())
                 {
-                    s = newValue.Datum;
+                    s = newValue.Datum.ToString();
                 }
                 bool bSaved = false;
                 Cntx.StartTransaction();
@@ -623,7 +623,7 @@ namespace ITPlanSolution
                         string s = "";
                         if (newValue != null && newValue.Defined())
                         {
-                            s = newValue.Datum;
+                            s = newValue.Datum.ToString();
                         }
                         if (!string.IsNullOrEmpty(s.Trim()))
                         {
@@ -1080,9 +1080,9 @@ namespace ITPlanSolution
                     AlfaReference qRange = null;
                     AlfaReference qChoice = null;
                     bool bFreeAnswer = false;
-                    AlfaSql qryQ = new AlfaSql("Question", "Name,Description,Range,Value,EnablesFreeFormTextAnswers");
-                    qryQ.Where = " RefStr = '" + qRef.ToString() + "'";
-                    AlfaDataSet dsQuery = Cntx.ModelSource.GetDataSet(qryQ);
+                    AlfaSql qryQuestion = new AlfaSql("Question", "Name,Description,Range,Value,EnablesFreeFormTextAnswers");
+                    qryQuestion.Where = " RefStr = '" + qRef.ToString() + "'";
+                    AlfaDataSet dsQuery = Cntx.ModelSource.GetDataSet(qryQuestion);
                     if (dsQuery.Count > 0)
                     {
                         qNameStr = dsQuery.GetString(0, "Name");

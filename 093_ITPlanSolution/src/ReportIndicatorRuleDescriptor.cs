@@ -228,7 +228,7 @@ namespace ITPlanSolution
 			// column query.
 			switch (repInd.Type)
 			{
-				case ReportIndicatorRule.RuleType.IndicatorQuery:
+				case ReportIndicatorRule.RuleType.TypeQuery:
 				case ReportIndicatorRule.RuleType.PictureQuery:
 				case ReportIndicatorRule.RuleType.IconQuery:
 					bIsColumnQuery = false;

@@ -183,7 +183,7 @@ namespace ITPlanSolution
                             {
                                 AlfaClass curClass = Cntx.FindClassByName(Cntx.GetStrValue(instRef, "ClassName"));
                                 string stereotype = Cntx.GetStrValue(instRef, "Stereotype");
-                                DataWorkbench.GenericAttributeClassConfigurationManager.Reset(curClass, stereotype);
+                                AlfaCore.DataWorkbench.GenericAttributeClassConfigurationManager.Reset(curClass, stereotype);
                             }
                         }
                     }

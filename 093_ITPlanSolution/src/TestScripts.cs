@@ -325,7 +325,7 @@ public class TestScripts : AlfaExecutable
 
 			if (submits.Count == 1)
 			{
-				AlfaFireEventDef ev = submits[0].Methods.FindByType("OnButtonClick");
+				AlfaMethod ev = submits[0].Methods.FindByType("OnButtonClick");
 
 				if (ev == null)
 				{

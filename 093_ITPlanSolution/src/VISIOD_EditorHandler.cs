@@ -90,13 +90,13 @@ namespace ITPlanSolution
                 for (int i = 0; i < diagramDefs.Count; i++)
                 {
                     AlfaDiagramDescription adfdef = diagramDefs[i];
-                    AlfaRow tRow = ds.AddRow(adfdef.Name);
+                    AlfaDataSetRow tRow = ds.AddRow(adfdef.Name);
                     // Row key is the definition name; only the displayed text is translated.
                     tRow[0].TranslatedDatum = Tr.TranslateMM(adfdef.Caption);
                 }
                 if (!bDefFound && diagramDefName != "")
                 {
-                    AlfaRow tRow = ds.AddRow(diagramDefName);
+                    AlfaDataSetRow tRow = ds.AddRow(diagramDefName);
                 }
                 // Sorting happens after all rows are added, so an unknown name also lands in
                 // order.

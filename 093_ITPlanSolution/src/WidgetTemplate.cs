@@ -164,7 +164,7 @@ namespace ITPlanSolution
 
             // Decimals is shown only for query results whose format is not taken from the query
             // itself.
-            SetMemberVisible("Decimals", isQueryResult && field.FormatType != WidgetReportDef.WidgetFieldDef.WidgetFieldFormatTypeCode.DataBasedOnQuery);
+            SetMemberVisible("Decimals", isQueryResult && field.FormatType != WidgetReportDef.WidgetFieldDef.WidgetFieldNumberFormatType.None);
 
             // Query visibility is checked only when query rows are visible at all.
             if (isQueryResult)

@@ -33,6 +33,33 @@ namespace AlfaCore
             return result;
         }
 
+        /// <summary>
+        /// True when an object's profile offers reports: a report applied to the object's class
+        /// (with or without its stereotype) of one of the engine report types, as the object's
+        /// report selector (ObjectReportsDataSet) lists them.
+        /// </summary>
+        public static bool HasObjectProfileReports(IAlfaContext context, AlfaReference anObjectRef)
+        {
+            AlfaInstance instance = context.GetInstance(anObjectRef);
+            if (instance == null)
+                return false;
+            string className = instance.ClassAndStereotypeName;
+            string stereotype = "";
+            string plainClassName = AlfaClass.ParseClassName(className, ref stereotype);
+            AlfaReportArray all = ReadReports(context);
+            for (int i = 0; i < all.Count; i++)
+            {
+                AlfaReport report = all[i];
+                if (report.ApplyToClass != plainClassName && report.ApplyToClass != className)
+                    continue;
+                AlfaReport.Types type = report.Type;
+                if (type == AlfaReport.Types.REP_ENGINE || type == AlfaReport.Types.REP_ENGINE_XLSX || type == AlfaReport.Types.REP_EXCELJS
+                    || type == AlfaReport.Types.REP_XSL || type == AlfaReport.Types.REP_INFO)
+                    return true;
+            }
+            return false;
+        }
+
         /// <summary>Stores one usage entry (see the array form).</summary>
         public static void UpdateUsage(IAlfaContext context, AlfaReportUsage aUsage)
         {

@@ -26,6 +26,13 @@ namespace AlfaCore
         protected int maxRecCount = -1;
         protected bool bSetRowRef = true;
         protected bool bAutoWildCard = true;
+
+        /// <summary>Whether search values get wildcards added (the search manager's setting).</summary>
+        public bool AutoWildCard
+        {
+            get { return bAutoWildCard; }
+            set { bAutoWildCard = value; }
+        }
         protected bool bRemoveEmptyParams = false;
 
         public GeneralQueryExecutor(AlfaModelSource aMS)

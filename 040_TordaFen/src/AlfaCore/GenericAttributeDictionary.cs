@@ -31,5 +31,17 @@ namespace AlfaCore
             }
             return ret;
         }
+
+        /// <summary>The Base attributes (the class-configuration attributes they were copied from) of the attributes that have one.</summary>
+        public AlfaRefArray GetBaseAttrReferences()
+        {
+            AlfaRefArray ret = new AlfaRefArray();
+            foreach (GenericAttribute attr in Values)
+            {
+                if (!QuanoLix.AlfaReference.IsNullOrEmpty(attr.BaseAttrRef))
+                    ret.Add(attr.BaseAttrRef);
+            }
+            return ret;
+        }
     }
 }
