@@ -1543,7 +1543,7 @@ namespace QuanoLix
             return "";
         }
 
-        public static bool GetBool(this NameValueCollection array, string aName, bool bDefaultValue)
+        public static bool GetBool(this NameValueCollection array, string aName, bool bDefaultValue = false)
         {
             // Bool.TryParse accepts only "true" or "false", ignoring case and surrounding spaces.
             // Anything else, or a missing key, returns the default.

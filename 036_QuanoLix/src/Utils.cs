@@ -99,6 +99,12 @@ namespace QuanoLix
             return aText.Replace(" ", "&nbsp;");
         }
 
+        /// <summary>The whole text of a file.</summary>
+        public static string ReadFileContent(string aFileName)
+        {
+            return File.ReadAllText(aFileName);
+        }
+
         /// <summary>
         /// Replaces every character that a file name may not hold (and control characters) with
         /// an underscore.

@@ -74,7 +74,7 @@ namespace ITPlanSolution
         // info.
         if (Cntx.ModelSource.MultiConfigManager.Active && Cntx.HasClassDesignInfo("RoleType"))
         {
-          anObject.SetMultiConfigCategoriesToButtons([AlfaActions.Edit, AlfaActions.Delete, AlfaActions.Detach]);
+          anObject.SetMultiConfigCategoriesToButtons(["Edit", "Delete", "Detach"]);
           anObject.SetMultiConfigCategoriesToDataSet("RoleType");
         }
       }

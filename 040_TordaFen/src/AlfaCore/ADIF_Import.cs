@@ -203,6 +203,7 @@ namespace AlfaCore
         finally
         {
           bDebugException = false;
+          DropTmpTablesToRemove();
           try
           {
             if (args.DeleteSchemeAfterUse && scheme != null && !scheme.Reference.IsEmpty)
@@ -297,6 +298,32 @@ namespace AlfaCore
 
       if (args.DeleteImportZip)
         Cntx.ModelSource.DocManager.DeleteDocument(doc);
+    }
+
+    /// <summary>
+    /// Temporary tables of the jobs the scheme ran (their TmpTablesToRemove), handed to the
+    /// import, which drops them when its process ends.
+    /// </summary>
+    public AlfaStrArray TmpTablesToRemove { get; set; } = new AlfaStrArray();
+
+    /// <summary>Drops the tables of TmpTablesToRemove that exist; a failure is logged.</summary>
+    protected void DropTmpTablesToRemove()
+    {
+      if (TmpTablesToRemove == null)
+        return;
+      foreach (string table in TmpTablesToRemove)
+      {
+        try
+        {
+          if (!string.IsNullOrEmpty(table))
+            db.DeleteTableIfExists(table);
+        }
+        catch (Exception ex)
+        {
+          LogHelper.WriteError(LogSubjects.Exception, "Exception: " + ex.Message, ex);
+        }
+      }
+      TmpTablesToRemove = new AlfaStrArray();
     }
 
     /// <summary>

@@ -274,6 +274,17 @@ public partial class AlfaDataSet : IDisposable
 		}
 	}
 
+	/// <summary>Translates the values of every column of that value type.</summary>
+	public void TranslateEnumValues(AlfaValueType aType)
+	{
+		Hashtable aHash = new Hashtable();
+		for (int i = 0; i < Columns.Count; i++)
+		{
+			if (GetColumnType(i) == aType)
+				TranslateEnumValues(i, aHash);
+		}
+	}
+
 	public void TranslateEnumValues(int aColIndex)
 	{
 		Hashtable aHash = new Hashtable();
