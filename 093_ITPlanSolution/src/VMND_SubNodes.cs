@@ -219,7 +219,7 @@ namespace ITPlanSolution
                     }
                 }
 
-                ClassEntry ve = vx.Entries.Find("ValueNode");
+                AlfaClassEntry ve = vx.Entries.Find("ValueNode");
                 string showProps = CommonUtil.AddClass4Query("ValueNode", ve.ShowProps);
                 string sortProps = CommonUtil.AddClass4Query("ValueNode", ve.SortProps);
 
