@@ -400,7 +400,7 @@ namespace ITPlanSolution
                                     break;
                                 }
 
-                                if (shapeSourceDef.ItemShapeSource == PortfolioItemShapeSource.Fixed)
+                                if (shapeSourceDef.ItemShapeSource == PortfolioItemShapeSource.ReportDefinition)
                                 {
                                     item.Shape = shapeSourceDef.FixedItemShape;
                                     break;
@@ -701,11 +701,11 @@ namespace ITPlanSolution
 
             // Axis captions
             rd.XAxis.Caption
-                .Yield()
-                .Concat(rd.YAxis.Caption.Yield())
-                .Concat(rd.PAxis.Caption.Yield())
+                .ToEnumerable()
+                .Concat(rd.YAxis.Caption.ToEnumerable())
+                .Concat(rd.PAxis.Caption.ToEnumerable())
                 .Where(c => c.HasContent())
-                .ForEach(s => sa.Add(s));
+                .ToList().ForEach(s => sa.Add(s));
 
             // Axis segment names
             rd.Quadrants
@@ -713,7 +713,7 @@ namespace ITPlanSolution
                 .Concat(rd.YAxis.SegNames)
                 .Concat(rd.PAxis.SegNames)
                 .Where(c => c.HasContent())
-                .ForEach(s => sa.Add(s));
+                .ToList().ForEach(s => sa.Add(s));
 
             // extract from query
             try

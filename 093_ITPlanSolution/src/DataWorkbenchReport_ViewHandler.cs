@@ -96,7 +96,7 @@ namespace ITPlanSolution
 
                     AlfaNativeSql aNsql = new AlfaNativeSql();
                     aNsql.SetText(report.Query);
-                    AlfaSqlConstructorItemArray instr = aNsql.Instructions;
+                    string instr = aNsql.Instructions;
                     OnEnterView_NativeSql(aView);
                 }
                 // Saved column settings are restored from the view context as '|'-separated names.
@@ -786,7 +786,7 @@ namespace ITPlanSolution
                                 if (offlineResult.Result is AlfaSerializedDataSet serializedDataSet)
                                 {
                                     AlfaDataSet.AlfaDataSetBufferSerializer.DeserializeDataSet(serializedDataSet, dataSet,
-                                        getAuxiliaryBuffer: dataStore.GetAuxiliaryResult);
+                                        aRowsBufferProvider: dataStore.GetAuxiliaryResult);
 
                                     // The view gets the test-mode menu trimming here too, because
                                     // this path does not go through GetSqlDataSet.
@@ -1034,7 +1034,7 @@ namespace ITPlanSolution
             for (int i = visibleColumns.Count - 1; i >= 0; --i)
             {
                 string aColumn = (string)visibleColumns[i];
-                if (ds.Columns.IndexOf((object)aColumn) == -1)
+                if (ds.Columns.IndexOf(aColumn) == -1)
                 {
                     equals = false;
                     break;

@@ -695,5 +695,62 @@ namespace AlfaCore
             string msgId = PostMessage(teamId, channelId, content, aPostCollaborationRef, false);
             return new KeyValuePair<string, string>(msgId, content);
         }
+
+        /// <summary>The active app registration of the shared Teams configuration; null when Teams is not configured.</summary>
+        public TeamsIntegrationInfo ActiveConfigInfo
+        {
+            get
+            {
+                AlfaMSTeamsSharedConfiguration config = GetTeamsConfig();
+                return config == null ? null : config.ActiveConfig;
+            }
+        }
+
+        /// <summary>
+        /// Synchronizes the internal meetings with the Teams calendar events of the current month
+        /// and the numMonths - 1 months after it (MyTeamsCalendarView, page by page): each event
+        /// that an internal meeting stores (of objectRef, or of any object when it is null) is
+        /// written into that meeting. Returns the errors (Item1) and the information (Item2) to
+        /// report.
+        /// </summary>
+        public Tuple<StringBuilder, StringBuilder> SynchronizeCalendarEvents(AlfaReference objectRef, int numMonths)
+        {
+            StringBuilder errors = new StringBuilder();
+            StringBuilder info = new StringBuilder();
+            int synchronized = 0;
+            DateTime now = DateTime.Now;
+            for (int month = 0; month < numMonths; month++)
+            {
+                Tuple<DateTime, DateTime> range = GenerateDateRange(now, month);
+                string nextLink = "";
+                do
+                {
+                    Tuple<string, List<Microsoft.Graph.Models.Event>> page = MyTeamsCalendarView("", range.Item1, range.Item2, true, nextLink);
+                    if (page == null)
+                    {
+                        errors.AppendLine(string.Format(Tr.Translate("The calendar events from {0} to {1} could not be read."), range.Item1.ToShortDateString(), range.Item2.ToShortDateString()));
+                        break;
+                    }
+                    nextLink = page.Item1;
+                    foreach (Microsoft.Graph.Models.Event eventData in page.Item2 ?? new List<Microsoft.Graph.Models.Event>())
+                    {
+                        try
+                        {
+                            AlfaInstArray instsNew, instsUpdate;
+                            AlfaRefArray toDelete;
+                            if (SynchronizeCalendarEvent(eventData, AlfaReference.Empty, true, false, objectRef, out instsNew, out instsUpdate, out toDelete) != null)
+                                synchronized++;
+                        }
+                        catch (Exception ex)
+                        {
+                            errors.AppendLine(eventData.Subject + ": " + ex.Message);
+                        }
+                    }
+                }
+                while (!string.IsNullOrEmpty(nextLink));
+            }
+            info.AppendLine(string.Format(Tr.Translate("{0} calendar events have been synchronized."), synchronized));
+            return new Tuple<StringBuilder, StringBuilder>(errors, info);
+        }
     }
 }
