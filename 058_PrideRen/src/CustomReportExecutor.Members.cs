@@ -16,13 +16,12 @@ namespace PrideRen
         }
 
         /// <summary>
-        /// Whether search values without a wildcard get one appended; callers copy the model
-        /// source's search setting into it before running a report query.
+        /// As the five-argument form, in the context of the presentation object (its context
+        /// reference; none without an object).
         /// </summary>
-        public bool AutoWildCard
+        public AlfaDataSet ExecuteQuery(AlfaPresentationObject anObject, string anSql, string anInstructions, AlfaReference aBaseRef)
         {
-            get { return bAutoWildCard; }
-            set { bAutoWildCard = value; }
+            return ExecuteQuery(anObject, anSql, anInstructions, aBaseRef, anObject != null ? anObject.ContextReference : AlfaReference.Empty);
         }
 
         /// <summary>

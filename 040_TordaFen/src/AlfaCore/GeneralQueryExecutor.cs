@@ -27,7 +27,10 @@ namespace AlfaCore
         protected bool bSetRowRef = true;
         protected bool bAutoWildCard = true;
 
-        /// <summary>Whether search values get wildcards added (the search manager's setting).</summary>
+        /// <summary>
+        /// Whether search values without a wildcard get one appended; callers copy the model
+        /// source's search setting into it before running a query.
+        /// </summary>
         public bool AutoWildCard
         {
             get { return bAutoWildCard; }
