@@ -92,6 +92,16 @@ namespace PrideRen
             return sb.ToString();
         }
 
+        /// <summary>The object's export text and the files it refers to, for an XML export.</summary>
+        public POXmlExportInfo GetXmlExportInfo()
+        {
+            return new POXmlExportInfo
+            {
+                Text = GetTextXmlExport() ?? "",
+                ExternalFiles = GetExternalFilesForXmlExport() ?? new AlfaStrArray()
+            };
+        }
+
         /// <summary>The text of the object for an XML export; none by default.</summary>
         protected virtual string GetTextXmlExport()
         {

@@ -36,7 +36,7 @@ namespace ITPlanSolution
             {
                 // On failure anInfo.DataSet is left as it was and the error is reported through
                 // the monitor.
-                aMonitor.ErrorState.Set(e, AppError.Level.Normal);
+                aMonitor.ErrorState.Set(e, AppError.Error);
             }
         }
         
@@ -58,7 +58,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aMonitor.ErrorState.Set(e, AppError.Level.Normal);
+                aMonitor.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -83,7 +83,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aMonitor.ErrorState.Set(e, AppError.Level.Normal);
+                aMonitor.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -106,7 +106,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aMonitor.ErrorState.Set(e, AppError.Level.Normal);
+                aMonitor.ErrorState.Set(e, AppError.Error);
             }
         }
         
@@ -144,7 +144,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aMonitor.ErrorState.Set(e, AppError.Level.Normal);
+                aMonitor.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -182,7 +182,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aMonitor.ErrorState.Set(e, AppError.Level.Normal);
+                aMonitor.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -220,7 +220,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aMonitor.ErrorState.Set(e, AppError.Level.Normal);
+                aMonitor.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -256,7 +256,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aMonitor.ErrorState.Set(e, AppError.Level.Normal);
+                aMonitor.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -280,7 +280,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aMonitor.ErrorState.Set(e, AppError.Level.Normal);
+                aMonitor.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -302,7 +302,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aMonitor.ErrorState.Set(e, AppError.Level.Normal);
+                aMonitor.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -332,7 +332,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aMonitor.ErrorState.Set(e, AppError.Level.Normal);
+                aMonitor.ErrorState.Set(e, AppError.Error);
             }
         }
  
@@ -361,7 +361,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aMonitor.ErrorState.Set(e, AppError.Level.Normal);
+                aMonitor.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -386,7 +386,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aMonitor.ErrorState.Set(e, AppError.Level.Normal);
+                aMonitor.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -411,7 +411,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aMonitor.ErrorState.Set(e, AppError.Level.Normal);
+                aMonitor.ErrorState.Set(e, AppError.Error);
             }
         }
         
@@ -434,7 +434,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aMonitor.ErrorState.Set(e, AppError.Level.Normal);
+                aMonitor.ErrorState.Set(e, AppError.Error);
             }
         }
         
@@ -456,7 +456,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aMonitor.ErrorState.Set(e, AppError.Level.Normal);
+                aMonitor.ErrorState.Set(e, AppError.Error);
             }
         }
         
@@ -479,7 +479,7 @@ namespace ITPlanSolution
             }
             catch (System.Exception e)
             {
-                aMonitor.ErrorState.Set(e, AppError.Level.Normal);
+                aMonitor.ErrorState.Set(e, AppError.Error);
             }
         }
 
@@ -511,7 +511,7 @@ namespace ITPlanSolution
            }
            catch (System.Exception e)
            {
-               aMonitor.ErrorState.Set(e, AppError.Level.Normal);
+               aMonitor.ErrorState.Set(e, AppError.Error);
            }
        }
     }
