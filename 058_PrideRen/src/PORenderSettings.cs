@@ -33,14 +33,31 @@ namespace PrideRen
         /// <summary>The rendering size in pixels; empty when the object uses its own size.</summary>
         public Size Size { get; set; } = Size.Empty;
 
+        private System.Drawing.Imaging.ImageFormat imageFormat;
+
         /// <summary>
-        /// The file extension of the image a graphic is rendered to: "emf" for metafile exports,
-        /// "png" otherwise.
+        /// The format of the image a graphic is rendered to: the one set (a publication asks for
+        /// PNG), else EMF for metafile exports and PNG otherwise.
         /// </summary>
-        public string ImageFormat
+        public System.Drawing.Imaging.ImageFormat ImageFormat
         {
-            get { return ExportType == AlfaExportType.Metafile ? "emf" : "png"; }
+            get
+            {
+                if (imageFormat != null)
+                    return imageFormat;
+                return ExportType == AlfaExportType.Metafile ? System.Drawing.Imaging.ImageFormat.Emf : System.Drawing.Imaging.ImageFormat.Png;
+            }
+            set { imageFormat = value; }
         }
+
+        /// <summary>The file extension of ImageFormat: "emf", "png" ... (lower case).</summary>
+        public string ImageFileExtension
+        {
+            get { return ImageFormat.ToString().ToLowerInvariant(); }
+        }
+
+        /// <summary>Where the legend of a graphic is placed; right of it by default.</summary>
+        public LegendPosition LegendPosition { get; set; } = LegendPosition.Right;
 
         /// <summary>
         /// A separate copy of these settings, used to save and later restore the state.

@@ -119,7 +119,7 @@ namespace PrideRen
     /// </summary>
     public string UniqueName
     {
-      get { return uniqueName + "." +  RenderSettings.ImageFormat; }
+      get { return uniqueName + "." +  RenderSettings.ImageFileExtension; }
     }
 
     public PORenderSettings RenderSettings
