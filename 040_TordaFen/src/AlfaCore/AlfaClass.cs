@@ -366,6 +366,18 @@ namespace AlfaCore
 			return -1;
 		}
 
+		/// <summary>
+		/// The ID prefix of the class's objects of that stereotype: the stereotype's own when it has
+		/// one, else the class's (as a new instance gets its ID).
+		/// </summary>
+		public string GetIDPrefix(string aStereotypeName)
+		{
+			int index = GetStereotypeIndex(aStereotypeName);
+			if (index >= 0 && !string.IsNullOrEmpty(stereotypes[index].IDPrefix))
+				return stereotypes[index].IDPrefix;
+			return IDPrefix;
+		}
+
 		/// <summary>The stereotype name at an index; "" for -1 or an index out of range.</summary>
 		public string GetStereotypeName(int anIndex)
 		{

@@ -119,6 +119,12 @@ namespace AlfaCore
             }
         }
 
+        /// <summary>Gets anUrl and gives the answer's text; an error status throws.</summary>
+        public string MakeRequest(string anUrl)
+        {
+            return MakeRequest(anUrl, AlfaHttpVerb.GET);
+        }
+
         /// <summary>
         /// Calls anUrl with aVerb and no body and gives the answer's text; an error status throws.
         /// </summary>
