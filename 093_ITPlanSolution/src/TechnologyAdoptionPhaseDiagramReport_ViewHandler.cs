@@ -148,7 +148,7 @@ namespace ITPlanSolution
 			};
 
 			// standard methods
-			viewDef.Methods.Add(new AlfaMethod(AlfaMethodDef.AlfaMethodAlfaAliases.OnEnterView.ToString(), AlfaMethodDef.AlfaMethodAlfaAliases.OnEnterView.ToString()));
+			viewDef.Methods.Add(new AlfaMethod(AlfaMethodNames.OnEnterView, AlfaMethodNames.OnEnterView));
 
 			#region View objects definition
 			//// Parameters panel
@@ -177,7 +177,7 @@ namespace ITPlanSolution
 				Top = 20,
 				TabIndex = 0
 			};
-			submitButton.Methods.Add(new AlfaMethod(AlfaMethodDef.AlfaMethodAlfaAliases.OnClickSubmit.ToString(), AlfaMethodDef.AlfaMethodDefAliases.OnButtonClick.ToString()));
+			submitButton.Methods.Add(new AlfaMethod("OnClickSubmit", AlfaMethodNames.OnButtonClick));
 			parameterPanel.Controls.Add(submitButton);
 
 			#region Business graphics
@@ -196,8 +196,8 @@ namespace ITPlanSolution
 			};
 			// OnGetData is bound to the presentation-data event. This is how the handler method
 			// marked with that alias gets called.
-			businessGraphics.Methods.Add(new AlfaMethod(AlfaMethodDef.AlfaMethodAlfaAliases.OnGetData.ToString(), AlfaMethodDef.AlfaMethodDefAliases.OnGetPresentationData.ToString()));
-			businessGraphics.Methods.Add(new AlfaMethod(AlfaMethodDef.AlfaMethodAlfaAliases.OnExecuteAction.ToString(), AlfaMethodDef.AlfaMethodAlfaAliases.OnExecuteAction.ToString()));
+			businessGraphics.Methods.Add(new AlfaMethod(AlfaMethodNames.ON_GET_DATA, AlfaMethodNames.OnGetPresentationData));
+			businessGraphics.Methods.Add(new AlfaMethod(AlfaMethodNames.ON_EXECUTE_ACTION, AlfaMethodNames.ON_EXECUTE_ACTION));
 
 			viewDef.Controls.Add(businessGraphics);
 			#endregion Business graphics
@@ -244,7 +244,7 @@ namespace ITPlanSolution
 			aReport.View = viewDef.WriteXml();
 		}
 
-		[AlfaMethod("ViewHandler", AlfaMethodDef.AlfaMethodDefAliases.OnGetPresentationData)]
+		[AlfaMethod("ViewHandler", AlfaMethodNames.OnGetPresentationData)]
 		public void OnGetData(AlfaPresentationBusinessGraphics anObject)
 		{
 			try
