@@ -25,7 +25,7 @@ namespace Briritor.Extensions.Core.DCT
             var aCntx = dctCntx.Cntx;
             var rtDCT = dctCntx.rtDCT;
             var datasetList = new ExcelDataSetArray();
-            var metadataDataSet = aCntx.CreateDCTDDataSet();
+            var metadataDataSet = DataSetManager.CreateDCTDDataSet(aCntx);
             var lang = GetPrimaryLanguageCulture(aCntx, rtDCT.PrimaryLanguage);
             AlfaCore.AlfaDataSetColInfo categoryInfo;
             // The Currency detail is flagged DontFill before the basic fill runs, so
@@ -270,11 +270,11 @@ namespace Briritor.Extensions.Core.DCT
         {
             var lang = GetPrimaryLanguageCulture(aCntx, dataCaptureTemplate.PrimaryLanguage);
 
-            var dataSetHelp = aCntx.CreateHelpDataSet(lang);
+            var dataSetHelp = DataSetManager.CreateHelpDataSet(aCntx, lang);
             RDCTPropertyInfoList pInfo = ParseAlfaPropertyInfo(dataCaptureTemplate.RuntimeDataCaptureTemplateDetails);
             List<AlfaProperty> properties = GetBriritorProperties(aCntx, dataCaptureTemplate.Class);
             List<DCTIndicatorType> listIndicatorsDefinitions = GetIndicators(aCntx, dataCaptureTemplate.Class, dataCaptureTemplate.ClassStereotype);
-            var objLCycle = aCntx.GetClassLifeCycle(dataCaptureTemplate.Class);
+            var objLCycle = ObjectLifeCycleManager.GetClassLifeCycle(aCntx, dataCaptureTemplate.Class);
             // Reference templates get an extra first row describing the template itself, and that
             // row is always marked mandatory.
             if (dataCaptureTemplate.Stereotype.Equals("Reference"))
@@ -356,7 +356,7 @@ namespace Briritor.Extensions.Core.DCT
                             }
                             rowNew.Values[0].Set(dataCaptureTemplateDetail.Caption);
                             rowNew.Values[1].Set(strValue);
-                            rowNew.Values[2].Set<bool>(dataCaptureTemplateDetail.Mandatory);
+                            rowNew.Values[2].Set(dataCaptureTemplateDetail.Mandatory);
                             break;
                         }
 
@@ -392,7 +392,7 @@ namespace Briritor.Extensions.Core.DCT
                             }
                             rowNew.Values[0].Set(dataCaptureTemplateDetail.Caption);
                             rowNew.Values[1].Set(strValue);
-                            rowNew.Values[2].Set<bool>(dataCaptureTemplateDetail.Mandatory);
+                            rowNew.Values[2].Set(dataCaptureTemplateDetail.Mandatory);
                             break;
                         }
                     //Date, DateTime, Real, Time, Email Property
@@ -414,7 +414,7 @@ namespace Briritor.Extensions.Core.DCT
                             }
                             rowNew.Values[0].Set(dataCaptureTemplateDetail.Caption);
                             rowNew.Values[1].Set(strValue);
-                            rowNew.Values[2].Set<bool>(dataCaptureTemplateDetail.Mandatory);
+                            rowNew.Values[2].Set(dataCaptureTemplateDetail.Mandatory);
                             break;
                         }
                     //Reference Property
@@ -450,7 +450,7 @@ namespace Briritor.Extensions.Core.DCT
                             }
                             rowNew.Values[0].Set(dataCaptureTemplateDetail.Caption);
                             rowNew.Values[1].Set(strValue);
-                            rowNew.Values[2].Set<bool>(dataCaptureTemplateDetail.Mandatory);
+                            rowNew.Values[2].Set(dataCaptureTemplateDetail.Mandatory);
                             break;
                         }
                     //ReferenceArray Property
@@ -484,7 +484,7 @@ namespace Briritor.Extensions.Core.DCT
                             }
                             rowNew.Values[0].Set(dataCaptureTemplateDetail.Caption);
                             rowNew.Values[1].Set(strValue);
-                            rowNew.Values[2].Set<bool>(dataCaptureTemplateDetail.Mandatory);
+                            rowNew.Values[2].Set(dataCaptureTemplateDetail.Mandatory);
                             break;
                         }
                     case SupportedPropertyType.Role:
@@ -503,7 +503,7 @@ namespace Briritor.Extensions.Core.DCT
                             }
                             rowNew.Values[0].Set(dataCaptureTemplateDetail.Caption);
                             rowNew.Values[1].Set(strValue);
-                            rowNew.Values[2].Set<bool>(dataCaptureTemplateDetail.Mandatory);
+                            rowNew.Values[2].Set(dataCaptureTemplateDetail.Mandatory);
                             break;
                         }
                     //Indicator Property
@@ -528,7 +528,7 @@ namespace Briritor.Extensions.Core.DCT
                             }
                             rowNew.Values[0].Set(dataCaptureTemplateDetail.Caption);
                             rowNew.Values[1].Set(strValue);
-                            rowNew.Values[2].Set<bool>(dataCaptureTemplateDetail.Mandatory);
+                            rowNew.Values[2].Set(dataCaptureTemplateDetail.Mandatory);
                             break;
                         }
                     case SupportedPropertyType.TimeStatus:
@@ -550,7 +550,7 @@ namespace Briritor.Extensions.Core.DCT
                             }
                             rowNew.Values[0].Set(dataCaptureTemplateDetail.Caption);
                             rowNew.Values[1].Set(strValue);
-                            rowNew.Values[2].Set<bool>(dataCaptureTemplateDetail.Mandatory);
+                            rowNew.Values[2].Set(dataCaptureTemplateDetail.Mandatory);
                             break;
                         }
                     default:
@@ -567,7 +567,7 @@ namespace Briritor.Extensions.Core.DCT
                             }
                             rowNew.Values[0].Set(dataCaptureTemplateDetail.Caption);
                             rowNew.Values[1].Set(strValue);
-                            rowNew.Values[2].Set<bool>(dataCaptureTemplateDetail.Mandatory);
+                            rowNew.Values[2].Set(dataCaptureTemplateDetail.Mandatory);
                             break;
                         }
                 }
@@ -692,7 +692,7 @@ namespace Briritor.Extensions.Core.DCT
         {
             if (string.IsNullOrWhiteSpace(cultureName) || !AlfaUtils.DoesCultureExist(cultureName))
             {
-                return aCntx.ModelSource.GetPrimaryLanguage();
+                return AlfaUtils.GetPrimaryLanguage(aCntx.ModelSource);
             }
             return CultureInfo.GetCultureInfo(cultureName);
         }
