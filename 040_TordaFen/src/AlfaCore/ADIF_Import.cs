@@ -134,7 +134,7 @@ namespace AlfaCore
             CreateTempDatabaseTable(entries[i]);
           }
 
-          UploadData();
+          UploadData(tempDir);
 
           bool bCommit = false;
           db.StartTransaction();
@@ -203,6 +203,7 @@ namespace AlfaCore
         finally
         {
           bDebugException = false;
+          DropTmpTablesToRemove();
           try
           {
             if (args.DeleteSchemeAfterUse && scheme != null && !scheme.Reference.IsEmpty)
@@ -300,9 +301,36 @@ namespace AlfaCore
     }
 
     /// <summary>
-    /// Stages every active set and file entry of the scheme in its temp tables.
+    /// Temporary tables of the jobs the scheme ran (their TmpTablesToRemove), handed to the
+    /// import, which drops them when its process ends.
     /// </summary>
-    protected void UploadData()
+    public AlfaStrArray TmpTablesToRemove { get; set; } = new AlfaStrArray();
+
+    /// <summary>Drops the tables of TmpTablesToRemove that exist; a failure is logged.</summary>
+    protected void DropTmpTablesToRemove()
+    {
+      if (TmpTablesToRemove == null)
+        return;
+      foreach (string table in TmpTablesToRemove)
+      {
+        try
+        {
+          if (!string.IsNullOrEmpty(table))
+            db.DeleteTableIfExists(table);
+        }
+        catch (Exception ex)
+        {
+          LogHelper.WriteError(LogSubjects.Exception, "Exception: " + ex.Message, ex);
+        }
+      }
+      TmpTablesToRemove = new AlfaStrArray();
+    }
+
+    /// <summary>
+    /// Stages every active set and file entry of the scheme in its temp tables, the files from
+    /// the given import directory.
+    /// </summary>
+    protected virtual void UploadData(string anImportDir)
     {
       AlfaModelSource ms = Cntx.ModelSource;
       NameValueCollection sqlParams = GetSqlParams();
@@ -313,7 +341,7 @@ namespace AlfaCore
           continue;
 
         if (item is ADIF_XmlImportSet)
-          ((ADIF_XmlImportSet)item).UploadFile(ms, tempDir, sqlParams);
+          ((ADIF_XmlImportSet)item).UploadFile(ms, anImportDir, sqlParams);
         else if (item is ADIF_DatabaseImportSet)
           ((ADIF_DatabaseImportSet)item).UploadTables(ms);
         else if (item is ADIF_ADImportSet)
@@ -324,11 +352,11 @@ namespace AlfaCore
           for (int j = 0; j < setEntries.Count; j++)
           {
             if (setEntries[j].IsRuntimeActive)
-              UploadEntry(setEntries[j], sqlParams);
+              UploadEntry(anImportDir, setEntries[j], sqlParams);
           }
         }
         else if (item is ADIF_ImportEntry && ((ADIF_ImportEntry)item).IsRuntimeActive)
-          UploadEntry((ADIF_ImportEntry)item, sqlParams);
+          UploadEntry(anImportDir, (ADIF_ImportEntry)item, sqlParams);
       }
     }
 
@@ -336,7 +364,16 @@ namespace AlfaCore
     /// Stages the file(s) of an entry with the connector of its sub type, then indexes the temp
     /// table.
     /// </summary>
-    protected void UploadEntry(ADIF_ImportEntry anEntry, NameValueCollection aParams)
+    protected void UploadDataFromFile(string anImportDir, ADIF_ImportEntry anEntry)
+    {
+      UploadEntry(anImportDir, anEntry, GetSqlParams());
+    }
+
+    /// <summary>
+    /// Stages the file(s) of an entry from the given directory with the connector of its sub type,
+    /// then indexes the temp table.
+    /// </summary>
+    protected void UploadEntry(string anImportDir, ADIF_ImportEntry anEntry, NameValueCollection aParams)
     {
       IAdifConnector connector;
       switch (anEntry.SubType)
@@ -352,7 +389,7 @@ namespace AlfaCore
           break;
       }
 
-      int count = connector.UploadFile(tempDir, anEntry, anEntry.ImportTable, aParams);
+      int count = connector.UploadFile(anImportDir, anEntry, anEntry.ImportTable, aParams);
       DebugProcess(anEntry, string.Format(Tr.Translate("{0} records of {1} have been loaded into {2}."), count, anEntry.ImportTable, anEntry.TempDBTable), null, LogLevelDepth.Standard);
       CreateTableIndexes(anEntry);
     }
@@ -361,7 +398,7 @@ namespace AlfaCore
     /// OnStart methods and commands, then OnComplete commands and methods of one entry; only
     /// the commands on the local database run here.
     /// </summary>
-    public void ProcessEntry(ADIF_ImportEntry anEntry)
+    protected internal virtual void ProcessEntry(ADIF_ImportEntry anEntry)
     {
       ExecuteMethods(anEntry, "OnStart");
 
