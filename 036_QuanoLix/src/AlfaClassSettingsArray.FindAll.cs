@@ -17,6 +17,17 @@ namespace QuanoLix
 			return result;
 		}
 
+		/// <summary>The first class settings, in list order, that the predicate accepts; null when none does.</summary>
+		public AlfaClassSettings Find(Predicate<AlfaClassSettings> match)
+		{
+			for (int i = 0; i < Count; i++)
+			{
+				if (this[i] is AlfaClassSettings settings && match(settings))
+					return settings;
+			}
+			return null;
+		}
+
 		/// <summary>The names of the classes that have class settings, each once, in list order.</summary>
 		public AlfaStrArray GetAllClasses()
 		{

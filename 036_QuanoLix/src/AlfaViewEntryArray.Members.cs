@@ -43,5 +43,24 @@ namespace QuanoLix
             }
             return null;
         }
+
+        /// <summary>
+        /// All entries of the given type, this array's and those of the entries below them
+        /// (sub-entries), depth first.
+        /// </summary>
+        public List<AlfaViewEntry> GetAllEntriesByType(AlfaViewEntry.Types aType)
+        {
+            List<AlfaViewEntry> result = new List<AlfaViewEntry>();
+            foreach (AlfaViewEntry entry in this)
+            {
+                if (entry == null)
+                    continue;
+                if (entry.Type == aType)
+                    result.Add(entry);
+                if (entry.SubEntries != null)
+                    result.AddRange(entry.SubEntries.GetAllEntriesByType(aType));
+            }
+            return result;
+        }
     }
 }

@@ -115,7 +115,7 @@ namespace ITPlanMigration
                 {
                     // Views with cockpits, embedded views or workspaces keep a tab layout
                     // (TABPOSITIONING); all others become plain content areas.
-                    if (ovDef.Cockpits.Count > 0 || ovDef.Entries.Where(e => e.Type == AlfaViewEntry.Types.EMBEDDEDVIEW || e.Type == AlfaViewEntry.Types.WORKSPACE).Count() > 0)
+                    if (ovDef.Cockpits.Count > 0 || ovDef.Entries.Where(e => e.Type == AlfaViewEntry.Types.ObjectView || e.Type == AlfaViewEntry.Types.Workspace).Count() > 0)
                     {
                         ovDef.Version = AlfaObjectViewDef.Versions.TABPOSITIONING;
                     }
@@ -514,7 +514,7 @@ namespace ITPlanMigration
                 if (oldDef.IsPublic)
                 {
                     // Public views with a COCKPIT entry are left unconverted.
-                    bool hasCockpit = oldDef.Entries.Cast<AlfaViewEntry>().Where(en => en.Type == AlfaViewEntry.Types.COCKPIT).Any();
+                    bool hasCockpit = oldDef.Entries.Cast<AlfaViewEntry>().Where(en => en.Type == AlfaViewEntry.Types.Cockpit).Any();
                     if (!hasCockpit)
                     {
                         ConvertObjectViewToContentArea(oldDef);
@@ -598,7 +598,7 @@ namespace ITPlanMigration
                     {
                         _overviewPage = new AlfaViewEntry()
                         {
-                            Type = AlfaViewEntry.Types.COCKPIT,
+                            Type = AlfaViewEntry.Types.Cockpit,
                             Accessibility = newDef.Accessibility,
                             Name = "Overview",
                             Caption = "Overview",
@@ -616,14 +616,14 @@ namespace ITPlanMigration
                     // reports are carried over; entries of other types are dropped.
                     switch (oldEntry.Type)
                     {
-                        case AlfaViewEntry.Types.WORKSPACE:
+                        case AlfaViewEntry.Types.Workspace:
                             {
                                 AlfaViewEntry wsEntry = new AlfaViewEntry(oldEntry);
                                 wsEntry.Accessibility = newDef.Accessibility;
                                 newDef.Entries.Add(wsEntry);
                                 break;
                             }
-                        case AlfaViewEntry.Types.EMBEDDEDDWB:
+                        case AlfaViewEntry.Types.DataWorkbench:
                             {
                                 AlfaCore.DataWorkbench.DataWorkbenchDef entryDwDef = Cntx.ModelSource.DataWorkbenchManager.GetDataWorkbench(oldEntry.Name);
                                 if (entryDwDef == null)
@@ -645,7 +645,7 @@ namespace ITPlanMigration
                                 }
                                 break;
                             }
-                        case AlfaViewEntry.Types.GRAPHICVIEW:
+                        case AlfaViewEntry.Types.GraphicView:
                             {
                                 AlfaViewDef gvDef = Cntx.ModelSource.ViewManager.GetGraphicViewDef(oldEntry.Name);
                                 if (gvDef == null)
@@ -662,7 +662,7 @@ namespace ITPlanMigration
                                 }
                                 break;
                             }
-                        case AlfaViewEntry.Types.EMBEDDEDREPORT:
+                        case AlfaViewEntry.Types.Report:
                             {
                                 AlfaReport entryReport = Cntx.ModelSource.ReportManager.GetReport(oldEntry.Name);
                                 // Reports that are missing, not ACTIVE or run offline cannot be
@@ -682,7 +682,7 @@ namespace ITPlanMigration
                                     {
                                         var reportEntry = new AlfaViewEntry()
                                         {
-                                            Type = AlfaViewEntry.Types.EMBEDDEDREPORT,
+                                            Type = AlfaViewEntry.Types.Report,
                                             Name = reportViewDef.Name,
                                             Caption = reportViewDef.Caption,
                                             Accessibility = reportViewDef.Accessibility,
@@ -706,7 +706,7 @@ namespace ITPlanMigration
                 {
                     AlfaViewEntry ve = new AlfaViewEntry()
                     {
-                        Type = AlfaViewEntry.Types.COCKPIT,
+                        Type = AlfaViewEntry.Types.Cockpit,
                         Name = cockpitDef.Name,
                         Caption = cockpitDef.Caption,
                         Accessibility = newDef.Accessibility,
@@ -753,7 +753,7 @@ namespace ITPlanMigration
                                 {
                                     var embViewEntry = new AlfaViewEntry()
                                     {
-                                        Type = AlfaViewEntry.Types.GRAPHICVIEW,
+                                        Type = AlfaViewEntry.Types.GraphicView,
                                         Name = viewDef.Name,
                                         Caption = viewDef.Caption,
                                         Accessibility = viewDef.Accessibility,
@@ -786,7 +786,7 @@ namespace ITPlanMigration
                                     viewDef.Name = AlfaReport.GetReportNameFromViewName(report.Name);
                                     var embViewEntry = new AlfaViewEntry()
                                     {
-                                        Type = AlfaViewEntry.Types.EMBEDDEDREPORT,
+                                        Type = AlfaViewEntry.Types.Report,
                                         Name = viewDef.Name,
                                         Caption = viewDef.Caption,
                                         Accessibility = viewDef.Accessibility,
@@ -825,7 +825,7 @@ namespace ITPlanMigration
                                     viewDef = new AlfaDataWorkbench(Cntx.ModelSource, dwdef).CreateViewDef();
                                     var embViewEntry = new AlfaViewEntry()
                                     {
-                                        Type = AlfaViewEntry.Types.EMBEDDEDDWB,
+                                        Type = AlfaViewEntry.Types.DataWorkbench,
                                         Name = viewDef.Name,
                                         Caption = viewDef.Caption,
                                         Accessibility = viewDef.Accessibility,
@@ -853,7 +853,7 @@ namespace ITPlanMigration
 
                 var descCockp = new AlfaViewEntry()
                         {
-                            Type = AlfaViewEntry.Types.STANDARDSECTION,
+                            Type = AlfaViewEntry.Types.PropertyGroup,
                             Accessibility = newDef.Accessibility,
                             Name = "Description",
                             Caption = "Description",
@@ -863,7 +863,7 @@ namespace ITPlanMigration
                 GetOverviewPage().SubEntries.Insert(0, descCockp);
                 var bdCockp = new AlfaViewEntry()
                         {
-                            Type = AlfaViewEntry.Types.STANDARDSECTION,
+                            Type = AlfaViewEntry.Types.PropertyGroup,
                             Accessibility = newDef.Accessibility,
                             Name = "Basic Data",
                             Caption = "Basic Data",
@@ -898,7 +898,7 @@ namespace ITPlanMigration
         {
             AlfaViewEntry viewEntry = new AlfaViewEntry
             {
-                Type = AlfaViewEntry.Types.GRAPHICVIEW,
+                Type = AlfaViewEntry.Types.GraphicView,
                 Name = "error_view_def",
                 Caption = errMsg,
                 Accessibility = anOwner.Accessibility,
@@ -1285,7 +1285,7 @@ namespace ITPlanMigration
             };
             foreach (AlfaViewEntryCstm entCstm in ovCstm.Entries)
             {
-                if (entCstm.EntryType == AlfaViewEntry.Types.WORKSPACE)
+                if (entCstm.EntryType == AlfaViewEntry.Types.Workspace)
                 {
                     var csWs = new ClassObjectViewWorkspaceSettings
                     {
@@ -1395,7 +1395,7 @@ namespace ITPlanMigration
             {
                 stName = namePathArray[2];
             }
-            if (viewCstm.Type == AlfaViewDef.Types.CLASSMASTERVIEW)
+            if (viewCstm.Type == AlfaViewDef.Types.GraphicView)
             {
                 AlfaViewDef viewDef = vm.Views.FindByName(namePathArray[0]);
                 if (viewDef == null)
@@ -1409,7 +1409,7 @@ namespace ITPlanMigration
                     (clsName, stName) = AlfaClass.ParseClassName(viewDef.ClassName);
                 }
             }
-            if (viewCstm.Type == AlfaViewDef.Types.CLASSEDITVIEW)
+            if (viewCstm.Type == AlfaViewDef.Types.InstanceEditor)
             {
                 // Edit view customizations carry the suffix "_Customized"; the editor is looked up
                 // by its name without it.
@@ -1426,7 +1426,7 @@ namespace ITPlanMigration
                     (clsName, stName) = AlfaClass.ParseClassName(editorDef.ClassName);
                 }
             }
-            if (viewCstm.Type == AlfaViewDef.Types.CUSTOMEDITORVIEW)
+            if (viewCstm.Type == AlfaViewDef.Types.CustomEditor)
             {
                 AlfaViewDef editorDef = vm.CustomEditors.FindByName(namePathArray[0]);
                 if (editorDef == null)
@@ -1446,7 +1446,7 @@ namespace ITPlanMigration
                 return;
 
             ClassViewSettings viewSet = null;
-            if (viewCstm.Type == AlfaViewDef.Types.CLASSMASTERVIEW)
+            if (viewCstm.Type == AlfaViewDef.Types.GraphicView)
             {
                 // One view, editor or custom editor setting per name: an existing one ends the
                 // method, so reruns add nothing.
@@ -1459,7 +1459,7 @@ namespace ITPlanMigration
                 };
                 clsSet.Views.Add(viewSet);
             }
-            else if (viewCstm.Type == AlfaViewDef.Types.CLASSEDITVIEW)
+            else if (viewCstm.Type == AlfaViewDef.Types.InstanceEditor)
             {
                 string editorName = objName.TrimEnd("_Customized");
                 if (clsSet.Editors.Find(v => v.Name == editorName) != null)
@@ -1468,7 +1468,7 @@ namespace ITPlanMigration
                 viewSet = new ClassEditorSettings { Name = editorName };
                 clsSet.Editors.Add(viewSet as ClassEditorSettings);
             }
-            else if (viewCstm.Type == AlfaViewDef.Types.CUSTOMEDITORVIEW)
+            else if (viewCstm.Type == AlfaViewDef.Types.CustomEditor)
             {
                 if (clsSet.CustomEditors.Find(v => v.Name == objName) != null)
                     return;

@@ -243,7 +243,7 @@ namespace ITPlanMigration
 					continue;
 
 				// update view
-				AlfaViewEntry entry = viewDef.Entries.Find(AlfaViewEntry.Types.EXTENSION, "DVC_Clustering");
+				AlfaViewEntry entry = viewDef.Entries.Find(AlfaViewEntry.Types.GraphicView, "DVC_Clustering");
 				if (entry != null)
 				{
 					// The condition is added only when the entry has no visibility conditions, so
@@ -261,14 +261,14 @@ namespace ITPlanMigration
 				}
 
 				// update content areas
-				foreach (AlfaViewEntry aEntry in viewDef.Entries.GetAllEntriesByType(AlfaViewEntry.Types.USAGE))
+				foreach (AlfaViewEntry aEntry in viewDef.Entries.GetAllEntriesByType(AlfaViewEntry.Types.Workspace))
 				{
 					// Usage entries name workspaces. A DVC_Clustering entry in those workspaces
 					// gets the same condition.
 					AlfaWorkSpaceDef workSpace = Cntx.ModelSource.ViewManager.GetWorkSpaceDef(aEntry.Name);
 					if (workSpace != null)
 					{
-						entry = workSpace.Entries.Find(AlfaViewEntry.Types.EXTENSION, "DVC_Clustering");
+						entry = workSpace.Entries.Find(AlfaViewEntry.Types.GraphicView, "DVC_Clustering");
 						if (entry != null)
 						{
 							if (entry.VisibilityConditions.Count == 0)
