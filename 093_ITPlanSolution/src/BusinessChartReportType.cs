@@ -53,6 +53,31 @@ namespace ITPlanSolution
       [Description("XY Chart")]
       XY = 18,
       [Description("Shaded Scatter Chart")]
-      ShadedScatter = 19
+      ShadedScatter = 19,
+      // the chart types the business chart designers switch on (or refuse) apart from the others
+      [Description("Stacked Line Chart")]
+      StackedLineChart = 20,
+      [Description("Box and Whisker Chart")]
+      BoxAndWhisker = 21,
+      [Description("Histogram")]
+      Histogram = 22,
+      [Description("Stacked Bar Chart with Percentages")]
+      StackedBarChartWithPercentages = 23,
+      [Description("Bubble Scatter Plot")]
+      BubbleScatterplot = 24,
+      [Description("Bullet Chart")]
+      Bullet = 25,
+      [Description("Candlesticks Chart")]
+      Candlesticks = 26,
+      [Description("Dual Axis Combination Chart")]
+      DualAxisCombination = 27,
+      [Description("Radial Chart")]
+      Radial = 28,
+      [Description("Funnel Chart")]
+      Funnel = 29,
+      [Description("Parallel Box Chart")]
+      ParallelBox = 30,
+      [Description("Bubble Chart")]
+      Bubble = 31
    }
 }

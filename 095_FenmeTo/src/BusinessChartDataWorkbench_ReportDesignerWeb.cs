@@ -60,7 +60,7 @@ namespace FenmeTo
                 // An empty or unknown ChartType falls back to Bars.
                 if (!Enum.TryParse(currentPerspective.ChartType, out businessChartReportType))
                 {
-                    businessChartReportType = BusinessChartReportType.Bars;
+                    businessChartReportType = BusinessChartReportType.BarChart;
                 }
 
                 // Initialize property defaults for this report type.
@@ -109,7 +109,7 @@ namespace FenmeTo
                 if (aCtrlLbx != null)
                     aCtrlLbx.Enabled = true;
 
-                if (report.BusinessGraphicType == BusinessChartReportType.Pie && aCtrlLbx != null)
+                if (report.BusinessGraphicType == BusinessChartReportType.PieChart && aCtrlLbx != null)
                     aCtrlLbx.Enabled = false;
             }
 
@@ -212,7 +212,7 @@ namespace FenmeTo
             {
                 // values and captions are filled in step, so caption i belongs to value i. A
                 // column without a visible display name shows its raw name.
-                List<string> eligibleSerieColumns = _eligibleColumnsCollections.GetCollection(BusinessChartReportDef.EligibleColumnsCollections.CollectionType.SerieColumns);
+                List<string> eligibleSerieColumns = _eligibleColumnsCollections.GetCollection(BusinessChartReportDef.EligibleColumnsCollections.CollectionType.Series);
                 AlfaStrArray values = new AlfaStrArray();
                 AlfaStrArray captions = new AlfaStrArray();
                 for (int i = 0; i < eligibleSerieColumns.Count; i++)
@@ -255,7 +255,7 @@ namespace FenmeTo
         {
             try
             {
-                List<string> eligibleValueColumns = _eligibleColumnsCollections.GetCollection(BusinessChartReportDef.EligibleColumnsCollections.CollectionType.ValueColumns);
+                List<string> eligibleValueColumns = _eligibleColumnsCollections.GetCollection(BusinessChartReportDef.EligibleColumnsCollections.CollectionType.Y);
                 AlfaStrArray values = new AlfaStrArray();
                 AlfaStrArray captions = new AlfaStrArray();
                 for (int i = 0; i < eligibleValueColumns.Count; i++)
@@ -298,7 +298,7 @@ namespace FenmeTo
         {
             try
             {
-                List<string> eligibleYColumns = _eligibleColumnsCollections.GetCollection(BusinessChartReportDef.EligibleColumnsCollections.CollectionType.YColumn);
+                List<string> eligibleYColumns = _eligibleColumnsCollections.GetCollection(BusinessChartReportDef.EligibleColumnsCollections.CollectionType.Y);
                 AlfaStrArray values = new AlfaStrArray();
                 AlfaStrArray captions = new AlfaStrArray();
                 for (int i = 0; i < eligibleYColumns.Count; i++)
@@ -743,7 +743,7 @@ namespace FenmeTo
         void OnGetStacked(IAlfaView aView, IAlfaControl aCtrl)
         {
             aCtrl.Enabled = false;
-            BusinessChartReportType businessChartReportType = BusinessChartReportType.Areas;
+            BusinessChartReportType businessChartReportType = BusinessChartReportType.AreaChart;
             string aValue = Cntx.GetStrValue(aView.BaseReference, "BGType");
             if (!String.IsNullOrWhiteSpace(aValue))
             {
@@ -751,7 +751,7 @@ namespace FenmeTo
                 {
                     // Parsing ignores case, so "areas" also matches.
                     businessChartReportType = (BusinessChartReportType)Enum.Parse(typeof(BusinessChartReportType), aValue, true);
-                    aCtrl.Enabled = (businessChartReportType == BusinessChartReportType.Areas);
+                    aCtrl.Enabled = (businessChartReportType == BusinessChartReportType.AreaChart);
                 }
                 catch { }
             }
@@ -780,14 +780,14 @@ namespace FenmeTo
         {
             aCtrl.Enabled = false;
 
-            BusinessChartReportType businessChartReportType = BusinessChartReportType.Bars;
+            BusinessChartReportType businessChartReportType = BusinessChartReportType.BarChart;
             string aValue = Cntx.GetStrValue(aView.BaseReference, "BGType");
             if (!String.IsNullOrWhiteSpace(aValue))
             {
                 try
                 {
                     businessChartReportType = (BusinessChartReportType)Enum.Parse(typeof(BusinessChartReportType), aValue, true);
-                    aCtrl.Enabled = (businessChartReportType == BusinessChartReportType.Bars);
+                    aCtrl.Enabled = (businessChartReportType == BusinessChartReportType.BarChart);
                 }
                 catch { }
             }
@@ -808,7 +808,7 @@ namespace FenmeTo
         [AlfaMethod("EditorHandler", "OnGetControlData")]
         void OnGetValueTagVertical(IAlfaView aView, IAlfaControl aCtrl)
         {
-            BusinessChartReportType businessChartReportType = BusinessChartReportType.Bars;
+            BusinessChartReportType businessChartReportType = BusinessChartReportType.BarChart;
             string aValue = Cntx.GetStrValue(aView.BaseReference, "BGType");
             aCtrl.Enabled = false;
             if (!String.IsNullOrWhiteSpace(aValue))
@@ -816,7 +816,7 @@ namespace FenmeTo
                 try
                 {
                     businessChartReportType = (BusinessChartReportType)Enum.Parse(typeof(BusinessChartReportType), aValue, true);
-                    aCtrl.Enabled = (businessChartReportType == BusinessChartReportType.Bars);
+                    aCtrl.Enabled = (businessChartReportType == BusinessChartReportType.BarChart);
                 }
                 catch { }
             }
@@ -837,7 +837,7 @@ namespace FenmeTo
         [AlfaMethod("EditorHandler", "OnGetControlData")]
         void OnGetBarSeriesPlacement(IAlfaView aView, IAlfaControl aCtrl)
         {
-            BusinessChartReportType businessChartReportType = BusinessChartReportType.Bars;
+            BusinessChartReportType businessChartReportType = BusinessChartReportType.BarChart;
             string aValue = Cntx.GetStrValue(aView.BaseReference, "BGType");
             aCtrl.Enabled = false;
             if (!String.IsNullOrWhiteSpace(aValue))
@@ -845,7 +845,7 @@ namespace FenmeTo
                 try
                 {
                     businessChartReportType = (BusinessChartReportType)Enum.Parse(typeof(BusinessChartReportType), aValue, true);
-                    aCtrl.Enabled = (businessChartReportType == BusinessChartReportType.Bars);
+                    aCtrl.Enabled = (businessChartReportType == BusinessChartReportType.BarChart);
                 }
                 catch { }
             }

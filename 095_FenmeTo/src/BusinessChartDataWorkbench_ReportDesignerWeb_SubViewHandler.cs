@@ -1,12 +1,15 @@
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
+using AlfaCore.DataWorkbench;
+using PrideRen.DataWorkbench;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using static PrideRen.SubViews.PresObjButtonOpSubviews.PresentationObjectButtonOperationSubviewsDefinitions;
+using PrideRen.SubViews.PresObjButtonOpSubviews;
 
 namespace FenmeTo
 {
@@ -23,8 +26,8 @@ namespace FenmeTo
             Descending
         }
 
-        private DataWorkbench.AlfaDataWorkbench workbench;
-        private DataWorkbench.DataWorkbenchBusinessChartDef currentPerspective;
+        private AlfaDataWorkbench workbench;
+        private DataWorkbenchBusinessChartDef currentPerspective;
         private AlfaDataSet barsOrientationDS;
         private AlfaDataSet orderByDS;
         private Hashtable availableColummsHash = new Hashtable();
@@ -56,13 +59,13 @@ namespace FenmeTo
             // The workbench comes from the view globals when the dialog is opened from the
             // workbench. Otherwise it is taken from the owner tag of the presentation definition
             // that launched the subview.
-            workbench = (DataWorkbench.AlfaDataWorkbench)aView.Globals["DataWorkbenchObject"];
+            workbench = (AlfaDataWorkbench)aView.Globals["DataWorkbenchObject"];
 
             if (workbench is null)
             {
                 AlfaPresentationObject presObj = aView.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey] as AlfaPresentationObject;
                 if (presObj is not null)
-                    workbench = (presObj.View.ViewDef as AlfaPresentationDef)?.OwnerTag as DataWorkbench.AlfaDataWorkbench;
+                    workbench = (presObj.View.ViewDef as AlfaPresentationDef)?.OwnerTag as AlfaDataWorkbench;
             }
             else
             {
@@ -89,7 +92,7 @@ namespace FenmeTo
                     availableColummsHash[hashKey] = aProp;
                 }
 
-                currentPerspective = workbench.CurrentPerspective as DataWorkbench.DataWorkbenchBusinessChartDef;
+                currentPerspective = workbench.CurrentPerspective as DataWorkbenchBusinessChartDef;
             }
             alfaReport = new AlfaReport()
             {
@@ -118,7 +121,7 @@ namespace FenmeTo
 
                 // An unknown or empty chart type on the perspective falls back to a bar chart.
                 if (!Enum.TryParse<ITPlanSolution.BusinessChartReportType>(currentPerspective.ChartType, out chartType))
-                    chartType = ITPlanSolution.BusinessChartReportType.Bar;
+                    chartType = ITPlanSolution.BusinessChartReportType.BarChart;
 
                 //get defaults
                 report.RefColumn = "Row Reference";
@@ -138,7 +141,7 @@ namespace FenmeTo
             report.Width = 800;
             // Every chart type other than bar is forced to default sorting with ascending sorting
             // switched off, whatever the stored definition said.
-            if (report.BusinessGraphicType != ITPlanSolution.BusinessChartReportType.Bar)
+            if (report.BusinessGraphicType != ITPlanSolution.BusinessChartReportType.BarChart)
             {
                 report.DefaultSorting = true;
                 report.AscSortingDW = false;
@@ -154,14 +157,14 @@ namespace FenmeTo
             // The chart type can't be changed here in either branch. In the business chart
             // perspective a pie chart also hides the series list, while other perspectives only
             // disable it.
-            if (currentPerspective.PerspectiveType == DataWorkbench.DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.BusinessChart)
+            if (currentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.BusinessChart)
             {
                 if (chartTypeCmb is not null)
                     chartTypeCmb.Enabled = false;
                 if (serieCmb is not null)
                 {
                     serieCmb.Enabled = true;
-                    if (report.BusinessGraphicType == ITPlanSolution.BusinessChartReportType.Pie)
+                    if (report.BusinessGraphicType == ITPlanSolution.BusinessChartReportType.PieChart)
                     {
                         serieCmb.Enabled = false;
                         serieCmb.Visible = false;
@@ -176,7 +179,7 @@ namespace FenmeTo
                 {
                     serieCmb.Enabled = true;
                 }
-                if (report.BusinessGraphicType == ITPlanSolution.BusinessChartReportType.Pie && serieCmb is not null)
+                if (report.BusinessGraphicType == ITPlanSolution.BusinessChartReportType.PieChart && serieCmb is not null)
                     serieCmb.Enabled = false;
             }
 
@@ -189,7 +192,7 @@ namespace FenmeTo
                     // The model source reports 127 when data is culture-invariant. In that case
                     // the default or configured culture is used to pick a localised icon.
                     const int invariantCultureCode = 127;
-                    ModelSource ms = Cntx.ModelSource;
+                    AlfaModelSource ms = Cntx.ModelSource;
                     int langCode = ms.DataCulture;
                     if (langCode == invariantCultureCode)
                         langCode = ms.MultiCultureManager.DefaultOrConfigCultureCode;
@@ -203,7 +206,7 @@ namespace FenmeTo
                         if (info.TwoLetterISOLanguageName != "en")
                             additional = "_" + info.TwoLetterISOLanguageName;
                         string fname = chartIcon.Picture + additional;
-                        IconFree icon = ms.IconManager.FreeIcons.FindByName(fname);
+                        AlfaIcon icon = ms.IconManager.FreeIcons.FindByName(fname);
                         if (icon is not null)
                             chartIcon.Picture = fname;
                     }
@@ -223,7 +226,7 @@ namespace FenmeTo
             // Bar orientation applies only to bar charts. For combination, pie and scatter charts
             // the axis titles, canvas colour and Y range controls are also hidden, and the series
             // list is hidden too except for scatter.
-            if (report.BusinessGraphicType != ITPlanSolution.BusinessChartReportType.Bar)
+            if (report.BusinessGraphicType != ITPlanSolution.BusinessChartReportType.BarChart)
             {
                 IAlfaControl bOrientationCtrl = aView.FindControl("cboBarOrientation");
                 if (bOrientationCtrl is not null)
@@ -235,16 +238,16 @@ namespace FenmeTo
                     if (barSeriesPlacementCtrl is not null)
                         barSeriesPlacementCtrl.Visible = false;
 
-                    if (report.BusinessGraphicType == ITPlanSolution.BusinessChartReportType.Combination ||
-                      report.BusinessGraphicType == ITPlanSolution.BusinessChartReportType.Pie ||
-                      report.BusinessGraphicType == ITPlanSolution.BusinessChartReportType.Scatter
+                    if (report.BusinessGraphicType == ITPlanSolution.BusinessChartReportType.CombinationChart ||
+                      report.BusinessGraphicType == ITPlanSolution.BusinessChartReportType.PieChart ||
+                      report.BusinessGraphicType == ITPlanSolution.BusinessChartReportType.ScatterChart
                       )
                     {
                         barSeriesPlacementCtrl = aView.FindControl("ShowSumOfValues");
                         if (barSeriesPlacementCtrl is not null)
-                            barSeriesPlacementCtrl.Visible = report.BusinessGraphicType == ITPlanSolution.BusinessChartReportType.Combination;
+                            barSeriesPlacementCtrl.Visible = report.BusinessGraphicType == ITPlanSolution.BusinessChartReportType.CombinationChart;
 
-                        if (report.BusinessGraphicType != ITPlanSolution.BusinessChartReportType.Scatter)
+                        if (report.BusinessGraphicType != ITPlanSolution.BusinessChartReportType.ScatterChart)
                         {
                             barSeriesPlacementCtrl = aView.FindControl("lbxSeriesColumns");
                             if (barSeriesPlacementCtrl is not null)
@@ -279,7 +282,7 @@ namespace FenmeTo
                 // If building the column definitions fails, the error is only logged and the
                 // dialog still opens. The column definition then stays as it was, and OnEnterView
                 // uses its IsEmpty to enable or disable the graphics definition.
-                var visibleCols = DataWorkbench.AlfaDataWorkbench.GetDataWorkbenchVisiblePropsForChartVisualizations(Cntx.ModelSource, workbench);
+                var visibleCols = AlfaDataWorkbench.GetDataWorkbenchVisiblePropsForChartVisualizations(Cntx.ModelSource, workbench);
                 AlfaDataSet columnsDS = GenerateColumnsDataSet(visibleCols);
                 report.ColumnsDef.Initialize(columnsDS, visibleCols);
             }
@@ -341,7 +344,7 @@ namespace FenmeTo
             }
             // The count column is always added, even when visibleCols is null or empty, so a chart
             // can count rows without any value column.
-            columnsDS.AddColumn(DataWorkbench.DataWorkbenchManager.CHART_COUNT_COLUMN_NAME, AlfaValueType.Integer);
+            columnsDS.AddColumn(DataWorkbenchManager.CHART_COUNT_COLUMN_NAME, AlfaValueType.Integer);
             return columnsDS;
         }
 
@@ -389,7 +392,7 @@ namespace FenmeTo
 
             // For non-bar charts the vertical flag comes from the BarsOrientation instance value.
             // Bar charts take it from the orientation controls in SaveEditorValues.
-            if (report.BusinessGraphicType != ITPlanSolution.BusinessChartReportType.Bar)
+            if (report.BusinessGraphicType != ITPlanSolution.BusinessChartReportType.BarChart)
             {
                 bVal = Cntx.GetBoolValue(aView.BaseReference, "BarsOrientation");
                 report.Vertical = bVal;
@@ -427,10 +430,10 @@ namespace FenmeTo
 
                 // For scatter charts the count column is removed from the series choices. This
                 // changes the list held by the eligible-columns collection, not a copy.
-                List<string> collection = _eligibleColumnsCollections.GetCollection(ITPlanSolution.BusinessChartReportDef.EligibleColumnsCollections.CollectionType.SerieColumns);
-                if (report.BusinessGraphicType == ITPlanSolution.BusinessChartReportType.Scatter)
+                List<string> collection = _eligibleColumnsCollections.GetCollection(ITPlanSolution.BusinessChartReportDef.EligibleColumnsCollections.CollectionType.Series);
+                if (report.BusinessGraphicType == ITPlanSolution.BusinessChartReportType.ScatterChart)
                 {
-                    collection.Remove(DataWorkbench.DataWorkbenchManager.CHART_COUNT_COLUMN_NAME);
+                    collection.Remove(DataWorkbenchManager.CHART_COUNT_COLUMN_NAME);
                 }
                 AlfaStrArray valList = new AlfaStrArray();
                 AlfaStrArray showList = new AlfaStrArray();
@@ -523,7 +526,7 @@ namespace FenmeTo
         {
             try
             {
-                List<string> collection = _eligibleColumnsCollections.GetCollection(ITPlanSolution.BusinessChartReportDef.EligibleColumnsCollections.CollectionType.XColumns);
+                List<string> collection = _eligibleColumnsCollections.GetCollection(ITPlanSolution.BusinessChartReportDef.EligibleColumnsCollections.CollectionType.X);
                 // Builds the list the same way as the series columns: saved X columns first in
                 // their order, then the eligible ones not yet used.
                 AlfaStrArray oldValues = new AlfaStrArray(report.XColumns, "|");
@@ -654,7 +657,7 @@ namespace FenmeTo
         {
             try
             {
-                List<string> collection = _eligibleColumnsCollections.GetCollection(ITPlanSolution.BusinessChartReportDef.EligibleColumnsCollections.CollectionType.YColumn);
+                List<string> collection = _eligibleColumnsCollections.GetCollection(ITPlanSolution.BusinessChartReportDef.EligibleColumnsCollections.CollectionType.Y);
                 AlfaStrArray valList = new AlfaStrArray();
                 AlfaStrArray showList = new AlfaStrArray();
                 for (int idx = 0; idx < collection.Count; idx++)
@@ -735,7 +738,7 @@ namespace FenmeTo
 
                 // A scatter chart needs at least one series column, while other chart types may
                 // leave the series empty.
-                if (report.BusinessGraphicType == ITPlanSolution.BusinessChartReportType.Scatter && String.IsNullOrEmpty(report.SerieColumns))
+                if (report.BusinessGraphicType == ITPlanSolution.BusinessChartReportType.ScatterChart && String.IsNullOrEmpty(report.SerieColumns))
                     throw new AlfaSolutionException(ITPlanSolution.SolTr.Translate(((AlfaError)2004).GetDescription()));
                 report.Check(ms.Context);
                 string ascValue = "";
@@ -1146,14 +1149,14 @@ namespace FenmeTo
         {
             aCtrl.Enabled = false;
 
-            ITPlanSolution.BusinessChartReportType type = ITPlanSolution.BusinessChartReportType.Line;
+            ITPlanSolution.BusinessChartReportType type = ITPlanSolution.BusinessChartReportType.LineChart;
             string itypeStr = Cntx.GetStrValue(aView.BaseReference, "BGType");
             if (!String.IsNullOrWhiteSpace(itypeStr))
             {
                 try
                 {
                     type = (ITPlanSolution.BusinessChartReportType)Enum.Parse(typeof(ITPlanSolution.BusinessChartReportType), itypeStr, true);
-                    aCtrl.Enabled = type == ITPlanSolution.BusinessChartReportType.Line;
+                    aCtrl.Enabled = type == ITPlanSolution.BusinessChartReportType.LineChart;
                 }
                 catch
                 {
@@ -1177,14 +1180,14 @@ namespace FenmeTo
 
                 // A missing or unknown BGType leaves the control disabled. The orientation list is
                 // built only once, when the control is enabled and no list exists yet.
-                ITPlanSolution.BusinessChartReportType type = ITPlanSolution.BusinessChartReportType.Bar;
+                ITPlanSolution.BusinessChartReportType type = ITPlanSolution.BusinessChartReportType.BarChart;
                 string itypeStr = Cntx.GetStrValue(aView.BaseReference, "BGType");
                 if (!String.IsNullOrWhiteSpace(itypeStr))
                 {
                     try
                     {
                         type = (ITPlanSolution.BusinessChartReportType)Enum.Parse(typeof(ITPlanSolution.BusinessChartReportType), itypeStr, true);
-                        aCtrl.Enabled = type == ITPlanSolution.BusinessChartReportType.Bar;
+                        aCtrl.Enabled = type == ITPlanSolution.BusinessChartReportType.BarChart;
                     }
                     catch
                     {
@@ -1228,14 +1231,14 @@ namespace FenmeTo
         {
             aCtrl.Enabled = false;
 
-            ITPlanSolution.BusinessChartReportType type = ITPlanSolution.BusinessChartReportType.Bar;
+            ITPlanSolution.BusinessChartReportType type = ITPlanSolution.BusinessChartReportType.BarChart;
             string itypeStr = Cntx.GetStrValue(aView.BaseReference, "BGType");
             if (!String.IsNullOrWhiteSpace(itypeStr))
             {
                 try
                 {
                     type = (ITPlanSolution.BusinessChartReportType)Enum.Parse(typeof(ITPlanSolution.BusinessChartReportType), itypeStr, true);
-                    aCtrl.Enabled = type == ITPlanSolution.BusinessChartReportType.Bar;
+                    aCtrl.Enabled = type == ITPlanSolution.BusinessChartReportType.BarChart;
                 }
                 catch
                 {
@@ -1257,7 +1260,7 @@ namespace FenmeTo
         [AlfaMethod("EditorHandler", "OnGetControlData")]
         private void OnGetValueTagVertical(IAlfaView aView, IAlfaControl aCtrl)
         {
-            ITPlanSolution.BusinessChartReportType type = ITPlanSolution.BusinessChartReportType.Bar;
+            ITPlanSolution.BusinessChartReportType type = ITPlanSolution.BusinessChartReportType.BarChart;
             string itypeStr = Cntx.GetStrValue(aView.BaseReference, "BGType");
             aCtrl.Enabled = false;
             if (!String.IsNullOrWhiteSpace(itypeStr))
@@ -1265,7 +1268,7 @@ namespace FenmeTo
                 try
                 {
                     type = (ITPlanSolution.BusinessChartReportType)Enum.Parse(typeof(ITPlanSolution.BusinessChartReportType), itypeStr, true);
-                    aCtrl.Enabled = type == ITPlanSolution.BusinessChartReportType.Bar;
+                    aCtrl.Enabled = type == ITPlanSolution.BusinessChartReportType.BarChart;
                 }
                 catch
                 {
@@ -1288,7 +1291,7 @@ namespace FenmeTo
         [AlfaMethod("EditorHandler", "OnGetControlData")]
         private void OnGetBarSeriesPlacement(IAlfaView aView, IAlfaControl aCtrl)
         {
-            ITPlanSolution.BusinessChartReportType type = ITPlanSolution.BusinessChartReportType.Bar;
+            ITPlanSolution.BusinessChartReportType type = ITPlanSolution.BusinessChartReportType.BarChart;
             string itypeStr = Cntx.GetStrValue(aView.BaseReference, "BGType");
             aCtrl.Enabled = false;
             if (!String.IsNullOrWhiteSpace(itypeStr))
@@ -1296,7 +1299,7 @@ namespace FenmeTo
                 try
                 {
                     type = (ITPlanSolution.BusinessChartReportType)Enum.Parse(typeof(ITPlanSolution.BusinessChartReportType), itypeStr, true);
-                    aCtrl.Enabled = type == ITPlanSolution.BusinessChartReportType.Bar;
+                    aCtrl.Enabled = type == ITPlanSolution.BusinessChartReportType.BarChart;
                 }
                 catch
                 {

@@ -93,7 +93,7 @@ namespace FenmeTo
                 {
                     if (IsReportTypeValid(type))
                     {
-                    	AlfaValueArray arr = dataSet.AddEmptyRow();
+                    	AlfaDataSetRow arr = dataSet.AddEmptyRow();
                     	AlfaValue value = arr[0];
                         value.Set(type.ToString());
                         value.TranslatedDatum = type.GetDescription();
@@ -170,7 +170,7 @@ namespace FenmeTo
         {
             try
             {
-                List<string> eligibleColumns = _eligibleColumnsCollections.GetCollection(BusinessChartReportDef.EligibleColumnsCollections.CollectionType.AllColums);
+                List<string> eligibleColumns = _eligibleColumnsCollections.GetCollection(BusinessChartReportDef.EligibleColumnsCollections.CollectionType.Series);
                 aCtrl.DataSet = Cntx.CreateStringDataSet(eligibleColumns, false, false);
                 AlfaStrArray setColumns = Cntx.GetStrArrayValue(aView.BaseReference, "SerieCols");
                 AlfaStrArray checkedColumns = new AlfaStrArray();
@@ -200,7 +200,7 @@ namespace FenmeTo
         {
             try
             {
-                List<string> xEligibleColumns = _eligibleColumnsCollections.GetCollection(BusinessChartReportDef.EligibleColumnsCollections.CollectionType.CategoryColumns);
+                List<string> xEligibleColumns = _eligibleColumnsCollections.GetCollection(BusinessChartReportDef.EligibleColumnsCollections.CollectionType.X);
                 aCtrl.DataSet = Cntx.CreateStringDataSet(xEligibleColumns, false, false);
                 AlfaStrArray setColumns = Cntx.GetStrArrayValue(aView.BaseReference, "XCols");
                 AlfaStrArray checkedColumns = new AlfaStrArray();
@@ -506,7 +506,7 @@ namespace FenmeTo
                 anObject.SelectedObject = null;
                 // Pie chart is the fallback when no type is stored or the stored text does not
                 // parse; parse errors are ignored on purpose.
-                BusinessChartReportType sReportType = BusinessChartReportType.Piechart;
+                BusinessChartReportType sReportType = BusinessChartReportType.PieChart;
                 string str = Cntx.GetStrValue(anObject.View.BaseReference, "BGType");
                 if (!string.IsNullOrWhiteSpace(str))
                 {
@@ -523,27 +523,27 @@ namespace FenmeTo
                 // leaves the grid empty.
                 switch (sReportType)
                 {
-                    case BusinessChartReportType.Multilevelpiechart:
+                    case BusinessChartReportType.MultiLevelPieChart:
                         {
                             MultilevelPiechartDescriptor objDescriptor = new MultilevelPiechartDescriptor(anObject, report);
                             anObject.SelectedObject = objDescriptor;
                             break;
                         }
-                    case BusinessChartReportType.Waterfallchart:
+                    case BusinessChartReportType.WaterFallChart:
                         {
-                            WaterfallchartDescriptor objDescriptor = new WaterfallchartDescriptor(anObject, report, _eligibleColumnsCollections.GetCollection(BusinessChartReportDef.EligibleColumnsCollections.CollectionType.ValueColumns));
+                            WaterfallchartDescriptor objDescriptor = new WaterfallchartDescriptor(anObject, report, _eligibleColumnsCollections.GetCollection(BusinessChartReportDef.EligibleColumnsCollections.CollectionType.Y));
                             anObject.SelectedObject = objDescriptor;
                             break;
                         }
-                    case BusinessChartReportType.Linechart:
-                    case BusinessChartReportType.Stackedlinechart:
+                    case BusinessChartReportType.LineChart:
+                    case BusinessChartReportType.StackedLineChart:
                         {
                             YAxisMinMaxValueDescriptor objDescriptor = new YAxisMinMaxValueDescriptor(anObject, report);
                             anObject.SelectedObject = objDescriptor;
                             break;
                         }
-                    case BusinessChartReportType.Barchart:
-                    case BusinessChartReportType.Stackedbarchart:
+                    case BusinessChartReportType.BarChart:
+                    case BusinessChartReportType.StackedBar:
                     case BusinessChartReportType.AreaChart:
                     case BusinessChartReportType.BoxAndWhisker:
                     case BusinessChartReportType.Histogram:
@@ -552,7 +552,7 @@ namespace FenmeTo
                             anObject.SelectedObject = objDescriptor;
                             break;
                         }
-                    case BusinessChartReportType.Piechart:
+                    case BusinessChartReportType.PieChart:
                     case BusinessChartReportType.StackedBarChartWithPercentages:
                         {
                             PieChartDescriptor objDescriptor = new PieChartDescriptor(anObject, report);
@@ -565,13 +565,13 @@ namespace FenmeTo
                             anObject.SelectedObject = objDescriptor;
                             break;
                         }
-                    case BusinessChartReportType.Sunburstchart:
+                    case BusinessChartReportType.SunburstDiagram:
                         {
                             SunburstChartDescriptor objDescriptor = new SunburstChartDescriptor(anObject, report);
                             anObject.SelectedObject = objDescriptor;
                             break;
                         }
-                    case BusinessChartReportType.Scatterchart:
+                    case BusinessChartReportType.ScatterChart:
                         {
                             ScatterChartAdditionalAttibutesDescriptor objDescriptor = new ScatterChartAdditionalAttibutesDescriptor(anObject, report);
                             anObject.SelectedObject = objDescriptor;

@@ -564,7 +564,7 @@ namespace PrideRen.DataWorkbench
             return "";
         }
 
-        public AlfaQueryProperty? GetFirstVisibleProperty(string aName, string? stereotype)
+        public AlfaQueryProperty? GetFirstVisibleProperty(string aName, string? stereotype = null)
         {
             var selectedProps = GetVisibleColumnsByCurrentPerspective();
             return GetFirstVisibleProperty(selectedProps, aName, stereotype);
