@@ -296,7 +296,7 @@ namespace QuanoLix
 		{
 			return WriteXml(anObj);
 		}
-		public static string WriteXml(IAlfaXmlSerializable anObj)
+		public static string WriteXml(this IAlfaXmlSerializable anObj)
 		{
 			return WriteXml(anObj, Encoding.UTF8, false);
 		}
