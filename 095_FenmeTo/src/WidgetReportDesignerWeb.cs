@@ -185,7 +185,7 @@ namespace FenmeTo
             aNode.Text = fld.FieldControlName;
             // Text fields and other fields get different icons; the field node has no context
             // menu.
-            aNode.Picture = fld.ContentType == WidgetReportDef.WidgetFieldDef.WidgetFieldContentType.Text ? "Query_Text.png" : "RDItem";
+            aNode.Picture = fld.ContentType == WidgetReportDef.WidgetFieldDef.WidgetFieldContentType.StaticText ? "Query_Text.png" : "RDItem";
             aNode.HasMenu = false;
         }
 
