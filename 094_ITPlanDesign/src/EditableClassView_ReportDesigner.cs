@@ -1,7 +1,6 @@
 using QuanoLix;
 using QuanoLix.Utilities;
 using AlfaCore;
-using AlfaDesign.AlfaControls;
 using PrideRen;
 using BellaTra;
 using ITPlan;
@@ -87,7 +86,7 @@ namespace ITPlanDesign
             optionsControl.PropGrid.ShowHelp += OnGridHelpRequested;
 
             // With no class there is nothing to lay out, so only the error message is shown.
-            if (StringExtensions.IsEmptyOrNull(reportDef.ClassName))
+            if (QuanoLix.Utilities.StringExtensions.IsEmptyOrNull(reportDef.ClassName))
             {
                 SetErrorMessageVisible(Tr.TranslateMM("Please define correct query."));
                 return;
