@@ -706,6 +706,8 @@ public class GuideViewLinkDef
         OPM = 22,
         TOGAF = 23,
         Reference = 24,
+        /// A link the conversion of the guide views into content areas skips (no navigation).
+        SET_EQ = 25,
     }
 
     public GuideViewLinkDef(AlfaControlDef anOwner)

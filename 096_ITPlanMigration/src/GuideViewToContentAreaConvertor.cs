@@ -147,7 +147,7 @@ namespace ITPlanMigration
 				else if (item is GPNavigatorItem subItem)
 				{
 					ProfileMenuItem subMenuItem = new ProfileMenuItem();
-					subMenuItem.Caption = subItem.NavItemText;
+					subMenuItem.Caption = subItem.Text;
 					if (parentItem == null)
 					{
 						aProfile.MenuItems.Add(subMenuItem);
@@ -325,7 +325,7 @@ namespace ITPlanMigration
 					}
 
 					LogHelper.WriteDebug(LogSubjects.DesignTime, $"Content area '{ pageContentArea.Name }' has been created.");
-					_ms.ViewManager.SaveInstance(cGuideF, pageContentArea, pageContentArea.Name, AlfaViewTypeNames.ObjectView);
+					_ms.ViewManager.SaveInstance(cGuideF, pageContentArea, pageContentArea.Name, DefTypes.ObjectView);
 					AssignCAToUserProfile(startView.Name, pageContentArea.Name);
 				}
 			}
@@ -429,7 +429,7 @@ namespace ITPlanMigration
 			// Reloaded as a fresh array so the removals below do not touch allCtrls, which is used
 			// to find the tab.
 			viewControls = view.ViewDef.GetAllControls();
-			AlfaControlDef tab = allCtrls.Cast<AlfaControlDef>().Where(c => c.Type == ViewDefTypesNames.Tab).FirstOrDefault();
+			AlfaControlDef tab = allCtrls.Cast<AlfaControlDef>().Where(c => c.Type == ControlTypeNames.Tab).FirstOrDefault();
 			// Without a tab, the whole view becomes a single "Home" page. No non-migratable
 			// controls are logged on this path.
 			if (tab == null)
@@ -447,7 +447,7 @@ namespace ITPlanMigration
 			AlfaControlDefArray allPages = new AlfaControlDefArray();
 			tab.GetAllControls(allPages);
 			AlfaControlDefArray pages = new AlfaControlDefArray();
-			pages.AddRange(allPages.Cast<AlfaControlDef>().Where(c => c.Type == ViewDefTypesNames.Page));
+			pages.AddRange(allPages.Cast<AlfaControlDef>().Where(c => c.Type == ControlTypeNames.Page));
 
 			//tab item convert to item page
 			foreach (var page in pages)
@@ -586,7 +586,7 @@ namespace ITPlanMigration
 		{
 			List<AlfaViewEntry> panelEntries = new List<AlfaViewEntry>();
 			//Find all panel controls to create view entry per panel control
-			var panelControls = contentAreaCtrls.Where(ctrl => ctrl.Type == ViewDefTypesNames.Panel).ToList();
+			var panelControls = contentAreaCtrls.Where(ctrl => ctrl.Type == ControlTypeNames.Panel).ToList();
 			// panelControls is a ToList copy, so the loop can remove items from contentAreaCtrls
 			// while iterating.
 			foreach (var panel in panelControls)
@@ -609,9 +609,9 @@ namespace ITPlanMigration
 				if (IsPanelMigratable(panel))
 				{
 					//[Indicator][Text][Report] to be converted as a report with preview
-					var pictureCtrl = panelCtrls.FirstOrDefault(c => c.Type == ViewDefTypesNames.GVPicture);
-					var textCtrl = panelCtrls.FirstOrDefault(c => c.Type == ViewDefTypesNames.GVText);
-					var presentationCtrl = panelCtrls.FirstOrDefault(c => c.Type == ViewDefTypesNames.Presentation);
+					var pictureCtrl = panelCtrls.FirstOrDefault(c => c.Type == ControlTypeNames.GVPicture);
+					var textCtrl = panelCtrls.FirstOrDefault(c => c.Type == ControlTypeNames.GVText);
+					var presentationCtrl = panelCtrls.FirstOrDefault(c => c.Type == ControlTypeNames.Presentation);
 					// Text plus presentation: the entry takes the text's link target, then its
 					// name is replaced by the presentation's report when one is found.
 					if (textCtrl != null && presentationCtrl != null)
@@ -671,7 +671,7 @@ namespace ITPlanMigration
 			// A panel migrates only with at most one presentation and one or two linked controls,
 			// all pointing at the same object name. For example, a picture and a text that both
 			// link to "X" qualify.
-			if (controls.Where(c => c.Type == ViewDefTypesNames.Presentation).Count() > 1 ||
+			if (controls.Where(c => c.Type == ControlTypeNames.Presentation).Count() > 1 ||
 				links.Count == 0 ||
 				links.Count > 2 ||
 				links.Distinct().Count() > 1)
@@ -727,7 +727,7 @@ namespace ITPlanMigration
 					{
 						//no target
 						treeNode = aProfileMenuItem.CreateSubItem(alfaControlDef.Caption);
-						var pictControl = leftNavigationCtrls.FirstOrDefault(ctrl => ctrl.Top == alfaControlDef.Top && ctrl.Type == ViewDefTypesNames.GVPicture);
+						var pictControl = leftNavigationCtrls.FirstOrDefault(ctrl => ctrl.Top == alfaControlDef.Top && ctrl.Type == ControlTypeNames.GVPicture);
 						treeNode.Icon = pictControl?.PictDef?.IconName;
 					}
 				}
@@ -765,8 +765,8 @@ namespace ITPlanMigration
 			GuideViewLinkDef.Type linkType = alfaControlDef.LinkDef.LinkType;
 			rst = linkType switch
             {
-                GuideViewLinkDef.Type.EXPLORER => "WFS_Explorer",
-                GuideViewLinkDef.Type.APP_LINK => alfaControlDef?.LinkDef?.ObjectName,
+                GuideViewLinkDef.Type.Workflows => "WFS_Explorer",
+                GuideViewLinkDef.Type.Application => alfaControlDef?.LinkDef?.ObjectName,
                 _ => string.Empty
             };
 			return rst;
@@ -776,7 +776,7 @@ namespace ITPlanMigration
 		{
 			// Only text controls carry navigation. SET_EQ links are skipped, and pictures are used
 			// only as folder icons.
-			if (alfaControlDef.Type != ViewDefTypesNames.GVText || alfaControlDef.LinkDef.LinkType == GuideViewLinkDef.Type.SET_EQ)
+			if (alfaControlDef.Type != ControlTypeNames.GVText || alfaControlDef.LinkDef.LinkType == GuideViewLinkDef.Type.SET_EQ)
 			{
 				return false;
 			}
@@ -852,7 +852,7 @@ namespace ITPlanMigration
 			switch (appLinkType)
 			{
 				case GPAppLinkType.Report:
-					viewType = AlfaViewEntry.Types.ReportPreview;
+					viewType = AlfaViewEntry.Types.Report;
 					break;
 				case GPAppLinkType.GraphicView:
 					viewType = AlfaViewEntry.Types.GraphicView;
@@ -861,14 +861,14 @@ namespace ITPlanMigration
 					viewType = AlfaViewEntry.Types.ObjectView;
 					break;
 				case GPAppLinkType.DataWorkbench:
-					viewType = AlfaViewEntry.Types.DataworkbenchView;
+					viewType = AlfaViewEntry.Types.DataWorkbench;
 					break;
 				case GPAppLinkType.BusinessFunction:
-					viewType = AlfaViewEntry.Types.NewStyleView;
+					viewType = AlfaViewEntry.Types.BusinessFunction;
 					break;
 				// Unknown link types fall back to a report preview.
 				default:
-					viewType = AlfaViewEntry.Types.ReportPreview;
+					viewType = AlfaViewEntry.Types.Report;
 					break;
 			}
 			return viewType;
@@ -919,14 +919,14 @@ namespace ITPlanMigration
 			AlfaViewEntry vEntry = null;
 			switch (aCtrlDef.Type)
 			{
-				case ViewDefTypesNames.Presentation:
+				case ControlTypeNames.Presentation:
 					{
 						// The name is null when Source does not start with "Report:".
-						vEntry = new AlfaViewEntry(GetPresentationReport(aCtrlDef), AlfaViewEntry.Types.ReportPreview);
+						vEntry = new AlfaViewEntry(GetPresentationReport(aCtrlDef), AlfaViewEntry.Types.Report);
 						vEntry.Accessibility = AlfaAccessibility.Protected;
 					}
 					break;
-				case ViewDefTypesNames.GVPicture:
+				case ControlTypeNames.GVPicture:
 					{
 						if (HasPictureHyperLink(aCtrlDef))
 						{
@@ -937,7 +937,7 @@ namespace ITPlanMigration
 						}
 					}
 					break;
-				case ViewDefTypesNames.GVText:
+				case ControlTypeNames.GVText:
 					{
 						if (HasTextHyperLink(aCtrlDef))
 						{
@@ -989,7 +989,7 @@ namespace ITPlanMigration
 		/// <returns></returns>
 		private bool HasPictureHyperLink(AlfaControlDef ctrl)
 		{
-			if (ctrl.LinkDef != null && ctrl.PictDef != null && ctrl.LinkDef.LinkType == GuideViewLinkDef.Type.APP_LINK && _supportedViewEntryTypes.Contains(ctrl.LinkDef.AppLinkDestination))
+			if (ctrl.LinkDef != null && ctrl.PictDef != null && ctrl.LinkDef.LinkType == GuideViewLinkDef.Type.Application && _supportedViewEntryTypes.Contains(ctrl.LinkDef.AppLinkDestination))
 			{
 				return true;
 			}
@@ -1017,7 +1017,7 @@ namespace ITPlanMigration
 		/// <returns></returns>
 		private bool HasTextHyperLink(AlfaControlDef ctrl)
 		{
-			if (ctrl.LinkDef != null && ctrl.LinkDef.LinkType == GuideViewLinkDef.Type.APP_LINK && _supportedViewEntryTypes.Contains(ctrl.LinkDef.AppLinkDestination))
+			if (ctrl.LinkDef != null && ctrl.LinkDef.LinkType == GuideViewLinkDef.Type.Application && _supportedViewEntryTypes.Contains(ctrl.LinkDef.AppLinkDestination))
 			{
 				return true;
 			}
@@ -1037,7 +1037,7 @@ namespace ITPlanMigration
 				{
 					// A left-docked control and its whole subtree are skipped here, because they
 					// are handled as navigation.
-					if (aCntrlDef.Controls[i].Dock == ViewDefDockNames.LEFT)
+					if (aCntrlDef.Controls[i].Dock == MibeNor.Model.Response.ControlDockingStyles.Left)
 					{
 						continue;
 					}
@@ -1057,7 +1057,7 @@ namespace ITPlanMigration
 			AlfaControlDefArray allCtrls = new AlfaControlDefArray();
 			aCntrlDef.GetAllControls(allCtrls);
 			// Only the first left-docked control found is used as the navigation panel.
-			AlfaControlDef leftPanel = allCtrls.FirstOrDefault(ctrl => ctrl.Dock == ViewDefDockNames.LEFT);
+			AlfaControlDef leftPanel = allCtrls.FirstOrDefault(ctrl => ctrl.Dock == MibeNor.Model.Response.ControlDockingStyles.Left);
 			if (leftPanel == null)
 			{
 				return null;
@@ -1065,7 +1065,7 @@ namespace ITPlanMigration
 
 			List<AlfaControlDef> ctrls = new List<AlfaControlDef>();
 			GetAllLeftNavigationCtrls(leftPanel, ctrls);
-			ctrls = ctrls.Where(ctrl => ctrl.Type == ViewDefTypesNames.GVText || ctrl.Type == ViewDefTypesNames.GVPicture).ToList();
+			ctrls = ctrls.Where(ctrl => ctrl.Type == ControlTypeNames.GVText || ctrl.Type == ControlTypeNames.GVPicture).ToList();
 			// Sorting by absolute Top gives the menu the on-screen vertical order and lets
 			// same-row labels and links be matched.
 			ctrls = ctrls.OrderBy(ctrl => ctrl.Top).ToList();

@@ -32,6 +32,12 @@ namespace AlfaCore
 			items = new ProfileMenuItemArray(this);
 		}
 
+		/// <summary>An item with the given caption.</summary>
+		public ProfileMenuItem(string aCaption) : this()
+		{
+			Caption = aCaption ?? "";
+		}
+
 		public Types Type { get; set; } = Types.Common;
 		public string Caption { get; set; } = "";
 		public string Icon { get; set; } = "";
@@ -53,7 +59,7 @@ namespace AlfaCore
 		/// <summary>Identifier assigned by <see cref="ProfileMenu.GenerateRuntimeIds"/>.</summary>
 		public string RuntimeId { get; set; } = "";
 		/// <summary>Conditions that must all hold for the item to be shown.</summary>
-		public ExecutionObjectUseArray VisibilityConditions { get; } = new ExecutionObjectUseArray();
+		public ExecutionObjectUseArray VisibilityConditions { get; set; } = new ExecutionObjectUseArray();
 		public ProfileMenuItem Parent { get; internal set; }
 		public ProfileMenuItemArray Items { get { return items; } }
 
