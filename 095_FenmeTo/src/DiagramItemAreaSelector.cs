@@ -103,8 +103,7 @@ namespace FenmeTo
 				{
 					// Only diagrams with rectangle areas are offered, since an item must map to
 					// one.
-					var ds = AlfaDMDesigner.CreateBaseItemsDataSet(this.Cntx, allowSubitems: true, diagramFilter: DiagramItemSourceDataSetHelper.HasRectangleAreas,
-						excludeNotLinkedInReport: false);
+					var ds = AlfaDMDesigner.CreateBaseItemsDataSet(this.Cntx, bWithCustomItemTree: true, aBaseItemsFilter: DiagramItemSourceDataSetHelper.HasRectangleAreas);
 					
 					// Store a positional index in each row's reference,
 					// so that AlfaActionInfo.RefBlock later yields the row indexes.

@@ -29,7 +29,7 @@ namespace FenmeTo
 				currentMember = grid.CurrentMember;
 				editValue = currentMember.GetValue( baseObj );
 
-				var ds = AlfaDMDesigner.CreateBaseItemsDataSet(this.Cntx, allowSubitems: true, diagramFilter: null, excludeNotLinkedInReport: false);
+				var ds = AlfaDMDesigner.CreateBaseItemsDataSet(this.Cntx, bWithCustomItemTree: true, aBaseItemsFilter: null);
 				
 				SetSelection(ds);
 				dsValues = ds;
