@@ -25,9 +25,9 @@ namespace ITPlanSolution
         public string ParamName { get; set; } = "";
         public string ShapeTemplate { get; set; } = "";
 
-        private ArrayList queries = new ArrayList();
+        private NameableObjectArray queries = new NameableObjectArray();
         /// <summary>Queries of this entry (ReportQueryDef items).</summary>
-        public ArrayList Queries { get { return queries; } }
+        public NameableObjectArray Queries { get { return queries; } }
 
         public ReportClassEntry()
         {

@@ -134,7 +134,7 @@ namespace FenmeTo
             {
                 // A packaged layout offers only indicator rules. Class entries, colour rules and
                 // size rules are not offered for it.
-                bool packaged = ((TreeMapReportDef)aNode.Tag).Layout == TreeMapLayout.Pakaged;
+                bool packaged = ((TreeMapReportDef)aNode.Tag).Layout == TreeMapLayout.Packaged;
                 if (!packaged)
                 {
                     it = aMenu.AddItem(SolTr.Translate("Add New Class Entry"), "CmAddNewEntry");
