@@ -176,6 +176,35 @@ namespace ITPlanMigration
         }
 
         /// <summary>
+        /// Logs every selector customization of a view scheme (a view's or a presentation
+        /// object's) whose custom selector or custom in-place selector names no selector
+        /// definition; the customizations themselves are left as they are.
+        /// </summary>
+        [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]
+        public void ValidateCustomSelectorsDefinition(AlfaMMDesignHelper aHelper)
+        {
+            AlfaViewManager vm = Cntx.ModelSource.ViewManager;
+            foreach (AlfaViewScheme vs in vm.ViewSchemes)
+            {
+                foreach (AlfaViewSchemeItem item in vs.Items.GetAsArray())
+                {
+                    AlfaSelectorUsageCstmArray selectors = item is AlfaViewCstm view ? view.Selectors
+                        : item is AlfaPresObjectCstm presObj ? presObj.Selectors : null;
+                    for (int i = 0; selectors != null && i < selectors.Count; i++)
+                    {
+                        AlfaSelectorUsageCstm sel = selectors[i];
+                        foreach (string selectorName in new[] { sel.CustomSelector, sel.CustomInplaceSelector })
+                        {
+                            if (!string.IsNullOrEmpty(selectorName) && vm.GetSelectorDef(selectorName) == null)
+                                aHelper.DesignManager.Tracer.WriteLogError(string.Format("View scheme '{0}', customization '{1}': the selector usage '{2}' names the selector '{3}', which does not exist.",
+                                    vs.Name, item.Name, sel.Name, selectorName));
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// The rights manager definition (XML object "RightsManager") that hands single objects to the
         /// solution's rights manager (OnGetObjectRights) gets the batch method OnGetMultipleObjectsRights
         /// beside it, which the rights manager calls for many objects at once.
