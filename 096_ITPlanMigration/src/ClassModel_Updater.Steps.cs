@@ -19,6 +19,9 @@ namespace ITPlanMigration
         /// <summary>The property group that holds the customer's own (public) properties from 11.0 on.</summary>
         private const string AdditionalDetailsPropertyGroup = "Additional Details";
 
+        /// <summary>The view handler of the affected architecture reports, as their views name it.</summary>
+        private const string AffectedArchReportViewHandler = "ITPlanSolution.AffectedArchReport_ViewHandler";
+
         /// <summary>
         /// The own properties of the blockout calendar item class that still stand public become
         /// protected, like the other properties the product ships.
@@ -202,6 +205,33 @@ namespace ITPlanMigration
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The affected architecture reports (report views handled by
+        /// ITPlanSolution.AffectedArchReport_ViewHandler) whose matrix control does not yet hand
+        /// deletions to the handler get the control's OnDeleteInstance method, as the handler's
+        /// CreateView gives it to new reports.
+        /// </summary>
+        [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]
+        public void MigrateOnDeleteInstanceAffectedArchitectureReport(AlfaMMDesignHelper aHelper)
+        {
+            AlfaReportManager rm = Cntx.ModelSource.ReportManager;
+            bool changed = false;
+            foreach (AlfaReport report in rm.Reports)
+            {
+                AlfaViewDef def = report.ViewDef;
+                if (def == null || def.AssemblyClass != AffectedArchReportViewHandler)
+                    continue;
+                AlfaControlDef matrix = def.TraverseControlDefs().FirstOrDefault(c => c.Type == "Presentation" && c.SubType == "AffinityMatrix");
+                if (matrix == null || matrix.Methods.FindByType("OnDeleteInstance") != null)
+                    continue;
+                matrix.Methods.Add(new AlfaMethod("OnDeleteInstance", "OnDeleteInstance"));
+                rm.ChangeObject(report);
+                changed = true;
+            }
+            if (changed)
+                rm.SaveIntoDatabase();
         }
 
         /// <summary>
