@@ -12,7 +12,6 @@ using AlfaCore;
 using QuanoLix;
 using ZendeLin;
 using ObdaLix;
-using ITPlanModels;
 
 [AlfaClass("ScriptHandler")]
 public class TestScripts : AlfaExecutable
@@ -326,7 +325,7 @@ public class TestScripts : AlfaExecutable
 
 			if (submits.Count == 1)
 			{
-				AlfaFireEventDef ev = submits[0].Methods.FindByType("OnButtonClick");
+				AlfaMethod ev = submits[0].Methods.FindByType("OnButtonClick");
 
 				if (ev == null)
 				{
