@@ -39,5 +39,22 @@ namespace ITPlanDesign.Tests
             Assert.Equal("Phase", (string)pasted.PointsQuery.ValueColName);
             Assert.Equal("SELECT Name, Phase FROM Technology", (string)pasted.PointsQuery.Query);
         }
+
+        [Fact]
+        public void ALaneReportDefinitionKeepsItsLanesThroughTheLaneDesignersXml()
+        {
+            // The lane designers (CustomLaneReport_DesignerWeb, DynamicLaneReport_DesignerWeb) store the
+            // definition with report.WriteXml() into the control's XmlDef and read it back with ReadXml.
+            ITPlanSolution.LaneReportDef def = new ITPlanSolution.LaneReportDef { ShowClassIcon = true };
+            def.Lanes.Add(new ITPlanSolution.LaneDef { Name = "Applications" });
+            def.Lanes.Add(new ITPlanSolution.LaneDef { Name = "Servers" });
+
+            ITPlanSolution.LaneReportDef pasted = new ITPlanSolution.LaneReportDef();
+            pasted.ReadXml(def.WriteXml());
+
+            Assert.True(pasted.ShowClassIcon);
+            Assert.Equal(2, pasted.Lanes.Count);
+            Assert.Equal("Servers", ((ITPlanSolution.LaneDef)pasted.Lanes[1]).Name);
+        }
     }
 }
