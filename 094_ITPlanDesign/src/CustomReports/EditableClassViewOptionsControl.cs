@@ -25,7 +25,8 @@ namespace ITPlanDesign.CustomReports
 
         public EditableClassViewOptionsControl()
         {
-            splitContainer = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 250 };
+            // sized before the splitter is placed: a distance beyond the default width would throw
+            splitContainer = new SplitContainer { Size = new System.Drawing.Size(900, 400), SplitterDistance = 250, Dock = DockStyle.Fill };
             optionsTree = new TreeView { Dock = DockStyle.Fill, HideSelection = false };
             propGrid = new AlfaPropertyGrid { Dock = DockStyle.Fill };
             splitContainer.Panel1.Controls.Add(optionsTree);
