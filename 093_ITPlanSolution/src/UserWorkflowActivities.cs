@@ -433,7 +433,7 @@ namespace ITPlanSolution
 
 							if( !previousStepRef.IsEmpty )
 							{
-								string previousStepName = Cntx.GetInstanceImage(previousStepRef, AlfaObject.ATT_CAPTION, "");
+								string previousStepName = Cntx.GetInstanceImage(previousStepRef, "Caption", "");
 								previousStepName = Tr.TranslateMM(previousStepName);
 								allDs[i].Values[allDs.GetColIndex("PreviousStep")].Set(previousStepName);
 							}
@@ -667,7 +667,7 @@ namespace ITPlanSolution
 						AlfaDataSet dsMnu = Cntx.CreateDataSet();
 
 						dsMnu.AddColumn("Name", AlfaValueType.String, false); //don't translate
-						dsMnu.AddColumn(AlfaObject.ATT_CAPTION, AlfaValueType.String, true);	//translate
+						dsMnu.AddColumn("Caption", AlfaValueType.String, true);	//translate
 
 
 						for(int i = 0 ; i < templates.Count ; i ++ ) 
@@ -679,13 +679,13 @@ namespace ITPlanSolution
 							if( wt.CanStartForExistingObject )
 							{
 								AlfaDataSetRow row = dsMnu.AddEmptyRow();
-								AlfaWorkflowInfo workflowInfo = new AlfaWorkflowInfo(wt);
+								AlfaWorkflowInfo workflowInfo = new AlfaWorkflowInfo(wt, false);
                                 workflowInfo.System = true;
 								row.Tag = workflowInfo;
 
 								string caption = Tr.TranslateMM(wt.CaptionForExistingObject);
 								
-								row.Values[dsMnu.GetColIndex(AlfaObject.ATT_CAPTION)].Set(caption);
+								row.Values[dsMnu.GetColIndex("Caption")].Set(caption);
 								row.Values[dsMnu.GetColIndex("Name")].Set(wt.Name);
 							}
 
@@ -705,7 +705,7 @@ namespace ITPlanSolution
 
 						// The menu is sorted by translated caption, so entries of the same
 						// template are not necessarily adjacent.
-						dsMnu.SortByColumn(AlfaObject.ATT_CAPTION);
+						dsMnu.SortByColumn("Caption");
 
 						for( int i = 0 ; i < dsMnu.Count ; i ++ ) 
 						{
@@ -717,7 +717,7 @@ namespace ITPlanSolution
 							part.Operation = ButtonOperation.Create;
 							part.Tag = dsMnu[i].Tag;
 							part.Transaction = false;
-							part.Caption = dsMnu.GetString( i, AlfaObject.ATT_CAPTION );
+							part.Caption = dsMnu.GetString( i, "Caption" );
 							part.Type = AlfaButtonType.Item;
 							part.ApplyTo = "BaseInstance";
 
