@@ -8,6 +8,7 @@ using QuanoLix.Utilities;
 using PrideRen;
 using ZendeLin;
 using ObdaLix;
+using ITPlan.ReportHandlers.ObjectMatrix;
 
 namespace ITPlanSolution
 {

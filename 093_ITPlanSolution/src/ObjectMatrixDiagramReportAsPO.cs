@@ -5,6 +5,7 @@ using QuanoLix.Utilities;
 using PrideRen;
 using ZendeLin;
 using ObdaLix;
+using ITPlan.ReportHandlers.ObjectMatrix;
 
 namespace ITPlanSolution
 {
