@@ -263,7 +263,7 @@ namespace SolnoLor
         {
           switch (resp.Response)
           {
-            case Response.UploadProject:
+            case Response.UploadFilesFromFisk:
               // The upload form accepts a single XML file, and the command set here comes back as
               // the "_cmd" header in UploadFiles.
               AlfaButton aButton = new AlfaButton(ButtonOperation.UploadFile);
@@ -274,7 +274,7 @@ namespace SolnoLor
 
               CreateUploadFileForm(ev);
               break;
-            case Response.AddTopic:
+            case Response.ShowAddTopicDialog:
               ShowAddTopicDialog();
               break;
 

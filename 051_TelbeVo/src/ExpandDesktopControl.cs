@@ -1,4 +1,5 @@
 using AlfaCore;
+using AlfaCore.Design;
 using ZendeLin;
 using System.Web;
 using System.Web.UI;

@@ -811,9 +811,9 @@ namespace PrideRen
         public string ToolbarCaption { get; set; } = "";
 
         /// <summary>
-        /// Buttons shown on the right side of the toolbar, beside the menu buttons; null for none.
+        /// Buttons shown on the right side of the toolbar, beside the menu buttons; empty for none.
         /// </summary>
-        public AlfaButtonArray ToolbarRightButtos { get; set; }
+        public AlfaButtonArray ToolbarRightButtos { get; set; } = new AlfaButtonArray();
 
         /// <summary>
         /// The classes whose objects can be dragged from this object (set by selectors on their

@@ -125,6 +125,21 @@ namespace AlfaCore
         }
 
         /// <summary>
+        /// The navigator item (at any depth) with the id anId, or null.
+        /// </summary>
+        public GPNavigatorItem FindItemById(string anId)
+        {
+            GPNavigatorItemArray all = GetAllItems();
+            for (int i = 0; i < all.Count; i++)
+            {
+                GPNavigatorItem item = all[i] as GPNavigatorItem;
+                if (item != null && item.Id == anId)
+                    return item;
+            }
+            return null;
+        }
+
+        /// <summary>
         /// The first navigator item (depth first) whose text is aText, or null.
         /// </summary>
         public GPNavigatorItem FindItemByText(string aText)

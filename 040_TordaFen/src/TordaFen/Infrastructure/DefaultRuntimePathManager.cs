@@ -372,6 +372,9 @@ namespace AlfaCore.Infrastructure
 			{ AlfaIconType.SVG, SVGPicturesFolderName},
 			{ AlfaIconType.Emoji, string.Empty},
 			{ AlfaIconType.OriginalInline, HelpContentImagesFolderName},
+			// the explorer nodes' default type: the designers' tree pictures, which ship with the
+			// program like the system icons
+			{ AlfaIconType.Menu, string.Empty},
 			{AlfaIconType.Unknown, string.Empty }
 		};
 
