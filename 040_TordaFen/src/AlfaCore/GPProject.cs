@@ -343,6 +343,8 @@ namespace AlfaCore
             xmlReader.MoveToContent();
             if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == projectTag)
             {
+                // the node's id and time stamps
+                ReadXmlAttributes(xmlReader);
                 string aName = xmlReader.GetAttribute("name");
                 if (!string.IsNullOrEmpty(aName))
                     name = aName;
