@@ -290,7 +290,8 @@ namespace QuanoLix
         {
             switch ((anExtension ?? "").Trim().TrimStart('.').ToLowerInvariant())
             {
-                case "bmp": return ImageFormat.Bmp;
+                case "bmp":
+                case "dib": return ImageFormat.Bmp;
                 case "gif": return ImageFormat.Gif;
                 case "jpg":
                 case "jpe":
@@ -302,6 +303,15 @@ namespace QuanoLix
                 case "ico": return ImageFormat.Icon;
                 default: return ImageFormat.Png;
             }
+        }
+
+        /// <summary>
+        /// The System.Drawing format for a picture file by its extension; PNG for an extension it
+        /// does not know.
+        /// </summary>
+        public static ImageFormat GetImageFormat(string aFileName)
+        {
+            return ParseImageFormat(Path.GetExtension(aFileName ?? ""));
         }
 
         /// <summary>

@@ -39,11 +39,19 @@ namespace BellaTra
         Undo        = 512,
         Redo        = 1024,
         Preview     = 2048,
+        SaveAs      = 4096,
+        ZoomIn      = 8192,
+        ZoomOut     = 16384,
+        List        = 32768,
+        Search      = 65536,
+        Cross       = 131072,
+        Export      = 262144,
+        Import      = 524288,
         /// <summary>
-        /// All twelve bits, 0 through 11, are set here (2^12 - 1). A new button needs a new bit and
+        /// All twenty bits, 0 through 19, are set here (2^20 - 1). A new button needs a new bit and
         /// an updated value for this member.
         /// </summary>
-        AllButtons  = 4095,
+        AllButtons  = 1048575,
         FileButtons = New | Open | Save | Print | Help | Preview,
         EditButtons = Delete | Cut | Copy | Paste | Undo | Redo
     }
