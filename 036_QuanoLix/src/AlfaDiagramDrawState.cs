@@ -11,7 +11,7 @@ namespace QuanoLix
 	/// render settings (shadows, solid colours, smoothing) the shapes read while drawing.
 	/// Logical units are millimetres unless the diagram uses pixel units.
 	/// </summary>
-	public class AlfaDiagramDrawState
+	public partial class AlfaDiagramDrawState
 	{
 		/// <summary>Screen pixels per millimetre at 96 dpi.</summary>
 		public const double DefPXMM = 96.0 / 25.4;

@@ -120,10 +120,19 @@ namespace QuanoLix
 			return new AlfaToolboxItemDescriptionArray();
 		}
 
-		/// <summary>aImage with the overlay of anOperation in its lower right quarter.</summary>
-		protected virtual Image CreateActionCompositeImage(Image aImage, InstOperations anOperation)
+		/// <summary>aImage with the overlay of anOperation in its lower right quarter; here the image as a bitmap, without overlay.</summary>
+		protected virtual Bitmap CreateActionCompositeImage(Image aImage, InstOperations anOperation)
 		{
-			return aImage;
+			return aImage as Bitmap ?? (aImage != null ? new Bitmap(aImage) : null);
+		}
+
+		/// <summary>
+		/// The property-grid descriptor of an object of the diagram; null lets the diagram control
+		/// build the one the object names.
+		/// </summary>
+		public virtual object GetObjectDescriptor(object anObject)
+		{
+			return null;
 		}
 
 		/// <summary>A create action for a toolbox item: the user-link template for links, else the user-item one.</summary>

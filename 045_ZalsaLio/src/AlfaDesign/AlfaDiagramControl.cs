@@ -462,7 +462,7 @@ namespace AlfaDesign
                 }
                 if (b)
                 {
-                    if (diagram.UndoManager.IsActive())
+                    if (diagram.UndoManager.IsActive)
                     {
                         diagram.UndoManager.StartGroup();
                         // The index never increases: each RemoveCascade is expected to take the
@@ -759,7 +759,7 @@ namespace AlfaDesign
         /// </summary>
         protected void CeUndo(ToolStripItem anItem)
         {
-            anItem.Enabled = !ShowMode && diagram.UndoManager.CanUndo();
+            anItem.Enabled = !ShowMode && diagram.UndoManager.CanUndo;
         }
 
 
@@ -768,7 +768,7 @@ namespace AlfaDesign
         /// </summary>
         protected void CmUndo(object sender, System.EventArgs args)
         {
-            if (ShowMode || !diagram.UndoManager.CanUndo())
+            if (ShowMode || !diagram.UndoManager.CanUndo)
             {
                 return;
             }
@@ -781,7 +781,7 @@ namespace AlfaDesign
         /// </summary>
         protected void CeRedo(ToolStripItem anItem)
         {
-            anItem.Enabled = !ShowMode && diagram.UndoManager.CanRedo();
+            anItem.Enabled = !ShowMode && diagram.UndoManager.CanRedo;
         }
 
 
@@ -790,7 +790,7 @@ namespace AlfaDesign
         /// </summary>
         protected void CmRedo(object sender, System.EventArgs args)
         {
-            if (ShowMode || !diagram.UndoManager.CanRedo())
+            if (ShowMode || !diagram.UndoManager.CanRedo)
             {
                 return;
             }

@@ -455,7 +455,7 @@ namespace AlfaDesign
 
 			ContextMenuStrip popupMenu = (ContextMenuStrip)e.Argument;
 
-			object owner = (diagram.State.Parent as Control).Parent;
+			object owner = (diagram.State.Owner as Control).Parent;
 			
 			AlfaDesignMenuItem menuItem = null;
 			popupMenu.Items.Add(new AlfaDesignMenuSeparator());
@@ -689,7 +689,7 @@ namespace AlfaDesign
 					}
 					diagram.Dirty = true;
 					RescanDiagram();
-					(diagram.State.Parent as Control).Invalidate();
+					(diagram.State.Owner as Control).Invalidate();
 					wfTree.SetChanges(wfTemplate);
 				}
 			}
@@ -725,7 +725,7 @@ namespace AlfaDesign
 
 			AlfaTextDlg dlg = new AlfaTextDlg();
 
-			DialogResult res = dlg.ShowDialog(diagram.State.Parent as Control);
+			DialogResult res = dlg.ShowDialog(diagram.State.Owner as Control);
 			// The dialog is disposed before its content is read; the content is read after
 			// disposal.
 			dlg.Dispose();

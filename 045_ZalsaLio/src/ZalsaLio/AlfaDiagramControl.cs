@@ -1,3 +1,4 @@
+using System;
 using QuanoLix;
 using BellaTra;
 using AlfaWin;
@@ -177,7 +178,7 @@ public partial class AlfaDiagramControl : Panel, IPresentationPanel
 
             bitmapItem.Modified = true;
             diagram.Modified = true;
-            (diagram.State.Parent as Control).Invalidate();
+            (diagram.State.Owner as Control).Invalidate();
         }
     }
 
