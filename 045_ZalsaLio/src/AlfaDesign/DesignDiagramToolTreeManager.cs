@@ -886,7 +886,7 @@ namespace AlfaDesign
 			if (aNode.Tag is AlfaDiagramDescription)
 			{
 				AlfaDiagramDescription dd = (AlfaDiagramDescription)aNode.Tag;
-				dd.Modified = true;
+				dd.Changed = true;
 			}
 			else if (aNode.Tag is AlfaDiagramGroup)
 			{
@@ -908,7 +908,7 @@ namespace AlfaDesign
 			{
 				AlfaDiagramDescription dd = GetParentDescription(aNode);
 				if (dd != null)
-					dd.Modified = true;
+					dd.Changed = true;
 
 				if (aNode.Tag is AlfaConnectionDescription)
 				{
@@ -1891,7 +1891,7 @@ namespace AlfaDesign
 
 			parentNode.Groups.Add(nodeGroup);
 
-			aDiagramDescription.Modified = true;
+			aDiagramDescription.Changed = true;
 
 			BeginUpdate();
 
@@ -1918,7 +1918,7 @@ namespace AlfaDesign
 				decDescr = ((AlfaConnectionDescription)sNode.Tag).Decorations.AddNewItem(AlfaDecorationPosition.End);
 			}
 
-			aDiagramDescription.Modified = true;
+			aDiagramDescription.Changed = true;
 
 			BeginUpdate();
 			this.CreateDecorationDescriptionNode(sNode, decDescr, decDescr);
@@ -1963,7 +1963,7 @@ namespace AlfaDesign
 			BeginUpdate();
 			TreeNode newSNode = CreateNodeDescriptionNode(sNode, nodeDescr, nodeDescr);
 			EndUpdate();
-			aDiagramDescr.Modified = true;
+			aDiagramDescr.Changed = true;
 			Modified = true;
 
 			newSNode.EnsureVisible();
@@ -2009,7 +2009,7 @@ namespace AlfaDesign
 			TreeNode newSNode = CreateConnectionDescriptionNode(sNode, aObj, aObj);
 
 			EndUpdate();
-			aDiagramDescr.Modified = true;
+			aDiagramDescr.Changed = true;
 			Modified = true;
 
 			newSNode.EnsureVisible();
@@ -2092,7 +2092,7 @@ namespace AlfaDesign
 
 			this.EndUpdate();
 
-			aDiagramDescr.Modified = true;
+			aDiagramDescr.Changed = true;
 			Modified = true;
 
 			newSNode.EnsureVisible();
@@ -2130,7 +2130,7 @@ namespace AlfaDesign
 
 			EndUpdate();
 
-			aDiagramDescr.Modified = true;
+			aDiagramDescr.Changed = true;
 			Modified = true;
 		}
 		private void CmNewDiagramQuery(AlfaUniEntry anEntry)
@@ -2353,7 +2353,7 @@ namespace AlfaDesign
 						dm.DiagramDefs.Add(descr);
 						this.CreateDescriptionNode(aNode, descr, descr);
 						read = true;
-						descr.Modified = true;
+						descr.Changed = true;
 						Modified = true;
 					}
 				}
@@ -2404,7 +2404,7 @@ namespace AlfaDesign
 						SelectedNode = null;
 						SelectedNode = aNode;
 						read = true;
-						newDescr.Modified = true;
+						newDescr.Changed = true;
 						Modified = true;
 					}
 
@@ -2431,7 +2431,7 @@ namespace AlfaDesign
 						if (obj.Nodes.MergeContent(list))
 						{
 							this.BuildDescriptionNode(aNode, obj, obj);
-							obj.Modified = true;
+							obj.Changed = true;
 							Modified = true;
 						}
 					}
@@ -2452,7 +2452,7 @@ namespace AlfaDesign
 						if (obj.Connections.MergeContent(list))
 						{
 							this.BuildDescriptionNode(aNode, obj, obj);
-							obj.Modified = true;
+							obj.Changed = true;
 							Modified = true;
 						}
 					}
@@ -2473,7 +2473,7 @@ namespace AlfaDesign
 						if (obj.Buttons.MergeContent(list))
 						{
 							this.BuildDescriptionNode(aNode, obj, obj);
-							obj.Modified = true;
+							obj.Changed = true;
 							Modified = true;
 						}
 					}
@@ -2494,7 +2494,7 @@ namespace AlfaDesign
 						if (obj.CustomButtons.MergeContent(list))
 						{
 							this.BuildDescriptionNode(aNode, obj, obj);
-							obj.Modified = true;
+							obj.Changed = true;
 							Modified = true;
 						}
 					}
@@ -2517,7 +2517,7 @@ namespace AlfaDesign
 						if (obj.Queries.MergeContent(list))
 						{
 							this.BuildDescriptionNode(aNode, obj, obj);
-							obj.Modified = true;
+							obj.Changed = true;
 							Modified = true;
 						}
 					}
@@ -2540,7 +2540,7 @@ namespace AlfaDesign
 						if (obj.ConnectedDiagrams.MergeContent(list))
 						{
 							this.BuildDescriptionNode(aNode, obj, obj);
-							obj.Modified = true;
+							obj.Changed = true;
 							Modified = true;
 						}
 					}
@@ -2589,7 +2589,7 @@ namespace AlfaDesign
 						SelectedNode = null;
 						SelectedNode = aNode;
 						read = true;
-						dd.Modified = true;
+						dd.Changed = true;
 						Modified = true;
 					}
 
@@ -2603,7 +2603,7 @@ namespace AlfaDesign
 						obj.Groups.Add(descr);
 						this.CreateNodeGroupNode(aNode, descr, descr);
 						read = true;
-						dd.Modified = true;
+						dd.Changed = true;
 						Modified = true;
 					}
 
@@ -2616,7 +2616,7 @@ namespace AlfaDesign
 
 						this.CreateDecorationDescriptionNode(aNode, descr, descr);
 						read = true;
-						dd.Modified = true;
+						dd.Changed = true;
 						Modified = true;
 					}
 				}
@@ -2663,7 +2663,7 @@ namespace AlfaDesign
 						SelectedNode = null;
 						SelectedNode = aNode;
 						read = true;
-						dd.Modified = true;
+						dd.Changed = true;
 						Modified = true;
 					}
 
@@ -2676,7 +2676,7 @@ namespace AlfaDesign
 
 						CreateDecorationDescriptionNode(aNode, descr, descr);
 						read = true;
-						dd.Modified = true;
+						dd.Changed = true;
 						Modified = true;
 					}
 				}
@@ -2723,7 +2723,7 @@ namespace AlfaDesign
 						SelectedNode = null;
 						SelectedNode = aNode;
 						read = true;
-						dd.Modified = true;
+						dd.Changed = true;
 						Modified = true;
 					}
 				}
@@ -2767,7 +2767,7 @@ namespace AlfaDesign
 						SelectedNode = null;
 						SelectedNode = aNode;
 						read = true;
-						dd.Modified = true;
+						dd.Changed = true;
 						Modified = true;
 					}
 				}
@@ -2804,7 +2804,7 @@ namespace AlfaDesign
 					SelectedNode = null;
 					SelectedNode = aNode;
 					read = true;
-					dd.Modified = true;
+					dd.Changed = true;
 					Modified = true;
 				}
 			}
@@ -2843,7 +2843,7 @@ namespace AlfaDesign
 					this.SelectedNode = null;
 					this.SelectedNode = aNode;
 					read = true;
-					dd.Modified = true;
+					dd.Changed = true;
 					this.Modified = true;
 				}
 			}
@@ -2922,7 +2922,7 @@ namespace AlfaDesign
 						SelectedNode = null;
 						SelectedNode = aNode;
 						read = true;
-						dd.Modified = true;
+						dd.Changed = true;
 						Modified = true;
 					}
 				}
@@ -2996,7 +2996,7 @@ namespace AlfaDesign
 						SelectedNode = null;
 						SelectedNode = aNode;
 						read = true;
-						dd.Modified = true;
+						dd.Changed = true;
 						Modified = true;
 					}
 				}
@@ -3073,7 +3073,7 @@ namespace AlfaDesign
 							SelectedNode = null;
 							SelectedNode = aNode;
 							read = true;
-							dd.Modified = true;
+							dd.Changed = true;
 							Modified = true;
 						}
 					}
@@ -3149,7 +3149,7 @@ namespace AlfaDesign
 							SelectedNode = null;
 							SelectedNode = aNode;
 							read = true;
-							dd.Modified = true;
+							dd.Changed = true;
 							Modified = true;
 						}
 					}
@@ -3222,7 +3222,7 @@ namespace AlfaDesign
 						SelectedNode = null;
 						SelectedNode = aNode;
 						read = true;
-						dd.Modified = true;
+						dd.Changed = true;
 						Modified = true;
 					}
 				}
@@ -3293,7 +3293,7 @@ namespace AlfaDesign
 						SelectedNode = null;
 						SelectedNode = aNode;
 						read = true;
-						dd.Modified = true;
+						dd.Changed = true;
 						Modified = true;
 					}
 				}
@@ -3910,7 +3910,7 @@ namespace AlfaDesign
 				if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The node description '{0}' will be irrevocably deleted. Are you sure that you want to delete the node description?"), nodeDescr.ShowName)))
 					return;
 				aDiagramDescr.Nodes.Remove(nodeDescr);
-				aDiagramDescr.Modified = true;
+				aDiagramDescr.Changed = true;
 				aNode.Remove();
 				Modified = true;
 			}
@@ -3923,7 +3923,7 @@ namespace AlfaDesign
 					return;
 
 				((AlfaNodeDescription)aNode.Parent.Tag).Groups.Remove(nodeGroup);
-				aDiagramDescr.Modified = true;
+				aDiagramDescr.Changed = true;
 				aNode.Remove();
 				Modified = true;
 			}
@@ -3944,7 +3944,7 @@ namespace AlfaDesign
 					((AlfaConnectionDescription)aNode.Parent.Tag).Decorations.Remove(decDescr);
 				}
 
-				aDiagramDescr.Modified = true;
+				aDiagramDescr.Changed = true;
 				aNode.Remove();
 				Modified = true;
 			}
@@ -3958,7 +3958,7 @@ namespace AlfaDesign
 				if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("All node descriptions in '{0}' will be irrevocably deleted. Are you sure that you want to delete node descriptions?"), aDiagramDescr.ShowName)))
 					return;
 				aDiagramDescr.Nodes.Clear();
-				aDiagramDescr.Modified = true;
+				aDiagramDescr.Changed = true;
 				aNode.Nodes.Clear();
 				Modified = true;
 			}
@@ -3970,7 +3970,7 @@ namespace AlfaDesign
 				if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The connection description '{0}' will be irrevocably deleted. Are you sure that you want to delete the connection description?"), aConnectionDescr.ShowName)))
 					return;
 				aDiagramDescr.Connections.Remove(aConnectionDescr);
-				aDiagramDescr.Modified = true;
+				aDiagramDescr.Changed = true;
 				aNode.Remove();
 				Modified = true;
 			}
@@ -3983,7 +3983,7 @@ namespace AlfaDesign
 					return;
 
 				aDiagramDescr.Connections.Clear();
-				aDiagramDescr.Modified = true;
+				aDiagramDescr.Changed = true;
 				aNode.Nodes.Clear();
 				Modified = true;
 			}
@@ -4010,7 +4010,7 @@ namespace AlfaDesign
 				{
 					aDiagramDescr.CustomButtons.Remove(aButtonDescr);
 				}
-				aDiagramDescr.Modified = true;
+				aDiagramDescr.Changed = true;
 				aNode.Remove();
 				Modified = true;
 			}
@@ -4023,7 +4023,7 @@ namespace AlfaDesign
 					return;
 
 				aDiagramDescr.CustomButtons.Clear();
-				aDiagramDescr.Modified = true;
+				aDiagramDescr.Changed = true;
 				aNode.Nodes.Clear();
 				Modified = true;
 			}
@@ -4035,7 +4035,7 @@ namespace AlfaDesign
 					return;
 
 				aDiagramDescr.Buttons.Clear();
-				aDiagramDescr.Modified = true;
+				aDiagramDescr.Changed = true;
 				aNode.Nodes.Clear();
 				Modified = true;
 			}
@@ -4048,7 +4048,7 @@ namespace AlfaDesign
 					return;
 
 				aDiagramDescr.Queries.Remove(query);
-				aDiagramDescr.Modified = true;
+				aDiagramDescr.Changed = true;
 				aNode.Remove();
 				Modified = true;
 			}
@@ -4061,7 +4061,7 @@ namespace AlfaDesign
 					return;
 
 				aDiagramDescr.Queries.Clear();
-				aDiagramDescr.Modified = true;
+				aDiagramDescr.Changed = true;
 				aNode.Nodes.Clear();
 				Modified = true;
 			}
@@ -4074,7 +4074,7 @@ namespace AlfaDesign
 					return;
 
 				aDiagramDescr.ConnectedDiagrams.Remove(query);
-				aDiagramDescr.Modified = true;
+				aDiagramDescr.Changed = true;
 				aNode.Remove();
 				Modified = true;
 			}
@@ -4087,7 +4087,7 @@ namespace AlfaDesign
 					return;
 
 				aDiagramDescr.ConnectedDiagrams.Clear();
-				aDiagramDescr.Modified = true;
+				aDiagramDescr.Changed = true;
 				aNode.Nodes.Clear();
 				Modified = true;
 			}
