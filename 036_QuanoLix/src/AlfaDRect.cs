@@ -398,6 +398,18 @@ namespace QuanoLix
         }
 
         /// <summary>
+        /// The part both rectangles cover; an empty rectangle (zero size) where they do not meet.
+        /// </summary>
+        public static AlfaDRect operator &(AlfaDRect aRect1, AlfaDRect aRect2)
+        {
+            double l = Math.Max(aRect1.left, aRect2.left), t = Math.Max(aRect1.top, aRect2.top);
+            double r = Math.Min(aRect1.right, aRect2.right), b = Math.Min(aRect1.bottom, aRect2.bottom);
+            if (r < l || b < t)
+                return FromLTRB(l, t, l, t);
+            return FromLTRB(l, t, r, b);
+        }
+
+        /// <summary>
         /// The rectangle moved by the offset.
         /// </summary>
         public static AlfaDRect operator +(AlfaDRect aRect, AlfaDSize anOffset)

@@ -19,5 +19,17 @@ namespace QuanoLix
 			get { return (AlfaDRect)base [index]; }
 			set { base [index] = value;	}
 		}
+		/// <summary>
+		/// The smallest rectangle that holds all rectangles of the array; AlfaDRect.Empty for none.
+		/// </summary>
+		public AlfaDRect UnionRectangle ()
+		{
+			if (Count == 0)
+				return AlfaDRect.Empty;
+			AlfaDRect result = this [0];
+			for (int i = 1; i < Count; i++)
+				result = result | this [i];
+			return result;
+		}
 	}
 }

@@ -422,7 +422,7 @@ namespace QuanoLix
 		//--------------------------------------------------------------------
 		// Creation, moving and resizing
 		public AlfaDiagramObjectAction Action { get { return action; } }
-		public bool ActionComplete { get { return actionComplete; } }
+		public bool ActionComplete { get { return actionComplete; } set { actionComplete = value; } }
 		/// <summary>True when this object and every group owner above it completed their action.</summary>
 		public bool HierarchyActionComplete
 		{

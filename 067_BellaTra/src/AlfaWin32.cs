@@ -43,6 +43,32 @@ namespace AlfaWin
 		/// </summary>
 		[DllImport("shell32.dll", CharSet = CharSet.Auto)]
 		public static extern int ShellExecute(int hwnd, string lpOperation, string lpFile, string lpParameters, string lpDirectory, int nShowCmd);
+
+		/// <summary>
+		/// The clipboard calls by which the diagram control puts a picture on the clipboard as an
+		/// enhanced metafile handle (format 14, CF_ENHMETAFILE): open, empty, set, close.
+		/// </summary>
+		[DllImport("user32.dll")]
+		public static extern bool OpenClipboard(IntPtr hWndNewOwner);
+
+		[DllImport("user32.dll")]
+		public static extern bool EmptyClipboard();
+
+		[DllImport("user32.dll")]
+		public static extern IntPtr SetClipboardData(uint uFormat, IntPtr hMem);
+
+		[DllImport("user32.dll")]
+		public static extern bool CloseClipboard();
+
+		/// <summary>
+		/// Copies an enhanced metafile into the file (a handle of the copy comes back, to be
+		/// deleted by DeleteEnhMetaFile).
+		/// </summary>
+		[DllImport("gdi32.dll", CharSet = CharSet.Unicode, EntryPoint = "CopyEnhMetaFileW")]
+		public static extern IntPtr CopyEnhMetaFile(IntPtr hemfSrc, string lpszFile);
+
+		[DllImport("gdi32.dll")]
+		public static extern bool DeleteEnhMetaFile(IntPtr hemf);
 		#endregion
 	}
 }
