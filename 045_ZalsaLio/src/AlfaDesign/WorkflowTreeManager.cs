@@ -2238,7 +2238,7 @@ namespace AlfaDesign
 				foreach (AlfaCore.AlfaWorkflowTemplate wfTmpl in wfTmpls)
 				{
                     // In design light mode private templates are skipped silently.
-                    if (wfTmpl.IsPrivate && IsDesignLightMode)
+                    if (wfTmpl.IsPrivate() && IsDesignLightMode)
                         continue;
 
 					if (!wfTmpl.IsActive)
@@ -2274,7 +2274,7 @@ namespace AlfaDesign
 				AlfaWorkflowTemplateArray wfTmpls				= GetTemplates();
 				foreach (AlfaCore.AlfaWorkflowTemplate wfTmpl in wfTmpls)
 				{
-                    if (wfTmpl.IsPrivate && IsDesignLightMode)
+                    if (wfTmpl.IsPrivate() && IsDesignLightMode)
                         continue;
 
 					AlfaCore.AlfaWorkflowManager.SetStateToPlan(ms, wfTmpl.Reference);
@@ -2310,7 +2310,7 @@ namespace AlfaDesign
 				AlfaWorkflowTemplateArray wfTmpls				= GetTemplates();
 				foreach (AlfaCore.AlfaWorkflowTemplate wfTmpl in wfTmpls)
 				{
-                    if (wfTmpl.IsPrivate && IsDesignLightMode)
+                    if (wfTmpl.IsPrivate() && IsDesignLightMode)
                         continue;
 
 					AlfaCore.AlfaWorkflowManager.SetStateToRetired(ms, wfTmpl.Reference);
@@ -2344,7 +2344,7 @@ namespace AlfaDesign
             {
                 AlfaWorkflowTemplate wfTmpl                     = SelectedNode.Tag as AlfaWorkflowTemplate;
                 if (wfTmpl != null)
-                    return !wfTmpl.IsPrivate && ms.LicenseManager.IsMatchWorkspaces_Design(wfTmpl);
+                    return !wfTmpl.IsPrivate() && ms.LicenseManager.IsMatchWorkspaces_Design(wfTmpl);
             }
             return true;
         }                
