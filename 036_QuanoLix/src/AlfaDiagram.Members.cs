@@ -1028,6 +1028,14 @@ namespace QuanoLix
 		}
 		//--------------------------------------------------------------------
 		/// <summary>
+		/// As CreateObjectByName with the next free id.
+		/// </summary>
+		public AlfaDiagramObject CreateObjectByName (string aName)
+		{
+			return CreateObjectByName (aName, -1);
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
 		/// As CreateObjectByName, the type given by its short name ("RT", "TB", ...).
 		/// </summary>
 		public AlfaDiagramObject CreateObjectByShortName (string aShortName, int anId)
