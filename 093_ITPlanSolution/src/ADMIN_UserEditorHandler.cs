@@ -5,18 +5,12 @@ using System.Text;
 using System.Globalization;
 
 using AlfaCore;
-using AlfaCore.Config;
-using AlfaCore.Engines;
-using AlfaCore.Engines.Mql;
 using AlfaCore.Design;
 using AlfaCore.Rest;
-using AlfaCore.Design.Processes;
-using AlfaCore.Layout;
 using AlfaCore.Infrastructure.WidspreadChanges;
 using PrideRen;
 
 using QuanoLix;
-using QuanoLix.Fixup;
 using Microsoft.Extensions.DependencyInjection;
 
 using MMRepository = ZendeLin.MMRepository;
@@ -329,7 +323,7 @@ namespace ITPlanSolution
             string sEmail = Cntx.GetStrValue(aView.BaseReference, "Email");
             string sName = Cntx.GetStrValue(aView.BaseReference, "Name");
             string sFirstName = Cntx.GetStrValue(aView.BaseReference, "FirstName");
-            string sPasswordText = QuanoLix.AlfaTokenGenerator.GetSecretKey(sUser_ID + "_" + sEmail + "_" + sName + "_" + sFirstName);
+            string sPasswordText = AlfaTokenGenerator.GetSecretKey(sUser_ID + "_" + sEmail + "_" + sName + "_" + sFirstName);
             Cntx.PutValue(aView.BaseReference, "USER_HASH", sPasswordText);
         }
 
@@ -591,7 +585,7 @@ namespace ITPlanSolution
                 {
                     for (int i = 0; i < _userProfiles.Count; i++)
                     {
-                        if (!profileRefs.Contains(_userProfiles[i]) && Cntx.ModelSource.AlfaProduct == AlfaProducts.A3 && Cntx.ModelSource.User != null)
+                        if (!profileRefs.Contains(_userProfiles[i]) && Cntx.ModelSource.AlfaProduct == AlfaProducts.WebApplication && Cntx.ModelSource.User != null)
                         {
                             IWidespreadChangesCollection wideSpreadChanges = Cntx.ModelSource.ServiceProvider.GetService<IWidespreadChangesCollection>();
                             WidespreadChangeUserProfile widespreadChange = new WidespreadChangeUserProfile(Cntx.ModelSource.WebSessionID, _userProfiles[i], userName, user.Reference);

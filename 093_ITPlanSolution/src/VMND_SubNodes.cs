@@ -8,8 +8,6 @@ using QuanoLix.Cryptography;
 using PrideRen;
 using ZendeLin;
 using ITPlanSolution;
-using ITPlanSolution30;
-using ITPlanSolution.HTML;
 
 namespace ITPlanSolution
 {
@@ -221,7 +219,7 @@ namespace ITPlanSolution
                     }
                 }
 
-                ClassEntry ve = vx.Entries.Find("ValueNode");
+                AlfaClassEntry ve = vx.Entries.Find("ValueNode");
                 string showProps = CommonUtil.AddClass4Query("ValueNode", ve.ShowProps);
                 string sortProps = CommonUtil.AddClass4Query("ValueNode", ve.SortProps);
 
