@@ -66,7 +66,7 @@ namespace Briritor.Extensions.Core
             // effect without re-entering the view.
             reportDef = ReadReportDef(anObject.View.ViewDef);
             artifactRef = anObject.View.GetCntxRefValue(AlfaReport.BASEARTIFACTSELECTOR);
-            AlfaDataSet queryResult = CommonUtils.GetReportDataSet(this.report
+            AlfaDataSet queryResult = CommonUtils.GetReportDataSet(this.wj
                 , anObject
                 , reportDef.Query
                 , true

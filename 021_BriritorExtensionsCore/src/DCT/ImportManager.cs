@@ -751,7 +751,7 @@ namespace Briritor.Extensions.Core.DCT
                         genAttr.PutValue("Base", gaRef.Reference);
                         genAttr.PutValue("Owner", ai.Reference);
                         genAttr.PutValue("Value", gaValue);
-                        genAttr.PutValue("PropertyGroup", gaRef.PropertyGroup);
+                        genAttr.PutValue("PropertyGroup", gaRef.Group);
                     }
                     // Rows that cannot be saved are removed from the transaction, so no partial
                     // object remains.
@@ -2211,7 +2211,7 @@ namespace Briritor.Extensions.Core.DCT
                                 gaManager.SetInstanceValues(instGA, gaRef);
                                 instGA.PutValue("Base", gaRef.Reference);
                                 instGA.PutValue("Owner", ai.Reference);
-                                instGA.PutValue("PropertyGroup", gaRef.PropertyGroup);
+                                instGA.PutValue("PropertyGroup", gaRef.Group);
                                 //For all cases assign the default value and update only if cell value is not null
 
                                 if (string.IsNullOrEmpty(gaValue))

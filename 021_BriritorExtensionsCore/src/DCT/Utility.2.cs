@@ -375,7 +375,7 @@ namespace Briritor.Extensions.Core.DCT
                         // manager, and only when that control info is a data set.
                         case AttributeType.cpDateTime:
                         case AttributeType.cpDate:
-                            mgr.CreateControlInfo(genibute, true, readOnly: false);
+                            mgr.CreateControlInfo(genibute, true, false);
                             if (genibute.ControlInfo != null && genibute.ControlInfo is AlfaDataSet)
                             {
                                 generic.Range = genibute.ControlInfo as AlfaDataSet;

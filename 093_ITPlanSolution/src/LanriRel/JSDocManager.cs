@@ -9,7 +9,7 @@ namespace ITPlanSolution
     /// Builds tree data sets of document folders, and optionally their files, for selection in the
     /// UI.
     /// </summary>
-    class JSDocManager_UI
+    public class JSDocManager_UI
     {
         public static AlfaDataSet LoadDirectory(IAlfaContext aCntx, ref int TreeLevel, bool loadFile)
         {
