@@ -178,6 +178,7 @@ namespace QuanoLix
 			ForeColor = aSource.ForeColor;
 			ConsiderInRecentObjects = aSource.ConsiderInRecentObjects;
 			ConsiderInNewObjects = aSource.ConsiderInNewObjects;
+			EnableForDataCaptureTemplate = aSource.EnableForDataCaptureTemplate;
 			Searchable = aSource.Searchable;
 			HideEditButtonInGDVConfig = aSource.HideEditButtonInGDVConfig;
 			AllowWriteByRestApi = aSource.AllowWriteByRestApi;

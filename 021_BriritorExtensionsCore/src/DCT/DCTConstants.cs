@@ -124,6 +124,15 @@ namespace Briritor.Extensions.Core.DCT
         public static readonly string ColHeaderOperation = ExtensionsTr.Translate("Operations");
         public static readonly string DCTLifeCycleColumnEndDateHint =
             ExtensionsTr.Translate("The end date of the final lifecycle phase defined for the record.");
+        /// <summary>{0} is the column of a property shown with the owner icon (owner, owners).</summary>
+        public static readonly string DCTHelpColumnOwnerFormat =
+            ExtensionsTr.Translate("'{0}': the owner of the record.");
+        /// <summary>{0} is the column of a property shown with the own-access icon (me, owned).</summary>
+        public static readonly string DCTHelpColumnOwnAccessFormat =
+            ExtensionsTr.Translate("'{0}': the objects with own access to the record.");
+        /// <summary>{0} is the indicator's description and {1} its range.</summary>
+        public static readonly string DCTHelpColumnIndicator =
+            ExtensionsTr.Translate("{0} (range: {1})");
     }
 
     /// <summary>

@@ -151,7 +151,7 @@ public partial class Utility
                     var propRef = GetPropertyRangeValues(dctCntx, alfaProperty);
                     if (!propRef.IsNullOrEmpty())
                     {
-                        col.Range = GetStringDataSet<string>(propRef);
+                        col.Range = propRef.GetStringDataSet<string>();
                         col.Range.Name = dctd.Name.GetExcelRangeName();
                     }
 
@@ -303,7 +303,7 @@ public partial class Utility
                         {
                             sa.Sort();
                         }
-                        col2Ref.Range = GetStringDataSet<string>(sa);
+                        col2Ref.Range = sa.GetStringDataSet<string>();
                         col2Ref.Range.Name = dctd.Name.GetExcelRangeName();
                         col2Ref.Range.ThrowValueException = dctd.AllowAdhocCreation == false;
                     }
@@ -338,7 +338,7 @@ public partial class Utility
                         {
                             saRole.Sort();
                         }
-                        col3Ref.Range = GetStringDataSet<string>(saRole);
+                        col3Ref.Range = saRole.GetStringDataSet<string>();
                         col3Ref.Range.Name = dctd.Name.GetExcelRangeName();
                     }
                     AddDCTDRow(dsDCTD, dctd.RefStr, dctd.Name, dctd.Caption);
@@ -555,7 +555,7 @@ public partial class Utility
         var colz = ds1.Info.CreateColInfo(rt.Caption, 2);
 
         // The drop-down values come from the "ImageProperty" column of the base class values.
-        var dsb = GetStringDataSet<string>(bd1.ds.GetColumnStrArray("ImageProperty", false));
+        var dsb = bd1.ds.GetColumnStrArray("ImageProperty", false).GetStringDataSet<string>();
 
         dsb.Name = rt.Class;
 
@@ -608,7 +608,7 @@ public partial class Utility
                     // FillExcelBasicDataNew.
                     if (!sa.IsNullOrEmpty())
                     {
-                        col2Ref.Range = GetStringDataSet<string>(sa);
+                        col2Ref.Range = sa.GetStringDataSet<string>();
                         col2Ref.Range.Name = dctd.Name.GetExcelRangeName();
                         col2Ref.Range.ThrowValueException = dctd.AllowAdhocCreation == false;
                     }

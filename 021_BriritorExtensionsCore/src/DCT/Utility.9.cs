@@ -104,7 +104,7 @@ namespace Briritor.Extensions.Core.DCT
                                         // other languages are still filled.
                                         if (tempCulture == null)
                                         {
-                                            FileHelper.WriteLogs($"{CommonUtils.GetCurrentMethodName()}{APIExManager.GetExceptionMessage(ExtensionsTr.Translate(string.Format("CultureInfo '{0}' doesn't exist", language), true), AlfaExtensions.Web)}", aCntx.LogWriter, AlfaLogEntryType.ERROR);
+                                            FileHelper.WriteLogs($"{CommonUtils.GetCurrentMethodName()}{APIExManager.GetExceptionMessage(ExtensionsTr.Translate(string.Format("CultureInfo '{0}' doesn't exist", language), true), AlfaExtensions.CORE)}", aCntx.LogWriter, AlfaLogEntryType.ERROR);
                                             continue;
                                         }
                                         string languageValue = inst.GetValueByCulture(aCntx, dctDetails.Property, tempCulture.LCID);
@@ -561,7 +561,7 @@ namespace Briritor.Extensions.Core.DCT
                             validClassStereo.ClassId = refRdclss.Id;
                             validClassStereo.ClassName = refRdclss.Name;
                             var validStereos = classStereo.Where(s => s.RefClass.Equals(validClassStereo.ClassName)).Select(x => x.RefClassSterteotype).ToList();
-                            foreach (var stereo in refRdclss.Stereotypes)
+                            foreach (AlfaStereotype stereo in refRdclss.Stereotypes)
                             {
                                 if (validStereos.Contains(stereo.Name))
                                 {

@@ -92,6 +92,12 @@ namespace AlfaCore
 
 		public bool EnableForDataCaptureTemplates { get; set; } = false;
 
+		/// <summary>
+		/// The built-in icon kind the property is shown with (one of DefaultImageTypes: owner, me, owners,
+		/// owned); empty for none. The data capture templates give such columns their owner help texts.
+		/// </summary>
+		public string DefaultIcon { get; set; } = "";
+
 		public bool HasRichText { get; set; } = false;
 
 		public PropAccessRight AccessRight { get; set; } = PropAccessRight.None;
@@ -1307,6 +1313,7 @@ namespace AlfaCore
 			IsEncrypted = XmlSerializableUtils.GetBoolean(reader, "IsEncrypted", false);			
 			IsMassUpdateDisabled = XmlSerializableUtils.GetBoolean(reader, "IsMassUpdateDisabled", false);
 			EnableForDataCaptureTemplates = XmlSerializableUtils.GetBoolean(reader, "EnableForDataCaptureTemplates", false);
+			DefaultIcon = reader.GetAttribute("DefaultIcon") ?? "";
 			HasRichText = XmlSerializableUtils.GetBoolean(reader, "HasRichText", false);
 
             RangeAsBriritorQuery = XmlSerializableUtils.GetString(reader, "RangeAsBriritorQuery");
@@ -1467,6 +1474,8 @@ namespace AlfaCore
 			xmlWriter.WriteAttributeString("IsEncrypted", XmlConvert.ToString(IsEncrypted));
 			xmlWriter.WriteAttributeString("IsMassUpdateDisabled", XmlConvert.ToString(IsMassUpdateDisabled));
 			xmlWriter.WriteAttributeString("EnableForDataCaptureTemplates", XmlConvert.ToString(EnableForDataCaptureTemplates));
+			if (!string.IsNullOrEmpty(DefaultIcon))
+				xmlWriter.WriteAttributeString("DefaultIcon", DefaultIcon);
 			xmlWriter.WriteAttributeString("HasRichText", XmlConvert.ToString(HasRichText));
 			xmlWriter.WriteAttributeString("RangeAsBriritorQuery", RangeAsBriritorQuery);
 			xmlWriter.WriteAttributeString("RangeAsNativeQuery", RangeAsNativeQuery);
