@@ -879,6 +879,23 @@ namespace QuanoLix
 			return (AlfaDiagramObject) Activator.CreateInstance (type);
 		}
 		//--------------------------------------------------------------------
+		/// <summary>
+		/// A new object of the standard type aName (its object name, or with bShortName its short
+		/// name), owned by no diagram; null for an unknown name.
+		/// </summary>
+		public static AlfaDiagramObject NewObject (string aName, bool bShortName)
+		{
+			return NewObjectOfName (aName, bShortName);
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// The standard diagram object types by their object names.
+		/// </summary>
+		public static IReadOnlyDictionary<string, Type> StandardObjectTypes
+		{
+			get { return ObjectNames; }
+		}
+		//--------------------------------------------------------------------
 		private static Dictionary<string, Type> objectNames;
 		private static Dictionary<string, Type> objectShortNames;
 		private static readonly object objectNamesLock = new object ();
@@ -1563,5 +1580,25 @@ namespace QuanoLix
 			}
 		}
 		#endregion
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Puts each of anObjects at the rectangle of the same index in aRects (moved with its
+		/// attachments). updateRects, when given, gets the rectangles each object occupied before
+		/// and after, the area to redraw.
+		/// </summary>
+		public void PlaceItems (AlfaDiagramObjectArray anObjects, AlfaDRectArray aRects, AlfaDRectArray updateRects)
+		{
+			for (int i = 0; i < anObjects.Count; i++)
+			{
+				AlfaDiagramObject obj = anObjects [i];
+				obj.UpdateRectangles (updateRects);
+				obj.SetPosition ((AlfaDRect) aRects [i], true);
+				obj.UpdateRectangles (updateRects);
+			}
+			if (anObjects.Count > 0)
+			{
+				Modified = true;
+			}
+		}
 	}
 }

@@ -638,12 +638,7 @@ namespace AlfaCore
         TopicsContainer,
         StartPage,
         GuideView,
-        Search,
-        /// <summary>Names that the callers use for the node types of the guided-portal designer (Project is the top level).</summary>
-        GPtopLevel = Project, PersonalInfoTopic = PersTopic, GuideViewNode = GuideView,
-        GuideAppLink = AppLink, GuideExternalLink = ExternalLink, StylesContainer = Styles,
-        /// <summary>New kind: a guide page, which the callers keep apart from Topic in one switch.</summary>
-        PageNode = 25,
+        Search
     }
 
     public enum GPElementSizeUnit
