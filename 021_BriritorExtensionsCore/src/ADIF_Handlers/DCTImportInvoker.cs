@@ -42,13 +42,13 @@ namespace Briritor.Extensions.Core.ADIF_Handlers
                             throw new AlfaException(ExtensionsTr.Translate("Only 1 import file is allowed"));
                         }
                         var info = new System.IO.FileInfo(files[0]);
-                        filePath = directoryPath + "\\" + info.Name;
+                        filePath = System.IO.Path.Combine(directoryPath, info.Name);
                     }
                     else
                     {
                         // A non-zip debug file is expected to be present in aDir under the same
                         // name.
-                        filePath = aDir + "\\" + fileInfo.Name;
+                        filePath = System.IO.Path.Combine(aDir, fileInfo.Name);
                     }
                 }
                 else if (!string.IsNullOrWhiteSpace(aDir))
@@ -76,12 +76,12 @@ namespace Briritor.Extensions.Core.ADIF_Handlers
                             throw new AlfaException(ExtensionsTr.Translate("Only 1 import file is allowed"));
                         }
                         var info = new System.IO.FileInfo(files[0]);
-                        filePath = directoryPath + "\\" + info.Name;
+                        filePath = System.IO.Path.Combine(directoryPath, info.Name);
 
                     }
                     else
                     {
-                        filePath = aDir + "\\" + fileInfo.Name;
+                        filePath = System.IO.Path.Combine(aDir, fileInfo.Name);
                     }
                 }
                 if (string.IsNullOrWhiteSpace(filePath))
