@@ -113,8 +113,8 @@ namespace SolnoLor
                 if (ajaxCtrl != null)
                 {
                     ContentObject co = AddContentObject(ajaxCtrl.ID, ajaxCtrl, "");
-                    co.HtmlInsertType = HtmlInsertType.ReplaceInnerHtml;
-                    co.HtmlSourceType = HtmlSourceType.Element;
+                    co.HtmlInsertType = HtmlInsertType.InnerHtml;
+                    co.HtmlSourceType = HtmlSourceType.OuterHtml;
                     ajaxCtrl.RestoreVisualState(ev.ActionInfo);
                 }
             }
@@ -163,8 +163,8 @@ namespace SolnoLor
                 if (ajaxCtrl != null)
                 {
                     ContentObject co = AddContentObject(ajaxCtrl.ID, ajaxCtrl, "");
-                    co.HtmlInsertType = HtmlInsertType.ReplaceInnerHtml;
-                    co.HtmlSourceType = HtmlSourceType.Element;
+                    co.HtmlInsertType = HtmlInsertType.InnerHtml;
+                    co.HtmlSourceType = HtmlSourceType.OuterHtml;
                     ajaxCtrl.RestoreVisualState(ev.ActionInfo);
                 }
             }
@@ -190,7 +190,7 @@ namespace SolnoLor
             var SelectorForm = new SelectorForm(this, aView);
             SelectorForm.TabIndex = (PresentationManager.ModalLevel + 1) * 3000 + 1000;
             SelectorForm.CreateContent();
-            SelectorForm.Style["z-index"] = ((ControlZIndex)(ControlZIndex.MODAL_DIALOG + PresentationManager.ModalLevel)).ToString();
+            SelectorForm.Style["z-index"] = ((ControlZIndex)(ControlZIndex.Editor + PresentationManager.ModalLevel)).ToString();
             ContentObject js = ModalDialogForm.ShowDialog((IContentProvider)this, SelectorForm);
 
             if (aView.Controls.Count > 0)
@@ -539,7 +539,7 @@ namespace SolnoLor
             webTabControl.TabIndex = tabControl.RunTimeTabIndex;
             webTabControl.CreateContent();
             var co = AddContentObject(webTabControl.ID, webTabControl, "");
-            co.HtmlInsertType = HtmlInsertType.ReplaceOuterHtml;
+            co.HtmlInsertType = HtmlInsertType.OuterHtml;
 
             string jsVarName = GetObjectJsVarName(aView);
             AddContentObject("", null, string.Format("{0}.AssignHandlers();", jsVarName));
@@ -596,8 +596,8 @@ namespace SolnoLor
                         control = ViewPanel.CreateStackCtrlContDiv(this, crnCtrl, ref tabIndex);
                     }
                     var contDiv = AddContentObject(control.ID, control, "");
-                    contDiv.HtmlInsertType = HtmlInsertType.ReplaceOuterHtml;
-                    contDiv.HtmlSourceType = HtmlSourceType.Element;
+                    contDiv.HtmlInsertType = HtmlInsertType.OuterHtml;
+                    contDiv.HtmlSourceType = HtmlSourceType.OuterHtml;
                 }
                 else
                 {
@@ -625,8 +625,8 @@ namespace SolnoLor
                         }
 
                         ContentObject co = AddContentObject(ajaxCtrl.ID, ajaxCtrl, "");
-                        co.HtmlInsertType = HtmlInsertType.ReplaceInnerHtml;
-                        co.HtmlSourceType = HtmlSourceType.Element;
+                        co.HtmlInsertType = HtmlInsertType.InnerHtml;
+                        co.HtmlSourceType = HtmlSourceType.OuterHtml;
 
                         string visibleJs = crnCtrl.Visible.ToString().ToLower();
                         string enabledJs = crnCtrl.Enabled.ToString().ToLower();
@@ -642,8 +642,8 @@ namespace SolnoLor
                             crnCtrl.Top += fire_fox_diff;
 
                             co = AddContentObject(captionCtrl.ID, captionCtrl, "");
-                            co.HtmlInsertType = HtmlInsertType.ReplaceOuterHtml;
-                            co.HtmlSourceType = HtmlSourceType.Element;
+                            co.HtmlInsertType = HtmlInsertType.OuterHtml;
+                            co.HtmlSourceType = HtmlSourceType.OuterHtml;
                         }
                     }
                 }

@@ -98,8 +98,8 @@ namespace SolnoLor
 
 					MainToolbar main = MainToolbar.CreateMainToolbar(this, true);
 					ContentObject content = AddContentObject(main.ID, main, "");
-					content.HtmlSourceType = HtmlSourceType.Control;
-					content.HtmlInsertType = HtmlInsertType.Replace;
+					content.HtmlSourceType = HtmlSourceType.OuterHtml;
+					content.HtmlInsertType = HtmlInsertType.OuterHtml;
 
 					return;
 				}
@@ -149,7 +149,7 @@ namespace SolnoLor
 					AutomatedPopupWindow.ClientCommand cmd = (AutomatedPopupWindow.ClientCommand)Enum.Parse(typeof(AutomatedPopupWindow.ClientCommand), ev.XmlAttributes["cmd"]);
 					switch (cmd)
 					{
-						case AutomatedPopupWindow.ClientCommand.RefreshMe:
+						case AutomatedPopupWindow.ClientCommand.DontShowAgain:
 							if (!String.IsNullOrEmpty(url))
 							{
 								// The event is reused as a Yes/No question. winId and url travel
@@ -163,7 +163,7 @@ namespace SolnoLor
 								CreateMessageFormFromEvent(ev);
 							}
 							break;
-						case AutomatedPopupWindow.ClientCommand.SetMyBounds:
+						case AutomatedPopupWindow.ClientCommand.SetSize:
 							// All four bounds must be integer strings, otherwise Int32.Parse
 							// throws.
 							var rct = new System.Drawing.Rectangle(Int32.Parse(ev.XmlAttributes["left"]), Int32.Parse(ev.XmlAttributes["top"]),

@@ -313,7 +313,7 @@ namespace SolnoLor
 				if (view.Explorer is SelectorBasedObjectView)
 				{
 					ContentObject content = AddContentObject(panel.ID, panel, "");
-					content.HtmlSourceType = HtmlSourceType.View;
+					content.HtmlSourceType = HtmlSourceType.OuterHtml;
 					content.HtmlInsertType = HtmlInsertType.InnerHtml;
 				}
 				else
@@ -322,7 +322,7 @@ namespace SolnoLor
 					panel.Style["left"] = "0px";
 					panel.Style["top"] = "10px";
 					ContentObject content = AddContentObject(panel.ID, panel, "");
-					content.HtmlInsertType = HtmlInsertType.ReplaceElement;
+					content.HtmlInsertType = HtmlInsertType.OuterHtml;
 				}
 			}
 			else
@@ -334,7 +334,7 @@ namespace SolnoLor
 				panel.Style["right"] = "0px";
 				panel.Style["bottom"] = "0px";
 				ContentObject content = AddContentObject(panel.ID, panel, "");
-				content.HtmlInsertType = HtmlInsertType.ReplaceElement;
+				content.HtmlInsertType = HtmlInsertType.OuterHtml;
 			}
 
 			FocusSender(ev);
@@ -691,7 +691,7 @@ namespace SolnoLor
 			// level gets its own block of tab indexes.
 			nsForm.TabIndex = 1000 + (PresentationManager.ModalLevel + 1) * 3000;
 			ContentObject content = AddContentObject("page_root", nsForm, "");
-			content.HtmlInsertType = HtmlInsertType.Append;
+			content.HtmlInsertType = HtmlInsertType.AddItem;
 			// The z-index rises with modal level so the form appears above the open modal forms.
 			nsForm.Style["z-index"] = (20000 + PresentationManager.ModalLevel).ToString();
 			// This content object has no target element and only runs the script that shows the

@@ -68,8 +68,8 @@ namespace SolnoLor
         viewPanel.TabIndex = ((AlfaView)ev.Sender).RuntimeTabIndex;
         viewPanel.CreateContent(true);
         ContentObject content = AddContentObject(viewPanel.ID, viewPanel, "");
-        content.HtmlSourceType = HtmlSourceType.HTML;
-        content.HtmlInsertType = HtmlInsertType.Replace;
+        content.HtmlSourceType = HtmlSourceType.OuterHtml;
+        content.HtmlInsertType = HtmlInsertType.OuterHtml;
 
         MoveContentObjectTop(content);
       }
@@ -83,7 +83,7 @@ namespace SolnoLor
         POControl htmlControl = POControl.CreatePOControl(this, theObject.Control, true, theObject.Control.RunTimeTabIndex);
         
         ContentObject content = AddContentObject(htmlControl.ID, htmlControl, "");
-        content.HtmlSourceType = HtmlSourceType.HTML;
+        content.HtmlSourceType = HtmlSourceType.OuterHtml;
 
       }
       else if (ev.Sender is PrideRen.AlfaPresentationObject)
@@ -101,7 +101,7 @@ namespace SolnoLor
         }
 
         ContentObject content = AddContentObject(htmlControl.ID, htmlControl, "");
-        content.HtmlSourceType = HtmlSourceType.HTML;
+        content.HtmlSourceType = HtmlSourceType.OuterHtml;
 
         if (presentationControl is AlfaPresentationActionBar && presentationControl.Control.ControlDef.Submit)
         {
@@ -135,8 +135,8 @@ namespace SolnoLor
         renderer.RenderTopicsPageContent(navTopic, tree);
 
         ContentObject content = AddContentObject(sNavItemId, tree, "");
-        content.HtmlInsertType = HtmlInsertType.Replace;
-        content.HtmlSourceType = HtmlSourceType.HTML;
+        content.HtmlInsertType = HtmlInsertType.OuterHtml;
+        content.HtmlSourceType = HtmlSourceType.OuterHtml;
 
        
         

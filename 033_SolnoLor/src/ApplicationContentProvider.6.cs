@@ -466,12 +466,12 @@ namespace SolnoLor
             {
                 // The culture warning is only disabled for the user when the box was ticked on the
                 // disable subtype.
-                if (bCheckBoxChecked && subt == CheckboxMessageForm.Subtypes.DisableCultureWarning.ToString()) {
+                if (bCheckBoxChecked && subt == CheckboxMessageForm.Subtypes.DisableExpandCultureWarning.ToString()) {
                     bClosedChckWarndialog = true;
                     ModelSource.UserManager.UpdateUserLoginDetail_DisableExpandCultureWarning(ModelSource.User);
                 }
 
-                if (subt == CheckboxMessageForm.Subtypes.ExpandCultureWarning.ToString())
+                if (subt == CheckboxMessageForm.Subtypes.CheckExpandConfigCultureWarning.ToString())
                 {
                     this.ShowWarningMessageForExpandCulture(ev, bAfterLogin);
                 }
@@ -610,7 +610,7 @@ namespace SolnoLor
                         pane.ClientSelection = item;
                     pane.CreateContent(true);
                     ContentObject cont = AddContentObject("objectview", pane, "");
-                    cont.HtmlSourceType = HtmlSourceType.String;
+                    cont.HtmlSourceType = HtmlSourceType.OuterHtml;
                     cont.HtmlInsertType = HtmlInsertType.InnerHtml;
                 }
             }
@@ -625,7 +625,7 @@ namespace SolnoLor
             frm.CheckboxMsg = checkboxMessage;
             frm.Caption = caption;
             frm.AfterLogin = bAfterLogin;
-            frm.SubtypeForEvent = CheckboxMessageForm.Subtypes.DisableCultureWarning.ToString();
+            frm.SubtypeForEvent = CheckboxMessageForm.Subtypes.DisableExpandCultureWarning.ToString();
             // Each modal level gets its own tab index range, 3000 wide. Example: ModalLevel 0
             // gives 4000 and level 1 gives 7000, so a nested dialog's tabbing stays inside its own
             // range.

@@ -435,8 +435,8 @@ namespace SolnoLor
                         ivef.CreateContent(true);
                         var pParent = ev.XmlAttributes["pos_parent"];
                         var ci = AddContentObject(pParent, ivef, "");
-                        ci.HtmlInsertType = HtmlInsertType.AppendOuterHtml;
-                        ci.HtmlSourceType = HtmlSourceType.Raw;
+                        ci.HtmlInsertType = HtmlInsertType.AddItem;
+                        ci.HtmlSourceType = HtmlSourceType.OuterHtml;
                         var inplaceScript = "_implaceeditmousehandler.SetupInplaceEditControl(\"" + ivef.ID + "\");";
                         var cis = AddContentObject("", null, inplaceScript);
                     }
@@ -481,15 +481,15 @@ namespace SolnoLor
                     newControls.TabIndex = ef.TabIndex + 20;
                     ef.CreateDlgViewControls(newControls);
                     var ci = AddContentObject(newControls.ID, newControls, "");
-                    ci.HtmlSourceType = HtmlSourceType.Xml;
-                    ci.HtmlInsertType = HtmlInsertType.ReplaceOuterHtml;
+                    ci.HtmlSourceType = HtmlSourceType.OuterHtml;
+                    ci.HtmlInsertType = HtmlInsertType.OuterHtml;
 
                     GenericControl newFooter = new GenericControl(this, "div");
                     ef.TabIndex = newControls.TabIndex + 1000;
                     ef.CreateFooterControls(newFooter);
                     ci = AddContentObject(newFooter.ID, newFooter, "");
-                    ci.HtmlSourceType = HtmlSourceType.Xml;
-                    ci.HtmlInsertType = HtmlInsertType.ReplaceOuterHtml;
+                    ci.HtmlSourceType = HtmlSourceType.OuterHtml;
+                    ci.HtmlInsertType = HtmlInsertType.OuterHtml;
                     ci = AddContentObject("", null, $"{ef.VarName}.InitControls()"); // Postprocessing event for client (OnPostProcessEvent)
                 }
 

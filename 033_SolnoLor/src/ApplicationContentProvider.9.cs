@@ -207,12 +207,12 @@ namespace SolnoLor
                             // area. Every other control is inserted after the old element in its
                             // place.
                             co.HtmlInsertType = HtmlInsertType.InnerHtml;
-                            co.HtmlSourceType = HtmlSourceType.TextArea;
+                            co.HtmlSourceType = HtmlSourceType.InnerHtml;
                         }
                         else
                         {
-                            co.HtmlInsertType = HtmlInsertType.AfterEnd;  // AfterEnd - Заменить старый от-то-от до следующего
-                            co.HtmlSourceType = HtmlSourceType.Other;
+                            co.HtmlInsertType = HtmlInsertType.OuterHtml;  // AfterEnd - Заменить старый от-то-от до следующего
+                            co.HtmlSourceType = HtmlSourceType.OuterHtml;
                         }
                     }
                 }

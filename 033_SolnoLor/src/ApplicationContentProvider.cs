@@ -58,8 +58,8 @@ namespace SolnoLor
         }
         else
         {
-          if (AlfaWebApplication.Alias.ExternalAccess == ExternalAccess.NoExternalAccess) throw new Exception (Tr.Translate ("External access to the application has been denied."));
-          if (String.IsNullOrWhiteSpace(bm.UserType) && PresentationManager.ModelSource.Alias.ExternalAccess == ExternalAccess.UserProfileOnly) bm.UserType = UserType.User.ToString().ToUpper();
+          if (AlfaWebApplication.Alias.ExternalAccess == AlfaCore.ExternalAccess.NotAllowed) throw new Exception (Tr.Translate ("External access to the application has been denied."));
+          if (String.IsNullOrWhiteSpace(bm.UserType) && PresentationManager.ModelSource.Alias.ExternalAccess == AlfaCore.ExternalAccess.AllowedAsAuthenticatedUser) bm.UserType = UserType.User.ToString().ToUpper();
         }
 
         if (LoginRequired (bm)) return;

@@ -508,8 +508,8 @@ namespace SolnoLor
                     vp.TabIndex = aresp.RuntimeTabIndex;
                     vp.CreateContent(true);
                     ContentObject co = AddContentObject(vp.ID, vp, "");
-                    co.HtmlSourceType = HtmlSourceType.SetAsShield;
-                    co.HtmlInsertType = HtmlInsertType.DisplayView;
+                    co.HtmlSourceType = HtmlSourceType.OuterHtml;
+                    co.HtmlInsertType = HtmlInsertType.OuterHtml;
                     ev = null;
                     break;
                 case PresentationEventType.Editor_Validation_Error:
@@ -580,7 +580,7 @@ namespace SolnoLor
 
                         switch (cmd)
                         {
-                            case AutomatedPopupWindow.ClientCommand.disable_popup_windows_in_sesion:
+                            case AutomatedPopupWindow.ClientCommand.DontShowAgain:
                                 AutomatedHelp.DisableAutomatedHelp(App.ModelSource, ev.XmlAttributes["winId"], ev.XmlAttributes["url"]);
                                 break;
                         }

@@ -1161,7 +1161,7 @@ namespace SolnoLor
 			DD_ChangeCommentForm form = new DD_ChangeCommentForm(this, diagram);
 			form.CreateContent(true);
             ContentObject obj = AddContentObject("page_root", form, "");
-            obj.HtmlInsertType = HtmlInsertType.Append;
+            obj.HtmlInsertType = HtmlInsertType.AddItem;
             AddContentObject("", null, string.Format("{0}.Show()", form.VarName));
         }
 
@@ -1170,7 +1170,7 @@ namespace SolnoLor
             DD_UpdateGroupForm form = new DD_UpdateGroupForm(this, aNode);
             form.CreateContent(true);
             ContentObject obj = AddContentObject("page_root", form, "");
-            obj.HtmlInsertType = HtmlInsertType.Append;
+            obj.HtmlInsertType = HtmlInsertType.AddItem;
             AddContentObject("", null, string.Format("{0}.Show()", form.VarName));
 		}
 

@@ -5,7 +5,7 @@ namespace SolnoLor {
 	/// <summary>
 	/// Page for testing designs; only customizes the header scripts.
 	/// </summary>
-	public class DesignTest : ZendeLin.Application {
+	public class DesignTest : Application {
 		protected override void AddHeaderScripts() {
 			// Registers a client script that runs on load and asks
 			// DesignTestContentProvider.CreateContent to build the test content.

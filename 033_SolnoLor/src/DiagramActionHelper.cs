@@ -388,7 +388,7 @@ namespace SolnoLor
             df.CreateContent(true);
 
             ContentObject cO = owner.AddContentObject("page_root", df, "");
-            cO.HtmlInsertType = HtmlInsertType.AfterBegin;
+            cO.HtmlInsertType = HtmlInsertType.AddItem;
             owner.AddContentObject("", null, String.Format("{0}.Show()", df.VarName));
         }
         public void CreateConfirmPageSplitSettingsForm()
@@ -397,7 +397,7 @@ namespace SolnoLor
             df.CreateContent(true);
 
             ContentObject cO = owner.AddContentObject("page_root", df, "");
-            cO.HtmlInsertType = HtmlInsertType.AfterBegin;
+            cO.HtmlInsertType = HtmlInsertType.AddItem;
             owner.AddContentObject("", null, String.Format("{0}.Show()", df.VarName));
         }
         public void CreateConfirmDeleteForm(string aVarName, string aCommand)
@@ -1805,7 +1805,7 @@ namespace SolnoLor
             df.CreateContent(true);
 
             ContentObject cO = owner.AddContentObject("page_root", df, "");
-            cO.HtmlInsertType = HtmlInsertType.AfterBegin;
+            cO.HtmlInsertType = HtmlInsertType.AddItem;
             owner.AddContentObject("", null, String.Format("{0}.Show()", df.VarName));
         }
         public void CreateConfirmGenerateNetForm(AlfaDiagramObjectArray objects)
@@ -1814,7 +1814,7 @@ namespace SolnoLor
             DD_GenerateNetForm df = new DD_GenerateNetForm(owner, opt, engine);
             df.CreateContent(true);
             ContentObject cO = owner.AddContentObject("page_root", df, "");
-            cO.HtmlInsertType = HtmlInsertType.AfterBegin;
+            cO.HtmlInsertType = HtmlInsertType.AddItem;
             owner.AddContentObject("", null, String.Format("{0}.Show()", df.VarName));
         }
         public void CreateConfirmGenerateDefObjectsForm(AlfaDiagramObjectArray objects)
@@ -1823,7 +1823,7 @@ namespace SolnoLor
             DD_GenerateDefObjectsForm df = new DD_GenerateDefObjectsForm(owner, opt, engine);
             df.CreateContent(true);
             ContentObject cO = owner.AddContentObject("page_root", df, "");
-            cO.HtmlInsertType = HtmlInsertType.AfterBegin;
+            cO.HtmlInsertType = HtmlInsertType.AddItem;
             owner.AddContentObject("", null, String.Format("{0}.Show()", df.VarName));
         }
         /// <summary>
@@ -1886,7 +1886,7 @@ namespace SolnoLor
             DD_SelectSourceForm df = new DD_SelectSourceForm(owner, obj, (AlfaDiagramArray)dev.State.ContextObject);
             df.CreateContent(true);
             ContentObject cO = owner.AddContentObject("page_root", df, "");
-            cO.HtmlInsertType = HtmlInsertType.AfterBegin;
+            cO.HtmlInsertType = HtmlInsertType.AddItem;
             owner.AddContentObject("", null, String.Format("{0}.Show()", df.VarName));
         }
 

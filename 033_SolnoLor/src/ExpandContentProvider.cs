@@ -752,7 +752,7 @@ namespace SolnoLor
 				lGridControl.ID = aDesigner.Grid.Id;
 				lGridControl.CreateContent(true);
 				ContentObject lObj = AddContentObject(lGridControl.ID, lGridControl, "");
-				lObj.HtmlSourceType = HtmlSourceType.ByID;
+				lObj.HtmlSourceType = HtmlSourceType.OuterHtml;
 			}
 		}
 
@@ -767,15 +767,15 @@ namespace SolnoLor
 			{
 				GenericControl lSelected = DesignTreeControl.CreateNode(lParent, aDesigner.Explorer, anExplNode, aDesigner.Id);
 				ContentObject lObj = AddContentObject(lSelected.ID, lSelected, "");
-				lObj.HtmlInsertType = HtmlInsertType.Replace;
-				lObj.HtmlSourceType = HtmlSourceType.ByControl;
+				lObj.HtmlInsertType = HtmlInsertType.OuterHtml;
+				lObj.HtmlSourceType = HtmlSourceType.OuterHtml;
 			}
 			else
 			{
 				DesignTreeControl.RebuildRootContent(lParent, aDesigner.Explorer, aDesigner.Id, aDesigner.ExplorerId);
 				ContentObject lObj = AddContentObject(aDesigner.ExplorerId, lParent, "");
 				lObj.HtmlInsertType = HtmlInsertType.InnerHtml;
-				lObj.HtmlSourceType = HtmlSourceType.ByID;
+				lObj.HtmlSourceType = HtmlSourceType.OuterHtml;
 			}
 
 			if (bEnsureSelectionVisible)
@@ -794,8 +794,8 @@ namespace SolnoLor
 			GenericControl lParent = new GenericControl(this, "div");
 			GenericControl lDiv = DesignTreeControl.CreateNodeImageCaptionDiv(lParent, aDesigner.Explorer, anExplNode, aDesigner.Id);
 			ContentObject lObj = AddContentObject(lDiv.ID, lDiv, "");
-			lObj.HtmlInsertType = HtmlInsertType.Replace;
-			lObj.HtmlSourceType = HtmlSourceType.ByControl;
+			lObj.HtmlInsertType = HtmlInsertType.OuterHtml;
+			lObj.HtmlSourceType = HtmlSourceType.OuterHtml;
 
 			if (bEnsureSelectionVisible)
 			{

@@ -101,7 +101,7 @@ namespace SolnoLor
 
         var topicsContentObject = AddContentObject(navId, topicsPageContainer, "");
         topicsContentObject.HtmlInsertType = HtmlInsertType.InnerHtml;
-        topicsContentObject.HtmlSourceType = HtmlSourceType.Html;
+        topicsContentObject.HtmlSourceType = HtmlSourceType.OuterHtml;
 
         // Inserted after the topics markup, so the client callback runs once the new content is
         // already in place.
@@ -365,7 +365,7 @@ namespace SolnoLor
       DesignTreeControl aTreeControl = GPDesignerControl.CreateTree(Designer, this, null);
       var contentObject = AddContentObject(Designer.ExplorerId, aTreeControl, "");
       contentObject.HtmlInsertType = HtmlInsertType.InnerHtml;
-      contentObject.HtmlSourceType = HtmlSourceType.Html;
+      contentObject.HtmlSourceType = HtmlSourceType.OuterHtml;
       // The new tree replaces the whole explorer pane, and the old root is disposed.
       contentObject.DisposeRoot = true;
     }
@@ -436,7 +436,7 @@ namespace SolnoLor
       {
         GenericControl tmpRoot = new GenericControl(this, "div");
         var contentObject = AddContentObject("_gpdviewpane", tmpRoot, "");
-        contentObject.HtmlSourceType = HtmlSourceType.Html;
+        contentObject.HtmlSourceType = HtmlSourceType.OuterHtml;
         contentObject.HtmlInsertType = HtmlInsertType.InnerHtml;
         return;
       }
@@ -512,7 +512,7 @@ namespace SolnoLor
       }
 
       var contentObject = AddContentObject("_gpdviewpane", previewRoot, "");
-      contentObject.HtmlSourceType = HtmlSourceType.Html;
+      contentObject.HtmlSourceType = HtmlSourceType.OuterHtml;
       contentObject.HtmlInsertType = HtmlInsertType.InnerHtml;
 
       string script = gpRenderer.GetPageInitScript();
@@ -606,7 +606,7 @@ namespace SolnoLor
 
       var contentObject = AddContentObject(aGridControl.ID, aGridControl, "");
       contentObject.HtmlInsertType = HtmlInsertType.InnerHtml;
-      contentObject.HtmlSourceType = HtmlSourceType.Html;
+      contentObject.HtmlSourceType = HtmlSourceType.OuterHtml;
     }
 
     private void HideErrorPane()
@@ -638,9 +638,9 @@ namespace SolnoLor
       }
 
       var contentObject = AddContentObject("_gpderrortable", errTable, "");
-      contentObject.HtmlInsertType = HtmlInsertType.AfterBegin;
+      contentObject.HtmlInsertType = HtmlInsertType.AddItem;
       // Added as text at the start of the error table, ahead of any earlier rows.
-      contentObject.HtmlSourceType = HtmlSourceType.Text;
+      contentObject.HtmlSourceType = HtmlSourceType.OuterHtml;
 
       string script = "js_GPD.ShowHideErrorPanel(true);" + Environment.NewLine;
       script += "js_GPD.ErrorTableInit()";
@@ -654,8 +654,8 @@ namespace SolnoLor
       CreateProjectsCombo(this, combo);
 
       var contentObject = AddContentObject("gpd_prjcbx", combo, "");
-      contentObject.HtmlInsertType = HtmlInsertType.AfterBegin;
-      contentObject.HtmlSourceType = HtmlSourceType.Html;
+      contentObject.HtmlInsertType = HtmlInsertType.AddItem;
+      contentObject.HtmlSourceType = HtmlSourceType.OuterHtml;
     }
 
     private void UpdateProjectNodeCaption()

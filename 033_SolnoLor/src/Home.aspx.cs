@@ -17,7 +17,7 @@ namespace SolnoLor {
             AddOnLoadScript(typeof(HomeContentProvider), "CreateContent", true);
 
             string createContentProviderCallScript = AjaxReflectionMap.GetClienAssignContentProviderScript(typeof(HomeContentProvider));
-            ClientScript providerScript = new ClientScript(ScriptType.Jscript, ScriptGroup.General, createContentProviderCallScript);
+            ClientScript providerScript = new ClientScript(ScriptType.Global, ScriptGroup.First, createContentProviderCallScript);
             AddHeaderScript(providerScript);
         }
     }

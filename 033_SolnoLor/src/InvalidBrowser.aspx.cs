@@ -15,7 +15,7 @@ namespace SolnoLor
         /// Built in CreateChildControls and written out by Render, which adds the doctype before
         /// it.
         /// </summary>
-        AlfaHtmlControlBase _pageRoot;
+        HtmlGenericControl _pageRoot;
 
         protected void Page_Load(object sender, EventArgs e)
         {

@@ -26,7 +26,7 @@ namespace SolnoLor {
                 try {
                     if (!this.Context.User.Identity.IsAuthenticated) {
                         switch (AlfaCore.AlfaRunTimeEnv.Alias.ExternalAccess) {
-                            case ExternalAccess.Anonymous: {
+                            case AlfaCore.ExternalAccess.AllowedAsVisitor: {
                                 if (accessType.Equals("ExternalAccess", StringComparison.InvariantCultureIgnoreCase) && userType.Equals("Anonymous", StringComparison.InvariantCultureIgnoreCase)) {
                                     FormsAuthentication.SetAuthCookie("ExternalAccess", false);
                                 } else if (accessType.Equals("WebMessage", StringComparison.InvariantCultureIgnoreCase)) {
@@ -42,11 +42,11 @@ namespace SolnoLor {
                             }
 
 
-                            case ExternalAccess.AAD: {
+                            case AlfaCore.ExternalAccess.AllowedAsAuthenticatedUser: {
                                     break;
                                 }
 
-                            case ExternalAccess.Forbidden: {
+                            case AlfaCore.ExternalAccess.NotAllowed: {
                                     Response.ClearContent();
                                     Response.ContentType = "text/html";
                                     Response.Write(Tr.Translate("Access not allowed"));

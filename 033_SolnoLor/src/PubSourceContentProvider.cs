@@ -368,8 +368,8 @@ namespace SolnoLor
                         // it's safer to update attributes after creating all subcontrols since ViewPanel rewrites them...
                         CleanForPublishing(viewpanel);
                         var cont = AddContentObject("mainbody", viewpanel, "");
-                        cont.HtmlInsertType = HtmlInsertType.Append;
-                        cont.HtmlSourceType = HtmlSourceType.Code;
+                        cont.HtmlInsertType = HtmlInsertType.AddItem;
+                        cont.HtmlSourceType = HtmlSourceType.OuterHtml;
                     }
                     finally
                     {
@@ -391,8 +391,8 @@ namespace SolnoLor
                         // it's safer to update attributes after creating all subcontrols since ViewPanel rewrites them...
                         CleanForPublishing(pageRoot);
                         var cont = AddContentObject("mainbody", pageRoot, "");
-                        cont.HtmlInsertType = HtmlInsertType.Append;
-                        cont.HtmlSourceType = HtmlSourceType.Code;
+                        cont.HtmlInsertType = HtmlInsertType.AddItem;
+                        cont.HtmlSourceType = HtmlSourceType.OuterHtml;
                     }
                     finally
                     {
@@ -404,8 +404,8 @@ namespace SolnoLor
                     divCtrl.Controls.Add(legend.CreateHtmlControls());
                     CleanForPublishing(divCtrl);
                     var c = AddContentObject("mainbody", divCtrl, "");
-                    c.HtmlInsertType = HtmlInsertType.Append;
-                    c.HtmlSourceType = HtmlSourceType.Code;
+                    c.HtmlInsertType = HtmlInsertType.AddItem;
+                    c.HtmlSourceType = HtmlSourceType.OuterHtml;
                     break;
                 default:
                     break;

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.IO;
 using QuanoLix;
 using AlfaCore;
-using AlfaCore.Data;
 using PrideRen;
 using PrideRen.Expand;
 using PrideRen.Html;

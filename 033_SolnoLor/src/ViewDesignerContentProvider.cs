@@ -251,8 +251,8 @@ namespace SolnoLor
 				AlfaWebViewDesigner wDesigner = aDesigner as AlfaWebViewDesigner;
 				GenericControl divCntrl = ViewDesignerControl.CreateDesignContentDiv(this, wDesigner, wDesigner.DesignView, true);
 				ContentObject ctObj = AddContentObject(divCntrl.ID, divCntrl, "");
-				ctObj.HtmlInsertType = HtmlInsertType.Inner;
-				ctObj.HtmlSourceType = HtmlSourceType.Content;
+				ctObj.HtmlInsertType = HtmlInsertType.InnerHtml;
+				ctObj.HtmlSourceType = HtmlSourceType.InnerHtml;
 				report = string.Format("{0}.ActionComplete()",ViewDesignerControl.GetJsVarName(aDesigner.Id));
 			}
 			else

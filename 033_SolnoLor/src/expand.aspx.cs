@@ -86,7 +86,7 @@ public partial class Expand : HtmlPage
 
         // The client is told which content provider handles its later requests.
         string assignContentProviderScript = AjaxReflectionMap.GetClienAssignContentProviderScript( typeof( ExpandContentProvider ) );
-        ClientScript cs = new ClientScript( ScriptType.JavaScript , ScriptGroup.Initialization , assignContentProviderScript );
+        ClientScript cs = new ClientScript( ScriptType.Global , ScriptGroup.First , assignContentProviderScript );
         AddHeaderScript( cs );
         #endregion Content Provider
     }

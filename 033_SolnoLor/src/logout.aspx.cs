@@ -10,6 +10,7 @@ using TelbeVo;
 using TelbeVo.AjaxReflection; 
 using PrideRen.Html; 
 using AlfaCore.Authentication;
+using MibeNor.Model.Configuration;
 using System.Net.Http;
 using System.Security.Cryptography.Xml;
 using System.Security.Cryptography.X509Certificates;
@@ -38,7 +39,7 @@ namespace SolnoLor
         {
             if (FormsAuthentication.IsEnabled)
             {
-                if (AlfaRunTimeEnv.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.SAML)
+                if (AlfaRunTimeEnv.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.SamlSSO)
                 {
                     try
                     {
@@ -80,7 +81,7 @@ namespace SolnoLor
                         Response.Redirect("~/"); //avoid an infinite redirection loop
                     }
                 }
-                else if (AlfaRunTimeEnv.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.CAIAM)
+                else if (AlfaRunTimeEnv.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.SSO_Portal)
                 {
                     try
                     {
@@ -107,7 +108,7 @@ namespace SolnoLor
         {
             // In these two modes the session is dropped after load, and the base handling is
             // skipped.
-            if (FormsAuthentication.IsEnabled && (AlfaRunTimeEnv.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.SAML || AlfaRunTimeEnv.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.CAIAM))
+            if (FormsAuthentication.IsEnabled && (AlfaRunTimeEnv.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.SamlSSO || AlfaRunTimeEnv.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.SSO_Portal))
             {
                 Session.Abandon();
             }
@@ -119,7 +120,7 @@ namespace SolnoLor
         {
             // In SAML mode the response belongs to the single logout redirect, so no page headers
             // or content are added.
-            if (!FormsAuthentication.IsEnabled || !(AlfaRunTimeEnv.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.SAML))
+            if (!FormsAuthentication.IsEnabled || !(AlfaRunTimeEnv.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.SamlSSO))
             {
                 IAlfaRequestContext lReqContext = new AlfaWebRequestContext(this.Context);
                 Common.ResponseHelper.CreatePageResponseHeader(lReqContext);
@@ -129,14 +130,14 @@ namespace SolnoLor
 
         protected override void AddHeaderScripts()
         {
-            if (!FormsAuthentication.IsEnabled || !(AlfaRunTimeEnv.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.SAML))
+            if (!FormsAuthentication.IsEnabled || !(AlfaRunTimeEnv.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.SamlSSO))
             {
                 // The logout content is built on the client through
                 // LogoutContentProvider.CreateContent.
                 AddOnLoadScript(typeof(LogoutContentProvider), "CreateContent", true);
                 string lClienAssignContentProviderScript = AjaxReflectionMap.GetClienAssignContentProviderScript(typeof(LogoutContentProvider));
-                ClientScript lScript = new TelbeVo.ClientScript(ScriptType.Standard,
-                            ScriptGroup.ScriptTags, lClienAssignContentProviderScript);
+                ClientScript lScript = new TelbeVo.ClientScript(ScriptType.Global,
+                            ScriptGroup.First, lClienAssignContentProviderScript);
                 AddHeaderScript(lScript);
             }
         }

@@ -3,6 +3,7 @@ namespace TelbeVo
     using System;
     using System.Collections.Generic;
     using QuanoLix;
+    using AlfaCore;
     using static QuanoLix.AlfaGuiScheme;
     using PrideRen;
     using PrideRen.HelpBot;

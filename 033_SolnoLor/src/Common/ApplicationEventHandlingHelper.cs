@@ -82,8 +82,8 @@ namespace SolnoLor.Common
                 {
                     ContentObject cob = owner.AddContentObject("hlpsrch__resdiv", table,
                         "js_helpsearchwordform.InitResult('" + table.ID + "')");
-                    cob.HtmlInsertType = HtmlInsertType.Replace;
-                    cob.HtmlSourceType = HtmlSourceType.GeneratedControl;
+                    cob.HtmlInsertType = HtmlInsertType.OuterHtml;
+                    cob.HtmlSourceType = HtmlSourceType.OuterHtml;
                 }
                 else
                 {

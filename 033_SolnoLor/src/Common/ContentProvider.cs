@@ -1044,8 +1044,8 @@ namespace SolnoLor.Common
 		{
 			GenericControl crRuntimeStyleControl = CreateUserDependentStyleControl();
 			ContentObject content = AddContentObject(RuntimeStyleId, crRuntimeStyleControl, "");
-			content.HtmlInsertType = HtmlInsertType.Replace;
-			content.HtmlSourceType = HtmlSourceType.ByDivId;
+			content.HtmlInsertType = HtmlInsertType.OuterHtml;
+			content.HtmlSourceType = HtmlSourceType.OuterHtml;
 		}
 
 		/// <summary>
@@ -2285,8 +2285,8 @@ namespace SolnoLor.Common
 			LiteralControl lc = new LiteralControl(styles);
 			styleControl.Controls.Add(lc);
 			ContentObject content = AddContentObject(CSS_ID, styleControl, "");
-			content.HtmlSourceType = HtmlSourceType.ByDivId;
-			content.HtmlInsertType = HtmlInsertType.Replace;
+			content.HtmlSourceType = HtmlSourceType.OuterHtml;
+			content.HtmlInsertType = HtmlInsertType.OuterHtml;
 		}
 
 		/// <summary>
