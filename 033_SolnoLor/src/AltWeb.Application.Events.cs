@@ -332,7 +332,7 @@ namespace SolnoLor
 			ev.Type == PresentationEventType.ProjectViewRequested)
 			{
 				ObjectViewInplaceEditHelper.SetInplaceMessageEvent(ev);
-				ev.XmlAttributes["src"] = GenericControl.InplaceEditing.Source.Table.ToString();//Vieprofile normalmente 
+				ev.XmlAttributes["src"] = GenericControl.InplaceEditing.Source.Dataset.ToString();//Vieprofile normalmente 
 				ev.XmlAttributes["after_edt_msg_client_script"] = jsVarName + ".FocusControl()";
 				CreateMessageFormFromEvent(ev);
 				ok = false;

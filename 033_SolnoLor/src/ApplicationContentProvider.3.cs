@@ -48,7 +48,7 @@ namespace SolnoLor
             // views instead.
             ev.ActionInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.GuidedList, response.ViewName);
             ev.ActionInfo.Reference = response.Reference;
-            ev.Arg = ControlRenderingHelper.CreateViewNavigationLink(this, "", ev.ActionInfo, 0);
+            ev.Arg = ControlRenderingHelper.CreateViewNavigationLink(this, "", ev.ActionInfo, 0, null);
             NavigateGPAppLink(ev);
             break;
           }
@@ -67,7 +67,7 @@ namespace SolnoLor
             ev.Type = PresentationEventType.GuidedNavCommand;
             ev.ActionInfo = new AlfaActionInfo(button);
             ev.ActionInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.GuidedList, response.ViewName);
-            ev.Arg = ControlRenderingHelper.CreateViewNavigationLink(this, "", ev.ActionInfo, 0);
+            ev.Arg = ControlRenderingHelper.CreateViewNavigationLink(this, "", ev.ActionInfo, 0, null);
             NavigateGPAppLink(ev);
             break;
           }
@@ -598,7 +598,7 @@ namespace SolnoLor
             ev.ActionInfo = new AlfaActionInfo(button);
             ev.ActionInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.TABLE, response.ViewName);
             ev.ActionInfo.Reference = response.Reference;
-            ev.Arg = ControlRenderingHelper.CreateViewNavigationLink(this, "", ev.ActionInfo, 0);
+            ev.Arg = ControlRenderingHelper.CreateViewNavigationLink(this, "", ev.ActionInfo, 0, null);
             NavigateGPAppLink(ev);
             break;
           }

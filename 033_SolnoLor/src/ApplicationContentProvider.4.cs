@@ -642,7 +642,7 @@ namespace SolnoLor
 								{
 									App.CheckBookmark(ev.ActionInfo.Reference);
 									ev.ActionInfo.View = "Bookmark:" + ev.ActionInfo.Reference;
-									ev.Arg = ControlRenderingHelper.CreateViewNavigationLink(this, "Application.aspx", ev.ActionInfo, ev.NewTab);
+									ev.Arg = ControlRenderingHelper.CreateViewNavigationLink(this, "Application.aspx", ev.ActionInfo, ev.NewTab, null);
 									return;
 								}
 							}

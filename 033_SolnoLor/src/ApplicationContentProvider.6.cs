@@ -773,7 +773,6 @@ namespace SolnoLor
                     if (!AlfaRunTimeEnv.ExportContextData.TryAdd(key, wec))
                         throw new Exception("Cannot save export context");
 
-                    bo(key);
 
                     string url = AlfaPublicationGenerator.EssentialObjects.GetImageRequestUrl(ob.ModelSource, key);
                     

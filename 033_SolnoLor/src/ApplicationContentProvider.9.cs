@@ -65,7 +65,7 @@ namespace SolnoLor
                         // The whole tab control that holds the pager text is re-rendered and
                         // swapped in as outer HTML. Its tab index must match the view's runtime
                         // index so the same page stays active.
-                        WebTabControl tabControl = new WebTabControl(this, pagerText.Parent);
+                        WebTabControl tabControl = new WebTabControl(this, (PrideRen.AlfaControl)pagerText.Parent);
 
                         tabControl.TabIndex = aView.RuntimeTabIndex;
                         tabControl.CreateContent(true);

@@ -51,7 +51,7 @@ namespace SolnoLor
         string url = args.GetAttribute ("url");
         Uri uri = new Uri(url);
 
-        AppBookMark bm = WebUtils.GetExternalBookMark(url);
+        AppBookMark bm = PrideRen.Helpers.BookmarksHelper.TryCreatingExternalBookmarkFromUrl(url, PresentationManager.ModelSource.Alias);
         if (bm == null)
         {
           bm = GetTestBookMark (url);
@@ -569,7 +569,7 @@ namespace SolnoLor
         }
       }
 
-      bool bLogErr = ((e != null) && (e.Error == AppError.Error)) || !db.IsConnectionOpen();
+      bool bLogErr = ((e != null) && (e.Error != AlfaError.NO_ERROR)) || !db.IsConnectionOpen();
 
       if ((db.MMGuid != AlfaWebApplication.MMGuid) || bLogErr)
       {

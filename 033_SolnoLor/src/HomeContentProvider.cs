@@ -264,7 +264,7 @@ namespace SolnoLor {
             string anchorTarget = "";
             AlfaActionInfo actionData = new AlfaActionInfo();
             actionData.View = "GraphicView:" + this.App.StartGuidePage.Name;
-            anchorTarget = ControlRenderingHelper.CreateViewNavigationLink(this, "Application.aspx", actionData, 0);
+            anchorTarget = ControlRenderingHelper.CreateViewNavigationLink(this, "Application.aspx", actionData, 0, null);
 
             string pseudo_script_code = string.Format("document.location.href = \"{0}\"", anchorTarget);
             ContentObject replace = this.AddContentObject(null, null, pseudo_script_code);
@@ -275,7 +275,7 @@ namespace SolnoLor {
             string anchorTarget = "";
             AlfaActionInfo actionData = new AlfaActionInfo();
             actionData.View = "GraphicView:_SPLASH_SCREEN_VIEW_NAME_";
-            anchorTarget = ControlRenderingHelper.CreateViewNavigationLink(this, "Application.aspx", actionData, 0);
+            anchorTarget = ControlRenderingHelper.CreateViewNavigationLink(this, "Application.aspx", actionData, 0, null);
 
             string pseudo_script_code = string.Format("document.location.href = \"{0}\"", anchorTarget);
             ContentObject replace = this.AddContentObject(null, null, pseudo_script_code);
