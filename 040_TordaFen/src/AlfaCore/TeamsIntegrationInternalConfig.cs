@@ -24,6 +24,28 @@ namespace AlfaCore
         /// <summary>Token endpoint; {0} takes the tenant ID.</summary>
         public string TokenUrl { get; set; } = "https://login.microsoftonline.com/{0}/oauth2/v2.0/token";
 
+        /// <summary>
+        /// The sign-in page of the delegated (authorization code) sign-in; {0} is the tenant id.
+        /// </summary>
+        public string AuthUrl { get; set; } = "https://login.microsoftonline.com/{0}/oauth2/v2.0/authorize";
+
+        /// <summary>
+        /// The sign-in page for an application of several tenants: the users' own tenants sign
+        /// them in, so it takes no tenant id.
+        /// </summary>
+        public string MultitenantAuthUrl { get; set; } = "https://login.microsoftonline.com/common/oauth2/v2.0/authorize";
+
+        /// <summary>
+        /// The query of the sign-in request: {0} client id, {1} redirect URI, {2} scopes, {3} state,
+        /// {4} the user's Teams sign-in name (login hint).
+        /// </summary>
+        public string AuthUrlParams { get; set; } = "?client_id={0}&response_type=code&redirect_uri={1}&response_mode=query&scope={2}&state={3}&login_hint={4}";
+
+        public string GetAuthUrl(bool bIsMultitenant)
+        {
+            return bIsMultitenant ? MultitenantAuthUrl : AuthUrl;
+        }
+
         /// <summary>Picture of the menu button that requests a Teams authorization code.</summary>
         public string MenuAuthCodePicture { get; set; } = "";
 
