@@ -190,7 +190,7 @@ namespace SolnoLor
                 ev.PreviousEvent = PresentationManager.CurrentEvent;
                 // The handler must get the files before HandleEvent runs, since the completion
                 // handler reads them from there.
-                PresentationManager.CurrentHandler.Files = context.Files;
+                PresentationManager.CurrentHandler.Files = new List<Microsoft.Extensions.FileProviders.IFileInfo>(context.Files);
                 PresentationManager.HandleEvent(ev);
                 if (ev.NeedRescan)
                 {

@@ -390,7 +390,7 @@ namespace SolnoLor
 					PresentationManager.CurrentEvent.NextEvent = ev;
 				}
 
-				PresentationManager.CurrentHandler.Files = context.Files;
+				PresentationManager.CurrentHandler.Files = new List<Microsoft.Extensions.FileProviders.IFileInfo>(context.Files);
 				PresentationManager.HandleEvent(ev);
 				HandlePresentationManagerResponse(ev);
 				if (ev.NeedRescan) RescanApplication(ev);

@@ -163,7 +163,7 @@ namespace SolnoLor
             try
             {
                 writer.WriteLine("<!DOCTYPE html>");
-                _pageRoot.RenderControl(writer);
+                _pageRoot.RenderHtml(writer);
             }
             finally
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Microsoft.Extensions.FileProviders;
 
 namespace QuanoLix
 {
@@ -76,7 +77,7 @@ namespace QuanoLix
     }
 
 
-    public class AlfaRequestFile
+    public class AlfaRequestFile : IFileInfo
     {
 
         public AlfaRequestFile(string aFileName, string aContentType, int aContentLength, Stream anInputStream)
@@ -104,6 +105,25 @@ namespace QuanoLix
             {
                 InputStream.CopyTo(fs);
             }
+        }
+
+        // IFileInfo: the uploaded file as the presentation handler's upload jobs read it (name,
+        // length and content); it has no path on disk.
+        public bool Exists => true;
+        public long Length => ContentLength;
+        public string PhysicalPath => null;
+        public string Name => FileName;
+        public DateTimeOffset LastModified { get; } = DateTimeOffset.Now;
+        public bool IsDirectory => false;
+
+        /// <summary>
+        /// The uploaded content from its start; the stream stays the request's, so the reader must
+        /// not rely on disposing it.
+        /// </summary>
+        public Stream CreateReadStream()
+        {
+            InputStream.Seek(0, SeekOrigin.Begin);
+            return InputStream;
         }
     }
 

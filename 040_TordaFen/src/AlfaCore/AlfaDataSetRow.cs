@@ -432,6 +432,25 @@ namespace AlfaCore
             return sb.ToString();
         }
 
+        /// <summary>
+        /// The texts of the cells of the given columns joined by aSep (a look-ahead list's columns),
+        /// translated when bGetTranslated is set; an index outside the row gives an empty text.
+        /// </summary>
+        public string GetImage(List<int> aColIndexes, string aSep, bool bGetTranslated)
+        {
+            StringBuilder sb = new StringBuilder();
+            for (int i = 0; i < aColIndexes.Count; i++)
+            {
+                if (i > 0)
+                    sb.Append(aSep);
+                int col = aColIndexes[i];
+                AlfaValue val = (col >= 0 && col < values.Count) ? values[col] : null;
+                if (val != null)
+                    sb.Append(bGetTranslated ? val.ToTranslatedString() : val.ToString());
+            }
+            return sb.ToString();
+        }
+
         /// <summary>The row's reference with GetImage(aSep) as its text.</summary>
         public AlfaRefImage GetRefImage(string aSep)
         {
