@@ -26,6 +26,16 @@ namespace AlfaCore
         protected int maxRecCount = -1;
         protected bool bSetRowRef = true;
         protected bool bAutoWildCard = true;
+
+        /// <summary>
+        /// Whether search values without a wildcard get one appended; callers copy the model
+        /// source's search setting into it before running a query.
+        /// </summary>
+        public bool AutoWildCard
+        {
+            get { return bAutoWildCard; }
+            set { bAutoWildCard = value; }
+        }
         protected bool bRemoveEmptyParams = false;
 
         public GeneralQueryExecutor(AlfaModelSource aMS)
