@@ -987,6 +987,7 @@ namespace TelbeVo
                 // after it continue from the higher index, and nothing in this method uses the
                 // skipped range.
                 tabIndex += 101;
+                aTopic.TabIndex = tabIndex;
                 GenericControl vIncObjTr = (GenericControl)vTbl.CreateControl("tr");
                 GenericControl vIncObjCell = (GenericControl)vIncObjTr.CreateControl("td");
                 // Rows that follow the picture row span both columns when a picture column exists.
