@@ -8,6 +8,7 @@ using System.Net;
 
 using QuanoLix;
 using AlfaCore;
+using AlfaCore.Design;
 using Microsoft.Extensions.DependencyInjection;
 using PrideRen;
 using PrideRen.Expand;

@@ -435,9 +435,9 @@ namespace SolnoLor
       if (aGuidePage == null)
       {
         GenericControl tmpRoot = new GenericControl(this, "div");
-        var contentObject = AddContentObject("_gpdviewpane", tmpRoot, "");
-        contentObject.HtmlSourceType = HtmlSourceType.OuterHtml;
-        contentObject.HtmlInsertType = HtmlInsertType.InnerHtml;
+        var emptyContent = AddContentObject("_gpdviewpane", tmpRoot, "");
+        emptyContent.HtmlSourceType = HtmlSourceType.OuterHtml;
+        emptyContent.HtmlInsertType = HtmlInsertType.InnerHtml;
         return;
       }
 
@@ -548,7 +548,7 @@ namespace SolnoLor
 
     private void ShowPrompt(string aPromptString, string aCommand)
     {
-      var ev = new PresentationEvent(null, PresentationEventType.Message_Show);
+      var ev = new PresentationEvent((IPresentationObject)null, PresentationEventType.Message_Show);
       ev.EventMessage = new EventMessage(aPromptString, MessageType.Prompt, MessageBoxButtons.YesNo);
       ev.Arg = aCommand;
 
@@ -557,7 +557,7 @@ namespace SolnoLor
 
     private void ShowMessage(MessageType aMsgType, string aText)
     {
-      PresentationEvent ev = new PresentationEvent(null, PresentationEventType.Message_Show);
+      PresentationEvent ev = new PresentationEvent((IPresentationObject)null, PresentationEventType.Message_Show);
       ev.EventMessage = new EventMessage(aText, aMsgType, MessageBoxButtons.OK);
 
       CreateMessageFormFromEvent(ev);

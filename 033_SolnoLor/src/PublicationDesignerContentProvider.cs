@@ -304,7 +304,7 @@ namespace SolnoLor
       {
         // The header value is HTML-encoded before the lookup, so an id that changes when encoded
         // finds no designer and causes the error below.
-        string id = AlfaCore.AlfaRunTimeEnv.RuntimePlatformService.AntiXSSHtmlEncode(context.Headers["_sender"]);
+        string id = AlfaCore.AlfaRunTimeEnv.RuntimePlatformService.AntiXSSHtmlEncode(context.Headers["_sender"], false);
         if (string.IsNullOrEmpty(id)) return;
         ZendeLin.AlfaPublicationDesigner designer = this.App.FindObjectById(id) as ZendeLin.AlfaPublicationDesigner;
         if(designer == null) throw new Exception(Tr.Translate("System Error: Publication Designer not found."));

@@ -16,6 +16,15 @@ namespace TelbeVo
         {
         }
 
+        /// <summary>
+        /// The client variable of the view designer with the id aDesignerId (the designer id plus
+        /// "_app", as DesignerControlBase names it).
+        /// </summary>
+        public static string GetJsVarName(string aDesignerId)
+        {
+            return aDesignerId + "_app";
+        }
+
         protected override void AddEmbededScripts()
         {
             curCulture = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
