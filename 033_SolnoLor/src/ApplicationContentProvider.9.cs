@@ -65,7 +65,7 @@ namespace SolnoLor
                         // The whole tab control that holds the pager text is re-rendered and
                         // swapped in as outer HTML. Its tab index must match the view's runtime
                         // index so the same page stays active.
-                        WebTabControl tabControl = new WebTabControl(this, pagerText.Parent);
+                        WebTabControl tabControl = new WebTabControl(this, (PrideRen.AlfaControl)pagerText.Parent);
 
                         tabControl.TabIndex = aView.RuntimeTabIndex;
                         tabControl.CreateContent(true);
@@ -207,12 +207,12 @@ namespace SolnoLor
                             // area. Every other control is inserted after the old element in its
                             // place.
                             co.HtmlInsertType = HtmlInsertType.InnerHtml;
-                            co.HtmlSourceType = HtmlSourceType.TextArea;
+                            co.HtmlSourceType = HtmlSourceType.InnerHtml;
                         }
                         else
                         {
-                            co.HtmlInsertType = HtmlInsertType.AfterEnd;  // AfterEnd - Заменить старый от-то-от до следующего
-                            co.HtmlSourceType = HtmlSourceType.Other;
+                            co.HtmlInsertType = HtmlInsertType.OuterHtml;  // AfterEnd - Заменить старый от-то-от до следующего
+                            co.HtmlSourceType = HtmlSourceType.OuterHtml;
                         }
                     }
                 }

@@ -51,15 +51,15 @@ namespace SolnoLor
         string url = args.GetAttribute ("url");
         Uri uri = new Uri(url);
 
-        AppBookMark bm = WebUtils.GetExternalBookMark(url);
+        AppBookMark bm = PrideRen.Helpers.BookmarksHelper.TryCreatingExternalBookmarkFromUrl(url, PresentationManager.ModelSource.Alias);
         if (bm == null)
         {
           bm = GetTestBookMark (url);
         }
         else
         {
-          if (AlfaWebApplication.Alias.ExternalAccess == ExternalAccess.NoExternalAccess) throw new Exception (Tr.Translate ("External access to the application has been denied."));
-          if (String.IsNullOrWhiteSpace(bm.UserType) && PresentationManager.ModelSource.Alias.ExternalAccess == ExternalAccess.UserProfileOnly) bm.UserType = UserType.User.ToString().ToUpper();
+          if (AlfaWebApplication.Alias.ExternalAccess == AlfaCore.ExternalAccess.NotAllowed) throw new Exception (Tr.Translate ("External access to the application has been denied."));
+          if (String.IsNullOrWhiteSpace(bm.UserType) && PresentationManager.ModelSource.Alias.ExternalAccess == AlfaCore.ExternalAccess.AllowedAsAuthenticatedUser) bm.UserType = UserType.User.ToString().ToUpper();
         }
 
         if (LoginRequired (bm)) return;
@@ -569,7 +569,7 @@ namespace SolnoLor
         }
       }
 
-      bool bLogErr = ((e != null) && (e.Error == AppError.Error)) || !db.IsConnectionOpen();
+      bool bLogErr = ((e != null) && (e.Error != AlfaError.NO_ERROR)) || !db.IsConnectionOpen();
 
       if ((db.MMGuid != AlfaWebApplication.MMGuid) || bLogErr)
       {
