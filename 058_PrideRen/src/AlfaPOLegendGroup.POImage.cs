@@ -23,5 +23,18 @@ namespace PrideRen
             }
             return Add(item, aText);
         }
+
+        /// <summary>
+        /// The picture already made (an SVG drawing or a bitmap), drawn at its own size; the caller
+        /// sets the item's text.
+        /// </summary>
+        public AlfaPOLegendItem CreatePOImage(AlfaPOImage aPOImage)
+        {
+            AlfaPOLegendItem item = new AlfaPOLegendItem(this, AlfaPOLegendItemType.POImage);
+            item.POImage = aPOImage;
+            if (aPOImage != null)
+                item.RectangleSize = aPOImage.Size;
+            return Add(item, "");
+        }
     }
 }
