@@ -89,7 +89,7 @@ namespace ITPlanSolution
 
             internal override void AddToLegendGroup(string aText, AlfaPOLegendGroup aGroup)
             {
-                aGroup.CreateArcImage(Arc, aText, TextColor, BackColor, BorderColor);
+                aGroup.CreateArcImage(new AlfaSvgConnectorLineDef(), aText, TextColor, BackColor, BorderColor).ArcItemDescr = Arc;
             }
         }
 
@@ -123,7 +123,7 @@ namespace ITPlanSolution
             {
                 AddToCollection(aGroupName, aText, () => new LegendArcDescr
                 {
-                    Arc = AlfaPOLegendArcItemDescr.FromDiagramUserLink(anArc),
+                    Arc = new AlfaPOLegendArcItemDescr(anArc),
                     BackColor = aBackColor,
                     BorderColor = aBorderColor,
                     TextColor = aTextColor
@@ -566,8 +566,8 @@ namespace ITPlanSolution
                 // request queries again.
                 if (bSkipGetData == true)
                 {
-                    anObject.Diagram = savedDiagram;
-                    savedDiagram = null;
+                    anObject.Diagram = this.savedDiagram;
+                    this.savedDiagram = null;
                     bSkipGetData = false;
                     return;
                 }
@@ -679,7 +679,7 @@ namespace ITPlanSolution
                             RescanAfterExecution = true,
                             ApplyTo = "System",
                         };
-                        anObject.CaptionBarInfo.AddInfo(AlfaCore.Tr.Translate("An enhanced layout is available for a different set of filter definitions. If you prefer loading this"), buttonLoadShared);
+                        anObject.CaptionBarInfo.AddInfo(AlfaCore.Tr.Translate("An enhanced layout is available for a different set of filter definitions. If you prefer loading this")); anObject.CaptionBarInfo.AddInfo(buttonLoadShared);
                     }
                 }
                 else
@@ -1122,8 +1122,7 @@ namespace ITPlanSolution
                 newObject.New = true;
 
                 newObject.Modified = true;
-                newObject.Id = aNewDiagram.GetUniqueId();
-                newObject.UniqueId = newObject.Id;
+                newObject.UniqueId = aNewDiagram.GetUniqueId();
             }
 
             // The merged diagram takes over the saved diagram's reference, so the save below
@@ -1470,7 +1469,7 @@ namespace ITPlanSolution
         {
             var fetchQuery = CreateFetchDiagramQuery();
             var ds = Cntx.GetDataSet(fetchQuery);
-            if (!ds.IsNullOrEmpty())
+            if (!AlfaDataSet.IsNullOrEmpty(ds))
             {
                 // Only the first matching row is used. When several layouts match (own and
                 // shared), the query order decides which one wins.
@@ -1491,7 +1490,7 @@ namespace ITPlanSolution
         {
             var fetchQuery = CreateFetchDiagramQuery();
             var ds = Cntx.GetDataSet(fetchQuery);
-            if (!ds.IsNullOrEmpty())
+            if (!AlfaDataSet.IsNullOrEmpty(ds))
             {
                 return ds[0].Reference;
             }
