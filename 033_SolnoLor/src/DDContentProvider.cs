@@ -328,7 +328,7 @@ namespace SolnoLor
 						d.Dispose();
 						throw new Exception(Tr.Translate("Error on rescan diagram") , e);
 					}
-					if(d.UndoManager.CanUndo())
+					if(d.UndoManager.CanUndo)
 						statusMessage = Tr.Translate("The diagram does not represent completely current information. Automated updating has been disabled by the designer of the diagram.");
 					d.UndoTracedRescan();
 				}
@@ -1583,7 +1583,7 @@ namespace SolnoLor
 											// null when it reaches CreateUserLink.
 											if (fromNode != null || toNode != null)
 											{
-												AlfaDiagramLink link = diagram.CreateUserLink(fromNode, toNode, aRef, arg);
+												AlfaDiagramLink link = diagram.CreateUserLink(fromNode, toNode, aRef, arg, -1);
 												if (aOriginalObj != null && aOriginalObj is AlfaDiagramLink) link.ConDef = ((AlfaDiagramLink)aOriginalObj).ConDef;
 
 												AlfaDiagramCommandCreate c = new AlfaDiagramCommandCreate(diagram, link);
@@ -1779,7 +1779,7 @@ namespace SolnoLor
 									// The navigation diagram command runs at once and is then
 									// added to the undo manager, so undoing the group reverts it
 									// as well.
-									AlfaDiagramCommand cmd = new TelbeVo.AlfaDiagramCommandNavigationDiagram(diagram, obj, newRef);
+									AlfaDiagramCommand cmd = new QuanoLix.AlfaDiagramCommandNavigationDiagram(diagram, obj, newRef);
 									cmd.Execute();
 									diagram.UndoManager.AddCommand(cmd);
 									diagram.Modified = true;
@@ -1912,7 +1912,7 @@ namespace SolnoLor
 			try
 			{
 				diagram.ObjectRescanProperties = true;
-				AlfaDiagramUserItem node = diagram.CreateUserItem(aRef, aSource, new AlfaDRect(), false);
+				AlfaDiagramUserItem node = diagram.CreateUserItem(aRef, aSource, new AlfaDRect(), false, -1);
                 AlfaDiagramObject aGroupOwner = null;
                 if (aOriginalObj != null && aOriginalObj is AlfaDiagramNode)
                 {
@@ -1976,7 +1976,7 @@ namespace SolnoLor
 				dc.UpdateDiagramObject(obj, node);
 
 				AlfaDRect rc = node.OccupiedRectangle();
-				flag = GetDiagramEngine(diagram).AddClassNodes(aBtn, rc, selRefs);				
+				flag = GetDiagramEngine(diagram).AddClassNodes(aBtn, rc, selRefs, -1);				
 			}
 			finally
 			{
@@ -2008,7 +2008,7 @@ namespace SolnoLor
 				dc.UpdateDiagramObject(obj, node);
 
 				AlfaDRect rc = node.OccupiedRectangle();
-				flag = GetDiagramEngine(diagram).CreateAsCopyClassNodes(aBtn, rc, selRefs);				
+				flag = GetDiagramEngine(diagram).CreateAsCopyClassNodes(aBtn, rc, selRefs, -1);				
 			}
 			finally
 			{
@@ -2041,7 +2041,7 @@ namespace SolnoLor
 				// Like the path for links with an instance, one found end is enough to go on.
 				if (fromNode != null || toNode != null)
 				{
-					AlfaDiagramLink link = diagram.CreateUserLink(fromNode, toNode, AlfaReference.Empty, strcls);
+					AlfaDiagramLink link = diagram.CreateUserLink(fromNode, toNode, AlfaReference.Empty, strcls, -1);
 					link.ConDef = aConDef;
 					AlfaDiagramCommandCreate c = new AlfaDiagramCommandCreate(diagram, link);
 					diagram.UndoManager.AddCommand(c);

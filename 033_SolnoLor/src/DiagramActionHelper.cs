@@ -128,7 +128,7 @@ namespace SolnoLor
                         // Property rescanning is forced on while the user item is built. The
                         // previous value is restored in the finally block, even on exception.
                         diagram.ObjectRescanProperties = true;
-                        AlfaDiagramUserItem usrItem = diagram.CreateUserItem(AlfaReference.Empty, aIID, AlfaDRect.Empty, false);
+                        AlfaDiagramUserItem usrItem = diagram.CreateUserItem(AlfaReference.Empty, aIID, AlfaDRect.Empty, false, -1);
                         AlfaDiagramCommandCreate dgCommand = new AlfaDiagramCommandCreate(diagram, usrItem);
                         diagram.UndoManager.AddCommand(dgCommand);
                         dc.UpdateDiagramObject(jso, usrItem);
@@ -162,7 +162,7 @@ namespace SolnoLor
                     // passed on as null.
                     if (nodeFrom != null || nodeTo != null)
                     {
-                        AlfaDiagramLink link = diagram.CreateUserLink(nodeFrom, nodeTo, AlfaReference.Empty, aGD);
+                        AlfaDiagramLink link = diagram.CreateUserLink(nodeFrom, nodeTo, AlfaReference.Empty, aGD, -1);
                         AlfaDiagramCommand dgCommand = new AlfaDiagramCommandCreate(diagram, link);
                         diagram.UndoManager.AddCommand(dgCommand);
                         // create undo command for the origin semantic node:
@@ -220,7 +220,7 @@ namespace SolnoLor
         /// </summary>
         public void CreateSimpleObject(DDiagramEvent dev, bool bDBChanged)
         {
-            if (dev.d == null || dev.d.Objects == null || dev.d.objects.Count == 0)
+            if (dev.d == null || dev.d.objects == null || dev.d.objects.Count == 0)
                 return;
             DiagramObjectJS dojso = dev.d.objects[0];
             string shortName = dojso.ot;
@@ -762,7 +762,7 @@ namespace SolnoLor
         {
             dev.Cmds.AddRange(aChunk.cmds);
             dev.Sync.AddRange(aChunk.sync);
-            dev.Diagram.Objects.AddRange(aChunk.Diagram.objects);
+            dev.Diagram.objects.AddRange(aChunk.Diagram.objects);
             dev.Diagram.RelativeIds.AddRange(aChunk.Diagram.RelativeIds);
             dev.Diagram.Deleted.AddRange(aChunk.Diagram.Deleted);
         }
@@ -864,7 +864,7 @@ namespace SolnoLor
                                 // the name sent by the browser.
                                 if(bSetDesignName)
                                 {
-                                    string designName = diagram.GetUniqueDesignName(result.GetDesignNamePrefix());
+                                    string designName = diagram.GetUniqueDesignName(result.GetDesignNamePrefix(), diagram.CreateDesignNameHash());
                                     result.DesignName = designName;
                                 }
                                 diagram.Modified = true;

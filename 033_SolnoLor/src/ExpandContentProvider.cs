@@ -1000,7 +1000,7 @@ namespace SolnoLor
 						lViewExp = "GraphicView:" + lView.Name;
 					else if (lView.Type == AlfaViewDef.Types.CustomEditor)
 						lViewExp = "Editor:CustomEditor:" + lView.Name;
-					else if (lView.Type == AlfaViewDef.Types.Wizard)
+					else if (lView.Type == AlfaViewDef.Types.WIZARD)
 						lViewExp = AlfaViewType.Wizard.ToString() + ':' + lView.Name;
 				}
 			}

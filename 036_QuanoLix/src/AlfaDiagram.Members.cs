@@ -1283,6 +1283,46 @@ namespace QuanoLix
 		}
 		//--------------------------------------------------------------------
 		/// <summary>
+		/// A copy of anObjects in the standard order (AlfaDiagramObjectCompareType.ObjectType):
+		/// aggregates first, then links, then all other objects, each kind in its present order.
+		/// </summary>
+		public AlfaDiagramObjectArray GetStandardOrderedObjects (AlfaDiagramObjectArray anObjects)
+		{
+			AlfaDiagramObjectArray result = new AlfaDiagramObjectArray (anObjects.Count);
+			result.AddRange (anObjects);
+			result.Sort (new AlfaDiagramObjectComparer (AlfaDiagramObjectCompareType.ObjectType));
+			return result;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
+		/// Connects aLink from aFrom to aTo as CreateUserLink does; a previous end node that differs
+		/// loses the link. A null node leaves that end open.
+		/// </summary>
+		public void SetLinkConnectors (AlfaDiagramLink aLink, AlfaDiagramNode aFrom, AlfaDiagramNode aTo)
+		{
+			if (aLink.From != null && aLink.From != aFrom)
+			{
+				aLink.From.Outputs.Remove (aLink);
+			}
+			if (aLink.To != null && aLink.To != aTo)
+			{
+				aLink.To.Inputs.Remove (aLink);
+			}
+			if (aFrom != null && !aFrom.Outputs.Contains (aLink))
+			{
+				aFrom.Outputs.Add (aLink);
+			}
+			if (aTo != null && !aTo.Inputs.Contains (aLink))
+			{
+				aTo.Inputs.Add (aLink);
+			}
+			aLink.From = aFrom;
+			aLink.To = aTo;
+			aLink.Rescan ();
+			Modified = true;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
 		/// Gives anObject (and its attached boxes) the text attributes that objects created in the
 		/// designer start with.
 		/// </summary>

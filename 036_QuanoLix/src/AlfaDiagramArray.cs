@@ -40,6 +40,22 @@ namespace QuanoLix
 		}
 		//--------------------------------------------------------------------
 		/// <summary>
+		/// The first diagram whose qualified name (GetQualifiedName) equals aName, or null.
+		/// </summary>
+		public AlfaDiagram FindByQualifiedName (string aName)
+		{
+			for (int i = 0; i < Count; i++)
+			{
+				AlfaDiagram diagram = this [i];
+				if (diagram != null && diagram.GetQualifiedName () == aName)
+				{
+					return diagram;
+				}
+			}
+			return null;
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
 		/// The first diagram whose caption equals aCaption (case-insensitive), or null.
 		/// </summary>
 		public AlfaDiagram FindByCaption (string aCaption)

@@ -139,6 +139,26 @@ namespace QuanoLix
 		}
 		//--------------------------------------------------------------------
 		/// <summary>
+		/// After the diagram is saved, the current point of the history is the unmodified state:
+		/// the undo steps are walked backwards and the redo steps forwards from it, so that undoing
+		/// or redoing from here sets the diagram's Modified flag again.
+		/// </summary>
+		public void RecalculateModification ()
+		{
+			AlfaDiagramObjectArray modifiedObjects = new AlfaDiagramObjectArray ();
+			bool modified = false;
+			for (int i = undoList.Count - 1; i >= 0; i--)
+			{
+				modified = undoList [i].ReverseModification (modified, modifiedObjects);
+			}
+			modified = false;
+			for (int i = redoList.Count - 1; i >= 0; i--)
+			{
+				modified = redoList [i].RecalculateModification (modified, modifiedObjects);
+			}
+		}
+		//--------------------------------------------------------------------
+		/// <summary>
 		/// Undoes the last step and moves it to the redo list.
 		/// </summary>
 		public bool Undo ()

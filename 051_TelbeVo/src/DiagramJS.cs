@@ -25,5 +25,9 @@ namespace TelbeVo {
 		public PageSplitAttributesJS PageSplitAttributes = new PageSplitAttributesJS();
 		public List<string> RelativeIds = new List<string>();
 		public List<string> relids;
+		/// <summary>
+		/// The unique ids of the objects the browser deleted; a diagram sent in chunks collects those of every chunk.
+		/// </summary>
+		public List<string> Deleted = new List<string>();
 	}
 }

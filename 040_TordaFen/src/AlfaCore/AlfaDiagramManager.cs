@@ -497,6 +497,24 @@ namespace AlfaCore
             return result;
         }
 
+        /// <summary>
+        /// The item that aSource derives from at the root: the BaseItem chain of the custom items is
+        /// followed to the first item that has none (aSource itself when it has no base item).
+        /// </summary>
+        public string GetBaseItem(string aSource)
+        {
+            string source = aSource;
+            HashSet<string> seen = new HashSet<string>();
+            while (!string.IsNullOrEmpty(source) && seen.Add(source))
+            {
+                AlfaDiagram item = GetToolboxItem(source);
+                if (item == null || string.IsNullOrEmpty(item.BaseItem))
+                    break;
+                source = item.BaseItem;
+            }
+            return source;
+        }
+
         /// <summary>The item template aSource (when it exists) followed by its derivatives.</summary>
         public AlfaDiagramArray GetAvailableItems(string aSource)
         {

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace AlfaCore
 {
     /// <summary>
@@ -7,5 +9,16 @@ namespace AlfaCore
     /// </summary>
     public class ModelChanges
     {
+        private readonly List<object> changedObjects;
+
+        public ModelChanges(IEnumerable<object> anObjects)
+        {
+            changedObjects = new List<object>(anObjects);
+        }
+
+        /// <summary>
+        /// The objects flagged as changed (ExpandManager.SetChanges), in the order they were flagged.
+        /// </summary>
+        public IList<object> ChangedObjects => changedObjects;
     }
 }

@@ -299,6 +299,8 @@ namespace AlfaCore.Design
         {
             // Set for every object, including types that none of the chains below match.
             bChanged = true;
+            if (!changedObjects.Contains(anObj))
+                changedObjects.Add(anObj);
 
             if (anObj is AlfaClass)
             {
@@ -431,6 +433,7 @@ namespace AlfaCore.Design
             // Sets the field directly, so LastSavedTime is not updated here, unlike setting
             // Changed to false.
             bChanged = false;
+            changedObjects.Clear();
         }
         
         /// <summary>
