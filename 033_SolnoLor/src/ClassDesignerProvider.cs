@@ -315,8 +315,8 @@ public class ClassDesignerProvider : DesignerContentProvider
                     {
                         // These two errors are rethrown to the general exception handling instead
                         // of being shown as a design error, which keeps the dialog open.
-                        if ( alEx.Error == Error.AF_ERROR_10000003 ||
-                            alEx.Error == Error.AF_ERROR_10000001 )
+                        if ( alEx.Error == AlfaError.DB_CONNECTION_CLOSED ||
+                            alEx.Error == AlfaError.DB_LOCKED )
                         {
                             throw alEx;
                         }

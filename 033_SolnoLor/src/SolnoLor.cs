@@ -623,6 +623,32 @@ namespace SolnoLor
       return webDesigner;
     }
 
+    /// <summary>
+    /// The survey designer's selected node, and the designer that owns it: the workflow, class or
+    /// presentation designer inside the survey designer (isSpecific true; checked in the order the
+    /// survey designer fills the property grid), else the designer that sent the event.
+    /// </summary>
+    private AlfaExplNode GetSpecificDesigner(PresentationEvent ev, out bool isSpecific, out WebDesignerBase specificDesigner)
+    {
+      WebDesignerBase sender = GetDesigner(ev);
+      AlfaSurveyDesigner surveyDesigner = sender as AlfaSurveyDesigner;
+      AlfaExplNode node = sender != null ? sender.SelectedNode : null;
+
+      isSpecific = false;
+      specificDesigner = sender;
+      if (surveyDesigner == null || node == null || node.Tag is Survey)
+        return node;
+
+      if (surveyDesigner.WorkflowDesigner.IsManagerObject(node))
+        specificDesigner = surveyDesigner.WorkflowDesigner;
+      else if (surveyDesigner.ClassDesigner.IsManagerObject(node))
+        specificDesigner = surveyDesigner.ClassDesigner;
+      else if (surveyDesigner.PMDesigner.IsManagerObject(node))
+        specificDesigner = surveyDesigner.PMDesigner;
+      isSpecific = specificDesigner != sender;
+      return node;
+    }
+
     protected void OpenWFDiagramDesigner(object anObj, AlfaSurveyDesigner aSurveyDesigner)
     {
         // make the content provider for an editor
@@ -719,7 +745,7 @@ namespace SolnoLor
           return;
         }
 
-        IAlfaObject obj = App.FindObjectById(designerObjectId);
+        IPresentationObject obj = App.FindObjectById(designerObjectId);
 
         // Both an unknown id and an object that is not a survey designer produce the same
         // translated error.

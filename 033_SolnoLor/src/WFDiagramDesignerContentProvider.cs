@@ -79,9 +79,9 @@ namespace SolnoLor {
 			((AlfaHtmlControlCommonBase)close).ID = "expand-closemodule";
 			close.ClassName = "btn btn-blue fright";
 			close.SetTabIndexAttribute(0);
-			((AlfaHtmlControlBase)close).Attributes["href"] = "javascript:;";
+			((HtmlGenericControl)close).Attributes["href"] = "javascript:;";
 			GenericControl span = close.CreateControl("span");
-			((AlfaHtmlControlBase)span).InnerText = Tr.Translate("Close");
+			((HtmlGenericControl)span).InnerText = Tr.Translate("Close");
 		}
 
 		protected override void HandleEventInternal(PresentationEvent ev) {

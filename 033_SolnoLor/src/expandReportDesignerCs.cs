@@ -352,7 +352,7 @@ namespace SolnoLor
       {
         // The encoded id has to match the designer's id exactly, or the lookup fails with the
         // error below.
-        string id = AlfaCore.AlfaRunTimeEnv.RuntimePlatformService.AntiXSSHtmlEncode(context.Headers["_sender"]);
+        string id = AlfaCore.AlfaRunTimeEnv.RuntimePlatformService.AntiXSSHtmlEncode(context.Headers["_sender"], false);
         if (string.IsNullOrEmpty(id)) return;
         ZendeLin.AlfaReportDesigner designer = this.App.FindObjectById(id) as ZendeLin.AlfaReportDesigner;
         if (designer == null) throw new Exception(Tr.Translate("System Error: Report Designer not found."));
