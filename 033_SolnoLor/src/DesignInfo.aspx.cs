@@ -30,7 +30,7 @@ namespace SolnoLor
 
       if (_pageRoot != null)
       {
-        _pageRoot.RenderControl(writer);
+        _pageRoot.RenderHtml(writer);
       }
     }
 

@@ -112,7 +112,7 @@ namespace SolnoLor
             AddContentObject(HtmlPage.BodyId, rootControl, "");
             // The global scripts are moved to the top so that showStats, called by the inline
             // script below, is defined before that script runs.
-            var script = AddContentObject("", null, HTMLRenderingEngine.ControlRenderingHelper.GetGlobalScripts());
+            var script = AddContentObject("", null, TelbeVo.ControlRenderingHelper.GetGlobalScripts());
             MoveContentObjectTop(script);
 
             // The navigation timing API is checked first; without it, the message is written

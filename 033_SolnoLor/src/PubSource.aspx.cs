@@ -80,7 +80,7 @@ namespace SolnoLor {
                             base.Render(ahtmlwrite);
                         }
                         else {
-                            this._errorPage.RenderControl(ahtmlwrite);
+                            this._errorPage.RenderHtml(ahtmlwrite);
                         }
                         ahtmlwrite.Flush();
                     }

@@ -216,9 +216,9 @@ namespace SolnoLor
           ZendeLin.AlfaReportDesigner designerReport = null;
           // The assistant tree is shown in a view whose activator is the report designer; the
           // report to test is that designer's selected node.
-          if (aDesigner is AlfaPresentationDesignTree)
+          if (ev.Sender is AlfaPresentationDesignTree)
           {
-            AlfaView view = ((AlfaPresentationDesignTree)aDesigner).Activator as AlfaView;
+            AlfaView view = ((AlfaPresentationDesignTree)ev.Sender).Activator as AlfaView;
             if (view != null) designerReport = view.Activator as ZendeLin.AlfaReportDesigner;
           }
           if (designerReport != null && designerReport.SelectedNode != null && designerReport.SelectedNode.Tag != null && designerReport.SelectedNode.Tag is AlfaCore.AlfaReport)
