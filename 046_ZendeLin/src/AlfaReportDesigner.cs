@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Xml;
 using QuanoLix;
 using AlfaCore;
 using PrideRen;
@@ -51,6 +55,53 @@ namespace ZendeLin
                         if (reports[i] == aSelObj) explorer.SelectedNode = node;
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Merges the reports and folders of the uploaded report files into the model; public
+        /// reports of the same name are overwritten, the others are kept.
+        /// </summary>
+        public void CmMergeReportsFromFile(PresentationEvent ev, List<Stream> streams)
+        {
+            MergeReportsFromFiles(streams, false);
+        }
+
+        /// <summary>
+        /// Replaces the public reports and folders of the model by those of the uploaded files.
+        /// </summary>
+        public void CmReplaceReportsFromFile(PresentationEvent ev, List<Stream> streams)
+        {
+            MergeReportsFromFiles(streams, true);
+        }
+
+        /// <summary>
+        /// The files are first read into one manager, so a replace removes only the public objects
+        /// none of the files holds. A read failure is reported through the state and changes nothing.
+        /// </summary>
+        private void MergeReportsFromFiles(List<Stream> streams, bool bReplace)
+        {
+            state.Clear();
+            try
+            {
+                AlfaReportManager fromFiles = new AlfaReportManager(ms);
+                for (int i = 0; i < streams.Count; i++)
+                {
+                    AlfaReportManager fromFile = new AlfaReportManager(ms);
+                    XmlTextReader r = new XmlTextReader(new StreamReader(streams[i], Encoding.UTF8));
+                    // No resolver, so external entities of the uploaded file are not fetched.
+                    r.XmlResolver = null;
+                    fromFile.ReadXml(r);
+                    fromFiles.MergeContent(fromFile, false, true);
+                }
+                ms.ReportManager.MergeContent(fromFiles, bReplace, false);
+                SetChanges(null);
+                RescanTree(null);
+                state.TreeChanged = true;
+            }
+            catch (Exception e)
+            {
+                state.SetError(e);
             }
         }
     }
