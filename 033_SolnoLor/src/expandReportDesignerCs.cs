@@ -216,9 +216,9 @@ namespace SolnoLor
           ZendeLin.AlfaReportDesigner designerReport = null;
           // The assistant tree is shown in a view whose activator is the report designer; the
           // report to test is that designer's selected node.
-          if (aDesigner is AlfaPresentationDesignTree)
+          if (ev.Sender is AlfaPresentationDesignTree)
           {
-            AlfaView view = ((AlfaPresentationDesignTree)aDesigner).Activator as AlfaView;
+            AlfaView view = ((AlfaPresentationDesignTree)ev.Sender).Activator as AlfaView;
             if (view != null) designerReport = view.Activator as ZendeLin.AlfaReportDesigner;
           }
           if (designerReport != null && designerReport.SelectedNode != null && designerReport.SelectedNode.Tag != null && designerReport.SelectedNode.Tag is AlfaCore.AlfaReport)
@@ -352,7 +352,7 @@ namespace SolnoLor
       {
         // The encoded id has to match the designer's id exactly, or the lookup fails with the
         // error below.
-        string id = AlfaCore.AlfaRunTimeEnv.RuntimePlatformService.AntiXSSHtmlEncode(context.Headers["_sender"]);
+        string id = AlfaCore.AlfaRunTimeEnv.RuntimePlatformService.AntiXSSHtmlEncode(context.Headers["_sender"], false);
         if (string.IsNullOrEmpty(id)) return;
         ZendeLin.AlfaReportDesigner designer = this.App.FindObjectById(id) as ZendeLin.AlfaReportDesigner;
         if (designer == null) throw new Exception(Tr.Translate("System Error: Report Designer not found."));
