@@ -29,6 +29,8 @@ namespace Extensions.Tests
             var presentation = new BriritorPresentationSessionServiceOptions { runtimeFolderPhysicalPath = Path.Combine(Path.GetTempPath(), "ext021") };
             AlfaRunTimeEnv.InitFromRuntimeConfiguration(
                 new DefaultRuntimePathManager(Options.Create(presentation), Options.Create(new BriritorRuntimeOptions())), null);
+            // the runtime folder's tmp folder, as a deployed web client has it
+            Directory.CreateDirectory(AlfaRunTimeEnv.TmpPhysicalPath);
             try
             {
                 var getter = new DataQualityDataGetter();
