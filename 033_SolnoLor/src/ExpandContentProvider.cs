@@ -637,8 +637,8 @@ namespace SolnoLor
 			if (ex is AlfaLoginException)
 			{
 				AlfaLoginException lLoginException = ex as AlfaLoginException;
-				if (lLoginException.Error == LoginError.PASSWORD_HAS_EXPIRED
-					|| lLoginException.Error == LoginError.PASSWORD_UPDATED)
+				if (lLoginException.LoginError == LoginError.PASSWORD_HAS_EXPIRED
+					|| lLoginException.LoginError == LoginError.PASSWORD_UPDATED)
 					throw ex;
 			}
 

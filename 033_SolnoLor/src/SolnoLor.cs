@@ -461,7 +461,7 @@ namespace SolnoLor
             {
               // Rights errors are rethrown so they reach the catch in HandleEventInternal instead
               // of being shown as a design error.
-              if (exception.Error == ExceptionError.NotSufficientRights || exception.Error == ExceptionError.NotSufficientServerRight)
+              if (exception.ExceptionError == ExceptionError.NotSufficientRights || exception.ExceptionError == ExceptionError.NotSufficientServerRight)
                 throw exception;
             }
 

@@ -25,6 +25,19 @@ namespace TelbeVo
             return aDesignerId + "_app";
         }
 
+        /// <summary>
+        /// The design area of the view designer aDesigner: the container whose inner HTML the
+        /// content provider replaces after a layout change (id: the designer id plus "_design").
+        /// The browser-side ViewDesigner fills it from aView; bRefresh marks a re-render after a
+        /// change rather than the first one.
+        /// </summary>
+        public static GenericControl CreateDesignContentDiv(IContentProvider anOwner, AlfaWebViewDesigner aDesigner, DesignViewDef aView, bool bRefresh)
+        {
+            GenericControl div = new GenericControl(anOwner, "div");
+            div.ID = aDesigner.Id + "_design";
+            return div;
+        }
+
         protected override void AddEmbededScripts()
         {
             curCulture = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();

@@ -83,6 +83,11 @@ public class AlfaException : AlfaExceptionBaseException
     /// </summary>
     public string Message_NotTraslated => _error.GetDescription();
 
+    /// <summary>
+    /// The rights failure the exception reports; zero when none.
+    /// </summary>
+    public ExceptionError ExceptionError { get; set; }
+
     #endregion Properties
 
     #region Methods
