@@ -232,7 +232,7 @@ namespace PrideRen
             public IEnumerable<string> ConnectionDataSetCaptions;
         }
 
-        private void SaveDashboard(XDocument aDoc)
+        public void SaveDashboard(XDocument aDoc)
         {
             var actionInfo = new AlfaActionInfo
             {
@@ -243,7 +243,7 @@ namespace PrideRen
             ExecuteActionEvent(ActionEventName, actionInfo);
         }
 
-        private DataSet GetDataSet(string aDataSetName)
+        public DataSet GetDataSet(string aDataSetName)
         {
             var actionInfo = new AlfaActionInfo
             {
@@ -261,7 +261,7 @@ namespace PrideRen
         /// доступными в приложении.
         /// </summary>
         /// <returns> XML-документ дашборда или null</returns>
-        private XDocument GetDasboard()
+        public XDocument GetDasboard()
         {
             var act = new AlfaActionInfo
             {
