@@ -1,23 +1,9 @@
-using Briritor.Extensions.Helpers;
-
 namespace Briritor.Extensions.ApigeeInterface
 {
     /// <summary>
-    /// A company app as the import writes it.
-    /// The connection it was read through is set on the ConnectionInfo members.
+    /// A company app as the import writes it: the same record as a developer app (ApigeeApp).
     /// </summary>
-    public class ApigeeCompanyApp : ConnectionInfo
+    public class ApigeeCompanyApp : ApigeeApp
     {
-        public string AppFamily { get; set; }
-        public string AppId { get; set; }
-        public string CallbackUrl { get; set; }
-        public string CreatedBy { get; set; }
-        public string CreationDate { get; set; }
-        public string DeveloperId { get; set; }
-        public string CompanyName { get; set; }
-        public string LastModifiedBy { get; set; }
-        public string LastModifiedDate { get; set; }
-        public string Name { get; set; }
-        public string Status { get; set; }
     }
 }

@@ -54,23 +54,7 @@ namespace AlfaCore
         /// </summary>
         public void SetInstanceValues(AlfaInstance inst, GenericAttribute attr)
         {
-            inst.PutValue("Name", attr.Name);
-            if (attr.NameTranslations != null)
-            {
-                for (int i = 0; i < attr.NameTranslations.Count; i++)
-                {
-                    AlfaTrValue tr = attr.NameTranslations[i];
-                    if (tr != null && tr.Defined())
-                        inst.PutValueTranslation("Name", tr.Datum, tr.CultureID);
-                }
-            }
-            inst.PutValue("Type", String.IsNullOrEmpty(attr.RawType) ? attr.Type.ToString() : attr.RawType);
-            if (!String.IsNullOrEmpty(attr.Range))
-                inst.PutValue("Range", attr.Range);
-            if (!String.IsNullOrEmpty(attr.Group))
-                inst.PutValue("PropertyGroup", attr.Group);
-            if (inst.GetValue("Mandatory") != null)
-                inst.PutValue("Mandatory", attr.IsMandatory);
+            SetDefinitionValues(inst, attr);
             if (!String.IsNullOrEmpty(attr.Value))
                 inst.PutValue("Value", attr.Value);
             if (!AlfaReference.IsNullOrEmpty(attr.BaseAttrRef))

@@ -120,6 +120,16 @@ namespace AlfaCore
         public AlfaInstance CreateInstance(GenericAttribute attr)
         {
             AlfaInstance inst = ms.CreateInstance(AlfaClassName);
+            SetDefinitionValues(inst, attr);
+            return inst;
+        }
+
+        /// <summary>
+        /// Writes the definition of attr (name and its translations, type, range, property group,
+        /// mandatory flag) into the GenericAttribute instance inst.
+        /// </summary>
+        private void SetDefinitionValues(AlfaInstance inst, GenericAttribute attr)
+        {
             inst.PutValue("Name", attr.Name);
             if (attr.NameTranslations != null)
             {
@@ -137,7 +147,6 @@ namespace AlfaCore
                 inst.PutValue("PropertyGroup", attr.Group);
             if (inst.GetValue("Mandatory") != null)
                 inst.PutValue("Mandatory", attr.IsMandatory);
-            return inst;
         }
 
         /// <summary>
