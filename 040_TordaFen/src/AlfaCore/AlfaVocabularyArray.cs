@@ -15,5 +15,14 @@ namespace AlfaCore
         {
             return Find(voc => voc != null && voc.Source == aSource);
         }
+
+        /// <summary>Adds the vocabulary unless the list holds it already; true when added.</summary>
+        public bool Adjoin(AlfaVocabulary aVoc)
+        {
+            if (Contains(aVoc))
+                return false;
+            Add(aVoc);
+            return true;
+        }
     }
 }

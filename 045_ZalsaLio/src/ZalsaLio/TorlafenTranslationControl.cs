@@ -359,9 +359,9 @@ namespace AlfaDesign
               // The mode passed to SetTranslations decides whether the edit goes into the standard
               // or the customer translation.
               if (this.bEditStandardTranslation)
-                (bUpdated, bMetaModelTranslationWithOriginalChange) = compVoc.UpdateStandardTranslation(original, translation, access, true, false, false, entry.origCulture);
+                (bUpdated, bMetaModelTranslationWithOriginalChange) = compVoc.UpdateStandardTranslation(original, translation, access, true, false, false, entry.OrigCulture);
               else
-                (bUpdated, bMetaModelTranslationWithOriginalChange) = compVoc.UpdateCustomTranslation(original, translation, access, true, false, false, entry.origCulture);
+                (bUpdated, bMetaModelTranslationWithOriginalChange) = compVoc.UpdateCustomTranslation(original, translation, access, true, false, false, entry.OrigCulture);
 
               // Only vocabularies whose update reported a change are returned.
               if (bUpdated)
