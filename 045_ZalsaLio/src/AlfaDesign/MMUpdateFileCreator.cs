@@ -365,7 +365,7 @@ namespace AlfaDesign
 						cbxSaveEvents.Enabled = mm.EventManager.EventTemplates.Count > 0;
 
 						cbxResourceBundles.Checked = mmInfo.ContainsResourceBundles || mmInfo.ContainsGlobalFilterParams || mmInfo.ContainsUIGroups || mmInfo.ContainsUIThemes;
-						cbxResourceBundles.Enabled = mm.ResourceBundleMgr.ResourceBundleSets.Count > 0 || mm.GlobalFilterParamMgr.GlobalFilterParametersDef.Count > 0 || mm.UIThemeManager.StyleGroups.Count > 0 || mm.UIThemeManager.Themes.Count > 0;
+						cbxResourceBundles.Enabled = mm.ModelSource.ResourceBundleManager.ResourceBundleSets.Count > 0 || mm.ModelSource.GlobalFilterManager_design.GlobalFilterParametersDef.Count > 0 || mm.ModelSource.ThemeManager.StyleGroups.Count > 0 || mm.ModelSource.ThemeManager.Themes.Count > 0;
 
 						cbxSaveDataWorkbenches.Checked = mmInfo.ContainsDataWorkbenches;
 						cbxSaveDataWorkbenches.Enabled = false;
