@@ -224,10 +224,10 @@ namespace AlfaDesign.MMMerge
       this.rightTextBox.Text = "";
 
       if (changesInfo.LeftObject != null)
-        this.leftTextBox.Text = XmlSerializableUtils.WriteXml(changesInfo.LeftObject);
+        this.leftTextBox.Text = XmlSerializableUtils.WriteXml((IAlfaXmlSerializable)changesInfo.LeftObject);
 
       if (changesInfo.RightObject != null)
-        this.rightTextBox.Text = XmlSerializableUtils.WriteXml(changesInfo.RightObject);
+        this.rightTextBox.Text = XmlSerializableUtils.WriteXml((IAlfaXmlSerializable)changesInfo.RightObject);
 
       AlfaResizeableForm.ForceResize(this);
     }
