@@ -10,8 +10,10 @@ namespace AlfaDesign.MMMerge
 {
 	/// <summary>
 	/// Compares two configurations object type by object type ("Compare Configurations..." of the
-	/// developer studio): left the current configuration (or a meta-model file), right a
-	/// meta-model file, as the merge and replace commands read them. Each object type gets an
+	/// developer studio): two meta-model files, read as the merge and replace commands read them,
+	/// each into a model source of its own (the tab pages clear the view schemes' PO
+	/// configurations of the objects they compare, so the running model is not compared in
+	/// place). Each object type gets an
 	/// ObjectsTabPage that pairs the objects by name; a double click on a view scheme opens its
 	/// items side by side (ViewSchemeDetailsTabPage). The hide flags are shared by all pages and
 	/// take effect on the next rescan.
@@ -57,7 +59,7 @@ namespace AlfaDesign.MMMerge
 
 		/// <summary>
 		/// The object lists a configuration is compared by, one tab each: tab name and the list of
-		/// the model source (assemblies come from the meta-model file only).
+		/// the model source (the assemblies are those the meta-model file carries).
 		/// </summary>
 		public static NamedTObject<IList>[] GetObjectLists(AlfaModelSource aMS, AlfaMetaModel aMM)
 		{
@@ -85,20 +87,12 @@ namespace AlfaDesign.MMMerge
 		{
 			try
 			{
-				if (rightTextBox.Text.Trim().Length == 0)
-					throw new Exception(Tr.Translate("Please select the configuration file to compare with."));
+				if (leftTextBox.Text.Trim().Length == 0 || rightTextBox.Text.Trim().Length == 0)
+					throw new Exception(Tr.Translate("Please select the two configuration files to compare."));
 
 				Cursor = Cursors.WaitCursor;
-				if (leftTextBox.Text.Trim().Length == 0)
-				{
-					leftMM = null;
-					leftMS = AlfaRunTimeEnv.ModelSource;
-				}
-				else
-				{
-					leftMM = ReadMetaModel(leftTextBox.Text.Trim());
-					leftMS = leftMM.ModelSource;
-				}
+				leftMM = ReadMetaModel(leftTextBox.Text.Trim());
+				leftMS = leftMM.ModelSource;
 				rightMM = ReadMetaModel(rightTextBox.Text.Trim());
 				rightMS = rightMM.ModelSource;
 
@@ -238,13 +232,13 @@ namespace AlfaDesign.MMMerge
 			this.leftLabel.AutoSize = true;
 			this.leftLabel.Location = new System.Drawing.Point(12, 12);
 			this.leftLabel.Name = "leftLabel";
-			this.leftLabel.Text = "Left (empty: current configuration)";
+			this.leftLabel.Text = "Left";
 			// 
 			// leftTextBox
 			// 
-			this.leftTextBox.Location = new System.Drawing.Point(220, 9);
+			this.leftTextBox.Location = new System.Drawing.Point(60, 9);
 			this.leftTextBox.Name = "leftTextBox";
-			this.leftTextBox.Size = new System.Drawing.Size(440, 20);
+			this.leftTextBox.Size = new System.Drawing.Size(600, 20);
 			// 
 			// leftBrowseBtn
 			// 
@@ -264,9 +258,9 @@ namespace AlfaDesign.MMMerge
 			// 
 			// rightTextBox
 			// 
-			this.rightTextBox.Location = new System.Drawing.Point(220, 36);
+			this.rightTextBox.Location = new System.Drawing.Point(60, 36);
 			this.rightTextBox.Name = "rightTextBox";
-			this.rightTextBox.Size = new System.Drawing.Size(440, 20);
+			this.rightTextBox.Size = new System.Drawing.Size(600, 20);
 			// 
 			// rightBrowseBtn
 			// 
