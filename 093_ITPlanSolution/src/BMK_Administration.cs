@@ -583,7 +583,7 @@ namespace ITPlanSolution
         var numSelectedBookmarks = rowsScheduledForDeletion.Count;
         throw new ActionEnableException(
           numSelectedBookmarks > 1 ?
-            $"{string.Format(Tr.Translate(AlfaUIControlTexts.AreYouSureYouWantToDeleteNumRowsItem), numSelectedBookmarks)}\r\n{Tr.Translate(AlfaUIControlTexts.AreYouSureYouWantToDeleteSelectedRowsItem)}"
+            $"{string.Format(Tr.Translate(AlfaUIControlTexts.BookMarkMultipleDeleteMessage), numSelectedBookmarks)}\r\n{Tr.Translate(AlfaUIControlTexts.BookMarkDeleteMessage)}"
             : Tr.Translate(AlfaUIControlTexts.BookMarkDeleteMessage));
       }
 

@@ -40,7 +40,7 @@ namespace ITPlanSolution
 
 				// Every cost column is locked first, then only the chosen codes are unlocked, so
 				// exactly one selection stays editable.
-				manager.SetColumnsReadOnly(MonetaryCode.Planned | MonetaryCode.Implemented | MonetaryCode.Used, true);
+				manager.SetColumnsReadOnly(MonetaryCode.All, true);
 				manager.SetColumnsReadOnly(editableMonCodes, false);
 				manager.SetYearRange(nStartYear, nEndYear);
 				manager.UnifyCurrency = true;

@@ -53,7 +53,7 @@ namespace ITPlanSolution
 								if (ContentAreaRepository.ViewConfigurationTable.GetConfigurationType(item) == ContentAreaRepository.ViewConfigurationTable.EntryType.Diagram)
 								{
 									var entry = configTable.GetViewEntryFromInstance(item);
-									customizationService.DeletePageItemsConfigurations(entry);
+									customizationService.DeletePageItemsConfigurations(entry, AlfaReference.Empty);
 								}
 								source.DeleteInstance(refs[i]);
 							}
@@ -63,7 +63,7 @@ namespace ITPlanSolution
 
 						// This runs even when nothing was selected, with refs empty or null. It
 						// only queues a partial rescan, because full rescan is off.
-						RescanContentAreasJob.GenerateEvent_RescanContentAreasAfterUserRepositoryItemDeletion(source, refs, addFullRescanJob: false);
+						RescanContentAreasJob.GenerateEvent_RescanContentAreasAfterUserRepositoryItemDeletion(source, refs);
 					}
 				}
 			}
@@ -75,14 +75,14 @@ namespace ITPlanSolution
 
         private void DeleteDefaultContentPageItemsConfiguration(AlfaReference aRef)
         {
-            const string table = ContentAreaRepository.ViewConfigurationTable.TableName;
-            const string userRefColumn = ContentAreaRepository.ViewConfigurationTable.UserRefColumn;
-            const string parentReProRefColumn = ContentAreaRepository.ViewConfigurationTable.ParentRepItemRefColumn;
+            const string table = ContentAreaRepository.ViewConfigurationTable.PropNames.ClassName;
+            const string userRefColumn = ContentAreaRepository.ViewConfigurationTable.PropNames.UserCol;
+            const string parentReProRefColumn = ContentAreaRepository.ViewConfigurationTable.PropNames.ParentItemCol;
             // Only the default configurations, those with a NULL user column, under the given
             // repository item are chosen.
             string sql = $"SELECT REFSTR FROM {table} WHERE {parentReProRefColumn} = '{aRef.ToString().Replace("'", "''")}' AND {userRefColumn} IS NULL ";
             AlfaDataSet ds = Cntx.ModelSource.GetDataSetSql(sql);
-            var defaultConfigRefs = ds.GetColumnRefArray(ContentAreaRepository.ViewConfigurationTable.ReferenceColumn);
+            var defaultConfigRefs = ds.GetColumnRefArray(ContentAreaRepository.ViewConfigurationTable.PropNames.ReferenceCol);
             if (defaultConfigRefs.Count > 0)
             {
                 Cntx.ModelSource.DeleteInstances(defaultConfigRefs);
@@ -150,9 +150,9 @@ namespace ITPlanSolution
 						break;
 					}
 
-					AlfaReference itemRef = new AlfaReference(configs.GetString(j, ContentAreaRepository.ViewConfigurationTable.ReferenceColumn));
-					AlfaReference objectRef = configs.GetReference(j, ContentAreaRepository.ViewConfigurationTable.ObjectRefColumn);
-					string configType = configs.GetString(j, ContentAreaRepository.ViewConfigurationTable.ViewTypeColumn);
+					AlfaReference itemRef = new AlfaReference(configs.GetString(j, ContentAreaRepository.ViewConfigurationTable.PropNames.ReferenceCol));
+					AlfaReference objectRef = configs.GetReference(j, "OBJECT_REF");
+					string configType = configs.GetString(j, ContentAreaRepository.ViewConfigurationTable.PropNames.TypeCol);
 					var row = outDs.AddEmptyRow();
 					row.Reference = itemRef;
 					outDs.PutValue(outDs.Count - 1, "OBJECT_REF", objectRef);
@@ -170,12 +170,12 @@ namespace ITPlanSolution
 					outDs.PutValue(outDs.Count - 1, "OBJECT_TYPE", Tr.Translate(configTypeTr));
 
 					// check configType
-					string cfgCaption = configs.GetString(j, ContentAreaRepository.ViewConfigurationTable.CaptionColumn);
+					string cfgCaption = configs.GetString(j, ContentAreaRepository.ViewConfigurationTable.PropNames.CaptionCol);
 					string objCaption = "";
-					string objName = configs.GetString(j, ContentAreaRepository.ViewConfigurationTable.ObjectNameColumn);
+					string objName = configs.GetString(j, "OBJECT_NAME");
 					if (configType == AlfaViewEntry.Types.DataWorkbench.ToString())
 					{
-						string content = configs.GetString(j, ContentAreaRepository.ViewConfigurationTable.ContentColumn);
+						string content = configs.GetString(j, "CONTENT");
 						var dashDef = new AlfaCore.DataWorkbench.DataWorkbenchDef();
 						// For data workbench items, the caption comes from the XML definition
 						// stored in the content column.
@@ -184,7 +184,7 @@ namespace ITPlanSolution
 					}
 					else if (configType == AlfaViewEntry.Types.Dashboard.ToString())
 					{
-						objCaption = configs.GetString(j, ContentAreaRepository.ViewConfigurationTable.ObjectCaptionColumn);
+						objCaption = configs.GetString(j, "OBJECT_CAPTION");
 						objCaption = Tr.TranslateMM(objCaption);
 					}
 					else if (configType == "View")
@@ -198,7 +198,7 @@ namespace ITPlanSolution
 					// The object name is shown as "Caption (Name)". With no caption found this
 					// becomes " (Name)".
 					outDs.PutValue(outDs.Count - 1, "OBJECT_NAME", objCaption + " (" + objName + ")");
-					if (!AlfaReference.IsNullOrEmpty(configs.GetReference(j, ContentAreaRepository.ViewConfigurationTable.CreatorRefColumn)))
+					if (!AlfaReference.IsNullOrEmpty(configs.GetReference(j, ContentAreaRepository.ViewConfigurationTable.PropNames.CreatorCol)))
 					{
 						// The creator column shows the session user's name whenever any creator
 						// reference is present.
@@ -206,7 +206,7 @@ namespace ITPlanSolution
 					}
 					
 					outDs.PutValue(outDs.Count - 1, "CONFIG_NAME", cfgCaption);
-					outDs.PutValue(outDs.Count - 1, "CONFIG_COMMENT", configs.GetString(j, ContentAreaRepository.ViewConfigurationTable.DescriptionColumn));
+					outDs.PutValue(outDs.Count - 1, "CONFIG_COMMENT", configs.GetString(j, ContentAreaRepository.ViewConfigurationTable.PropNames.DescriptionCol));
 					// The tag keeps the object name and configuration caption for later handlers
 					// that use this row.
 					row.Tag = new Tuple<string,string>(objName, cfgCaption);

@@ -22,5 +22,20 @@ namespace AlfaCore
         {
             return new AlfaRefImage(reference, Image(aCols, aSep, bGetTranslated));
         }
+
+        /// <summary>
+        /// The current user's rights on the row's object, as the editor that lists the rows looked them up;
+        /// Unknown until it sets them.
+        /// </summary>
+        public AccessRights Rights { get; set; }
+
+        /// <summary>
+        /// Gives the row the level below its Parent (0 without one) and its descendants the
+        /// following levels, after the row was moved under another parent.
+        /// </summary>
+        public void SetRowLevel()
+        {
+            EnumerateLevels(Parent == null ? 0 : Parent.Level + 1);
+        }
     }
 }
