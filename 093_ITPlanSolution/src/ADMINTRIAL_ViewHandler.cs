@@ -100,7 +100,7 @@ namespace ITPlanSolution
                 // it.
                 anObject.DataSet.AddColumn("LASTLOGIN", AlfaValueType.Date, true);
 
-                AlfaColInfo colInfo = anObject.DataSet.Info.CreateColInfo(SolTr.Translate("Last Login"), anObject.DataSet.GetColIndex("LASTLOGIN"));
+                AlfaDataSetColInfo colInfo = anObject.DataSet.Info.CreateColInfo(SolTr.Translate("Last Login"), anObject.DataSet.GetColIndex("LASTLOGIN"));
 
                 // Create a dataset to get LASTLOGIN attribute
                 string strSql = "SELECT LASTLOGIN, A_USER, FAILEDLOGINCOUNT FROM ALFA_USERLOGIN_DETAIL";
@@ -565,8 +565,8 @@ namespace ITPlanSolution
 
                                 // The history entry is created with a "Pending" message before the
                                 // job is registered, and its reference is handed to the job.
-                                AlfaReference logRef = AlfaAnonymizationManager.CreateAnonymizeHistoryEntry(Cntx.ModelSource, logMessage: "Pending", true);
-                                AlfaAnonymizationManager.RegisterAnonymizePersonJob(Cntx.ModelSource, logRef, anRefsNexcluded, modifyMetaModel: false, mmChangesReflective);
+                                AlfaReference logRef = AlfaAnonymizationManager.CreateAnonymizeHistoryEntry(Cntx.ModelSource, "Pending", true);
+                                AlfaAnonymizationManager.RegisterAnonymizePersonJob(Cntx.ModelSource, logRef, anRefsNexcluded, false, mmChangesReflective);
                             }
 
                         }

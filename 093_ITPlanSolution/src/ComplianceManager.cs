@@ -17,6 +17,17 @@ namespace ITPlanSolution
 	[AlfaClassAttribute("SolutionManagerHandler")]
 	public class ComplianceManager : SolutionManager
 	{
+		/// <summary>Names of the compliance classes and of their properties, as the queries over them use them.</summary>
+		public const string SCLComplianceControl = "ComplianceControl";
+		public const string SCLComplianceIndicator = "ComplianceIndicator";
+		public const string AClassComplianceControlTable = "ComplianceControlTable";
+		public const string AlsControl = "Control";
+		public const string AlsAspect = "Aspect";
+		public const string AlsObject = "Object";
+		public const string AlsValidityDate = "ValidityDate";
+		public const string AlsCSInstance = "CSInstance";
+		public const string AlsDomain = "Domain";
+
 		protected AlfaReleaseStatusDef cmpliStatusDef = null;
 		protected ComplianceEvaluationManager evalManager = null;
 		protected ComplianceManagerDef def = null;

@@ -3,6 +3,13 @@ namespace AlfaCore
 	public partial class AlfaSql
 	{
 		/// <summary>
+		/// The standard properties every class's table holds, under the names queries select them by.
+		/// </summary>
+		public const string c_NAME_COL = "Name";
+		public const string c_ID_COL = "ID";
+		public const string c_LAST_UPDATE_COL = "LAST_UPDATE";
+
+		/// <summary>
 		/// Marks the operator part of a report parameter control's "class|property|operator"
 		/// parameters; nothing reads it back, so the value is its name.
 		/// </summary>
