@@ -12,6 +12,17 @@ namespace ITPlanSolution
 	public class AssignmentManager
 	{
 		/// <summary>
+		/// Names of the assignment list actions: close, return or reassign the selected assignments
+		/// or all listed ones (the sent-assignments list names its close actions the same way).
+		/// </summary>
+		public const string CLOSE_ASSIGNMENTS = "CloseAssignments";
+		public const string CLOSE_ALL_ASSIGNMENTS = "CloseAllAssignments";
+		public const string RETURN_ASSIGNMENTS = "ReturnAssignments";
+		public const string RETURN_ALL_ASSIGNMENTS = "ReturnAllAssignments";
+		public const string REASSIGN_ASSIGNMENTS = "ReassignAssignments";
+		public const string REASSIGN_ALL_ASSIGNMENTS = "ReassignAllAssignments";
+
+		/// <summary>
 		/// Comma list of the properties serialised into each audit trail entry; the close, return
 		/// and reassign queries start from this list and adjoin their extra columns, so a name
 		/// removed here also drops out of those selects.

@@ -26,6 +26,26 @@ namespace ITPlanSolution
 		}
 
 		/// <summary>
+		/// Enables the named buttons only when the presentation object's base object belongs to the
+		/// current model configuration (an object without a configuration of its own counts as the
+		/// current one, as for the rows), so objects cannot be created in or moved into an object of
+		/// another configuration. Missing buttons, and buttons set to ignore multi-configuration, are
+		/// skipped.
+		/// </summary>
+		public static void EnableButtontsByMultiConfiguration(this AlfaPresentationObject anObj, params string[] btns)
+		{
+			string currConfig = anObj.ModelSource.MultiConfigManager.CurrentConfig;
+			var info = ObjectDesignInfoManager.ReadObjectInfo(anObj.ModelSource, anObj.BaseReference);
+			string config = info == null || string.IsNullOrWhiteSpace(info.TechInfo.Configuration) ? currConfig : info.TechInfo.Configuration;
+			foreach (var btnName in btns)
+			{
+				var button = anObj.FindButtonByName(btnName);
+				if (button != null && !button.IgnoreMultiConfiguration)
+					button.Enabled = config == currConfig;
+			}
+		}
+
+		/// <summary>
 		/// With no column name, each row's own reference is used. Otherwise the reference in column
 		/// aColName is used.
 		/// </summary>

@@ -11,6 +11,18 @@ namespace ITPlanSolution
   [AlfaClass(AlfaPresentationObjectHandler.SClassName)]
   public class EvaluationTypeIndicatorsDataSet : AlfaExecutable
   {
+    // the indicator type's properties and class, the evaluation type's list of them and the indicator class
+    private const string DSName = IndicatorType.NamePropName;
+    private const string DSDescription = IndicatorType.DescriptionPropName;
+    private const string DSRange = IndicatorType.RangePropName;
+    private const string DSGeneration = IndicatorType.GenerationPropName;
+    private const string DSIsGlobal = IndicatorType.IsGlobalPropName;
+    private const string DSOrdinalNumber = IndicatorType.OrdinalNumberPropName;
+    private const string DSEvaluationType = IndicatorType.EvaluationTypePropName;
+    private const string DSIndicatorType = IndicatorType.ClassName;
+    private const string DSIndicators = EvaluationType.IndicatorTypesPropertyName;
+    private const string SIndicator = EvaluationManager.IndicatorClassName;
+
     /// <summary>
     /// Ordinal number first, then name, gives the display order that OnMoveItem rewrites.
     /// </summary>
@@ -53,8 +65,8 @@ namespace ITPlanSolution
 
         if (Cntx.ModelSource.MultiConfigManager.Active && Cntx.HasClassDesignInfo("IndicatorType"))
         {
-          anObject.EnableButtontsByMultiConfiguration([AlfaActions.Create, AlfaActions.MoveHere]);
-          anObject.SetMultiConfigCategoriesToButtons([AlfaActions.Edit, AlfaActions.Delete]);
+          anObject.EnableButtontsByMultiConfiguration(["Create", "MoveHere"]);
+          anObject.SetMultiConfigCategoriesToButtons(["Edit", "Delete"]);
           anObject.SetMultiConfigCategoriesToDataSet();
         }
       }

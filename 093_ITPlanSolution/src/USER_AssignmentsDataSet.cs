@@ -242,7 +242,7 @@ namespace ITPlanSolution
 					anInfo.Instance=dummy;
 					return;
 				}
-                string status = Cntx.GetStrValue(anInfo.Reference, AssignmentAttributes.Status, false);
+                string status = Cntx.GetStrValue(anInfo.Reference, "Status", false);
 				// "Returned" is the fallback when no status definition is loaded.
 				string relStatus="Returned";
 				if(statusDef != null)

@@ -107,6 +107,17 @@ namespace AlfaCore
         }
 
         /// <summary>
+        /// Takes the row with the given RowID out of this array (child rows are not searched); does
+        /// nothing when no row has it.
+        /// </summary>
+        public void RemoveRowByID(int aRowId)
+        {
+            int i = GetRowIndexByID(aRowId);
+            if (i != -1)
+                RemoveAt(i);
+        }
+
+        /// <summary>
         /// Orders the rows by class id of their references, then by the reference text, so rows
         /// of one class become adjacent. Rows without a reference go first.
         /// </summary>
