@@ -438,7 +438,7 @@ namespace ITPlanSolution
                 // If the first row's range has only reference values, that range is put on the
                 // whole column and the method returns. Every row then shares the first row's
                 // range. Per-row cells are created only while rows report HasNonReferenceValue.
-                if (rangeStatus != ReferenceValueRangeStatus.HasNonReferenceValue)
+                if (rangeStatus != SelectorQueryType.UniqueForEachRow)
                 {
                     var colReadOnlyCellInf = aDataSet.Info.GetColInfo(aColumnIndex);
                     colReadOnlyCellInf.Range = rangeDs;

@@ -448,7 +448,7 @@ namespace ITPlanSolution
                                 if (!ShouldNavigateToStep(step, ms, editedClass))
                                     continue;
 
-                                wizard.NavigateToItem(button, false, false);
+                                wizard.NavigateToItem(button);
                                 appendControls(wizard.CurrentView, button);
                             }
                         }
@@ -540,7 +540,7 @@ namespace ITPlanSolution
                             var wizardStepButton = _propToWizardStepMap[prop];
                             try
                             {
-                                aw.NavigateToItem(wizardStepButton, false, false);
+                                aw.NavigateToItem(wizardStepButton);
                                 // not calling 'CheckPoint' - any value changes are not submitted till successful complete operation
                                 edView = aw.CurrentView;
                             }
@@ -622,7 +622,7 @@ namespace ITPlanSolution
                 }
                 finally
                 {
-                    _ms.EndInMemoryTransaction(commit:false, history:false);
+                    _ms.EndInMemoryTransaction(false);
                 }
 
                 return true;
@@ -655,7 +655,7 @@ namespace ITPlanSolution
                         var wizardStepButton = _propToWizardStepMap[prop];
                         try
                         {
-                            aw.NavigateToItem(wizardStepButton, false, false);
+                            aw.NavigateToItem(wizardStepButton);
                             edView = aw.CurrentView;
                             // Forces the wizard to close when the shadow operation completes.
                             aw.MustClose = true;
@@ -758,7 +758,7 @@ namespace ITPlanSolution
                 }
                 finally
                 {
-                    _ms.EndInMemoryTransaction(commit:false, history:false);
+                    _ms.EndInMemoryTransaction(false);
                 }
                 
             }
@@ -904,7 +904,7 @@ namespace ITPlanSolution
                     instArr.Add(inst);
                 }
                 
-                ms.InsertInstancesIntoDatabase(instArr, defaultValueMap:false);
+                ms.InsertInstancesIntoDatabase(instArr);
             }
 
             /// <summary>
@@ -970,7 +970,7 @@ namespace ITPlanSolution
                 
                 var objRowCopy = objRow.CreateCopy(true);
                 objRowCopy.IsSelected = false;
-                objectDs.AddRow(objRowCopy, updateRowIndexes:false);
+                objectDs.AddRow(objRowCopy, false);
             }
 
             includedProperties = editData.IncludedProperties;
@@ -1340,7 +1340,7 @@ namespace ITPlanSolution
                 }
 
                 // set search root
-                string className = sql.IsStandardQuery ? sql.SearchRoot.Name : sql.ClassAliasList[sql.SearchRoot.Name];
+                string className = sql.IsStandardQuery ? sql.SearchRoot.Name : (string)sql.ClassAliasList[sql.SearchRoot.Name];
                 var cls = ms.FindClassByName(className);
                 if (cls == null)
                     throw new AlfaSolutionException(SolTr.Translate("Class") + ": \"" + className + "\"" + SolTr.Translate("not found."));

@@ -138,10 +138,10 @@ namespace ITPlanSolution
                     ms,
                     objectDs,
                     this.includedProperties,
-                    fillPlain: true,
-                    fillOptions: ExtendedDataSetHelper.DataSetFillOptions.FillEnumDataSetsIfDefinitionAvailable,
-                    bMakeReadOnly: false,
-                    bRefreshRanges: false);
+                    true,
+                    ExtendedDataSetHelper.DataSetFillOptions.FillEnumDataSetsIfDefinitionAvailable,
+                    false,
+                    false);
             }
             catch (Exception ex)
             {
@@ -231,7 +231,7 @@ namespace ITPlanSolution
                                 var propReferenceData = AddPropertyReferenceDataToRangeDataSet(prop, rangeDataSet, AlfaReference.Empty);
                                 // When the reference choices cannot be built, the column is locked
                                 // rather than left with no valid range.
-                                if (propReferenceData != PropertyReferenceDataStatus.Status_Ok) {
+                                if (propReferenceData != SelectorQueryType.SameForAllRows) {
                                     col.ReadOnly = true;
                                     continue;
                                 }
