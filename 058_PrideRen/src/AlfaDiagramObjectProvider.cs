@@ -154,6 +154,81 @@ namespace PrideRen
             return (AlfaDiagramObjectCreateAction)prop.GetValue(null, null);
         }
 
+        private System.Collections.Generic.List<AlfaDiagramObjectTypeInfo> typeInfos;
+        private AlfaDiagramObjectActionArray standardPositionActions;
+
+        /// <summary>
+        /// The standard object types with their create action and the modify actions their markers
+        /// use (the standard object actions, which every standard type shares). Built once per
+        /// provider, so that the images and cursors the designer loads into the actions stay.
+        /// </summary>
+        public System.Collections.Generic.List<AlfaDiagramObjectTypeInfo> TypeInfos
+        {
+            get
+            {
+                if (typeInfos == null)
+                {
+                    AlfaDiagramObjectActionArray modifyActions = new AlfaDiagramObjectActionArray();
+                    foreach (System.Reflection.FieldInfo actionField in typeof(StandardDiagramObjectActions).GetFields(
+                        System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+                    {
+                        if (typeof(AlfaDiagramObjectAction).IsAssignableFrom(actionField.FieldType))
+                            modifyActions.Add(actionField.GetValue(null));
+                    }
+                    typeInfos = new System.Collections.Generic.List<AlfaDiagramObjectTypeInfo>();
+                    foreach (System.Type type in AlfaDiagram.StandardObjectTypes.Values)
+                        typeInfos.Add(new AlfaDiagramObjectTypeInfo(type, GetCreateAction(type), modifyActions));
+                }
+                return typeInfos;
+            }
+        }
+
+        /// <summary>
+        /// The actions on empty diagram positions (select, area selection, paste, magnify); the
+        /// same array on each call, holding the shared standard actions.
+        /// </summary>
+        public AlfaDiagramObjectActionArray GetStandardPositionActions()
+        {
+            if (standardPositionActions == null)
+                standardPositionActions = StandardDiagramPositionActions.GetActions();
+            return standardPositionActions;
+        }
+
+        /// <summary>
+        /// Whether the images and cursors of the position actions and of the types' create and
+        /// modify actions are loaded: every action that names a picture holds it.
+        /// </summary>
+        public bool ResourcesInitialized
+        {
+            get
+            {
+                foreach (AlfaDiagramObjectAction action in GetStandardPositionActions())
+                {
+                    if (!IsLoaded(action))
+                        return false;
+                }
+                foreach (AlfaDiagramObjectTypeInfo info in TypeInfos)
+                {
+                    if (info.CreateAction != null && !IsLoaded(info.CreateAction))
+                        return false;
+                    foreach (AlfaDiagramObjectAction action in info.ModifyActions)
+                    {
+                        if (!IsLoaded(action))
+                            return false;
+                    }
+                }
+                return true;
+            }
+        }
+
+        private static bool IsLoaded(AlfaDiagramObjectAction anAction)
+        {
+            if (!string.IsNullOrEmpty(anAction.CursorName) && anAction.Cursor == null)
+                return false;
+            AlfaDiagramObjectImageAction imageAction = anAction as AlfaDiagramObjectImageAction;
+            return imageAction == null || string.IsNullOrEmpty(imageAction.ImageName) || imageAction.Image != null;
+        }
+
         /// <summary>
         /// The provider holds nothing: the actions and objects it hands out belong to the caller.
         /// </summary>

@@ -79,5 +79,15 @@ namespace AlfaCore
         {
             return diagramDefs.GetDiagramDefUniqueName(namePrefix);
         }
+
+        /// <summary>
+        /// Prepares what the diagram designer takes from the manager before it loads the toolbox
+        /// pictures: the object provider (the standard one where the host set none).
+        /// </summary>
+        public void InitDesignResources()
+        {
+            if (ObjectProvider == null)
+                ObjectProvider = new PrideRen.AlfaDiagramObjectProvider();
+        }
     }
 }

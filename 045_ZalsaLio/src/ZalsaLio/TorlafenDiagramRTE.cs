@@ -61,8 +61,8 @@ namespace AlfaDesign
 		{
 			DiagramManager.InitDesignResources();
 
-			AlfaDiagramObjectProvider op = DiagramManager.ObjectProvider;
-			if (op.ResourcesInitialized) return;
+			AlfaDiagramObjectProvider op = DiagramManager.ObjectProvider as AlfaDiagramObjectProvider;
+			if (op == null || op.ResourcesInitialized) return;
 
 			InitStandardPositionActions(op);
 
