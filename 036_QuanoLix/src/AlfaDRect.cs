@@ -294,6 +294,28 @@ namespace QuanoLix
         }
 
         /// <summary>
+        /// The parts of aRect (device units) that lie outside aCut, as up to four rectangles: the
+        /// bands above and below aCut across aRect's width, then those left and right of it
+        /// between them. aRect itself when they do not meet; none when aCut covers it.
+        /// </summary>
+        public static Rectangle[] SubtractDevRectangles(Rectangle aRect, Rectangle aCut)
+        {
+            Rectangle common = Rectangle.Intersect(aRect, aCut);
+            if (common.IsEmpty)
+                return aRect.IsEmpty ? new Rectangle[0] : new Rectangle[] { aRect };
+            System.Collections.Generic.List<Rectangle> parts = new System.Collections.Generic.List<Rectangle>(4);
+            if (common.Top > aRect.Top)
+                parts.Add(Rectangle.FromLTRB(aRect.Left, aRect.Top, aRect.Right, common.Top));
+            if (common.Bottom < aRect.Bottom)
+                parts.Add(Rectangle.FromLTRB(aRect.Left, common.Bottom, aRect.Right, aRect.Bottom));
+            if (common.Left > aRect.Left)
+                parts.Add(Rectangle.FromLTRB(aRect.Left, common.Top, common.Left, common.Bottom));
+            if (common.Right < aRect.Right)
+                parts.Add(Rectangle.FromLTRB(common.Right, common.Top, aRect.Right, common.Bottom));
+            return parts.ToArray();
+        }
+
+        /// <summary>
         /// The whole-number rectangle with each edge rounded to the nearest whole number
         /// (halves away from zero).
         /// </summary>

@@ -455,7 +455,7 @@ namespace QuanoLix
 			return false;
 		}
 		//--------------------------------------------------------------------
-		internal void ResetClipNumbers ()
+		public void ResetClipNumbers ()
 		{
 			foreach (object item in objects)
 			{

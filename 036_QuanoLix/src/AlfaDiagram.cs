@@ -591,6 +591,10 @@ namespace QuanoLix
 			}
 			anItem.GroupOwner.AdjustPositionToGroup ();
 			Modified = true;
+			if (GroupItemChanged != null)
+			{
+				GroupItemChanged (this, new AlfaDiagramObjectEventArgs (anItem));
+			}
 		}
 		//--------------------------------------------------------------------
 		/// <summary>

@@ -10,7 +10,7 @@ namespace QuanoLix
 	/// shape, its owner diagram, its state and persistent flags, its group membership and the
 	/// steps of interactive creation, moving and resizing. Appearance members hand on to the shape.
 	/// </summary>
-	public class AlfaDiagramObject : AlfaDiagramElement, IDisposable, IAlfaDiagramObject, IAlfaDiagramGraphObject
+	public partial class AlfaDiagramObject : AlfaDiagramElement, IDisposable, IAlfaDiagramObject, IAlfaDiagramGraphObject
 	{
 		private static int lastUniqueId = 0;
 
@@ -456,7 +456,7 @@ namespace QuanoLix
 			actionComplete = false;
 		}
 		public virtual void Move(ref AlfaDSize offset) { Shift(ref offset); }
-		public virtual bool ValidateMove(ref AlfaDSize offset) { return CanMove; }
+		public virtual bool ValidateMove(ref AlfaDSize offset) { return CanMove && (owner == null || owner.OnValidatingMove(this, OccupiedRectangle() + offset)); }
 		public virtual void Shift(ref AlfaDSize offset)
 		{
 			shape.Shift(ref offset);

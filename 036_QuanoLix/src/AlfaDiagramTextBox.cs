@@ -8,7 +8,7 @@ namespace QuanoLix
 	/// node). Its shape is a decoration box; an attached box keeps its tie position on the object it
 	/// is attached to, so the owner can move it along when the owner changes.
 	/// </summary>
-	public class AlfaDiagramTextBox : AlfaDiagramObject
+	public partial class AlfaDiagramTextBox : AlfaDiagramObject
 	{
 		protected AlfaDiagramObject attachedTo;
 		protected int id = -1;
