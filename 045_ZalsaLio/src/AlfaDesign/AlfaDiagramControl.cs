@@ -45,7 +45,7 @@ namespace AlfaDesign
                 AlfaDiagramObject o = diagram.Objects[i];
                 if (o.ClipNumber != -1)
                 {
-                    if (!o.IsValid())
+                    if (!o.IsValid(AlfaDiagramObjectCheck.ForCopyToClipboard))
                     {
                         o.ClipNumber = -1;
                     }
@@ -99,8 +99,8 @@ namespace AlfaDesign
             // The temporary diagram gets a custom format exactly as large as the copied area, so a
             // paste carries the size of the selection, not the page.
             d.Format = AlfaDiagramFormat.CustomFormatName;
-            d.FormatSize = r.Size;
-            d.CustomFormatSize = r.Size;
+            d.FormatSize = (Size)r.Size;
+            d.CustomFormatSize = (Size)r.Size;
 
             // Objects are shifted so the bounding box starts at the origin while they are
             // serialized. For example, a box at (120, 80) moves every object by (-120, -80).
@@ -537,7 +537,7 @@ namespace AlfaDesign
             // Title diagrams fit to the paper layout instead of to the diagram's own initial size.
             if (diagram is AlfaDiagramTitle)
             {
-                isize = adp.GetPaperLayoutSize();
+                isize = (Size)adp.GetPaperLayoutSize();
             }
             // A margin of 10 units is added so content does not touch the window edge; for example
             // 800x600 is fitted as 810x610.

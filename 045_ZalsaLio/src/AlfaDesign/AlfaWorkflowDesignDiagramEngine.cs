@@ -769,7 +769,7 @@ namespace AlfaDesign
 				obj.SetTextBoxTiePosition(tx, -1, true);
 			}
 
-			obj.MoveTextBoxes(-1);
+			obj.MoveTextBoxes();
 
 			obj.Modified = true;
 			diagram.Modified = true;

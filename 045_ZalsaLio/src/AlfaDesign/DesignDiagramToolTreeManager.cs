@@ -828,7 +828,7 @@ namespace AlfaDesign
 		{
 			for (int i = 0; i < designManager.Documents.Count; i++)
 			{
-				Control ctrl = designManager.Documents[i];
+				Control ctrl = (Control)designManager.Documents[i];
 				if ((ctrl is AlfaDiagramControlPanel) &&
 					(ctrl.Tag == obj))
 				{
@@ -864,7 +864,7 @@ namespace AlfaDesign
 
 			for (int i = 0; i < designManager.Documents.Count; i++)
 			{
-				Control ctrl = designManager.Documents[i];
+				Control ctrl = (Control)designManager.Documents[i];
 				if (ctrl is AlfaDesignDiagramPanel)
 				{
 					AlfaDesignDiagramPanel panel = (AlfaDesignDiagramPanel)ctrl;
@@ -1312,7 +1312,7 @@ namespace AlfaDesign
 				//UNDO
 				if (this.FindOpenedDiagram(diagram) != null)
 				{
-					DesignObjectInfo objInfo = e.Field.Owner.BaseObject;
+					DesignObjectInfo objInfo = (DesignObjectInfo)e.Field.Owner.BaseObject;
 					AlfaDiagramPropertyInfo eInfo = new AlfaDiagramPropertyInfo(objInfo, e.Field.Getter, e.Field.Setter);
 					eInfo.SourceValue = e.OldValue;
 					eInfo.TargetValue = eInfo.GetValue();

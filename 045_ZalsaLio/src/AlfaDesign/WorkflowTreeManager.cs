@@ -238,7 +238,7 @@ namespace AlfaDesign
 			AlfaCore.AlfaWorkflowTemplate wfTmpl = aNode.Tag	as AlfaCore.AlfaWorkflowTemplate;
 			if (wfTmpl != null)
 			{
-				aNode.ImageKey									= AlfaCore.Design.ExpandUtils.GetWorkflowTemplateExplNodePicture(wfTmpl);
+				aNode.ImageKey									= AlfaCore.ExpandUtils.GetWorkflowTemplateExplNodePicture(wfTmpl);
 				aNode.SelectedImageKey							= aNode.ImageKey;
 				SetRepositoryNodeImage(aNode);
 			}

@@ -123,7 +123,7 @@ namespace AlfaDesign
 
         private void DisplayPosition(AlfaDPoint point)
         {
-            Point pt = point;
+            Point pt = (Point)point;
             // The logical point is converted to an integer Point before formatting, and each value
             // is padded to five characters so the status text keeps a steady width.
             string posMsg = string.Format("X: {0,-5} Y: {1,-5}", pt.X, pt.Y);
