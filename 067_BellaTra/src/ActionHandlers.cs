@@ -53,6 +53,13 @@ namespace BellaTra
         /// </summary>
         AllButtons  = 1048575,
         FileButtons = New | Open | Save | Print | Help | Preview,
-        EditButtons = Delete | Cut | Copy | Paste | Undo | Redo
+        EditButtons = Delete | Cut | Copy | Paste | Undo | Redo,
+        /// <summary>
+        /// Groups a design window asks for but builds itself (the diagram window's Diagram menu,
+        /// its View menu and its zoom buttons): the template adds no buttons for them.
+        /// </summary>
+        Diagram     = 1048576,
+        View        = 2097152,
+        Zoom        = 4194304
     }
 }

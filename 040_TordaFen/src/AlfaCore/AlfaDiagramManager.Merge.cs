@@ -61,10 +61,11 @@ namespace AlfaCore
         /// <summary>
         /// Merges another manager's content: its groups and diagrams go into the groups of the same
         /// name (a diagram of the same item name is replaced), its definitions replace those of the
-        /// same name.
+        /// same name. True when it brought anything (a diagram or a definition).
         /// </summary>
-        public void MergeContent(AlfaDiagramManager aManager)
+        public bool MergeContent(AlfaDiagramManager aManager)
         {
+            int merged = 0;
             for (int g = 0; g < aManager.groups.Count; g++)
             {
                 AlfaDiagramGroup src = (AlfaDiagramGroup)aManager.groups[g];
@@ -94,10 +95,15 @@ namespace AlfaCore
                     }
                     diagram.Modified = true;
                     trg.Diagrams.Add(diagram);
+                    merged++;
                 }
             }
             for (int i = 0; i < aManager.diagramDefs.Count; i++)
+            {
                 AddObject(aManager.diagramDefs[i]);
+                merged++;
+            }
+            return merged > 0;
         }
 
         /// <summary>

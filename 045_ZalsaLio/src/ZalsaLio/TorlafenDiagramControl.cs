@@ -752,7 +752,7 @@ namespace AlfaDesign
             object form = this.Parent;
 
             AlfaDesignMenuTemplate template = new AlfaDesignMenuTemplate();
-            template.ButtonTypes = DesignButtonType.Database | DesignButtonType.Edit | DesignButtonType.Dialogs | DesignButtonType.Diagram | DesignButtonType.View;
+            template.ButtonTypes = DesignButtonType.Save | DesignButtonType.EditButtons | DesignButtonType.Print | DesignButtonType.Preview | DesignButtonType.Diagram | DesignButtonType.View;
             // The Zoom button group from the template is included only outside design mode.
             if (mainDiagram.DesignMode == false)
                 template.ButtonTypes |= DesignButtonType.Zoom;
@@ -813,8 +813,8 @@ namespace AlfaDesign
 
             AlfaDesignMenuTemplate template = new AlfaDesignMenuTemplate();
             template.ButtonTypes = 
-                DesignButtonType.Diagram | DesignButtonType.Edit |
-                DesignButtonType.Dialogs | DesignButtonType.Database | DesignButtonType.View |
+                DesignButtonType.Diagram | DesignButtonType.EditButtons |
+                DesignButtonType.Print | DesignButtonType.Preview | DesignButtonType.Save | DesignButtonType.View |
                 DesignButtonType.Zoom;
 
             MenuStrip menuStrip = template.GetMenuStrip();
