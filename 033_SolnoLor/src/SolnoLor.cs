@@ -359,7 +359,7 @@ namespace SolnoLor
           // The sender is swapped to the report designer, so the wizard runs there. This requires
           // the original sender to be an AlfaSurveyDesigner.
           AlfaSurveyDesigner surveyDesigner = (AlfaSurveyDesigner)ev.Sender;
-          ev.Sender = surveyDesigner.ReportDesigner;
+          ev.Sender = surveyDesigner.ReportDesigner.DesignTree;
           ev.ActionInfo = new AlfaActionInfo(button);
           this.PresentationManager.HandleEvent(ev);
           ev = HandlePresentationManagerResponse(ev);

@@ -9,7 +9,7 @@ namespace ZendeLin
     /// Web designer of the icons: the explorer lists the icon groups and their icons, the property
     /// grid shows the selected one. The expand desktop creates it in its "IconDesigner" view.
     /// </summary>
-    public class AlfaIconDesigner : WebDesignerBase
+    public partial class AlfaIconDesigner : WebDesignerBase
     {
         public const string ModuleName = "IconDesigner";
 
