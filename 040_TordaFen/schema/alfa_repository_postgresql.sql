@@ -293,3 +293,49 @@ CREATE TABLE alfa_instance_export_def (
     alfa_instid integer NOT NULL,
     CONSTRAINT alfa_instance_export_def_key PRIMARY KEY (alfa_instid)
 );
+
+-- What the classic web application's start (033 AlfaWebApplication.CreateMainModelSource) reads besides:
+-- the assemblies stored in the repository (AlfaProductInfo.GetProductFullVersionText: NAME, DATE; the
+-- dynamic code reads BUFFER), and the event bus, whose events left executing by a stopped server the start
+-- marks terminated (EventManager.CheckTerminatedEvents: STATE, EXECUTING_SERVER, OCCURRENCE_TIME order;
+-- MESSAGE, COMPLETION_TIME written). Both start empty.
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (25, 'ALFA_ASSEMBLY',
+'<AlfaClass Name="ALFA_ASSEMBLY" Id="25" Caption="ALFA_ASSEMBLY" DBTableName="ALFA_ASSEMBLY" Guid="ALFA_ASSEMBLY" HasTable="true">'
+'<AlfaProp Name="NAME" TechName="NAME" Caption="NAME" Guid="ALFA_ASSEMBLY.NAME" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="DATE" TechName="DATE" Caption="DATE" Guid="ALFA_ASSEMBLY.DATE" Type="DateTime" IsPersistent="true" />'
+'<AlfaProp Name="BUFFER" TechName="BUFFER" Caption="BUFFER" Guid="ALFA_ASSEMBLY.BUFFER" Type="Bindata" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (25, 1);
+CREATE TABLE alfa_assembly (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    name character varying(256),
+    date timestamp,
+    buffer bytea,
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_assembly_key PRIMARY KEY (alfa_instid)
+);
+INSERT INTO alfaclass (classid, classname, classdef) VALUES (26, 'ALFA_EVENT_BUS',
+'<AlfaClass Name="ALFA_EVENT_BUS" Id="26" Caption="ALFA_EVENT_BUS" DBTableName="ALFA_EVENT_BUS" Guid="ALFA_EVENT_BUS" HasTable="true">'
+'<AlfaProp Name="NAME" TechName="NAME" Caption="NAME" Guid="ALFA_EVENT_BUS.NAME" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="STATE" TechName="STATE" Caption="STATE" Guid="ALFA_EVENT_BUS.STATE" Type="String" Size="64" IsPersistent="true" />'
+'<AlfaProp Name="OCCURRENCE_TIME" TechName="OCCURRENCE_TIME" Caption="OCCURRENCE_TIME" Guid="ALFA_EVENT_BUS.OCCURRENCE_TIME" Type="DateTime" IsPersistent="true" />'
+'<AlfaProp Name="EXECUTING_SERVER" TechName="EXECUTING_SERVER" Caption="EXECUTING_SERVER" Guid="ALFA_EVENT_BUS.EXECUTING_SERVER" Type="String" Size="255" IsPersistent="true" />'
+'<AlfaProp Name="MESSAGE" TechName="MESSAGE" Caption="MESSAGE" Guid="ALFA_EVENT_BUS.MESSAGE" Type="Text" IsPersistent="true" />'
+'<AlfaProp Name="COMPLETION_TIME" TechName="COMPLETION_TIME" Caption="COMPLETION_TIME" Guid="ALFA_EVENT_BUS.COMPLETION_TIME" Type="DateTime" IsPersistent="true" />'
+'</AlfaClass>');
+INSERT INTO alfainstid (classid, instcounter) VALUES (26, 1);
+CREATE TABLE alfa_event_bus (
+    refstr character varying(20) NOT NULL,
+    instguid character varying(33),
+    name character varying(256),
+    state character varying(65),
+    occurrence_time timestamp,
+    executing_server character varying(256),
+    message text,
+    completion_time timestamp,
+    mandatemask integer,
+    alfa_instid integer NOT NULL,
+    CONSTRAINT alfa_event_bus_key PRIMARY KEY (alfa_instid)
+);

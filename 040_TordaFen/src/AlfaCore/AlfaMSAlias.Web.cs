@@ -10,8 +10,8 @@ namespace AlfaCore
 
 		/// <summary>
 		/// The seconds the internal web browser may take to render a publication: the alias's report
-		/// execution timeout.
+		/// execution timeout, else (an alias without one) the runtime's report execution timeout.
 		/// </summary>
-		public int PublicationTimeoutSeconds => serverOptions.ReportExecutionTimeout.GetValueOrDefault();
+		public int PublicationTimeoutSeconds => serverOptions.ReportExecutionTimeout ?? (int)AlfaRunTimeEnv.ReportExecutionTimeout.GetValueOrDefault().TotalSeconds;
 	}
 }
