@@ -141,6 +141,18 @@ namespace PrideRen
 
             sect = new Section(SectionType.PlayGuidedNavFlow);
             this.Add(sect.Type, sect);
+
+            sect = new Section(SectionType.ContentBrowser);
+            this.Add(sect.Type, sect);
+
+            sect = new Section(SectionType.Evaluation);
+            this.Add(sect.Type, sect);
+
+            sect = new Section(SectionType.HotActions);
+            this.Add(sect.Type, sect);
+
+            sect = new Section(SectionType.ReportsPool);
+            this.Add(sect.Type, sect);
         }
 
         public bool HasButtons()
