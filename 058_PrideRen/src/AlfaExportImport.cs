@@ -218,6 +218,88 @@ namespace PrideRen
 		}
 
 		/// <summary>
+		/// Replaces the euro sign, the umlauts and ß with ASCII spellings ("Größe" becomes
+		/// "Groesse"), as the publication handlers do before the text goes into the XML.
+		/// </summary>
+		protected string Encode(string aStr)
+		{
+			aStr=aStr.Replace("€","Euro");
+			aStr=aStr.Replace("Ä","Ae");
+			aStr=aStr.Replace("ä","ae");
+			aStr=aStr.Replace("Ö","Oe");
+			aStr=aStr.Replace("ö","oe");
+			aStr=aStr.Replace("Ü","Ue");
+			aStr=aStr.Replace("ü","ue");
+			aStr=aStr.Replace("ß","ss");
+			return aStr;
+		}
+
+		/// <summary>
+		/// Writes a rendered presentation object under a caption: a data set as its export text in
+		/// CDATA, any other object as one AlfaViewExport per image file of the export, each holding
+		/// a WordprocessingML picture (embedded binData, 700pt wide, height in the image's aspect
+		/// ratio), as the publication handlers write them.
+		/// </summary>
+		protected void RenderPresentationObject(AlfaXmlWriter wr, IPresentationObject aPresObj, POXmlExportInfo anInfo, string aCaption)
+		{
+			if (aPresObj is AlfaPresentationDataSet)
+			{
+				WriteViewExport(wr, aPresObj, aCaption, anInfo.Text);
+				return;
+			}
+			foreach (string fileName in anInfo.ExternalFiles)
+			{
+				FileInfo file=new FileInfo(fileName);
+				string shapeId=Path.GetFileNameWithoutExtension(file.Name);
+				string imgSrc="wordml://"+file.Name;
+				int height;
+				using (System.Drawing.Image img=System.Drawing.Image.FromFile(fileName))
+					height=(int)(img.Height*(700f/img.Width));
+				StringWriter pict=new StringWriter();
+				// Without namespace checking: the WordprocessingML prefixes are declared by the
+				// document the XSL writes, not by this fragment.
+				using (XmlTextWriter xtw=new XmlTextWriter(pict) { Namespaces=false })
+				{
+					xtw.WriteStartElement("w:p");
+					xtw.WriteStartElement("w:r");
+					xtw.WriteStartElement("w:pict");
+					xtw.WriteStartElement("v:shapetype");
+					xtw.WriteAttributeString("id",shapeId+"_Type");
+					xtw.WriteStartElement("o:lock");
+					xtw.WriteAttributeString("v:ext","edit");
+					xtw.WriteAttributeString("aspectratio","t");
+					xtw.WriteEndElement();
+					xtw.WriteEndElement();
+					xtw.WriteStartElement("w:binData");
+					xtw.WriteAttributeString("w:name",imgSrc);
+					xtw.WriteString(Convert.ToBase64String(File.ReadAllBytes(fileName)));
+					xtw.WriteEndElement();
+					xtw.WriteStartElement("v:shape");
+					xtw.WriteAttributeString("id",shapeId+"_shape");
+					xtw.WriteAttributeString("type","#"+shapeId+"_Type");
+					xtw.WriteAttributeString("style","width:700pt;height:"+height.ToString()+"pt");
+					xtw.WriteStartElement("v:imagedata");
+					xtw.WriteAttributeString("src",imgSrc);
+					xtw.WriteEndElement();
+					xtw.WriteEndElement();
+					xtw.WriteEndElement();
+					xtw.WriteEndElement();
+					xtw.WriteEndElement();
+				}
+				WriteViewExport(wr, aPresObj, aCaption, pict.ToString());
+			}
+		}
+
+		private static void WriteViewExport(AlfaXmlWriter wr, IPresentationObject aPresObj, string aCaption, string aContent)
+		{
+			wr.WriteStartElement("AlfaViewExport");
+			wr.WriteAttributeString("Name",aCaption);
+			wr.WriteAttributeString("Type",aPresObj.GetType().ToString());
+			wr.WriteCData(aContent);
+			wr.WriteEndElement();
+		}
+
+		/// <summary>
 		/// A temporary instance of a context class, for the views a publication renders.
 		/// </summary>
 		protected AlfaInstance CreateContextInstance(string aClassName)

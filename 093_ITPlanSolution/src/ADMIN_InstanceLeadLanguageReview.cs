@@ -157,17 +157,17 @@ namespace ITPlanSolution
                 AlfaDataSet ds = Cntx.CreateDataSet("", "");
                 ds.IsTree = true;
 
-                ds.AddColumn("NAME", ValueTypes.avString);
-                ds.AddColumn("ID", ValueTypes.avString);
-                ds.AddColumn("LEADLANGUAGE", ValueTypes.avString);
-                ds.AddColumn("Data Source", ValueTypes.avString);
+                ds.AddColumn("NAME", AlfaValueType.String);
+                ds.AddColumn("ID", AlfaValueType.String);
+                ds.AddColumn("LEADLANGUAGE", AlfaValueType.String);
+                ds.AddColumn("Data Source", AlfaValueType.String);
 
                 ds.Info = new AlfaDataSetInfo();
                 ds.TreeInfoType = DSTreeInfoType.RowId;
                 ds.Info.TreeLevel = 0;
-                ds.Info.CreateColInfo(SolTr.Translate("Name"), ds.GetColIndex("NAME"), (int)DataSetColWidth.dcWMidString);
-                ds.Info.CreateColInfo(SolTr.Translate("ID"), ds.GetColIndex("ID"), (int)DataSetColWidth.dcWMidString);
-                ds.Info.CreateColInfo(SolTr.Translate("Statutory Language"), ds.GetColIndex("LEADLANGUAGE"), (int)DataSetColWidth.dcWMidString);
+                ds.Info.CreateColInfo(SolTr.Translate("Name"), ds.GetColIndex("NAME"));
+                ds.Info.CreateColInfo(SolTr.Translate("ID"), ds.GetColIndex("ID"));
+                ds.Info.CreateColInfo(SolTr.Translate("Statutory Language"), ds.GetColIndex("LEADLANGUAGE"));
                 DSStyle.GetObjectGroupInfo(ds);
 
                 AlfaDataSet rows = null;
