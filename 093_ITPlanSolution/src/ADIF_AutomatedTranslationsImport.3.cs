@@ -297,7 +297,7 @@ namespace ITPlanSolution
                         // Reuse translations that exist in ALFA_INSTANCE_VOCABULARY
                         if (logWriter != null && logWriter.IsVerboseMode)
                         {
-                            string strVerbose = string.Format(SolTr.Translate("Reuse translations from {0}"), AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary);
+                            string strVerbose = string.Format(SolTr.Translate("Reuse translations from {0}"), AlfaTranslationManager.TRANS_TABLE);
                             logWriter.WriteInfo(strVerbose);
                         }
 
@@ -352,16 +352,16 @@ namespace ITPlanSolution
                             // Without a WHERE, each update resets every row, so only the result of
                             // the last statement is kept.
                             string sqlDelete = " UPDATE " + tmpAutoTranslationsR + " SET AUTOMATED_TRANSLATION = 0, TRANSLATION = (SELECT TOP 1 SUBSTRING(TRANSLATION,0,2000) ";
-                            sqlDelete += " FROM " + AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary + " WHERE AUTOMATED_TRANSLATION = 0 AND ORIGINAL = " + tmpAutoTranslationsR + ".ORIGINAL AND FROM_CULTURE = " + fromCulture.ToString() + " AND TO_CULTURE =" + idAuxCulture.ToString() + " )";
+                            sqlDelete += " FROM " + AlfaTranslationManager.TRANS_TABLE + " WHERE AUTOMATED_TRANSLATION = 0 AND ORIGINAL = " + tmpAutoTranslationsR + ".ORIGINAL AND FROM_CULTURE = " + fromCulture.ToString() + " AND TO_CULTURE =" + idAuxCulture.ToString() + " )";
                             instCountDB.ExecuteSql(sqlDelete);
 
                             sqlDelete = " UPDATE " + tmpAutoTranslationsR + " SET AUTOMATED_TRANSLATION = 1, TRANSLATION = (SELECT TOP 1 SUBSTRING(TRANSLATION,0,2000) ";
-                            sqlDelete += " FROM " + AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary + " WHERE AUTOMATED_TRANSLATION = 1 AND ORIGINAL = " + tmpAutoTranslationsR + ".ORIGINAL AND FROM_CULTURE = " + fromCulture.ToString() + " AND TO_CULTURE =" + idAuxCulture.ToString() + " )";
+                            sqlDelete += " FROM " + AlfaTranslationManager.TRANS_TABLE + " WHERE AUTOMATED_TRANSLATION = 1 AND ORIGINAL = " + tmpAutoTranslationsR + ".ORIGINAL AND FROM_CULTURE = " + fromCulture.ToString() + " AND TO_CULTURE =" + idAuxCulture.ToString() + " )";
                             instCountDB.ExecuteSql(sqlDelete);
 
                             // CASES WHERE TEXT IS INVERSE OF THE COUPLED TRANSLATION (ORIGINAL X  TRADUCCION X) and we translate TRADUCCION X
                             sqlDelete = " UPDATE " + tmpAutoTranslationsR + " SET AUTOMATED_TRANSLATION = 0,  TRANSLATION = (SELECT TOP 1 SUBSTRING(ORIGINAL,0,2000) ";
-                            sqlDelete += " FROM " + AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary + " WHERE AUTOMATED_TRANSLATION = 0 AND TRANSLATION = " + tmpAutoTranslationsR + ".ORIGINAL AND TO_CULTURE = " + fromCulture.ToString() + " AND FROM_CULTURE =" + idAuxCulture.ToString() + " )";
+                            sqlDelete += " FROM " + AlfaTranslationManager.TRANS_TABLE + " WHERE AUTOMATED_TRANSLATION = 0 AND TRANSLATION = " + tmpAutoTranslationsR + ".ORIGINAL AND TO_CULTURE = " + fromCulture.ToString() + " AND FROM_CULTURE =" + idAuxCulture.ToString() + " )";
                             instCountDB.ExecuteSql(sqlDelete);
 
                             sqlDelete = " UPDATE " + tmpAutoTranslationsR + " SET AUTOMATED_TRANSLATION = 1,  TRANSLATION = (SELECT TOP 1 SUBSTRING(ORIGINAL,0,2000)  FROM ALFA_INSTANCE_VOCABULARY WHERE AUTOMATED_TRANSLATION = 1 AND TRANSLATION = " + tmpAutoTranslationsR + ".ORIGINAL AND TO_CULTURE = " + fromCulture.ToString() + " AND FROM_CULTURE =" + idAuxCulture.ToString() + " )";
@@ -417,7 +417,7 @@ namespace ITPlanSolution
                                         trad = aMgr.GetAutomatedTranslation(original, idAuxCulture, fromCulture, 2000, "plain");
 
                                         // Validate braces in the translation a "real" error in azure translations one translated text has been returned with texts in curly braces
-                                        if (!aMgr.ValidateBraces(original, trad))
+                                        if (!AlfaTranslationManager.ValidateBraces(original, trad))
                                         {
                                             trad = "";
                                         }
@@ -425,7 +425,7 @@ namespace ITPlanSolution
                                     else
                                     {
                                         trad = aMgr.GetAutomatedTranslation(textAlreadyTranslated, idAuxCulture, 1033, 2000, "plain");
-                                        if (!aMgr.ValidateBraces(textAlreadyTranslated, trad))
+                                        if (!AlfaTranslationManager.ValidateBraces(textAlreadyTranslated, trad))
                                         {
                                             trad = "";
                                         }
@@ -536,7 +536,7 @@ namespace ITPlanSolution
                             {
                                 if (logWriter != null && logWriter.IsVerboseMode)
                                 {
-                                    string strVerbose = string.Format(SolTr.Translate("Save translations into {0}"), AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary);
+                                    string strVerbose = string.Format(SolTr.Translate("Save translations into {0}"), AlfaTranslationManager.TRANS_TABLE);
                                     logWriter.WriteInfo(strVerbose);
                                 }
 
@@ -560,9 +560,9 @@ namespace ITPlanSolution
                                 {
                                     // The same insert for the other driver, where the computed
                                     // columns replace '_' instead of '['.
-                                    sqlsent = "INSERT INTO " + AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary + " (ORIGINAL, TRANSLATION, COMPUTED_ORIGINAL, COMPUTED_TRANSLATION, LAST_UPDATE, AUTOMATED_TRANSLATION,FROM_CULTURE, TO_CULTURE,MANDATEMASK,REFSTR,ALFA_INSTID,INSTGUID) \r\n" +
+                                    sqlsent = "INSERT INTO " + AlfaTranslationManager.TRANS_TABLE + " (ORIGINAL, TRANSLATION, COMPUTED_ORIGINAL, COMPUTED_TRANSLATION, LAST_UPDATE, AUTOMATED_TRANSLATION,FROM_CULTURE, TO_CULTURE,MANDATEMASK,REFSTR,ALFA_INSTID,INSTGUID) \r\n" +
                                               "SELECT TMP.ORIGINAL, TMP.TRANSLATION, SUBSTR(REPLACE(ORIGINAL,'_','%'),0,400), SUBSTR(REPLACE(TRANSLATION,'_','%'),0,400),  SYSDATE, 1, " + fromCulture.ToString() + ", " + idAuxCulture.ToString() + ",1,'" + cls.Id.ToString() + "-'||(" + instId.ToString() + "+ ROWNUM)||'-0',(" + instId.ToString() + "+ROWNUM), dbms_random.string('X', 33)  FROM (SELECT ORIGINAL, TRANSLATION FROM " + tmpAutoTranslationsR + " WHERE TRANSLATION IS NOT NULL AND AUTOMATED_TRANSLATION = 1  " +
-                                              " AND NOT EXISTS (SELECT 1 FROM " + AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary + " WHERE ( (ORIGINAL LIKE " + tmpAutoTranslationsR + ".ORIGINAL AND FROM_CULTURE = " + fromCulture.ToString() + " AND TO_CULTURE = " + idAuxCulture.ToString() + ") OR (TRANSLATION LIKE " + tmpAutoTranslationsR + ".ORIGINAL AND TO_CULTURE = " + fromCulture.ToString() + " AND FROM_CULTURE = " + idAuxCulture.ToString() + ")) ) GROUP BY ORIGINAL, TRANSLATION) TMP";
+                                              " AND NOT EXISTS (SELECT 1 FROM " + AlfaTranslationManager.TRANS_TABLE + " WHERE ( (ORIGINAL LIKE " + tmpAutoTranslationsR + ".ORIGINAL AND FROM_CULTURE = " + fromCulture.ToString() + " AND TO_CULTURE = " + idAuxCulture.ToString() + ") OR (TRANSLATION LIKE " + tmpAutoTranslationsR + ".ORIGINAL AND TO_CULTURE = " + fromCulture.ToString() + " AND FROM_CULTURE = " + idAuxCulture.ToString() + ")) ) GROUP BY ORIGINAL, TRANSLATION) TMP";
                                 }
                                 ms.ExecuteNativeSqlDirect(sqlsent);
                             }
@@ -618,7 +618,7 @@ namespace ITPlanSolution
                                     {
                                         sqlQuery = sqlQuery + " CREATE TABLE " + tmpSELREPL + " AS SELECT T.*, V.REFSTR, V.TRANSLATION AS OLD_TRANSLATION ";
                                     }
-                                    sqlQuery = sqlQuery + $" FROM { AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary} V, {tmpAutoTranslationsR} T WHERE T.ORIGINAL = V.ORIGINAL ";
+                                    sqlQuery = sqlQuery + $" FROM { AlfaTranslationManager.TRANS_TABLE} V, {tmpAutoTranslationsR} T WHERE T.ORIGINAL = V.ORIGINAL ";
                                     sqlQuery = sqlQuery + $" AND V.FROM_CULTURE = {fromCulture} AND V.TO_CULTURE = {idAuxCulture} ";
                                     instCountDB.ExecuteSql(sqlQuery);
 
@@ -634,7 +634,7 @@ namespace ITPlanSolution
                                     {
                                         sqlQuery = sqlQuery + " CREATE TABLE " + tmpSELREPL2 + " AS SELECT T.*, V.REFSTR, V.ORIGINAL AS OLD_TRANSLATION ";
                                     }
-                                    sqlQuery = sqlQuery + $" FROM { AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary} V, {tmpAutoTranslationsR} T WHERE T.ORIGINAL = V.TRANSLATION ";
+                                    sqlQuery = sqlQuery + $" FROM { AlfaTranslationManager.TRANS_TABLE} V, {tmpAutoTranslationsR} T WHERE T.ORIGINAL = V.TRANSLATION ";
                                     sqlQuery = sqlQuery + $" AND V.FROM_CULTURE = {idAuxCulture}  AND V.TO_CULTURE = {fromCulture} ";
                                     instCountDB.ExecuteSql(sqlQuery);
 
@@ -657,7 +657,7 @@ namespace ITPlanSolution
                                     // We must replace the old vocabularies with new
                                     if (logWriter != null && logWriter.IsVerboseMode)
                                     {
-                                        string strVerbose = string.Format(SolTr.Translate("Update {0} with the renewed texts"), AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary);
+                                        string strVerbose = string.Format(SolTr.Translate("Update {0} with the renewed texts"), AlfaTranslationManager.TRANS_TABLE);
                                         logWriter.WriteInfo(strVerbose);
                                     }
                                     string strUpInsVocRenew = "";
@@ -666,15 +666,15 @@ namespace ITPlanSolution
                                         // MAX picks one translation when several temp rows share a
                                         // REFSTR. The computed column follows the same text so the
                                         // two never drift apart.
-                                        strUpInsVocRenew = $" UPDATE {AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary} SET TRANSLATION = ( SELECT MAX(TRANSLATION) FROM {tmpSELREPL} WHERE REFSTR = {AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary}.REFSTR ), ";
-                                        strUpInsVocRenew += $" AUTOMATED_TRANSLATION = 1, LAST_UPDATE = GETDATE(), COMPUTED_TRANSLATION = ( SELECT SUBSTRING(REPLACE(MAX(TRANSLATION),'[','%'),0,400) FROM {tmpSELREPL} WHERE REFSTR = {AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary}.REFSTR ) ";
-                                        strUpInsVocRenew += $" WHERE EXISTS ( SELECT 1 FROM {tmpSELREPL} WHERE REFSTR = {AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary}.REFSTR ) ";
+                                        strUpInsVocRenew = $" UPDATE {AlfaTranslationManager.TRANS_TABLE} SET TRANSLATION = ( SELECT MAX(TRANSLATION) FROM {tmpSELREPL} WHERE REFSTR = {AlfaTranslationManager.TRANS_TABLE}.REFSTR ), ";
+                                        strUpInsVocRenew += $" AUTOMATED_TRANSLATION = 1, LAST_UPDATE = GETDATE(), COMPUTED_TRANSLATION = ( SELECT SUBSTRING(REPLACE(MAX(TRANSLATION),'[','%'),0,400) FROM {tmpSELREPL} WHERE REFSTR = {AlfaTranslationManager.TRANS_TABLE}.REFSTR ) ";
+                                        strUpInsVocRenew += $" WHERE EXISTS ( SELECT 1 FROM {tmpSELREPL} WHERE REFSTR = {AlfaTranslationManager.TRANS_TABLE}.REFSTR ) ";
                                     }
                                     else
                                     {
-                                        strUpInsVocRenew = $" UPDATE {AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary} SET TRANSLATION = ( SELECT MAX(TRANSLATION) FROM {tmpSELREPL} WHERE REFSTR = {AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary}.REFSTR ), ";
-                                        strUpInsVocRenew += $" AUTOMATED_TRANSLATION = 1, LAST_UPDATE = SYSDATE, COMPUTED_TRANSLATION = ( SELECT SUBSTR(REPLACE(MAX(TRANSLATION),'_','%'),0,400) FROM {tmpSELREPL} WHERE REFSTR = {AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary}.REFSTR ) ";
-                                        strUpInsVocRenew += $" WHERE EXISTS ( SELECT 1 FROM {tmpSELREPL} WHERE REFSTR = {AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary}.REFSTR ) ";
+                                        strUpInsVocRenew = $" UPDATE {AlfaTranslationManager.TRANS_TABLE} SET TRANSLATION = ( SELECT MAX(TRANSLATION) FROM {tmpSELREPL} WHERE REFSTR = {AlfaTranslationManager.TRANS_TABLE}.REFSTR ), ";
+                                        strUpInsVocRenew += $" AUTOMATED_TRANSLATION = 1, LAST_UPDATE = SYSDATE, COMPUTED_TRANSLATION = ( SELECT SUBSTR(REPLACE(MAX(TRANSLATION),'_','%'),0,400) FROM {tmpSELREPL} WHERE REFSTR = {AlfaTranslationManager.TRANS_TABLE}.REFSTR ) ";
+                                        strUpInsVocRenew += $" WHERE EXISTS ( SELECT 1 FROM {tmpSELREPL} WHERE REFSTR = {AlfaTranslationManager.TRANS_TABLE}.REFSTR ) ";
                                     }
                                     ms.ExecuteNativeSqlDirect(strUpInsVocRenew);
 
@@ -683,15 +683,15 @@ namespace ITPlanSolution
                                         // Reverse pairs are refreshed by rewriting ORIGINAL,
                                         // because in those rows the renewed text stands on the
                                         // original side.
-                                        strUpInsVocRenew = $" UPDATE {AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary} SET ORIGINAL = ( SELECT MAX(TRANSLATION) FROM {tmpSELREPL2} WHERE REFSTR = {AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary}.REFSTR ), ";
-                                        strUpInsVocRenew += $" AUTOMATED_TRANSLATION = 1, LAST_UPDATE = GETDATE(), COMPUTED_ORIGINAL = ( SELECT SUBSTRING(REPLACE(MAX(TRANSLATION),'[','%'),0,400) FROM {tmpSELREPL2} WHERE REFSTR = {AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary}.REFSTR ) ";
-                                        strUpInsVocRenew += $" WHERE EXISTS ( SELECT 1 FROM {tmpSELREPL2} WHERE REFSTR = {AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary}.REFSTR ) ";
+                                        strUpInsVocRenew = $" UPDATE {AlfaTranslationManager.TRANS_TABLE} SET ORIGINAL = ( SELECT MAX(TRANSLATION) FROM {tmpSELREPL2} WHERE REFSTR = {AlfaTranslationManager.TRANS_TABLE}.REFSTR ), ";
+                                        strUpInsVocRenew += $" AUTOMATED_TRANSLATION = 1, LAST_UPDATE = GETDATE(), COMPUTED_ORIGINAL = ( SELECT SUBSTRING(REPLACE(MAX(TRANSLATION),'[','%'),0,400) FROM {tmpSELREPL2} WHERE REFSTR = {AlfaTranslationManager.TRANS_TABLE}.REFSTR ) ";
+                                        strUpInsVocRenew += $" WHERE EXISTS ( SELECT 1 FROM {tmpSELREPL2} WHERE REFSTR = {AlfaTranslationManager.TRANS_TABLE}.REFSTR ) ";
                                     }
                                     else
                                     {
-                                        strUpInsVocRenew = $" UPDATE {AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary} SET ORIGINAL = ( SELECT MAX(TRANSLATION) FROM {tmpSELREPL2} WHERE REFSTR = {AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary}.REFSTR ), ";
-                                        strUpInsVocRenew += $" AUTOMATED_TRANSLATION = 1, LAST_UPDATE = SYSDATE, COMPUTED_ORIGINAL = ( SELECT SUBSTR(REPLACE(MAX(TRANSLATION),'_','%'),0,400) FROM {tmpSELREPL2} WHERE REFSTR = {AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary}.REFSTR ) ";
-                                        strUpInsVocRenew += $" WHERE EXISTS ( SELECT 1 FROM {tmpSELREPL2} WHERE REFSTR = {AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary}.REFSTR ) ";
+                                        strUpInsVocRenew = $" UPDATE {AlfaTranslationManager.TRANS_TABLE} SET ORIGINAL = ( SELECT MAX(TRANSLATION) FROM {tmpSELREPL2} WHERE REFSTR = {AlfaTranslationManager.TRANS_TABLE}.REFSTR ), ";
+                                        strUpInsVocRenew += $" AUTOMATED_TRANSLATION = 1, LAST_UPDATE = SYSDATE, COMPUTED_ORIGINAL = ( SELECT SUBSTR(REPLACE(MAX(TRANSLATION),'_','%'),0,400) FROM {tmpSELREPL2} WHERE REFSTR = {AlfaTranslationManager.TRANS_TABLE}.REFSTR ) ";
+                                        strUpInsVocRenew += $" WHERE EXISTS ( SELECT 1 FROM {tmpSELREPL2} WHERE REFSTR = {AlfaTranslationManager.TRANS_TABLE}.REFSTR ) ";
                                     }
                                     ms.ExecuteNativeSqlDirect(strUpInsVocRenew);
 
@@ -724,7 +724,7 @@ namespace ITPlanSolution
 
                             // Recounted after the deletes above, so only originals with no
                             // instance vocabulary row are inserted.
-                            strSqlInsVocs = " SELECT ORIGINAL, TRANSLATION FROM " + tmpAutoTranslationsR + " WHERE TRANSLATION IS NOT NULL AND AUTOMATED_TRANSLATION = 1 GROUP BY ORIGINAL, TRANSLATION";
+                            string strSqlInsVocs = " SELECT ORIGINAL, TRANSLATION FROM " + tmpAutoTranslationsR + " WHERE TRANSLATION IS NOT NULL AND AUTOMATED_TRANSLATION = 1 GROUP BY ORIGINAL, TRANSLATION";
                             iRowCount = ms.GetDataSetSql(strSqlInsVocs).Count;
                             if (iRowCount > 0)
                             {
@@ -732,7 +732,7 @@ namespace ITPlanSolution
                                 // back. We want ( A -> B = B -> A translations remain unchanged)
                                 if (logWriter != null && logWriter.IsVerboseMode)
                                 {
-                                    string strVerbose = string.Format(SolTr.Translate("Insert new low confidence translations into {0}"), AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary);
+                                    string strVerbose = string.Format(SolTr.Translate("Insert new low confidence translations into {0}"), AlfaTranslationManager.TRANS_TABLE);
                                     logWriter.WriteInfo(strVerbose);
                                 }
                                 cls = ms.FindClassByName("ALFA_INSTANCE_VOCABULARY");
@@ -748,7 +748,7 @@ namespace ITPlanSolution
                                 }
                                 else
                                 {
-                                    sqlsent = "INSERT INTO " + AlfaAutomatedTranslationHandler.vocAlfaInstanceVocabulary + " (ORIGINAL, TRANSLATION, COMPUTED_ORIGINAL, COMPUTED_TRANSLATION, LAST_UPDATE, AUTOMATED_TRANSLATION,FROM_CULTURE, TO_CULTURE,MANDATEMASK,REFSTR,ALFA_INSTID,INSTGUID) \r\n" +
+                                    sqlsent = "INSERT INTO " + AlfaTranslationManager.TRANS_TABLE + " (ORIGINAL, TRANSLATION, COMPUTED_ORIGINAL, COMPUTED_TRANSLATION, LAST_UPDATE, AUTOMATED_TRANSLATION,FROM_CULTURE, TO_CULTURE,MANDATEMASK,REFSTR,ALFA_INSTID,INSTGUID) \r\n" +
                                               "SELECT TMP.ORIGINAL, TMP.TRANSLATION, SUBSTR(REPLACE(ORIGINAL,'_','%'),0,400), SUBSTR(REPLACE(TRANSLATION,'_','%'),0,400),  SYSDATE, 1, " + fromCulture.ToString() + ", " + idAuxCulture.ToString() + ",1,'" + cls.Id.ToString() + "-'||(" + instId.ToString() + "+ ROWNUM)||'-0',(" + instId.ToString() + "+ROWNUM), dbms_random.string('X', 33)  FROM (SELECT ORIGINAL, TRANSLATION FROM " + tmpAutoTranslationsR + " WHERE TRANSLATION IS NOT NULL AND AUTOMATED_TRANSLATION = 1  " +
                                               " AND NOT EXISTS (SELECT 1 FROM ALFA_INSTANCE_VOCABULARY WHERE ( (ORIGINAL = " + tmpAutoTranslationsR + ".ORIGINAL AND FROM_CULTURE = " + fromCulture.ToString() + " AND TO_CULTURE = " + idAuxCulture.ToString() + ") OR (TRANSLATION = " + tmpAutoTranslationsR + ".ORIGINAL AND TO_CULTURE = " + fromCulture.ToString() + " AND FROM_CULTURE = " + idAuxCulture.ToString() + ")) ) GROUP BY ORIGINAL, TRANSLATION) TMP";
 

@@ -169,7 +169,7 @@ namespace ITPlanSolution
             string returnStr = "";
 
             string str = "SELECT T.A_CLASS_ID, T.PROP_NAME, T.CULTURE, T.IS_RICH_TEXT " +
-                         "FROM " + tmpTable + " A, " + AlfaCoreLibTables.ALFA_INSTANCE_VOC_AUTO + " T ";
+                         "FROM " + tmpTable + " A, " + AlfaTranslationManager.AUTO_TRANS_TABLE + " T ";
             str = str + " WHERE T.A_TR_REF = A.REFSTR ";
             str = str + " GROUP BY T.A_CLASS_ID, T.PROP_NAME, T.CULTURE, T.IS_RICH_TEXT ";
             str = str + " ORDER BY T.A_CLASS_ID, T.PROP_NAME, T.CULTURE, T.IS_RICH_TEXT ";
@@ -240,7 +240,7 @@ namespace ITPlanSolution
                         qry += "\t\t\t\t\t  SELECT A." + newTranslationField + " \r\n ";
                 }
 
-                qry += "                FROM " + tmpTable + " A, " + AlfaCoreLibTables.ALFA_INSTANCE_VOC_AUTO + " T \r\n";
+                qry += "                FROM " + tmpTable + " A, " + AlfaTranslationManager.AUTO_TRANS_TABLE + " T \r\n";
                 qry += "                WHERE " + class2.DBTableName + ".REFSTR = T.A_REF \r\n";
                 qry += $"                AND T.CULTURE = {culture1} AND T.A_TR_REF = A.REFSTR AND T.A_CLASS_ID = {classId} AND T.PROP_NAME = '{sqlPropName}' ";
                 if (sufix == "plain")
@@ -253,7 +253,7 @@ namespace ITPlanSolution
 
                 qry += " ) \r\n";
 
-                qry += " WHERE EXISTS ( SELECT 1 FROM " + tmpTable + " A, " + AlfaCoreLibTables.ALFA_INSTANCE_VOC_AUTO + " T \r\n";
+                qry += " WHERE EXISTS ( SELECT 1 FROM " + tmpTable + " A, " + AlfaTranslationManager.AUTO_TRANS_TABLE + " T \r\n";
                 qry += "                WHERE " + class2.DBTableName + ".REFSTR = T.A_REF \r\n";
                 qry += $"                AND T.CULTURE = {culture1} AND T.A_TR_REF = A.REFSTR AND T.A_CLASS_ID = {classId} AND T.PROP_NAME = '{sqlPropName}' ";
                 if (sufix == "plain")
