@@ -67,7 +67,7 @@ namespace ITPlanSolution
                     original = base.Cntx.ModelSource.SearchManager.GetSearchStringWithAutoWildCard(original);
                 }
                 AlfaStrArray sources = new AlfaStrArray();
-                string filterValue = base.Cntx.GetStrValue(anObject.ContextReference, "Source", escape: false);
+                string filterValue = base.Cntx.GetStrValue(anObject.ContextReference, "Source");
                 // A multi-line filter value is split on line breaks, otherwise on commas, so a
                 // single-line value containing commas becomes several sources.
                 if (filterValue.Contains("\r\n"))
@@ -96,7 +96,7 @@ namespace ITPlanSolution
                     sourceList += ")";
                 }
                 AlfaStrArray accessibilities = new AlfaStrArray();
-                filterValue = base.Cntx.GetStrValue(anObject.ContextReference, "Accessibility", escape: false);
+                filterValue = base.Cntx.GetStrValue(anObject.ContextReference, "Accessibility");
                 if (filterValue.Contains("\r\n"))
                 {
                     accessibilities = new AlfaStrArray(filterValue, "\r\n");
@@ -135,7 +135,7 @@ namespace ITPlanSolution
                     }
                     accessibilityList += ")";
                 }
-                string cultureValue = base.Cntx.GetStrValue(anObject.ContextReference, "ConfigurationCulture", escape: false);
+                string cultureValue = base.Cntx.GetStrValue(anObject.ContextReference, "ConfigurationCulture");
                 // int.MinValue marks "no culture filter"; a blank or non-numeric setting leaves
                 // the ORIG_CULTURE condition out.
                 int culture = int.MinValue;
@@ -162,7 +162,7 @@ namespace ITPlanSolution
                 dataSet.AddColumn("ChangeRequested", AlfaValueType.Boolean);
                 dataSet.AddColumn("RequiresDeveloperReview", AlfaValueType.Boolean);
                 dataSet.AddColumn("ProposedChange", AlfaValueType.Text);
-                dataSet.AddColumn("Replaces", AlfaValueType.Reference, escape: false);
+                dataSet.AddColumn("Replaces", AlfaValueType.Reference);
                 dataSet.AddColumn("NumberOfOccurrences", AlfaValueType.Text);
                 dataSet.AddColumn("Accessibility", AlfaValueType.Text);
                 dataSet.AddColumn("ORIG_CULTURE", AlfaValueType.Text);
@@ -181,55 +181,55 @@ namespace ITPlanSolution
                     string column = columnNames[k];
                     if (column == "ORIGINAL")
                     {
-                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption("ORIGINAL", primary: true)), dataSet.GetColIndex("Original"), 50);
+                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption("ORIGINAL")), dataSet.GetColIndex("Original"), 50);
                         dataSet.Info.CreateColInfo(SolTr.Translate("Length"), dataSet.GetColIndex("Length"));
                         dataSet.Info.CreateColInfo(SolTr.Translate("Trailing Blank"), dataSet.GetColIndex("EndsWithBlanks"));
                     }
                     if (column == "SOURCE")
                     {
-                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("Source"), 50);
+                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("Source"), 50);
                     }
                     // "Accessibility".ToUpper() yields ACCESSIBILITY, which matches the entry in
                     // columnNames.
                     if (column == "Accessibility".ToUpper())
                     {
-                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("Accessibility"));
+                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("Accessibility"));
                     }
                     if (column == "ORIG_CULTURE")
                     {
-                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("ORIG_CULTURE"));
+                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("ORIG_CULTURE"));
                     }
                     if (column == "CREATE_DATE")
                     {
-                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("CreateDate")).ValueFormat = base.Cntx.ModelSource.CurrentCulture.DateTimeFormat.FullDateTimePattern;
+                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("CreateDate")).ValueFormat = base.Cntx.ModelSource.CurrentCulture.DateTimeFormat.FullDateTimePattern;
                     }
                     if (column == "REQUIRESDEVELOPERREVIEW")
                     {
-                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("RequiresDeveloperReview"));
+                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("RequiresDeveloperReview"));
                     }
                     if (column == "CHANGE_REQUESTED")
                     {
-                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("ChangeRequested"));
+                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("ChangeRequested"));
                     }
                     if (column == "PROPOSED_CHANGE")
                     {
-                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("ProposedChange"), 50);
+                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("ProposedChange"), 50);
                     }
                     if (column == "REVIEW_DATE")
                     {
-                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("ReviewDate")).ValueFormat = base.Cntx.ModelSource.CurrentCulture.DateTimeFormat.FullDateTimePattern;
+                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("ReviewDate")).ValueFormat = base.Cntx.ModelSource.CurrentCulture.DateTimeFormat.FullDateTimePattern;
                     }
                     if (column == "DEVOWNER")
                     {
-                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("DevOwner"));
+                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("DevOwner"));
                     }
                     if (column == "REVIEWER")
                     {
-                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("Reviewer"));
+                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("Reviewer"));
                     }
                     if (column == "REVIEW_COMMENT")
                     {
-                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("ReviewComment"), 50);
+                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("ReviewComment"), 50);
                     }
                     // Implementation-related columns are only shown when implemented entries are
                     // included; without that flag those values are always empty.
@@ -237,38 +237,38 @@ namespace ITPlanSolution
                     {
                         if (column == "IMPLEMENTATION_DATE")
                         {
-                            dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("ImplementationDate")).ValueFormat = base.Cntx.ModelSource.CurrentCulture.DateTimeFormat.FullDateTimePattern;
+                            dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("ImplementationDate")).ValueFormat = base.Cntx.ModelSource.CurrentCulture.DateTimeFormat.FullDateTimePattern;
                         }
                         if (column == "IMPLEMENTER")
                         {
-                            dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("Implementer"));
+                            dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("Implementer"));
                         }
                         if (column == "IMPLEMENTED_CHANGE")
                         {
-                            dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("ImplementedChange"), 50);
+                            dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("ImplementedChange"), 50);
                         }
                         if (column == "IMPLEMENTATION_COMMENT")
                         {
-                            dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("ImplementationComment"), 50);
+                            dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("ImplementationComment"), 50);
                         }
                         if (column == "REPLACES")
                         {
-                            dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("Replaces"));
+                            dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("Replaces"));
                         }
                     }
                     if (column == "SOURCE_CONTEXT")
                     {
-                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("NumberOfOccurrences"), 50);
+                        dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("NumberOfOccurrences"), 50);
                     }
                     if (showObsolete)
                     {
                         if (column == "OBSOLETE_DATE")
                         {
-                            dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("ObsoleteDate")).ValueFormat = base.Cntx.ModelSource.CurrentCulture.DateTimeFormat.FullDateTimePattern;
+                            dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("ObsoleteDate")).ValueFormat = base.Cntx.ModelSource.CurrentCulture.DateTimeFormat.FullDateTimePattern;
                         }
                         if (column == "OBSOLETE")
                         {
-                            dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column, primary: true)), dataSet.GetColIndex("Obsolete"));
+                            dataSet.Info.CreateColInfo(Tr.TranslateMM(vocabularyClass.GetPropertyCaption(column)), dataSet.GetColIndex("Obsolete"));
                         }
                     }
                 }
