@@ -542,6 +542,8 @@ namespace ITPlanSolution
         /// </summary>
         public  ArisClassMapping FindClassMappingByName(string aName)
         {
+            if (aName == null)
+                return null;
             for (int i = 0; i < classes.Count; i++)
             {
                 if (classes[i].ClassName.Equals(aName, System.StringComparison.InvariantCultureIgnoreCase))
