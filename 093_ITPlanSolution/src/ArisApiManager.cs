@@ -13,6 +13,12 @@ namespace ITPlanSolution
     /// method filter, versioning state and change list the instance sets, signed in at the
     /// connection's user-management token address (Service + Auth_Path) with its tenant, user,
     /// password and key. The token stands in Connection.Authorization until ReleaseConnection.
+    /// The data calls read resources of the connection's REST interface (Service + Api, e.g.
+    /// "/abs/api/"), always with the token (umcsession), method language and method filter:
+    /// models/{db} (search), models/{db}/{guid}, groups/{db} (the main group),
+    /// groups/{db}/{guid}/children and groups/{db}/{guid}/models; an answer lists its items under
+    /// "items" (guid, apiname, typename, attributes with apiname and value) and the number of
+    /// all matches as "item_count".
     /// </summary>
     public class ArisApiManager
     {
