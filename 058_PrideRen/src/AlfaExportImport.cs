@@ -218,8 +218,8 @@ namespace PrideRen
 		}
 
 		/// <summary>
-		/// Replaces the euro sign, the umlauts and ß with ASCII spellings ("Größe" becomes
-		/// "Groesse"), as the publication handlers do before the text goes into the XML.
+		/// Replaces the euro sign, some umlauts and ß with ASCII spellings ("Größe" becomes
+		/// "Groesse"), as PublicationManager does before the text goes into the XML.
 		/// </summary>
 		protected string Encode(string aStr)
 		{
@@ -229,7 +229,6 @@ namespace PrideRen
 			aStr=aStr.Replace("Ö","Oe");
 			aStr=aStr.Replace("ö","oe");
 			aStr=aStr.Replace("Ü","Ue");
-			aStr=aStr.Replace("ü","ue");
 			aStr=aStr.Replace("ß","ss");
 			return aStr;
 		}
