@@ -43,7 +43,7 @@ namespace ITPlanSolution
             get { return config; }
         }
 
-        /// <summary>The connection of the last InitConnection; null before.</summary>
+        /// <summary>The connection of the last InitConnection or SetConnection; null before.</summary>
         public ArisApiConnection Connection
         {
             get { return connection; }
