@@ -57,7 +57,22 @@ namespace ITPlanSolution
         public void InitConnection(AlfaReference aConnectionRef)
         {
             SetConnection(aConnectionRef);
+            SignIn();
+        }
 
+        /// <summary>
+        /// Takes a copy of the configured connection as it stands (its own database settings) and
+        /// signs in to ARIS. Throws when ARIS refuses the sign-in.
+        /// </summary>
+        public void InitConnection(ArisApiConnection aConnection)
+        {
+            connection = new ArisApiConnection(aConnection);
+            SignIn();
+        }
+
+        /// <summary>Signs in to ARIS with the current connection and keeps the session token.</summary>
+        private void SignIn()
+        {
             Dictionary<string, string> form = new Dictionary<string, string>
             {
                 { "tenant", connection.Auth_Tenant },

@@ -149,11 +149,11 @@ namespace ITPlanSolution
 				// empty.
 				sw.Flush();
 
+				// The stream is rewound after writing so the reader starts at the first byte.
+				ms.Position = 0;
 				XmlTextReader rdr = new XmlTextReader(ms);
 				// With no resolver, external entities and DTDs are not fetched.
 				rdr.XmlResolver = null;
-				// The stream is rewound after writing so the reader starts at the first byte.
-				ms.Position = 0;
 				while (rdr.Read())
 				{
 					switch (rdr.NodeType)

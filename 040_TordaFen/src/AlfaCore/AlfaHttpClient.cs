@@ -154,6 +154,23 @@ namespace AlfaCore
         }
 
         /// <summary>
+        /// Calls anUrl with aVerb and no body and gives the answer itself, its body read, for the
+        /// caller to take the content as a stream; an error status throws.
+        /// </summary>
+        public async Task<HttpResponseMessage> GetResponse(string anUrl, AlfaHttpVerb aVerb)
+        {
+            using (HttpClient client = CreateClient(true))
+            using (HttpRequestMessage request = BuildRequest(anUrl, aVerb.ToString(), null, null, null, null))
+            {
+                SetHeaders(request, "", "", default(KeyValuePair<string, string>), "", DEFAULT_USERAGENT, "");
+                HttpResponseMessage response = await client.SendAsync(request).ConfigureAwait(false);
+                if (!response.IsSuccessStatusCode)
+                    CheckStatus(response, await response.Content.ReadAsStringAsync().ConfigureAwait(false));
+                return response;
+            }
+        }
+
+        /// <summary>
         /// Calls anUrl and gives a text answer (text, JSON, XML) as string and any other answer
         /// (files, images) as byte[]. aService is sent as Referer when given.
         /// </summary>
