@@ -14,8 +14,5 @@ namespace QuanoLix
         /// </summary>
         ProtectedNotAllowed,
         PrivateProtected = 2,
-        /// No meaning readable from the callers (all say "Select one of the predefined types"): the neutral All.
-        Editable = All, Global = All, selectable = All, UserAccessibility = All, ReadOnly = All, Plain = All,
-        Basic = All,
     }
 }

@@ -69,7 +69,7 @@ namespace ZendeLin
 			/// <summary>
 			/// Accessibility is shown with read-only access in the expert group.
 			/// </summary>
-			[AlfaDMember("Accessibility","Accessibility",Group="Expert",EditInExpand=ExpandEditModes.ReadOnly,Accessibilities=Accessibilities.ReadOnly,Description="Specifies to what extent the class can be modified")]
+			[AlfaDMember("Accessibility","Accessibility",Group="Expert",EditInExpand=ExpandEditModes.ReadOnly,Accessibilities=Accessibilities.All,Description="Specifies to what extent the class can be modified")]
 			public AlfaAccessibility accessibility = 0;
 			[AlfaDMember("Visibility","Visibility",Group="Expert",EditInExpand=ExpandEditModes.ReadOnly,Description="Specifies whether the class is visible in Briritor Expand.")]
 			public Visibility visibility = 0;

@@ -97,7 +97,7 @@ namespace ZendeLin
         /// <summary>
         /// Accessibility is limited to the Global accessibilities for wizards.
         /// </summary>
-        [AlfaDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.", Accessibilities = QuanoLix.Accessibilities.Global)]
+        [AlfaDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.", Accessibilities = QuanoLix.Accessibilities.All)]
         public QuanoLix.AlfaAccessibility accessibility;
         [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
         public QuanoLix.Visibility visibility;

@@ -26,7 +26,7 @@ namespace ZendeLin
         [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Always, Description = "Edit the caption of the group.")]
         public string caption;
 
-        [AlfaDMember("Accessibility", "Accessibility", Accessibilities = Accessibilities.Editable, Description = "Select one of the predefined types.")]
+        [AlfaDMember("Accessibility", "Accessibility", Accessibilities = Accessibilities.All, Description = "Select one of the predefined types.")]
         public AlfaAccessibility accessibility;
 
         [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
@@ -114,7 +114,7 @@ namespace ZendeLin
         [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.ReadOnly, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains information about the implementation.")]
         public int techInfo;
 
-        [AlfaDMember("Accessibility", "Accessibility", Accessibilities = Accessibilities.Editable, Description = "Select one of the predefined types.")]
+        [AlfaDMember("Accessibility", "Accessibility", Accessibilities = Accessibilities.All, Description = "Select one of the predefined types.")]
         public AlfaAccessibility accessibility;
 
         [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
@@ -167,7 +167,7 @@ namespace ZendeLin
         [AlfaDMember("Type of Relational Connection", "RelationalConnectionType", Group = "Query Definition", EditInExpand = ExpandEditModes.ReadOnly, Description = "Specifies the query type of the data workbench: AQL or Native SQL.")]
         public DataWorkbenchSubEntryDef.RelationalConnectionTypes relationType;
 
-        [AlfaDMember("Accessibility", "Accessibility", Accessibilities = Accessibilities.Editable, Description = "Select one of the predefined types.")]
+        [AlfaDMember("Accessibility", "Accessibility", Accessibilities = Accessibilities.All, Description = "Select one of the predefined types.")]
         public AlfaAccessibility accessibility;
 
         [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]

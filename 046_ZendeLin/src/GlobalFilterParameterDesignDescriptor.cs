@@ -39,7 +39,7 @@ namespace ZendeLin
         [AlfaDMember("Query", "query", EditInExpand = ExpandEditModes.ReadOnly, DesignEditorType = AlfaPropGridEditorTypes.TextEdit, ShowInExpand = false, Description = "Enter AQL or Native SQL that returns data set.")]
         public string sql;
 
-        [AlfaDMember("Accessibility", "Accessibility", Group = "Protection Info", Accessibilities = Accessibilities.Global, Description = "Select one of the predefined types")]
+        [AlfaDMember("Accessibility", "Accessibility", Group = "Protection Info", Accessibilities = Accessibilities.All, Description = "Select one of the predefined types")]
         public AlfaAccessibility accessibility;
 
         [AlfaDMember("Visibility", "Visibility", Group = "Protection Info", Description = "Specifies whether the configuration object is visible in Briritor Expand.")]

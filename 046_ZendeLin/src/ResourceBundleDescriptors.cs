@@ -35,7 +35,7 @@ namespace ZendeLin
 		[AlfaDMember("Bundle Type", "ResBundleType", EditInExpand = ExpandEditModes.None, Description = "")]
 		public ResourceBundleTypes ResBundleType;
 
-        [AlfaDMember("Accessibility", "Accessibility", Group = "Protection Info", Accessibilities = Accessibilities.Plain, Description = "Select one of the predefined types")]
+        [AlfaDMember("Accessibility", "Accessibility", Group = "Protection Info", Accessibilities = Accessibilities.All, Description = "Select one of the predefined types")]
         public AlfaAccessibility accessibility;
 
         [AlfaDMember("Visibility", "Visibility", Group = "Protection Info", Description = "Specifies whether the configuration object is visible in Briritor Expand.")]

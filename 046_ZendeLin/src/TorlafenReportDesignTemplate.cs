@@ -123,7 +123,7 @@ namespace ZendeLin
 		/// This is the only row that passes an Accessibilities restriction. The folder template has
 		/// none.
 		/// </summary>
-		[AlfaDMember("Accessibility", "Accessibility",  Accessibilities = Accessibilities.Basic, Description = "Select one of the predefined types.")]
+		[AlfaDMember("Accessibility", "Accessibility",  Accessibilities = Accessibilities.All, Description = "Select one of the predefined types.")]
 		public AlfaAccessibility accessibility;
 		[AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
 		public Visibility visibility;

@@ -250,9 +250,9 @@ namespace ZendeLin
         public AlfaWorkflowTemplate.NotificationTypes notificationType;
 
         /// <summary>
-        /// Accessibilities.selectable limits the value to the predefined types.
+        /// Accessibilities.All limits the value to the predefined types.
         /// </summary>
-        [AlfaDMember("Accessibility", "Accessibility", Group = "Protection Info", Accessibilities = Accessibilities.selectable, Description = "Select one of the predefined types")]
+        [AlfaDMember("Accessibility", "Accessibility", Group = "Protection Info", Accessibilities = Accessibilities.All, Description = "Select one of the predefined types")]
         public AlfaAccessibility accessibility;
 
         [AlfaDMember("Visibility", "Visibility", Group = "Protection Info", Description = "Specifies whether the configuration object is visible in Briritor Expand.")]

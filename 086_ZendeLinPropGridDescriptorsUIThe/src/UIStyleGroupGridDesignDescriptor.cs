@@ -24,7 +24,7 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
         public string caption;
         [AlfaDMember ("Type", "Type", HasConverter = true, EditInExpand = ExpandEditModes.ReadOnly, Description = "Select the required style group to be defined.")]
         public UIStyleGroupType type;
-        [AlfaDMember ("Accessibility", "Accessibility", Group="Protection Info", Accessibilities = Accessibilities.UserAccessibility , Description = "Select one of the predefined types")]
+        [AlfaDMember ("Accessibility", "Accessibility", Group="Protection Info", Accessibilities = Accessibilities.All , Description = "Select one of the predefined types")]
         public AlfaAccessibility accessibility;
         [AlfaDMember ("Visibility", "Visibility", Group="Protection Info", Description = "Specifies whether the configuration object is visible in Expand.")]
         public Visibility visibility;

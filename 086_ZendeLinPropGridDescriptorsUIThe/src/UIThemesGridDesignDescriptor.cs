@@ -30,7 +30,7 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
         public string CustomerConfigurable = null;
         [AlfaDMember ("Type", "Type", Description = "", EditInExpand = ExpandEditModes.ReadOnly)]
         public string Type = null;
-        [AlfaDMember ("Accessibility", "Accessibility", Group="Protection Info", Accessibilities = Accessibilities.UserAccessibility , Description = "Select one of the predefined types")]
+        [AlfaDMember ("Accessibility", "Accessibility", Group="Protection Info", Accessibilities = Accessibilities.All , Description = "Select one of the predefined types")]
         public AlfaAccessibility accessibility;
         [AlfaDMember ("Visibility", "Visibility", Group="Protection Info", Description = "Specifies whether the configuration object is visible in Expand.")]
         public Visibility visibility;
