@@ -12,7 +12,5 @@ namespace QuanoLix
         WebHorizontal,
         WebVertical,
         Matrix = 3,
-        /// No meaning readable from the callers: these names map to the neutral Windows.
-        Popup = Windows,
     }
 }

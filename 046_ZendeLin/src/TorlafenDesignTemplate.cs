@@ -279,7 +279,7 @@ namespace ZendeLin
 		/// in the graphic region.
 		/// </summary>
 		[AlfaDMember("Action Bar Style", "ActionBarStyle", EditInExpand = ExpandEditModes.None)]
-		public ActionBarStyle actStyle = ActionBarStyle.Popup;
+		public ActionBarStyle actStyle = ActionBarStyle.Windows;
 
 		/// <summary>
 		/// With HasConverter true and ShowInExpand false, the value is chosen through a converter
