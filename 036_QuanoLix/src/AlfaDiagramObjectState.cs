@@ -101,6 +101,6 @@ namespace QuanoLix
         /// New members: kinds of their own that the callers name and no existing member holds.
         FlexIgnored = 1073741824,
         /// No meaning readable from the callers: these names map to the neutral 0 (no flag).
-        Selector = 0, CachesContent = 0, noReverse = 0,
+        Selector = 0,
     }
 }

@@ -1435,7 +1435,7 @@ namespace ITPlanSolution
                   tiePoint.Y - toolboxSize.Height / 2, toolboxSize.Width, toolboxSize.Height);
 
                AlfaDiagramUserItem anItem = aDiagram.CreateUserItem(aLinkObj.ObjRef, viewItem.UserItem, aRect, false, -1);
-					anItem.SetStateFlags(AlfaDiagramObjectState.CachesContent, true);
+					anItem.SetStateFlags(AlfaDiagramObjectState.Selector, true);
 
 					// The link and its view item will be depending upon each other
             	aLinkObj.AddDependentObject(anItem);

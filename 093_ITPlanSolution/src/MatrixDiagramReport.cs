@@ -1732,7 +1732,7 @@ namespace ITPlanSolution
 
             rectangleItem.PenAttr.Color = this.reportDef!.BorderColor;
             rectangleItem.BackColor = this.reportDef!.BackColor;
-            rectangleItem.SetStateFlags(AlfaDiagramObjectState.noReverse, true);
+            rectangleItem.SetStateFlags(AlfaDiagramObjectState.Selector, true);
 
             AlfaDPoint p0 = new AlfaDPoint();
             AlfaDPoint p1 = new AlfaDPoint();
