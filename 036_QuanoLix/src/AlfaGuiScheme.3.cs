@@ -11,9 +11,7 @@ public partial class AlfaGuiScheme : AlfaObjectDef, IIxviDexInfo
     public enum GanttRowHeaderStyling
     {
         Icon,
-        Color,
-        /// Names that the callers use for the existing stylings.
-        RECTANGLE = Color, Legacy = Icon, Compact = Icon,
+        Color
     }
     public enum SAGLogoImage
     {

@@ -66,7 +66,7 @@ public class GanttReportDef : IAlfaXmlSerializable
 
     private bool bShowProjectMilestones;
 
-    public AlfaGuiScheme.GanttRowHeaderStyling GanttRowHeaderStyle { get; set; } = AlfaGuiScheme.GanttRowHeaderStyling.Legacy;
+    public AlfaGuiScheme.GanttRowHeaderStyling GanttRowHeaderStyle { get; set; } = AlfaGuiScheme.GanttRowHeaderStyling.Icon;
 
     public GanttReportLabelDef LabelDef { get; set; } = new GanttReportLabelDef();
 
@@ -438,7 +438,7 @@ public class GanttReportDef : IAlfaXmlSerializable
                     if (Enum.TryParse(reader.Value, out lGanttRowHeaderStyle))
                         this.GanttRowHeaderStyle = lGanttRowHeaderStyle;
                     else
-                        this.GanttRowHeaderStyle = AlfaGuiScheme.GanttRowHeaderStyling.Legacy;
+                        this.GanttRowHeaderStyle = AlfaGuiScheme.GanttRowHeaderStyling.Icon;
 
                     break;
 

@@ -604,7 +604,7 @@ namespace ITPlanSolution
 
                 // In rectangle style rows and legend show colored boxes; otherwise rows show the
                 // class picture and the legend shows icons.
-                if (Cntx.ModelSource.GuiScheme.GanttRowHeaderStyle == AlfaGuiScheme.GanttRowHeaderStyling.RECTANGLE)
+                if (Cntx.ModelSource.GuiScheme.GanttRowHeaderStyle == AlfaGuiScheme.GanttRowHeaderStyling.Color)
                 {
                     g.CreateRectangle(className, objectInfo.BackColor);
                 }
@@ -621,7 +621,7 @@ namespace ITPlanSolution
             
             Info aColor = GetClassInfo(aClassName);
 
-            if (Cntx.ModelSource.GuiScheme.GanttRowHeaderStyle == AlfaGuiScheme.GanttRowHeaderStyling.RECTANGLE)
+            if (Cntx.ModelSource.GuiScheme.GanttRowHeaderStyle == AlfaGuiScheme.GanttRowHeaderStyling.Color)
             {
                 aRow.Color = aColor.BackColor;
             }
@@ -639,7 +639,7 @@ namespace ITPlanSolution
         {
             Info aColor = GetClassInfo(aClassName);
 
-            if (Cntx.ModelSource.GuiScheme.GanttRowHeaderStyle == AlfaGuiScheme.GanttRowHeaderStyling.RECTANGLE)
+            if (Cntx.ModelSource.GuiScheme.GanttRowHeaderStyle == AlfaGuiScheme.GanttRowHeaderStyling.Color)
             {
                 aRow.Color = aColor.BackColor;
             }
@@ -662,7 +662,7 @@ namespace ITPlanSolution
 
             Info aColor = this.GetClassInfo(aClassName);
 
-            if (Cntx.ModelSource.GuiScheme.GanttRowHeaderStyle == AlfaGuiScheme.GanttRowHeaderStyling.RECTANGLE)
+            if (Cntx.ModelSource.GuiScheme.GanttRowHeaderStyle == AlfaGuiScheme.GanttRowHeaderStyling.Color)
             {
                 aRow.Color = aColor.BackColor;
             }
@@ -682,7 +682,7 @@ namespace ITPlanSolution
 
             Info aColor = GetClassInfo(aClassName);
 
-            if (Cntx.ModelSource.GuiScheme.GanttRowHeaderStyle == AlfaGuiScheme.GanttRowHeaderStyling.RECTANGLE)
+            if (Cntx.ModelSource.GuiScheme.GanttRowHeaderStyle == AlfaGuiScheme.GanttRowHeaderStyling.Color)
             {
                 aRow.Color = aColor.BackColor;
             }

@@ -36,7 +36,7 @@ namespace ITPlanMigration
             report_def.ReadXml(report_xml);
             // The existing definition is read in full, so only the row header style changes and
             // all other settings survive the rewrite.
-            report_def.GanttRowHeaderStyle = AlfaGuiScheme.GanttRowHeaderStyling.Compact;
+            report_def.GanttRowHeaderStyle = AlfaGuiScheme.GanttRowHeaderStyling.Icon;
             control_def.XmlDef = XmlSerializableUtils.WriteXml(report_def);
             r.Changed = true;
             report_updated = true;
