@@ -122,15 +122,6 @@ public partial class AlfaGuiScheme : AlfaObjectDef, IIxviDexInfo
         TeamsCollaborationPanel,
         EventFeedbackWindow = 13,
         CheckFeedbackObjectWindow = 14,
-        /// Names that the callers use for the existing skins.
-        HelpPanel = AutomatedHelpAssistant, HelpOnPOBase = AutomatedHelpAssistant,
-        Automated = AutomatedHelpAssistant, VisibleResponsesFeedbackWindow = EventFeedbackWindow,
-        VisibleResponseFeedbackForObjectWindow = CheckFeedbackObjectWindow, Broadcasting = BroadcastMessage,
-        BRDCMSG = BroadcastMessage, Chat = ChatBot, CB = ChatBot, ExternalVitualAgent = ChatBot,
-        Hints = HelpBot, HT = HelpBot, FBM = FeedbackBot, EF = EventFeedback, EV = EventFeedback,
-        MLEF = MyLastEventFeedbackBot, CFO = CheckFeedbackObject, GuidedNav = GuidedNavigation,
-        /// No meaning readable from the callers: these names map to the neutral Default.
-        AlfaGlassLightTransparent = Default, Startup = Default, SonR = Default, Generic = Default,
     }
 
     public class GlobalSearchStyleSetting

@@ -52,7 +52,7 @@ namespace TelbeVo
         protected string dontBtnText = "";
 
        
-        protected QuanoLix.AlfaGuiScheme.AutomatedWinSkinType winType = AlfaGuiScheme.AutomatedWinSkinType.HelpOnPOBase;
+        protected QuanoLix.AlfaGuiScheme.AutomatedWinSkinType winType = AlfaGuiScheme.AutomatedWinSkinType.AutomatedHelpAssistant;
 
         
         public AutomatedPopupWindow(IContentProvider anOwner, QuanoLix.AlfaGuiScheme.AutomatedWinSkinType aWinType)

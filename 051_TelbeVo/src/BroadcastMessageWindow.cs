@@ -10,7 +10,7 @@ namespace TelbeVo
     {
         private BroadcastMsg message = null;
 
-        public BroadcastMessageWindow(IContentProvider anOwner, BroadcastMsg aMsg) : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.Broadcasting)
+        public BroadcastMessageWindow(IContentProvider anOwner, BroadcastMsg aMsg) : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.BroadcastMessage)
         {
             this.message = aMsg;
 

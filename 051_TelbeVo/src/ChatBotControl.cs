@@ -41,7 +41,7 @@ namespace TelbeVo
         ChatBotClient chatBot = null;
         List<IConversation> conv = null;
 
-        public ChatBotControl(IContentProvider anOwner) : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.Chat)
+        public ChatBotControl(IContentProvider anOwner) : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.ChatBot)
         {
             chatBot = owner.App.ChatBot;
 

@@ -14,7 +14,7 @@ namespace TelbeVo
 		/// The frame shows the agent's URL and uses the external-agent window skin.
 		/// </summary>
 		public ExternalVirtualAgentPopup(IContentProvider anOwner, ExternalVirtualAgent anAgent)
-			: base(anOwner, anAgent.Url, AlfaGuiScheme.AutomatedWinSkinType.ExternalVitualAgent)
+			: base(anOwner, anAgent.Url, AlfaGuiScheme.AutomatedWinSkinType.ChatBot)
 		{
 			agent = anAgent;
 		}

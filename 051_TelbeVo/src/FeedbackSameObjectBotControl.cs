@@ -20,7 +20,7 @@ namespace TelbeVo
         private string viewCaption = "";
 
         public FeedbackSameObjectBotControl(IContentProvider anOwner)
-            : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.AlfaGlassLightTransparent)
+            : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.Default)
         {
             // The data set and caption are read from the bot once here, so the popup shows the
             // bot's state at construction time, not at render time.

@@ -20,7 +20,7 @@ namespace TelbeVo
         private PrideRen.GuidedNavigation.GuidedNavigationClient _anGuidedNavClient = null;
 
         public GuidedNavigationControl(IContentProvider anOwner)
-            : base(anOwner, QuanoLix.AlfaGuiScheme.AutomatedWinSkinType.Hints)
+            : base(anOwner, QuanoLix.AlfaGuiScheme.AutomatedWinSkinType.HelpBot)
         {
             _anGuidedNavClient = owner.App.GuidedNavClient;
             AddClass("guidedNav_control");

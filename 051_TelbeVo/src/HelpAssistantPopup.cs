@@ -31,7 +31,7 @@ namespace TelbeVo
         /// The help entry must not be null, since its URL is read before the body runs.
         /// </summary>
         public HelpAssistantPopup(IContentProvider anOwner, HelpEntry aHelpEntry)
-            : base(anOwner, aHelpEntry.Url, AlfaGuiScheme.AutomatedWinSkinType.Startup)
+            : base(anOwner, aHelpEntry.Url, AlfaGuiScheme.AutomatedWinSkinType.Default)
         {
             helpEntry = aHelpEntry;
         }

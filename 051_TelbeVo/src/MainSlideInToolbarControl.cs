@@ -267,19 +267,19 @@ namespace TelbeVo
                     switch (aType)
                     {
                         case MainSlideInToolbar.SectionType.HotActions:
-                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.SonR.ToString();
+                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.Default.ToString();
                             bAutoShow = true;
                             break;
                         case MainSlideInToolbar.SectionType.ContentBrowser:
-                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.CB.ToString();
+                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.ChatBot.ToString();
                             div.AddClass("msi_hb_btn");
                             break;
                         case MainSlideInToolbar.SectionType.Evaluation:
-                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.EV.ToString();
+                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.EventFeedback.ToString();
                             div.AddClass("msi_hb_btn");
                             break;
                         case MainSlideInToolbar.SectionType.HelpButtons:
-                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.HT.ToString();
+                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.HelpBot.ToString();
                             div.AddClass("msi_helpb_btn");
                             bool isAutoHelp = false;
                             // The Tag field decides auto-open. It is only treated as true when it
@@ -291,7 +291,7 @@ namespace TelbeVo
                             break;
 
                         case MainSlideInToolbar.SectionType.FeedbackButton:
-                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.FBM.ToString();
+                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.FeedbackBot.ToString();
                             div.AddClass("msi_feedbackb_btn");
                             break;
 
@@ -324,11 +324,11 @@ namespace TelbeVo
                             else div.Attributes.Remove("_au");
                             div.AddClass("msi_ef_btn");
                             AlfaGuiScheme.AutomatedHelpWindowSkin skinEf =
-                                anOwner.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.EF);
+                                anOwner.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.EventFeedback);
                             skin_name = skinEf.WinClass.ToString();
                             break;
                         case MainSlideInToolbar.SectionType.MandatoryLastEntryField:
-                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.MLEF.ToString();
+                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.MyLastEventFeedbackBot.ToString();
                             div.AddClass("msi_mlef_btn");
                             break;
                         case MainSlideInToolbar.SectionType.CommonFeedbackActions:
@@ -339,17 +339,17 @@ namespace TelbeVo
                             else div.Attributes.Remove("_au");
                             div.AddClass("msi_cfo_btn");
                             AlfaGuiScheme.AutomatedHelpWindowSkin skinCfo =
-                                anOwner.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.CFO);
+                                anOwner.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.CheckFeedbackObject);
                             skin_name = skinCfo.WinClass.ToString();
                             break;
                         case MainSlideInToolbar.SectionType.BroadcastMessages:
-                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.BRDCMSG.ToString();
+                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.BroadcastMessage.ToString();
                             div.AddClass("msi_brdcmsg_btn");
                             break;
                         case MainSlideInToolbar.SectionType.GuidedNavigationButtons:
                         case MainSlideInToolbar.SectionType.GuidedNavigationButtonsNoCancel:
                             bAutoShow = true;
-                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.GuidedNav.ToString();
+                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.GuidedNavigation.ToString();
                             div.AddClass("msi_guidednav_btn");
                             break;
                     }

@@ -19,7 +19,7 @@ namespace TelbeVo
         public static string JsVarName { get { return "js_mlvr_bot_popup"; } }
 
         public MyLastEventFeedbackBotControl(IContentProvider anOwner)
-            : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.Generic)
+            : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.Default)
         {
             bShowTodaysEvents = true;
         }

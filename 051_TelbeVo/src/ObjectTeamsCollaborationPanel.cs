@@ -21,7 +21,7 @@ namespace TelbeVo
 
       // The help-panel skin supplies the skin name and the caption colour used when the header is
       // rendered.
-      skin = anOwner.App.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.HelpPanel);
+      skin = anOwner.App.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.AutomatedHelpAssistant);
       AddClass("aut_popup_win_cont");
       this.ID = anObject.Id + "_panel";
       this.AddClass("teams_obj_clbr_panel");
@@ -257,7 +257,7 @@ namespace TelbeVo
       var mainCaptionDiv = panelHeader.CreateControl("div");
       mainCaptionDiv.Attributes["mvgrip"] = "";
       var mainCaptionImg = mainCaptionDiv.CreateControl("img");
-      var helpSkin = panelHeader.Owner.App.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.HelpPanel);
+      var helpSkin = panelHeader.Owner.App.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.AutomatedHelpAssistant);
       mainCaptionImg.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(helpSkin.ButtonPicture);
       mainCaptionImg.AddClass("torlafen_fleft");
       

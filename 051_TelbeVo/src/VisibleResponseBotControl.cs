@@ -31,7 +31,7 @@ namespace TelbeVo
         /// Default class constructor
         /// </summary>
         public VisibleResponseBotControl(IContentProvider anOwner)
-            : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.Automated)
+            : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.AutomatedHelpAssistant)
         {
             bot = owner.App.VisibleResponseBot;
             AddClass("vr_bot_control");
