@@ -245,9 +245,7 @@ public partial class AlfaGuiScheme : AlfaObjectDef, IIxviDexInfo
         public enum ToolbarType
         {
             Presentation,
-            Profile,
-            /// No meaning readable from the callers: these names map to the neutral Presentation.
-            BOARDERED = Presentation,
+            Profile
         }
 
         public void ReadXml(XmlReader reader)

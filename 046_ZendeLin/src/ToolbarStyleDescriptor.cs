@@ -39,8 +39,8 @@ namespace ZendeLin
 		void EnableFields()
 		{
 			AlfaGuiScheme.PresentationToolbarStyle owner = baseObject as AlfaGuiScheme.PresentationToolbarStyle;
-			SetMemberVisible("BorderColor", owner.Type == AlfaGuiScheme.PresentationToolbarStyle.ToolbarType.BOARDERED);
-			SetMemberVisible("BorderWidth", owner.Type == AlfaGuiScheme.PresentationToolbarStyle.ToolbarType.BOARDERED);
+			SetMemberVisible("BorderColor", owner.Type == AlfaGuiScheme.PresentationToolbarStyle.ToolbarType.Presentation);
+			SetMemberVisible("BorderWidth", owner.Type == AlfaGuiScheme.PresentationToolbarStyle.ToolbarType.Presentation);
 		}
 	}
 }
