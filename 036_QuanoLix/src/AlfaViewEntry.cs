@@ -76,7 +76,6 @@ namespace QuanoLix
 		CategorizedVisualization = 54,
 		Call = 55,
 		Apps = 56,
-		WorkSpace = Workspace,
 		TabSsheet = 57,
             // the content-repository and workspace entries that the presentation-model designer
             // lists and edits apart from the others

@@ -88,7 +88,7 @@ namespace ZendeLin
 					{
 						AlfaExplNodeDef nodeDef = (AlfaExplNodeDef)selectNode.Tag;
 						AlfaExplorerDef explorerDef = (AlfaExplorerDef)parentNode.Tag;
-						if (nodeDef.Entries.IndexOf(AlfaViewEntry.Types.WorkSpace, ws.Name) == -1)
+						if (nodeDef.Entries.IndexOf(AlfaViewEntry.Types.Workspace, ws.Name) == -1)
 						{
 							AlfaViewEntry entry = nodeDef.Entries.AddWorkspace(ws.Name);
 							SetChanges(explorerDef);
@@ -102,7 +102,7 @@ namespace ZendeLin
 							continue;
 						}
 						AlfaObjectViewDef view = (AlfaObjectViewDef)selectNode.Tag;
-						if (view.Entries.Contains(AlfaViewEntry.Types.WorkSpace, ws.Name))
+						if (view.Entries.Contains(AlfaViewEntry.Types.Workspace, ws.Name))
 						{
 							continue;
 						}
@@ -146,7 +146,7 @@ namespace ZendeLin
 					AlfaViewEntry entry = wsNode.Tag as AlfaViewEntry;
 					AlfaExplNodeDef nodeDef = (AlfaExplNodeDef)parentNode.Tag;
 					AlfaExplorerDef explorerDef = (AlfaExplorerDef)parentNode.Parent.Tag;
-					nodeDef.Entries.Remove(AlfaViewEntry.Types.WorkSpace, entry.Name);
+					nodeDef.Entries.Remove(AlfaViewEntry.Types.Workspace, entry.Name);
 					SetChanges(explorerDef);
 					RescanExplorerClassNode(parentNode);
 				}
@@ -194,7 +194,7 @@ namespace ZendeLin
 						AlfaObjectViewDef view = (AlfaObjectViewDef)parentNode.Tag;
 						ArrayExtensions.RemoveObject(view.Entries, entry);
 						SetChanges(view);
-						if (view.IsPublic && entry.Type == AlfaViewEntry.Types.WorkSpace)
+						if (view.IsPublic && entry.Type == AlfaViewEntry.Types.Workspace)
 						{
 							AlfaWorkSpaceDef ws = viewManager.GetWorkSpaceDef(entry.Name);
 							if (ws != null)
@@ -474,7 +474,7 @@ namespace ZendeLin
 				for (int i = (newObjView.Entries.Count - 1); (i >= 0); i--)
 				{
 					newObjView.Entries[i].Accessibility = AlfaAccessibility.Public;
-					if (newObjView.Entries[i].Type == AlfaViewEntry.Types.WorkSpace)
+					if (newObjView.Entries[i].Type == AlfaViewEntry.Types.Workspace)
 					{
 						AlfaWorkSpaceDef ws = viewManager.GetWorkSpaceDef(newObjView.Entries[i].Name);
 						if (ws == null)

@@ -339,7 +339,7 @@ namespace ZendeLin
                                 names.Adjoin(entry.Name);
                             }
                             else
-                            if (entry.Type == AlfaViewEntry.Types.WorkSpace)
+                            if (entry.Type == AlfaViewEntry.Types.Workspace)
                             {
                                 AlfaWorkSpaceDef wsDef = mgr.GetWorkSpaceDef(entry.Name);
                                 if (wsDef != null)

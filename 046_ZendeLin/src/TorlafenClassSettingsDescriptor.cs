@@ -346,7 +346,7 @@ namespace ZendeLin
         //Fill the drop down
         for (int i = 0; i < objViewDef.Entries.Count; i++)
         {
-          if (objViewDef.Entries[i].Type == AlfaViewEntry.Types.WorkSpace)
+          if (objViewDef.Entries[i].Type == AlfaViewEntry.Types.Workspace)
           {
             AlfaWorkSpaceDef wkspDef = vm.GetWorkSpaceDef(objViewDef.Entries[i].Name);
             if (wkspDef != null)

@@ -42,7 +42,7 @@ namespace ZendeLin
               case AlfaViewEntry.Types.View:
                 tag = (object) viewManager.GetGraphicViewDef(viewEntry.Name);
                 break;
-              case AlfaViewEntry.Types.WorkSpace:
+              case AlfaViewEntry.Types.Workspace:
                 tag = (object) viewManager.GetWorkSpaceDef(viewEntry.Name);
                 break;
             }
@@ -309,7 +309,7 @@ namespace ZendeLin
                   if (tag != null)
                     ((AlfaViewDef) tag).WriteXml(xmlWriter1);
                   break;
-                case AlfaViewEntry.Types.WorkSpace:
+                case AlfaViewEntry.Types.Workspace:
                   AlfaWorkSpaceDef workSpaceDef = viewManager.GetWorkSpaceDef(alfaObjectViewDef.Entries[index].Name);
                   if (workSpaceDef != null)
                   {

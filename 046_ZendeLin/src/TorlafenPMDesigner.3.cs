@@ -202,7 +202,7 @@ namespace ZendeLin
             bool checkTag = false;
             switch (aViewEntry.Type)
             {
-                case AlfaViewEntry.Types.WorkSpace:
+                case AlfaViewEntry.Types.Workspace:
                     AlfaWorkSpaceDef spaceDef = vm.GetWorkSpaceDef(aViewEntry.Name);
                     if (spaceDef != null)
                         explNode = CreateWorkSpaceNode(aParentNode, spaceDef, aViewEntry, aSelObj);

@@ -323,7 +323,7 @@ namespace ZendeLin
 							// The workspace entry is found by the node's old label. That means the
 							// entry must be renamed before aNode.Text is overwritten. If the
 							// parent's Tag is not a node definition, the label is left unchanged.
-							int index = extNodeDef.Entries.IndexOf(AlfaViewEntry.Types.WorkSpace, aNode.Text);
+							int index = extNodeDef.Entries.IndexOf(AlfaViewEntry.Types.Workspace, aNode.Text);
 							if (index >= 0)
 								extNodeDef.Entries[index].Name = wsDef.Name;
 

@@ -713,7 +713,7 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             // no change handler is attached.
             switch (entry.Type)
             {
-                case AlfaViewEntry.Types.WorkSpace:
+                case AlfaViewEntry.Types.Workspace:
                     AlfaWorkSpaceDef wsDef = ms.ViewManager.GetWorkSpaceDef(entry.Name);
                     if (wsDef != null)
                     {

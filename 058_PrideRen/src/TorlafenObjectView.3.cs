@@ -199,7 +199,7 @@ namespace PrideRen
             // wsDefLocal is dereferenced without a null check, so callers must pass an entry whose
             // workspace definition exists. GetVisibleWorkspaces ensures this for the entries it
             // returns.
-            return GetVisibleEntries(wsDefLocal.Entries, nameof(AlfaViewEntry.Types.WorkSpace), wsCstm, wsDefLocal.Name);
+            return GetVisibleEntries(wsDefLocal.Entries, nameof(AlfaViewEntry.Types.Workspace), wsCstm, wsDefLocal.Name);
         }
        
         private void AddWorkflowStepRuntimeEntries(ref List<AlfaViewEntry> itemEntries)

@@ -655,7 +655,7 @@ public partial class AlfaObjectView : AlfaCodeHandler
                 AlfaWorkSpaceDef wsDef = ms.ViewManager.GetWorkSpaceDef(wsSetting.Name);
                 if (wsDef != null)
                 {
-                    AlfaViewEntryCstm wsEntryCstm = new AlfaViewEntryCstm(AlfaViewEntry.Types.WorkSpace, wsSetting.Name);
+                    AlfaViewEntryCstm wsEntryCstm = new AlfaViewEntryCstm(AlfaViewEntry.Types.Workspace, wsSetting.Name);
                     wsEntryCstm.IsExcluded = wsSetting.AccessRight == ViewAccessRight.fortbidden;
                     result.Entries.Add(wsEntryCstm);
                     foreach (ClassContentItemSettings item in wsSetting.Items)

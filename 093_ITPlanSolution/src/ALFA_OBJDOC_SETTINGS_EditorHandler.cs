@@ -625,7 +625,7 @@ namespace ITPlanSolution
             // For AlfaViewEntry tags, sName stays empty and buttonTag becomes the entry name
             // string, so the lookups below search with an empty name and the workspace recursion
             // never runs for them.
-            AlfaViewEntry.Types type = AlfaViewEntry.Types.WorkSpace;
+            AlfaViewEntry.Types type = AlfaViewEntry.Types.Workspace;
             string sName = "";
             string sTranslatedName = aBtn.Caption;
             object buttonTag = aBtn.Tag;
@@ -633,7 +633,7 @@ namespace ITPlanSolution
             // determine type and name:
             if (buttonTag is AlfaWorkSpaceDef)
             {
-                type = AlfaViewEntry.Types.WorkSpace;
+                type = AlfaViewEntry.Types.Workspace;
                 sName = ((AlfaWorkSpaceDef)buttonTag).Name;
             }
             else if (buttonTag is AlfaViewDef)

@@ -780,7 +780,7 @@ namespace AlfaCore
 
 			anObjViewDef!.Entries!.ForEach(item =>
 			{
-				if (item.Type != AlfaViewEntry.Types.WorkSpace)
+				if (item.Type != AlfaViewEntry.Types.Workspace)
 					return;
 
 				workSpaces.ForEach(itmWrkSpace =>

@@ -449,7 +449,7 @@ namespace AlfaCore
                             entries.RemoveAt(i);
                         }
                         continue;
-                    case AlfaViewEntry.Types.WorkSpace:
+                    case AlfaViewEntry.Types.Workspace:
                         if (GetWorkSpaceDef(entry.Name) == null)
                         {
                             entries.RemoveAt(i);

@@ -36,7 +36,7 @@ namespace AlfaDesign
                         case QuanoLix.AlfaViewEntry.Types.Graphic:
                             tag = VM.GetGraphicViewDef(av.Name);
                             break;
-                        case QuanoLix.AlfaViewEntry.Types.WorkSpace:
+                        case QuanoLix.AlfaViewEntry.Types.Workspace:
                             tag = VM.GetWorkSpaceDef(av.Name);
                             break;
                     }
@@ -448,7 +448,7 @@ namespace AlfaDesign
                                         }
                                         continue;
                                     }
-                                case QuanoLix.AlfaViewEntry.Types.WorkSpace:
+                                case QuanoLix.AlfaViewEntry.Types.Workspace:
                                     {
                                         // This lookup passes the entry's name, the same value as
                                         // e.Name.

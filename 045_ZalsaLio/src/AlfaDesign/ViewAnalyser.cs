@@ -1153,7 +1153,7 @@ public class ViewAnalyser
 
 		for( int i = 0 ; i < ovDef.Entries.Count ; i++ )
 			{
-			if(ovDef.Entries[i].Type == AlfaViewEntry.Types.WorkSpace)
+			if(ovDef.Entries[i].Type == AlfaViewEntry.Types.Workspace)
 				{
 				string wsName			= ovDef.Entries[i].Name;
 				AlfaWorkSpaceDef wsDef	= vm.WorkSpaces.FindByName(wsName);
@@ -1675,7 +1675,7 @@ public class ViewAnalyser
 			for(int j = 0; j < ovDef.Entries.Count; j++ )
 				{
 				AlfaViewEntry			entry	= (AlfaViewEntry)ovDef.Entries[j];
-				if(entry.Type == AlfaViewEntry.Types.WorkSpace)
+				if(entry.Type == AlfaViewEntry.Types.Workspace)
 					{
 					// Each workspace and view starts a new row, so the report reads as an indented
 					// tree rather than one row per combination.

@@ -798,7 +798,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
                     // Pasting a workspace on an object view does two things: it registers the
                     // workspace globally and adds an entry of type WorkSpace to this view.
                     AlfaViewEntry entry = new AlfaViewEntry();
-                    entry.Type = AlfaViewEntry.Types.WorkSpace;
+                    entry.Type = AlfaViewEntry.Types.Workspace;
                     entry.Name = work.Name;
                     curView.Entries.Add(entry);
 

@@ -482,7 +482,7 @@ namespace AlfaDesign
         for (int xViwEntryId = lItem.Entries.Count - 1; xViwEntryId >= 0; xViwEntryId -= 1)
         {
           lItem.Entries[xViwEntryId].Accessibility = AlfaAccessibility.Private;
-          if (lItem.Entries[xViwEntryId].Type == AlfaViewEntry.Types.WorkSpace)
+          if (lItem.Entries[xViwEntryId].Type == AlfaViewEntry.Types.Workspace)
           {
             AlfaWorkSpaceDef lWSDef = lViewManager.GetWorkSpaceDef(lItem.Entries[xViwEntryId].Name);
             if (lWSDef == null)

@@ -135,7 +135,7 @@ namespace AlfaDesign
 
             switch (aViewEntry.Type)
             { 
-                case AlfaViewEntry.Types.WorkSpace:
+                case AlfaViewEntry.Types.Workspace:
                     AlfaWorkSpaceDef wsdef = theVM.GetWorkSpaceDef(aViewEntry.Name);
                     if (wsdef != null) 
                     {

@@ -495,7 +495,7 @@ namespace AlfaDesign
                 }
                 switch (aEntry.Type)
                 {
-                    case AlfaViewEntry.Types.WorkSpace:
+                    case AlfaViewEntry.Types.Workspace:
                         // The workspace is looked up by the entry's name. If none is found the
                         // method returns, and the grid stays empty.
                         AlfaWorkSpaceDef wsd = VM.GetWorkSpaceDef(aEntry.Name);

@@ -85,7 +85,7 @@ namespace AlfaDesign
                 SetChanges(iDef);
                 // A public view owns the workspace its entry names, so deleting the entry also
                 // drops that workspace from the model; a private view only loses the reference.
-                if (iDef.IsPublic && aDef.Type == AlfaViewEntry.Types.WorkSpace)
+                if (iDef.IsPublic && aDef.Type == AlfaViewEntry.Types.Workspace)
                 {
                     AlfaWorkSpaceDef wsDef = VM.GetWorkSpaceDef(aDef.Name);
                     if (wsDef != null)
@@ -559,7 +559,7 @@ namespace AlfaDesign
                     AlfaExplorerDef explDef = (AlfaExplorerDef)parentNode.Tag;
                     // Workspaces that are already present are skipped, so picking the same
                     // workspace twice adds it only once.
-                    if (nodeDef.Entries.IndexOf(AlfaViewEntry.Types.WorkSpace, iDef.Name) == -1)
+                    if (nodeDef.Entries.IndexOf(AlfaViewEntry.Types.Workspace, iDef.Name) == -1)
                     {
                         AlfaViewEntry aEntry = nodeDef.Entries.AddWorkspace(iDef.Name);
                         SetChanges(explDef);
@@ -570,7 +570,7 @@ namespace AlfaDesign
                 {
                     AlfaObjectViewDef iView = (AlfaObjectViewDef)childRepNode.Tag;
 
-                    if (!iView.Entries.Contains(AlfaViewEntry.Types.WorkSpace, iDef.Name))
+                    if (!iView.Entries.Contains(AlfaViewEntry.Types.Workspace, iDef.Name))
                     {
                         if (IsDesignLightMode)
                         {
@@ -621,7 +621,7 @@ namespace AlfaDesign
                 // Under a class node the tag is the workspace definition, and its entry is found
                 // by type and name; the class node is then rebuilt instead of removing one tree
                 // node.
-                explNodeDef.Entries.Remove(AlfaViewEntry.Types.WorkSpace, wsDef.Name);
+                explNodeDef.Entries.Remove(AlfaViewEntry.Types.Workspace, wsDef.Name);
                 SetChanges(explDef);
                 RescanExplorerClassNode(parentNode);
             }

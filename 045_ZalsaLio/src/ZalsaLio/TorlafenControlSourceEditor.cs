@@ -266,7 +266,7 @@ namespace AlfaDesign {
                             if(entry.Type == AlfaViewEntry.Types.Page) {
                                 vds.Adjoin(entry.Name);
                             } 
-                            if(entry.Type == AlfaViewEntry.Types.WorkSpace) {
+                            if(entry.Type == AlfaViewEntry.Types.Workspace) {
                                 AlfaWorkSpaceDef wsd = vm.GetWorkSpaceDef(entry.Name);
                                 if(wsd != null) {
                                     for(int k = 0;k < wsd.Entries.Count;k++) {

@@ -119,7 +119,7 @@ namespace AlfaDesign
 								visitor.visit_OVTree(ovName, view, am);
 							}
 							break;
-						case AlfaViewEntry.Types.WorkSpace:
+						case AlfaViewEntry.Types.Workspace:
 							AlfaWorkSpaceDef ws = am.WorkSpaces.FindByName(entry.Name);
 							if (ws != null)
 							{

@@ -38,7 +38,7 @@ namespace ZendeLin.Expand
             switch (entry.Type)
             {
               case AlfaViewEntry.Types.View: nodeObj = viewMgr.GetGraphicViewDef(entry.Name); break;
-              case AlfaViewEntry.Types.WorkSpace: nodeObj = viewMgr.GetWorkSpaceDef(entry.Name); break;
+              case AlfaViewEntry.Types.Workspace: nodeObj = viewMgr.GetWorkSpaceDef(entry.Name); break;
             }
           }
 
@@ -324,7 +324,7 @@ namespace ZendeLin.Expand
                     }
                     break;
                   }
-                case AlfaViewEntry.Types.WorkSpace:
+                case AlfaViewEntry.Types.Workspace:
                   {
                     // A workspace inside an object view brings only its graphic views along. Other
                     // entry types in the workspace are not exported.

@@ -162,7 +162,7 @@ namespace ZendeLin.Expand {
 
             switch (aViewEntry.Type)
             {
-                case AlfaViewEntry.Types.WorkSpace:
+                case AlfaViewEntry.Types.Workspace:
                     {         
                         AlfaWorkSpaceDef def = viewMan.GetWorkSpaceDef(aViewEntry.Name);
                         if (def != null)

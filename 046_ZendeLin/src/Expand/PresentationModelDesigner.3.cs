@@ -215,7 +215,7 @@ namespace ZendeLin.Expand
           {
             AlfaExplNodeDef pen = (AlfaExplNodeDef)parentNode.Tag;
             // A negative index means no workspace entry has the old name, and no entry is renamed.
-            int ind = pen.Entries.IndexOf(AlfaViewEntry.Types.WorkSpace, aNode.Text);
+            int ind = pen.Entries.IndexOf(AlfaViewEntry.Types.Workspace, aNode.Text);
             if (ind >= 0)
               pen.Entries[ind].Name = wsDef.Name;
             aNode.Text = wsDef.Name;

@@ -120,7 +120,7 @@ namespace ZendeLin.Expand
 
                 switch (entry.Type)
                 {
-                    case AlfaViewEntry.Types.WorkSpace:
+                    case AlfaViewEntry.Types.Workspace:
                         // The workspace definition is looked up by entry name. When none exists,
                         // descriptor stays null.
                         AlfaWorkSpaceDef worky = ms.ViewManager.GetWorkSpaceDef(entry.Name);

@@ -169,7 +169,7 @@ namespace ZendeLin.Expand
                         viewManager.WorkSpaces.Add(workSpace);
                         SetChanges(workSpace);
                         AlfaViewEntry entry = new AlfaViewEntry();
-                        entry.Type = AlfaViewEntry.Types.WorkSpace;
+                        entry.Type = AlfaViewEntry.Types.Workspace;
                         // The entry uses the final unique name, not the name from the XML, so the
                         // reference resolves even after a rename.
                         entry.Name = workSpace.Name;
