@@ -7,7 +7,5 @@ namespace QuanoLix
     {
         None = 0,
         Full = 1,
-        /// Names that the callers use for Full.
-        Visible = Full,
     }
 }

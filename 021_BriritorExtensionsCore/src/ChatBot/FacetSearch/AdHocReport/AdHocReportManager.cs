@@ -1258,7 +1258,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
             {
                 var alfaClass = _cntx.ModelSource.FindClassByName(className);
                 // Only visible classes that have a table are indexed.
-                if (alfaClass.AnalysisIntentMode == AnalysisIntentMode.Visible && alfaClass.HasTable)
+                if (alfaClass.AnalysisIntentMode == AnalysisIntentMode.Full && alfaClass.HasTable)
                 {
                     var captionSingular = Tr.TranslateMM(alfaClass.Caption);
                     var captionPlural = Tr.TranslateMM(alfaClass.CaptionPlural);
