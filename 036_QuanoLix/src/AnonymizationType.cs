@@ -21,10 +21,5 @@ namespace QuanoLix
         Portion = 13,
         NoAnonym = 14,
         All = 15,
-        none = None,
-        random = Random,
-        /// Names that the callers use for the existing types.
-        PRESERVE_FULL = ToBeLeftUnchanged, GlobalIDReplace = ToBeReplacedByKey, Nothing = None,
-        PRESERVE_PREFIX = Portion,
     }
 }

@@ -88,8 +88,8 @@ namespace ZendeLin
           AlfaDataSet range = Cntx.CreateStringDataSet(lst, false, false, false);
           AnonymizationType anType = AnonymizationTypeDef.GetAnonType(lst, paiArray[i].AnonymType.ToString());
           // TECH_NAME employs special handling.
-          if (aClass.Name == "Person" && prop.Name == "TECH_NAME" && Cntx.ModelSource.Alias.ServerOptions.UserTrackingName == prop.Name && anType != AnonymizationType.PRESERVE_FULL && anType != AnonymizationType.PRESERVE_PREFIX)
-            anType = AnonymizationType.PRESERVE_FULL;
+          if (aClass.Name == "Person" && prop.Name == "TECH_NAME" && Cntx.ModelSource.Alias.ServerOptions.UserTrackingName == prop.Name && anType != AnonymizationType.ToBeLeftUnchanged && anType != AnonymizationType.Portion)
+            anType = AnonymizationType.ToBeLeftUnchanged;
           newRow.Values[6].Set(anType.ToString());
           AlfaDataSetCellInfo cellInf = newRow.GetCellInfo(6);
           if (cellInf == null)

@@ -812,7 +812,7 @@ namespace AlfaCore
 		public AlfaTrValueArray AnonymizeValue(AlfaClass aClass, AlfaProperty aProperty, AlfaValue aVal, AnonymizationType anonymType, AlfaReference aRef, bool bNewRandomValue)
 		{
 			AlfaTrValueArray result = new AlfaTrValueArray();
-			if (anonymType == AnonymizationType.none)
+			if (anonymType == AnonymizationType.None)
 			{
 				return result;
             }
@@ -902,7 +902,7 @@ namespace AlfaCore
 				aVal.Clear();
 				return result;
             }
-			else if (anonymType == AnonymizationType.random)
+			else if (anonymType == AnonymizationType.Random)
 			{
 				if (aProperty != null)
 				{
@@ -940,7 +940,7 @@ namespace AlfaCore
 		public AlfaTrValueArray AnonymizeRichTextValue(AlfaProperty aProperty, AlfaValue aVal, AnonymizationType anonymType, AlfaReference aRef, bool bNewRandomValue,AlfaClass aClass)
 		{
 			AlfaTrValueArray result = new AlfaTrValueArray();
-			if (anonymType == AnonymizationType.none)
+			if (anonymType == AnonymizationType.None)
 			{
 				return result;
             }

@@ -48,7 +48,7 @@ namespace AlfaCore
 				case AnonymizationType.ToBeNullified:
 					return "";
 
-				case AnonymizationType.random:
+				case AnonymizationType.Random:
 				case AnonymizationType.Anonymize:
 				case AnonymizationType.ToBeRandomized:
 				case AnonymizationType.RandomChars:

@@ -99,7 +99,7 @@ namespace AlfaDesign
 				// User name property must be (at least) marked as anonymized
 				if(aClassName == "Person" && p.Name == "TECH_NAME"
 					&& ModelSource.Alias.ServerOptions.UserTrackingName == p.Name
-					&& currentAnonType != AnonymizationType.GlobalIDReplace
+					&& currentAnonType != AnonymizationType.ToBeReplacedByKey
 					&& currentAnonType != AnonymizationType.Anonymize)
 				{
 					// The tracked user-name property of Person stays at least anonymized.
@@ -229,7 +229,7 @@ namespace AlfaDesign
 					for(int i=0;i<grid.DataSet.Count;i++)
 					{
 						PropertyAnonymizationInfo info = new PropertyAnonymizationInfo();
-						info.AnonymType = AnonymizationType.Nothing;
+						info.AnonymType = AnonymizationType.None;
 						info.PropName = grid.DataSet.GetString(i,"Property Name");
 						info.AnonymType = AnonymizationTypeDef.GetAnonType(null, (string)grid.DataSet.GetValue(i,"Anonymization Type").Datum);
 						props.Add(info);
