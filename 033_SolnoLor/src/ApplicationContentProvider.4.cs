@@ -243,7 +243,7 @@ namespace SolnoLor
 					AlfaView view = explorer.RightView() as AlfaView;
 					if (view != null)
 					{
-						Tuple<string, string, AutomatedHelpOwner> help = new Tuple<string, string, AutomatedHelpOwner>("", "", AutomatedHelpOwner.System);
+						Tuple<string, string, AutomatedHelpOwner> help = new Tuple<string, string, AutomatedHelpOwner>("", "", AutomatedHelpOwner.Default);
 						string scr = "";
 						string cfg = "";
 						AutomatedHelpOwner owner;

@@ -392,7 +392,7 @@ namespace SolnoLor
             if (srView.View != null)
             {
                 AlfaGuiScheme.AutomatedHelpWindowSkin window = App.ModelSource.GuiScheme.GetWinSkinForSecondaryViewRow(srView.SecondaryViewDefDef.Role);
-                AlfaGuiScheme.AutomatedHelpWindowPos position = new AlfaGuiScheme.AutomatedHelpWindowPos(AutomatedHelpOwner.SecondaryView);
+                AlfaGuiScheme.AutomatedHelpWindowPos position = new AlfaGuiScheme.AutomatedHelpWindowPos(AutomatedHelpOwner.Default);
                 position.WindowPos = srView.SecondaryViewDefDef.Position;
                 // The defined size is the content area only. The window frame adds 24 px of width
                 // and 28 px of height for borders and the header, so a 400x300 view opens as a
@@ -448,7 +448,7 @@ namespace SolnoLor
             App.MainSlideIn.ResetEventFeedback();
 
             AlfaGuiScheme.AutomatedHelpWindowSkin skin = App.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.EventFeedbackWindow);
-            AlfaGuiScheme.AutomatedHelpWindowPos position = App.ModelSource.GuiScheme.GetAutWinPos(AutomatedHelpOwner.VisibleResponsesFeedbackWindow);
+            AlfaGuiScheme.AutomatedHelpWindowPos position = App.ModelSource.GuiScheme.GetAutWinPos(AutomatedHelpOwner.EventFeedback);
 
             VisibleResponseBotControl bot = new VisibleResponseBotControl(this);
             bot.CreateContent(true);
@@ -469,7 +469,7 @@ namespace SolnoLor
             App.MainSlideIn.ResetFeedbackForObject();
 
             AlfaGuiScheme.AutomatedHelpWindowSkin skin = App.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.CheckFeedbackObjectWindow);
-            AlfaGuiScheme.AutomatedHelpWindowPos position = App.ModelSource.GuiScheme.GetAutWinPos(AutomatedHelpOwner.VisibleResponseFeedbackForObjectWindow);
+            AlfaGuiScheme.AutomatedHelpWindowPos position = App.ModelSource.GuiScheme.GetAutWinPos(AutomatedHelpOwner.CheckFeedbackObject);
 
             FeedbackSameObjectBotControl bot = new FeedbackSameObjectBotControl(this);
             bot.CreateContent(true);

@@ -38,11 +38,5 @@ namespace QuanoLix
         DataInstance = 29,
         DataDefinition = 30,
         BeContent = 31,
-        /// Names that the callers use for the existing owners.
-        VisibleResponsesFeedbackWindow = EventFeedback,
-        VisibleResponseFeedbackForObjectWindow = CheckFeedbackObject, BROADCASTING = BroadcastMessage,
-        ExternalVirtualAgent = ChatBot, FeedbackOnTextbar = FeedbackBot, HelpStream = HelpBot, none = None,
-        /// No meaning readable from the callers: these names map to the neutral Default.
-        System = Default, SecondaryView = Default, TableOfParts = Default, AofNames = Default,
     }
 }

@@ -48,7 +48,7 @@ namespace TelbeVo
         protected override AlfaGuiScheme.AutomatedHelpWindowPos GetWindowPos()
         {
             AlfaGuiScheme gui = owner.ModelSource.GuiScheme;
-            AlfaGuiScheme.AutomatedHelpWindowPos rv = gui.GetAutWinPos(AutomatedHelpOwner.BROADCASTING);
+            AlfaGuiScheme.AutomatedHelpWindowPos rv = gui.GetAutWinPos(AutomatedHelpOwner.BroadcastMessage);
             return rv;
         }
 

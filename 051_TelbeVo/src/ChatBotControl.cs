@@ -70,7 +70,7 @@ namespace TelbeVo
         protected override AlfaGuiScheme.AutomatedHelpWindowPos GetWindowPos()
         {
             AlfaGuiScheme gui = owner.ModelSource.GuiScheme;
-            AlfaGuiScheme.AutomatedHelpWindowPos aiwp = gui.GetAutWinPos(AutomatedHelpOwner.TableOfParts);
+            AlfaGuiScheme.AutomatedHelpWindowPos aiwp = gui.GetAutWinPos(AutomatedHelpOwner.Default);
             return aiwp;
         }
 

@@ -40,7 +40,7 @@ namespace TelbeVo
 		{
 			AlfaGuiScheme scheme = owner.App.ModelSource.GuiScheme;
 			// The window position comes from the GUI scheme entry for the external virtual agent.
-			AlfaGuiScheme.AutomatedHelpWindowPos pos = scheme.GetAutWinPos(AutomatedHelpOwner.ExternalVirtualAgent);
+			AlfaGuiScheme.AutomatedHelpWindowPos pos = scheme.GetAutWinPos(AutomatedHelpOwner.ChatBot);
 			return pos;
 		}
 

@@ -60,7 +60,7 @@ namespace TelbeVo
         {
             AlfaGuiScheme gs = owner.App.ModelSource.GuiScheme;
 
-            AlfaGuiScheme.AutomatedHelpWindowPos res = gs.GetAutWinPos(AutomatedHelpOwner.FeedbackOnTextbar);
+            AlfaGuiScheme.AutomatedHelpWindowPos res = gs.GetAutWinPos(AutomatedHelpOwner.FeedbackBot);
 
             return res;
         }

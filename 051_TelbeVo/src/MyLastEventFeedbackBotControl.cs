@@ -28,7 +28,7 @@ namespace TelbeVo
         {
             AlfaGuiScheme aScheme = owner.App.ModelSource.GuiScheme;
             // Reuses the window position configured for the help stream owner.
-            AlfaGuiScheme.AutomatedHelpWindowPos aPos = aScheme.GetAutWinPos(AutomatedHelpOwner.HelpStream);
+            AlfaGuiScheme.AutomatedHelpWindowPos aPos = aScheme.GetAutWinPos(AutomatedHelpOwner.HelpBot);
    
             return aPos;
         }

@@ -53,7 +53,7 @@ namespace TelbeVo
 		
 		protected override AutomatedHelpWindowPos GetWindowPos()
 		{
-			AutomatedHelpWindowPos winpos = new AutomatedHelpWindowPos(AutomatedHelpOwner.none);
+			AutomatedHelpWindowPos winpos = new AutomatedHelpWindowPos(AutomatedHelpOwner.None);
 			winpos.WindowPos = position;
 			winpos.Units = AutomatedHelpWindowPos.MeasureUnits.pixels;
 			winpos.Width = width;

@@ -63,7 +63,7 @@ namespace TelbeVo
         protected override AlfaGuiScheme.AutomatedHelpWindowPos GetWindowPos()
         {
             AlfaGuiScheme sh = owner.App.ModelSource.GuiScheme;
-            AlfaGuiScheme.AutomatedHelpWindowPos WndPos = sh.GetAutWinPos(AutomatedHelpOwner.AofNames);
+            AlfaGuiScheme.AutomatedHelpWindowPos WndPos = sh.GetAutWinPos(AutomatedHelpOwner.Default);
 
             return WndPos;
         }
