@@ -248,7 +248,7 @@ namespace SolnoLor
                                                         AlfaBFunction bFnc = App.ModelSource.ViewManager.GetBusinessFunctionDef(links[i].Bookmark.Function);
                                                         if (bFnc != null)
                                                         {
-                                                            if (bFnc.FunctionType == BusinessFunctionType.Explorer)
+                                                            if (bFnc.FunctionType == BusinessFunctionType.CustomExplorer)
                                                             {
                                                                 // If the explorer definition XML cannot be read,
                                                                 // only the name part is lost. The error is logged at

@@ -13,9 +13,5 @@ namespace QuanoLix
         Custom = 5,
         Object = 6,
         Member = 7,
-        /// Names that the callers use for the existing types.
-        Explorer = CustomExplorer, StaticView = CustomView, General = Standard,
-        /// No meaning readable from the callers: these names map to the neutral Standard.
-        Rule = Standard, GWTemplate = Standard,
     }
 }

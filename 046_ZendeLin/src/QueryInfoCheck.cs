@@ -1118,9 +1118,9 @@ namespace ZendeLin
                 switch (bFunction.FunctionType)
                 {
                     // Rule functions have no scanned queries, and info2 stays null for them.
-                    case BusinessFunctionType.Rule:
+                    case BusinessFunctionType.Standard:
                        break;
-                    case BusinessFunctionType.Explorer:
+                    case BusinessFunctionType.CustomExplorer:
                     {
                         ExplorerDef aDef = null;
                         try

@@ -126,7 +126,7 @@ namespace ITPlanMigration
             bool isBF = false;
             string bDataWorkbench = "";
 
-            if (aFun != null && aFun.FunctionType == BusinessFunctionType.GWTemplate)
+            if (aFun != null && aFun.FunctionType == BusinessFunctionType.Standard)
             {
                 isBF = true;
                 if (aFun.Items.Count == 1)

@@ -801,7 +801,7 @@ namespace SolnoLor.Common
 										AlfaBFunction sff = App.ModelSource.ViewManager.GetBusinessFunctionDef(arLinks[i].Bookmark.Function);
 										if (sff != null)
 										{
-											if (sff.FunctionType == BusinessFunctionType.StaticView)
+											if (sff.FunctionType == BusinessFunctionType.CustomView)
 											{
 												try
 												{
