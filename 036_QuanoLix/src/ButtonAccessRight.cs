@@ -19,7 +19,5 @@ namespace QuanoLix
         Disabled = 6,
         DENY = 7,
         DENIED = 8,
-        /// Names that the callers use for the existing rights.
-        Excluded = NoAccess, None = NoAccess, cReadWrite = Access,
     }
 }

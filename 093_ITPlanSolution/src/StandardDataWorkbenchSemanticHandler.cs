@@ -1002,7 +1002,7 @@ namespace ITPlanSolution
 							ClassOperSettings settings = this.Cntx.ModelSource.Solution.GetClassOperationSettings(this._workbench.Def.ClassName, newOper.Name);
 							// When the class's own New operation has no access right, no generated
 							// New button is added either.
-							if (settings.AccessRight == ButtonAccessRight.None)
+							if (settings.AccessRight == ButtonAccessRight.NoAccess)
 							{
 								bAddNewInstanceOperationForClass = false;
 							}

@@ -1179,7 +1179,7 @@ namespace ITPlanMigration
                 }
                 // Excluded controls become Excluded button settings; selectors below set only the
                 // selector and keep the access right.
-                bs.AccessRight = ButtonAccessRight.Excluded;
+                bs.AccessRight = ButtonAccessRight.NoAccess;
                 vm.ChangeObject(globalCS);
             }
             foreach (AlfaSelectorUsageCstm selCstm in poCstm.Selectors)
@@ -1569,7 +1569,7 @@ namespace ITPlanMigration
                         };
                         poch.ButtonSettings.Add(bs);
                     }
-                    bs.AccessRight = ButtonAccessRight.Excluded;
+                    bs.AccessRight = ButtonAccessRight.NoAccess;
                     vm.ChangeObject(globalCS);
                 }
                 foreach (AlfaSelectorUsageCstm selCstm in poCstm.Selectors)

@@ -586,7 +586,7 @@ namespace AlfaDesign
 
                 ClassOperation op = new ClassOperation();
                 op.Generic = true;
-                op.Access = ButtonAccessRight.cReadWrite;
+                op.Access = ButtonAccessRight.Access;
                 op.Type = ButtonOperation.ClassOperation;
                 // The class supplies the unique name, so adding several operations in a row does
                 // not give duplicate names.
