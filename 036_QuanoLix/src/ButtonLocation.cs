@@ -10,18 +10,12 @@ namespace QuanoLix
         MoreGroup = 2,
         OnContentMenu = 3,
         ActionToolbar = 4,
-        Undefined = NoPreference,
         Both = 6,
-        Toolbar = MainToolbar,
         RightUnderTable = 8,
         None = 9,
         EndForm = 10,
         Standard = 11,
         Right = 12,
         Left = 13,
-        DEFAULT = NoPreference,
-        /// Names that the callers use for the existing locations.
-        ShowInToolbarAsSubMenuItem = MoreGroup, ShowInToolbar = MainToolbar, Menu = OnContentMenu,
-        ToolBarAndContextMenu = Both, NONE = None, RIGHT = Right, RightTop = Right, LeftTop = Left,
     }
 }

@@ -1219,7 +1219,7 @@ namespace PrideRen
             btn.Name = "Collaborate";
             btn.Caption = AlfaCore.Tr.Translate("Collaborate");
             btn.Hint = AlfaCore.Tr.Translate("Open the collaboration on the current view");
-            btn.Location = ButtonLocation.Toolbar;
+            btn.Location = ButtonLocation.MainToolbar;
         }
 
         /// <summary>

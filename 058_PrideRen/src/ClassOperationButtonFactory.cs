@@ -158,7 +158,7 @@ namespace PrideRen
             menuClassOperConfig.Picture = !string.IsNullOrWhiteSpace(buttonIcon) ? buttonIcon : menuClassOperConfig.Picture;
 
             // DEFAULT in the setting means "no override", so the operation's own location is kept.
-            menuClassOperConfig.Location = classOperationSetting.Location == ButtonLocation.DEFAULT ? menuClassOperConfig.Location : classOperationSetting.Location;
+            menuClassOperConfig.Location = classOperationSetting.Location == ButtonLocation.NoPreference ? menuClassOperConfig.Location : classOperationSetting.Location;
             return InitializeButton(button, menuClassOperConfig);
         }
 

@@ -18,7 +18,7 @@ public class NavigateButtonFactory : ClassOperationButtonFactory
 		buttonConfig.Type = AlfaButtonType.Link;
 		buttonConfig.Picture = "torlafen torlafen-icon-navigate-arrow";
 		buttonConfig.IsStandard = true;
-		buttonConfig.Location = buttonConfig.Location == ButtonLocation.Undefined ? ButtonLocation.ActionToolbar : buttonConfig.Location;
+		buttonConfig.Location = buttonConfig.Location == ButtonLocation.NoPreference ? ButtonLocation.ActionToolbar : buttonConfig.Location;
 		buttonConfig.View = context.ClassOperation.View;
 	}
 	public override ButtonOperation OperationType => ButtonOperation.NavigateView;

@@ -20,7 +20,7 @@ public class NavigateToDynamicWebLinkButtonFactory : ClassOperationButtonFactory
 		buttonConfig.Type = AlfaButtonType.Link;
 		buttonConfig.Picture = "torlafen torlafen-icon-navigate-arrow";
 		buttonConfig.IsStandard = true;
-		buttonConfig.Location = buttonConfig.Location == ButtonLocation.Undefined ? ButtonLocation.ActionToolbar : buttonConfig.Location;
+		buttonConfig.Location = buttonConfig.Location == ButtonLocation.NoPreference ? ButtonLocation.ActionToolbar : buttonConfig.Location;
 		buttonConfig.View = context.ClassOperation.View;
 	}
 

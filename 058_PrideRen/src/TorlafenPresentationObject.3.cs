@@ -102,7 +102,7 @@ namespace PrideRen
                 btn.Picture = "Detach";
                 btn.Shortcut = "Ctrl+X";
                 btn.Hint = AlfaCore.Tr.Translate("Detach the selected object(s) from the current object, i.e., remove the associated reference(s)");
-                btn.Location = ButtonLocation.Toolbar;
+                btn.Location = ButtonLocation.MainToolbar;
             }
 
             if (HasDeleteButton && !listOfRootBuilders.Contains(ButtonOperation.DeleteObject))
@@ -121,7 +121,7 @@ namespace PrideRen
                 // delete button then carries no class name.
                 btn.ClassName = root;
 
-                btn.Location = ButtonLocation.Toolbar;
+                btn.Location = ButtonLocation.MainToolbar;
             }
 
             if (HasShowButton)
@@ -207,7 +207,7 @@ namespace PrideRen
                 var btn = this.rootButton.CreateChildButton();
                 btn.Id = "";
                 btn.Caption = AlfaCore.Tr.Translate(QuanoLix.AlfaUIControlTexts.ExpandView.GetDescription());
-                btn.Location = ButtonLocation.Toolbar;
+                btn.Location = ButtonLocation.MainToolbar;
                 btn.Enabled = true; 
                 btn.DisableInShowMode = false;
                 btn.ApplyTo = ApplyToType.BaseInstance.ToString();
@@ -509,7 +509,7 @@ namespace PrideRen
                         btn.DisableInShowMode = false;
                         btn.ApplyTo = "System";
                         btn.Transaction = false;
-                        btn.Location = ButtonLocation.Toolbar;
+                        btn.Location = ButtonLocation.MainToolbar;
                         btn.Tag1 = this.View;
                         btn.RescanAfterExecution = false;
 
@@ -554,7 +554,7 @@ namespace PrideRen
                     btn.DisableInShowMode = false;
                     btn.ApplyTo = "System";
                     btn.Transaction = true;
-                    btn.Location = ButtonLocation.Toolbar;
+                    btn.Location = ButtonLocation.MainToolbar;
                     btn.Tag1 = View;
 
                     // USER_ContentRepositoryItems is the only view rescanned after this button
@@ -612,7 +612,7 @@ namespace PrideRen
             btnExport.Caption = cptn;
             btnExport.Hint = AlfaCore.Tr.Translate("Export the information available in the current view into one of the available output formats");
             btnExport.DelegatingOwner = aDelegateOwner;
-            btnExport.Location = ButtonLocation.Toolbar;
+            btnExport.Location = ButtonLocation.MainToolbar;
 
             return btnExport;
         }

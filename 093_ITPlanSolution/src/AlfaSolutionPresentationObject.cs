@@ -177,7 +177,7 @@ public class AlfaSolutionPresentationObject : AlfaExecutable
         {
             _confBtn.Picture = "dlt-icon-layout-details_Teal";
         }
-        _confBtn.Location = ButtonLocation.Menu;
+        _confBtn.Location = ButtonLocation.OnContentMenu;
         _confBtn.Type = AlfaButtonType.CustomButton;
         _confBtn.Operation = ButtonOperation.ExecuteAction;
         _confBtn.ApplyTo = "BaseInstance";

@@ -1104,17 +1104,17 @@ namespace ITPlanSolution
 
 			// Set the location of chart view buttons
 			anObject.Buttons.ForEach(itmButton => {
-				ButtonLocation mainLocation = ButtonLocation.RightTop;
+				ButtonLocation mainLocation = ButtonLocation.Right;
                 // A menu with more than one item keeps its location, or goes to the top right when
                 // it has none; single-item menus and the chart workspace toggle default to the top
                 // left.
                 if ((itmButton.Operation == ButtonOperation.Menu || itmButton.Operation == ButtonOperation.Menu) && itmButton.MenuItems.Count > 1)
                 {
-                    mainLocation = itmButton.Location == ButtonLocation.None ? ButtonLocation.RightTop : itmButton.Location;
+                    mainLocation = itmButton.Location == ButtonLocation.None ? ButtonLocation.Right : itmButton.Location;
                 }
                 else if(itmButton.Operation == ButtonOperation.Menu || itmButton.Operation == ButtonOperation.Customize || itmButton.Operation == ButtonOperation.Menu)
 				{
-                    mainLocation = ButtonLocation.LeftTop;
+                    mainLocation = ButtonLocation.Left;
                 }
 
                 // Only buttons still at None receive a default location, so locations set earlier

@@ -1018,7 +1018,7 @@ namespace ITPlanSolution
 							btnNewClassOperationChild.ClassName = this._workbench.Def.ClassName;
 							btnNewClassOperationChild.EditAfterCreate = true;
 							btnNewClassOperationChild.Transaction = true;
-							btnNewClassOperationChild.Location = ButtonLocation.ShowInToolbar;
+							btnNewClassOperationChild.Location = ButtonLocation.MainToolbar;
 						}
 					}
 
@@ -1054,7 +1054,7 @@ namespace ITPlanSolution
 				btnShowPerspMenuItem = this._workbench.CreateToolbarButton(anObject, anObject.RootButton,
 					AlfaDataWorkbench.EventType.MenuPerspectives, Tr.Translate(AlfaUIControlTexts.Visualize.GetDescription()), SolTr.Translate("Choose a data visualization to display."), ref btnCounter, !bFromDWBView, index);
 				btnShowPerspMenuItem.Picture = "alfa alfa-icon-visualize";
-				btnShowPerspMenuItem.Location = ButtonLocation.ShowInToolbar;
+				btnShowPerspMenuItem.Location = ButtonLocation.MainToolbar;
 
 				// The perspectives menu is hidden in wizards, when switching is not allowed, and
 				// for card views hosted in a content area.
@@ -1210,20 +1210,20 @@ namespace ITPlanSolution
 					// Move the create operation
 					if (btnEmpty != null)
 					{
-						btnEmpty.Location = ButtonLocation.ShowInToolbar;
+						btnEmpty.Location = ButtonLocation.MainToolbar;
 					}
 
 					if (btnNavigate != null)
 					{
-						btnNavigate.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
+						btnNavigate.Location = ButtonLocation.MoreGroup;
 					}
 					if (btnDelete != null)
 					{
-						btnDelete.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
+						btnDelete.Location = ButtonLocation.MoreGroup;
 					}
 					if (btnExportAll != null)
 					{
-						btnExportAll.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
+						btnExportAll.Location = ButtonLocation.MoreGroup;
 					}
 					if (bIsChart)
 					{
@@ -1303,18 +1303,18 @@ namespace ITPlanSolution
 								btnSaveAsDefaultView = this._workbench.CreateToolbarButton(anObject, anObject.RootButton,
 									AlfaDataWorkbench.EventType.UpdateDefaultDataSetView, SolTr.Translate("Save as Default View..."), SolTr.Translate(""), ref btnCounter);
 								btnSaveAsDefaultView.Picture = "alfa alfa-icon-save-as-default-view";
-								btnSaveAsDefaultView.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
+								btnSaveAsDefaultView.Location = ButtonLocation.MoreGroup;
 
 								if (btnExport != null)
 								{
 									btnExport.Picture = "alfa alfa-icon-export";
-									btnExport.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
+									btnExport.Location = ButtonLocation.MoreGroup;
 								}
 							}
 							btnSwitchToDefaultView = this._workbench.CreateToolbarButton(anObject, anObject.RootButton,
 								AlfaDataWorkbench.EventType.SwitchToDefaultView, SolTr.Translate("Switch to Default View..."), SolTr.Translate(""), ref btnCounter);
 							btnSwitchToDefaultView.Picture = "alfa alfa-icon-restore-content-page";
-							btnSwitchToDefaultView.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
+							btnSwitchToDefaultView.Location = ButtonLocation.MoreGroup;
 						}
 						this.btnRescanIndicators = CreateRescanIndicatorsButton(anObject, ref btnCounter);
 						// The rescan button is null when nothing needs rescanning. It is hidden
@@ -1422,7 +1422,7 @@ namespace ITPlanSolution
 				// Default value
 				btnChild.Caption = exportTypes[i];
 				btnChild.Operation = ButtonOperation.Export;
-				btnChild.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
+				btnChild.Location = ButtonLocation.MoreGroup;
 				btnChild.Type = AlfaButtonType.MENU;
 				btnChild.ApplyTo = "BaseInstance";
 				btnChild.IsStandard = true;
@@ -1456,7 +1456,7 @@ namespace ITPlanSolution
 			btn.DisableInShowMode = false;
 			btn.ApplyTo = "System";
 			btn.Transaction = false;
-			btn.Location = ButtonLocation.ShowInToolbar;
+			btn.Location = ButtonLocation.MainToolbar;
 			btn.RescanAfterExecution = false;
 			return btn;
 		}
@@ -1822,7 +1822,7 @@ namespace ITPlanSolution
 			btn.DisableInShowMode = true;
 			btn.ApplyTo = "System";
 			btn.Transaction = false;
-			btn.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
+			btn.Location = ButtonLocation.MoreGroup;
 			btn.RescanAfterExecution = false;
 			return btn;
 		}
@@ -1864,7 +1864,7 @@ namespace ITPlanSolution
 			btn.DisableInShowMode = false;
 			btn.ApplyTo = "System";
 			btn.Transaction = false;
-			btn.Location = ButtonLocation.ShowInToolbarAsSubMenuItem;
+			btn.Location = ButtonLocation.MoreGroup;
 			btn.RescanAfterExecution = false;
 			btn.IsStandard = false;
 			return btn;

@@ -285,7 +285,7 @@ namespace AlfaDesign
                         OperName = selectedOperation.Name,
                         AccessRight = selectedOperation.Access,
                         Caption = selectedOperation.Caption,
-                        Location = ButtonLocation.ToolBarAndContextMenu,
+                        Location = ButtonLocation.Both,
                         Picture = selectedOperation.Picture
                     };
                     clsSet.Operations.Add(operSet);

@@ -146,7 +146,7 @@ namespace AlfaDesign
                             newButton.Name = check.Key;
                             newButton.Caption = check.Key;
                             newButton.Picture = "";
-                            newButton.Location = ButtonLocation.Menu;
+                            newButton.Location = ButtonLocation.OnContentMenu;
                             // Built-in buttons are keyed "Edit:Edit" and so on. Here the key
                             // itself is the text shown in the list and is looked up unchanged,
                             // with no split.
