@@ -680,23 +680,8 @@ namespace QuanoLix
         ADIFGotoBottomActivity = 1243,
         ADIFActivateWorkflow = 1244,
 
-        Action_Edit_Dependency = EditDependency,
-        Action_Nav = Navigate,
         /// <summary>Restores an item that was moved to the clipboard (a move by drag and drop) at its target.</summary>
         Action_Restore_CLB = 1245,
-        Show_CustomizeColumnsPane = DataSetCustomizeColumns,
-        Show_CustomizeDWColumnsPane = GridCustomizer,
-        Show_CustomizeBusinessChartSettingsPane = BizChartSettings,
-        Show_CustomizeGanttSettingsPane = GanttSettings,
-        Show_CustomizeDataQualitySettingsPane = DataQualitySettings,
-        Show_CustomizeKanbanSettingsPane = KanbanSettings,
-        Show_PortfolioSettingsPane = PortfolioChartSettings,
-        Show_CardSettingsPane = CardCustomizer,
-        Profile_ContentArea_ShowHide_Menu = ShowHidePage,
-        Profile_ContentArea_AddPage = AddPageToContentArea,
-        Profile_ContentArea_EditPage = EditPageOfContentArea,
-        Profile_ContentArea_AddContent = ContentAreaAddContent,
-        Triggerable_Settings = Design_POSettings,
         /// <summary>Starts the workflow template named in the operation's View (class generic operations, workflow transitions).</summary>
         Workflow = 1246,
         /// <summary>Runs the ADIF scheme named in the operation's View.</summary>
