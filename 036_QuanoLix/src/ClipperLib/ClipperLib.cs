@@ -8,9 +8,7 @@ namespace ClipperLib {
         ctIntersection,
         ctUnion,
         ctDifference,
-        ctXor,
-        /// Names that the callers use for the ct-prefixed members.
-        Intersection = ctIntersection, Union = ctUnion, Difference = ctDifference, Xor = ctXor,
+        ctXor
     };
     internal enum Direction {
         dRightToLeft,
