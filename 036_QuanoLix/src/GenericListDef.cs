@@ -85,9 +85,6 @@ namespace QuanoLix
                 Edit = 9,
                 Check = 10,
                 Bool = 11,
-                TEXT = Text,
-                BOOLEAN = Boolean,
-                CheckBox = Checkbox,
             }
 
             public partial class ListColumnDef

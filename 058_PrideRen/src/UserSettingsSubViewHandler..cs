@@ -206,8 +206,8 @@ namespace PrideRen
             listDef.ListOptions.CanSearch = false;
             listDef.ListOptions.ShowColHeaders = false;
             listDef.ListOptions.CanReorder = false;
-            listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.TEXT, ColNames.PropertyName, "", ColNames.Hint, "", false);
-            listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.BOOLEAN, ColNames.Selected, "", "", "", true);
+            listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Text, ColNames.PropertyName, "", ColNames.Hint, "", false);
+            listDef.ListOptions.AddColumnDefinition(GenericListDef.ListOptionsDef.ColumnType.Boolean, ColNames.Selected, "", "", "", true);
         }
         #endregion OnEnterView
         #endregion Systemfunktionen

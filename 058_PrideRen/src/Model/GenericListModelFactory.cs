@@ -85,7 +85,7 @@ namespace PrideRen.Model
                             case GenericListDef.ListOptionsDef.ColumnType.Picture:
                                 cellType = GenericListModel.CellTypes.Icon;
                                 break;
-                            case GenericListDef.ListOptionsDef.ColumnType.CheckBox:
+                            case GenericListDef.ListOptionsDef.ColumnType.Checkbox:
                                 cellType = GenericListModel.CellTypes.Toggle;
                                 break;
                             case GenericListDef.ListOptionsDef.ColumnType.Text:
