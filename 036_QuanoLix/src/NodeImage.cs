@@ -44,8 +44,6 @@ namespace QuanoLix
 			EmbeddedResource = 32768,
 			Dynamic = 65536,
 			DocumentImage = 131072,
-			/// Names that the callers use for DocImage.
-			DescriptionImage = DocImage,
 			/// New members: kinds of their own that the callers name and no existing member holds.
 			RemoteFile = 262144,
 		}

@@ -58,7 +58,7 @@ namespace TelbeVo
             if (imageRenderInfo.Images != null && imageRenderInfo.Images.Count > 0)
             {
                 string aRootPath = Path.Combine(AlfaRunTimeEnv.WebRuntimePhysDir, @"..\");
-                QuanoLix.AlfaStrArray ret = ms.ImageManager.SaveNodeImages(imageRenderInfo.Images, aRootPath, NodeImage.ImageType.DescriptionImage);
+                QuanoLix.AlfaStrArray ret = ms.ImageManager.SaveNodeImages(imageRenderInfo.Images, aRootPath, NodeImage.ImageType.DocImage);
                 return ret;
             }
             else return new AlfaStrArray();
