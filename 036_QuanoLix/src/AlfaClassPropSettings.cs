@@ -22,7 +22,7 @@ namespace QuanoLix
 		public string ClassName { get; set; } = "";
 		public string Caption { get; set; } = "";
 		public string Hint { get; set; } = "";
-		public PropAccessRight AccessRight { get; set; } = PropAccessRight.None;
+		public PropAccessRight AccessRight { get; set; } = PropAccessRight.NoAccess;
 
 		/// <summary>The property groups (views) the property is shown in; empty for the model's grouping.</summary>
 		public AlfaStrArray Group { get; set; } = new AlfaStrArray();

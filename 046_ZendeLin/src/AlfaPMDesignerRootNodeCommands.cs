@@ -188,7 +188,7 @@ namespace ZendeLin
 					{
 						propSet = new AlfaClassPropSettings();
 						propSet.PropName = prop.Name;
-						propSet.AccessRight = PropAccessRight.ReadOnly;
+						propSet.AccessRight = PropAccessRight.ReadAccess;
 						propSet.ClassName = classSettings.ClassName;
 						classSettings.Properties.Add(propSet);
 						break;

@@ -74,7 +74,7 @@ namespace ZendeLin
         /// granted write access here.
         /// </summary>
         private static readonly StandardValuesCollection _accessRightsForCalculatedProperty = new(
-            new[] { PropAccessRight.None, PropAccessRight.Read });
+            new[] { PropAccessRight.NoAccess, PropAccessRight.ReadAccess });
 
         public CalculatedPropertyDescriptor(IAlfaPropertyGrid aGrid, AlfaClass aClass,
                                             AlfaProperty aProp, AlfaClassModelDesignManager aMmm)

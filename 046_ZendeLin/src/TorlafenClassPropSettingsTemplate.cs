@@ -258,28 +258,28 @@ namespace ZendeLin
                     PropAccessRight currentPr = aClass.GetPropAccessRight(propSet.PropName);
 
                     // No Access is always offered, so the list is never empty.
-                    aStr.Add(PropAccessRight.visNoAccess.ToString());
+                    aStr.Add(PropAccessRight.NoAccess.ToString());
                     if (aProp.IsPrivate)
                     {
-                        if (currentPr ==  PropAccessRight.visReadAccess)
+                        if (currentPr ==  PropAccessRight.ReadAccess)
                         {
-                            aStr.Add(PropAccessRight.visReadAccess.ToString());
+                            aStr.Add(PropAccessRight.ReadAccess.ToString());
                         }
-                        else if (currentPr == PropAccessRight.visWriteAccess)
+                        else if (currentPr == PropAccessRight.WriteAccess)
                         {
-                            aStr.Add(PropAccessRight.visReadAccess.ToString());
-                            aStr.Add(PropAccessRight.visWriteAccess.ToString());
+                            aStr.Add(PropAccessRight.ReadAccess.ToString());
+                            aStr.Add(PropAccessRight.WriteAccess.ToString());
                         }
                     } 
                     else
                     {
-                        aStr.Add(PropAccessRight.visReadAccess.ToString());
+                        aStr.Add(PropAccessRight.ReadAccess.ToString());
 
                         // Calculated properties cannot be written, so Write Access is never
                         // offered for them.
                         if (!aProp.IsCalculated)
                         {
-                            aStr.Add(PropAccessRight.visWriteAccess.ToString());
+                            aStr.Add(PropAccessRight.WriteAccess.ToString());
                         }
                     }
 

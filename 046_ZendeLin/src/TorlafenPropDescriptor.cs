@@ -30,9 +30,9 @@ namespace ZendeLin
         /// </summary>
         private static readonly System.ComponentModel.TypeConverter.StandardValuesCollection _accessRights = new TypeConverter.StandardValuesCollection(new List<PropAccessRight>()
         {
-                PropAccessRight.None,
-                PropAccessRight.ReadOnly,
-                PropAccessRight.WriteOnly
+                PropAccessRight.NoAccess,
+                PropAccessRight.ReadAccess,
+                PropAccessRight.WriteAccess
         });
 
         private readonly AlfaViewManager vm;

@@ -251,7 +251,7 @@ namespace PrideRen
                     // and its access right is not Empty; the right is checked against
                     // BaseReference while the control is bound to baseRef, which differs for
                     // workflow step entries.
-                    if (ms.Solution.IsMatchWorkspaces(p, "") && ms.Solution.GetClassPropertyAccessRight(fullClassName, p.Name, BaseReference) != PropAccessRight.Empty)
+                    if (ms.Solution.IsMatchWorkspaces(p, "") && ms.Solution.GetClassPropertyAccessRight(fullClassName, p.Name, BaseReference) != PropAccessRight.NoAccess)
                     {
                         string classWithStereotype = ms.GetClassAndStereotypeName(baseRef);
                         if (ms.Solution.IsMatchWorkspaces(p, classWithStereotype))

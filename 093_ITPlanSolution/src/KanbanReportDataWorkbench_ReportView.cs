@@ -898,7 +898,7 @@ namespace ITPlanSolution
                                     {
                                         //verify write access for the source class
                                         string classOrStereotype = Cntx.GetClassAndStereotypeName(aReference);
-                                        if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(classOrStereotype, propItem.Name, aReference) != PropAccessRight.Write)
+                                        if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(classOrStereotype, propItem.Name, aReference) != PropAccessRight.WriteAccess)
                                         {
                                             throw new AlfaSolutionException(string.Format(SolTr.Translate("Operation not allowed. Write access permission is not granted for the data workbench property '{0}'"),
                                                     Tr.TranslateMM(this._workbench.GetClass().GetPropertyCaption(propItem.Name, true))));
@@ -927,7 +927,7 @@ namespace ITPlanSolution
                                     if (GetSqlValue(origVal) != GetSqlValue(newVal))
                                     {
                                         string classOrStereotype = Cntx.GetClassAndStereotypeName(aReference);
-                                        if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(classOrStereotype, propItem.Name, aReference) != PropAccessRight.Write)
+                                        if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(classOrStereotype, propItem.Name, aReference) != PropAccessRight.WriteAccess)
                                         {
                                             throw new AlfaSolutionException(string.Format(SolTr.Translate("Operation not allowed. Write access permission is not granted for the data workbench property '{0}'"),
                                                                     Tr.TranslateMM(this._workbench.GetClass().GetPropertyCaption(propItem.Name, true))));
@@ -989,7 +989,7 @@ namespace ITPlanSolution
                                     {
                                         //verify write access for the source class
                                         string classOrStereotype = Cntx.GetClassAndStereotypeName(aReference);
-                                        if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(classOrStereotype, propItem.Name, aReference) != PropAccessRight.Write)
+                                        if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(classOrStereotype, propItem.Name, aReference) != PropAccessRight.WriteAccess)
                                         {
                                             throw new AlfaSolutionException(string.Format(SolTr.Translate("Operation not allowed. Write access permission is not granted for the data workbench property '{0}'"),
                                                                     Tr.TranslateMM(this._workbench.GetClass().GetPropertyCaption(propItem.Name, true))));
@@ -1014,7 +1014,7 @@ namespace ITPlanSolution
                                     if (GetSqlValue(origVal) != GetSqlValue(newVal))
                                     {
                                         string classOrStereotype = Cntx.GetClassAndStereotypeName(aReference);
-                                        if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(classOrStereotype, propItem.Name, aReference) != PropAccessRight.Write)
+                                        if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(classOrStereotype, propItem.Name, aReference) != PropAccessRight.WriteAccess)
                                         {
                                             throw new AlfaSolutionException(string.Format(SolTr.Translate("Operation not allowed. Write access permission is not granted for the data workbench property '{0}'"),
                                                                     Tr.TranslateMM(this._workbench.GetClass().GetPropertyCaption(propItem.Name, true))));
@@ -1121,7 +1121,7 @@ namespace ITPlanSolution
 
                                         //verify write access for the source class
                                         string classOrStereotype = Cntx.GetClassAndStereotypeName(aReference);
-                                        if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(classOrStereotype, propItem.Name, aReference) != PropAccessRight.Write)
+                                        if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(classOrStereotype, propItem.Name, aReference) != PropAccessRight.WriteAccess)
                                         {
                                             throw new AlfaSolutionException(string.Format(SolTr.Translate("Operation not allowed. Write access permission is not granted for the data workbench property '{0}'"),
                                                     Tr.TranslateMM(this._workbench.GetClass().GetPropertyCaption(propItem.Name, true))));
@@ -1145,7 +1145,7 @@ namespace ITPlanSolution
                                     if (GetSqlValue(origVal) != GetSqlValue(newVal))
                                     {
                                         string classOrStereotype = Cntx.GetClassAndStereotypeName(aReference);
-                                        if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(classOrStereotype, propItem.Name, aReference) != PropAccessRight.Write)
+                                        if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(classOrStereotype, propItem.Name, aReference) != PropAccessRight.WriteAccess)
                                         {
                                             throw new AlfaSolutionException(string.Format(SolTr.Translate("Operation not allowed. Write access permission is not granted for the data workbench property '{0}'"),
                                                                     Tr.TranslateMM(this._workbench.GetClass().GetPropertyCaption(propItem.Name, true))));
@@ -1217,7 +1217,7 @@ namespace ITPlanSolution
 
                                         //verify write access for the source class
                                         string classOrStereotype = Cntx.GetClassAndStereotypeName(aReference);
-                                        if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(classOrStereotype, propItem.Name, aReference) != PropAccessRight.Write)
+                                        if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(classOrStereotype, propItem.Name, aReference) != PropAccessRight.WriteAccess)
                                         {
                                             throw new AlfaSolutionException(string.Format(SolTr.Translate("Operation not allowed. Write access permission is not granted for the data workbench property '{0}'"),
                                                     Tr.TranslateMM(this._workbench.GetClass().GetPropertyCaption(propItem.Name, true))));
@@ -1238,7 +1238,7 @@ namespace ITPlanSolution
                                     if (GetSqlValue(origVal) != GetSqlValue(newVal))
                                     {
                                         string classOrStereotype = Cntx.GetClassAndStereotypeName(aReference);
-                                        if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(classOrStereotype, propItem.Name, aReference) != PropAccessRight.Write)
+                                        if (Cntx.ModelSource.Solution.GetClassPropertyAccessRight(classOrStereotype, propItem.Name, aReference) != PropAccessRight.WriteAccess)
                                         {
                                             throw new AlfaSolutionException(string.Format(SolTr.Translate("Operation not allowed. Write access permission is not granted for the data workbench property '{0}'"),
                                                     Tr.TranslateMM(this._workbench.GetClass().GetPropertyCaption(propItem.Name, true))));

@@ -612,7 +612,7 @@ namespace ITPlanSolution
 				{
 					// Only write access counts; read or any other right makes the column axis
 					// read-only.
-					if (p.IsProperty) columnEditable = _ms.Solution.GetClassPropertyAccessRight(dataClass, ColumnProperty, null) == PropAccessRight.Write;
+					if (p.IsProperty) columnEditable = _ms.Solution.GetClassPropertyAccessRight(dataClass, ColumnProperty, null) == PropAccessRight.WriteAccess;
 				}
 			}
 			bool rowEditable = true;
@@ -621,7 +621,7 @@ namespace ITPlanSolution
 				AlfaQueryProperty p = DataWorkbench.Cnfg.VisibleColumns.FindByName(RowProperty);
 				if (p != null)
 				{
-					if (p.IsProperty) rowEditable = _ms.Solution.GetClassPropertyAccessRight(dataClass, RowProperty, null) == PropAccessRight.Write;
+					if (p.IsProperty) rowEditable = _ms.Solution.GetClassPropertyAccessRight(dataClass, RowProperty, null) == PropAccessRight.WriteAccess;
 				}
 			}
 			// Moving is allowed when either axis can be written. An axis with no property set, or

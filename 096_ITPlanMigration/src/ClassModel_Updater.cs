@@ -84,7 +84,7 @@ namespace ITPlanMigration
                 {
                     if (propNameArray.Contains(prop.Name.ToUpper()))
                     {
-                        prop.AccessRight = PropAccessRight.ReadOnly;
+                        prop.AccessRight = PropAccessRight.ReadAccess;
                         aHelper.MMManager.UpdateClass(classDef);
                     }
                 }
@@ -107,24 +107,24 @@ namespace ITPlanMigration
                 AlfaProperty prop = classDef.GlobalProperties.Find("LevelIDNum");
                 if (prop != null)
                 {
-                    if(prop.AccessRight == PropAccessRight.ReadOnly)
+                    if(prop.AccessRight == PropAccessRight.ReadAccess)
                     {
                         continue;
                     }
                     setChanged = true;
-                    prop.AccessRight = PropAccessRight.ReadOnly;
+                    prop.AccessRight = PropAccessRight.ReadAccess;
                     aHelper.MMManager.UpdateClass(classDef);
                 }
                 
                 prop = classDef.GlobalProperties.Find("ARIS_GUID");
                 if (prop != null)
                 {
-                    if (prop.AccessRight == PropAccessRight.ReadOnly)
+                    if (prop.AccessRight == PropAccessRight.ReadAccess)
                     {
                         continue;
                     }
                     setChanged = true;
-                    prop.AccessRight = PropAccessRight.ReadOnly;
+                    prop.AccessRight = PropAccessRight.ReadAccess;
                     aHelper.MMManager.UpdateClass(classDef);
                 }
 
@@ -134,18 +134,18 @@ namespace ITPlanMigration
                 {
                     foreach (AlfaProperty propDef in classDef.Properties)
                     {
-                        if(propDef.AccessRight != PropAccessRight.ReadOnly)
+                        if(propDef.AccessRight != PropAccessRight.ReadAccess)
                         {
                             if (propNamesProject.Contains(propDef.Name.ToUpper()))
                             {
                                 setChanged = true;
-                                propDef.AccessRight = PropAccessRight.ReadOnly;
+                                propDef.AccessRight = PropAccessRight.ReadAccess;
                                 aHelper.MMManager.UpdateClass(classDef);
                             }
                             else if (propDef.Name == "Stereotype" && classDef.HasStereotypes)
                             {
                                 setChanged = true;
-                                propDef.AccessRight = PropAccessRight.ReadOnly;
+                                propDef.AccessRight = PropAccessRight.ReadAccess;
                                 aHelper.MMManager.UpdateClass(classDef);
                             }
                         }                        
@@ -184,9 +184,9 @@ namespace ITPlanMigration
                 for (int n = 0; n < propNames.Count; n++)
                 {
                     AlfaProperty prop = classDef.GlobalProperties.Find(propNames[n]);
-                    if (prop != null && prop.AccessRight != PropAccessRight.ReadOnly)
+                    if (prop != null && prop.AccessRight != PropAccessRight.ReadAccess)
                     {
-                        prop.AccessRight = PropAccessRight.ReadOnly;
+                        prop.AccessRight = PropAccessRight.ReadAccess;
                         aHelper.MMManager.UpdateClass(classDef);
                         setChanged = true;
                     }

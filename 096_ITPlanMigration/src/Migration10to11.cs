@@ -1855,42 +1855,42 @@ namespace ITPlanMigration
                                             // allow only what the class grants, so READONLY gives
                                             // READONLY and FULL gives both.
                                             List<string> accessRights = new List<string>();
-                                            accessRights.Add(PropAccessRight.INHERITED.ToString());
+                                            accessRights.Add(PropAccessRight.NoAccess.ToString());
                                             if (prop.IsPrivate)
                                             {
-                                                if (realclassPropAccess == PropAccessRight.READONLY)
+                                                if (realclassPropAccess == PropAccessRight.ReadAccess)
                                                 {
-                                                    accessRights.Add(PropAccessRight.READONLY.ToString());
+                                                    accessRights.Add(PropAccessRight.ReadAccess.ToString());
                                                 }
-                                                else if (realclassPropAccess == PropAccessRight.FULL)
+                                                else if (realclassPropAccess == PropAccessRight.ReadWrite)
                                                 {
-                                                    accessRights.Add(PropAccessRight.READONLY.ToString());
-                                                    accessRights.Add(PropAccessRight.FULL.ToString());
+                                                    accessRights.Add(PropAccessRight.ReadAccess.ToString());
+                                                    accessRights.Add(PropAccessRight.ReadWrite.ToString());
                                                 }
                                             }
                                             else
                                             {
-                                                accessRights.Add(PropAccessRight.READONLY.ToString());
-                                                accessRights.Add(PropAccessRight.FULL.ToString());
+                                                accessRights.Add(PropAccessRight.ReadAccess.ToString());
+                                                accessRights.Add(PropAccessRight.ReadWrite.ToString());
                                             }
 
                                             // A read-only control sets READONLY when that is
                                             // allowed; otherwise FULL is set when allowed.
                                             // Example: a private property with class access
                                             // READONLY on a writable control stays unchanged.
-                                            if (ctrlDef.ReadOnly && accessRights.Contains(PropAccessRight.READONLY.ToString()))
+                                            if (ctrlDef.ReadOnly && accessRights.Contains(PropAccessRight.ReadAccess.ToString()))
                                             {
-                                                if (classPropDef.AccessRight != PropAccessRight.READONLY)
+                                                if (classPropDef.AccessRight != PropAccessRight.ReadAccess)
                                                 {
-                                                    classPropDef.AccessRight = PropAccessRight.READONLY;
+                                                    classPropDef.AccessRight = PropAccessRight.ReadAccess;
                                                     changed = true;
                                                 }
                                             }
-                                            else if (accessRights.Contains(PropAccessRight.FULL.ToString()))
+                                            else if (accessRights.Contains(PropAccessRight.ReadWrite.ToString()))
                                             {
-                                                if (classPropDef.AccessRight != PropAccessRight.FULL)
+                                                if (classPropDef.AccessRight != PropAccessRight.ReadWrite)
                                                 {
-                                                    classPropDef.AccessRight = PropAccessRight.FULL;
+                                                    classPropDef.AccessRight = PropAccessRight.ReadWrite;
                                                     changed = true;
                                                 }
                                             }

@@ -861,13 +861,13 @@ namespace AlfaCore
 				// Visibility conditions are evaluated only when a base object is given and the
 				// configured right is not already Hidden. Without a base object, the configured
 				// right is returned as is.
-				if (cs.AccessRight != PropAccessRight.Hidden && !AlfaReference.IsNullOrEmpty(baseRef))
+				if (cs.AccessRight != PropAccessRight.NoAccess && !AlfaReference.IsNullOrEmpty(baseRef))
 				{
 					var co = IsClassPropertyVisibleByClassSettingsVisibilityConditions(aClassName, aPropName, baseRef);
 					if (co)
 						return cs.AccessRight;
 
-					return PropAccessRight.Hidden;
+					return PropAccessRight.NoAccess;
 				}
 				else
 					return cs.AccessRight;
@@ -880,7 +880,7 @@ namespace AlfaCore
 			if (o != null)
 				return o.GetPropAccessRight(aPropName);
 
-			return PropAccessRight.Hidden;
+			return PropAccessRight.NoAccess;
 		}
 
         public bool IsClassPropertyVisibleByClassSettingsVisibilityConditions(string aClassName, string aPropName, AlfaReference baseRef = null)
@@ -1916,7 +1916,7 @@ namespace AlfaCore
 			foreach (var prop in curClass.GlobalProperties)
 			{
 				var propLocalSettings = curClass.GetCreatePropertyLocalSettings(prop.Name);
-				if (propLocalSettings != null && propLocalSettings.Group.Any() && propLocalSettings.AccessRight != PropAccessRight.Hidden)
+				if (propLocalSettings != null && propLocalSettings.Group.Any() && propLocalSettings.AccessRight != PropAccessRight.NoAccess)
 				{
 					if (propLocalSettings.Group.Contains(viewName))
 					{
@@ -1936,7 +1936,7 @@ namespace AlfaCore
 					var cpSett = curSettings.Properties.GetProperty(prop.Name);
                     if (cpSett is not null)
                     {
-                        if (cpSett.AccessRight == PropAccessRight.Hidden)
+                        if (cpSett.AccessRight == PropAccessRight.NoAccess)
                             RemoveByName(prop.Name);
                         else if (cpSett.Group.Any())
                         {

@@ -100,7 +100,7 @@ namespace AlfaCore
 
 		public bool HasRichText { get; set; } = false;
 
-		public PropAccessRight AccessRight { get; set; } = PropAccessRight.None;
+		public PropAccessRight AccessRight { get; set; } = PropAccessRight.NoAccess;
 
 		public bool IsShadow { get; set; } = false;
 
@@ -1230,7 +1230,7 @@ namespace AlfaCore
 			methods = null;
 			defaultValue = null;
 
-            AccessRight = PropAccessRight.None;
+            AccessRight = PropAccessRight.NoAccess;
 
             name = XmlSerializableUtils.GetString(reader, "Name");
 			// TechName is always kept in upper case, the same form the XML and JSON writers use.
@@ -1321,7 +1321,7 @@ namespace AlfaCore
             EnableDependingRangeQuery = XmlSerializableUtils.GetBoolean(reader, "EnableDependingRangeQuery", false);
             Selector = XmlSerializableUtils.GetString(reader, "Selector");
             HideSelector = XmlSerializableUtils.GetBoolean(reader, "HideSelector", false);
-            AccessRight = XmlSerializableUtils.GetEnum(reader, "AccessRight", PropAccessRight.None);
+            AccessRight = XmlSerializableUtils.GetEnum(reader, "AccessRight", PropAccessRight.NoAccess);
 			Group = XmlSerializableUtils.GetStrArray(reader, "Group");
 
 			IsShadow = XmlSerializableUtils.GetBoolean(reader, "IsShadow", false);
@@ -1645,7 +1645,7 @@ namespace AlfaCore
                 RangeAsNativeQuery = aReader.ReadString();
 			else if (aReader.IsValue("AccessRight"))
 			{
-                var accessRight = PropAccessRight.None;
+                var accessRight = PropAccessRight.NoAccess;
                 // An unknown or empty AccessRight string falls back to None.
                 if (Enum.TryParse(aReader.ReadString(), out accessRight))
                 {
@@ -1653,7 +1653,7 @@ namespace AlfaCore
                 }
                 else
                 {
-                    AccessRight = PropAccessRight.None;
+                    AccessRight = PropAccessRight.NoAccess;
                 }
             }
             // These two checks sit outside the else-if chain, so they are tested for every key,

@@ -112,7 +112,7 @@ namespace AlfaDesign
                         continue;
                     if (clsSet.Properties.HasProperty(cp.Name))
                         continue;
-                    newSet = new AlfaClassPropSettings { PropName = cp.Name, AccessRight = PropAccessRight.Off, ClassName = clsSet.ClassName };
+                    newSet = new AlfaClassPropSettings { PropName = cp.Name, AccessRight = PropAccessRight.NoAccess, ClassName = clsSet.ClassName };
                     clsSet.Properties.Add(newSet);
                     break;
                 }

@@ -357,7 +357,7 @@ namespace ZendeLin.Expand
                         propSet = new AlfaClassPropSettings()
                         {
                             PropName = prop.Name,
-                            AccessRight = PropAccessRight.Hidden,
+                            AccessRight = PropAccessRight.NoAccess,
                             ClassName = clsSettings.ClassName
                         };
                         clsSettings.Properties.Add(propSet);

@@ -602,7 +602,7 @@ namespace PrideRen.DataWorkbench
                 : props; // не sort!!!
             foreach (var prp in workArray)
             {
-                if (_ms.Solution.GetClassPropertyAccessRight(aClassStName, prp.Name) != PropAccessRight.None && _ms.Solution.IsMatchWorkspaces(prp, aClassStName))
+                if (_ms.Solution.GetClassPropertyAccessRight(aClassStName, prp.Name) != PropAccessRight.NoAccess && _ms.Solution.IsMatchWorkspaces(prp, aClassStName))
                 {
                     AlfaQueryProperty qpr = new AlfaQueryProperty(aClass.Name, prp.Name);
                     qpr.ClassAlias = aClassAlias;

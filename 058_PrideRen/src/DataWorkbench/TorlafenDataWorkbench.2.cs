@@ -330,7 +330,7 @@ namespace PrideRen.DataWorkbench
                 AlfaQueryProperty prop = props[i];
                 if (prop.Type == "Property")
                 {
-                    if (ms.Solution.GetClassPropertyAccessRight(classAndStereotype, prop.Name) == PropAccessRight.aprNone)
+                    if (ms.Solution.GetClassPropertyAccessRight(classAndStereotype, prop.Name) == PropAccessRight.NoAccess)
                         props.RemoveAt(i);
                     else
                     {
