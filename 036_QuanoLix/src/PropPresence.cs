@@ -16,11 +16,6 @@ namespace QuanoLix
         Required = 6,
         Optional = 7,
         NotPresent = 8,
-        MANDATORY = Mandatory,
-        /// Names that the callers use for the existing presences.
-        Invisible = NotPresent, Hide = NotPresent, Normal = Always,
-        /// No meaning readable from the callers: these names map to the neutral Always.
-        ReadOnly = Always,
     }
 
     #endregion

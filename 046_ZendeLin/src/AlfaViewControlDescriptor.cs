@@ -1267,7 +1267,7 @@ namespace ZendeLin
             {
                 AlfaStrArray presence = new AlfaStrArray();
                 presence.Add(PropPresence.Visible.ToString());
-                presence.Add(PropPresence.Hide.ToString());
+                presence.Add(PropPresence.NotPresent.ToString());
                 return new TypeConverter.StandardValuesCollection(presence);
             }
             else if (md.Name == "OperationAsString")

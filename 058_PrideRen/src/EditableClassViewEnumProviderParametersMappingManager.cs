@@ -86,7 +86,7 @@ namespace PrideRen
                                                        AreWildCardStrings      = c.ControlDef.AllowWildCard && (c.Type == "Edit"),
                                                        ControlType             = c.Type,
                                                        ControlDefinedValueType = c.ControlDef.ValueType,
-                                                       IsMandatory             = (c.ControlDef.Presence == QuanoLix.PropPresence.MANDATORY),
+                                                       IsMandatory             = (c.ControlDef.Presence == QuanoLix.PropPresence.Mandatory),
                                                        ControlCaption          = c.Caption,
                                                        ControlValue            = aView.GetCntxValue(c.Name)})
                            .Concat(new MapEntry {SourceName              = SelectionParameterName, 

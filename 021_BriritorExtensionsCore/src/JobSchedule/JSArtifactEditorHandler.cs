@@ -121,11 +121,11 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 // The profile can only be picked once a user is set, because the list of profiles
                 // is taken from that user.
-                aCtrl.ControlDef.Presence = PropPresence.ReadOnly;
+                aCtrl.ControlDef.Presence = PropPresence.Always;
                 return;
             }
 
-            aCtrl.ControlDef.Presence = PropPresence.Normal;
+            aCtrl.ControlDef.Presence = PropPresence.Always;
             aCtrl.DataSet = CommonUtils.GetUserProfileDataSet(Cntx, user);
 
             var profile = Cntx.GetRefValue(aView.BaseReference, "ExecutingUserProfile");

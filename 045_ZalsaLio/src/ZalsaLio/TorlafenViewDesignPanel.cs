@@ -3891,11 +3891,11 @@ namespace AlfaDesign {
 				}
 			}
 
-			if (aControlDef.Presence != PropPresence.MANDATORY && ml != null) {
+			if (aControlDef.Presence != PropPresence.Mandatory && ml != null) {
 				aCtrl.Parent.Controls.Remove(ml);
 			}
 
-			if (aControlDef.Presence == PropPresence.MANDATORY && ml == null) {
+			if (aControlDef.Presence == PropPresence.Mandatory && ml == null) {
 				controlPanel.CreateMandatoryMark(aCtrl.Parent, aCtrl, aControlDef, aCtrl.Right);
 			}
 		}

@@ -105,14 +105,14 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         {
                             // Only the CARD_TEXT_AND_NUM_C template offers the default currency as
                             // the unit.
-                            useDefaultCurrencyAsUnitControlDef.Presence = cardInstanceKey.Template == "CARD_TEXT_AND_NUM_C" ? PropPresence.Visible : PropPresence.Invisible;
+                            useDefaultCurrencyAsUnitControlDef.Presence = cardInstanceKey.Template == "CARD_TEXT_AND_NUM_C" ? PropPresence.Visible : PropPresence.NotPresent;
                         }
 
                         AlfaControlDef? findCardUIItemControlDef = splitContainerLayoutMainControlDef?.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardUIItem);
                         if (findCardUIItemControlDef is not null)
                         {
                             // The UI item control applies only to the two percent templates.
-                            findCardUIItemControlDef.Presence = (cardInstanceKey.Template == "CARD_PERCENT" || cardInstanceKey.Template == "CARD_PERCENT_UI_COLOR_CHG") ? PropPresence.Visible : PropPresence.Invisible;
+                            findCardUIItemControlDef.Presence = (cardInstanceKey.Template == "CARD_PERCENT" || cardInstanceKey.Template == "CARD_PERCENT_UI_COLOR_CHG") ? PropPresence.Visible : PropPresence.NotPresent;
                         }
                     }
                 }
