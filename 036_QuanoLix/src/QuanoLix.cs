@@ -37,9 +37,7 @@ namespace QuanoLix
 	{
 		Above,
 		On,
-		Below,
-		/// No meaning readable from the callers: these names map to the neutral Above.
-		Right = Above,
+		Below
 	}
 
 	/// <summary>

@@ -57,7 +57,7 @@ namespace ITPlanSolution
         private DashStyle dashStyle;
 		private ReportLineCap startCapStyle;
 		private ReportLineCap endCapStyle;
-		private CaptionAlignment captionAlignment = CaptionAlignment.Right;
+		private CaptionAlignment captionAlignment = CaptionAlignment.Above;
 		private VerticalPosition verticalPositionTo = VerticalPosition.Middle;
 		private HorizontalPosition horizontalPositionTo = HorizontalPosition.Middle;
 		private VerticalPosition verticalPositionFrom = VerticalPosition.Middle;
