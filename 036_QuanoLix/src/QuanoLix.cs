@@ -61,10 +61,7 @@ namespace QuanoLix
 		File,
 		SerialNumber,
 		Thumbprint,
-		SubjectName,
-		/// Names that the callers use for the existing store types.
-		CertificateFile = File, CertificateStore_SerialNumber = SerialNumber,
-		CertificateStore_Thumbprint = Thumbprint, CertificateStore_SubjectName = SubjectName,
+		SubjectName
 	}
 
 	public enum CheckBoxStyle

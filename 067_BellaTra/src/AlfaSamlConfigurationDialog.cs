@@ -549,7 +549,7 @@ public partial class AlfaSamlConfigurationDialog : Form
             rdbSPCStoreValSerialNum.Checked = false;
             rdbSPCStoreValThumbprint.Checked = false;
             rdbSPCStoreValSubName.Checked = false;
-            _storeTypeSPCCert = CertificateStoreType.CertificateFile;
+            _storeTypeSPCCert = CertificateStoreType.File;
             using (OpenFileDialog openDlg = new OpenFileDialog()
             {
                 DefaultExt = "pfx",
@@ -603,7 +603,7 @@ public partial class AlfaSamlConfigurationDialog : Form
         _storeTypeSPCCert = CertificateStoreType.None;
         if (rdb.Checked)
         {
-            _storeTypeSPCCert = CertificateStoreType.CertificateStore_SerialNumber;
+            _storeTypeSPCCert = CertificateStoreType.SerialNumber;
             // Unchecking the file radio runs its else branch, which clears the file path, the
             // password and _certificatePath.
             rdbSpCertficateFile.Checked = false;
@@ -616,7 +616,7 @@ public partial class AlfaSamlConfigurationDialog : Form
         _storeTypeSPCCert = CertificateStoreType.None;
         if (rdb.Checked)
         {
-            _storeTypeSPCCert = CertificateStoreType.CertificateStore_Thumbprint;
+            _storeTypeSPCCert = CertificateStoreType.Thumbprint;
             rdbSpCertficateFile.Checked = false;
         }
     }
@@ -627,7 +627,7 @@ public partial class AlfaSamlConfigurationDialog : Form
         _storeTypeSPCCert = CertificateStoreType.None;
         if (rdb.Checked)
         {
-            _storeTypeSPCCert = CertificateStoreType.CertificateStore_SubjectName;
+            _storeTypeSPCCert = CertificateStoreType.SubjectName;
             rdbSpCertficateFile.Checked = false;
         }
     }
@@ -660,7 +660,7 @@ public partial class AlfaSamlConfigurationDialog : Form
             var sSOConfigManager = new SSOConfigurationManager(_alfaWebApp, _webPath);
             // The SP certificate is copied only in file mode. In the store modes txtSPCStoreValue
             // is passed on as the lookup value.
-            if (_storeTypeSPCCert == CertificateStoreType.CertificateFile)
+            if (_storeTypeSPCCert == CertificateStoreType.File)
             {
                 sSOConfigManager.SaveSpCertificate(_certificatePath);
             }
