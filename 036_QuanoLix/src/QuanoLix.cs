@@ -76,9 +76,6 @@ namespace QuanoLix
 		Check = 7,
 		AsCheckBox = 8,
 		RadioButton = 9,
-		Checkbox = CheckBox,
-		/// Names that the callers use for Switch.
-		TOGGLE_BUTTON = Switch,
 		/// New members: kinds of their own that the callers name and no existing member holds.
 		Drop = 10,
 	}

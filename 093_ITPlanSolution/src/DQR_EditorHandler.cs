@@ -718,7 +718,7 @@ namespace ITPlanSolution
 
                 // A toggle-button checklist shows its selected items first, so the list is built
                 // in two sorted passes. Other controls get one sorted pass.
-                bool isSelectorChklistAlt = aCtrl.ControlDef.Type == "CheckedListBox" && aCtrl.ControlDef.CheckBoxStyle == QuanoLix.CheckBoxStyle.TOGGLE_BUTTON;
+                bool isSelectorChklistAlt = aCtrl.ControlDef.Type == "CheckedListBox" && aCtrl.ControlDef.CheckBoxStyle == QuanoLix.CheckBoxStyle.Switch;
 
                 int times = 1;
                 if (isSelectorChklistAlt)
@@ -1303,7 +1303,7 @@ namespace ITPlanSolution
                     .Where(w => listOfLists.TrueForAll(t => t.Contains(w)))
                     .ToList();
 
-                bool isSelectorChklistAlt = aCtrl.ControlDef.Type == "CheckedListBox" && aCtrl.ControlDef.CheckBoxStyle == QuanoLix.CheckBoxStyle.TOGGLE_BUTTON;
+                bool isSelectorChklistAlt = aCtrl.ControlDef.Type == "CheckedListBox" && aCtrl.ControlDef.CheckBoxStyle == QuanoLix.CheckBoxStyle.Switch;
 
                 int times = 1;
                 if (isSelectorChklistAlt)

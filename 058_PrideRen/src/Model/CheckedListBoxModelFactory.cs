@@ -22,7 +22,7 @@ namespace PrideRen.Model
         {
             ResponseModelPart result = null;
 
-            if (aControl.ControlDef.CheckBoxStyle == CheckBoxStyle.Checkbox)
+            if (aControl.ControlDef.CheckBoxStyle == CheckBoxStyle.CheckBox)
             {
                 var model = new CheckedListBoxModel();
                 SetBaseControlProps(model, aControl);
