@@ -92,7 +92,6 @@ namespace QuanoLix
         Static = 4,
         None = 5,
         DISTRIBUTED = 6,
-        NONE = None,
         /// New members: kinds of their own that the callers name and no existing member holds.
         ifExists = 7,
     }

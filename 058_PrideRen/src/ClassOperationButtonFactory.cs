@@ -192,7 +192,7 @@ namespace PrideRen
                 case "DataWorkbench":
                     // The general path is taken when the operation is object-based or there is no
                     // base instance. An id of 0 or less counts as no instance.
-                    if (classOperation.ObjectBasedMode != ClassOperObjectBasedModes.NONE || baseRef.IsEmpty || baseRef.InstanceId <= 0) //general
+                    if (classOperation.ObjectBasedMode != ClassOperObjectBasedModes.None || baseRef.IsEmpty || baseRef.InstanceId <= 0) //general
                     {
                         if (classOperation.SourceClass.IsEmptyOrNull() && classOperation.TargetClass.IsEmptyOrNull()) //only class
                         {
