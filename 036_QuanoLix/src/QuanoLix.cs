@@ -140,9 +140,6 @@ namespace QuanoLix
         ALL = 16,
         FromSpace = 17,
         CreateEmpty = 18,
-        Single = SingleSelection,
-        SELECTED = Selection,
-        Base = BaseInstance,
 
     }
 

@@ -261,7 +261,7 @@ namespace PrideRen
                             {
                                 // In a matching context class, ADD always works on the selection.
                                 if (classOperation.Type == ButtonOperation.Add)
-                                    source = ClassOperSources.SELECTED;
+                                    source = ClassOperSources.Selection;
                                 else
                                     source = classOperation.SelectionBasedMode == ClassOperSelectionModes.SELECTED ? ClassOperSources.ROW : ClassOperSources.ALL;
 
@@ -286,7 +286,7 @@ namespace PrideRen
                         {
                             if (sourceBaseClass == classOperation.SourceClass)
                             {
-                                source = ClassOperSources.SELECTED;
+                                source = ClassOperSources.Selection;
                                 sourceClass = classOperation.SourceClass;
                                 className = classOperation.SourceClass;
                             }
@@ -308,7 +308,7 @@ namespace PrideRen
                             if (sourceBaseClass == classOperation.SourceClass)
                             {
                                 sourceClass = classOperation.SourceClass;
-                                source = ClassOperSources.SELECTED;
+                                source = ClassOperSources.Selection;
 
                                 if (!String.IsNullOrWhiteSpace(stereotype))
                                     className = classOperation.TargetClass;

@@ -424,7 +424,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
                     actionInfo.ClassName = ms.GetClassAndStereotypeName(t_ao[0]);
                 }
             }
-            else if (actionInfo.ClassOperation != null && actionInfo.Button.ApplyTo == ClassOperSources.Base.ToString()) {
+            else if (actionInfo.ClassOperation != null && actionInfo.Button.ApplyTo == ClassOperSources.BaseInstance.ToString()) {
                 actionInfo.ShowSelector = false;
                 t_ao = new AlfaRefArray(baseReference);
                 actionInfo.Tag = t_ao;
@@ -609,7 +609,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
                 if (actionInfo.Button.ApplyTo == ClassOperSources.Selection.ToString()) {
                     actionInfo.Tag = t_ao;
                 }
-                else if (actionInfo.Button.ApplyTo == ClassOperSources.Base.ToString()) {
+                else if (actionInfo.Button.ApplyTo == ClassOperSources.BaseInstance.ToString()) {
                     actionInfo.Tag = new AlfaRefArray { this.baseReference };
                 }
             }

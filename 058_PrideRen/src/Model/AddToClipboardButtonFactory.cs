@@ -21,7 +21,7 @@ namespace PrideRen.Model
             buttonConfig.DisableInShowMode = false;
             buttonConfig.Transaction = classOperation.Transaction;
             buttonConfig.EditAfterCreate = false;
-            buttonConfig.ApplyTo = ClassOperSources.Single.ToString();
+            buttonConfig.ApplyTo = ClassOperSources.SingleSelection.ToString();
             buttonConfig.Location = ButtonLocation.RightUnderTable;
         }
     }

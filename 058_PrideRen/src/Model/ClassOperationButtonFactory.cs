@@ -376,7 +376,7 @@ namespace PrideRen.Model
                                 }
                                 else
                                 {
-                                    _applyToSource = oper.SelectionBasedMode == ClassOperSelectionModes.Single ? ClassOperSources.Single : ClassOperSources.Multiple;
+                                    _applyToSource = oper.SelectionBasedMode == ClassOperSelectionModes.Single ? ClassOperSources.SingleSelection : ClassOperSources.Multiple;
                                 }
 
                                 _applyToClass = oper.SourceClass;
@@ -392,7 +392,7 @@ namespace PrideRen.Model
                                     }
                                     else
                                     {
-                                        _applyToSource = oper.SelectionBasedMode == ClassOperSelectionModes.Single ? ClassOperSources.Single : ClassOperSources.Multiple;
+                                        _applyToSource = oper.SelectionBasedMode == ClassOperSelectionModes.Single ? ClassOperSources.SingleSelection : ClassOperSources.Multiple;
                                     }
 
                                     if (!string.IsNullOrWhiteSpace(_stereotype) && _className == oper.TargetClass)

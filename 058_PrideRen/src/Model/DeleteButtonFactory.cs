@@ -21,7 +21,7 @@ namespace PrideRen.Model
             buttonConfig.Picture = "torlafen torlafen-icon-delete";
             buttonConfig.IsStandard = true;
             buttonConfig.EditAfterCreate = false;
-            buttonConfig.ApplyTo = ClassOperSources.Single.ToString();
+            buttonConfig.ApplyTo = ClassOperSources.SingleSelection.ToString();
             // The operation comment becomes the hint. A null comment leaves the button's hint
             // unchanged, because InitializeButton skips null values.
             buttonConfig.Hint = classOperation.Comment;
