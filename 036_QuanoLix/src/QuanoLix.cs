@@ -210,8 +210,6 @@ namespace QuanoLix
         Center,
         ReplaceDefault,
         Top = 4,
-        /// Names that the callers use for ReplaceDefault.
-        OnlyCustomLogo = ReplaceDefault,
         /// New members: kinds of their own that the callers name and no existing member holds.
         ClientBrowser = 5, DropdownMenu = 6, LoginScreen = 7, RightsAndLogin = 8,
     }

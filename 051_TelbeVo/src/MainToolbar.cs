@@ -105,7 +105,7 @@ namespace TelbeVo
                 // With OnlyCustomLogo the system logo is left out; in every other case with a
                 // custom logo the system logo comes first, and the custom logo follows it here
                 // unless it belongs in the dropdown row instead.
-                if (iCustomLogoLocation == CustomLogoLocation.OnlyCustomLogo)
+                if (iCustomLogoLocation == CustomLogoLocation.ReplaceDefault)
                 {
                     GenericControl customLogo = CreateCustomLogo(owner.App.ModelSource, sCustomLogoRelPath, iCustomLogoLocation);
                     leftMainCell.Controls.Add(customLogo);
@@ -474,7 +474,7 @@ namespace TelbeVo
                 tbl.Style["margin-right"] = "4px";
 
             }
-            else if (aPos == CustomLogoLocation.OnlyCustomLogo)
+            else if (aPos == CustomLogoLocation.ReplaceDefault)
             {
                 tbl.AddClass("alfa_fleft");
                 tbl.Style["margin-left"] = "0px";
