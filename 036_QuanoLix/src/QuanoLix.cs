@@ -251,8 +251,6 @@ namespace QuanoLix
         [Description("No Access")]
         NoAccess,
         None = 3,
-        /// Names that the callers use for Undefined.
-        Inherited = Undefined, Inherit = Undefined,
     }
 
     public enum DatabaseAccessMode

@@ -112,7 +112,7 @@ namespace ZendeLin
                 
                 foreach (AlfaReport rep in ms.ExpandManager.ReportManager.Reports)
                 {
-                    if (rep.DataWorkbenchAccessibility != DataWorkbenchReportAccessRight.Inherit)
+                    if (rep.DataWorkbenchAccessibility != DataWorkbenchReportAccessRight.Undefined)
                     {
                         if (IsDesign || (rep.Visibility == Visibility.Visible && rep.Accessibility != AlfaAccessibility.NotAccessible))
                             strs.Add(rep.Name);

@@ -1609,7 +1609,7 @@ namespace ITPlanSolution
 						bool bCanViewReport = false;
 						// Without class settings, only reports with inherited accessibility are
 						// shown.
-						if (aReport.DataWorkbenchAccessibility == DataWorkbenchReportAccessRight.Inherited)
+						if (aReport.DataWorkbenchAccessibility == DataWorkbenchReportAccessRight.Undefined)
 						{
 							bCanViewReport = true;
 						}
@@ -1626,7 +1626,7 @@ namespace ITPlanSolution
 								{
 									bCanViewReport = false;
 								}
-								else if (extReport.AccessRight == DataWorkbenchReportAccessRight.Inherited)
+								else if (extReport.AccessRight == DataWorkbenchReportAccessRight.Undefined)
 								{
 									if (extReport.Group != aReport.DataWorkbenchGroup)
 									{
@@ -1669,7 +1669,7 @@ namespace ITPlanSolution
 				// group. The target group must still be one of this class's folders.
 				foreach (AlfaClassExtReportSettings clsRpt in clsSettings.ExtensionReports)
 				{
-					if (clsRpt.AccessRight == DataWorkbenchReportAccessRight.Inherited)
+					if (clsRpt.AccessRight == DataWorkbenchReportAccessRight.Undefined)
 					{
 						AlfaReport aReport = this.Cntx.ModelSource.DataWorkbenchManager.ReportConfig.Find(clsRpt.ReportName);
 						if (aReport != null && aReport.State == AlfaReport.States.Enabled)
