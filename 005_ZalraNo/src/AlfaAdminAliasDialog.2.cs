@@ -327,7 +327,7 @@ public partial class AlfaAdminAliasDialog : Form
 			// Enum.TryParse accepts the member name or a numeric string. If the selected text is
 			// neither, the mode falls back to ReadAndWrite.
 			if (!Enum.TryParse(cmbDbAccess.SelectedItem.ToString(), out alias.DatabaseAccess)) {
-				alias.DatabaseAccess = DatabaseAccessMode.ReadAndWrite;
+				alias.DatabaseAccess = DatabaseAccessMode.ReadWrite;
 			}
 		}
 

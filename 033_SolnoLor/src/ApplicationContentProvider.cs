@@ -555,7 +555,7 @@ namespace SolnoLor
 
       AlfaDBException e = db.LastException as AlfaDBException;
 
-      bool bConStateBad = (db.AccessMode == DatabaseAccessMode.Briritor) && (e == null);
+      bool bConStateBad = (db.AccessMode == DatabaseAccessMode.Restricted) && (e == null);
 
       if (bConStateBad)
       {

@@ -262,10 +262,6 @@ namespace QuanoLix
         Write = 4,
         ReadWrite = 5,
         CachedOnly = 6,
-        /// Names that the callers use for ReadWrite.
-        Standard = ReadWrite, ReadAndWrite = ReadWrite,
-        /// No meaning readable from the callers: these names map to the neutral Restricted.
-        Savebase = Restricted, Briritor = Restricted,
     }
 
     /// <summary>

@@ -216,7 +216,7 @@ namespace BelteNix
 		{
 			// The last operation is recorded only in Standard access mode. EndDatabaseOperation
 			// clears it, or records the error and sets DBSTATE to Error.
-			if (AccessMode == DatabaseAccessMode.Standard)
+			if (AccessMode == DatabaseAccessMode.ReadWrite)
 			{
 				string sqlStatement = $"UPDATE ALFADBSYS SET LAST_OPERATION = '{operation}'";
 				ExecuteSql(sqlStatement);
@@ -579,7 +579,7 @@ namespace BelteNix
 		/// <param name="errMsg">Error message.</param>
 		public override void EndDatabaseOperation(string errMsg = "")
 		{
-			if (AccessMode == DatabaseAccessMode.Standard)
+			if (AccessMode == DatabaseAccessMode.ReadWrite)
 			{
 				string sqlStatement;
 				if (string.IsNullOrWhiteSpace(errMsg))
@@ -1213,7 +1213,7 @@ namespace BelteNix
 				// if if the driver version doesn't support ALLOW_SNAPSHOT_ISOLATION and RECURSIVE_TRIGGERS ignore this part.
 			}
 
-			if (AccessMode == DatabaseAccessMode.Savebase)
+			if (AccessMode == DatabaseAccessMode.Restricted)
 			{
 				// MS SQL DB can work in optimistic concurrency mode:
 				// http://msdn.microsoft.com/en-us/library/tcbchxcb%28v=vs.80%29.aspx
@@ -1520,7 +1520,7 @@ namespace BelteNix
 				// A row is returned only when the database is multi-user (Savebase) or when
 				// DBSTATE is Normal. With no row, access is refused with Error_1000001 and mmGuid
 				// is cleared.
-				if (AccessMode == DatabaseAccessMode.Savebase)
+				if (AccessMode == DatabaseAccessMode.Restricted)
 				{
 					StringBuilder initStringBuilder = new StringBuilder();
 					initStringBuilder.AppendLine("IF EXISTS (SELECT user_access_desc FROM sys.databases where name = N'" + alias.DatabaseName + "'");
@@ -1590,7 +1590,7 @@ namespace BelteNix
 				// In Savebase mode the database itself is switched to RESTRICTED_USER, and other
 				// sessions are rolled back at once. In the other mode, restriction is only the
 				// DBSTATE value in ALFADBSYS.
-				if (AccessMode == DatabaseAccessMode.Savebase)
+				if (AccessMode == DatabaseAccessMode.Restricted)
 				{
 					StringBuilder initializeStringBuilder = new StringBuilder();
 					initializeStringBuilder.AppendLine("IF EXISTS (SELECT user_access_desc FROM sys.databases where name = N'" + alias.DatabaseName + "'");
@@ -1705,7 +1705,7 @@ namespace BelteNix
 			try
 			{
 				string sqlText;
-				if (AccessMode == DatabaseAccessMode.Savebase)
+				if (AccessMode == DatabaseAccessMode.Restricted)
 				{
 					// Savebase mode returns the whole database to MULTI_USER. The other mode
 					// resets only a Restricted state, so an Error state stays as it is.
@@ -1922,7 +1922,7 @@ namespace BelteNix
 		/// </summary>
 		private void SetReadCommittedSnapshot()
 		{
-			if (AccessMode == DatabaseAccessMode.Savebase)
+			if (AccessMode == DatabaseAccessMode.Restricted)
 			{
 				// READ_COMMITTED_SNAPSHOT can only be switched with no other session connected, so
 				// single use is checked first. It runs only in Savebase mode and only when the
