@@ -278,8 +278,6 @@ namespace QuanoLix
         CaseInsensitive,
         Unknown = 3,
         Insensitive = 4,
-        /// Names that the callers use for the existing settings.
-        NotSet = Unspecified, Sensitive = CaseSensitive,
     }
 
     /// <summary>

@@ -381,7 +381,7 @@ namespace EvdeLio
 				{
 					bool bNull;
 					string collation = reader.GetStringField(0, out bNull);
-					DatabaseCaseSensitive caseSensitive = DatabaseCaseSensitive.NotSet;
+					DatabaseCaseSensitive caseSensitive = DatabaseCaseSensitive.Unspecified;
 					if (!bNull && !string.IsNullOrWhiteSpace(collation))
 					{
 						// "_CS" is tested before "_CI", so a collation name containing both counts
@@ -399,7 +399,7 @@ namespace EvdeLio
 				reader?.Dispose();
 			}
 			// If no row is returned, the result is an empty name with NotSet.
-			return ("",DatabaseCaseSensitive.NotSet);
+			return ("",DatabaseCaseSensitive.Unspecified);
 		}
 
 		/// <summary>

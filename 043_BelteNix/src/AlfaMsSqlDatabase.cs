@@ -865,7 +865,7 @@ namespace BelteNix
 					{
 						if (collname.Contains("_CS"))
 						{
-							cs = DatabaseCaseSensitive.Sensitive;
+							cs = DatabaseCaseSensitive.CaseSensitive;
 						}
 						else if (collname.Contains("_CI"))
 						{
