@@ -291,8 +291,6 @@ namespace QuanoLix
         Anonymization,
         NoOp = 4,
         AliasUpdate = 5,
-        /// Names that the callers use for None (no operation known).
-        DboUnknown = None,
     }
 
     /// <summary>

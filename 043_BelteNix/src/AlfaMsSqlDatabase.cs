@@ -586,7 +586,7 @@ namespace BelteNix
 				{
 					sqlStatement = @"UPDATE ALFADBSYS SET LAST_OPERATION = NULL, LAST_ERROR = NULL";
 					ExecuteSql(sqlStatement);
-					dbInfo.LastOperation = DatabaseOperations.DboUnknown;
+					dbInfo.LastOperation = DatabaseOperations.None;
 					dbInfo.LastError = "";
 				}
 				else
