@@ -315,8 +315,6 @@ namespace QuanoLix
         WizardStep = 2,
         DecisionTree_IntellectorAuthoring = 3,
         Stereotype = 4,
-        /// No meaning readable from the callers: these names map to the neutral StereotypeSelector.
-        Description = StereotypeSelector, InsertionDecision = StereotypeSelector,
     }
 
     /// <summary>

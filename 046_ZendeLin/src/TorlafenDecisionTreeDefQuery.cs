@@ -202,7 +202,7 @@ namespace ZendeLin
                         {
                             AlfaProperty property = cls.GlobalProperties[j] as AlfaProperty;
                             // A tree of type Description leaves out the Stereotype property.
-                            if (property.Name == "Stereotype" && treeDef.Type == DecisionTreeType.Description) 
+                            if (property.Name == "Stereotype" && treeDef.Type == DecisionTreeType.StereotypeSelector) 
                             {
                                 continue;
                             }

@@ -220,7 +220,7 @@ namespace ZendeLin
                 for (int i = 0; i < arTrees.Count; i++)
                 {
                     DecisionTreeDef tree = arTrees[i];
-                    if (tree.ClassName == cls.Name && tree.Type == DecisionTreeType.InsertionDecision)
+                    if (tree.ClassName == cls.Name && tree.Type == DecisionTreeType.StereotypeSelector)
                     {
                         arInsTrees.Add(tree.Name);
                     }
