@@ -342,13 +342,6 @@ namespace QuanoLix
         ST_RETIRED = 6,
         ST_NEW = 7,
         Activated = 8,
-        ACTIVE = Active,
-        /// Names that the callers use for the existing states.
-        Free = Plan, inPlan = Plan, planned = Plan, New = Plan, Open = Plan, PreRelease = Plan,
-        retired = Retired, Inactive = Retired, active = Active, E_DS_ACTIVE = Active, Running = Active,
-        VALID = Active, Forced = Active,
-        /// No meaning readable from the callers: these names map to the neutral Plan.
-        NoTransactionControl = Plan,
     }
 
     /// <summary>

@@ -72,7 +72,7 @@ namespace ZendeLin
 			this.schemes = schemes;
 
 			// Enable AlfaSQL and NativeSQL editing if template not used or queries are not defined...
-			AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, aTempl.State == DefStates.Free,
+			AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, aTempl.State == DefStates.Plan,
 			aTempl.VarSql,
 			"VarSql",
 			"VarAlfaSql_Design",
@@ -105,7 +105,7 @@ namespace ZendeLin
 						AlfaSql.CheckSql(ms, (string)aVal, false);
 						// The cast is to the shared ADIF template type, which only needs the
 						// template state.
-						AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, ((AEMF_AdifEventTemplate)baseObject).State == DefStates.Free,
+						AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, ((AEMF_AdifEventTemplate)baseObject).State == DefStates.Plan,
 							(string)aVal,
 							"VarSql",
 							"VarAlfaSql_Design",

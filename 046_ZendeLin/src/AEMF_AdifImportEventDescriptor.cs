@@ -81,7 +81,7 @@ namespace ZendeLin
 			this.schemes = schemes;
 
 			// Enable AlfaSQL and NativeSQL editing if template not used or queries are not defined...
-			AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, aTempl.State == DefStates.Free,
+			AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, aTempl.State == DefStates.Plan,
 			aTempl.VarSql,
 			"VarSql",
 			"VarAlfaSql_Design",
@@ -127,7 +127,7 @@ namespace ZendeLin
 						AlfaSql.CheckSql(ms, (string)aVal, false);
 						// Editability is recomputed from the incoming text, because the template
 						// still holds the old value here.
-						AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, ((AEMF_AdifImportEventTemplate)baseObject).State == DefStates.Free,
+						AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, ((AEMF_AdifImportEventTemplate)baseObject).State == DefStates.Plan,
 							(string)aVal,
 							"VarSql",
 							"VarAlfaSql_Design",

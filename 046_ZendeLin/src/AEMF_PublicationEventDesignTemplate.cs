@@ -64,7 +64,7 @@ namespace ZendeLin
 
             // Query members start enabled from the stored base query; being new decides what may
             // still change.
-            AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, anObj.State == DefStates.New, anObj.BaseObjectsSql,
+            AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, anObj.State == DefStates.Plan, anObj.BaseObjectsSql,
                 "BaseObjectsSql", "BaseObjectsAlfaSql_Design", "BaseObjectsNativeSql_Design");
         }
 
@@ -154,7 +154,7 @@ namespace ZendeLin
                     AlfaSql.CheckSql(ms, (string)aVal, false);
                     // The enable state is recomputed from the new query text so the other two
                     // query forms follow the edited one.
-                    AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, ((AEMF_PublicationEventTemplate)baseObject).State == DefStates.New, (string)aVal, "BaseObjectsSql", "BaseObjectsAlfaSql_Design", "BaseObjectsNativeSql_Design");
+                    AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, ((AEMF_PublicationEventTemplate)baseObject).State == DefStates.Plan, (string)aVal, "BaseObjectsSql", "BaseObjectsAlfaSql_Design", "BaseObjectsNativeSql_Design");
                     break;
             }
 

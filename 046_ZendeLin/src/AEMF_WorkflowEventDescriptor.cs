@@ -21,7 +21,7 @@ namespace ZendeLin
 		{
 			// Enable AlfaSQL and NativeSQL editing if template not used or queries are not defined...
 
-			AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, anObj.State == DefStates.Free,
+			AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, anObj.State == DefStates.Plan,
 				anObj.BaseObjectsSql,
 				"BaseObjectsSql",
 				"BaseObjectsAlfaSql_Design",
@@ -30,7 +30,7 @@ namespace ZendeLin
 
 			// The source-object query gets its own editability check, so the two query groups can
 			// be locked or unlocked independently.
-			AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, anObj.State == DefStates.Free,
+			AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, anObj.State == DefStates.Plan,
 				anObj.SourceObjectsSql,
 				"SourceObjectsSql",
 				"SourceObjectAlfaSql_Design",
@@ -59,7 +59,7 @@ namespace ZendeLin
 						AlfaSql.CheckSql(ms, (string)aVal, false);
 						// Editability is recomputed from the new text rather than the stored
 						// value, because the stored value has not been updated yet at this point.
-						AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, ((AEMF_WorkflowEventTemplate)this.baseObject).State == DefStates.Free,
+						AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, ((AEMF_WorkflowEventTemplate)this.baseObject).State == DefStates.Plan,
 						(string)aVal,
 						"BaseObjectsSql",
 						"BaseObjectsAlfaSql_Design",
@@ -79,7 +79,7 @@ namespace ZendeLin
 					if (((AlfaObjPropDescriptor)md).IsEditable_CanChange)
 					{
 						AlfaSql.CheckSql(ms, (string)aVal, false);
-						AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, ((AEMF_WorkflowEventTemplate)this.baseObject).State == DefStates.Free,
+						AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, ((AEMF_WorkflowEventTemplate)this.baseObject).State == DefStates.Plan,
 						(string)aVal,
 						"SourceObjectsSql",
 						"SourceObjectAlfaSql_Design",

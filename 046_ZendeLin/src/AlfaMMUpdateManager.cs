@@ -400,7 +400,7 @@ namespace ZendeLin
             evtTemplate.AssemblyName = typeof(AlfaMMUpdateManager).Assembly.GetName().Name;
             evtTemplate.ConnectionType = AlfaCore.Events.AEMF_EventTemplate.ConnectionTypes.None;
             evtTemplate.FinishingMode = AlfaCore.Events.AEMF_EventTemplate.FinishingModes.FinishAfterCallback;
-            evtTemplate.State = DefStates.ACTIVE;
+            evtTemplate.State = DefStates.Active;
             evtTemplate.AddOnExecuteMethod("DoUpdateConfigurationEvent");
 
             Dictionary<string, string> parameters = new Dictionary<string, string>();

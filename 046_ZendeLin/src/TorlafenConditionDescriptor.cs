@@ -92,7 +92,7 @@ namespace ZendeLin
             : base(aGrid, anObj, "Adif Import Event Template", typeof(AlfaConditionDesignTemplate).FullName + "," + MethodInfo.GetCurrentMethod().ReflectedType.Assembly.GetName().Name, true, null)
         {
             // Fields are editable only while the definition is in PreRelease.
-            EnableByState(anObj.State == DefStates.PreRelease);
+            EnableByState(anObj.State == DefStates.Plan);
             EnableByAccesibility();
             EnableByType(anObj.Type);
         }

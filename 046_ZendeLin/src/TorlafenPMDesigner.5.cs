@@ -30,7 +30,7 @@ namespace ZendeLin
                     AlfaExecObjectDef obj = (AlfaExecObjectDef)SelectedNode.Tag;
                     // Changed must be set together with State, because SaveIntoDatabase runs right
                     // after and reads the flag to decide what to write.
-                    obj.State = DefStates.inPlan;
+                    obj.State = DefStates.Plan;
                     obj.Changed = true;
 
                     // The save runs before SetNodeImage, so the icon shows the state that was
@@ -47,7 +47,7 @@ namespace ZendeLin
                         // design mode, every condition is changed.
                         if (!ms.ViewManager.Conditions[j].IsPrivate() || !IsDesignLightMode)
                         {
-                            ms.ViewManager.Conditions[j].State = DefStates.inPlan;
+                            ms.ViewManager.Conditions[j].State = DefStates.Plan;
                             ms.ViewManager.Conditions[j].Changed = true;
                         }
                     }
@@ -87,7 +87,7 @@ namespace ZendeLin
                 if (SelectedNode.Tag is AlfaExecObjectDef)
                 {
                     AlfaExecObjectDef obj = (AlfaExecObjectDef)SelectedNode.Tag;
-                    obj.State = DefStates.retired;
+                    obj.State = DefStates.Retired;
                     obj.Changed = true;
 
                     ms.ViewManager.SaveIntoDatabase();
@@ -101,7 +101,7 @@ namespace ZendeLin
                         // only in design light mode.
                         if (!ms.ViewManager.Conditions[j].IsPrivate() || !IsDesignLightMode)
                         {
-                            ms.ViewManager.Conditions[j].State = DefStates.retired;
+                            ms.ViewManager.Conditions[j].State = DefStates.Retired;
                             ms.ViewManager.Conditions[j].Changed = true;
                         }
                     }
@@ -138,7 +138,7 @@ namespace ZendeLin
             {
                 // The default equals the target state, so a node without an executable definition
                 // ends up with the item disabled.
-                DefStates state = DefStates.active;
+                DefStates state = DefStates.Active;
                 if (SelectedNode.Tag is AlfaExecObjectDef)
                 {
                     state = ((AlfaExecObjectDef)SelectedNode.Tag).State;
@@ -146,7 +146,7 @@ namespace ZendeLin
 
                 // Disabled when the definition is already active, so the action never sets a state
                 // that is already in place.
-                anItem.Enabled = state != DefStates.active;
+                anItem.Enabled = state != DefStates.Active;
             }
         }
 
@@ -159,13 +159,13 @@ namespace ZendeLin
             else
             {
                 // The default equals the target, so nodes that have no state disable this item.
-                DefStates state = DefStates.inPlan;
+                DefStates state = DefStates.Plan;
                 if (SelectedNode.Tag is AlfaExecObjectDef)
                 {
                     state = ((AlfaExecObjectDef)SelectedNode.Tag).State;
                 }
 
-                anItem.Enabled = state != DefStates.inPlan;
+                anItem.Enabled = state != DefStates.Plan;
             }
         }
 
@@ -178,13 +178,13 @@ namespace ZendeLin
             else
             {
                 // The default equals the target, so nodes that have no state disable this item.
-                DefStates state = DefStates.retired;
+                DefStates state = DefStates.Retired;
                 if (SelectedNode.Tag is AlfaExecObjectDef)
                 {
                     state = ((AlfaExecObjectDef)SelectedNode.Tag).State;
                 }
 
-                anItem.Enabled = state != DefStates.retired;
+                anItem.Enabled = state != DefStates.Retired;
             }
         }
 

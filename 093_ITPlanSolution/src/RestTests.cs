@@ -124,7 +124,7 @@ public class RestTests : AlfaExecutable
             FinishingMode = AEMF_EventTemplate.FinishingModes.WithoutError,
             Verbose = true,
             ConnectionType = AEMF_EventTemplate.ConnectionTypes.NonQueued,
-            State = DefStates.Forced,
+            State = DefStates.Active,
             ExecuteImmediately = true
         };
 

@@ -117,7 +117,7 @@ namespace ITPlanMigration
                 FinishingMode = AEMF_EventTemplate.FinishingModes.AfterAllJobsHaveFinished,
                 Verbose = true,
                 ConnectionType = AEMF_EventTemplate.ConnectionTypes.ObjectServer,
-                State = DefStates.VALID,
+                State = DefStates.Active,
                 ExecuteImmediately = true
             };
             // The dictionary is passed empty, so the event gets no arguments.

@@ -264,7 +264,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
       // Only templates in the Open state are offered.
       foreach (AEMF_EventTemplate eventTemplate in _cntx.ModelSource.EventManager.EventTemplates)
       {
-        if (IsJIRAEventTemplate(eventTemplate) && eventTemplate.State == DefStates.Open)
+        if (IsJIRAEventTemplate(eventTemplate) && eventTemplate.State == DefStates.Plan)
           jiraEventTemplateNames.Add(eventTemplate.Name);
       }
       return jiraEventTemplateNames;

@@ -369,7 +369,7 @@ namespace Briritor.Extensions.JIRAIntegration.UIHandlers
                 // Only active JIRA-related templates are offered. Inactive ones are skipped, even
                 // if they are configured elsewhere.
                 if (IsJIRAEventTemplate(eventTemplate) &&
-                    eventTemplate.State == DefStates.E_DS_ACTIVE)
+                    eventTemplate.State == DefStates.Active)
                 {
                     eventTemplates.Add(eventTemplate.Name);
                 }

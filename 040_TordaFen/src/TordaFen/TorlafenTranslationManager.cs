@@ -904,7 +904,7 @@ namespace AlfaCore
             evtTemplate.ConnectionType = AlfaCore.Events.AEMF_EventTemplate.ConnectionTypes.None;
             // The event is finished only after its callback has run.
             evtTemplate.FinishingMode = AlfaCore.Events.AEMF_EventTemplate.FinishingModes.FinishAfterCallback;
-            evtTemplate.State = DefStates.ACTIVE;
+            evtTemplate.State = DefStates.Active;
 
             // Specify the callback method (executed by event handler agent) 
             evtTemplate.AddOnExecuteMethod("DoGetAutoTranslationsEvent");

@@ -609,7 +609,7 @@ namespace ZendeLin.Expand
         AlfaExecObjectDef eod = SelectedNode.Tag as AlfaExecObjectDef;
         if (eod != null)
         {
-          eod.State = DefStates.Inactive;
+          eod.State = DefStates.Retired;
           eod.Changed = true;
           ms.ViewManager.SaveIntoDatabase();
           SetNodeImage(SelectedNode);
@@ -620,7 +620,7 @@ namespace ZendeLin.Expand
           {
             if (!ms.ViewManager.Conditions[i].IsPrivate() || !IsDesignLightMode)
             {
-              ms.ViewManager.Conditions[i].State = DefStates.Inactive;
+              ms.ViewManager.Conditions[i].State = DefStates.Retired;
               ms.ViewManager.Conditions[i].Changed = true;
             }
           }

@@ -28,7 +28,7 @@ namespace ZendeLin.Expand
                 {
                     // State and Changed are set before SaveIntoDatabase so the save picks this
                     // object up as modified with the retired state.
-                    obj.State = DefStates.retired;
+                    obj.State = DefStates.Retired;
                     obj.Changed = true;
                     ms.ViewManager.SaveIntoDatabase();
                     // The node picture is refreshed after the state change so the tree shows the
@@ -43,7 +43,7 @@ namespace ZendeLin.Expand
                     {
                         if (!(ms.ViewManager.Conditions[n].IsPrivate() && IsDesignLightMode))
                         {
-                            ms.ViewManager.Conditions[n].State = DefStates.retired;
+                            ms.ViewManager.Conditions[n].State = DefStates.Retired;
                             ms.ViewManager.Conditions[n].Changed = true;
                         }
                     }
@@ -87,7 +87,7 @@ namespace ZendeLin.Expand
             // The default equals the target state, so a node without a TorlafenExecObjectDef tag
             // disables the item. For example, a folder node gives active != active, which is
             // false.
-            DefStates objState = DefStates.active;
+            DefStates objState = DefStates.Active;
             AlfaExecObjectDef obj = SelectedNode.Tag as AlfaExecObjectDef;
 
             if (obj != null)
@@ -95,7 +95,7 @@ namespace ZendeLin.Expand
                 objState = obj.State;
             }
 
-            anItem.Enabled = objState != DefStates.active;
+            anItem.Enabled = objState != DefStates.Active;
         }
 
         private void CeSetToPlan(WebDesignerMenuItem anItem)
@@ -108,7 +108,7 @@ namespace ZendeLin.Expand
 
             // As in CeSetToActive, a node with no exec object defaults to the target state, which
             // disables the item.
-            DefStates objState = DefStates.planned;
+            DefStates objState = DefStates.Plan;
             AlfaExecObjectDef obj = SelectedNode.Tag as AlfaExecObjectDef;
 
             if (obj != null)
@@ -116,7 +116,7 @@ namespace ZendeLin.Expand
                 objState = obj.State;
             }
 
-            anItem.Enabled = objState != DefStates.planned;
+            anItem.Enabled = objState != DefStates.Plan;
         }
 
         private void CeSetToRetired(WebDesignerMenuItem anItem)
@@ -129,7 +129,7 @@ namespace ZendeLin.Expand
 
             // As in CeSetToActive, a node with no exec object defaults to the target state, which
             // disables the item.
-            DefStates objState = DefStates.retired;
+            DefStates objState = DefStates.Retired;
             AlfaExecObjectDef obj = SelectedNode.Tag as AlfaExecObjectDef;
 
             if (obj != null)
@@ -137,7 +137,7 @@ namespace ZendeLin.Expand
                 objState = obj.State;
             }
 
-            anItem.Enabled = objState != DefStates.retired;
+            anItem.Enabled = objState != DefStates.Retired;
         }
 
         private void CmTestCondition(PresentationEvent ev)

@@ -1090,7 +1090,7 @@ namespace ITPlanSolution
 			// The caller passes whether to commit; the template stores the inverse.
 			eventTemplate.WithoutCommit = !bCommit;
 			eventTemplate.ExecuteImmediately = false;
-			eventTemplate.State = DefStates.NoTransactionControl;
+			eventTemplate.State = DefStates.Plan;
 			eventTemplate.SupportResulFeedback = true;
 			if (anExport != null)
 			{
@@ -1130,7 +1130,7 @@ namespace ITPlanSolution
 			eventTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.Manual;
 			eventTemplate.WithoutCommit = !bCommit;
 			eventTemplate.ExecuteImmediately = false;
-			eventTemplate.State = DefStates.NoTransactionControl;
+			eventTemplate.State = DefStates.Plan;
 			eventTemplate.SupportResulFeedback = true;
 			if (anImport != null)
 			{

@@ -190,7 +190,7 @@ namespace ITPlanSolution
                 // With ExecuteImmediately false and state Running, the event manager runs the job
                 // in the background after registration.
                 _oExportEvent.ExecuteImmediately = false;
-                _oExportEvent.State = DefStates.Running;
+                _oExportEvent.State = DefStates.Active;
                 _oExportEvent.SupportResulFeedback = true;
 
                 if (oAdifScheme != null)
