@@ -360,13 +360,8 @@ namespace QuanoLix
         Dialog = 8,
         Default = 9,
         DefEdExistingWindow = 10,
-        /// Names that the callers use for the existing editors.
-        TextBox = Textual, EditString = Textual, Text = Textual, BMDefaultRUDEditor = Default,
-        Assistant = Wizard, Modal = Dialog, UNDEFINED = Undefined,
         /// New members: kinds of their own that the callers name and no existing member holds.
-        ClassSelection = 11, ClassSelector = ClassSelection, ObjectView = 12,
-        /// No meaning readable from the callers: these names map to the neutral Undefined.
-        UPGRADE = Undefined,
+        ClassSelection = 11, ObjectView = 12,
     }
 
     /// <summary>

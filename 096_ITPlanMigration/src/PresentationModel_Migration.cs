@@ -1141,9 +1141,9 @@ namespace ITPlanMigration
 			{
 				// Only settings with an undefined editor type are changed. Explicit choices are
 				// kept.
-				if (classSettings.DefaultEditorType == DefaultEditorType.UNDEFINED)
+				if (classSettings.DefaultEditorType == DefaultEditorType.Undefined)
 				{
-					classSettings.DefaultEditorType = DefaultEditorType.UPGRADE;
+					classSettings.DefaultEditorType = DefaultEditorType.Undefined;
 					manager.ChangeObject(classSettings);
 					iUpdated++;
 				}

@@ -23,7 +23,7 @@ namespace ZendeLin.Expand
 			/// </summary>
 			public string Assistant => "ITPEDIA_Config_Wizard";
 
-			public DefaultEditorType AssistantEditorType => DefaultEditorType.Assistant;
+			public DefaultEditorType AssistantEditorType => DefaultEditorType.Wizard;
 
 			public bool AssistantTransactionRequired => false;
 		}

@@ -324,7 +324,7 @@ namespace ZendeLin.Expand
         /// </summary>
         public void CmSaveChangesByDate(PresentationEvent ev)
         {
-            CreateEditEvent(ev, "CmSaveChangesByDate", "SaveChangesByDate", DefaultEditorType.EditString);
+            CreateEditEvent(ev, "CmSaveChangesByDate", "SaveChangesByDate", DefaultEditorType.Textual);
 
             tmpInstance.PutValue("Date", DateTime.Today); 
         }
@@ -359,7 +359,7 @@ namespace ZendeLin.Expand
         /// </summary>
         public void CmManageAppExplorers(PresentationEvent ev)
         {
-            CreateEditEvent(ev, "CmManageAppExplorers", "PM_Multi_Selector", DefaultEditorType.EditString);
+            CreateEditEvent(ev, "CmManageAppExplorers", "PM_Multi_Selector", DefaultEditorType.Textual);
             AlfaExplorerDefArray defs = ModelSource.ViewManager.Explorers;
             // This sorts the view manager's own explorer array in place, not a copy, so the order
             // stays changed after the dialog closes.

@@ -3153,7 +3153,7 @@ namespace ZendeLin.Expand {
 
         public void CmAddPublicationControl(PresentationEvent ev)
         {
-            CreateEditEvent(ev, "CmAddPublicationControl", "PublicationControlDialog", DefaultEditorType.BMDefaultRUDEditor);
+            CreateEditEvent(ev, "CmAddPublicationControl", "PublicationControlDialog", DefaultEditorType.Default);
         }
 
         /// <summary>
@@ -3189,7 +3189,7 @@ namespace ZendeLin.Expand {
             }
             Globals["PM_Selector_Range"] = range;
             tmpInstance.ClearValue("StringArray", false);
-            CreateEditEvent(ev, "CmAttachPublication", "PM_Multi_Selector", DefaultEditorType.BMDefaultRUDEditor);
+            CreateEditEvent(ev, "CmAttachPublication", "PM_Multi_Selector", DefaultEditorType.Default);
         }
 
         void CmDetachAllPublications(PresentationEvent ev)
@@ -3307,7 +3307,7 @@ namespace ZendeLin.Expand {
             var availableClassesWithCaption = AlfaReportClassPropertiesUsageInfo.GetAvailableClassesListWithCaptions(ms);
             var cpssData = new ClassPropertySelectorData(Tr.Translate("Select Properties"), availableClassesWithCaption, new AlfaPropPickerFilter(), true);
             Globals["classpropertyselectordlg"] = cpssData;
-            CreateEditEvent(ev, "CmSemAnAddProperties", "ClassPropertySelectorWithSearchDialog", DefaultEditorType.BMDefaultRUDEditor);
+            CreateEditEvent(ev, "CmSemAnAddProperties", "ClassPropertySelectorWithSearchDialog", DefaultEditorType.Default);
         }
 
         public void CmSemAnAddSingleClassProperties(PresentationEvent ev)
@@ -3318,7 +3318,7 @@ namespace ZendeLin.Expand {
             var cpssData = new ClassPropertySelectorData(Tr.Translate("Select Properties"), availableClassesWithCaption, AlfaReportClassPropertiesUsageInfo.PropertiesFilter, true);
 
             Globals["classpropertyselectordlg"] = cpssData;
-            CreateEditEvent(ev, "CmSemAnAddSingleClassProperties", "ClassPropertySelectorWithSearchDialog", DefaultEditorType.BMDefaultRUDEditor);
+            CreateEditEvent(ev, "CmSemAnAddSingleClassProperties", "ClassPropertySelectorWithSearchDialog", DefaultEditorType.Default);
         }
 
         /// <summary>
