@@ -440,9 +440,7 @@ namespace QuanoLix
         ArrowAnchor,
         DiamondAnchor,
         RoundAnchor,
-        SquareAnchor,
-        /// Names that the callers use for None (a line end without anchor).
-        NoAnchor = None,
+        SquareAnchor
     }
 
     public enum DiagramLineCapSize

@@ -327,7 +327,7 @@ public class DiagramItemBase : IRefStereotypable, IReferencable, IIndicatorValue
 	/// </summary>
 	public static DiagramLineCap ConvertToDiagramLineCap(ReportLineCap aLineCap)
 	{
-		DiagramLineCap result = DiagramLineCap.NoAnchor;
+		DiagramLineCap result = DiagramLineCap.None;
 		switch (aLineCap)
 		{
 		case ReportLineCap.ArrowAnchor:
