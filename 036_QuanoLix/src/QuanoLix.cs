@@ -470,8 +470,6 @@ namespace QuanoLix
         MasterName = 2,
         PrimaryMasterName = 3,
         None = 0,
-        NameOfPrimaryBaseObject = PrimaryMasterName,
-        NameOfBaseObject = MasterName,
     }
 
     /// <summary>

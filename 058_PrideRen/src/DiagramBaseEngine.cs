@@ -40,10 +40,10 @@ namespace PrideRen
 
                     switch (diagram.DiagramDef.NameDependency)
                     {
-                        case DiagramNameDependency.NameOfBaseObject: { checkDependency = true; break; }
+                        case DiagramNameDependency.MasterName: { checkDependency = true; break; }
                         // For primary-base naming only the primary diagram is renamed after its
                         // base object; secondary diagrams keep their own name.
-                        case DiagramNameDependency.NameOfPrimaryBaseObject: { checkDependency = diagram.Primary; break; }
+                        case DiagramNameDependency.PrimaryMasterName: { checkDependency = diagram.Primary; break; }
                     }
 
                     if (checkDependency)
@@ -1485,7 +1485,7 @@ namespace PrideRen
                     // primary-base dependency on a non-primary diagram, because only then the
                     // caption does not already carry the object name.
                     bool appendName = diagramDef == null || diagramDef.NameDependency == DiagramNameDependency.None
-                                      || diagramDef.NameDependency == DiagramNameDependency.NameOfPrimaryBaseObject 
+                                      || diagramDef.NameDependency == DiagramNameDependency.PrimaryMasterName 
                                          && !primary;
 
                     string dnames = ""; // текст для отображения в заголовке диаграммы
