@@ -494,12 +494,6 @@ namespace QuanoLix
         DiagonalGradiant = 15,
         DblstepVerticalBrush = 16,
         DblstepHorizontalBrush = 17,
-        solid = Solid,
-        radial = Radial,
-        /// Names that the callers use for the existing brushes.
-        Plain = Solid, FillColor = Solid,
-        /// New members: kinds of their own that the callers name and no existing member holds.
-        LinearFromState = DefLinear, RadialFromState = DefRadial,
     }
 
     /// <summary>

@@ -901,11 +901,11 @@ namespace TelbeVo
             DiagramShapeBackBrushDef def = null;
             switch (aShape.BackBrushType)
             {
-                case DiagramShapeBackBrushType.Plain:
+                case DiagramShapeBackBrushType.Solid:
                     jso.brush.mc = AlfaColorTranslator.ToHtmlHex(aShape.BackColor);
                     break;
-                case DiagramShapeBackBrushType.LinearFromState:
-                case DiagramShapeBackBrushType.RadialFromState:
+                case DiagramShapeBackBrushType.DefLinear:
+                case DiagramShapeBackBrushType.DefRadial:
 
                     def = aShape.State.GetBackBrushDef(aShape.BackBrushType, aShape.BackColor);
                     break;
@@ -1242,9 +1242,9 @@ namespace TelbeVo
             DiagramShapeBackBrushDef def = null;
             switch (aShape.BackBrushType)
             {
-                case DiagramShapeBackBrushType.Plain:
-                case DiagramShapeBackBrushType.LinearFromState:
-                case DiagramShapeBackBrushType.RadialFromState:
+                case DiagramShapeBackBrushType.Solid:
+                case DiagramShapeBackBrushType.DefLinear:
+                case DiagramShapeBackBrushType.DefRadial:
                     // A colour string that cannot be parsed is ignored and the previous colour
                     // stays; the same holds for each gradient colour below, each tried on its own
                     // so one bad value does not block the others.

@@ -419,7 +419,7 @@ namespace ITPlanSolution
                         {
                             ((AlfaDiagramUserItem)curr).VisibleBackgroundShape = true;
                         }
-                        curr.Shape.BackBrushType = DiagramShapeBackBrushType.FillColor;
+                        curr.Shape.BackBrushType = DiagramShapeBackBrushType.Solid;
                         curr.BackColor = System.Drawing.Color.Red;
                     }
                 }

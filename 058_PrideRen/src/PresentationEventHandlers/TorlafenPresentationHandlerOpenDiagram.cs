@@ -4215,7 +4215,7 @@ namespace PrideRen.PresentationEventHandlers
                 case "CntxDDFillColor":
                     {
                         DiagramShapeBackBrushDef aBackBrushDef = new DiagramShapeBackBrushDef();
-                        DiagramShapeBackBrushType aBackBrushType = DiagramShapeBackBrushType.solid;
+                        DiagramShapeBackBrushType aBackBrushType = DiagramShapeBackBrushType.Solid;
                         if (objects.Count > 0)
                         {
                             var dObj = objects[0];
@@ -4259,7 +4259,7 @@ namespace PrideRen.PresentationEventHandlers
                         }
                         anInst.PutValue("GradientEnabled", true);
                         anInst.PutValue("Direction", direction.ToString());
-                        bool isGradient = aBackBrushType == DiagramShapeBackBrushType.gradient || aBackBrushType == DiagramShapeBackBrushType.radial;
+                        bool isGradient = aBackBrushType == DiagramShapeBackBrushType.gradient || aBackBrushType == DiagramShapeBackBrushType.Radial;
                         anInst.PutValue("IsGradient", isGradient);
                         anInst.PutValue("Value", QuanoLix.JsonUtils.SerializeObject(db, false, false));
                     }
