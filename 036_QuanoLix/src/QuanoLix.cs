@@ -508,8 +508,6 @@ namespace QuanoLix
         Proportional = 5,
         ProportionalClip = 6,
         AutoSize = 7,
-        /// Names that the callers use for AutoSize.
-        Size = AutoSize,
     }
 
     /// <summary>
