@@ -535,12 +535,8 @@ namespace QuanoLix
         String = 0,
         Integer = 1,
         IntegerValueCaption = 2,
-        /// Names that the callers use for the existing types.
-        IntegerValue = Integer, IntEnum = Integer, StringValue = String, Native = String,
         /// New members: kinds of their own that the callers name and no existing member holds.
         BinaryEnum = 3,
-        /// No meaning readable from the callers: these names map to the neutral String.
-        cDisplayWithWhitespace = String,
     }
 
     public enum ExpandEditModes

@@ -900,7 +900,7 @@ namespace ZendeLin
                     {
                         EnumerationValuePropertyType valueType;
                         if (alfaProp.Type == AlfaValueType.Enum)
-                            valueType = EnumerationValuePropertyType.IntEnum;
+                            valueType = EnumerationValuePropertyType.Integer;
                         else
                             valueType = EnumerationValuePropertyType.BinaryEnum;
 
@@ -932,7 +932,7 @@ namespace ZendeLin
                     {
                         if (alfaEnum.Visibility == Visibility.IsPublic)
                         {
-                            if ((alfaProp.Type == AlfaValueType.Enum && alfaEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.IntEnum) ||
+                            if ((alfaProp.Type == AlfaValueType.Enum && alfaEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.Integer) ||
                                 ((alfaProp.Type == AlfaValueType.EnumSet && alfaEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.BinaryEnum)
                                || (alfaProp.Type != AlfaValueType.Enum && alfaProp.Type != AlfaValueType.EnumSet)))
                             {

@@ -173,7 +173,7 @@ namespace AlfaDesign
         BeginUpdate();
         // Native enumerations show "value - caption", for example "3 - Closed"; other kinds show
         // only the value.
-        node.Text = en.EnumerationValuePropertyType == EnumerationValuePropertyType.Native ? item.NativeValue + " - " + item.Caption : item.NativeValue;
+        node.Text = en.EnumerationValuePropertyType == EnumerationValuePropertyType.String ? item.NativeValue + " - " + item.Caption : item.NativeValue;
 
         EndUpdate();
       }

@@ -262,7 +262,7 @@ public partial class ClassTreeManager : DesignTreeManager
 		{
 			AlfaEnum alfaEnum = (AlfaEnum)base.SelectedNode.Tag;
 			AlfaStrArray newValues = new AlfaStrArray();
-			if (alfaEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.IntegerValue)
+			if (alfaEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.Integer)
 			{
 				// Integer enums get one new value automatically. The search starts at the item
 				// count and skips values already used. For example, items "0","2" start the search
@@ -326,12 +326,12 @@ public partial class ClassTreeManager : DesignTreeManager
 
 	private void CmCreateStringEnum(AlfaUniEntry entry)
 	{
-		CmCreateEnum(entry, EnumerationValuePropertyType.StringValue);
+		CmCreateEnum(entry, EnumerationValuePropertyType.String);
 	}
 
 	private void CmCreateIntegerEnum(AlfaUniEntry entry)
 	{
-		CmCreateEnum(entry, EnumerationValuePropertyType.IntegerValue);
+		CmCreateEnum(entry, EnumerationValuePropertyType.Integer);
 	}
 
 	private void CmCreateApiCulture(AlfaUniEntry entry)

@@ -694,7 +694,7 @@ namespace AlfaDesign
             TreeNode node = aParentNode.Nodes.Add(anItem.NativeValue);
             // The caption is appended only for the display-with-whitespace value type and a
             // non-blank caption, for example "A - Active".
-            if (enumerationValuePropertyType == EnumerationValuePropertyType.cDisplayWithWhitespace
+            if (enumerationValuePropertyType == EnumerationValuePropertyType.String
                 && !string.IsNullOrWhiteSpace(anItem.Caption))
             {
                 node.Text = anItem.NativeValue + " - " + anItem.Caption;
