@@ -559,7 +559,6 @@ namespace QuanoLix
         /// the reader treats as not editable.
         /// </summary>
 
-         @readonly = None,
     }
 
     /// <summary>
