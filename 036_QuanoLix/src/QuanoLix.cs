@@ -570,8 +570,6 @@ namespace QuanoLix
         List,
         AlphabetControl,
         Empty,
-        /// Names that the callers use for AlphabetControl (the character list).
-        CharList = AlphabetControl,
     }
 
     /// <summary>

@@ -16,7 +16,7 @@ namespace TelbeVo
             ExplorerControlBase retVal = null;
             // CharList appearance gets its own control; every other appearance uses the tree
             // explorer.
-            if (anObj.ExplorerDef.Appearance == ExplorerAppearance.CharList)
+            if (anObj.ExplorerDef.Appearance == ExplorerAppearance.AlphabetControl)
                 retVal = new CharListExplorer(anOwner, anObj);
             else
                 retVal = new ExplorerControl(anOwner, anObj);
