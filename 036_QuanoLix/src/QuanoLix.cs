@@ -600,11 +600,8 @@ namespace QuanoLix
         View = 32,
         SingleSource = 64,
         ShowInExpertMode = 128,
-        /// Names that the callers use for the existing flags.
-        FxEdit = DataEntry, FxView = Viewer, Explorer = Viewer, FxAdmin = Expert,
-        Action = Functional,
         /// No meaning readable from the callers: these names map to the neutral 0 (no flag).
-        SwitchOnce = 0, ProfileUse = 0,
+        SwitchOnce = 0,
         /// Analysis (functional expert use) is the combination Functional | Expert: a switch tells it apart from FxAdmin.
         Analysis = Functional | Expert,
     }

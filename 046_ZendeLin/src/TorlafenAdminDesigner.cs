@@ -1542,7 +1542,7 @@ namespace ZendeLin
                 // Custom explorers are created public, visible and of custom type, which places
                 // them under the custom root when the tree is rescanned.
                 fun.Accessibility =QuanoLix.AlfaAccessibility.Public;
-                fun.UsageType = QuanoLix.FunctionUsageType.Explorer;
+                fun.UsageType = QuanoLix.FunctionUsageType.Viewer;
                 fun.Visibility = QuanoLix.Visibility.Visible;
                 fun.FunctionType = QuanoLix.BusinessFunctionType.Custom;
                 fun.Name = vm.GetBusinessFunctionUniqueName("BF_");

@@ -759,7 +759,7 @@ namespace EvlaVex
 				// A profile in use takes precedence; otherwise the configured startup application
 				// is used. For user "admin" and profile "Sales" the query is
 				// "?Design_RunApplication=Design&UserName=admin&UserProfile=Sales".
-				if(MS.User.CurrentProfile.UserActivityType == FunctionUsageType.ProfileUse)
+				if(MS.User.CurrentProfile.UserActivityType == FunctionUsageType.SwitchOnce)
 				{
 					profile = MS.User.CurrentProfile.Name;
 				}

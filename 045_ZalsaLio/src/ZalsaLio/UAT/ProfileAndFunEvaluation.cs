@@ -171,10 +171,10 @@ namespace AlfaDesign.UAT
                                     // use, in the order FxEdit, FxView, Analysis. A Report or
                                     // Pivot entry with none of these flags is ignored, although
                                     // its key has already been recorded.
-                                    if (type.HasFlag(FunctionUsageType.FxEdit))
-                                        type = FunctionUsageType.FxEdit;
-                                    else if (type.HasFlag(FunctionUsageType.FxView))
-                                        type = FunctionUsageType.FxView;
+                                    if (type.HasFlag(FunctionUsageType.DataEntry))
+                                        type = FunctionUsageType.DataEntry;
+                                    else if (type.HasFlag(FunctionUsageType.Viewer))
+                                        type = FunctionUsageType.Viewer;
                                     else if (type.HasFlag(FunctionUsageType.Analysis))
                                         type = FunctionUsageType.Analysis;
                                     else
@@ -301,14 +301,14 @@ namespace AlfaDesign.UAT
                             case FunctionUsageType.Analysis:
                                 row = viewerRow;
                                 break;
-                            case FunctionUsageType.FxView:
+                            case FunctionUsageType.Viewer:
                                 row = dataEntryRow;
                                 break;
-                            case FunctionUsageType.FxEdit:
-                            case FunctionUsageType.FxAdmin:
+                            case FunctionUsageType.DataEntry:
+                            case FunctionUsageType.Expert:
                                 row = functionalRow;
                                 break;
-                            case FunctionUsageType.Action:
+                            case FunctionUsageType.Functional:
                                 break;
                         }
 
@@ -359,12 +359,12 @@ namespace AlfaDesign.UAT
                             case FunctionUsageType.Analysis:
                                 row = usageRow;
                                 break;
-                            case FunctionUsageType.FxView:
-                            case FunctionUsageType.FxEdit:
-                            case FunctionUsageType.FxAdmin:
+                            case FunctionUsageType.Viewer:
+                            case FunctionUsageType.DataEntry:
+                            case FunctionUsageType.Expert:
                                 row = functionalRow;
                                 break;
-                            case FunctionUsageType.Action:
+                            case FunctionUsageType.Functional:
                                 break;
                         }
 
