@@ -646,10 +646,6 @@ namespace QuanoLix
         Right,
         Unknown = 4,
         ALIGN_CENTER = 5,
-        LEFT = Left,
-        CENTER = Center,
-        /// Names that the callers use for Center.
-        taCenter = Center,
     }
 
 	/// <summary>

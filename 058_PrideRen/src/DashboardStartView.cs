@@ -118,7 +118,7 @@ namespace PrideRen
 				node.TextAttr.Bold = true;
 				node.TextAttr.Name = "Arial";
 				node.TextAttr.Size = 10;
-				node.TextAttr.HorAlign = HorAlignment.LEFT;
+				node.TextAttr.HorAlign = HorAlignment.Left;
 				node.TextAttr.Color = Color.FromArgb(85, 85, 85);
 				node.Text = Tr.Translate("A dashboard must be defined in order to use the Mobile Portfolio Manager.");
 			}

@@ -1117,7 +1117,7 @@ namespace ITPlanSolution
          iTypeName.BackColor = Color.Transparent;
 			iTypeName.PenAttr.Color = Color.LightGray;
 			iTypeName.TextAttr.VerAlign = VerAlignment.taMiddle;
-			iTypeName.TextAttr.HorAlign = HorAlignment.taCenter;
+			iTypeName.TextAttr.HorAlign = HorAlignment.Center;
 			iTypeName.Text = iType.Name;
 			
          yPos = separatorHeight + separatorHeight/2;
@@ -1204,7 +1204,7 @@ namespace ITPlanSolution
          iTypeName.BackColor = Color.Transparent;
 			iTypeName.PenAttr.Color = Color.LightGray;
 			iTypeName.TextAttr.VerAlign = VerAlignment.taMiddle;
-			iTypeName.TextAttr.HorAlign = HorAlignment.taCenter;
+			iTypeName.TextAttr.HorAlign = HorAlignment.Center;
 			iTypeName.Text = caption;
 			
          yPos = separatorHeight + separatorHeight/2;
@@ -1258,7 +1258,7 @@ namespace ITPlanSolution
 			itemName.BackColor = Color.Transparent;
 			itemName.PenAttr.Color = Color.LightGray;
 			itemName.TextAttr.VerAlign = VerAlignment.taMiddle;
-			itemName.TextAttr.HorAlign = HorAlignment.taCenter;
+			itemName.TextAttr.HorAlign = HorAlignment.Center;
 			itemName.Text = sCaption;
 
 			yPos = separatorHeight + separatorHeight / 2;

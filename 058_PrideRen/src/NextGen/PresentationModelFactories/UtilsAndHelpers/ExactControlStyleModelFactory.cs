@@ -108,17 +108,17 @@ internal class ExactControlStyleModelFactory
     {
         HorAlignment horAlign = ctrlStyle.Style.Font.HorAlign;
 
-        if (horAlign == HorAlignment.CENTER)
+        if (horAlign == HorAlignment.Center)
         {
             resultModel.HorizontalAlignment = HorizontalAlignmentStyle.Center;
         }
         else if (IsRtl())
         {
-            resultModel.HorizontalAlignment = horAlign == HorAlignment.LEFT ? HorizontalAlignmentStyle.Right : HorizontalAlignmentStyle.Left;
+            resultModel.HorizontalAlignment = horAlign == HorAlignment.Left ? HorizontalAlignmentStyle.Right : HorizontalAlignmentStyle.Left;
         }
         else
         {
-            resultModel.HorizontalAlignment = horAlign == HorAlignment.LEFT ? HorizontalAlignmentStyle.Left : HorizontalAlignmentStyle.Right;
+            resultModel.HorizontalAlignment = horAlign == HorAlignment.Left ? HorizontalAlignmentStyle.Left : HorizontalAlignmentStyle.Right;
         }
 
         resultModel.VerticalAlignment = ctrlStyle.Style.Font.VerAlign switch
