@@ -672,10 +672,6 @@ namespace QuanoLix
 		None = 3,
 		Auto = 4,
 		Justify = 5,
-		center = Center,
-		/// Names that the callers use for the existing alignments.
-		Middle = Center, CENTER = Center, HCenter = Center, AlignCenter = Center, HLeft = Left, AlignLeft = Left,
-		LeftAlign = Left, LEFT = Left, HRight = Right, AlignRight = Right, RightAlign = Right, General = Auto,
 	}
 
     /// <summary>

@@ -681,13 +681,13 @@ namespace TelbeVo
 
                   switch(aCellInfo.Alignment)
                     {
-                    case HorizontalAlignment.AlignLeft:
+                    case HorizontalAlignment.Left:
                       horAlignStr = PageDirectionSupport.LeftStyleProperty(aParentDiv.Owner);
                       break;
-                    case HorizontalAlignment.AlignCenter:
+                    case HorizontalAlignment.Center:
                       horAlignStr = "center";
                       break;
-                    case HorizontalAlignment.AlignRight:
+                    case HorizontalAlignment.Right:
                       horAlignStr = PageDirectionSupport.RightStyleProperty(aParentDiv.Owner);
                       break;
                     }

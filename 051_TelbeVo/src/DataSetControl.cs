@@ -1105,13 +1105,13 @@ namespace TelbeVo
                 {
                     switch (aCellInfo.Alignment)
                     {
-                        case HorizontalAlignment.HLeft:
+                        case HorizontalAlignment.Left:
                             td.AddClass("torlafen_tal");
                             break;
-                        case HorizontalAlignment.HCenter:
+                        case HorizontalAlignment.Center:
                             td.Style["text-align"] = "center";
                             break;
-                        case HorizontalAlignment.HRight:
+                        case HorizontalAlignment.Right:
                             td.AddClass("torlafen_tar");
                             if (tr.Owner.IsRTL)
                                 td.Style["padding-left"] = 2 + "px";
@@ -1155,13 +1155,13 @@ namespace TelbeVo
                             string alg = System.Web.UI.WebControls.HorizontalAlign.Center.ToString().ToLower();
                             switch (aCellInfo.Alignment)
                             {
-                                case HorizontalAlignment.HLeft:
+                                case HorizontalAlignment.Left:
                                     alg = PageDirectionSupport.LeftStyleProperty(tr.Owner);
                                     break;
-                                case HorizontalAlignment.HCenter:
+                                case HorizontalAlignment.Center:
                                     alg = System.Web.UI.WebControls.HorizontalAlign.Center.ToString().ToLower();
                                     break;
-                                case HorizontalAlignment.HRight:
+                                case HorizontalAlignment.Right:
                                     alg = PageDirectionSupport.RightStyleProperty(tr.Owner);
                                     break;
                             }

@@ -74,7 +74,7 @@ namespace PrideRen
         Color dsForeColor = ColorTranslator.FromHtml("#333333");
         Color dsHeaderBackColor = ColorTranslator.FromHtml("#D4DCDD");
         Color dsHeaderForeColor = ColorTranslator.FromHtml("#333333");
-        HorizontalAlignment dsHeaderAlignment = HorizontalAlignment.center;
+        HorizontalAlignment dsHeaderAlignment = HorizontalAlignment.Center;
         int dsHeaderRowHeight = 20;
         int dsCellMargin = 2;
         /// <summary>

@@ -465,9 +465,9 @@ namespace ITPlanSolution
 
             HorizontalAlignment alignment = HorizontalAlignment.Center;
             if (aStyle.Font.HorAlign == HorAlignment.Left)
-                alignment = HorizontalAlignment.LeftAlign;
+                alignment = HorizontalAlignment.Left;
             else if (aStyle.Font.HorAlign == HorAlignment.Right)
-                alignment = HorizontalAlignment.RightAlign;
+                alignment = HorizontalAlignment.Right;
 
             cellInfo.Alignment = alignment;
             cellInfo.Font = aStyle.Font.CreateFont();

@@ -352,7 +352,7 @@ namespace ITPlanSolution
             ds.AddColumn("Currency", AlfaValueType.RefImage, true);
             ci = ds.Info.Columns[1];
             ci = ci.CreateColInfo(SolTr.Translate("Currency"), ds.GetColIndex("Currency"));
-            ci.Alignment = HorizontalAlignment.Middle;
+            ci.Alignment = HorizontalAlignment.Center;
             // The combobox range of symbols is attached only for editable sets. Read-only sets
             // keep the column default.
             if (bReadOnly == false)
@@ -452,7 +452,7 @@ namespace ITPlanSolution
                 AlfaDataSetCellInfo cellInfo = ds.CreateCellInfo(ds.Count - 1, col, true);
                 if (ds.Columns[col] == "Currency")
                 {
-                    cellInfo.Alignment = HorizontalAlignment.Middle;
+                    cellInfo.Alignment = HorizontalAlignment.Center;
                 }
             }
         }

@@ -438,10 +438,10 @@ namespace ITPlanSolution
             }
 
             var col = newDs.Info.CreateColInfo(SolTr.Translate("From (Source)"), newDs.Columns.IndexOf("Inputs"), 21);
-            col.Alignment = HorizontalAlignment.LEFT;
+            col.Alignment = HorizontalAlignment.Left;
 
             col = newDs.Info.CreateColInfo("", newDs.Columns.IndexOf("I"), 3);
-            col.Alignment = HorizontalAlignment.CENTER;
+            col.Alignment = HorizontalAlignment.Center;
 
             // If the class of the base object is not found, col still refers to the "I" column
             // info. The Alignment line below then sets that column's alignment again instead of
@@ -451,10 +451,10 @@ namespace ITPlanSolution
             {
                 col = newDs.Info.CreateColInfo(cls.GetClassTrCaption(), newDs.Columns.IndexOf(TaggedClasses.Object), 21);
             }
-            col.Alignment = HorizontalAlignment.CENTER;
+            col.Alignment = HorizontalAlignment.Center;
 
             col = newDs.Info.CreateColInfo("", newDs.Columns.IndexOf("O"), 3);
-            col.Alignment = HorizontalAlignment.CENTER;
+            col.Alignment = HorizontalAlignment.Center;
 
             newDs.Info.CreateColInfo(SolTr.Translate("To (Target)"), newDs.Columns.IndexOf("Outputs"), 21);
 

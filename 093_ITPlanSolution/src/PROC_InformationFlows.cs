@@ -98,7 +98,7 @@ namespace ITPlanSolution
                 }
 
                 // Widths 31, 3, 30, 3, 31 give a symmetric layout around the flow name column.
-                result.Info.CreateColInfo(SolTr.Translate("From Business Process"), 0, 31).Alignment = HorizontalAlignment.Middle;
+                result.Info.CreateColInfo(SolTr.Translate("From Business Process"), 0, 31).Alignment = HorizontalAlignment.Center;
                 result.Info.CreateColInfo("", 1, 3).Alignment = HorizontalAlignment.Center;
                 result.Info.CreateColInfo(SolTr.Translate("Information Flow"), 2, 30).Alignment = HorizontalAlignment.Center;
                 result.Info.CreateColInfo("", 3, 3).Alignment = HorizontalAlignment.Center;
