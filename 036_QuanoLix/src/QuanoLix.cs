@@ -1455,12 +1455,6 @@ namespace QuanoLix
         DUPLICATE = 131072,
         Save = 262144,
         ACCESS = 524288,
-        EDIT = Edit,
-        DETACH = Detach,
-        DELETE = Delete,
-        CREATE = Create,
-        /// Names that the callers use for the existing operations.
-        Insert = Add, View = Show,
     }
 
     /// <summary>

@@ -95,7 +95,7 @@ namespace ZendeLin
 			AlfaDiagramUserItemCreateAction tag = new AlfaDiagramUserItemCreateAction(ms.DiagramManager.ObjectProvider.GetUserItemCreateAction());
 			tag.GroupName = "WorkflowItems";
 			tag.ObjectName = aName;
-			tag.Operations = InstOperations.View;
+			tag.Operations = InstOperations.Show;
 
 			AlfaButton result = aGroupButton.CreateChildButton();
 			result.Name = tag.Name;
@@ -115,7 +115,7 @@ namespace ZendeLin
 			AlfaDiagramUserLinkCreateAction tag = new AlfaDiagramUserLinkCreateAction(ms.DiagramManager.ObjectProvider.GetUserLinkCreateAction());
 			tag.GroupName = "WorkflowItems";
 			tag.ObjectName = aName;
-			tag.Operations = InstOperations.View;
+			tag.Operations = InstOperations.Show;
 
 			AlfaButton result = aGroupButton.CreateChildButton();
 			result.Name = tag.Name;

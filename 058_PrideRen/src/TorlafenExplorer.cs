@@ -1154,7 +1154,7 @@ namespace PrideRen
         /// <param name="aClassName">Der Name der Klasse.</param>
         public AlfaAppMenuItem CreateMenuItemCreate(AlfaAppMenuItem aMenuItem, string aClassName)
         {
-            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.CREATE, "Create" + aClassName, "Create " + aClassName);
+            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.Create, "Create" + aClassName, "Create " + aClassName);
             item.TargetClass = aClassName;
             return item;
         }
@@ -1194,7 +1194,7 @@ namespace PrideRen
         public AlfaAppMenuItem CreateMenuItemDelete(AlfaAppMenuItem aMenuItem, AlfaReference aRef)
         {
             string clsName = ms.FindClassById(aRef.ClassId).Name;
-            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.DELETE, "Delete" + clsName, "Delete " + clsName + "...");
+            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.Delete, "Delete" + clsName, "Delete " + clsName + "...");
             item.TargetClass = clsName;
             return item;
         }
@@ -1207,7 +1207,7 @@ namespace PrideRen
         public AlfaAppMenuItem CreateMenuItemDetach(AlfaAppMenuItem aMenuItem, AlfaReference aRef)
         {
             string clsName = ms.FindClassById(aRef.ClassId).Name;
-            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.DETACH, "Detach" + clsName, "Detach " + clsName);
+            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.Detach, "Detach" + clsName, "Detach " + clsName);
             item.TargetClass = clsName;
             return item;
         }
@@ -1220,7 +1220,7 @@ namespace PrideRen
         public AlfaAppMenuItem CreateMenuItemEdit(AlfaAppMenuItem aMenuItem, AlfaReference aRef)
         {
             string clsName = ms.FindClassById(aRef.ClassId).Name;
-            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.EDIT, "Edit" + clsName, "Edit " + clsName + "...");
+            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.Edit, "Edit" + clsName, "Edit " + clsName + "...");
             item.TargetClass = clsName;
             return item;
         }

@@ -126,7 +126,7 @@ namespace AlfaDesign
 			act.GroupName = "WorkflowItems";
 			act.ObjectName = aName;
 			act.Image = anImage;
-			act.Operations = InstOperations.Insert;
+			act.Operations = InstOperations.Add;
 			act.Cursor = wfStepCursor;
 
 			AlfaButton b = aGroupButton.CreateChildButton();
@@ -147,7 +147,7 @@ namespace AlfaDesign
 			act.GroupName = "WorkflowItems";
 			act.ObjectName = aName;
 			act.Image = anImage;
-			act.Operations = InstOperations.Insert;
+			act.Operations = InstOperations.Add;
 			act.Cursor = wfLinkCursor;
 
 			AlfaButton b = aGroupButton.CreateChildButton();
