@@ -1473,12 +1473,8 @@ namespace QuanoLix
         Gecko,
         iPad,
         Android,
-        /// Names that the callers use for the existing browsers.
-        OperaMini = Opera, Firefox = Mozilla,
         /// New members: kinds of their own that the callers name and no existing member holds.
-        Safari = 11, WebSafari = Safari,
-        /// No meaning readable from the callers: these names map to the neutral Legacy.
-        NA = Legacy, Unknown = Legacy,
+        Safari = 11,
     }
 
     /// <summary>

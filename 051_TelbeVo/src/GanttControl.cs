@@ -57,7 +57,7 @@ namespace TelbeVo
 
 			// Firefox content sits one pixel lower. CreateContentDiv uses this flag to pick the
 			// top offset, and the client script receives it too.
-			adjustHeightOfContent = anOwner.Browser == InternetBrowser.Firefox;
+			adjustHeightOfContent = anOwner.Browser == InternetBrowser.Mozilla;
 
 			// Animation is turned off when rendering outer HTML for web export, because that
 			// output has no client script to run the transition.

@@ -53,7 +53,7 @@ namespace TelbeVo
 		protected int buttonSpace = 10;
 		protected float zoom = 1;
 		protected string userAgent = "";
-		protected InternetBrowser browser = InternetBrowser.Unknown;
+		protected InternetBrowser browser = InternetBrowser.Legacy;
 		private static int runTimeId = 0;
 		protected ObjectViewMode viewMode = ObjectViewMode.Normal;
 		protected bool bHasPreview = false;

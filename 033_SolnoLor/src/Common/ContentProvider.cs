@@ -55,7 +55,7 @@ namespace SolnoLor.Common
 		protected WebXmlObject reqXml = null;
 
 		private bool bMobileBrowser = false;
-		private InternetBrowser browser = InternetBrowser.NA;
+		private InternetBrowser browser = InternetBrowser.Legacy;
 		private Size screenSize = new Size(1920, 1080);
 		private Size windowSize = new Size(1920, 1080);
 		private string pageUrl = "";
@@ -70,7 +70,7 @@ namespace SolnoLor.Common
 			context = aContext;
 			session = aSession;
 			browser = WebUtils.GetBrowser(context.UserAgent);
-			bMobileBrowser = browser == InternetBrowser.WebSafari || browser == InternetBrowser.OperaMini;
+			bMobileBrowser = browser == InternetBrowser.Safari || browser == InternetBrowser.Opera;
 		}
 
 		public bool IsEmbeddedWebServer => AlfaWebApplication.IsEmbeddedWebServer;
