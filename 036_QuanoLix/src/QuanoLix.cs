@@ -1487,8 +1487,6 @@ namespace QuanoLix
         Rectangle = 2,
         Polygon = 3,
         SvgShape = 4,
-        /// Names that the callers use for SvgShape.
-        Svg = SvgShape,
     }
 
     /// <summary>

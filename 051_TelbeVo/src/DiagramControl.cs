@@ -705,7 +705,7 @@ public class DiagramControl : POControl
 					othts["pointer-events"] = "fill";
           break;
 
-				case ItemAreaShape.Svg:
+				case ItemAreaShape.SvgShape:
 					activeArea = ControlRenderingHelper.FromAlfaSvgElement(aParent, anArea.SvgControl, true);
 					activeArea.Attributes["data-selector-type"] = "color";
 					activeArea.Attributes["data-hpath"] = "1";
