@@ -515,7 +515,7 @@ public partial class AlfaAdminAliasDialog : Form
 			// A level text that is not an enum name or number is stored as Off.
 			if (!Enum.TryParse(logConfigRow.GetString(logConfigData.GetColIndex("Level"), true),
 				out logItem.Level))
-				logItem.Level = QuanoLix.LogLevelDepth.Off;
+				logItem.Level = QuanoLix.LogLevelDepth.None;
 			logItem.File = logConfigRow.GetBool(logConfigData.GetColIndex("File"));
 			logItem.External = logConfigRow.GetBool(logConfigData.GetColIndex("External"));
 			logItem.Event = logConfigRow.GetBool(logConfigData.GetColIndex("Event"));

@@ -386,8 +386,8 @@ namespace ZalraNo
       _levelRange.AddRow(LogLevelDepth.Debug.ToString()).Tag = LogLevelDepth.Debug;
       _levelRange.AddRow(LogLevelDepth.Error.ToString()).Tag = LogLevelDepth.Error;
       _levelRange.AddRow(LogLevelDepth.Warning.ToString()).Tag = LogLevelDepth.Warning;
-      _levelRange.AddRow(LogLevelDepth.Normal.ToString()).Tag = LogLevelDepth.Normal;
-      _levelRange.AddRow(LogLevelDepth.Off.ToString()).Tag = LogLevelDepth.Off;
+      _levelRange.AddRow(LogLevelDepth.Information.ToString()).Tag = LogLevelDepth.Information;
+      _levelRange.AddRow(LogLevelDepth.None.ToString()).Tag = LogLevelDepth.None;
       // The logging detail grid is created in code rather than by the designer. It is docked to
       // fill the whole tab. It is in place on tabLoggingDetails before translation and before
       // GetFromAlias runs.

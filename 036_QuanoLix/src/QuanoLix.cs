@@ -1520,10 +1520,6 @@ namespace QuanoLix
         //     Błąd.
         Error = 5,
         Best = 2,
-        Standard = Information,
-        Max = Debug,
-        /// Names that the callers use for the existing depths.
-        Infinity = Max, VERBOSE = Debug, High = Best, Normal = Standard, Off = None,
     }
 
     /// <summary>

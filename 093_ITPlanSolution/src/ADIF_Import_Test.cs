@@ -12,13 +12,13 @@ namespace ITPlanSolution
 		[AlfaMethod("ADIF_ImportHandler", "OnStart")]
 		public void MethodOne(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
-			anImport.DebugProcess(anEntry, Tr.Translate("MethodOne is running"), null, LogLevelDepth.Max);
+			anImport.DebugProcess(anEntry, Tr.Translate("MethodOne is running"), null, LogLevelDepth.Debug);
 		}
 
 		[AlfaMethod("ADIF_ImportHandler", "OnProcess")]
 		public void MethodTwo(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
-			anImport.DebugProcess(anEntry, Tr.Translate("MethodTwo is running"), null, LogLevelDepth.Max);
+			anImport.DebugProcess(anEntry, Tr.Translate("MethodTwo is running"), null, LogLevelDepth.Debug);
 		}
 
 		/// <summary>
@@ -27,7 +27,7 @@ namespace ITPlanSolution
 		[AlfaMethod("ADIF_ImportHandler", "OnComplete")]
 		public void MethodThatThrowsException(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
-			anImport.DebugProcess(anEntry, Tr.Translate("MethodTree is running. A method will throw an exception"), null, LogLevelDepth.Max);
+			anImport.DebugProcess(anEntry, Tr.Translate("MethodTree is running. A method will throw an exception"), null, LogLevelDepth.Debug);
 			throw new AlfaSolutionException(Tr.Translate("An error has occurred for the method MethodThree."));
 		}
 	}

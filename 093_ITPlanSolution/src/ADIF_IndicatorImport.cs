@@ -73,7 +73,7 @@ namespace ITPlanSolution
           }
           else
           {
-            DebugProcess(this, AlfaCore.Tr.Translate("Initiating transaction ROLLBACK on database."), null, LogLevelDepth.VERBOSE);
+            DebugProcess(this, AlfaCore.Tr.Translate("Initiating transaction ROLLBACK on database."), null, LogLevelDepth.Debug);
           }
           db.EndTransaction(doCommit);
         }
@@ -110,7 +110,7 @@ namespace ITPlanSolution
     /// When this import wraps another one, every progress message goes to that import's log instead
     /// of this one's.
     /// </summary>
-    public override void DebugProcess(object aDebugObject, string anInfo, object aRes, LogLevelDepth logLevel = LogLevelDepth.High)
+    public override void DebugProcess(object aDebugObject, string anInfo, object aRes, LogLevelDepth logLevel = LogLevelDepth.Best)
     {
       if (orgImport != null)
       {

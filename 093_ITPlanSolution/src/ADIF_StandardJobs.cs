@@ -32,7 +32,7 @@ namespace ITPlanSolution
 			try
 			{
 				Cntx.LogWriter = anImport.LogWriter;
-				anImport.DebugProcess(anEntry, Tr.Translate("The RescanIndicators job is running."), null, LogLevelDepth.Infinity);
+				anImport.DebugProcess(anEntry, Tr.Translate("The RescanIndicators job is running."), null, LogLevelDepth.Debug);
 
 				AlfaInterfaceArguments lArguments = new AlfaInterfaceArguments();
 				lArguments.ResultArguments["className"] = anImport.Arguments.UserArgs["@ClassName"];
@@ -73,7 +73,7 @@ namespace ITPlanSolution
             try
             {
                 Cntx.LogWriter = anImport.LogWriter;
-                anImport.DebugProcess(anEntry, string.Format(Tr.Translate(AlfaLog.CalledFromMethod), "RescanIndicatorsFlex"), null, LogLevelDepth.Infinity);
+                anImport.DebugProcess(anEntry, string.Format(Tr.Translate(AlfaLog.CalledFromMethod), "RescanIndicatorsFlex"), null, LogLevelDepth.Debug);
 
                 AlfaInterfaceArguments lArguments = new AlfaInterfaceArguments();
                 lArguments.ResultArguments["class"] = anImport.Arguments.UserArgs["@Class"];
@@ -102,7 +102,7 @@ namespace ITPlanSolution
         public void RescanColorRules(ADIF_Import anImport, ADIF_ImportEntry anEntry)
         {
             LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.RescanColorRules");
-            anImport.DebugProcess(anEntry, Tr.Translate("The RescanColorRules job is running."), null, LogLevelDepth.Infinity);
+            anImport.DebugProcess(anEntry, Tr.Translate("The RescanColorRules job is running."), null, LogLevelDepth.Debug);
 
             AlfaInterfaceArguments lArguments = new AlfaInterfaceArguments();
             // The job receives no user parameters. An empty argument set is passed.
@@ -116,7 +116,7 @@ namespace ITPlanSolution
 		public void FullTextSearchUtil(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
 			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.FullTextSearchUtil");
-			anImport.DebugProcess(anEntry, Tr.Translate("The FullTextSearchUtil.exe is running."), null, LogLevelDepth.Infinity);
+			anImport.DebugProcess(anEntry, Tr.Translate("The FullTextSearchUtil.exe is running."), null, LogLevelDepth.Debug);
 			
 			AlfaInterfaceArguments lArguments = new AlfaInterfaceArguments();
 			lArguments.ResultArguments["searchGroupName"] = anImport.Arguments.UserArgs["@SearchGroupName"];
@@ -136,7 +136,7 @@ namespace ITPlanSolution
 			// Throws if the argument is missing or not an integer, before anything is cleared.
 			int lNumberOfDays = Int32.Parse(anImport.Arguments.UserArgs["@NumberOfDays"]);
 			string lLevel = anImport.Arguments.UserArgs["@Level"];
-			anImport.DebugProcess(anEntry, string.Format(Tr.Translate("Clear ADIF Session Content for SchemeName='{0}' NumberOfDays={1} Level='{2}'"), lSchemeName, lNumberOfDays, lLevel), null, LogLevelDepth.Infinity);
+			anImport.DebugProcess(anEntry, string.Format(Tr.Translate("Clear ADIF Session Content for SchemeName='{0}' NumberOfDays={1} Level='{2}'"), lSchemeName, lNumberOfDays, lLevel), null, LogLevelDepth.Debug);
 
 			ADIF_SchemeManager.ClearADIFSessionContent(Cntx.ModelSource, lSchemeName, lNumberOfDays, lLevel);
 
@@ -274,7 +274,7 @@ namespace ITPlanSolution
 			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.BatchJobExecutor");
 			try
 			{				
-				anImport.DebugProcess(anEntry, Tr.Translate("The BatchJobExecutor job is running."), null, LogLevelDepth.Infinity);
+				anImport.DebugProcess(anEntry, Tr.Translate("The BatchJobExecutor job is running."), null, LogLevelDepth.Debug);
 
 				string lJobClassName = anImport.Arguments.UserArgs["@JobClass"];
 				AlfaClass lJobClass = Cntx.ModelSource.FindClassByName(lJobClassName);
@@ -302,7 +302,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e)
 			{
-				anImport.DebugProcess(anEntry, e.Message, null, LogLevelDepth.Infinity);
+				anImport.DebugProcess(anEntry, e.Message, null, LogLevelDepth.Debug);
 			}	
 		}
 
@@ -312,7 +312,7 @@ namespace ITPlanSolution
 			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.WorkflowCommandPrompt");
 			try
 			{				
-				anImport.DebugProcess(anEntry, Tr.Translate("The WorkflowCommandPrompt job is running."), null, LogLevelDepth.Infinity);
+				anImport.DebugProcess(anEntry, Tr.Translate("The WorkflowCommandPrompt job is running."), null, LogLevelDepth.Debug);
 
 				// Workflow definitions are loaded before any step below runs. The steps are
 				// independent, and several can run in one call in the order shown.
@@ -365,7 +365,7 @@ namespace ITPlanSolution
             }
 			catch(Exception e)
 			{
-				anImport.DebugProcess(anEntry, e.Message, null, LogLevelDepth.Infinity);
+				anImport.DebugProcess(anEntry, e.Message, null, LogLevelDepth.Debug);
 			}	
 		}
 
@@ -384,7 +384,7 @@ namespace ITPlanSolution
 			}
 			catch(Exception e)
 			{
-				anImport.DebugProcess(anEntry, e.Message, null, LogLevelDepth.Infinity);
+				anImport.DebugProcess(anEntry, e.Message, null, LogLevelDepth.Debug);
 			}	
 		}
 
@@ -392,7 +392,7 @@ namespace ITPlanSolution
 		public void PublicationEvent(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
 			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.PublicationEvent");
-			anImport.DebugProcess(anEntry, Tr.Translate("The PublicationEvent job is running."), null, LogLevelDepth.Infinity);
+			anImport.DebugProcess(anEntry, Tr.Translate("The PublicationEvent job is running."), null, LogLevelDepth.Debug);
 
 			AlfaInterfaceArguments lArguments = new AlfaInterfaceArguments();
 			lArguments.ResultArguments["publicationName"] = anImport.Arguments.UserArgs["@PublicationName"];
@@ -435,7 +435,7 @@ namespace ITPlanSolution
 		public void UpdateMM(ADIF_Import anImport, ADIF_ImportEntry anEntry)
 		{
 			LogHelper.WriteDebug(LogSubjects.ADIF, "ADIFHandler.UpdateMM");
-			anImport.DebugProcess(anEntry, Tr.Translate("The Update Meta-Model job is running."), null, LogLevelDepth.Infinity);
+			anImport.DebugProcess(anEntry, Tr.Translate("The Update Meta-Model job is running."), null, LogLevelDepth.Debug);
 			
 			//Get update config file
 			string lUpdateConfigName = "";
@@ -470,7 +470,7 @@ namespace ITPlanSolution
 			try
 			{
 				Cntx.LogWriter = anImport.LogWriter;
-				anImport.DebugProcess(anEntry, Tr.Translate("The RescanIndicators job is running."), null, LogLevelDepth.Infinity);
+				anImport.DebugProcess(anEntry, Tr.Translate("The RescanIndicators job is running."), null, LogLevelDepth.Debug);
 				
 				AlfaInterfaceArguments lArguments = new AlfaInterfaceArguments();
 				lArguments.ResultArguments["pool"] = anImport.Arguments.UserArgs["@Pool"];
@@ -497,7 +497,7 @@ namespace ITPlanSolution
 			try
 			{
 				Cntx.LogWriter = anImport.LogWriter;
-				anImport.DebugProcess(anEntry, Tr.Translate("The job 'SetStereotypeId' is running."), null, LogLevelDepth.Infinity);
+				anImport.DebugProcess(anEntry, Tr.Translate("The job 'SetStereotypeId' is running."), null, LogLevelDepth.Debug);
 
 				AlfaInterfaceArguments lArguments = new AlfaInterfaceArguments();
 				lArguments.ResultArguments["className"] = anImport.Arguments.UserArgs["@ClassName"];
@@ -526,7 +526,7 @@ namespace ITPlanSolution
 			try
 			{
 				Cntx.LogWriter = anImport.LogWriter;
-				anImport.DebugProcess(anEntry, Tr.Translate("The job 'AdminUserPasswords' is running."), null, LogLevelDepth.Infinity);
+				anImport.DebugProcess(anEntry, Tr.Translate("The job 'AdminUserPasswords' is running."), null, LogLevelDepth.Debug);
 				
 				AlfaInterfaceArguments lArguments = new AlfaInterfaceArguments();
 				lArguments.ResultArguments["operation"] = anImport.Arguments.UserArgs["@Operation"];
@@ -554,7 +554,7 @@ namespace ITPlanSolution
 			try
 			{
 				Cntx.LogWriter = anImport.LogWriter;
-				anImport.DebugProcess(anEntry, Tr.Translate("The job 'SyncronizeCalendarEvents' is running."), null, LogLevelDepth.Infinity);
+				anImport.DebugProcess(anEntry, Tr.Translate("The job 'SyncronizeCalendarEvents' is running."), null, LogLevelDepth.Debug);
 				
 				AlfaInterfaceArguments lArguments = new AlfaInterfaceArguments();
 				lArguments.ResultArguments["artifactReference"] = anImport.Arguments.UserArgs["@ArtifactReference"];
@@ -579,7 +579,7 @@ namespace ITPlanSolution
             try
             {
                 Cntx.LogWriter = anImport.LogWriter;
-                anImport.DebugProcess(anEntry, Tr.Translate("The RescanDataQualityRules job is running."), null, LogLevelDepth.Infinity);
+                anImport.DebugProcess(anEntry, Tr.Translate("The RescanDataQualityRules job is running."), null, LogLevelDepth.Debug);
 
                 AlfaInterfaceArguments lArguments = new AlfaInterfaceArguments();
                 lArguments.ResultArguments["class"] = anImport.Arguments.UserArgs["@class"];
@@ -614,7 +614,7 @@ namespace ITPlanSolution
             try
             {
                 Cntx.LogWriter = anImport.LogWriter;
-                anImport.DebugProcess(anEntry, Tr.Translate("The RescanContentAreasAfterContentRepositoryDeletion job is running."), null, LogLevelDepth.Infinity);
+                anImport.DebugProcess(anEntry, Tr.Translate("The RescanContentAreasAfterContentRepositoryDeletion job is running."), null, LogLevelDepth.Debug);
 
                 AlfaInterfaceArguments lArguments = new AlfaInterfaceArguments();
                 lArguments.ResultArguments["objectList"] = anImport.Arguments.UserArgs["@objectList"];
@@ -643,7 +643,7 @@ namespace ITPlanSolution
             try
             {
                 Cntx.LogWriter = anImport.LogWriter;
-                anImport.DebugProcess(anEntry, Tr.Translate(AlfaLog.ADIF_NOTIFYDATAQUALITYRULES_STARTED.GetDescription()), null, LogLevelDepth.Infinity);
+                anImport.DebugProcess(anEntry, Tr.Translate(AlfaLog.ADIF_NOTIFYDATAQUALITYRULES_STARTED.GetDescription()), null, LogLevelDepth.Debug);
 
                 AlfaInterfaceArguments lArguments = new AlfaInterfaceArguments();
                 lArguments.ResultArguments["MinSeverity"] = anImport.Arguments.UserArgs["@MinSeverity"];

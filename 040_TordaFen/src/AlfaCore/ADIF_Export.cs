@@ -146,7 +146,7 @@ namespace AlfaCore
           if (!scheme.ParamBackwardCompatibilityMode)
           {
             msg = string.Format(Tr.Translate("Validate Parameters"), scheme.Name);
-            DebugProcess(scheme, msg, null, LogLevelDepth.Standard);
+            DebugProcess(scheme, msg, null, LogLevelDepth.Information);
 
             AlfaStrArray arr = ValidateArgumentsAndGetDefaultValues(args, scheme);
             if (arr.Count > 0)
@@ -154,7 +154,7 @@ namespace AlfaCore
           }
 
           msg = string.Format(Tr.Translate("ADIF scheme {0} has been initialized."), scheme.Name);
-          DebugProcess(scheme, msg, null, LogLevelDepth.Standard);
+          DebugProcess(scheme, msg, null, LogLevelDepth.Information);
 
           bool commitAfterExport = scheme.CommitAfterRun;
           if (scheme.Owner.Arguments.WithoutCommit)
@@ -167,7 +167,7 @@ namespace AlfaCore
                                            dbDriver.ToString(),
                                            commitAfterExport, db.Id);
 
-          DebugProcess(scheme, msg, null, LogLevelDepth.Standard);
+          DebugProcess(scheme, msg, null, LogLevelDepth.Information);
 
           // 4.0.183 Test Arguments
           if (args?.UserArgs?.Count > 0)
@@ -180,7 +180,7 @@ namespace AlfaCore
           }
 
           msg = Tr.Translate("Prepare database...");
-          DebugProcess(scheme, msg, null, LogLevelDepth.Standard);
+          DebugProcess(scheme, msg, null, LogLevelDepth.Information);
 
           PrepareDatabase();
 
@@ -204,7 +204,7 @@ namespace AlfaCore
                 if (exportEntry.IsRuntimeActive)
                 {
                   string entryMessage = string.Format(Tr.Translate("Process Entry {0}"), exportEntry.Name);
-                  DebugProcess(exportEntry, entryMessage, null, LogLevelDepth.Standard);
+                  DebugProcess(exportEntry, entryMessage, null, LogLevelDepth.Information);
                   ProcessEntry(exportEntry);
                 }
               }
@@ -233,7 +233,7 @@ namespace AlfaCore
           bDebugException = false;
           bDeleteTempDir = true;
 
-          DebugProcess(this, Tr.Translate("The process has been stopped."), e, LogLevelDepth.Standard);
+          DebugProcess(this, Tr.Translate("The process has been stopped."), e, LogLevelDepth.Information);
 
           // -- Rethrow the Error ---
           rpc.ExitCode = 1;
@@ -253,7 +253,7 @@ namespace AlfaCore
             }
 
             db.OpenBriritorConnection(false); // .. check for transaction ..
-            DebugProcess(this, Tr.Translate("Database connection has been recreated."), null, LogLevelDepth.Standard);
+            DebugProcess(this, Tr.Translate("Database connection has been recreated."), null, LogLevelDepth.Information);
           }
         }
         finally
@@ -358,7 +358,7 @@ namespace AlfaCore
         return null;
 
       string msg = string.Format(Tr.Translate("Create export file {0}..."), iDocFile);
-      DebugProcess(null, msg, null, LogLevelDepth.Standard);
+      DebugProcess(null, msg, null, LogLevelDepth.Information);
 
       string iDocFileUp = iDocFile.ToUpperInvariant();
       string fullName = Path.Combine(dir.Parent.FullName, iDocFileUp);
@@ -546,7 +546,7 @@ namespace AlfaCore
         return null;
 
       string msg = Tr.Translate("Create export ZIP file...");
-      DebugProcess(null, msg, null, LogLevelDepth.Standard);
+      DebugProcess(null, msg, null, LogLevelDepth.Information);
 
       AlfaStrArray files = new AlfaStrArray();
 
@@ -707,20 +707,20 @@ namespace AlfaCore
       FileInfo fi = new FileInfo(table);
 
       string msg = string.Format(Tr.Translate("Entry: {0}: Start CSV Export into '{1}'."), anEntry.Name, fi.Name);
-      DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+      DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
 
       String str = dataExportCommand.GetDriverSpecificText(db.DriverType);
       str = str.Trim();
       str = GetParametrizedSql(str);
 
       msg = string.Format(Tr.Translate("Execute SQL command {0}"), dataExportCommand.Name) + ":\r\n" + str;
-      DebugProcess(dataExportCommand, msg, null, LogLevelDepth.Standard);
+      DebugProcess(dataExportCommand, msg, null, LogLevelDepth.Information);
 
       DataSetReader dataSetReader = GetDataSetReader(dataExportCommand, str, false);
       if (dataSetReader == null || dataSetReader.DataSet == null)
       {
         msg = Tr.Translate("The query has returned no results.");
-        DebugProcess(dataExportCommand, msg, null, LogLevelDepth.Standard);
+        DebugProcess(dataExportCommand, msg, null, LogLevelDepth.Information);
         return;
       }
 
@@ -729,12 +729,12 @@ namespace AlfaCore
         if (dataSetReader.DataSet.Columns.Count == 0)
         {
           msg = Tr.Translate("Returned data set has no columns.");
-          DebugProcess(dataExportCommand, msg, null, LogLevelDepth.Standard);
+          DebugProcess(dataExportCommand, msg, null, LogLevelDepth.Information);
           return;
         }
 
         msg = string.Format(Tr.Translate("Write to CSV File {0}"), fi.Name);
-        DebugProcess(dataExportCommand, msg, null, LogLevelDepth.Standard);
+        DebugProcess(dataExportCommand, msg, null, LogLevelDepth.Information);
 
         NumberFormatInfo fieldFormat = anEntry.GetNumberFormat();
 
@@ -873,7 +873,7 @@ namespace AlfaCore
             }
             sw.Flush();
             msg = string.Format(Tr.Translate("CSV file {0} with {1} records has been closed."), fi.Name, rec);
-            DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+            DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
           }
         }
         finally
@@ -918,7 +918,7 @@ namespace AlfaCore
       if (string.IsNullOrEmpty(rootTag))
       {
         msg = string.Format(Tr.Translate("Entry {0} does not define an XML root tag."), anEntry.Name);
-        DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+        DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
         throw new AlfaCoreException(msg);
       }
 
@@ -937,7 +937,7 @@ namespace AlfaCore
       FileInfo fi = new FileInfo(table);
 
       msg = string.Format(Tr.Translate("Entry: {0}: Start XML Export into '{1}'."), anEntry.Name, fi.Name);
-      DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+      DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
 
       AlfaXmlWriter xml = null;
       try
@@ -957,7 +957,7 @@ namespace AlfaCore
         xml.Flush();
 
         msg = string.Format(Tr.Translate("XML file {0} has been closed."), fi.Name);
-        DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+        DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
       }
       finally
       {
@@ -979,7 +979,7 @@ namespace AlfaCore
       FileInfo fi = new FileInfo(fileName);
 
       msg = string.Format(Tr.Translate("Entry: {0}: Start Export."), anEntry.Name);
-      DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+      DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
 
       if (anEntry.HasProcessMethods())
       {
@@ -1018,21 +1018,21 @@ namespace AlfaCore
       if (aStack.Count == 0)
       {
         msg = string.Format(Tr.Translate("Execute SQL Command {0}"), aCmd.Name) + ":\r\n" + txt;
-        DebugProcess(aCmd, msg, null, LogLevelDepth.Standard);
+        DebugProcess(aCmd, msg, null, LogLevelDepth.Information);
       }
 
       DataSetReader dataSetReader = GetDataSetReader(aCmd, txt, true);
       if (dataSetReader == null || dataSetReader.DataSet == null)
       {
         msg = Tr.Translate("The query has returned no results.");
-        DebugProcess(aCmd, msg, null, LogLevelDepth.Standard);
+        DebugProcess(aCmd, msg, null, LogLevelDepth.Information);
         return;
       }
 
       if (aStack.Count == 0)
       {
         msg = Tr.Translate("Write result to XML document and execute sub-commands...");
-        DebugProcess(aCmd, msg, null, LogLevelDepth.Standard);
+        DebugProcess(aCmd, msg, null, LogLevelDepth.Information);
       }
 
       // Check for the wrapping tag.
@@ -1054,7 +1054,7 @@ namespace AlfaCore
         if (dataSetReader.DataSet.Columns.Count <= 1)
         {
           msg = Tr.Translate("Returned dataset has no semantic columns.");
-          DebugProcess(aCmd, msg, null, LogLevelDepth.Standard);
+          DebugProcess(aCmd, msg, null, LogLevelDepth.Information);
           return;
         }
 
@@ -1063,7 +1063,7 @@ namespace AlfaCore
         if (!dataSetReader.DataSet.Columns[0].Equals("REFSTR"))
         {
           msg = Tr.Translate("First column of dataset must be 'REFSTR'.");
-          DebugProcess(aCmd, msg, null, LogLevelDepth.Standard);
+          DebugProcess(aCmd, msg, null, LogLevelDepth.Information);
           throw new AlfaCoreException(msg);
         }
 
@@ -1274,7 +1274,7 @@ namespace AlfaCore
             if (string.IsNullOrEmpty(cmdVarName))
             {
               msg = string.Format(Tr.Translate("SQL command {0} does not define parameter name. Child SQL commands can not be executed."), aCmd.Name);
-              DebugProcess(aCmd, msg, null, LogLevelDepth.Standard);
+              DebugProcess(aCmd, msg, null, LogLevelDepth.Information);
               throw new AlfaCoreException(msg);
             }
 
@@ -1433,7 +1433,7 @@ namespace AlfaCore
           if (rangeValue.StartsWith("ADIF_RANGE:"))
           {
             msg = string.Format(Tr.Translate("Create range from text for attribute {0}"), attr.Column) + ":\r\n" + rangeValue;
-            DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+            DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
             AlfaStrArray fields = new AlfaStrArray();
             fields.Set(rangeValue);
             fields.RemoveAt(0);
@@ -1446,7 +1446,7 @@ namespace AlfaCore
           else if (rangeValue.StartsWith("ADIF_ENUM:"))
           {
             msg = string.Format(Tr.Translate("Create range from enum for attribute {0}"), attr.Column) + ":\r\n" + rangeValue;
-            DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+            DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
 
             AlfaStrArray fields = new AlfaStrArray(rangeValue, ':');
             if (fields.Count > 1)
@@ -1460,7 +1460,7 @@ namespace AlfaCore
           else if (rangeValue.StartsWith("ADIF_NAMEDRANGE:"))
           {
             msg = string.Format(Tr.Translate("Create range from range object for attribute {0}"), attr.Column) + ":\r\n" + rangeValue;
-            DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+            DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
 
             AlfaStrArray fields = new AlfaStrArray(rangeValue, ":");
             if (fields.Count > 1)
@@ -1469,14 +1469,14 @@ namespace AlfaCore
               if (r == null)
               {
                 msg = string.Format(Tr.Translate("Cannot find range object {0} for attribute '{1}'"), rangeValue, attr.Column);
-                DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+                DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
               }
               else
               {
                 if (r.DataSet == null)
                 {
                   msg = string.Format(Tr.Translate("Execute query for range {0}"), r.Name) + ":\r\n" + rangeValue;
-                  DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+                  DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
                   AlfaDataSet ds = GetDataSet(anEntry, r.Sql);
                   // 5.1.65 If what connector is disabled, does not try to create an dataset
                   if (!AlfaDataSet.IsNullOrEmpty(ds))
@@ -1489,7 +1489,7 @@ namespace AlfaCore
           else if (rangeValue.StartsWith("ADIF_REPORT:"))
           {
             msg = string.Format(Tr.Translate("Execute range report for attribute {0}"), attr.Column) + ":\r\n" + rangeValue;
-            DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+            DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
 
             AlfaStrArray fields = new AlfaStrArray(rangeValue, ':');
             AlfaReport rep = Cntx.ModelSource.ReportManager.GetReport(fields[1]);
@@ -1536,7 +1536,7 @@ namespace AlfaCore
           else
           {
             msg = string.Format(Tr.Translate("Execute Range Query for attribute {0}"), attr.Column) + ":\r\n" + rangeValue;
-            DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+            DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
             AlfaDataSet ds = GetDataSet(anEntry, rangeValue);
             // 5.1.65 If what connector is disabled, does not try to create an dataset
             if (!AlfaDataSet.IsNullOrEmpty(ds))
@@ -1557,7 +1557,7 @@ namespace AlfaCore
           if (AlfaDataSet.IsNullOrEmpty(dataSet))
           {
             msg = string.Format(Tr.Translate("Entry '{0}': Invalid Indicator '{1}'. Indicator does not exist."), anEntry.Name, attr.IndicatorType);
-            DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+            DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
             continue;
           }
 
@@ -1590,18 +1590,18 @@ namespace AlfaCore
         if (attr.RangeObject == null || AlfaDataSet.IsNullOrEmpty(attr.RangeObject.DataSet))
         {
           msg = Tr.Translate("Returned dataset is null.");
-          DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+          DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
         }
         else
         {
           msg = string.Format(Tr.Translate("Range dataset has {0} columns and {1} rows."), attr.RangeObject.DataSet.Columns.Count, attr.RangeObject.DataSet.Count);
-          DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+          DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
         }
       }
       // ----- END . Integrate attribute ranges, indicators, evaluations. ---------
 
       msg = string.Format(Tr.Translate("Entry: {0}: Start Excel Export into '{1}'."), anEntry.Name, fi.Name);
-      DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+      DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
 
       // .. the export will be done by code ..
       if (anEntry.HasProcessMethods())
@@ -1623,25 +1623,25 @@ namespace AlfaCore
       cmdTxt = GetParametrizedSql(cmdTxt);
 
       msg = string.Format(Tr.Translate("Execute SQL command {0}"), dataExportCommand.Name) + ":\r\n" + cmdTxt;
-      DebugProcess(dataExportCommand, msg, null, LogLevelDepth.Standard);
+      DebugProcess(dataExportCommand, msg, null, LogLevelDepth.Information);
 
       DataSetReader dataSetReader = GetDataSetReader(dataExportCommand, cmdTxt, true);
       if (dataSetReader == null || dataSetReader.DataSet == null)
       {
         msg = Tr.Translate("The query has returned no results.");
-        DebugProcess(dataExportCommand, msg, null, LogLevelDepth.Standard);
+        DebugProcess(dataExportCommand, msg, null, LogLevelDepth.Information);
         return;
       }
       if (dataSetReader.DataSet.Columns.Count == 0)
       {
         dataSetReader.Close();
         msg = Tr.Translate("Returned dataset has no columns.");
-        DebugProcess(dataExportCommand, msg, null, LogLevelDepth.Standard);
+        DebugProcess(dataExportCommand, msg, null, LogLevelDepth.Information);
         return;
       }
 
       msg = string.Format(Tr.Translate("Write to Excel file {0}"), fi.Name);
-      DebugProcess(dataExportCommand, msg, null, LogLevelDepth.Standard);
+      DebugProcess(dataExportCommand, msg, null, LogLevelDepth.Information);
 
       try
       {
@@ -1668,7 +1668,7 @@ namespace AlfaCore
             excel.SaveFile();
 
             msg = string.Format(Tr.Translate("Excel file {0} has been created - {1} records. The number of rows is restricted to {2}"), Path.GetFileName(excel.FileName), recCount, anEntry.ExcelMaxRecords);
-            DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+            DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
 
             recCount = 0;
             fileCounter++;
@@ -1681,7 +1681,7 @@ namespace AlfaCore
         {
           excel.SaveFile();
           msg = string.Format(Tr.Translate("Excel file {0} has been created - {1} records"), Path.GetFileName(excel.FileName), recCount);
-          DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+          DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
         }
       }
       finally
@@ -1703,7 +1703,7 @@ namespace AlfaCore
       }
 
       string msg = string.Format(Tr.Translate("Execute code {0}.{1}.{2}"), anEntry.Scheme.AssemblyName, anEntry.Scheme.AssemblyClass, methodInfo.Name);
-      DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+      DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
 
       AlfaDataSet result = methodInfo.Invoke(anEntry.Scheme.Executable, new object[] { this, anEntry }) as AlfaDataSet;
       if (result == null)
@@ -1714,7 +1714,7 @@ namespace AlfaCore
       excel.WriteDataSet(result);
       excel.SaveFile();
       msg = string.Format(Tr.Translate("Excel file {0} has been created - {1} records"), Path.GetFileName(excel.FileName), result.Count);
-      DebugProcess(anEntry, msg, null, LogLevelDepth.Standard);
+      DebugProcess(anEntry, msg, null, LogLevelDepth.Information);
     }
   }
 }

@@ -100,7 +100,7 @@ namespace AlfaCore
           if (!scheme.ParamBackwardCompatibilityMode)
           {
             msg = Tr.Translate("Validate Parameters");
-            DebugProcess(scheme, msg, null, LogLevelDepth.Standard);
+            DebugProcess(scheme, msg, null, LogLevelDepth.Information);
 
             AlfaStrArray arr = ValidateArgumentsAndGetDefaultValues(args, scheme);
             if (arr.Count > 0)
@@ -113,7 +113,7 @@ namespace AlfaCore
                               db.Alias != null ? db.Alias.DatabaseName : "xxx",
                               dbDriver.ToString(),
                               commitAfterImport, db.Id);
-          DebugProcess(scheme, msg, null, LogLevelDepth.Standard);
+          DebugProcess(scheme, msg, null, LogLevelDepth.Information);
 
           if (args?.UserArgs?.Count > 0)
           {
@@ -125,7 +125,7 @@ namespace AlfaCore
           ADIF_ImportEntryArray entries = scheme.GetAllEntries();
 
           // Temp tables of the active entries, after their start DDL statements.
-          DebugProcess(scheme, Tr.Translate("Prepare database..."), null, LogLevelDepth.Standard);
+          DebugProcess(scheme, Tr.Translate("Prepare database..."), null, LogLevelDepth.Information);
           for (int i = 0; i < entries.Count; i++)
           {
             if (!entries[i].IsRuntimeActive)
@@ -146,7 +146,7 @@ namespace AlfaCore
               if (!entry.IsRuntimeActive)
                 continue;
 
-              DebugProcess(entry, string.Format(Tr.Translate("Process Entry {0}"), entry.Name), null, LogLevelDepth.Standard);
+              DebugProcess(entry, string.Format(Tr.Translate("Process Entry {0}"), entry.Name), null, LogLevelDepth.Information);
               ProcessEntry(entry);
             }
             bCommit = commitAfterImport;
@@ -177,7 +177,7 @@ namespace AlfaCore
           bHasErrors = true;
           bDebugException = false;
 
-          DebugProcess(this, Tr.Translate("The process has been stopped."), e, LogLevelDepth.Standard);
+          DebugProcess(this, Tr.Translate("The process has been stopped."), e, LogLevelDepth.Information);
 
           rpc.ExitCode = 1;
           rpc.Exception = e;
@@ -197,7 +197,7 @@ namespace AlfaCore
             }
 
             db.OpenBriritorConnection(false);
-            DebugProcess(this, Tr.Translate("Database connection has been recreated."), null, LogLevelDepth.Standard);
+            DebugProcess(this, Tr.Translate("Database connection has been recreated."), null, LogLevelDepth.Information);
           }
         }
         finally
@@ -390,7 +390,7 @@ namespace AlfaCore
       }
 
       int count = connector.UploadFile(anImportDir, anEntry, anEntry.ImportTable, aParams);
-      DebugProcess(anEntry, string.Format(Tr.Translate("{0} records of {1} have been loaded into {2}."), count, anEntry.ImportTable, anEntry.TempDBTable), null, LogLevelDepth.Standard);
+      DebugProcess(anEntry, string.Format(Tr.Translate("{0} records of {1} have been loaded into {2}."), count, anEntry.ImportTable, anEntry.TempDBTable), null, LogLevelDepth.Information);
       CreateTableIndexes(anEntry);
     }
 

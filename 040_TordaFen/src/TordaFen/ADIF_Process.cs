@@ -920,7 +920,7 @@ namespace AlfaCore
         /// go to the session log and to the server log as errors. Other messages go to the server
         /// log at the given level, and Max falls through to info.
         /// </summary>
-        public virtual void DebugProcess(object aDebugObject, string anInfo, object aRes, LogLevelDepth logLevel = LogLevelDepth.Max)
+        public virtual void DebugProcess(object aDebugObject, string anInfo, object aRes, LogLevelDepth logLevel = LogLevelDepth.Debug)
         {
             if (logWriter != null && logWriter.IsOpen)
             {
@@ -1197,7 +1197,7 @@ namespace AlfaCore
         public virtual void ExecuteMethod(ADIF_Entry anEntry, AlfaMethod aMethod)
 		{
             string sMsg = String.Format(Tr.Translate("Try to execute {0} : {1}"), aMethod.Name, aMethod.Type);
-            DebugProcess(aMethod, sMsg, null, LogLevelDepth.Max);
+            DebugProcess(aMethod, sMsg, null, LogLevelDepth.Debug);
 
             ADIF_Scheme aScheme = anEntry.Scheme;
             if (aScheme.ExecutableClass == null)
@@ -1263,7 +1263,7 @@ namespace AlfaCore
             sqlStr = GetParametrizedSql(sqlStr);
 
             string sMessage= String.Format(Tr.Translate("Execute DDL Command '{0}'"), aCmd.Name) + ":\r\n" + sqlStr;
-            DebugProcess(aCmd, sMessage, null, LogLevelDepth.Max);
+            DebugProcess(aCmd, sMessage, null, LogLevelDepth.Debug);
 
             ExecuteSql(aCmd, sqlStr, aDB);
         }
@@ -1290,7 +1290,7 @@ namespace AlfaCore
             if (String.IsNullOrEmpty(paramName))
             {
                 sMessage = String.Format(Tr.Translate("Execute Stored Procedure '{0}': {1}."), aCmd.Name, sqlStr);
-                DebugProcess(aCmd, sMessage, null, LogLevelDepth.Max);
+                DebugProcess(aCmd, sMessage, null, LogLevelDepth.Debug);
 
                 try
                 {
@@ -1299,7 +1299,7 @@ namespace AlfaCore
                 catch (Exception e)
                 {
                     sMessage = "\r\n" + String.Format(Tr.Translate("Error caused by execution of stored procedure {0}: {1}. {2}"), aCmd.Name, sqlStr, e.Message);
-                    DebugProcess(aCmd, sMessage, null, LogLevelDepth.Max);
+                    DebugProcess(aCmd, sMessage, null, LogLevelDepth.Debug);
                     throw;
                 }
             }
@@ -1309,13 +1309,13 @@ namespace AlfaCore
                 if (String.IsNullOrEmpty(paramValue))
                 {
                     sMessage = String.Format(Tr.Translate("Execute Stored Procedure {0}. Parameter {1} has no value defined."), aCmd.Name, paramName);
-                    DebugProcess(aCmd, sMessage, null, LogLevelDepth.Max);
+                    DebugProcess(aCmd, sMessage, null, LogLevelDepth.Debug);
 
                     throw new AlfaCoreException(sMessage);
                 }
 
                 sMessage = String.Format(Tr.Translate("Execute Stored Procedure {0}: {1} {2} = {3}"), aCmd.Name, sqlStr, paramName, paramValue);
-                DebugProcess(aCmd, sMessage, null, LogLevelDepth.Max);
+                DebugProcess(aCmd, sMessage, null, LogLevelDepth.Debug);
 
                 try
                 {
@@ -1324,7 +1324,7 @@ namespace AlfaCore
                 catch (Exception e)
                 {
                     sMessage = "\r\n" + String.Format(Tr.Translate("Error caused by execution of stored procedure {0}: {1}. {2}"), aCmd.Name, sqlStr, e.Message);
-                    DebugProcess(aCmd, sMessage, null, LogLevelDepth.Max);
+                    DebugProcess(aCmd, sMessage, null, LogLevelDepth.Debug);
                     throw;
                 }
             }
@@ -1375,12 +1375,12 @@ namespace AlfaCore
                         string sMessage = String.Format(Tr.Translate("Execute SQL Command {0}"), aCmd.Name) + ":\r\n" + sqlStr;
                         // The message is logged before the empty check, so an empty command still
                         // shows in the debug log.
-                        DebugProcess(aCmd, sMessage, null, LogLevelDepth.Max);
+                        DebugProcess(aCmd, sMessage, null, LogLevelDepth.Debug);
 
                         if (String.IsNullOrEmpty(sqlStr)) { return; }
                         int nbr = ExecuteSql(aCmd, sqlStr, aDB);
                         sMessage = String.Format(Tr.Translate("Command returns {0} records."), nbr);
-                        DebugProcess(aCmd, sMessage, null, LogLevelDepth.Max);
+                        DebugProcess(aCmd, sMessage, null, LogLevelDepth.Debug);
                         break;
                     }
 
@@ -1393,7 +1393,7 @@ namespace AlfaCore
                         string sqlStr = aCmd.GetDriverSpecificText(db.DriverType).Trim();
                         sqlStr = GetParametrizedSql(sqlStr);
                         string sMessage = String.Format(Tr.Translate("Execute SQL Check {0}"), aCmd.Name) + ":\r\n" + sqlStr;
-                        DebugProcess(aCmd, sMessage, null, LogLevelDepth.Max);
+                        DebugProcess(aCmd, sMessage, null, LogLevelDepth.Debug);
 
                         // Empty SQL skips the check entirely, so the check passes.
                         if (String.IsNullOrEmpty(sqlStr)) { return; }
@@ -1415,7 +1415,7 @@ namespace AlfaCore
                             {
                                 sMessage = GetParametrizedSql(aCmd.Message);
                                 sMessage = String.Format(Tr.Translate("Check throws an exception '{0}'."), sMessage);
-                                DebugProcess(aCmd, sMessage, aDS, LogLevelDepth.Max);
+                                DebugProcess(aCmd, sMessage, aDS, LogLevelDepth.Debug);
                                 throw new ADIF_CommandCheckException(sMessage);
                             }
                         }
@@ -1425,7 +1425,7 @@ namespace AlfaCore
                 case ADIF_SqlCommandRes.DebugMessage:
                     {
                         string sMessage = aCmd.Name + " - " + GetParametrizedSql(aCmd.Message);
-                        DebugProcess(aCmd, sMessage, null, LogLevelDepth.Max);
+                        DebugProcess(aCmd, sMessage, null, LogLevelDepth.Debug);
                         break;
                     }
 
@@ -1434,7 +1434,7 @@ namespace AlfaCore
                         string sqlStr = aCmd.GetDriverSpecificText(db.DriverType).Trim();
                         sqlStr = GetParametrizedSql(sqlStr);
                         string sMessage = String.Format(Tr.Translate("Get dataset using {0}"), aCmd.Name) + ":\r\n" + sqlStr;
-                        DebugProcess(aCmd, sMessage, null, LogLevelDepth.Max);
+                        DebugProcess(aCmd, sMessage, null, LogLevelDepth.Debug);
 
                         if (String.IsNullOrEmpty(sqlStr)) { return; }
                         AlfaDataSet aDS = GetDataSet(aCmd, sqlStr);
@@ -1442,7 +1442,7 @@ namespace AlfaCore
                         {
                             aDS.CreateDefaultInfo();
                             sMessage = GetParametrizedSql(aCmd.Message);
-                            DebugProcess(aCmd, sMessage, aDS, LogLevelDepth.Max);
+                            DebugProcess(aCmd, sMessage, aDS, LogLevelDepth.Debug);
                         }
                     }
                     break;
@@ -1489,7 +1489,7 @@ namespace AlfaCore
 
                 string sString = sb.ToString();
                 string sMessage = String.Format(Tr.Translate("Creating temporary database table for {0}."), anEntry.Name) + ":\r\n" + sString;
-                DebugProcess(anEntry, sMessage, null, LogLevelDepth.Max);
+                DebugProcess(anEntry, sMessage, null, LogLevelDepth.Debug);
 
                 ExecuteSql(anEntry, sString);
                 bOk = true;
@@ -1586,7 +1586,7 @@ namespace AlfaCore
                 string sKey = "K_" + sTempTable + "_" + ADIF_Import.GetNextKeyCounter().ToString();
                 string sql = "CREATE INDEX " + sKey + " ON " + sTempTable + " (REFSTR)";
                 string sMessage = String.Format(Tr.Translate("Creating index on temporary table: {0}"), sql);
-                DebugProcess(anEntry, sMessage, null, LogLevelDepth.Max);
+                DebugProcess(anEntry, sMessage, null, LogLevelDepth.Debug);
 
                 ExecuteSql(anEntry, sql);
             }
@@ -1599,7 +1599,7 @@ namespace AlfaCore
                     string sKey = "K_" + sTempTable + "_" + ADIF_Import.GetNextKeyCounter().ToString();
                     string sql = "CREATE INDEX " + sKey + " ON " + sTempTable + " (" + anIndex.Columns + ")";
                     string sMessage = String.Format(Tr.Translate("Creating index on temporary table: {0}"), sql);
-                    DebugProcess(anEntry, sMessage, null, LogLevelDepth.Max);
+                    DebugProcess(anEntry, sMessage, null, LogLevelDepth.Debug);
 
                     ExecuteSql(anEntry, sql);
                 }
@@ -1619,7 +1619,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                this.DebugProcess(aCmd, "\r\n" + e.Message + " in: " + aStr, null, LogLevelDepth.Max);
+                this.DebugProcess(aCmd, "\r\n" + e.Message + " in: " + aStr, null, LogLevelDepth.Debug);
                 throw;
             }
         }
@@ -1645,7 +1645,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                this.DebugProcess(aCmd, "\r\n" + e.Message + " in: " + aStr, null, LogLevelDepth.Max);
+                this.DebugProcess(aCmd, "\r\n" + e.Message + " in: " + aStr, null, LogLevelDepth.Debug);
                 throw;
             }
         }
@@ -1663,7 +1663,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                this.DebugProcess(anEntry, "\r\n" + e.Message + " " + Tr.Translate("in:") + "\r\n" + aStr, null, LogLevelDepth.Max);
+                this.DebugProcess(anEntry, "\r\n" + e.Message + " " + Tr.Translate("in:") + "\r\n" + aStr, null, LogLevelDepth.Debug);
                 throw;
             }
         }
@@ -1690,7 +1690,7 @@ namespace AlfaCore
             }
             catch (Exception e)
             {
-                this.DebugProcess(anEntry, "\r\n" + e.Message + " " + Tr.Translate("in:") + "\r\n" + aStr, null, LogLevelDepth.Max);
+                this.DebugProcess(anEntry, "\r\n" + e.Message + " " + Tr.Translate("in:") + "\r\n" + aStr, null, LogLevelDepth.Debug);
                 throw;
             }
         }
@@ -1737,7 +1737,7 @@ namespace AlfaCore
             {
                 if (!aCmd.IgnoreErrors)
                 {
-                    this.DebugProcess(aCmd, "\r\n" + e.Message + " " + Tr.Translate("in:") + aCmd.Name + "\r\n" + aStr, null, LogLevelDepth.Max);
+                    this.DebugProcess(aCmd, "\r\n" + e.Message + " " + Tr.Translate("in:") + aCmd.Name + "\r\n" + aStr, null, LogLevelDepth.Debug);
                     throw;
                 }
                 return 0;
