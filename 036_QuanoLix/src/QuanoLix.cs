@@ -1588,12 +1588,9 @@ namespace QuanoLix
         RightsRules = 2251799813685248UL,
         Port = 4503599627370496UL,
 
-        Task = Jobs,
 
         All = ulong.MaxValue,
 
-        /// Names that the callers use for Core (the core, framework and business logic).
-         QuanoLix = Core,
     }
 
     public enum MMContent
