@@ -156,7 +156,7 @@ namespace SolnoLor
 								// with it so the answer can identify the assistant window.
 								ev.Type = PresentationEventType.Message_Show;
 								EventMessage msg = new EventMessage(Tr.Translate("Are you sure that you do not want to see the Assistant in the future?"),
-																	MessageType.Question, MessageBoxButtons.QuestionYesNo);
+																	MessageType.Question, MessageBoxButtons.YesNo);
 								ev.EventMessage = msg;
 								ev.XmlAttributes["winId"] = winId;
 								ev.XmlAttributes["url"] = url;

@@ -379,7 +379,7 @@ namespace SolnoLor
 				if (view.ErrorState.IsError)
 				{
 					ev.Type = PresentationEventType.Message_Show;
-					ev.EventMessage = new EventMessage(view.ErrorState.Message, PrideRen.MessageType.Error, MessageBoxButtons.Ok);
+					ev.EventMessage = new EventMessage(view.ErrorState.Message, PrideRen.MessageType.Error, MessageBoxButtons.OK);
 					CreateMessageFormFromEvent(ev);
 					return null;
 				}

@@ -56,7 +56,7 @@ namespace SolnoLor
                 else
                 {
                     string mess = Tr.Translate("The Diagram Shape Designer is currently not active. You must select a diagram item template in the Diagram Model Designer for the Diagram Shape Designer to be activated.");
-                    EventMessage em = new EventMessage(mess, MessageType.Info, MessageBoxButtons.Ok);
+                    EventMessage em = new EventMessage(mess, MessageType.Info, MessageBoxButtons.OK);
                     CreateMessageForm(em, PresentationEventType.Message_Show);
                     return;
                 }
@@ -286,7 +286,7 @@ namespace SolnoLor
             if (!string.IsNullOrWhiteSpace(aDesigner.State.InfoMessage))
             {
                 ev.Type = PresentationEventType.Message_Show;
-                ev.EventMessage = new EventMessage(aDesigner.State.InfoMessage, MessageType.Info, MessageBoxButtons.Ok);
+                ev.EventMessage = new EventMessage(aDesigner.State.InfoMessage, MessageType.Info, MessageBoxButtons.OK);
                 CreateMessageFormFromEvent(ev);
             }
 

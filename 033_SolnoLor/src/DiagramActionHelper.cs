@@ -362,12 +362,12 @@ namespace SolnoLor
         }
         protected void ShowInfo(string aMessage)
         {
-            EventMessage em = new EventMessage(aMessage, MessageType.vbInformation, MessageBoxButtons.Ok);
+            EventMessage em = new EventMessage(aMessage, MessageType.vbInformation, MessageBoxButtons.OK);
             CreateMessageForm(em);
         }
         protected void ShowError(string aMessage)
         {
-            EventMessage em = new EventMessage(aMessage, MessageType.vbCritical, MessageBoxButtons.Ok);
+            EventMessage em = new EventMessage(aMessage, MessageType.vbCritical, MessageBoxButtons.OK);
             CreateMessageForm(em);
         }
         /// <summary>

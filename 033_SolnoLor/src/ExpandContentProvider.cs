@@ -1205,7 +1205,7 @@ namespace SolnoLor
 							ev.EventMessage = new EventMessage(
 								aDesigner.State.InfoMessage,
 								MessageType.Confirmation,
-								MessageBoxButtons.Ok);
+								MessageBoxButtons.OK);
 
 							CreateMessageFormFromEvent(ev);
 						}
@@ -1255,7 +1255,7 @@ namespace SolnoLor
 					if (!string.IsNullOrEmpty(aDesigner.State.Error))
 					{
 						ev.Type = PresentationEventType.Message_Show;
-						ev.EventMessage = new EventMessage(aDesigner.State.Error, MessageType.Error, MessageBoxButtons.Ok);
+						ev.EventMessage = new EventMessage(aDesigner.State.Error, MessageType.Error, MessageBoxButtons.OK);
 						CreateMessageFormFromEvent(ev);
 						aDesigner.State.Error = "";
 					}

@@ -55,7 +55,7 @@ namespace SolnoLor {
 				else {
 					string msgStr = Tr.Translate("The Workflow Diagram Designer is currently not active. You must select a "
 						+ "workflow diagram in the Workflow Designer for the Workflow Diagram Designer to be activated.");
-					EventMessage message = new EventMessage(msgStr, MessageType.Error, MessageBoxButtons.Default);
+					EventMessage message = new EventMessage(msgStr, MessageType.Error, MessageBoxButtons.OK);
 					this.CreateMessageForm(message, PresentationEventType.CmOpen);
 
 					return;
@@ -275,7 +275,7 @@ namespace SolnoLor {
 
 			if(!string.IsNullOrWhiteSpace(aDesigner.State.InfoMessage)) {
 				ev.Type = PresentationEventType.Message_Show;
-				ev.EventMessage = new EventMessage(aDesigner.State.InfoMessage, MessageType.Error, MessageBoxButtons.Default);
+				ev.EventMessage = new EventMessage(aDesigner.State.InfoMessage, MessageType.Error, MessageBoxButtons.OK);
 				this.CreateMessageFormFromEvent(ev);
 			}
 

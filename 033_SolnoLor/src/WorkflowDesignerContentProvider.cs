@@ -369,7 +369,7 @@ namespace SolnoLor
                     {
                         ev.Type = PresentationEventType.CmDialog;
                         ev.Arg = cmdName;
-                        ev.EventMessage = new EventMessage(autoCmd, MessageType.Question, MessageBoxButtons.YES_NO);
+                        ev.EventMessage = new EventMessage(autoCmd, MessageType.Question, MessageBoxButtons.YesNo);
                         MessageForm form = CreateMessageFormFromEvent(ev);
                         form.Attributes["cmd"] = cmdName;
                     }

@@ -1620,13 +1620,8 @@ namespace QuanoLix
         NoYes = 11,
         None = 9,
         Close = 10,
-        Ok = OK,
-        NoYesCancel = YesNoCancel,
-        /// Names that the callers use for the existing button sets.
-        Default = OK, boOK = OK, AlfaOK = OK, QuestionYesNo = YesNo, YES_NO = YesNo,
         /// One OK button that answers "yes" (the web message form shows it apart from YesNo).
         YesDefault = 13,
-        NoDefault = NoYes,
     }
 
     /// <summary>

@@ -1602,7 +1602,7 @@ namespace TelbeVo
                 if (aPO.ErrorState != null && aPO.ErrorState.IsError)
                 {
                     anEvent.Type = PresentationEventType.Message_Show;
-                    anEvent.EventMessage = new EventMessage(aPO.ErrorState.Message, MessageType.Error, MessageBoxButtons.boOK);
+                    anEvent.EventMessage = new EventMessage(aPO.ErrorState.Message, MessageType.Error, MessageBoxButtons.OK);
                     if (aPO.LatestUpdateInfo != null && aPO.LatestUpdateInfo.Count > 0)
                     {
                         CellUpdateInfo updateInfo = aPO.LatestUpdateInfo.ElementAt(0);
@@ -1626,7 +1626,7 @@ namespace TelbeVo
             if (ai.EnableAction && QuanoLix.Utilities.StringExtensions.HasContent(ai.Message))
             {
                 anEvent.Type = PresentationEventType.Message_Show;
-                anEvent.EventMessage = new EventMessage(ai.Message, MessageType.Error, MessageBoxButtons.boOK);
+                anEvent.EventMessage = new EventMessage(ai.Message, MessageType.Error, MessageBoxButtons.OK);
             }
         }
 

@@ -262,7 +262,7 @@ namespace TelbeVo
 						// The event is turned into a warning box and the handler returns, so the
 						// NoEvent reset below does not overwrite it.
 						ev.Type = PresentationEventType.Message_Show;
-						ev.EventMessage = new EventMessage(poExpl.CreateEmptyResultMessage(), MessageType.Warning, MessageBoxButtons.Ok);
+						ev.EventMessage = new EventMessage(poExpl.CreateEmptyResultMessage(), MessageType.Warning, MessageBoxButtons.OK);
 						if (!isRootSel)
 							RefreshExplorer(ev, false);
 						return;
@@ -300,7 +300,7 @@ namespace TelbeVo
 					else
 					{
 						ev.Type = PresentationEventType.Message_Show;
-						ev.EventMessage = new EventMessage(poExpl.CreateEmptyResultMessage(), MessageType.Warning, MessageBoxButtons.Ok);
+						ev.EventMessage = new EventMessage(poExpl.CreateEmptyResultMessage(), MessageType.Warning, MessageBoxButtons.OK);
 						return;
 					}
 					break;

@@ -313,7 +313,7 @@ namespace TelbeVo
                     SetBtnColors(btn);
                     break;
 
-                case (int)MessageBoxButtons.NoDefault:
+                case (int)MessageBoxButtons.NoYes:
                     btn = CreateButton(aFooter, "no", Tr.Translate("No"));
                     SetBtnColors(btn);
                     btn = CreateButton(aFooter, "yes", Tr.Translate("Yes"));

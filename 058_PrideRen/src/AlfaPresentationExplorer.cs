@@ -2171,7 +2171,7 @@ namespace PrideRen
                         // result model is still added, so the client can update its counter.
                         if (SearchManager.ResultCount == 0)
                         {
-                            e.EventMessage = new EventMessage(CreateEmptyResultMessage(), MessageType.Info, QuanoLix.MessageBoxButtons.Ok, "");
+                            e.EventMessage = new EventMessage(CreateEmptyResultMessage(), MessageType.Info, QuanoLix.MessageBoxButtons.OK, "");
                             e.Type = PresentationEventType.Message_Show;
                         }
 

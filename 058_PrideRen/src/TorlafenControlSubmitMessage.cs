@@ -78,7 +78,7 @@ namespace PrideRen
             EventMessageArray msgs = new EventMessageArray();
             foreach (EventMessage msg in this._messages.Select(m =>
                      {
-                         return new EventMessage(m, this.MessageType, QuanoLix.MessageBoxButtons.Ok, "");
+                         return new EventMessage(m, this.MessageType, QuanoLix.MessageBoxButtons.OK, "");
                      }))
             {
                 msgs.Add((object) msg);

@@ -729,7 +729,7 @@ namespace PrideRen
                 e.Type = PresentationEventType.Message_Show;
 
                 string eventSubmittedMessage = string.Format(Tr.Translate("{0} has been submitted for asynchronous execution. You will receive an event feedback message upon completion."), eventText);
-                e.EventMessage = new EventMessage(eventSubmittedMessage, MessageType.Info, MessageBoxButtons.Ok);
+                e.EventMessage = new EventMessage(eventSubmittedMessage, MessageType.Info, MessageBoxButtons.OK);
                 this.errorState.SetInfo(eventSubmittedMessage);
             }
 

@@ -26,7 +26,7 @@ namespace ITPlanSolution
             }
             catch (Exception e)
             {
-                return new EventMessage(e.Message, MessageType.Exclamation, MessageBoxButtons.AlfaOK, "");
+                return new EventMessage(e.Message, MessageType.Exclamation, MessageBoxButtons.OK, "");
             }
         }
 

@@ -51,11 +51,11 @@ namespace ZendeLin.Expand
 					{
 						sb.AppendLine(s.Name);
 					});
-					ev.EventMessage = new EventMessage(sb.ToString(), MessageType.Info, MessageBoxButtons.Ok, "");
+					ev.EventMessage = new EventMessage(sb.ToString(), MessageType.Info, MessageBoxButtons.OK, "");
 				}
 				else
 				{
-					ev.EventMessage = new EventMessage(Tr.Translate("No Auto-Run Schemes found"), MessageType.Info, MessageBoxButtons.Ok, "");
+					ev.EventMessage = new EventMessage(Tr.Translate("No Auto-Run Schemes found"), MessageType.Info, MessageBoxButtons.OK, "");
 				}
 			}
 			catch (Exception exceptionParam)

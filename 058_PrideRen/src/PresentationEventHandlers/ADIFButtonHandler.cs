@@ -34,7 +34,7 @@ public class ADIFButtonHandler : AbstractButtonHandler, IAlfaClassOperationButto
             {
                 e.Message = importAborted;
                 e.Type = PresentationEventType.Message_Show;
-                e.EventMessage = new EventMessage(e.Message, MessageType.Info, MessageBoxButtons.Ok, "");
+                e.EventMessage = new EventMessage(e.Message, MessageType.Info, MessageBoxButtons.OK, "");
             }
         }
     }

@@ -635,7 +635,7 @@ namespace PrideRen.PresentationEventHandlers
 
                             EventMessageArray msgs = new EventMessageArray();
                             string msgWrn = Tr.Translate("You have changed strings that have been automatically translated.\r\n Do you want to propagate these changes and trigger the automated translation for all other languages? This is recommended only if the change was not a minor correction to the translation.");
-                            msgs.Add(new EventMessage(msgWrn, MessageType.Question, MessageBoxButtons.NoYesCancel, ""));
+                            msgs.Add(new EventMessage(msgWrn, MessageType.Question, MessageBoxButtons.YesNoCancel, ""));
                             // The list was just filled with one message, so this test always
                             // holds; e always becomes the question-show event unless an exception
                             // was raised earlier.

@@ -219,7 +219,7 @@ namespace PrideRen.PresentationEventHandlers
                         // A file that fails validation is added to the spare list so it is removed
                         // at the end, and it is not yielded to the caller.
                         spareFiles.Add(fileId);
-                        errorMessages.Add(new EventMessage(ex.Message, MessageType.Error, MessageBoxButtons.Ok, ""));
+                        errorMessages.Add(new EventMessage(ex.Message, MessageType.Error, MessageBoxButtons.OK, ""));
                         continue;
                     }
                     yield return fi;

@@ -202,7 +202,7 @@ namespace PrideRen.PresentationEventHandlers
                 e.ActionInfo.ClassOperationEndInfo = ms.Solution.ExecuteClassOperation(coep);
                 if (e.ActionInfo.ClassOperationEndInfo.Message.IsDefined())
                 {
-                    e.EventMessage = new EventMessage(e.ActionInfo.ClassOperationEndInfo.Message, MessageType.Info, MessageBoxButtons.Ok);
+                    e.EventMessage = new EventMessage(e.ActionInfo.ClassOperationEndInfo.Message, MessageType.Info, MessageBoxButtons.OK);
                     e.Type = PresentationEventType.Message_Show;
                 }
                 else

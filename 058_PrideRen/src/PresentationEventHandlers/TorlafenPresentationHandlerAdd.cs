@@ -298,7 +298,7 @@ namespace PrideRen.PresentationEventHandlers
                                             // class.
                                             if (!string.IsNullOrEmpty(e.ActionInfo.ClassOperationEndInfo.Message))
                                             {
-                                                e.EventMessage = new EventMessage(e.ActionInfo.ClassOperationEndInfo.Message, MessageType.Info, MessageBoxButtons.Ok);
+                                                e.EventMessage = new EventMessage(e.ActionInfo.ClassOperationEndInfo.Message, MessageType.Info, MessageBoxButtons.OK);
                                                 e.Type = PresentationEventType.Message_Show;
                                             }
                                             else if (e.ActionInfo.ClassOperationEndInfo.Instance != null)

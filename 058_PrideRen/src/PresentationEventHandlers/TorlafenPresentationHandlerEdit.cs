@@ -353,7 +353,7 @@ namespace PrideRen.PresentationEventHandlers
                             // skipped.
                             e.Type = PresentationEventType.Editor_Message_Show;
                             MessageType mt = MessageType.Stop;
-                            e.EventMessage = new EventMessage(ex.Message, mt, MessageBoxButtons.Ok, "");
+                            e.EventMessage = new EventMessage(ex.Message, mt, MessageBoxButtons.OK, "");
                             break;
                         }
 
@@ -562,7 +562,7 @@ namespace PrideRen.PresentationEventHandlers
                                 {
                                     continueEvent = new PresentationEvent(e);
                                     continueEvent.CopyEventPayload(e);
-                                    EventMessage em2 = new EventMessage(wizard.ErrorMessage, MessageType.Error, MessageBoxButtons.Ok, "");
+                                    EventMessage em2 = new EventMessage(wizard.ErrorMessage, MessageType.Error, MessageBoxButtons.OK, "");
                                     e.Arg = em2;
                                     e.ActionInfo = new AlfaActionInfo();
                                     e.ActionInfo.Message = em2.Message;
@@ -631,7 +631,7 @@ namespace PrideRen.PresentationEventHandlers
                                     iTrans++; //so that the EndTransaction will be called again when the Wizard_Message_Close fires
 
                                     e.Type = PresentationEventType.Wizard_Message_Show;
-                                    EventMessage msg = new EventMessage(Tr.TranslateMM(postCondition.Message), MessageType.Error, MessageBoxButtons.Ok);
+                                    EventMessage msg = new EventMessage(Tr.TranslateMM(postCondition.Message), MessageType.Error, MessageBoxButtons.OK);
 
                                     if (postCondition.Presence == AlfaWizardCheckType.Warning)
                                     {
@@ -1138,7 +1138,7 @@ namespace PrideRen.PresentationEventHandlers
                     else
                         res += "\r\n" + Tr.Translate("Define the fields and then click the OK button.");
 
-                    ev.EventMessage = new EventMessage(res, MessageType.Stop, MessageBoxButtons.Ok, "");
+                    ev.EventMessage = new EventMessage(res, MessageType.Stop, MessageBoxButtons.OK, "");
                     return false;
                 }
 
@@ -1163,7 +1163,7 @@ namespace PrideRen.PresentationEventHandlers
                         }
 
                         res += "\r\n" + Tr.Translate((AlfaError)8009);
-                        ev.EventMessage = new EventMessage(res, MessageType.Stop, MessageBoxButtons.Ok, "");
+                        ev.EventMessage = new EventMessage(res, MessageType.Stop, MessageBoxButtons.OK, "");
                         return false;
                     }
                 }
@@ -1172,7 +1172,7 @@ namespace PrideRen.PresentationEventHandlers
                 if (aView.ErrorState.IsError)
                 {
                     ev.Type = PresentationEventType.Editor_Message_Show;
-                    ev.EventMessage = new EventMessage(aView.ErrorState.Message, MessageType.Stop, MessageBoxButtons.Ok, "");
+                    ev.EventMessage = new EventMessage(aView.ErrorState.Message, MessageType.Stop, MessageBoxButtons.OK, "");
                     ev.EventMessage.Subject = aView.ErrorState.Subject;
                     return false;
                 }
@@ -1184,7 +1184,7 @@ namespace PrideRen.PresentationEventHandlers
                 {
                     ev.Type = PresentationEventType.Editor_Message_Show;
                     MessageType mt = (aView.ErrorState.IsError) ? MessageType.Stop : ((aView.ErrorState.IsWarning) ? MessageType.Warning : MessageType.Info);
-                    ev.EventMessage = new EventMessage(aView.ErrorState.Message, mt, MessageBoxButtons.Ok, "");
+                    ev.EventMessage = new EventMessage(aView.ErrorState.Message, mt, MessageBoxButtons.OK, "");
                     return false;
                 }
 

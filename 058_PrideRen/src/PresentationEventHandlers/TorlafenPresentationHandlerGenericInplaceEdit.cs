@@ -231,7 +231,7 @@ namespace PrideRen.PresentationEventHandlers
             {
                 string errMsg = errorMessage + ". " + Tr.TranslateMM(this.ctrl.Caption) + ".";
                 ev.Type = PresentationEventType.Message_Show;
-                ev.EventMessage = new EventMessage(errMsg, MessageType.Error, MessageBoxButtons.Ok);
+                ev.EventMessage = new EventMessage(errMsg, MessageType.Error, MessageBoxButtons.OK);
                 ValidationResultModel valRes = new ValidationResultModel
                 {
                     Id = this.ctrl.Id,
@@ -428,7 +428,7 @@ namespace PrideRen.PresentationEventHandlers
             {
                 string errMsg = errorMessage + ". " + Tr.TranslateMM(this.ctrl.Caption) + ".";
                 ev.Type = PresentationEventType.Message_Show;
-                ev.EventMessage = new EventMessage(errMsg, MessageType.Error, MessageBoxButtons.Ok);
+                ev.EventMessage = new EventMessage(errMsg, MessageType.Error, MessageBoxButtons.OK);
                 ValidationResultModel valRes = new ValidationResultModel
                 {
                     Id = this.ctrl.Id,

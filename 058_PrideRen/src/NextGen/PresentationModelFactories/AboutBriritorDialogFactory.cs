@@ -56,7 +56,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
 												 ProductCommentLinkUrl = msg.ProductCommentLinkUrl,
 												 ProductCommentLinkName = msg.ProductCommentLinkName,
 												 LogoImageRelPath = msg.LogoImage,
-												 Buttons = CreateButtons(MessageBoxButtons.Ok).ToArray(),
+												 Buttons = CreateButtons(MessageBoxButtons.OK).ToArray(),
 												 StylingMessageType = MessageType.Info.ToString(),
 												 CloseEventTypeName = closingEventName,
 												 PartnerLicence = msg.PartnersLics,
