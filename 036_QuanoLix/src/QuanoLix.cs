@@ -1716,9 +1716,6 @@ namespace QuanoLix
         Horizonatl = 1,
         Vertical = 2,
         Left = 3,
-        /// Names that the callers use for the existing orientations.
-        Horizontal = Horizonatl, oHorizontalLR = Horizonatl, Horisontal = Horizonatl,
-        POOR_Horizontal = Horizonatl, VERTICAL = Vertical, oVerticalLR = Vertical, POOR_Vertical = Vertical,
     }
 
     /// <summary>

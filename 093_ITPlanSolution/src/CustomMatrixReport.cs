@@ -215,13 +215,13 @@ namespace ITPlanSolution
                 // Duplicates are removed before layout; joining runs after layout in the same
                 // orientation, and the legend is built last, once colorHash has been filled.
                 matrixUtil.RemoveEqualItems(anObject, bJoinItems);
-                if (anObject.Orientation == POOrientation.Horizontal)
+                if (anObject.Orientation == POOrientation.Horizonatl)
                     matrixUtil.OptimizeLayoutHor(anObject, "");
                 else
                     matrixUtil.OptimizeLayoutVer(anObject, "");
                 if (bJoinItems)
                 {
-                    if (anObject.Orientation == POOrientation.Horizontal)
+                    if (anObject.Orientation == POOrientation.Horizonatl)
                         matrixUtil.JoinItemsHor(anObject, true);
                     else
                         matrixUtil.JoinItemsVer(anObject, true);
@@ -302,7 +302,7 @@ namespace ITPlanSolution
             {
                 anObject.SetButtonCheckState("XOriented", true);
                 anObject.SetButtonCheckState("YOriented", false);
-                anObject.Orientation = POOrientation.Horizontal;
+                anObject.Orientation = POOrientation.Horizonatl;
             }
             else
             {
@@ -583,7 +583,7 @@ namespace ITPlanSolution
                                             alfaMatrixItem.FColor = statement.ForeColor;
                                         // Attributes are shown only in horizontal orientation with
                                         // ShowAttributes on.
-                                        if (anObject.Orientation == POOrientation.Horizontal && this.bShowAttributes)
+                                        if (anObject.Orientation == POOrientation.Horizonatl && this.bShowAttributes)
                                             this.CreateItemAttributes(alfaMatrixItem, ds, i);
                                     }
                                 }
@@ -642,7 +642,7 @@ namespace ITPlanSolution
                                     AddItemIntoHashColor(alfaMatrixItem);
                                 if (tag.ForeColor != System.Drawing.Color.Empty)
                                     alfaMatrixItem.FColor = tag.ForeColor;
-                                if (anObject.Orientation == POOrientation.Horizontal && this.bShowAttributes)
+                                if (anObject.Orientation == POOrientation.Horizonatl && this.bShowAttributes)
                                     CreateItemAttributes(alfaMatrixItem, userData, rowId);
                             }
                         }

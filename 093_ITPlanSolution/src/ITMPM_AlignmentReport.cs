@@ -107,11 +107,11 @@ namespace ITPlanSolution
 
             if ( this.map.Orientation == "Process" )
             {
-               anObject.Orientation = POOrientation.oVerticalLR;
+               anObject.Orientation = POOrientation.Vertical;
             }
             else
             {
-               anObject.Orientation = POOrientation.oHorizontalLR;
+               anObject.Orientation = POOrientation.Horizonatl;
             }
 
             // The view builders must run before CreateMapItems, because CompleteMapItemCreation

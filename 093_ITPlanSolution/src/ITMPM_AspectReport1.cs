@@ -435,7 +435,7 @@ namespace ITPlanSolution
                   }
                }
 
-               if ( anObject.Orientation == POOrientation.oVerticalLR && this.map.ShowAttributes )
+               if ( anObject.Orientation == POOrientation.Vertical && this.map.ShowAttributes )
                {
                   string
                      sObjectState = ds.GetString( i, "ObjectState", false );

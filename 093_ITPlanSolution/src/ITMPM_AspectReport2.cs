@@ -318,7 +318,7 @@ namespace ITPlanSolution
                             mi.Tag = new StartEndObject(DateTime.MinValue, DateTime.MinValue);
                     }
 
-                    if (anObject.Orientation == POOrientation.Horisontal && map.ShowAttributes)
+                    if (anObject.Orientation == POOrientation.Horizonatl && map.ShowAttributes)
                     {
                         string ObjectState = ds.GetString(i, "ObjectState", false);
                         string BSState = ds.GetString(i, "BSState");

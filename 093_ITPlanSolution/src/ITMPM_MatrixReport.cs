@@ -59,9 +59,9 @@ namespace ITPlanSolution
                 // Process orientation lays items out horizontally, and every other value lays them
                 // out vertically. The layout calls below follow the same choice.
                 if (map.Orientation == "Process")
-                    anObject.Orientation = POOrientation.POOR_Horizontal;
+                    anObject.Orientation = POOrientation.Horizonatl;
                 else
-                    anObject.Orientation = POOrientation.POOR_Vertical;
+                    anObject.Orientation = POOrientation.Vertical;
 
                 map.ReadBluePrint();
                 bluePrintOffset = map.BluePrintOffset;

@@ -1648,7 +1648,7 @@ namespace ITPlanSolution
                         // aspect when aspects are ignored or not queried.
                         item.UserData = objRef.ToString() + yObjDs[i2].Reference.ClassId + "_" + aspRef + "_ " + item.Category;
                         // State attributes are only drawn in vertical orientation.
-                        if (anObject.Orientation == POOrientation.VERTICAL && map.ShowAttributes)
+                        if (anObject.Orientation == POOrientation.Vertical && map.ShowAttributes)
                         {
                             string objSt = yObjDs.GetString(i2, "ObjectState", false);
                             string bSt = yObjDs.GetString(i2, "BSState", false);
@@ -1859,7 +1859,7 @@ namespace ITPlanSolution
                         aspRef = yObjDs.GetString(i2, "AspectRef");
                     }
                     item2.UserData = objRef.ToString() + yObjDs[i2].Reference.ClassId + "_" + aspRef + "_" + item2.Category;
-                    if (anObject.Orientation == POOrientation.VERTICAL && map.ShowAttributes)
+                    if (anObject.Orientation == POOrientation.Vertical && map.ShowAttributes)
                     {
                         string aspectSt = "";
                         if (yObjDs.GetColIndex("Aspect") != -1)

@@ -49,7 +49,7 @@ namespace ITPlanSolution
 						anObject.CaptionBarString = string.Format( SolTr.Translate( "{0} objects are hidden." ), refs.Count );
 				}
 
-				anObject.Orientation = POOrientation.Horizontal;
+				anObject.Orientation = POOrientation.Horizonatl;
 				SetMatrixSize( anObject );
 
 				bluePrintOffset = map.BluePrintOffset;
