@@ -248,7 +248,7 @@ namespace SolnoLor
                     PicType pt = AlfaImage.ParsePicType(fileExt);
                     // This picture type comes from the parser but cannot be uploaded, so it is
                     // rejected like an unknown extension.
-                    if (pt == PicType.DeferredMngJpg)
+                    if (pt == PicType.JPEG)
                         throw new Exception(Tr.Translate("Invalid type of file for picture"));
 
                     string prop = ctrl.ControlDef.PropertyName;

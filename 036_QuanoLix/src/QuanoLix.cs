@@ -1727,7 +1727,5 @@ namespace QuanoLix
         BMP, GIF, JPEG, PNG, TIFF, EMF, SVG, UNKNOWN = 100,
         Snapshot = 101,
         PNGI = 102,
-        /// Names that the callers use for JPEG.
-        DeferredMngJpg = JPEG,
     }
 }
