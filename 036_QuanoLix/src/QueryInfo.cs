@@ -28,12 +28,8 @@ namespace QuanoLix {
 			Ignored,
 			OneForm = 9,
 			Error = 10,
-			/// Names that the callers use for the existing codes.
-			OK = None, Ok = None, scOK = None, Excluded = Ignored, scError = Error,
 			/// New members: kinds of their own that the callers name and no existing member holds.
 			NATIVE_SQL_FOUND = 11, scDeprecated = 12,
-			/// No meaning readable from the callers: these names map to the neutral None.
-			Unknown = None,
 			}
 		QueryInfo.ErrorCodes state = ErrorCodes.NotApplicable;
 		QueryInfo.ErrorCodes errCode = ErrorCodes.NotApplicable;

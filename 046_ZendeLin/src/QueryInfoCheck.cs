@@ -197,7 +197,7 @@ namespace ZendeLin
             if (anInfo is QueryInfoObject)
             {
                 QueryInfoObject obj = (QueryInfoObject)anInfo;
-                QueryInfo.ErrorCodes state = QueryInfo.ErrorCodes.Unknown;
+                QueryInfo.ErrorCodes state = QueryInfo.ErrorCodes.None;
                 if (obj.Query != "")
                 {
                     this.CheckSql(obj);
@@ -212,7 +212,7 @@ namespace ZendeLin
                         state = subObj.State;
                     }
                 }
-                if (state != QueryInfo.ErrorCodes.Unknown)
+                if (state != QueryInfo.ErrorCodes.None)
                 {
                     obj.State = state;
                 }
@@ -240,12 +240,12 @@ namespace ZendeLin
             // called before typing, nothing is excluded.
             if (queryInfo.Type == QueryInfo.QueryType.AQL && this.IncludeAQL == false)
             {
-                queryInfo.ErrCode = QueryInfo.ErrorCodes.Excluded;
+                queryInfo.ErrCode = QueryInfo.ErrorCodes.Ignored;
                 return;
             }
             if (queryInfo.Type == QueryInfo.QueryType.Native && this.IncludeNative == false)
             {
-                queryInfo.ErrCode = QueryInfo.ErrorCodes.Excluded;
+                queryInfo.ErrCode = QueryInfo.ErrorCodes.Ignored;
                 return;
             }
            
@@ -279,7 +279,7 @@ namespace ZendeLin
                         }
                         else
                         {
-                            queryInfo.ErrCode = QueryInfo.ErrorCodes.OK;
+                            queryInfo.ErrCode = QueryInfo.ErrorCodes.None;
                         }
                     }
                 }
@@ -659,7 +659,7 @@ namespace ZendeLin
             info.Name = "Wizards";
             info.Caption = Tr.Translate("Wizards");
             info.TreeName = "Presentation";
-            info.State = QueryInfo.ErrorCodes.OK;
+            info.State = QueryInfo.ErrorCodes.None;
             foreach (AlfaWizardDef aDef in ms.ViewManager.Wizards)
             {
                 // In expand mode, hidden definitions are left out of the scan. The same filter is
@@ -683,7 +683,7 @@ namespace ZendeLin
             info.Name = "DataWorkbenches";
             info.Caption = Tr.Translate("Data Workbenches");
             info.TreeName = "Data Workbenches";
-            info.State = QueryInfo.ErrorCodes.OK;
+            info.State = QueryInfo.ErrorCodes.None;
             foreach (AlfaCore.DataWorkbench.DataWorkbenchDef aDef in ms.DataWorkbenchManager.DataWorkbenches)
             {
                 if (ms.ExpandManager.IsExpand &&
@@ -705,7 +705,7 @@ namespace ZendeLin
             info.Name = "Applications";
             info.Caption = Tr.Translate("Explorers");
             info.TreeName = "Presentation";
-            info.State = QueryInfo.ErrorCodes.OK;
+            info.State = QueryInfo.ErrorCodes.None;
             for (int i = 0; i < ms.ViewManager.Explorers.Count; i++)
             {
                 AlfaExplorerDef explorerDef = ms.ViewManager.Explorers[i];
@@ -728,7 +728,7 @@ namespace ZendeLin
             info.Name = "ObjectViews";
             info.Caption = Tr.Translate("Views");
             info.TreeName = "Presentation";
-            info.State = QueryInfo.ErrorCodes.OK;
+            info.State = QueryInfo.ErrorCodes.None;
             foreach (AlfaViewDef aDef in ms.ViewManager.Views)
             {
                 if (ms.ExpandManager.IsExpand &&
@@ -750,7 +750,7 @@ namespace ZendeLin
             info.Name = "Editors";
             info.Caption = Tr.Translate("Editors");
             info.TreeName = "Presentation";
-            info.State = QueryInfo.ErrorCodes.OK;
+            info.State = QueryInfo.ErrorCodes.None;
             foreach (AlfaViewDef aDef in ms.ViewManager.EditViews)
             {
                 if (ms.ExpandManager.IsExpand &&
@@ -772,7 +772,7 @@ namespace ZendeLin
             info.Name = "CustomEditors";
             info.Caption = Tr.Translate("Custom Editors");
             info.TreeName = "Presentation";
-            info.State = QueryInfo.ErrorCodes.OK;
+            info.State = QueryInfo.ErrorCodes.None;
             foreach (AlfaViewDef aDef in ms.ViewManager.CustomEditors)
             {
                 if (ms.ExpandManager.IsExpand &&
@@ -795,7 +795,7 @@ namespace ZendeLin
             info.Name = "PresentationObjects";
             info.Caption = Tr.Translate("Presentation Objects");
             info.TreeName = "Presentation";
-            info.State = QueryInfo.ErrorCodes.OK;
+            info.State = QueryInfo.ErrorCodes.None;
             foreach (AlfaPresentationDef aDef in ms.ViewManager.Presentations)
             {
                 if (ms.ExpandManager.IsExpand &&
@@ -818,7 +818,7 @@ namespace ZendeLin
             info.Name = "XmlObjects";
             info.Caption = Tr.Translate("XML Objects");
             info.TreeName = "Presentation";
-            info.State = QueryInfo.ErrorCodes.OK;
+            info.State = QueryInfo.ErrorCodes.None;
             foreach (AlfaXmlObject aDef in ms.ViewManager.XmlObjects)
             {
                 // Object selectors are skipped here when they are listed separately, so that they
@@ -852,7 +852,7 @@ namespace ZendeLin
             info.Name = "Selectors";
             info.Caption = Tr.Translate("Selectors");
             info.TreeName = "Presentation";
-            info.State = QueryInfo.ErrorCodes.OK;
+            info.State = QueryInfo.ErrorCodes.None;
             foreach (AlfaSelectorDef aDef in ms.ViewManager.Selectors)
             {
                 if (ms.ExpandManager.IsExpand &&
@@ -874,7 +874,7 @@ namespace ZendeLin
             info.Name = "TextTemplates";
             info.Caption = Tr.Translate("Text Templates");
             info.TreeName = "Presentation";
-            info.State = QueryInfo.ErrorCodes.OK;
+            info.State = QueryInfo.ErrorCodes.None;
             foreach (AlfaTextTemplate aDef in ms.ViewManager.TextTemplates)
             {
                 if (ms.ExpandManager.IsExpand &&
@@ -897,7 +897,7 @@ namespace ZendeLin
             info.Name = "XmlObjects";
             info.Caption = Tr.Translate("Object Selectors");
             info.TreeName = "Presentation";
-            info.State = QueryInfo.ErrorCodes.OK;
+            info.State = QueryInfo.ErrorCodes.None;
             foreach (AlfaXmlObject aDef in ms.ViewManager.XmlObjects)
             {
                 if (aDef.Group != "ObjectSelectors")
@@ -940,7 +940,7 @@ namespace ZendeLin
             info.Caption = Tr.Translate("Search Manager");
             info.TreeName = "Presentation";
             info.NodePath.Set("SearchManager,XmlObjects", ',');
-            info.State = QueryInfo.ErrorCodes.OK;
+            info.State = QueryInfo.ErrorCodes.None;
             {
                 AlfaSearchManager searchManager = ms.SearchManager;
                 AlfaStrArray names = searchManager.GetSearchGroupNames();
@@ -979,7 +979,7 @@ namespace ZendeLin
             info.Caption = Tr.Translate("Rights Manager");
             info.TreeName = "Presentation";
             info.NodePath.Set("RightsManager,Administration,XmlObjects", ',');
-            info.State = QueryInfo.ErrorCodes.OK;
+            info.State = QueryInfo.ErrorCodes.None;
             {
                 AlfaRightsManager manager = new AlfaRightsManager(ms);
                 try
@@ -1021,7 +1021,7 @@ namespace ZendeLin
             info.Name = "ObjectViews";
             info.Caption = Tr.Translate("Object Views");
             info.TreeName = "Presentation";
-            info.State = QueryInfo.ErrorCodes.OK;
+            info.State = QueryInfo.ErrorCodes.None;
             for (int i = 0; i < ms.ViewManager.ObjectViews.Count; i++)
             {
                 AlfaObjectViewDef objectView = ms.ViewManager.ObjectViews[i];
@@ -1044,7 +1044,7 @@ namespace ZendeLin
             info.Name = "Descriptions";
             info.Caption = Tr.Translate("Diagram Descriptions");
             info.TreeName = "Diagrams";
-            info.State = QueryInfo.ErrorCodes.OK;
+            info.State = QueryInfo.ErrorCodes.None;
             for (int i = 0; i < ms.DiagramManager.DiagramDefs.Count; i++)
             {
                 AlfaDiagramDescription description = ms.DiagramManager.DiagramDefs[i];
@@ -1063,7 +1063,7 @@ namespace ZendeLin
             info.Name = "Reports";
             info.Caption = Tr.Translate("Reports");
             info.TreeName = "Reports";
-            info.State = QueryInfo.ErrorCodes.OK;
+            info.State = QueryInfo.ErrorCodes.None;
             {
                 AlfaReportArray aarrayOfReports = ms.ReportManager.Reports;
                 for (int i = 0; i < aarrayOfReports.Count; i++)
@@ -1091,7 +1091,7 @@ namespace ZendeLin
             info.Name = "WorkflowTemplates";
             info.Caption = Tr.Translate("Workflow Templates");
             info.TreeName = "Workflow";
-            info.State = QueryInfo.ErrorCodes.OK;
+            info.State = QueryInfo.ErrorCodes.None;
             AlfaWorkflowTemplateArray aarrayOfTemplates = ms.WorkflowManager.DesignTimeTemplates;
             for (int i = 0; i < aarrayOfTemplates.Count; i++)
             {
@@ -1110,7 +1110,7 @@ namespace ZendeLin
             info.Name = Tr.Translate("Custom Explorers");
             info.Caption = Tr.Translate("Custom Explorers");
             info.TreeName = "Functions";
-            info.State = QueryInfo.ErrorCodes.OK;
+            info.State = QueryInfo.ErrorCodes.None;
             for (int i = 0; i < ms.ViewManager.BusinessFunctions.Count; i++)
             {
                 AlfaBFunction bFunction = ms.ViewManager.BusinessFunctions[i];
@@ -1327,7 +1327,7 @@ namespace ZendeLin
             // filters, whose type was recognised and whose text is not blank. Child queries below
             // are still visited even when this node itself is skipped, so a container with no
             // query of its own still contributes its children.
-            if (aQueryInfo.ErrCode != QueryInfo.ErrorCodes.Excluded &&              
+            if (aQueryInfo.ErrCode != QueryInfo.ErrorCodes.Ignored &&              
                 aQueryInfo.Type != QueryInfo.QueryType.UnknownQueryType && !string.IsNullOrWhiteSpace(aQueryInfo.Query))
             {
                 string sql = @"INSERT INTO ALFA_QUERY_CHECK (OBJECT_TYPE,OBJECT_NAME, QUERY_PATH, QUERY_TYPE, QUERY_NAME, QUERY_CAPTION, ORIGINAL_QUERY)

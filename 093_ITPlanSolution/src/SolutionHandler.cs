@@ -1109,7 +1109,7 @@ namespace ITPlanSolution
             QueryInfoObject aFolder = new QueryInfoObject();
             aFolder.Name = "IndicatorTypes";
             aFolder.Caption = SolTr.Translate("Indicator Types");
-            aFolder.State = QueryInfo.ErrorCodes.Ok;
+            aFolder.State = QueryInfo.ErrorCodes.None;
 
             // Rows are sorted by evaluation type, then indicator type, then rule name. The
             // grouping below relies on that order and starts a new node only when the pair
@@ -1188,7 +1188,7 @@ namespace ITPlanSolution
             QueryInfoObject aFolder = new QueryInfoObject();
             aFolder.Name = "ColorRules";
             aFolder.Caption = Tr.Translate("Color Rules");
-            aFolder.State = QueryInfo.ErrorCodes.Ok;
+            aFolder.State = QueryInfo.ErrorCodes.None;
 
             // The sort list has an empty middle entry. Rows are meant to group by colour rule
             // group, then by colour rule.

@@ -867,7 +867,7 @@ namespace ITPlanMigration {
     private void CheckNative(QueryInfo anInfo) {
       if (anInfo is QueryInfoObject) {
         QueryInfoObject qio = (QueryInfoObject)anInfo;
-        QueryInfo.ErrorCodes state = QueryInfo.ErrorCodes.OK;
+        QueryInfo.ErrorCodes state = QueryInfo.ErrorCodes.None;
         if (qio.Query != "") {
           CheckNativeSql(qio);
           state = qio.State;
@@ -880,7 +880,7 @@ namespace ITPlanMigration {
             state = qi.State;
           }
         }
-        if (state != QueryInfo.ErrorCodes.OK) {
+        if (state != QueryInfo.ErrorCodes.None) {
           qio.State = state;
         }
       } else {

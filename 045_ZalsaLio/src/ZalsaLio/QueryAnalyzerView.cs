@@ -490,10 +490,10 @@ namespace AlfaDesign {
     private int GetImageIndex(QueryInfo aQueryInfo) {
       int iconIndex = 0;
       switch (aQueryInfo.State) {
-        case QueryInfo.ErrorCodes.scOK:
+        case QueryInfo.ErrorCodes.None:
           iconIndex = 2;
           break;
-        case QueryInfo.ErrorCodes.scError:
+        case QueryInfo.ErrorCodes.Error:
           iconIndex = 3;
           break;
         default:
