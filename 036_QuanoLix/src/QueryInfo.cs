@@ -51,11 +51,6 @@ namespace QuanoLix {
             NativeSql = 4,
             SQLServer = 5,
             Oracle = 6,
-            Aql = AQL,
-            /// Names that the callers use for the existing types.
-            UnknownQueryType = Unknown, NativeSQL = NativeSql,
-            /// No meaning readable from the callers: these names map to the neutral Unknown.
-            MOSQL = Unknown, HIDE = Unknown,
         }
         QueryInfo.QueryType type = QueryType.Unknown;
 

@@ -1328,7 +1328,7 @@ namespace ZendeLin
             // are still visited even when this node itself is skipped, so a container with no
             // query of its own still contributes its children.
             if (aQueryInfo.ErrCode != QueryInfo.ErrorCodes.Ignored &&              
-                aQueryInfo.Type != QueryInfo.QueryType.UnknownQueryType && !string.IsNullOrWhiteSpace(aQueryInfo.Query))
+                aQueryInfo.Type != QueryInfo.QueryType.Unknown && !string.IsNullOrWhiteSpace(aQueryInfo.Query))
             {
                 string sql = @"INSERT INTO ALFA_QUERY_CHECK (OBJECT_TYPE,OBJECT_NAME, QUERY_PATH, QUERY_TYPE, QUERY_NAME, QUERY_CAPTION, ORIGINAL_QUERY)
 									  VALUES

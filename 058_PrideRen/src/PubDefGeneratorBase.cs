@@ -287,7 +287,7 @@ namespace PrideRen
                         switch (anEntry.SourceType)
                         {
                             case SourceType.QueryString:
-                                instanceSet = GetDataSetFromQuery(anEntry.SourceValue, QueryInfo.QueryType.Aql, false);
+                                instanceSet = GetDataSetFromQuery(anEntry.SourceValue, QueryInfo.QueryType.AQL, false);
                                 break;
 
                             case SourceType.ViewName:
@@ -1261,7 +1261,7 @@ namespace PrideRen
                     break;
 
                 case AlfaMappingInfo.MappingSourceType.QueryString:
-                    AlfaDataSet ds = GetDataSetFromQuery(mInfo.SourceValue, QueryInfo.QueryType.Aql, true);
+                    AlfaDataSet ds = GetDataSetFromQuery(mInfo.SourceValue, QueryInfo.QueryType.AQL, true);
                     mInfoObject = GetFormattedObject(ds, mInfo);
                     break;
 

@@ -895,7 +895,7 @@ namespace ITPlanMigration {
     /// matches.
     /// </summary>
     private void CheckNativeSql(QueryInfo anInfo) {
-      if (anInfo.Type != QueryInfo.QueryType.MOSQL) return;
+      if (anInfo.Type != QueryInfo.QueryType.Unknown) return;
       if (anInfo.Query == "") return;
       AlfaStrArray columns = new AlfaStrArray();
       AlfaStrArray relations = new AlfaStrArray();
@@ -958,7 +958,7 @@ namespace ITPlanMigration {
         row = parentRow.CreateSubRow();
       }
       row.Values[errorDS.GetColIndex("Caption")].Set(anInfo.Caption);
-      if (anInfo.Type != QueryInfo.QueryType.HIDE) {
+      if (anInfo.Type != QueryInfo.QueryType.Unknown) {
         row.Values[errorDS.GetColIndex("Error")].Set(anInfo.Type);
       }
       if (anInfo.Message != "") {

@@ -3398,7 +3398,7 @@ namespace AlfaCore
           Query = this.baseRefQuery,
           ErrCode = QueryInfo.ErrorCodes.Error,
           OwnerType = QueryInfo.OwnerTypes.Report,
-          Type = QueryInfo.QueryType.Aql
+          Type = QueryInfo.QueryType.AQL
         };
         var q = result;
         if (result == null)
