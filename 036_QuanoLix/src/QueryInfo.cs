@@ -61,8 +61,6 @@ namespace QuanoLix {
 			WorkflowStepPost,
 			Report = 13,
 			Global = 14,
-			/// No meaning readable from the callers: these names map to the neutral Unknown.
-			SQL = Unknown, AlfaClassOutput = Unknown,
 			}
 
         //--------------------------------------------------------

@@ -998,7 +998,7 @@ namespace ZendeLin
                                 QueryInfoObject info2 = new QueryInfoObject();
                                 info2.Owner = rule;
                                 info2.Caption = rule.Name;
-                                info2.OwnerType = QueryInfo.OwnerTypes.AlfaClassOutput;
+                                info2.OwnerType = QueryInfo.OwnerTypes.Unknown;
                                 info2.Query = rule.Query;
                                 info.AddChildInfo(info2);
                             }

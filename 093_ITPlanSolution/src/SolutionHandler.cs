@@ -1168,7 +1168,7 @@ namespace ITPlanSolution
                                     caption = ": " + caption;
                                 }
                                 aQuery.Caption = rulename + " Query " + caption;
-                                aQuery.OwnerType = QueryInfo.OwnerTypes.SQL;
+                                aQuery.OwnerType = QueryInfo.OwnerTypes.Unknown;
                                 aQuery.Query = aQueryNode.Value;
                                 anEvalInfo.AddChildInfo(aQuery);
                             }
@@ -1262,7 +1262,7 @@ namespace ITPlanSolution
                                         caption = ": " + caption;
                                     }
                                     aQuery.Caption = "Query " + caption;
-                                    aQuery.OwnerType = QueryInfo.OwnerTypes.SQL;
+                                    aQuery.OwnerType = QueryInfo.OwnerTypes.Unknown;
                                     aQuery.Query = aQueryNode.Value;
                                     anColorRuleInfo.AddChildInfo(aQuery);
                                 }
