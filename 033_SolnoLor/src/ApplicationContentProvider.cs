@@ -388,7 +388,7 @@ namespace SolnoLor
       pageDiv.Style["bottom"] = "0px";
       pageDiv.ID = "_GP_container";
 
-      if (GuiScheme.SlideInMode == QuanoLix.SlideInToolbarMode.SeparateNotch)
+      if (GuiScheme.SlideInMode == QuanoLix.SlideInToolbarMode.Outside)
         MainSlideInToolbarControl.CreateNotch(this, aRoot, top);
 
       ClientKeyNavHelper.EnableKeyNavigation(pageDiv, "", Tr.Translate("Guide Page"));

@@ -14,10 +14,6 @@ namespace QuanoLix
         Inside = 4,
         Button = 5,
         Bar = 6,
-        /// Names that the callers use for the existing modes.
-        Collapsed = SlideIn, SeparateNotch = Outside,
-        /// No meaning readable from the callers: these names map to the neutral NotShown.
-        IDoc = NotShown,
         /// New members: kinds of their own that the callers name and no existing member holds.
         Expanded = 7,
     }

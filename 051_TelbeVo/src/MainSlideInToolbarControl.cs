@@ -69,7 +69,7 @@ namespace TelbeVo
             var width = 0;
             switch (aMode)
             {
-                case SlideInToolbarMode.Collapsed:
+                case SlideInToolbarMode.SlideIn:
                     width = ModeWidth.CollapsedButtonWidth;
                     break;
                 case SlideInToolbarMode.Expanded:
@@ -379,7 +379,7 @@ namespace TelbeVo
         /// </summary>
         public static void UpdateSection(IContentProvider anOwner, MainSlideInToolbar.SectionType aType)
         {
-            if (anOwner.GuiScheme.SlideInMode != SlideInToolbarMode.Collapsed)
+            if (anOwner.GuiScheme.SlideInMode != SlideInToolbarMode.SlideIn)
             {
                 GenericControl tab = MainSlideInToolbarControl.CreateSectionTable(anOwner, aType);
                 if (tab != null)

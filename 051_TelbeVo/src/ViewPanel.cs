@@ -351,7 +351,7 @@ namespace TelbeVo {
 		/// A notch is shown only for the view currently on top, and only in the IDoc slide-in mode.
 		/// </summary>
 		public static bool HasNotch(IContentProvider anOwner, AlfaView aView) {
-			if (anOwner.CurrentView == aView && anOwner.GuiScheme.SlideInMode == SlideInToolbarMode.IDoc) {
+			if (anOwner.CurrentView == aView && anOwner.GuiScheme.SlideInMode == SlideInToolbarMode.NotShown) {
 				return true;
 			}
 			return false;
