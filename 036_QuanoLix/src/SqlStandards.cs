@@ -11,8 +11,6 @@ namespace QuanoLix
         Oracle = 2,
         MsSql = 3,
         Ansi = 4,
-        /// Names that the callers use for the existing standards.
-        OracleNet = Oracle, StandardExt = Common,
     }
     #endregion
 }

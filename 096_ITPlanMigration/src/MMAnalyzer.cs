@@ -84,8 +84,8 @@ namespace ITPlanMigration {
       bool allPropTN = CheckPropertyTechName(aHelper);
       // Oracle is handled first. There the SQL standard is forced to OracleNet before any
       // tech-name failure throws, so the exception leaves the environment already set for Oracle.
-      if (ms.DB.Platform == SqlStandards.OracleNet) {
-        ms.EnvOptions.SqlStandard = SqlStandards.OracleNet;
+      if (ms.DB.Platform == SqlStandards.Oracle) {
+        ms.EnvOptions.SqlStandard = SqlStandards.Oracle;
         if (allPropTN) {
           throw new AlfaModelSourceException(AlfaError.TechNameNotSupportedForOracle);
         }

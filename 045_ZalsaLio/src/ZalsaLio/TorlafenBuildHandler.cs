@@ -1104,7 +1104,7 @@ namespace AlfaDesign
                 ms.WorkflowManager.SaveIntoDatabase(false);
                 ms.EnvOptions.ConfigName = "OracleDB";
                 ms.EnvOptions.ConfigVersion = "10.15.6";
-                ms.EnvOptions.SqlStandard = SqlStandards.StandardExt;
+                ms.EnvOptions.SqlStandard = SqlStandards.Common;
                 ms.EnvOptions.SaveIntoDatabase(ms);
 
                 // Schemes are read into a separate array before deleting. Deletion then never
