@@ -14,7 +14,6 @@ namespace QuanoLix
         Medium = 1001,
         High = 1002,
         AveragePriority = 1003,
-        Normal = NORMAL,
     }
 
     #endregion

@@ -2954,7 +2954,7 @@ namespace AlfaCore
             taskTempl.AddOnExecuteMethod(ModelSourceConstants.Workflow.BUSINESS_EVENT_UPDATECONFIGURATION_EXECUTING_METHOD_NAME);
             taskTempl.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishAfterCallback;
             taskTempl.State = DefStates.Active;
-            taskTempl.Priority = TaskPriorityLevel.Normal;
+            taskTempl.Priority = TaskPriorityLevel.NORMAL;
             // The migration task asks for exclusive database access, so it does not run at the
             // same time as other workflow changes.
             taskTempl.ExclusiveDbAccess = true;
