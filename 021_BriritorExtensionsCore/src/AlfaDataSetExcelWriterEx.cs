@@ -2033,16 +2033,16 @@ namespace Briritor.Extensions.Core
                 {
                     // Up is written with no rotation, so only Down and Backwards rotate the
                     // caption.
-                    case TextOrientation.Backwards:
+                    case TextOrientation.RightToLeft:
                         format.Rotation = (180);
                         break;
-                    case TextOrientation.Down:
+                    case TextOrientation.TopToBottom:
                         format.Rotation = (90);
                         break;
-                    case TextOrientation.Horizontal:
+                    case TextOrientation.LeftToRight:
                         format.Rotation = (0);
                         break;
-                    case TextOrientation.Up:
+                    case TextOrientation.BottomToTop:
                         format.Rotation = (0);
                         break;
                 }

@@ -137,7 +137,7 @@ namespace Briritor.Extensions.Core
                         AlfaDataSetColInfo C = OutputDataset.Info.CreateColInfo(ColumnsName.Substring(0, Math.Min(ColumnsName.Length, Max)), i);
                         // Recommendation columns get vertical captions so that many narrow columns
                         // fit side by side.
-                        C.CaptionOrientation = TextOrientation.ROTATED_VERTICAL;
+                        C.CaptionOrientation = TextOrientation.TopToBottom;
                         C.Hint = ColumnsName;
                     }
 

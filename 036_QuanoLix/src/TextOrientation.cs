@@ -11,14 +11,8 @@ namespace QuanoLix
         TopToBottom = 1,
         RightToLeft = 2,
         BottomToTop = 3,
-        Vertical = TopToBottom,
-        Horizontal = LeftToRight,
         RotatedByAngle90 = 6,
         RotatedByAngle270 = 7,
-        VerticalBottomToTop = BottomToTop,
-        UpFromBottom = BottomToTop,
-        DownFromTop = TopToBottom,
-        VerticalTopToBottom = TopToBottom,
         VerticalRtoL = 12,
         VerticalRotatedRight = 13,
         VerticalLtoR = 14,
@@ -29,12 +23,6 @@ namespace QuanoLix
         Flip = 19,
         Degrees90 = 20,
         Degrees270 = 21,
-        /// Names that the callers use for the four directions (rotated left reads upwards, rotated right downwards).
-        Backwards = RightToLeft, Reverse_Horizontal = RightToLeft, Down = TopToBottom, RotatedRight = TopToBottom,
-        ROTATED_VERTICAL = TopToBottom, fuVerticalText = TopToBottom, Up = BottomToTop, RotatedLeft = BottomToTop,
-        DownUp = BottomToTop, BottomTop = BottomToTop, fuVerticalUpsideDown = BottomToTop,
-        /// Names that the callers use for the rotations by an angle.
-        Rotated90 = RotatedByAngle90, Reversal90 = RotatedByAngle90, Horizontal_270 = RotatedByAngle270,
     }
 
     #endregion

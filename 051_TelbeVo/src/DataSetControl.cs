@@ -352,7 +352,7 @@ namespace TelbeVo
                 // colspan covers every visible leaf column under this header. For example, a group
                 // with 3 leaves, one of them hidden, spans 2 columns.
                 th.Attributes["colspan"] = nlist.Count.ToString();
-                if (col.CaptionOrientation == TextOrientation.fuVerticalText || col.CaptionOrientation == TextOrientation.fuVerticalUpsideDown)
+                if (col.CaptionOrientation == TextOrientation.TopToBottom || col.CaptionOrientation == TextOrientation.BottomToTop)
                 {
                     GenericControl div = th.CreateControl("div");
                     div.Style["width"] = "27px";

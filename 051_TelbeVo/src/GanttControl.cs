@@ -671,15 +671,15 @@ namespace TelbeVo
                         var rowSpan = item.Rows.Count > 0 ? poGantt.CalcRowSpan(item) : 1;
                         td = tr.CreateControl("td");
                         var hostNode = td;
-                        if (item.TextOrientation == QuanoLix.TextOrientation.Vertical || item.TextOrientation == QuanoLix.TextOrientation.Horizontal)
+                        if (item.TextOrientation == QuanoLix.TextOrientation.TopToBottom || item.TextOrientation == QuanoLix.TextOrientation.LeftToRight)
                         {
                             if (rowSpan > 1)
                             {
                                 hostNode = CreateSpannedCell(td, item, rowSpan, poGantt.ColumnsWidth[item.Level]);
                             }
-                            if (item.TextOrientation == TextOrientation.Vertical)
+                            if (item.TextOrientation == TextOrientation.TopToBottom)
                                 td.Attributes["bottomtotop"] = "true";
-                            else if (item.TextOrientation == TextOrientation.Horizontal)
+                            else if (item.TextOrientation == TextOrientation.LeftToRight)
                                 td.Attributes["toptobottom"] = "true";
                         }
                         else if (item.TextOrientation == TextOrientation.TopToBottom)
@@ -730,12 +730,12 @@ namespace TelbeVo
             cntr.Style["width"] = remRowHeight.ToString() + "px";
             string transform = "rotate(";
 
-            if (rr.TextOrientation == TextOrientation.Vertical)
+            if (rr.TextOrientation == TextOrientation.TopToBottom)
             {
                 td.Attributes["bottomtotop"] = "true";
                 transform += "-90deg)";
             }
-            else if (rr.TextOrientation == TextOrientation.Horizontal)
+            else if (rr.TextOrientation == TextOrientation.LeftToRight)
             {
                 td.Attributes["toptobottom"] = "true";
                 transform += "90deg)";

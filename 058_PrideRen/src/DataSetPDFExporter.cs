@@ -573,15 +573,15 @@ namespace PrideRen
             cf.BackColor = headerBackColor;
             switch (aTcInfo.Orientation)
             {
-                case QuanoLix.TextOrientation.Horizontal:
+                case QuanoLix.TextOrientation.LeftToRight:
                 // Rotated-180 text is drawn horizontally, because DocIO has no matching direction.
                 case QuanoLix.TextOrientation.HorizontalRotated180:
                     cf.TextDirection = Syncfusion.DocIO.DLS.TextDirection.Horizontal;
                     break;
-                case QuanoLix.TextOrientation.VerticalBottomToTop:
+                case QuanoLix.TextOrientation.BottomToTop:
                     cf.TextDirection = Syncfusion.DocIO.DLS.TextDirection.VerticalBottomToTop;
                     break;
-                case QuanoLix.TextOrientation.VerticalTopToBottom:
+                case QuanoLix.TextOrientation.TopToBottom:
                     cf.TextDirection = Syncfusion.DocIO.DLS.TextDirection.VerticalTopToBottom;
                     break;
             }

@@ -614,7 +614,7 @@ namespace PrideRen
                     if (tcInfo.ColInfo != null && !tcInfo.IsIconCol)
                     {
                         AlfaDataSetColInfo colInfo = tcInfo.ColInfo;
-                        bool useVerTextInMeasure = colInfo.CaptionOrientation == TextOrientation.UpFromBottom || colInfo.CaptionOrientation == TextOrientation.DownFromTop;
+                        bool useVerTextInMeasure = colInfo.CaptionOrientation == TextOrientation.BottomToTop || colInfo.CaptionOrientation == TextOrientation.TopToBottom;
                         SizeF sf = MeasureHeaderCellTextSize(colInfo.ShowName, null, useVerTextInMeasure, false);
                         headerWidth = Math.Ceiling(sf.Width) + textMargin * 2;
                         headerHeight = Math.Ceiling(sf.Height) + textMargin * 2;
@@ -783,7 +783,7 @@ namespace PrideRen
             {
                 double width = tcInfo.Width;
                 AlfaDataSetColInfo colInfo = tcInfo.ColInfo;
-                bool useVerTextInMeasure = colInfo.CaptionOrientation == TextOrientation.UpFromBottom || colInfo.CaptionOrientation == TextOrientation.DownFromTop;
+                bool useVerTextInMeasure = colInfo.CaptionOrientation == TextOrientation.BottomToTop || colInfo.CaptionOrientation == TextOrientation.TopToBottom;
                 SizeF sf = MeasureHeaderCellTextSize(colInfo.ShowName, (float)width, useVerTextInMeasure, true);
                 tcInfo.Height = Math.Ceiling(sf.Height) + textMargin*2;
             }

@@ -944,7 +944,7 @@ namespace PrideRen
 					{
 						if (rr.TextOrientation == TextOrientation.RotatedByAngle90 || rr.TextOrientation == TextOrientation.RotatedByAngle270)
 						{
-							rr.TextOrientation = TextOrientation.Horizontal;
+							rr.TextOrientation = TextOrientation.LeftToRight;
 							format.Alignment = StringAlignment.Center;
 							format.LineAlignment = StringAlignment.Center;
 							orientationReset = true;
@@ -960,10 +960,10 @@ namespace PrideRen
 								format.Alignment = StringAlignment.Center;
 								format.LineAlignment = StringAlignment.Center;
 								break;
-							case TextOrientation.Vertical:
+							case TextOrientation.TopToBottom:
 								format.Alignment = StringAlignment.Near;
 								break;
-							case TextOrientation.Horizontal:
+							case TextOrientation.LeftToRight:
 								format.Alignment = StringAlignment.Far;
 								break;
 						}

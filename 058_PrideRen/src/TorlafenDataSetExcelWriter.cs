@@ -2117,10 +2117,10 @@ namespace PrideRen
                     case TextOrientation.Flip:
                         format.Rotation = 180;
                         break;
-                    case TextOrientation.Vertical:
+                    case TextOrientation.TopToBottom:
                         format.Rotation = 90;
                         break;
-                    case TextOrientation.Horizontal:
+                    case TextOrientation.LeftToRight:
                         format.Rotation = 0;
                         break;
                     case TextOrientation.Mixed:

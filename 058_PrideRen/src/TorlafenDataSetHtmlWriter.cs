@@ -322,8 +322,8 @@ namespace PrideRen
 				{
 					AlfaDataSetColInfo ci = (AlfaDataSetColInfo)bottomCols[i];
 					// One vertical caption is enough to switch the whole table to a fixed layout.
-					if(ci.CaptionOrientation == TextOrientation.Vertical 
-						|| ci.CaptionOrientation == TextOrientation.VerticalBottomToTop)
+					if(ci.CaptionOrientation == TextOrientation.TopToBottom 
+						|| ci.CaptionOrientation == TextOrientation.BottomToTop)
 					{
 						maxHeight = " style=\"table-layout:fixed;\"" ;
 						break;
@@ -882,8 +882,8 @@ namespace PrideRen
 			
 			if(aColInfo != null)
 			{
-				if(aColInfo.CaptionOrientation == TextOrientation.Vertical 
-					|| aColInfo.CaptionOrientation == TextOrientation.VerticalBottomToTop)
+				if(aColInfo.CaptionOrientation == TextOrientation.TopToBottom 
+					|| aColInfo.CaptionOrientation == TextOrientation.BottomToTop)
 				{
 					hasVerticalText = true;
 				}

@@ -444,8 +444,8 @@ namespace BellaTra
             stringFormat.LineAlignment = StringAlignment.Center;
             TextFormatFlags flags = TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter;
             Rectangle tr = new Rectangle(0, 0, aCellRect.Width, aCellRect.Height);
-            if (aColInfo.CaptionOrientation == TextOrientation.Reverse_Horizontal || 
-                aColInfo.CaptionOrientation == TextOrientation.Horizontal_270)
+            if (aColInfo.CaptionOrientation == TextOrientation.RightToLeft || 
+                aColInfo.CaptionOrientation == TextOrientation.RotatedByAngle270)
             {
                 // The rotation is about the cell's bottom-right corner, and tr is local at (0,0),
                 // so vertical text ends up inside the cell. ResetTransform below undoes this for

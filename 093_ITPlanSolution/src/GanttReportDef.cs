@@ -815,7 +815,7 @@ public class GanttReportItem : IAlfaXmlSerializable, INameable, IReportQuery
                     // TryParse leaves the default value on failure, so Horizontal is set
                     // explicitly.
                     if (!Enum.TryParse(reader.Value, out textOrientation))
-                        textOrientation = TextOrientation.Horizontal;
+                        textOrientation = TextOrientation.LeftToRight;
                     break;
             }
         }

@@ -3447,7 +3447,7 @@ namespace ITPlanSolution
 				    TextAttributes tattr = anItem.TextAttr;
 					if (tattr != null)
 					{
-						if (tattr.Orientation == TextOrientation.RotatedLeft || tattr.Orientation == TextOrientation.RotatedRight)
+						if (tattr.Orientation == TextOrientation.BottomToTop || tattr.Orientation == TextOrientation.TopToBottom)
 						{
 							width = (int)orgSize.Height;
 							if (width < 0)
@@ -3546,7 +3546,7 @@ namespace ITPlanSolution
 				    TextAttributes tattr = aCell.TextAttr;
 					if (tattr != null)
 					{
-						if (tattr.Orientation == TextOrientation.RotatedLeft || tattr.Orientation == TextOrientation.RotatedRight)
+						if (tattr.Orientation == TextOrientation.BottomToTop || tattr.Orientation == TextOrientation.TopToBottom)
 						{
 							width = (int)orgSize.Height;
 							horText = true;
@@ -3582,7 +3582,7 @@ namespace ITPlanSolution
 			if (anItem.Image != "")
 			{
 			    VerAlignment vertAlign = VerAlignment.Top;
-				TextOrientation textOrientation = TextOrientation.Horizontal;
+				TextOrientation textOrientation = TextOrientation.LeftToRight;
 			    TextAttributes tattr = anItem.TextAttr;
 				if (tattr != null)
 				{
@@ -3592,7 +3592,7 @@ namespace ITPlanSolution
 
 				switch (textOrientation)
 				{
-					case TextOrientation.Horizontal:
+					case TextOrientation.LeftToRight:
 						switch (vertAlign)
 						{
 							case VerAlignment.Top:
@@ -3605,7 +3605,7 @@ namespace ITPlanSolution
 						}
 
 						break;
-					case TextOrientation.Rotated90:
+					case TextOrientation.RotatedByAngle90:
 						switch (vertAlign)
 						{
 							case VerAlignment.Top:
@@ -3618,7 +3618,7 @@ namespace ITPlanSolution
 						}
 
 						break;
-					case TextOrientation.RotatedLeft:
+					case TextOrientation.BottomToTop:
 						switch (vertAlign)
 						{
 							case VerAlignment.Top:
@@ -3631,7 +3631,7 @@ namespace ITPlanSolution
 						}
 
 						break;
-					case TextOrientation.RotatedRight:
+					case TextOrientation.TopToBottom:
 						switch (vertAlign)
 						{
 							case VerAlignment.Top:

@@ -742,7 +742,7 @@ namespace ITPlanSolution
             // optional length limit.
             if (val != -1)					// Only end columns
             {
-                info.CaptionOrientation = TextOrientation.DownUp;
+                info.CaptionOrientation = TextOrientation.BottomToTop;
                 // For example, with MaxColLength of 10, "Finance Department" is shown as "Finance
                 // De". A value of -1 means no limit.
                 if (reportDef.MaxColLength != -1)

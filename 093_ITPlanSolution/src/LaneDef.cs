@@ -311,7 +311,7 @@ namespace ITPlanSolution
           defCaptionAttr.Color       = System.Drawing.Color.Black;
           defCaptionAttr.HorAlign    = QuanoLix.HorAlignment.Left;
           defCaptionAttr.VerAlign    = QuanoLix.VerAlignment.Middle;
-          defCaptionAttr.Orientation = QuanoLix.TextOrientation.Horizontal;
+          defCaptionAttr.Orientation = QuanoLix.TextOrientation.LeftToRight;
           defCaptionAttr.WordWrap    = true;
         }
           
@@ -332,7 +332,7 @@ namespace ITPlanSolution
           defSubCaptionAttr.Color       = System.Drawing.Color.Black;
           defSubCaptionAttr.HorAlign    = QuanoLix.HorAlignment.Left;
           defSubCaptionAttr.VerAlign    = QuanoLix.VerAlignment.Middle;
-          defSubCaptionAttr.Orientation = QuanoLix.TextOrientation.Horizontal;
+          defSubCaptionAttr.Orientation = QuanoLix.TextOrientation.LeftToRight;
           defSubCaptionAttr.WordWrap    = true;
         }
           

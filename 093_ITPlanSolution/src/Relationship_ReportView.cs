@@ -645,7 +645,7 @@ namespace ITPlanSolution
 			//and the columns length if it's set from the report definition
 			if (colNum != -1)
 			{
-				currChildCol.CaptionOrientation = TextOrientation.Reversal90;
+				currChildCol.CaptionOrientation = TextOrientation.RotatedByAngle90;
 				// MaxColLength -1 means no limit. Otherwise the caption is cut, for example to 10
 				// characters when it is longer. Names shorter than the limit are kept whole.
 				if (reportDef.MaxColLength != -1)

@@ -53,7 +53,7 @@ namespace ITPlanSolution
 					defTextAttr.Color = Color.Empty;	// inherit
 					defTextAttr.HorAlign = HorAlignment.Left;
 					defTextAttr.VerAlign = VerAlignment.Center;
-					defTextAttr.Orientation = TextOrientation.Horizontal;
+					defTextAttr.Orientation = TextOrientation.LeftToRight;
 					defTextAttr.WordWrap = true;
 				}
 				return defTextAttr;

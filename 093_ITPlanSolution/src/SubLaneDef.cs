@@ -181,7 +181,7 @@ namespace ITPlanSolution
 					defTextAttr.Color = Color.Empty;
 					defTextAttr.HorAlign = QuanoLix.HorAlignment.Left;
 					defTextAttr.VerAlign = QuanoLix.VerAlignment.Middle;
-					defTextAttr.Orientation = QuanoLix.TextOrientation.Horizontal;
+					defTextAttr.Orientation = QuanoLix.TextOrientation.LeftToRight;
 					defTextAttr.WordWrap = true;
 				}
 				return defTextAttr;

@@ -158,7 +158,7 @@ namespace ITPlanSolution
 			AlfaDiagramNodeShape shape = (AlfaDiagramNodeShape)aDiagramNode.GetItem("Name");
 			if (shape != null)
 			{
-				shape.TextAttr.Orientation = TextOrientation.BottomTop;
+				shape.TextAttr.Orientation = TextOrientation.BottomToTop;
 			}
 			return leftTop.Y+width;
 		}

@@ -871,7 +871,7 @@ public class AlfaDataSetInfo
         AlfaDataSetColInfoArray columns = GetEndColumns();
         for (int i = 0; i < columns.Count; i++)
         {
-            if (columns[i].CaptionOrientation == TextOrientation.Vertical ||
+            if (columns[i].CaptionOrientation == TextOrientation.TopToBottom ||
                 columns[i].CaptionOrientation == TextOrientation.VerticalRotatedRight)
                 return true;
         }

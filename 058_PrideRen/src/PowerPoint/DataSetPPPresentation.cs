@@ -462,7 +462,7 @@ namespace PrideRen.PowerPoint
 
             switch (anOrientation)
             {
-                case TextOrientation.Horizontal: aCell.TextVerticalType = TextVerticalType.Horizontal; break;
+                case TextOrientation.LeftToRight: aCell.TextVerticalType = TextVerticalType.Horizontal; break;
                 case TextOrientation.VerticalLtoR: aCell.TextVerticalType = TextVerticalType.Vertical; break;
 
                 case TextOrientation.VerticalRtoL: aCell.TextVerticalType = TextVerticalType.Vertical270; break;
