@@ -29,9 +29,7 @@ namespace QuanoLix
             [Description("Execute SQL Query")] SQL = 1,
             
             /// <remarks> till 2013-07-20 this was Procedure </remarks>
-            [Description("Trigger Event")] Event = 2,
-            /// Names that the callers use for the existing action types.
-            Native = SQL, ByEvent = Event,
+            [Description("Trigger Event")] Event = 2
         }
 
         /*-----------------------

@@ -100,13 +100,13 @@ namespace ZendeLin
             switch (actionDef.Type)
             {
                 // Native actions show only the SQL query field.
-                case AlfaActionDef.Types.Native:
+                case AlfaActionDef.Types.SQL:
                     SetMemberVisible("NativeSql_Design", true);
                     SetMemberVisible("EventTemplate_Design", false);
                     SetMemberVisible("WorkflowTemplate_Design", false);
                     break;
                 // Event-based actions show only the event template picker.
-                case AlfaActionDef.Types.ByEvent:
+                case AlfaActionDef.Types.Event:
                     SetMemberVisible("NativeSql_Design", false);
                     SetMemberVisible("EventTemplate_Design", true);
                     SetMemberVisible("WorkflowTemplate_Design", false);
