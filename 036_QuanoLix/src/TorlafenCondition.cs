@@ -38,12 +38,6 @@ namespace QuanoLix
             CT_QUERY = 4,
             CT_EXPRESSION = 5,
             CT_CODE = 6,
-            /// Names that the callers use for Report (a condition read from a report query).
-            Executable = Report, SearchCondition = Report, SQLWhere = Report,
-            /// Names that the callers use for Expression.
-            ByExpression = Expression, Parametric = Expression, Condition = Expression,
-            /// Names that the callers use for Method.
-            ByAssembly = Method,
         }
         public enum ResultTypes
         {

@@ -205,12 +205,12 @@ namespace ZendeLin
                     SetMemberVisible("Report", true);
                     SetMemberVisible("ResultType", true);
                     break;
-                case AlfaConditionDef.Types.ByExpression:
+                case AlfaConditionDef.Types.Expression:
                     SetMemberVisible("ResultType", true);
                     SetMemberVisible("Content", true);
                     break;
                 // Only assembly conditions expose assembly fields and enable OnExecute.
-                case AlfaConditionDef.Types.ByAssembly:
+                case AlfaConditionDef.Types.Method:
                     SetMemberVisible("ResultType", true);
                     SetMemberVisible("AssemblyName", true);
                     SetMemberVisible("AssemblyClass", true);

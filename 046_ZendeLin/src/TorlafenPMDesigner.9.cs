@@ -717,7 +717,7 @@ namespace ZendeLin {
             var con = (AlfaConditionDef) aNode.Tag;
             aMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
             // Only plain conditions with content that is not blank can be tested.
-            if (con.Type == AlfaConditionDef.Types.Condition && !string.IsNullOrWhiteSpace(con.Content))
+            if (con.Type == AlfaConditionDef.Types.Expression && !string.IsNullOrWhiteSpace(con.Content))
             {
               aMenu.AddItem(Tr.Translate("Test Condition..."), "CmTestCondition");
             }

@@ -1494,7 +1494,7 @@ namespace AlfaDesign
 
                 // Testing is offered only for SQL WHERE conditions that have non-blank content to
                 // run.
-                if (aCon.Type == AlfaConditionDef.Types.SQLWhere && !string.IsNullOrWhiteSpace(aCon.Content))
+                if (aCon.Type == AlfaConditionDef.Types.Report && !string.IsNullOrWhiteSpace(aCon.Content))
                 {
                     cMenu.Add(Tr.Translate("Test Condition..."), CmTestCondition);
                 }

@@ -199,7 +199,7 @@ namespace AlfaDesign
                     {
                         switch (cd.Type)
                         {
-                            case AlfaConditionDef.Types.Executable:
+                            case AlfaConditionDef.Types.Report:
                                 AlfaReport report = this.ModelSource.ReportManager.GetReport(cd.Report);
                                 if (report != null)
                                 {
@@ -256,7 +256,7 @@ namespace AlfaDesign
                                     }
                                 }
                                 break;
-                            case AlfaConditionDef.Types.Parametric:
+                            case AlfaConditionDef.Types.Expression:
                                 AlfaConditionExpression condExpr = new AlfaConditionExpression(cd, "");
                                 List<AEMF_ExprToken> tokens = condExpr.Parse();
 

@@ -788,7 +788,7 @@ namespace ZendeLin.Expand
                 {
                     cMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                     // Testing is offered only for search conditions whose content is not blank.
-                    if (aCondition.Type == AlfaConditionDef.Types.SearchCondition && !String.IsNullOrWhiteSpace(aCondition.Content))
+                    if (aCondition.Type == AlfaConditionDef.Types.Report && !String.IsNullOrWhiteSpace(aCondition.Content))
                     {
                         cMenu.AddItem(Tr.Translate("Test Condition..."), "CmTestCondition");
                     }
