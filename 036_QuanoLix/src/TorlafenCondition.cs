@@ -49,8 +49,6 @@ namespace QuanoLix
             Negative,
             RT_YES = 2,
             RT_NO = 3,
-            /// Names that the callers use for Negative.
-            ShowWarning = Negative, ShowError = Negative,
         }
         /// <summary>Name of the code class for e.g. wizard validation. It is defined by Torlafen</summary>
         public const string CODECLASSTYPE = "ConditionTemplate";

@@ -19,8 +19,8 @@ public class ConditionEventHandler : AlfaExecutable
         bool satisfied = false;
 
         // Warning results fire when the condition is not satisfied, error results when it is.
-        if ((satisfied == false && condition.ResultType == AlfaConditionDef.ResultTypes.ShowWarning) ||
-            (satisfied == true && condition.ResultType == AlfaConditionDef.ResultTypes.ShowError))
+        if ((satisfied == false && condition.ResultType == AlfaConditionDef.ResultTypes.Negative) ||
+            (satisfied == true && condition.ResultType == AlfaConditionDef.ResultTypes.Negative))
         {
             state.SetError(condition.Message);
         }
