@@ -51,8 +51,8 @@ namespace SolnoLor
         {
             switch (aBtnCtrl.SubType_Button)
             {
-                case AlfaControlDef.ButtonSubTypes.PagerNext:
-                case AlfaControlDef.ButtonSubTypes.PagerPrev:
+                case AlfaControlDef.ButtonSubTypes.PaginatorNext:
+                case AlfaControlDef.ButtonSubTypes.PaginatorPrev:
                     {
                         PrideRen.AlfaControl pagerText;
                         // Paging is decided by SubType "Next", not by the PagerNext/PagerPrev case

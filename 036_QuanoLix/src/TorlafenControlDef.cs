@@ -3098,8 +3098,6 @@ namespace QuanoLix
             PaginatorPrev = 7,
             PaginatorNext = 8,
             ExportToFile = 9,
-            /// Names that the callers use for the pager buttons.
-            PagerNext = PaginatorNext, PagerPrev = PaginatorPrev,
             /// New members: kinds of their own that the callers name and no existing member holds.
             DrilldownFilterButton = 10,
         }
