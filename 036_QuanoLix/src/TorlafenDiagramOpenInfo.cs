@@ -7,9 +7,6 @@ namespace QuanoLix
   public class AlfaDiagramOpenInfo
   {
     public enum OpenMode { DiagramDesign, LayoutEditor, ShapeDesign, WFDesign, Report = 4, Plain = 5, EditDiagram = 6,
-      /// Names that the callers use for the existing modes.
-      Normal = DiagramDesign, DefaultMode = DiagramDesign, Diagram = DiagramDesign, ReadOnly = Plain,
-      OPEN_ONLY = Plain, View = Plain, ShowForward = Plain, New = EditDiagram, NewView = EditDiagram,
     };
 
     public OpenMode Mode { get; set; }

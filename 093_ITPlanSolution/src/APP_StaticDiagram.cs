@@ -241,7 +241,7 @@ namespace ITPlanSolution
                 {
                     //we retrieve the diagram from the version instance, 
                     //whose associated diagram has to be displayed.
-                    anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, anObject.BaseReference, AlfaDiagramOpenInfo.OpenMode.Normal);
+                    anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, anObject.BaseReference, AlfaDiagramOpenInfo.OpenMode.DiagramDesign);
                     return;
                 }
 
@@ -249,7 +249,7 @@ namespace ITPlanSolution
                 AlfaReference r = DiagramUtility.GetDiagramReference(Cntx, anObject.BaseReference, diagramSearchDef);
                 if (!r.IsEmpty)
                 {
-                    anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, r, AlfaDiagramOpenInfo.OpenMode.Normal);
+                    anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, r, AlfaDiagramOpenInfo.OpenMode.DiagramDesign);
                 }
                 else
                 {

@@ -113,7 +113,7 @@ namespace ITPlanSolution
                 if (diagram.IsEmpty)
                     throw new AlfaSolutionException(SolTr.Translate("The diagram has not been defined."));
 
-                anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagram, AlfaDiagramOpenInfo.OpenMode.ShowForward);
+                anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagram, AlfaDiagramOpenInfo.OpenMode.Plain);
             }
             catch (Exception e)
             {

@@ -109,7 +109,7 @@ namespace ITPlanSolution
 				// An empty base reference gives an empty diagram reference, and nothing is opened.
 				AlfaReference aDiagramRef = GetDiagramReference(anObject.BaseReference);
 				if(!aDiagramRef.IsEmpty)
-					anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, aDiagramRef, AlfaDiagramOpenInfo.OpenMode.DefaultMode);
+					anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, aDiagramRef, AlfaDiagramOpenInfo.OpenMode.DiagramDesign);
 
 			}
             catch (Exception aEx)

@@ -227,7 +227,7 @@ namespace ITPlanSolution
 					aDiagramRef = DOM_AppDiagramsDataSet.CreatePrimaryDiagram(Cntx, anObject.BaseReference);
 
 				if(!aDiagramRef.IsEmpty)
-					anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, aDiagramRef, AlfaDiagramOpenInfo.OpenMode.DefaultMode);
+					anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, aDiagramRef, AlfaDiagramOpenInfo.OpenMode.DiagramDesign);
 
 				UpdateButtons(anObject, aDiagramRef);
 			}

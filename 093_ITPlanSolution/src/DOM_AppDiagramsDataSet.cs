@@ -85,7 +85,7 @@ namespace ITPlanSolution
 				AlfaReference aDiagramRef = anInfo.Reference;
 				// An empty reference leaves the parameters unset, so nothing is opened.
 				if(!aDiagramRef.IsEmpty)
-					anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, aDiagramRef, AlfaDiagramOpenInfo.OpenMode.DefaultMode);
+					anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, aDiagramRef, AlfaDiagramOpenInfo.OpenMode.DiagramDesign);
             }
             catch (Exception aEx)
             {

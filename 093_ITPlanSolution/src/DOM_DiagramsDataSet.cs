@@ -57,7 +57,7 @@ namespace ITPlanSolution
             {
                 AlfaReference diagRef = anInfo.Reference;
                 if (!diagRef.IsEmpty)
-                    anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagRef, AlfaDiagramOpenInfo.OpenMode.View);
+                    anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagRef, AlfaDiagramOpenInfo.OpenMode.Plain);
             }
             catch (Exception exc)
             {

@@ -180,7 +180,7 @@ namespace ITPlanSolution
                 // Open data is set only if a reference was actually obtained; otherwise the
                 // parameters stay unchanged.
                 if (!diagramRef.IsEmpty)
-                    anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.Diagram);
+                    anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.DiagramDesign);
             }
             catch (Exception e) { anObject.ErrorState.Set(e, AppError.Error); }
         }

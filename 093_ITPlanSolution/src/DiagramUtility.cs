@@ -93,7 +93,7 @@ namespace ITPlanSolution
             return pData;
         }
 
-        public static string GetOpenDiagramData(IAlfaContext cntx, AlfaReference diagramRef, AlfaDiagramOpenInfo.OpenMode aMode = QuanoLix.AlfaDiagramOpenInfo.OpenMode.Normal)
+        public static string GetOpenDiagramData(IAlfaContext cntx, AlfaReference diagramRef, AlfaDiagramOpenInfo.OpenMode aMode = QuanoLix.AlfaDiagramOpenInfo.OpenMode.DiagramDesign)
         {
             var pData = new AlfaDiagramOperationInfo();
 

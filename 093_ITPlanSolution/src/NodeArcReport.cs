@@ -882,7 +882,7 @@ namespace ITPlanSolution
                 Cntx.EndTransaction(isTransStarted);
             }
 
-            anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, newDiagramRef, AlfaDiagramOpenInfo.OpenMode.ReadOnly);
+            anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, newDiagramRef, AlfaDiagramOpenInfo.OpenMode.Plain);
         }
         
         protected virtual string ReportSpecificLayoutName => reportDef.LayoutName;
@@ -1309,7 +1309,7 @@ namespace ITPlanSolution
             bool shareLayout = reportDef.IsSavedDiagramShared && this.HasEditRightsOnBaseObject;
             newDiagInstance.PutValue(IsSharedPropName, shareLayout);
 
-            anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.ReadOnly);
+            anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, diagramRef, AlfaDiagramOpenInfo.OpenMode.Plain);
             anInfo.NextOperation = ButtonOperation.Design_OpenPresentationDiagram;
             // The next data request must return this exact diagram so the editor opens what was
             // saved. Clearing anObject.Diagram forces that request.

@@ -101,7 +101,7 @@ namespace ITPlanSolution
 				if (cls != null && cls.HasParent("USERPROJECT"))
 				{
 					// Open user project diagram
-					anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, anObject.BaseReference, AlfaDiagramOpenInfo.OpenMode.OPEN_ONLY);
+					anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, anObject.BaseReference, AlfaDiagramOpenInfo.OpenMode.Plain);
 
 					return;
 				}
@@ -114,7 +114,7 @@ namespace ITPlanSolution
 
 				if (!aDiagReference.IsEmpty)
 				{
-					anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, aDiagReference, AlfaDiagramOpenInfo.OpenMode.OPEN_ONLY);
+					anInfo.Parameters = DiagramUtility.GetOpenDiagramData(Cntx, aDiagReference, AlfaDiagramOpenInfo.OpenMode.Plain);
 				}
 				else
 				{
