@@ -52,11 +52,7 @@ namespace QuanoLix
             public enum CaptionStyle
             {
                 ClassicWindowCaption,
-                AccentBar,
-                /// Names that the callers use for AccentBar.
-                BorderAccent = AccentBar, LineSeparation = AccentBar,
-                /// No meaning readable from the callers: these names map to the neutral ClassicWindowCaption.
-                Solid = ClassicWindowCaption, Style1 = ClassicWindowCaption, Visible = ClassicWindowCaption,
+                AccentBar
             }
 
             private CaptionStyle modalDlg = CaptionStyle.AccentBar;

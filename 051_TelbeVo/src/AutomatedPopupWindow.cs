@@ -86,7 +86,7 @@ namespace TelbeVo
             hdr.Attributes["hdr"] = "";
             // With visible secondary captions, the caption color becomes a thick leading border.
             // The side is chosen by page direction, and the header stays transparent.
-            if (owner.GuiScheme.WinCaptStyles.SecWin ==  AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle.Visible)
+            if (owner.GuiScheme.WinCaptStyles.SecWin ==  AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle.ClassicWindowCaption)
             {
                 Style[PageDirectionSupport.BorderLeftStyleProperty(owner)]= "Solid 4px " + ColorTranslator.ToHtml(skin.CaptionBackColor) + " !important";
                 hdr.Style["background-color"] = "transparent !important" ;

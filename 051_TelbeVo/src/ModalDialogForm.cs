@@ -86,12 +86,12 @@ namespace TelbeVo
 
         protected string MaxWinBtnSrc
         {
-            get => captionRenderingStyle == QuanoLix.AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle.Solid ? AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("wh_MaximizeWindowWhite") : AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("wh_MaximizeWindowGrey");
+            get => captionRenderingStyle == QuanoLix.AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle.ClassicWindowCaption ? AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("wh_MaximizeWindowWhite") : AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("wh_MaximizeWindowGrey");
         }
 
         protected string NormWinBtnSrc
         {
-            get => captionRenderingStyle == QuanoLix.AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle.Solid ? AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("wh_Revert2NormalWhite") : AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("wh_Revert2NormalGrey");
+            get => captionRenderingStyle == QuanoLix.AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle.ClassicWindowCaption ? AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("wh_Revert2NormalWhite") : AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("wh_Revert2NormalGrey");
         }
         #endregion Set/Get methods
 

@@ -245,7 +245,7 @@ namespace TelbeVo
       panelHeader.Attributes["hdr"] = "";
       panelHeader.ClassName = "teams_obj_clbr_header";
       
-      if (owner.GuiScheme.WinCaptStyles.SecWin == AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle.LineSeparation)
+      if (owner.GuiScheme.WinCaptStyles.SecWin == AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle.AccentBar)
       {
         // With line-separation captions the skin colour moves from the header background to a
         // thick leading border.

@@ -1572,7 +1572,7 @@ namespace SolnoLor.Common
 				
 				s += Environment.NewLine + ".aut_popup_win_cont" + skinName + " {background-color:" + ColorTranslator.ToHtml(skin.WindowBackColor) + " !important;border-color:" + ColorTranslator.ToHtml(skin.BorderColor) + " !important;border-width:" + skin.BorderWidth.ToString(CultureInfo.InvariantCulture) + "px;}" + Environment.NewLine;
 				s += Environment.NewLine + ".aut_popup_win_cont" + skinName + " > div[hdr] {color:" + ColorTranslator.ToHtml(skin.CaptionForeColor) + " !important;background-color:" + ColorTranslator.ToHtml(skin.CaptionBackColor) + " !important;border-bottom-color:" + ColorTranslator.ToHtml(skin.BorderColor) + " !important;}" + Environment.NewLine;
-				if(anOwner.GuiScheme.WinCaptStyles.SecWin == AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle.Style1)
+				if(anOwner.GuiScheme.WinCaptStyles.SecWin == AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle.ClassicWindowCaption)
 				{
 					s += Environment.NewLine + ".slide_in_tab" + skinName + " {background-color:white !important;color:" + ColorTranslator.ToHtml(skin.CaptionForeColor) + " !important;border-color:" + ColorTranslator.ToHtml(skin.BorderColor) + ";border-width:" + skin.BorderWidth.ToString(CultureInfo.InvariantCulture) + "px;border-" + (anOwner.IsRTL ? "right" : "left") + "-color:" + ColorTranslator.ToHtml(skin.FlyInBackColor) + " !important;border-" + (anOwner.IsRTL ? "right" : "left") + "-width:4px !important;}" + Environment.NewLine;
 				}
