@@ -103,10 +103,7 @@ namespace QuanoLix
             public const string TagName = "GSFontStyle";
 
             [Flags, FlagsIgnorZeroValInPropGrid]
-            public enum CharStyle : byte { Normal = 0, Bold = 0x01, Italic = 0x02, Underline = 0x04, Uppercase = 0x08,
-                /// Names that the callers use for Underline.
-                Udnerlined = Underline,
-            }
+            public enum CharStyle : byte { Normal = 0, Bold = 0x01, Italic = 0x02, Underline = 0x04, Uppercase = 0x08 }
 
             private CharStyle style;
             private string name = "";

@@ -1505,7 +1505,7 @@ namespace SolnoLor.Common
 				aStr += " text-transform:uppercase !important;";
 			if (aStyle.Style.HasFlag(QuanoLix.AlfaGuiScheme.GSFontStyle.CharStyle.Italic))
 				aStr += " font-style: italic !important;";
-			if (aStyle.Style.HasFlag(QuanoLix.AlfaGuiScheme.GSFontStyle.CharStyle.Udnerlined))
+			if (aStyle.Style.HasFlag(QuanoLix.AlfaGuiScheme.GSFontStyle.CharStyle.Underline))
 				aStr += " text-decoration: underline !important;";
 
 			if (aStyle.Style.HasFlag(QuanoLix.AlfaGuiScheme.GSFontStyle.CharStyle.Bold))
