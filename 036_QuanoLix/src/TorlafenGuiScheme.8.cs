@@ -57,8 +57,6 @@ namespace QuanoLix
         UniversalControls = 2,
         Categorized = 3,
         CARD_GRID = 4,
-        /// Names that the callers use for Stack.
-        STACKED = Stack, Stacked = Stack,
       }
 
       public Style RenderingStyle

@@ -151,7 +151,7 @@ namespace TelbeVo {
 
             // Stacked layout uses docked controls when there are any and falls back to the
             // undocked ones otherwise.
-            bool bStackedLayout = control.LayoutOptions != null && control.LayoutOptions.RenderingStyle == QuanoLix.AlfaGuiScheme.EditorRenderingOptioins.Style.Stacked;
+            bool bStackedLayout = control.LayoutOptions != null && control.LayoutOptions.RenderingStyle == QuanoLix.AlfaGuiScheme.EditorRenderingOptioins.Style.Stack;
 
             if (this.control.ControlDef.FloatingContent) {
                 controls = GetFlowOrder(controls);
