@@ -509,10 +509,7 @@ namespace QuanoLix
         UpperLeft = 1,
         UpperRight = 2,
         LowerLeft = 3,
-        LowerRight = 4,
-        /// Names that the callers use for the existing positions.
-        DownLeft = LowerLeft, DownRight = LowerRight, UpLeft = UpperLeft, UpRight = UpperRight,
-        center_center = Center,
+        LowerRight = 4
       }
 
       public AutomatedHelpWindowPos(AutomatedHelpOwner anEntClass)

@@ -168,16 +168,16 @@ namespace TelbeVo
                 posType = "c";
                 switch (pos.WindowPos)
                 {
-                    case AlfaGuiScheme.AutomatedHelpWindowPos.Position.DownLeft:
+                    case AlfaGuiScheme.AutomatedHelpWindowPos.Position.LowerLeft:
                         posType = "ll";
                         break;
-                    case AlfaGuiScheme.AutomatedHelpWindowPos.Position.DownRight:
+                    case AlfaGuiScheme.AutomatedHelpWindowPos.Position.LowerRight:
                         posType = "lr";
                         break;
-                    case AlfaGuiScheme.AutomatedHelpWindowPos.Position.UpLeft:
+                    case AlfaGuiScheme.AutomatedHelpWindowPos.Position.UpperLeft:
                         posType = "ul";
                         break;
-                    case AlfaGuiScheme.AutomatedHelpWindowPos.Position.UpRight:
+                    case AlfaGuiScheme.AutomatedHelpWindowPos.Position.UpperRight:
                         posType = "ur";
                         break;
 

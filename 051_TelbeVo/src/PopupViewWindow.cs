@@ -13,7 +13,7 @@ namespace TelbeVo
 		private string caption = "";
 		private int width = 400;
 		private int height = 300;
-		private AutomatedHelpWindowPos.Position position = AutomatedHelpWindowPos.Position.center_center;
+		private AutomatedHelpWindowPos.Position position = AutomatedHelpWindowPos.Position.Center;
 
 		#endregion
 
