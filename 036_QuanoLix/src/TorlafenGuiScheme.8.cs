@@ -578,9 +578,7 @@ namespace QuanoLix
       public enum MeasureUnits
       {
         Px = 0,
-        Percent = 1,
-        /// Names that the callers use for Px.
-        pixels = Px,
+        Percent = 1
       }
 
       /// <summary>

@@ -55,7 +55,7 @@ namespace TelbeVo
 		{
 			AutomatedHelpWindowPos winpos = new AutomatedHelpWindowPos(AutomatedHelpOwner.None);
 			winpos.WindowPos = position;
-			winpos.Units = AutomatedHelpWindowPos.MeasureUnits.pixels;
+			winpos.Units = AutomatedHelpWindowPos.MeasureUnits.Px;
 			winpos.Width = width;
 			winpos.Height = height;
 			return winpos;
