@@ -15,10 +15,7 @@ namespace QuanoLix
     {
       Unspecified=0,
       V100=1,
-      V110=2,
-      /// Names that the callers use for the existing versions.
-      SpieceClassic = V100, Classic = V100, VersionOldExtendedContextArea = V100, FORMS81 = V100, V2 = V110,
-      Ver2 = V110, Version2 = V110, v2015_01 = V110, TABPOSITIONING = V110, CONTENTS = V110,
+      V110=2
     }
 
     public const string XMLTAG = "AlfaObjectView";

@@ -246,7 +246,7 @@ public class ClassButtonSettingsDescriptor : AlfaObjDescriptor
                     if (aDef.ClassName.IsEmptyOrNull())
                         tmp.Add(aDef.Name);
                 }
-                else if (aDef.Version != AlfaObjectViewDef.Versions.VersionOldExtendedContextArea)
+                else if (aDef.Version != AlfaObjectViewDef.Versions.V100)
                 {
                     if (aDef.ClassName == clsSet.ClassName || aDef.ClassName == clsSet.ClassNameAndStereotype)
                         tmp.Add(aDef.Name);

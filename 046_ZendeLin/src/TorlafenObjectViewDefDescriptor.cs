@@ -72,7 +72,7 @@ namespace ZendeLin
                 // its members made non-editable. This call passes an empty member name, and it
                 // runs after the hiding above, so those members stay hidden as well.
                 AlfaObjectViewDef ao = (AlfaObjectViewDef)anObj;
-                if (ao.Version != AlfaObjectViewDef.Versions.Version2)
+                if (ao.Version != AlfaObjectViewDef.Versions.V110)
                     SetMemberEditable("", false);
             }
         }

@@ -750,15 +750,15 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                     // v2015_01. Version is read only when light mode is on, because the && stops
                     // evaluation early.
                     descr = new AlfaViewEntryDescriptor
-                        (grid, entry, objectView, IsDesignLightMode && objectView.Version == AlfaObjectViewDef.Versions.v2015_01, parentEntry);
+                        (grid, entry, objectView, IsDesignLightMode && objectView.Version == AlfaObjectViewDef.Versions.V110, parentEntry);
                     break;
                 case AlfaViewEntry.Types.Button:
                     descr = new AlfaViewEntryDescriptor
-                        (grid, entry, objectView, IsDesignLightMode && objectView.Version == AlfaObjectViewDef.Versions.v2015_01, parentEntry);
+                        (grid, entry, objectView, IsDesignLightMode && objectView.Version == AlfaObjectViewDef.Versions.V110, parentEntry);
                     break;
                 case AlfaViewEntry.Types.Selector:
                     descr = new AlfaViewEntryDescriptor
-                        (grid, entry, objectView, IsDesignLightMode && objectView.Version == AlfaObjectViewDef.Versions.v2015_01, parentEntry);
+                        (grid, entry, objectView, IsDesignLightMode && objectView.Version == AlfaObjectViewDef.Versions.V110, parentEntry);
                     break;
             }
             if (descr != null)

@@ -111,17 +111,17 @@ namespace ITPlanMigration
             {
                 // Only FORMS81 views are touched, so running this step again leaves views that
                 // already have a newer version alone.
-                if (ovDef.Version == AlfaObjectViewDef.Versions.FORMS81)
+                if (ovDef.Version == AlfaObjectViewDef.Versions.V100)
                 {
                     // Views with cockpits, embedded views or workspaces keep a tab layout
                     // (TABPOSITIONING); all others become plain content areas.
                     if (ovDef.Cockpits.Count > 0 || ovDef.Entries.Where(e => e.Type == AlfaViewEntry.Types.ObjectView || e.Type == AlfaViewEntry.Types.Workspace).Count() > 0)
                     {
-                        ovDef.Version = AlfaObjectViewDef.Versions.TABPOSITIONING;
+                        ovDef.Version = AlfaObjectViewDef.Versions.V110;
                     }
                     else
                     {
-                        ovDef.Version = AlfaObjectViewDef.Versions.CONTENTS;
+                        ovDef.Version = AlfaObjectViewDef.Versions.V110;
                     }
                     vm.ChangeObject(ovDef);
                 }
@@ -551,9 +551,9 @@ namespace ITPlanMigration
                 var vm = Cntx.ModelSource.ViewManager;
                 // The old view is set to TABPOSITIONING before it is copied; the copy then gets
                 // CONTENTS.
-                oldDef.Version = AlfaObjectViewDef.Versions.TABPOSITIONING;
+                oldDef.Version = AlfaObjectViewDef.Versions.V110;
                 AlfaObjectViewDef newDef = new AlfaObjectViewDef(oldDef);
-                newDef.Version = AlfaObjectViewDef.Versions.CONTENTS;
+                newDef.Version = AlfaObjectViewDef.Versions.V110;
                 newDef.Profile = oldDef.Profile;
                 if (oldDef.Name.Contains("ObjectView"))
                 {

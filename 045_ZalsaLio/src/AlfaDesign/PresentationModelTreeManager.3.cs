@@ -79,7 +79,7 @@ namespace AlfaDesign
                         // Outside design mode, usage, button and page creation are offered only
                         // for content areas that are not private and are at version V2. The
                         // designer and copy entries below are offered in every mode.
-                        if (IsDesignMode || (!((AlfaObjectDef)objectView).IsPrivate && objectView.Version == AlfaObjectViewDef.Versions.V2))
+                        if (IsDesignMode || (!((AlfaObjectDef)objectView).IsPrivate && objectView.Version == AlfaObjectViewDef.Versions.V110))
                         {
                             cMenu.Add(Tr.Translate("Show Usage..."), CmShowObjectUsage);
                             cMenu.AddSeparator();

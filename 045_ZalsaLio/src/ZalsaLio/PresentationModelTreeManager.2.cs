@@ -521,7 +521,7 @@ namespace AlfaDesign
 		            // class name. A class-specific entry is offered only areas bound to that exact
 		            // class, excluding Classic-version definitions.
 		            if ((string.IsNullOrEmpty(caDef.ClassName) && classSettings.IsGlobal)
-		                || (!string.IsNullOrEmpty(caDef.ClassName) && caDef.ClassName == classSettings.ClassName && caDef.Version != AlfaObjectViewDef.Versions.Classic))
+		                || (!string.IsNullOrEmpty(caDef.ClassName) && caDef.ClassName == classSettings.ClassName && caDef.Version != AlfaObjectViewDef.Versions.V100))
 		            {
 		                if (classSettings.ContentAreas.Find(caSet => caSet.Name == caDef.Name) == null)
 		                    availableContentAreas.Add(caDef.Name);

@@ -151,16 +151,16 @@ namespace ZendeLin.Expand
                         // The flag is true only in light design mode for a SpieceClassic view
                         // area.
                         descriptor = new AlfaViewEntryDescriptor(Grid, entry, viewArea,
-                            (IsDesignLightMode && viewArea.Version == AlfaObjectViewDef.Versions.SpieceClassic), parentEntry);
+                            (IsDesignLightMode && viewArea.Version == AlfaObjectViewDef.Versions.V100), parentEntry);
                         break;
 
                     case AlfaViewEntry.Types.GraphicView:
                         descriptor = new AlfaViewEntryDescriptor(Grid, entry, viewArea,
-                            (IsDesignLightMode && viewArea.Version == AlfaObjectViewDef.Versions.SpieceClassic), parentEntry);
+                            (IsDesignLightMode && viewArea.Version == AlfaObjectViewDef.Versions.V100), parentEntry);
                         break;
                     case AlfaViewEntry.Types.BshScript:
                         descriptor = new AlfaViewEntryDescriptor(Grid, entry, viewArea,
-                            (IsDesignLightMode && viewArea.Version == AlfaObjectViewDef.Versions.SpieceClassic), parentEntry);
+                            (IsDesignLightMode && viewArea.Version == AlfaObjectViewDef.Versions.V100), parentEntry);
                         break;
                 }
             }

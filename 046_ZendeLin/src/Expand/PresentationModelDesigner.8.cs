@@ -48,7 +48,7 @@ namespace ZendeLin.Expand
                         {
                             // && binds tighter than ||, so design mode alone is enough; otherwise
                             // the area must be non-private and of version Ver2.
-                            if (IsDesignMode || !AView.IsPrivate() && AView.Version == AlfaObjectViewDef.Versions.Ver2)
+                            if (IsDesignMode || !AView.IsPrivate() && AView.Version == AlfaObjectViewDef.Versions.V110)
                             {
                                 cMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                                 cMenu.AddSeparator();
