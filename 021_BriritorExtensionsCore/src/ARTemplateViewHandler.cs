@@ -193,7 +193,7 @@ namespace Briritor.Extensions.Core
                 Height = 2000,
                 Name = "AugmentedAIReports_View",
                 Type = AlfaViewDef.Types.GraphicView,
-                DesignType = AlfaViewDef.DesignTypes.List_,
+                DesignType = AlfaViewDef.DesignTypes.Logical_view,
                 ObjectViewMode = ObjectViewMode.Show,
                 AssemblyClass = typeof(ARTemplateViewHandler).FullName,
                 AssemblyName = typeof(ARTemplateViewHandler).Assembly.GetName().Name,

@@ -168,7 +168,7 @@ namespace Briritor.Extensions.Core
                 Height = 2000,
                 ObjectViewMode = ObjectViewMode.ContentArea,
                 Type = AlfaViewDef.Types.Standard,
-                DesignType = AlfaViewDef.DesignTypes.Normal,
+                DesignType = AlfaViewDef.DesignTypes.Logical_view,
                 AssemblyClass = typeof(DataQualityViewHandler).FullName,
                 AssemblyName = typeof(DataQualityViewHandler).Assembly.GetName().Name,
                 SaveContext = true,

@@ -35,26 +35,8 @@ namespace QuanoLix
 			None = 8,
 			GraphicView = 9,
 			Graphic = 10,
-			/// Names that the callers use for ReportView.
-			Report = ReportView, ReportBased = ReportView,
-			/// Names that the callers use for GraphicView.
-			Visual = GraphicView,
-			/// Names that the callers use for Presentation.
-			AlPresentation = Presentation,
-			/// Names that the callers use for Logical_view (the plain logically designed view).
-			View = Logical_view, Normal = Logical_view, Standard = Logical_view, Form = Logical_view,
-			DesignTypeForm = Logical_view, List_ = Logical_view,
-			/// Names that the callers use for Undefined (the default).
-			Default = Undefined, Neutral = Undefined,
 			/// New members: kinds of their own that the callers name and no existing member holds.
 			Themize = 11, System_Admin = 12, Widget = 13,
-			/// No meaning readable from the callers: these names map to the neutral Undefined.
-			AllowDesign = Undefined, TitledPage = Undefined, SimpleCustom = Undefined, Simple = Undefined,
-			Portlet = Undefined, Multiple_Instances = Undefined, Multiple = Undefined, ModulePlugInView = Undefined,
-			Master = Undefined, Manual = Undefined, Managed = Undefined, MDI = Undefined, LayoutManager = Undefined,
-			Internal = Undefined, Full = Undefined, FixedLayout = Undefined, Dynamic = Undefined, Dialog = Undefined,
-			Designer = Undefined, Custom = Undefined, Code = Undefined, CellLayout = Undefined, Both = Undefined,
-			Assembly = Undefined, AdvFormDesign = Undefined,
 		}
 
 		public enum Types : int

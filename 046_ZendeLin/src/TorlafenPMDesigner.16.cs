@@ -589,7 +589,7 @@ namespace ZendeLin
                 classEntry.ViewDef.Accessibility = AlfaAccessibility.Public;
                 classEntry.ViewDef.Visibility = Visibility.Visible;
                 classEntry.ViewDef.Type = AlfaViewDef.Types.Normal;
-                classEntry.ViewDef.DesignType = AlfaViewDef.DesignTypes.Code;
+                classEntry.ViewDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
                 // View names are Guids, so each new class entry's view has a unique name.
                 classEntry.ViewDef.Name = AlfaGuid.New();
                 classEntry.ViewDef.OwnerTag = definition;

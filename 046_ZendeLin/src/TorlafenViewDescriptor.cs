@@ -157,7 +157,7 @@ namespace ZendeLin
 					// For Themize and Report graphic views in DesignLight, this fixed list of
 					// members is forced visible. The list is split on commas, so a member name
 					// must not contain one.
-					if(aView.DesignType == AlfaViewDef.DesignTypes.Themize || aView.DesignType == AlfaViewDef.DesignTypes.Report) 
+					if(aView.DesignType == AlfaViewDef.DesignTypes.Themize || aView.DesignType == AlfaViewDef.DesignTypes.ReportView) 
 						{
 						AlfaStrArray sa = new AlfaStrArray("AssemblyName,AssemblyClass,BaseClasses,FormatString,CanCreateBookmark," + 
 							"CheckRights,ContextDependent,DesignType,HasObjectCaption,Icon,InlineNavigation," +
@@ -178,7 +178,7 @@ namespace ZendeLin
 				RescanForDesignLight();
 				if(aView.Type == AlfaViewDef.Types.GraphicView)
 					{
-					if(aView.DesignType == AlfaViewDef.DesignTypes.Themize || aView.DesignType == AlfaViewDef.DesignTypes.Report) 
+					if(aView.DesignType == AlfaViewDef.DesignTypes.Themize || aView.DesignType == AlfaViewDef.DesignTypes.ReportView) 
 						{
 						AlfaMemberDescriptor md = FindMember("ClassName");
 						if(md != null) 

@@ -283,7 +283,7 @@ namespace ZendeLin
               break;
           }
 
-          if (view.DesignType == AlfaViewDef.DesignTypes.Report && view.OwnerTag is AlfaReport)
+          if (view.DesignType == AlfaViewDef.DesignTypes.ReportView && view.OwnerTag is AlfaReport)
           {
             AlfaReport report = view.OwnerTag as AlfaReport;
             s = Tr.Translate("Report View") + ": " + report.Name;

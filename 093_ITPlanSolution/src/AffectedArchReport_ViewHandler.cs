@@ -39,7 +39,7 @@ namespace ITPlanSolution
 				SaveContext = true,
 
 				Type = AlfaViewDef.Types.Standard,
-				DesignType = AlfaViewDef.DesignTypes.Managed,
+				DesignType = AlfaViewDef.DesignTypes.Undefined,
 				Accessibility = AlfaAccessibility.Locked,
 				
 				AssemblyName = "ITPlan",

@@ -43,7 +43,7 @@ namespace ITPlanSolution
 			viewDef.Caption = Tr.TranslateMM( aReport.Caption);        // Get the caption from the owner.
 			viewDef.SaveContext = true;
 			viewDef.Type = ( AlfaViewDef.Types.Standard);
-			viewDef.DesignType = ( AlfaViewDef.DesignTypes.Simple);
+			viewDef.DesignType = ( AlfaViewDef.DesignTypes.Undefined);
 			viewDef.Accessibility = ( AlfaAccessibility.Public);
 			viewDef.AssemblyName = ( "ITPlan"); 
 			viewDef.AssemblyClass = ( "ITPlanSolution.BAM_PrimaryDiagramReportView");

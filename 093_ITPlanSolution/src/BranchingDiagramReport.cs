@@ -110,7 +110,7 @@ namespace ITPlanSolution
 			viewDef.Caption = Tr.TranslateMM(aReport.Caption);
 			viewDef.SaveContext = true;
 			viewDef.Type = AlfaViewDef.Types.Standard;
-			viewDef.DesignType = AlfaViewDef.DesignTypes.Report;
+			viewDef.DesignType = AlfaViewDef.DesignTypes.ReportView;
 			viewDef.Accessibility = AlfaAccessibility.Public;
 			viewDef.AssemblyName = "ITPlan";
 			viewDef.AssemblyClass = "ITPlanSolution.BranchingDiagramReport";

@@ -371,7 +371,7 @@ namespace ITPlanSolution
       viewDef.Caption = Tr.TranslateMM(aReport.Caption);
       viewDef.SaveContext = true;
       viewDef.Type = AlfaViewDef.Types.Standard;
-      viewDef.DesignType = AlfaViewDef.DesignTypes.Portlet;
+      viewDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
       viewDef.Accessibility = AlfaAccessibility.Public;
       viewDef.AssemblyName = "ITPlan";
       // The handler is located by assembly and class name strings; renaming or moving this class

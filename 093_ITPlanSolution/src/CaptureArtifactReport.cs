@@ -106,7 +106,7 @@ namespace ITPlanSolution
 				viewDef.Caption = aReport.Caption.TranslateMM();
 				viewDef.SaveContext = true;
 				viewDef.Type = AlfaViewDef.Types.Custom;
-				viewDef.DesignType = AlfaViewDef.DesignTypes.LayoutManager;
+				viewDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
 				viewDef.Accessibility = AlfaAccessibility.Public;
 				AlfaMethod alfaMethod = new AlfaMethod("OnEnterView", "OnEnterView");
 				viewDef.Methods.Add(alfaMethod);

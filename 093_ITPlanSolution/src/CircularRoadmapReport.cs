@@ -118,7 +118,7 @@ namespace ITPlanSolution
 			vDef.Caption = Tr.TranslateMM(aReport.Caption);
 			vDef.SaveContext = true;
 			vDef.Type = AlfaViewDef.Types.Standard;
-			vDef.DesignType = AlfaViewDef.DesignTypes.ModulePlugInView;
+			vDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
 			vDef.Accessibility = AlfaAccessibility.Public;
 			vDef.ObjectViewMode = ObjectViewMode.ObjectView;
 			vDef.AssemblyName = Assembly.GetExecutingAssembly().GetName().Name;

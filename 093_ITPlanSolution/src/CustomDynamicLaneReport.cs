@@ -142,7 +142,7 @@ namespace ITPlanSolution
             result.Caption = AlfaCore.Tr.TranslateMM(aReport.Caption);
             result.SaveContext = true;
             result.Type = AlfaViewDef.Types.Graphic;
-            result.DesignType = AlfaViewDef.DesignTypes.Visual;
+            result.DesignType = AlfaViewDef.DesignTypes.GraphicView;
             result.Accessibility = AlfaAccessibility.Read;
 
             // Both the object form and its XML text are stored so the report carries a serialized

@@ -176,7 +176,7 @@ namespace ITPlanSolution
 			viewDef.Caption           = Tr.TranslateMM( aReport.Caption);
 			viewDef.SaveContext       = true;
 			viewDef.Type              = AlfaViewDef.Types.Standard;
-			viewDef.DesignType        = AlfaViewDef.DesignTypes.TitledPage;
+			viewDef.DesignType        = AlfaViewDef.DesignTypes.Undefined;
 			viewDef.Accessibility     = AlfaAccessibility.Public;
 			
 			viewDef.AssemblyName      = "ITPlan";

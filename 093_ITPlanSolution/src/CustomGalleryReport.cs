@@ -112,7 +112,7 @@ namespace ITPlanSolution
             view.Caption = ((AlfaReportBase)aReport).Caption.TranslateMM();
             view.SaveContext = true;
             view.Type = AlfaViewDef.Types.Dialog;
-            view.DesignType = AlfaViewDef.DesignTypes.Dialog;
+            view.DesignType = AlfaViewDef.DesignTypes.Undefined;
             view.Accessibility = AlfaAccessibility.Public;
             view.AssemblyName = "ITPlan";
             view.AssemblyClass = "ITPlanSolution.CustomGalleryReport";

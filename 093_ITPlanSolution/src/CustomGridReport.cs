@@ -34,7 +34,7 @@ namespace ITPlanSolution
 			view.Caption = aReport.Caption.TranslateMM();
 			view.SaveContext = true;
 			view.Type = AlfaViewDef.Types.Standard;
-			view.DesignType = AlfaViewDef.DesignTypes.Default;
+			view.DesignType = AlfaViewDef.DesignTypes.Undefined;
 
 			view.Accessibility = AlfaAccessibility.Public;
 			view.AssemblyName = "ITPlan";

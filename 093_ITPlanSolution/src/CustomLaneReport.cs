@@ -72,7 +72,7 @@ namespace ITPlanSolution
 			view.Caption = Tr.TranslateMM( aReport.Caption );
 			view.SaveContext = true;
 			view.Type = AlfaViewDef.Types.Form;
-			view.DesignType = AlfaViewDef.DesignTypes.CellLayout;
+			view.DesignType = AlfaViewDef.DesignTypes.Undefined;
 			view.Accessibility = AlfaAccessibility.Public;
 				       
 			aReport.ViewDef = view;

@@ -63,7 +63,7 @@ namespace ITPlanSolution
             viewDef.Caption = Tr.TranslateMM(aReport.Caption);
             viewDef.SaveContext = true;
             viewDef.Type = AlfaViewDef.Types.Standard;
-            viewDef.DesignType = AlfaViewDef.DesignTypes.Designer;
+            viewDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
             viewDef.Accessibility = AlfaAccessibility.Protected;
 
             aReport.ViewDef = viewDef;

@@ -150,7 +150,7 @@ namespace ITPlanSolution
             alfaViewDef.Caption = AlfaCore.Tr.TranslateMM(aReport.Caption);
             alfaViewDef.SaveContext = true;
             alfaViewDef.Type = AlfaViewDef.Types.Regular;
-            alfaViewDef.DesignType = AlfaViewDef.DesignTypes.View;
+            alfaViewDef.DesignType = AlfaViewDef.DesignTypes.Logical_view;
             alfaViewDef.Accessibility = AlfaAccessibility.Public;
             aReport.ViewDef = alfaViewDef;
             aReport.View = XmlSerializableUtils.WriteXml(alfaViewDef);

@@ -125,7 +125,7 @@ namespace ITPlanSolution
             aView.Caption = Tr.TranslateMM(aReport.Caption);
             aView.SaveContext = true;
             aView.Type = AlfaViewDef.Types.Standard;
-            aView.DesignType = AlfaViewDef.DesignTypes.Full;
+            aView.DesignType = AlfaViewDef.DesignTypes.Undefined;
             aView.Accessibility = AlfaAccessibility.ReadWrite;
             aView.Height = 600;
 

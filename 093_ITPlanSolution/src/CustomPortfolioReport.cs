@@ -68,7 +68,7 @@ namespace ITPlanSolution
             view.Caption = Tr.TranslateMM(aReport.Caption);
             view.SaveContext = true;
             view.Type = AlfaViewDef.Types.Standard;
-            view.DesignType = AlfaViewDef.DesignTypes.Multiple_Instances;
+            view.DesignType = AlfaViewDef.DesignTypes.Undefined;
             view.Accessibility = AlfaAccessibility.Private;
             aReport.ViewDef = view;
             aReport.View = XmlSerializableUtils.WriteXml(view);

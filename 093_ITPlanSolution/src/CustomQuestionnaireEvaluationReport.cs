@@ -199,7 +199,7 @@ namespace ITPlanSolution
             vDef.Caption = Tr.TranslateMM(aReport.Caption);
             vDef.SaveContext = true;
             vDef.Type = AlfaViewDef.Types.Standard;
-            vDef.DesignType = AlfaViewDef.DesignTypes.Manual;
+            vDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
             vDef.Accessibility = AlfaAccessibility.Read;
 
             vDef.AssemblyName = "ITPlan";

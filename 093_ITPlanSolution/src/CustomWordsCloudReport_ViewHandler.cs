@@ -132,7 +132,7 @@ namespace ITPlanSolution
                 Caption = Tr.TranslateMM(aReport.Caption),
                 SaveContext = true,
                 Type = AlfaViewDef.Types.Standard,
-                DesignType = AlfaViewDef.DesignTypes.Visual,
+                DesignType = AlfaViewDef.DesignTypes.GraphicView,
                 Accessibility = AlfaAccessibility.Private,
                 ObjectViewMode = ObjectViewMode.ContentArea,
 

@@ -36,7 +36,7 @@ namespace ITPlanSolution
                 viewDef.Caption = Tr.TranslateMM(aReport.Caption);
                 viewDef.SaveContext = true;
                 viewDef.Type = AlfaViewDef.Types.Standard;
-                viewDef.DesignType = AlfaViewDef.DesignTypes.Visual;
+                viewDef.DesignType = AlfaViewDef.DesignTypes.GraphicView;
                 viewDef.Accessibility = AlfaAccessibility.Private;
 
                 //Method

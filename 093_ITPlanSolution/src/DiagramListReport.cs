@@ -209,7 +209,7 @@ namespace ITPlanSolution
             // Names the view after the report instance, giving each report its own view name.
             avd.Name = "Report_" + aReport.InstanceId;
             avd.Caption = Tr.TranslateMM(aReport.Caption);
-            avd.DesignType = AlfaViewDef.DesignTypes.Dynamic;
+            avd.DesignType = AlfaViewDef.DesignTypes.Undefined;
             avd.Height = 600;
 
             aReport.ViewDef = avd;

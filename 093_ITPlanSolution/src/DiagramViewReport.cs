@@ -141,7 +141,7 @@ namespace ITPlanSolution
             // as an object and as serialized XML.
             viewDef.Name = "Report_" + aReport.InstanceId;
             viewDef.Caption = Tr.TranslateMM(aReport.Caption);
-            viewDef.DesignType = AlfaViewDef.DesignTypes.AdvFormDesign;
+            viewDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
             viewDef.Height = 600;
 
             aReport.ViewDef = viewDef;

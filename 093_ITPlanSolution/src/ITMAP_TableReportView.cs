@@ -114,7 +114,7 @@ namespace ITPlanSolution
             view.Caption = aReport.Caption;
             view.SaveContext = true;
             view.Type = AlfaViewDef.Types.Standard;
-            view.DesignType = AlfaViewDef.DesignTypes.Assembly;
+            view.DesignType = AlfaViewDef.DesignTypes.Undefined;
             view.Accessibility = AlfaAccessibility.Public;
             view.AssemblyName = "ITPlan";
             view.AssemblyClass = "ITPlanSolution.ITMAP_TableReportView";

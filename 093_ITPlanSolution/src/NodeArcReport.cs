@@ -244,7 +244,7 @@ namespace ITPlanSolution
             // definition.
             vdef.Name = "Report_" + aReport.InstanceId;
             vdef.Caption = AlfaCore.Tr.TranslateMM(aReport.Caption);
-            vdef.DesignType = AlfaViewDef.DesignTypes.Internal;
+            vdef.DesignType = AlfaViewDef.DesignTypes.Undefined;
             vdef.Height = 600;
             aReport.ViewDef = vdef;
 

@@ -110,7 +110,7 @@ namespace ITPlanSolution
 				Caption = aReport.Caption.TranslateMM(),
 				SaveContext = true,
 				Type = AlfaViewDef.Types.Standard,
-				DesignType = AlfaViewDef.DesignTypes.Custom,
+				DesignType = AlfaViewDef.DesignTypes.Undefined,
 				Accessibility = AlfaAccessibility.Read,
 				ObjectViewMode = ObjectViewMode.Workspace,
 				AssemblyName = typeof(PercentageDistributionReportViewHandler).Assembly.GetName().Name,

@@ -133,7 +133,7 @@ namespace ITPlanSolution
             vdef.Caption = AlfaCore.Tr.TranslateMM(aReport.Caption);
             vdef.SaveContext = true;
             vdef.Type = QuanoLix.AlfaViewDef.Types.View;
-            vdef.DesignType = QuanoLix.AlfaViewDef.DesignTypes.AllowDesign; 
+            vdef.DesignType = QuanoLix.AlfaViewDef.DesignTypes.Undefined; 
             vdef.Accessibility =  QuanoLix.AlfaAccessibility.Public;
             vdef.AssemblyName  = "ITPlan";
             // The view is bound to this handler by assembly and class name, so renaming or moving

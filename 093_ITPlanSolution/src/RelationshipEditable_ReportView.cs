@@ -36,7 +36,7 @@ namespace ITPlanSolution
             oViewDef.Caption = aReport.Caption;
             oViewDef.SaveContext = true;
             oViewDef.Type = AlfaViewDef.Types.Standard;
-            oViewDef.DesignType = AlfaViewDef.DesignTypes.ReportBased;
+            oViewDef.DesignType = AlfaViewDef.DesignTypes.ReportView;
             oViewDef.Accessibility = AlfaAccessibility.Private;
             oViewDef.AssemblyName = typeof(RelationshipEditable_ReportView).Assembly.GetName().Name;
             oViewDef.AssemblyClass = typeof(RelationshipEditable_ReportView).FullName;

@@ -136,7 +136,7 @@ namespace ITPlanSolution
 			viewDef.Caption = aReport.Caption;
 			viewDef.SaveContext = true;
 			viewDef.Type = AlfaViewDef.Types.Standard;
-			viewDef.DesignType = AlfaViewDef.DesignTypes.FixedLayout;
+			viewDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
 			viewDef.Accessibility = AlfaAccessibility.Public;
 			viewDef.AssemblyName = "ITPlan";
 			viewDef.AssemblyClass = "ITPlanSolution.Relationship_ReportView";

@@ -169,7 +169,7 @@ namespace ITPlanSolution
                 Caption = aReport.Caption.TranslateMM(),
                 SaveContext = true,
                 Type = QuanoLix.AlfaViewDef.Types.Form,
-                DesignType = QuanoLix.AlfaViewDef.DesignTypes.Default,
+                DesignType = QuanoLix.AlfaViewDef.DesignTypes.Undefined,
                 Accessibility = AlfaAccessibility.Public,
                 ObjectViewMode = QuanoLix.ObjectViewMode.Design,
                 AssemblyName = typeof(SunrayDiagramReportHandler).Assembly.GetName().Name,

@@ -140,7 +140,7 @@ namespace ITPlanSolution
 				Caption = Tr.TranslateMM(aReport.Caption),
 				SaveContext = true,
 				Type = AlfaViewDef.Types.View,
-				DesignType = AlfaViewDef.DesignTypes.Report,
+				DesignType = AlfaViewDef.DesignTypes.ReportView,
 				Accessibility = AlfaAccessibility.Private,
 				ObjectViewMode = ObjectViewMode.Edit,
 				AssemblyName = typeof(TechnologyAdoptionPhaseDiagramReport_ViewHandler).Assembly.GetName().Name,

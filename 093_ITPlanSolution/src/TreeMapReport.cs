@@ -708,7 +708,7 @@ namespace ITPlanSolution
             views.Caption = Tr.TranslateMM(aReport.Caption);
             views.SaveContext = true;
             views.Type = AlfaViewDef.Types.Standard;
-            views.DesignType = AlfaViewDef.DesignTypes.Multiple;
+            views.DesignType = AlfaViewDef.DesignTypes.Undefined;
             views.Accessibility = AlfaAccessibility.Public;
             views.AssemblyName = "ITPlan";
             views.AssemblyClass = "ITPlanSolution.TreeMapReport";

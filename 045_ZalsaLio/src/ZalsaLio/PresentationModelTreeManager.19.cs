@@ -628,7 +628,7 @@ namespace AlfaDesign
             lClassEntry.ViewDef.Accessibility = AlfaAccessibility.Public;
             lClassEntry.ViewDef.Visibility = QuanoLix.Visibility.Visible;
             lClassEntry.ViewDef.Type = AlfaViewDef.Types.Internal;
-            lClassEntry.ViewDef.DesignType = AlfaViewDef.DesignTypes.SimpleCustom;
+            lClassEntry.ViewDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
             // The view name is a fresh GUID, so it is unique and cannot be picked by designers as
             // a normal view name.
             lClassEntry.ViewDef.Name = QuanoLix.AlfaGuid.New();   //설계자의 사용을 막기 위하여 이름을 유니크하게 한다.

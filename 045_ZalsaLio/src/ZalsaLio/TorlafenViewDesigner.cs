@@ -399,7 +399,7 @@ namespace AlfaDesign
         {
           // A Widget view with the Visual design type gets an empty toolbar, because no tools are
           // added here. It still gets panel style by default.
-          if (viewDef.DesignType != AlfaViewDef.DesignTypes.Visual)
+          if (viewDef.DesignType != AlfaViewDef.DesignTypes.GraphicView)
             CreateWidgetDefToolbar(ts, imgl);
 
           this.DesignPanel.UsePanelStyleByDefault = true;

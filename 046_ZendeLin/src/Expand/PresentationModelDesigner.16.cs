@@ -523,7 +523,7 @@ namespace ZendeLin.Expand
                 classEntry.ViewDef.Accessibility = AlfaAccessibility.Protected;
                 classEntry.ViewDef.Visibility = Visibility.AllSolutions;
                 classEntry.ViewDef.Type = AlfaViewDef.Types.GraphicView;
-                classEntry.ViewDef.DesignType = AlfaViewDef.DesignTypes.Both;
+                classEntry.ViewDef.DesignType = AlfaViewDef.DesignTypes.Undefined;
                 classEntry.ViewDef.Name = AlfaGuid.New();
                 classEntry.ViewDef.OwnerTag = selector;
                 classEntry.ViewDef.SaveContext = true;

@@ -71,7 +71,7 @@ namespace ITPlanSolution
             def.Caption = Tr.TranslateMM(aReport.Caption);
             def.SaveContext = true;
             def.Type = AlfaViewDef.Types.Graphic;
-            def.DesignType = AlfaViewDef.DesignTypes.MDI;
+            def.DesignType = AlfaViewDef.DesignTypes.Undefined;
             def.Accessibility = AlfaAccessibility.Public;
 
             aReport.ViewDef = def;

@@ -108,7 +108,7 @@ namespace ITPlanSolution
             item.Caption = Tr.TranslateMM(aReport.Caption);
             item.SaveContext = true;
             item.Type = AlfaViewDef.Types.Standard;
-            item.DesignType = AlfaViewDef.DesignTypes.Master;
+            item.DesignType = AlfaViewDef.DesignTypes.Undefined;
             item.Accessibility = AlfaAccessibility.Public;
             item.AssemblyName = "";
             item.AssemblyClass = "";
