@@ -81,7 +81,6 @@ namespace QuanoLix
 			// objects are customized one by one) and a wizard view
 			BLOCK = 35,
 			WIZARD = 36,
-			normal = Normal,
 		}
 
 		public const string XMLTAG_ALFAVIEW = "AlfaView";
