@@ -25,9 +25,7 @@ namespace QuanoLix
         PictureStyle = 15,
         AsLink = 16,
         AsColor = 17,
-        /// Names that the callers use for the existing styles.
-        Auto = Default, ImageLeft = ValueAfterPicture, ValueWeblink = UrlValue, ValueIcon = TextAndIcon,
-        IconValue = IconAndText, ValueImage = ImageRight,
+        ValueImage = ImageRight,
         /// New members: kinds of their own that the callers name and no existing member holds.
         ImageRight = 18, IconValueReverse = 19,
     }

@@ -413,7 +413,7 @@ namespace TelbeVo
                         }
                     }
                 }
-                else if (alfaControl.ControlDef.ValueControlDef.DisplayStyle == ValueDisplayStyle.ValueWeblink)
+                else if (alfaControl.ControlDef.ValueControlDef.DisplayStyle == ValueDisplayStyle.UrlValue)
                 {
                     if (!string.IsNullOrEmpty(alfaControl.Picture))
                     {
@@ -515,8 +515,8 @@ namespace TelbeVo
                                     break;
                                 }
 
-                            case ValueDisplayStyle.ValueIcon:
-                            case ValueDisplayStyle.IconValue:
+                            case ValueDisplayStyle.TextAndIcon:
+                            case ValueDisplayStyle.IconAndText:
                                 {
                                     GenericControl div = CreateControl("div");
                                     AlfaIcon icon = owner.App.ModelSource.IconManager.GetIcon(iconPath, iconType);

@@ -349,8 +349,8 @@ public class AlfaValueControlPanel : AlfaViewPanelControl{
              // pixel text area shifts ImageLeft text right by 24 and narrows it to 176. Center
              // display style keeps the full width.
              switch(control.ControlDef.ValueControlDef.DisplayStyle){
-               case ValueDisplayStyle.Auto:
-                 case ValueDisplayStyle.ImageLeft: 
+               case ValueDisplayStyle.Default:
+                 case ValueDisplayStyle.ValueAfterPicture: 
                    rect.X += icon.Image.Width + 8;
                    rect.Width = rect.Width - (icon.Image.Width + 8);
                    break;
@@ -520,7 +520,7 @@ public class AlfaValueControlPanel : AlfaViewPanelControl{
         if(dispStyle == ValueDisplayStyle.ImageRight){
            hAligh = HorAlignment.Right;
          }
-        if(dispStyle == ValueDisplayStyle.ImageLeft){
+        if(dispStyle == ValueDisplayStyle.ValueAfterPicture){
            hAligh = HorAlignment.Left;
          }
        switch(hAligh){
