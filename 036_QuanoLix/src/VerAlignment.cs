@@ -14,11 +14,6 @@ namespace QuanoLix
         Med = 5,
         Middle = 6,
         ALIGN_CENTER = 7,
-        TOP = Top,
-        BOTTOM = Bottom,
-        MIDDLE = Middle,
-        /// Names that the callers use for the existing alignments.
-        taMiddle = Middle, VA_Middle = Middle, VA_Top = Top, VA_Bottom = Bottom,
     }
 
     #endregion

@@ -59,15 +59,15 @@ namespace TelbeVo
             {
                 // Middle and bottom use a flex column to place text vertically; top relies on
                 // vertical-align, and any other alignment adds no style.
-                case VerAlignment.VA_Middle:
+                case VerAlignment.Middle:
                     base.Style["display"] = "flex";
                     base.Style["justify-content"] = "center";
                     base.Style["flex-direction"] = "column";
                     break;
-                case VerAlignment.VA_Top:
+                case VerAlignment.Top:
                     base.Style["vertical-align"] = "top";
                     break;
-                case VerAlignment.VA_Bottom:
+                case VerAlignment.Bottom:
                     base.Style["display"] = "flex";
                     base.Style["justify-content"] = "flex-end";
                     base.Style["flex-direction"] = "column";

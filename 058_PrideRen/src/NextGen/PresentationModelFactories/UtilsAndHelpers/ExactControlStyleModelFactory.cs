@@ -123,9 +123,9 @@ internal class ExactControlStyleModelFactory
 
         resultModel.VerticalAlignment = ctrlStyle.Style.Font.VerAlign switch
         {
-            VerAlignment.MIDDLE => VerticalAlignmentStyle.Middle,
-            VerAlignment.BOTTOM => VerticalAlignmentStyle.Bottom,
-            VerAlignment.TOP => VerticalAlignmentStyle.Top,
+            VerAlignment.Middle => VerticalAlignmentStyle.Middle,
+            VerAlignment.Bottom => VerticalAlignmentStyle.Bottom,
+            VerAlignment.Top => VerticalAlignmentStyle.Top,
             _ => VerticalAlignmentStyle.Default
         };
     }
