@@ -10,8 +10,6 @@ namespace QuanoLix
         Top = 0,
         Center = 1,
         Bottom = 2,
-        /// Names that the callers use for Center.
-        Middle = Center,
         /// New members: kinds of their own that the callers name and no existing member holds.
         Justify = 3,
     }
