@@ -12,8 +12,6 @@ namespace QuanoLix
         Bottom = 2,
         Top_VerticalPosition = 3,
         Bottom_VerticalPosition = 4,
-        /// Names that the callers use for Center.
-        Middle = Center,
     }
 
     #endregion

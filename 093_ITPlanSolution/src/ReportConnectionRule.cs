@@ -58,9 +58,9 @@ namespace ITPlanSolution
 		private ReportLineCap startCapStyle;
 		private ReportLineCap endCapStyle;
 		private CaptionAlignment captionAlignment = CaptionAlignment.Above;
-		private VerticalPosition verticalPositionTo = VerticalPosition.Middle;
+		private VerticalPosition verticalPositionTo = VerticalPosition.Center;
 		private HorizontalPosition horizontalPositionTo = HorizontalPosition.Middle;
-		private VerticalPosition verticalPositionFrom = VerticalPosition.Middle;
+		private VerticalPosition verticalPositionFrom = VerticalPosition.Center;
 		private HorizontalPosition horizontalPositionFrom = HorizontalPosition.Middle;
 
 		#region IAlfaXmlSerializable interface
