@@ -17,10 +17,6 @@ namespace QuanoLix
         Visible = 3,
         None = 4,
         Deny = 5,
-        /// Names that the callers use for the existing rights.
-        Excluded = NoAccess, Allowed = Access,
-        /// No meaning readable from the callers: these names map to the neutral NoAccess.
-        Control = NoAccess,
     }
 
     #endregion

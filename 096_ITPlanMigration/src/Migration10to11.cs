@@ -1291,7 +1291,7 @@ namespace ITPlanMigration
                     {
                         Name = entCstm.Name,
                         Caption = entCstm.Caption,
-                        AccessRight = entCstm.IsExcluded ? ViewAccessRight.Excluded : ViewAccessRight.Allowed
+                        AccessRight = entCstm.IsExcluded ? ViewAccessRight.NoAccess : ViewAccessRight.Access
                     };
                     foreach (AlfaViewEntryCstm item in entCstm.Entries)
                     {
@@ -1299,7 +1299,7 @@ namespace ITPlanMigration
                         {
                             Name = item.Name,
                             Caption = item.Caption,
-                            AccessRight = item.IsExcluded ? ViewAccessRight.Excluded : ViewAccessRight.Allowed
+                            AccessRight = item.IsExcluded ? ViewAccessRight.NoAccess : ViewAccessRight.Access
                         };
                         // Empty entries are dropped, and the content area settings are stored only
                         // if anything remains.
@@ -1319,7 +1319,7 @@ namespace ITPlanMigration
                 var p = new ClassContentPageSettings
                 {
                     Name = cockpit,
-                    AccessRight = ViewAccessRight.Excluded
+                    AccessRight = ViewAccessRight.NoAccess
                 };
                 cntAreaSettings.Pages.Add(p);
             }
@@ -1350,7 +1350,7 @@ namespace ITPlanMigration
             var csWs = new ClassObjectViewWorkspaceSettings
             {
                 Name = wsCstm.Name,
-                AccessRight = wsCstm.IsExcluded ? ViewAccessRight.Excluded : ViewAccessRight.Allowed
+                AccessRight = wsCstm.IsExcluded ? ViewAccessRight.NoAccess : ViewAccessRight.Access
             };
             foreach (AlfaViewEntryCstm entCstm in wsCstm.Entries)
             {
@@ -1358,7 +1358,7 @@ namespace ITPlanMigration
                 {
                     Name = entCstm.Name,
                     Caption = entCstm.Caption,
-                    AccessRight = entCstm.IsExcluded ? ViewAccessRight.Excluded : ViewAccessRight.Allowed
+                    AccessRight = entCstm.IsExcluded ? ViewAccessRight.NoAccess : ViewAccessRight.Access
                 };
                 if (!cont.IsEmpty)
                 {
@@ -1491,7 +1491,7 @@ namespace ITPlanMigration
                 ClassViewControlSettings bs = new ClassViewControlSettings
                 {
                     Name = exclBtn,
-                    AccessRight = ViewAccessRight.Excluded
+                    AccessRight = ViewAccessRight.NoAccess
                 };
                 viewSet.Controls.Add(bs);
             }
@@ -1613,7 +1613,7 @@ namespace ITPlanMigration
                     ClassViewControlSettings cs = new ClassViewControlSettings
                     {
                         Name = controlName,
-                        AccessRight = ViewAccessRight.Excluded
+                        AccessRight = ViewAccessRight.NoAccess
                     };
                     rs.Controls.Add(cs);
                 }

@@ -48,7 +48,7 @@ namespace AlfaDesign
             viewNode.Tag = viewSet;
             // Per-control child nodes are built only when the view's access is Control. For any
             // other access the controls in the list are not shown.
-            if (viewSet.AccessRight == ViewAccessRight.Control)
+            if (viewSet.AccessRight == ViewAccessRight.NoAccess)
             {
                 foreach (ClassViewControlSettings ctrlSet in viewSet.Controls)
                 {
