@@ -251,7 +251,7 @@ namespace Briritor.Extensions.Apptio
                             ExportTable = iEntryInfo.sEntryName,
                             Accessibility = CommonUtils.GetAccessibility(Cntx),
                             Assistant = scheme.Assistant,
-                            Visibility = Visibility.Default
+                            Visibility = Visibility.Visible
                         };
                         entryToOperate.Methods.Add(oAlfaMthd);
                     }

@@ -837,7 +837,7 @@ namespace Briritor.Extensions.Helpers
             for (int i = 0; i < schemesDs.Count; i++)
             {
                 ADIF_Scheme curObj = metaObjects.FindByName(schemesDs.GetString(i, "NAME"));
-                if (curObj == null || curObj.Visibility == Visibility.Invisible || curObj.AlfaUIBehaviour == AlfaUIBehaviourTypes.Default || categories.Contains(curObj.Category) == false || curObj.OBJXMLTAG.Equals(tag) == false)
+                if (curObj == null || curObj.Visibility == Visibility.Hidden || curObj.AlfaUIBehaviour == AlfaUIBehaviourTypes.Default || categories.Contains(curObj.Category) == false || curObj.OBJXMLTAG.Equals(tag) == false)
                 {
                     // i-- makes up for the shifted index after RemoveAt, so the next row is not
                     // skipped. A scheme is kept only if it is visible, does not use a custom UI,

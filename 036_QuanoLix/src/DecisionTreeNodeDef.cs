@@ -25,7 +25,7 @@ namespace QuanoLix
 		public AlfaAccessibility Accessibility { get; set; } = AlfaAccessibility.Public;
 
 		/// <summary>The visibility of the decision tree the designer shows this under (not stored).</summary>
-		public Visibility Visibility { get; set; } = Visibility.Browsable;
+		public Visibility Visibility { get; set; } = Visibility.Visible;
 
 		public string Name
 		{

@@ -39,7 +39,7 @@ namespace ZendeLin
                 if (this.ms.ExpandManager.IsExpand)
                 {
                     set.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
-                    set.Visibility = QuanoLix.Visibility.Editable;
+                    set.Visibility = QuanoLix.Visibility.Visible;
                     // In expand mode the writable and editable flags are pushed down to the
                     // children the parser created, not just the set itself.
                     set.PropagateAccessibility();
@@ -79,7 +79,7 @@ namespace ZendeLin
                 if (this.ms.ExpandManager.IsExpand)
                 {
                     set.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
-                    set.Visibility = QuanoLix.Visibility.Editable;
+                    set.Visibility = QuanoLix.Visibility.Visible;
                     set.PropagateAccessibility();
                 }
                 impScheme.Items.Add(set);
@@ -114,7 +114,7 @@ namespace ZendeLin
                 if (this.ms.ExpandManager.IsExpand)
                 {
                     set.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
-                    set.Visibility = QuanoLix.Visibility.Editable;
+                    set.Visibility = QuanoLix.Visibility.Visible;
                 }
                 scheme.Items.Add(set);
                 this.Save(scheme);
@@ -143,7 +143,7 @@ namespace ZendeLin
                 if (this.ms.ExpandManager.IsExpand)
                 {
                     set.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
-                    set.Visibility = QuanoLix.Visibility.Editable;
+                    set.Visibility = QuanoLix.Visibility.Visible;
                 }
                 scheme.Items.Add(set);
                 this.Save(scheme);
@@ -168,7 +168,7 @@ namespace ZendeLin
                 if (this.ms.ExpandManager.IsExpand)
                 {
                     set.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
-                    set.Visibility = QuanoLix.Visibility.Editable;
+                    set.Visibility = QuanoLix.Visibility.Visible;
                 }
                 scheme.Items.Add(set);
                 this.Save(scheme);
@@ -195,7 +195,7 @@ namespace ZendeLin
                 if (this.ms.ExpandManager.IsExpand)
                 {
                     set.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
-                    set.Visibility = QuanoLix.Visibility.Editable;
+                    set.Visibility = QuanoLix.Visibility.Visible;
                 }
                 scheme.Items.Add(set);
                 this.Save(scheme);
@@ -220,7 +220,7 @@ namespace ZendeLin
                 if (this.ms.ExpandManager.IsExpand)
                 {
                     set.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
-                    set.Visibility = QuanoLix.Visibility.Editable;
+                    set.Visibility = QuanoLix.Visibility.Visible;
                 }
                 scheme.Items.Add(set);
                 this.Save(scheme);
@@ -249,7 +249,7 @@ namespace ZendeLin
                 if (this.ms.ExpandManager.IsExpand)
                 {
                     entry.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
-                    entry.Visibility = QuanoLix.Visibility.Editable;
+                    entry.Visibility = QuanoLix.Visibility.Visible;
                 }
                 if (this.SelectedNode.Tag is AlfaCore.ADIF_ImportSet)
                 {
@@ -286,7 +286,7 @@ namespace ZendeLin
                 if (this.ms.ExpandManager.IsExpand)
                 {
                     entry.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
-                    entry.Visibility = QuanoLix.Visibility.Editable;
+                    entry.Visibility = QuanoLix.Visibility.Visible;
                 }
                 Save(scheme);
                 CreateImportEntryNode(this.SelectedNode, entry);
@@ -309,7 +309,7 @@ namespace ZendeLin
                 if (this.ms.ExpandManager.IsExpand)
                 {
                     entry.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
-                    entry.Visibility = QuanoLix.Visibility.Editable;
+                    entry.Visibility = QuanoLix.Visibility.Visible;
                 }
                 entry.Name = scheme.Workflows.GetUniqueName("Workflow");                
                 scheme.Workflows.Add(entry);                
@@ -346,7 +346,7 @@ namespace ZendeLin
                 if (this.ms.ExpandManager.IsExpand)
                 {
                     evEntry.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
-                    evEntry.Visibility = QuanoLix.Visibility.Editable;
+                    evEntry.Visibility = QuanoLix.Visibility.Visible;
                 }
                 evEntry.Name = ((AlfaCore.ADIF_ImportEntry)entry).Events.GetUniqueName("Event");
                 ((AlfaCore.ADIF_ImportEntry)entry).Events.Add(evEntry);
@@ -649,7 +649,7 @@ namespace ZendeLin
                 if (this.ms.ExpandManager.IsExpand)
                 {
                     set.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
-                    set.Visibility = QuanoLix.Visibility.Editable;
+                    set.Visibility = QuanoLix.Visibility.Visible;
                     set.PropagateAccessibility();
                 }
                 scheme.Items.Add(set);
@@ -679,7 +679,7 @@ namespace ZendeLin
                 if (this.ms.ExpandManager.IsExpand)
                 {
                     entry.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
-                    entry.Visibility = QuanoLix.Visibility.Editable;
+                    entry.Visibility = QuanoLix.Visibility.Visible;
                 }
                 if (this.SelectedNode.Tag is AlfaCore.ADIF_DatabaseExportSet)
                     entry.ExportType = ADIF_ExportType.Table;
@@ -739,7 +739,7 @@ namespace ZendeLin
                 if (this.ms.ExpandManager.IsExpand)
                 {
                     set.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
-                    set.Visibility = QuanoLix.Visibility.Editable;
+                    set.Visibility = QuanoLix.Visibility.Visible;
                 }
                 arr.Add(set);
 
@@ -789,7 +789,7 @@ namespace ZendeLin
                         if (this.ms.ExpandManager.IsExpand)
                         {
                             entry.Accessibility = QuanoLix.AlfaAccessibility.ReadWrite;
-                            entry.Visibility = QuanoLix.Visibility.Editable;
+                            entry.Visibility = QuanoLix.Visibility.Visible;
                         }
                         set.Entries.Add(entry);
 

@@ -46,7 +46,7 @@ namespace ZendeLin
 			if (IsDesignLightMode)
 			{
 				classSettings.Accessibility = AlfaAccessibility.Public;
-				classSettings.Visibility = Visibility.Always;
+				classSettings.Visibility = Visibility.Visible;
 			}
 					
 			// The list is re-sorted after every insert so that it keeps its order for the tree and
@@ -84,7 +84,7 @@ namespace ZendeLin
 				if (IsDesignLightMode)
 				{
 					classSettings.Accessibility = AlfaAccessibility.Public;
-					classSettings.Visibility = Visibility.Always;
+					classSettings.Visibility = Visibility.Visible;
 				}
 				selObj = classSettings;
 				viewManager.ClassSettingsArray.Add(classSettings);
@@ -156,7 +156,7 @@ namespace ZendeLin
 				if (IsDesignLightMode)
 				{
 					classSettings.Accessibility = AlfaAccessibility.Public;
-					classSettings.Visibility = Visibility.Always;
+					classSettings.Visibility = Visibility.Visible;
 				}
 				selObj = classSettings;
 				viewManager.ClassSettingsArray.Add(classSettings);
@@ -249,7 +249,7 @@ namespace ZendeLin
 				if (IsDesignLightMode)
 				{
 					viewScheme.Accessibility = AlfaAccessibility.Public;
-					viewScheme.Visibility = Visibility.Always;
+					viewScheme.Visibility = Visibility.Visible;
 				}
 				selObj = viewScheme;
 				CreateViewSchemeNode(viewSchemeRoot, viewScheme, viewScheme);
@@ -279,7 +279,7 @@ namespace ZendeLin
 				if (IsDesignLightMode)
 				{
 					viewScheme.Accessibility = AlfaAccessibility.Public;
-					viewScheme.Visibility = Visibility.Always;
+					viewScheme.Visibility = Visibility.Visible;
 				}
 				selObj = viewScheme;
 				viewManager.ViewSchemes.Add(viewScheme);
@@ -316,7 +316,7 @@ namespace ZendeLin
 				if (IsDesignLightMode)
 				{
 					textTemplate.Accessibility = AlfaAccessibility.Public;
-					textTemplate.Visibility = Visibility.Always;
+					textTemplate.Visibility = Visibility.Visible;
 				}
 				selObj = textTemplate;
 				viewManager.TextTemplates.Add(textTemplate);
@@ -349,7 +349,7 @@ namespace ZendeLin
 				textTemplate.LocaleTexts.Add(localText);
 				
 				localText.Accessibility = AlfaAccessibility.Public;
-				localText.Visibility = Visibility.Always;
+				localText.Visibility = Visibility.Visible;
 
 				selObj = localText;
 				// The change is recorded on the parent template, since the locale text is stored

@@ -495,7 +495,7 @@ namespace ZendeLin
 				for (int i = 0; i < vm.VisualizationItems.Count; i++)
 				{
 					VisualizationItem ce = vm.VisualizationItems[i];
-                    if (!IsDesign && ce.Visibility == Visibility.Design)
+                    if (!IsDesign && ce.Visibility == Visibility.Advanced)
                         continue;
 
 					if (ce.SubType == VisualizationItem.SubTypes.Step || ce.SubType == VisualizationItem.SubTypes.Optional)
@@ -582,7 +582,7 @@ namespace ZendeLin
 			{
 				AlfaStrArray ret = new AlfaStrArray();
 				for (int i = 0; i < ms.ViewManager.Selectors.Count; i++)
-                    if (IsDesign || ms.ViewManager.Selectors[i].Visibility == Visibility.Control)
+                    if (IsDesign || ms.ViewManager.Selectors[i].Visibility == Visibility.Visible)
 					    ret.Add(ms.ViewManager.Selectors[i].Name);
 				ret.Sort();
 				ret.Insert(0, "");
@@ -619,7 +619,7 @@ namespace ZendeLin
                 {
                     ms.ClassModelManager.PropertyGroups.ForEach(item =>
                     {
-                        if (item.Visibility != Visibility.Control)
+                        if (item.Visibility != Visibility.Visible)
                             return;
                         propgrpNames.Add(item.Name);
                     }

@@ -178,7 +178,7 @@ namespace ZendeLin
 					{
                         AlfaBFunction lBF = designer.ModelSource.ViewManager.BusinessFunctions[i];
 						// Business functions not visible to all are left out of the list.
-						if (lBF.Visibility == Visibility.VISIBLE_ALL)
+						if (lBF.Visibility == Visibility.All)
 							l.Add(lBF.Name);
 					}
 				}
@@ -204,7 +204,7 @@ namespace ZendeLin
 						for (int i = 0; i < designer.ModelSource.ViewManager.Views.Count; i++)
 						{
 							AlfaViewDef lVD = designer.ModelSource.ViewManager.Views[i];
-							if (lVD.Visibility == Visibility.VISIBLE_ALL)
+							if (lVD.Visibility == Visibility.All)
 								l.Add(lVD.Name);
 						}
 					}

@@ -86,7 +86,7 @@ namespace ZendeLin
 							// shared branch below.
 							if (aMS.ExpandManager.IsExpand)
 							{
-								if (Report.Accessibility == AlfaAccessibility.None || Report.Visibility == Visibility.Invisible)
+								if (Report.Accessibility == AlfaAccessibility.None || Report.Visibility == Visibility.Hidden)
 								{
 									dsProtocol.AddEmptyRow();
 									dsProtocol.PutValue(dsProtocol.Rows.Count - 1, "ConfigObject Type", aConfigObjectType);
@@ -122,7 +122,7 @@ namespace ZendeLin
 						{
 							if (aMS.ExpandManager.IsExpand)
 							{
-								if (oww.Accessibility == AlfaAccessibility.None || oww.Visibility == Visibility.Invisible)
+								if (oww.Accessibility == AlfaAccessibility.None || oww.Visibility == Visibility.Hidden)
 								{
 									dsProtocol.AddEmptyRow();
 									dsProtocol.PutValue(dsProtocol.Rows.Count - 1, "ConfigObject Type", aConfigObjectType);
@@ -265,7 +265,7 @@ namespace ZendeLin
 						{
 							if (aMS.ExpandManager.IsExpand)
 							{
-								if (ww.Visibility == Visibility.Invisible || ww.Accessibility == AlfaAccessibility.None)
+								if (ww.Visibility == Visibility.Hidden || ww.Accessibility == AlfaAccessibility.None)
 								{
 									dsProtocol.AddEmptyRow();
 									dsProtocol.PutValue(dsProtocol.Rows.Count - 1, "ConfigObject Type", aConfigObjectType);
@@ -314,7 +314,7 @@ namespace ZendeLin
 						{
 							if (aMS.ExpandManager.IsExpand)
 							{
-								if (ff.Visibility == Visibility.Invisible || ff.Accessibility == AlfaAccessibility.None)
+								if (ff.Visibility == Visibility.Hidden || ff.Accessibility == AlfaAccessibility.None)
 								{
 									dsProtocol.AddEmptyRow();
 									dsProtocol.PutValue(dsProtocol.Rows.Count - 1, "ConfigObject Type", aConfigObjectType);
@@ -451,7 +451,7 @@ namespace ZendeLin
 											// right name but a different view is passed over.
 											if (ViewDef1 != null && ViewDef1.Name == names[1])
 											{
-												if (aMS.ExpandManager.IsExpand && (ViewDef1.Visibility == Visibility.Invisible || ViewDef1.Accessibility == AlfaAccessibility.None))
+												if (aMS.ExpandManager.IsExpand && (ViewDef1.Visibility == Visibility.Hidden || ViewDef1.Accessibility == AlfaAccessibility.None))
 												{
 													dsProtocol.AddEmptyRow();
 													dsProtocol.PutValue(dsProtocol.Rows.Count - 1, "ConfigObject Type", aConfigObjectType);
@@ -498,7 +498,7 @@ namespace ZendeLin
 						{
 							if (aMS.ExpandManager.IsExpand)
 							{
-								if (control.Visibility == Visibility.Invisible || control.Accessibility == AlfaAccessibility.None)
+								if (control.Visibility == Visibility.Hidden || control.Accessibility == AlfaAccessibility.None)
 								{
 									dsProtocol.AddEmptyRow();
 									dsProtocol.PutValue(dsProtocol.Rows.Count - 1, "ConfigObject Type", aConfigObjectType);
@@ -606,7 +606,7 @@ namespace ZendeLin
 						{
 							if (aMS.ExpandManager.IsExpand)
 							{
-								if (ViewDef.Visibility == Visibility.Invisible || ViewDef.Accessibility == AlfaAccessibility.None)
+								if (ViewDef.Visibility == Visibility.Hidden || ViewDef.Accessibility == AlfaAccessibility.None)
 								{
 									dsProtocol.AddEmptyRow();
 									dsProtocol.PutValue(dsProtocol.Rows.Count - 1, "ConfigObject Type", aConfigObjectType);
@@ -789,7 +789,7 @@ namespace ZendeLin
 					// In expand mode, invisible or inaccessible objects are left out of the
 					// export. The import rejects the same objects, so a round trip does not touch
 					// them.
-					if (!MS.ExpandManager.IsExpand || (vd.Visibility != Visibility.Invisible && vd.Accessibility != AlfaAccessibility.None))
+					if (!MS.ExpandManager.IsExpand || (vd.Visibility != Visibility.Hidden && vd.Accessibility != AlfaAccessibility.None))
 					{
 						ds.AddEmptyRow();
 						ds.PutValue(ds.Count - 1, "ConfigObject Type", "Editor");
@@ -800,7 +800,7 @@ namespace ZendeLin
 				for (int i = 0; i < MS.ViewManager.Views.Count; i++)
 				{
 					AlfaViewDef vd = MS.ViewManager.Views[i];
-					if (!MS.ExpandManager.IsExpand || (vd.Visibility != Visibility.Invisible && vd.Accessibility != AlfaAccessibility.None))
+					if (!MS.ExpandManager.IsExpand || (vd.Visibility != Visibility.Hidden && vd.Accessibility != AlfaAccessibility.None))
 					{
 						ds.AddEmptyRow();
 						ds.PutValue(ds.Count - 1, "ConfigObject Type", "GraphicView");
@@ -811,7 +811,7 @@ namespace ZendeLin
 				for (int i = 0; i < MS.ReportManager.Reports.Count; i++)
 				{
 					AlfaReport rp = MS.ReportManager.Reports[i];
-					if (!MS.ExpandManager.IsExpand || (rp.Visibility != Visibility.Invisible && rp.Accessibility != AlfaAccessibility.None))
+					if (!MS.ExpandManager.IsExpand || (rp.Visibility != Visibility.Hidden && rp.Accessibility != AlfaAccessibility.None))
 					{
 						if (rp.ViewDef != null)
 						{
@@ -819,7 +819,7 @@ namespace ZendeLin
 							// A report is exported only when both the report and its ViewDef pass
 							// the expand-mode check. Its index is read from the ViewDef, matching
 							// where the import writes it.
-							if (!MS.ExpandManager.IsExpand || (vd.Visibility != Visibility.Invisible && vd.Accessibility != AlfaAccessibility.None))
+							if (!MS.ExpandManager.IsExpand || (vd.Visibility != Visibility.Hidden && vd.Accessibility != AlfaAccessibility.None))
 							{
 								ds.AddEmptyRow();
 								ds.PutValue(ds.Count - 1, "ConfigObject Type", "Report");
@@ -832,7 +832,7 @@ namespace ZendeLin
 				for (int i = 0; i < MS.ViewManager.ObjectViews.Count; i++)
 				{
 					AlfaObjectViewDef oww = MS.ViewManager.ObjectViews[i];
-					if (!MS.ExpandManager.IsExpand || (oww.Visibility != Visibility.Invisible && oww.Accessibility != AlfaAccessibility.None))
+					if (!MS.ExpandManager.IsExpand || (oww.Visibility != Visibility.Hidden && oww.Accessibility != AlfaAccessibility.None))
 					{
 						if (oww != null)
 						{
@@ -860,7 +860,7 @@ namespace ZendeLin
 				for (int i = 0; i < MS.ViewManager.Wizards.Count; i++)
 				{
 					AlfaWizardDef ww = MS.ViewManager.Wizards[i];
-					if (!MS.ExpandManager.IsExpand || (ww.Visibility != Visibility.Invisible && ww.Accessibility != AlfaAccessibility.None))
+					if (!MS.ExpandManager.IsExpand || (ww.Visibility != Visibility.Hidden && ww.Accessibility != AlfaAccessibility.None))
 					{
 						ds.AddEmptyRow();
 						ds.PutValue(ds.Count - 1, "ConfigObject Type", "Wizard");
@@ -871,7 +871,7 @@ namespace ZendeLin
 				for (int i = 0; i < MS.ViewManager.BusinessFunctions.Count; i++)
 				{
 					AlfaBFunction ff = MS.ViewManager.BusinessFunctions[i];
-					if (!MS.ExpandManager.IsExpand || (ff.Visibility != Visibility.Invisible && ff.Accessibility != AlfaAccessibility.None))
+					if (!MS.ExpandManager.IsExpand || (ff.Visibility != Visibility.Hidden && ff.Accessibility != AlfaAccessibility.None))
 					{
 						ds.AddEmptyRow();
 						ds.PutValue(ds.Count - 1, "ConfigObject Type", "BusinessFunction");
@@ -928,7 +928,7 @@ namespace ZendeLin
 									{
 										if (AlfaView.IsGuidePageViewDef(viewdef))
 										{
-											if (!MS.ExpandManager.IsExpand || (viewdef.Visibility != Visibility.Invisible && viewdef.Accessibility != AlfaAccessibility.None))
+											if (!MS.ExpandManager.IsExpand || (viewdef.Visibility != Visibility.Hidden && viewdef.Accessibility != AlfaAccessibility.None))
 											{
 												AlfaControlDefArray controls = viewdef.GetAllControls();
 												for (int z = 0; z < controls.Count; z++)
@@ -937,7 +937,7 @@ namespace ZendeLin
 														controls[z].Type == "TableLayoutPanel".ToString() ||
 														controls[z].Type == "FlowPanel".ToString())
 													{
-														if (!MS.ExpandManager.IsExpand || (controls[z].Visibility != Visibility.Invisible && controls[z].Accessibility != AlfaAccessibility.None))
+														if (!MS.ExpandManager.IsExpand || (controls[z].Visibility != Visibility.Hidden && controls[z].Accessibility != AlfaAccessibility.None))
 														{
 															AlfaControlDef cd = viewdef.FindParentControl(controls[z]);
 															if (cd != null)

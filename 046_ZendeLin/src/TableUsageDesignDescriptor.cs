@@ -59,7 +59,7 @@ namespace ZendeLin
 
             // Only classes that have a table are offered, and hidden ones are left out when only
             // publicly visible classes are wanted. Names are sorted case-insensitively.
-            var _tableNames = this.ms.Classes.Cast<AlfaClass>().Where(c => c.HasTable && (!bOnlyPubliclyVisible || c.Visibility != Visibility.Invisible)).Select(c => c.TechName)
+            var _tableNames = this.ms.Classes.Cast<AlfaClass>().Where(c => c.HasTable && (!bOnlyPubliclyVisible || c.Visibility != Visibility.Hidden)).Select(c => c.TechName)
                 .OrderBy(n => n, StringComparer.OrdinalIgnoreCase).ToList();
             var _tableNameAlfaValues = _tableNames;
 

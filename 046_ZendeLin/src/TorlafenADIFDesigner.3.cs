@@ -56,7 +56,7 @@ namespace ZendeLin
                 if (ms.ExpandManager.IsExpand)
                 {
                     entry.Accessibility = AlfaAccessibility.Private;
-                    entry.Visibility = Visibility.Enabled;
+                    entry.Visibility = Visibility.Visible;
                 }
                 // The entry is added to the scheme before its commands are built. A class that
                 // yields no columns therefore still leaves the entry in place.

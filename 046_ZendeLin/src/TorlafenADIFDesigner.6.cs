@@ -100,7 +100,7 @@ namespace ZendeLin {
               // the clipboard held.
               if ( ms.ExpandManager.IsExpand ) {
                 entry.Accessibility = AlfaAccessibility.Public;
-                entry.Visibility = Visibility.Default;
+                entry.Visibility = Visibility.Visible;
               }
 
               entry.Name = tmpName;
@@ -158,7 +158,7 @@ namespace ZendeLin {
               
               if ( ms.ExpandManager.IsExpand ) {
                 newScheme.Accessibility = AlfaAccessibility.Public;
-                newScheme.Visibility = Visibility.Default;
+                newScheme.Visibility = Visibility.Visible;
                 // Sets and other children read from XML get the same public/default settings as
                 // the scheme.
                 newScheme.PropagateAccessibility();
@@ -183,7 +183,7 @@ namespace ZendeLin {
               
               if ( ms.ExpandManager.IsExpand ) {
                 xmlExportSet.Accessibility = AlfaAccessibility.Public;
-                xmlExportSet.Visibility = Visibility.Default;
+                xmlExportSet.Visibility = Visibility.Visible;
                 xmlExportSet.PropagateAccessibility();
               }
               
@@ -203,7 +203,7 @@ namespace ZendeLin {
               
               if ( ms.ExpandManager.IsExpand ) {
                 dbExportSet.Accessibility = AlfaAccessibility.Public;
-                dbExportSet.Visibility = Visibility.Default;
+                dbExportSet.Visibility = Visibility.Visible;
                 dbExportSet.PropagateAccessibility();
               }
               
@@ -221,7 +221,7 @@ namespace ZendeLin {
               
               if ( ms.ExpandManager.IsExpand ) {
                 fileExportSet.Accessibility = AlfaAccessibility.Public;
-                fileExportSet.Visibility = Visibility.Default;
+                fileExportSet.Visibility = Visibility.Visible;
                 fileExportSet.PropagateAccessibility();
               }
               
@@ -239,7 +239,7 @@ namespace ZendeLin {
 
               if ( ms.ExpandManager.IsExpand ) {
                 exportEntry.Accessibility = AlfaAccessibility.Public;
-                exportEntry.Visibility = Visibility.Default;
+                exportEntry.Visibility = Visibility.Visible;
               }
 
               exportEntry.Name = parentScheme.Items.GetUniqueName(exportEntry.Name);
@@ -272,7 +272,7 @@ namespace ZendeLin {
               newExportSet.Name = exportSet.Name;
               if ( ms.ExpandManager.IsExpand ) {
                 newExportSet.Accessibility = AlfaAccessibility.Public;
-                newExportSet.Visibility = Visibility.Default;
+                newExportSet.Visibility = Visibility.Visible;
                 newExportSet.PropagateAccessibility();
               }
               int oldIndex = aScheme.Items.IndexOfObject(exportSet);
@@ -288,7 +288,7 @@ namespace ZendeLin {
               newExportSet.ReadXml(reader);
               if ( ms.ExpandManager.IsExpand ) {
                 newExportSet.Accessibility = AlfaAccessibility.Public;
-                newExportSet.Visibility = Visibility.Default;
+                newExportSet.Visibility = Visibility.Visible;
                 newExportSet.PropagateAccessibility();
               }              
               newExportSet.Name = exportSet.Name;
@@ -308,7 +308,7 @@ namespace ZendeLin {
               newExportSet.ReadXml(reader);
               if ( ms.ExpandManager.IsExpand ) {
                 newExportSet.Accessibility = AlfaAccessibility.Public;
-                newExportSet.Visibility = Visibility.Default;
+                newExportSet.Visibility = Visibility.Visible;
                 newExportSet.PropagateAccessibility();
               }              
               newExportSet.Name = exportSet.Name;
@@ -326,7 +326,7 @@ namespace ZendeLin {
 
               if ( ms.ExpandManager.IsExpand ) {
                 newEntry.Accessibility = AlfaAccessibility.Public;
-                newEntry.Visibility = Visibility.Default;
+                newEntry.Visibility = Visibility.Visible;
               }
               
               // Added entries get a unique name within this set's Entries, unlike replaced sets,
@@ -375,7 +375,7 @@ namespace ZendeLin {
 
               if ( ms.ExpandManager.IsExpand ) {
                 newEntry.Accessibility = AlfaAccessibility.Public;
-                newEntry.Visibility = Visibility.Default;
+                newEntry.Visibility = Visibility.Visible;
               }
               
               newEntry.Name = entry.Name;

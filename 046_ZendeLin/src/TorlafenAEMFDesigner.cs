@@ -728,7 +728,7 @@ namespace ZendeLin {
 
                         if (IsDesignLightMode) {
                             obj.Accessibility = AlfaAccessibility.Public;
-                            obj.Visibility = Visibility.VisibleAdmin;
+                            obj.Visibility = Visibility.Advanced;
                         }
 
                         // A pasted template must not arrive already active. An Active state is

@@ -222,7 +222,7 @@ namespace ZendeLin
                     if (!clsSet.Properties.HasProperty(p.Name))
                     {
                         // Outside design mode, only properties with normal visibility are offered.
-                        if (IsDesign || (p.Visibility == Visibility.visNormal))
+                        if (IsDesign || (p.Visibility == Visibility.Visible))
                             aStr.Add(p.Name);
                     }
                 }

@@ -558,7 +558,7 @@ namespace ZendeLin
 
                 // Sofern die Flag bIncludeHidden auf False gesetzt ist, Objekte filtern, die im Entwicklermodus
                 // versteckt sind:
-                if (!bIncludeHidden && (anInfo.Type == AlfaMetaModelInfo.Types.EXPORT) && (aDevMode == DeveloperMode.DESIGN) && ((anObj is IAlfaDesignLightInfo designLightInfoInstance) && (designLightInfoInstance.Visibility == Visibility.HIDDEN)))
+                if (!bIncludeHidden && (anInfo.Type == AlfaMetaModelInfo.Types.EXPORT) && (aDevMode == DeveloperMode.DESIGN) && ((anObj is IAlfaDesignLightInfo designLightInfoInstance) && (designLightInfoInstance.Visibility == Visibility.Hidden)))
                 {
                     return false;
                 }

@@ -168,7 +168,7 @@ namespace ZendeLin
                 if (this.IsDesignLightMode)
                 {
                     editView.Accessibility = AlfaAccessibility.Public;
-                    editView.Visibility = Visibility.Normal;
+                    editView.Visibility = Visibility.Visible;
                     editView.PropagateDesignLightInfo();
                 }
                 // The copy starts with no custom editor flag and an empty reference. Only the
@@ -688,7 +688,7 @@ namespace ZendeLin
             if (this.IsDesignLightMode)
             {
                 wizardDef.Accessibility = AlfaAccessibility.Public;
-                wizardDef.Visibility = Visibility.Normal;
+                wizardDef.Visibility = Visibility.Visible;
             }
 
             vm.Wizards.Add(wizardDef);
@@ -718,7 +718,7 @@ namespace ZendeLin
                 if (this.IsDesignLightMode)
                 {
                     newWizardDef.Accessibility = AlfaAccessibility.Public;
-                    newWizardDef.Visibility = Visibility.Normal;
+                    newWizardDef.Visibility = Visibility.Visible;
                 }
 
                 vm.Wizards.Add(newWizardDef); 

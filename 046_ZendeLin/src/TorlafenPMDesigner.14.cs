@@ -213,7 +213,7 @@ namespace ZendeLin
                     if (this.IsDesignLightMode)
                     {
                         newPresDef.Accessibility = AlfaAccessibility.Public;
-                        newPresDef.Visibility = Visibility.User;
+                        newPresDef.Visibility = Visibility.USERS;
                     }
 
                     SetChanges(newPresDef);
@@ -583,7 +583,7 @@ namespace ZendeLin
                     if (this.IsDesignLightMode)
                     {
                         newViewDef.Accessibility = AlfaAccessibility.Public;
-                        newViewDef.Visibility = Visibility.User;
+                        newViewDef.Visibility = Visibility.USERS;
                     }
 
                     SetChanges(newViewDef);
@@ -620,7 +620,7 @@ namespace ZendeLin
                     if (this.IsDesignLightMode)
                     {
                         newCS.Accessibility = AlfaAccessibility.Public;
-                        newCS.Visibility = Visibility.User;
+                        newCS.Visibility = Visibility.USERS;
                     }
 
                     SetChanges(newCS);
@@ -657,7 +657,7 @@ namespace ZendeLin
                     if (this.IsDesignLightMode)
                     {
                         newDef.Accessibility = AlfaAccessibility.Public;
-                        newDef.Visibility = Visibility.User;
+                        newDef.Visibility = Visibility.USERS;
                     }
 
                     SetChanges(newDef);

@@ -47,7 +47,7 @@ namespace ZendeLin
           if (IsDesignLightMode)
           {
             aDef.Accessibility = AlfaAccessibility.ReadOnly;
-            aDef.Visibility = QuanoLix.Visibility.Regular;
+            aDef.Visibility = QuanoLix.Visibility.Visible;
           }
           SetChanges(aDef);
           RescanViewScheme(aDef);
@@ -115,7 +115,7 @@ namespace ZendeLin
             if (IsDesignLightMode)
             {
               guiScheme.Accessibility = AlfaAccessibility.ReadOnly;
-              guiScheme.Visibility = QuanoLix.Visibility.Regular;
+              guiScheme.Visibility = QuanoLix.Visibility.Visible;
             }
           }
           else
@@ -223,7 +223,7 @@ namespace ZendeLin
             if (IsDesignLightMode)
             {
               objView.Accessibility = AlfaAccessibility.ReadOnly;
-              objView.Visibility = QuanoLix.Visibility.Regular;
+              objView.Visibility = QuanoLix.Visibility.Visible;
             }
             SetChanges(objView);
             RescanObjectViewNode(aNode, objView);
@@ -481,7 +481,7 @@ namespace ZendeLin
           if (IsDesignLightMode)
           {
             ov.Accessibility = AlfaAccessibility.ReadOnly;
-            ov.Visibility = QuanoLix.Visibility.Regular;
+            ov.Visibility = QuanoLix.Visibility.Visible;
           }
           viewManager.TextTemplates.Add(ov);
           viewManager.TextTemplates.Sort();
@@ -526,7 +526,7 @@ namespace ZendeLin
             if (IsDesignLightMode)
             {
               newTextTemplate.Accessibility = AlfaAccessibility.ReadOnly;
-              newTextTemplate.Visibility = QuanoLix.Visibility.Regular;
+              newTextTemplate.Visibility = QuanoLix.Visibility.Visible;
             }
             newTextTemplate.Reference = textTemplate.Reference;
             newTextTemplate.TechInfo = textTemplate.TechInfo;
@@ -677,7 +677,7 @@ namespace ZendeLin
           if (IsDesignLightMode)
           {
             ov.Accessibility = AlfaAccessibility.ReadOnly;
-            ov.Visibility = QuanoLix.Visibility.Regular;
+            ov.Visibility = QuanoLix.Visibility.Visible;
           }
           ov.Guid = AlfaGuid.New();
           viewManager.Wizards.Add(ov);
@@ -720,7 +720,7 @@ namespace ZendeLin
             if (IsDesignLightMode)
             {
               wizard.Accessibility = AlfaAccessibility.ReadOnly;
-              wizard.Visibility = QuanoLix.Visibility.Regular;
+              wizard.Visibility = QuanoLix.Visibility.Visible;
             }
             SetChanges(wizard);
             // How the tree is refreshed depends on whether this designer manages the root and

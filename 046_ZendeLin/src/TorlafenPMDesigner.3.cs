@@ -717,7 +717,7 @@ namespace ZendeLin
         {
             // In light design mode only objects with normal visibility get a node. The rest are
             // skipped without selection, so a hidden selected object leaves nothing selected.
-            if ((this.IsDesignLightMode) && (anObj.Visibility != QuanoLix.Visibility.NORMAL))
+            if ((this.IsDesignLightMode) && (anObj.Visibility != QuanoLix.Visibility.Visible))
             {
                 return;
             }

@@ -526,7 +526,7 @@ namespace ZendeLin
 				foreach(DataWorkbenchReportGroupDef grp in ms.DataWorkbenchManager.ReportGroups)
                 {
                     // Outside design mode, hidden groups and Admin-only groups are not offered.
-                    if(IsDesign || (grp.Visibility == Visibility.IsVisible && grp.Accessibility != AlfaAccessibility.Private))
+                    if(IsDesign || (grp.Visibility == Visibility.Visible && grp.Accessibility != AlfaAccessibility.Private))
                     {
                         arr.Add(grp.Name);
                     }

@@ -1365,7 +1365,7 @@ namespace ZendeLin
                 if (IsDesignLightMode)
                 {
                     editDef.Accessibility = QuanoLix.AlfaAccessibility.Public;
-                    editDef.Visibility = QuanoLix.Visibility.Normal;
+                    editDef.Visibility = QuanoLix.Visibility.Visible;
                 }
                 editDef.PropagateDesignLightInfo();
                 editDef.Changed = true;
@@ -1398,7 +1398,7 @@ namespace ZendeLin
                 if (IsDesignLightMode)
                 {
                     editDef.Accessibility = QuanoLix.AlfaAccessibility.Public;
-                    editDef.Visibility = QuanoLix.Visibility.Normal;
+                    editDef.Visibility = QuanoLix.Visibility.Visible;
                 }
                 editDef.PropagateDesignLightInfo();
                 editDef.Changed = true;
@@ -2034,7 +2034,7 @@ namespace ZendeLin
                 if (IsDesignLightMode)
                 {
                     objDef.Accessibility = QuanoLix.AlfaAccessibility.Public;
-                    objDef.Visibility = QuanoLix.Visibility.Normal;
+                    objDef.Visibility = QuanoLix.Visibility.Visible;
                 }
                 sur.ObjectViews.Add(objDef);
                 this.pmtm.CreateObjectViewNode(node, objDef, objDef);
@@ -2065,7 +2065,7 @@ namespace ZendeLin
                 if (IsDesignLightMode)
                 {
                     wizDef.Accessibility = QuanoLix.AlfaAccessibility.Public;
-                    wizDef.Visibility = QuanoLix.Visibility.Normal;
+                    wizDef.Visibility = QuanoLix.Visibility.Visible;
                 }
                 sur.Wizards.Add(wizDef);
                 this.pmtm.CreateWizardNode(node, wizDef, wizDef);
@@ -2294,7 +2294,7 @@ namespace ZendeLin
                 if (IsDesignLightMode)
                 {
                     key.Accessibility = QuanoLix.AlfaAccessibility.Public;
-                    key.Visibility = QuanoLix.Visibility.Normal;
+                    key.Visibility = QuanoLix.Visibility.Visible;
                 }
                 aClass.Changed = true;
                 key.TechInfo.SystemTag = sur.TechName;
@@ -2362,7 +2362,7 @@ namespace ZendeLin
                 if (IsDesignLightMode)
                 {
                     key.Accessibility = QuanoLix.AlfaAccessibility.Public;
-                    key.Visibility = QuanoLix.Visibility.Normal;
+                    key.Visibility = QuanoLix.Visibility.Visible;
                 }
                 aClass.Changed = true;
                 key.TechInfo.SystemTag = sur.TechName;
@@ -2491,7 +2491,7 @@ namespace ZendeLin
                 if (IsDesignLightMode)
                 {
                     newcl.Accessibility = QuanoLix.AlfaAccessibility.Public;
-                    newcl.Visibility = QuanoLix.Visibility.Normal;
+                    newcl.Visibility = QuanoLix.Visibility.Visible;
                 }
                 Survey sur = new Survey(newcl);
                 newcl.Changed = true;
@@ -2826,7 +2826,7 @@ namespace ZendeLin
             if (IsDesignLightMode)
             {
                 newClass.Accessibility = QuanoLix.AlfaAccessibility.Public;
-                newClass.Visibility = QuanoLix.Visibility.Normal;
+                newClass.Visibility = QuanoLix.Visibility.Visible;
             }
             return newClass;
         }
@@ -2887,7 +2887,7 @@ namespace ZendeLin
             if (IsDesignLightMode)
             {
                 newEnum.Accessibility = QuanoLix.AlfaAccessibility.Public;
-                newEnum.Visibility = QuanoLix.Visibility.Normal;
+                newEnum.Visibility = QuanoLix.Visibility.Visible;
             }
             return newEnum;
         }

@@ -189,7 +189,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 			}
 		}
 
-		Visibility visibility = Visibility.Anyone;
+		Visibility visibility = Visibility.All;
 		Enum.TryParse(aVisibility, out visibility);
 		if (visibility == Visibility.Hidden)
 			return false;

@@ -79,7 +79,7 @@ namespace ITPlanSolution
                 {
                     AlfaClass class2 = db.ModelSource.FindClassByName(className);
                     if (class2 == null || !class2.EnableInstanceTranslation || !class2.HasAutoTranslatableProperties ||
-                        class2.Visibility == Visibility.NotVisible || class2.Accessibility == AlfaAccessibility.None)
+                        class2.Visibility == Visibility.Hidden || class2.Accessibility == AlfaAccessibility.None)
                     {
                         throw new Exception(String.Format(SolTr.Translate("Argument '{0}' not valid '{1}'"), "ClassName", className) + ": " +
                                                         SolTr.Translate("There is nothing to translate."));
@@ -120,7 +120,7 @@ namespace ITPlanSolution
                 {
                     AlfaClass class2 = classes[j];
                     if (!class2.EnableInstanceTranslation || AlfaTranslationManager.MMClassesForTranslations.Contains(class2.Name) ||
-                            class2.Visibility == Visibility.NotVisible || class2.Accessibility == AlfaAccessibility.None ||
+                            class2.Visibility == Visibility.Hidden || class2.Accessibility == AlfaAccessibility.None ||
                         !class2.HasTable || !class2.HasAutoTranslatableProperties)
                         continue;
                     AlfaPropertyArray autoProperties = class2.GetAutoTranslatableProperties();
@@ -188,7 +188,7 @@ namespace ITPlanSolution
                     class2 = ms.FindClassById(classId);
                     lastClassId = classId;
                     if (class2 == null || AlfaTranslationManager.MMClassesForTranslations.Contains(class2.Name) || !class2.EnableInstanceTranslation ||
-                        class2.Visibility == Visibility.NotVisible || class2.Accessibility == AlfaAccessibility.None ||
+                        class2.Visibility == Visibility.Hidden || class2.Accessibility == AlfaAccessibility.None ||
                         !class2.HasTable || !class2.HasAutoTranslatableProperties)
                         continue;
                 }

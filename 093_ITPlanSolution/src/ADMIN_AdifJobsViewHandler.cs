@@ -76,7 +76,7 @@ namespace ITPlanSolution
                     var name = P_Schemes.GetString(index, "NAME");
                     var sch = schemes.FindByName(name);
 
-                    if(sch.Visibility == Visibility.Invisible || sch.AlfaUIBehaviour == AlfaUIBehaviourTypes.VisibleNotExecutable)
+                    if(sch.Visibility == Visibility.Hidden || sch.AlfaUIBehaviour == AlfaUIBehaviourTypes.VisibleNotExecutable)
                     {
                         P_Schemes.RemoveRow(P_Schemes[index].Reference);
                         continue;

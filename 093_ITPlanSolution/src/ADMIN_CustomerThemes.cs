@@ -23,7 +23,7 @@ namespace ITPlanSolution
       {
         AlfaSql sql = new AlfaSql("ALFA_UI_THEME", "NAME,CAPTION,ISACTIVE,ISDEFAULT,ISCUSTOMERCONFIGURABLE");
         // The filter value is an enum name, not user input, and is concatenated into the filter.
-        sql.Where = "(AND VISIBILITY = '" + Visibility.Copyable.ToString() + "')";
+        sql.Where = "(AND VISIBILITY = '" + Visibility.Visible.ToString() + "')";
         AlfaDataSet list = Cntx.ModelSource.GetDataSet(sql);
 
         list.Info = new AlfaDataSetInfo();
@@ -89,7 +89,7 @@ namespace ITPlanSolution
           newInstance.PutValue("ISACTIVE", false);
           newInstance.PutValue("ISDEFAULT", false);
           newInstance.PutValue("ACCESSIBILITY", AlfaAccessibility.Public.ToString());
-          newInstance.PutValue("VISIBILITY", Visibility.Copyable.ToString());
+          newInstance.PutValue("VISIBILITY", Visibility.Visible.ToString());
           AlfaStrValue nameVal = srcInstance.GetStrValue("NAME");
           if (nameVal != null && nameVal.Defined())
           {

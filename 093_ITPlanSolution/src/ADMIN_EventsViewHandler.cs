@@ -85,7 +85,7 @@ namespace ITPlanSolution
                         {
                             events.RemoveRow(events[i].Reference);
                         }
-                        else if (obj.Visibility == Visibility.Test)
+                        else if (obj.Visibility == Visibility.Visible)
                         {
                             events.RemoveRow(events[i].Reference);
                         }

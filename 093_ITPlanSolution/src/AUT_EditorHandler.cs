@@ -39,7 +39,7 @@ namespace ITPlanSolution
          sql = sql + " AND T.REFSTR = '" + SqlQuote(aView.BaseReference) + "' \r\n";
          // The query lists distinct style groups that already have attribute values for this
          // theme, limited to prototype visibility.
-         sql = sql + " AND T.VISIBILITY = '" + Visibility.Prototype + "' ";
+         sql = sql + " AND T.VISIBILITY = '" + Visibility.Visible + "' ";
          sql = sql + " GROUP BY SG.REFSTR ";
          AlfaDataSet groups = Cntx.ModelSource.GetDataSetSql(sql);
          initialGroups = groups.GetColumnRefArray(0);
@@ -110,7 +110,7 @@ namespace ITPlanSolution
                Cntx.PutValue(aView.BaseReference, "ISCUSTOMERCONFIGURABLE", true);
                Cntx.PutValue(aView.BaseReference, "ISDEFAULT", false);
                Cntx.PutValue(aView.BaseReference, "ACCESSIBILITY", AlfaAccessibility.Public.ToString());
-               Cntx.PutValue(aView.BaseReference, "VISIBILITY", Visibility.Prototype.ToString());
+               Cntx.PutValue(aView.BaseReference, "VISIBILITY", Visibility.Visible.ToString());
             }
 
             IAlfaControl styleGroupsContent = aView.FindControl("StyleGroups");
@@ -228,7 +228,7 @@ namespace ITPlanSolution
             // so OnEnterView must run first.
             foreach (UIStyleGroup styleGroup in Cntx.ModelSource.ThemeManager.StyleGroups)
             {
-               if (styleGroup.Visibility == Visibility.Prototype)
+               if (styleGroup.Visibility == Visibility.Visible)
                {
                   dataSet.AddEmptyRow();
                   AlfaStrValue caption = new AlfaStrValue(styleGroup.Name, Tr.TranslateMM(styleGroup.Caption));

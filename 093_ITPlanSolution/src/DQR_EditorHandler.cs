@@ -101,7 +101,7 @@ namespace ITPlanSolution
                     AlfaClass cl = Cntx.ModelSource.FindClassByName(clName);
                     // FindClassByName can return null for a supported name that is missing from
                     // the model. Such names are skipped rather than failing the view.
-                    if (cl != null && cl.HasTable && cl.Visibility == Visibility.VN_VISIBLE)
+                    if (cl != null && cl.HasTable && cl.Visibility == Visibility.Visible)
                     {
                         availableClasses.Add(cl);
                     }
@@ -1279,7 +1279,7 @@ namespace ITPlanSolution
                             // and it must also be visible.
                             if (prop.SupportsSqlSearch() || prop.Type == AlfaValueType.Bindata)
                             {
-                                if (prop.Visibility == Visibility.VN_VISIBLE)
+                                if (prop.Visibility == Visibility.Visible)
                                 {
                                     sProps.Add(prop.Name);
                                     selectableProps.Add(prop);
@@ -1473,7 +1473,7 @@ namespace ITPlanSolution
                     for (int i = 0; i < Cntx.ModelSource.ViewManager.Views.Count; i++)
                     {
                         AlfaViewDef viewDef = Cntx.ModelSource.ViewManager.Views[i];
-                        if (viewDef.Visibility != Visibility.VN_INVISIBLE && viewDef.Type == AlfaViewDef.Types.Standard)
+                        if (viewDef.Visibility != Visibility.Hidden && viewDef.Type == AlfaViewDef.Types.Standard)
                         {
                             rvNames.Add(viewDef.Name);
                             rvCaptions[viewDef.Name] = viewDef.Caption;
@@ -1496,7 +1496,7 @@ namespace ITPlanSolution
                     for (int i = 0; i < Cntx.ModelSource.ReportManager.Reports.Count; i++)
                     {
                         AlfaCore.AlfaReport reportDef = Cntx.ModelSource.ReportManager.Reports[i];
-                        if (reportDef.Visibility != Visibility.VN_INVISIBLE)
+                        if (reportDef.Visibility != Visibility.Hidden)
                         {
                             // Reports with no class apply to all classes. Class-specific reports
                             // are only offered when their class is one of the targets.
@@ -1513,7 +1513,7 @@ namespace ITPlanSolution
                     for (int i = 0; i < Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.Count; i++)
                     {
                         AlfaCore.DataWorkbench.DataWorkbenchDef dqwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches[i];
-                        if (dqwDef.Visibility != Visibility.VN_INVISIBLE)
+                        if (dqwDef.Visibility != Visibility.Hidden)
                         {
                             rvNames.Add(dqwDef.Name);
                             rvCaptions[dqwDef.Name] = dqwDef.Caption;

@@ -267,7 +267,7 @@ namespace ITPlanSolution
                         // Normal, are dropped without error.
                         if (dictDiagrams.TryGetValue(defName, out desc))
                         {
-                            if (desc.Visibility == Visibility.Normal)
+                            if (desc.Visibility == Visibility.Visible)
                             {
                                 availableDefs.Add(desc);
                             }

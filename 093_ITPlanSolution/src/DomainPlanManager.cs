@@ -153,7 +153,7 @@ namespace ITPlanSolution
                 for (int i = 0; i < modelSource.Classes.Count; i++)
                 {
                     AlfaClass alfaClass = modelSource.Classes[i];
-                    if (alfaClass.Visibility == Visibility.Invisible)
+                    if (alfaClass.Visibility == Visibility.Hidden)
                     {
                         continue;
                     }
@@ -163,7 +163,7 @@ namespace ITPlanSolution
                         // A property is kept only if it is public, visible, a Reference or
                         // ReferenceArray, and has a TypeInfo mentioning "Domain". Matching uses a
                         // substring test, so any TypeInfo containing that text qualifies.
-                        if (alfaProperty.Accessibility != AlfaAccessibility.Public || alfaProperty.Visibility == Visibility.Invisible || (alfaProperty.Type != AlfaValueType.Reference && alfaProperty.Type != AlfaValueType.ReferenceArray) || alfaProperty.TypeInfo == null || !alfaProperty.TypeInfo.Contains("Domain"))
+                        if (alfaProperty.Accessibility != AlfaAccessibility.Public || alfaProperty.Visibility == Visibility.Hidden || (alfaProperty.Type != AlfaValueType.Reference && alfaProperty.Type != AlfaValueType.ReferenceArray) || alfaProperty.TypeInfo == null || !alfaProperty.TypeInfo.Contains("Domain"))
                         {
                             continue;
                         }

@@ -443,7 +443,7 @@ namespace ITPlanSolution
             {
                 var sql = new AlfaSql("ALFA_REPORT", String.Join(",", new string[] { "NAME", "CAPTION" }))
                 {
-                    Where = "VISIBILITY" + "='" + QuanoLix.Visibility.External.ToString() + "'"
+                    Where = "VISIBILITY" + "='" + QuanoLix.Visibility.Public.ToString() + "'"
                 };
                 var ds = Cntx.GetDataSet(sql);
                 if ( AlfaDataSet.IsNullOrEmpty(ds))
@@ -497,7 +497,7 @@ namespace ITPlanSolution
                         {
                             DataWorkbenchDef dw = new DataWorkbenchDef();
                             XmlSerializableUtils.ReadXml(dw, dw.XmlElementTag, content);
-                            if ( dw.Visibility == Visibility.External )
+                            if ( dw.Visibility == Visibility.Public )
                             {
                                 string name = row.GetString(nameIdx, false);
                                 yield return new DrillDownViewElement(name, name);
@@ -524,7 +524,7 @@ namespace ITPlanSolution
                 case AlfaViewType.ObjectView:
                     // Standard views are not cached here; the list is rebuilt from the view
                     // manager on every call.
-                    names = ms.ViewManager.Views.Where(vw => vw.Visibility == Visibility.External)
+                    names = ms.ViewManager.Views.Where(vw => vw.Visibility == Visibility.Public)
                         .Select(vw => new DrillDownViewElement(vw.Name, string.IsNullOrEmpty(vw.Caption) ? vw.Name : vw.Caption))
                         .OrderBy(itm => itm.Text);
                         

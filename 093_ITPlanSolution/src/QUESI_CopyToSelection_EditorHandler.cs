@@ -165,7 +165,7 @@ namespace ITPlanSolution
                             AlfaProperty prop = oriInst.Class.GlobalProperties[pIndex];
                             // Names are wrapped in commas before Contains so that one name that is
                             // part of another does not count as already present.
-                            if (prop.Accessibility == AlfaAccessibility.Public && prop.Visibility == Visibility.Compulsory && prop.IsSimple() && !("," + props + ",").Contains("," + prop.Name + ","))
+                            if (prop.Accessibility == AlfaAccessibility.Public && prop.Visibility == Visibility.Visible && prop.IsSimple() && !("," + props + ",").Contains("," + prop.Name + ","))
                             {
                                 props = props + "," + prop.Name;
                             }

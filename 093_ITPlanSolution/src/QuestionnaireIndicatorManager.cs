@@ -94,7 +94,7 @@ namespace ITPlanSolution
                         AlfaProperty prop = alfaProps[i];
                         // A property is offered only when it is editable, shown, visible and
                         // public, and has one of the listed value types.
-                        if ((prop.Accessibility == AlfaAccessibility.Public) && (prop.Visibility == Visibility.Show) &&
+                        if ((prop.Accessibility == AlfaAccessibility.Public) && (prop.Visibility == Visibility.Visible) &&
                             prop.IsVisible && pubProps.Contains(prop.Name))
                         {
 

@@ -172,7 +172,7 @@ namespace ITPlanSolution
                 // on, auto-translatable properties, not hidden, accessibility other than Default,
                 // and automated translation services enabled.
                 bool translationOfInstance = aClass != null && aClass.EnableInstanceTranslation && aClass.HasAutoTranslatableProperties &&
-                                             aClass.Visibility != Visibility.HIDDEN &&
+                                             aClass.Visibility != Visibility.Hidden &&
                                              aClass.Accessibility !=
                                              AlfaAccessibility.Protected; // Must not be hidden or protected
                 if (translationOfInstance && !AlfaTranslationServicesManager.AutomatedTranslationsEnabled) // If automated translation services are disabled, instance translation is forbidden

@@ -379,7 +379,7 @@ namespace ITPlanSolution
                 // Translation is off if the class is missing, does not allow instance translation,
                 // has no auto-translatable properties, or has LbO visibility or private
                 // accessibility.
-                bool transEnabled = !(reportClass == null || !reportClass.EnableInstanceTranslation || !reportClass.HasAutoTranslatableProperties || reportClass.Visibility == Visibility.LbO || reportClass.Accessibility == AlfaAccessibility.Private);
+                bool transEnabled = !(reportClass == null || !reportClass.EnableInstanceTranslation || !reportClass.HasAutoTranslatableProperties || reportClass.Visibility == Visibility.Visible || reportClass.Accessibility == AlfaAccessibility.Private);
 
                 if (transEnabled && !AlfaTranslationServicesManager.AutomatedTranslationsEnabled)
                 {

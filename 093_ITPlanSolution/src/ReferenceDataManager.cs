@@ -1608,7 +1608,7 @@ namespace ITPlanSolution
                 aClassName = aClass.Name;
             }
 
-            if (aClass.Visibility == Visibility.SYSTEM) {
+            if (aClass.Visibility == Visibility.Private) {
                 ds.InsertRow(ds.Count);
                 ds.AddColumn("Name", AlfaValueType.EnumString, false);
                 ds.AddColumn("Type", AlfaValueType.EnumString, false);

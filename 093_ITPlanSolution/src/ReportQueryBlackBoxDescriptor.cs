@@ -92,7 +92,7 @@ namespace ITPlanSolution
 		{
 			if (pd.Name == "AQLEditor")
 			{
-				// In expand mode, classes that cannot be found or have Visibility.None are
+				// In expand mode, classes that cannot be found or have Visibility.Hidden are
 				// removed. The list is walked backwards so that RemoveAt does not skip entries.
 				AlfaStrArray strArr = AlfaRunTimeEnv.ModelSource.GetAllSubClassesNames("SEMANTICCLASS");
 				strArr.Remove("SEMANTICCLASS");
@@ -101,7 +101,7 @@ namespace ITPlanSolution
 					for (int i = strArr.Count - 1; i >= 0; i--)
 					{
 						AlfaClass cls = AlfaRunTimeEnv.ModelSource.FindClassByName(strArr[i]);
-						if (cls == null || cls.Visibility == Visibility.None)
+						if (cls == null || cls.Visibility == Visibility.Hidden)
 						{
 							strArr.RemoveAt(i);
 						}

@@ -565,7 +565,7 @@ namespace ITPlanSolution
                     aClass = ms.FindClassByName(classBaseName);
                     // The class must exist, have a table and not be an association. When an object
                     // is also given, the class must be the object's class.
-                    if (aClass == null || !aClass.HasTable || aClass.Visibility == Visibility.Association)
+                    if (aClass == null || !aClass.HasTable || aClass.Visibility == Visibility.Visible)
                     {
                         strLog = string.Format(SolTr.Translate("The specified class '{0}' is invalid."), classBaseName);
                         errors.Add(strLog);

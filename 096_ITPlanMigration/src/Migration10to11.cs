@@ -1680,7 +1680,7 @@ namespace ITPlanMigration
                                 Stereotype = stName,
                                 IsDefault = false,
                                 Accessibility = AlfaAccessibility.Private,
-                                Visibility = QuanoLix.Visibility.Off
+                                Visibility = QuanoLix.Visibility.Hidden
                             };
                             vm.ClassSettingsArray.Add(clsSet);
                         }

@@ -322,7 +322,7 @@ namespace ITPlanMigration
 							AlfaWizardDef newWizard = new AlfaWizardDef(def);
 							newWizard.Name = manager.GetWizardUniqueName("CSTM_" + def.Name);
 							newWizard.Accessibility = AlfaAccessibility.Public;
-							newWizard.Visibility = Visibility.EDITABLE;
+							newWizard.Visibility = Visibility.Visible;
 
 							manager.Wizards.Add(newWizard);
 							manager.ChangeObject(newWizard);
@@ -383,7 +383,7 @@ namespace ITPlanMigration
 						{
 							aNew = new AlfaClassSettings(setting);
 							aNew.Accessibility = AlfaAccessibility.Public;
-							aNew.Visibility = Visibility.EDITABLE;
+							aNew.Visibility = Visibility.Visible;
 							aNew.Name = manager.GetClassSettingsUniqueName("CSTM_" + setting.Name);
 							aNew.Wizard = newWizard;
 							aNew.IsDefault = true;
@@ -408,7 +408,7 @@ namespace ITPlanMigration
 								{
 									aNew = new AlfaClassSettings(setting);
 									aNew.Accessibility = AlfaAccessibility.Public;
-									aNew.Visibility = Visibility.EDITABLE;
+									aNew.Visibility = Visibility.Visible;
 									aNew.Name = manager.GetClassSettingsUniqueName("CSTM_" + setting.Name);
 									aNew.Wizard = newWizard;
 									aNew.IsDefault = false;
@@ -431,7 +431,7 @@ namespace ITPlanMigration
 								{
 									AlfaViewScheme newView = new AlfaViewScheme(viewScheme);
 									newView.Accessibility = AlfaAccessibility.Public;
-									newView.Visibility = Visibility.EDITABLE;
+									newView.Visibility = Visibility.Visible;
 
 									newView.Name = manager.GetViewSchemeUniqueName("CSTM_" + aNew.Name);
 									// The lookup is repeated on the copied scheme so the copy

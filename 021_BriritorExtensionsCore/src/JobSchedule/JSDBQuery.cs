@@ -29,7 +29,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 // Schemes with no parsed definition, invisible ones and ones hidden on view are
                 // dropped from the list.
                 if (scheme == null ||
-                    scheme.Visibility == QuanoLix.Visibility.Invisible ||
+                    scheme.Visibility == QuanoLix.Visibility.Hidden ||
                     scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.NotVisible)
                 {
                     // After RemoveAt the next row moves into slot i. Decrementing i makes the loop
@@ -83,7 +83,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                 string schemeName = schemeDs.GetString(i, "NAME");
                 ADIF_Scheme scheme = schemes.FindByName(schemeName);
                 if (scheme == null ||
-                    scheme.Visibility == QuanoLix.Visibility.Invisible ||
+                    scheme.Visibility == QuanoLix.Visibility.Hidden ||
                     scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.NotVisible ||
                     !categories.Contains(scheme.Category))
                 {
@@ -132,7 +132,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             {
                 ADIF_Scheme scheme = schemes.FindByName(schemeDs.GetString(i, "NAME"));
                 if(scheme == null ||
-                    scheme.Visibility == QuanoLix.Visibility.Invisible ||
+                    scheme.Visibility == QuanoLix.Visibility.Hidden ||
                     scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.NotVisible)
                 {
                     schemeDs.Rows.RemoveAt(i);
@@ -206,7 +206,7 @@ namespace Briritor.Extensions.Core.JobSchedule
                     string schemeName = schemeDs.GetString(i, "NAME");
                     ADIF_Scheme scheme = dctschemes.FindByName(schemeName);
                     if (scheme == null ||
-                        scheme.Visibility == QuanoLix.Visibility.Invisible ||
+                        scheme.Visibility == QuanoLix.Visibility.Hidden ||
                         scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.NotVisible ||
                         !categories.Contains(scheme.Category))
                     {

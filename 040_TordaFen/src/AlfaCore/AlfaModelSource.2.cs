@@ -190,7 +190,7 @@ namespace AlfaCore
 				AlfaClass alfaClass = this.SourceManager.classes[i];
 				if (!bOnlyHasTable || alfaClass.HasTable)
 				{
-					if (!bOnlyVisible || alfaClass.Visibility == Visibility.visVisible)
+					if (!bOnlyVisible || alfaClass.Visibility == Visibility.Visible)
 					{
 						if (!bOnlyPublic || alfaClass.Accessibility == AlfaAccessibility.Public)
 						{

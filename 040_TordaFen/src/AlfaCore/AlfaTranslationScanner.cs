@@ -1287,7 +1287,7 @@ namespace AlfaCore
 				LogContext("Workflow Template", template.Name);
 				// Standard marking keeps the default language 1033 in AddOriginal instead of the
 				// configured culture.
-				var markIsStandardText = template.Accessibility != AlfaAccessibility.kUser || template.Visibility == Visibility.VISIBLE;
+				var markIsStandardText = template.Accessibility != AlfaAccessibility.kUser || template.Visibility == Visibility.Visible;
 				AddOriginal(template.Caption, template.Accessibility, VocEntryTechInfo.MetaModel, template.TechInfo, bStandardText: markIsStandardText);
 				AddOriginal(template.Comment, template.Accessibility, VocEntryTechInfo.MetaModel, template.TechInfo, bStandardText: markIsStandardText);
 				AddOriginal(template.MessageForStartedWorkflow, template.Accessibility, VocEntryTechInfo.MetaModel, template.TechInfo, bStandardText: markIsStandardText);
@@ -1400,7 +1400,7 @@ namespace AlfaCore
 					// Dictionary.Add throws on a repeated reference, which ends the section at
 					// that workbench.
 					dataWorkbenches.Add(dataWorkbench.Reference, dataWorkbench);
-					var markIsStandardText = dataWorkbench.Accessibility != AlfaAccessibility.kUser || dataWorkbench.Visibility == Visibility.VISIBLE;
+					var markIsStandardText = dataWorkbench.Accessibility != AlfaAccessibility.kUser || dataWorkbench.Visibility == Visibility.Visible;
 					AddOriginal(dataWorkbench.Caption, dataWorkbench.Accessibility, VocEntryTechInfo.MetaModel, dataWorkbench.TechInfo, bStandardText: markIsStandardText);
 					AddOriginal(dataWorkbench.Description, dataWorkbench.Accessibility, VocEntryTechInfo.MetaModel, dataWorkbench.TechInfo, bStandardText: markIsStandardText);
 				}
@@ -1446,7 +1446,7 @@ namespace AlfaCore
 				for (int i = 0; i < manager.ReportFolders.Count; i++)
 				{
 					AlfaReportFolder folder = manager.ReportFolders[i];
-					var markIsStandardText = folder.Accessibility != AlfaAccessibility.kUser || folder.Visibility == Visibility.VISIBLE;
+					var markIsStandardText = folder.Accessibility != AlfaAccessibility.kUser || folder.Visibility == Visibility.Visible;
 					LogContext("ReportFolder", folder.Name);
 					AddOriginal(folder.CaptionRealValue, folder.Accessibility, VocEntryTechInfo.MetaModel, folder.TechInfo, bStandardText: markIsStandardText);
 					AddOriginal(folder.Description, folder.Accessibility, VocEntryTechInfo.MetaModel, folder.TechInfo, bStandardText: markIsStandardText);
@@ -1457,7 +1457,7 @@ namespace AlfaCore
 				{
 					AlfaReport report = reports[i];
 					LogContext("Report", report.Name);
-					var markIsStandardText = report.Accessibility != AlfaAccessibility.kUser || report.Visibility == Visibility.VISIBLE;
+					var markIsStandardText = report.Accessibility != AlfaAccessibility.kUser || report.Visibility == Visibility.Visible;
 					AddOriginal(report.CaptionRealValue, report.Accessibility, VocEntryTechInfo.MetaModel, report.TechInfo, bStandardText: markIsStandardText);
 					AddOriginal(report.Description, report.Accessibility, VocEntryTechInfo.MetaModel, report.TechInfo, bStandardText: markIsStandardText);
 					AddOriginal(report.UsageGuideline, report.Accessibility, VocEntryTechInfo.MetaModel, report.TechInfo, bStandardText: markIsStandardText);
@@ -1704,7 +1704,7 @@ namespace AlfaCore
 			foreach (AlfaPublicationDef publication in ms.PublicationManager.Publications)
 			{
 				LogContext("Publication", publication.Name);
-				var markIsStandardText = publication.Accessibility != AlfaAccessibility.kUser || publication.Visibility == Visibility.VISIBLE;
+				var markIsStandardText = publication.Accessibility != AlfaAccessibility.kUser || publication.Visibility == Visibility.Visible;
 				var translatableStrings = publication.GetAllTranslatableStrings();
 				foreach (var translatableString in translatableStrings)
 				{

@@ -558,7 +558,7 @@ namespace AlfaCore
 			returnScheme = new AlfaViewScheme();
 			returnScheme.Name = aName;
 			returnScheme.Accessibility = AlfaAccessibility.VisibleInGadgetBuilder;
-			returnScheme.Visibility = QuanoLix.Visibility.Invisible;
+			returnScheme.Visibility = QuanoLix.Visibility.Hidden;
 
 			AlfaClass? classDef = ms.FindClassByName(VIEW_CLASS);
 			SaveInstance(classDef, returnScheme, returnScheme.Name, "ViewScheme");

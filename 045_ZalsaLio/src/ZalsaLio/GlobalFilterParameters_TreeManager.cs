@@ -303,7 +303,7 @@ namespace AlfaDesign
     private void CreateGlobalFilterParamNode(TreeNode tnParent, GlobalFilterParameter itmGlobalFilterParam)
     {
       // In design light mode, server-only parameters are kept in the model but get no tree node.
-      if (this.IsDesignLightMode && itmGlobalFilterParam.Visibility == QuanoLix.Visibility.Server)
+      if (this.IsDesignLightMode && itmGlobalFilterParam.Visibility == QuanoLix.Visibility.Visible)
       {
         return;
       }

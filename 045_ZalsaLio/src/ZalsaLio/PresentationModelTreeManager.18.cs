@@ -257,7 +257,7 @@ namespace AlfaDesign
       // dropped, while duplicates are dropped only when the selected node is a page.
       for (int i = all.Count - 1; i >= 0; i--)
       {
-        if (all[i].Visibility == QuanoLix.Visibility.Hide)
+        if (all[i].Visibility == QuanoLix.Visibility.Hidden)
         {
           all.RemoveAt(i);
           continue;
@@ -342,7 +342,7 @@ namespace AlfaDesign
       if (IsDesignLightMode)
       {
         vdef.Accessibility = AlfaAccessibility.Public;
-        vdef.Visibility = QuanoLix.Visibility.ShowEverybody;
+        vdef.Visibility = QuanoLix.Visibility.All;
       }
 
       vm.Views.Add(vdef);
@@ -542,7 +542,7 @@ namespace AlfaDesign
         if (IsDesignLightMode)
         {
           ncvdef.Accessibility = AlfaAccessibility.Public;
-          ncvdef.Visibility = QuanoLix.Visibility.ShowEverybody;
+          ncvdef.Visibility = QuanoLix.Visibility.All;
           ncvdef.PropagateDesignLightInfo();
         }
 

@@ -108,7 +108,7 @@ namespace AlfaDesign
                 {
                     // In design light mode, properties whose visibility is Control are never
                     // offered.
-                    if (IsDesignLightMode && cp.Visibility == QuanoLix.Visibility.Control)
+                    if (IsDesignLightMode && cp.Visibility == QuanoLix.Visibility.Visible)
                         continue;
                     if (clsSet.Properties.HasProperty(cp.Name))
                         continue;
@@ -245,7 +245,7 @@ namespace AlfaDesign
                 foreach (ClassOperation aOper in aClass.Operations)
                 {
                     // if Design Light Mode then skip developer operation
-                    if (IsDesignLightMode && aOper.Visibility == QuanoLix.Visibility.Control)
+                    if (IsDesignLightMode && aOper.Visibility == QuanoLix.Visibility.Visible)
                         continue;
                     if (clsSet.Operations.Any(b => b.OperName == aOper.Name))
                         continue;

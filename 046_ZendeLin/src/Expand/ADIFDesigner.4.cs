@@ -30,7 +30,7 @@ public partial class ADIFDesigner : ExpandDesigner
             if (ms.ExpandManager.IsExpand)
             {
                 importSet.Accessibility = AlfaAccessibility.Public;
-                importSet.Visibility = Visibility.EditorConfig;
+                importSet.Visibility = Visibility.Visible;
             }
 
             scheme.Items.Add(importSet);
@@ -68,7 +68,7 @@ public partial class ADIFDesigner : ExpandDesigner
             if (ms.ExpandManager.IsExpand)
             {
                 importSet.Accessibility = AlfaAccessibility.Public;
-                importSet.Visibility = Visibility.EditorConfig;
+                importSet.Visibility = Visibility.Visible;
             }
 
             scheme.Items.Add(importSet);
@@ -101,7 +101,7 @@ public partial class ADIFDesigner : ExpandDesigner
             if (ms.ExpandManager.IsExpand)
             {
                 importEntry.Accessibility = AlfaAccessibility.Public;
-                importEntry.Visibility = Visibility.EditorConfig;
+                importEntry.Visibility = Visibility.Visible;
             }
 
             // An entry made while an import set is selected belongs to that set and records it as
@@ -151,7 +151,7 @@ public partial class ADIFDesigner : ExpandDesigner
             if (ms.ExpandManager.IsExpand)
             {
                 importEntry.Accessibility = AlfaAccessibility.Public;
-                importEntry.Visibility = Visibility.EditorConfig;
+                importEntry.Visibility = Visibility.Visible;
             }
 
             Save(scheme);
@@ -181,7 +181,7 @@ public partial class ADIFDesigner : ExpandDesigner
             if (ms.ExpandManager.IsExpand)
             {
                 workflowEntry.Accessibility = AlfaAccessibility.Public;
-                workflowEntry.Visibility = Visibility.EditorConfig;
+                workflowEntry.Visibility = Visibility.Visible;
             }
 
             workflowEntry.Name = scheme.Workflows.GetUniqueName("Workflow");
@@ -231,7 +231,7 @@ public partial class ADIFDesigner : ExpandDesigner
             if (ms.ExpandManager.IsExpand)
             {
                 eventEntry.Accessibility = AlfaAccessibility.Public;
-                eventEntry.Visibility = Visibility.EditorConfig;
+                eventEntry.Visibility = Visibility.Visible;
             }
 
             eventEntry.Name = ((ADIF_ImportEntry)entry).Events.GetUniqueName("Event");
@@ -665,7 +665,7 @@ public partial class ADIFDesigner : ExpandDesigner
             if (ms.ExpandManager.IsExpand)
             {
                 exportSet.Accessibility = AlfaAccessibility.Public;
-                exportSet.Visibility = Visibility.EditorConfig;
+                exportSet.Visibility = Visibility.Visible;
                 // Only export sets propagate the editor-config access level on to their children.
                 exportSet.PropagateAccessibility();
             }
@@ -701,7 +701,7 @@ public partial class ADIFDesigner : ExpandDesigner
             if (ms.ExpandManager.IsExpand)
             {
                 exportEntry.Accessibility = AlfaAccessibility.Public;
-                exportEntry.Visibility = Visibility.EditorConfig;
+                exportEntry.Visibility = Visibility.Visible;
             }
 
             // The export type follows the kind of set selected. Under any other node, ExportType

@@ -476,7 +476,7 @@ public partial class ADIFDesigner : ExpandDesigner
                         // In expand mode a pasted scheme becomes modifiable and visible, and the
                         // setting is pushed down to its children.
                         scheme.Accessibility = AlfaAccessibility.Public;
-                        scheme.Visibility = QuanoLix.Visibility.Show;
+                        scheme.Visibility = QuanoLix.Visibility.Visible;
                         if (scheme is ADIF_ImportScheme)
                             ((ADIF_ImportScheme)scheme).PropagateAccessibility();
                         else if (scheme is ADIF_ExportScheme)
@@ -521,7 +521,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     if (ms.ExpandManager.IsExpand)
                     {
                         newScheme.Accessibility = AlfaAccessibility.Public;
-                        newScheme.Visibility = QuanoLix.Visibility.Show;
+                        newScheme.Visibility = QuanoLix.Visibility.Visible;
                         newScheme.PropagateAccessibility();
                     }
 
@@ -543,7 +543,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     if (ms.ExpandManager.IsExpand)
                     {
                         importSet.Accessibility = AlfaAccessibility.Public;
-                        importSet.Visibility = QuanoLix.Visibility.Show;
+                        importSet.Visibility = QuanoLix.Visibility.Visible;
                         importSet.PropagateAccessibility();
                     }
 
@@ -562,7 +562,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     if (ms.ExpandManager.IsExpand)
                     {
                         importSet.Accessibility = AlfaAccessibility.Public;
-                        importSet.Visibility = QuanoLix.Visibility.Show;
+                        importSet.Visibility = QuanoLix.Visibility.Visible;
                         importSet.PropagateAccessibility();
                     }
 
@@ -579,7 +579,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     if (ms.ExpandManager.IsExpand)
                     {
                         importSet.Accessibility = AlfaAccessibility.Public;
-                        importSet.Visibility = QuanoLix.Visibility.Show;
+                        importSet.Visibility = QuanoLix.Visibility.Visible;
                         importSet.PropagateAccessibility();
                     }
 
@@ -596,7 +596,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     if (ms.ExpandManager.IsExpand)
                     {
                         fileImportSet.Accessibility = AlfaAccessibility.Public;
-                        fileImportSet.Visibility = QuanoLix.Visibility.Show;
+                        fileImportSet.Visibility = QuanoLix.Visibility.Visible;
                         fileImportSet.PropagateAccessibility();
                     }
 
@@ -613,7 +613,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     if (ms.ExpandManager.IsExpand)
                     {
                         entry.Accessibility = AlfaAccessibility.Public;
-                        entry.Visibility = QuanoLix.Visibility.Show;
+                        entry.Visibility = QuanoLix.Visibility.Visible;
                     }
 
                     entry.Name = scheme.Items.GetUniqueName(entry.Name);
@@ -629,7 +629,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     if (ms.ExpandManager.IsExpand)
                     {
                         workflow.Accessibility = AlfaAccessibility.Public;
-                        workflow.Visibility = QuanoLix.Visibility.Show;
+                        workflow.Visibility = QuanoLix.Visibility.Visible;
                     }
 
                     // The workflow name is made unique against scheme.Items, yet the workflow is

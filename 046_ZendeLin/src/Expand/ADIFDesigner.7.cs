@@ -36,7 +36,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				if (ms.ExpandManager.IsExpand)
 				{
 					aDIF_XmlImportSet.Accessibility = AlfaAccessibility.Public;
-					aDIF_XmlImportSet.Visibility = Visibility.VISIBLE;
+					aDIF_XmlImportSet.Visibility = Visibility.Visible;
 					aDIF_XmlImportSet.PropagateAccessibility();
 				}
 				// The replacement takes the name of the set it replaces, so anything that refers
@@ -58,7 +58,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				if (ms.ExpandManager.IsExpand)
 				{
 					aDIF_DatabaseImportSet.Accessibility = AlfaAccessibility.Public;
-					aDIF_DatabaseImportSet.Visibility = Visibility.VISIBLE;
+					aDIF_DatabaseImportSet.Visibility = Visibility.Visible;
 					aDIF_DatabaseImportSet.PropagateAccessibility();
 				}
 				aDIF_DatabaseImportSet.Name = iSet.Name;
@@ -76,7 +76,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				if (ms.ExpandManager.IsExpand)
 				{
 					aDIF_ADImportSet.Accessibility = AlfaAccessibility.Public;
-					aDIF_ADImportSet.Visibility = Visibility.VISIBLE;
+					aDIF_ADImportSet.Visibility = Visibility.Visible;
 					aDIF_ADImportSet.PropagateAccessibility();
 				}
 				aDIF_ADImportSet.Name = iSet.Name;
@@ -94,7 +94,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				if (ms.ExpandManager.IsExpand)
 				{
 					aDIF_FileImportSet.Accessibility = AlfaAccessibility.Public;
-					aDIF_FileImportSet.Visibility = Visibility.VISIBLE;
+					aDIF_FileImportSet.Visibility = Visibility.Visible;
 					aDIF_FileImportSet.PropagateAccessibility();
 				}
 				aDIF_FileImportSet.Name = iSet.Name;
@@ -114,7 +114,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				if (ms.ExpandManager.IsExpand)
 				{
 					aDIF_ImportEntry.Accessibility = AlfaAccessibility.Public;
-					aDIF_ImportEntry.Visibility = Visibility.VISIBLE;
+					aDIF_ImportEntry.Visibility = Visibility.Visible;
 				}
 				// The name is made unique within this set's entries, so pasting the same entry
 				// twice gives it a second name.
@@ -517,7 +517,7 @@ public partial class ADIFDesigner : ExpandDesigner
 			if (ms.ExpandManager.IsExpand)
 			{
 				aDIF_WorkflowEntry.Accessibility = AlfaAccessibility.Public;
-				aDIF_WorkflowEntry.Visibility = Visibility.VISIBLE;
+				aDIF_WorkflowEntry.Visibility = Visibility.Visible;
 			}
 			aDIF_WorkflowEntry.Name = name;
 			Save(currentScheme);
@@ -568,7 +568,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				if (ms.ExpandManager.IsExpand)
 				{
 					aDIF_ExportScheme2.Accessibility = AlfaAccessibility.Public;
-					aDIF_ExportScheme2.Visibility = Visibility.VISIBLE;
+					aDIF_ExportScheme2.Visibility = Visibility.Visible;
 					aDIF_ExportScheme2.PropagateAccessibility();
 				}
 				// The scheme is swapped at the same position in the manager's list. It is the new
@@ -589,7 +589,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				if (ms.ExpandManager.IsExpand)
 				{
 					aDIF_XmlExportSet.Accessibility = AlfaAccessibility.Public;
-					aDIF_XmlExportSet.Visibility = Visibility.VISIBLE;
+					aDIF_XmlExportSet.Visibility = Visibility.Visible;
 					aDIF_XmlExportSet.PropagateAccessibility();
 				}
 				// Pasted export sets and entries are added, not replaced, with a name made unique
@@ -607,7 +607,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				if (ms.ExpandManager.IsExpand)
 				{
 					aDIF_DatabaseExportSet.Accessibility = AlfaAccessibility.Public;
-					aDIF_DatabaseExportSet.Visibility = Visibility.VISIBLE;
+					aDIF_DatabaseExportSet.Visibility = Visibility.Visible;
 					aDIF_DatabaseExportSet.PropagateAccessibility();
 				}
 				aDIF_DatabaseExportSet.Name = aDIF_ExportScheme.Items.GetUniqueName(aDIF_DatabaseExportSet.Name);
@@ -623,7 +623,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				if (ms.ExpandManager.IsExpand)
 				{
 					aDIF_FileExportSet.Accessibility = AlfaAccessibility.Public;
-					aDIF_FileExportSet.Visibility = Visibility.VISIBLE;
+					aDIF_FileExportSet.Visibility = Visibility.Visible;
 					aDIF_FileExportSet.PropagateAccessibility();
 				}
 				aDIF_FileExportSet.Name = aDIF_ExportScheme.Items.GetUniqueName(aDIF_FileExportSet.Name);
@@ -641,7 +641,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				if (ms.ExpandManager.IsExpand)
 				{
 					aDIF_ExportEntry.Accessibility = AlfaAccessibility.Public;
-					aDIF_ExportEntry.Visibility = Visibility.VISIBLE;
+					aDIF_ExportEntry.Visibility = Visibility.Visible;
 				}
 				aDIF_ExportEntry.Name = aDIF_ExportScheme.Items.GetUniqueName(aDIF_ExportEntry.Name);
 				aDIF_ExportScheme.Items.Add(aDIF_ExportEntry);

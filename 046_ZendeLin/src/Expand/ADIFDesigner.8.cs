@@ -39,7 +39,7 @@ namespace ZendeLin.Expand
                         if (this.ms.ExpandManager.IsExpand)
                         {
                             xes.Accessibility = AlfaAccessibility.Public;
-                            xes.Visibility = Visibility.Show;
+                            xes.Visibility = Visibility.Visible;
                             xes.PropagateAccessibility();
                         }
                         // The pasted set goes into the replaced set's slot, keeping the order of
@@ -59,7 +59,7 @@ namespace ZendeLin.Expand
                         if (this.ms.ExpandManager.IsExpand)
                         {
                             dbes.Accessibility = AlfaAccessibility.Public;
-                            dbes.Visibility = Visibility.Show;
+                            dbes.Visibility = Visibility.Visible;
                             dbes.PropagateAccessibility();
                         }
                         dbes.Name = eSet.Name;
@@ -80,7 +80,7 @@ namespace ZendeLin.Expand
                         if (this.ms.ExpandManager.IsExpand)
                         {
                             xfes.Accessibility = AlfaAccessibility.Public;
-                            xfes.Visibility = Visibility.Show;
+                            xfes.Visibility = Visibility.Visible;
                             xfes.PropagateAccessibility();
                         }
                         xfes.Name = eSet.Name;
@@ -99,7 +99,7 @@ namespace ZendeLin.Expand
                         if (this.ms.ExpandManager.IsExpand)
                         {
                             eEntry.Accessibility = AlfaAccessibility.Public;
-                            eEntry.Visibility = Visibility.Show;
+                            eEntry.Visibility = Visibility.Visible;
                         }
                         // Pasted entries are added, not swapped in, so the name is made unique
                         // within the set's entries.
@@ -148,7 +148,7 @@ namespace ZendeLin.Expand
                         if (this.ms.ExpandManager.IsExpand)
                         {
                             eE.Accessibility = AlfaAccessibility.Public;
-                            eE.Visibility = Visibility.Show;
+                            eE.Visibility = Visibility.Visible;
                         }
                         // The replacement keeps the old entry's name, so the node keeps its
                         // identity.
@@ -326,7 +326,7 @@ namespace ZendeLin.Expand
                 if (this.ms.ExpandManager.IsExpand)
                 {
                     eSet.Accessibility = AlfaAccessibility.Public;
-                    eSet.Visibility = Visibility.Show;
+                    eSet.Visibility = Visibility.Visible;
                 }
                 // The set is added before its entries are built. If no class qualifies, an empty
                 // set is still saved.
@@ -380,7 +380,7 @@ namespace ZendeLin.Expand
                         if (this.ms.ExpandManager.IsExpand)
                         {
                             eEntry.Accessibility = AlfaAccessibility.Public;
-                            eEntry.Visibility = Visibility.Show;
+                            eEntry.Visibility = Visibility.Visible;
                         }
                         eSet.Entries.Add(eEntry);
                         ADIF_SqlCommand command = new ADIF_SqlCommand();
@@ -443,7 +443,7 @@ namespace ZendeLin.Expand
                 if (this.ms.ExpandManager.IsExpand)
                 {
                     eEntry.Accessibility = AlfaAccessibility.Public;
-                    eEntry.Visibility = Visibility.Show;
+                    eEntry.Visibility = Visibility.Visible;
                 }
                 items.Add(eEntry);
                 for (int j = 0; (j < classes.Count); j++)

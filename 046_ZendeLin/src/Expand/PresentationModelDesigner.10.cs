@@ -247,7 +247,7 @@ namespace ZendeLin.Expand
             if (IsDesignLightMode)
             {
                 ovd.Accessibility = AlfaAccessibility.ReadOnly;
-                ovd.Visibility = Visibility.Administrator;
+                ovd.Visibility = Visibility.Advanced;
             }
 
             viewManager.ObjectViews.Add(ovd);

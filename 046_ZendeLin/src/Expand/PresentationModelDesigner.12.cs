@@ -56,7 +56,7 @@ namespace ZendeLin.Expand
 					if (IsDesignLightMode || def.IsPublic)
 					{
 						workspace.Accessibility = AlfaAccessibility.Public;
-						workspace.Visibility = QuanoLix.Visibility.Browsable;
+						workspace.Visibility = QuanoLix.Visibility.Visible;
 					}
 
 					AlfaViewEntry entry = def.Entries.AddWorkspace(workspace.Name);
@@ -129,7 +129,7 @@ namespace ZendeLin.Expand
 									def.Name = def.Name;
 									def.Name = vm.GetWorkSpaceUniqueName(def.Name);
 									def.Accessibility = AlfaAccessibility.Public;
-									def.Visibility = QuanoLix.Visibility.Browsable;
+									def.Visibility = QuanoLix.Visibility.Visible;
 									vm.WorkSpaces.Add(def);
 								}
 
@@ -417,7 +417,7 @@ namespace ZendeLin.Expand
 				if (IsDesignLightMode)
 				{
 					view.Accessibility = AlfaAccessibility.Public;
-					view.Visibility = QuanoLix.Visibility.Browsable;
+					view.Visibility = QuanoLix.Visibility.Visible;
 				}
 				vm.Views.Add(view);
 				vm.Views.Sort();
@@ -560,7 +560,7 @@ namespace ZendeLin.Expand
 			// selector.
 			foreach ( var cl in ms.Classes )
 			{
-				if (IsDesignMode || cl.Visibility == QuanoLix.Visibility.Browsable)
+				if (IsDesignMode || cl.Visibility == QuanoLix.Visibility.Visible)
 					classNames.Add(cl.Name);
 			}
 			classNames.Sort();
@@ -637,7 +637,7 @@ namespace ZendeLin.Expand
 					def.OriginalObjectView = oldDef.Name;
 				}
 				def.Accessibility = AlfaAccessibility.Public;
-				def.Visibility = QuanoLix.Visibility.Browsable;
+				def.Visibility = QuanoLix.Visibility.Visible;
 				def.Name = def.Name;
 				def.Name = vm.GetObjectViewUniqueName(def.Name);
 				def.TechInfo.ChangeTechInfoAsCreated(false);
@@ -666,7 +666,7 @@ namespace ZendeLin.Expand
 						newWorkspace.Name = newWorkspace.Name;
 						newWorkspace.Name = vm.GetWorkSpaceUniqueName(newWorkspace.Name);
 						newWorkspace.Accessibility = AlfaAccessibility.Public;
-						newWorkspace.Visibility = QuanoLix.Visibility.Browsable;
+						newWorkspace.Visibility = QuanoLix.Visibility.Visible;
 
 						for (int j = 0; j < newWorkspace.Entries.Count; j++)
 							newWorkspace.Entries[j].Accessibility = AlfaAccessibility.Public;
@@ -689,7 +689,7 @@ namespace ZendeLin.Expand
 						for (int j = 0; j < controlArr.Count; j++)
 						{
 							controlArr[j].Accessibility = AlfaAccessibility.Public;
-							controlArr[j].Visibility = QuanoLix.Visibility.Browsable;
+							controlArr[j].Visibility = QuanoLix.Visibility.Visible;
 						}
 					}
 				}

@@ -262,7 +262,7 @@ namespace ZendeLin.Expand
 				if (IsDesignLightMode)
 				{
 					v2.Accessibility = AlfaAccessibility.Private;
-					v2.Visibility = Visibility.Default;
+					v2.Visibility = Visibility.Visible;
 					v2.PropagateDesignLightInfo();
 				}
 				v2.AddCustomEditor = false;
@@ -699,7 +699,7 @@ namespace ZendeLin.Expand
             if (IsDesignLightMode)
             {
                 w.Accessibility = AlfaAccessibility.Private;
-                w.Visibility = Visibility.Default;
+                w.Visibility = Visibility.Visible;
             }
             vm.Wizards.Add(w);
             vm.Wizards.Sort();
@@ -721,7 +721,7 @@ namespace ZendeLin.Expand
                 if (IsDesignLightMode)
                 {
                     w2.Accessibility = AlfaAccessibility.Private;
-                    w2.Visibility = Visibility.Default;
+                    w2.Visibility = Visibility.Visible;
                 }
                 vm.Wizards.Add(w2);
                 vm.Wizards.Sort();

@@ -217,7 +217,7 @@ namespace ZendeLin.Expand
             if (IsDesignLightMode)
             {
                 classSettings.Accessibility = AlfaAccessibility.Public;
-                classSettings.Visibility = Visibility.Manual;
+                classSettings.Visibility = Visibility.Visible;
             }
 
             // The array is sorted after every insert, so code that reads it may rely on it staying
@@ -252,7 +252,7 @@ namespace ZendeLin.Expand
                 if (IsDesignLightMode)
                 {
                     classSettings.Accessibility = AlfaAccessibility.Public;
-                    classSettings.Visibility = Visibility.Manual;
+                    classSettings.Visibility = Visibility.Visible;
                 }
 
                 viewManager.ClassSettingsArray.Add(classSettings);
@@ -319,7 +319,7 @@ namespace ZendeLin.Expand
                 if (IsDesignLightMode)
                 {
                     newClassSettings.Accessibility = AlfaAccessibility.Public;
-                    newClassSettings.Visibility = Visibility.Manual;
+                    newClassSettings.Visibility = Visibility.Visible;
                 }
 
                 viewManager.ClassSettingsArray.Add(newClassSettings);
@@ -421,7 +421,7 @@ namespace ZendeLin.Expand
                 if (IsDesignLightMode)
                 {
                     viewScheme.Accessibility = AlfaAccessibility.Public;
-                    viewScheme.Visibility = Visibility.Manual;
+                    viewScheme.Visibility = Visibility.Visible;
                 }
 
                 CreateViewSchemeNode(viewSchemeRoot, viewScheme, viewScheme);
@@ -448,7 +448,7 @@ namespace ZendeLin.Expand
                 if (IsDesignLightMode)
                 {
                     viewScheme.Accessibility = AlfaAccessibility.Public;
-                    viewScheme.Visibility = Visibility.Manual;
+                    viewScheme.Visibility = Visibility.Visible;
                 }
 
                 viewManager.ViewSchemes.Add(viewScheme);
@@ -481,7 +481,7 @@ namespace ZendeLin.Expand
                 if (IsDesignLightMode)
                 {
                     textTemplate.Accessibility = AlfaAccessibility.Public;
-                    textTemplate.Visibility = Visibility.Manual;
+                    textTemplate.Visibility = Visibility.Visible;
                 }
                 viewManager.TextTemplates.Add(textTemplate);
                 viewManager.TextTemplates.Sort();
@@ -514,7 +514,7 @@ namespace ZendeLin.Expand
                 localeTextTemplate.Text = textTemplate.Text;
                 textTemplate.LocaleTexts.Add(localeTextTemplate);
                 localeTextTemplate.Accessibility = AlfaAccessibility.Public;
-                localeTextTemplate.Visibility = Visibility.Manual;
+                localeTextTemplate.Visibility = Visibility.Visible;
                 SetChanges(textTemplate);
 
                 RescanTextTemplateNode(explNode);

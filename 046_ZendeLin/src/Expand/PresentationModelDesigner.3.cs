@@ -15,7 +15,7 @@ namespace ZendeLin.Expand
     private void CreateMonitorNode(AlfaExplNode aParentNode, AlfaStateMonitorDef aDef, object aSelObj)
     {
       // In light design mode, only protected monitors are shown.
-      if (IsDesignLightMode && aDef.Visibility != QuanoLix.Visibility.Protected)
+      if (IsDesignLightMode && aDef.Visibility != QuanoLix.Visibility.Private)
         return;
       AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
       node.Tag = aDef;
@@ -83,7 +83,7 @@ namespace ZendeLin.Expand
 
     private void CreateTextTemplateNode(AlfaExplNode aParentNode, AlfaTextTemplate aDef, object aSelObj)
     {
-      if (IsDesignLightMode && aDef.Visibility != QuanoLix.Visibility.Protected)
+      if (IsDesignLightMode && aDef.Visibility != QuanoLix.Visibility.Private)
         return;
       AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
       node.Tag = aDef;
@@ -126,7 +126,7 @@ namespace ZendeLin.Expand
 
     private void CreateLocaleTextNode(AlfaExplNode aParentNode, AlfaLocaleTextTemplate aTextDef, object aSelObj)
     {
-      if (IsDesignLightMode && aTextDef.Visibility != QuanoLix.Visibility.Protected)
+      if (IsDesignLightMode && aTextDef.Visibility != QuanoLix.Visibility.Private)
         return;
       AlfaExplNode node = aParentNode.CreateNode(aTextDef.DisplayName) as AlfaExplNode;
       node.Tag = aTextDef;
@@ -473,7 +473,7 @@ namespace ZendeLin.Expand
     /// </summary>
     public void CreateConditionNode(AlfaConditionDef anObj, object aSelObj)
     {
-      if (IsDesignLightMode && anObj.Visibility != QuanoLix.Visibility.Protected)
+      if (IsDesignLightMode && anObj.Visibility != QuanoLix.Visibility.Private)
         return;
       AlfaExplNode parentNode = null;
       if (anObj.Group != "")

@@ -159,7 +159,7 @@ namespace ZendeLin.Expand
             {
                 AlfaSelectorDef def = vm.Selectors[i];
 
-                if (IsDesignMode || def.Visibility == Visibility.active)
+                if (IsDesignMode || def.Visibility == Visibility.Visible)
                 {
                     CreateSelectorNode(selectorRoot, def, aSelNode);
                 }
@@ -185,7 +185,7 @@ namespace ZendeLin.Expand
                 AlfaSolutionManagerDef def = vm.SolutionManagers[i];
 
                 // only active 
-                if (IsDesignLightMode && def.Visibility == Visibility.notActive)
+                if (IsDesignLightMode && def.Visibility == Visibility.Hidden)
                     continue;
 
                 AlfaExplNode node = objManagerRoot.CreateNode(def.Name) as AlfaExplNode;

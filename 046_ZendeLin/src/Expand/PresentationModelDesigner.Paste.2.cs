@@ -60,7 +60,7 @@ namespace ZendeLin.Expand
                         if (IsDesignLightMode)
                         {
                             alfaViewScheme.Accessibility = AlfaAccessibility.Private;
-                            alfaViewScheme.Visibility = Visibility.Invalid;
+                            alfaViewScheme.Visibility = Visibility.Hidden;
                         }
                         SetChanges(alfaViewScheme);
                         RescanViewScheme(alfaViewScheme);
@@ -148,7 +148,7 @@ namespace ZendeLin.Expand
                         if (IsDesignLightMode)
                         {
                             objectView.Accessibility = AlfaAccessibility.Private;
-                            objectView.Visibility = Visibility.Invalid;
+                            objectView.Visibility = Visibility.Hidden;
                         }
                         SetChanges(objectView);
                         PresentationModelDesignerHelpers.RescanContentAreaNode(this, aNode, objectView);
@@ -404,7 +404,7 @@ namespace ZendeLin.Expand
                         if (IsDesignLightMode)
                         {
                             tt.Accessibility = AlfaAccessibility.Private;
-                            tt.Visibility = Visibility.Invalid;
+                            tt.Visibility = Visibility.Hidden;
                         }
                         viewManager.TextTemplates.Add(tt);
                         viewManager.TextTemplates.Sort();
@@ -450,7 +450,7 @@ namespace ZendeLin.Expand
                         if (IsDesignLightMode)
                         {
                             newtt.Accessibility = AlfaAccessibility.Private;
-                            newtt.Visibility = Visibility.Invalid;
+                            newtt.Visibility = Visibility.Hidden;
                         }
                         // The Reference and TechInfo objects are moved over from the old template,
                         // not copied, and ChangeTechInfo then marks that shared instance as
@@ -609,7 +609,7 @@ namespace ZendeLin.Expand
                         if (IsDesignLightMode)
                         {
                             wizard.Accessibility = AlfaAccessibility.Private;
-                            wizard.Visibility = Visibility.Invalid;
+                            wizard.Visibility = Visibility.Hidden;
                         }
                         // A pasted wizard always gets a new Guid, so it never shares an identity
                         // with the wizard it was copied from.
@@ -655,7 +655,7 @@ namespace ZendeLin.Expand
                         if (IsDesignLightMode)
                         {
                             wizard.Accessibility = AlfaAccessibility.Private;
-                            wizard.Visibility = Visibility.Invalid;
+                            wizard.Visibility = Visibility.Hidden;
                         }
                         SetChanges(wizard);
                         // How the tree is refreshed depends on bIsRootManager. When the wizard

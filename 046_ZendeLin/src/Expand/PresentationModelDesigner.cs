@@ -495,7 +495,7 @@ namespace ZendeLin.Expand
         /// </summary>
         public AlfaExplNode CreateClassSettingsNode(AlfaExplNode aParentNode, AlfaClassSettings aDef, object aSelObj)
         {
-            if (IsDesignLightMode && (aDef.Visibility == Visibility.InternalOnly))
+            if (IsDesignLightMode && (aDef.Visibility == Visibility.Private))
                 return null;
             AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Tag = aDef;
@@ -569,7 +569,7 @@ namespace ZendeLin.Expand
         /// </summary>
         public AlfaExplNode CreateWizardNode(AlfaExplNode aParentNode, AlfaWizardDef aDef, object aSelObj)
         {
-            if (IsDesignLightMode && (aDef.Visibility != Visibility.Everywhere))
+            if (IsDesignLightMode && (aDef.Visibility != Visibility.All))
                 return null;
             AlfaViewManager aVM = ms.ViewManager;
             AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;

@@ -154,7 +154,7 @@ namespace PrideRen.VisibleResponseBot
                         {
                             if (webMode == AlfaWebAppMode.Runtime || webMode == AlfaWebAppMode.Preview)
                             {
-                                if (template.Accessibility == AlfaAccessibility.Read || template.Visibility == Visibility.Invisible)
+                                if (template.Accessibility == AlfaAccessibility.Read || template.Visibility == Visibility.Hidden)
                                 {
                                     eventsToDelete.Add(eventBusRef);
                                     continue;
@@ -344,7 +344,7 @@ namespace PrideRen.VisibleResponseBot
                             {
                                 if (webMode == AlfaWebAppMode.Runtime || webMode == AlfaWebAppMode.Preview)
                                 {
-                                    if (template.Accessibility == AlfaAccessibility.Read || template.Visibility == Visibility.Invisible)
+                                    if (template.Accessibility == AlfaAccessibility.Read || template.Visibility == Visibility.Hidden)
                                     {
                                         eventsToDelete.Add(evtBusRef);
                                         continue;

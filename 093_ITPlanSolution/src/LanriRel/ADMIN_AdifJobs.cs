@@ -248,7 +248,7 @@ namespace ITPlanSolution
 				// filter allSchemes
 				for (int i = 0; i < allSchemes.Count; ++i)
 				{
-					if (allSchemes[i].Visibility == Visibility.Shown && allSchemes[i].AlfaUIBehaviour != AlfaUIBehaviourTypes.NotVisible)
+					if (allSchemes[i].Visibility == Visibility.Visible && allSchemes[i].AlfaUIBehaviour != AlfaUIBehaviourTypes.NotVisible)
 					{
 						existingSchemes.Add(allSchemes[i]);
 					}
@@ -359,7 +359,7 @@ namespace ITPlanSolution
 				{
 					// check if scheme has been deleted
 					ADIF_Scheme scheme = schemes.FindByName(dst.GetString(i, "SCHEME_NAME"));
-					if (scheme == null || scheme.Visibility == Visibility.Notvisible || scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.NotVisible)
+					if (scheme == null || scheme.Visibility == Visibility.Hidden || scheme.AlfaUIBehaviour == AlfaUIBehaviourTypes.NotVisible)
 					{
 						dst.Rows.RemoveAt(i);
 						continue;

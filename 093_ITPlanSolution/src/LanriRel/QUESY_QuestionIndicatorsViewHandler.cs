@@ -642,7 +642,7 @@ namespace ITPlanSolution
 						// Private classes, classes whose visibility is inherited, and classes
 						// without a table never appear in the list. Each row's Tag holds the class
 						// id.
-						if(!allClasses[i].IsPrivate && allClasses[i].Visibility != Visibility.Inherited &&  allClasses[i].HasTable)
+						if(!allClasses[i].IsPrivate && allClasses[i].Visibility != Visibility.Visible &&  allClasses[i].HasTable)
 						{
 							dataSet.AddEmptyRow();
 							String name = allClasses[i].Caption;

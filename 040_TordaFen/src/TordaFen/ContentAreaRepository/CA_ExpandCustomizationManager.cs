@@ -626,12 +626,12 @@ namespace AlfaCore.ContentAreaRepository
                 for (int i = oldDef.Entries.Count - 1; i >= 0; i--) {
                     // Hidden custom pages are removed. Other hidden pages become visible but
                     // default to OFF, so the hidden state moves into DefaultVisibility.
-                    if (oldDef.Entries[i].Type == AlfaViewEntry.Types.Page && oldDef.Entries[i].Visibility == Visibility.OFF) {
+                    if (oldDef.Entries[i].Type == AlfaViewEntry.Types.Page && oldDef.Entries[i].Visibility == Visibility.Hidden) {
                         if (oldDef.Entries[i].Name.StartsWith("New_Custom_Page_")) oldDef.Entries.RemoveAt(i);
                         else 
                         {
-                            oldDef.Entries[i].Visibility = Visibility.On;
-                            oldDef.Entries[i].DefaultVisibility = Visibility.OFF;
+                            oldDef.Entries[i].Visibility = Visibility.Visible;
+                            oldDef.Entries[i].DefaultVisibility = Visibility.Hidden;
                         }
                     }
                 }
@@ -646,7 +646,7 @@ namespace AlfaCore.ContentAreaRepository
                                 // A copy is added rather than the shared instance, so later edits
                                 // to oldDef do not change caDef before the final copy.
                                 XmlSerializableUtils.CopyTo(caDef.Entries[i].SubEntries[j], newSubEntry);
-                                newSubEntry.DefaultVisibility = Visibility.OFF;
+                                newSubEntry.DefaultVisibility = Visibility.Hidden;
                                 oldEntry.SubEntries.Add(newSubEntry);
                             }
                         }
@@ -654,7 +654,7 @@ namespace AlfaCore.ContentAreaRepository
                     else {
                         AlfaViewEntry newOldEntry = new AlfaViewEntry();
                         XmlSerializableUtils.CopyTo(caDef.Entries[i], newOldEntry);
-                        newOldEntry.DefaultVisibility = Visibility.OFF;
+                        newOldEntry.DefaultVisibility = Visibility.Hidden;
                         oldDef.Entries.Add(newOldEntry);
                     }
                 }
@@ -1329,7 +1329,7 @@ namespace AlfaCore.ContentAreaRepository
 
             AlfaStrArray expandEntriesKeys = new AlfaStrArray();
             for (int i = 0; i < expandCaDef.Entries.Count; i++) {
-                if (expandCaDef.Entries[i].Visibility != Visibility.OFF) {
+                if (expandCaDef.Entries[i].Visibility != Visibility.Hidden) {
                     string key = GeneratePersistentSubEntryKey(expandCaDef, expandCaDef.Entries[i], null, null, false, true);
                     expandEntriesKeys.Add(key);
                 }
@@ -1337,7 +1337,7 @@ namespace AlfaCore.ContentAreaRepository
 
             AlfaStrArray userEntriesKeys = new AlfaStrArray();
             for (int i = 0; i < userCaDef.Entries.Count; i++) {
-                if (userCaDef.Entries[i].Visibility != Visibility.OFF) {
+                if (userCaDef.Entries[i].Visibility != Visibility.Hidden) {
                     
                     //Don't sort if contains Removed Entries
                     if (userCaDef.Entries[i].ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.Removed)

@@ -93,7 +93,7 @@ namespace AlfaCore.DataWorkbench
 		public void SetToPublicVisible()
 		{
 			this.Accessibility = AlfaAccessibility.Public;
-			this.Visibility = Visibility.visible;
+			this.Visibility = Visibility.Visible;
 
 			foreach (var subEntry in SubEntries)
 			{
@@ -148,7 +148,7 @@ namespace AlfaCore.DataWorkbench
 			// Missing attributes default to System accessibility, visible, visualised and
 			// FromUpToDown.
 			this.Accessibility = XmlSerializableUtils.GetEnum<AlfaAccessibility>(reader, "Accessibility", AlfaAccessibility.System);
-			this.Visibility = XmlSerializableUtils.GetEnum<Visibility>(reader, "Visibility", Visibility.visible);
+			this.Visibility = XmlSerializableUtils.GetEnum<Visibility>(reader, "Visibility", Visibility.Visible);
 
 			// Attribute reads may leave the reader on an attribute node; IsEmptyElement is only
 			// correct on the element node.
