@@ -89,7 +89,7 @@ namespace ITPlanSolution
         [AlfaMethodAttribute("EditorHandler", "OnGetControlData")]
         public void OnGetGroupVisualizationWidgets(IAlfaView aView, AlfaControl aCtrl)
         {
-            var wdgs = from wdg in Cntx.ModelSource.ViewManager.GetWidgetsOfType(AlfaWidget.Types.GROUP_VIS, false)
+            var wdgs = from wdg in Cntx.ModelSource.ViewManager.GetWidgetsOfType(AlfaWidget.Types.Grouped, false)
                        select new { Name = wdg.Name, Hint = Tr.TranslateMM(wdg.Hint), Caption = Tr.TranslateMM(wdg.Caption) };
              var sortedWdgs = wdgs.OrderBy(n => n.Name);
 

@@ -313,7 +313,7 @@ namespace ITPlanSolution
         {
             aCtrl.DataSet = null;
 
-            var watSortedWidgets = this.Cntx.ModelSource.ViewManager.GetWidgetsOfType(AlfaWidget.Types.WatView, false)
+            var watSortedWidgets = this.Cntx.ModelSource.ViewManager.GetWidgetsOfType(AlfaWidget.Types.View, false)
                 .Select(wdg => new
                 {
                     Name = wdg.Name,

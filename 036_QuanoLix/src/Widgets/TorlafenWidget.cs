@@ -14,10 +14,8 @@ namespace QuanoLix.Widgets
         {
             View
           , Card,
-          /// Names that the callers use for the existing widget types.
-          AdaptiveCard = Card, WidgetView = View, WatView = View, TmpWidget = View,
           /// New members: kinds of their own that the callers name and no existing member holds.
-          Grouped = 2, GROUP_VIS = Grouped, TreeWidget = 3, GraphicObjectPanel = 4,
+          Grouped = 2, TreeWidget = 3, GraphicObjectPanel = 4,
         }
 
         public const string XMLTAG = "AlfaWidget";

@@ -701,7 +701,7 @@ namespace AlfaDesign
             {
                 // Only adaptive card widgets have variables to rescan. Other widget types get no
                 // entry from this block.
-                if(aWidget.Type == AlfaWidget.Types.AdaptiveCard)
+                if(aWidget.Type == AlfaWidget.Types.Card)
                 {
                     cMenu.Add(Tr.Translate("Rescan Adaptive Card Variables.."), CmRescanWidgetItems);
                     cMenu.AddSeparator();

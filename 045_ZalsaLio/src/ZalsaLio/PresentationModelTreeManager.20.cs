@@ -26,7 +26,7 @@ namespace AlfaDesign
       if (SelectedNode == null) return;
 
       AlfaWidget lItem = new AlfaWidget();
-      lItem.Type = AlfaWidget.Types.TmpWidget;
+      lItem.Type = AlfaWidget.Types.View;
       if (this.IsDesignLightMode) lItem.Accessibility = AlfaAccessibility.Private;
 
       lItem.Name = ms.ViewManager.GetWidgetUniqueName("Widget");
@@ -57,7 +57,7 @@ namespace AlfaDesign
       if (SelectedNode == null) return;
 
       AlfaWidget lItem = new AlfaWidget();
-      lItem.Type = AlfaWidget.Types.AdaptiveCard;
+      lItem.Type = AlfaWidget.Types.Card;
       if (this.IsDesignLightMode) lItem.Accessibility = AlfaAccessibility.Private;
 
       lItem.Name = ms.ViewManager.GetWidgetUniqueName("Widget");

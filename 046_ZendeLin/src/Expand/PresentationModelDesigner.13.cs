@@ -128,7 +128,7 @@ namespace ZendeLin.Expand
 			v.Name = vm.GetWidgetUniqueName("widget");
 			v.Accessibility = AlfaAccessibility.Private;
 			v.TechInfo.ChangeTechInfoAsCreated(false);
-			AlfaWidget widget = new AlfaWidget() { Type = AlfaWidget.Types.WidgetView };
+			AlfaWidget widget = new AlfaWidget() { Type = AlfaWidget.Types.View };
 			// The widget copies its data from the view. For that reason the name, accessibility
 			// and tech info are set on the view before this call.
 			widget.SetFromView(v);

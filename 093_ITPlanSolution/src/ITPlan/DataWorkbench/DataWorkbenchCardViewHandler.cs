@@ -89,7 +89,7 @@ internal class DataWorkbenchCardViewHandler
         {
             throw new AlfaSolutionException(string.Format(Tr.Translate(DataWorkbenchSemanricHandlerTexts.WIDGET_NOT_FOUND), widgetName));
         }
-        if (widgetDef.Type != AlfaWidget.Types.AdaptiveCard)
+        if (widgetDef.Type != AlfaWidget.Types.Card)
         {
             throw new AlfaSolutionException(Tr.Translate(DataWorkbenchSemanricHandlerTexts.INVALID_WIDGET_TYPE));
         }
