@@ -848,7 +848,7 @@ namespace ZendeLin
                 AlfaWizardAction action = new AlfaWizardAction();
                 // The event type must match the list the action is added to. OnEnterStep actions
                 // go into PreActions.
-                action.EventType = WizardActionEventType.OnEnterStep;
+                action.EventType = WizardActionEventType.StepEntered;
                 step.PreActions.Add(action);
 
                 SetChanges(wizard);
@@ -878,7 +878,7 @@ namespace ZendeLin
 
                 AlfaWizardAction action = new AlfaWizardAction();
                 // OnExitStep actions go into PostActions.
-                action.EventType = WizardActionEventType.OnExitStep;
+                action.EventType = WizardActionEventType.StepExited;
                 step.PostActions.Add(action);
 
                 SetChanges(wizard);
@@ -908,7 +908,7 @@ namespace ZendeLin
 
                 AlfaWizardAction action = new AlfaWizardAction();
                 // OnCancelStep actions go into CancelActions.
-                action.EventType = WizardActionEventType.OnCancelStep;
+                action.EventType = WizardActionEventType.StepCanceled;
                 step.CancelActions.Add(action);
 
                 SetChanges(wizard);

@@ -517,12 +517,12 @@ public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             // Only PreActions and PostActions are tested. Every other event type gets the cancel
             // actions descriptor.
             if (((AlfaWizardActionArray)aNode.Tag).EventType
- == WizardActionEventType.PreActions)
+ == WizardActionEventType.StepEntered)
             {
                 actionDescr = new AlfaWizardStepPreActionsDescriptor(grid, wizardStep);
             }
             else if (((AlfaWizardActionArray)aNode.Tag).EventType
- == WizardActionEventType.PostActions)
+ == WizardActionEventType.StepExited)
             {
                 actionDescr = new AlfaWizardStepPostActionsDescriptor(grid, wizardStep);
             }

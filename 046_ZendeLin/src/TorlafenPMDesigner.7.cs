@@ -775,9 +775,9 @@ namespace ZendeLin
 				// type. A property edit may have replaced the array instance, and the rescan must
 				// read the current one. Any event type other than pre or post maps to the cancel
 				// actions.
-				if (((AlfaWizardActionArray)selnode.Tag).EventType == WizardActionEventType.PreAction)
+				if (((AlfaWizardActionArray)selnode.Tag).EventType == WizardActionEventType.StepEntered)
 					selnode.Tag = parent.PreActions;
-				else if (((AlfaWizardActionArray)selnode.Tag).EventType == WizardActionEventType.PostAction)
+				else if (((AlfaWizardActionArray)selnode.Tag).EventType == WizardActionEventType.StepExited)
 					selnode.Tag = parent.PostActions;
 				else selnode.Tag = parent.CancelActions;
 

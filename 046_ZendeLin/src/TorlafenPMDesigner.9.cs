@@ -319,9 +319,9 @@ namespace ZendeLin {
             {
               // Each event type gets its own creation command. Any value other than Enter or Exit
               // is treated as Cancel.
-              if (aact.EventType == WizardActionEventType.Enter)
+              if (aact.EventType == WizardActionEventType.StepEntered)
                 aMenu.AddItem (Tr.Translate("New Action on Entered Step..."), "CmNewWizardOnEnterStepAction");
-              else if (aact.EventType == WizardActionEventType.Exit)
+              else if (aact.EventType == WizardActionEventType.StepExited)
                 aMenu.AddItem (Tr.Translate("New Action on Exited Step..."), "CmNewWizardOnExitStepAction");
               else
                 aMenu.AddItem (Tr.Translate("New Action on Cancelled Step..."), "CmNewWizardOnCancelStepAction");

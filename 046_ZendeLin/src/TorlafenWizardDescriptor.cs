@@ -333,7 +333,7 @@ namespace ZendeLin
 			{
 				// The rebuilt array is tagged as Pre, so actions that come back from the editor
 				// belong to the entry-step event.
-				AlfaWizardActionArray objArray = new AlfaWizardActionArray(WizardActionEventType.Pre);
+				AlfaWizardActionArray objArray = new AlfaWizardActionArray(WizardActionEventType.StepEntered);
 
 				for (int i=0; i < resArray.Count; i++)
 				{	
@@ -386,7 +386,7 @@ namespace ZendeLin
             if (pd.Name == "PostActions")
 			{
 				// The rebuilt array is tagged as Post, matching the collection it replaces.
-				AlfaWizardActionArray objArray = new AlfaWizardActionArray(WizardActionEventType.Post);
+				AlfaWizardActionArray objArray = new AlfaWizardActionArray(WizardActionEventType.StepExited);
 
 				for (int i=0; i < resArray.Count; i++)
 				{	
@@ -467,11 +467,11 @@ namespace ZendeLin
 			if (md.Name == "ActionType" && aVal is WizardActionType)
 			{
 				WizardActionType type = (WizardActionType)aVal;
-				if (obj.EventType == WizardActionEventType.Pre && type == WizardActionType.SqlStatement)
+				if (obj.EventType == WizardActionEventType.StepEntered && type == WizardActionType.SqlStatement)
 					throw new Exception(Tr.Translate("The wizard step action of type Action On Entered Step cannot execute direct SQL statements."));
-				if (obj.EventType != WizardActionEventType.Cancel && type == WizardActionType.UserPrompt)
+				if (obj.EventType != WizardActionEventType.StepCanceled && type == WizardActionType.UserPrompt)
 					throw new Exception(Tr.Translate("User Prompt Action Type is only available for On Cancel Step Actions"));
-				if (obj.EventType == WizardActionEventType.Pre && type == WizardActionType.TriggerEvent)
+				if (obj.EventType == WizardActionEventType.StepEntered && type == WizardActionType.TriggerEvent)
 					throw new Exception(Tr.Translate("The wizard step action of type Action On Entered Step cannot trigger events."));
 			}
 

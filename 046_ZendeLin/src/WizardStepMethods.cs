@@ -93,7 +93,7 @@ namespace ZendeLin
       {
         // A new array is tagged with the StepCancel event type, so the actions it holds are
         // treated as cancel actions.
-        QuanoLix.AlfaWizardActionArray actArray = new QuanoLix.AlfaWizardActionArray( QuanoLix.WizardActionEventType.StepCancel);
+        QuanoLix.AlfaWizardActionArray actArray = new QuanoLix.AlfaWizardActionArray( QuanoLix.WizardActionEventType.StepCanceled);
         for ( int i = 0 ; i < resArray.Count ; i++)
         {
           // Every item must be an AlfaWizardAction, otherwise the cast throws. An empty editor

@@ -1017,11 +1017,11 @@ namespace AlfaDesign
                                                                 // for the event type before the rescan, because the
                                                                 // grid edit may have replaced the collection. Any
                                                                 // type other than Pre or Post is treated as Cancel.
-                                                                if (((AlfaWizardActionArray)selectedNode.Tag).EventType == WizardActionEventType.Pre)
+                                                                if (((AlfaWizardActionArray)selectedNode.Tag).EventType == WizardActionEventType.StepEntered)
                                                                 {
                                                                     selectedNode.Tag = step.PreActions;
                                                                 }
-                                                                else if (((AlfaWizardActionArray)selectedNode.Tag).EventType == WizardActionEventType.Post)
+                                                                else if (((AlfaWizardActionArray)selectedNode.Tag).EventType == WizardActionEventType.StepExited)
                                                                 {
                                                                     selectedNode.Tag = step.PostActions;
                                                                 }

@@ -966,18 +966,18 @@ namespace AlfaDesign
                     // An unlisted event type gets no entry, but the separator is still added.
                     switch (actArray.EventType)
                     {
-                        case WizardActionEventType.AfterEnterEvent:
+                        case WizardActionEventType.StepEntered:
                             entry = new AlfaUniEntry("newWizardOnEnterStepAction", Tr.Translate("New Action on Entered Step..."), null, false);
                             entry.Handler += CmNewWizardOnEnterStepAction;
                             cMenu.AddEntry(entry);
                             break;
 
-                        case WizardActionEventType.AfterExitEvent:
+                        case WizardActionEventType.StepExited:
                             entry = new AlfaUniEntry("newWizardOnExitStepAction", Tr.Translate("New Action on Exited Step..."), null, false);
                             entry.Handler += CmNewWizardOnExitStepAction;
                             cMenu.AddEntry(entry);
                             break;
-                        case WizardActionEventType.AfterCancelEvent:
+                        case WizardActionEventType.StepCanceled:
                             entry = new AlfaUniEntry("newWizardOnCancelStepAction", Tr.Translate("New Action on Cancelled Step..."), null, false);
                             entry.Handler += CmNewWizardOnCancelStepAction;
                             cMenu.AddEntry(entry);

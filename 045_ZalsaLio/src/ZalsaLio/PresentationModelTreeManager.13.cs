@@ -413,7 +413,7 @@ namespace AlfaDesign {
                     aNode.Name = action.ToString();
                     // An action on the NEXT event is not allowed to be COMPLETE, so a pasted
                     // COMPLETE action on NEXT is turned into NEXT.
-                    if (action.EventType == WizardActionEventType.NEXT && action.ActionType == WizardActionType.COMPLETE) {
+                    if (action.EventType == WizardActionEventType.StepExited && action.ActionType == WizardActionType.COMPLETE) {
                         action.ActionType = WizardActionType.NEXT;
                     }
                     // Reselecting the node and refreshing the grid makes the property grid show

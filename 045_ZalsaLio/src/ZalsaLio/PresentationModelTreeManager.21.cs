@@ -337,7 +337,7 @@ namespace AlfaDesign
             AlfaWizardAction action = new AlfaWizardAction();
             // The event type must match the list the action is added to: OnEnterStep goes to
             // PreActions, OnExitStep to PostActions, OnCancelStep to CancelActions.
-            action.EventType = WizardActionEventType.OnEnterStep;
+            action.EventType = WizardActionEventType.StepEntered;
             step.PreActions.Add(action);
 
             //Select node
@@ -359,7 +359,7 @@ namespace AlfaDesign
             //create action and add it to on exit step action of step
             AlfaWizardStep step = (AlfaWizardStep)SelectedNode.Parent.Tag;
             AlfaWizardAction action = new AlfaWizardAction();
-            action.EventType = WizardActionEventType.OnExitStep;
+            action.EventType = WizardActionEventType.StepExited;
             step.PostActions.Add(action);
 
             //Select node
@@ -381,7 +381,7 @@ namespace AlfaDesign
             //create action and add it to cancel actions of step
             AlfaWizardStep step = (AlfaWizardStep)SelectedNode.Parent.Tag;
             AlfaWizardAction action = new AlfaWizardAction();
-            action.EventType = WizardActionEventType.OnCancelStep;
+            action.EventType = WizardActionEventType.StepCanceled;
             step.CancelActions.Add(action);
 
             //Select node

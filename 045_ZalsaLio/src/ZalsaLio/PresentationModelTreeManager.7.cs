@@ -329,9 +329,9 @@ namespace AlfaDesign
                 AlfaWizardStep wsDef = (AlfaWizardStep)aNode.Parent.Tag;                    // Nuvarande steps definition.
                 // Pre and Post get their own descriptors. Every other event type gets the
                 // cancel-actions descriptor.
-                if (((AlfaWizardActionArray)aNode.Tag).EventType == WizardActionEventType.Pre)
+                if (((AlfaWizardActionArray)aNode.Tag).EventType == WizardActionEventType.StepEntered)
                     iod = new AlfaWizardStepPreActionsDescriptor(propGrid, wsDef);          // Actions som ska köras "PreActions".
-                else if (((AlfaWizardActionArray)aNode.Tag).EventType == WizardActionEventType.Post)
+                else if (((AlfaWizardActionArray)aNode.Tag).EventType == WizardActionEventType.StepExited)
                     iod = new AlfaWizardStepPostActionsDescriptor(propGrid, wsDef);          // Actions som ska köras "PostActions".
                 else
                     iod = new AlfaWizardStepCancelActionsDescriptor(propGrid, wsDef);          // Actions som ska köras "CancelActions".

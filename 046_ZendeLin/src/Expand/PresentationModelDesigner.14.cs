@@ -33,7 +33,7 @@ namespace ZendeLin.Expand
                 AlfaWizardStep stepDef = (AlfaWizardStep)explNode.Parent.Tag;
 
                 AlfaWizardAction actionDef = new AlfaWizardAction();
-                actionDef.EventType = WizardActionEventType.OnEnter;
+                actionDef.EventType = WizardActionEventType.StepEntered;
                 stepDef.PreActions.Add(actionDef);
                 // The change is flagged on the owning wizard definition, not the step, because the
                 // step is stored inside the wizard.
@@ -67,7 +67,7 @@ namespace ZendeLin.Expand
                 AlfaWizardStep stepDef = (AlfaWizardStep)explNode.Parent.Tag;
 
                 AlfaWizardAction actionDef = new AlfaWizardAction();
-                actionDef.EventType = WizardActionEventType.OnExit;
+                actionDef.EventType = WizardActionEventType.StepExited;
                 stepDef.PostActions.Add(actionDef);
                 SetChanges(wizardDef);
 
@@ -97,7 +97,7 @@ namespace ZendeLin.Expand
                 AlfaWizardStep stepDef = (AlfaWizardStep)explNode.Parent.Tag;
 
                 AlfaWizardAction actionDef = new AlfaWizardAction();
-                actionDef.EventType = WizardActionEventType.OnCancel;
+                actionDef.EventType = WizardActionEventType.StepCanceled;
                 stepDef.CancelActions.Add(actionDef);
                 SetChanges(wizardDef);
 

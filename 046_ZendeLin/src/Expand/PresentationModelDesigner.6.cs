@@ -706,8 +706,8 @@ namespace ZendeLin.Expand
                 // The node Tag is pointed again at the step's current array of the matching event
                 // type. This is needed because the property edit may have replaced the array
                 // instance.
-                if (actionArray.EventType == WizardActionEventType.PreActions) aNode.Tag = stepTemp.PreActions;
-                else if (actionArray.EventType == WizardActionEventType.PostActions)
+                if (actionArray.EventType == WizardActionEventType.StepEntered) aNode.Tag = stepTemp.PreActions;
+                else if (actionArray.EventType == WizardActionEventType.StepExited)
                     aNode.Tag = stepTemp.PostActions;
                 else aNode.Tag = stepTemp.CancelActions;
                 SetChanges(oo);

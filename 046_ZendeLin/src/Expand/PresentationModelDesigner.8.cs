@@ -411,9 +411,9 @@ namespace ZendeLin.Expand
                 if (IsDesignMode || IsDesignLightMode && !((AlfaWizardDef)wNode.Tag).IsPrivate)
                 {
                     // Any event type other than enter and exit falls through to the cancel action.
-                    if (ActArray.EventType == QuanoLix.WizardActionEventType.OnEnterStep)
+                    if (ActArray.EventType == QuanoLix.WizardActionEventType.StepEntered)
                         cMenu.AddItem(Tr.Translate("New Action on Entered Step..."), "CmNewWizardOnEnterStepAction");
-                    else if (ActArray.EventType == QuanoLix.WizardActionEventType.OnExitStep)
+                    else if (ActArray.EventType == QuanoLix.WizardActionEventType.StepExited)
                         cMenu.AddItem(Tr.Translate("New Action on Exited Step..."), "CmNewWizardOnExitStepAction");
                     else
                         cMenu.AddItem(Tr.Translate("New Action on Cancelled Step..."), "CmNewWizardOnCancelStepAction");
