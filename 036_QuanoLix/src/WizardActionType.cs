@@ -12,8 +12,6 @@ namespace QuanoLix
         ComputeIndicators = 4,
         TriggerEvent = 5,
         UserPrompt = 6,
-        /// Names that the callers use for the existing actions.
-        SqlStatement = SQL, ShowHelp = UserPrompt,
         /// New members: kinds of their own that the callers name and no existing member holds.
         COMPLETE = 7, NEXT = 8, ContinueAction = 9, Hide = 10, Disable = 11, MiddlewareService = 12,
         FileTransfer = 13,

@@ -467,7 +467,7 @@ namespace ZendeLin
 			if (md.Name == "ActionType" && aVal is WizardActionType)
 			{
 				WizardActionType type = (WizardActionType)aVal;
-				if (obj.EventType == WizardActionEventType.StepEntered && type == WizardActionType.SqlStatement)
+				if (obj.EventType == WizardActionEventType.StepEntered && type == WizardActionType.SQL)
 					throw new Exception(Tr.Translate("The wizard step action of type Action On Entered Step cannot execute direct SQL statements."));
 				if (obj.EventType != WizardActionEventType.StepCanceled && type == WizardActionType.UserPrompt)
 					throw new Exception(Tr.Translate("User Prompt Action Type is only available for On Cancel Step Actions"));

@@ -53,7 +53,7 @@ namespace ZendeLin.Expand
                     // Show help is not kept for a cyclic action. It is turned into ContinueAction
                     // after the read, because the read may have brought it in from the pasted
                     // action.
-                    if (WizAction.EventType == WizardActionEventType.Cyclic && WizAction.ActionType == WizardActionType.ShowHelp) 
+                    if (WizAction.EventType == WizardActionEventType.Cyclic && WizAction.ActionType == WizardActionType.UserPrompt) 
                     {
                         WizAction.ActionType = WizardActionType.ContinueAction;
                     }
