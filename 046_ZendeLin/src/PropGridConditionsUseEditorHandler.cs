@@ -259,7 +259,7 @@ namespace ZendeLin
                         {
                             AEMF_ExprToken token = list[i_token];
 
-                            if (token.Type == AEMF_ExprToken.TokenType.Param)
+                            if (token.Type == AEMF_ExprToken.TokenType.PARAMETER)
                             {
                                 string paramName = token.Value;
 

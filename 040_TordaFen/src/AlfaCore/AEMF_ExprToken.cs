@@ -13,11 +13,7 @@ namespace AlfaCore
 
 		static List<char> sys_chars = new List<char>() { '(', ')', '!', '&', '|', '=', '<', '>', '@', ' ' };
 
-		public enum TokenType {
-			NONE, OPEN_PAREN, CLOSE_PAREN, UNARY_OP, AND, OR, EQUALS, IN, BEGINS_WITH, ENDS_WITH, CONTAINS, EMPTY, GREATER_THAN, GREATER_THAN_OR_EQUAL, LESS_THAN, LESS_THAN_OR_EQUAL, PARAMETER, VALUE, EXPR_END,
-			/// <summary>Names that the callers use for PARAMETER.</summary>
-			Param = PARAMETER, ParameterName = PARAMETER,
-		};
+		public enum TokenType { NONE, OPEN_PAREN, CLOSE_PAREN, UNARY_OP, AND, OR, EQUALS, IN, BEGINS_WITH, ENDS_WITH, CONTAINS, EMPTY, GREATER_THAN, GREATER_THAN_OR_EQUAL, LESS_THAN, LESS_THAN_OR_EQUAL, PARAMETER, VALUE, EXPR_END };
 
 		public TokenType Type;
 		public string Value;

@@ -264,7 +264,7 @@ namespace AlfaDesign
                                 for (int i = 0; i < tokens.Count; i++)
                                 {
                                     AEMF_ExprToken token = tokens[i];
-                                    if (token.Type == AEMF_ExprToken.TokenType.ParameterName)
+                                    if (token.Type == AEMF_ExprToken.TokenType.PARAMETER)
                                     {
                                         string condRef = token.Value;
                                         if(condRef.StartsWith(":"))
