@@ -2253,16 +2253,16 @@ namespace ZendeLin
       string extension = Path.GetExtension(aFileName);
       string fileName = Path.GetFileNameWithoutExtension(aFileName);
 
-      AlfaBinaryExport.WordFormatType type = AlfaBinaryExport.WordFormatType.Word;
+      AlfaBinaryExport.WordFormatType type = AlfaBinaryExport.WordFormatType.Doc;
       switch (extension.ToLowerInvariant())
       {
-        case ".dot": type = AlfaBinaryExport.WordFormatType.Template; break;
-        case ".dotx": type = AlfaBinaryExport.WordFormatType.OpenXmlTemplate; break;
-        case ".docx": type = AlfaBinaryExport.WordFormatType.OpenXml; break;
-        case ".pptx": type = AlfaBinaryExport.WordFormatType.NONE; break;
-        case ".doc": type = AlfaBinaryExport.WordFormatType.Word; break;
+        case ".dot": type = AlfaBinaryExport.WordFormatType.Dot; break;
+        case ".dotx": type = AlfaBinaryExport.WordFormatType.Dotx; break;
+        case ".docx": type = AlfaBinaryExport.WordFormatType.Docx; break;
+        case ".pptx": type = AlfaBinaryExport.WordFormatType.Unknown; break;
+        case ".doc": type = AlfaBinaryExport.WordFormatType.Doc; break;
       }
-      if (type == AlfaBinaryExport.WordFormatType.NONE)
+      if (type == AlfaBinaryExport.WordFormatType.Unknown)
       {
         byte[] readContent = new byte[anInputStream.Length];
         // Reads the whole stream in one call, so the stream must report its Length, and lengths
@@ -2280,7 +2280,7 @@ namespace ZendeLin
             wExporter.OpenDocument(anInputStream, type);
             // Validation runs before saving, so a template that fails it is never stored.
             AlfaBinaryExport.WordExporter.ValidateTemplate(wExporter);
-            wExporter.Save(mStream, AlfaBinaryExport.WordFormatType.Word);
+            wExporter.Save(mStream, AlfaBinaryExport.WordFormatType.Doc);
             mStream.Position = 0;
             byte[] readContent = mStream.ToArray();
             AlfaPublicationTemplateInfo info0 = new AlfaPublicationTemplateInfo(fileName, readContent);
@@ -2338,8 +2338,8 @@ namespace ZendeLin
           {
             // Stored Word content is always binary Word (see CreateTemplateFromFileStream), so it
             // is opened with that format.
-            wExporter.OpenDocument(stream, AlfaBinaryExport.WordFormatType.Word);
-            wExporter.Save(tName, AlfaBinaryExport.WordFormatType.Word);
+            wExporter.OpenDocument(stream, AlfaBinaryExport.WordFormatType.Doc);
+            wExporter.Save(tName, AlfaBinaryExport.WordFormatType.Doc);
           }
         }
       }
@@ -2369,8 +2369,8 @@ namespace ZendeLin
         {
           using (AlfaBinaryExport.WordExporter wExporter = new AlfaBinaryExport.WordExporter(ms))
           {
-            wExporter.OpenDocument(stream, AlfaBinaryExport.WordFormatType.Word);
-            wExporter.Save(tName, AlfaBinaryExport.WordFormatType.Template);
+            wExporter.OpenDocument(stream, AlfaBinaryExport.WordFormatType.Doc);
+            wExporter.Save(tName, AlfaBinaryExport.WordFormatType.Dot);
           }
         }
       }

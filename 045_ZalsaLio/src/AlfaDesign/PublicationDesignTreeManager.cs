@@ -1435,7 +1435,7 @@ namespace AlfaDesign
                     sf.Filter = "Microsoft Word files|*.dot;*.doc;*.dotx;*.docx";
                     sf.OverwritePrompt = true;
 
-                    WordFormatType destType = WordFormatType.DOTM_DOT;
+                    WordFormatType destType = WordFormatType.Dot;
                     if (sf.ShowDialog() == DialogResult.OK)
                     {
                         string filePath = sf.FileName;
@@ -1445,7 +1445,7 @@ namespace AlfaDesign
                         // default DOTM_DOT format.
                         if (ext == ".doc")
                         {
-                            destType = WordFormatType.Word6_95;
+                            destType = WordFormatType.Doc;
                         }
                         else if (ext == ".docx")
                         {
@@ -1467,7 +1467,7 @@ namespace AlfaDesign
                             {
                                 // The stored template bytes are opened with Word6_95 as the source
                                 // format argument whatever extension was chosen.
-                                exporter.OpenDocument(ms, WordFormatType.Word6_95);
+                                exporter.OpenDocument(ms, WordFormatType.Doc);
                                 exporter.Save(filePath, destType);
                             }
                         }

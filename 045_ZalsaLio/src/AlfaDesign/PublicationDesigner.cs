@@ -1682,7 +1682,7 @@ namespace AlfaDesign
                     dlg.FileName = string.Format("{0}.dot", template.Name);
                     dlg.Filter = "Microsoft Word files|*.dot;*.doc;*.dotx;*.docx";
                     dlg.OverwritePrompt = true;
-                    WordFormatType type = WordFormatType.Template;
+                    WordFormatType type = WordFormatType.Dot;
                     DialogResult result = dlg.ShowDialog();
 
                     if (result == System.Windows.Forms.DialogResult.OK)
@@ -1690,11 +1690,11 @@ namespace AlfaDesign
                         string gotFile = dlg.FileName;
                         string extension = System.IO.Path.GetExtension(gotFile);
                         if (extension == ".doc")
-                            type = WordFormatType.Word;
+                            type = WordFormatType.Doc;
                         else if (extension == ".docx")
                             type = WordFormatType.Word2007;
                         else if (extension == ".dotx")
-                            type = WordFormatType.Template2007;
+                            type = WordFormatType.Dotx;
                         else if (extension != ".dot")
                         {
                             gotFile += ".dot";
@@ -1703,7 +1703,7 @@ namespace AlfaDesign
                         {
                             using (IWordExporter exporter = AlfaWordExportFactory.GetExporter(ms))
                             {
-                                exporter.OpenDocument(stream, WordFormatType.Word);
+                                exporter.OpenDocument(stream, WordFormatType.Doc);
                                 exporter.Save(gotFile, type);
                             }
                         }

@@ -2530,9 +2530,9 @@ namespace ZendeLin.Expand
                 {
                     using (WordExporter exp = new WordExporter(ms))
                     {
-                        exp.OpenDocument(anInputStream, WordFormatType.WordDoc);
+                        exp.OpenDocument(anInputStream, WordFormatType.Doc);
 
-                        exp.Save(filename, WordFormatType.WordDoc);
+                        exp.Save(filename, WordFormatType.Doc);
 
                     }
                 }
@@ -2566,9 +2566,9 @@ namespace ZendeLin.Expand
                 {
                     using (WordExporter exp = new WordExporter(ms))
                     {
-                        exp.OpenDocument(anInputStream, WordFormatType.WordDoc);
+                        exp.OpenDocument(anInputStream, WordFormatType.Doc);
 
-                        exp.Save(filename, WordFormatType.WordTemplate);
+                        exp.Save(filename, WordFormatType.Dot);
 
                     }
                 }
@@ -2753,23 +2753,23 @@ namespace ZendeLin.Expand
 
             string ext = Path.GetExtension(fileName);
             string name = Path.GetFileNameWithoutExtension(fileName);
-            WordFormatType wordFormatType = WordFormatType.WordDoc;
+            WordFormatType wordFormatType = WordFormatType.Doc;
 
             switch (ext.ToLowerInvariant())
             {
                 case ".dot":
                     {
-                        wordFormatType = WordFormatType.WordTemplate;
+                        wordFormatType = WordFormatType.Dot;
                         break;
                     }
                 case ".dotx":
                     {
-                        wordFormatType = WordFormatType.WordTemplateX;
+                        wordFormatType = WordFormatType.Dotx;
                         break;
                     }
                 case ".docx":
                     {
-                        wordFormatType = WordFormatType.WordDocX;
+                        wordFormatType = WordFormatType.Docx;
                         break;
                     }
                 case ".pptx":
@@ -2779,7 +2779,7 @@ namespace ZendeLin.Expand
                     }
                 default:
                     {
-                        wordFormatType = WordFormatType.WordDoc;
+                        wordFormatType = WordFormatType.Doc;
                         break;
                     }
             }
@@ -2811,7 +2811,7 @@ namespace ZendeLin.Expand
 
                         WordExporter.ValidateTemplate(tempExp);
 
-                        tempExp.Save(tempStream, WordFormatType.WordDoc);
+                        tempExp.Save(tempStream, WordFormatType.Doc);
                         tempStream.Position = 0;
                         byte[] tempContent = tempStream.ToArray();
                         AlfaPublicationTemplateInfo tempInfo = new AlfaPublicationTemplateInfo(name, tempContent);

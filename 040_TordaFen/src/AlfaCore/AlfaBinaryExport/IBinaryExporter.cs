@@ -102,11 +102,6 @@ namespace AlfaCore.AlfaBinaryExport
         //     Unknown Format
         Unknown = 11,
         Word2019 = 12,
-        /// <summary>Names that the callers use for Doc / Dot (binary Word document / template) and Docx / Dotx (OpenXML).</summary>
-        Word = Doc, WordDoc = Doc, Word6_95 = Doc, Template = Dot, WordTemplate = Dot, DOTM_DOT = Dot,
-        OpenXml = Docx, WordDocX = Docx, Template2007 = Dotx, OpenXmlTemplate = Dotx, WordTemplateX = Dotx,
-        /// <summary>Names that the callers use for Unknown (no Word format).</summary>
-        NONE = Unknown,
         /// <summary>New kind: a PowerPoint presentation (.pptx); the callers keep it apart from the Word formats.</summary>
         PresentationPpX = 13,
     }
