@@ -1535,7 +1535,7 @@ namespace AlfaDesign
                 
 
                 // set a document protection
-                exporter.SetDocumentProtection(AlfaCore.AlfaBinaryExport.ProtectionType.Final);
+                exporter.SetDocumentProtection(AlfaCore.AlfaBinaryExport.ProtectionType.ReadOnly);
 
                 // saving a word document to *.docx
                 string tmpFileName = CreateTempWordFileName(tInfo.Guid);

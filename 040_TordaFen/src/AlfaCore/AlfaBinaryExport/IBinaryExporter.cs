@@ -238,7 +238,7 @@ namespace AlfaCore.AlfaBinaryExport
         //     No protection.
         NoProtection = 3,
         /// <summary>New kind: the document is read-only (also "final"); no existing member means that.</summary>
-        ReadOnly = 4, Final = ReadOnly
+        ReadOnly = 4
     }
     /// <summary>
     /// Byte-backed; DoNothing is 0 and therefore the default layout.
