@@ -824,7 +824,7 @@ namespace ITPlanSolution {
 			AlfaNativeSql nativeSql = new AlfaNativeSql(
 				string.Format("UPDATE BUSINESSDATAUSAGE SET OBJECT = '{0}' WHERE OBJECT = '{1}' AND DATA IN {2}",
 					toInst.Reference, fromInst.Reference, aDataRefs.ToString_AQL()));
-			nativeSql.ExecutionType = AQLExecutionType.Internal;
+			nativeSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
 			aCntx.ModelSource.ExecuteCommandSql(nativeSql);
 		}
 

@@ -291,7 +291,7 @@ namespace ITPlanSolution
                                 aInst = Cntx.GetInstanceForUpdate(candCalRef);
                                 AlfaDeleteSql deleteSql = new AlfaDeleteSql("BlockoutCalendarItem");
                                 deleteSql.Where = string.Format("Calendar = '{0}'", candCalRef);
-                                deleteSql.ExecutionType = AQLExecutionType.Laconic;
+                                deleteSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
                                 Cntx.ModelSource.ExecuteCommandSql(deleteSql);
                             }
                             if (aInst == null)

@@ -100,7 +100,7 @@ namespace ITPlanSolution
                 AlfaDbDriverType driver = Cntx.ModelSource.DB.DriverType;
                 AlfaNativeSql deleteSql = new AlfaNativeSql(String.Format(sql, new object[]{ inst.Class.DBTableName, calendarRef,
                     AlfaSql.GetDateSql(sDate, driver), AlfaSql.GetDateSql(eDate, driver)}));
-                deleteSql.ExecutionType = AQLExecutionType.Laconic;
+                deleteSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
                 Cntx.ModelSource.ExecuteCommandSql(deleteSql);
                 // The edited item itself is deleted as well, so its date is recreated by the loop
                 // like every other day in the range.

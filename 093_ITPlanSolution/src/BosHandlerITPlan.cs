@@ -143,7 +143,7 @@ namespace ITPlanSolution
                             // quote from ending the SQL literal early; without it the UPDATE would
                             // fail or match the wrong rows.
                             AlfaNativeSql alfaNativeSql = new AlfaNativeSql("UPDATE ARISDIAGRAMLINK SET ISSOURCE = NULL WHERE OWNER = '" + ownerValue + "'");
-                            alfaNativeSql.ExecutionType = AQLExecutionType.NonQuery;
+                            alfaNativeSql.ExecutionType = AQLExecutionType.DBMS;
                             Cntx.ModelSource.ExecuteCommandSql(alfaNativeSql);
                         }
                     }

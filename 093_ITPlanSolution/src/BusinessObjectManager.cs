@@ -412,7 +412,7 @@ namespace ITPlanSolution
                     sql = "DELETE FROM RELATIONS WHERE FROMREF = '{0}' AND PROPERTY = 'Data' AND TOREF = '{1}'";
                     sql = string.Format(sql, fromRef, toRef);
                     AlfaNativeSql aql = new AlfaNativeSql(sql);
-                    aql.ExecutionType = AQLExecutionType.aqlIgnoreAccessConstraints;
+                    aql.ExecutionType = AQLExecutionType.OnTransactionEnd;
                     aCntx.ModelSource.ExecuteCommandSql(aql);
                 }
                 else
@@ -420,7 +420,7 @@ namespace ITPlanSolution
                     sql = "UPDATE RELATIONS SET TOREF = '{0}' WHERE FROMREF = '{1}' AND PROPERTY = 'Data' AND TOREF = '{2}'";
                     sql = string.Format(sql, aTargetRef, fromRef, toRef);
                     AlfaNativeSql aql = new AlfaNativeSql(sql);
-                    aql.ExecutionType = AQLExecutionType.aqlIgnoreAccessConstraints;
+                    aql.ExecutionType = AQLExecutionType.OnTransactionEnd;
                     aCntx.ModelSource.ExecuteCommandSql(aql);
                     // The repointed relation is recorded so that a later source related from the
                     // same FROMREF is deleted rather than repointed. For example, if X relates to
@@ -457,7 +457,7 @@ namespace ITPlanSolution
                     htTrgObjects[obj] = i;
                 }
                 AlfaNativeSql aql = new AlfaNativeSql(sql);
-                aql.ExecutionType = AQLExecutionType.aqlIgnoreAccessConstraints;
+                aql.ExecutionType = AQLExecutionType.OnTransactionEnd;
                 aCntx.ModelSource.ExecuteCommandSql(aql);
             }
         }
@@ -589,7 +589,7 @@ namespace ITPlanSolution
             if (classifProp.Type == AlfaValueType.Reference)
             {
                 AlfaUpdateSql update = new AlfaUpdateSql(aClassName);
-                update.ExecutionType = AQLExecutionType.aqlIgnoreAccessConstraints;
+                update.ExecutionType = AQLExecutionType.OnTransactionEnd;
                 update.Where = aPropName + " CONTAINS " + srcRefs.ToSqlString();
                 update.Update = aPropName + " = " + trgRef.ToSqlString();
                 aCntx.ModelSource.ExecuteCommandSql(update);                

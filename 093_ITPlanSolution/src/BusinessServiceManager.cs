@@ -580,7 +580,7 @@ public class BusinessServiceManager
 				}
 
 				AlfaNativeSql sql = new AlfaNativeSql(sqlStr);
-				sql.ExecutionType = AQLExecutionType.Execute;
+				sql.ExecutionType = AQLExecutionType.DBMS;
 				aCntx.ModelSource.ExecuteCommandSql(sql);
 			}
 
@@ -867,7 +867,7 @@ public class BusinessServiceManager
 				usql.Where = "REFSTR IN " + updRefs.ToString_AQL();
 				usql.Update = "Owner = " + aBaseRef.ToSqlString();
 				aCntx.ModelSource.ExecuteCommandSql(usql);
-				usql.ExecutionType = AQLExecutionType.Execute;
+				usql.ExecutionType = AQLExecutionType.DBMS;
 			}
 
 			if (removeRefs.Count > 0)

@@ -59,7 +59,7 @@ namespace ITPlanSolution
                 {
                     // если такое связывание запроса с группой еще не проставлено - сделать его
                     AlfaNativeSql command = new AlfaNativeSql(string.Format("UPDATE DEMAND_ARCH SET OBJECT = '{0}' WHERE REFSTR = '{1}'", QuoteSql(aTargetRef), QuoteSql(ds[i].Reference)));
-                    command.ExecutionType = AQLExecutionType.Nonquery;
+                    command.ExecutionType = AQLExecutionType.DBMS;
                     aCntx.ModelSource.ExecuteCommandSql(command);
                     // The moved request is recorded so a second source row for the same request is
                     // deleted instead of moved again.
@@ -69,7 +69,7 @@ namespace ITPlanSolution
                 {
                     // иначе - удалить старые зависимости
                     AlfaNativeSql command = new AlfaNativeSql(string.Format("DELETE FROM DEMAND_ARCH WHERE REFSTR = '{0}'", QuoteSql(ds[i].Reference)));
-                    command.ExecutionType = AQLExecutionType.Nonquery;
+                    command.ExecutionType = AQLExecutionType.DBMS;
                     aCntx.ModelSource.ExecuteCommandSql(command);
                 }
             }

@@ -1449,7 +1449,7 @@ namespace ITPlanSolution
             // instance.
             string sql = GetUpdateObjectStateSQLString("DEPLOYMENTELEMENT", aDPLRef);
             AlfaNativeSql sqlQuery = new AlfaNativeSql(sql);
-            sqlQuery.ExecutionType = AQLExecutionType.EXECUTE;
+            sqlQuery.ExecutionType = AQLExecutionType.DBMS;
             aCntx.ModelSource.ExecuteCommandSql(sqlQuery);
         }
 

@@ -216,7 +216,7 @@ namespace ITPlanSolution
                     // written back, so saving replaces the set instead of adding to it. If the
                     // element list has no selected rows, the issue ends up with no links.
                     AlfaCore.AlfaNativeSql oSql = new AlfaCore.AlfaNativeSql($"DELETE FROM ISSUEASSOC WHERE ISSUE = '{aView.BaseReference}'");
-                    oSql.ExecutionType = AlfaCore.AQLExecutionType.ReadOnly;
+                    oSql.ExecutionType = AlfaCore.AQLExecutionType.OnTransactionEnd;
                     Cntx.ModelSource.ExecuteCommandSql(oSql);
                     // get selected elements
                     AlfaCore.AlfaDataSet dsElements = aView.GetControlDataSet("lbxElements");

@@ -181,7 +181,7 @@ namespace ITPlanSolution
 									SQLCommand = "DELETE FROM RELATIONS WHERE FROMREF = '{0}' AND PROPERTY = N'Aspects' AND TOREF = '{1}'";
 									SQLCommand = string.Format(SQLCommand, idf0, anInfo.Reference);
 									AlfaNativeSql natSql = new AlfaNativeSql(SQLCommand);
-									natSql.ExecutionType = AQLExecutionType.ExecuteReader;
+									natSql.ExecutionType = AQLExecutionType.DBMS;
 									Cntx.ModelSource.ExecuteCommandSql(natSql);
 								}
 							}

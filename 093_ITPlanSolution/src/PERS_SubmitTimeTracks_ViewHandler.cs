@@ -534,7 +534,7 @@ namespace ITPlanSolution
             AlfaNativeSql update = new AlfaNativeSql(string.Format("UPDATE TIMETRACK SET STATUS = N'{0}' WHERE REFSTR IN {1}", "Submitted", timeTracks.ToString_NativeSql()));
             // The status update is added to the transaction, so it is saved together with the new
             // timesheet and its relations.
-            update.ExecutionType = AQLExecutionType.AddToTransaction;
+            update.ExecutionType = AQLExecutionType.OnTransactionEnd;
             Cntx.ModelSource.ExecuteCommandSql(update);
 
             return timeTracks.Count;

@@ -1967,10 +1967,10 @@ public class ProjectManager:IAlfaXmlSerializable
             cntx.AddRelation(aSolRef, "ProjectGroups", pgrps[i]);
         }
         AlfaNativeSql uSql = new AlfaNativeSql(string.Format("UPDATE DEMAND SET ASSIGNEDTOPROJECT = '{0}' WHERE ASSIGNEDTOPROJECT = '{1}'", aSolRef, aPrjRef));
-        uSql.ExecutionType = AQLExecutionType.Offline;
+        uSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
         cntx.ModelSource.ExecuteCommandSql(uSql);
         uSql = new AlfaNativeSql(string.Format("UPDATE DEMAND SET PROJECTCREATOR = '{0}' WHERE PROJECTCREATOR = '{1}'", aSolRef, aPrjRef));
-        uSql.ExecutionType = AQLExecutionType.Offline;
+        uSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
         cntx.ModelSource.ExecuteCommandSql(uSql);
 
         AlfaReference bucket = cntx.GetRefValue(prjInst, "Bucket");
@@ -1982,26 +1982,26 @@ public class ProjectManager:IAlfaXmlSerializable
 
         // apo
         uSql = new AlfaNativeSql(string.Format("UPDATE VALUENODEARCH SET OBJECT = '{0}' WHERE OBJECT = '{1}'", aSolRef, aPrjRef));
-        uSql.ExecutionType = AQLExecutionType.Offline;
+        uSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
         cntx.ModelSource.ExecuteCommandSql(uSql);
         // col
         uSql = new AlfaNativeSql(string.Format("UPDATE COLLABORATION SET ARTIFACT = '{0}' WHERE ARTIFACT = '{1}'", aSolRef, aPrjRef));
-        uSql.ExecutionType = AQLExecutionType.Offline;
+        uSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
         cntx.ModelSource.ExecuteCommandSql(uSql);
 
         // budget values, should be only one behold
         uSql = new AlfaNativeSql(string.Format("DELETE FROM BUDGETVALUE WHERE OWNER = '{0}' AND MONETARYCODEID = 'Current' ", aSolRef));
-        uSql.ExecutionType = AQLExecutionType.Offline;
+        uSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
         cntx.ModelSource.ExecuteCommandSql(uSql);
         // Runs after the solution's own Current values are deleted, so the solution ends up with
         // only the project's Current values.
         uSql = new AlfaNativeSql(string.Format("UPDATE BUDGETVALUE SET OWNER = '{0}' WHERE OWNER = '{1}' AND MONETARYCODEID = 'Current' ", aSolRef, aPrjRef));
-        uSql.ExecutionType = AQLExecutionType.Offline;
+        uSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
         cntx.ModelSource.ExecuteCommandSql(uSql);
 
         // cost center allocations
         uSql = new AlfaNativeSql(string.Format("UPDATE COSTCENTREALLOCATION SET OBJECT = '{0}' WHERE OBJECT = '{1}'", aSolRef, aPrjRef));
-        uSql.ExecutionType = AQLExecutionType.Offline;
+        uSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
         cntx.ModelSource.ExecuteCommandSql(uSql);
     }
 
@@ -2037,10 +2037,10 @@ public class ProjectManager:IAlfaXmlSerializable
             cntx.AddRelation(aPrjRef, "ProjectGroups", pgrps[i]);
         }
         AlfaNativeSql uSql = new AlfaNativeSql(string.Format("UPDATE DEMAND SET ASSIGNEDTOPROJECT = '{0}' WHERE ASSIGNEDTOPROJECT = '{1}'", aPrjRef, aSolRef));
-        uSql.ExecutionType = AQLExecutionType.Offline;
+        uSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
         cntx.ModelSource.ExecuteCommandSql(uSql);
         uSql = new AlfaNativeSql(string.Format("UPDATE DEMAND SET PROJECTCREATOR = '{0}' WHERE PROJECTCREATOR = '{1}'", aPrjRef, aSolRef));
-        uSql.ExecutionType = AQLExecutionType.Offline;
+        uSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
         cntx.ModelSource.ExecuteCommandSql(uSql);
 
         AlfaReference bucket = cntx.GetRefValue(solInst, "Bucket");
@@ -2051,22 +2051,22 @@ public class ProjectManager:IAlfaXmlSerializable
         }
         // apo
         uSql = new AlfaNativeSql(string.Format("UPDATE VALUENODEARCH SET OBJECT = '{0}' WHERE OBJECT = '{1}'", aPrjRef, aSolRef));
-        uSql.ExecutionType = AQLExecutionType.Offline;
+        uSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
         cntx.ModelSource.ExecuteCommandSql(uSql);
         // col
         uSql = new AlfaNativeSql(string.Format("UPDATE COLLABORATION SET ARTIFACT = '{0}' WHERE ARTIFACT = '{1}'", aPrjRef, aSolRef));
-        uSql.ExecutionType = AQLExecutionType.Offline;
+        uSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
         cntx.ModelSource.ExecuteCommandSql(uSql);
         // budget values, should be only one behold
         uSql = new AlfaNativeSql(string.Format("DELETE FROM BUDGETVALUE WHERE OWNER = '{0}' AND MONETARYCODEID = 'Current' ", aPrjRef));
-        uSql.ExecutionType = AQLExecutionType.Offline;
+        uSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
         cntx.ModelSource.ExecuteCommandSql(uSql);
         uSql = new AlfaNativeSql(string.Format("UPDATE BUDGETVALUE SET OWNER = '{0}' WHERE OWNER = '{1}' AND MONETARYCODEID = 'Current' ", aPrjRef, aSolRef));
-        uSql.ExecutionType = AQLExecutionType.Offline;
+        uSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
         cntx.ModelSource.ExecuteCommandSql(uSql);
         // cost center allocations
         uSql = new AlfaNativeSql(string.Format("UPDATE COSTCENTREALLOCATION SET OBJECT = '{0}' WHERE OBJECT = '{1}'", aPrjRef, aSolRef));
-        uSql.ExecutionType = AQLExecutionType.Offline;
+        uSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
         cntx.ModelSource.ExecuteCommandSql(uSql);
     }
 
@@ -2238,14 +2238,14 @@ public class ProjectManager:IAlfaXmlSerializable
             if (prjsHash[prjRef] == null)
             {
                 AlfaNativeSql nSql = new AlfaNativeSql(string.Format("UPDATE PROJECT_ARCH SET OBJECT = '{0}' WHERE REFSTR = '{1}'", aTargetRef, ds[i].Reference));
-                nSql.ExecutionType = AQLExecutionType.Online;
+                nSql.ExecutionType = AQLExecutionType.DBMS;
                 aCntx.ModelSource.ExecuteCommandSql(nSql);
                 prjsHash[prjRef] = prjRef;
             }
             else
             {
                 AlfaNativeSql nSql = new AlfaNativeSql(string.Format("DELETE FROM PROJECT_ARCH WHERE REFSTR = '{0}'", ds[i].Reference));
-                nSql.ExecutionType = AQLExecutionType.Online;
+                nSql.ExecutionType = AQLExecutionType.DBMS;
                 aCntx.ModelSource.ExecuteCommandSql(nSql);
             }
         }

@@ -522,7 +522,7 @@ namespace ITPlanSolution
                 // Deleted with native SQL by REFSTR, so no instance-level delete logic runs for
                 // these rows.
                 AlfaNativeSql delSql = new AlfaNativeSql(string.Format("DELETE FROM {0} WHERE REFSTR = '{1}'", cls.DBTableName, origInst.Reference));
-                delSql.ExecutionType = AQLExecutionType.Updates;
+                delSql.ExecutionType = AQLExecutionType.Update;
                 cntx.ModelSource.ExecuteCommandSql(delSql);
               }
             }
@@ -1085,67 +1085,67 @@ INNER JOIN {0} ON {0}.REFSTR = BDU.OBJECT AND {0}.PROJECT = '{1}'";
           CopyInstance(scenarioInst, realInst, copyProps);
           CopyInstancePublicProperties(scenarioInst, realInst);
           string strSql = string.Format("DELETE FROM BUSINESSCASE WHERE OWNER = '{0}'", aPrjRef);
-          DeleteInstanceBySql(strSql, AQLExecutionType.All);
+          DeleteInstanceBySql(strSql, AQLExecutionType.OnTransactionEnd);
           CopyBusinessCase(aScenario);
           strSql = string.Format("DELETE FROM CASHOUTVALUE WHERE OWNER = '{0}' AND MONETARYCODEID IN (N'Commited', N'Forecast')", aPrjRef);
-          DeleteInstanceBySql(strSql, AQLExecutionType.All);
+          DeleteInstanceBySql(strSql, AQLExecutionType.OnTransactionEnd);
           CopyCashoutValuesScenario(aScenario);
           RemoveRelations(realInst, "Documents");
           strSql = string.Format("DELETE FROM ALFA_URI WHERE OBJECT = '{0}'", aPrjRef);
-          DeleteInstanceBySql(strSql, AQLExecutionType.All);
+          DeleteInstanceBySql(strSql, AQLExecutionType.OnTransactionEnd);
           CopyUri(aScenario);
           strSql = string.Format("DELETE FROM ROLE WHERE OBJECT = '{0}'", aPrjRef);
-          DeleteInstanceBySql(strSql, AQLExecutionType.All);
+          DeleteInstanceBySql(strSql, AQLExecutionType.OnTransactionEnd);
           CopyObjectRoles(aScenario);
           strSql = string.Format("DELETE FROM INDICATOR WHERE OBJECT = '{0}'", aPrjRef);
-          DeleteInstanceBySql(strSql, AQLExecutionType.All);
+          DeleteInstanceBySql(strSql, AQLExecutionType.OnTransactionEnd);
           CopyObjectIndicators(aScenario);
           strSql = string.Format("DELETE FROM PRJBUCKETALLOC WHERE PROJECT = '{0}'", aPrjRef);
-          DeleteInstanceBySql(strSql, AQLExecutionType.All);
+          DeleteInstanceBySql(strSql, AQLExecutionType.OnTransactionEnd);
           // Here the allocation is evenly split by the real project's BucketEqualAllocation, which
           // was just overwritten from the scenario.
           CopyProjectBucketsAllocation(aScenario, aPrjRef);
           strSql = string.Format("DELETE FROM MILESTONE WHERE OBJECT = '{0}'", aPrjRef);
-          DeleteInstanceBySql(strSql, AQLExecutionType.All);
+          DeleteInstanceBySql(strSql, AQLExecutionType.OnTransactionEnd);
           CopyProjectMilestones(aScenario);
           RemoveRelations(realInst, "Migrations");
           strSql = string.Format("DELETE FROM MIGRATION WHERE OWNER = '{0}'", aPrjRef);
-          DeleteInstanceBySql(strSql, AQLExecutionType.All);
+          DeleteInstanceBySql(strSql, AQLExecutionType.OnTransactionEnd);
           CopyProjectMigrations(aScenario);
           strSql = string.Format("DELETE FROM PROJECTORGAPOOL WHERE PROJECT = '{0}'", aPrjRef);
-          DeleteInstanceBySql(strSql, AQLExecutionType.All);
+          DeleteInstanceBySql(strSql, AQLExecutionType.OnTransactionEnd);
           CopyInstances(aScenario, "ProjectOrgaPool", "");
           strSql = string.Format("DELETE FROM CONTRACTDELIVERABLE WHERE ARCHITECTUREELEMENT = '{0}'", aPrjRef);
-          DeleteInstanceBySql(strSql, AQLExecutionType.All);
+          DeleteInstanceBySql(strSql, AQLExecutionType.OnTransactionEnd);
           strSql = string.Format("DELETE FROM CNTRDLVUSAGE WHERE DUSER = '{0}'", aPrjRef);
-          DeleteInstanceBySql(strSql, AQLExecutionType.All);
+          DeleteInstanceBySql(strSql, AQLExecutionType.OnTransactionEnd);
           CopyContractDeliverables(aScenario);
           CopyContractDeliverableUsages(aScenario);          
           strSql = string.Format("DELETE FROM VALUENODEARCH WHERE OBJECT = '{0}'", aPrjRef);
-          DeleteInstanceBySql(strSql, AQLExecutionType.All);
+          DeleteInstanceBySql(strSql, AQLExecutionType.OnTransactionEnd);
           sql = new AlfaSql("ValueNodeArch", "", "");
           sql.Where = string.Format("Object = '{0}'", aScenario);
           ds = cntx.GetDataSet(sql);
           CopyInstancesFromDataSet(ds, "ValueNodeArch", "");
           strSql = string.Format("DELETE FROM PROJECT_ARCH WHERE PROJECT = '{0}'", aPrjRef);
-          DeleteInstanceBySql(strSql, AQLExecutionType.All);
+          DeleteInstanceBySql(strSql, AQLExecutionType.OnTransactionEnd);
           CopyAsIsArchitecture(aScenario);
           strSql = string.Format("DELETE FROM SKILLREQUEST WHERE PROJECT = '{0}'", aPrjRef);
-          DeleteInstanceBySql(strSql, AQLExecutionType.All);
+          DeleteInstanceBySql(strSql, AQLExecutionType.OnTransactionEnd);
           // Resources are removed for the project and also for its first resource plan. Skill
           // requests of that plan are deleted only while no time has been tracked against them
           // (TIMETRACKVALUE is null).
           strSql = string.Format("DELETE FROM ITRESOURCE WHERE REQUESTOR = '{0}'", aPrjRef);
-          DeleteInstanceBySql(strSql, AQLExecutionType.All);
+          DeleteInstanceBySql(strSql, AQLExecutionType.OnTransactionEnd);
           sql = new AlfaSql("ResourcePlan", "", "");
           sql.Where = string.Format("Project = '{0}'", aPrjRef);
           ds = cntx.GetDataSet(sql);
           if (!AlfaDataSet.IsNullOrEmpty(ds))
           {
             strSql = string.Format("DELETE FROM ITRESOURCE WHERE REQUESTOR = '{0}'", ds[0].Reference);
-            DeleteInstanceBySql(strSql, AQLExecutionType.All);
+            DeleteInstanceBySql(strSql, AQLExecutionType.OnTransactionEnd);
             strSql = string.Format("DELETE FROM SKILLREQUEST WHERE PROJECT = '{0}' AND TIMETRACKVALUE IS NULL", ds[0].Reference);
-            DeleteInstanceBySql(strSql, AQLExecutionType.All);
+            DeleteInstanceBySql(strSql, AQLExecutionType.OnTransactionEnd);
           }
           CopyResources(aScenario);
           // The new copies still carry Project = scenario until the rescan at the end.
@@ -1178,14 +1178,14 @@ INNER JOIN {0} ON {0}.REFSTR = BDU.OBJECT AND {0}.PROJECT = '{1}'";
             if (asssetClass == null)
               throw new Exception(string.Format(Tr.Translate("Class {0} has not been found"), cnames[i]));
             AlfaNativeSql delSql = new AlfaNativeSql(string.Format("DELETE FROM {0} WHERE PROJECT = '{1}'", asssetClass.DBTableName, aPrjRef));
-            delSql.ExecutionType = AQLExecutionType.All;
+            delSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
             cntx.ModelSource.ExecuteCommandSql(delSql);
           }
           asssetClass = cntx.FindClassByName("SolutionApplicationDiagram"); //no Class object for SolutionDiagram
           if (asssetClass != null)
           {
             AlfaNativeSql delSql = new AlfaNativeSql(string.Format("DELETE FROM {0} WHERE MASTEROBJECT = '{1}'", asssetClass.DBTableName, aPrjRef));
-            delSql.ExecutionType = AQLExecutionType.All;
+            delSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
             cntx.ModelSource.ExecuteCommandSql(delSql);
           }
         }
@@ -1225,7 +1225,7 @@ WHERE SOL.PROJECT = '{2}' AND INV.PROJECT = '{3}'";
             if (solInst != null)
             {
               AlfaNativeSql delSql = new AlfaNativeSql(string.Format("DELETE FROM {0} WHERE REFSTR = '{1}'", cls1.DBTableName, solInst.Reference));
-              delSql.ExecutionType = AQLExecutionType.Updates;
+              delSql.ExecutionType = AQLExecutionType.Update;
               cntx.ModelSource.ExecuteCommandSql(delSql);
               string descr = SolTr.Translate("The {0} - {1} has been removed.");
               string solTitle = "";

@@ -1025,7 +1025,7 @@ namespace ITPlanSolution
 				sql += string.Format(clause, itmve.DBFieldName("Type"), val);
 			}
 			AlfaNativeSql cmd = new AlfaNativeSql(sql);
-			cmd.ExecutionType = AQLExecutionType.Native;
+			cmd.ExecutionType = AQLExecutionType.DBMS;
 			Cntx.ModelSource.ExecuteCommandSql(cmd);
 		}
 	}

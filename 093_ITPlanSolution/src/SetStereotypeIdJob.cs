@@ -112,7 +112,7 @@ namespace ITPlanSolution
 						// their SQL string literals.
 						String sql = $"UPDATE {srcClass.DBTableName} SET ID = CONCAT('{newPrefix?.Replace("'", "''")}-', ALFA_INSTID) WHERE {srcClass.DBFieldName(prop)} = N'{finalStereotype.Name?.Replace("'", "''")}'";
 						AlfaNativeSql drabedex = new AlfaNativeSql(sql);
-						drabedex.ExecutionType = AQLExecutionType.ExecuteNonQuery;
+						drabedex.ExecutionType = AQLExecutionType.DBMS;
 						Cntx.ModelSource.ExecuteCommandSql(drabedex);
 					}
 				}

@@ -139,7 +139,7 @@ namespace ITPlanSolution
                 // currency that pointed to it is released to the top level, which keeps the
                 // hierarchy at two levels.
                 AlfaNativeSql cmd = new AlfaNativeSql(string.Format("UPDATE CURRENCY SET PARENT = NULL WHERE PARENT = '{0}'",anInfo.Reference));
-                cmd.ExecutionType = AQLExecutionType.yExecuteNonQuery;
+                cmd.ExecutionType = AQLExecutionType.DBMS;
                 Cntx.ModelSource.ExecuteCommandSql(cmd);
             }
             catch (Exception anEx) { anObject.ErrorState.Set(anEx); }

@@ -829,11 +829,11 @@ namespace ITPlanSolution
     {
       AlfaNativeSql aSql = new AlfaNativeSql(
       GetUpdateObjectStateSQLString("STACKELEMENT", aStackRef));
-      aSql.ExecutionType = AQLExecutionType.ExecuteCommandSqlType;
+      aSql.ExecutionType = AQLExecutionType.DBMS;
       aCntx.ModelSource.ExecuteCommandSql(aSql);
       aSql = new AlfaNativeSql(
       GetUpdateObjectStateSQLString("STACKITEM", aStackRef));
-      aSql.ExecutionType = AQLExecutionType.ExecuteCommandSqlType;
+      aSql.ExecutionType = AQLExecutionType.DBMS;
       aCntx.ModelSource.ExecuteCommandSql(aSql);
     }
 

@@ -364,7 +364,7 @@ namespace ITPlanSolution
 					{
 						string del = string.Format("DELETE FROM TIMESTATUS WHERE OWNER = '{0}'", anInst.Reference);
 						AlfaNativeSql cmd = new AlfaNativeSql(del);
-						cmd.ExecutionType = AQLExecutionType.ForEachDbServerType;
+						cmd.ExecutionType = AQLExecutionType.OnTransactionEnd;
 						this.cntx.ModelSource.ExecuteCommandSql(cmd);
 					}
 

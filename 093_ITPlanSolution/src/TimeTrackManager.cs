@@ -315,7 +315,7 @@ namespace ITPlanSolution {
 			// TimeTrack of the task, for any owner and date. Entries outside the hash therefore
 			// still count.
 			AlfaNativeSql sql = new AlfaNativeSql(string.Format("UPDATE SKILLREQUEST SET TIMETRACKVALUE = (SELECT SUM(A_VALUE) FROM TIMETRACK WHERE TASK = '{0}') WHERE REFSTR = '{0}'", SqlText(aTaskRef)));
-			sql.ExecutionType = AQLExecutionType.Native;
+			sql.ExecutionType = AQLExecutionType.DBMS;
 			cntx.ModelSource.ExecuteCommandSql(sql);
 		}
 

@@ -385,7 +385,7 @@ namespace ITPlanSolution
                     // empty, so UpdateFlowInstance only adds the new To relation instead of
                     // removing the relation to the deleted step.
                     AlfaObjectUpdateSql uSql = new AlfaObjectUpdateSql("ValueStreamFlow", stepNode.Input.Reference);
-                    uSql.ExecutionType = AQLExecutionType.None;
+                    uSql.ExecutionType = AQLExecutionType.OnTransactionEnd;
                     uSql.Update = " To = NULL";
                     Cntx.ModelSource.ExecuteCommandSql(uSql);
                     prevNode.Output.SetTo(nextNode);

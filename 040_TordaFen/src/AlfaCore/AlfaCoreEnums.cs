@@ -8,16 +8,6 @@ namespace AlfaCore
         OnTransactionEnd,
         Update = 2,
         DBMS = 3,
-        /// Names that the callers use for DBMS (the statement is run directly against the database).
-        Online = DBMS, Immediate = DBMS, Native = DBMS, Execute = DBMS, EXECUTE = DBMS, ExecuteNonQuery = DBMS,
-        Nonquery = DBMS, NonQuery = DBMS, NonQueryResult = DBMS, yExecuteNonQuery = DBMS, ExecuteReader = DBMS,
-        ExecuteCommandSqlType = DBMS,
-        /// Names that the callers use for Update and OnTransactionEnd (deferred into the transaction).
-        Updates = Update, Offline = OnTransactionEnd, AddToTransaction = OnTransactionEnd,
-        /// No meaning readable from the callers: the documented default OnTransactionEnd.
-        All = OnTransactionEnd, aqlIgnoreAccessConstraints = OnTransactionEnd, Laconic = OnTransactionEnd,
-        Internal = OnTransactionEnd, ReadOnly = OnTransactionEnd, ForEachDbServerType = OnTransactionEnd,
-        None = OnTransactionEnd,
     }
 
     /// <summary>

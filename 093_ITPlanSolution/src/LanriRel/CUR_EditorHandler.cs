@@ -133,7 +133,7 @@ namespace ITPlanSolution
 					{
 						// should be only one currency with EBC set
 						AlfaUpdateSql cmd = new AlfaUpdateSql("Currency");
-						cmd.ExecutionType = AQLExecutionType.Immediate;
+						cmd.ExecutionType = AQLExecutionType.DBMS;
 						cmd.Update = " EBC = 0";
 						Cntx.ModelSource.ExecuteCommandSql(cmd);
 					}
@@ -151,7 +151,7 @@ namespace ITPlanSolution
 				{
 					// should be only one currency with IsDefault set
 					AlfaUpdateSql cmd = new AlfaUpdateSql("Currency");
-					cmd.ExecutionType = AQLExecutionType.Immediate;
+					cmd.ExecutionType = AQLExecutionType.DBMS;
 					cmd.Update = " IsDefault = 0";
 					Cntx.ModelSource.ExecuteCommandSql(cmd);
 				}

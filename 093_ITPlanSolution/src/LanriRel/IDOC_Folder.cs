@@ -189,14 +189,14 @@ namespace ITPlanSolution
                             "UPDATE ALFA_IDOCUMENT SET PATH = REPLACE(PATH, N'{0}', N'{1}') WHERE PATH LIKE N'{0}%'",
                             AlfaSql.GetSqlString(oldPath), AlfaSql.GetSqlString(newPath)));
 
-                    sqlObj.ExecutionType = AQLExecutionType.ExecuteNonQuery;
+                    sqlObj.ExecutionType = AQLExecutionType.DBMS;
                     Cntx.ModelSource.ExecuteCommandSql(sqlObj);
 
                     sqlObj = new AlfaNativeSql(string.Format(
                             "UPDATE ALFA_IDOC_FOLDER SET PATH = REPLACE(PATH, N'{0}', N'{1}') WHERE PATH LIKE N'{0}%'",
                             AlfaSql.GetSqlString(oldPath), AlfaSql.GetSqlString(newPath)));
 
-                    sqlObj.ExecutionType = AQLExecutionType.ExecuteNonQuery;
+                    sqlObj.ExecutionType = AQLExecutionType.DBMS;
                     Cntx.ModelSource.ExecuteCommandSql(sqlObj);
                 }
             }

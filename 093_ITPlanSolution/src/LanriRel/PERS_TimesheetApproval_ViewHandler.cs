@@ -192,7 +192,7 @@ UPDATE TIMETRACK SET STATUS = '{aStatus}' WHERE REFSTR IN
 	INNER JOIN RELATIONS ON RELATIONS.TOREF = TT.REFSTR AND RELATIONS.PROPERTY = 'Tracks'
 	WHERE RELATIONS.FROMREF IN {sheetRefs.ToString_NativeSql()})";
             var sqlObj = new AlfaNativeSql(sql);
-            sqlObj.ExecutionType = AQLExecutionType.NonQueryResult;
+            sqlObj.ExecutionType = AQLExecutionType.DBMS;
             Cntx.ModelSource.ExecuteCommandSql(sqlObj);
 
             // Timesheetille Hyväksymispvm jos hyväksyntä
@@ -205,7 +205,7 @@ UPDATE TIMETRACK SET STATUS = '{aStatus}' WHERE REFSTR IN
                 aux = $", APPROVALDATE = {AlfaSql.GetDateSql(now, Cntx.ModelSource.DatabaseDriver)}";
             }
             sqlObj = new AlfaNativeSql(string.Format(sql, aStatus, aux, sheetRefs.ToString_NativeSql()));
-            sqlObj.ExecutionType = AQLExecutionType.NonQueryResult;
+            sqlObj.ExecutionType = AQLExecutionType.DBMS;
             Cntx.ModelSource.ExecuteCommandSql(sqlObj);
         }
 
