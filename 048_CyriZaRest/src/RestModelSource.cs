@@ -183,7 +183,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 			if (state != AlfaReport.States.Active)
 				return false;
 			if (bCheckRights == true &&
-				Context.RightsManager.GetInstanceRights(aReport) != AccessRights.SRUD) //no general permission on the report itself
+				Context.RightsManager.GetInstanceRights(aReport) != AccessRights.Master) //no general permission on the report itself
 			{
 				return false;
 			}

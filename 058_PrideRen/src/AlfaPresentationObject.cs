@@ -98,7 +98,7 @@ namespace PrideRen
                 // Exactly READ leaves the mode unchanged, while any other rights value without the
                 // WRITE bit forces SHOW. An empty base reference or a missing rights manager
                 // leaves the mode as it is.
-                if ((itemRights != AccessRights.READ) && (itemRights & AccessRights.WRITE) == 0)
+                if ((itemRights != AccessRights.Read) && (itemRights & AccessRights.WRITE) == 0)
                     viewMode = AppViewMode.Show;
             }
         }

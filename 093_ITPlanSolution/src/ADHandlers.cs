@@ -365,7 +365,7 @@ namespace ITPlanSolution
 
             var rights = Cntx.RightsManager.GetInstanceRights(anObjView.BaseReference);
             // Users who may modify the instance keep the listeners button; everyone else loses it.
-            if (rights.HasFlag(AccessRights.Modify))
+            if (rights.HasFlag(AccessRights.Edit))
                 return;
 
             AlfaButton btn = anObjView.ContentRoot.FindButtonByName(ListenersDefWorkspaceName);

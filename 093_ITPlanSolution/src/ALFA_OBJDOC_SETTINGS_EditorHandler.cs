@@ -54,7 +54,7 @@ namespace ITPlanSolution
                 objInst = Cntx.GetInstance(objRef);
                 // Users without full mandate rights get the mandate show type, which limits the
                 // profile properties listed in FillDataSet.
-                if (Cntx.RightsManager.MandateMode && Cntx.ModelSource.MandateManager.CheckInstanceMandates(objInst.Mandates, Cntx.ModelSource.User.MandateMask) != AccessRights.Full)
+                if (Cntx.RightsManager.MandateMode && Cntx.ModelSource.MandateManager.CheckInstanceMandates(objInst.Mandates, Cntx.ModelSource.User.MandateMask) != AccessRights.Master)
                     showType = AlfaShowType.MandateProfile;
 
                 docInfo = new ObjectPublishInfo();

@@ -164,7 +164,7 @@ namespace ITPlanSolution
 						DateTime val = this.Cntx.GetDateTimeValue(aView.BaseReference, "StartDate");
 						for (int i = 0; i < this.ds.Count; i++)
 						{
-							if ((this.ds[i].Rights & AccessRights.RIGHT_UPDATE) != 0)
+							if ((this.ds[i].Rights & AccessRights.Edit) != 0)
 							{
 								this.ds.PutValue(i, "StartDate", val);
 							}
@@ -177,7 +177,7 @@ namespace ITPlanSolution
 						DateTime val = this.Cntx.GetDateTimeValue(aView.BaseReference, "EndDate");
 						for (int i = 0; i < this.ds.Count; i++)
 						{
-							if ((this.ds[i].Rights & AccessRights.RIGHT_UPDATE) != 0)
+							if ((this.ds[i].Rights & AccessRights.Edit) != 0)
 							{
 								this.ds.PutValue(i, "EndDate", val);
 							}
@@ -194,7 +194,7 @@ namespace ITPlanSolution
 
 						for (int i = 0; i < this.ds.Count; i++)
 						{
-							if ((this.ds[i].Rights & AccessRights.RIGHT_UPDATE) != 0)
+							if ((this.ds[i].Rights & AccessRights.Edit) != 0)
 								this.ds.PutValue(i, "ObjectState", val);
 						}
 					}
@@ -207,7 +207,7 @@ namespace ITPlanSolution
 
 						for (int i = 0; i < this.ds.Count; i++)
 						{
-							if ((this.ds[i].Rights & AccessRights.RIGHT_UPDATE) != 0)
+							if ((this.ds[i].Rights & AccessRights.Edit) != 0)
 								this.ds.PutValue(i, "Relevance", val);
 						}
 					}
@@ -220,7 +220,7 @@ namespace ITPlanSolution
 
 						for (int i = 0; i < this.ds.Count; i++)
 						{
-							if ((this.ds[i].Rights & AccessRights.RIGHT_UPDATE) != 0)
+							if ((this.ds[i].Rights & AccessRights.Edit) != 0)
 								this.ds.PutValue(i, "Status", val);
 						}
 					}
@@ -252,7 +252,7 @@ namespace ITPlanSolution
 				{
 					for (int i = 0; i < this.ds.Count; i++)
 					{
-						if ((this.ds[i].Rights & AccessRights.RIGHT_UPDATE) != 0)
+						if ((this.ds[i].Rights & AccessRights.Edit) != 0)
 						{
 							AlfaInstance instance = Cntx.GetInstanceForUpdate(this.ds[i].Reference);
 							// An instance that cannot be fetched for update is skipped without
@@ -387,7 +387,7 @@ namespace ITPlanSolution
 				{
 					AccessRights access = this.Cntx.RightsManager.GetInstanceRights(this.ds[i].Reference);
 					this.ds[i].Rights = access;
-					if ((access & AccessRights.RIGHT_UPDATE) == 0)
+					if ((access & AccessRights.Edit) == 0)
 					{
 						// Rows the user may not update are greyed out but still listed, so the
 						// selection stays complete.

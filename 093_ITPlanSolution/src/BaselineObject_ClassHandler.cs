@@ -49,7 +49,7 @@ namespace ITPlanSolution
                       但MyTask這個List通過Request Staff物件進來需額外再給Modify的權限*/
                     if ((prjRight & AlfaCore.AccessRights.Create) != 0)
                     {
-                        prjRight|=AlfaCore.AccessRights.Modify;
+                        prjRight|=AlfaCore.AccessRights.Edit;
                     }                    
                    
                     // The person named on a SkillRequest gets Create added on top of the project
@@ -69,7 +69,7 @@ namespace ITPlanSolution
 
            
             
-            return AlfaCore.AccessRights.ReadOnly;
+            return AlfaCore.AccessRights.Read;
         }
 
         #endregion

@@ -186,7 +186,7 @@ namespace ITPlanSolution
                 bool readOnly = false;
                 // The grid can be edited only in the inline editor and only when the user has
                 // Modify rights on the base object; otherwise it is read-only.
-                if(((accessFlags & AccessRights.Modify) == AccessRights.None) || (anObject.ControlParameters != "InlineEditor"))
+                if(((accessFlags & AccessRights.Edit) == AccessRights.None) || (anObject.ControlParameters != "InlineEditor"))
                 {
                     readOnly = true;
                 }

@@ -279,7 +279,7 @@ namespace ITPlanSolution
             {
                 // Long-term rights on the assignment are kept before editing so that the edit,
                 // delete and rename steps that follow are allowed.
-                Cntx.ModelSource.RightsManager.RememberLongTermRights(anInfo.Reference, AccessRights.Read | AccessRights.Modify | AccessRights.Delete | AccessRights.Customize | AccessRights.Rename);
+                Cntx.ModelSource.RightsManager.RememberLongTermRights(anInfo.Reference, AccessRights.Read | AccessRights.Edit | AccessRights.Delete | AccessRights.Edit | AccessRights.Edit);
                 if (anInfo.Name == "ConfigureAssignment")
                 {
                     // Configuration works on a temporary context instance rather than on the
@@ -301,7 +301,7 @@ namespace ITPlanSolution
             {
                 // Rights are kept for the same reason as in OnBeforeEdit, so that the delete can
                 // go ahead.
-                Cntx.ModelSource.RightsManager.RememberLongTermRights(anInfo.Reference, AccessRights.Read | AccessRights.Modify| AccessRights.Delete | AccessRights.Customize | AccessRights.Rename);
+                Cntx.ModelSource.RightsManager.RememberLongTermRights(anInfo.Reference, AccessRights.Read | AccessRights.Edit| AccessRights.Delete | AccessRights.Edit | AccessRights.Edit);
             }
             catch(Exception e)
             {

@@ -156,8 +156,8 @@ namespace ITPlanSolution
 			AlfaReference cRef = Cntx.GetRefValue(anInst, "Contract");
 			AlfaReference now = Cntx.GetRefValue(anInst, "ArchitectureElement");//selected ArchitectureElement
 			// The result is the union of the rights on the contract and on the architecture
-			// element. If both references are empty, the result stays AccessRights.NotSet.
-			AccessRights ret = AccessRights.NotSet;
+			// element. If both references are empty, the result stays AccessRights.Unknown.
+			AccessRights ret = AccessRights.Unknown;
 			if (!cRef.IsEmpty)
 				ret |= Cntx.RightsManager.GetInstanceRights(cRef);
 			if (!now.IsEmpty)
@@ -661,10 +661,10 @@ namespace ITPlanSolution
 		{
 			AlfaReference prj = Cntx.GetRefValue(anInst, "Project");
 			// Rights are granted only when the migration belongs to a project whose Type is
-			// exactly "Baseline". Every other case, including no project, yields AccessRights.No.
+			// exactly "Baseline". Every other case, including no project, yields AccessRights.NoAccess.
 			if (!prj.IsEmpty && Cntx.GetStrValue(prj, "Type") == "Baseline")
-				return AccessRights.SI;
-			return AccessRights.No;
+				return AccessRights.Master;
+			return AccessRights.NoAccess;
 		}
 	}
 }

@@ -41,7 +41,7 @@ namespace ITPlanSolution
             // Baseline projects get update rights for any user, and all other projects are
             // read-only through this hook.
             if (Cntx.GetStrValue(anInst, "Type") == "Baseline")
-                return AccessRights.Update;
+                return AccessRights.Edit;
             else
                 return AccessRights.Read;
         }

@@ -543,7 +543,7 @@ namespace ITPlanSolution
 			 // An unparsable state leaves zero, which then must equal Released to pass.
 			 Enum.TryParse(aState, out state);
 			 if(state != AlfaReport.States.Released){return false;}
-			 if(bCheckRights && Cntx.RightsManager.GetInstanceRights(aReport) != AccessRights.Execute){return false;}
+			 if(bCheckRights && Cntx.RightsManager.GetInstanceRights(aReport) != AccessRights.Read){return false;}
 		  }  
 		  
 		  

@@ -248,7 +248,7 @@ namespace ITPlanSolution
                     case "DeleteSchedule":
                         // Lifecycle records of an object the user may not change are never
                         // deleted.
-                        if ((Cntx.RightsManager.GetInstanceRights(anInfo.Reference) & AccessRights.Change) == 0)
+                        if ((Cntx.RightsManager.GetInstanceRights(anInfo.Reference) & AccessRights.Edit) == 0)
                             throw new AlfaSolutionException(SolTr.Translate("You do not have the access permissions required to edit the selected object."));
 
                         AlfaDeleteSql sqlCmd = new AlfaDeleteSql("TimeStatus");

@@ -39,12 +39,6 @@ namespace AlfaCore
         Fine = 16384,
         Deny = 32768,
         All = 65536,
-        READ = Read,
-        DELETE = Delete,
-        /// <summary>Names that the callers use for Edit (the right to change an object).</summary>
-        RIGHT_UPDATE = Edit, Modify = Edit, Update = Edit, Change = Edit, Customize = Edit, Rename = Edit,
-        /// <summary>Names that the callers use for Read, Master (all rights), NoAccess and Unknown (not determined).</summary>
-        ReadOnly = Read, Execute = Read, Full = Master, SRUD = Master, SI = Master, No = NoAccess, NotSet = Unknown,
     }
 
     public enum AdminUserFunctionsBulk

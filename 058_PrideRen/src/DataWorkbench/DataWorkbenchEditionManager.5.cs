@@ -27,13 +27,13 @@ public partial class DataWorkbenchEditionManager
             _ = (string)aRow.Tag!;
             // With no rights entry for the reference, the row falls back to READ and every cell
             // below is made read-only.
-            AccessRights currentRights = editionManager.GetInstanceRightsFromHash(aRow.Reference) ?? AccessRights.READ;
+            AccessRights currentRights = editionManager.GetInstanceRightsFromHash(aRow.Reference) ?? AccessRights.Read;
             bool canEditInstance = currentRights.HasFlag(AccessRights.WRITE);
             aRow.CanEditInstance = canEditInstance;
             aRow.IsReadOnly = !canEditInstance;
             // Delete rights are independent of write rights; a read-only row can still be marked
             // deletable.
-            if (currentRights.HasFlag(AccessRights.DELETE))
+            if (currentRights.HasFlag(AccessRights.Delete))
             {
                 aRow.AddCategory(CanDeleteCategory);
             }             

@@ -451,11 +451,11 @@ namespace PrideRen.DataWorkbench
             {
                 return;
             }
-            AccessRights currentRights = GetInstanceRightsFromHash(row.Reference) ?? AccessRights.READ;
+            AccessRights currentRights = GetInstanceRightsFromHash(row.Reference) ?? AccessRights.Read;
             bool canEditInstance = currentRights.HasFlag(AccessRights.WRITE);
             row.CanEditInstance = canEditInstance;
             row.IsReadOnly = !canEditInstance;
-            if (currentRights.HasFlag(AccessRights.DELETE))
+            if (currentRights.HasFlag(AccessRights.Delete))
             {
                 row.AddCategory(CanDeleteCategory);
             }
