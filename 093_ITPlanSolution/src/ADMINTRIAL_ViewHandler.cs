@@ -609,12 +609,12 @@ namespace ITPlanSolution
                     case "RegenerateAllPasswords":
                         // The bulk actions only register an event and return, so the message says
                         // the work happens asynchronously and no selection is read.
-                        Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.FullRegenerate, null, "AdminUserPasswords");
+                        Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateAllPasswords, null, "AdminUserPasswords");
                         anInfo.Message = Tr.Translate("The passwords will be regenerated asynchronously.");
                         anInfo.NextOperation = ButtonOperation.Refresh;
                         break;
                     case "RegenerateEmptyPasswords":
-                        Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.EmptyRegenerate, null, "AdminUserPasswords");
+                        Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateEmptyPasswords, null, "AdminUserPasswords");
                         anInfo.Message = Tr.Translate("The passwords will be regenerated asynchronously.");
                         anInfo.NextOperation = ButtonOperation.Refresh;
                         break;
@@ -688,7 +688,7 @@ namespace ITPlanSolution
                         break;
 
                     case "ResetAllPasswords":
-                        Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.ClearAll, null, "AdminUserPasswords");
+                        Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.ClearAllPasswords, null, "AdminUserPasswords");
                         anInfo.Message = Tr.Translate("The passwords will be cleared asynchronously.");
                         anInfo.NextOperation = ButtonOperation.Refresh;
                         break;

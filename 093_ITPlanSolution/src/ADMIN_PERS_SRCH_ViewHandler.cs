@@ -440,14 +440,14 @@ namespace ITPlanSolution
 						// Bulk password actions only register an event and return at once. The
 						// message says the work happens asynchronously, and the selection is not
 						// used.
-						Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.ClearAndRegenerate, null, "AdminUserPasswords");
+						Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateAllPasswords, null, "AdminUserPasswords");
 
 						anInfo.Message = SolTr.Translate("The passwords will be regenerated asynchronously.");
 						anInfo.NextOperation = ButtonOperation.ExecuteAction;
 						break;
 
 					case "RegenerateEmptyPasswords":
-						Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateEmpty, null, "AdminUserPasswords");
+						Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateEmptyPasswords, null, "AdminUserPasswords");
 
 						anInfo.Message = SolTr.Translate("The passwords will be regenerated asynchronously.");
 						anInfo.NextOperation = ButtonOperation.ExecuteAction;
@@ -512,7 +512,7 @@ namespace ITPlanSolution
 						break;
 
 					case "ResetAllPasswords":
-						Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.Clear, null, "AdminUserPasswords");
+						Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.ClearAllPasswords, null, "AdminUserPasswords");
 
 						anInfo.Message = SolTr.Translate("The passwords will be cleared asynchronously.");
 						anInfo.NextOperation = ButtonOperation.ExecuteAction;

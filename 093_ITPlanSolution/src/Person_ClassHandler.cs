@@ -504,11 +504,11 @@ namespace ITPlanSolution
                 case CLSOPER_REGENERATEEMPTYPWDS:
                     // The bulk operations ignore the selection: they register a background event
                     // covering all users and return at once.
-                    _objUserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateEmpty, null);
+                    _objUserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateEmptyPasswords, null);
                     endInfo.Message = SolTr.Translate("The passwords will be regenerated asynchronously.");
                     break;
                 case CLSOPER_REGENERATEALLPWDS:
-                    _objUserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateAll, null);
+                    _objUserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateAllPasswords, null);
                     endInfo.Message = SolTr.Translate("The passwords will be regenerated asynchronously.");
                     break;
                
@@ -544,7 +544,7 @@ namespace ITPlanSolution
                     endInfo.Message = SolTr.Translate("The recent passwords have been cleared.");
                     break;
                 case CLSOPER_CLEARALLPWD:
-                    _objUserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.ClearPwds, null);
+                    _objUserManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.ClearAllPasswords, null);
                     endInfo.Message = SolTr.Translate("The passwords will be cleared asynchronously.");
                     break;
                 case CLSOPER_CLEARPWD:

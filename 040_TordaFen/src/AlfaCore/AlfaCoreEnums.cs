@@ -46,15 +46,7 @@ namespace AlfaCore
         None,
         ClearAllPasswords,
         RegenerateEmptyPasswords,
-        RegenerateAllPasswords,
-        /// <summary>Names that the callers use for ClearAllPasswords (reset: the passwords are removed).</summary>
-        Reset = ClearAllPasswords, ResetAllPasswords = ClearAllPasswords, ClearAll = ClearAllPasswords, Clear = ClearAllPasswords, ClearPwds = ClearAllPasswords,
-        /// <summary>Names that the callers use for RegenerateAllPasswords (new password and activation mail for every user).</summary>
-        RegenerateAll = RegenerateAllPasswords, FullRegenerate = RegenerateAllPasswords, RegeneratePasswordsAll = RegenerateAllPasswords,
-        ClearAndRegenerate = RegenerateAllPasswords, SendActivationEmailToAllUsers = RegenerateAllPasswords,
-        /// <summary>Names that the callers use for RegenerateEmptyPasswords (only the users without a password).</summary>
-        RegenerateEmpty = RegenerateEmptyPasswords, RegenerateUnset = RegenerateEmptyPasswords, EmptyRegenerate = RegenerateEmptyPasswords,
-        RegeneratePasswordsEmpty = RegenerateEmptyPasswords, SendActivationEmailToEmptyUsers = RegenerateEmptyPasswords,
+        RegenerateAllPasswords
     }
 
     /// <summary>

@@ -487,7 +487,7 @@ namespace AlfaDesign
                 {
                     // Registers a server-side bulk event rather than looping here, so the result
                     // is asynchronous and the grid may not yet show it after OnUpdate.
-                    userManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.Reset, null, "AdminUserPasswords");
+                    userManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.ClearAllPasswords, null, "AdminUserPasswords");
                 }
                 catch (Exception ex)
                 {
@@ -632,7 +632,7 @@ namespace AlfaDesign
             {
                 try
                 {
-                    userManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateUnset, null, "AdminUserPasswords");
+                    userManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateEmptyPasswords, null, "AdminUserPasswords");
                 }
                 catch (Exception ex)
                 {
@@ -652,7 +652,7 @@ namespace AlfaDesign
             {
                 try
                 {
-                    userManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateAll, null, "AdminUserPasswords");
+                    userManager.RegisterAdminUserPasswordsEvent(AdminUserFunctionsBulk.RegenerateAllPasswords, null, "AdminUserPasswords");
                 }
                 catch (Exception ex)
                 {

@@ -397,18 +397,18 @@ namespace ITPlanSolution
 
             bReuseRegeneratedPasswords = ms.Alias.ServerOptions.RandomPasswordPerBlock;
 
-            if (operation == AdminUserFunctionsBulk.ResetAllPasswords)
+            if (operation == AdminUserFunctionsBulk.ClearAllPasswords)
             {
                CreateTmpTables(true);
                ResetAllUserPasswords();
             }
-            else if (operation == AdminUserFunctionsBulk.SendActivationEmailToAllUsers ||
-                operation == AdminUserFunctionsBulk.SendActivationEmailToEmptyUsers)
+            else if (operation == AdminUserFunctionsBulk.RegenerateAllPasswords ||
+                operation == AdminUserFunctionsBulk.RegenerateEmptyPasswords)
             {
                // We almost always need to create tmp tables to execute.
                CreateTmpTables(false);
                GenerateInitialMailTemplates();
-               RegenerateUserPasswords(operation == AdminUserFunctionsBulk.SendActivationEmailToEmptyUsers);
+               RegenerateUserPasswords(operation == AdminUserFunctionsBulk.RegenerateEmptyPasswords);
             }
 
 
@@ -427,7 +427,7 @@ namespace ITPlanSolution
 
             TmpTablesToRemove.Add(TMP_ALFA_USERLOGIN_DETAIL);
 
-            if (operation != AdminUserFunctionsBulk.ResetAllPasswords)
+            if (operation != AdminUserFunctionsBulk.ClearAllPasswords)
             {
                if (bEnforcePwd && recentPwd > 0)
                {

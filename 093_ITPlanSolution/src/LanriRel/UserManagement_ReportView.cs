@@ -492,7 +492,7 @@ namespace ITPlanSolution
 						{
 							// The password work is only registered as an event here and runs
 							// asynchronously, so the view is not refreshed.
-							Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AlfaCore.AdminUserFunctionsBulk.RegeneratePasswordsAll, users, "AdminUserPasswords");
+							Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AlfaCore.AdminUserFunctionsBulk.RegenerateAllPasswords, users, "AdminUserPasswords");
 							anInfo.Message = SolTr.Translate("The passwords will be regenerated asynchronously.");
 						}
 						anInfo.NextOperation = QuanoLix.ButtonOperation.NoAction;
@@ -503,7 +503,7 @@ namespace ITPlanSolution
 						users = GetUserRefsFromDataset();
 						if (users.Count > 0)
 						{
-							Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AlfaCore.AdminUserFunctionsBulk.RegeneratePasswordsEmpty, users, "AdminUserPasswords");
+							Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AlfaCore.AdminUserFunctionsBulk.RegenerateEmptyPasswords, users, "AdminUserPasswords");
 							anInfo.Message = SolTr.Translate("The passwords will be regenerated asynchronously.");
 						}
 						anInfo.NextOperation = QuanoLix.ButtonOperation.NoAction;
@@ -516,7 +516,7 @@ namespace ITPlanSolution
 						users = GetUserRefsFromDataset();
 						if (users.Count > 0)
 						{
-							Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AlfaCore.AdminUserFunctionsBulk.Reset, users, "AdminUserPasswords");
+							Cntx.ModelSource.UserManager.RegisterAdminUserPasswordsEvent(AlfaCore.AdminUserFunctionsBulk.ClearAllPasswords, users, "AdminUserPasswords");
 							anInfo.Message = SolTr.Translate("The passwords will be cleared asynchronously.");
 						}
 						anInfo.NextOperation = QuanoLix.ButtonOperation.NoAction;
