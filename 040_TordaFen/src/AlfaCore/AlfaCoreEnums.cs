@@ -194,12 +194,8 @@ namespace AlfaCore
         ITPlan_Export,
         /// Service-registry extensions of their own that GenericServiceRegistryManager registers beside Briritor (new values).
         NLobito = 23, LDE = 24, MioPro = 25,
-        /// Names that the callers use for CORE (the core extension and its job scheduler and data capture templates; Briritor is the product).
-          DCT = CORE,   
-         Briritor = CORE,
         /// Names that the callers use for APIP, APIG, APIGEE, CentraSite, JIRA, MSPP and ADO.
 
-          Utility = ADO,
     }
 
     public enum AlfaGuiMode
