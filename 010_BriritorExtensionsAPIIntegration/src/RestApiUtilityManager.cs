@@ -853,16 +853,16 @@ namespace Briritor.Extensions.APIIntegration
                         attribute.Type =AttributeType.Text;
                         break;
                     case AlfaValueType.Numeric:
-                        attribute.Type = AttributeType.Double;
+                        attribute.Type = AttributeType.Real;
                         break;
                     case AlfaValueType.Real:
-                        attribute.Type = AttributeType.Int32;
+                        attribute.Type = AttributeType.Integer;
                         break;
                     case AlfaValueType.Reference:
-                        attribute.Type = AttributeType.Object;
+                        attribute.Type = AttributeType.Reference;
                         break;
                     case AlfaValueType.Array:
-                        attribute.Type = AttributeType.Dropdown;
+                        attribute.Type = AttributeType.Select;
                         // For a list parameter, the default value holds the choices of the
                         // drop-down.
                         var array = param.DefaultValue.ToStringArray();

@@ -179,16 +179,16 @@ namespace Briritor.Extensions.Core
             PrideRen.AttributeValue value;
 
             value = new PrideRen.AttributeValue();
-            value.Def = new PrideRen.AttributeDef("Date", AlfaCore.AttributeType.ATT_DATE);
+            value.Def = new PrideRen.AttributeDef("Date", AlfaCore.AttributeType.Date);
             value.Def.SetTrCaption("Date");
-            value.Def.Type = AlfaCore.AttributeType.ATT_DATE;
+            value.Def.Type = AlfaCore.AttributeType.Date;
             values.Add(value);
 
             value = new PrideRen.AttributeValue();
-            value.Def = new PrideRen.AttributeDef("APP_SelectorDef", AlfaCore.AttributeType.ATT_APPLICATION_SELECTOR);
+            value.Def = new PrideRen.AttributeDef("APP_SelectorDef", AlfaCore.AttributeType.Selector);
             value.Def.SetTrCaption("APP_SelectorDef");
             value.Def.ControlInfo = "StandardSelector:APP_SelectorDef";
-            value.Def.Type = AlfaCore.AttributeType.ATT_APPLICATION_SELECTOR;
+            value.Def.Type = AlfaCore.AttributeType.Selector;
 
             values.Add(value);
             // The empty data set is discarded at once; only the populated one is used.

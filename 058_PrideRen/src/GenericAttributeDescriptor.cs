@@ -121,13 +121,13 @@ namespace PrideRen
             System.Type retVal = typeof(string);
             switch (anAttr.Type)
             {
-                case AlfaCore.AttributeType.boolean:
+                case AlfaCore.AttributeType.Boolean:
                     retVal = typeof(bool);
                     break;
-                case AlfaCore.AttributeType.color:
+                case AlfaCore.AttributeType.Color:
                     retVal = typeof(System.Drawing.Color);
                     break;
-                case AlfaCore.AttributeType.date_time:
+                case AlfaCore.AttributeType.DateTime:
                     retVal = typeof(System.DateTime);
                     break;
                 case AlfaCore.AttributeType.decimal_number:

@@ -292,7 +292,7 @@ namespace PrideRen
                         def.ValueControlDef.DisplayStyle = ValueDisplayStyle.HTML;
                         def.Width = 100;
                     }
-                    if (genAttr.Type == AttributeType.BOOLEAN)
+                    if (genAttr.Type == AttributeType.Boolean)
                     {
                         def.ValueControlDef.DisplayStyle = ValueDisplayStyle.EditControl;
                     }

@@ -449,19 +449,19 @@ namespace ITPlanSolution
             defs.Add(def);
 
 			//--
-            def = new AttributeDef("XRange", AttributeType.AttributeDef);
+            def = new AttributeDef("XRange", AttributeType.Range);
             def.SetTrCaption(SolTr.Translate("X-Range"));
 			def.Range = GetAxisNames();
             defs.Add(def);
 
             //--
-            def = new AttributeDef("YRange", AttributeType.AttributeDef);
+            def = new AttributeDef("YRange", AttributeType.Range);
             def.SetTrCaption(SolTr.Translate("Y-Range"));
 			def.Range = GetAxisNames();
             defs.Add(def);
             
                         //--
-            def = new AttributeDef("XObjects", AttributeType.ObjectSet);
+            def = new AttributeDef("XObjects", AttributeType.SemRefArray);
             def.SetTrCaption(SolTr.Translate("X-Objects"));
 			def.ControlInfo = "SimpleSelector:EMPTY_SelectorDef";
             def.Range = dsProcesses;
@@ -473,7 +473,7 @@ namespace ITPlanSolution
             defs.Add(def);
             
                         //--
-            def = new AttributeDef("YObjects", AttributeType.ObjectSet);
+            def = new AttributeDef("YObjects", AttributeType.SemRefArray);
             def.SetTrCaption(SolTr.Translate("Y-Objects"));
 			def.ControlInfo = "SimpleSelector:EMPTY_SelectorDef";
             def.Range = dsModules;
@@ -489,37 +489,37 @@ namespace ITPlanSolution
             defs.Add(def);
 
             //--
-            def = new AttributeDef("ItemSize", AttributeType.Size);
+            def = new AttributeDef("ItemSize", AttributeType.Integer);
             def.SetTrCaption(SolTr.Translate("Item Size"));
             def.DefValue = "45, 20";
             defs.Add(def);
 
             //--
-            def = new AttributeDef("Lines", AttributeType.NaturalNumber);
+            def = new AttributeDef("Lines", AttributeType.Integer);
             def.SetTrCaption(SolTr.Translate("Lines"));
             def.DefValue = "2";
             defs.Add(def);
 
             //--
-            def = new AttributeDef("Spacing", AttributeType.NaturalNumber);
+            def = new AttributeDef("Spacing", AttributeType.Integer);
             def.SetTrCaption(SolTr.Translate("Spacing"));
             def.DefValue = "2";
             defs.Add(def);
 
             //--
-            def = new AttributeDef("Margin", AttributeType.Size);
+            def = new AttributeDef("Margin", AttributeType.Integer);
             def.SetTrCaption(SolTr.Translate("Margin"));
 			def.DefValue = "10, 10, 10, 10";
             defs.Add(def);
 
             //--
-            def = new AttributeDef("MinArea", AttributeType.Size);
+            def = new AttributeDef("MinArea", AttributeType.Integer);
             def.SetTrCaption(SolTr.Translate("Min. Area"));
             def.DefValue = "110, 85";
             defs.Add(def);
 
             //--
-            def = new AttributeDef("GroupPadding", AttributeType.Size);
+            def = new AttributeDef("GroupPadding", AttributeType.Integer);
             def.SetTrCaption(SolTr.Translate("Group Padding"));
             def.DefValue = "2, 6, 2, 2";
             defs.Add(def);
@@ -563,13 +563,13 @@ namespace ITPlanSolution
             defs.Add(def);
 
 			//--
-            def = new AttributeDef("ColumnHeaderColor", AttributeType.DrawColor);
+            def = new AttributeDef("ColumnHeaderColor", AttributeType.Color);
             def.SetTrCaption(SolTr.Translate("Column Header Color"));
 	        def.DefValue = "211, 221, 186";
             defs.Add(def);
 
             //--
-            def = new AttributeDef("RowHeaderColor", AttributeType.DrawColor);
+            def = new AttributeDef("RowHeaderColor", AttributeType.Color);
             def.SetTrCaption(SolTr.Translate("Row Header Color"));
 	        def.DefValue = "201, 205, 227";
             defs.Add(def);
@@ -581,14 +581,14 @@ namespace ITPlanSolution
             defs.Add(def);
 
             //--
-            def = new AttributeDef("ModuleColor", AttributeType.DrawColor);
+            def = new AttributeDef("ModuleColor", AttributeType.Color);
             def.SetTrCaption(SolTr.Translate("Module Color"));
             // Unlike the RGB triples used elsewhere, these defaults are colour names.
             def.DefValue = "Gainsboro";
             defs.Add(def);
 
             //--
-            def = new AttributeDef("GroupColor", AttributeType.DrawColor);
+            def = new AttributeDef("GroupColor", AttributeType.Color);
             def.SetTrCaption(SolTr.Translate("Group Color"));
             def.DefValue = "White";
             defs.Add(def);

@@ -1607,7 +1607,7 @@ namespace ITPlanSolution
                 // and return an empty set.
                 if (isGA)
                 {
-                    if(_workbench.GenericAttributeTypeMatch(aQueryProp, AttributeType.otText))
+                    if(_workbench.GenericAttributeTypeMatch(aQueryProp, AttributeType.Text))
                     {
                         AlfaDataWorkbencConfigProperty gAProp = aQueryProp as AlfaDataWorkbencConfigProperty;
                         //do not propagate user simulation to the helper methods
@@ -1670,7 +1670,7 @@ namespace ITPlanSolution
                         }
 
                     }
-                    else if(_workbench.GenericAttributeTypeMatch(aQueryProp, AttributeType.otEnum))
+                    else if(_workbench.GenericAttributeTypeMatch(aQueryProp, AttributeType.Enum))
                     {
                         AlfaDataWorkbencConfigProperty gAProp = aQueryProp as AlfaDataWorkbencConfigProperty;
                         //do not propagate user simulation to the helper methods

@@ -670,7 +670,7 @@ namespace ITPlanSolution
                     }
 
 
-                    if (masterAtts[i].gA.Type == AttributeType.STRENUM)
+                    if (masterAtts[i].gA.Type == AttributeType.StringEnum)
                     {
                         bool enumPropOK = false;
 

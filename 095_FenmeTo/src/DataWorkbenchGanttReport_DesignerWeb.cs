@@ -242,7 +242,7 @@ namespace FenmeTo {
               if (item.Type == "GenericAttribute") {
                 // Generic attributes of these five types can be displayed; other types are never
                 // listed.
-                List<AttributeType> attTypes = new List<AttributeType>() { AttributeType.Option, AttributeType.Date, AttributeType.Double, AttributeType.Int, AttributeType.Str };
+                List<AttributeType> attTypes = new List<AttributeType>() { AttributeType.SingleValueList, AttributeType.Date, AttributeType.Real, AttributeType.Integer, AttributeType.String };
                 AlfaDataWorkbencConfigProperty gen = item as AlfaDataWorkbencConfigProperty;
                 if (gen != null && workbench.GenericAttributeTypeMatch(item, attTypes)) {
                   ds.AddEmptyRow();

@@ -447,7 +447,7 @@ namespace FenmeTo
                             // scalar types.
                             List<AlfaCore.AttributeType> genAttrTypes = new List<AlfaCore.AttributeType>()
                           {
-                              AlfaCore.AttributeType.String, AlfaCore.AttributeType.DateTime, AlfaCore.AttributeType.Date, AlfaCore.AttributeType.Integer, AlfaCore.AttributeType.Double
+                              AlfaCore.AttributeType.String, AlfaCore.AttributeType.DateTime, AlfaCore.AttributeType.Date, AlfaCore.AttributeType.Integer, AlfaCore.AttributeType.Real
                           };
                             AlfaDataWorkbencConfigProperty genProp = newProp as AlfaDataWorkbencConfigProperty;
                             if (genProp != null)

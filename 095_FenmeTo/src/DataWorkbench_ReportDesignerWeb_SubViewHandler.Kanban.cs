@@ -113,7 +113,7 @@ namespace FenmeTo
                             if (workbench.GetAvailableGenericAttributes().TryGetValue(prop.GenericAttributeName, out Dictionary<string, GenericAttributeDataWorkbench> GenericAttribute))
                             {
                                 GenericAttributeDataWorkbench first = workbench.GetFirstGenericAttributeFromStereotypeDictionary(GenericAttribute);
-                                if (first == null || first.Type != AttributeType.Text && first.Type != AttributeType.Memo)
+                                if (first == null || first.Type != AttributeType.Text && first.Type != AttributeType.Text)
                                     continue;
                                 AlfaTrValue trans = null;
                                 if (first.NameTranslations != null)
@@ -183,7 +183,7 @@ namespace FenmeTo
                             if (workbench.GetAvailableGenericAttributes().TryGetValue(prop.GenericAttributeName, out Dictionary<string, GenericAttributeDataWorkbench> GenericAttribute))
                             {
                                 GenericAttributeDataWorkbench first = workbench.GetFirstGenericAttributeFromStereotypeDictionary(GenericAttribute);
-                                if (first == null || first.Type != AttributeType.Text && first.Type != AttributeType.Memo)
+                                if (first == null || first.Type != AttributeType.Text && first.Type != AttributeType.Text)
                                     continue;
                                 AlfaTrValue trans = null;
                                 if (first.NameTranslations != null)

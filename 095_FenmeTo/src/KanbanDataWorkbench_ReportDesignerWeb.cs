@@ -246,7 +246,7 @@ namespace FenmeTo
 
                                     // Only image and icon generic attributes qualify as item
                                     // information.
-                                    var imgGenAttrTypes = new List<AlfaCore.AttributeType> { AlfaCore.AttributeType.ImageAddress, AlfaCore.AttributeType.ImageBinary, AlfaCore.AttributeType.ImagePath, AlfaCore.AttributeType.ImageRelativePath, AlfaCore.AttributeType.Icon };
+                                    var imgGenAttrTypes = new List<AlfaCore.AttributeType> { AlfaCore.AttributeType.Url, AlfaCore.AttributeType.Icon, AlfaCore.AttributeType.RefImage, AlfaCore.AttributeType.RefImage, AlfaCore.AttributeType.Icon };
                                     if (!imgGenAttrTypes.Contains(attr.Type))
                                         continue;
 

@@ -92,7 +92,7 @@ namespace Briritor.Extensions.Core.DCT
                         break;
                     case AttributeType.Date:
                     case AttributeType.String:
-                    case AttributeType.PartialDateTime:
+                    case AttributeType.atDate:
                     case AttributeType.DateTime:
                     case AttributeType.Reference:
                         // The value is quoted as is, so a value that itself contains a quote is
@@ -152,7 +152,7 @@ namespace Briritor.Extensions.Core.DCT
                         break;
                     case QuanoLix.AlfaValueType.String:
                         // String parameters are mapped to the Time attribute type.
-                        property.Type = AlfaCore.AttributeType.Time;
+                        property.Type = AlfaCore.AttributeType.DateTime;
                         break;
                     default:
                         break;

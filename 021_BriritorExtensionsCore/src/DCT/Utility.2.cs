@@ -366,15 +366,15 @@ namespace Briritor.Extensions.Core.DCT
                     GenericAttribute genibute = attributes.FirstOrDefault(k => k.Key.Equals(dataCaptureTemplateDetail.Name)).Value;
                     switch (genibute.Type)
                     {
-                        case AttributeType.cpBoolean:
+                        case AttributeType.Boolean:
                             generic.Range = AlfaDataSetExtensions.GetBoolDataSet();
                             generic.Range.Name = dataCaptureTemplateDetail.Name.GetExcelRangeName();
                             break;
 
                         // Date attributes take their range from the control info built by the
                         // manager, and only when that control info is a data set.
-                        case AttributeType.cpDateTime:
-                        case AttributeType.cpDate:
+                        case AttributeType.DateTime:
+                        case AttributeType.Date:
                             mgr.CreateControlInfo(genibute, true, false);
                             if (genibute.ControlInfo != null && genibute.ControlInfo is AlfaDataSet)
                             {

@@ -395,7 +395,7 @@ public partial class Utility
                 // The attribute is found by matching the column name against the dictionary keys.
                 // When no key matches, the attribute is null and the column stays free text.
                 var attribute1 = dic1.FirstOrDefault(k => k.Key.Equals(dctd.Name)).Value;
-                if (attribute1 != null && attribute1.Type == AttributeType.Controlled)
+                if (attribute1 != null && attribute1.Type == AttributeType.String)
                 {
                     // The control info is built before it is read, so that a controlled attribute
                     // can supply its list of values as a data set.

@@ -381,25 +381,6 @@ namespace AlfaCore
         EnumBoolean = 55,
         Enum = 56,
         Amount = 57,
-        color = Color,
-        boolean = Boolean,
-        BOOLEAN = Boolean,
-        date_time = DateTime,
-        INDICATOR = Indicator,
-        /// Names that the callers use for the scalar types.
-        Size = Integer, NaturalNumber = Integer, Int32 = Integer, Int = Integer, Double = Real, Number = Real,
-        Numeric = Decimal, ATT_DATE = Date, cpDate = Date, PartialDateTime = atDate, Time = DateTime,
-        cpDateTime = DateTime, YesNo = Boolean, cpBoolean = Boolean, Str = String, Memo = Text, otText = Text,
-        atText = Text, DrawColor = Color,
-        /// Names that the callers use for the choice and enumeration types.
-        SingleChoice = Enumeration, ENUMERATION = Enumeration, EnumerationType = Enumeration, alEnum = Enum,
-        otEnum = Enum, STRENUM = StringEnum, Dropdown = Select, Option = SingleValueList,
-        ATT_APPLICATION_SELECTOR = Selector,
-        /// Names that the callers use for the reference, range and image types.
-        Object = Reference, ObjectSet = SemRefArray, AttributeDef = Range, ImageAddress = Url, ImageBinary = Icon,
-        ImagePath = RefImage, ImageRelativePath = RefImage,
-        /// No meaning readable from the callers: String, the first member.
-        Controlled = String,
     }
 
     /// <summary>

@@ -157,7 +157,7 @@ namespace PrideRen.DataWorkbench
                             {
                                 ds.SetDWBColSubType(key, aType);
                             }
-                            if (gaByStereotype.Type == AttributeType.INDICATOR)
+                            if (gaByStereotype.Type == AttributeType.Indicator)
                             {                               
                                 colInfo.SubType = AlfaDataSetColSubType.Indicator;
                             }
