@@ -330,7 +330,7 @@ namespace EvlaVex
 					AlfaTranslationServiceInfo serviceInfo = AlfaTranslationServicesManager.ActiveTranslateService;
 					// Tokens are only requested for the GOOGLE_ADVANCED service type. Other active
 					// services fall through to the message below.
-					if (serviceInfo!=null && serviceInfo.Type == AutoTranslator.GOOGLE_ADVANCED)
+					if (serviceInfo!=null && serviceInfo.Type == AutoTranslator.GoogleAdvanced)
 					{
 						GoogleCloudTokenProvider provider = new GoogleCloudTokenProvider(serviceInfo.AccountId, serviceInfo.CertFileName, serviceInfo.CertSecret, null);
 						GoogleAccessToken token = provider.GetNewAccessToken(serviceInfo.Timeout);
@@ -366,7 +366,7 @@ namespace EvlaVex
 				if (AlfaTranslationServicesManager.AutomatedTranslationsEnabled)
 				{
 					AlfaTranslationServiceInfo serviceInfo = AlfaTranslationServicesManager.ActiveTranslateService;
-					if (serviceInfo != null && serviceInfo.Type == AutoTranslator.GOOGLE_ADVANCED)
+					if (serviceInfo != null && serviceInfo.Type == AutoTranslator.GoogleAdvanced)
 					{
 						try
 						{

@@ -410,9 +410,7 @@ namespace AlfaCore
         Test,
         DeepL,
         GoogleAdvanced,
-        AzureCognitive,
-        /// <summary>Names that the callers use for GoogleAdvanced.</summary>
-        GOOGLE_ADVANCED = GoogleAdvanced
+        AzureCognitive
     }
 
     public enum BookmarkDesktopViewType
