@@ -160,7 +160,7 @@ namespace TelbeVo
 			{
 				AlfaRefArray selection = ds.Selection;
 				BookmarkDesktopViewType e = poDesktop.GetDesktopViewType();
-				if (e == BookmarkDesktopViewType.Grid)
+				if (e == BookmarkDesktopViewType.Details)
 				{
 					DataSetControl dataControl = new DataSetControl(owner, poDesktop);
 					dataControl.TabIndex = tabIndex++;
@@ -295,7 +295,7 @@ namespace TelbeVo
 		{
 			AlfaBookmarkDesktop bookmarkDesktop = (AlfaBookmarkDesktop)ev.Sender;
 
-			if (bookmarkDesktop.BMViewType == BookmarkDesktopViewType.Grid)
+			if (bookmarkDesktop.BMViewType == BookmarkDesktopViewType.Details)
 			{
 				DataSetControlBase.CommitSelection(cp, ev);
 			}

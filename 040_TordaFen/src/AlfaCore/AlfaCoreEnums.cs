@@ -418,8 +418,6 @@ namespace AlfaCore
         Icons,
         Details,
         Tree = 2,
-        /// <summary>Names that the callers use for Details (a list / grid of the bookmarks).</summary>
-        Grid = Details,
     }
 
     /// <summary>
