@@ -47,7 +47,7 @@ namespace TelbeVo
             // link, +100 more for the recipients field, e.g. 395 with both.
             int Height = 195;
 
-            if ( bmLinks != null && bmLinks.Count > 1 && bmLinks[1].Bookmark.BookmarkType == BookmarkType.BookmarkExplorer)
+            if ( bmLinks != null && bmLinks.Count > 1 && bmLinks[1].Bookmark.BookmarkType == BookmarkType.Explorer)
             {
                 Height += 100;
             }
@@ -69,7 +69,7 @@ namespace TelbeVo
                 {
                     switch (link.Bookmark.BookmarkType)
                     {
-                        case BookmarkType.BookmarkExplorer:
+                        case BookmarkType.Explorer:
                             CreateTargetExplorerControls(aViewDiv, link);
                             break;
 

@@ -922,7 +922,7 @@ namespace ITPlanSolution
 			AppBookMark aBookMark = new AppBookMark();
 			aBookMark.Version = 5;
 			string anObjectCaption = aCntx.GetClassName(aRef);
-			BookmarkType bmType = BookmarkType.Object;
+			BookmarkType bmType = BookmarkType.ObjectView;
 			// Without a given view the class's navigation view is used, and a query view turns the
 			// bookmark into a query bookmark.
 			if (anObjectView == "")
@@ -930,7 +930,7 @@ namespace ITPlanSolution
 				(AlfaViewType viewType, string defaultViewName) = aCntx.ModelSource.Solution.GetClassNavigationView(anObjectCaption);
 				anObjectView = defaultViewName;
 				if (viewType == AlfaViewType.SqlQuery)
-					bmType = BookmarkType.Query;
+					bmType = BookmarkType.Report;
 			}
 
 			if (aCntx.ModelSource.Solution.CurrentFunction != null)

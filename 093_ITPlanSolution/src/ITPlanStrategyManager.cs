@@ -223,13 +223,13 @@ namespace ITPlanSolution
 			AppBookMark aBookmark = new AppBookMark();
 			aBookmark.Version = 5;
 			string aClassName = aCntx.GetClassName(aRef);
-			BookmarkType aBmType = BookmarkType.SingleContainerOrg;
+			BookmarkType aBmType = BookmarkType.GraphicView;
 			var (aViewType,aViewName) = aCntx.ModelSource.Solution.GetClassNavigationView(aClassName);
 			
 			// Classes whose navigation view is a network graph get a net-type bookmark; every
 			// other view type keeps the org-type default.
 			if (aViewType == AlfaViewType.ObjectGraphView)
-				aBmType = BookmarkType.SingleContainerNet;
+				aBmType = BookmarkType.GraphicView;
 			// The current function is stored only when one is active, so the link opens in the
 			// same function.
 			if (aCntx.ModelSource.Solution.CurrentFunction != null)

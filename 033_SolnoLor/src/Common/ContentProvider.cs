@@ -819,7 +819,7 @@ namespace SolnoLor.Common
 										}
 									}
 								}
-								if (arLinks[i].Bookmark.BookmarkType == BookmarkType.Reports)
+								if (arLinks[i].Bookmark.BookmarkType == BookmarkType.Report)
 								{
 									if (!string.IsNullOrEmpty(arLinks[i].Bookmark.ReportReference))
 									{

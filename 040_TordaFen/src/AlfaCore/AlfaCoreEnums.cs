@@ -444,9 +444,6 @@ namespace AlfaCore
         CustomFunction = 10,
         Workflow = 11,
         GuidedData = 12,
-        /// <summary>Names that the callers use for Explorer, Report, ObjectView, GraphicView and BusinessFunction.</summary>
-        BookmarkExplorer = Explorer, Reports = Report, Query = Report, Object = ObjectView,
-        SingleContainerOrg = GraphicView, SingleContainerNet = GraphicView, GenericWorkMenu = BusinessFunction,
         /// <summary>New kinds: bookmarks of a dashboard, of the home page and of a web link, which the callers keep apart.</summary>
         Dashboard = 13, Home = 14, WebLink = 15,
     }

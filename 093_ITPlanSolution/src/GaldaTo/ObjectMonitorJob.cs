@@ -322,7 +322,7 @@ namespace GaldaTo
 			// correct after RunMonitor has set that field for the current monitor.
 			bookMark.Version = 5;
 			bookMark.Profile = monitorProfileName;
-			bookMark.BookmarkType = BookmarkType.GenericWorkMenu;
+			bookMark.BookmarkType = BookmarkType.BusinessFunction;
 			bookMark.BaseReference = aRef.ToString();
 			bookMark.Caption = className;
 
