@@ -608,7 +608,7 @@ namespace ZendeLin
 					return;
 
 				Hashtable tempTableHash = scheme.GetTempTablesHash();
-				ADIF_ImportEntry entry = scheme.CreateCsvEntryFromFile(aStream, CsvDelimiter.Semicolon, tempTableHash);
+				ADIF_ImportEntry entry = scheme.CreateCsvEntryFromFile(aStream, CsvDelimiter.SEMICOLON, tempTableHash);
 
 				if (ms.ExpandManager.IsExpand)
 				{
@@ -655,7 +655,7 @@ namespace ZendeLin
 					return;
 
 				Hashtable tempTableHash = scheme.GetTempTablesHash();
-				ADIF_ImportEntry entry = scheme.CreateCsvEntryFromFile(aStream, CsvDelimiter.Comma, tempTableHash);
+				ADIF_ImportEntry entry = scheme.CreateCsvEntryFromFile(aStream, CsvDelimiter.COMMA, tempTableHash);
 
 				if (ms.ExpandManager.IsExpand)
 				{

@@ -458,9 +458,7 @@ namespace AlfaCore
     public enum CsvDelimiter
     {
         COMMA,
-        SEMICOLON,
-        /// <summary>Names that the callers use for COMMA (also the default delimiter) and SEMICOLON.</summary>
-        Comma = COMMA, CommaDelimiter = COMMA, DefaultDelimiter = COMMA, Semicolon = SEMICOLON, SemicolonDelimiter = SEMICOLON,
+        SEMICOLON
     }
 
     public enum DSRenderType

@@ -564,13 +564,13 @@ namespace AlfaDesign
             DialogResult dlgResult = fileDlg.ShowDialog();
             fileDlg.Dispose();
             if (dlgResult != DialogResult.OK)
-                return ("", CsvDelimiter.DefaultDelimiter);
+                return ("", CsvDelimiter.COMMA);
 
-            CsvDelimiter delimiter = CsvDelimiter.DefaultDelimiter;
+            CsvDelimiter delimiter = CsvDelimiter.COMMA;
             // Both filters match *.csv. The only difference is which entry is chosen: FilterIndex
             // is 1-based, so index 2 is the ';' entry and maps to SemicolonDelimiter.
             if (fileDlg.FilterIndex == 2)
-                delimiter = CsvDelimiter.SemicolonDelimiter;
+                delimiter = CsvDelimiter.SEMICOLON;
 
             return (fileDlg.FileName, delimiter);
         }

@@ -410,7 +410,7 @@ namespace ZendeLin.Expand
 				{
 					AlfaFileStream file = new AlfaFileStream(fileName, fileStream);
 					Hashtable tempTablesHash = currentImportScheme.GetTempTablesHash();
-					entry = currentImportScheme.CreateCsvEntryFromFile(file, CsvDelimiter.SemicolonDelimiter, tempTablesHash);
+					entry = currentImportScheme.CreateCsvEntryFromFile(file, CsvDelimiter.SEMICOLON, tempTablesHash);
 				}
 				if (ms.ExpandManager.IsExpand)
 				{
@@ -469,7 +469,7 @@ namespace ZendeLin.Expand
 				{
 					AlfaFileStream file = new AlfaFileStream(fileName, fileStream);
 					Hashtable tempTablesHash = currentImportScheme.GetTempTablesHash();
-					entry = currentImportScheme.CreateCsvEntryFromFile(file, CsvDelimiter.CommaDelimiter, tempTablesHash);
+					entry = currentImportScheme.CreateCsvEntryFromFile(file, CsvDelimiter.COMMA, tempTablesHash);
 				}
 				if (ms.ExpandManager.IsExpand)
 				{
