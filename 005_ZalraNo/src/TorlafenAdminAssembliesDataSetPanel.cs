@@ -138,7 +138,7 @@ namespace ZalraNo
 				assemblyDs.Info = new AlfaDataSetInfo();
 				assemblyDs.Info.CreateColInfo(Tr.Translate("Name"), assemblyDs.GetColIndex("NAME"), 50, true);
 				assemblyDs.Info.CreateColInfo(Tr.Translate("Date"), assemblyDs.GetColIndex("DATE"), 50, true);
-				assemblyDs.SelectionMode = DataSetSelMode.MULTIPLE;
+				assemblyDs.SelectionMode = DataSetSelMode.Multiple;
 				// Version is not a database column; it is added locally and filled row by row
 				// below.
 				assemblyDs.AddColumn("Version", AlfaValueType.String, false);

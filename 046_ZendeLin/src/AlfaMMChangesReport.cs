@@ -48,7 +48,7 @@ namespace ZendeLin
       {
          AlfaDataSet ds = ms.Context.CreateDataSet("", "");
          ds.IsTree = true;
-         ds.SelectionMode = DataSetSelMode.MultiSelect;   
+         ds.SelectionMode = DataSetSelMode.Multiple;   
 
          ds.Info = new AlfaDataSetInfo();
          ds.AddColumn("Object", AlfaValueType.String, true);

@@ -146,7 +146,7 @@ namespace ITPlanSolution
                 }
                 anObject.View.Globals["last-selected-cell"] = null;
 
-                ds.SelectionMode = DataSetSelMode.Legacy;
+                ds.SelectionMode = DataSetSelMode.None;
                 anObject.DataSet = ds;
                 anObject.DataProvidingMode = DataFeedMode.Full;                
             }

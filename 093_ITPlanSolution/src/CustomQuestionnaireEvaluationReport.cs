@@ -2255,7 +2255,7 @@ namespace ITPlanSolution
                                     if (bMultiselectAns)
                                     {
                                         ci1.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.MultiselectFixedList;
-                                        answerSetValues.SelectionMode = DataSetSelMode.MultiSelect;
+                                        answerSetValues.SelectionMode = DataSetSelMode.Multiple;
                                         AlfaValue visualValue = AlfaValue.MakeValue(AlfaValueType.Text);
                                         // The cell shows the selected choice names as text. The
                                         // CheckCollection flag tells the helper to use the
@@ -2382,7 +2382,7 @@ namespace ITPlanSolution
                                     if (p.Type == AlfaValueType.StringArray)
                                     {
                                         cell.ChoicePresentationStyle = InplaceEditChoicePresentationStyle.MultiselectFixedList;
-                                        enumDS.SelectionMode = DataSetSelMode.MultiSelect;
+                                        enumDS.SelectionMode = DataSetSelMode.Multiple;
                                     }
                                     else
                                     {

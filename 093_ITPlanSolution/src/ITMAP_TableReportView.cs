@@ -400,7 +400,7 @@ namespace ITPlanSolution
                     vert.Info.BooleanColor = Color.FromArgb(128, 0, 0);
                 }
 
-                vert.SelectionMode = DataSetSelMode.NoSelection;
+                vert.SelectionMode = DataSetSelMode.None;
 
                 // The cell info is created before GetBusinessSupport so that SetCellValue can
                 // attach hints to existing cells.

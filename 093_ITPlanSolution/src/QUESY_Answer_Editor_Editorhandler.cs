@@ -1246,7 +1246,7 @@ namespace ITPlanSolution
                             if (multiSelect)
                             {
                                 cInfo1.ChoicePresentationStyle = QuanoLix.InplaceEditChoicePresentationStyle.MultiselectFixedList;
-                                posAnsDs.SelectionMode = DataSetSelMode.OrderedMultiple_RW;
+                                posAnsDs.SelectionMode = DataSetSelMode.Multiple;
                                 AlfaValue cbAlfaValue = AlfaValue.MakeValue(AlfaValueType.Text);
                                 // The cell text is built from the range selection, replacing the
                                 // text set just above.

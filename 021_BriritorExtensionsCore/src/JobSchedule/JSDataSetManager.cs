@@ -202,7 +202,7 @@ public class JSDataSetManager
         idocDataSet.Info = new AlfaDataSetInfo();
         idocDataSet.Info.CreateColInfo(ExtensionsTr.Tr(IdocDataSetColumn.IType.Header), (int)IdocDataSetColumn.IType.Index);
         idocDataSet.Info.CreateColInfo(ExtensionsTr.Tr(IdocDataSetColumn.IName.Header), (int)IdocDataSetColumn.IName.Index);
-        idocDataSet.SelectionMode = DataSetSelMode.SingleWithoutCheckboxes;
+        idocDataSet.SelectionMode = DataSetSelMode.Single;
         return idocDataSet;
     }
 
@@ -237,7 +237,7 @@ public class JSDataSetManager
         indicatorConfigDataSet.Info.CreateColInfo(ExtensionsTr.Tr(IndicatorConfigDataSetColumn.EvaluationType.Header), (int)IndicatorConfigDataSetColumn.EvaluationType.Index);
         indicatorConfigDataSet.Info.CreateColInfo(ExtensionsTr.Tr(IndicatorConfigDataSetColumn.Indicator.Header), (int)IndicatorConfigDataSetColumn.Indicator.Index);
         indicatorConfigDataSet.Info.CreateColInfo(ExtensionsTr.Tr(IndicatorConfigDataSetColumn.Report.Header), (int)IndicatorConfigDataSetColumn.Report.Index);
-        indicatorConfigDataSet.SelectionMode = DataSetSelMode.SingleWithoutCheckboxes;
+        indicatorConfigDataSet.SelectionMode = DataSetSelMode.Single;
         return indicatorConfigDataSet;
     }
 

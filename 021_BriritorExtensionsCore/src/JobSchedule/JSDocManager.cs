@@ -78,7 +78,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             LoadSubDirectories(ref TreeLevel, aIDocManager, aRootNode, row, loadFile);
 
             ds.Info.TreeLevel = TreeLevel;
-            ds.SelectionMode = DataSetSelMode.MultiRows;
+            ds.SelectionMode = DataSetSelMode.Multiple;
             return ds;
         }
         /// <summary>
@@ -129,7 +129,7 @@ namespace Briritor.Extensions.Core.JobSchedule
             }
 
             ds.Info.TreeLevel = TreeLevel;
-            ds.SelectionMode = DataSetSelMode.MultiRows;
+            ds.SelectionMode = DataSetSelMode.Multiple;
 
             return ds;
         }

@@ -112,7 +112,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                     }
                 });
                 AlfaDataSet oDataConntDataSet = Cntx!.CreateStringDataSet(oDataConNameArray, false, false, false);
-                oDataConntDataSet.SelectionMode = DataSetSelMode.ByRow;
+                oDataConntDataSet.SelectionMode = DataSetSelMode.Single;
                 aCtrl.DataSet = oDataConntDataSet;
             }
             catch (Exception oEx)
@@ -187,7 +187,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                     }
                 });
                 AlfaDataSet entryEditUpdateDataSet = Cntx!.CreateStringDataSet(oDataConNameArray, false, false, false);
-                entryEditUpdateDataSet.SelectionMode = DataSetSelMode.ByRow;
+                entryEditUpdateDataSet.SelectionMode = DataSetSelMode.Single;
                 aCtrl.DataSet = entryEditUpdateDataSet;
             }
             catch (Exception oEx)
@@ -242,7 +242,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 {
                     ds.Select(iSelectedIndex, true);
                 }
-                ds.SelectionMode = DataSetSelMode.ByRow;
+                ds.SelectionMode = DataSetSelMode.Single;
                 aCtrl.DataSet = ds;
                 UpdateButtonsCaption(aView);
 
@@ -664,7 +664,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
                 iRowIndex++;
                 aDSRow.Values[_iColIdxSNOWWSColumnName].Set(item.WSFieldName!);
                 AlfaDataSet oReportClasses = GetCellInfoDataSet(item, oSNOWExeInst.AlfaClasslst!.AlfaClassInfo, iReportDisplayOption);
-                oReportClasses.SelectionMode = DataSetSelMode.ByRow;
+                oReportClasses.SelectionMode = DataSetSelMode.Single;
                 AlfaDataSetCellInfo oCellInfoSel = aDSRow.CreateCellInfo(_iColIdxAlfaClassPropertyName, oReportClasses);
                 oCellInfoSel.ValueChangeBehaviour = DsInfoBase.ValueChangeAction.UpdateCurrentCellInfo;
                 // The stored mapping is always looked up in class.property form, whatever the
@@ -1148,7 +1148,7 @@ namespace Briritor.Extensions.ServiceNowDataGetter.ADIFAssitant
             {
                 oFilteredNetChangeParams.Rows![iSelectedIndex].IsSelected = true;
             }
-            oFilteredNetChangeParams.SelectionMode = DataSetSelMode.ByRow;
+            oFilteredNetChangeParams.SelectionMode = DataSetSelMode.Single;
             return oFilteredNetChangeParams;
         }
 

@@ -487,14 +487,6 @@ namespace AlfaCore
         MultiSel = 6,
         Multi = 7,
         ComplexSelection = 8,
-        SINGLE = Single,
-        MULTIPLE = Multiple,
-        /// <summary>Names that the callers use for Single (one row), Multiple (several rows), selTable (cells) and None.</summary>
-        ByRow = Single, SingleWithoutCheckboxes = Single,
-        MultiSelect = Multiple, MultiRows = Multiple, DiscontiguousRange = Multiple, OrderedMultiple_RW = Multiple,
-        Cells = selTable, NoSelection = None,
-        /// <summary>No meaning readable from the callers: the default mode.</summary>
-        Legacy = None,
     }
 
     public enum DbWriteOperation

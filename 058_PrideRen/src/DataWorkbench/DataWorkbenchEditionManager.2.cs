@@ -586,7 +586,7 @@ public partial class DataWorkbenchEditionManager
         }
 
         var dsRangeResult = GetOrCreatePropertyRangeDs(aSelectedRowClass, prop, stereotypeIndex, false, _objectStateNamesDsLazy.Value, cellInfo.Col, baseRef);
-        InterpretRangeCreationResult(dsRangeResult, cellInfo, baseRef, aVal, _objectStateNamesDsLazy.Value, SetupRangeDataSet, DataSetSelMode.SINGLE);
+        InterpretRangeCreationResult(dsRangeResult, cellInfo, baseRef, aVal, _objectStateNamesDsLazy.Value, SetupRangeDataSet, DataSetSelMode.Single);
     }
     
     /// <summary>
@@ -667,7 +667,7 @@ public partial class DataWorkbenchEditionManager
         
         var dsRange = _valueFieldHelper.GetStatusDataset(className, mngr);
         var dsRangeResult = GetOrCreatePropertyRangeDs(selectedRowClass, prop, stereotypeIndex, false, dsRange, cellInfo.Col, baseRef);
-        InterpretRangeCreationResult(dsRangeResult, cellInfo, baseRef, aVal,  dsRange, SetupRangeDataSet, DataSetSelMode.SINGLE);
+        InterpretRangeCreationResult(dsRangeResult, cellInfo, baseRef, aVal,  dsRange, SetupRangeDataSet, DataSetSelMode.Single);
     }
 
     /// <summary>
@@ -762,7 +762,7 @@ public partial class DataWorkbenchEditionManager
                 var dsRangeResult = GetOrCreatePropertyRangeDs(selectedRowClass, prop, stereotypeIndex, false, dsRange, cellInfo.Col, baseRef);
                 // The selection mode follows the property's type, not the value's, so a string
                 // array property allows multiple selection.
-                var rowSelectionMode = prop.Type == AlfaValueType.StringArray ? DataSetSelMode.MULTIPLE : DataSetSelMode.SINGLE;
+                var rowSelectionMode = prop.Type == AlfaValueType.StringArray ? DataSetSelMode.Multiple : DataSetSelMode.Single;
 
                 InterpretRangeCreationResult(dsRangeResult, cellInfo, baseRef, aVal, dsRange, SetupRangeForPropertyTypeCell, rowSelectionMode);
                 break;

@@ -38,7 +38,7 @@ namespace ITPlanSolution
             LoadSubDirectories(ref TreeLevel, oAlfaDocMan, rootIDocDir, rowRoot, loadFile);
 
             ds.Info.TreeLevel = TreeLevel;
-            ds.SelectionMode = DataSetSelMode.DiscontiguousRange;
+            ds.SelectionMode = DataSetSelMode.Multiple;
 
             return ds;
         }
@@ -56,7 +56,7 @@ namespace ITPlanSolution
 
             // This is a discontiguous selection mode, so the single-selection rule has to be
             // enforced by the caller through MultiSelect.
-            ds.SelectionMode = DataSetSelMode.DiscontiguousRange;
+            ds.SelectionMode = DataSetSelMode.Multiple;
             return ds;
         }
         /// <summary>
@@ -112,7 +112,7 @@ namespace ITPlanSolution
             }
 
             ds.Info.TreeLevel = TreeLevel;
-            ds.SelectionMode = DataSetSelMode.DiscontiguousRange;
+            ds.SelectionMode = DataSetSelMode.Multiple;
 
             return ds;
         }
