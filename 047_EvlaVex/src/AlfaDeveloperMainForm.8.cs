@@ -481,7 +481,7 @@ namespace EvlaVex
                     bool success = false;
                     try
                     {
-                        writer = db.CreateWriter(DbWriteOperation.DBWO_INSERT);
+                        writer = db.CreateWriter(DbWriteOperation.Insert);
                         writer.Open(extTableName);
                         writer.AddRecord();
                         // Field indexes follow the column order in CREATE TABLE: 0 RECID, 1 TIME,

@@ -239,7 +239,7 @@ namespace ITPlanMigration
                     try
                     {
                         string writerTableName = tableClass.DBTableName;
-                        systemVocWriter = ms.DB.CreateWriter(DbWriteOperation.Create);
+                        systemVocWriter = ms.DB.CreateWriter(DbWriteOperation.Insert);
                         systemVocWriter.Open(writerTableName);
 
                         int pendingRowsToApply = 0;
@@ -342,7 +342,7 @@ namespace ITPlanMigration
                         try
                         {
                             string writerTableName = vocabularyClass.DBTableName;
-                            vocabularyWriter = ms.DB.CreateWriter(DbWriteOperation.Create);
+                            vocabularyWriter = ms.DB.CreateWriter(DbWriteOperation.Insert);
                             vocabularyWriter.Open(writerTableName);
 
                             int pendingRowsToApply = 0;

@@ -493,9 +493,7 @@ namespace AlfaCore
     {
         Insert,
         InsertBatch,
-        Update,
-        /// <summary>Names that the callers use for Insert (a writer that inserts rows).</summary>
-        Create = Insert, DBWO_INSERT = Insert
+        Update
     }
 
     public enum DocErrorType
