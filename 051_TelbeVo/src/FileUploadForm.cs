@@ -114,9 +114,9 @@ namespace TelbeVo
 
                 switch (di1.ErrorType)
                 {
-                    case DocErrorType.Ok: img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("ok_16.png"); break;
-                    case DocErrorType.Warning: img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("warning_16.png"); bWarningPresent = true; break;
-                    case DocErrorType.Error: img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("error_16.png"); bErrorPresent = true;  break;
+                    case DocErrorType.OK: img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("ok_16.png"); break;
+                    case DocErrorType.Exist: img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("warning_16.png"); bWarningPresent = true; break;
+                    case DocErrorType.NotAllowed: img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("error_16.png"); bErrorPresent = true;  break;
                 }
 
                 td = tr.CreateControl("td");
@@ -133,7 +133,7 @@ namespace TelbeVo
 
                 td = tr.CreateControl("td");
                 spn = td.CreateControl("span");
-                if (di1.ErrorType == DocErrorType.Ok)
+                if (di1.ErrorType == DocErrorType.OK)
                     spn.InnerText = Tr.Translate("New");
                 else
                 {

@@ -507,8 +507,6 @@ namespace AlfaCore
         UploadNotallowed = 6,
         OK = 7,
         IdenticalName = 8,
-        /// <summary>Names that the callers use for OK, Exist (a warning: the document is there already) and NotAllowed (an error).</summary>
-        Ok = OK, Warning = Exist, Error = NotAllowed,
     }
 
     public enum DocNodeType
