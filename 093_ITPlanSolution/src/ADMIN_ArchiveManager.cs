@@ -78,7 +78,7 @@ namespace ITPlanSolution
                 // An empty DOCUMENT reference makes delete and download quietly do nothing.
                 if( !objRef.IsEmpty )
                 {
-                    DocNodeInfo docNodeInfo = new DocNodeInfo( DocNodeType.ARCHIVE_DOCUMENT, objRef );
+                    DocNodeInfo docNodeInfo = new DocNodeInfo( DocNodeType.Document, objRef );
                     Cntx.ModelSource.DocManager.DeleteDocument( docNodeInfo );
                 }
             }

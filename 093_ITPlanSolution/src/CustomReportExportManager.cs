@@ -108,7 +108,7 @@ namespace ITPlanSolution
             try
             {
                 AlfaReference tmpFolderRef = GetUserPublicationFolder(ms);
-                DocNodeInfo newDocInfo = new DocNodeInfo(DocNodeType.Doc, tmpFolderRef);
+                DocNodeInfo newDocInfo = new DocNodeInfo(DocNodeType.Document, tmpFolderRef);
                 exportedFileRef = ms.DocManager.UploadDocument(newDocInfo, fileName).Reference;
                 bDone = true;
             }

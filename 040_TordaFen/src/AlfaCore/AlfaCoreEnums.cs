@@ -522,8 +522,6 @@ namespace AlfaCore
         dntDocument = 8,
         File = 9,
         AFileNode = 10,
-        /// <summary>Names that the callers use for Document.</summary>
-        ARCHIVE_DOCUMENT = Document, Doc = Document,
     }
 
     public enum ExternalAccess
