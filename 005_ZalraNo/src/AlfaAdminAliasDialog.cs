@@ -110,21 +110,21 @@ namespace ZalraNo
 				// Each item is selected only if it matches the stored mode; a value matching none
 				// of the three leaves the combo without a selection.
 				NamedTObject<ExternalAccess> item = new NamedTObject<ExternalAccess>(Tr.Translate("Not Allowed"),
-					ExternalAccess.Forbidden);
+					ExternalAccess.NotAllowed);
 				cmbExternalAccess.Items.Add(item);
-				if (options.ExternalAccess == ExternalAccess.Forbidden)
+				if (options.ExternalAccess == ExternalAccess.NotAllowed)
 					cmbExternalAccess.SelectedItem = item;
 
-				item = new NamedTObject<ExternalAccess>(Tr.Translate("Allowed as Visitor"), ExternalAccess.AsVisitor);
+				item = new NamedTObject<ExternalAccess>(Tr.Translate("Allowed as Visitor"), ExternalAccess.AllowedAsVisitor);
 				cmbExternalAccess.Items.Add(item);
-				if (options.ExternalAccess == ExternalAccess.AsVisitor)
+				if (options.ExternalAccess == ExternalAccess.AllowedAsVisitor)
 					cmbExternalAccess.SelectedItem = item;
 
 				item = new NamedTObject<ExternalAccess>(Tr.Translate("Allowed as Authenticated User"),
-					ExternalAccess.AsAuthenticated);
+					ExternalAccess.AllowedAsAuthenticatedUser);
 
 				cmbExternalAccess.Items.Add(item);
-				if (options.ExternalAccess == ExternalAccess.AsAuthenticated)
+				if (options.ExternalAccess == ExternalAccess.AllowedAsAuthenticatedUser)
 					cmbExternalAccess.SelectedItem = item;
 
 				cbxServerSettingsAllowAnonymousUsers.Checked = options.AllowAnonymousUser;

@@ -1483,7 +1483,7 @@ namespace BradaNex
 				, SendWebMessageDirect = false
 				, AllowRuntimeFonts = true
 				, AllowRelogin = true
-				, ExternalAccess = ExternalAccess.AnonymousUser
+				, ExternalAccess = ExternalAccess.AllowedAsVisitor
 				, AllowAnonymousUser = true
 				, UseRecipientsProfileForExpressViews =true
 				, UserPOConfiguration = false
@@ -1661,7 +1661,7 @@ namespace BradaNex
 				, SendWebMessageDirect = true
 				, AllowRuntimeFonts = true
 				, AllowRelogin = false
-				, ExternalAccess = ExternalAccess.Anonymous
+				, ExternalAccess = ExternalAccess.AllowedAsVisitor
 				, AllowAnonymousUser = false
 				, UseRecipientsProfileForExpressViews =true
 				, UserPOConfiguration = false
@@ -1799,7 +1799,7 @@ namespace BradaNex
 				, SendWebMessageDirect = false
 				, AllowRuntimeFonts = false
 				, AllowRelogin = true
-				, ExternalAccess = ExternalAccess.Anonymous
+				, ExternalAccess = ExternalAccess.AllowedAsVisitor
 				, AllowAnonymousUser = false
 				, UseRecipientsProfileForExpressViews = false
 				, UserPOConfiguration = false
@@ -1921,7 +1921,7 @@ namespace BradaNex
 				, SendWebMessageDirect = true
 				, AllowRuntimeFonts = true
 				, AllowRelogin = false
-				, ExternalAccess = ExternalAccess.Anonymous
+				, ExternalAccess = ExternalAccess.AllowedAsVisitor
 				, AllowAnonymousUser = false
 				, UseRecipientsProfileForExpressViews =true
 				, UserPOConfiguration = false

@@ -528,11 +528,7 @@ namespace AlfaCore
     {
         NotAllowed,
         AllowedAsVisitor,
-        AllowedAsAuthenticatedUser,
-        /// <summary>Names that the callers use for NotAllowed, AllowedAsVisitor (anonymous) and AllowedAsAuthenticatedUser.</summary>
-        Forbidden = NotAllowed, NoExternalAccess = NotAllowed,
-        AsVisitor = AllowedAsVisitor, Anonymous = AllowedAsVisitor, AnonymousUser = AllowedAsVisitor,
-        AsAuthenticated = AllowedAsAuthenticatedUser, AAD = AllowedAsAuthenticatedUser, UserProfileOnly = AllowedAsAuthenticatedUser,
+        AllowedAsAuthenticatedUser
     }
 
     public enum GPAlign
