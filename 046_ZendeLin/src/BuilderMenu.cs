@@ -556,7 +556,7 @@ namespace ZendeLin
             {
                // A null type falls back to the graphic view type. On a real change the targets are
                // cleared and the fields are rebuilt before the refresh.
-               GPIncludedObjectType type = aVal == null ? GPIncludedObjectType.glkGraphicView : (GPIncludedObjectType)aVal;
+               GPIncludedObjectType type = aVal == null ? GPIncludedObjectType.GraphicView : (GPIncludedObjectType)aVal;
                if (type != topic.InclObjType)
                {
                   topic.Arguments = "";
@@ -684,10 +684,10 @@ namespace ZendeLin
          GPTopic topic = (GPTopic)baseObject;
 
          md = (AlfaMemberDescriptor)Members.Find("Report", false);
-         md.Visible = objType == GPIncludedObjectType.glkReport;
+         md.Visible = objType == GPIncludedObjectType.Report;
 
          md = (AlfaMemberDescriptor)Members.Find("GraphicView", false);
-         md.Visible = objType == GPIncludedObjectType.glkGraphicView;
+         md.Visible = objType == GPIncludedObjectType.GraphicView;
          
       }
 

@@ -583,9 +583,7 @@ namespace AlfaCore
     public enum GPIncludedObjectType
     {
         Report,
-        GraphicView,
-        /// <summary>Names that the callers use for Report and GraphicView.</summary>
-        glkReport = Report, glkGraphicView = GraphicView
+        GraphicView
     }
 
     public enum GPValign
