@@ -1031,11 +1031,11 @@ namespace EvdeLio
 		/// </summary>
 		public override void UseAsAdmin() 
 		{
-			if(usageMode == UsageModes.AsUser) 
+			if(usageMode == UsageModes.User) 
 			{
 				string sSql = @"REVERT;";
 				ExecuteSql(sSql);
-				usageMode = UsageModes.AsAdmin;
+				usageMode = UsageModes.Admin;
 			}
 		}
 
@@ -1046,11 +1046,11 @@ namespace EvdeLio
         {
             // usageMode makes sure EXECUTE AS is not stacked. Each impersonation needs exactly one
             // REVERT in UseAsAdmin.
-            if (usageMode == UsageModes.AsAdmin)
+            if (usageMode == UsageModes.Admin)
             {
                 string sSql = @"EXECUTE AS user = N'" + DB_RUNTIME_USERNAME + "'";
                 ExecuteSql(sSql);
-                usageMode = UsageModes.AsUser;
+                usageMode = UsageModes.User;
             }
         }
 
@@ -1066,13 +1066,13 @@ namespace EvdeLio
             {
                 string sSql = @"EXECUTE AS user = N'" + DB_READONLY_USERNAME + "'";
                 ExecuteSql(sSql);
-                usageMode = UsageModes.AsReadOnly;
+                usageMode = UsageModes.ReadOnlyUser;
             }
             else
             {
                 string sSql = @"EXECUTE AS user = N'" + DB_RUNTIME_USERNAME + "'";
                 ExecuteSql(sSql);
-                usageMode = UsageModes.AsUser;
+                usageMode = UsageModes.User;
             }
         }
 
@@ -1326,7 +1326,7 @@ namespace EvdeLio
 		{
 			// Only an admin-mode connection may restrict the database, because it has to run ALTER
 			// DATABASE.
-			if (UsageMode != UsageModes.AsAdmin)
+			if (UsageMode != UsageModes.Admin)
 				throw new AlfaDBException(AlfaError.DB_LOCK_INVALID_USAGEMODE);//Error: Operation not allowed. Database shortlived connection.
 
 			IDataReader reader = null;

@@ -77,11 +77,11 @@ namespace BelteNix
 		{
 			// EXECUTE AS nests, so the mode check keeps impersonation to a single level.
 			// UseAsAdmin then needs only one REVERT.
-			if (usageMode == UsageModes.BriritorAdmin)
+			if (usageMode == UsageModes.Admin)
 			{
 				string s = $"EXECUTE AS user = N'AlfaRuntimeUser'";
 				base.ExecuteSql(s);
-				usageMode = UsageModes.BriritorRuntime;
+				usageMode = UsageModes.User;
 			}
 		}
 
@@ -130,10 +130,10 @@ namespace BelteNix
 		{
 			// This must stay paired with UseAsUser: REVERT is sent only when the mode shows that
 			// an EXECUTE AS is active.
-			if (usageMode == UsageModes.BriritorRuntime)
+			if (usageMode == UsageModes.User)
 			{
 				ExecuteSql("REVERT;");
-				usageMode = UsageModes.BriritorAdmin;
+				usageMode = UsageModes.Admin;
 			}
 		}
 
@@ -1579,7 +1579,7 @@ namespace BelteNix
 		public override void SetRestrictedMode()
 		{
 			// Only an admin-mode connection may restrict the database.
-			if (UsageMode != AlfaDatabase.UsageModes.BriritorAdmin)
+			if (UsageMode != AlfaDatabase.UsageModes.Admin)
 				throw new AlfaDBException(AlfaError.DB_LOCK_INVALID_USAGEMODE);
 
 			IDataReader rdr = null;

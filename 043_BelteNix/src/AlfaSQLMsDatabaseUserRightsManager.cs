@@ -19,7 +19,7 @@ namespace BelteNix
             bool switchedToAdmin = false;
             // Switch only when admin access is preset; the flag records this so UseAsUser runs
             // only if this call made the switch, leaving other usage modes untouched.
-            if (db.UsageMode == AlfaDatabase.UsageModes.AdminPreset)
+            if (db.UsageMode == AlfaDatabase.UsageModes.Admin)
             {
                 db.UseAsAdmin();
                 switchedToAdmin = true;
@@ -47,7 +47,7 @@ namespace BelteNix
         public override AlfaDataSet GetDbRolesForUser(string userName)
         {
             bool switchedToAdmin = false;
-            if (db.UsageMode == AlfaDatabase.UsageModes.AdminPreset)
+            if (db.UsageMode == AlfaDatabase.UsageModes.Admin)
             {
                 db.UseAsAdmin();
                 switchedToAdmin = true;
@@ -73,7 +73,7 @@ namespace BelteNix
         public override AlfaDataSet GetDbObjectPermissionsForUser(string userName)
         {
             bool switchedToAdmin = false;
-            if (db.UsageMode == AlfaDatabase.UsageModes.AdminPreset)
+            if (db.UsageMode == AlfaDatabase.UsageModes.Admin)
             {
                 db.UseAsAdmin();
                 switchedToAdmin = true;

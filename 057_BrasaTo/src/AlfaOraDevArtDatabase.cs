@@ -578,7 +578,7 @@ namespace BrasaTo
         /// </summary>
         public override void SetDBLock()
         {
-            if ((int) this.UsageMode != (int) UsageModes.AsAdmin)
+            if ((int) this.UsageMode != (int) UsageModes.Admin)
                 throw new AlfaDBException(AlfaError.DB_LOCK_INVALID_USAGEMODE);
 
             AlfaMSAlias LMSAlias = this.alias.Clone();

@@ -143,7 +143,7 @@ namespace AlfaPostgreSqlDriver
 		/// </summary>
 		public override void SetRestrictedMode()
 		{
-			if (UsageMode != AlfaDatabase.UsageModes.BriritorAdmin)
+			if (UsageMode != AlfaDatabase.UsageModes.Admin)
 				throw new AlfaDBException(AlfaError.DB_LOCK_INVALID_USAGEMODE);
 
 			try

@@ -34,9 +34,6 @@ namespace AlfaCore
             ReadOnlyUser,
             ReadOnly = 3,
             Operational = 4,
-            user = User,
-            /// <summary>Names that the callers use for Admin, User and ReadOnlyUser (the database login in use).</summary>
-            AsAdmin = Admin, BriritorAdmin = Admin, AdminPreset = Admin, AsUser = User, BriritorRuntime = User, AsReadOnly = ReadOnlyUser,
         }
         //logging fields
         protected string LogFileName = "";

@@ -316,7 +316,7 @@ namespace AlfaCore
             }
             finally
             {
-                if (orgUsageMode != AlfaDatabase.UsageModes.user)
+                if (orgUsageMode != AlfaDatabase.UsageModes.User)
                 {
                     this.ms.DB.UseAsUser();
                 }
