@@ -74,26 +74,26 @@ namespace ZendeLin
                 // when the filter is on as well. Table views show only Query. Members not named
                 // here keep their visibility.
                 if (md.Name == "AQLQuery")
-                    ((AlfaObjPropDescriptor)md).Visible = (aType == AlfaDbView.Types.Query);
+                    ((AlfaObjPropDescriptor)md).Visible = (aType == AlfaDbView.Types.AQL);
                 else if (md.Name == "FilterShowProperties")
-                    ((AlfaObjPropDescriptor)md).Visible = (aType == AlfaDbView.Types.Query);
+                    ((AlfaObjPropDescriptor)md).Visible = (aType == AlfaDbView.Types.AQL);
                 else if (md.Name == "ExcludeReferenceProperties")
                     ((AlfaObjPropDescriptor)md).Visible =
-                        (aFilter && aType == AlfaDbView.Types.Query);
+                        (aFilter && aType == AlfaDbView.Types.AQL);
                 else if (md.Name == "ExcludeBooleanProperties")
                     ((AlfaObjPropDescriptor)md).Visible =
-                        (aFilter && aType == AlfaDbView.Types.Query);
+                        (aFilter && aType == AlfaDbView.Types.AQL);
                 else if (md.Name == "ExcludeColorProperties")
                     ((AlfaObjPropDescriptor)md).Visible =
-                        (aFilter && aType == AlfaDbView.Types.Query);
+                        (aFilter && aType == AlfaDbView.Types.AQL);
                 else if (md.Name == "ExcludeIcons")
                     ((AlfaObjPropDescriptor)md).Visible =
-                        (aFilter && aType == AlfaDbView.Types.Query);
+                        (aFilter && aType == AlfaDbView.Types.AQL);
                 else if (md.Name == "ExcludeLastUpdate")
                     ((AlfaObjPropDescriptor)md).Visible =
-                        (aFilter && aType == AlfaDbView.Types.Query);
+                        (aFilter && aType == AlfaDbView.Types.AQL);
                 else if (md.Name == "Query")
-                    ((AlfaObjPropDescriptor)md).Visible = (aType == AlfaDbView.Types.Table);
+                    ((AlfaObjPropDescriptor)md).Visible = (aType == AlfaDbView.Types.NativeSql);
             }
             // Redraws the grid so the new visibility takes effect at once.
             grid.Refresh();
@@ -152,7 +152,7 @@ namespace ZendeLin
                 // Whichever query field the new type does not use is emptied, so a Table view
                 // keeps only Query and any other type keeps only AQLQuery. This runs even when the
                 // type did not change.
-                if (eType != AlfaDbView.Types.Table)
+                if (eType != AlfaDbView.Types.NativeSql)
                     view.Query = "";
                 else
                     view.AQLQuery = "";
@@ -222,11 +222,11 @@ namespace ZendeLin
             // Reads only the query field that belongs to the view's type; text left in the other
             // field does not count.
             AlfaDbView dbView = (AlfaDbView)baseObject;
-            if (dbView.Type == AlfaDbView.Types.Query && string.IsNullOrWhiteSpace(dbView.AQLQuery))
+            if (dbView.Type == AlfaDbView.Types.AQL && string.IsNullOrWhiteSpace(dbView.AQLQuery))
             {
                 return true;
             }
-            if (dbView.Type == AlfaDbView.Types.Table && string.IsNullOrWhiteSpace(dbView.Query))
+            if (dbView.Type == AlfaDbView.Types.NativeSql && string.IsNullOrWhiteSpace(dbView.Query))
             {
                 return true;
             }

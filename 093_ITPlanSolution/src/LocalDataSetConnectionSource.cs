@@ -181,7 +181,7 @@ namespace ITPlanSolution
             // Briritor views run their AQL query, and every other type runs its native query with
             // no parameters. Both queries are preprocessed by the presentation object first, and
             // an empty query gives null.
-            if (v.Type == AlfaDbView.Types.Briritor)
+            if (v.Type == AlfaDbView.Types.AQL)
             {
                 string q = v.AQLQuery;
                 if (q.IsEmptyOrNull())

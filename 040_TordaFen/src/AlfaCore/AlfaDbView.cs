@@ -17,9 +17,7 @@ namespace AlfaCore
 		{
 
             NativeSql,
-            AQL,
-            /// <summary>Names that the callers use for AQL (a query of the Briritor model) and NativeSql (a table / native SQL view).</summary>
-            Query = AQL, AQLReport = AQL, Briritor = AQL, Table = NativeSql
+            AQL
 
 		};
         public Types Type { get; set; }

@@ -421,7 +421,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
             foreach (var adHocView in adHocViews)
             {
                 var querySet = new QuerySet();
-                if (adHocView.AlfaView.Type == AlfaDbView.Types.AQLReport)
+                if (adHocView.AlfaView.Type == AlfaDbView.Types.AQL)
                 {
                     querySet = CreateAqlDBViewQuerySet(adHocView);
                 }
