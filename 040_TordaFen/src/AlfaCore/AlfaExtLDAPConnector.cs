@@ -20,9 +20,7 @@ namespace AlfaCore
     {
       V2 = 0,
       V3,
-      NA,
-      /// <summary>Names that the callers use for V2, V3 and NA (protocol not given).</summary>
-      v2 = V2, Version2 = V2, LDAP3 = V3, Unknown = NA,
+      NA
     }
 
 

@@ -337,8 +337,8 @@ namespace AlfaDesign.ExternalSource
                 // previous state.
                 AlfaExternalSourceManager.RemoveLastSucceedConnection(extSrc.SourceID);
                 AlfaExternalSourceConnection conn = (AlfaExternalSourceConnection)connCombobox.SelectedItem;
-                if (conn.ProtocolVersion == AlfaExtLDAPConnector.ProtocolVersions.LDAP3)
-                    conn.ProtocolVersion = AlfaExtLDAPConnector.ProtocolVersions.Unknown;//filter user specified protocol3 that should actualy be unknown
+                if (conn.ProtocolVersion == AlfaExtLDAPConnector.ProtocolVersions.V3)
+                    conn.ProtocolVersion = AlfaExtLDAPConnector.ProtocolVersions.NA;//filter user specified protocol3 that should actualy be unknown
                 handler.OpenConnection(conn);
                 handler.BuildRootNodes(connTree);
                 connAttrAddBtn.Enabled = false;

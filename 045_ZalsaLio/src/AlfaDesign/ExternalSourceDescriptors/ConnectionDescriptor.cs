@@ -63,7 +63,7 @@ namespace AlfaDesign.ExternalSourceDescriptors
 			SetMemberVisible("ProtocolVersion", anObj.Type == AlfaExternalSource.Types.LDAP);
 			// Base DN shows only for LDAP with Version2; the check runs only when the panel is
 			// built, so a version change needs a new descriptor.
-			SetMemberVisible("BaseDN", anObj.Type == AlfaExternalSource.Types.LDAP && aConn.ProtocolVersion == AlfaExtLDAPConnector.ProtocolVersions.Version2);
+			SetMemberVisible("BaseDN", anObj.Type == AlfaExternalSource.Types.LDAP && aConn.ProtocolVersion == AlfaExtLDAPConnector.ProtocolVersions.V2);
 		}
 
 	}

@@ -34,7 +34,7 @@ namespace AlfaDesign.ExternalSource
             TreeNode node = aTree.Nodes.Add(_connector.CurrentHandler.Path);
             // The root tag's type follows the protocol version, and BuildSubNodes and
             // GetAttributeDataSet cast the tag on the same test, so the two must stay in step.
-            if (testConn.ProtocolVersion == AlfaExtLDAPConnector.ProtocolVersions.v2)
+            if (testConn.ProtocolVersion == AlfaExtLDAPConnector.ProtocolVersions.V2)
             {
                 node.Tag = ((LDAPConnector_V2)_connector.CurrentHandler).LdapEntry;
             }
@@ -53,7 +53,7 @@ namespace AlfaDesign.ExternalSource
         public override void BuildSubNodes(TreeNode parentNode)
         {
             IEnumerator enumerator;
-            if (testConn.ProtocolVersion == AlfaExtLDAPConnector.ProtocolVersions.v2)
+            if (testConn.ProtocolVersion == AlfaExtLDAPConnector.ProtocolVersions.V2)
             {
                 // LDAP v2
                 DirectoryEntries ldapEntries = ((DirectoryEntry)parentNode.Tag).Children;
@@ -131,7 +131,7 @@ namespace AlfaDesign.ExternalSource
             ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("Name"));
             ds.Info.CreateColInfo(Tr.Translate("Value"), ds.GetColIndex("Value"));
 
-            if (testConn.ProtocolVersion == AlfaExtLDAPConnector.ProtocolVersions.v2)
+            if (testConn.ProtocolVersion == AlfaExtLDAPConnector.ProtocolVersions.V2)
             {
                 // LDAP v2
                 DirectoryEntry entry = (DirectoryEntry)aNode.Tag;
