@@ -2884,7 +2884,7 @@ public partial class AlfaPresentationApp : IPresentationObject, IDisposable
     // The switch goes ahead when no license state exists, or the state is Ok, NotProvided or
     // TokenError. Any other result silently leaves the profile unchanged.
     if (this.ms.User.LicenseValidationState == null || 
-      this.ms.User.LicenseValidationState.Result == AlfaLicenseValidationState.Results.Ok 
+      this.ms.User.LicenseValidationState.Result == AlfaLicenseValidationState.Results.OK 
       || this.ms.User.LicenseValidationState.Result == AlfaLicenseValidationState.Results.NotProvided
       || this.ms.User.LicenseValidationState.Result == AlfaLicenseValidationState.Results.TokenError)
     {

@@ -90,7 +90,7 @@ namespace PrideRen
 
 						// The state is reset to Ok, so the same result does not open the dialog
 						// again.
-						licState.Result = AlfaLicenseValidationState.Results.Ok;
+						licState.Result = AlfaLicenseValidationState.Results.OK;
 						LogHelper.WriteInfo(LogSubjects.Presentation , "AlfaPresentationHandlerLicense HandleEvent Close.");
 						e.Arg = lastEventResult;
 						e.Stop = true;

@@ -357,7 +357,7 @@ public partial class AlfaPresentationObject : IPresentationObject, IDisposable
             // checksum is updated before OnCreateInstance and the button handler run, so it stays
             // updated even if either of them aborts the action.
             if (e.LicenseState != null && !e.LicenseState.PolicyReference.IsEmpty) {
-                if (e.LicenseState.Result == AlfaLicenseValidationState.Results.New || e.LicenseState.Result == AlfaLicenseValidationState.Results.Ok) {
+                if (e.LicenseState.Result == AlfaLicenseValidationState.Results.New || e.LicenseState.Result == AlfaLicenseValidationState.Results.OK) {
                     actionInfo.Instance.PutValue("ALFA_LICENSE_POLICY", e.LicenseState.PolicyReference);
 
                     var licenseProcessor = new AlfaLicenseProcessor(ms);

@@ -25,7 +25,6 @@ namespace AlfaCore
             Incomplete = 10,
             Fatal = 11,
             Exit = 12,
-            Ok = OK,
             /// <summary>New results that the callers test for and that no validation produces yet (so no check passes because of them).</summary>
             Info = 13, MaxConcurrentLicenseUsersReached = 14,
         }

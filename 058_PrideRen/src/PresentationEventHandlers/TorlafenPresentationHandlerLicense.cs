@@ -102,7 +102,7 @@ namespace PrideRen.PresentationEventHandlers
                     }
                     // The state is reset to Ok, so this shared object does not trigger the error
                     // dialog again.
-                    licState.Result = AlfaLicenseValidationState.Results.Ok;
+                    licState.Result = AlfaLicenseValidationState.Results.OK;
                     LogHelper.WriteInfo(LogSubjects.General, "AlfaPresentationHandlerLicense HandleEvent Close.");
                     e.Arg = arg;
                     e.Stop = true;
