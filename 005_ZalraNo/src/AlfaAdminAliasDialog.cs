@@ -477,7 +477,7 @@ namespace ZalraNo
 
 				// Azure and proxy fields are filled only in OAuth mode; in other modes they keep
 				// whatever they held.
-				if (options.EmailMode == EmailModes.EmailModesEnum.OAuth)
+				if (options.EmailMode == EmailModes.EmailModesEnum.MSGraphAPI)
 				{
 					edtAzureTenantID.Text = options.AzureApp.TenantID;
 					edtAzureClientID.Text = options.AzureApp.ClientID;

@@ -69,7 +69,7 @@ namespace ZalraNo
 
             // Only the LibMailKit mode prefills host, port, encryption and login; other modes
             // leave those fields as they are.
-            if (alias.ServerOptions.EmailMode == EmailModes.EmailModesEnum.LibMailKit)
+            if (alias.ServerOptions.EmailMode == EmailModes.EmailModesEnum.SMTP)
             {
                 SMTPConfig? config = SMTPConfig.CreateFromAlias(alias, true);
                 edtSmtpServer.Text = config?.Host;

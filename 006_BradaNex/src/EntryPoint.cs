@@ -1464,7 +1464,7 @@ namespace BradaNex
 				, RestServer= "CUSTOMER_WEBSERVER_PLACEHOLDER"
 				, SuggestionUrl = "https://ideas.product.example/"
 				, SupportUrl = "https://product.example/support/"
-				, EmailMode  = EmailModes.EmailModesEnum.SendMailNow
+				, EmailMode  = EmailModes.EmailModesEnum.SMTP
 				, DefaultExecutionTimeout = 60
 				, ReportExecutionTimeout = 60
 				, ADIFExecutionTimeout = 3600
@@ -1646,7 +1646,7 @@ namespace BradaNex
 				IgnoreUserDomain = false, StackedWizards = true
 				, HelpServer = "CUSTOMER_HELPSERVER_PLACEHOLDER"
 				, WebServer= "CUSTOMER_WEBSERVER_PLACEHOLDER"
-				, EmailMode  = EmailModes.EmailModesEnum.SendMailNow
+				, EmailMode  = EmailModes.EmailModesEnum.SMTP
 				, DefaultExecutionTimeout = 0
 				, ReportExecutionTimeout = 120
 				, RebuildIndicesOnServerStart = false
@@ -1786,7 +1786,7 @@ namespace BradaNex
 				FavoriteMenuMaxCount = 20, MaxDataSetSize = 100, IDocChunk = 4,
 				ServerOptions = {
 				IgnoreUserDomain = false, StackedWizards = false
-				, EmailMode  = EmailModes.EmailModesEnum.SendMailNow
+				, EmailMode  = EmailModes.EmailModesEnum.SMTP
 				, DefaultExecutionTimeout = 0
 				, RebuildIndicesOnServerStart = false
 				, SendEMailTimeout = 100000
@@ -1904,7 +1904,7 @@ namespace BradaNex
 				IgnoreUserDomain = false, StackedWizards = true
 				, HelpServer = "CUSTOMER_HELPSERVER_PLACEHOLDER"
 				, WebServer= "CUSTOMER_WEBSERVER_PLACEHOLDER"
-				, EmailMode  = EmailModes.EmailModesEnum.SendMailNow
+				, EmailMode  = EmailModes.EmailModesEnum.SMTP
 				, DefaultExecutionTimeout = 60
 				, ReportExecutionTimeout = 120
 				, ADIFExecutionTimeout = 3600

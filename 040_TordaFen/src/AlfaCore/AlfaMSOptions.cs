@@ -1166,9 +1166,7 @@ namespace AlfaCore
         public enum EmailModesEnum
         {
             SMTP = 0,
-            MSGraphAPI = 1,
-            /// <summary>Names that the callers use for SMTP (mail through an SMTP server) and MSGraphAPI (Microsoft Graph with OAuth).</summary>
-            SendMailNow = SMTP, LibMailKit = SMTP, Graph = MSGraphAPI, OAuth = MSGraphAPI
+            MSGraphAPI = 1
         }
 
         public static string GetOriginal(EmailModesEnum aMode)
