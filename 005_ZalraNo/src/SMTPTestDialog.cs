@@ -49,7 +49,7 @@ namespace ZalraNo
             cmbSSLMode.Items.Clear();
             cmbSSLMode.Items.Add(new NamedTObject<SMTPSSLModes.SMTPSSLModesEnum>(SMTPSSLModes.GetTranslation(SMTPSSLModes.SMTPSSLModesEnum.None), SMTPSSLModes.SMTPSSLModesEnum.None));
             cmbSSLMode.Items.Add(new NamedTObject<SMTPSSLModes.SMTPSSLModesEnum>(SMTPSSLModes.GetTranslation(SMTPSSLModes.SMTPSSLModesEnum.AutoDetect), SMTPSSLModes.SMTPSSLModesEnum.AutoDetect));
-            cmbSSLMode.Items.Add(new NamedTObject<SMTPSSLModes.SMTPSSLModesEnum>(SMTPSSLModes.GetTranslation(SMTPSSLModes.SMTPSSLModesEnum.ForceSTARTTLS), SMTPSSLModes.SMTPSSLModesEnum.ForceSTARTTLS));
+            cmbSSLMode.Items.Add(new NamedTObject<SMTPSSLModes.SMTPSSLModesEnum>(SMTPSSLModes.GetTranslation(SMTPSSLModes.SMTPSSLModesEnum.TLS), SMTPSSLModes.SMTPSSLModesEnum.TLS));
             // Item order is positional: 0 None, 1 AutoDetect, 2 ForceSTARTTLS. OnSend maps the
             // index back the same way, so both must change together.
             cmbSSLMode.SelectedIndex = 1;
@@ -84,7 +84,7 @@ namespace ZalraNo
                             cmbSSLMode.SelectedIndex = 1;
                             break;
                         }
-                        case SMTPSSLModes.SMTPSSLModesEnum.ForceSTARTTLS:
+                        case SMTPSSLModes.SMTPSSLModesEnum.TLS:
                         {
                             cmbSSLMode.SelectedIndex = 2;
                             break;
@@ -190,7 +190,7 @@ namespace ZalraNo
                 }
                 else if (cmbSSLMode.SelectedIndex == 2)
                 {
-                    lSSLMode = SMTPSSLModes.SMTPSSLModesEnum.ForceSTARTTLS;
+                    lSSLMode = SMTPSSLModes.SMTPSSLModesEnum.TLS;
                 }
 
                 result = EMailManager.SendMailKitEmail(lMessage, lMailServer, lPortInt, lSSLMode, chkEnableSMTPAuthentication.Checked, edtSMTPUser.Text, edtSMTPPassword.Text, ms.Alias.ServerOptions.SendEMailTimeout, null);

@@ -1092,7 +1092,7 @@ namespace BradaNex
 				if (arguments.ResultArguments.ContainsKey("smtp_usetls") ? useTls : false)
 				{
 					targetMsAlias.ServerOptions.SMTPConfig.EnableSSL = true;
-					targetMsAlias.ServerOptions.SMTPConfig.SslMode = SMTPSSLModes.SMTPSSLModesEnum.StartTlsAlways;
+					targetMsAlias.ServerOptions.SMTPConfig.SslMode = SMTPSSLModes.SMTPSSLModesEnum.TLS;
 				}
 				else
 				{

@@ -1208,8 +1208,6 @@ namespace AlfaCore
             SSL = 1,
             [System.ComponentModel.Description("TLS")]
             TLS = 2,
-            /// <summary>Names that the callers use for SSL (implicit, on connect) and TLS (explicit STARTTLS).</summary>
-            Implicit = SSL, Explicit = TLS, ForceSTARTTLS = TLS, StartTlsAlways = TLS,
             /// <summary>New kind: let the mail library detect the secure mode; the callers list it beside the others.</summary>
             AutoDetect = 3,
         }
