@@ -93,7 +93,7 @@ public class CustomExplorerHtmlViewHandler : AlfaExecutable
 				return;
 			// The current user is always added, so a user who is signed on personally still counts
 			// even when the proxy group does not contain them.
-			AlfaRefArray wfUsers = Cntx.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.Workflow, userName, true).GetAllPersons();
+			AlfaRefArray wfUsers = Cntx.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.Workflows, userName, true).GetAllPersons();
 			wfUsers.Adjoin(userRef);
 			AlfaPresentationExplorer parentExplorer = anObject.GetParentExplorer();
 			CustomExplorerNodeHtmlTemplate anXHTMLDoc = new CustomExplorerNodeHtmlTemplate(Cntx.ModelSource, aPORef);

@@ -44,7 +44,7 @@ namespace ITPlanSolution
 
                 // The user also sees the open assignments of absent people for whom the user is
                 // the role deputy.
-                AlfaRefArray persons = new AlfaPersonProxyManager(Cntx.ModelSource).GetAllAbsentByDeputyAndCategory(user, AlfaPersonProxy.Categories.Role).GetAllPersons();
+                AlfaRefArray persons = new AlfaPersonProxyManager(Cntx.ModelSource).GetAllAbsentByDeputyAndCategory(user, AlfaPersonProxy.Categories.Assignments).GetAllPersons();
                 persons.Add(user);
                 // The user may also be among the absent persons, so duplicates are removed to
                 // avoid querying the same person twice.

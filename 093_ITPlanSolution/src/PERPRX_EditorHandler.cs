@@ -11,7 +11,7 @@ namespace ITPlanSolution
 	[AlfaClass("EditorHandler")]
 	public class PERPRX_EditorHandler : AlfaExecutable
 	{
-		protected AlfaPersonProxy.Categories category = AlfaPersonProxy.Categories.None;
+		protected AlfaPersonProxy.Categories category = AlfaPersonProxy.Categories.Unknown;
 
 		public PERPRX_EditorHandler()
 		{
@@ -66,7 +66,7 @@ namespace ITPlanSolution
 
                 // ModelType and ElementType build the same list, made of every tabled descendant
                 // of Artifact.
-                if (category == AlfaPersonProxy.Categories.ModelType || category == AlfaPersonProxy.Categories.ElementType)
+                if (category == AlfaPersonProxy.Categories.Unknown || category == AlfaPersonProxy.Categories.Unknown)
                 {
                     AlfaClass cls = AlfaRunTimeEnv.ModelSource.FindClassByName("Artifact");
                     if (cls != null)
@@ -103,7 +103,7 @@ namespace ITPlanSolution
                     }
                 }
                 else
-                    if (category == AlfaPersonProxy.Categories.WorkflowType)
+                    if (category == AlfaPersonProxy.Categories.Workflows)
                     {
                         AlfaSql query = new AlfaSql("WorkflowTemplate", "Name,Caption", "Name");
                         AlfaDataSet wdsAll = Cntx.GetDataSet(query);

@@ -43,7 +43,7 @@ namespace ITPlanSolution
                 // Assignments are counted for every person the user stands in for through a Person
                 // proxy, and the user is added to that list. Adjoin is used here so the user's own
                 // reference is added to the set of people.
-                AlfaRefArray persons = proxies.Get(AlfaPersonProxy.Categories.Person).GetAllPersons();
+                AlfaRefArray persons = proxies.Get(AlfaPersonProxy.Categories.General).GetAllPersons();
                 persons.Adjoin(userRef);
 
                 AlfaReleaseStatusManager statusMgr = new AlfaReleaseStatusManager();
@@ -102,7 +102,7 @@ namespace ITPlanSolution
                 LogHelper.WriteDebug(LogSubjects.General, "Check Workflows");
                 // Workflow counting uses the Rule proxy category, not the Person category used for
                 // assignments, so the two links can cover different sets of people.
-                AlfaPersonProxyArray workflowProxies = proxies.Get(AlfaPersonProxy.Categories.Rule);
+                AlfaPersonProxyArray workflowProxies = proxies.Get(AlfaPersonProxy.Categories.Workflows);
                 AlfaRefArray fullPersonList = workflowProxies.GetAllPersons();
                 fullPersonList.Adjoin(userRef);
                 cnt = 0;

@@ -72,7 +72,7 @@ namespace ITPlanSolution
             string aAssignmentUserGroupName = anInst.ClassAndStereotypeName;
             // Groups are looked up by class and stereotype name, so a stereotype without its own
             // rights group gets no access here.
-            AlfaPersonProxyArray aAssignmentTypeGroups = aRightsManager.Proxies.Get(AlfaPersonProxy.Categories.RightsManagement, aAssignmentUserGroupName, true);
+            AlfaPersonProxyArray aAssignmentTypeGroups = aRightsManager.Proxies.Get(AlfaPersonProxy.Categories.Assignments, aAssignmentUserGroupName, true);
             if (aAssignmentTypeGroups.Count > 0)
             {
                 AlfaRefArray aAssignmentTypePersons = aAssignmentTypeGroups.GetAllPersons();
@@ -247,7 +247,7 @@ namespace ITPlanSolution
                     // Use multiple temporary tables
                     sb = Cntx.ModelSource.DB.GetTemporaryTableQuery(aRefs).Item2;
 
-                    AlfaPersonProxyArray aAssignmentTypeGroups = aRightsManager.Proxies.Get(AlfaPersonProxy.Categories.RightsManagement, aObjectClass, true);
+                    AlfaPersonProxyArray aAssignmentTypeGroups = aRightsManager.Proxies.Get(AlfaPersonProxy.Categories.Assignments, aObjectClass, true);
                     if (aAssignmentTypeGroups.Count > 0) {
                         AlfaRefArray aAssignmentTypePersons = aAssignmentTypeGroups.GetAllPersons();
                         

@@ -88,7 +88,7 @@ namespace ITPlanSolution
 						 // The proxies are fetched only when proxy steps are shown. Every later
 						 // use of them is guarded by the same flag, so they are never read while
 						 // null.
-						 proxies = Cntx.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.Person, templateNames, true);
+						 proxies = Cntx.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.General, templateNames, true);
 						AlfaRefArray proxyPersons = proxies.GetAllPersons();
 
 						(allUsers as System.Collections.ArrayList).AddRange(proxyPersons);

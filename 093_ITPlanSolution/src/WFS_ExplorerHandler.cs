@@ -73,7 +73,7 @@ namespace ITPlanSolution
                     }
 
                     AlfaReference userRef = Cntx.GetCurrentUser().Reference;
-                    AlfaPersonProxyArray userProxies = Cntx.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.User, "", true);
+                    AlfaPersonProxyArray userProxies = Cntx.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.General, "", true);
 
                     AlfaRefArray wfPersons = userProxies.GetAllPersons();
                     // The current user is added to the represented persons, so one loop queries

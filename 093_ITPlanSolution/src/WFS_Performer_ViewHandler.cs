@@ -62,7 +62,7 @@ namespace ITPlanSolution
 
         // Everyone behind the workflow template's person proxy, plus the current user;
         // EnableButtons treats a match on any of them as the user being a performer.
-        AlfaRefArray wfUsers = Cntx.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.WorkflowTemplate,wf.Name,true).GetAllPersons();
+        AlfaRefArray wfUsers = Cntx.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.Workflows,wf.Name,true).GetAllPersons();
         // Adjoin adds the current user to the list.
         wfUsers.Adjoin(userRef);
 

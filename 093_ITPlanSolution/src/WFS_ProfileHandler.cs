@@ -57,7 +57,7 @@ namespace ITPlanSolution
 					enabled = false;
 					// Candidates are the members of the logical group named after the workflow
 					// plus the user, with duplicates removed so each is checked once.
-					AlfaRefArray candidates = Cntx.ModelSource.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.LogicalGroups, workflowName, true).GetAllPersons();
+					AlfaRefArray candidates = Cntx.ModelSource.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.Workflows, workflowName, true).GetAllPersons();
 					candidates.Add(userRef);
 					candidates.RemoveDuplications();
 					for (int i = 0; i < candidates.Count; i++)

@@ -12,15 +12,7 @@ namespace AlfaCore
         /// Unknown is the fallback for unparsable text; General means a deputy covers all
         /// categories.
         /// </summary>
-        public enum Categories {
-            Unknown, General, Assignments, Monitors, Workflows,
-            /// <summary>Names that the callers use for Workflows (proxies for workflows, their templates and rules).</summary>
-            Workflow = Workflows, WorkflowTemplate = Workflows, WorkflowType = Workflows, LogicalGroups = Workflows, Rule = Workflows,
-            /// <summary>Names that the callers use for General (a person's general deputy) and Assignments (role / rights assignments).</summary>
-            Person = General, User = General, Role = Assignments, RightsManagement = Assignments,
-            /// <summary>Names that the callers use for Unknown, and names with no meaning readable from the callers.</summary>
-            None = Unknown, ModelType = Unknown, ElementType = Unknown,
-        };
+        public enum Categories { Unknown, General, Assignments, Monitors, Workflows };
 
         /// <summary>
         /// Parsing is case-sensitive and never throws; null, empty or unknown names yield Unknown
