@@ -320,7 +320,7 @@ namespace ZendeLin
       // Slide publications always get a mappings folder. Other publications get one only when the
       // entry has a template, so the folder appears and disappears with the template assignment
       // (see OnNodeChanged).
-      if (aPubEntry.TopParent.DocType == AlfaPublicationDef.DocumentType.Slide)
+      if (aPubEntry.TopParent.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
       {
         this.CreateMappingsNode(aNode, aPubEntry, aSelObj);
       }
@@ -671,7 +671,7 @@ namespace ZendeLin
       {
         AlfaPublicationEntry entry = this.GetParentEntry(aNode);
         // Only slide publications with at least one mapping get a grid for the mappings folder.
-        if (entry.TopParent.DocType == AlfaPublicationDef.DocumentType.Slide &&
+        if (entry.TopParent.DocType == AlfaPublicationDef.DocumentType.PowerPoint &&
           entry.Mappings != null && entry.Mappings.Count > 0)
         {          
           descr = new MappingInfoArrayDescriptor(grid, entry);  
@@ -754,7 +754,7 @@ namespace ZendeLin
         {
           // The mappings folder only depends on the template for non-slide publications (see
           // BuildPublicationEntryNode).
-          if (entry.TopParent.DocType != AlfaPublicationDef.DocumentType.Slide)
+          if (entry.TopParent.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
           {            
             string oldValue = (string)e.OldValue;
             if (oldValue != entry.TemplateName)
@@ -893,12 +893,12 @@ namespace ZendeLin
         AlfaPublicationDef publication = GetParentPublication(aNode);
         mi = aMenu.AddItem(Tr.Translate("Add Publication Entry"), "CmAddPublicationEntry");
         mi.Enabled = (publication.State != AlfaReport.States.Active);
-        if (publication.DocType == AlfaPublicationDef.DocumentType.Slide)
+        if (publication.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
         {
           mi = aMenu.AddItem(Tr.Translate("Add Slide Mapping"), "CmAddSlideMapping");
           mi.Enabled = (publication.State != AlfaReport.States.Active);
         }
-        if (publication.DocType != AlfaPublicationDef.DocumentType.Slide)
+        if (publication.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
         {
           mi = aMenu.AddItem(Tr.Translate("Show Assigned Publication Template"), "CmShowTemplate");
           this.CeShowAssignedTemplate(mi);
@@ -908,7 +908,7 @@ namespace ZendeLin
       else if (IsNodeMappingsFolder(aNode))
       {
         AlfaPublicationDef publication = GetParentPublication(aNode);
-        if (publication.DocType == AlfaPublicationDef.DocumentType.Slide)
+        if (publication.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
         {
           mi = aMenu.AddItem(Tr.Translate("Add Slide Mapping"), "CmAddSlideMapping");
           mi.Enabled = (publication.State != AlfaReport.States.Active);
@@ -925,7 +925,7 @@ namespace ZendeLin
         // Uses SelectedNode rather than aNode. Both are the same when the menu is built for the
         // selection.
         AlfaPublicationDef publication = GetParentPublication(this.SelectedNode);
-        if (publication.DocType == AlfaPublicationDef.DocumentType.Slide)
+        if (publication.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
         {
           AlfaMappingInfo mapInfo = this.SelectedNode.Tag as AlfaMappingInfo;
           // Only top-level slide mappings can receive child mappings, which limits nesting to two
@@ -939,7 +939,7 @@ namespace ZendeLin
         }
         else
         {
-          if (publication.DocType != AlfaPublicationDef.DocumentType.Slide)
+          if (publication.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
           {
             aMenu.AddItem(Tr.Translate("Show Bookmark in Publication Template"), "CmShowTemplate");
             aMenu.AddSeparator();
@@ -949,14 +949,14 @@ namespace ZendeLin
       else if (aNode.Tag is AlfaPublicationTemplateInfo)
       {
         AlfaPublicationTemplateInfo template = aNode.Tag as AlfaPublicationTemplateInfo;
-        if (template.DocType != AlfaPublicationDef.DocumentType.Slide)
+        if (template.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
         {
           aMenu.AddItem(Tr.Translate("Show Publication Template") + "...", "CmShowTemplate");
           aMenu.AddSeparator();
         }
         aMenu.AddItem(Tr.Translate("Reload Publication Template..."), "CmReloadTemplate");
         
-        if (template.DocType != AlfaPublicationDef.DocumentType.Slide)
+        if (template.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
         {
           aMenu.AddItem(Tr.Translate("Save as Word Document") + "...", "CmSaveTemplateToDiskAsDoc");
           aMenu.AddItem(Tr.Translate("Save as Word Template") + "...", "CmSaveTemplateToDiskAsTemplate");
@@ -1093,7 +1093,7 @@ namespace ZendeLin
       else if (SelectedNode.Tag is AlfaMappingInfo)
       {
         AlfaPublicationDef publ = GetParentPublication(SelectedNode);
-        entry.Enabled = (publ.DocType == AlfaPublicationDef.DocumentType.Slide);
+        entry.Enabled = (publ.DocType == AlfaPublicationDef.DocumentType.PowerPoint);
       }
     }
 
@@ -1114,7 +1114,7 @@ namespace ZendeLin
       else if (SelectedNode.Tag is AlfaMappingInfo)
       {
         AlfaPublicationDef publ = GetParentPublication(SelectedNode);
-        entry.Enabled = (publ.DocType == AlfaPublicationDef.DocumentType.Slide);
+        entry.Enabled = (publ.DocType == AlfaPublicationDef.DocumentType.PowerPoint);
       }
     }
 
@@ -1140,12 +1140,12 @@ namespace ZendeLin
         AlfaPublicationDef publ = GetParentPublication(SelectedNode);
         // Pasting into a mapping adds a child mapping, so it is only allowed on top-level slide
         // mappings, matching the menu rule.
-        entry.Enabled = (publ.DocType == AlfaPublicationDef.DocumentType.Slide && selMapInfo.Parent == null);
+        entry.Enabled = (publ.DocType == AlfaPublicationDef.DocumentType.PowerPoint && selMapInfo.Parent == null);
       }
       else if (IsNodeMappingsFolder(SelectedNode))
       {
         AlfaPublicationDef publ = GetParentPublication(SelectedNode);
-        entry.Enabled = (publ.DocType == AlfaPublicationDef.DocumentType.Slide);
+        entry.Enabled = (publ.DocType == AlfaPublicationDef.DocumentType.PowerPoint);
       }
       else if (IsNodeTemplatesFolder(SelectedNode))
       {
@@ -1178,7 +1178,7 @@ namespace ZendeLin
       else if (SelectedNode.Tag is AlfaMappingInfo)
       {
         AlfaPublicationDef publ = GetParentPublication(SelectedNode);
-        canCreate = (publ.DocType == AlfaPublicationDef.DocumentType.Slide);
+        canCreate = (publ.DocType == AlfaPublicationDef.DocumentType.PowerPoint);
       }
       else if (IsNodePublicationGroupFolder(aNode)) canCreate = false;
       else canCreate = true;
@@ -1198,7 +1198,7 @@ namespace ZendeLin
       else if (SelectedNode.Tag is AlfaMappingInfo)
       {
         AlfaPublicationDef publ = GetParentPublication(SelectedNode);
-        canCreate = (publ.DocType == AlfaPublicationDef.DocumentType.Slide);
+        canCreate = (publ.DocType == AlfaPublicationDef.DocumentType.PowerPoint);
       }
       else if (IsNodePublicationGroupFolder(aNode)) canCreate = false;
       else canCreate = true;
@@ -1219,7 +1219,7 @@ namespace ZendeLin
       else if (SelectedNode.Tag is AlfaMappingInfo)
       {
         AlfaPublicationDef publ = GetParentPublication(SelectedNode);
-        canCreate = (publ.DocType == AlfaPublicationDef.DocumentType.Slide);
+        canCreate = (publ.DocType == AlfaPublicationDef.DocumentType.PowerPoint);
       }
       else if (IsNodePublicationGroupFolder(aNode)) canCreate = false;
       else canCreate = true;
@@ -1239,12 +1239,12 @@ namespace ZendeLin
       {
         AlfaMappingInfo selMapInfo = SelectedNode.Tag as AlfaMappingInfo;
         AlfaPublicationDef publ = GetParentPublication(SelectedNode);
-        canCreate = (publ.DocType == AlfaPublicationDef.DocumentType.Slide && selMapInfo.Parent == null);
+        canCreate = (publ.DocType == AlfaPublicationDef.DocumentType.PowerPoint && selMapInfo.Parent == null);
       }
       else if (IsNodeMappingsFolder(aNode))
       {
         AlfaPublicationDef publ = GetParentPublication(SelectedNode);
-        canCreate = (publ.DocType == AlfaPublicationDef.DocumentType.Slide);
+        canCreate = (publ.DocType == AlfaPublicationDef.DocumentType.PowerPoint);
       }
       else if (IsNodePublicationGroupFolder(aNode)) canCreate = false;
       else canCreate = true;
@@ -2129,7 +2129,7 @@ namespace ZendeLin
       AlfaPublicationEntry entry = GetParentEntry(SelectedNode);
       // Only slide publications take slide mappings; other document types return without doing
       // anything. This check and GetParentEntry run before the try block.
-      if (entry.TopParent.DocType != AlfaPublicationDef.DocumentType.Slide) return;
+      if (entry.TopParent.DocType != AlfaPublicationDef.DocumentType.PowerPoint) return;
       AlfaPublicationDef publ = GetParentPublication(SelectedNode);
       AlfaExplNode node0 = SelectedNode;
       try
@@ -2181,8 +2181,8 @@ namespace ZendeLin
           AlfaPublicationDef.DocumentType docType = AlfaPublicationDef.DocumentType.Word;
           switch (publication.DocType)
           {
-            case AlfaPublicationDef.DocumentType.Slide:
-              docType = AlfaPublicationDef.DocumentType.Slide;
+            case AlfaPublicationDef.DocumentType.PowerPoint:
+              docType = AlfaPublicationDef.DocumentType.PowerPoint;
               break;
             default: docType = AlfaPublicationDef.DocumentType.Word;
               break;

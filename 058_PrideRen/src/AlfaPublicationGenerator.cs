@@ -1155,7 +1155,7 @@ namespace PrideRen
                 case AlfaCore.AlfaPublicationDef.DocumentType.PDF:
                 case AlfaCore.AlfaPublicationDef.DocumentType.Word:
                     return new PubDefWordGenerator(this, anInfo);
-                case AlfaCore.AlfaPublicationDef.DocumentType.Powerpoint:
+                case AlfaCore.AlfaPublicationDef.DocumentType.PowerPoint:
                     {
                         var gen = new PubDefPowerPointGenerator(this, anInfo);
                         gen.SetMetafileOptions();

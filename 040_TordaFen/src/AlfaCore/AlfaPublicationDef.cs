@@ -395,9 +395,6 @@ public class AlfaPublicationDef : IAlfaPublicationNode, IAlfaXmlSerializable, IC
         Word = 0,
         PDF = 1,
         PowerPoint = 2,
-        Powerpoint = PowerPoint,
-        /// <summary>Names that the callers use for PowerPoint (a presentation of slides).</summary>
-        Presentation = PowerPoint, Slide = PowerPoint,
     }
 
     /// <summary>

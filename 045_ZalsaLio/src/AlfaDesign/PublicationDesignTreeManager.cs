@@ -207,7 +207,7 @@ namespace AlfaDesign
 
             // PowerPoint entries always get a Mappings folder. Word entries get one only when a
             // template is assigned.
-            if (aPubEntry.TopParent.DocType == AlfaPublicationDef.DocumentType.Powerpoint)
+            if (aPubEntry.TopParent.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
             {
                 TreeNode mapNode = CreateMappingsNode(aNode, aPubEntry, aSelObj);
             }
@@ -443,7 +443,7 @@ namespace AlfaDesign
                 AlfaPublicationEntry entry = GetParentEntry(aNode);
                 // The mappings folder shows a property grid only for PowerPoint entries that
                 // already have mappings.
-                if (entry.TopParent.DocType == AlfaPublicationDef.DocumentType.Powerpoint && entry.Mappings != null && entry.Mappings.Count > 0)
+                if (entry.TopParent.DocType == AlfaPublicationDef.DocumentType.PowerPoint && entry.Mappings != null && entry.Mappings.Count > 0)
                 {
                     descr = new MappingInfoArrayDescriptor(propGrid, entry);
                 }    
@@ -518,7 +518,7 @@ namespace AlfaDesign
                 AlfaPublicationEntry pubEntry = (AlfaPublicationEntry)node.Tag;
                 if (e.Field.Name == nameof(AlfaPublicationEntry.TemplateName))
                 {
-                    if (pubEntry.TopParent.DocType != AlfaPublicationDef.DocumentType.Powerpoint)
+                    if (pubEntry.TopParent.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                     {
                         string oldVal = (string)e.OldValue;
                         if (oldVal != pubEntry.TemplateName)
@@ -558,7 +558,7 @@ namespace AlfaDesign
                 SetChanges(pd);
                 // The preview is refreshed only when one exists and the publication is a Word
                 // publication.
-                if (this.htmlControl != null && pd.DocType != AlfaPublicationDef.DocumentType.Powerpoint)
+                if (this.htmlControl != null && pd.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     HtmlControl.Name = templInfo.Name;
                     designManager.RescanDocument(HtmlControl);
@@ -702,7 +702,7 @@ namespace AlfaDesign
                 entry.Enabled = def.State != AlfaReport.States.ACTIVE;
                 aMenu.AddEntry(entry);
 
-                if (def.DocType == AlfaPublicationDef.DocumentType.Powerpoint)
+                if (def.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     entry = new AlfaUniEntry("addMapping", Tr.Translate("Add Slide Mapping"), null, false);
                     entry.Handler += CmAddSlideMapping;
@@ -710,7 +710,7 @@ namespace AlfaDesign
                     aMenu.Entries.Add(entry);
                 }
 
-                if (def.DocType != AlfaPublicationDef.DocumentType.Powerpoint)
+                if (def.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     entry = new AlfaUniEntry("showAssignedTemplate", Tr.Translate("Show Assigned Publication Template"), null, false);
                     entry.Enabler += CeShowAssignedTemplate;
@@ -727,7 +727,7 @@ namespace AlfaDesign
             else if (IsNodeMappingsFolder(SelectedNode))
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                if (def.DocType == AlfaPublicationDef.DocumentType.Powerpoint)
+                if (def.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     entry = new AlfaUniEntry("addMapping", Tr.Translate("Add Slide Mapping"), null, false);
                     entry.Handler += CmAddSlideMapping;
@@ -738,7 +738,7 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                if (def.DocType != AlfaPublicationDef.DocumentType.Powerpoint)
+                if (def.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     entry = new AlfaUniEntry("showBookmarkInTemplate", Tr.Translate("Show Bookmark in Publication Template"), null, false);
                     entry.Handler += CmShowBookmarkInTemplate;
@@ -761,7 +761,7 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaPublicationTemplateInfo)
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                if (def.DocType != AlfaPublicationDef.DocumentType.Powerpoint)
+                if (def.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     entry = new AlfaUniEntry("showTemplate", Tr.Translate("Show Publication Template"), null, false);
                     entry.Handler += CmShowTemplate;
@@ -807,7 +807,7 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                res = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint;
+                res = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }else if (aNode.Tag is string && ((string)aNode.Tag) == publicationGroupNodeTag)
                 res = false;
             else
@@ -828,7 +828,7 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                res = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint;
+                res = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else if (IsNodePublicationGroupFolder(aNode))
                 res = false;
@@ -850,7 +850,7 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                res = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint;
+                res = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else if (IsNodePublicationGroupFolder(aNode))
                 res = false;
@@ -873,12 +873,12 @@ namespace AlfaDesign
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
                 // A paste onto a mapping is allowed only for top-level PowerPoint mappings,
                 // because the pasted item becomes its child.
-                res = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint && mapInfo.Parent == null;
+                res = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint && mapInfo.Parent == null;
             }
             else if (IsNodeMappingsFolder(aNode))
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                res = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint;
+                res = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else if (IsNodePublicationGroupFolder(aNode))
                 res = false;
@@ -962,9 +962,9 @@ namespace AlfaDesign
                     docType = AlfaPublicationDef.DocumentType.Word;
                     break; 
                 }
-                case AlfaPublicationDef.DocumentType.Powerpoint:
+                case AlfaPublicationDef.DocumentType.PowerPoint:
                 {
-                    docType = AlfaPublicationDef.DocumentType.Powerpoint;
+                    docType = AlfaPublicationDef.DocumentType.PowerPoint;
                     break;
                 }
             }
@@ -999,7 +999,7 @@ namespace AlfaDesign
         {
             AlfaPublicationEntry parentPubEntry = GetParentEntry(SelectedNode);
             // Slide mappings exist only in PowerPoint publications.
-            if (parentPubEntry.TopParent.DocType != AlfaPublicationDef.DocumentType.Powerpoint)
+            if (parentPubEntry.TopParent.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 return;
             AlfaPublicationDef topParent = GetParentPublication(SelectedNode);
             BeginUpdate();
@@ -1114,7 +1114,7 @@ namespace AlfaDesign
         protected void CeShowAssignedTemplate(AlfaUniEntry anEntry)
         {
             AlfaPublicationEntry tInfo = (AlfaPublicationEntry)SelectedNode.Tag;
-            anEntry.Enabled = tInfo.HasTemplate && tInfo.TopParent.DocType != AlfaPublicationDef.DocumentType.Powerpoint;
+            anEntry.Enabled = tInfo.HasTemplate && tInfo.TopParent.DocType != AlfaPublicationDef.DocumentType.PowerPoint;
         }
 
         protected void CmShowBookmarkInTemplate(AlfaUniEntry anEntry)
@@ -1416,7 +1416,7 @@ namespace AlfaDesign
             AlfaPublicationTemplateInfo tInfo = (AlfaPublicationTemplateInfo)SelectedNode.Tag;
             using (SaveFileDialog sf = new SaveFileDialog())
             {
-                if(tInfo.DocType == AlfaPublicationDef.DocumentType.Powerpoint)
+                if(tInfo.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     sf.FileName = string.Format("{0}.pptx", tInfo.Name);
                     sf.Filter = "Microsoft PowerPoint files|*.pptx";
@@ -1496,7 +1496,7 @@ namespace AlfaDesign
                 tmpltInfo.ReloadFromFile(ms, tmpltPath[0]);
                 // PowerPoint templates only refresh the slide manager; they have no bookmark
                 // mappings to rebuild.
-                if(parentPub.DocType == AlfaPublicationDef.DocumentType.Powerpoint)
+                if(parentPub.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     slideManager.LoadTemplate(tmpltInfo);
                     SetChanges(parentPub);
@@ -1574,7 +1574,7 @@ namespace AlfaDesign
                     dlg.Filter = "Microsoft Word templates|*.dot;*.dotx";
                     break;
                 }
-                case AlfaPublicationDef.DocumentType.Powerpoint:
+                case AlfaPublicationDef.DocumentType.PowerPoint:
                 {
                     dlg.Filter = "Microsoft PowerPoint|*.pptx";
                     break;
@@ -1652,7 +1652,7 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint;
+                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
         }
 
@@ -1700,7 +1700,7 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint;
+                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else
                 entry.Enabled = true;
@@ -2009,12 +2009,12 @@ namespace AlfaDesign
             {
                 AlfaMappingInfo mapInfo = SelectedNode.Tag as AlfaMappingInfo;
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint && mapInfo.Parent == null;
+                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint && mapInfo.Parent == null;
             }
             else if (IsNodeMappingsFolder(SelectedNode))
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint;
+                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else if (IsNodeTemplatesFolder(SelectedNode))
             {
@@ -2350,7 +2350,7 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef def = GetParentPublication(SelectedNode);
-                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.Powerpoint;
+                entry.Enabled = def.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
         }
 

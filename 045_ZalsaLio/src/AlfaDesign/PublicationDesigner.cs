@@ -257,7 +257,7 @@ namespace AlfaDesign
                 CreatePublicationEntryNode(aNode, child, aSelObj);
             }
 
-            if (aPubEntry.TopParent.DocType == AlfaPublicationDef.DocumentType.Presentation)
+            if (aPubEntry.TopParent.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
             {
                 // Slide mappings
                 CreateMappingsNode(aNode, aPubEntry, aSelObj);
@@ -524,7 +524,7 @@ namespace AlfaDesign
             else if (IsNodeMappingsFolder(aNode) == true)
             {
                 AlfaPublicationEntry parentEntry = GetParentEntry(aNode);
-                if (parentEntry.TopParent.DocType == AlfaPublicationDef.DocumentType.Presentation)
+                if (parentEntry.TopParent.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     if (parentEntry.Mappings != null && parentEntry.Mappings.Count > 0)
                     {
@@ -619,7 +619,7 @@ namespace AlfaDesign
                 // Presentation entries keep their slide mappings regardless of template.
                 if (e.Field.Name == "TemplateName")
                 {
-                    if (entry.TopParent.DocType != AlfaPublicationDef.DocumentType.Presentation)
+                    if (entry.TopParent.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                     {
                         // Mappings
                         string oldTmpName = (string)e.OldValue;
@@ -673,7 +673,7 @@ namespace AlfaDesign
 
                 // The preview is renamed and the document list refreshed only for Word
                 // publications, which use the HTML preview.
-                if (this.htmlControl != null && parentPub.DocType != AlfaPublicationDef.DocumentType.Presentation)
+                if (this.htmlControl != null && parentPub.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     this.HtmlControl.Name = tInfo.Name;
                     designManager.RescanDocument(this.HtmlControl);
@@ -834,7 +834,7 @@ namespace AlfaDesign
                 entry.Enabled = parentPub.State != AlfaReport.States.Active;
                 aMenu.AddEntry(entry);
 
-                if (parentPub.DocType == AlfaPublicationDef.DocumentType.Presentation)
+                if (parentPub.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     entry = new AlfaUniEntry("addMapping", Tr.Translate("Add Slide Mapping"), null, false);
                     entry.Handler += new ActionHandler(CmAddSlideMapping);
@@ -842,7 +842,7 @@ namespace AlfaDesign
                     aMenu.Entries.Add(entry);
                 }
 
-                if (parentPub.DocType != AlfaPublicationDef.DocumentType.Presentation)
+                if (parentPub.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     entry = new AlfaUniEntry("showAssignedTemplate", Tr.Translate("Show Assigned Publication Template"), null, false);
                     entry.Enabler += new ItemEnabler(this.CeShowAssignedTemplate);
@@ -864,7 +864,7 @@ namespace AlfaDesign
             if (IsNodeMappingsFolder(SelectedNode) == true)
             {
                 AlfaPublicationDef parentPub = GetParentPublication(SelectedNode);
-                if (parentPub.DocType == AlfaPublicationDef.DocumentType.Presentation)
+                if (parentPub.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     entry = new AlfaUniEntry("addMapping", Tr.Translate("Add Slide Mapping"), null, false);
                     entry.Handler += new ActionHandler(CmAddSlideMapping);
@@ -877,7 +877,7 @@ namespace AlfaDesign
             if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef parentPub = GetParentPublication(SelectedNode);
-                if (parentPub.DocType != AlfaPublicationDef.DocumentType.Presentation)
+                if (parentPub.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     entry = new AlfaUniEntry("showBookmarkInTemplate", Tr.Translate("Show Bookmark in Publication Template"), null, false);
                     entry.Handler += new ActionHandler(CmShowBookmarkInTemplate);
@@ -897,7 +897,7 @@ namespace AlfaDesign
 
             if (SelectedNode.Tag is AlfaPublicationTemplateInfo)
             {
-                if (GetParentPublication(SelectedNode).DocType != AlfaPublicationDef.DocumentType.Presentation)
+                if (GetParentPublication(SelectedNode).DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     entry = new AlfaUniEntry("showTemplate", Tr.Translate("Show Publication Template"), null, false);
                     entry.Handler += new ActionHandler(CmShowTemplate);
@@ -953,7 +953,7 @@ namespace AlfaDesign
             }
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
-                bCan = GetParentPublication(SelectedNode).DocType == AlfaPublicationDef.DocumentType.Presentation;
+                bCan = GetParentPublication(SelectedNode).DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else if (IsNodePublicationGroupFolder(aNode) == true)
             {
@@ -981,7 +981,7 @@ namespace AlfaDesign
             }
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
-                bCan = GetParentPublication(SelectedNode).DocType == AlfaPublicationDef.DocumentType.Presentation;
+                bCan = GetParentPublication(SelectedNode).DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else if (IsNodePublicationGroupFolder(aNode) == true)
             {
@@ -1008,7 +1008,7 @@ namespace AlfaDesign
             }
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
-                bCan = GetParentPublication(SelectedNode).DocType == AlfaPublicationDef.DocumentType.Presentation;
+                bCan = GetParentPublication(SelectedNode).DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else if (IsNodePublicationGroupFolder(aNode) == true)
             {
@@ -1036,11 +1036,11 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaMappingInfo tmp = SelectedNode.Tag as AlfaMappingInfo;
-                bCan = (GetParentPublication(SelectedNode).DocType == AlfaPublicationDef.DocumentType.Presentation) && tmp.Parent == null;
+                bCan = (GetParentPublication(SelectedNode).DocType == AlfaPublicationDef.DocumentType.PowerPoint) && tmp.Parent == null;
             }
             else if (IsNodeMappingsFolder(aNode) == true)
             {
-                bCan = GetParentPublication(SelectedNode).DocType == AlfaPublicationDef.DocumentType.Presentation;
+                bCan = GetParentPublication(SelectedNode).DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else if (IsNodePublicationGroupFolder(aNode) == true)
             {
@@ -1142,9 +1142,9 @@ namespace AlfaDesign
             }
 
             AlfaPublicationDef.DocumentType docType = AlfaPublicationDef.DocumentType.Word;
-            if (parentPub.DocType == AlfaPublicationDef.DocumentType.Presentation)
+            if (parentPub.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
             { 
-                docType = AlfaPublicationDef.DocumentType.Presentation;
+                docType = AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else
             {
@@ -1185,7 +1185,7 @@ namespace AlfaDesign
         protected void CmAddSlideMapping(AlfaUniEntry anEntry)
         {
             AlfaPublicationEntry entry = GetParentEntry(SelectedNode);
-            if (entry.TopParent.DocType != AlfaPublicationDef.DocumentType.Presentation)
+            if (entry.TopParent.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
             {
                 return;
             }
@@ -1325,7 +1325,7 @@ namespace AlfaDesign
         protected void CeShowAssignedTemplate(AlfaUniEntry anEntry)
         {
             AlfaPublicationEntry parent = (AlfaPublicationEntry)SelectedNode.Tag;
-            anEntry.Enabled = parent.HasTemplate && parent.TopParent.DocType != AlfaPublicationDef.DocumentType.Presentation;
+            anEntry.Enabled = parent.HasTemplate && parent.TopParent.DocType != AlfaPublicationDef.DocumentType.PowerPoint;
         }
 
         /// <summary>
@@ -1662,7 +1662,7 @@ namespace AlfaDesign
 
             using (SaveFileDialog dlg = new SaveFileDialog())
             {
-                if (template.DocType == AlfaPublicationDef.DocumentType.Presentation)
+                if (template.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     dlg.FileName = string.Format("{0}.pptx", template.Name);
                     dlg.Filter = "Microsoft PowerPoint files|*.pptx";
@@ -1738,7 +1738,7 @@ namespace AlfaDesign
 
                 // Presentation templates have no bookmark mappings to reload. The slide manager
                 // simply reloads the template.
-                if (parentPub.DocType == AlfaPublicationDef.DocumentType.Presentation)
+                if (parentPub.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     this.slideManager.LoadTemplate(tInfo);
                     SetChanges(parentPub);
@@ -1812,7 +1812,7 @@ namespace AlfaDesign
                 case AlfaPublicationDef.DocumentType.Word:
                     dlg.Filter = "Microsoft Word templates|*.dot;*.dotx";
                     break;
-                case AlfaPublicationDef.DocumentType.Presentation:
+                case AlfaPublicationDef.DocumentType.PowerPoint:
                     dlg.Filter = "Microsoft PowerPoint|*.pptx";
                     break;
                 default:
@@ -1895,7 +1895,7 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef parentPub = GetParentPublication(SelectedNode);
-                entry.Enabled = parentPub.DocType == AlfaPublicationDef.DocumentType.Presentation;
+                entry.Enabled = parentPub.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
         }
 
@@ -1946,7 +1946,7 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef parentPub = GetParentPublication(SelectedNode);
-                entry.Enabled = parentPub.DocType == AlfaPublicationDef.DocumentType.Presentation;
+                entry.Enabled = parentPub.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else
             {
@@ -2292,13 +2292,13 @@ namespace AlfaDesign
             {
                 AlfaMappingInfo map = SelectedNode.Tag as AlfaMappingInfo;
                 AlfaPublicationDef parentPub = GetParentPublication(SelectedNode);
-                entry.Enabled = (parentPub.DocType == AlfaPublicationDef.DocumentType.Presentation) && (map.Parent == null);
+                entry.Enabled = (parentPub.DocType == AlfaPublicationDef.DocumentType.PowerPoint) && (map.Parent == null);
                 return;
             }
             else if (IsNodeMappingsFolder(SelectedNode) == true)
             {
                 AlfaPublicationDef parentPub = GetParentPublication(SelectedNode);
-                entry.Enabled = (parentPub.DocType == AlfaPublicationDef.DocumentType.Presentation);
+                entry.Enabled = (parentPub.DocType == AlfaPublicationDef.DocumentType.PowerPoint);
                 return;
             }
             else if (IsNodeTemplatesFolder(SelectedNode) == true)
@@ -2706,7 +2706,7 @@ namespace AlfaDesign
             else if (SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef parentPub = GetParentPublication(SelectedNode);
-                entry.Enabled = parentPub.DocType == AlfaPublicationDef.DocumentType.Presentation;
+                entry.Enabled = parentPub.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
         }
 

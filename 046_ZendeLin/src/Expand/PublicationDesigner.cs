@@ -294,7 +294,7 @@ namespace ZendeLin.Expand
                 CreatePublicationEntryNode(aNode, anEntry, aSelObj);
             }
 
-            if (aPubEntry.TopParent.DocType == AlfaPublicationDef.DocumentType.Presentation)
+            if (aPubEntry.TopParent.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
             {
                 CreateMappingsNode(aNode, aPubEntry, aSelObj);
             }
@@ -647,7 +647,7 @@ namespace ZendeLin.Expand
             else if (IsNodeMappingsFolder(aNode))
             {
                 AlfaPublicationEntry parentEntry = GetParentEntry(aNode);
-                if (parentEntry.TopParent.DocType == AlfaPublicationDef.DocumentType.Presentation &&
+                if (parentEntry.TopParent.DocType == AlfaPublicationDef.DocumentType.PowerPoint &&
                     parentEntry.Mappings != null && parentEntry.Mappings.Count > 0)
                 {
                     descr = new MappingInfoArrayDescriptor(base.Grid, parentEntry);
@@ -723,7 +723,7 @@ namespace ZendeLin.Expand
 
                 if (pd.Name == "TemplateName")
                 {
-                    if (entry.TopParent.DocType != AlfaPublicationDef.DocumentType.Presentation)
+                    if (entry.TopParent.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                     {
                         // This compares the property name itself with the entry's TemplateName,
                         // not the new value.
@@ -878,12 +878,12 @@ namespace ZendeLin.Expand
                 item = aMenu.AddItem(Tr.Translate("Add Publication Entry"), "CmAddPublicationEntry");
                 item.Enabled = !(pubDef.State == AlfaReport.States.Active);
 
-                if (pubDef.DocType == AlfaPublicationDef.DocumentType.Presentation)
+                if (pubDef.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     item = aMenu.AddItem(Tr.Translate("Add Slide Mapping"), "CmAddSlideMapping");
                     item.Enabled = !(pubDef.State == AlfaReport.States.Active);
                 }
-                if (pubDef.DocType != AlfaPublicationDef.DocumentType.Presentation)
+                if (pubDef.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     item = aMenu.AddItem(Tr.Translate("Show Assigned Publication Template"), "CmShowTemplate");
                     CeShowAssignedTemplate(item);
@@ -894,7 +894,7 @@ namespace ZendeLin.Expand
             else if (this.IsNodeMappingsFolder(aNode))
             {
                 AlfaPublicationDef pubDef = GetParentPublication(aNode);
-                if (pubDef.DocType == AlfaPublicationDef.DocumentType.Presentation)
+                if (pubDef.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     item = aMenu.AddItem(Tr.Translate("Add Slide Mapping"), "CmAddSlideMapping");
                     item.Enabled = !(pubDef.State == AlfaReport.States.Active);
@@ -911,9 +911,9 @@ namespace ZendeLin.Expand
             {
                 AlfaPublicationDef pubDef = this.GetParentPublication(base.SelectedNode);
 
-                if (pubDef.DocType != AlfaPublicationDef.DocumentType.Presentation)
+                if (pubDef.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 {
-                    if (pubDef.DocType != AlfaPublicationDef.DocumentType.Presentation)
+                    if (pubDef.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                     {
                         aMenu.AddItem(Tr.Translate("Show Bookmark in Publication Template"), "CmShowTemplate");
                         aMenu.AddSeparator();
@@ -935,14 +935,14 @@ namespace ZendeLin.Expand
             else if (aNode.Tag is AlfaPublicationTemplateInfo)
             {
                 AlfaPublicationTemplateInfo pubTempInfo = aNode.Tag as AlfaPublicationTemplateInfo;
-                if (pubTempInfo.DocType != AlfaPublicationDef.DocumentType.Presentation)
+                if (pubTempInfo.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     aMenu.AddItem(Tr.Translate("Show Publication Template") + "...", "CmShowTemplate");
                     aMenu.AddSeparator();
                 }
 
                 aMenu.AddItem(Tr.Translate("Reload Publication Template..."), "CmReloadTemplate");
-                if (pubTempInfo.DocType != AlfaPublicationDef.DocumentType.Presentation)
+                if (pubTempInfo.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 {
                     aMenu.AddItem(Tr.Translate("Save as Word Document") + "...", "CmSaveTemplateToDiskAsDoc");
                     aMenu.AddItem(Tr.Translate("Save as Word Template") + "...", "CmSaveTemplateToDiskAsTemplate");
@@ -1108,7 +1108,7 @@ namespace ZendeLin.Expand
             else if (base.SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef defPub = GetParentPublication(base.SelectedNode);
-                entry.Enabled = defPub.DocType == AlfaPublicationDef.DocumentType.Presentation;
+                entry.Enabled = defPub.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
         }
 
@@ -1133,7 +1133,7 @@ namespace ZendeLin.Expand
             else if (base.SelectedNode.Tag is AlfaMappingInfo)
             {
                 AlfaPublicationDef defPub = GetParentPublication(base.SelectedNode);
-                entry.Enabled = defPub.DocType == AlfaPublicationDef.DocumentType.Presentation;
+                entry.Enabled = defPub.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
         }
 
@@ -1169,13 +1169,13 @@ namespace ZendeLin.Expand
             {
                 AlfaMappingInfo mapInfo = base.SelectedNode.Tag as AlfaMappingInfo;
                 AlfaPublicationDef defPub = GetParentPublication(base.SelectedNode);
-                entry.Enabled = defPub.DocType == AlfaPublicationDef.DocumentType.Presentation &&
+                entry.Enabled = defPub.DocType == AlfaPublicationDef.DocumentType.PowerPoint &&
                                 mapInfo.Parent == null;
             }
             else if (IsNodeMappingsFolder(base.SelectedNode))
             {
                 AlfaPublicationDef defPub = GetParentPublication(base.SelectedNode);
-                entry.Enabled = defPub.DocType == AlfaPublicationDef.DocumentType.Presentation;
+                entry.Enabled = defPub.DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else if (IsNodeTemplatesFolder(base.SelectedNode))
             {
@@ -1219,7 +1219,7 @@ namespace ZendeLin.Expand
             else
                 if (base.SelectedNode.Tag is AlfaMappingInfo)
             {
-                result = GetParentPublication(base.SelectedNode).DocType == AlfaPublicationDef.DocumentType.Presentation;
+                result = GetParentPublication(base.SelectedNode).DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else
                     if (IsNodePublicationGroupFolder(aNode))
@@ -1253,7 +1253,7 @@ namespace ZendeLin.Expand
             else
                 if (base.SelectedNode.Tag is AlfaMappingInfo)
             {
-                result = GetParentPublication(base.SelectedNode).DocType == AlfaPublicationDef.DocumentType.Presentation;
+                result = GetParentPublication(base.SelectedNode).DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else
                     if (IsNodePublicationGroupFolder(aNode))
@@ -1287,7 +1287,7 @@ namespace ZendeLin.Expand
             else
                 if (base.SelectedNode.Tag is AlfaMappingInfo)
             {
-                result = GetParentPublication(base.SelectedNode).DocType == AlfaPublicationDef.DocumentType.Presentation;
+                result = GetParentPublication(base.SelectedNode).DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else
                     if (IsNodePublicationGroupFolder(aNode))
@@ -1321,13 +1321,13 @@ namespace ZendeLin.Expand
 
                 AlfaMappingInfo mapInfo = base.SelectedNode.Tag as AlfaMappingInfo;
 
-                result = GetParentPublication(base.SelectedNode).DocType == AlfaPublicationDef.DocumentType.Presentation &&
+                result = GetParentPublication(base.SelectedNode).DocType == AlfaPublicationDef.DocumentType.PowerPoint &&
                          mapInfo.Parent == null;
             }
             else
                 if (IsNodeMappingsFolder(aNode))
             {
-                result = GetParentPublication(base.SelectedNode).DocType == AlfaPublicationDef.DocumentType.Presentation;
+                result = GetParentPublication(base.SelectedNode).DocType == AlfaPublicationDef.DocumentType.PowerPoint;
             }
             else
                         if (IsNodePublicationGroupFolder(aNode))
@@ -2354,7 +2354,7 @@ namespace ZendeLin.Expand
         protected void CmAddSlideMapping(PresentationEvent ev)
         {
             AlfaPublicationEntry parentEntry = GetParentEntry(base.SelectedNode);
-            if (parentEntry.TopParent.DocType != AlfaPublicationDef.DocumentType.Presentation)
+            if (parentEntry.TopParent.DocType != AlfaPublicationDef.DocumentType.PowerPoint)
                 return;
 
             AlfaPublicationDef pubDef = GetParentPublication(base.SelectedNode);
@@ -2665,9 +2665,9 @@ namespace ZendeLin.Expand
                 if (pubDef != null)
                 {
                     AlfaPublicationDef.DocumentType docType = AlfaPublicationDef.DocumentType.Word;
-                    if (pubDef.DocType == AlfaPublicationDef.DocumentType.Presentation)
+                    if (pubDef.DocType == AlfaPublicationDef.DocumentType.PowerPoint)
                     {
-                        docType = AlfaPublicationDef.DocumentType.Presentation;
+                        docType = AlfaPublicationDef.DocumentType.PowerPoint;
                     }
                     else
                         docType = AlfaPublicationDef.DocumentType.Word;
