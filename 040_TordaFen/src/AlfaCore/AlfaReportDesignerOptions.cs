@@ -23,8 +23,6 @@ public class AlfaReportDesignerOptions
         /// Публікація
         /// </summary>
         Publication = 1,
-        /// <summary>Names that the callers use for Report (a data report).</summary>
-        DataReport = Report,
         /// <summary>New kind: a card report, which the callers keep apart from the data report.</summary>
         Card = 2,
     }

@@ -76,7 +76,7 @@ namespace AlfaDesign
             this.cmbPageLayout.Items.Clear();
             // Single Page is offered unless the report is a DataReport with a ComplexFilter. In
             // that case Two Pages is the only entry and the index is clamped to 0.
-            if (designer.ReportType != AlfaReportDesignerOptions.Type.DataReport || designer.Filter != AlfaReportDesignerOptions.FilterType.ComplexFilter)
+            if (designer.ReportType != AlfaReportDesignerOptions.Type.Report || designer.Filter != AlfaReportDesignerOptions.FilterType.ComplexFilter)
             {
                 this.cmbPageLayout.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Single Page"), AlfaReportDesignerOptions.PageLayoutType.SinglePage));
                 ind = designer.PageLayout != AlfaReportDesignerOptions.PageLayoutType.SinglePage ? 1 : 0;
@@ -89,7 +89,7 @@ namespace AlfaDesign
             ind = Math.Max(0, this.cmbResultPOType.SelectedIndex);
             this.cmbResultPOType.Items.Clear();
             this.cmbResultPOType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Dataset"), AlfaReportDesignerOptions.ResultPOType.Dataset));
-            if (designer.ReportType == AlfaReportDesignerOptions.Type.DataReport)
+            if (designer.ReportType == AlfaReportDesignerOptions.Type.Report)
             {
                 this.cmbResultPOType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Matrix"), AlfaReportDesignerOptions.ResultPOType.Matrix));
                 this.cmbResultPOType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Gantt"), AlfaReportDesignerOptions.ResultPOType.Gantt));
@@ -100,7 +100,7 @@ namespace AlfaDesign
         }
         private void ReportTypeChanged(object sender, System.EventArgs e)
         {
-            designer.ReportType = chkReportType.Checked ? AlfaReportDesignerOptions.Type.Card : AlfaReportDesignerOptions.Type.DataReport;
+            designer.ReportType = chkReportType.Checked ? AlfaReportDesignerOptions.Type.Card : AlfaReportDesignerOptions.Type.Report;
             this.EnableControls();
             this.AdjustComboContents();
         }
