@@ -41,8 +41,6 @@ public class AlfaReportDesignerOptions
         /// Складний
         /// </summary>
         Complex = 1,
-        /// <summary>Names that the callers use for Simple and Complex.</summary>
-        SimpleFilter = Simple, ComplexFilter = Complex,
     }
 
     /// <summary>

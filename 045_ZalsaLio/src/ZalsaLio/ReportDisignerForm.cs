@@ -48,8 +48,8 @@ namespace AlfaDesign
             // designer must be set before this line, because the CheckedChanged handler reads it.
             // That handler runs only when the value actually changes, so only for Card.
             chkReportType.Checked = designer.ReportType == AlfaReportDesignerOptions.Type.Card;
-            this.cmbFilterType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Simple Filter"), AlfaReportDesignerOptions.FilterType.SimpleFilter));
-            this.cmbFilterType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Complex Filter"), AlfaReportDesignerOptions.FilterType.ComplexFilter));
+            this.cmbFilterType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Simple Filter"), AlfaReportDesignerOptions.FilterType.Simple));
+            this.cmbFilterType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Complex Filter"), AlfaReportDesignerOptions.FilterType.Complex));
             // Selecting index 0 fires FilterTypeChanged. That sets designer.Filter to SimpleFilter
             // and fills the page layout and result combos for the first time.
             this.cmbFilterType.SelectedIndex = 0;
@@ -76,7 +76,7 @@ namespace AlfaDesign
             this.cmbPageLayout.Items.Clear();
             // Single Page is offered unless the report is a DataReport with a ComplexFilter. In
             // that case Two Pages is the only entry and the index is clamped to 0.
-            if (designer.ReportType != AlfaReportDesignerOptions.Type.Report || designer.Filter != AlfaReportDesignerOptions.FilterType.ComplexFilter)
+            if (designer.ReportType != AlfaReportDesignerOptions.Type.Report || designer.Filter != AlfaReportDesignerOptions.FilterType.Complex)
             {
                 this.cmbPageLayout.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Single Page"), AlfaReportDesignerOptions.PageLayoutType.SinglePage));
                 ind = designer.PageLayout != AlfaReportDesignerOptions.PageLayoutType.SinglePage ? 1 : 0;
