@@ -57,8 +57,6 @@ public class AlfaReportDesignerOptions
         /// Дві сторінки на лист А4
         /// </summary>
         Double = 1,
-        /// <summary>Names that the callers use for Single and Double (two pages).</summary>
-        SinglePage = Single, TwoPages = Double,
     }
 
     /// <summary>

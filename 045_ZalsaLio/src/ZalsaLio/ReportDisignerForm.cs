@@ -78,10 +78,10 @@ namespace AlfaDesign
             // that case Two Pages is the only entry and the index is clamped to 0.
             if (designer.ReportType != AlfaReportDesignerOptions.Type.Report || designer.Filter != AlfaReportDesignerOptions.FilterType.Complex)
             {
-                this.cmbPageLayout.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Single Page"), AlfaReportDesignerOptions.PageLayoutType.SinglePage));
-                ind = designer.PageLayout != AlfaReportDesignerOptions.PageLayoutType.SinglePage ? 1 : 0;
+                this.cmbPageLayout.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Single Page"), AlfaReportDesignerOptions.PageLayoutType.Single));
+                ind = designer.PageLayout != AlfaReportDesignerOptions.PageLayoutType.Single ? 1 : 0;
             }
-            this.cmbPageLayout.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Two Pages"), AlfaReportDesignerOptions.PageLayoutType.TwoPages));
+            this.cmbPageLayout.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Two Pages"), AlfaReportDesignerOptions.PageLayoutType.Double));
             this.cmbPageLayout.SelectedIndex = Math.Min(ind, this.cmbPageLayout.Items.Count - 1);
 
             // Gantt at index 2 becomes Dataset at index 0 after switching to Card, since Card gets
