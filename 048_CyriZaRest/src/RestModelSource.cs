@@ -201,12 +201,12 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 
 		//search for profile rights
 		AlfaReportUsage map = aArray.FindByOwner(profileRef);
-		if (map != null && map.Type == AlfaReportUsage.Types.Deny)
+		if (map != null && map.Type == AlfaReportUsage.Types.Excluded)
 			return false;
 
 		//search for personal rights
 		map = aArray.FindByOwner(userRef);
-		if (map != null && map.Type == AlfaReportUsage.Types.Deny)
+		if (map != null && map.Type == AlfaReportUsage.Types.Excluded)
 			return false;
 
 		//verify no deny ack from groups
@@ -217,7 +217,7 @@ public sealed partial class RestModelSource : AlfaSecondaryModelSource
 		for (int i = 0; i < userGroupsArray.Count; i++)
 		{
 			map = aArray.FindByOwner(userGroupsArray[i]);
-			if (map != null && map.Type == AlfaReportUsage.Types.Deny)
+			if (map != null && map.Type == AlfaReportUsage.Types.Excluded)
 				continue;
 			else
 			{

@@ -45,10 +45,10 @@ namespace ITPlanSolution
 				usageArary  = AlfaReportManager.ReadReportUsage(Cntx, anObject.BaseReference);
 				ds = GetAllOwners(anObject);
 
-				ds.AddColumn(AlfaReportUsage.Types.UserDecides.ToString(), AlfaValueType.Boolean, true);	
+				ds.AddColumn(AlfaReportUsage.Types.Personal.ToString(), AlfaValueType.Boolean, true);	
 				ds.AddColumn(AlfaReportUsage.Types.Included.ToString(), AlfaValueType.Boolean, true);		
 				ds.AddColumn(AlfaReportUsage.Types.Excluded.ToString(), AlfaValueType.Boolean, true);		
-				ds.Info.CreateColInfo(SolTr.Translate("User Decides"), ds.GetColIndex(AlfaReportUsage.Types.UserDecides.ToString()), 30);
+				ds.Info.CreateColInfo(SolTr.Translate("User Decides"), ds.GetColIndex(AlfaReportUsage.Types.Personal.ToString()), 30);
 				ds.Info.CreateColInfo(SolTr.Translate("Included"), ds.GetColIndex(AlfaReportUsage.Types.Included.ToString()), 30);
 				ds.Info.CreateColInfo(SolTr.Translate("Excluded"), ds.GetColIndex(AlfaReportUsage.Types.Excluded.ToString()), 30);
 
@@ -56,7 +56,7 @@ namespace ITPlanSolution
 				{
 					AlfaReference lRef  = ds[i].Reference;
 
-					AlfaReportUsage.Types lUsage = AlfaReportUsage.Types.UserDecides;
+					AlfaReportUsage.Types lUsage = AlfaReportUsage.Types.Personal;
 					AlfaReportUsage lRow = usageArary.FindByOwner(lRef);
 					if (lRow != null)
 						lUsage = lRow.Type;
@@ -97,7 +97,7 @@ namespace ITPlanSolution
 						lUsg.Owner      = lRow.Reference;
 					}
 
-					AlfaReportUsage.Types lType = AlfaReportUsage.Types.UserDecides;
+					AlfaReportUsage.Types lType = AlfaReportUsage.Types.Personal;
 					switch (anInfo.Name)
 					{
 						case "Include":				lType = AlfaReportUsage.Types.Included; break;

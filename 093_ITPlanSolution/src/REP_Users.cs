@@ -39,7 +39,7 @@ namespace ITPlanSolution
                 {
                     AlfaReportUsage usage = reportUsage[i];
 
-                    if (usage.Type == AlfaReportUsage.Types.User && usage.Owner.ClassId == personClassId)
+                    if (usage.Type == AlfaReportUsage.Types.Personal && usage.Owner.ClassId == personClassId)
                         userRefs.Add(usage.Owner);
                 }
 
@@ -86,7 +86,7 @@ namespace ITPlanSolution
                     ru.Report = anObject.BaseReference;
                 }
                 ru.Owner = anInfo.Reference;
-                ru.Type = AlfaReportUsage.Types.User;
+                ru.Type = AlfaReportUsage.Types.Personal;
 
                 AlfaReportManager.UpdateUsage(Cntx, ru);
             }

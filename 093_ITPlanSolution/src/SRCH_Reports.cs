@@ -511,7 +511,7 @@ namespace ITPlanSolution
                 AlfaReportUsage usage = new AlfaReportUsage();
                 usage.Report = anInfo.Reference;
                 usage.Owner = userRef; 
-                usage.Type = AlfaReportUsage.Types.Include;
+                usage.Type = AlfaReportUsage.Types.Included;
                 AlfaReportManager.UpdateUsage(Cntx, usage);
             }
             catch (Exception e)
@@ -525,7 +525,7 @@ namespace ITPlanSolution
             for (int i =  0; i < userUsage.Count; i++)
             {
                 AlfaReportUsage usage = userUsage[i];
-                if (usage.Report.Equals(aReport) && usage.Type == AlfaReportUsage.Types.Include)
+                if (usage.Report.Equals(aReport) && usage.Type == AlfaReportUsage.Types.Included)
                     return true;
             }
             return false; 
@@ -558,10 +558,10 @@ namespace ITPlanSolution
             
             // An exclude on the profile or the user wins over any group setting.
             AlfaReportUsage usage = reportUsage.FindByOwner(curProfile);
-            if (usage != null && usage.Type == AlfaReportUsage.Types.Exclude)
+            if (usage != null && usage.Type == AlfaReportUsage.Types.Excluded)
                 return false;
             usage = reportUsage.FindByOwner(userRef);
-            if (usage != null && usage.Type == AlfaReportUsage.Types.Exclude)
+            if (usage != null && usage.Type == AlfaReportUsage.Types.Excluded)
                 return false;
             // With no groups the report is accessible once no profile or user exclude applies.
             if (userGroups.Count == 0)
@@ -571,7 +571,7 @@ namespace ITPlanSolution
             for (int i = 0; i < userGroups.Count; i++)
             {
                 usage = reportUsage.FindByOwner(userGroups[i]);
-                if (usage == null || usage.Type != AlfaReportUsage.Types.Exclude)
+                if (usage == null || usage.Type != AlfaReportUsage.Types.Excluded)
                 {
                     accessible = true;
                     break;

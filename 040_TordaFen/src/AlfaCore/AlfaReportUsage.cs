@@ -83,9 +83,6 @@ namespace AlfaCore
             /// </summary>
 			Included	= 1,
 			Excluded	= 2,
-			/// <summary>Names that the callers use for Included, Excluded and Personal (the user decides).</summary>
-			Include = Included, CreatorProfile = Included, Exclude = Excluded, Deny = Excluded, NonCreatorProfile = Excluded,
-			Auto = Personal, UserDecides = Personal, User = Personal,
 		}
 	}
 }

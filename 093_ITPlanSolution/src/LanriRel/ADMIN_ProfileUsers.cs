@@ -134,18 +134,18 @@ namespace ITPlanSolution
                 ds.AddColumn("Name", AlfaValueType.String, true);
                 ds.AddColumn("Type", AlfaValueType.String, true);
                 ds.AddColumn("State", AlfaValueType.String, true);
-                ds.AddColumn(AlfaReportUsage.Types.Auto.ToString(), AlfaValueType.Boolean, true);
-                ds.AddColumn(AlfaReportUsage.Types.Include.ToString(), AlfaValueType.Boolean, true);
-                ds.AddColumn(AlfaReportUsage.Types.Exclude.ToString(), AlfaValueType.Boolean, true);                
+                ds.AddColumn(AlfaReportUsage.Types.Personal.ToString(), AlfaValueType.Boolean, true);
+                ds.AddColumn(AlfaReportUsage.Types.Included.ToString(), AlfaValueType.Boolean, true);
+                ds.AddColumn(AlfaReportUsage.Types.Excluded.ToString(), AlfaValueType.Boolean, true);                
                 ds.AddColumn("VIEWRESTRICTTOADMINPROFILES", AlfaValueType.Boolean, true);
 
                 ds.Info = new AlfaDataSetInfo();
                 ds.Info.CreateColInfo(SolTr.Translate("Name"), ds.GetColIndex("Name"));
                 ds.Info.CreateColInfo(SolTr.Translate("Type"), ds.GetColIndex("Type"));
                 ds.Info.CreateColInfo(SolTr.Translate("Object State"), ds.GetColIndex("State"));
-                ds.Info.CreateColInfo(SolTr.Translate("User Decides"), ds.GetColIndex(AlfaReportUsage.Types.Auto.ToString()), 30);
-                ds.Info.CreateColInfo(SolTr.Translate("Included"), ds.GetColIndex(AlfaReportUsage.Types.Include.ToString()), 30);
-                ds.Info.CreateColInfo(SolTr.Translate("Excluded"), ds.GetColIndex(AlfaReportUsage.Types.Exclude.ToString()), 30);
+                ds.Info.CreateColInfo(SolTr.Translate("User Decides"), ds.GetColIndex(AlfaReportUsage.Types.Personal.ToString()), 30);
+                ds.Info.CreateColInfo(SolTr.Translate("Included"), ds.GetColIndex(AlfaReportUsage.Types.Included.ToString()), 30);
+                ds.Info.CreateColInfo(SolTr.Translate("Excluded"), ds.GetColIndex(AlfaReportUsage.Types.Excluded.ToString()), 30);
                 ds.Info.CreateColInfo(SolTr.Translate("Restrict to Administrative User Profiles"), ds.GetColIndex("VIEWRESTRICTTOADMINPROFILES"), 10, true);
                 
                 for (int i = 0; i < reports.Count; i++)
@@ -158,7 +158,7 @@ namespace ITPlanSolution
                     row.Values[ds.GetColIndex("Type")].Set(rep.Type);                
                     row.Values[ds.GetColIndex("State")].Set(rep.State);
                     row.Values[ds.GetColIndex("VIEWRESTRICTTOADMINPROFILES")].Set(rep.IsRestrictedToAdminProfiles);                   
-                    AlfaReportUsage.Types usageType = AlfaReportUsage.Types.Auto;                    
+                    AlfaReportUsage.Types usageType = AlfaReportUsage.Types.Personal;                    
                     AlfaReportUsage usage =  usageArray.FindByReport(rep.Reference);
                     if (usage != null)
                     {
@@ -217,16 +217,16 @@ namespace ITPlanSolution
                         usage.Owner = anObject.BaseReference;
                     }
 
-                    AlfaReportUsage.Types type = AlfaReportUsage.Types.Auto;
+                    AlfaReportUsage.Types type = AlfaReportUsage.Types.Personal;
                     // The action name chooses the type: "Include", "Exclude", and any other name
                     // sets Auto.
                     switch (anInfo.Name)
                     {
                         case "Include":
-                            type = AlfaReportUsage.Types.Include;
+                            type = AlfaReportUsage.Types.Included;
                             break;
                         case "Exclude":
-                            type = AlfaReportUsage.Types.Exclude;
+                            type = AlfaReportUsage.Types.Excluded;
                             break;
                         default:
                             break;

@@ -949,7 +949,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
                 if (querySetQuery.Equals(reportQuery))
                 {
                     // Report exists
-                    if (usageType.Equals(AlfaReportUsage.Types.NonCreatorProfile.ToString()))
+                    if (usageType.Equals(AlfaReportUsage.Types.Excluded.ToString()))
                     {
                         IncludeUserProfileInReportUsage(usageRef);
                     }
@@ -996,7 +996,7 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
             }
 
             var usageInstance = _cntx.GetInstanceForUpdate(usageRef);
-            usageInstance.PutValue("TYPE", AlfaReportUsage.Types.CreatorProfile.ToString());
+            usageInstance.PutValue("TYPE", AlfaReportUsage.Types.Included.ToString());
 
             if (mustCommitTransaction)
                 _cntx.EndTransaction(mustCommitTransaction);
@@ -1150,11 +1150,11 @@ namespace Briritor.Extensions.Core.ChatBot.FacetSearch.AdHocReport
                 _cntx.PutValue(instance.Reference, "REPORT", report.Reference);
                 if (profile.Name == _cntx.ModelSource.User.CurrentProfile.Name)
                 {
-                    _cntx.PutValue(instance.Reference, "TYPE", AlfaReportUsage.Types.CreatorProfile.ToString());
+                    _cntx.PutValue(instance.Reference, "TYPE", AlfaReportUsage.Types.Included.ToString());
                 }
                 else
                 {
-                    _cntx.PutValue(instance.Reference, "TYPE", AlfaReportUsage.Types.NonCreatorProfile.ToString());
+                    _cntx.PutValue(instance.Reference, "TYPE", AlfaReportUsage.Types.Excluded.ToString());
                 }
                 instances.Add(instance);
             }
