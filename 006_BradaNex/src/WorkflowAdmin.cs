@@ -101,7 +101,7 @@ namespace BradaNex
         sql.Join = "INNERJOIN WorkflowStep ON WorkflowStep.Workflow = Workflow.RefStr";
         // The filter uses prefix form, "(AND a b)" and "(OR a b)". It keeps processing steps of
         // processing workflows, and the loop below then decides which ones are read in full.
-        sql.Where = "(AND Workflow.State LIKE '" + AlfaWorkflow.States.Processing.ToString() + "' " +
+        sql.Where = "(AND Workflow.State LIKE '" + AlfaWorkflow.States.Running.ToString() + "' " +
           "WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Processing.ToString() + "'" + GetWhereByNameSql(wfname, true) +
           " (OR  WorkflowStep.DueDate IS NULL  WorkflowStep.DueDate >= " + AlfaSql.GetDateSql(today, ms.DatabaseDriver) +
           " WorkflowStep.ReminderFrequence IS NOT NULL) )";
@@ -191,7 +191,7 @@ namespace BradaNex
 
         AlfaSql sql = new AlfaSql("Workflow", "Name", "Name");
         sql.Join = "INNERJOIN WorkflowStep ON WorkflowStep.Workflow = Workflow.RefStr";
-        sql.Where = "(AND Workflow.State LIKE '" + AlfaWorkflow.States.Processing.ToString() + "' WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Processing.ToString() + "'" + GetWhereByNameSql(wfname, true) + ")";
+        sql.Where = "(AND Workflow.State LIKE '" + AlfaWorkflow.States.Running.ToString() + "' WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Processing.ToString() + "'" + GetWhereByNameSql(wfname, true) + ")";
         AlfaDataSet set = ms.GetDataSet(sql);
         if (logWriter.IsVerboseMode)
         {
@@ -391,7 +391,7 @@ namespace BradaNex
             logWriter.WriteError(string.Format(Tr.Translate("Specified workflow template {0} does not exist."), sts[i]));
 
         AlfaSql sql = new AlfaSql("Workflow", "Name", "Name");
-        sql.Where = "(AND State LIKE '" + AlfaWorkflow.States.Processing.ToString() + "'" + GetWhereByNameSql(wfname, false) + ")";
+        sql.Where = "(AND State LIKE '" + AlfaWorkflow.States.Running.ToString() + "'" + GetWhereByNameSql(wfname, false) + ")";
         AlfaDataSet set = ms.GetDataSet(sql);
 
         if (logWriter.IsVerboseMode)

@@ -361,7 +361,7 @@ namespace ITPlanSolution
                                 // so the warning covers every running instance for this object and
                                 // template. Only the first row is reported.
                                 message += " UNION SELECT  W.NAME, W.REFSTR, NULL AS STEP_REFSTR FROM WORKFLOW W ";
-                                message += " 	WHERE W.STATE = '" + AlfaWorkflow.States.STARTED.ToString() + "' ";
+                                message += " 	WHERE W.STATE = '" + AlfaWorkflow.States.Running.ToString() + "' ";
                                 message += " 	AND W.TEMPLATE = '" + wfTemplate.Reference.ToString() + "' AND W.SOURCEARTIFACT = '" + aView.BaseReference.ToString() + "'  ";
 
                                 var ds = Cntx.ModelSource.GetDataSetSql(message);

@@ -66,7 +66,7 @@ namespace ITPlanSolution
 
 					// This starts with a space because it is appended directly after the user
 					// reference in both WHERE clauses below.
-					string filter = " Workflow.State LIKE '" + AlfaWorkflow.States.Active.ToString() + "'";
+					string filter = " Workflow.State LIKE '" + AlfaWorkflow.States.Running.ToString() + "'";
 
 					AlfaStrArray templateNames = new AlfaStrArray();
 

@@ -377,12 +377,12 @@ namespace ITPlanSolution
                                 string state = workflowsData.GetString(k, "Workflow.State", false);
                                 // Responsibility rescans and withdrawal are offered only for
                                 // workflows that are in progress.
-                                if (state == AlfaWorkflow.States.InProgress.ToString())
+                                if (state == AlfaWorkflow.States.Running.ToString())
                                 {
                                     rowCats.Add("RescanResponsibility");
                                 }
 
-                                if (state == AlfaWorkflow.States.InProgress.ToString())
+                                if (state == AlfaWorkflow.States.Running.ToString())
                                 {
                                     rowCats.Add("WithdrawWorkflows");
                                 }

@@ -220,7 +220,7 @@ namespace ITPlanSolution
 			// States not listed leave every button disabled.
 			switch (workflow.State)
 			{
-				case AlfaWorkflow.States.Active:
+				case AlfaWorkflow.States.Running:
 					{
 						if (pauseButton != null)
 							pauseButton.Enabled = true;

@@ -398,8 +398,8 @@ namespace ITPlanSolution
 
                             // The workflow row category is set while steps are looped, so a
                             // workflow without listed steps gets no Withdraw category.
-                            if (state.Equals(AlfaWorkflow.States.InProgress.ToString())
-                                || state.Equals(AlfaWorkflow.States.Wrong.ToString())
+                            if (state.Equals(AlfaWorkflow.States.Running.ToString())
+                                || state.Equals(AlfaWorkflow.States.Error.ToString())
                                 || state.Equals(AlfaWorkflow.States.Withdrawn.ToString()))
                             {
                                 // Assigning Category replaces any earlier value; WithdrawWorkflows
@@ -407,7 +407,7 @@ namespace ITPlanSolution
                                 // workflows in progress.
                                 id_row.Category = "Withdraw";
                             }
-                            if (state.Equals(AlfaWorkflow.States.InProgress.ToString()))
+                            if (state.Equals(AlfaWorkflow.States.Running.ToString()))
                             {
                                 id_row.AddCategory("WithdrawWorkflows");
                             }
@@ -453,8 +453,8 @@ namespace ITPlanSolution
 
                             // Withdraw goes onto the step row from the workflow state, so every
                             // listed step of a withdrawable workflow carries it.
-                            if (state.Equals(AlfaWorkflow.States.InProgress.ToString())
-                                || state.Equals(AlfaWorkflow.States.Wrong.ToString())
+                            if (state.Equals(AlfaWorkflow.States.Running.ToString())
+                                || state.Equals(AlfaWorkflow.States.Error.ToString())
                                 || state.Equals(AlfaWorkflow.States.Withdrawn.ToString()))
                             {
                                 cats.Add("Withdraw");

@@ -21,9 +21,6 @@ namespace AlfaCore
 			Stopped,
 			Error,
 			Undefined = 7,
-			/// <summary>Names that the callers use for Running (the workflow is in progress) and Error.</summary>
-			InProgress = Running, Processing = Running, STARTED = Running, Wrong = Error,
-			Active = Running,
 		}
 
 		public static QuanoLix.AlfaReference WF_EXPLORER_ROOT_REF = new QuanoLix.AlfaReference(1, 1, 1);
