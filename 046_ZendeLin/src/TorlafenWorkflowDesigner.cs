@@ -225,15 +225,15 @@ namespace ZendeLin
                 AlfaWorkflowTemplate aWFTemplate = GetCurrentTemplate(aNode);
                 AlfaWorkflowEvent.Types aEventType = (AlfaWorkflowEvent.Types)aNode.Tag;
                 AlfaWorkflowStepTemplate wfStepTemplate = (AlfaWorkflowStepTemplate)aNode.Parent.Tag;
-                if (aEventType == AlfaWorkflowEvent.Types.Entered)
+                if (aEventType == AlfaWorkflowEvent.Types.StepEntered)
                     aDescriptor = new AlfaWorkflowStepEnterActionsDescriptor(grid, wfStepTemplate);
-                else if (aEventType == AlfaWorkflowEvent.Types.Refused)
+                else if (aEventType == AlfaWorkflowEvent.Types.StepRefused)
                     aDescriptor = new AlfaWorkflowStepRefuseActionsDescriptor(grid, wfStepTemplate);
-                else if (aEventType == AlfaWorkflowEvent.Types.Expired)
+                else if (aEventType == AlfaWorkflowEvent.Types.StepExpired)
                     aDescriptor = new AlfaWorkflowStepExpireActionsDescriptor(grid, wfStepTemplate);
-                else if (aEventType == AlfaWorkflowEvent.Types.Exited)
+                else if (aEventType == AlfaWorkflowEvent.Types.StepExited)
                     aDescriptor = new AlfaWorkflowStepExitActionsDescriptor(grid, wfStepTemplate);
-                else if (aEventType == AlfaWorkflowEvent.Types.Timeout)
+                else if (aEventType == AlfaWorkflowEvent.Types.StepExpired)
                     aDescriptor = new AlfaWorkflowStepExitActionsDescriptor(grid, wfStepTemplate);
             }
             else if (aNode.Tag is AlfaWorkflowCheck.Types)
@@ -1071,21 +1071,21 @@ namespace ZendeLin
 
             #region Action on entered step
             aSubNode = (AlfaExplNode)aNode.CreateNode(Tr.Translate("Action on Entered Step"));
-            aSubNode.Tag = AlfaWorkflowEvent.Types.Entered;
+            aSubNode.Tag = AlfaWorkflowEvent.Types.StepEntered;
             aSubNode.HasMenu = true;
             CreateStepActionsNode(aSubNode, aStep);
             #endregion
 
             #region Action on refused step
             aSubNode = (AlfaExplNode)aNode.CreateNode(Tr.Translate("Action on Refused Step"));
-            aSubNode.Tag = AlfaWorkflowEvent.Types.Refused;
+            aSubNode.Tag = AlfaWorkflowEvent.Types.StepRefused;
             aSubNode.HasMenu = true;
             CreateStepActionsNode(aSubNode, aStep);
             #endregion
 
             #region Action on expired step
             aSubNode = (AlfaExplNode)aNode.CreateNode(Tr.Translate("Action on Expired Step"));
-            aSubNode.Tag = AlfaWorkflowEvent.Types.Expired;
+            aSubNode.Tag = AlfaWorkflowEvent.Types.StepExpired;
             aSubNode.HasMenu = true;
             CreateStepActionsNode(aSubNode, aStep);
             #endregion
@@ -1104,7 +1104,7 @@ namespace ZendeLin
 
             #region Action on exited step
             aSubNode = (AlfaExplNode)aNode.CreateNode(Tr.Translate("Action on Exited Step"));
-            aSubNode.Tag = AlfaWorkflowEvent.Types.Exited;
+            aSubNode.Tag = AlfaWorkflowEvent.Types.StepExited;
             aSubNode.HasMenu = true;
             CreateStepActionsNode(aSubNode, aStep);
             #endregion
@@ -1965,13 +1965,13 @@ namespace ZendeLin
                 AlfaWorkflowEvent.Types aEventType = (AlfaWorkflowEvent.Types)aNode.Tag;
                 if (aWFTemplate.IsPlan)
                 {
-                    if (aEventType == AlfaWorkflowEvent.Types.Entered)
+                    if (aEventType == AlfaWorkflowEvent.Types.StepEntered)
                         aMenu.AddItem(Tr.Translate("New Action on Entered Step"), "CmCreateStepAction");
-                    else if (aEventType == AlfaWorkflowEvent.Types.Refused)
+                    else if (aEventType == AlfaWorkflowEvent.Types.StepRefused)
                         aMenu.AddItem(Tr.Translate("New Action on Refused Step"), "CmCreateStepAction");
-                    else if (aEventType == AlfaWorkflowEvent.Types.Expired)
+                    else if (aEventType == AlfaWorkflowEvent.Types.StepExpired)
                         aMenu.AddItem(Tr.Translate("New Action on Expired Step"), "CmCreateStepAction");
-                    else if (aEventType == AlfaWorkflowEvent.Types.Exited)
+                    else if (aEventType == AlfaWorkflowEvent.Types.StepExited)
                         aMenu.AddItem(Tr.Translate("New Action on Exited Step"), "CmCreateStepAction");
                     else
                         aMenu.AddItem(Tr.Translate("Add New Step Action"), "CmCreateStepAction");

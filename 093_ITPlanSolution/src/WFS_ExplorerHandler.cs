@@ -436,18 +436,18 @@ namespace ITPlanSolution
                         // on by that person in the last month. That event must be a back, cancel,
                         // delegate, end or refuse event. The join can yield one row per matching
                         // event.
-                        sql.Where = sql.Where + " WorkflowStep.SignOffUsers CONTAINS " + wfPersons[u].ToSqlString() + " WorkflowEventTable.Actor CONTAINS " + wfPersons[u].ToSqlString() + " WorkflowEventTable.TimeStamp >= " + AlfaSql.GetDateTimeSql(DateTime.Today.AddMonths(-1), Cntx.ModelSource.DatabaseDriver) + " (OR WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.BackWfs + "' WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.StepCancel + "' WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.DelegateForSign + "' WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.End + "' WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.StepRefuse + "')";
+                        sql.Where = sql.Where + " WorkflowStep.SignOffUsers CONTAINS " + wfPersons[u].ToSqlString() + " WorkflowEventTable.Actor CONTAINS " + wfPersons[u].ToSqlString() + " WorkflowEventTable.TimeStamp >= " + AlfaSql.GetDateTimeSql(DateTime.Today.AddMonths(-1), Cntx.ModelSource.DatabaseDriver) + " (OR WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.None + "' WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.StepCanceled + "' WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.StepDelegated + "' WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.WorkflowFinished + "' WorkflowEventTable.Type LIKE '" + AlfaWorkflowEvent.Types.StepRefused + "')";
 
                         break;
                     default:
-                        AlfaWorkflowEvent.Types eType = AlfaWorkflowEvent.Types.Undefined;
+                        AlfaWorkflowEvent.Types eType = AlfaWorkflowEvent.Types.Unknown;
                         if (aState == AlfaWorkflowStep.States.Refused)
                         {
-                            eType = AlfaWorkflowEvent.Types.StepRefuse;
+                            eType = AlfaWorkflowEvent.Types.StepRefused;
                         }
                         else if (aState == AlfaWorkflowStep.States.Canceled)
                         {
-                            eType = AlfaWorkflowEvent.Types.StepCancel;
+                            eType = AlfaWorkflowEvent.Types.StepCanceled;
                         }
                         sql = new AlfaSql("WorkflowStep", "WorkflowStep.Name,WorkflowStep.Caption,WorkflowStep.DueDate,WorkflowStep.State,WorkflowStep.Artifact,WorkflowStep.Workflow", "WorkflowStep.DueDate");
                         sql.SetVersion5();
@@ -471,7 +471,7 @@ namespace ITPlanSolution
                         // Refused and cancelled steps must also have their matching event type.
                         // Withdrawn and expired steps map to Undefined and are filtered only by
                         // state.
-                        if (eType != AlfaWorkflowEvent.Types.Undefined)
+                        if (eType != AlfaWorkflowEvent.Types.Unknown)
                         {
                             sql.Where = sql.Where + " WorkflowEventTable.Type LIKE '" + eType + "'";
                         }

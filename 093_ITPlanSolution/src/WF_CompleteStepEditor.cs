@@ -57,7 +57,7 @@ namespace ITPlanSolution
             if (wfInfo == null || wfInfo.CanConfirm)
             {
                 row1 = ds.AddEmptyRow();
-                row1.Values[0].Set(new AlfaStrValue(AlfaWorkflowEvent.Types.Confirm.ToString(), 
+                row1.Values[0].Set(new AlfaStrValue(AlfaWorkflowEvent.Types.StepConfirmed.ToString(), 
                     SolTr.Translate("Confirm the workflow step is complete")));
             }
 
@@ -65,7 +65,7 @@ namespace ITPlanSolution
             if (wfInfo == null || wfInfo.CanRefuse)
             {
                 row2 = ds.AddEmptyRow();
-                row2.Values[0].Set(new AlfaStrValue(AlfaWorkflowEvent.Types.Refuse.ToString(),
+                row2.Values[0].Set(new AlfaStrValue(AlfaWorkflowEvent.Types.StepRefused.ToString(),
                     SolTr.Translate("Refuse the workflow step")));            
             }
 
@@ -82,13 +82,13 @@ namespace ITPlanSolution
             if (row1 != null)
             {
                 row1.IsSelected = true;
-                aCtrl.Data = AlfaWorkflowEvent.Types.Confirm.ToString();
+                aCtrl.Data = AlfaWorkflowEvent.Types.StepConfirmed.ToString();
                 Cntx.PutValue(aView.BaseReference, "Type", aCtrl.Data);
             }
             else if (row2 != null)
             {
                 row2.IsSelected = true;
-                aCtrl.Data = AlfaWorkflowEvent.Types.Refuse.ToString();
+                aCtrl.Data = AlfaWorkflowEvent.Types.StepRefused.ToString();
                 Cntx.PutValue(aView.BaseReference, "Type", aCtrl.Data);
             }
             else if (row3 != null)

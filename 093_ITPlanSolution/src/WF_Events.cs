@@ -48,7 +48,7 @@ namespace ITPlanSolution
 					return SolTr.Translate("Step Performed");
 				case AlfaWorkflowEvent.Types.StepRefused:
 					return SolTr.Translate("Step Refused");
-				case AlfaWorkflowEvent.Types.StepResolvedResponsibleNotFound:
+				case AlfaWorkflowEvent.Types.Resolved_StepResponsiblesNotFound:
 					return SolTr.Translate("Resolved Step Responsibles Not Found");
 				case AlfaWorkflowEvent.Types.WorkflowFinished:
 					return SolTr.Translate("Workflow Finished");
@@ -163,7 +163,7 @@ namespace ITPlanSolution
 
 					// For this event the removed actors are stored in AffectedObjectsInfo, so both
 					// lists are combined into the Affected Users cell.
-					if (eventOrigin == AlfaWorkflowEvent.Types.AffectedActorsUpdated.ToString())
+					if (eventOrigin == AlfaWorkflowEvent.Types.StepResponsibilityRescanned.ToString())
 					{
 						string removedObjects = ds.GetString(i, "WorkflowEventTable.AffectedObjectsInfo");
 						string addedObjects = ds.GetString(i, "WorkflowEventTable.AffectedActorsInfo");

@@ -44,24 +44,24 @@ namespace ITPlanSolution
 
         // Event types shown in the list; any other enum member is left out.
         AlfaStrArray eventTypes = new AlfaStrArray();
-        eventTypes.Add(AlfaWorkflowEvent.Types.Workflow.ToString());
-        eventTypes.Add(AlfaWorkflowEvent.Types.OnReject.ToString());
-        eventTypes.Add(AlfaWorkflowEvent.Types.OnConfirm.ToString());
-        eventTypes.Add(AlfaWorkflowEvent.Types.OnRedirect.ToString());
-        eventTypes.Add(AlfaWorkflowEvent.Types.OnSetToStand.ToString());
-        eventTypes.Add(AlfaWorkflowEvent.Types.OnStart.ToString());
-        eventTypes.Add(AlfaWorkflowEvent.Types.OnStop.ToString());
-        eventTypes.Add(AlfaWorkflowEvent.Types.OnPerform.ToString());
-        eventTypes.Add(AlfaWorkflowEvent.Types.OnSetToWork.ToString());
-        eventTypes.Add(AlfaWorkflowEvent.Types.OnComplete.ToString());
-        eventTypes.Add(AlfaWorkflowEvent.Types.OnTimer.ToString());
-        eventTypes.Add(AlfaWorkflowEvent.Types.Preparation.ToString());
-        eventTypes.Add(AlfaWorkflowEvent.Types.OnLoad.ToString());
-        eventTypes.Add(AlfaWorkflowEvent.Types.OnInitialize.ToString());
-        eventTypes.Add(AlfaWorkflowEvent.Types.OnT1Timer.ToString());
-        eventTypes.Add(AlfaWorkflowEvent.Types.OnT2Timer.ToString());
-        eventTypes.Add(AlfaWorkflowEvent.Types.OnT3Timer.ToString());
-        eventTypes.Add(AlfaWorkflowEvent.Types.OnT4Timer.ToString());        
+        eventTypes.Add(AlfaWorkflowEvent.Types.None.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.StepRefused.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.StepConfirmed.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.StepDelegated.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.WorkflowSuspended.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.WorkflowStarted.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.WorkflowWithdrawn.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.StepPerformed.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.WorkflowResumed.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.WorkflowFinished.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.None.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.None.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.None.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.None.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.None.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.None.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.None.ToString());
+        eventTypes.Add(AlfaWorkflowEvent.Types.None.ToString());        
 
         AlfaDataSet dSet = new AlfaDataSet("", "");
         dSet.AddColumn("Name", AlfaValueType.MLString, true);

@@ -20,22 +20,6 @@ namespace AlfaCore
       StepEntered, StepExited, StepPerformed, StepConfirmed, StepConfirmedAsProxy, StepDelegated, StepRefused, 
       StepExpired, StepCanceled, StepResponsibilityRescanned, Resolved_StepResponsiblesNotFound,
 			Unknown = 21,
-			/// <summary>Names that the callers use for the step events (entered, refused, expired, exited, confirmed, performed, delegated, canceled).</summary>
-			Entered = StepEntered, EnteredStep = StepEntered, EnterStep = StepEntered,
-			Refused = StepRefused, RefusedStep = StepRefused, RefuseStep = StepRefused, StepRefuse = StepRefused, Refuse = StepRefused, OnReject = StepRefused,
-			Expired = StepExpired, ExpiredStep = StepExpired, Timeout = StepExpired,
-			Exited = StepExited, ExitedStep = StepExited, ExitStep = StepExited,
-			Confirm = StepConfirmed, OnConfirm = StepConfirmed, OnPerform = StepPerformed,
-			OnRedirect = StepDelegated, DelegateForSign = StepDelegated, StepCancel = StepCanceled,
-			StepResolvedResponsibleNotFound = Resolved_StepResponsiblesNotFound, AffectedActorsUpdated = StepResponsibilityRescanned,
-			/// <summary>Names that the callers use for the workflow events (started, suspended, resumed, finished).</summary>
-			OnStart = WorkflowStarted, OnSetToStand = WorkflowSuspended, OnSetToWork = WorkflowResumed, Resumed = WorkflowResumed,
-			OnStop = WorkflowWithdrawn, OnComplete = WorkflowFinished, End = WorkflowFinished,
-			/// <summary>Names that the callers use for Unknown (event type not determined).</summary>
-			Undefined = Unknown,
-			/// <summary>No meaning readable from the callers (handler events and filters that name no workflow event): None.</summary>
-			Workflow = None, BackWfs = None, Preparation = None, OnLoad = None, OnInitialize = None,
-			OnTimer = None, OnT1Timer = None, OnT2Timer = None, OnT3Timer = None, OnT4Timer = None,
     };
     protected Types type;
     /// <summary>

@@ -834,12 +834,12 @@ namespace AlfaDesign
 
 		protected void CmCreateActionOnEnterStep(object sender, EventArgs ev)
 		{
-			CreateStepAction(AlfaWorkflowEvent.Types.EnterStep, sender, ev);
+			CreateStepAction(AlfaWorkflowEvent.Types.StepEntered, sender, ev);
 		}
 
 		protected void CmCreateActionOnRefuseStep(object sender, EventArgs ev)
 		{
-			CreateStepAction(AlfaWorkflowEvent.Types.RefuseStep, sender, ev);
+			CreateStepAction(AlfaWorkflowEvent.Types.StepRefused, sender, ev);
 		}
 
 		protected void CmCreateActionOnStepExpired(object sender, EventArgs ev)
@@ -849,7 +849,7 @@ namespace AlfaDesign
 
 		protected void CmCreateActionOnExitStep(object sender, EventArgs ev)
 		{
-			CreateStepAction(AlfaWorkflowEvent.Types.ExitStep, sender, ev);
+			CreateStepAction(AlfaWorkflowEvent.Types.StepExited, sender, ev);
 		}
 
 		/// <summary>

@@ -369,17 +369,17 @@ namespace AlfaDesign
 
 			// Create Entered step actions node
 			TreeNode actlNode						= aNode.Nodes.Add(AlfaCore.Tr.Translate("Action on Entered Step"));
-			actlNode.Tag 							= AlfaCore.AlfaWorkflowEvent.Types.EnteredStep;
+			actlNode.Tag 							= AlfaCore.AlfaWorkflowEvent.Types.StepEntered;
             CreateStepActionsNode(actlNode, step, aSelObj);
 
 			// Create Refused step actions node
 			actlNode								= aNode.Nodes.Add(AlfaCore.Tr.Translate("Action on Refused Step"));
-			actlNode.Tag 							= AlfaCore.AlfaWorkflowEvent.Types.RefusedStep;
+			actlNode.Tag 							= AlfaCore.AlfaWorkflowEvent.Types.StepRefused;
             CreateStepActionsNode(actlNode, step, aSelObj);
 
 			// Create Expired step actions node
 			actlNode								= aNode.Nodes.Add(AlfaCore.Tr.Translate("Action on Expired Step"));
-			actlNode.Tag 							= AlfaCore.AlfaWorkflowEvent.Types.ExpiredStep;
+			actlNode.Tag 							= AlfaCore.AlfaWorkflowEvent.Types.StepExpired;
             CreateStepActionsNode(actlNode, step, aSelObj);
 
 			// Create Post-Conditions node
@@ -395,7 +395,7 @@ namespace AlfaDesign
 
 			// Create Exit step actions node
 			actlNode								= aNode.Nodes.Add(AlfaCore.Tr.Translate("Action on Exited Step"));
-			actlNode.Tag 							= AlfaCore.AlfaWorkflowEvent.Types.ExitedStep;
+			actlNode.Tag 							= AlfaCore.AlfaWorkflowEvent.Types.StepExited;
             CreateStepActionsNode(actlNode, step, aSelObj);
 
 			// Select the current object
@@ -507,15 +507,15 @@ namespace AlfaDesign
                 GetCurrentTemplate(aNode);
                 AlfaWorkflowEvent.Types evType              = (AlfaWorkflowEvent.Types) aNode.Tag;
                 AlfaWorkflowStepTemplate step               = (AlfaWorkflowStepTemplate) aNode.Parent.Tag;
-                if (evType == AlfaWorkflowEvent.Types.EnteredStep)
+                if (evType == AlfaWorkflowEvent.Types.StepEntered)
 				    descriptor						        = new ZendeLin.AlfaWorkflowStepEnterActionsDescriptor(propGrid, step);    
-                else if (evType == AlfaWorkflowEvent.Types.RefusedStep)
+                else if (evType == AlfaWorkflowEvent.Types.StepRefused)
 				    descriptor						        = new ZendeLin.AlfaWorkflowStepRefuseActionsDescriptor(propGrid, step);    
-                else if (evType == AlfaWorkflowEvent.Types.ExpiredStep)
+                else if (evType == AlfaWorkflowEvent.Types.StepExpired)
 				    descriptor						        = new ZendeLin.AlfaWorkflowStepExpireActionsDescriptor(propGrid, step);    
-                else if (evType == AlfaWorkflowEvent.Types.ExitedStep)
+                else if (evType == AlfaWorkflowEvent.Types.StepExited)
 				    descriptor						        = new ZendeLin.AlfaWorkflowStepExitActionsDescriptor(propGrid, step);    
-                else if (evType == AlfaWorkflowEvent.Types.Resumed)
+                else if (evType == AlfaWorkflowEvent.Types.WorkflowResumed)
 				    descriptor						        = new ZendeLin.AlfaWorkflowStepExitActionsDescriptor(propGrid, step);    
             }
 
@@ -921,13 +921,13 @@ namespace AlfaDesign
 			    if (wfTmpl.IsPlan)
 			    {
 			        //Add new (Step Action)
-                    if (evType == AlfaCore.AlfaWorkflowEvent.Types.EnteredStep)
+                    if (evType == AlfaCore.AlfaWorkflowEvent.Types.StepEntered)
 				        cMenu.Add(AlfaCore.Tr.Translate("New Action on Entered Step"), new ActionHandler(CmCreateStepAction));
-                    else if (evType == AlfaCore.AlfaWorkflowEvent.Types.RefusedStep)
+                    else if (evType == AlfaCore.AlfaWorkflowEvent.Types.StepRefused)
 					    cMenu.Add(AlfaCore.Tr.Translate("New Action on Refused Step"), new ActionHandler(CmCreateStepAction));
-                    else if (evType == AlfaCore.AlfaWorkflowEvent.Types.ExpiredStep)
+                    else if (evType == AlfaCore.AlfaWorkflowEvent.Types.StepExpired)
 					    cMenu.Add(AlfaCore.Tr.Translate("New Action on Expired Step"), new ActionHandler(CmCreateStepAction));
-                    else if (evType == AlfaCore.AlfaWorkflowEvent.Types.ExitedStep)
+                    else if (evType == AlfaCore.AlfaWorkflowEvent.Types.StepExited)
 					    cMenu.Add(AlfaCore.Tr.Translate("New Action on Exited Step"),  new ActionHandler(CmCreateStepAction));
                     else 
 					    cMenu.Add(AlfaCore.Tr.Translate("Add New Step Action"),  new ActionHandler(CmCreateStepAction));
